@@ -1,0 +1,4 @@
+public struct AviFileInfo {
+	public int FrameCount;
+	public double Duration;
+}

@@ -1,0 +1,36 @@
+using System;
+
+
+
+using Gardalor.IpDevices.Storage.SD;
+
+namespace Basic.Deprecated
+{
+  /// <summary>
+  /// The Obsolete flag is false, so using this enum produces only a warning. Keep the numeric
+  /// values unchanged for the plugins that still use it.
+  /// </summary>
+  [System.ObsoleteAttribute("Оставлено для совместимости со старыми плагинами", false)]
+  public enum EncodingFormats
+  {
+    Undefined = 0,
+    MJPEG = 1,
+    MPEG4_I = 2,
+    MPEG4_P = 3,
+    AAC = 4,
+    BMP = 5,
+    H264_I = 6,
+    H264_P = 7,
+    PCM = 8,
+    G711A = 9,
+    G711U = 10,
+    G7221 = 11,
+    G726 = 12,
+    G729A = 13,
+    GSMAMR = 14,
+    IMA = 15,
+    MSADPCM = 16,
+    RTPAAC = 17,
+    MPEGAudio = 18
+  }
+}

@@ -1,0 +1,12 @@
+using Gardalor.IpDevices.IO;
+
+namespace Basic
+{
+    /// <summary>
+    /// Creates digital output controllers.
+    /// </summary>
+    public interface IDigitalOutputsFactory
+    {
+        IDigitalOutputsController CreateDigitalOutputsController();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Basic
+{
+    /// <summary>
+    /// Returns a piece of text.
+    /// </summary>
+    public interface ITextProvider
+    {
+        string GetText();
+    }
+}

@@ -1,0 +1,320 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using Gardalor.IpDevices.Exceptions;
+using Basic.Exceptions;
+
+/// <summary>
+/// Обработчик Cgi-запросов с помощью НТТР-клиента.
+/// </summary>
+public class CgiWebClient : CgiCommandExecutorBase
+{
+    private readonly bool _throwExceptionOnErrors;
+    /// <summary>
+    /// Конструктор.
+    /// </summary>
+    public CgiWebClient(bool throwExceptionOnErrors)
+    {
+        this._throwExceptionOnErrors = throwExceptionOnErrors;
+    }
+
+    /// <summary>
+    /// Конструктор.
+    /// </summary>
+    public CgiWebClient()
+    {
+        this._throwExceptionOnErrors = true;
+    }
+
+    /// <summary>
+    /// Получить читатель http-ответа.
+    /// </summary>
+    /// <param name="response">http-ответ.</param>
+    /// <returns>Читатель ответа.</returns>
+    private StreamReader GetResponseReader(HttpWebResponse response)
+    {
+        Stream stream = response.GetResponseStream();
+        if (stream == null)
+        {
+            throw new NoNullAllowedException("responseStream");
+        }
+
+        Encoding encoding = Encoding.UTF8;
+        if (!string.IsNullOrEmpty(response.ContentEncoding))
+        {
+            try
+            {
+                encoding = Encoding.GetEncoding(Regex.Replace(response.ContentEncoding, "\"", string.Empty));
+
+                // Кодировка с CodePage 28591 заменяется на 1251-ую.
+                if (encoding.CodePage == 28591)
+                {
+                    encoding = CodePages.GetEncoding(1251);
+                }
+            }
+            catch (ArgumentException exception)
+            {
+                LogFacade.LogExceptionMessage(exception, string.Format("Не удалось определить кодировку из строки \"{0}\".", response.CharacterSet));
+            }
+        }
+
+        return new StreamReader(stream, encoding);
+    }
+
+    /// <summary>
+    /// Записать тело запроса из HTTP-команды.
+    /// </summary>
+    /// <param name="request">HTTP-запрос.</param>
+    /// <param name="command">HTTP-команда.</param>
+    public static void SetRequestBody(WebRequest request, HttpStreamCommand command)
+    {
+        if (command == null)
+        {
+            return;
+        }
+
+        request.ContentType = command.ContentType;
+        // Message must not be null, because its length is read before anything is written.
+        request.ContentLength = command.Message.Length;
+        Stream stream = request.GetRequestStream();
+        stream.Write(command.Message, 0, command.Message.Length);
+        stream.Close();
+    }
+
+    /// <summary>
+    /// Скопировать cookies из http-ответа.
+    /// </summary>
+    private static void CopyCookies(HttpWebResponse response, List<Cookie> cookies)
+    {
+        if (cookies != null)
+        {
+            cookies.AddRange(response.Cookies.Cast<Cookie>());
+        }
+    }
+
+    /// <summary>
+    /// Скопировать заголовки из http-ответа.
+    /// </summary>
+    private static void CopyHeaders(HttpWebResponse response, Dictionary<string, string> headers)
+    {
+        if (headers != null)
+        {
+            foreach (object key in response.Headers)
+            {
+                // Add throws when the caller passes a dictionary that already contains one of the
+                // response header names.
+                headers.Add(key.ToString(), response.Headers[key.ToString()]);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Обработать http-запрос.
+    /// </summary>
+    /// <typeparam name="T">Тип ответа.</typeparam>
+    /// <param name="handler">Обработчик http-ответа.</param>
+    private T ExecuteRequest<T>(WebRequest request, HttpStreamCommand command, Dictionary<string, string> headers, List<Cookie> cookies, Func<HttpWebResponse, T> handler) where T : class
+    {
+        try
+        {
+            try
+            {
+                SetRequestBody(request, command);
+                using (var httpWebResponse = (HttpWebResponse)request.GetResponse())
+                {
+                    CopyHeaders(httpWebResponse, headers);
+                    CopyCookies(httpWebResponse, cookies);
+                    // A null handler gives the default, which is null for the class types allowed
+                    // here.
+                    return handler == null ? default(T) : handler(httpWebResponse);
+                }
+            }
+            finally
+            {
+                // Abort runs after the response is disposed, including when an exception is
+                // thrown, so the connection is never reused.
+                request.Abort();
+            }
+        }
+        catch (Exception exception)
+        {
+            // A 401 is detected by searching the exception text, and it is always thrown
+            // regardless of _throwExceptionOnErrors.
+            if (exception is WebException && exception.ToString().Contains("401"))
+            {
+                throw new CgiCommandExecutorException("Ошибка авторизации", new UnauthorizedException());
+            }
+
+            LogFacade.LogExceptionMessage(exception, "Ошибка при выполнении CGI-запроса");
+            if (_throwExceptionOnErrors)
+            {
+                throw new CgiCommandExecutorException(string.Format("Ошибка при выполнении Cgi-команды: \"{0}\"", request.RequestUri), exception);
+            }
+        }
+
+        // Reached only when errors are suppressed; callers then get null.
+        return default(T);
+    }
+
+    /// <summary>
+    /// Выполнить (синхронно) HTTP-команду.
+    /// </summary>
+    /// <param name="command">HTTP-команда.</param>
+    /// <param name="headers">Заголовки http-ответа.</param>
+    /// <param name="cookies">Cookies из http-ответа.</param>
+    /// <returns>Текст ответа.</returns>
+    public string DownloadString(WebRequest request, HttpStreamCommand command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
+    {
+        return this.ExecuteRequest<string>(request, command, headers, cookies, this.ReadResponseText);
+    }
+
+    /// <summary>
+    /// Выполнить (синхронно) HTTP-команду.
+    /// </summary>
+    /// <param name="command">HTTP-команда.</param>
+    /// <param name="headers">Заголовки http-ответа.</param>
+    /// <param name="cookies">Cookies из http-ответа.</param>
+    /// <returns>Байты с ответом.</returns>
+    public byte[] DownloadBytes(WebRequest request, HttpStreamCommand command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
+    {
+        return this.ExecuteRequest<byte[]>(request, command, headers, cookies, this.ReadResponseBytes);
+    }
+
+    /// <summary>
+    /// Получить поток.
+    /// </summary>
+    /// <param name="command">HTTP-команда.</param>
+    /// <param name="headers">Заголовки http-ответа.</param>
+    /// <param name="cookies">Cookies из http-ответа.</param>
+    /// <returns>Поток.</returns>
+    public Stream OpenStream(WebRequest request, HttpStreamCommand command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
+    {
+        // Neither headers nor cookies are filled here, and the caller owns the returned stream and
+        // must close it to release the response.
+        SetRequestBody(request, command);
+        var httpWebResponse = (HttpWebResponse)request.GetResponse();
+        return httpWebResponse.GetResponseStream();
+    }
+
+    /// <summary>
+    /// Обработчик http-ответа.
+    /// </summary>
+    /// <param name="response">http-ответ.</param>
+    /// <returns>Текст ответа.</returns>
+    private string ReadResponseText(HttpWebResponse response)
+    {
+        return GetResponseReader(response).ReadToEnd();
+    }
+
+    /// <summary>
+    /// Обработчик http-ответа.
+    /// </summary>
+    /// <param name="response">http-ответ.</param>
+    /// <returns>Байты с ответом.</returns>
+    private byte[] ReadResponseBytes(HttpWebResponse response)
+    {
+        using (var responseStream = response.GetResponseStream())
+        {
+            using (var memory = new MemoryStream())
+            {
+                if (responseStream == null)
+                {
+                    throw new NoNullAllowedException("responseStream");
+                }
+
+                responseStream.CopyTo(memory);
+                return memory.ToArray();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Выполнить (синхронно) HTTP-команду и получить строки ответа.
+    /// </summary>
+    /// <param name="command">HTTP-команда.</param>
+    /// <param name="headers">Заголовки http-ответа.</param>
+    /// <param name="cookies">Cookies из http-ответа.</param>
+    /// <returns>Строки.</returns>
+    public List<string> ReadResponseLines(WebRequest request, HttpStreamCommand command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
+    {
+        return this.ExecuteRequest<List<string>>(request, command, headers, cookies, this.ReadLines);
+    }
+
+    /// <summary>
+    /// Выполнить (синхронно) HTTP-команду и получить заголовки http-ответа.
+    /// </summary>
+    /// <param name="command">HTTP-команда.</param>
+    /// <returns>Заголовки http-ответа.</returns>
+    public Dictionary<string, string> GetHeaders(WebRequest request, HttpStreamCommand command)
+    {
+        Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
+        // Headers are copied before the body is read, so the result contains them even when errors
+        // are suppressed.
+        ExecuteRequest<string>(request, command, dictionary2, null, ReadResponseText);
+        return dictionary2;
+    }
+
+    /// <summary>
+    /// Выполнить (синхронно) HTTP-команду и вернуть результат в виде Dictionary[string, string]
+    /// </summary>
+    /// <param name="command">HTTP-команда.</param>
+    /// <param name="headers">Заголовки http-ответа.</param>
+    /// <param name="cookies">Cookies из http-ответа.</param>
+    /// <returns>Dictionary[string, string]</returns>
+    public Dictionary<string, string> ParseKeyValues(WebRequest request, HttpStreamCommand command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
+    {
+        var list = ReadResponseLines(request, command, headers, cookies);
+        if (list == null)
+        {
+            return null;
+        }
+
+        var dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+        foreach (var item in list)
+        {
+            // The last '=' splits the line, so "a=b=c" gives the key "a=b" and the value "c".
+            int index = item.LastIndexOf('=');
+            if (index != -1)
+            {
+                string name = item.Substring(0, index).Trim();
+                string value = item.Substring(index + 1, item.Length - index - 1).Trim();
+                // Keys are compared ignoring case, so two lines such as "Name=1" and "name=2" make
+                // Add throw.
+                dictionary.Add(name, value);
+            }
+        }
+
+        return dictionary;
+    }
+
+    /// <summary>
+    /// Обработчик http-ответа.
+    /// </summary>
+    /// <param name="httpWebResponse">http-ответ.</param>
+    /// <returns>Список.</returns>
+    private List<string> ReadLines(HttpWebResponse httpWebResponse)
+    {
+        var reader = GetResponseReader(httpWebResponse);
+        string line = reader.ReadLine();
+        var list = new List<string>();
+        while (line != null)
+        {
+            list.Add(line);
+            // The limit is 3000 lines; reaching the 3000th line throws, even if the response ends
+            // exactly there.
+            if (list.Count == 3000)
+            {
+                throw new DataSizeOutOfRangeException("Слишком большой ответ на CGI-команду");
+            }
+
+            line = reader.ReadLine();
+        }
+
+        return list;
+    }
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Raised once for each discovered device.
+/// </summary>
+public delegate void DeviceDiscoveredHandler(IDeviceInfo device);

@@ -1,0 +1,26 @@
+using Gardalor.IpDevices.Discovery;
+using System;
+
+public abstract class FinderBase : IDeviceFinder
+{
+    public event EventHandler<DeviceFoundArgs> DeviceFound;
+
+    public abstract void StartSearch();
+
+    public abstract void StopSearch();
+
+    public abstract string Name { get; }
+
+    protected void RaiseDeviceFound(DeviceInformation deviceInfo)
+    {
+        // Null results are dropped silently.
+        if (deviceInfo == null)
+            return;
+
+        // Every reported device is stamped with the finder that found it.
+        deviceInfo.FinderName = Name;
+        deviceInfo.FinderType = GetType();
+
+        DeviceFound?.Invoke(this, new DeviceFoundArgs(deviceInfo));
+    }
+}

@@ -1,0 +1,89 @@
+using System.IO;
+using System.Net;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Thin wrappers that build a request through WebRequestFactory and hand it to the CommandExecutor;
+/// the last two arguments passed to the executor are always null here.
+/// </summary>
+public static class HttpRequestExecutor
+{
+    /// <summary>
+    /// Sends a GET to the camera built from connection parameters and returns the response as text.
+    /// </summary>
+    public static string ExecuteGetRequest(CommandExecutor commandExecutor, ConnectionParameters connectionParameters, string query)
+    {
+        var request = WebRequestFactory.CreateGetRequest(new HttpRequestParameters(connectionParameters, query));
+        return ExecuteRequest(commandExecutor, request, null);
+    }
+
+    /// <summary>
+    /// Same as ExecuteGetRequest but returns the raw response bytes, for binary payloads such as
+    /// images.
+    /// </summary>
+    public static byte[] ExecuteGetRequestBytes(CommandExecutor commandExecutor, ConnectionParameters connectionParameters, string query)
+    {
+        var request = WebRequestFactory.CreateGetRequest(new HttpRequestParameters(connectionParameters, query));
+        return ExecuteRequestBytes(commandExecutor, request, null);
+    }
+    
+    /// <summary>
+    /// PUT with caller-built settings, so timeout, content type or authentication type can be set
+    /// before the call.
+    /// </summary>
+    public static string ExecutePutRequest(CommandExecutor commandExecutor, HttpRequestParameters requestSettings, WebRequestData queryData)
+    {
+        var request = WebRequestFactory.CreatePutRequest(requestSettings);
+        return ExecuteRequest(commandExecutor, request, queryData);
+    }
+
+    /// <summary>
+    /// POST with a prepared body; the URL and credentials come from the connection parameters.
+    /// </summary>
+    public static string ExecutePostRequest(CommandExecutor commandExecutor, ConnectionParameters connectionParameters, string query, WebRequestData queryData)
+    {
+        var requestSettings = new HttpRequestParameters(connectionParameters, query);
+        return ExecutePostRequestBody(commandExecutor, requestSettings, queryData);
+    }
+
+    public static string ExecutePostRequestBody(CommandExecutor commandExecutor, HttpRequestParameters requestSettings, WebRequestData queryData)
+    {
+        var request = WebRequestFactory.CreatePostRequest(requestSettings);
+        return ExecuteRequest(commandExecutor, request, queryData);
+    }
+
+    /// <summary>
+    /// String body is wrapped as UTF-8 with the form-urlencoded content type from WebRequestData.
+    /// </summary>
+    public static string ExecutePostRequest(CommandExecutor commandExecutor, ConnectionParameters connectionParameters, string query, string postData)
+    {
+        var requestSettings = new HttpRequestParameters(connectionParameters, query);
+        var data = new WebRequestData(postData);
+        var request = WebRequestFactory.CreatePostRequest(requestSettings);
+        return ExecuteRequest(commandExecutor, request, data);
+    }
+
+    /// <summary>
+    /// Returns the response as a stream; disposing it is left to the caller.
+    /// </summary>
+    public static Stream ExecutePutRequestStream(CommandExecutor commandExecutor, HttpRequestParameters requestSettings, WebRequestData queryData)
+    {
+        var request = WebRequestFactory.CreatePutRequest(requestSettings);
+        return ExecuteRequestWithStreamResult(commandExecutor, request, queryData);
+    }
+
+    private static string ExecuteRequest(CommandExecutor commandExecutor, WebRequest request, WebRequestData data)
+    {
+        return commandExecutor.Execute(request, data, null, null);
+    }
+
+    private static byte[] ExecuteRequestBytes(CommandExecutor commandExecutor, WebRequest request, WebRequestData data)
+    {
+        return commandExecutor.ExecuteBytes(request, data, null, null);
+    }
+
+    private static Stream ExecuteRequestWithStreamResult(CommandExecutor commandExecutor, WebRequest request, WebRequestData data)
+    {
+        return commandExecutor.ExecuteGetStream(request, data, null, null);
+    }
+}

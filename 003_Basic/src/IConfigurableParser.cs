@@ -1,0 +1,6 @@
+using Basic.Parsing.TransportLevel;
+
+public interface IConfigurableParser {
+	ParserType ParserType { get; }
+	void InitializeParameters(ParserParameters parserParameters);
+}

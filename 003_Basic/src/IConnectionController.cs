@@ -1,0 +1,6 @@
+public interface IConnectionController
+{
+    void Connect();
+    void Disconnect();
+    ConnectionState State { get; set; }
+}

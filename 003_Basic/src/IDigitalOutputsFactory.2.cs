@@ -1,0 +1,9 @@
+using Gardalor.IpDevices.IO;
+
+/// <summary>
+/// Creates a controller for a device's digital outputs.
+/// </summary>
+public interface IDigitalOutputsFactory
+{
+    IDigitalOutputsController CreateDigitalOutputsController();
+}

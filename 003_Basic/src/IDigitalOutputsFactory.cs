@@ -1,0 +1,4 @@
+public interface IDigitalOutputsFactory
+{
+    Gardalor.IpDevices.IO.IDigitalOutputsController CreateDigitalOutputsController();
+}

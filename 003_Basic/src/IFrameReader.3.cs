@@ -1,0 +1,7 @@
+/// <summary>
+/// Reads frames from a source until it ends or stops.
+/// </summary>
+public interface IFrameReader
+{
+    void Run(IFrameSource frameSource);
+}

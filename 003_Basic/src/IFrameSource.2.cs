@@ -1,0 +1,15 @@
+/// <summary>
+/// Source for FrameStreamClient, which polls, connects, reads, pauses and closes it.
+/// </summary>
+public interface IFrameSource
+{
+	bool IsClosed { get; }
+	bool IsDataAvailable();
+
+	void Flush();
+	void StartReading();
+	void Pause(int delay);
+	void SignalEndOfArchive();
+	void Connect();
+	void Close();
+}

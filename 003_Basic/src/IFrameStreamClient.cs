@@ -1,0 +1,7 @@
+/// <summary>
+/// Runs the read loop against one frame source until it closes or aborts.
+/// </summary>
+public interface IFrameStreamClient
+{
+	void Run(IFrameSource source);
+}

@@ -1,0 +1,3 @@
+public interface INameProvider {
+	string GetName();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Supplies a name.
+/// </summary>
+public interface INameProvider
+{
+    string GetName();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Supplies a display name.
+/// </summary>
+public interface INameProvider
+{
+    string GetName();
+}

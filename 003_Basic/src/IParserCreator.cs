@@ -1,0 +1,3 @@
+public interface IParserCreator {
+	T CreateParser<T>(ParserParameters parameters) where T : class, IConfigurableParser, new();
+}

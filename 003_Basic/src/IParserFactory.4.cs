@@ -1,0 +1,8 @@
+/// <summary>
+/// Creates a parser of the requested type from the given parameters.
+/// </summary>
+public interface IParserFactory
+{
+    TParser CreateParser<TParser>(ParserParameters parameters)
+        where TParser : class, IParser, new();
+}

@@ -1,0 +1,4 @@
+public interface IPtzControllerFactory
+{
+    Gardalor.IpDevices.PTZ.IPtzController CreatePtzController();
+}

@@ -1,0 +1,9 @@
+using Gardalor.IpDevices.PTZ;
+
+/// <summary>
+/// Creates the pan-tilt-zoom controller for a device.
+/// </summary>
+public interface IPtzControllerFactory
+{
+    IPtzController CreatePtzController();
+}

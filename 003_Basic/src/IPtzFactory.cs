@@ -1,0 +1,9 @@
+using Gardalor.IpDevices.PTZ;
+
+/// <summary>
+/// Creates a PTZ controller.
+/// </summary>
+public interface IPtzFactory
+{
+    IPtzController CreatePtzController();
+}

@@ -1,0 +1,5 @@
+using System.IO;
+
+public interface IStreamProvider {
+	Stream OpenStream();
+}

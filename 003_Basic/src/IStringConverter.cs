@@ -1,0 +1,7 @@
+/// <summary>
+/// Maps one string to another.
+/// </summary>
+public interface IStringConverter
+{
+    string Convert(string value);
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Transforms a string value.
+/// </summary>
+public interface IStringProcessor
+{
+    string Process(string value);
+}

@@ -1,0 +1,3 @@
+public interface ITextTransformer {
+	string Transform(string text);
+}

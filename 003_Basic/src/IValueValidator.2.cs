@@ -1,0 +1,3 @@
+public interface IValueValidator {
+	bool IsInRange(int index, double value);
+}

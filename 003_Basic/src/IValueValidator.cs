@@ -1,0 +1,4 @@
+public interface IValueValidator
+{
+  bool Validate(int index, double value);
+}

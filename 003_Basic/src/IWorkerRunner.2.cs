@@ -1,0 +1,5 @@
+using System.Threading;
+
+public interface IWorkerRunner {
+	void Execute(IWorkerControl worker, CancellationToken token);
+}

@@ -1,0 +1,7 @@
+public class NetworkDefaults
+{
+    /// <summary>
+    /// Milliseconds.
+    /// </summary>
+    public const int DefaultTimeout = 15000;
+}

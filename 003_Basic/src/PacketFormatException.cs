@@ -1,0 +1,7 @@
+using System;
+
+internal class PacketFormatException : Exception
+{
+    public PacketFormatException() { }
+    public PacketFormatException(string message) : base(message) { }
+}

@@ -1,0 +1,7 @@
+public static class PortSettingNames
+{
+    public const string PtzPortNameKey = "PtzPortName";
+    public const string PtzPortCommentKey = "PtzPortComment";
+    public const string RtspPortNameKey = "RtspPortName";
+    public const string RtspPortCommentKey = "RtspPortComment";
+}

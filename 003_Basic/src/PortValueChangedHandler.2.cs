@@ -1,0 +1,1 @@
+public delegate void PortValueChangedHandler(int portIndex, int value);

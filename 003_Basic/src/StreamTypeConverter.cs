@@ -1,0 +1,69 @@
+using Gardalor;
+using Gardalor.IpDevices;
+
+/// <summary>
+/// Maps between stream kinds; the secondary kinds mirror the primary ones one for one.
+/// </summary>
+internal static class StreamTypeConverter
+{
+    /// <summary>
+    /// True if any primary-group flag is set, so a combined flags value also counts; None gives
+    /// false.
+    /// </summary>
+    public static bool IsPrimaryStreamGroup(this ChannelStreamTypes channelStreamTypes)
+    {
+        return (channelStreamTypes & 
+            (ChannelStreamTypes.ExtendedMjpeg | 
+            ChannelStreamTypes.Mjpeg | 
+            ChannelStreamTypes.Extended | 
+            ChannelStreamTypes.Primary)) != ChannelStreamTypes.None; 
+    }
+
+   /// <summary>
+   /// Same test over the secondary-group flags; a value can pass both this and the primary test if
+   /// it carries flags from both groups.
+   /// </summary>
+   public static bool IsSecondaryStreamGroup(this ChannelStreamTypes channelStreamTypes)
+   {
+       return (channelStreamTypes & (ChannelStreamTypes.ExtendedMjpegSecondary | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.ExtendedSecondary | ChannelStreamTypes.PrimarySecondary)) != ChannelStreamTypes.None;
+   }
+
+    /// <summary>
+    /// Matches exact single values only: ExtendedMjpeg, its secondary pair, None or combined flags
+    /// all give Undefined.
+    /// </summary>
+    public static StreamTypes ToStreamType(this ChannelStreamTypes aStreamTypes)
+    {
+        switch (aStreamTypes)
+        {
+            case ChannelStreamTypes.Primary:
+            case ChannelStreamTypes.PrimarySecondary:
+                return StreamTypes.Primary;
+            case ChannelStreamTypes.Extended:
+            case ChannelStreamTypes.ExtendedSecondary:
+                return StreamTypes.Extended;
+            case ChannelStreamTypes.Mjpeg:
+            case ChannelStreamTypes.MjpegSecondary:
+                return StreamTypes.Mjpeg;
+            default:
+                return StreamTypes.Undefined;
+        }
+    }
+
+    /// <summary>
+    /// Each secondary kind maps to its primary pair; every other input, primary kinds included,
+    /// yields ExtendedMjpeg.
+    /// </summary>
+    public static ChannelStreamTypes ToPrimaryChannelStreamType(this ChannelStreamTypes aStreamTypes)
+    {
+        switch (aStreamTypes)
+        {
+            case ChannelStreamTypes.PrimarySecondary: return ChannelStreamTypes.Primary;
+            case ChannelStreamTypes.ExtendedSecondary: return ChannelStreamTypes.Extended;
+            case ChannelStreamTypes.MjpegSecondary: return ChannelStreamTypes.Mjpeg;
+            case ChannelStreamTypes.ExtendedMjpegSecondary: return ChannelStreamTypes.ExtendedMjpeg;
+
+            default: return ChannelStreamTypes.ExtendedMjpeg;
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+using Gardalor.Analysis.TrackerNS;
+using GUISDK.Helpers;
+
+namespace PeopleCounting.Client.GUI.Configurator.Utils
+{
+    /// <summary>
+    /// One-way converter showing a report period duration as its localized description.
+    /// </summary>
+    internal class PeopleCountingReportPeriodDurationConvertor : IValueConverter
+    {
+        #region Implementation of IValueConverter
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Any value of another type, including null, yields null rather than an exception.
+            if (value is PeopleCountingReportPeriodDuration d)
+                return EnumExtensions.GetLocalizedDescription(d);
+
+            return null;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,134 @@
+using Gardalor.Frames.Sound;
+using Gardalor.Frames.Video;
+using Gardalor.IpDevices.Exceptions;
+using Gardalor.RealTimeFrameProviding;
+
+using Basic.Queues;
+
+using System;
+using System.Net.Sockets;
+using System.Threading;
+using Basic.Data.Readers;
+using MideDor.Common.Helpers;
+
+using MideDor.DevCon.ACTi.Models.ActiCxxKxxTxx.IO;
+using System.Text;
+
+public class ActiAudioStreamProvider : FrameProviderBase7
+{
+    //Сервисная деятельность камеры
+    private readonly CameraConfigReader _configReader;
+
+    //Параметры настройки камеры
+    private TcpClient _tcpClient;
+    private NetworkStream _stream;
+    private readonly OutputSoundQueue _soundQueue = new OutputSoundQueue(15);
+
+    //Массивы для описания звукового потока
+    private readonly byte[] _authBuffer = new byte[128];
+    /// <summary>
+    /// The announcement header is sent before every audio frame.
+    /// </summary>
+    private readonly byte[] _frameAnnouncement = {
+                                                               0x41, 0x43, 0x54, 0x69, 0x30, 0x00, 0x00, 0x00, 
+                                                               0x00, 0x00, 0x00, 0x00
+        																   };
+
+    //Заголовок пакета, определяющего переход на мониторинг аудио
+    private readonly byte[] _audioPacketHeader = {
+                                                               0x41, 0x43, 0x54, 0x69, 0x37, 0x00, 0x00, 0x00, 
+                                                               0x00, 0x10, 0x00, 0x00
+        																 };
+
+    public ActiAudioStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    {
+        _configReader = new CameraConfigReader(conParams);
+    }
+
+    #region Реализация абстрактных методов(Общий алгоритм)
+
+    protected override bool ConnectAndLogin(CancellationToken cancellationToken)
+    {
+        //Рассчитаем время на соединение
+        CalculateTimeouts(80);
+
+        //получим порт подключения к сетевому интерфейсу камеры
+        _tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+
+        // A port defined externally for 6001 takes precedence over the control port read from the
+        // camera configuration.
+        var listeningPort = ConParams.ExternalNetworkPortStorage[6001].IsExternallyDefined
+            ? ConParams.ExternalNetworkPortStorage[6001].PortValue
+            : _configReader.GetControlPort();
+
+        _tcpClient.Connect(host, listeningPort);
+        _stream = _tcpClient.GetStream();
+
+        //Сформируем пакет авторизации
+        var userNameBytes = Encoding.ASCII.GetBytes(Credentials2.UserName);
+        // Fields are at offsets 0 and 64, and byte 32 is overwritten below. A user name longer
+        // than 32 bytes is therefore partly overwritten, and one longer than 64 bytes runs into
+        // the password field.
+        var userPasswordBytes = Encoding.ASCII.GetBytes(Credentials2.Password);
+
+        Buffer.BlockCopy(userNameBytes, 0, _authBuffer, 0, userNameBytes.Length);
+        Buffer.BlockCopy(userPasswordBytes, 0, _authBuffer, 64, userPasswordBytes.Length);
+        _authBuffer[32] = 0x02; //Запрос к порту
+
+        _stream.Write(_authBuffer, 0, _authBuffer.Length);
+
+        //Считаем подтверждение от сервера
+        var resultCode = _stream.Read(_authBuffer, 0, 128);
+        // Only a full 128-byte reply in a single Read counts as success.
+        return resultCode == _authBuffer.Length;
+    }
+
+    protected override void StreamAudioOut(CancellationToken cancellationToken)
+    {
+        // Room for the 12-byte header and up to 4096 bytes of audio. A larger frame makes
+        // BlockCopy throw.
+        byte[] sendBuffer = new byte[_audioPacketHeader.Length + 4096];
+
+        //Подготовим массив для отправки кадра на сервер
+        Buffer.BlockCopy(_audioPacketHeader, 0, sendBuffer, 0, _audioPacketHeader.Length);
+
+        while (!cancellationToken.IsCancellationRequested)
+        {
+            var tmpfr = _soundQueue.Dequeue();
+            
+            // When the queue returns null, the loop tries again immediately without waiting.
+            if (tmpfr == null)
+                continue;
+            
+            //Отправим серверу сообщение об отправке кадра
+            _stream.Write(_frameAnnouncement, 0, _frameAnnouncement.Length);
+
+            //Скопируем данные кадра, чтоби обойтись без 2-го вызова отправки
+            Buffer.BlockCopy(tmpfr.UndecodedRefData.Buffer,
+                             0,
+                             sendBuffer,
+                             _audioPacketHeader.Length,
+                             tmpfr.UndecodedRefData.Buffer.Length);
+
+            // Отправим данные на сервер
+            _stream.Write(sendBuffer, 0, sendBuffer.Length);
+        }
+    }
+
+    protected override void EnqueueSound(RawSoundFrame tmpFrame)
+    {
+        _soundQueue.Enqueue(tmpFrame);
+    }
+
+    #endregion
+
+    #region Подготовка провайдера
+
+    protected override void ReleaseConnection()
+    {
+        SocketCloser.ReleaseClient(_tcpClient);
+        _tcpClient = null;
+    }
+
+    #endregion
+}

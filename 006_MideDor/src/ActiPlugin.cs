@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Registration;
+using Gardalor.IpDevices.Discovery;
+using Gardalor.IpDevices.OutputSoundCodecs;
+using Gardalor.IpDevices.NetworkPorts;
+using Basic.Device.Discovery.Verificators.RegularExpression;
+using System.Net;
+using System.Net.Sockets;
+using MideDor.DevCon.ACTi.Models.ActiCxxKxxTxx.IO;
+using MideDor.DevCon.ACTi.Models.ActiCxxKxxTxx.Detection;
+using MideDor.DevCon.ACTi.Models.ActiAxExIxQx.Detection;
+using System.Text.RegularExpressions;
+
+public class ActiPlugin : IPlugin
+{
+    private static readonly ExternalNetworkPortDescriptor _rtspPortDescriptor;
+    private static readonly ExternalNetworkPortDescriptor _controlPortDescriptor;
+    private static readonly ExternalNetworkPortDescriptor _streamPortDescriptor;
+
+    public const string LegacyDeviceTypeGuid = "22428C05-097B-48EE-998C-6A0BF9C848D2";
+    public const string RtspDeviceTypeGuid = "483EF6BF-94F1-4C8F-8B1A-72284A7C9251";
+
+    public const string BrandName = "ACTi";
+
+    public static Dictionary<Guid, string> DeviceTypeModelNames;
+    
+    private void RegisterRtspDeviceType(IPluginHost host)
+    {
+        var info = new DevType_RegInfo { DeviceTypeGuid = new Guid(RtspDeviceTypeGuid) };
+
+        info.DevTypeModelName = DeviceTypeModelNames[info.DeviceTypeGuid];
+        info.DevTypeBrandName = BrandName;
+        info.Capabilities = DevType_Capabilities.CanBeAddedFromCamerasConfig | DevType_Capabilities.HasManuallySettedIpAddress | DevType_Capabilities.CanProduceTwoSimultaneousStreams | DevType_Capabilities.RequiresExternalConnectionParameters;
+        info.StorageType = DeviceStorageType.Own;
+        info.ArchivePlaybackSpeeds = RtspArchiveStream.ScaleFactors;
+        info.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { _rtspPortDescriptor };
+        info.SupportedOutputSoundCodec = new PCMOutputSoundCodec(8000, 16, 1, 1024);
+        info.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+        {
+            var service = new CameraService(conParam, subParams)
+            {
+                ArchiveProvider = new ArchiveFragmentProvider6(conParam),
+                PtzController = new ActiPtzController(conParam),
+                DigitalOutputs = new DigitalOutputController4(conParam)
+            };
+            
+            service.StreamTypes[ChannelStreamTypes.TextEvents] = typeof (AudioPushStream);
+            service.StreamTypes[ChannelStreamTypes.DetectionEvents] = typeof (ACTi_HTTP_DetectionSubStream);
+            service.StreamTypes[ChannelStreamTypes.AlarmEvents] = typeof (ACTi_AlarmSubStream);
+            service.StreamTypes[ChannelStreamTypes.AudioPrimaryStreamIn] = typeof (RtspArchiveStream);
+            service.StreamTypes[ChannelStreamTypes.AudioPrimaryStreamOut] = typeof (RtspArchiveStream);
+            service.StreamTypes[ChannelStreamTypes.VideoPrimaryStream] = typeof (DefaultSubStream2);
+            service.StreamTypes[ChannelStreamTypes.VideoPart1Stream] = typeof (DefaultSubStream2);
+
+            if (subParams.Length == 2)
+            {
+                service.StreamTypes[ChannelStreamTypes.VideoPrimary2Stream] = typeof (DefaultSubStream2);
+                service.StreamTypes[ChannelStreamTypes.VideoPart2Stream] = typeof (DefaultSubStream2);
+            }
+            return service;
+        };
+
+        host.RegisterDevType(info);
+        
+        var mjpegInfo = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = info.DeviceTypeGuid,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
+            ConnectionType = NetworkConnectionTypes.Rtsp,
+        };
+        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoPrimaryStream | ChannelStreamTypes.VideoPart1Stream | ChannelStreamTypes.VideoPrimary2Stream | ChannelStreamTypes.VideoPart2Stream | ChannelStreamTypes.TextEvents | ChannelStreamTypes.DetectionEvents | ChannelStreamTypes.AlarmEvents;
+        host.RegisterMediaStreamInfo(mjpegInfo);
+        
+        var h264Info = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = info.DeviceTypeGuid,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
+            ConnectionType = NetworkConnectionTypes.Rtsp,
+        };
+        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoPrimaryStream | ChannelStreamTypes.VideoPart1Stream | ChannelStreamTypes.VideoPrimary2Stream | ChannelStreamTypes.VideoPart2Stream | ChannelStreamTypes.TextEvents | ChannelStreamTypes.DetectionEvents | ChannelStreamTypes.AlarmEvents | ChannelStreamTypes.AudioPrimaryStreamIn | ChannelStreamTypes.AudioPrimaryStreamOut;
+        host.RegisterMediaStreamInfo(h264Info);
+
+        var h265Info = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = info.DeviceTypeGuid, 
+            StreamFormat = Gardalor.Config.VideoStreamFormats.H265,
+            ConnectionType = NetworkConnectionTypes.Rtsp,
+        };
+        h265Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoPrimaryStream | ChannelStreamTypes.VideoPart1Stream | ChannelStreamTypes.VideoPrimary2Stream | ChannelStreamTypes.VideoPart2Stream | ChannelStreamTypes.TextEvents | ChannelStreamTypes.DetectionEvents | ChannelStreamTypes.AlarmEvents;
+        MediaStreamRegistrar.RegisterMediaStream(host, h265Info);
+    }
+
+    private void RegisterLegacyDeviceType(IPluginHost host)
+    {
+        var info = new DevType_RegInfo {
+            DeviceTypeGuid = new Guid(LegacyDeviceTypeGuid),
+            GetDiscoveryKit = CreateDiscoveryKit
+        };
+
+        info.DevTypeModelName = DeviceTypeModelNames[info.DeviceTypeGuid];
+        info.DevTypeBrandName = BrandName;
+        
+        info.Capabilities = DevType_Capabilities.CanBeAddedFromCamerasConfig | DevType_Capabilities.HasManuallySettedIpAddress | DevType_Capabilities.HasUserLogin | DevType_Capabilities.HasUserPassword;
+        
+        info.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+                                           {
+                                               _controlPortDescriptor,
+                                               _streamPortDescriptor
+                                           };
+        info.SupportedOutputSoundCodec = new PCMOutputSoundCodec(8000, 16, 1, 4096);
+        
+        info.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+        {
+            var service = new CameraService(conParam, subParams)
+            {
+                PtzController = new ActiPtzController(conParam),
+                DigitalOutputs = new DigitalOutputController4(conParam)
+            };
+            
+            service.StreamTypes[ChannelStreamTypes.TextEvents] = typeof (ActiAudioStreamProvider);
+            service.StreamTypes[ChannelStreamTypes.DetectionEvents] = typeof (ACTi_DetectionSubStream);
+            service.StreamTypes[ChannelStreamTypes.AlarmEvents] = typeof (ACTi_AlarmSubStream);
+            service.StreamTypes[ChannelStreamTypes.VideoPrimaryStream] = typeof (ActiStreamProvider);
+            service.StreamTypes[ChannelStreamTypes.VideoPart1Stream] = typeof (ActiStreamProvider);
+            
+            if (subParams.Length == 2)
+            {
+                service.StreamTypes[ChannelStreamTypes.VideoPrimary2Stream] = typeof (ActiStreamProvider);
+                service.StreamTypes[ChannelStreamTypes.VideoPart2Stream] = typeof (ActiStreamProvider);
+            }
+            
+            return service;
+        };
+
+        host.RegisterDevType(info);
+
+        var mjpegInfo = new MediaStream_RegInfo
+                {
+                    DeviceTypeGuid = new Guid(LegacyDeviceTypeGuid),
+                    StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
+                    ConnectionType = NetworkConnectionTypes.Rtsp,
+                };
+        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoPrimaryStream | ChannelStreamTypes.VideoPart1Stream | ChannelStreamTypes.VideoPrimary2Stream | ChannelStreamTypes.VideoPart2Stream | ChannelStreamTypes.TextEvents | ChannelStreamTypes.DetectionEvents | ChannelStreamTypes.AlarmEvents;
+        mjpegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
+        host.RegisterMediaStreamInfo(mjpegInfo);
+
+        var mpeg4Info = new MediaStream_RegInfo
+                {
+                    DeviceTypeGuid = new Guid(LegacyDeviceTypeGuid),
+                    StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4,
+                    ConnectionType = NetworkConnectionTypes.Rtsp,
+                };
+        mpeg4Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoPrimaryStream | ChannelStreamTypes.VideoPart1Stream | ChannelStreamTypes.VideoPrimary2Stream | ChannelStreamTypes.VideoPart2Stream | ChannelStreamTypes.TextEvents | ChannelStreamTypes.DetectionEvents | ChannelStreamTypes.AlarmEvents;
+        mpeg4Info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
+        host.RegisterMediaStreamInfo(mpeg4Info);
+
+        var h264Info = new MediaStream_RegInfo
+                {
+                    DeviceTypeGuid = new Guid(LegacyDeviceTypeGuid),
+                    StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
+                    ConnectionType = NetworkConnectionTypes.Rtsp,
+                };
+        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoPrimaryStream | ChannelStreamTypes.VideoPart1Stream | ChannelStreamTypes.VideoPrimary2Stream | ChannelStreamTypes.VideoPart2Stream | ChannelStreamTypes.DetectionEvents | ChannelStreamTypes.AlarmEvents;
+        h264Info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
+        host.RegisterMediaStreamInfo(h264Info);
+    }
+
+    static ActiPlugin()
+    {
+        _rtspPortDescriptor = new ExternalNetworkPortDescriptor(554, CameraConfigReader.RtspPort, "RtspPortName", "RtspPortComment", NetworkPortType.Tcp_In, ProtocolType.Tcp);
+        _controlPortDescriptor = new ExternalNetworkPortDescriptor(6001, 6001, "ActiCamControlPortName", "ActiCamControlPortComment", NetworkPortType.Tcp_In, ProtocolType.Tcp);
+        _streamPortDescriptor = new ExternalNetworkPortDescriptor(6002, 6002, "ActiCamStreamPortName", "ActiCamStreamPortComment", NetworkPortType.Tcp_In, ProtocolType.Tcp);
+
+        DeviceTypeModelNames = new Dictionary<Guid, string>();
+        DeviceTypeModelNames.Add(new Guid(LegacyDeviceTypeGuid), "Axxx, Cxxx, Kxxx, Txxx");
+        DeviceTypeModelNames.Add(new Guid(RtspDeviceTypeGuid), "Axx, Exx, Ixx, Qxx");
+        foreach (var guid in DeviceTypeModelNames.Keys)
+        {
+            DeviceTypeRegistry.RegisterModel(guid, DeviceTypeModelNames[guid]);
+        }
+    }
+
+    public Guid Id => new Guid("2B4082E9-1600-46e6-B0AC-ED0C94617206");
+
+    public string Name => BrandName;
+
+    public string VendorName => "Macroscop";
+
+    public void Initialize(IPluginHost host)
+    {
+        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        RegisterLegacyDeviceType(host);
+        RegisterRtspDeviceType(host);
+    }
+
+    private readonly Regex _nameRegex = new Regex(@"ACTi", RegexOptions.IgnoreCase);
+
+    private DiscoveryKit CreateDiscoveryKit()
+    {
+        var kit = new DiscoveryKit();
+
+        kit.AddTools(new AcTiDeviceFinder(), new DefaultDeviceVerificator());
+        kit.AddTools(new BroadcastDeviceFinder3(), new RegexDeviceVerificator(_nameRegex, null, RegexVerificationFlags.NetBiosName));
+        kit.AuthInformation = new NetworkCredential("admin", "123456");
+
+        return kit;
+    }
+}

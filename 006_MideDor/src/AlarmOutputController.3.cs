@@ -1,0 +1,91 @@
+using System;
+using System.Text.RegularExpressions;
+
+using Gardalor.IpDevices.IO;
+using Gardalor.RealTimeFrameProviding;
+
+public class AlarmOutputController : DigitalOutputsBase
+{
+	private const string ON_CMD_STRING = "out_oper=useron&";
+	private const string OFF_CMD_STRING = "out_oper=useroff&";
+
+	private string _res;
+
+	public AlarmOutputController(ConnectionParameters conParams)
+		: base(conParams)
+	{
+	}
+
+    public override void CheckAndSetCapabilities()
+    {
+        DeviceCapabilities2.ImpulseModeSupports = false;
+    }
+
+	public override DigitalOutputsCapabilities GetOutputCapabilities()
+	{
+		_res = null;
+
+        return DeviceCapabilities2;
+	}
+
+    public override void SetAlarmOutput(int number, int state)
+    {
+        // Nothing is sent when the current settings could not be read or came back empty.
+        if (!SetOutputParams() || string.IsNullOrEmpty(_res))
+        {
+            return;
+        }
+
+        string cmdString;
+        switch (state)
+        {
+            // 0 switches the output off and 1 on. Other states are logged and ignored.
+            case 0:
+                cmdString = OFF_CMD_STRING;
+                break;
+            case 1:
+                cmdString = ON_CMD_STRING;
+                break;
+            default:
+                Logger.Warn("Неизвестное значение тревожного входа");
+                return;
+        }
+
+        // The lazy match stops at the first '&', so only the out_oper value is replaced and the
+        // other settings read back are resent unchanged. A value with no trailing '&' is not
+        // matched.
+        _res = Regex.Replace(_res, "out_oper=.*?&", cmdString);
+        SetOutputSettings("action=set_setup&menu=event.alarm_port" + _res);
+    }
+
+	private void SetOutputSettings(string str)
+	{
+		try
+		{
+			const string uri = "/cgi-bin/action.fcgi";
+			string requestString = string.Format("http://{0}{1}", HostAddress, uri);
+			HttpHelper3.SendRequest(Credentials, requestString, str, System.Text.Encoding.ASCII);
+		}
+		catch (Exception ex)
+		{
+			Logger.Error(ex, "Ошибка при установке тревожного выхода на камере");
+		}
+	}
+
+	private bool SetOutputParams()
+	{
+		try
+		{
+			const string path = "/cgi-bin/action.fcgi";
+			string requestString = string.Format("http://{0}{1}", HostAddress, path);
+			string post = "action=get_setup&menu=event.alarm_port";
+			_res = HttpHelper3.SendRequest(Credentials, requestString, post, System.Text.Encoding.ASCII);
+			return true;
+		}
+		catch (Exception ex)
+		{
+			Logger.Error(ex, "Ошибка при получении настроек тревожного выхода");
+			return false;
+		}
+	}
+}

@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Gardalor.IpDevices.IO;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Switches alarm outputs over the camera's CGI and reports their states.
+/// </summary>
+internal class AlarmOutputController2 : DigitalOutputsBase
+{
+    public AlarmOutputController2(ConnectionParameters conParams) : base(conParams)
+    {
+        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+    }
+    public override void SetOutputState(int port, int value)
+    {
+        // The port argument is not part of the request; only the value is sent as the output.
+        string url = string.Format("http://{0}/cgi-bin/alarm.cgi?output={1}", _address, value);
+        // An empty or null response is taken as a failure and only logged.
+        string response = HttpHelper.ReadResponseText(_credentials, url, false, true, default(Encoding), "\r\n", false, 15000);
+        if (string.IsNullOrEmpty(response))
+        {
+            Logger.LogError("9F5B7665-F5BD-44FC-907D-5BDA99486B78");
+        }
+    }
+    public override List<DigitalPort> GetOutputsStates()
+    {
+        string url = string.Format("http://{0}{1}", _address, "/cgi-bin/io/output.cgi?check=1");
+        Dictionary<string, string> values = HttpHelper.ReadKeyValues(_credentials, url);
+        List<DigitalPort> ports = new List<DigitalPort>();
+        int index = 0;
+        // Ports are numbered by reply order from 0, not by key; a non-numeric value throws.
+        foreach (KeyValuePair<string, string> pair in values)
+        {
+            ports.Add(new DigitalPort(index, Convert.ToInt32(pair.Value)));
+            index++;
+        }
+        return ports;
+    }
+}

@@ -1,0 +1,16 @@
+public class ArchiveFragmentLister : ArchiveProviderBase
+{
+    public ArchiveFragmentLister(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) : base(conParams)
+    {
+    }
+
+    public override System.Collections.Generic.List<Gardalor.IpDevices.Storage.Archive.ArchiveFragment> GetFragments(System.DateTime b, System.DateTime c)
+    {
+        var ep = new PsiaClient(ConParams);
+        // The channel is mapped to its track first, because the fragment search runs per track.
+        var track = ep.GetTrackByChannel(ConParams.ChannelNum);
+        var clientContainer = new PositionSearchTrack(ConParams, track.TrackId);
+        // No extra search filter is passed, so every fragment in the range is returned.
+        return clientContainer.GetFragments(b, c, null);
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.Threading;
+using Basic.Data;
+using Basic.Exceptions;
+using Gardalor.Frames.Sound;
+using MideDor.DevCon.Vidigi.Basic.Video;
+
+/// <summary>
+/// Receives the camera's audio-only stream over HTTP and decodes each payload with the codec named
+/// in the header that came before it.
+/// </summary>
+public class AudioStreamProvider5 : FrameProviderBase7
+{
+    private SoundFrameSource decoder;
+    protected VdgStreamReceiver streamClient;
+    protected ExtendedFrameHeader audioPacket;
+
+    public AudioStreamProvider5(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
+    {
+        // The whole address is the fallback when no host part can be split out, so a bare host
+        // still works.
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Addr, conParams.Address);
+        // Falls back to port 80 when the address names none; int.Parse throws if the port part is
+        // not numeric.
+        Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
+
+        path = "/GetStream.cgi?Audio=0";
+        url = $"http://{host}:{Port}{path}";
+    }
+
+    protected override bool StartStream(CancellationToken b)
+    {            
+        streamClient = new VdgStreamReceiver(Credentials, host, Port, url, conParams.IsNarrow,
+            VdgStreamType.AudioOnly, new byte[] { 4 });
+        return streamClient.Connect();
+    }
+
+    protected override void StopStream()
+    {
+        try
+        {
+            if (streamClient != null)
+            {
+                streamClient.Disconnect();
+                streamClient = null;
+            }
+        }
+        catch (Exception)
+        {
+            streamClient = null;
+            // The client is dropped before rethrowing so a later StopStream will not try to
+            // disconnect it again.
+            throw;
+        }
+    }
+
+    protected override void StartSubscriptions(CancellationToken b)
+    {
+        decoder = new SoundFrameSource(_realTimeLogger);
+        decoder._RawSoundFrame += base.PassAssyncSoundFrame;
+        // CheckAudioFormat handles header chunks and ReceiveAudioData handles payloads; the header
+        // must arrive first, since audioPacket is null until then.
+        streamClient.StartReceiving(null, ReceiveAudioData, CheckAudioFormat, null, b);
+    }
+
+    /// <summary>
+    /// Reads the latest header to pick the sample rate and codec, so every payload is decoded with
+    /// the format that came just before it.
+    /// </summary>
+    private void ReceiveAudioData(ByteDataChunk o)
+    {
+        int frequency;
+        switch ((ucAudioRate)this.audioPacket.Temperature)
+        {
+            case ucAudioRate._8K:
+                frequency = 8000;
+                break;
+            case ucAudioRate._16K:
+                frequency = 16000;
+                break;
+            // The enum member is named 22_5K but it maps to 22050 Hz.
+            case ucAudioRate._22_5K:
+                frequency = 22050;
+                break;
+            case ucAudioRate._32K:
+                frequency = 32000;
+                break;
+            case ucAudioRate._44_1K:
+                frequency = 44100;
+                break;
+            case ucAudioRate._48K:
+                frequency = 48000;
+                break;
+            // An unknown rate code fails the chunk rather than guessing a rate.
+            default:
+                throw new ParsingException("Неизвестная частота дискретизации");
+        }
+        // PCM and IMA ADPCM take their remaining format values from header fields; G.711 u-law and
+        // G.726 use fixed settings.
+        if (this.audioPacket.Contrast == 1)
+            decoder.processChunk(o, new PcmSoundFormat(frequency, (int)audioPacket.Exposure, (int)audioPacket.Sharpness, GBitOrder.MSBFirst));
+        else if (this.audioPacket.Contrast == 4)
+            throw new UnsupportedException("Кодек MSADPCM не реализован");
+        else if (this.audioPacket.Contrast == 5)
+            decoder.processChunk(o, new ImaAdpcmCodec(frequency, GBitOrder.MSBFirst, (int)audioPacket.Exposure, (int)audioPacket.Sharpness));
+        else if (audioPacket.Contrast == 2)
+            decoder.processChunk(o, new G711UCodec());
+        else if (audioPacket.Contrast == 7)
+            decoder.processChunk(o, new G726Codec(24000, GBitOrder.LSBFirst, 8000));
+        else if (audioPacket.Contrast == 8)
+            decoder.processChunk(o, new G726Codec(32000, GBitOrder.LSBFirst, 8000));
+        else
+            throw new UnsupportedException("Неизвестный тип аудиокодека: " + audioPacket.Contrast);
+    }
+
+    private void CheckAudioFormat(ByteDataChunk o)
+    {
+        // Each header replaces the one before, so a format change applies from the next payload
+        // on.
+        this.audioPacket = new ExtendedFrameHeader(o.Buffer, o.BeginOffset, o.Length);
+    }    
+}

@@ -1,0 +1,164 @@
+using System;
+using System.Threading;
+using System.Collections.Generic;
+using MideDor.DevCon.Huviron.Basic.RTP.Core;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.Frames.Video;
+using Gardalor.Config;
+using Basic.Deprecated;
+using Gardalor.Frames.Sound;
+
+public abstract class AudioVideoRtspSourceBase : Mpeg4RtspSourceBase
+{
+    protected bool UseTcpTransport;
+    protected RtspParamSetSource Connection;
+    protected bool EnableKeepAlive = true;
+    protected bool EnableAutoReconnect = true;
+    protected bool EnableJitterBuffer = true;
+
+    protected FrameAccumulator2 Splitter = new FrameAccumulator2();
+
+    protected G711Decoder AudioTranscoder = new G711Decoder(Gardalor.Frames.Sound.RawG711UFrame.Granularity());
+
+    public AudioVideoRtspSourceBase(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    {
+    }
+
+    protected override bool Connect(CancellationToken token)
+    {
+        RtspStreamType streamType = RtspStreamType.None;
+        if (conParams.IsSoundOn)
+            streamType = RtspStreamType.VideoAndAudio;
+        else
+            streamType = RtspStreamType.VideoOnly;
+
+        base.Connect(token);
+
+        Splitter.Reset();
+        Connection = new RtspParamSetSource(conParams.Login, conParams.Password, streamType, host, port, Path2, conParams.IsNarrow, EnableAutoReconnect, UseTcpTransport, EnableKeepAlive, EnableJitterBuffer, conParams.IsIpv6Enabled);
+        return Connection.Open();
+    }
+
+    protected override void Disconnect()
+    {
+        try
+        {
+            if (Connection != null)
+            {
+                Connection.CloseConnection();
+                Connection = null;
+            }
+        }
+        catch (Exception)
+        {
+            Connection = null;
+            throw;
+        }
+    }
+
+    protected virtual void OnVideoData(byte[] data, bool marker)
+    {
+        if (data == null || data.Length == 0)
+        {
+            Splitter.Reset();
+            return;
+        }
+
+        byte[] array = Splitter.Append(data, marker);
+        if (array != null)
+        {
+            List<byte[]> collection = FrameAccumulator2.SplitAtMarkerByte(array, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG4_ISO));
+            foreach (byte[] array2 in collection)
+            {
+                if (array2 != null && array2.Length != 0)
+                {
+                    FrameParser.ParseChunk(array2, 0, array2.Length, StreamId, ref FrameTimestamp);
+                }
+            }
+        }
+    }
+
+    protected virtual void OnAudioData(byte[] data, bool marker)
+    {
+        if (data == null || data.Length == 0)
+            return;
+
+        int num = BitConverter.ToInt32(Connection.Session.AudioFormatData, 0);
+        string text = System.Text.Encoding.UTF8.GetString(Connection.Session.AudioFormatData, 4, num).Trim();
+
+        RawSoundFrame rawSoundFrame = null;
+        if (string.Compare(text, EncodingFormats.AAC.ToString(), true) == 0)
+        {
+            string hex = System.Text.Encoding.ASCII.GetString(Connection.Session.AudioFormatData, 4 + num, Connection.Session.AudioFormatData.Length - 4 - num);
+
+            int configMapIndex = int.Parse(ParameterParser.GetFieldValue(hex, "config", new char[]
+            {
+                '='
+            }, new char[]
+            {
+                ';'
+            }), System.Globalization.NumberStyles.AllowHexSpecifier);
+
+            int sizeLength = int.Parse(ParameterParser.GetFieldValue(hex, "SizeLength", new char[]
+            {
+                '='
+            }, new char[]
+            {
+                ';'
+            }));
+
+            int indexLength = int.Parse(ParameterParser.GetFieldValue(hex, "IndexLength", new char[]
+            {
+                '='
+            }, new char[]
+            {
+                ';'
+            }));
+
+            int indexDeltaLength = int.Parse(ParameterParser.GetFieldValue(hex, "IndexDeltaLength", new char[]
+            {
+                '='
+            }, new char[]
+            {
+                ';'
+            }));
+
+            int num4 = 0;
+            int.TryParse(ParameterParser.GetFieldValue(hex, "bitrate", new char[]
+            {
+                '='
+            }, new char[]
+            {
+                ';'
+            }), out num4);
+            rawSoundFrame = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), configMapIndex, indexDeltaLength, indexLength, sizeLength, num4);
+        }
+        else if (string.Compare(text, EncodingFormats.G711U.ToString(), true) == 0)
+        {
+            byte[] array = AudioTranscoder.Decode(data);
+            if (array == null)
+                return;
+            rawSoundFrame = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(array));
+        }
+        else if (string.Compare(text, EncodingFormats.G726.ToString(), true) == 0)
+        {
+            string text2 = System.Text.Encoding.ASCII.GetString(Connection.Session.AudioFormatData, 4 + num, Connection.Session.AudioFormatData.Length - 4 - num);
+            rawSoundFrame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(text2) * 1000, GBitOrder.DoesntMatter);
+        }
+        else if (string.Compare(text, EncodingFormats.AMR.ToString(), true) == 0)
+        {
+            rawSoundFrame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
+        }
+        FrameProviderBase3.PublishRawFrame(rawSoundFrame);
+        base.ProcessSoundFrame(rawSoundFrame);
+    }
+
+    protected virtual void OnKeepAlive(byte[] data)
+    {
+    }
+
+    protected override void StartReceiving(CancellationToken token)
+    {
+        Connection.Receive(new Action<byte[], bool>(OnVideoData), new Action<byte[], bool>(OnAudioData), new Action<byte[]>(OnKeepAlive), token);
+    }
+}

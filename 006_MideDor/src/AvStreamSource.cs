@@ -1,0 +1,25 @@
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+
+
+internal class AvStreamSource: StreamProviderBase8
+{
+    public AvStreamSource(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    {
+    }
+
+	
+    protected override string GetStreamPath()
+    {
+        // Only HD uses /av0_0; every other stream type gets /av0_1.
+        if (base.SubParams.StreamType == StreamTypes.HD)
+            return "/av0_0";
+        return "/av0_1";
+    }
+
+
+    protected override int GetPort()
+    {
+        return 554;
+    }
+}

@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Text.RegularExpressions;
+using Basic.Device.Discovery;
+using Basic.Device.Discovery.Verificators.RegularExpression;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Registration;
+using Gardalor.IpDevices.Huffman;
+using Gardalor.IpDevices.VideoDecoders;
+using Gardalor.IpDevices.OutputSoundCodecs;
+using Gardalor.IpDevices.TalkingServers;
+using Gardalor.IpDevices.Discovery;
+using Gardalor.RealTimeFrameProviding;
+
+
+
+/// <summary>
+/// Plugin entry point that registers the AVTech device type, its discovery tools, default login,
+/// sound codec and the three RTSP video formats.
+/// </summary>
+public class AvtechDevicePlugin : IPlugin
+{
+    /// <summary>
+    /// G.711 u-law output codec at 8000 Hz with a buffer length of 1000.
+    /// </summary>
+    private const Int32 SoundCodecFrequency = 8000;
+    private const Int32 SoundCodecBufferLength = 1000;
+    /// <summary>
+    /// This GUID ties the device type, its model name and the three media stream registrations
+    /// together; all must use the same value.
+    /// </summary>
+    public const String DeviceTypeGuidString = "140D24D4-BE1F-4344-B29A-235D6F2E1E6B";
+    public const String BrandName = "AVTech";
+    public static Dictionary<Guid, String> ModelNames;
+
+    private void RegisterDeviceType(IPluginHost host)
+    {
+        //DevType
+        DevType_RegInfo regInfo = new DevType_RegInfo()
+        {
+            DeviceTypeGuid = new Guid(DeviceTypeGuidString),
+            GetDiscoveryKit = delegate
+            {
+                // Each finder is paired with its own verificator, and a new kit is built on each
+                // call.
+                DiscoveryKit kit = new DiscoveryKit();
+
+                kit.AddTools(new AvtechDeviceFinder(), 
+                             new DefaultDeviceVerificator());
+
+                // Broadcast replies are accepted when any attribute contains "avtech", in any
+                // letter case.
+                kit.AddTools(new BroadcastDeviceFinder3(), 
+                             new AvtechRegexVerificator(new Regex("avtech", RegexOptions.IgnoreCase), 
+                                                        null, 
+                                                        RegexVerificationFlags.AtLeastOneAttributeMatch));
+                
+                // ONVIF devices must clear-match "networkcamera" regardless of case; the model
+                // pattern "AV(N|M)" is case-sensitive.
+                kit.AddTools(new OnvifDeviceFinder(), 
+                             new OnvifDeviceVerificator2(new Regex("networkcamera", RegexOptions.IgnoreCase), 
+                                                         new Regex("AV(N|M)"), 
+                                                         RegexVerificationFlags.ClearMatch));
+
+
+                // Default credentials offered to devices found by discovery.
+                kit.AuthInformation = new NetworkCredential("admin", "admin");
+
+                return kit;
+            }
+        };
+
+        // The key was added by the static constructor, which runs before this instance method, so
+        // the lookup cannot miss.
+        regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
+        regInfo.DevTypeBrandName = BrandName;
+        regInfo.SupportedOutputSoundCodec = new G711UOutputSoundCodec(SoundCodecFrequency, SoundCodecBufferLength);
+        // ForceSameResolutions makes the host use one resolution across the streams of this
+        // device.
+        regInfo.Capabilities = DevType_Capabilities.ForceSameResolutions
+                               | DevType_Capabilities.RebootDevice
+                               | DevType_Capabilities.MotionDectectionMulti
+                               | DevType_Capabilities.MotionDectectionMaskOverlay
+                               | DevType_Capabilities.IOControlDO
+                               | DevType_Capabilities.IOControlDI;
+
+        regInfo.GetCameraService = delegate(ConnectionParameters conParams, SubStreamParameters[] subParams)
+        {
+            // Each requested channel stream type is mapped to the provider class the host will
+            // create for it.
+            CameraService cameraService = new CameraService(conParams, subParams);
+
+            cameraService.PtzController = new AvtechPtzController(conParams);
+            cameraService.CapabilitiesProvider = new CameraCapabilitiesProvider(conParams);
+            cameraService.DigitalOutputs = new AvtechDigitalOutputs(conParams);
+
+            cameraService.StreamProviderTypes[ChannelStreamTypes.Audio] = typeof(AvtechAudioOutput);
+            cameraService.StreamProviderTypes[ChannelStreamTypes.Video] = typeof(AvtechRtspStream);
+            cameraService.StreamProviderTypes[ChannelStreamTypes.FrameQualityStats] = typeof(AvtechRtspStream);
+
+            // Huffman statistics are only offered for MPEG-4 and H.264; an MJPEG main stream gets
+            // them only when a second MPEG-4 or H.264 substream exists.
+            if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4 || subParams[0].StreamFormat == VideoStreamFormats.H264)
+            {
+                cameraService.StreamProviderTypes[ChannelStreamTypes.HuffmanStatistic] = typeof(AvtechRtspStream);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.HuffmanForTimer] = typeof(AvtechRtspStream);
+            }
+
+            // The additional video stream is wired only when exactly two substream parameter sets
+            // are given.
+            if (subParams.Length == 2)
+            {
+                cameraService.StreamProviderTypes[ChannelStreamTypes.AdditionalVideo] = typeof(AvtechRtspStream);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.AdditionalVideoTechParams] = typeof(AvtechRtspStream);
+                if (subParams[1].StreamFormat == VideoStreamFormats.Mpeg4 || subParams[1].StreamFormat == VideoStreamFormats.H264)
+                {
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.HuffmanStatistic] = typeof(AvtechRtspStream);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.HuffmanForTimer] = typeof(AvtechRtspStream);
+                }
+            }
+
+            return cameraService;
+        };
+
+        // The device type is registered before its media stream formats, which refer to it by the
+        // same GUID.
+        host.RegisterDevType(regInfo);
+
+        //MediaStreams
+        MediaStream_RegInfo regInfoMediaStreamMJPEG = new MediaStream_RegInfo()
+        {
+            DeviceTypeGuid = new Guid(DeviceTypeGuidString),
+            StreamFormat = VideoStreamFormats.Mjpeg,
+            ConnectionType = NetworkConnectionTypes.Rtsp,
+        };
+        // MJPEG lists no Huffman stream types, unlike the MPEG-4 and H.264 registrations.
+        regInfoMediaStreamMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.AdditionalVideo
+                                                                    | ChannelStreamTypes.Video
+                                                                    | ChannelStreamTypes.AdditionalVideoTechParams
+                                                                    | ChannelStreamTypes.Audio
+                                                                    | ChannelStreamTypes.FrameQualityStats;
+        regInfoMediaStreamMJPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.AVTECH_MotionDetectDI, DeviceParameters.AVTECH_MotionDetectDI };
+        regInfoMediaStreamMJPEG.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
+        host.RegisterMediaStreamInfo(regInfoMediaStreamMJPEG);
+
+        MediaStream_RegInfo regInfoMediaStreamMPEG4 = new MediaStream_RegInfo()
+        {
+            DeviceTypeGuid = new Guid(DeviceTypeGuidString),
+            StreamFormat = VideoStreamFormats.Mpeg4,
+            ConnectionType = NetworkConnectionTypes.Rtsp,
+        };
+        regInfoMediaStreamMPEG4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.HuffmanStatistic
+                                                                    | ChannelStreamTypes.HuffmanForTimer
+                                                                    | ChannelStreamTypes.AdditionalVideo
+                                                                    | ChannelStreamTypes.Video
+                                                                    | ChannelStreamTypes.AdditionalVideoTechParams
+                                                                    | ChannelStreamTypes.Audio
+                                                                    | ChannelStreamTypes.FrameQualityStats;
+        regInfoMediaStreamMPEG4.Capabilities.SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.AVTECH_MotionDetectDI, DeviceParameters.AVTECH_MotionDetectDI };
+        regInfoMediaStreamMPEG4.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
+        host.RegisterMediaStreamInfo(regInfoMediaStreamMPEG4);
+
+        MediaStream_RegInfo regInfoMediaStreamH264 = new MediaStream_RegInfo()
+        {
+            DeviceTypeGuid = new Guid(DeviceTypeGuidString),
+            StreamFormat = VideoStreamFormats.H264,
+            ConnectionType = NetworkConnectionTypes.Rtsp,
+        };
+        regInfoMediaStreamH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.HuffmanStatistic
+                                                                    | ChannelStreamTypes.HuffmanForTimer
+                                                                    | ChannelStreamTypes.AdditionalVideo
+                                                                    | ChannelStreamTypes.Video
+                                                                    | ChannelStreamTypes.AdditionalVideoTechParams
+                                                                    | ChannelStreamTypes.Audio
+                                                                    | ChannelStreamTypes.FrameQualityStats;
+        regInfoMediaStreamH264.Capabilities.SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.AVTECH_MotionDetectDI, DeviceParameters.AVTECH_MotionDetectDI };
+        regInfoMediaStreamH264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
+        host.RegisterMediaStreamInfo(regInfoMediaStreamH264);
+    }
+
+    /// <summary>
+    /// Runs once before the first use of the type, so ModelNames is filled and the models are
+    /// registered with DeviceTypeRegistry before any instance registers the device type.
+    /// </summary>
+    static AvtechDevicePlugin()
+    {
+        ModelNames = new Dictionary<Guid, String>();
+        ModelNames.Add(new Guid(DeviceTypeGuidString), "AVxxxx");
+        
+        foreach (Guid deviceTypeGuid in ModelNames.Keys)
+        {
+            DeviceTypeRegistry.RegisterModel(deviceTypeGuid, ModelNames[deviceTypeGuid]);
+        }
+    }
+
+    #region IPlugin Members
+    /// <summary>
+    /// Fixed plugin identity; it must not change between builds.
+    /// </summary>
+    public Guid Id
+    {
+        get { return new Guid("3D5DE3DC-DF4C-4D75-8A0E-8405BADC3B1D"); }
+    }
+
+    public String Name
+    {
+        get { return BrandName; }
+    }
+
+    public String ProductFamily
+    {
+        get { return "Macroscop"; }
+    }
+
+    /// <summary>
+    /// The host calls this once to register everything the plugin provides.
+    /// </summary>
+    public void Initialize(IPluginHost host)
+    {
+        RegisterDeviceType(host);
+    }
+    #endregion
+}

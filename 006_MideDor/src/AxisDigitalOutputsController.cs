@@ -1,0 +1,143 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Gardalor.IpDevices.IO;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Device.Alarm.DigitalOutputs;
+
+public class AxisDigitalOutputsController
+: DigitalOutputsBase
+{
+    private readonly CallStateMonitor _callStateMonitor;
+
+    /// <summary>
+    /// Command numbers above 1000 only drive the call state and never reach a physical output; see
+    /// the return after the checks.
+    /// </summary>
+    private const int ThermoBtnInputPort = 1001;
+    private const int FirewireBtnInputPort = 1002;
+    private const int PanelBtnInputPort = 1003;
+
+    private const string SlashSeparator = "/";
+    private const string BackSlashSeparator = "\\";
+    private readonly Dictionary<int, int> _outputPortIndexes = new Dictionary<int, int>();
+    private readonly Regex _outputPortsRegex = new Regex(@"(?<portNum>\d+).Direction=output");
+
+    public AxisDigitalOutputsController(ConnectionParameters conParams)
+        : base(conParams)
+    {
+        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        _callStateMonitor = new CallStateMonitor(conParams);
+    }
+
+    protected virtual int ToOneBasedIndex(int b)
+    {
+        return b += 1;
+    }
+
+    protected virtual string OperatorPath => "/axis-cgi/operator";
+
+    protected virtual string PortCgiPath => "/axis-cgi/io/port.cgi";
+    public override void LoadOutputs()
+    {
+        var v = new CgiRequest2(ConParams, $"{OperatorPath}/param.cgi?action=list&group=IOPort");
+        var w = WebRequestFactory.CreateWebRequest(v);
+        var x = HttpResponseReader.SendRequest(w);
+
+        if (string.IsNullOrEmpty(x))
+            throw new Basic.Device.Alarm.DigitalOutputs.DigitalOutputsControllerException("Ошибка при получении списка тревожных выходов");
+        var y = _outputPortsRegex.Matches(x);
+        // Entries are overwritten rather than cleared, so a reload listing fewer ports keeps stale
+        // higher keys.
+        int z = 0;
+        foreach (Match y1 in y)
+        {
+            if (!y1.Groups["portNum"].Success)
+                continue;
+            var b0 = int.Parse(y1.Groups["portNum"].Value);
+            // Keys are zero-based positions in the order ports appear in the listing, and values
+            // are the camera's one-based numbers, so port 0 in the listing maps to 1.
+            _outputPortIndexes[z] = ToOneBasedIndex(b0);
+            ++z;
+        }
+    }
+
+    public override List<DigitalPort> GetOutputsStates()
+    {
+        List<DigitalPort> b = new List<DigitalPort>();
+        var c = new StringBuilder(PortCgiPath + "?check=");
+        bool d = false;
+        // The query lists ports in dictionary enumeration order, which is the insertion order here
+        // because entries are only added, giving for example "?check=1,2".
+        foreach (KeyValuePair<int, int> e in _outputPortIndexes)
+        {
+            if (d) c.Append(',');
+            c.Append(e.Value);
+            d = true;
+        }
+
+        var f = new CgiRequest2(ConParams, c.ToString());
+        var g = WebRequestFactory.CreateWebRequest(f);
+        var h = HttpResponseReader.SendRequest(g);
+
+        if (string.IsNullOrEmpty(h))
+            throw new Basic.Device.Alarm.DigitalOutputs.DigitalOutputsControllerException("Ошибка при получении статуса тревожных выходов");
+
+        MatchCollection i = Regex.Matches(h, @"(?<=port\d+=)\d+");
+
+        // States are numbered by response order, not by the port number in the reply, so they
+        // match the zero-based indexes only if the camera answers in request order.
+        var j = 0;
+        foreach (Match outputsStatesMatch in i.Cast<Match>().Where(k => k.Success))
+        {
+            b.Add(new DigitalPort(j, int.Parse(outputsStatesMatch.Value)));
+            ++j;
+        }
+
+        return b;
+    }
+
+    public override void ProcessCommand(int outPortNumber, int outputState)
+    {
+        if (outPortNumber == ThermoBtnInputPort && outputState == 1)
+        {
+            _callStateMonitor.AcceptCall();
+        }
+
+        if (outPortNumber == FirewireBtnInputPort && outputState == 1)
+        {
+            _callStateMonitor.CloseCall();
+        }
+
+        if (outPortNumber == PanelBtnInputPort && outputState == 1)
+        {
+            _callStateMonitor.DenyCall();
+        }
+        // The call commands run first, so 1001 to 1003 change the call state and then return
+        // before any port request is sent.
+        if (outPortNumber > 1000) return;
+
+        // The action form is "index:separator", and state 1 sends "/" while any other state sends
+        // a backslash; for example output 0 set on gives "?action=1:/".
+        string outputActionParam = string.Format(PortCgiPath + "?action={0}:{1}",
+            (GetOutputPortIndex(outPortNumber)), GetPathSeparator((outputState)));
+
+        var l = new CgiRequest2(ConParams, outputActionParam);
+        var m = WebRequestFactory.CreateWebRequest(l);
+        HttpResponseReader.SendRequest(m);
+    }
+
+    protected virtual int GetOutputPortIndex(int portNumber)
+    {
+        // Throws KeyNotFoundException for a number that LoadOutputs did not register.
+        return _outputPortIndexes[portNumber];
+    }
+
+    protected string GetPathSeparator(int num)
+    {
+        if (num == 1)
+            return SlashSeparator;
+        return BackSlashSeparator;
+    }
+}

@@ -1,0 +1,588 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using System.Xml.Linq;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Data;
+using Basic.Device.Alarm.Detection;
+using Basic.Parsing.TransportLevel.Custom;
+using Basic.Protocols.RtspRtp.Rtsp;
+using Newtonsoft.Json.Linq;
+using MideDor.DevCon.Axis.Models.Axis_MxxxPxxxQxxxCam.Detection;
+
+public class RtspMicrophoneStream : StreamProviderBase8
+{
+    private readonly AxisStreamingSource _camHelper;
+
+    public RtspMicrophoneStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(GetMicrophoneConnectionParameters(conParams, subParams), subParams)
+    {
+        // The microphone stream is forced onto TCP, which matches the RTP_OVER_TCP type that
+        // StreamType reports.
+        StreamOptions4.SetConnectionOrder(RtspProtocolConnectionOrder.TCP);
+        StreamOptions4.SetEnabled(true);
+        _camHelper = new AxisStreamingSource(conParams, subParams);
+    }
+
+    protected override int GetVideoPortNum()
+    {
+        return _camHelper.GetRtspPort();
+    }
+
+    protected override string GetVideoPath()
+    {
+        return _camHelper.BuildStreamUri();
+    }
+
+    protected override NetworkStreamType StreamType()
+    {
+        return NetworkStreamType.RTP_OVER_TCP;
+    }
+
+    private static ConnectionParameters GetMicrophoneConnectionParameters(ConnectionParameters camConnectionParameters, SubStreamParameters subParams)
+    {
+        // When AdditionalParams is empty, the camera's own connection parameters are used
+        // unchanged. Otherwise, AdditionalParams is passed as the second constructor argument, and
+        // everything else except the port storage is copied from the camera.
+        if (String.IsNullOrEmpty(subParams.AdditionalParams))
+        {
+            return camConnectionParameters;
+        }
+
+        // The new port storage holds only port 554. It keeps an externally defined mapping when
+        // the camera has one, and otherwise falls back to 554 itself.
+        var newExtStorage = new Dictionary<int, ExternalNetworkPortInfo>();
+        if (camConnectionParameters.ExternalNetworkPortStorage[554].IsExternallyDefined)
+        {
+            newExtStorage[554] = new ExternalNetworkPortInfo(camConnectionParameters.ExternalNetworkPortStorage[554].PortValue, true);
+        }
+        else
+        {
+            newExtStorage[554] = new ExternalNetworkPortInfo(554, false);
+        }
+
+        var conParams = new ConnectionParameters(camConnectionParameters.Id,
+                                                 subParams.AdditionalParams,
+                                                 camConnectionParameters.ChannelNum,
+                                                 camConnectionParameters.DevTypeId,
+                                                 camConnectionParameters.IsMultiChannelServer,
+                                                 camConnectionParameters.IsNarrow,
+                                                 camConnectionParameters.IsSoundOn,
+                                                 camConnectionParameters.IsTransmitSoundOn,
+                                                 camConnectionParameters.Login,
+                                                 camConnectionParameters.Password,
+                                                 camConnectionParameters.IsCamMDEnabled,
+                                                 camConnectionParameters.IsPTZ,
+                                                 camConnectionParameters.IsIOProcessingOn,
+                                                 camConnectionParameters.IsUseHttpProxyServer,
+                                                 newExtStorage,
+                                                 camConnectionParameters.PanoramicMode,
+                                                 camConnectionParameters.WasherParameters,
+                                                 camConnectionParameters.ExternalDeviceinformation,
+                                                 camConnectionParameters.SDVideoCorrectionEnabled,
+                                                 camConnectionParameters.SDVideoStabilizationEnabled,
+                                                 camConnectionParameters.IsIpv6Enabled);
+        return conParams;
+    }
+}
+
+/// <summary>
+/// Camera class for Axis M/P/Q series
+/// </summary>
+/// <seealso cref="RtspStreamBase2" />
+public class AxisMotionStream : RtspStreamBase2
+{
+    private static readonly HttpRequestSender _axSender = new HttpRequestSender(false);
+
+    private AxisStreamingSource _camHelper;
+    private CallStateMonitor _axMdHelper;
+    private DetectionBaseHelper<string, DetectionArea3> _detectionHelper;
+    private bool _isMdHelperCreated = false;
+
+    public AxisMotionStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+        ConnectionTypes = new List<ConnectionType>
+        {
+            ConnectionType.MJPEG_H264,
+            ConnectionType.MJPEG,
+            ConnectionType.H265
+        };
+        // The receive buffer is capped at 64000 bytes per read.
+        StreamOptions4.SetMaximumBytesToReceive(64000);
+        StreamOptions4.SetEnabled(true);
+        _camHelper = new AxisStreamingSource(conParams, subParams);
+    }
+
+    /// <summary>
+    /// Returns required RTSP port used to receive video stream from camera.
+    /// </summary>
+    /// <returns>Camera`s rtsp port</returns>
+    protected override int GetVideoPortNum()
+    {
+        return _camHelper.GetRtspPort();
+    }
+
+    /// <summary>
+    /// Returns required RTSP path used to receive video stream from camera.
+    /// </summary>
+    /// <returns>Camera`s rtsp path</returns>
+    protected override string GetVideoPath()
+    {
+        return _camHelper.BuildStreamUri();
+    }
+
+    /// <summary>
+    /// Initiates video connection.
+    /// </summary>
+    /// <param name="token">CancellationToken instance</param>
+    /// <returns>
+    ///   <c>true</c> if operation has been successfully completed. Otherwise, <c>false</c>.
+    /// </returns>
+    protected override bool InitiateConnection(CancellationToken token)
+    {
+        // A new monitor and a new streaming source are created on every connection attempt. OnStop
+        // unsubscribes and disposes the monitor, so OnStop relies on InitiateConnection having run
+        // first.
+        _axMdHelper = new CallStateMonitor(conParams);
+        _axMdHelper.CallingStarted += AxisMdHelperAxisMotionRegionsChanged;
+        _axMdHelper.CallEnded += AxMdHelper_AxisMotionDetected;
+
+        _camHelper = new AxisStreamingSource(conParams, subParams);
+
+        if (!conParams.IsCamMDEnabled)
+        {
+            return base.InitiateConnection(token);
+        }
+
+        CreateAxisDetectionHelper();
+        return base.InitiateConnection(token);
+    }
+
+    /// <summary>
+    /// Releases the resources.
+    /// </summary>
+    protected override void OnStop()
+    {
+        _axMdHelper.CallingStarted -= AxisMdHelperAxisMotionRegionsChanged;
+        _axMdHelper.CallEnded -= AxMdHelper_AxisMotionDetected;
+
+        _axMdHelper.Dispose();
+        // The detection helper is absent when motion detection is disabled or unsupported, which
+        // is why the null check is needed here.
+        _detectionHelper?.FreeResources();
+
+        base.OnStop();
+    }
+
+    /// <summary>
+    /// Handles received data.
+    /// </summary>
+    /// <param name="data">ByteDataChunk instance.</param>
+    /// <param name="isKeyFrame">Indicates whether current frame is a key frame or not.</param>
+    /// <param name="presTimeStampSec">Progress frame timestamp value.</param>
+    protected override void OnDataReceived(ByteDataChunk data, bool isKeyFrame, double presTimeStampSec)
+    {
+        // Every received chunk is decoded as UTF-8 text, because this stream carries event
+        // metadata rather than video payload.
+        var detectionData = System.Text.Encoding.UTF8.GetString(data.Buffer, data.BeginOffset, data.Length);
+        _axMdHelper.HandleCallStateNotification(detectionData);
+
+        // The detection helper only exists when camera motion detection is enabled and a VMD3 or
+        // VMD4 app was found. Every other chunk goes only to the call state monitor.
+        if (_isMdHelperCreated)
+        {
+            _detectionHelper.ProcessDetectionData(detectionData);
+        }
+    }
+
+    /// <summary>
+    /// Creates the Axis detection helper.
+    /// </summary>
+    private void CreateAxisDetectionHelper()
+    {
+        var mdVersion = GetMotionDetectionVersion();
+        if (mdVersion == Axis_VideoMotionDetectionVersion.ExternalMotionDetector)
+        {
+            return;
+        }
+
+        // _isMdHelperCreated gates OnDataReceived, so it must stay false unless a helper was
+        // actually assigned. The default case resets it for that reason.
+        _isMdHelperCreated = true;
+
+        switch (mdVersion)
+        {
+            case Axis_VideoMotionDetectionVersion.Vmd3:
+                _detectionHelper = new Axis_VMD3_DetectionHelper(conParams, OnMotionDetectedHandler, OnMotionDetectedEndHandler);
+                break;
+            case Axis_VideoMotionDetectionVersion.Vmd4:
+                _detectionHelper = new Axis_VMD4_DetectionHelper(conParams, OnMotionDetectedHandler, OnMotionDetectedEndHandler);
+                break;
+            default:
+                _isMdHelperCreated = false;
+                break;
+        }
+
+        _detectionHelper?.Initialize();
+    }
+
+    private void AxisMdHelperAxisMotionRegionsChanged(object sender, EventArgs e)
+    {
+        MotionRegionsChanged();
+    }
+
+    private void AxMdHelper_AxisMotionDetected(object sender, EventArgs e)
+    {
+        MotionOccured();
+    }
+
+    private Axis_VideoMotionDetectionVersion GetMotionDetectionVersion()
+    {
+        var response = HttpRequestHelper.ExecuteGetRequest(_axSender, conParams, "/axis-cgi/applications/list.cgi");
+        if (response == null)
+        {
+            // Throwing here fails InitiateConnection before the base connection starts. That
+            // happens only when motion detection is enabled.
+            throw new Basic.Exceptions.ConnectionException("Failed to receive Video Motion Detection application list");
+        }
+
+        var mdVersionResult = AxisResponseParser.ParseMotionVersion(response);
+
+        return mdVersionResult;
+    }
+}
+
+/// <summary>
+/// Camera class for Axis M/P/Q series
+/// </summary>
+/// <seealso cref="Axis_MxxxPxxxQxxx_BaseCam" />
+public class AxisSoundStream : Axis_MxxxPxxxQxxx_BaseCam
+{
+    private readonly AxisStreamingSource _camHelper;
+    public AxisSoundStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+        _camHelper = new AxisStreamingSource(conParams, subParams);
+    }
+
+    /// <summary>
+    /// Gets the audio receive path.
+    /// </summary>
+    protected override string GetAudioReceivePath()
+    {
+        return _camHelper.BuildStreamUri();
+    }
+
+    /// <summary>
+    /// Handles ReceivedData event.
+    /// </summary>
+    /// <param name="data">Received data.</param>
+    /// <param name="contentType">Content type of the received data.</param>
+    /// <param name="headersDict">Received headers.</param>
+    protected override void ReceivedData(ByteDataChunk data, string contentType, Dictionary<String, String> headersDict)
+    {
+        // Each received HTTP chunk is forwarded as audio. The content type and the headers are not
+        // inspected.
+        FrameDispatcher2.HandleAudioReceived(data, true, AudioFrameReceived);
+    }
+}
+
+public class HttpMicrophoneStream : AxisAudioReceiveStream
+{
+    private const int HttpPort = 80;
+
+    public HttpMicrophoneStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(GetMicrophoneConnectionParameters(conParams, subParams), subParams)
+    {
+    }
+
+    private static ConnectionParameters GetMicrophoneConnectionParameters(ConnectionParameters camConnectionParameters, SubStreamParameters subParams)
+    {
+        if (String.IsNullOrEmpty(subParams.AdditionalParams))
+        {
+            return camConnectionParameters;
+        }
+
+        // This is the same rule as the RTSP microphone, applied to port 80. Only this one port
+        // entry is carried into the new parameters.
+        var httpPortInfo = camConnectionParameters.ExternalNetworkPortStorage[HttpPort];
+        var newExtStorage = new Dictionary<int, ExternalNetworkPortInfo>
+        {
+            [HttpPort] = httpPortInfo.IsExternallyDefined
+                ? new ExternalNetworkPortInfo(httpPortInfo.PortValue, true)
+                : new ExternalNetworkPortInfo(HttpPort, false)
+        };
+
+        return new ConnectionParameters(camConnectionParameters.Id,
+                                        subParams.AdditionalParams,
+                                        camConnectionParameters.ChannelNum,
+                                        camConnectionParameters.DevTypeId,
+                                        camConnectionParameters.IsMultiChannelServer,
+                                        camConnectionParameters.IsNarrow,
+                                        camConnectionParameters.IsSoundOn,
+                                        camConnectionParameters.IsTransmitSoundOn,
+                                        camConnectionParameters.Login,
+                                        camConnectionParameters.Password,
+                                        camConnectionParameters.IsCamMDEnabled,
+                                        camConnectionParameters.IsPTZ,
+                                        camConnectionParameters.IsIOProcessingOn,
+                                        camConnectionParameters.IsUseHttpProxyServer,
+                                        newExtStorage,
+                                        camConnectionParameters.PanoramicMode,
+                                        camConnectionParameters.WasherParameters,
+                                        camConnectionParameters.ExternalDeviceinformation,
+                                        camConnectionParameters.SDVideoCorrectionEnabled,
+                                        camConnectionParameters.SDVideoStabilizationEnabled,
+                                        camConnectionParameters.IsIpv6Enabled);
+    }
+}
+
+public class AxisAudioReceiveStream : AlarmProviderBase
+{
+    protected AudioCodec audioHeader;
+    private SoundFrameSource _soundSource;
+
+    public AxisAudioReceiveStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
+
+    protected override bool InitiateConnection(CancellationToken token)
+    {
+        var streamingSource = new AxisStreamingSource(conParams, subParams);
+        // The codec is determined at connect time, and RunReceiveLoop later uses it to choose
+        // between the framing paths.
+        audioHeader = streamingSource.CreateAudioCodec();
+        return base.InitiateConnection(token);
+    }
+
+    protected override TransportPattern CreateDataSource()
+    {
+        return new ActiPacketReader(AudioChannel.GetStream(), null);
+    }
+
+    protected override void RunReceiveLoop(CancellationToken token)
+    {
+        // The sound source must exist and be subscribed before either receive path starts, because
+        // both ValueReceived overloads write into it.
+        _soundSource = new SoundFrameSource(ReferencedBytesFactory);
+        _soundSource.FrameReady += OnSoundFrameReceived;
+
+        // AAC audio arrives in interleaved frames, and the header channel splits it using
+        // InterleavedFrameHeader. The channel's Start is handed the token, and this method returns
+        // right after calling it. Other codecs are read chunk by chunk in the loop below until
+        // cancellation.
+        if (audioHeader is AacSoundFormat)
+        {
+            var channel = ServiceLocator.Resolve<HeaderChannel>(StreamingProtocol);
+            channel.ChunkReceived += ValueReceived;
+            channel.Start<InterleavedFrameHeader>(token);
+            return;
+        }
+
+        var reader = new AudioChunkReader(AudioChannel.GetStream());
+        while (!token.IsCancellationRequested)
+        {
+            var data = reader.ReadChunk();
+            ValueReceived(data);
+        }
+    }
+
+    private void ValueReceived(CustomHeaderBase header, ByteDataChunk data)
+    {
+        _soundSource.ProcessChunk(data, audioHeader);
+    }
+
+    private void ValueReceived(ByteDataChunk byteData)
+    {
+        _soundSource.ProcessChunk(byteData, audioHeader);
+    }
+
+    protected override string GetAudioReceivePath()
+    {
+        return "/axis-cgi/audio/receive.cgi?httptype=singlepart";
+    }
+}
+
+public class InterleavedFrameHeader : CustomHeaderBase
+{
+    public const int HeaderSize = 4;
+
+    public override int MinRecievedBytes
+    {
+        get { return HeaderSize; }
+    }
+
+    public override byte[] Signature
+    {
+        get
+        {
+            // Two signature bytes mark the start of each interleaved frame. IsCorrect accepts
+            // every header, so the signature and the length field alone decide framing.
+            return new byte[]
+            {
+                0x00, 0x10
+            };
+        }
+    }
+
+    public override bool IsCorrect()
+    {
+        return true;
+    }
+
+    protected override void _Initialize(byte[] binaryHeader, int beginOffset)
+    {
+        // The 16-bit field in header bytes 2 and 3 holds the payload length in its upper 13 bits,
+        // so byte 2 is shifted up by 5 and byte 3 drops its low 3 bits. For example, bytes 0x01
+        // and 0x40 give (1 << 5) | (0x40 >> 3) = 32 | 8 = 40, so PacketLength becomes 44 once the
+        // 4 header bytes are added.
+        PayloadLength = ((binaryHeader[beginOffset + 2] << 5) | (binaryHeader[beginOffset + 3] >> 3));
+        PacketLength = HeaderSize + PayloadLength;
+        HeaderLength = HeaderSize;
+    }
+}
+
+
+internal static class AxisResponseParser
+{
+    public static Axis_VideoMotionDetectionVersion ParseMotionVersion(string requestResult)
+    {
+        XDocument document;
+        try
+        {
+            document = XDocument.Parse(requestResult);
+        }
+        catch (System.Xml.XmlException)
+        {
+            Logger.LogError(String.Format("Failed to parse Video Motion Detection application data: \"{0}\"", requestResult));
+            // Unparsable XML is logged and treated as an external detector, so the connection
+            // still proceeds. Only a null HTTP response aborts it.
+            return Axis_VideoMotionDetectionVersion.ExternalMotionDetector;
+        }
+
+        var applicationsList = document.Root?.Elements().ToList();
+        if (applicationsList == null)
+        {
+            return Axis_VideoMotionDetectionVersion.ExternalMotionDetector;
+        }
+
+        var mdVersionResult = GetHighestMdVersion(applicationsList);
+        return mdVersionResult;
+    }
+
+    public static List<DetectionArea3> ParseProfiles(string data)
+    {
+        var detectionProfilesList = new List<DetectionArea3>();
+        if (String.IsNullOrEmpty(data))
+        {
+            return detectionProfilesList;
+        }
+
+        var json = JObject.Parse(data);
+        // If there is no "data.profiles" token, profilesArray is null and the loop throws. Only a
+        // null or empty input string returns an empty list.
+        var profilesArray = (JArray)json.SelectToken("data.profiles");
+
+        foreach (var profile in profilesArray)
+        {
+            var uid = profile.Value<int>("uid");
+            var triggerData = profile.SelectToken("triggers[0].data").ToList();
+
+            // These four values give the bounding box of the trigger polygon. lx and ty take the
+            // largest X and Y, and rx and by take the smallest. An empty point list makes Max and
+            // Min throw, so every profile needs at least one trigger point.
+            var lx = triggerData.Max(p => p.First.Value<double>());
+            var ty = triggerData.Max(p => p.Last.Value<double>());
+            var rx = triggerData.Min(p => p.First.Value<double>());
+            var by = triggerData.Min(p => p.Last.Value<double>());
+
+            var detectionRect = GetCameraMotionRect(rx, by, lx, ty);
+            var detectionData = new DetectionArea3(uid, detectionRect.X, detectionRect.Y, detectionRect.Width, detectionRect.Height, 1, 1, 50, true);
+
+            detectionProfilesList.Add(detectionData);
+        }
+
+        return detectionProfilesList;
+    }
+
+    private static Axis_VideoMotionDetectionVersion GetHighestMdVersion(IEnumerable<XElement> applicationsList)
+    {
+        var versions = new List<System.Version>();
+
+        foreach (var app in applicationsList)
+        {
+            var nameAttribute = app.Attribute("Name");
+            var versionAttribute = app.Attribute("Version");
+            var statusAttribute = app.Attribute("Status");
+
+            // Any application whose Name contains "vmd" is a candidate. A candidate without a
+            // Version attribute is skipped silently, while one with an unparsable version is
+            // logged.
+            var isVmd = nameAttribute != null && IntParser.Contains(nameAttribute.Value, "vmd");
+            if (!isVmd || versionAttribute == null)
+            {
+                continue;
+            }
+
+            var versionString = versionAttribute.Value;
+            // Dashes become dots so that System.Version can parse the value. For example, "4-2-1"
+            // becomes "4.2.1".
+            var formattedVersion = versionString.Replace("-", ".");
+            var versionParsed = System.Version.TryParse(formattedVersion, out System.Version version);
+            if (!versionParsed)
+            {
+                Logger.LogError(String.Format("Invalid Vido Motion Detection version format: {0}", formattedVersion));
+                continue;
+            }
+
+            // Only applications whose status is Running or Idle count. A VMD app that is installed
+            // but in any other state is ignored.
+            var isRunningOrIdle = statusAttribute != null && (statusAttribute.Value == "Running" || statusAttribute.Value == "Idle");
+            if (isRunningOrIdle)
+            {
+                versions.Add(version);
+            }
+        }
+
+        // Max over an empty list of Version references returns null instead of throwing. That is
+        // how no usable VMD app falls through to ExternalMotionDetector.
+        var versionResult = versions.Max();
+        if (versionResult != null)
+        {
+            // The major version number is cast directly to the enum, so a major of 4 selects the
+            // value numbered 4. A major that has no matching member still casts, and
+            // CreateAxisDetectionHelper then treats it through its default branch.
+            return (Axis_VideoMotionDetectionVersion)versionResult.Major;
+        }
+
+        return Axis_VideoMotionDetectionVersion.ExternalMotionDetector;
+    }
+
+    private static Rect GetCameraMotionRect(double rx, double by, double lx, double ty)
+    {
+        // The smallest X is paired with the smallest Y, which after the Y flip becomes the lower
+        // screen edge. Rect normalizes the two corners, so the order of the arguments does not
+        // change the result.
+        var leftBottomPoint = new Point(rx, by);
+        var rightTopPoint = new Point(lx, ty);
+        var convertedLeftBottomPoint = ConvertRealCoordinatesToScreenCoordinates(leftBottomPoint);
+        var convertedRightTopPoint = ConvertRealCoordinatesToScreenCoordinates(rightTopPoint);
+        var rect = new Rect(convertedLeftBottomPoint, convertedRightTopPoint);
+
+        return rect;
+    }
+
+    private static Point ConvertRealCoordinatesToScreenCoordinates(Point points)
+    {
+        // This maps the camera's -1..1 range onto 0..1. Y is inverted, so the camera's top (+1)
+        // becomes screen 0. For example, the point (0, 1) maps to (0.5, 0).
+        var screenX = RangeMapper.Ratio(points.X, -1, 1, 0, 1);
+        var screenY = RangeMapper.Ratio(points.Y, -1, 1, 1, 0);
+        var screenPoint = new Point(screenX, screenY);
+        return screenPoint;
+    }
+}

@@ -1,0 +1,49 @@
+using Gardalor.Config;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.IpDevices.Util;
+
+
+/// <summary>
+/// MJPEG stream provider for Bersan cameras
+/// </summary>
+public class BersanMjpegStreamProvider : StreamProviderBase8 {
+  Gardalor.IpDevices.Util.Resolution _resolution;
+
+  private readonly BersanDeviceClient _deviceClient;
+  public BersanMjpegStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
+    : base(conParams, subParams) {
+    _deviceClient = new BersanDeviceClient(conParams);
+    StreamOptions4.SetEnabled(true);
+  }
+
+  protected override int GetRtspPort() {
+    return _deviceClient.GetRtspPort();
+  }
+
+  protected override string GetStreamPath() {
+    // Stream type maps to the subtype in the URL, with 0 as the fallback index.
+    var streamIndex = StreamTypeMapper.GetStreamIndex(SubParams.StreamType, 0);
+    // The resolution is only queried for the main MJPEG stream; otherwise _resolution keeps its
+    // earlier value.
+    if (streamIndex == 0
+ && subParams.StreamFormat == VideoStreamFormats.MJPEG)
+      _resolution = _deviceClient.GetResolution();
+
+    var path = string.Format("/cam/realmonitor?channel=1&subtype={0}", streamIndex);
+    return path;
+  }
+
+  protected override void OnPrepareStream(System.Threading.CancellationToken cancellationToken) {
+    // The size is set on the buffer before the base prepares the stream, and only when a
+    // resolution was read.
+    var buffer = RtspChannel.GetCurrentSession().GetBuffer() as ChunkBuffer;
+
+    if (buffer != null
+        && _resolution != null) {
+      buffer.Height = _resolution.Height;
+      buffer.Width = _resolution.Width;
+    }
+
+    base.OnPrepareStream(cancellationToken);
+  }
+}

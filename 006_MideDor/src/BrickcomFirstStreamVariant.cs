@@ -1,0 +1,41 @@
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Same as the main-stream provider, but it also overrides the path and query hooks to return null,
+/// so only "/stream1" and the base rules apply.
+/// </summary>
+public class BrickcomFirstStreamVariant : StreamProviderBase8
+{
+    #region constructor
+    public BrickcomFirstStreamVariant(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+        StreamOptions4.SetUserAgent("BRICKCOM_MEDIA_PLAYER (LIVE555 Streaming Media v2007.08.03)");
+    }
+    #endregion
+    #region overrides
+    protected override bool OpenConnection(System.Threading.CancellationToken b)
+    {
+        //Устанавливаем порт
+        base.SetDefaultPort(80);
+        //Устанавливаем протокол: RTSP-потоковый
+        this.RtspPort = 554;
+        //Если идентификатор потока "MainStream", то выбираем "/stream1"
+        if (this.subParams.StreamType == Gardalor.StreamTypes.MainStream)
+            this.Path2 = "/stream1";
+
+        return base.OpenConnection(b);
+    }
+    /// <summary>
+    /// Null means no custom path overrides Path2.
+    /// </summary>
+    protected override string GetCustomPath()
+    {
+        return null;
+    }
+    protected override string GetCustomQuery()
+    {
+        return null;
+    }
+    #endregion
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Threading;
+using Gardalor;
+using Gardalor.Frames.Video;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Data;
+using MideDor.DevCon.Surveon;
+using MideDor.DevCon.Surveon.Detection;
+using MideDor.DevCon.Surveon.Models;
+using MideDor.DevCon.Surveon.Models.CAM_1320_3351_4311.Video;
+using MideDor.DevCon.Surveon.Models.CAM_1320_3351_4311.Video.Core;
+
+public abstract class BaseStreamProvider : FrameProviderBase7
+{
+	#region Properties and fields
+
+	private VideoFrameSource videoSource;
+	protected Int32 cameraPort;
+	protected TcpStreamSession session;
+	private readonly CameraSettings frameSettings = new FrameBuffer6();
+	#endregion
+
+	#region Constructors
+
+	public BaseStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) :
+		base(conParams, subParams)
+	{
+	}
+	#endregion
+
+	#region Overrides
+	protected override bool ConnectCore(CancellationToken b)
+	{
+		session = new TcpStreamSession(Credentials2,
+			host, cameraPort, subParams.StreamType,
+			conParams.IsSoundOn, conParams.IsIpv6Enabled);
+		return session.Open();
+	}
+
+	protected override void DisconnectCore()
+	{
+		if (session != null)
+		{
+			session.Disconnect();
+			session = null;
+		}
+	}
+	#endregion
+
+	protected override void ProcessStream(CancellationToken b)
+	{
+		videoSource = new VideoFrameSource(ReferencedBytesFactory);
+		videoSource.FrameReceived += OnFrameReceived;
+
+		session.StartStreaming(OnVideoChunk, OnAudioChunk, b);
+	}
+	protected virtual void OnVideoChunk(ByteDataChunk chunk, MediaFrame frame)
+	{
+		videoSource.PushData(chunk, true, frameSettings);
+	}
+
+	protected void OnAudioChunk(ByteDataChunk chunk, MediaFrame frame)
+	{
+	}
+}
+
+public class VideoStreamProvider : BaseStreamProvider
+{
+	private readonly SurveonCameraClient cameraClient;
+
+	public VideoStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) :
+		base(conParams, subParams)
+	{
+		cameraClient = new SurveonCameraClient(this.ConParams);
+	}
+
+	protected override bool ConnectCore(CancellationToken b)
+	{
+		SetDefaultPort(80);
+		cameraPort = cameraClient.GetCameraPort(SurveonPortType.TCP);
+
+		return base.ConnectCore(b);
+	}
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Threading;
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using MideDor.DevCon.Surveon;
+using MideDor.DevCon.Surveon.Models;
+using MideDor.DevCon.Surveon.Detection;
+using Basic.Data;
+using Gardalor.Frames.Video;
+
+public abstract class ValidatedStreamProviderBase : FrameProviderBase7
+{
+	protected Int32 cameraPort;
+	protected SurveonMotionDetectionHelper motionHelper;
+	private readonly CameraSettings nalValidator;
+
+	protected VideoFrameSource videoAssembler;
+	protected TcpStreamSession session;
+
+	protected ValidatedStreamProviderBase(ConnectionParameters conParams, SubStreamParameters subParams) :
+		base(conParams, subParams)
+	{
+		motionHelper = new SurveonMotionDetectionHelper(conParams, this.OnMotionDetected, OnMotionEnded);
+		bool useNalUnitValidation = base.GetBoolSetting("usenalunitvalidation", false);
+		nalValidator = new NalUnitValidator(useNalUnitValidation);
+	}
+
+	protected override bool ConnectCore(CancellationToken b)
+	{
+		session = new TcpStreamSession(Credentials2, host, cameraPort,
+										subParams.StreamType, conParams.IsSoundOn, conParams.IsIpv6Enabled);
+		return session.Open();
+	}
+
+	protected override void DisconnectCore()
+	{
+		if (session != null)
+		{
+			session.Disconnect();
+			session = null;
+		}
+	}
+
+	protected override void ProcessStream(CancellationToken b)
+	{
+		videoAssembler = new SurveonMotionStreamFactory(ReferencedBytesFactory, motionHelper);
+		videoAssembler.FrameReceived += OnFrameReceived;
+
+		session.StartStreaming(OnVideoChunk, OnAudioChunk, b);
+	}
+
+	protected virtual void OnVideoChunk(ByteDataChunk chunk, MediaFrame frame)
+	{
+		videoAssembler.PushData(chunk, true, nalValidator);
+	}
+
+	protected void OnAudioChunk(ByteDataChunk chunk, MediaFrame frame)
+	{
+	}
+}
+
+public class ValidatedMotionStreamProvider : ValidatedStreamProviderBase
+{
+	private readonly SurveonCameraClient cameraClient;
+
+	public ValidatedMotionStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) :
+		base(conParams, subParams)
+	{
+		cameraClient = new SurveonCameraClient(this.ConParams);
+	}
+
+	protected override bool ConnectCore(CancellationToken b)
+	{
+		SetDefaultPort(80);
+		if (conParams.IsCamMDEnabled)
+			motionHelper.Initialize();
+
+		cameraPort = cameraClient.GetCameraPort(SurveonPortType.TCP);
+
+		return base.ConnectCore(b);
+	}
+
+	protected override void DisconnectCore()
+	{
+		if (conParams.IsCamMDEnabled && motionHelper != null)
+			motionHelper.FreeResources();
+
+		base.DisconnectCore();
+	}
+}

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Text.RegularExpressions;
+using Gardalor.RealTimeFrameProviding;
+
+public class CameraCapabilitiesProvider : CapabilitiesProviderBase
+{
+  /// <summary>
+  /// The camera reports how many video profiles it has, e.g. "Video.Profile.Count=3", and each one
+  /// becomes a name such as "profile1".
+  /// </summary>
+  private readonly Regex _profilesCountRegex = new Regex(@"Video\.Profile\.Count=(?<profilesCount>\d+)",
+                                              RegexOptions.Multiline | RegexOptions.IgnoreCase);
+  /// <summary>
+  /// This list is kept on the instance, so it is the same list object every EndGetCapabilities call
+  /// appends to and returns.
+  /// </summary>
+  private readonly List<string> _profiles = new List<string>();
+
+  public CameraCapabilitiesProvider(ConnectionParameters connectionParameters) : base(connectionParameters) { }
+
+  /// <summary>
+  /// The capability query is a form-encoded POST with body "action=get", not a GET with a query
+  /// string.
+  /// </summary>
+  public override IAsyncResult BeginGetCapabilities(AsyncCallback callback, object state)
+  {
+    CgiRequest2 url = new CgiRequest2(ConnectionParameters, "/cgi-bin/nobody/Capability.cgi");
+    _gb7BeTeAhoo5l56kMNeRHqN3v0M data = new _gb7BeTeAhoo5l56kMNeRHqN3v0M("action=get");
+    WebRequest request = WebRequestFactory.CreatePostRequest(url);
+    request.ContentType = "application/x-www-form-urlencoded";
+
+    var result = AsyncRequestHelper._OhlJDrHK3DHDgGo0TTWbCSHVfk9(request, data, callback, state);
+    return result;
+  }
+
+  public override Gardalor.IpDevices.DeviceCapabilities EndGetCapabilities(IAsyncResult asyncResult)
+  {
+    var response = AsyncRequestHelper._1nk1HBtvS6RVRFvgYWuANxAaYal(asyncResult);
+    if (string.IsNullOrEmpty(response) == false)
+    {
+      Match countMatch = _profilesCountRegex.Match(response);
+      if (countMatch.Success)
+      {
+        // Profile names are numbered from 1, so a count of 3 yields "profile1", "profile2" and
+        // "profile3"; a count of 0 adds nothing.
+        int profilesCount = int.Parse(countMatch.Groups["profilesCount"].Value);
+        for (int i = 1; i <= profilesCount; i++)
+        {
+          _profiles.Add("profile" + i);
+        }
+      }
+      else
+      {
+        // If there is no profile count, every "name:WxH" token is taken as a profile, e.g.
+        // "main:1920x1080,sub:640x360" yields two entries.
+        var resolutionMatches = Regex.Matches(response, @"((?<res>\w+:\d+x\d+),?)");
+        if (resolutionMatches.Count > 0)
+        {
+          foreach (Match resolutionMatch in resolutionMatches)
+          {
+            _profiles.Add(resolutionMatch.Groups["res"].Value);
+          }
+        }
+      }
+    }
+
+    // An empty response, or one matching neither pattern, still returns capabilities with no
+    // profiles added.
+    return new Gardalor.IpDevices.DeviceCapabilities(_profiles);
+  }
+}
+
+class LiveMediaStream : StreamProviderBase8
+{
+  public LiveMediaStream(ConnectionParameters conParams, SubStreamParameters subParams) :
+    base(conParams, subParams) { }
+
+  /// <summary>
+  /// Only the main and sub stream types have a path; any other type returns null.
+  /// </summary>
+  protected override string _Wo9D6XDf3P2ISebiqIAvkINo2SkA()
+  {
+    string path = null;
+    if (subParams.StreamType == Gardalor.StreamTypes.Main)
+    {
+      path = "/live_st1";
+    }
+    else if (subParams.StreamType == Gardalor.StreamTypes.Sub)
+    {
+      path = "/live_st2";
+    }
+
+    return path;
+  }
+
+  /// <summary>
+  /// The RTSP port is fixed here and is not read from the camera.
+  /// </summary>
+  protected override int GetRtspPort() { return 554; }
+}

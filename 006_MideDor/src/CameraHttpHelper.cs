@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Threading;
+using System.Text.RegularExpressions;
+
+public static class CameraHttpHelper
+{
+    /// <summary>
+    /// This one static list is shared by every caller. Each GetProfileNames call clears and refills
+    /// it, and returns the same instance.
+    /// </summary>
+    private static readonly List<string> _presetResNames = new List<string>();
+    private static readonly object _lock = new object();
+
+    public static bool TryGetSpookPort(NetworkCredential credential, string hostStr, out int port)
+    {
+        port = -1;
+
+        try
+        {
+            // Serialises the http.asp query across all cameras that use this helper.
+            lock (_lock)
+            {
+                var responseString = HttpHelper.ReadResponseText(credential, $"http://{hostStr}/http.asp", false, true, null, "\r\n", false, 15000);
+                if (!string.IsNullOrEmpty(responseString))
+                {
+                    var result = RegexUtils.GetFieldValue(responseString, "old_spook_port", "Number",
+                        new[] { '(' }, new[] { ')' });
+                    // Throws on a missing or non-numeric value. That exception is logged and the
+                    // method returns false, with port left at -1.
+                    port = int.Parse(result);
+                    return true;
+                }
+            }
+        }
+        catch (ThreadInterruptedException)
+        {
+        }
+        catch (ThreadAbortException)
+        {
+        }
+        catch (Exception ex)
+        {
+            Logger.LogException(ex, string.Empty);
+            return false;
+        }
+        return false;
+    }
+
+    public static List<string> GetProfileNames(NetworkCredential credential, string url)
+    {
+        var names = HttpHelper.ReadResponseLines(credential, url, null, false, 15000);
+        _presetResNames.Clear();
+        foreach (var item in names)
+        {
+            // Collects at most three profile names, in response order.
+            if (_presetResNames.Count>=3)
+            {
+                break;
+            }
+            if (string.IsNullOrEmpty(item)) continue;
+            var name = Regex.Match(item, @"(?<=profilename=)(\w+)").ToString();
+            // Skips lines with no profilename match, and skips the value "0".
+            if (name != "0" && !string.IsNullOrEmpty(name))
+            {
+                _presetResNames.Add(name);
+            }
+        }
+        
+        return _presetResNames;
+    }
+}

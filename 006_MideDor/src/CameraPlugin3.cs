@@ -1,0 +1,396 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Gardalor;
+using System.Text.RegularExpressions;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Registration;
+using Gardalor.RealTimeFrameProviding;
+
+
+using System.ServiceModel;
+using Basic.RecordTime;
+
+public class CameraPlugin3: IPlugin {
+	public const string DeviceTypeGuidText = "1825A177-C400-43CB-A0AE-0AF9E4BBF4AF";
+    public const string BrandName = "Huviron"; 
+    public static Dictionary<Guid, string> ModelNames;
+    static CameraPlugin3() {
+        ModelNames = new Dictionary<Guid, string> { 
+
+            {new Guid(DeviceTypeGuidText),"SK-N490XAI(DN)"},
+
+		};
+        foreach (Guid devTypeGuid in ModelNames.Keys) {
+            DeviceTypeRegistry.RegisterModel(devTypeGuid, ModelNames[devTypeGuid]);
+        }
+    }
+
+	public Guid Id {
+		get {
+			return new Guid("D4222037-E404-49E3-AACE-EF9F74851E47");
+		}
+	}
+
+	public string Name {
+		get {
+			return BrandName;
+		}
+	}
+
+	public string ProductName {
+		get {
+			return "Macroscop";
+		}
+	}
+
+	public void Initialize(IPluginHost host) {
+        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        RegisterDeviceTypes(host);
+	}
+
+    private void RegisterDeviceTypes(IPluginHost b) {
+        DevType_RegInfo regInfo = new DevType_RegInfo();
+        regInfo.GetDiscoveryKit = delegate() {
+			return new OnvifDiscoveryKit(
+				new Regex(BrandName, RegexOptions.IgnoreCase),
+				null, null, 0);
+        };
+        regInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
+        regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
+        regInfo.DevTypeBrandName = BrandName;
+        regInfo.Capabilities = DevType_Capabilities.ImageSettings;
+
+        regInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
+
+            CameraService cameraService = new CameraService(conParam, subParams);
+            cameraService.ImageSettings = new ImageSettingsController(conParam);
+            if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264_RTSP) {
+                cameraService.FrameProviderTypes[ChannelStreamTypes.Main] = typeof(MjpegCamera2);
+            } else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG_RTSP) {
+                cameraService.FrameProviderTypes[ChannelStreamTypes.Main] = typeof(Mpeg4Camera);
+            }
+
+            if (subParams.Length == 2) {
+                if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264_RTSP) {
+                    cameraService.FrameProviderTypes[ChannelStreamTypes.Extra] = typeof(MjpegCamera2);
+                } else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG_RTSP) {
+                    cameraService.FrameProviderTypes[ChannelStreamTypes.Extra] = typeof(Mpeg4Camera);
+                }
+            }
+
+            return cameraService;
+        };
+
+        regInfo.SetDeviceParameters = delegate (ConnectionParameters conParams, SubStreamParameters subParams) {
+
+            if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264_RTSP) {
+                MjpegCamera2.SetCameraSettings(conParams, subParams);
+            } else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG_RTSP) {
+                Mpeg4Camera.SetCameraSettings(conParams, subParams);
+            }
+
+            return true;
+        };
+
+        b.RegisterDevType(regInfo);
+
+        // H264//
+        MediaStream_RegInfo h264_regInfo = new MediaStream_RegInfo();
+        h264_regInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
+        h264_regInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.H264_RTSP;
+        h264_regInfo.ConnectionType = NetworkConnectionTypes.TCP;
+        h264_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Extra;
+        h264_regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
+        h264_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.Quality, DeviceParameters.Quality };
+        b.RegisterMediaStreamInfo(h264_regInfo);
+
+        // MJPEG//
+        MediaStream_RegInfo mjpeg_regInfo = new MediaStream_RegInfo();
+        mjpeg_regInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
+        mjpeg_regInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG_RTSP;
+        mjpeg_regInfo.ConnectionType = NetworkConnectionTypes.TCP;
+        mjpeg_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Extra;
+        mjpeg_regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
+        mjpeg_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.Quality, DeviceParameters.Quality };
+        b.RegisterMediaStreamInfo(mjpeg_regInfo);
+    }
+}
+
+
+public class RtspSession2 {
+    const int BufferSize = 1024 * 100;
+
+    System.IO.Stream ConnectionStream;
+    System.IO.Stream ControlStream;
+
+    List<OutgoingPacket2> Packets;
+
+    RtspSessionSettings RtspSession4;
+
+    public RtspSession2(System.IO.Stream connectionStream, System.IO.Stream controlStream, List<OutgoingPacket2> packets, RtspSessionSettings session) {
+
+        this.ConnectionStream = connectionStream;
+        this.ControlStream = controlStream;
+        this.Packets = packets;
+        this.RtspSession4 = session;
+    }
+
+    public void ReceiveLoop(System.Threading.CancellationToken cancellationToken) {
+
+        UInt32 ssrc = 0;
+        int ntpSecondsBase = unchecked((int)0xC259CF00);
+        UInt32 ntpSeconds = (UInt32)(ntpSecondsBase + DateTime.Now.Second);
+
+        byte[] rtcpPacket = new byte[] { 0x24, 0x01, 0x00, 52 };
+        byte[] receiverReport = ReceiverReportPacket4.BuildReceiverReport(ssrc, ntpSeconds, 0, 0, 0, 0, 0, 0);
+        byte[] sourceDescription = SourceDescriptionPacket.BuildCnameChunk(ssrc, 1, 10, Dns.GetHostName());
+        rtcpPacket = ByteArrayJoiner.Concat2(rtcpPacket, receiverReport).ToArray();
+        rtcpPacket = ByteArrayJoiner.Concat2(rtcpPacket, sourceDescription).ToArray();
+
+        int? keepAliveTimer = null;
+        int bytesRead;
+        int length = 0;
+        int offset = 0;
+
+        UInt16 sequenceNumber = 0;
+
+        byte[] buffer = new byte[BufferSize*2];
+        UInt16 lastSequenceNumber = 0;
+        bool isActive = true;
+        UInt32 lastTimestamp = 0;
+
+        while ((bytesRead = ConnectionStream.Read(buffer, 0, BufferSize)) > 0 && !cancellationToken.IsCancellationRequested) {
+
+            offset = 0;
+            
+            while (offset < bytesRead) {
+
+                while (bytesRead - offset < 4) {
+
+                    int remaining = bytesRead - offset;
+                    Buffer.BlockCopy(buffer, offset, buffer, 0, remaining);
+                    offset = 0;
+                    bytesRead = remaining;
+
+                    int read;
+                    if ((read = ConnectionStream.Read(buffer, bytesRead, BufferSize - bytesRead)) <= 0)
+                        throw new Exception("Ошибка чтения из сокета 1");
+
+                    bytesRead += read;
+                }
+                
+                if (buffer[offset] == 0x24) {
+                    
+                    offset++;
+
+                    Byte channel = buffer[offset];
+
+                    bool channelFound = false;
+                    foreach (OutgoingPacket2 packet in Packets)
+                        if (packet.PayloadType == channel) {
+                            channelFound = true;
+                            break;
+                        }
+
+                    length = (buffer[offset + 1] << 8) + (buffer[offset + 2]);
+
+                    offset += 3;
+
+                    while (bytesRead - offset < length) {
+
+                        int remaining = bytesRead - offset;
+                        Buffer.BlockCopy(buffer, offset, buffer, 0, remaining);
+                        offset = 0;
+                        bytesRead = remaining;
+
+                        int read;
+                        if ((read = ConnectionStream.Read(buffer, bytesRead, BufferSize - bytesRead)) <= 0)
+                            throw new Exception("Ошибка чтения из сокета 2");
+
+                        bytesRead += read;
+                    }
+
+                    if (channelFound) {
+
+                        RtpPacket16 rtpPacket = new RtpPacket16(buffer, offset, length);
+                        ssrc = rtpPacket.Ssrc;
+
+                        if (RtspSession4.HasAudio) {
+
+                            if (lastTimestamp == 0) {
+                                lastTimestamp = rtpPacket.Timestamp;
+                            } else if (lastTimestamp != rtpPacket.Timestamp && this.RtspSession4.VideoRtpPayloadType == rtpPacket.PayloadType) {
+                                rtpPacket.Marker = true;
+                                lastTimestamp = rtpPacket.Timestamp;
+                            }
+                        }
+
+                        bool packetFound = false;
+                        foreach (OutgoingPacket2 packet in Packets)
+                            if (packet.PayloadType == channel && packet.Timestamp == rtpPacket.PayloadType) {
+                                packetFound = true;
+                                break;
+                            }
+
+                        if (packetFound) {
+
+                            sequenceNumber = rtpPacket.SequenceNumber;
+
+                            foreach (OutgoingPacket2 packet in Packets)
+                                if (packet.PayloadType == channel && packet.Timestamp == rtpPacket.PayloadType) {
+                                    lastSequenceNumber = packet.SequenceNumber;
+                                    isActive = packet.IsActive;
+                                    break;
+                                }
+
+                            if ((UInt16)(sequenceNumber - lastSequenceNumber) == 1 || isActive) {
+
+                                foreach (OutgoingPacket2 packet in Packets)
+                                    if (packet.PayloadType == channel && packet.Timestamp == rtpPacket.PayloadType) {
+
+                                        Byte[] data = null;
+                                        if (packet.Payload != null && (packet.IsReliable && isActive || !packet.IsReliable)) {
+                                            data = new byte[rtpPacket.PayloadLength + packet.Payload.Length];
+                                            Buffer.BlockCopy(packet.Payload, 0, data, 0, packet.Payload.Length);
+                                            Buffer.BlockCopy(rtpPacket.RawData, rtpPacket.PayloadOffset, data, packet.Payload.Length, rtpPacket.PayloadLength);
+                                        } else {
+                                            data = new byte[rtpPacket.PayloadLength];
+                                            Buffer.BlockCopy(rtpPacket.RawData, rtpPacket.PayloadOffset, data, 0, rtpPacket.PayloadLength);
+                                        }
+
+                                        if (data != null && data.Length > 0)
+                                            if (packet.SentCallback != null)
+                                                packet.SentCallback(data, rtpPacket.Marker);
+
+                                        if (rtpPacket.HasExtension)
+                                            packet.CompletionCallback(rtpPacket.ExtensionHeader);
+
+                                        break;
+                                    }
+                            } else
+                                foreach (OutgoingPacket2 packet in Packets)
+                                    if (packet.PayloadType == channel && packet.Timestamp == rtpPacket.PayloadType) {
+                                        packet.SentCallback((Byte[])null, rtpPacket.Marker);
+
+                                        if (rtpPacket.HasExtension)
+                                            packet.CompletionCallback(rtpPacket.ExtensionHeader);
+
+                                        break;
+                                    }
+
+                            foreach (OutgoingPacket2 packet in Packets)
+                                if (packet.PayloadType == channel && packet.Timestamp == rtpPacket.PayloadType) {
+
+                                    packet.SequenceNumber = sequenceNumber;
+                                    packet.IsActive = false;
+                                    if (rtpPacket.Marker)
+                                        packet.IsActive = true;
+                                    break;
+                                }
+                        }
+                    }
+                    offset += length;
+                }
+                
+                else if (buffer[offset] == 0x52 && buffer[offset + 1] == 0x54 && buffer[offset + 2] == 0x53 && buffer[offset + 3] == 0x50) {
+                    
+                    int nextPacket = ByteSearch.IndexOf2(buffer, new byte[] { 0x24 }, offset, bytesRead - offset);
+                    if (nextPacket != -1)
+                        offset = nextPacket;
+                    else {
+                        bool nextPacketFound = false;
+                        while (bytesRead < BufferSize) {
+                            int remaining = bytesRead - offset;
+                            Buffer.BlockCopy(buffer, offset, buffer, 0, remaining);
+                            offset = 0;
+                            bytesRead = remaining;
+
+                            int read;
+                            if ((read = ConnectionStream.Read(buffer, bytesRead, BufferSize - bytesRead)) <= 0)
+                                throw new Exception("Ошибка чтения из сокета 4");
+
+                            bytesRead += read;
+
+                            nextPacket = ByteSearch.IndexOf2(buffer, new byte[] { 0x24 }, offset, bytesRead - offset);
+                            if (nextPacket != -1) {
+
+                                offset = nextPacket;
+                                nextPacketFound = true;
+                                break;
+                            }
+                        }
+                        if (!nextPacketFound) {
+                            throw new Exception("Не найден следующий RTP-пакет.");
+                        }
+                    }
+                } 
+                else {
+                    int nextPacket = ByteSearch.IndexOf2(buffer, new byte[] { 0x24 }, offset, bytesRead - offset);
+                    if (nextPacket != -1)
+                        offset = nextPacket;
+                    else {
+                        throw new Exception("Неверный заголовок TCP-Interleaved пакета.");
+                    }
+                }
+            }
+
+            if (RtspSession4.IsRunning && IntervalTimer.HasTimedOut(ref keepAliveTimer, RtspSession4.TimeoutSeconds * 1000, false)) { 
+
+                if (RtspSession4.UseKeepAlive) {
+                    
+                    //RTCP send packeet//
+                    rtcpPacket[8] = (byte)(ssrc >> 24);
+                    rtcpPacket[9] = (byte)((ssrc & 0x00FF0000) >> 16);
+                    rtcpPacket[10] = (byte)((ssrc & 0x0000FF00) >> 8);
+                    rtcpPacket[11] = (byte)(ssrc & 0x000000FF);
+
+                    rtcpPacket[40] = (byte)(ssrc >> 24);
+                    rtcpPacket[41] = (byte)((ssrc & 0x00FF0000) >> 16);
+                    rtcpPacket[42] = (byte)((ssrc & 0x0000FF00) >> 8);
+                    rtcpPacket[43] = (byte)(ssrc & 0x000000FF);
+
+                    byte[] encodedPacket = System.Text.Encoding.UTF8.GetBytes(Convert.ToBase64String(rtcpPacket));
+
+                    try {
+                        if (ConnectionStream == null)
+                            return;
+                        
+                        if (RtspSession4.HasVideo)
+                            ControlStream.Write(encodedPacket, 0, encodedPacket.Length);
+                        else
+                            ControlStream.Write(rtcpPacket, 0, rtcpPacket.Length);
+
+                    } catch (System.Exception ex) {
+                        Logger.LogError2(ex, "Ошибка при посылки данных камере по протоколу RTCP: \n");
+                    }
+                
+                } else {
+                    
+                    string findCmd = string.Format("GET_PARAMETER {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\nAuthorization: {3}\r\n\r\n", RtspSession4.ContentBase, RtspSession4.DefaultCodecIndex++, RtspSession4.SessionId, RtspSession4.Accept);
+                    byte[] request = System.Text.Encoding.ASCII.GetBytes(findCmd);
+                    
+                    try {
+                        if (ConnectionStream == null)
+                            return;
+
+                        ConnectionStream.Write(request, 0, request.Length);
+
+                    } catch (Exception ex) {
+                        Logger.LogError2(ex, "Ошибка при посылки данных камере по протоколу RTCP: \n");
+                    }
+
+                }
+            }
+        }
+
+        if (bytesRead <= 0) {
+            throw new Exception("Ошибка чтения из сокета 3");
+        }
+    }
+}

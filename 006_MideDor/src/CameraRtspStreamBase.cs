@@ -1,0 +1,134 @@
+using System;
+using System.Text;
+using System.Threading;
+using Basic.Logging;
+using Gardalor.Frames.Sound;
+using Gardalor.RealTimeFrameProviding;
+using System.Collections.Generic;
+using Gardalor.Frames.StaticVideo;
+using Gardalor.Frames;
+using MideDor.DevCon.ZalraRex.Basic.RTP.Core;
+using Basic.Utils.Network;
+using Gardalor.StreamActivitySources.StaticVideo;
+using Gardalor.Frames.Video.Interframes;
+using Basic.Deprecated;
+using Gardalor.Config;
+using Basic.Utils.Common;
+
+
+public abstract class CameraRtspStreamBase : H264FrameProviderBase
+{
+    private RtspClientBase Client;
+    protected G711Decoder SoundDecoder = new G711Decoder(RawG711UFrame.Granularity());
+
+    public CameraRtspStreamBase(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
+
+    protected override bool Connect(CancellationToken token)
+    {
+        base.Connect(token);
+
+        try
+        {
+            if (conParams.IsSoundOn)
+            {
+                this.Client = new RtspTcpVideoCamera(conParams.Login, conParams.Password, RtspStreamType.VideoAndAudio, this.host, this.port, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
+            }
+            else
+            {
+                this.Client = new RtspTcpVideoCamera(conParams.Login, conParams.Password, RtspStreamType.VideoOnly, this.host, this.port, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
+            }
+            return this.Client.RunHandshake();
+        }
+        catch (Exception ex)
+        {
+            Logger.Log(string.Format("Неудачное установление соединения с камерой.\n{0}", ex.ToString()));
+            return false;
+        }
+    }
+    protected override void Disconnect()
+    {
+        try
+        {
+            if (this.Client != null)
+            {
+                this.Client.Stop();
+                this.Client = null;
+            }
+        }
+        catch (Exception)
+        {
+            throw;
+        }
+    }
+    protected override void StartStreaming(CancellationToken token)
+    {
+        this.Client.SetFrameCallbacks(OnVideoData, OnSoundData);
+    }
+    private void OnVideoData(byte[] data, bool marker)
+    {
+        if (data == null || data.Length == 0)
+        {
+            return;
+        }
+        List<byte[]> parts = FrameAssembler2.SplitOnDelimiterShared(data, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264));
+        if (parts.Count > 0)
+        {
+            for (int i = 0; i < parts.Count - 1; i++)
+            {
+                this.FrameSink.ProcessFrame(parts[i], 0, parts[i].Length, false, StreamId, ref FrameTimestamp);
+            }
+            this.FrameSink.ProcessFrame(parts[parts.Count - 1], 0, parts[parts.Count - 1].Length, marker, StreamId, ref FrameTimestamp);
+        }
+    }
+    private void OnSoundData(byte[] data, bool marker)
+    {
+        if (data == null || data.Length == 0)
+        {
+            return;
+        }
+
+        int nameLength = BitConverter.ToInt32(this.Client.SessionState.SoundFormat, 0);
+        var formatName = Encoding.UTF8.GetString(this.Client.SessionState.SoundFormat, 4, nameLength).Trim();
+
+        RawSoundFrame frame = null;
+
+        if (string.Compare(formatName, EncodingFormats.AAC.ToString(), true) == 0)
+        {
+            string parameters = Encoding.ASCII.GetString(this.Client.SessionState.SoundFormat, 4 + nameLength, this.Client.SessionState.SoundFormat.Length - 4 - nameLength);
+            int config = int.Parse(FieldParser.GetFieldValue(parameters, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
+            int sizeLength = int.Parse(FieldParser.GetFieldValue(parameters, "SizeLength", new char[] { '=' }, new char[] { ';' }));
+            int indexLength = int.Parse(FieldParser.GetFieldValue(parameters, "IndexLength", new char[] { '=' }, new char[] { ';' }));
+            int indexDeltaLength = int.Parse(FieldParser.GetFieldValue(parameters, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }));
+
+            int bitrate = 0;
+            int.TryParse(FieldParser.GetFieldValue(parameters, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
+            frame = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), config, indexDeltaLength, indexLength, sizeLength, bitrate);
+        }
+        else if (string.Compare(formatName, EncodingFormats.G711U.ToString(), true) == 0)
+        {
+            byte[] decoded = this.SoundDecoder.Decode(data);
+            if (decoded == null)
+                return;
+            frame = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(decoded));
+
+        }
+        else if (string.Compare(formatName, EncodingFormats.G726.ToString(), true) == 0)
+        {
+            string parameters = Encoding.ASCII.GetString(this.Client.SessionState.SoundFormat, 4 + nameLength,
+
+                        this.Client.SessionState.SoundFormat.Length - 4 - nameLength);
+
+            frame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(parameters) * 1000, GBitOrder.BigEndian);
+
+        }
+        else if (string.Compare(formatName, EncodingFormats.GSMAMR.ToString(), true) == 0)
+        {
+            frame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
+        }
+
+        FrameProviderBase3.PublishRawFrame(frame);
+
+        base.OnSoundFrame(frame);
+    }
+
+}

@@ -1,0 +1,155 @@
+using System;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Exceptions;
+using Newtonsoft.Json;
+
+/// <summary>
+/// Holds the PHPSESSID cookie value and the CGI user id, and pings the camera every 4 seconds so
+/// the session stays alive.
+/// </summary>
+internal class CameraSession
+{
+    private readonly ConnectionParameters _conPrams;
+
+    private const int KeepAliveInterval = 4000;
+
+    private Timer keepAliveTimer;
+
+    public const string SessionCookieFormat = "PHPSESSID={0}";
+
+    private string sessionId;
+
+    private int userId;
+
+    public string SessionId
+    {
+        get
+        {
+            return sessionId;
+        }
+        private set
+        {
+            sessionId = value;
+        }
+    }
+
+    public int UserId
+    {
+        get
+        {
+            return userId;
+        }
+        private set
+        {
+            userId = value;
+        }
+    }
+
+    private readonly CameraHttpClient httpClient = new CameraHttpClient();
+
+    private readonly Regex idRegex =
+        new Regex("\"id\"\\s*:\\s*(?<id>\\d+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+
+    public CameraSession(ConnectionParameters conParams)
+    {
+        _conPrams = conParams;
+    }
+
+    public bool Login()
+    {
+        if (!Authenticate())
+        {
+            return false;
+        }
+
+        // The timer starts before InitCgiSession, so keep-alive requests may go out while UserId
+        // is still 0.
+        keepAliveTimer = new Timer(OnKeepAlive, null, 4000, 4000);
+        return InitCgiSession();
+    }
+
+    private bool Authenticate()
+    {
+        string b = "/api/login";
+        // Credentials are inserted without URL encoding, so characters such as '&' or '=' in them
+        // change the form fields.
+        string s = $"username={_conPrams.Login}&password={_conPrams.Password}&hosttype=falcon";
+        string value = HttpHelper2.ExecutePostRequest(httpClient, _conPrams, b, s);
+        LoginResponse response = JsonConvert.DeserializeObject<LoginResponse>(value);
+        // SessionId is stored even when the reply reports an error.
+        SessionId = response.SessionId;
+        return !response.HasError;
+    }
+
+    private bool InitCgiSession()
+    {
+        UserId = RequestUserId();
+        return SaveCgiSession();
+    }
+
+    private int RequestUserId()
+    {
+        // The same timestamp fills both nocache and _, so this URL is unique on every call.
+        string b = string.Format("Nexus.cgi?action=SERVERWhoAmI&nocache={0}&_={0}", TimeFormatter.ToTimestamp(DateTime.UtcNow));
+        string value = ExecuteGet(b);
+        Match match = idRegex.Match(value);
+        if (match.Success)
+        {
+            return int.Parse(match.Groups["id"].Value);
+        }
+
+        // A reply without a numeric "id" stops the login with an exception rather than returning
+        // false.
+        throw new Exception();
+    }
+
+    private bool SaveCgiSession()
+    {
+        string b = "/api/login/session/save";
+        PsiaRequest d = new PsiaRequest(_conPrams, b);
+        d.SetCookie(string.Format("PHPSESSID={0}", SessionId));
+        PsiaRequest c = d;
+        WebRequest req = WebRequestFactory.CreatePostRequest(c);
+        PostData dataForPostRequest = new PostData(
+            $"ses%5Bcgisession%5D={UserId}");
+        string value = httpClient.ExecuteRequest(req, dataForPostRequest);
+        LoginResponse response = JsonConvert.DeserializeObject<LoginResponse>(value);
+        return !response.HasError;
+    }
+
+    public void RequestLastNmea()
+    {
+        string b = string.Format("/Nexus.cgi?action=SERVERLastNMEAGet&session={0}&nocache={1}&_={1}", UserId, TimeFormatter.ToTimestamp(DateTime.UtcNow));
+        ExecuteGet(b);
+    }
+
+    private string ExecuteGet(string b)
+    {
+        PsiaRequest q = new PsiaRequest(_conPrams, b);
+        q.SetCookie(string.Format("PHPSESSID={0}", SessionId));
+        PsiaRequest c = q;
+        WebRequest req = WebRequestFactory.CreateGetRequest(c);
+        return httpClient.ExecuteRequest(req);
+    }
+
+    public void Logout()
+    {
+        // Throws NullReferenceException if Login never got past authentication, because the timer
+        // is then never created.
+        keepAliveTimer.Dispose();
+        string b = "/logout";
+        ExecuteGet(b);
+    }
+
+    /// <summary>
+    /// Runs on a thread-pool thread; an exception thrown here is not caught by this class.
+    /// </summary>
+    private void OnKeepAlive(object b)
+    {
+        RequestLastNmea();
+    }
+}

@@ -1,0 +1,154 @@
+using Gardalor.Frames.Sound;
+using Gardalor.Frames.Video;
+using Gardalor.IpDevices.PTZ;
+using Gardalor.RealTimeFrameProviding;
+using System;
+using System.IO;
+using System.Threading;
+
+public class CameraStreamProvider6 : FrameProviderBase7, IPtzControllerFactory
+{
+	private VideoFrameSource frameFactoryMain;
+	private VideoFrameSource frameFactoryAdditional;
+	private SoundFrameSource frameFactoryAudio;
+	private readonly CameraSettings mediaParameters = new ChunkSink();
+	private readonly AudioCodec renderAudioBuffer = new G726Codec(32000, Gardalor.Frames.Sound.GBitOrder.BigEndian, 8000);
+
+	private readonly byte[] responseBuffer = new byte[]
+		{
+			//stub header
+			0x00, 0x00, 0x01, 0xB0, 
+			0x01, 0x00, 0x00, 0x01, 
+			0xB5, 0x89, 0x13, 0x00, 
+			0x00, 0x01, 0x01, 0x00, 
+			0x00, 0x01, 0x20, 0x00, 
+			0x84, 0x40, 0x07, 0xA9, 
+			0x40, 0x22, 0xD0, 0xA2			
+		};
+
+	private readonly bool useAdditional;
+
+	private CameraConnection camConnection;
+
+	public CameraStreamProvider6(ConnectionParameters conParams, SubStreamParameters[] subParams)
+		: base(conParams, subParams)
+	{
+		if (subParams.Length > 1)
+			this.useAdditional = true;
+	}
+	protected override bool OpenConnection(CancellationToken token)
+	{
+		base.SetConnectionGuardTimeOut(80);
+
+		this.camConnection = new CameraConnection(this.host, this.conParams.ExternalNetworkPortStorage[CameraConnection.ControlPort].PortValue,
+				this.conParams.ExternalNetworkPortStorage[CameraConnection.StreamPort].PortValue, conParams.IsIpv6Enabled);
+
+		return this.camConnection.Connect();
+	}
+	protected override void CloseConnection()
+	{
+		if (this.camConnection != null)
+		{
+			this.camConnection.Disconnect();
+
+			this.camConnection = null;
+		}
+	}
+	protected override void StartChannels(CancellationToken token)
+	{
+		this.frameFactoryMain = new VideoFrameSource(ReferencedBytesFactory);
+		this.frameFactoryMain.FrameCreated += new Action<RawVideoFrame>(this.CreateFrameMain);
+
+		if (this.useAdditional)
+		{
+			this.frameFactoryAdditional = new VideoFrameSource(ReferencedBytesFactory);
+			this.frameFactoryAdditional.FrameCreated += new Action<RawVideoFrame>(this.CreateFrameAdditional);
+		}
+
+		this.frameFactoryAudio = new SoundFrameSource(ReferencedBytesFactory);
+		this.frameFactoryAudio.FrameCreated += new Action<RawSoundFrame>(this.CreateFrameAudio);
+
+		byte[] clonedBuffAudio = (byte[])this.responseBuffer.Clone();
+
+		FillFrame(clonedBuffAudio, this.camConnection.PrimaryStreamId, this.camConnection.PrimaryStreamFlags);
+
+		this.HandleCompleteData(new Basic.Data.ByteDataChunk(clonedBuffAudio), Gardalor.StreamTypes.MAIN);
+
+		if (this.useAdditional)
+		{
+			FillFrame(clonedBuffAudio, this.camConnection.SecondaryStreamId, this.camConnection.SecondaryStreamFlags);
+
+			this.HandleCompleteData(new Basic.Data.ByteDataChunk(clonedBuffAudio), Gardalor.StreamTypes.ADDITIONAL);
+		}
+
+		this.camConnection.Painter(this.HandleCompleteData,
+									this.OnSoundChunk,
+									this.conParams.IsSoundOn,
+									token);
+	}
+	protected void OnSoundChunk(Basic.Data.ByteDataChunk buff)
+	{
+		if (buff == null || buff.Length == 0)
+			return;
+
+		this.frameFactoryAudio.HandleData(buff, this.renderAudioBuffer);
+
+	}
+	private void HandleCompleteData(Basic.Data.ByteDataChunk buff, Gardalor.StreamTypes stream)
+	{
+		if (buff == null || buff.Length == 0)
+			return;
+
+		if (stream == Gardalor.StreamTypes.MAIN)
+		{
+			this.frameFactoryMain.HandleData(buff, true, this.mediaParameters);
+		}
+		else if (this.useAdditional && stream == Gardalor.StreamTypes.ADDITIONAL)
+		{
+			this.frameFactoryAdditional.HandleData(buff, true, this.mediaParameters);
+		}
+	}
+	private void FillFrame(byte[] clonedbuffAudio, int width, int height)
+	{
+
+		uint value = (uint)(height | 0x00002000 | (width << 14) | 0xA8000000);
+		var parts = BitConverter.GetBytes(value);
+
+		byte temp = parts[0];
+		parts[0] = parts[3];
+		parts[3] = temp;
+
+		temp = parts[1];
+		parts[1] = parts[2];
+		parts[2] = temp;
+
+		for (int i = 0; i < parts.Length; i++)
+			clonedbuffAudio[23 + i] = parts[i];
+	}
+	public IPtzController CreatePtzController()
+	{
+		return new StreamPtzController(this.GetDataStream);
+
+	}
+	private void CreateFrameMain(RawVideoFrame frame)
+	{
+		this.NotifyOnFrameReceived(Gardalor.IpDevices.ChannelStreamTypes.Primary, frame);
+	}
+	private void CreateFrameAdditional(RawVideoFrame frame)
+	{
+		this.NotifyOnFrameReceived(Gardalor.IpDevices.ChannelStreamTypes.Secondary, frame);
+	}
+	private void CreateFrameAudio(RawSoundFrame frame)
+	{
+		this.NotifyOnSoundReceived(Gardalor.IpDevices.ChannelStreamTypes.Sound, frame);
+
+		if (this.useAdditional)
+		{
+			this.NotifyOnSoundReceived(Gardalor.IpDevices.ChannelStreamTypes.OutputSound, frame);
+		}
+	}
+	private Stream GetDataStream()
+	{
+		return this.camConnection.ControlStreamOut;
+	}
+}

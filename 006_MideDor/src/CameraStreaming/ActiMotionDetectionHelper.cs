@@ -1,0 +1,88 @@
+using System;
+using System.Text;
+using System.Text.RegularExpressions;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Device.Alarm.Detection;
+
+namespace CameraStreaming
+{
+    #region ActiMotionDetectionHelper
+
+    internal class ActiMotionDetectionHelper : DetectionBaseHelper<byte[], StreamHelpers.DetectionData>
+    {
+        #region Конструктор
+        public ActiMotionDetectionHelper(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Action<System.Windows.Rect[]> getCurrentDetectionState, System.Action startTimer)
+      : base(conParams, getCurrentDetectionState, startTimer, true) { }
+        #endregion
+
+        protected override bool? _ProcessDetectionData(StreamHelpers.DetectionData area, byte[] framesPacket)
+        {
+            if (Regex.IsMatch(Encoding.UTF8.GetString(framesPacket), "ACTi9"))
+            {
+                if ((framesPacket[12] >> area.GetAreaIndex() & 0x1) != 0)
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            return null;
+        }
+
+        protected override void _UpdateAreaSettings()
+        {
+            var resolution = getCameraResolution();
+
+            var url =
+                $"/cgi-bin/encoder?USER={ConParams.Login}&PWD={ConParams.Password}&CHANNEL={ConParams.ChannelNum}&MOTION_CONFIG";
+            var responseString = StreamHelpers.CameraUrlBuilder.ExecuteCgiRequest(CgiCommandExecutor, ConParams, url);
+
+            if (responseString == null)
+                return;
+
+            MatchCollection areas = Regex.Matches(responseString, "MOTION_CONFIG='((?<myNumber>\\d+),?)+'");
+            foreach (Match area in areas)
+            {
+                CaptureCollection allArea = area.Groups["myNumber"].Captures;
+                if (allArea[1].Value != "1")
+                    continue;
+
+                int num = StreamHelpers.IntParser.ParseOrDefault(allArea[0].Value, 0);
+                int left = StreamHelpers.IntParser.ParseOrDefault(allArea[2].Value, 0);
+                int top = StreamHelpers.IntParser.ParseOrDefault(allArea[3].Value, 0);
+                int width = StreamHelpers.IntParser.ParseOrDefault(allArea[4].Value, 0);
+                int height = StreamHelpers.IntParser.ParseOrDefault(allArea[5].Value, 0);
+
+                AddArea(new StreamHelpers.DetectionData(num, left, top, width, height, resolution.Item1, resolution.Item2, 50, false));
+            }
+        }
+
+        private Tuple<int, int> getCameraResolution()
+        {
+            int width = 0;
+            int height = 0;
+            string url =
+                $"/cgi-bin/encoder?USER={ConParams.Login}&PWD={ConParams.Password}&CHANNEL={ConParams.ChannelNum}&VIDEO_RESOLUTION";
+            var result = StreamHelpers.CameraUrlBuilder.ExecuteCgiRequest(CgiCommandExecutor, ConParams, url);
+            if (result != null)
+            {
+                Match match = Regex.Match(result, "(?<=N)(?<X>\\d+)(x)(?<Y>\\d+)");
+                width = StreamHelpers.IntParser.ParseOrDefault(match.Groups["X"].Value, 0);
+                height = StreamHelpers.IntParser.ParseOrDefault(match.Groups["Y"].Value, 0);
+            }
+            return Tuple.Create(width, height);
+        }
+
+        protected override void _SetDefaultArea()
+        {
+            var resol = getCameraResolution();
+            var url =
+                $"/cgi-bin/encoder?USER={ConParams.Login}&PWD={ConParams.Password}&CHANNEL={ConParams.ChannelNum}&MOTION_CONFIG=1,1,0,0,{resol.Item1 - 1},{resol.Item2 - 1},80,2,6";
+            if (StreamHelpers.CameraUrlBuilder.ExecuteCgiRequest(CgiCommandExecutor, ConParams, url) != null)
+                AddArea(new StreamHelpers.DetectionData(1, 0, 0, resol.Item1, resol.Item2, resol.Item1, resol.Item2, 50, false));
+        }
+    }
+    #endregion
+}

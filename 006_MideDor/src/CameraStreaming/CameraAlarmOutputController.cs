@@ -1,0 +1,105 @@
+using System;
+using System.Net;
+using System.Text.RegularExpressions;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Device.Alarm.DigitalOutputs;
+using StreamHelpers;
+
+namespace CameraStreaming
+{
+    /// <summary>
+    /// The camera cannot report output states, so the capability is switched off. Each switch logs
+    /// in again to obtain a fresh numeric session ID.
+    /// </summary>
+    internal class CameraAlarmOutputController : OutputControllerBase
+    {
+        #region Private Fields
+
+        private readonly CameraHttpSession httpSession = new CameraHttpSession();
+
+        #endregion Private Fields
+
+        #region Public Constructors
+
+        public CameraAlarmOutputController(ConnectionParameters connectionParameters)
+        {
+            ConnectionSettings = connectionParameters;
+            Capabilities.OutputsStatesRequestSupported = false;
+        }
+
+        #endregion Public Constructors
+
+        #region Public Methods
+
+        public override void SetAlarmOutput(int outputIndex, int level)
+        {
+            var sessionId = Login();
+            if (sessionId == 0)
+            {
+                // A zero ID means the login page did not carry a session.
+                throw new DigitalOutputsControllerException($"The session identifier is zero: {sessionId}");
+            }
+            //Очередность идентификатора имеет место быть только в устройстве. Даже реальный - не совпадает с порядковым в xml.
+            int outputId = outputIndex + 1;
+            const string url = "/asppage/common/Ajax_getAlarm_Request.asp";
+
+            var body =
+                $"AlarmOutFlag={level}" +
+                $"&AlarmOutId={outputId}" +
+                $"&AlarmOutDeviceType={1}" +
+                $"&ID={sessionId}";
+
+            CgiRequest alarmRequest = new CgiRequest(ConnectionSettings, url);
+
+            alarmRequest.SetContentType("application/x-www-form-urlencoded;charset=utf-8");
+
+            // The Referer imitates the camera's own alarm settings page, and it carries the same
+            // output and session IDs as the body.
+            alarmRequest.SetReferer($"{ConnectionSettings.Address}" +
+                                                      $"/asppage/common/alarmIOparam.asp?alarminid={1}&alarmoutid={outputId}&ret={1}&ID={sessionId}");
+
+            var request = WebRequestFactory.Create(alarmRequest);
+
+            CameraRequestBody requestBody = new CameraRequestBody(body);
+
+            string response = httpSession.Send(request, requestBody, null, null);
+
+            // Only the exact text "nRet=0", ignoring case, counts as success; any other reply
+            // throws.
+            if (!response.Equals("nRet=0", StringComparison.InvariantCultureIgnoreCase))
+            {
+                throw new DigitalOutputsControllerException($"Invalid response from the camera: {response}");
+            }
+        }
+
+        #endregion Public Methods
+
+        #region Private Methods
+
+        private int Login()
+        {
+            const string loginUrl = "/goform/WEB_UsrLoginProc";
+
+            string body =
+                $"LanguageParam={1}"+
+                $"&UserName={WebUtility.UrlEncode(ConnectionSettings.Login)}&Password={WebUtility.UrlEncode(ConnectionSettings.Password)}&B1={"Login"}&languageType={1}";
+
+            CgiRequest loginRequest = new CgiRequest(ConnectionSettings, loginUrl);
+            loginRequest.SetContentType("application/x-www-form-urlencoded");
+            loginRequest.SetReferer($"{ConnectionSettings.Address}/asppage/common/login.asp?id={1}&ret={1}");
+
+            WebRequest request = WebRequestFactory.Create(loginRequest);
+
+            CameraRequestBody requestBody = new CameraRequestBody(body);
+            string response = httpSession.Send(request, requestBody, null, null);
+
+            // The session ID is read from the vID = "…" assignment in the login page. If nothing
+            // matches, the group is empty and Convert.ToInt32 returns 0, which SetAlarmOutput then
+            // rejects.
+            var sessionIdRegex = new Regex("vID = \"(?<id>\\d*)\"");
+            return Convert.ToInt32(sessionIdRegex.Match(response).Groups["id"].Value);
+        }
+
+        #endregion Private Methods
+    }
+}

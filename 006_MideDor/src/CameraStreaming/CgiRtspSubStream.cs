@@ -1,0 +1,75 @@
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Utils.Cgi;
+
+namespace CameraStreaming
+{
+  #region MJPEG
+
+  internal class CgiRtspSubStream : StreamHelpers.RtspMotionStreamBase
+  {
+    public CgiRtspSubStream(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters)
+    {
+    }
+
+    //Подключение
+    protected override bool _ConnectRoutine(CancellationToken token)
+    {
+      // Default HTTP port is 80 when the address gives none.
+      ParseAddress(80);
+      //Запрос HTTP порта RTSP потока.
+      var httpPort = Port;
+      Port = ConfigReader.ReadPort(
+        $"http://{Host}:{httpPort}{"/config.cgi?action=list&group=Network.RTSP.Port"}",
+        Credentials);
+
+      // Main and sub stream use the same path; only the resolution query differs. Any other stream
+      // type leaves RtspPath unchanged.
+      if (SubStreamSettings.StreamType == StreamTypes.MainStream)
+      {
+        RtspPath = ""
+                      + "/mpeg4/media.amp"
+                      + BuildResolutionQuery();
+      }
+      else if (SubStreamSettings.StreamType == StreamTypes.SubStream)
+      {
+        RtspPath = ""
+                      + "/mpeg4/media.amp" //видеопоток на субпотоке всегда нулевой
+                      + BuildResolutionQuery();
+      }
+
+      return base._ConnectRoutine(token);
+    }
+
+    private string BuildResolutionQuery()
+    {
+      //#1  ?resolution=<width>x<height>
+      //     Change the resolution setting of the connecting channel to the specified width and height, e.g. ?resolution=320x240
+
+      var query = new System.Collections.Specialized.NameValueCollection();
+
+      // A resolution chosen in the settings wins; otherwise a fixed default per stream type is
+      // sent.
+      if (!SubStreamSettings.IsUsingCamResolutionSetting)
+      {
+        var resolution = StreamHelpers.CameraFormatConverter.ToCameraResolution(SubStreamSettings.VideoResolution);
+
+        query.Add("resolution", resolution);
+
+        return StreamHelpers.AppSettings.ToQueryString(query);
+      }
+
+      if (SubStreamSettings.StreamType == StreamTypes.MainStream)
+      {
+        return "?resolution=1920x1080";
+      }
+
+      // Any stream type other than main gets the lower default.
+      return "?resolution=640x360";
+    }
+  }
+
+  #endregion MJPEG
+}

@@ -1,0 +1,46 @@
+using System;
+using StreamHelpers;
+
+
+namespace CameraStreaming
+{
+    /// <summary>
+    /// Holds the realm, nonce and optional qop read from a digest challenge; the uri argument is
+    /// stored as Username.
+    /// </summary>
+    public class DigestAuthChallenge2
+    {
+        public string Realm;
+        public string Nonce;
+        public string Username;
+        public string Qop;
+        public string Algorithm;
+        public string Opaque;
+
+        public DigestAuthChallenge2(
+                 string data,
+                 string uri)
+        {
+            Realm = SdpParser.SplitHeaderValue(
+                                 data,
+                                 "realm=",
+                                 new char[] { '"' },
+                                 new char[] { '"' });
+            Nonce = SdpParser.SplitHeaderValue(
+                                 data,
+                                 "nonce=",
+                                 new char[] { '"' },
+                                 new char[] { '"' });
+            // qop is read only when present; otherwise it stays null.
+            if (data.Contains("qop"))
+            {
+                Qop = SdpParser.SplitHeaderValue(
+                                     data,
+                                     "qop=",
+                                     new char[] { '"' },
+                                     new char[] { ',' });
+            }
+            Username = uri;
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Threading;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.Utils.TimeSpans;
+using Basic.Device.Alarm;
+using Basic.Utils.Cgi;
+
+namespace CameraStreaming
+{
+  /// <summary>
+  /// Polls the state of input I0 and output O0 over CGI with Digest authentication.
+  /// </summary>
+  internal class DigitalInputStatusSubStream : AlarmSubStreamBase<String, StreamHelpers.DetectionData>
+  {
+    public DigitalInputStatusSubStream(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters)
+    {
+    }
+
+    protected override AlarmType GetAlarmDataType(string data)
+    {
+      return AlarmType.DryContactSensor;
+    }
+
+    protected override string RecieveData(CancellationToken token)
+    {
+      var request = new StreamHelpers.CgiRequest(DeviceSettings,
+                                                       "/asp/config.cgi?action=list&group=Input.I0.Active,Output.O0.Active");
+      request.SetAuthentication(WebRequestAuthenticationType.Digest);
+
+      var webRequest = StreamHelpers.WebRequestFactory.CreateGetRequest(request);
+
+      return CgiCommandExecutor.Execute(webRequest, null);
+    }
+
+    protected override bool _ConnectRoutine(CancellationToken token)
+    {
+      ParseAddress(80);
+
+      // Polls a single digital input. The connection is reported as made without any request being
+      // sent to the camera.
+      IOHelper = new PollingDigitalInputsHelper(OnDigitalInputChanged, 1);
+
+      return true;
+    }
+  }
+}

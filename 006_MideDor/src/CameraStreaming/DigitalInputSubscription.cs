@@ -1,0 +1,18 @@
+namespace CameraStreaming
+{
+    using StreamHelpers;
+
+    /// <summary>
+    /// Pairs an input id with the handler called when that input's data arrives.
+    /// </summary>
+    public class DigitalInputSubscription
+    {
+        public System.Action<DataSegment> OnInputChanged;
+        public byte InputId;
+        public DigitalInputSubscription(System.Action<DataSegment> handler, byte inputId)
+        {
+            OnInputChanged = handler;
+            InputId = inputId;
+        }
+    }
+}

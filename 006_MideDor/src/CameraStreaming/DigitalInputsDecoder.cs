@@ -1,0 +1,29 @@
+namespace CameraStreaming
+{
+    using System;
+    using DeviceEvents;
+    using StreamHelpers;
+
+    internal class DigitalInputsDecoder : Basic.Device.Alarm.DigitalInputs.DigitalInputsHelperBase<DataSegment>
+    {
+        public DigitalInputsDecoder(Action<int, int> triggerDigitalInputChanged) : base(triggerDigitalInputChanged)
+        {
+        }
+
+        /// <summary>
+        /// Only the first item is read. 2 reports input 0 as active, 32 as inactive, and any other
+        /// value changes nothing.
+        /// </summary>
+        protected override void _ProcessDigitalInputsData(DataSegment data)
+        {
+            if (data.GetItem(0) == 2)
+            {
+                AddCurrentDigitalInput(new DigitalInputState(0, 1));
+            }
+            else if (data.GetItem(0) == 32)
+            {
+                AddCurrentDigitalInput(new DigitalInputState(0, 0));
+            }
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using Basic.Device.Alarm.DigitalInputs;
+using System;
+using System.Text;
+using System.Text.RegularExpressions;
+using StreamHelpers;
+using DeviceEvents;
+
+namespace CameraStreaming
+{
+    class DigitalInputsJsonHelper : DigitalInputsHelperBase<DataSegment>
+    {
+        private readonly Regex channelRegex = new Regex(@"(?<=Channel""\s*:\s*)(\d+)(?=,\s*""Event"")");
+
+        private readonly Regex statusRegex = new Regex(@"(?<=Status""\s*:\s*"")(.*)(?=""\s*}\s*,\s*""Name"")");
+
+        public DigitalInputsJsonHelper(Action<int, int> _action)
+            : base(_action)
+        {
+        }
+
+        protected override void _ProcessDigitalInputsData(DataSegment segment)
+        {
+            if (segment == null)
+            {
+                return;
+            }
+            BufferSegment<byte> buffer = segment;
+            string @string = Encoding.UTF8.GetString(buffer.GetArray(), buffer.GetOffset(), buffer.GetCount());
+            Match match = channelRegex.Match(@string);
+            Match match2 = statusRegex.Match(@string);
+            if (!match.Success || !match2.Success)
+            {
+                return;
+            }
+            int id = int.Parse(match.Value);
+            int curDigitalInputState = (IntParser.EqualsIgnoreCase(match2.Value, "Start") ? 1 : 0);
+            DigitalInputState digitalInput = new DigitalInputState(id, curDigitalInputState);
+            AddCurrentDigitalInput(digitalInput);
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Device.Alarm;
+using StreamHelpers;
+
+namespace CameraStreaming
+{
+    /// <summary>
+    /// Reads motion events from a long-lived HTTP event stream in fixed 210-byte records.
+    /// </summary>
+    internal class EventStreamAlarmSubStream : AlarmSubStreamBase<String, DetectionData>
+    {
+        private Stream eventStream;
+        private readonly Byte[] buffer = new Byte[210];
+
+        public EventStreamAlarmSubStream(ConnectionParameters Settings, SubStreamParameters StreamOptions) : base(Settings, StreamOptions)
+        {
+            // Without camera motion detection enabled no helper is created.
+            if (GetDeviceSettings().IsCamMDEnabled)
+                MdHelper = new EventStreamMotionDetectionHelper(GetDeviceSettings(), NotifyMotionRegions, NotifyStateChanged);
+        }
+
+        #region AlarmSubStreamBase<...> implementation
+
+        protected override Boolean _ConnectRoutine(CancellationToken CloseConnectionSignal)
+        {
+            var XStreamPath = "/stream/event_stream.php?ch=1&strm=1&motion=1";
+
+            var Req = new CgiRequest(GetDeviceSettings(), XStreamPath);
+            var WebReq = (HttpWebRequest)WebRequest.Create(Req.GetUri());
+            WebReq.Credentials = Req.GetCredentials();
+
+            // GetResponse throws on HTTP errors, so a failed connection surfaces as an exception
+            // rather than false.
+            var WebResp = (HttpWebResponse)WebReq.GetResponse();
+            eventStream = WebResp.GetResponseStream();
+
+            return base._ConnectRoutine(CloseConnectionSignal);
+        }
+
+        protected override AlarmType GetAlarmDataType(String AlarmDataItem) => AlarmType.Motion;
+
+        protected override void _DisconnectAndFreeRoutine()
+        {
+            eventStream.Dispose();
+            base._DisconnectAndFreeRoutine();
+        }
+
+        protected override String RecieveData(CancellationToken CloseConnectionSignal)
+        {
+            // Blocks until exactly 210 bytes are read; the record size must match the buffer
+            // length.
+            StreamReadHelper.ReadExactly(eventStream, buffer, 0, 210);
+
+            return Encoding.UTF8.GetString(buffer);
+        }
+
+        #endregion AlarmSubStreamBase<...> implementation
+    }
+}

@@ -1,0 +1,74 @@
+using HttpUtility = System.Web.HttpUtility;
+using HttpWebResponse = System.Net.HttpWebResponse;
+using HttpWebRequest = System.Net.HttpWebRequest;
+using StreamTypes = Gardalor.StreamTypes;
+using Gardalor.Config;
+using Gardalor.IpDevices.Exceptions;
+using Gardalor.RealTimeFrameProviding;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml.XPath;
+using StreamHelpers;
+
+
+namespace CameraStreaming
+{
+    /// <summary>
+    /// Logs in through a form post to get a session id that every stream and logout URL needs.
+    /// </summary>
+    internal class LoginSessionConnection : RealTimeConnectionBase
+    {
+        private string _sessionId;
+        private readonly CameraHttpSession _httpSession = new();
+        private readonly Regex _sessionIdRegex = new Regex("sessionID=(?<sessionId>\\d+)", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
+
+        public LoginSessionConnection(
+                   ConnectionParameters connectionParameters,
+                   SubStreamParameters subStreamParameters) :
+                   base(connectionParameters, subStreamParameters)
+        {
+        }
+
+        protected override bool _ConnectRoutine(CancellationToken token)
+        {
+            string relativeUri = "/login.cs";
+            // Credentials are inserted without URL encoding, so characters such as & or = change
+            // the form fields.
+            string postData = string.Format("action=login&userName={0}&password={1}", GetConnectionParameters().Login, GetConnectionParameters().Password);
+            string stringForCheck = CameraUrlBuilder.SendPostRequest(_httpSession, GetConnectionParameters(), relativeUri, postData);
+            Match match = _sessionIdRegex.Match(stringForCheck);
+            // A reply without sessionID=digits counts as failed authorization.
+            if (!match.Success)
+            {
+                throw new UnauthorizedException();
+            }
+            _sessionId = (match.Groups["sessionId"].Value);
+            return base._ConnectRoutine(token);
+        }
+
+        protected override void _DisconnectAndFreeRoutine()
+        {
+            // Logout uses the stored session id; it is null if the login never succeeded.
+            string relativeUri = string.Format("/logout.cs?sessionID={0}&action=logout", _sessionId);
+            CameraUrlBuilder.SendGetRequest(_httpSession, GetConnectionParameters(), relativeUri);
+            base._DisconnectAndFreeRoutine();
+        }
+
+        protected override string BuildStreamUrl()
+        {
+            // The main stream maps to channel 1 and any other type maps to channel 3.
+            var streamType = GetSubStreamParameters().StreamType == StreamTypes.Main ? 1 : 3;
+            var channel = GetSubStreamParameters().StreamType == StreamTypes.Main ? "Channel1" : "Channel3";
+            return string.Format("/StreamingSetting?version=1.0&sessionID={0}&action=getRTSPStream&ChannelID={1}&ChannelName={2}&EncoderPort=0", _sessionId, streamType, channel);
+        }
+
+        /// <summary>
+        /// The RTSP port is always 554, whatever port the connection settings give.
+        /// </summary>
+        protected override int GetRtspPort()
+        {
+            return 554;
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.ViewModels.LiveSettings;
+using Basic.Device.Alarm.Detection;
+using Basic.Deprecated;
+using System;
+using System.Windows;
+using StreamHelpers;
+
+namespace CameraStreaming
+{
+    class MotionDetectionHelper3 : DetectionBaseHelper<DataSegment, DetectionData>
+    {
+        public MotionDetectionHelper3(
+            ConnectionParameters connectionSettings,
+            Action<Rect[]> onDetected,
+            Action onReset)
+            : base(connectionSettings, onDetected, onReset, false)
+        {
+        }
+
+        protected override bool IsNullableDataAllowed => true;
+
+        protected override bool? _ProcessDetectionData(DetectionData detectionData, DataSegment segment)
+        {
+            if (segment == null) return null;
+            return segment.GetByte(20) != (byte)0;
+        }
+    }
+}

@@ -1,0 +1,136 @@
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.Util;
+using Basic.Utils.Network;
+using System;
+using System.Net;
+using System.Threading;
+
+namespace CameraStreaming
+{
+    /// <summary>
+    /// Connector using param.fcgi queries: it finds the RTSP port, picks the stream that uses mpeg4
+    /// and reads that stream's URL.
+    /// </summary>
+    public class ParamQueryConnector : ParamConnectorBase
+    {
+        /// <summary>
+        /// This field is static, so the stream index chosen by one connection is shared with every
+        /// instance and with ApplyCameraSettings.
+        /// </summary>
+        private static string streamIndex = "0";
+
+        public ParamQueryConnector(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters)
+        {
+        }
+
+        protected override string GetMainStreamPath()
+        {
+            return null;
+        }
+
+        protected override string GetSecondStreamPath()
+        {
+            return null;
+        }
+
+        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        {
+            HotlSclHHs3 = StreamHelpers.NetworkAddressHelper.xWMPju4N7nu(DeviceSettings.Address, AddressPart.IP, DeviceSettings.Address);
+            // This query puts the address, with any port, straight into the URL rather than using
+            // the parsed host.
+            var text = StreamHelpers.HttpHelper2.mEUlyorJigT(V5glS1bbuGO, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Network.real.rtspport", DeviceSettings.Address));
+            StreamHelpers.Logger.dAelgGgQurS("Definition Port." + Environment.NewLine + "Request: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Network.real.rtspport", DeviceSettings.Address) + Environment.NewLine + "Answer: " + text);
+            if (string.IsNullOrEmpty(text))
+            {
+                return false;
+            }
+
+            oNMlSrSnejO = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(text, "rtspport", new char[] { '=' }, new char[0]));
+            var textByUrl = StreamHelpers.HttpHelper2.mEUlyorJigT(V5glS1bbuGO, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", DeviceSettings.Address));
+            var textByUrl2 = StreamHelpers.HttpHelper2.mEUlyorJigT(V5glS1bbuGO, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", DeviceSettings.Address));
+            StreamHelpers.Logger.dAelgGgQurS("Definition Codec type." + Environment.NewLine + "Request: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", DeviceSettings.Address) + Environment.NewLine + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", DeviceSettings.Address) + Environment.NewLine + "Answer: " + textByUrl + Environment.NewLine + textByUrl2);
+            // Stream 0 wins when both streams report mpeg4; if neither does, the connect fails.
+            if (textByUrl.Contains("mpeg4"))
+            {
+                streamIndex = "0";
+            }
+            else if (textByUrl2.Contains("mpeg4"))
+            {
+                streamIndex = "1";
+            }
+            else
+            {
+                return false;
+            }
+
+            var textByUrl3 = StreamHelpers.HttpHelper2.mEUlyorJigT(V5glS1bbuGO, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Server.RTSP.S0.Unicast.RTP{1}.url", DeviceSettings.Address, streamIndex));
+            StreamHelpers.Logger.dAelgGgQurS("Definition Mediaputi." + Environment.NewLine + "Request: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Server.RTSP.S0.Unicast.RTP{1}.url", DeviceSettings.Address, streamIndex) + Environment.NewLine + "Answer: " + textByUrl3);
+            if (string.IsNullOrEmpty(textByUrl3))
+            {
+                return false;
+            }
+
+            // The URL is split on the RTSP port, and the part after it becomes the path, e.g. a
+            // URL with ":554/x" leads to "/x".
+            aLTlSb6VVgv = "/" + StreamHelpers.SdpParser.SplitHeaderValue(textByUrl3, oNMlSrSnejO.ToString(), new char[] { '/' }, new char[0]);
+            return base._ConnectRoutine(cancellationToken);
+        }
+
+        /// <summary>
+        /// Sends resolution and frame rate updates to the mpeg4 settings of the stream picked by
+        /// the last connect.
+        /// </summary>
+        public static new void ApplyCameraSettings(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters)
+        {
+            var networkCredential = new NetworkCredential(connectionParameters.Login, connectionParameters.Password);
+            StreamHelpers.NetworkAddressHelper.xWMPju4N7nu(connectionParameters.Address, AddressPart.IP, connectionParameters.Address);
+            int.Parse(StreamHelpers.NetworkAddressHelper.xWMPju4N7nu(connectionParameters.Address, AddressPart.Port, "80"));
+            if (!subStreamParameters.IsUsingCamResolutionSetting)
+            {
+                string width = StreamHelpers.CameraFormatConverter.ToCameraResolution(subStreamParameters.VideoResolution);
+                // Only the width is kept, e.g. "704x576" becomes 704 and maps to "4cif"; a value
+                // with no "x" throws here.
+                width = width.Substring(0, width.IndexOf("x"));
+                string value;
+                if (int.Parse(width) == 176)
+                {
+                    value = "qcif";
+                }
+                else if (int.Parse(width) == 352)
+                {
+                    value = "cif";
+                }
+                else if (int.Parse(width) == 704)
+                {
+                    value = "4cif";
+                }
+                else if (int.Parse(width) == 320)
+                {
+                    value = "qvga";
+                }
+                else if (int.Parse(width) == 640)
+                {
+                    value = "vga";
+                }
+                else if (int.Parse(width) == 720)
+                {
+                    value = "d1";
+                }
+                else
+                {
+                    value = "vga";
+                }
+
+                var textByUrl = StreamHelpers.HttpHelper2.mEUlyorJigT(networkCredential, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", connectionParameters.Address, streamIndex, value));
+                StreamHelpers.Logger.dAelgGgQurS("Change permission." + Environment.NewLine + "Request: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", connectionParameters.Address, streamIndex, value) + Environment.NewLine + "Answer: " + textByUrl);
+            }
+
+            // The frame rate is sent as it is, with no range check.
+            if (!subStreamParameters.IsUsingCamFrameRateSetting)
+            {
+                var textByUrl2 = StreamHelpers.HttpHelper2.mEUlyorJigT(networkCredential, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", connectionParameters.Address, streamIndex, subStreamParameters.LiveFrameRate));
+                StreamHelpers.Logger.dAelgGgQurS("Shift FPS." + Environment.NewLine + "Request: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", connectionParameters.Address, streamIndex, subStreamParameters.LiveFrameRate) + Environment.NewLine + "Answer: " + textByUrl2);
+            }
+        }
+    }
+}

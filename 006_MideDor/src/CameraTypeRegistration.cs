@@ -1,0 +1,83 @@
+using Gardalor.Config;
+using Gardalor.Config.Core;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Registration;
+using Gardalor.Network.Multicast;
+using Gardalor.RealTimeFrameProviding;
+using MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection;
+using System;
+using System.Collections.Generic;
+
+	public static class CameraTypeRegistration 
+	{
+		public static Gardalor.IpDevices.Registration.DevType_RegInfo RegisterDeviceType(Gardalor.IPluginHost camServ, Guid deviceTypeGuid, string model, string brend){
+			Gardalor.IpDevices.Registration.DevType_RegInfo planerTrack_Info = new Gardalor.IpDevices.Registration.DevType_RegInfo()				
+				{
+					DeviceTypeGuid = deviceTypeGuid,
+					DevTypeModelName = model,
+					DevTypeBrandName = brend,
+					Capabilities = (DevType_Capabilities)90334,
+					StorageType = (DeviceStorageType)2,
+
+					ArchivePlaybackSpeeds = ArchiveSubStream4.SpeedSteps,
+					ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>
+					{
+						NetworkPortCatalog.DefaultPortDescriptor,
+						DetectionNetworkPorts.CaldabexDetectionPort
+					},
+					SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.G711AOutputSoundCodec(320),
+					GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+					{				
+						CameraService t = new CameraService(conParam, subParams);
+
+						t.archiveProvider = new ArchiveFragmentProvider11(conParam);
+								
+						t.channelTypeImpClasses[(ChannelStreamTypes)32] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+						t.channelTypeImpClasses[(ChannelStreamTypes)64] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+						t.channelTypeImpClasses[(ChannelStreamTypes)16] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+						t.channelTypeImpClasses[(ChannelStreamTypes)1] = typeof(SingleSourceCameraSubStream);
+						t.channelTypeImpClasses[(ChannelStreamTypes)4] = typeof(SingleSourceCameraSubStream);
+						t.channelTypeImpClasses[(ChannelStreamTypes)128] = typeof(ArchiveSubStream4);
+						t.channelTypeImpClasses[(ChannelStreamTypes)256] = typeof(ArchiveSubStream4);
+						
+						
+						CameraService rs = t;
+						if (subParams.Length == 2)  // есть второй поток
+						{
+							rs.channelTypeImpClasses[(ChannelStreamTypes)2] = typeof(SingleSourceCameraSubStream);
+							rs.channelTypeImpClasses[(ChannelStreamTypes)8] = typeof(SingleSourceCameraSubStream);
+						}
+
+						return rs;
+					}
+				};
+				
+				camServ.RegisterDevType(planerTrack_Info);
+
+				Gardalor.IpDevices.Registration.MediaStream_RegInfo pt_MediaStreamInfo = new Gardalor.IpDevices.Registration.MediaStream_RegInfo()
+				{
+					DeviceTypeGuid = planerTrack_Info.DeviceTypeGuid,
+					StreamFormat = (Gardalor.Config.VideoStreamFormats)3,
+					ConnectionType = (Gardalor.IpDevices.Registration.NetworkConnectionTypes)5
+				};
+				pt_MediaStreamInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)503; // задаем поддерживаемые типы потоков
+				
+				Gardalor.IpDevices.Registration.MediaStream_RegInfo t_MediaStreamInfo = pt_MediaStreamInfo;
+				
+				camServ.RegisterMediaStreamInfo(t_MediaStreamInfo);
+
+				Gardalor.IpDevices.Registration.MediaStream_RegInfo pr_MediaStreamInfo = new Gardalor.IpDevices.Registration.MediaStream_RegInfo()
+				{
+					DeviceTypeGuid = planerTrack_Info.DeviceTypeGuid,
+					StreamFormat = (Gardalor.Config.VideoStreamFormats)4,
+					ConnectionType = (Gardalor.IpDevices.Registration.NetworkConnectionTypes)5
+				};
+				pr_MediaStreamInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)503;
+
+				Gardalor.IpDevices.Registration.MediaStream_RegInfo r_MediaStreamInfo = pr_MediaStreamInfo;
+				
+				MediaStreamRegistrar.RegisterMediaStreamSupplentaryEx(camServ, r_MediaStreamInfo);
+
+				return planerTrack_Info;
+		}
+	}

@@ -1,0 +1,171 @@
+using System;
+
+using Gardalor.RealTimeFrameProviding;
+
+using System.Threading;
+
+
+
+
+using System.Text;
+
+using System.Collections.Generic;
+
+using System.Net;
+
+
+
+
+
+
+
+
+/// <summary>
+/// RTSP stream whose path and port are read from the camera's admin getparam.cgi page before
+/// connecting.
+/// </summary>
+public class CgiCameraStream : RtspStreamProviderBase
+{
+	public CgiCameraStream(ConnectionParameters conParams, SubStreamParameters subParams)
+		: base(conParams, subParams)
+	{
+	}
+
+	protected override bool OnStarting(CancellationToken b)
+	{
+		// The RTSP host is the IP part of the configured address, with any HTTP port left out.
+		host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.IP, string.Empty);
+		Path2 = ReadStreamPath();
+		// Without an access name there is nothing to request, so startup stops here.
+		if (string.IsNullOrEmpty(Path2))
+		{
+			return false;
+		}
+		return base.OnStarting(b);
+	}
+
+	protected override string ReadStreamPath()
+	{
+		string result = null;
+		string requestUriString = $"http://{conParams.Address}{"/cgi-bin/admin/getparam.cgi"}";
+		HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(requestUriString);
+		httpWebRequest.Method = "GET";
+		httpWebRequest.ProtocolVersion = new Version(1, 1);
+		httpWebRequest.Accept = "*/*";
+		httpWebRequest.UserAgent = ClientInfo.UserAgent;
+		httpWebRequest.Headers.Add(HttpRequestHeader.CacheControl, "no-cache");
+		httpWebRequest.Headers.Add(HttpRequestHeader.Authorization, $"Basic {BasicAuthEncoder.EncodeBasic(conParams.Login, conParams.Password)}");
+		if (ClientInfo.IsProxyDisabled())
+		{
+			httpWebRequest.Proxy = null;
+		}
+		HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+		if (httpWebResponse.StatusCode != HttpStatusCode.OK)
+		{
+			return result;
+		}
+		System.IO.Stream responseStream = httpWebResponse.GetResponseStream();
+		// The whole reply is collected into one buffer, then decoded as ASCII text of "key=value"
+		// lines ending in CR.
+		byte[] array = new byte[8192 + 1024];
+		int num = 1024;
+		int num2 = 0;
+		int num3 = 0;
+		while ((num3 = responseStream.Read(array, num2, num)) > 0)
+		{
+			num2 += num3;
+		}
+		responseStream.Close();
+		httpWebResponse.Close();
+		string @string = System.Text.Encoding.ASCII.GetString(array, 0, num2);
+		Dictionary<string, string> dictionary = new Dictionary<string, string>();
+		dictionary.Add("network.rtspport", ParamParser.GetFieldValue(@string, "network.rtspport", new char[] { '=' }, new char[] { '\r' }));
+		dictionary.Add("network.accessname", ParamParser.GetFieldValue(@string, "network.accessname", new char[] { '=' }, new char[] { '\r' }));
+		dictionary.Add("video.resolution", ParamParser.GetFieldValue(@string, "video.resolution", new char[] { '=' }, new char[] { '\r' }));
+		dictionary.Add("audio.type", ParamParser.GetFieldValue(@string, "audio.type", new char[] { '=' }, new char[] { '\r' }));
+		dictionary.Add("audio.aacbitrate", ParamParser.GetFieldValue(@string, "audio.aacbitrate", new char[] { '=' }, new char[] { '\r' }));
+		// The path is "/" plus the trimmed access name, e.g. "live.sdp" gives "/live.sdp".
+		result = $"/{dictionary["network.accessname"].Trim()}";
+		// The port is overwritten only when the camera reports one; otherwise the existing value
+		// stays.
+		if (!string.IsNullOrEmpty(dictionary["network.rtspport"]))
+		{
+			port = Int32.Parse(dictionary["network.rtspport"].Trim());
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// No fallback path exists for this camera.
+	/// </summary>
+	protected override string GetAlternatePath()
+	{
+		return null;
+	}
+
+	/// <summary>
+	/// Pushes resolution, compression and frame rate to the camera for each setting the sub-stream
+	/// does not take from the camera. The target is the first of streams s0 to s3 whose codec is
+	/// MPEG-4.
+	/// </summary>
+	public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
+	{
+		NetworkCredential credentials = new NetworkCredential(conParams.Login, conParams.Password);
+		int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
+		if (!subParams.IsUsingCamResolutionSetting || !subParams.IsUsingCamCompressionSetting || !subParams.IsUsingCamFrameRateSetting)
+		{
+			string requestUriUri = null;
+			string cGIString = $"http://{conParams.Address}{"/cgi-bin/viewer/getparam.cgi?videoin"}";
+			Dictionary<string, string> dictionary = CameraHttpClient3.GetParameters(credentials, cGIString);
+			Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + cGIString + Environment.NewLine + "Ответ: " + dictionary.Count);
+			// The camera returns values with single quotes, so the comparison includes them.
+			if (dictionary["videoin_c0_s0_codectype"] == "'mpeg4'")
+			{
+				requestUriUri = "/cgi-bin/operator/setparam.cgi?videoin_c0_s0_";
+			}
+			else if (dictionary["videoin_c0_s1_codectype"] == "'mpeg4'")
+			{
+				requestUriUri = "/cgi-bin/operator/setparam.cgi?videoin_c0_s1_";
+			}
+			else if (dictionary["videoin_c0_s2_codectype"] == "'mpeg4'")
+			{
+				requestUriUri = "/cgi-bin/operator/setparam.cgi?videoin_c0_s2_";
+			}
+			else if (dictionary["videoin_c0_s3_codectype"] == "'mpeg4'")
+			{
+				requestUriUri = "/cgi-bin/operator/setparam.cgi?videoin_c0_s3_";
+			}
+			else
+			{
+				requestUriUri = string.Empty;
+			}
+			// If no MPEG-4 stream is found, nothing is changed.
+			if (!string.IsNullOrEmpty(requestUriUri))
+			{
+				if (!subParams.IsUsingCamResolutionSetting)
+				{
+					// The first three characters of the resolution code are removed before it is
+					// sent.
+					cGIString = $"http://{conParams.Address}{requestUriUri}resolution={ResolutionFormatter.ToResolutionCode(subParams.VideoResolution).Substring(3)}";
+					string text = CameraHttpClient3.SendRequest(credentials, cGIString);
+					Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + cGIString + Environment.NewLine + "Ответ: " + text);
+				}
+				if (!subParams.IsUsingCamCompressionSetting)
+				{
+					// Compression level maps to quantiser by halving, e.g. 10 gives 5; level 0
+					// maps to 1.
+					int num = ((subParams.CompressionLevel != 0) ? (subParams.CompressionLevel / 2) : 1);
+					cGIString = $"http://{conParams.Address}{requestUriUri}mpeg4_quant={num}";
+					string text2 = CameraHttpClient3.SendRequest(credentials, cGIString);
+					Logger.Log("Смена компрессии." + Environment.NewLine + "Запрос: " + cGIString + Environment.NewLine + "Ответ: " + text2);
+				}
+				if (!subParams.IsUsingCamFrameRateSetting)
+				{
+					cGIString = $"http://{conParams.Address}{requestUriUri}mpeg4_maxframe={subParams.LiveFrameRate}";
+					string text3 = CameraHttpClient3.SendRequest(credentials, cGIString);
+					Logger.Log("Смена фпс." + Environment.NewLine + "Запрос: " + cGIString + Environment.NewLine + "Ответ: " + text3);
+				}
+			}
+		}
+	}
+}

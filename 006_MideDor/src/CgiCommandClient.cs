@@ -1,0 +1,23 @@
+using System.Net;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Utils.Cgi;
+
+internal static class CgiCommandClient
+{
+    /// <summary>
+    /// One requester is shared by every command from every camera.
+    /// </summary>
+    private static readonly HttpRequester Requester =
+        new HttpRequester(false);
+
+    public static string ExecuteCgiCommand(ConnectionParameters connectionParameters, string commandQuery)
+    {
+        CgiRequest webRequestParameters = new CgiRequest(connectionParameters,
+            commandQuery);
+        webRequestParameters.SetAuthentication(WebRequestAuthenticationType.Basic);
+        WebRequest request = RequestFactory.Create(webRequestParameters);
+        // Returns the response body as text for the caller to log or ignore.
+        string result = Requester.Execute(request, null, null, null);
+        return result;
+    }
+}

@@ -1,0 +1,22 @@
+using System.Net;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Utils.Cgi;
+
+internal static class CgiCommandHelper
+{
+    public static string ExecuteCgiCommand(ConnectionParameters connectionParameters, string commandQuery)
+    {
+        // Every command is sent with Basic authentication; the response body is returned as text.
+        var cgiRequest = new CgiRequest2(connectionParameters, commandQuery);
+        cgiRequest.SetAuthenticationType(WebRequestAuthenticationType.Basic);
+
+        WebRequest webRequest = WebRequestFactory.CreateWebRequest(cgiRequest);
+        var answer = HttpCommandSender.SendRequest(webRequest, null, null, null);
+        return answer;
+    }
+
+    /// <summary>
+    /// One sender is shared by all cameras and commands.
+    /// </summary>
+    private static readonly HttpRequestSender HttpCommandSender = new HttpRequestSender(false);
+}

@@ -1,0 +1,160 @@
+internal class CgiPtzController : PtzControllerBase
+{
+	private const string _onCommand = "on";
+	private const string _offCommand = "off";
+	private readonly string _commandPrefix;
+
+
+	public CgiPtzController(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
+		: base(conParams)
+	{
+		var channelNumber = ConnectionHelper.GetChannelNumberThatStartsFromZero(conParams);
+		_commandPrefix = string.Format(@"/cgi-bin/ptz_cgi?user={0}&pwd={1}&channel={2}", conParams.Login, conParams.Password,
+			channelNumber);
+	}
+
+
+	public override void ReloadCapabilities()
+	{
+		base.ReloadCapabilities();
+
+	    string getCapResult = HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, _commandPrefix + "&info=1");
+        if (!PtzCapabilityParser.TryParse(getCapResult, out PtzCapabilities2))
+		{
+			PtzCapabilities2 = new Gardalor.IpDevices.PTZ.PtzCapabilities();
+			Logger.LogError("Couldn't get ptz capabilities from device. {725E6B93-BD3F-42D6-BF09-5B7D50465B92}");
+		}
+
+		SetMaxRangeForContiniousPosition(20);
+	}
+
+	public override string[] GetPresetsNames()
+	{
+        return Presets;
+	}
+
+
+	public override void SetPresetPosition(int presetNumber)
+	{
+		var displayNumber = presetNumber + 1;
+
+		var request = string.Format("{0}&gotopresetno={1}", _commandPrefix, displayNumber);
+
+        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+	}
+
+
+	public override void SetAutoFocus()
+	{
+	    var request = string.Format("{0}&autofocus=on", _commandPrefix);
+
+	    HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+	}
+
+	public override void ContiniousIrisOpen(int velocityParameterRation)
+	{
+		ContiniousIris(velocityParameterRation);
+	}
+
+	public override void ContiniousIrisClose(int velocityParameterRation)
+	{
+		velocityParameterRation = -velocityParameterRation;
+	    ContiniousIris(velocityParameterRation);
+	}
+
+	public override void TurnOnInfraredLight()
+	{
+		SwitchLight(true);
+	}
+
+
+	public override void TurnOffInfraredLight()
+	{
+		SwitchLight(false);
+	}
+
+	public override void TurnOnWiper()
+	{
+		SwitchWiper(true);
+	}
+
+	public override void TurnOffWiper()
+	{
+		SwitchWiper(false);
+	}
+
+	protected override void ContiniousMove(int horVelocityParameterRation, int verVelocityParameterRation)
+	{
+        var request = string.Format("{0}&continuouspantilt={1},{2}", _commandPrefix, horVelocityParameterRation, verVelocityParameterRation);
+        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+	}
+
+
+	protected override void ContiniousZoomIn(int velocityParameterRation)
+	{
+        var request = string.Format("{0}&continuouszoom={1}", _commandPrefix, velocityParameterRation);
+
+        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+	}
+
+	protected override void MoveZoomReverse(int velocityParameterRation)
+	{
+		velocityParameterRation = -velocityParameterRation;
+		ContiniousZoomIn(velocityParameterRation);
+	}
+
+
+	protected override void ContiniousFocusNear(int velocityParameterRation)
+	{
+        var request = string.Format("{0}&continuousfocus={1}", _commandPrefix, velocityParameterRation);
+
+        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+	}
+
+	protected override void MoveFocusReverse(int velocityParameterRation)
+	{
+		velocityParameterRation = -velocityParameterRation;
+		ContiniousFocusNear(velocityParameterRation);
+	}
+
+	protected override void StopPanTilt()
+	{
+        ContiniousMove(0,0);
+	}
+
+	protected override void StopZoom()
+	{
+		ContiniousZoomIn(0);
+	}
+
+	protected override void StopContiniousFocus()
+	{
+		ContiniousFocusNear(0);
+	}
+
+
+	private void ContiniousIris(int velocityParameterRation)
+	{
+        var request = string.Format("{0}&continuousiris={1}", _commandPrefix, velocityParameterRation);
+        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+	}
+
+	private void SwitchLight(bool light)
+	{
+		var lightOnOff = light ? _onCommand : _offCommand;
+
+        var request = string.Format("{0}&light={1}", _commandPrefix, lightOnOff);
+
+        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+	}
+
+
+	private void SwitchWiper(bool wiper)
+	{
+		var wiperOnOff = wiper ? _onCommand : _offCommand;
+
+        var request = string.Format("{0}&wiper={1}", _commandPrefix, wiperOnOff);
+
+        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+	}
+}

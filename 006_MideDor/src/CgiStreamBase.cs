@@ -1,0 +1,92 @@
+using System;
+using Gardalor.Frames.Video;
+using System.Collections.Concurrent;
+using Gardalor.Frames.Sound;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Base for the main-stream providers. It opens an EpnStreamSession and passes the received video
+/// and audio on as frames.
+/// </summary>
+public abstract class CgiStreamBase : FrameProviderBase7
+{
+    protected VideoFrameSource VideoSink;
+    private SoundFrameSource _audioExtractor;
+    protected EpnStreamSession session;
+    protected int streamId;
+
+    protected CameraSettings PacketBuffer = new FrameBuffer6();
+    private readonly AudioCodec _epnAudioBuffer = new ImaAdpcmCodec(8000, GBitOrder.MSBFirst);
+
+    public CgiStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
+
+    protected override bool StartSession(System.Threading.CancellationToken b)
+    {
+        // The inactivity limit is 15000, tripled to 45000 when IsSourceSource2 holds.
+        int inactivityTreshold = 15000;
+        if (IsSourceSource2())
+        {
+            inactivityTreshold = inactivityTreshold * 3;
+        }
+
+        // Audio is requested from the camera only when sound is turned on for the connection.
+        if (conParams.IsSoundOn)
+        {
+            session = new EpnStreamSession(
+                Credentials2, host, port, streamId, conParams.IsNarrow, inactivityTreshold,
+                MideDor.DevCon.EverFocus.Models.EvFocusEpn.Video.EpnStreamType.VideoAndAudio,
+                224, 0);
+        }
+        else
+        {
+            session = new EpnStreamSession(
+                Credentials2, host, port, streamId, conParams.IsNarrow, inactivityTreshold,
+                MideDor.DevCon.EverFocus.Models.EvFocusEpn.Video.EpnStreamType.VideoOnly,
+                224, 0);
+        }
+
+        return session.Initialize();
+    }
+
+    /// <summary>
+    /// The session is cleared even when Disconnect throws, so a later start builds a new one; the
+    /// exception is still rethrown.
+    /// </summary>
+    protected override void StopSession()
+    {
+        try
+        {
+            if (session != null)
+            {
+                session.Disconnect();
+                session = null;
+            }
+        }
+        catch (Exception)
+        {
+            session = null;
+            throw;
+        }
+    }
+
+    /// <summary>
+    /// Both extractors are created and subscribed before receiving starts, so no frame arrives
+    /// before a handler exists.
+    /// </summary>
+    protected override void BeginStreaming(System.Threading.CancellationToken b)
+    {
+        VideoSink = new VideoFrameSource(ReferencedBytesFactory);
+        VideoSink.Extracted += frame => RaiseVideoFrameCaptured(frame);
+
+        _audioExtractor = new SoundFrameSource(ReferencedBytesFactory);
+        _audioExtractor.Extracted += frame => this.RaiseSoundFrameCaptured(frame);
+
+        session.StartReceiving(
+            b1 => VideoSink.Handle(b1, true, PacketBuffer),
+            b1 => _audioExtractor.Handle(b1, _epnAudioBuffer),
+            null, b);
+    }
+}

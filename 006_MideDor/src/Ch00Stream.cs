@@ -1,0 +1,27 @@
+using Gardalor.RealTimeFrameProviding;
+using System;
+
+/// <summary>
+/// Stream with a fixed port 554. HighQuality maps to /ch00/0 and all other types to /ch00/1.
+/// </summary>
+internal class Ch00Stream : StreamProviderBase8
+{
+    public Ch00Stream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
+
+    protected override int ResolvePort()
+    {
+        return 554;
+    }
+
+    protected override string GetStreamPath()
+    {
+        string psPath =
+        String.Format("/ch00/{0}",
+        (SubParams.StreamType == Gardalor.StreamTypes.HighQuality) ? 0 : 1);
+
+        return psPath;
+    }
+}

@@ -1,0 +1,61 @@
+using Gardalor.RealTimeFrameProviding;
+using Basic.Utils.General;
+using Basic.Utils.Network;
+using Gardalor;
+
+
+class DetectionRtspProvider : StreamProviderBase8
+{
+    private MideDor.DevCon.CNB.Models.LDC3050IR.Detection.CNB_LDC3050IR_DetectionHelper videoMotionDetector = null;
+
+    public DetectionRtspProvider(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
+
+    /// <summary>
+    /// Формирует подсекцию стрима камеры, которая представляет из себя URI определенного трека камеры - основного или дополнительного.
+    /// </summary>
+    /// <returns></returns>
+    protected override string TryGetStreamInternalSubUri()
+    {
+        string templStreamU = "/StdCh{0}";
+        // Gives /StdCh1 for the main stream and /StdCh2 for every other stream type.
+        return string.Format(templStreamU, base.SubParams.StreamType == StreamTypes.Main ? 1 : 2); // '1' - для основного ('MainStream'), '2' - для альтернативного ('SubStream').
+    }
+
+    /// <summary>
+    /// Формирует порт доступа к видеопотоку камеры.
+    /// </summary>
+    /// <returns></returns>
+    protected override int GetRtspPort()
+    {
+        return 554;
+    }
+
+
+    protected override void ProcessFrame(Basic.Data.ByteDataChunk dataChunk, bool isKeyFrame, double optimizedFrameRate)
+    {
+        if (dataChunk == null)
+            return;
+
+        // Data is passed on only while camera motion detection is turned on; otherwise frames are
+        // dropped here.
+        if (conParams.IsCamMDEnabled)
+        {
+            // The helper is created on the first frame that needs it and reused for all later
+            // frames.
+            if (videoMotionDetector == null)
+            {
+                videoMotionDetector = new MideDor.DevCon.CNB.Models.LDC3050IR.Detection.CNB_LDC3050IR_DetectionHelper(conParams,
+                    HandleShapesAcquisition, HandleDetectionEvent, false);
+                // Initialize runs once, right after creation and before any data reaches the
+                // helper.
+                videoMotionDetector.Initialize();
+            }
+
+            videoMotionDetector.ProcessDetectionData(dataChunk);
+        }
+        
+    }
+}

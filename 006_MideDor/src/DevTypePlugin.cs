@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using Basic.Utils.Cgi;
+using Gardalor.IpDevices;
+using Gardalor;
+using Gardalor.IpDevices.Registration;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Device.CameraService;
+
+public class DevTypePlugin : IPlugin
+{
+    public const string DeviceTypeGuidText = "9CB0B0DC-396D-489A-BF01-CCE7FA9AFE61";
+    public const string BrandName = "Grandstream";
+    public static Dictionary<Guid, string> DeviceModels;
+    private void RegisterDeviceType(IPluginHost host)
+    {
+        DevType_RegInfo c = new DevType_RegInfo();
+        c.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
+        // This requires the static constructor to have filled DeviceModels with this GUID first;
+        // otherwise the indexer throws.
+        c.DevTypeModelName = DeviceModels[c.DeviceTypeGuid];
+        c.DevTypeBrandName = BrandName;
+        c.Capabilities =DevType_Capabilities.MultiformatStreamSupport |DevType_Capabilities.ExternalNetworkPortSupport |DevType_Capabilities.PresetsSupport |DevType_Capabilities.DeviceParamsSupport |DevType_Capabilities.RelaysPollingSupport |DevType_Capabilities.MotionSupport;
+        c.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>{ NetworkPortCatalog.DefaultPortDescriptor };
+        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+        {
+            var m = new CameraService(conParam, subParams);
+            m.PtzController = new PtzController7(conParam);
+            m.DigitalOutputs = new AlarmOutputController3(conParam);
+            m.StreamProviderTypes[ChannelStreamTypes.Relays] = typeof (AlarmInputStream);
+            // The primary stream provider is chosen by the format of the first substream. Any
+            // other format leaves the primary providers unset.
+            if (subParams[0].StreamFormat ==VideoStreamFormats.MR4020_MJPEG)
+            {
+                m.StreamProviderTypes[ChannelStreamTypes.TranslationPrimary] = typeof(StreamWithoutTrackInfo);
+                m.StreamProviderTypes[ChannelStreamTypes.RecordPrimary] = typeof(StreamWithoutTrackInfo);
+            }
+            else if (subParams[0].StreamFormat ==VideoStreamFormats.FfmpegBased)
+            {
+                m.StreamProviderTypes[ChannelStreamTypes.TranslationPrimary] = typeof (StreamWithTrackInfo);
+                m.StreamProviderTypes[ChannelStreamTypes.RecordPrimary] = typeof (StreamWithTrackInfo);
+            }
+            // Extra stream providers are set only when exactly two substreams are given.
+            if (subParams.Length == 2)
+            {
+                if (subParams[1].StreamFormat ==VideoStreamFormats.MR4020_MJPEG)
+                {
+                    m.StreamProviderTypes[ChannelStreamTypes.TranslationExtra] = typeof(StreamWithoutTrackInfo);
+                    m.StreamProviderTypes[ChannelStreamTypes.RecordExtra] = typeof(StreamWithoutTrackInfo);
+                }
+                else if (subParams[1].StreamFormat ==VideoStreamFormats.FfmpegBased)
+                {
+                    m.StreamProviderTypes[ChannelStreamTypes.TranslationExtra] = typeof (StreamWithTrackInfo);
+                    m.StreamProviderTypes[ChannelStreamTypes.RecordExtra] = typeof (StreamWithTrackInfo);
+                }
+            }
+            return m;
+        };
+        host.RegisterDevType(c);
+        {
+            MediaStream_RegInfo d = new MediaStream_RegInfo();
+            d.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
+            d.StreamFormat =VideoStreamFormats.FfmpegBased;
+            d.ConnectionType =NetworkConnectionTypes.TCP | NetworkConnectionTypes.UDP;
+            d.Capabilities.SupportedStreamTypes =ChannelStreamTypes.TranslationPrimary |ChannelStreamTypes.TranslationExtra |ChannelStreamTypes.RecordPrimary |ChannelStreamTypes.RecordExtra |ChannelStreamTypes.Relays;
+            // These arrays have two slots, but no elements are assigned here.
+            d.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
+            d.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
+            host.RegisterMediaStreamInfo(d);
+        }
+        {
+            MediaStream_RegInfo d = new MediaStream_RegInfo();
+            d.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
+            d.StreamFormat = VideoStreamFormats.MR4020_MJPEG;
+            d.ConnectionType =NetworkConnectionTypes.TCP | NetworkConnectionTypes.UDP;
+            d.Capabilities.SupportedStreamTypes =ChannelStreamTypes.TranslationPrimary |ChannelStreamTypes.TranslationExtra |ChannelStreamTypes.RecordPrimary |ChannelStreamTypes.RecordExtra |ChannelStreamTypes.Relays;
+            d.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
+            d.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
+            host.RegisterMediaStreamInfo(d);
+        }
+    }
+    /// <summary>
+    /// Each model is registered with DeviceTypeRegistry once, when the type is first used, before
+    /// RegisterDeviceType reads DeviceModels.
+    /// </summary>
+    static DevTypePlugin()
+    {
+        DeviceModels = new Dictionary<Guid, string>();
+        DeviceModels.Add(new Guid(DeviceTypeGuidText), "GXVxxxx");
+        foreach (var e in DeviceModels.Keys)
+        {
+            DeviceTypeRegistry.RegisterModel(e, DeviceModels[e]);
+        }
+    }
+    public Guid Id
+    {
+        get { return new Guid("30A6FF70-E450-4C58-BBB7-8FD3E4F8A649"); }
+    }
+
+    public string Name
+    {
+        get { return BrandName; }
+    }
+    public string PlatformName
+    {
+        get
+        {
+            return "Macroscop";
+        }
+    }
+
+    public void Initialize(IPluginHost host)
+    {
+        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        //Регистрируем поддержку камеры с проводным соединением (TCP и UDP)
+        RegisterDeviceType(host);
+    }
+}

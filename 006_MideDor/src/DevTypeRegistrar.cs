@@ -1,0 +1,120 @@
+using System;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Registration;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Builds and registers a device type with one H.264 and one MJPEG media stream description, all
+/// under the same type GUID.
+/// </summary>
+public static class DevTypeRegistrar
+{
+    /// <summary>
+    /// Registers with the host as a side effect and returns the same DevType_RegInfo that was
+    /// registered.
+    /// </summary>
+    public static DevType_RegInfo BuildDevTypeRegInfo(IPluginHost host, Guid devTypeGuid, string devModelName, string devBrandName)
+    {
+        //Register device type
+        DevType_RegInfo regInfoNVR = new DevType_RegInfo()
+        {
+            DeviceAlternativeGuids = new Guid[] {  
+                Guid.Parse("EABB057F-8DE4-4E6F-9545-897A7E758596"),
+                Guid.Parse("05FE9282-0CD0-4469-B4C6-6AEAF29987D6"),
+                Guid.Parse("B39F93B0-3229-488D-A6CD-58C9C3AB6AB6") } , 
+            DeviceTypeGuid = devTypeGuid ,
+            DevTypeModelName = devModelName,
+            DevTypeBrandName = devBrandName,
+            //We can not detect ptz state for all devices/channels, so we think, that all cams may be ptz cams.
+            Capabilities = DevType_Capabilities.PtzCam | DevType_Capabilities.HasVideo | DevType_Capabilities.HasAudio | DevType_Capabilities.PTZCamWithoutConfig,
+            SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.G711UOutputSoundCodec(8000,1400),
+            GetCameraService = (conParam, subParams) =>
+            {
+                // Handler types are picked from each substream's format; a format other than H264
+                // or MJPEG leaves those stream slots unset.
+                CameraService streamFactory = new CameraService(conParam, subParams)
+                {
+                    ArchiveSourceProvider = new ConnectionHelper2(conParam),
+                    AlarmSource = new StreamHelper2(conParam)
+                };
+
+                // Sound gets its handler whatever the video format is.
+                streamFactory.ChannelImplTypes[ChannelStreamTypes.Sound] = typeof(FirstStreamHandler);
+
+
+                // Reads subParams[0] without a length check, so at least one substream is
+                // required.
+                if (subParams[0].StreamFormat == VideoStreamFormats.H264)
+                {
+                    streamFactory.ChannelImplTypes[ChannelStreamTypes.Main] = typeof (H264FrameSource);
+                    streamFactory.ChannelImplTypes[ChannelStreamTypes.Sub] = typeof(H264FrameSource);
+                    streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream0] = typeof(H264FrameSource);
+                    streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream1] = typeof(H264FrameSource);
+                }
+                else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
+                {
+                    streamFactory.ChannelImplTypes[ChannelStreamTypes.Main] = typeof(MjpegFrameSource2);
+                    streamFactory.ChannelImplTypes[ChannelStreamTypes.Sub] = typeof(MjpegFrameSource2);
+                    streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream0] = typeof(MjpegFrameSource2);
+                    streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream1] = typeof(MjpegFrameSource2);
+                }
+
+                // With exactly two substreams the second one's format also overwrites both
+                // OuterCamStream slots, so they follow subParams[1], not subParams[0]. Any other
+                // count leaves Aux and SubAux unset.
+                if (subParams.Length == 2)
+                {
+                    if (subParams[1].StreamFormat == VideoStreamFormats.H264)
+                    {
+                        streamFactory.ChannelImplTypes[ChannelStreamTypes.Aux] = typeof(H264FrameSource);
+                        streamFactory.ChannelImplTypes[ChannelStreamTypes.SubAux] = typeof(H264FrameSource);
+                        streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream0] = typeof(H264FrameSource);
+                        streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream1] = typeof(H264FrameSource);      
+                    }
+                    else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
+                    {
+                        streamFactory.ChannelImplTypes[ChannelStreamTypes.Aux] = typeof(MjpegFrameSource2);
+                        streamFactory.ChannelImplTypes[ChannelStreamTypes.SubAux] = typeof(MjpegFrameSource2);
+                        streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream0] = typeof(MjpegFrameSource2);
+                        streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream1] = typeof(MjpegFrameSource2);
+                    }
+                }
+                return streamFactory;
+                        
+            } 
+        };
+
+        host.RegisterDevType(regInfoNVR);
+
+        //Register the list of supported streams
+        MediaStream_RegInfo mStreamRegInfoMjpeg = new MediaStream_RegInfo()
+        {
+            DeviceTypeGuid = devTypeGuid,
+            StreamFormat = VideoStreamFormats.MJPEG,
+            ConnectionType = NetworkConnectionTypes.RtspRtpUdp,
+        };
+
+        mStreamRegInfoMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Aux | ChannelStreamTypes.Sub | ChannelStreamTypes.SubAux | ChannelStreamTypes.Sound
+                                                                | ChannelStreamTypes.OuterCamStream0 | ChannelStreamTypes.OuterCamStream1;
+        // Both parameter arrays have two elements that are never filled, so every element is null.
+        mStreamRegInfoMjpeg.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
+        mStreamRegInfoMjpeg.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
+        host.RegisterMediaStreamInfo(mStreamRegInfoMjpeg);
+
+        MediaStream_RegInfo mStreamRegInfo264 = new MediaStream_RegInfo()
+        {
+            DeviceTypeGuid = devTypeGuid,
+            StreamFormat = VideoStreamFormats.H264,
+            ConnectionType = NetworkConnectionTypes.RtspRtpUdp,
+        };
+
+        mStreamRegInfo264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Aux | ChannelStreamTypes.Sub | ChannelStreamTypes.SubAux | ChannelStreamTypes.Sound
+                                                          | ChannelStreamTypes.OuterCamStream0 | ChannelStreamTypes.OuterCamStream1;
+        mStreamRegInfo264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
+        mStreamRegInfo264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
+        host.RegisterMediaStreamInfo(mStreamRegInfo264);
+        return regInfoNVR;
+    }
+}

@@ -1,0 +1,62 @@
+using System.Text.RegularExpressions;
+using Gardalor.RealTimeFrameProviding;
+
+public class DeviceInfoReader
+{
+    private readonly ConnectionParameters conParams;
+    private readonly HttpRequestSender reqHelper = new HttpRequestSender(false);
+
+    public DeviceInfoReader(ConnectionParameters conParams)
+    {
+        this.conParams = conParams;
+    }
+
+    public string GetSerialNumber()
+    {
+        // The regex is greedy and runs to the last quote on the line, so a reply of
+        // system_info_serialnumber='AB12' yields AB12.
+        var restRequest = new CgiRequest2(conParams, "/cgi-bin/viewer/getparam.cgi?system_info_serialnumber");
+
+        var webRequest = WebRequestFactory.CreateWebRequest(restRequest);
+        var reqResult = reqHelper.GetRequestResult(webRequest);
+
+        var match = Regex.Match(reqResult, @"system_info_serialnumber='(?<serialNumber>.*)'");
+
+        // An empty or missing value gives null, not an empty string; callers must check for null.
+        if (!string.IsNullOrEmpty(match.Groups["serialNumber"].Value))
+            return match.Groups["serialNumber"].Value;
+        return null;
+    }
+
+    /// <summary>
+    /// Returns 5558 when the camera gives no audioport value; a value that does not parse gives 0.
+    /// </summary>
+    public int GetAudioPort()
+    {
+        var restRequest = new CgiRequest2(conParams, "/cgi-bin/admin/getparam_cache.cgi?network_rtp_audioport");
+
+        var webRequest = WebRequestFactory.CreateWebRequest(restRequest);
+        var reqResult = reqHelper.GetRequestResult(webRequest);
+
+        var match = Regex.Match(reqResult, @"network_rtp_audioport='(?<audioPort>.*)'");
+        if (!string.IsNullOrEmpty(match.Groups["audioPort"].Value))
+            return IntParser.ParseInt(match.Groups["audioPort"].Value, 0);
+        return 5558;
+    }
+
+    /// <summary>
+    /// Returns 5060 when the camera gives no sip_port value; a value that does not parse gives 0.
+    /// </summary>
+    public int GetSipPort()
+    {
+        var restRequest = new CgiRequest2(conParams, "/cgi-bin/admin/getparam_cache.cgi?network_sip_port");
+
+        var webRequest = WebRequestFactory.CreateWebRequest(restRequest);
+        var reqResult = reqHelper.GetRequestResult(webRequest);
+
+        var match = Regex.Match(reqResult, @"network_sip_port='(?<sipPort>.*)'");
+        if (!string.IsNullOrEmpty(match.Groups["sipPort"].Value))
+            return IntParser.ParseInt(match.Groups["sipPort"].Value, 0);
+        return 5060;
+    }
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Threading;
+using System.Collections.Generic;
+
+using Basic.Utils.Network;
+
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Опрос цифровых входов устройств D-Link.
+/// </summary>
+public class DigitalInputPoller : FrameProviderBase7
+{
+    /// <summary>
+    /// последние известные состояния входов устройства
+    /// </summary>
+    protected Dictionary<string, string> PreviousStates;
+
+    /// <summary>
+    /// буфер для сравнения состояния входов устройства
+    /// </summary>
+    protected Dictionary<string, string> CurrentStates;
+
+    /// <summary>
+    /// Флаг, указывающий на то, что есть возможность чтения данных с веб-страницы
+    /// </summary>
+    protected bool IsPolling;
+
+
+    public DigitalInputPoller(ConnectionParameters conParams, SubStreamParameters subParams)
+        :
+        base(conParams, subParams)
+    {
+        PreviousStates = new Dictionary<string, string>();
+        CurrentStates = new Dictionary<string, string>();
+    }
+
+
+    protected override bool InitializeConnection(CancellationToken cancellationToken)
+    {
+        // анализируем camAddress - разбиваем его на адрес и порт
+        this.host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        // The port defaults to 80 when the address does not give one.
+        this.port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+
+        this.Path2 = "/cgi-bin/dido/getdi.cgi";
+
+        this.ContentBase = string.Format("http://{0}:{1}{2}",
+            host, port, Path2);
+
+        // проверяем доступность устройства по данному адресу
+        return this.IsPolling = Boolean.Parse(this.GetInitialStateText());
+    }
+
+
+    protected override void ResetState()
+    {
+        this.IsPolling = false;
+
+        this.PreviousStates.Clear();
+        this.CurrentStates.Clear();
+    }
+
+
+    protected override void PollInputs(CancellationToken cancellationToken)
+    {
+        while (IsPolling)
+        {
+            CurrentStates = CameraHttpClient3.ReadParameters(
+                this.Credentials2, ContentBase, CurrentStates);
+
+            foreach (string state in CurrentStates.Keys)
+            {
+                if (CurrentStates[state] != PreviousStates[state])
+                {
+                    PreviousStates[state] = CurrentStates[state];
+                    // The input number is taken from the last character of the key, so "di1" gives
+                    // 1; only single-digit numbers fit this form.
+                    base.OnInputStateChanged(
+                        int.Parse(state.Substring(state.Length - 1, 1)),
+                        int.Parse(PreviousStates[state]));
+                }
+            }
+
+            // The buffer is cleared so the next read refills it; polling repeats every 1000 ms
+            // until ResetState clears IsPolling.
+            CurrentStates.Clear();
+            ThreadHelper.Wait(1000);
+        }
+    }
+
+
+    private bool RefreshStates()
+    {
+        PreviousStates = CameraHttpClient3.ReadParameters(this.Credentials2, this.ContentBase);
+
+        if (PreviousStates.Count <= 0)
+        {
+            return false;
+        }
+
+        return true;
+    }
+
+
+    protected override string GetInitialStateText()
+    {
+        return this.RefreshStates().ToString();
+    }
+
+
+    protected override string GetCurrentStateText()
+    {
+        return this.RefreshStates().ToString();
+    }
+}

@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using Gardalor.IpDevices.IO;
+using Gardalor.RealTimeFrameProviding;
+
+internal class DigitalOutputsAdapter : DigitalOutputsBase
+{
+    private readonly IOClient _ioClient;
+
+    public DigitalOutputsAdapter(ConnectionParameters conParams, IOClient ioClient)
+        : base(conParams)
+    {
+        _ioClient = ioClient;
+        
+        // Flags that output states can be read back from this device.
+        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+    }
+
+    public override void SetOutputState(int digitalOutputNumber, int value)
+    {
+        // This call makes two requests: a status read and then the post.
+        _ioClient.SetOutput(digitalOutputNumber, value);
+    }
+
+    public override List<DigitalPort> GetOutputsStates()
+    {
+        return _ioClient.GetDigitalOutputs();
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+
+/// <summary>
+/// Класс контроллера домофонной панели
+/// </summary>
+public class DoorPhoneController
+{
+    public const int CodeNone = 0;
+
+    public const int CodeWarningBase = 1000;
+
+    public const int CodeSpecialError = 1002;
+
+
+    /// <summary>
+    /// 1800000 ms, which is 30 minutes.
+    /// </summary>
+    private const int DoorOpenTimeoutMs = 1800000;
+
+    /// <summary>
+    /// Переменная для определения времени события
+    /// </summary>
+    private int _openTickCount;
+
+    /// <summary>
+    /// определитель открытия двери
+    /// </summary>
+    private bool _isDoorOpen;
+
+    /// <summary>
+    /// Событие срабатывания открытия двери
+    /// </summary>
+    public event EventHandler DoorOpened;
+
+    /// <summary>
+    /// Событие срабатывания закрытия двери
+    /// </summary>
+    public event EventHandler DoorClosed;
+
+
+    /// <summary>
+    /// Метод проверки сигнала
+    /// </summary>
+    /// <param name="b">Сигнал: true - замкнут false - разомкнут</param>
+    public void UpdateInputState(bool b)
+    {
+        if (b)
+        {
+            OpenDoor();
+            return;
+        }
+
+        if (_isDoorOpen && TimeoutChecker.Check(_openTickCount, DoorOpenTimeoutMs))
+        {
+            CloseDoor();
+        }
+    }
+
+    /// <summary>
+    /// метод вызова отслеживания сигнала
+    /// </summary>
+    public void OpenDoor()
+    {
+        // The event is raised before the state is set, so handlers still see the previous state.
+        RaiseDoorOpened();
+        _isDoorOpen = true;
+        _openTickCount = Environment.TickCount;
+    }
+
+    public void CloseDoor()
+    {
+        // The event is raised before the flag is cleared.
+        RaiseDoorClosed();
+        _isDoorOpen = false;
+    }
+
+    /// <summary>
+    /// Метод срабатывания события открытия двери 
+    /// </summary>
+    private void RaiseDoorOpened()
+    {
+        DoorOpened?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// Метод срабатывания события закрытия двери 
+    /// </summary>
+    private void RaiseDoorClosed()
+    {
+        DoorClosed?.Invoke(this, EventArgs.Empty);
+    }
+}

@@ -1,0 +1,274 @@
+using Gardalor.IpDevices.PTZ;
+using Basic.Device.Ptz;
+using Basic.Device.Ptz.Enums;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// PTZ control through ptz.cgi. Each start command stores its code so the matching stop command can
+/// be sent later.
+/// </summary>
+public class DvrPtzController2 : PtzControllerBase
+{
+    private const int MinSpeed = 1;
+    private const int MaxSpeed = 8;
+
+    readonly static Dictionary<PtzAction, string> PtzActionCodes = new Dictionary<PtzAction, string>()
+    {
+        { PtzAction.Left, "Left"},
+        { PtzAction.Right, "Right"},
+        { PtzAction.Up, "Up"},
+        { PtzAction.Down, "Down"},
+        { PtzAction.LeftUp, "LeftUp"},
+        { PtzAction.LeftDown, "LeftDown"},
+        { PtzAction.RightUp, "RightUp"},
+        { PtzAction.RightDown, "RightDown"},
+        { PtzAction.Zoom_teleup, "ZoomTele" },
+        { PtzAction.Zoom_wideup, "ZoomWide" },
+        { PtzAction.Focus_nearup, "FocusFar" },
+        { PtzAction.Focus_farup, "FocusNear" },
+        { PtzAction.AbsolutePos, "Position" },
+        { PtzAction.RelativePos, "Position" },
+        { PtzAction.GotoPreset, "GotoPreset" },
+    };
+
+    /// <summary>
+    /// Запоминает какое последнее направление непрерывного движения было задано
+    /// </summary>
+    string _lastMoveAction;
+
+    /// <summary>
+    /// Запоминает какое последнее направление зуммирования было задано
+    /// </summary>
+    string _lastZoomAction;
+
+    /// <summary>
+    /// Запоминает какое последнее направление фокусировки было задано
+    /// </summary>
+    string _lastFocusAction;
+
+    private static readonly HttpRequestSender _requestSender = new HttpRequestSender();
+
+    public DvrPtzController2(ConnectionParameters conParams) : base(conParams)
+    {
+    }
+
+    public override void InitializeCapabilities()
+    {
+        PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.Left |
+            PanTiltDirection.LeftDown | PanTiltDirection.LeftUp | PanTiltDirection.Right |
+            PanTiltDirection.RightDown |  PanTiltDirection.RightUp | PanTiltDirection.Up | 
+            PanTiltDirection.Down;
+        PtzCapabilities2.ZoomSupports = true;
+        PtzCapabilities2.ContiniousZoomSupports = true;
+        PtzCapabilities2.ContiniousFocusSupports = true;
+        PtzCapabilities2.ManualFocusSupports = true;
+        PtzCapabilities2.MoveToSupports = true;
+        PtzCapabilities2.AreaZoomSupports = true;
+        // Twenty presets are exposed.
+        InitializePresets(20);
+    }
+
+    public override string[] GetPresetsNames()
+    {
+        return Presets;
+    }
+    #region методы позиционирования поворотного механизма и управления пресетами
+
+    public override void SetPresetPosition(int presetId)
+    {
+        var action = PtzActionCodes[PtzAction.GotoPreset];
+        // Preset ids are zero-based on this side and one-based on the device.
+        SendPtzCommand(action, true, presetId + 1);
+    }
+
+    #endregion
+
+    #region методы непрерывного движения поворотного механизма и камеры
+
+    protected override void StartContinuousMove(int horizontalSpeed, int verticalSpeed)
+    {
+        int normalHorizontalSpeed = NormalizeSpeed(
+                                    horizontalSpeed, 1, 8, true);
+        int normalVerticalSpeed = NormalizeSpeed(
+                                    verticalSpeed, 1, 8, true);
+        // The action is stored before sending, so a later stop targets the same direction.
+        _lastMoveAction = GetMoveAction(normalHorizontalSpeed, normalVerticalSpeed);
+
+        var absHorizontalSpeed = Math.Abs(normalHorizontalSpeed);
+        var absVerticalSpeed = Math.Abs(normalVerticalSpeed);
+
+        SendPtzCommand(_lastMoveAction, true, absHorizontalSpeed, absVerticalSpeed);  // Запуск движения
+    }
+
+    protected override void ZoomIn(int speed)
+    {
+        int nSpeed = NormalizeSpeed(speed, 1, 8, false);
+        var action = PtzActionCodes[PtzAction.Zoom_teleup];
+
+        SendPtzCommand(action, true, nSpeed);
+        _lastZoomAction = action;
+    }
+
+    protected override void ZoomOut(int speed)
+    {
+        int nSpeed = NormalizeSpeed(speed, 1, 8, false);
+        var action = PtzActionCodes[PtzAction.Zoom_wideup];
+
+        SendPtzCommand(action, true, nSpeed);
+        _lastZoomAction = action;
+    }
+
+    protected override void FocusFar(int speed)
+    {
+        int nSpeed = NormalizeSpeed(speed, 1, 8, false);
+        var action = PtzActionCodes[PtzAction.Focus_nearup];
+
+        SendPtzCommand(action, true, nSpeed);
+        _lastFocusAction = action;
+    }
+
+    protected override void FocusNear(int speed)
+    {
+        int nSpeed = NormalizeSpeed(speed, 1, 8, false);
+        var action = PtzActionCodes[PtzAction.Focus_farup];
+
+        SendPtzCommand(action, true, nSpeed);
+        _lastFocusAction = action;
+    }
+
+    public override void MoveTo(Point point,
+                                Size targetProjection)
+    {
+        var action = PtzActionCodes[PtzAction.AbsolutePos];
+        var norm = NormalizeCoordinates(point.X, point.Y,
+                                                             targetProjection);
+        SendPtzCommand(action, true, norm.X, norm.Y);
+    }
+
+    public override void ShowRect(Rectangle rect,
+           Size targetProjection)
+    {
+        var action = PtzActionCodes[PtzAction.RelativePos];
+
+        int midX = rect.X + rect.Width / 2;
+        int midY = rect.Y + rect.Height / 2;
+        Point normCoord = NormalizeCoordinates(midX, midY, targetProjection);
+
+        int zoom = CalculateZoom(rect, targetProjection);
+
+        SendPtzCommand(action, true, normCoord.X, normCoord.Y, zoom);
+    }
+
+    protected override void StopContinuousMove()
+    {
+        // Stop reuses the last start code. If nothing was started, the code is null and the
+        // request goes out with an empty code.
+        SendPtzCommand(_lastMoveAction, false);
+    }
+
+    protected override void StopZoom()
+    {
+        SendPtzCommand(_lastZoomAction, false);
+    }
+
+    protected override void StopFocus()
+    {
+        SendPtzCommand(_lastFocusAction, false);
+    }
+
+    #endregion
+
+    private static int CalculateZoom(Rectangle rect,
+            Size targetProjection)
+    {
+        // A zero-width or zero-height rectangle yields an infinite scale.
+        var horizontalScale = (double)targetProjection.Width / rect.Width;
+        var verticalScale = (double)targetProjection.Height / rect.Height;
+        var pow = Math.Min(
+                        horizontalScale,
+                        verticalScale);
+        // The zoom is the square of the smaller scale, rounded. A 1920x1080 view with a 480x360
+        // rectangle gives min(4, 3)=3, so zoom 9.
+        var zoom = (int)Math.Round(Math.Pow(pow, 2));
+        return zoom;
+    }
+
+    /// <summary>
+    /// Converts a pixel offset from the view centre into device units of 16000 divided by the view
+    /// size per pixel. For width 1920 the step is 8, so x=1060 gives (1060-960)*8=800.
+    /// </summary>
+    private static Point NormalizeCoordinates(int x, int y, Size targetProjection)
+    {
+        // вычисляет нормализованные координаты, в которые 
+        // перемещена сцена на величину смещения пиксельных координат
+        double normX = x - targetProjection.Width / 2.0;
+        double normY = y - targetProjection.Height / 2.0;
+        // Integer division truncates the step and is zero for views wider than 16000 pixels.
+        int xStep = 16000 / targetProjection.Width;
+        int yStep = 16000 / targetProjection.Height;
+        int panValue = (int)(normX * xStep);
+        int tiltValue = (int)(normY * yStep);
+        return new Point(panValue, tiltValue);
+    }
+
+    private static string GetMoveAction(int speedH, int speedV)
+    {
+        PtzAction ptzAction;
+        if (speedH > 0 && speedV > 0)
+        {
+            ptzAction = PtzAction.RightUp;
+        }
+        else if (speedH > 0 && speedV < 0)
+        {
+            ptzAction = PtzAction.RightDown;
+        }
+        else if (speedH < 0 && speedV > 0)
+        {
+            ptzAction = PtzAction.LeftUp;
+        }
+        else if (speedH < 0 && speedV < 0)
+        {
+            ptzAction = PtzAction.LeftDown;
+        }
+        else if (speedH > 0 && speedV == 0)
+        {
+            ptzAction = PtzAction.Right;
+        }
+        else if (speedH < 0 && speedV == 0)
+        {
+            ptzAction = PtzAction.Left;
+        }
+        else if (speedH == 0 && speedV > 0)
+        {
+            ptzAction = PtzAction.Up;
+        }
+        else
+        {
+            // Zero on both axes also falls through to Down.
+            ptzAction = PtzAction.Down;
+        }
+        string action = PtzActionCodes[ptzAction];
+        return action;
+    }
+
+    /// <summary>
+    /// Отправляет запрос в тело которого вставляет реквест.
+    /// </summary>
+    private void SendPtzCommand(string actionName, bool isStart, int arg1 = 0,
+                                                      int arg2 = 0, int arg3 = 0)
+    {
+        string actionStr = isStart ? "start" : "stop";
+        String req =
+              $"/cgi-bin/ptz.cgi?action={actionStr}" +
+              string.Format("&channel={0}", ConParams.ChannelNum - 1) +
+              string.Format("&code={0}", actionName) +
+              string.Format("&arg1={0}", arg1) +
+              string.Format("&arg2={0}", arg2) +
+              string.Format("&arg3={0}", arg3);
+
+        HttpRequestHelper.ExecuteGetRequest(_requestSender, ConParams, req);
+    }
+}

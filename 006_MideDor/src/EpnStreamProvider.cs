@@ -1,0 +1,100 @@
+using System;
+using System.Threading;
+using Gardalor.Frames.Sound;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Data;
+using MideDor.DevCon.EverFocus.Models.EvFocusEpn.Video;
+
+public abstract class EpnStreamProvider : FrameProviderBase7
+{
+    #region Приватные переменные и св-ва (основные)
+    private readonly CameraSettings _nalValidator;
+    private VideoFrameSource _videoSource;
+    private SoundFrameSource _soundSource;
+    protected EpnStreamSession session;
+    protected int _deviceNumber;
+    private readonly AudioCodec _audioCodec = new ImaAdpcmCodec(8000, default(GBitOrder));
+    #endregion
+    #region Кон-ры и деструкторы
+    public EpnStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    {
+        bool useNalUnitValidation = BoolParam("usenalunitvalidation", false);
+        _nalValidator = new NalUnitValidator(useNalUnitValidation);
+    }
+
+    #endregion
+    #region Переопределенные методы (приватные)
+
+    protected override bool StartSession(CancellationToken ct)
+    {
+        int connectionTimeout = 15 * 1000; //15 сек
+        if (reserveHostLive())
+        {
+            connectionTimeout *= 3;
+        }
+
+        if (conParams.IsSoundOn)
+        {
+            session = new EpnStreamSession(
+                Credentials2,
+                host,
+                _httpPort,
+                _deviceNumber,
+                conParams.IsNarrow,
+                connectionTimeout,
+                EpnStreamType.VideoAndAudio,
+                224,
+                0);
+        }
+        else
+        {
+            session = new EpnStreamSession(
+                Credentials2,
+                host,
+                _httpPort,
+                _deviceNumber,
+                conParams.IsNarrow,
+                connectionTimeout,
+                EpnStreamType.VideoOnly,
+                224,
+                0);
+        }
+
+        return session.Initialize();
+    }
+    protected override void StopSession()
+    {
+        try
+        {
+            if (session != null)
+            {
+                session.Disconnect();
+                session = null;
+            }
+        }
+        catch (Exception)
+        {
+            session = null;
+            throw;
+        }
+    }
+    protected override void BeginStreaming(CancellationToken ct)
+    {
+        _videoSource = new VideoFrameSource(ReferencedBytesFactory);
+        _videoSource.OnRawVideoFrame += OnRawVideoFrame;
+        _soundSource = new SoundFrameSource(ReferencedBytesFactory);
+        _soundSource.OnRawSoundFrame += OnRawSoundFrame;
+        session.StartReceiving(OnFrameReceived, OnSoundReceived, null, ct);
+    }
+    private void OnFrameReceived(ByteDataChunk frame)
+    {
+        _videoSource.OnFrameReceived(frame, true, _nalValidator);
+    }
+
+    private void OnSoundReceived(ByteDataChunk frame)
+    {
+        _soundSource.Write(frame, _audioCodec);
+    }
+
+    #endregion
+}

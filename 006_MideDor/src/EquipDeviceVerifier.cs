@@ -1,0 +1,33 @@
+using System.Text.RegularExpressions;
+using Gardalor.IpDevices.Discovery;
+
+/// <summary>
+/// Класс, осуществляет проверку обнаруженого устройства, опрашивая его.
+/// </summary>
+internal class EquipDeviceVerifier : DeviceVerifierBase
+{
+    public override VerificationType Verify(DeviceInformation deviceInformation)
+    {
+        string discoveryString;
+        if (!deviceInformation.AdditionalParameters.TryGetValue(EquipDeviceFinder.DiscoveryResponseKey, 
+            out discoveryString))
+        {
+            return VerificationType.DenyImmediately;
+        }
+
+        if (!string.IsNullOrEmpty(discoveryString)
+            && IsEquipResponse(discoveryString))
+        {
+            return VerificationType.AllowImmediately;
+        }
+
+        return VerificationType.DenyImmediately;
+    }
+
+    private static bool IsEquipResponse(string response)
+    {
+        return modelRegex.IsMatch(response);
+    }
+
+    private static readonly Regex modelRegex = new Regex("_S_(?<modelName>H.*?)", RegexOptions.IgnoreCase);
+}

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Чтение из папки с архивами
+/// </summary>
+public abstract class FileWatchFrameSourceBase : FrameProviderBase7
+{
+    private VideoFrameSource _vpu265Parser;
+    private List<string> _fileNames;
+    private int _fileNamesIndex;
+    private DateTime _filmmakingStart;
+    private DateTime _filmmakingRealTimeStart;
+
+    private readonly CameraSettings _statsHolderLive = new FrameBuffer6();
+
+    public FileWatchFrameSourceBase(ConnectionParameters conParams, SubStreamParameters subParams) :
+        base(conParams, subParams)
+    {
+
+    }
+
+    /// <summary>
+    /// Replays files in name order, releasing each one when the real time elapsed since the start
+    /// reaches its offset from the first file's timestamp.
+    /// </summary>
+    protected override void Captioning(CancellationToken b)
+    {
+        _vpu265Parser = new VideoFrameSource(ReferencedBytesFactory);
+        _vpu265Parser.OnAnalyzeFrame += OnAnalyzeFrame_Handler;
+
+        // Directory.GetFiles returns full paths, and Path.Combine keeps a rooted second argument,
+        // so the read below opens the listed file.
+        _fileNames = new List<string>(Directory.GetFiles(subParams.AdditionalParams));
+        // The ordinal sort gives time order only if the timestamp fields sort as strings, for
+        // example with equal digit counts.
+        _fileNames.Sort();
+        StartPlayback();
+
+        while (!b.IsCancellationRequested)
+        {
+            // An empty folder throws here on the first pass, since the index 0 is out of range.
+            DateTime fileTime = GetFileTime(_fileNames[_fileNamesIndex]);
+            // Ожидание, когда будет пора запускать исполнение воспроизведения
+            if ((DateTime.UtcNow - _filmmakingRealTimeStart).TotalMilliseconds > (fileTime - _filmmakingStart).TotalMilliseconds)
+            {
+                byte[] frameBuf = File.ReadAllBytes(Path.Combine(subParams.AdditionalParams, _fileNames[_fileNamesIndex]));
+                AnalyzeFrame(frameBuf);
+
+                _fileNamesIndex++;
+                // After the last file it pauses 2 s and restarts the loop, so the index never runs
+                // past the end.
+                if (_fileNamesIndex >= _fileNames.Count)
+                {
+                    ThreadHelper.Wait(2000);
+                    StartPlayback();
+                }
+            }
+            else
+                ThreadHelper.Wait(10);
+        }
+    }
+
+    private void StartPlayback()
+    {
+        _fileNamesIndex = 0;
+        _filmmakingStart = GetFileTime(_fileNames[0]);
+        _filmmakingRealTimeStart = DateTime.UtcNow;
+    }
+
+    /// <summary>
+    /// The name must have a second dot-separated field holding a DateTime.ToBinary value, for
+    /// example "cam.637..." ; otherwise Parse throws.
+    /// </summary>
+    private DateTime GetFileTime(string fileName)
+    {
+        return DateTime.FromBinary(long.Parse(fileName.Split('.')[1]));
+    }
+
+    private void AnalyzeFrame(byte[] frameBuf)
+    {
+        // Empty files are skipped without reaching the parser.
+        if (frameBuf == null || frameBuf.Length == 0)
+            return;
+        _vpu265Parser.Analyze(frameBuf, true, _statsHolderLive);
+    }
+
+    protected override bool Init(CancellationToken b)
+    {
+        // Здесь только проверка наличия папки. Никаких соединений, разделений вычислений по кадрам
+        // и прочего. Проще гораздо.
+        return Directory.Exists(subParams.AdditionalParams);
+    }
+
+    protected override void Close()
+    {
+    }
+}
+
+public class FileWatchFrameSource : FileWatchFrameSourceBase
+{
+    public FileWatchFrameSource(ConnectionParameters conParams, SubStreamParameters subParams) :
+        base(conParams, subParams)
+    {
+    }
+}

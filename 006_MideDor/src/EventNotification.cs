@@ -1,0 +1,11 @@
+using System.Xml.Serialization;
+
+[XmlRoot(ElementName = "Event")]
+public class EventNotification
+{
+    /// <summary>
+    /// One Event can carry several notification messages.
+    /// </summary>
+    [XmlElement(ElementName = "NotificationMessage", Namespace = "http://docs.oasis-open.org/wsn/b-2")]
+    public NotificationMessage[] NotificationMessages { get; set; }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Threading;
+
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+
+using Basic.Device.CameraService;
+using Basic.Utils;
+using Basic.Utils.Network;
+
+using System.Text;
+
+using MideDor.DevCon.CNB.Basic.Parser;
+
+
+public class EventSubStream : HttpStreamBase
+{
+    public EventSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
+
+    protected override bool TryConnect(CancellationToken cancelToken)
+    {
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        Path2 = "/cnb-cgi/event.cgi";
+
+        ContentBase = String.Format("http://{0}:{1}{2}", host, port, Path2);
+
+        TimeoutMs = 16000;
+
+        return base.TryConnect(cancelToken);
+    }
+
+    protected override void CloseConnection()
+    {
+        base.CloseConnection();
+    }
+
+    protected override void ReadLoop(CancellationToken cancelToken)
+    {
+        // The stream is split into messages on CRLF delimiters.
+        byte[] byteEndOfResponse = Encoding.UTF8.GetBytes("\r\n");
+        DelimitedFrameReader reader = new DelimitedFrameReader(
+                ResponseStream, byteEndOfResponse, byteEndOfResponse, IncomingBorder.First);
+
+        while (!cancelToken.IsCancellationRequested)
+        {
+            try
+            {
+                byte[] respBuff = reader.GetFrameBytes();
+
+                // An empty frame is thrown as an error, but the catch below swallows it, so the
+                // loop keeps reading until cancelled.
+                if (respBuff == null || respBuff.Length == 0)
+                {
+                    throw new SubStreamException("IO_SubStream. Парсер возвратил пустой массив.");
+                }
+
+                string message = Encoding.UTF8.GetString(respBuff);
+
+                if (message.Contains("sensor"))
+                {
+                    HandleSensorEvent(message);
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+
+        }
+    }
+
+    protected override string GetExtraPath()
+    {
+        return null;
+    }
+
+    protected override string GetExtraQuery()
+    {
+        return null;
+    }
+
+    private void HandleSensorEvent(String eventText)
+    {
+        try
+        {
+            // The state value runs from "&on=" up to the carriage return.
+            string state = FieldParser.GetFieldValue(eventText, "&on", new char[] { '=' }, new char[] { '\r' });
+
+            // Only an "on" event is handled. The input is shown active for three seconds and then
+            // reset, and this thread blocks for that time.
+            if (state.Equals("1"))
+            {
+                int sensorId;
+                // If the sensor number fails to parse, sensorId stays 0.
+                int.TryParse(FieldParser.GetFieldValue(eventText, "sensor", new char[] { '=' }, new char[] { '&' }), out sensorId);
+
+                SetInputState(sensorId, 1);
+
+                ThreadHelper.Wait(3000);
+
+                SetInputState(sensorId, 0);
+            }
+        }
+        catch (Exception)
+        {
+            Logger.Log("Ошибка при получении значения на входе камеры. ");
+        }
+    }
+}

@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
+using Gardalor.Config;
+using Gardalor.Frames;
+using Gardalor.Frames.Sound;
+using Gardalor.RealTimeFrameProviding;
+using MideDor.DevCon.Ganz.Basic.RTP.Core;
+
+/// <summary>
+/// Base for H.264 cameras reached over HTTP; a subclass must set host, _httpPort, _ch and Path2
+/// before calling Connect here.
+/// </summary>
+public abstract class ExtPanasonicHTTPStreamChannel : H264StreamProvider2
+{
+  protected int _ch;
+  protected RtspProcHTTPChannel _RTSPCon;
+  protected MotionDetectionClient _motionDetector;
+  protected G711Decoder _g711AudioBuffer = new G711Decoder(RawG711UFrame.Granularity());
+
+  public ExtPanasonicHTTPStreamChannel(ConnectionParameters conParams, SubStreamParameters subParams)
+    : base(conParams, subParams)
+  {
+  }
+
+  protected override bool Connect(CancellationToken b)
+  {
+    base.Connect(b);
+    // The motion client is keyed by "host:channel", so two channels on one host stay apart only
+    // while _ch differs.
+    _motionDetector = new MotionDetectionClient(onMotionDetected, onMotionStopped, Credentials2, string.Format("{0}:{1}", (object)host, (object)_ch));
+    // Only the requested stream type changes with the sound setting; every other session argument
+    // is the same.
+    if (conParams.IsSoundOn)
+      _RTSPCon = new RtspProcHTTPChannel(conParams.Login, conParams.Password, RtspStreamType.VideoAndAudio, host, _httpPort, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
+    else
+      _RTSPCon = new RtspProcHTTPChannel(conParams.Login, conParams.Password, RtspStreamType.VideoOnly, host, _httpPort, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
+    return _RTSPCon.StartSession();
+  }
+
+  protected override string onDataPortQuery() => (string) null;
+
+  /// <summary>
+  /// Clearing the field after stopping lets a repeated terminate return at the null check instead
+  /// of stopping twice.
+  /// </summary>
+  protected override void onTerminating()
+  {
+    try
+    {
+      if (_RTSPCon == null)
+        return;
+      _RTSPCon.StopSession();
+      _RTSPCon = (RtspProcHTTPChannel) null;
+    }
+    catch (Exception)
+    {
+      throw;
+    }
+  }
+
+  protected override void startDataProcessing(CancellationToken b)
+  {
+    this._RTSPCon.StartReceiving(new Action<byte[], bool>(this.onRawDataVideo), new Action<byte[], bool>(this.onRawDataAudio), b);
+  }
+
+  private void onRawDataVideo(byte[] buffer, bool tochange)
+  {
+    if (buffer == null || buffer.Length == 0)
+      return;
+    // Split on the H.264 start code so each piece can be handed to the frame collector on its own.
+    List<byte[]> parts = ChunkAccumulator.SplitOnDelimiter(buffer, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264));
+    if (parts.Count > 0)
+    {
+      // Every piece but the last is added with false; only the last carries the caller's flag, so
+      // that flag applies once per buffer.
+      for (int i = 0; i < parts.Count - 1; i++)
+        Frames.AddData(parts[i], 0, parts[i].Length, false, StreamId, ref FrameTimestamp);
+      Frames.AddData(parts[parts.Count - 1], 0, parts[parts.Count - 1].Length, tochange, StreamId, ref FrameTimestamp);
+    }
+  }
+
+  private void onRawDataAudio(byte[] buffer, bool tochange)
+  {
+    if (buffer == null || buffer.Length == 0)
+      return;
+    // AudioConfig layout read here: a 4-byte length n, then n bytes of codec name, then the format
+    // parameters as ASCII.
+    int num = BitConverter.ToInt32(this._RTSPCon.StreamState.AudioConfig, 0);
+    string str = System.Text.Encoding.UTF8.GetString(this._RTSPCon.StreamState.AudioConfig, 4, num).Trim();
+    RawSoundFrame frame = (RawSoundFrame) null;
+    // Codec names compare case-insensitively. An unmatched name leaves frame null, and that null
+    // is still published.
+    if (string.Compare(str, Basic.Deprecated.EncodingFormats.AAC_MP4A.ToString(), true) == 0)
+    {
+      string s = System.Text.Encoding.ASCII.GetString(this._RTSPCon.StreamState.AudioConfig, 4 + num, this._RTSPCon.StreamState.AudioConfig.Length - 4 - num);
+      // "config" is parsed as hex, so "1290" yields 0x1290 = 4752. A missing SizeLength,
+      // IndexLength or IndexDeltaLength throws from int.Parse.
+      int num1 = int.Parse(RegExAlsSearch.GetFieldValue(s, "config", new char[] { '=' }, new char[] { ';' }), NumberStyles.AllowHexSpecifier);
+      int sizeLength = int.Parse(RegExAlsSearch.GetFieldValue(s, "SizeLength", new char[] { '=' }, new char[] { ';' }));
+      int indexLength = int.Parse(RegExAlsSearch.GetFieldValue(s, "IndexLength", new char[] { '=' }, new char[] { ';' }));
+      int deltaLength = int.Parse(RegExAlsSearch.GetFieldValue(s, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }));
+      int result = 0;
+      // The bitrate is optional; a missing or bad value leaves it at 0.
+      int.TryParse(RegExAlsSearch.GetFieldValue(s, "bitrate", new char[] { '=' }, new char[] { ';' }), out result);
+      frame = (RawSoundFrame) new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer), num1, deltaLength, indexLength, sizeLength, result);
+    }
+    else if (string.Compare(str, Basic.Deprecated.EncodingFormats.G711.ToString(), true) == 0)
+    {
+      // G711 is gathered into fixed-size blocks; a null return means no full block yet, so nothing
+      // is published.
+      byte[] buff_1 = this._g711AudioBuffer.Append(buffer);
+      if (buff_1 == null)
+        return;
+      frame = (RawSoundFrame) new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buff_1));
+    }
+    else if (string.Compare(str, Basic.Deprecated.EncodingFormats.G726.ToString(), true) == 0)
+    {
+      // For G726 the parameter text is a bare number in kbit/s; for example "32" becomes 32000.
+      string s = System.Text.Encoding.ASCII.GetString(this._RTSPCon.StreamState.AudioConfig, 4 + num, this._RTSPCon.StreamState.AudioConfig.Length - 4 - num);
+      frame = (RawSoundFrame) new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer), int.Parse(s) * 1000, GBitOrder.LeftToRight);
+    }
+    else if (string.Compare(str, Basic.Deprecated.EncodingFormats.AMR_NB.ToString(), true) == 0)
+      frame = (RawSoundFrame) new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer));
+    FrameProviderBase3.PublishRawFrame((RawFrame) frame);
+    this.notifyAboutSoundFrame((RawFrame) frame);
+  }
+}

@@ -1,0 +1,28 @@
+using System.Threading;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using MideDor.DevCon.Surveon.Models;
+
+/// <summary>
+/// Same start sequence as RtspStreamProvider2; the plugin maps MJPEG sub-streams of CAM-1301 to
+/// this type.
+/// </summary>
+public class FallbackRtspStreamProvider : StreamProviderBase8
+{ 
+    private readonly SurveonCameraClient cameraClient; 
+    public FallbackRtspStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) 
+    { 
+        cameraClient=new SurveonCameraClient(base.ConParams); 
+        StreamOptions4.EnableKeepAlive(false); 
+    } 
+
+    protected override bool TryStart(CancellationToken b) 
+    { 
+        // Port 80 is the default until the camera reports its RTSP port; path and port are asked
+        // on each start.
+        SetDefaultPort(80);
+        Path2 = cameraClient.GetStreamPath(subParams.StreamType); 
+        StreamPort = cameraClient.GetCameraPort(SurveonPortType.RTSP); 
+        return base.TryStart(b); 
+    } 
+} 

@@ -1,0 +1,95 @@
+using System;
+using System.Threading;
+using Gardalor.Frames.Video;
+using Gardalor.RealTimeFrameProviding;
+using MideDor.DevCon.Vidigi.Basic.Video;
+using Basic.Data;
+
+/// <summary>
+/// Base for H.264 HTTP sources: subclasses must fill host, httpPort and streamUrl before calling
+/// OpenStream here.
+/// </summary>
+public abstract class FrameSourceBase : FrameProviderBase7
+{
+    private readonly CameraSettings _blockLengthChecker;
+  	private VideoFrameSource _videoArea;
+  	protected VdgStreamReceiver StreamReceiver;
+	protected ExtendedFrameHeader Channel;
+
+  public FrameSourceBase(ConnectionParameters conParams, SubStreamParameters subParams) :
+  base(conParams, subParams)
+  {
+		//NET-3: Флаг функции корректировки кадра по данным длины NAL-юнита
+		bool useNalunitValidation = GetExtraParameterValue("usenalunitvalidation", false);
+		_blockLengthChecker = new NalUnitValidator(useNalunitValidation);
+  }
+
+protected override bool OpenStream(CancellationToken ct)
+	{
+		// Only the stream type differs between branches; the byte array passed to the receiver is
+		// the same in both.
+		if (conParams.IsSoundOn)
+			StreamReceiver = new VdgStreamReceiver(Credentials, host, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] {1, 3, 2});
+		else
+			StreamReceiver = new VdgStreamReceiver(Credentials, host, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] {1, 3, 2});
+
+		return StreamReceiver.Connect();
+	}
+
+	/// <summary>
+	/// The reference is cleared even when Disconnect throws, so a later close does not retry a
+	/// broken receiver; the exception is still rethrown.
+	/// </summary>
+	protected override void CloseStream()
+	{
+		try
+		{
+			if (StreamReceiver != null)
+			{
+				StreamReceiver.Disconnect();
+				StreamReceiver = null;
+			}
+		}
+		catch (Exception)
+		{
+			StreamReceiver = null;
+			throw;
+		}
+	}
+
+	/// <summary>
+	/// The broadcast handler is attached before receiving starts, so no frame arrives before anyone
+	/// listens.
+	/// </summary>
+	protected override void StartStreaming(CancellationToken cts)
+	{
+	  _videoArea = new VideoFrameSource(ReferencedBytesFactory);
+
+
+	  _videoArea.BroadcastMethod += BroadcastFrame;
+		
+		StreamReceiver.StartReceiving(PacketReceived, SizeReceived, HeaderReceived, TickReceived, cts);
+	}
+
+	void PacketReceived(ByteDataChunk chunk)
+	{
+		// Every chunk is inserted with the NAL-length checker, which corrects frames only if the
+		// flag was enabled.
+		_videoArea.InsertRawDataAsync(chunk, true, _blockLengthChecker);
+	}
+
+	void SizeReceived(ByteDataChunk chunk)
+	{
+
+	}
+
+	void HeaderReceived(ByteDataChunk chunk)
+	{
+
+	}
+
+  void TickReceived(ByteDataChunk chunk)
+	{
+     var isCamMDEnabled=conParams.IsCamMDEnabled;
+	}
+}

@@ -1,0 +1,136 @@
+using System;
+using Gardalor.CustomForms;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Utils.Network;
+
+/// <summary>
+/// RTSP driver for cameras behind /nvc-cgi. It picks whichever of streams 0 and 1 reports H.264.
+/// </summary>
+public class H264CameraProvider : RtspStreamProvider8
+{
+
+
+    public H264CameraProvider(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+
+    }
+
+    /// <summary>
+    /// Order matters. The port is needed before the media path is parsed, and the codec probe
+    /// chooses streamIndex, which the path request uses.
+    /// </summary>
+    protected override bool Connect(System.Threading.CancellationToken b)
+    {
+
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
+
+
+        //Определение порта
+        var url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Network.real.rtspport", conParams.Address);
+        var response = CameraHttpClient3.SendRequest(Credentials2, url);
+        Logger.Log("Определение порта." + Environment.NewLine + "Запрос: " + url  + Environment.NewLine + "Ответ: " + response);
+        if (string.IsNullOrEmpty(response))
+            return false;
+
+        // The reply is read as key=value. int.Parse throws if the value is not a number.
+        port = int.Parse(ResponseParser.GetFieldValue(response, "rtspport", new[] { '=' }));
+
+        //Определение типа кодека
+        url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address);
+        var codec1 = CameraHttpClient3.SendRequest(Credentials2, url);
+
+        url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", conParams.Address);
+        var codec2 = CameraHttpClient3.SendRequest(Credentials2, url);
+
+        Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address) + Environment.NewLine + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", conParams.Address) + Environment.NewLine + "Ответ: " + codec1 + Environment.NewLine + codec2);
+        // This is a substring match, and stream 0 wins when both streams report h264.
+        if (codec1.Contains("h264"))
+            streamIndex = "0";
+        else if (codec2.Contains("h264"))
+            streamIndex = "1";
+        else
+            return false;
+
+        //Определение медиапути
+        url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Server.RTSP.S0.Unicast.RTP{1}.url", conParams.Address, streamIndex);
+        var text = CameraHttpClient3.SendRequest(Credentials2, url);
+        Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + text.ToString());
+        if (string.IsNullOrEmpty(text))
+            return false;
+        // The URL value is split at the port number, so only the text after it is kept, with a
+        // leading "/" added.
+        Path2 = "/" + ResponseParser.GetFieldValue(text, port.ToString(), new[] { '/' });
+
+        return base.Connect(b);
+    }
+    /// <summary>
+    /// Uses the streamIndex chosen by the most recent Connect. Before any Connect it is "0".
+    /// </summary>
+    public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
+    {
+        var NetCred = new System.Net.NetworkCredential(conParams.Login, conParams.Password);
+        string CamAdress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
+        int CamPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
+
+        if (!subParams.IsUsingCamResolutionSetting)
+        {
+            string QString1 = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
+            // Only the width is kept, e.g. "640x480" becomes "640". A code with no "x" makes
+            // IndexOf return -1, and Substring then throws.
+            QString1 = QString1.Substring(0, QString1.IndexOf("x"));
+            string QString2;
+            switch (int.Parse(QString1))
+            {
+                case 176:
+                    QString2 = "qcif";
+                    break;
+                case 352:
+                    QString2 = "cif";
+                    break;
+                case 704:
+                    QString2 = "4cif";
+                    break;
+                case 320:
+                    QString2 = "qvga";
+                    break;
+                case 640:
+                    QString2 = "vga";
+                    break;
+                case 720:
+                    QString2 = "d1";
+                    break;
+                // Any width not listed falls back to vga.
+                default:
+                    QString2 = "vga";
+                    break;
+            }
+
+            string changeresolution = CameraHttpClient3.SendRequest(NetCred, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", conParams.Address, streamIndex, QString2));
+            Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", conParams.Address, streamIndex, QString2) + Environment.NewLine + "Ответ: " + changeresolution);
+        }
+
+        // maxfps is sent exactly as LiveFrameRate formats, with no range check.
+        if (!subParams.IsUsingCamFrameRateSetting)
+        {
+            string frame = CameraHttpClient3.SendRequest(NetCred, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", conParams.Address, streamIndex, subParams.LiveFrameRate));
+            Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", conParams.Address, streamIndex, subParams.LiveFrameRate) + Environment.NewLine + "Ответ: " +frame);
+        }
+    }
+
+    protected override string ResolveMediaPath()
+    {
+        return string.Empty;
+    }
+
+    protected override string GetFallbackUrl()
+    {
+        return null;
+    }
+
+    /// <summary>
+    /// Static, so every instance of this class shares it, and the last stream detected is the one
+    /// used.
+    /// </summary>
+    private static string streamIndex = "0";
+}

@@ -1,0 +1,27 @@
+using Gardalor.RealTimeFrameProviding;
+using System;
+using Gardalor.Frames.Video;
+using Gardalor.Config;
+
+public abstract class H264FrameProviderBase2 : FrameProviderBase3 {
+    protected H264FrameAssembler frameAssembler = new H264FrameAssembler();
+
+    public H264FrameProviderBase2(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams) { 
+        frameAssembler.FrameReady += OnH264FrameReceived;
+    }
+
+    protected void OnH264FrameReceived(RawH264Frame frame) {
+        FrameProviderBase3.PublishRawFrame(frame);
+        base.PushVideoFrame(frame);
+    }
+
+    protected override bool Connect(System.Threading.CancellationToken cancellationToken) {
+        frameAssembler.ResetState();        
+        StreamId = Guid.NewGuid();
+        FrameTimestamp = 0;
+        MetadataStreamId = Guid.NewGuid();
+        MetadataTimestamp = 0;
+        return true; 
+    }    
+}

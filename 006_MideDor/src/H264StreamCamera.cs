@@ -1,0 +1,118 @@
+using System;
+using Basic.Utils.Network;
+using Basic.Utils.Diagnostics;
+using Basic.Utils.FrameProvider;
+using Basic.Data;
+using Basic.Utils.Objects;
+using Basic.Data.Serializers;
+using Basic.Utils.Web;
+using Basic.Control;
+using Basic.Utils.Cryptography;
+using System.Net;
+using System.Threading;
+
+using Basic.Utils.Bindings;
+
+
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Data.PoolAccessors;
+using Gardalor.Frames.Video;
+using System.IO.Compression;
+using System.Net.Sockets;
+
+using Gardalor.Base.Data.Types;
+using Gardalor.Base.Data.Containers;
+using Gardalor.Base.Data;
+using System.Diagnostics.PerformanceData;
+
+using System.Security.Cryptography;
+using Basic.Data.Compression;
+using System.Windows;
+
+/// <summary>
+/// H.264 camera session. It picks GetStream.cgi channel 0 or 1 and can push resolution and
+/// frame-rate settings.
+/// </summary>
+public class H264StreamCamera : H264StreamBase4
+	{
+		public H264StreamCamera(ConnectionParameters conParams, SubStreamParameters subParams)
+			: base(conParams, subParams)
+		{
+			
+		}
+		protected override bool StartStreams(System.Threading.CancellationToken cancellationToken)
+		{
+			host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
+			port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+			if (subParams.StreamType == StreamTypes.Main)
+			{
+				Path2 = GetMainStreamPath();
+			}
+			else if (subParams.StreamType == StreamTypes.Additional)
+			{
+				Path2 = GetAdditionalStreamPath();
+			}
+
+			// Only Main and Additional stream types set a path. Any other type returns false here
+			// without connecting.
+			if (string.IsNullOrEmpty(Path2)) return false;
+
+			ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+
+			
+			// The base start reads host, port and ContentBase, so they must be assigned first.
+			return base.StartStreams(cancellationToken);
+		}
+		protected override string GetMainStreamPath()
+		{
+			return GetStreamPath("0");
+		}
+		protected override string GetAdditionalStreamPath()
+		{
+			return GetStreamPath("1");
+		}
+		private string GetStreamPath(string channel)
+		{
+			return "/GetStream.cgi?Video=" + channel;
+		}
+		
+		/// <summary>
+		/// Static, so it can run without a session. Only resolution and frame rate are sent, each
+		/// when the camera's own setting is not chosen, and each reply is logged.
+		/// </summary>
+		public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
+		{
+			NetworkCredential credentant = new NetworkCredential(conParams.Login, conParams.Password);
+
+			string address = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
+			int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+
+			// For an unknown stream type the channel stays null and the query carries no channel.
+			string channel = null; 
+			if (subParams.StreamType == StreamTypes.Main)
+			{
+				channel = "CH=0";
+			}
+			else if (subParams.StreamType == StreamTypes.Additional)
+			{
+				channel = "CH=1";
+			}
+
+			if (!subParams.IsUsingCamResolutionSetting)
+			{
+				
+				string res = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
+				// The request is built from the raw configured address, so any port in it is kept
+				// as given.
+				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, res));
+				Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, res) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+			}
+			if (!subParams.IsUsingCamFrameRateSetting)
+			{
+				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate));
+				Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+			}
+			
+		}
+	}

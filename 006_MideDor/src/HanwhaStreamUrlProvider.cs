@@ -1,0 +1,32 @@
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Queries the camera's CGI for the port and the profiles on every call; nothing is cached.
+/// </summary>
+internal class HanwhaStreamUrlProvider : RtspStreamBase
+    {
+        private readonly VideoProfileUriBuilder _rtspUrlBuilder;
+        private readonly HanwhaCgiClient _profileInspector;
+
+
+public HanwhaStreamUrlProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+        {
+            _rtspUrlBuilder = new VideoProfileUriBuilder(subParams);
+            _profileInspector = new HanwhaCgiClient(conParams);
+        }
+
+        protected override int GetRtspPort()
+        {
+            var rtspPort = _profileInspector.GetRtspPort();
+            return rtspPort;
+        }
+
+        protected override string GetStreamUri()
+        {
+            var profiles = _profileInspector.GetVideoProfiles();
+            // An empty or unparsable profile response ends in a ConnectionException from the
+            // channel filter, not in a fallback path.
+            var rtspPath = conParams.IsMultiChannelServer ? _rtspUrlBuilder.GetProfileUriForChannel(profiles, AnalystSettings.GetChannelNumberThatStartsFromZero(conParams)) : _rtspUrlBuilder.GetProfileUri(profiles);
+            return rtspPath;
+        }
+    }

@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using System.Windows;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Protocols.RtspRtp.Rtsp;
+
+internal class HoneywellEquipStreamProvider : RtspStreamBase2
+{
+    /// <summary>
+    /// Normalized whole frame: motion is reported for the full picture because the camera gives no
+    /// area.
+    /// </summary>
+    private readonly Rect[] defaultMDRoi = new Rect[] {
+        new Rect(
+            new Point(0.0, 0.0),
+            new Size(1.0, 1.0))};
+
+    public HoneywellEquipStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    {
+        // Only interleaved and TCP are offered, the two transports CreateStreamHandler wraps.
+        ConnectionTypes = new List<ConnectionType>
+        {
+            ConnectionType.Interleaved,
+            ConnectionType.Tcp
+        };
+    }
+
+    /// <summary>
+    /// Возвращает медиапуть для запроса к серверу
+    /// </summary>
+    protected override string GetStreamName()
+    {
+        // Honeywell в формате mpeg-4 (по умолчанию)
+        string param;
+        switch (subParams.StreamFormat)
+        {
+            case (VideoStreamFormats.MPEG_4):
+                param = "/mpeg4";
+                break;
+
+            case VideoStreamFormats.H264:
+                param = "/h264";
+                break;
+
+            case VideoStreamFormats.MJPEG:
+                param = "/mjpeg";
+                break;
+
+            default:
+                // Formats other than MPEG-4, H.264 and MJPEG fall back to the MPEG-4 path.
+                Logger.Basic("Используется поток по умолчанию по медиапути: \"../mpeg4\"");
+                param = "/mpeg4";
+                break;
+        }
+        return param;
+    }
+   
+    protected override int GetDefaultPort(ConnectionType conType)
+    {
+        // Standard RTSP port for every connection type.
+        return 554;
+    }
+
+    protected override RtspRequest CreateInterleavedClient(ArchiveStreamSettings rtspStreamInfo)
+    {
+        Logger.Basic(@"Подключение Honeywell EQUIP Series по interleaved. Функции тревожных входов и детекции движения могут работать некорректно!");
+        HoneywellRtspClient controller  = new HoneywellRtspClient(rtspStreamInfo, DeviceConnector);
+        return controller;
+    }
+
+   protected override RtspRequest CreateStandardClient(ArchiveStreamSettings rtspStreamInfo)
+    {
+        StandardRtspClient controller = new StandardRtspClient(rtspStreamInfo, DeviceConnector);
+        return controller;
+    }
+    
+    protected override IFrameSource CreateStreamHandler()
+    {
+        // Each transport gets its own wrapper so the camera messages can be sent and parsed; any
+        // other type falls back to the base handler without events.
+        if (GetConnectionType() == ConnectionType.Interleaved)
+        {
+            var client = ServiceLocator.Create<RtspInterleavedStream>(factory);
+            client.ConnectionParameters = conParams;
+            client.AlarmInputReceived += OnAlarmInputReceived;
+            client.MotionDetected += OnMDStatusChanged;
+
+            return client;
+        }
+        else if (GetConnectionType() == ConnectionType.Tcp)
+        {
+            var client = ServiceLocator.Create<RtspUdpStream>(factory);
+            client.ConnectionParameters = conParams;
+            client.AlarmInputReceived += OnAlarmInputReceived;
+            client.MotionDetected += OnMDStatusChanged;
+
+            return client;
+        }
+        return base.CreateStreamHandler();
+    }
+
+    public void OnAlarmInputReceived(object sender, AlarmInputEventArgs e)
+    {
+        // The camera has one polled input, always reported as input 0.
+        SetInput(0, e.InputIndex);
+    }
+
+    private void OnMDStatusChanged(object sender, MotionDetectionEventArgs e)
+    {
+        if (e.IsMotionDetected)
+        {
+            SetGlobalMotionChannel(defaultMDRoi);
+            return;
+        }
+        // Any value other than motion detected clears the motion channel.
+        ResetGlobalMotionChannel();
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Net;
+using System.IO;
+
+/// <summary>
+/// Base for sources that read a camera stream over a single HTTP GET; Init opens the connection and
+/// Close releases it.
+/// </summary>
+public abstract class HttpFrameSourceBase : FrameProviderBase3
+{
+    protected HttpWebRequest request;
+    protected HttpWebResponse webResponse;
+    protected Stream responseStream;
+    protected int timeoutMs = 15000;
+
+    public HttpFrameSourceBase(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
+    {
+        // Sources in a group get three times the timeout, 45000 ms instead of 15000.
+        if (IsInGroup())
+            timeoutMs *= 3;
+    }
+
+    protected override bool Init(System.Threading.CancellationToken b)
+    {
+        StreamId = Guid.NewGuid();
+        FrameTimestamp = 0;
+        Logger.Log($"Установка HTTP-соединения с хостом. GET-запрос: {ContentBase}");
+        request = (HttpWebRequest)WebRequest.Create(ContentBase);
+        request.Method = "GET";
+        request.UserAgent = ClientInfo.UserAgent;
+        request.Timeout = timeoutMs; // Таймаут на соединение
+        request.ReadWriteTimeout = timeoutMs; // Таймаут на чтение из потока
+
+
+        // The check goes through ClientInfo here, while the constructor calls IsInGroup directly.
+        if (ClientInfo.IsInGroup())
+        {
+            // работа в группах
+            request.Proxy = null; // отключение системных прокси-серверов
+        }
+
+        // авторизация
+        if (!string.IsNullOrEmpty(Credentials2.UserName) || !string.IsNullOrEmpty(Credentials2.Password))
+        {
+            // Runs when either the user name or the password is non-empty, so a password with an
+            // empty user name still sends the header.
+            string credentials = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+            request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", credentials));
+        }
+
+        // Соединение
+        webResponse = (HttpWebResponse)request.GetResponse();
+        responseStream = webResponse.GetResponseStream();
+        return true;
+    }
+
+    /// <summary>
+    /// Aborting the request first unblocks any read still waiting on the response stream; each
+    /// field is nulled so a second Close does nothing.
+    /// </summary>
+    protected override void Close()
+    {
+        if (request != null)
+        {
+            request.Abort();
+            request = null;
+        }
+        if (responseStream != null)
+        {
+            responseStream.Close();
+            responseStream = null;
+        }
+        if (webResponse != null)
+        {
+            webResponse.Close();
+            webResponse = null;
+        }
+    }
+}

@@ -1,0 +1,99 @@
+using System;
+using Basic.Utils.Network;
+using System.Net;
+using System.Threading;
+
+
+using System.Security.Cryptography;
+using Basic.Data;
+using Gardalor;
+using Gardalor.Frames.Video;
+
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Camera session that builds a GetStream.cgi address for the chosen stream and hands the
+/// connection to the base session.
+/// </summary>
+public class HttpStreamCamera : VideoStreamSessionBase
+	{
+		public HttpStreamCamera(ConnectionParameters conParams, SubStreamParameters subParams)
+			: base(conParams, subParams)
+		{
+			
+		}
+		protected override bool StartStreams(System.Threading.CancellationToken cancellationToken)
+		{
+			host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
+			port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+			if (subParams.StreamType == StreamTypes.Main)
+			{
+				Path2 = GetMainStreamPath();
+			}
+			else if (subParams.StreamType == StreamTypes.Additional)
+			{
+				Path2 = GetAdditionalStreamPath();
+			}
+
+			// A stream type other than Main or Additional leaves Path2 unset, so the start fails
+			// here instead of connecting to a bare host.
+			if (string.IsNullOrEmpty(Path2)) return false;
+
+			ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+
+			
+			// host, port and ContentBase must be set before this call, because the base session
+			// reads them when it connects.
+			return base.StartStreams(cancellationToken);
+		}
+		protected override string GetMainStreamPath()
+		{
+			return GetStreamPath("0");
+		}
+		protected override string GetAdditionalStreamPath()
+		{
+			return GetStreamPath("1");
+		}
+		private string GetStreamPath(string channel)
+		{
+			return "/GetStream.cgi?Video=" + channel;
+		}
+		
+		/// <summary>
+		/// Sends the resolution and frame-rate settings only where the camera's own setting is not
+		/// chosen, then logs each request and reply.
+		/// </summary>
+		public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
+		{
+			NetworkCredential credentant = new NetworkCredential(conParams.Login, conParams.Password);
+
+			string address = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
+			int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+
+			string channel = null; 
+			if (subParams.StreamType == StreamTypes.Main)
+			{
+				channel = "CH=0";
+			}
+			else if (subParams.StreamType == StreamTypes.Additional)
+			{
+				channel = "CH=1";
+			}
+
+			if (!subParams.IsUsingCamResolutionSetting)
+			{
+				
+				string res = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
+				// The request URL uses the full configured address, port included, not the parsed
+				// host and port.
+				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, res));
+				Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, res) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+			}
+			if (!subParams.IsUsingCamFrameRateSetting)
+			{
+				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate));
+				Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+			}
+
+		}
+	}

@@ -1,0 +1,67 @@
+using System;
+using System.Net;
+using System.Threading;
+using Gardalor.RealTimeFrameProviding;
+
+public abstract class HttpStreamProvider2 : FrameProviderBase3
+{
+	protected HttpWebRequest Request;
+	protected HttpWebResponse _httpResponse;
+	protected System.IO.Stream ResponseStream;
+	protected int Timeout;
+
+	public HttpStreamProvider2 (ConnectionParameters conParams,
+		SubStreamParameters subParams)
+			: base (conParams, subParams)
+	{
+		Timeout = 15000;
+		// The IsGardalorOrig variant waits three times longer, 45000 ms instead of 15000.
+		if (base.IsGardalorOrig ())
+			Timeout = Timeout * 3;
+	}
+
+	protected override bool OpenConnection (CancellationToken cancellat)
+	{
+		StreamId = Guid.NewGuid ();
+		FrameTimestamp = 0L;
+		Logger.Log ("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase);
+		Request = (HttpWebRequest)WebRequest.Create (ContentBase);
+		Request.Method = "GET";
+		Request.UserAgent = ClientInfo.UserAgent;
+		Request.Timeout = Timeout;
+		Request.ReadWriteTimeout = Timeout;
+		// Requests to the local machine skip the proxy.
+		if (ClientInfo.IsLocalhost ())
+			Request.Proxy = null;
+
+		// The Basic header is sent only when a user name or a password is set.
+		if (!string.IsNullOrEmpty (Credentials2.UserName) || !string.IsNullOrEmpty (Credentials2.Password))
+		{
+			string authInfo = BasicAuthEncoder.EncodeBasic (Credentials2.UserName, Credentials2.Password);
+			Request.Headers.Add (HttpRequestHeader.Authorization, string.Format ("Basic {0}", authInfo));
+		}
+		_httpResponse = (HttpWebResponse)Request.GetResponse ();
+		ResponseStream = _httpResponse.GetResponseStream ();
+        return true;
+	}
+
+    protected override void CloseConnection()
+    {
+		// Abort runs first so a blocked read ends before the stream and the response are closed.
+		if (Request != null)
+		{
+			Request.Abort();
+			Request = null;
+		}
+		if (ResponseStream != null)
+		{
+			ResponseStream.Close();
+			ResponseStream = null;
+		}
+		if (_httpResponse != null)
+		{
+			_httpResponse.Close();
+			_httpResponse = null;
+		}
+    }
+}

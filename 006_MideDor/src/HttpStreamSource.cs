@@ -1,0 +1,18 @@
+using System;
+using System.ServiceModel.Discovery;
+using System.Collections.Concurrent;
+
+/// <summary>
+/// Opens an HTTP stream to ContentBase, trying without credentials, then Basic, then Digest.
+/// </summary>
+public abstract class HttpStreamSource : FrameProviderBase3
+{
+/// <summary>
+/// The timeout is 15000 ms, tripled to 45000 ms for remote connections. A later attempt runs only
+/// when the exception message contains "401"; any other failure returns false at once. Credentials
+/// are attached only if the user name or password is non-empty, so an empty pair sends the same
+/// unauthenticated request again. The Digest credentials are registered for the scheme, host and
+/// port only. Disconnect aborts the request before closing the stream and response, and nulls each
+/// one so repeated calls do nothing.
+/// </summary>
+protected System.Net.HttpWebRequest Request;protected System.Net.HttpWebResponse Response;protected System.IO.Stream ResponseStream;protected int TimeoutMs;public HttpStreamSource(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams,Gardalor.RealTimeFrameProviding.SubStreamParameters subParams):base(conParams,subParams){TimeoutMs=15000;if(IsRemoteConnection()){TimeoutMs*=3;}}protected override bool Connect(System.Threading.CancellationToken cancellationToken){StreamId=System.Guid.NewGuid();FrameTimestamp=0;try{Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: "+ContentBase);Request=(System.Net.HttpWebRequest)System.Net.WebRequest.Create(ContentBase);Request.Method="GET";Request.UserAgent=ClientInfo.UserAgent;Request.Timeout=TimeoutMs;Request.ReadWriteTimeout=TimeoutMs;if(ClientInfo.ShouldBypassProxy()){Request.Proxy=null;}Response=(System.Net.HttpWebResponse)Request.GetResponse();ResponseStream=Response.GetResponseStream();return true;}catch(Exception ex){if(!ex.Message.Contains("401")){return false;}}try{Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: "+ContentBase);Request=(System.Net.HttpWebRequest)System.Net.WebRequest.Create(ContentBase);Request.Method="GET";Request.UserAgent=ClientInfo.UserAgent;Request.Timeout=TimeoutMs;Request.ReadWriteTimeout=TimeoutMs;if(ClientInfo.ShouldBypassProxy()){Request.Proxy=null;}if(!String.IsNullOrEmpty(Credentials2.UserName)||!String.IsNullOrEmpty(Credentials2.Password)){string encoded=BasicAuthEncoder.EncodeBasic(Credentials2.UserName,Credentials2.Password);Request.Headers.Add(System.Net.HttpRequestHeader.Authorization,String.Format("Basic {0}",encoded));}Response=(System.Net.HttpWebResponse)Request.GetResponse();ResponseStream=Response.GetResponseStream();return true;}catch(Exception ex){if(!ex.Message.Contains("401")){return false;}}try{Request=(System.Net.HttpWebRequest)System.Net.WebRequest.Create(ContentBase);Request.Method="GET";Request.UserAgent=ClientInfo.UserAgent;Request.Timeout=TimeoutMs;Request.ReadWriteTimeout=TimeoutMs;if(ClientInfo.ShouldBypassProxy()){Request.Proxy=null;}if(!String.IsNullOrEmpty(Credentials2.UserName)||!String.IsNullOrEmpty(Credentials2.Password)){Uri uri=new Uri(ContentBase);System.Net.CredentialCache cache=new System.Net.CredentialCache();cache.Add(new Uri(uri.GetLeftPart(System.UriPartial.Authority)),"Digest",Credentials2);Request.Credentials=cache;}Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: "+ContentBase);Response=(System.Net.HttpWebResponse)Request.GetResponse();ResponseStream=Response.GetResponseStream();return true;}catch(Exception){}return false;}protected override void Disconnect(){if(Request!=null){Request.Abort();Request=null;}if(ResponseStream!=null){ResponseStream.Close();ResponseStream=null;}if(Response!=null){Response.Close();Response=null;}}}

@@ -1,0 +1,107 @@
+using System;
+using System.Net;
+using System.IO;
+using System.Threading;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Данные время сессии
+/// </summary>
+public abstract class HttpStreamSourceBase : FrameProviderBase3
+{
+    /// <summary>
+    /// Таймаут подключения
+    /// </summary>
+    protected int timeoutMs;
+
+    /// <summary>
+    /// Конструктор
+    /// </summary>
+    public HttpStreamSourceBase(
+        Gardalor.RealTimeFrameProviding.ConnectionParameters conParams,
+        Gardalor.RealTimeFrameProviding.SubStreamParameters subParams
+        ) :
+        base(conParams, subParams)
+    {
+        // таймаут соединения
+
+        timeoutMs = 15000;
+        if (this.NeedsLongTimeout())
+            timeoutMs *= 3;
+    }
+
+    /// <summary>
+    /// Установка соединения с хостом
+    /// </summary>
+    protected override bool OpenConnection(CancellationToken cancelToken)
+    {
+        // генерим GUID
+        StreamId = Guid.NewGuid();
+        // обнуляем счетчик трафика
+        FrameTimestamp = 0;
+
+        // открываем соединение
+        Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase);
+        request = (HttpWebRequest)HttpWebRequest.Create(ContentBase);
+        request.Method = "GET";
+        request.UserAgent = ClientInfo.UserAgent;
+        request.Timeout = timeoutMs;
+        request.ReadWriteTimeout = timeoutMs;
+
+        if (ClientInfo.ModuleDoNotNeedProxy())                
+        {
+            request.Proxy = null; // Проверка системной конфигурации назначения Proxy-сервера. Отключаем передачу конфигурационных Proxy параметров в режиме отладки.
+        }
+
+        //2015-08-24 Авторизация - передача HTTP заголовка при попытке авторизации
+        if ((!String.IsNullOrEmpty(Credentials2.UserName)) || (!String.IsNullOrEmpty(Credentials2.Password)))
+        {
+            String authInfo = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+            request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", authInfo));
+        }
+
+
+        response = (HttpWebResponse)request.GetResponse();
+        responseStream = response.GetResponseStream();
+        return true;
+    }
+
+    /// <summary>
+    /// Закрытие соединения
+    /// </summary>
+    protected override void CloseConnection()
+    {
+        // прибиваем соединение
+        // http://technet.microsoft.com/en-us/library/system.net.httpwebrequest.abort(d=VS.80).aspx
+        if (request != null)
+        {
+            request.Abort();
+            request = null;
+        }
+        if (responseStream != null)
+        {
+            responseStream.Close();
+            responseStream = null;
+        }
+        if (response != null)
+        {
+            response.Close();
+            response = null;
+        }
+    }
+
+    /// <summary>
+    /// запрос
+    /// </summary>
+    protected HttpWebRequest request;
+
+    /// <summary>
+    /// ответ
+    /// </summary>
+    protected HttpWebResponse response;
+
+    /// <summary>
+    /// поток данных
+    /// </summary>
+    protected Stream responseStream;
+}

@@ -1,0 +1,52 @@
+using System.IO; 
+using System.Threading; 
+using System.Net; 
+using Gardalor.Frames; 
+using Gardalor.Frames.Video; 
+using Gardalor; 
+using Gardalor.RealTimeFrameProviding; 
+using Basic.Device.CameraService; 
+using Basic.Utils.Cgi; 
+using Basic.Utils.Network; 
+using Basic.Device.DataMover; 
+using System.Web; 
+using Basic.Device.WebCameraService; 
+
+public abstract class HttpStreamSourceBase3: FrameProviderBase3 
+{ 
+
+    protected Stream ResponseStream; 
+
+    protected int TimeoutMilliseconds; 
+
+    private WebRequest webRequest; 
+
+    public HttpStreamSourceBase3(ConnectionParameters conParams, SubStreamParameters subParams) 
+        : base(conParams, subParams) 
+    { 
+        TimeoutMilliseconds = 15 * 1000; 
+        if (IsAuthorizationSet()) 
+        { 
+            TimeoutMilliseconds *= 3; 
+        } 
+    } 
+
+    protected override bool OpenConnection(System.Threading.CancellationToken cancelToken) 
+    { 
+        HttpStreamSourceBase3 self = this; 
+        CgiRequest2 uri = new CgiRequest2(base.ConParams, ContentBase); 
+        uri.AddAuthentication(WebRequestAuthenticationType.Digest); 
+        self.webRequest = WebRequestFactory.CreateWebRequest(uri); 
+        ResponseStream = webRequest.GetResponse().GetResponseStream(); 
+        return true; 
+    } 
+
+    protected override void CloseConnection() 
+    { 
+        if (webRequest != null) 
+        { 
+            webRequest.Abort(); 
+            webRequest = null; 
+        } 
+    } 
+} 

@@ -1,0 +1,12 @@
+using System;
+using System.ServiceModel;
+[System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+[System.ServiceModel.ServiceContractAttribute(Namespace="http://docs.oasis-open.org/wsn/bw-2", ConfigurationName="Events.NotificationConsumer")]
+public interface INotificationConsumerService
+{
+    
+    // CODEGEN: Generating message contract since the operation Notify is neither RPC nor document wrapped.
+    [System.ServiceModel.OperationContractAttribute(IsOneWay=true, Action="http://docs.oasis-open.org/wsn/bw-2/NotificationConsumer/Notify")]
+    [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+    void Notify(NotifyMessage request);
+}

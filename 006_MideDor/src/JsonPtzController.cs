@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Device.Ptz.Enums;
+
+/// <summary>
+/// PTZ control by JSON POST to frmPTZ; every body starts with the address and credentials and ends
+/// with the command object.
+/// </summary>
+internal class JsonPtzController : PtzControllerBase
+{
+	#region Constants
+
+	/// <summary>
+	/// Braces are doubled for string.Format; the template leaves the outer object open so the
+	/// command template can close it.
+	/// </summary>
+	protected const string AuthTemplate = "{{\"param\":{{\"ip\":\"{0}\",\"username\":\"{1}\",\"pwd\":\"{2}\"}},";
+	protected const string PtzCommandTemplate
+			= "\"data\":{{\"type\":3,\"ch\":1,\"oper\":{{\"code\":{0},\"start\":{1},\"speed\":{2}}}}}}}";
+	protected const string PtzUrl = "//goform//frmPTZ";
+
+	private const int MinSpeed = 1;
+	private const int MaxSpeed = 10;
+
+	/// <summary>
+	/// Start flag is "0" and stop is "1" in this protocol, the opposite of what might be assumed.
+	/// </summary>
+	private const string MoveStartValue = "0";
+	private const string MoveStopValue = "1";
+	#endregion
+
+	#region Fields
+
+	private readonly Dictionary<PtzMoveDirection, int> _directionCodes;
+
+	private readonly HttpRequestSender _requestSender
+			= new HttpRequestSender(false);
+
+	#endregion
+
+	#region Constructors
+
+	public JsonPtzController(ConnectionParameters conParams)
+			: base(conParams)
+	{
+		// Presets are initialised with 20 entries, which GetPresetsNames returns.
+		base.InitializePresets(20);
+		_directionCodes = CreateDirectionCodes();
+
+		base.PtzCapabilities2.SupportedContiniousMoveDirections =
+				Gardalor.IpDevices.PTZ.PanTiltDirection.Down |
+				Gardalor.IpDevices.PTZ.PanTiltDirection.DownLeft |
+				Gardalor.IpDevices.PTZ.PanTiltDirection.DownRight |
+				Gardalor.IpDevices.PTZ.PanTiltDirection.Left |
+				Gardalor.IpDevices.PTZ.PanTiltDirection.Right |
+				Gardalor.IpDevices.PTZ.PanTiltDirection.Up |
+				Gardalor.IpDevices.PTZ.PanTiltDirection.UpLeft |
+				Gardalor.IpDevices.PTZ.PanTiltDirection.UpRight;
+
+		base.PtzCapabilities2.ManualFocusSupports =
+				base.PtzCapabilities2.ContiniousFocusSupports = true;
+
+		base.PtzCapabilities2.ZoomSupports =
+				base.PtzCapabilities2.ContiniousZoomSupports = true;
+
+		base.PtzCapabilities2.ManualIrisSupports = true;
+	}
+
+	#endregion
+
+	#region Other Methods
+
+	protected override void Move(int horizontalSpeed, int verticalSpeed)
+	{
+		PtzMoveDirection direction = PtzDirectionResolver2.GetDirection(horizontalSpeed, verticalSpeed);
+		// Throws KeyNotFoundException for any direction missing from the eight codes, such as no
+		// movement.
+		int actionCoordinate = this._directionCodes[direction];
+		// Combined vector length gives the diagonal speed, e.g. horizontal 30 and vertical 40 give
+		// 50 before conversion to 1..10.
+		int speedFor2D = (int)Math.Sqrt(horizontalSpeed * horizontalSpeed + verticalSpeed * verticalSpeed);
+		int speedForPtz = this.ToDeviceSpeed(speedFor2D);
+
+		string ptzCommand = string.Format(
+				PtzCommandTemplate, actionCoordinate, MoveStartValue, speedForPtz);
+
+		this.SendCommand(PtzUrl, ptzCommand);
+	}
+	public override string[] GetPresetsNames()
+	{
+		return Presets;
+	}
+	public override void SetPresetPosition(int presetIndex)
+	{
+		// Type 4 with code 39 recalls the preset; the index goes out unchanged, from 0.
+		string ptzCommand = string.Format("\"data\":{{\"type\":4,\"ch\":1,\"oper\":{{\"code\":{0},\"idx\":{1}}}}}}}",
+				39, presetIndex);
+
+		this.SendCommand(PtzUrl, ptzCommand);
+	}
+
+	protected override void ZoomIn(int speed)
+	{
+		string ptzCommand = string.Format(
+				PtzCommandTemplate, 11, MoveStartValue, this.ToDeviceSpeed(speed));
+
+		this.SendCommand(PtzUrl, ptzCommand);
+	}
+
+	protected override void ZoomOut(int speed)
+	{
+		string ptzCommand = string.Format(
+				PtzCommandTemplate, 12, MoveStartValue, this.ToDeviceSpeed(speed));
+
+		this.SendCommand(PtzUrl, ptzCommand);
+	}
+
+	protected override void FocusNear(int speed)
+	{
+		string ptzCommand = string.Format(
+				PtzCommandTemplate, 13, MoveStartValue, this.ToDeviceSpeed(speed));
+
+		this.SendCommand(PtzUrl, ptzCommand);
+	}
+
+	protected override void FocusFar(int speed)
+	{
+		string ptzCommand = string.Format(
+				PtzCommandTemplate, 14, MoveStartValue, this.ToDeviceSpeed(speed));
+
+		this.SendCommand(PtzUrl, ptzCommand);
+	}
+
+	public override void ContiniousIrisOpen(int speed)
+	{
+		string ptzCommand = string.Format(
+				PtzCommandTemplate, 15, MoveStartValue, this.ToDeviceSpeed(speed));
+
+		this.SendCommand(PtzUrl, ptzCommand);
+	}
+
+	public override void ContiniousIrisClose(int speed)
+	{
+		string ptzCommand = string.Format(PtzCommandTemplate, 16, MoveStartValue,
+				this.ToDeviceSpeed(speed));
+
+		this.SendCommand(PtzUrl, ptzCommand);
+	}
+
+	public override void Stop()
+	{
+		string ptzCommand = string.Format(
+				PtzCommandTemplate, this._directionCodes.Values.First(), MoveStopValue, 0);
+
+		this.SendCommand(PtzUrl, ptzCommand);
+	}
+
+	protected string SendCommand(string url, string command)
+	{
+		string ipAddress = ConnectionHelper.GetIpAddress(ConParams);
+		string login = ConParams.Login;
+		string password = ConParams.Password;
+
+		// Login and password are inserted without JSON escaping, so a quote in either breaks the
+		// body.
+		string post = string.Format(AuthTemplate, ipAddress, login, password);
+		post += command;
+
+		CgiRequest2 request = new CgiRequest2(ConParams, url);
+		request.EnableAuthentication(true);
+
+		PostContent content = new PostContent(post);
+		content.SetContentType("application/json");
+
+		WebRequest webRequest = WebRequestFactory.CreatePostRequest(request);
+
+		return this._requestSender.Send(webRequest, content, null, null);
+	}
+
+	private Dictionary<PtzMoveDirection, int> CreateDirectionCodes()
+	{
+		return new Dictionary<PtzMoveDirection, int>
+		{
+			{ PtzMoveDirection.Up, 21 },
+			{ PtzMoveDirection.Down, 22 },
+			{ PtzMoveDirection.Left, 23 },
+			{ PtzMoveDirection.Right, 24 },
+			{ PtzMoveDirection.UpLeft, 25 },
+			{ PtzMoveDirection.UpRight, 26 },
+			{ PtzMoveDirection.DownLeft, 27 },
+			{ PtzMoveDirection.DownRight, 28 }
+		};
+	}
+
+	private int ToDeviceSpeed(int speed)
+	{
+		return base.ConvertSpeed(speed, MinSpeed, MaxSpeed, false);
+	}
+
+	#endregion
+}

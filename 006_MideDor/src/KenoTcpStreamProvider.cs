@@ -1,0 +1,30 @@
+using Gardalor;
+using Gardalor.IpDevices.BaseServices.Media;
+using Gardalor.MediaAlgorithms;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// The main or sub H.264 stream over RTSP on port 554, always on TCP.
+/// </summary>
+public class KenoTcpStreamProvider : BaseAvStreamProvider
+{
+    public KenoTcpStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : 
+        base(conParams, subParams)
+    {
+        // The forced TCP mode matches the ptype=tcp query in both stream paths.
+        StreamOptions2.SetTcpOnly(true);
+    }
+
+    protected override string GetStreamPath()
+    {
+        if (subParams.StreamType == StreamTypes.Main)
+            return @"/ch01.264?ptype=tcp";
+
+        return @"/ch01_sub.264?ptype=tcp";
+    }
+
+    protected override int GetRtspPort()
+    {
+        return 554;
+    }
+}

@@ -1,0 +1,24 @@
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+
+internal class RtspStreamProvider2 : BaseAvStreamProvider
+{
+  public RtspStreamProvider2(ConnectionParameters conParams, SubStreamParameters subParams)
+    : base(conParams, subParams)
+  {
+  }
+
+  protected override string GetRequestPath()
+  {
+    // Live streams request /ch2, and every other stream type falls back to /ch3.
+    if (SubParams.StreamType == StreamTypes.Live)
+      return "/ch2";
+    return "/ch3";
+  }
+
+  protected override int GetDefaultPort()
+  {
+    // 554 is the standard RTSP port and is used when no other port is set.
+    return 554;
+  }
+}

@@ -1,0 +1,51 @@
+using Basic;
+using Basic.NetworkStreaming;
+
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Stream provider for H.265 channels: it asks the camera for its RTSP port over HTTP and then
+/// opens the fixed live stream path.
+/// </summary>
+public class LiveStreamProvider : StreamProviderBase8
+{
+    public LiveStreamProvider(
+        ConnectionParameters conParams,
+        SubStreamParameters subParams
+        )
+        : base(conParams, subParams)
+    {
+    }
+
+    protected override bool OpenStream(System.Threading.CancellationToken b)
+    {
+        // Port 80 is only the default for the HTTP query that finds the RTSP port, and this.port
+        // is overwritten below.
+        base.SetDefaultPort(80);
+
+        string r1 = string.Format("http://{0}:{1}{2}",
+            this.host,
+            this.port,
+            "/cgi-bin/readfile.cgi?query=RTSP");
+
+        string r2 = HttpHelper.ReadResponseText(this.Credentials2, r1,
+            false, true, null, "\r\n", false,
+            15000);
+
+        // From here on this.port holds the RTSP port, so the HTTP port is no longer available to
+        // this instance.
+        this.port =
+            RtspUrlParser.ParseRtspPort(r2, this.subParams.StreamType);
+
+        this.Path2 = this.GetStreamPath();
+        bool r = base.OpenStream(b);
+        return r;
+    }
+
+    protected override string GetStreamPath()
+    {
+        return "/livestream";
+    }
+}

@@ -1,0 +1,18 @@
+    internal class LtvStreamProvider : RtspStreamBase
+    {
+        private readonly CameraPortResolver portResolver;
+        public LtvStreamProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
+            : base(conParams, subParams)
+        {
+            // One resolver per provider means path and port share a single firmware detection.
+            portResolver = new CameraPortResolver(conParams, subParams);
+        }
+        protected override string GetStreamPath()
+        {
+            return portResolver.GetStreamPath();
+        }
+        protected override int GetRtspPort()
+        {
+            return portResolver.GetRtspPort();
+        }
+    }

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+
+using Gardalor;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.AdditionalMaterials;
+using Gardalor.IpDevices.NetworkPorts;
+using Gardalor.IpDevices.Registration;
+using Gardalor.IpDevices.Storage.Archive;
+using Gardalor.IpDevices.IO;
+using Gardalor.Config;
+using Gardalor.IpDevices.SystemRequirements;
+using Gardalor.IpDevices.PTZ.PTZPresets;
+
+using Basic.Classes;
+using Basic.Device;
+using Basic.Device.Decorators.Connection;
+using Basic.Device.Decorators.Connection.PTZ;
+using Basic.Device.Decorators.MotionDetection.Temporals;
+using Basic.Device.PTZ;
+using Basic.Device.Decorators.Connection.Archive;
+using Basic.Device.Alarm.DigitalInputs;
+
+using JsonRpc;
+using MideDor.DevCon.Web2IpCam.Detection;
+using MideDor.DevCon.Web2IpCam.IO;
+
+
+/// <summary>
+/// Plugin entry point that registers the simulated camera type, its analytics, data port and media
+/// stream formats with the host.
+/// </summary>
+public class MacroscopPlugin15 : Gardalor.IPlugin
+{
+    /// <summary>
+    /// Maps device type GUID to display model name; filled once by the static constructor and read
+    /// again when building registration info.
+    /// </summary>
+    public static Dictionary<Guid, string> DeviceModelNames = new Dictionary<Guid, string>();
+
+    public const string MacroscopVirtualIpCamGUID = "85C2C08D-7D65-7302-7882-78D18720701A";
+    public const string _modelName = "Virtual Camera";
+
+    //VirtualCamera
+    static MacroscopPlugin15()
+    {
+        // Entries must be added before the loop below, since registration covers only what is in
+        // the dictionary at that point.
+        DeviceModelNames.Add(new Guid(MacroscopVirtualIpCamGUID), "Macroscop Virtual Ip Camera");
+
+        // Every model in the dictionary is registered once per process, when the type is first
+        // used.
+        foreach (Guid deviceTypeGuid in DeviceModelNames.Keys)
+        {
+            DeviceTypeRegistry.RegisterModel(deviceTypeGuid, DeviceModelNames[deviceTypeGuid]);
+        }
+    }
+    /// <summary>
+    /// Идентификатор плагина.
+    /// </summary>
+    public Guid Id
+    {
+        get { return new Guid("65539F4C-507C-5807-5BF9-5287D1D8A7DE"); }
+    }
+    /// <summary>
+    /// Имя плагина.
+    /// </summary>
+    public string Name
+    {
+        get { return _modelName; }
+    }
+    public string VendorName
+    {
+        get { return "Macroscop"; }
+    }
+
+    /// <summary>
+    /// Local and external port both start from the stream's default port; the stream later prefers
+    /// an externally defined value for that same key.
+    /// </summary>
+    public static readonly ExternalNetworkPortDescriptor DataPortDescriptor = new ExternalNetworkPortDescriptor(
+        VirtualCameraStream.DefaultPort,
+        VirtualCameraStream.DefaultPort,
+        "WapaDataPortName",
+        "WapaDataPortComment",
+        NetworkPortType.Main,
+        System.Net.Sockets.ProtocolType.Tcp);
+
+    /// <summary>
+    /// Инициализация плагина
+    /// </summary>
+    public void Initialize(IPluginHost host)
+    {
+        ICamerasLogManager cameraLogManager = host.GetCamerasLogManager();
+
+        // Must be set before device registration so that loggers used by created services already
+        // have a log manager.
+        Logger.CamerasLogManager = cameraLogManager;
+
+        RegisterDevice_Macroscop(host);
+
+        return;
+    }
+
+    /// <summary>
+    /// Builds the registration info for the virtual camera type, then registers its media streams,
+    /// in that order.
+    /// </summary>
+    private void RegisterDevice_Macroscop(IPluginHost host)
+    {
+        CameraBuiltInAnalystDescription motionAnalyst = new MobotixBuiltInAnalystDescription();
+        CameraBuiltInAnalystDescription objectAnalyst = new ObjectAnalystDescription();
+        CameraBuiltInAnalystDescription trackingAnalyst = new SecondaryAnalystDescription();
+        // The same analyst instances are passed in the registration and used as keys for
+        // communication modules, so their Ids must match between the two.
+        CameraBuiltInAnalystDescription countingAnalyst = new AnalystDescriptor();
+
+        DevType_RegInfo regInfo = new DevType_RegInfo();
+        regInfo.DeviceTypeGuid = new Guid(MacroscopVirtualIpCamGUID);
+        regInfo.DevTypeModelName = DeviceModelNames[regInfo.DeviceTypeGuid];
+        regInfo.DevTypeBrandName = _modelName;
+        // Capability flags are passed as a raw combined value; changing it changes which device
+        // features the host offers.
+        regInfo.Capabilities = (DevType_Capabilities)4268118L;
+        regInfo.CameraBuiltInAnalystDescriptions = new CameraBuiltInAnalystDescription[] { motionAnalyst, objectAnalyst, trackingAnalyst, countingAnalyst };
+        regInfo.StorageType = DeviceStorageType.Archive;
+        regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { DataPortDescriptor };
+        // Called per camera to build its service; each call creates fresh controller and archive
+        // provider instances bound to that camera's parameters.
+        regInfo.GetCameraService = (conParam, subParams) =>
+        {
+            CameraService cameraServiceProvider = new CameraService(conParam, subParams);
+
+            cameraServiceProvider._ptzFrameProviderServiceFactory = new CameraPtzController(conParam);
+            cameraServiceProvider._archiveFrameProviderServiceFactory = new ArchiveFragmentProvider2(conParam, subParams);
+
+            //Определение типов потоков и передачи их классу
+            cameraServiceProvider._serviceImplementationByStreamType[ChannelStreamTypes.DigitalInputs] = typeof(Web2IpCam_DigitalInputsSubStream);
+            // Later assignments with the same stream type key overwrite earlier ones, so order
+            // matters if mapped types overlap.
+            cameraServiceProvider._serviceImplementationByStreamType[ChannelStreamTypes.MotionDetection] = typeof(Web2IpCam_DetectionSubStream);
+            cameraServiceProvider._serviceImplementationByStreamType[ChannelStreamTypes.Alarms] = typeof(Web2IpCam_AlarmSubStream);
+
+            // Each configured substream maps both its live and its archive channel type to the
+            // same stream class.
+            foreach(SubStreamParameters sm in subParams)
+            {
+                ChannelStreamTypes types = StreamTypeMapper.GetChannelStreamTypeBySubStreamType(sm.StreamType);
+                ChannelStreamTypes types2 = StreamTypeMapper.GetArchiveChannelStreamTypeBySubStreamType(sm.StreamType);
+                cameraServiceProvider._serviceImplementationByStreamType[types] = typeof(VirtualCameraStream);
+                cameraServiceProvider._serviceImplementationByStreamType[types2] = typeof(VirtualCameraStream);
+            }
+            //Подсистемы обмена данными с устройством
+            cameraServiceProvider._deviceCommunicationModulesByType[motionAnalyst.Id] = typeof(MotionAnalystStream);
+            cameraServiceProvider._deviceCommunicationModulesByType[objectAnalyst.Id] = typeof(ObjectAnalystStream);
+            cameraServiceProvider._deviceCommunicationModulesByType[trackingAnalyst.Id] = typeof(TrackingAnalystStream);
+            cameraServiceProvider._deviceCommunicationModulesByType[countingAnalyst.Id] = typeof(CountingAnalystStream);
+
+            return cameraServiceProvider;
+        };
+        // Always reports success without applying anything to the device.
+        regInfo.SetDeviceParameters = (conParams, subParams) =>
+            {
+                return true;
+            };
+        host.RegisterDevType(regInfo);
+
+        VideoStreamFormats[] formats = new VideoStreamFormats[]{
+            VideoStreamFormats.H264,
+            VideoStreamFormats.H265,
+            VideoStreamFormats.MJPEG,
+            VideoStreamFormats.MPEG4,
+            VideoStreamFormats.MxPEG
+            };
+
+        // Supported stream types are a raw combined flag value.
+        ChannelStreamTypes streamTypes = (ChannelStreamTypes)7791;
+
+        MediaStreamRegistrar.RegisterMediaStreams(host,
+            new Guid(MacroscopVirtualIpCamGUID),
+            formats,
+            NetworkConnectionTypes.IP,
+            new MediaStream_Capabilities()
+            {
+                SupportedStreamTypes = streamTypes
+            });
+    }
+}

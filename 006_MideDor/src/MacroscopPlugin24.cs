@@ -1,0 +1,241 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Web;
+using System.Net;
+using System.Xml.Serialization;
+using System.Text.RegularExpressions;
+using System.Collections.Generic;
+using Gardalor;
+using Gardalor.IpDevices.Registration;
+using Gardalor.RealTimeFrameProviding;
+using Detection = MideDor.DevCon.Brinevan.Detection;
+using IO = MideDor.DevCon.Brinevan.IO;
+public class MacroscopPlugin24 : IPlugin
+{
+    /// <summary>
+    /// Each model is keyed by a fixed GUID; RegisterAbc31x, RegisterAbc2xx and RegisterAbr look up
+    /// their display names in ModelNames by these keys, so a GUID missing from the static
+    /// constructor makes the lookup throw KeyNotFoundException.
+    /// </summary>
+    public const string Abc31xGuid = "EBE511C5-31FD-48D9-BD0D-00A0EF22A9E2";
+    public const string Abc2xxGuid = "D5D62EBA-A314-4FD0-A9C4-B29AE7D0F356";
+    public const string AbrGuid = "2D21B065-BB0C-4BFF-8096-25FEB89D5093";
+    
+    public const string BrandName = "BRINEVAN";
+    public static Dictionary<Guid, string> ModelNames;
+
+    private void RegisterAbr(IPluginHost b)
+    {
+        DevType_RegInfo c = new DevType_RegInfo { DeviceTypeGuid = new Guid(AbrGuid) };
+        c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
+        c.DevTypeBrandName = BrandName;
+        c.Capabilities = DevType_Capabilities.SupportsFrameMetadata | DevType_Capabilities.SupportsCameraStateMonitoring | DevType_Capabilities.SupportsSoundInput | DevType_Capabilities.SupportsSubStreams | DevType_Capabilities.SupportsSnapshots | DevType_Capabilities.UsesExternalNetworkPorts;
+        c.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
+        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+        {
+            CameraService cameraService = new CameraService(conParam, subParams);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(MjpegStreamProvider);
+            // The same provider type serves both video and audio input for this model.
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioIn] = typeof(MjpegStreamProvider);
+            // Substream providers are added only when exactly two stream parameter sets are
+            // passed; with one set, or any other count, only the main stream and its audio get
+            // providers.
+            if (subParams.Length == 2)
+            {
+				cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream] = typeof(MjpegStreamProvider);
+                cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioInSubStream] = typeof(MjpegStreamProvider);
+			}
+            return cameraService;
+        };
+        b.RegisterDevType(c);
+        // One MJPEG-over-HTTP entry advertises all four stream types, including the substreams,
+        // whether or not a given camera gets substream providers.
+        MediaStream_RegInfo value = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = c.DeviceTypeGuid,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpg,
+            ConnectionType = NetworkConnectionTypes.HttpGet,
+            Capabilities = {
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream | Gardalor.IpDevices.ChannelStreamTypes.AudioIn | Gardalor.IpDevices.ChannelStreamTypes.AudioInSubStream)
+            }
+        };
+        MediaStream_RegInfo streamInfo = value;
+        b.RegisterMediaStreamInfo(streamInfo);
+    }
+
+    private void RegisterAbc31x(IPluginHost b)
+    {
+        DevType_RegInfo c = new DevType_RegInfo();
+        c.DeviceTypeGuid = new Guid(Abc31xGuid);
+        c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
+        c.DevTypeBrandName = BrandName;
+        // Discovery matches devices through ONVIF with two case-insensitive patterns and probes
+        // with the admin/admin credentials.
+        c.GetDiscoveryKit = delegate
+        {
+            return new OnvifDiscoveryKit(new Regex("НОЕМ", RegexOptions.IgnoreCase), new Regex("Device_61", RegexOptions.IgnoreCase), new System.Net.NetworkCredential("admin", "admin"), Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.None);
+        };
+        c.Capabilities = DevType_Capabilities.SupportsBuiltInDetectors | DevType_Capabilities.SupportsCameraStateMonitoring;
+        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+        {
+            CameraService cameraService = new CameraService(conParam, subParams);
+            // The sensor stream is always present; only the JPEG substream depends on the number
+            // of stream parameter sets.
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Sensors] = typeof(Detection.Brinevan_DetectionSubStream);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(VideoFormatStreamProvider);
+            if (subParams.Length == 2)
+            {
+                cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream] = typeof(VideoFormatStreamProvider);
+            }
+            return cameraService;
+        };
+        b.RegisterDevType(c);
+        // Three entries are registered for this model, MxPeg, MJPEG and MPEG-4, all over RTSP with
+        // the same stream types.
+        MediaStream_RegInfo value = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = new Guid(Abc31xGuid),
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MxPeg,
+            ConnectionType = NetworkConnectionTypes.RTSP,
+            Capabilities = {
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Sensors | Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream)
+            }
+        };
+        MediaStream_RegInfo streamInfo = value;
+        b.RegisterMediaStreamInfo(streamInfo);
+        MediaStream_RegInfo value2 = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = new Guid(Abc31xGuid),
+            StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpg,
+            ConnectionType = NetworkConnectionTypes.RTSP,
+            Capabilities = {
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Sensors | Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream)
+            }
+        };
+        MediaStream_RegInfo streamInfo2 = value2;
+        b.RegisterMediaStreamInfo(streamInfo2);
+        MediaStream_RegInfo value3 = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = new Guid(Abc31xGuid),
+            StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4,
+            ConnectionType = NetworkConnectionTypes.RTSP,
+            Capabilities = {
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Sensors | Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream)
+            }
+        };
+        MediaStream_RegInfo streamInfo3 = value3;
+        b.RegisterMediaStreamInfo(streamInfo3);
+    }
+
+    private void RegisterAbc2xx(IPluginHost b)
+    {
+        DevType_RegInfo c = new DevType_RegInfo();
+        c.DeviceTypeGuid = new Guid(Abc2xxGuid);
+        c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
+        c.DevTypeBrandName = BrandName;
+        // The sound output codec is built with 0x1F40 (8000) and 1280 as its arguments.
+        c.SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.G711UOutputSoundCodec(0x1F40, 1280);
+        c.Capabilities = (DevType_Capabilities.SupportsBuiltInDetectors | DevType_Capabilities.SupportsCameraStateMonitoring | DevType_Capabilities.SupportsSoundOutput);
+        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+        {
+            CameraService cameraService = new CameraService(conParam, subParams);
+            // A new alarm source is created for each camera service from that camera's connection
+            // parameters.
+            cameraService.AlarmSource = new DigitalOutputController5(conParam);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Sensors] = typeof(Detection.Brinevan_DetectionSubStream);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.AlarmStates] = typeof(IO.Brinevan_AlarmSubStream);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioOut] = typeof(VdgFrameProvider);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioIn] = typeof(AudioStreamProvider5);
+			// Main and sub audio input share one provider type and are mapped even when no video
+			// substream is configured.
+			cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioInSubStream] = typeof(AudioStreamProvider5);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(VideoFormatStreamProvider);
+            if (subParams.Length == 2)
+            {
+                cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream] = typeof(VideoFormatStreamProvider);
+            }
+            return cameraService;
+        };
+        b.RegisterDevType(c);
+        // MJPEG and MPEG-4 over HTTP GET share the same set of seven stream types.
+        MediaStream_RegInfo value = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = new Guid(Abc2xxGuid),
+            StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpg,
+            ConnectionType = NetworkConnectionTypes.HttpGet,
+            Capabilities = {
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Sensors | Gardalor.IpDevices.ChannelStreamTypes.AlarmStates | Gardalor.IpDevices.ChannelStreamTypes.AudioOut | Gardalor.IpDevices.ChannelStreamTypes.AudioIn | Gardalor.IpDevices.ChannelStreamTypes.AudioInSubStream | Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream)
+            }
+        };
+        MediaStream_RegInfo streamInfo = value;
+        b.RegisterMediaStreamInfo(streamInfo);
+        MediaStream_RegInfo value2 = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = new Guid(Abc2xxGuid),
+            StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4,
+            ConnectionType = NetworkConnectionTypes.HttpGet,
+            Capabilities = {
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Sensors | Gardalor.IpDevices.ChannelStreamTypes.AlarmStates | Gardalor.IpDevices.ChannelStreamTypes.AudioOut | Gardalor.IpDevices.ChannelStreamTypes.AudioIn | Gardalor.IpDevices.ChannelStreamTypes.AudioInSubStream | Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream)
+            }
+        };
+        MediaStream_RegInfo streamInfo2 = value2;
+        b.RegisterMediaStreamInfo(streamInfo2);
+    }
+
+    /// <summary>
+    /// Runs once, before the first use of the type, so ModelNames is filled before Initialize reads
+    /// it; Dictionary.Add throws on a duplicate GUID, which keeps the three constants distinct.
+    /// </summary>
+    static MacroscopPlugin24()
+    {
+        ModelNames = new Dictionary<Guid, string>();
+        ModelNames.Add(new Guid(Abc31xGuid), "ABC-i(31x,41x,61x)(FR,FP,VP,VRP)");
+        ModelNames.Add(new Guid(Abc2xxGuid), "ABC-i(2xx,4xx,6xx)(P,VP,VRP)");
+        ModelNames.Add(new Guid(AbrGuid), "ABR");
+		
+		// Every model is also entered in DeviceTypeRegistry here, apart from the per-host
+		// registration done in Initialize.
+		foreach (Guid item in ModelNames.Keys)
+		{
+			DeviceTypeRegistry.RegisterModel(item, ModelNames[item]);
+		}
+    }
+
+    public Guid Id
+    {
+        get
+        {
+            // The plug-in identity is a fixed GUID and must stay the same from one run to the
+            // next.
+            return new Guid("82688C72-43DD-4228-9733-B22A16474F5F");
+        }
+    }
+
+    public string Name
+    {
+        get
+        {
+            return BrandName;
+        }
+    }
+
+    public string Developer
+    {
+        get
+        {
+            return "Macroscop";
+        }
+    }
+
+    /// <summary>
+    /// The camera log manager is set before any model is registered; the models are registered in
+    /// the order 31x, 2xx, ABR.
+    /// </summary>
+    public void Initialize(IPluginHost host)
+    {
+        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        RegisterAbc31x(host);
+        RegisterAbc2xx(host);
+        RegisterAbr(host);
+    }
+}

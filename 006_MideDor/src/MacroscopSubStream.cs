@@ -1,0 +1,43 @@
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using Basic;
+using Basic.Device.MediaStreaming;
+
+public class MacroscopSubStream : StreamProviderBase8 {
+
+    public MacroscopSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams) {
+    }
+
+    /// <summary>
+    /// Asks the camera for its RTSP port; 554 is used when the reply is empty or holds no parsable
+    /// rtspport value.
+    /// </summary>
+    protected override int GetRtspPort() {
+        string url=string.Format("http://{0}:{1}{2}", host, httpPort,"/cgi-bin/netinfo.cgi");
+        string s = HttpHelper.ReadResponseText(Credentials2, url, "opType=get",
+                                                    System.Text.Encoding.UTF8);
+        if (string.IsNullOrEmpty(s))
+            return 554;
+        var match = System.Text.RegularExpressions.Regex.Match(s, "rtspport\\s*:\\s*\"(?<rtspPort>\\d+)\"",
+                                                    System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
+        return IntParser.ParseInt(match.Groups["rtspPort"].Value, 554);
+    }
+
+    /// <summary>
+    /// Stream types other than Main and Additional get a null suffix.
+    /// </summary>
+    protected override string GetStreamSuffix() {
+        string suffix=null;
+        switch (subParams.StreamType) {
+            case StreamTypes.Main:
+	            suffix = "/ch0_0.h264";
+	            break;
+            case StreamTypes.Additional:
+	            suffix = "/ch0_1.h264";
+	            break;
+        }
+        return suffix;
+    }
+}

@@ -1,0 +1,30 @@
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Serves an RTSP stream and picks the path by stream type.
+/// </summary>
+class MainSubRtspStream : RtspStreamBase2
+{
+    public MainSubRtspStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    { }
+
+    protected override string GetStreamString()
+    {
+        // Any stream type other than MAIN gets the "/sub" path.
+        if (SubParams.StreamType == StreamTypes.MAIN)
+        {
+            return "/main";
+        }
+        return "/sub";
+    }
+
+    /// <summary>
+    /// The port is fixed at the standard RTSP port 554 whatever the connection parameters say.
+    /// </summary>
+    protected override int GetPort()
+    {
+        return 554;
+    }
+}

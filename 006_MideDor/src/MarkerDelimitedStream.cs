@@ -1,0 +1,18 @@
+using System;
+using System.IO;
+using MideDor.DevCon.Huviron.Basic.Parser;
+/// <summary>
+/// Splits a byte stream into parts delimited by a start marker and an end marker. Border decides
+/// whether the markers are kept in each returned part. Returns null when the stream ends before a
+/// full part is found.
+/// </summary>
+public class MarkerDelimitedStream: FrameBufferReader
+{
+/// <summary>
+/// When a marker is not found, the last marker-length bytes are kept so a marker split across two
+/// reads is still found. Once the end is found, BufferStart stays on the end marker, so a shared
+/// end/start marker can begin the next part. Compaction moves the open part to offset zero only
+/// when free space is below ReadChunkSize. For example, with start marker 2 bytes at index 0 and
+/// end at index 10, NoBorders returns 8 bytes and Both returns 10 plus the end marker length.
+/// </summary>
+protected byte[]StartMarker;protected byte[]EndMarker;protected IncomingBorder Border;protected bool ExpectingStart;protected bool ExpectingEnd;protected int StartIndex;protected int EndIndex;public MarkerDelimitedStream(Stream stream,byte[]startMarker,byte[]endMarker,IncomingBorder border):base(stream){MinHeaderScanLength=Math.Max(startMarker.Length,endMarker.Length);StartMarker=startMarker;EndMarker=endMarker;Border=border;ExpectingStart=true;ExpectingEnd=false;StartIndex=-1;EndIndex=-1;}public override byte[]ReadNextPart(){byte[]part =null;bool endPending =false;while(true){if(part !=null )break;if(AvailableBytes > MinHeaderScanLength ){if(ExpectingStart){StartIndex=ByteSearch.IndexOf2(Buffer,StartMarker,BufferStart,AvailableBytes);if(StartIndex==-1){BufferStart=BufferEnd-(StartMarker.Length);AvailableBytes=BufferEnd-BufferStart;}else{if(StartIndex+(StartMarker.Length)==BufferEnd){System.Buffer.BlockCopy(Buffer,StartIndex,Buffer,0,StartMarker.Length);StartIndex=0;BufferEnd=StartMarker.Length;}BufferStart=StartIndex+StartMarker.Length;AvailableBytes=BufferEnd-BufferStart;ExpectingStart=false;ExpectingEnd=true;continue;}}if(ExpectingEnd){EndIndex=ByteSearch.IndexOf2(Buffer,EndMarker,BufferStart,AvailableBytes);if(EndIndex==-1){BufferStart=BufferEnd-(EndMarker.Length);AvailableBytes=BufferEnd-BufferStart;endPending=true;}else{BufferStart=EndIndex;AvailableBytes=BufferEnd-BufferStart;ExpectingStart=true;ExpectingEnd=false;int length;switch(Border){case IncomingBorder.NoBorders:length=EndIndex-(StartIndex+StartMarker.Length);part=new byte[length];System.Buffer.BlockCopy(Buffer,StartIndex +StartMarker.Length,part,0,length);break;case IncomingBorder.First:length=EndIndex-StartIndex;part=new byte[length];System.Buffer.BlockCopy(Buffer,StartIndex,part,0,length);break;case IncomingBorder.Last:length=EndIndex+EndMarker.Length-(StartIndex+StartMarker.Length);part=new byte[length];System.Buffer.BlockCopy(Buffer,StartIndex +StartMarker.Length,part,0,length);break;case IncomingBorder.Both:length=EndIndex+EndMarker.Length-StartIndex;part=new byte[length];System.Buffer.BlockCopy(Buffer,StartIndex,part,0,length);break;}StartIndex=EndIndex=-1;break;}}}if(AvailableBytes <=MinHeaderScanLength ){if(StartIndex >0&&BufferCapacity-BufferEnd<ReadChunkSize){System.Buffer.BlockCopy(Buffer,StartIndex,Buffer,0,BufferEnd-StartIndex);BufferEnd-=StartIndex;StartIndex=0;if(endPending){BufferStart=BufferEnd-EndMarker.Length;}else{BufferStart=StartMarker.Length;}AvailableBytes=BufferEnd-BufferStart;endPending=false;}if(StartIndex==-1&&BufferCapacity-BufferEnd <ReadChunkSize ){System.Buffer.BlockCopy(Buffer,BufferStart,Buffer,0,BufferEnd-BufferStart);BufferEnd-=BufferStart;BufferStart=0;AvailableBytes=BufferEnd-BufferStart;}if(ReadIntoBuffer(ReadChunkSize)<=0){break;}}}return part;}}

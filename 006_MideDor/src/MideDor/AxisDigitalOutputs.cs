@@ -1,0 +1,135 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Gardalor.IpDevices.IO;
+using Basic.Device.Alarm.DigitalOutputs;
+using Basic.Network.ServiceModel.Discovery;
+
+namespace MideDor
+{
+	public class AxisDigitalOutputs : DigitalOutputsBase
+	{
+		private readonly CallStateMonitor _callStateMonitor;
+		private const string ActivateSeparator = "/";
+		private const string DeactivateSeparator = "\\";
+		/// <summary>
+		/// Maps the zero-based output index to the device port number. Filled by Initialize.
+		/// </summary>
+		private readonly Dictionary<int, int> _portNumbers = new Dictionary<int, int>();
+		private readonly Regex _outputPortRegex = new Regex("(?<portNum>\\d+).Direction=output");
+
+		public AxisDigitalOutputs(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) : base(conParams)
+		{
+			DeviceCapabilities2.OutputsStatesRequestSupported = true;
+			_callStateMonitor = new CallStateMonitor(conParams);
+		}
+
+		protected virtual int MapPortNumber(int b)
+		{
+			// Listed numbers are shifted up by one, e.g. listed port 0 becomes 1.
+			return b = ++b;
+		}
+
+		protected virtual string OperatorCgiPath => "/axis-cgi/operator";
+
+		protected virtual string PortCgiPath => "/axis-cgi/io/port.cgi";
+
+		public override void Initialize()
+		{
+			var b = new CgiRequest(ConParams, $"{OperatorCgiPath}/param.cgi?action=list&group=IOPort");
+			var c = WebRequestFactory.Create(b);
+			var e = HttpCgiClient.ReadResponse(c, null);
+			if (string.IsNullOrEmpty(e))
+			{
+				throw new DigitalOutputsControllerException("Ошибка при получении списка тревожных выходов");
+			}
+			var f = _outputPortRegex.Matches(e);
+			var m = 0;
+			// Indexes count only output ports, in listing order. A second call throws on duplicate
+			// key 0.
+			foreach (Match s in f)
+			{
+				if (s.Groups["portNum"].Success)
+				{
+					_portNumbers.Add(m, MapPortNumber(int.Parse(s.Groups["portNum"].Value)));
+					m++;
+				}
+			}
+		}
+
+		public override List<DigitalPort> GetOutputsStates()
+		{
+			var b = new List<DigitalPort>();
+			// Ports 1 and 2 give "?check=1,2". With no ports the query is just "?check=".
+			var c = new StringBuilder(PortCgiPath + "?check=");
+			var e = false;
+			foreach (var @as in _portNumbers)
+			{
+				if (e)
+				{
+					c.Append(',');
+				}
+				c.Append(@as.Value);
+				e = true;
+			}
+			var f = new CgiRequest(ConParams, c.ToString());
+			var m = WebRequestFactory.Create(f);
+			var p = HttpCgiClient.ReadResponse(m, null);
+			if (string.IsNullOrEmpty(p))
+			{
+				throw new DigitalOutputsControllerException("Ошибка при получении статуса тревожных выходов");
+			}
+			var s = Regex.Matches(p, "(?<=port\\d+=)\\d+");
+			var x = 0;
+			foreach (var @do in s.Cast<Match>().Where((Match outputsStatesMatch) => outputsStatesMatch.Success))
+			{
+				// The index is the value's position in the response, not its port number.
+				b.Add(new DigitalPort(x, int.Parse(@do.Value)));
+				x++;
+			}
+			return b;
+		}
+
+		public override void ExecuteControl(int b, int c)
+		{
+			// Codes above 1000 are call controls that act only when c is 1 and never reach a port.
+			if (b == 1001 && c == 1)
+			{
+				_callStateMonitor.Accept();
+			}
+			if (b == 1002 && c == 1)
+			{
+				_callStateMonitor.SendPortCommand();
+			}
+			if (b == 1003 && c == 1)
+			{
+				_callStateMonitor.Reject();
+			}
+			if (b > 1000)
+			{
+				return;
+			}
+			// Index 0 mapped to port 1 gives "action=1:/" for c = 1 and "1:\" otherwise. An
+			// unknown index throws KeyNotFoundException.
+			var e = string.Format($"{PortCgiPath}?action={{0}}:{{1}}", GetPortNumber(b), GetSeparatorFor(c));
+			var f = new CgiRequest(ConParams, e);
+			var m = WebRequestFactory.Create(f);
+			HttpCgiClient.ReadResponse(m, null);
+		}
+
+		protected virtual int GetPortNumber(int b)
+		{
+			return _portNumbers[b];
+		}
+
+		protected string GetSeparatorFor(int b)
+		{
+			if (b == 1)
+			{
+				return "/";
+			}
+			return "\\";
+		}
+	}
+}

@@ -1,0 +1,137 @@
+using System;
+using System.Threading;
+using Gardalor.Frames.Sound;
+using Gardalor.RealTimeFrameProviding;
+using MideDor.DevCon.SimpleIP.Models.Simpleip.Video;
+using Gardalor.Frames.Video;
+using MideDor.MJPEG;
+
+namespace MideDor
+{
+    public abstract class CameraStreamBase : FrameProviderBase3
+    {
+        protected SimpleIpSubStream subStream;
+
+        protected G711Decoder audioDecoder =
+            new G711Decoder(RawG711UFrame.Granularity());
+        public CameraStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
+            : base(conParams, subParams)
+        {
+        }
+
+        protected override bool OpenStream(CancellationToken b)
+        {
+            // Every open starts fresh stream ids and resets timestamps to zero, so frames from an
+            // earlier connection are never continued.
+            StreamId = Guid.NewGuid();
+            FrameTimestamp = 0L;
+            MetadataStreamId = Guid.NewGuid();
+            MetadataTimestamp = 0L;
+            // The stream type is the only difference between the two branches: audio is requested
+            // only when sound is on.
+            if (conParams.IsSoundOn)
+            {
+                subStream = new SimpleIpSubStream(
+                    Credentials2,
+                    host, 
+                    port, 
+                    conParams.IsNarrow,
+                    Simpleip_SPC600SStreamType.VideoAndAudio, 
+                    streamSettings,
+                    conParams.IsIpv6Enabled);
+            }
+            else
+            {
+                subStream = new SimpleIpSubStream(
+                    Credentials2, 
+                    host, 
+                    port, 
+                    conParams.IsNarrow,
+                    Simpleip_SPC600SStreamType.VideoOnly, 
+                    streamSettings,
+                    conParams.IsIpv6Enabled);
+            }
+            
+
+            return subStream.Connect();
+        }
+
+        protected override void CloseStream()
+        {
+            try
+            {
+                // Closing twice is harmless. The field is also cleared when Close throws, so a
+                // failed close never leaves a stale stream behind.
+                if (subStream != null)
+                {
+                    subStream.Close();
+                    subStream = null;
+                }
+            }
+            catch (Exception)
+            {
+                subStream = null;
+                throw;
+            }
+        }
+
+        protected override void RunStreaming(CancellationToken b)
+        {
+            // Blocks until the cancellation token stops the sub-stream. The two callbacks run for
+            // each received chunk.
+            subStream.Run(
+                new Action<Byte[]>(this.OnVideoData),
+                new Action<byte[]>(this.OnAudioData),
+                null,
+                b);
+        }
+
+
+        // Receive and dispatch video frames
+        private void OnVideoData(byte[] bytes)
+        {
+            if (bytes == null || bytes.Length == 0)
+            {
+                return;
+            }
+
+            // Only chunks that start with the JPEG start marker FF D8 become frames; anything else
+            // is dropped. The check comes after the length test, so a one-byte chunk can still
+            // reach bytes[1].
+            if ((bytes[0] == 0xff) && (bytes[1] == 0xd8))
+            {
+                RawMJPEGFrame rawMJPEGFrame = new RawMJPEGFrame();
+
+                PublishRawFrame(rawMJPEGFrame);
+                // The frame gets its data after it is published, so this order must stay in step
+                // with what PublishRawFrame expects.
+                rawMJPEGFrame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(bytes);
+
+                base.OnVideoFrame(rawMJPEGFrame);
+            }
+        }
+
+        private void OnAudioData(byte[] b)
+        {
+            if ((b != null) && (b.Length != 0))
+            {
+                RawSoundFrame rawSoundFrame = null;
+                // The decoder may return null while it has not yet got enough input for a whole
+                // granule, and then nothing is published.
+                byte[] buffer = audioDecoder.Decode(b);
+
+                if (buffer == null)
+                {
+                    return;
+                }
+                rawSoundFrame = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer));
+                if (rawSoundFrame is not null)
+                {
+                    PublishRawFrame(rawSoundFrame);
+                    base.OnSoundFrame(rawSoundFrame);
+                }
+            }
+        }
+        
+    }
+}

@@ -1,0 +1,106 @@
+using Gardalor.Frames.Sound;
+using Gardalor.RealTimeFrameProviding;
+using MideDor.DevCon.SimpleIP.Models.Simpleip.Video;
+using MideDor.MJPEG;
+using System.Threading;
+using Basic.Presentation.Data;
+using System.Net;
+using System;
+using Basic.Utils.Network;
+
+namespace MideDor
+{
+    /// <summary>
+    /// Same port discovery as SimpleIpCameraStream, but built on CameraStreamBase, which opens the
+    /// sub-stream itself.
+    /// </summary>
+    public class CameraStreamSource2 : CameraStreamBase
+    {
+        public CameraStreamSource2(ConnectionParameters conParams, SubStreamParameters subParams)
+           : base(conParams, subParams)
+        {
+            host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        }
+
+        protected override bool OpenStream(CancellationToken b) // Connect
+        {
+            // Null means the settings page was unreadable and empty means no serverport entry;
+            // both make the open fail.
+            string text = GetServerPort();
+            if (string.IsNullOrEmpty(text))
+            {
+                return false;
+            }
+
+            // Replaces the HTTP port with the streaming port that base.OpenStream connects to.
+            port = int.Parse(text);
+            return base.OpenStream(b);
+        }
+
+        private string GetServerPort()
+        {
+            try
+            {
+
+                // HTTP port of the settings page, defaulting to 80 when the address has none.
+                port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+                string[] array = null;
+
+                bool flag = false;
+                try
+                {
+                    // A failure on the primary path is swallowed on purpose so that the alternate
+                    // path is tried next.
+                    array = CameraHttpClient3.GetResponseLines(Credentials2, $"http://{host}:{port}{"/content/advc.asp"}");
+                    flag = true;
+                }
+                catch (Exception)
+                {
+                }
+
+                if (flag == false)
+                {
+                    array = CameraHttpClient3.GetResponseLines(Credentials2, $"http://{host}:{port}{"/en_content/advc.asp"}");
+                }
+
+                string empty = "";
+                for (int i = 0; i < array.Length; i++)
+                {
+                    if (array[i].Contains("serverport"))
+                    {
+                        // Only the first line containing "serverport" is used; its value is read
+                        // between "=" and ";", with spaces trimmed.
+                        empty = TextParser.GetFieldValue(array[i], "=", new char[1] { ' ' }, new char[1] { ';' });
+                        break;
+                    }
+                }
+
+                return empty;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        protected override string GetAuthToken()
+        {
+
+            return null;
+        }
+
+        protected override string GetAlternateUrl()
+        {
+            return null;
+        }
+
+        public static void SetCameraSettings(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams,
+        Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
+        {
+            NetworkCredential netCred = new NetworkCredential(conParams.Login, conParams.Password);
+
+            string ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+            int tcpPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        }
+    }
+}

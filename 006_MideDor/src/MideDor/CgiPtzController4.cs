@@ -1,0 +1,306 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Gardalor.IpDevices.PTZ;
+using System.Drawing;
+using PtzAction = Basic.Device.Ptz.Enums.PtzAction;
+
+namespace MideDor
+{
+    public class CgiPtzController4 : PtzControllerBase
+    {
+        /// <summary>
+        /// While true, the camera is treated as already in manual focus, and turnOffAutoFocus sends
+        /// nothing.
+        /// </summary>
+        bool _lockAutoFocus;
+
+        public CgiPtzController4(string name, string url, string supports)
+            : base(name, url, supports) { }
+
+        /// <summary>
+        /// Records the last continuous or step command so that Stop can send the matching stop
+        /// request.
+        /// </summary>
+        PtzAction lastAction;
+
+        public override void InitializeCapabilities()
+        {
+            // Setting the flag first makes the next call a no-op, so no autofocus-off request goes
+            // out during initialisation.
+            _lockAutoFocus = true;
+            turnOffAutoFocus();
+
+            var presets = new List<string>();
+
+            // Presets are named "1" to "20". The index passed to SetPresetPosition selects from
+            // this array, so id 0 means preset "1".
+            for (int i = 1; i <= 20; i++)
+            {
+                presets.Add(i.ToString());
+            }
+
+            Presets = presets.ToArray();
+
+            PtzCapabilities2.MoveToSupports = PtzCapabilities2.ZoomSupports = PtzCapabilities2.MaxMinZoomSupports =
+                PtzCapabilities2.ManualFocusSupports = PtzCapabilities2.AutoFocusSupports = true;
+            PtzCapabilities2.HomePositionSupports = true;
+            PtzCapabilities2.ContiniousZoomSupports = true;
+            PtzCapabilities2.ContiniousFocusSupports = true;
+
+            PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.Up | PanTiltDirection.Down | PanTiltDirection.Left | PanTiltDirection.Right |
+                PanTiltDirection.UpLeft | PanTiltDirection.UpRight | PanTiltDirection.DownLeft | PanTiltDirection.DownRight | PanTiltDirection.Stop;
+
+        }
+
+        #region presets
+
+        public override string[] GetPresetsNames()
+        {
+            return Presets;
+        }
+
+        public override void SetPresetPosition(int id)
+        {
+            // An id outside 0..19 throws an index exception before any request is sent.
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?gotoserverpresetno={1}", GetBaseUrl(), Presets[id]));
+        }
+
+        #endregion
+
+        #region Absolute home
+
+        public override void MoveToHome()
+        {
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?move=home", GetBaseUrl()));
+        }
+
+        #endregion
+
+        #region Stop
+
+        public override void Stop()
+        {
+            // Only the last action is stopped. An action with no case here, including any not yet
+            // set, sends nothing.
+            switch (lastAction)
+            {
+                case PtzAction.Hold:
+                    stopPanTilt();
+                    break;
+                case PtzAction.StepZoomIn:
+                    stopZoomCommand();
+                    break;
+                case PtzAction.StepZoomOut:
+                    stopZoomCommand();
+                    break;
+                case PtzAction.StepFocusOut:
+                    stopFocusCommand();
+                    break;
+                case PtzAction.StepFocusIn:
+                    stopFocusCommand();
+                    break;
+            }
+        }
+
+        void stopPanTilt()
+        {
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove=0,0", GetBaseUrl()));
+        }
+
+        void stopZoomCommand()
+        {
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=0", GetBaseUrl()));
+        }
+
+        void stopFocusCommand()
+        {
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove=0", GetBaseUrl()));
+        }
+
+        #endregion
+
+        #region StepMove
+
+        /// <summary>
+        /// When both directions are zero, no branch assigns a value, so the request is sent with a
+        /// null address.
+        /// </summary>
+        public override void StepMove(int panDirection, int tiltDirection)
+        {
+            var directiveString = getStepMoveDirectiveString(panDirection, tiltDirection);
+
+            CameraHttpClient3.SendRequest(GetCredentials(), directiveString[0]);
+        }
+
+        #endregion
+
+        #region Move Ptz
+
+        protected override void moveContinuousPanTilt(int pan, int tilt)
+        {
+            // Marks a pan/tilt move so that Stop sends continuouspantiltmove=0,0.
+            lastAction = PtzAction.Hold;
+
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove={1},{2}", GetBaseUrl(), pan, tilt));
+        }
+
+        #endregion
+
+        #region Zoom
+
+        public override void StepZoomIn(int xspeed)
+        {
+            lastAction = PtzAction.StepZoomIn;
+
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?rzoom={1}", GetBaseUrl(), xspeed));
+        }
+
+        public override void StepZoomOut(int xspeed)
+        {
+            // Any zoom value works here because Stop handles StepZoomIn and StepZoomOut in the
+            // same way.
+            lastAction = PtzAction.StepZoomIn;
+
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?rzoom=-{1}", GetBaseUrl(), xspeed));
+        }
+
+        /// <summary>
+        /// The speed is sent unchanged. ContinuousZoomOut adds a leading minus sign, so a negative
+        /// speed there produces "--n".
+        /// </summary>
+        protected override void moveContinuousZoom(int speed)
+        {
+            lastAction = PtzAction.StepZoomIn;
+
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove={1}", GetBaseUrl(), speed));
+        }
+
+        protected override void ContinuousZoomOut(int speed)
+        {
+            lastAction = PtzAction.StepZoomIn;
+
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=-{1}", GetBaseUrl(), speed));
+        }
+
+        /// <summary>
+        /// A value of 100 starts a continuous zoom that keeps going until Stop or another zoom
+        /// command arrives.
+        /// </summary>
+        public override void ZoomTele()
+        {
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=100", GetBaseUrl()));
+        }
+
+        public override void ZoomWide()
+        {
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=-100", GetBaseUrl()));
+        }
+
+        #endregion
+
+        #region MoveTo
+
+        public override void MoveTo(Point point, Size size)
+        {
+            // The stream value in the query string ends with a trailing space, which is sent as
+            // part of the request.
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?center={1},{2}&imageheight={3}&imagewidth={4}&stream=jpeg ", GetBaseUrl(), point.X, point.Y, size.Height, size.Width));
+        }
+
+        #endregion
+
+        #region Focus
+
+        public override void SetAutoFocus()
+        {
+            CameraHttpClient3.SendRequest(GetCredentials(), String.Format("{0}cgi-bin/ptz_HD.cgi?autofocus=on", GetBaseUrl()));
+            // Clearing the lock makes the next manual focus command send autofocus=off first.
+            _lockAutoFocus = false;
+        }
+
+        /// <summary>
+        /// Manual focus needs autofocus switched off before the move, so it is turned off first.
+        /// </summary>
+        protected override void moveContinuousFocusOut(int speed)
+        {
+            turnOffAutoFocus();
+
+            lastAction = PtzAction.StepFocusOut;
+
+            // The sign sets the direction: negative moves the focus out and positive moves it far.
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/ptz_HD.cgi?continuousfocusmove=-{1}", GetBaseUrl(), speed));
+        }
+
+        protected override void ContinuousFocusFar(int speed)
+        {
+            turnOffAutoFocus();
+
+            lastAction = PtzAction.StepFocusIn;
+
+            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/ptz_HD.cgi?continuousfocusmove={1}", GetBaseUrl(), speed));
+        }
+
+        void turnOffAutoFocus()
+        {
+            // The lock flag makes sure autofocus=off is sent only once after each SetAutoFocus.
+            if (_lockAutoFocus == false)
+            {
+                //Отряхивание автофокуса
+                CameraHttpClient3.SendRequest(GetCredentials(), String.Format("{0}cgi-bin/com/ptz.cgi?autofocus=off", GetBaseUrl()));
+                _lockAutoFocus = true;
+            }
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        /// <summary>
+        /// Returns a one-element array. A diagonal is chosen only when both directions are
+        /// non-zero, and a straight move only when one of them is zero.
+        /// </summary>
+        string[] getStepMoveDirectiveString(int panDirection, int tiltDirection)
+        {
+            var pairs = new string[1];
+
+            if ((panDirection > 0) && (tiltDirection > 0))
+            {
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=upright", GetBaseUrl());
+            }
+            else if (panDirection > 0 && tiltDirection < 0)
+            {
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=downright", GetBaseUrl());
+            }
+            else if (panDirection < 0 && tiltDirection > 0)
+            {
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=upleft",  GetBaseUrl());
+            }
+            else if (panDirection < 0 && tiltDirection < 0)
+            {
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=downleft", GetBaseUrl());
+            }
+
+            if ((panDirection > 0) && (tiltDirection == 0))
+            {
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=right", GetBaseUrl());
+            }
+            else if (panDirection < 0 && tiltDirection == 0)
+            {
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=left", GetBaseUrl());
+            }
+            else if (panDirection == 0 && tiltDirection > 0)
+            {
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=up", GetBaseUrl());
+            }
+            else if (panDirection == 0 && tiltDirection < 0)
+            {
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=down", GetBaseUrl());
+            }
+
+            return pairs;
+        }
+
+        #endregion
+    }
+}

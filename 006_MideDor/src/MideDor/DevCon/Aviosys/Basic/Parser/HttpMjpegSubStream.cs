@@ -1,0 +1,49 @@
+using System.Net;
+using Gardalor.Frames.Video;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Utils;
+using Basic.Utils.Network;
+
+namespace MideDor.DevCon.Aviosys.Basic.Parser
+{
+    public class HttpMjpegSubStream : MjpegSubStreamBase
+    {
+        public HttpMjpegSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
+            : base(conParams, subParams)
+        {
+        }
+
+        protected override bool OpenConnection()
+        {
+            // Host falls back to the whole address and the port falls back to 80. ContentBase is
+            // built from Host, Port and Path, so all three are set before it and before
+            // base.OpenConnection. The port is always written, even when it is 80.
+            Host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
+            Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.PortNumber, "80"));
+            Path = "/ipcam/mjpeg.cgi";
+            ContentBase = string.Format("http://{0}:{1}{2}", Host, Port, Path);
+            return base.OpenConnection();
+        }
+
+        /// <summary>
+        /// No access code or stream path is given. Only Path and ContentBase are set.
+        /// </summary>
+        protected override string GetAccessCode()
+        {
+            return null;
+        }
+
+        protected override string GetStreamPath()
+        {
+            return null;
+        }
+
+        public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
+        {
+            NetworkCredential networkCredential = new NetworkCredential(conParams.Login, conParams.Password);
+
+            string text = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
+            int num = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.PortNumber, "80"));
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using Gardalor.Frames.Audio;
+using Gardalor.Frames.Video;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Device.CameraService;
+
+namespace MideDor.DevCon.Aviosys.Basic.Parser
+{
+    /// <summary>
+    /// Raw TCP MJPEG source. It sends one request right after connecting and delivers each piece
+    /// that starts with 0xFF 0xD8, the JPEG start-of-image marker.
+    /// </summary>
+    public abstract class TcpMjpegSubStream : FrameProviderBase2
+    {
+        protected TcpClient socket;
+        protected Stream networkStream;
+        protected int pendingFrameCount;
+
+        public TcpMjpegSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
+            : base(conParams, subParams)
+        {
+        }
+
+        protected override bool OpenConnection()
+        {
+            // Every open gets a new StreamId and restarts FrameIndex at zero, so frames after a
+            // reconnect belong to a new stream.
+            StreamId = Guid.NewGuid();
+            FrameIndex = 0;
+            // A reopen closes the previous socket first, so only one connection is held.
+            if (socket != null)
+            {
+                socket.Close();
+                socket = null;
+            }
+            socket = SocketFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+            socket.Connect(Host, Port);
+            networkStream = socket.GetStream();
+            // No reply is read here. ReadFrames consumes every byte that follows the request.
+            string text = String.Format("GET /cgi-bin/Stream?Video Authorization: Basic {0}?webcamPWD=UserCookie00000\r\n\r\n", BasicAuthEncoder.Encode(CameraCredentials.UserName, CameraCredentials.Password));
+            byte[] array = Encoding.ASCII.GetBytes(text);
+            networkStream.Write(array, 0, array.Length);
+            return true;
+        }
+
+        protected override void CloseConnection()
+        {
+            if (socket != null)
+            {
+                socket.Close();
+                socket = null;
+            }
+        }
+
+        protected override void ReadFrames()
+        {
+            byte[] startMarker = new byte[] { 255, 216 };
+            // The same marker is passed for both borders.
+            BorderedFrameParser parser = new BorderedFrameParser(networkStream, startMarker, startMarker, IncomingBorder.First);
+            while (true)
+            {
+                byte[] array = parser.ReadNext();
+                // A null or empty read counts as a broken stream. The loop ends only by exception.
+                if (array == null || array.Length == 0)
+                {
+                    throw new SubStreamException("Aviosys9060_Mjpeg_SubStream. Парсер возвратил пустой массив.");
+                }
+                ProcessFrame(array);
+            }
+        }
+
+        private void ProcessFrame(byte[] b)
+        {
+            if (b == null || b.Length == 0)
+            {
+                return;
+            }
+            // Pieces that do not begin with the JPEG start marker are dropped.
+            if (b[0] == 255 && b[1] == 216)
+            {
+                var rawMJPEGFrame = new RawMJPEGFrame();
+                FrameProviderBase2.InitFrame(rawMJPEGFrame);
+                rawMJPEGFrame.UndecodedRefData = ReferencedBytes.CreateReferencedBytesFrom(b);
+                DeliverFrame(rawMJPEGFrame);
+            }
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System.Collections.Concurrent;
+
+using Basic.Device.Alarm;
+using Basic.Utils.Boolean;
+
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+
+using MideDor.DevCon.Beward.Models.B_Series.IO;
+
+
+namespace MideDor.DevCon.Beward.Models.B_Series.Detection
+{
+    internal class Beward_BSeries_MotionDetectionSubStream : Beward_BSeries_AlarmSubStream
+    {
+        #region Constructor
+
+        public Beward_BSeries_MotionDetectionSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+        {
+        }
+
+        #endregion
+
+        #region Overrides
+
+        protected override AlarmType GetAlarmDataType(AlarmData alarmData)
+        {
+            return AlarmType.MotionDetected;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,148 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Gardalor.Frames;
+using Gardalor.Frames.Video;
+using Gardalor.IpDevices.Storage.Archive;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Data;
+using Basic.Device.Storage.Archive;
+using Basic.Parsing.TransportLevel.Pattern;
+using Basic.Parsing.TransportLevel;
+
+namespace MideDor.DevCon.ConicsInfinityNs
+{
+    /// <summary>
+    /// Archive video playback for Infinity NS series equipment
+    /// </summary>
+    internal class ArchivePlaybackSource : FrameProviderBase7
+    {
+        // *** PRIVATE DATA ********************************************
+
+        private readonly CameraSettings _frameValidator;
+        private readonly VideoFrameSource _videoFrameSource;
+        private readonly ArchivePlayTimeHelper<ArchiveFragment> _playTimeHelper;
+        private readonly DeviceTimeHelper _deviceTimeHelper;
+        private DateTime _lastFrameHostTime;
+        private DateTime _lastFrameArchiveTime;
+
+        // *** PUBLIC INTERFACE ****************************************
+
+        public ArchivePlaybackSource
+            (
+                ConnectionParameters conParams,
+                ArchiveSubStreamParameters archiveSubParams
+            )
+            : base (conParams, archiveSubParams)
+        {
+            var fragmentProvider = new ArchiveFragmentProvider10 (conParams);
+            _playTimeHelper =
+                new ArchivePlayTimeHelper<ArchiveFragment> (archiveSubParams, fragmentProvider.GetArchiveFragments);
+            _deviceTimeHelper = DeviceTimeHelperSharing.GetDeviceTimeSharedHelper (conParams);
+            _frameValidator = new NalUnitValidator (false);
+            _videoFrameSource = new VideoFrameSource (ReferencedBytesFactory);
+            _videoFrameSource._XMFYaJcsro6e22AZ6uy5USXXiRA += OnVideoFrame;
+        }
+
+        // *** PROTECTED SERVICES **************************************
+
+        protected override bool CanStart (CancellationToken cancellationToken)
+        {
+            return true;
+        }
+
+        protected override void ReleaseDeviceTimeHelper ()
+        {
+            DeviceTimeHelperSharing.ReturnDeviceTimeSharedHelper (ConParams);
+        }
+
+        protected override void PlayFragments (CancellationToken cancellationToken)
+        {
+            var currentStart = _playTimeHelper.GetActualStartTime ();
+            var fragments = _playTimeHelper.GetArchiveFragments ();
+            int index = fragments.FindLastIndex (fragment => fragment.StartTime <= currentStart);
+            while (!_JaLsUKuTPODFtI2NrKOBwJsoLFI &&
+                   !cancellationToken.IsCancellationRequested &&
+                   index >= 0 &&
+                   index < fragments.Count)
+            {
+                var fragment = fragments [index];
+                PlayFragment (currentStart, fragment.EndTime, cancellationToken);
+                index++;
+                if (index < fragments.Count)
+                {
+                    currentStart = fragments [index].StartTime;
+                }
+            }
+        }
+
+        // *** PRIVATE SERVICES ****************************************
+
+        private void PlayFragment (DateTime beginTime, DateTime endTime, CancellationToken cancellationToken)
+        {
+            Stream stream = null;
+            try
+            {
+                stream = OpenPlaybackStream (beginTime, endTime);
+                var parser = CreateBorderParser (stream);
+                var reader = ServiceLocator._BuluwqSWHIPFPF0cCxFjsVcROpQ<ChunkReader3> (parser);
+                _lastFrameHostTime = DateTime.UtcNow;
+                _lastFrameArchiveTime = beginTime;
+                while (!_JaLsUKuTPODFtI2NrKOBwJsoLFI && !cancellationToken.IsCancellationRequested)
+                {
+                    ByteDataChunk chunk = reader._BucX2SqW3nzGDLElGtlfTNgEyuq (cancellationToken);
+                    _videoFrameSource._BRlI5dtpZS0Ezdab7msWVDdxtQb (chunk, true, _frameValidator);
+                }
+            }
+            catch (EndOfStreamException)
+            {
+            }
+            finally
+            {
+                stream?.Dispose ();
+            }
+        }
+
+        private void OnVideoFrame (RawFrame frame)
+        {
+            var hostTime = DateTime.UtcNow;
+            var elapsed = hostTime - _lastFrameHostTime;
+            var archiveTime = _lastFrameArchiveTime + elapsed;
+            frame.TimeStamp = archiveTime;
+            base._drJpNOPQyE5ztEsb6vXd5z9w8MQ (frame);
+            _lastFrameHostTime = hostTime;
+            _lastFrameArchiveTime = archiveTime;
+        }
+
+        private Stream OpenPlaybackStream (DateTime beginTime, DateTime endTime)
+        {
+            var deviceBeginTime = _deviceTimeHelper.FormatDeviceTime (beginTime);
+            var deviceEndTime = _deviceTimeHelper.FormatDeviceTime (endTime);
+
+            // Note: URI part names are case sensitive
+            var uri =
+                $"/cgi-bin/record.cgi?userName={ConParams.Login}" +
+                $"&password={ConParams.Password}" +
+                "&action=playBack" +
+                $"&cameraID={ConParams.ChannelNum}" +
+                $"&startTime={deviceBeginTime}" +
+                $"&endTime={deviceEndTime}";
+
+            var request = new CgiRequest2 (ConParams, uri);
+            var webRequest = WebRequestFactory.CreateWebRequest (request);
+            var response = webRequest.GetResponse ();
+            var stream = response.GetResponseStream ();
+            return stream;
+        }
+
+        private static MultipartBorderParser CreateBorderParser (Stream stream)
+        {
+            var border = Encoding.UTF8.GetBytes ("--myboundary");
+            var parser =
+                new MultipartBorderParser
+                    (stream, ClientInfo._EE3YC3msvCa4GHTw9LoTm41SHZE, border, IncomingBorder.Leading);
+            return parser;
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using Gardalor.IpDevices.Discovery;
+
+using Basic.Device.Discovery.Verificators.RegularExpression;
+
+
+using IpDC = Gardalor.IpDevices.Discovery;
+using MideDor;
+
+namespace MideDor.DevCon.Onvif.Discovery
+{
+    /// <summary>
+    /// Orders verificators so that those with neither model nor manufacturer name sort after all
+    /// others, leaving specific models to match first.
+    /// </summary>
+    class OnvifComparer : Basic.Device.Discovery.Comparers.RegexLength.RegexComparer
+    {
+        protected override int Compare(Basic.Device.Discovery.Interfaces.IVerificator verificator, Basic.Device.Discovery.Interfaces.IVerificator otherVerificator)
+        {
+            INamedItem2 typedVerificator = verificator as INamedItem2;
+            // An empty verificator on the left sorts it later (1); checked before the right side,
+            // so when both are empty the result is still 1.
+            if (typedVerificator != null && CheckIsEmptyOnvifVerificator(typedVerificator))
+                return 1;
+
+            INamedItem2 otherTypedVerificator = otherVerificator as INamedItem2;
+            if (otherTypedVerificator != null && CheckIsEmptyOnvifVerificator(otherTypedVerificator))
+                return -1;
+
+            return base.Compare(verificator, otherVerificator);
+        }
+
+        /// <summary>
+        /// Both lengths must be zero; a verificator with only a manufacturer or only a model is not
+        /// treated as empty.
+        /// </summary>
+        bool CheckIsEmptyOnvifVerificator(INamedItem2 comparable)
+        {
+            return comparable != null && comparable.GetModelNameLength() == 0 && comparable.GetManufacturerNameLength() == 0;
+        }
+    }
+}

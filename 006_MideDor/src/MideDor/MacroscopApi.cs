@@ -1,0 +1,7 @@
+using Basic;
+using System.Security.Cryptography;
+using System.Timers;
+
+namespace MideDor
+{
+}

@@ -1,0 +1,6 @@
+using Basic;
+using MideDor;
+
+namespace MideDor
+{
+}

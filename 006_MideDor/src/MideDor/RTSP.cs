@@ -1,0 +1,128 @@
+using System;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Utils.Network;
+using System.Net.Sockets;
+using Gardalor;
+using System.Threading;
+using Gardalor.IpDevices.PTZ;
+using System.Windows;
+using System.Timers;
+using System.Net.NetworkInformation;
+
+
+namespace MideDor
+{
+    public class H264FrameProvider5 : StreamProviderBase8
+    {
+        public H264FrameProvider5(ConnectionParameters conParams, SubStreamParameters subParams)
+            : base(conParams, subParams)
+        {
+            StreamOptions4.EnableKeepAlive(true);
+        }
+
+        protected override bool RetrieveStreams(CancellationToken cancellationToken)
+        {
+            // The host part is taken from conParams.Address, and the whole address is the fallback
+            // when no host part can be split out.
+            host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+
+            if (subParams.StreamType == StreamTypes.Aux)
+                Path2 = GetAuxStreamUri();
+            else if (subParams.StreamType == StreamTypes.Main)
+                Path2 = GetMainStreamUri();
+
+            // A stream type other than Aux or Main leaves Path2 empty, so the method stops here
+            // and no connection is attempted.
+            if (String.IsNullOrEmpty(Path2)) return false;
+
+            ContentBase = String.Format("http://{0}:{1}{2}", host, _port, Path2);
+
+            return base.RetrieveStreams(cancellationToken);
+        }
+
+        /// <summary>
+        /// The Aux substream maps to "/h264" and the Main stream to "/h264_2".
+        /// </summary>
+        protected override string GetAuxStreamUri()
+        {
+            getPorts();
+            return "/h264";
+        }
+
+        protected override string GetMainStreamUri()
+        {
+            getPorts();
+            return "/h264_2";
+        }
+
+        /// <summary>
+        /// Asks the camera for its RTSP port on every stream request and stores it in _port for the
+        /// address built in RetrieveStreams.
+        /// </summary>
+        void getPorts()
+        {
+            var response = CameraHttpClient3
+                .SendRequest(Credentials2, string.Format("http://{0}/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port", conParams.Address));
+
+            Logger.Log("Определение параметров." + Environment.NewLine +
+                          "Запрос: " + string.Format("http://{0}/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port", conParams.Address) + Environment.NewLine +
+                          "Ответ: " + response);
+
+            // Int32.Parse throws when the response has no numeric "Port" value, so a camera that
+            // answers without the field fails the stream setup.
+            _port = Int32.Parse(StringParser.GetFieldValue(response, "Port", new[] { '=' }, new char[0]));
+        }
+    }
+
+    public class JpegFrameProvider : StreamProviderBase8
+    {
+        public JpegFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams)
+            : base(conParams, subParams)
+        {
+        }
+
+        protected override bool RetrieveStreams(CancellationToken cancellationToken)
+        {
+            host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+
+            if (subParams.StreamType == StreamTypes.Aux)
+                Path2 = GetAuxStreamUri();
+            else if (subParams.StreamType == StreamTypes.Main)
+                Path2 = GetMainStreamUri();
+
+            if (String.IsNullOrEmpty(Path2)) return false;
+
+            // Uses the same port lookup and address format as the H.264 provider.
+            ContentBase = String.Format("http://{0}:{1}{2}", host, _port, Path2);
+
+            return base.RetrieveStreams(cancellationToken);
+        }
+
+        /// <summary>
+        /// Both substreams share the "/jpeg" path, so Aux and Main request the same stream.
+        /// </summary>
+        protected override string GetAuxStreamUri()
+        {
+            getPorts();
+            return "/jpeg";
+        }
+
+        protected override string GetMainStreamUri()
+        {
+            getPorts();
+            return "/jpeg";
+        }
+
+        void getPorts()
+        {
+            var response = CameraHttpClient3
+                .SendRequest(Credentials2, string.Format("http://{0}/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port", conParams.Address));
+
+            Logger.Log("Определение параметров." + Environment.NewLine +
+                          "Запрос: " + string.Format("http://{0}/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port", conParams.Address) + Environment.NewLine +
+                          "Ответ: " + response);
+
+            _port = Int32.Parse(StringParser.GetFieldValue(response, "Port", new[] { '=' }, new char[0]));
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Net;
+using Basic.Utils.Network;
+using Basic.Utils.Text;
+
+namespace MideDor {
+	public class RtspH264Stream : StreamProviderBase8 {
+		public RtspH264Stream(ConnectionParameters conParams, SubStreamParameters subParams)
+		: base(conParams, subParams) {
+			host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+			// Configured port, default 80; TryConnect replaces it.
+			Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+			// Main stream asks for the SXGA path, any other for the 480p path.
+			if(subParams.StreamType == StreamTypes.MainStream) {
+				Path2 = "/rtsph264sxga";
+			} else {
+				Path2 = "/rtsph264480p";
+			}
+		}
+
+		protected override bool TryConnect(System.Threading.CancellationToken cancellationToken) {
+			// Falls back to port 553 when http.asp gives no port.
+			if(!PortQueryHelper.TryGetOldSpookPort(Credentials2, conParams.Address, out Port)) {
+				Port = 553;
+			}
+			return base.TryConnect(cancellationToken);
+		}
+
+		/// <summary>
+		/// Returns null for both builders so Path2 set in the constructor is used.
+		/// </summary>
+		protected override string BuildPrimaryPath() {
+			return null;
+		}
+
+		protected override string BuildSecondaryPath() {
+			return null;
+		}
+	}
+}

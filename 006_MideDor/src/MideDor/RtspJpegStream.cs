@@ -1,0 +1,41 @@
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Net;
+using Basic.Utils.Network;
+using Basic.Utils.Text;
+
+namespace MideDor {
+	public class RtspJpegStream : StreamProviderBase8 {
+		public RtspJpegStream(ConnectionParameters conParams, SubStreamParameters subParams)
+		: base(conParams, subParams) {
+			// Configured port, default 80; TryConnect replaces it.
+			host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+			Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+			// Main stream asks for the 480p JPEG path, any other for CIF.
+			if(subParams.StreamType == StreamTypes.MainStream) {
+				Path2 = "/rtspjpeg480p";
+			} else {
+				Path2 = "/rtspjpegcif";
+			}
+		}
+
+		protected override bool TryConnect(System.Threading.CancellationToken cancellationToken) {
+			// Falls back to port 553 when http.asp gives no port.
+			if(!PortQueryHelper.TryGetOldSpookPort(Credentials2, conParams.Address, out Port)) {
+				Port = 553;
+			}
+			return base.TryConnect(cancellationToken);
+		}
+
+		/// <summary>
+		/// Returns null for both builders so Path2 set in the constructor is used.
+		/// </summary>
+		protected override string BuildPrimaryPath() {
+			return null;
+		}
+
+		protected override string BuildSecondaryPath() {
+			return null;
+		}
+	}
+}

@@ -1,0 +1,48 @@
+using System.Threading;
+using GardalorException = Basic.Device.CameraService.GardalorException;
+using RealTimeFrameProvider = Gardalor.RealTimeFrameProvider;
+using NetworkStream = System.Net.Sockets.NetworkStream;
+using RawFrame = Gardalor.Frames.RawFrame;
+using RawMJPEGFrame = Gardalor.Frames.Video.RawMJPEGFrame;
+using ConnectionParameters = Gardalor.RealTimeFrameProviding.ConnectionParameters;
+using SubStreamParameters = Gardalor.RealTimeFrameProviding.SubStreamParameters;
+using NetworkCredential = System.Net.NetworkCredential;
+using SubStreamException = Basic.Device.CameraService.SubStreamException;
+
+public abstract class MjpegStreamBase7 : HttpStreamSource
+{
+    public MjpegStreamBase7(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
+
+    protected override void RunReceiveLoop(CancellationToken token)
+    {
+        MultipartFrameReader2 reader = new MultipartFrameReader2(ResponseStream);
+
+        while (!token.IsCancellationRequested)
+        {
+            byte[] part = reader.ReadNextPart();
+            if (part == null)
+            {
+                throw new SubStreamException("Парсер возвратил пустой массив.");
+            }
+            ProcessImage(part);
+        }
+    }
+
+    private void ProcessImage(byte[] image)
+    {
+        if (image == null || image.Length == 0)
+            return;
+
+        //SOI (start of image)
+        if (image[0] == 0xFF && image[1] == 0xD8)
+        {
+            RawMJPEGFrame MJPEGFrame = new RawMJPEGFrame();
+            FrameProviderBase3.PublishRawFrame(MJPEGFrame);
+            MJPEGFrame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(image);
+            SendFrame(MJPEGFrame);
+        }
+    }
+}

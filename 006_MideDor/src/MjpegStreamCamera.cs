@@ -1,0 +1,125 @@
+using System;
+using Basic.Utils.Network;
+using Basic.Utils.Diagnostics;
+using Basic.Utils.FrameProvider;
+using Basic.Data;
+using Basic.Utils.Objects;
+using Basic.Data.Serializers;
+using Basic.Utils.Web;
+using Basic.Control;
+using Basic.Utils.Cryptography;
+using System.Net;
+using System.Threading;
+
+using Basic.Utils.Bindings;
+
+
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Data.PoolAccessors;
+using Gardalor.Frames.Video;
+using System.IO.Compression;
+using System.Net.Sockets;
+
+using Gardalor.Base.Data.Types;
+using Gardalor.Base.Data.Containers;
+using Gardalor.Base.Data;
+using System.Diagnostics.PerformanceData;
+
+using System.Security.Cryptography;
+using Basic.Data.Compression;
+using System.Windows;
+
+/// <summary>
+/// Session for the JPEG stream. It has the same address rules as the other cameras and can also
+/// send a JPEG quality setting.
+/// </summary>
+public class MjpegStreamCamera : MotionAudioStreamBase
+	{
+		public MjpegStreamCamera(ConnectionParameters conParams, SubStreamParameters subParams)
+			: base(conParams, subParams)
+		{
+			
+		}
+		protected override bool StartStreams(System.Threading.CancellationToken cancellationToken)
+		{
+			host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
+			port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+			if (subParams.StreamType == StreamTypes.Main)
+			{
+				Path2 = GetMainStreamPath();
+			}
+			else if (subParams.StreamType == StreamTypes.Additional)
+			{
+				Path2 = GetAdditionalStreamPath();
+			}
+
+			// An unknown stream type leaves Path2 empty, and the start returns false before any
+			// connection is made.
+			if (string.IsNullOrEmpty(Path2)) return false;
+
+			ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+
+			
+			return base.StartStreams(cancellationToken);
+		}
+		protected override string GetMainStreamPath()
+		{
+			return GetStreamPath("0");
+		}
+		protected override string GetAdditionalStreamPath()
+		{
+			return GetStreamPath("1");
+		}
+		private string GetStreamPath(string channel)
+		{
+			return "/GetStream.cgi?Video=" + channel;
+		}
+		
+		/// <summary>
+		/// Each setting is sent only when the matching "use camera setting" flag is off, and every
+		/// reply is logged.
+		/// </summary>
+		public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
+		{
+			NetworkCredential credentant = new NetworkCredential(conParams.Login, conParams.Password);
+
+			string address = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
+			int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+
+			// channel stays null for an unknown stream type, so the query is sent with an empty
+			// channel part.
+			string channel = null; 
+			if (subParams.StreamType == StreamTypes.Main)
+			{
+				channel = "CH=0";
+			}
+			else if (subParams.StreamType == StreamTypes.Additional)
+			{
+				channel = "CH=1";
+			}
+
+			if (!subParams.IsUsingCamResolutionSetting)
+			{
+				
+				string res = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
+				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, res));
+				Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, res) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+			}
+			if (!subParams.IsUsingCamCompressionSetting)
+			{
+				// Compression level is mapped linearly with integer division. Level 1 gives
+				// (499-99)/4 = 100, level 5 gives (499-495)/4 = 1, and level 3 gives (499-297)/4 =
+				// 50.
+				int comp = (499 - 99 * subParams.CompressionLevel) / 4;
+				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}/SetMultimedia.cgi?{1}&Jpeg_Quality={2}", conParams.Address, channel, comp));
+				Logger.Log("Смена компрессии." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Jpeg_Quality={2}", conParams.Address, channel, comp) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+			}
+			if (!subParams.IsUsingCamFrameRateSetting)
+			{
+				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate));
+				Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+			}
+
+		}
+	}

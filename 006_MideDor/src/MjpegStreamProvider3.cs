@@ -1,0 +1,46 @@
+using Gardalor;
+using Gardalor.Ipc;
+using Gardalor.RealTimeFrameProviding;
+
+using System;
+using System.Threading;
+
+internal class MjpegStreamProvider3 : StreamProviderBase8
+{
+
+    #region - Initialize object -
+
+    public MjpegStreamProvider3(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
+
+
+    #endregion
+
+    #region - Protected Methods -
+
+    protected override Boolean OpenConnection(CancellationToken cancellationToken)
+    {
+        SetDefaultPort(80);
+        // The HTTP port is kept because the RTSP port lookup is made over HTTP on that port.
+        int previousPort = port;
+        // The queried RTSP port replaces port before base.OpenConnection, so the stream connects
+        // to RTSP, not HTTP.
+        port = CameraHelper.ReadRtspPort($"http://{(string)host}:{previousPort}{"/axis-cgi/admin/param.cgi?action=list&group=Network.RTSP.Port"}", Credentials2);
+        
+        // Main and additional streams use the same path; another stream type leaves Path2
+        // unchanged.
+        if (base.subParams.StreamType is StreamTypes.MainStream)
+        {
+            Path2 = $"/mjpeg";
+        }
+        else if (base.subParams.StreamType is StreamTypes.AdditionalStream)
+        {
+            Path2 = $"/mjpeg";
+        }
+
+        return base.OpenConnection(cancellationToken);
+    }
+    #endregion
+}

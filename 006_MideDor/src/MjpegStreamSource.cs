@@ -1,0 +1,52 @@
+using System.Net.Sockets;
+
+using System.Threading;
+using MideDor.DevCon._3S.Detection;
+using System.Windows;
+
+/// <summary>
+/// Класс для связи с камерой через RTSP
+/// </summary>
+public class MjpegStreamSource : StreamProviderBase8 {
+    private ThreeS_DetectionHelper detectionHelper = null;
+    public MjpegStreamSource(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
+        : base(conParams, subParams) { }
+
+    protected override bool OpenStream(CancellationToken b) {
+        base._B9diI2TsLT9N6WWVZLCQoc1DTjq(80);
+
+        // The path is the same for every stream type.
+        Path2 = "/cam1/mjpeg";
+
+        // The detection helper is created only when camera motion detection is enabled, and before
+        // the base class opens the stream.
+        if(conParams.IsCamMDEnabled) {
+            detectionHelper = new ThreeS_DetectionHelper(conParams, _anV9rVcWonlyTXamChieRPQtjVg, _QUp1Hi7XEqQxOULbKOmAUk8OzZj);
+            detectionHelper.Initialize();
+        }
+
+        return base.OpenStream(b);
+    }
+
+    protected override int ReadRtspPort() {
+        var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", host, _kuSsGUixflv8faQWPtOXR8iEayb, "/param.cgi?action=list&group=Network.RTSP.Port"), Credentials2);
+        return port;
+    }
+    protected override void ReleaseResources() {
+        // The helper is set to null after it is freed, so motion data that arrives later is
+        // ignored.
+        base.ReleaseResources();
+        if(conParams.IsCamMDEnabled && detectionHelper != null) {
+            detectionHelper.FreeResources();
+            detectionHelper = null;
+        }
+    }
+    protected override void HandleMotionData(Basic.Data.ByteDataChunk b, bool c, double e) {
+        if(b == null) return;
+
+        // Motion data is dropped when detection is off or no helper exists.
+        if(!conParams.IsCamMDEnabled || detectionHelper == null) { return; }
+
+        detectionHelper.ProcessDetectionData(b);
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Basic.Protocols.Http;
+using Basic.Data;
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+
+class MobotixCamMjpegImageTransport : HttpImageTransport
+{
+    #region Конструкторы
+    public MobotixCamMjpegImageTransport(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+        FrameBufferField = new G711ACodec();
+        StreamPreambleWriter.SetHttpParserMode(HttpParserMode.ContentLengthOnly);
+    }
+    #endregion
+
+    #region Реакция на события
+    protected override string GetRequestUri()
+    {
+        // fps=0.00 leaves the rate to the camera; iframerefresh asks for a full frame periodically
+        // so decoding can restart after loss.
+        var request = new StringBuilder("/control/faststream.jpg?stream=MxPEG&needlength&fps=0.00&framestep=1&iframerefresh=4");
+
+        if (subParams.StreamType == StreamTypes.Preview)
+        {
+            request.Append("&preview");
+        }
+
+        if (!subParams.IsUsingCamResolutionSetting)
+        {
+            var resolution = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
+            request.AppendFormat("&size={0}", resolution);
+        }
+
+        return request.ToString();
+    }
+
+    protected override void ProcessMessage(ByteDataChunk body, string mime, Dictionary<string, string> headerTags)
+    {
+        // Every MxPEG part must begin with a JPEG start marker; anything else is reported and
+        // skipped.
+        if (!ByteSearch.StartsWith(body, MjpegFrameAssembler.StartMarker))
+        {
+            ErrorReporter.Report("MxPEG", "Unexpected format of frame packet.", false);
+            return;
+        }
+
+        // A part ending at the picture end carries no audio and is dispatched whole.
+        if (ByteSearch.EndsWith(body, MjpegFrameAssembler.EndMarker))
+        {
+            FrameDispatcher2.Dispatch(body, true, newImgCallback);
+            return;
+        }
+
+        var audioMarkerIndex = ByteSearch.IndexOf2(body, pictureEndAndAudioMarker);
+
+        if (audioMarkerIndex == -1)
+        {
+            return;
+        }
+
+        // The picture length includes its end marker; e.g. marker at offset 900 with body at 0
+        // gives a 902-byte picture.
+        var pictureEndIndex = audioMarkerIndex + MjpegFrameAssembler.EndMarker.Length;
+        var lenPicture = pictureEndIndex - body.BeginOffset;
+
+        FrameDispatcher2.Dispatch(body.Buffer, body.BeginOffset, lenPicture, true, newImgCallback);
+
+        // Audio follows a 16-byte trailer, so with body length 1400 and a 902-byte picture the
+        // audio length is 1400 - 902 - 16 = 482.
+        var beginAudioIndex = pictureEndIndex + 16; // служебный трейлер
+        var lenAudio = body.Length - lenPicture - 16;
+
+        AudioChunkHandler.HandleChunk(body.Buffer, beginAudioIndex, lenAudio, FrameBufferField);
+    }
+    #endregion
+
+    private static readonly byte[] audioSegmentMarker = new byte[] { 0xff, 0xed };
+    private static readonly byte[] pictureEndAndAudioMarker = ByteArrayJoiner.Concat2(MjpegFrameAssembler.EndMarker, audioSegmentMarker);
+}

@@ -1,0 +1,62 @@
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using MideDor.DevCon.SyleBex.Models.Sylebex_CoProi20DA1RP.Detection;
+
+public class MotionDetectingStream : StreamProviderBase8
+{
+    private readonly ConnectionParameters _connectionParameters;
+    private SyleBex_CoProi20DA1RP_DetectionHelper _onyx_CoProi20DA1RP_DetectionHelper;
+    private readonly CameraHttpClient _streamingHelper;
+	
+    public MotionDetectingStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+        _connectionParameters = conParams;
+        // Enables StreamOptions4 at construction, before the stream starts.
+        StreamOptions4.SetEnabled(true);
+	    _streamingHelper = new CameraHttpClient(_connectionParameters);
+    }
+
+	protected override string GetRtspLink()
+    {
+	    string rtspLink = _streamingHelper.GetStreamPath(SubParams.StreamType);
+	    return rtspLink;
+    }
+
+	protected override int GetRtspPort()
+	{
+		return _streamingHelper.GetRtspPort();
+	}
+
+    protected override void ProcessFrameData(ByteDataChunk detectionData, bool isTimestampPresent, double timestamp)
+    {
+	    // Frames are dropped while camera motion detection is disabled. In that case no detection
+	    // helper is created.
+	    if (detectionData == null || !conParams.IsCamMDEnabled) 
+		    return;
+		
+	    // The helper is created on the first frame with data and initialized once. It is recreated
+	    // after ReleaseResources sets it back to null.
+	    if (_onyx_CoProi20DA1RP_DetectionHelper == null) 
+	    {
+		    _onyx_CoProi20DA1RP_DetectionHelper = new SyleBex_CoProi20DA1RP_DetectionHelper(_connectionParameters, 
+			    HandleDevZones, OnChanged);
+		    _onyx_CoProi20DA1RP_DetectionHelper.Initialize();
+	    }
+		
+	    _onyx_CoProi20DA1RP_DetectionHelper.ProcessDetectionData(detectionData);
+    }
+
+    protected override void ReleaseResources()
+    {
+	    // Releases the helper before the base class runs its own cleanup.
+	    if (conParams.IsCamMDEnabled && _onyx_CoProi20DA1RP_DetectionHelper != null)
+	    {
+		    _onyx_CoProi20DA1RP_DetectionHelper.FreeResources();
+		    // Set to null so that a later frame builds and initializes a fresh helper.
+		    _onyx_CoProi20DA1RP_DetectionHelper = null;
+	    }
+		
+	    base.ReleaseResources();
+    }
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+using Basic.Data;
+using Basic.NetworkStreaming;
+
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+
+using MideDor.DevCon.QBOR.Models.Detection;
+
+/// <summary>
+/// Reads the camera's multipart motion-data stream and passes each part to the detection helper as
+/// ASCII text.
+/// </summary>
+internal class MotionDetectionProvider : EventStreamBase
+{
+    private QBOR_WN200HD_DetectionHelper detectionHelper;
+
+    public MotionDetectionProvider(
+        ConnectionParameters conParams,
+        SubStreamParameters subParams
+        )
+        : base(conParams, subParams)
+    {
+        // The boundary must match the one in the camera's multipart reply, or parts are not split.
+        StreamPreambleWriter.SetBoundary(System.Text.Encoding.ASCII.GetBytes("--ipcammdb"));
+    }
+
+    protected override string GetRequestPath()
+    {
+        return "/motion/modata.cgi?group=0";
+    }
+
+    protected override bool OpenStream(CancellationToken b)
+    {
+        // A new helper is made on every open, so a reconnect starts with fresh detection state.
+        this.detectionHelper = new QBOR_WN200HD_DetectionHelper(
+            this.conParams,
+            ProcessDetectionData,
+            StopCurrentConnection
+        );
+        this.detectionHelper.Initialize();
+
+        return base.OpenStream(b);
+    }
+
+    protected override void CloseStream()
+    {
+        // The base stream is closed first, so no more data reaches the helper while it frees its
+        // resources.
+        base.CloseStream();
+        if (this.detectionHelper == null)
+        {
+            return;
+        }
+        this.detectionHelper.FreeResources();
+        this.detectionHelper = null;
+    }
+
+    protected override void OnDataReceived(ByteDataChunk b, string c, Dictionary<string, string> e)
+    {
+        // Each chunk is decoded on its own, so a text record split across two chunks reaches the
+        // helper in two pieces.
+        string r = System.Text.Encoding.ASCII.GetString(b.Buffer, b.BeginOffset, b.Length);
+        this.detectionHelper.ProcessDetectionData(r);
+    }
+}

@@ -1,0 +1,94 @@
+using Gardalor.Frames;
+using Gardalor.RealTimeFrameProviding;
+using Basic.FramesReading;
+using Basic.Parsers;
+using Basic.CGI.Simple;
+using System.Threading;
+using Basic.Net;
+using Gardalor.Frames.Video;
+using Gardalor;
+using Basic.Utils.Network;
+using System.Windows;
+
+#region PixEvent 
+
+/// <summary>
+/// Polls the camera once a second and turns its motion input into start and end events for the
+/// whole frame.
+/// </summary>
+public class MotionEventStream2 : FrameProviderBase7
+{
+    private string s_sGIS_MOTION;
+    private bool b_inMotionAlarmMode = false;
+    private volatile bool b_needStop = false;
+
+
+    /// <summary>
+    /// Normalised rectangle that covers the whole image.
+    /// </summary>
+    private Rect[] area = new Rect[] { new Rect(0.0, 0, 1.0, 1.0) };
+
+    public MotionEventStream2(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+
+        Path2 = "/httpapi/GetState?action=getinput&GIS_MOTION1=0";
+        ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+    }
+
+    protected override bool PrepareStart(CancellationToken cancelToken)
+    {
+        // The state is reset on each start so a restart does not reuse the stop flag from the
+        // previous run.
+        s_sGIS_MOTION = "";
+        b_needStop = false;
+
+        return true;
+    }
+
+    protected override void OnStopping()
+    {
+        b_needStop = true;
+    }
+
+    protected override void RunPollLoop(CancellationToken cancelToken)
+    {
+        while (!b_needStop && !cancelToken.IsCancellationRequested)
+        {
+            LookupMovement();
+            ThreadHelper.Wait(1000);
+        }
+    }
+
+    private void LookupMovement()
+    {
+        string sRes = CameraHttpClient3.SendRequest(Credentials2, ContentBase);
+        ParseMessage(sRes);
+    }
+
+    private void ParseMessage(string a_sMessage)
+    {
+        // Takes the GIS_MOTION value between '=' and the next space. Anything other than "1",
+        // including an empty reply, counts as no motion.
+        s_sGIS_MOTION = TruenCameraHelper.GetFieldValue(a_sMessage, "GIS_MOTION", new char[] { '=' }, new char[] { ' ' });
+
+        // While motion lasts, a start event is raised on every poll, not only on the first one.
+        if (s_sGIS_MOTION == "1")
+        {
+            OnMovementStarted(area);
+            b_inMotionAlarmMode = true;
+            return;
+        }
+
+        // An end event is raised only once, on the first poll without motion after an alarm.
+        if (b_inMotionAlarmMode)
+        {
+            OnMovementEnded();
+            b_inMotionAlarmMode = false;
+        }
+    }
+}
+
+#endregion

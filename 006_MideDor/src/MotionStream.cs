@@ -1,0 +1,132 @@
+using System;
+using System.Text;
+using System.Threading;
+using System.Windows;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Data;
+using Basic.Device.Alarm.Detection;
+using Basic.Parsing.TransportLevel.Pattern;
+using MideDor.DevCon.Beward.Models.N_Series.Beward_N35110Cam.Detection;
+
+/// <summary>
+/// Видеопоток с камеры типа Beward_N35110
+/// </summary>
+public class MotionStream : FrameProviderBase7
+{
+    #region Fileds
+
+    private AlarmSession httpDataReader;
+
+    #region Detectors
+
+    /// <summary>
+    /// Детектор движения
+    /// </summary>
+    private DetectionBaseHelper<string, DetectionArea3> _detectionHelper;
+
+    #endregion
+
+    #endregion
+
+    #region .ctor
+
+    /// <summary>
+    /// См. базовый класс
+    /// </summary>
+    public MotionStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
+
+
+    #endregion
+
+    #region Abstract memebrs impls
+
+    /// <summary>
+    /// Virtual so a derived camera can supply its own detection helper.
+    /// </summary>
+    protected virtual DetectionBaseHelper<string, DetectionArea3> CreateDetectionHelper()
+    {
+        return new Beward_N35110_DetectionHelper(this.conParams, this.MoveZonesHandler, this.DetectionChanged);
+    }
+
+    /// <summary>
+    /// См. базовый класс
+    /// </summary>
+    protected override bool StartStream(CancellationToken cancellationToken)
+    {
+        this._InitHttpPortNumber(80);
+
+        //Создадим и запустим детектор 
+        this._detectionHelper = this.CreateDetectionHelper();
+        // The detector is initialized before the alarm session starts, so detection data always
+        // has a handler.
+        this._detectionHelper.Initialize();
+
+        //Наладим конвейер получения данных детектора
+        const string REQ = "/cgi-bin/admin/detection?type=motion&group=0,1,2,3,4,5";
+
+        this.httpDataReader = new AlarmSession(
+            this.host,
+            this.httpPort,
+            REQ,
+            this.Credentials2,
+            ConnectionHelper.IsSecureConnectionEnabled(this.conParams),
+            null,
+            this.GetStreamTimeout());
+
+        this.httpDataReader.Start();
+
+        return true;
+    }
+
+    /// <summary>
+    /// См. базовый класс
+    /// </summary>
+    protected override void StopStream()
+    {
+        // Here the helper is freed but its field is not nulled, unlike httpDataReader.
+        if (this._detectionHelper != null)
+        {
+            this._detectionHelper.FreeResources();
+        }
+        if (this.httpDataReader != null)
+        {
+            // Disposing the session and nulling the field lets StopStream be called again without
+            // effect.
+            this.httpDataReader.Dispose();
+            this.httpDataReader = null;
+        }
+    }
+
+    /// <summary>
+    /// См. базовый класс
+    /// </summary>
+    protected override void ProcessFrames(CancellationToken cancellationToken)
+    {
+        var sourceStream = ServiceLocator.GetService<ChunkReader3>(this.socket);
+        while (!cancellationToken.IsCancellationRequested)
+        {
+            ByteDataChunk receivedData = sourceStream.ReadChunk(cancellationToken);
+            // The motion events are ASCII text, decoded only over the received chunk's slice.
+            string motionInfo = System.Text.Encoding.ASCII.GetString(receivedData.Buffer, receivedData.BeginOffset, receivedData.Length);
+            this._detectionHelper.ProcessDetectionData(motionInfo);
+        }
+    }
+
+    /// <summary>
+    /// См. базовый класс
+    /// </summary>
+    protected override TransportPattern CreateParser()
+    {
+        // The parser wraps the alarm session's stream, so StartStream must have run first.
+        return new MultipartBorderParser(this.httpDataReader.GetDataStream(),
+            ClientInfo.JpegBoundary,
+            ClientInfo.JpegBoundary,
+            Basic.Parsing.TransportLevel.Pattern.IncomingBorder.Right);
+    }
+
+    #endregion
+}

@@ -1,0 +1,50 @@
+using Gardalor.RealTimeFrameProviding;
+
+using Basic.Protocols.RtspRtp;
+using Basic.Protocols.RtspRtp.Rtsp;
+
+public class Mp4FrameProvider : StreamProviderBase8
+{
+    private readonly HttpRequestSender _httpReq = new HttpRequestSender(false);
+
+	public Mp4FrameProvider(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+	{
+        // Sets RTP as the connection order and turns the stream options on before any stream is
+        // opened.
+        StreamOptions4.SetConnectionOrder(RtspProtocolConnectionOrder.Rtp);
+        StreamOptions4.SetEnabled(true);
+	}
+
+    protected override string GetStreamAddress()
+    {
+        return "/video.mp4";
+    }
+
+    protected override int GetPort()
+    {
+        var uri = new CgiRequest2(conParams, @"/cgi-bin/view/param?action=list&group=General.System&group=General.Network.RTSP");
+        var req = WebRequestFactory.CreateWebRequest(uri);
+        var response = _httpReq.GetResponseString(req);
+        
+        // Checks the R0 port entry first and falls back to R1. A reply such as
+        // "root.General.Network.RTSP.R0.Port=8554" yields 8554.
+        var regex = System.Text.RegularExpressions.Regex.Match(response, @"(?<=root.General.Network.RTSP.R0.Port\s*=\s*)(\d+)");
+        if (!string.IsNullOrEmpty(regex.Value))
+        {
+            // If the matched digits do not parse, 554 is used.
+            return IntParser.ParseInt(regex.Value, 554);
+        }
+
+        regex = System.Text.RegularExpressions.Regex.Match(response, @"(?<=root.General.Network.RTSP.R1.Port\s*=\s*)(\d+)");
+        if (!string.IsNullOrEmpty(regex.Value))
+        {
+            return IntParser.ParseInt(regex.Value, 554);
+        }
+
+
+        // If neither port entry appears in the reply, the standard RTSP port 554 is returned.
+        return 554;
+    }
+
+}

@@ -1,0 +1,138 @@
+using System;
+using Gardalor.CustomForms;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Utils.Network;
+
+/// <summary>
+/// RTSP driver with audio for cameras behind /nvc-cgi. It picks whichever of streams 0 and 1
+/// reports MPEG-4.
+/// </summary>
+public class Mpeg4CameraProvider : RtspAudioFrameProvider
+{
+
+    public Mpeg4CameraProvider(ConnectionParameters conParams, SubStreamParameters subParams)
+           : base(conParams, subParams)
+    {
+
+    }
+
+    /// <summary>
+    /// The path is set in OnStarting, so nothing is resolved here.
+    /// </summary>
+    protected override string ResolveMediaPath()
+    {
+        return null;
+    }
+
+    protected override string GetFallbackUrl()
+    {
+        return null;
+    }
+
+    /// <summary>
+    /// Order matters. The port is needed for parsing the path, and the codec probe sets streamIndex
+    /// before the path request.
+    /// </summary>
+    protected override bool OnStarting(System.Threading.CancellationToken b)
+    {
+
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
+
+
+        //Определение порта
+        var url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Network.real.rtspport", conParams.Address);
+        var response = CameraHttpClient3.SendRequest(Credentials2, url);
+        Logger.Log("Определение порта." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + response);
+        if (string.IsNullOrEmpty(response))
+            return false;
+
+        // The reply is read as key=value. int.Parse throws if the value is not a number.
+        port = int.Parse(ResponseParser.GetFieldValue(response, "rtspport", new[] { '=' }));
+
+        //Определение типа кодека
+        url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address);
+        var codec1 = CameraHttpClient3.SendRequest(Credentials2, url);
+
+        url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", conParams.Address);
+        var codec2 = CameraHttpClient3.SendRequest(Credentials2, url);
+
+        Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address) + Environment.NewLine + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", conParams.Address) + Environment.NewLine + "Ответ: " + codec1 + Environment.NewLine + codec2);
+        // This is a substring match, and stream 0 wins when both streams report mpeg4.
+        if (codec1.Contains("mpeg4"))
+            streamIndex = "0";
+        else if (codec2.Contains("mpeg4"))
+            streamIndex = "1";
+        else
+            return false;
+
+        //Определение медиапути
+        url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Server.RTSP.S0.Unicast.RTP{1}.url", conParams.Address, streamIndex);
+        var text = CameraHttpClient3.SendRequest(Credentials2, url);
+        Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + text.ToString());
+        if (string.IsNullOrEmpty(text))
+            return false;
+        // The URL value is split at the port number, and the part after it becomes the path with a
+        // leading "/".
+        Path2 = "/" + ResponseParser.GetFieldValue(text, port.ToString(), new[] { '/' });
+
+        return base.OnStarting(b);
+    }
+    /// <summary>
+    /// Uses the streamIndex chosen by the most recent OnStarting.
+    /// </summary>
+    public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
+    {
+        var NetCred = new System.Net.NetworkCredential(conParams.Login, conParams.Password);
+        string CamAdress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
+        int CamPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
+
+        if (!subParams.IsUsingCamResolutionSetting)
+        {
+            string QString1 = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
+            // Only the width is used, e.g. "704x576" becomes "704", which maps to 4cif. A code
+            // with no "x" makes Substring throw.
+            QString1 = QString1.Substring(0, QString1.IndexOf("x"));
+            string QString2;
+            switch (int.Parse(QString1))
+            {
+                case 176:
+                    QString2 = "qcif";
+                    break;
+                case 352:
+                    QString2 = "cif";
+                    break;
+                case 704:
+                    QString2 = "4cif";
+                    break;
+                case 320:
+                    QString2 = "qvga";
+                    break;
+                case 640:
+                    QString2 = "vga";
+                    break;
+                case 720:
+                    QString2 = "d1";
+                    break;
+                // Any width not listed falls back to vga.
+                default:
+                    QString2 = "vga";
+                    break;
+            }
+
+            string changeresolution = CameraHttpClient3.SendRequest(NetCred, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", conParams.Address, streamIndex, QString2));
+            Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", conParams.Address, streamIndex, QString2) + Environment.NewLine + "Ответ: " + changeresolution);
+        }
+
+        if (!subParams.IsUsingCamFrameRateSetting)
+        {
+            string frame = CameraHttpClient3.SendRequest(NetCred, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", conParams.Address, streamIndex, subParams.LiveFrameRate));
+            Logger.Log("Смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", conParams.Address, streamIndex, subParams.LiveFrameRate) + Environment.NewLine + "Ответ: " + frame);
+
+        }
+    }
+
+    /// <summary>
+    /// Static, so every instance of this class shares it.
+    /// </summary>
+    private static string streamIndex = "0";
+}

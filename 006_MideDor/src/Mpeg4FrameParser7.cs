@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using Gardalor;
+using Gardalor.Frames;
+using Gardalor.Frames.Video;
+
+public class Mpeg4FrameParser7 {
+    /// <summary>
+    /// A pool of 16777216 bytes (16 MiB) in blocks of 524288 (512 KiB), from which assembled frame
+    /// buffers are taken.
+    /// </summary>
+    protected IBytesMemoryManager MemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16777216, 524288);
+    public FrameHandler FrameReceived;
+
+    public Mpeg4FrameParser7() {
+        FrameBuffer = new RawFrame[512];
+    }
+
+    public delegate void FrameHandler(RawMPEG4Frame frame);
+
+    protected byte[] SpecInitData;
+    protected bool AwaitingKeyFrame = true;
+    protected RawFrame[] FrameBuffer;
+    protected long ReservedValueA;
+
+    protected long ReservedValueB;
+
+    protected long ReservedValueC;
+    protected long GovFrameCount;
+    protected byte[] SequenceHeader;
+    protected byte[] VisualObjectHeader;
+    protected byte[] VideoObjectLayerHeader;
+    protected List<ByteSearch.ByteSegment> PendingChunks = new List<ByteSearch.ByteSegment>();
+
+    public virtual void Reset() {
+        AwaitingKeyFrame = true;
+        SequenceHeader = null;
+        VisualObjectHeader = null;
+        VideoObjectLayerHeader = null;
+        SpecInitData = null;
+        PendingChunks.Clear();
+    }
+
+    /// <summary>
+    /// Layout is sequence header, then visual object header, then video object layer header. For
+    /// example, lengths 10, 9 and 18 give 37 bytes, with the second header at offset 10 and the
+    /// third at offset 19.
+    /// </summary>
+    private void BuildSpecInitData() {
+        SpecInitData = new byte[SequenceHeader.Length + VisualObjectHeader.Length + VideoObjectLayerHeader.Length];
+        Buffer.BlockCopy(SequenceHeader, 0, SpecInitData, 0, SequenceHeader.Length);
+        Buffer.BlockCopy(VisualObjectHeader, 0, SpecInitData, SequenceHeader.Length, VisualObjectHeader.Length);
+        Buffer.BlockCopy(VideoObjectLayerHeader, 0, SpecInitData, SequenceHeader.Length + VisualObjectHeader.Length, VideoObjectLayerHeader.Length);
+    }
+
+    /// <summary>
+    /// Joins the pending units into one new buffer, with SpecInitData first when the flag is set.
+    /// The segments still point into the caller's arrays, so the copy must happen before those
+    /// arrays are reused.
+    /// </summary>
+    private IReferencedBytes AssembleFrameData(bool b) {
+        int c = 0;
+        if (b) c += SpecInitData.Length;
+
+        foreach (ByteSearch.ByteSegment p in PendingChunks)
+            c += p.Length;
+
+        byte[] e = null;
+        e = new byte[c];
+        int f = 0;
+        if (b) {
+            Buffer.BlockCopy(SpecInitData, 0, e, f, SpecInitData.Length);
+            f += SpecInitData.Length;
+        }
+
+        foreach (ByteSearch.ByteSegment t in PendingChunks) {
+            Buffer.BlockCopy(t.Data, t.Offset, e, f, t.Length);
+            f += t.Length;
+        }
+        return MemoryManager.CreateReferencedBytesFrom(e);
+    }
+
+    /// <summary>
+    /// FrameReceived is called without a null check, so a handler must be attached before the first
+    /// complete frame arrives.
+    /// </summary>
+    public void ProcessBuffer(byte[] b, int c, int e, Guid f, ref long m) {
+        RawMPEG4Frame p = ParseMpeg4Frame(b, c, e, f, ref m);
+        if (p != null)
+            FrameReceived(p);
+    }
+
+    /// <summary>
+    /// Each call must be given exactly one unit that starts with a 4-byte start code. Byte 3 is the
+    /// start-code value. Units shorter than 4 bytes, or that run past the array, are ignored.
+    /// </summary>
+    protected RawMPEG4Frame ParseMpeg4Frame(byte[] b, int c, int e, Guid f, ref long m) {
+        RawMPEG4Frame p = null;
+        if (b == null || e < 4 || b.Length - c < e) return p;
+        int s = b[c + 3];
+
+        // 0xB0, 0xB5 and 0x20–0x2F are configuration headers. They are stored and never emitted as
+        // frames.
+        if (s == 0xB0 || s == 0xB5 || (s >= 32 && s <= 47)) {
+            bool t = false;
+            if (s == 0xB0) {
+                // A header is copied and SpecInitData rebuilt only when its bytes differ from the
+                // cached copy, so repeated identical headers cost only a comparison.
+                if (!ByteSearch.RangeEquals(SequenceHeader, 0, SequenceHeader == null ? 0 : SequenceHeader.Length, b, c, e)) {
+                    SequenceHeader = new byte[e];
+                    Array.Copy(b, c, SequenceHeader, 0, e);
+                    t = true;
+                }
+            } else if (s == 0xB5) {
+                if (!ByteSearch.RangeEquals(VisualObjectHeader, 0, VisualObjectHeader == null ? 0 : VisualObjectHeader.Length, b, c, e)) {
+                    VisualObjectHeader = new byte[e];
+                    Array.Copy(b, c, VisualObjectHeader, 0, e);
+                    t = true;
+                }
+            } else if (!ByteSearch.RangeEquals(VideoObjectLayerHeader, 0, VideoObjectLayerHeader == null ? 0 : VideoObjectLayerHeader.Length, b, c, e)) {
+                VideoObjectLayerHeader = new byte[e];
+                Array.Copy(b, c, VideoObjectLayerHeader, 0, e);
+                t = true;
+            }
+
+            // SpecInitData is built only once all three headers are present and non-empty.
+            if (t && SequenceHeader != null && VisualObjectHeader != null && VideoObjectLayerHeader != null && SequenceHeader.Length != 0 && VisualObjectHeader.Length != 0 && VideoObjectLayerHeader.Length != 0)
+                BuildSpecInitData();
+            return p;
+        }
+
+        // Until SpecInitData exists, every non-header unit is discarded rather than queued.
+        if (SpecInitData == null) return p;
+        // Any non-header unit, such as user data or a group-of-VOP header, stays queued until the
+        // next 0xB6 unit closes the frame.
+        PendingChunks.Add(new ByteSearch.ByteSegment(b, c, e));
+        // 0xB6 is a video object plane. The top two bits of the next byte give the coding type: 0
+        // is I, 1 is P, 2 is B, 3 is S.
+        if (s == 0xB6) {
+            // The unit has just been queued, so a VOP too short to read its type stays pending and
+            // is joined into the next frame.
+            if (e < 5) return p;
+            int x = b[c + 4] >> 6;
+            switch (x) {
+                case 1:
+                    if (!AwaitingKeyFrame) {
+                        RawMPEG4PFrame @as = new RawMPEG4PFrame();
+                        @as.UndecodedRefData = AssembleFrameData(false);
+                        p = ValidateGovSize(@as);
+                    } else {
+                        PendingChunks.Clear();
+                    }
+                    break;
+                case 0:
+                    RawMPEG4IFrame y = new RawMPEG4IFrame();
+                    y.UndecodedRefData = AssembleFrameData(true);
+                    p = PrepareIFrame(y);
+                    AwaitingKeyFrame = false;
+                    break;
+                case 2:
+                    // B and S frames throw instead of being skipped, so the caller's decoding of
+                    // this stream stops.
+                    throw new Exception("Неверный тип КАДРА : тип кадра = B");
+                default:
+                    throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
+            }
+            // Clears the queue after a frame is emitted or dropped, so the next frame starts
+            // empty.
+            PendingChunks.Clear();
+        }
+        return p;
+    }
+
+    protected RawMPEG4IFrame PrepareIFrame(RawMPEG4IFrame b) {
+        GovFrameCount = 0;
+        b.SpecInitData = SpecInitData;
+        return b;
+    }
+
+    protected RawMPEG4PFrame ValidateGovSize(RawMPEG4PFrame b) {
+        GovFrameCount++;
+        if (GovFrameCount > CameraSettings.MaxGovSize)
+            throw new ApplicationException("Слишком большой размер GOV (более " + CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры.");
+        return b;
+    }
+}

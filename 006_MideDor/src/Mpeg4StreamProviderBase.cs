@@ -1,0 +1,97 @@
+using System;
+
+using MideDor.DevCon.Vidigi.Basic.Video;
+using Basic.ProcessingQueue;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Reads MPEG-4 video from the camera through a VideoStreamReader and assembles frames from it.
+/// </summary>
+public abstract class Mpeg4StreamProviderBase : FrameProviderBase9
+{
+    #region Fields
+    private FrameAssembler3 frameAssembler;
+    protected VideoStreamReader Reader;
+    protected byte[] StartCode;
+    private readonly IFrameContext frameContext = new DefaultChunkPool();
+    #endregion
+
+    #region Methods
+
+    public Mpeg4StreamProviderBase(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+        StartCode = new byte[] { 0, 0, 1 };
+    }
+	        
+    /// <summary>
+    /// Audio is requested only when sound is on; the byte set passed is the same either way.
+    /// </summary>
+    protected override bool OpenStream()
+    {
+        if (conParams.IsSoundOn)
+            Reader = new VideoStreamReader(CameraCredentials, Host, Port, ContentBase, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] { 1, 3, 2 });
+        else
+            Reader = new VideoStreamReader(CameraCredentials, Host, Port, ContentBase, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] { 1, 3, 2 });
+
+        return Reader.Open();
+    }
+
+    /// <summary>
+    /// Reader is cleared even when Close throws, so the next open builds a new reader, and the
+    /// exception still propagates.
+    /// </summary>
+    protected override void CloseStream()
+    {
+        try
+        {
+            if (Reader != null)
+            {
+                Reader.Close();
+                Reader = null;
+            }
+        }
+        catch (Exception)
+        {
+            Reader = null;
+            throw;
+        }
+    }
+
+    /// <summary>
+    /// Requires OpenStream to have created Reader. The two headers are pushed before the handlers
+    /// are set, so they reach the assembler ahead of any camera data.
+    /// </summary>
+    protected override void AttachHandlers()
+    {
+        frameAssembler = new FrameAssembler3(ReferencedBytes);
+        frameAssembler.FrameReady += OnVideoFrame;
+
+        byte[] SubHeader = new byte[] { 0, 0, 1, 0xb0, 1 };
+        byte[] PacketHeader = new byte[] { 0, 0, 1, 0xb5, 0x9 };
+        frameAssembler.Push(SubHeader, 0, SubHeader.Length, true, frameContext);
+        frameAssembler.Push(PacketHeader, 0, PacketHeader.Length, true, frameContext);
+
+        Reader.SetHandlers( OnVideoData, OnAudioData, OnAudioHeader, OnMotionData);
+    }
+
+    private void OnVideoData(Basic.Data.ByteDataChunk b)
+    {
+        // Each chunk goes straight to the assembler, which raises FrameReady into OnVideoFrame.
+        frameAssembler.Push(b, true, frameContext);
+    }
+
+    private void OnAudioData(Basic.Data.ByteDataChunk b)
+    {
+    }
+
+    private void OnAudioHeader(Basic.Data.ByteDataChunk b)
+    {
+    }
+
+    private void OnMotionData(Basic.Data.ByteDataChunk b)
+    {
+        bool isMotionDetectionEnabled = conParams.IsCamMDEnabled;
+    }
+    #endregion
+}

@@ -1,0 +1,24 @@
+using System.Runtime.Serialization.Json;
+using System.Xml.Serialization;
+using System.IO;
+using MacroscopSDK;
+using Gardalor.SystemControl;
+using Gardalor.RealTimeFrameProviding;
+using Newtonsoft.Json;
+
+/// <summary>
+/// Reader for streams whose content is not needed; it never yields a frame.
+/// </summary>
+public class NullFrameReader : RtpFrameBuffer2
+{
+	public NullFrameReader(Stream input)
+	: base(input)
+	{
+	}
+	
+	public override byte[] GetFrameBytes()
+	{
+		// We dont need read any data!
+		return null;
+	}
+}

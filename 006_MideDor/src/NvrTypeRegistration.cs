@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.NetworkPorts;
+using Gardalor.IpDevices.Registration;
+using System.Net.Sockets;
+
+/// <summary>
+/// Registers a multichannel recorder model with PTZ, archive playback and recording, but without
+/// live sound or back-channel audio capabilities.
+/// </summary>
+internal class NvrTypeRegistration
+{
+    /// <summary>
+    /// TCP port descriptor for recorder data; it is declared here but not placed in this
+    /// registration's port list.
+    /// </summary>
+    public static readonly ExternalNetworkPortDescriptor LtvNvrDataPortDescriptor =
+        new ExternalNetworkPortDescriptor(DefaultPortNames.NvrDataPort, DefaultPortNames.NvrDataPort, "LtvNvrDataPortName", "LtvNvrDataPortComment",
+            NetworkPortType.ConnectionBound, ProtocolType.Tcp);
+
+    public static void RegisterNvrDevice(Gardalor.IPluginHost host, Guid devTypeGuid, string brand, string model, Gardalor.IpDevices.Discovery.DiscoveryKit discoveryKit = null, Guid[] alternativeGuids = null)
+    {
+        var devTypeRegInfo = new DevType_RegInfo();
+            devTypeRegInfo.DeviceTypeGuid = devTypeGuid;
+            devTypeRegInfo.GetDiscoveryKit = () => discoveryKit;
+            devTypeRegInfo.DevTypeModelName = model;
+            devTypeRegInfo.DevTypeBrandName = brand;
+            devTypeRegInfo.DeviceAlternativeGuids = alternativeGuids;
+            // MultichannelStreamCapable, unlike the camera registration, which is single-channel.
+            devTypeRegInfo.Capabilities = DevType_Capabilities.MultichannelStreamCapable
+                           | DevType_Capabilities.SupportsArchivePlayback
+                           | DevType_Capabilities.SupportsRecording
+                           | DevType_Capabilities.RequestsUserCredentials
+                           | DevType_Capabilities.PtzSupport;
+            devTypeRegInfo.StorageType =  DeviceStorageType.MethodSet;
+            devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+            {
+                NetworkPortCatalog.DefaultPortDescriptor,
+            };
+            // Live video and sound share NvrLiveSubStream; fragments come from
+            // NvrArchiveFragmentProvider and playback from DayArchiveStream.
+            devTypeRegInfo.GetCameraService = (conParam, subParams) =>
+                {
+                    var camSrv = new CameraService(conParam, subParams);
+                    camSrv.SubStreamTypes[ChannelStreamTypes.LiveVideoStream] = typeof(NvrLiveSubStream);
+                    camSrv.SubStreamTypes[ChannelStreamTypes.LiveSoundStream] = typeof(NvrLiveSubStream);
+                    camSrv.ArchiveProvider = new NvrArchiveFragmentProvider(conParam);
+
+                    // Secondary live streams are mapped only with exactly two sub-stream parameter
+                    // sets.
+                    if (subParams.Length == 2)
+                    {
+                        camSrv.SubStreamTypes[ChannelStreamTypes.SecondaryLiveVideoStream] = typeof(NvrLiveSubStream);
+                        camSrv.SubStreamTypes[ChannelStreamTypes.SecondaryLiveSoundStream] = typeof(NvrLiveSubStream);
+                    }
+                    camSrv.SubStreamTypes[ChannelStreamTypes.ArchiveVideoStream] = typeof(DayArchiveStream);
+                    return camSrv;
+                };
+
+        host.RegisterDevType(devTypeRegInfo);
+
+        // Only H.264 is registered, and only for live video and sound, primary and secondary.
+        var mediaStreamRegInfo = new MediaStream_RegInfo
+            {
+                DeviceTypeGuid = devTypeGuid,
+                StreamFormat = VideoStreamFormats.H264,
+                ConnectionType = NetworkConnectionTypes.P_D4,
+            };
+        mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.LiveVideoStream |
+                                                               ChannelStreamTypes.SecondaryLiveVideoStream |
+                                                               ChannelStreamTypes.LiveSoundStream |
+                                                               ChannelStreamTypes.SecondaryLiveSoundStream;
+        host.RegisterMediaStreamInfo(mediaStreamRegInfo);
+    }
+}

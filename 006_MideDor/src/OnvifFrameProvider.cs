@@ -1,0 +1,42 @@
+using System;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+
+internal class OnvifFrameProvider : CameraService
+{
+	public OnvifFrameProvider(ConnectionParameters conParams, SubStreamParameters[] subParams) :
+		base(conParams, subParams)
+	{
+		// An empty login is replaced with admin on the caller's parameter object itself.
+		if (string.IsNullOrEmpty(conParams.Login))
+		{
+			conParams.Login = "admin";
+		}
+	}
+
+
+	protected override bool SupportsChannelStream(ChannelStreamTypes streamTypes)
+	{
+		return false;
+	}
+
+
+	public override FrameProviderBase7 CreateStreamProvider(Type providerType, ChannelStreamTypes streamTypes)
+	{
+		// Any request including audio or metadata goes to the base implementation, even if video
+		// is also requested.
+		if ((streamTypes & (ChannelStreamTypes.Audio |
+			ChannelStreamTypes.Metadata)) != 0)
+		{
+			return base.CreateStreamProvider(providerType, streamTypes);
+		}
+
+		// The provider type must have a constructor taking connection parameters, sub-stream
+		// parameters and a bool.
+		bool isVideo = (streamTypes & (ChannelStreamTypes.AnyVideo | ChannelStreamTypes.JpegVideo)) != 0;
+		var provider = (FrameProviderBase7) Activator.CreateInstance(providerType, ConParams, SubParams, isVideo);
+		provider.ApplySettings(base.GetProviderSettings(providerType));
+
+		return provider;
+	}
+}

@@ -1,0 +1,29 @@
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Fixed RTSP port and path scheme; the substream picks profile 1 for main and 2 otherwise.
+/// </summary>
+public class OnvifRtspUnicastConnection : StreamProviderBase8
+{
+    public const int UnicastRtspPort = 10554;
+
+    public OnvifRtspUnicastConnection(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+        StreamOptions4.SetEnabled(force: true);
+    }
+
+    protected override int GetPort()
+    {
+        return UnicastRtspPort;
+    }
+
+    protected override string GetStreamPath()
+    {
+        int profileID = subParams.StreamType == StreamTypes.MAIN ? 1 : 2;
+
+        // Yields e.g. "/rtsp/unicast/DefaultProfile-01" for the main stream.
+        return string.Format("/rtsp/unicast/DefaultProfile-0{0}", profileID);
+    }
+}

@@ -1,0 +1,30 @@
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// RTSP stream for 3DEyes cameras. The port is read from the camera's web page.
+/// </summary>
+public class OnvifStream : StreamProviderBase8
+{
+    private readonly RtspPortResolver _portResolver;
+
+    public OnvifStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+        _portResolver = new RtspPortResolver(conParams, DeviceConnector);
+    }
+
+    protected override int ResolvePort()
+    {
+        return _portResolver.ResolvePort();
+    }
+
+    protected override string GetStreamPath()
+    {
+        // Any stream type other than HighQuality gets the second profile path.
+        if (subParams.StreamType == StreamTypes.HighQuality)
+            return "/Onvif/live/1/1";
+        else
+            return "/Onvif/live/1/2";
+    }
+}

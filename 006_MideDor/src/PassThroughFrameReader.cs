@@ -1,0 +1,15 @@
+using System.IO;
+
+public class PassThroughFrameReader : 
+    FrameReader
+{
+    public PassThroughFrameReader(Stream stream) :
+            base(stream)
+    {
+    }
+
+    public override byte[] ReadFrame()
+    {
+        return null;
+    }
+}

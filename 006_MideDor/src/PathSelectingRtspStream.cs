@@ -1,0 +1,25 @@
+using System.Threading;
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Protocols.RtspRtp.Rtsp;
+
+public class PathSelectingRtspStream : StreamProviderBase8
+{
+	public PathSelectingRtspStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+	{
+	}
+
+	protected override bool TryOpen(CancellationToken b)
+	{
+		base._B9diI2TsLT9N6WWVZLCQoc1DTjq(554);
+		if (this.subParams.StreamType == StreamTypes.Main)
+		{
+			this.Path2 = "/ch0.h264";
+		}
+		else if (this.subParams.StreamType == StreamTypes.Alternative)
+		{
+			this.Path2 = "/ch1.h264";
+		}
+		return base.TryOpen(b);
+	}
+}

@@ -1,0 +1,284 @@
+using Gardalor.Frames.Video;
+using Gardalor.RealTimeFrameProviding;
+using Basic;
+using Basic.Device.CameraService;
+using Basic.Queues;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+/// <summary>
+/// Base for live and archive video sources. Live sources on the same host, port and path share one
+/// receiver; channel counts are cached per host and port.
+/// </summary>
+public abstract class PinetronVideoSourceBase : FrameProviderBase7
+{
+  private readonly
+    CameraSettings _nalUnitValidator;
+  private VideoFrameSource _frameSource;
+  protected int TimeoutMilliseconds;
+  private static
+    Dictionary<string, System.Tuple<object, int>>
+    _channelCounts =
+      new Dictionary<string, Tuple<object, int>>();
+
+  private static
+    Dictionary<string, PinetronDataReceiver>
+    _receivers =
+      new Dictionary<string, PinetronDataReceiver>();
+
+  private int _channel;
+  private bool _stopRequested;
+  private PinetronDataReceiver
+  _receiver;
+
+  private DateTime _currentTimestamp;
+  private double _speed;
+  private Guid
+    _subscriptionId =
+      System.Guid.NewGuid();
+
+  /// <summary>
+  /// Bounded buffer between the receiver thread and RunLoop.
+  /// </summary>
+  private DataQueue<TimestampedPayload>
+    _queue =
+      new DataQueue<TimestampedPayload>(32, false, false);
+
+  public PinetronVideoSourceBase(
+    ConnectionParameters conParams,
+    SubStreamParameters subParams)
+    : base(conParams, subParams)
+  {
+    this.Initialize(conParams);
+    bool useValidation =
+      this.GetBoolParameter("usenalunitvalidation", false);
+    this._nalUnitValidator =
+      new NalUnitValidator(useValidation);
+  }
+
+  public PinetronVideoSourceBase(
+    ConnectionParameters conParams,
+    ArchiveSubStreamParameters subParams)
+    : base(conParams, subParams)
+  {
+    this._speed = subParams.Speed;
+    this.Initialize(conParams);
+    this._nalUnitValidator =
+      new NalUnitValidator(false);
+  }
+
+  /// <summary>
+  /// A multi-channel server numbers channels from 1, so the channel is made zero-based and clamped
+  /// at 0. Timeout is 15000 ms, or 45000 ms when extended.
+  /// </summary>
+  private void Initialize(ConnectionParameters conParams)
+  {
+    this._channel =
+      conParams.ChannelNum;
+    if (conParams.IsMultiChannelServer)
+    {
+      this._channel--;
+      if (this._channel < 0)
+        this._channel = 0;
+    }
+    this.TimeoutMilliseconds = 15000;
+    if (!this.UseExtendedTimeout())
+      return;
+    this.TimeoutMilliseconds *= 3;
+  }
+
+  protected virtual void OnFrameDecoded(
+    RawVideoFrame Frame)
+  {
+    Frame.TimeStamp =
+      this._currentTimestamp;
+    this.PushFrame(Frame);
+  }
+
+  private void OnConnectionLost(
+    object sender,
+    EventArgs e)
+  {
+    this._stopRequested = true;
+  }
+
+  protected void RequestStop() =>
+    this._stopRequested = true;
+
+  /// <summary>
+  /// Returns -1 when the query fails or has no CameraCount line, and 0 when the value does not
+  /// parse. Callers treat anything not positive as failure.
+  /// </summary>
+  private int GetChannelCount()
+  {
+    int result = -1;
+    try
+    {
+      var lines =
+      CameraHttpClient3.GetLines(Credentials2,
+      $"http://{this.conParams.Address}/info.cgi");
+      if (!(lines is null) && lines.Length != 0)
+      {
+        for (int index = 0; index < lines.Length; ++index)
+        {
+          if (lines[index].Contains("CameraCount"))
+          {
+            int.TryParse(StringParser.GetFieldValue(lines[index],
+              ":",
+              new char[1] { ' ' },
+              new char[1] { ' ' }), out result);
+            break;
+          }
+        }
+      }
+    }
+    catch (Exception ex)
+    {
+      Logger.Log("Не удалось определить количество каналов. " +
+        ex.Message);
+    }
+    return result;
+  }
+
+  protected override bool ConnectToChannel(CancellationToken token)
+  {
+    string str;
+    // Each archive source gets a fresh key and so its own receiver, since playback speed and
+    // position can't be shared. Live sources share by host+port+path.
+    if (this.IsArchive)
+    {
+      str = System.Guid.NewGuid().ToString();
+    }
+    else
+    {
+      str = this.host +
+        this.Port.ToString() +
+        this.Path2;
+    }
+    int num1;
+    lock (_channelCounts)
+    {
+      if (!_channelCounts.TryGetValue(this.host + this.Port.ToString(), out var tuple) || tuple == null)
+      {
+        num1 = -1;
+        _channelCounts.Add(this.host + this.Port.ToString(), new Tuple<object, int>(new object(), num1));
+      }
+    }
+    // The per-host lock stops concurrent sources from querying the same recorder at once.
+    lock (_channelCounts[this.host + this.Port.ToString()].Item1)
+    {
+      num1 = this.GetChannelCount();
+      lock (_channelCounts)
+      {
+        if (num1 > 0 &&
+          !_channelCounts.ContainsKey(this.host + this.Port.ToString()))
+        {
+          _channelCounts.Add(this.host + this.Port.ToString(), new Tuple<object, int>(new object(), num1));
+        }
+      }
+    }
+    if (num1 <= 0)
+      return false;
+    int num2 = 0;
+    // Live requests every channel in one stream, e.g. 4 channels give mask F. Archive requests
+    // only its own, e.g. channel 2 gives mask 4.
+    if (!this.IsArchive)
+    {
+      for (int index = 0; index < num1; ++index)
+        num2 |= 1 << index;
+    }
+    else
+      num2 |= 1 << this._channel;
+    this.ContentBase =
+      $"http://{this.host}:{this.Port}{this.Path2}Channel={num2:X}";
+    lock (_receivers)
+    {
+      if (this._receiver ==
+        null &&
+        !_receivers.TryGetValue(str,
+          out this._receiver))
+      {
+        this._receiver =
+          new PinetronDataReceiver(this.ReferencedBytesFactory,
+          this.IsArchive, this._speed);
+        _receivers.Add(str,
+          this._receiver);
+      }
+      this._receiver.ConnectionLost += new
+        EventHandler(this.OnConnectionLost);
+    }
+    // Reset before connecting, so a ConnectionLost from an earlier session does not end the new
+    // run.
+    this._stopRequested = false;
+    if (!this._receiver.Connect(this.ContentBase,
+        this.Credentials2, this.TimeoutMilliseconds))
+      return false;
+    this._receiver.Subscribe(this._subscriptionId,
+      this._channel, this._queue);
+    return true;
+  }
+
+  protected override void Disconnect()
+  {
+    this._stopRequested = true;
+    // The shared receiver leaves the map only once it has stopped, i.e. when this was its last
+    // subscriber. Other sources keep using it otherwise.
+    lock (_receivers)
+    {
+      if (this._receiver != null)
+      {
+        this._receiver.Unsubscribe(this._subscriptionId);
+        this._receiver.ConnectionLost -= new
+          EventHandler(this.OnConnectionLost);
+        string str = null;
+        foreach (KeyValuePair<string, PinetronDataReceiver> pair in
+          _receivers)
+        {
+          if (pair.Value ==
+            this._receiver &&
+            this._receiver.IsStopped)
+          {
+            str = pair.Key;
+            break;
+          }
+        }
+        if (!string.IsNullOrEmpty(str))
+          _receivers.Remove(str);
+        this._receiver = null;
+      }
+    }
+  }
+
+  /// <summary>
+  /// The 100 ms dequeue timeout lets the loop notice stop requests and cancellation while the
+  /// stream is idle.
+  /// </summary>
+  protected override void RunLoop(CancellationToken token)
+  {
+    this._frameSource =
+      new VideoFrameSource(this.ReferencedBytesFactory);
+    this._frameSource.FrameDecoded += new
+      Action<RawVideoFrame>(this.OnFrameDecoded);
+    while (!this._stopRequested &&
+      !token.IsCancellationRequested)
+    {
+      TimestampedPayload payload =
+        this._queue.Dequeue(100);
+      if (payload != null)
+      {
+        this._currentTimestamp =
+          payload.Timestamp;
+        // The payload is disposed after decoding. OnFrameDecoded stamps frames with
+        // _currentTimestamp, so decoding must finish before the next dequeue.
+        using (payload.Data)
+          this._frameSource.
+            ProcessData(payload.Data.Buffer,
+              payload.Data.Offset,
+              payload.Data.Length,
+              true,
+              this._nalUnitValidator);
+      }
+    }
+  }
+}

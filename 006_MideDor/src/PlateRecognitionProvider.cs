@@ -1,0 +1,84 @@
+using System.Threading;
+using System.Net;
+
+using Basic.Device.Analysts.Events;
+using Basic.Data;
+using Basic.Parsing.TransportLevel.Pattern;
+using Gardalor.RealTimeFrameProviding;
+
+internal class PlateRecognitionProvider : PlateDetectorBase
+{
+	public PlateRecognitionProvider(ConnectionParameters conParameters, NetworkCredential credential)
+		: base(conParameters, credential)
+	{
+	}
+
+	/// <summary>
+	/// Any previous session is disposed first so a re-initialise does not leak the old HTTP
+	/// connection.
+	/// </summary>
+	public override bool Initialize()
+	{
+		base.Initialize();
+		iDataStream?.Dispose();
+		iDataStream = PicUploadClientFactory.InitializeHttpClient(ConParams, Credential);
+
+		// The request must be sent before the response stream is read and framed.
+		iDataStream.SendMessage();
+		// Messages are framed from a JPEG start marker to the closing alert tag, with both borders
+		// kept so image and XML stay in the chunk.
+		MultipartBorderParser queue = new MultipartBorderParser(iDataStream.GetStream(), messageDetectingSequence, messageEndSequence, IncomingBorder.Both);
+		eventStream = eventStreamPacker.InitializeQueuePacker<ChunkReader3>(queue);
+		return true;
+	}
+
+
+	public override void ProcessPlates(CancellationToken stopToken)
+	{
+		ByteDataChunk xmlData;
+		try
+		{
+			xmlData = eventStream.GetNextItem(stopToken);
+		}
+		catch (System.IO.EndOfStreamException)
+		{
+			return;
+		}
+
+		var plate = AlertParser.ParseAlert(xmlData, LocalTimeZone);
+		if (plate == null)
+		{
+			return;
+		}
+
+		byte[] img = new byte[0];
+		// The snapshot is cut out only when the camera recognised a plate; "unknown" plates are
+		// raised with an empty image.
+		if (plate.Plate.PlateNumber != "unknown")
+		{
+			img = AlertParser.GetImageBytes(xmlData);
+		}
+
+		var iEvent = new CameraBuiltInPlateRecognitionEvent(
+			plate.Plate.PlateNumber, plate.Plate.Direction, img,
+			plate.Plate.Country, plate.LaneNumber, plate.Plate.CaptureTime, plate.Speed, plate.Violation,
+			plate.Confidence, plate.Color, plate.VehicleType);
+
+		OnPlateFound(iEvent);
+	}
+
+	/// <summary>
+	/// Disposing the session ends the stream, which makes a waiting GetNextItem finish.
+	/// </summary>
+	public override void Stop()
+	{
+		iDataStream?.Dispose();
+	}
+
+	private AlarmSession iDataStream;
+	private ChunkReader3 eventStream;
+	private readonly IChunkReaderFactory eventStreamPacker = new ChunkReaderFactory();
+
+	private static readonly byte[] messageDetectingSequence = new byte[] { 0xFF, 0xD8 };
+	private static readonly byte[] messageEndSequence = System.Text.Encoding.UTF8.GetBytes("</EventNotificationAlert>");
+}

@@ -1,0 +1,28 @@
+using System.Threading;
+
+using Gardalor.RealTimeFrameProviding;
+
+public class Port80Stream : StreamProviderBase8
+{
+    public Port80Stream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
+
+    protected override bool InitializeConnection(CancellationToken cancellationToken)
+    {
+        // Port 80 is set first as the default, then replaced by the RTSP port from the config,
+        // which falls back to 554.
+        base.SetDefaultPort(80);
+
+        string config
+            = CameraConfigHelper.FetchVideoConfig(Credentials2, conParams.Address);
+
+        this.Path2 = CameraConfigHelper.ParseMediaPath(config, 
+            base.subParams.StreamFormat, base.subParams.StreamType);
+
+        this.port = CameraConfigHelper.ParseRtspPort(config);
+
+        return base.InitializeConnection(cancellationToken);
+    }
+}

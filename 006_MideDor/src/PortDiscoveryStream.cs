@@ -1,0 +1,54 @@
+using System.Threading;
+
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+
+using Basic.Device.CameraService;
+using Basic.Utils;
+
+public class PortDiscoveryStream : StreamProviderBase8
+{
+    public PortDiscoveryStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+
+    }
+
+    protected override bool TryConnect(CancellationToken cancelToken)
+    {
+        // Port 80 is the default HTTP port for the settings request, before it is replaced with
+        // the RTSP port.
+        SetDefaultPort(80);
+
+        PortDiscovery lpPortObtainer = new PortDiscovery(Credentials2,
+                                                         host,
+                                                         port);
+        lpPortObtainer.LoadNetworkPorts();
+
+        // From here on, port refers to the RTSP port, not the HTTP port.
+        port = lpPortObtainer.RtspPort;
+
+        // Only video types choose a channel path; audio types leave Path2 as it is.
+        switch (subParams.StreamType)
+        {
+            case StreamTypes.Video:
+                {
+                    Path2 = PortDiscovery.Channel1Path;
+                    break;
+                }
+            case StreamTypes.Video_Low:
+                {
+                    Path2 = PortDiscovery.Channel2Path;
+                    break;
+                }
+        }
+
+        return base.TryConnect(cancelToken);
+    }
+
+    protected override IFrameSource CreateFrameSource()
+    {
+        // Uses the session whose packet-order check accepts numbers that fall by one.
+        return ServiceLocator.Create<SequenceStepComparer>(sessionSettings);
+    }
+}

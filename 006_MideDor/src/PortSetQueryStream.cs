@@ -1,0 +1,40 @@
+using Gardalor.RealTimeFrameProviding;
+using Basic.Protocols.Http;
+using System.Threading;
+
+/// <summary>
+/// Live stream whose RTSP port comes from the portset page read with a query string.
+/// </summary>
+public class PortSetQueryStream : StreamProviderBase8
+{
+	
+	
+	public PortSetQueryStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
+		: base (conParams, subParams) 
+	{
+	}
+	
+	
+	protected override bool TryConnect(CancellationToken cancellationToken)
+	{
+		// The configuration page is read over HTTP, defaulting to port 80.
+		base._EnsureCustomHTTPPort(80);
+		
+		// The detected RTSP port overwrites the HTTP port, so it must be read before connecting.
+		port = RtspPortDetector.DetectRtspPort(string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/portset.cgi?get=49.32249560859054"), Credentials2);
+		
+		// Other stream types leave Path2 unchanged.
+		if  (subParams.StreamType == Gardalor.StreamTypes.Main)
+		{
+			Path2 = "/g711";
+		}
+		else if (subParams.StreamType == Gardalor.StreamTypes.Additional)
+		{
+			Path2 = "/g711v2";
+		}
+		
+		bool result = base.TryConnect(cancellationToken);
+		
+		return result;
+	}
+}

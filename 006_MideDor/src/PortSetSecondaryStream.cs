@@ -1,0 +1,38 @@
+using Gardalor.RealTimeFrameProviding;
+using System.Threading;
+
+/// <summary>
+/// Same port lookup and path choice as the plain portset stream.
+/// </summary>
+public class PortSetSecondaryStream : StreamProviderBase8
+{
+	
+	
+	public PortSetSecondaryStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
+		: base (conParams, subParams) 
+	{
+	}
+	
+	
+	protected override bool TryConnect(CancellationToken cancellationToken)
+	{
+		base._EnsureCustomHTTPPort(80);
+		
+		string portSetUrl = string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/portset.cgi");
+		// Reuses the port field, so the HTTP port is lost after this call.
+		port = RtspPortDetector.DetectRtspPort(portSetUrl, Credentials2);
+		
+		// Stream types other than main and additional keep the current Path2.
+		switch (subParams.StreamType)
+		{
+			case Gardalor.StreamTypes.Main:
+				Path2 = "/g711";
+				break;
+			case Gardalor.StreamTypes.Additional:
+				Path2 = "/g711v2";
+				break;
+		}
+		
+		return base.TryConnect(cancellationToken);
+	}
+}

@@ -1,0 +1,40 @@
+using Gardalor.RealTimeFrameProviding;
+using Basic.Protocols.Http;
+using System.Threading;
+
+/// <summary>
+/// Live stream whose RTSP port comes from the plain portset page.
+/// </summary>
+public class PortSetStream : StreamProviderBase8
+{
+	
+	
+	public PortSetStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
+		: base (conParams, subParams) 
+	{
+	}
+	
+	
+	protected override bool TryConnect(CancellationToken cancellationToken)
+	{
+		// The portset page is fetched over HTTP, defaulting to port 80.
+		base._EnsureCustomHTTPPort(80);
+		
+		// Replaces the HTTP port with the RTSP port before the base connect uses it.
+		port = RtspPortDetector.DetectRtspPort(string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/portset.cgi"), Credentials2);
+		
+		// Main and additional streams map to separate paths; other types keep the current Path2.
+		if  (subParams.StreamType == Gardalor.StreamTypes.Main)
+		{
+			Path2 = "/g711";
+		}
+		else if (subParams.StreamType == Gardalor.StreamTypes.Additional)
+		{
+			Path2 = "/g711v2";
+		}
+		
+		bool result = base.TryConnect(cancellationToken);
+		
+		return result;
+	}
+}

@@ -1,0 +1,12 @@
+public class PositionSearchTrack : PsiaArchiveSearcher
+{
+    protected override string SearchPositionTag
+    {
+        // The tag spelling must match the device's XML exactly.
+        get { return "searchResultPostion"; }
+    }
+
+    public PositionSearchTrack(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, string trackId) : base(conParams, trackId)
+    {
+    }
+}

@@ -1,0 +1,113 @@
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Utils.Network;
+using System;
+using System.Threading;
+
+/// <summary>
+/// Builds the RTSP address for this camera from the login, password and stream choice, then asks
+/// the camera's web page for the RTSP port.
+/// </summary>
+public class PrimaryRtspStreamSource : LoggingCameraConnection
+{
+    private const int DefaultRtspPort = 554;
+    public PrimaryRtspStreamSource(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    {
+        UseRtcp = false;
+    }
+
+    protected override bool InitializeSession(CancellationToken ct)
+    {
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        // Without an explicit port in the address, HTTP port 80 is used for the settings page.
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+
+        if (subParams.StreamType == StreamTypes.Main)
+        {
+            Path2 = BuildMainStreamPath();
+        }
+        else if (subParams.StreamType == StreamTypes.Sub)
+        {
+            Path2 = BuildSubStreamPath();
+        }
+
+        // This must run after host and the HTTP port are set, because GetRtspPort uses them for
+        // its HTTP request.
+        port = GetRtspPort();
+
+        ContentBase = string.Format("rtsp://{0}:{1}{2}", host, port, Path2);
+        return base.InitializeSession(ct);
+    }
+
+    protected override string BuildMainStreamPath()
+    {
+        // The login and password are put into the path as given, with no escaping.
+        return string.Format("/0/{0}:{1}/main", conParams.Login, conParams.Password);
+    }
+
+    protected override string BuildSubStreamPath()
+    {
+        return string.Format("/0/{0}:{1}/sub", conParams.Login, conParams.Password);
+    }
+
+    public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
+    {
+    }
+
+    /// <summary>
+    /// Метод возвращает порт RTSP на камере.
+    /// Читает порт со страницы настроек камеры, при неудаче возвращает порт по умолчанию
+    /// </summary>
+    private int GetRtspPort()
+    {
+        try
+        {
+            port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+
+            string[] str = null;
+            bool isMainCgiWork = false;
+            try
+            {
+                // The "/content" page is tried first, and "/en_content" only if this request
+                // throws.
+                str = CameraHttpClient3.RequestLines(Credentials2, string.Format("http://{0}:{1}{2}",
+                    host, port, "/content/advc.asp"));
+                isMainCgiWork = true;
+            }
+            catch (Exception)
+            {
+            }
+
+            if (!isMainCgiWork)
+            {
+                str = CameraHttpClient3.RequestLines(Credentials2, string.Format("http://{0}:{1}{2}",
+                    host, port, "/en_content/advc.asp"));
+            }
+
+            string portString = "";
+            for (int i = 0; i < str.Length; i++)
+            {
+                if (str[i].Contains("rtspport"))
+                {
+                    // Spaces are removed so "rtspport = 554;" reads as "554".
+                    str[i] = str[i].Replace(" ", string.Empty);
+                    portString = SDPKey.GetFieldValue(str[i], "rtspport", new char[] { '=' }, new char[] { ';' });
+                    break;
+                }
+            }
+            int rtspPort;
+            // A missing or non-numeric value, or any failure including both pages failing, gives
+            // 554.
+            if (int.TryParse(portString, out rtspPort))
+            {
+                return rtspPort;
+            }
+            else
+                return DefaultRtspPort;
+        }
+        catch (Exception)
+        {
+            return DefaultRtspPort;
+        }
+    }
+}

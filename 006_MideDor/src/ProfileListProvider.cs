@@ -1,0 +1,70 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using Basic;
+using Basic.Exceptions;
+using System.Collections.Generic;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.IpDevices;
+using Gardalor.Config;
+using Gardalor;
+using Gardalor.RealTimeFrameProviding.Video.NaluAu;
+
+/// <summary>
+/// Reads the camera's video profile list from /config/video.cgi and reports each profile as
+/// "Profile N".
+/// </summary>
+public class ProfileListProvider : CapabilitiesProviderBase
+{
+    
+    /// <summary>
+    /// The lookbehind keeps only the single digit after "profile_id_", so "profile_id_12" yields
+    /// "1" and profile numbers above 9 are cut to their first digit.
+    /// </summary>
+    private readonly System.Text.RegularExpressions.Regex profileIdRegex
+        = new System.Text.RegularExpressions.Regex(@"(?<=profile_id_)\d", System.Text.RegularExpressions.RegexOptions.IgnoreCase |
+                                                                 System.Text.RegularExpressions.RegexOptions.Multiline);
+
+    /// <summary>
+    /// This list belongs to the instance and is never cleared, so fetching twice on the same
+    /// provider reports every profile twice.
+    /// </summary>
+    private readonly List<string> profiles = new List<string>();
+
+    public ProfileListProvider(ConnectionParameters connectionParameters) : base(connectionParameters)
+    {
+    }
+
+    public override IAsyncResult BeginFetchCapabilities(AsyncCallback callback, object state)
+    {
+        CgiRequest2 request =
+            new CgiRequest2(ConnectionParameters, "/config/video.cgi");
+        WebRequest webRequest = WebRequestFactory.CreateWebRequest(request);
+        IAsyncResult result = AsyncRequestHelper.BeginGetResponse(
+            webRequest,
+            (RequestBody)null, callback, state);
+        return result;
+    }
+
+    /// <summary>
+    /// A response with no match gives capabilities with an empty profile list, not an error.
+    /// </summary>
+    public override DeviceCapabilities EndFetchCapabilities(IAsyncResult asyncResult)
+    {
+        string response = AsyncRequestHelper.EndGetResponseString(asyncResult);
+        System.Text.RegularExpressions.MatchCollection matches = profileIdRegex.Matches(response);
+        if (matches.Count > 0)
+        {
+            // Profiles keep the order in which their ids appear in the response, and duplicate ids
+            // give duplicate entries.
+            for (int i = 0; i < matches.Count; i++)
+            {
+                profiles.Add("Profile " + matches[i].Value);
+            }
+        }
+        return new DeviceCapabilities(profiles);
+    }
+
+    
+
+}

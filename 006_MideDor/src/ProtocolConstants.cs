@@ -1,0 +1,13 @@
+using Gardalor.Frames;
+using Basic.Drawing;
+using Basic.Utils.Numeric;
+
+public class ProtocolConstants
+{
+    /// <summary>
+    /// Ports are derived from PortA, so changing it moves all three.
+    /// </summary>
+    public const int PortA = 256 + 1024 + 144;
+    public const int PortB = PortA - 4;
+    public const int PortC = PortA + 16;
+}

@@ -1,0 +1,17 @@
+using Basic.Utils.Network;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.IpDevices;
+
+/// <summary>
+/// PSIA connector for H.264 on channel 2; the port comes from the address, or 80 when it has none.
+/// </summary>
+public class PsiaH264Stream : StreamProviderBase8
+{
+    public PsiaH264Stream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    {
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        // int.Parse throws when the address holds a port that is not numeric.
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        Path2 = "/PSIA/Streaming/channels/2?videoCodecType=H.264";
+    }
+}

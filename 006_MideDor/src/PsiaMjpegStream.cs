@@ -1,0 +1,16 @@
+using Basic.Utils.Network;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.IpDevices;
+
+/// <summary>
+/// PSIA connector for MJPEG on channel 0; the port comes from the address, or 80 when it has none.
+/// </summary>
+public class PsiaMjpegStream : StreamProviderBase8
+{
+    public PsiaMjpegStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    {
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        Path2 = "/PSIA/Streaming/channels/0?videoCodecType=MJPEG";
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using System.Threading;
+
+using Basic;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Reflection;
+using Basic.Security;
+using Basic.Network;
+using Basic.Data;
+using Basic.Utils.Network;
+using Gardalor.IpDevices;
+
+/// <summary>
+/// Connector that always opens the sub channel, with the RTSP port read from /ini.htm.
+/// </summary>
+public class PsiaSubStream : StreamProviderBase8
+{
+    public PsiaSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    {
+        StreamOptions4.EnableKeepAlive(false);
+    }
+
+    protected override bool ConnectAndResolve(CancellationToken token)
+    {
+        host = NetworkAddressHelper.GetAddressPart(
+            conParams.Address, AddressPart.Host, conParams.Address);
+        port = int.Parse(
+            NetworkAddressHelper.GetAddressPart(
+            conParams.Address, AddressPart.Port, "80"));
+
+        // The sub channel path is used whatever the requested stream type.
+        Path2 = SubChannelPath();
+        port = QueryRtspPort();
+
+        return base.ConnectAndResolve(token);
+    }
+
+    /// <summary>
+    /// Same lookup as in PortDiscoveryStream2: the first "rtspport=" line wins, and any error
+    /// yields 554.
+    /// </summary>
+    private int QueryRtspPort()
+    {
+        try
+        {
+            string url = string.Format("http://{0}{1}", conParams.Address, "/ini.htm");
+            String[] lines = CameraHttpClient3.ReadResponseLines(Credentials2, url);
+            Logger.Log("Определение порта данных." +Environment.NewLine+ "Запрос: " + url + Environment.NewLine + "Ответ: " + string.Join("\n", lines));
+            
+            string buf = string.Empty;
+
+
+            foreach (var l in lines)
+                if (l.Contains("rtspport="))
+                {
+                    buf = KeyValueText.GetFieldValue(l, "rtspport", new char[] { '=' }, new char[] { '<' });
+                    break;
+                }
+            return int.Parse(buf);
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError2(ex, "Определение порта данных не удалось.\r\n" + ex.Message);
+            return 554;
+        }
+    }
+
+    protected override string MainChannelPath()
+    {
+        return "/0";
+    }
+
+    protected override string SubChannelPath()
+    {
+        return "/1";
+    }
+
+    public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
+    {
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Threading;
+using Gardalor.IpDevices.PTZ;
+using Basic.Utils.Threading;
+
+/// <summary>
+/// RTSP stream source for Qihan cameras that also acts as the factory for its HTTP PTZ controller.
+/// </summary>
+public class QihanCamera : StreamProviderBase8, IPtzControllerFactory
+{
+    private HttpPtzController4 _ptz_controller;
+
+    public QihanCamera(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
+    {
+        // Keep-alive is off for this base type; DefaultSubStream turns it back on.
+        StreamOptions4.EnableKeepAlive(false);
+    }
+
+    protected override bool ConnectLocked(CancellationToken ct)
+    {
+        // Ставим блокировку на base.ConnectLocked
+
+        string lock_str = String.Format("{0}:{1}", host, DefaultPort());
+
+        // The lock is released by Dispose at the end of the using block, even when
+        // base.ConnectLocked throws.
+        using (new Basic.Utils.Threading.HashLock<string>(lock_str))
+        {
+            return base.ConnectLocked(ct);
+        }
+    }
+
+    protected override int DefaultPort()
+    {
+        return 554;
+    }
+
+    protected override string SubstreamRelativeUrl()
+    {
+        string url = null;
+
+        // Main stream maps to ch0_0 and additional to ch0_1; any other stream type yields null.
+        if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
+        {
+            url = "/tcp_live/ch0_0";
+        }
+        else if (subParams.StreamType == Gardalor.StreamTypes.AdditionalStream)
+        {
+            url = "/tcp_live/ch0_1";
+        }
+
+        return url;
+    }
+
+    public IPtzController CreatePtzController()
+    {
+        // Reads the external port registered under key 5000, and each call replaces the stored
+        // controller with a new one.
+        _ptz_controller = new HttpPtzController4(conParams.Address, conParams.ExternalNetworkPortStorage[5000].PortValue, conParams.Login, conParams.Password, conParams.Id);
+
+        return _ptz_controller;
+    }
+}

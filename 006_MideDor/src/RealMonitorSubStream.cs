@@ -1,0 +1,32 @@
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+
+
+/// <summary>
+/// Строители RTSP URI/ данных авторизации.
+/// </summary>
+internal class RealMonitorSubStream : RtspStreamBase2
+{
+    public RealMonitorSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    {
+    }
+
+    /// <summary>
+    /// Строитель RTSP uri.
+    /// </summary>
+    protected override string BuildUri()
+    {
+        string fmt = "/cam/realmonitor?ch={0}&subtype={1}&authbasic={2}:{3}";
+        int mch = conParams.ChannelNum == 0 ? 1 : conParams.ChannelNum;
+        int sbtp = subParams.StreamType == StreamTypes.Main ? 0 : 1;
+
+        // составить строку.
+        string uri = string.Format(fmt, mch, sbtp, conParams.Login, conParams.Password);
+        return uri;
+    }
+
+    protected override int GetPort()
+    {
+        return 554;
+    }
+}

@@ -1,0 +1,164 @@
+using System;
+using MideDor.DevCon.Ganz.Basic.RTP.Core;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.Devices.Cameras.CallFlags;
+using Gardalor.Frames;
+using Gardalor.Frames.Binary;
+using Gardalor.Frames.Header;
+using Gardalor.Frames.Sound;
+using Gardalor.Frames.Subtitles;
+using Gardalor.Frames.System;
+using Gardalor.Frames.Video;
+using Gardalor.RealTimeFrameProviding;
+using GardalorDebug;
+using GardalorDebug.Devices.Cameras.CallFlags;
+using GardalorDebug.Frames;
+using Basic;
+using Basic.Deprecated;
+using Basic.Exception;
+using BasicSysLog;
+
+/// <summary>
+/// Подключение поточного видео к IP-камерам, работащим по протоколу RTP/RTSP.
+/// </summary>
+public abstract class RtspAudioFrameProvider : RtspVideoFrameProvider
+{
+    protected RtspConfiguredVideoClient Client;
+    protected ChunkAccumulator Assembler = new ChunkAccumulator();
+
+    public RtspAudioFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
+
+    /// <summary>
+    /// Инициализация подключения.
+    /// </summary>
+    protected override bool OnStarting(CancellationToken token)
+    {
+        base.OnStarting(token);
+
+        Assembler.Reset();
+
+        if (this.conParams.IsSoundOn)
+        {
+            this.Client = new RtspConfiguredVideoClient(
+                    this.conParams.Login,
+                    this.conParams.Password,
+                    RtspStreamType.VideoAndAudio,
+                    host,
+                    port,
+                    Path2,
+                    conParams.IsNarrow,
+                    conParams.IsIpv6Enabled
+                );
+        }
+        else
+        {
+            this.Client = new RtspConfiguredVideoClient(
+                    this.conParams.Login,
+                    this.conParams.Password,
+                    RtspStreamType.VideoOnly,
+                    host,
+                    port,
+                    Path2,
+                    conParams.IsNarrow,
+                    conParams.IsIpv6Enabled
+                );
+        }
+
+        return this.Client.StartSession();
+    }
+
+    /// <summary>
+    /// Просто закрытие соединения.
+    /// </summary>
+    protected override void OnStopping()
+    {
+        try
+        {
+            if (this.Client != null)
+            {
+                this.Client.StopSession();
+                this.Client = null;
+            }
+        }
+        catch (Exception)
+        {
+            this.Client = null;
+            throw;
+        }
+    }
+
+    private void OnVideoData(byte[] data, bool isKeyFrame)
+    {
+        if (data == null || data.Length == 0)
+        {
+            this.Assembler.Reset();
+            return;
+        }
+
+        var challengeStartOffset = this.Assembler.Append(data, isKeyFrame);
+        if (challengeStartOffset != null)
+        {
+            var frames = ChunkAccumulator.SplitOnPattern(challengeStartOffset, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MCVV));
+            foreach (var frame in frames)
+            {
+                if (frame != null && frame.Length != 0)
+                {
+                    this.FrameSink.ProcessData(frame, 0, frame.Length, this.StreamId, ref this.FrameTimestamp);
+                }
+            }
+        }
+    }
+
+    private void OnAudioData(byte[] data, bool isKeyFrame)
+    {
+        if (data == null || data.Length == 0)
+        {
+            return;
+        }
+
+        int iLength = BitConverter.ToInt32(this.Client.StreamState.AudioFormat, 0);
+        string strFormat = Encoding.UTF8.GetString(this.Client.StreamState.AudioFormat, 4, iLength).Trim();
+
+        RawSoundFrame frm = null;
+        if (String.Compare(strFormat, EncodingFormats.MpegAacLctMp4AudioSpecificConfig.ToString(), true) == 0)
+        {
+            var str1 = Encoding.ASCII.GetString(this.Client.StreamState.AudioFormat, 4 + iLength, this.Client.StreamState.AudioFormat.Length - 4 - iLength);
+            var hex = Int32.Parse(StringFieldParser.GetFieldValue(str1, "config", new[] { '=' }, new[] { ';' }), NumberStyles.AllowHexSpecifier);
+            var sizeLength = Int32.Parse(StringFieldParser.GetFieldValue(str1, "SizeLength", new[] { '=' }, new[] { ';' }));
+            var indexLength = Int32.Parse(StringFieldParser.GetFieldValue(str1, "IndexLength", new[] { '=' }, new[] { ';' }));
+            var indexDeltaLength = Int32.Parse(StringFieldParser.GetFieldValue(str1, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
+            int bitrate = 0;
+            Int32.TryParse(StringFieldParser.GetFieldValue(str1, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
+            frm = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), hex, indexDeltaLength, indexLength, sizeLength, bitrate);
+        }
+        else if (String.Compare(strFormat, EncodingFormats.G711_u.ToString(), true) == 0)
+        {
+            frm = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
+        }
+        else if (String.Compare(strFormat, EncodingFormats.G726_32.ToString(), true) == 0)
+        {
+            var str1 = Encoding.ASCII.GetString(this.Client.StreamState.AudioFormat, 4 + iLength, this.Client.StreamState.AudioFormat.Length - 4 - iLength);
+            frm = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), Int32.Parse(str1) * 1000, GBitOrder.msb);
+        }
+        else if (String.Compare(strFormat, EncodingFormats.AMR_NB.ToString(), true) == 0)
+        {
+            frm = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
+        }
+
+        FrameProviderBase3.PublishRawFrame(frm);
+        base.OnAudioFrameReady(frm);
+    }
+
+    protected override void StartReceiving(CancellationToken token)
+    {
+        this.Client.StartReceiving(this.OnVideoData, this.OnAudioData, token);
+    }
+}

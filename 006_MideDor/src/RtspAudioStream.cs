@@ -1,0 +1,72 @@
+using System.Threading;
+using Gardalor;
+using Gardalor.Frames.Sound;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Data;
+
+public class RtspAudioStream : StreamProviderBase8
+{
+    private AudioDecoderFactory.AudioInfo audioParams;
+    private bool _isAudioDeclarated;
+
+    public RtspAudioStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
+
+    protected override string GetStreamPath()
+    {
+        // Every non-main stream type is mapped to path /2, so only the main stream uses /1.
+        if (this.subParams.StreamType != StreamTypes.Main)
+        {
+            return @"/2";
+        }
+
+        return @"/1";
+    }
+
+    protected override int GetRtspPort()
+    {
+        return 554;
+    }
+
+    protected override bool BeginStreaming(CancellationToken cancellationToken)
+    {
+        if (conParams.IsSoundOn)
+        {
+            // Audio parameters are read only when sound is enabled; otherwise audioParams stays at
+            // its default and is never used.
+            audioParams = new AudioDecoderFactory(conParams).Get();
+        }
+
+        return base.BeginStreaming(cancellationToken);
+    }
+
+    protected override void ProcessAudio(ByteDataChunk dataPacket1, bool dataPacket2, double dataPacket3)
+    {
+        // The decoder is set up once, on the first audio packet, because the codec setup needs the
+        // stream's header data.
+        if (conParams.IsSoundOn && !_isAudioDeclarated)
+        {
+            // A codec outside these three still sets the flag without setting up a decoder, so
+            // packets go on to the base class with no decoder declared.
+            switch (audioParams.Codec)
+            {
+                case AudioDecoderFactory.OmnyAudioCodec.G711U:
+                    AudioClock.GetInstance().FrameBufferField = new G711UCodec(audioParams.HeaderData);
+                    break;
+                case AudioDecoderFactory.OmnyAudioCodec.G711A:
+                    AudioClock.GetInstance().FrameBufferField = new G711ACodec(audioParams.HeaderData);
+                    break;
+                case AudioDecoderFactory.OmnyAudioCodec.IMA:
+                    AudioClock.GetInstance().FrameBufferField = new ImaAdpcmCodec(
+                        audioParams.HeaderData, GBitOrder.BigEndian, 16, 1);
+                    break;
+            }
+
+            _isAudioDeclarated = true;
+        }
+
+        base.ProcessAudio(dataPacket1, dataPacket2, dataPacket3);
+    }
+}

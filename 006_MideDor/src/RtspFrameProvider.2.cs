@@ -1,0 +1,131 @@
+using System;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.Frames.Sound;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Deprecated.SharedPlace;
+using Basic.Protocols.RtspRtp.Rtsp;
+
+/// <summary>
+/// Провайдер потока RTSP для видеокамер.
+/// </summary>
+public class RtspFrameProvider : RtspStreamBase2
+{
+    private RtspSessionHandler _sessionHandler;
+
+    /// <summary>
+    /// Инициализирует новый экземпляр класса
+    /// <see cref="RtspFrameProvider" />
+    /// 
+    /// </summary>
+    /// <param name="conParams">Параметры подключения</param>
+    /// <param name="subParams">Параметры подпотока</param>
+    public RtspFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    {
+        ConnectionTypes = new[]
+            {
+                ConnectionType.Interleaved,
+                ConnectionType.Dynamic,
+                ConnectionType.Alternate
+            };
+
+        StreamOptions4.SetFirstSoundOption(true);
+        StreamOptions4.SetSecondSoundOption(true);
+        StreamOptions4.SoundBitOrder = GBitOrder.MsbFirst;
+    }
+
+    /// <summary>
+    /// Primary maps to stream_1, anything else to stream_2. Example: secondary, non-RTSP format,
+    /// multichannel channel 3 gives "/MediaInput/h264/stream_2/ch_3".
+    /// </summary>
+    protected override string GetStreamPath()
+    {
+        // Определяем какой поток запрошен
+        int num = base.SubParams.StreamType == StreamTypes.Primary ? 1 : 2;
+        string text = (subParams.StreamFormat == VideoStreamFormats.Rtsp) ?
+            string.Format("/MediaInput/stream_{0}", num):
+            string.Format("/MediaInput/h264/stream_{0}", num);
+        // channelNum is appended only when TryGetChannelNum succeeds; otherwise the path has no
+        // channel suffix.
+        int channelNum;
+        if (TryGetChannelNum(base.ConParams, out channelNum))  
+            // Если запрошен мультиканал, то настройка кодека для него отдельная 
+        {
+            string text2 = string.Format("/ch_{0}", channelNum);
+            text += text2;
+        }
+        return text;
+    }
+
+    protected override NetworkStreamType GetNetworkStreamType()
+    {
+        NetworkStreamType networkStreamType;
+        // A multichannel server always gets video-only transport, even when sound is switched on.
+        if (conParams.IsMultiChannelServer)
+            networkStreamType = NetworkStreamType.Video;
+        else if (conParams.IsSoundOn)
+            networkStreamType = NetworkStreamType.VideoAudio;
+        else
+            networkStreamType = NetworkStreamType.Video;
+        return networkStreamType;
+    }
+
+    protected override bool TryConnect(CancellationToken removed)
+    {
+        // The session id is published under the connection Id before base.TryConnect, so the audio
+        // channels can read it while the stream is set up.
+        _sessionHandler = new RtspSessionHandler(ConParams);
+        SharedPlace<Guid, string>.SafeContainer[conParams.Id] =
+            _sessionHandler.GetSessionId();
+
+        // The panoramic mode is applied to the session before the RTSP connection is opened.
+        if (ConParams.PanoramicMode != null)
+            _sessionHandler.ChangePanoramicMode(ConParams.PanoramicMode);
+
+        return base.TryConnect(removed);
+    }
+
+    /// <summary>
+    /// A multichannel server takes precedence over panoramic mode. channelNum stays 0 when the
+    /// result is false.
+    /// </summary>
+    private static bool TryGetChannelNum(ConnectionParameters connectionParameters, out int channelNum)
+    {
+        channelNum = 0;
+        bool result;
+        if (connectionParameters.IsMultiChannelServer)
+        {
+            channelNum = connectionParameters.ChannelNum;
+            result = true;
+        }
+        else
+        {
+            PanoramicModeAreaNumber panoramicModeAreaNumber =
+                connectionParameters.PanoramicMode as PanoramicModeAreaNumber;
+            // Only a PanoramicModeAreaNumber provides a channel; other panoramic modes give no
+            // suffix.
+            if (connectionParameters.PanoramicMode != null && panoramicModeAreaNumber != null)
+            {
+                channelNum = panoramicModeAreaNumber.AreaNumber;
+                result = true;
+            }
+            else
+                result = false;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// The session is closed before the base cleanup runs. The shared id is cleared last, so
+    /// readers get null after the stream ends.
+    /// </summary>
+    protected override void CleanUpSession()
+    {
+        _sessionHandler.CloseSession();
+
+        base.CleanUpSession();
+
+        SharedPlace<Guid, string>.SafeContainer[conParams.Id] = (string) null;
+    }
+}

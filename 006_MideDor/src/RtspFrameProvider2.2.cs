@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+using Gardalor;
+using Gardalor.Frames.Sound;
+using Gardalor.RealTimeFrameProviding;
+
+using Basic.Utils.Network;
+using Basic.Protocols.RtspRtp.Rtsp;
+
+/// <summary>
+/// RTSP stream provider that takes its transport order, host, path and ports from the camera
+/// address and its option string.
+/// </summary>
+public class RtspFrameProvider2 : CameraStreamBase4
+{
+  private readonly string _addressParams;
+
+  public RtspFrameProvider2(ConnectionParameters conParams, SubStreamParameters subParams)
+    : base(conParams, subParams)
+  {
+    this.ConnectionTypes = new List<ConnectionType>
+    {
+      ConnectionType.HTTP,
+      ConnectionType.TCP,
+      ConnectionType.UDP
+    };
+    this._addressParams = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Params, string.Empty);
+    this.Logger2.BitOrder = GBitOrder.MSB;
+    this.Logger2.SetRtspKeepAliveDisabled(true);
+    // This is an else-if chain, so only the first match among --nka, --nrtcp and --enablertspka
+    // applies. With "--nka --enablertspka", RTSP keep-alive stays disabled.
+    if (this._addressParams.Contains("--nka"))
+      this.Logger2.SetKeepAlive(false);
+    else if (this._addressParams.Contains("--nrtcp"))
+      this.Logger2.SetRtcpDisabled(true);
+    else if (this._addressParams.Contains("--enablertspka"))
+      this.Logger2.SetRtspKeepAliveDisabled(false);
+    this.Logger2.SetPushDeviceChannel(conParams.PushDeviceChannel);
+    this.Logger2.SetDeviceId(conParams.Id);
+    // With no options, orpc mode is left unset.
+    if (string.IsNullOrEmpty(this._addressParams))
+      return;
+    this.Logger2.SetOrpcMode(this._addressParams.Contains("--orpc"));
+  }
+
+  protected override bool SelectConnectionTypes()
+  {
+    // The checks run in sequence and each match replaces the list, so --ru beats --rt and --rt
+    // beats --rh. Any option containing these substrings also matches.
+    if (!string.IsNullOrEmpty(this._addressParams) && this._addressParams.Contains("--rh"))
+      this.ConnectionTypes = new List<ConnectionType>()
+      {
+        ConnectionType.HTTP,
+        ConnectionType.TCP,
+        ConnectionType.UDP
+      };
+    if (!string.IsNullOrEmpty(this._addressParams) && this._addressParams.Contains("--rt"))
+      this.ConnectionTypes = new List<ConnectionType>()
+      {
+        ConnectionType.TCP,
+        ConnectionType.HTTP,
+        ConnectionType.UDP
+      };
+    if (!string.IsNullOrEmpty(this._addressParams) && this._addressParams.Contains("--ru"))
+      this.ConnectionTypes = new List<ConnectionType>()
+      {
+        ConnectionType.UDP,
+        ConnectionType.TCP,
+        ConnectionType.HTTP
+      };
+    return base.SelectConnectionTypes();
+  }
+
+  protected override string GetStreamHost()
+  {
+    string name = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Name, string.Empty);
+    // The alternate host is used only for a compressed sub-stream when options are present.
+    if (this.subParams.StreamType != StreamTypes.Compressed || string.IsNullOrEmpty(this._addressParams))
+      return name;
+    return NetworkAddressHelper.GetAlternateHost(this.conParams.Address, name);
+  }
+
+  protected override string GetStreamPath()
+  {
+    string str = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Pass, string.Empty);
+    if (this.subParams.StreamType != StreamTypes.Compressed || string.IsNullOrEmpty(this._addressParams))
+      return str;
+    return NetworkAddressHelper.GetAlternatePath(this.conParams.Address, this.Logger2.GetRequestPath());
+  }
+
+  protected override int GetPort(ConnectionType type)
+  {
+    // Both ports read the same port part of the address, so an explicit port applies to every
+    // transport. For example, "cam:8554" gives 8554 everywhere, while no port gives HTTP 80 and
+    // TCP/UDP 554. A non-numeric port throws FormatException.
+    string str1 = (80).ToString(CultureInfo.InvariantCulture);
+    string str2 = (554).ToString(CultureInfo.InvariantCulture);
+    int num1 = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Port, str2));
+    int num2 = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Port, str1));
+    if (this.subParams.StreamType == StreamTypes.Compressed && !string.IsNullOrEmpty(this._addressParams))
+    {
+      num1 = int.Parse(NetworkAddressHelper.GetAlternatePort(this.conParams.Address, str2));
+      num2 = int.Parse(NetworkAddressHelper.GetAlternatePort(this.conParams.Address, str1));
+    }
+    // TCP and UDP both use the RTSP port.
+    if (type == ConnectionType.HTTP)
+      return num2;
+    return num1;
+  }
+}

@@ -1,0 +1,138 @@
+using System;
+using System.Threading;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor;
+using Basic.Utils.Network;
+
+/// <summary>
+/// RTSP camera connection. It builds a credential-bearing stream path, reads the RTSP port from the
+/// camera's web page, and optionally opens PTZ control on a fixed port.
+/// </summary>
+public class RtspFrameProvider4 : CameraConnectionBase
+{
+    private PtzController12 ptzHTTPClass;
+    private const int DefaultPTZPort = 3000;
+    private const int DefaultRTSPPort = 554;
+
+
+    public RtspFrameProvider4(ConnectionParameters conParams, SubStreamParameters subParams) :
+        base(conParams, subParams)
+    {
+        UseMetadata = false;
+    }
+
+    protected override bool Connect(CancellationToken ct)
+    {
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        // The HTTP port defaults to 80 when the address has none. This port is only used to query
+        // the web page. It is replaced before the RTSP URL is built.
+        hostPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+
+        if (subParams.StreamType == StreamTypes.Video)
+        {
+            Path2 = GetMainStreamPath();
+        }
+        else if (subParams.StreamType == StreamTypes.MJpegJpegFps)
+        {
+            // Other stream types leave Path2 unchanged.
+            Path2 = GetSubStreamPath();
+        }
+
+        // Must run after host is set, because the service request uses host and the HTTP port.
+        hostPort = GetDevRtspPortFromServiceInfo();
+
+        this.ContentBase = string.Format("rtsp://{0}:{1}{2}", host, hostPort, Path2);
+
+        if (conParams.IsPTZ)
+        {
+            // PTZ always uses port 3000, whatever the address port.
+            ptzHTTPClass = new PtzController12(Credentials2, host, DefaultPTZPort, unamepassBase64, conParams.IsIpv6Enabled);
+            ptzHTTPClass.Connect();
+        }
+
+        return base.Connect(ct);
+    }
+
+    protected override void Disconnect()
+    {
+        if (ptzHTTPClass != null)
+        {
+            ptzHTTPClass.TearDownHTTPConnection();
+        }
+
+        base.Disconnect();
+    }
+
+
+    protected override string GetMainStreamPath()
+    {
+        // Login and password are written into the path as given, with no escaping, e.g.
+        // "/0/admin:1234/main".
+        return string.Format(@"/0/{0}:{1}/main", conParams.Login, conParams.Password);
+    }
+
+    protected override string GetSubStreamPath()
+    {
+        return string.Format(@"/0/{0}:{1}/sub", conParams.Login, conParams.Password);
+    }
+
+    public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
+    {
+    }
+
+    #region Service Info
+
+    private int GetDevRtspPortFromServiceInfo()
+    {
+        try
+        {
+            // Reset to the HTTP port because Connect may already have replaced hostPort.
+            hostPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+
+            string[] buffer = null;
+            bool IsSuccess = false;
+            try
+            {
+                buffer = CameraHttpClient3.ReolinkRequestService(Credentials2, string.Format("http://{0}:{1}{2}", host, hostPort, "/content/advc.asp"));
+                IsSuccess = true;
+            }
+            catch (Exception)
+            {
+
+            }
+
+            // Falls back to the alternate page path only when the first request threw.
+            if (!IsSuccess)
+            {
+                buffer = CameraHttpClient3.ReolinkRequestService(Credentials2, string.Format("http://{0}:{1}{2}", host, hostPort, "/en_content/advc.asp"));
+            }
+
+            string port = "";
+
+            for (int i = 0; i < buffer.Length; i++)
+            {
+                if (buffer[i].Contains("rtspport"))
+                {
+                    // Spaces are removed so that "rtspport = 554;" parses the same as
+                    // "rtspport=554;".
+                    buffer[i] = buffer[i].Replace(" ", string.Empty);
+                    port = StringsManipulationKit.GetFieldValue(buffer[i], "rtspport", new char[] { '=' }, new char[] { ';' });
+                    break;
+                }
+            }
+
+            int finalPort;
+            // A missing, unreadable or failed lookup gives 554. Any exception, including a failure
+            // of the fallback request, also ends at 554.
+            if (int.TryParse(port, out finalPort))
+                return finalPort;
+            return DefaultRTSPPort;
+        }
+        catch (Exception)
+        {
+            return DefaultRTSPPort;
+        }
+    }
+    #endregion
+
+}

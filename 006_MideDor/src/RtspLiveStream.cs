@@ -1,0 +1,28 @@
+using System;
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+
+public class RtspLiveStream : RtspStreamBase2
+{
+	public RtspLiveStream(ConnectionParameters conParams, SubStreamParameters subParams)
+		: base(conParams, subParams)
+	{
+	}
+
+	protected override string BuildUrl()
+	{
+		// Main stream is path "0"; any other type falls back to "1".
+		string stream = subParams.StreamType == StreamTypes.ST_MAIN ? "0" : "1";
+		// The path counts channels from 1 while ChannelNum starts at 0, so channel 0 gives
+		// "/ch1/0".
+		int ch = conParams.ChannelNum + 1;
+
+		string url = String.Format("/ch{0}/{1}", ch, stream);
+		return url;
+	}
+
+	protected override int RtspPort()
+	{
+		return 554;
+	}
+}

@@ -1,0 +1,22 @@
+using Gardalor.RealTimeFrameProviding;
+
+public class RtspStreamClient5 : RtspStreamBase2
+{
+	public RtspStreamClient5(ConnectionParameters conParams, SubStreamParameters subParams)
+		: base(conParams, subParams)
+	{
+	}
+
+	protected override string GetStreamPath()
+	{
+		// The default stream type maps to path 1, any other to 2; e.g. channel 3 with the default
+		// type gives "/3/1".
+		var substreamPath = subParams.StreamType == default(Gardalor.StreamTypes) ? 1 : 2;
+		return string.Format("/{0}/{1}", conParams.ChannelNum, substreamPath);
+	}
+
+	protected override int GetDefaultPort()
+	{
+		return 554;
+	}
+}

@@ -1,0 +1,33 @@
+using Gardalor.RealTimeFrameProviding;
+using Basic;
+
+/// <summary>
+/// Драйвер к LTV-H-Series
+/// </summary>
+internal class RtspStreamProvider : StreamProviderBase8
+{
+    private readonly LtvCameraClient _cameraClient;
+
+    public RtspStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) :
+        base(conParams, subParams)
+    {
+        _cameraClient = new LtvCameraClient(conParams, subParams);
+        // Set in the constructor so the base class sees the option before streaming starts.
+        StreamOptions4.SetEnabled(true);
+    }
+
+    protected override int GetRtspPort()
+    {
+        // Always the standard RTSP port 554; the port in the connection parameters is not used
+        // here.
+        return 554;
+    }
+
+    /// <summary>
+    /// Can issue camera HTTP requests, so each call may block on the network.
+    /// </summary>
+    protected override string _Wo9D6XDf3P2ISebiqIAvkINo2SkA()
+    {
+        return _cameraClient.GetMediaPath();
+    }
+}

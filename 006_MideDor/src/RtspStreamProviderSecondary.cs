@@ -1,0 +1,25 @@
+using System.Threading;
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Utils.Threading;
+
+public class RtspStreamProviderSecondary : StreamProviderBase8
+{
+    private string lockKey;
+
+    public RtspStreamProviderSecondary(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    {
+    }
+
+    protected override bool TryConnect(CancellationToken cancellationToken)
+    {
+        SetDefaultPort(80);
+        lockKey = string.Format("{0}:{1}", host, port);
+        using (new HashLock<string>(lockKey))
+        {
+            port = BewardRtspHelper.GetRtspPort(Credentials2, conParams.Address);
+            Path2 = BewardRtspHelper.BuildStreamPath(subParams.StreamType, conParams.IsMultiChannelServer, conParams.ChannelNum);
+            return base.TryConnect(cancellationToken);
+        }
+    }
+}

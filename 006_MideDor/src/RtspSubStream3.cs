@@ -1,0 +1,62 @@
+using System.Net.Sockets;
+using System.Threading;
+using Basic;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.IpDevices;
+using Basic.Exceptions;
+
+/// <summary>
+/// RTSP stream whose port depends on the stream type and whose media path is always the root.
+/// </summary>
+class RtspSubStream3 : RtspStreamBase2
+{
+    public RtspSubStream3(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams) { }
+
+    protected override bool ValidateAndConnect(CancellationToken cancellationToken)
+    {
+        // Host and credentials are copied into the options before the checks, so a missing host
+        // fails before any channel is created.
+        StreamOptions4.SetHost(this.GetHost());
+        StreamOptions4.SetCredentials(this.GetCredentials());
+        if (string.IsNullOrEmpty(StreamOptions4.GetHost()))
+            throw new Basic.Exceptions.ConnectionException("Отсутствует IP-адрес для подключения");
+        StreamOptions4.SetMediaPath(this.GetMediaPath());
+        // Only null is rejected here; an empty path is allowed through.
+        if (StreamOptions4.GetMediaPath() == null)
+            throw new Basic.Exceptions.ConnectionException("Отсутствует RTSP медиапуть для подключения");
+        StreamOptions4.SetPort(this.GetRtspPort());
+
+        this.RtspChannel = CreateRtspChannel
+            (this.StreamOptions4);
+        // The frame reader is only created after a successful connect, so on failure it keeps its
+        // old value.
+        bool connected = this.RtspChannel.Connect();
+        if (connected)
+            this.FrameReader =
+                this.CreateFrameReader(
+                    this.RtspChannel.GetCurrentSession());
+        return connected;
+    }
+
+    protected override int GetRtspPort()
+    {
+        // JPEG streams use 1852 and every other type uses 554. The chosen number is also the key
+        // into the external port storage, so it must match a registered descriptor.
+        int port = subParams.StreamType == StreamTypes.Jpeg ? 1852 : 554;
+        // If the user has set an external mapping for this port, its value replaces the default.
+        if (!conParams.ExternalNetworkPortStorage[port].IsExternallyDefined)
+        {
+            return port;
+        }
+        else
+        {
+            return conParams.ExternalNetworkPortStorage[port].PortValue;
+        }
+    }
+
+    protected override string GetMediaPath()
+    {
+        return "/";
+    }
+}

@@ -1,0 +1,30 @@
+using Gardalor;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Registration;
+using Gardalor.IpDevices.Responsing;
+using Gardalor.RealTimeFrameProviding;
+
+class RtspSubStream4 : StreamProviderBase8
+{
+    public RtspSubStream4(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
+
+    protected override string CreateRequestString()
+    {
+        // The main substream uses path /ch2. Any other stream type, Record included, falls back to
+        // /ch3.
+        if (SubParams.StreamType == StreamTypes.Main)
+            return "/ch2";
+        return "/ch3";
+    }
+
+    /// <summary>
+    /// Fixed at the standard RTSP port 554, whatever port is set in the connection parameters.
+    /// </summary>
+    protected override int GetPort()
+    {
+        return 554;
+    }
+}

@@ -1,0 +1,410 @@
+public abstract class RtspTcpSession3 : RtspClientBase4
+{
+    protected System.Net.Sockets.TcpClient Connection;
+    /// <summary>
+    ///Конструктор класса RTP
+    ///</summary>
+    public RtspTcpSession3(string host, string requestPath, MideDor.DevCon.J2000.Basic.RTP.Core.RtspStreamType streamType, string userName, int port, string password, bool useTcp)
+        : base(host, requestPath, streamType, userName, port, password, useTcp)
+    {
+    }
+
+    #region Функции
+    /// <summary>
+    ///Закрытие соединения объекта класса RTP
+    ///</summary>
+    public override bool Disconnect()
+    {
+        bool result = base.Disconnect();
+        try
+        {
+            if (Connection != null)
+            {
+                Connection.SendTimeout = 1;
+                Connection.ReceiveTimeout = 1;
+                Connection.Close();
+                Connection = null;
+            }
+        }
+        catch (System.Exception ex)
+        {
+            Logger.LogError2(ex, "");
+            return false;
+        }
+        return result;
+    }
+    protected override bool Connect()
+    {
+        try
+        {
+            if (Connection != null)
+            {
+                Connection.Close();
+                Connection = null;
+            }
+            Connection = SocketFactory.CreateClient(IsTcpTransport, IsInterleavedTransport);
+            Connection.Connect(Host, Port);
+            return true;
+        }
+        catch (System.Exception ex)
+        {
+            if (Connection != null)
+            {
+                Connection.Close();
+                Connection = null;
+            }
+            Logger.Log(System.String.Format("Неудачное установление соединения с камерой.\n{0}", ex.ToString()));
+            return false;
+        }
+    }
+    protected override bool SendCommand(string command, MideDor.DevCon.J2000.Basic.RTP.Core.RtspCommandType commandType)
+    {
+        try
+        {
+            if (Connection != null && Connection.GetStream() != null)
+            {
+                return RtspClientBase4.WriteCommand(Connection.GetStream(), command, commandType);
+            }
+            return false;
+        }
+        catch (System.Exception ex)
+        {
+            Logger.LogError2(ex, "Ошибка при посылке данных камере по протоколу RTSP при установлении соединения.");
+            return false;
+        }
+    }
+    protected override System.String ReceiveResponse(int timeout, MideDor.DevCon.J2000.Basic.RTP.Core.RtspCommandType commandType)
+    {
+        try
+        {
+            if (Connection != null && Connection.GetStream() != null)
+            {
+                return RtspClientBase4.ReadResponse(Connection.GetStream(), HeaderTerminator, timeout, commandType);
+            }
+            return null;
+        }
+        catch (System.Exception ex)
+        {
+            Logger.LogError2(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+            return null;
+        }
+    }
+
+    #region DESCRIBE
+    protected override string BuildOptionsCommand()
+    {
+        string OPTIONS_COMMAND = System.String.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n",
+        Session.SequenceNumber++,
+        Session.SessionId,
+        ClientInfo.UserAgent,
+        Base64Helper.Encode((UserName + ":" + Password)));
+
+        return OPTIONS_COMMAND;
+    }
+    protected override bool ValidateOptionsResponse(string response)
+    {
+        string answerStatus = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        if (answerStatus == System.String.Empty || System.Convert.ToInt32(answerStatus) != 200)
+        {
+            return false;
+        }
+        return true;
+    }
+    protected override string BuildDescribeCommand()
+    {
+        System.String DESCRIBE_COMMAND = "";
+        if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Without)
+        {
+            DESCRIBE_COMMAND = System.String.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAccept: application/sdp\r\n\r\n",
+                                                    Host,
+                                                    RequestPath,
+                                                    Session.SequenceNumber++,
+                                                    ClientInfo.UserAgent);
+        }
+        else
+        {
+            string AUTHORIZATION = "";
+            if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Basic)
+            {
+                AUTHORIZATION = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+            }
+            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
+            {
+                AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
+                                                                           Password,
+                                                                           Session.DigestChallenge.Realm,
+                                                                           Session.DigestChallenge.Nonce,
+                                                                           "DESCRIBE",
+                                                                           Session.DigestChallenge.Uri,
+                                                                           "");
+            }
+            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithQop)
+            {
+                AUTHORIZATION = "";
+            }
+            Session.AuthorizationHeader = AUTHORIZATION;
+
+            DESCRIBE_COMMAND = System.String.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nAccept: application/sdp\r\n\r\n",
+                                                        Host,
+                                                        RequestPath,
+                                                        Session.SequenceNumber++,
+                                                        ClientInfo.UserAgent,
+                                                        Session.AuthorizationHeader);
+        }
+        return DESCRIBE_COMMAND;
+    }
+    protected override bool ValidateDescribeResponse(string response)
+    {
+        string answerStatus = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        if (answerStatus != "" && System.Convert.ToInt32(answerStatus) == 401)
+        {
+            if (response.Contains("Digest") && !response.Contains("qop"))
+            {
+                AuthenticationMode = MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithoutQop;
+                Session.DigestChallenge = new DigestChallenge10(response, "rtsp://" + Host + RequestPath);
+            }
+            else if (response.Contains("Basic"))
+            {
+                AuthenticationMode = MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Basic;
+            }
+            else if (response.Contains("Digest") && response.Contains("qop"))
+            {
+                AuthenticationMode = MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithQop;
+                throw new System.Exception("На камере используется Digest-аутентификация с полем qop.");
+            }
+            return false;
+        }
+        if (answerStatus == System.String.Empty || System.Convert.ToInt32(answerStatus) != 200)
+        {
+            return false;
+        }
+        return true;
+    }
+    #endregion
+    #region SETUP
+    protected override string BuildSetupCommand()
+    {
+        System.String SETUP_COMMAND = "";
+        if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Without)
+        {
+            SETUP_COMMAND = System.String.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n",
+                                                    Session.ContentBase,
+                                                    Session.ContentBase.Substring(Session.ContentBase.Length - 1) == "/" ? Session.FirstTrackControl : "/" + Session.FirstTrackControl,
+                                                    Session.SequenceNumber++,
+                                                    ClientInfo.UserAgent);
+        }
+        else
+        {
+            string AUTHORIZATION = "";
+            if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Basic)
+            {
+                AUTHORIZATION = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+            }
+            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
+            {
+                AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
+                                                                           Password,
+                                                                           Session.DigestChallenge.Realm,
+                                                                           Session.DigestChallenge.Nonce,
+                                                                           "SETUP",
+                                                                           Session.DigestChallenge.Uri,
+                                                                           "");
+            }
+            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithQop)
+            {
+                AUTHORIZATION = "";
+            }
+            Session.AuthorizationHeader = AUTHORIZATION;
+
+            SETUP_COMMAND = System.String.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n",
+                                                    Session.ContentBase,
+                                                    Session.ContentBase.Substring(Session.ContentBase.Length - 1) == "/" ? Session.FirstTrackControl : "/" + Session.FirstTrackControl,
+                                                    Session.SequenceNumber++,
+                                                    ClientInfo.UserAgent,
+                                                    Session.AuthorizationHeader);
+        }
+        return SETUP_COMMAND;
+    }
+    protected override bool ValidateSetupResponse(string response)
+    {
+        string answerStatus = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        if (answerStatus == System.String.Empty || System.Convert.ToInt32(answerStatus) != 200)
+        {
+            return false;
+        }
+        return true;
+    }
+    protected override string BuildInterleavedCommand()
+    {
+        int posOfSymb = RequestPath.IndexOf("?");
+        string stream = string.Empty;
+        if (posOfSymb == -1)
+        {
+            stream = RequestPath;
+        }
+        else
+        {
+            stream = RequestPath.Substring(0, posOfSymb);
+        }
+        System.String SETUP_COMMAND = "";
+        if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Without)
+        {
+
+            SETUP_COMMAND = System.String.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=2-3\r\n\r\n",
+                                                    Session.ContentBase,
+                                                    Session.ContentBase.Substring(Session.ContentBase.Length - 1) == "/" ? Session.SecondTrackControl : "/" + Session.SecondTrackControl,
+                                                    Session.SequenceNumber++,
+                                                    Session.SessionId,
+                                                    ClientInfo.UserAgent);
+        }
+        else
+        {
+            string AUTHORIZATION = "";
+            if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Basic)
+            {
+                AUTHORIZATION = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+            }
+            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
+            {
+                AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
+                                                                           Password,
+                                                                           Session.DigestChallenge.Realm,
+                                                                           Session.DigestChallenge.Nonce,
+                                                                           "SETUP",
+                                                                           Session.DigestChallenge.Uri,
+                                                                           "");
+            }
+            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithQop)
+            {
+                AUTHORIZATION = "";
+            }
+            Session.AuthorizationHeader = AUTHORIZATION;
+            SETUP_COMMAND = System.String.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=2-3\r\n\r\n",
+                                                    Session.ContentBase,
+                                                    Session.ContentBase.Substring(Session.ContentBase.Length - 1) == "/" ? Session.SecondTrackControl : "/" + Session.SecondTrackControl,
+                                                    Session.SequenceNumber++,
+                                                    Session.SessionId,
+                                                    ClientInfo.UserAgent,
+                                                    Session.AuthorizationHeader);
+        }
+        return SETUP_COMMAND;
+    }
+    protected override bool ValidateInterleavedResponse(string response)
+    {
+        string answerStatus = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        if (answerStatus == System.String.Empty || System.Convert.ToInt32(answerStatus) != 200)
+        {
+            return false;
+        }
+        return true;
+    }
+    #endregion
+    #region PLAY
+    protected override string BuildPlayCommand()
+    {
+        System.String PLAY_COMMAND = "";
+        if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Without)
+        {
+
+            PLAY_COMMAND = System.String.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\nRange: npt=0.000-\r\n\r\n",
+                                            Session.ContentBase,
+                                            Session.SequenceNumber++,
+                                            ClientInfo.UserAgent, Session.SessionId);
+        }
+        else
+        {
+            string AUTHORIZATION = "";
+            if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Basic)
+            {
+                AUTHORIZATION = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+            }
+            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
+            {
+                AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
+                                                                           Password,
+                                                                           Session.DigestChallenge.Realm,
+                                                                           Session.DigestChallenge.Nonce,
+                                                                           "PLAY",
+                                                                           Session.DigestChallenge.Uri,
+                                                                           "");
+            }
+            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithQop)
+            {
+                AUTHORIZATION = "";
+            }
+            Session.AuthorizationHeader = AUTHORIZATION;
+
+            PLAY_COMMAND = System.String.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
+                                                    Session.ContentBase,
+                                                    Session.SequenceNumber++,
+                                                    ClientInfo.UserAgent,
+                                                    Session.AuthorizationHeader, Session.SessionId);
+        }
+        return PLAY_COMMAND;
+    }
+    protected override bool ValidatePlayResponse(string response)
+    {
+        string answerStatus = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        if (answerStatus == System.String.Empty || System.Convert.ToInt32(answerStatus) != 200)
+        {
+            return false;
+        }
+        return true;
+    }
+    #endregion
+    #region TEARDOWN
+    protected override string BuildTeardownCommand()
+    {
+        System.String TEARDOWN_COMMAND = "";
+        if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Without)
+        {
+            TEARDOWN_COMMAND = System.String.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\n\r\n",
+                                                    Session.ContentBase,
+                                                    Session.SequenceNumber++,
+                                                    ClientInfo.UserAgent,
+                                                    Session.SessionId);
+        }
+        else
+        {
+            string AUTHORIZATION = "";
+            if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Basic)
+            {
+                AUTHORIZATION = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+            }
+            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
+            {
+                AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
+                                                                           Password,
+                                                                           Session.DigestChallenge.Realm,
+                                                                           Session.DigestChallenge.Nonce,
+                                                                           "TEARDOWN",
+                                                                           Session.DigestChallenge.Uri,
+                                                                           "");
+            }
+            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithQop)
+            {
+                AUTHORIZATION = "";
+            }
+            Session.AuthorizationHeader = AUTHORIZATION;
+
+            TEARDOWN_COMMAND = System.String.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
+                                                    Session.ContentBase,
+                                                    Session.SequenceNumber++,
+                                                    ClientInfo.UserAgent,
+                                                    Session.AuthorizationHeader,
+                                                    Session.SessionId);
+        }
+        return TEARDOWN_COMMAND;
+    }
+    protected override bool ValidateTeardownResponse(string response)
+    {
+        string answerStatus = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        if (answerStatus == System.String.Empty || System.Convert.ToInt32(answerStatus) != 200)
+        {
+            return false;
+        }
+        return true;
+    }
+    #endregion
+    #endregion
+}

@@ -1,0 +1,141 @@
+using System.Collections.Generic;
+using System.Threading;
+using System;
+using System.Net.Sockets;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.Video;
+using Gardalor.Video.RTSP;
+using MideDor.DevCon.Vivotek.Basic.RTP.Core;
+using MideDor.DevCon.Vivotek.Basic.RTP.rtcp;
+using MideDor.DevCon.Vivotek.Basic.RTP.rtp;
+
+/// <summary>
+/// Класс для обслуживания одной камеры (ande).
+/// </summary>
+public class RtspTunnelFrameClient : RtspTunnelClientBase
+{
+    /// <summary>
+    /// Конструктор.
+    /// </summary>
+    /// <param name="serverAddress">Адрес TV-сервера.</param>
+    /// <param name="cameraId">Идентификатор камеры.</param>
+    /// <param name="streamType">Тип видео-потока.</param>
+    /// <param name="cameraAddress">Адрес камеры.</param>
+    /// <param name="cameraPort">Порт камеры.</param>
+    /// <param name="streamPath">ID потока на камере.</param>
+    /// <param name="useDesktopCredentials">Использовать для подключения к камере данные учетной записи с настольного ПК.</param>
+    /// <param name="verbose">Флаг. Если установлен, то в лог выводится служебная информация.</param>
+    public RtspTunnelFrameClient
+        (
+            string serverAddress,
+            string cameraId,
+            RtspStreamType streamType,
+            string cameraAddress, int cameraPort,
+            string streamPath,
+            bool useDesktopCredentials,
+            bool verbose
+        )
+        : base(serverAddress, cameraId, streamType, cameraAddress, cameraPort, streamPath, useDesktopCredentials, verbose)
+    {
+        // The H.264 parser is needed because StartReceiving casts StreamState to H264SdpParser2 to
+        // get SPS and PPS.
+        StreamState = new H264SdpParser2();
+        StreamState.RequestedStreamType = streamType;
+        StreamState.ControlUrl = string.Format("rtsp://{0}:{1}{2}", cameraAddress, cameraPort, streamPath);
+    }
+
+    /// <summary>
+    /// Обработка ответа на команду DESCRIBE.
+    /// </summary>
+    /// <param name="response">Ответ на команду DESCRIBE.</param>
+    /// <returns>false - неудача, true - успех.</returns>
+    protected override bool ParseDescribeResponse(string response)
+    {
+        // The status check comes first. The SDP is parsed only when the reply is 200.
+        if (!base.ParseDescribeResponse(response)) return false;
+
+        // Обработка ответа на команду DESCRIBE.
+        return StreamState.ParseMediaDescription(response, true);
+    }
+
+    /// <summary>
+    /// Обработка ответа на команду SETUP.
+    /// </summary>
+    /// <param name="response">Ответ на команду SETUP.</param>
+    /// <returns>false - неудача, true - успех.</returns>
+    protected override bool ParseSetupVideoResponse(string response)
+    {
+        // The video SETUP reply supplies the session id and the interleaved channels used later by
+        // StartReceiving.
+        if (!base.ParseSetupVideoResponse(response)) return false;
+
+        // Обработка ответа на команду SETUP.
+        return StreamState.ParseSessionTransport(response, true);
+    }
+
+    /// <summary>
+    /// Обработка ответа на команду SETUP для аудио-потока.
+    /// </summary>
+    /// <param name="response">Ответ на команду SETUP.</param>
+    /// <returns>false - неудача, true - успех.</returns>
+    protected override bool ParseSetupAudioResponse(string response)
+    {
+        // The audio SETUP reply supplies the Setup interleaved channels used for the audio stream.
+        if (!base.ParseSetupAudioResponse(response)) return false;
+
+        // Обработка ответа на команду SETUP.
+        return StreamState.ParseSetupResponse(response, true);
+    }
+
+    /// <summary>
+    /// Запускает поток прослушивания входящих пакетов видео-потока с камеры. Для Ande-kamer.
+    /// </summary>
+    public override void StartReceiving(Action<byte[], bool> onVideo, Action<byte[], bool> onAudio, CancellationToken cancellationToken)
+    {
+        // Параметры потоков.
+
+        List<RtpStreamParameters> streams = new List<RtpStreamParameters>();        // Параметры RTP-потоков.
+
+        /////////////////////////////////////////////
+        // Данные для подготовки инициализирующих сообщений.
+
+        if (StreamState.NegotiatedStreamType == RtspStreamType.VideoAndAudio ||
+            StreamState.NegotiatedStreamType == RtspStreamType.VideoOnly)
+        {
+            // Входной видео-поток.
+            var vidtp = new RtpStreamParameters(Convert.ToByte(StreamState.InterleavedRtpChannel), Convert.ToByte(StreamState.InterleavedRtcpChannel), StreamState.VideoPayloadType,
+                FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264), false, onVideo);
+            // Video packets are split into frames by the H.264 start bytes.
+            streams.Add(vidtp);
+
+            // Обновить состояние потоков передачи аудио и видео.
+            onVideo(((H264SdpParser2)StreamState).SpsBytes, true);
+            // SPS and then PPS are passed to onVideo before any packets are read, so the decoder
+            // has the parameter sets before the first frame. Their order matters.
+            onVideo(((H264SdpParser2)StreamState).PpsBytes, true);
+        }
+
+        // The audio stream has no frame start bytes, so its payload is handed to onAudio as
+        // received.
+        if (StreamState.NegotiatedStreamType == RtspStreamType.VideoAndAudio ||
+            StreamState.NegotiatedStreamType == RtspStreamType.AudioOnly)
+        {
+            // Входной аудио-поток.
+            var audtp = new RtpStreamParameters(Convert.ToByte(StreamState.SetupInterleavedRtpChannel), Convert.ToByte(StreamState.SetupInterleavedRtcpChannel), StreamState.AudioPayloadType,
+                null, false, onAudio);
+            streams.Add(audtp);
+        }
+
+        // Инициализация и запуск входящих пакетов видео и аудио потоков.
+
+        if (streams.Count > 0)
+        {
+            // The reader uses the GET socket, because the tunnel delivers media on it. ReadPackets
+            // blocks until the token is cancelled or the stream ends.
+            InterleavedPacketReader2 reader = new InterleavedPacketReader2(GetConnection.GetStream(), streams);
+            reader.ReadPackets(cancellationToken);
+        }
+        else throw new System.ApplicationException("Не удалось запустить прием данных по RTSP");
+    }
+}

@@ -1,0 +1,61 @@
+using System.Text.RegularExpressions;
+using System.Threading;
+using Gardalor;
+using Gardalor.IpDevices.Exceptions;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// RTSP provider for CIVS-IPC-3421V that must log in over HTTP to get a session id before the
+/// stream path can be built.
+/// </summary>
+internal class SessionStreamProvider : RtspStreamBase2
+{
+    public SessionStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
+
+    /// <summary>
+    /// Empty until Authenticate succeeds; GetStreamPath and Logout both put it into their URLs.
+    /// </summary>
+    private string _sessionId;
+
+    private readonly HttpRequestSender _requestSender = new HttpRequestSender();
+    /// <summary>
+    /// Takes only the digits after "sessionID=", in any letter case.
+    /// </summary>
+    private readonly Regex _sessionIdRegex = new Regex("sessionID=(?<sessionId>\\d+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+
+    protected override bool Authenticate(CancellationToken cancellationToken)
+    {
+        const string login = "/login.cs";
+        // Login and password are put into the form body as given, with no escaping.
+        var parameters = string.Format("action=login&userName={0}&password={1}", base.ConParams.Login, base.ConParams.Password);
+        var getSessionAckResponse = HttpRequestHelper.ExecutePostRequest(_requestSender, base.ConParams, login, parameters);
+        var match = _sessionIdRegex.Match(getSessionAckResponse);
+        // A reply without a session id is treated as failed login, and base authentication is not
+        // tried.
+        if (!match.Success) { throw new UnauthorizedException(); }
+        // Stored before base.Authenticate so that anything the base does afterwards sees the new
+        // session.
+        _sessionId = match.Groups["sessionId"].Value;
+        return base.Authenticate(cancellationToken);
+    }
+
+    protected override void Logout()
+    {
+        // The camera session is closed first, then the base logout runs.
+        var logoutRequest = string.Format("/logout.cs?sessionID={0}&action=logout", _sessionId);
+        HttpRequestHelper.ExecuteGetRequest(_requestSender, base.ConParams, logoutRequest);
+        base.Logout();
+    }
+
+    protected override string GetStreamPath()
+    {
+        // Main maps to channel 1; every other stream type maps to channel 3. The name below must
+        // match, e.g. 3 with "Channel3".
+        var streamId = base.SubParams.StreamType == StreamTypes.Main ? 1 : 3;
+        var streamName = base.SubParams.StreamType == StreamTypes.Main ? "Channel1" : "Channel3";
+        var setupStreamAddress = string.Format("/StreamingSetting?version=1.0&sessionID={0}&action=getRTSPStream&ChannelID={1}&ChannelName={2}&EncoderPort=0", _sessionId, streamId, streamName);
+        return setupStreamAddress;
+    }
+
+    protected override int GetPort() { return 554; }
+}

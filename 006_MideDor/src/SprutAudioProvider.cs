@@ -1,0 +1,135 @@
+public class SprutAudioProvider : FrameProviderBase7
+{
+    #region Private
+
+    /// <summary>
+    /// Each read blocks until exactly this many bytes arrive; at 16-bit mono 8 kHz, 1600 bytes is
+    /// 800 samples, or 100 ms of audio.
+    /// </summary>
+    private const int ReadBufferSize = 1600;
+    private const int StubFrameInterval = 1000;
+
+    private readonly string ipAddress;
+    private readonly int port;
+
+    /// <summary>
+    /// Класс, который можно использовать для получения декодированных PCM-аудиоданных с камеры.
+    /// </summary>
+    private readonly SoundFrameSource soundSource;
+
+    private readonly VideoFrameSource videoSource;
+
+    private readonly CameraSettings cameraSettings;
+
+    /// <summary>
+    /// RAW 16-bit 8 kHz 1 channel, little endian.
+    /// </summary>
+    private readonly AudioCodec audioCodec;
+
+    private System.Net.Sockets.TcpClient tcpClient;
+    private System.Net.Sockets.NetworkStream networkStream;
+
+    /// <summary>
+    /// Null until the first check, which IntervalTimer.HasTimedOut updates by reference to pace the
+    /// placeholder video frames.
+    /// </summary>
+    private int? lastStubFrameTime;
+
+    #endregion
+
+    public SprutAudioProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams,
+        Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+        // Camera settings used only when the placeholder JPEG frame is processed.
+        this.cameraSettings = new FrameBuffer6();
+        this.audioCodec = new PcmSoundFormat(
+            8000, 16, 
+            1, Gardalor.Frames.Sound.GBitOrder.LittleEndian);
+        
+        this.ipAddress = ConnectionHelper.GetIpAddress(conParams);
+        this.port = ConnectionHelper.GetExternalNetworkPort(
+            conParams, SprutDevicePlugin.AudioPortDescriptor);
+
+        this.soundSource = new SoundFrameSource(ReferencedBytesFactory);
+        // Decoded audio and video frames are forwarded to the base class handlers, which pass them
+        // to the host.
+        this.soundSource.PcmFrameRead += base.OnSoundFrame;
+
+        this.videoSource = new VideoFrameSource(ReferencedBytesFactory);
+        this.videoSource.JpegVideoFrameRead += base.OnVideoFrame;
+    }
+
+    protected override bool TryConnect(System.Threading.CancellationToken b)
+    {
+        this.tcpClient = SocketFactory.CreateClient(
+            this.conParams.IsNarrow, 
+            this.conParams.IsIpv6Enabled);
+        // Connect blocks and throws on failure, so the true below is reached only once the socket
+        // is open.
+        this.tcpClient.Connect(this.ipAddress, 
+            this.port);
+
+        this.networkStream = this.tcpClient.GetStream();
+
+        // SPRUT SR-series
+        var d = string.Format("channel={0}\n", 
+            ConnectionHelper.GetChannelNumberThatStartsFromZero(this.conParams));
+        using (var x = TextEncodingHelper.ToReferencedBytes(
+            System.Text.Encoding.UTF8, d, ReferencedBytesFactory))
+        {
+            StreamHelper.WriteBytes(this.networkStream, x);
+        }
+
+        return true;
+    }
+
+    protected override void CloseSocket()
+    {
+        this.tcpClient.Close();
+    }
+
+    protected override void PumpAudio(System.Threading.CancellationToken b)
+    {
+        var d = new FramePacer2(50);
+        // One buffer is reused for every read and released when pumping stops.
+        using (var x = ReferencedBytesFactory.CreateReferencedBytes(ReadBufferSize))
+        {
+            while (!IsStopping && !b.IsCancellationRequested)
+            {
+                // About once a second a placeholder JPEG is sent, so an audio-only device still
+                // delivers video frames to the host.
+                if (IntervalTimer.HasTimedOut(
+                    ref this.lastStubFrameTime, 
+                    1000.0, false))
+                {
+                    this.SendVideoFrame(MjpegFrameAssembler.StubJpegFrame);
+                }
+
+                // Reading only when data is available keeps the loop from blocking, so stop and
+                // cancellation are checked and placeholder frames keep their timing.
+                if (this.networkStream.DataAvailable)
+                {
+                    // Reads a full buffer; a partial read is never decoded.
+                    StreamHelper.ReadExactly(
+                        this.networkStream, x.Buffer, x.Offset, x.Length);
+
+                    this.soundSource.DecodeAudio(
+                        x.Buffer, x.Offset, x.Length,
+                        this.audioCodec);
+                }
+                else
+                {
+                    // With no data, the pacer waits before the next check so the loop does not
+                    // spin.
+                    d.Wait();
+                }
+            }
+        }
+    }
+
+    private void SendVideoFrame(byte[] b)
+    {
+        this.videoSource.ProcessJpeg(b, true, this.cameraSettings);
+    }
+}

@@ -1,0 +1,28 @@
+using Gardalor.RealTimeFrameProviding;
+using System;
+
+/// <summary>
+/// Stream with a fixed port 554. HighQuality maps to /stander/livestream/0/0 and all other types to
+/// /stander/livestream/0/1.
+/// </summary>
+internal class StanderLiveStream : StreamProviderBase8
+{
+    public StanderLiveStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
+
+    protected override int ResolvePort()
+    {
+        return 554;
+    }
+
+    protected override string GetStreamPath()
+    {
+        string psPath =
+        String.Format("/stander/livestream/0/{0}",
+        (SubParams.StreamType == Gardalor.StreamTypes.HighQuality) ? 0 : 1);
+
+        return psPath;
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+internal class StartTimeComparer : IComparer<ArchiveEntry>
+{
+  public int Compare(ArchiveEntry x,
+    ArchiveEntry y)
+  {
+    return x.GetStartTime()
+                        .CompareTo(y.GetStartTime());
+  }
+}

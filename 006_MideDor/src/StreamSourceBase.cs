@@ -1,0 +1,82 @@
+using System;
+using System.Threading;
+using Gardalor.Frames.Video;
+using Gardalor.RealTimeFrameProviding;
+using MideDor.DevCon.Vidigi.Basic.Video;
+using Basic.Data;
+
+/// <summary>
+/// Base for MJPEG HTTP sources; same lifecycle as the H.264 base but with a chunk buffer instead of
+/// NAL validation.
+/// </summary>
+public abstract class StreamSourceBase : FrameProviderBase7
+{
+	private VideoFrameSource _videoArea;
+	protected VdgStreamReceiver StreamReceiver;
+	private readonly CameraSettings _blockLengthChecker = new ChunkBuffer();
+
+	public StreamSourceBase(ConnectionParameters conParams, SubStreamParameters subParams) :
+		base(conParams, subParams)
+	{
+	}
+
+	protected override bool OpenStream(CancellationToken ct)
+	{
+		if (conParams.IsSoundOn)
+			StreamReceiver = new VdgStreamReceiver(Credentials, host, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] {4});
+		else
+			StreamReceiver = new VdgStreamReceiver(Credentials, host, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] {4});
+
+		return StreamReceiver.Connect();
+	}
+
+	/// <summary>
+	/// Clears the receiver even if Disconnect fails, then rethrows so the caller sees the failure.
+	/// </summary>
+	protected override void CloseStream()
+	{
+		try
+		{
+			if (StreamReceiver != null)
+			{
+				StreamReceiver.Disconnect();
+				StreamReceiver = null;
+			}
+		}
+		catch (Exception)
+		{
+			StreamReceiver = null;
+			throw;
+		}
+	}
+
+	/// <summary>
+	/// Audio and info callbacks are no-ops, so only video chunks reach the frame source.
+	/// </summary>
+	protected override void StartStreaming(CancellationToken cts)
+	{
+		_videoArea = new VideoFrameSource(ReferencedBytesFactory);
+
+		_videoArea.BroadcastMethod += BroadcastFrame;
+
+		StreamReceiver.StartReceiving(PacketReceived, AudioReceived, InfoReceived, TickReceived, cts);
+	}
+
+	void PacketReceived(ByteDataChunk chunk)
+	{
+		_videoArea.InsertRawDataAsync(chunk, true, _blockLengthChecker);
+	}
+
+	void AudioReceived(ByteDataChunk chunk)
+	{
+	}
+
+	void InfoReceived(ByteDataChunk chunk)
+	{
+	}
+
+	void TickReceived(ByteDataChunk chunk)
+	{
+		var isCamMDEnabled = conParams.IsCamMDEnabled;
+	}
+}

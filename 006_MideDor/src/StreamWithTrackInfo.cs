@@ -1,0 +1,84 @@
+using System.Threading;
+using Gardalor;
+using Gardalor.Data;
+using Gardalor.IPCameras;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.StreamingPlugins;
+using Gardalor.IpDevices.StreamingPlugins.RTSP;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Data;
+using Basic.Utils.Network;
+using Basic.Utils;
+
+public class StreamWithTrackInfo : StreamProviderBase8
+{
+	public StreamWithTrackInfo(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+	{
+        StreamOptions4.EnableKeepAlive(true);
+
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        // Defaults to 80 when the address has no port. Port 80 maps to RTSP port 554; any other
+        // port is shifted by 2000, so 8080 becomes 10080.
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        if (port != 80)
+            port += 2000;
+		else port = 554;
+
+		// The main stream path is fixed here; the secondary path is chosen on connect.
+		if (subParams.StreamType == StreamTypes.Main)
+			Path2 = conParams.IsMultiChannelServer ? "/" + conParams.ChannelNum : "/0";
+	}
+
+    protected override bool TryConnect(CancellationToken b)
+    {
+        if (base.subParams.StreamType == StreamTypes.Main)
+            return base.TryConnect(b);
+
+        // Secondary channels are numbered four above the main ones, so channel 2 tries "/6".
+        if (conParams.IsMultiChannelServer)
+        {
+            Path2 = "/" + (conParams.ChannelNum + 4);
+        }
+        else
+        {
+            Path2 = "/4";
+        }
+
+        // If the offset path fails, "/1" is tried once and its result returned.
+        if (!(base.TryConnect(b)))
+        {
+            Path2 = "/1";
+            return base.TryConnect(b);
+        }
+
+        return true;
+    }
+
+    /// <summary>
+    /// No Authorization header is sent, so requests go without credentials.
+    /// </summary>
+    protected override string GetAuthorizationHeader()
+    {
+        return null;
+    }
+
+    protected override string GetAuthenticationInfo()
+    {
+        return null;
+    }
+
+    protected override void ProcessChunk(ByteDataChunk b, bool c, double e)
+    {
+        if (b == null) return;
+
+        // When the session buffer is an AacConfig, its config is forced to "1408" before every
+        // chunk is passed on.
+        var rtp = RtspChannel.GetCurrentSession().FrameBufferField as AacConfig;
+        if (rtp != null)
+        {
+            rtp.Config = "1408";
+        }
+
+        base.ProcessChunk(b, c, e);
+    }
+}

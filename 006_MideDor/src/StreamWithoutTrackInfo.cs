@@ -1,0 +1,68 @@
+using System.Threading;
+using Gardalor;
+using Gardalor.Data;
+using Gardalor.IPCameras;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.StreamingPlugins;
+using Gardalor.IpDevices.StreamingPlugins.RTSP;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Data;
+using Basic.Utils.Network;
+using Basic.Utils;
+
+public class StreamWithoutTrackInfo : StreamProviderBase8
+{
+	public StreamWithoutTrackInfo(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+	{
+        StreamOptions4.EnableKeepAlive(true);
+
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        // Port 80 maps to RTSP port 554; any other given port is shifted by 2000, for example 8000
+        // becomes 10000.
+        if (port != 80)
+            port += 2000;
+		else port = 554;
+
+		if (subParams.StreamType == StreamTypes.Main)
+			Path2 = conParams.IsMultiChannelServer ? "/" + conParams.ChannelNum : "/0";
+	}
+
+    protected override bool TryConnect(CancellationToken b)
+    {
+        if (base.subParams.StreamType == StreamTypes.Main)
+            return base.TryConnect(b);
+
+        // Secondary channels sit four above the main channel number, so channel 1 tries "/5".
+        if (conParams.IsMultiChannelServer)
+        {
+            Path2 = "/" + (conParams.ChannelNum + 4);
+        }
+        else
+        {
+            Path2 = "/4";
+        }
+
+        // On failure the connection retries once with "/1" and returns that result.
+        if (!(base.TryConnect(b)))
+        {
+            Path2 = "/1";
+            return base.TryConnect(b);
+        }
+
+        return true;
+    }
+    protected override void ProcessChunk(ByteDataChunk b, bool c, double e)
+    {
+        if (b == null) return;
+
+        // The AAC config is set to "1408" on every chunk, before the base class handles it.
+        var rtp = RtspChannel.GetCurrentSession().FrameBufferField as AacConfig;
+        if (rtp != null)
+        {
+            rtp.Config = "1408";
+        }
+
+        base.ProcessChunk(b, c, e);
+    }
+}

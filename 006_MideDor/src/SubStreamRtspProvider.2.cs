@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using Gardalor.RealTimeFrameProviding;
+using System.Net;
+using Basic.Utils.General;
+using System.Threading;
+using Basic.Utils.Network;
+using Gardalor;
+
+public class SubStreamRtspProvider : RtspStreamSource10
+{
+    /// <summary>
+    /// Конструктор класса SubStreamRtspProvider.
+    /// </summary>
+    /// <param name="conParams"></param>
+    /// <param name="subParams"></param>
+    public SubStreamRtspProvider(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+        //Задаем параметры видеопотока:
+        sendKeepAlive = true;
+
+        requestAudioTrack = false;
+        requestVideoTrack = false;
+    }
+
+    /// <summary>
+    /// Программное получение RTSP-ссылки на видеопоток.
+    /// </summary>
+    /// <returns></returns>
+    protected override bool TryConnect(CancellationToken tkn)
+    {
+        // Uses the whole address as the host when no IP part can be taken out of it.
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+
+        // Starts from the address port or 554; GetSubPath may overwrite it before ContentBase is
+        // built.
+        rtspPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.TCPPort, "554"));
+
+        Path2 = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.StreamInfo, string.Empty);
+
+        // For the main stream, Path2 stays as the stream info taken from the address.
+        if (subParams.StreamType == StreamTypes.Sub)
+        {
+            //URI дополнительного потока.
+            Path2 = GetSubPath();
+        }
+
+        // Must come after GetSubPath, which can change rtspPort.
+        ContentBase = string.Format("rtsp://{0}:{1}{2}", host, rtspPort, Path2);
+        return base.TryConnect(tkn);
+    }
+
+    /// <summary>
+    /// выдает  url основного потока
+    /// </summary>
+    /// <returns></returns>
+    protected override string GetMainPath()
+    {
+
+        return null;
+    }
+    /// <summary>
+    /// выдает  url дополнительного потока
+    /// </summary>
+    /// <returns></returns>
+    protected override string GetSubPath()
+    {
+        GetSettings();
+        return "/sub";
+    }
+    void GetSettings()
+    {
+        Dictionary<string, string> pParams = CameraHttpClient3.GetCommandResults(Credentials2, string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
+        // A value that cannot be parsed leaves rtspPort at 0.
+        int.TryParse(pParams["rtp.rtspport"], out rtspPort);
+    }
+
+
+    public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
+    {
+        NetworkCredential nc = new NetworkCredential(conParams.Login, conParams.Password);
+        string camAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        int portnumber = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.TCPPort, "80"));
+    }
+}

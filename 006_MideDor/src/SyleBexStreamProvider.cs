@@ -1,0 +1,103 @@
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.Frames.Video;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Exceptions;
+using Basic.Helpers;
+using MideDor.DevCon.SyleBex.Models.Sylebex_CoPro.Detection;
+using MideDor.DevCon.SyleBex.Models.Sylebex_CoPro.IO;
+using System.Threading;
+using System.Windows;
+
+/// <summary>
+/// Stream provider for the alarm card: wires motion detection and input handling into the video
+/// stream and sizes MJPEG frames from the resolution the camera client reports.
+/// </summary>
+public class SyleBexStreamProvider : StreamProviderBase8
+{
+    protected VideoResolution3 StreamInfo;
+    protected SyleBex_DetectionHelper MotionDetector;
+    protected SyleBex_IOHelper IoHelper;
+    private readonly SurveonCameraClient cameraClient;
+
+    public SyleBexStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    {
+        StreamOptions4.SetEnabled(true);
+        MotionDetector = new SyleBex_DetectionHelper(base.ConParams, OnMotionDetected, OnNoMotion);
+        IoHelper = new SyleBex_IOHelper(OnInputChanged, 1);
+        cameraClient = new SurveonCameraClient(conParams);
+    }
+
+    protected override bool Connect(CancellationToken cancellationToken)
+    {
+        // Port 80 applies only when the connection parameters give none.
+        SetDefaultPort(80);
+        if (base.ConParams.IsCamMDEnabled)
+        {
+            MotionDetector.Initialize();
+        }
+        if (base.SubParams.StreamFormat == VideoStreamFormats.MJPEG)
+        {
+            // The resolution must be fetched before base.Connect, because Process relies on it to
+            // size MJPEG frames.
+            StreamInfo = cameraClient.GetVideoResolution(base.SubParams.StreamType);
+        }
+        return base.Connect(cancellationToken);
+    }
+
+    protected override string GetRequestPath()
+    {
+        return cameraClient.GetStreamPath(base.SubParams.StreamType);
+    }
+
+    protected override int GetPortTypeCode()
+    {
+        return cameraClient.GetCameraPort(MideDor.DevCon.Surveon.Models.SurveonPortType.RTSP);
+    }
+
+    protected override VideoFrameSource CreateFrameBuffer()
+    {
+        return new SyleBexHelperSet(ReferencedBytesFactory, MotionDetector, IoHelper);
+    }
+
+    /// <summary>
+    /// For MJPEG the frame size is set on the handler before base processing starts; a different
+    /// handler type or a missing resolution ends the connection with an exception.
+    /// </summary>
+    protected override void Process(CancellationToken cancellationToken)
+    {
+        if (base.SubParams.StreamFormat == VideoStreamFormats.MJPEG)
+        {
+            ChunkBuffer obj = RtspChannel.GetCurrentSession().GetVideoHandler() as ChunkBuffer;
+            if (obj == null)
+            {
+                throw new ConnectionException("Кодек не соответствует ожидаемому(MJPEG)");
+            }
+            if (StreamInfo != null)
+            {
+                obj.FrameWidth = StreamInfo.GetWidth();
+                obj.FrameHeight = StreamInfo.GetHeight();
+            }
+            else
+            {
+                throw new ConnectionException("Ошибка при получении разрешения видеопотока кодека MJPEG");
+            }
+        }
+        base.Process(cancellationToken);
+    }
+
+    protected override void Disconnect()
+    {
+        // Helpers are released only for features that are switched on, matching the conditional
+        // setup in Connect.
+        if (base.ConParams.IsCamMDEnabled && MotionDetector != null)
+        {
+            MotionDetector.FreeResources();
+        }
+        if (base.ConParams.IsIOProcessingOn && IoHelper != null)
+        {
+            IoHelper.FreeResources();
+        }
+        base.Disconnect();
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using System.Threading;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Utils.Network;
+using System.Net;
+
+/// <summary>
+/// Класс, предоставляющий механизмы для получения кадров камер Vivotek,
+/// путь к потоку которых определяется через sysinfo.cgi
+/// </summary>
+public class SysInfoCameraSubStream : SimpleStreamProvider
+{
+    #region CTOR
+    public SysInfoCameraSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams) { }
+    #endregion
+
+    #region Override methods
+    protected override bool Connect(CancellationToken ct)
+    {
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+
+        var path = ResolveMediaPath();
+        if (string.IsNullOrEmpty(path))
+        {
+            return false;
+        }
+
+        Path2 = path;
+        ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+
+        return base.Connect(ct);
+    }
+    protected override string ResolveMediaPath()
+    {
+        string streamName = null;
+
+        string _getvideoparamsRequestPath = string.Format(@"http://{0}{1}", conParams.Address, @"/cgi-bin/sysinfo.cgi");
+        var _deviceParamerters = CameraHttpClient3.ExecuteGetRequestMultiParam(Credentials2, _getvideoparamsRequestPath);
+        //Выводим действия в лог
+        Logger.Log("Определение параметров." + Environment.NewLine + "Запрос: " + _getvideoparamsRequestPath
+            + Environment.NewLine + "Ответ: " + _deviceParamerters.Count.ToString());
+
+        // A missing access name means no stream, so the camera port is not read either.
+        if (!string.IsNullOrEmpty(_deviceParamerters["RTSPAccessName"]))
+        {
+            streamName = string.Format("/{0}", _deviceParamerters["RTSPAccessName"]);
+        }
+        else
+        {
+            return string.Empty;
+        }
+
+        // The RTSP port from sysinfo replaces the HTTP port taken from the address, and
+        // ContentBase is built with it.
+        if (!string.IsNullOrEmpty(_deviceParamerters["RTSPPort"]))
+        {
+            // The value is parsed unquoted here, unlike the getparam replies.
+            port = int.Parse(_deviceParamerters["RTSPPort"]);
+        }
+
+        return streamName;
+    }
+    protected override string GetAudioPath()
+    {
+        return null;
+    }
+    #endregion
+
+    #region Methods
+    /// <summary>
+    /// Метод установки настроек параметров камере
+    /// </summary>
+    public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
+    {
+        NetworkCredential _networkCredential = new NetworkCredential(conParams.Login, conParams.Password);
+        string _address = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        int _port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+    }
+    #endregion
+}

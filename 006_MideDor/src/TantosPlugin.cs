@@ -1,0 +1,563 @@
+using System.Collections.Generic;
+using System;
+using System.Net;
+using System.Net.Sockets;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.NetworkPorts;
+using Gardalor.IpDevices.Discovery;
+using Gardalor.IpDevices.Registration;
+using Gardalor.IpDevices.OutputSoundCodecs;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Device.Discovery.Verificators.RegularExpression;
+using System.Text.RegularExpressions;
+using MideDor.DevCon.Tantos.Models.TSiC211F.IO;
+using MideDor.DevCon.Tantos.Models.TSiPle1F.Detection;
+using MideDor.DevCon.Tantos.Models.TSiBeDeVnDn.Alarm;
+using MideDor.DevCon.GarvoLix.Models.GarvoLix_IPC43WDN.IO.DigitalInputs;
+using MideDor.DevCon.QBOR.Models.E5.Detection;
+using MideDor.DevCon.J2000.Models.Dwv120Ir1Dn.DetectionIO;
+
+public class TantosPlugin : IPlugin
+{
+	#region Implementation of IPlugin
+
+	#region Fields
+
+	#region Public fields
+
+	// TSi-Cx11F
+	public const string CxModelGuid = "97C9C5E3-72AF-4505-B9A3-B74DF834C1B5";
+	// TSi-(P,Pm,DVm,DV,D,EB,B,FV)x1x(F,V)
+	public const string MultiModelGuid = "22168566-7B5C-4341-A54F-62128DB55DDD";
+	// TSi-PTZ311F
+	public const string PtzModelGuid = "D29781A5-A584-4185-9D8F-988C4FC90098";
+	// TSi-Ple1F, TSi-Dle1F
+	public const string PleModelGuid = "8F8F5C67-91AF-4AE9-8362-87F60207B327";
+	// TSi-SDW211Z22
+	public const string SdwModelGuid = "1890DD2A-95E4-4D8E-AAB7-CDED68FD1E16";
+	// TSi - (Be,De,Vn,Dn)
+	public const string BeDeVnDnModelGuid = "74F64962-2552-4FC4-A98D-597D667BAA04";
+	public const string BrandName = "Tantos";
+	/// <summary>
+	/// Map: device model guid -> device model name
+	/// </summary>
+	public static Dictionary<Guid, string> ModelNames = new Dictionary<Guid, string>();
+
+	#region Private fields
+	/// <summary>
+	/// CameraCredentials.PtzPort is used as both the internal and the external port number. This
+	/// descriptor is attached only to the SDW model.
+	/// </summary>
+	private static readonly ExternalNetworkPortDescriptor PtzPortDescriptor = 
+		new ExternalNetworkPortDescriptor(CameraCredentials.PtzPort,
+										  CameraCredentials.PtzPort, "PtzPortName",
+										  "PtzPortComment", NetworkPortType.TcpTransport,
+										  ProtocolType.Tcp);
+	#endregion
+	#endregion
+
+	/// <summary>
+	/// The same fixed TCP port, 30001, is used on both sides. It is added only for the multi-model,
+	/// which sends G.711 A-law sound.
+	/// </summary>
+	private static readonly ExternalNetworkPortDescriptor SoundTransmitPortDescriptor = new ExternalNetworkPortDescriptor(30001,	30001, "SoundTransmitPortName", "SoundTransmitPortComment", NetworkPortType.TcpTransport, ProtocolType.Tcp);
+	#endregion
+
+	static TantosPlugin()
+	{
+		// Each Guid must be unique: Dictionary.Add throws ArgumentException on a duplicate key,
+		// which would fail the type initializer and make the whole class unusable. The Register*
+		// methods look names up by these same Guids, so a Guid missing from this map makes its
+		// method throw KeyNotFoundException.
+		ModelNames.Add(new Guid(CxModelGuid), "TSi-Cx11F(2.9)");
+		ModelNames.Add(new Guid(MultiModelGuid), "TSi-(P,Pm,DVm,DV,D,EB,B,FV)x1x(F,V)");
+		ModelNames.Add(new Guid(PtzModelGuid), "TSi-PTZ311F");
+		ModelNames.Add(new Guid(PleModelGuid), "TSi-Ple1F, TSi-Dle1F");
+		ModelNames.Add(new Guid(SdwModelGuid), "TSi-SDW211Z22(IR)");
+		ModelNames.Add(new Guid(BeDeVnDnModelGuid), "TSi - (Be,De,Vn,Dn)");
+		// Registration happens in the static constructor, so it runs once per AppDomain before any
+		// member is used, and it runs before Initialize reads ModelNames. Dictionary key order is
+		// not guaranteed, so nothing should depend on the order of these registrations.
+		foreach (var modelGuid in ModelNames.Keys)
+		{
+			DeviceTypeRegistry.RegisterModel(modelGuid, ModelNames[modelGuid]);
+		}
+	}
+
+	#region Properties
+
+	/// <summary>
+	/// An identifier of the plugin.
+	/// </summary>
+	public Guid Id
+	{
+		get
+		{
+			// A new Guid is built on each call but the value never changes, so the plugin identity
+			// stays stable across loads. Changing this string makes the host see a different
+			// plugin.
+			return new Guid("40b27785-1313-4d6e-9b53-e08b2532d48d");
+		}
+	}
+
+	/// <summary>
+	/// A name of some collection of the IP devices. It isn't used in the UI. It is used internally.
+	/// </summary>
+	public string Name
+	{
+		get
+		{
+			return BrandName;
+		}
+	}
+
+	/// <summary>
+	/// An infomation about the plugin for the user. For example, author, description and so on.
+	/// </summary>
+	public string Description
+	{
+		get
+		{
+			return string.Empty;
+		}
+	}
+	#endregion
+
+	#region Methods
+
+	#region Public methods
+
+	/// <summary>
+	/// This method will be called once when the plugin is loaded.
+	/// </summary>
+	/// <param name="host">
+	/// A parameter which is an interface of the host of the plugin
+	/// or the interface through which the plugin can call methods
+	/// of the host.
+	/// </param>
+	public void Initialize(IPluginHost host)
+	{
+
+		// Each call reads ModelNames, so the static constructor must already have filled it; the
+		// CLR guarantees this before any instance method runs. Calling these twice would register
+		// the same device type Guids with the host a second time.
+		RegisterCxModel(host);
+		RegisterMultiModel(host);
+		RegisterPtzModel(host);
+		RegisterPleModel(host);
+		RegisterSdwModel(host);
+		RegisterBeDeVnDnModel(host);
+	}
+
+	#endregion
+
+	#region Private methods
+	private void RegisterCxModel(IPluginHost b)
+	{
+		var c = new Gardalor.IpDevices.Registration.DevType_RegInfo()
+					{
+						DeviceTypeGuid = new Guid(CxModelGuid)
+					};
+
+		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
+		c.DevTypeBrandName = BrandName;
+
+		c.GetDiscoveryKit = delegate
+		                    	{
+		                    		// Discovery matches the brand name and a model pattern
+		                    		// case-insensitively; the \d lets any single digit in place of
+		                    		// x in TSi-Cx11F match. Discovered devices get admin/admin as
+		                    		// default credentials.
+		                    		return new OnvifDiscoveryKit(new Regex(BrandName, RegexOptions.IgnoreCase),
+		                    		                                              new Regex(@"TSi-C\d11F", RegexOptions.IgnoreCase),
+		                    		                                              new NetworkCredential(
+		                    		                                              	"admin", "admin"), RegexVerificationFlags.None);
+		                    	};
+		// These capability flags must agree with the handlers set in GetCameraService:
+		// RelayController goes with the DigitalOutputs assigned below.
+		c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.SetDevTime | DevType_Capabilities.RelayController | DevType_Capabilities.MotionDetection;
+		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+		                                   	{
+		                                   		NetworkPortCatalog.DefaultPortDescriptor
+		                                   	};
+		c.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
+		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+		                     	{
+									var camera = new CameraService(conParam, subParams);
+									// Handler types are stored as Type objects and created by the
+									// host, so each type must fit the host's handler contract for
+									// that channel. A mismatch shows up only when a stream is
+									// opened, not at registration.
+									camera.ChannelStreamHandlers[ChannelStreamTypes.AlarmInput] = typeof(Tantos_TSiC211F_AlarmSubStream);
+		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.Volume] = typeof(InstreamAudioStream);
+		     								
+		     								camera.DigitalOutputs = new TantosDigitalOutputController(conParam);
+
+											camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(BrickcomMediaPlayerStream);
+											camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(BrickcomMediaPlayerStream);
+		     								camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(BrickcomMediaPlayerStream);
+											// The sub-stream handlers depend on the array length
+											// only, not on the format, so every format registered
+											// below uses the same handler type for both streams.
+											if (subParams.Length == 2)
+											{
+												camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(BrickcomMediaPlayerStream);
+												camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(BrickcomMediaPlayerStream);
+		     									
+											}
+		                     		return camera;
+		                     	};
+		b.RegisterDevType(c);
+
+		// The Mpeg4 and MJpeg entries leave out Alarm, while the H264 entry includes it, so the
+		// Alarm handler applies only when the camera is set to H264.
+		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		                               	{
+		                               		DeviceTypeGuid = new Guid(CxModelGuid),
+		                               		StreamFormat = VideoStreamFormats.Mpeg4,
+		                               		ConnectionType = NetworkConnectionTypes.HttpTransport,
+		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Volume | ChannelStreamTypes.AlarmInput}
+		                               	});
+		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		                               	{
+		                               		DeviceTypeGuid = new Guid(CxModelGuid),
+		                               		StreamFormat = VideoStreamFormats.H264,
+		                               		ConnectionType = NetworkConnectionTypes.HttpTransport,
+		                               		Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Volume | ChannelStreamTypes.Alarm | ChannelStreamTypes.AlarmInput },
+
+		                               	});
+		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+										{
+											DeviceTypeGuid = new Guid(CxModelGuid),
+											StreamFormat = VideoStreamFormats.MJpeg,
+											ConnectionType = NetworkConnectionTypes.HttpTransport,
+											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Volume | ChannelStreamTypes.AlarmInput}
+										});
+	}
+	
+	private void RegisterMultiModel(IPluginHost b)
+	{
+		var c = new Gardalor.IpDevices.Registration.DevType_RegInfo()
+		        	{
+		        		DeviceTypeGuid = new Guid(MultiModelGuid)
+		        	};
+
+		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
+		c.DevTypeBrandName = BrandName;
+		c.GetDiscoveryKit = delegate
+		                    	{
+		                    		// This model is found by a brand-specific finder rather than
+		                    		// ONVIF matching, because one device type covers many model
+		                    		// letters.
+		                    		var ddf = new CredentialedDiscoveryKit(new TantosDeviceFinder(), new NetworkCredential("admin", "admin"));
+		                    		return ddf;
+		                    	};
+		c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.MotionDetection | DevType_Capabilities.SetDevTime | DevType_Capabilities.RelayController;
+		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+		                                   	{
+		                                   		NetworkPortCatalog.DefaultPortDescriptor,
+		                                   		SoundTransmitPortDescriptor
+		                                   	};
+		c.SupportedOutputSoundCodec = new G711AOutputSoundCodec();
+		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+		                     	{
+									var camera = new CameraService(conParam, subParams);
+		                     		camera.DigitalOutputs = new CameraAlarmOutputController(conParam);
+
+		     								camera.ChannelStreamHandlers[ChannelStreamTypes.AlarmInput] = typeof(GARVOLIX_IPC43WDN_AlarmSubStream);
+		     								camera.ChannelStreamHandlers[ChannelStreamTypes.Volume] = typeof(VolumeSubStream);
+		     								
+											
+											camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(J2000_Dwv120_AlarmSubStream);
+
+											camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(SecondarySubStream2);
+		     								camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(SecondarySubStream2);
+		     								
+		     								// The sub channels get handlers only for exactly two
+		     								// entries in subParams. Any other count leaves
+		     								// AudioSub and VideoSub unset even though the
+		     								// registration below lists them.
+		     								if (subParams.Length == 2)
+		     								{
+		     									camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
+		     									camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(SecondarySubStream2);
+		     								}
+		                     		return camera;
+		                     	};
+		b.RegisterDevType(c);
+		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		                               	{
+		                               		DeviceTypeGuid = new Guid(MultiModelGuid),
+		                               		StreamFormat = VideoStreamFormats.H264,
+		                               		ConnectionType = NetworkConnectionTypes.TcpTransport,
+		                               		Capabilities =
+		                               			{
+		                               				SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.AlarmInput | ChannelStreamTypes.Volume,
+		                               				SupportedExtraParameters = new DeviceParameters[2],
+		                               				SupportedDeviceParameters = new DeviceParameters[2]
+		                               			}
+		                               	});
+	}
+
+																			
+	private void RegisterPtzModel(IPluginHost b)
+	{
+		var c = new Gardalor.IpDevices.Registration.DevType_RegInfo { DeviceTypeGuid = new Guid(PtzModelGuid) };
+		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
+		c.DevTypeBrandName = BrandName;
+		c.GetDiscoveryKit = delegate
+		                    	{
+		                    		// The literal pattern has an unescaped hyphen, which is valid
+		                    		// outside a character class, and it matches only this one
+		                    		// model name.
+		                    		return new OnvifDiscoveryKit(new Regex(BrandName, RegexOptions.IgnoreCase), 
+		                    		                                        new Regex("TSi-PTZ311F", RegexOptions.IgnoreCase), 
+																			new NetworkCredential("admin", "admin"), RegexVerificationFlags.None);
+		                    	};
+		c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.RelayController | DevType_Capabilities.PowerController | 
+			DevType_Capabilities.MotionDetection | DevType_Capabilities.SetDevTime;
+		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
+												{
+													NetworkPortCatalog.DefaultPortDescriptor
+												};
+		c.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
+		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+		                     	{
+									var camera = new CameraService(conParam, subParams);
+									camera.DigitalOutputs = new GpoOutputControl(conParam);
+									// The PTZ controller takes the connection details as separate
+									// values, including the channel number, so it targets the
+									// channel given in conParam.
+									camera.PtzController = new PtzCameraControl3(conParam.Address, conParam.Login, conParam.Password, conParam.Id,
+		                                                                      conParam.ChannelNum);
+		                     		
+		     
+									camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(QBOR_E5_DetectionSubStream);
+		     								// The Volume channel gets its own handler type
+		     								// regardless of stream format, so it is independent of
+		     								// the format checks that follow.
+		     								camera.ChannelStreamHandlers[ChannelStreamTypes.Volume] = typeof(BoundedResolutionProvider);
+		     								
+		                     		// subParams[0] is read without a length check, so this factory
+		                     		// relies on the host always passing at least one sub-stream;
+		                     		// an empty array throws IndexOutOfRangeException here.
+		                     		if (subParams[0].StreamFormat == VideoStreamFormats.H264)
+		                     		{
+		     									camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(BrickcomFirstStreamProvider);
+		     									camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(BrickcomFirstStreamProvider);
+		                     		}
+		                     		else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
+		                     		{
+		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(BrickcomFirstStreamVariant);
+		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(BrickcomFirstStreamVariant);
+		                     		}
+		                     		// The second sub-stream gets handlers only when it is MJpeg.
+		                     		// An H264 or Mpeg4 second stream leaves AudioSub and VideoSub
+		                     		// without handlers, which matches the MJpeg registration below
+		                     		// being the only one that lists the sub types.
+		                     		if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.MJpeg)
+		                     		{
+		     									camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(BrickcomSecondStreamProvider);
+		     									camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(BrickcomSecondStreamProvider);
+		                     		}
+		                     		return camera;
+		                     	};
+		b.RegisterDevType(c);
+
+		// Each format is registered separately for the same device Guid. The H264 and Mpeg4
+		// entries expose only the prime stream, and MJpeg exposes only the sub stream, which
+		// matches the format checks in the factory.
+		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		                               	{
+		                               		DeviceTypeGuid = new Guid(PtzModelGuid),
+		                               		StreamFormat = VideoStreamFormats.H264,
+		                               		ConnectionType = NetworkConnectionTypes.TcpTransport,
+		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.Volume},
+
+		                               	});
+		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		                               	{
+		                               		DeviceTypeGuid = new Guid(PtzModelGuid),
+		                               		StreamFormat = VideoStreamFormats.Mpeg4,
+		                               		ConnectionType = NetworkConnectionTypes.TcpTransport,
+		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.Volume}
+		                               	});
+		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		                               	{
+		                               		DeviceTypeGuid = new Guid(PtzModelGuid),
+		                               		StreamFormat = VideoStreamFormats.MJpeg,
+		                               		ConnectionType = NetworkConnectionTypes.TcpTransport,												
+											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Volume}
+		                               	});
+	}
+	
+	private void RegisterPleModel(IPluginHost b)
+	{
+	    var c = new Gardalor.IpDevices.Registration.DevType_RegInfo { DeviceTypeGuid = new Guid(PleModelGuid) };
+		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
+		c.DevTypeBrandName = BrandName;
+		c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.RelayController | DevType_Capabilities.PowerController | DevType_Capabilities.MotionDetection | DevType_Capabilities.SetDevTime;
+		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+		                                   	{
+		                                   		NetworkPortCatalog.DefaultPortDescriptor,
+												CaldabexPlugin.CaldabexDetectionPort
+		                                   	};
+		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+		                     	{
+		                     		var camera = new CameraService(conParam, subParams);
+									camera.ChannelStreamHandlers[ChannelStreamTypes.AlarmInput] = typeof(Tantos_TSiPle1F_DetectionSubStream);
+		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(Tantos_TSiPle1F_DetectionSubStream);
+		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(TantosPleMediaStream);
+		                     		// Only AudioSub is added for a second stream; this model
+		                     		// registers no video stream types, matching the handler table
+		                     		// set here.
+		                     		if (subParams.Length == 2)
+		                     		{
+		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(TantosPleMediaStream);
+		                     		}
+		                     		return camera;
+		                     	};
+		b.RegisterDevType(c);
+
+		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+									{
+										DeviceTypeGuid = new Guid(PleModelGuid),
+										StreamFormat = VideoStreamFormats.H264,
+										ConnectionType = NetworkConnectionTypes.TcpTransport,
+										Capabilities =
+											{
+												SupportedStreamTypes = ChannelStreamTypes.AlarmInput | ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub,
+												SupportedExtraParameters = new DeviceParameters[2],
+												SupportedDeviceParameters = new DeviceParameters[2]
+											}
+		                               	});
+		// H265 is registered through MediaStreamRegistrar rather than directly on the host, and
+		// lists only audio types.
+		MediaStreamRegistrar.RegisterMediaStream(b, new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		                                                     	{
+		                                                     		DeviceTypeGuid = new Guid(PleModelGuid),
+		                                                     		StreamFormat = VideoStreamFormats.H265,
+		                                                     		ConnectionType = NetworkConnectionTypes.TcpTransport,
+		                                                     		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub}
+		                                                     	});
+
+	}
+
+	private void RegisterSdwModel(IPluginHost b)
+	{
+	    var c = new Gardalor.IpDevices.Registration.DevType_RegInfo {DeviceTypeGuid = new Guid(SdwModelGuid)};
+		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
+		c.DevTypeBrandName = BrandName;
+		 
+	    c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.MotionDetection | DevType_Capabilities.RelayController | DevType_Capabilities.SetDevTime |
+	                     DevType_Capabilities.PowerController;
+		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+		                                   	{
+		                                   		NetworkPortCatalog.DefaultPortDescriptor,
+												PtzPortDescriptor
+		                                   	};
+		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+		                     	{
+		                     		var camera = new CameraService(conParam, subParams);
+									// A CameraCredentials instance serves as the PTZ controller
+									// here. It is paired with PtzPortDescriptor in the port list
+									// above, so both use CameraCredentials.PtzPort.
+									camera.PtzController = new CameraCredentials(conParam);
+									camera.DigitalOutputs = new AlarmOutputController(conParam);
+		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(J2000_Dwv120_AlarmSubStream);
+		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.AlarmInput] = typeof(J2000_Dwv120_AlarmSubStream);
+
+		                     		// Only an H264 prime stream gets Audio and VideoPrime
+		                     		// handlers; H264 is also the only format registered for this
+		                     		// model below. subParams[0] must exist, so an empty array
+		                     		// throws here.
+		                     		if (subParams[0].StreamFormat == VideoStreamFormats.H264)
+		                     		{
+		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(SecondarySubStream2);
+		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(SecondarySubStream2);
+		                     		}
+
+		                     		// Sub handlers are added only when exactly two sub-stream
+		                     		// parameter sets arrive; with one, or with more than two, the
+		                     		// sub channels are left without handlers.
+		                     		if (subParams.Length == 2)
+		                     		{
+		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
+		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(SecondarySubStream2);
+		                     		}
+		                     		return camera;
+		                     	};
+		b.RegisterDevType(c);
+
+		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		                                                     	{
+		                                                     		DeviceTypeGuid = new Guid(SdwModelGuid),
+		                                                     		StreamFormat = VideoStreamFormats.H264,
+		                                                     		ConnectionType = NetworkConnectionTypes.TcpTransport,
+																	Capabilities =
+																		{
+																			SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.AlarmInput,
+																			SupportedExtraParameters = new DeviceParameters[2],
+																			SupportedDeviceParameters = new DeviceParameters[2]
+																		}
+		                                                     	});
+
+	}
+
+	/// <summary>
+	/// This method is public and static, unlike the other registration methods, so it can be called
+	/// from outside Initialize. It needs ModelNames to be populated already, which the static
+	/// constructor ensures.
+	/// </summary>
+	public static void RegisterBeDeVnDnModel(IPluginHost b)
+	{
+		// TSi-Be,De,Vn,Dn
+		var c = new DevType_RegInfo()
+					{
+						DeviceTypeGuid = new Guid(BeDeVnDnModelGuid)
+					};
+
+		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
+		c.DevTypeBrandName = BrandName;
+
+		// The capabilities leave out RelayController and PowerController, and no DigitalOutputs or
+		// PTZ controller is set below, so they stay consistent.
+		c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.SetDevTime | DevType_Capabilities.MotionDetection;
+		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+		                                   	{
+		                                   		NetworkPortCatalog.DefaultPortDescriptor
+		                                   	};
+
+		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+		{
+			var camera = new CameraService(conParam, subParams);
+
+			// All four media channels are assigned with no check on subParams, so the sub channels
+			// have handlers even when only one stream is configured.
+			camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(TantosRealTimeStream);
+			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(TantosRealTimeStream);
+			camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(TantosRealTimeStream);
+			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(TantosRealTimeStream);
+			camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(TantosBeDeVnDnAlarmSubStream);
+			return camera;
+		};
+		
+		
+		b.RegisterDevType(c);
+
+		// One capability set is registered for both H264 and H265 over UDP, so both formats get
+		// the same stream types.
+		MediaStreamRegistrar.RegisterMediaStreams(b, c.DeviceTypeGuid,
+			new[] { VideoStreamFormats.H264, VideoStreamFormats.H265 },
+			NetworkConnectionTypes.UdpTransport,
+			new MediaStream_Capabilities
+				{
+					SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Alarm
+				});
+	}		
+	#endregion
+	#endregion
+	#endregion
+}

@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using Gardalor;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.NetworkPorts;
+using Gardalor.IpDevices.Registration;
+using Gardalor.Config;
+using System.Text.RegularExpressions;
+using Basic.Device.Discovery.Verificators.RegularExpression;
+using MideDor.DevCon._3S.IO;
+
+public class ThreeSDevicePlugin : IPlugin 
+{
+  #region CONSTS
+  public const string DeviceTypeGuidText = "4C2C3083-21D9-4F32-AE8E-42903EA64241";
+  public const string BrandName          = "3S";
+  #endregion
+
+  #region PROPERTIES
+
+  public Guid Id{
+    get { return new Guid("080CEFBE-DD15-4B51-8B11-DFDDC9A1D90A"); }
+  }
+
+  public string Name {
+    get { return BrandName; }
+  }
+
+  public string VendorName {
+    get { return "Macroscop"; }
+  }
+
+  #endregion                      
+
+  #region METHODS
+
+  public static Dictionary<Guid, string> ModelNamesByGuid;
+
+  static ThreeSDevicePlugin() {
+    ModelNamesByGuid = new Dictionary<Guid, string>();
+    ModelNamesByGuid.Add(new Guid(DeviceTypeGuidText), "N10xx");
+    foreach (Guid guid in ModelNamesByGuid.Keys) { DeviceTypeRegistry.RegisterModel(guid, ModelNamesByGuid[guid]); }
+  }    
+
+  public void Initialize(IPluginHost host) {
+    Logger.CamerasLogManager = host.GetCamerasLogManager();
+    RegisterDevcamDevTypes(host);
+  }
+
+  /// <summary>
+  /// Регистрация Plugin-а
+  /// </summary>
+  private void RegisterDevcamDevTypes(IPluginHost t_Host) {
+    DevType_RegInfo devType_RegInfo = new DevType_RegInfo();
+    devType_RegInfo.DeviceTypeGuid    = new Guid  (DeviceTypeGuidText);
+    devType_RegInfo.GetDiscoveryKit   = () => new OnvifDiscoveryKit(
+                                          new Regex("3[Ss]", RegexOptions.IgnoreCase),
+                                          new Regex("N[\\s-]?10\\d\\d", RegexOptions.IgnoreCase),
+                                          new NetworkCredential("root", "root"),
+                                          default(RegexVerificationFlags));
+    devType_RegInfo.DevTypeModelName  =           ModelNamesByGuid[devType_RegInfo.DeviceTypeGuid];
+    devType_RegInfo.DevTypeBrandName  =           BrandName;
+    devType_RegInfo.Capabilities      = (DevType_Capabilities)81925L;
+    devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
+    devType_RegInfo.GetCameraService = (conParam, subParams) => {
+      var nwCameraService = new CameraService(conParam, subParams) { AlarmSource = new RelayOutputController2(conParam) };
+          nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.IOStream] = typeof(ThreeS_IOSubStream);
+          if (subParams[0].StreamFormat==VideoStreamFormats.MJPEG) {
+            nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Primary  ] = typeof(MjpegStreamSource);
+            nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Primary2 ] = typeof(MjpegStreamSource);
+            nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Primary3 ] = typeof(MjpegStreamSource);
+          } else if (subParams[0].StreamFormat==VideoStreamFormats.H264) {
+            nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Primary  ] = typeof(H264MotionStreamSource);
+            nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Primary2 ] = typeof(H264MotionStreamSource);
+            nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Primary3 ] = typeof(H264MotionStreamSource);
+          }
+          if (subParams.Length==2) {
+            if (subParams[1].StreamFormat==VideoStreamFormats.MJPEG) {
+              nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Secondary ] = typeof(MjpegStreamSource);
+              nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Secondary2] = typeof(MjpegStreamSource);
+            } else if (subParams[1].StreamFormat==VideoStreamFormats.H264) {
+              nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Secondary ] = typeof(H264MotionStreamSource);
+              nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Secondary2] = typeof(H264MotionStreamSource);
+            }
+          }
+      return nwCameraService;
+    };
+    t_Host.RegisterDevType(devType_RegInfo);
+
+    MediaStream_RegInfo MJPEGStream = new MediaStream_RegInfo()
+    { DeviceTypeGuid = new Guid(DeviceTypeGuidText), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
+    MJPEGStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary2 | ChannelStreamTypes.Primary3 | ChannelStreamTypes.Secondary2 | ChannelStreamTypes.IOStream;
+    MediaStream_RegInfo mjpegM = MJPEGStream;
+    t_Host.RegisterMediaStreamInfo(mjpegM);
+    MediaStream_RegInfo primary_H264 = new MediaStream_RegInfo()
+    { DeviceTypeGuid = new Guid(DeviceTypeGuidText), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
+    primary_H264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary2 | ChannelStreamTypes.Primary3 | ChannelStreamTypes.Secondary2 | ChannelStreamTypes.IOStream;
+    MediaStream_RegInfo h264Modality = primary_H264;
+    t_Host.RegisterMediaStreamInfo(h264Modality);
+  }
+  #endregion
+}

@@ -1,0 +1,158 @@
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using Gardalor.IpDevices.OutputSoundCodecs;
+using Gardalor.RealTimeFrameProviding;
+using Basic;
+using Basic.Data;
+using Basic.Device.MediaStreaming.Codecs;
+using Basic.Exceptions;
+using Basic.Utils.Network;
+
+/// <summary>
+/// Speaks a length-framed XML protocol over TCP on the port returned by getptzport.cgi, used here
+/// to read the audio output settings.
+/// </summary>
+public class TopSeeClient {
+
+    private static readonly byte[] MessageMarker=new byte[] { 0x58, 0x91, 0x58, 0x51 };
+
+    private static readonly PayloadLengthReader LengthReader =new PayloadLengthReader();
+
+    private const int DefaultPtzPort = 8091;
+    private readonly ConnectionParameters _conParams;
+    private ByteDataChunk _configChunk;
+    /// <summary>
+    /// The {0} and {1} placeholders take the login and password; they go in unescaped.
+    /// </summary>
+    private const string AuthMessageTemplate = "<?xml version=\"1.0\" encoding=\"GB2312\" ?>" +
+                                                "<XML_TOPSEE>\n" +
+                                                "<MESSAGE_HEADER\n" +
+                                                "Msg_type=\"USER_AUTH_MESSAGE\"\n" +
+                                                "Msg_code=\"CMD_USER_AUTH\"\n" +
+                                                "Msg_flag=\"0\"\n" +
+                                                "/><MESSAGE_BODY>\n" +
+                                                "<USER_AUTH_PARAM\n" +
+                                                "Username=\"{0}\"\n" +
+                                                "Password=\"{1}\"/>\n" +
+                                                "</MESSAGE_BODY>\n" +
+                                                "</XML_TOPSEE>";        
+
+    private const string ConfigRequestMessage = "<?xml version=\"1.0\" encoding=\"GB2312\" ?><XML_TOPSEE><MESSAGE_HEADER Msg_type=\"SYSTEM_CONFIG_GET_MESSAGE\" Msg_code=\"500\" Msg_flag=\"0\"/><MESSAGE_BODY/></XML_TOPSEE>";
+
+    /// <summary>
+    /// One shared buffer holds every received message, so a message longer than 3072 bytes is
+    /// rejected and each returned chunk is overwritten by the next read.
+    /// </summary>
+    private readonly byte[] _buffer = new byte[3072];
+
+    private readonly HttpRequestSender _requestSender = new HttpRequestSender(false);
+
+    public TopSeeClient(ConnectionParameters conParams) {
+        _conParams = conParams;
+    }
+
+
+    public int GetPtzPort() {
+        var request = new CgiRequest2(_conParams, "/cgi-bin/getptzport.cgi");
+        var webRequest = WebRequestFactory.CreateWebRequest(request);
+        var ans = _requestSender.SendRequest(webRequest);
+        if (ans == null) {
+            Logger.LogError("Ошибка при определении порта для детекции движения", "9E951C61-C71A-4D81-832D-EAA89FA63655");
+            return DefaultPtzPort;
+        }
+
+        // A reply that does not parse as an integer falls back to port 8091.
+        return IntParser.ParseInt(ans, DefaultPtzPort);
+    }
+
+    public OutputSoundCodec CreateOutputSoundCodec() {
+        OutputSoundCodec result;
+        // When the address has no separate IP part, the whole address string is used.
+        var ipToConnect = NetworkAddressHelper.GetAddressPart(_conParams.Address, AddressPart.IpAddress, _conParams.Address);
+        var port = GetPtzPort();
+
+        var tcpClient = SocketFactory.CreateClient( _conParams.IsNarrow, _conParams.IsIpv6Enabled);
+        tcpClient.Connect(ipToConnect, port);
+        var stream = tcpClient.GetStream();
+        //auth
+        SendMessage(stream, string.Format(AuthMessageTemplate, _conParams.Login, _conParams.Password));
+        // The auth reply is read and discarded; only the config reply is kept.
+        ReadMessage(stream, _buffer);
+
+        //request config
+        SendMessage(stream, ConfigRequestMessage);
+        _configChunk=ReadMessage(stream, _buffer);
+
+        // The socket is released once the config is read, before parsing, so a parsing failure
+        // does not leave it open.
+        SocketCloser.ReleaseClient(tcpClient);
+        
+        var str = Encoding.UTF8.GetString(_configChunk.Buffer, _configChunk.BeginOffset,
+                                          _configChunk.Length);
+        // Singleline lets .*? cross line breaks; the first SampleRate before an EncodeType is
+        // taken.
+        var match1 = Regex.Match(str, "SampleRate=\"(?<sampleRate>\\d+)\".*?EncodeType=\"(?<codec>.*?)\"",
+                                 RegexOptions.Singleline);
+        if (!match1.Success) {
+            throw new UnsupportedException(("Неподдерживаемый кодек для передачи звука"));
+        }
+        int sampleRate = int.Parse(match1.Groups["sampleRate"].Value);
+        // Only G.711 and AAC are supported (matched ignoring case); any other codec throws.
+        switch (match1.Groups["codec"].Value.ToUpper()) {
+            case "G.711":
+                result=new G711UOutputSoundCodec(
+                                                  sampleRate,
+                                                  1024);
+                break;
+            case "AAC":
+                // The greedy .* takes the last BitRate after the first "Audio" in the text.
+                var match2 = Regex.Match(str, @"Audio.*BitRate=\""(?<bitrate>\d+)\""",
+                                         RegexOptions.Singleline);
+                if (!match2.Success) {
+                    throw new ParsingException(("Не удалось распарсить значение битрейта для кодека AAC"));
+                }
+
+                int aacBitrate = int.Parse(match2.Groups["bitrate"].Value);
+                result=new AACOutputSoundCodec(aacBitrate,sampleRate, 1,512);
+                break;
+            default:
+                throw new UnsupportedCodecException(("Неподдерживаемый кодек для передачи звука"));
+        }
+
+        return result;
+    }
+
+    public static void SendMessage(NetworkStream stream, string message) {
+        byte[] buf = Encoding.UTF8.GetBytes(message);
+        SendMessage(stream, buf);
+    }
+
+    /// <summary>
+    /// Wire format: a 4-byte marker, then the payload length, then the UTF-8 payload.
+    /// </summary>
+    public static void SendMessage(NetworkStream stream, byte[] data) {
+        byte[] lengthBytes=LengthReader.GetBytes(data.Length);
+        data = ByteArrayJoiner.Concat2(lengthBytes, data);
+        stream.Write(MessageMarker, 0, MessageMarker.Length);
+        stream.Write(data, 0, data.Length);
+    }
+
+    public static ByteDataChunk ReadMessage(Stream stream, byte[] buffer) {
+        // The first 4 bytes are the marker, skipped without checking; the next 4 bytes hold the
+        // length.
+        StreamHelper.ReadExactly(stream, buffer, 4);
+        StreamHelper.ReadExactly(stream, buffer, 4);
+
+        int num2=LengthReader.ToInt32(buffer, 0);
+        // The length must fit in the buffer; a negative or oversized value throws instead of
+        // overrunning it.
+        if (num2 < 0 || num2 > buffer.Length) {
+            throw new InvalidDataException(string.Format("Недопустимая длина сообщения: {0}", num2));
+        }
+
+        StreamHelper.ReadExactly(stream, buffer, num2);
+        return new ByteDataChunk(buffer, 0, num2);
+    }
+}

@@ -1,0 +1,122 @@
+using System.Net.Sockets;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.Frames.Sound;
+using Gardalor.IpDevices;
+using Gardalor.PluginSupport;
+using Gardalor.RealTimeFrameProviding;
+using Basic;
+using Basic.Data;
+using MideDor.DevCon.LG.Models.Lseries.Detection;
+using MideDor.DevCon.LG.Models.Lseries.IO;
+
+/// <summary>
+/// Stream handler for L-series cameras that also feeds motion detection and alarm inputs from the
+/// stream data.
+/// </summary>
+public class VH_RealTimeFrameProviding_dH265 : StreamProviderBase8
+{
+    private LG_LSeries_InputsHelper _alarmInputHandler;
+    private LG_LSeries_DetectionHelper _detectionDataProcessor;
+
+    public VH_RealTimeFrameProviding_dH265(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+        StreamOptions4._AudioStreamBitOrder = GBitOrder.Normal;
+    }
+
+    /// <summary>
+    /// With camera profiles off, the configured profile name is used as the path; with them on,
+    /// Main maps to "Master-0" and every other stream to "Slave-0", e.g.
+    /// "/Slave-0?profile=Slave-0".
+    /// </summary>
+    protected override string ActionProfileName_Get()
+    {
+        if (!subParams.IsUsingCamProfileSetting) // Слежу за тем включен ли флаг использования профиля
+        {
+            return "/" + subParams.Profile;
+        }
+
+        string _StreamProfileName = string.Empty;
+        if (subParams.StreamType != StreamTypes.Main)
+        {
+            _StreamProfileName = "Slave-0";
+        }
+        else
+        {
+            _StreamProfileName = "Master-0";
+        }
+        return "/" + _StreamProfileName + "?profile=" + _StreamProfileName;  // Формат обращения для Caldabex L серии камер
+    }
+
+
+    /// <summary>
+    /// Asks the camera's SOAP endpoint for its RTSP port, falling back to 554 when that fails.
+    /// </summary>
+    protected override int QueryRtspPort()
+    {
+        return RtspPortProbe.QueryRtspPort(base.GetAuth(), string.Format("http://{0}/soap", conParams.Address));
+    }
+
+
+
+    /// <summary>
+    /// Helpers are created only for the features enabled in the connection parameters, before the
+    /// base starts its own helpers.
+    /// </summary>
+    protected override bool StartHelpers(CancellationToken token)
+    {
+        // Connect to the DetectionData-sensitive port
+        if (conParams.IsCamMDEnabled)
+        {
+            _detectionDataProcessor = new LG_LSeries_DetectionHelper(conParams, this._AdjustMotionDetectionArea, this._SendStatusOnAlert);
+            _detectionDataProcessor.Initialize();
+        }
+
+        // Connect to the AlarmIn-sensitive port
+        if (conParams.IsIOProcessingOn)
+        {
+            _alarmInputHandler = new LG_LSeries_InputsHelper(this.OnAlarmInputStateChanged);
+        }
+
+        return base.StartHelpers(token);
+    }
+
+    /// <summary>
+    /// Base helpers stop first; each local helper is freed and cleared so a later start creates a
+    /// new one.
+    /// </summary>
+    protected override void StopHelpers()
+    {
+        base.StopHelpers();
+        if (conParams.IsCamMDEnabled && _detectionDataProcessor != null)
+        {
+            _detectionDataProcessor.FreeResources();
+            _detectionDataProcessor = null;
+        }
+        if (conParams.IsIOProcessingOn && _alarmInputHandler != null)
+        {
+            _alarmInputHandler.FreeResources();
+            _alarmInputHandler = null;
+        }
+    }
+
+    /// <summary>
+    /// Byte 9 carries detection data and byte 33 alarm input data, so chunks must be at least 34
+    /// bytes long when both features are on.
+    /// </summary>
+    protected override void ProcessData(Basic.Data.ByteDataChunk value, bool marker, double timestamp)
+    {
+        if (value == null)
+            return;
+        if (conParams.IsCamMDEnabled)
+        {
+            _detectionDataProcessor.ProcessDetectionData(value[9]);
+        }
+        if (conParams.IsIOProcessingOn)
+        {
+            _alarmInputHandler.ProcessAlarmInData(value[33]);
+        }
+    }
+}

@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.NetworkPorts;
+using Gardalor.IpDevices.Registration;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.UserManagement.Permissions;
+using MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection;
+
+/// <summary>
+/// Сигнатура устройства
+/// </summary>
+public class ViguardPlugin : IPlugin
+{
+    public const string ViguardDevTypeId = "6329F33A-966A-411E-84FE-52E0CFBCEF24";
+    public const string BrandName = "ViGUARD";
+
+    /// <summary>
+    /// Public and mutable. The static constructor registers only the entries present when it runs.
+    /// </summary>
+    public static Dictionary<Guid, string> ViguardModelNames = new Dictionary<Guid, string>();
+
+    static ViguardPlugin()
+    {
+        ViguardModelNames.Add(new Guid(ViguardDevTypeId), "4G/Wi-Fi CAM");
+        foreach (var id in ViguardModelNames.Keys)
+        {
+            DeviceTypeRegistry.RegisterModel(id,
+                                              ViguardModelNames[
+                                                  id]);
+        }
+    }
+
+    #region IPlugin members
+
+    public Guid Id
+    {
+        get
+        {
+            return new Guid("2978B8DC-3C4F-4CD9-908B-415DF9D9A840");
+        }
+    }
+
+    public string Name
+    {
+        get { return BrandName; }
+    }
+
+    public string Vendor
+    {
+        get { return "Macroscop"; }
+    }
+
+    public void Initialize(IPluginHost host)
+    {
+        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        RegisterViguardCamera(host);
+    }
+
+    #endregion
+
+    private void RegisterViguardCamera(IPluginHost host)
+    {
+        // Both the PTZ capabilities and the ArchivePlaybackSpeeds setting depend on the PTZ
+        // controller and archive substream chosen in the factory.
+        var devTypeInfo = new DevType_RegInfo
+        {
+            DeviceTypeGuid = new Guid(ViguardDevTypeId),
+            DevTypeModelName = ViguardModelNames[new Guid(ViguardDevTypeId)],
+            DevTypeBrandName = BrandName,
+            Capabilities = DevType_Capabilities.IsVirtCam |
+                           DevType_Capabilities.Ptz |
+                           DevType_Capabilities.Ptz_IsNotPtzContinious |
+                           DevType_Capabilities.SupportsLostArchiveSizeInfo |
+                           DevType_Capabilities.SupportsIsLostArchiveInfoUpdated |
+                           DevType_Capabilities.CanRawPtzCommand,
+            StorageType = DeviceStorageType.Local,
+            ArchivePlaybackSpeeds = ArchiveSubStream4.SpeedSteps,
+            ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+            {
+                NetworkPortCatalog.DefaultPortDescriptor,
+                CaldabexPlugin.CaldabexDetectionPort
+            },
+            GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+            {
+                var cameraService =
+                    new CameraService(conParam, subParams) {
+                        ArchiveProvider = new ArchiveFragmentProvider11(conParam) };
+                // Detection data runs on a plugin channel of its own.
+                cameraService.SubStreamTypes[ChannelStreamTypes.Channel_5_Plugin_6] =
+                    typeof(iTech_IPe_PTZ_DetectionSubStream);
+
+                cameraService.SubStreamTypes[ChannelStreamTypes.Channel_1_MainStream] =
+                    typeof(ViguardVideoStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.Channel_3_MotionJpeg_MainStream] =
+                    typeof(ViguardVideoStream);
+                // Two archive channels use the same handler type.
+                cameraService.SubStreamTypes[ChannelStreamTypes.Channel_8_Plugin_1] =
+                    typeof(ArchiveSubStream4);
+                cameraService.SubStreamTypes[ChannelStreamTypes.Channel_9_Plugin_2] =
+                    typeof(ArchiveSubStream4);
+                // Substream channels are mapped only when exactly two sets of substream parameters
+                // are given. With one set, only main-stream channels exist.
+                if (subParams.Length == 2)
+                {
+                    cameraService.SubStreamTypes[ChannelStreamTypes.Channel_2_SubStream] =
+                        typeof(ViguardVideoStream);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.Channel_4_MotionJpeg_SubStream] =
+                        typeof(ViguardVideoStream);
+                }
+
+                return cameraService;
+            }
+        };
+        host.RegisterDevType(devTypeInfo);
+
+        var streamInfo = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = devTypeInfo.DeviceTypeGuid,
+            StreamFormat = VideoStreamFormats.H264,
+            ConnectionType = NetworkConnectionTypes.Lan | NetworkConnectionTypes.Wan,
+            Capabilities =
+            {
+                SupportedStreamTypes
+                    = ChannelStreamTypes.Channel_1_MainStream |
+                      ChannelStreamTypes.Channel_2_SubStream |
+                      ChannelStreamTypes.Channel_3_MotionJpeg_MainStream |
+                      ChannelStreamTypes.Channel_4_MotionJpeg_SubStream |
+                      ChannelStreamTypes.Channel_5_Plugin_6 |
+                      ChannelStreamTypes.Channel_8_Plugin_1 |
+                      ChannelStreamTypes.Channel_9_Plugin_2
+            }
+        };
+
+        host.RegisterMediaStreamInfo(streamInfo);
+    }
+}

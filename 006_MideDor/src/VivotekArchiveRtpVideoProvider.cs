@@ -1,0 +1,132 @@
+using System;
+using System.Globalization;
+using System.Threading;
+using Gardalor.Frames.Video;
+using Gardalor.IpDevices.Storage.Archive;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Data;
+
+/// <summary>
+/// Streams a recorded time span over RTSP and stamps frames with the time carried in the stream's
+/// data chunks.
+/// </summary>
+public class VivotekArchiveStream : ArchiveStreamBase
+{
+    public static readonly double[] SpeedSteps = { 0.2, 0.5, 1, 2, 4 };
+
+    private readonly VivotekArchiveProvider _archiveProvider;
+    private readonly ErrorLogger _errorLogger = new ErrorLogger(60000, false);
+
+    public VivotekArchiveStream(ConnectionParameters conParams, ArchiveSubStreamParameters archiveSubParams) : base(conParams, archiveSubParams)
+    {
+        _archiveProvider = new VivotekArchiveProvider(conParams);
+        StreamOptions4.SetLevel("RTPExPlayer");
+    }
+
+    protected override bool ValidateSecureConnection(CancellationToken ct)
+    {
+        // Secure connections are refused outright with a warning, before the base check runs.
+        if (ConnectionHelper.IsSecureConnectionEnabled(conParams))
+        {
+            _errorLogger.UpdateWarning("Vivotek archive video", "Secure connection for the Vivotek archive video not supported.", false);
+            return false;
+        }
+        return base.ValidateSecureConnection(ct);
+    }
+
+    protected override RtspRequest CreateRequest(ArchiveStreamSettings settings)
+    {
+        return new VivotekRtpCycle(settings, TcpClientFactory, BeginTime, EndTime, Speed, null);
+    }
+
+    /// <summary>
+    /// The path carries UTC begin and end as yyyyMMdd_HHmmss.fff, e.g. stime=20240101_120000.000.
+    /// </summary>
+    protected override string HandleContentBase()
+    {
+        string strUtcBeginTime = BeginTime.ToUniversalTime().ToString("yyyyMMdd_HHmmss.fff");
+        string strUtcEndTime = EndTime.ToUniversalTime().ToString("yyyyMMdd_HHmmss.fff");
+        string result = $"/mod.sdp?stime={strUtcBeginTime}&etime={strUtcEndTime}";
+        return result;
+    }
+
+    protected override System.Collections.Generic.List<ArchiveFragment> GetArchiveFragments(DateTime utcBeginTime, DateTime utcEndTime)
+    {
+        var result = _archiveProvider.GetArchiveFragments(utcBeginTime, utcEndTime);
+        return result;
+    }
+
+    protected override TimeSpan GetRetryInterval()
+    {
+        return TimeSpan.FromSeconds(1);
+    }
+
+    protected override int GetRtspPort()
+    {
+        // Fixed standard RTSP port; connection parameters do not change it.
+        return 554;
+    }
+
+    protected override string GetSpeedText()
+    {
+        string speed = ArchiveSubParams.Speed.ToString(CultureInfo.InvariantCulture);
+        return speed; 
+    }
+
+    /// <summary>
+    /// Each data chunk updates the time used for the frames that follow, so a frame before any
+    /// chunk keeps the previous value.
+    /// </summary>
+    protected override void ProcessDataChunk(ByteDataChunk chunk)
+    {
+        currentTime = VivotekChunkTimeParser.ParseTimestamp(chunk);
+    }
+
+    protected override void ProcessVideoFrame(RawVideoFrame frame)
+    {
+        // Once the current frame would reach EndTime, playback is flagged to stop at the end
+        // instead of running past the span.
+        if (currentTime.Add(LastVideoFrameDuration) >= EndTime)
+        {
+            StopProvider.NeedBreakAtEnd = true;
+        }
+
+        frame.TimeStamp = currentTime;
+        base.HandleRawFrame(frame);
+    }
+}
+
+/// <summary>
+/// RTSP request whose PLAY carries Range and Speed headers for archive playback.
+/// </summary>
+public class VivotekRtpCycle : RtspRequestBase
+{
+
+    public VivotekRtpCycle(ArchiveStreamSettings settings, Gardalor.ITcpClientFactory clientFactory, DateTime beginTime, DateTime endTime, string speed = "1.000", CgiQueryParameters queryParameters = null)
+        :base(settings, clientFactory, beginTime, endTime, speed, null, queryParameters)
+    {
+    }
+
+    protected override string BuildPlayRequest()
+    {
+        var nptTime = GetNptTime();
+
+        // Sequence is post-incremented, so each built request consumes one CSeq.
+        string request = $"PLAY {ContentBase} RTSP/1.0\r\n" +
+                         $"CSeq: {Sequence++}\r\n" +
+                         $"User-Agent: {UserAgent}\r\n" +
+                         $"Range: {nptTime}\r\n" +
+                         $"Session: {Session}\r\n" +
+                         $"Speed: {Speed}\r\n";
+
+        if (AuthenticationType != Basic.Protocols.RtspRtp.Rtsp.AuthenticationType.None)
+        {
+            string authHeader = GetAuthenticateHeader("PLAY");
+            request += authHeader;
+        }
+
+        // A blank line terminates the RTSP header block; without it the request is incomplete.
+        request += "\r\n";
+        return request;
+    }
+}

@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using Gardalor.IpDevices.IO;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Device.Alarm;
+using MideDor.DevCon.Bosch.RemoteControlProtocol;
+
+/// <summary>
+/// Relay outputs of the camera, switched and read through RCP commands over HTTP.
+/// </summary>
+internal class BoschAlarmOutputs : DigitalOutputsBase
+{
+    private readonly Bosch_DigitalInputsDataProviderLowLevel _relayOutputController;
+    public BoschAlarmOutputs(ConnectionParameters conParams):base(conParams)
+    {
+        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        _relayOutputController = new Bosch_DigitalInputsDataProviderLowLevel(AlarmType.OutputState, ConParams, HttpResponseReader);
+    }
+
+    public override void ConfigureCapabilities()
+    {
+        // The port count is fetched once here; GetOutputsStates reports no ports until this has
+        // run.
+        _relayOutputController.InitAlarmStatesRetrieving();
+    }
+    public override void Operate(int number, int status)
+    {
+        // Callers number outputs from 0 and the camera from 1, e.g. output 0 is sent as num=1.
+        int correctNum = number + 1;
+        string cgiCommand = RcpCommandHelper.CreateRcpString(Bosch_RCP_Commands.CONF_RELAY_OUTPUT_STATE,
+                                                             Bosch_RCP_PayloadType.F_FLAG,
+                                                             Bosch_RCP_Direction.WRITE,
+                                                             correctNum,
+                                                             status);
+        var command = new CgiRequest2(ConParams, cgiCommand);
+
+        var request = WebRequestFactory.CreateWebRequest(command);
+        HttpResponseReader.SendRequest(request, null, null, null);
+    }
+
+    public override List<DigitalPort> GetOutputsStates()
+    {
+            return _relayOutputController.GetOutputsStates();
+    }
+}

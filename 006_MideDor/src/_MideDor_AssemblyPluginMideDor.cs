@@ -1,0 +1,527 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Gardalor;
+using Basic.Exceptions;
+using Basic.Utility;
+using System.Net.Sockets;
+using System.Net;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using Gardalor.AbstractSubStreams;
+using Gardalor.Config.DevConSpecific.Interfaces;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Discovery;
+using Gardalor.IpDevices.NetworkPorts;
+using Gardalor.IpDevices.OutputSoundCodecs;
+using Gardalor.IpDevices.Registration;
+using Gardalor.IpDevices.Util;
+using Gardalor.Realtime.Configuration;
+using Gardalor.RealTimeFrameProviding;
+using Basic.Utility;
+using Basic.Net;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using MideDor.DevCon.DlProt;
+using MideDor.DevCon.GM_SCO_307A;
+using MideDor.DevCon.HuaWei.Models.HW_SnCxx;
+using MideDor.DevCon.HuaWei.Models.HW_SnCxx.IO;
+using MideDor.DevCon.HuaWei.Models.HW_TxD81_D81;
+using MideDor.DevCon.HuaWei.Models.HW_TxD81_D81.Alarm;
+using MideDor.DevCon.HuaWei.Models.HW_TxD81_D81.EtroIO;
+using MideDor.DevCon.HuaWei.Models.HW_TxD81_D81.IO;
+using MideDor.DevCon.KENO.Models.KN_BE_CE_DExxxxxx;
+using MideDor.DevCon.KENO.Models.KN_BE_CE_DExxxxxx.Alarm;
+using MideDor.DevCon.Sartura.Models.SS_13409_x;
+using MideDor.DevCon.Sartura.Models.SS_13409_x.EtroIO;
+using MideDor.DevCon.Sartura.Models.SS_13409_x.IO;
+using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx;
+using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO;
+using StreamTypes = Gardalor.IpDevices.ChannelStreamTypes;
+using Gardalor.Config;
+using Basic.Collections;
+using Basic.Utility;
+using Basic.Net;
+
+public class VideoDevicePlugin : IPlugin
+{
+    #region Private fields
+
+    #region Регулярные выражения для проверки устройств при поиске
+    private static readonly Regex FalconNameRegex = new Regex(@"falcon", RegexOptions.IgnoreCase);
+    private static readonly Regex SingleChannelIpcRegex = new Regex(@"IPC-\d+-1CH", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+    #endregion
+
+    #region Описания внешних сетевых портов
+    private static readonly ExternalNetworkPortDescriptor BlDlWapaAuthPort = new ExternalNetworkPortDescriptor(5050, 5050, "WapaAuthPortName", "WapaAuthPortComment", NetworkPortType.TCP,
+                                                                                                                                 ProtocolType.Tcp);
+    private static readonly ExternalNetworkPortDescriptor BlDlDetectionPort = new ExternalNetworkPortDescriptor(5052, 5052, "DetectionPortName", "DetectionPortComment", NetworkPortType.TCP,
+                                                                                                                                ProtocolType.Tcp);
+    /// <summary>
+    /// Port 90 is declared only for the HSPD family.
+    /// </summary>
+    private static readonly ExternalNetworkPortDescriptor HspdPtzPort = new ExternalNetworkPortDescriptor(90, 90, "PtzPortName", "PtzPortComment", NetworkPortType.TCP,
+                                                                                                                                ProtocolType.Tcp);
+    /// <summary>
+    /// Same port numbers as the BL/DL descriptors but separate objects, so each family holds its
+    /// own list entries.
+    /// </summary>
+    private static readonly ExternalNetworkPortDescriptor HspdWapaAuthPort = new ExternalNetworkPortDescriptor(5050, 5050, "WapaAuthPortName", "WapaAuthPortComment", NetworkPortType.TCP,
+                                                                                                                                ProtocolType.Tcp);
+    private static readonly ExternalNetworkPortDescriptor HspdDetectionPort = new ExternalNetworkPortDescriptor(5052, 5052, "DetectionPortName", "DetectionPortComment", NetworkPortType.TCP,
+                                                                                                                                ProtocolType.Tcp);
+    #endregion
+
+    #endregion
+
+    #region Public Constants
+
+    public const string SdSeriesDeviceId = "D46711E3-830F-4A74-9B73-ABDA9EC85907";
+    public const string BlDlSeriesDeviceId = "07E94480-D073-4833-900C-73F2F5764408";
+    public const string HspdSeriesDeviceId = "FD591D9A-AEBA-4CA1-9EF3-E41120F07C8E";
+
+    #endregion
+    
+    #region Private methods
+
+    #region Методы регистрации/инициализации камер KENO
+
+    /// <summary>
+	/// Регистрация устройства KENO(Falcon Eye)
+	/// </summary>
+	private static void RegisterBlDlSeriesDevice(IPluginHost host)
+    {
+        var regInfo = new DevType_RegInfo()
+        {
+            DeviceTypeGuid = new Guid(BlDlSeriesDeviceId),
+            GetDiscoveryKit = () => new CredentialedDiscoveryKit(new DefaultDeviceFinder(),
+                                            new PriorityDeviceVerificator(MideDor.DevCon.KENO.Models.KN_BE_CE_DExxxxxx.Discovery.KenoPriority.FalconEye, FalconNameRegex,
+                                                                    SingleChannelIpcRegex),
+                                            new NetworkCredential("admin", ""))
+        };
+        // The model name must already be in ModelNamesByGuid; the static constructor fills it
+        // before Initialize runs, and a missing key would throw KeyNotFoundException.
+        regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
+        regInfo.DevTypeBrandName = BrandName;
+
+        regInfo.Capabilities = DevType_Capabilities.ShutterTimeByLevelValue | DevType_Capabilities.WdrMode | DevType_Capabilities.IrCutOptional |
+                               DevType_Capabilities.Osd1 | DevType_Capabilities.SupportSubAndMainStream;
+
+        regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+        {
+            NetworkPortCatalog.DefaultPortDescriptor,
+            BlDlWapaAuthPort,
+            BlDlDetectionPort
+        };
+        regInfo.GetCameraService = (conParam, subParams) =>
+        {
+            var service = new CameraService(conParam, subParams);
+            service.SubStreamTypes[StreamTypes.IpAlarm] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
+            service.SubStreamTypes[StreamTypes.IpAlarm2] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
+            service.SubStreamTypes[StreamTypes.Main] = typeof(DefaultVideoStream);
+
+            // The extra stream is mapped only when two sub-stream parameter sets are passed; with
+            // one, Sub1 has no reader.
+            if (subParams.Length == 2)
+            {
+                service.SubStreamTypes[StreamTypes.Sub1] = typeof(DefaultVideoStream);
+            }
+
+            return service;
+        };
+
+        host.RegisterDevType(regInfo);
+
+        // The BL/DL MPEG-4 stream runs over TCP, while H.264 and the other families use RTSP.
+        var mpeg4StreamInfo = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = new Guid(BlDlSeriesDeviceId),
+            StreamFormat = VideoStreamFormats.Mpeg4,
+            ConnectionType = NetworkConnectionTypes.Tcp
+        };
+
+        // The declared stream types must match the SubStreamTypes keys set in GetCameraService, or
+        // a declared stream would have no reader.
+        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = StreamTypes.Main | StreamTypes.Sub1 | StreamTypes.IpAlarm | StreamTypes.IpAlarm2;
+        host.RegisterMediaStreamInfo(mpeg4StreamInfo);
+
+        var h264StreamInfo = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = new Guid(BlDlSeriesDeviceId),
+            StreamFormat = VideoStreamFormats.H264,
+            ConnectionType = NetworkConnectionTypes.Rtsp
+        };
+
+        h264StreamInfo.Capabilities.SupportedStreamTypes = StreamTypes.Main | StreamTypes.Sub1 | StreamTypes.IpAlarm | StreamTypes.IpAlarm2;
+        host.RegisterMediaStreamInfo(h264StreamInfo);
+    }
+
+	#endregion Методы регистрации/инициализации камер KENO
+
+	#region Методы регистрации/инициализации камер Falcon HSPD
+
+	/// <summary>
+	/// Регистрация устройства KENO(FalconHSPD)
+	/// </summary>
+	private void RegisterHspdSeriesDevice(IPluginHost host)
+    {
+        var regInfo = new DevType_RegInfo
+        {
+            DeviceTypeGuid = new Guid(HspdSeriesDeviceId)
+        };
+
+        regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
+        regInfo.DevTypeBrandName = BrandName;
+
+        regInfo.Capabilities = DevType_Capabilities.ShutterTimeByLevelValue | DevType_Capabilities.WdrMode | DevType_Capabilities.Sound |
+        DevType_Capabilities.SupportSubAndMainStream;
+
+        regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+        {
+            NetworkPortCatalog.DefaultPortDescriptor,
+            HspdWapaAuthPort,
+            HspdDetectionPort,
+            HspdPtzPort
+        };
+
+        regInfo.GetCameraService = (conParam, subParams) =>
+        {
+            var service = new CameraService(conParam, subParams);
+            // Only this family gets a ConnectionParamsHolder, for the VideoSubStreamSource readers
+            // mapped below.
+            service.ParamsHolder = new ConnectionParamsHolder(conParam);
+
+            service.SubStreamTypes[StreamTypes.Main] = typeof(VideoSubStreamSource);
+            service.SubStreamTypes[StreamTypes.Sub2] = typeof(VideoSubStreamSource);
+            service.SubStreamTypes[StreamTypes.IpAlarm] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
+
+            // With two parameter sets, the odd streams Sub1 and Sub3 join Main and Sub2; with one,
+            // only Main and Sub2 are read.
+            if (subParams.Length == 2)
+            {
+                service.SubStreamTypes[StreamTypes.Sub1] = typeof(VideoSubStreamSource);
+                service.SubStreamTypes[StreamTypes.Sub3] = typeof(VideoSubStreamSource);
+            }
+
+            return service;
+        };
+
+        host.RegisterDevType(regInfo);
+
+        var mpeg4StreamInfo = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = new Guid(HspdSeriesDeviceId),
+            StreamFormat = VideoStreamFormats.Mpeg4,
+            ConnectionType = NetworkConnectionTypes.Rtsp
+        };
+
+        // HSPD declares Main, Sub1 and IpAlarm only, though its service also maps Sub2 and Sub3
+        // readers.
+        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = StreamTypes.Main | StreamTypes.Sub1 | StreamTypes.IpAlarm;
+        host.RegisterMediaStreamInfo(mpeg4StreamInfo);
+
+        var h264StreamInfo = new MediaStream_RegInfo
+        {
+            DeviceTypeGuid = new Guid(HspdSeriesDeviceId),
+            StreamFormat = VideoStreamFormats.H264,
+            ConnectionType = NetworkConnectionTypes.Rtsp
+        };
+
+        h264StreamInfo.Capabilities.SupportedStreamTypes = StreamTypes.Main | StreamTypes.Sub1 | StreamTypes.IpAlarm;
+        host.RegisterMediaStreamInfo(h264StreamInfo);
+    }
+
+	#endregion Методы регистрации/инициализации камер Falcon HSPD
+
+	#region Методы регистрации/инициализации камер EtroVision
+
+	/// <summary>
+    /// Регистрация устройства EtroVision
+    /// </summary>
+    public void RegisterSdSeriesDevice(IPluginHost host)
+    {
+        var regInfo = new DevType_RegInfo
+        {
+            DeviceTypeGuid = new Guid(SdSeriesDeviceId),
+            DeviceAlternativeGuids = new[] { Guid.Parse("D8D95A98-4554-4E78-A4B0-8E28687AD2A2") }
+        };
+        regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
+        regInfo.DevTypeBrandName = BrandName;
+
+        regInfo.Capabilities = DevType_Capabilities.ShutterTimeByLevelValue | DevType_Capabilities.WdrMode | DevType_Capabilities.Sound
+                         | DevType_Capabilities.Osd1 | DevType_Capabilities.SupportSubAndMainStream;
+
+        regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
+
+        // Sound going out to the camera is G.711 A-law at 8000 Hz, with 640 as the second codec
+        // setting.
+        regInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec(8000, 640);
+
+        regInfo.GetCameraService = (conParam, subParams) =>
+        {
+            var service = new CameraService(conParam, subParams);
+            service.SubStreamTypes[StreamTypes.IpAlarm] = typeof(BELRAVIO_DD3_AlarmSubStream);
+            service.SubStreamTypes[StreamTypes.IpAlarm2] = typeof(BELRAVIO_DD3_AlarmSubStream);
+
+            // Multicast uses the generic reader regardless of the parameter sets passed in.
+            service.SubStreamTypes[StreamTypes.Multicast] = typeof(GenericSubStream);
+
+            // Each configured stream registers both its main and its alternative channel type, so
+            // the same reader serves either kind. A later parameter set overwrites an earlier one
+            // if they map to the same type.
+            foreach(var subParam in subParams)
+            {
+                var mainType = StreamTypeMapper.GetMainChannelType(subParam.StreamType);
+                var alternativeType = StreamTypeMapper.GetAlternativeChannelType(subParam.StreamType);
+
+                service.SubStreamTypes[mainType] = typeof(BersanMjpegStreamProvider);
+
+                service.SubStreamTypes[alternativeType] = typeof(BersanMjpegStreamProvider);
+            }
+
+            return service;
+        };
+
+        host.RegisterDevType(regInfo);
+
+        MediaStreamRegistrar.RegisterMediaStreams(host, new Guid(SdSeriesDeviceId),
+                                                            new[] { VideoStreamFormats.Mpeg4, VideoStreamFormats.H264 },
+                                                            NetworkConnectionTypes.Rtsp,
+                                                            new MediaStream_Capabilities
+                                                            {
+                                                                SupportedStreamTypes = StreamTypes.Main | StreamTypes.Sub1 |
+                                                                                       StreamTypes.Sub2 | StreamTypes.Sub3 |
+                                                                                       StreamTypes.Multicast | StreamTypes.Sub4 |
+                                                                                       StreamTypes.Sub5 | StreamTypes.Sub6 |
+                                                                                       StreamTypes.Sub7 | StreamTypes.IpAlarm |
+                                                                                       StreamTypes.IpAlarm2
+                                                            });
+    }
+	
+	#endregion Методы регистрации/инициализации камер EtroVision
+
+	#endregion
+
+	#region Public members
+
+	/// <summary>
+	/// Static and writable; the static constructor fills it, and the register methods and the host
+	/// read from it.
+	/// </summary>
+	public static Dictionary<Guid, string> ModelNamesByGuid = new Dictionary<Guid, string>();
+
+	#endregion
+
+	#region IPlugin Members
+
+	public Guid Id
+	{
+		// The plugin identity must stay fixed; a new GUID would make the host treat this as a
+		// different plugin.
+		get { return new Guid("03A64916-6821-47A7-A391-3412623F3AFD"); }
+	}
+
+	public string Name
+	{
+		get { return BrandName; }
+	}
+
+	/// <summary>
+	/// Shared as the plugin name and the brand name of all three device types.
+	/// </summary>
+	public const string BrandName = "Falcon Eye";
+	public string PlatformName
+	{
+		get { return "Macroscop"; }
+	}
+
+    public void Initialize(IPluginHost host)
+    {
+        // The camera log manager is set before any device type is registered, so registration code
+        // can already log.
+        Logger.CamerasLogManager = host.GetCamerasLogManager();
+
+        RegisterBlDlSeriesDevice(host);
+        RegisterSdSeriesDevice(host);
+        RegisterHspdSeriesDevice(host);
+    }
+
+    /// <summary>
+    /// Runs once per process before first use of the class; a duplicate GUID among the three
+    /// constants would throw ArgumentException here.
+    /// </summary>
+    static VideoDevicePlugin()
+    {
+        ModelNamesByGuid.Add(new Guid(SdSeriesDeviceId), "FE-(IPC, SD)-Series");
+        ModelNamesByGuid.Add(new Guid(BlDlSeriesDeviceId), "FE-IPC-(BL, DL)-Series");
+        ModelNamesByGuid.Add(new Guid(HspdSeriesDeviceId), "FE HSPD-Series");
+
+        // Each model is registered with DeviceTypeRegistry using the same name shown for the
+        // device type.
+        foreach(var deviceGuid in ModelNamesByGuid.Keys)
+        {
+            DeviceTypeRegistry.RegisterModel(deviceGuid, ModelNamesByGuid[deviceGuid]);
+        }
+    }
+	#endregion
+}
+
+internal class EtroVisionDeviceFinder : DeviceFinderBase2
+{
+	/// <summary>
+	/// This exact byte sequence is sent as the discovery probe, and its length fixes the size of
+	/// every send.
+	/// </summary>
+	private static readonly byte[] ProbePayload = new byte[] { 65, 68, 67, 84, 5, 12, 0, 3, 255, 224, 0, 0 };
+	[SpecialName]
+    override public String GetFinderKey() {
+		return "EtroVision_DeviceFinder";
+	}
+
+	protected override void OpenSocket()
+	{
+		discoverySocket = SocketFactory2.CreateSocket(null, 32153, false, true, false, false);
+    }
+
+    protected override DeviceInformation ParseDeviceInfo(IPEndPoint endPoint, Byte[] data)
+    {
+        DeviceInformation ret = null;
+		String readString = Encoding.ASCII.GetString(data);
+		// A model name is a short letter prefix, two to five digits, a letter suffix and optional
+		// "-xx" and "/xx" parts; a reply with no such match returns null, so the device is not
+		// listed.
+		Match match = Regex.Match(readString, @"(\w{1,2})(\d{2,5})(\w{1,2})(-?\w{0,2})(/?\w{0,2})");
+		if (!String.IsNullOrEmpty(match.Value))
+		{
+			ret = new DeviceInformation
+			{
+				BrandName = "EtroVison",
+				ModelName = match.Value,
+				IpAddress = ((IPEndPoint)endPoint).Address.ToString()
+			};
+
+		}
+		return ret;
+	}
+
+	[SpecialName]
+    protected override Byte[] GetProbePayload() {
+		return ProbePayload;
+	}
+
+	[SpecialName]
+    protected override String GetSearchErrorText() {
+		return "Ошибка при поиске устройств с помощью EtroVision Device Finder";
+	}
+
+	protected override void SendProbe(Byte[] payload)
+	{
+		// The probe is broadcast to port 32154, while replies are read on the socket bound to
+		// 32153; the two ports differ.
+		UdpSender.Send(discoverySocket, ProbePayload, ProbePayload.Length, new IPEndPoint(IPAddress.Broadcast, 32154));
+    }
+}
+
+public class CameraStreamConfigReader
+{
+	private readonly SubStreamParameters _subParams;
+	private readonly ConnectionParameters _conParams;
+	private readonly HttpRequestSender _requestSender = new HttpRequestSender(false);
+	private readonly Regex _profileRegex = new Regex(@"(?<=Profile\s*)\d+");
+
+	public CameraStreamConfigReader(ConnectionParameters conParam, SubStreamParameters subParams = null)
+	{
+		_conParams = conParam;
+		_subParams = subParams;
+	}
+
+	public Int32 GetProfileNumber()
+	{
+		Int32 profile = 1;
+
+		// _subParams must be non-null here, although the constructor allows it to be omitted; it
+		// may only be left out by callers that use GetCameraConfig or GetRtspMediaPath alone.
+		if (_subParams.IsUsingCamProfileSetting == false)
+		{
+			Match match = _profileRegex.Match(_subParams.Profile);
+			// If the profile name holds no number after "Profile", profile 1 is used; e.g.
+			// "Profile 3" gives 3, "Main" gives 1.
+			profile = match.Success ? Int32.Parse(match.Value) : 1;
+		}
+		else
+		{
+			// With the camera's own profile setting in use, the main stream reads profile 1 and
+			// every other stream type reads profile 2.
+			profile = _subParams.StreamType == Gardalor.StreamTypes.Main ? 1 : 2;
+		}
+
+		return profile;
+	}
+
+	public String GetRtspMediaPath()
+	{
+		String streamParams = GetCameraConfig("/config/stream.cgi");
+
+		// A missing RTSP path is reported as null, while a missing MJPEG resolution throws
+		// ConnectionException; callers must handle both behaviours.
+		if (String.IsNullOrEmpty(streamParams))
+		{
+			Logger.LogError("EtroVision: Не удалось получить RTSP-параметры подключения");
+
+			return null;
+		}
+
+		// Takes the first "stream_name" value in the reply and keeps only its word characters; the
+		// path stops at the first character such as '/' or '.'.
+		Match match = Regex.Match(streamParams, @"stream_name\s*""\s*:\s*""\s*(?<servMediaPath>\w+)");
+
+		if (!match.Groups["servMediaPath"].Success)
+		{
+			Logger.LogError("EtroVision: Не удалось получить медиа-путь для RTSP-подключения");
+
+			return null;
+		}
+
+		return match.Groups["servMediaPath"].Value;
+	}
+
+	public Resolution GetMjpegResolution()
+	{
+		Int32 profile = GetProfileNumber();
+		String videoProfiles = GetCameraConfig("/config/video.cgi");
+
+		if (String.IsNullOrEmpty(videoProfiles))
+		{
+			throw new ConnectionException("EtroVision: Ошибка при получении параметров видео профиля");
+		}
+
+		// The lazy ".*?" matches the first resolution after the "profile_id_N" marker, so a
+		// profile with no resolution of its own would pick up the next profile's value. The
+		// profile number goes into the pattern as digits only.
+		Regex videoProfileRegex = new Regex(String.Format(@"profile_id_{0}.*?resolution""\s*:\s*""(?<width>\d+)x(?<height>\d+)", profile));
+		Match match = videoProfileRegex.Match(videoProfiles);
+
+		if (!match.Success)
+		{
+			throw new ConnectionException("EtroVision: Не удалось получить разрешение для MJPEG. Процесс подключения к камере прерван");
+		}
+
+		// Both groups match only digits, so Parse throws only when a value exceeds Int32, e.g. a
+		// width of "99999999999".
+		Int32 width = Int32.Parse(match.Groups["width"].Value);
+		Int32 height = Int32.Parse(match.Groups["height"].Value);
+
+		return new Resolution(width, height);
+	}
+
+	public String GetCameraConfig(String resPath)
+	{
+		CgiRequest2 request = new CgiRequest2(_conParams, resPath);
+
+		WebRequest webRequest = WebRequestFactory.CreateWebRequest(request);
+
+		String response = _requestSender.SendRequest(webRequest);
+
+		return response;
+	}
+}

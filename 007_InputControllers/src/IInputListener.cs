@@ -1,0 +1,11 @@
+public interface IInputListener
+{
+    /// <summary>
+    /// The code parameter defaults to 0 when omitted.
+    /// </summary>
+    void Notify(string message, int code = 0);
+
+    void StartListen();
+
+    void StopListen();
+}

@@ -1,0 +1,9 @@
+using System;
+
+internal class McObfuscationAttribute:Attribute
+{
+    public McObfuscationAttribute(string arg)
+    {
+        
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace CommonTools.DetectionAndTracking
+{
+	/// <summary>
+	/// Bit flags. Values combine with OR, and 0 means nothing is needed.
+	/// </summary>
+	[Flags]
+	public enum DetectionAndTrackingOptions
+	{
+		NothingNeeded = 0,
+		DetectingYolo = 1,
+		DetectingHumanOpenCv = 2,
+		Tracking = 4,
+		HumanColorIndexing = 8,
+		VehicleAttribIndexing = 0x10,
+		HumanEmbeddingIndexing = 0x20,
+		VehicleEmbeddingIndexing = 0x40,
+		SkeletonDetectAndFilter = 0x80,
+		MotionObjects = 0x100,
+		TrackingMotionObjects = 0x200
+	}
+}

@@ -1,0 +1,18 @@
+namespace CommonTools.Indexing
+{
+	public enum SearchFilterType
+	{
+		/// <summary>
+		/// FirstFilter and LastFilter bound the range of real filter values.
+		/// </summary>
+		FirstFilter,
+		Humans,
+		Vehicles,
+		Misc,
+		Motion,
+		Position,
+		LineCross,
+		Faces,
+		LastFilter
+	}
+}

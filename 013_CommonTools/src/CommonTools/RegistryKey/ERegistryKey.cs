@@ -1,0 +1,32 @@
+namespace CommonTools.RegistryKey
+{
+    /// <summary>
+    /// Режим работы с реестром: HKEY_LOCAL_MACHINE\Software (Software) или HKEY_LOCAL_MACHINE\System (System)
+    /// </summary>
+    public enum RegistryKeyLocationMode
+    {
+        /// <summary>
+        /// HKEY_LOCAL_MACHINE\Software
+        /// </summary>
+        Software = 0,
+        /// <summary>
+        /// HKEY_LOCAL_MACHINE\System
+        /// </summary>
+        System = 1,
+    }
+
+    /// <summary>
+    /// Режим работы с версией ОС: 32 или 64 бит
+    /// </summary>
+    public enum RegistryWowVersion
+    {
+        /// <summary>
+        /// Операционная система не определена
+        /// </summary>
+        Default = 0,
+        /// <summary>
+        /// ОС имеет разрядность 32 или 64 бит
+        /// </summary>
+        Wow = 1
+    }
+}

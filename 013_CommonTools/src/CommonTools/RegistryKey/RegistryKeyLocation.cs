@@ -1,0 +1,12 @@
+namespace CommonTools.RegistryKey
+{
+	public enum RegistryKeyLocation
+	{
+		/// <summary>
+		/// Default, or a choice between the HKCU and HKLM registry hives.
+		/// </summary>
+		Default,
+		Hkcu,
+		Hklm
+	}
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Calls are expected in the order Prepare, Process, Finish.
+/// </summary>
+public interface IFrameProcessor
+{
+	void Prepare();
+
+	void Process();
+
+	void Finish();
+}

@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// The string argument is not stored.
+/// </summary>
+internal class McObfuscationAttribute : Attribute
+{
+	public McObfuscationAttribute(string value)
+	{
+	}
+}

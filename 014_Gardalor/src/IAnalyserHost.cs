@@ -1,0 +1,40 @@
+using System;
+using Gardalor;
+using Gardalor.ConfigProviding;
+using Gardalor.RealTimeFrameProviding;
+using GardalorServer;
+
+/// <summary>
+/// Combines analyser queries with the lifecycle and control calls for every channel's analyser.
+/// </summary>
+interface IAnalyserHost : IChannelAnalysers, IService
+{
+    void SetAnalysersEnabled(bool offlineMode);
+
+    void InitializeAnalysersFabric(ArchiveWriter archiveWriter, ArchiveSynchronizer archiveSynchronizing, IReplicationArchiveProvider replicationArchiveProvider);
+
+    ChannelAnalyser CreateAndAddChannelAnalyser(Guid channelId, ServerEventReceiver serverEventReceiver, ChannelInServerType channelType);
+
+    void StartAll();
+    void StopAll();
+
+    void Reinitialize();
+
+    void Shutdown();
+
+    /// <summary>
+    /// Sets how many channels may have analysers.
+    /// </summary>
+    void SetChannelLimit(int count);
+
+    /// <summary>
+    /// The per-channel calls take the channel id used by the query methods.
+    /// </summary>
+    void StopChannel(Guid channelId);
+    void StartChannel(Guid channelId);
+    void RestartChannel(Guid channelId);
+
+    void Pause();
+    void Resume();
+    void Flush();
+}

@@ -1,0 +1,10 @@
+using Gardalor.Config;
+using Gardalor;
+
+/// <summary>
+/// Carries only the license parameters, set from outside.
+/// </summary>
+class LicensedReservingService : ILicenseAware, IService
+{
+    public LicParams LicenseParameters { get; set; }
+}

@@ -1,0 +1,11 @@
+using System;
+
+class McObfuscationAttribute : System.Attribute
+{
+    /// <summary>
+    /// The argument is ignored; the attribute holds no state.
+    /// </summary>
+    public McObfuscationAttribute(string data)
+    {
+    }
+}

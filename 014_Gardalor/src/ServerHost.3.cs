@@ -1,0 +1,760 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Gardalor;
+using Gardalor.Common;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+
+#nullable enable
+
+public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwner, IChannelEvents, IChannelComponent
+{
+	/// <summary>
+	/// Starts a channel's analyser and its real-time streams. On a replication server only the
+	/// analyser from disabledChannelsById is started, and nothing else. For a reserved channel
+	/// nothing happens unless TryReserve succeeds. Throws KeyNotFoundException if the channel has
+	/// no analyser in the chosen dictionary.
+	/// </summary>
+	private void ApplyChannelStreams(Guid channelId, bool isReserved)
+	{
+		if (IsReplicationServer)
+		{
+			// activeChannelStreams is the single lock used for every analyser dictionary in this
+			// class, including replicationChannelsById and disabledChannelsById.
+			Dictionary<Guid, Analyser> lockObject = activeChannelStreams;
+			Boolean lockTaken = false;
+			try
+			{
+				EnterLock(lockObject, ref lockTaken);
+				if (disabledChannelsById.TryGetValue(channelId, out var replicationAnalyser))
+				{
+					StartAnalyser(replicationAnalyser);
+				}
+				else
+				{
+					LogInfo("Can't find ARM: ArchiveReplicationManager.Instance.MyReplicationChannels does not contains channelId");
+				}
+			}
+			finally
+			{
+				if (lockTaken)
+				{
+					ExitLock(lockObject);
+				}
+			}
+
+			return;
+		}
+
+		// Both the config entry and the real-time channel must exist; otherwise the call is only
+		// logged and no stream is touched.
+		var channel = FindChannel(GetChannelsConfig(Config), channelId);
+		if (channel == null || !rtChannels.ContainsKey(channelId))
+		{
+			LogInfo("Can't find ARM: commonConfig.GetChannel(channelId)==null || !rtChannels.ContainsKey(channelId)");
+			return;
+		}
+
+		var realTimeCameraChannel = rtChannels[channelId];
+		Analyser analyser;
+		if (isReserved)
+		{
+			// A failed reservation returns before any lock is taken or stream is started.
+			if (!channelRegistry2.TryReserve(channelId)) { return; }
+			Dictionary<Guid, Analyser> lockObject2 = activeChannelStreams;
+			Boolean lockTaken2 = false;
+			try
+			{
+				EnterLock(lockObject2, ref lockTaken2);
+				analyser = replicationChannelsById[channelId];
+			}
+			finally
+			{
+				if (lockTaken2)
+				{
+					ExitLock(lockObject2);
+				}
+			}
+		}
+		else
+		{
+			Dictionary<Guid, Analyser> lockObject1 = activeChannelStreams;
+			Boolean lockTaken1 = false;
+			try
+			{
+				EnterLock(lockObject1, ref lockTaken1);
+				analyser = activeChannelStreams[channelId];
+			}
+			finally
+			{
+				if (lockTaken1)
+				{
+					ExitLock(lockObject1);
+				}
+			}
+		}
+
+		// The analyser is started before event processing and auto-start, so frames that arrive
+		// once streams resume have an archive to go to.
+		StartAnalyser(analyser);
+		StartChannelEventProcessing(realTimeCameraChannel);
+		EnableChannelAutoStart(realTimeCameraChannel, ChannelStreamTypes.Stream1);
+		EnableChannelAutoStart(realTimeCameraChannel, ChannelStreamTypes.Stream2);
+		// Streams 3 and 4 get auto-start only when the channel defines additional streams. Streams
+		// 1 and 2 always get it.
+		if (HasAdditionalStreams(channel))
+		{
+			EnableChannelAutoStart(realTimeCameraChannel, ChannelStreamTypes.Stream3);
+			EnableChannelAutoStart(realTimeCameraChannel, ChannelStreamTypes.Stream4);
+		}
+
+		// Metadata receiving is explicitly stopped when disabled, so a channel re-applied after a
+		// config change drops metadata it received before.
+		if (IsMetadata1Enabled(channel))
+		{
+			StartChannelFrameReceiving(realTimeCameraChannel, ChannelStreamTypes.Metadata1);
+		}
+		else
+		{
+			StopChannelFrameReceiving(realTimeCameraChannel, ChannelStreamTypes.Metadata1);
+		}
+
+		if (IsMetadata2Enabled(channel))
+		{
+			StartChannelFrameReceiving(realTimeCameraChannel, ChannelStreamTypes.Metadata2);
+		}
+		else
+		{
+			StopChannelFrameReceiving(realTimeCameraChannel, ChannelStreamTypes.Metadata2);
+		}
+
+		if (channelRegistry != null)
+		{
+			// With push-to-cloud, the session is unregistered and the method returns. Otherwise
+			// the session is closed.
+			if (IsPushToCloudEnabled(channel))
+			{
+				UnregisterSession(channelRegistry, GetChannelGuid(channel));
+				return;
+			}
+
+			CloseSession(channelRegistry, GetChannelGuid(channel));
+		}
+	}
+
+	void IChannelControl.SetChannelMuted(Guid guid, bool isReserved)
+	{
+		RefreshChannel(guid, isReserved);
+	}
+
+
+	/// <summary>
+	/// Reverse of ApplyChannelStreams: stops events and frames, then switches the analyser's
+	/// channel set. The reserved path initializes the set, while the normal path releases it.
+	/// </summary>
+	private void RefreshChannel(Guid guid, bool isReserved)
+	{
+		SecChannel secChannel = FindChannel(GetChannelsConfig(Config), guid);
+		if (secChannel == null || !rtChannels.ContainsKey(guid))
+		{
+			LogInfo("Can't find ARM: commonConfig.GetChannel(channelId)==null || !rtChannels.ContainsKey(channelId)");
+			return;
+		}
+
+		RealTimeCameraChannel rtChannel = rtChannels[guid];
+
+		Analyser archive;
+
+		if (isReserved)
+		{
+			Dictionary<Guid, Analyser> lockObject = activeChannelStreams;
+			Boolean lockTaken = false;
+			try
+			{
+				EnterLock(lockObject, ref lockTaken);
+				archive = replicationChannelsById[guid];
+				// The reservation is released under the same lock that reads the analyser, so the
+				// lookup and the release happen as one step.
+				channelRegistry2.ReleaseReserve(guid);
+			}
+			finally
+			{
+				if (lockTaken)
+				{
+					ExitLock(lockObject);
+				}
+			}
+		}
+		else
+		{
+			Dictionary<Guid, Analyser> lockObject1 = activeChannelStreams;
+			Boolean lockTaken1 = false;
+			try
+			{
+				EnterLock(lockObject1, ref lockTaken1);
+				archive = activeChannelStreams[guid];
+			}
+			finally
+			{
+				if (lockTaken1)
+				{
+					ExitLock(lockObject1);
+				}
+			}
+		}
+
+		// Event processing stops before frames, so no events are produced from a half-stopped
+		// channel.
+		StopChannelEventProcessing(rtChannel);
+		FullyStopChannelFrames(rtChannel);
+		if (isReserved)
+		{
+			InitializeChannelSet(archive);
+		}
+		else
+		{
+			ReleaseChannelSet(archive);
+		}
+
+		// Each substream type is registered again with the multicast sender after the channel
+		// stops.
+		if (multicastSender != null &&
+			IsMulticastEnabled(secChannel))
+		{
+			foreach (SubStreamParameters parameters in GetSubStreams(GetChannelDefinition(rtChannel)))
+			{
+				RegisterStreamType(multicastSender, GetChannelId(rtChannel), GetSubStreamType(parameters));
+			}
+		}
+
+		if (channelRegistry != null && IsPushToCloudEnabled(secChannel))
+		{
+			CloseSession(channelRegistry, GetChannelGuid(secChannel));
+		}
+	}
+
+	/// <summary>
+	/// Initializes own, reserved and replication channels in that order. A failure on one channel
+	/// is logged, and loading then goes on with the next.
+	/// </summary>
+	private void LoadChannels()
+	{
+		foreach (var channelsDef in myChannelsDefs)
+		{
+			try
+			{
+				if (!IsChannelDisabled(channelsDef))
+				{
+					InitOneChannel(channelsDef, false);
+					ApplyChannelStreams(GetChannelGuid(channelsDef), false);
+				}
+				else
+				{
+					myDisabledChannelsDefs.Add(channelsDef);
+				}
+			}
+			catch (Exception ex)
+			{
+				LogException(ex, "[GetAllmyChannels] Error init channel from AArchiveManager: ");
+				// A channel that fails is marked disabled. Its partial entries in
+				// activeChannelStreams and rtChannels are removed, so later lookups treat it as
+				// absent.
+				myDisabledChannelsDefs.Add(channelsDef);
+				Dictionary<Guid, Analyser> lockObject = activeChannelStreams;
+				Boolean lockTaken = false;
+				try
+				{
+					EnterLock(lockObject, ref lockTaken);
+					if (activeChannelStreams.ContainsKey(GetChannelGuid(channelsDef)))
+					{
+						activeChannelStreams.Remove(GetChannelGuid(channelsDef));
+					}
+				}
+				finally
+				{
+					if (lockTaken)
+					{
+						ExitLock(lockObject);
+					}
+				}
+
+				if (rtChannels.ContainsKey(GetChannelGuid(channelsDef)))
+				{
+					rtChannels.Remove(GetChannelGuid(channelsDef));
+				}
+			}
+		}
+
+		{
+			IEnumerator<SecChannel> enumerator = channelRegistry2.MyAllReservedChannelsDefs.GetEnumerator();
+			try
+			{
+				while (MoveNext(enumerator))
+				{
+					var channelsDef2 = enumerator.Current;
+					try
+					{
+						if (!IsChannelDisabled(channelsDef2))
+						{
+							// Reserved channels are initialized here but not started. Streams
+							// start later, through OnChannelAdded or ApplyChangedChannels.
+							InitOneChannel(channelsDef2, true);
+						}
+						else
+						{
+							channelRegistry2.AddDisabledReserveChannel(channelsDef2);
+						}
+					}
+					catch (Exception ex2)
+					{
+						LogException(ex2, "[GetAllReservedChannels] Error init channel from AArchiveManager: ");
+						channelRegistry2.AddDisabledReserveChannel(channelsDef2);
+					}
+				}
+			}
+			finally
+			{
+				if (enumerator != null)
+				{
+					DisposeResource(enumerator);
+				}
+			}
+			// Errors in replication channels are only logged, with no cleanup and no entry in a
+			// disabled list.
+			foreach (var channelsDef3 in _myReplicationChannelsDefs)
+			{
+				try
+				{
+					if (!IsChannelDisabled(channelsDef3))
+					{
+						InitOneChannel(channelsDef3, false);
+						ApplyChannelStreams(GetChannelGuid(channelsDef3), false);
+					}
+				}
+				catch (Exception ex3)
+				{
+					LogException(ex3, "[GetAllmyChannels] Error init channelsDef: ");
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Re-applies every changed channel list and then clears them. An exception is rethrown, which
+	/// skips the clears at the end, so the change lists stay as they were.
+	/// </summary>
+	private void ApplyChangedChannels()
+	{
+		myDisabledChannelsDefs.Clear();
+		foreach (var channelsDef in myChannelsDefs)
+		{
+			if (IsChannelDisabled(channelsDef))
+			{
+				myDisabledChannelsDefs.Add(channelsDef);
+			}
+		}
+
+		foreach (var channelsDef2 in changeChannels)
+		{
+			try
+			{
+				if (!IsChannelDisabled(channelsDef2))
+				{
+					InitOneChannel(channelsDef2, false);
+					ApplyChannelStreams(GetChannelGuid(channelsDef2), false);
+				}
+			}
+			catch (Exception ex)
+			{
+				LogException(ex, "[changeChannels] Error on init channelsDef: ");
+				throw;
+			}
+		}
+
+		channelRegistry2.RefreshDisabledChannels();
+		foreach (var channelsDef3 in channelRegistry2.ChangeReservedChannels)
+		{
+			try
+			{
+				if (!IsChannelDisabled(channelsDef3))
+				{
+					InitOneChannel(channelsDef3, true);
+					// A changed reserved channel gets its streams started only when IsMyChannel is
+					// true. Otherwise it is only initialized.
+					if (IsMyChannel(GetChannelGuid(channelsDef3)))
+					{
+						ApplyChannelStreams(GetChannelGuid(channelsDef3), true);
+					}
+				}
+			}
+			catch (Exception ex2)
+			{
+				LogException(ex2, "[changeReservedChannels] Error on init channelsDef: ");
+				throw;
+			}
+		}
+
+		foreach (var channelsDef4 in _changeReplicationChannels)
+		{
+			try
+			{
+				if (!IsChannelDisabled(channelsDef4))
+				{
+					InitOneChannel(channelsDef4, false);
+					ApplyChannelStreams(GetChannelGuid(channelsDef4), false);
+				}
+			}
+			catch (Exception ex3)
+			{
+				LogException(ex3, "[changeReservedChannels] changeReplicationChannels: Error on init channelsDef: ");
+				throw;
+			}
+		}
+
+		changeChannels.Clear();
+		channelRegistry2.ClearChangeReservedChannels();
+		_changeReplicationChannels.Clear();
+	}
+
+	/// <summary>
+	/// Routes a plugin command to the channel's analyser. activeChannelStreams is checked first,
+	/// then replicationChannelsById. Returns null when neither holds the id.
+	/// </summary>
+	public Object ProcessPluginCommand(Guid channelId, Int32 clientId, Guid pluginId, Object cmdObj)
+	{
+		Analyser archive;
+		Dictionary<Guid, Analyser> lockObject = activeChannelStreams;
+		Boolean lockTaken = false;
+		try
+		{
+			EnterLock(lockObject, ref lockTaken);
+			if (!activeChannelStreams.TryGetValue(channelId, out archive) &&
+				!replicationChannelsById.TryGetValue(channelId, out archive))
+			{
+				return null;
+			}
+		}
+		finally
+		{
+			if (lockTaken)
+			{
+				ExitLock(lockObject);
+			}
+		}
+
+		// The request runs outside the lock, so a slow plugin does not block channel start and
+		// stop.
+		return ProcessChannelRequest(archive, clientId, pluginId, cmdObj);
+	}
+
+	/// <summary>
+	/// At shutdown, state is written into the licence blob only when the licence is valid.
+	/// SerializedState is cleared in both cases. The parameter save runs in its own try, so it
+	/// still happens when the first part fails.
+	/// </summary>
+	private void SaveLicenseState()
+	{
+		try
+		{
+			if (CheckLicenseValidity())
+			{
+				ServerSettings serverSettings = ServerSettings;
+				Boolean lockTaken = false;
+				try
+				{
+					EnterLock(serverSettings, ref lockTaken);
+					if (SerializedState != null)
+					{
+						Byte[] array = ReadLicenseBytes();
+						// Each version slot copies 252 bytes of state to a 312-byte record after a
+						// 24-byte header, shifted by ArchiveIntervalMinutes. For example, slot 1
+						// with an offset of 0 writes bytes 336..587.
+						for (Int32 i = 0; i < GetLicenseVersion(); i++)
+						{
+							CopyBytes(SerializedState, i * 252, array, 24 + i * 312 + ArchiveIntervalMinutes, 252);
+						}
+
+						UpdateLicenseBlob(AppPaths2.LicenseStorage, array);
+					}
+
+					SerializedState = null;
+				}
+				finally
+				{
+					if (lockTaken)
+					{
+						ExitLock(serverSettings);
+					}
+				}
+			}
+
+			isInitializedOnce = false;
+			if (DebugFlags.TraceEnabled)
+			{
+				LogDebug(this, Wmsg.Application_ShuttingDown);
+			}
+		}
+		catch (Exception exception)
+		{
+			LogException(exception, Wmsg.Server_Run_Exception1);
+		}
+
+		try
+		{
+			SaveLicenseParameters(channelOptions, LicenseParameters);
+		}
+		catch (Exception exception2)
+		{
+			LogException(exception2, Wmsg.Server_Run_Exception5);
+		}
+	}
+
+	/// <summary>
+	/// Lock-free add/remove: CompareExchange retries until no other thread has replaced
+	/// ConfigChanged between the read and the write.
+	/// </summary>
+	public event EventHandler Changed
+	{
+		add
+		{
+			EventHandler eventHandler = ConfigChanged;
+			EventHandler eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler value2 = (EventHandler)CombineDelegates(eventHandler2, value);
+				eventHandler = Interlocked.CompareExchange(ref ConfigChanged, value2, eventHandler2);
+			}
+			while ((object)eventHandler != eventHandler2);
+		}
+		remove
+		{
+			EventHandler eventHandler = ConfigChanged;
+			EventHandler eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler value2 = (EventHandler)RemoveDelegate(eventHandler2, value);
+				eventHandler = Interlocked.CompareExchange(ref ConfigChanged, value2, eventHandler2);
+			}
+			while ((object)eventHandler != eventHandler2);
+		}
+	}
+
+	private void RaiseChanged()
+	{
+		// The handler is copied to a local first, so a concurrent remove cannot null it between
+		// the check and the invoke.
+		EventHandler eventHandler = ConfigChanged;
+		eventHandler?.Invoke(this, CreateEmptyEventArgs());
+	}
+
+	public void HandleCoreEvent(ComponentBuilder mClient)
+	{
+	}
+
+	/// <summary>
+	/// Resolves every dependency up front. It must run before Run and InitializeServices, which use
+	/// these fields.
+	/// </summary>
+	public void Construct(IServiceLocator serviceLocator)
+	{
+		frameProviderFactory = serviceLocator.Resolve<ArchiveWriterFactory>();
+		_LaObuNLcamzXus07GZV85jY3K3w = serviceLocator.Resolve<ArchiveService>();
+		_jvfxeJ7FGnsbNr8DFvQoNLiPQ2u = serviceLocator.Resolve<CleanupService>();
+		_isycO66E0QmVkQ1j7UVdJidDi1xA = serviceLocator.Resolve<ShutdownTask>();
+		_00BeYpBmZ28LPRk4fFHOOGE9xqq = serviceLocator.Resolve<ScheduledWork>();
+		frameSource = serviceLocator.Resolve<ChannelRegistry2>();
+		channelContext = serviceLocator.Resolve<ChannelArchiveContext>();
+		licenseConfigSource = serviceLocator.Resolve<ConnectionSource>();
+		_PJDau6uGHnA6xoFT3s6v9p3Qp5m = serviceLocator.Resolve<LicenseStore>();
+		_singleServerConfigReader = serviceLocator.Resolve<ISingleServerConfigReader>();
+		_singleServerConfigWriter = serviceLocator.Resolve<ISingleServerConfigWriter>();
+		_HXIaNvZqFzsAORyc3iJfSZa3doX = serviceLocator.Resolve<ServerStatusService>();
+		channelProviders = serviceLocator.ResolveAll<ChannelDefinition>();
+		_commonConfigReader = serviceLocator.Resolve<ICommonConfigReader>();
+		_authorizator = serviceLocator.Resolve<IAuthorizator>();
+		_channelsConfigReader = serviceLocator.Resolve<IChannelsConfigReader>();
+		_cxbfE9Jaba5ml0nh2Vm4U7HR96z = serviceLocator.Resolve<EventStore>();
+		_0yQW5wJXzo7MEKKcCDXApFimW4c = serviceLocator.Resolve<ConfigService>();
+		DebugFlags.Services = serviceLocator.Resolve<ServiceContract>();
+
+		WriteLogMessage(ServerMessages.Constructed);
+	}
+
+	public void Run(AlarmReporter appTerminator)
+	{
+		ArchiveInfoRequestRunner runner = new ArchiveInfoRequestRunner();
+		runner.Host = this;
+		runner.AppTerminator = appTerminator;
+		alarmReporter = runner.AppTerminator;
+		DispatchEvent(this);
+		RegisterServiceComponent(this);
+		// Shutdown goes through ShutdownWorker, whose steps each catch their own exceptions so
+		// that Release still runs.
+		LoggerFactory.ShutdownCallback = ShutdownWorker;
+		StartTask(CreateTask(runner.Run, TaskCreationOptions.LongRunning));
+	}
+
+	private void ShutdownWorker()
+	{
+		try
+		{
+			ReportServerProblem(ServerProblems.ServiceStopped);
+		}
+		catch (Exception e)
+		{
+			LogException(e, "");
+		}
+
+		try
+		{
+			Release();
+		}
+		catch (Exception e2)
+		{
+			LogException(e2, "");
+		}
+	}
+
+	private void InitializeServices()
+	{
+		_4yALiW8BsDDnrVCHPpKaJ8sH6mk = new ServerStatusMonitor(_singleServerConfigReader, _HXIaNvZqFzsAORyc3iJfSZa3doX);
+		_pxKIdVZfJW0g320aInUsswG7YPl = GetServerContext();
+		_serverRealTimeSystemEventsChannel = CreateServerRealTimeSystemEventsChannel();
+		logger = GetMcLogger();
+		instance = this;
+		Thread thread = CreateThread(new ThreadStart(RunMaintenanceLoop), GetThreadStackSize());
+		SetThreadBackground(thread, true);
+		SetThreadName(thread, Wmsg.HalThread);
+		StartThread(thread);
+		commandLineArgs = CreateCommandLineArgs() ?? NewCommandLineArgs();
+		if (!IsPerformanceCountersDisabled(debugServerParams))
+		{
+			ResetLifecycle();
+		}
+
+		// SystemStarted stays false while the server starts under syncRoot, and is set to true
+		// only after StartServer returns.
+		IpDevicesCommon.SystemStarted = false;
+		ContextScope scope = GetContextScope(GetServerContext());
+		timerDispatcher = GetScopeHandle(scope);
+		DisposeScopeHandle(timerDispatcher);
+		ServerBootstrap.Initialize();
+		LoadServerConfig(_PJDau6uGHnA6xoFT3s6v9p3Qp5m);
+		object syncRoot = _oV479Du8TorPM6hYoe1pgHlDaiF;
+		bool lockTaken = false;
+		try
+		{
+			EnterLock(syncRoot, ref lockTaken);
+			StartServer();
+		}
+		finally
+		{
+			if (lockTaken)
+			{
+				ExitLock(syncRoot);
+			}
+		}
+
+		IpDevicesCommon.SystemStarted = true;
+		if (!IsPerformanceCountersDisabled(debugServerParams))
+		{
+			CompleteLifecycle();
+		}
+
+		SetAllChannelsEnabled(_SP85YR79ZyR4esHdyyajChekSYe);
+		NotifyEventSystem(ChannelId);
+		CoreEvent coreEvent = CreateCoreEvent(CreateServerStartedEvent(), GetEventInitiator(SystemInitiatorTypes.Server), EventCategories.System);
+		DistributeCoreEvent(coreEvent);
+	}
+
+	private void LogEnvironmentInfo()
+	{
+		IMcLogger mcLogger = CreateLogger(Wmsg.Server_Run);
+		string passportPath = CombinePath(AppPaths2.ConfigDirectory, "CheckContaintPassportInConfigFile");
+		bool passportExists = FileExists(passportPath);
+		string signaturePath = CombinePath(AppPaths2.ConfigDirectory, "CheckPassportSignaturelInConfigFile");
+		bool signatureExists = FileExists(signaturePath);
+		WriteLog(mcLogger, ConcatThreeStrings(Wmsg.Optional_options, FormatTextTwo("CheckContaintPassportInConfigFile: {0} {1}", passportPath, (object)passportExists), FormatTextTwo("CheckPassportSignaturelInConfigFile: {0} {1}", signaturePath, (object)signatureExists)));
+		string driverPath = CombinePath(GetAppVersion(), Wmsg.CheckCameraDriverExists);
+		bool driverExists = FileExists(driverPath);
+		string storeRulesPath = CombinePath(GetAppVersion(), "CheckPassportSignaturelInConfigFile");
+		bool storeRulesExists = FileExists(storeRulesPath);
+		string demoModePath = CombinePathThree("S", "DemoMode", "Startup");
+		bool demoModeExists = FileExists(demoModePath);
+		WriteLog(mcLogger, ConcatFourStrings("debug_options", FormatTextTwo("CheckCameraDriverExists: {0} {1}", driverPath, (object)driverExists), FormatTextTwo("CheckStoreRulesEnabled: {0} {1}", storeRulesPath, (object)storeRulesExists), FormatTextTwo("DemoMode: {0} {1}", demoModePath, (object)demoModeExists)));
+	}
+
+	private void LoadServerConfig(LicenseStore licenseStore)
+	{
+		LogEnvironmentInfo();
+		// A command-line port other than -1 overrides the stored one. A resulting 0 falls back to
+		// 8080.
+		configuredPort = GetCommandLineServerPort(commandLineArgs) != -1 ? GetCommandLineServerPort(commandLineArgs) : ReadServerPort(_singleServerConfigReader);
+		if (configuredPort == 0)
+		{
+			configuredPort = 8080;
+		}
+
+		serverId = ReadServerId(_singleServerConfigReader);
+		// An empty GUID means this is the first start. A new id is generated, persisted through
+		// the writer, and logged.
+		if (serverId == Guid.Empty)
+		{
+			serverId = GenerateServerId(_singleServerConfigWriter);
+			WriteLog(errorLogger, FormatText("Server GUID generated at first start: {0}", (object)serverId));
+		}
+
+		channelOptions = GetChannelLicense(licenseStore, configuredPort);
+		// The reserve manager is created before the change subscriptions, because the
+		// OnChannelAdded and OnChannelReleased handlers use it.
+		channelRegistry2 = new ReservedChannelsManager(this);
+		SubscribeSingleServerConfigChanged(channelOptions, OnSingleServerConfigChanged);
+		SubscribeAvailabilityChanged(channelOptions, UpdateAvailability);
+		SubscribeRevisionChanged(channelOptions, OnChannelAdded);
+		SubscribeServerChanged(channelOptions, OnChannelReleased);
+		SingleServerConfig singleServerConfig = ReadSingleServerConfig(_singleServerConfigReader);
+		CommonConfig commonConfig = singleServerConfig?.Config;
+		// A clone is applied, not the reader's own CommonConfig instance. With no config the
+		// server keeps running with _cmnConf null and only logs it.
+		_cmnConf = commonConfig == null ? null : CloneCommonConfig(commonConfig);
+		if (_cmnConf != null)
+		{
+			WriteLog(errorLogger, ConcatStrings("    ", FormatTextTwo("{0}, {1}", (object)GetRevisionId(_cmnConf), (object)GetSecChannelsCount(GetChannelsConfig(_cmnConf)))));
+			ApplyCommonConfig();
+			return;
+		}
+
+		WriteLog(errorLogger, "commonConfigNotNull==null");
+	}
+
+	private void OnSingleServerConfigChanged(SingleServerConfig singleServerConfig)
+	{
+		// isApplyingConfig is not reset if SetNewCommonConfig throws.
+		isApplyingConfig = true;
+		SetNewCommonConfig(singleServerConfig.Config);
+		isApplyingConfig = false;
+	}
+
+	private void UpdateAvailability(AvailabilityStatus status)
+	{
+		bool flag = status == AvailabilityStatus.Healthy;
+		_HXIaNvZqFzsAORyc3iJfSZa3doX.IsAvailable = flag;
+	}
+
+	private void OnChannelReleased(Guid guid)
+	{
+		RefreshChannel(guid, true);
+	}
+
+	private void OnChannelAdded(Guid guid)
+	{
+		ApplyChannelStreams(guid, true);
+	}
+}

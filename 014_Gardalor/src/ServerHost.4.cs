@@ -1,0 +1,481 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Gardalor;
+using Gardalor.Archiving;
+using Gardalor.Config;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.Util;
+
+public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwner, IChannelEvents, IChannelComponent
+{
+    private void InitializeServer()
+    {
+        if (isFirstRun)
+        {
+            LogInfo(Module.aa<string>(2782578569u));
+            LogForServer(this, Module.aa<string>(2782578569u));
+            RunShutdownHandler(GetShutdownHandler(_pxKIdVZfJW0g320aInUsswG7YPl));
+        }
+
+        DebugFlags.VerboseLogging = FileExists(CombinePath(GetInstallationPath(), Module.w<string>(316394765u)));
+        DebugFlags.TestMode = FileExists(CombinePath(GetInstallationPath(), Module.w<string>(2538497106u)));
+
+        // A server already in Error, a failed server check or an invalid licence stops start-up
+        // here. Settings, timers and channels are not touched.
+        if (ServerState == ServerStates.Error || !ServerChecks() || !CheckLicenseValid())
+        {
+            ServerState = ServerStates.Error;
+            return;
+        }
+        serverSettings = ReadServerSettings(_singleServerConfigReader);
+
+        // When no stored settings can be read, fresh ones are generated and written, so
+        // serverSettings is never null past this point.
+        if (serverSettings == null)
+        {
+            serverSettings = GenerateServerSettings(_singleServerConfigWriter);
+        }
+
+        LogInfo(Module.w<string>(2836971878u));
+        LogForServer(this, Module.y<string>(4034725083u));
+
+        StartNetSecurity();
+        StartForbidDisconnectUserThread();
+
+        // Once initCounter exceeds MaxRetryCount, start-up gives up in the Stopped state. This
+        // happens after network security and the disconnect thread have already started.
+        if (initCounter > MaxRetryCount)
+        {
+            ServerState = ServerStates.Stopped;
+            LogInfo(Module.z<string>(1973478065u));
+            LogForServer(this, Module.aa<string>(229807120u));
+            return;
+        }
+        DiagnosticsState timerService = GetDiagnosticsState(_pxKIdVZfJW0g320aInUsswG7YPl);
+        healthCheckTask = timerService.RegisterRepeatedTask(
+            TimeSpan.FromMinutes(5),
+            SDKCommon.DefaultPluginDispatcherPriority,
+            OnConfigChanged,
+            timerDispatcher);
+        healthCheckTask.Start();
+        hasLicenseFile = File.Exists(Path.Combine(AppPaths.GetDataDirectory(), Module.w<string>(3865175131u)));
+        hasSecondaryLicenseFile = File.Exists(Path.Combine(AppPaths.GetDataDirectory(), Module.w<string>(747648474u)));
+
+        // Frame statistics are gathered only when statistics are enabled or the licence file
+        // exists. The task fires every second, averaging over 5 s and 30 s windows.
+        if (LoggerFactory.IsStatisticsEnabled() || hasLicenseFile)
+        {
+            LoggerFactory.RegisterLog(Module.v<string>(3727890733u), Module.z<string>(789437856u));
+
+            FrameStatisticsState avgShrinkedFramesSpeedTimerCallback = new FrameStatisticsState
+            {
+                owner = this,
+                currentOutputLogger = LoggerFactory.GetLog(Module.y<string>(3059384381u)),
+                intervalCount = 0,
+                frameCount = 0,
+                shrinkedFrameCount = 0,
+                droppedFrameCount = 0,
+                lastFrameCount = 0,
+                frameCounters = new FrameCounterSet(),
+                avgShrinkedFramesSpeedIn5Sec = new FlowPerSecondStatistics(5000),
+                avgShrinkedFramesSpeedIn30Sec = new FlowPerSecondStatistics(30000),
+            };
+
+            statsTask = timerService.RegisterRepeatedTask(
+                TimeSpan.FromSeconds(1),
+                SDKCommon.DefaultPluginDispatcherPriority,
+                avgShrinkedFramesSpeedTimerCallback.OnTimer,
+                timerDispatcher);
+        }
+        // Common config is required from here on. Its absence is fatal and is thrown instead of
+        // setting Error.
+        if (_cmnConf == null)
+        {
+            throw new GardalorException(Module.w<string>(200074277u));
+        }
+        Console.WriteLine(Module.aa<string>(1060755556u));
+        ClientNotifier.Write(this, Module.aa<string>(1060755556u));
+        LoadCommonConfig();
+        Console.WriteLine(Module.y<string>(1661773529u));
+        ClientNotifier.Write(this, string.Format(Module.y<string>(540697953u), ServerState));
+
+        IsReplicationServer = Config.IsReplicationServer(ChannelId);
+
+        LoggerFactory.GetLog(Module.aa<string>(329286568u)).LogInfo(string.Format(Module.z<string>(1080457521u), IsReplicationServer));
+
+        // Channel definitions are replaced under channelsLock2 so readers never see a
+        // half-assigned list. The multicast filter below reads the field outside the lock.
+        lock (channelsLock2)
+        {
+            myChannelsDefs = Config.GetServerChannels(ChannelId);
+        }
+
+        myMulticastChannelsDefs = myChannelsDefs
+            .Where(x => DelegateCache.IsMulticastChannel(x))
+            .ToList();
+        _myReplicationChannelsDefs = Config.GetReplicationChannels(ChannelId);
+
+        List<SecChannel> serverReservedChannels = Config.GetServerReservedChannels(ChannelId);
+        channelRegistry2.FillMyReservedChannels(serverReservedChannels);
+
+        // This must run after the channel and reservation lists are read and before licence usage
+        // is counted. Otherwise the used licence figures would include channels that are about to
+        // be removed.
+        DisableUnlicensedChannels();
+        UsedLicenses = LicenseCheckHelper.GetUsedLicParams(Config, ChannelId);
+        ClientNotifier.Write(this, Module.v<string>(78911298u) + LicenseCheckHelper.GetLicLogStr(UsedLicenses));
+
+        Console.WriteLine(Module.aa<string>(503863861u));
+        ClientNotifier.Write(this, Module.z<string>(3767913508u));
+        lock (channelsLock2)
+        {
+            // Counted cameras are own channels plus all reserved channels plus the stored offset.
+            // Reserved channels must already be filled and unlicensed channels disabled above, or
+            // the count is off.
+            cameraUsageCounts[LicenseParameters.MaxCameras] = myChannelsDefs.Count + channelRegistry2.MyAllReservedChannelsDefs.Count() + driveFreeSpaceHistory[LicenseParameters.MaxCameras];
+        }
+
+        if (isFirstRun)
+        {
+            Console.WriteLine(Module.w<string>(3683020847u));
+            ClientNotifier.Write(this, Module.y<string>(598630918u));
+            PrepareFirstRun();
+        }
+        else
+        {
+            RefreshRunningState();
+        }
+
+        noiseTableB[LicenseParameters.MaxServers] = Config.ServersCount + noiseTableA[LicenseParameters.MaxServers];
+
+        Console.WriteLine(Module.z<string>(323432900u));
+        ClientNotifier.Write(this, Module.v<string>(2510407736u));
+
+        // On first run the archive is restarted so it starts from a known state, even if something
+        // left it running.
+        if (isFirstRun)
+        {
+            if (archiveManager.GetState() != ArchiveSystemState.NotActive)
+            {
+                Console.WriteLine(Module.y<string>(3612454933u));
+                ClientNotifier.Write(this, Module.v<string>(4124641250u));
+                archiveManager.Stop();
+                Console.WriteLine(Module.w<string>(516118843u));
+                ClientNotifier.Write(this, Module.z<string>(3452082427u));
+            }
+            archiveManager.Start();
+            Console.WriteLine(Module.w<string>(1872379731u));
+            ClientNotifier.Write(this, Module.z<string>(1686002888u));
+        }
+        Console.WriteLine(Module.aa<string>(2932774259u));
+        ClientNotifier.Write(this, Module.v<string>(723426882u));
+
+        // The replication config is accepted only if it belongs to this archive. A read failure is
+        // logged and leaves the previous config in place.
+        if (isFirstRun)
+        {
+            if (IsReplicationServer)
+            {
+                lock (replicationLock)
+                {
+                    try
+                    {
+                        ArchiveReplicationConfig repConfig = ArchiveReplicationConfig.Deserialize(AppPaths2.ReplicationConfigPath);
+                        if (repConfig != null && repConfig.ArchiveId == archiveManager.Descriptor.ArchiveId)
+                        {
+                            archiveReplicationConfig = repConfig;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        LoggerFactory.LogException(ex, Module.y<string>(1099510199u));
+                    }
+                }
+            }
+            lock (channelsLock2)
+            {
+                LoadChannels();
+            }
+        }
+        else if (isInitialized)
+        {
+            lock (channelsLock2)
+            {
+                ReloadChannels();
+            }
+        }
+
+        Console.WriteLine(Module.v<string>(1257544405u));
+        ClientNotifier.Write(this, Module.y<string>(1240706661u));
+        if (HasMyChannels)
+        {
+            // The multicast sender is built on first run or if an earlier attempt failed and left
+            // it null. Otherwise it is only restarted.
+            if (isFirstRun || multicastSender == null)
+            {
+                ClientNotifier.Write(this, Module.v<string>(1518662694u));
+
+                try
+                {
+                    ConfigBuilder serverCommandsConfigProvider = _pxKIdVZfJW0g320aInUsswG7YPl.CreateConfigBuilder();
+                    if (Config.MulticastPort > 0)
+                        serverCommandsConfigProvider.AddPortMapping(Config.MulticastPort, Module.y<string>(1546509240u));
+                    if (Config.MulticastAltPort > 0)
+                        serverCommandsConfigProvider.AddPortMapping(Config.MulticastAltPort, Module.z<string>(3505249747u));
+
+                    multicastSender = new MulticastSender(
+                        Module.w<string>(1142651250u),
+                        ServerSettings.MulticastInterfaceMacAddress,
+                        Config.MulticastPort);
+                    ((IStartable)multicastSender).Start();
+                }
+                catch (OutOfMemoryException)
+                {
+                    // Out-of-memory is rethrown. Any other multicast failure is logged and
+                    // start-up carries on without a sender.
+                    throw;
+                }
+                catch (Exception ex)
+                {
+                    ClientNotifier.LogException(this, ex, Module.v<string>(2427503622u));
+                }
+            }
+            else
+            {
+                multicastSender.Restart();
+            }
+        }
+
+        Console.WriteLine(Module.z<string>(1897738438u));
+        ClientNotifier.Write(this, Module.y<string>(2856919824u));
+        RealTimeCameraChannel.RunEventProcessorsThreads();
+        Console.WriteLine(Module.y<string>(526966763u));
+        ClientNotifier.Write(this, Module.z<string>(2234836447u));
+        StartLicenseMonitor();
+        Random rand = new Random();
+        // Sync period in ms is (MaxRetryCount + r) * ArchiveIntervalMinutes * 1000, with 0 <= r <
+        // MaxRetryCount. For example, MaxRetryCount 3, ArchiveIntervalMinutes 5 and r 1 give 4 * 5
+        // * 1000 = 20000 ms. The random part spreads servers so they do not all sync at once.
+        int miliseconds = (MaxRetryCount + rand.Next(MaxRetryCount)) * 
+            ArchiveIntervalMinutes * 1000;
+        // Test mode divides the period by 100 so timers fire quickly. 20000 ms becomes 200 ms.
+        if (DebugFlags.TestMode)
+            miliseconds /= 100;
+        ServerTimers.SyncTimer = new Timer(ServerTimers.OnSyncTimer, null, miliseconds, miliseconds);
+        DebugFlags.GatewayEnabled = !ServerSettings.GatewaySettings.ForbidGateway;
+        DebugFlags.ProxyEnabled = !ServerSettings.GatewaySettings.ForbidProxy;
+        // The previous refresh task is cancelled first so repeated initialisation never leaves two
+        // of them running.
+        if (refreshTask != null) refreshTask.Cancel();
+        if (DebugFlags.VerboseLogging)
+        {
+            ClientNotifier.Write(this, Module.y<string>(832769342u));
+        }
+        refreshTask = timerService.RegisterRepeatedTask(
+            TimeSpan.FromMinutes(13).Add(TimeSpan.FromSeconds(6)),
+            SDKCommon.DefaultPluginDispatcherPriority,
+            OnRestartTimer,
+            instance.timerDispatcher);
+
+        workerThread = new Thread(WorkerLoop)
+        {
+            IsBackground = true,
+            Name = Module.z<string>(196765062u),
+        };
+        workerThread.Start();
+
+        Console.WriteLine(Module.v<string>(848912943u));
+        ClientNotifier.Write(this, Module.y<string>(439766495u));
+        // The health check period starts from ArchiveIntervalMinutes instead of MaxRetryCount, so
+        // it differs from the sync period even with the same random draw.
+        int miliseconds1 = ((ArchiveIntervalMinutes) + rand.Next(MaxRetryCount)) * ArchiveIntervalMinutes * 1000;
+        if (DebugFlags.TestMode)
+            miliseconds1 /= 100;
+        // This period is 24 times the health check formula, so licence expiry is checked far less
+        // often. The int product can overflow if ArchiveIntervalMinutes or MaxRetryCount grow
+        // large.
+        int miliseconds2 = ((ArchiveIntervalMinutes) + rand.Next(MaxRetryCount)) * ArchiveIntervalMinutes * 1000 * 24;
+        if (DebugFlags.TestMode)
+            miliseconds2 = miliseconds2 / 10000;
+
+        ServerTimers.HealthCheckTimer = new Timer(OnHealthCheckTimer, null, miliseconds1, miliseconds1);
+        ServerTimers.LicenseExpiryTimer = new Timer(OnLicenseExpiryTimer, null, miliseconds2, miliseconds2);
+
+        if (LicenseCheckHelper.ServerHasInterserverReservingLicenseError(Config, ChannelId, LicenseParameters.MaxReservedChannels))
+        {
+            DebugFlags.ReportProblem(ServerProblems.IsBadSettingListMaxReservedChanngels);
+        }
+
+        if (channelRegistry2.IsReservationActive(LicenseParameters.MaxReservedChannels))
+        {
+            ClientNotifier.Write(this, Module.y<string>(2143179926u));
+        }
+
+        // The maintenance period uses a fixed base of 40 instead of MaxRetryCount. With
+        // ArchiveIntervalMinutes 5 and r 0 it is 40 * 5 * 1000 = 200000 ms.
+        int miliseconds3 = (40 + rand.Next(MaxRetryCount)) * ArchiveIntervalMinutes * 1000;
+        if (DebugFlags.TestMode)
+            miliseconds3 /= 100;
+        ServerTimers.MaintenanceTimer = new Timer(ServerTimers.OnMaintenanceTimer, null, miliseconds3, miliseconds3);
+
+        // Cleared last, so every first-run branch above sees true for the whole pass.
+        if (isFirstRun)
+        {
+            isFirstRun = false;
+        }
+    }
+
+    private bool CheckLicenseValid()
+    {
+        if (HasIncorrectLicense(channelOptions, LicenseParameters))
+        {
+            LogInfo(Module.w<string>(3448157181u));
+
+            LogForServer(this, Module.z<string>(1880015998u));
+            ReportServerProblem(ServerProblems.IsUsingMoreLicensedCamerasThenAvaliable);
+            return false;
+        }
+        return true;
+    }
+
+    private List<SecChannel> GetChannelsToDisable(LicParams licParams, CommonConfig config)
+    {
+        List<SecChannel> channelsDefsToRemove = new List<SecChannel>();
+        // Количество каналов для отключения, чтобы обеспечить работоспособность системы
+        var exceedingChannels = GetExcessChannels(licParams, config, serverId);
+        // No excess means no removal and no log entry.
+        if (exceedingChannels.Count == 0)
+        {
+            return new List<SecChannel>();
+        }
+
+        string nm = Module.v<string>(1006572283u);
+        foreach (var camId in exceedingChannels.Keys)
+        {
+            // The found channel may be null. ToStringIfNotNull copes with that for the log, but
+            // the null is still added to the list.
+            var desc = FindChannel(GetSecChannels(config), camId);
+            nm = ConcatStrings(nm, FormatTextThree(Module.w<string>(231879830u), ToStringIfNotNull(desc), camId, exceedingChannels[camId]));
+            channelsDefsToRemove.Add(desc);
+        }
+
+        LogForServer(this, nm);
+
+        return channelsDefsToRemove;
+    }
+
+    private void DisableUnlicensedChannels()
+    {
+        try
+        {
+            // Channels are removed under channelsLock, and both the channel list and its bindings
+            // go for each camera. Errors are logged only, so start-up goes on with whatever has
+            // been removed so far.
+            lock (channelsLock)
+            {
+                List<SecChannel> channelsDefsToRemove = GetChannelsToDisable(licenseParameters, _cmnConf);
+
+                if (channelsDefsToRemove.Count > 0)
+                {
+                    foreach (SecChannel channelDef in channelsDefsToRemove)
+                    {
+                        RemoveSecChannel(GetSecChannels(Config), GetCameraId(channelDef));
+                        Config.ChannelsBindings.Remove(GetCameraId(channelDef));
+                    }
+                }
+            }
+        }
+
+        catch (Exception e)
+        {
+            LogException(e, Module.aa<string>(2865262266u));
+        }
+    }
+
+    private static bool VerifyInstalledFileHash()
+    {
+        string fileHash = ComputeFileMd5(CombinePath(GetInstallationPath(), Module.y<string>(3744458617u)));
+        return AreStringsEqual(Module.w<string>(3382323385u), fileHash);
+    }
+
+    private void StartLicenseMonitor()
+    {
+        // The monitor is created only when RTSP is enabled and none exists yet, so repeated calls
+        // do not replace it.
+        if (!IsRtspEnabled(GetRtspServerSettings(ServerSettings)))
+            return;
+
+        if (licenseMonitor != null)
+            return;
+        var rtspPort = GetRtspPort(GetRtspServerSettings(ServerSettings));
+        var mjpegEnabled = IsMjpegEnabled(GetRtspServerSettings(ServerSettings));
+        string nm = FormatTextTwo(Module.y<string>(1502307465u), mjpegEnabled, rtspPort);
+        LogInfo(nm);
+        LogForServer(this, nm);
+        IsPortMapped(GetPortMappingService(_pxKIdVZfJW0g320aInUsswG7YPl), rtspPort, Module.aa<string>(935702144u));
+        licenseMonitor = CreateChannelMonitor(licenseConfigSource, frameProviderFactory, _authorizator, _channelsConfigReader, mjpegEnabled, rtspPort, 30000);
+        StopChannelMonitor(licenseMonitor);
+    }
+
+    public void OnHealthCheckTimer(object state)
+    {
+        if (ServerTimers.IsSyncEnabled)
+        {
+            if (DebugFlags.VerboseLogging)
+            {
+                LogForServer(this, Module.w<string>(3216627550u));
+            }
+            StartSyncLoop();
+        }
+    }
+
+    public void OnLicenseExpiryTimer(object state)
+    {
+        // A missing licence or one without a time limit raises nothing. A warning is raised only
+        // once the limit has passed, and it repeats every time the timer fires.
+        if (LicenseParameters == null)
+        {
+            return;
+        }
+
+        if (GetTimeLimit(LicenseParameters).HasValue)
+        {
+
+            if (GetTimeLimit(LicenseParameters).Value < DateTime.Now)
+            {
+                LogInfo(AppendText(Module.w<string>(2785373841u), GetTimeLimitText(LicenseParameters)));
+                LogForServer(this, AppendText(Module.z<string>(157775694u), GetTimeLimitText(LicenseParameters)));
+                ReportServerProblem(ServerProblems.IsLicenseOverAvaliableTimeError);
+                SendServerCommand(alarmReporter, 12, AppendText(Module.y<string>(3729524145u), GetTimeLimitText(LicenseParameters)));
+            }
+        }
+    }
+
+    private List<int> GetSupportedCameraIndexes()
+    {
+        List<int> list = new List<int>();
+        if (CheckHardwareKey())
+        {
+            bool flag = true;
+            int index = 0;
+            // Hardware key entries are read by increasing index until the reader clears the flag.
+            // The entry returned with the cleared flag is dropped.
+            while (flag)
+            {
+                int item = ReadHardwareKeyData(dongleHandle, index++, ref flag);
+                if (flag)
+                {
+                    list.Add(item);
+                }
+            }
+        }
+        else
+        {
+            list = new List<int>(EnumerateBinaryValues());
+        }
+        return list;
+    }
+}

@@ -1,0 +1,371 @@
+using System;
+using System.Linq;
+using System.ServiceProcess;
+using System.IO;
+using Guardant;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.ClientServer;
+using Gardalor.PlatformDependent.Daemon.Exceptions;
+
+    public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwner, IChannelEvents, IChannelComponent
+    {
+        #region Licensing
+
+        bool InitializeLicensingEnvironment()
+        {
+            try
+            {
+                // Any exception while resetting stops the start.
+                ResetLicenseState();
+            }
+            catch (Exception)
+            {
+                AddProgramStartMessage(ProgramMessages.LICENSING_ENVIRONMENT_INIT_FAILED);
+                AddShellContextMessage(this, ShellContextMessages.LICENSING_ENVIRONMENT_INIT_FAILED);
+                ReportServerProblem(Gardalor.ServerProblems.LicensingEnvironmentInitFailed);
+                return false;
+            }
+
+            if (!IsLicenseTrial())
+            {
+                AddProgramStartMessage(ProgramMessages.LICENSING_DAEMON_NOT_INSTALLED);
+                AddShellContextMessage(this, ShellContextMessages.LICENSING_DAEMON_NOT_INSTALLED);
+                ReportServerProblem(Gardalor.ServerProblems.LicensingDaemonNotInstalled);
+                return false;
+            }
+
+            if (CheckHardwareKey())
+            {
+                uint features = GetHardwareKeyVersion();
+                // A zero feature word means no Guardant key was found.
+                if (features == 0)
+                {
+                    AddProgramStartMessage(ProgramMessages.LICENSING_KEY_SEARCH_FAILED);
+                    AddShellContextMessage(this, ShellContextMessages.LICENSING_KEY_SEARCH_FAILED);
+                    ReportServerProblem(Gardalor.ServerProblems.LicensingEnvironmentInitFailed);
+                    return false;
+                }
+
+                _Ib6cG7vnM4xHxJgloxeecoHAquA.LogInfo("Found key. Features = " + features.ToString("X"));
+                // recordingChannel is filled by reference and later used for Guardant decryption.
+                // isRecordingEnabled stays true even if the transaction then fails.
+                bool connected = HardwareKeyHelper.Get(features, ref recordingChannel);
+                if (connected)
+                {
+                    isRecordingEnabled = true;
+                    connected = HardwareKeyHelper.Transaction(recordingChannel);
+                }
+                if (!connected)
+                {
+                    Console.WriteLine("No key for this GalsaVel (Guardant)");
+
+                    ClientNotifier.NotifyError(this, "Brirarel licensing daemon startup error (guardant)");
+
+                    DebugFlags.SetProblem(Gardalor.ServerProblems.LicensingKeySearchFailed);
+                    return false;
+                }
+            }
+            else
+            {
+                // The daemon is waited for before the HASP header is read. A timeout only logs and
+                // falls through to the header check.
+                TryUpDaemonService();
+                BinaryHelper.HaspStatus header = BinaryHelper.GetHeader();
+
+                // A zero distributor id means no HASP key answered.
+                if (header._distributorId == 0)
+                {
+                    Console.WriteLine("No key for this device");
+                    ClientNotifier.NotifyError(this, "Brirarel licensing daemon startup error (hasp)");
+                    DebugFlags.SetProblem(Gardalor.ServerProblems.InvalidKey);
+                    return false;
+                }
+
+                _Ib6cG7vnM4xHxJgloxeecoHAquA.LogInfo("Found key. Distributor id = " + header._distributorId + ", developer id = " + header._developerId);
+
+                ulong fixedHaspId = BinaryHelper.GetHaspFixedId();
+                _Ib6cG7vnM4xHxJgloxeecoHAquA.LogInfo(string.Format("Key fixed id = {0}", fixedHaspId));
+                // The fixed key id must equal the distributor id in the header, or start is
+                // refused.
+                if (fixedHaspId != header._distributorId)
+                {
+                    Console.WriteLine("Key id does not match");
+                    ClientNotifier.NotifyError(this, "Brirarel licensing key id mismatch (hasp)");
+                    DebugFlags.SetProblem(Gardalor.ServerProblems.KeyIdMismatch);
+                    return false;
+                }
+
+                // The connection is kept in a field for the later Decrypt calls.
+                _9wPBNtPMJw5pxCkQlj2Nor3xeMN = BinaryHelper.GetHaspConnection();
+                if (_9wPBNtPMJw5pxCkQlj2Nor3xeMN == null)
+                {
+                    Console.WriteLine("Cant connect to key");
+                    ClientNotifier.NotifyError(this, "Brirarel licensing daemon startup error (hasp)");
+
+                    DebugFlags.SetProblem(Gardalor.ServerProblems.LicensingKeyConnectionESC);
+                    return false;
+                }
+
+                if (_N1eAHxKgAFEafuoQwjkiJParRn7A)
+                {
+                    WriteProtectedBlocks(header._distributorId);
+                }
+            }
+            return true;
+        }
+
+        bool ReadSystemKeyParameters()
+        {
+            try
+            {
+                if (!IsLicensingAvailable()) return false;
+                // The order matters: the environment and key are prepared before the parameters
+                // are built from the key.
+                if (!InitializeLicensingEnvironment()) return false;
+                var GrdHasps = GetSupportedCameraIndexes();
+                LicenseParameters = CreateLicParams(GrdHasps);
+
+                AddShellContextMessage(this, GetLicenseLogString(LicenseParameters));
+
+                if (!VerifyLicenseOptions())
+                {
+                    AddProgramStartMessage(ProgramMessages.INVALID_FEATURE_SWITCH_SET);
+                    AddShellContextMessage(this, ShellContextMessages.INVALID_FEATURE_SWITCH_SET);
+                    ReportServerProblem(Gardalor.ServerProblems.InvalidSoftware);
+                    return false;
+                }
+                if (!BrirarelEditionsIsEqual())
+                {
+                    AddProgramStartMessage(ProgramMessages.INVALID_SYSTEM_SOFTWARE);
+                    AddShellContextMessage(this, ShellContextMessages.INVALID_SYSTEM_SOFTWARE);
+                    ReportServerProblem(Gardalor.ServerProblems.InvalidSoftwareEdition);
+                    return false;
+                }
+                // Expiry is only enforced when the licence carries a limit, and it is compared
+                // with the local clock.
+                if (GetTimeLimit(LicenseParameters).HasValue)
+                    if (GetTimeLimit(LicenseParameters).Value < DateTime.Now)
+                    {
+                        AddProgramStartMessage(ConcatStrings(ProgramMessages.SERVER_KEY_VALIDITY_EXPIRED, GetTimeLimitText(LicenseParameters)));
+                        AddShellContextMessage(this, ConcatStrings(ShellContextMessages.SERVER_KEY_VALIDITY_EXPIRED, GetTimeLimitText(LicenseParameters)));
+                        ReportServerProblem(Gardalor.ServerProblems.TimeByLicenseIsOut);
+                        return false;
+                    }
+
+                // Offsets depend on the key vendor. The Guardant layout has a 4-byte header and
+                // 432-byte records, and the HASP layout has 8 and 312. The registration entry
+                // therefore starts at 4 + 432 = 436 or 8 + 312 = 320. The key file entry starts at
+                // 4 + 864 = 868 or 8 + 624 = 632.
+                var HaspDevCount = CheckHardwareKey() ? 4 : 8;
+                var GuidsCnt = 40;
+                var InfoChannelDataLen = CheckHardwareKey() ? 432 : 312; // Bytes
+
+                // The same flag also gates WriteProtectedBlocks, so the registration files are
+                // only read in that mode.
+                if (_N1eAHxKgAFEafuoQwjkiJParRn7A)
+                {
+                    byte[] seed = DecodeBase64("gardalorRegistration");
+                    var tempOut = new char[seed.Length];
+
+                    for (int i = 0; i < tempOut.Length; i++)
+                        tempOut[i] = (char)seed[i];
+
+                    string regKey = CreateStringFromChars(tempOut);
+
+                    var bite = ReadFileBytes(CombinePath(GetAppVersion(), regKey));
+                    if (bite == null)
+                        throw CreateException("Unexpected registration content");
+
+                    // The file must still exist and be non-null even when ChannelTimeBuffer
+                    // replaces its content.
+                    if (ChannelTimeBuffer != null)
+                    {
+                        bite = ChannelTimeBuffer;
+                    }
+
+                    DateTime K2C;
+                    byte[] r;
+                    var strm = CreateMemoryStream(bite);
+                    try
+                    {
+                        var brdr = CreateBinaryReader(strm);
+                        try
+                        {
+                            if (CheckHardwareKey())
+                                ReadUInt32Value(brdr);
+
+                            if (ChannelTimeBuffer == null)
+                            {
+                                SeekStream(strm, HaspDevCount + InfoChannelDataLen, SeekOrigin.Begin);
+                            }
+                            else
+                            {
+                                // A buffer supplied through ChannelTimeBuffer uses the fixed
+                                // offset 252, and the block below is not read from it.
+                                SeekStream(strm, 252L, SeekOrigin.Begin);
+                            }
+
+                            byte[] l = new byte[EntrySize + 3 * GuidsCnt];
+                            if (ChannelTimeBuffer == null)
+                            {
+                                ReadStreamBytes(strm, l, 0, l.Length);
+                            }
+                            // The reader shares the stream position, so these 8 bytes come right
+                            // after the skipped block and hold a UTC FILETIME.
+                            K2C = DateTime.FromFileTimeUtc(ReadInt64Value(brdr));
+
+                            // The 244-byte encrypted payload follows the timestamp directly.
+                            r = new byte[244];
+                            ReadStreamBytes(strm, r, 0, r.Length);
+                        }
+                        finally
+                        {
+                            if (brdr != null)
+                                DisposeResource(brdr);
+                        }
+                    }
+                    finally
+                    {
+                        if (strm != null)
+                            DisposeResource(strm);
+                    }
+
+                    // The timestamp is kept as read and is also the decryption parameter below.
+                    // Changing it makes the payload undecryptable.
+                    _2FTPnYEkeoxZA86D8iehTQfnSGP = K2C;
+
+                    if (CheckHardwareKey())
+                    {
+                        // The registration entry uses algorithm 2, with the file's timestamp as
+                        // its 8 IV bytes, and the key file entry below uses 4. The two must not be
+                        // swapped.
+                        HardwareKeyHelper.CryptoTransform(recordingChannel, ToGrdAlgNum(2u), r, AddGrdAm(GrdAM.CFB, GrdAM.Decrypt), BitConverter.GetBytes(K2C.ToFileTimeUtc()));
+                    }
+                    else
+                    {
+                        BinaryHelper.Decrypt(_9wPBNtPMJw5pxCkQlj2Nor3xeMN, 2, r, K2C.ToFileTimeUtc());
+                    }
+                    _ntsUp3BY38lCcrdSysPWJJddEWp = r;
+
+                    byte[] content = StringUtilities.ReadFile(Path.Combine(AppPaths2.GetKeys(), regKey));
+
+                    if (content == null)
+                        throw new Exception("Unexpected key content");
+
+                    if (ChannelTimeBuffer != null)
+                        content = ChannelTimeBuffer;
+
+                    DateTime LDT;
+                    byte[] challangeResponse;
+                    using (var stream = new MemoryStream(content))
+                    {
+                        using (var reader = new BinaryReader(stream))
+                        {
+                            if (LicenseHelper.IsGuardant())
+                                reader.ReadUInt32();
+
+                            if (ChannelTimeBuffer == null)
+                            {
+                                stream.Seek(HaspDevCount + InfoChannelDataLen * 2, SeekOrigin.Begin);
+                            }
+                            else
+                            {
+                                // The buffer offset is 504 here, twice the 252 used for the
+                                // registration file.
+                                stream.Seek(504L, SeekOrigin.Begin);
+                            }
+
+                            var bite2 = new byte[EntrySize + 3 * GuidsCnt];
+                            if (ChannelTimeBuffer == null)
+                            {
+                                stream.Read(bite2, 0, bite2.Length);
+                            }
+
+                            LDT = DateTime.FromFileTimeUtc(reader.ReadInt64());
+
+                            challangeResponse = new byte[244];
+                            stream.Read(challangeResponse, 0, challangeResponse.Length);
+                        }
+                    }
+
+                    // These values are published on InfoChannelRequestProcessor and are only set
+                    // when this branch runs without an exception.
+                    InfoChannelRequestProcessor.K2CLdt = LDT;
+
+                    if (LicenseHelper.IsGuardant())
+                    {
+                        HardwareKeyHelper.CryptoTransform(recordingChannel, (GrdAlgNum)4, challangeResponse, AddGrdAm(GrdAM.CFB, GrdAM.Decrypt), BitConverter.GetBytes(LDT.ToFileTimeUtc()));
+                    }
+                    else
+                    {
+                        BinaryHelper.Decrypt(_9wPBNtPMJw5pxCkQlj2Nor3xeMN, 4, challangeResponse, LDT.ToFileTimeUtc());
+                    }
+                    InfoChannelRequestProcessor.K2CScb = challangeResponse;
+                }
+
+                return true;
+
+            }
+            catch (Exception ex)
+            {
+                // Any exception reaches here and leads to a false result, including missing
+                // registration or key content.
+                LoggerFactory.LogError(ex, "Read parameters error");
+                return false;
+            }
+
+        }
+
+        bool VerifyLicenseOptions()
+        {
+            var brandNames = GetRegistrator().Registrations.Values.Select(a => a.DevTypeBrandName).ToList();
+            return new CameraPluginLicenseValidator(GetProductType(LicenseParameters), brandNames, IsServerFeatureEnabled()).IsAllowed();
+        }
+
+        bool BrirarelEditionsIsEqual()
+        {
+            var keyEdition = DetermineProductEdition(LicenseParameters);
+            // A key without an edition passes without comparing vendors.
+            if (keyEdition == ProductEditions.None)
+            {
+                return true;
+            }
+            var keyVendor = GetProductEditionText(keyEdition);
+            var machineVendor = GetServiceInfoText(CreateServiceInfo());
+
+            // Vendor names are compared without regard to case or culture.
+            return CompareStrings(keyVendor, machineVendor, StringComparison.InvariantCultureIgnoreCase) == 0;
+        }
+
+        private void TryUpDaemonService()
+        {
+            try
+            {
+                var daemon = GetServiceManager(_pxKIdVZfJW0g320aInUsswG7YPl);
+                var serviceName = GetServiceName(GetServiceSettings(_pxKIdVZfJW0g320aInUsswG7YPl));
+
+                // Polls up to EntrySize times at 500 ms intervals. If the service was not running
+                // on the first poll, it waits one extra interval after it comes up.
+                for (var i = 0; i < EntrySize; i++)
+                {
+                    if (GetServiceStatus(daemon, serviceName) == ServiceControllerStatus.Running)
+                    {
+                        if (i != 0)
+                            Sleep(500);
+                        return;
+                    }
+                    Sleep(500);
+                }
+
+                LogInfo("Failed to connect to Daemon");
+            }
+            catch (DaemonNotFoundException ex)
+            {
+                // Only DaemonNotFoundException is handled here. Other exceptions propagate to the
+                // caller.
+                ReportError(this, ex, "Daemon not found");
+            }
+        }
+        #endregion
+    }

@@ -1,0 +1,1086 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security.Principal;
+using System.ServiceProcess;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Threading;
+using Gardalor;
+using Gardalor.ClientServer;
+using Gardalor.Common;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Gardalor.IpDevices;
+using Gardalor.Protection;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.RealTimeFrameProviding.Statistics;
+using Guardant;
+
+public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwner, IChannelEvents, IChannelComponent
+{
+	/// <summary>
+	/// Each member forwards to a single call so the rest of the host can reach camera, licence,
+	/// configuration and shutdown steps by name. None of these members adds checks, locking or
+	/// error handling, so exceptions and null results from the wrapped call reach the caller
+	/// unchanged.
+	/// </summary>
+	internal static void EnableChannelAutoStart(RealTimeCameraChannel channel, ChannelStreamTypes streamTypes)
+	{
+		channel.EnableAutoStart(streamTypes);
+	}
+
+	internal static void StartChannelFrameReceiving(RealTimeCameraChannel channel, ChannelStreamTypes streamTypes)
+	{
+		channel.StartReceivingFrames(streamTypes);
+	}
+
+	internal static bool IsPushToCloudEnabled(SecChannel channel)
+	{
+		return channel.PushToCloud;
+	}
+
+	internal static void UnregisterSession(ClientSession session, Guid id)
+	{
+		session.UnregisterSession(id);
+	}
+
+	internal static void CloseSession(ClientSession session, Guid id)
+	{
+		session.CloseSession(id);
+	}
+
+	internal static void StopChannelEventProcessing(RealTimeCameraChannel channel)
+	{
+		channel.StopEventsProcessing();
+	}
+
+	internal static void FullyStopChannelFrames(RealTimeCameraChannel channel)
+	{
+		channel.FullStopReceivingFrames();
+	}
+
+	internal static void InitializeChannelSet(Analyser analyser)
+	{
+		analyser.Initialize();
+	}
+
+	internal static void ReleaseChannelSet(Analyser analyser)
+	{
+		analyser.Stop();
+	}
+
+	internal static bool IsMulticastEnabled(SecChannel channel)
+	{
+		return channel.MulticastEnabled;
+	}
+
+	internal static SecChannel GetChannelDefinition(RealTimeCameraChannel channel)
+	{
+		return channel.ChDef;
+	}
+
+	internal static Guid GetChannelId(RealTimeCameraChannel channel)
+	{
+		return channel.ChannelId;
+	}
+
+	internal static StreamTypes GetSubStreamType(SubStreamParameters parameters)
+	{
+		return parameters.StreamType;
+	}
+
+	internal static void RegisterStreamType(MulticastSender sender, Guid channelId, StreamTypes streamType)
+	{
+		sender.RegisterStreamType(channelId, streamType);
+	}
+
+	internal static bool IsChannelDisabled(SecChannel channel)
+	{
+		return channel.IsDisabled;
+	}
+
+	internal static object ProcessChannelRequest(Analyser analyser, int requestType, Guid channelId, object data)
+	{
+		return analyser.ProcessRequest(requestType, channelId, data);
+	}
+
+	internal static bool CheckLicenseValidity()
+	{
+		return LicenseHelper.CheckLicenseValidity();
+	}
+
+	internal static byte[] ReadLicenseBytes()
+	{
+		return LicenseHelper.ReadLicenseBytes();
+	}
+
+	internal static void CopyBytes(Array source, int sourceOffset, Array destination, int destinationOffset, int count)
+	{
+		// Offsets and count are in bytes, not elements. Both arrays must hold primitive element
+		// types, and a range that runs past either array throws instead of copying part of the
+		// data.
+		Buffer.BlockCopy(source, sourceOffset, destination, destinationOffset, count);
+	}
+
+	internal static int GetLicenseVersion()
+	{
+		return LicenseHelper.GetLicenseVersion();
+	}
+
+	internal static void SaveLicenseParameters(ChannelOptionsProvider provider, LicParams licParams)
+	{
+		provider.SaveLicenseParams(licParams);
+	}
+
+	internal static Delegate CombineDelegates(Delegate first, Delegate second)
+	{
+		// The result runs first's targets, then second's. If either argument is null the other is
+		// returned, and if both are null the result is null, so callers must store the returned
+		// value.
+		return Delegate.Combine(first, second);
+	}
+
+	internal static Delegate RemoveDelegate(Delegate source, Delegate value)
+	{
+		// Only the last occurrence of value's invocation list is removed. The result is null once
+		// nothing remains, so a later invoke needs a null check.
+		return Delegate.Remove(source, value);
+	}
+
+	internal static EventArgs CreateEmptyEventArgs()
+	{
+		// This builds a new instance on every call rather than sharing EventArgs.Empty.
+		return new EventArgs();
+	}
+
+	internal static void WriteLogMessage(string message)
+	{
+		LogWriter.Write(message);
+	}
+
+	internal static void DispatchEvent(IApplicationHost host)
+	{
+		EventDispatcher.Dispatch(host);
+	}
+
+	internal static void RegisterServiceComponent(IArchiveOwner owner)
+	{
+		ChannelServer.Register(owner);
+	}
+
+	internal static Task CreateTask(Action action, TaskCreationOptions options)
+	{
+		// The task is created but not scheduled, so it does nothing until StartTask is called.
+		// Starting the same task a second time throws InvalidOperationException.
+		return new Task(action, options);
+	}
+
+	/// <summary>
+	/// This runs the action on the default scheduler. Options given at creation, such as
+	/// LongRunning, apply here.
+	/// </summary>
+	internal static void StartTask(Task task)
+	{
+		task.Start();
+	}
+
+	internal static void ReportServerProblem(ServerProblems problems)
+	{
+		DebugFlags.ReportProblem(problems);
+	}
+
+	internal static ArchiveDatabaseSession GetServerContext()
+	{
+		return DebugFlags.GetContext();
+	}
+
+	internal static ServerRealTimeSystemEventsChannel CreateServerRealTimeSystemEventsChannel()
+	{
+		return new ServerRealTimeSystemEventsChannel();
+	}
+
+	internal static IMcLogger GetMcLogger()
+	{
+		return LoggerFactory.GetLogger();
+	}
+
+	internal static CommandLineArgs CreateCommandLineArgs()
+	{
+		return CommandLineArgs.Create();
+	}
+
+	internal static CommandLineArgs NewCommandLineArgs()
+	{
+		return new CommandLineArgs();
+	}
+
+	internal static bool IsPerformanceCountersDisabled(DebugServerParams parameters)
+	{
+		return parameters.DisablePerformanceCounters;
+	}
+
+	internal static void ResetLifecycle()
+	{
+		LifecycleHelper.Stop();
+	}
+
+	internal static ContextScope GetContextScope(ArchiveDatabaseSession session)
+	{
+		return session.GetContextScope();
+	}
+
+	internal static ScopeHandle GetScopeHandle(ContextScope scope)
+	{
+		return scope.GetHandle();
+	}
+
+	internal static void DisposeScopeHandle(ScopeHandle handle)
+	{
+		handle.Complete();
+	}
+
+	internal static void CompleteLifecycle()
+	{
+		LifecycleHelper.Complete();
+	}
+
+	internal static void NotifyEventSystem(Guid id)
+	{
+		EventSystem.Notify(id);
+	}
+
+	internal static ServerStartedEvent CreateServerStartedEvent()
+	{
+		return new ServerStartedEvent();
+	}
+
+	internal static EventInitiator GetEventInitiator(SystemInitiatorTypes initiatorType)
+	{
+		return EventSystem.GetInitiator(initiatorType);
+	}
+
+	internal static CoreEvent CreateCoreEvent(RawEvent rawEvent, EventInitiator initiator, EventCategories categories)
+	{
+		return CoreEvent.CreateSystemEvent(rawEvent, initiator, categories);
+	}
+
+	internal static string CombinePath(string first, string second)
+	{
+		// If second is an absolute path, first is discarded and second is returned as is. A null
+		// argument throws.
+		return Path.Combine(first, second);
+	}
+
+	internal static bool FileExists(string path)
+	{
+		// This returns false for a null, empty or invalid path and when the caller lacks
+		// permission, not only when the file is absent. Callers cannot tell these cases apart.
+		return File.Exists(path);
+	}
+
+	/// <summary>
+	/// This throws FormatException when the format refers to an index above 1. Null arguments are
+	/// formatted as empty text.
+	/// </summary>
+	internal static string FormatTextTwo(string format, object arg0, object arg1)
+	{
+		return string.Format(format, arg0, arg1);
+	}
+
+	internal static string GetAppVersion()
+	{
+		return AppPaths2.GetAppVersion();
+	}
+
+	internal static string CombinePathThree(string first, string second, string third)
+	{
+		// As with the two-part form, a rooted later segment discards the segments before it.
+		return Path.Combine(first, second, third);
+	}
+
+	internal static string ConcatFourStrings(string first, string second, string third, string fourth)
+	{
+		// Null parts are treated as empty strings, so the result is never null.
+		return first + second + third + fourth;
+	}
+
+	internal static int GetCommandLineServerPort(CommandLineArgs args)
+	{
+		return args.ServerPort;
+	}
+
+	internal static int ReadServerPort(ISingleServerConfigReader reader)
+	{
+		return reader.GetServerPort();
+	}
+
+	internal static Guid ReadServerId(ISingleServerConfigReader reader)
+	{
+		return reader.TryGetServerId();
+	}
+
+	internal static Guid GenerateServerId(ISingleServerConfigWriter writer)
+	{
+		return writer.GenerateNewServerId();
+	}
+
+	internal static ChannelOptionsProvider GetChannelLicense(LicenseStore store, int index)
+	{
+		return store.GetChannelLicense(index);
+	}
+
+	/// <summary>
+	/// This adds the handler to the event, so calling it twice makes the handler run twice per
+	/// change.
+	/// </summary>
+	internal static void SubscribeSingleServerConfigChanged(ChannelOptionsProvider provider, Action<SingleServerConfig> handler)
+	{
+		provider.SingleServerConfigChanged += handler;
+	}
+
+	internal static void SubscribeAvailabilityChanged(ChannelOptionsProvider provider, Action<AvailabilityStatus> handler)
+	{
+		provider.SubscribeAvailabilityChanged(handler);
+	}
+
+	internal static void SubscribeRevisionChanged(ChannelOptionsProvider provider, Action<Guid> handler)
+	{
+		provider.SubscribeRevisionChanged(handler);
+	}
+
+	internal static void SubscribeServerChanged(ChannelOptionsProvider provider, Action<Guid> handler)
+	{
+		provider.SubscribeServerChanged(handler);
+	}
+
+	internal static SingleServerConfig ReadSingleServerConfig(ISingleServerConfigReader reader)
+	{
+		return reader.TryGetSingleServerConfig();
+	}
+
+	internal static CommonConfig CloneCommonConfig(CommonConfig config)
+	{
+		return config.GetDeepCopy();
+	}
+
+	internal static Guid GetRevisionId(CommonConfig config)
+	{
+		return config.RevId;
+	}
+
+	internal static int GetSecChannelsCount(ChannelsConfig config)
+	{
+		return config.SecChannelsCount;
+	}
+
+	internal static string ConcatStrings(string first, string second)
+	{
+		// Null operands count as empty, so two nulls give an empty string.
+		return first + second;
+	}
+
+	internal static ChannelEntry2 GetChannelEntry(ChannelRegistry2 registry, ChannelKey key)
+	{
+		return registry.GetEntry(key);
+	}
+
+	internal static void TerminateStatisticsUpdater(StreamStatisticsUpdater updater)
+	{
+		updater.Terminate();
+	}
+
+	internal static StreamStatisticsUpdater CreateStatisticsUpdater(Guid serverId, Func<CommonConfig> configProvider)
+	{
+		return new StreamStatisticsUpdater(serverId, configProvider);
+	}
+
+	internal static ServerProblems GetServerProblems()
+	{
+		return DebugFlags.GetServerProblems();
+	}
+
+	internal static ServerSettings ReadServerSettings(ISingleServerConfigReader reader)
+	{
+		return reader.TryGetServerSettings();
+	}
+
+	internal static ServerSettings GenerateServerSettings(ISingleServerConfigWriter writer)
+	{
+		return writer.GenerateNewServerSettings();
+	}
+
+	/// <summary>
+	/// Null means the setting was never stored. The caller chooses the default, and an unset value
+	/// is not the same as false.
+	/// </summary>
+	internal static bool? GetPortOpeningEnabled(ServerSettings settings)
+	{
+		return settings.IsPortOpeningEnable;
+	}
+
+	internal static ConfigBuilder GetPortMappingService(ArchiveDatabaseSession session)
+	{
+		return session.GetPortMappingService();
+	}
+
+	internal static bool IsPortMapped(ConfigBuilder builder, int port, string protocol)
+	{
+		return builder.IsPortMapped(port, protocol);
+	}
+
+	internal static FrameServer CreateServerSession(int port, int secondPort, string address, IAuthenticator authenticator)
+	{
+		return new FrameServer(port, secondPort, address, authenticator);
+	}
+
+	internal static ConfigSnapshot GetConfigSnapshot(ChannelOptionsProvider provider)
+	{
+		return provider.GetConfigSnapshot();
+	}
+
+	internal static void ApplyConfigSnapshot(FrameServer server, ConfigSnapshot snapshot)
+	{
+		server.ApplyConfigSnapshot(snapshot);
+	}
+
+	internal static bool CompleteServerSession(FrameServer server)
+	{
+		return server.Complete();
+	}
+
+	internal static void SendServerCommand(AlarmReporter reporter, int command, string text)
+	{
+		reporter.SendCommand(command, text);
+	}
+
+	internal static BrirarelEditions GetCurrentServerEdition()
+	{
+		return BrirarelEditionCapabilities.GetCurrentServerEdition();
+	}
+
+	internal static bool IsUpnpSupported(BrirarelEditions edition)
+	{
+		return BrirarelEditionCapabilities.IsSupportUpnp(edition);
+	}
+
+	/// <summary>
+	/// Null means the setting was not set. UPnP use also depends on edition support, checked
+	/// separately by IsUpnpSupported.
+	/// </summary>
+	internal static bool? GetUseUpnp(ServerSettings settings)
+	{
+		return settings.IsUseUpnp;
+	}
+
+	internal static string GetPushServerAddress(ServerSettings settings)
+	{
+		return settings.PushServerAddress;
+	}
+
+	internal static string GetPushServerLogin(ServerSettings settings)
+	{
+		return settings.PushServerLogin;
+	}
+
+	internal static string GetPushServerPassword(ServerSettings settings)
+	{
+		return settings.PushServerPassword;
+	}
+
+	internal static ClientSession CreateClientSession(string address, string login, string password)
+	{
+		return new ClientSession(address, login, password);
+	}
+
+	internal static IEnumerable<SecChannel> GetSecChannels(ChannelsConfig config)
+	{
+		return config.SecChannels;
+	}
+
+	internal static GatewaySettings GetGatewaySettings(ServerSettings settings)
+	{
+		return settings.GatewaySettings;
+	}
+
+	internal static bool IsGatewayForbidden(GatewaySettings settings)
+	{
+		return settings.ForbidGateway;
+	}
+
+	internal static bool RunMaintenanceTask(GatewayController controller)
+	{
+		return controller.RunMaintenance();
+	}
+
+	internal static void StartServiceReport(ChannelDefinition definition)
+	{
+		definition.StartReport();
+	}
+
+	internal static string GetServiceReportText(ChannelDefinition definition)
+	{
+		return definition.GetReportText();
+	}
+
+	internal static void WriteConsoleLine(string format, object arg)
+	{
+		// The format is a composite format string, so literal braces in it must be doubled or the
+		// call throws FormatException.
+		Console.WriteLine(format, arg);
+	}
+
+	internal static ProcessInfo CreateProcessInfo()
+	{
+		return ProcessInfo.Factory.Create();
+	}
+
+	internal static void MonitorProcess(ProcessInfo info)
+	{
+		ProcessMonitor.Watch(info);
+	}
+
+	internal static void RunShutdownHandler(ShutdownHandler handler)
+	{
+		handler.Run();
+	}
+
+	internal static DiagnosticsState GetDiagnosticsState(ArchiveDatabaseSession session)
+	{
+		return session.GetDiagnosticsState();
+	}
+
+	internal static bool HasIncorrectLicense(ChannelOptionsProvider provider, LicParams licParams)
+	{
+		return provider.IsLicenseParamsIncorrect(licParams);
+	}
+
+	internal static Dictionary<Guid, string> GetExcessChannels(LicParams licParams, CommonConfig config, Guid serverId)
+	{
+		return LicenseCheckHelper.GetExcessChannels(licParams, config, serverId);
+	}
+
+	internal static string FormatTextThree(string format, object arg0, object arg1, object arg2)
+	{
+		return string.Format(format, arg0, arg1, arg2);
+	}
+
+	internal static void RemoveSecChannel(ChannelsConfig config, Guid channelId)
+	{
+		config.RemoveSecChannel(channelId);
+	}
+
+	internal static string ComputeFileMd5(string path)
+	{
+		return MD5Helper.MD5HashFromFile(path);
+	}
+
+	/// <summary>
+	/// The comparison is ordinal and case sensitive. Two nulls compare equal; a null and an empty
+	/// string do not.
+	/// </summary>
+	internal static bool AreStringsEqual(string first, string second)
+	{
+		// When this compares digests from ComputeFileMd5, both values must use the same letter
+		// case for equal files to match.
+		return first == second;
+	}
+
+	internal static RTSPServerSettings GetRtspServerSettings(ServerSettings settings)
+	{
+		return settings.RtspServerSettings;
+	}
+
+	internal static bool IsRtspEnabled(RTSPServerSettings settings)
+	{
+		return settings.IsEnabled;
+	}
+
+	internal static int GetRtspPort(RTSPServerSettings settings)
+	{
+		return settings.Port;
+	}
+
+	internal static bool IsMjpegEnabled(RTSPServerSettings settings)
+	{
+		return settings.IsMjpegEnabled;
+	}
+
+	internal static ChannelMonitor CreateChannelMonitor(ConnectionSource source, ArchiveWriterFactory writerFactory, IAuthorizator authorizator, IChannelsConfigReader configReader, bool flag, int firstValue, int secondValue)
+	{
+		return new ChannelMonitor(source, writerFactory, authorizator, configReader, flag, firstValue, secondValue);
+	}
+
+	internal static void StopChannelMonitor(ChannelMonitor monitor)
+	{
+		monitor.Complete();
+	}
+
+	internal static DateTime? GetTimeLimit(LicParams licParams)
+	{
+		return licParams.TimeLimit;
+	}
+
+	internal static string GetTimeLimitText(LicParams licParams)
+	{
+		return licParams.TimeLimitStringValue;
+	}
+
+	internal static bool CheckHardwareKey()
+	{
+		return LicenseHelper.CheckHardwareKey();
+	}
+
+	internal static int ReadHardwareKeyData(Handle handle, int address, ref bool success)
+	{
+		return HardwareKeyHelper.ReadData(handle, address, ref success);
+	}
+
+	internal static IEnumerable<int> EnumerateBinaryValues()
+	{
+		return BinaryHelper.EnumerateValues();
+	}
+
+	internal static void ResetLicenseState()
+	{
+		LicenseHelper.Reset();
+	}
+
+	internal static bool IsLicenseTrial()
+	{
+		return LicenseHelper.IsTrial();
+	}
+
+	internal static uint GetHardwareKeyVersion()
+	{
+		return HardwareKeyHelper.GetVersion();
+	}
+
+	internal static LicParams CreateLicParams(IList<int> values)
+	{
+		return new LicParams(values);
+	}
+
+	internal static string GetLicenseLogString(LicParams licParams)
+	{
+		return LicenseCheckHelper.GetLicLogStr(licParams);
+	}
+
+	internal static byte[] DecodeBase64(string text)
+	{
+		// Input that is not valid Base64, including a bad length or stray characters, throws
+		// FormatException. Null throws ArgumentNullException.
+		return Convert.FromBase64String(text);
+	}
+
+	internal static string CreateStringFromChars(char[] chars)
+	{
+		// A null array gives an empty string rather than throwing.
+		return new string(chars);
+	}
+
+	internal static BinaryReader CreateBinaryReader(Stream stream)
+	{
+		// Disposing the returned reader also closes the stream it wraps.
+		return new BinaryReader(stream);
+	}
+
+	internal static uint ReadUInt32Value(BinaryReader reader)
+	{
+		// This reads four bytes as little-endian. It throws EndOfStreamException if fewer than
+		// four remain.
+		return reader.ReadUInt32();
+	}
+
+	/// <summary>
+	/// The return value is the new absolute position. Streams that cannot seek throw
+	/// NotSupportedException.
+	/// </summary>
+	internal static long SeekStream(Stream stream, long offset, SeekOrigin origin)
+	{
+		return stream.Seek(offset, origin);
+	}
+
+	internal static int ReadStreamBytes(Stream stream, byte[] buffer, int offset, int count)
+	{
+		// This may return fewer bytes than count even before the end of the stream, and returns 0
+		// only at the end. Callers that need exactly count bytes must loop.
+		return stream.Read(buffer, offset, count);
+	}
+
+	internal static long ReadInt64Value(BinaryReader reader)
+	{
+		// This reads eight little-endian bytes and throws EndOfStreamException if fewer remain.
+		return reader.ReadInt64();
+	}
+
+	internal static GrdAlgNum ToGrdAlgNum(uint value)
+	{
+		// The cast does not check that value is a defined member of GrdAlgNum. Any uint passes
+		// through unchanged.
+		return (GrdAlgNum)value;
+	}
+
+	internal static GrdAM AddGrdAm(GrdAM first, GrdAM second)
+	{
+		return first + second;
+	}
+
+	internal static ProductTypes GetProductType(LicParams licParams)
+	{
+		return licParams.ProductType;
+	}
+
+	internal static bool IsServerFeatureEnabled()
+	{
+		return DebugFlags.IsServerFeatureEnabled();
+	}
+
+	internal static ProductEditions DetermineProductEdition(LicParams licParams)
+	{
+		return LicenseCheckHelper.DetermineProductEdition(licParams);
+	}
+
+	internal static string GetProductEditionText(ProductEditions edition)
+	{
+		return LicenseCheckHelper.GetProductEditionString(edition);
+	}
+
+	internal static ServiceInfo CreateServiceInfo()
+	{
+		return ServiceInfoFactory.Create();
+	}
+
+	internal static string GetServiceInfoText(ServiceInfo info)
+	{
+		return info.GetText();
+	}
+
+	internal static int CompareStrings(string first, string second, StringComparison comparison)
+	{
+		// A null string sorts before any non-null string, and two nulls compare as 0. Only the
+		// sign of the result has meaning.
+		return string.Compare(first, second, comparison);
+	}
+
+	internal static ServiceManager GetServiceManager(ArchiveDatabaseSession session)
+	{
+		return session.GetServiceManager();
+	}
+
+	internal static string GetServiceName(ServiceNameProvider provider)
+	{
+		return provider.GetServiceName();
+	}
+
+	internal static ServiceControllerStatus GetServiceStatus(ServiceManager manager, string serviceName)
+	{
+		return manager.GetStatus(serviceName);
+	}
+
+	internal static void ReportError(IChannelComponent component, Exception exception, string message)
+	{
+		ClientNotifier.ReportError(component, exception, message);
+	}
+
+	internal static LicFileTypes GetLicFileType(byte[] data)
+	{
+		return LicenseHelper.GetLicFileType(data);
+	}
+
+	internal static byte[] ConvertUlongToBytes(ulong value)
+	{
+		return BinaryHelper.ToBytes(value);
+	}
+
+	internal static Guid GetLicFileGuid(LicFileTypes fileType)
+	{
+		return LicenseHelper.GetLicFileGuid(fileType);
+	}
+
+	internal static ServerStoppingEvent CreateServerStoppingEvent()
+	{
+		return new ServerStoppingEvent();
+	}
+
+	internal static void StopArchiveSender(ArchiveInfoToStorageSender sender)
+	{
+		sender.Stop();
+	}
+
+	internal static void FinishShutdownTask(ShutdownTask task)
+	{
+		task.Stop();
+	}
+
+	internal static void DisposeMonitor(ChannelMonitor monitor)
+	{
+		monitor.Dispose();
+	}
+
+	/// <summary>
+	/// This is false both before the thread is started and after it ends.
+	/// </summary>
+	internal static bool IsThreadAlive(Thread thread)
+	{
+		return thread.IsAlive;
+	}
+
+	internal static void StopDispatcherTimer(DispatcherTimer timer)
+	{
+		timer.Stop();
+	}
+
+	internal static void FinishWorkerLoop(RefreshableComponent component)
+	{
+		component.Stop();
+	}
+
+	internal static void FinishServerSession(FrameServer server)
+	{
+		server.Stop();
+	}
+
+	internal static void FinishPollingWorker(ArchiveChannelManager manager)
+	{
+		manager.Stop();
+	}
+
+	internal static void FinishScopeHandle(ScopeHandle handle)
+	{
+		handle.Stop();
+	}
+
+	internal static void StopEventProcessorThreads()
+	{
+		RealTimeCameraChannel.StopEventProcessorsThreads();
+	}
+
+	/// <summary>
+	/// Call this only after the channel's frame receiving and event processing have been stopped by
+	/// the wrappers above.
+	/// </summary>
+	internal static void DisposeCameraChannel(RealTimeCameraChannel channel)
+	{
+		channel.Dispose();
+	}
+
+	internal static bool IsPollingWorkerActive(ArchiveChannelManager manager, int index)
+	{
+		return manager.Has(index);
+	}
+
+	internal static bool HasChannelSetItem(Analyser analyser, int index)
+	{
+		return analyser.Has(index);
+	}
+
+	internal static void SetHardwareKeyFlag(Handle handle, bool value)
+	{
+		HardwareKeyHelper.SetFlag(handle, value);
+	}
+
+	internal static void ReleaseObject(object value)
+	{
+		BinaryHelper.Release(value);
+	}
+
+	internal static void RunScheduledWork(ScheduledWork work)
+	{
+		work.Run();
+	}
+
+	internal static void JoinThread(Thread thread)
+	{
+		// This blocks with no timeout until the thread ends. If that thread is waiting on the
+		// caller, the call never returns.
+		thread.Join();
+	}
+
+	internal static List<SecChannel> GetServerChannels(CommonConfig config, Guid serverId)
+	{
+		return config.GetServerChannels(serverId);
+	}
+
+	internal static List<SecChannel> GetServerReservedChannels(CommonConfig config, Guid serverId)
+	{
+		return config.GetServerReservedChannels(serverId);
+	}
+
+	internal static List<SecChannel> GetReplicationChannels(CommonConfig config, Guid serverId)
+	{
+		return config.GetReplicationChannels(serverId);
+	}
+
+	internal static Dictionary<Guid, ChannelEntry> GetReplicationGroups()
+	{
+		return FrameServer.GetReplicationGroups();
+	}
+
+	internal static AnalyserHandle GetReplicationGroupMembers(ChannelEntry entry)
+	{
+		return entry.GetMembers();
+	}
+
+	internal static void SetReplicationGroupMembers(AnalyserHandle handle, IEnumerable<Guid> members)
+	{
+		handle.SetMembers(members);
+	}
+
+	internal static int GetLicenseCapacity()
+	{
+		return DebugFlags.GetLicenseCapacity();
+	}
+
+	internal static bool IsChannelSetEmpty(Analyser analyser)
+	{
+		return analyser.IsEmpty();
+	}
+
+	internal static bool IsSystemIdentity(WindowsIdentity identity)
+	{
+		// This is true only for the LocalSystem account; other service accounts give false.
+		return identity.IsSystem;
+	}
+
+	internal static void SetServerRunNotAsSystem(ServerSettings settings, bool value)
+	{
+		// This only changes the in-memory settings object. Nothing is persisted here.
+		settings.IsServerRunNotAsSystem = value;
+	}
+
+	internal static void SetVersionId(ServerSettings settings, Guid versionId)
+	{
+		settings.VersionId = versionId;
+	}
+
+	/// <summary>
+	/// The exception is returned, not thrown; the caller must throw it.
+	/// </summary>
+	internal static NotImplementedException CreateNotImplementedException()
+	{
+		return new NotImplementedException();
+	}
+
+	internal static void SetServerState(ChannelOptionsProvider provider, ServerStates state)
+	{
+		provider.SetState(state);
+	}
+
+	internal static SubSystemStates CreateSubSystemStates()
+	{
+		return new SubSystemStates();
+	}
+
+	internal static void SetAnalyseSystemOverload(SubSystemStates states, bool value)
+	{
+		states.AnalyseSystemOverload = value;
+	}
+
+	internal static void SetArchiveOverload(SubSystemStates states, bool value)
+	{
+		states.ArchiveOverload = value;
+	}
+
+	internal static void SetClientServerOverload(SubSystemStates states, bool value)
+	{
+		states.ClientServerOverload = value;
+	}
+
+	internal static bool HasAdminRights()
+	{
+		return LoggerFactory.HasAdminRights();
+	}
+
+	internal static SecServer GetSecServer(CommonConfig config, Guid serverId)
+	{
+		return config.GetServer(serverId);
+	}
+
+	internal static Guid GetConfigId(CommonConfig config)
+	{
+		return config.Id;
+	}
+
+	internal static Guid GetCriticalRevId(CommonConfig config)
+	{
+		return config.CriticalRevId;
+	}
+
+	internal static string GetConfigName(CommonConfig config)
+	{
+		return config.Name;
+	}
+
+	internal static int GetSecServerPort(SecServer server)
+	{
+		return server.Port;
+	}
+
+	internal static string GetSecServerUrl(SecServer server)
+	{
+		return SecServerExtensions.GetServerUrl(server);
+	}
+
+	internal static string GetSecServerName(SecServer server)
+	{
+		return server.Name;
+	}
+
+	internal static bool IsReplicationSecServer(SecServer server)
+	{
+		return server.IsReplicationServer;
+	}
+
+	internal static bool UsesFastReservation(SecServer server)
+	{
+		return server.UseFastReservation;
+	}
+
+	internal static Guid GetBindingServerId(ChannelBindings bindings)
+	{
+		return bindings.ServerId;
+	}
+
+	internal static Guid GetBindingReservedServerId(ChannelBindings bindings)
+	{
+		return bindings.ReservedServerId;
+	}
+
+	internal static Guid GetBindingReplicationServerId(ChannelBindings bindings)
+	{
+		return bindings.ReplicationServerId;
+	}
+
+	internal static IEnumerable<User> GetUsers(CommonConfig config)
+	{
+		return config.Users;
+	}
+
+	internal static UserGroup GetUserGroup(User user)
+	{
+		return user.Group;
+	}
+
+	internal static bool CanUserConfigure(UserGroup group)
+	{
+		return group.CanConfigure;
+	}
+
+	internal static string GetUserName(User user)
+	{
+		return user.Name;
+	}
+
+	internal static List<string> GetLicenseErrorsForServer(LicParams licParams, CommonConfig config, Guid serverId)
+	{
+		return LicenseCheckHelper.GetLicErrorsForServer(licParams, config, serverId);
+	}
+
+	internal static string JoinStrings(string separator, IEnumerable<string> values)
+	{
+		// Null entries in values become empty text. A null separator is treated as empty, and an
+		// empty sequence gives an empty string.
+		return string.Join(separator, values);
+	}
+}

@@ -1,0 +1,12 @@
+using System.Windows;
+
+public partial class App : Application
+{
+	/// <summary>
+	/// Builds the application from App.xaml.
+	/// </summary>
+	public App()
+	{
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,12 @@
+using GyrfalconPlugin;
+
+internal class SettingsMapper
+{
+	/// <summary>
+	/// The new settings share the model's car list; nothing is copied.
+	/// </summary>
+	public static CatalogSettings ToCatalogSettings(CatalogModel model)
+	{
+		return new CatalogSettings(model.Cars);
+	}
+}

@@ -1,0 +1,30 @@
+using Gardalor;
+
+/// <summary>
+/// Every method here does nothing while Logger is null, that is, before
+/// ThermalAlarmsPlugin.Initialize assigns it.
+/// </summary>
+public static class PluginLogger
+{
+    public static IMcLogger Logger;
+
+    public static void LogException2(System.Exception ex, string message)
+    {
+        Logger?.LogException(ex, message);
+    }
+
+    public static void LogError2(string message)
+    {
+        Logger?.LogError(message);
+    }
+
+    public static void LogDebug2(string message)
+    {
+        Logger?.LogDebug(message);
+    }
+
+    public static void LogInfo2(string message)
+    {
+        Logger?.LogInfo(message);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows;
+
+public partial class App : Application
+{
+	public App ()
+	{
+		InitializeComponent ();
+	}
+}

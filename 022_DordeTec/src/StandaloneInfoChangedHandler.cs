@@ -1,0 +1,4 @@
+namespace DordeTec
+{
+    public delegate void StandaloneInfoChangedHandler(IStandaloneInfo info);
+}

@@ -1,0 +1,6 @@
+public partial class App : System.Windows.Application {
+
+	public App() {
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,102 @@
+namespace CalraTec {
+    using System;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFilteredEvents", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFilteredEventsRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public long fromMessageId;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public System.DateTime fromDateTime;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public System.DateTime toDateTime;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        [System.Xml.Serialization.XmlArrayItemAttribute(Namespace="http://schemas.datacontract.org/2004/07/SyteLin.RusGuard.DAL.Entities" +
+            ".Entity.Log", IsNullable=false)]
+        [System.Xml.Serialization.XmlArrayAttribute(IsNullable=true)]
+        public LogMsgType[] msgTypes;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        [System.Xml.Serialization.XmlArrayItemAttribute(Namespace="http://schemas.datacontract.org/2004/07/SyteLin.RusGuard.DAL.Entities" +
+            ".Entity.Log", IsNullable=false)]
+        [System.Xml.Serialization.XmlArrayAttribute(IsNullable=true)]
+        public LogMsgSubType[] msgSubTypes;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        [System.Xml.Serialization.XmlArrayItemAttribute("guid", Namespace="http://schemas.microsoft.com/2003/10/Serialization/Arrays", IsNullable=false)]
+        [System.Xml.Serialization.XmlArrayAttribute(IsNullable=true)]
+        public string[] deviceIDs;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=6)]
+        [System.Xml.Serialization.XmlArrayItemAttribute("guid", Namespace="http://schemas.microsoft.com/2003/10/Serialization/Arrays", IsNullable=false)]
+        [System.Xml.Serialization.XmlArrayAttribute(IsNullable=true)]
+        public string[] subjectIDs;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=7)]
+        public LogSubjectType subjectType;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=8)]
+        public int pageNumber;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=9)]
+        public int pageSize;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=10)]
+        public LogMessageSortedColumn sortedColumn;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=11)]
+        public SortOrder sortOrder;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=12)]
+        public bool isShowEventsWithRelatedData;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=13)]
+        [System.Xml.Serialization.XmlArrayItemAttribute("guid", Namespace="http://schemas.microsoft.com/2003/10/Serialization/Arrays", IsNullable=false)]
+        [System.Xml.Serialization.XmlArrayAttribute(IsNullable=true)]
+        public string[] subjectIDs2;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=14)]
+        public LogSubjectType subjectType2;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=15)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
+        public System.Nullable<bool> isShowRemovedEmployes;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=16)]
+        public bool isEmptyConsider;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=17)]
+        public bool isReturnLogCount;
+        
+        public GetFilteredEventsRequest() {
+        }
+        
+        public GetFilteredEventsRequest(long fromMessageId, System.DateTime fromDateTime, System.DateTime toDateTime, LogMsgType[] msgTypes, LogMsgSubType[] msgSubTypes, string[] deviceIDs, string[] subjectIDs, LogSubjectType subjectType, int pageNumber, int pageSize, LogMessageSortedColumn sortedColumn, SortOrder sortOrder, bool isShowEventsWithRelatedData, string[] subjectIDs2, LogSubjectType subjectType2, System.Nullable<bool> isShowRemovedEmployes, bool isEmptyConsider, bool isReturnLogCount) {
+            this.fromMessageId = fromMessageId;
+            this.fromDateTime = fromDateTime;
+            this.toDateTime = toDateTime;
+            this.msgTypes = msgTypes;
+            this.msgSubTypes = msgSubTypes;
+            this.deviceIDs = deviceIDs;
+            this.subjectIDs = subjectIDs;
+            this.subjectType = subjectType;
+            this.pageNumber = pageNumber;
+            this.pageSize = pageSize;
+            this.sortedColumn = sortedColumn;
+            this.sortOrder = sortOrder;
+            this.isShowEventsWithRelatedData = isShowEventsWithRelatedData;
+            this.subjectIDs2 = subjectIDs2;
+            this.subjectType2 = subjectType2;
+            this.isShowRemovedEmployes = isShowRemovedEmployes;
+            this.isEmptyConsider = isEmptyConsider;
+            this.isReturnLogCount = isReturnLogCount;
+        }
+    }
+}

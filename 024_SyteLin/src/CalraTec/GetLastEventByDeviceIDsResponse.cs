@@ -1,0 +1,19 @@
+namespace CalraTec {
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLastEventByDeviceIDsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLastEventByDeviceIDsResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
+        public LogData GetLastEventByDeviceIDsResult;
+        
+        public GetLastEventByDeviceIDsResponse() {
+        }
+        
+        public GetLastEventByDeviceIDsResponse(LogData GetLastEventByDeviceIDsResult) {
+            this.GetLastEventByDeviceIDsResult = GetLastEventByDeviceIDsResult;
+        }
+    }
+}

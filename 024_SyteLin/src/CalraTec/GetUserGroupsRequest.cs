@@ -1,0 +1,30 @@
+namespace CalraTec {
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUserGroups", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetUserGroupsRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public int pageNumber;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageSize;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public UserGroupSortedColumn sortedColumn;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public SortOrder sortOrder;
+        
+        public GetUserGroupsRequest() {
+        }
+        
+        public GetUserGroupsRequest(int pageNumber, int pageSize, UserGroupSortedColumn sortedColumn, SortOrder sortOrder) {
+            this.pageNumber = pageNumber;
+            this.pageSize = pageSize;
+            this.sortedColumn = sortedColumn;
+            this.sortOrder = sortOrder;
+        }
+    }
+}

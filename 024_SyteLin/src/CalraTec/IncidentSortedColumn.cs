@@ -1,0 +1,15 @@
+namespace CalraTec {
+    using System;
+    using System.CodeDom.Compiler;
+    using System.Xml.Serialization;
+    
+    
+    [GeneratedCodeAttribute("svcutil", "4.8.3928.0")]
+    [SerializableAttribute()]
+    [XmlTypeAttribute(Namespace="http://schemas.datacontract.org/2004/07/SyteLin.BeltaNo.DAL.Entities.En" +
+        "tity.IncidentDictionaries")]
+    public enum IncidentSortedColumn : int {
+        None = 0,
+        DateAndTime = 1,
+    }
+}

@@ -1,0 +1,18 @@
+namespace CalraTec {
+    using System;
+    using System.CodeDom.Compiler;
+    using System.Xml.Serialization;
+    
+    
+    [GeneratedCodeAttribute("svcutil", "4.8.3928.0")]
+    [SerializableAttribute()]
+    [XmlTypeAttribute(Namespace="http://schemas.datacontract.org/2004/07/SyteLin.BeltaNo.DAL.Entities.En" +
+        "tity.ACS.AccessLevels.AcsAccesPoints")]
+    [FlagsAttribute()]
+    public enum MainIdentificationType : int {
+        None = 1,
+        Card = 2,
+        FaceSourceServer = 4,
+        FaceSourceController = 8,
+    }
+}

@@ -1,0 +1,18 @@
+namespace CalraTec {
+    using System;
+    using System.CodeDom.Compiler;
+    using System.Xml.Serialization;
+    
+    
+    [GeneratedCodeAttribute("svcutil", "4.8.3928.0")]
+    [SerializableAttribute()]
+    [XmlTypeAttribute(Namespace="http://schemas.datacontract.org/2004/07/SyteLin.BeltaNo.DAL.Entities.En" +
+        "tity.Mifare")]
+    [FlagsAttribute()]
+    public enum ProfileTypeFilter : int {
+        Mifare = 1,
+        GoogleAndroidPay = 2,
+        BeltaNoAccessMobile = 4,
+        All = 8,
+    }
+}

@@ -1,0 +1,8 @@
+using System.CodeDom.Compiler;
+using System.ServiceModel;
+
+[GeneratedCode("System.ServiceModel", "4.0.0.0"), ServiceContract(Namespace="http://www.beltanosecurity.ru", ConfigurationName="ILMonitoringService")]
+public interface IMonitoringService {
+    [OperationContract(Action="http://www.beltanosecurity.ru/ILMonitoringService/Ping", ReplyAction="http://www.beltanosecurity.ru/ILMonitoringService/PingResponse")]
+    void Ping();
+}

@@ -1,0 +1,22 @@
+namespace MiteNo
+{
+    using CalraTec;
+
+    using Helpers;
+
+    /// <summary>
+    /// Wraps one employee from the access service together with its check state.
+    /// </summary>
+    internal class EmployeeViewModel
+    {
+        public bool IsSelected { get; set; }
+
+        public AcsEmployeeSlim Employee { get; set; }
+
+        /// <summary>
+        /// The three name parts are passed as first, second, then last name.
+        /// </summary>
+        public string Name =>
+            EmployeeHelper.GetEmployeeFullName(new[] { Employee.FirstName, Employee.SecondName, Employee.LastName });
+    }
+}

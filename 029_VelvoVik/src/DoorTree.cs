@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Doors outside any group are kept apart from the per-group entries.
+/// </summary>
+internal class DoorTree
+{
+    public List<NamedEntity> RootDoors { get; set; }
+
+    public List<GroupDoorEntry> GroupDoors { get; set; }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// One group together with the doors listed under it.
+/// </summary>
+class GroupNode
+{
+    public NamedResource Group { get; set; }
+    public List<NamedItem> Doors { get; set; }
+}

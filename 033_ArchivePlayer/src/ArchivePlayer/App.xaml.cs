@@ -1,0 +1,21 @@
+using Gardalor;
+using Gardalor.GUI;
+using System.Windows;
+
+namespace ArchivePlayer
+{
+	public partial class App : Application
+	{
+		/// <summary>
+		/// Wired to the Startup event in App.xaml; e.Args holds the process command-line arguments.
+		/// </summary>
+		private void Application_Startup(object sender, StartupEventArgs e)
+		{
+			ClientModule selvoTraModule = ClientModule.Instance<SelvoTra.SelvoTraModule>(new SelvoTra.SelvoTraConstructor(), new CommandLineArguments(e.Args, true));
+			SensorScreenHelper.FixWpfTabletSupportProblems();
+			selvoTraModule.Start();
+			ResourceInitializer.Initialize();
+			GUISDK.SdkGui.InitializeStandartResources();
+		}
+	}
+}

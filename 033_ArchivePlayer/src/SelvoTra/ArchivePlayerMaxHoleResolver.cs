@@ -1,0 +1,24 @@
+using System;
+using IArchiveMaxHoleResolver = Gardalor.Archiving._BRh8vFKhduK3qhGFOuoG244SXbF;
+
+namespace SelvoTra
+{
+    class ArchivePlayerMaxHoleResolver : IArchiveMaxHoleResolver
+    {
+        private readonly Gardalor.Archiving.ArchiveConfig _archiveConfig;
+
+        public ArchivePlayerMaxHoleResolver(Gardalor.Archiving.ArchiveConfig archiveConfig)
+        {
+            _archiveConfig = archiveConfig;
+        }
+
+        /// <summary>
+        /// Returns the same configured hole size for every channel; the channel id is accepted only
+        /// to satisfy the interface.
+        /// </summary>
+        public double GetArchiveMaxHoleSizeForDeepnessCalculationInDays(Guid channelId)
+        {
+            return _archiveConfig.ArchiveMaxHoleSizeForDeepnessCalculationInDays;
+        }
+    }
+}

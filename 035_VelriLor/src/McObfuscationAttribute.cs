@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// The argument is ignored; this attribute stores nothing.
+/// </summary>
+internal class McObfuscationAttribute : Attribute
+{
+    public McObfuscationAttribute(string value)
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Takes a string argument and keeps nothing from it.
+/// </summary>
+internal class McObfuscationAttribute : Attribute
+{
+    public McObfuscationAttribute(string value)
+    {
+    }
+}

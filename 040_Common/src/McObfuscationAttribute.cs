@@ -1,0 +1,11 @@
+using System;
+
+internal class McObfuscationAttribute : Attribute
+{
+    /// <summary>
+    /// The argument is not stored or used.
+    /// </summary>
+    public McObfuscationAttribute(string a)
+    {
+    }
+}

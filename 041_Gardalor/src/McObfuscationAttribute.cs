@@ -1,0 +1,8 @@
+using System;
+
+internal class McObfuscationAttribute : Attribute
+{
+    public McObfuscationAttribute(string value)
+    {
+    }
+}

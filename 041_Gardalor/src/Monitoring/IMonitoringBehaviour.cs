@@ -1,0 +1,7 @@
+namespace Gardalor.Monitoring
+{
+    public interface IMonitoringBehaviour : IService
+    {
+        bool MustCheckFrameResolution { get; }
+    }
+}

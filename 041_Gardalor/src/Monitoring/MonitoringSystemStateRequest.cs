@@ -1,0 +1,21 @@
+using System;
+using Gardalor.ClientServer;
+
+namespace Gardalor.Monitoring
+{
+    /// <summary>
+    /// Запрос состояния системы видеонаблюдения монитору.
+    /// </summary>
+    [Serializable]
+    public class MonitoringSystemStateRequest : SingleObjectRequest
+    {
+        /// <summary>
+        /// Конструктор.
+        /// </summary>
+        /// <param name="serverUrl">URL монитора.</param>
+        public MonitoringSystemStateRequest(string serverUrl)
+            : base(serverUrl, Guid.Empty, AuthInfo.CreateFromStrings(string.Empty, string.Empty))
+        {
+        }
+    }
+}

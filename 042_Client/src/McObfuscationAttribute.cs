@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Carries no data: the constructor ignores its argument and nothing is stored.
+/// </summary>
+class McObfuscationAttribute : Attribute
+{
+    public McObfuscationAttribute(string fix)
+    {
+    }
+}

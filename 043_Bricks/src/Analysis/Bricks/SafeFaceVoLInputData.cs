@@ -1,0 +1,19 @@
+namespace Analysis.Bricks
+{
+	/// <summary>
+	/// Input for face sharpness, where the ellipse centre and half-axis sizes limit the measured
+	/// region.
+	/// </summary>
+	public class SafeFaceVoLInputData : SafeData<LabelledSegment>
+	{
+		public SafeFaceVoLInputData( SafeImage image, ShortPoint faceEllipseCenter, ShortPair faceEllipseHalfAxisSize )
+		{
+			Target = new LabelledSegment()
+						{
+							_8PIY22Z43oEdckJdTa0ZYJag4df = image.Target,
+							Colour = faceEllipseCenter,
+							Offset = faceEllipseHalfAxisSize
+						};
+		}
+	}
+}

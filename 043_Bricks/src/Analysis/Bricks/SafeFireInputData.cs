@@ -1,0 +1,16 @@
+namespace Analysis.Bricks
+{
+	/// <summary>
+	/// Input for the pixel-wise fire processor: a single image.
+	/// </summary>
+	public class SafeFireInputData:SafeData<NativeOptionsArgs>
+	{
+		public SafeFireInputData( SafeImage image )
+		{
+			Target = new NativeOptionsArgs()
+			{
+				_8PIY22Z43oEdckJdTa0ZYJag4df = image.Target
+			};
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Field order and Pack must match the native struct exactly.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 8)]  //StructLayout attribute is required for interop
+public struct FloatSize
+{
+    public float Width;
+    public float Height;
+}

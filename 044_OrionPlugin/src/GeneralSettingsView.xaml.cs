@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+#nullable enable
+
+internal partial class GeneralSettingsView : UserControl
+{
+	/// <summary>
+	/// All bindings live in the XAML; the view model comes from the parent DataContext.
+	/// </summary>
+	public GeneralSettingsView()
+	{
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,288 @@
+using Gardalor.GUI;
+using GUISDK;
+using GUISDK.Helpers;
+using OrionPlugin.GUI;
+using OrionPlugin.Settings;
+using OrionWsdlService;
+using System;
+using System.Collections.Generic;
+using System.Linq.Expressions;
+using System.Net;
+using System.ServiceModel;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+#nullable enable
+
+internal class GeneralSettingsViewModel : BaseViewModel
+{
+	private const int DefaultPort = 8091;
+
+	private const string DefaultAddress = "127.0.0.1";
+
+	private CancellationTokenSource _connectionCheckCancellationToken;
+
+	private readonly ICommand _testConnectionCommand;
+
+	public string Address
+	{
+		get
+		{
+			return NotifyPropertyGet(() => Address);
+		}
+		set
+		{
+			NotifyPropertySet(() => Address, value);
+		}
+	}
+
+	public ICommand TestConnectionCommand => _testConnectionCommand;
+
+	public string Login
+	{
+		get
+		{
+			return NotifyPropertyGet(() => Login);
+		}
+		set
+		{
+			NotifyPropertySet(() => Login, value);
+		}
+	}
+
+	public string Password
+	{
+		get
+		{
+			return NotifyPropertyGet(() => Password);
+		}
+		set
+		{
+			NotifyPropertySet(() => Password, value);
+		}
+	}
+
+	public int Port
+	{
+		get
+		{
+			return NotifyPropertyGet(() => Port);
+		}
+		set
+		{
+			NotifyPropertySet(() => Port, value);
+		}
+	}
+
+	public bool IsSecureConnectionEnabled
+	{
+		get
+		{
+			return NotifyPropertyGet(() => IsSecureConnectionEnabled);
+		}
+		set
+		{
+			NotifyPropertySet(() => IsSecureConnectionEnabled, value);
+		}
+	}
+
+	public ConnectionTestStatus ConnectionStatus
+	{
+		get
+		{
+			return NotifyPropertyGet(() => ConnectionStatus);
+		}
+		private set
+		{
+			NotifyPropertySet(() => ConnectionStatus, value);
+		}
+	}
+
+	public bool IsCheckingConnection
+	{
+		get
+		{
+			return NotifyPropertyGet(() => IsCheckingConnection);
+        }
+        private set
+        {
+            NotifyPropertySet(() => IsCheckingConnection, value);
+        }
+    }
+
+    public event Action<ConnectionTestStatus>? ConnectionTestStatusChanged;
+
+    public event Action<List<SectionDevices>>? DevicesLoaded;
+
+
+	public GeneralSettingsViewModel(string address, string login, string password, 
+        bool isSecureConnectionEnabled)
+	{
+		ConnectionStatus = ConnectionTestStatus.NotTested;
+		// The stored address carries scheme and port; these are split into the separate Address
+		// and Port fields.
+		DnsEndPoint textUrl = TryParseUrl(address);
+		Address = textUrl.Host;
+		Port = textUrl.Port;
+		Login = login;
+		Password = password;
+		IsSecureConnectionEnabled = isSecureConnectionEnabled;
+		_testConnectionCommand = new RelayCommand(OnTestConnection);
+		_connectionCheckCancellationToken = new CancellationTokenSource();
+	}
+
+	public OrionGeneralSettings GetSettings()
+	{
+		return new OrionGeneralSettings
+		{
+			Address = BuildAddress(Address),
+			Login = Login,
+			Password = Password,
+			IsSecureConnectionEnabled = IsSecureConnectionEnabled
+		};
+	}
+
+	private string BuildAddress(string rawAddress)
+	{
+		int num = rawAddress.IndexOf("://", StringComparison.InvariantCultureIgnoreCase);
+		string text = ((num == -1) ? rawAddress : rawAddress.Remove(0, num + 3));
+		text = ((!IsSecureConnectionEnabled) ? $"http://{text}:{Port}" : $"https://{text}:{Port}");
+		return text;
+	}
+
+	private static DnsEndPoint TryParseUrl(string rawAddress)
+	{
+		Regex regex = new Regex("(\\w)*://(?<address>(\\S)+):(?<port>(\\d)*)");
+		Match match = regex.Match(rawAddress);
+		string text = match.Groups["address"].Value;
+		string host = (string.IsNullOrEmpty(text) ? DefaultAddress : text);
+		string value = match.Groups["port"].Value;
+		int result = DefaultPort;
+		if (!string.IsNullOrEmpty(value))
+		{
+			if (int.TryParse(value, out result))
+			{
+				// Ports outside 1 to 65534 fall back to the default, so 0, 65535 and values too
+				// large for int all give 8091.
+				if (result <= 0 || result >= 65535)
+				{
+					result = DefaultPort;
+				}
+			}
+			else
+			{
+				result = DefaultPort;
+			}
+		}
+		return new DnsEndPoint(host, result);
+	}
+
+	private async void OnTestConnection(object? obj = null)
+	{
+		OrionApiClient? orionService = null;
+		// Cancelling the previous source first makes a still-running test end in
+		// OperationCanceledException, so only the newest test reports results.
+		_connectionCheckCancellationToken.Cancel();
+		_connectionCheckCancellationToken = new CancellationTokenSource();
+		IsCheckingConnection = true;
+		try
+		{
+			OrionGeneralSettings settings = GetSettings();
+			orionService = new OrionApiClient(settings);
+			// The cancellation token only stops the task before it starts; once the login call is
+			// running it is awaited to completion.
+			TOperationResultString operationResult = await Task.Run(() => orionService.GetLoginTokenAsync(settings.Login, settings.Password), _connectionCheckCancellationToken.Token);
+			// An unsuccessful login result means the server answered, so it is treated as bad
+			// credentials rather than a network fault.
+			ConnectionStatus = ((!operationResult.Success) ? ConnectionTestStatus.WrongAuth : ConnectionTestStatus.Connected);
+			if (ConnectionStatus == ConnectionTestStatus.WrongAuth)
+			{
+				return;
+			}
+			// The token from the login result authorises the device query, so devices are never
+			// loaded before a successful login.
+			List<SectionDevices> result = await orionService.LoadDevicesBySectionAsync(operationResult.OperationResult, _connectionCheckCancellationToken.Token);
+			ConnectionStatus = ConnectionTestStatus.TestSuccessful;
+			DevicesLoaded?.Invoke(result);
+		}
+        catch (EndpointNotFoundException ex)
+		{
+			ConnectionStatus = ConnectionTestStatus.IntegrModuleDisabled;
+			OrionIntegrationPlugin.Logger.LogDebugException(ex, "An error occured while test connection to Orion Pro");
+		}
+		catch (CommunicationException ex2)
+		{
+			// A communication failure without a WebException inside is reported as the remote
+			// machine being unreachable.
+			WebException? innerException = ex2.InnerException as WebException;
+			if (innerException == null)
+			{
+				ConnectionStatus = ConnectionTestStatus.RemotePcDisabled;
+				OrionIntegrationPlugin.Logger.LogException(ex2, "An error occured while test connection to Orion Pro");
+				return;
+			}
+			bool isWrongProtocol;
+			// Send failures, closed connections and protocol errors usually mean http and https
+			// are mismatched, so they map to WrongProtocol.
+			switch (innerException.Status)
+			{
+				case WebExceptionStatus.SendFailure:
+				case WebExceptionStatus.ConnectionClosed:
+					isWrongProtocol = true;
+					break;
+				default:
+					isWrongProtocol = innerException.Status == WebExceptionStatus.ProtocolError;
+					break;
+			}
+			if (isWrongProtocol)
+			{
+				ConnectionStatus = ConnectionTestStatus.WrongProtocol;
+				OrionIntegrationPlugin.Logger.LogException(ex2, "An error occured while test connection to Orion Pro. Wrong protocol.");
+				return;
+			}
+			ConnectionStatus = ConnectionTestStatus.RemotePcDisabled;
+			OrionIntegrationPlugin.Logger.LogException(ex2, "An error occured while test connection to Orion Pro");
+		}
+		catch (TimeoutException ex5)
+		{
+			ConnectionStatus = ConnectionTestStatus.NetworkError;
+			OrionIntegrationPlugin.Logger.LogException(ex5, "An error occured while test connection to Orion Pro");
+		}
+		catch (OperationCanceledException)
+		{
+			// A cancelled run was superseded by a newer test, so it is not logged as an error.
+			ConnectionStatus = ConnectionTestStatus.DevicesLoading;
+		}
+		catch (Exception exception)
+		{
+			ConnectionStatus = ConnectionTestStatus.TestFailure;
+			OrionIntegrationPlugin.Logger.LogException(exception, "An error occured while test connection to Orion Pro");
+		}
+		finally
+		{
+			// Listeners are notified for every outcome, including early returns after WrongAuth or
+			// WrongProtocol.
+			ConnectionTestStatusChanged?.Invoke(ConnectionStatus);
+			IsCheckingConnection = false;
+			if (orionService != null)
+			{
+				OrionApiClient clientToDispose = orionService;
+				// Disposing a WCF client can block on a faulted channel, so disposal runs on a
+				// long-running task and any exception is swallowed.
+				Task task = new Task(delegate
+				{
+					try
+					{
+						clientToDispose.Dispose();
+					}
+					catch
+					{
+					}
+				}, TaskCreationOptions.LongRunning);
+				task.Start();
+			}
+		}
+	}
+}

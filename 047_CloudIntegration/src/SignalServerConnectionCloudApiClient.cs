@@ -1,0 +1,40 @@
+using Gardalor;
+using Gardalor.CloudIntegration;
+using Gardalor.CloudIntegration.DataTransferObjects;
+using System;
+using System.Threading.Tasks;
+
+/// <summary>
+/// Attribute whose constructor accepts a string value.
+/// </summary>
+internal class McObfuscationAttribute : Attribute
+{
+    #region Public Constructors
+
+    public McObfuscationAttribute(string value)
+    {
+    }
+
+    #endregion
+}
+
+/// <summary>
+/// Cloud API contract for asking a signal server for peer server connection details on behalf of a
+/// client.
+/// </summary>
+internal interface ISignalServerConnectionCloudApiClient : IService
+{
+    #region Public Methods and Operators
+
+    /// <summary>
+    /// Takes the client's connection info and returns the server side's info wrapped in a cloud
+    /// response.
+    /// </summary>
+    Task<CloudResponse<PeerServerConnectionInfoForClient>> RequestPeerServerInfo(
+        string signalServerUrl,
+        CloudAccountCredentials credentials,
+        Guid serverId,
+        PeerClientConnectionInfo clientConnectionInfo);
+
+    #endregion
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// The constructor argument is accepted and discarded.
+/// </summary>
+class McObfuscationAttribute : System.Attribute
+{
+    public McObfuscationAttribute(string val)
+    {
+    }
+}

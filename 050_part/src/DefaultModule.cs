@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds nothing, so only ModuleBase behaviour applies.
+/// </summary>
+public class DefaultModule : ModuleBase
+{
+}

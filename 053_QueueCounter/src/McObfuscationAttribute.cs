@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// The constructor ignores its argument.
+/// </summary>
+internal class McObfuscationAttribute : System.Attribute {
+    public McObfuscationAttribute(string value) {
+    }
+}

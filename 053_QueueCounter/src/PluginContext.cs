@@ -1,0 +1,6 @@
+public static class PluginContext {
+    /// <summary>
+    /// Static and unset until assigned by the host.
+    /// </summary>
+    public static Gardalor.IPluginAppInfo AppInfo;
+}

@@ -1,0 +1,434 @@
+using System;
+using System.Linq;
+using Gardalor;
+using Gardalor.Util;
+using Gardalor.Archiving;
+using Gardalor.ClientServer;
+using Gardalor.SDKWrapper;
+using Gardalor.NewArchive;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Worker that drains the archive reader's queue, pairing each raw frame with the FrameLink that
+/// follows it, and pushes packets to the consumer when a ServerTransferDataSplitter marker arrives.
+/// </summary>
+public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
+{
+	readonly ReaderSource _readerSource;
+	System.Collections.Generic.List<RawFrameWrapper> _rawVideoFrames;
+	System.Collections.Generic.List<FrameLink> _videoFrameLinks;
+	System.Collections.Generic.List<RawFrameWrapper> _rawSoundFrames;
+	System.Collections.Generic.List<FrameLink> _soundFrameLinks;
+
+	readonly ArchiveChannelType _channelType;
+
+	public ArchiveReadFramesReceiver
+		( ArchiveFramesReceiverParams parameters, ArchiveFramesConsumer consumer, int id
+		, ReaderSource readerSource, ArchiveChannelType channelType
+		) : base( parameters, consumer, id)
+	{
+		_readerSource= readerSource;
+		_channelType= channelType;
+	}
+
+	protected override void ArchiveDownloadFramesWorkFunc
+		( ThreadArgs threadArgs
+		)
+	{
+		ArchiveFramesReceiverParams parameters= threadArgs.Parameter as ArchiveFramesReceiverParams;
+
+		if (parameters== null)
+			return;
+
+		try
+		{
+			// Bounded queue of 2048 items shared with the sync reader; the reader fills it while
+			// this loop drains it.
+			DataQueue<object> queue = new DataQueue<object>(2048, false, false);
+
+
+			ArchiveTypes ltype = GetArchiveType(_channelType);
+
+
+			using (ArchiveFramesSyncReader obj = new ArchiveFramesSyncReader
+					 (_readerSource, parameters, queue, _readerOptions, ltype)) 
+			{
+				obj.StartReading();
+
+				// Lists are rebuilt per run, so batches never carry over from an earlier download.
+				InitFrameLists();
+
+				while (threadArgs.IsNotCanceled
+					&& ! _isStopping
+					) 
+				{
+					object obj2 = null;
+					// Null means the consumer is not ready and the loop retries; false means a
+					// timeout, after which an empty packet has already been pushed.
+					bool? flag = ReadNextItem(parameters, queue, 120000, ref obj2);
+					if (flag != null)
+					{
+						bool? nullable = flag;
+						if ((!(nullable.GetValueOrDefault() == false)) || !nullable.HasValue)
+						{
+							RawFrameWrapper rawFrameWrapper = obj2 as RawFrameWrapper;
+							if (rawFrameWrapper != null)
+							{
+								if (rawFrameWrapper.IsVideoFrame())
+								{
+									// A video frame must be followed directly by its FrameLink;
+									// otherwise the read ends.
+									bool? flag2 = ReadVideoFrameLink(parameters, queue, 120000, ref obj2);
+
+									if (flag2 != null)
+									{
+										nullable = flag2;
+										bool flag4 = false;
+										if ((!(nullable.GetValueOrDefault() == flag4)) || !nullable.HasValue)
+										{
+											continue;
+										}
+										break;
+									}
+								}
+								else if (rawFrameWrapper.IsSoundFrame())
+								{
+									bool? flag2 = ReadSoundFrameLink(parameters, queue, 120000, ref obj2);
+									if (flag2 != null)
+									{
+										nullable = flag2;
+										bool flag4 = false;
+										if ((!(nullable.GetValueOrDefault() == flag4)) || !nullable.HasValue)
+										{
+											continue;
+										}
+										break;
+									}
+								}
+							}
+							else
+							{
+								// A splitter marks a batch boundary: the frames gathered so far
+								// are flushed as one packet.
+								ServerTransferDataSplitter serverData = obj2 as ServerTransferDataSplitter;
+								if (serverData != null)
+								{
+									if (_isStopping)
+									{
+										break;
+									}
+									nullable = serverData.IsVideoData;
+									bool flag4 = true;
+									if ((nullable.GetValueOrDefault() == flag4) && nullable.HasValue)
+									{
+										bool? flag5 = PushVideoFrames(serverData, parameters);
+
+										if (flag5 != null)
+										{
+											nullable = flag5;
+											flag4 = false;
+											if ((nullable.GetValueOrDefault() == flag4) && nullable.HasValue)
+											{
+												break;
+											}
+											continue;
+										}
+									}
+									else
+									{
+										nullable = serverData.IsVideoData;
+										flag4 = false;
+										if (nullable.GetValueOrDefault() == flag4
+											&& nullable.HasValue
+											)
+										{
+											bool? flag7 = PushSoundFrames
+												( serverData, parameters
+												);
+
+											if (flag7 != null)
+											{
+												nullable = flag7;
+												bool flag4_2 = false;
+												if ( nullable.GetValueOrDefault() == flag4_2
+													&& nullable.HasValue
+													)
+												{
+													break;
+												}
+												continue;
+											}
+										}
+									}
+								}
+								else
+								{
+									// Any item that is neither a frame nor a splitter ends the
+									// session with an empty packet.
+									ArchiveFramesPacket value3 = new ArchiveFramesPacket
+										( parameters.SessionId
+										, FrameTypes.VIDEO_AND_SOUND
+										, null
+										, null
+										, null
+										);
+									_consumer.Push(value3);
+
+									return;
+								}
+							}
+						}
+						else
+						{
+							break;
+						}
+					}
+				}
+			}
+			return;
+		}
+		catch (Exception ex)
+		{
+			ErrorLog.Write
+				( ex
+				, "sdffsdfпрkkgfgdf,dfggf"
+				);
+			// An empty packet tells the consumer the read failed, so it does not wait for more
+			// frames.
+			_consumer.Push(new ArchiveFramesPacket(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null, null));
+		}
+		finally
+		{
+			// Runs on every exit path, including early returns, so the consumer is always marked
+			// completed.
+			_consumer.SetCompleted(true);
+		}
+	}
+	
+
+	/// <summary>
+	/// Channel types that have no match fall back to MAX_QUALITY.
+	/// </summary>
+	static ArchiveTypes GetArchiveType(ArchiveChannelType channelType)
+	{
+		ArchiveTypes ltype = ArchiveTypes.MAX_QUALITY;
+		if (channelType == ArchiveChannelType.MAX_QUALITY_VIDEO)
+		{
+			ltype = ArchiveTypes.MAX_QUALITY;
+		}
+		else if (channelType == ArchiveChannelType.OPERATIONAL_VIDEO)
+		{
+			ltype = ArchiveTypes.OPERATIONAL;
+		}
+		else if (channelType == ArchiveChannelType.COMMON_VIDEO)
+		{
+			ltype = ArchiveTypes.COMMON_VIDEO;
+		}
+		else if (channelType == ArchiveChannelType.AUDIO)
+		{
+			ltype = ArchiveTypes.AUDIO;
+		}
+		return ltype;
+	}
+
+	
+	void InitFrameLists()
+	{
+		_rawVideoFrames = new System.Collections.Generic.List<RawFrameWrapper>();
+		_videoFrameLinks = new System.Collections.Generic.List<FrameLink>();
+		_rawSoundFrames = new System.Collections.Generic.List<RawFrameWrapper>();
+		_soundFrameLinks = new System.Collections.Generic.List<FrameLink>();
+	}
+
+
+	/// <summary>
+	/// Returns null when the consumer is busy (after sleeping), false on dequeue timeout, true when
+	/// an item was read.
+	/// </summary>
+	bool? ReadNextItem
+		( ArchiveFramesReceiverParams parameters, DataQueue<object> queue, int timeoutMs, ref object item
+		)
+	{
+		if (! _consumer.IsReady())
+		{
+			System.Threading.Thread.Sleep(_idleSleepMs);
+			return null;
+
+		}
+
+		item = queue.Dequeue(timeoutMs);
+
+		if (item == null)
+		{
+			_consumer.Push(new ArchiveFramesPacket(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null, null));
+
+			return false;
+		}
+		
+		return true;
+	}
+
+
+	bool? ReadVideoFrameLink
+		( ArchiveFramesReceiverParams parameters, DataQueue<object> queue, int timeoutMs, ref object item
+		)
+	{
+		if (_isStopping)
+			return false;
+
+		// The raw frame is stored before its link is read, so both lists grow in step: one link
+		// per frame.
+		_rawVideoFrames.Add(item as RawFrameWrapper);
+
+		item = queue.Dequeue(timeoutMs);
+
+
+		if (item is FrameLink)
+		{
+
+			FrameLink link = item as FrameLink;
+
+			_videoFrameLinks.Add(link);
+
+		}
+		else
+		{
+
+			_consumer.Push(new ArchiveFramesPacket(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null, null));
+
+			return false;
+		}
+
+		return true;
+	}
+
+
+	bool? ReadSoundFrameLink
+		( ArchiveFramesReceiverParams parameters, DataQueue<object> queue, int timeoutMs, ref object item
+		)
+	{
+		if (_isStopping)
+			return false;
+
+		_rawSoundFrames.Add(item as RawFrameWrapper);
+
+
+		item = queue.Dequeue(timeoutMs);
+
+		if (item is FrameLink)
+		{
+			_soundFrameLinks.Add(item as FrameLink);
+		}
+		else
+		{
+			_consumer.Push(new ArchiveFramesPacket(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null, null));
+
+			return false;
+		}
+
+		return true;
+	}
+
+
+	/// <summary>
+	/// Returns false to stop the loop at end of data or after the first frame when
+	/// OneVideoFrameOnly is set.
+	/// </summary>
+	bool? PushVideoFrames
+		( ServerTransferDataSplitter splitter, ArchiveFramesReceiverParams parameters
+		)
+	{
+
+
+		if (splitter.IsEndOfData == true)
+		{
+
+			// The last argument true marks this empty packet as end of data, unlike the error
+			// packets.
+			_consumer.Push(new ArchiveFramesPacket(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null, true));
+			
+
+			return false;
+		}
+
+		bool RaFrFrIsPush = false;
+		if (_rawVideoFrames.Any<RawFrameWrapper>())
+		{
+			FrameRef footage = new FrameRef
+				( _rawVideoFrames.ToArray()
+				, parameters.ChannelId
+				);
+			using (ArchiveFramesPacket packet = new ArchiveFramesPacket
+						( parameters.SessionId
+						, FrameTypes.VIDEO_AND_SOUND
+						, footage
+						, _videoFrameLinks.Last<FrameLink>()
+						, null
+						))
+			{
+				_consumer.Push(packet);
+
+				RaFrFrIsPush = true;
+
+			}
+		}
+		
+		// Buffers are released even when nothing was pushed, so the next batch starts empty.
+		ClearVideoFrames();
+		if (RaFrFrIsPush && parameters.OneVideoFrameOnly)
+		{
+			return false;
+		}
+
+
+		return true;
+	}
+
+	bool? PushSoundFrames
+		( ServerTransferDataSplitter splitter, ArchiveFramesReceiverParams parameters
+		)
+	{
+		// At end of data, buffered sound frames are neither pushed nor cleared, and the loop keeps
+		// running.
+		if (splitter.IsEndOfData != true)
+		{
+			FrameRef footage = new FrameRef
+				( _rawSoundFrames.ToArray()
+				, parameters.ChannelId
+				);
+			using (ArchiveFramesPacket packet = new ArchiveFramesPacket
+						( parameters.SessionId
+						, FrameTypes.SOUND
+						, footage
+						, _soundFrameLinks.Last<FrameLink>()
+						, null
+						))
+			{
+				_consumer.Push(packet);
+			}
+			
+			ClearSoundFrames();
+		}
+
+
+		return true;
+	}
+
+
+
+	/// <summary>
+	/// Detaches frame consumers before clearing so the frames can be released.
+	/// </summary>
+	void ClearVideoFrames()
+	{
+		RawFramesExtenstions.DelConsumersForIEnumerable(_rawVideoFrames);
+		_rawVideoFrames.Clear();
+		_videoFrameLinks.Clear();
+	}
+	void ClearSoundFrames()
+	{
+		RawFramesExtenstions.DelConsumersForIEnumerable(_rawSoundFrames);
+		_rawSoundFrames.Clear();
+		_soundFrameLinks.Clear();
+	}
+}

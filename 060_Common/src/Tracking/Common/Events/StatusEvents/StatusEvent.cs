@@ -1,0 +1,17 @@
+using System;
+using System.Runtime.InteropServices;
+using Gardalor.RealTimeFrameProviding;
+
+namespace Tracking.Common.Events.StatusEvents
+{
+	/// <summary>
+	/// This is the base type for tracking status notifications sent to the archive server.
+	/// </summary>
+	[GardalorSerializable]
+	[Guid("4CB85395-DEC4-42C5-B563-D7F6958CF46A")]
+	[Serializable]
+	[DistributeEventOnArchiveServer(true, false)]
+	public class StatusEvent : RawEvent
+	{
+	}
+}

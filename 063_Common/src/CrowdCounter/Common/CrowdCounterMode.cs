@@ -1,0 +1,13 @@
+using System;
+
+namespace CrowdCounter.Common
+{
+    [Serializable]
+    [GardalorSerializable]
+    public enum CrowdCounterMode
+    {
+        Nothing = 0,
+        Crowd = 1,
+        Queue = 2,
+    }
+}

@@ -1,0 +1,14 @@
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// A source that gives out raw frames one at a time.
+/// </summary>
+public interface IFrameSource
+{
+    bool IsAvailable();
+    void Start();
+    string GetSourceName();
+    RawFrameWrapper ReceiveFrame();
+    bool CanContinue();
+    bool HasNextFrame();
+}

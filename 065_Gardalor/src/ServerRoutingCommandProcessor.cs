@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.Config.ConfigProviding;
+using Gardalor.RealTimeFrameProviding;
+
+public class ServerRoutingCommandProcessor : CommandProcessor
+{
+	/// <summary>
+	/// Static, so one sender and its thread exist per server id across all processor instances.
+	/// </summary>
+	private static readonly Dictionary<Guid, ServerCommandSender> _sendersByServer =
+		new Dictionary<Guid, ServerCommandSender>();
+
+	private static readonly object _sendersLock = new object();
+	private readonly AuthInfo _authInfo;
+	private readonly IServerForChannelResolver _serverForChannelResolver;
+
+	public ServerRoutingCommandProcessor(AuthInfo authInfo, IServerForChannelResolver serverForChannelResolver)
+	{
+		_authInfo = authInfo;
+		_serverForChannelResolver = serverForChannelResolver;
+	}
+
+	public override void ExecCommand(ChannelCommand command, bool executeAsync = true)
+	{
+		if (command is CameraCommand)
+		{
+			IpDeviceCommandsService.ExecuteCommandAsync(command as CameraCommand);
+		}
+		else
+		{
+			ProxyExecution(command, executeAsync);
+		}
+	}
+
+	protected void ProxyExecution(ChannelCommand command, bool executeAsync)
+	{
+		var serverIdToCmd = new Dictionary<Guid, ChannelCommand>(command.ChannelIds.Count);
+		if (command.ChannelIds.Count == 1)
+		{
+			var server = _serverForChannelResolver.FindServerByChannel(command.ChannelId);
+			// Manual recording switches go to the reserve server too, so both keep the same
+			// recording state.
+			if (command is SwitchManualRecCommand)
+			{
+				var reserverServ = _serverForChannelResolver.FindReservingServerByChannel(command.ChannelId);
+				if (reserverServ != null)
+					serverIdToCmd.Add(reserverServ.Id, command);
+			}
+
+			// Added after the reserve server; if the reserve id matched this server, Add would
+			// throw.
+			serverIdToCmd.Add(server.Id, command);
+		}
+		else
+		{
+			for (var i = 0; i < command.ChannelIds.Count; i++)
+			{
+				var channel = command.ChannelIds[i];
+				var server = _serverForChannelResolver.FindServerByChannel(channel);
+				ChannelCommand cmdToServ;
+				if (!serverIdToCmd.TryGetValue(server.Id, out cmdToServ))
+				{
+					// A clone per server, holding only the channels that server owns.
+					cmdToServ = CommandCloner.Clone<ChannelCommand>(command);
+					cmdToServ.ChannelIds.Clear();
+					cmdToServ.ChannelIds.Add(channel);
+					serverIdToCmd.Add(server.Id, cmdToServ);
+					if (command is SwitchManualRecCommand)
+					{
+						var reserverServ = _serverForChannelResolver.FindReservingServerByChannel(channel);
+						if (reserverServ != null)
+							serverIdToCmd.Add(reserverServ.Id, command);
+					}
+				}
+				else
+				{
+					cmdToServ.ChannelIds.Add(channel);
+				}
+			}
+		}
+		ExecuterCommandForAllServers(serverIdToCmd, executeAsync);
+	}
+
+	private void ExecuterCommandForAllServers(Dictionary<Guid, ChannelCommand> serverIdToCmd, bool executeAsync)
+	{
+		foreach (var kvp in serverIdToCmd)
+		{
+			var key = kvp.Key;
+			var cmd = kvp.Value;
+			// Servers the resolver no longer knows are skipped without error.
+			var serv = _serverForChannelResolver.FindServer(key);
+			if (serv != null)
+			{
+				var protocol = NetworkProtocolProvider.GetProtocol();
+				var url = serv.GetServerUrls(protocol);
+				ServerCommandSender processor;
+				// Senders are created under the lock so concurrent callers never start two senders
+				// for one server.
+				lock (_sendersLock)
+				{
+					if (!_sendersByServer.TryGetValue(serv.Id, out processor))
+					{
+						processor = new ServerCommandSender(url, _authInfo);
+						_sendersByServer.Add(serv.Id, processor);
+					}
+				}
+
+				if (executeAsync)
+				{
+					processor.ExecuteCommandAsync(cmd);
+				}
+				else
+				{
+					processor.ExecuteCommandSync(cmd);
+				}
+			}
+		}
+	}
+}

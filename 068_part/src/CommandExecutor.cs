@@ -1,0 +1,26 @@
+using PlateRecognition.Commands;
+using System.Threading.Tasks;
+using System;
+
+abstract class CommandExecutor
+{
+    /// <summary>
+    /// Subclasses may assume both arguments are non-null, since only Execute calls this.
+    /// </summary>
+    protected abstract Task<CarCommandResult> CommandExecute(CarCommand carCommand, CommandContext commandExecutionContext);
+
+    public async Task<CarCommandResult> Execute(CarCommand carCommand, CommandContext commandExecutionContext)
+    {
+        // Null arguments throw here, before any subclass catch block can turn them into results.
+        if (carCommand == null)
+        {
+            throw new ArgumentNullException("carCommand");
+        }
+        if (commandExecutionContext == null)
+        {
+            throw new ArgumentNullException("commandExecutionContext");
+        }
+
+        return await CommandExecute(carCommand, commandExecutionContext);
+    }
+}

@@ -1,0 +1,36 @@
+using PlateRecognition.Commands;
+using PlateRecognition.Common;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+
+/// <summary>
+/// Lists car groups; always returns an array, empty when disconnected or on failure.
+/// </summary>
+class GetGroupsCommandExecutor : CommandExecutor
+{
+    protected async override System.Threading.Tasks.Task<CarCommandResult> CommandExecute(CarCommand carCommand, CommandContext commandExecutionContext)
+    {
+        try
+        {
+            if (commandExecutionContext.IsDisconnected)
+            {
+                // Empty array rather than null, so callers can iterate without checks.
+                return new GetGroupsCommandResult(new CarGroup[] { }, isException: true, exceptionShouldBeDisplayed: true);
+            }
+            else
+            {
+                // ToArray reads everything here, so read errors surface inside this try block.
+                return new GetGroupsCommandResult(commandExecutionContext.DataContext.ReadCarGroups().ToArray());
+            }
+
+        }
+        catch (Exception ex)
+        {
+            PlateRecognitionCommon.Logger.LogInfoException(ex, carCommand.ToString());
+            return new GetGroupsCommandResult(new CarGroup[] { }, isException: true);
+
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.Threading.Tasks;
+using PlateRecognition.Commands;
+using PlateRecognition.Common;
+
+internal class UpdateGroupHandler : CommandExecutor
+{
+  protected override async Task<CarCommandResult> ExecuteAsync(CarCommand command, CommandContext context)
+  {
+    try
+    {
+      // Checked before the cast so an unavailable database yields (true, true), signalling a
+      // retry, instead of touching it.
+      if (context.IsDatabaseUnavailable)
+      {
+        return new CarCommandResult(true, true);
+      }
+
+      var updateGroupCommand = (UpdateGroupCommand)command;
+      await context.Database.UpdateGroupAsync(updateGroupCommand.Group);
+      return new CarCommandResult(false, false);
+    }
+    catch (Exception e)
+    {
+      // Cast and database failures land here as (true, false), with no retry signalled.
+      PlateRecognitionCommon.Logger.LogInfoException(e, command.ToString());
+      return new CarCommandResult(true, false);
+    }
+  }
+}

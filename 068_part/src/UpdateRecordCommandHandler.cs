@@ -1,0 +1,27 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using PlateRecognition.Commands;
+using PlateRecognition.Common;
+
+internal class UpdateRecordCommandHandler : CommandExecutor {
+    protected override async Task<CarCommandResult> ExecuteAsync(CarCommand command, CommandContext context) {
+        try {
+            // When execution is skipped, the gateway is never touched and a result is returned at
+            // once.
+            if (context.SkipExecution) {
+                return new CarCommandResult(true, true);
+            }
+
+            // A command of another type makes this cast throw, which the catch below turns into a
+            // result.
+            var updateCommand = (UpdateRecordCommand)command;
+            await context.DataGateway.DeleteRecordAsync(updateCommand.CarRecord);
+
+            return new CarCommandResult(false, false);
+        } catch (Exception e) {
+            PlateRecognitionCommon.Logger.LogInfoException(e, command.ToString());
+            return new CarCommandResult(true, false);
+        }
+    }
+}

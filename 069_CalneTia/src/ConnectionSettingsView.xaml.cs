@@ -1,0 +1,10 @@
+using System.Windows.Controls;
+
+internal partial class ConnectionSettingsView : UserControl
+{
+    public ConnectionSettingsView()
+    {
+        // Builds the control from its XAML markup.
+        InitializeComponent();
+    }
+}

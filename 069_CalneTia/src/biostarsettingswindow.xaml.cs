@@ -1,0 +1,10 @@
+using System.Windows;
+
+internal partial class BiostarSettingsWindow : Window
+{
+    public BiostarSettingsWindow()
+    {
+        // Builds the window from its XAML markup.
+        InitializeComponent();
+    }
+}

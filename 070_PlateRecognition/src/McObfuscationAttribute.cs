@@ -1,0 +1,6 @@
+using System;
+
+internal class McObfuscationAttribute : Attribute
+{
+    public McObfuscationAttribute(string b) { }
+}

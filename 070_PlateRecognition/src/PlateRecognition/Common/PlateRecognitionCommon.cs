@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+using Gardalor;
+
+namespace PlateRecognition.Common
+{
+    public static class PlateRecognitionCommon
+    {
+        /// <summary>
+        /// Builds a new list on every access, so changes made by callers are not kept. The order
+        /// matters: callers look up settings in this order and send commands to the engine at index
+        /// 0.
+        /// </summary>
+        public static List<Guid> RecognitionEnginesIds => new List<Guid>() { new Guid("B102C212-4E53-3BA0-83A3-E761274BCBA9"), new Guid("5E779E1C-6AC9-4561-A004-1F4B11760B31") };
+        public static IPluginAppInfo AppInfo;
+        public static IMcLogger Logger;
+        public static IMcLogger ReplicationLogger;
+    }
+}

@@ -1,0 +1,22 @@
+using Newtonsoft.Json;
+
+internal class NamedItem
+{
+    [JsonProperty("id")]
+    public string Id { get; set; }
+
+    [JsonProperty("name")]
+    public string Name { get; set; }
+}
+
+internal class NamedItemContainer
+{
+    /// <summary>
+    /// This has no JsonProperty, so it is written as "Items", unlike the lower-case item fields.
+    /// </summary>
+    public System.Collections.Generic.List<NamedItem> Items
+    {
+        get;
+        set;
+    }
+}

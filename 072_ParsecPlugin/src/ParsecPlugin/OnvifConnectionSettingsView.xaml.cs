@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ParsecPlugin
+{
+    public partial class OnvifConnectionSettingsView : UserControl
+    {
+        public OnvifConnectionSettingsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using GUISDK.Helpers;
+using ParsecPlugin.Settings.ChannelSpecificSettings;
+using ParsecPlugin.Settings.GeneralSettings;
+using System;
+using System.Collections.Generic;
+
+namespace ParsecPlugin
+{
+    /// <summary>
+    /// Top-level settings view model that wires general connection events into the per-channel
+    /// settings view model.
+    /// </summary>
+    internal class ParsecSettingsViewModel : BaseViewModel, IDisposable
+    {
+        private readonly _JeHQGkotsHYGikJ9POJdhiggUUl _generalConnectionSettingsVm;
+
+        private readonly ChannelSpecificSettingsViewModel _channelSpecificSettingsVm;
+        public ParsecSettingsViewModel(ParsecGeneralConnectionSettings generalConnectionSettings,
+           ParsecChannelSpecificSettings channelSpecificSettings)
+        {
+            _generalConnectionSettingsVm = new _JeHQGkotsHYGikJ9POJdhiggUUl(generalConnectionSettings);
+
+            _channelSpecificSettingsVm = new ChannelSpecificSettingsViewModel(channelSpecificSettings);
+
+            // Territories downloaded through the connection settings are pushed into the channel
+            // tree, so the channel view model must exist before this subscription.
+            GeneralConnectionSettingsVm._OIza8yrBdbHAAIDABvxR7rb3Ib1b += HandleTerritoriesDownloaded;
+
+            GeneralConnectionSettingsVm.OnvifConnectionSettingsVm._vlI5YwjNMQM1FjnRManRLkkSudA += HandleOnvifDataReceived;
+
+            GeneralConnectionSettingsVm.OnvifConnectionSettingsVm._aim1t7nfBloLsmhJnJQX5VZr0YK += HandleOnvifConnectionStateChanged;
+        }
+
+        public _JeHQGkotsHYGikJ9POJdhiggUUl GeneralConnectionSettingsVm => _generalConnectionSettingsVm;
+        
+        public ChannelSpecificSettingsViewModel ChannelSpecificSpecificSettings => _channelSpecificSettingsVm;
+
+        /// <summary>
+        /// Handlers are detached before the child view models are disposed, so no event reaches a
+        /// disposed child.
+        /// </summary>
+        public void Dispose()
+        {
+            GeneralConnectionSettingsVm._OIza8yrBdbHAAIDABvxR7rb3Ib1b -= HandleTerritoriesDownloaded;
+
+            GeneralConnectionSettingsVm.OnvifConnectionSettingsVm._vlI5YwjNMQM1FjnRManRLkkSudA -= HandleOnvifDataReceived;
+
+            GeneralConnectionSettingsVm.OnvifConnectionSettingsVm._aim1t7nfBloLsmhJnJQX5VZr0YK -= HandleOnvifConnectionStateChanged;
+
+            GeneralConnectionSettingsVm.Dispose();
+
+            ChannelSpecificSpecificSettings.Dispose();
+        }
+
+        private void HandleTerritoriesDownloaded(IList<_d8mWYsVzui20qxzBrjqYWyNAjSG> territoryNodes)
+        {
+            ChannelSpecificSpecificSettings.UpdateTerritories(territoryNodes);
+        }
+
+        /// <summary>
+        /// Keeps the face-recognition channel options aware of whether the Onvif connection is up.
+        /// </summary>
+        private void HandleOnvifConnectionStateChanged(bool isConnected)
+        {
+            ChannelSpecificSpecificSettings.FaceRecognitionChannelSettingsVm.IsConnected = isConnected;
+        }
+
+        private void HandleOnvifDataReceived(_1lF8BH22OCZjZnqzR0jajCfPrRG data)
+        {
+            ChannelSpecificSpecificSettings.FaceRecognitionChannelSettingsVm._36qGmlaAByxmB8Ay9agSjUb5sfW(data);
+        }
+    }
+}

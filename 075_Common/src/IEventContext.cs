@@ -1,0 +1,7 @@
+/// <summary>
+/// Carries the event delegate that handlers use to raise events.
+/// </summary>
+interface IEventContext
+{
+    Gardalor.Action_.GenerateEventDelegate GenerateEventDelegate { get; }
+}

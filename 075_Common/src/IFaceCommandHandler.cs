@@ -1,0 +1,13 @@
+using FaceRecognition.Commands;
+using FaceRecognition.Settings;
+
+/// <summary>
+/// Set up by Initialize before ExecuteAsync runs, and Shutdown ends its use.
+/// </summary>
+interface IFaceCommandHandler
+{
+	void Initialize(ChannelSettings channelSettings, IIndexSerializer indexSerializer, IFaceIndexStorage storage,
+		Gardalor.Action_.GenerateEventDelegate generateEvent, IFaceDatabaseProvider faceDatabaseProvider);
+	void Shutdown();
+	System.Threading.Tasks.Task<FaceCommandResult> ExecuteAsync(FaceCommand command, IFaceAnalyzer analyzer);
+}

@@ -1,0 +1,12 @@
+using RayPlugin;
+
+internal class CatalogSettingsFactory
+{
+    /// <summary>
+    /// Wraps the dialog's list as-is, with no copy made.
+    /// </summary>
+    public static CatalogSettings ToCatalogSettings(CatalogModel modelDataContext)
+    {
+        return new CatalogSettings(modelDataContext.Cars);
+    }
+}

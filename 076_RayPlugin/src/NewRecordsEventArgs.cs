@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+class NewRecordsEventArgs : EventArgs
+{
+    public List<PlateRecord> Records { get; private set; }
+
+    public NewRecordsEventArgs(List<PlateRecord> plates)
+    {
+        // Keeps the list that was passed in, newest first.
+        Records = plates;
+    }
+}

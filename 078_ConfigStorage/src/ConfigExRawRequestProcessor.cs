@@ -1,0 +1,76 @@
+using System;
+using System.Text;
+using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.Config.XmlSerialization;
+
+/// <summary>
+/// Raw HTTP handler for the "configex" request name; it writes the serialized XML config straight
+/// to the response stream.
+/// </summary>
+[RawRequestProcessorRegInfo(NeedAuth = true, RequestName = "configex", RequestProcessorType = typeof(ConfigExRawRequestProcessor))]
+internal class ConfigExRawRequestProcessor : RawRequestProcessor
+{
+	private readonly IConfigService _serverProvidingService;
+
+	public ConfigExRawRequestProcessor(IConfigService a)
+	{
+		_serverProvidingService = a;
+	}
+
+	/// <summary>
+	/// Any origin and any header are allowed, so browser clients on other hosts can read this
+	/// response.
+	/// </summary>
+	protected override void SetCorsHeaders()
+	{
+		base.GetResponse().AppendHeader("Access-Control-Allow-Origin", "*");
+		base.GetResponse().AppendHeader("Access-Control-Allow-Headers", "*");
+	}
+
+	public override void ProcessRequest()
+	{
+		// Every exception is logged and swallowed, so a failure leaves the response without a body
+		// rather than returning an error to the caller.
+		try
+		{
+			RequestStatistics.Register("ConfigEx", Array.Empty<string>());
+			CommonConfig singleUserConfig = GetFullSingleUserConfig();
+			// If GetFullSingleUserConfig returned null after a logged failure, this call throws a
+			// NullReferenceException that the outer catch logs.
+			User authorizedUser = singleUserConfig.GetAuthorizedUser(base.GetAuthInfo());
+			XmlConfig xmlConfig = XmlConfigPreparer.CreateXmlConfig(singleUserConfig, authorizedUser, _serverProvidingService.SystemInfoEntityBlock.GetSystemInfo());
+			WebContentHelper contentHelper = WebContentHelper.Create(base.GetRequestDataExchanger(), base.GetServerProvidingService().GetRightsCalculatorFactory(), false);
+			string s = contentHelper.SerializeValue(xmlConfig);
+			// Content length is set from the UTF-8 byte count, not the string length; non-ASCII
+			// text takes more bytes than characters.
+			byte[] bytes = Encoding.UTF8.GetBytes(s);
+			base.GetResponse().SetContentType(contentHelper.GetContentType());
+			base.GetResponse().SetContentLength(bytes.LongLength);
+			base.GetResponse().GetOutputStream().Write(bytes, 0, bytes.Length);
+		}
+		catch (Exception x)
+		{
+			ErrorReporter.LogError(x, "ЕХК: Ошибка при получении конфигурации по http");
+		}
+	}
+
+	/// <summary>
+	/// Returns null when reading fails, so callers must handle a missing config.
+	/// </summary>
+	private CommonConfig GetFullSingleUserConfig()
+	{
+		CommonConfig result = null;
+		try
+		{
+			// An empty server URL and the third argument set to true ask for the locally held
+			// config.
+			result = _serverProvidingService.ConfigStorageService.TryGetConfigForUser(base.GetAuthInfo(), string.Empty, true);
+		}
+		catch (Exception x)
+		{
+			ErrorReporter.LogError(x, "Не удалось считать конфигурацию из бекапа");
+		}
+		return result;
+	}
+}

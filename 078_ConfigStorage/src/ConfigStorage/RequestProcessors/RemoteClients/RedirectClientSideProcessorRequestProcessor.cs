@@ -1,0 +1,78 @@
+using System;
+using Gardalor;
+using Gardalor.ClientServer;
+using Gardalor.ClientServer.RemoteClientControl;
+using Gardalor.ClientServer.RemoteClientControl.Processors;
+
+namespace ConfigStorage.RequestProcessors.RemoteClients
+{
+    /// <summary>
+    /// Runs a client-side command on behalf of another request and streams its single response
+    /// back.
+    /// </summary>
+    [RequestProcessorRegInfo(NeedAuth = true, NeedConfig = true, NeedLicense = true, NeedSameVersion = true)]
+    class RedirectClientSideProcessorRequestProcessor : StreamedRequestProcessor<RedirectClientSideProcessorRequest, object>
+    {
+        private readonly DataQueue<object> _queue;
+        private readonly IConfigService _serverProvidingService;
+        private readonly IConfigSynchronizer _configStorageService;
+        private readonly CommandProcessorExecContext _commandProcessorExecContext;
+
+        public override string ToString()
+        {
+            return "RedirectClientSideProcessorRequestProcessor";
+        }
+        
+        public RedirectClientSideProcessorRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService, CommandProcessorExecContext commandProcessorExecContext)
+        {
+            if (serverProvidingService == null)
+            {
+                throw new ArgumentNullException(nameof(serverProvidingService));
+            }
+
+            _serverProvidingService = serverProvidingService;
+            _configStorageService = configStorageService;
+            _commandProcessorExecContext = commandProcessorExecContext;
+            _queue = new DataQueue<object>();
+            // The base class reads streamed data from this queue.
+            queueReader = _queue;
+        }
+
+        /// <summary>
+        /// Errors are only logged, so the queue stays empty and the stream ends without data.
+        /// </summary>
+        protected override void _Initialize(RedirectClientSideProcessorRequest request)
+        {
+            try
+            {
+                var helper = new RemoteClientCommandDispatcher(_serverProvidingService, _configStorageService);
+                var response = helper.ExecuteCommand(request.ClientSideProcessor, _commandProcessorExecContext, request.AuthInfo);
+                _queue.Enqueue(response);
+            }
+            catch (Exception ex)
+            {
+                ErrorReporter.LogError(ex, "dsfgjhfjggjh");
+            }
+        }
+
+        protected override void _PrepareDataForSending(RedirectClientSideProcessorRequest request)
+        {
+        }
+
+        /// <summary>
+        /// Done once the single response has been taken from the queue.
+        /// </summary>
+        protected override bool _WorkDone
+        {
+            get
+            {
+                return _queue.Count <= 0;
+            }
+        }
+
+        protected override void _Release()
+        {
+            _queue.Clear();
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Runtime.Serialization;
+using Gardalor;
+using Gardalor.ClientServer;
+
+namespace ConfigStorage.Requests
+{
+    [Serializable]
+    class GetSingleServerConfigFromStorageRequest : SingleObjectRequest
+    {
+        /// <summary>
+        /// OptionalField lets older serialized requests load with ServerId left as Guid.Empty.
+        /// </summary>
+        [OptionalField] public Guid ServerId;
+
+        public GetSingleServerConfigFromStorageRequest(string storageUrl, Guid serverId, AuthInfo authInfo) :
+            base(storageUrl, Guid.Empty, authInfo)
+        {
+            ServerId = serverId;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Gardalor.ClientServer.RawProcessors
+{
+    /// <summary>
+    /// Serialized into the capabilities response next to the PTZ capabilities.
+    /// </summary>
+    [Serializable]
+    public class Resolution
+    {
+        /// <summary>
+        /// Values come from the stream size statistics of the VideoAudio stream.
+        /// </summary>
+        public int Width;
+        public int Height;
+    }
+}

@@ -1,0 +1,10 @@
+using Gardalor;
+
+internal interface IServiceInitializer : IService
+{
+	/// <summary>
+	/// Receives the shared service, the connection tracker, the licence guard and the
+	/// disabled-features info that the service works with.
+	/// </summary>
+	void Initialize(IConfigStorageService configStorageService, TimedServersConnectionsTracker connectionsTracker, VideowallLicenseProtector licenseProtector, DisabledFeaturesInfo disabledFeaturesInfo);
+}

@@ -1,0 +1,25 @@
+using System;
+using Gardalor.Config;
+using Gardalor.IpDevices.Commands;
+
+public class SetDigitalOutputProcessor : AuthorizedCommandProcessorBase
+{
+
+    public Guid ChannelId = Guid.Empty;
+    public int OutputValue = 0;
+    public int OutputIndex = 0;
+
+    public SetDigitalOutputProcessor(ICommonConfigReader commonConfigReader, IVideoServerBehaviour videoserverBehaviour)
+        : base(commonConfigReader, videoserverBehaviour)
+    {
+    }
+
+    protected override object ExecuteAuthorizedCommand(IChannelCommandHost execContext)
+    {
+        var channel = execContext.GetRealTimeCameraChannel(ChannelId);
+        var setDigitalOutputCommand = new SetDigitalOutputCommand(OutputIndex, OutputValue);
+        channel.ExecCommand(setDigitalOutputCommand, true);
+
+        return null;
+    }
+}

@@ -1,0 +1,4 @@
+internal static class ClientKinds
+{
+    public const string WebClientType = "Web";
+}

@@ -1,0 +1,7 @@
+internal static class ClientTypes
+{
+    /// <summary>
+    /// Client type string identifying web clients.
+    /// </summary>
+    public const string WebClientType = "Web";
+}

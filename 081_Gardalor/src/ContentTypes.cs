@@ -1,0 +1,5 @@
+internal static class ContentTypes
+{
+    public const string JsonMediaType = "application/json";
+    public const string XmlMediaType = "application/xml";
+}

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using Gardalor.ClientServer;
+using Gardalor.Log;
+using System.Text;
+
+[RawRequestProcessorRegInfo(NeedAuth = false, NeedLicense = false, RequestName = "crossdomain.xml", RequestProcessorType = typeof(CrossDomainPolicyProcessor))]
+public class CrossDomainPolicyProcessor : RequestProcessorBase
+{
+	private const string DefaultPolicyXml = "<?xml version=\"1.0\"?><!DOCTYPE cross-domain-policy SYSTEM \"http://www.macromedia.com/xml/dtds/cross-domain-policy.dtd\"><cross-domain-policy><allow-access-from domain=\"*\" /></cross-domain-policy>";
+
+	public CrossDomainPolicyProcessor()
+	{
+	}
+
+	protected virtual string GetPolicyXml()
+	{
+		return DefaultPolicyXml;
+	}
+
+	public override void ProcessRequest()
+	{
+		try
+		{
+			base.responce().InStream().Close();
+			base.context().setResponceType("application/xml");
+			base.context().setProtocolEncoding(Encoding.UTF8);
+			string path = Path.Combine(ArchiveFlags.CurrentDirectoryPath, "Web", "crossdomain.xml");
+			byte[] array;
+			if (File.Exists(path))
+			{
+				string s = File.ReadAllText(path);
+				array = Encoding.UTF8.GetBytes(s);
+			}
+			else
+			{
+				array = Encoding.UTF8.GetBytes(this.GetPolicyXml());
+			}
+			base.context().setResponceLength((long)array.Length);
+			base.context().OutStream().Write(array, 0, array.Length);
+		}
+		catch (Exception ex)
+		{
+			LoggerFactory.LogErrorWithMessage(ex, "Ошибка при обработке crossdomain.xml по http");
+		}
+	}
+}

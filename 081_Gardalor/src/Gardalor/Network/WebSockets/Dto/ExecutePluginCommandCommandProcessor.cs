@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Gardalor.ClientServer.WebSockets;
+using Gardalor.RealTimeFrameProviding;
+using Newtonsoft.Json;
+
+namespace Gardalor.Network.WebSockets.Dto
+{
+    [CommandTypeAttribute(CommandType.ExecutePluginCommand)]
+    internal class ExecutePluginCommandCommandProcessor : BaseCommandProcessor<ExecutePluginCommandCommand>
+    {
+        private readonly IChannelAnalysersProvider _channelAnalysersProvider;
+
+        public ExecutePluginCommandCommandProcessor(
+            ConnectionController connectionController,
+            CommandResponseFactory commandResponseFactory,
+            IChannelAnalysersProvider channelAnalysersProvider)
+            : base(connectionController, commandResponseFactory)
+        {
+            _channelAnalysersProvider = channelAnalysersProvider;
+        }
+
+        protected override async Task ProcessCommandAsync(ExecutePluginCommandCommand commandCommand)
+        {
+            try
+            {
+                var result = GetResultOrDefault(commandCommand);
+                var responseBytes = ObjectSerializer.SerializeObjectToBytes(result);
+                var resultCommandResponse = new CommandResponse(
+                    commandCommand.RequestId,
+                    CommandType.ExecutePluginCommand,
+                    MessageCode.Success,
+                    responseBytes);
+                await ConnectionController.SendCommandResponseAsync(resultCommandResponse);
+            }
+            catch (Exception e)
+            {
+                var errorResponse = CommandResponseFactory.CreateErrorMessage(e.Message, commandCommand);
+                await ConnectionController.SendCommandResponseAsync(errorResponse);
+            }
+        }
+
+        private object GetResultOrDefault(ExecutePluginCommandCommand commandCommand)
+        {
+            var pluginCommand = commandCommand.PluginCommand;
+
+            object deserializedCommandData;
+            try
+            {
+                using (var objectStream = new MemoryStream(pluginCommand.ObjectBytes))
+                {
+                    deserializedCommandData = ObjectSerializer.Deserialize<object>(objectStream);
+                }
+            }
+            catch (Exception e)
+            {
+                throw new GardalorException(
+                    "Не удалось десерелизовать объект плагинской команды",
+                    e);
+            }
+
+            if (deserializedCommandData == null)
+                return null;
+
+            var analyser = GetChannelAnalyser(pluginCommand);
+            return analyser.OnCommandReceived(
+                pluginCommand.ClientId,
+                pluginCommand.PluginId,
+                deserializedCommandData);
+        }
+
+        private ArchiveSettings GetChannelAnalyser(PluginCommand pluginCommand)
+        {
+            var channelId = pluginCommand.ChannelIds.First();
+            ArchiveSettings channelAnalyser;
+            if (ArchiveFlags.IsServiceMode())
+            {
+                channelAnalyser = _channelAnalysersProvider.GetExternalChannelAnalyser(channelId);
+            }
+            else
+            {
+                channelAnalyser = _channelAnalysersProvider.GetInternalChannelAnalyser(channelId);
+            }
+
+            return channelAnalyser;
+        }
+    }
+}

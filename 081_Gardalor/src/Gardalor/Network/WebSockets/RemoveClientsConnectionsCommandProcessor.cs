@@ -1,0 +1,30 @@
+using Gardalor.ClientServer.WebSockets;
+using System.Threading.Tasks;
+
+namespace Gardalor.Network.WebSockets
+{
+	[CommandTypeAttribute(CommandType.RemoveClientsConnectionsCommand)]
+	class RemoveClientsConnectionsCommandProcessor : BaseCommandProcessor<RemoveClientsConnectionsCommand>
+	{
+		private readonly IRemoteClientRegistry _multiServerClientConnectionsCounter;
+
+		public RemoveClientsConnectionsCommandProcessor(ConnectionController connectionController, CommandResponseFactory commandResponseFactory, IRemoteClientRegistry multiServerClientConnectionsCounter) : base(connectionController, commandResponseFactory)
+		{
+			_multiServerClientConnectionsCounter = multiServerClientConnectionsCounter;
+		}
+
+		/// <summary>
+		/// Clients are removed before the success response is sent, so the response reports success
+		/// even when no listed connection was known.
+		/// </summary>
+		protected override async Task ProcessCommandAsync(RemoveClientsConnectionsCommand command)
+		{
+			// Only the connections listed in the command are removed for that server.
+			_multiServerClientConnectionsCounter.DisconnectClients(command.ExpiredClientConnections, command.ServerId);
+
+			CommandResponse response = new CommandResponse(command.RequestId, command.CommandType, MessageCode.Success);
+
+			await ConnectionController.SendCommandResponseAsync(response);
+		}
+	}
+}

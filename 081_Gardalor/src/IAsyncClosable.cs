@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+internal interface IAsyncClosable
+{
+  /// <summary>
+  /// Closes asynchronously; callers should await the task before dropping the object.
+  /// </summary>
+  Task CloseAsync();
+}

@@ -1,0 +1,10 @@
+using Gardalor;
+using Gardalor.Config;
+
+public interface ICameraAnalyserFactory : IService
+{
+  /// <summary>
+  /// Builds one analyser for the given channel.
+  /// </summary>
+  ICameraAnalyser CreateCameraAnalyser(SecChannel secChannel);
+}

@@ -1,0 +1,8 @@
+using Gardalor;
+
+public interface IChannelDetailsProvider : IService
+{
+    IChannelDetails GetDetails(IChannelDetailsRequest request);
+
+    IChannelDetails GetDefaultDetails();
+}

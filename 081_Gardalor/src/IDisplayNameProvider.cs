@@ -1,0 +1,4 @@
+internal interface IDisplayNameProvider
+{
+    string GetDisplayName();
+}

@@ -1,0 +1,6 @@
+using Gardalor;
+
+public interface IFeatureSwitch : IService
+{
+    bool IsEnabled { get; }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Services that report whether they are ready to serve.
+/// </summary>
+public interface IReadyState : IService
+{
+    bool IsReady { get; }
+}

@@ -1,0 +1,7 @@
+using System;
+using Gardalor;
+
+public interface IServerLifetime : IService, IDisposable
+{
+    void Shutdown();
+}

@@ -1,0 +1,6 @@
+using Gardalor;
+
+public interface IServiceNameProvider : IService
+{
+    string GetServiceName();
+}

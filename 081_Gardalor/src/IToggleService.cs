@@ -1,0 +1,6 @@
+using Gardalor;
+
+public interface IToggleService : IService
+{
+    bool IsEnabled { get; }
+}

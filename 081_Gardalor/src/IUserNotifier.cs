@@ -1,0 +1,6 @@
+using System;
+
+internal interface IUserNotifier
+{
+    void SetUserValue(Guid userId, string value);
+}

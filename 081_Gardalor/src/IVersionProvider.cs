@@ -1,0 +1,6 @@
+using Gardalor;
+
+public interface IVersionProvider : IService
+{
+    string GetVersion();
+}

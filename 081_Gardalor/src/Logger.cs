@@ -1,0 +1,40 @@
+using System;
+using Gardalor;
+
+static class Logger
+{
+    #region Fields
+
+    /// <summary>
+    /// Each logger is created once, on first use, even under concurrent calls. Debug and info go to
+    /// DebugRtsp, exceptions to ErrorRtsp.
+    /// </summary>
+    static readonly Lazy<IMcLogger> DebugLogger = new Lazy<IMcLogger>(() => LoggerFactory.GetLogger("DebugRtsp"), isThreadSafe: true);
+    static readonly Lazy<IMcLogger> ExceptionLogger = new Lazy<IMcLogger>(() => LoggerFactory.GetLogger("ErrorRtsp"), isThreadSafe: true);
+
+    #endregion
+
+    #region Methods
+
+    public static void WriteDebug(String text)
+    {
+        DebugLogger.Value.LogDebug(text);
+    }
+
+    public static void WriteInfo(String text)
+    {
+        DebugLogger.Value.LogInfo(text);
+    }
+
+    public static void WriteExceptionInfo(Exception ex, String text)
+    {
+        // The exception is formatted with ToString, so its stack trace follows the message.
+        ExceptionLogger.Value.LogInfo(String.Format("Exception: {0}\r\n{1}", text, ex));
+    }
+
+    public static void WriteExceptionDebug(Exception ex, String text)
+    {
+        ExceptionLogger.Value.LogDebug(string.Format("DebugException: {0}\r\n{1}", text, ex));
+    }
+    #endregion
+}

@@ -1,0 +1,9 @@
+using Gardalor;
+
+internal class MacroscopServiceNameProvider : IService, IVersionProvider
+{
+    public string GetVersion()
+    {
+        return "Macroscop";
+    }
+}

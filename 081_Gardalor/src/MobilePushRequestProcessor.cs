@@ -1,0 +1,103 @@
+using System.Net;
+using Gardalor.ClientServer;
+using Gardalor.Config.ConfigProviding;
+using Gardalor.MobilePush;
+
+[RawRequestProcessorRegInfo(RequestName = "mobilepush", NeedLicense = false, NeedAuth = true,
+    RequestProcessorType = typeof(MobilePushRequestProcessor))]
+internal class MobilePushRequestProcessor : RawRequestProcessorBase
+{
+    private const string SubscribeDevice = "SubscribeDevice";
+    private const string UnsubscribeDevice = "UnsubscribeDevice";
+    private const string IsDeviceSubscribed = "IsDeviceSubscribed";
+    private readonly IMobilePushService2 _mobilePush;
+
+    public MobilePushRequestProcessor(PlatformServicesProvider platformServicesProvider,
+        IMobilePushService2 mobilePush, IServerSettingsCache serverSettingsCache,
+        VideoServerProvider videoServerProvider)
+        : base(platformServicesProvider, serverSettingsCache, videoServerProvider)
+    {
+        _mobilePush = mobilePush;
+    }
+
+    private bool ParseParamValue(string paramName, out string paramValue)
+    {
+        paramValue = string.Empty;
+        if (!GetParams().ContainsKey(paramName))
+        {
+            SetSimpleResponseWithMessage(HttpStatusCode.BadRequest, $"Can't parse {paramName} parameter");
+            return false;
+        }
+
+        paramValue = GetParams()[paramName];
+        return true;
+    }
+
+    public override void ProcessRequest()
+    {
+        if (!ParseParamValue("mode", out string requestMode))
+        {
+            return;
+        }
+
+        if (!ParseParamValue("token", out string token))
+        {
+            return;
+        }
+
+        if (!ParseParamValue("id", out string subscriberId))
+        {
+            return;
+        }
+
+        if (!ParseParamValue("devicename", out string deviceName))
+        {
+            return;
+        }
+
+        if (!ParseParamValue("os", out string deviceType))
+        {
+            return;
+        }
+
+        GetRequestProcessorContext().GetRawRequestSocket().Close();
+        MobilePushDeviceInfo deviceInfo;
+        if (deviceType.ToLowerInvariant() == "ios")
+        {
+            deviceInfo = new MobilePushAppleDeviceInfo();
+        }
+        else if (deviceType.ToLowerInvariant() == "android")
+        {
+            deviceInfo = new MobilePushAndroidDeviceInfo();
+        }
+        else if (deviceType.ToLowerInvariant() == "iosdebug")
+        {
+            deviceInfo = new MobilePushDebugAppleDeviceInfo();
+        }
+        else
+        {
+            SetSimpleResponseWithMessage(HttpStatusCode.Forbidden, "Unsupported mobile OS");
+            return;
+        }
+
+        deviceInfo.DeviceId = subscriberId;
+        deviceInfo.DeviceName = deviceName;
+        deviceInfo.Token = token;
+        deviceInfo.UserName = GetAuthInfo().UserName;
+        bool result = false;
+        switch (requestMode)
+        {
+            case SubscribeDevice:
+                result = _mobilePush.Subscribe(deviceInfo);
+                break;
+            case UnsubscribeDevice:
+                result = _mobilePush.Unsubscribe(deviceInfo);
+                break;
+            case IsDeviceSubscribed:
+                result = _mobilePush.IsDeviceSubscribed(deviceInfo);
+                break;
+        }
+
+        SetSimpleResponseWithMessage(HttpStatusCode.OK, result.ToString());
+    }
+}

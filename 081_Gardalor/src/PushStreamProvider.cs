@@ -1,0 +1,66 @@
+using System;
+
+using Gardalor;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.Config.ConfigProviding;
+
+public class PushStreamProvider : StreamProviderBase
+{
+    private readonly PushSubsystem pushSubsystem;
+
+    /// <summary>
+    /// This overload also loads the server list from the authentication info; the other one skips
+    /// that step.
+    /// </summary>
+    public PushStreamProvider(IServerForChannelResolver serverForChannelResolver, PushSubsystem pushSubsystem, ConnectionParameters conParams, SubStreamParameters[] subParams, AuthInfo authInfo) 
+        : base(serverForChannelResolver, conParams, subParams)
+    {
+        if (pushSubsystem == null)
+        {
+            throw new ArgumentNullException("pushSubsystem");
+        }
+
+        this.pushSubsystem = pushSubsystem;
+
+        // All four stream kinds use the push-fed substream, so every frame arrives over the push
+        // subsystem rather than from a device connection.
+        _subStreamTypes[ChannelStreamTypes.MainStream] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.AdditionalStream] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.MainStreamAudio] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.AdditionalStreamAudio] = typeof(PushFakeDataSubStream);
+        getListOfServers(authInfo);
+    }
+
+    public PushStreamProvider(IServerForChannelResolver serverForChannelResolver, PushSubsystem pushSubsystem, ConnectionParameters conParams, SubStreamParameters[] subParams)
+        : base(serverForChannelResolver, conParams, subParams)
+    {
+        if (pushSubsystem == null)
+        {
+            throw new ArgumentNullException("pushSubsystem");
+        }
+
+        this.pushSubsystem = pushSubsystem;
+
+        _subStreamTypes[ChannelStreamTypes.MainStream] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.AdditionalStream] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.MainStreamAudio] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.AdditionalStreamAudio] = typeof(PushFakeDataSubStream);
+    }
+
+    /// <summary>
+    /// The base class creates substreams by type with no knowledge of pushSubsystem, so the owner
+    /// is injected here after construction.
+    /// </summary>
+    protected override void ConfigureSubStream(SubStream subStream)
+    {
+        base.ConfigureSubStream(subStream);
+
+        // Substreams of other types are left unconfigured.
+        var fakeSubStream = subStream as PushFakeDataSubStream;
+        if (fakeSubStream != null)
+        {
+            fakeSubStream.SetOwner(pushSubsystem);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+// ReSharper disable once CheckNamespace
+
+abstract class Response
+{
+	public abstract string Serialize();
+}

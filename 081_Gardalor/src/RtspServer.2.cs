@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Gardalor;
+using Gardalor.Util;
+
+internal class RtspServer : IDisposable
+{
+	private readonly int _port;
+	private readonly ISessionProvider _sessionProvider;
+	private readonly IPayloadFactory _payloadFactory;
+	private readonly int _timeout;
+	private readonly Dictionary<RtspRequestWorker, RtspSession> _workers = new Dictionary<RtspRequestWorker, RtspSession>();
+	private readonly object _syncRoot = new object();
+
+	private volatile bool _disposed;
+
+	public RtspServer(ISessionProvider mediaSourcesProviderCreator, int port = 554, int timeout = 30000)
+	{
+		if (mediaSourcesProviderCreator == null)
+		{
+			throw new ArgumentNullException("mediaSourcesProviderCreator");
+		}
+		_sessionProvider = mediaSourcesProviderCreator;
+		_port = port;
+		_timeout = timeout;
+		_payloadFactory = new HttpSessionManager(timeout);
+	}
+
+	public void Dispose()
+	{
+		try
+		{
+			if (_disposed)
+			{
+				return;
+			}
+			_disposed = true;
+			List<RtspRequestWorker> workers;
+			// Snapshot and clear under the lock, then dispose outside it, so OnWorkerCompleted
+			// raised during disposal cannot deadlock and finds no entry to clean twice.
+			lock (_syncRoot)
+			{
+				workers = _workers.Keys.ToList();
+				_workers.Clear();
+			}
+			foreach (var worker in workers)
+			{
+				worker.Dispose();
+			}
+			_sessionProvider.Dispose();
+		}
+		catch (Exception ex)
+		{
+			Logger.LogException(ex, "RtspServer->Dispose");
+		}
+	}
+
+	public void Start()
+	{
+		ThreadUtils.StartThread(Listen, "RtspServer");
+	}
+
+	private void Listen()
+	{
+		try
+		{
+			Logger.LogInfo(string.Format("Starting TcpListener, port={0}", _port));
+			var listener = new TcpListener(IPAddress.Any, _port);
+			// One AntiFlooder is shared by every session accepted by this listener.
+			var antiFlooder = new AntiFlooder();
+			try
+			{
+				listener.Start();
+				Logger.LogInfo("Started TcpListener");
+				while (!_disposed)
+				{
+					try
+					{
+						// Blocks until a client connects; the disposed flag is only rechecked
+						// after the next accept returns or throws.
+						var client = listener.AcceptTcpClient();
+						client.ReceiveTimeout = _timeout;
+						client.SendTimeout = _timeout;
+						// Each connection gets its own byte memory, freed in OnWorkerCompleted
+						// when its worker finishes.
+						var bytesMemory = BytesMemoryManagerFactory.Create(16777216L, 524288);
+						var netClient = new TcpNetClient(client, 51200);
+						var sessionReader = _sessionProvider.OpenSession();
+						var session = new RtspSession(netClient, sessionReader, _payloadFactory, bytesMemory, antiFlooder, _timeout);
+						var worker = new RtspRequestWorker(session);
+						worker.Completed += OnWorkerCompleted;
+						// The worker is registered before Start so a quick completion finds its
+						// session and frees its resources.
+						lock (_syncRoot)
+						{
+							_workers.Add(worker, session);
+						}
+						worker.Start();
+					}
+					catch (Exception ex)
+					{
+						Logger.LogException(ex, "Rtsp Server (3)");
+						// Short pause so a repeating accept or setup failure cannot spin the loop
+						// at full speed.
+						Thread.Sleep(50);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.LogException(ex, "Rtsp Server (0)");
+			}
+			finally
+			{
+				listener.Stop();
+				Logger.LogInfo("Stopped TcpListener");
+			}
+		}
+		catch (Exception ex)
+		{
+			Logger.LogException(ex, "Rtsp Server (1)");
+		}
+	}
+
+	private void OnWorkerCompleted(RtspRequestWorker worker)
+	{
+		RtspSession session;
+		lock (_syncRoot)
+		{
+			if (_workers.TryGetValue(worker, out session))
+			{
+				_workers.Remove(worker);
+			}
+		}
+		worker.Completed -= OnWorkerCompleted;
+		using (worker)
+		{
+			// A worker already removed by Dispose has no session here; it is still disposed, but
+			// its session resources are not released again.
+			if (session == null)
+			{
+				return;
+			}
+			session.SourceInfoProvider.Dispose();
+			session.BytesMemory.Dispose();
+			session.NetClient.Reset();
+		}
+	}
+}

@@ -1,0 +1,86 @@
+using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.Config.ConfigProviding;
+using Gardalor.Config.Server;
+using Gardalor.ConfigProviding;
+using Gardalor.DirectoryInfrastructure;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.RealTimeFrameProviding.Statistics;
+using Gardalor.ServerTimeGetter;
+using Gardalor.Tools;
+using System;
+
+/// <summary>
+/// Keeps one shared ServerInfoEx for the process. Each call changes and returns that same instance,
+/// so earlier callers also see later updates.
+/// </summary>
+public static class ServerInfoFactory
+{
+    static ServerInfoEx _serverInfo;
+
+    /// <summary>
+    /// Two minutes, that is 120000 ms.
+    /// </summary>
+    private static readonly int _serverSettingsUpdateIntervalMs = (int)TimeSpan.FromMinutes(2).TotalMilliseconds;
+
+    static int _updateServerSettingsTimeoutMs;
+
+    /// <summary>
+    /// Метод запрашивает значения для полей экземпляра ServerInfo (только Simple). При первом запросе поля инициализиреуются целиком, при последующих обновляются только некоторые поля.
+    /// </summary>
+    static public ServerInfo Get(ISingleServerConfigReader serverConfigReader, IServerStatuses serverStatusService, IServerReserving serverReserving,
+        PlatformServicesProvider platformServicesProvider)
+    {
+        // Version, ports, init time and the startup problem are set on the first call only and
+        // never refreshed.
+        if (_serverInfo == null)
+        {
+            _serverInfo = new ServerInfoEx
+            {
+                ConfigurationProtocolVersion = Gardalor.ANV3ConfigurationUtils.ConfigurationProtocolVersion,
+                ServerVersion = ServerContext.ServerSettings.ProductVersion,
+                MacroscopEdition = ServerContext.ServerSettings.MacroscopEdition,
+                ServerPort = serverConfigReader.GetPortSettings().GetPortTcp(),
+                SslServerPort = serverConfigReader.GetPortSettings().GetPortSsl(),
+                ServerInitTime = ServerContext.TimeNow(),
+                ServerProblem = ServerContext.StateProblem()
+            };
+        }
+
+        // These fields are refreshed on every call.
+        _serverInfo.IsReplicationServer = ServerContext.ProblemInReplicationAgent();
+        _serverInfo.IsReservedModeActivated = serverReserving.IsReservedModeActived;
+        _serverInfo.UnavailableConfigSynchronization = serverStatusService.IsEnabled;
+        _serverInfo.SubSystemStates = ServerContext.GetSubsystemStates();
+        _serverInfo.IncorrectConfigProblem = ServerContext.IncorrectConfigProblem();
+        _serverInfo.HardDrivesSMART = ServerContext.GetAllSMARTData();
+
+        ArchiveReader archiveStatistics = ServerContext.GetArchiveStatistics();
+
+        var serverConfig = serverConfigReader.TryGetSingleServerConfig().Config;
+        PerformanceServerInfo performanceServerInfo = PerformanceCounterReader.GetPerformanceServerInfo(platformServicesProvider.GetServerStatisticsProvider().GetLoad());
+        _serverInfo.PerformServerInfo = performanceServerInfo;
+        _serverInfo.ServerState = ServerContext.GetState();
+        _serverInfo.ConfigTimeStamp = serverConfig.TimeStamp;
+
+        // Without archive statistics the archive fields keep their last values, or their defaults
+        // if this is the first call.
+        if (archiveStatistics != null)
+        {
+            _serverInfo.ArchiveWriteBytesPerSecond = archiveStatistics.GetArchiveWriteBytesPerSecond();
+            _serverInfo.IsErrorInDbSaving = archiveStatistics.IsErrorInDbSaving();
+            _serverInfo.IsErrorInFramesSaving = archiveStatistics.IsErrorInFramesSaving();
+            _serverInfo.IsErrorInAllDrivesCorrupted = archiveStatistics.IsErrorInAllDrivesCorrupted();
+
+            // Не при каждом запросе обновляем, иначе создаст ощутимую нагрузку на сервер, особенно в конфигах с множеством дисков под архив
+            if (TimeoutHelper.ManageTimeout(ref _updateServerSettingsTimeoutMs, _serverSettingsUpdateIntervalMs))
+            {
+                // A missing latest record time is stored as DateTime.MinValue.
+                _serverInfo.ServerLatestRecordTime = archiveStatistics.GetServerLatestRecordTime() ?? DateTime.MinValue;
+                _serverInfo.TotalArchiveSizeInMb = archiveStatistics.GetTotalArchiveSizeInMb();
+            }
+        }
+
+        return _serverInfo;
+    }
+}

@@ -1,0 +1,7 @@
+public partial class App : System.Windows.Application
+{
+    public App()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,12 @@
+namespace AbandonedObject.Common
+{
+    /// <summary>
+    /// Deleting is the first member, so it is the default value of a fresh record's State.
+    /// </summary>
+    public enum AbanState
+    {
+        Deleting,
+        Warning,
+        Alert
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+internal class ArchiveDriveHelper
+{
+	public static bool IsUsable(FlaggedValue value, bool allowZero = false)
+	{
+		// Position must be positive unless allowZero is set.
+		return (value.Enabled && (allowZero || value.Position > 0)) ? true : false;
+	}
+
+	public static List<ArchiveDrive> SortDrives(List<ArchiveDrive> drives, List<IIndexedFlagSet> flagSets, IPositionStore positionStore)
+	{
+		double totalSizeLimit = 0.0;
+		double totalFreeSpace = 0.0;
+		double totalCount = 0.0;
+		Dictionary<Guid, int> countsByDrive = new Dictionary<Guid, int>();
+		foreach (ArchiveDrive drive in drives)
+		{
+			totalSizeLimit += (double)drive.Settings.MaxStorageBytes;
+			totalFreeSpace += positionStore.GetPosition(drive.Settings.DriveId);
+			// First throws if a drive has no matching flag set, so each drive needs exactly one
+			// entry; a duplicate drive id throws on Add.
+			int count = flagSets.First((IIndexedFlagSet v) => v.DriveId == drive.Settings.DriveId).GetCount();
+			totalCount += (double)count;
+			countsByDrive.Add(drive.Settings.DriveId, count);
+		}
+		List<DriveInfoForSort> list = new List<DriveInfoForSort>();
+		foreach (ArchiveDrive drive in drives)
+		{
+			Guid driveId = drive.Settings.DriveId;
+			double driveRelativeSizeLimit = SafeDivide(drive.Settings.MaxStorageBytes, totalSizeLimit);
+			// The position store value is used as free space; each drive gets its share of the
+			// total, 0 when the total is zero.
+			double driveRelativeFreeSpace = SafeDivide(positionStore.GetPosition(driveId), totalFreeSpace);
+			int driveCount = countsByDrive[driveId];
+			// A drive is overused when its share of the count exceeds the average share and the
+			// total count is over 1000; e.g. 2 drives, counts 900 and 300: 0.75 > 0.5, so the
+			// first is overused.
+			bool isDriveOverusageArchive = SafeDivide(driveCount, totalCount) > SafeDivide(totalCount / (double)drives.Count, totalCount) && totalCount > 1000.0;
+			IIndexedFlagSet flagSet = flagSets.First((IIndexedFlagSet v) => v.DriveId == drive.Settings.DriveId);
+			DriveInfoForSort item = new DriveInfoForSort(drive, flagSet.Flags, driveRelativeSizeLimit, driveRelativeFreeSpace, isDriveOverusageArchive);
+			list.Add(item);
+		}
+		// The order comes from the comparison defined on DriveInfoForSort.
+		list.Sort();
+		return (from driveInfoForSort in list
+			select driveInfoForSort.Drive).ToList();
+	}
+
+	private static double SafeDivide(double numerator, double denominator)
+	{
+		if (Math.Abs(denominator) < 1E-09)
+		{
+			return 0.0;
+		}
+		return numerator / denominator;
+	}
+
+	/// <summary>
+	/// Earliest of the cleaner's minimum time and the index's last time; a missing source is
+	/// ignored, and MinValue is returned only when both are missing.
+	/// </summary>
+	public static DateTime GetMinArchiveTime(Guid id, IArchiveFileIndex fileIndex, IArchiveCleaner cleaner)
+	{
+		if (!cleaner.TryGetMinArchiveTime(id, out var value))
+		{
+			value = DateTime.MinValue;
+		}
+		if (!fileIndex.TryGetLastTime(id, out var value2))
+		{
+			value2 = DateTime.MinValue;
+		}
+		if (value == DateTime.MinValue)
+		{
+			return value2;
+		}
+		if (value2 == DateTime.MinValue)
+		{
+			return value;
+		}
+		return TimeUtils.Min(value, value2) ?? DateTime.MinValue;
+	}
+}

@@ -1,0 +1,137 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Collections.Generic;
+using System.Collections.Concurrent;
+
+/// <summary>
+/// Groups several storage containers behind one reader and routes each file to the container that
+/// holds it.
+/// </summary>
+internal class ArchiveSet : ArchiveReaderBase2{
+    private readonly IDownloadRegistry _registry;
+
+    /// <summary>
+    /// Keyed by container id; a duplicate id is dropped by TryAdd, so the first container with that
+    /// id wins.
+    /// </summary>
+    private readonly
+        ConcurrentDictionary<Guid, IChannelArchive> _archives =
+            new ConcurrentDictionary<Guid, IChannelArchive>();
+    /// <summary>
+    /// Per-thread lookup cache so resolving a file needs no locking; entries are never removed,
+    /// including misses.
+    /// </summary>
+    private
+        readonly ThreadLocal<Dictionary<FileKey, IChannelArchive>>
+        _readerCache =
+            new ThreadLocal<Dictionary<FileKey, IChannelArchive>>(
+                () =>
+                    new Dictionary
+                        <FileKey, IChannelArchive>());
+
+    public ArchiveSet(
+        IDownloadRegistry mediaDescriptionsInfo,List<IArchiveSource> storageContainers)
+    {
+        if (null == mediaDescriptionsInfo)
+            throw new ArgumentNullException("mediaDescriptionsInfo");
+        if (null == storageContainers)
+            throw new ArgumentNullException("storageContainers");
+        // At least one container is required, since container-based resolution takes the first
+        // entry.
+        if (storageContainers.Count < 1)
+            throw new ArgumentOutOfRangeException("storageContainers");
+        _registry = mediaDescriptionsInfo;
+        foreach (IArchiveSource storageContainer in storageContainers)
+        {
+            // A null entry is rejected after earlier containers have already been added.
+            if (null == storageContainer)
+                throw new ArgumentOutOfRangeException("storageContainers");
+            _archives.TryAdd(
+                storageContainer.ContainerId,
+                new ArchiveStorageAdapter(storageContainer));
+        }
+    }
+
+    protected override IChannelArchive ResolveReader(
+        FileKey fileId)
+    {
+        IChannelArchive ret;
+        // A cached null is returned as a hit, so a file unknown at first lookup stays unresolved
+        // on that thread.
+        if (!_readerCache.Value.TryGetValue(fileId, out ret))
+        {
+            StoredRecord info;
+            if (_registry.TryGetEntry(fileId, out info))
+            {
+                // The registry entry key is the id of the container holding the file.
+                var storageContainerId = info.Key;
+                if (!_archives.TryGetValue(storageContainerId, out ret))
+                    ret = null;
+            }
+            // Add rather than indexer is sufficient because this branch runs only when the key is
+            // absent on this thread.
+            _readerCache.Value.Add(fileId, ret);
+        }
+        return ret;
+    }
+
+    protected override IChannelArchive ResolveReader(Guid containerId)
+    {
+        // Ignores the given id and always returns the first container in dictionary order.
+        return _archives.First().Value;
+    }
+
+    public override void LoadArchive()
+    {
+        // ToList snapshots the values so iteration does not run over the live concurrent
+        // collection.
+        foreach (IChannelArchive archive in _archives.Values.ToList())
+        {
+            archive.Start();
+        }
+    }
+
+    public override void UnloadAchive()
+    {
+        foreach (IChannelArchive archive in _archives.Values.ToList())
+        {
+            archive.Stop();
+        }
+    }
+
+    public override ArchiveInfo GetArchiveInfo()
+    {
+        var archives = _archives.Values.ToList();
+        var jarchives = new List<ArchiveDescriptionInfo>();
+        foreach (IChannelArchive archive in archives)
+        {
+            jarchives.AddRange(archive.GetAllEntries());
+        }
+        return new ArchiveInfo(jarchives);
+    }
+
+    public void Refresh()
+    {
+        foreach (IChannelArchive archive in _archives.Values.ToList())
+        {
+            archive.Refresh();
+        }
+    }
+
+    public RecordTable GetRecordTable()
+    {
+        return _registry.GetCurrentState();
+    }
+
+    public ArchiveIoStats GetState()
+    {
+        var archives = _archives.Values.ToList();
+        var checkunits = new ArchiveQueueSettingsData();
+        foreach (IChannelArchive archive in archives)
+        {
+            checkunits.Add(archive.GetState());
+        }
+        return checkunits;
+    }
+}

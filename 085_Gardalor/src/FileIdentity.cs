@@ -1,0 +1,73 @@
+using System;
+
+/// <summary>
+/// Identity used for equality is only FileId and VolumeId; times, length and policy are ignored by
+/// Equals and GetHashCode.
+/// </summary>
+internal struct FileIdentity : IEquatable<FileIdentity>
+{
+    public readonly ArchiveTimestamp Created;
+    public readonly ArchiveTimestamp Volume;
+    public readonly long Length;
+    public readonly Guid FileId;
+    public readonly Guid VolumeId;
+    public readonly PointD Policy;
+
+    public FileIdentity(ArchiveTimestamp created, ArchiveTimestamp volume, long length, Guid volumeId, Guid fileId, PointD policy)
+    {
+        Created = created;
+        Volume = volume;
+        Length = length;
+        VolumeId = volumeId;
+        FileId = fileId;
+        Policy = policy;
+    }
+
+    public int Size
+    {
+        get
+        {
+            // 8 bytes for Length plus 32 for the two 16-byte Guids.
+            return SerializationHelper.GetHeaderSize() + Created.Size + Volume.Size + 8 + 32 + Policy.SerializedSize;
+        }
+    }
+
+    /// <summary>
+    /// Stricter than Equals: also compares both timestamps and length, but still not Policy.
+    /// </summary>
+    public bool MatchesOther(object obj)
+    {
+        if (!(obj is FileIdentity))
+        {
+            return false;
+        }
+        var other = (FileIdentity)obj;
+        return Created.MatchesOther(other.Created)
+            && Volume.MatchesOther(other.Volume)
+            && Length.Equals(other.Length)
+            && FileId.Equals(other.FileId)
+            && VolumeId.Equals(other.VolumeId);
+    }
+
+    public bool Equals(FileIdentity other)
+    {
+        return FileId.Equals(other.FileId) && VolumeId.Equals(other.VolumeId);
+    }
+
+    public override bool Equals(object obj)
+    {
+        if (!(obj is FileIdentity))
+        {
+            return false;
+        }
+        return Equals((FileIdentity)obj);
+    }
+
+    /// <summary>
+    /// Combines the same two fields Equals compares, keeping equal values in the same hash bucket.
+    /// </summary>
+    public override int GetHashCode()
+    {
+        return FileId.GetHashCode() * 31 + VolumeId.GetHashCode();
+    }
+}

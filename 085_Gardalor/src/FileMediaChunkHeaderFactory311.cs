@@ -1,0 +1,43 @@
+using Gardalor;
+using Gardalor.NewArchive;
+using System;
+internal class FileMediaChunkHeaderFactory311
+{
+    /// <summary>
+    /// Builds a buffer that holds the chunk header followed by its metadata.
+    /// </summary>
+    public static IReferencedBytes CreateFileMediaChunk(FileMediaChunkReadState state, long prevChunkEndPosition, long chunkDownPosition, IBytesMemoryManager bytesMemoryManager)
+    {
+        MediaChunk chunk = state.Chunk;
+        TimeRangeInfo validPxlChunksTimeRange = chunk.ValidPxlChunksTimeRange;
+        ArchiveTimer currentDebugInfo = new ArchiveTimer(1500);
+        currentDebugInfo.PushMemberInfoToStack("");
+        int dbDceMetaDataSize = chunk.GetDbDceMetaDataSize();
+        StoredRecord2 mediaHeader = new StoredRecord2(prevChunkEndPosition, dbDceMetaDataSize, chunkDownPosition, validPxlChunksTimeRange.MinServerDateTime, validPxlChunksTimeRange.MaxServerDateTime, state.ChunkIndex);
+        currentDebugInfo.UnregisterPath("new FileMediaChunkHeader");
+        currentDebugInfo.PushMemberInfoToStack("");
+        // The version has to be set before HeaderTotalLength is read below.
+        mediaHeader.SetVersion(StoredRecord2.SerializedSize);
+        currentDebugInfo.UnregisterPath("SetHeaderTotalLength");
+        // Total size is the header plus the metadata; e.g. a 64-byte header with 100 bytes of
+        // metadata gives 164.
+        int num = mediaHeader.HeaderTotalLength + dbDceMetaDataSize;
+        currentDebugInfo.PushMemberInfoToStack("");
+        // The stored position is where this block ends, so the next chunk can start there.
+        mediaHeader.SetCreatedTicks(prevChunkEndPosition + num);
+        currentDebugInfo.UnregisterPath("SetNextFilePosition");
+        currentDebugInfo.PushMemberInfoToStack("");
+        IReferencedBytes referencedBytes = bytesMemoryManager.CreateReferencedBytes(num);
+        currentDebugInfo.UnregisterPath(string.Format("bytesMemoryManager.CreateReferencedBytes in bytes = {0}", num));
+        currentDebugInfo.PushMemberInfoToStack("");
+        mediaHeader.WriteTo(referencedBytes.Buffer, referencedBytes.Offset);
+        currentDebugInfo.UnregisterPath("mediaHeader.ToBytes, mediaHeadeLength");
+        currentDebugInfo.PushMemberInfoToStack("");
+        byte[] buffer = referencedBytes.Buffer;
+        // The metadata is written right after the header in the same buffer.
+        int offset = referencedBytes.Offset + mediaHeader.HeaderTotalLength;
+        chunk.WriteMetaDataTo(buffer, offset);
+        currentDebugInfo.UnregisterPath(string.Format("Buffer.BlockCopy in bytes = {0}", num));
+        return referencedBytes;
+    }
+}

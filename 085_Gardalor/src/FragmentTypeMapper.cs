@@ -1,0 +1,17 @@
+using System;
+using Gardalor.NewArchive;
+
+static class FragmentTypeMapper
+{
+	internal static FragmentTypes ToFragmentType(RecordMode mode)
+	{
+	    switch (mode.Index)
+	    {
+	        case 0: return FragmentTypes.Video;
+	        case 1: return FragmentTypes.Alarm;
+	        case 2: return FragmentTypes.PreAlarm;
+	        // Any unknown mode index falls back to Video.
+	        default: return FragmentTypes.Video;
+	    }
+	}
+}

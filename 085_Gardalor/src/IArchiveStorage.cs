@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using Gardalor.NewArchive;
+
+/// <summary>
+/// One storage holding archive files, able to open frame streams and read samples by file, frame or
+/// folder.
+/// </summary>
+internal interface IArchiveStorage
+{
+    DateTime GetTimestamp(ArchiveFile file);
+    IFrameStream OpenStream(ArchiveFile file);
+    IFrameStream OpenStream(FrameReference frame);
+    IDataStream ReadSamples(ArchiveFile file, long offset, bool flag);
+    IDataStream ReadSamples(FrameReference frame, long offset);
+    IDataStream ReadSamples(FolderKey folder, long offset);
+    /// <summary>
+    /// Returns false when the flag cannot be read; flag is meaningful only on true.
+    /// </summary>
+    bool TryReadFlag(ArchiveFile file, out bool flag);
+    bool IsAvailable(FrameReference frame);
+    bool IsValid(FolderKey folder);
+    /// <summary>
+    /// Returns false when the size cannot be obtained; size is meaningful only on true.
+    /// </summary>
+    bool TryGetSize(out long size);
+    bool ContainsId(RecordKey key, Guid id);
+    IEnumerable<Guid> GetChannelIds();
+    IEnumerable<ArchiveTypes> GetArchiveTypes(Guid channelId);
+    IEnumerable<MediaTypeCode> GetArchiveRanges(Guid channelId, ArchiveTypes archiveType);
+    /// <summary>
+    /// Enumerates ids before a point for one channel, archive type and media type code.
+    /// </summary>
+    IEnumerable<Guid> GetIdsBefore(Guid channelId, ArchiveTypes archiveType, MediaTypeCode code);
+    /// <summary>
+    /// Enumerates ids for one channel, archive type and code, relative to the given last id.
+    /// </summary>
+    IEnumerable<Guid> GetIdsBetween(Guid channelId, ArchiveTypes archiveType, MediaTypeCode code, Guid lastId);
+    IEnumerable<Guid> GetAllIds();
+    IEnumerable<Guid> GetIdsForChannel(Guid channelId);
+}

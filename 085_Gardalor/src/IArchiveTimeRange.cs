@@ -1,0 +1,7 @@
+using System;
+
+internal interface IArchiveTimeRange
+{
+    DateTime StartTime { get; }
+    DateTime EndTime { get; }
+}

@@ -1,0 +1,6 @@
+using Gardalor.NewArchive;
+
+internal interface IArchiveTypeProvider
+{
+	ArchiveTypes GetArchiveType();
+}

@@ -1,0 +1,6 @@
+using Gardalor.Config;
+
+internal interface IChannelArchiveModeProvider
+{
+	ChannelArchiveModes GetChannelArchiveMode(ArchiveFileHandle mediaDescription);
+}

@@ -1,0 +1,6 @@
+using System;
+
+internal interface IChannelSink
+{
+    void Submit(Guid channelId, MediaChunk chunk);
+}

@@ -1,0 +1,6 @@
+using System;
+
+public interface IDeepnessCalculator
+{
+    double GetArchiveMaxHoleSizeForDeepnessCalculationInDays(Guid channelId);
+}

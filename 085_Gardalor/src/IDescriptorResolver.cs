@@ -1,0 +1,4 @@
+internal interface IDescriptorResolver
+{
+	ResolvedDescriptor ResolveDescriptor(RuleTimestamp timestamp);
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Registry of stored records, reachable by channel item or record key, with a state table that can
+/// be read and replaced.
+/// </summary>
+internal interface IDownloadRegistry
+{
+    void Register(RecordKey key, StoredRecord record);
+    /// <summary>
+    /// Returns false when no entry exists; record is meaningful only on true.
+    /// </summary>
+    bool TryGetEntry(ChannelItem item, out StoredRecord record);
+    bool TryGetEntry(RecordKey key, out StoredRecord record);
+    List<ThinningLayer> GetEntries(ChannelItem item);
+    RecordTable GetCurrentState();
+    void SetState(RecordTable state);
+}

@@ -1,0 +1,4 @@
+internal interface IFileLinkLoader
+{
+	ArchiveFileLink LoadFileLinks(ArchiveFile file);
+}

@@ -1,0 +1,4 @@
+internal interface IFileLinkLoader
+{
+    FolderSnapshot LoadFileLinks(FileAccessEvent file);
+}

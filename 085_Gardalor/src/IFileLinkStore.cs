@@ -1,0 +1,4 @@
+internal interface IFileLinkStore
+{
+	void SaveFileLinks(ArchiveFile file, ArchiveFileLink link);
+}

@@ -1,0 +1,6 @@
+internal interface IFileNavigator
+{
+	ArchiveFile TryFindNextFile(ArchiveFile file);
+
+	ArchiveFile TryFindPrevFile(ArchiveFile file);
+}

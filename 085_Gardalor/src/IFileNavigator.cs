@@ -1,0 +1,5 @@
+internal interface IFileNavigator
+{
+    FileAccessEvent TryFindNextFile(FileAccessEvent file);
+    FileAccessEvent TryFindPrevFile(FileAccessEvent file);
+}

@@ -1,0 +1,7 @@
+internal interface IFileTypeResolver
+{
+	/// <summary>
+	/// Resolves the file type from its name.
+	/// </summary>
+	FileTypeInfo Resolve(ArchiveFileName fileName);
+}

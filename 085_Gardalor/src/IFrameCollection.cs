@@ -1,0 +1,8 @@
+internal interface IFrameCollection
+{
+	int GetFrameCount();
+
+	WriteLane GetFrame(ArchiveFileHandle handle);
+
+	bool Contains(ArchiveFileHandle handle);
+}

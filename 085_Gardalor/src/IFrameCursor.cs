@@ -1,0 +1,6 @@
+internal interface IFrameCursor
+{
+	CursorPosition GetCursor();
+
+	CursorPosition GetCursor(int index);
+}

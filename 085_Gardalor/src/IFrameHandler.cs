@@ -1,0 +1,4 @@
+internal interface IFrameHandler
+{
+	void HandleFrame(ArchiveFrame frame);
+}

@@ -1,0 +1,4 @@
+internal interface IFrameSequenceComparer
+{
+	long CompareToSequence(StreamSource source, IArchiveRepository repository);
+}

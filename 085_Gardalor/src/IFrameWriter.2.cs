@@ -1,0 +1,4 @@
+internal interface IFrameWriter : System.IDisposable
+{
+	void WriteFrame(FrameRecord frame);
+}

@@ -1,0 +1,4 @@
+internal interface IGapCalculator
+{
+    long CalculateGap(ArchiveContext context, IArchiveStorage storage);
+}

@@ -1,0 +1,6 @@
+internal interface IIndexedFlagSet
+{
+    int GetCount();
+    bool Contains(int index);
+    bool HasSlot(int index);
+}

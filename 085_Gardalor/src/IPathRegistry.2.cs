@@ -1,0 +1,6 @@
+internal interface IPathRegistry
+{
+	void AddPath(string path);
+
+	void RemovePath(string path);
+}

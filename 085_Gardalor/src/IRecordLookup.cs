@@ -1,0 +1,4 @@
+internal interface IRecordLookup
+{
+    ThinningLayer FindRecordByKey(RecordKey key);
+}

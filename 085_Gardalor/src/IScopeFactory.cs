@@ -1,0 +1,6 @@
+using System;
+
+internal interface IScopeFactory : IDisposable
+{
+    IScopedTimeRange BeginScope(int level, double value);
+}

@@ -1,0 +1,6 @@
+internal interface ISegmentFilter
+{
+	bool AcceptsSegment(ArchiveSegment segment);
+
+	bool RejectsSegment(ArchiveSegment segment);
+}

@@ -1,0 +1,5 @@
+internal interface ISequenceFilter
+{
+    bool IsReady(FolderKey folder);
+    bool IsValid(FolderKey folder);
+}

@@ -1,0 +1,4 @@
+internal interface ISessionConverter
+{
+    SessionEntry Convert(SessionData data);
+}

@@ -1,0 +1,11 @@
+using System;
+
+internal interface IShrinkableArchive : IDisposable
+{
+    WritingResult OpenRecord(RecordHeader header);
+    bool HasPendingData();
+    /// <summary>
+    /// Reports through shrinkedBytes how many bytes the shrink freed.
+    /// </summary>
+    void ShrinkFile(out long shrinkedBytes);
+}

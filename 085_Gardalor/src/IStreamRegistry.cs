@@ -1,0 +1,6 @@
+using System;
+
+internal interface IStreamRegistry
+{
+	void RegisterStream(Guid streamId, ArchiveWriteItem item);
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Single periodic step, driven by whoever calls Tick.
+/// </summary>
+interface ITickable
+{
+	void Tick();
+}

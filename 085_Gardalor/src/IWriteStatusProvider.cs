@@ -1,0 +1,6 @@
+internal interface IWriteStatusProvider
+{
+    int GetStatusCount();
+    WriteQueuePair GetStatus(ChannelItem item);
+    bool HasStatus(ChannelItem item);
+}

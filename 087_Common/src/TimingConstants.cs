@@ -1,0 +1,7 @@
+public static class TimingConstants
+{
+    /// <summary>
+    /// 60 seconds times 1000 milliseconds.
+    /// </summary>
+    public const int MillisecondsPerMinute = 60000;
+}

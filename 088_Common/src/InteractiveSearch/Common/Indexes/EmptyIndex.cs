@@ -1,0 +1,30 @@
+using Gardalor.Analysis;
+using SerializableAttribute = System.SerializableAttribute;
+
+namespace InteractiveSearch.Common.Indexes
+{
+    /// <summary>
+    /// Класс, используемый для поиска событий без рассчета дескриптора.
+    /// </summary>
+    [Serializable]
+    [System.AlarusSerializableAttribute]
+    public class EmptyIndex : IMotionObjectIndex
+    {
+        public PossibleClasses ObjectClass => PossibleClasses.Empty;
+
+        public int ObjectSubClass { get; }
+
+        public bool Compare(IMotionObjectIndex index, out float dist)
+        {
+            dist = float.MaxValue;
+            return false;
+        }
+
+        public double SimilarThreshold => 0;
+
+        public byte[] Serialize()
+        {
+            return new byte[0];
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Gardalor;
+
+internal interface IFaceClientProvider : IService
+{
+    /// <summary>
+    /// Supplies the client used for face requests.
+    /// </summary>
+    IFacesClient GetFaceClient();
+}

@@ -1,0 +1,44 @@
+class MessengerBotPlugin : PluginBase
+{
+    public override void OnStart(StartContext startContext, ExecutionContext context)
+    {
+    }
+
+    /// <summary>
+    /// Several interfaces map to classes from the same family, so each line must pair the right
+    /// contract with its implementation.
+    /// </summary>
+    public override void RegisterTypeHandlers(TypeRegistry registry, ExecutionContext context)
+    {
+        registry.Register<IStatusCodeMapper, StatusCodeMapper>();
+        registry.Register<IHttpRequestSender, BotServiceClient2>();
+        // BotServiceClient3 is registered both as BotServiceClient and as
+        // IBotServiceClientExtension.
+        registry.Register<BotServiceClient, BotServiceClient3>();
+        registry.Register<IBotServiceClientExtension, BotServiceClient3>();
+        registry.Register<IBotConnectionFactory, MessengerRequestRouter>();
+        registry.Register<ISessionControl, MessengerChannelsMonitor>();
+        registry.Register<IMessengerBotConnector, MessengerBotService3>();
+        // The config listener and the connector are separate classes, so config changes reach the
+        // service only through MessengerBotService.
+        registry.Register<IConfigChangeListener, MessengerBotService>();
+        registry.Register<IMessengerBotService, MessengerBotService2>();
+        registry.Register<IBotUserStore, BotUserService>();
+        registry.Register<ISmartAssistantRequestHandler, SmartAssistantService>();
+        registry.Register<ISmartAssistantClient, SmartAssistantService2>();
+        registry.Register<IChannelSubscriptionService, KeepAliveManager>();
+        registry.Register<IFaceClientProvider, FaceDataService>();
+        registry.Register<IQueueClientProvider, QueueDataProviderFactory>();
+        registry.Register<IConfigProvider, ConfigProvider>();
+        registry.Register<IFrameEventSink, FaceNotificationService>();
+        registry.Register<IRealTimeFrameProvider, ChannelEventSubscriber>();
+        registry.Register<IFrameSnapshotService, FrameSnapshotService>();
+    }
+
+    public override void OnRegisterCommands(CommandRegistry registry, ExecutionContext context)
+    {
+        // Registers every name CommandNames returns, so a new bot command is picked up by adding
+        // it there.
+        registry.RegisterCommands(CommandNames.GetAll());
+    }
+}

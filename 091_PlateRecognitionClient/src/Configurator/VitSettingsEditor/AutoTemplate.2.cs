@@ -1,0 +1,30 @@
+using System;
+using System.Windows.Media.Imaging;
+using GUISDK.Helpers;
+
+namespace PlateRecognition.Client.Configurator.VitSettingsEditor
+{
+    /// <summary>
+    /// One selectable plate template; owners subscribe to TemplateCheckedChanged to keep the parent
+    /// country's checkbox in sync.
+    /// </summary>
+    public class AutoTemplate : BaseViewModel
+    {
+        public event Action TemplateCheckedChanged;
+
+        public int TemplateNumber { get; set; }
+
+        public BitmapSource TemplateImage { get; set; }
+
+        public bool IsSelected
+        {
+            get { return NotifyPropertyGet(() => IsSelected); }
+            set
+            {
+                NotifyPropertySet(() => IsSelected, value);
+                // Raised on every set, even when the value is unchanged.
+                TemplateCheckedChanged?.Invoke();
+            }
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System.Collections.ObjectModel;
+using System.Linq;
+using GUISDK.Helpers;
+using AutoVPRSPlugin;
+
+namespace PlateRecognition.Client.Configurator.VitSettingsEditor
+{
+    /// <summary>
+    /// A country with its templates; the country checkbox and the template checkboxes drive each
+    /// other.
+    /// </summary>
+    public class CountryWithTemplates : BaseViewModel
+    {
+        public CountryWithTemplates()
+        {
+            AutoTemplates = new ObservableCollection<AutoTemplate>();
+            UsedAutoTemplates = new ObservableCollection<AutoTemplate>();
+        }
+
+        public VitCountry Country { get; set; }
+
+        public ObservableCollection<AutoTemplate> AutoTemplates { get; set; }
+
+        public ObservableCollection<AutoTemplate> UsedAutoTemplates { get; set; }
+
+        public bool IsSelected
+        {
+            get { return NotifyPropertyGet(() => IsSelected); }
+            set
+            {
+                NotifyPropertySet(() => IsSelected, value);
+
+                // Clearing the country clears all its templates. Each cleared template raises
+                // TemplateCheckedChanged, which can call back into
+                // CheckCountryIfAnyTemplateChecked while the loop is still running.
+                if (!value && IsAnyTemplateChecked())
+                {
+                    UncheckAllTemplates();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Keeps the country checked while at least one template is checked; clearing the last
+        /// template unchecks the country.
+        /// </summary>
+        public void CheckCountryIfAnyTemplateChecked()
+        {
+            IsSelected = IsAnyTemplateChecked();
+        }
+
+        private bool IsAnyTemplateChecked()
+        {
+            return AutoTemplates.Any(template => template.IsSelected);
+        }
+
+        private void UncheckAllTemplates()
+        {
+            foreach (AutoTemplate template in AutoTemplates)
+            {
+                template.IsSelected = false;
+            }
+        }
+    }
+}

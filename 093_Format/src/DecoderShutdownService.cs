@@ -1,0 +1,9 @@
+using Gardalor;
+
+internal class DecoderShutdownService : ServiceBase, IService
+{
+	public void Shutdown()
+	{
+		ExternalProcessJpegDecoder.ShutdownPool();
+	}
+}

@@ -1,0 +1,189 @@
+using System;
+using System.Runtime.InteropServices;
+using Gardalor;
+
+/// <summary>
+/// Decodes one JPEG frame at a time through the native library into a YUV 4:2:0 buffer. All calls
+/// are serialized on _sync, and once Deinit has run every DecodeFrame returns false.
+/// </summary>
+internal class JpegNativeDecoder : JpegDecoderBase
+{
+    private const sbyte DefaultDctMethod = 0;
+    private const sbyte DefaultDitherMode = 0;
+    private const double DefaultScale = 1.0;
+    private const string LibraryName = "jpeglib.dll";
+
+    private readonly object _sync = new object();
+
+    private JpegDecompressState _jpegDecodeInfo;
+    private bool _isInit;
+    private bool _isClosed;
+
+    public override unsafe bool DecodeFrame(IReferencedBytes jpegFrame, ref byte[] jpegY,
+        ref byte[] uvInterleavedBuffer,
+        ref Ipp_JPEG_SAMPLING jpegSampling, ref int jpegChan, ref int jpegOffsetY, ref int jpegOffsetUv,
+        ref int jpegWidth, ref int jpegHeight, ref int jpegPitch)
+    {
+        try
+        {
+            lock (_sync)
+            {
+                if (_isClosed)
+                    return false;
+
+                // The native state is created lazily on the first frame, so an instance that never
+                // decodes never allocates native resources.
+                if (!_isInit)
+                {
+                    if (j_create(ref _jpegDecodeInfo) < 0)
+                    {
+                        throw new Exception("Ошибка создания декодера");
+                    }
+
+                    _isInit = true;
+                }
+
+                // The input array stays pinned only inside this block, so the native library must
+                // not keep InputBufferPointer after j_output returns. Taking the address throws
+                // when Offset is past the end of Buffer; the catch below turns that into a false
+                // result.
+                fixed (byte* curFrame = &jpegFrame.Buffer[jpegFrame.Offset])
+                {
+                    _jpegDecodeInfo.InputBufferPointer = curFrame;
+                    _jpegDecodeInfo.InputBufferSize = jpegFrame.Length;
+                    if (j_header(ref _jpegDecodeInfo) < 0)
+                    {
+                        throw new Exception("5BE496C1-07B4-479D-8D90-04787D6DCAB9");
+                    }
+
+                    int w = _jpegDecodeInfo.ImageWidth;
+                    int h = _jpegDecodeInfo.ImageHeight;
+
+                    jpegWidth = w;
+                    jpegHeight = h;
+
+                    // Runs after j_header because the output size is known only once the header
+                    // gives width, height and colour space.
+                    EnsureBufferSize(w, h, _jpegDecodeInfo.InputColorSpace);
+
+                    // The output pointer is valid only while decodeBuffer is pinned, so every
+                    // native write into it has to finish inside this block.
+                    fixed (byte* dstuv = decodeBuffer)
+                    {
+                        _jpegDecodeInfo.OutputBufferPointer = dstuv;
+
+                        _jpegDecodeInfo.OutputColorSpace = JColorSpace.JcsYuvh2V2;
+                        _jpegDecodeInfo.DctMethod = DefaultDctMethod;
+                        _jpegDecodeInfo.DitherMode = DefaultDitherMode;
+                        _jpegDecodeInfo.Scale = DefaultScale;
+                        _jpegDecodeInfo.QuantTable = null;
+
+                        if (j_output(ref _jpegDecodeInfo) != 0)
+                        {
+                            throw new Exception("7EAA4DBC-5907-4B39-9A9C-9201F4892A31");
+                        }
+                    }
+
+                    // The sizes come from this frame's header, so jpegWidth and jpegHeight are
+                    // already set when a later step throws and the method returns false.
+                    DecodeWithResize(decodeBuffer, 0, w, h, out jpegY, out uvInterleavedBuffer, out jpegOffsetY, out jpegOffsetUv);
+
+
+                    jpegChan = 3;
+                    jpegSampling = Ipp_JPEG_SAMPLING.Ycbcr420;
+                }    
+            }
+            
+        }
+        catch (Exception e)
+        {
+            LogManager.Log("ErrorDecoder").LogInfoException(e,
+                "Ошибка при полном декодировании кадра NJPEG");
+            return false;
+        }
+        return true;
+    }
+
+    public override void Deinit() 
+    {
+        try
+        {
+            lock (_sync)
+            {
+                if (_isClosed)
+                    return;
+
+                // The flag is set before the native free, so a free that fails still leaves the
+                // decoder closed and it is never freed twice.
+                _isClosed = true;
+
+                if (_isInit)
+                {
+                    if (j_free(ref _jpegDecodeInfo) < 0)
+                    {
+                        throw new Exception("Ошибка освобождения декодера");
+                    }
+                }   
+            }
+        }
+        catch (Exception e)
+        {
+            LogManager.Log("ErrorDecoder").LogException(e, "ZB9DCB69-AZ09-454E-867E-4718C2B89775");
+        }
+    }
+
+    #region JPEG import
+
+    [DllImport(LibraryName)]
+    private static extern int j_create(ref JpegDecompressState jpeg);
+
+    [DllImport(LibraryName)]
+    private static extern int j_free(ref JpegDecompressState jpeg);
+
+    [DllImport(LibraryName)]
+    private static extern int j_header(ref JpegDecompressState jpeg);
+
+    [DllImport(LibraryName)]
+    private static extern int j_output(ref JpegDecompressState jpeg);
+
+    #endregion
+
+    /// <summary>
+    /// The field order and types have to match the native structure exactly, because the structure
+    /// is passed by reference and read in place. The private fields only keep that layout.
+    /// </summary>
+    public struct JpegDecompressState
+    {
+        int _struct_info_version;
+
+        public unsafe void* InputBufferPointer;
+
+        public int InputBufferSize;
+
+        public unsafe void* OutputBufferPointer;
+
+        public int ImageWidth;
+
+        public int ImageHeight;
+
+        public JColorSpace InputColorSpace;
+        
+        public JColorSpace OutputColorSpace;
+
+        public double Scale;
+
+        public sbyte DctMethod;
+
+        public sbyte DitherMode;
+
+        public int StripHeight;
+
+        public int MarkerCount;
+
+        byte m_reserved_bit_fields;
+
+        public unsafe int *QuantTable;
+
+        public unsafe byte* ExtraBufferPointer;
+    }
+}

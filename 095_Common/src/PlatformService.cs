@@ -1,0 +1,12 @@
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+
+internal class PlatformService : Gardalor.IService, IServiceHost
+{
+    /// <summary>
+    /// Requests passed here are accepted and ignored.
+    /// </summary>
+    public void ProcessRequest(ServiceRequest request)
+    {
+    }
+}

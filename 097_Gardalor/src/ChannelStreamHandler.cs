@@ -1,0 +1,3 @@
+using System;
+
+public delegate void ChannelStreamHandler(Gardalor.IpDevices.ChannelStreamTypes channelStreamType, Guid subscriberId);

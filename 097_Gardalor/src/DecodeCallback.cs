@@ -1,0 +1,3 @@
+using QuabeTec.Decoders.Video.Common;
+
+public delegate DecodeStatus DecodeCallback(DecoderBase decoder);

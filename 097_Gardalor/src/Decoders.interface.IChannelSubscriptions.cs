@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Tracks the subscribers attached to one channel.
+/// </summary>
+internal interface IChannelSubscriptions
+{
+	SubscriptionInfo Subscribe(DecodingChannel channel);
+
+	void Unsubscribe(Guid subscriberId);
+}

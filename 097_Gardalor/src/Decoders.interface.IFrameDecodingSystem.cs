@@ -1,0 +1,18 @@
+using System;
+
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Accepts raw frames for decoding and hands decoded frames to subscribers.
+/// </summary>
+internal interface IFrameDecodingSystem : IQueueWriter<FrameRef>, IDisposable
+{
+	void EnqueueFrame(FrameRef frame);
+
+	DecodedAsyncDistributor Subscribe(IFrameSubscriber subscriber);
+
+	FrameDecoder GetStatistics(IFrameSubscriber subscriber);
+
+	int GetQueueSize();
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+/// <summary>
+/// Keeps the system-wide Global\DecodingServerEmbeddedMutex open once found; disposing cancels any
+/// pending retry and closes the handle.
+/// </summary>
+internal class EmbeddedServerMutexWatcher : IDisposable
+{
+    private const     int                 RetryDelayMilliseconds = 5_000;
+    private           Mutex               _mutex;
+    private readonly  CancellationTokenSource _cancellation  = new CancellationTokenSource();
+
+    public EmbeddedServerMutexWatcher()
+    {
+        // When the flag returns true no wait loop starts, so _mutex stays null and Dispose only
+        // cancels.
+        if ( !global::FeatureFlags._qOTGQVNn2Ilb7QvIX2KKatkqSM() )
+        {
+            Task.Run( RunWaitLoop );
+        }
+    }
+
+    public void Dispose()
+    {
+        _cancellation.Cancel();
+
+        try
+        {
+            _mutex?.Dispose();
+        }
+        catch ( Exception ex )
+        {
+            global::ErrorLogger._xgnvdTzQ7ieuWibiKg4oIQjYXih( ex, "Ошибка при закрытии мютекса, который отвечает за встроенный сервер декодирования" );
+        }
+    }
+
+    private async Task WaitForMutexAsync()
+    {
+        try
+        {
+            // Retries every 5 seconds until the open succeeds; a failed attempt is logged each
+            // time, so a missing mutex logs every 5 seconds.
+            while ( !_cancellation.Token.IsCancellationRequested )
+            {
+                if ( TryOpenMutex( out var mutex ) )
+                {
+                    _mutex = mutex;
+
+                    break;
+                }
+
+                // Cancellation ends the delay with OperationCanceledException, which is caught
+                // below so Dispose ends the loop quietly.
+                await Task.Delay(
+                                 RetryDelayMilliseconds,
+                                 _cancellation.Token )
+                          .ConfigureAwait( false );
+            }
+        }
+        catch ( OperationCanceledException ) { /* ignored */ }
+        catch ( Exception ex ) { global::ErrorLogger._xgnvdTzQ7ieuWibiKg4oIQjYXih( ex, "Непредвиденная ошибка в функции ожидания открытия мютекса встроенного сервера декодирования." ); }
+    }
+
+    private static bool
+        TryOpenMutex( out Mutex mutex )
+    {
+        // Callers rely on null here whenever false is returned.
+        mutex = null;
+
+        try
+        {
+            mutex = MutexFactory._4LhRhts8O6kAk24ZB2BbBP5QIHj()
+                                            ._7tsSaxnBemGJXteNCLejstQckR4()
+                                            ._S6OMYy6JI1xGk8sP2eDHKodetpO( @"Global\DecodingServerEmbeddedMutex" );
+
+            return true;
+        }
+        catch ( Exception ex )
+        {
+            global::ErrorLogger._xgnvdTzQ7ieuWibiKg4oIQjYXih( ex, "Ошибка при открытии мютекса, который отвечает за встроенный сервер декодирования." );
+
+            return false;
+        }
+    }
+
+    private Task RunWaitLoop()
+    {
+        return WaitForMutexAsync();
+    }
+}

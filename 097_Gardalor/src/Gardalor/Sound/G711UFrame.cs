@@ -1,0 +1,20 @@
+using QuabeTec;
+using QuabeTec.Decoders.Video.Common;
+
+namespace Gardalor.Sound {
+    /// <summary>
+    /// µ-law frame, always 16-bit mono at 64000 bit/s; the rate defaults to 8000 Hz.
+    /// </summary>
+    class G711UFrame : GStandartFrame {
+        public G711UFrame(IReferencedBytes undecodedData) : base(undecodedData, 8000, 16, 1, 64000) { }
+
+        public G711UFrame(IReferencedBytes undecodedData, int samplesRate) : base(undecodedData, samplesRate, 16, 1, 64000) { }
+
+
+        public override FrameEncodingFormats EncodingFormat {
+            get {
+                return FrameEncodingFormats.G711U;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Receives each decoded frame along with its status.
+/// </summary>
+internal interface IDecodedFrameSink
+{
+    void OnDecodedFrame(Gardalor.DecodingSystem.DecodedFrameStatus status, DecodedFrameInfo frame);
+}

@@ -1,0 +1,6 @@
+using System;
+
+internal interface IFrameIndexer : IDisposable
+{
+    IFrameSlot GetSlot(int index);
+}

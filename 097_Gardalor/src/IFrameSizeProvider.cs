@@ -1,0 +1,9 @@
+using Gardalor;
+
+public interface IFrameSizeProvider
+{
+    /// <summary>
+    /// Returns the expected frame size for a channel.
+    /// </summary>
+    Int32Size GetFrameSize(ChannelKey channelKey);
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Threading;
+
+internal interface ISharedMemoryAccessor : IDisposable
+{
+    void Write(byte[] buffer, int offset, int count, int position, CancellationToken cancellationToken);
+    /// <summary>
+    /// Reserves a region that the caller disposes of.
+    /// </summary>
+    ISharedMemoryBlock Reserve(int offset, int length, CancellationToken cancellationToken);
+}

@@ -1,0 +1,15 @@
+using Gardalor.Util;
+using System;
+using System.Collections.Concurrent;
+
+class NullLockProvider : IDisposable, IFrameSource
+{
+    public void Dispose()
+    {
+    }
+
+    public SharedMemoryLock GetFrame(int timeOutMs)
+    {
+        return SharedMemoryLock.Empty();
+    }
+}

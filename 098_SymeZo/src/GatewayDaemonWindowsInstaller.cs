@@ -1,0 +1,10 @@
+using Gardalor;
+using Gardalor.Util;
+
+namespace SymeZo
+{
+    public class GatewayDaemonWindowsInstaller : ServerDaemonWindowsInstaller
+    {
+    }
+
+}

@@ -1,0 +1,19 @@
+using Gardalor;
+using System;
+
+/// <summary>
+/// Description of a selected zone: Id is the owning channel's id and ZoneId is the zone's own id.
+/// </summary>
+public class ZoneDescription : IChannelContentDescription, ISecObjectOrChanelDescription
+{
+    public string Name { get; private set; }
+    public Guid Id { get; private set; }
+    public Guid ZoneId { get; private set; }
+
+    public ZoneDescription(string name, Guid channelId, Guid zoneId)
+    {
+        Name = name;
+        Id = channelId;
+        ZoneId = zoneId;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Gardalor.OrionCOMBridge
+{
+	public delegate void OrionEventHandler();
+	/// <summary>
+	/// Passes one decoded datagram that was received from the alarm system.
+	/// </summary>
+	public delegate void OrionEventRecvHandler(Gardalor.OrionCOMPacket.OrionDatagram datagram);
+}

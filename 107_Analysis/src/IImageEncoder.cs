@@ -1,0 +1,7 @@
+/// <summary>
+/// Encodes part of an image given by a rectangle and a polygon into bytes.
+/// </summary>
+public interface IImageEncoder
+{
+    byte[] EncodeRegion(Gardalor.ImageData image, System.Drawing.Rectangle rect, System.Drawing.Point[] polygon);
+}

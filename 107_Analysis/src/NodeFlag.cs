@@ -1,0 +1,7 @@
+/// <summary>
+/// Mutable marker that can be attached to a node.
+/// </summary>
+public class NodeFlag
+{
+    public bool IsFlagged;
+}

@@ -1,0 +1,11 @@
+using Gardalor;
+
+// ReSharper disable once CheckNamespace
+public struct ScoredItem
+{
+    /// <summary>
+    /// Pairs a tracked object with the score it was given.
+    /// </summary>
+    public TrackedObject Item;
+    public double Score;
+}

@@ -1,0 +1,120 @@
+using Gardalor;
+using Gardalor.Analysis;
+using Gardalor.Analysis.Classifier.HumanClassifier.CylindricClassification;
+using Gardalor.Analysis.Classifier.HumanClassifier.MixtureDistributionClassification;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+public class ObjectCluster : TreeClassifierDetector
+{
+	public void Initialize(CascadeSettings settings, string path)
+	{
+		this.Load(settings, path);
+	}
+	public bool HasObjects
+	{
+		get
+		{
+			// Any null or empty classifier list counts as having no objects, so the getters below
+			// never index into an empty list.
+			return this.classifiers != null && this.classifiers.Count != 0;
+		}
+	}
+	public int FirstLabel
+	{
+		get
+		{
+			// Without objects this yields 0 rather than throwing, so callers cannot tell it apart
+			// from a real cluster id of 0.
+			if (!this.HasObjects)
+			{
+				return 0;
+			}
+			// Only the first classifier supplies the label; the others are not consulted.
+			return this.classifiers[0].ClusterId;
+		}
+	}
+	public double MinObjHeight
+	{
+		get
+		{
+			if (!this.HasObjects)
+			{
+				return 0.0;
+			}
+			// The minimum height comes from the first classifier alone and is 0.0 when none are
+			// loaded.
+			return this.classifiers[0].GetMinHeight();
+		}
+	}
+	public List<DetectedObjectBase> DetectObjects(Gardalor.ImageData image, int width, int height, List<Rectangle> regions, int frameIndex, ClassifierContext context)
+	{
+		Gardalor.ImageData resultImage;
+		// The result image is discarded, and the final false is passed unchanged on every call;
+		// detection always uses this instance's own classifiers.
+		return this.DetectObjects(image, width, height, this.classifiers, regions, frameIndex, context, out resultImage, false);
+	}
+}
+public interface IFrameProcessor
+{
+	void ProcessFrame(byte[] frame, int width, int height, int stride, IObjectList objects, Rectangle area);
+	double ComputeDistance(int x, int y, LayerStack layers);
+	bool TryMatch(byte[] frame, LayerStack layers);
+	void Reset(LayerStack layers);
+}
+public struct MotionRegion
+{
+	public Gardalor.Analysis.MotionMap Map;
+	public int FrameIndex;
+	public int Channel;
+	public Rectangle Bounds;
+}
+public struct ClassifiedFrame
+{
+	public TrainingSettings Image;
+	public int ObjectCount;
+	public Classifier2 Background;
+	public List<ClassifierNode> Objects;
+}
+public interface IClusterClassifier
+{
+	List<DetectedObjectBase> GetObjects(IFrameProcessor processor, int width, int height);
+	int Classify(IFrameProcessor processor, int width, int height, double threshold, out double score, List<LayerStack> layers);
+	void Update(IFrameProcessor processor);
+	double GetMinHeight();
+}
+internal interface IIndexStorage
+{
+	IObjectIndexQueue GetIndexBuilder(Guid channelID);
+	IndexSearcher GetIndexSearcher();
+	void SaveStructures();
+	void Destroy(Guid channelID);
+}
+internal sealed class FnvHasher
+{
+	/// <summary>
+	/// A null input returns 0, and so does nothing to tell it apart from a string whose hash
+	/// happens to be 0.
+	/// </summary>
+	internal static uint ComputeHash(string value)
+	{
+		uint num = default(uint);
+		if (value != null)
+		{
+			// FNV-1a 32-bit offset basis; an empty string returns this value unchanged.
+			num = 2166136261u;
+			for (int i = 0; i < value.Length; i++)
+			{
+				// XOR before multiply is the FNV-1a order; swapping them changes every hash. Each
+				// UTF-16 char is mixed as one unit, and the uint multiply wraps modulo 2^32 unless
+				// the build checks arithmetic overflow.
+				num = ((uint)value[i] ^ num) * 16777619u;
+			}
+		}
+		return num;
+	}
+}
+public interface IEncoderFactory
+{
+	IImageEncoder CreateEncoder(string name, int quality);
+}

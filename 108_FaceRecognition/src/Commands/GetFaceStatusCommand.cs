@@ -1,0 +1,17 @@
+using System;
+using Gardalor.Commands.CommandAttributes;
+
+namespace FaceRecognition.Commands
+{
+    [Serializable]
+    [Gardalor.SerializableAttribute]
+    public class GetFaceStatusCommand : FaceCommand
+    {
+        /// <summary>
+        /// Carries no parameters. The whole request is identified by its type alone.
+        /// </summary>
+        public GetFaceStatusCommand()
+        {
+        }
+    }
+}

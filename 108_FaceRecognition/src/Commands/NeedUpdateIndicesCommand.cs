@@ -1,0 +1,18 @@
+using System;
+using Gardalor.Commands.CommandAttributes;
+
+namespace FaceRecognition.Commands
+{
+	[Serializable]
+    [Gardalor.SerializableAttribute]
+    public class NeedUpdateIndicesCommand : FaceCommand
+    {
+        /// <summary>
+        /// Carries no parameters. The answer arrives in NeedUpdateIndicesCommandResult.
+        /// </summary>
+        public NeedUpdateIndicesCommand()
+        {
+                
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace FaceRecognition
+{
+	/// <summary>
+	/// Operating system kinds: Windows and Linux.
+	/// </summary>
+	public enum OSType
+	{
+		Windows,
+		Linux
+	}
+}

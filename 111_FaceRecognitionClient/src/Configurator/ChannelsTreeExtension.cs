@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GUISDK;
+
+namespace FaceRecognition.Client.Configurator
+{
+    static class ChannelsTreeExtension
+    {
+        public static IEnumerable<CheckableChannelTreeViewModel> GetCheckedChannels(CheckableChannelTreeBuilder channelsTreeBuilder)
+        {
+            // Tree items other than channels are dropped, so only cameras are returned.
+            return channelsTreeBuilder.GetCheckedChannels(null).Where(checkedItem => checkedItem.TreeItemType == TreeItemType.Channel);
+        }
+
+        /// <summary>
+        /// Joins camera names with ", "; two cameras "A" and "B" give "A, B", and none gives an
+        /// empty string.
+        /// </summary>
+        public static string GetCamerasString(IEnumerable<Gardalor.ISecObjectOrChanelDescription> cameras)
+        {
+            return String.Join(", ", cameras.Select(c => c.Name));
+        }
+
+        public static List<Guid> GetCheckedChannelsIds(CheckableChannelTreeBuilder channelsTreeBuilder)
+        {
+            return GetCheckedChannels(channelsTreeBuilder).Select(checkedItem => checkedItem.Description.Id).ToList();
+        }
+    }
+}

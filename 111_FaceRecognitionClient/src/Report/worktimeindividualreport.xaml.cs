@@ -1,0 +1,32 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+using FaceRecognition.Events;
+
+namespace FaceRecognition.Client.Report
+{
+    /// <summary>
+    /// Индивидуальный отчет по рабочему времени.
+    /// </summary>
+    public partial class WorkTimeIndividualReport : UserControl
+    {
+        /// <summary>
+        /// Конструктор.
+        /// </summary>
+        public WorkTimeIndividualReport()
+        {
+            this.InitializeComponent();
+        }
+
+        private void OnScrollBarVisibilityChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            // When the scroll bar appears, the axis gets a wider right margin so its scale stays
+            // in line with the narrower interval area.
+            if ((sender as ScrollBar)?.IsVisible ?? false)
+            {
+                this.Axis.Margin = new Thickness(16, 0, 18, 0);
+            }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace FaceRecognition.Client.Visualizing
+{
+    /// <summary>
+    /// Serialized; keep the member order stable.
+    /// </summary>
+    [Serializable]
+    [GardalorSerializable]
+    public enum FacePanelViewModes
+    {
+        ShowAll,
+        ShowOnlyIntercept,
+        ShowOnlyRecognized,
+        ShowNone
+    }
+}
