@@ -1,5 +1,5 @@
 namespace Localization.Strings
-{ public static partial class Configurator { public static class PermissionsEditor
+{ public static partial class Configurator { public static partial class PermissionsEditor
 { public static string CanConfigureWorkplace => LocalizationManager.Instance.Translate("Configurator.PermissionsEditor.CanConfigureWorkplace");
 /// <summary>
 /// Every property here is expression-bodied, so each read calls Translate again rather than
