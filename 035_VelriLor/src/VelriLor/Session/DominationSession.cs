@@ -4,7 +4,7 @@ namespace VelriLor.Session
     using System.Runtime.InteropServices;
     using System.Threading;
 
-    using VelriLor.CrossProcessSync;
+    using Decoders.Windows.Format.NMjpeg;
     using IxviRo.Common;
 
     /// <summary>

@@ -6,7 +6,7 @@ namespace VelriLor.Session
     using System.Threading;
     using System.Windows;
 
-    using VelriLor.CrossProcessSync;
+    using Decoders.Windows.Format.NMjpeg;
     using IxviRo.Common;
 
     /// <summary>
