@@ -1,0 +1,4 @@
+/// <summary>
+/// Обработчик добавления устройства UPnP.
+/// </summary>
+public delegate void DeviceAddedHandler(UpnpDeviceEventArgs e);

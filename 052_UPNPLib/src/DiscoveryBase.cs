@@ -1,0 +1,6 @@
+/// <summary>
+/// Base of the device finders of this library.
+/// </summary>
+public abstract class DiscoveryBase
+{
+}
