@@ -15,7 +15,7 @@ namespace PelsaTro.CentralServerUpdate {
 			foreach(string shortcutPath in SysPaths.ShortcutsPath) {
 				var shortcutInfo = new DirectoryInfo(shortcutPath);
 				string pathToBackup = Path.Combine(outputDirectoryPath, shortcutInfo.Name);
-				FileSystem.ReplaceDirectory(shortcutPath, pathToBackup, overwrite: true);
+				FileSystem.ReplaceDirectory(shortcutPath, pathToBackup, copySubDirs: true);
 				var backupDirInfo = new DirectoryInfo(pathToBackup);
 				directories.AddRange(
 					backupDirInfo.EnumerateFiles()
@@ -37,7 +37,7 @@ namespace PelsaTro.CentralServerUpdate {
 			var backupDirInfo = new DirectoryInfo(backupShortcutsDirectory);
 			foreach(var directoryInfo in backupDirInfo.GetDirectories()) {
 				string backupTo = Path.Combine(SysPaths.SystemShortcutsPath, directoryInfo.Name);
-				FileSystem.ReplaceDirectory(directoryInfo.FullName, backupTo, overwrite: true);
+				FileSystem.ReplaceDirectory(directoryInfo.FullName, backupTo, copySubDirs: true);
 				var backedDirInfo = new DirectoryInfo(backupTo);
 				directories.AddRange(
 					backedDirInfo.EnumerateFiles()

@@ -33,7 +33,7 @@ namespace PelsaTro.Updaters
         {
             var backupFolderPath = Path.Combine(AppPath, BackupFolderName);
             Directory.CreateDirectory(backupFolderPath);
-            FileUtils.CopyFolder(ClientPath, backupFolderPath);
+            FileSystem.CopyFiles(ClientPath, backupFolderPath);
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace PelsaTro.Updaters
         private void RestoreBackup()
         {
             var backupFolderPath = Path.Combine(AppPath, BackupFolderName);
-            FileUtils.CopyFolder(backupFolderPath, ClientPath);
+            FileSystem.CopyFiles(backupFolderPath, ClientPath);
         }
 
         private void StartClientInstaller()

@@ -199,7 +199,7 @@ namespace PelsaTro.Updaters
             var currentVersion = Environment.OSVersion.Version;
             // 6.1.7601 is Windows 7 SP1. Windows 10 and later report 6.2 to applications without a
             // compatibility manifest, which still passes this check.
-            var fromVersion = new Version("6.1.7601.0"); // Windows 7 SP1 and above
+            var fromVersion = new System.Version("6.1.7601.0"); // Windows 7 SP1 and above
             if (currentVersion < fromVersion)
             {
                 Logger.WriteToLog(string.Format("{0} < 6.1.7601.0", currentVersion));
