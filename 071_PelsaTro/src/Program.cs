@@ -122,14 +122,14 @@ namespace PelsaTro
             var res = new List<string>();
             // After splitting on quotes, even indexes are the text outside quotes and odd indexes
             // are quoted text. Example: `"a.exe" -x "b c"` gives ["", "a.exe", " -x ", "b c", ""].
-            // Index 1 (the quoted program path) is skipped, -x is split on spaces, and "b c" is
+            // Index 1 (the quoted program path) is skipped when index 0 is blank, -x is split on spaces, and "b c" is
             // kept whole.
             var quotSplit = cmdLine.Split('"');
             var len = quotSplit.Length;
             for(int i = 0; i < len; i++)
             {
-                // первый аргумент — исполняемая программа (PelsaTro.exe)
-                if (i == 1)
+                // первый аргумент — исполняемая программа (PelsaTro.exe), если она в кавычках
+                if (i == 1 && string.IsNullOrWhiteSpace(quotSplit[0]))
                     continue;
                 
                 var split = quotSplit[i];

@@ -119,9 +119,22 @@ namespace PelsaTro.Updaters
             var processes = Process.GetProcesses();
             var currentProcessName = Process.GetCurrentProcess().ProcessName;
             return processes.Where(process =>
-                process.ProcessName.Contains(nameTemplate) &&
-                process.ProcessName != currentProcessName &&
-                !process.ProcessName.Contains(excludeProcessNameTemplate)).ToArray();
+            {
+                string processName;
+                try
+                {
+                    processName = process.ProcessName;
+                }
+                catch (InvalidOperationException)
+                {
+                    // процесс уже завершился (Mono отдаёт в списке и завершившиеся дочерние процессы)
+                    return false;
+                }
+
+                return processName.Contains(nameTemplate) &&
+                       processName != currentProcessName &&
+                       !processName.Contains(excludeProcessNameTemplate);
+            }).ToArray();
         }
     }
 }
