@@ -4,12 +4,12 @@ using System.Linq;
 using System.Threading;
 using PelsaTro.CentralServerUpdate;
 using PelsaTro.Updaters;
-using UpdaterCommon;
 using UpdaterCommon.Updaters;
 using System.IO;
 
 namespace PelsaTro
 {
+    using UpdaterCommon;
     /// <summary>
     /// Entry point. Routes in this order: NVR mode, then centralized update, then server or client
     /// update. Exit code 0 means success and 1 means any exception.

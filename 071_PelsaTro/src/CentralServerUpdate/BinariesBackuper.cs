@@ -1,10 +1,10 @@
 using System.IO;
 using System.Linq;
 using PelsaTro.Utils;
-using UpdaterCommon;
 
 namespace PelsaTro.CentralServerUpdate
 {
+    using UpdaterCommon;
     /// <summary>
     /// Copies binaries between the installation folder and a backup folder in either direction.
     /// </summary>

@@ -4,10 +4,10 @@ using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
 using PelsaTro.Utils;
-using UpdaterCommon;
 
 namespace PelsaTro.CentralServerUpdate
 {
+    using UpdaterCommon;
     /// <summary>
     /// Performs the server update in three stages driven by CasWorker.Run: PrepareWork backs up
     /// through the previous updater, DoWork stops services and runs the installers, and AfterWork

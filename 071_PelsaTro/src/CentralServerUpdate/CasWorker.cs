@@ -1,10 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using UpdaterCommon;
 
 namespace PelsaTro.CentralServerUpdate
 {
+	using UpdaterCommon;
 	/// <summary>
 	/// Base for the server update, revert and backup workers. Run fixes the order Prepare → Do →
 	/// After and maps exceptions to exit codes 7, 8 and 9.

@@ -3,10 +3,10 @@ using PelsaTro.Utils;
 using System;
 using System.Linq;
 using System.Threading;
-using UpdaterCommon;
 
 namespace PelsaTro.Updaters
 {
+    using UpdaterCommon;
     internal class AppKillerWindows :IAppKiller
     {
         private readonly IProcessService _processService;

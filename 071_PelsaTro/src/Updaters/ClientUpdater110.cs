@@ -4,13 +4,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using UpdaterCommon;
 using UpdaterCommon.Updaters;
 using Microsoft.Win32;
 using PelsaTro.Utils;
 
 namespace PelsaTro.Updaters
 {
+    using UpdaterCommon;
     /// <summary>
     /// Updater for the 1.10 client: it kills the client's processes, backs up the folder, runs the
     /// installer and then always relaunches the client.

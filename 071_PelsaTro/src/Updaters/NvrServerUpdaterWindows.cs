@@ -6,11 +6,11 @@ using System.Security.AccessControl;
 using Microsoft.Win32;
 using PelsaTro.Utils;
 using System.Windows.Forms;
-using UpdaterCommon;
 using UpdaterCommon.Updaters;
 
 namespace PelsaTro.Updaters
 {
+    using UpdaterCommon;
     /// <summary>
     /// Windows part of the NVR server update: installs .NET and the player, records the client
     /// update package in HKLM, and can reboot and resume.

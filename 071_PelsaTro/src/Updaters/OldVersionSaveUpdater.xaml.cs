@@ -5,10 +5,10 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using PelsaTro.Localization;
-using UpdaterCommon;
 
 namespace PelsaTro.Updaters
 {
+    using UpdaterCommon;
     /// <summary>
     /// Interaction logic for OldVersionSaveUpdater.xaml
     /// </summary>

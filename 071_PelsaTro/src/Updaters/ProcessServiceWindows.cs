@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using UpdaterCommon;
 
 namespace PelsaTro.Updaters
 {
+    using UpdaterCommon;
     /// <summary>
     /// Process helpers used by the updaters on Windows.
     /// </summary>

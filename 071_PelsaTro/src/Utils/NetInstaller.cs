@@ -3,10 +3,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using UpdaterCommon;
 
 namespace PelsaTro.Utils
 {
+    using UpdaterCommon;
     static public class NetInstaller
     {
         /// <summary>
