@@ -4,13 +4,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using UpdaterCommon;
 using UpdaterCommon.Updaters;
 using Microsoft.Win32;
 using PelsaTro.Utils;
 
 namespace PelsaTro.Updaters
 {
+    using UpdaterCommon;
     /// <summary>
     /// Updater for the 1.10 client: it kills the client's processes, backs up the folder, runs the
     /// installer and then always relaunches the client.
@@ -33,7 +33,7 @@ namespace PelsaTro.Updaters
         {
             var backupFolderPath = Path.Combine(AppPath, BackupFolderName);
             Directory.CreateDirectory(backupFolderPath);
-            FileUtils.CopyFolder(ClientPath, backupFolderPath);
+            FileSystem.CopyFiles(ClientPath, backupFolderPath);
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace PelsaTro.Updaters
         private void RestoreBackup()
         {
             var backupFolderPath = Path.Combine(AppPath, BackupFolderName);
-            FileUtils.CopyFolder(backupFolderPath, ClientPath);
+            FileSystem.CopyFiles(backupFolderPath, ClientPath);
         }
 
         private void StartClientInstaller()
