@@ -11,7 +11,7 @@ internal static class ServiceStartup
     /// The service name comes from the file written at the last start, so a reinstall under another
     /// name keeps that name; with no file it falls back to the legacy name.
     /// </summary>
-    private static void Run()
+    internal static void Run()
     {
         var commandLine = FindImagePath();
         var serviceInstaller = new ServiceInstaller(commandLine);

@@ -1,25 +1,25 @@
-public class SingleServerConfigModule : ModuleBase
+public class SingleServerConfigModule : RegistrationModule
 {
-	public override void RegisterDefaultModules(ServiceBuilder builder, LoadContext context)
+	public override void RegisterModules(ModuleRegistry builder, ExecutionContext context)
 	{
-	    builder.RegisterModule<ModuleA>();
-		builder.RegisterModule<ModuleB>();
-		builder.RegisterModule<ModuleC>();
-		builder.RegisterModule<ModuleD>();
-		builder.RegisterModule<ModuleE>();
-		builder.RegisterModule<ModuleF>();
-		builder.RegisterModule<ModuleG>();
-		builder.RegisterModule<ModuleH>();
-		builder.RegisterModule<ModuleI>();
-		builder.RegisterModule<Gardalor.ConfigStorageModule>();
-		builder.RegisterModule<ModuleJ>();
-		builder.RegisterModule<Gardalor.Config.CommonConfigModule>();
+	    builder.Register<ModuleA>();
+		builder.Register<ModuleB>();
+		builder.Register<ModuleC>();
+		builder.Register<ModuleD>();
+		builder.Register<ModuleE>();
+		builder.Register<ModuleF>();
+		builder.Register<ModuleG>();
+		builder.Register<ModuleH>();
+		builder.Register<ModuleI>();
+		builder.Register<Gardalor.ConfigStorageModule>();
+		builder.Register<ModuleJ>();
+		builder.Register<Gardalor.Config.CommonConfigModule>();
 	}
 
-	public override void RegisterComponents(ComponentBuilder builder, LoadContext context)
+	public override void RegisterServices(ServiceRegistry2 builder, ExecutionContext context)
 	{
-		builder.RegisterType<ServiceContract, ServiceImplementation>();
-		builder.RegisterType<ComponentContract, ServerStatusService>();
+		builder.Register<ServiceContract, ServiceImplementation>();
+		builder.Register<ComponentContract, ServerStatusService>();
 
 		// The modifier is built once here, outside the container's type registration, so both
 		// registrations share it.

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The server's start program (build/Server) calls ServiceStartup.Run, which is internal.
+[assembly: InternalsVisibleTo("Server")]
