@@ -1,7 +1,7 @@
 /// <summary>
 /// Holds an on/off flag, off until set; access is not locked.
 /// </summary>
-public class FlagHolder : Gardalor.IService, _rHiwiChdoI3eo5lLRCgK5MNngTr
+public class FlagHolder : Gardalor.IService, IFlagHolder
 {
     private bool _isEnabled;
 
