@@ -17,7 +17,7 @@ public static class ExifOrientation
     /// Поворачивает и отражает изображение согласно EXIF-тегу ориентации
     /// </summary>
     /// <param name="image">Картинка с которой будут взяты параметры для исправления поворота</param>
-    public static void ApplyExifRotation(Image image)
+    public static void ApplyExifRotation(System.Drawing.Image image)
     {
         if(!image.PropertyIdList.Contains(OrientationPropertyId))
             return; // Нет признака поворота, можно не регулировать

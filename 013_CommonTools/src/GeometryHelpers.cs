@@ -57,8 +57,8 @@ public static class GeometryHelpers
 	/// </summary>
 	static bool ObjectsDontIntersect(Point orig1, Point orig2, Point dest1, Point dest2)
 	{
-		Rect lineRect1 = new Rect(orig1, orig2);
-		Rect lineRect2 = new Rect(dest1, dest2);
+		var lineRect1 = new System.Windows.Rect(orig1, orig2);
+		var lineRect2 = new System.Windows.Rect(dest1, dest2);
 
 		return !lineRect1.IntersectsWith(lineRect2);
 	}

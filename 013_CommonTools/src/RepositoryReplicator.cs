@@ -157,7 +157,7 @@ internal class RepositoryReplicator
 
 				// The list is cleared only after deletion succeeds, so a retry after a dropped
 				// connection deletes the same keys again.
-				_localPkRepository.DeleteRecords (_remoteDeletedKeys);
+				_localPkRepository.UpdateDetections (_remoteDeletedKeys);
 				_remoteDeletedKeys.Clear ();
 				// Deletion may remove the newest record, so the start point for copying is read
 				// again.

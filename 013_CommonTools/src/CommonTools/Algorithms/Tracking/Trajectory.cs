@@ -6,6 +6,8 @@ using Newtonsoft.Json;
 
 namespace CommonTools.Algorithms.Tracking
 {
+	using Rect = System.Windows.Rect;
+
 	/// <summary>
 	/// Time-ordered nodes of one tracked object, plus alarm and state flags.
 	/// </summary>

@@ -3,6 +3,8 @@ using System.Windows;
 
 namespace CommonTools.Algorithms.Tracking
 {
+	using Rect = System.Windows.Rect;
+
 	[GardalorSerializable]
 	[Serializable]
 	public sealed class TrajectoryNode
