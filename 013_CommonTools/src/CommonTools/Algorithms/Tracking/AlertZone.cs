@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using Localization.Strings.Common.Tracker;
+using static Localization.Strings.Common.Tracker;
 using Newtonsoft.Json;
 
 namespace CommonTools.Algorithms.Tracking

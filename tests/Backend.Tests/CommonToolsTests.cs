@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using CommonTools;
+using CommonTools.Algorithms.Tracking;
+using CommonTools.DataQueue;
+using Gardalor;
+using Gardalor.Action_;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class CommonToolsTests
+    {
+        // Tracking: an object moving steadily is predicted ahead; one standing still is stuck.
+        [Fact]
+        public void TrajectoryPredictsFromAverageVelocityAndSeesAStuckObject()
+        {
+            var t0 = new DateTime(2026, 1, 1, 12, 0, 0);
+            var moving = new Trajectory();
+            for (var i = 0; i < 5; i++)
+                moving.AddNode(new TrajectoryNode(new System.Windows.Rect(0.1 * i, 0.2, 0.1, 0.1), t0.AddSeconds(i), null, false), false);
+            moving.AddNode(null, true); // a lost frame adds no node
+
+            Assert.Equal(5, moving.Nodes.Count);
+            Assert.Equal(1, moving.FramesWithoutUpdate);
+            Assert.Equal(0.1, moving.GetAvgVelocity().X, 6);
+            var predicted = moving.GetPredictedRect(t0.AddSeconds(6));
+            Assert.Equal(0.6, predicted.Left, 6);
+            Assert.Equal(0.2, predicted.Top, 6);
+            Assert.False(moving.CheckIfTrajectoryIsStuck(3));
+
+            var standing = new Trajectory();
+            for (var i = 0; i < 5; i++)
+                standing.AddNode(new TrajectoryNode(new System.Windows.Rect(0.5, 0.5, 0.1, 0.1), t0.AddSeconds(i), null, false), false);
+            Assert.True(standing.CheckIfTrajectoryIsStuck(3));
+        }
+
+        // Line crossing and zone membership, as the alert zones use them.
+        [Fact]
+        public void GeometryFindsCrossingSegmentsAndPointsInsideAPolygon()
+        {
+            var a = new System.Windows.Point(0, 0);
+            var b = new System.Windows.Point(1, 1);
+            Assert.NotEqual(0, GeometryHelpers.SegmentOrientation(a, b, new System.Windows.Point(0, 1), new System.Windows.Point(1, 0)));
+            Assert.Equal(0, GeometryHelpers.SegmentOrientation(a, b, new System.Windows.Point(2, 0), new System.Windows.Point(3, 1)));
+            Assert.Equal(-GeometryHelpers.SegmentOrientation(a, b, new System.Windows.Point(0, 1), new System.Windows.Point(1, 0)),
+                GeometryHelpers.SegmentOrientation(a, b, new System.Windows.Point(1, 0), new System.Windows.Point(0, 1)));
+
+            var square = new[] { new System.Windows.Point(0, 0), new System.Windows.Point(2, 0), new System.Windows.Point(2, 2), new System.Windows.Point(0, 2) };
+            Assert.True(GeometryHelpers.IsPointInPolygon(new System.Windows.Point(1, 1), square));
+            Assert.False(GeometryHelpers.IsPointInPolygon(new System.Windows.Point(3, 1), square));
+        }
+
+        private sealed class Packet : IReferencedData
+        {
+            public readonly int Number;
+            public bool Disposed;
+            public Packet(int number) { Number = number; }
+            public IReferencedData CreateReferencedCopy() => new Packet(Number);
+            public void Dispose() { Disposed = true; }
+        }
+
+        // Data queue: first in, first out; over its limit it drops (and disposes) the oldest.
+        [Fact]
+        public void DataQueueKeepsTheNewestItemsAndDisposesTheDroppedOnes()
+        {
+            var packets = Enumerable.Range(1, 5).Select(n => new Packet(n)).ToList();
+            var queue = new DataQueue<Packet>(3);
+            foreach (var packet in packets)
+                queue.Enqueue(packet);
+
+            Assert.Equal(3, queue.Count);
+            Assert.True(queue.Overload);
+            Assert.Equal(2, queue.ShrinkedCnt);
+            Assert.True(packets[0].Disposed && packets[1].Disposed);
+            Assert.Equal(3, queue.Dequeue().Number);
+            Assert.Equal(new[] { 4, 5 }, queue.DequeueAll().Select(p => p.Number));
+            Assert.Null(queue.Dequeue(10));
+            queue.Dispose();
+        }
+
+        [Serializable]
+        public class NotMarked
+        {
+            public int Value;
+        }
+
+        // Safe binary serialization: marked and listed types come back, any other type is refused.
+        [Fact]
+        public void BinarySerializerRestoresMarkedTypesAndRefusesOthers()
+        {
+            var intervals = new List<TimeInterval> { new TimeInterval(DateTime.MinValue.AddHours(8), DateTime.MinValue.AddHours(9)) };
+            var restored = BinarySerializer.Deserialize<List<TimeInterval>>(BinarySerializer.Serialize(intervals));
+            Assert.Equal(DateTime.MinValue.AddHours(9), restored.Single().TimeTo);
+
+            var bytes = BinarySerializer.Serialize(new NotMarked { Value = 1 });
+            Assert.Throws<InsecureTypeDetectedException>(() => BinarySerializer.Deserialize<NotMarked>(bytes));
+        }
+
+        // Image tools: a 32-bit frame becomes packed 24-bit; a zone blanks what lies outside it.
+        [Fact]
+        public void ImageToolsConvertTo24BitAndBlankOutsideTheZone()
+        {
+            var bgra = new byte[] { 1, 2, 3, 255, 4, 5, 6, 255, 7, 8, 9, 255, 10, 11, 12, 255 };
+            var image = ImageDataTools.Convert32BitTo24(new ImageData(2, 2, bgra, DateTime.MinValue, 32, 8));
+            Assert.Equal(24, image.BitsPerPixel);
+            Assert.Equal(6, image.Stride);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 }, image.Data);
+            Assert.Throws<ArgumentOutOfRangeException>(() => ImageDataTools.Convert32BitTo24(image));
+
+            var zone = new GUISDK.ZoneBase(new byte[,] { { 1, 0 }, { 0, 0 } });
+            ImageDataTools.ApplyZone(image, zone);
+            Assert.Equal(new byte[] { 1, 2, 3, 0, 0, 0, 0, 0, 0, 0, 0, 0 }, image.Data);
+        }
+
+        private sealed class Record : ITimestampedDetection
+        {
+            public Record(Guid key, DateTime timestamp) { Detection = new NewPrimaryKey(key); Timestamp = timestamp; }
+            public IDetectedObject Detection { get; }
+            public DateTime Timestamp { get; }
+        }
+
+        private sealed class MemoryStore : ITrajectoryStore
+        {
+            public readonly List<ITimestampedDetection> Records = new List<ITimestampedDetection>();
+            public DateTime GetTimestamp() => Records.Count == 0 ? DateTime.MinValue : Records.Max(r => r.Timestamp);
+            public int GetCount() => Records.Count;
+            public IEnumerable<IDetectedObject> GetDetections() => Records.Select(r => r.Detection).ToList();
+            public void AddObjects(IEnumerable<ITimestampedDetection> detections) => Records.AddRange(detections);
+            public void RemoveObjects(IEnumerable<ITimestampedDetection> detections) { }
+            public void UpdateDetections(IEnumerable<IDetectedObject> objects)
+            {
+                var keys = objects.ToList();
+                Records.RemoveAll(r => keys.Contains(r.Detection));
+            }
+            public int GetIndexAt(DateTime time) => Records.Count(r => r.Timestamp >= time);
+            public IEnumerable<ITimestampedDetection> GetObjectsInRange(DateTime time, int offset, int count)
+                => Records.Where(r => r.Timestamp >= time).OrderBy(r => r.Timestamp).Skip(offset).Take(count).ToList();
+        }
+
+        private sealed class Session : ISession
+        {
+            public readonly MemoryStore Store = new MemoryStore();
+            public bool IsOpen { get; private set; }
+            public bool TryOpen() { IsOpen = true; return true; }
+            public void Close() { IsOpen = false; }
+            public void Dispose() { IsOpen = false; }
+        }
+
+        private sealed class Storage : IStorageProvider
+        {
+            public IEnumerable<RepositoryEntry> GetEntries() => new[] { new RepositoryEntry("detections", 0) };
+            public ITrajectoryStore OpenStore(string name, ISession session) => ((Session)session).Store;
+        }
+
+        private sealed class Log : IMcLogger
+        {
+            public readonly List<string> Lines = new List<string>();
+            public string Name => "test";
+            public void LogInfo(string info) { lock (Lines) Lines.Add(info); }
+            public void LogError(string info) { lock (Lines) Lines.Add("ERROR " + info); }
+            public void LogException(Exception e, string info) { lock (Lines) Lines.Add("ERROR " + info + " " + e); }
+            public void LogDebug(string info) { }
+            public void LogDebugException(Exception ex, string info) { }
+            public void LogInfoException(Exception ex, string info) { }
+        }
+
+        // Replication: the engine's first cycle copies the secondary's new records into the primary
+        // and deletes there what the secondary no longer has.
+        [Fact]
+        public void ReplicationEngineCopiesNewRecordsAndDropsDeletedOnes()
+        {
+            var t0 = new DateTime(2026, 1, 1, 12, 0, 0);
+            var primary = new Session();
+            var secondary = new Session();
+            var gone = new Record(Guid.NewGuid(), t0);
+            primary.Store.Records.Add(gone);
+            for (var i = 0; i < 60; i++)
+                secondary.Store.Records.Add(new Record(Guid.NewGuid(), t0.AddSeconds(i)));
+
+            var log = new Log();
+            var engine = new ReplicationEngine(new Storage(), primary, secondary, log, Guid.NewGuid());
+            using (var done = new ManualResetEvent(false))
+            {
+                engine.ReplicationCompleted += () => done.Set();
+                engine.Prepare();
+                Assert.True(done.WaitOne(10000), string.Join("\n", log.Lines));
+                engine.Finish();
+            }
+
+            Assert.Equal(60, primary.Store.Records.Count);
+            Assert.DoesNotContain(gone, primary.Store.Records);
+            Assert.Equal(secondary.Store.GetTimestamp(), primary.Store.GetTimestamp());
+            Assert.DoesNotContain(log.Lines, l => l.StartsWith("ERROR"));
+        }
+    }
+}
