@@ -1,13 +1,14 @@
 namespace Gardalor.ScheduledReports
 {
 	/// <summary>
-	/// Form of a scheduled report's result.
+	/// Form of a scheduled report's result; the server's mail builder picks the result class by it
+	/// (HtmlTableReportResult, ChartReportResult, CsvReportResult, XlsxReportResult).
 	/// </summary>
 	public enum ScheduledReportType
 	{
-		HTML,
-		CSV,
-		EXCEL,
-		CHART_EXCEL
+		HtmlTable,
+		Chart,
+		Csv,
+		Xlsx
 	}
 }

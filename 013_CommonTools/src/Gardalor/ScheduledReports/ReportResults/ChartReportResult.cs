@@ -17,7 +17,7 @@ namespace Gardalor.ScheduledReports.ReportResults
 
 		#region Implementation of IScheduledReportResult
 
-		public ScheduledReportType ReportType => ScheduledReportType.CHART_EXCEL;
+		public ScheduledReportType ReportType => ScheduledReportType.Chart;
 		public List<ImageAsset> Charts { get; }
 		public string ResultSummary { get; }
 

@@ -32,7 +32,7 @@ namespace Gardalor.ScheduledReports.ReportResults
 
 		#region Implementation of IScheduledReportResult
 
-		public ScheduledReportType ReportType => ScheduledReportType.EXCEL;
+		public ScheduledReportType ReportType => ScheduledReportType.Xlsx;
 		public List<byte[]> XlsxBytes { get; }
 		public string ResultSummary { get; }
 
@@ -50,7 +50,7 @@ namespace Gardalor.ScheduledReports.ReportResults
 
 		#region Implementation of IScheduledReportResult
 
-		public ScheduledReportType ReportType => ScheduledReportType.CSV;
+		public ScheduledReportType ReportType => ScheduledReportType.Csv;
 		public List<CsvReport> CsvReports { get; }
 		public string ResultSummary { get; }
 
@@ -70,7 +70,7 @@ namespace Gardalor.ScheduledReports.ReportResults
 
 		#region Implementation of IScheduledReportResult
 
-		public ScheduledReportType ReportType => ScheduledReportType.HTML;
+		public ScheduledReportType ReportType => ScheduledReportType.HtmlTable;
 		public List<string> HtmlFormattedStrings { get; }
 		public string ResultSummary { get; }
 
