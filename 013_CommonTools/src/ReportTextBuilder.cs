@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Gardalor.Archiving;
-using Gardalor.Plugin.Reporting;
 using Gardalor.ScheduledReports;
 using CommonTools.ScheduledReports;
 using Gardalor.Action_;

@@ -3,7 +3,6 @@ using System.Linq;
 using Gardalor.Action_;
 using Localization;
 using System;
-using Gardalor.Plugin.Reporting;
 
 /// <summary>
 /// Вспомогательный класс для работы отчетов с интервалами на графике
