@@ -115,6 +115,16 @@ namespace Backend.Tests
             Assert.Equal(new byte[] { 1, 2, 3, 0, 0, 0, 0, 0, 0, 0, 0, 0 }, image.Data);
         }
 
+        // Perspective: the expected object size runs through the two samples (height H at Y up the frame).
+        [Fact]
+        public void PerspectiveModelRunsThroughItsSamples()
+        {
+            var model = new PerspectiveModel(new Gardalor.Analysis.PerspectiveSettings { H1 = 0.1, Y1 = 0.2, H2 = 0.3, Y2 = 0.8 });
+            Assert.Equal(10, model.ComputeLinearResponse(100, 80), 6);
+            Assert.Equal(30, model.ComputeLinearResponse(100, 20), 6);
+            Assert.True(ShapeScoring.IsWithinRatio(10, 10, 1, 100, null, 1));
+        }
+
         private sealed class Record : ITimestampedDetection
         {
             public Record(Guid key, DateTime timestamp) { Detection = new NewPrimaryKey(key); Timestamp = timestamp; }
