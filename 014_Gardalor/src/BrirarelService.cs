@@ -12,7 +12,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 
-public partial class BrirarelService : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost
+public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost
 {
     private static bool AttachNetworkDrive(NetworkDriveSettings ds)
     {

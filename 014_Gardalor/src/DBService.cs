@@ -8,7 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 using GardalorServer;
 using GuardantDotNetApi;
 
-public partial class DBService : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost
+public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost
 	{
 		/// <summary>
 		/// Builds the license file image from the current key data, checks it against the bytes of

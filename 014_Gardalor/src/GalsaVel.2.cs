@@ -12,7 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
-public partial class GalsaVel :
+public partial class ServerHost :
   IIntArrayPair, IChannelHost, IServerLifecycle,
   IConfigHost
 {
@@ -296,7 +296,7 @@ public partial class GalsaVel :
   private sealed class ArchiveInfoStarter
   {
     public ApplicationTerminator logger;
-    public GalsaVel owner;
+    public ServerHost owner;
 
     internal void Run2()
     {
@@ -360,7 +360,7 @@ public partial class GalsaVel :
   {
     public int devicePort;
     public string deviceName;
-    public GalsaVel owner;
+    public ServerHost owner;
 
     /// <summary>
     /// Builds and starts the UPnP device that advertises this server. A failure is only logged, so
@@ -393,7 +393,7 @@ public partial class GalsaVel :
   private sealed class ConfigChangeState
   {
     public CommonConfig newConfig;
-    public GalsaVel owner;
+    public ServerHost owner;
 
     internal void ValidateNewConfig()
     {
@@ -618,7 +618,7 @@ public partial class GalsaVel :
     public IMcLogger logger;
     public int lastCounter;
     public int lastDroppedCount;
-    public GalsaVel owner;
+    public ServerHost owner;
 
     internal void OnTimerElapsed(object sender, EventArgs e)
     {

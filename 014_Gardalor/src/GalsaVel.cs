@@ -9,7 +9,7 @@ using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Util;
 
-public partial class GalsaVel
+public partial class ServerHost
 	: IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost
 {
 	private void StartServer()
@@ -72,7 +72,7 @@ public partial class GalsaVel
 		// capacity of 100000.
 		if (ErrorLogger.IsShrinkingStatisticsEnabled() || this.hasLicenseFile)
 		{
-			GalsaVel.FrameStatistics frameStatistics = new GalsaVel.FrameStatistics();
+			ServerHost.FrameStatistics frameStatistics = new ServerHost.FrameStatistics();
 			frameStatistics.owner = this;
 			ErrorLogger.WriteInfo(Module.ac<string>(1084095530u), Module.y<string>(2931748393u));
 			frameStatistics.logger = ErrorLogger.GetLogger(Module.aa<string>(3640574818u));
@@ -275,7 +275,7 @@ public partial class GalsaVel
 		{
 			ErrorLogWriter.WriteInfo(this, Module.ab<string>(1133546927u));
 		}
-		this.housekeepingTask = scheduler.AddTask(new TimeSpan(0, 13, 6), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(this.OnHousekeepingTask), GalsaVel.Instance.ownerContext);
+		this.housekeepingTask = scheduler.AddTask(new TimeSpan(0, 13, 6), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(this.OnHousekeepingTask), ServerHost.Instance.ownerContext);
 		this._p7PM4mEhtyEBMkMd3BWGAwiY7N5 = new Thread(new ThreadStart(this.SaveSettingsOnExit))
 		{
 			IsBackground = true,

@@ -4,7 +4,7 @@ using System.Threading;
 using System.ServiceProcess;
 using System.IO;
 
-public partial class LicenseValidator : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost
+public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost
 {
   /// <summary>
   /// The licence service is shut down first. If that throws, the check fails with a soft-class

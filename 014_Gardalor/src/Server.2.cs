@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-public partial class Server : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost {
+public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost {
 	/// <summary>
 	/// Startup sequence. Statistics and storage setup run on every call, while the isStarted block
 	/// (ports, auth session, UPnP, push channels, handlers) runs only on the first call. The listen
@@ -13,7 +13,7 @@ public partial class Server : IIntArrayPair, IChannelHost, IServerLifecycle, ICo
 	/// </summary>
 	public void Start2() {
 		this.reservedChannelsManager.ResetReservationTracker();
-		Server.hasStarted = true;
+		ServerHost.hasStarted = true;
 		this.startedAtUtc = DateTime.UtcNow;
 		this.noiseSamples = new int[1000];
 		this.noiseSamplesSecondary = new int[1000];

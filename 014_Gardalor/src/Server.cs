@@ -1,6 +1,6 @@
 using System.Linq;
 
-public partial class Server : global::IIntArrayPair, global::IChannelHost, global::IServerLifecycle, global::IConfigHost {
+public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, global::IServerLifecycle, global::IConfigHost {
   public bool IsRunning()
    {
     return this.isRunning;
@@ -80,9 +80,6 @@ public partial class Server : global::IIntArrayPair, global::IChannelHost, globa
   }
   private global::System.EventHandler serverChanged;
 
-  public global::Gardalor.Config.ServerSettings ServerSettings {
-    get;
-  }
   private readonly global::System.Guid defaultArchiveId = global::ArchiveChannelSet.DefaultArchiveId;
 
   /// <summary>
@@ -360,7 +357,7 @@ public partial class Server : global::IIntArrayPair, global::IChannelHost, globa
 
   static global::Gardalor.IMcLogger staticErrorLogger;
 
-  static global::Server Instance;
+  static global::ServerHost Instance;
 
   const double DropRatioThreshold = 0.3;
   const int RatioCheckCount = 5;
@@ -407,7 +404,7 @@ public partial class Server : global::IIntArrayPair, global::IChannelHost, globa
   /// Random.Next(10000) yields 0 to 9999, so each offset lies in -5000 to 4999. Both tables hold
   /// 1000 entries, the same as RandomOffsetCount.
   /// </summary>
-  static Server()
+  static ServerHost()
    {
     randomOffsetsA = new int[1000];
     randomOffsetsB = new int[1000];
@@ -428,7 +425,7 @@ public partial class Server : global::IIntArrayPair, global::IChannelHost, globa
   /// Administrator rights are checked before server mode is switched on and debug parameters are
   /// read.
   /// </summary>
-  public Server()
+  public ServerHost()
    {
     EnsureAdministratorRights();
     global::AppPathProvider.IsServerMode = true;

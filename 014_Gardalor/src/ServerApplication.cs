@@ -20,7 +20,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 
-public partial class ServerApplication
+public partial class ServerHost
 	:
 	IServerConfigSource,
 	IChannelConfigSource,

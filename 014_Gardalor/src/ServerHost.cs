@@ -13,7 +13,7 @@ using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 
-public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost
+public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost, IChannelEvents
 {
     public void Construct(IServiceLocator serviceLocator)
     {

@@ -8,7 +8,7 @@ using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 
-public partial class VideoServer : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost
+public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost
 {
     /// <summary>
     /// Returns without applying the settings if the guard cannot be taken within about 10 seconds.
