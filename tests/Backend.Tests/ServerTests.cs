@@ -84,5 +84,32 @@ namespace Backend.Tests
             Assert.Null(registry.TryResolve<IMissing>());
             Assert.Throws<InvalidOperationException>(() => registry.Resolve<NeedsMissing>());
         }
+
+        // The server's config backup (SnapshotArchiver.BackUp, run by ConfigBackupManager): a dated snapshot of the
+        // files and settings, after pruning the root of entries that are no dated snapshot.
+        [Fact]
+        public void BackUpWritesADatedSnapshotAndPrunesWhatIsNoSnapshot()
+        {
+            var root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "snapshots_" + Guid.NewGuid().ToString("N"));
+            var source = System.IO.Path.Combine(root + "_src", "settings.xml");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(source));
+            System.IO.File.WriteAllText(source, "<settings/>");
+            for (var i = 0; i < 9; i++)
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, new DateTime(2026, 1 + i, 1).ToString("yyyy-MM-dd HH.mm.ss")));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "not a snapshot"));
+            var server = Guid.NewGuid();
+            var time = new DateTime(2026, 12, 13, 10, 0, 0, 5);
+
+            new SnapshotArchiver(time, root, server, new List<string> { source }, new List<string> { source }, root + "_none").BackUp();
+
+            Assert.False(System.IO.Directory.Exists(System.IO.Path.Combine(root, "not a snapshot")));
+            Assert.Equal(10, System.IO.Directory.GetDirectories(root).Length);
+            var snapshot = System.IO.Path.Combine(root, "2026-12-13 10.00.00.005", server.ToString("N"));
+            Assert.Equal("<settings/>", System.IO.File.ReadAllText(System.IO.Path.Combine(snapshot, "Files", "settings.xml")));
+            Assert.Equal(source, System.IO.File.ReadAllText(System.IO.Path.Combine(snapshot, "Settings", "settings0.xml.source")));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(snapshot, "Settings", "settings0.xml")));
+            System.IO.Directory.Delete(root, true);
+            System.IO.Directory.Delete(root + "_src", true);
+        }
     }
 }
