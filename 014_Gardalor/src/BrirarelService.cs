@@ -632,7 +632,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         ownerContext = GetFrameChannel(singleServerConfigProvider);
         CloseFrameChannel(ownerContext);
 
-        LegacyFolderMigrator._mZqR7pEGCnlMvgag6dnAe4x0gal();
+        LegacyFolderMigrator.RemoveAdditionalSoftComponents();
 
         ConfigureSingleServer(_dfR5Pr8Dxi1P4eV22SUVWS52cPh);
 
