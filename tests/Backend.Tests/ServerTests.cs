@@ -85,6 +85,35 @@ namespace Backend.Tests
             Assert.Throws<InvalidOperationException>(() => registry.Resolve<NeedsMissing>());
         }
 
+        // A start step of the server (InitializeServices): the additional software folders of the old layout move to
+        // the updates folder; a folder already there is kept and its old copy removed.
+        [Fact]
+        public void StartMovesTheOldAdditionalSoftwareFoldersToTheUpdatesFolder()
+        {
+            var oldRoot = AppPaths.AdditionalSoftComponentsDirectoryPath;
+            var newRoot = AppPaths.GetAdditionalSoftUpdatesDirectoryPath();
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(oldRoot, "Folder01", "sub"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(oldRoot, "Folder01", "sub", "a.txt"), "old");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(oldRoot, "Folder02"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(oldRoot, "Folder02", "b.txt"), "old");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(newRoot, "Folder02"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(newRoot, "Folder02", "b.txt"), "new");
+            try
+            {
+                LegacyFolderMigrator.RemoveAdditionalSoftComponents();
+
+                Assert.Equal("old", System.IO.File.ReadAllText(System.IO.Path.Combine(newRoot, "Folder01", "sub", "a.txt")));
+                Assert.Equal("new", System.IO.File.ReadAllText(System.IO.Path.Combine(newRoot, "Folder02", "b.txt")));
+                Assert.False(System.IO.Directory.Exists(System.IO.Path.Combine(oldRoot, "Folder01")));
+                Assert.False(System.IO.Directory.Exists(System.IO.Path.Combine(oldRoot, "Folder02")));
+            }
+            finally
+            {
+                System.IO.Directory.Delete(oldRoot, true);
+                System.IO.Directory.Delete(newRoot, true);
+            }
+        }
+
         // The server's config backup (SnapshotArchiver.BackUp, run by ConfigBackupManager): a dated snapshot of the
         // files and settings, after pruning the root of entries that are no dated snapshot.
         [Fact]
