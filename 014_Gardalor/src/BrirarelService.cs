@@ -12,7 +12,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 
-public partial class BrirarelService : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost
+public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost
 {
     private static bool AttachNetworkDrive(NetworkDriveSettings ds)
     {
@@ -632,7 +632,7 @@ public partial class BrirarelService : IIntArrayPair, IChannelHost, IServerLifec
         ownerContext = GetFrameChannel(singleServerConfigProvider);
         CloseFrameChannel(ownerContext);
 
-        LegacyFolderMigrator._mZqR7pEGCnlMvgag6dnAe4x0gal();
+        LegacyFolderMigrator.RemoveAdditionalSoftComponents();
 
         ConfigureSingleServer(_dfR5Pr8Dxi1P4eV22SUVWS52cPh);
 
