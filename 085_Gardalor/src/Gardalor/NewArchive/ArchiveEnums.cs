@@ -1,0 +1,65 @@
+namespace Gardalor.NewArchive
+{
+	/// <summary>
+	/// The kind of archive a store, file or channel belongs to; its number names the archive's folder on a drive
+	/// (see DriveArchiveStore).
+	/// </summary>
+	public enum ArchiveTypes
+	{
+		None,
+		Archive,
+		ArchiveIndex,
+		Audio,
+		AUDIO,
+		Backup,
+		COMMON_VIDEO,
+		Database,
+		Duplicate,
+		Emergency,
+		Host,
+		Index,
+		LiveStandard,
+		MAX_QUALITY,
+		OPERATIONAL,
+		Preview,
+		Primary,
+		PrimaryStorage,
+		Reserve,
+		Sound,
+		Uptime,
+		Video,
+		VideoAndMedia,
+		VideoArchive,
+	}
+
+	/// <summary>
+	/// How a time is looked up in an archive: which record or file relative to the given time is wanted.
+	/// </summary>
+	public enum SearchTypes
+	{
+		Exact,
+		After,
+		AfterOrEqual,
+		AfterOrEqualFilter,
+		Before,
+		BeforeOrEqual,
+		BeforeOrEqualFilter,
+		Backward,
+		BackwardFromEverywhere,
+		ByWholeFile,
+		ConcreteObject,
+		CurrentKeyFrame,
+		End,
+		ExactForward,
+		ExactFuture,
+		FirstPxl,
+		FromStartFile,
+		Next,
+		NextKeyFrameLocalFps,
+		NextRecord,
+		PrevPxl,
+		PrevRecord,
+		StrictNext,
+		StrictPrev,
+	}
+}
