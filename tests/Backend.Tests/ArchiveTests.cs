@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Gardalor.Archiving;
+using Gardalor.Config;
 using Gardalor.NewArchive;
 using Xunit;
 
@@ -50,6 +51,51 @@ namespace Backend.Tests
             Assert.Equal(T(0), merged[0].StartArchiveDateTime);
             Assert.Equal(T(40), merged[0].EndArchiveDateTime);
             Assert.Equal(T(0).AddDays(1), merged[1].StartArchiveDateTime);
+        }
+            sealed class ServerRole : IReplicationServerInfo
+        {
+            public bool IsReplicationServer => true;
+            public bool IsArchiveServer { get; set; }
+        }
+
+        [Fact]
+        public void ExternalSyncRunsOnlyInsideTheScheduledWindowAndKeepsItsOwnCopy()
+        {
+            // One window for every enabled day: from midnight, 24 hours long, so it is open now whatever the time.
+            var schedule = new ReplicationSheduler
+            {
+                IsActive = true,
+                IsDay1 = true, IsDay2 = true, IsDay3 = true, IsDay4 = true, IsDay5 = true, IsDay6 = true, IsDay7 = true,
+                StartTime = new DateTime(2000, 1, 1, 0, 0, 0),
+                MaxDurationInHoursD = 24,
+                MaxDaysBeforeReplicationD = 7,
+                MinHoursAfterReplicationD = 2,
+            };
+            var replicationServer = new ServerRole();
+
+            var synchronizer = new ReplicationSynchronizer(schedule, replicationServer);
+            schedule.IsActive = false; // the synchronizer works on its own copy
+
+            Assert.True(synchronizer.IsSyncDue);
+            Assert.InRange((DateTime.UtcNow.AddDays(-7) - synchronizer.MinStartTime).TotalSeconds, -60, 60);
+            Assert.InRange((DateTime.UtcNow.AddHours(-2) - synchronizer.MaxEndTime).TotalSeconds, -60, 60);
+
+            Assert.False(new ReplicationSynchronizer(schedule, replicationServer).IsSyncDue); // schedule off
+            schedule.IsActive = true;
+            schedule.IsDay1 = schedule.IsDay2 = schedule.IsDay3 = schedule.IsDay4 = schedule.IsDay5 = schedule.IsDay6 = schedule.IsDay7 = false;
+            Assert.False(new ReplicationSynchronizer(schedule, replicationServer).IsSyncDue); // no day enabled
+            replicationServer.IsArchiveServer = true;
+            Assert.True(new ReplicationSynchronizer(schedule, replicationServer).IsSyncDue); // an archive server always syncs
+        }
+
+        [Fact]
+        public void ArchiveReadersWaitForAFreeSlotAndTimeOut()
+        {
+            var locker = new ULocker(new SemaphoreOptions { Enable = true, MaxReadCount = 1, TimeOutMs = 50 });
+
+            using (locker.GetCursor())
+                Assert.Throws<TimeoutException>(() => locker.GetCursor());
+            using (locker.GetCursor(0)) { } // the slot is free again once the first reader is done
         }
     }
 }
