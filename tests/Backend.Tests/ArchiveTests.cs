@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Gardalor.Archiving;
 using Gardalor.Config;
 using Gardalor.NewArchive;
+using FirebirdSql.Data.FirebirdClient;
 using Xunit;
 
 namespace Backend.Tests
@@ -96,6 +97,87 @@ namespace Backend.Tests
             using (locker.GetCursor())
                 Assert.Throws<TimeoutException>(() => locker.GetCursor());
             using (locker.GetCursor(0)) { } // the slot is free again once the first reader is done
+        }
+            // Needs a Firebird 3 server on 127.0.0.1:3050 whose SYSDBA password is "masterkey" (or FIREBIRD_PASSWORD);
+        // .ci/run installs firebird3.0-server and starts it.
+        [Fact]
+        public void TrackSearchProcedureFindsTheTrackElementsThatCrossTheLine()
+        {
+            var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "archive-fb-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            new System.IO.DirectoryInfo(dir).Attributes &= ~System.IO.FileAttributes.ReadOnly;
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                System.Diagnostics.Process.Start("chmod", "777 " + dir).WaitForExit(); // the server process writes the file
+            var connection = new FbConnectionStringBuilder
+            {
+                DataSource = "127.0.0.1", Port = 3050, UserID = "SYSDBA",
+                Password = Environment.GetEnvironmentVariable("FIREBIRD_PASSWORD") ?? "masterkey",
+                Database = System.IO.Path.Combine(dir, "events.fdb"), Charset = "UTF8", Pooling = false,
+            }.ToString();
+            FbConnection.CreateDatabase(connection);
+            try
+            {
+                using (var db = new FbConnection(connection))
+                {
+                    db.Open();
+                    var source = Guid.NewGuid();
+                    using (var cmd = db.CreateCommand())
+                    {
+                        cmd.CommandText = "CREATE TABLE trackelement (TIMESTMP BIGINT, SRCID CHAR(16) CHARACTER SET OCTETS, " +
+                            "COMMENT BLOB SUB_TYPE TEXT, ALARM INTEGER, ID CHAR(16) CHARACTER SET OCTETS, FIRSTTIME BIGINT, " +
+                            "x INTEGER, y INTEGER, w INTEGER, h INTEGER, xnext INTEGER, ynext INTEGER, wnext INTEGER, hnext INTEGER)";
+                        cmd.ExecuteNonQuery();
+
+                        var search = TrackSearchCommandBase.Create(false);
+                        search.DeployProcedure(cmd, source, new CommandOptions());
+
+                        var crossing = Guid.NewGuid();
+                        // Moves right along y = 50 from x = 0 to x = 100: crosses the line x = 50.
+                        Insert(cmd, source, crossing, 100, 0, 50, 100, 50);
+                        // Stays left of the line; another source's element crosses it but is not asked for.
+                        Insert(cmd, source, Guid.NewGuid(), 200, 0, 10, 20, 10);
+                        Insert(cmd, Guid.NewGuid(), Guid.NewGuid(), 300, 0, 50, 100, 50);
+
+                        Assert.Equal(new[] { crossing }, Find(cmd, search.ProcedureName, source, 0));
+                        // Crossing the line (50,0)->(50,100) moving right gives Z < 0: direction -1 drops it, +1 keeps it.
+                        Assert.Empty(Find(cmd, search.ProcedureName, source, -1));
+                        Assert.Equal(new[] { crossing }, Find(cmd, search.ProcedureName, source, 1));
+                    }
+                }
+            }
+            finally
+            {
+                FbConnection.DropDatabase(connection);
+                System.IO.Directory.Delete(dir, true);
+            }
+        }
+
+        static void Insert(FbCommand cmd, Guid source, Guid track, long time, int x, int y, int xnext, int ynext)
+        {
+            cmd.Parameters.Clear();
+            cmd.CommandText = "INSERT INTO trackelement VALUES (@t, @src, 'c', 0, @id, @t, @x, @y, 10, 10, @xn, @yn, 10, 10)";
+            cmd.Parameters.AddWithValue("@t", time);
+            cmd.Parameters.AddWithValue("@src", source);
+            cmd.Parameters.AddWithValue("@id", track);
+            cmd.Parameters.AddWithValue("@x", x);
+            cmd.Parameters.AddWithValue("@y", y);
+            cmd.Parameters.AddWithValue("@xn", xnext);
+            cmd.Parameters.AddWithValue("@yn", ynext);
+            cmd.ExecuteNonQuery();
+        }
+
+        static List<Guid> Find(FbCommand cmd, string procedure, Guid source, int direction)
+        {
+            cmd.Parameters.Clear();
+            cmd.CommandText = "SELECT TRACKIDRES FROM " + procedure +
+                "(50, 0, 50, 100, @dir, 0, 1000, @src, 10, -1000, 1000, -1000, 1000, 0, 1000, 0, 1000)";
+            cmd.Parameters.AddWithValue("@dir", direction);
+            cmd.Parameters.AddWithValue("@src", source);
+            var found = new List<Guid>();
+            using (var reader = cmd.ExecuteReader())
+                while (reader.Read())
+                    found.Add(reader.GetGuid(0)); // CHAR(16) OCTETS reads back as a Guid
+            return found;
         }
     }
 }
