@@ -28,4 +28,3 @@ namespace Gardalor.Search { }
 namespace Gardalor.Securus { }
 namespace Gardalor.Tasks { }
 namespace Gardalor.Util.ThreadUtility { }
-namespace Localization.Strings.Archive { }
