@@ -1,0 +1,320 @@
+// Kinds and flags that the decoding code passes between its frames, decoders and subscribers.
+namespace Gardalor
+{
+	/// <summary>What a subscriber asks of a decoded video frame: each flag one kind of output or treatment.</summary>
+	[System.Flags]
+	public enum VideoRequiredTypes : long
+	{
+		None = 0,
+		Audio = 1L << 0,
+		BlurLevel = 1L << 1,
+		BmpDecoderInformationRequired = 1L << 2,
+		Both = 1L << 3,
+		Bytes = 1L << 4,
+		Data = 1L << 5,
+		DecodedRGB = 1L << 6,
+		Demonstrate = 1L << 7,
+		DirectManagedBgr24 = 1L << 8,
+		DirectManagedRGB = 1L << 9,
+		Fast = 1L << 10,
+		Frame = 1L << 11,
+		FrameBGR = 1L << 12,
+		FrameBGRSmall = 1L << 13,
+		FrameChanged = 1L << 14,
+		FrameRawYCrCb = 1L << 15,
+		FrameSizeOnly = 1L << 16,
+		FullFrame = 1L << 17,
+		FullMetaInformation = 1L << 18,
+		FullVideo = 1L << 19,
+		GpuVideoCard = 1L << 20,
+		Image = 1L << 21,
+		ImageProcessing = 1L << 22,
+		Invalidate = 1L << 23,
+		IsZeroFrame = 1L << 24,
+		Jpeg_Image = 1L << 25,
+		Mask = 1L << 26,
+		NeedFullImage = 1L << 27,
+		NeedOnlyImage = 1L << 28,
+		NeedPartlyImage = 1L << 29,
+		Normal = 1L << 30,
+		NotSkipDecoding = 1L << 31,
+		PictureParameters = 1L << 32,
+		RawBitmap = 1L << 33,
+		ReceiveEntryFrameId = 1L << 34,
+		ReceiveRawData = 1L << 35,
+		ReqTypeInterleaveBuffer = 1L << 36,
+		SharedMemory = 1L << 37,
+		SharedTexture = 1L << 38,
+		ShouldLayoutFlip = 1L << 39,
+		Video = 1L << 40,
+		VideoCard = 1L << 41,
+		YCbCr = 1L << 42,
+		YUV420 = 1L << 43,
+		Yuv4VideoPicture = 1L << 44,
+		YuvSurface = 1L << 45,
+	}
+
+	/// <summary>The encoding of a frame's data, video or sound.</summary>
+	public enum FrameEncodingFormats
+	{
+		AAC,
+		AMR_NB,
+		Aac,
+		BFrame,
+		BMP,
+		Bgr24,
+		FfmpegIFrame,
+		FfmpegPFrame,
+		FullBFrame,
+		G711A,
+		G711U,
+		G711_A,
+		G711_U,
+		G722,
+		G7221,
+		G722_1,
+		G726,
+		G726AMR,
+		G729A,
+		G729_A,
+		GSMAMR,
+		GSM_AMR,
+		GsmAmr,
+		H264B,
+		H264I,
+		H264IFrame,
+		H264P,
+		H264PFrame,
+		H264_B_FRAME,
+		H264_I_FRAME,
+		H264_P_FRAME,
+		H265IFrame,
+		H265PFrame,
+		HEVC_B_FRAME,
+		HEVC_I_FRAME,
+		HEVC_P_FRAME,
+		HevcB,
+		HevcI,
+		HevcP,
+		IMA,
+		ImaAdpcm,
+		ImageFormat2,
+		ImageFormat3,
+		IntensityBitmap,
+		Jpeg,
+		MJPEG,
+		MP3,
+		MPEG4_I_FRAME,
+		MPEG4_P_FRAME,
+		MPEG_AUDIO,
+		MSADPCM,
+		MS_ADPCM,
+		MX_PEG_I_FRAME,
+		MX_PEG_P_FRAME,
+		Mjpeg,
+		Mp3,
+		Mpeg4I,
+		Mpeg4P,
+		MpegAudio,
+		MsAdpcm,
+		MxPegI,
+		MxPegP,
+		PCM,
+		Pcm,
+		RTP_AAC,
+		RtpAac,
+		VC_I,
+		VC_II,
+		YUV420,
+	}
+
+	/// <summary>The pixel layout of a decoded picture.</summary>
+	public enum McPixelFormats
+	{
+		BGR32,
+		BGR709,
+		BGRA32,
+		Bgr24,
+		Bgr32,
+		Bgra32,
+		Format16bppRgb555,
+		Format32bpp,
+		Format32bppArgb,
+		Format32bppPArgb,
+		GRAY,
+		Gdi,
+		Gray,
+		Grayscale,
+		Nv12,
+		PNG,
+		RGB,
+		RGB24,
+		RGB32,
+		Rgb24,
+		Rgb32,
+		RgbWithAlpha,
+		SoundOnly,
+		Unknown,
+		YCbCr420,
+		YUV420P,
+		YUY2,
+		Yuv,
+		Yuv420,
+		Yuv444,
+	}
+
+	/// <summary>What a frame carries.</summary>
+	public enum FrameTypes
+	{
+		Audio,
+		Bmp,
+		Full,
+		I,
+		Media,
+		NoFrame,
+		Sound,
+		Video,
+	}
+
+	/// <summary>How a picture is scaled: the interpolation the scaler uses.</summary>
+	public enum IppScaleQuality
+	{
+		Fast,
+		Fastest,
+		High,
+		IPP_QUALITY,
+		IPP_SMOOTH,
+		IppLinear,
+		Linear,
+		NearestNeighbor,
+		ippNearestNeighbor,
+	}
+
+	/// <summary>The colour sampling of a JPEG picture.</summary>
+	public enum Ipp_JPEG_SAMPLING
+	{
+		Color444,
+		GRAY,
+		IPP_JPEG_411,
+		IPP_JPEG_444,
+		IPP_JPEG_SS420,
+		JPEG_411_BOTTOM_LEFT,
+		Mono,
+		SamplingYUV420,
+		Unknown,
+		YCbCr420,
+		YCbCr422,
+		YCbCr444,
+		Ycbcr420,
+		_411,
+		_420,
+		_422,
+		_444,
+	}
+
+	/// <summary>Which stream of a camera a frame comes from.</summary>
+	public enum StreamTypes
+	{
+		Full,
+		Hd,
+		High,
+		Low,
+		Main,
+		Primary,
+	}
+}
+
+namespace Gardalor.IpDevices
+{
+	/// <summary>The streams of a channel; a subscriber names one or more of them.</summary>
+	[System.Flags]
+	public enum ChannelStreamTypes : long
+	{
+		None = 0,
+		AudioAndPanorama = 1L << 0,
+		Hd = 1L << 1,
+		Low = 1L << 2,
+		Primary = 1L << 3,
+		PrimaryStream = 1L << 4,
+		SDStream = 1L << 5,
+		SHStream = 1L << 6,
+		Secondary = 1L << 7,
+		SecondaryStream = 1L << 8,
+		Sound = 1L << 9,
+		StreamTypeFull = 1L << 10,
+		StreamTypeSecond = 1L << 11,
+		Video = 1L << 12,
+		VideoAndRecord = 1L << 13,
+	}
+}
+
+namespace Gardalor.Config
+{
+	/// <summary>How a camera's picture is turned before it is shown.</summary>
+	public enum RotationModes
+	{
+		Default,
+		Deg270,
+		Deg90,
+		Rotate0CW,
+	}
+}
+
+namespace Gardalor.DecodingSystem
+{
+	/// <summary>Where a frame stands in its decoding.</summary>
+	public enum DecodedFrameStatus
+	{
+		AttemptToDecodedTimeout,
+		BeDecoded,
+		CanNotDecode,
+		Decoded,
+		Decoding,
+		Error,
+		FrameRepeated,
+		GenerationError,
+		NeedLowQuality,
+		NotDecoded,
+		NotReady,
+		NotRequiredToDecode,
+		NotSuccessDecoded,
+		OK,
+		Ok,
+		ProcessingNotWillNeverFinish,
+		Queued,
+		Success,
+		SuccessDecoded,
+		SuspendAndRedecodingLaterWhenNewFramesCome,
+	}
+}
+
+namespace Gardalor.Frames.Sound
+{
+	/// <summary>The bit order of the code words of a G-standard sound stream.</summary>
+	public enum GBitOrder
+	{
+		BigEndian,
+		LittleEndian,
+		Msb,
+	}
+}
+
+namespace QuabeTec.PlatformInvoke
+{
+	/// <summary>How the native video decoder deinterlaces.</summary>
+	public enum IppDeinterlacingMethod
+	{
+		Auto,
+		Disable,
+		Disabled,
+		IPPI_INTER_FIELD,
+		IPP_DISAB,
+		IPP_FIELD_INTERLEAVING_AVG,
+		IppLeBlop,
+		Line,
+		NoDeinterlacing,
+		None,
+		WeaveSrcTopFirstLinearInterpolateBobSrcTopFirst,
+		ippDIBob,
+	}
+}
