@@ -1,0 +1,19 @@
+using System;
+
+namespace Gardalor
+{
+	/// <summary>
+	/// An error of the program's own rules (not of the platform); the classes of its particular errors derive from it.
+	/// </summary>
+	[Serializable]
+	public class GardalorException : Exception
+	{
+		public GardalorException(string message) : base(message)
+		{
+		}
+
+		public GardalorException(string message, Exception inner) : base(message, inner)
+		{
+		}
+	}
+}
