@@ -16,4 +16,9 @@ public static class AppLog
 	{
 		Trace.TraceWarning(message);
 	}
+
+	public static void Warning(string message)
+	{
+		Warn(message);
+	}
 }
