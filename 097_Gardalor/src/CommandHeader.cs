@@ -18,6 +18,8 @@ struct CommandHeader : IBinaryStructure
         get => serializableHeaderSize;
         set => serializableHeaderSize = value;
     }
+    // The size the deserializer reads and resets is this same first field.
+    int IBinaryStructure.Size { get => serializableHeaderSize; set => serializableHeaderSize = value; }
 
     public readonly Guid ClientId;
     public readonly Guid RequestId;

@@ -20,6 +20,8 @@ struct FrameBatchHeader : IBinaryStructure
         get => serializableHeaderSize;
         set => serializableHeaderSize = value;
     }
+    // The size the deserializer reads and resets is this same first field.
+    int IBinaryStructure.Size { get => serializableHeaderSize; set => serializableHeaderSize = value; }
 
     /// <summary>
     /// Number of frames that follow. The reader refuses values below zero or above the remaining
@@ -49,6 +51,8 @@ struct RawFrameHeader : IBinaryStructure
         get => serializableHeaderSize;
         set => serializableHeaderSize = value;
     }
+    // The size the deserializer reads and resets is this same first field.
+    int IBinaryStructure.Size { get => serializableHeaderSize; set => serializableHeaderSize = value; }
 
     public readonly DateTime TimeStamp;
     public readonly DateTime ReceivedTime;

@@ -19,6 +19,8 @@ struct VideoFrameHeader : IBinaryStructure
         get => serializableHeaderSize;
         set => serializableHeaderSize = value;
     }
+    // The size the deserializer reads and resets is this same first field.
+    int IBinaryStructure.Size { get => serializableHeaderSize; set => serializableHeaderSize = value; }
 
     public readonly Guid SourceId;
     public readonly DateTime TimeStamp;

@@ -1,0 +1,14 @@
+namespace Gardalor
+{
+	/// <summary>
+	/// A referenced window of a managed byte array: the bytes Buffer[Offset] .. Buffer[Offset + Length - 1].
+	/// </summary>
+	public interface IReferencedBytes : IReferencedData
+	{
+		byte[] Buffer { get; }
+
+		int Offset { get; }
+
+		int Length { get; }
+	}
+}
