@@ -151,7 +151,7 @@ class FFmpegFrameDecoder : System.IDisposable
                         scaleResult = FFmpegDecoderNative.SetScale(
                             ref handle,
                             ScaleQualityMapper.ToFFmpeg(_scaleQuality),
-                            PixelFormatMapper.ToFFmpeg(_pixelFormat),
+                            PixelFormatMapper.ToFFmpegPixelFormat(_pixelFormat),
             _requestedSize.Width,
             _requestedSize.Height);
                     }
@@ -258,7 +258,7 @@ class FFmpegFrameDecoder : System.IDisposable
                         scaleResult = FFmpegDecoderNative.SetScale(
                             ref handle,
                             ScaleQualityMapper.ToFFmpeg(_scaleQuality),
-                            PixelFormatMapper.ToFFmpeg(_pixelFormat),
+                            PixelFormatMapper.ToFFmpegPixelFormat(_pixelFormat),
                             pictureScale.Width, pictureScale.Height);
                     }
                     catch (Exception ex)
@@ -278,7 +278,7 @@ class FFmpegFrameDecoder : System.IDisposable
             image.Size = new FrameSize(width, height);
 
             image.PixelFormat =
-                PixelFormatMapper.FromFFmpeg(FFmpegDecoderNative.GetOutPixelFormat(ref handle));
+                PixelFormatMapper.ToMcPixelFormat(FFmpegDecoderNative.GetOutPixelFormat(ref handle));
 
             // Both strides are counted in 8-pixel blocks, not bytes; see AlignToBlocks.
             frameInfo.LineStride = AlignToBlocks(image.Size.Width);
@@ -462,7 +462,7 @@ class FFmpegFrameDecoder : System.IDisposable
                 {
                     scaleResult = FFmpegDecoderNative.SetScale(
                         ref handle, ScaleQualityMapper.ToFFmpeg(_scaleQuality),
-                        PixelFormatMapper.ToFFmpeg(requiredFormat), size.Width, size.Height);
+                        PixelFormatMapper.ToFFmpegPixelFormat(requiredFormat), size.Width, size.Height);
                 }
                 catch (Exception ex)
                 {

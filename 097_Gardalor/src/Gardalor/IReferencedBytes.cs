@@ -10,5 +10,10 @@ namespace Gardalor
 		int Offset { get; }
 
 		int Length { get; }
+
+		/// <summary>
+		/// The byte at index of the window (Buffer[Offset + index]).
+		/// </summary>
+		byte this[int index] { get; }
 	}
 }
