@@ -1,0 +1,33 @@
+using System;
+
+namespace Gardalor
+{
+	/// <summary>
+	/// A frame's pixels: rows of Stride bytes (the row may end in padding), BitsPerPixel bits a
+	/// pixel, and the time the frame was taken.
+	/// </summary>
+	public class ImageData
+	{
+		public ImageData(int width, int height, byte[] data, DateTime timestamp, int bitsPerPixel, int stride)
+		{
+			Width = width;
+			Height = height;
+			Data = data;
+			Timestamp = timestamp;
+			BitsPerPixel = bitsPerPixel;
+			Stride = stride;
+		}
+
+		public int Width { get; }
+
+		public int Height { get; }
+
+		public byte[] Data { get; }
+
+		public DateTime Timestamp { get; }
+
+		public int BitsPerPixel { get; }
+
+		public int Stride { get; }
+	}
+}

@@ -1,0 +1,65 @@
+using System.Threading;
+
+namespace Gardalor.Util
+{
+	/// <summary>
+	/// Body of a worker thread started by ThreadWrapper.
+	/// </summary>
+	public delegate void ThreadWorkFunc(ThreadArgs threadArgs);
+
+	/// <summary>
+	/// What a worker thread gets: the token that tells it to stop.
+	/// </summary>
+	public class ThreadArgs
+	{
+		public ThreadArgs(CancellationToken cancellationToken)
+		{
+			CancellationToken = cancellationToken;
+		}
+
+		public CancellationToken CancellationToken { get; }
+	}
+
+	/// <summary>
+	/// A named background thread that is asked to stop through a cancellation token.
+	/// </summary>
+	public class ThreadWrapper
+	{
+		private readonly Thread _thread;
+		private readonly CancellationTokenSource _cancellation = new CancellationTokenSource();
+
+		private ThreadWrapper(ThreadWorkFunc workFunc, string name)
+		{
+			var args = new ThreadArgs(_cancellation.Token);
+			_thread = new Thread(() => workFunc(args)) { Name = name, IsBackground = true };
+		}
+
+		public static ThreadWrapper Run(ThreadWorkFunc workFunc, string name)
+		{
+			var wrapper = new ThreadWrapper(workFunc, name);
+			wrapper._thread.Start();
+			return wrapper;
+		}
+
+		/// <summary>
+		/// Asks the thread to stop; the work function sees it through its token.
+		/// </summary>
+		public void InterruptAndStop()
+		{
+			_cancellation.Cancel();
+		}
+
+		public bool TryJoin(int timeoutMs)
+		{
+			return _thread.Join(timeoutMs);
+		}
+	}
+
+	public static class ThreadUtils
+	{
+		public static void SleepSmart(int milliseconds)
+		{
+			Thread.Sleep(milliseconds);
+		}
+	}
+}
