@@ -1,18 +1,8 @@
 using System.Runtime.InteropServices;
+using Gardalor.Frames.Sound;
 
 namespace Gardalor.Sound
 {
-	/// <summary>
-	/// The AAC profile (MPEG-4 audio object type) of a stream.
-	/// </summary>
-	public enum AACProfile
-	{
-		Main = 1,
-		LowComplexity = 2,
-		ScalableSampleRate = 3,
-		LongTermPrediction = 4
-	}
-
 	/// <summary>
 	/// The parameters an AAC decoder is opened with; the native codec reads and fills them in this field order.
 	/// </summary>
