@@ -177,7 +177,7 @@ public class BmpFrame : FrameImageDecoder
         try
         {
             // The acquired source is expected to be a byte[]; otherwise srcData is null.
-            acquiredItem = ByteArrayFactory.Acquire(SourceBytes);
+            acquiredItem = ByteArrayFactory.CreateFrom(SourceBytes);
 
             Int32Size selectedSize = new Int32Size(_width, _height);
             SetFrameSize(selectedSize, McPixelFormats.BGR709, selectedSize);
@@ -222,7 +222,7 @@ public class BmpFrame : FrameImageDecoder
     /// </summary>
     public void InitializeDecodedData()
     {
-        acquiredItem = ByteArrayFactory.Acquire(SourceBytes);
+        acquiredItem = ByteArrayFactory.CreateFrom(SourceBytes);
         _decodedData = acquiredItem as byte[];
         _decodedWidth = _width;
         _decodedHeight = _height;

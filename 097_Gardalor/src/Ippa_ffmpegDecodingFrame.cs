@@ -45,8 +45,8 @@ public abstract class FrameDecoderBase : DecoderBase
     }
 
     public abstract Int32 Initialize(byte[] specInitData);
-    public abstract bool TryDecodePrimary(IReferencedBytes data, ref VideoRequiredTypes requiredTypes, ref EncodedPacket packet, ref FrameBuffer frame, FrameSize requiredSize);
-    public abstract bool TryDecodeSecondary(IReferencedBytes data, ref VideoRequiredTypes requiredTypes, ref EncodedPacket packet, ref FrameBuffer frame, FrameSize requiredSize);
+    public abstract bool TryDecodePrimary(IReferencedBytes data, ref VideoRequiredTypes requiredTypes, ref QuabeTec.DecodingServer.EncodedPacket packet, ref QuabeTec.DecodingServer.FrameBuffer frame, FrameSize requiredSize);
+    public abstract bool TryDecodeSecondary(IReferencedBytes data, ref VideoRequiredTypes requiredTypes, ref QuabeTec.DecodingServer.EncodedPacket packet, ref QuabeTec.DecodingServer.FrameBuffer frame, FrameSize requiredSize);
 
     public override bool SupportsDirectOutput
     {
@@ -56,7 +56,7 @@ public abstract class FrameDecoderBase : DecoderBase
     /// <summary>
     /// The source height passed here is rowPadding, so that field must hold the payload row count.
     /// </summary>
-    protected void CopyOutputFrame(EncodedPacket packet, ref FrameBuffer frame)
+    protected void CopyOutputFrame(QuabeTec.DecodingServer.EncodedPacket packet, ref QuabeTec.DecodingServer.FrameBuffer frame)
     {
         int bytesPerPixel = PixelFormatInfo.GetBytesPerPixel(pixelFormat);
         BufferRange range = BufferMath.EnsureCapacity(frame.data, bufferWidth, bufferHeight, bytesPerPixel);

@@ -6,6 +6,9 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.GraphicsMath;
 using Gardalor.ServicePlatformInvoke.IppScale;
 
+// The decoding server's own packet and frame buffer (named apart from the stream readers' FrameBuffer).
+namespace QuabeTec.DecodingServer
+{
 /// <summary>
 /// Output of one decode: the pixel buffer, its dimensions and format, and the source frame size
 /// before scaling.
@@ -35,4 +38,5 @@ public struct FrameBuffer
 
     public byte[] scratchBuffer;
     public byte flags;
+}
 }

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using Gardalor;
+
+/// <summary>
+/// The program's log: named loggers (one per part, made once and shared) and the common log for errors not tied to
+/// a part. Every line goes to the trace listeners (the console of a console run, a log file the configuration adds)
+/// with the time, the logger's name and the level.
+/// </summary>
+public static class ErrorLogger
+{
+	private const string CommonLogName = "Errors";
+
+	private static readonly ConcurrentDictionary<string, IMcLogger> Loggers = new ConcurrentDictionary<string, IMcLogger>();
+
+	public static IMcLogger GetLogger(string name)
+	{
+		return Loggers.GetOrAdd(name, n => new TraceLogger(n));
+	}
+
+	public static void LogException(Exception exception, string info)
+	{
+		GetLogger(CommonLogName).LogException(exception, info);
+	}
+
+	public static void LogError(string info)
+	{
+		GetLogger(CommonLogName).LogError(info);
+	}
+
+	public static void LogError(Exception exception, string info)
+	{
+		GetLogger(CommonLogName).LogException(exception, info);
+	}
+
+	public static void Error(Exception exception, string info)
+	{
+		GetLogger(CommonLogName).LogException(exception, info);
+	}
+
+	private sealed class TraceLogger : IMcLogger
+	{
+		public TraceLogger(string name)
+		{
+			Name = name;
+		}
+
+		public string Name { get; }
+
+		public void LogInfo(string info)
+		{
+			Write("INFO", info);
+		}
+
+		public void LogError(string info)
+		{
+			Write("ERROR", info);
+		}
+
+		public void LogException(Exception e, string info)
+		{
+			Write("ERROR", info + Environment.NewLine + e);
+		}
+
+		public void LogDebug(string info)
+		{
+			Write("DEBUG", info);
+		}
+
+		public void LogDebugException(Exception ex, string info)
+		{
+			Write("DEBUG", info + Environment.NewLine + ex);
+		}
+
+		public void LogInfoException(Exception ex, string info)
+		{
+			Write("INFO", info + Environment.NewLine + ex);
+		}
+
+		private void Write(string level, string text)
+		{
+			Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + Name + "] " + level + " " + text);
+		}
+	}
+}
