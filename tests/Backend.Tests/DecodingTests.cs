@@ -3,6 +3,9 @@ using System.IO;
 using System.Runtime.InteropServices;
 using QuabeTec.DecodingServer.Common.Serializing;
 using QuabeTec.DecodingServer.Common.Serializing.Commands;
+using QuabeTec.Decoders.Video.Common;
+using Gardalor;
+using Gardalor.Sound;
 using Xunit;
 
 namespace Backend.Tests
@@ -83,6 +86,54 @@ namespace Backend.Tests
             Assert.Throws<InvalidDataException>(() => Read(Write(header, 0, HeaderSize), out _));
             Assert.Throws<InvalidDataException>(() => Read(Write(header, HeaderSize + 1, HeaderSize), out _));
             Assert.Throws<InvalidDataException>(() => Read(new byte[3], out _));
+        }
+
+        // One MS ADPCM block of an 8 kHz mono stream: the header (predictor 0, delta 16, both samples 1000), then the
+        // 4-bit codes, the first +1 (one delta up) and the rest 0 (hold).
+        private static byte[] AdpcmBlock()
+        {
+            var block = new byte[256];
+            block[0] = 0;
+            BitConverter.GetBytes((ushort)16).CopyTo(block, 1);
+            BitConverter.GetBytes((short)1000).CopyTo(block, 3);
+            BitConverter.GetBytes((short)1000).CopyTo(block, 5);
+            block[7] = 0x10;
+            return block;
+        }
+
+        private static DecodeStatus DecodeAdpcm(byte[] bytes, int samplesRate, out MSADPCMFrame frame)
+        {
+            frame = new MSADPCMFrame(ByteArrayFactory.Create(bytes), samplesRate, 1);
+            frame.SetInput(KnownFrameDecodings.BmpFrameDecoding, new MSADPCMDecoder(new MSADPCMFormat(samplesRate, 1)));
+            return frame.Decode(KnownFrameDecodings.BmpFrameDecoding);
+        }
+
+        [Fact]
+        public void SoundFrameIsDecodedToPcmByItsDecoder()
+        {
+            var twoBlocks = new byte[512];
+            AdpcmBlock().CopyTo(twoBlocks, 0);
+            AdpcmBlock().CopyTo(twoBlocks, 256);
+
+            Assert.Equal(DecodeStatus.Success, DecodeAdpcm(twoBlocks, 8000, out var frame));
+            Assert.True(frame.IsDecoded);
+            var pcm = (byte[])frame.DecodedItem;
+            // 500 samples a block, two bytes each; the decoder puts samples out at half scale.
+            Assert.Equal(2000, pcm.Length);
+            Assert.Equal(508, BitConverter.ToInt16(pcm, 4));
+            Assert.Equal(508, BitConverter.ToInt16(pcm, 998));
+            Assert.Equal(508, BitConverter.ToInt16(pcm, 1004));
+            Assert.Equal(125.0, frame.LengthMs());
+        }
+
+        [Fact]
+        public void SoundFrameOfAnUnknownRateFailsAndStaysUndecoded()
+        {
+            Assert.Equal(DecodeStatus.Fail, DecodeAdpcm(AdpcmBlock(), 16000, out var frame));
+            Assert.True(frame.IsDecodingFailed());
+            Assert.Null(frame.DecodedItem);
+            // A failed frame is not decoded again.
+            Assert.Equal(DecodeStatus.Fail, frame.Decode(KnownFrameDecodings.BmpFrameDecoding));
         }
     }
 }
