@@ -25,12 +25,12 @@ namespace Gardalor.Sound
         /// Without a profile, the profile keeps its default value.
         /// </summary>
         public AACFrame(IReferencedBytes undecodedData) : base(undecodedData) {
-            SetFullDecodeRoutine(fullDecDef, FullDecodeRoutine);
+            RegisterDecoding(fullDecDef, FullDecodeRoutine);
         }
 
         public AACFrame(IReferencedBytes undecodedData, AACProfile profile, int samplesrate, int bitspersample, int channels, int bitrate) : base(undecodedData, samplesrate, bitspersample, channels, bitrate) {
             _profile = profile;
-            SetFullDecodeRoutine(fullDecDef, FullDecodeRoutine);
+            RegisterDecoding(fullDecDef, FullDecodeRoutine);
         }
 
         public AACProfile Profile {

@@ -19,11 +19,11 @@ namespace Gardalor.Sound
         }
 
         public GStandartFrame(Gardalor.IReferencedBytes undecodedData) : base(undecodedData) {
-            SetFullDecodeRoutine(fullDecDef, FullDecodeRoutine);
+            RegisterDecoding(fullDecDef, FullDecodeRoutine);
         }
 
         public GStandartFrame(IReferencedBytes undecodedData, int rate, int bits, int channels, int bitrate) : base(undecodedData, rate, bits, channels, bitrate) {
-            SetFullDecodeRoutine(fullDecDef, FullDecodeRoutine);
+            RegisterDecoding(fullDecDef, FullDecodeRoutine);
         }
 
         private DecodeStatus FullDecodeRoutine(DecoderBase decoder)
