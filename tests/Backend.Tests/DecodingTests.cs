@@ -135,5 +135,28 @@ namespace Backend.Tests
             // A failed frame is not decoded again.
             Assert.Equal(DecodeStatus.Fail, frame.Decode(KnownFrameDecodings.BmpFrameDecoding));
         }
+
+        // A G.711 frame from a camera is decoded through the native speech codec into 16-bit PCM; the codec is
+        // opened by Initialize and closed by ReleaseDecoder.
+        [Fact]
+        public void G711FrameIsDecodedThroughTheSpeechCodec()
+        {
+            var decoder = new G711ADecoder(new GFormat(8000, 64000));
+            decoder.Initialize();
+            try
+            {
+                var frame = new G711AFrame(ByteArrayFactory.Create(new byte[] { 0xD5, 0x55, 0xAA }));
+                frame.SetInput(KnownFrameDecodings.BmpFrameDecoding, decoder);
+
+                Assert.Equal(DecodeStatus.Success, frame.Decode(KnownFrameDecodings.BmpFrameDecoding));
+                var pcm = (byte[])frame.DecodedItem;
+                Assert.Equal(new short[] { 8, -8, 32256 }, new[] { BitConverter.ToInt16(pcm, 0), BitConverter.ToInt16(pcm, 2), BitConverter.ToInt16(pcm, 4) });
+                Assert.Equal(0.375, frame.LengthMs());
+            }
+            finally
+            {
+                decoder.ReleaseDecoder();
+            }
+        }
     }
 }
