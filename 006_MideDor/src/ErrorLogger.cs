@@ -34,6 +34,11 @@ public static class ErrorLogger
 		GetLogger(CommonLogName).LogException(exception, info);
 	}
 
+	public static void LogUnexpectedException(Exception exception, string info)
+	{
+		GetLogger(CommonLogName).LogException(exception, info);
+	}
+
 	public static void Error(Exception exception, string info)
 	{
 		GetLogger(CommonLogName).LogException(exception, info);

@@ -8,7 +8,7 @@ using Gardalor;
 /// </summary>
 internal interface IFrameReader : IDisposable
 {
-	ReadFrameResult ReadFrame(int timeout, CancellationToken cancellationToken);
+	ISharedImage ReadFrame(int timeout, CancellationToken cancellationToken);
 
-	bool TryReadFrame(out ReadFrameResult frame);
+	bool TryReadFrame(out ISharedImage frame);
 }

@@ -5,7 +5,11 @@ using Gardalor;
 /// <summary>
 /// Returns the frame at index inside a shared memory lock, which the caller releases.
 /// </summary>
-internal interface IFrameSource : IDisposable
+namespace QuabeTec.DecodingServer
 {
-	SharedMemoryLock GetFrame(int index);
+	// Named apart from Basic's IFrameSource (a stream's frame source) by the decoding server's namespace.
+	internal interface IFrameSource : IDisposable
+	{
+		SharedMemoryLock GetFrame(int index);
+	}
 }

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Concurrent;
 
 /// <summary>
-/// Prefixes every name with Global\ before handing off to SharedMemoryFile, so reader and writer in
+/// Prefixes every name with Global\ before handing off to SharedMemoryClientPlatform, so reader and writer in
 /// different sessions open the same objects.
 /// </summary>
 class GlobalSharedMemoryProvider : ISharedMemoryFactory
@@ -30,5 +30,5 @@ class GlobalSharedMemoryProvider : ISharedMemoryFactory
         return name;
     }
 
-    readonly ISharedMemoryFactory m_slave = new SharedMemoryFile();
+    readonly ISharedMemoryFactory m_slave = new SharedMemoryClientPlatform();
 }

@@ -8,7 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 internal interface IDecodingQueueWriter : IQueueWriter<FrameRef>, IDisposable
 {
     void EnqueueFrame(FrameRef frame);
-    IFrameSource CreateSource(ISubscriber subscriber);
+    QuabeTec.DecodingServer.IFrameSource CreateSource(ISubscriber subscriber);
     IFrameResult CreateResult(ISubscriber subscriber);
     int GetQueuedFrameCount();
 }

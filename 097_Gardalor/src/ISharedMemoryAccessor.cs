@@ -7,5 +7,5 @@ internal interface ISharedMemoryAccessor : IDisposable
     /// <summary>
     /// Reserves a region that the caller disposes of.
     /// </summary>
-    ISharedMemoryBlock Reserve(int offset, int length, CancellationToken cancellationToken);
+    ISharedImage Reserve(int size, int timeout, CancellationToken cancellationToken);
 }

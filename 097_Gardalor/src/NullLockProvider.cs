@@ -2,7 +2,7 @@ using Gardalor.Util;
 using System;
 using System.Collections.Concurrent;
 
-class NullLockProvider : IDisposable, IFrameSource
+class NullLockProvider : IDisposable, QuabeTec.DecodingServer.IFrameSource
 {
     public void Dispose()
     {

@@ -41,7 +41,7 @@ class SharedMemoryAccessor
             new RefCountedByteView(_pointer, _length, memoryLock);
     }
 
-    public SharedMemoryAccessor(IFrameSource source, IntPtr pointer, int length, IntPtr statusPointer)
+    public SharedMemoryAccessor(QuabeTec.DecodingServer.IFrameSource source, IntPtr pointer, int length, IntPtr statusPointer)
     {
         _source = source;
         _pointer = pointer;
@@ -62,7 +62,7 @@ class SharedMemoryAccessor
             _statusPointer);
     }
 
-    private readonly IFrameSource _source;
+    private readonly QuabeTec.DecodingServer.IFrameSource _source;
     private readonly IntPtr _pointer;
     private readonly int _length;
     private readonly IntPtr _statusPointer;
@@ -125,13 +125,13 @@ class SharedMemoryLock : IDisposable
     private int _refCount; // Счетчик для единичного разрушения.
 }
 
-class SharedMemoryHandle : IDisposable, IFrameSource
+class SharedMemoryHandle : IDisposable, QuabeTec.DecodingServer.IFrameSource
 {
     public SharedMemoryHandle(string name, QuabeTec.DecodingServer.Common.SharedMemory.SharedMemoryFileMode mode)
     {
         // The creator makes the event already signaled, so the first GetFrame succeeds without
         // waiting.
-        _waitHandle = mode == QuabeTec.DecodingServer.Common.SharedMemory.SharedMemoryFileMode.Create ? NamedEventHelper.Create(name, true) : NamedEventHelper.Open(name);
+        _waitHandle = mode == QuabeTec.DecodingServer.Common.SharedMemory.SharedMemoryFileMode.Create ? NamedEventHelper.CreateEventWaitHandle(name, true) : NamedEventHelper.OpenEventWaitHandle(name);
     }
 
     public SharedMemoryLock GetFrame(int timeout)

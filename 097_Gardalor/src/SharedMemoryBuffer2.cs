@@ -8,7 +8,7 @@ using Gardalor.Util;
 /// </summary>
 internal class SharedMemoryBuffer2 : IDisposable
 {
-    public SharedMemoryBuffer2(IFrameSource frameSource, string mapFileName, int bufferSize, int capacity,
+    public SharedMemoryBuffer2(QuabeTec.DecodingServer.IFrameSource frameSource, string mapFileName, int capacity, int bufferSize,
         SharedMemoryFileMode sharedMemoryFileMode)
     {
         Capacity = capacity;
@@ -142,7 +142,7 @@ internal class SharedMemoryBuffer2 : IDisposable
 
 
     private readonly SharedMemoryFileMode _sharedMemoryFileMode;
-    private readonly IFrameSource _frameSource;
+    private readonly QuabeTec.DecodingServer.IFrameSource _frameSource;
 
 
     // Открыт файл

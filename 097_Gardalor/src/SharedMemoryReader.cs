@@ -52,7 +52,7 @@ class SharedMemoryReader : IDisposable, IFrameReader
         // Marks the block as held before any lease exists, so the scan skips it and Dispose waits
         // for it even if the size check below throws.
         m_blockIndexesInProgress.TryAdd(blockIndex, 0);
-        IntPtr ptr = m_slave.GetBlockPtr(blockIndex);
+        IntPtr ptr = m_slave.GetDataPointer(blockIndex);
         var size = MarshalUtil.ReadInt32(ptr);
         // The first 4 bytes of a block hold the payload size; a value outside 0..blockSize means
         // the block cannot be read, so it is freed at once.
@@ -62,7 +62,7 @@ class SharedMemoryReader : IDisposable, IFrameReader
             throw new InvalidDataException("SharedMemoryReader->Read: frame size " + size + " exceeds block size " + m_blockSize);
         }
         // Payload starts after the 4-byte size header, e.g. size 1000 spans ptr+4 to ptr+1004.
-        var rd = new SharedMemoryAccessor(m_writeHandleLock, ptr + 4, size, m_slave.GetDataPtr());
+        var rd = new SharedMemoryAccessor(m_writeHandleLock, ptr + 4, size, m_slave.GetLockStatusPointer());
 
         var eFD = new NotifyEnd(EndRead(timeOutMs, blockIndex));
 
@@ -83,8 +83,8 @@ class SharedMemoryReader : IDisposable, IFrameReader
             {
                 using (m_writeHandleLock.GetFrame(timeOutMs))
                 {
-                    m_slave.ThrowIfDisposed();
-                    MarshalUtil.WriteBytes(SharedMemoryBuffer2.cProcessingFlagUnset, m_slave.GetProcessingFlagsPtr(blockIndex));
+                    m_slave.ValidateLockStatus();
+                    MarshalUtil.WriteBytes(SharedMemoryBuffer2.FreeStatus, m_slave.GetStatusPointer(blockIndex));
                 }
             }
             catch (SharedMemoryAccessException)
@@ -137,7 +137,7 @@ class SharedMemoryReader : IDisposable, IFrameReader
     {
         using (m_writeHandleLock.GetFrame(timeOutMs))
         {
-            m_slave.ThrowIfDisposed();
+            m_slave.ValidateLockStatus();
             blockIndex = GetFirstReadBlockIndex();
         }
         return blockIndex != -1;
@@ -151,12 +151,12 @@ class SharedMemoryReader : IDisposable, IFrameReader
     {
         int outIndex = -1;
         int maxCounter = -1;
-        for (int i = 0; i < m_slave.BlockCount; i++)
+        for (int i = 0; i < m_slave.Capacity; i++)
         {
             if (!m_blockIndexesInProgress.ContainsKey(i))
             {
-                var counter = MarshalUtil.ReadInt32(m_slave.GetCounterPtr(i));
-                if (MarshalUtil.ReadByte(m_slave.GetProcessingFlagsPtr(i)) == SharedMemoryBuffer2.cProcessingFlagSet[0])
+                var counter = MarshalUtil.ReadInt32(m_slave.GetHeadPointer(i));
+                if (MarshalUtil.ReadByte(m_slave.GetStatusPointer(i)) == SharedMemoryBuffer2.BusyStatus[0])
                 {
                     if ((outIndex == -1) || (maxCounter > counter))
                     {
@@ -198,7 +198,7 @@ class SharedMemoryReader : IDisposable, IFrameReader
         }
     }
 
-    readonly IFrameSource m_writeHandleLock;
+    readonly QuabeTec.DecodingServer.IFrameSource m_writeHandleLock;
     readonly SharedMemoryBuffer2 m_slave;
     readonly int m_blockSize;
 

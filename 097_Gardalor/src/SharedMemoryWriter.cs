@@ -34,9 +34,9 @@ class SharedMemoryWriter : IDisposable, ISharedMemoryAccessor
 
             using (m_writeHandleLock.GetFrame(timeOutMs))
             {
-                MarshalUtil.WriteBytesWithSizeHeader(sourceBuf, sourceBufOffset, m_slave.GetBlockPtr(blockIndex), size);
-                MarshalUtil.WriteInt32(m_counter, m_slave.GetCounterPtr(blockIndex));
-                MarshalUtil.WriteBytes(SharedMemoryBuffer2.cProcessingFlagSet, m_slave.GetProcessingFlagsPtr(blockIndex));
+                MarshalUtil.WriteBytesWithSizeHeader(sourceBuf, sourceBufOffset, m_slave.GetDataPointer(blockIndex), size);
+                MarshalUtil.WriteInt32(m_counter, m_slave.GetHeadPointer(blockIndex));
+                MarshalUtil.WriteBytes(SharedMemoryBuffer2.BusyStatus, m_slave.GetStatusPointer(blockIndex));
             }
         }
         // Incremented outside the lock, so Write must not race with itself or with Reserve on the
@@ -56,12 +56,12 @@ class SharedMemoryWriter : IDisposable, ISharedMemoryAccessor
         lock (m_sync)
         {
             ThrowIfDisposed();
-            ptr = m_slave.GetBlockPtr(blockIndex);
+            ptr = m_slave.GetDataPointer(blockIndex);
             // The size header is written now, while the counter and flag stay unset until
             // EndWrite.
             MarshalUtil.WriteInt32(size, ptr);
         }
-        var rd = new SharedMemoryAccessor(m_writeHandleLock, ptr+4, size, m_slave.GetDataPtr());
+        var rd = new SharedMemoryAccessor(m_writeHandleLock, ptr+4, size, m_slave.GetLockStatusPointer());
         // The counter is taken at reservation, so frames keep reservation order even if leases are
         // released out of order.
         int counter = m_counter;
@@ -92,10 +92,10 @@ class SharedMemoryWriter : IDisposable, ISharedMemoryAccessor
                 {
                     byte[] newCounterBytes = new byte[4];
                     Buffer.BlockCopy(BitConverter.GetBytes(counter), 0, newCounterBytes, 0, 4);
-                    IntPtr pCounter = m_slave.GetCounterPtr(blockIndex);
+                    IntPtr pCounter = m_slave.GetHeadPointer(blockIndex);
                     MarshalUtil.WriteBytes(newCounterBytes, pCounter);
-                    IntPtr pFlags = m_slave.GetProcessingFlagsPtr(blockIndex);
-                    MarshalUtil.WriteBytes(SharedMemoryBuffer2.cProcessingFlagSet, pFlags);
+                    IntPtr pFlags = m_slave.GetStatusPointer(blockIndex);
+                    MarshalUtil.WriteBytes(SharedMemoryBuffer2.BusyStatus, pFlags);
                 }
             }
         };
@@ -120,7 +120,7 @@ class SharedMemoryWriter : IDisposable, ISharedMemoryAccessor
             {
                 using (m_writeHandleLock.GetFrame(timeOutMs))
                 {
-                    m_slave.ThrowIfDisposed();
+                    m_slave.ValidateLockStatus();
 
                     int outIndex = GetFreeBlockIndex();
 
@@ -140,9 +140,9 @@ class SharedMemoryWriter : IDisposable, ISharedMemoryAccessor
     private int GetFreeBlockIndex()
     {
         int outIndex = -1;
-        for (int i = 0; i < m_slave.BlockCount; i++)
+        for (int i = 0; i < m_slave.Capacity; i++)
         {
-            if (MarshalUtil.ReadByte(m_slave.GetProcessingFlagsPtr(i)) == SharedMemoryBuffer2.cProcessingFlagUnset[0])
+            if (MarshalUtil.ReadByte(m_slave.GetStatusPointer(i)) == SharedMemoryBuffer2.FreeStatus[0])
             {
                 outIndex = i;
                 break;
@@ -171,7 +171,7 @@ class SharedMemoryWriter : IDisposable, ISharedMemoryAccessor
 
     volatile bool m_disposed;
 
-    readonly IFrameSource m_writeHandleLock;
+    readonly QuabeTec.DecodingServer.IFrameSource m_writeHandleLock;
     readonly SharedMemoryBuffer2 m_slave;
     readonly object m_sync = new object();
     int m_counter = 1;
