@@ -3,6 +3,8 @@ using System.IO;
 using System.Runtime.InteropServices;
 using QuabeTec.DecodingServer.Common.Serializing;
 using QuabeTec.DecodingServer.Common.Serializing.Commands;
+using QuabeTec.DecodingServer.Common.SharedMemory;
+using System.Threading;
 using QuabeTec.Decoders.Video.Common;
 using Gardalor;
 using Gardalor.Sound;
@@ -156,6 +158,36 @@ namespace Backend.Tests
             finally
             {
                 decoder.ReleaseDecoder();
+            }
+        }
+
+        private static byte[] ReadFrame(IFrameReader reader)
+        {
+            using (var frame = reader.ReadFrame(1000, CancellationToken.None))
+            using (var bytes = frame.GetPlaneData())
+                return bytes.ToByteArray();
+        }
+
+        // Frames cross a named shared memory from its writer (the server) to its reader (a client) in the order they
+        // were written; a block is written again only after its frame has been read.
+        [Fact]
+        public void FramesCrossSharedMemoryInTheOrderWritten()
+        {
+            var platform = new SharedMemoryClientPlatform();
+            var name = "DecodingTests_" + Guid.NewGuid().ToString("N");
+            using (var writer = platform.CreateSharedMemoryAccessor(name, SharedMemoryFileMode.Create, 2, 16))
+            using (var reader = platform.CreateSharedMemoryReader(name, SharedMemoryFileMode.OpenExisting, 2, 16))
+            {
+                Assert.False(reader.TryReadFrame(out _));
+                writer.Write(new byte[] { 0, 1, 2, 3 }, 1, 3, 1000, CancellationToken.None);
+                writer.Write(new byte[] { 9, 8 }, 0, 2, 1000, CancellationToken.None);
+                Assert.Throws<TimeoutException>(() => writer.Write(new byte[] { 7 }, 0, 1, 50, CancellationToken.None));
+
+                Assert.Equal(new byte[] { 1, 2, 3 }, ReadFrame(reader));
+                writer.Write(new byte[] { 7 }, 0, 1, 1000, CancellationToken.None);
+                Assert.Equal(new byte[] { 9, 8 }, ReadFrame(reader));
+                Assert.Equal(new byte[] { 7 }, ReadFrame(reader));
+                Assert.False(reader.TryReadFrame(out _));
             }
         }
     }
