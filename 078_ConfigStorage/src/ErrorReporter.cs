@@ -4,7 +4,7 @@ using System;
 /// Reports errors about an object that can describe itself in a log line (a frame): to that object's own logger,
 /// with its description before the message.
 /// </summary>
-public static class ErrorReporter
+public static partial class ErrorReporter
 {
 	public static void LogException(IFrameLog source, Exception exception, string info)
 	{
