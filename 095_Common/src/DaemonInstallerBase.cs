@@ -6,7 +6,7 @@ using System.ComponentModel;
 using Gardalor;
 
 using ServiceProcessInstaller = System.ServiceProcess.ServiceProcessInstaller;
-using ServiceInstaller = System.ServiceProcess.ServiceInstaller;
+using SystemServiceInstaller = System.ServiceProcess.ServiceInstaller;
 
 [RunInstaller(true)]
 public abstract class DaemonInstallerBase : Installer
@@ -108,7 +108,7 @@ public abstract class DaemonInstallerBase : Installer
     private void InitializeComponent()
     {
         _processInstaller = new ServiceProcessInstaller();
-        _serviceInstaller = new ServiceInstaller();
+        _serviceInstaller = new SystemServiceInstaller();
         _processInstaller.Account = ServiceAccount.LocalSystem;
         _processInstaller.Password = null;
         _processInstaller.Username = null;

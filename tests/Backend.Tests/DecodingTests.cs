@@ -1,0 +1,194 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using QuabeTec.DecodingServer.Common.Serializing;
+using QuabeTec.DecodingServer.Common.Serializing.Commands;
+using QuabeTec.DecodingServer.Common.SharedMemory;
+using System.Threading;
+using QuabeTec.Decoders.Video.Common;
+using Gardalor;
+using Gardalor.Sound;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class DecodingTests
+    {
+        private static readonly int HeaderSize = Marshal.SizeOf<CommandHeader>();
+
+        private static byte[] Write(CommandHeader header, int writtenSize, int bufferSize)
+        {
+            var bytes = new byte[bufferSize];
+            var ptr = Marshal.AllocHGlobal(HeaderSize);
+            try
+            {
+                Marshal.StructureToPtr(header, ptr, false);
+                Marshal.Copy(ptr, bytes, 0, Math.Min(writtenSize, HeaderSize));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(ptr);
+            }
+            BitConverter.GetBytes(writtenSize).CopyTo(bytes, 0);
+            return bytes;
+        }
+
+        private static CommandHeader Read(byte[] bytes, out int consumed)
+        {
+            var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            try
+            {
+                var start = handle.AddrOfPinnedObject();
+                var ptr = start;
+                var left = bytes.Length;
+                var header = new BackwardCompatibilityStructureDeserializer<CommandHeader>().Deserialize(ref ptr, ref left);
+                consumed = (int)(ptr.ToInt64() - start.ToInt64());
+                Assert.Equal(bytes.Length - consumed, left);
+                return header;
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
+
+        // A client's command header crosses the shared memory as it was written, by a client of this version or of
+        // an older or newer one.
+        [Fact]
+        public void CommandHeaderIsReadFromAnyVersionOfTheClient()
+        {
+            var clientId = Guid.NewGuid();
+            var requestId = Guid.NewGuid();
+            var header = new CommandHeader(clientId, requestId, CommandType.KeepAlive);
+
+            var same = Read(Write(header, HeaderSize, HeaderSize + 8), out var consumed);
+            Assert.Equal(HeaderSize, consumed);
+            Assert.Equal(clientId, same.ClientId);
+            Assert.Equal(requestId, same.RequestId);
+            Assert.Equal(CommandType.KeepAlive, same.Command);
+
+            // An older client wrote no command field: it reads as the first command, and the reader moves on by
+            // what was written.
+            var older = Read(Write(header, HeaderSize - 4, HeaderSize + 8), out consumed);
+            Assert.Equal(HeaderSize - 4, consumed);
+            Assert.Equal(requestId, older.RequestId);
+            Assert.Equal(CommandType.Attach, older.Command);
+            Assert.Equal(HeaderSize, older.SerializableHeaderSize);
+
+            // A newer client's longer header is read as far as this version knows it and skipped whole.
+            var newer = Read(Write(header, HeaderSize + 6, HeaderSize + 8), out consumed);
+            Assert.Equal(HeaderSize + 6, consumed);
+            Assert.Equal(CommandType.KeepAlive, newer.Command);
+        }
+
+        [Fact]
+        public void DamagedOrCutHeaderIsRefused()
+        {
+            var header = new CommandHeader(Guid.NewGuid(), Guid.NewGuid(), CommandType.Remove);
+            Assert.Throws<InvalidDataException>(() => Read(Write(header, 0, HeaderSize), out _));
+            Assert.Throws<InvalidDataException>(() => Read(Write(header, HeaderSize + 1, HeaderSize), out _));
+            Assert.Throws<InvalidDataException>(() => Read(new byte[3], out _));
+        }
+
+        // One MS ADPCM block of an 8 kHz mono stream: the header (predictor 0, delta 16, both samples 1000), then the
+        // 4-bit codes, the first +1 (one delta up) and the rest 0 (hold).
+        private static byte[] AdpcmBlock()
+        {
+            var block = new byte[256];
+            block[0] = 0;
+            BitConverter.GetBytes((ushort)16).CopyTo(block, 1);
+            BitConverter.GetBytes((short)1000).CopyTo(block, 3);
+            BitConverter.GetBytes((short)1000).CopyTo(block, 5);
+            block[7] = 0x10;
+            return block;
+        }
+
+        private static DecodeStatus DecodeAdpcm(byte[] bytes, int samplesRate, out MSADPCMFrame frame)
+        {
+            frame = new MSADPCMFrame(ByteArrayFactory.Create(bytes), samplesRate, 1);
+            frame.SetInput(KnownFrameDecodings.BmpFrameDecoding, new MSADPCMDecoder(new MSADPCMFormat(samplesRate, 1)));
+            return frame.Decode(KnownFrameDecodings.BmpFrameDecoding);
+        }
+
+        [Fact]
+        public void SoundFrameIsDecodedToPcmByItsDecoder()
+        {
+            var twoBlocks = new byte[512];
+            AdpcmBlock().CopyTo(twoBlocks, 0);
+            AdpcmBlock().CopyTo(twoBlocks, 256);
+
+            Assert.Equal(DecodeStatus.Success, DecodeAdpcm(twoBlocks, 8000, out var frame));
+            Assert.True(frame.IsDecoded);
+            var pcm = (byte[])frame.DecodedItem;
+            // 500 samples a block, two bytes each; the decoder puts samples out at half scale.
+            Assert.Equal(2000, pcm.Length);
+            Assert.Equal(508, BitConverter.ToInt16(pcm, 4));
+            Assert.Equal(508, BitConverter.ToInt16(pcm, 998));
+            Assert.Equal(508, BitConverter.ToInt16(pcm, 1004));
+            Assert.Equal(125.0, frame.LengthMs());
+        }
+
+        [Fact]
+        public void SoundFrameOfAnUnknownRateFailsAndStaysUndecoded()
+        {
+            Assert.Equal(DecodeStatus.Fail, DecodeAdpcm(AdpcmBlock(), 16000, out var frame));
+            Assert.True(frame.IsDecodingFailed());
+            Assert.Null(frame.DecodedItem);
+            // A failed frame is not decoded again.
+            Assert.Equal(DecodeStatus.Fail, frame.Decode(KnownFrameDecodings.BmpFrameDecoding));
+        }
+
+        // A G.711 frame from a camera is decoded through the native speech codec into 16-bit PCM; the codec is
+        // opened by Initialize and closed by ReleaseDecoder.
+        [Fact]
+        public void G711FrameIsDecodedThroughTheSpeechCodec()
+        {
+            var decoder = new G711ADecoder(new GFormat(8000, 64000));
+            decoder.Initialize();
+            try
+            {
+                var frame = new G711AFrame(ByteArrayFactory.Create(new byte[] { 0xD5, 0x55, 0xAA }));
+                frame.SetInput(KnownFrameDecodings.BmpFrameDecoding, decoder);
+
+                Assert.Equal(DecodeStatus.Success, frame.Decode(KnownFrameDecodings.BmpFrameDecoding));
+                var pcm = (byte[])frame.DecodedItem;
+                Assert.Equal(new short[] { 8, -8, 32256 }, new[] { BitConverter.ToInt16(pcm, 0), BitConverter.ToInt16(pcm, 2), BitConverter.ToInt16(pcm, 4) });
+                Assert.Equal(0.375, frame.LengthMs());
+            }
+            finally
+            {
+                decoder.ReleaseDecoder();
+            }
+        }
+
+        private static byte[] ReadFrame(IFrameReader reader)
+        {
+            using (var frame = reader.ReadFrame(1000, CancellationToken.None))
+            using (var bytes = frame.GetPlaneData())
+                return bytes.ToByteArray();
+        }
+
+        // Frames cross a named shared memory from its writer (the server) to its reader (a client) in the order they
+        // were written; a block is written again only after its frame has been read.
+        [Fact]
+        public void FramesCrossSharedMemoryInTheOrderWritten()
+        {
+            var platform = new SharedMemoryClientPlatform();
+            var name = "DecodingTests_" + Guid.NewGuid().ToString("N");
+            using (var writer = platform.CreateSharedMemoryAccessor(name, SharedMemoryFileMode.Create, 2, 16))
+            using (var reader = platform.CreateSharedMemoryReader(name, SharedMemoryFileMode.OpenExisting, 2, 16))
+            {
+                Assert.False(reader.TryReadFrame(out _));
+                writer.Write(new byte[] { 0, 1, 2, 3 }, 1, 3, 1000, CancellationToken.None);
+                writer.Write(new byte[] { 9, 8 }, 0, 2, 1000, CancellationToken.None);
+                Assert.Throws<TimeoutException>(() => writer.Write(new byte[] { 7 }, 0, 1, 50, CancellationToken.None));
+
+                Assert.Equal(new byte[] { 1, 2, 3 }, ReadFrame(reader));
+                writer.Write(new byte[] { 7 }, 0, 1, 1000, CancellationToken.None);
+                Assert.Equal(new byte[] { 9, 8 }, ReadFrame(reader));
+                Assert.Equal(new byte[] { 7 }, ReadFrame(reader));
+                Assert.False(reader.TryReadFrame(out _));
+            }
+        }
+    }
+}
