@@ -57,7 +57,7 @@ using Gardalor.Analysis.SearchStructures.SearchInterfaces;
 using Gardalor.Analysis.AugmentedLevelsTraverser;
 using System.Linq.Expressions;
 
-public class ColorClusterAnalyzer {
+public partial class ColorClusterAnalyzer {
     public const double DistanceCutoff = 1.1;
 
     public const double ScaleFactor = 4.0;

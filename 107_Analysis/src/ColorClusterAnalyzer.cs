@@ -6,7 +6,7 @@ using System.Windows;
 using Gardalor.Analysis;
 using Point = System.Drawing.Point;
 
-public class ColorClusterAnalyzer
+public partial class ColorClusterAnalyzer
 {
     /// <summary>
     /// Both inputs must reach 0.1; if one is under 0.2 the other must exceed 0.5, otherwise their

@@ -247,7 +247,7 @@ public static class DetectionMerger
 		DetectionMerger.BuildNeighborOffsets(width, stride, 3, out colOffsets, out rowOffsets, out pixelColOffsets, out pixelRowOffsets);
 		int total = width * height;
 		PriorityQueue queue = new PriorityQueue();
-		QueueItem[] items = new QueueItem[total];
+		PriorityQueueNode[] items = new PriorityQueueNode[total];
 		short[] labels = new short[total];
 		// All seeds are labelled before anything is pushed, so a seed is never queued as a
 		// neighbour of another seed.
@@ -391,12 +391,12 @@ public static class DetectionMerger
 		};
 	}
 
-	private static void PushNeighbor(int index, int pixelOffset, int direction, PriorityQueue queue, QueueItem[] items, short[] labels, byte[] pixels, int[] pixelColOffsets, int[] pixelRowOffsets)
+	private static void PushNeighbor(int index, int pixelOffset, int direction, PriorityQueue queue, PriorityQueueNode[] items, short[] labels, byte[] pixels, int[] pixelColOffsets, int[] pixelRowOffsets)
 	{
 		int neighborOffset = pixelOffset + pixelColOffsets[direction] + pixelRowOffsets[direction];
 		// Bytes are read in blue, green, red order, so +2 is red and +0 is blue.
 		float distance = (float)Math.Abs((int)pixels[pixelOffset + 2] - (int)pixels[neighborOffset + 2]) * 0.3f + (float)Math.Abs((int)pixels[pixelOffset + 1] - (int)pixels[neighborOffset + 1]) * 0.59f + (float)Math.Abs((int)pixels[pixelOffset] - (int)pixels[neighborOffset]) * 0.11f;
-		QueueItem item = new QueueItem(index, distance);
+		PriorityQueueNode item = new PriorityQueueNode(index, distance);
 		if (direction % 2 == 1)
 		{
 			distance *= 1.41421354f;

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.Drawing;
 
-public class FeatureSearch : IDisposable, ISearchSpace {
+public class FeatureSearch : IDisposable, IObjectList {
 
 	int channelHeight, channelStride;
 

@@ -7,7 +7,7 @@ internal interface IIndexManager
 {
     IIndexBuffer GetIndexBuilder(Guid channelID);
 
-    IIndexSearcher GetIndexSearcher();
+    IIndexatingSearcher GetIndexSearcher();
 
     void SaveStructures();
 

@@ -8,7 +8,7 @@ internal interface IObjectIndexStructureManager
     /// One index builder per channel; Destroy takes the same channel id.
     /// </summary>
     IQuickIndex GetIndexBuilder(Guid channelID);
-    IndexSearcher GetIndexSearcher();
+    IIndexatingSearcher GetIndexSearcher();
     void SaveStructures();
     void Destroy(Guid channelID);
 }

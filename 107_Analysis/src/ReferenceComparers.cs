@@ -32,7 +32,7 @@ public class DrawnObjectExtractor : IIndexExtractor<MacroscopIndex>
 
 public class ObjectDistanceComparer : IObjectComparer<ObjectIndex>
 {
-    public double DistanceThreshold { get { return Constants.MostDistance; } }
+    public double SimilarValue { get { return Constants.MostDistance; } }
 
     public double GetDistance(ObjectIndex comparedObject, ObjectIndex patternObject)
     {
@@ -44,7 +44,7 @@ public class ObjectDistanceComparer : IObjectComparer<ObjectIndex>
 
 public class DrawableObjectComparer : IObjectComparer<MacroscopIndex>
 {
-    public double DistanceThreshold { get { return _mostDistance; } }
+    public double SimilarValue { get { return _mostDistance; } }
 
     public double GetDistance(MacroscopIndex comparedObject, MacroscopIndex patternObject)
     {
@@ -75,7 +75,7 @@ public class IntDistanceComparer : IObjectComparer<int>
     /// <summary>
     /// Example: 3 and 12 differ by 9, within the threshold of 10.
     /// </summary>
-    public double DistanceThreshold { get { return 10; } }
+    public double SimilarValue { get { return 10; } }
 
     public double GetDistance(int object1, int object2)
     {
@@ -86,7 +86,7 @@ public class IntDistanceComparer : IObjectComparer<int>
 
 public class DoubleDistanceComparer : IObjectComparer<double>
 {
-    public double DistanceThreshold { get { return Constants.MostDistance; } }
+    public double SimilarValue { get { return Constants.MostDistance; } }
     public double GetDistance(double object1, double object2)
     {
         return Math.Abs(object1 - object2);
@@ -95,7 +95,7 @@ public class DoubleDistanceComparer : IObjectComparer<double>
 
 public class VectorDistanceComparer : IObjectComparer<List<double>>
 {
-    public double DistanceThreshold { get { return Constants.MostDistance; } }
+    public double SimilarValue { get { return Constants.MostDistance; } }
     public double GetDistance(List<double> vector1, List<double> vector2)
     {
         // Null or different-length vectors return double.MaxValue, so they never fall within the

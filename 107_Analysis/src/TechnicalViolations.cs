@@ -124,7 +124,7 @@ public interface IColorMatcher
 interface IIndexManager
 {
     IIndexBuilder GetIndexBuilder(System.Guid channelID);
-    IIndexSearcher GetIndexSearcher();
+    IIndexatingSearcher GetIndexSearcher();
     void SaveStructures();
     void Destroy(System.Guid channelID);
 }

@@ -86,7 +86,7 @@ public interface IClusterClassifier
 internal interface IIndexStorage
 {
 	IObjectIndexQueue GetIndexBuilder(Guid channelID);
-	IndexSearcher GetIndexSearcher();
+	IIndexatingSearcher GetIndexSearcher();
 	void SaveStructures();
 	void Destroy(Guid channelID);
 }
