@@ -81,12 +81,15 @@ namespace Gardalor.Analysis.ObjectIndexing
             _index = index;
         }
     }
+}
 
+namespace Gardalor.Analysis
+{
     /// <summary>
     /// The same description under the name the car and head descriptions derive from.
     /// </summary>
     [Serializable]
-    public abstract class ObjectDescriptionBase : MotionObjectDescription
+    public abstract class ObjectDescriptionBase : ObjectIndexing.MotionObjectDescription
     {
         protected ObjectDescriptionBase(ObjectTopology topology, bool isDrawnByUser, bool obtainedByMixtureDistribution, double weight)
             : base(topology, isDrawnByUser, obtainedByMixtureDistribution, weight)
