@@ -9,7 +9,7 @@ public class StoragePaths
    {
       get
       {
-         return Path.Combine(AppDataLocator.GetAppDataPath(), "ServerConfigs", storageInfoFileName);
+         return Path.Combine(AppDataLocator.GetAppDataPath(), "ServerConfigs", StorageInfoFileName);
       }
    }
 
@@ -26,7 +26,7 @@ public class StoragePaths
       }
    }
 
-   public static readonly string storageInfoFileName = "StorageInfo";
+   public static readonly string StorageInfoFileName = "StorageInfo";
 
    /// <summary>
    /// These static fields are computed once from the app-data path at type initialization; a later
@@ -44,7 +44,7 @@ public class StoragePaths
    /// </summary>
    public static readonly string ConfigStorageFolderName = "ConfigStorage";
    public static readonly string PlansPath = Path.Combine(ConfigStoragePath, "Plans");
-   public static readonly string ApplicationTempVideowallConfigDirectoryPath = Path.Combine(ConfigStoragePath, "VideowallConfig");
+   public static readonly string VideowallConfigPath = Path.Combine(ConfigStoragePath, "VideowallConfig");
 
    public static readonly string ConfigFileName = "Config.CmnConf";
    public static readonly string StorageStatusFileName = "StorageStatus";

@@ -1,0 +1,23 @@
+using System;
+
+namespace Gardalor.Config
+{
+	/// <summary>
+	/// A user of the system and the group that gives the user's rights.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class User
+	{
+		public User()
+		{
+			Id = Guid.NewGuid();
+		}
+
+		public Guid Id { get; set; }
+
+		public string Name { get; set; }
+
+		public UserGroup Group { get; set; }
+	}
+}

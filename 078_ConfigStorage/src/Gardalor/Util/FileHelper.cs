@@ -1,0 +1,28 @@
+using System.IO;
+
+namespace Gardalor.Util
+{
+	/// <summary>
+	/// Whole-file reads and writes; a write creates the file's folder first.
+	/// </summary>
+	public static class FileHelper
+	{
+		public static bool Exists(string path)
+		{
+			return File.Exists(path);
+		}
+
+		public static byte[] ReadAllBytes(string path)
+		{
+			return File.ReadAllBytes(path);
+		}
+
+		public static void WriteAllBytes(string path, byte[] data)
+		{
+			var directory = Path.GetDirectoryName(Path.GetFullPath(path));
+			if (!string.IsNullOrEmpty(directory))
+				Directory.CreateDirectory(directory);
+			File.WriteAllBytes(path, data);
+		}
+	}
+}
