@@ -58,6 +58,20 @@ namespace Backend.Tests
             Assert.Empty(restarted.FindIdsWithMissingPlans(new[] { server.Id }.ToList()));
         }
 
+        // Deactivating clears the store: after a restart it is inactive and has no configuration to give.
+        [Fact]
+        public void ClearedStoreHasNoConfigAfterRestart()
+        {
+            var store = new ConfigManager(TempFileSet(), ErrorReporter.GetLogger("ConfigStorage"));
+            store.WriteStorageStatus(StorageStatus.Active);
+            store.WriteConfig(new CommonConfig("system"));
+            store.ClearStorage();
+
+            var restarted = new ConfigManager(TempFileSet(), ErrorReporter.GetLogger("ConfigStorage"));
+            Assert.False(restarted.ReadStorageStatus().IsActive);
+            Assert.Throws<ConfigStorageException>(() => restarted.ReadConfig());
+        }
+
         [Fact]
         public void PlanNameOutsideThePlansFolderIsRefused()
         {
