@@ -37,6 +37,8 @@ namespace Gardalor.Config
 
 		public IEnumerable<SecServer> Servers => _servers;
 
+		public int ServersCount => _servers.Count;
+
 		public IEnumerable<User> Users => _users;
 
 		/// <summary>
@@ -59,6 +61,24 @@ namespace Gardalor.Config
 		public void AddUser(User user)
 		{
 			_users.Add(user);
+		}
+
+		public void RemoveServer(SecServer server)
+		{
+			_servers.Remove(server);
+		}
+
+		public bool HasServer(Guid serverId)
+		{
+			return _servers.Any(server => server.Id == serverId);
+		}
+
+		/// <summary>
+		/// Null when no user has the name.
+		/// </summary>
+		public User GetUserByName(string userName)
+		{
+			return _users.FirstOrDefault(user => user.Name == userName);
 		}
 
 		/// <summary>
