@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Gardalor.Analysis.TrackerNS;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
+using Gardalor.Rest.Exceptions;
 using Xunit;
 
 namespace Backend.Tests
@@ -77,6 +79,16 @@ namespace Backend.Tests
         {
             var store = new ConfigManager(TempFileSet(), ErrorReporter.GetLogger("ConfigStorage"));
             Assert.Throws<ArgumentException>(() => store.WritePlan(Path.Combine("..", "escaped"), new byte[] { 1 }));
+        }
+
+        // REST people counting: the counter's reset interval is given in hours, and only 0, 12, 24 and 168 name a period.
+        [Fact]
+        public void PeopleCounterResetIntervalMapsOnlyKnownHours()
+        {
+            var converter = new CountResetPeriodConverter();
+            Assert.Equal(CntResetPeriodType.Week, converter.ToCountResetPeriodType(168));
+            Assert.Equal(12, converter.ToIntervalInHours(CntResetPeriodType.HalfDay));
+            Assert.Throws<RestParsingException>(() => converter.ToCountResetPeriodType(6));
         }
     }
 }
