@@ -77,7 +77,7 @@ namespace Gardalor.Util
 			{
 				try
 				{
-					var directory = Path.GetDirectoryName(Path.GetFullPath(_filePath));
+					var directory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(_filePath));
 					if (!string.IsNullOrEmpty(directory))
 						Directory.CreateDirectory(directory);
 

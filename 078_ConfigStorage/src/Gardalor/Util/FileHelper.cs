@@ -19,7 +19,7 @@ namespace Gardalor.Util
 
 		public static void WriteAllBytes(string path, byte[] data)
 		{
-			var directory = Path.GetDirectoryName(Path.GetFullPath(path));
+			var directory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path));
 			if (!string.IsNullOrEmpty(directory))
 				Directory.CreateDirectory(directory);
 			File.WriteAllBytes(path, data);
