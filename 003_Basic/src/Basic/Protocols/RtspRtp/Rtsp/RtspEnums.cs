@@ -1,0 +1,67 @@
+namespace Basic.Protocols.RtspRtp.Rtsp
+{
+    /// <summary>The RTSP request a response answers.</summary>
+    public enum RtspCommandType
+    {
+        None,
+        Describe,
+        SetupVideo,
+        SetupAudio,
+        Play,
+        Teardown,
+        Init1,
+        Init2,
+        Options,
+        SetupMetadata,
+    }
+
+    /// <summary>
+    /// The authorization an RTSP server asks for; Unknown until its first 401 answer says which.
+    /// </summary>
+    public enum AuthenticationType
+    {
+        Unknown,
+        None,
+        NoAuth = None,
+        Inactive,
+        Basic,
+        Digest,
+        DigestNoneQop = Digest,
+        DigestAuthQop,
+        DigestQopAuth = DigestAuthQop,
+        Digest_Qop_Auth = DigestAuthQop,
+        DigestAuthIntQop,
+    }
+
+    /// <summary>The media an RTSP session carries.</summary>
+    public enum NetworkStreamType
+    {
+        None,
+        Nothing = None,
+        VideoOnly,
+        AudioOnly,
+        VideoAndAudio,
+        MetadataOnly,
+        VideoAndMetadata,
+        VideoAndAudioAndMetadata,
+        AudioOutput,
+    }
+
+    /// <summary>The transport an RTSP session's media come over.</summary>
+    public enum ConnectionType
+    {
+        Tcp,
+        Udp,
+        Http,
+        Https,
+    }
+
+    /// <summary>Which RTSP transports are tried, and in which order.</summary>
+    public enum RtspProtocolConnectionOrder
+    {
+        FirstTCPThenHTTP,
+        FirstHTTPThenTCP,
+        OnlyTCP,
+        OnlyHTTP,
+    }
+}

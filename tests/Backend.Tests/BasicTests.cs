@@ -1,0 +1,68 @@
+using Gardalor;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class BasicTests
+    {
+        // An RTP packet as a camera sends it: V=2, no padding/extension, one CSRC, marker set, PT 96,
+        // sequence 0x1234, timestamp 0x01020304, SSRC 0xDEADBEEF.
+        private static readonly byte[] RtpPacket =
+        {
+            0x81, 0xE0, 0x12, 0x34, 0x01, 0x02, 0x03, 0x04, 0xDE, 0xAD, 0xBE, 0xEF, 0x00, 0x00, 0x00, 0x07, 0x65, 0x88,
+        };
+
+        [Fact]
+        public void RtpHeaderReadsThePacketAndBuildsItBackInterleaved()
+        {
+            var header = new RtpHeader();
+            header.Parse(RtpPacket, 0, RtpPacket.Length);
+
+            Assert.Equal(2, header.Version);
+            Assert.Equal(1, header.CsrcCount);
+            Assert.Equal(16, header.HeaderLength);
+            Assert.True(header.Marker);
+            Assert.Equal(96, header.PayloadType);
+            Assert.Equal(0x1234, header.SequenceNumber);
+            Assert.Equal(0x01020304u, header.Timestamp);
+            Assert.Equal(0xDEADBEEFu, header.Ssrc);
+
+            // Sent over the RTSP connection: '$', channel, 16-bit length, then a 12-byte header and the payload.
+            var memory = new BytesMemoryManager(1 << 20, 4096);
+            using (var payload = memory.CreateReferencedBytesFrom(new byte[] { 0x65, 0x88 }))
+            using (var packet = header.BuildPacket(memory, 2, payload))
+            {
+                Assert.Equal(new byte[] { 0x24, 2, 0, 14 }, new[] { packet[0], packet[1], packet[2], packet[3] });
+                var back = new RtpHeader();
+                back.Parse(packet.Buffer, packet.Offset + 4, packet.Length - 4);
+                Assert.Equal(12, back.HeaderLength);
+                Assert.True(back.Marker);
+                Assert.Equal(96, back.PayloadType);
+                Assert.Equal(0x1234, back.SequenceNumber);
+                Assert.Equal(0xDEADBEEFu, back.Ssrc);
+                Assert.Equal(0x88, packet[17]);
+            }
+        }
+
+        [Fact]
+        public void ChunkSplitterGivesWholeBlocksAndKeepsTheRest()
+        {
+            var splitter = new ChunkSplitter(100);
+            var data = new byte[280];
+            for (int i = 0; i < data.Length; i++)
+                data[i] = (byte)i;
+
+            Assert.Null(splitter.Add(data, 0, 30));
+            var chunk = splitter.Add(data, 30, 250);
+
+            Assert.Equal(200, chunk.Length);
+            Assert.Equal(0, chunk.Buffer[chunk.BeginOffset]);
+            Assert.Equal(199, chunk.Buffer[chunk.BeginOffset + 199]);
+
+            // The 80 bytes held back open the next block.
+            var next = splitter.Add(new byte[20], 0, 20);
+            Assert.Equal(100, next.Length);
+            Assert.Equal((byte)200, next.Buffer[next.BeginOffset]);
+        }
+    }
+}
