@@ -12,7 +12,7 @@ using Basic.Exceptions;
 /// Digest client state built from one server challenge; the client nonce and nonce count live as
 /// long as this instance, so one instance should serve one challenge.
 /// </summary>
-public class DigestAuthenticator : AuthenticatorBase {
+public class DigestAuthenticator : AuthenticationProvider {
     private NetworkCredential credential;
     private string requestUri;
     private string realm;

@@ -1,4 +1,5 @@
 using Gardalor;
+using Gardalor.Frames.Sound;
 using Xunit;
 
 namespace Backend.Tests
@@ -63,6 +64,40 @@ namespace Backend.Tests
             var next = splitter.Add(new byte[20], 0, 20);
             Assert.Equal(100, next.Length);
             Assert.Equal((byte)200, next.Buffer[next.BeginOffset]);
+        }
+
+        [Fact]
+        public void AdtsFrameParserSplitsAnRtpAacPacketAndStripsAdtsHeaders()
+        {
+            // RFC 3640 AAC-hbr: AU-headers-length 32 bits, two AU headers (13-bit size, 3-bit index), then the
+            // access units: 4 raw bytes, then 9 bytes that start with an ADTS header (LC, 44.1 kHz, stereo).
+            byte[] packet =
+            {
+                0x00, 0x20, 0x00, 0x20, 0x00, 0x48,
+                0xAA, 0xBB, 0xCC, 0xDD,
+                0xFF, 0xF1, 0x50, 0x80, 0x01, 0x3F, 0xFC, 0x21, 0x10,
+            };
+            var parser = new AdtsFrameParser(new BytesMemoryManager(1 << 20, 4096));
+            // AudioSpecificConfig 0x1408: AAC LC, 16 kHz, one channel.
+            parser.ApplyDecoderConfig(new DecoderConfig { Config = 0x1408, SizeLength = 13, IndexLength = 3, IndexDeltaLength = 3 });
+
+            var frames = parser.ReadFrames(packet, 0, packet.Length);
+
+            Assert.Equal(2, frames.Count);
+            Assert.Equal(AACProfile.LC, frames[0].Profile);
+            Assert.Equal(16000, frames[0].SampleRate);
+            Assert.Equal(1, frames[0].Channels);
+            Assert.Equal(new byte[] { 0xAA, 0xBB, 0xCC, 0xDD }, Bytes(frames[0].UndecodedRefData));
+            Assert.Equal(44100, frames[1].SampleRate);
+            Assert.Equal(2, frames[1].Channels);
+            Assert.Equal(new byte[] { 0x21, 0x10 }, Bytes(frames[1].UndecodedRefData));
+        }
+
+        private static byte[] Bytes(IReferencedBytes bytes)
+        {
+            var copy = new byte[bytes.Length];
+            System.Buffer.BlockCopy(bytes.Buffer, bytes.Offset, copy, 0, bytes.Length);
+            return copy;
         }
     }
 }
