@@ -18,7 +18,7 @@ public class AreaMonitoringAnalystDescription : CameraBuiltInAnalystDescription
     /// <summary>
     /// Read by GetAnalystId; must stay equal to the shared constant so the analytics is recognized.
     /// </summary>
-    private readonly Guid m_analystGuid = AnalystGuids.AreaMonitoringAnalystId;
+    private readonly Guid m_analystGuid = AnalystGuids.AnalystId3;
 
     /// <summary>
     /// Localization key, not display text; it has to match an entry in the localization resources.
@@ -43,7 +43,7 @@ public class LineCrossingAnalystDescription : CameraBuiltInAnalystDescription
     /// <summary>Ключ локализации описания аналитики.</summary>
     public override string GetDescriptionKey() => m_analystDescription;
 
-    private readonly Guid m_analystGuid = AnalystGuids.LineCrossingAnalystId;
+    private readonly Guid m_analystGuid = AnalystGuids.AnalystId1;
 
     /// <summary>
     /// The key says LineCrossingDetection while the class is named LineCrossing; the key must match
@@ -66,7 +66,7 @@ public class PlateRecognitionAnalystDescription : CameraBuiltInAnalystDescriptio
     /// <summary>Ключ локализации описания аналитики.</summary>
     public override string GetDescriptionKey() => m_analystDescription;
 
-    private readonly Guid m_analystGuid = AnalystGuids.PlateRecognitionAnalystId;
+    private readonly Guid m_analystGuid = AnalystGuids.AnalystId2;
 
     private readonly string m_analystDisplayName = @"Plugins.Cameras.Analysts.PlateRecognitionAnalystName";
 

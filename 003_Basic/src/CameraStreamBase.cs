@@ -733,7 +733,7 @@ public abstract class CameraStreamBase : IDisposable, CameraConnection
 			// of many cameras, then adds a fixed 500 ms pause.
 			while (!token.IsCancellationRequested && !IpDevicesCommon.SystemStarted)
 			{
-				WorkerThread.SleepSafely(ThreadSafeRandom.Next(1, 500));
+				WorkerThread.SleepSafely(ThreadSafeRandom.GetRandom(1, 500));
 			}
 			Thread.Sleep(500);
 			this.currentState.Run(this, token);

@@ -74,7 +74,7 @@ public class DigestAuthenticator : AuthenticationProvider {
         this.Qop = challenge.Qop;
         this.Nonce = challenge.Nonce;
         this.Realm = challenge.Realm;
-        int randomValue = ThreadSafeRandom.Next();
+        int randomValue = ThreadSafeRandom.GetRandom();
         // Formats the random int as eight hex digits, e.g. 255 becomes "000000ff"; a negative
         // value gives its two's-complement digits.
         this.ClientNonce = randomValue.ToString("x8");

@@ -275,7 +275,7 @@ public class RtspHttpTunnelClient : RtspConnectionBase
             // The cookie pairs the GET and POST connections on the camera side. A new value is
             // drawn on every attempt, including the retry after a 401.
             StreamInfo.SessionCookie =
-                ThreadSafeRandom.Next().ToString(CultureInfo.InvariantCulture);
+                ThreadSafeRandom.GetRandom().ToString(CultureInfo.InvariantCulture);
 
             // close any already running streams
             ControlClient?.Close();

@@ -14,13 +14,13 @@ public abstract class RtspRtpStreamBase : IParser {
     protected const int MinRtcpIntervalMs = 5000;
     protected const double RtcpIntervalFactor = 1.21828;
     public volatile bool IsActive;
-    protected readonly uint Ssrc = (uint)ThreadSafeRandom.Next();
+    protected readonly uint Ssrc = (uint)ThreadSafeRandom.GetRandom();
     protected SdpTrackParser SdpParser;
     protected Stream InputStream;
     protected Stream RtspStream;
     protected List<RtpPacket> Packets;
     protected Stream TransportStream;
-    protected readonly Random Random = new Random(ThreadSafeRandom.Next());
+    protected readonly Random Random = new Random(ThreadSafeRandom.GetRandom());
     protected readonly Dictionary<int, RtpSourceStatistics> Statistics = new Dictionary<int, RtpSourceStatistics>();
     protected int? LastRtcpTick = new int?(Environment.TickCount);
     protected int? LastKeepAliveTick = new int?(Environment.TickCount);

@@ -1,6 +1,6 @@
 using System;
 
-public static class StringMatcher {
+public static partial class StringMatcher {
 
     [Obsolete("Устарело от 19.02.2015. Используй int.Parse", false)]
     public static int ToInt32(this String stringToConvert, int defaultValue = 0) {

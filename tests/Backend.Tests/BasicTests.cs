@@ -1,3 +1,8 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using Basic.Exceptions;
 using Gardalor;
 using Gardalor.Frames.Sound;
 using Xunit;
@@ -91,6 +96,56 @@ namespace Backend.Tests
             Assert.Equal(44100, frames[1].SampleRate);
             Assert.Equal(2, frames[1].Channels);
             Assert.Equal(new byte[] { 0x21, 0x10 }, Bytes(frames[1].UndecodedRefData));
+        }
+
+        [Fact]
+        public void DigestAuthorizationMatchesTheRfc2617Example()
+        {
+            string header = AuthenticationHelper.BuildDigestAuthorizationWithQop("Mufasa", "Circle Of Life",
+                "testrealm@host.com", "dcd98b7102dd2f0e8b11d0f600bfb0c093", 1, "0a4f113b", "auth", "GET", "/dir/index.html");
+
+            Assert.Contains("response=\"6629fae49393a05397450978507c4ef1\"", header);
+            Assert.Contains("nc=00000001", header);
+        }
+
+        [Fact]
+        public void HttpAuthenticatorAnswersTheSchemeTheCameraAsksFor()
+        {
+            var authenticator = new HttpAuthenticator(new NetworkCredential("Aladdin", "open sesame"), "/dir/index.html");
+
+            var basic = (BasicAuthenticationDataProvider)authenticator.CreateAuthenticator("Basic realm=\"cam\"");
+            Assert.Equal("Basic QWxhZGRpbjpvcGVuIHNlc2FtZQ==", basic.GetAuthorizationHeader(null));
+
+            var digest = (DigestAuthenticator)authenticator.CreateAuthenticator(
+                "Digest realm=\"testrealm@host.com\", qop=\"auth\", nonce=\"dcd98b7102dd2f0e8b11d0f600bfb0c093\"");
+            Assert.Equal("testrealm@host.com", digest.Realm);
+            Assert.Equal("dcd98b7102dd2f0e8b11d0f600bfb0c093", digest.Nonce);
+            string first = digest.Authenticate("GET");
+            Assert.StartsWith("Digest username=\"Aladdin\"", first);
+            Assert.Contains("nc=00000001", first);
+            Assert.Contains("nc=00000002", digest.Authenticate("GET"));
+
+            // Only qop "auth" is spoken; a challenge without realm is refused.
+            Assert.Throws<UnsupportedException>(() =>
+                authenticator.CreateAuthenticator("Digest realm=\"r\", nonce=\"n\", qop=\"auth-int\""));
+            Assert.Throws<ParsingException>(() => authenticator.CreateAuthenticator("Digest nonce=\"n\""));
+        }
+
+        [Fact]
+        public void LogFacadeWritesToTheHostLogAndSkipsShutdownExceptions()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "basic-log-" + Guid.NewGuid().ToString("N"));
+            LogFacade.LogManager = new McLogMgr(folder, "Cameras");
+
+            LogFacade.LogErrorMessage("Connection lost", "cam 1");
+            LogFacade.LogExceptionMessage(new Exception("outer", new ThreadInterruptedException()), "stopping");
+            LogFacade.LogExceptionMessage(new InvalidOperationException("bad state"), "while reading");
+
+            string log = File.ReadAllText(Path.Combine(folder, "Cameras.log"));
+            Assert.Contains("ERROR Connection lost   cam 1", log);
+            Assert.DoesNotContain("stopping", log);
+            Assert.Contains("while reading", log);
+            Assert.Contains("bad state", log);
         }
 
         private static byte[] Bytes(IReferencedBytes bytes)

@@ -8,6 +8,7 @@ namespace Gardalor.RealTimeFrameProviding
     /// An event as a device, detector or plug-in raises it: its time, a comment, and the fields its type declares.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public abstract class RawEvent
     {
         protected RawEvent()

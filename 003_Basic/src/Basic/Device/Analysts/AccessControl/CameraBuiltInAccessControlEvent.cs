@@ -112,7 +112,7 @@ namespace Basic.Device.Analysts.AccessControl
 		{
 			// Only the face-and-card mode has its own text. Other modes fall back to the generic
 			// passed description.
-			if (CombinedAuthenticationMode == (int)AccessControlCombinedAuthenticationMode.FaceAndCard)
+			if (CombinedAuthenticationMode == (int)AccessControlCombinedAuthenticationMode.CardAndFace)
 			{
 				return LocalizationProvider.LocalizeString("Plugins.Cameras.Analysts.Events.AccessControlFaceAndCardAuthPassed");
 			}
@@ -123,7 +123,7 @@ namespace Basic.Device.Analysts.AccessControl
 		private string GetFailedCombinedAuthenticationEventTypeText()
 		{
 			string baseAuthenticationFailedText;
-			if (CombinedAuthenticationMode == (int)AccessControlCombinedAuthenticationMode.FaceAndCard)
+			if (CombinedAuthenticationMode == (int)AccessControlCombinedAuthenticationMode.CardAndFace)
 			{
 				baseAuthenticationFailedText = LocalizationProvider.LocalizeString("Plugins.Cameras.Analysts.Events.AccessControlFaceAndCardAuthFailed");
 			}
@@ -133,8 +133,8 @@ namespace Basic.Device.Analysts.AccessControl
 			}
 
 			string failureReasonText = string.Empty;
-			// An Unknown reason adds nothing, so the text ends at the base failure message.
-			if (CombinedAuthenticationFailureReason != (int)AccessControlCombinedAuthenticationFailureReason.Unknown)
+			// A reason of None adds nothing, so the text ends at the base failure message.
+			if (CombinedAuthenticationFailureReason != (int)AccessControlCombinedAuthenticationFailureReason.None)
 			{
 				var text = EnumDescriptionProvider.GetLocalizedDescription((AccessControlCombinedAuthenticationFailureReason)CombinedAuthenticationFailureReason);
 				failureReasonText = ". " + text;

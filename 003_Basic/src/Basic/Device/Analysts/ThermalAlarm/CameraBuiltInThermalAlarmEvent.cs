@@ -43,7 +43,7 @@ namespace Basic.Device.Analysts.ThermalAlarm
         /// The Rect is flattened into four doubles. Only Temperature differs from them in the last
         /// attribute argument.
         /// </summary>
-        public CameraBuiltInThermalAlarmEvent(double temperature, Rect rect)
+        public CameraBuiltInThermalAlarmEvent(double temperature, System.Windows.Rect rect)
         {
             Temperature = temperature;
 

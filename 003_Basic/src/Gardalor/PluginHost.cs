@@ -1,0 +1,33 @@
+using System;
+
+namespace Gardalor
+{
+    /// <summary>A plug-in the host loads: it names itself and registers what it brings when initialized.</summary>
+    public interface IPlugin
+    {
+        Guid Id { get; }
+
+        string Name { get; }
+
+        void Initialize(IPluginHost host);
+    }
+
+    /// <summary>What the host offers a plug-in while it initializes.</summary>
+    public interface IPluginHost
+    {
+        /// <summary>The log manager of the camera plug-ins.</summary>
+        IMcLogMgr GetCamerasLogManager();
+
+        /// <summary>Makes an event type the plug-in raises known to the server (scenarios, archive, HTTP API).</summary>
+        void RegisterExternalEvent(Type eventType);
+
+        IPluginHostFactory CreatePluginHostFabric();
+
+        Localization.ILocalizationManager GetLocalizationManager();
+    }
+
+    /// <summary>The host's factory of the objects plug-ins create through it, kept for later use.</summary>
+    public interface IPluginHostFactory
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+public static partial class StringMatcher
+{
+    /// <summary>Ordinal comparison ignoring case; two nulls are equal.</summary>
+    public static bool EqualsIgnoreCase(string first, string second)
+    {
+        return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
+    }
+}
