@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Threading;
 using Basic.Exceptions;
+using Basic.Queues;
 using Gardalor;
 using Gardalor.Frames.Sound;
 using Xunit;
@@ -48,6 +49,23 @@ namespace Backend.Tests
                 Assert.Equal(0xDEADBEEFu, back.Ssrc);
                 Assert.Equal(0x88, packet[17]);
             }
+        }
+
+        [Fact]
+        public void DataQueueHandsItemsOutInOrderAndDropsTheOldestWhenFull()
+        {
+            var queue = new DataQueue<int>(2);
+            queue.Enqueue(1);
+            queue.Enqueue(2);
+            queue.Enqueue(3);
+
+            Assert.True(queue.Overload);
+            Assert.Equal(1, queue.ShrinkedCnt);
+            Assert.Equal(2, queue.Dequeue());
+            Assert.Equal(3, queue.Dequeue(10));
+            Assert.False(queue.HasData);
+            Assert.Equal(0, queue.Dequeue(10));
+            queue.Dispose();
         }
 
         [Fact]
