@@ -6,6 +6,8 @@ using Basic.Exceptions;
 using Basic.Queues;
 using Gardalor;
 using Gardalor.Frames.Sound;
+using Gardalor.IpDevices.Discovery;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Backend.Tests
@@ -66,6 +68,27 @@ namespace Backend.Tests
             Assert.False(queue.HasData);
             Assert.Equal(0, queue.Dequeue(10));
             queue.Dispose();
+        }
+
+        [Fact]
+        public void RegexVerificatorJudgesFoundDevicesByBrandAndModel()
+        {
+            var verificator = new RegexVerificator(new Regex("Acme"), new Regex(@"IPC-\d+"));
+
+            Assert.Equal(VerificationType.Allowed, verificator.IdentifyDevice(new DeviceInformation { BrandName = "Acme", ModelName = "IPC-200" }));
+            // The brand matches but the model does not: the device belongs to the brand, not to this type.
+            Assert.Equal(VerificationType.Denied, verificator.IdentifyDevice(new DeviceInformation { BrandName = "Acme", ModelName = "NVR-8" }));
+            Assert.Equal(VerificationType.Skip, verificator.IdentifyDevice(new DeviceInformation { BrandName = "Other", ModelName = "Cam" }));
+            var announced = new DeviceInformation { ModelName = "X" };
+            announced.AdditionalParameters.Add("FriendlyName", "Acme IPC-7 dome");
+            Assert.Equal(VerificationType.Allowed, verificator.IdentifyDevice(announced));
+
+            // The more specific verificator (longer model pattern) comes first; a brand-only one comes last.
+            var specific = new RegexVerificator(new Regex("Acme"), new Regex(@"IPC-20\d"));
+            var brandOnly = new RegexVerificator(new Regex("Acme"));
+            Assert.True(specific.CompareTo(verificator) < 0);
+            Assert.True(verificator.CompareTo(brandOnly) < 0);
+            Assert.Equal(VerificationType.Allowed, brandOnly.IdentifyDevice(new DeviceInformation { BrandName = "Acme", ModelName = "NVR-8" }));
         }
 
         [Fact]

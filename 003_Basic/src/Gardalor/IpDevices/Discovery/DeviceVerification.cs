@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+
+namespace Gardalor.IpDevices.Discovery
+{
+    /// <summary>What discovery learned of a device on the network.</summary>
+    public class DeviceInformation
+    {
+        public string IpAddress { get; set; }
+
+        public string BrandName { get; set; }
+
+        public string ModelName { get; set; }
+
+        /// <summary>Further values the device announced (friendly name, description, ...), by name.</summary>
+        public Dictionary<string, string> AdditionalParameters { get; } = new Dictionary<string, string>();
+    }
+
+    /// <summary>A verificator's verdict on a found device.</summary>
+    public enum VerificationType
+    {
+        /// <summary>The verificator has nothing to say about the device.</summary>
+        Skip,
+        Allowed,
+        Denied,
+    }
+
+    /// <summary>Decides whether a found device is one a device type supports.</summary>
+    public interface IDeviceVerificator
+    {
+        VerificationType IdentifyDevice(DeviceInformation deviceInformation);
+    }
+}
