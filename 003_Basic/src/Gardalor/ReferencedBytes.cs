@@ -7,7 +7,7 @@ namespace Gardalor
     /// A stretch of bytes (Buffer from Offset, Length long) handed from a memory manager; disposing it gives
     /// the stretch back. A sub-stretch shares the bytes and keeps them alive until it too is disposed.
     /// </summary>
-    public interface IReferencedBytes : IReferencedData
+    public interface IReferencedBytes : IDisposable
     {
         byte[] Buffer { get; }
 
@@ -145,12 +145,6 @@ namespace Gardalor
             public IReferencedBytes CreateReferencedBytesCopy()
             {
                 return Alive().Owner.CreateReferencedBytesFrom(Buffer, Offset, Length);
-            }
-
-            /// <summary>Another reference to the same bytes.</summary>
-            public IReferencedData CreateReferencedCopy()
-            {
-                return CreateSubReferencedBytes(0, Length);
             }
 
             public void Dispose()
