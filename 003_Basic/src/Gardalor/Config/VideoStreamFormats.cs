@@ -1,0 +1,31 @@
+namespace Gardalor.Config
+{
+    /// <summary>
+    /// Coding format of a video stream. Names that differ only in spelling (MJPEG, MJpeg, Mjpeg) stand for
+    /// one format.
+    /// </summary>
+    public enum VideoStreamFormats
+    {
+        None = 0,
+        Undefined,
+        Invalid,
+        Unsupported,
+        Default,
+        H264,
+        H265,
+        HEVC = H265,
+        MJPEG,
+        MJpeg = MJPEG,
+        Mjpeg = MJPEG,
+        JPEG,
+        Jpeg = JPEG,
+        Jpeg2000,
+        MPEG4,
+        Mpeg4 = MPEG4,
+        Mpeg2,
+        MpegPS,
+        MP4,
+        MxPEG,
+        RFC5109,
+    }
+}
