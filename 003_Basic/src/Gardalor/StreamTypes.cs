@@ -1,0 +1,20 @@
+namespace Gardalor
+{
+    /// <summary>
+    /// Which of a channel's streams a sub-stream is: the main one (also named MainStream, Primary), the extra
+    /// ones, the MJPEG one, the extended one, the sub one.
+    /// </summary>
+    public enum StreamTypes
+    {
+        Undefined = 0,
+        Main = 1,
+        MainStream = Main,
+        Primary = Main,
+        Extra = 2,
+        Extra2 = 3,
+        Extra3 = 4,
+        Mjpeg = 5,
+        Extended = 6,
+        Sub = 7,
+    }
+}
