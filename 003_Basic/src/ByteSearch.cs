@@ -1,0 +1,26 @@
+/// <summary>
+/// Byte-pattern search under the name the parsers call it by; the work is ByteArrayExtentions'.
+/// </summary>
+public static class ByteSearch
+{
+    public static int IndexOf(byte[] arraySource, byte[] arrayPattern, int startIndex, int count)
+        => ByteArrayExtentions.IndexOf(arraySource, arrayPattern, startIndex, count);
+
+    public static int IndexOfUInt24(byte[] arraySource, int startIndex, int count, uint pattern)
+        => ByteArrayExtentions.IndexOfUInt24(arraySource, startIndex, count, pattern);
+
+    public static int IndexOfUInt32(byte[] arraySource, int startIndex, int count, uint pattern)
+        => ByteArrayExtentions.IndexOfUInt32(arraySource, startIndex, count, pattern);
+
+    public static bool StartsWith(byte[] bytes, int bytesBegin, int bytesLength, byte[] pattern)
+        => ByteArrayExtentions.StartsWith(bytes, bytesBegin, bytesLength, pattern);
+
+    public static bool RangeEquals(byte[] first, int firstOffset, int firstCount, byte[] second, int secondOffset, int secondCount)
+        => ByteArrayExtentions.ContentEquals(first, firstOffset, firstCount, second, secondOffset, secondCount);
+
+    public static bool ArrayEquals(byte[] first, byte[] second)
+        => ByteArrayExtentions.ContentEquals(first, second);
+
+    public static bool IsZeroed(byte[] array, int offset, int count)
+        => ByteArrayExtentions.IsZeroArray(array, offset, count);
+}
