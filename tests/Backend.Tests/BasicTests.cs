@@ -192,6 +192,20 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void DigestChallengeReadsTheRtspCamerasWwwAuthenticateValue()
+        {
+#pragma warning disable 618
+            var challenge = new DigestChallenge(
+                "Digest realm=\"IP Camera\", nonce=\"4e8d\", qop=\"auth,auth-int\", opaque=\"5ccc\"", "admin");
+#pragma warning restore 618
+
+            Assert.Equal("IP Camera", challenge.Realm);
+            Assert.Equal("4e8d", challenge.Nonce);
+            Assert.Equal("auth", challenge.Qop);
+            Assert.Equal("5ccc", challenge.Opaque);
+        }
+
+        [Fact]
         public void LogFacadeWritesToTheHostLogAndSkipsShutdownExceptions()
         {
             string folder = Path.Combine(Path.GetTempPath(), "basic-log-" + Guid.NewGuid().ToString("N"));

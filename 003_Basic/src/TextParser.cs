@@ -1,0 +1,14 @@
+/// <summary>Value extraction from header and SDP text under the name its callers use; LegacyStringHelper does the work.</summary>
+public static class TextParser
+{
+    /// <summary>
+    /// The text after key, between the first of startChars and the next of endChars (searched line by
+    /// line, key ignoring case); empty when not found.
+    /// </summary>
+    public static string ExtractBetweenChars(string text, string key, char[] startChars, char[] endChars)
+    {
+#pragma warning disable 618
+        return LegacyStringHelper.ExtractBetweenChars(text, key, startChars, endChars);
+#pragma warning restore 618
+    }
+}
