@@ -12,7 +12,7 @@ using Basic.Exceptions;
 /// Digest client state built from one server challenge; the client nonce and nonce count live as
 /// long as this instance, so one instance should serve one challenge.
 /// </summary>
-public class DigestAuthenticator : AuthenticatorBase {
+public class DigestAuthenticator : AuthenticationProvider {
     private NetworkCredential credential;
     private string requestUri;
     private string realm;
@@ -74,7 +74,7 @@ public class DigestAuthenticator : AuthenticatorBase {
         this.Qop = challenge.Qop;
         this.Nonce = challenge.Nonce;
         this.Realm = challenge.Realm;
-        int randomValue = ThreadSafeRandom.Next();
+        int randomValue = ThreadSafeRandom.GetRandom();
         // Formats the random int as eight hex digits, e.g. 255 becomes "000000ff"; a negative
         // value gives its two's-complement digits.
         this.ClientNonce = randomValue.ToString("x8");
