@@ -212,16 +212,6 @@ namespace Gardalor
 		_444,
 	}
 
-	/// <summary>Which stream of a camera a frame comes from.</summary>
-	public enum StreamTypes
-	{
-		Full,
-		Hd,
-		High,
-		Low,
-		Main,
-		Primary,
-	}
 }
 
 namespace Gardalor.IpDevices

@@ -23,7 +23,7 @@ namespace Gardalor
 
         IPluginHostFactory CreatePluginHostFabric();
 
-        Localization.ILocalizationManager GetLocalizationManager();
+        global::Localization.ILocalizationManager GetLocalizationManager();
     }
 
     /// <summary>The host's factory of the objects plug-ins create through it, kept for later use.</summary>

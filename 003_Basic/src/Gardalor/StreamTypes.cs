@@ -2,7 +2,7 @@ namespace Gardalor
 {
     /// <summary>
     /// Which of a channel's streams a sub-stream is: the main one (also named MainStream, Primary), the extra
-    /// ones, the MJPEG one, the extended one, the sub one.
+    /// ones, the MJPEG one, the extended one, the sub one; the decoders' full, HD, high and low ones.
     /// </summary>
     public enum StreamTypes
     {
@@ -16,5 +16,9 @@ namespace Gardalor
         Mjpeg = 5,
         Extended = 6,
         Sub = 7,
+        Full = 8,
+        Hd = 9,
+        High = 10,
+        Low = 11,
     }
 }
