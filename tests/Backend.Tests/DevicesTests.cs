@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using CameraStreaming;
+using MideDor.DevCon.CNB.Basic.Parser;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class DevicesTests
+    {
+        private static byte[] Jpeg(byte fill, int length)
+        {
+            byte[] b = new byte[length];
+            for (int i = 0; i < length; i++) b[i] = fill;
+            b[0] = 0xFF; b[1] = 0xD8; b[length - 2] = 0xFF; b[length - 1] = 0xD9;
+            return b;
+        }
+
+        /// <summary>A stand-in camera on 127.0.0.1: answers one request with the given bytes, then closes.</summary>
+        private static Thread Camera(TcpListener listener, byte[] reply, StringBuilder request)
+        {
+            Thread t = new Thread(() =>
+            {
+                using (TcpClient c = listener.AcceptTcpClient())
+                using (NetworkStream s = c.GetStream())
+                {
+                    byte[] b = new byte[4096];
+                    int n = s.Read(b, 0, b.Length);
+                    request.Append(Encoding.ASCII.GetString(b, 0, n));
+                    s.Write(reply, 0, reply.Length);
+                }
+            });
+            t.IsBackground = true;
+            t.Start();
+            return t;
+        }
+
+        [Fact]
+        public void MjpegOverHttpFromACameraIsCutIntoItsJpegFrames()
+        {
+            byte[][] frames = { Jpeg(1, 3000), Jpeg(2, 150000), Jpeg(3, 20) };
+            MemoryStream http = new MemoryStream();
+            byte[] head = Encoding.ASCII.GetBytes(
+                "HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=myboundary\r\n\r\n");
+            http.Write(head, 0, head.Length);
+            foreach (byte[] f in frames)
+            {
+                byte[] part = Encoding.ASCII.GetBytes("--myboundary\r\nContent-Type: image/jpeg\r\nContent-Length: " + f.Length + "\r\n\r\n");
+                http.Write(part, 0, part.Length);
+                http.Write(f, 0, f.Length);
+                http.Write(new byte[] { 13, 10 }, 0, 2);
+            }
+
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                StringBuilder request = new StringBuilder();
+                Thread camera = Camera(listener, http.ToArray(), request);
+                using (TcpClient client = new TcpClient())
+                {
+                    client.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                    NetworkStream s = client.GetStream();
+                    byte[] get = Encoding.ASCII.GetBytes("GET /video.mjpg HTTP/1.0\r\n\r\n");
+                    s.Write(get, 0, get.Length);
+
+                    ContentLengthStreamReader reader = new ContentLengthStreamReader(s);
+                    foreach (byte[] f in frames)
+                    {
+                        byte[] got = reader.ReadMessageBody();
+                        Assert.Equal(f, got);
+                        Assert.Equal("image/jpeg", reader.GetContentType());
+                    }
+                    Assert.Null(reader.ReadMessageBody());
+                }
+                camera.Join(5000);
+                Assert.StartsWith("GET /video.mjpg", request.ToString());
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        /// <summary>Hands out its bytes a few at a time, as a slow network does.</summary>
+        private class TrickleStream : MemoryStream
+        {
+            public TrickleStream(byte[] b) : base(b) { }
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 3));
+        }
+
+        [Fact]
+        public void RawJpegStreamIsCutAtStartMarkersSplitAcrossReads()
+        {
+            // A raw camera stream: JPEGs one after another, cut at each FF D8 as the TCP MJPEG sub-stream does.
+            byte[] a = Jpeg(7, 11), b = Jpeg(8, 9);
+            MemoryStream raw = new MemoryStream();
+            raw.Write(new byte[] { 0, 1, 2 }, 0, 3); // bytes before the first frame are dropped
+            raw.Write(a, 0, a.Length);
+            raw.Write(b, 0, b.Length);
+            raw.Write(new byte[] { 0xFF, 0xD8 }, 0, 2);
+
+            MarkerDelimitedStreamReader reader = new MarkerDelimitedStreamReader(new TrickleStream(raw.ToArray()),
+                new byte[] { 0xFF, 0xD8 }, new byte[] { 0xFF, 0xD8 }, IncomingBorder.First);
+            Assert.Equal(a, reader.ReadBetweenMarkers());
+            Assert.Equal(b, reader.ReadBetweenMarkers());
+            Assert.Null(reader.ReadBetweenMarkers());
+        }
+    }
+}
