@@ -21,12 +21,12 @@ namespace CameraStreaming
                  string data,
                  string uri)
         {
-            Realm = SdpParser.SplitHeaderValue(
+            Realm = LegacyStringHelper.ExtractBetweenChars(
                                  data,
                                  "realm=",
                                  new char[] { '"' },
                                  new char[] { '"' });
-            Nonce = SdpParser.SplitHeaderValue(
+            Nonce = LegacyStringHelper.ExtractBetweenChars(
                                  data,
                                  "nonce=",
                                  new char[] { '"' },
@@ -34,7 +34,7 @@ namespace CameraStreaming
             // qop is read only when present; otherwise it stays null.
             if (data.Contains("qop"))
             {
-                Qop = SdpParser.SplitHeaderValue(
+                Qop = LegacyStringHelper.ExtractBetweenChars(
                                      data,
                                      "qop=",
                                      new char[] { '"' },

@@ -17,14 +17,14 @@ namespace MideDor.DevCon.Sanyo.TCP
         /// </summary>
         public DigestChallenge4(string b, string c)
         {
-            this.Realm = TextParser.GetFieldValue(b, "realm=", new char[]
+            this.Realm = LegacyStringHelper.ExtractBetweenChars(b, "realm=", new char[]
             {
                 '"'
             }, new char[]
             {
                 '"'
             });
-            this.Nonce = TextParser.GetFieldValue(b, "nonce=", new char[]
+            this.Nonce = LegacyStringHelper.ExtractBetweenChars(b, "nonce=", new char[]
             {
                 '"'
             }, new char[]
@@ -35,7 +35,7 @@ namespace MideDor.DevCon.Sanyo.TCP
             // to the next ','.
             if (b.Contains("qop"))
             {
-                this.Qop = TextParser.GetFieldValue(b, "qop=", new char[]
+                this.Qop = LegacyStringHelper.ExtractBetweenChars(b, "qop=", new char[]
                 {
                     '"'
                 }, new char[]

@@ -16,11 +16,11 @@ namespace MideDor.DevCon.IPc.Basic.RTP
         public DigestChallenge8(string challenge, string method) 
         {
             // Values are read between quotes after each key.
-            this.Realm = FieldParser.GetFieldValue(challenge, "realm=", new char[] { '"' }, new char[] { '"' });
-            this.Nonce = FieldParser.GetFieldValue(challenge, "nonce=", new char[] { '"' }, new char[] { '"' });
+            this.Realm = LegacyStringHelper.ExtractBetweenChars(challenge, "realm=", new char[] { '"' }, new char[] { '"' });
+            this.Nonce = LegacyStringHelper.ExtractBetweenChars(challenge, "nonce=", new char[] { '"' }, new char[] { '"' });
             // Qop is read only when present; otherwise it stays null.
             if (challenge.Contains("qop"))
-                this.Qop = FieldParser.GetFieldValue(challenge, "qop=", new char[] { '"' }, new char[] { ',' });
+                this.Qop = LegacyStringHelper.ExtractBetweenChars(challenge, "qop=", new char[] { '"' }, new char[] { ',' });
             this.Method = method;
         }
 

@@ -17,13 +17,13 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
         public DigestChallenge6(string data, string method)
         {
             // Realm and nonce are read as the text between double quotes.
-            Realm = RtspTextHelper.GetFieldValue(data, "realm=", new char[] { '"' }, new char[] { '"' });
-            Nonce = RtspTextHelper.GetFieldValue(data, "nonce=", new char[] { '"' }, new char[] { '"' });
+            Realm = LegacyStringHelper.ExtractBetweenChars(data, "realm=", new char[] { '"' }, new char[] { '"' });
+            Nonce = LegacyStringHelper.ExtractBetweenChars(data, "nonce=", new char[] { '"' }, new char[] { '"' });
             // qop is read only when present, otherwise it stays null.
             if (data.Contains("qop"))
             {
                 // Ends at the first comma, so with several qop options only the first is taken.
-                Qop = RtspTextHelper.GetFieldValue(data, "qop=", new char[] { '"' }, new char[] { ',' });
+                Qop = LegacyStringHelper.ExtractBetweenChars(data, "qop=", new char[] { '"' }, new char[] { ',' });
             }
             Method = method;
         }
