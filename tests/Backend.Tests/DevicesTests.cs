@@ -111,5 +111,17 @@ namespace Backend.Tests
             Assert.Equal(b, reader.ReadBetweenMarkers());
             Assert.Null(reader.ReadBetweenMarkers());
         }
+    
+        [Fact]
+        public void RtspDigestChallengeOfACameraReplyGivesRealmNonceAndFirstQop()
+        {
+            string reply = "RTSP/1.0 401 Unauthorized\r\nCSeq: 2\r\n" +
+                "WWW-Authenticate: Digest realm=\"IP Camera(12345)\", nonce=\"5f1e2d3c\", qop=\"auth,auth-int\"\r\n\r\n";
+            var challenge = new MideDor.DevCon.IPc.Basic.RTP.DigestChallenge8(reply, "rtsp://127.0.0.1/stream1");
+            Assert.Equal("IP Camera(12345)", challenge.Realm);
+            Assert.Equal("5f1e2d3c", challenge.Nonce);
+            Assert.Equal("auth", challenge.Qop);
+            Assert.Null(new MideDor.DevCon.IPc.Basic.RTP.DigestChallenge8("WWW-Authenticate: Digest realm=\"a\", nonce=\"b\"", "x").Qop);
+        }
     }
 }
