@@ -123,5 +123,34 @@ namespace Backend.Tests
             Assert.Equal("auth", challenge.Qop);
             Assert.Null(new MideDor.DevCon.IPc.Basic.RTP.DigestChallenge8("WWW-Authenticate: Digest realm=\"a\", nonce=\"b\"", "x").Qop);
         }
+    
+        [Fact]
+        public void RtpPacketWithCsrcExtensionAndPaddingGivesItsPayload()
+        {
+            byte[] b = {
+                0xB1, 0xE0, 0x01, 0x02,              // V=2, padding, extension, 1 CSRC; marker, PT 96; seq 258
+                0x00, 0x00, 0x10, 0x00,              // timestamp 4096
+                0xDE, 0xAD, 0xBE, 0xEF,              // SSRC
+                0x00, 0x00, 0x00, 0x01,              // CSRC
+                0xAB, 0xAC, 0x00, 0x01, 9, 9, 9, 9,  // extension: profile, 1 word
+                0xFF, 0xD8, 0x42,                    // payload
+                0x00, 0x02 };                        // padding, its last byte the count
+            byte[] framed = new byte[b.Length + 3];
+            Buffer.BlockCopy(b, 0, framed, 3, b.Length);
+
+            RtpPacket p = new RtpPacket(framed, 3, b.Length);
+            Assert.True(p.Marker);
+            Assert.Equal(96, p.PayloadType);
+            Assert.Equal(258, p.SequenceNumber);
+            Assert.Equal(4096u, p.Timestamp);
+            Assert.Equal(0xDEADBEEFu, p.Ssrc);
+            Assert.Equal(0xABAC, p.ExtensionProfile);
+            Assert.Equal(new byte[] { 9, 9, 9, 9 }, p.ExtensionData);
+            Assert.Equal(3 + 24, p.PayloadOffset);
+            Assert.Equal(3, p.PayloadLength);
+
+            b[19] = 0x05; // an extension longer than the packet is refused
+            Assert.ThrowsAny<Exception>(() => new RtpPacket(b, 0, b.Length));
+        }
     }
 }
