@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+
+namespace Gardalor.ClientServer
+{
+    /// <summary>
+    /// The server's raw (HTTP) requests: listens on the given prefixes and hands each request to a new processor
+    /// of the request processors the modules registered, chosen by the first segment of the request's path
+    /// (its RawRequestProcessorRegInfo.RequestName). A processor's constructor parameters are the server's
+    /// services. An unknown request is answered 404.
+    /// </summary>
+    public class ClientServerMgr : IDisposable
+    {
+        private readonly Dictionary<string, RawRequestProcessorRegInfoAttribute> _rawProcessors =
+            new Dictionary<string, RawRequestProcessorRegInfoAttribute>(StringComparer.OrdinalIgnoreCase);
+        private readonly IMcLogger _logger = LoggerFactory.GetLogger("ClientServer");
+        private HttpListener _listener;
+        private IServiceLocator _services;
+        private Thread _listenThread;
+
+        public ClientServerMgr(ProcessorRegistry processors)
+        {
+            foreach (var type in processors.ProcessorTypes)
+            {
+                var regInfo = (RawRequestProcessorRegInfoAttribute)type
+                    .GetCustomAttributes(typeof(RawRequestProcessorRegInfoAttribute), false).FirstOrDefault();
+                if (regInfo != null)
+                    _rawProcessors[regInfo.RequestName ?? string.Empty] = regInfo;
+            }
+        }
+
+        public void Start(IServiceLocator services, params string[] prefixes)
+        {
+            _services = services;
+            _listener = new HttpListener();
+            foreach (var prefix in prefixes)
+                _listener.Prefixes.Add(prefix);
+            _listener.Start();
+            _listenThread = new Thread(Listen) { IsBackground = true, Name = "ClientServerMgr" };
+            _listenThread.Start();
+            _logger.LogInfo("Приём запросов: " + string.Join(", ", prefixes));
+        }
+
+        public void Stop()
+        {
+            var listener = _listener;
+            _listener = null;
+            if (listener != null)
+                listener.Close();
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+
+        private void Listen()
+        {
+            var listener = _listener;
+            while (listener != null && listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    // The listener was stopped.
+                    return;
+                }
+                ThreadPool.QueueUserWorkItem(state => ProcessRawRequest((HttpListenerContext)state), context);
+            }
+        }
+
+        private void ProcessRawRequest(HttpListenerContext context)
+        {
+            try
+            {
+                var requestName = context.Request.Url.AbsolutePath.Trim('/').Split('/')[0];
+                RawRequestProcessorRegInfoAttribute regInfo;
+                if (!_rawProcessors.TryGetValue(requestName, out regInfo))
+                {
+                    context.Response.StatusCode = (int)HttpStatusCode.NotFound;
+                    return;
+                }
+                // Neither the users' authorisation nor the licence is joined to raw requests yet, so a
+                // request that needs either is refused.
+                if (regInfo.NeedAuth || regInfo.NeedLicense)
+                {
+                    context.Response.StatusCode = regInfo.NeedAuth ? (int)HttpStatusCode.Unauthorized : (int)HttpStatusCode.Forbidden;
+                    return;
+                }
+                var processor = CreateProcessor(regInfo.RequestProcessorType);
+                processor.Initialize(context);
+                processor.SendResponse();
+            }
+            catch (Exception ex)
+            {
+                _logger.LogException(ex, "Ошибка при обработке запроса " + context.Request.RawUrl);
+                try
+                {
+                    context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
+                }
+                catch (InvalidOperationException)
+                {
+                    // The answer has been started already.
+                }
+            }
+            finally
+            {
+                context.Response.Close();
+            }
+        }
+
+        private RequestProcessorBase CreateProcessor(Type processorType)
+        {
+            var constructor = processorType.GetConstructors(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                .OrderByDescending(c => c.GetParameters().Length).First();
+            var resolve = typeof(IServiceLocator).GetMethod("Resolve");
+            var arguments = constructor.GetParameters()
+                .Select(p => resolve.MakeGenericMethod(p.ParameterType).Invoke(_services, null)).ToArray();
+            return (RequestProcessorBase)constructor.Invoke(arguments);
+        }
+    }
+}

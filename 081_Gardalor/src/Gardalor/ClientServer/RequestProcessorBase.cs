@@ -1,0 +1,76 @@
+using System.Net;
+using System.Text;
+
+namespace Gardalor.ClientServer
+{
+    /// <summary>
+    /// Processor of one raw (HTTP) request: ClientServerMgr makes a new one for each request and calls
+    /// SendResponse. By default the request is answered as a request with an address only: 200 and no body.
+    /// A processor overrides ProcessRequest or Process, whichever its answer is built in.
+    /// </summary>
+    public class RequestProcessorBase
+    {
+        private HttpListenerContext _context;
+        private IMcLogger _logger;
+
+        internal void Initialize(HttpListenerContext context)
+        {
+            _context = context;
+        }
+
+        protected HttpListenerRequest HttpRequestContext
+        {
+            get { return _context.Request; }
+        }
+
+        protected HttpListenerResponse HttpResponse
+        {
+            get { return _context.Response; }
+        }
+
+        protected IMcLogger LoggerInstance
+        {
+            get { return _logger ?? (_logger = LoggerFactory.GetLogger("ClientServer")); }
+        }
+
+        public virtual void SendResponse()
+        {
+            ProcessRequest();
+        }
+
+        public virtual void ProcessRequest()
+        {
+            Process();
+        }
+
+        public virtual void Process()
+        {
+            DoEmptyRequestProcess();
+        }
+
+        protected void DoEmptyRequestProcess()
+        {
+            HttpResponse.StatusCode = (int)HttpStatusCode.OK;
+            HttpResponse.ContentLength64 = 0;
+        }
+
+        protected void SendResponse(HttpStatusCode statusCode, string text)
+        {
+            WriteText(statusCode, "text/plain", text);
+        }
+
+        protected void WriteResponse(string html)
+        {
+            WriteText(HttpStatusCode.OK, "text/html", html);
+        }
+
+        protected void WriteText(HttpStatusCode statusCode, string contentType, string text)
+        {
+            var bytes = Encoding.UTF8.GetBytes(text);
+            HttpResponse.StatusCode = (int)statusCode;
+            HttpResponse.ContentType = contentType + "; charset=utf-8";
+            HttpResponse.ContentLength64 = bytes.Length;
+            HttpResponse.OutputStream.Write(bytes, 0, bytes.Length);
+        }
+    }
+}
