@@ -1,13 +1,19 @@
 using Gardalor.ClientServer;
+using Gardalor.ClientServer.WebSockets;
 
 /// <summary>
-/// The server's client connections: the raw (HTTP) request manager and the raw request processors it serves.
+/// The server's client connections: the raw (HTTP) request manager and the raw request processors it serves;
+/// the web-socket command processors' registry, their factory and the messages to clients.
 /// </summary>
 public class ConnectionModule : RegistrationModule
 {
 	public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
 	{
+		registry.RegisterInstance<IServiceLocator>(registry);
 		registry.Register<ClientServerMgr, ClientServerMgr>();
+		registry.Register<CommandResponseFactory, ResponseHelperService>();
+		registry.Register<ICommandProcessorsFactory, CommandProcessorsFactory>();
+		registry.Register<ICommandProcessor, CommandProcessorRegistry>();
 	}
 
 	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)

@@ -1,4 +1,8 @@
+using System;
 using System.Net;
+using System.Text;
+using Gardalor.ClientServer.WebSockets;
+using Gardalor.Network.WebSockets;
 using System.Net.Sockets;
 using Gardalor.ClientServer;
 using Xunit;
@@ -22,13 +26,15 @@ namespace Backend.Tests
         {
             public readonly string Url;
             public ClientServerMgr Manager;
+            public IServiceLocator Locator;
 
             public App(int port) { Url = "http://127.0.0.1:" + port + "/"; }
 
             public void Construct(IServiceLocator serviceLocator)
             {
+                Locator = serviceLocator;
                 Manager = serviceLocator.Resolve<ClientServerMgr>();
-                Manager.Start(serviceLocator, Url);
+                Manager.Start(Url);
             }
 
             public void Run(ApplicationTerminator appTerminator) { }
@@ -77,6 +83,37 @@ namespace Backend.Tests
             {
                 run.Stop();
             }
+        }
+            // The web-socket message layer as the ConnectionModule registers it: a command that no registered
+        // processor serves is refused by the command processors' registry, and the error message the server then sends crosses the wire
+        // (64-byte header, JSON payload) with the command's request id and type.
+        [Fact]
+        public void AnUnservedWebSocketCommandIsRefusedAndItsErrorMessageCrossesTheWire()
+        {
+            var app = new App(FreePort());
+            var run = CameraServiceFactory.RunService<RootModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            CommandResponse message;
+            byte[] bytes;
+            var command = new BaseClientCommand { RequestId = Guid.NewGuid(), CommandType = CommandType.KeepAlive };
+            try
+            {
+                var processors = app.Locator.Resolve<ICommandProcessor>();
+                Assert.Throws<CommandProcessorNotFoundException>(() => processors.ProcessCommand(CommandType.KeepAlive, null));
+
+                bytes = WebSocketMessageSerializer.Serialize(app.Locator.Resolve<CommandResponseFactory>().CreateErrorMessage("unknown command", command));
+                message = WebSocketMessageSerializer.Deserialize(bytes);
+            }
+            finally
+            {
+                run.Stop();
+            }
+
+            Assert.Equal(64 + message.PayloadLength, bytes.Length);
+            Assert.Equal(command.RequestId, message.RequestId);
+            Assert.Equal(CommandType.KeepAlive, message.CommandType);
+            Assert.Equal(MessageCode.Error, message.MessageCode);
+            Assert.Equal("{\"error\":{\"message\":\"unknown command\",\"reason\":0}}", Encoding.UTF8.GetString(message.Payload));
         }
     }
 }

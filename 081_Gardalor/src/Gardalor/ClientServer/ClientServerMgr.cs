@@ -19,11 +19,12 @@ namespace Gardalor.ClientServer
             new Dictionary<string, RawRequestProcessorRegInfoAttribute>(StringComparer.OrdinalIgnoreCase);
         private readonly IMcLogger _logger = LoggerFactory.GetLogger("ClientServer");
         private HttpListener _listener;
-        private IServiceLocator _services;
+        private readonly IServiceLocator _services;
         private Thread _listenThread;
 
-        public ClientServerMgr(ProcessorRegistry processors)
+        public ClientServerMgr(ProcessorRegistry processors, IServiceLocator services)
         {
+            _services = services;
             foreach (var type in processors.ProcessorTypes)
             {
                 var regInfo = (RawRequestProcessorRegInfoAttribute)type
@@ -33,9 +34,8 @@ namespace Gardalor.ClientServer
             }
         }
 
-        public void Start(IServiceLocator services, params string[] prefixes)
+        public void Start(params string[] prefixes)
         {
-            _services = services;
             _listener = new HttpListener();
             foreach (var prefix in prefixes)
                 _listener.Prefixes.Add(prefix);

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 namespace Gardalor.Network.WebSockets
 {
-	[CommandTypeAttribute(CommandType.ForceAddClientConnectionsCommand)]
+	[CommandTypeAttribute(CommandType.ForceAddClientConnections)]
 	class ForceAddClientConnectionsCommandProcessor : BaseCommandProcessor<ForceAddClientConnectionsCommand>
 	{
 		private readonly IRemoteClientRegistry _multiServerClientConnectionsCounter;
@@ -27,7 +27,7 @@ namespace Gardalor.Network.WebSockets
 
 			CommandResponse response = new CommandResponse(command.RequestId, command.CommandType, MessageCode.Success);
 
-			await ConnectionController.SendCommandResponseAsync(response);
+			await ConnectionController.SendResponseAsync(response);
 		}
 
 		/// <summary>

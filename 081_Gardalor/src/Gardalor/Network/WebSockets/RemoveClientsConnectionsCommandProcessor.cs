@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 namespace Gardalor.Network.WebSockets
 {
-	[CommandTypeAttribute(CommandType.RemoveClientsConnectionsCommand)]
+	[CommandTypeAttribute(CommandType.RemoveClientsConnections)]
 	class RemoveClientsConnectionsCommandProcessor : BaseCommandProcessor<RemoveClientsConnectionsCommand>
 	{
 		private readonly IRemoteClientRegistry _multiServerClientConnectionsCounter;
@@ -24,7 +24,7 @@ namespace Gardalor.Network.WebSockets
 
 			CommandResponse response = new CommandResponse(command.RequestId, command.CommandType, MessageCode.Success);
 
-			await ConnectionController.SendCommandResponseAsync(response);
+			await ConnectionController.SendResponseAsync(response);
 		}
 	}
 }

@@ -40,7 +40,7 @@ namespace Gardalor.Network.WebSockets.CommandProcessors {
 				_singleServerConnectedClientsInfoStorage.UpdateClientUserName(ConnectionController.ClientId,
 					ConnectionController.CurrentUserCredentials.UserName);
 			var response = CommandResponseFactory.GetResponse(keepAliveCommand);
-			await ConnectionController.WriteCommandResponseAsync(response);
+			await ConnectionController.SendResponseAsync(response);
 		}
 
 		public override void Initialize() {
@@ -68,7 +68,7 @@ namespace Gardalor.Network.WebSockets.CommandProcessors {
 
 		private async Task SendKeepAliveExpiredResponseAsync() {
 			var errorResponse = CommandResponseFactory.GetFailedResponse("keep-alive expired", CommandType.KeepAlive);
-			await ConnectionController.WriteCommandResponseAsync(errorResponse);
+			await ConnectionController.SendResponseAsync(errorResponse);
 		}
 	}
 }

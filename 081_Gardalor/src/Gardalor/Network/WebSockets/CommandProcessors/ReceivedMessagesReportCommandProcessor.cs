@@ -31,7 +31,7 @@ namespace Gardalor.Network.WebSockets.CommandProcessors {
 
             CommandResponse responseCommand = ConstructConnectionStatusResponse(command.RequestId, connectionStatus);
 
-            await ConnectionController.SendAsync(responseCommand);
+            await ConnectionController.SendResponseAsync(responseCommand);
         }
 
         private static CommandResponse ConstructConnectionStatusResponse(Guid requestId, ConnectionOverloadStatus connectionStatus) {

@@ -105,7 +105,7 @@ namespace Gardalor.Network.WebSockets.CommandProcessors
             if (!addResult)
             {
                 var duplicateRequestError = CommandResponseFactory.GetBadRequestCommandErrorResponse("requesting stream already exists", startCommand);
-                await ConnectionController.SendAsync(duplicateRequestError);
+                await ConnectionController.SendResponseAsync(duplicateRequestError);
             }
         }
 
@@ -177,7 +177,7 @@ namespace Gardalor.Network.WebSockets.CommandProcessors
                     _connectionOverloadingController.StartStream(totalCommandKilobytesLength);
                 }
 
-                await ConnectionController.SendAsync(resultClientServerCommand);
+                await ConnectionController.SendResponseAsync(resultClientServerCommand);
             }
         }
 
@@ -377,13 +377,13 @@ namespace Gardalor.Network.WebSockets.CommandProcessors
         private async Task SendForbiddenErrorAsync(Guid requestId)
         {
             var errorCommand = CommandResponseFactory.GetCommandResponse(requestId, CommandType.StartMediaStream);
-            await ConnectionController.SendAsync(errorCommand);
+            await ConnectionController.SendResponseAsync(errorCommand);
         }
 
         private async Task SendStreamNotFoundErrorAsync(Guid requestId)
         {
             var errorCommand = CommandResponseFactory.GetStreamNotFoundCommandErrorResponse(requestId, CommandType.StartMediaStream);
-            await ConnectionController.SendAsync(errorCommand);
+            await ConnectionController.SendResponseAsync(errorCommand);
         }
 
         private DataQueryChannelParams ConvertToQueryParams(Guid requestId, StartMediaStreamParams channelParams)
@@ -421,7 +421,7 @@ namespace Gardalor.Network.WebSockets.CommandProcessors
 
         private async Task RequestReceivedMessagesReportAsync()
         {
-            await ConnectionController.SendAsync(new CommandResponse(Guid.NewGuid(), CommandType.DebugResources, MessageCode.ReceivedMessagesReport));
+            await ConnectionController.SendResponseAsync(new CommandResponse(Guid.NewGuid(), CommandType.DebugResources, MessageCode.ReceivedMessagesReport));
         }
 
         private ServersConfig GetCurrentServersConfig()

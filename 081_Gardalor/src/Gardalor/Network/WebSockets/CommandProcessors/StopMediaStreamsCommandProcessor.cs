@@ -33,7 +33,7 @@ namespace Gardalor.Network.WebSockets.CommandProcessors {
 			// to its stop request.
 			var response = new CommandResponse(stopCommand.RequestId, stopCommand.CommandType, MessageCode.Response, responseBinary);
 
-			await ConnectionController.WriteCommandResponseAsync(response);
+			await ConnectionController.SendResponseAsync(response);
 		}
 	}
 }

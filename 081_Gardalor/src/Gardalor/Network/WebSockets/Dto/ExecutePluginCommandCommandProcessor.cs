@@ -33,12 +33,12 @@ namespace Gardalor.Network.WebSockets.Dto
                     CommandType.ExecutePluginCommand,
                     MessageCode.Success,
                     responseBytes);
-                await ConnectionController.SendCommandResponseAsync(resultCommandResponse);
+                await ConnectionController.SendResponseAsync(resultCommandResponse);
             }
             catch (Exception e)
             {
                 var errorResponse = CommandResponseFactory.CreateErrorMessage(e.Message, commandCommand);
-                await ConnectionController.SendCommandResponseAsync(errorResponse);
+                await ConnectionController.SendResponseAsync(errorResponse);
             }
         }
 

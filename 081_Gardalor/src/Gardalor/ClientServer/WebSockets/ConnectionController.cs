@@ -1,0 +1,18 @@
+using System;
+using System.Net.WebSockets;
+using System.Threading.Tasks;
+
+namespace Gardalor.ClientServer.WebSockets
+{
+    /// <summary>
+    /// A client's web-socket connection as its command processors use it.
+    /// </summary>
+    public interface ConnectionController
+    {
+        Guid GetClientId();
+
+        Task SendResponseAsync(CommandResponse response);
+
+        Task CloseConnectionAsync(WebSocketCloseStatus closeStatus, string statusDescription);
+    }
+}
