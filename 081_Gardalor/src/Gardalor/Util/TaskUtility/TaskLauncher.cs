@@ -1,0 +1,36 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Gardalor.Util.TaskUtility
+{
+    /// <summary>
+    /// Starts work on the thread pool from code that does not wait for it (timers, events): an exception of the
+    /// work is written to the server's log with the caller's message instead of being lost. Long work gets a
+    /// thread of its own.
+    /// </summary>
+    public static class TaskLauncher
+    {
+        public static Task LaunchTask(Func<Task> taskFunc, string errorMessage)
+        {
+            return Task.Run(taskFunc).ContinueWith(
+                task => LogFault(task, errorMessage));
+        }
+
+        public static Task<T> RunLongRunningTaskAsync<T>(Func<T> func)
+        {
+            return Task.Factory.StartNew(func, TaskCreationOptions.LongRunning);
+        }
+
+        public static Task RunLongRunningTaskAsync(Action action, string errorMessage)
+        {
+            return Task.Factory.StartNew(action, TaskCreationOptions.LongRunning).ContinueWith(
+                task => LogFault(task, errorMessage));
+        }
+
+        private static void LogFault(Task task, string errorMessage)
+        {
+            if (task.IsFaulted)
+                LoggerFactory.LogException(task.Exception, errorMessage);
+        }
+    }
+}
