@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Gardalor.Archiving;
 using System.Net;
 using System.Text;
 using Gardalor.ClientServer.WebSockets;
@@ -114,6 +116,33 @@ namespace Backend.Tests
             Assert.Equal(CommandType.KeepAlive, message.CommandType);
             Assert.Equal(MessageCode.Error, message.MessageCode);
             Assert.Equal("{\"error\":{\"message\":\"unknown command\",\"reason\":0}}", Encoding.UTF8.GetString(message.Payload));
+        }
+            // Remote archive intervals: the client's cache of a channel's intervals keeps whole days, joins
+        // what arrives later into what it holds, and keeps each channel apart.
+        [Fact]
+        public void ArchiveIntervalsArriveAsWholeDaysJoinedPerChannel()
+        {
+            var first = Guid.NewGuid();
+            var second = Guid.NewGuid();
+            var day = new DateTime(2026, 3, 2);
+            var store = new ChannelIntervalStore();
+
+            store.AddIntervals(new List<ArchiveDateTimeInterval>
+            {
+                new ArchiveDateTimeInterval(day.AddHours(1), day.AddHours(2), first),
+                new ArchiveDateTimeInterval(day.AddHours(20), day.AddDays(1).AddHours(3), first),
+                new ArchiveDateTimeInterval(day.AddDays(5).AddHours(8), day.AddDays(5).AddHours(9), second),
+            });
+            store.AddIntervals(new List<ArchiveDateTimeInterval>
+            {
+                new ArchiveDateTimeInterval(day.AddDays(1).AddHours(12), day.AddDays(2).AddHours(1), first),
+            });
+
+            var intervals = store.AllIntervals;
+            Assert.Equal(2, intervals.Count);
+            Assert.Equal(new[] { day, day.AddDays(2), day.AddDays(5), day.AddDays(5) },
+                new[] { intervals[0].StartArchiveDateTime, intervals[0].EndArchiveDateTime, intervals[1].StartArchiveDateTime, intervals[1].EndArchiveDateTime });
+            Assert.Equal(new[] { first, second }, new[] { intervals[0].ChannelId, intervals[1].ChannelId });
         }
     }
 }
