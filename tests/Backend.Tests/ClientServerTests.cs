@@ -144,5 +144,21 @@ namespace Backend.Tests
                 new[] { intervals[0].StartArchiveDateTime, intervals[0].EndArchiveDateTime, intervals[1].StartArchiveDateTime, intervals[1].EndArchiveDateTime });
             Assert.Equal(new[] { first, second }, new[] { intervals[0].ChannelId, intervals[1].ChannelId });
         }
+            // Cross-camera tracking, the trajectory between two cameras: the path turns once at a right
+        // angle, and the corner's time splits the interval in proportion to the two legs.
+        [Fact]
+        public void ATrajectoryBetweenCamerasTurnsOnceWithTimeSplitByTheLegs()
+        {
+            var start = new DateTime(2026, 3, 2, 10, 0, 0);
+            var from = new System.Windows.Point(0, 0);
+            var to = new System.Windows.Point(30, 10);
+
+            var elbow = ClientLib.TrajectoryMath.GetElbowPoint(from, to, start, start.AddSeconds(40));
+            Assert.Equal(new System.Windows.Point(0, 10), elbow.Position);
+            Assert.Equal(start.AddSeconds(10), elbow.Time);
+            Assert.Equal(new System.Windows.Point(0, 5), ClientLib.TrajectoryMath.InterpolateOrthogonal(from, to, start, start.AddSeconds(40), start.AddSeconds(5)));
+            // Given the other way round in time, the path is the same.
+            Assert.Equal(new System.Windows.Point(15, 10), ClientLib.TrajectoryMath.InterpolateOrthogonal(to, from, start.AddSeconds(40), start, start.AddSeconds(25)));
+        }
     }
 }

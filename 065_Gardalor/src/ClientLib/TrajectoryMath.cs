@@ -48,7 +48,7 @@ namespace ClientLib
         /// The corner of the right-angle path, with its time chosen so both legs are split in
         /// proportion to their lengths.
         /// </summary>
-        internal static PointTime GetElbowPoint(Point from, Point to, DateTime fromTime, DateTime toTime)
+        internal static TimedPoint GetElbowPoint(Point from, Point to, DateTime fromTime, DateTime toTime)
         {
             double dx = Math.Abs(from.X - to.X);
             double dy = Math.Abs(from.Y - to.Y);
@@ -83,7 +83,7 @@ namespace ClientLib
                 // duration, matching leg 30 out of 40. Milliseconds are truncated to int.
                 elbowTime = fromTime + TimeSpan.FromMilliseconds((int)(ratio * duration.TotalMilliseconds / (ratio + 1)));
             }
-            return new PointTime { Point = elbow, Time = elbowTime };
+            return new TimedPoint { Position = elbow, Time = elbowTime };
         }
 
         internal static Point InterpolateOrthogonal(Point from, Point to, DateTime fromTime, DateTime toTime, DateTime atTime)
@@ -100,14 +100,14 @@ namespace ClientLib
                 toTime = swapTime;
             }
             Point result;
-            PointTime elbow = GetElbowPoint(from, to, fromTime, toTime);
+            TimedPoint elbow = GetElbowPoint(from, to, fromTime, toTime);
             if (atTime < elbow.Time)
             {
-                result = InterpolateLinear(from, elbow.Point, fromTime, elbow.Time, atTime);
+                result = InterpolateLinear(from, elbow.Position, fromTime, elbow.Time, atTime);
             }
             else
             {
-                result = InterpolateLinear(elbow.Point, to, elbow.Time, toTime, atTime);
+                result = InterpolateLinear(elbow.Position, to, elbow.Time, toTime, atTime);
             }
             return result;
         }
