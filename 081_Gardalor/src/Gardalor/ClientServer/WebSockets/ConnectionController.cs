@@ -11,6 +11,8 @@ namespace Gardalor.ClientServer.WebSockets
     {
         Guid GetClientId();
 
+        AuthInfo GetAuthInfo();
+
         Task SendResponseAsync(CommandResponse response);
 
         Task CloseConnectionAsync(WebSocketCloseStatus closeStatus, string statusDescription);
