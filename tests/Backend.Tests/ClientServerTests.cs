@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Gardalor;
 using Gardalor.Archiving;
 using System.Net;
 using System.Text;
@@ -159,6 +161,36 @@ namespace Backend.Tests
             Assert.Equal(new System.Windows.Point(0, 5), ClientLib.TrajectoryMath.InterpolateOrthogonal(from, to, start, start.AddSeconds(40), start.AddSeconds(5)));
             // Given the other way round in time, the path is the same.
             Assert.Equal(new System.Windows.Point(15, 10), ClientLib.TrajectoryMath.InterpolateOrthogonal(to, from, start.AddSeconds(40), start, start.AddSeconds(25)));
+        }
+            // Real-time frames to RTSP clients: a frame's H.264 units are split at their start codes and put
+        // into RTP packets, a large unit as FU-A fragments (start, middle, end; the marker on the last),
+        // the sequence number advancing per packet; once the packets are sent and let go, every byte
+        // goes back to the memory manager.
+        [Fact]
+        public void AnH264FrameBecomesRtpPacketsAndGivesItsMemoryBack()
+        {
+            var memory = new BytesMemoryManager(1 << 20, 4096);
+            var frame = new byte[] { 0, 0, 0, 1, 0x67, 1, 2, 3, 0, 0, 0, 1, 0x65 }.Concat(Enumerable.Repeat((byte)7, 3000)).ToArray();
+            ushort sequenceNumber = 100;
+            var packets = new List<RtpPacket>();
+            using (var frameBytes = memory.CreateReferencedBytesFrom(frame))
+            using (var units = BytesReferencer.SplitNalUnits(frameBytes, true))
+            {
+                Assert.Equal(new[] { 4, 3001 }, units.Select(u => u.Length).ToArray());
+                foreach (var unit in units)
+                    using (var unitPackets = FuaRtpPacketizer.PacketizeFragmented(memory, unit, ref sequenceNumber, 9000))
+                        packets.AddRange(unitPackets.Select(p => (RtpPacket)p.CreateReferencedCopy()));
+            }
+
+            Assert.Equal(104, sequenceNumber);
+            Assert.Equal(new ushort[] { 100, 101, 102, 103 }, packets.Select(p => p.SequenceNumber).ToArray());
+            Assert.Equal(new[] { 4, 1442, 1442, 122 }, packets.Select(p => p.Payload.Length).ToArray());
+            Assert.Equal(new byte[] { 0x85, 0x05, 0x45 }, packets.Skip(1).Select(p => p.Payload[1]).ToArray());
+            Assert.All(packets.Skip(1), p => Assert.Equal(0x7C, p.Payload[0]));
+            Assert.Equal(new[] { true, false, false, true }, packets.Select(p => p.Marker).ToArray());
+
+            packets.ForEach(p => p.Dispose());
+            Assert.Equal(0, memory.BytesInUse);
         }
     }
 }
