@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace Gardalor
 {
@@ -8,11 +9,19 @@ namespace Gardalor
 	[Serializable]
 	public class GardalorException : Exception
 	{
+		public GardalorException()
+		{
+		}
+
 		public GardalorException(string message) : base(message)
 		{
 		}
 
 		public GardalorException(string message, Exception inner) : base(message, inner)
+		{
+		}
+
+		protected GardalorException(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
 		}
 	}

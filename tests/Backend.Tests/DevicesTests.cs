@@ -138,7 +138,7 @@ namespace Backend.Tests
             byte[] framed = new byte[b.Length + 3];
             Buffer.BlockCopy(b, 0, framed, 3, b.Length);
 
-            RtpPacket p = new RtpPacket(framed, 3, b.Length);
+            var p = new CameraStreaming.RtpPacket(framed, 3, b.Length);
             Assert.True(p.Marker);
             Assert.Equal(96, p.PayloadType);
             Assert.Equal(258, p.SequenceNumber);
@@ -150,7 +150,7 @@ namespace Backend.Tests
             Assert.Equal(3, p.PayloadLength);
 
             b[19] = 0x05; // an extension longer than the packet is refused
-            Assert.ThrowsAny<Exception>(() => new RtpPacket(b, 0, b.Length));
+            Assert.ThrowsAny<Exception>(() => new CameraStreaming.RtpPacket(b, 0, b.Length));
         }
     }
 }

@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Gardalor;
+using Gardalor.Archiving;
+using System.Net;
+using System.Text;
+using Gardalor.ClientServer.WebSockets;
+using Gardalor.Network.WebSockets;
+using System.Net.Sockets;
+using Gardalor.ClientServer;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // The server's raw (HTTP) requests: the ConnectionModule registers the request manager and its
+    // processors with the server's run; the manager, started on 127.0.0.1, answers each request with the
+    // processor registered for the request's name.
+    public class ClientServerTests
+    {
+        private sealed class RootModule : RegistrationModule
+        {
+            public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
+            {
+                registry.Register<ConnectionModule>();
+            }
+        }
+
+        private sealed class App : IChannelEvents
+        {
+            public readonly string Url;
+            public ClientServerMgr Manager;
+            public IServiceLocator Locator;
+
+            public App(int port) { Url = "http://127.0.0.1:" + port + "/"; }
+
+            public void Construct(IServiceLocator serviceLocator)
+            {
+                Locator = serviceLocator;
+                Manager = serviceLocator.Resolve<ClientServerMgr>();
+                Manager.Start(Url);
+            }
+
+            public void Run(ApplicationTerminator appTerminator) { }
+            public void Release() { Manager.Dispose(); }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static HttpStatusCode Get(string url, out string body)
+        {
+            try
+            {
+                using (var client = new WebClient())
+                    body = client.DownloadString(url);
+                return HttpStatusCode.OK;
+            }
+            catch (WebException e) when (e.Response is HttpWebResponse)
+            {
+                body = null;
+                return ((HttpWebResponse)e.Response).StatusCode;
+            }
+        }
+
+        [Fact]
+        public void RawRequestsOn127001AreAnsweredByTheirRegisteredProcessors()
+        {
+            var app = new App(FreePort());
+            var run = CameraServiceFactory.RunService<RootModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                Assert.Equal(HttpStatusCode.OK, Get(app.Url + "clientaccesspolicy.xml", out var policy));
+                Assert.Contains("<access-policy>", policy);
+                Assert.Equal(HttpStatusCode.OK, Get(app.Url + "session_keep_alive?id=1", out var keepAlive));
+                Assert.Equal("", keepAlive);
+                Assert.Equal(HttpStatusCode.NotFound, Get(app.Url + "nosuchrequest", out _));
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
+            // The web-socket message layer as the ConnectionModule registers it: a command that no registered
+        // processor serves is refused by the command processors' registry, and the error message the server then sends crosses the wire
+        // (64-byte header, JSON payload) with the command's request id and type.
+        [Fact]
+        public void AnUnservedWebSocketCommandIsRefusedAndItsErrorMessageCrossesTheWire()
+        {
+            var app = new App(FreePort());
+            var run = CameraServiceFactory.RunService<RootModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            CommandResponse message;
+            byte[] bytes;
+            var command = new BaseClientCommand { RequestId = Guid.NewGuid(), CommandType = CommandType.KeepAlive };
+            try
+            {
+                var processors = app.Locator.Resolve<ICommandProcessor>();
+                Assert.Throws<CommandProcessorNotFoundException>(() => processors.ProcessCommand(CommandType.KeepAlive, null));
+
+                bytes = WebSocketMessageSerializer.Serialize(app.Locator.Resolve<CommandResponseFactory>().CreateErrorMessage("unknown command", command));
+                message = WebSocketMessageSerializer.Deserialize(bytes);
+            }
+            finally
+            {
+                run.Stop();
+            }
+
+            Assert.Equal(64 + message.PayloadLength, bytes.Length);
+            Assert.Equal(command.RequestId, message.RequestId);
+            Assert.Equal(CommandType.KeepAlive, message.CommandType);
+            Assert.Equal(MessageCode.Error, message.MessageCode);
+            Assert.Equal("{\"error\":{\"message\":\"unknown command\",\"reason\":0}}", Encoding.UTF8.GetString(message.Payload));
+        }
+            // Remote archive intervals: the client's cache of a channel's intervals keeps whole days, joins
+        // what arrives later into what it holds, and keeps each channel apart.
+        [Fact]
+        public void ArchiveIntervalsArriveAsWholeDaysJoinedPerChannel()
+        {
+            var first = Guid.NewGuid();
+            var second = Guid.NewGuid();
+            var day = new DateTime(2026, 3, 2);
+            var store = new ChannelIntervalStore();
+
+            store.AddIntervals(new List<ArchiveDateTimeInterval>
+            {
+                new ArchiveDateTimeInterval(day.AddHours(1), day.AddHours(2), first),
+                new ArchiveDateTimeInterval(day.AddHours(20), day.AddDays(1).AddHours(3), first),
+                new ArchiveDateTimeInterval(day.AddDays(5).AddHours(8), day.AddDays(5).AddHours(9), second),
+            });
+            store.AddIntervals(new List<ArchiveDateTimeInterval>
+            {
+                new ArchiveDateTimeInterval(day.AddDays(1).AddHours(12), day.AddDays(2).AddHours(1), first),
+            });
+
+            var intervals = store.AllIntervals;
+            Assert.Equal(2, intervals.Count);
+            Assert.Equal(new[] { day, day.AddDays(2), day.AddDays(5), day.AddDays(5) },
+                new[] { intervals[0].StartArchiveDateTime, intervals[0].EndArchiveDateTime, intervals[1].StartArchiveDateTime, intervals[1].EndArchiveDateTime });
+            Assert.Equal(new[] { first, second }, new[] { intervals[0].ChannelId, intervals[1].ChannelId });
+        }
+            // Cross-camera tracking, the trajectory between two cameras: the path turns once at a right
+        // angle, and the corner's time splits the interval in proportion to the two legs.
+        [Fact]
+        public void ATrajectoryBetweenCamerasTurnsOnceWithTimeSplitByTheLegs()
+        {
+            var start = new DateTime(2026, 3, 2, 10, 0, 0);
+            var from = new System.Windows.Point(0, 0);
+            var to = new System.Windows.Point(30, 10);
+
+            var elbow = ClientLib.TrajectoryMath.GetElbowPoint(from, to, start, start.AddSeconds(40));
+            Assert.Equal(new System.Windows.Point(0, 10), elbow.Position);
+            Assert.Equal(start.AddSeconds(10), elbow.Time);
+            Assert.Equal(new System.Windows.Point(0, 5), ClientLib.TrajectoryMath.InterpolateOrthogonal(from, to, start, start.AddSeconds(40), start.AddSeconds(5)));
+            // Given the other way round in time, the path is the same.
+            Assert.Equal(new System.Windows.Point(15, 10), ClientLib.TrajectoryMath.InterpolateOrthogonal(to, from, start.AddSeconds(40), start, start.AddSeconds(25)));
+        }
+            // Real-time frames to RTSP clients: a frame's H.264 units are split at their start codes and put
+        // into RTP packets, a large unit as FU-A fragments (start, middle, end; the marker on the last),
+        // the sequence number advancing per packet; once the packets are sent and let go, every byte
+        // goes back to the memory manager.
+        [Fact]
+        public void AnH264FrameBecomesRtpPacketsAndGivesItsMemoryBack()
+        {
+            var memory = new BytesMemoryManager(1 << 20, 4096);
+            var frame = new byte[] { 0, 0, 0, 1, 0x67, 1, 2, 3, 0, 0, 0, 1, 0x65 }.Concat(Enumerable.Repeat((byte)7, 3000)).ToArray();
+            ushort sequenceNumber = 100;
+            var packets = new List<RtpPacket>();
+            using (var frameBytes = memory.CreateReferencedBytesFrom(frame))
+            using (var units = BytesReferencer.SplitNalUnits(frameBytes, true))
+            {
+                Assert.Equal(new[] { 4, 3001 }, units.Select(u => u.Length).ToArray());
+                foreach (var unit in units)
+                    using (var unitPackets = FuaRtpPacketizer.PacketizeFragmented(memory, unit, ref sequenceNumber, 9000))
+                        packets.AddRange(unitPackets.Select(p => (RtpPacket)p.CreateReferencedCopy()));
+            }
+
+            Assert.Equal(104, sequenceNumber);
+            Assert.Equal(new ushort[] { 100, 101, 102, 103 }, packets.Select(p => p.SequenceNumber).ToArray());
+            Assert.Equal(new[] { 4, 1442, 1442, 122 }, packets.Select(p => p.Payload.Length).ToArray());
+            Assert.Equal(new byte[] { 0x85, 0x05, 0x45 }, packets.Skip(1).Select(p => p.Payload[1]).ToArray());
+            Assert.All(packets.Skip(1), p => Assert.Equal(0x7C, p.Payload[0]));
+            Assert.Equal(new[] { true, false, false, true }, packets.Select(p => p.Marker).ToArray());
+
+            packets.ForEach(p => p.Dispose());
+            Assert.Equal(0, memory.BytesInUse);
+        }
+    }
+}
