@@ -133,7 +133,7 @@ public class Edge
         return Start.ToString() + ", " + End.ToString();
     }
 }
-public class Rect
+public class EdgeRectangle
 {
     public readonly Rectangle      Bounds;
     private ArrayList              _edges;
@@ -181,7 +181,7 @@ public class Rect
         set {_id = value;}
     }
 
-    public Rect(Rectangle bounds, int id)
+    public EdgeRectangle(Rectangle bounds, int id)
     {
         _id                         = id;
         Bounds                      = bounds;
@@ -227,7 +227,7 @@ public class Rect
         // The list is replaced, not edited, so split pieces are not split again during this pass.
         _edges = result;
     }
-    public bool                    ShareBorderWith(Rect other)
+    public bool                    ShareBorderWith(EdgeRectangle other)
     {
         // The overlap is taken in place on a copy of Bounds; a zero width or height means the
         // zones only touch or are apart, so nothing is cut.
