@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 
 namespace Gardalor
 {
@@ -6,7 +7,7 @@ namespace Gardalor
 	/// A frame's pixels: rows of Stride bytes (the row may end in padding), BitsPerPixel bits a
 	/// pixel, and the time the frame was taken.
 	/// </summary>
-	public class ImageData
+	public class ImageData : ImageDataBase<byte>
 	{
 		public ImageData(int width, int height, byte[] data, DateTime timestamp, int bitsPerPixel, int stride)
 		{
@@ -22,12 +23,14 @@ namespace Gardalor
 
 		public int Height { get; }
 
-		public byte[] Data { get; }
+		public override byte[] Data { get; }
 
 		public DateTime Timestamp { get; }
 
 		public int BitsPerPixel { get; }
 
 		public int Stride { get; }
+
+		public override Size Size { get { return new Size(Width, Height); } }
 	}
 }

@@ -14,6 +14,13 @@ namespace Gardalor.Analysis
 		Empty = 0,
 		Person = 1,
 		Vehicle = 2,
-		Misc = 3
+		Misc = 3,
+		Any = Unknown,
+		Undefined = Unknown,
+		NONE = Unknown,
+		HUMAN = Person,
+		Human = Person,
+		CAR = Vehicle,
+		Car = Vehicle
 	}
 }

@@ -61,5 +61,10 @@ namespace Gardalor.Util
 		{
 			Thread.Sleep(milliseconds);
 		}
+
+		public static Thread CreateThread(ThreadStart start, string name)
+		{
+			return new Thread(start) { Name = name, IsBackground = true };
+		}
 	}
 }
