@@ -121,7 +121,7 @@ static class ViolationConverter
 /// Maps camera colour names to localisation keys, case-sensitively; unlisted colours give an empty
 /// string and null throws ArgumentNullException.
 /// </summary>
-static class ColorConverter
+static partial class ColorConverter
 {
 	static public string Translate(string type)
 	{

@@ -39,6 +39,11 @@ public static class ErrorLogger
 		GetLogger(CommonLogName).LogException(exception, info);
 	}
 
+	public static void Log(Exception exception, string info)
+	{
+		GetLogger(CommonLogName).LogException(exception, info);
+	}
+
 	public static void Error(Exception exception, string info)
 	{
 		GetLogger(CommonLogName).LogException(exception, info);

@@ -6,6 +6,10 @@ public struct PixelPoint
     public int X;
     public int Y;
 
+    // The column and row under the names the cluster code reads them by.
+    public int _rBUYJuzexCSDTzGfbnhK2HDhG2k { get { return X; } }
+    public int _QyLXSa9FNbHaLaraDJgLiBHvKIk { get { return Y; } }
+
     public PixelPoint(int x, int y)
     {
         X = x;
