@@ -66,7 +66,7 @@ public class ArchiveStore : ArchiveFileBase
           {
             using (MemoryStream ms = new MemoryStream(hdrBuff))
             {
-              header = HeaderSerializer.Deserialize<ArchiveFileHeader>(ms);
+              header = BinarySerializer.Deserialize<ArchiveFileHeader>(ms);
             }
           }
           catch (Exception)
@@ -81,7 +81,7 @@ public class ArchiveStore : ArchiveFileBase
               Array.Copy(hdrBuff, 100, newHdr, 0, newHdr.Length);
               using (MemoryStream ms = new MemoryStream(newHdr))
               {
-                header = HeaderSerializer.Deserialize<ArchiveFileHeader>(ms);
+                header = BinarySerializer.Deserialize<ArchiveFileHeader>(ms);
               }
             }
           }
@@ -109,11 +109,11 @@ public class ArchiveStore : ArchiveFileBase
         fileId = new Guid(btId);
         // The serialized header starts at offset 100, after the 32-byte prefix and its padding.
         file.Position = 100;
-        header = HeaderSerializer.Deserialize<ArchiveFileHeader>(file);
+        header = BinarySerializer.Deserialize<ArchiveFileHeader>(file);
         // Both sidecars are rewritten from the recovered header so the next call takes the fast
         // path.
         MemoryStream ms = new MemoryStream();
-        HeaderSerializer.Serialize(ms, header);
+        BinarySerializer.Serialize(ms, header);
         ArchiveFileHelper.WriteBytes(String.Format("{0}.{1}", fileName, "hdr"), ms.ToArray());
         ArchiveFileHelper.WriteBytes(String.Format("{0}.{1}", fileName, "copy.hdr"), ms.ToArray());
         return true;
@@ -262,10 +262,10 @@ public class ArchiveStore : ArchiveFileBase
           LoggerFactory.LogError("Ошибка при открытии архивного файла для записи.");
           return false;
         }
-        // Preallocates a fixed-size file to FileLength; an existing longer file is cut down to it.
-        if (fixedSize && (WriteStream.Length != FileLength))
+        // Preallocates a fixed-size file to DataSize; an existing longer file is cut down to it.
+        if (fixedSize && (WriteStream.Length != DataSize))
         {
-          WriteStream.SetLength(FileLength);
+          WriteStream.SetLength(DataSize);
         }
         // Writing resumes at the position stored in the header, not at the end of the file.
         if (WriteStream.Position != Header.FilePosition)
@@ -381,7 +381,7 @@ public class ArchiveStore : ArchiveFileBase
         if (buff != null)
         {
           MemoryStream ms = new MemoryStream(buff);
-          Header = HeaderSerializer.Deserialize<ArchiveFileHeader>(ms);
+          Header = BinarySerializer.Deserialize<ArchiveFileHeader>(ms);
           if (Header == null)
             return false;
         }
@@ -416,7 +416,7 @@ public class ArchiveStore : ArchiveFileBase
         Header.Changed = false;
 
         MemoryStream ms = new MemoryStream();
-        HeaderSerializer.Serialize(ms, Header);
+        BinarySerializer.Serialize(ms, Header);
         if (!ArchiveFileHelper.WriteBytes(Path.Combine(
           DirectoryPath, string.Format("{0}.{1}",
             FileName, "hdr")), ms.ToArray()))

@@ -170,6 +170,7 @@ namespace Gardalor
 		Bmp,
 		Full,
 		I,
+		Image,
 		Media,
 		NoFrame,
 		Sound,

@@ -22,5 +22,19 @@ namespace Gardalor.Util
 				return false;
 			}
 		}
+
+		/// <summary>
+		/// The total size in bytes of the folder's files (with recursive, of its subfolders' files too); a missing
+		/// folder gives 0.
+		/// </summary>
+		public static long GetDirectorySize(string path, bool recursive)
+		{
+			if (!Directory.Exists(path))
+				return 0;
+			long size = 0;
+			foreach (string file in Directory.GetFiles(path, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
+				size += new FileInfo(file).Length;
+			return size;
+		}
 	}
 }

@@ -6,8 +6,12 @@ namespace Gardalor.RealTimeFrameProviding
 	/// Which frame of which sequence: a source numbers its frames NumInSeq = 0, 1, 2 ... within a sequence SeqId, and
 	/// starts a new sequence (a new SeqId) where the numbering breaks. Two ids are equal when both parts are.
 	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
 	public struct FrameId : IEquatable<FrameId>
 	{
+		public static readonly FrameId Empty = new FrameId();
+
 		public Guid SeqId;
 		public long NumInSeq;
 

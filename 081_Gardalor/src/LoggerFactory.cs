@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using Gardalor;
+
+/// <summary>
+/// The server's named logs: each name is one file of the server's log folder (Logs beside the program); the
+/// Log* methods write to the server's main log.
+/// </summary>
+public static class LoggerFactory
+{
+    private const string MainLoggerName = "Server";
+
+    private static readonly Lazy<McLogMgr> LogMgr = new Lazy<McLogMgr>(
+        () => new McLogMgr(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs"), MainLoggerName), true);
+
+    public static IMcLogger GetLogger()
+    {
+        return GetLogger(MainLoggerName);
+    }
+
+    /// <summary>A log asked for by a name it was not made under yet is made here.</summary>
+    public static IMcLogger GetLogger(string name)
+    {
+        LogMgr.Value.CreateLogger(name);
+        return LogMgr.Value.GetLogger(name);
+    }
+
+    public static IMcLogger CreateLogger(string name)
+    {
+        return GetLogger(name);
+    }
+
+    public static void LogError(string message)
+    {
+        LogMgr.Value.LogError(message);
+    }
+
+    public static void LogError(Exception exception, string message)
+    {
+        LogMgr.Value.LogException(exception, message);
+    }
+
+    public static void LogException(Exception exception, string message)
+    {
+        LogMgr.Value.LogException(exception, message);
+    }
+
+    public static void LogErrorWithMessage(Exception exception, string message)
+    {
+        LogMgr.Value.LogException(exception, message);
+    }
+}

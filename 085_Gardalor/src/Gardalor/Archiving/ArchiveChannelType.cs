@@ -1,0 +1,15 @@
+namespace Gardalor.Archiving
+{
+    /// <summary>What an archived channel records: its main stream, a reserve or sub stream, a copy, or other.</summary>
+    public enum ArchiveChannelType
+    {
+        Unknown,
+        Main,
+        Reserve,
+        Sd,
+        Dubl,
+        Video,
+        Other,
+        ReservedForFuture,
+    }
+}
