@@ -107,7 +107,7 @@ internal class SyncIntervalTracker : ISyncIntervalTracker
 		}
 		catch (Exception e)
 		{
-			ArchiveLog.Error(e, "usdhduihsudhsu");
+			ArchiveLogs.ErrorLogger.LogException(e, "usdhduihsudhsu");
 		}
 		return result;
 	}
@@ -134,7 +134,7 @@ internal class SyncIntervalTracker : ISyncIntervalTracker
 		}
 		catch (Exception e)
 		{
-			ArchiveLog.Error(e, "kwddkwkdlwkdlk");
+			ArchiveLogs.ErrorLogger.LogException(e, "kwddkwkdlwkdlk");
 		}
 	}
 

@@ -90,6 +90,31 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void ActivityToSyncIsFoundThenDroppedOnceSyncedAndKeptAcrossSaveAndLoad()
+        {
+            var tracker = new SyncIntervalTracker(2000);
+            var finder = new SyncIntervalFinder();
+            foreach (var s in new[] { 0, 1, 3 })
+                tracker.RecordActivity(T(0, s)); // within 2 s of each other: one interval
+
+            // With one interval, nothing is due until twice the margin has passed; then it runs up to a margin before now.
+            Assert.False(finder.TryFindInterval(tracker.GetIntervals(), T(0, 1), 1000, out _));
+            Assert.True(finder.TryFindInterval(tracker.GetIntervals(), T(0, 5), 1000, out var due));
+            Assert.Equal(T(0), due.Start);
+            Assert.Equal(T(0, 4), due.End);
+
+            tracker.RecordActivity(T(0, 5));
+            tracker.RecordActivity(T(0, 6));
+            tracker.MergeInterval(due); // synced: what is left starts where the synced part ended
+
+            var reloaded = new SyncIntervalTracker(2000);
+            reloaded.LoadFromBytes(tracker.SaveToBytes());
+            var left = Assert.Single(reloaded.GetIntervals());
+            Assert.Equal(T(0, 4), left.Start);
+            Assert.Equal(T(0, 6), left.End);
+        }
+
+        [Fact]
         public void ArchiveReadersWaitForAFreeSlotAndTimeOut()
         {
             var locker = new ULocker(new SemaphoreOptions { Enable = true, MaxReadCount = 1, TimeOutMs = 50 });

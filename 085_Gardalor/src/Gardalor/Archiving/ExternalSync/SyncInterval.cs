@@ -7,7 +7,7 @@ namespace Gardalor.Archiving.ExternalSync
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
-	public class SyncInterval : IArchiveTimeRange
+	public class SyncInterval : ISyncInterval
 	{
 		#region public
 		public DateTime Start { get; set; }
