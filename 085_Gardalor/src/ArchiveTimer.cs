@@ -26,13 +26,13 @@ class ArchiveTimer : IPathRegistry
         }
     }
 
-    public void StartDelay(string locationName = "")
+    public void RegisterPath(string locationName = "")
     {
         _lastTick = Environment.TickCount;
     }
 
     /// <summary>
-    /// Logs only when elapsed time since StartDelay exceeds the threshold. TickCount subtraction
+    /// Logs only when elapsed time since RegisterPath exceeds the threshold. TickCount subtraction
     /// stays correct across its wraparound for intervals under about 24.8 days.
     /// </summary>
     public void UnregisterPath(string locationName)

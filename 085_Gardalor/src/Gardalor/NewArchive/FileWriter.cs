@@ -96,13 +96,13 @@ namespace Gardalor.NewArchive
 				}
 				WritingResult currentFileSize;
 				var timer = new ArchiveTimer(1500);
-				timer.StartLog("");
+				timer.RegisterPath("");
 				// The chunk is built with the current and previous offsets so it can refer back to
 				// the chunk before it.
 				using (var buffer = VideoPrimitivesHelpers.CreateFileMediaChunk(metaWithVideoData, _currentFileSize, _previousFileSize, _bytesStore))
 				{
 					timer.UnregisterPath("MediaHeaderUtils.GetMediaHeaderAndPayloadBytes");
-					timer.StartLog("");
+					timer.RegisterPath("");
 					var hasSpaceToWriteBytes = HasSpaceToWriteBytes(buffer.Length);
 					timer.UnregisterPath("HasSpaceToWriteBytes ");
 					// When the chunk does not fit, the writer is finished and links are published;
@@ -111,7 +111,7 @@ namespace Gardalor.NewArchive
 					{
 						_isFinished = true;
 						CloseFileForWriting();
-						timer.StartLog("");
+						timer.RegisterPath("");
 						DisposeResources();
 						timer.UnregisterPath("CloseFileForWriting()");
 						return new WritingResult(WritingStatuses.FileAlreadyClosedForWriting);
@@ -119,12 +119,12 @@ namespace Gardalor.NewArchive
 					// The result records the offset where this chunk starts and its length.
 					currentFileSize = new WritingResult(WritingStatuses.Success, new ArchiveHeader(_currentFileSize, buffer.Length, source.Record.Descriptor));
 					var previousFileSize = _currentFileSize;
-					timer.StartLog("");
+					timer.RegisterPath("");
 					_currentFileSize = WriteSegment(buffer.Buffer, buffer.Offset, buffer.Length);
 					timer.UnregisterPath("WriteMediaHeaderAndPayload");
 					_previousFileSize = previousFileSize;
 				}
-				timer.StartLog("");
+				timer.RegisterPath("");
 				// _previousFileSize now holds the start offset of the chunk just written.
 				_writeHistory.RecordWrite(header1.IsKeyFrame(), lastUpdate, _previousFileSize);
 				// Links are published again at least every 1000 ms while writing continues.

@@ -26,7 +26,7 @@ namespace Gardalor.NewArchive
 		public void ReadMediaContainer(MediaChunk chunk)
 		{
 			var timer = new ArchiveTimer(1500);
-			timer.StartLog("");
+			timer.RegisterPath("");
 			var container = ResolveReader(chunk.StorageSpaceGuid);
 			timer.UnregisterPath("ArchiveWriterReadingBase.GetMediaContainer");
 			container.Attach(chunk);
