@@ -6,7 +6,7 @@ using Gardalor.Util;
 /// Keeps the server running only while a client app's mutex exists. It terminates with code 0 once
 /// an embedded server appears or no client remains.
 /// </summary>
-class EmbeddedServerWatchdog : HostedServiceBase
+class EmbeddedServerWatchdog : IChannelEvents
 {
     private ServerInstance serverInstance;
     private ServerLauncher serverLauncher;
@@ -15,12 +15,12 @@ class EmbeddedServerWatchdog : HostedServiceBase
     private const string AppMutexName = "Global\\DecodingServerEmbeddedMutex";
     private const string AppClientMutexName = "DecodingClientAppMutex";
 
-    public void Construct(IServiceContainer serviceContainer)
+    public void Construct(IServiceLocator serviceContainer)
     {
         this.serverLauncher = serviceContainer.Resolve<ServerLauncher>();
     }
 
-    public void Run(IApplicationTerminator appTerminator)
+    public void Run(ApplicationTerminator appTerminator)
     {
         this.serverInstance = this.serverLauncher.StartServer();
         // Run blocks in this loop until it terminates the app or Release cancels.
@@ -34,7 +34,7 @@ class EmbeddedServerWatchdog : HostedServiceBase
         this.serverInstance?.Dispose();
     }
 
-    private void WatchForShutdown(IApplicationTerminator appTerminator)
+    private void WatchForShutdown(ApplicationTerminator appTerminator)
     {
         while (!this.cancellationSource.Token.IsCancellationRequested)
         {

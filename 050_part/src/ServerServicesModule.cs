@@ -1,17 +1,17 @@
 using Gardalor.Config;
 
-class ServerServicesModule : ContainerModuleBase
+class ServerServicesModule : RegistrationModule
 {
-    public override void RegisterModules(ComponentRegistry registry, LoadContext context)
+    public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
     {
-        registry.RegisterModule<DecodingModule>();
-        registry.RegisterModule<CachingModule>();
-        registry.RegisterModule<ManagersModule>();
-        registry.RegisterModule<CommonConfigModule<CommonConfigHolder>>();
-        registry.RegisterModule<AccountsModule>();
+        registry.Register<DecodingModule>();
+        registry.Register<CachingModule>();
+        registry.Register<ManagersModule>();
+        registry.Register<CommonConfigModule<CommonConfigHolder>>();
+        registry.Register<AccountsModule>();
     }
 
-    public override void RegisterDecoders(HandlerRegistry registry, LoadContext context)
+    public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
     {
         // Handler and message pairing are registered together for decode requests.
         registry.RegisterHandler<IRequestHandler>(new DecodeRequestHandler());
