@@ -161,6 +161,27 @@ namespace Backend.Tests
             }
         }
 
+        private static short[] DecodeIma(IMADecoder decoder, params byte[] bytes)
+        {
+            var frame = new IMAFrame(ByteArrayFactory.Create(bytes), 8000, 4, 1, Gardalor.Frames.Sound.GBitOrder.LittleEndian);
+            frame.SetInput(KnownFrameDecodings.BmpFrameDecoding, decoder);
+            Assert.Equal(DecodeStatus.Success, frame.Decode(KnownFrameDecodings.BmpFrameDecoding));
+            var pcm = (byte[])frame.DecodedItem;
+            var samples = new short[pcm.Length / 2];
+            Buffer.BlockCopy(pcm, 0, samples, 0, pcm.Length);
+            return samples;
+        }
+
+        // A camera's IMA ADPCM sound is one stream: the decoder's predictor and step carry on from frame to frame
+        // (a fresh decoder would put out 0, 0 for the second frame); low 4 bits first in LittleEndian order.
+        [Fact]
+        public void ImaSoundFramesAreDecodedAsOneStream()
+        {
+            var decoder = new IMADecoder(new IMAFormat(1, Gardalor.Frames.Sound.GBitOrder.LittleEndian));
+            Assert.Equal(new short[] { 11, 13, 12, 13 }, DecodeIma(decoder, 0x07, 0x08));
+            Assert.Equal(new short[] { 14, 15 }, DecodeIma(decoder, 0x00));
+        }
+
         private static byte[] ReadFrame(IFrameReader reader)
         {
             using (var frame = reader.ReadFrame(1000, CancellationToken.None))
