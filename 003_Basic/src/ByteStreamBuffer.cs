@@ -95,7 +95,7 @@ public class ByteStreamBuffer {
     /// Returns the same instance every time, pointing at the internal array. The next Append
     /// overwrites those bytes, so consume the chunk first.
     /// </summary>
-    public ByteDataChunk GetByteDataChunk() {
+    public ByteDataChunk GetChunk() {
         _byteDataChunk.BeginOffset = 0;
         _byteDataChunk.Length      = _length;
         _length                    = 0;

@@ -91,7 +91,7 @@ public class H264FrameBuilder
 	protected bool TryReadSliceHeader(byte[] buffer, int offset, int count)
 	{
 		this._bitReader.Buffer = buffer;
-		this._bitReader.ByteOffset = offset + 1;
+		this._bitReader.Offset = offset + 1;
 		this._bitReader.Count = count;
 		this._bitReader.BitPosition = 0;
 		this._sliceType = -1;
@@ -306,7 +306,7 @@ public class H264FrameBuilder
 				}
 				// The SPS id follows the header byte and three fixed bytes, which is why at least
 				// five bytes are needed.
-				this._bitReader.ByteOffset = offset + 4;
+				this._bitReader.Offset = offset + 4;
 				int num3 = this._bitReader.ReadUnsignedExpGolomb();
 				if (num3 == -1)
 				{
@@ -322,7 +322,7 @@ public class H264FrameBuilder
 				{
 					return;
 				}
-				this._bitReader.ByteOffset = offset + 1;
+				this._bitReader.Offset = offset + 1;
 				int num4 = this._bitReader.ReadUnsignedExpGolomb();
 				if (num4 == -1)
 				{
@@ -434,7 +434,7 @@ public class H264FrameBuilder
 
 	private readonly ByteStreamBuffer _frameBuffer = new ByteStreamBuffer(10);
 
-	private readonly BitReader _bitReader = new BitReader(new PassThroughContext());
+	private readonly BitReader _bitReader = new BitReader(new IdentityBitSource());
 
 	private readonly NalChunkSplitter _chunkSplitter = new NalChunkSplitter();
 }

@@ -107,6 +107,6 @@ internal class NalChunkSplitter
 	public void ResetFragmentState ()
 	{
 		_waitingForStart = true;
-		_fragmentBuffer.Reset();
+		_fragmentBuffer.Clear();
 	}
 }

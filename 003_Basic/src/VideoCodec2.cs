@@ -12,7 +12,7 @@ using Gardalor.Config;
 [XmlInclude(typeof(H264VideoCodec))]
 [XmlInclude(typeof(PlainVideoCodec))]
 [XmlInclude(typeof(JpegVideoCodec))]
-public abstract class VideoCodec2 : MediaCodecBase
+public abstract class VideoCodec2 : BaseStreamingCodecOptions
 {
     /// <summary>
     /// Maps a stream format to its codec; useNalUnitValidation affects only H.264 and

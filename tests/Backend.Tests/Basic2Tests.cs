@@ -1,0 +1,42 @@
+using Gardalor;
+using Gardalor.Frames.Video;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class Basic2Tests
+    {
+        [Fact]
+        public void AnnexBStreamIsSplitIntoNalUnitsAndGivesAKeyFrame()
+        {
+            // SPS (id 0), PPS (id 0, SPS 0) and an IDR slice (first_mb 0, slice_type 7 = I), each
+            // behind a four-byte start code, as a camera sends an H.264 elementary stream.
+            byte[] sps = { 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0 };
+            byte[] pps = { 0x68, 0xCE, 0x38, 0x80 };
+            byte[] idr = { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x00, 0x00, 0x00, 0x01, 0x65, 0x11 };
+            byte[] stream = Concat(new byte[] { 9, 9 }, H264FrameBuilder.StartCode, sps, H264FrameBuilder.StartCode, pps,
+                H264FrameBuilder.StartCode, idr);
+
+            using (var memory = new BytesMemoryManager(1 << 20, 4096))
+            {
+                var builder = new H264FrameBuilder(memory);
+                builder.ProcessNalUnit(stream, 0, stream.Length);
+                var frame = builder.GetNextFrame();
+
+                var key = Assert.IsType<RawH264IFrame>(frame);
+                // The parameter sets are kept with their start codes; the slice runs to the end of the
+                // block (a slice ends the search, so the second slice stays in it).
+                Assert.Equal(Concat(H264FrameBuilder.StartCode, sps, H264FrameBuilder.StartCode, pps), key.SpecInitData);
+                Assert.Equal(4 + idr.Length, key.UndecodedRefData.Length);
+                Assert.Null(builder.GetNextFrame());
+            }
+        }
+
+        private static byte[] Concat(params byte[][] parts)
+        {
+            var all = new System.Collections.Generic.List<byte>();
+            foreach (var p in parts) all.AddRange(p);
+            return all.ToArray();
+        }
+    }
+}
