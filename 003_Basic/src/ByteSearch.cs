@@ -23,4 +23,21 @@ public static class ByteSearch
 
     public static bool IsZeroed(byte[] array, int offset, int count)
         => ByteArrayExtentions.IsZeroArray(array, offset, count);
+
+    /// <summary>
+    /// A stretch of a caller's buffer (not a copy): the parsers queue these until a frame is built.
+    /// </summary>
+    public struct FrameChunk
+    {
+        public readonly byte[] Buffer;
+        public readonly int Offset;
+        public readonly int Size;
+
+        public FrameChunk(byte[] buffer, int offset, int size)
+        {
+            Buffer = buffer;
+            Offset = offset;
+            Size = size;
+        }
+    }
 }

@@ -32,6 +32,33 @@ namespace Backend.Tests
             }
         }
 
+        [Fact]
+        public void Mpeg4StreamIsSplitAtStartCodesAndGivesAKeyFrameWithItsHeaders()
+        {
+            // Visual object sequence, visual object and VOL headers, then an I-VOP (coding type 00),
+            // one block as the decoder hands it to the stream parser.
+            byte[] vos = { 0, 0, 1, 0xB0, 0xF5 };
+            byte[] vo = { 0, 0, 1, 0xB5, 0x09 };
+            byte[] vol = { 0, 0, 1, 0x20, 0x08, 0xC8, 0x0D };
+            byte[] vop = { 0, 0, 1, 0xB6, 0x10, 0x60, 0x51, 0x82 };
+            byte[] block = Concat(vos, vo, vol, vop);
+
+            using (var memory = new BytesMemoryManager(1 << 20, 4096))
+            {
+                var frameParser = new Mpeg4FrameParser(memory);
+                var frames = new System.Collections.Generic.List<RawMPEG4Frame>();
+                new Mpeg4StreamParser().SafeCall((b, o, c) =>
+                {
+                    var f = frameParser.Parse(b, o, c);
+                    if (f != null) frames.Add(f);
+                }, block, 0, block.Length);
+
+                var key = Assert.IsType<RawMPEG4IFrame>(Assert.Single(frames));
+                Assert.Equal(Concat(vos, vo, vol), key.SpecInitData);
+                Assert.Equal(block.Length, key.UndecodedRefData.Length);
+            }
+        }
+
         private static byte[] Concat(params byte[][] parts)
         {
             var all = new System.Collections.Generic.List<byte>();

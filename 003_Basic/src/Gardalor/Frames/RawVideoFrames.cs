@@ -84,4 +84,31 @@ namespace Gardalor.Frames.Video
 
         public override H264_FrameTypes FrameType => H264_FrameTypes.B;
     }
+
+    /// <summary>An MPEG-4 Part 2 frame: the VOP with its start code (and, for a key frame, the headers before it).</summary>
+    public abstract class RawMPEG4Frame : RawVideoFrame
+    {
+        protected RawMPEG4Frame(IReferencedBytes undecodedRefData)
+            : base(undecodedRefData)
+        {
+        }
+    }
+
+    /// <summary>An MPEG-4 key frame; it carries the VOS, VO and VOL headers a decoder starts from.</summary>
+    public class RawMPEG4IFrame : RawMPEG4Frame
+    {
+        public RawMPEG4IFrame(IReferencedBytes undecodedRefData, byte[] headers)
+            : base(undecodedRefData)
+        {
+            SpecInitData = headers;
+        }
+    }
+
+    public class RawMPEG4PFrame : RawMPEG4Frame
+    {
+        public RawMPEG4PFrame(IReferencedBytes undecodedRefData)
+            : base(undecodedRefData)
+        {
+        }
+    }
 }
