@@ -33,6 +33,33 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void RtpFuAFragmentsAreJoinedIntoOneSlice()
+        {
+            using (var memory = new BytesMemoryManager(1 << 20, 4096))
+            {
+                var builder = new H264FrameBuilder(memory);
+                // Single-NAL RTP payloads: SPS, PPS; then an IDR slice in two FU-A packets
+                // (indicator NRI 3 type 28; headers S+type 5, E+type 5).
+                foreach (var payload in new[]
+                {
+                    new byte[] { 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0 },
+                    new byte[] { 0x68, 0xCE, 0x38, 0x80 },
+                    new byte[] { 0x7C, 0x85, 0x88, 0x84, 0x00 },
+                    new byte[] { 0x7C, 0x45, 0x33, 0xFF },
+                })
+                {
+                    builder.ProcessNalUnit(payload, 0, payload.Length);
+                }
+
+                var key = Assert.IsType<RawH264IFrame>(builder.GetNextFrame());
+                var data = key.UndecodedRefData;
+                var bytes = new byte[data.Length];
+                System.Buffer.BlockCopy(data.Buffer, data.Offset, bytes, 0, data.Length);
+                Assert.Equal(new byte[] { 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF }, bytes);
+            }
+        }
+
+        [Fact]
         public void Mpeg4StreamIsSplitAtStartCodesAndGivesAKeyFrameWithItsHeaders()
         {
             // Visual object sequence, visual object and VOL headers, then an I-VOP (coding type 00),
