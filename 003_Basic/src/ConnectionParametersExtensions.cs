@@ -11,7 +11,7 @@ public static class ConnectionParametersExtensions
     public static string GetIpAddress(this ConnectionParameters connectionParameters)
     {
         // Takes the host part of Address.
-        return AddressParser.GetIpAddress(connectionParameters.Address);
+        return AddressParser.GetIpAddress(connectionParameters.Address, null);
     }
 
     /// <summary> Извлечь из свойства Address сетевой порт. </summary>

@@ -1,0 +1,41 @@
+using System.Net.Sockets;
+
+namespace Gardalor.IpDevices.NetworkPorts
+{
+    /// <summary>
+    /// A network port a device type is reached on, as the device type registers it: the key its value is kept
+    /// under in a channel's ExternalNetworkPortStorage, the default value, the localization keys of its name and
+    /// comment, its kind and protocol.
+    /// </summary>
+    public class ExternalNetworkPortDescriptor
+    {
+        public ExternalNetworkPortDescriptor(int portKey, int defaultPortValue, string nameKey, string commentKey,
+            NetworkPortType portType, ProtocolType protocolType)
+        {
+            PortKey = portKey;
+            DefaultPortValue = defaultPortValue;
+            NameKey = nameKey;
+            CommentKey = commentKey;
+            PortType = portType;
+            ProtocolType = protocolType;
+        }
+
+        public int PortKey { get; }
+
+        public int DefaultPortValue { get; }
+
+        public string NameKey { get; }
+
+        public string CommentKey { get; }
+
+        public NetworkPortType PortType { get; }
+
+        public ProtocolType ProtocolType { get; }
+    }
+
+    /// <summary>The kind of a device's network port.</summary>
+    public enum NetworkPortType
+    {
+        Tcp = 1,
+    }
+}
