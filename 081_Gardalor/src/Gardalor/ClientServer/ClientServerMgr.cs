@@ -12,12 +12,16 @@ namespace Gardalor.ClientServer
     /// of the request processors the modules registered, chosen by the first segment of the request's path
     /// (its RawRequestProcessorRegInfo.RequestName). A processor's constructor parameters are the server's
     /// services. An unknown request is answered 404.
+    /// A binary request (a ServerRequest, BinarySerializer's bytes POSTed to the root path) goes to a new processor
+    /// of those registered with RequestProcessorRegInfo whose request type it is; the answer's body is the
+    /// processor's objects serialized one after another, or, with status 500, the exception it ended in.
     /// </summary>
     public class ClientServerMgr : IDisposable
     {
         private readonly Dictionary<string, RawRequestProcessorRegInfoAttribute> _rawProcessors =
             new Dictionary<string, RawRequestProcessorRegInfoAttribute>(StringComparer.OrdinalIgnoreCase);
         private readonly IMcLogger _logger = LoggerFactory.GetLogger("ClientServer");
+        private readonly Dictionary<Type, Type> _requestProcessors = new Dictionary<Type, Type>();
         private HttpListener _listener;
         private readonly IServiceLocator _services;
         private Thread _listenThread;
@@ -31,6 +35,9 @@ namespace Gardalor.ClientServer
                     .GetCustomAttributes(typeof(RawRequestProcessorRegInfoAttribute), false).FirstOrDefault();
                 if (regInfo != null)
                     _rawProcessors[regInfo.RequestName ?? string.Empty] = regInfo;
+                var requestType = GetRequestType(type);
+                if (requestType != null && !type.IsAbstract)
+                    _requestProcessors[requestType] = type;
             }
         }
 
@@ -82,6 +89,11 @@ namespace Gardalor.ClientServer
             try
             {
                 var requestName = context.Request.Url.AbsolutePath.Trim('/').Split('/')[0];
+                if (requestName.Length == 0 && context.Request.HttpMethod == "POST")
+                {
+                    ProcessServerRequest(context);
+                    return;
+                }
                 RawRequestProcessorRegInfoAttribute regInfo;
                 if (!_rawProcessors.TryGetValue(requestName, out regInfo))
                 {
@@ -117,14 +129,73 @@ namespace Gardalor.ClientServer
             }
         }
 
+        private static Type GetRequestType(Type processorType)
+        {
+            for (var type = processorType; type != null; type = type.BaseType)
+                if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(RequestProcessor<>)
+                        || type.GetGenericTypeDefinition() == typeof(StreamedRequestProcessor<,>)))
+                    return type.GetGenericArguments()[0];
+            return null;
+        }
+
+        private void ProcessServerRequest(HttpListenerContext context)
+        {
+            var request = (ServerRequest)BinarySerializer.DeserializeSafe(ReadAll(context.Request.InputStream));
+            Type processorType;
+            if (!_requestProcessors.TryGetValue(request.GetType(), out processorType))
+            {
+                context.Response.StatusCode = (int)HttpStatusCode.NotFound;
+                return;
+            }
+            var regInfo = (RequestProcessorRegInfoAttribute)processorType
+                .GetCustomAttributes(typeof(RequestProcessorRegInfoAttribute), true).FirstOrDefault();
+            // As with raw requests, the users' authorisation and the licence are not joined yet: a request
+            // whose processor needs either is refused.
+            if (regInfo == null || regInfo.NeedAuth || regInfo.NeedLicense)
+            {
+                context.Response.StatusCode = regInfo != null && regInfo.NeedLicense && !regInfo.NeedAuth
+                    ? (int)HttpStatusCode.Forbidden : (int)HttpStatusCode.Unauthorized;
+                return;
+            }
+            IList<object> answer;
+            try
+            {
+                answer = ((IServerRequestProcessor)CreateInstance(processorType)).Process(request);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogException(ex, "Ошибка при обработке запроса " + request.GetType().Name);
+                context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
+                BinarySerializer.Serialize(context.Response.OutputStream, ex);
+                return;
+            }
+            context.Response.ContentType = "application/octet-stream";
+            foreach (var item in answer)
+                BinarySerializer.Serialize(context.Response.OutputStream, item);
+        }
+
+        private static byte[] ReadAll(System.IO.Stream stream)
+        {
+            using (var bytes = new System.IO.MemoryStream())
+            {
+                stream.CopyTo(bytes);
+                return bytes.ToArray();
+            }
+        }
+
         private RequestProcessorBase CreateProcessor(Type processorType)
+        {
+            return (RequestProcessorBase)CreateInstance(processorType);
+        }
+
+        private object CreateInstance(Type processorType)
         {
             var constructor = processorType.GetConstructors(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
                 .OrderByDescending(c => c.GetParameters().Length).First();
             var resolve = typeof(IServiceLocator).GetMethod("Resolve");
             var arguments = constructor.GetParameters()
                 .Select(p => resolve.MakeGenericMethod(p.ParameterType).Invoke(_services, null)).ToArray();
-            return (RequestProcessorBase)constructor.Invoke(arguments);
+            return constructor.Invoke(arguments);
         }
     }
 }

@@ -1,0 +1,64 @@
+using System;
+
+namespace Gardalor.ClientServer
+{
+    /// <summary>
+    /// A binary request to a server: the server's addresses, the requester's credentials and how many times the
+    /// request has been passed on from server to server (Lifetime). It crosses the wire serialized whole
+    /// (BinarySerializer) and is answered by the processor registered for its type.
+    /// </summary>
+    [Serializable]
+    [GardalorSerializable]
+    public abstract class ServerRequest
+    {
+        private string _localUrl;
+        private string _externalUrl;
+
+        protected ServerRequest(ServerUrls serverUrls, AuthInfo authInfo)
+        {
+            SetServerUrls(serverUrls);
+            AuthInfo = authInfo;
+            TimeoutMs = DefaultTimeoutMs;
+        }
+
+        public const int DefaultTimeoutMs = 30000;
+
+        public AuthInfo AuthInfo { get; set; }
+
+        public int Lifetime { get; set; }
+
+        public int TimeoutMs { get; set; }
+
+        public ServerUrls ServerUrls
+        {
+            get { return new ServerUrls(_localUrl, _externalUrl); }
+        }
+
+        public string ServerUrl
+        {
+            get { return _localUrl ?? _externalUrl; }
+        }
+
+        public void SetServerUrls(ServerUrls serverUrls)
+        {
+            _localUrl = serverUrls == null ? null : serverUrls.LocalUrl;
+            _externalUrl = serverUrls == null ? null : serverUrls.ExternalUrl;
+        }
+
+        public T CloneRequest<T>() where T : ServerRequest
+        {
+            return (T)BinarySerializer.DeepClone(this);
+        }
+    }
+
+    /// <summary>A request that orders something done and is answered with no data.</summary>
+    [Serializable]
+    [GardalorSerializable]
+    public abstract class CommandRequest : ServerRequest
+    {
+        protected CommandRequest(ServerUrls serverUrls, AuthInfo authInfo)
+            : base(serverUrls, authInfo)
+        {
+        }
+    }
+}

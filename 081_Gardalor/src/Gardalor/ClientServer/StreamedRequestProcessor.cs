@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using CommonTools.DataQueue;
+
+namespace Gardalor.ClientServer
+{
+    /// <summary>
+    /// The processor of a request answered with data: after _Initialize and a successful _ValidateRequestSafe,
+    /// _PrepareDataForSending is called until the work is done (_WorkDone), and what it put into the queue
+    /// (queueReader) is sent, at most MaxSentObjects objects (0: no limit); _Release ends the request.
+    /// </summary>
+    public abstract class StreamedRequestProcessor<TRequest, TData> : IServerRequestProcessor where TRequest : ServerRequest
+    {
+        protected IQueueReader<TData> queueReader;
+
+        protected int MaxSentObjects;
+
+        protected abstract bool _WorkDone { get; }
+
+        protected abstract void _Initialize(TRequest request);
+
+        protected abstract void _PrepareDataForSending(TRequest request);
+
+        protected abstract void _Release();
+
+        protected virtual Exception _ValidateRequestSafe(TRequest request)
+        {
+            return null;
+        }
+
+        protected void CheckAntiFloodWhenIncorrectLoginOrPassword()
+        {
+            System.Threading.Thread.Sleep(RequestProcessor<TRequest>.AntiFloodDelayMs);
+        }
+
+        public IList<object> Process(ServerRequest request)
+        {
+            var typedRequest = (TRequest)request;
+            var sent = new List<object>();
+            _Initialize(typedRequest);
+            try
+            {
+                var error = _ValidateRequestSafe(typedRequest);
+                if (error != null)
+                    throw error;
+                while (MaxSentObjects <= 0 || sent.Count < MaxSentObjects)
+                {
+                    var workDone = _WorkDone;
+                    if (!workDone)
+                        _PrepareDataForSending(typedRequest);
+                    if (!queueReader.HasData)
+                    {
+                        if (workDone)
+                            break;
+                        continue;
+                    }
+                    sent.Add(queueReader.Dequeue());
+                }
+            }
+            finally
+            {
+                _Release();
+            }
+            return sent;
+        }
+    }
+}
