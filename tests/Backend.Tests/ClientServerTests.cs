@@ -88,6 +88,25 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
+        // Binary requests: a client's command (a ServerRequest POSTed by CommandServerFacade) reaches the server's
+        // request manager on 127.0.0.1; a request type that no registered processor serves is answered 404.
+        [Fact]
+        public void AServerRequestWithNoRegisteredProcessorIsAnswered404()
+        {
+            var app = new App(FreePort());
+            var run = CameraServiceFactory.RunService<RootModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var request = new ExitMulticastRequest(app.Url, Guid.NewGuid(), AuthInfo.CreateFromStrings("root", ""), StreamTypes.Main, Guid.NewGuid());
+                var refused = Assert.Throws<WebException>(() => CommandServerFacade.ExecuteCommand(request));
+                Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)refused.Response).StatusCode);
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
             // The web-socket message layer as the ConnectionModule registers it: a command that no registered
         // processor serves is refused by the command processors' registry, and the error message the server then sends crosses the wire
         // (64-byte header, JSON payload) with the command's request id and type.

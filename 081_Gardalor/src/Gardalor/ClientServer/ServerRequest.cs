@@ -14,6 +14,11 @@ namespace Gardalor.ClientServer
         private string _localUrl;
         private string _externalUrl;
 
+        protected ServerRequest(string serverUrl, AuthInfo authInfo)
+            : this(new ServerUrls(serverUrl), authInfo)
+        {
+        }
+
         protected ServerRequest(ServerUrls serverUrls, AuthInfo authInfo)
         {
             SetServerUrls(serverUrls);
@@ -56,6 +61,11 @@ namespace Gardalor.ClientServer
     [GardalorSerializable]
     public abstract class CommandRequest : ServerRequest
     {
+        protected CommandRequest(string serverUrl, AuthInfo authInfo)
+            : base(serverUrl, authInfo)
+        {
+        }
+
         protected CommandRequest(ServerUrls serverUrls, AuthInfo authInfo)
             : base(serverUrls, authInfo)
         {
