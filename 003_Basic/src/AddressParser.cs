@@ -33,7 +33,7 @@ public static class AddressParser
         }
         catch (Exception e)
         {
-            Logger.LogException(e, "ufduidoidfuhgofd");
+            Logger.WriteExceptionInfo(e, "ufduidoidfuhgofd");
             return null;
         }
     }
@@ -63,7 +63,7 @@ public static class AddressParser
         }
         catch (Exception e)
         {
-            Logger.LogException(e, "ufduidoidfuhgofd");
+            Logger.WriteExceptionInfo(e, "ufduidoidfuhgofd");
             return null;
         }
     }
@@ -182,7 +182,7 @@ public static class AddressParser
         }
         catch (Exception e)
         {
-            Logger.LogException(e, "Не удалось распарсить IP-адрес из строки адреса. {3A5FD891-0500-4774-BE77-04E2C0265D01}");
+            Logger.WriteExceptionInfo(e, "Не удалось распарсить IP-адрес из строки адреса. {3A5FD891-0500-4774-BE77-04E2C0265D01}");
             return String.Empty;
         }
     }
@@ -204,7 +204,7 @@ public static class AddressParser
         }
         catch (Exception e)
         {
-            Logger.LogException(e, "Не удалось распарсить Порт из строки адреса. {D7DC3CD7-B140-43CC-8A04-698031DA3222}");
+            Logger.WriteExceptionInfo(e, "Не удалось распарсить Порт из строки адреса. {D7DC3CD7-B140-43CC-8A04-698031DA3222}");
             return defaultValue;
         }
     }

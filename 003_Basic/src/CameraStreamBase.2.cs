@@ -253,7 +253,7 @@ public abstract class CameraStreamBase : IDisposable, IFrameSource
             }
         }
         this.OnStopped();
-        Logger.Info(string.Format("Поток получения кадров остановлен, Id = {0}, {1}", thread.ManagedThreadId, thread.Name));
+        Logger.WriteInfo(string.Format("Поток получения кадров остановлен, Id = {0}, {1}", thread.ManagedThreadId, thread.Name));
     }
 
     public void Stop()
@@ -261,7 +261,7 @@ public abstract class CameraStreamBase : IDisposable, IFrameSource
         this.StopRequested = true;
         if (this._cameraThread != null)
         {
-            Logger.Info(string.Format("Запущен процесс остановки потока получения кадров, Id = {0}, {1}.", this._cameraThread.ManagedThreadId, this._cameraThread.Name));
+            Logger.WriteInfo(string.Format("Запущен процесс остановки потока получения кадров, Id = {0}, {1}.", this._cameraThread.ManagedThreadId, this._cameraThread.Name));
             // Archive streams are stopped synchronously, so the caller returns only after the
             // thread has ended. Live streams do the up-to-16-second wait on a long-running task so
             // Stop returns at once.
@@ -495,7 +495,7 @@ public abstract class CameraStreamBase : IDisposable, IFrameSource
     void IFrameSource.Connect()
     {
         this._isConnected = true;
-        Logger.Info("Установлено подключение.");
+        Logger.WriteInfo("Установлено подключение.");
         this.RaiseDeviceEvent(new EstablishedPhysicalConnectionDeviceEvent());
         EventHandler handler = this.Connected;
         if (handler != null)
@@ -512,7 +512,7 @@ public abstract class CameraStreamBase : IDisposable, IFrameSource
         {
             this._isConnected = false;
             this.ReportNoDataConnection();
-            Logger.Info("Разорвано подключение.");
+            Logger.WriteInfo("Разорвано подключение.");
         }
         EventHandler handler = this.Disconnected;
         if (handler != null)
@@ -572,7 +572,7 @@ public abstract class CameraStreamBase : IDisposable, IFrameSource
             all[11] = "***";
             all[12] = "'. Адресная строка: ";
             all[13] = this.conParams.Address;
-            Logger.Debug(string.Concat(all));
+            Logger.WriteDebug(string.Concat(all));
             flag2 = this.TryOpenConnection();
         }
         catch (OutOfMemoryException)
@@ -641,14 +641,14 @@ public abstract class CameraStreamBase : IDisposable, IFrameSource
 
     private static void LogConnectionError(Exception exception)
     {
-        Logger.Error(exception, "Ошибка при попытке подключения к камере.");
+        Logger.WriteExceptionInfo(exception, "Ошибка при попытке подключения к камере.");
     }
 
     private void HandleUnauthorized(Exception exception)
     {
         this.RaiseDeviceEvent(new UnauthorizedErrorDeviceEvent());
         this.ErrorLog.Error("Authentication", exception, "* Ошибка при подключении к камере: Учетной записи с таким логином не существует, либо пароль неверный.", false);
-        Logger.Debug("* Ошибка при подключении к камере: Учетной записи с таким логином не существует, либо пароль неверный.");
+        Logger.WriteDebug("* Ошибка при подключении к камере: Учетной записи с таким логином не существует, либо пароль неверный.");
     }
 
     private void ReleaseConnection()
@@ -664,7 +664,7 @@ public abstract class CameraStreamBase : IDisposable, IFrameSource
         }
         catch (Exception exception)
         {
-            Logger.Error(exception, "Ошибка при освобождении ресурсов.");
+            Logger.WriteExceptionInfo(exception, "Ошибка при освобождении ресурсов.");
         }
     }
 
@@ -680,7 +680,7 @@ public abstract class CameraStreamBase : IDisposable, IFrameSource
         }
         catch (Exception exception)
         {
-            Logger.Error(exception, "Ошибка при отправке звука");
+            Logger.WriteExceptionInfo(exception, "Ошибка при отправке звука");
         }
     }
 
@@ -747,7 +747,7 @@ public abstract class CameraStreamBase : IDisposable, IFrameSource
         catch (Exception exception)
         {
             this.RaiseDeviceEvent(new ReceiveDataUnknownErrorDeviceEvent());
-            Logger.Error(exception, "Ошибка при получении кадров с камеры.");
+            Logger.WriteExceptionInfo(exception, "Ошибка при получении кадров с камеры.");
         }
     }
 
@@ -767,7 +767,7 @@ public abstract class CameraStreamBase : IDisposable, IFrameSource
         }
         catch (Exception exception)
         {
-            Logger.Error(exception, "Ошибка при выполнении потока, работающего с камерой");
+            Logger.WriteExceptionInfo(exception, "Ошибка при выполнении потока, работающего с камерой");
         }
     }
 
@@ -859,7 +859,7 @@ public abstract class CameraStreamBase : IDisposable, IFrameSource
         }
         catch (Exception exception)
         {
-            Logger.Error(exception, string.Format("Не удалось остановить поток, Id = {0}, {1}", arg.ManagedThreadId, arg.Name));
+            Logger.WriteExceptionInfo(exception, string.Format("Не удалось остановить поток, Id = {0}, {1}", arg.ManagedThreadId, arg.Name));
         }
     }
 }

@@ -115,7 +115,7 @@ public static class CgiHttpClient
 			}
 			else
 			{
-				Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+				Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
@@ -671,13 +671,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception e)
 		{
-            Logger.WriteException(e, "Ошибка при посылке отправке CGI-запроса");
+            Logger.WriteExceptionInfo(e, "Ошибка при посылке отправке CGI-запроса");
 			return null;
 		}
 	}
@@ -730,13 +730,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception ex)
 		{
-            Logger.WriteException(ex, "Ошибка при посылке отправке CGI-запроса");
+            Logger.WriteExceptionInfo(ex, "Ошибка при посылке отправке CGI-запроса");
 			return null;
 		}
 	}
@@ -785,13 +785,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch(Exception e)
 		{
-            Logger.WriteException(e, "Ошибка при посылке отправке CGI-запроса");
+            Logger.WriteExceptionInfo(e, "Ошибка при посылке отправке CGI-запроса");
 			return null;
 		}
 	}
@@ -837,13 +837,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception e)
 		{
-            Logger.WriteException(e, "Ошибка при посылке отправке CGI-запроса");
+            Logger.WriteExceptionInfo(e, "Ошибка при посылке отправке CGI-запроса");
 			return null;
 		}
 	}
@@ -881,13 +881,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception e)
 		{
-            Logger.WriteException(e, "Ошибка при посылке отправке CGI-запроса");
+            Logger.WriteExceptionInfo(e, "Ошибка при посылке отправке CGI-запроса");
 			return null;
 		}
 	}
@@ -927,7 +927,7 @@ public static class CgiHttpClient
 				// changeCP only switches logging off here; it has no effect on the code page.
 				if (changeCP)
 				{
-                    Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                    Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				}
 				return null;
 			}
@@ -937,7 +937,7 @@ public static class CgiHttpClient
 			// With changeCP false, failures are silent and give null.
 			if (changeCP)
 			{
-                Logger.WriteException(e, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(e, "Ошибка при посылке отправке CGI-запроса");
 			}
 			return null;
 		}
@@ -971,13 +971,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception e)
 		{
-            Logger.WriteException(e, "Ошибка при посылке отправке CGI-запроса");
+            Logger.WriteExceptionInfo(e, "Ошибка при посылке отправке CGI-запроса");
 			return null;
 		}
 	}
@@ -1013,13 +1013,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception e)
 		{
-            Logger.WriteException(e, "Ошибка при посылке отправке CGI-запроса");
+            Logger.WriteExceptionInfo(e, "Ошибка при посылке отправке CGI-запроса");
 			return null;
 		}
 	}
@@ -1053,13 +1053,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception e)
 		{
-            Logger.WriteException(e, "Ошибка при посылке отправке CGI-запроса");
+            Logger.WriteExceptionInfo(e, "Ошибка при посылке отправке CGI-запроса");
 			return null;
 		}
 	}
@@ -1094,13 +1094,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception e)
 		{
-            Logger.WriteException(e, "Ошибка при посылке отправке CGI-запроса");
+            Logger.WriteExceptionInfo(e, "Ошибка при посылке отправке CGI-запроса");
 			return null;
 		}
 	}
@@ -1135,13 +1135,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception e)
 		{
-            Logger.WriteException(e, "Ошибка при посылке отправке CGI-запроса");
+            Logger.WriteExceptionInfo(e, "Ошибка при посылке отправке CGI-запроса");
 			return null;
 		}
 	}
@@ -1155,12 +1155,12 @@ public static class CgiHttpClient
 		try
 		{
 			// The XML body is sent as UTF-8 with content type application/xml.
-			Logger.WriteString("Отправка PUT-запроса: XML с параметрами камеры");
+			Logger.WriteInfo("Отправка PUT-запроса: XML с параметрами камеры");
 			string responseString = PutText(
 				credentials, url, requestDataDocument.OuterXml,
 				"application/xml", Encoding.UTF8, false, true
 			);
-			Logger.WriteString("Результат PUT-запроса: " + responseString);
+			Logger.WriteInfo("Результат PUT-запроса: " + responseString);
 			var responseXmlInfo = new XmlDocument();
 			// A null resolver keeps LoadXml from fetching external entities or DTDs.
 			responseXmlInfo.XmlResolver = null;
@@ -1181,13 +1181,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception e)
 		{
-			Logger.WriteString("Ошибка при отправке PUT-запроса: " + e.Message);
+			Logger.WriteInfo("Ошибка при отправке PUT-запроса: " + e.Message);
 			return null;
 		}
 	}
@@ -1210,7 +1210,7 @@ public static class CgiHttpClient
 			XmlDocument xmlDoc;
 			using (XmlReader reader = XmlReader.Create(url, settings))
 			{
-				Logger.WriteString("Получение XML с информацией о каналах PSIA устройства. GET-запрос: " + url);
+				Logger.WriteInfo("Получение XML с информацией о каналах PSIA устройства. GET-запрос: " + url);
 				reader.MoveToContent();
 
 				xmlDoc = new XmlDocument();
@@ -1232,13 +1232,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-				Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+				Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception e)
 		{
-			Logger.WriteString("Ошибка при получение XML с информацией о каналах PSIA устройства: " + e.Message);
+			Logger.WriteInfo("Ошибка при получение XML с информацией о каналах PSIA устройства: " + e.Message);
 			return null;
 		}
 	}
@@ -1307,13 +1307,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception e)
 		{
-			Logger.WriteException(e, "Ошибка при попытке получить заголовки HTTP-ответа");
+			Logger.WriteExceptionInfo(e, "Ошибка при попытке получить заголовки HTTP-ответа");
 			return null;
 		}
 	}
@@ -1354,13 +1354,13 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception e)
 		{
-			Logger.WriteException(e, "Ошибка при попытке получить заголовки HTTP-ответа");
+			Logger.WriteExceptionInfo(e, "Ошибка при попытке получить заголовки HTTP-ответа");
 			return null;
 		}
 	}
@@ -1410,14 +1410,14 @@ public static class CgiHttpClient
 			}
 			else
 			{
-                Logger.WriteException(webEx, "Ошибка при посылке отправке CGI-запроса");
+                Logger.WriteExceptionInfo(webEx, "Ошибка при посылке отправке CGI-запроса");
 				return null;
 			}
 		}
 		catch (Exception e)
 		{
             // This exception is logged with a fixed identifier instead of a message.
-            Logger.WriteException(e, "F26E72B7-EA51-4DFD-B3D2-62D507A4172B");
+            Logger.WriteExceptionInfo(e, "F26E72B7-EA51-4DFD-B3D2-62D507A4172B");
 			return null;
 		}
 	}

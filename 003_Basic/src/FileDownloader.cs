@@ -87,7 +87,7 @@ public abstract class FileDownloader
             catch (FileUnavailableException ex)
             {
                 // Если файл не существует - пропускаем его
-                Logger.Write(ex, string.Format("Произошла ошибка при скачивании файла: {0} - файл недоступен", fileName.Name));
+                Logger.WriteExceptionInfo(ex, string.Format("Произошла ошибка при скачивании файла: {0} - файл недоступен", fileName.Name));
                 // An unavailable file is skipped, not fatal; other exceptions escape to ThreadProc
                 // and end downloading with an error.
                 continue;
@@ -176,7 +176,7 @@ public abstract class FileDownloader
                 _noMoreFilesEvent.Set();
             }
 
-            Logger.Write(ex, "Произошла ошибка в потоке скачивания файлов");
+            Logger.WriteExceptionInfo(ex, "Произошла ошибка в потоке скачивания файлов");
         }
     }
 

@@ -64,7 +64,7 @@ public class FrameReaderBase : IFrameReader
         }
         catch (Exception ex)
         {
-            Logger.HandleException(ex, "Ошибка при подключении или получнеии кадров");
+            Logger.WriteExceptionInfo(ex, "Ошибка при подключении или получнеии кадров");
         }
     }
 

@@ -66,7 +66,7 @@ public class ReconnectingWorker : IWorker
         }
         catch (Exception e)
         {
-            Logger.LogError(e,
+            Logger.WriteExceptionInfo(e,
                                                                            "Ошибка при подключении или получнеии кадров");
         }
     }

@@ -90,7 +90,7 @@ public class RtpStreamReader : MediaTransport {
                         }
                     }
                 } catch (Exception ex) {
-                    Logger.Error(ex, "Ошибка при парсинге RTCP");
+                    Logger.WriteExceptionInfo(ex, "Ошибка при парсинге RTCP");
                 }
             }
             // Data on this stream is drained and passed to OnUnusedDataReceived only, so it never

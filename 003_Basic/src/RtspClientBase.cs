@@ -248,7 +248,7 @@ public abstract class RtspClientBase
 		{
 			// The request is masked before logging so the Authorization header value never reaches
 			// the log.
-			Logger.Error(ex, "Ошибка при посылке данных камере по протоколу RTSP: \n" + HideCredentials(request));
+			Logger.WriteExceptionInfo(ex, "Ошибка при посылке данных камере по протоколу RTSP: \n" + HideCredentials(request));
 			return false;
 		}
 	}
@@ -322,7 +322,7 @@ public abstract class RtspClientBase
 		}
 		catch (Exception ex)
 		{
-			Logger.Error(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+			Logger.WriteExceptionInfo(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
 		}
 
 		return null;
@@ -538,7 +538,7 @@ public abstract class RtspClientBase
 	{
 		try
 		{
-			Logger.Info("Подключается по RTSP" + Environment.NewLine + "Тип: " + StreamTypeName);
+			Logger.WriteInfo("Подключается по RTSP" + Environment.NewLine + "Тип: " + StreamTypeName);
 
 			if (!EnsureConnected())
 			{
@@ -621,7 +621,7 @@ public abstract class RtspClientBase
 		}
 		catch (Exception ex)
 		{
-			Logger.Error(ex, "Не удалось подключиться по RTSP");
+			Logger.WriteExceptionInfo(ex, "Не удалось подключиться по RTSP");
 			return false;
 		}
 	}
@@ -637,7 +637,7 @@ public abstract class RtspClientBase
 		}
 		catch (Exception ex)
 		{
-			Logger.Error(ex, "");
+			Logger.WriteExceptionInfo(ex, "");
 			return false;
 		}
 	}
@@ -649,7 +649,7 @@ public abstract class RtspClientBase
 	{
 		string request = BuildOptionsRequest();
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Начинается отправление OPTIONS." + Environment.NewLine +
 						"Запрос: " + HideCredentials(request)
 					);
@@ -661,7 +661,7 @@ public abstract class RtspClientBase
 			return false;
 		}
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Принят ответ на запрос OPTIONS." + Environment.NewLine +
 						"Ответ: " + response
 					);
@@ -675,7 +675,7 @@ public abstract class RtspClientBase
 		{
 			request = BuildOptionsRequest();
 
-			Logger.Info(
+			Logger.WriteInfo(
 							"Начинается отправление OPTIONS." + Environment.NewLine +
 							"Запрос: " + HideCredentials(request)
 						);
@@ -685,7 +685,7 @@ public abstract class RtspClientBase
 				return false;
 			}
 
-			Logger.Info(
+			Logger.WriteInfo(
 							"Принят ответ на запрос OPTIONS." + Environment.NewLine +
 							"Ответ: " + response
 						);
@@ -782,7 +782,7 @@ public abstract class RtspClientBase
 	{
 		string request = BuildDescribeRequest();
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Начинается отправление DESCRIBE." + Environment.NewLine +
 						"Запрос: " + HideCredentials(request)
 					);
@@ -794,7 +794,7 @@ public abstract class RtspClientBase
 			return false;
 		}
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Принят ответ на запрос DESCRIBE." + Environment.NewLine +
 						"Ответ: " + response
 					);
@@ -808,7 +808,7 @@ public abstract class RtspClientBase
 		{
 			request = BuildDescribeRequest();
 
-			Logger.Info(
+			Logger.WriteInfo(
 							"Начинается отправление DESCRIBE." + Environment.NewLine +
 							"Запрос: " + HideCredentials(request)
 						);
@@ -818,7 +818,7 @@ public abstract class RtspClientBase
 				return false;
 			}
 
-			Logger.Info(
+			Logger.WriteInfo(
 							"Принят ответ на запрос DESCRIBE." + Environment.NewLine +
 							"Ответ: " + response
 						);
@@ -882,7 +882,7 @@ public abstract class RtspClientBase
 
 		string request = BuildSetupVideoRequest();
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Начинается отправление SETUP VIDEO." + Environment.NewLine +
 						"Запрос: " + HideCredentials(request)
 					);
@@ -893,7 +893,7 @@ public abstract class RtspClientBase
 		{
 			return false;
 		}
-		Logger.Info(
+		Logger.WriteInfo(
 						"Принят ответ на запрос SETUP VIDEO." + Environment.NewLine +
 						"Ответ: " + response
 					);
@@ -944,7 +944,7 @@ public abstract class RtspClientBase
 
 		string request = BuildSetupAudioRequest();
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Начинается отправление SETUP AUDIO." + Environment.NewLine +
 						"Запрос: " + HideCredentials(request)
 					);
@@ -956,7 +956,7 @@ public abstract class RtspClientBase
 			return false;
 		}
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Принят ответ на запрос SETUP AUDIO." + Environment.NewLine +
 						"Ответ: " + response
 					);
@@ -970,7 +970,7 @@ public abstract class RtspClientBase
 
 		string request = BuildSetupAudioOutputRequest();
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Начинается отправление SETUP AUDIO OUTPUT." + Environment.NewLine +
 						"Запрос: " + HideCredentials(request)
 					);
@@ -982,7 +982,7 @@ public abstract class RtspClientBase
 			return false;
 		}
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Принят ответ на запрос SETUP AUDIO OUTPUT." + Environment.NewLine +
 						"Ответ: " + response
 					);
@@ -1034,7 +1034,7 @@ public abstract class RtspClientBase
 
 		string request = BuildSetupMetadataRequest();
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Начинается отправление SETUP METADATA." + Environment.NewLine +
 						"Запрос: " + HideCredentials(request)
 					);
@@ -1046,7 +1046,7 @@ public abstract class RtspClientBase
 			return false;
 		}
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Принят ответ на запрос SETUP METADATA." + Environment.NewLine +
 						"Ответ: " + response
 					);
@@ -1073,7 +1073,7 @@ public abstract class RtspClientBase
 	{
 		string request = BuildPlayRequest();
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Начинается отправление PLAY." + Environment.NewLine +
 						"Запрос: " + HideCredentials(request)
 					);
@@ -1085,7 +1085,7 @@ public abstract class RtspClientBase
 			return false;
 		}
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Принят ответ на запрос PLAY." + Environment.NewLine +
 						"Ответ: " + response
 					);
@@ -1136,7 +1136,7 @@ public abstract class RtspClientBase
 	{
 		string request = BuildTeardownRequest();
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Начинается отправление TEARDOWN." + Environment.NewLine +
 						"Запрос: " + HideCredentials(request)
 					);
@@ -1148,7 +1148,7 @@ public abstract class RtspClientBase
 			return false;
 		}
 
-		Logger.Info(
+		Logger.WriteInfo(
 						"Принят ответ на запрос TEARDOWN." + Environment.NewLine +
 						"Ответ: " + response
 					);
@@ -1203,19 +1203,19 @@ public abstract class RtspClientBase
 		{
 			if (!SendCommand(request, commandType))
 			{
-				Logger.Info("Неудача при посылке сообщения " + commandType.ToString() + " камере по протоколу RTSP.");
+				Logger.WriteInfo("Неудача при посылке сообщения " + commandType.ToString() + " камере по протоколу RTSP.");
 				return false;
 			}
 			// A null or empty response counts as a failed exchange, even if the send succeeded.
 			if (string.IsNullOrEmpty(response = ReceiveResponse(bufferSize, commandType)))
 			{
-				Logger.Info("Неудача при приеме сообщения " + commandType.ToString() + " с камеры по протоколу RTSP.");
+				Logger.WriteInfo("Неудача при приеме сообщения " + commandType.ToString() + " с камеры по протоколу RTSP.");
 				return false;
 			}
 		}
 		catch (Exception ex)
 		{
-			Logger.Error(ex, "Ошибка при сетевом взаимодействии с камерой по протоколу RTSP.");
+			Logger.WriteExceptionInfo(ex, "Ошибка при сетевом взаимодействии с камерой по протоколу RTSP.");
 			return false;
 		}
 

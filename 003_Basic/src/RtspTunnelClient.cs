@@ -92,7 +92,7 @@ public class RtspTunnelClient : RtspClientBase
         }
         catch (Exception ex)
         {
-            Logger.LogException(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             ret = false;
         }
 
@@ -108,7 +108,7 @@ public class RtspTunnelClient : RtspClientBase
         }
         catch (Exception ex)
         {
-            Logger.LogException(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             ret = false;
         }
 
@@ -209,14 +209,14 @@ public class RtspTunnelClient : RtspClientBase
 
             if (!SendCommand(reqString, RtspCommandType.Init1))
             {
-                Logger.LogMessage("Неудача при посылке GET-запроса камере.");
+                Logger.WriteInfo("Неудача при посылке GET-запроса камере.");
                 return false;
             }
 
             string rsp;
             if ((rsp = ReceiveResponse(Timeout, RtspCommandType.Init1)) == null)
             {
-                Logger.LogMessage("Ошибка при чтении ответа на GET-запрос.");
+                Logger.WriteInfo("Ошибка при чтении ответа на GET-запрос.");
                 return false;
             }
 
@@ -284,7 +284,7 @@ public class RtspTunnelClient : RtspClientBase
                 DataClient.Connect(Host, Port);
                 if (!SendCommand(authString2, RtspCommandType.Init2))
                 {
-                    Logger.LogMessage("Неудача при посылке POST-запроса камере.");
+                    Logger.WriteInfo("Неудача при посылке POST-запроса камере.");
                     return false;
                 }
             }
@@ -293,7 +293,7 @@ public class RtspTunnelClient : RtspClientBase
         }
         catch (Exception ex)
         {
-            Logger.LogException(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             return false;
         }
     }
@@ -342,7 +342,7 @@ public class RtspTunnelClient : RtspClientBase
         }
         catch (Exception ex)
         {
-            Logger.LogException(ex, "Ошибка при посылки данных камере при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при посылки данных камере при установлении соединения.");
             return false;
         }
     }
@@ -361,7 +361,7 @@ public class RtspTunnelClient : RtspClientBase
         }
         catch (Exception ex)
         {
-            Logger.LogException(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
             return null;
         }
     }
@@ -488,19 +488,19 @@ public class RtspTunnelClient : RtspClientBase
                 System.Text.Encoding.UTF8.GetBytes(sendString).Length);
             if (!RtspClientBase.WriteRequest(tcpClient.GetStream(), authString, RtspCommandType.None))
             {
-                Logger.LogMessage("Неудача при посылке POST-запроса камере.");
+                Logger.WriteInfo("Неудача при посылке POST-запроса камере.");
                 return false;
             }
             if (!RtspClientBase.WriteRequest(tcpClient.GetStream(), sendString, type))
             {
-                Logger.LogMessage("Неудача при посылке POST-запроса камере.");
+                Logger.WriteInfo("Неудача при посылке POST-запроса камере.");
                 return false;
             }
             string str3;
             if ((str3 = RtspClientBase.ReadResponse(tcpClient.GetStream(), HeaderTerminator,
                 200, type, false)) == null)
             {
-                Logger.LogMessage("Ошибка при чтении ответа на POST-запрос.");
+                Logger.WriteInfo("Ошибка при чтении ответа на POST-запрос.");
                 return false;
             }
             // Only the camera's HTTP status on this POST connection is checked here. The RTSP

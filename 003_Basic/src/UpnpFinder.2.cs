@@ -141,7 +141,7 @@ public class UpnpFinder : DeviceFinderBase {
 
       catch (Exception exc)
       {
-        Logger.LogException(exc, "Исключениия при фильтрации UPnP устрйоства. {630312CF-B3CD-4727-8929-04F273FD7343}");
+        Logger.WriteExceptionInfo(exc, "Исключениия при фильтрации UPnP устрйоства. {630312CF-B3CD-4727-8929-04F273FD7343}");
         // Any exception during filtering rejects the device rather than reporting it.
         return false;
       }
@@ -184,7 +184,7 @@ public class UpnpFinder : DeviceFinderBase {
       }
       catch (Exception e)
       {
-        Logger.LogException(e, "Исключении при обработке найденного UPnP устрйоства. Обработчик HandleMacroscopDevice");
+        Logger.WriteExceptionInfo(e, "Исключении при обработке найденного UPnP устрйоства. Обработчик HandleMacroscopDevice");
       }
     }
     
@@ -211,7 +211,7 @@ public class UpnpFinder : DeviceFinderBase {
     }
     catch (Exception e)
     {
-     Logger.LogException(e, "Исключении при обработке найденного UPnP устрйоства. Обработчик HandleIntelDevice");
+     Logger.WriteExceptionInfo(e, "Исключении при обработке найденного UPnP устрйоства. Обработчик HandleIntelDevice");
     }
 }
  #endregion

@@ -26,6 +26,12 @@ static class Logger
         DebugLogger.Value.LogInfo(text);
     }
 
+    public static void Warning(String text)
+    {
+        // Warnings tell of connection faults; they go with the exceptions to ErrorRtsp.
+        ExceptionLogger.Value.LogInfo(String.Format("Warning: {0}", text));
+    }
+
     public static void WriteExceptionInfo(Exception ex, String text)
     {
         // The exception is formatted with ToString, so its stack trace follows the message.

@@ -287,6 +287,16 @@ namespace Gardalor.Frames.Sound
 		BigEndian,
 		LittleEndian,
 		Msb,
+		// The same orders under the other names the callers give them: most significant (byte or nibble) first,
+		// as on the network, or least significant first.
+		MSB16 = BigEndian,
+		Normal = BigEndian,
+		Direct = BigEndian,
+		NetworkBitOrder = BigEndian,
+		LSB16 = LittleEndian,
+		Lsb = LittleEndian,
+		Littlebit = LittleEndian,
+		RightToLeft = LittleEndian,
 	}
 }
 

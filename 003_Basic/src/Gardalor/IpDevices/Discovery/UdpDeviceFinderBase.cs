@@ -51,7 +51,7 @@ namespace Gardalor.IpDevices.Discovery
 			}
 			catch (Exception ex)
 			{
-				Logger.Error(ex, ServiceName);
+				Logger.WriteExceptionInfo(ex, ServiceName);
 			}
 			finally
 			{
@@ -117,7 +117,7 @@ namespace Gardalor.IpDevices.Discovery
 							}
 							catch (Exception ex)
 							{
-                                Logger.Error(ex, ServiceName + ": не удалось распарсить ответ.");
+                                Logger.WriteExceptionInfo(ex, ServiceName + ": не удалось распарсить ответ.");
 							}
                             if (di != null)
 							    OnDeviceFound(di);
@@ -133,7 +133,7 @@ namespace Gardalor.IpDevices.Discovery
 					}
 					catch (Exception ex)
 					{
-						Logger.Error(ex, ServiceName);
+						Logger.WriteExceptionInfo(ex, ServiceName);
 					}
 					// Also slows the retry after an error, so a failing socket does not cause a
 					// busy loop.
@@ -142,7 +142,7 @@ namespace Gardalor.IpDevices.Discovery
 			}
 			catch (Exception ex)
 			{
-                Logger.Error(ex, ServiceName);
+                Logger.WriteExceptionInfo(ex, ServiceName);
 			}
 		}
 	}

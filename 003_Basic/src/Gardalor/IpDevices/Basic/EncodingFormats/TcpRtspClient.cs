@@ -60,7 +60,7 @@ namespace Gardalor.IpDevices.Basic.EncodingFormats
 	        }
 	        catch (Exception ex)
 	        {
-	            Logger.Error(ex, "");
+	            Logger.WriteExceptionInfo(ex, "");
 	            return false;
 	        }
 	        return isSuccessfull;
@@ -119,7 +119,7 @@ namespace Gardalor.IpDevices.Basic.EncodingFormats
             }
             catch (Exception e)
             {
-                Logger.Error(e, "Ошибка при посылке данных камере по протоколу RTSP при установлении соединения.");
+                Logger.WriteExceptionInfo(e, "Ошибка при посылке данных камере по протоколу RTSP при установлении соединения.");
                 return false;
             }
 		}
@@ -134,7 +134,7 @@ namespace Gardalor.IpDevices.Basic.EncodingFormats
             }
             catch (Exception e)
             {
-                Logger.Error(e, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+                Logger.WriteExceptionInfo(e, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
                 return null;
             }
 		}
