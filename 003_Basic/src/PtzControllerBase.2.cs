@@ -259,7 +259,7 @@ public abstract partial class PtzControllerBase : IPtzController
         else if (!Int32.TryParse(portStr, out port))
         {
             port = defaultServPort ?? 80;
-            Logger.Write(String.Format("Can't parse HTTP port for PTZ from - {0}. Using default HTTP port", sAddress), "{9DF355F4-3E30-4CF9-B7E8-EE9996E35AA0}");
+            Logger.Log(String.Format("Can't parse HTTP port for PTZ from - {0}. Using default HTTP port", sAddress), "{9DF355F4-3E30-4CF9-B7E8-EE9996E35AA0}");
         }
         ServPort = port;
     }

@@ -34,7 +34,7 @@ public abstract class RtspConnectionBase
 	protected string Password;
 	protected AuthenticationType AuthType;
 
-	protected abstract string TransportName { get; }
+	protected abstract string ProtocolName { get; }
 	protected abstract string HostAddress { get; }
 	protected SdpTrackParser StreamInfo;
 	protected abstract bool SendCommand(string request, RtspCommandType commandType);
@@ -291,7 +291,7 @@ public abstract class RtspConnectionBase
 	{
 		try
 		{
-			LogFacade.LogDebugMessage(string.Format("Initiating RTSP connection over {0}", TransportName));
+			LogFacade.LogDebugMessage(string.Format("Initiating RTSP connection over {0}", ProtocolName));
 
 			return RunHandshake();
 		}
@@ -315,7 +315,7 @@ public abstract class RtspConnectionBase
 	{
         if (!InitializeConnection())
         {
-            LogFacade.LogDebugMessage(string.Format("RTSP-{0} Connection failed at Initialization.", TransportName));
+            LogFacade.LogDebugMessage(string.Format("RTSP-{0} Connection failed at Initialization.", ProtocolName));
                 return false;
         }
 
@@ -335,7 +335,7 @@ public abstract class RtspConnectionBase
         // None means no track matched, so no SETUP is sent.
         if (StreamType == NetworkStreamType.None)
         {
-            LogFacade.LogDebugMessage(string.Format("RTSP-{0} Connection failed at deciding supported stream to SETUP.", TransportName));
+            LogFacade.LogDebugMessage(string.Format("RTSP-{0} Connection failed at deciding supported stream to SETUP.", ProtocolName));
                 return false;
         }
 

@@ -350,7 +350,7 @@ public abstract class SdpTrackParser
 			// A response without a timeout keeps the current TimeoutSeconds. An unparsable value
 			// resets it to 60, because TryParse overwrites the field with 0 before the fallback is
 			// applied.
-			string timeout = StringParser.ExtractBetweenChars(response, "timeout", new []{'='}, new char[0]);
+			string timeout = TextParser.ExtractBetweenChars(response, "timeout", new []{'='}, new char[0]);
 
 			if (!String.IsNullOrEmpty(timeout) && !Int32.TryParse(timeout, out TimeoutSeconds))
 			{
@@ -455,16 +455,16 @@ public abstract class SdpTrackParser
 			OnVideoFormatError(videoSection);
 		}
 
-		MediaSection = StringParser.ExtractBetweenChars(videoSection, "0", new[] { ' ' }, new[] { ' ' });
+		MediaSection = TextParser.ExtractBetweenChars(videoSection, "0", new[] { ' ' }, new[] { ' ' });
 		string videoId = null;
 		if (ParseTrackIds)
 		{
 			// The "trac" + 'k' extraction finds the text after "track". A bare "track" result
 			// means there is no track id, so a "videoID=" form is tried instead.
-			TrackId = ("track" + StringParser.ExtractBetweenChars(videoSection, "trac", new[] { 'k' }, new[] { '%', '?' }));
+			TrackId = ("track" + TextParser.ExtractBetweenChars(videoSection, "trac", new[] { 'k' }, new[] { '%', '?' }));
 			if (TrackId == "track")
 			{
-				videoId = StringParser.ExtractBetweenChars(videoSection, "videoID", new[] { '=' }, new[] { '%', '?' });
+				videoId = TextParser.ExtractBetweenChars(videoSection, "videoID", new[] { '=' }, new[] { '%', '?' });
 				TrackId = ("videoID=" + videoId);
 			}
 		}
@@ -473,7 +473,7 @@ public abstract class SdpTrackParser
 		// ':' split. The regex extractor is used there instead.
 		bool isLinkLocal = IsIpv6Enabled && StringMatcher.ContainsIgnoreCase(videoSection, "[fe80");
 
-		VideoControlPath = isLinkLocal ? ExtractControlUrl(videoSection) : StringParser.ExtractBetweenChars(videoSection, "control", new[] { ':' }, new[] { '%' });
+		VideoControlPath = isLinkLocal ? ExtractControlUrl(videoSection) : TextParser.ExtractBetweenChars(videoSection, "control", new[] { ':' }, new[] { '%' });
 		// A relative control value, one without "rtsp", becomes the track id with any leading '/'
 		// removed, and the control path is cleared. An absolute URL is kept as the path and the
 		// track id is cleared. Each track follows this same rule.
@@ -552,7 +552,7 @@ public abstract class SdpTrackParser
 			// In m-line mode, the first format number after "RTP/AVP" is the payload type. For
 			// example "m=video 0 RTP/AVP 96" gives 96. A non-numeric value throws, and this method
 			// does not catch it.
-			string value = StringParser.ExtractBetweenChars(section, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
+			string value = TextParser.ExtractBetweenChars(section, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
 
 			if (!String.IsNullOrEmpty(value))
 			{
@@ -567,7 +567,7 @@ public abstract class SdpTrackParser
 		{
 			// In rtpmap mode, the number between "rtpmap:" and the following space or 'H' is
 			// taken. A missing or non-numeric value throws, because Int32.Parse is used.
-			payloadType = Int32.Parse(StringParser.ExtractBetweenChars(section, "rtpmap", new[] { ':' }, new[] { ' ', 'H' }));
+			payloadType = Int32.Parse(TextParser.ExtractBetweenChars(section, "rtpmap", new[] { ':' }, new[] { ' ', 'H' }));
 		}
 
 		return true;
@@ -777,22 +777,22 @@ public abstract class SdpTrackParser
 	/// </summary>
 	protected void ParseAudioMedia(string section)
 	{
-		string payload = StringParser.ExtractBetweenChars(section, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
+		string payload = TextParser.ExtractBetweenChars(section, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
 		if (!String.IsNullOrEmpty(payload))
 		{
 			AudioPayloadType = Int32.Parse(payload);
 			string audioId = null;
 			if (ParseTrackIds)
 			{
-				AudioTrackId = ("track" + StringParser.ExtractBetweenChars(section, "trac", new[] { 'k' }, new[] { '%', '?' }));
+				AudioTrackId = ("track" + TextParser.ExtractBetweenChars(section, "trac", new[] { 'k' }, new[] { '%', '?' }));
 				if (AudioTrackId == "track")
 				{
-					audioId = StringParser.ExtractBetweenChars(section, "audioID", new[] { '=' }, new[] { '%', '?' });
+					audioId = TextParser.ExtractBetweenChars(section, "audioID", new[] { '=' }, new[] { '%', '?' });
 					AudioTrackId = ("audioID=" + audioId);
 				}
 			}
 
-			AudioControlPath = StringParser.ExtractBetweenChars(section, "control", new[] { ':' }, new[] { '%' });
+			AudioControlPath = TextParser.ExtractBetweenChars(section, "control", new[] { ':' }, new[] { '%' });
 			if (!String.IsNullOrEmpty(AudioControlPath) && !AudioControlPath.Contains("rtsp"))
 			{
 				if (String.IsNullOrEmpty(audioId))
@@ -829,7 +829,7 @@ public abstract class SdpTrackParser
 			// and "pcma" and "pcmu" before "pcm".
 			if (String.IsNullOrEmpty(CodecName))
 			{
-				codec = StringParser.ExtractBetweenChars(lowered, "rtpmap", new[] { ' ' }, new[] { '/' });
+				codec = TextParser.ExtractBetweenChars(lowered, "rtpmap", new[] { ' ' }, new[] { '/' });
 			}
 			else
 			{
@@ -841,13 +841,13 @@ public abstract class SdpTrackParser
 				// The AAC parameters come from the fmtp text after "mode;". SizeLength,
 				// IndexLength and IndexDeltaLength are required, so a missing one throws and audio
 				// is disabled by the caller. A missing bitrate is left at 0.
-				string mode = StringParser.ExtractBetweenChars(lowered, "mode", new[] { ';' }, new[] { '%' });
-				string config = StringParser.ExtractBetweenChars(mode, "config", new[] { '=' }, new[] { ';' });
-				int sizeLength = Int32.Parse(StringParser.ExtractBetweenChars(mode, "SizeLength", new[] { '=' }, new[] { ';' }));
-				int indexLength = Int32.Parse(StringParser.ExtractBetweenChars(mode, "IndexLength", new[] { '=' }, new[] { ';' }));
-				int indexDeltaLength = Int32.Parse(StringParser.ExtractBetweenChars(mode, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
+				string mode = TextParser.ExtractBetweenChars(lowered, "mode", new[] { ';' }, new[] { '%' });
+				string config = TextParser.ExtractBetweenChars(mode, "config", new[] { '=' }, new[] { ';' });
+				int sizeLength = Int32.Parse(TextParser.ExtractBetweenChars(mode, "SizeLength", new[] { '=' }, new[] { ';' }));
+				int indexLength = Int32.Parse(TextParser.ExtractBetweenChars(mode, "IndexLength", new[] { '=' }, new[] { ';' }));
+				int indexDeltaLength = Int32.Parse(TextParser.ExtractBetweenChars(mode, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
 				int bitrate;
-				Int32.TryParse(StringParser.ExtractBetweenChars(mode, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
+				Int32.TryParse(TextParser.ExtractBetweenChars(mode, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
 				AudioCodec = new AacConfigCodec(config, sizeLength, indexLength, indexDeltaLength, bitrate);
 			}
 			else if (codec.Contains("726"))
@@ -912,7 +912,7 @@ public abstract class SdpTrackParser
 				int sampleRate = 8000;
 				// The text after "adpcm/" up to '%' or a space is read as the sample rate. 8000 is
 				// used when it is absent.
-				if (!Int32.TryParse(StringParser.ExtractBetweenChars(lowered, "adpcm", new[] { '/' }, new[] { '%', ' ' }), out sampleRate))
+				if (!Int32.TryParse(TextParser.ExtractBetweenChars(lowered, "adpcm", new[] { '/' }, new[] { '%', ' ' }), out sampleRate))
 				{
 					sampleRate = 8000;
 				}
@@ -998,22 +998,22 @@ public abstract class SdpTrackParser
 		// The buffer length given to every talk-back encoder.
 		const int bufferLength = 1200;
 
-		string payload = StringParser.ExtractBetweenChars(section, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
+		string payload = TextParser.ExtractBetweenChars(section, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
 		if (!String.IsNullOrEmpty(payload))
 		{
 			OutputAudioPayloadType = Int32.Parse(payload);
 			string audioId = null;
 			if (ParseTrackIds)
 			{
-				OutputAudioTrackId = ("track" + StringParser.ExtractBetweenChars(section, "trac", new[] { 'k' }, new[] { '%', '?' }));
+				OutputAudioTrackId = ("track" + TextParser.ExtractBetweenChars(section, "trac", new[] { 'k' }, new[] { '%', '?' }));
 				if (OutputAudioTrackId == "track")
 				{
-					audioId = StringParser.ExtractBetweenChars(section, "audioID", new[] { '=' }, new[] { '%', '?' });
+					audioId = TextParser.ExtractBetweenChars(section, "audioID", new[] { '=' }, new[] { '%', '?' });
 					OutputAudioTrackId = ("audioID=" + audioId);
 				}
 			}
 
-			OutputAudioControlPath = StringParser.ExtractBetweenChars(section, "control", new[] { ':' }, new[] { '%' });
+			OutputAudioControlPath = TextParser.ExtractBetweenChars(section, "control", new[] { ':' }, new[] { '%' });
 			if (!String.IsNullOrEmpty(OutputAudioControlPath) && !OutputAudioControlPath.Contains("rtsp"))
 			{
 				if (String.IsNullOrEmpty(audioId))
@@ -1029,12 +1029,12 @@ public abstract class SdpTrackParser
 
 			string lowered = section.ToLower();
 
-			string codec = StringParser.ExtractBetweenChars(lowered, "rtpmap", new[] { ' ' }, new[] { '/' });
+			string codec = TextParser.ExtractBetweenChars(lowered, "rtpmap", new[] { ' ' }, new[] { '/' });
 
 			if (codec.Contains("mpeg"))
 			{
 				int bitrate;
-				Int32.TryParse(StringParser.ExtractBetweenChars(StringParser.ExtractBetweenChars(lowered, "mode", new[] { ';' }, new[] { '%' }), "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
+				Int32.TryParse(TextParser.ExtractBetweenChars(TextParser.ExtractBetweenChars(lowered, "mode", new[] { ';' }, new[] { '%' }), "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
 				// A bitrate missing from the fmtp text leaves 0. The AAC talk-back encoder always
 				// uses 16000 Hz mono.
 				OutputAudioCodec = new AACOutputSoundCodec(bitrate, 16000, 1, bufferLength);
@@ -1065,7 +1065,7 @@ public abstract class SdpTrackParser
 			else if (codec.Contains("adpcm"))
 			{
 				int sampleRate;
-				if (!Int32.TryParse(StringParser.ExtractBetweenChars(lowered, "adpcm", new[] { '/' }, new[] { '%', ' ' }), out sampleRate))
+				if (!Int32.TryParse(TextParser.ExtractBetweenChars(lowered, "adpcm", new[] { '/' }, new[] { '%', ' ' }), out sampleRate))
 				{
 					sampleRate = 8000;
 				}
@@ -1117,7 +1117,7 @@ public abstract class SdpTrackParser
 	/// <param name="section">Выделенная ранее строка, описывающая метаданные</param>
 	protected void ParseMetadataMedia(string section)
 	{
-		string payload = StringParser.ExtractBetweenChars(section, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
+		string payload = TextParser.ExtractBetweenChars(section, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
 
 		if (!String.IsNullOrEmpty(payload))
 		{
@@ -1125,15 +1125,15 @@ public abstract class SdpTrackParser
 			string metadataId = null;
 			if (ParseTrackIds)
 			{
-				MetadataTrackId = "track" + StringParser.ExtractBetweenChars(section, "trac", new[] { 'k' }, new[] { '%', '?' });
+				MetadataTrackId = "track" + TextParser.ExtractBetweenChars(section, "trac", new[] { 'k' }, new[] { '%', '?' });
 				if (MetadataTrackId == "track")
 				{
-					metadataId = StringParser.ExtractBetweenChars(section, "metadataID", new[] { '=' }, new[] { '%', '?' });
+					metadataId = TextParser.ExtractBetweenChars(section, "metadataID", new[] { '=' }, new[] { '%', '?' });
 					MetadataTrackId = "metadataID=" + metadataId;
 				}
 			}
 
-			MetadataControlPath = StringParser.ExtractBetweenChars(section, "control", new[] { ':' }, new[] { '%' });
+			MetadataControlPath = TextParser.ExtractBetweenChars(section, "control", new[] { ':' }, new[] { '%' });
 			if (!string.IsNullOrEmpty(MetadataControlPath) && !MetadataControlPath.Contains("rtsp"))
 			{
 				if (string.IsNullOrEmpty(metadataId))
@@ -1174,7 +1174,7 @@ public abstract class SdpTrackParser
 	{
 		// The session id runs up to ';', so the ";timeout=" part is not included. For example
 		// "Session: 1234;timeout=60" gives "1234".
-		sessionId = StringParser.ExtractBetweenChars(response, "Session", new[] { ':' }, new[] { ';', '\n', '\r' });
+		sessionId = TextParser.ExtractBetweenChars(response, "Session", new[] { ':' }, new[] { ';', '\n', '\r' });
 		sessionId = sessionId.Trim(new[] { ' ' });
 
 		if (String.IsNullOrEmpty(sessionId))
@@ -1191,10 +1191,10 @@ public abstract class SdpTrackParser
 		rtpChannel = rtcpChannel = "";
 		// The interleaved=a-b form is tried first, and client_port=a-b is the fallback. For
 		// example "interleaved=0-1" gives "0" and "1".
-		string rtp = StringParser.ExtractBetweenChars(response, "interleaved", new[] { '=' }, new[] { '-' });
+		string rtp = TextParser.ExtractBetweenChars(response, "interleaved", new[] { '=' }, new[] { '-' });
 		if (String.IsNullOrEmpty(rtp))
 		{
-			rtp = StringParser.ExtractBetweenChars(response, "client_port", new[] { '=' }, new[] { '-' });
+			rtp = TextParser.ExtractBetweenChars(response, "client_port", new[] { '=' }, new[] { '-' });
 			if (String.IsNullOrEmpty(rtp))
 			{
 				LogFacade.LogDebugMessage("Error while processing SETUP response. Can't parse RTP interleaved channel.");
@@ -1202,10 +1202,10 @@ public abstract class SdpTrackParser
 			}
 		}
 
-		string rtcp = StringParser.ExtractBetweenChars(response, "interleaved", new[] { '-' }, new[] { ';', '\n', '\r' });
+		string rtcp = TextParser.ExtractBetweenChars(response, "interleaved", new[] { '-' }, new[] { ';', '\n', '\r' });
 		if (String.IsNullOrEmpty(rtcp))
 		{
-			rtcp = StringParser.ExtractBetweenChars(response, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
+			rtcp = TextParser.ExtractBetweenChars(response, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
 			if (String.IsNullOrEmpty(rtcp))
 			{
 				LogFacade.LogDebugMessage("Error while processing SETUP response. Can't parse RTCP interleaved channel.");

@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Класс методов расширения
 /// </summary>
-public static class StringExtensions
+public static partial class StringExtensions
 {
     /// <summary>
     /// При невозможности сконвертировать его записать в лог

@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Методы расширения для строк
 /// </summary>
-public static class StringExtensions
+public static partial class StringExtensions
 {
   /// <summary>
   /// Приводит символы к одному виду, например приводит \r\n к \n

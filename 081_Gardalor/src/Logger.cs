@@ -26,6 +26,12 @@ static class Logger
         DebugLogger.Value.LogInfo(text);
     }
 
+    public static void Log(String text, String tag)
+    {
+        // The tag (a GUID) marks the place in the code that wrote the entry.
+        DebugLogger.Value.LogInfo(String.Format("{0} {1}", text, tag));
+    }
+
     public static void Warning(String text)
     {
         // Warnings tell of connection faults; they go with the exceptions to ErrorRtsp.
