@@ -33,7 +33,7 @@ public static class CgiHttpClient
 					// Credentials with both empty send no Authorization header at all.
 					if (!string.IsNullOrEmpty(credentials.UserName) || !string.IsNullOrEmpty(credentials.Password))
 					{
-						string authInfo = AuthenticationHelper.CreateBasicAuthValue(credentials.UserName, credentials.Password);
+						string authInfo = AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
 						req.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", authInfo));
 					}
 				}
@@ -1474,7 +1474,7 @@ public static class CgiHttpClient
 				// as well. So a challenge can still be answered by the framework.
 				if (!string.IsNullOrEmpty(cred.UserName) || !string.IsNullOrEmpty(cred.Password))
 				{
-					string authInfo = AuthenticationHelper.CreateBasicAuthValue(cred.UserName, cred.Password);
+					string authInfo = AuthenticationHelper.ComputeBasicAuthToken(cred.UserName, cred.Password);
 					req.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", authInfo));
 				}
 			}
@@ -1526,7 +1526,7 @@ public static class CgiHttpClient
 
 				if (!string.IsNullOrEmpty(cred.UserName) || !string.IsNullOrEmpty(cred.Password))
 				{
-					string authInfo = AuthenticationHelper.CreateBasicAuthValue(cred.UserName, cred.Password);
+					string authInfo = AuthenticationHelper.ComputeBasicAuthToken(cred.UserName, cred.Password);
 					req.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", authInfo));
 				}
 			}

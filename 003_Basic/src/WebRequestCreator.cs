@@ -112,7 +112,7 @@ public static class WebRequestFactory
             {
                 // Basic is sent as a ready header on the first request instead of waiting for a
                 // 401 challenge.
-                string authInfo = AuthenticationHelper.CreateBasicAuthValue(settings.Credentials.UserName, settings.Credentials.Password);
+                string authInfo = AuthenticationHelper.ComputeBasicAuthToken(settings.Credentials.UserName, settings.Credentials.Password);
                 httpWebRequest.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", authInfo));
             }
             else if (settings.AuthenticationType == WebRequestAuthenticationType.Digest)
