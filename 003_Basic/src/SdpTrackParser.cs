@@ -471,7 +471,7 @@ public abstract class SdpTrackParser
 
 		// On IPv6, a link-local address such as "[fe80::1]" holds colons that would cut the simple
 		// ':' split. The regex extractor is used there instead.
-		bool isLinkLocal = IsIpv6Enabled && StringMatcher.ContainsIgnoreCase(videoSection, "[fe80");
+		bool isLinkLocal = IsIpv6Enabled && StringExtensions.ContainsIgnoreCase(videoSection, "[fe80");
 
 		VideoControlPath = isLinkLocal ? ExtractControlUrl(videoSection) : TextParser.ExtractBetweenChars(videoSection, "control", new[] { ':' }, new[] { '%' });
 		// A relative control value, one without "rtsp", becomes the track id with any leading '/'
@@ -875,7 +875,7 @@ public abstract class SdpTrackParser
 				else
 				{
 					// An unparsable bitrate becomes 0. G.722.1 always runs at 16000 Hz here.
-					int parsedBitRate = StringMatcher.ParseIntOrDefault(bitRate, 0);
+					int parsedBitRate = StringExtensions.ParseIntOrDefault(bitRate, 0);
 					const int sampleRate = 16000;
 					AudioCodec = new G7221Codec(parsedBitRate, sampleRate);
 				}
