@@ -26,6 +26,18 @@ static class Logger
         DebugLogger.Value.LogInfo(text);
     }
 
+    public static void Log(String text, String tag)
+    {
+        // The tag (a GUID) marks the place in the code that wrote the entry.
+        DebugLogger.Value.LogInfo(String.Format("{0} {1}", text, tag));
+    }
+
+    public static void Warning(String text)
+    {
+        // Warnings tell of connection faults; they go with the exceptions to ErrorRtsp.
+        ExceptionLogger.Value.LogInfo(String.Format("Warning: {0}", text));
+    }
+
     public static void WriteExceptionInfo(Exception ex, String text)
     {
         // The exception is formatted with ToString, so its stack trace follows the message.
