@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using MideDor.DevCon.Axis.Models.Axis_2xxCam.IO;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class Devices2Tests
+    {
+        [Fact]
+        public void AxisInputStatusReplyRaisesOnlyChangedInputs()
+        {
+            var signals = new List<string>();
+            var helper = new Axis_2xx_IO_Helper((index, value) => signals.Add(index + "=" + value));
+
+            helper.ProcessAlarmInData("input1=1\r\ninput2=0\r\n");
+            Assert.Equal(new[] { "0=1", "1=0" }, signals);
+
+            signals.Clear();
+            helper.ProcessAlarmInData("input1=1\r\ninput2=0\r\n");
+            Assert.Empty(signals);
+
+            helper.ProcessAlarmInData("input1=0\r\ninput2=0\r\n");
+            Assert.Equal(new[] { "0=0" }, signals);
+        }
+
+        [Fact]
+        public void BadInputStatusReplyKeepsThePreviousStates()
+        {
+            // The host's camera log receives the parse error, as BasicPlugin.Initialize sets it.
+            LogFacade.LogManager = new Gardalor.McLogMgr(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "devices2-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            var signals = new List<string>();
+            var helper = new Axis_2xx_IO_Helper((index, value) => signals.Add(index + "=" + value));
+            helper.ProcessAlarmInData("input1=1\r\n");
+            signals.Clear();
+
+            helper.ProcessAlarmInData(null);
+            helper.ProcessAlarmInData("input1=99999999999\r\n");
+            Assert.Empty(signals);
+
+            helper.ProcessAlarmInData("input1=1\r\n");
+            Assert.Empty(signals);
+        }
+    }
+}
