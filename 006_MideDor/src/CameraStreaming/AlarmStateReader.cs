@@ -47,9 +47,9 @@ namespace CameraStreaming
         {
             _count = ReadCount();
         }
-        public List<DeviceEvents.DigitalInputState> ReadAlarmStates()
+        public List<Gardalor.IpDevices.IO.DigitalPort> ReadAlarmStates()
         {
-            List<DeviceEvents.DigitalInputState> list = new List<DeviceEvents.DigitalInputState>();
+            List<Gardalor.IpDevices.IO.DigitalPort> list = new List<Gardalor.IpDevices.IO.DigitalPort>();
             // The camera numbers pins from 1; one HTTP request is sent per pin, so the cost grows
             // with the count.
             for(int number = 1;number<=_count;number++)
@@ -61,7 +61,7 @@ namespace CameraStreaming
                 // The index comes from the num element in the reply, not from the loop counter, so
                 // it follows whatever pin the camera reports.
                 int index = GetNumber(response) - 1; // zero based
-                list.Add(new DeviceEvents.DigitalInputState(index, initialState));
+                list.Add(new Gardalor.IpDevices.IO.DigitalPort(index, initialState));
             }
             return list;
         }

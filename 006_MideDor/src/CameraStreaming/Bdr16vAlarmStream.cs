@@ -173,7 +173,7 @@ namespace CameraStreaming
                 var state = hex.GetBit(i);
                 // Если вход разомкнут - значение -1.
                 var number = this.closedInputs.IndexOf(i);
-                base.AddCurrentDigitalInput(new DigitalInputState(number, state));
+                base.AddCurrentDigitalInput(new Gardalor.IpDevices.IO.DigitalPort(number, state));
             }
         }
     }

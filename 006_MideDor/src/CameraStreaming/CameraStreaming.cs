@@ -505,7 +505,7 @@ namespace CameraStreaming
             for (int i = 0; i < _inputCount; i++)
             {
                 int portStatus = StreamHelpers.ByteSearch.GetBit(data, i);
-                DeviceEvents.DigitalInputState digitalInput = new DeviceEvents.DigitalInputState(i, portStatus);
+                Gardalor.IpDevices.IO.DigitalPort digitalInput = new Gardalor.IpDevices.IO.DigitalPort(i, portStatus);
                 base.AddCurrentDigitalInput(digitalInput);
             }
         }

@@ -53,7 +53,7 @@ protected override void _ProcessDigitalInputsData(IEnumerable<NotificationMessag
 /// Returns null unless both an index and a state were found, so a message that carries only one of
 /// them never raises a callback.
 /// </summary>
-internal static DeviceEvents.DigitalInputState ParseDigitalInput(string xml)
+internal static Gardalor.IpDevices.IO.DigitalPort ParseDigitalInput(string xml)
     {
         int index = -1;   int state = -1;
         bool portFound = false;
@@ -158,7 +158,7 @@ internal static DeviceEvents.DigitalInputState ParseDigitalInput(string xml)
 
         if (index != -1 && state != -1)
         {
-            return new DeviceEvents.DigitalInputState(index, state);
+            return new Gardalor.IpDevices.IO.DigitalPort(index, state);
         }
         return null;
     }

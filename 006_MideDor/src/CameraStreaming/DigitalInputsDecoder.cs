@@ -18,11 +18,11 @@ namespace CameraStreaming
         {
             if (data.GetItem(0) == 2)
             {
-                AddCurrentDigitalInput(new DigitalInputState(0, 1));
+                AddCurrentDigitalInput(new Gardalor.IpDevices.IO.DigitalPort(0, 1));
             }
             else if (data.GetItem(0) == 32)
             {
-                AddCurrentDigitalInput(new DigitalInputState(0, 0));
+                AddCurrentDigitalInput(new Gardalor.IpDevices.IO.DigitalPort(0, 0));
             }
         }
     }

@@ -33,7 +33,7 @@ namespace CameraStreaming
                 else
                     state = 1;
 
-                AddCurrentDigitalInput(new DeviceEvents.DigitalInputState(index, state));
+                AddCurrentDigitalInput(new Gardalor.IpDevices.IO.DigitalPort(index, state));
             }
         }
     }

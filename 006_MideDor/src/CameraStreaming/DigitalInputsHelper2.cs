@@ -13,12 +13,12 @@ namespace CameraStreaming
     /// passed to the constructor.
     /// </summary>
     internal class DigitalInputsHelper2 : 
-        DigitalInputsHelperBase<List<DigitalInputState>>
+        DigitalInputsHelperBase<List<Gardalor.IpDevices.IO.DigitalPort>>
     {
         public DigitalInputsHelper2(Action<int, int> onSetDigitalInputs) : base(onSetDigitalInputs) { }
 
 
-        protected override void _ProcessDigitalInputsData(List<DigitalInputState> digitalInputs)
+        protected override void _ProcessDigitalInputsData(List<Gardalor.IpDevices.IO.DigitalPort> digitalInputs)
         {
             AddCurrentDigitalInputs(digitalInputs);
         }

@@ -34,7 +34,7 @@ namespace CameraStreaming
             }
             int id = int.Parse(match.Value);
             int curDigitalInputState = (IntParser.EqualsIgnoreCase(match2.Value, "Start") ? 1 : 0);
-            DigitalInputState digitalInput = new DigitalInputState(id, curDigitalInputState);
+            Gardalor.IpDevices.IO.DigitalPort digitalInput = new Gardalor.IpDevices.IO.DigitalPort(id, curDigitalInputState);
             AddCurrentDigitalInput(digitalInput);
         }
     }

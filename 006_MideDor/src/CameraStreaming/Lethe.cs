@@ -356,7 +356,7 @@ namespace CameraStreaming
         {
             // The parsed states are handed to the base class, which reports changes through the
             // callback given to the constructor.
-            List<DeviceEvents.DigitalInputState> digitalInputs = DigitalInputParser.Parse(data);
+            List<Gardalor.IpDevices.IO.DigitalPort> digitalInputs = DigitalInputParser.Parse(data);
             base.AddCurrentDigitalInputs(digitalInputs);
         }
     }

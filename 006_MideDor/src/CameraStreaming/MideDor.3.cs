@@ -486,7 +486,7 @@ namespace CameraStreaming
             {
                 var input = int.Parse(match.Groups["input"].Value);
                 var signalLevel = int.Parse(match.Groups["level"].Value);
-                AddCurrentDigitalInput(new DeviceEvents.DigitalInputState(input - 1, signalLevel));
+                AddCurrentDigitalInput(new Gardalor.IpDevices.IO.DigitalPort(input - 1, signalLevel));
             }
         }
     }

@@ -46,11 +46,11 @@ namespace CameraStreaming
         {
           if (port.Descendants(ns + "ioState").First().Value.Equals("active", StringComparison.InvariantCultureIgnoreCase))
           {
-            AddCurrentDigitalInput(new DeviceEvents.DigitalInputState(inputIndex, 1));
+            AddCurrentDigitalInput(new Gardalor.IpDevices.IO.DigitalPort(inputIndex, 1));
           }
           else
           {
-            AddCurrentDigitalInput(new DeviceEvents.DigitalInputState(inputIndex, 0));
+            AddCurrentDigitalInput(new Gardalor.IpDevices.IO.DigitalPort(inputIndex, 0));
           }
           inputIndex++;
         }

@@ -92,9 +92,9 @@ namespace CameraStreaming
       }
     }
 
-    public override List<DeviceEvents.DigitalInputState> GetOutputStates()
+    public override List<Gardalor.IpDevices.IO.DigitalPort> GetOutputStates()
     {
-      var states = new List<DeviceEvents.DigitalInputState>();
+      var states = new List<Gardalor.IpDevices.IO.DigitalPort>();
 
       var statusPath = GetBasePath() + "/System/IO/status";
 
@@ -123,7 +123,7 @@ namespace CameraStreaming
               && portStatus.Descendants(ns + "ioPortType").First().Value == "output")
           {
             // An ioState of "inactive" maps to 0; any other value maps to 1.
-            states.Add(new DeviceEvents.DigitalInputState(outputIndex,
+            states.Add(new Gardalor.IpDevices.IO.DigitalPort(outputIndex,
                                                                             (portStatus.Descendants(ns + "ioState").First() != null
                                                                              && portStatus.Descendants(ns + "ioState")
                                                                                            .First().Value == "inactive")

@@ -44,7 +44,7 @@ namespace CameraStreaming
 		/// list. Indexes are assigned by match order starting at 0, not by the number in the output
 		/// name. A value that cannot be parsed becomes 0.
 		/// </summary>
-		public override List<DeviceEvents.DigitalInputState> ReadOutputStates()
+		public override List<Gardalor.IpDevices.IO.DigitalPort> ReadOutputStates()
 		{
 			WebRequest request = StreamHelpers.WebRequestFactory.Create(new StreamHelpers.CgiRequest(ConnectionConfig, outputStatePath));
 			StreamHelpers.CameraHttpSession session = new StreamHelpers.CameraHttpSession(false);
@@ -54,12 +54,12 @@ namespace CameraStreaming
 				StreamHelpers.Logger.LogError("Error when receiving the state of the Beward N-Series outputs", "{6E37EC08-F21A-4CF9-8B85-A64D5ED01867}");
 				return null;
 			}
-			List<DeviceEvents.DigitalInputState> list = new List<DeviceEvents.DigitalInputState>();
+			List<Gardalor.IpDevices.IO.DigitalPort> list = new List<Gardalor.IpDevices.IO.DigitalPort>();
 			MatchCollection matchCollection = outputValueRegex.Matches(StreamHelpers.ResponseTextHelper.Normalize(response));
 			int num = 0;
 			foreach (Match match in matchCollection)
 			{
-				list.Add(new DeviceEvents.DigitalInputState(num, StreamHelpers.IntParser.Parse(match.Groups["doValue"].Value, 0)));
+				list.Add(new Gardalor.IpDevices.IO.DigitalPort(num, StreamHelpers.IntParser.Parse(match.Groups["doValue"].Value, 0)));
 				num++;
 			}
 			return list;
