@@ -41,5 +41,20 @@ namespace Backend.Tests
             helper.ProcessAlarmInData("input1=1\r\n");
             Assert.Empty(signals);
         }
+
+        [Fact]
+        public void PanasonicTerminalReplyRaisesInputsThatLeaveTheirLastState()
+        {
+            var signals = new List<string>();
+            var helper = new MideDor.DevCon.Panasonic.Models.IO.PanasonicIPro_IOHelper((index, value) => signals.Add(index + "=" + value), 3);
+
+            // All inputs start inactive; High is inactive, Low active, a missing terminal keeps its state.
+            helper.ProcessAlarmInData("terminal1\tI\tLow\r\nterminal2\tI\tHigh\r\n");
+            Assert.Equal(new[] { "0=1" }, signals);
+
+            signals.Clear();
+            helper.ProcessAlarmInData("terminal1\tI\tHigh\r\nterminal3\tI\tLow\r\n");
+            Assert.Equal(new[] { "0=0", "2=1" }, signals);
+        }
     }
 }
