@@ -8,10 +8,10 @@ namespace CameraStreaming
     /// <summary>
     /// Maps an entering line from channel 0 video analytics to an area entrance event.
     /// </summary>
-    internal class AreaEntranceRule : IEventRule
+    internal class AreaEntranceRule : AnalystEventDetector
     {
         private static readonly Regex enteringPattern = new Regex("Channel.0.VideoAnalytics.Entering=(?<detect>\\S*)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-        public override Regex Pattern()
+        public override Regex GetDetectionPattern()
         {
             return enteringPattern;
         }
@@ -19,7 +19,7 @@ namespace CameraStreaming
         /// <summary>
         /// The event carries an empty point list, because the message gives no area shape.
         /// </summary>
-        public override RawEvent CreateEvent()
+        public override RawEvent GetCameraBuiltInAnalystEvent()
         {
             return new CameraBuiltInAreaEntranceEvent(new List<System.Drawing.PointF>());
         }

@@ -8,10 +8,10 @@ namespace CameraStreaming
     /// <summary>
     /// Maps an exiting line from channel 0 video analytics to an area exit event.
     /// </summary>
-    internal class AreaExitRule : IEventRule
+    internal class AreaExitRule : AnalystEventDetector
     {
         private static readonly Regex exitingPattern = new Regex("Channel.0.VideoAnalytics.Exiting=(?<detect>\\S*)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-        public override Regex Pattern()
+        public override Regex GetDetectionPattern()
         {
             return exitingPattern;
         }
@@ -19,7 +19,7 @@ namespace CameraStreaming
         /// <summary>
         /// The event carries an empty point list, because the message gives no area shape.
         /// </summary>
-        public override RawEvent CreateEvent()
+        public override RawEvent GetCameraBuiltInAnalystEvent()
         {
             return new CameraBuiltInAreaExitingEvent(new List<System.Drawing.PointF>());
         }

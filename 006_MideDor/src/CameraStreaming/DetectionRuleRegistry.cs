@@ -15,9 +15,9 @@ namespace CameraStreaming
             nJrGdKfhc4L = CreateRules();
         }
 
-        private static List<IEventRule> CreateRules()
+        private static List<AnalystEventDetector> CreateRules()
         {
-            return new List<IEventRule> { new DefaultDetectionRule() };
+            return new List<AnalystEventDetector> { new DefaultDetectionRule() };
         }
     }
 }

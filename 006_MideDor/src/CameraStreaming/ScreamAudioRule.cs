@@ -7,20 +7,20 @@ namespace CameraStreaming
     /// <summary>
     /// Maps a scream audio analytics line on channel 0 to a shout audio event.
     /// </summary>
-    internal class ScreamAudioRule : IEventRule
+    internal class ScreamAudioRule : AnalystEventDetector
     {
         private static readonly Regex screamPattern = new Regex("Channel.0.AudioAnalytics.Scream=(?<detect>\\S*)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-        public override Regex Pattern()
+        public override Regex GetDetectionPattern()
         {
             return screamPattern;
         }
 
         /// <summary>
-        /// The event type is always Shout, whatever text the pattern captures.
+        /// The event type is always Scream, whatever text the pattern captures.
         /// </summary>
-        public override RawEvent CreateEvent()
+        public override RawEvent GetCameraBuiltInAnalystEvent()
         {
-            return new CameraBuiltInAudioDetectionEvent(AudioDetectionType.Shout);
+            return new CameraBuiltInAudioDetectionEvent(AudioDetectionType.Scream);
         }
     }
 }
