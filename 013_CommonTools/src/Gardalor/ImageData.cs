@@ -5,32 +5,34 @@ namespace Gardalor
 {
 	/// <summary>
 	/// A frame's pixels: rows of Stride bytes (the row may end in padding), BitsPerPixel bits a
-	/// pixel, and the time the frame was taken.
+	/// pixel, and the time the frame was taken. Callers build it either whole or field by field.
 	/// </summary>
 	public class ImageData : ImageDataBase<byte>
 	{
+		public ImageData()
+		{
+		}
+
 		public ImageData(int width, int height, byte[] data, DateTime timestamp, int bitsPerPixel, int stride)
 		{
-			Width = width;
-			Height = height;
+			Size = new Size(width, height);
 			Data = data;
 			Timestamp = timestamp;
 			BitsPerPixel = bitsPerPixel;
 			Stride = stride;
 		}
 
-		public int Width { get; }
+		public int Width => Size.Width;
 
-		public int Height { get; }
+		public int Height => Size.Height;
 
-		public override byte[] Data { get; }
+		public DateTime Timestamp { get; set; }
 
-		public DateTime Timestamp { get; }
+		public int BitsPerPixel { get; set; }
 
-		public int BitsPerPixel { get; }
+		/// <summary>The same value as BitsPerPixel, under the name some callers use.</summary>
+		public int BitPerPixel { get => BitsPerPixel; set => BitsPerPixel = value; }
 
-		public int Stride { get; }
-
-		public override Size Size { get { return new Size(Width, Height); } }
+		public int Stride { get; set; }
 	}
 }

@@ -7,8 +7,8 @@ namespace Gardalor
 	/// </summary>
 	public abstract class ImageDataBase<T>
 	{
-		public abstract Size Size { get; }
+		public Size Size { get; set; }
 
-		public abstract T[] Data { get; }
+		public T[] Data { get; set; }
 	}
 }
