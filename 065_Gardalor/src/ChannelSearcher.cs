@@ -2,6 +2,7 @@ using System;
 using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.Archiving.InteractiveSearch;
+using CommonTools.DataQueue;
 
 public class ChannelSearcher : IChannelSearcher
 {

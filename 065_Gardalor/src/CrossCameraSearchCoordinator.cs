@@ -9,6 +9,7 @@ using Gardalor.Archiving.InteractiveSearch;
 using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.NewArchive;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Runs one archive search per server that has tracked channels, merges the frames each server

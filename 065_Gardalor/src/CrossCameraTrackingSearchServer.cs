@@ -3,6 +3,7 @@ using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.Archiving.InteractiveSearch;
 using Gardalor.Config;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Per-server search that resolves the server by id from the multi-server config.

@@ -1,6 +1,7 @@
 using Gardalor;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Frame source fed by a raw frame connection through a queue of 10 frames.

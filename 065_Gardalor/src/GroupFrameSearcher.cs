@@ -9,6 +9,7 @@ using Gardalor.Analysis.CrossCameraTracking;
 using Gardalor.Archiving;
 
 using Gardalor.Archiving.InteractiveSearch;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Runs one search per module (camera server) over the channels listed for it. Results are merged

@@ -2,6 +2,7 @@ using Gardalor;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames;
+using CommonTools.DataQueue;
 
 //###########################################################################
 public class MulticastPacketReceiver : IFrameReceiver

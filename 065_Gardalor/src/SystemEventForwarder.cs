@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Queues system events and sends each one to every server in the registry from a single background

@@ -1,4 +1,5 @@
 using System;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Events are queued by callers and sent one at a time to the server by a single background thread
@@ -6,8 +7,8 @@ using System;
 /// </summary>
 internal class SystemEventSender
 {
-    private readonly Gardalor.DataQueue<Gardalor.RealTimeFrameProviding.CoreEvent> _eventsForSendingToServer =
-        new Gardalor.DataQueue<Gardalor.RealTimeFrameProviding.CoreEvent>(512, false, false);
+    private readonly DataQueue<Gardalor.RealTimeFrameProviding.CoreEvent> _eventsForSendingToServer =
+        new DataQueue<Gardalor.RealTimeFrameProviding.CoreEvent>(512, false, false);
 
     public SystemEventSender()
     {

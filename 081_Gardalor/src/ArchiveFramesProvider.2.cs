@@ -6,6 +6,7 @@ using Gardalor.IpDevices;
 using Gardalor.Config;
 using Gardalor.Config.ConfigProviding;
 using Gardalor.Localization;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Класс, подключающий очередь кадров к каналу камеры и отключающий её при освобождении.

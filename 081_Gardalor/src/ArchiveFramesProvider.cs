@@ -5,6 +5,7 @@ using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Провайдер архивируемых  кадров.

@@ -1,10 +1,11 @@
+using CommonTools.DataQueue;
 public class ArchiveFramesProvider2 : System.IDisposable, IFrameSink {
     private IPlaybackSession _playback;
 
     private bool _isEndOfArchive;
 
     private readonly ArchiveRequest _providerParams;
-    private readonly Gardalor.IQueueWriter<Gardalor.RealTimeFrameProviding.FrameRef> _queue;
+    private readonly IQueueWriter<Gardalor.RealTimeFrameProviding.FrameRef> _queue;
 
     public ChannelParamsBase GetProviderParams() {
         return _providerParams;
@@ -13,7 +14,7 @@ public class ArchiveFramesProvider2 : System.IDisposable, IFrameSink {
     public ArchiveFramesProvider2(
         ArchiveFramesReceiverFabric archiveFramesReceiverFabric,
         ArchiveRequest framesProviderParams,
-        Gardalor.IQueueWriter<Gardalor.RealTimeFrameProviding.FrameRef> queue) {
+        IQueueWriter<Gardalor.RealTimeFrameProviding.FrameRef> queue) {
 
         _providerParams = framesProviderParams;
         _queue = queue;

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Util.TaskUtility;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Per-subscriber bridge for a live camera channel: events land in a private bounded queue and are

@@ -6,6 +6,7 @@ using Gardalor.ClientServer.RawProcessors;
 using Gardalor.ClientServer.RawProcessors.Queues;
 using Gardalor.ClientServer.WebSockets;
 using Gardalor.Util.TaskUtility;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Pulls frames from its own data worker into a client frame queue, pacing or pausing the flow by

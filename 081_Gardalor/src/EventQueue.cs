@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Gardalor;
 using Gardalor.Util;
+using CommonTools.DataQueue;
 
 internal class EventQueue : IDisposable
 {

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using Gardalor;
 using Gardalor.ClientServer.Rtsp.Exceptions;
+using CommonTools.DataQueue;
 
 internal abstract class MessageChannelBase : IDisposable, ITextMessager
 {

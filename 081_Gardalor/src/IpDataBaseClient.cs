@@ -12,6 +12,7 @@ using Gardalor.RealTimeFrameProviding;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using CommonTools.DataQueue;
 
 public static class ServerInfoFactory
 {

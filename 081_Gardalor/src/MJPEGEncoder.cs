@@ -10,6 +10,7 @@ using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 [RawRequestProcessorRegInfo(RequestName = "mjpeg", 
     RequestProcessorType = typeof(MJPEGEncoder), NeedAuth = true)]

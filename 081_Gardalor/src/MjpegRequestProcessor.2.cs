@@ -8,6 +8,7 @@ using Gardalor.ClientServer;
 using Gardalor.IpDevices;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Прототип для не HTML сервиса старого формата для RT

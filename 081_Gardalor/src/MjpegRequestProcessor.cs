@@ -14,6 +14,7 @@ using Gardalor.IpDevices;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 using Localization;
+using CommonTools.DataQueue;
 #endregion
 
 /// <summary>

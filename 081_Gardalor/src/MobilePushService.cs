@@ -6,6 +6,7 @@ using System.Threading;
 using Gardalor;
 using Gardalor.MobilePush;
 using Gardalor.Util;
+using CommonTools.DataQueue;
 
 #endregion
 

@@ -8,6 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 using ArchiveChannel.ArchiveEventSupport.EventLookup;
 using Gardalor.ClientServer.Onvif.ServiceReferences.Event;
 using Gardalor.Util;
+using CommonTools.DataQueue;
 
 class OnvifEventReceivedEventArgs : EventArgs
 {

@@ -8,6 +8,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Web;
+using CommonTools.DataQueue;
 
 public class RawHttpDataWorker {
     private readonly Gardalor.AuthInfo _authInfo;

@@ -2,6 +2,7 @@ using System;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Предоставляет кадры из канала реального времени.

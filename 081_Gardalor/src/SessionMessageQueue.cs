@@ -1,6 +1,7 @@
 using System;
 using Gardalor;
 using Gardalor.ClientServer.Rtsp.Utils;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Holds messages for one session cookie between the POST side that enqueues and the GET side that

@@ -8,6 +8,7 @@ using Gardalor.ClientServer;
 using Gardalor.ClientServer.RawProcessors;
 using Gardalor.ClientServer.RawProcessors.Queues;
 using Gardalor.Util;
+using CommonTools.DataQueue;
 
 [RawRequestProcessorRegInfo(
     NeedAuth = false,

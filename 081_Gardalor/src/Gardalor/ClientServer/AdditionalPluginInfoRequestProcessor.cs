@@ -2,6 +2,7 @@ using Gardalor.Analysis;
 using Gardalor.ClientServer.ServerCameraScreenObjects;
 using Gardalor.Config.ConfigProviding;
 using System;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

@@ -3,6 +3,7 @@ using System.Net.NetworkInformation;
 using Gardalor.Archiving;
 using Gardalor.Config;
 using MacroscopSDK.IO;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

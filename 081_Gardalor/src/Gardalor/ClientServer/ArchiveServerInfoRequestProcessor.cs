@@ -1,6 +1,7 @@
 using System;
 using Gardalor.Archiving;
 using Gardalor.Config;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

@@ -4,6 +4,7 @@ using Gardalor.RealTimeFrameProviding;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

@@ -2,6 +2,7 @@ using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.RealTimeFrameProviding.Statistics;
 using System;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

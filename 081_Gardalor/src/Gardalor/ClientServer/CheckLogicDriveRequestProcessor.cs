@@ -6,6 +6,7 @@ using Gardalor.Archiving;
 using Gardalor.Config;
 using Gardalor.Util;
 using Localization;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer {
     [RequestProcessorRegInfoAttribute(

@@ -3,6 +3,7 @@ using System.IO;
 using Gardalor.Config;
 using Gardalor.Queues;
 using Gardalor.Util;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

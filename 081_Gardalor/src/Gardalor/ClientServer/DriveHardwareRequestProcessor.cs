@@ -5,6 +5,7 @@ using Gardalor.Util;
 using Gardalor.DriveHardware;
 using Gardalor.PlatformDependent.DriveHardware;
 using Gardalor.IO;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Gardalor.Config;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

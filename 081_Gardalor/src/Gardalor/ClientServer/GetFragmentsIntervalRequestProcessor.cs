@@ -4,6 +4,7 @@ using System.Linq;
 using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.NewArchive;
+using CommonTools.DataQueue;
 
 //-----------------------------------------------------------------------------
 

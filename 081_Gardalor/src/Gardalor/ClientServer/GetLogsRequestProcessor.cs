@@ -4,6 +4,7 @@ using System.Threading;
 using Gardalor.Config;
 using Gardalor.Queues;
 using Gardalor.Util;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

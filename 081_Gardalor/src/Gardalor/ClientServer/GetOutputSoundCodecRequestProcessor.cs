@@ -6,6 +6,7 @@ using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.Connection;
 using Gardalor.DataTransferRecorder;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

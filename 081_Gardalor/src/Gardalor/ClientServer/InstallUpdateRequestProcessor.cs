@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Gardalor.Config;
 using Gardalor.Util;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

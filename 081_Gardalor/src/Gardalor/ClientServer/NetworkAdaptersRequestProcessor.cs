@@ -8,6 +8,7 @@ using Alarus.Logging.LogConception;
 using Devices.Appms.Common;
 using Gardalor.Config;
 using Gardalor.Config.LicenseInspection;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

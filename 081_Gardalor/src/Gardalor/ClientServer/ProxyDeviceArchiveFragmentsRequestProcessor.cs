@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

@@ -2,6 +2,7 @@ using System;
 using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

@@ -6,6 +6,7 @@ using Gardalor.IpDevices;
 using Gardalor.Queues;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Util;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

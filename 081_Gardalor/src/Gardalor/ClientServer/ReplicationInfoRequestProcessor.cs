@@ -1,6 +1,7 @@
 using Gardalor.Config;
 using Localization;
 using System;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

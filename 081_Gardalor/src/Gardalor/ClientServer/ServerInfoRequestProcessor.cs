@@ -2,6 +2,7 @@ using System;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
+using CommonTools.DataQueue;
 
 //-----------------------------------------------------------------------------
 

@@ -4,6 +4,7 @@ using System.IO;
 using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.Config;
+using CommonTools.DataQueue;
 
 //-----------------------------------------------------------------------------
 

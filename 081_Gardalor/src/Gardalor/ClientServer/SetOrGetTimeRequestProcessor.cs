@@ -4,6 +4,7 @@ using Gardalor.PlatformDependent.EnvironmentExecution;
 using Gardalor.PlatformDependent.SystemClock;
 using Gardalor.PlatformDependent.SystemClock.Exceptions;
 using Gardalor.Util;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

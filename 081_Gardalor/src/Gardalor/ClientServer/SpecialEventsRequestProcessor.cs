@@ -5,6 +5,7 @@ using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 //-----------------------------------------------------------------------------
 

@@ -4,6 +4,7 @@ using Gardalor.Archiving;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using CoreLogEvent = Gardalor.RealTimeFrameProviding.CoreEvent;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

@@ -1,4 +1,5 @@
 using Gardalor.IpDevices.Checkup.Events;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer
 {

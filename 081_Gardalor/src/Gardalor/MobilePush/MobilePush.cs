@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Gardalor.Service.Result;
 using Gardalor.Util;
+using CommonTools.DataQueue;
 
 namespace Gardalor.MobilePush
 {

@@ -3,6 +3,7 @@ namespace Gardalor.Videowall.Videowall
 	using global::System;
 	using global::System.Runtime.CompilerServices;
 	using global::System.Threading;
+	using global::CommonTools.DataQueue;
 	using Gardalor.ClientServer;
 	using Gardalor.ClientServer.Videowall;
 	using Gardalor.Config;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Gardalor.Archiving;
 using Gardalor.NewArchive;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer.ArchiveProcessors
 {

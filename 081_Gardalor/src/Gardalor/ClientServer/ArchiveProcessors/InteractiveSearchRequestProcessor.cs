@@ -1,5 +1,6 @@
 using System;
 using Gardalor.Archiving;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer.ArchiveProcessors
 {

@@ -4,6 +4,7 @@ using Gardalor.ClientServer;
 using Gardalor.ServerUpdate;
 using Gardalor.ServerUpdate.Exceptions;
 using Gardalor.ServerUpdate.Requests;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer.ServerUpdate
 	{

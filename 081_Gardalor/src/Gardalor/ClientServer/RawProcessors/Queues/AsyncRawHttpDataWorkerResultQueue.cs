@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer.RawProcessors.Queues
 {

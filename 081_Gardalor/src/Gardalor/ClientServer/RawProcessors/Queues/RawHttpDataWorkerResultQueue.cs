@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ResultItem = RawHttpDataWorker.ResultItem;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer.RawProcessors.Queues
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gardalor.ClientServer.Rtsp.MediaSources;
+using CommonTools.DataQueue;
 
 namespace Gardalor.ClientServer.Rtsp.MediaSources
 {
