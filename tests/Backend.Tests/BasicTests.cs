@@ -15,6 +15,7 @@ using Gardalor.RealTimeFrameProviding;
 
 namespace Backend.Tests
 {
+    [Collection("LogFacade.LogManager")] // the log manager is one static for the process: tests that set it do not run side by side
     public class BasicTests
     {
         // An RTP packet as a camera sends it: V=2, no padding/extension, one CSRC, marker set, PT 96,

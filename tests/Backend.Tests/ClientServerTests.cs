@@ -16,6 +16,7 @@ namespace Backend.Tests
     // The server's raw (HTTP) requests: the ConnectionModule registers the request manager and its
     // processors with the server's run; the manager, started on 127.0.0.1, answers each request with the
     // processor registered for the request's name.
+    [Collection("Environment.ExitCode")]
     public class ClientServerTests
     {
         private sealed class RootModule : RegistrationModule

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    [Collection("LogFacade.LogManager")]
     public class Devices2Tests
     {
         [Fact]

@@ -7,6 +7,7 @@ namespace Backend.Tests
     // The server's start path (ServiceStartup.Run): a ServiceWrapper around the application, run by
     // CameraServiceFactory.RunService with the root module; modules register, the application is
     // constructed and set going, and released when its run is terminated.
+    [Collection("Environment.ExitCode")] // a run sets the process exit code: runs do not go side by side
     public class ServerTests
     {
         public interface IReader { }
