@@ -51,7 +51,7 @@ namespace Backend.Tests
                 Assert.Contains("/DIR=", File.ReadAllText(installer + ".args"));
                 Assert.Equal("kept", File.ReadAllText(Path.Combine(clientPath, "settings.cfg")));
                 var clientArgs = Path.Combine(clientPath, "BrirarelClient.exe.args");
-                for (var i = 0; i < 50 && !File.Exists(clientArgs); i++)
+                for (var i = 0; i < 50 && !(File.Exists(clientArgs) && File.ReadAllText(clientArgs).EndsWith("\n")); i++)
                     System.Threading.Thread.Sleep(100);
                 Assert.Contains("-server 127.0.0.1 -port 8080 -user root -ph abc -usertype 0 -noautoupdate -unsuccessfullUpdate", File.ReadAllText(clientArgs));
             }
