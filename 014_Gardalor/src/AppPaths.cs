@@ -3,7 +3,8 @@ using System.IO;
 
 /// <summary>
 /// Folders the server keeps beside its program: the additional software components of the old install
-/// layout and the folder updates of those components go to now.
+/// layout and the folder updates of those components go to now; and the files of its data folder that
+/// the configuration backups copy.
 /// </summary>
 internal static class AppPaths
 {
@@ -21,5 +22,45 @@ internal static class AppPaths
     internal static string GetScreenRecoveryDeviceDriverFilePath()
     {
         return Path.Combine(GetAdditionalSoftUpdatesDirectoryPath(), "MssScreenRecovery.inf");
+    }
+
+    /// <summary>The folder the dated configuration backups go to, in the server's data folder.</summary>
+    internal static string GetRootBackupFolder()
+    {
+        return Path.Combine(AppDataLocator.GetAppDataPath(), "Backup");
+    }
+
+    /// <summary>The file with the server's counter of configuration revisions.</summary>
+    internal static string RevisionFilePath
+    {
+        get { return Path.Combine(AppDataLocator.GetAppDataPath(), "Revision"); }
+    }
+
+    internal static string GetArchiveReplicationConfigFilePath()
+    {
+        return Path.Combine(AppDataLocator.GetAppDataPath(), "ArchiveReplicationConfig");
+    }
+
+    internal static string GetLicenseFilePath()
+    {
+        return Path.Combine(AppDataLocator.GetAppDataPath(), "License");
+    }
+
+    // The files each configuration backup copies (a missing one is skipped): the storage info, the
+    // config storage's own backup and its status, the replication config, the licence, the revision
+    // counter, the service name file.
+    internal static string GetBackupFolderName1() { return StoragePaths.ServerConfigsPath; }
+    internal static string GetBackupFolderName2() { return Path.Combine(StoragePaths.ConfigStorageBackupPath, StoragePaths.BackupConfigFileName); }
+    internal static string GetBackupFolderName3() { return StoragePaths.BackupStorageStatusPath; }
+    internal static string GetBackupFolderName4() { return GetArchiveReplicationConfigFilePath(); }
+    internal static string GetBackupFolderName5() { return GetLicenseFilePath(); }
+    internal static string GetBackupFolderName6() { return RevisionFilePath; }
+    internal static string GetBackupFolderName7() { return AppPaths2.ServerAddressFile; }
+    internal static string GetBackupFolderName8() { return Path.Combine(StoragePaths.ConfigStoragePath, StoragePaths.StorageStatusFileName); }
+
+    /// <summary>The folder each backup copies whole: the config storage (the common configuration, plans, video walls).</summary>
+    internal static string GetArchiveFileNameSource()
+    {
+        return StoragePaths.ConfigStoragePath;
     }
 }

@@ -41,7 +41,7 @@ internal class ConfigBackupManager
                         backupFolderNames,
                         logicDrivesConfigs,
                         archiveFileNameSource);
-                    archiver.Save();
+                    archiver.BackUp();
 
 
 

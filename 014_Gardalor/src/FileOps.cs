@@ -33,4 +33,10 @@ internal static class FileOps
         else
             File.Delete(path);
     }
+
+    /// <summary>A path that is given and names an existing file or folder.</summary>
+    internal static bool IsValidPath(string path)
+    {
+        return !string.IsNullOrEmpty(path) && Exists(path);
+    }
 }

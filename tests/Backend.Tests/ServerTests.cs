@@ -141,5 +141,43 @@ namespace Backend.Tests
             System.IO.Directory.Delete(root, true);
             System.IO.Directory.Delete(root + "_src", true);
         }
+        // The server's periodic settings backup (SaveBackups → ConfigBackupManager): the snapshot goes to the data
+        // folder's backup root and to every Alive fixed archive drive holding a config folder, and takes in the
+        // configs of the Alive drives; a drive not known to be Alive gets nothing and gives nothing.
+        [Fact]
+        public void SettingsBackupGoesToAliveFixedArchiveDrivesOnly()
+        {
+            var root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "drives_" + Guid.NewGuid().ToString("N"));
+            var settings = new Gardalor.Config.ServerSettings();
+            foreach (var status in new[] { Gardalor.Config.ArchiveDriveStatus.Alive, Gardalor.Config.ArchiveDriveStatus.Unknown })
+            {
+                var drive = new Gardalor.Config.ArchiveDriveSettings { DriveName = root, Path = status.ToString(), DriveStatus = status, DriveType = System.IO.DriveType.Fixed };
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, drive.Path, Module.y<string>(110028026u)));
+                System.IO.File.WriteAllText(System.IO.Path.Combine(root, drive.Path, Module.aa<string>(4232033802u)), status.ToString());
+                settings.archiveDrivesList.Add(drive);
+            }
+            var backupRoot = AppPaths.GetRootBackupFolder();
+            var before = System.IO.Directory.Exists(backupRoot) ? System.IO.Directory.GetDirectories(backupRoot) : new string[0];
+            var server = Guid.NewGuid();
+            try
+            {
+                new ConfigBackupManager().SaveBackupsInProgramDataAndInLogicDrives(server, settings);
+
+                var snapshots = System.IO.Directory.GetDirectories(System.IO.Path.Combine(root, "Alive", Module.ab<string>(2126280221u)));
+                Assert.Single(snapshots);
+                var settingsCopy = System.IO.Path.Combine(snapshots[0], server.ToString("N"), "Settings", Module.aa<string>(4232033802u) + "0");
+                Assert.Equal("Alive", System.IO.File.ReadAllText(settingsCopy));
+                Assert.False(System.IO.File.Exists(System.IO.Path.Combine(snapshots[0], server.ToString("N"), "Settings", Module.aa<string>(4232033802u) + "1")));
+                Assert.False(System.IO.Directory.Exists(System.IO.Path.Combine(root, "Unknown", Module.ab<string>(2126280221u))));
+                Assert.Single(System.IO.Directory.GetDirectories(backupRoot), d => Array.IndexOf(before, d) < 0);
+            }
+            finally
+            {
+                System.IO.Directory.Delete(root, true);
+                foreach (var d in System.IO.Directory.GetDirectories(backupRoot))
+                    if (Array.IndexOf(before, d) < 0)
+                        System.IO.Directory.Delete(d, true);
+            }
+        }
     }
 }
