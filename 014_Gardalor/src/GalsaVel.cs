@@ -24,11 +24,11 @@ public partial class ServerHost
 		// are re-read on every start. IsAcceleratedMode shortens every timer period further below.
 		LogSettings.IsTraceEnabled = FileExists(CombinePath(GetAppPath(), Module.aa<string>(2832708840u)));
 		LogSettings.IsAcceleratedMode = FileExists(CombinePath(GetAppPath(), Module.ac<string>(2738165931u)));
-		// A server already in Failure is not restarted. LoadLicense runs before
-		// CheckLicenseAllowsStart, and neither runs once the state is Failure.
-		if (GetServerState(this.serverStateHolder) == ServerStates.Failure || !this.LoadLicense() || !this.CheckLicenseAllowsStart())
+		// A server already in Failed is not restarted. LoadLicense runs before
+		// CheckLicenseAllowsStart, and neither runs once the state is Failed.
+		if (GetServerState(this.serverStateHolder) == ServerStates.Failed || !this.LoadLicense() || !this.CheckLicenseAllowsStart())
 		{
-			SetServerState(this.serverStateHolder, ServerStates.Failure);
+			SetServerState(this.serverStateHolder, ServerStates.Failed);
 			return;
 		}
 		// When the single-server reader returns null, settings are generated from the fallback

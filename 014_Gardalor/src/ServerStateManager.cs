@@ -88,7 +88,7 @@ internal class ServerStateManager : Gardalor.IService, ServerStateHolder
 
                 // Stale channel states are pruned only while the server is running; otherwise the
                 // loaded states are kept as they are.
-                if (GetServerState() == ServerStates.Running)
+                if (GetServerState() == ServerStates.Started)
                 {
                     // Removals are collected first because removing from ChannelsStates while
                     // enumerating it would invalidate the enumeration.

@@ -1,0 +1,26 @@
+namespace Gardalor
+{
+	/// <summary>
+	/// The run state of the server: Stopped until it has started; Locked when too many restarts in a row
+	/// stopped it, Failed when its start failed (no licence), DatabaseError when its database did not open.
+	/// </summary>
+	public enum ServerStates
+	{
+		Stopped,
+		Started,
+		Stopping,
+		Failed,
+		Locked,
+		DatabaseError,
+		Connected
+	}
+
+	/// <summary>
+	/// How the saved server state is taken: to read it, or to change it (a change marks it for saving).
+	/// </summary>
+	public enum ServerStateAccess
+	{
+		Read,
+		Write
+	}
+}
