@@ -24,6 +24,9 @@ namespace Gardalor
         IPluginHostFactory CreatePluginHostFabric();
 
         global::Localization.ILocalizationManager GetLocalizationManager();
+
+        /// <summary>Makes a motion detector type (a ZoneDetectorBase) the plug-in brings known to the server.</summary>
+        void RegisterMotionDetector(Type detectorType);
     }
 
     /// <summary>The host's factory of the objects plug-ins create through it, kept for later use.</summary>

@@ -1,0 +1,68 @@
+using System;
+using System.Linq;
+using Gardalor;
+using Gardalor.Analysis;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class AnalysisMotionTests
+    {
+        private const int Width = 64, Height = 48;
+
+        // A grey frame with a white 8x8 block whose top-left corner is at (x, y).
+        private static IFrame FrameWithBlock(int x, int y, int second)
+        {
+            var data = new byte[Width * Height * 3];
+            for (int i = 0; i < data.Length; i++) data[i] = 60;
+            for (int row = y; row < y + 8; row++)
+                for (int col = x; col < x + 8; col++)
+                    for (int c = 0; c < 3; c++) data[(row * Width + col) * 3 + c] = 250;
+            var image = new ImageData(Width, Height, data, new DateTime(2026, 1, 1).AddSeconds(second), 24, Width * 3);
+            return new ImageDataFrame(image, second > 0);
+        }
+
+        private static MDZone Half(bool left)
+        {
+            var map = new byte[30, 40];
+            for (int row = 0; row < 30; row++)
+                for (int col = left ? 0 : 20; col < (left ? 20 : 40); col++) map[row, col] = 1;
+            return new MDZone(map, 10f, 0.05f, 0.05f, Guid.NewGuid());
+        }
+
+        // A block moving in the left half: the first frame only sets the reference, then motion is seen in the left
+        // zone only, around the block; a frame without change gives no motion.
+        [Fact]
+        public void MovingBlockIsSeenInItsZone()
+        {
+            var detector = new MotionDetector();
+            detector.SetZones(new[] { Half(true), Half(false) });
+
+            Assert.Null(detector.Detect(FrameWithBlock(4, 20, 0)));
+            var map = detector.Detect(FrameWithBlock(12, 20, 1));
+
+            Assert.NotNull(map);
+            Assert.True(map.MotionExists);
+            Assert.Equal(Width, map.Width);
+            Assert.All(map.motionObjects, o => Assert.True(o.MaxX < Width / 2 && o.MinX >= 4 && o.MinY >= 20 && o.MaxY < 28));
+            Assert.True(map.motionObjectMap[22, 6] > 0);
+            Assert.Equal(0, map.motionObjectMap[22, 40]);
+
+            Assert.Null(detector.Detect(FrameWithBlock(12, 20, 2)));
+        }
+
+        // Objects smaller than the zone's minimum size are dropped: a 1-pixel change is no motion.
+        [Fact]
+        public void ChangeSmallerThanTheMinimumObjectIsNoMotion()
+        {
+            var detector = new MotionDetector();
+            detector.SetZones(new[] { Half(true) });
+            detector.Detect(FrameWithBlock(4, 20, 0));
+            var frame = FrameWithBlock(4, 20, 1);
+            frame.GetBgr24Bytes()[(2 * Width + 2) * 3] = 255;
+            frame.GetBgr24Bytes()[(2 * Width + 2) * 3 + 1] = 255;
+            frame.GetBgr24Bytes()[(2 * Width + 2) * 3 + 2] = 255;
+            Assert.Null(detector.Detect(frame));
+        }
+    }
+}
