@@ -51,6 +51,24 @@ namespace Backend.Tests
             Assert.Null(detector.Detect(FrameWithBlock(12, 20, 2)));
         }
 
+        // A block straddling the border of two zones moves down: each zone sees the parts on its side, and the maps of
+        // the two zones are merged, touching parts into one object (the strip it left and the strip it entered).
+        [Fact]
+        public void MotionAcrossTwoZonesIsMergedIntoWholeObjects()
+        {
+            var detector = new MotionDetector();
+            detector.SetZones(new[] { Half(true), Half(false) });
+            detector.Detect(FrameWithBlock(28, 10, 0));
+
+            var map = detector.Detect(FrameWithBlock(28, 14, 1));
+
+            Assert.Equal(2, map.MotionObjectsCount);
+            Assert.All(map.motionObjects, o => Assert.Equal(new[] { 28, 35, 32 }, new[] { (int)o.MinX, (int)o.MaxX, o.ObjectPixelsCount }));
+            Assert.Equal(new[] { 10, 18 }, map.motionObjects.Select(o => (int)o.MinY).OrderBy(y => y));
+            Assert.Equal(map.motionObjectMap[10, 28], map.motionObjectMap[13, 35]);
+            Assert.NotEqual(map.motionObjectMap[10, 28], map.motionObjectMap[18, 28]);
+        }
+
         // Objects smaller than the zone's minimum size are dropped: a 1-pixel change is no motion.
         [Fact]
         public void ChangeSmallerThanTheMinimumObjectIsNoMotion()
