@@ -11,35 +11,35 @@ public interface IObjectList
     /// <summary>
     /// The index overload places the item at a position; the other form lets the list choose.
     /// </summary>
-    void Insert(TrackedObject item, int index);
+    void Insert(LayerStack item, int index);
 
-    void Insert(TrackedObject item);
+    void Insert(LayerStack item);
 
-    void Remove(TrackedObject item);
+    void Remove(LayerStack item);
 
     void Replace(
-        TrackedObject oldItem,
-        TrackedObject newItem,
+        LayerStack oldItem,
+        LayerStack newItem,
         int index);
 
     void Replace(
-        TrackedObject oldItem,
-        TrackedObject newItem);
+        LayerStack oldItem,
+        LayerStack newItem);
 
-    TrackedObject GetLast();
+    LayerStack GetLast();
 
     int GetCount();
 
-    TrackedObject GetAt(int index);
+    LayerStack GetAt(int index);
 
-    void Detach(TrackedObject item);
+    void Detach(LayerStack item);
 
-    bool Contains(TrackedObject item);
+    bool Contains(LayerStack item);
 
     /// <summary>
     /// Area overload restricts the membership check to a rectangle.
     /// </summary>
     bool Contains(
-        TrackedObject item,
+        LayerStack item,
         Rectangle area);
 }

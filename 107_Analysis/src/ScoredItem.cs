@@ -6,6 +6,6 @@ public struct ScoredItem
     /// <summary>
     /// Pairs a tracked object with the score it was given.
     /// </summary>
-    public TrackedObject Item;
+    public LayerStack Item;
     public double Score;
 }
