@@ -9,7 +9,9 @@ namespace Gardalor.Analysis
     {
         NONE,
         HumanDetector,
-        TRACKER
+        TRACKER,
+        /// <summary>Objects tracked by a plug-in.</summary>
+        Plugin
     }
 
     /// <summary>

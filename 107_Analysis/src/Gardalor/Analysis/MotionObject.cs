@@ -13,6 +13,10 @@ namespace Gardalor.Analysis
         public short MinX, MinY, MaxX, MaxY;
         public short MapWidth, MapHeight;
         public IMotionObjectDescription ObjectDescription;
+        /// <summary>The object's id, kept from frame to frame by whatever tracks it.</summary>
+        public Guid id;
+        /// <summary>Text about the object from whoever found it.</summary>
+        public string Info;
 
         public MotionObject(short[] xs, short[] ys, short mapWidth, short mapHeight)
         {
