@@ -7,7 +7,6 @@ namespace Gardalor.Analysis
 	/// the noise level a pixel's change must pass, and the smallest object kept, as shares of the frame's width and
 	/// height. InitPixelMap spreads the coarse map over a frame of the given size.
 	/// </summary>
-	[Serializable]
 	public class MDZone
 	{
 		public byte[,] Map;
