@@ -69,6 +69,19 @@ namespace Backend.Tests
             Assert.NotEqual(map.motionObjectMap[10, 28], map.motionObjectMap[18, 28]);
         }
 
+        // A frame whose time does not move forward (repeated or rewound) restarts the detector: it becomes the new
+        // reference, so the block's jump since the last frame is not reported.
+        [Fact]
+        public void RewoundFrameRestartsTheDetector()
+        {
+            var detector = new MotionDetector();
+            detector.SetZones(new[] { Half(true) });
+            detector.Detect(FrameWithBlock(4, 20, 5));
+
+            Assert.Null(detector.Detect(FrameWithBlock(12, 20, 5)));
+            Assert.NotNull(detector.Detect(FrameWithBlock(4, 20, 6)));
+        }
+
         // Objects smaller than the zone's minimum size are dropped: a 1-pixel change is no motion.
         [Fact]
         public void ChangeSmallerThanTheMinimumObjectIsNoMotion()
