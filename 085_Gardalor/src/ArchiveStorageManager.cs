@@ -4,7 +4,7 @@ using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.NewArchive;
 using Gardalor.Util;
-using Localization.Strings.Archive;
+using static Localization.Strings.Archive;
 using System;
 using System.IO;
 
@@ -1535,6 +1535,11 @@ public class ArchiveStorageManager : IArchiveService
             foreach (var dbList in _filesByDb.Values)
                 dbList.Sort(CompareFilesByMinTime);
         }
+    }
+
+    void IArchiveService.Refresh()
+    {
+        SortFilesByTime();
     }
 
     public List<ArchiveFileBase> GetPartFiles(Guid a)

@@ -61,7 +61,7 @@ class DriveSpaceCleaner : ArchiveCleanerBase, IArchiveCleaner
             // straight after.
             if (!canFreeSpace)
             {
-                archiveService.Reinitialize();
+                archiveService.Refresh();
             }
 
             archiveService.CreateArchiveDrive(DateTime.UtcNow, true, ArchiveTypes.Video);
@@ -102,7 +102,7 @@ class DriveSpaceCleaner : ArchiveCleanerBase, IArchiveCleaner
                     if (!archiveService.IsReady())
                     {
                         canFreeSpace = false;
-                        archiveService.Reinitialize();
+                        archiveService.Refresh();
                     }
                 }
                 return result;
@@ -135,7 +135,7 @@ class DriveSpaceCleaner : ArchiveCleanerBase, IArchiveCleaner
                     if (!archiveService.IsReady())
                     {
                         canFreeSpace = false;
-                        archiveService.Reinitialize();
+                        archiveService.Refresh();
                     }
                 }
             }

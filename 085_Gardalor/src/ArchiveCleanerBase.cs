@@ -1,0 +1,4 @@
+/// <summary>The base of the archive's space cleaners (DriveSpaceCleaner).</summary>
+abstract class ArchiveCleanerBase
+{
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+/// <summary>
+/// The machine's drives as the archive sees them: every drive, and the drive a path lies on.
+/// </summary>
+public class ArchiveDrivesService
+{
+    public IEnumerable<DriveInfo> GetDrives()
+    {
+        return DriveInfo.GetDrives();
+    }
+
+    /// <summary>
+    /// The drive holding path: the one whose root is the longest start of the full path (a mount point under another
+    /// drive's root wins over that drive).
+    /// </summary>
+    public DriveInfo GetDriveInfo(string path)
+    {
+        var fullPath = Path.GetFullPath(path);
+        var drive = GetDrives()
+            .Where(d => IsUnder(fullPath, d.RootDirectory.FullName))
+            .OrderByDescending(d => d.RootDirectory.FullName.Length)
+            .FirstOrDefault();
+        return drive ?? new DriveInfo(Path.GetPathRoot(fullPath));
+    }
+
+    private static bool IsUnder(string path, string root)
+    {
+        var comparison = Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+        if (!path.StartsWith(root, comparison))
+            return false;
+        return path.Length == root.Length || root.EndsWith(Path.DirectorySeparatorChar.ToString()) || path[root.Length] == Path.DirectorySeparatorChar;
+    }
+}
