@@ -127,7 +127,7 @@ internal class ArchiveDownloadTracker : IVideoFrameSink
             // Near DateTime.MinValue the subtraction throws; the request start is used as the
             // threshold instead.
             _loopMinimumTime = _downloadRequest.StartTime;
-            LoggerFactory.Log(ex, "не верное значение времени для вычисления параметра защиты от зацикливания");
+            LoggerFactory.LogException(ex, "не верное значение времени для вычисления параметра защиты от зацикливания");
         }
     }
 }

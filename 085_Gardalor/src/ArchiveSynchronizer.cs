@@ -98,7 +98,7 @@ internal class SyncTicket : IDisposable, IScopeFactory
                 _existingToken.CheckExpiry();
 
             if (_lastReplaceTime.HasValue &&
-                TimeMeasuring.Time.IsTimeExpired(DateTime.UtcNow, _lastReplaceTime.Value, ReleasedTimeoutMs, true))
+                DateExtension.IsTimeExpired(DateTime.UtcNow, _lastReplaceTime.Value, ReleasedTimeoutMs, true))
                 _lastReplaceTime = null;
         }
     }

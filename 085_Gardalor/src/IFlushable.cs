@@ -1,4 +1,5 @@
 internal interface IFlushable
 {
+    object syncRoot { get; }
     void Flush();
 }

@@ -41,7 +41,7 @@ internal class SyncLease : IDisposable, IScopedTimeRange
     {
         lock (_sync)
         {
-            if (TimeMeasuring.Time.IsTimeExpired(DateTime.UtcNow, CreatedAt, _cost, true))
+            if (DateExtension.IsTimeExpired(DateTime.UtcNow, CreatedAt, _cost, true))
                 _expired = true;
         }
     }

@@ -46,7 +46,7 @@ namespace Gardalor.RealTimeFrameProviding
 			set { Frame.UndecodedRefData = value; }
 		}
 
-		public bool IsVideoFrame => Frame is RawVideoFrame;
+		public bool IsVideoFrame() => Frame is Gardalor.Frames.Video.RawVideoFrame; // not the global RawVideoFrame struct
 
 		public bool IsSoundFrame => Frame is RawSoundFrame;
 
@@ -59,7 +59,7 @@ namespace Gardalor.RealTimeFrameProviding
 		/// <summary>
 		/// The frame cannot be decoded without the frames before it.
 		/// </summary>
-		public bool IsDependentFrame => DependenciesCount > 0;
+		public bool IsDependentFrame() => DependenciesCount > 0;
 
 		public byte[] GetAdditionalData()
 		{

@@ -7,7 +7,7 @@ namespace Gardalor.Archiving.ExternalSync
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
-	public class SyncInterval : ISyncInterval
+	public class SyncInterval : ISyncInterval, IArchiveTimeRange
 	{
 		#region public
 		public DateTime Start { get; set; }
@@ -28,6 +28,10 @@ namespace Gardalor.Archiving.ExternalSync
 		{
 			Set(start, end);
 		}
+
+		DateTime IArchiveTimeRange.StartTime => Start;
+
+		DateTime IArchiveTimeRange.EndTime => End;
 		#endregion
 	}
 }
