@@ -6,11 +6,14 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using CameraStreaming;
+using Gardalor.Frames;
+using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.CNB.Basic.Parser;
 using Xunit;
 
 namespace Backend.Tests
 {
+    [Collection("LogFacade.LogManager")]
     public class DevicesTests
     {
         private static byte[] Jpeg(byte fill, int length)
@@ -151,6 +154,124 @@ namespace Backend.Tests
 
             b[19] = 0x05; // an extension longer than the packet is refused
             Assert.ThrowsAny<Exception>(() => new CameraStreaming.RtpPacket(b, 0, b.Length));
+        }
+
+        private static ConnectionParameters Camera(string address)
+        {
+            return new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false,
+                new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+        }
+
+        /// <summary>Starts a stream, waits for the given number of frames, stops it and gives their bytes.</summary>
+        private static List<byte[]> Receive(FrameProviderBase2 stream, int count)
+        {
+            // The host's camera log receives a broken stream's error, as BasicPlugin.Initialize sets it.
+            LogFacade.LogManager = new Gardalor.McLogMgr(Path.Combine(Path.GetTempPath(), "devices-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            var frames = new List<byte[]>();
+            stream.FrameReceived += f =>
+            {
+                Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(f);
+                byte[] b = new byte[f.UndecodedRefData.Length];
+                Buffer.BlockCopy(f.UndecodedRefData.Buffer, f.UndecodedRefData.Offset, b, 0, b.Length);
+                lock (frames) frames.Add(b);
+            };
+            stream.Start();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count >= count; }, 10000));
+            }
+            finally
+            {
+                stream.Stop();
+            }
+            return frames;
+        }
+
+        [Fact]
+        public void AviosysHttpMjpegStreamLogsInAndDeliversTheCameraJpegs()
+        {
+            byte[][] jpegs = { Jpeg(4, 5000), Jpeg(5, 70000) };
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var requests = new List<string>();
+            Thread camera = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (TcpClient c = listener.AcceptTcpClient())
+                        using (NetworkStream s = c.GetStream())
+                        {
+                            byte[] b = new byte[4096];
+                            string request = Encoding.ASCII.GetString(b, 0, s.Read(b, 0, b.Length));
+                            lock (requests) requests.Add(request);
+                            var reply = new MemoryStream();
+                            if (!request.Contains("Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:secret"))))
+                            {
+                                byte[] no = Encoding.ASCII.GetBytes("HTTP/1.0 401 Unauthorized\r\nWWW-Authenticate: Basic realm=\"cam\"\r\nContent-Length: 0\r\n\r\n");
+                                s.Write(no, 0, no.Length);
+                                continue;
+                            }
+                            byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=--ipcam\r\n\r\n");
+                            reply.Write(head, 0, head.Length);
+                            foreach (byte[] f in jpegs)
+                            {
+                                byte[] part = Encoding.ASCII.GetBytes("--ipcam\r\nContent-Type: image/jpeg\r\nContent-Length: " + f.Length + "\r\n\r\n");
+                                reply.Write(part, 0, part.Length);
+                                reply.Write(f, 0, f.Length);
+                                reply.Write(new byte[] { 13, 10 }, 0, 2);
+                            }
+                            s.Write(reply.ToArray(), 0, (int)reply.Length);
+                            Thread.Sleep(200);
+                        }
+                    }
+                }
+                catch (Exception) { } // the listener was stopped
+            });
+            camera.IsBackground = true;
+            camera.Start();
+            try
+            {
+                var stream = new MideDor.DevCon.Aviosys.Basic.Parser.HttpMjpegSubStream(Camera("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port), new SubStreamParameters(Gardalor.StreamTypes.Main));
+                List<byte[]> got = Receive(stream, 2);
+                Assert.Equal(jpegs[0], got[0]);
+                Assert.Equal(jpegs[1], got[1]);
+                lock (requests) Assert.StartsWith("GET /ipcam/mjpeg.cgi HTTP/1.1", requests[0]);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void AviosysTcpStreamSendsItsRequestAndCutsTheRawJpegs()
+        {
+            byte[] a = Jpeg(7, 900), b = Jpeg(8, 40000);
+            var raw = new MemoryStream();
+            raw.Write(new byte[] { 9, 9 }, 0, 2); // bytes before the first picture are dropped
+            raw.Write(a, 0, a.Length);
+            raw.Write(b, 0, b.Length);
+            raw.Write(new byte[] { 0xFF, 0xD8 }, 0, 2);
+
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                StringBuilder request = new StringBuilder();
+                Camera(listener, raw.ToArray(), request);
+                var stream = new MideDor.DevCon.Aviosys.Basic.Parser.AviosysTcpSubStream(Camera("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port), new SubStreamParameters(Gardalor.StreamTypes.Main));
+                List<byte[]> got = Receive(stream, 2);
+                Assert.Equal(a, got[0]);
+                Assert.Equal(b, got[1]);
+                Assert.Equal("GET /cgi-bin/Stream?Video Authorization: Basic YWRtaW46c2VjcmV0?webcamPWD=UserCookie00000\r\n\r\n", request.ToString());
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }

@@ -18,8 +18,8 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
             // Host falls back to the whole address and the port falls back to 80. ContentBase is
             // built from Host, Port and Path, so all three are set before it and before
             // base.OpenConnection. The port is always written, even when it is 80.
-            Host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
-            Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.PortNumber, "80"));
+            Host = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+            Port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
             Path = "/ipcam/mjpeg.cgi";
             ContentBase = string.Format("http://{0}:{1}{2}", Host, Port, Path);
             return base.OpenConnection();
@@ -42,8 +42,8 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
         {
             NetworkCredential networkCredential = new NetworkCredential(conParams.Login, conParams.Password);
 
-            string text = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
-            int num = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.PortNumber, "80"));
+            string text = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+            int num = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         }
     }
 }

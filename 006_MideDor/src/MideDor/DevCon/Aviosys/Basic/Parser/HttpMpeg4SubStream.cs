@@ -18,8 +18,8 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
             // Host falls back to the whole address and the port falls back to 80. int.Parse throws
             // on a non-numeric port. Host, Port and Path are set before ContentBase is composed
             // and before the base opens.
-            Host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
-            Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.PortNumber, "80"));
+            Host = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+            Port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
             Path = "/ipcam/mpeg4.cgi";
             ContentBase = string.Format("http://{0}:{1}{2}", Host, Port, Path);
             return base.OpenConnection();
@@ -42,8 +42,8 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
         {
             NetworkCredential networkCredential = new NetworkCredential(conParams.Login, conParams.Password);
 
-            string text = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
-            int num = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.PortNumber, "80"));
+            string text = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+            int num = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         }
     }
 }

@@ -18,11 +18,11 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
 
         protected override void ReadFrames()
         {
-            MjpegStreamParser pageSeparator =
-                new MjpegStreamParser(networkStream);
+            CameraStreaming.ContentLengthStreamReader pageSeparator =
+                new CameraStreaming.ContentLengthStreamReader(networkStream);
             while (true)
             {
-                byte[] array = pageSeparator.ReadNext();
+                byte[] array = pageSeparator.ReadMessageBody();
                 // A null or empty part ends reading with SubStreamException. The loop has no other
                 // exit.
                 if (array == null || array.Length == 0)
@@ -37,7 +37,7 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
                     {
                         var rawMJPEGFrame = new RawMJPEGFrame();
                         InitFrame(rawMJPEGFrame);
-                        rawMJPEGFrame.UndecodedRefData = ReferencedBytes.CreateReferencedBytesFrom(array);
+                        rawMJPEGFrame.UndecodedRefData = memoryPool.CreateReferencedBytesFrom(array);
                         DeliverFrame(rawMJPEGFrame);
                     }
                 }

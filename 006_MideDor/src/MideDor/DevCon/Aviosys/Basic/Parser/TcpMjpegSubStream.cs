@@ -36,11 +36,11 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
                 socket.Close();
                 socket = null;
             }
-            socket = SocketFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+            socket = TcpClientFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
             socket.Connect(Host, Port);
             networkStream = socket.GetStream();
             // No reply is read here. ReadFrames consumes every byte that follows the request.
-            string text = String.Format("GET /cgi-bin/Stream?Video Authorization: Basic {0}?webcamPWD=UserCookie00000\r\n\r\n", BasicAuthEncoder.Encode(CameraCredentials.UserName, CameraCredentials.Password));
+            string text = String.Format("GET /cgi-bin/Stream?Video Authorization: Basic {0}?webcamPWD=UserCookie00000\r\n\r\n", AuthenticationHelper.ComputeBasicAuthToken(CameraCredentials.UserName, CameraCredentials.Password));
             byte[] array = Encoding.ASCII.GetBytes(text);
             networkStream.Write(array, 0, array.Length);
             return true;
@@ -59,10 +59,10 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
         {
             byte[] startMarker = new byte[] { 255, 216 };
             // The same marker is passed for both borders.
-            BorderedFrameParser parser = new BorderedFrameParser(networkStream, startMarker, startMarker, IncomingBorder.First);
+            CameraStreaming.MarkerDelimitedStreamReader parser = new CameraStreaming.MarkerDelimitedStreamReader(networkStream, startMarker, startMarker, MideDor.DevCon.CNB.Basic.Parser.IncomingBorder.First);
             while (true)
             {
-                byte[] array = parser.ReadNext();
+                byte[] array = parser.ReadBetweenMarkers();
                 // A null or empty read counts as a broken stream. The loop ends only by exception.
                 if (array == null || array.Length == 0)
                 {
@@ -83,7 +83,7 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
             {
                 var rawMJPEGFrame = new RawMJPEGFrame();
                 FrameProviderBase2.InitFrame(rawMJPEGFrame);
-                rawMJPEGFrame.UndecodedRefData = ReferencedBytes.CreateReferencedBytesFrom(b);
+                rawMJPEGFrame.UndecodedRefData = memoryPool.CreateReferencedBytesFrom(b);
                 DeliverFrame(rawMJPEGFrame);
             }
         }
