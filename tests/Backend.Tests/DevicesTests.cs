@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -272,6 +273,31 @@ namespace Backend.Tests
             {
                 listener.Stop();
             }
+        }
+
+        [Fact]
+        public void CnbDescribeReplyGivesTracksDecoderConfigAndAudioCodec()
+        {
+            string reply = "RTSP/1.0 200 OK\r\nCSeq: 2\r\nContent-Base: rtsp://127.0.0.1/stream1/\r\nContent-Type: application/sdp\r\n\r\n" +
+                "v=0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1;config=000001B0F5;\r\na=control:trackID=1\r\n" +
+                "m=audio 0 RTP/AVP 97\r\na=rtpmap:97 G726-16/8000\r\na=control:trackID=2\r\n";
+            var session = new MideDor.DevCon.CNB.Basic.RTP.Core.RtspResponseParser3();
+            session.RequestedStreamType = MideDor.DevCon.CNB.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
+
+            Assert.True(session.ParseSdp(reply, false));
+            Assert.Equal("rtsp://127.0.0.1/stream1/", session.ContentBase);
+            Assert.Equal(96, session.VideoPayloadNumber);
+            Assert.Equal("trackID=1", session.VideoTrackUrl);
+            Assert.Equal(new byte[] { 0, 0, 1, 0xB0, 0xF5, 0 }, new ArraySegment<byte>(session.ConfigBytes, 0, 6));
+            Assert.Equal(29, session.ConfigBytes.Length);
+            Assert.Equal(97, session.AudioPayloadType);
+            Assert.Equal("trackID=2", session.AudioTrackUrl);
+            // The audio decoder's data: the codec name with its length before it, then the mode.
+            Assert.Equal(new byte[] { 4, 0, 0, 0 }.Concat(Encoding.UTF8.GetBytes("G72616")), session.AudioCodecConfig);
+            Assert.Equal(MideDor.DevCon.CNB.Basic.RTP.Core.RtspStreamType.VideoAndAudio, session.NegotiatedStreamType);
+
+            // Without the decoder's config the reply is refused.
+            Assert.False(new MideDor.DevCon.CNB.Basic.RTP.Core.RtspResponseParser3().ParseSdp(reply.Replace("config=000001B0F5;", ""), false));
         }
     }
 }

@@ -97,7 +97,7 @@ namespace MideDor.DevCon.CNB.Basic.RTP {
                 return result;
             }
 
-            int position = ByteSearch.IndexOf2(data, delimiter, 0, data.Length);
+            int position = ByteSearch.IndexOf(data, delimiter, 0, data.Length);
 
             while (position >= 0) {
                 if (position + delimiter.Length > data.Length) {
@@ -113,7 +113,7 @@ namespace MideDor.DevCon.CNB.Basic.RTP {
                 }
                 // The search for the next delimiter starts just past the current one, so a
                 // delimiter is never matched twice.
-                int index = ByteSearch.IndexOf2(data, delimiter, position + delimiter.Length, data.Length - position - delimiter.Length);
+                int index = ByteSearch.IndexOf(data, delimiter, position + delimiter.Length, data.Length - position - delimiter.Length);
                 // An index of 0 cannot be a next match here, so the test index > 0 separates
                 // "found" from "not found" (negative).
                 if (index > 0) {
@@ -143,13 +143,13 @@ namespace MideDor.DevCon.CNB.Basic.RTP {
                 return result;
             }
 
-            int position = ByteSearch.IndexOf2(data, delimiter, 0, data.Length);
+            int position = ByteSearch.IndexOf(data, delimiter, 0, data.Length);
 
             while (position >= 0) {
                 if (position + delimiter.Length > data.Length) {
                     break;
                 }
-                int index = ByteSearch.IndexOf2(data, delimiter, position + delimiter.Length, data.Length - position - delimiter.Length);
+                int index = ByteSearch.IndexOf(data, delimiter, position + delimiter.Length, data.Length - position - delimiter.Length);
                 if (index > 0) {
                     byte[] tb = new byte[index - position];
                     System.Buffer.BlockCopy(data, position, tb, 0, tb.Length);
@@ -182,13 +182,13 @@ namespace MideDor.DevCon.CNB.Basic.RTP {
                 return result;
             }
 
-            int position = ByteSearch.IndexOf2(data, delimiter, 0, data.Length);
+            int position = ByteSearch.IndexOf(data, delimiter, 0, data.Length);
 
             while (position >= 0) {
                 if (position + delimiter.Length > data.Length) {
                     break;
                 }
-                int index = ByteSearch.IndexOf2(data, delimiter, position + delimiter.Length, data.Length - position - delimiter.Length);
+                int index = ByteSearch.IndexOf(data, delimiter, position + delimiter.Length, data.Length - position - delimiter.Length);
                 if (index > 0) {
                     byte[] tb = new byte[index - position + 1];
                     System.Buffer.BlockCopy(data, position, tb, 1, tb.Length - 1);

@@ -27,7 +27,7 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
             string audioPayload;
 
             #region Базовый адрес сервера
-            string contentBase = RtspTextHelper.GetFieldValue(
+            string contentBase = LegacyStringHelper.ExtractBetweenChars(
                 sdp, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
             if (!string.IsNullOrEmpty(contentBase))
             {
@@ -41,10 +41,10 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
             // From here sdp holds only the text after the video media line, so later lookups match
             // that section and not the session header. If no "m=video" line exists, match.Value is
             // empty.
-            sdp = RtspTextHelper.GetFieldValue(sdp, match.Value, new char[] { ' ' }, new char[] { });
-            VideoPayloadType = RtspTextHelper.GetFieldValue(
+            sdp = LegacyStringHelper.ExtractBetweenChars(sdp, match.Value, new char[] { ' ' }, new char[] { });
+            VideoPayloadType = LegacyStringHelper.ExtractBetweenChars(
                 sdp, "0", new char[] { ' ' }, new char[] { ' ' });    //Номер видео потока
-            videoPayload = RtspTextHelper.GetFieldValue(
+            videoPayload = LegacyStringHelper.ExtractBetweenChars(
                 sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });    //Тип полезной нагрузки видео потока
             if (!string.IsNullOrEmpty(videoPayload))
             {
@@ -60,10 +60,10 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
             {
                 // "trac" and the 'k' start delimiter are joined back into "track", so a line like
                 // "trackID=1" yields "trackID=1".
-                VideoTrackUrl = "track" + RtspTextHelper.GetFieldValue(
+                VideoTrackUrl = "track" + LegacyStringHelper.ExtractBetweenChars(
                     sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });    //Строка перевода камеры в PLAY для видео 
             }
-            VideoControlUrl = RtspTextHelper.GetFieldValue(
+            VideoControlUrl = LegacyStringHelper.ExtractBetweenChars(
                 sdp, "control", new char[] { ':' }, new char[] { '%' }); //Строка перевода камеры в PLAY для видео
             // Only absolute control addresses are kept; a relative one becomes empty.
             VideoControlUrl = VideoControlUrl.Contains("rtsp") ? VideoControlUrl : "";
@@ -74,7 +74,7 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
             // video-only streams.
             if (HasAudioConfig)
             {
-                string config = RtspTextHelper.GetFieldValue(sdp, "config", new char[] { '=' }, new char[] { ';', '%', '.', ',', ' ', '\t' });
+                string config = LegacyStringHelper.ExtractBetweenChars(sdp, "config", new char[] { '=' }, new char[] { ';', '%', '.', ',', ' ', '\t' });
                 if (config == string.Empty)
                 {
                     return false;
@@ -156,29 +156,29 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
                 match = regex.Match(sdp);
                 // Cuts sdp again to the text after the audio media line. This runs on the already
                 // cut video text, so the audio section must follow the video section.
-                sdp = RtspTextHelper.GetFieldValue(sdp, match.Value, new char[] { ' ' }, new char[] { });
-                audioPayload = RtspTextHelper.GetFieldValue(sdp, @"RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+                sdp = LegacyStringHelper.ExtractBetweenChars(sdp, match.Value, new char[] { ' ' }, new char[] { });
+                audioPayload = LegacyStringHelper.ExtractBetweenChars(sdp, @"RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
                 if (!string.IsNullOrEmpty(audioPayload))
                 {
                     AudioPayloadType = int.Parse(audioPayload);
                     if (UseTrackNames)
                     {
-                        AudioTrackUrl = "track" + RtspTextHelper.GetFieldValue(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                        AudioTrackUrl = "track" + LegacyStringHelper.ExtractBetweenChars(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });
                     }
-                    AudioControlUrl = RtspTextHelper.GetFieldValue(sdp, "control", new char[] { ':' }, new char[] { '%' });
+                    AudioControlUrl = LegacyStringHelper.ExtractBetweenChars(sdp, "control", new char[] { ':' }, new char[] { '%' });
                     AudioControlUrl = AudioControlUrl.Contains("rtsp") ? AudioControlUrl : "";
 
                     // Lower-cased so codec names match regardless of case; the track and control
                     // values above were taken before this.
                     sdp = sdp.ToLower();
-                    string rtpmap = RtspTextHelper.GetFieldValue(sdp, "rtpmap", new char[] { ' ' }, new char[] { '/' });
+                    string rtpmap = LegacyStringHelper.ExtractBetweenChars(sdp, "rtpmap", new char[] { ' ' }, new char[] { '/' });
                     System.IO.MemoryStream ms = new System.IO.MemoryStream();
                     System.IO.BinaryWriter bw = new System.IO.BinaryWriter(ms);
                     string format = string.Empty;
                     if (rtpmap.Contains("mpeg"))   //Стандарт
                     {
-                        format = global::Basic.Deprecated.EncodingFormats.Aac.ToString();
-                        string mode = RtspTextHelper.GetFieldValue(sdp, "mode", new char[] { ';' }, new char[] { '%' });
+                        format = global::Basic.Deprecated.EncodingFormats.AAC.ToString();
+                        string mode = LegacyStringHelper.ExtractBetweenChars(sdp, "mode", new char[] { ';' }, new char[] { '%' });
 
                         // Layout: Int32 name length, then the UTF-8 name, then for AAC and G.726
                         // the mode text with no length prefix, so the reader must take the rest as
@@ -190,7 +190,7 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
                     else if (rtpmap.Contains("726"))   //ADPCM 16 кбит/c
                     {
                         format = global::Basic.Deprecated.EncodingFormats.G726.ToString();
-                        string mode = RtspTextHelper.GetFieldValue(sdp, "726", new char[] { '-' }, new char[] { '/' });
+                        string mode = LegacyStringHelper.ExtractBetweenChars(sdp, "726", new char[] { '-' }, new char[] { '/' });
 
                         bw.Write(format.Length);
                         bw.Write(Encoding.UTF8.GetBytes(format));
@@ -198,14 +198,14 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
                     }
                     else if (rtpmap.Contains("amr"))
                     {
-                        format = global::Basic.Deprecated.EncodingFormats.Amr.ToString();
+                        format = global::Basic.Deprecated.EncodingFormats.GSMAMR.ToString();
 
                         bw.Write(format.Length);
                         bw.Write(Encoding.UTF8.GetBytes(format));
                     }
                     else  //PCMA (стандарт) по умолчанию
                     {
-                        format = global::Basic.Deprecated.EncodingFormats.Pcma.ToString();
+                        format = global::Basic.Deprecated.EncodingFormats.G711A.ToString();
 
                         bw.Write(format.Length);
                         bw.Write(Encoding.UTF8.GetBytes(format));
@@ -222,7 +222,7 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
                 else
                 {
                     NegotiatedStreamType = RtspStreamType.VideoOnly;
-                    Logger.LogError("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
+                    LogFacade.LogErrorMessage("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
                 }
             }
             else
@@ -238,7 +238,7 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
         public override bool ParseSetupResponse(string response, bool flag)
         {
             // A missing timeout falls back to 15; a non-numeric value throws.
-            string timeout = RtspTextHelper.GetFieldValue(response, "timeout", new char[] { '=' }, new char[] { });
+            string timeout = LegacyStringHelper.ExtractBetweenChars(response, "timeout", new char[] { '=' }, new char[] { });
             if (string.IsNullOrEmpty(timeout))
             {
                 SessionTimeout = 15;
@@ -248,25 +248,25 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
                 SessionTimeout = Int32.Parse(timeout);
             }
             // Setup replies must carry a session id, otherwise the setup counts as failed.
-            SessionId = RtspTextHelper.GetFieldValue(response, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
+            SessionId = LegacyStringHelper.ExtractBetweenChars(response, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(SessionId))
             {
                 return false;
             }
             // Interleaved TCP channels are preferred; client ports are the fallback for UDP.
-            RtpChannel = RtspTextHelper.GetFieldValue(response, "interleaved", new char[] { '=' }, new char[] { '-' });
+            RtpChannel = LegacyStringHelper.ExtractBetweenChars(response, "interleaved", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(RtpChannel))
             {
-                RtpChannel = RtspTextHelper.GetFieldValue(response, "client_port", new char[] { '=' }, new char[] { '-' });
+                RtpChannel = LegacyStringHelper.ExtractBetweenChars(response, "client_port", new char[] { '=' }, new char[] { '-' });
                 if (string.IsNullOrEmpty(RtpChannel))
                 {
                     return false;
                 }
             }
-            RtcpChannel = RtspTextHelper.GetFieldValue(response, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            RtcpChannel = LegacyStringHelper.ExtractBetweenChars(response, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(RtcpChannel))
             {
-                RtcpChannel = RtspTextHelper.GetFieldValue(response, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+                RtcpChannel = LegacyStringHelper.ExtractBetweenChars(response, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
                 if (string.IsNullOrEmpty(RtcpChannel))
                 {
                     return false;
@@ -274,22 +274,22 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
             }
 
             // Port fields are optional here and stay 0 when absent.
-            string port = RtspTextHelper.GetFieldValue(response, "client_port", new char[] { '=' }, new char[] { '-' });
+            string port = LegacyStringHelper.ExtractBetweenChars(response, "client_port", new char[] { '=' }, new char[] { '-' });
             if (!string.IsNullOrEmpty(port))
             {
                 ClientRtpPort = Int32.Parse(port);
             }
-            port = RtspTextHelper.GetFieldValue(response, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            port = LegacyStringHelper.ExtractBetweenChars(response, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(port))
             {
                 ClientRtcpPort = Int32.Parse(port);
             }
-            port = RtspTextHelper.GetFieldValue(response, "server_port", new char[] { '=' }, new char[] { '-' });
+            port = LegacyStringHelper.ExtractBetweenChars(response, "server_port", new char[] { '=' }, new char[] { '-' });
             if (!string.IsNullOrEmpty(port))
             {
                 ServerRtpPort = Int32.Parse(port);
             }
-            port = RtspTextHelper.GetFieldValue(response, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            port = LegacyStringHelper.ExtractBetweenChars(response, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(port))
             {
                 ServerRtcpPort = Int32.Parse(port);
@@ -303,41 +303,41 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
         {
             // Same rules as the video setup, but results go to the Transport and Setup fields so
             // the video values are kept.
-            TransportRtpChannel = RtspTextHelper.GetFieldValue(response, "interleaved", new char[] { '=' }, new char[] { '-' });
+            TransportRtpChannel = LegacyStringHelper.ExtractBetweenChars(response, "interleaved", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(TransportRtpChannel))
             {
-                TransportRtpChannel = RtspTextHelper.GetFieldValue(response, "client_port", new char[] { '=' }, new char[] { '-' });
+                TransportRtpChannel = LegacyStringHelper.ExtractBetweenChars(response, "client_port", new char[] { '=' }, new char[] { '-' });
                 if (string.IsNullOrEmpty(TransportRtpChannel))
                 {
                     return false;
                 }
             }
-            TransportRtcpChannel = RtspTextHelper.GetFieldValue(response, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            TransportRtcpChannel = LegacyStringHelper.ExtractBetweenChars(response, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(TransportRtcpChannel))
             {
-                TransportRtcpChannel = RtspTextHelper.GetFieldValue(response, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+                TransportRtcpChannel = LegacyStringHelper.ExtractBetweenChars(response, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
                 if (string.IsNullOrEmpty(TransportRtcpChannel))
                 {
                     return false;
                 }
             }
 
-            string port = RtspTextHelper.GetFieldValue(response, "client_port", new char[] { '=' }, new char[] { '-' });
+            string port = LegacyStringHelper.ExtractBetweenChars(response, "client_port", new char[] { '=' }, new char[] { '-' });
             if (!string.IsNullOrEmpty(port))
             {
                 SetupClientRtpPort = Int32.Parse(port);
             }
-            port = RtspTextHelper.GetFieldValue(response, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            port = LegacyStringHelper.ExtractBetweenChars(response, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(port))
             {
                 SetupClientRtcpPort = Int32.Parse(port);
             }
-            port = RtspTextHelper.GetFieldValue(response, "server_port", new char[] { '=' }, new char[] { '-' });
+            port = LegacyStringHelper.ExtractBetweenChars(response, "server_port", new char[] { '=' }, new char[] { '-' });
             if (!string.IsNullOrEmpty(port))
             {
                 SetupServerRtpPort = Int32.Parse(port);
             }
-            port = RtspTextHelper.GetFieldValue(response, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            port = LegacyStringHelper.ExtractBetweenChars(response, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(port))
             {
                 SetupServerRtcpPort = Int32.Parse(port);
