@@ -1,0 +1,56 @@
+namespace MideDor.OnvifRecordingSearch {
+    using System.Xml.Serialization;
+    
+    // The ONVIF schema types (http://www.onvif.org/ver10/schema) that the recording search messages carry,
+    // with the members their callers use.
+    
+    /// <summary>Where a search looks; left empty, the device searches all its recordings.</summary>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class SearchScope {
+    }
+    
+    /// <summary>Which events an event search returns; left empty, all of them.</summary>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class EventFilter {
+    }
+    
+    /// <summary>The media attributes of a recording at a point in time.</summary>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class MediaAttributes {
+    }
+    
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public enum SearchState {
+        Queued,
+        Searching,
+        Completed,
+        Unknown,
+    }
+    
+    /// <summary>One recording a search found and the span of time it holds.</summary>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class RecordingInformation {
+        
+        public string RecordingToken;
+        
+        public System.DateTime EarliestRecording;
+        
+        public System.DateTime LatestRecording;
+    }
+    
+    /// <summary>The results of a recording search so far, and whether the search is still running.</summary>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class FindRecordingResultList {
+        
+        public SearchState SearchState;
+        
+        [System.Xml.Serialization.XmlElementAttribute("RecordingInformation")]
+        public RecordingInformation[] RecordingInformation;
+    }
+}
