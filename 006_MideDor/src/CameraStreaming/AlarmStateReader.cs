@@ -16,11 +16,11 @@ namespace CameraStreaming
     internal class AlarmStateReader
     {
         private readonly ConnectionParameters _connectionParameters;
-        private readonly CameraHttpSession _session;
+        private readonly CgiWebClient _session;
         private readonly Bosch_RCP_Commands _countCommand;
         private readonly Bosch_RCP_Commands _stateCommand;
         private int _count;
-        public AlarmStateReader(AlarmType alarmType, ConnectionParameters connectionParameters, CameraHttpSession session)
+        public AlarmStateReader(AlarmType alarmType, ConnectionParameters connectionParameters, CgiWebClient session)
         {
             _connectionParameters = connectionParameters;
             _session = session;
@@ -55,7 +55,7 @@ namespace CameraStreaming
             for(int number = 1;number<=_count;number++)
             {
                 WebRequest request = CreateStateRequest(number);
-                string responseString = _session.SendRequest(request, null, null, null);
+                string responseString = _session.DownloadString(request, null, null, null);
                 XElement response = RcpHelper.ParseResponse(responseString);
                 int initialState = RcpHelper.GetIntResult(response);
                 // The index comes from the num element in the reply, not from the loop counter, so
@@ -69,7 +69,7 @@ namespace CameraStreaming
         {
             string req = RcpHelper.BuildRequest( _countCommand , Bosch_RCP_PayloadType.T_DWORD , Bosch_RCP_Direction.READ ,  1 );
             WebRequest webRequest = WebRequestFactory.Create(new CgiRequest(_connectionParameters, req));
-            string source = _session.SendRequest(webRequest, null, null, null);
+            string source = _session.DownloadString(webRequest, null, null, null);
             return RcpHelper.GetIntResult( RcpHelper.ParseResponse(source) );
         }
         private WebRequest CreateStateRequest(int number)

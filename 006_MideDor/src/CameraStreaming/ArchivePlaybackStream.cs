@@ -21,12 +21,12 @@ namespace CameraStreaming
         };
         private readonly BdR16VArchiveFileHelper archiveHelper;
         private string playbackKey = string.Empty;
-        private readonly CameraHttpSession httpSession;
+        private readonly CgiWebClient httpSession;
 
         public ArchivePlaybackStream(Gardalor.RealTimeFrameProviding.ConnectionParameters connectionParameters, Gardalor.RealTimeFrameProviding.ArchiveSubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters)
         {
             this.archiveHelper = new BdR16VArchiveFileHelper(connectionParameters);
-            this.httpSession = new CameraHttpSession();
+            this.httpSession = new CgiWebClient();
             Diagnostics2.SetVideoFormat(VideoStreamFormats.VSF_H265);
         }
 

@@ -165,7 +165,7 @@ namespace CameraStreaming
     public class CallStateMonitor : IDisposable
     {
         private readonly ConnectionParameters connection;
-        private readonly CameraHttpSession httpSession;
+        private readonly CgiWebClient httpSession;
 
         public event EventHandler CallStarted;
 
@@ -199,7 +199,7 @@ namespace CameraStreaming
         public CallStateMonitor(ConnectionParameters connectionParameters)
         {
             connection = connectionParameters;
-            httpSession = new CameraHttpSession();
+            httpSession = new CgiWebClient();
             // Every new monitor starts not accepted, overwriting any flag left for the same
             // connection id.
             SetAccepted(false);
@@ -209,7 +209,7 @@ namespace CameraStreaming
         {
             System.Net.WebRequest request = WebRequestFactory.Create(
                 new CgiRequest(connection, @"/axis-cgi/io/port.cgi?action=6:/5000%5C"));
-            httpSession.Execute(request);
+            httpSession.DownloadString(request);
             // Accepted is cleared after triggering the output, so a later Active state without a
             // new Accept ends the call.
             SetAccepted(false);

@@ -15,7 +15,7 @@ namespace CameraStreaming
     {
         #region Private Fields
 
-        private readonly CameraHttpSession httpSession = new CameraHttpSession();
+        private readonly CgiWebClient httpSession = new CgiWebClient();
 
         #endregion Private Fields
 
@@ -60,9 +60,9 @@ namespace CameraStreaming
 
             var request = WebRequestFactory.Create(alarmRequest);
 
-            CameraRequestBody requestBody = new CameraRequestBody(body);
+            HttpStreamCommand requestBody = new HttpStreamCommand(body);
 
-            string response = httpSession.Send(request, requestBody, null, null);
+            string response = httpSession.DownloadString(request, requestBody, null, null);
 
             // Only the exact text "nRet=0", ignoring case, counts as success; any other reply
             // throws.
@@ -90,8 +90,8 @@ namespace CameraStreaming
 
             WebRequest request = WebRequestFactory.Create(loginRequest);
 
-            CameraRequestBody requestBody = new CameraRequestBody(body);
-            string response = httpSession.Send(request, requestBody, null, null);
+            HttpStreamCommand requestBody = new HttpStreamCommand(body);
+            string response = httpSession.DownloadString(request, requestBody, null, null);
 
             // The session ID is read from the vID = "…" assignment in the login page. If nothing
             // matches, the group is empty and Convert.ToInt32 returns 0, which SetAlarmOutput then

@@ -19,7 +19,7 @@ namespace CameraStreaming
         private readonly PresetReader presetReader;
 
         private bool isZooming;
-        private readonly StreamHelpers.CameraHttpSession httpSession = new StreamHelpers.CameraHttpSession(false);
+        private readonly CgiWebClient httpSession = new CgiWebClient(false);
 
         public CameraPtzController(ConnectionParameters connectionParameters)
             : base(connectionParameters)
@@ -60,7 +60,7 @@ namespace CameraStreaming
             var connectionInfo = new StreamHelpers.CgiRequest(cameraParameters, url);
             connectionInfo.SetAuthenticationType(WebRequestAuthenticationType.Basic);
             WebRequest webRequest = StreamHelpers.WebRequestFactory.Create(connectionInfo);
-            httpSession.Send(webRequest, null, null, null);
+            httpSession.DownloadString(webRequest, null, null, null);
         }
 
         public override void ContinuousMove(int panSpeed, int tiltSpeed)
@@ -110,7 +110,7 @@ namespace CameraStreaming
             var connectionInfo = new StreamHelpers.CgiRequest(cameraParameters, url);
             connectionInfo.SetAuthenticationType(WebRequestAuthenticationType.Basic);
             WebRequest webRequest = StreamHelpers.WebRequestFactory.Create(connectionInfo);
-            httpSession.Send(webRequest, null, null, null);
+            httpSession.DownloadString(webRequest, null, null, null);
         }
 
         public override void SeekToPoint(Point point, Size containerSize)

@@ -21,7 +21,7 @@ namespace CameraStreaming
         private readonly ConnectionParameters connectionPars;
         private readonly SubStreamParameters subStreamPars;
 
-        private static readonly CameraHttpSession httpSession = new CameraHttpSession();
+        private static readonly CgiWebClient httpSession = new CgiWebClient();
         /// <summary>
         /// Each match yields one stream's width, height and frame rate from a JSON reply; the
         /// optional IsEnable group is captured but never read here.
@@ -250,10 +250,10 @@ namespace CameraStreaming
                 "{{\"StreamID\":2,\"VideoStreamCfg\":{{\"IsEnable\":0,\"EncodeFmt\":6,\"Resolution\":{{\"Width\":352,\"Height\":288}},\"BitRate\":512,\"FrameRate\":15,\"GopType\":0,\"IInterval\":50,\"Quality\":5,\"EncMode\":1,\"SmoothValue\":5}}}}]}}",
      a.resolution.Width, a.resolution.Height, a.frameRate, b.resolution.Width, b.resolution.Height, b.frameRate);
             var request = WebRequestFactory.Create(new CgiRequest(connectionPars, "/LAPI/V1.0/Channel/0/Media/VideoEncode"));
-            var body = new CameraRequestBody(jsonString);
+            var body = new HttpStreamCommand(jsonString);
             try
             {
-                var response = httpSession.SendRequest(request, body, (Dictionary<string, string>)null, (List<Cookie>)null);
+                var response = httpSession.DownloadString(request, body, (Dictionary<string, string>)null, (List<Cookie>)null);
                 // Success is judged only by the reply containing "succeed".
                 if (IntParser.Contains(response, "succeed"))
                 {
@@ -274,10 +274,10 @@ namespace CameraStreaming
                 , a.resolution.Width, a.resolution.Height, a.frameRate);
 
             var request = WebRequestFactory.Create(new CgiRequest(connectionPars, "/LAPI/V1.0/Channel/0/Media/VideoInMode"));
-            var body = new CameraRequestBody(jsonString);
+            var body = new HttpStreamCommand(jsonString);
 
             // Unlike the encoding write, a failure here throws and aborts the whole apply.
-            var response = httpSession.SendRequest(request, body, (Dictionary<string, string>)null, (List<Cookie>)null);
+            var response = httpSession.DownloadString(request, body, (Dictionary<string, string>)null, (List<Cookie>)null);
             if (!IntParser.Contains(response, "succeed"))
             {
                 throw new Exception("Cannot change capture mode of camera to " + a);

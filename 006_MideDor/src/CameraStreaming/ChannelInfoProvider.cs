@@ -13,7 +13,7 @@ namespace CameraStreaming
     internal class ChannelInfoProvider
     {
         private readonly ConnectionParameters _connectionParameters;
-        private readonly CameraHttpSession _httpSession = new(false);
+        private readonly CgiWebClient _httpSession = new(false);
 
         public ChannelInfoProvider(ConnectionParameters connectionParameters)
         {
@@ -54,7 +54,7 @@ namespace CameraStreaming
                                  new CgiRequest(
                                           _connectionParameters,
                                           "/cgi-bin/channels.cgi?action=get"));
-            var text = _httpSession.GetResponseString(
+            var text = _httpSession.DownloadString(
                        httpWebRequest);
             if (string.IsNullOrEmpty(text))
             {

@@ -20,7 +20,7 @@ namespace CameraStreaming
     internal class LoginSessionConnection : RealTimeConnectionBase
     {
         private string _sessionId;
-        private readonly CameraHttpSession _httpSession = new();
+        private readonly CgiWebClient _httpSession = new();
         private readonly Regex _sessionIdRegex = new Regex("sessionID=(?<sessionId>\\d+)", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
 
         public LoginSessionConnection(

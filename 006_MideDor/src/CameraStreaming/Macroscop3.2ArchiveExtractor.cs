@@ -113,7 +113,7 @@ namespace CameraStreaming
         /// <summary>
         /// Shared by every provider instance, since it is static.
         /// </summary>
-        protected static readonly CameraHttpSession _httpSession = new CameraHttpSession();
+        protected static readonly CgiWebClient _httpSession = new CgiWebClient();
 
         #endregion
     }

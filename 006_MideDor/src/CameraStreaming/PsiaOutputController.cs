@@ -19,7 +19,7 @@ namespace CameraStreaming
     /// run first.
     /// </summary>
     private readonly List<String> outputIds = new List<String>();
-    private readonly StreamHelpers.CameraHttpSession httpSession = new StreamHelpers.CameraHttpSession(false);
+    private readonly CgiWebClient httpSession = new CgiWebClient(false);
 
     public PsiaOutputController(ConnectionParameters connectionParameters): base(connectionParameters)
     {
@@ -50,7 +50,7 @@ namespace CameraStreaming
 
       // An empty response leaves outputIds empty, and any later SetOutputState call then fails
       // with an index error.
-      var response = httpSession.Execute(request, null);
+      var response = httpSession.DownloadString(request, null);
 
       //Разбираем
       if (!string.IsNullOrEmpty(response))
@@ -83,10 +83,10 @@ namespace CameraStreaming
       var triggerPath = GetBasePath() + "/System/IO/outputs/" + outputId + "/trigger";
       var cgiRequest = new StreamHelpers.CgiRequest(
         ConnectionSettings, triggerPath);
-      var requestBody = new StreamHelpers.CameraRequestBody(body, Encoding.UTF8);
+      var requestBody = new HttpStreamCommand(body, Encoding.UTF8);
       var webRequest = StreamHelpers.WebRequestFactory.CreatePutRequest(cgiRequest);
 
-      if (string.IsNullOrEmpty(httpSession.Execute(webRequest, requestBody)))
+      if (string.IsNullOrEmpty(httpSession.DownloadString(webRequest, requestBody)))
       {
         StreamHelpers.Logger.Warning("1EF1385E-352F-4E38-857E-5E5DD3A072A2");
       }
@@ -102,7 +102,7 @@ namespace CameraStreaming
         new StreamHelpers.CgiRequest(
           ConnectionSettings, statusPath));
 
-      var response = httpSession.Execute(request, null);
+      var response = httpSession.DownloadString(request, null);
 
       //Разбираем
       if (!string.IsNullOrEmpty(response))

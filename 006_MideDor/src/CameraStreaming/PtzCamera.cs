@@ -509,7 +509,7 @@ namespace CameraStreaming
     class AxisHttpClient : IAxisCommandSender
     {
         private readonly ConnectionParameters connectionParameters;
-        private readonly StreamHelpers.CameraHttpSession httpSession = new StreamHelpers.CameraHttpSession(false);
+        private readonly CgiWebClient httpSession = new CgiWebClient(false);
         private CookieContainer cookies = new CookieContainer();
 
         private readonly StreamHelpers.AsyncRequestSender asyncSender =
@@ -538,7 +538,7 @@ namespace CameraStreaming
         public void PostCommandAsync(string a, string b)
         {
             var req = CreateRequest(a, false);
-            asyncSender.BeginSend(req, new StreamHelpers.CameraRequestBody(b), OnAsyncCommandCompleted, req);
+            asyncSender.BeginSend(req, new HttpStreamCommand(b), OnAsyncCommandCompleted, req);
         }
 
         // Асинхронно отправить запрос GET
@@ -561,10 +561,10 @@ namespace CameraStreaming
         private string SendRequest(WebRequest a, string b = "")
         {
             StreamHelpers.Logger.Debug("PTZAxisCamera Send PTZ command " + a.RequestUri + "\ndata: " + b);
-            StreamHelpers.CameraRequestBody data = null;
-            if (!string.IsNullOrEmpty(b)) data = new StreamHelpers.CameraRequestBody(b);
+            HttpStreamCommand data = null;
+            if (!string.IsNullOrEmpty(b)) data = new HttpStreamCommand(b);
 
-            return httpSession.Send(a, data);
+            return httpSession.DownloadString(a, data);
         }
 
         /// <summary>

@@ -47,8 +47,8 @@ namespace CameraStreaming
 		public override List<Gardalor.IpDevices.IO.DigitalPort> ReadOutputStates()
 		{
 			WebRequest request = StreamHelpers.WebRequestFactory.Create(new StreamHelpers.CgiRequest(ConnectionConfig, outputStatePath));
-			StreamHelpers.CameraHttpSession session = new StreamHelpers.CameraHttpSession(false);
-			string response = session.Execute(request);
+			CgiWebClient session = new CgiWebClient(false);
+			string response = session.DownloadString(request);
 			if (string.IsNullOrEmpty(response))
 			{
 				StreamHelpers.Logger.LogError("Error when receiving the state of the Beward N-Series outputs", "{6E37EC08-F21A-4CF9-8B85-A64D5ED01867}");
@@ -69,8 +69,8 @@ namespace CameraStreaming
 		{
 			// Output numbers on the device start at 1, so index 0 is sent as action=1.
 			WebRequest request = StreamHelpers.WebRequestFactory.Create(new StreamHelpers.CgiRequest(ConnectionConfig, $"{CgiSettings.GetOutputPath()}?action={index + 1}:{GetSignalSymbol(value)}"));
-			StreamHelpers.CameraHttpSession session = new StreamHelpers.CameraHttpSession(false);
-			session.Execute(request);
+			CgiWebClient session = new CgiWebClient(false);
+			session.DownloadString(request);
 		}
 
 		/// <summary>

@@ -19,7 +19,7 @@ namespace CameraStreaming
 
 		private IoAlarmProcessor ioAlarmProcessor;
 
-		private readonly CameraHttpSession httpSession = new CameraHttpSession();
+		private readonly CgiWebClient httpSession = new CgiWebClient();
 
 		/// <summary>
 		/// A Video.Profile.Count entry in the capability reply selects the profile-style stream
@@ -77,7 +77,7 @@ namespace CameraStreaming
 			string text = "";
 			WebRequest request = WebRequestFactory.lGBPIp8wQsp(new CgiRequest(base.G7RlIDkevo7(),
 				"/cgi-bin/nobody/Capability.cgi?action=get"));
-			string text2 = httpSession.H4xAo3p2fmH(request);
+			string text2 = httpSession.DownloadString(request);
 			if (profilesCountRegex.Match(text2).Success)
 			{
 				// A manually chosen profile name is used verbatim; otherwise high maps to profile1

@@ -41,7 +41,7 @@ namespace CameraStreaming     {
 		private IoAlarmProcessor ioAlarmProcessor;
 		private readonly PacketParser packetParser = new PacketParser();
 		private readonly FhgV2MlCvFvQuX6tjVyA audioConverter = new f0QJcLlCG7XGatTwupi8();
-		private readonly CameraHttpSession httpSession = new CameraHttpSession(false);
+		private readonly CgiWebClient httpSession = new CgiWebClient(false);
 		protected System.Action<byte[], int, int> frameCallback;
 
 		protected RecorderStreamBase(ConnectionParameters p, SubStreamParameters sp) :
@@ -82,13 +82,13 @@ namespace CameraStreaming     {
 			try
 			{
 				var request = WebRequestFactory.lGBPIp8wQsp(new CgiRequest(G7RlIDkevo7(), "/admin/sysinfo.asp"));
-				index_multiPage = httpSession.H4xAo3p2fmH(request, null, null, null);
+				index_multiPage = httpSession.DownloadString(request, null, null, null);
 			}
 			catch (Exception ex)
 			{
 				Logger.DZGlgf7XPJM(ex, "Could not get the page /admin/sysinfo.asp");
 				var request = WebRequestFactory.lGBPIp8wQsp(new CgiRequest(G7RlIDkevo7(), "/index_multi.asp"));
-				index_multiPage = httpSession.H4xAo3p2fmH(request, null, null, null);
+				index_multiPage = httpSession.DownloadString(request, null, null, null);
 			}
 
 			if (!string.IsNullOrEmpty(index_multiPage))

@@ -96,9 +96,9 @@ namespace CameraStreaming
             // On multichannel servers the list is limited to this channel.
             if (ConnectionParams.IsMultiChannelServer) query += "&source=" + ConnectionParams.ChannelNum;
 
-            var session = new StreamHelpers.CameraHttpSession(false);
+            var session = new CgiWebClient(false);
             var req = StreamHelpers.WebRequestFactory.CreateGetRequest(new StreamHelpers.CgiRequest(ConnectionParams, query));
-            var txt = session.Send(req);
+            var txt = session.DownloadString(req);
 
             // An empty reply is treated as a connection failure rather than as an empty list.
             if (string.IsNullOrEmpty(txt)) throw new ConnectionException("Failed to get a list of fragments");
