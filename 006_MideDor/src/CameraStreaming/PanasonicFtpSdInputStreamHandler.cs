@@ -23,7 +23,7 @@ namespace CameraStreaming
         private string rootPath;
         private int frameIndex;
         private RecordingClip currentClip;
-        private ThreadHelper downloadThread;
+        private WorkerThread downloadThread;
         private IEnumerable<Tuple<string, DateTime>> folders;
         private IEnumerable<Tuple<string, DateTime>> files;
         private Tuple<string, DateTime> currentFolder;
@@ -108,7 +108,7 @@ namespace CameraStreaming
             LoadFileList();
 
             downloadFinished = false;
-            downloadThread = ThreadHelper.Start(DownloadFiles, "PanasonicFtpDownloader");
+            downloadThread = WorkerThread.Start(DownloadFiles, "PanasonicFtpDownloader");
 
             return true;
         }
@@ -337,7 +337,7 @@ namespace CameraStreaming
         /// Runs on its own thread: walks files and folders from the start position, downloading
         /// each clip and queueing it for playback.
         /// </summary>
-        private void DownloadFiles(WorkerContext thread)
+        private void DownloadFiles(ThreadContext thread)
         {
             try
             {

@@ -11,7 +11,7 @@ namespace MideDor
     /// </summary>
     class CgiPtzDriver : PtzControllerBase
     {
-        private ThreadHelper _requestLoop;
+        private WorkerThread _requestLoop;
 
         public CgiPtzDriver(String address, String login, String password)
             : base(address, login, password)

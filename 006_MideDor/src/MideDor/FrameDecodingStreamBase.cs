@@ -20,7 +20,7 @@ namespace MideDor {
 	/// queue.
 	/// </summary>
 	public abstract class FrameDecodingStreamBase : CameraStreamBase6 {
-		protected ThreadHelper KeepAliveWorker;
+		protected WorkerThread KeepAliveWorker;
 		protected Stream DataStream;
 		protected int DataPort;
 		protected volatile bool StopRequested;
@@ -97,17 +97,17 @@ namespace MideDor {
 			DataStream.Write(authRequest, 0, authRequest.Length);
 			int bytesRead = DataStream.Read(response, 0, 9);
 			StopRequested = false;
-			KeepAliveWorker = ThreadHelper.Start(new WorkerCallback(KeepAliveLoop));
+			KeepAliveWorker = WorkerThread.Start(new ListenHandler(KeepAliveLoop));
 		}
 
-		private void KeepAliveLoop(WorkerContext context) {
+		private void KeepAliveLoop(ThreadContext context) {
 			try {
 				byte[] command = new byte[] {71, 69, 84, 84, 73, 77, 69, 83, 84, 65, 77, 80};
 				byte[] response = new Byte[1024];
 				int bytesRead = 0;
 				CancellationToken token = context.Token;
 				while(!StopRequested && !token.IsCancellationRequested) {
-					ThreadHelper.Wait(3000);
+					WorkerThread.SleepSafely(3000);
 					DataStream.Write(command, 0, command.Length);
 					bytesRead = DataStream.Read(response, 0, 32);
 				}

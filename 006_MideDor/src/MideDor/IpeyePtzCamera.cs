@@ -54,8 +54,8 @@ namespace MideDor
 
         TcpClient tcpClient;
         System.IO.Stream stream;
-        ThreadHelper receiveThread;
-        ThreadHelper keepAliveThread;
+        WorkerThread receiveThread;
+        WorkerThread keepAliveThread;
         int ptzPort;
         protected bool secureConnection;
 
@@ -112,8 +112,8 @@ namespace MideDor
 
             // Both threads start only after the auth message is written, so the first heartbeat
             // never precedes authentication on the stream.
-            keepAliveThread = ThreadHelper.StartThread(SendKeepAlive, "IPEYE Keep-Alive Sending Thread");
-            receiveThread = ThreadHelper.StartThread(ReceiveData, "IPEYE 3811 Recieve Data Thread");
+            keepAliveThread = WorkerThread.Start(SendKeepAlive, "IPEYE Keep-Alive Sending Thread");
+            receiveThread = WorkerThread.Start(ReceiveData, "IPEYE 3811 Recieve Data Thread");
         }
 
         public override void CleanUp()
@@ -243,7 +243,7 @@ namespace MideDor
             }
         }
 
-        private void ReceiveData(WorkerContext context)
+        private void ReceiveData(ThreadContext context)
         {
             try
             {
@@ -254,7 +254,7 @@ namespace MideDor
                 ActiPacketReader _streamingStreamObj = new ActiPacketReader(stream, null);
                 ((IChunkReaderInit)_frame).InitializeParameters(_streamingStreamObj);
 
-                var cancellationToken = context.CancellationToken;
+                var cancellationToken = context.Token;
                 // Blocks until cancellation or a stream error; errors are logged and end the
                 // thread without reconnecting.
                 _frame.ReadPackets<IpeyeMessageHeader>(cancellationToken);
@@ -268,12 +268,12 @@ namespace MideDor
         /// <summary>
         /// Отправка Keep-Alive сообщений
         /// </summary>
-        private void SendKeepAlive(WorkerContext context)
+        private void SendKeepAlive(ThreadContext context)
         {
             try
             {
                 var pacer = new FramePacer2(KeepAliveIntervalMs);
-                var cancellationToken = context.CancellationToken;
+                var cancellationToken = context.Token;
 
                 // Heartbeats go out every 10 s; a write failure ends the loop and stops all
                 // further keep-alives.

@@ -13,7 +13,7 @@ namespace MideDor
     {
 		private string _cameraName;
 
-        private ThreadHelper _requestLoop;
+        private WorkerThread _requestLoop;
 
         public LegacyPtzDriver(String address, String login, String password)
             : base(address, login, password)

@@ -11,7 +11,7 @@ namespace MideDor
 {
     internal class PanasonicPtzController : PtzControllerBase
     {
-        private ThreadHelper _repeatingRequests;
+        private WorkerThread _repeatingRequests;
 
         public PanasonicPtzController(string address, string login, string password)
             : base(address, login, password)

@@ -19,7 +19,7 @@ namespace MideDor {
 	/// DataStream instead of a shared exchange place.
 	/// </summary>
 	public abstract class RawDataCameraStreamBase : GenericCameraSource {
-		protected ThreadHelper KeepAliveWorker;
+		protected WorkerThread KeepAliveWorker;
 		protected Stream DataStream;
 		protected int DataPort;
 		protected volatile bool StopRequested;
@@ -68,17 +68,17 @@ namespace MideDor {
 			DataStream.Write(authRequest, 0, authRequest.Length);
 			int bytesRead = DataStream.Read(response, 0, 9);
 			StopRequested = false;
-			KeepAliveWorker = ThreadHelper.Start(new WorkerCallback(KeepAliveLoop));
+			KeepAliveWorker = WorkerThread.Start(new ListenHandler(KeepAliveLoop));
 		}
 
-		private void KeepAliveLoop(WorkerContext context) {
+		private void KeepAliveLoop(ThreadContext context) {
 			try {
 				byte[] command = new byte[] {71, 69, 84, 84, 73, 77, 69, 83, 84, 65, 77, 80};
 				byte[] response = new Byte[1024];
 				int bytesRead = 0;
 				CancellationToken token = context.Token;
 				while(!StopRequested && !token.IsCancellationRequested) {
-					ThreadHelper.Wait(3000);
+					WorkerThread.SleepSafely(3000);
 					// Writes without a lock; the socket is shared with the video reader only by
 					// the base class's own handling.
 					DataStream.Write(command, 0, command.Length);

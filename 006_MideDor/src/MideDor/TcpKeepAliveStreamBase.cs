@@ -19,7 +19,7 @@ namespace MideDor {
 	/// socket.
 	/// </summary>
 	public abstract class TcpKeepAliveStreamBase : H264CameraSource2 {
-		protected ThreadHelper KeepAliveWorker;
+		protected WorkerThread KeepAliveWorker;
 		protected Stream DataStream;
 		protected int DataPort;
 		protected volatile bool StopRequested;
@@ -70,10 +70,10 @@ namespace MideDor {
 			// connect with the same key does not replace it.
 			SubStreamExchangePlace<Guid, LockedStream3>.AddIfNotExists(StreamGuid, new LockedStream3(DataStream));
 			StopRequested = false;
-			KeepAliveWorker = ThreadHelper.Start(new WorkerCallback(KeepAliveLoop));
+			KeepAliveWorker = WorkerThread.Start(new ListenHandler(KeepAliveLoop));
 		}
 
-		private void KeepAliveLoop(WorkerContext context) {
+		private void KeepAliveLoop(ThreadContext context) {
 			try {
 				byte[] command = new byte[] {71, 69, 84, 84, 73, 77, 69, 83, 84, 65, 77, 80};
 				byte[] response = new Byte[1024];
@@ -83,7 +83,7 @@ namespace MideDor {
 				// loop after logging, with no retry.
 				while(!StopRequested && !token.IsCancellationRequested) {
 					// A command is sent every 3000 ms, after the first wait, not at start.
-					ThreadHelper.Wait(3000);
+					WorkerThread.SleepSafely(3000);
 					LockedStream3 lockedStream = SubStreamExchangePlace<Guid, LockedStream3>.GetItem(StreamGuid);
 					if(lockedStream != null) {
 						lock(lockedStream.SyncLock) {

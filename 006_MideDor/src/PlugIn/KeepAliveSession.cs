@@ -17,7 +17,7 @@ namespace PlugIn {
         private ChunkReader4 chunkReader;
         protected volatile Boolean stopRequested;
         private Stream controlStream;
-        private ThreadHelper keepAliveThread;
+        private WorkerThread keepAliveThread;
         private Int32 timeOffset;
 
         public KeepAliveSession(Stream stream, Stream Harbitrstream, List<StreamChannel> spyParsers, Int32 timeOffs, Byte[] channelMask) {
@@ -29,7 +29,7 @@ namespace PlugIn {
 
         public void Start(CancellationToken cancellationToken) {
             stopRequested = false;
-            keepAliveThread = ThreadHelper.StartThread(new WorkerCallback(RunKeepAlive));
+            keepAliveThread = WorkerThread.Start(new ListenHandler(RunKeepAlive));
             // The keep-alive thread is started first, so the handshake on the control stream runs
             // alongside data reading.
             chunkReader.Start(cancellationToken);
@@ -63,7 +63,7 @@ namespace PlugIn {
         /// <summary>
         /// Any read or write failure ends the loop after logging; the session does not retry.
         /// </summary>
-        protected void RunKeepAlive(WorkerContext state) {
+        protected void RunKeepAlive(ThreadContext state) {
             try {
                 Byte[] moduleREQ = new Byte[]{0, 0, 11, 2, 9, 208, 198, 19, 21, 19, 16, 36, 65, 209, 33, 74, 213, 24, 51, 45, 48, 48, 48, 49, 0, 0, 0, 0};
                 Byte[] buffer = new Byte[1024];
@@ -73,7 +73,7 @@ namespace PlugIn {
                 CancellationToken cancellationToken = state.Token;
                 while (!stopRequested && !cancellationToken.IsCancellationRequested) {
                     // One request roughly every 5 seconds, plus the time the two reads block.
-                    ThreadHelper.Wait(5000);
+                    WorkerThread.SleepSafely(5000);
                     controlStream.Write(moduleREQ, 0, moduleREQ.Length);
                     // Each reply is drained as a 28-byte header then a body read into the same
                     // buffer; the contents are discarded.
