@@ -299,5 +299,24 @@ namespace Backend.Tests
             // Without the decoder's config the reply is refused.
             Assert.False(new MideDor.DevCon.CNB.Basic.RTP.Core.RtspResponseParser3().ParseSdp(reply.Replace("config=000001B0F5;", ""), false));
         }
+
+        [Fact]
+        public void VivotekSliceListGivesArchiveFragmentsInUtcAndAnOpenSliceEndsNow()
+        {
+            string reply = "<stormgr><root>" +
+                "<slices><sliceStart>2026-12-01T10:00:00.250Z</sliceStart><sliceEnd>2026-12-01T10:05:00.000Z</sliceEnd></slices>" +
+                "<slices><sliceStart>2026-12-01T11:00:00.000Z</sliceStart><sliceEnd></sliceEnd></slices>" +
+                "</root></stormgr>";
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(MideDor.DevCon.Vivotek.Models.VivotekCam.Archive.Model.VivotekArchiveStorage));
+            var storage = (MideDor.DevCon.Vivotek.Models.VivotekCam.Archive.Model.VivotekArchiveStorage)serializer.Deserialize(new StringReader(reply));
+            var fragments = storage.ArchiveFragments.Select(f => f.ToArchiveFragment()).ToList();
+
+            Assert.Equal(2, fragments.Count);
+            Assert.Equal(new DateTime(2026, 12, 1, 10, 0, 0, 250, DateTimeKind.Utc), fragments[0].StartTime);
+            Assert.Equal(TimeSpan.FromSeconds(299.75), fragments[0].Duration);
+            Assert.Equal(new DateTime(2026, 12, 1, 11, 0, 0, DateTimeKind.Utc), fragments[1].StartTime);
+            Assert.True((DateTime.UtcNow - fragments[1].EndTime).Duration() < TimeSpan.FromMinutes(1));
+            Assert.Equal("2026-12-01T10:00:00.250Z", storage.ArchiveFragments[0].StartTimeString);
+        }
     }
 }
