@@ -16,7 +16,7 @@ namespace CameraStreaming
     public abstract class AudioVideoStreamBase : CameraStreamBase2
     {
         protected SoundVideoReader streamReader;
-        protected StreamHelpers.G711Decoder audioDecoder = new StreamHelpers.G711Decoder(RawG711UFrame.Granularity());
+        protected FixedBlockBuffer audioDecoder = new FixedBlockBuffer(RawG711UFrame.Granularity());
 
         public AudioVideoStreamBase(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters)
             : base(connectionParameters, subStreamParameters)
@@ -99,7 +99,7 @@ namespace CameraStreaming
 
             RawSoundFrame frame = null;
             // A null result from the decoder drops the packet without raising an error.
-            byte[] decoded = audioDecoder.Decode(data);
+            byte[] decoded = audioDecoder.Push(data);
             if (decoded == null)
             {
                 return;

@@ -28,7 +28,7 @@ namespace CameraStreaming
         /// <summary>
         /// One decoder per stream instance, built with the frame granularity of RawG711UFrame.
         /// </summary>
-        protected StreamHelpers.G711Decoder G711Decoder = new StreamHelpers.G711Decoder(RawG711UFrame.Granularity());
+        protected FixedBlockBuffer G711Decoder = new FixedBlockBuffer(RawG711UFrame.Granularity());
         protected override bool _ConnectRoutine(CancellationToken stop)
         {
             // The base routine runs first; its result is not checked, and success depends only on
@@ -112,7 +112,7 @@ namespace CameraStreaming
             }
             else if (string.Compare(encodeAudioType, EncodingFormats.AUD_G711U.ToString(), true) == 0)
             {
-                var newData = G711Decoder.Decode(data);
+                var newData = G711Decoder.Push(data);
                 // The decoder may return null and emit nothing for a packet; the packet is then
                 // dropped.
                 if (newData == null) return;

@@ -30,7 +30,7 @@ namespace CameraStreaming
         /// <summary>
         /// One decoder for the whole camera, so G.711 state carries across audio packets.
         /// </summary>
-        protected StreamHelpers.G711Decoder g711Decoder = new StreamHelpers.G711Decoder(RawG711UFrame.Granularity());
+        protected FixedBlockBuffer g711Decoder = new FixedBlockBuffer(RawG711UFrame.Granularity());
 
         public RtpCameraBase(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters) { }
 
@@ -162,7 +162,7 @@ namespace CameraStreaming
             }
             else if (string.Compare(encodingName, EncodingFormats.G711U.ToString(), true) == 0)
             {
-                byte[] decoded = g711Decoder.Decode(data);
+                byte[] decoded = g711Decoder.Push(data);
 
                 // A null result means the decoder has not yet gathered a full granule, so nothing
                 // is pushed.

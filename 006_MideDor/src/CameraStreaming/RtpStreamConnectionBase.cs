@@ -17,7 +17,7 @@ namespace CameraStreaming
     public abstract class RtpStreamConnectionBase : CameraConnectionBase
     {
         protected RtspSessionClient CameraSession;
-        protected StreamHelpers.G711Decoder UlawDecoder = new StreamHelpers.G711Decoder(RawG711UFrame.Granularity());
+        protected FixedBlockBuffer UlawDecoder = new FixedBlockBuffer(RawG711UFrame.Granularity());
         public RtpStreamConnectionBase(ConnectionParameters parameters, SubStreamParameters currentSubStream) : base(parameters, currentSubStream) { }
 
         #region Connect Stub
@@ -155,7 +155,7 @@ namespace CameraStreaming
             }
             else if (String.Compare(format, EncodingFormats.G711U.ToString(), true) == 0)
             {
-                var arrRtponly = this.UlawDecoder.Decode(payloadForChannelOne);
+                var arrRtponly = this.UlawDecoder.Push(payloadForChannelOne);
                 if (arrRtponly == null)
                     return;
                 rawSoundFrame = new RawG711UFrame(BufferConverter.ToFrameData(arrRtponly));

@@ -34,7 +34,7 @@ namespace CameraStreaming
 
         protected bool enableKeepAlive = true;
 
-        protected StreamHelpers.G711Decoder g711Decoder = new StreamHelpers.G711Decoder(RawG711UFrame.Granularity());
+        protected FixedBlockBuffer g711Decoder = new FixedBlockBuffer(RawG711UFrame.Granularity());
 
         public RtspOverHttpStreamProvider(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters)
             : base(connectionParameters, subStreamParameters)
@@ -195,7 +195,7 @@ namespace CameraStreaming
             {
                 // Returns null until the decoder has enough data to emit, and the sample is
                 // skipped in that case.
-                byte[] muLawData = g711Decoder.Process(data);
+                byte[] muLawData = g711Decoder.Push(data);
                 if (muLawData == null)
                 {
                     return;
@@ -205,7 +205,7 @@ namespace CameraStreaming
             else if (string.Compare(encodingName, EncodingFormats.PCM_A_.ToString(), ignoreCase: true) == 0)
             {
                 // The same decoder instance, sized by the mu-law granularity, also serves A-law.
-                byte[] aLawData = g711Decoder.Process(data);
+                byte[] aLawData = g711Decoder.Push(data);
                 if (aLawData == null)
                 {
                     return;

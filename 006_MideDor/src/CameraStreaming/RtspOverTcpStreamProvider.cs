@@ -34,7 +34,7 @@ namespace CameraStreaming
 
         protected bool enableKeepAlive = true;
 
-        protected StreamHelpers.G711Decoder g711Decoder = new StreamHelpers.G711Decoder(RawG711UFrame.Granularity());
+        protected FixedBlockBuffer g711Decoder = new FixedBlockBuffer(RawG711UFrame.Granularity());
 
         public RtspOverTcpStreamProvider(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters)
             : base(connectionParameters, subStreamParameters)
@@ -180,7 +180,7 @@ namespace CameraStreaming
             else if (string.Compare(encodingName, EncodingFormats.PCM_u_.ToString(), ignoreCase: true) == 0)
             {
                 // A null result means no complete output is ready yet, and this sample is skipped.
-                byte[] muLawData = g711Decoder.Process(data);
+                byte[] muLawData = g711Decoder.Push(data);
                 if (muLawData == null)
                 {
                     return;
@@ -189,7 +189,7 @@ namespace CameraStreaming
             }
             else if (string.Compare(encodingName, EncodingFormats.PCM_A_.ToString(), ignoreCase: true) == 0)
             {
-                byte[] aLawData = g711Decoder.Process(data);
+                byte[] aLawData = g711Decoder.Push(data);
                 if (aLawData == null)
                 {
                     return;

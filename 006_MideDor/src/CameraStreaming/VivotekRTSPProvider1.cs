@@ -16,7 +16,7 @@ namespace CameraStreaming
 		protected bool EnableRetransmit=true;
 		protected bool EnableMulticast=true;
 		protected FrameAssembler frameAssembler=new FrameAssembler();
-		protected StreamHelpers.G711Decoder g711Decoder=new StreamHelpers.G711Decoder(Gardalor.Frames.Sound.RawG711UFrame.Granularity());
+		protected FixedBlockBuffer g711Decoder=new FixedBlockBuffer(Gardalor.Frames.Sound.RawG711UFrame.Granularity());
 		public RtspStreamBase(Gardalor.RealTimeFrameProviding.ConnectionParameters a,Gardalor.RealTimeFrameProviding.SubStreamParameters b):base(a,b)
 		{}
 		protected override bool _ConnectRoutine(CancellationToken a)
@@ -103,7 +103,7 @@ namespace CameraStreaming
 			}
 			else if (string.Compare(e,Basic.Deprecated.EncodingFormats.PCMU.ToString(),true)==0)
 			{
-				byte[] x=g711Decoder.Decode(a);
+				byte[] x=g711Decoder.Push(a);
 				if (x==null)
 				{
 					return;

@@ -12,8 +12,8 @@ namespace MideDor
     {
         protected SimpleIpSubStream subStream;
 
-        protected G711Decoder audioDecoder =
-            new G711Decoder(RawG711UFrame.Granularity());
+        protected FixedBlockBuffer audioDecoder =
+            new FixedBlockBuffer(RawG711UFrame.Granularity());
         public CameraStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams)
         {
@@ -118,7 +118,7 @@ namespace MideDor
                 RawSoundFrame rawSoundFrame = null;
                 // The decoder may return null while it has not yet got enough input for a whole
                 // granule, and then nothing is published.
-                byte[] buffer = audioDecoder.Decode(b);
+                byte[] buffer = audioDecoder.Push(b);
 
                 if (buffer == null)
                 {

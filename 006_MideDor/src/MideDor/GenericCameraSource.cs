@@ -38,7 +38,7 @@ namespace MideDor
         protected bool IsTimestampEnabled = true;
         protected bool IsReconnectEnabled = true;
 
-        protected G711Decoder Decoder = new G711Decoder(RawG711UFrame.Granularity());
+        protected FixedBlockBuffer Decoder = new FixedBlockBuffer(RawG711UFrame.Granularity());
 
         public GenericCameraSource(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams) { }
@@ -173,7 +173,7 @@ namespace MideDor
             }
             else if (string.Compare(codecName, EncodingFormats.G711U.ToString(), true) == 0)
             {
-                byte[] g711uData = Decoder.Decode(frameData);
+                byte[] g711uData = Decoder.Push(frameData);
                 // Null means the decoder is still collecting samples for a frame; nothing is
                 // published until it returns data.
                 if (g711uData == null)

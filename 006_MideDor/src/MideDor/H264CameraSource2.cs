@@ -42,7 +42,7 @@ namespace MideDor
         /// One decoder instance serves both G.711 branches, so its buffered state carries across
         /// calls; it is sized with the G.711u granularity even for A-law.
         /// </summary>
-        protected G711Decoder Decoder = new G711Decoder(RawG711UFrame.Granularity());
+        protected FixedBlockBuffer Decoder = new FixedBlockBuffer(RawG711UFrame.Granularity());
 
         public H264CameraSource2(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams) { }
@@ -211,7 +211,7 @@ namespace MideDor
             }
             else if (string.Compare(codecName, EncodingFormats.G711U.ToString(), true) == 0)
             {
-                byte[] g711uData = Decoder.Decode(frameData);
+                byte[] g711uData = Decoder.Push(frameData);
                 // A null result means the decoder has not yet collected enough samples for a
                 // frame; the packet is held and nothing is published this call.
                 if (g711uData == null)
@@ -221,7 +221,7 @@ namespace MideDor
             }
             else if (string.Compare(codecName, EncodingFormats.G711A.ToString(), true) == 0)
             {
-                byte[] g711aData = Decoder.Decode(frameData);
+                byte[] g711aData = Decoder.Push(frameData);
                 if (g711aData == null)
                     return; // Окна пакетирования данных не хватило
                 frame = new RawG711AFrame(

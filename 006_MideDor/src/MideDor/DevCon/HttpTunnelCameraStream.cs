@@ -40,8 +40,8 @@ namespace MideDor.DevCon
         /// <summary>
         /// One decoder per stream, kept across calls. It serves both the mu-law and A-law branches.
         /// </summary>
-        protected G711Decoder _g711Decoder 
-            = new G711Decoder(RawG711UFrame.Granularity());
+        protected FixedBlockBuffer _g711Decoder 
+            = new FixedBlockBuffer(RawG711UFrame.Granularity());
         public HttpTunnelCameraStream(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams) 
         {
@@ -145,7 +145,7 @@ namespace MideDor.DevCon
             } 
             else if (string.Compare(encodingFormat, EncodingFormats.MuLow.ToString(), true) == 0) 
             {
-                byte[] newBytes = _g711Decoder._y4mfioShaegEzTenbSVto82C9ar(data);
+                byte[] newBytes = _g711Decoder.Push(data);
                 // A null result produces no frame for this packet.
                 if (newBytes == null) 
                 {
@@ -155,7 +155,7 @@ namespace MideDor.DevCon
             } 
             else if (string.Compare(encodingFormat, EncodingFormats.ALow.ToString(), true) == 0) 
             {
-                byte[] newBytes = _g711Decoder._y4mfioShaegEzTenbSVto82C9ar(data);
+                byte[] newBytes = _g711Decoder.Push(data);
                 if (newBytes == null) 
                 {
                     return;

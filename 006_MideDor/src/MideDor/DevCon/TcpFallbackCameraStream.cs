@@ -40,8 +40,8 @@ namespace MideDor.DevCon
 
         protected H264FrameSplitter Splitter 
             = new H264FrameSplitter();
-        protected G711Decoder _g711Decoder 
-            = new G711Decoder(RawG711UFrame.Granularity());
+        protected FixedBlockBuffer _g711Decoder 
+            = new FixedBlockBuffer(RawG711UFrame.Granularity());
         public TcpFallbackCameraStream(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams) 
         {
@@ -184,7 +184,7 @@ namespace MideDor.DevCon
             } 
             else if (string.Compare(encodingFormat, EncodingFormats.MuLow.ToString(), true) == 0) 
             {
-                byte[] newBytes = _g711Decoder._y4mfioShaegEzTenbSVto82C9ar(data);
+                byte[] newBytes = _g711Decoder.Push(data);
                 // A null result drops this packet, so no frame is emitted.
                 if (newBytes == null) 
                 {
@@ -194,7 +194,7 @@ namespace MideDor.DevCon
             } 
             else if (string.Compare(encodingFormat, EncodingFormats.ALow.ToString(), true) == 0) 
             {
-                byte[] newBytes = _g711Decoder._y4mfioShaegEzTenbSVto82C9ar(data);
+                byte[] newBytes = _g711Decoder.Push(data);
                 if (newBytes == null) 
                 {
                     return;

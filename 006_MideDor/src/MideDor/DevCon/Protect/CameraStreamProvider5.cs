@@ -29,7 +29,7 @@ namespace MideDor.DevCon.Protect
     public abstract class CameraStreamProvider5 : RtpFrameProviderBase2
     {
         protected StreamReader2 Source;
-        protected G711Decoder AudioCodec = new G711Decoder(Gardalor.Frames.Sound.RawG711UFrame.Granularity());
+        protected FixedBlockBuffer AudioCodec = new FixedBlockBuffer(Gardalor.Frames.Sound.RawG711UFrame.Granularity());
 
         public CameraStreamProvider5(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams) { }
@@ -107,7 +107,7 @@ namespace MideDor.DevCon.Protect
             }
 
             // The decoder turns mu-law input into A-law, the format the frame below is built as.
-            byte[] bytesConvertedG711UTOA = AudioCodec.Transcode(b);
+            byte[] bytesConvertedG711UTOA = AudioCodec.Push(b);
             RawSoundFrame frame = new RawG711AFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(bytesConvertedG711UTOA));
 
             // The same frame goes to raw subscribers and to the base handler, in that order.

@@ -13,7 +13,7 @@ namespace MideDor.DevCon.GallaDor.Basic.RTP
         protected RtspReceiverWithCodecHeader _activeConnection = null;
         protected bool _isSoundEnabled = true;
         protected FrameSplitter4 frameSplitter = new FrameSplitter4();
-        protected G711Decoder g711Transcoder = new G711Decoder(Gardalor.Frames.Sound.RawG711UFrame.Granularity());
+        protected FixedBlockBuffer g711Transcoder = new FixedBlockBuffer(Gardalor.Frames.Sound.RawG711UFrame.Granularity());
 
         public RtpG711AudioStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
         {
@@ -83,7 +83,7 @@ namespace MideDor.DevCon.GallaDor.Basic.RTP
         {
             if (b == null || b.Length == 0) return;
 
-            byte[] res = this.g711Transcoder.Process(b);
+            byte[] res = this.g711Transcoder.Push(b);
             // A null result from the transcoder gives no frame for this packet.
             if (res != null)
             {

@@ -18,7 +18,7 @@ namespace MideDor.DevCon.GallaDor.Basic.RTP
         protected bool _isRetryEnabled = true;
         protected bool _isKeepAliveEnabled = true;
         protected FrameSplitter4 frameSplitter = new FrameSplitter4();
-        protected G711Decoder g711Transcoder = new G711Decoder(Gardalor.Frames.Sound.RawG711UFrame.Granularity());
+        protected FixedBlockBuffer g711Transcoder = new FixedBlockBuffer(Gardalor.Frames.Sound.RawG711UFrame.Granularity());
 
         public RtpOverHttpStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
         {
@@ -132,7 +132,7 @@ namespace MideDor.DevCon.GallaDor.Basic.RTP
             }
             else if (string.Compare(sEncoding, global::Basic.Deprecated.EncodingFormats.ulaw.ToString(), true) == 0)
             {
-                byte[] target = this.g711Transcoder.Process(b);
+                byte[] target = this.g711Transcoder.Push(b);
                 // A null result gives no frame for this packet.
                 if (target == null) return;
                 frame = new Gardalor.Frames.Sound.RawG711UFrame(ReferencedBytes.CreateReferencedBytesFrom(target));

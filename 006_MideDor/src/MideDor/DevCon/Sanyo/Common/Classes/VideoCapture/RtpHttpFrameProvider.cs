@@ -32,7 +32,7 @@ namespace MideDor.DevCon.Sanyo.Common.Classes.VideoCapture
         /// One decoder serves both G.711 μ-law and A-law packets; its granularity comes from the
         /// μ-law frame type.
         /// </summary>
-        protected G711Decoder g711Decoder = new G711Decoder(RawG711UFrame.Granularity());
+        protected FixedBlockBuffer g711Decoder = new FixedBlockBuffer(RawG711UFrame.Granularity());
 
         public RtpHttpFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
         {
@@ -171,7 +171,7 @@ namespace MideDor.DevCon.Sanyo.Common.Classes.VideoCapture
             else if (String.Compare(encodingFormat, Basic.Deprecated.EncodingFormats.G711U.ToString(), true) == 0)
             {
                 // A null result drops the packet without pushing anything.
-                Byte[] linearPCM = g711Decoder.Decode(data);
+                Byte[] linearPCM = g711Decoder.Push(data);
                 if (linearPCM == null)
                     return;
 
@@ -179,7 +179,7 @@ namespace MideDor.DevCon.Sanyo.Common.Classes.VideoCapture
             }
             else if (String.Compare(encodingFormat, Basic.Deprecated.EncodingFormats.G711A.ToString(), true) == 0)
             {
-                Byte[] linearPCM = g711Decoder.Decode(data);
+                Byte[] linearPCM = g711Decoder.Push(data);
                 if (linearPCM == null)
                     return;
 

@@ -28,7 +28,7 @@ namespace MideDor.DevCon.Sanyo.Common.Classes.VideoCapture
         protected Boolean aacLight = true; //-AACLight
         protected Boolean videoLight = true; //-VideoLight
         protected Boolean audioSampling = true; //-AudioSampling
-        protected G711Decoder g711Decoder = new G711Decoder(RawG711UFrame.Granularity());
+        protected FixedBlockBuffer g711Decoder = new FixedBlockBuffer(RawG711UFrame.Granularity());
 
         public RtpTcpFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
         {
@@ -158,7 +158,7 @@ namespace MideDor.DevCon.Sanyo.Common.Classes.VideoCapture
             else if (String.Compare(encodingFormat, Basic.Deprecated.EncodingFormats.G711U.ToString(), true) == 0)
             {
                 // A null result drops the packet without pushing anything.
-                Byte[] linearPCM = g711Decoder.Decode(data);
+                Byte[] linearPCM = g711Decoder.Push(data);
                 if (linearPCM == null)
                     return;
 
