@@ -57,5 +57,26 @@ namespace Backend.Tests
             helper.ProcessAlarmInData("terminal1\tI\tHigh\r\nterminal3\tI\tLow\r\n");
             Assert.Equal(new[] { "0=0", "2=1" }, signals);
         }
+
+        [Fact]
+        public void JsonInputEventRaisesTheChannelsStartAndStop()
+        {
+            var signals = new List<string>();
+            var helper = new CameraStreaming.DigitalInputsJsonHelper((index, value) => signals.Add(index + "=" + value));
+            Func<string, Basic.Data.ByteDataChunk> message = text =>
+            {
+                byte[] b = System.Text.Encoding.UTF8.GetBytes("xx" + text);
+                return new Basic.Data.ByteDataChunk(b, 2, b.Length - 2);
+            };
+
+            helper.ProcessAlarmInData(message("{\"Channel\" : 2, \"Event\" : {\"Status\" : \"start\" }, \"Name\" : \"AlarmLocal\"}"));
+            Assert.Equal(new[] { "2=1" }, signals);
+
+            signals.Clear();
+            helper.ProcessAlarmInData(message("{\"Channel\" : 2, \"Event\" : {\"Status\" : \"Stop\" }, \"Name\" : \"AlarmLocal\"}"));
+            // A message without a channel changes nothing.
+            helper.ProcessAlarmInData(message("{\"Event\" : {\"Status\" : \"Start\" }, \"Name\" : \"AlarmLocal\"}"));
+            Assert.Equal(new[] { "2=0" }, signals);
+        }
     }
 }

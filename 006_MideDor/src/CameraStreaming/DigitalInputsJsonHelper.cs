@@ -7,7 +7,7 @@ using DeviceEvents;
 
 namespace CameraStreaming
 {
-    class DigitalInputsJsonHelper : DigitalInputsHelperBase<DataSegment>
+    class DigitalInputsJsonHelper : DigitalInputsHelperBase<Basic.Data.ByteDataChunk>
     {
         private readonly Regex channelRegex = new Regex(@"(?<=Channel""\s*:\s*)(\d+)(?=,\s*""Event"")");
 
@@ -18,14 +18,14 @@ namespace CameraStreaming
         {
         }
 
-        protected override void _ProcessDigitalInputsData(DataSegment segment)
+        protected override void _ProcessDigitalInputsData(Basic.Data.ByteDataChunk segment)
         {
             if (segment == null)
             {
                 return;
             }
-            BufferSegment<byte> buffer = segment;
-            string @string = Encoding.UTF8.GetString(buffer.GetArray(), buffer.GetOffset(), buffer.GetCount());
+            Basic.Data.ByteDataChunk buffer = segment;
+            string @string = Encoding.UTF8.GetString(buffer.Buffer, buffer.BeginOffset, buffer.Length);
             Match match = channelRegex.Match(@string);
             Match match2 = statusRegex.Match(@string);
             if (!match.Success || !match2.Success)
@@ -33,7 +33,7 @@ namespace CameraStreaming
                 return;
             }
             int id = int.Parse(match.Value);
-            int curDigitalInputState = (IntParser.EqualsIgnoreCase(match2.Value, "Start") ? 1 : 0);
+            int curDigitalInputState = (StringMatcher.EqualsIgnoreCase(match2.Value, "Start") ? 1 : 0);
             Gardalor.IpDevices.IO.DigitalPort digitalInput = new Gardalor.IpDevices.IO.DigitalPort(id, curDigitalInputState);
             AddCurrentDigitalInput(digitalInput);
         }
