@@ -7,9 +7,9 @@ namespace CameraStreaming
     /// </summary>
     public class DigitalInputSubscription
     {
-        public System.Action<DataSegment> OnInputChanged;
+        public System.Action<Basic.Data.ByteDataChunk> OnInputChanged;
         public byte InputId;
-        public DigitalInputSubscription(System.Action<DataSegment> handler, byte inputId)
+        public DigitalInputSubscription(System.Action<Basic.Data.ByteDataChunk> handler, byte inputId)
         {
             OnInputChanged = handler;
             InputId = inputId;
