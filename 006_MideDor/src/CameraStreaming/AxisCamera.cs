@@ -115,7 +115,7 @@ namespace CameraStreaming
             }
         }
 
-        protected void HandleVideoData(DataSegment data, bool isMarker, double timestamp)
+        protected void HandleVideoData(Basic.Data.ByteDataChunk data, bool isMarker, double timestamp)
         {
             if (data == null)
             {
@@ -131,7 +131,7 @@ namespace CameraStreaming
             videoReceiver.PushData(data, isMarker, session.GetSessionInfo().GetVideoCodec());
         }
 
-        protected void HandleSoundData(DataSegment data, bool isMarker, double timestamp)
+        protected void HandleSoundData(Basic.Data.ByteDataChunk data, bool isMarker, double timestamp)
         {
             if (data == null)
             {

@@ -68,7 +68,7 @@ namespace CameraStreaming
             return this.portResolver.GetRtspPort();
         }
 
-        protected override void ProcessEventMessage(DataSegment message, bool isKeyFrame, double timestamp)
+        protected override void ProcessEventMessage(Basic.Data.ByteDataChunk message, bool isKeyFrame, double timestamp)
         {
             if (message == null)
             {
@@ -80,7 +80,7 @@ namespace CameraStreaming
                 return;
             }
 
-            var data = Encoding.ASCII.GetString(message.GetBuffer(), message.GetOffset(), message.GetCount());
+            var data = Encoding.ASCII.GetString(message.Buffer, message.BeginOffset, message.Length);
             // The topic is the text between "tns1:" and the closing Topic tag, for example
             // "VideoSource/MotionAlarm".
             var topicRegex = Regex.Match(data, @"(?<=tns1:)(.*)(?=</wsnt:Topic)").Value;

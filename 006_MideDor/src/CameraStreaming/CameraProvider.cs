@@ -595,15 +595,15 @@ namespace CameraStreaming
 
             while (!ct.IsCancellationRequested)
             {
-                DataSegment recvmemory = source.ReadNextFragment(ct);
+                Basic.Data.ByteDataChunk recvmemory = source.ReadNextFragment(ct);
 
                 // The payload start code 00 00 00 01 is expected either at byte 22 or at byte 30
                 // of the fragment. Any other layout is rejected as a parsing error.
-                if (recvmemory.GetAt(22) == 0x00 && recvmemory.GetAt(23) == 0x00 && recvmemory.GetAt(24) == 0x00 && recvmemory.GetAt(25) == 0x01)
+                if (recvmemory[22] == 0x00 && recvmemory[23] == 0x00 && recvmemory[24] == 0x00 && recvmemory[25] == 0x01)
                 {
                     indexstart = 22;
                 }
-                else if (recvmemory.GetAt(30) == 0x00 && recvmemory.GetAt(31) == 0x00 && recvmemory.GetAt(32) == 0x00 && recvmemory.GetAt(33) == 0x01)
+                else if (recvmemory[30] == 0x00 && recvmemory[31] == 0x00 && recvmemory[32] == 0x00 && recvmemory[33] == 0x01)
                 {
                     indexstart = 30;
                 }
@@ -612,26 +612,26 @@ namespace CameraStreaming
                 // Searches for the next embedded marker after the payload start. When the marker
                 // is found, the payload is cut at that position.
                 pos = ByteSearch.BMFind(
-                    recvmemory.GetArray(),
+                    recvmemory.Buffer,
                     RTPStream,
-                    recvmemory.GetOffset() + indexstart, recvmemory.GetLength() - indexstart);
+                    recvmemory.BeginOffset + indexstart, recvmemory.Length - indexstart);
 
-                DataSegment cb;
+                Basic.Data.ByteDataChunk cb;
                 if (pos == -1) //End of Frag
                 {
                     // When there is no marker, the last two bytes of the fragment are excluded
                     // from the payload.
-                    cb = new DataSegment(recvmemory.GetArray(),
-                        recvmemory.GetOffset() + indexstart,
-                        recvmemory.GetLength() - indexstart - 2);
+                    cb = new Basic.Data.ByteDataChunk(recvmemory.Buffer,
+                        recvmemory.BeginOffset + indexstart,
+                        recvmemory.Length - indexstart - 2);
                 }
                 else
                 {
                     // pos is an absolute index into the array, so the offset and indexstart are
                     // subtracted to get a length.
-                    cb = new DataSegment(recvmemory.GetArray(),
-                        recvmemory.GetOffset() + indexstart,
-                        pos - recvmemory.GetOffset() - indexstart);
+                    cb = new Basic.Data.ByteDataChunk(recvmemory.Buffer,
+                        recvmemory.BeginOffset + indexstart,
+                        pos - recvmemory.BeginOffset - indexstart);
                 }
                 SendH264DataForMacros(cb);
             }
@@ -648,7 +648,7 @@ namespace CameraStreaming
         }
 
 
-        private void SendH264DataForMacros(DataSegment mc)
+        private void SendH264DataForMacros(Basic.Data.ByteDataChunk mc)
         {
             frameChannel.PushData(mc, true, frameValidator);
         }

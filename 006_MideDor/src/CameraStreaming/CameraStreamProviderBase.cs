@@ -89,24 +89,24 @@ namespace CameraStreaming
         }
 
         //Когда поступают сообщения о вновь распознанных тегах
-        private void OnFrameMessage(StreamHelpers.DataSegment msg)
+        private void OnFrameMessage(Basic.Data.ByteDataChunk msg)
         {
             frameChannel.ProcessMessage(msg, isIdrvOld: true, alarmTriggerSink);
         }
 
         //Когда возникают сообщения, в которых видеокамера сообщает о возникновении тревожных событий
-        private void OnAlarmMessage(StreamHelpers.DataSegment msg)
+        private void OnAlarmMessage(Basic.Data.ByteDataChunk msg)
         {
         }
 
         //Когда в обработку поступает сообщение с данными о детектировании событий модулем ЦВ
-        private void OnAnalyticsMessage(StreamHelpers.DataSegment msg)
+        private void OnAnalyticsMessage(Basic.Data.ByteDataChunk msg)
         {
 
         }
 
         //Когда в обработку поступает сообщение с метаданными 
-        private void OnMetadataMessage(StreamHelpers.DataSegment msg)
+        private void OnMetadataMessage(Basic.Data.ByteDataChunk msg)
         {
             if (DeviceSettings.IsCamMDEnabled && motionDetectorReady)
             {

@@ -137,7 +137,7 @@ namespace CameraStreaming
             StreamHelpers.FrameSource2 ys = StreamConnection.GetSource<StreamHelpers.FrameSource2>(StreamSettings);
             while (!token.IsCancellationRequested)
             {
-                StreamHelpers.DataSegment ym = ys.ReadSegment(token);
+                Basic.Data.ByteDataChunk ym = ys.ReadSegment(token);
                 _frameChannel.ProcessSegment(ym, true, _nalUnitValidator);
             }
         }

@@ -106,20 +106,20 @@ namespace CameraStreaming
             mediaDecoder.ReceiveFrames(OnVideoData, OnAudioData, OnControlData, OnMetaData, cancellationToken);
         }
 
-        private void OnVideoData(DataSegment segment)
+        private void OnVideoData(Basic.Data.ByteDataChunk segment)
         {
             frameChannel.PushData(segment, true, chunkSink);
         }
 
-        private void OnAudioData(DataSegment segment)
+        private void OnAudioData(Basic.Data.ByteDataChunk segment)
         {
         }
 
-        private void OnControlData(DataSegment segment)
+        private void OnControlData(Basic.Data.ByteDataChunk segment)
         {
         }
 
-        private void OnMetaData(DataSegment segment)
+        private void OnMetaData(Basic.Data.ByteDataChunk segment)
         {
             var neu = DeviceSettings.IsCamMDEnabled;
         }

@@ -145,14 +145,14 @@ namespace CameraStreaming
         /// One message can feed all three consumers. Each check is independent, and base processing
         /// runs only when camera motion detection is on.
         /// </summary>
-        protected override void ProcessMessage(StreamHelpers.DataSegment segment, string contentType, Dictionary<string, string> headers)
+        protected override void ProcessMessage(Basic.Data.ByteDataChunk segment, string contentType, Dictionary<string, string> headers)
         {
             if (GetParameters().IsCamMDEnabled)
             { base.ProcessMessage(segment, contentType, headers); }
 
             // Decodes the segment's byte range as UTF-8 once, so the thermal and line-crossing
             // handlers share the same text.
-            string message = Encoding.UTF8.GetString(segment.GetBuffer(), segment.GetOffset(), segment.GetCount());
+            string message = Encoding.UTF8.GetString(segment.Buffer, segment.BeginOffset, segment.Length);
 
             if (thermalAlarmEnabled)
             { thermalAlarmHub.HandleMessage(message, contentType); }

@@ -42,7 +42,7 @@ namespace CameraStreaming
                         "&audio=0";
         }
 
-        protected override void ProcessResponse(StreamHelpers.DataSegment segment, string contentType, Dictionary<string, string> respHeaders)
+        protected override void ProcessResponse(Basic.Data.ByteDataChunk segment, string contentType, Dictionary<string, string> respHeaders)
         {
             if (GetSubStreamParams().StreamFormat == (VideoStreamFormats)1)
             {
@@ -57,24 +57,24 @@ namespace CameraStreaming
             ParsePackets(segment);
         }
 
-        private void ParsePackets(StreamHelpers.DataSegment segment)
+        private void ParsePackets(Basic.Data.ByteDataChunk segment)
         {
-            segment.SetOffset(segment.GetOffset() + 288);
-            segment.SetCount(segment.GetCount() - 288);
-            while (segment.GetCount() > 0)
+            segment.BeginOffset = segment.BeginOffset + 288;
+            segment.Length = segment.Length - 288;
+            while (segment.Length > 0)
             {
-                int payloadLen = StreamHelpers.FrameLengthParser.GetInstance().ParseFrameLength(segment.GetBuffer(), segment.GetOffset() + 40);
+                int payloadLen = StreamHelpers.FrameLengthParser.GetInstance().ParseFrameLength(segment.Buffer, segment.BeginOffset + 40);
                 if (payloadLen <= 0)
                 {
                     StreamHelpers.Logger.Warn(string.Format("Parsed incorrect frame length - {0}", payloadLen));
                     break;
                 }
-                segment.SetOffset(segment.GetOffset() + 44);
-                segment.SetCount(segment.GetCount() - 44);
-                FrameParser.ParseData(segment.GetBuffer(), segment.GetOffset(), payloadLen, true, FrameSource);
+                segment.BeginOffset = segment.BeginOffset + 44;
+                segment.Length = segment.Length - 44;
+                FrameParser.ParseData(segment.Buffer, segment.BeginOffset, payloadLen, true, FrameSource);
 
-                segment.SetOffset(segment.GetOffset() + payloadLen);
-                segment.SetCount(segment.GetCount() - payloadLen);
+                segment.BeginOffset = segment.BeginOffset + payloadLen;
+                segment.Length = segment.Length - payloadLen;
             }
         }
     }
@@ -246,11 +246,11 @@ namespace CameraStreaming
             m_curProcessingMessage = null;
         }
 
-        public virtual void ProcessPacket(StreamHelpers.DataSegment segment, byte index)
+        public virtual void ProcessPacket(Basic.Data.ByteDataChunk segment, byte index)
         {
             try
             {
-                FrameChunkHeader headerData = new FrameChunkHeader(segment.GetBuffer(), segment.GetOffset(), segment.GetCount(), m_channelNumFromOne);
+                FrameChunkHeader headerData = new FrameChunkHeader(segment.Buffer, segment.BeginOffset, segment.Length, m_channelNumFromOne);
                 if (headerData.IsFirstChunk())
                 {
                     m_dataLenInBytes = headerData.GetTotalLength();
@@ -266,7 +266,7 @@ namespace CameraStreaming
                         StreamHelpers.Logger.Warn("34EB4440-0A18-4AF6-9D55-D241CDBB0CE9");
                         return;
                     }
-                    Buffer.BlockCopy(segment.GetBuffer(), headerData.GetPayloadOffset(), m_data, m_curPosInData, headerData.GetChunkLength());
+                    Buffer.BlockCopy(segment.Buffer, headerData.GetPayloadOffset(), m_data, m_curPosInData, headerData.GetChunkLength());
                     m_curPosInData += headerData.GetChunkLength();
                     if (m_curPosInData == m_dataLenInBytes)
                     {

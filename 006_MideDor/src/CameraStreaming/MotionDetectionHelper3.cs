@@ -8,7 +8,7 @@ using StreamHelpers;
 
 namespace CameraStreaming
 {
-    class MotionDetectionHelper3 : DetectionBaseHelper<DataSegment, DetectionData>
+    class MotionDetectionHelper3 : DetectionBaseHelper<Basic.Data.ByteDataChunk, DetectionData>
     {
         public MotionDetectionHelper3(
             ConnectionParameters connectionSettings,
@@ -20,10 +20,10 @@ namespace CameraStreaming
 
         protected override bool IsNullableDataAllowed => true;
 
-        protected override bool? _ProcessDetectionData(DetectionData detectionData, DataSegment segment)
+        protected override bool? _ProcessDetectionData(DetectionData detectionData, Basic.Data.ByteDataChunk segment)
         {
             if (segment == null) return null;
-            return segment.GetByte(20) != (byte)0;
+            return segment[20] != (byte)0;
         }
     }
 }

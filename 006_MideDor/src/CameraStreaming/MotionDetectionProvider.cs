@@ -76,7 +76,7 @@ namespace CameraStreaming
             FrameSource2 source = ObjectCaster.As<FrameSource2>(FrameSource);
             while (!cancellationToken.IsCancellationRequested)
             {
-                DataSegment segment = source.ReadSegment(cancellationToken);
+                Basic.Data.ByteDataChunk segment = source.ReadSegment(cancellationToken);
                 // Each segment is decoded as ASCII, so non-ASCII bytes become '?'.
                 string text = Encoding.ASCII.GetString(((BufferSegment<byte>)segment).GetBuffer(), ((BufferSegment<byte>)segment).GetOffset(), ((BufferSegment<byte>)segment).GetCount());
                 _detectionHelper.ProcessDetectionData(text);

@@ -56,7 +56,7 @@ namespace CameraStreaming
 		/// </summary>
 		protected override string RecieveData(CancellationToken token)
 		{
-			DataSegment segment = ((FrameSource2)alarmReader).XZ55CGK02Dw(token);
+			Basic.Data.ByteDataChunk segment = ((FrameSource2)alarmReader).XZ55CGK02Dw(token);
 			return Encoding.ASCII.GetString(((BufferSegment<byte>)segment).he0l1y8052u(),
 				((BufferSegment<byte>)segment).Dlgl1SoLPTI(), ((BufferSegment<byte>)segment).YGfl1c7v8aL());
 		}

@@ -15,7 +15,7 @@ namespace CameraStreaming
 		{
 		}
 
-		protected override void WriteSample(StreamHelpers.DataSegment frame, bool isKeyFrame, double timeInSeconds)
+		protected override void WriteSample(Basic.Data.ByteDataChunk frame, bool isKeyFrame, double timeInSeconds)
 		{
 			if (frame == null)
 			{
@@ -27,8 +27,8 @@ namespace CameraStreaming
 				
 			// Skips the four-byte prefix in place; a frame shorter than four bytes would get a
 			// negative count.
-			frame.SetOffset(frame.GetOffset() + 4);
-			frame.SetCount(frame.GetCount() - 4);
+			frame.BeginOffset = frame.BeginOffset + 4;
+			frame.Length = frame.Length - 4;
 
 			base.WriteSample(frame, isKeyFrame, timeInSeconds);
 		}

@@ -108,27 +108,27 @@ namespace CameraStreaming
             WriteLayerHeader(array, rtpSession.GetMainChannelIndex(), rtpSession.GetMainLayer());
             // The header is sent ahead of the received packets so each channel starts with stream
             // configuration.
-            DispatchVideoPacket(new StreamHelpers.DataSegment(array), (Gardalor.StreamTypes)0);
+            DispatchVideoPacket(new Basic.Data.ByteDataChunk(array), (Gardalor.StreamTypes)0);
             if (hasSecondStream)
             {
                 WriteLayerHeader(array, rtpSession.GetSecondChannelIndex(), rtpSession.GetSecondLayer());
-                DispatchVideoPacket(new StreamHelpers.DataSegment(array), (Gardalor.StreamTypes)1);
+                DispatchVideoPacket(new Basic.Data.ByteDataChunk(array), (Gardalor.StreamTypes)1);
             }
             // Blocks until the session ends or the token is cancelled.
             rtpSession.ReceivePackets(DispatchVideoPacket, SendAudioPacket, DeviceSettings.IsSoundOn, token);
         }
 
-        protected void SendAudioPacket(StreamHelpers.DataSegment pRtpPacket)
+        protected void SendAudioPacket(Basic.Data.ByteDataChunk pRtpPacket)
         {
-            if (pRtpPacket == null || pRtpPacket.GetLength() == 0)
+            if (pRtpPacket == null || pRtpPacket.Length == 0)
             {
                 return;
             }
             soundChannel.AddPacket(pRtpPacket, soundFormat);
         }
-        private void DispatchVideoPacket(StreamHelpers.DataSegment pPacket, Gardalor.StreamTypes pType)
+        private void DispatchVideoPacket(Basic.Data.ByteDataChunk pPacket, Gardalor.StreamTypes pType)
         {
-            if (pPacket == null || pPacket.GetLength() == 0)
+            if (pPacket == null || pPacket.Length == 0)
             {
                 return;
             }

@@ -157,7 +157,7 @@ namespace CameraStreaming
 			return string.Format(str, text3, text, arg);
 		}
 
-		protected override void ProcessReceivedData(DataSegment a)
+		protected override void ProcessReceivedData(Basic.Data.ByteDataChunk a)
 		{
 			string @string = Encoding.UTF8.GetString(a.he0l1y8052u(), a.Dlgl1SoLPTI(), a.YGfl1c7v8aL());
 			// An unmatched regex gives an empty Value, which is still passed on, so the detector

@@ -153,7 +153,7 @@ namespace CameraStreaming     {
 			base._DisconnectAndFreeRoutine();
 		}
 
-		protected override void EgJAOkijUNi(DataSegment buf, string buffAsIs, Dictionary<string, string> headers)
+		protected override void EgJAOkijUNi(Basic.Data.ByteDataChunk buf, string buffAsIs, Dictionary<string, string> headers)
 		{
 			packetParser.FMmk295tFNX(buf.he0l1y8052u(), buf.Dlgl1SoLPTI());
 

@@ -130,12 +130,12 @@ namespace CameraStreaming
         /// Every video segment is passed to the same alarm trigger instance, so trigger state is
         /// kept across segments for the whole life of the driver.
         /// </summary>
-        private void OnVideoData(DataSegment segment) { videoChannel.ProcessVideoSegment(segment, true, this.alarmTrigger); }
+        private void OnVideoData(Basic.Data.ByteDataChunk segment) { videoChannel.ProcessVideoSegment(segment, true, this.alarmTrigger); }
 
         /// <summary>
         /// Sound segments are decoded as raw 8000 Hz big-endian samples by the decoder created with
         /// the driver.
         /// </summary>
-        private void OnSoundData(DataSegment segment) { soundChannel.ProcessSoundSegment(segment, this.soundDecoder); }
+        private void OnSoundData(Basic.Data.ByteDataChunk segment) { soundChannel.ProcessSoundSegment(segment, this.soundDecoder); }
     }
 }

@@ -65,12 +65,12 @@ namespace CameraStreaming
             }
         }
 
-        private void OnSegmentReceived(CustomHeaderBase a, StreamHelpers.DataSegment b)
+        private void OnSegmentReceived(CustomHeaderBase a, Basic.Data.ByteDataChunk b)
         {
             soundChannel.Process(b, audioSession);
         }
 
-        private void ProcessSegment(StreamHelpers.DataSegment a)
+        private void ProcessSegment(Basic.Data.ByteDataChunk a)
         {
             soundChannel.Process(a, audioSession);
         }

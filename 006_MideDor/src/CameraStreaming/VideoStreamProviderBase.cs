@@ -111,21 +111,21 @@ namespace CameraStreaming
         /// <summary>
         /// Only video is forwarded. Audio, control and metadata segments are received and dropped.
         /// </summary>
-        private void OnVideoData(DataSegment segment)
+        private void OnVideoData(Basic.Data.ByteDataChunk segment)
         {
             // ReSharper disable once RedundantArgumentDefaultValue
             frameChannel.PushData(segment, true, frameSink);
         }
 
-        private void OnAudioData(DataSegment segment)
+        private void OnAudioData(Basic.Data.ByteDataChunk segment)
         {
         }
 
-        private void OnControlData(DataSegment segment)
+        private void OnControlData(Basic.Data.ByteDataChunk segment)
         {
         }
 
-        private void OnMetaData(DataSegment segment)
+        private void OnMetaData(Basic.Data.ByteDataChunk segment)
         {
             _ = DeviceSettings.IsCamMDEnabled;
         }

@@ -125,7 +125,7 @@ namespace CameraStreaming
 
 
     #region ActiveCamMotionDetectionHelper
-    class ActiveCamMotionDetectionHelper : DetectionBaseHelper<DataSegment, DetectionData>
+    class ActiveCamMotionDetectionHelper : DetectionBaseHelper<Basic.Data.ByteDataChunk, DetectionData>
     {
         // шаблон для разбора тревожного сообщения о движении
         private static readonly Regex MotionEventRegex = new Regex("(?<=" + "group=" + ")(?<Area>\\d+).+" + "(?<=" + "level=" + ")(?<Level>\\d+).+" + "(?<=" + "threshold=" + ")(?<Threshold>\\d+)");
@@ -138,7 +138,7 @@ namespace CameraStreaming
         }
 
 
-        protected override bool? _ProcessDetectionData(DetectionData area, DataSegment segment)
+        protected override bool? _ProcessDetectionData(DetectionData area, Basic.Data.ByteDataChunk segment)
         {
             return EvaluateDetectionData(area, segment);
         }
@@ -147,10 +147,10 @@ namespace CameraStreaming
         /// for this area, the result is null, so the caller cannot tell that case from a matching
         /// area with no motion.
         /// </summary>
-        internal static bool? EvaluateDetectionData(DetectionData area, DataSegment segment)
+        internal static bool? EvaluateDetectionData(DetectionData area, Basic.Data.ByteDataChunk segment)
         {
-            byte[] data = new byte[segment.GetCount()];
-            System.Buffer.BlockCopy(segment.GetArray(), segment.GetOffset(), data, 0, segment.GetCount());
+            byte[] data = new byte[segment.Length];
+            System.Buffer.BlockCopy(segment.Buffer, segment.BeginOffset, data, 0, segment.Length);
 
             string text = System.Text.Encoding.UTF8.GetString(data);
             foreach (Match match in MotionEventRegex.Matches(text))
