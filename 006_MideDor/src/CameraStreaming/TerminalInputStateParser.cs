@@ -4,7 +4,7 @@ namespace CameraStreaming
     using System;
     using System.Text.RegularExpressions;
 
-    public class TerminalInputStateParser : GpiStateParserBase<string>
+    public class TerminalInputStateParser : Basic.Deprecated.DigitalInputsHelperBaseOld<string>
     {
         /// <summary>
         /// Конструктор
@@ -18,7 +18,7 @@ namespace CameraStreaming
         /// <param name="quadNumber">Номер входа (с нуля)</param>
         /// <param name="info">Информация об устройстве</param>
         /// <returns>Состояние передаваемое в SetGpiDelegate</returns>
-        protected override int? ParseSignalState(int quadNumber, string info)
+        protected override int? _ProcessAlarmInData(int quadNumber, string info)
         {
             // Terminal numbers are one-based in the device text, so input 0 matches "terminal1".
             var pattern = string.Format(@"terminal{0}\s+I\s+(?<signal>High|Low)", quadNumber + 1);
