@@ -3,7 +3,7 @@ using Gardalor.ClientServer.WebSockets;
 
 /// <summary>
 /// The server's client connections: the raw (HTTP) request manager and the raw request processors it serves;
-/// the web-socket command processors' registry, their factory and the messages to clients.
+/// the binary requests' processors; the web-socket command processors' registry, their factory and the messages to clients.
 /// </summary>
 public class ConnectionModule : RegistrationModule
 {
@@ -23,5 +23,6 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<ClientAccessPolicyProcessor>();
 		registry.Register<SessionKeepAliveRequestProcessor>();
 		registry.Register<DeleteSessionRequestProcessor>();
+		registry.Register<CheckCanConfigureRequestProcessor>();
 	}
 }

@@ -9,6 +9,7 @@ using Gardalor.ClientServer.WebSockets;
 using Gardalor.Network.WebSockets;
 using System.Net.Sockets;
 using Gardalor.ClientServer;
+using Gardalor.Config;
 using Xunit;
 
 namespace Backend.Tests
@@ -102,6 +103,57 @@ namespace Backend.Tests
                 var request = new ExitMulticastRequest(app.Url, Guid.NewGuid(), AuthInfo.CreateFromStrings("root", ""), StreamTypes.Main, Guid.NewGuid());
                 var refused = Assert.Throws<WebException>(() => CommandServerFacade.ExecuteCommand(request));
                 Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)refused.Response).StatusCode);
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
+        // Authorisation of binary requests: the server's authorizator (here the ONVIF one, over a user store that
+        // knows no one) lets through only credentials it knows, after which the processor applies its own rule.
+        private sealed class OnvifModule : RegistrationModule
+        {
+            private sealed class NoUsers : IAuthorizator
+            {
+                public User TryGetAuthenticatedUser(AuthInfo authInfo) { return null; }
+                public AuthorizationResult AuthorizeUser(AuthInfo authInfo, ClientConnection clientData) { return new AuthorizationResult(); }
+                public bool AuthenticateSuperUser(AuthInfo authInfo) { return false; }
+                public bool CanConfigure(AuthInfo authInfo) { return false; }
+                public bool IsGrantedRtForUser(AuthInfo authInfo, Guid channelId) { return false; }
+                public bool IsGrantedRtForUser(User user, Guid channelId) { return false; }
+                public bool IsGrantedArchiveForUser(AuthInfo authInfo, Guid channelId) { return false; }
+                public bool IsGrantedArchiveForUser(User user, Guid channelId) { return false; }
+                public bool IsGrantedRtForGroup(UserGroup userGroup, Guid channelId) { return false; }
+                public bool IsGrantedArchiveForGroup(UserGroup userGroup, Guid channelId) { return false; }
+            }
+
+            public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
+            {
+                registry.Register<ConnectionModule>();
+            }
+
+            public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
+            {
+                registry.RegisterInstance<IAuthorizator>(new OnvifAuthorizator(new NoUsers(), new OnvifServerSettings(true, "secret")));
+            }
+        }
+
+        [Fact]
+        public void ABinaryRequestPassesAuthorisationOnlyWithKnownCredentialsThenItsProcessorRules()
+        {
+            var app = new App(FreePort());
+            var run = CameraServiceFactory.RunService<OnvifModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var wrongPassword = new CheckCanConfigureCommand(app.Url, AuthInfo.CreateFromStrings("onvif", MD5Helper.MD5Hash("guess")));
+                var refused = Assert.Throws<WebException>(() => CommandServerFacade.ExecuteCommand(wrongPassword));
+                Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
+
+                // The ONVIF account is known (its password hash in either case) but may not configure the server.
+                var onvif = new CheckCanConfigureCommand(app.Url, AuthInfo.CreateFromStrings("onvif", MD5Helper.MD5Hash("secret").ToLowerInvariant()));
+                var denied = Assert.Throws<ServerAccessDeniedException>(() => CommandServerFacade.ExecuteCommand(onvif));
+                Assert.Equal("CheckCanConfigureRequestProcessor", denied.Message);
             }
             finally
             {

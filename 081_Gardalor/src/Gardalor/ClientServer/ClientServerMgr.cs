@@ -149,13 +149,25 @@ namespace Gardalor.ClientServer
             }
             var regInfo = (RequestProcessorRegInfoAttribute)processorType
                 .GetCustomAttributes(typeof(RequestProcessorRegInfoAttribute), true).FirstOrDefault();
-            // As with raw requests, the users' authorisation and the licence are not joined yet: a request
-            // whose processor needs either is refused.
-            if (regInfo == null || regInfo.NeedAuth || regInfo.NeedLicense)
+            // The licence is not joined to requests yet: a request whose processor needs it is refused. One that
+            // needs an authorised user is answered only when the server's authorizator knows the request's
+            // credentials; wrong credentials hold the answer back (RequestProcessor<T>.AntiFloodDelayMs).
+            if (regInfo == null || regInfo.NeedLicense)
             {
-                context.Response.StatusCode = regInfo != null && regInfo.NeedLicense && !regInfo.NeedAuth
+                context.Response.StatusCode = regInfo != null && !regInfo.NeedAuth
                     ? (int)HttpStatusCode.Forbidden : (int)HttpStatusCode.Unauthorized;
                 return;
+            }
+            if (regInfo.NeedAuth)
+            {
+                var authorizator = _services.TryResolve<Gardalor.Config.IAuthorizator>();
+                if (authorizator == null || request.AuthInfo == null || authorizator.TryGetAuthenticatedUser(request.AuthInfo) == null)
+                {
+                    if (authorizator != null)
+                        Thread.Sleep(RequestProcessor<ServerRequest>.AntiFloodDelayMs);
+                    context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
+                    return;
+                }
             }
             IList<object> answer;
             try
