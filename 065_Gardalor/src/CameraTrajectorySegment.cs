@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using ClientLib;
 
 /// <summary>
 /// Passes through a camera point at MiddleTime, splitting the segment into two interpolated halves.

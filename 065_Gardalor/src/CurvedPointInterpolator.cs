@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using ClientLib;
 
 /// <summary>
 /// Path turns once at a right angle; the elbow is the only inner point.
@@ -14,7 +15,8 @@ public class CurvedPointInterpolator: IInterpolator
     public List<PointTime> GetPathPoints(Point from, Point to, DateTime fromTime, DateTime toTime)
     {
         // The elbow carries its own time, which lets samples keep the timing between the ends.
-        PointTime elbow = TrajectoryMath.GetElbowPoint(from, to, fromTime, toTime);
+        TimedPoint elbowPoint = TrajectoryMath.GetElbowPoint(from, to, fromTime, toTime);
+        PointTime elbow = new PointTime { Point = elbowPoint.Position, Time = elbowPoint.Time };
         return new List<PointTime>
         {
             new PointTime

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using ClientLib;
 
 /// <summary>
 /// Links two cameras; it carries no camera id and excludes both end times, which belong to the

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using ClientLib;
 
 /// <summary>
 /// Straight-line path: no points between the ends, so segments add no samples between them.

@@ -15,7 +15,7 @@ namespace Gardalor
             return hex.ToString();
         }
 
-        /// <summary>The hash of a password as MD5Hash gives it; an empty (or no) password stays empty.</summary>
+        /// <summary>The hash, or an empty text for an empty or missing one (no password).</summary>
         public static string MD5HashWithCheckEmpty(string text)
         {
             return string.IsNullOrEmpty(text) ? string.Empty : MD5Hash(text);
