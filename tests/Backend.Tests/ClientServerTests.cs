@@ -10,6 +10,7 @@ using Gardalor.Network.WebSockets;
 using System.Net.Sockets;
 using Gardalor.ClientServer;
 using Gardalor.Config;
+using Gardalor.ClientServer.Rtsp.Requests;
 using Xunit;
 
 namespace Backend.Tests
@@ -233,6 +234,25 @@ namespace Backend.Tests
             Assert.Equal(new System.Windows.Point(0, 5), ClientLib.TrajectoryMath.InterpolateOrthogonal(from, to, start, start.AddSeconds(40), start.AddSeconds(5)));
             // Given the other way round in time, the path is the same.
             Assert.Equal(new System.Windows.Point(15, 10), ClientLib.TrajectoryMath.InterpolateOrthogonal(to, from, start.AddSeconds(40), start, start.AddSeconds(25)));
+        }
+            // Real-time frames to RTSP clients, the requests: a request line is told apart by its method (RTSP
+        // tunnelled over HTTP first), an OPTIONS request gives its address and sequence number, and without a
+        // sequence number it is a bad request.
+        [Fact]
+        public void AnRtspRequestIsClassifiedAndParsedAndOneWithoutCSeqIsRefused()
+        {
+            const string options = "OPTIONS rtsp://127.0.0.1:554/rtsp?channel=1 RTSP/1.0\r\nCSeq: 7\r\n\r\n";
+            Assert.True(RtspCommandsBuilder.IsRtspRequest(options));
+            Assert.Equal(CommandTypes.Options, RtspCommandsBuilder.GetCommandType(options));
+            Assert.Equal(CommandTypes.HttpGet, RtspCommandsBuilder.GetCommandType("GET /rtsp HTTP/1.0\r\nAccept: application/x-rtsp-tunnelled\r\n\r\n"));
+            Assert.Equal(CommandTypes.Unknown, RtspCommandsBuilder.GetCommandType("RECORD rtsp://127.0.0.1/ RTSP/1.0\r\nCSeq: 1\r\n"));
+
+            var request = OptionsRequest.Parse(options);
+            Assert.Equal("rtsp://127.0.0.1:554/rtsp?channel=1", request.Url);
+            Assert.Equal(7, request.CSeq);
+            Assert.Contains("Public: OPTIONS, DESCRIBE, SETUP, PLAY, TEARDOWN, GET_PARAMETER, PAUSE", request.CreateResponse(true).Serialize());
+
+            Assert.Throws<Gardalor.ClientServer.Rtsp.Exceptions.RtspBadRequestException>(() => OptionsRequest.Parse("OPTIONS rtsp://127.0.0.1/ RTSP/1.0\r\n\r\n"));
         }
             // Real-time frames to RTSP clients: a frame's H.264 units are split at their start codes and put
         // into RTP packets, a large unit as FU-A fragments (start, middle, end; the marker on the last),
