@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Gardalor;
+using Gardalor.ClientServer.WebSockets;
 using Gardalor.Network.WebSockets.Dto;
 
 /// <summary>
