@@ -114,8 +114,10 @@ namespace Backend.Tests
         // knows no one) lets through only credentials it knows, after which the processor applies its own rule.
         private sealed class OnvifModule : RegistrationModule
         {
-            private sealed class NoUsers : IAuthorizator
+            private sealed class NoUsers : IAuthorizator, IAuthenticator
             {
+                public bool IsUserBlocked(AuthInfo authInfo) { return false; }
+                public User FindUserInConfig(AuthInfo authInfo) { return null; }
                 public User TryGetAuthenticatedUser(AuthInfo authInfo) { return null; }
                 public AuthorizationResult AuthorizeUser(AuthInfo authInfo, ClientConnection clientData) { return new AuthorizationResult(); }
                 public bool AuthenticateSuperUser(AuthInfo authInfo) { return false; }

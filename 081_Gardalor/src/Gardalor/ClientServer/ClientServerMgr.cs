@@ -151,7 +151,8 @@ namespace Gardalor.ClientServer
                 .GetCustomAttributes(typeof(RequestProcessorRegInfoAttribute), true).FirstOrDefault();
             // The licence is not joined to requests yet: a request whose processor needs it is refused. One that
             // needs an authorised user is answered only when the server's authorizator knows the request's
-            // credentials; wrong credentials hold the answer back (RequestProcessor<T>.AntiFloodDelayMs).
+            // credentials (a user of the configuration, or the super user, whom the configuration does not hold);
+            // wrong credentials hold the answer back (RequestProcessor<T>.AntiFloodDelayMs).
             if (regInfo == null || regInfo.NeedLicense)
             {
                 context.Response.StatusCode = regInfo != null && !regInfo.NeedAuth
@@ -161,7 +162,8 @@ namespace Gardalor.ClientServer
             if (regInfo.NeedAuth)
             {
                 var authorizator = _services.TryResolve<Gardalor.Config.IAuthorizator>();
-                if (authorizator == null || request.AuthInfo == null || authorizator.TryGetAuthenticatedUser(request.AuthInfo) == null)
+                if (authorizator == null || request.AuthInfo == null
+                    || (authorizator.TryGetAuthenticatedUser(request.AuthInfo) == null && !authorizator.AuthenticateSuperUser(request.AuthInfo)))
                 {
                     if (authorizator != null)
                         Thread.Sleep(RequestProcessor<ServerRequest>.AntiFloodDelayMs);
