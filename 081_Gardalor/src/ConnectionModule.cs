@@ -2,7 +2,7 @@ using Gardalor.ClientServer;
 using Gardalor.ClientServer.WebSockets;
 
 /// <summary>
-/// The server's client connections: the raw (HTTP) request manager and the raw request processors it serves;
+/// The server's client connections: the server's channels as the processors read them; the raw (HTTP) request manager and the raw request processors it serves;
 /// the binary requests' processors; the web-socket command processors' registry, their factory and the messages to clients.
 /// </summary>
 public class ConnectionModule : RegistrationModule
@@ -14,6 +14,7 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<CommandResponseFactory, ResponseHelperService>();
 		registry.Register<ICommandProcessorsFactory, CommandProcessorsFactory>();
 		registry.Register<ICommandProcessor, CommandProcessorRegistry>();
+		registry.Register<Gardalor.Config.IChannelsConfigReader, Gardalor.Config.ChannelsConfigReader>();
 	}
 
 	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
