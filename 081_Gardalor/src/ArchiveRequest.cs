@@ -8,11 +8,9 @@ using Gardalor.NewArchive;
 /// </summary>
 public class ArchiveRequest : ChannelParamsBase
 {
-    private Guid channelGuid;
-
     public Guid GetChannelId()
     {
-        return channelGuid;
+        return ChannelId;
     }
 
     public DateTime ArchiveStartTime { get; private set; }
@@ -32,8 +30,6 @@ public class ArchiveRequest : ChannelParamsBase
     /// </summary>
     public ArchiveRequest(Guid channelId, DateTime archiveStartTime, User currentUser, double archiveSpeed = 1d, bool isForward = true, bool isSoundOn = false, SearchTypes searchType = default(SearchTypes))
     {
-        // ChannelId is set on the base class; GetChannelId returns a separate field that this
-        // constructor never assigns.
         ChannelId = channelId;
         ArchiveStartTime = archiveStartTime;
         CurrentUser = currentUser;

@@ -7,11 +7,9 @@ using Gardalor;
 /// </summary>
 public class FramesProviderParams : ChannelParamsBase
 {
-    private Guid channelGuid;
-
     public Guid GetChannelId()
     {
-        return channelGuid;
+        return ChannelId;
     }
 
     /// <summary>
@@ -23,7 +21,6 @@ public class FramesProviderParams : ChannelParamsBase
 
     public FramesProviderParams(Guid channelId, bool isSoundOn, StreamTypes streamType)
     {
-        // Stored in the base ChannelParamsBase, not in channelGuid.
         ChannelId = channelId;
         IsSoundOn = isSoundOn;
         StreamType = streamType;
