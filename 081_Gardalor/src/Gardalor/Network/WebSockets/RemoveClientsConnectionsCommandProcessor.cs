@@ -1,4 +1,5 @@
 using Gardalor.ClientServer.WebSockets;
+using Gardalor.Network.WebSockets.Dto;
 using System.Threading.Tasks;
 
 namespace Gardalor.Network.WebSockets
