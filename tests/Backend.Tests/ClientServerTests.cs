@@ -237,6 +237,21 @@ namespace Backend.Tests
             // Given the other way round in time, the path is the same.
             Assert.Equal(new System.Windows.Point(15, 10), ClientLib.TrajectoryMath.InterpolateOrthogonal(to, from, start.AddSeconds(40), start, start.AddSeconds(25)));
         }
+            // Cross-camera tracking, a camera's part of a trajectory: the path runs through the camera's point at
+        // its middle time, each half turning once; the samples drawn are the halves' corners and the camera's point.
+        [Fact]
+        public void ACameraTrajectorySegmentIsSampledAtItsCornersAndItsCameraPoint()
+        {
+            var start = new DateTime(2026, 3, 2, 10, 0, 0);
+            var segment = new CameraTrajectorySegment(start, start.AddSeconds(80), start.AddSeconds(40),
+                new System.Windows.Point(0, 0), new System.Windows.Point(50, 30), new System.Windows.Point(30, 10),
+                Guid.NewGuid(), Guid.NewGuid(), new CurvedPointInterpolator());
+
+            var samples = segment.GetSamples();
+            Assert.Equal(new[] { new System.Windows.Point(0, 10), new System.Windows.Point(30, 30), new System.Windows.Point(30, 10) }, samples.Select(p => p.Point).ToArray());
+            Assert.Equal(new[] { start.AddSeconds(10), start.AddSeconds(60), start.AddSeconds(40) }, samples.Select(p => p.Time).ToArray());
+            Assert.Equal(new System.Windows.Point(30, 20), segment.GetPointAt(start.AddSeconds(50)));
+        }
             // Real-time frames to RTSP clients, the requests: a request line is told apart by its method (RTSP
         // tunnelled over HTTP first), an OPTIONS request gives its address and sequence number, and without a
         // sequence number it is a bad request.
