@@ -25,5 +25,6 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<SessionKeepAliveRequestProcessor>();
 		registry.Register<DeleteSessionRequestProcessor>();
 		registry.Register<CheckCanConfigureRequestProcessor>();
+		registry.Register<UpdateServerUrlRequestProcessor>();
 	}
 }

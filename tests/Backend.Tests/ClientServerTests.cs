@@ -157,6 +157,8 @@ namespace Backend.Tests
                 var onvif = new CheckCanConfigureCommand(app.Url, AuthInfo.CreateFromStrings("onvif", MD5Helper.MD5Hash("secret").ToLowerInvariant()));
                 var denied = Assert.Throws<ServerAccessDeniedException>(() => CommandServerFacade.ExecuteCommand(onvif));
                 Assert.Equal("CheckCanConfigureRequestProcessor", denied.Message);
+                // A request whose processor asks nothing more of the user is answered with its data.
+                Assert.Equal("We do not have SAU", ServerExecutor.Execute(new SAUAddressRequest(app.Url, onvif.AuthInfo)));
             }
             finally
             {
