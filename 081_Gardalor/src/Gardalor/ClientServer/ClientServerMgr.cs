@@ -149,14 +149,14 @@ namespace Gardalor.ClientServer
             }
             var regInfo = (RequestProcessorRegInfoAttribute)processorType
                 .GetCustomAttributes(typeof(RequestProcessorRegInfoAttribute), true).FirstOrDefault();
-            // The licence is not joined to requests yet: a request whose processor needs it is refused. One that
-            // needs an authorised user is answered only when the server's authorizator knows the request's
-            // credentials (a user of the configuration, or the super user, whom the configuration does not hold);
-            // wrong credentials hold the answer back (RequestProcessor<T>.AntiFloodDelayMs).
-            if (regInfo == null || regInfo.NeedLicense)
+            // A request whose processor needs an authorised user is answered only when the server's authorizator
+            // knows the request's credentials (a user of the configuration, or the super user, whom the
+            // configuration does not hold); wrong credentials hold the answer back
+            // (RequestProcessor<T>.AntiFloodDelayMs). The licence is not joined to requests yet: a request whose
+            // processor needs it is refused.
+            if (regInfo == null)
             {
-                context.Response.StatusCode = regInfo != null && !regInfo.NeedAuth
-                    ? (int)HttpStatusCode.Forbidden : (int)HttpStatusCode.Unauthorized;
+                context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
                 return;
             }
             if (regInfo.NeedAuth)
@@ -170,6 +170,11 @@ namespace Gardalor.ClientServer
                     context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
                     return;
                 }
+            }
+            if (regInfo.NeedLicense)
+            {
+                context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
+                return;
             }
             IList<object> answer;
             try
