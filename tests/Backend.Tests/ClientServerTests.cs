@@ -9,6 +9,8 @@ using Gardalor.ClientServer.WebSockets;
 using Gardalor.Network.WebSockets;
 using System.Net.Sockets;
 using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.ClientServer.Rtsp.Requests;
 using Xunit;
 
 namespace Backend.Tests
@@ -108,6 +110,61 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
+        // Authorisation of binary requests: the server's authorizator (here the ONVIF one, over a user store that
+        // knows no one) lets through only credentials it knows, after which the processor applies its own rule.
+        private sealed class OnvifModule : RegistrationModule
+        {
+            private sealed class NoUsers : IAuthorizator, IAuthenticator
+            {
+                public bool IsUserBlocked(AuthInfo authInfo) { return false; }
+                public User FindUserInConfig(AuthInfo authInfo) { return null; }
+                public User TryGetAuthenticatedUser(AuthInfo authInfo) { return null; }
+                public AuthorizationResult AuthorizeUser(AuthInfo authInfo, ClientConnection clientData) { return new AuthorizationResult(); }
+                public bool AuthenticateSuperUser(AuthInfo authInfo) { return false; }
+                public bool CanConfigure(AuthInfo authInfo) { return false; }
+                public bool IsGrantedRtForUser(AuthInfo authInfo, Guid channelId) { return false; }
+                public bool IsGrantedRtForUser(User user, Guid channelId) { return false; }
+                public bool IsGrantedArchiveForUser(AuthInfo authInfo, Guid channelId) { return false; }
+                public bool IsGrantedArchiveForUser(User user, Guid channelId) { return false; }
+                public bool IsGrantedRtForGroup(UserGroup userGroup, Guid channelId) { return false; }
+                public bool IsGrantedArchiveForGroup(UserGroup userGroup, Guid channelId) { return false; }
+            }
+
+            public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
+            {
+                registry.Register<ConnectionModule>();
+            }
+
+            public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
+            {
+                registry.RegisterInstance<IAuthorizator>(new OnvifAuthorizator(new NoUsers(), new OnvifServerSettings(true, "secret")));
+            }
+        }
+
+        [Fact]
+        public void ABinaryRequestPassesAuthorisationOnlyWithKnownCredentialsThenItsProcessorRules()
+        {
+            var app = new App(FreePort());
+            var run = CameraServiceFactory.RunService<OnvifModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var wrongPassword = new CheckCanConfigureCommand(app.Url, AuthInfo.CreateFromStrings("onvif", MD5Helper.MD5Hash("guess")));
+                var refused = Assert.Throws<WebException>(() => CommandServerFacade.ExecuteCommand(wrongPassword));
+                Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
+
+                // The ONVIF account is known (its password hash in either case) but may not configure the server.
+                var onvif = new CheckCanConfigureCommand(app.Url, AuthInfo.CreateFromStrings("onvif", MD5Helper.MD5Hash("secret").ToLowerInvariant()));
+                var denied = Assert.Throws<ServerAccessDeniedException>(() => CommandServerFacade.ExecuteCommand(onvif));
+                Assert.Equal("CheckCanConfigureRequestProcessor", denied.Message);
+                // A request whose processor asks nothing more of the user is answered with its data.
+                Assert.Equal("We do not have SAU", ServerExecutor.Execute(new SAUAddressRequest(app.Url, onvif.AuthInfo)));
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
             // The web-socket message layer as the ConnectionModule registers it: a command that no registered
         // processor serves is refused by the command processors' registry, and the error message the server then sends crosses the wire
         // (64-byte header, JSON payload) with the command's request id and type.
@@ -181,6 +238,40 @@ namespace Backend.Tests
             Assert.Equal(new System.Windows.Point(0, 5), ClientLib.TrajectoryMath.InterpolateOrthogonal(from, to, start, start.AddSeconds(40), start.AddSeconds(5)));
             // Given the other way round in time, the path is the same.
             Assert.Equal(new System.Windows.Point(15, 10), ClientLib.TrajectoryMath.InterpolateOrthogonal(to, from, start.AddSeconds(40), start, start.AddSeconds(25)));
+        }
+            // Cross-camera tracking, a camera's part of a trajectory: the path runs through the camera's point at
+        // its middle time, each half turning once; the samples drawn are the halves' corners and the camera's point.
+        [Fact]
+        public void ACameraTrajectorySegmentIsSampledAtItsCornersAndItsCameraPoint()
+        {
+            var start = new DateTime(2026, 3, 2, 10, 0, 0);
+            var segment = new CameraTrajectorySegment(start, start.AddSeconds(80), start.AddSeconds(40),
+                new System.Windows.Point(0, 0), new System.Windows.Point(50, 30), new System.Windows.Point(30, 10),
+                Guid.NewGuid(), Guid.NewGuid(), new CurvedPointInterpolator());
+
+            var samples = segment.GetSamples();
+            Assert.Equal(new[] { new System.Windows.Point(0, 10), new System.Windows.Point(30, 30), new System.Windows.Point(30, 10) }, samples.Select(p => p.Point).ToArray());
+            Assert.Equal(new[] { start.AddSeconds(10), start.AddSeconds(60), start.AddSeconds(40) }, samples.Select(p => p.Time).ToArray());
+            Assert.Equal(new System.Windows.Point(30, 20), segment.GetPointAt(start.AddSeconds(50)));
+        }
+            // Real-time frames to RTSP clients, the requests: a request line is told apart by its method (RTSP
+        // tunnelled over HTTP first), an OPTIONS request gives its address and sequence number, and without a
+        // sequence number it is a bad request.
+        [Fact]
+        public void AnRtspRequestIsClassifiedAndParsedAndOneWithoutCSeqIsRefused()
+        {
+            const string options = "OPTIONS rtsp://127.0.0.1:554/rtsp?channel=1 RTSP/1.0\r\nCSeq: 7\r\n\r\n";
+            Assert.True(RtspCommandsBuilder.IsRtspRequest(options));
+            Assert.Equal(CommandTypes.Options, RtspCommandsBuilder.GetCommandType(options));
+            Assert.Equal(CommandTypes.HttpGet, RtspCommandsBuilder.GetCommandType("GET /rtsp HTTP/1.0\r\nAccept: application/x-rtsp-tunnelled\r\n\r\n"));
+            Assert.Equal(CommandTypes.Unknown, RtspCommandsBuilder.GetCommandType("RECORD rtsp://127.0.0.1/ RTSP/1.0\r\nCSeq: 1\r\n"));
+
+            var request = OptionsRequest.Parse(options);
+            Assert.Equal("rtsp://127.0.0.1:554/rtsp?channel=1", request.Url);
+            Assert.Equal(7, request.CSeq);
+            Assert.Contains("Public: OPTIONS, DESCRIBE, SETUP, PLAY, TEARDOWN, GET_PARAMETER, PAUSE", request.CreateResponse(true).Serialize());
+
+            Assert.Throws<Gardalor.ClientServer.Rtsp.Exceptions.RtspBadRequestException>(() => OptionsRequest.Parse("OPTIONS rtsp://127.0.0.1/ RTSP/1.0\r\n\r\n"));
         }
             // Real-time frames to RTSP clients: a frame's H.264 units are split at their start codes and put
         // into RTP packets, a large unit as FU-A fragments (start, middle, end; the marker on the last),

@@ -149,12 +149,31 @@ namespace Gardalor.ClientServer
             }
             var regInfo = (RequestProcessorRegInfoAttribute)processorType
                 .GetCustomAttributes(typeof(RequestProcessorRegInfoAttribute), true).FirstOrDefault();
-            // As with raw requests, the users' authorisation and the licence are not joined yet: a request
-            // whose processor needs either is refused.
-            if (regInfo == null || regInfo.NeedAuth || regInfo.NeedLicense)
+            // A request whose processor needs an authorised user is answered only when the server's authorizator
+            // knows the request's credentials (a user of the configuration, or the super user, whom the
+            // configuration does not hold); wrong credentials hold the answer back
+            // (RequestProcessor<T>.AntiFloodDelayMs). The licence is not joined to requests yet: a request whose
+            // processor needs it is refused.
+            if (regInfo == null)
             {
-                context.Response.StatusCode = regInfo != null && regInfo.NeedLicense && !regInfo.NeedAuth
-                    ? (int)HttpStatusCode.Forbidden : (int)HttpStatusCode.Unauthorized;
+                context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
+                return;
+            }
+            if (regInfo.NeedAuth)
+            {
+                var authorizator = _services.TryResolve<Gardalor.Config.IAuthorizator>();
+                if (authorizator == null || request.AuthInfo == null
+                    || (authorizator.TryGetAuthenticatedUser(request.AuthInfo) == null && !authorizator.AuthenticateSuperUser(request.AuthInfo)))
+                {
+                    if (authorizator != null)
+                        Thread.Sleep(RequestProcessor<ServerRequest>.AntiFloodDelayMs);
+                    context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
+                    return;
+                }
+            }
+            if (regInfo.NeedLicense)
+            {
+                context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
                 return;
             }
             IList<object> answer;
