@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Gardalor;
 using Gardalor.Analysis;
@@ -28,6 +29,52 @@ namespace Backend.Tests
             for (int row = 0; row < 30; row++)
                 for (int col = left ? 0 : 20; col < (left ? 20 : 40); col++) map[row, col] = 1;
             return new MDZone(map, 10f, 0.05f, 0.05f, Guid.NewGuid());
+        }
+
+        // The server loads the motion-detector plug-in from its Plugins folder: the plug-in registers its detector with
+        // the host, and the detector created from that registration sees a moving block in its zone.
+        [Fact]
+        public void ServerLoadsTheMotionDetectorPluginAndItsDetectorSeesMotion()
+        {
+            var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            var pluginDirectory = Path.Combine(baseDirectory, "Plugins", "MotionDetector");
+            Directory.CreateDirectory(pluginDirectory);
+            File.Copy(Path.Combine(baseDirectory, "MotionDetector.Server.dll"), Path.Combine(pluginDirectory, "MotionDetector.Server.dll"), true);
+
+            var host = PluginFactory.GetDeviceRegistry();
+            var detector = host.CreateMotionDetector();
+
+            Assert.Contains(host.Plugins, p => p.Name == "MotionDetector.Server");
+            Assert.IsType<MotionDetector>(detector);
+            detector.SetZones(new[] { Half(false) });
+            detector.Detect(FrameWithBlock(40, 20, 0));
+            var map = detector.Detect(FrameWithBlock(48, 20, 1));
+            Assert.True(map.motionObjectMap[22, 42] > 0);
+            Assert.All(map.motionObjects, o => Assert.True(o.MinX >= 40 && o.MaxX < 56));
+        }
+
+        // A file of the plug-in folder that is no assembly is skipped, and a plug-in lying twice is initialized once.
+        [Fact]
+        public void PluginFolderWithANativeFileAndARepeatedPlugin()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "b"));
+            File.WriteAllBytes(Path.Combine(folder, "native.dll"), new byte[] { 0x7f, 0x45, 0x4c, 0x46, 2, 1, 1 });
+            var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MotionDetector.Server.dll");
+            File.Copy(plugin, Path.Combine(folder, "MotionDetector.Server.dll"));
+            File.Copy(plugin, Path.Combine(folder, "b", "MotionDetector.Server.dll"));
+            try
+            {
+                var host = new ServerPluginHost(null);
+                host.LoadPlugins(folder);
+
+                Assert.Single(host.Plugins);
+                Assert.Equal(new[] { typeof(MotionDetector) }, host.MotionDetectorTypes);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         // A block moving in the left half: the first frame only sets the reference, then motion is seen in the left

@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Gardalor.Analysis;
+
+namespace Gardalor
+{
+    /// <summary>
+    /// The server's side of the plug-in contract: it loads plug-in assemblies, initializes every IPlugin they hold
+    /// with itself as host and keeps what the plug-ins register (the event types they raise, the motion detectors
+    /// they bring), so that the channels can create the registered detectors. It is also the factory it hands out.
+    /// </summary>
+    public class ServerPluginHost : IPluginHost, IPluginHostFactory
+    {
+        private readonly object _syncRoot = new object();
+        private readonly IMcLogMgr _camerasLogManager;
+        private readonly List<IPlugin> _plugins = new List<IPlugin>();
+        private readonly List<Type> _externalEventTypes = new List<Type>();
+        private readonly List<Type> _motionDetectorTypes = new List<Type>();
+
+        public ServerPluginHost(IMcLogMgr camerasLogManager)
+        {
+            _camerasLogManager = camerasLogManager;
+        }
+
+        public IList<IPlugin> Plugins
+        {
+            get { lock (_syncRoot) return _plugins.ToList(); }
+        }
+
+        public IList<Type> ExternalEventTypes
+        {
+            get { lock (_syncRoot) return _externalEventTypes.ToList(); }
+        }
+
+        public IList<Type> MotionDetectorTypes
+        {
+            get { lock (_syncRoot) return _motionDetectorTypes.ToList(); }
+        }
+
+        /// <summary>
+        /// Loads every assembly in the folder and its subfolders. A file that is no .NET assembly or fails to load is
+        /// logged and skipped; a missing folder means no plug-ins.
+        /// </summary>
+        public void LoadPlugins(string pluginsDirectory)
+        {
+            if (!Directory.Exists(pluginsDirectory))
+                return;
+
+            foreach (var filePath in Directory.GetFiles(pluginsDirectory, "*.dll", SearchOption.AllDirectories))
+            {
+                try
+                {
+                    LoadPlugins(Assembly.LoadFrom(filePath));
+                }
+                catch (BadImageFormatException)
+                {
+                    // a native library lying beside its plug-in
+                }
+                catch (Exception e)
+                {
+                    LoggerFactory.LogException(e, "Plug-in assembly not loaded: " + filePath);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Initializes each plug-in class of the assembly (a class implementing IPlugin with a constructor without
+        /// arguments) once: a plug-in whose Id is already loaded is skipped. A plug-in failing in Initialize is logged
+        /// and the others go on.
+        /// </summary>
+        public void LoadPlugins(Assembly assembly)
+        {
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                types = e.Types.Where(t => t != null).ToArray();
+            }
+
+            foreach (var type in types)
+            {
+                if (!type.IsClass || type.IsAbstract || !typeof(IPlugin).IsAssignableFrom(type)
+                    || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+                    continue;
+
+                try
+                {
+                    var plugin = (IPlugin)Activator.CreateInstance(type, true);
+                    lock (_syncRoot)
+                    {
+                        if (_plugins.Any(p => p.Id == plugin.Id))
+                            continue;
+                        _plugins.Add(plugin);
+                    }
+                    plugin.Initialize(this);
+                    LoggerFactory.GetLogger().LogInfo("Plug-in loaded: " + plugin.Name + " (" + assembly.GetName().Name + ")");
+                }
+                catch (Exception e)
+                {
+                    LoggerFactory.LogException(e, "Plug-in not initialized: " + type.FullName);
+                }
+            }
+        }
+
+        /// <summary>A detector of the first motion detector type registered; null while no plug-in has brought one.</summary>
+        public ZoneDetectorBase CreateMotionDetector()
+        {
+            Type detectorType;
+            lock (_syncRoot)
+                detectorType = _motionDetectorTypes.FirstOrDefault();
+            return detectorType == null ? null : (ZoneDetectorBase)Activator.CreateInstance(detectorType, true);
+        }
+
+        public IMcLogMgr GetCamerasLogManager()
+        {
+            return _camerasLogManager;
+        }
+
+        public void RegisterExternalEvent(Type eventType)
+        {
+            lock (_syncRoot)
+            {
+                if (!_externalEventTypes.Contains(eventType))
+                    _externalEventTypes.Add(eventType);
+            }
+        }
+
+        public IPluginHostFactory CreatePluginHostFabric()
+        {
+            return this;
+        }
+
+        public global::Localization.ILocalizationManager GetLocalizationManager()
+        {
+            return global::Localization.LocalizationManager.Instance;
+        }
+
+        public void RegisterMotionDetector(Type detectorType)
+        {
+            lock (_syncRoot)
+            {
+                if (!_motionDetectorTypes.Contains(detectorType))
+                    _motionDetectorTypes.Add(detectorType);
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.IO;
+using Gardalor;
+
+/// <summary>
+/// The server's plug-ins: on first use the host loads them from the Plugins folder beside the program (one subfolder
+/// a plug-in), the camera plug-ins logging to the "Cameras" log of the server's log folder.
+/// </summary>
+public static class PluginFactory
+{
+    private static readonly Lazy<ServerPluginHost> Host = new Lazy<ServerPluginHost>(LoadPlugins, true);
+
+    public static ServerPluginHost GetDeviceRegistry()
+    {
+        return Host.Value;
+    }
+
+    private static ServerPluginHost LoadPlugins()
+    {
+        var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+        var host = new ServerPluginHost(new McLogMgr(Path.Combine(baseDirectory, "Logs"), "Cameras"));
+        host.LoadPlugins(Path.Combine(baseDirectory, "Plugins"));
+        return host;
+    }
+}
