@@ -1,0 +1,7 @@
+/// <summary>
+/// The comparator's settings that ObjectIndex.ComputeDistance and the part scores pass along; the callers compare with
+/// the defaults (default(ComparisonOptions)).
+/// </summary>
+public struct ComparisonOptions
+{
+}
