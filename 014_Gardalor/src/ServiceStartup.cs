@@ -59,7 +59,7 @@ internal static class ServiceStartup
         }
         catch (Exception e)
         {
-            LoggerFactory.HandleException(e, "");
+            LoggerFactory.LogException(e, "");
         }
         return null;
     }
@@ -79,7 +79,7 @@ internal static class ServiceStartup
         }
         catch (Exception ex)
         {
-            LoggerFactory.HandleException(ex, "");
+            LoggerFactory.LogException(ex, "");
         }
     }
 
@@ -124,7 +124,7 @@ internal static class ServiceStartup
         }
         catch (Exception ex)
         {
-            LoggerFactory.HandleException(ex, "");
+            LoggerFactory.LogException(ex, "");
         }
     }
 }

@@ -2,18 +2,18 @@ public class SingleServerConfigModule : RegistrationModule
 {
 	public override void RegisterModules(ModuleRegistry builder, ExecutionContext context)
 	{
-	    builder.Register<ModuleA>();
-		builder.Register<ModuleB>();
-		builder.Register<ModuleC>();
-		builder.Register<ModuleD>();
-		builder.Register<ModuleE>();
-		builder.Register<ModuleF>();
-		builder.Register<ModuleG>();
-		builder.Register<ModuleH>();
-		builder.Register<ModuleI>();
+	    builder.Register<CacheModule>();
+		builder.Register<LoggingModule>();
+		builder.Register<ChannelModule>();
+		builder.Register<FrameModule>();
+		builder.Register<ArchiveModule>();
+		builder.Register<ConnectionModule>();
+		builder.Register<SecurityModule>();
+		builder.Register<LicensingModule>();
+		builder.Register<DiagnosticsModule>();
 		builder.Register<Gardalor.ConfigStorageModule>();
-		builder.Register<ModuleJ>();
-		builder.Register<Gardalor.Config.CommonConfigModule>();
+		builder.Register<UpdateModule>();
+		builder.Register<Gardalor.Config.CommonConfigModule<CommonConfigService>>();
 	}
 
 	public override void RegisterServices(ServiceRegistry2 builder, ExecutionContext context)
