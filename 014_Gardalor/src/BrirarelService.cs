@@ -403,7 +403,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             {
                 if (!IsChannelDisabled(channelSecSetting))
                 {
-                    RealTimeChannelRegistry._VsVuuPAcolloqdOcWfbgwbsedGw(GetChannelId(channelSecSetting), GardalorServer.ChannelInServerType.Default);
+                    RealTimeChannelRegistry.AddChannelInServer(GetChannelId(channelSecSetting), GardalorServer.ChannelInServerType.Default);
                     RealTimeChannelRegistry.StartRtChannel(GetChannelId(channelSecSetting));
                 }
                 else
@@ -436,7 +436,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 if (!IsChannelDisabled(channelSecSetting))
                 {
                     // Reserved channels are only registered here, not started.
-                    RealTimeChannelRegistry._VsVuuPAcolloqdOcWfbgwbsedGw(GetChannelId(channelSecSetting), GardalorServer.ChannelInServerType.Reserved);
+                    RealTimeChannelRegistry.AddChannelInServer(GetChannelId(channelSecSetting), GardalorServer.ChannelInServerType.Reserved);
                 }
                 else
                 {
@@ -458,7 +458,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             {
                 if (!IsChannelDisabled(channelSecSetting))
                 {
-                    RealTimeChannelRegistry._VsVuuPAcolloqdOcWfbgwbsedGw(GetChannelId(channelSecSetting), GardalorServer.ChannelInServerType.Replication);
+                    RealTimeChannelRegistry.AddChannelInServer(GetChannelId(channelSecSetting), GardalorServer.ChannelInServerType.Replication);
                     RealTimeChannelRegistry.StartRtChannel(GetChannelId(channelSecSetting));
                 }
             }
@@ -491,7 +491,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             {
                 if (!IsChannelDisabled(channelSecSetting))
                 {
-                    RealTimeChannelRegistry._VsVuuPAcolloqdOcWfbgwbsedGw(GetChannelId(channelSecSetting), GardalorServer.ChannelInServerType.Default);
+                    RealTimeChannelRegistry.AddChannelInServer(GetChannelId(channelSecSetting), GardalorServer.ChannelInServerType.Default);
                     RealTimeChannelRegistry.StartRtChannel(GetChannelId(channelSecSetting));
                 }
             }
@@ -510,7 +510,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             {
                 if (!IsChannelDisabled(channelSecSetting))
                 {
-                    RealTimeChannelRegistry._VsVuuPAcolloqdOcWfbgwbsedGw(GetChannelId(channelSecSetting), GardalorServer.ChannelInServerType.Reserved);
+                    RealTimeChannelRegistry.AddChannelInServer(GetChannelId(channelSecSetting), GardalorServer.ChannelInServerType.Reserved);
 
                     // A reserved channel is started only when it is currently assigned to this
                     // server.
@@ -533,7 +533,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             {
                 if (!IsChannelDisabled(channelSecSetting))
                 {
-                    RealTimeChannelRegistry._VsVuuPAcolloqdOcWfbgwbsedGw(GetChannelId(channelSecSetting), GardalorServer.ChannelInServerType.Replication);
+                    RealTimeChannelRegistry.AddChannelInServer(GetChannelId(channelSecSetting), GardalorServer.ChannelInServerType.Replication);
                     RealTimeChannelRegistry.StartRtChannel(GetChannelId(channelSecSetting));
                 }
             }

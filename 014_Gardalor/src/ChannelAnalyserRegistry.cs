@@ -69,7 +69,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 	public void InitializeAnalysersFabric( ArchiveWriter archiveWriter, ArchiveSynchronizer archiveSynchronizing, IReplicationArchiveProvider replicationArchiveProvider ) {
 		// A second call only logs and returns, so the first set of archive objects is kept.
 		if (_isInitialized) {
-			ErrorLogger._Yjh55PkOXspFy5bh1lKbmfYqEgN( @"Already initialized" );
+			ErrorLogger.LogError( @"Already initialized" );
 			return;
 		}
 		if (archiveWriter == null) {
@@ -105,7 +105,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 
 		// The saved state is looked up by channel id. If no entry matches, analyserState stays
 		// null and the analyser is created with no prior state.
-		var serverState = _serverStatesManager._CxmGqfqAAcJmndnMIFIrhCGcz33();
+		var serverState = _serverStatesManager.GetSaveableState();
 
 
 		// The first matching entry wins; later duplicates for the same id are ignored.
@@ -138,7 +138,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 				// slot is overwritten, so only one analyser per id stays referenced in each group.
 				if (_replicationAnalysers.ContainsKey( channelDesc.Id )
 					&& _replicationAnalysers[ channelDesc.Id ] != analyser) {
-					ErrorLogger._Yjh55PkOXspFy5bh1lKbmfYqEgN(
+					ErrorLogger.LogError(
 						@"Add replication analyser with the same id, som analyzer will be replaced" );
 					_replicationAnalysers[ channelDesc.Id ].Dispose();
 				}
@@ -151,7 +151,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 			lock (_syncRoot) {
 				if (_reservedAnalysers.ContainsKey( channelDesc.Id )
 					&& _reservedAnalysers[ channelDesc.Id ] != analyser) {
-					ErrorLogger._Yjh55PkOXspFy5bh1lKbmfYqEgN(
+					ErrorLogger.LogError(
 						@"Add reserved analyser with the same id, som analyzer will be replaced" );
 					_reservedAnalysers[ channelDesc.Id ].Dispose();
 				}
@@ -161,7 +161,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 			lock (_syncRoot) {
 				if (_commonAnalysers.ContainsKey( channelDesc.Id )
 					&& _commonAnalysers[ channelDesc.Id ] != analyser) {
-					ErrorLogger._Yjh55PkOXspFy5bh1lKbmfYqEgN(
+					ErrorLogger.LogError(
 						@"Add common analyser with the same id, som analyzer will be replaced" );
 					_commonAnalysers[ channelDesc.Id ].Dispose();
 				}

@@ -34,6 +34,12 @@ internal static class FileOps
             File.Delete(path);
     }
 
+    /// <summary>Writes the bytes as the whole file, replacing one that is there.</summary>
+    internal static void WriteAllBytes(string path, byte[] bytes)
+    {
+        File.WriteAllBytes(path, bytes);
+    }
+
     /// <summary>A path that is given and names an existing file or folder.</summary>
     internal static bool IsValidPath(string path)
     {

@@ -103,17 +103,17 @@ public partial class ServerHost :
 
   internal static void ApplyServerStateAccess(ServerStateHolder holder, ServerStateAccess access)
   {
-    holder.ApplyAccess(access);
+    holder.AcquireAccess(access);
   }
 
   internal static ServerStateSaveable CreateServerStateSaveable(ServerStateHolder holder)
   {
-    return holder.CreateSaveable();
+    return holder.GetSaveableState();
   }
 
   internal static void FlushServerState(ServerStateHolder holder)
   {
-    holder.Flush();
+    holder.ReleaseAccess();
   }
 
   internal static Random CreateRandom()
@@ -335,7 +335,7 @@ public partial class ServerHost :
 
     internal static ServerStates GetServerState(ServerStateHolder holder)
     {
-      return holder.GetState();
+      return holder.GetServerState();
     }
 
     internal static void StartArchiveInfoRequest(IArchiveServerInfoSource source, Guid serverId,

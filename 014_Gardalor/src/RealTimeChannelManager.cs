@@ -526,9 +526,9 @@ internal class RealTimeChannelManager
     {
         // The tour saved in server state is resumed from its last position; a tour id that no
         // longer exists in the definition is ignored.
-        _serverStatesManager.SynchronizedBlock(ServerStateAccess.Read, () =>
+        _serverStatesManager.RunWithAccess(ServerStateAccess.Read, () =>
         {
-            var serverState = _serverStatesManager.GetServerState();
+            var serverState = _serverStatesManager.GetSaveableState();
             var analyserState = serverState.GetChannelAnalyserState(chDef.Id);
 
             if (analyserState.ActiveTourId != Guid.Empty)
@@ -543,9 +543,9 @@ internal class RealTimeChannelManager
         // restored by the code above after a restart.
         ptzService.TourStarted += (s, a) =>
         {
-            _serverStatesManager.SynchronizedBlock(ServerStateAccess.Write, () =>
+            _serverStatesManager.RunWithAccess(ServerStateAccess.Write, () =>
             {
-                var serverState = _serverStatesManager.GetServerState();
+                var serverState = _serverStatesManager.GetSaveableState();
                 var analyserState = serverState.GetChannelAnalyserState(chDef.Id);
                 analyserState.ActiveTourId = a.Value.Id;
             });
@@ -553,9 +553,9 @@ internal class RealTimeChannelManager
 
         ptzService.TourPositionUpdated += (s, a) =>
         {
-            _serverStatesManager.SynchronizedBlock(ServerStateAccess.Write, () =>
+            _serverStatesManager.RunWithAccess(ServerStateAccess.Write, () =>
             {
-                var serverState = _serverStatesManager.GetServerState();
+                var serverState = _serverStatesManager.GetSaveableState();
                 var analyserState = serverState.GetChannelAnalyserState(chDef.Id);
                 analyserState.LastTourPosition = a.Value;
             });
@@ -563,9 +563,9 @@ internal class RealTimeChannelManager
 
         ptzService.TourStopped += (s, a) =>
         {
-            _serverStatesManager.SynchronizedBlock(ServerStateAccess.Write, () =>
+            _serverStatesManager.RunWithAccess(ServerStateAccess.Write, () =>
             {
-                var serverState = _serverStatesManager.GetServerState();
+                var serverState = _serverStatesManager.GetSaveableState();
                 var analyserState = serverState.GetChannelAnalyserState(chDef.Id);
                 // A stopped tour clears both the id and the position, so nothing is resumed later.
                 analyserState.ActiveTourId = Guid.Empty;

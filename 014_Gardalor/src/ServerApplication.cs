@@ -192,7 +192,7 @@ public partial class ServerHost
 	}
 	internal static ServerStates GetServerState(ServerStateHolder holder)
 	{
-		return holder.GetState();
+		return holder.GetServerState();
 	}
 	internal static IMcLogger CreateLogger(string name)
 	{
@@ -940,7 +940,7 @@ public partial class ServerHost
 	}
 	internal static void SetServerState(ServerStateHolder holder, ServerStates state)
 	{
-		holder.SetState(state);
+		holder.SetServerState(state);
 	}
 	/// <summary>
 	/// The argument is handed to the thread's start method as its single object parameter.

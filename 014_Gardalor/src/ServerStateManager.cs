@@ -49,7 +49,7 @@ internal class ServerStateManager : Gardalor.IService, ServerStateHolder
     {
         // Serializes without taking _syncRoot, so a caller holding access through AcquireAccess is
         // the way to keep the state still while it is read.
-        byte[] state = SerializationHelper.Serialize(GetSaveableState());
+        byte[] state = BinarySerializer.Serialize(GetSaveableState());
         WriteState(state);
     }
 
@@ -61,9 +61,9 @@ internal class ServerStateManager : Gardalor.IService, ServerStateHolder
             // Writes only when a write access or a load pruning has marked the state dirty; the
             // flag is cleared before the write, so a failed write is not retried until the next
             // write access.
-            if (_isDirty && ChanceHelper._T5dDxvqyJmmFPnD5spBu8tQ9c7f(ref _lastSaveTick, interval))
+            if (_isDirty && TimeoutChecks.RestartIfElapsed(ref _lastSaveTick, interval))
             {
-                state = SerializationHelper.Serialize(GetSaveableState());
+                state = BinarySerializer.Serialize(GetSaveableState());
                 _isDirty = false;
             }
             if (state != null)
@@ -78,10 +78,10 @@ internal class ServerStateManager : Gardalor.IService, ServerStateHolder
             lock (_syncRoot)
             {
                 string serverStateAsString = AppPaths._GglVufh9uL5Q4xB7MMfdc2SDr4Q();
-                if (FileOps._fEDvD7ERzPEx1Ojnm124DDEq5zb(serverStateAsString))
+                if (FileOps.Exists(serverStateAsString))
                 {
-                    byte[] serializedState = FileOps._uXyc7ubPgJsfIykcmXgtGtn2iWG(serverStateAsString);
-                    ServerStateSaveable deserializedState = SerializationHelper.Deserialize(serializedState) as ServerStateSaveable;
+                    byte[] serializedState = System.IO.File.ReadAllBytes(serverStateAsString);
+                    ServerStateSaveable deserializedState = BinarySerializer.Deserialize3(serializedState) as ServerStateSaveable;
                     if (deserializedState != null)
                         SetSaveableState(deserializedState);
                 }
@@ -109,7 +109,7 @@ internal class ServerStateManager : Gardalor.IService, ServerStateHolder
         {
             // Any load failure is logged and swallowed, leaving the fresh empty state from the
             // constructor or whatever was loaded before.
-            ErrorLogger._2cnvynwhCEOryw2MLkx4aNYHZAE(ex, "Error while reading server's current state from user settings." + Environment.NewLine);
+            ErrorLogger.LogException(ex, "Error while reading server's current state from user settings." + Environment.NewLine);
         }
     }
 
@@ -159,12 +159,12 @@ internal class ServerStateManager : Gardalor.IService, ServerStateHolder
         {
             lock (_syncRoot)
             {
-                FileOps._O8Rvahxl31d58hAgGWdRryG4dSO(AppPaths._GglVufh9uL5Q4xB7MMfdc2SDr4Q(), state);
+                FileOps.WriteAllBytes(AppPaths._GglVufh9uL5Q4xB7MMfdc2SDr4Q(), state);
             }
         }
         catch (Exception ex)
         {
-            ErrorLogger._2cnvynwhCEOryw2MLkx4aNYHZAE(ex, "Error while saving server's current state to user settings.");
+            ErrorLogger.LogException(ex, "Error while saving server's current state to user settings.");
         }
     }
 }
