@@ -23,12 +23,12 @@ internal class CommonConfigService: IService, ICommonConfigReader, ICommonConfig
     private CommonConfig _commonConfig;
     private readonly IMcLogger logger;
 
-    private readonly FallbackSettingsReader _serverConfigWriter;
+    private readonly ISingleServerConfigWriter _serverConfigWriter;
     private readonly ISingleServerConfigReader _singleServerConfigReader;
     private readonly ILicenseAware _serverLicenseHolder;
     private readonly IMcLogger _commonConfigLog;
 
-    public CommonConfigService(FallbackSettingsReader serverConfigWriter, ISingleServerConfigReader singleServerConfigReader,
+    public CommonConfigService(ISingleServerConfigWriter serverConfigWriter, ISingleServerConfigReader singleServerConfigReader,
         ILicenseAware serverLicenseHolder)
     {
         if (serverConfigWriter == null)

@@ -603,7 +603,7 @@ public partial class ServerHost
 	}
 	internal static void SetChannelStatus(ApplicationTerminator terminator, int status, string message)
 	{
-		terminator.SetChannelStatus(status, message);
+		terminator.Terminate(status, message);
 	}
 	internal static ChannelsConfig GetChannelsConfig(CommonConfig config)
 	{
