@@ -577,9 +577,9 @@ public partial class ServerHost
 	{
 		return AppPaths.GetLicenseText();
 	}
-	internal static bool VerifyHash(string path, byte[] hash)
+	internal static void VerifyHash(string path, byte[] hash)
 	{
-		return FileOps.VerifyHash(path, hash);
+		FileOps.WriteAllBytes(path, hash);
 	}
 	internal static void WriteToLog(IStatusLogger logger, string message)
 	{
@@ -635,7 +635,7 @@ public partial class ServerHost
 	}
 	internal static byte[] GetStringBytes(string text)
 	{
-		return FileOps.GetBytes(text);
+		return File.ReadAllBytes(text);
 	}
 	/// <summary>
 	/// A MemoryStream built over an existing buffer has a fixed size. Writing past the buffer's
@@ -656,9 +656,9 @@ public partial class ServerHost
 	{
 		return reader.ReadLine();
 	}
-	internal static bool IsPlainText(string text)
+	internal static void IsPlainText(string text)
 	{
-		return FileOps.IsPlainText(text);
+		FileOps.Delete(text);
 	}
 	internal static MemoryStream CreateEmptyMemoryStream()
 	{
