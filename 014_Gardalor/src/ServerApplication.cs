@@ -577,9 +577,9 @@ public partial class ServerHost
 	{
 		return AppPaths.GetLicenseText();
 	}
-	internal static void VerifyHash(string path, byte[] hash)
+	internal static bool VerifyHash(string path, byte[] hash)
 	{
-		FileOps.WriteAllBytes(path, hash);
+		return FileOps.VerifyHash(path, hash);
 	}
 	internal static void WriteToLog(IStatusLogger logger, string message)
 	{
@@ -635,7 +635,7 @@ public partial class ServerHost
 	}
 	internal static byte[] GetStringBytes(string text)
 	{
-		return File.ReadAllBytes(text);
+		return FileOps.GetBytes(text);
 	}
 	/// <summary>
 	/// A MemoryStream built over an existing buffer has a fixed size. Writing past the buffer's
@@ -656,9 +656,9 @@ public partial class ServerHost
 	{
 		return reader.ReadLine();
 	}
-	internal static void IsPlainText(string text)
+	internal static bool IsPlainText(string text)
 	{
-		FileOps.Delete(text);
+		return FileOps.IsPlainText(text);
 	}
 	internal static MemoryStream CreateEmptyMemoryStream()
 	{
