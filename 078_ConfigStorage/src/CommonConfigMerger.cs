@@ -119,7 +119,7 @@ internal static class CommonConfigMerger
                 var errMessage = string.Format(
                     "Ошибка мержа двух конфигурации: в конфигурации уже есть канал с таким Id: {0}",
                     channnelBindings.Key);
-                LoggerHub.Logger.LogError(errMessage);
+                LoggerHub.ConfigStorageLogger.LogError(errMessage);
 
                 throw new ConfigStorageException(errMessage);
             }

@@ -227,11 +227,11 @@ internal class ConfigStorageService : IServerConfigProvider, IConfigSaver
 		if (ServerIsAttached(trustedServerId))
 		{
 			_serverAttachmentService.SetConnectionTime(trustedServerId, DateTime.UtcNow);
-			return ServerAttachmentStatus.IsSecServer;
+			return ServerAttachmentStatus.Attached;
 		}
 		else
 		{
-			return ServerAttachmentStatus.NotSecServer;
+			return ServerAttachmentStatus.Detached;
 		}
 	}
 
@@ -304,7 +304,7 @@ internal class ConfigStorageService : IServerConfigProvider, IConfigSaver
 		}
 	}
 
-	public void SaveServerState(Guid changedServerId, PortSettings serverPorts)
+	public void SaveServerState(Guid changedServerId, Gardalor.ClientServer.PortSettings serverPorts)
 	{
 		CommonConfig config = GetConfig();
 		try
@@ -683,12 +683,12 @@ internal class ConfigStorageService : IServerConfigProvider, IConfigSaver
 		_log.LogInfo($"Прикрепляем конфиг в систему, количество серверов: {attachableConfig.ServersCount}.");
 		try
 		{
-			ConfigMerger.MergeServersAndChannels(config, attachableConfig, executingUser);
-			ConfigMerger.MergePlans(config, attachableConfig);
-			ConfigMerger.MergeArchiveMarkCategories(config, attachableConfig);
-			ConfigMerger.MergePluginSettings(config, attachableConfig);
-			ConfigMerger.MergeSecMaps(config, attachableConfig);
-			ConfigMerger.MergeSecMapSwitchers(config, attachableConfig);
+			CommonConfigMerger.MergeServersAndChannels(config, attachableConfig);
+			CommonConfigMerger.MergePlans(config, attachableConfig);
+			CommonConfigMerger.MergeArchiveMarkCategories(config, attachableConfig);
+			CommonConfigMerger.MergePluginSettings(config, attachableConfig);
+			CommonConfigMerger.MergeSecMaps(config, attachableConfig);
+			CommonConfigMerger.MergeSecMapSwitchers(config, attachableConfig);
 		}
 		catch (Exception ex)
 		{

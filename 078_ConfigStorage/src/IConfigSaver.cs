@@ -20,13 +20,13 @@ internal interface IConfigSaver
   /// <summary>
   /// Resets the stored configuration as a whole, not one server.
   /// </summary>
-  void ResetConfig();
+  void DeactivateStorage();
 
-  void UpdateServerConfig(Guid serverId);
+  void DeleteServer(Guid serverId);
 
   void SaveServerAddress(Guid serverId, string address);
 
-  void SaveServerState(Guid serverId, PortSettings portSettings);
+  void SaveServerState(Guid serverId, Gardalor.ClientServer.PortSettings portSettings);
 
   void SaveServerNetworkInfo(Guid changedServerId, ServerNetworkInfo serverNetworkInfo);
 

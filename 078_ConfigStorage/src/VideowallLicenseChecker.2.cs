@@ -1,3 +1,4 @@
+using Gardalor.ConfigProviding;
 using System;
 using System.Diagnostics;
 using System.Linq;

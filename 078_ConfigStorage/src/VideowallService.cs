@@ -1,4 +1,5 @@
 using Gardalor;
+using Gardalor.ConfigProviding;
 
 internal partial class VideowallService : IService, IConfigSynchronizer
 {
@@ -12,6 +13,12 @@ internal partial class VideowallService : IService, IConfigSynchronizer
     /// This returns null until SynchronizeServerConfig has run. The same object also serves
     /// GetVideowallStorage.
     /// </summary>
+    public AuthorizationService AuthInfoChecker => GetVideowallConfigHolder();
+
+    public IServerConfigProvider ConfigStorageReader => GetVideowallStorage();
+
+    public IConfigSaver ConfigWriter => GetStorageService();
+
     public IConfigSaver GetStorageService()
     {
         return this._configStorageService;
@@ -50,7 +57,7 @@ internal partial class VideowallService : IService, IConfigSynchronizer
     {
         var configManager = new ConfigManager(StorageFileSet.Fallback, ConfigStorageLoggers.ConfigStorageConfigLogger);
         _configStorageService = new ConfigStorageService(serversConnections, configFileStorage, licenseChecker, configManager, monitoringInfoPusher, connectionSettings);
-        SetAuthorizationService(new AuthorizationService(AuthorizationStorage, connectionSettings));
+        SetAuthorizationService(new AuthorizationService(_configStorageService, connectionSettings));
         SetArchiveServerRegistry(new ArchiveServerRegistry());
     }
 }

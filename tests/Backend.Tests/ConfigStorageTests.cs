@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
+using ConfigStorage.Common;
+using Gardalor;
+using Gardalor.ClientServer.Videowall;
 using Gardalor.Analysis.TrackerNS;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
@@ -79,6 +83,85 @@ namespace Backend.Tests
         {
             var store = new ConfigManager(TempFileSet(), ErrorReporter.GetLogger("ConfigStorage"));
             Assert.Throws<ArgumentException>(() => store.WritePlan(Path.Combine("..", "escaped"), new byte[] { 1 }));
+        }
+
+        // The server's own configuration, which activating the store copies into it.
+        private class OwnConfig : IConfigFileStorage
+        {
+            private readonly CommonConfig _config;
+            public OwnConfig(CommonConfig config) { _config = config; }
+            public CommonConfig GetConfig() => _config;
+            public CommonConfig GetConfigFromFile() => _config;
+            public VideowallConfig GetVideowallConfig() => null;
+            public byte[] GetServerConfigBytes(Guid serverId) => null;
+            public void SaveVideowallConfig(VideowallConfig videowallConfig) { }
+            public void SaveFileBytes(string fileName, byte[] bytes) { }
+            public void MakeBackup(CommonConfig newConfig) { }
+        }
+
+        private class NoMonitoring : IMonitoringInfoPusher
+        {
+            public Task<bool> TryPushMonitoringInfoAsync(CommonConfig commonConfig) => Task.FromResult(false);
+        }
+
+        private ConfigStorageService StorageService(StorageFileSet files, CommonConfig ownConfig)
+        {
+            var settings = new ConnectionSettings();
+            return new ConfigStorageService(new TimedServersConnections(), new OwnConfig(ownConfig), new VideowallLicenseChecker(settings),
+                new ConfigManager(files, ErrorReporter.GetLogger("ConfigStorage")), new NoMonitoring(), settings);
+        }
+
+        private static CommonConfig ServerOwnConfig(out SecServer server, out SecChannel channel)
+        {
+            var config = new CommonConfig("system");
+            server = new SecServer { Name = "main", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = 8080 } };
+            config.AddServer(server);
+            channel = new SecChannel { Name = "cam" };
+            config.ChannelsConfig.AddChannel(config.ChannelsConfig.RootSecObject, channel);
+            config.ChannelsBindings[channel.Id] = new ChannelBindings { ServerId = server.Id };
+            return config;
+        }
+
+        // The store's service: activating copies the server's own configuration in; a configuration saved from the
+        // stored revision is kept as a new revision and reads back the same from a service made anew on the folder.
+        [Fact]
+        public void ActivatedStoreKeepsSavedRevisionAfterRestart()
+        {
+            var files = TempFileSet();
+            var own = ServerOwnConfig(out var server, out var channel);
+            var storage = StorageService(files, own);
+            Assert.Throws<ConfigStorageInactiveException>(() => storage.GetConfig());
+
+            storage.RemoveServerConfig(server.Id);
+            // A client edits its own copy, as it gets it over the network.
+            var config = storage.GetConfig().GetDeepCopy();
+            var activatedRevision = config.RevId;
+            config.Name = "renamed";
+            storage.SaveConfig(config);
+
+            var restarted = StorageService(files, new CommonConfig());
+            var read = restarted.GetConfig();
+            Assert.Equal("renamed", read.Name);
+            Assert.Equal(activatedRevision, read.PrevRevId);
+            Assert.NotEqual(activatedRevision, read.RevId);
+            Assert.Equal(channel.Id, read.ChannelsConfig.SecChannels.Single().Id);
+            Assert.Equal(ServerAttachmentStatus.Attached, restarted.GetServerAttachmentStatus(server.Id));
+            Assert.Equal(ServerAttachmentStatus.Detached, restarted.GetServerAttachmentStatus(Guid.NewGuid()));
+        }
+
+        // A configuration not made from the revision the store holds is refused, and the stored one stays.
+        [Fact]
+        public void SaveFromStaleRevisionIsRefused()
+        {
+            var storage = StorageService(TempFileSet(), ServerOwnConfig(out var server, out _));
+            storage.RemoveServerConfig(server.Id);
+            var first = storage.GetConfig().GetDeepCopy();
+            var second = storage.GetConfig().GetDeepCopy();
+            storage.SaveConfig(first);
+
+            second.Name = "stale";
+            Assert.Throws<ConfigStorageConfigurationSaveException>(() => storage.SaveConfig(second));
+            Assert.Equal("system", storage.GetConfig().Name);
         }
 
         // REST people counting: the counter's reset interval is given in hours, and only 0, 12, 24 and 168 name a period.

@@ -15,6 +15,12 @@ namespace Gardalor
             return hex.ToString();
         }
 
+        /// <summary>The hash, or an empty text for an empty or missing one (no password).</summary>
+        public static string MD5HashWithCheckEmpty(string text)
+        {
+            return string.IsNullOrEmpty(text) ? string.Empty : MD5Hash(text);
+        }
+
         public static byte[] MD5HashBytes(string text)
         {
             using (var md5 = MD5.Create())

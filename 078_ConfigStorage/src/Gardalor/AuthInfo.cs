@@ -13,6 +13,8 @@ namespace Gardalor
 
 		public string Password { get; set; }
 
+		public UserType UserType { get; set; }
+
 		public static AuthInfo CreateFromStrings(string userName, string password)
 		{
 			return new AuthInfo { UserName = userName, Password = password };

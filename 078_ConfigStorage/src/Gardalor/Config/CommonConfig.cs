@@ -6,7 +6,8 @@ namespace Gardalor.Config
 {
 	/// <summary>
 	/// The configuration of the whole system as the configuration store keeps it: its servers, channels, the
-	/// channels' bindings to servers, and users. RevId changes with each saved revision.
+	/// channels' bindings to servers, users and their groups, maps, plans and monitoring. RevId changes with each
+	/// saved revision, PrevRevId is the revision it was made from.
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
@@ -14,8 +15,14 @@ namespace Gardalor.Config
 	{
 		private readonly List<SecServer> _servers = new List<SecServer>();
 		private readonly List<User> _users = new List<User>();
-		private readonly Dictionary<Guid, ChannelBindings> _channelsBindings = new Dictionary<Guid, ChannelBindings>();
+		private readonly List<UserGroup> _userGroups = new List<UserGroup>();
+		private readonly List<SecMap> _secMaps = new List<SecMap>();
+		private readonly List<SecMapsSwitcher> _secMapsSwitchers = new List<SecMapsSwitcher>();
+		private Dictionary<Guid, ChannelBindings> _channelsBindings = new Dictionary<Guid, ChannelBindings>();
 		private ChannelsConfig _channelsConfig = new ChannelsConfig();
+
+		[NonSerialized]
+		private Action<UserGroup> _channelsConfigChanged;
 
 		public CommonConfig()
 			: this(string.Empty)
@@ -27,13 +34,40 @@ namespace Gardalor.Config
 			Id = Guid.NewGuid();
 			RevId = Guid.NewGuid();
 			Name = name;
+			SuperUser = string.Empty;
+			SuperPass = string.Empty;
+			Plans = new List<Plan>();
+			MonitoringInfo = new MonitoringInfo();
+			ShortUsersInfo = new Dictionary<Guid, string>();
+			ServersAllowedToConfigure = new Dictionary<Guid, List<Guid>>();
+			AnalyticScheduledTasks = new List<AnalyticScheduledTaskSettings>();
+			ArchiveMarkCategories = new List<ArchiveMarkCategory>();
+			PluginSettings = new Dictionary<Guid, string>();
 		}
 
 		public Guid Id { get; set; }
 
 		public Guid RevId { get; set; }
 
+		public Guid PrevRevId { get; set; }
+
+		/// <summary>
+		/// The revision's number as the configurator counts them.
+		/// </summary>
+		public int RevNum { get; set; }
+
+		public DateTime TimeStamp { get; set; }
+
 		public string Name { get; set; }
+
+		/// <summary>
+		/// The login and password hash that have every right in the system.
+		/// </summary>
+		public string SuperUser { get; set; }
+
+		public string SuperPass { get; set; }
+
+		public bool OnlySecureConnectionsAllowedForInternalClients { get; set; }
 
 		public IEnumerable<SecServer> Servers => _servers;
 
@@ -41,12 +75,54 @@ namespace Gardalor.Config
 
 		public IEnumerable<User> Users => _users;
 
+		public IEnumerable<UserGroup> UserGroups => _userGroups;
+
+		/// <summary>
+		/// Names of the users taken out of a configuration cut down for one user, by their ids.
+		/// </summary>
+		public Dictionary<Guid, string> ShortUsersInfo { get; private set; }
+
 		/// <summary>
 		/// Channel id to the servers the channel is bound to.
 		/// </summary>
-		public Dictionary<Guid, ChannelBindings> ChannelsBindings => _channelsBindings;
+		public Dictionary<Guid, ChannelBindings> ChannelsBindings
+		{
+			get { return _channelsBindings; }
+			set { _channelsBindings = value; }
+		}
 
 		public ChannelsConfig ChannelsConfig => _channelsConfig;
+
+		public IEnumerable<SecMap> SecMaps => _secMaps;
+
+		public IEnumerable<SecMapsSwitcher> SecMapsSwitchers => _secMapsSwitchers;
+
+		public List<Plan> Plans { get; set; }
+
+		public MonitoringInfo MonitoringInfo { get; set; }
+
+		public List<ArchiveMarkCategory> ArchiveMarkCategories { get; set; }
+
+		/// <summary>
+		/// Plug-in id to the plug-in's settings.
+		/// </summary>
+		public Dictionary<Guid, string> PluginSettings { get; private set; }
+
+		/// <summary>
+		/// User group id to the servers the group may configure, for groups that configure only their servers.
+		/// </summary>
+		public Dictionary<Guid, List<Guid>> ServersAllowedToConfigure { get; private set; }
+
+		public List<AnalyticScheduledTaskSettings> AnalyticScheduledTasks { get; private set; }
+
+		/// <summary>
+		/// Raised when channels are taken out of the configuration, with the group they were taken out for.
+		/// </summary>
+		public event Action<UserGroup> ChannelsConfigChanged
+		{
+			add { _channelsConfigChanged += value; }
+			remove { _channelsConfigChanged -= value; }
+		}
 
 		public void SetChannelsConfig(ChannelsConfig channelsConfig)
 		{
@@ -56,11 +132,6 @@ namespace Gardalor.Config
 		public void AddServer(SecServer server)
 		{
 			_servers.Add(server);
-		}
-
-		public void AddUser(User user)
-		{
-			_users.Add(user);
 		}
 
 		public void RemoveServer(SecServer server)
@@ -74,6 +145,42 @@ namespace Gardalor.Config
 		}
 
 		/// <summary>
+		/// Null when no server has the id.
+		/// </summary>
+		public SecServer GetServer(Guid serverId)
+		{
+			return _servers.FirstOrDefault(server => server.Id == serverId);
+		}
+
+		/// <summary>
+		/// Gives the server that has the old id the new one.
+		/// </summary>
+		public void ReplaceServerId(Guid oldServerId, Guid newServerId)
+		{
+			var server = GetServer(oldServerId);
+			if (server != null)
+				server.Id = newServerId;
+		}
+
+		public void AddUser(User user)
+		{
+			_users.Add(user);
+			if (user.Group != null && !UserGroupExists(user.Group.Id))
+				_userGroups.Add(user.Group);
+		}
+
+		public void RemoveUsers(IEnumerable<User> users)
+		{
+			foreach (var user in users.ToList())
+				_users.Remove(user);
+		}
+
+		public bool UserExists(Guid userId)
+		{
+			return _users.Any(user => user.Id == userId);
+		}
+
+		/// <summary>
 		/// Null when no user has the name.
 		/// </summary>
 		public User GetUserByName(string userName)
@@ -82,11 +189,169 @@ namespace Gardalor.Config
 		}
 
 		/// <summary>
-		/// Null when no server has the id.
+		/// The user the login and password hash belong to; null when none does.
 		/// </summary>
-		public SecServer GetServer(Guid serverId)
+		public User GetAuthorizedUser(AuthInfo authInfo)
 		{
-			return _servers.FirstOrDefault(server => server.Id == serverId);
+			if (authInfo == null)
+				return null;
+			return _users.FirstOrDefault(user => user.Name == authInfo.UserName && user.PassHash != null
+				&& user.PassHash.Equals(authInfo.Password, StringComparison.OrdinalIgnoreCase));
 		}
+
+		/// <summary>
+		/// True when the login and password hash are the superuser's.
+		/// </summary>
+		public bool CheckSuperUser(AuthInfo authInfo)
+		{
+			return authInfo != null && !string.IsNullOrEmpty(SuperUser) && authInfo.UserName == SuperUser
+				&& string.Equals(authInfo.Password, SuperPass, StringComparison.OrdinalIgnoreCase);
+		}
+
+		public void FillShortUserInfo(IEnumerable<User> users)
+		{
+			foreach (var user in users)
+				ShortUsersInfo[user.Id] = user.Name;
+		}
+
+		public void AddUserGroup(UserGroup userGroup)
+		{
+			_userGroups.Add(userGroup);
+		}
+
+		public void RemoveUserGroups(IEnumerable<UserGroup> userGroups)
+		{
+			foreach (var userGroup in userGroups.ToList())
+				_userGroups.Remove(userGroup);
+		}
+
+		public bool UserGroupExists(Guid userGroupId)
+		{
+			return _userGroups.Any(userGroup => userGroup.Id == userGroupId);
+		}
+
+		public void AddMap(SecMap map)
+		{
+			_secMaps.Add(map);
+		}
+
+		public void RemoveMap(SecMap map)
+		{
+			_secMaps.Remove(map);
+		}
+
+		public void AddMapSwitcher(SecMapsSwitcher mapsSwitcher)
+		{
+			_secMapsSwitchers.Add(mapsSwitcher);
+		}
+
+		public void RemoveMapSwitcher(SecMapsSwitcher mapsSwitcher)
+		{
+			_secMapsSwitchers.Remove(mapsSwitcher);
+		}
+
+		public void ClearMapSwitchers()
+		{
+			_secMapsSwitchers.Clear();
+		}
+
+		public void ForbidArchiveChannel(Guid channelId, UserGroup userGroup)
+		{
+			ChannelsBindings[channelId].ForbidArchiveForGroup(userGroup);
+		}
+
+		public void ForbidRTchannel(Guid channelId, UserGroup userGroup)
+		{
+			ChannelsBindings[channelId].ForbidRealTimeForGroup(userGroup);
+		}
+
+		/// <summary>
+		/// Null when no plan has the id.
+		/// </summary>
+		public Plan GetPlanById(Guid planId)
+		{
+			return Plans.FirstOrDefault(plan => plan.Id == planId);
+		}
+
+		public void RemovePlans(IEnumerable<Plan> plans)
+		{
+			foreach (var plan in plans.ToList())
+				Plans.Remove(plan);
+		}
+
+		public List<Guid> GetAllowedToConfigureServersForUserGroup(Guid userGroupId)
+		{
+			List<Guid> serverIds;
+			return ServersAllowedToConfigure.TryGetValue(userGroupId, out serverIds) ? serverIds : new List<Guid>();
+		}
+
+		/// <summary>
+		/// The channels whose configuring is not forbidden to the user's group.
+		/// </summary>
+		public List<SecChannel> GetAllowedToConfigureChannelsForUser(User user)
+		{
+			return ChannelsConfig.SecChannels.Where(channel =>
+			{
+				ChannelBindings bindings;
+				return !ChannelsBindings.TryGetValue(channel.Id, out bindings) || !bindings.IsConfigureForbidden(user.Group);
+			}).ToList();
+		}
+
+		public void NotifyChannelsConfigChanged(UserGroup userGroup)
+		{
+			_channelsConfigChanged?.Invoke(userGroup);
+		}
+
+		/// <summary>
+		/// Bindings left for channels the configuration no longer has are dropped.
+		/// </summary>
+		public void CheckConfigIntegrityAndFixIfCan()
+		{
+			foreach (var channelId in ChannelsBindings.Keys.Where(id => ChannelsConfig.GetChannel(id) == null).ToList())
+				ChannelsBindings.Remove(channelId);
+		}
+
+		/// <summary>
+		/// A copy that shares nothing with this configuration.
+		/// </summary>
+		public CommonConfig GetDeepCopy()
+		{
+			return BinarySerializer.Deserialize<CommonConfig>(BinarySerializer.Serialize(this));
+		}
+	}
+
+	/// <summary>
+	/// A category the archive's marks are put in.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class ArchiveMarkCategory
+	{
+		public ArchiveMarkCategory()
+		{
+			Id = Guid.NewGuid();
+		}
+
+		public Guid Id { get; set; }
+
+		public string Name { get; set; }
+	}
+
+	/// <summary>
+	/// A scheduled analytics task's settings: the channels whose analytics it reports on.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class AnalyticScheduledTaskSettings
+	{
+		public AnalyticScheduledTaskSettings()
+		{
+			Id = Guid.NewGuid();
+			ChannelIds = new List<Guid>();
+		}
+
+		public Guid Id { get; set; }
+
+		public List<Guid> ChannelIds { get; set; }
 	}
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Gardalor.Schedule;
 
 namespace Gardalor.Config
 {
@@ -12,10 +14,29 @@ namespace Gardalor.Config
 		public SecChannel()
 		{
 			Id = Guid.NewGuid();
+			AnalyticModules = new List<Guid>();
+			UserScenarios = new List<UserScenario>();
+			SheduledTasksList = new List<ScheduledTask>();
 		}
 
 		public Guid Id { get; set; }
 
 		public string Name { get; set; }
+
+		public bool IsDisabled { get; set; }
+
+		/// <summary>
+		/// The ids of the analytics modules working on the channel.
+		/// </summary>
+		public List<Guid> AnalyticModules { get; set; }
+
+		public List<UserScenario> UserScenarios { get; set; }
+
+		public List<ScheduledTask> SheduledTasksList { get; set; }
+
+		public void RemoveAnalytics(List<Guid> analyticModuleIds)
+		{
+			AnalyticModules.RemoveAll(analyticModuleIds.Contains);
+		}
 	}
 }

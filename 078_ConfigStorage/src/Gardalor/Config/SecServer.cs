@@ -1,4 +1,6 @@
 using System;
+using Gardalor.ClientServer;
+using Gardalor.Network;
 
 namespace Gardalor.Config
 {
@@ -27,9 +29,29 @@ namespace Gardalor.Config
 
 		public bool UseFastReservation { get; set; }
 
+		public LicParams LicParams { get; set; }
+
+		public PlatformInformation PlatformInformation { get; set; }
+
 		public string GetServerUrl()
 		{
 			return $"http://{ServerNetworkInfo.Ip}:{ServerNetworkInfo.Port}";
+		}
+
+		/// <summary>
+		/// The server's inner and outer addresses for the protocol (HTTPS on the SSL ports); the outer one is null
+		/// when the server has no outer address.
+		/// </summary>
+		public ServerUrls GetServerUrls(NetworkProtocol protocol)
+		{
+			var info = ServerNetworkInfo;
+			var https = protocol == NetworkProtocol.Https;
+			var scheme = https ? "https" : "http";
+			var localUrl = $"{scheme}://{info.Ip}:{(https ? info.SslPort : info.Port)}";
+			var externalUrl = string.IsNullOrEmpty(info.ExternalIp)
+				? null
+				: $"{scheme}://{info.ExternalIp}:{(https ? info.ExternalSslPort : info.ExternalPort)}";
+			return new ServerUrls(localUrl, externalUrl);
 		}
 	}
 }

@@ -3,7 +3,7 @@ using System;
 namespace Gardalor.Config
 {
 	/// <summary>
-	/// A user of the system and the group that gives the user's rights.
+	/// A user of the system, the hash of the user's password, and the group that gives the user's rights.
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
@@ -18,6 +18,13 @@ namespace Gardalor.Config
 
 		public string Name { get; set; }
 
+		public string PassHash { get; set; }
+
 		public UserGroup Group { get; set; }
+
+		public void ApplyPassword(string passHash)
+		{
+			PassHash = passHash;
+		}
 	}
 }

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Gardalor.Config
 {
 	/// <summary>
-	/// A group of users and the rights its users have.
+	/// A group of users and the rights its users have. Two groups are equal when they are the same group with the
+	/// same rights.
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
@@ -12,12 +15,48 @@ namespace Gardalor.Config
 		public UserGroup()
 		{
 			Id = Guid.NewGuid();
+			ForbiddenPlans = new List<Guid>();
+			ForbiddenAnaliticModules = new List<Guid>();
 		}
 
 		public Guid Id { get; set; }
 
 		public string Name { get; set; }
 
+		public bool IsAdmin { get; set; }
+
+		public bool IsJuniorAdmin { get; set; }
+
 		public bool CanConfigure { get; set; }
+
+		public bool CanConfigureChannels { get; set; }
+
+		public bool CanConfigureVideowall { get; set; }
+
+		public bool CanBrowsingVideowall { get; set; }
+
+		/// <summary>
+		/// Set when the group configures only the servers given to it.
+		/// </summary>
+		public bool CanConfigureServers { get; set; }
+
+		public List<Guid> ForbiddenPlans { get; set; }
+
+		public List<Guid> ForbiddenAnaliticModules { get; set; }
+
+		public override bool Equals(object obj)
+		{
+			return obj is UserGroup other && other.Id == Id && other.Name == Name && other.IsAdmin == IsAdmin
+				&& other.IsJuniorAdmin == IsJuniorAdmin && other.CanConfigure == CanConfigure
+				&& other.CanConfigureChannels == CanConfigureChannels && other.CanConfigureVideowall == CanConfigureVideowall
+				&& other.CanBrowsingVideowall == CanBrowsingVideowall
+				&& other.CanConfigureServers == CanConfigureServers && other.ForbiddenPlans.SequenceEqual(ForbiddenPlans)
+				&& other.ForbiddenAnaliticModules.SequenceEqual(ForbiddenAnaliticModules);
+		}
+
+		public override int GetHashCode()
+		{
+			return Id.GetHashCode();
+		}
 	}
 }

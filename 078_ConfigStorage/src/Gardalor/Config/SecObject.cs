@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+
+namespace Gardalor.Config
+{
+	/// <summary>
+	/// A group of channels in the channels' tree: its own channels and its child groups.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class SecObject
+	{
+		public readonly List<SecChannel> channels = new List<SecChannel>();
+
+		public readonly List<SecObject> childObjects = new List<SecObject>();
+
+		public SecObject()
+		{
+			Id = Guid.NewGuid();
+		}
+
+		public Guid Id { get; set; }
+
+		public string Name { get; set; }
+
+		/// <summary>
+		/// The channels of this group and of all its child groups.
+		/// </summary>
+		public int ChannelsCount
+		{
+			get
+			{
+				var count = channels.Count;
+				foreach (var childObject in childObjects)
+					count += childObject.ChannelsCount;
+				return count;
+			}
+		}
+	}
+}

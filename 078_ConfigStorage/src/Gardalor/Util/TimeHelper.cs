@@ -1,0 +1,20 @@
+using System;
+
+namespace Gardalor.Util
+{
+	/// <summary>
+	/// Timeouts measured between two moments.
+	/// </summary>
+	public static partial class TimeHelper
+	{
+		/// <summary>
+		/// True when more than timeoutMs has passed from since to now; with absolute, a since later than now (the
+		/// clock was put back) counts by its distance too.
+		/// </summary>
+		public static bool HasTimeoutOccured(DateTime now, DateTime since, double timeoutMs, bool absolute)
+		{
+			var elapsedMs = (now - since).TotalMilliseconds;
+			return (absolute ? Math.Abs(elapsedMs) : elapsedMs) > timeoutMs;
+		}
+	}
+}

@@ -1,0 +1,34 @@
+using System;
+
+namespace Gardalor.Util
+{
+	/// <summary>
+	/// Reads the host and port out of a server's address, which may come with or without its scheme.
+	/// </summary>
+	public static class UrlHelper
+	{
+		public static string GetHostFromUrl(string url)
+		{
+			return ToUri(url).Host;
+		}
+
+		/// <summary>
+		/// The address's port, or defaultPort when the address names none.
+		/// </summary>
+		public static int GetPortFromUrl(string url, int defaultPort)
+		{
+			var uri = ToUri(url);
+			return uri.IsDefaultPort && !HasExplicitPort(url, uri) ? defaultPort : uri.Port;
+		}
+
+		private static Uri ToUri(string url)
+		{
+			return new Uri(url.Contains("://") ? url : "http://" + url);
+		}
+
+		private static bool HasExplicitPort(string url, Uri uri)
+		{
+			return url.Contains(":" + uri.Port);
+		}
+	}
+}
