@@ -22,6 +22,11 @@ namespace Gardalor.Config
 
 		public UserGroup Group { get; set; }
 
+		/// <summary>
+		/// Set by an administrator: the user may not log in.
+		/// </summary>
+		public bool IsBlocked { get; set; }
+
 		public void ApplyPassword(string passHash)
 		{
 			PassHash = passHash;

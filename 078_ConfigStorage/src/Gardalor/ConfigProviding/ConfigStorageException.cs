@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace Gardalor.ConfigProviding
 {
@@ -6,8 +7,14 @@ namespace Gardalor.ConfigProviding
 	/// A failure of the configuration store.
 	/// </summary>
 	[Serializable]
+	[GardalorSerializable]
 	public class ConfigStorageException : Exception
 	{
+		protected ConfigStorageException(SerializationInfo info, StreamingContext context)
+			: base(info, context)
+		{
+		}
+
 		public ConfigStorageException(string message)
 			: base(message)
 		{

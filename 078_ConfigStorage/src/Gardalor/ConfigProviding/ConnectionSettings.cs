@@ -7,17 +7,7 @@ namespace Gardalor.ConfigProviding
 	/// </summary>
 	public class ConnectionSettings : IService
 	{
-		private readonly AppBuildConfiguration _appBuildConfiguration;
-
-		public ConnectionSettings()
-			: this(new AppBuildConfiguration(false, false, false))
-		{
-		}
-
-		public ConnectionSettings(AppBuildConfiguration appBuildConfiguration)
-		{
-			_appBuildConfiguration = appBuildConfiguration;
-		}
+		private readonly AppBuildConfiguration _appBuildConfiguration = new AppBuildConfiguration(false, false, false);
 
 		public AppBuildConfiguration GetAppBuildConfiguration()
 		{

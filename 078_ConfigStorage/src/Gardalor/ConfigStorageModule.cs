@@ -1,0 +1,24 @@
+using ConfigStorage.RequestProcessors.Storage;
+using Gardalor.ConfigProviding;
+
+namespace Gardalor
+{
+	/// <summary>
+	/// The configuration store's part of the server: the store's service (IConfigSynchronizer, set up over the
+	/// store's files by SynchronizeServerConfig), the build's description it reads, and the binary requests the
+	/// store answers.
+	/// </summary>
+	public class ConfigStorageModule : RegistrationModule
+	{
+		public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
+		{
+			registry.Register<ConnectionSettings, ConnectionSettings>();
+			registry.Register<IConfigSynchronizer, VideowallService>();
+		}
+
+		public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
+		{
+			registry.Register<GetStorageDateTimeLabelRequestProcessor>();
+		}
+	}
+}
