@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using ConfigStorage.Common;
 using Gardalor;
 using Gardalor.ClientServer.Videowall;
+using Gardalor.Config.ConfigHash;
 using Gardalor.Analysis.TrackerNS;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
@@ -162,6 +163,23 @@ namespace Backend.Tests
             second.Name = "stale";
             Assert.Throws<ConfigStorageConfigurationSaveException>(() => storage.SaveConfig(second));
             Assert.Equal("system", storage.GetConfig().Name);
+        }
+
+        // The configuration's hash (128-bit MurmurHash3 of its serialized form, 32 hex digits) is the same for the
+        // configuration read back from the store and changes with the configuration.
+        [Fact]
+        public void ConfigHashSurvivesTheStoreAndFollowsChanges()
+        {
+            var files = TempFileSet();
+            var config = ServerOwnConfig(out _, out _);
+            new ConfigManager(files, ErrorReporter.GetLogger("ConfigStorage")).WriteConfig(config);
+            var hash = config.PrepareForHash().GetCommonConfigHash();
+
+            var read = new ConfigManager(files, ErrorReporter.GetLogger("ConfigStorage")).ReadConfig();
+            Assert.Equal(32, hash.Length);
+            Assert.Equal(hash, read.PrepareForHash().GetCommonConfigHash());
+            read.Name = "renamed";
+            Assert.NotEqual(hash, read.PrepareForHash().GetCommonConfigHash());
         }
 
         // REST people counting: the counter's reset interval is given in hours, and only 0, 12, 24 and 168 name a period.
