@@ -182,6 +182,30 @@ namespace Backend.Tests
             Assert.NotEqual(hash, read.PrepareForHash().GetCommonConfigHash());
         }
 
+        // REST system: the monitoring form is written onto the configuration (all servers when asked, the interval in
+        // seconds kept as milliseconds) and read back from the store the same; a proxy server the system lacks is refused.
+        [Fact]
+        public void RestMonitoringFormRoundTripsThroughTheStore()
+        {
+            var files = TempFileSet();
+            var config = ServerOwnConfig(out var server, out _);
+            var mapper = new MonitoringConfigMapper();
+            mapper.ModifyConfig(config, new ConfigStorage.Rest.Configure.Objects.System.RestMonitoringInfoDescription
+            {
+                MonitoringEnabled = true, MonitoringUrl = "http://127.0.0.1:8889", MonitoringPushIntervalSeconds = 5, IncludeAllServers = true
+            });
+            new ConfigManager(files, ErrorReporter.GetLogger("ConfigStorage")).WriteConfig(config);
+
+            var read = new ConfigManager(files, ErrorReporter.GetLogger("ConfigStorage")).ReadConfig();
+            Assert.Equal(5000, read.MonitoringInfo.MonitoringPushIntervalMs);
+            var form = mapper.ToRestMonitoringInfo(read.MonitoringInfo);
+            Assert.Equal(5, form.MonitoringPushIntervalSeconds);
+            Assert.Equal(new[] { server.Id }, form.ServerIds);
+
+            form.ProxySettings = new ConfigStorage.Rest.Configure.Objects.System.RestMonitoringProxySettings { ProxyServerEnabled = true, ProxyServerId = Guid.NewGuid() };
+            Assert.Throws<RestParsingException>(() => mapper.ModifyConfig(read, form));
+        }
+
         // REST people counting: the counter's reset interval is given in hours, and only 0, 12, 24 and 168 name a period.
         [Fact]
         public void PeopleCounterResetIntervalMapsOnlyKnownHours()

@@ -66,6 +66,16 @@ namespace Gardalor.Config
 
 		public string MonitoringPass { get; set; }
 
+		/// <summary>
+		/// How often the system's state is pushed to the monitoring server.
+		/// </summary>
+		public long MonitoringPushIntervalMs { get; set; }
+
+		/// <summary>
+		/// Servers added to the system are watched too.
+		/// </summary>
+		public bool MonitoringNewServerEnabled { get; set; }
+
 		public List<Guid> ServerForMonitoring { get; set; }
 
 		public ProxySettings ProxySettings { get; set; }
