@@ -206,6 +206,33 @@ namespace Backend.Tests
             Assert.Throws<RestParsingException>(() => mapper.ModifyConfig(read, form));
         }
 
+        // REST system users: a user added through the REST object is kept with its group, password hash and block,
+        // reads back from the store the same; a second user with the same login is refused.
+        [Fact]
+        public void RestUserAddedIsStoredAndDuplicateLoginRefused()
+        {
+            var files = TempFileSet();
+            var config = new CommonConfig("system");
+            var group = new UserGroup { Name = "Operators" };
+            config.AddUserGroup(group);
+            var mapper = new UserRestMapper();
+            var restUser = new ConfigStorage.Rest.Configure.Objects.System.RestUser
+            {
+                Id = Guid.NewGuid(), GroupId = group.Id, Login = "op", NewPassword = "secret", UserBlocked = true
+            };
+            mapper.AddUserToConfig(config, restUser);
+            new ConfigManager(files, ErrorReporter.GetLogger("ConfigStorage")).WriteConfig(config);
+
+            var read = new ConfigManager(files, ErrorReporter.GetLogger("ConfigStorage")).ReadConfig();
+            var user = read.GetUserById(restUser.Id);
+            Assert.Equal(Gardalor.MD5Helper.MD5Hash("secret"), user.PassHash);
+            var back = mapper.ToRestUser(user);
+            Assert.Equal(("op", group.Id, (bool?)true), (back.Login, back.GroupId, back.UserBlocked));
+
+            restUser.Id = Guid.NewGuid();
+            Assert.Throws<RestParsingException>(() => mapper.AddUserToConfig(read, restUser));
+        }
+
         // REST people counting: the counter's reset interval is given in hours, and only 0, 12, 24 and 168 name a period.
         [Fact]
         public void PeopleCounterResetIntervalMapsOnlyKnownHours()

@@ -181,6 +181,22 @@ namespace Gardalor.Config
 		}
 
 		/// <summary>
+		/// Null when no user has the id.
+		/// </summary>
+		public User GetUserById(Guid userId)
+		{
+			return _users.FirstOrDefault(user => user.Id == userId);
+		}
+
+		/// <summary>
+		/// Null when no group has the id.
+		/// </summary>
+		public UserGroup GetGroupById(Guid groupId)
+		{
+			return _userGroups.FirstOrDefault(group => group.Id == groupId);
+		}
+
+		/// <summary>
 		/// Null when no user has the name.
 		/// </summary>
 		public User GetUserByName(string userName)

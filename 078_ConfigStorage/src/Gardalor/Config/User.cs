@@ -18,6 +18,13 @@ namespace Gardalor.Config
 
 		public string Name { get; set; }
 
+		/// <summary>
+		/// The name shown for the user where it differs from the login (an Active Directory group's).
+		/// </summary>
+		public string DisplayName { get; set; }
+
+		public string Comment { get; set; }
+
 		public string PassHash { get; set; }
 
 		public UserGroup Group { get; set; }
@@ -26,6 +33,16 @@ namespace Gardalor.Config
 		/// Set by an administrator: the user may not log in.
 		/// </summary>
 		public bool IsBlocked { get; set; }
+
+		/// <summary>
+		/// The user comes from outside the system (Active Directory): its login and password are not kept here.
+		/// </summary>
+		public virtual bool IsExternal => false;
+
+		/// <summary>
+		/// The user logs in with the account of a union (a system of systems).
+		/// </summary>
+		public virtual bool IsUnionUser => false;
 
 		public void ApplyPassword(string passHash)
 		{
