@@ -165,8 +165,6 @@ namespace Gardalor.Config
 		public void AddUser(User user)
 		{
 			_users.Add(user);
-			if (user.Group != null && !UserGroupExists(user.Group.Id))
-				_userGroups.Add(user.Group);
 		}
 
 		public void RemoveUsers(IEnumerable<User> users)
