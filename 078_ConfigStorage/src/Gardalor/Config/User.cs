@@ -3,7 +3,7 @@ using System;
 namespace Gardalor.Config
 {
 	/// <summary>
-	/// A user of the system and the group that gives the user's rights.
+	/// A user of the system, the hash of the user's password, and the group that gives the user's rights.
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
@@ -18,6 +18,35 @@ namespace Gardalor.Config
 
 		public string Name { get; set; }
 
+		/// <summary>
+		/// The name shown for the user where it differs from the login (an Active Directory group's).
+		/// </summary>
+		public string DisplayName { get; set; }
+
+		public string Comment { get; set; }
+
+		public string PassHash { get; set; }
+
 		public UserGroup Group { get; set; }
+
+		/// <summary>
+		/// Set by an administrator: the user may not log in.
+		/// </summary>
+		public bool IsBlocked { get; set; }
+
+		/// <summary>
+		/// The user comes from outside the system (Active Directory): its login and password are not kept here.
+		/// </summary>
+		public virtual bool IsExternal => false;
+
+		/// <summary>
+		/// The user logs in with the account of a union (a system of systems).
+		/// </summary>
+		public virtual bool IsUnionUser => false;
+
+		public void ApplyPassword(string passHash)
+		{
+			PassHash = passHash;
+		}
 	}
 }
