@@ -27,6 +27,12 @@ namespace Gardalor
 
         /// <summary>Makes a motion detector type (a ZoneDetectorBase) the plug-in brings known to the server.</summary>
         void RegisterMotionDetector(Type detectorType);
+
+        /// <summary>Makes a device type the plug-in brings known to the server (channels of that type get their camera service from it).</summary>
+        void RegisterDevType(global::Gardalor.IpDevices.Registration.DevType_RegInfo devTypeInfo);
+
+        /// <summary>Makes a video format a registered device type streams known to the server.</summary>
+        void RegisterMediaStreamInfo(global::Gardalor.IpDevices.Registration.MediaStream_RegInfo mediaStreamInfo);
     }
 
     /// <summary>The host's factory of the objects plug-ins create through it, kept for later use.</summary>

@@ -1,0 +1,15 @@
+namespace Gardalor.IpDevices
+{
+    /// <summary>
+    /// The camera service of one channel (CameraStreamProvider and the proxy services): it starts and stops the
+    /// channel's streams and is released with the channel.
+    /// </summary>
+    public interface ICameraServiceProvider
+    {
+        void StartStream(ChannelStreamTypes channelStreamType);
+
+        void StopStream(ChannelStreamTypes channelStreamType);
+
+        void Release();
+    }
+}

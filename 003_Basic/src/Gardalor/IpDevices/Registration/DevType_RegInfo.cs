@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using Gardalor.Config;
+using Gardalor.IpDevices.NetworkPorts;
+using Gardalor.IpDevices.OutputSoundCodecs;
+using Gardalor.RealTimeFrameProviding;
+
+namespace Gardalor.IpDevices.Registration
+{
+    /// <summary>Builds the camera service of one channel of a registered device type.</summary>
+    public delegate ICameraServiceProvider GetCameraServiceDelegate(ConnectionParameters conParams, SubStreamParameters[] subParams);
+
+    /// <summary>Pushes a channel's stream settings to the device; true when they were applied.</summary>
+    public delegate bool SetDeviceParametersDelegate(ConnectionParameters conParams, SubStreamParameters subParams);
+
+    /// <summary>
+    /// A device type a plug-in registers with the host (IPluginHost.RegisterDevType): its identity (type Guid, the
+    /// Guids it also answers to, brand and model), what it can do, the network ports it needs and how the server
+    /// builds the camera service of a channel of this type.
+    /// </summary>
+    public class DevType_RegInfo
+    {
+        public Guid DeviceTypeGuid;
+
+        public Guid[] DeviceAlternativeGuids;
+
+        public string DevTypeBrandName;
+
+        public string DevTypeModelName;
+
+        public DevType_Capabilities Capabilities;
+
+        public List<ExternalNetworkPortDescriptor> ExternalNetworkPortDescriptors;
+
+        public GetCameraServiceDelegate GetCameraService;
+
+        public SetDeviceParametersDelegate SetDeviceParameters;
+
+        /// <summary>The codec sound sent to the device takes; GetOutputSoundCodec asks the device when it is dynamic.</summary>
+        public OutputSoundCodec SupportedOutputSoundCodec;
+
+        public GetOutputSoundCodec GetOutputSoundCodec;
+
+        public DeviceStorageType StorageType;
+
+        public double[] ArchivePlaybackSpeeds;
+
+        public CameraBuiltInAnalystDescription[] CameraBuiltInAnalystDescriptions;
+
+        public PanoramicMode[] PanoramicModes;
+    }
+
+    /// <summary>
+    /// One video format a registered device type streams (IPluginHost.RegisterMediaStreamInfo): over which connection
+    /// and with which streams and parameters.
+    /// </summary>
+    public class MediaStream_RegInfo
+    {
+        public Guid DeviceTypeGuid;
+
+        public VideoStreamFormats StreamFormat;
+
+        public NetworkConnectionTypes ConnectionType;
+
+        public MediaStream_Capabilities Capabilities = new MediaStream_Capabilities();
+    }
+
+    /// <summary>The streams of a channel a registered format offers and the parameters the device takes for it.</summary>
+    public class MediaStream_Capabilities
+    {
+        public ChannelStreamTypes SupportedStreamTypes;
+
+        public DeviceParameters[] SupportedExtraParameters;
+
+        public DeviceParameters[] SupportedDeviceParameters;
+    }
+
+    /// <summary>What a registered device type can do.</summary>
+    [Flags]
+    public enum DevType_Capabilities : long
+    {
+        None = 0,
+    }
+
+    /// <summary>How the server connects to a device for a registered format.</summary>
+    [Flags]
+    public enum NetworkConnectionTypes
+    {
+        None = 0,
+    }
+
+    /// <summary>The parameters of a stream a device takes from the server.</summary>
+    public enum DeviceParameters : long
+    {
+        None = 0,
+    }
+
+    /// <summary>Where a device keeps its own recording.</summary>
+    public enum DeviceStorageType
+    {
+        None = 0,
+    }
+}
