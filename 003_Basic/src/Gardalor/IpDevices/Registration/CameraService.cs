@@ -17,5 +17,9 @@ namespace Gardalor.IpDevices.Registration
 
         public Dictionary<ChannelStreamTypes, Type> StreamProviderTypes => StreamClasses;
         public Dictionary<ChannelStreamTypes, Type> SubStreamTypes => StreamClasses;
+        public Dictionary<ChannelStreamTypes, Type> StreamTypeMap => StreamClasses;
+        public Dictionary<ChannelStreamTypes, Type> StreamSourceTypes => StreamClasses;
+        public Dictionary<ChannelStreamTypes, Type> StreamTypes => StreamClasses;
+        public Dictionary<ChannelStreamTypes, Type> StreamProviders => StreamClasses;
     }
 }
