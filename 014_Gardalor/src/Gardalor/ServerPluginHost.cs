@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Gardalor.Analysis;
+using Gardalor.Config;
 
 namespace Gardalor
 {
@@ -19,6 +20,14 @@ namespace Gardalor
         private readonly List<IPlugin> _plugins = new List<IPlugin>();
         private readonly List<Type> _externalEventTypes = new List<Type>();
         private readonly List<Type> _motionDetectorTypes = new List<Type>();
+
+        /// <summary>The device types the plug-ins registered, by device type id.</summary>
+        public readonly Dictionary<Guid, global::Gardalor.IpDevices.Registration.DevType_RegInfo> Capabilities =
+            new Dictionary<Guid, global::Gardalor.IpDevices.Registration.DevType_RegInfo>();
+
+        /// <summary>The media streams the plug-ins registered, by device type id and stream format.</summary>
+        public readonly Dictionary<Guid, Dictionary<VideoStreamFormats, global::Gardalor.IpDevices.Registration.MediaStream_RegInfo>> RtfrReferences =
+            new Dictionary<Guid, Dictionary<VideoStreamFormats, global::Gardalor.IpDevices.Registration.MediaStream_RegInfo>>();
 
         public ServerPluginHost(IMcLogMgr camerasLogManager)
         {
@@ -147,6 +156,22 @@ namespace Gardalor
             {
                 if (!_motionDetectorTypes.Contains(detectorType))
                     _motionDetectorTypes.Add(detectorType);
+            }
+        }
+
+        public void RegisterDevType(global::Gardalor.IpDevices.Registration.DevType_RegInfo devTypeInfo)
+        {
+            lock (_syncRoot)
+                Capabilities[devTypeInfo.DeviceTypeGuid] = devTypeInfo;
+        }
+
+        public void RegisterMediaStreamInfo(global::Gardalor.IpDevices.Registration.MediaStream_RegInfo mediaStreamInfo)
+        {
+            lock (_syncRoot)
+            {
+                if (!RtfrReferences.TryGetValue(mediaStreamInfo.DeviceTypeGuid, out var streams))
+                    RtfrReferences[mediaStreamInfo.DeviceTypeGuid] = streams = new Dictionary<VideoStreamFormats, global::Gardalor.IpDevices.Registration.MediaStream_RegInfo>();
+                streams[mediaStreamInfo.StreamFormat] = mediaStreamInfo;
             }
         }
     }
