@@ -30,7 +30,7 @@ internal class FfmpegSimpleDecoder : ExtendedDecoderBase, IDisposable
         return _decoder.TryCopyFrame(ref buffer, ref length, size, McPixelFormats.Format32bppPArgb);
     }
 
-    public override void Release()
+    public override void ReleaseDecoder()
     {
         // Initialization happens only in the constructor, so after this call the instance cannot
         // decode again.

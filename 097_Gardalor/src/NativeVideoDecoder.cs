@@ -97,10 +97,10 @@ internal class NativeVideoDecoder : IDisposable
             var handle = GCHandle.Alloc(SpecInitData, GCHandleType.Pinned);
             try
             {
-                result = FFmpegDecoderNative.CreateEX(ref decoder, _codecId);
+                result = LibavNative.CreateEX(ref decoder, _codecId);
                 // Overwrites the CreateEX result, so only the extradata call decides whether
                 // initialization counts as successful.
-                result = FFmpegDecoderNative.SetExtradataBuffer(ref decoder, handle.AddrOfPinnedObject(), (uint)SpecInitData.Length);
+                result = LibavNative.SetExtradataBuffer(ref decoder, handle.AddrOfPinnedObject(), (uint)SpecInitData.Length);
 
                 var formatResult = 0;
                 try
@@ -108,7 +108,7 @@ internal class NativeVideoDecoder : IDisposable
                     // An empty output size leaves the decoder at its native frame size.
                     if (_outputSize != Int32Size.Empty)
                     {
-                        formatResult = FFmpegDecoderNative.SetOutFrameFormat(ref decoder, CodecMapper.ToSwsFlags(_scaleQuality), PixelFormatMapper.ToFFmpegPixelFormat(_pixelFormat), _outputSize.Width, _outputSize.Height);
+                        formatResult = LibavNative.SetOutFrameFormat(ref decoder, CodecMapper.ToSwsFlags(_scaleQuality), PixelFormatMapper.ToFFmpegPixelFormat(_pixelFormat), _outputSize.Width, _outputSize.Height);
                     }
                 }
                 catch (Exception exception)
@@ -140,7 +140,7 @@ internal class NativeVideoDecoder : IDisposable
             if (IsInitialized)
             {
                 var decoder = _decoderHandle;
-                FFmpegDecoderNative.FreeDecoder(ref decoder);
+                LibavNative.FreeDecoder(ref decoder);
                 IsInitialized = false;
                 _decoderHandle = IntPtr.Zero;
             }
@@ -182,7 +182,7 @@ internal class NativeVideoDecoder : IDisposable
             // The start address adds the slice's own offset inside the shared buffer to the
             // skipped prefix.
             var pointer = IntPtr.Add(handle.AddrOfPinnedObject(), payloadOffset + data.Offset);
-            result = FFmpegDecoderNative.SendPacket(ref decoder, pointer, length);
+            result = LibavNative.SendPacket(ref decoder, pointer, length);
         }
         finally
         {
@@ -204,7 +204,7 @@ internal class NativeVideoDecoder : IDisposable
     private DecodeStatus ReceiveFrame()
     {
         var decoder = _decoderHandle;
-        var result = FFmpegDecoderNative.ReceiveFrame(ref decoder);
+        var result = LibavNative.ReceiveFrame(ref decoder);
         if (result == -4)
         {
             return DecodeStatus.WaitingForDependencies;
@@ -224,8 +224,8 @@ internal class NativeVideoDecoder : IDisposable
         transferData.RequiredType = (VideoRequiredTypes)0;
         if (!requestedSize.IsEmpty)
         {
-            var currentWidth = FFmpegDecoderNative.GetWidth(ref decoder);
-            var currentHeight = FFmpegDecoderNative.GetHeight(ref decoder);
+            var currentWidth = LibavNative.GetWidth(ref decoder);
+            var currentHeight = LibavNative.GetHeight(ref decoder);
             // The output format is reset only when the current output size differs from the
             // request, so steady frames skip reconfiguration.
             if (new Int32Size(currentWidth, currentHeight) != requestedSize)
@@ -233,7 +233,7 @@ internal class NativeVideoDecoder : IDisposable
                 var formatResult = 0;
                 try
                 {
-                    formatResult = FFmpegDecoderNative.SetOutFrameFormat(ref decoder, CodecMapper.ToSwsFlags(_scaleQuality), PixelFormatMapper.ToFFmpegPixelFormat(_pixelFormat), requestedSize.Width, requestedSize.Height);
+                    formatResult = LibavNative.SetOutFrameFormat(ref decoder, CodecMapper.ToSwsFlags(_scaleQuality), PixelFormatMapper.ToFFmpegPixelFormat(_pixelFormat), requestedSize.Width, requestedSize.Height);
                 }
                 catch (Exception exception)
                 {
@@ -241,12 +241,12 @@ internal class NativeVideoDecoder : IDisposable
                 }
             }
         }
-        transferData.InputSize = new Int32Size(FFmpegDecoderNative.GetOriginalWidth(ref decoder), FFmpegDecoderNative.GetOriginalHeight(ref decoder));
-        var width = FFmpegDecoderNative.GetWidth(ref decoder);
-        var height = FFmpegDecoderNative.GetHeight(ref decoder);
+        transferData.InputSize = new Int32Size(LibavNative.GetOriginalWidth(ref decoder), LibavNative.GetOriginalHeight(ref decoder));
+        var width = LibavNative.GetWidth(ref decoder);
+        var height = LibavNative.GetHeight(ref decoder);
         transferData.OutputSize = new Int32Size(width, height);
-        transferData.InputPixelFormat = PixelFormatMapper.ToMcPixelFormat(FFmpegDecoderNative.GetOutPixelFormat(ref decoder));
-        var bufferSize = (uint)FFmpegDecoderNative.GetOutBufferSize(ref decoder);
+        transferData.InputPixelFormat = PixelFormatMapper.ToMcPixelFormat(LibavNative.GetOutPixelFormat(ref decoder));
+        var bufferSize = (uint)LibavNative.GetOutBufferSize(ref decoder);
         // Reused across frames and reallocated only when the native output size changes.
         if (transferData.InputData == null || transferData.InputData.Length != (long)(ulong)bufferSize)
         {
@@ -255,14 +255,14 @@ internal class NativeVideoDecoder : IDisposable
         var requiredTypes = format.RequiredTypes;
         // Flag 1 can force the raw output copy as well when the feature flag is on, since the
         // conversion below may read from it.
-        var fillForConversion = FeatureFlags.IsEnabled() && requiredTypes.HasFlag((VideoRequiredTypes)1);
+        var fillForConversion = FeatureFlags.IsEnabled && requiredTypes.HasFlag((VideoRequiredTypes)1);
 
         if (requiredTypes.HasFlag((VideoRequiredTypes)2) | fillForConversion)
         {
             var handle = GCHandle.Alloc(transferData.InputData, GCHandleType.Pinned);
             try
             {
-                FFmpegDecoderNative.FillOutBuffer(ref decoder, handle.AddrOfPinnedObject(), (uint)transferData.InputData.Length);
+                LibavNative.FillOutBuffer(ref decoder, handle.AddrOfPinnedObject(), (uint)transferData.InputData.Length);
                 transferData.RequiredType |= (VideoRequiredTypes)2;
             }
             finally
@@ -350,12 +350,12 @@ internal class NativeVideoDecoder : IDisposable
         }
 
         // Reconfigures the output only for a non-empty size that differs from the current one.
-        if (!size.IsEmpty && new Int32Size(FFmpegDecoderNative.GetWidth(ref decoder), FFmpegDecoderNative.GetHeight(ref decoder)) != size)
+        if (!size.IsEmpty && new Int32Size(LibavNative.GetWidth(ref decoder), LibavNative.GetHeight(ref decoder)) != size)
         {
             var formatResult = 0;
             try
             {
-                formatResult = FFmpegDecoderNative.SetOutFrameFormat(ref decoder, CodecMapper.ToSwsFlags(_scaleQuality), PixelFormatMapper.ToFFmpegPixelFormat(requiredFormat), size.Width, size.Height);
+                formatResult = LibavNative.SetOutFrameFormat(ref decoder, CodecMapper.ToSwsFlags(_scaleQuality), PixelFormatMapper.ToFFmpegPixelFormat(requiredFormat), size.Width, size.Height);
             }
             catch (Exception exception)
             {
@@ -364,7 +364,7 @@ internal class NativeVideoDecoder : IDisposable
             }
         }
 
-        var bufferSize = (uint)FFmpegDecoderNative.GetOutBufferSize(ref decoder);
+        var bufferSize = (uint)LibavNative.GetOutBufferSize(ref decoder);
         if ((buffer == null) || (buffer.Length != (long)(ulong)bufferSize))
         {
             buffer = new byte[(int)bufferSize];
@@ -372,7 +372,7 @@ internal class NativeVideoDecoder : IDisposable
         var handle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
         try
         {
-            FFmpegDecoderNative.FillOutBuffer(ref decoder, handle.AddrOfPinnedObject(), (uint)buffer.Length);
+            LibavNative.FillOutBuffer(ref decoder, handle.AddrOfPinnedObject(), (uint)buffer.Length);
         }
         finally
         {

@@ -22,7 +22,7 @@ internal static class PixelFormatHelper2
         var sourceHeight = 0;
 
         // A nonzero result means no back buffer is available.
-        if (FFmpegDecoderNative.GetDecoderBackBufferUnsafe(ref decoder, planes, strides, ref sourceFormat, ref sourceWidth, ref sourceHeight) != 0)
+        if (LibavNative.GetDecoderBackBufferUnsafe(ref decoder, planes, strides, ref sourceFormat, ref sourceWidth, ref sourceHeight) != 0)
         {
             throw new NotSupportedException();
         }
@@ -32,7 +32,7 @@ internal static class PixelFormatHelper2
         var alignedHeight = BitMath.AlignUp(sourceHeight, Alignment);
 
         var outputFormat = (McPixelFormats)4;
-        var bufferSize = FFmpegDecoderNative.CalculateBufferSize(PixelFormatMapper.ToFFmpegPixelFormat(outputFormat), alignedWidth, alignedHeight);
+        var bufferSize = LibavNative.CalculateBufferSize(PixelFormatMapper.ToFFmpegPixelFormat(outputFormat), alignedWidth, alignedHeight);
         // Reused while the aligned size stays the same.
         if ((transferData.OutputData == null) || (transferData.OutputData.Length != bufferSize))
         {
@@ -51,7 +51,7 @@ internal static class PixelFormatHelper2
 
             // When the plane layout cannot be computed, the conversion is skipped but the output
             // size fields have already been updated.
-            if (FFmpegDecoderNative.CalculatePlaneOffsetsAndStrides(outputPointer, PixelFormatMapper.ToFFmpegPixelFormat(outputFormat), alignedWidth, alignedHeight, outputPlanes, outputStrides) == 0)
+            if (LibavNative.CalculatePlaneOffsetsAndStrides(outputPointer, PixelFormatMapper.ToFFmpegPixelFormat(outputFormat), alignedWidth, alignedHeight, outputPlanes, outputStrides) == 0)
             {
                 JpegNativeDecoder.ConvertFrame(planes, strides, (int)sourceFormat, sourceWidth, sourceHeight, outputPlanes, outputStrides, (int)PixelFormatMapper.ToFFmpegPixelFormat(outputFormat), alignedWidth, alignedHeight);
             }

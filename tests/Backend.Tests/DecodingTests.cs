@@ -8,6 +8,7 @@ using System.Threading;
 using QuabeTec.Decoders.Video.Common;
 using Gardalor;
 using Gardalor.Sound;
+using Gardalor.Frames.Sound;
 using Xunit;
 
 namespace Backend.Tests
@@ -210,6 +211,39 @@ namespace Backend.Tests
                 Assert.Equal(new byte[] { 7 }, ReadFrame(reader));
                 Assert.False(reader.TryReadFrame(out _));
             }
+        }
+            private static RawPCMFrame StereoRamp(int firstFrame, int frames)
+        {
+            // 16 kHz stereo, 16-bit: the left channel rises by 10 a frame, the right is 100 above it.
+            var bytes = new byte[frames * 4];
+            for (var i = 0; i < frames; i++)
+            {
+                BitConverter.GetBytes((short)(10 * (firstFrame + i))).CopyTo(bytes, 4 * i);
+                BitConverter.GetBytes((short)(10 * (firstFrame + i) + 100)).CopyTo(bytes, 4 * i + 2);
+            }
+            return new RawPCMFrame(bytes.ToReferencedBytes(), 16000, 16, 2, Gardalor.Frames.Sound.GBitOrder.LittleEndian);
+        }
+
+        // A client's sound for a camera's loudspeaker is brought to the camera's format (8 kHz mono here) and sent in
+        // portions of the set size; what falls short of a portion waits for the client's next sound.
+        [Fact]
+        public void SoundForTheCameraIsResampledAndCutIntoPortions()
+        {
+            var encoder = new PCMEncoder(8000, 16, 1, 320);
+            Assert.Equal(20, encoder.GetPortionLengthMs());
+
+            var frames = encoder.Encode(StereoRamp(0, 480));
+            var portion = Assert.IsType<RawPCMFrame>(Assert.Single(frames));
+            Assert.Equal(8000, portion.SamplesPerSecond);
+            Assert.Equal(1, portion.Channels);
+            var pcm = ByteArrayFactory.CreateFrom(portion.UndecodedRefData);
+            Assert.Equal(320, pcm.Length);
+            Assert.Equal(new short[] { 50, 70, 3230 }, new[] { BitConverter.ToInt16(pcm, 0), BitConverter.ToInt16(pcm, 2), BitConverter.ToInt16(pcm, 318) });
+
+            Assert.Null(encoder.Encode(StereoRamp(480, 60)));
+            frames = encoder.Encode(StereoRamp(540, 100));
+            pcm = ByteArrayFactory.CreateFrom(Assert.Single(frames).UndecodedRefData);
+            Assert.Equal(new short[] { 3250, 6430 }, new[] { BitConverter.ToInt16(pcm, 0), BitConverter.ToInt16(pcm, 318) });
         }
     }
 }
