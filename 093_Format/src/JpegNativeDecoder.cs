@@ -4,7 +4,7 @@ using Gardalor;
 
 /// <summary>
 /// Decodes one JPEG frame at a time through the native library into a YUV 4:2:0 buffer. All calls
-/// are serialized on _sync, and once Deinit has run every DecodeFrame returns false.
+/// are serialized on _sync, and once ReleaseDecoder has run every DecodeFrame returns false.
 /// </summary>
 internal class JpegNativeDecoder : JpegDecoderBase
 {
@@ -97,14 +97,14 @@ internal class JpegNativeDecoder : JpegDecoderBase
         }
         catch (Exception e)
         {
-            LogManager.Log("ErrorDecoder").LogInfoException(e,
+            ErrorLogger.GetLogger("ErrorDecoder").LogInfoException(e,
                 "Ошибка при полном декодировании кадра NJPEG");
             return false;
         }
         return true;
     }
 
-    public override void Deinit() 
+    public override void ReleaseDecoder()
     {
         try
         {
@@ -128,7 +128,7 @@ internal class JpegNativeDecoder : JpegDecoderBase
         }
         catch (Exception e)
         {
-            LogManager.Log("ErrorDecoder").LogException(e, "ZB9DCB69-AZ09-454E-867E-4718C2B89775");
+            ErrorLogger.GetLogger("ErrorDecoder").LogException(e, "ZB9DCB69-AZ09-454E-867E-4718C2B89775");
         }
     }
 

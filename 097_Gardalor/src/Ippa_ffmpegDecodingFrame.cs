@@ -17,6 +17,23 @@ public abstract class DecoderBase : DecodingComponent
     {
         return false;
     }
+
+    /// <summary>
+    /// A still-image (JPEG) decoder's whole decoding: the picture, its reduced copy and their sizes. Default returns
+    /// false: a decoder of another kind decodes no such frame.
+    /// </summary>
+    public virtual bool DecodeFrame(IReferencedBytes frame, ref byte[] picture, ref byte[] scaledPicture, ref Ipp_JPEG_SAMPLING sampling, ref int channels, ref int scaledWidth, ref int scaledHeight, ref int width, ref int height, ref int reserved)
+    {
+        return false;
+    }
+
+    /// <summary>
+    /// A still-image decoder's reduced picture alone. Default returns false, as DecodeFrame.
+    /// </summary>
+    public virtual bool TryDecodeFrame(IReferencedBytes frame, ref byte[] data, ref Ipp_JPEG_SAMPLING sampling, ref int channels, ref int width, ref int height)
+    {
+        return false;
+    }
 }
 
 public abstract class SoftwareDecoderBase : DecoderBase

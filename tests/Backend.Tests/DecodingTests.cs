@@ -245,5 +245,59 @@ namespace Backend.Tests
             pcm = ByteArrayFactory.CreateFrom(Assert.Single(frames).UndecodedRefData);
             Assert.Equal(new short[] { 3250, 6430 }, new[] { BitConverter.ToInt16(pcm, 0), BitConverter.ToInt16(pcm, 318) });
         }
+            // A 16x16 JPEG frame (4:2:0, quality 90) as a camera sends it: the left half red, the right half blue.
+        private static readonly byte[] RedBlueJpeg = Convert.FromBase64String(
+            "/9j/4AAQSkZJRgABAQAAAQABAAD/2wBDAAMCAgMCAgMDAwMEAwMEBQgFBQQEBQoHBwYIDAoMDAsKCwsNDhIQDQ4RDgsLEBYQERMUFRUVDA8XGBYUGBIUFRT/2wBDAQMEBAUEBQkFBQkUDQsNFBQUFBQUFBQUFBQUFBQUFBQUFBQUFBQUFBQUFBQUFBQUFBQUFBQUFBQUFBQUFBQUFBT/wAARCAAQABADASIAAhEBAxEB/8QAHwAAAQUBAQEBAQEAAAAAAAAAAAECAwQFBgcICQoL/8QAtRAAAgEDAwIEAwUFBAQAAAF9AQIDAAQRBRIhMUEGE1FhByJxFDKBkaEII0KxwRVS0fAkM2JyggkKFhcYGRolJicoKSo0NTY3ODk6Q0RFRkdISUpTVFVWV1hZWmNkZWZnaGlqc3R1dnd4eXqDhIWGh4iJipKTlJWWl5iZmqKjpKWmp6ipqrKztLW2t7i5usLDxMXGx8jJytLT1NXW19jZ2uHi4+Tl5ufo6erx8vP09fb3+Pn6/8QAHwEAAwEBAQEBAQEBAQAAAAAAAAECAwQFBgcICQoL/8QAtREAAgECBAQDBAcFBAQAAQJ3AAECAxEEBSExBhJBUQdhcRMiMoEIFEKRobHBCSMzUvAVYnLRChYkNOEl8RcYGRomJygpKjU2Nzg5OkNERUZHSElKU1RVVldYWVpjZGVmZ2hpanN0dXZ3eHl6goOEhYaHiImKkpOUlZaXmJmaoqOkpaanqKmqsrO0tba3uLm6wsPExcbHyMnK0tPU1dbX2Nna4uPk5ebn6Onq8vP09fb3+Pn6/9oADAMBAAIRAxEAPwD50rwKvfa8Cr9w+jL/AMzj/uB/7mP6N+kN/wAyr/uN/wC4j//Z");
+
+        private static bool DecodeJpeg(DecoderBase decoder, byte[] jpeg, out byte[] picture, out byte[] reduced, out int[] sizes)
+        {
+            picture = null;
+            reduced = null;
+            var sampling = default(Ipp_JPEG_SAMPLING);
+            int channels = 0, reducedWidth = 0, reducedHeight = 0, width = 0, height = 0, reserved = 0;
+            var decoded = decoder.DecodeFrame(ByteArrayFactory.Create(jpeg), ref picture, ref reduced, ref sampling, ref channels,
+                ref reducedWidth, ref reducedHeight, ref width, ref height, ref reserved);
+            sizes = new[] { width, height, reducedWidth, reducedHeight };
+            return decoded;
+        }
+
+        private static void AssertColour(byte[] pixels, int offset, int blue, int green, int red)
+        {
+            Assert.InRange(pixels[offset], blue - 40, blue + 40);
+            Assert.InRange(pixels[offset + 1], green - 40, green + 40);
+            Assert.InRange(pixels[offset + 2], red - 40, red + 40);
+        }
+
+        // A JPEG frame is decoded by the native JPEG decoder into a 24-bit picture (B, G, R rows) and its copy reduced
+        // by 8, which comes as a BMP.
+        [Fact]
+        public void JpegFrameIsDecodedToAPictureAndItsReducedCopy()
+        {
+            var decoder = new JpegNativeDecoder();
+            Assert.True(DecodeJpeg(decoder, RedBlueJpeg, out var picture, out var reduced, out var sizes));
+            Assert.Equal(new[] { 16, 16, 2, 2 }, sizes);
+            AssertColour(picture, 8 * 48 + 2 * 3, 0, 0, 255);
+            AssertColour(picture, 8 * 48 + 13 * 3, 255, 0, 0);
+
+            Assert.Equal((byte)'B', reduced[0]);
+            Assert.Equal(2, BitConverter.ToInt32(reduced, 18));
+            AssertColour(reduced, 54, 0, 0, 255);
+            AssertColour(reduced, 57, 255, 0, 0);
+            decoder.ReleaseDecoder();
+        }
+
+        // A damaged frame fails without stopping the decoder; once released, the decoder decodes nothing more.
+        [Fact]
+        public void DamagedJpegFrameFailsAndTheDecoderGoesOn()
+        {
+            var decoder = new JpegNativeDecoder();
+            var damaged = (byte[])RedBlueJpeg.Clone();
+            damaged[1] = 0;
+            Assert.False(DecodeJpeg(decoder, damaged, out _, out _, out _));
+            Assert.True(DecodeJpeg(decoder, RedBlueJpeg, out _, out _, out var sizes));
+            Assert.Equal(16, sizes[0]);
+            decoder.ReleaseDecoder();
+            Assert.False(DecodeJpeg(decoder, RedBlueJpeg, out _, out _, out _));
+        }
     }
 }
