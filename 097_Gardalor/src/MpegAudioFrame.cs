@@ -23,7 +23,7 @@ class MpegAudioFrame : SoundFrame
 
 	public MpegAudioFrame(IReferencedBytes bytes) : base(bytes)
 	{
-		InitDecoding(_decodingRule, new DecodeCallback(DecodeMethod));
+		RegisterDecoding(_decodingRule, new DecodeCallback(DecodeMethod));
 	}
 
 	public override FrameEncodingFormats EncodingFormat

@@ -299,5 +299,32 @@ namespace Backend.Tests
             decoder.ReleaseDecoder();
             Assert.False(DecodeJpeg(decoder, RedBlueJpeg, out _, out _, out _));
         }
+            // A camera's MPEG audio frame (layer II, 32 kHz mono, 32 kbit/s: a 1 kHz tone) is decoded through the native
+        // MP3 codec into 16-bit PCM; the frame takes its rate and channels from what the codec found in it.
+        [Fact]
+        public void MpegAudioFrameIsDecodedThroughTheMp3Codec()
+        {
+            var decoder = new MPEGAudioDecoder();
+            decoder.Initialize();
+            try
+            {
+                var frame = new MpegAudioFrame(ByteArrayFactory.Create(Convert.FromBase64String("//0YxFNosgkmqqqszS/Odcft/uAAAAFsfAWwButaAAAAWx8BbAG61oAAABbHwFsAbrWgAAAFsfAWwButaAAAAWx8BbAG61oAAABbHwFsAbrWgAAAFsfAWwButaAAAAWx8BbAG61oAAABbHwFsAbrWgAAAFsfAWwButaAAAAWx8BbAG61oAAABbHwFsAbrWgA")));
+                frame.SetInput(KnownFrameDecodings.BmpFrameDecoding, decoder);
+
+                Assert.Equal(DecodeStatus.Success, frame.Decode(KnownFrameDecodings.BmpFrameDecoding));
+                var pcm = (byte[])frame.DecodedItem;
+                Assert.Equal(1152 * 2, pcm.Length);
+                Assert.Equal(new[] { 32000, 1, 16 }, new[] { frame.SamplesPerSecond, frame.Channels, frame.BitsPerSample });
+                Assert.Equal(36.0, frame.LengthMs());
+                var loudest = 0;
+                for (var i = 1152; i < pcm.Length; i += 2)
+                    loudest = Math.Max(loudest, Math.Abs((int)BitConverter.ToInt16(pcm, i)));
+                Assert.InRange(loudest, 6000, 10000);
+            }
+            finally
+            {
+                decoder.ReleaseDecoder();
+            }
+        }
     }
 }
