@@ -326,5 +326,43 @@ namespace Backend.Tests
                 decoder.ReleaseDecoder();
             }
         }
+            // A camera's AAC sound as RTP brings it (RFC 3640): the SDP's config (AAC LC, 16 kHz, mono) gives the stream's
+        // format, the payload's AU header gives the access unit (here a 1 kHz tone), and the AAC codec decodes it to
+        // 16-bit PCM.
+        [Fact]
+        public void AacFrameFromRtpIsDecodedThroughTheAacCodec()
+        {
+            var accessUnit = Convert.FromBase64String("AOozGVZqYSjz4off8/vzx/8fb/9M45nncyLnckiSA7Ozs7YY4Yuzs7Ozs7Ozs7O38fv/H/XZ2p2nqdp52u52u52tU8wZZR0t4yYKics3XREztwwhp/nOT+EvCyWnLZYxGtXJQIREhf12xYsSiMxZMbNkclkbNZWTFkxZMWTFkxZMclkclXa9Xa9XWTFkxZMWTFkxZMWTFkxGFGFGFGFGFGFGFGFGFGFGFGFGFGFGFGFGFGFGFGFGFGFGFGFGFeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeeee4=");
+            var payload = new byte[4 + accessUnit.Length];
+            payload[1] = 16;
+            payload[2] = (byte)(accessUnit.Length >> 5);
+            payload[3] = (byte)(accessUnit.Length << 3);
+            accessUnit.CopyTo(payload, 4);
+
+            var format = new AACFormat();
+            AACDecoder.ConfigToAACFormat(format, 0x1408);
+            Assert.Equal(new[] { (int)Gardalor.Frames.Sound.AACProfile.LC, 16000, 1 }, new[] { (int)format.profile, format.samplerate, format.channels });
+            Assert.True(AACDecoder.ParseRTPFrame(ByteArrayFactory.Create(payload), out var unit, new AACSDPFields { sizeLength = 13, indexLength = 3, indexDeltaLength = 3 }));
+            Assert.Equal(accessUnit, ByteArrayFactory.CreateFrom(unit));
+
+            var decoder = new AACDecoder(format);
+            decoder.Initialize();
+            try
+            {
+                var frame = new AACFrame(unit, format.profile, format.samplerate, 16, format.channels, 32000);
+                frame.SetInput(KnownFrameDecodings.BmpFrameDecoding, decoder);
+                Assert.Equal(DecodeStatus.Success, frame.Decode(KnownFrameDecodings.BmpFrameDecoding));
+                var pcm = (byte[])frame.DecodedItem;
+                Assert.Equal(1024 * 2, pcm.Length);
+                var loudest = 0;
+                for (var i = 1024; i < pcm.Length; i += 2)
+                    loudest = Math.Max(loudest, Math.Abs((int)BitConverter.ToInt16(pcm, i)));
+                Assert.InRange(loudest, 4000, 12000);
+            }
+            finally
+            {
+                decoder.ReleaseDecoder();
+            }
+        }
     }
 }
