@@ -364,5 +364,35 @@ namespace Backend.Tests
                 decoder.ReleaseDecoder();
             }
         }
+            // Sound for a camera that takes G.711 mu-law is encoded in portions of 160 bytes (20 ms); a camera's G.711
+        // decoding of a portion gives the sound back within the codec's rounding.
+        [Fact]
+        public void SoundForTheCameraIsEncodedToG711InPortions()
+        {
+            var pcm = new byte[400 * 2];
+            for (var i = 0; i < 400; i++)
+                BitConverter.GetBytes((short)(i % 2 == 0 ? 1000 : -3000)).CopyTo(pcm, 2 * i);
+            var encoder = new G711UEncoder(8000, 160);
+            var decoder = new G711UDecoder(new GFormat(8000, 64000));
+            decoder.Initialize();
+            try
+            {
+                Assert.Equal(20, encoder.GetPortionLengthMs());
+                var portions = encoder.Encode(new RawPCMFrame(pcm.ToReferencedBytes(), 8000, 16, 1, Gardalor.Frames.Sound.GBitOrder.LittleEndian));
+                Assert.Equal(2, portions.Length);
+                var frame = new G711UFrame(Assert.IsType<RawG711UFrame>(portions[1]).UndecodedRefData);
+                frame.SetInput(KnownFrameDecodings.BmpFrameDecoding, decoder);
+                Assert.Equal(DecodeStatus.Success, frame.Decode(KnownFrameDecodings.BmpFrameDecoding));
+                var decoded = (byte[])frame.DecodedItem;
+                Assert.Equal(320, decoded.Length);
+                Assert.InRange(BitConverter.ToInt16(decoded, 0), 970, 1030);
+                Assert.InRange(BitConverter.ToInt16(decoded, 2), -3090, -2910);
+            }
+            finally
+            {
+                decoder.ReleaseDecoder();
+                encoder.Dispose();
+            }
+        }
     }
 }
