@@ -2,12 +2,15 @@
    opened for the stream's parameters (profile, sample rate, channels), reads the raw AAC access units of that stream
    and hands back interleaved 16-bit PCM, handing on to Debian's libavcodec; decoder_config_to_format reads a stream's
    AudioSpecificConfig (the two bytes an SDP's config field gives) into the parameters, and decoder_parse_rtp finds
-   the first access unit of an RTP payload by its AU headers (RFC 3640). Its encoder side is not in this stand-in.
-   The output belongs to the handle and stays valid until its next call or finalize. */
+   the first access unit of an RTP payload by its AU headers (RFC 3640). Its encoder side takes interleaved 16-bit
+   PCM in blocks of the size encoder_init gives (1024 samples a channel) and hands back raw AAC LC access units (none
+   while the encoder fills its delay). The output belongs to the handle and stays valid until its next call or
+   finalize. */
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
 #include <libavcodec/avcodec.h>
+#include <libavutil/log.h>
 
 /* AACFormat, field for field. */
 typedef struct { int profile, bitrate, bitspersample, samplerate, channels; } aac_format_t;
@@ -137,5 +140,83 @@ int decoder_getframe(void *handle, const uint8_t *input, int input_size, uint8_t
 int decoder_finalize(void *handle) {
     if (!handle) return -1;
     free_decoder(handle);
+    return 0;
+}
+
+typedef struct {
+    AVCodecContext *ctx;
+    AVPacket *packet;
+    AVFrame *frame;
+    uint8_t *out;
+    int capacity;
+} aac_encoder_t;
+
+static void free_encoder(aac_encoder_t *e) {
+    avcodec_free_context(&e->ctx);
+    av_packet_free(&e->packet);
+    av_frame_free(&e->frame);
+    free(e->out);
+    free(e);
+}
+
+void *encoder_init(aac_format_t *format, int *in_framesize) {
+    const AVCodec *codec = avcodec_find_encoder(AV_CODEC_ID_AAC);
+    aac_encoder_t *e;
+    if (!codec || !format || rate_index(format->samplerate) < 0 || format->channels < 1 || format->channels > 2) return NULL;
+    /* libavcodec's own notes (its encoder's statistics on closing) stay out of the host's console. */
+    av_log_set_level(AV_LOG_ERROR);
+    e = calloc(1, sizeof(aac_encoder_t));
+    if (!e) return NULL;
+    e->ctx = avcodec_alloc_context3(codec);
+    e->packet = av_packet_alloc();
+    e->frame = av_frame_alloc();
+    if (!e->ctx || !e->packet || !e->frame) { free_encoder(e); return NULL; }
+    e->ctx->sample_rate = format->samplerate;
+    e->ctx->bit_rate = format->bitrate;
+    e->ctx->sample_fmt = AV_SAMPLE_FMT_FLTP;
+    e->ctx->profile = FF_PROFILE_AAC_LOW;
+    av_channel_layout_default(&e->ctx->ch_layout, format->channels);
+    if (avcodec_open2(e->ctx, codec, NULL) < 0) { free_encoder(e); return NULL; }
+    e->frame->nb_samples = e->ctx->frame_size;
+    e->frame->format = AV_SAMPLE_FMT_FLTP;
+    e->frame->sample_rate = format->samplerate;
+    if (av_channel_layout_copy(&e->frame->ch_layout, &e->ctx->ch_layout) < 0 || av_frame_get_buffer(e->frame, 0) < 0) {
+        free_encoder(e);
+        return NULL;
+    }
+    *in_framesize = e->ctx->frame_size * format->channels * 2;
+    return e;
+}
+
+int encoder_getframe(void *handle, const uint8_t *input, uint8_t **output, int *output_size) {
+    aac_encoder_t *e = handle;
+    const int16_t *pcm = (const int16_t *)input;
+    int channels, i, ch, used = 0;
+    if (!e || !input) return -1;
+    channels = e->ctx->ch_layout.nb_channels;
+    if (av_frame_make_writable(e->frame) < 0) return -1;
+    for (ch = 0; ch < channels; ch++)
+        for (i = 0; i < e->frame->nb_samples; i++)
+            ((float *)e->frame->data[ch])[i] = pcm[i * channels + ch] / 32768.0f;
+    if (avcodec_send_frame(e->ctx, e->frame) < 0) return -1;
+    while (avcodec_receive_packet(e->ctx, e->packet) == 0) {
+        if (used + e->packet->size > e->capacity) {
+            uint8_t *grown = realloc(e->out, used + e->packet->size);
+            if (!grown) { av_packet_unref(e->packet); return -1; }
+            e->out = grown;
+            e->capacity = used + e->packet->size;
+        }
+        memcpy(e->out + used, e->packet->data, e->packet->size);
+        used += e->packet->size;
+        av_packet_unref(e->packet);
+    }
+    *output = e->out;
+    *output_size = used;
+    return 0;
+}
+
+int encoder_finalize(void *handle) {
+    if (!handle) return -1;
+    free_encoder(handle);
     return 0;
 }

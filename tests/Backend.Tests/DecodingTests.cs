@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using QuabeTec.DecodingServer.Common.Serializing;
 using QuabeTec.DecodingServer.Common.Serializing.Commands;
@@ -393,6 +394,58 @@ namespace Backend.Tests
                 decoder.ReleaseDecoder();
                 encoder.Dispose();
             }
+        }
+            private static RawPCMFrame Tone(int samplesRate, int samples)
+        {
+            var pcm = new byte[samples * 2];
+            for (var i = 0; i < samples; i++)
+                BitConverter.GetBytes((short)(8000 * Math.Sin(2 * Math.PI * 1000 * i / samplesRate))).CopyTo(pcm, 2 * i);
+            return new RawPCMFrame(pcm.ToReferencedBytes(), samplesRate, 16, 1, Gardalor.Frames.Sound.GBitOrder.LittleEndian);
+        }
+
+        private static short[] DecodeSound(SoundFrame frame, SoundDecoder decoder)
+        {
+            frame.SetInput(KnownFrameDecodings.BmpFrameDecoding, decoder);
+            Assert.Equal(DecodeStatus.Success, frame.Decode(KnownFrameDecodings.BmpFrameDecoding));
+            var pcm = (byte[])frame.DecodedItem;
+            var samples = new short[pcm.Length / 2];
+            Buffer.BlockCopy(pcm, 0, samples, 0, pcm.Length);
+            return samples;
+        }
+
+        // The encoder for a camera's loudspeaker is picked by the camera's output codec: AAC comes out as whole access
+        // units a camera's AAC decoding reads back, IMA ADPCM in portions; a codec without an encoder is refused.
+        [Fact]
+        public void SoundEncoderIsPickedByTheCamerasOutputCodec()
+        {
+            var factory = new SoundEncoderFactory();
+            using (var aac = factory.CreateFrom(new Gardalor.IpDevices.OutputSoundCodecs.AACOutputSoundCodec(32000, 16000, 1, 0)))
+            {
+                Assert.Equal(64, aac.GetPortionLengthMs());
+                var units = aac.Encode(Tone(16000, 1024 * 6));
+                var unit = Assert.IsType<RawAACFrame>(units[units.Length - 1]);
+                var decoder = new AACDecoder(new AACFormat(unit.Profile, 32000, 16, unit.SampleRate, unit.Channels));
+                decoder.Initialize();
+                var samples = DecodeSound(new AACFrame(unit.UndecodedRefData, unit.Profile, unit.SampleRate, 16, unit.Channels, 32000), decoder);
+                decoder.ReleaseDecoder();
+                Assert.Equal(1024, samples.Length);
+                Assert.InRange(samples.Skip(512).Max(v => Math.Abs((int)v)), 6000, 10000);
+            }
+
+            using (var ima = factory.CreateFrom(new Gardalor.IpDevices.OutputSoundCodecs.IMAOutputSoundCodec(80, Gardalor.Frames.Sound.GBitOrder.LittleEndian)))
+            {
+                Assert.Equal(20, ima.GetPortionLengthMs());
+                var tone = Tone(8000, 200);
+                var portion = Assert.Single(ima.Encode(tone));
+                var samples = DecodeSound(new IMAFrame(portion.UndecodedRefData, 8000, 4, 1, Gardalor.Frames.Sound.GBitOrder.LittleEndian),
+                    new IMADecoder(new IMAFormat(1, Gardalor.Frames.Sound.GBitOrder.LittleEndian)));
+                Assert.Equal(160, samples.Length);
+                var original = ByteArrayFactory.CreateFrom(tone.UndecodedRefData);
+                for (var i = 100; i < 160; i++)
+                    Assert.InRange(samples[i] - BitConverter.ToInt16(original, 2 * i), -1200, 1200);
+            }
+
+            Assert.Throws<GardalorException>(() => factory.CreateFrom(new Gardalor.IpDevices.OutputSoundCodecs.DynamicOutputSoundCodec()));
         }
     }
 }
