@@ -373,7 +373,7 @@ namespace Backend.Tests
             var pcm = new byte[400 * 2];
             for (var i = 0; i < 400; i++)
                 BitConverter.GetBytes((short)(i % 2 == 0 ? 1000 : -3000)).CopyTo(pcm, 2 * i);
-            var encoder = new G711UEncoder(8000, 160);
+            var encoder = new SoundEncoderFactory().CreateFrom(new Gardalor.IpDevices.OutputSoundCodecs.G711UOutputSoundCodec(160));
             var decoder = new G711UDecoder(new GFormat(8000, 64000));
             decoder.Initialize();
             try
