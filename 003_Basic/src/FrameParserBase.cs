@@ -23,6 +23,13 @@ public abstract class FrameParserBase : IParser
 	//длина данных от начала StartOffset до DataEnd
 	protected int _alarmPacketsBufferLength;
 
+	// the same length under the names the derived parsers read it by
+	protected int Count { get { return _alarmPacketsBufferLength; } set { _alarmPacketsBufferLength = value; } }
+	protected int dataRecievedCount { get { return _alarmPacketsBufferLength; } set { _alarmPacketsBufferLength = value; } }
+
+	// set by parsers that want the receive tick kept with each chunk
+	protected bool _AddParserTickToPacket;
+
 	//минимальная длина данных, которая должна быть в буфере начиная с найденного ограничителя
 	protected int RequiredLength;
 

@@ -76,7 +76,7 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
         int max = Packets.Max(x => Math.Max(x.Ssrc, x.Channel));
         receiveBufferOffset = Packets.Max(x => x.Payload != null ? x.Payload.Length : 0);
         byte[] receiveBuffer = new byte[BufferSize];
-        RtpHeader packetHeader = new RtpHeader();
+        RtspRtpHeader packetHeader = new RtspRtpHeader();
         Basic.Data.ByteDataChunk content = new Basic.Data.ByteDataChunk(receiveBuffer, 0, 0);
         Basic.Data.ByteDataChunk extention = new Basic.Data.ByteDataChunk(receiveBuffer, 0, 0);
         while (!cancelToken.IsCancellationRequested && !IsActive
@@ -123,8 +123,8 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
                         }
                         if (theSamePayloadTypes)
                         {
-                            ReadFromBuffer(receiveBuffer, ref bufferOffset, ref received, RtpHeader.DefaultPacketSize);
-                            packetHeader.Parse(receiveBuffer, bufferOffset, RtpHeader.DefaultPacketSize);
+                            ReadFromBuffer(receiveBuffer, ref bufferOffset, ref received, RtspRtpHeader.DefaultPacketSize);
+                            packetHeader.Parse(receiveBuffer, bufferOffset, RtspRtpHeader.DefaultPacketSize);
                             if (packetHeader.Version != 2 || packetLength < packetHeader.HeaderLength)
                             {
                                 if (bufferOffset > 1)
@@ -153,7 +153,7 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
                                     contentPayload.ProcessPacket(packetHeader.SequenceNumber, packetHeader.Timestamp, maxValue, true);
                                 }
 
-                                foreach (RtpPacket item in Packets)
+                                foreach (RtpChannelDescription item in Packets)
                                 {
                                     if (item.Ssrc == channel)
                                     {
@@ -341,7 +341,7 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
 
     }
 
-    protected override byte[] BuildPayload(RtpPacket toSend)
+    protected override byte[] BuildPayload(RtpChannelDescription toSend)
     {
         return new byte[] { 0x24, (byte)toSend.Channel, 0, 0 };
     }

@@ -14,7 +14,9 @@ public class LegacyHttpParser : FrameParserBase
     private int packetLength;
     private string contentType;
 
-    public override ParserType GetParserType()
+    public override ParserType ParserType => GetParserType();
+
+    public ParserType GetParserType()
     {
         return ParserType.MainParser;
     }

@@ -6,7 +6,9 @@ using System.IO;
 [Obsolete("Устарело от 01.10.2014. Следует использоавть Stream.Read для упрощения понимания кода")]
 public class LegacySimpleLoader : FrameParserBase
 {
-    public override ParserType GetParserType()
+    public override ParserType ParserType => GetParserType();
+
+    public ParserType GetParserType()
     {
         return ParserType.SimplestLoader;
     }

@@ -224,7 +224,7 @@ public abstract class RtspSubstreamBase : RtspFrameProvider
         return rtpRequest;
     }
 
-    protected override void ConfigureChannelHandlers(IEnumerable<RtpPacket> channels, SdpTrackParser trackParser)
+    protected override void ConfigureChannelHandlers(IEnumerable<RtpChannelDescription> channels, SdpTrackParser trackParser)
     {
         foreach (var channel in channels)
         {

@@ -22,7 +22,7 @@ public class RtpChannelConfig
 	{
 	}
 
-	public RtpChannelConfig(RtpPacket rtspPtsQueue)
+	public RtpChannelConfig(RtpChannelDescription rtspPtsQueue)
 	{
 		RtpInterleavedPort = rtspPtsQueue.Ssrc;
 		RtcpInterleavedPort = rtspPtsQueue.Channel;

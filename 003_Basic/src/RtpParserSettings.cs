@@ -15,7 +15,7 @@ public class RtpParserSettings : ParserParameters, IXmlSerializable
 
     public System.IO.Stream HeaderStream { get; set; }
     public System.IO.Stream PayloadStream { get; set; }
-    public List<RtpPacket> Channels { get; set; }
+    public List<RtpChannelDescription> Channels { get; set; }
     public SdpTrackParser RtpParser { get; set; }
     public AuthenticationType Authentication { get; set; }
 
@@ -41,7 +41,7 @@ public class RtpParserSettings : ParserParameters, IXmlSerializable
     public RtpParserSettings(System.IO.Stream stream,
                     System.IO.Stream rtcpStream,
                     System.IO.Stream rtpStream,
-                    List<RtpPacket> channels,
+                    List<RtpChannelDescription> channels,
                     SdpTrackParser parser,
                     AuthenticationType auth) 
         : base(stream)
@@ -70,7 +70,7 @@ public class RtpParserSettings : ParserParameters, IXmlSerializable
          // audio and data payload types.
          XmlSerializer channelSerializer = new XmlSerializer(typeof(List<RtpChannelConfig>));
          List<RtpChannelConfig> xmlChannels = (List<RtpChannelConfig>)channelSerializer.Deserialize(reader);
-         Channels = new List<RtpPacket>(xmlChannels.Select((rtpXmlSerializedChannel) => new RtpPacket(rtpXmlSerializedChannel)));
+         Channels = new List<RtpChannelDescription>(xmlChannels.Select((rtpXmlSerializedChannel) => new RtpChannelDescription(rtpXmlSerializedChannel)));
 
          XmlSerializer parserSerializer = new XmlSerializer(typeof(VideoCodec2));
          VideoCodec2 vCodecPars = (VideoCodec2)parserSerializer.Deserialize(reader);

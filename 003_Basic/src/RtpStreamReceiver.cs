@@ -51,7 +51,7 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 		Stream dataEndPoint = TransportStream;
 
 		byte[] buffer = new byte[BufferSize];
-		RtpHeader rtpContentInfo = new RtpHeader();
+		RtspRtpHeader rtpContentInfo = new RtspRtpHeader();
 		var payloadChunk = new ByteDataChunk(buffer, 0, 0);
 		var extensionChunk = new ByteDataChunk(buffer, 0, 0);
 
@@ -133,7 +133,7 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 			int rtpContentOffset = 0;
 
 			// at least the header will be present
-			rtpContentInfo.Parse(buffer, rtpContentOffset, RtpHeader.DefaultPacketSize);
+			rtpContentInfo.Parse(buffer, rtpContentOffset, RtspRtpHeader.DefaultPacketSize);
 
 			if (rtpContentInfo.Version == 2 && payloadLength >= rtpContentInfo.HeaderLength)
 			{
@@ -278,7 +278,7 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 	{
 	}
 
-	protected override byte[] BuildPayload(RtpPacket queue)
+	protected override byte[] BuildPayload(RtpChannelDescription queue)
 	{
 		return null;
 	}

@@ -958,14 +958,14 @@ public abstract class RtspConnectionBase
 	{
         // Builds one channel entry for each track that the resolved stream type includes, and uses
         // the channel numbers from the SETUP replies.
-        var channelDescriptions = new List<RtpPacket>();
+        var channelDescriptions = new List<RtpChannelDescription>();
 
         if (StreamInfo.ResolvedStreamType == NetworkStreamType.VideoAndAudio ||
 			StreamInfo.ResolvedStreamType == NetworkStreamType.VideoOnly ||
 			StreamInfo.ResolvedStreamType == NetworkStreamType.VideoAndAudioAndMetadata ||
 			StreamInfo.ResolvedStreamType == NetworkStreamType.VideoAndMetadata)
         {
-            var videoDescription = new RtpPacket(
+            var videoDescription = new RtpChannelDescription(
                 Convert.ToInt32(StreamInfo.VideoRtpChannel),
                 Convert.ToInt32(StreamInfo.VideoRtcpChannel),
                 StreamInfo.VideoPayloadType, null, false, videoHandler, frameHandler);
@@ -977,7 +977,7 @@ public abstract class RtspConnectionBase
 			StreamInfo.ResolvedStreamType == NetworkStreamType.AudioOnly || 
 			StreamInfo.ResolvedStreamType == NetworkStreamType.VideoAndAudioAndMetadata)
         {
-            var audioDescription = new RtpPacket(
+            var audioDescription = new RtpChannelDescription(
                 Convert.ToInt32(StreamInfo.SetupRtpChannel),
                 Convert.ToInt32(StreamInfo.SetupRtcpChannel),
                 StreamInfo.AudioPayloadType, null, false, audioHandler, frameHandler);
@@ -987,7 +987,7 @@ public abstract class RtspConnectionBase
 
 		if (StreamInfo.ResolvedStreamType == NetworkStreamType.VideoAndMetadata || StreamInfo.ResolvedStreamType == NetworkStreamType.VideoAndAudioAndMetadata)
         {
-            var metadataDescription = new RtpPacket(
+            var metadataDescription = new RtpChannelDescription(
                 Convert.ToInt32(StreamInfo.SessionRtpChannel),
                 Convert.ToInt32(StreamInfo.MetadataRtcpChannel),
                 StreamInfo.MetadataPayloadType, null, false, metadataHandler, frameHandler);

@@ -18,7 +18,7 @@ public abstract class RtspRtpStreamBase : IParser {
     protected SdpTrackParser SdpParser;
     protected Stream InputStream;
     protected Stream RtspStream;
-    protected List<RtpPacket> Packets;
+    protected List<RtpChannelDescription> Packets;
     protected Stream TransportStream;
     protected readonly Random Random = new Random(ThreadSafeRandom.GetRandom());
     protected readonly Dictionary<int, RtpSourceStatistics> Statistics = new Dictionary<int, RtpSourceStatistics>();
@@ -34,7 +34,7 @@ public abstract class RtspRtpStreamBase : IParser {
     protected bool IsSecure;
     protected bool IsInitialized;
     public abstract void InitializeParameters(ParserParameters parserParameters);
-    protected abstract byte[] BuildPayload(RtpPacket p0);
+    protected abstract byte[] BuildPayload(RtpChannelDescription p0);
     public abstract void RunAsync(CancellationToken p0);
     public virtual ParserType ParserType {
         get {
@@ -53,7 +53,7 @@ public abstract class RtspRtpStreamBase : IParser {
         // Differences are taken modulo 65536, so 0 follows 65535 across the 16-bit wrap.
         return (ushort)(a - b) == 1;
     }
-    protected bool IsSequenceUnique(RtpHeader a, RtpPacket b) {
+    protected bool IsSequenceUnique(RtspRtpHeader a, RtpChannelDescription b) {
         // Throws KeyNotFoundException if this payload type has no stored last sequence number yet.
         int d = b.LastSequenceNumbers[(int)a.PayloadType];
         // A direct successor of this payload type's own last number counts as not unique, and the
@@ -144,7 +144,7 @@ public abstract class RtspRtpStreamBase : IParser {
         int b = 0;
         int d = 0;
         double f;
-        foreach (RtpPacket p in Packets) {
+        foreach (RtpChannelDescription p in Packets) {
             RtpSourceStatistics s;
             if (!Statistics.TryGetValue(p.Ssrc, out s)) {
                 continue;
@@ -270,7 +270,7 @@ public abstract class RtspRtpStreamBase : IParser {
         RtcpDelay = (int)(f / 1.21828);
     }
 }
-public class RtpPacket {
+public class RtpChannelDescription {
     public Dictionary<int, int> LastSequenceNumbers = new Dictionary<int, int>();
     public uint? LastTimestamp;
     public long ReceiveTicks;
@@ -290,14 +290,14 @@ public class RtpPacket {
     }
     public ByteDataHandler Context;
     public Action<Basic.Data.ByteDataChunk> ChunkHandler;
-    public RtpPacket(RtpChannelConfig a) {
+    public RtpChannelDescription(RtpChannelConfig a) {
         Ssrc = a.RtpInterleavedPort;
         Channel = a.RtcpInterleavedPort;
         PayloadType = a.PayloadType;
         Payload = a.Prefix;
         Marker = a.PrefixOnlyAfterMarker;
     }
-    public RtpPacket(int a, int b, int d, byte[] f, bool m, ByteDataHandler p = null, Action<ByteDataChunk> s = null) {
+    public RtpChannelDescription(int a, int b, int d, byte[] f, bool m, ByteDataHandler p = null, Action<ByteDataChunk> s = null) {
         Ssrc = a;
         Channel = b;
         PayloadType = d;
@@ -307,7 +307,7 @@ public class RtpPacket {
         ChunkHandler = s;
     }
 }
-public class RtpHeader {
+public class RtspRtpHeader {
     public byte Version;
     public bool Padding;
     public bool Extension;

@@ -8,7 +8,9 @@ using System.Threading;
 [Obsolete("Следует пользоваться SingleParserV3", false)]
 public class SingleParserV22 : FrameParserBase
 {
-    public override ParserType GetParserType()
+    public override ParserType ParserType => GetParserType();
+
+    public ParserType GetParserType()
     {
         return ParserType.SingleParserV2;
     }

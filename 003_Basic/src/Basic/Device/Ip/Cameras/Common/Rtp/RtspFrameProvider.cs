@@ -28,7 +28,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
     {
         protected RtspStreamSettings client;
         protected RtspConnectionBase transport;
-        protected List<RtpPacket> rtpChannels;
+        protected List<RtpChannelDescription> rtpChannels;
         protected RtpParserSettings rtpParser;
         protected VideoStreamDecoder videoProcessor;
         protected AudioFrameDispatcher audioProcessor;
@@ -368,15 +368,15 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
         /// Control pair and metadata the Session pair.
         /// </summary>
         [NotNull]
-        protected virtual List<RtpPacket> BuildRtpChannels(
+        protected virtual List<RtpChannelDescription> BuildRtpChannels(
             [NotNull] SdpTrackParser infoL)
         {
-            List<RtpPacket> resultL = new List<RtpPacket>();
+            List<RtpChannelDescription> resultL = new List<RtpChannelDescription>();
 
             if (infoL.ResolvedStreamType == NetworkStreamType.VideoAndAudio || infoL.ResolvedStreamType == NetworkStreamType.VideoOnly
                 || infoL.ResolvedStreamType == NetworkStreamType.VideoAndAudioAndMetadata || infoL.ResolvedStreamType == NetworkStreamType.VideoAndMetadata)
             {
-                var videoL = new RtpPacket(
+                var videoL = new RtpChannelDescription(
                     int.Parse(infoL.VideoRtpChannel),
                     int.Parse(infoL.VideoRtcpChannel),
                     infoL.VideoPayloadType,
@@ -394,7 +394,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
             if (infoL.ResolvedStreamType == NetworkStreamType.VideoAndAudio || infoL.ResolvedStreamType == NetworkStreamType.AudioOnly
                 || infoL.ResolvedStreamType == NetworkStreamType.VideoAndAudioAndMetadata)
             {
-                var audioL = new RtpPacket(
+                var audioL = new RtpChannelDescription(
                     int.Parse(infoL.SetupRtpChannel),
                     int.Parse(infoL.SetupRtcpChannel),
                     infoL.AudioPayloadType,
@@ -413,7 +413,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
             // with video or audio.
             if (infoL.ResolvedStreamType == NetworkStreamType.AudioOutput)
             {
-                var soundOutputL = new RtpPacket(
+                var soundOutputL = new RtpChannelDescription(
                     int.Parse(infoL.ControlRtpChannel),
                     int.Parse(infoL.ControlRtcpChannel),
                     infoL.OutputAudioPayloadType,
@@ -430,7 +430,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
 
             if (infoL.ResolvedStreamType == NetworkStreamType.VideoAndMetadata || infoL.ResolvedStreamType == NetworkStreamType.VideoAndAudioAndMetadata)
             {
-                var metadataL = new RtpPacket(
+                var metadataL = new RtpChannelDescription(
                     int.Parse(infoL.SessionRtpChannel),
                     int.Parse(infoL.SessionRtcpChannel),
                     infoL.MetadataPayloadType,
@@ -460,9 +460,9 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
         /// metadata. If two tracks share a payload type, both go to the first match. A channel with
         /// no match keeps its previous Context but still gets the raw chunk handler.
         /// </summary>
-        protected virtual void ConfigureChannelHandlers([NotNull] IEnumerable<RtpPacket> paramsL, [NotNull] SdpTrackParser sdpL)
+        protected virtual void ConfigureChannelHandlers([NotNull] IEnumerable<RtpChannelDescription> paramsL, [NotNull] SdpTrackParser sdpL)
         {
-            foreach (RtpPacket r in paramsL)
+            foreach (RtpChannelDescription r in paramsL)
             {
                 if (r.PayloadType == sdpL.VideoPayloadType)
                 {
