@@ -208,4 +208,32 @@ public static class AddressParser
             return defaultValue;
         }
     }
+
+    /// <summary>
+    /// Joins a relative URL onto an absolute base URL (the SDP resolver's control URLs).
+    /// </summary>
+    public static string CombineUrl(string baseUrl, string relativeUrl)
+    {
+        if (!IsAbsoluteUrl(baseUrl))
+        {
+            throw new ArgumentException("Base url must be absolute.", "baseUrl");
+        }
+
+        if (IsAbsoluteUrl(relativeUrl))
+        {
+            throw new ArgumentException("Relative url must be Relative", "relativeUrl");
+        }
+
+        baseUrl = baseUrl.TrimEnd('/');
+        relativeUrl = relativeUrl.TrimStart('/');
+
+        return string.Format(@"{0}/{1}", baseUrl, relativeUrl);
+    }
+
+    public static bool IsAbsoluteUrl(string url)
+    {
+        var uri = new Uri(url, UriKind.RelativeOrAbsolute);
+
+        return uri.IsAbsoluteUri;
+    }
 }

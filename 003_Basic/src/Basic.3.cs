@@ -119,6 +119,14 @@ public sealed class RtspStreamSettings
 
     public int BufferSize { get; set; }
 
+    public string StreamOptions { get; set; }
+
+    public bool IsRtpStarted { get; set; } = true;
+
+    public bool KeepRequestUrl { get; set; }
+
+    public bool UseRtspTcp { get; set; }
+
     /// <summary>
     /// This constructor skips SetDefaults, so every property keeps its type default, including an
     /// empty timeout and a null audio encoding name.
@@ -151,7 +159,7 @@ public sealed class RtspStreamSettings
         HasMetadata = false;
         IsInterleaved = false;
         _encoding = string.Empty;
-        ProductName = QueryStringHelper.ProductName;
+        ProductName = UrlQueryBuilder.ProductName;
         IsAudioRequired = false;
         BitOrder = default(GBitOrder);
         // TCP-only is the default transport order unless a caller assigns ConnectionOrder.
@@ -220,9 +228,9 @@ public class H264SdpMediaParser : SdpTrackParser
         {
             var codecName = match.Groups["codecName"].Value;
 
-            // The comparison is against "264" exactly, ignoring case, so a codec name that differs
-            // from it is rejected and logged.
-            if (!StringMatcher.StringsAreEqualIgnoreCase(codecName, "264"))
+            // The codec name must contain "264" (e.g. "H264"), ignoring case; any other name is
+            // rejected and logged.
+            if (!StringMatcher.Contains(codecName, "264"))
             {
                 LogFacade.LogErrorMessage(string.Format("Wrong video format might be chosen. Expected H264, but device returned - {0}", codecName));
                 return false;
@@ -245,7 +253,7 @@ public class H264SdpMediaParser : SdpTrackParser
         string sps = "";
         string pps = "";
 
-        register = WorkerMethods.ExtractBetweenChars(
+        register = TextParser.ExtractBetweenChars(
             sdpMediaDescription,
             "sprop-parameter-sets",
             new[] { '=' },
@@ -274,8 +282,8 @@ public class H264SdpMediaParser : SdpTrackParser
         // track without them keeps whatever was set before.
         if (!String.IsNullOrEmpty(register))
         {
-            byte[] convertedSps = ConvertingHelper.DecodeBase64(sps);
-            byte[] convertedPps = ConvertingHelper.DecodeBase64(pps);
+            byte[] convertedSps = BitConverterHelper.DecodeBase64(sps);
+            byte[] convertedPps = BitConverterHelper.DecodeBase64(pps);
 
             ((H264VideoCodec)SetupState).ParameterSets = new H264ParameterSets(convertedSps, convertedPps);
         }

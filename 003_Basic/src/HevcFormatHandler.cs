@@ -40,13 +40,13 @@ public class HevcFormatHandler : SdpTrackParser
 		if (IsRtpStarted)
 		{
 			// Each value runs from '=' to the first '%', '?', space or ';'.
-			string ppsBase64Data = CodecParametersParser.ExtractBetweenChars(sdpVideoPart, "sprop-pps", new[] { '=' }, new[] { '%', '?', ' ', ';' });
-			string spsBase64Data = CodecParametersParser.ExtractBetweenChars(sdpVideoPart, "sprop-sps", new[] { '=' }, new[] { '%', '?', ' ', ';' });
-			string vpsBase64Data = CodecParametersParser.ExtractBetweenChars(sdpVideoPart, "sprop-vps", new[] { '=' }, new[] { '%', '?', ' ', ';' });
+			string ppsBase64Data = TextParser.ExtractBetweenChars(sdpVideoPart, "sprop-pps", new[] { '=' }, new[] { '%', '?', ' ', ';' });
+			string spsBase64Data = TextParser.ExtractBetweenChars(sdpVideoPart, "sprop-sps", new[] { '=' }, new[] { '%', '?', ' ', ';' });
+			string vpsBase64Data = TextParser.ExtractBetweenChars(sdpVideoPart, "sprop-vps", new[] { '=' }, new[] { '%', '?', ' ', ';' });
 
-			byte[] sps = StringHelper.DecodeBase64(spsBase64Data);
-			byte[] pps = StringHelper.DecodeBase64(ppsBase64Data);
-			byte[] vps = StringHelper.DecodeBase64(vpsBase64Data);
+			byte[] sps = BitConverterHelper.DecodeBase64(spsBase64Data);
+			byte[] pps = BitConverterHelper.DecodeBase64(ppsBase64Data);
+			byte[] vps = BitConverterHelper.DecodeBase64(vpsBase64Data);
 			((HevcVideoCodec)SetupState).ParameterSets = new HevcParameterSets(sps, pps, vps);
 		}
 

@@ -10,6 +10,7 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
 {
     private int receiveBufferOffset = 0;
     private bool probablyIFrame = false;
+    private double maxTrafficValueMB;
 
     public void RequestResync()
     {
@@ -21,8 +22,8 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
         RtpParserSettings rtpParameters = parameters as RtpParserSettings;
         if (rtpParameters != null)
         {
-            this.workerPars = rtpParameters.workerPars;
-            IsSecure = this.workerPars.useSecure;
+            SdpParser = rtpParameters.RtpParser;
+            IsSecure = SdpParser.IsSecure;
             TransportStream = rtpParameters.InputStream;
             InputStream = rtpParameters.RtcpStream;
             Packets = rtpParameters.Channels;
@@ -60,18 +61,18 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
         int cancelEchoRtpCount = 0;
         int extenstionError = 0;
         int headerSkipError = 0;
-        int totalSpeedPeriod = this.workerPars.totalSpeed == 0 ? 500 : this.workerPars.totalSpeed;
+        int totalSpeedPeriod = SdpParser.VideoBitrate == 0 ? 500 : SdpParser.VideoBitrate;
         maxTrafficValueMB = 0.05 * totalSpeedPeriod * 1024.0 / 8.0;
         RtcpDelay = 2500;
-        if (this.workerPars.trafficControlTimeOut != 0)
+        if (SdpParser.TimeoutSeconds != 0)
         {
-            KeepAliveDelay = this.workerPars.trafficControlTimeOut / 2 * 1000;
+            KeepAliveDelay = SdpParser.TimeoutSeconds / 2 * 1000;
         }
         else
         {
-            this.workerPars.useTrafficControl = false;
+            SdpParser.UseTrafficControl = false;
         }
-        RtcpEnabled = !this.workerPars.useKeepAliveSeconds;
+        RtcpEnabled = !SdpParser.SupportsGetParameter;
         int received = 0;
         int max = Packets.Max(x => Math.Max(x.Ssrc, x.Channel));
         receiveBufferOffset = Packets.Max(x => x.Payload != null ? x.Payload.Length : 0);
@@ -87,7 +88,7 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
             received += receiveBufferOffset;
             while (bufferOffset < received)
             {
-                if (this.workerPars.sendRtcpReports)
+                if (SdpParser.IsRtpStarted)
                 {
                     SendRtcpReports(InputStream);
                     SendKeepAlive();
@@ -148,7 +149,7 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
                                     contentPayload = Statistics[(int)channel];
                                 }
                                 int maxValue;
-                                if (this.workerPars.payloadBitrate.TryGetValue((int)packetHeader.PayloadType, out maxValue))
+                                if (SdpParser.PayloadClockRates.TryGetValue((int)packetHeader.PayloadType, out maxValue))
                                 {
                                     contentPayload.ProcessPacket(packetHeader.SequenceNumber, packetHeader.Timestamp, maxValue, true);
                                 }
@@ -158,7 +159,7 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
                                     if (item.Ssrc == channel)
                                     {
                                         bool isFirstPacket = false;
-                                        if (item.MediadPayload.ContainsKey((int)packetHeader.PayloadType))
+                                        if (item.LastSequenceNumbers.ContainsKey((int)packetHeader.PayloadType))
                                         {
                                             if (IsSequenceUnique(packetHeader, item))
                                             {
@@ -166,7 +167,7 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
                                                 {
                                                     item.Context(null, false, 0d);
                                                 }
-                                                string desc = string.Format("Нарушение последовательности в RTP, тип нагрузки {0}, предыдущее значение {1}, текущее значение {2}", packetHeader.PayloadType, item.MediadPayload[(int)packetHeader.PayloadType],
+                                                string desc = string.Format("Нарушение последовательности в RTP, тип нагрузки {0}, предыдущее значение {1}, текущее значение {2}", packetHeader.PayloadType, item.LastSequenceNumbers[(int)packetHeader.PayloadType],
                                                     packetHeader.SequenceNumber);
                                                 if (cancelEchoRtpCount < 1)
                                                 {
@@ -176,12 +177,12 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
                                                 }
                                                 rateLimitedLogger.ThrottledDebug("RtpSequenceFailure", desc, false);
                                             }
-                                            item.MediadPayload[(int)packetHeader.PayloadType] = (int)packetHeader.SequenceNumber;
+                                            item.LastSequenceNumbers[(int)packetHeader.PayloadType] = (int)packetHeader.SequenceNumber;
                                         }
                                         else
                                         {
                                             isFirstPacket = true;
-                                            item.MediadPayload.Add((int)packetHeader.PayloadType, (int)packetHeader.SequenceNumber);
+                                            item.LastSequenceNumbers.Add((int)packetHeader.PayloadType, (int)packetHeader.SequenceNumber);
                                         }
                                         if (item.PayloadType == packetHeader.PayloadType)
                                         {
@@ -251,17 +252,17 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
                                                 }
                                                 if (packetHeader.Marker && maxValue != 0)
                                                 {
-                                                    if (item.lastTimeStamp.HasValue)
+                                                    if (item.LastTimestamp.HasValue)
                                                     {
-                                                        long deltaTimeStamp = (long)packetHeader.Timestamp - (long)item.lastTimeStamp.Value;
+                                                        long deltaTimeStamp = (long)packetHeader.Timestamp - (long)item.LastTimestamp.Value;
                                                         item.ReceiveTicks += deltaTimeStamp;
                                                     }
-                                                    item.lastTimeStamp = packetHeader.Timestamp;
+                                                    item.LastTimestamp = packetHeader.Timestamp;
                                                 }
                                                 item.Context(content, packetHeader.Marker, (double)(item.ReceiveTicks * 1000L) / maxValue);
                                                 if (IsInitialized)
                                                 {
-                                                    logger.ProbablyIFrame(DateTime.UtcNow);
+                                                    logger.RegisterEvent(DateTime.UtcNow);
                                                 }
 
                                                 if (!probablyIFrame)

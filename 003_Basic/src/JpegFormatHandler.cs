@@ -20,7 +20,7 @@ public class JpegFormatHandler : SdpTrackParser
         {
             var codecName = match.Groups["codecName"].Value;
             if (!StringMatcher.
-                Matches(codecName, "jpeg"))
+                Contains(codecName, "jpeg"))
             {
                 LogFacade.
                     LogErrorMessage(string.

@@ -88,12 +88,12 @@ public class Mpeg4FormatHandler : SdpTrackParser
         {
             var codecName = match.Groups["codecName"].Value;
             if (StringMatcher.
-                Matches(codecName, "MP4V"))
+                Contains(codecName, "MP4V"))
             {
                 return true;
             }
             if (StringMatcher.
-                Matches(codecName, "mpeg4"))
+                Contains(codecName, "mpeg4"))
             {
                 return true;
             }
@@ -112,7 +112,7 @@ public class Mpeg4FormatHandler : SdpTrackParser
         {
             // The value runs from "=" up to the first separator among ';', '%', '.', ',', space or
             // tab.
-            var config = StringParseHelper.
+            var config = TextParser.
                 ExtractBetweenChars(format, "config", new[] { '=' }, new[] { ';', '%', '.', ',', ' ', '\t' });
 
             if (config == string.Empty)

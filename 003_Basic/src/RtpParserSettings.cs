@@ -91,7 +91,7 @@ public class RtpParserSettings : ParserParameters, IXmlSerializable
          // Parser state is fixed on restore: not started, secure and interleaved, whatever it was
          // when written.
          RtpParser.SetupState = vCodecPars;
-         RtpParser.IsStarted = false;
+         RtpParser.IsRtpStarted = false;
          RtpParser.IsSecure = true;
          RtpParser.IsInterleaved = true;
 
@@ -100,7 +100,7 @@ public class RtpParserSettings : ParserParameters, IXmlSerializable
          XmlSerializer intSerializer = new XmlSerializer(typeof(int));
          RtpParser.VideoPayloadType = (int)intSerializer.Deserialize(reader);
          RtpParser.AudioPayloadType = (int)intSerializer.Deserialize(reader);
-         RtpParser.DataPayloadType = (int)intSerializer.Deserialize(reader);
+         RtpParser.MetadataPayloadType = (int)intSerializer.Deserialize(reader);
      }
 
      public void WriteXml(System.Xml.XmlWriter writer)
@@ -118,7 +118,7 @@ public class RtpParserSettings : ParserParameters, IXmlSerializable
          XmlSerializer intSerializer = new XmlSerializer(typeof(int));
          intSerializer.Serialize(writer, RtpParser.VideoPayloadType);
          intSerializer.Serialize(writer, RtpParser.AudioPayloadType);
-         intSerializer.Serialize(writer, RtpParser.DataPayloadType); 
+         intSerializer.Serialize(writer, RtpParser.MetadataPayloadType); 
      }
     #endregion
 }

@@ -219,14 +219,14 @@ public abstract class RtspConnectionBase
 		MediaPath = settings.MediaPath;
 
 		IsNarrowBandwidth = settings.IsNarrowBandwidth;
-		UseInterleaved = settings.UseInterleaved;
+		UseInterleaved = settings.IsInterleaved;
 
 		StreamInfo = CreateRtspStreamInfo(ConnectionParams.VideoFormat);
 
 		StreamInfo.IsMetadataEnabled = false;
 
 		StreamInfo.SessionName = Host;
-		StreamInfo.Port = Port;
+		StreamInfo.StreamNumber = Port;
 		// The interleaved flag goes into IsIpv6Enabled, and the login and password go into
 		// ContentBase and AuthorizationHeader. The parser members are used under these names, and
 		// Configure below sees them as they are set here.
@@ -238,7 +238,7 @@ public abstract class RtspConnectionBase
 		StreamInfo.StreamOptions = settings.StreamOptions;
 		StreamInfo.IsRtpStarted = settings.IsRtpStarted;
 		StreamInfo.HasMetadata = settings.HasMetadata;
-		StreamInfo.RequestedStreamType = settings.RequestedStreamType;
+		StreamInfo.RequestedStreamType = settings.StreamType;
 
 		StreamInfo.StreamFlags = default(StateFlags);
 		StreamInfo.KeepRequestUrl = settings.KeepRequestUrl;
@@ -248,7 +248,7 @@ public abstract class RtspConnectionBase
 		StreamInfo.LastSdpResponse = string.Format("rtsp://{0}:{1}{2}", Host, Port, MediaPath);
 
 		// Runs last, so Configure sees every field set above.
-		StreamInfo.Configure(ConnectionParams);
+		StreamInfo.ApplySettings(ConnectionParams);
 	}
 
 	protected virtual SdpTrackParser CreateRtspStreamInfo(Gardalor.Config.VideoStreamFormats videoFormat)
@@ -257,7 +257,7 @@ public abstract class RtspConnectionBase
 		switch (videoFormat)
 		{
 			case	Gardalor.Config.VideoStreamFormats.H264:
-				parser = new H264SdpMediaParser(ConnectionParams.H264Parameters);
+				parser = new H264SdpMediaParser(ConnectionParams.UseNalUnitValidation);
 				break;
 
 			case	Gardalor.Config.VideoStreamFormats.Mpeg4:
@@ -473,7 +473,7 @@ public abstract class RtspConnectionBase
 
 	protected virtual bool ParseOptionsResponse(string response)
 	{
-		var statusString = StringExtractor.ExtractBetweenChars(response, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
+		var statusString = TextParser.ExtractBetweenChars(response, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
 
 		if (string.IsNullOrEmpty(statusString)) { return true; }
 
@@ -590,7 +590,7 @@ public abstract class RtspConnectionBase
 
     protected virtual bool ParseDescribeResponse(string response)
 	{
-		var statusString = StringExtractor.ExtractBetweenChars(response, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
+		var statusString = TextParser.ExtractBetweenChars(response, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
 
 		if (statusString == string.Empty) { return false; }
 
@@ -648,9 +648,9 @@ public abstract class RtspConnectionBase
 		// JitterBufferSize. With video, audio and metadata set up in that order this gives 0-1,
 		// 2-3 and 4-5, so changing the order of the SETUPs changes which channels each track gets.
 		var additional = string.Format("Transport: RTP/AVP/TCP;unicast;interleaved={0}-{1}\r\n", StreamInfo.JitterBufferSize++, StreamInfo.JitterBufferSize++);
-		if (ConnectionParams.BlockSize != 0)
+		if (ConnectionParams.BufferSize != 0)
 		{
-			additional += string.Format("Blocksize: {0}\r\n", ConnectionParams.BlockSize);
+			additional += string.Format("Blocksize: {0}\r\n", ConnectionParams.BufferSize);
 		}
 
 		return BuildSetupRequest(endpoint, additional);
@@ -790,9 +790,9 @@ public abstract class RtspConnectionBase
         // clock range.
         string dateTimeFormat = "npt=0.000-";
 
-        if (!string.IsNullOrEmpty(ConnectionParams.PlaybackStartTime))
+        if (!string.IsNullOrEmpty(ConnectionParams.Range))
         {
-            dateTimeFormat = string.Format("clock={0}", ConnectionParams.PlaybackStartTime);
+            dateTimeFormat = string.Format("clock={0}", ConnectionParams.Range);
         }
 
 		var request = string.Format("PLAY {0} RTSP/1.0\r\n", StreamInfo.LastSdpResponse)
@@ -930,7 +930,7 @@ public abstract class RtspConnectionBase
 	{
 		if (!ParseSetupAudioOutputResponse(response)) { return false; }
 
-		return StreamInfo.ParseAudioOutputSetupResponse(response, false);
+		return StreamInfo.ParseControlTransport(response, false);
 	}
 
 	private bool ProcessSetupMetadataResponse(string response)
@@ -966,8 +966,8 @@ public abstract class RtspConnectionBase
 			StreamInfo.ResolvedStreamType == NetworkStreamType.VideoAndMetadata)
         {
             var videoDescription = new RtpChannelDescription(
-                Convert.ToInt32(StreamInfo.VideoRtpChannel),
-                Convert.ToInt32(StreamInfo.VideoRtcpChannel),
+                Convert.ToInt32(StreamInfo.RtpChannel),
+                Convert.ToInt32(StreamInfo.RtcpChannel),
                 StreamInfo.VideoPayloadType, null, false, videoHandler, frameHandler);
 
             channelDescriptions.Add(videoDescription);
@@ -989,7 +989,7 @@ public abstract class RtspConnectionBase
         {
             var metadataDescription = new RtpChannelDescription(
                 Convert.ToInt32(StreamInfo.SessionRtpChannel),
-                Convert.ToInt32(StreamInfo.MetadataRtcpChannel),
+                Convert.ToInt32(StreamInfo.SessionRtcpChannel),
                 StreamInfo.MetadataPayloadType, null, false, metadataHandler, frameHandler);
 
             channelDescriptions.Add(metadataDescription);
@@ -1150,7 +1150,7 @@ public abstract class RtspConnectionBase
 
 	protected bool IsStatusOk(string response)
 	{
-		var statusString = StringExtractor.ExtractBetweenChars(response, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
+		var statusString = TextParser.ExtractBetweenChars(response, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
 		// A reply with no status code counts as a failure and is logged.
 		var result = statusString != string.Empty && Convert.ToInt32(statusString) == 200;
 

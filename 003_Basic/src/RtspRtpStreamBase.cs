@@ -101,10 +101,10 @@ public abstract class RtspRtpStreamBase : IParser {
             } else {
                 // Over an HTTP tunnel the RTSP request is base64-encoded and sent on a new POST
                 // connection, and its length is the base64 length.
-                b = Base64Converter.ToBase64Ascii(b);
+                b = BitConverterHelper.ToBase64Ascii(b);
                 string i = RtspHttpTunnelClient.BuildPostRequest(Authentication, SdpParser, Encoding.ASCII.GetBytes(b).Length);
                 using (TcpClient d = TcpClientFactory.CreateTcpClient(false, IsSecure)) {
-                    d.Connect(SdpParser.SessionName, SdpParser.Port);
+                    d.Connect(SdpParser.SessionName, SdpParser.StreamNumber);
                     NetworkStream f = d.GetStream();
                     byte[] g = Encoding.ASCII.GetBytes(i);
                     f.Write(g, 0, g.Length);

@@ -71,7 +71,7 @@ public class RtspTcpSession : RtspConnectionBase
             tcpClient = clientFactory.CreateTcpClient(IsNarrowBandwidth, UseInterleaved);
             // With UseChannelIdAsHost the channel id is handed to Connect in place of the host
             // name.
-            string hName = ConnectionParams.UseChannelIdAsHost ? ConnectionParams.ChannelId.ToString() : Host;
+            string hName = ConnectionParams.PushDeviceChannel ? ConnectionParams.ChannelId.ToString() : Host;
             tcpClient.Connect(hName, Port);
             return true;
         }

@@ -120,7 +120,7 @@ public abstract class SdpTrackParser
 	public int OutputAudioPayloadType = -1;
 	public int MetadataPayloadType = -1;
 
-	public string ServerName = QueryStringHelper.ProductName;
+	public string ServerName = UrlQueryBuilder.ProductName;
 
 	public int TimeoutSeconds = DefaultTimeoutSeconds;
 
@@ -151,6 +151,11 @@ public abstract class SdpTrackParser
 	public bool IsMetadataEnabled;
 
 	public bool IsRtpStarted = true;
+
+	public bool KeepRequestUrl;
+	public bool SupportsGetParameter;
+	public bool UseTrafficControl;
+	public string StreamOptions;
 
 	public bool IsPlaying;
 	public bool HasMetadata;
@@ -207,9 +212,9 @@ public abstract class SdpTrackParser
 	}
 	public void ApplySettings(RtspStreamSettings settings)
 	{
-		TimeoutSeconds = settings.TimeoutSeconds;
-		CodecName = settings.CodecName;
-		ServerName = settings.ServerName;
+		TimeoutSeconds = settings.Timeout;
+		CodecName = settings.AudioEncodingName;
+		ServerName = settings.ProductName;
 		UseRtspTcp = settings.UseRtspTcp;
 		TimeoutOverride = settings.TimeoutOverride;
 		IsInterleaved = settings.IsInterleaved;

@@ -6,11 +6,15 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Basic.Device.MediaStreaming.Codecs;
 using Basic.Parsing.TransportLevel.Pattern;
+using Basic.Protocols.RtspRtp.Rtsp;
+using Gardalor;
 using Xunit;
 
 namespace Backend.Tests
 {
+    [Collection("LogFacade.LogManager")] // the SDP parser logs through the host's log manager
     public class Basic4Tests
     {
         private static readonly byte[] Jpeg1 = { 0xFF, 0xD8, 1, 2, 3, 0x0D, 0x0A, 4, 0xFF, 0xD9 };
@@ -94,5 +98,39 @@ namespace Backend.Tests
             var second = parser.ReadChunk(CancellationToken.None);
             Assert.Equal(Jpeg2, second.Buffer.Skip(second.BeginOffset).Take(second.Length).ToArray());
         }
-    }
+    
+        [Fact]
+        public void CamerasDescribeAndSetupAnswersGiveTheTracksCodecsAndInterleavedChannels()
+        {
+            const string describe =
+                "RTSP/1.0 200 OK\r\nCSeq: 2\r\nContent-Base: rtsp://127.0.0.1:554/stream1/\r\nContent-Type: application/sdp\r\n\r\n" +
+                "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\n" +
+                "m=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
+                "a=fmtp:96 packetization-mode=1;profile-level-id=42001f;sprop-parameter-sets=Z0IAH5WoFAFuQA==,aM48gA==\r\n" +
+                "a=control:trackID=1\r\n" +
+                "m=audio 0 RTP/AVP 8\r\na=rtpmap:8 PCMA/8000\r\na=control:trackID=2\r\n";
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "basic4-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            var parser = new H264SdpMediaParser(false)
+            {
+                RequestedStreamType = NetworkStreamType.VideoAndAudio,
+                LastSdpResponse = "rtsp://127.0.0.1:554/stream1"
+            };
+
+            Assert.True(parser.ConfigureStreams(describe, true));
+            Assert.Equal(NetworkStreamType.VideoAndAudio, parser.ResolvedStreamType);
+            Assert.Equal("rtsp://127.0.0.1:554/stream1/", parser.LastSdpResponse);
+            Assert.Equal(96, parser.VideoPayloadType);
+            Assert.Equal(90000, parser.PayloadClockRates[96]);
+            Assert.Equal("trackID=1", parser.TrackId);
+            Assert.Equal(Convert.FromBase64String("Z0IAH5WoFAFuQA=="), ((H264VideoCodec)parser.SetupState).ParameterSets.Sps);
+            Assert.Equal(8, parser.AudioPayloadType);
+            Assert.IsType<G711ACodec>(parser.AudioCodec);
+
+            Assert.True(parser.ParseSetupResponse("RTSP/1.0 200 OK\r\nCSeq: 3\r\nSession: 66334873;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n", false));
+            Assert.Equal("66334873", parser.SessionId);
+            Assert.Equal("0", parser.RtpChannel);
+            Assert.Equal("1", parser.RtcpChannel);
+            Assert.False(parser.ParseSetupResponse("RTSP/1.0 200 OK\r\nCSeq: 4\r\nTransport: RTP/AVP/TCP;unicast;interleaved=2-3\r\n\r\n", false));
+        }
+}
 }

@@ -37,5 +37,6 @@ namespace Gardalor.IpDevices.NetworkPorts
     public enum NetworkPortType
     {
         Tcp = 1,
+        Main = 1,
     }
 }
