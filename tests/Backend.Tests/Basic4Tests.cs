@@ -132,5 +132,24 @@ namespace Backend.Tests
             Assert.Equal("1", parser.RtcpChannel);
             Assert.False(parser.ParseSetupResponse("RTSP/1.0 200 OK\r\nCSeq: 4\r\nTransport: RTP/AVP/TCP;unicast;interleaved=2-3\r\n\r\n", false));
         }
+
+        [Fact]
+        public void H264NalParserDropsMalformedNalUnitsAndKeepsAnSpsUntilAPpsNamesIt()
+        {
+            byte[] start = H264FrameBuilder.StartCode;
+            byte[] sps = { 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0 };
+            byte[] pps = { 0x68, 0xCE, 0x38, 0x80 };
+            byte[] forbidden = { 0xE7, 0x42, 0x00, 0x1F };  // forbidden_zero_bit set
+            byte[] idr = { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF };
+            byte[] stream = start.Concat(sps).Concat(start).Concat(forbidden).Concat(start).Concat(pps).Concat(start).Concat(idr).ToArray();
+
+            using (var memory = new Gardalor.BytesMemoryManager(1 << 20, 4096))
+            {
+                var parser = new H264NalParser(memory);
+                parser.ProcessNalUnit(stream, 0, stream.Length);
+                var key = Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(parser.GetNextFrame());
+                Assert.Equal(start.Concat(sps).Concat(start).Concat(pps).ToArray(), key.SpecInitData);
+            }
+        }
 }
 }
