@@ -74,15 +74,15 @@ internal class HevcPacketException : Exception {
     {
     }
 }
-internal class HevcNaluParser : ByteSequenceSplitter {
+internal class HevcNaluParser : BufferSplitterBase {
     public HevcNaluParser() : base(65536U, 3, ByteSearchHelper.IndexOfUInt24, false)
     {
     }
-    protected override int ClassifyByte(int value)
+    protected override int MapByte(int value)
     {
         return (int)NaluHeaderDecoder.GetNaluType(value);
     }
-    protected override bool IsKeyFrame(int type)
+    protected override bool IsSignificant(int type)
     {
         return HevcNaluTypeExtensions.IsKeyFrameType((HevcNaluType)type);
     }

@@ -83,7 +83,7 @@ internal class SliceHeaderParser {
         int length,
         Dictionary<int, ParameterSetBase> ppsMap,
         Dictionary<int, ParameterSetBase> spsMap,
-        IParserLog log)
+        RateLimitedLogger log)
     {
         BitstreamContext context = new BitstreamContext();
         BitReader reader = new BitReader(data, offset + 2, length, context) {
@@ -100,13 +100,13 @@ internal class SliceHeaderParser {
         }
         ParameterSetBase ppsEntry;
         if (!ppsMap.TryGetValue(header.PpsId, out ppsEntry)) {
-            log.LogError("PPS Error", "PPS id in frame incorrect. Taking first PPS from map", false);
+            log.ThrottledError("PPS Error", "PPS id in frame incorrect. Taking first PPS from map", false);
             ppsEntry = ppsMap.First().Value;
         }
         PictureParameterSet pps = (PictureParameterSet)ppsEntry;
         ParameterSetBase spsEntry;
         if (!spsMap.TryGetValue(pps.SpsId, out spsEntry)) {
-            log.LogError("SPS Error", "SPS id in frame incorrect. Taking first SPS from map", false);
+            log.ThrottledError("SPS Error", "SPS id in frame incorrect. Taking first SPS from map", false);
             spsEntry = spsMap.First().Value;
         }
         SequenceParameterSet sps = (SequenceParameterSet)spsEntry;
