@@ -51,7 +51,7 @@ public class AviFile : IDisposable, ArchiveReadSession
     /// </summary>
     static AviFile()
     {
-        NativeAvi.Initialize();
+        NativeAvi.AvpInitialize();
     }
 
     /// <summary>
@@ -71,7 +71,7 @@ public class AviFile : IDisposable, ArchiveReadSession
     private void ReadFileInfo()
     {
         AviFileInfo info;
-        if ((Status)NativeAvi.GetFileInfo(_handle, out info) != Status.Success)
+        if ((Status)NativeAvi.AvpGetFileInfo(_handle, out info) != Status.Success)
             throw new OpenFileFailedException();
 
         Duration = info.Duration;
@@ -89,10 +89,10 @@ public class AviFile : IDisposable, ArchiveReadSession
         int iDataLength;
         double iTimeMs;
         // Only EndOfFile stops reading here.
-        if (NativeAvi.ReadFrame(_handle, out iFrameData, out iDataLength, out iTimeMs) == Status.EndOfFile)
+        if (NativeAvi.AvpReadNextVideoFrame(_handle, out iFrameData, out iDataLength, out iTimeMs) == Status.EndOfFile)
             return ReadFrameStatus.EndOfFile;
 
-        _buffer.Write(iFrameData, iDataLength);
+        _buffer.Append(iFrameData, iDataLength);
 
 
         _frame.Chunk = _buffer.GetChunk();
@@ -103,10 +103,10 @@ public class AviFile : IDisposable, ArchiveReadSession
         return ReadFrameStatus.Success;
     }
 
-    public void Seek(TimeSpan position)
+    public void SkipContent(TimeSpan position)
     {
         var ms = position.TotalMilliseconds;
-        var status = NativeAvi.Seek(_handle, ms);
+        var status = NativeAvi.AvpSeekNearestKeyframe(_handle, ms);
 
         if (status == Status.WrongSearhTime)
             throw new WrongSearchTimeException();
@@ -124,7 +124,7 @@ public class AviFile : IDisposable, ArchiveReadSession
             throw new ArgumentNullException("filename");
 
         IntPtr ptrOnFile;
-        if ((Status)NativeAvi.OpenFile(filename, out ptrOnFile) != Status.Success)
+        if ((Status)NativeAvi.AvpOpen(filename, out ptrOnFile) != Status.Success)
             throw new OpenFileFailedException();
 
         return new AviFile(ptrOnFile);
@@ -147,7 +147,7 @@ public class AviFile : IDisposable, ArchiveReadSession
         IntPtr nalPtr;
         // Adding the offset makes the reader see only the slice. On failure the pin is released
         // before throwing, so nothing stays pinned.
-        if ((Status)NativeAvi.OpenMemory(gcHandle.AddrOfPinnedObject() + offset, length, out nalPtr) != Status.Success)
+        if ((Status)NativeAvi.AvpOpenMemory(gcHandle.AddrOfPinnedObject() + offset, length, out nalPtr) != Status.Success)
         {
             gcHandle.Free();
             throw new OpenFileFailedException();
@@ -163,7 +163,7 @@ public class AviFile : IDisposable, ArchiveReadSession
         // Clearing the fields makes repeated calls do nothing.
         if (_handle != IntPtr.Zero)
         {
-            NativeAvi.CloseFile(_handle);
+            NativeAvi.AvpClose(_handle);
             _handle = IntPtr.Zero;
         }
 

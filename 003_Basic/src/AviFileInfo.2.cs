@@ -1,4 +1,5 @@
 public struct AviFileInfo {
 	public int FrameCount;
 	public double Duration;
+	public int CodecId;
 }

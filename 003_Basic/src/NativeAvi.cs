@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Basic.Parsing.ContentLevel;
+using AviParser = Basic.Parsing.ContentLevel.AviParser;
 
 // ReSharper disable once CheckNamespace
 internal static class NativeAvi
