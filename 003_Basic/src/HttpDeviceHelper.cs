@@ -130,7 +130,7 @@ public static class HttpDeviceHelper
     public static HttpWebRequest CreateGetRequest(string fullUrl, int readWriteTimeout = 15000,
        bool isUserUri=false)
     {
-        var httpWebRequest = (HttpWebRequest) WebRequestFactory.CreateGetRequest(new HttpRequestParameters(fullUrl, isUserUri));
+        var httpWebRequest = (HttpWebRequest) WebRequestFactory.CreateGetRequest(new RequestSettings(fullUrl, isUserUri));
         httpWebRequest.Method = "GET";
         // KeepAlive is off, so each call opens a fresh connection and no state is shared on the
         // device between calls.
@@ -138,7 +138,7 @@ public static class HttpDeviceHelper
         httpWebRequest.Accept = "*/*";
         // The proxy is removed only when the global flag is set. Otherwise the system default
         // proxy applies.
-        if(QueryStringHelper.DoNotUseProxy)
+        if(UrlQueryBuilder.DoNotUseProxy)
             httpWebRequest.Proxy = null;
         // The same value limits both the wait for the response and each read and write on the
         // stream. The default of 15000 means 15 seconds for each.
@@ -265,7 +265,7 @@ public static class HttpDeviceHelper
         // exactly that many bytes, or the request fails.
         rq.ContentLength = postData.Length;
         rq.ContentType = contentType;
-        if (QueryStringHelper.DoNotUseProxy)
+        if (UrlQueryBuilder.DoNotUseProxy)
             rq.Proxy = null;
         // POST and PUT use a fixed 30-second limit, which callers cannot change, unlike the GET
         // timeout.
@@ -421,7 +421,7 @@ public static class HttpDeviceHelper
         rq.Accept = "*/*";
         rq.ContentLength = postDataBytes.Length;
         rq.ContentType = contentType;
-        if (QueryStringHelper.DoNotUseProxy)
+        if (UrlQueryBuilder.DoNotUseProxy)
             rq.Proxy = null;
         rq.Timeout = 30000;
         rq.ReadWriteTimeout = 30000;
@@ -1269,7 +1269,7 @@ public static class HttpDeviceHelper
             rq.Accept = "*/*";
             rq.ContentLength = postDataBytes.Length;
             rq.ContentType = "application/x-www-form-urlencoded";
-            if (QueryStringHelper.DoNotUseProxy)
+            if (UrlQueryBuilder.DoNotUseProxy)
                 rq.Proxy = null;
             rq.Timeout = 30000;
             rq.ReadWriteTimeout = 30000;
@@ -1378,13 +1378,13 @@ public static class HttpDeviceHelper
         try
         {
             var postDataBytes = encoding.GetBytes(postData);
-            var rq = (HttpWebRequest)WebRequestFactory.CreatePostRequest(new HttpRequestParameters(fullUrl, isUserService));
+            var rq = (HttpWebRequest)WebRequestFactory.CreatePostRequest(new RequestSettings(fullUrl, isUserService));
             rq.Method = "POST";
             rq.KeepAlive = false;
             rq.Accept = "*/*";
             rq.ContentLength = postDataBytes.Length;
             rq.ContentType = "application/x-www-form-urlencoded";
-            // This helper always bypasses the proxy, whatever QueryStringHelper.DoNotUseProxy
+            // This helper always bypasses the proxy, whatever UrlQueryBuilder.DoNotUseProxy
             // says.
             rq.Proxy = null;
             rq.Timeout = 30000;
@@ -1428,12 +1428,12 @@ public static class HttpDeviceHelper
         // null is returned.
         headers = new Dictionary<string, string>();
         var postDataBytes = encoding.GetBytes(postData);
-        var rq = (HttpWebRequest)WebRequestFactory.CreatePostRequest(new HttpRequestParameters(fullUrl, isUserService));
+        var rq = (HttpWebRequest)WebRequestFactory.CreatePostRequest(new RequestSettings(fullUrl, isUserService));
         rq.Method = "POST";
         rq.KeepAlive = false;
         rq.Accept = "*/*";
         rq.ContentLength = postDataBytes.Length;
-        rq.UserAgent = QueryStringHelper.ProductName;
+        rq.UserAgent = UrlQueryBuilder.ProductName;
         rq.ContentType = "application/x-www-form-urlencoded";
         if (cookie != null)
             rq.Headers.Add(HttpRequestHeader.Cookie, cookie);
@@ -1479,7 +1479,7 @@ public static class HttpDeviceHelper
     {
         headers = new Dictionary<string, string>();
         var rq = CreateGetRequest(fullUrl, 15000, isUserUri);
-        rq.UserAgent = QueryStringHelper.ProductName;
+        rq.UserAgent = UrlQueryBuilder.ProductName;
         // Asks for mutual authentication when the scheme supports it. It does not require it.
         rq.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
         if (credential != null)

@@ -27,5 +27,10 @@ public static class UrlQueryBuilder
     }
     public static string ProductName = "Macroscop";
 
+    /// <summary>
+    /// When set, the device HTTP helpers send their requests without the system proxy.
+    /// </summary>
+    public static bool DoNotUseProxy;
+
     public static readonly byte[] HeaderTerminator = new byte[] { 0x0D, 0x0A, 0x0D, 0x0A };
 }

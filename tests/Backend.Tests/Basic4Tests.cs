@@ -197,5 +197,54 @@ namespace Backend.Tests
                 Assert.Throws<Basic.Parsing.ContentLevel.AviParser.Exceptions.WrongSearchTimeException>(() => avi.SkipContent(TimeSpan.FromSeconds(10)));
             }
         }
+
+        [Fact]
+        public void DeviceFormPostIsAnsweredAfterTheBasicChallengeAndAWrongPasswordIsUnauthorized()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var listener = new HttpListener { AuthenticationSchemes = AuthenticationSchemes.Basic };
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (listener.IsListening)
+                    {
+                        var context = listener.GetContext();
+                        var identity = (HttpListenerBasicIdentity)context.User.Identity;
+                        if (identity.Name == "admin" && identity.Password == "secret")
+                        {
+                            string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                            byte[] bytes = Encoding.ASCII.GetBytes("set " + body + "\r\nok\r\n");
+                            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        }
+                        else
+                        {
+                            context.Response.StatusCode = 401;
+                            context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"cam\"");
+                        }
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                    // The listener was stopped.
+                }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                string url = "http://127.0.0.1:" + port + "/cgi-bin/set.cgi";
+                Assert.Equal("set brightness=50|ok|", HttpDeviceHelper.PostFormText(new NetworkCredential("admin", "secret"), url, "brightness=50", Encoding.ASCII, true).Replace("\r\n", "|"));
+                Assert.Throws<Gardalor.IpDevices.Exceptions.UnauthorizedException>(() => HttpDeviceHelper.PostFormText(new NetworkCredential("admin", "wrong"), url, "brightness=50", Encoding.ASCII));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
 }
 }
