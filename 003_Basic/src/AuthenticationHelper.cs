@@ -92,9 +92,7 @@ public static class AuthenticationHelper
 
         var authorization = string.Format("username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\",", userName, realm, nonce, uri);
         authorization += string.Format(" algorithm=MD5, response=\"{0}\",", response);
-        // nc is formatted uppercase here but lowercase in the hash; the two agree only for counts
-        // whose hex digits are all numeric.
-        authorization += string.Format(" qop={0}, nc={1:X8}, cnonce=\"{2}\"", qop, nonceCount, clientNonce);
+        authorization += string.Format(" qop={0}, nc={1}, cnonce=\"{2}\"", qop, nonceCountText, clientNonce);
 
         if (!string.IsNullOrEmpty(opaque))
         {

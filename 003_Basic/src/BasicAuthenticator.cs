@@ -19,7 +19,7 @@ public class BasicAuthenticator : IStringProcessor
 	{
 		// The header is rebuilt on every call from the current credential; the method argument is
 		// not used.
-		return "Basic " + AuthenticationHelper.CreateBasicAuthValue(Credential.UserName, Credential.Password);
+		return "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Credential.UserName, Credential.Password);
 	}
 
 	/// <summary>

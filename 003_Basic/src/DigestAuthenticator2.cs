@@ -70,7 +70,7 @@ public class DigestAuthenticator2 : IStringProcessor
 			var cnonce = ClientNonce;
 			var dataQop = Qop;
 
-			authString = AuthenticationHelper.BuildQopDigestAuthorization(userName, password, realm, nonce, clientNonce, cnonce, dataQop, method, RequestUri, RequestUri);
+			authString = AuthenticationHelper.BuildDigestAuthorizationWithQop(userName, password, realm, nonce, clientNonce, cnonce, dataQop, method, RequestUri, RequestUri);
 		}
 
 		return "Digest " + authString;

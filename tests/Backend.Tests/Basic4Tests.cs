@@ -246,5 +246,27 @@ namespace Backend.Tests
                 listener.Stop();
             }
         }
+
+        private static string Md5(string text)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                return string.Concat(md5.ComputeHash(Encoding.ASCII.GetBytes(text)).Select(b => b.ToString("x2")));
+        }
+
+        [Fact]
+        public void AuthenticationParserAnswersTheChallengeWithDigestBeforeBasicAndRefusesAuthInt()
+        {
+            var parser = new AuthenticationParser(new NetworkCredential("admin", "secret"), "/cgi-bin/x");
+
+            var digest = Assert.IsType<DigestAuthenticator2>(parser.GetAuthenticationProvider("Digest realm=\"cam\", nonce=\"abc123\", qop=\"auth\", Basic realm=\"cam\""));
+            string header = digest.Process("GET");
+            string expected = Md5(Md5("admin:cam:secret") + ":abc123:00000001:" + digest.ClientNonce + ":auth:" + Md5("GET:/cgi-bin/x"));
+            Assert.StartsWith("Digest username=\"admin\", realm=\"cam\", nonce=\"abc123\", uri=\"/cgi-bin/x\"", header);
+            Assert.Contains("response=\"" + expected + "\"", header);
+            Assert.Contains("nc=00000001", header);
+
+            Assert.Equal("Basic YWRtaW46c2VjcmV0", parser.GetAuthenticationProvider("Basic realm=\"cam\"").Process("GET"));
+            Assert.Throws<Basic.Exceptions.UnsupportedException>(() => parser.GetAuthenticationProvider("Digest realm=\"cam\", nonce=\"abc123\", qop=\"auth-int\""));
+        }
 }
 }
