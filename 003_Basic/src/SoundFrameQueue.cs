@@ -68,7 +68,7 @@ public class SoundFrameQueue
 			List<byte[]> chunks = new List<byte[]>();
 
 			ByteDataChunk data
-				= splitter.ProcessData(
+				= splitter.Add(
 				frame.UndecodedRefData.Buffer,
 				frame.UndecodedRefData.Offset,
 				frame.UndecodedRefData.Length);

@@ -268,5 +268,24 @@ namespace Backend.Tests
             Assert.Equal("Basic YWRtaW46c2VjcmV0", parser.GetAuthenticationProvider("Basic realm=\"cam\"").Process("GET"));
             Assert.Throws<Basic.Exceptions.UnsupportedException>(() => parser.GetAuthenticationProvider("Digest realm=\"cam\", nonce=\"abc123\", qop=\"auth-int\""));
         }
+
+        [Fact]
+        public void SoundFrameQueueCutsFramesIntoEqualPiecesAndKeepsTheRestForTheNextFrame()
+        {
+            byte[] sound = Enumerable.Range(0, 400).Select(i => (byte)i).ToArray();
+#pragma warning disable 618
+            var queue = new SoundFrameQueue(160, 50);
+#pragma warning restore 618
+            using (var memory = new Gardalor.BytesMemoryManager(1 << 20, 4096))
+            {
+                queue.AddSoundFrame(new Gardalor.Frames.Sound.RawAACFrame(memory.CreateReferencedBytesFrom(sound, 0, 300), Gardalor.Frames.Sound.AACProfile.LC, 8000, 16, 1, 0));
+                Assert.Equal(sound.Take(160).ToArray(), queue.NextChunk());
+                Assert.Null(queue.NextChunk());
+
+                queue.AddSoundFrame(new Gardalor.Frames.Sound.RawAACFrame(memory.CreateReferencedBytesFrom(sound, 300, 100), Gardalor.Frames.Sound.AACProfile.LC, 8000, 16, 1, 0));
+                Assert.Equal(sound.Skip(160).Take(160).ToArray(), queue.NextChunk());
+                Assert.Null(queue.NextChunk());
+            }
+        }
 }
 }
