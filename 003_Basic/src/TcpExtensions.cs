@@ -42,7 +42,7 @@ public static class TcpExtensions
             while (bytesRead + 1 > buffer.Length)
                 System.Array.Resize(ref buffer, buffer.Length * 2);
 
-            var index = ArrayUtils.IndexOf(buffer, UrlQueryBuilder.HeaderTerminator, 0, bytesRead);
+            var index = ByteSearch.IndexOf(buffer, UrlQueryBuilder.HeaderTerminator, 0, bytesRead);
             if (index > 0)
                 return System.Text.Encoding.UTF8.GetString(buffer, 0, index);
         }
