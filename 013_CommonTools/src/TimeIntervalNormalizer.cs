@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Gardalor.Action_;
 using Localization;
+using Strings = Localization.Strings;
 using System;
 
 /// <summary>

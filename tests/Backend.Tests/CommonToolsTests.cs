@@ -205,5 +205,24 @@ namespace Backend.Tests
             Assert.Equal(secondary.Store.GetTimestamp(), primary.Store.GetTimestamp());
             Assert.DoesNotContain(log.Lines, l => l.StartsWith("ERROR"));
         }
-    }
+    
+        [Fact]
+        public void ReportIntervalsAreCutAtMidnightMergedWhereTheyOverlapAndSorted()
+        {
+            DateTime day = DateTime.MinValue;
+            var intervals = new List<TimeInterval>
+            {
+                new TimeInterval(day.AddHours(22), day.AddHours(2)),
+                new TimeInterval(day.AddHours(10.5), day.AddHours(12)),
+                new TimeInterval(day.AddHours(1), day.AddHours(3)),
+                new TimeInterval(day.AddHours(10), day.AddHours(11)),
+            };
+
+            var normalized = new TimeIntervalNormalizer(intervals).GetNormalizedIntervals();
+
+            Assert.Equal(new[] { "00:00-03:00", "10:00-12:00", "22:00-24:00" },
+                normalized.Select(i => i.TimeFrom.ToString("HH:mm") + "-" + (i.TimeTo == day.AddDays(1) ? "24:00" : i.TimeTo.ToString("HH:mm"))).ToArray());
+            Assert.Equal(4, intervals.Count);
+        }
+}
 }
