@@ -7,4 +7,10 @@ public static partial class StringMatcher
     {
         return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
     }
+
+    /// <summary>Whether source begins with value, ignoring case (as Contains does).</summary>
+    public static bool StartsWith(string source, string value)
+    {
+        return source.StartsWith(value, StringComparison.OrdinalIgnoreCase);
+    }
 }

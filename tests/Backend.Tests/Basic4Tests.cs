@@ -287,5 +287,14 @@ namespace Backend.Tests
                 Assert.Null(queue.NextChunk());
             }
         }
+
+        [Fact]
+        public void MotionStateIsReadFromTheCamerasEventText()
+        {
+            Assert.True(MotionStateParser.IsLaneBusy("motion: <SimpleItem Name=\"IsMotion\" Value=\"true\"/>"));
+            Assert.False(MotionStateParser.IsLaneBusy("Motion <SimpleItem Name=\"State\" Value=\"0\"/>"));
+            Assert.Null(MotionStateParser.IsLaneBusy("Tamper <SimpleItem Name=\"State\" Value=\"1\"/>"));
+            Assert.Null(MotionStateParser.IsLaneBusy("Motion <SimpleItem Name=\"State\" Value=\"maybe\"/>"));
+        }
 }
 }
