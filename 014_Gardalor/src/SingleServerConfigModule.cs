@@ -2,6 +2,7 @@ public class SingleServerConfigModule : RegistrationModule
 {
 	public override void RegisterModules(ModuleRegistry builder, ExecutionContext context)
 	{
+		builder.Register<AppBootstrapper>();
 	    builder.Register<CacheModule>();
 		builder.Register<LoggingModule>();
 		builder.Register<ChannelModule>();

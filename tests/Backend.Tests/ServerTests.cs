@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 
 namespace Backend.Tests
@@ -178,6 +179,42 @@ namespace Backend.Tests
                     if (Array.IndexOf(before, d) < 0)
                         System.IO.Directory.Delete(d, true);
             }
+        }
+        // The server's channel reservation (ServiceModule binds IServerReserving to ReservingService; ServerHost takes it
+        // under both): the reserved channels fill the tracker, at most the given number of channels reserve at once,
+        // and the disabled ones are counted anew from the list.
+        [Fact]
+        public void ReservationKeepsToTheCapAndRecountsDisabledChannels()
+        {
+            var config = new Gardalor.Config.CommonConfig("system");
+            var owner = new Gardalor.Config.SecServer { Name = "owner" };
+            config.AddServer(owner);
+            var channels = new List<Gardalor.Config.SecChannel>();
+            foreach (var disabled in new[] { false, true })
+            {
+                var channel = new Gardalor.Config.SecChannel { Name = "cam", IsDisabled = disabled };
+                config.ChannelsConfig.AddChannel(config.ChannelsConfig.RootSecObject, channel);
+                config.ChannelsBindings[channel.Id] = new Gardalor.Config.ChannelBindings { ServerId = owner.Id, ReservedServerId = Guid.NewGuid() };
+                channels.Add(channel);
+            }
+            var registry = new ServiceRegistry2();
+            registry.RegisterInstance<Gardalor.Config.ICommonConfigReader>(new CommonConfigHolder(config));
+            registry.Register<Gardalor.Config.IServerReserving, ReservingService>();
+            var reserving = registry.Resolve<ReservingService>();
+            Assert.Same(reserving, registry.Resolve<Gardalor.Config.IServerReserving>());
+            Assert.False(reserving.IsReservingAvailable(1));
+
+            reserving.FillMyReservedChannels(channels);
+            reserving.RebuildDisabledChannels();
+
+            Assert.True(reserving.IsReservingAvailable(1));
+            Assert.Equal(1, reserving.DisabledChannelCount);
+            Assert.True(reserving.StartReserveUnavailableServers(channels[0].Id));
+            Assert.False(reserving.StartReserveUnavailableServers(channels[1].Id));
+            reserving.StopReserveAvailableServers(channels[0].Id);
+            Assert.True(reserving.StartReserveUnavailableServers(channels[1].Id));
+            Assert.True(reserving.IsReserving(channels[1].Id));
+            Assert.Equal(2, ((Gardalor.Config.IServerReserving)reserving).AllReservedChannels.Count());
         }
     }
 }

@@ -1,0 +1,10 @@
+/// <summary>
+/// The server's archive: the one drives service that the archive's parts and the drive requests share.
+/// </summary>
+public class ArchiveModule : RegistrationModule
+{
+	public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
+	{
+		registry.Register<ArchiveDrivesService, ArchiveDrivesService>();
+	}
+}

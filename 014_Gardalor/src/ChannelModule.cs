@@ -1,0 +1,7 @@
+/// <summary>
+/// The server's channels: a module of the server's start (ServiceModule, SingleServerConfigModule); none of its services is built yet,
+/// so it registers nothing.
+/// </summary>
+public class ChannelModule : RegistrationModule
+{
+}
