@@ -110,26 +110,11 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
-        // Authorisation of binary requests: the server's authorizator (here the ONVIF one, over a user store that
-        // knows no one) lets through only credentials it knows, after which the processor applies its own rule.
+        // Authorisation of binary requests: the server's authorizator (here the ONVIF one, over the server's own
+        // authorizator on a configuration with no users) lets through only credentials it knows, after which the
+        // processor applies its own rule.
         private sealed class OnvifModule : RegistrationModule
         {
-            private sealed class NoUsers : IAuthorizator, IAuthenticator
-            {
-                public bool IsUserBlocked(AuthInfo authInfo) { return false; }
-                public User FindUserInConfig(AuthInfo authInfo) { return null; }
-                public User TryGetAuthenticatedUser(AuthInfo authInfo) { return null; }
-                public AuthorizationResult AuthorizeUser(AuthInfo authInfo, ClientConnection clientData) { return new AuthorizationResult(); }
-                public bool AuthenticateSuperUser(AuthInfo authInfo) { return false; }
-                public bool CanConfigure(AuthInfo authInfo) { return false; }
-                public bool IsGrantedRtForUser(AuthInfo authInfo, Guid channelId) { return false; }
-                public bool IsGrantedRtForUser(User user, Guid channelId) { return false; }
-                public bool IsGrantedArchiveForUser(AuthInfo authInfo, Guid channelId) { return false; }
-                public bool IsGrantedArchiveForUser(User user, Guid channelId) { return false; }
-                public bool IsGrantedRtForGroup(UserGroup userGroup, Guid channelId) { return false; }
-                public bool IsGrantedArchiveForGroup(UserGroup userGroup, Guid channelId) { return false; }
-            }
-
             public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
             {
                 registry.Register<ConnectionModule>();
@@ -137,7 +122,7 @@ namespace Backend.Tests
 
             public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
             {
-                registry.RegisterInstance<IAuthorizator>(new OnvifAuthorizator(new NoUsers(), new OnvifServerSettings(true, "secret")));
+                registry.RegisterInstance<IAuthorizator>(new OnvifAuthorizator(new Authorizator(new CommonConfigHolder(new CommonConfig())), new OnvifServerSettings(true, "secret")));
             }
         }
 
@@ -159,6 +144,57 @@ namespace Backend.Tests
                 Assert.Equal("CheckCanConfigureRequestProcessor", denied.Message);
                 // A request whose processor asks nothing more of the user is answered with its data.
                 Assert.Equal("We do not have SAU", ServerExecutor.Execute(new SAUAddressRequest(app.Url, onvif.AuthInfo)));
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
+        // The server's own authorizator as the ConnectionModule registers it, over the configuration the server
+        // works with: a configured user's request is answered, a wrong password is refused (401); the user's group
+        // is refused the channels it is forbidden (live and archive apart), the super user none; a blocked user is
+        // told so.
+        private sealed class ConfiguredModule : RegistrationModule
+        {
+            public static readonly CommonConfig Config = new CommonConfig { SuperUser = "root", SuperPass = MD5Helper.MD5Hash("rootpass") };
+
+            public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
+            {
+                registry.Register<ConnectionModule>();
+            }
+
+            public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
+            {
+                registry.RegisterInstance<ICommonConfigReader>(new CommonConfigHolder(Config));
+            }
+        }
+
+        [Fact]
+        public void AConfiguredUserIsAnsweredAndRefusedTheChannelsItsGroupIsForbidden()
+        {
+            var group = new UserGroup { CanConfigure = true };
+            ConfiguredModule.Config.AddUserGroup(group);
+            ConfiguredModule.Config.AddUser(new User { Name = "anna", PassHash = MD5Helper.MD5Hash("pass"), Group = group });
+            ConfiguredModule.Config.AddUser(new User { Name = "boris", PassHash = MD5Helper.MD5Hash("pass"), Group = group, IsBlocked = true });
+            var forbidden = Guid.NewGuid();
+            ConfiguredModule.Config.ChannelsBindings[forbidden] = new ChannelBindings();
+            ConfiguredModule.Config.ForbidRTchannel(forbidden, group);
+            var app = new App(FreePort());
+            var run = CameraServiceFactory.RunService<ConfiguredModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var anna = AuthInfo.CreateFromStrings("anna", MD5Helper.MD5Hash("pass").ToLowerInvariant());
+                CommandServerFacade.ExecuteCommand(new CheckCanConfigureCommand(app.Url, anna));
+                var refused = Assert.Throws<WebException>(() => CommandServerFacade.ExecuteCommand(new CheckCanConfigureCommand(app.Url, AuthInfo.CreateFromStrings("anna", MD5Helper.MD5Hash("guess")))));
+                Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
+
+                var authorizator = app.Locator.Resolve<IAuthorizator>();
+                var root = AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"));
+                Assert.Equal(new[] { false, true, true, true }, new[] { authorizator.IsGrantedRtForUser(anna, forbidden),
+                    authorizator.IsGrantedArchiveForUser(anna, forbidden), authorizator.IsGrantedRtForUser(anna, Guid.NewGuid()), authorizator.IsGrantedRtForUser(root, forbidden) });
+                Assert.Equal(AuthStatus.UserBlocked, authorizator.AuthorizeUser(AuthInfo.CreateFromStrings("boris", MD5Helper.MD5Hash("pass")), null).AuthStatus);
+                Assert.Equal(AuthStatus.Authorized, authorizator.AuthorizeUser(root, null).AuthStatus);
             }
             finally
             {

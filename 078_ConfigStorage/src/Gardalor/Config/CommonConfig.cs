@@ -280,6 +280,32 @@ namespace Gardalor.Config
 		}
 
 		/// <summary>
+		/// The user may watch the channel live: the user's group is not among the channel's forbidden ones (a channel
+		/// without bindings forbids no one). A user the credentials named no one (null) may not.
+		/// </summary>
+		public bool IsGrantedRtForUser(User user, Guid channelId)
+		{
+			return user != null && IsGrantedRtForGroup(user.Group, channelId);
+		}
+
+		public bool IsGrantedArchiveForUser(User user, Guid channelId)
+		{
+			return user != null && IsGrantedArchiveForGroup(user.Group, channelId);
+		}
+
+		public bool IsGrantedRtForGroup(UserGroup userGroup, Guid channelId)
+		{
+			ChannelBindings bindings;
+			return userGroup != null && (!ChannelsBindings.TryGetValue(channelId, out bindings) || !bindings.IsRealTimeForbidden(userGroup));
+		}
+
+		public bool IsGrantedArchiveForGroup(UserGroup userGroup, Guid channelId)
+		{
+			ChannelBindings bindings;
+			return userGroup != null && (!ChannelsBindings.TryGetValue(channelId, out bindings) || !bindings.IsArchiveForbidden(userGroup));
+		}
+
+		/// <summary>
 		/// Null when no plan has the id.
 		/// </summary>
 		public Plan GetPlanById(Guid planId)
