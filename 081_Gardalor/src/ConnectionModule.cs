@@ -28,5 +28,6 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<DeleteSessionRequestProcessor>();
 		registry.Register<CheckCanConfigureRequestProcessor>();
 		registry.Register<UpdateServerUrlRequestProcessor>();
+		registry.Register<WebSocketSupportRequestProcessor>();
 	}
 }

@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 
 using Newtonsoft.Json;
 using System;
-using Gardalor.ClientServer.RawProcessors.ExternalCommands;
 
 /// <summary>
 /// Small helpers for picking a reply format from the query string and request headers.

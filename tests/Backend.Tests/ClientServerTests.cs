@@ -17,7 +17,7 @@ namespace Backend.Tests
 {
     // The server's raw (HTTP) requests: the ConnectionModule registers the request manager and its
     // processors with the server's run; the manager, started on 127.0.0.1, answers each request with the
-    // processor registered for the request's name.
+    // processor registered for the request's name (web-socket support: Mono's listener takes no web sockets).
     [Collection("Environment.ExitCode")]
     public class ClientServerTests
     {
@@ -85,6 +85,11 @@ namespace Backend.Tests
                 Assert.Equal(HttpStatusCode.OK, Get(app.Url + "session_keep_alive?id=1", out var keepAlive));
                 Assert.Equal("", keepAlive);
                 Assert.Equal(HttpStatusCode.NotFound, Get(app.Url + "nosuchrequest", out _));
+                // The answer's format is the one the query asks for, XML when it asks none.
+                Assert.Equal(HttpStatusCode.OK, Get(app.Url + "websocketsupport?responsetype=json", out var json));
+                Assert.Equal("{\r\n  \"IsWebSocketSupported\": false\r\n}".Replace("\r\n", Environment.NewLine), json);
+                Assert.Equal(HttpStatusCode.OK, Get(app.Url + "websocketsupport", out var xml));
+                Assert.Contains("<IsWebSocketSupported>false</IsWebSocketSupported>", xml);
             }
             finally
             {

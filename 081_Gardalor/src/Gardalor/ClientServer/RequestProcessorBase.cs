@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
 using System.Net;
 using System.Text;
 
@@ -26,6 +30,29 @@ namespace Gardalor.ClientServer
         protected HttpListenerResponse HttpResponse
         {
             get { return _context.Response; }
+        }
+
+        /// <summary>
+        /// The request's query parameters by name (names in any case).
+        /// </summary>
+        protected Dictionary<string, string> GetParameters()
+        {
+            var query = HttpRequestContext.QueryString;
+            var parameters = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var name in query.AllKeys)
+                if (name != null)
+                    parameters[name] = query[name];
+            return parameters;
+        }
+
+        protected ProcessorHttpRequest GetRequest()
+        {
+            return new ProcessorHttpRequest(_context.Request);
+        }
+
+        protected ProcessorHttpResponse GetResponse()
+        {
+            return new ProcessorHttpResponse(_context.Response);
         }
 
         protected IMcLogger LoggerInstance
@@ -71,6 +98,57 @@ namespace Gardalor.ClientServer
             HttpResponse.ContentType = contentType + "; charset=utf-8";
             HttpResponse.ContentLength64 = bytes.Length;
             HttpResponse.OutputStream.Write(bytes, 0, bytes.Length);
+        }
+    }
+
+    /// <summary>
+    /// The request a raw processor answers, as the processors read it.
+    /// </summary>
+    public class ProcessorHttpRequest
+    {
+        private readonly HttpListenerRequest _request;
+
+        public ProcessorHttpRequest(HttpListenerRequest request)
+        {
+            _request = request;
+        }
+
+        public NameValueCollection GetHeaders()
+        {
+            return _request.Headers;
+        }
+    }
+
+    /// <summary>
+    /// The answer a raw processor writes.
+    /// </summary>
+    public class ProcessorHttpResponse
+    {
+        private readonly HttpListenerResponse _response;
+
+        public ProcessorHttpResponse(HttpListenerResponse response)
+        {
+            _response = response;
+        }
+
+        public void SetContentType(string contentType)
+        {
+            _response.ContentType = contentType;
+        }
+
+        public void SetStatusCode(int statusCode)
+        {
+            _response.StatusCode = statusCode;
+        }
+
+        public Stream GetOutputStream()
+        {
+            return _response.OutputStream;
+        }
+
+        public void Close()
+        {
+            _response.Close();
         }
     }
 }

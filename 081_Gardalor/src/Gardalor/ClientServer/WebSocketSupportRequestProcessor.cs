@@ -22,11 +22,11 @@ namespace Gardalor.ClientServer
             {
                 // Unlike hddstatus, this passes true as the third argument to the serializer
                 // factory.
-                var variant = ResponseSerializer.Create(GetParameters(), GetRequest().GetHeaders(), true);
+                var variant = ResponseFormatter.Create(GetParameters(), GetRequest().GetHeaders(), true);
                 var supported = _platformServices.IsWebSocketSupported();
                 var pair = new Gardalor.ClientServer.WebSocketSupportResponse { IsWebSocketSupported = supported };
 
-                var response = variant.Serialize(pair);
+                var response = variant.Format(pair);
                 var bytes = Encoding.UTF8.GetBytes(response);
 
                 GetResponse().SetContentType(variant.ContentType);

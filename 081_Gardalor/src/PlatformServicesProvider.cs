@@ -1,0 +1,30 @@
+using System;
+
+/// <summary>
+/// Gives the request processors the services of the platform the server runs on.
+/// </summary>
+public class PlatformServicesProvider
+{
+	private readonly PlatformServices _platformServices = new PlatformServices();
+
+	public PlatformServices GetPlatformServices()
+	{
+		return _platformServices;
+	}
+}
+
+/// <summary>
+/// What the platform the server runs on can do.
+/// </summary>
+public class PlatformServices
+{
+	/// <summary>
+	/// The server's HTTP listener takes web sockets only on the .NET Framework on Windows from Windows 8 (NT 6.2) on,
+	/// where the system's HTTP driver has them; Mono's listener has none.
+	/// </summary>
+	public bool IsWebSocketSupported()
+	{
+		var os = Environment.OSVersion;
+		return Type.GetType("Mono.Runtime") == null && os.Platform == PlatformID.Win32NT && os.Version >= new System.Version(6, 2);
+	}
+}
