@@ -17,7 +17,7 @@ public class ConfigDescriptionRestResource : RestResource
 	/// Rights are checked before any config read, so users who may not configure learn nothing
 	/// about the server.
 	/// </summary>
-	public override object GetConfigDescription()
+	public override object Get()
 	{
 		if (!UserInfo.Rights.CanConfigure)
 		{

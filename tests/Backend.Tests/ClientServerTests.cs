@@ -206,6 +206,30 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
+        // REST: the config description resolver answers only /api/config/description; its resource gives the
+        // server's and the configuration's ids to a user who may configure, and is forbidden to others.
+        private sealed class StoredConfig : Gardalor.ConfigProviding.ISingleServerConfigReader
+        {
+            public readonly CommonConfig Config = new CommonConfig();
+            public readonly Guid ServerId = Guid.NewGuid();
+            public Gardalor.ConfigProviding.SingleServerConfig TryGetSingleServerConfig() { return new Gardalor.ConfigProviding.SingleServerConfig(Config); }
+            public Guid TryGetServerId() { return ServerId; }
+        }
+
+        [Fact]
+        public void TheConfigDescriptionResourceIsResolvedByItsPathAndForbiddenToWhoMayNotConfigure()
+        {
+            var stored = new StoredConfig();
+            var resolver = new ConfigDescriptionRestResourcesResolver(stored);
+            Assert.False(resolver.TryResolveResourceByResourcePath("/api/config", out _));
+            Assert.True(resolver.TryResolveResourceByResourcePath("/api/config/description", out var resource));
+
+            resource.UserInfo = new Gardalor.Rest.User.UserInfo { Rights = new Gardalor.Rest.User.UserRights { CanConfigure = false } };
+            Assert.Throws<Gardalor.Rest.Exceptions.RestForbiddenException>(() => resource.Get());
+            resource.UserInfo.Rights.CanConfigure = true;
+            var description = (Gardalor.ClientServer.Rest.Config.JsonObjects.RestConfigDescription)resource.Get();
+            Assert.Equal(new[] { stored.ServerId, stored.Config.Id }, new[] { description.CurrentServerId, description.ConfigId });
+        }
             // The web-socket message layer as the ConnectionModule registers it: a command that no registered
         // processor serves is refused by the command processors' registry, and the error message the server then sends crosses the wire
         // (64-byte header, JSON payload) with the command's request id and type.
