@@ -17,7 +17,7 @@ namespace Backend.Tests
 {
     // The server's raw (HTTP) requests: the ConnectionModule registers the request manager and its
     // processors with the server's run; the manager, started on 127.0.0.1, answers each request with the
-    // processor registered for the request's name.
+    // processor registered for the request's name (web-socket support: Mono's listener takes no web sockets).
     [Collection("Environment.ExitCode")]
     public class ClientServerTests
     {
@@ -85,6 +85,11 @@ namespace Backend.Tests
                 Assert.Equal(HttpStatusCode.OK, Get(app.Url + "session_keep_alive?id=1", out var keepAlive));
                 Assert.Equal("", keepAlive);
                 Assert.Equal(HttpStatusCode.NotFound, Get(app.Url + "nosuchrequest", out _));
+                // The answer's format is the one the query asks for, XML when it asks none.
+                Assert.Equal(HttpStatusCode.OK, Get(app.Url + "websocketsupport?responsetype=json", out var json));
+                Assert.Equal("{\r\n  \"IsWebSocketSupported\": false\r\n}".Replace("\r\n", Environment.NewLine), json);
+                Assert.Equal(HttpStatusCode.OK, Get(app.Url + "websocketsupport", out var xml));
+                Assert.Contains("<IsWebSocketSupported>false</IsWebSocketSupported>", xml);
             }
             finally
             {
@@ -110,26 +115,11 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
-        // Authorisation of binary requests: the server's authorizator (here the ONVIF one, over a user store that
-        // knows no one) lets through only credentials it knows, after which the processor applies its own rule.
+        // Authorisation of binary requests: the server's authorizator (here the ONVIF one, over the server's own
+        // authorizator on a configuration with no users) lets through only credentials it knows, after which the
+        // processor applies its own rule.
         private sealed class OnvifModule : RegistrationModule
         {
-            private sealed class NoUsers : IAuthorizator, IAuthenticator
-            {
-                public bool IsUserBlocked(AuthInfo authInfo) { return false; }
-                public User FindUserInConfig(AuthInfo authInfo) { return null; }
-                public User TryGetAuthenticatedUser(AuthInfo authInfo) { return null; }
-                public AuthorizationResult AuthorizeUser(AuthInfo authInfo, ClientConnection clientData) { return new AuthorizationResult(); }
-                public bool AuthenticateSuperUser(AuthInfo authInfo) { return false; }
-                public bool CanConfigure(AuthInfo authInfo) { return false; }
-                public bool IsGrantedRtForUser(AuthInfo authInfo, Guid channelId) { return false; }
-                public bool IsGrantedRtForUser(User user, Guid channelId) { return false; }
-                public bool IsGrantedArchiveForUser(AuthInfo authInfo, Guid channelId) { return false; }
-                public bool IsGrantedArchiveForUser(User user, Guid channelId) { return false; }
-                public bool IsGrantedRtForGroup(UserGroup userGroup, Guid channelId) { return false; }
-                public bool IsGrantedArchiveForGroup(UserGroup userGroup, Guid channelId) { return false; }
-            }
-
             public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
             {
                 registry.Register<ConnectionModule>();
@@ -137,7 +127,7 @@ namespace Backend.Tests
 
             public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
             {
-                registry.RegisterInstance<IAuthorizator>(new OnvifAuthorizator(new NoUsers(), new OnvifServerSettings(true, "secret")));
+                registry.RegisterInstance<IAuthorizator>(new OnvifAuthorizator(new Authorizator(new CommonConfigHolder(new CommonConfig())), new OnvifServerSettings(true, "secret")));
             }
         }
 
@@ -164,6 +154,81 @@ namespace Backend.Tests
             {
                 run.Stop();
             }
+        }
+        // The server's own authorizator as the ConnectionModule registers it, over the configuration the server
+        // works with: a configured user's request is answered, a wrong password is refused (401); the user's group
+        // is refused the channels it is forbidden (live and archive apart), the super user none; a blocked user is
+        // told so.
+        private sealed class ConfiguredModule : RegistrationModule
+        {
+            public static readonly CommonConfig Config = new CommonConfig { SuperUser = "root", SuperPass = MD5Helper.MD5Hash("rootpass") };
+
+            public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
+            {
+                registry.Register<ConnectionModule>();
+            }
+
+            public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
+            {
+                registry.RegisterInstance<ICommonConfigReader>(new CommonConfigHolder(Config));
+            }
+        }
+
+        [Fact]
+        public void AConfiguredUserIsAnsweredAndRefusedTheChannelsItsGroupIsForbidden()
+        {
+            var group = new UserGroup { CanConfigure = true };
+            ConfiguredModule.Config.AddUserGroup(group);
+            ConfiguredModule.Config.AddUser(new User { Name = "anna", PassHash = MD5Helper.MD5Hash("pass"), Group = group });
+            ConfiguredModule.Config.AddUser(new User { Name = "boris", PassHash = MD5Helper.MD5Hash("pass"), Group = group, IsBlocked = true });
+            var forbidden = Guid.NewGuid();
+            ConfiguredModule.Config.ChannelsBindings[forbidden] = new ChannelBindings();
+            ConfiguredModule.Config.ForbidRTchannel(forbidden, group);
+            var app = new App(FreePort());
+            var run = CameraServiceFactory.RunService<ConfiguredModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var anna = AuthInfo.CreateFromStrings("anna", MD5Helper.MD5Hash("pass").ToLowerInvariant());
+                CommandServerFacade.ExecuteCommand(new CheckCanConfigureCommand(app.Url, anna));
+                var refused = Assert.Throws<WebException>(() => CommandServerFacade.ExecuteCommand(new CheckCanConfigureCommand(app.Url, AuthInfo.CreateFromStrings("anna", MD5Helper.MD5Hash("guess")))));
+                Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
+
+                var authorizator = app.Locator.Resolve<IAuthorizator>();
+                var root = AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"));
+                Assert.Equal(new[] { false, true, true, true }, new[] { authorizator.IsGrantedRtForUser(anna, forbidden),
+                    authorizator.IsGrantedArchiveForUser(anna, forbidden), authorizator.IsGrantedRtForUser(anna, Guid.NewGuid()), authorizator.IsGrantedRtForUser(root, forbidden) });
+                Assert.Equal(AuthStatus.UserBlocked, authorizator.AuthorizeUser(AuthInfo.CreateFromStrings("boris", MD5Helper.MD5Hash("pass")), null).AuthStatus);
+                Assert.Equal(AuthStatus.Authorized, authorizator.AuthorizeUser(root, null).AuthStatus);
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
+        // REST: the config description resolver answers only /api/config/description; its resource gives the
+        // server's and the configuration's ids to a user who may configure, and is forbidden to others.
+        private sealed class StoredConfig : Gardalor.ConfigProviding.ISingleServerConfigReader
+        {
+            public readonly CommonConfig Config = new CommonConfig();
+            public readonly Guid ServerId = Guid.NewGuid();
+            public Gardalor.ConfigProviding.SingleServerConfig TryGetSingleServerConfig() { return new Gardalor.ConfigProviding.SingleServerConfig(Config); }
+            public Guid TryGetServerId() { return ServerId; }
+        }
+
+        [Fact]
+        public void TheConfigDescriptionResourceIsResolvedByItsPathAndForbiddenToWhoMayNotConfigure()
+        {
+            var stored = new StoredConfig();
+            var resolver = new ConfigDescriptionRestResourcesResolver(stored);
+            Assert.False(resolver.TryResolveResourceByResourcePath("/api/config", out _));
+            Assert.True(resolver.TryResolveResourceByResourcePath("/api/config/description", out var resource));
+
+            resource.UserInfo = new Gardalor.Rest.User.UserInfo { Rights = new Gardalor.Rest.User.UserRights { CanConfigure = false } };
+            Assert.Throws<Gardalor.Rest.Exceptions.RestForbiddenException>(() => resource.Get());
+            resource.UserInfo.Rights.CanConfigure = true;
+            var description = (Gardalor.ClientServer.Rest.Config.JsonObjects.RestConfigDescription)resource.Get();
+            Assert.Equal(new[] { stored.ServerId, stored.Config.Id }, new[] { description.CurrentServerId, description.ConfigId });
         }
             // The web-socket message layer as the ConnectionModule registers it: a command that no registered
         // processor serves is refused by the command processors' registry, and the error message the server then sends crosses the wire
