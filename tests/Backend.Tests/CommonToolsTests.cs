@@ -167,11 +167,13 @@ namespace Backend.Tests
 
         private sealed class Log : IMcLogger
         {
-            public readonly List<string> Lines = new List<string>();
+            private readonly List<string> _lines = new List<string>();
+            // A copy: the engine's thread goes on logging while the test reads.
+            public List<string> Lines { get { lock (_lines) return new List<string>(_lines); } }
             public string Name => "test";
-            public void LogInfo(string info) { lock (Lines) Lines.Add(info); }
-            public void LogError(string info) { lock (Lines) Lines.Add("ERROR " + info); }
-            public void LogException(Exception e, string info) { lock (Lines) Lines.Add("ERROR " + info + " " + e); }
+            public void LogInfo(string info) { lock (_lines) _lines.Add(info); }
+            public void LogError(string info) { lock (_lines) _lines.Add("ERROR " + info); }
+            public void LogException(Exception e, string info) { lock (_lines) _lines.Add("ERROR " + info + " " + e); }
             public void LogDebug(string info) { }
             public void LogDebugException(Exception ex, string info) { }
             public void LogInfoException(Exception ex, string info) { }
