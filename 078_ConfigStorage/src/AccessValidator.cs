@@ -36,14 +36,14 @@ internal class AccessValidator : IService, RequestValidator
 		CommonConfig config = null;
 		try
 		{
-			config = _configStorageService.ConfigReader.GetConfig();
+			config = _configStorageService.ConfigStorageReader.GetConfig();
 		}
 		catch (Exception)
 		{
 		}
 		if (config == null)
 		{
-			config = _serverProvidingService.LocalServerConfigReader.GetConfig();
+			config = _serverProvidingService.SingleServerConfigReader.TryGetSingleServerConfig()?.Config;
 		}
 		return config;
 	}
@@ -70,12 +70,12 @@ internal class AccessValidator : IService, RequestValidator
 		return true;
 	}
 
-	public Exception ValidateProxyRequest(ProxyRequest request, ClientData clientData)
+	public Exception ValidateProxyRequest(ProxyRequest request, ClientConnection clientData)
 	{
 		return ValidateAuthorizedUserAccess(request.AuthInfo, request.ChannelId, clientData);
 	}
 
-	public Exception ValidateChannelCommandRequest(AuthInfo authInfo, ChannelCommand channelCommand, ClientData clientData)
+	public Exception ValidateChannelCommandRequest(AuthInfo authInfo, ChannelCommand channelCommand, ClientConnection clientData)
 	{
 		var user = _authorizator.TryGetAuthenticatedUser(authInfo);
 		if (user == null)
@@ -85,12 +85,12 @@ internal class AccessValidator : IService, RequestValidator
 		return null;
 	}
 
-	public Exception ValidateProxyServerLiveStreamedRequest(ProxyServerStreamedRequest request, ClientData clientData)
+	public Exception ValidateProxyServerLiveStreamedRequest(ProxyServerStreamedRequest request, ClientConnection clientData)
 	{
 		return ValidateAuthorizedUserAccess(request.AuthInfo, request.ChannelId, clientData);
 	}
 
-	public Exception ValidateAuthorizedUserAccess(AuthInfo authInfo, Guid channelId, ClientData clientData)
+	public Exception ValidateAuthorizedUserAccess(AuthInfo authInfo, Guid channelId, ClientConnection clientData)
 	{
 		var user = _authorizator.TryGetAuthenticatedUser(authInfo);
 		if (user == null)
@@ -100,22 +100,22 @@ internal class AccessValidator : IService, RequestValidator
 		return null;
 	}
 
-	public Exception ValidateDeviceArchiveFramesRequest(ProxyDeviceArchiveFramesRequest request, ClientData clientData)
+	public Exception ValidateDeviceArchiveFramesRequest(ProxyDeviceArchiveFramesRequest request, ClientConnection clientData)
 	{
 		return ValidateArchiveAccess(request.AuthInfo, request.ChannelId, clientData);
 	}
 
-	public Exception ValidateDeviceArchiveFragmentsRequest(ProxyDeviceArchiveFragmentsRequest request, ClientData clientData)
+	public Exception ValidateDeviceArchiveFragmentsRequest(ProxyDeviceArchiveFragmentsRequest request, ClientConnection clientData)
 	{
 		return ValidateArchiveAccess(request.AuthInfo, request.ChannelId, clientData);
 	}
 
-	public Exception ValidateCommonArchiveRequest(ServerRequest request, ClientData clientData)
+	public Exception ValidateCommonArchiveRequest(ServerRequest request, ClientConnection clientData)
 	{
 		return ValidateArchiveAccess(request.AuthInfo, request.ChannelId, clientData);
 	}
 
-	public Exception ValidateArchiveAccess(AuthInfo authInfo, Guid channelId, ClientData clientData)
+	public Exception ValidateArchiveAccess(AuthInfo authInfo, Guid channelId, ClientConnection clientData)
 	{
 		try
 		{
@@ -136,7 +136,7 @@ internal class AccessValidator : IService, RequestValidator
 		}
 	}
 
-	public Exception ValidateInteractiveSearchRequest(InteractiveSearchRequest request, ClientData clientData)
+	public Exception ValidateInteractiveSearchRequest(InteractiveSearchRequest request, ClientConnection clientData)
 	{
 		try
 		{
@@ -157,7 +157,7 @@ internal class AccessValidator : IService, RequestValidator
 		}
 	}
 
-	public Exception ValidateConfigRequest(ServerRequest request, ClientData clientData)
+	public Exception ValidateConfigRequest(ServerRequest request, ClientConnection clientData)
 	{
 		var user = _authorizator.TryGetAuthenticatedUser(request.AuthInfo);
 		if (user != null && user.Group != null && user.Group.CanConfigure)
@@ -167,7 +167,7 @@ internal class AccessValidator : IService, RequestValidator
 		return null;
 	}
 
-	public Exception ValidateGroupTrackingProcessStepRequest(CrossCameraTrackingProcessStepRequest request, ClientData clientData)
+	public Exception ValidateGroupTrackingProcessStepRequest(CrossCameraTrackingProcessStepRequest request, ClientConnection clientData)
 	{
 		try
 		{
@@ -188,7 +188,7 @@ internal class AccessValidator : IService, RequestValidator
 		}
 	}
 
-	public bool CanReceiveSound(ServerRequest request, ClientData clientData)
+	public bool CanReceiveSound(ServerRequest request, ClientConnection clientData)
        {
 		try
 		{
@@ -207,12 +207,12 @@ internal class AccessValidator : IService, RequestValidator
 		}
        }
 
-       public bool CanGetRtVideo(User user, Guid channelId, ClientData clientData)
+       public bool CanGetRtVideo(User user, Guid channelId, ClientConnection clientData)
 	{
 		return IsAccessSuccess(channelId, user, checkArchive: false);
 	}
 
-	public bool CanGetArchiveVideo(UserGroup group, Guid channelId, ClientData clientData)
+	public bool CanGetArchiveVideo(UserGroup group, Guid channelId, ClientConnection clientData)
 	{
 		var chanelBindings = GetConfig()?.ChannelsBindings[channelId];
 		if (chanelBindings == null || chanelBindings.IsArchiveForbidden(group))

@@ -28,6 +28,11 @@ public static partial class ErrorReporter
 		GetLogger("Errors").LogException(exception, info);
 	}
 
+	public static void WriteError(string info)
+	{
+		GetLogger("Errors").LogError(info);
+	}
+
 	/// <summary>
 	/// Writes each line, with the log's name and level, to the trace listeners.
 	/// </summary>

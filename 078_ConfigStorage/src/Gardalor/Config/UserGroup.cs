@@ -40,6 +40,12 @@ namespace Gardalor.Config
 		/// </summary>
 		public bool CanConfigureServers { get; set; }
 
+		public bool CanManageRec { get; set; }
+
+		public bool CanPTZ { get; set; }
+
+		public bool CanReceiveSound { get; set; }
+
 		public List<Guid> ForbiddenPlans { get; set; }
 
 		public List<Guid> ForbiddenAnaliticModules { get; set; }

@@ -34,6 +34,9 @@ namespace Gardalor.ClientServer
 
         public int TimeoutMs { get; set; }
 
+        /// <summary>The channel the request is about (Guid.Empty when it is about none).</summary>
+        public Guid ChannelId { get; set; }
+
         public ServerUrls ServerUrls
         {
             get { return new ServerUrls(_localUrl, _externalUrl); }

@@ -1,0 +1,43 @@
+using System;
+
+namespace Gardalor.IpDevices.Commands
+{
+	/// <summary>
+	/// A command a client sends to a channel (ChannelId): the recording switch, the camera's PTZ, ...
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public abstract class ChannelCommand
+	{
+		protected ChannelCommand(Guid channelId)
+		{
+			ChannelId = channelId;
+		}
+
+		public Guid ChannelId { get; private set; }
+	}
+
+	/// <summary>
+	/// Switches a channel's recording by hand; only users whose group may manage recording may send it.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class SwitchManualRecCommand : ChannelCommand
+	{
+		public SwitchManualRecCommand(Guid channelId) : base(channelId)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Moves a channel's camera (pan, tilt, zoom); only users whose group may use PTZ may send it.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class PtzCommand : ChannelCommand
+	{
+		public PtzCommand(Guid channelId) : base(channelId)
+		{
+		}
+	}
+}
