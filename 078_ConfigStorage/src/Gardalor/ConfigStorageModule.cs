@@ -19,6 +19,8 @@ namespace Gardalor
 		public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
 		{
 			registry.Register<GetStorageDateTimeLabelRequestProcessor>();
+			registry.Register<SaveServerLicenseToStorageRequestProcessor>();
+			registry.Register<SaveClientsInfoToStorageRequestProcessor>();
 		}
 	}
 }

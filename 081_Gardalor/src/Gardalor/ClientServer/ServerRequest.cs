@@ -26,6 +26,12 @@ namespace Gardalor.ClientServer
             TimeoutMs = DefaultTimeoutMs;
         }
 
+        protected ServerRequest(ServerUrls serverUrls, Guid channelId, AuthInfo authInfo)
+            : this(serverUrls, authInfo)
+        {
+            ChannelId = channelId;
+        }
+
         public const int DefaultTimeoutMs = 30000;
 
         public AuthInfo AuthInfo { get; set; }
@@ -71,6 +77,11 @@ namespace Gardalor.ClientServer
 
         protected CommandRequest(ServerUrls serverUrls, AuthInfo authInfo)
             : base(serverUrls, authInfo)
+        {
+        }
+
+        protected CommandRequest(ServerUrls serverUrls, Guid channelId, AuthInfo authInfo)
+            : base(serverUrls, channelId, authInfo)
         {
         }
     }

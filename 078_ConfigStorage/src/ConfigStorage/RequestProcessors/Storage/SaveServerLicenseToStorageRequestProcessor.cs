@@ -14,8 +14,8 @@ namespace ConfigStorage.RequestProcessors.Storage
 
 		public SaveServerLicenseToStorageRequestProcessor(IConfigSynchronizer configStorageService)
 		{
-			_authInfoChecker = configStorageService.AuthorizationService;
-			_configStorageWriter = configStorageService.ConfigSaver;
+			_authInfoChecker = configStorageService.AuthInfoChecker;
+			_configStorageWriter = configStorageService.ConfigWriter;
 		}
 
 		protected override void ProcessRequestInternal(SaveServerLicenseToStorageRequest request)
