@@ -56,7 +56,8 @@ namespace Gardalor.Config
 				&& other.IsJuniorAdmin == IsJuniorAdmin && other.CanConfigure == CanConfigure
 				&& other.CanConfigureChannels == CanConfigureChannels && other.CanConfigureVideowall == CanConfigureVideowall
 				&& other.CanBrowsingVideowall == CanBrowsingVideowall
-				&& other.CanConfigureServers == CanConfigureServers && other.ForbiddenPlans.SequenceEqual(ForbiddenPlans)
+				&& other.CanConfigureServers == CanConfigureServers && other.CanManageRec == CanManageRec
+				&& other.CanPTZ == CanPTZ && other.CanReceiveSound == CanReceiveSound && other.ForbiddenPlans.SequenceEqual(ForbiddenPlans)
 				&& other.ForbiddenAnaliticModules.SequenceEqual(ForbiddenAnaliticModules);
 		}
 
