@@ -40,6 +40,12 @@ namespace Gardalor.Config
 		/// </summary>
 		public bool CanConfigureServers { get; set; }
 
+		public bool CanManageRec { get; set; }
+
+		public bool CanPTZ { get; set; }
+
+		public bool CanReceiveSound { get; set; }
+
 		public List<Guid> ForbiddenPlans { get; set; }
 
 		public List<Guid> ForbiddenAnaliticModules { get; set; }
@@ -50,7 +56,8 @@ namespace Gardalor.Config
 				&& other.IsJuniorAdmin == IsJuniorAdmin && other.CanConfigure == CanConfigure
 				&& other.CanConfigureChannels == CanConfigureChannels && other.CanConfigureVideowall == CanConfigureVideowall
 				&& other.CanBrowsingVideowall == CanBrowsingVideowall
-				&& other.CanConfigureServers == CanConfigureServers && other.ForbiddenPlans.SequenceEqual(ForbiddenPlans)
+				&& other.CanConfigureServers == CanConfigureServers && other.CanManageRec == CanManageRec
+				&& other.CanPTZ == CanPTZ && other.CanReceiveSound == CanReceiveSound && other.ForbiddenPlans.SequenceEqual(ForbiddenPlans)
 				&& other.ForbiddenAnaliticModules.SequenceEqual(ForbiddenAnaliticModules);
 		}
 
