@@ -1,3 +1,4 @@
+using Gardalor.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,6 +81,6 @@ internal class ArchiveDriveHelper
 		{
 			return value;
 		}
-		return TimeUtils.Min(value, value2) ?? DateTime.MinValue;
+		return DateTimeUtils.Min(value, value2) ?? DateTime.MinValue;
 	}
 }

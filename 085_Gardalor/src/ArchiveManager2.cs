@@ -543,7 +543,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 	public void SaveLogicDriveConfigs( bool isForced )
 	{
-		if( isForced || TimeUtils.HasTimedOut( ref _lastHeadersSaveTick, FilesHeaderSaveIntervalMs ) )
+		if( isForced || DateTimeUtils.HasTimedOut( ref _lastHeadersSaveTick, FilesHeaderSaveIntervalMs ) )
 		{
 			try
 			{
@@ -648,20 +648,20 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 					LastWorkTickCount = Environment.TickCount;
 
-					if( TimeUtils.HasTimedOut( ref debugInfoDatabaseSaveTime, 3600000 ) )
+					if( DateTimeUtils.HasTimedOut( ref debugInfoDatabaseSaveTime, 3600000 ) )
 					{
 						ArchiveServices.DistributeCoreEvent( CoreEvent.CreateSystemEvent( new ArchiveWriteSpeedEvent( GetWriteSpeed() / 1024.0 / 1024.0 ), SystemInitiators.GetInitiator( SystemInitiatorTypes.Archive ), EventCategories.System ) );
 					}
 
 					// Drive configs are serialized on a separate executor so slow disk writes do
 					// not hold up event saving.
-					if( TimeUtils.IsTimeExpired( _lastDriveConfigsSaveTick, DriveConfigsSaveIntervalMs ) )
+					if( Chrono.IsTimeExpired( _lastDriveConfigsSaveTick, DriveConfigsSaveIntervalMs ) )
 					{
 						asyncWriteLogicDriveConfigs.ExecuteAsync( () => DriveCollection.SerializeAll() );
 
 						_lastDriveConfigsSaveTick = Environment.TickCount;
 
-						if( TimeUtils.IsTimeExpired( lastTimeTotalLogCheck, 60000 ) )
+						if( Chrono.IsTimeExpired( lastTimeTotalLogCheck, 60000 ) )
 						{
 							DbSaveError = _queryService.HasUnsavedChanges;
 						}
@@ -689,7 +689,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 						SaveLogicDriveConfigs( false );
 
-						if( TimeUtils.HasTimedOut( ref debugInfoExceptionCheckTime, 600000 ) )
+						if( DateTimeUtils.HasTimedOut( ref debugInfoExceptionCheckTime, 600000 ) )
 						{
 							DateTime? lastDataTime = _archiveSet.GetArchiveInfo().GetFirstTime( DriveCollection.GetChannelIds() );
 							if( lastDataTime.HasValue )
@@ -1465,7 +1465,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 			// tmpTime starts invalid, so the first frame's distance is compared against the
 			// distance to that value. found_tmi stays null until a frame is accepted as the best
 			// so far.
-			DateTime tmpTime = TimeUtils.InvalidTime;
+			DateTime tmpTime = DateTimeUtils.MinDate;
 			ArchiveFrameHeader found_tmi = null;
 
 			Guid currFileId = Guid.Empty;
@@ -1812,9 +1812,9 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 		DateTime? firstTimeSound = dbAccessor.GetFirstTime( chanelId, ArchiveTypes.Sound, MediaTypes.Video );
 		DateTime? firstTimeVideoPrev = dbAccessor.GetFirstTime( chanelId, ArchiveTypes.Preview, MediaTypes.Video );
 
-		DateTime? resFirst = TimeUtils.MinTime( firstTimeVideo, firstTimeVideoHost );
-		resFirst = TimeUtils.MinTime( resFirst, firstTimeSound );
-		resFirst = TimeUtils.MinTime( resFirst, firstTimeVideoPrev );
+		DateTime? resFirst = DateTimeUtils.Min( firstTimeVideo, firstTimeVideoHost );
+		resFirst = DateTimeUtils.Min( resFirst, firstTimeSound );
+		resFirst = DateTimeUtils.Min( resFirst, firstTimeVideoPrev );
 
 		// Only when space can be freed does a time before the first stored frame count as beyond
 		// the archive. Otherwise every time counts as beyond it.
@@ -1907,7 +1907,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 	bool ShouldChangeFramesSaveError( bool? value )
 	{
 		bool isError = value.HasValue && value == true;
-		bool isTimeExpired = TimeUtils.IsTimeExpired( _framesSaveErrorTick, 30000 );
+		bool isTimeExpired = Chrono.IsTimeExpired( _framesSaveErrorTick, 30000 );
 		return isError | isTimeExpired;
 	}
 
@@ -2193,8 +2193,8 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 					// создаем результирующий список
 					ArchiveServerInfo archiveServerInfo = new ArchiveServerInfo()
 					{
-						MinArchiveTime = TimeUtils.MinTime( DriveCollection.GetMinTime(), framesAccessor.GetFirstTime( DriveCollection.GetChannelIds() ) ),
-						MaxArchiveTime = TimeUtils.MaxTime( DriveCollection.GetMaxTime(), framesAccessor.GetLastTime() ),
+						MinArchiveTime = DateTimeUtils.Min( DriveCollection.GetMinTime(), framesAccessor.GetFirstTime( DriveCollection.GetChannelIds() ) ),
+						MaxArchiveTime = DateTimeUtils.Max( DriveCollection.GetMaxTime(), framesAccessor.GetLastTime() ),
 						IsErrorInFramesSaving = FramesSaveError,
 						IsErrorInDbSaving = DbSaveError,
 						IsErrorInAllDrivesCorrupted = AllDrivesCorruptedError,
@@ -2214,10 +2214,10 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 						{
 							// Channel times merge the drive collection's values with the database
 							// times of the main and preview archive types.
-							firstVideo = TimeUtils.MinTime( firstVideo, framesAccessor.GetFirstTime( chanelId, arch, MediaTypes.Video ) );
-							firstSound = TimeUtils.MinTime( firstSound, framesAccessor.GetFirstTime( chanelId, arch, MediaTypes.Sound ) );
-							lastVideo = TimeUtils.MaxTime( lastVideo, framesAccessor.GetLastTime( chanelId, arch, MediaTypes.Video ) );
-							lastSound = TimeUtils.MaxTime( lastSound, framesAccessor.GetLastTime( chanelId, arch, MediaTypes.Sound ) );
+							firstVideo = DateTimeUtils.Min( firstVideo, framesAccessor.GetFirstTime( chanelId, arch, MediaTypes.Video ) );
+							firstSound = DateTimeUtils.Min( firstSound, framesAccessor.GetFirstTime( chanelId, arch, MediaTypes.Sound ) );
+							lastVideo = DateTimeUtils.Max( lastVideo, framesAccessor.GetLastTime( chanelId, arch, MediaTypes.Video ) );
+							lastSound = DateTimeUtils.Max( lastSound, framesAccessor.GetLastTime( chanelId, arch, MediaTypes.Sound ) );
 						}
 
 						ArchiveChannelInfo info = new ArchiveChannelInfo( chanelId )
@@ -2711,7 +2711,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 		DateTime? minTime = DriveCollection.GetMinTime();
 		List<Guid> channelIds = DriveCollection.GetChannelIds();
 		DateTime? dbMinTime = GetArchiveInfo().GetFirstTime( channelIds );
-		return TimeUtils.MinTime( minTime, dbMinTime );
+		return DateTimeUtils.Min( minTime, dbMinTime );
 	}
 
 	public long GetArchiveSizeInMb()

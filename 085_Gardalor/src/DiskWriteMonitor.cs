@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Gardalor.Tasks;
+using Gardalor.Util;
 
 /// <summary>
 /// Collects per-disk counters and logs them at most once every LogIntervalMs, clearing them after
@@ -56,7 +57,7 @@ internal class DiskWriteMonitor : IDriveEventSink
 
     private void LogStatisticsIfDue()
     {
-        if (DateBounds._T5dDxvqyJmmFPnD5spBu8tQ9c7f(ref _lastLogTick, LogIntervalMs))
+        if (DateTimeUtils.HasTimedOut(ref _lastLogTick, LogIntervalMs))
         {
             // The monitor lock is re-entrant, so taking it again from inside the callers' lock
             // does not deadlock.

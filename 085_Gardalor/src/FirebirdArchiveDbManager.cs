@@ -99,8 +99,8 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
             lastFirebirdAttemptToStartTime = Environment.TickCount;
         }
 
-        if (TimeUtils.IsTimeExpired(lastFirebirdAttemptToStartTime, 1 * 60 * 1000) &&
-            TimeUtils.IsTimeExpired(firebirdServerRestartedTime, 3 * 60 * 1000))
+        if (Chrono.IsTimeExpired(lastFirebirdAttemptToStartTime, 1 * 60 * 1000) &&
+            Chrono.IsTimeExpired(firebirdServerRestartedTime, 3 * 60 * 1000))
         {
             lastFirebirdAttemptToStartTime = Environment.TickCount; //сказали ждать перезапуска сервера в течении 3 минут после первой неудачной попытки открытия бд
         }
@@ -1740,7 +1740,7 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
 
     /// <summary>
     /// Lower time limit for queries on a database. Per source, the backup states for video and
-    /// audio are combined with TimeUtils.GetTimeFromNullableTimes. With no per-source result, the
+    /// audio are combined with DateTimeUtils.Max. With no per-source result, the
     /// global archive state is used. That value is then combined with the last archive time of the
     /// database. No sources means only the global state is used.
     /// </summary>
@@ -1752,10 +1752,10 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
         DateTime? minTime = null;
         foreach (var sourceId in sourceIds)
         {
-            DateTime? newMinTime = TimeUtils.GetTimeFromNullableTimes(
+            DateTime? newMinTime = DateTimeUtils.Max(
                 archiveInfo.GetState(sourceId, ArchiveTypes.Backup, MediaTypes.Video),
                 archiveInfo.GetState(sourceId, ArchiveTypes.Backup, MediaTypes.Audio));
-            minTime = TimeUtils.GetTimeFromNullableTimes(minTime,
+            minTime = DateTimeUtils.Max(minTime,
                 newMinTime);
         }
 
@@ -1764,7 +1764,7 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
             minTime = archiveInfo.GetState();
         }
 
-        return TimeUtils.GetTimeFromNullableTimes(lastArchiveTime, minTime);
+        return DateTimeUtils.Max(lastArchiveTime, minTime);
     }
 
     /// <summary>

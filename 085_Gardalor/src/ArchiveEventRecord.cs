@@ -1,0 +1,12 @@
+using Gardalor.Archiving;
+
+/// <summary>One column of an archive event table: its name, type, whether it is indexed or left out of SELECTs, and
+/// the value of the current row.</summary>
+public class ArchiveEventRecord
+{
+    public string name;
+    public ArchiveDbDataType type;
+    public bool indexed;
+    public bool skipInSelect;
+    public object value;
+}

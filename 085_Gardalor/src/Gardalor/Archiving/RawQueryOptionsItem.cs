@@ -1,0 +1,30 @@
+using System;
+
+namespace Gardalor.Archiving
+{
+    /// <summary>One comparison of a query: column ColIndex compared by DbDataComparisonTypes with Data.</summary>
+    public class RawQueryOptionsItem
+    {
+        public int ColIndex;
+        public ArchiveDbDataComparisonTypes DbDataComparisonTypes;
+        public object Data;
+
+        /// <summary>The SQL operator of the comparison.</summary>
+        public string DbDataComparisonTypesString
+        {
+            get
+            {
+                switch (DbDataComparisonTypes)
+                {
+                    case ArchiveDbDataComparisonTypes.Equal:
+                    case ArchiveDbDataComparisonTypes.EqualIn: return "=";
+                    case ArchiveDbDataComparisonTypes.NotEqual: return "<>";
+                    case ArchiveDbDataComparisonTypes.GreaterOrEqual: return ">=";
+                    case ArchiveDbDataComparisonTypes.LessOrEqual: return "<=";
+                    case ArchiveDbDataComparisonTypes.Like: return "LIKE";
+                    default: throw new ArgumentOutOfRangeException();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+
+namespace Gardalor.Util
+{
+    /// <summary>The archive's time helpers: the "no time" value, the earlier/later of two optional times (a missing one
+    /// yields the other) and a tick-based timeout that restarts itself once it has run out.</summary>
+    public static class DateTimeUtils
+    {
+        public static readonly DateTime MinDate = DateTime.MinValue;
+
+        public static DateTime? Min(DateTime? a, DateTime? b)
+        {
+            if (!a.HasValue) return b;
+            if (!b.HasValue) return a;
+            return a.Value < b.Value ? a : b;
+        }
+
+        public static DateTime? Max(DateTime? a, DateTime? b)
+        {
+            if (!a.HasValue) return b;
+            if (!b.HasValue) return a;
+            return a.Value > b.Value ? a : b;
+        }
+
+        /// <summary>True when intervalMs have passed since tick; tick is then moved to now.</summary>
+        public static bool HasTimedOut(ref int tick, double intervalMs)
+        {
+            if (!Chrono.IsTimeExpired(tick, intervalMs))
+                return false;
+            tick = Environment.TickCount;
+            return true;
+        }
+    }
+}
