@@ -543,7 +543,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 	public void SaveLogicDriveConfigs( bool isForced )
 	{
-		if( isForced || DateTimeUtils.HasTimedOut( ref _lastHeadersSaveTick, FilesHeaderSaveIntervalMs ) )
+		if( isForced || TimeoutChecks.RestartIfElapsed( ref _lastHeadersSaveTick, FilesHeaderSaveIntervalMs ) )
 		{
 			try
 			{
@@ -648,7 +648,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 					LastWorkTickCount = Environment.TickCount;
 
-					if( DateTimeUtils.HasTimedOut( ref debugInfoDatabaseSaveTime, 3600000 ) )
+					if( TimeoutChecks.RestartIfElapsed( ref debugInfoDatabaseSaveTime, 3600000 ) )
 					{
 						ArchiveServices.DistributeCoreEvent( CoreEvent.CreateSystemEvent( new ArchiveWriteSpeedEvent( GetWriteSpeed() / 1024.0 / 1024.0 ), SystemInitiators.GetInitiator( SystemInitiatorTypes.Archive ), EventCategories.System ) );
 					}
@@ -689,7 +689,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 						SaveLogicDriveConfigs( false );
 
-						if( DateTimeUtils.HasTimedOut( ref debugInfoExceptionCheckTime, 600000 ) )
+						if( TimeoutChecks.RestartIfElapsed( ref debugInfoExceptionCheckTime, 600000 ) )
 						{
 							DateTime? lastDataTime = _archiveSet.GetArchiveInfo().GetFirstTime( DriveCollection.GetChannelIds() );
 							if( lastDataTime.HasValue )

@@ -159,7 +159,7 @@ class ArchiveReplicationWorker
 	public bool CanContinueSync()
 	{
 		// Also stops when no frame has been handled for 120 s.
-		bool conditionWaitFramesTimeout = StandardSynchronization.IsTimeExpired(DateTime.UtcNow, _videoSourceLastFrameTimeUtc, _kTimeOutReceiveTimeMilliseconds, true);
+		bool conditionWaitFramesTimeout = DateExtension.IsTimeExpired(DateTime.UtcNow, _videoSourceLastFrameTimeUtc, _kTimeOutReceiveTimeMilliseconds, true);
 
 		bool result = !_reachedEndOfSource && !conditionWaitFramesTimeout;
 

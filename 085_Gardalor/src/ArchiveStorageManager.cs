@@ -507,7 +507,7 @@ public class ArchiveStorageManager : IArchiveService
             if (i || e.NotInitialized || !e.StartTime.HasValue)
                 return false;
 
-            if (DateTimeUtils.HasTimedOut(ref _sizeCheckTimestamp, 600000))
+            if (TimeoutChecks.RestartIfElapsed(ref _sizeCheckTimestamp, 600000))
             {
                 var dbSize = GetDbFileSize(e);
                 if (dbSize > int.MaxValue)

@@ -296,7 +296,7 @@ internal partial class ChunksWriter : IIndexedFlagSet
                 totalBytesWritten += chunk.BufferData.Length;
                 // Every 10 s the bytes written since the last report are logged, in bytes and in
                 // MiB, then the counter restarts; 3145728 bytes logs as 3.
-                if (TimeoutHelper.HasTimedOut(ref progressCalculator, progressReportIntervalMs))
+                if (TimeoutChecks.RestartIfElapsed(ref progressCalculator, progressReportIntervalMs))
                 {
                     ArchiveLogs.WorkLogger.LogInfo("wrstat " + totalBytesWritten + " " + (totalBytesWritten / 1024.0 / 1024));
                     totalBytesWritten = 0;

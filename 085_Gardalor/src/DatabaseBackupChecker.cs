@@ -153,7 +153,7 @@ internal class DatabaseBackupChecker
 
         // A new backup is taken when the oldest backup is more than a day old, or when the minimum
         // and maximum counts differ.
-        bool areOutOfDate = IntervalUtil.IsTimeExpired(DateTime.UtcNow, lastBackupFileModtimeUtc,
+        bool areOutOfDate = DateExtension.IsTimeExpired(DateTime.UtcNow, lastBackupFileModtimeUtc,
             OneDayMs, true);
 
         int maxLevel = backupFile.GetMaxCount();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Gardalor.Tasks;
-using Gardalor.Util;
 
 /// <summary>
 /// Collects per-disk counters and logs them at most once every LogIntervalMs, clearing them after
@@ -57,7 +56,7 @@ internal class DiskWriteMonitor : IDriveEventSink
 
     private void LogStatisticsIfDue()
     {
-        if (DateTimeUtils.HasTimedOut(ref _lastLogTick, LogIntervalMs))
+        if (TimeoutChecks.RestartIfElapsed(ref _lastLogTick, LogIntervalMs))
         {
             // The monitor lock is re-entrant, so taking it again from inside the callers' lock
             // does not deadlock.

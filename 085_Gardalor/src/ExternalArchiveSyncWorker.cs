@@ -76,7 +76,7 @@ internal class ExternalArchiveSyncWorker : IDisposable
                             continue;
                         }
                         // Even when enabled, the state is checked at most once per 250 ms.
-                        if (!IntervalUtil.HasTimedOut(ref lastCheckTick, 250d))
+                        if (!TimeoutChecks.RestartIfElapsed(ref lastCheckTick, 250d))
                         {
                             Thread.Sleep(250);
                             continue;

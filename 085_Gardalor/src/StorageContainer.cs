@@ -771,7 +771,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         processLog.AddEvent("");
 
         // Outdated locks are cleared at most once every 600000 ms, which is 10 minutes.
-        if (TimeoutHelper.HasTimedOut(ref _watchTimeForSaveLinks, 600000d))
+        if (TimeoutChecks.RestartIfElapsed(ref _watchTimeForSaveLinks, 600000d))
         {
             Throttle.RemoveOutdatedLocks();
         }
@@ -992,12 +992,12 @@ internal partial class StorageContainer : ArchiveWriterBase2
             {
                 // Channel descriptions are saved every 2000 ms. Cleanup and deletion retries run
                 // every 60000 ms.
-                if (TimeoutHelper.HasTimedOut(ref iDriveAccCounterTime, 2000d))
+                if (TimeoutChecks.RestartIfElapsed(ref iDriveAccCounterTime, 2000d))
                 {
                     _descriptionSaver.OnArchiveEvent(Synchronizers);
                 }
 
-                if (TimeoutHelper.HasTimedOut(ref iUpdateDeleteForVoiirTime, 60000d))
+                if (TimeoutChecks.RestartIfElapsed(ref iUpdateDeleteForVoiirTime, 60000d))
                 {
                     RemoveStuckObsolateFiles();
                     RemoveAddedFiles(addedFile);
@@ -1016,7 +1016,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
 
     private void ResetLastActionsStateTime(ref int iResetLastActionsStateTime, IMcLogger doIndividualCounters)
     {
-        if (TimeoutHelper.HasTimedOut(ref iResetLastActionsStateTime, 120000d) && LoggerFactory.IsVerboseEnabled())
+        if (TimeoutChecks.RestartIfElapsed(ref iResetLastActionsStateTime, 120000d) && LoggerFactory.IsVerboseEnabled())
         {
             string info = string.Empty;
             foreach (IIndexedFlagSet driveWriter in DriveWriters)

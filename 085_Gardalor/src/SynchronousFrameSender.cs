@@ -32,7 +32,7 @@ class SynchronousFrameSender : IDisposable, IDateQueue
 		// Every frame extends the tracked spans. The save is throttled by the timeout check below.
 		_plotStartEndInMemorySaver.SetLastDate(frame.TimeStamp);
 
-		if (TimeoutHelper.HasTimedOut(ref _minSaveIntervalMs, _minSaveIntervalMsMax))
+		if (TimeoutChecks.RestartIfElapsed(ref _minSaveIntervalMs, _minSaveIntervalMsMax))
 			TrySaveIntervals();
 	}
 

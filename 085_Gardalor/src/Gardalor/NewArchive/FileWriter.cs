@@ -129,7 +129,7 @@ namespace Gardalor.NewArchive
 				_writeHistory.RecordWrite(header1.IsKeyFrame(), lastUpdate, _previousFileSize);
 				// Links are published again at least every 1000 ms while writing continues.
 				_fileClosedForWriting = false;
-				if (MiscMethods.HasTimedOut(ref _lastWriteTimeForLongTimeOffsetStopwatchTotalMs, TimeOffsetCheckDelayMs))
+				if (TimeoutChecks.RestartIfElapsed(ref _lastWriteTimeForLongTimeOffsetStopwatchTotalMs, TimeOffsetCheckDelayMs))
 					CloseFileForWriting();
 				// The native record is rewritten after every chunk so it carries the latest write
 				// time and offset.
@@ -153,7 +153,7 @@ namespace Gardalor.NewArchive
 		public bool HasPendingData()
 		{
 			// True once two minutes pass since the last write; never true before the first write.
-			return _lastWriteTime != DateTime.MinValue && MiscMethods.IsTimeExpired(DateTime.UtcNow, _lastWriteTime, 2 * 60 * 1000, true);
+			return _lastWriteTime != DateTime.MinValue && DateExtension.IsTimeExpired(DateTime.UtcNow, _lastWriteTime, 2 * 60 * 1000, true);
 		}
 		#endregion
 

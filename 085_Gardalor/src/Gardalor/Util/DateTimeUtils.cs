@@ -3,7 +3,7 @@ using System;
 namespace Gardalor.Util
 {
     /// <summary>The archive's time helpers: the "no time" value, the earlier/later of two optional times (a missing one
-    /// yields the other) and a tick-based timeout that restarts itself once it has run out.</summary>
+    /// yields the other).</summary>
     public static class DateTimeUtils
     {
         public static readonly DateTime MinDate = DateTime.MinValue;
@@ -20,15 +20,6 @@ namespace Gardalor.Util
             if (!a.HasValue) return b;
             if (!b.HasValue) return a;
             return a.Value > b.Value ? a : b;
-        }
-
-        /// <summary>True when intervalMs have passed since tick; tick is then moved to now.</summary>
-        public static bool HasTimedOut(ref int tick, double intervalMs)
-        {
-            if (!Chrono.IsTimeExpired(tick, intervalMs))
-                return false;
-            tick = Environment.TickCount;
-            return true;
         }
     }
 }
