@@ -1,7 +1,6 @@
 using System;
 using Gardalor.Archiving;
 using Gardalor.Config;
-using Gardalor.Util;
 
 public class ArchiveHoleSizeProvider : IDeepnessCalculator
 {
@@ -52,7 +51,7 @@ public class ArchiveHoleSizeProvider : IDeepnessCalculator
     private void RefreshConfigIfNeeded()
     {
         // A refresh happens only after the one-minute cache period has passed.
-        if (!Chrono.IsTimeExpired(_lastCheckConfig, _cacheTimeForSegments))
+        if (!TimeoutChecks.IsTimedOut(_lastCheckConfig, _cacheTimeForSegments))
             return;
 
         // The time is stored before the read, so if the read throws, the next retry still waits a

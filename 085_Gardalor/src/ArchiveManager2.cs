@@ -655,13 +655,13 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 					// Drive configs are serialized on a separate executor so slow disk writes do
 					// not hold up event saving.
-					if( Chrono.IsTimeExpired( _lastDriveConfigsSaveTick, DriveConfigsSaveIntervalMs ) )
+					if( TimeoutChecks.IsTimedOut( _lastDriveConfigsSaveTick, DriveConfigsSaveIntervalMs ) )
 					{
 						asyncWriteLogicDriveConfigs.ExecuteAsync( () => DriveCollection.SerializeAll() );
 
 						_lastDriveConfigsSaveTick = Environment.TickCount;
 
-						if( Chrono.IsTimeExpired( lastTimeTotalLogCheck, 60000 ) )
+						if( TimeoutChecks.IsTimedOut( lastTimeTotalLogCheck, 60000 ) )
 						{
 							DbSaveError = _queryService.HasUnsavedChanges;
 						}
@@ -1907,7 +1907,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 	bool ShouldChangeFramesSaveError( bool? value )
 	{
 		bool isError = value.HasValue && value == true;
-		bool isTimeExpired = Chrono.IsTimeExpired( _framesSaveErrorTick, 30000 );
+		bool isTimeExpired = TimeoutChecks.IsTimedOut( _framesSaveErrorTick, 30000 );
 		return isError | isTimeExpired;
 	}
 

@@ -99,8 +99,8 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
             lastFirebirdAttemptToStartTime = Environment.TickCount;
         }
 
-        if (Chrono.IsTimeExpired(lastFirebirdAttemptToStartTime, 1 * 60 * 1000) &&
-            Chrono.IsTimeExpired(firebirdServerRestartedTime, 3 * 60 * 1000))
+        if (TimeoutChecks.IsTimedOut(lastFirebirdAttemptToStartTime, 1 * 60 * 1000) &&
+            TimeoutChecks.IsTimedOut(firebirdServerRestartedTime, 3 * 60 * 1000))
         {
             lastFirebirdAttemptToStartTime = Environment.TickCount; //сказали ждать перезапуска сервера в течении 3 минут после первой неудачной попытки открытия бд
         }
