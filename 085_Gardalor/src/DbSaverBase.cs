@@ -1,3 +1,4 @@
+using CommonTools.DataQueue;
 /// <summary>
 /// Абстрактный класс, описывающий функциональность механизма сохранения данных в БД.
 /// </summary>
@@ -87,12 +88,12 @@ public abstract class DbSaverBase
     /// <summary>
     /// Очередь для сохранения записей данных в БД.
     /// </summary>
-    private readonly Gardalor.DataQueue<ArchiveDbData> recordQueue = new Gardalor.DataQueue<ArchiveDbData>(4096, false, false);
+    private readonly DataQueue<ArchiveDbData> recordQueue = new DataQueue<ArchiveDbData>(4096, false, false);
 
     /// <summary>
     /// Очередь для команд по переинициализации и синхронизации таблиц БД.
     /// </summary>
-    private readonly Gardalor.DataQueue<ContextBase> commandQueue = new Gardalor.DataQueue<ContextBase>(512, false, false);
+    private readonly DataQueue<ContextBase> commandQueue = new DataQueue<ContextBase>(512, false, false);
 
     /// <summary>
     /// Количество записей, ожидающих в очереди.
