@@ -185,7 +185,7 @@ class TransferRateMonitor : IChannelSink, IArchiveTypeProvider
       {
       // A rate older than two update intervals (10 s) is reported as zero, so a stopped writer
       // does not keep showing its last rate.
-      if (TimeHelper.IsTimeExpired(_InsideTickCount, _MinUpdateInfoIntervalMs * 2))
+      if (TimeoutChecks.IsTimedOut(_InsideTickCount, _MinUpdateInfoIntervalMs * 2))
         return 0;
       return _TotalUsedSpaceBytes;
       }
@@ -195,7 +195,7 @@ class TransferRateMonitor : IChannelSink, IArchiveTypeProvider
     {
     lock (_Monitor)
       {
-      if (TimeHelper.IsTimeExpired(_IndexDownloadTime, _MinUpdateInfoIntervalMs * 2))
+      if (TimeoutChecks.IsTimedOut(_IndexDownloadTime, _MinUpdateInfoIntervalMs * 2))
         return 0;
       return _TotalVideoArchivedBytes;
       }
@@ -205,7 +205,7 @@ class TransferRateMonitor : IChannelSink, IArchiveTypeProvider
     {
     lock (_Monitor)
       {
-      if (TimeHelper.IsTimeExpired(_AudioDownloadTime, _MinUpdateInfoIntervalMs * 2))
+      if (TimeoutChecks.IsTimedOut(_AudioDownloadTime, _MinUpdateInfoIntervalMs * 2))
         return 0;
       return _TotalAudioArchivedBytes;
       }

@@ -156,7 +156,7 @@ public abstract class DbSaverBase
                 // A tick of zero or less counts as no recorded activity; otherwise the state is
                 // stalled only while fewer than 300000 ms (5 minutes) have passed since
                 // LastActivityTick.
-                if ((LastActivityTick <= 0) || (TimeHelper.IsTimeExpired(LastActivityTick, 300000)))
+                if ((LastActivityTick <= 0) || (TimeoutChecks.IsTimedOut(LastActivityTick, 300000)))
                     return (System.Nullable<bool>)false;
 
                 // Reading this property raises SaveFailed every time it reports true, and handlers
@@ -575,7 +575,7 @@ public abstract class DbSaverBase
 
                     // Statistics are written at most once every 60000 ms, and only from inside a
                     // save, so they are not logged while nothing is being saved.
-                    if (TimeHelper.IsTimeExpired(lastStatsTick, 60000))
+                    if (TimeoutChecks.IsTimedOut(lastStatsTick, 60000))
                     {
                         try
                         {
