@@ -70,6 +70,21 @@ namespace Gardalor.Archiving
             PrevFinishTime = null;
         }
 
+        /// <summary>
+        /// Stretches the new archive's current database (the last one added to the list) to time: its finish moves up
+        /// to time, and a database without a start starts there. Nothing is saved here.
+        /// </summary>
+        public void NewArchive_CurUpdateTimes(DateTime time)
+        {
+            if (ArchiveDbConfigList == null || ArchiveDbConfigList.Count == 0)
+                return;
+            var current = ArchiveDbConfigList[ArchiveDbConfigList.Count - 1];
+            if (!current.StartTime.HasValue)
+                current.StartTime = time;
+            if (!current.FinishTime.HasValue || current.FinishTime.Value < time)
+                current.FinishTime = time;
+        }
+
         /// <summary>Writes the config to its file (a temporary file first, then put in place).</summary>
         public void Serialize()
         {
