@@ -51,7 +51,7 @@ public class ArchiveHoleSizeProvider : IDeepnessCalculator
     private void RefreshConfigIfNeeded()
     {
         // A refresh happens only after the one-minute cache period has passed.
-        if (!DateExtension.IsTimeExpired(_lastCheckConfig, _cacheTimeForSegments))
+        if (!TimeoutChecks.IsTimedOut(_lastCheckConfig, _cacheTimeForSegments))
             return;
 
         // The time is stored before the read, so if the read throws, the next retry still waits a

@@ -1,3 +1,4 @@
+using CommonTools.DataQueue;
 /// <summary>
 /// Абстрактный класс, описывающий функциональность механизма сохранения данных в БД.
 /// </summary>
@@ -87,12 +88,12 @@ public abstract class DbSaverBase
     /// <summary>
     /// Очередь для сохранения записей данных в БД.
     /// </summary>
-    private readonly Gardalor.DataQueue<ArchiveDbData> recordQueue = new Gardalor.DataQueue<ArchiveDbData>(4096, false, false);
+    private readonly DataQueue<ArchiveDbData> recordQueue = new DataQueue<ArchiveDbData>(4096, false, false);
 
     /// <summary>
     /// Очередь для команд по переинициализации и синхронизации таблиц БД.
     /// </summary>
-    private readonly Gardalor.DataQueue<ContextBase> commandQueue = new Gardalor.DataQueue<ContextBase>(512, false, false);
+    private readonly DataQueue<ContextBase> commandQueue = new DataQueue<ContextBase>(512, false, false);
 
     /// <summary>
     /// Количество записей, ожидающих в очереди.
@@ -155,7 +156,7 @@ public abstract class DbSaverBase
                 // A tick of zero or less counts as no recorded activity; otherwise the state is
                 // stalled only while fewer than 300000 ms (5 minutes) have passed since
                 // LastActivityTick.
-                if ((LastActivityTick <= 0) || (TimeHelper.IsTimeExpired(LastActivityTick, 300000)))
+                if ((LastActivityTick <= 0) || (TimeoutChecks.IsTimedOut(LastActivityTick, 300000)))
                     return (System.Nullable<bool>)false;
 
                 // Reading this property raises SaveFailed every time it reports true, and handlers
@@ -574,7 +575,7 @@ public abstract class DbSaverBase
 
                     // Statistics are written at most once every 60000 ms, and only from inside a
                     // save, so they are not logged while nothing is being saved.
-                    if (TimeHelper.IsTimeExpired(lastStatsTick, 60000))
+                    if (TimeoutChecks.IsTimedOut(lastStatsTick, 60000))
                     {
                         try
                         {

@@ -56,7 +56,7 @@ internal class DiskWriteMonitor : IDriveEventSink
 
     private void LogStatisticsIfDue()
     {
-        if (DateBounds._T5dDxvqyJmmFPnD5spBu8tQ9c7f(ref _lastLogTick, LogIntervalMs))
+        if (TimeoutChecks.RestartIfElapsed(ref _lastLogTick, LogIntervalMs))
         {
             // The monitor lock is re-entrant, so taking it again from inside the callers' lock
             // does not deadlock.
