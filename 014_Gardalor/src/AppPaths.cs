@@ -41,6 +41,12 @@ internal static class AppPaths
         return Path.Combine(AppDataLocator.GetAppDataPath(), "ArchiveReplicationConfig");
     }
 
+    // This server's own files in the ServerConfigs folder of its data folder (those the updater saves before an
+    // update): the common configuration, the server's id, its settings.
+    internal static string GetCommonConfigFilePath() { return Path.Combine(AppDataLocator.GetAppDataPath(), "ServerConfigs", "Current.CmnConf"); }
+    internal static string GetServerIdFilePath() { return Path.Combine(AppDataLocator.GetAppDataPath(), "ServerConfigs", "ServerId"); }
+    internal static string GetServerSettingsFilePath() { return Path.Combine(AppDataLocator.GetAppDataPath(), "ServerConfigs", "Server.SrvConf"); }
+
     internal static string GetLicenseFilePath()
     {
         return Path.Combine(AppDataLocator.GetAppDataPath(), "License");

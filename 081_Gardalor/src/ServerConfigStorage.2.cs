@@ -3,25 +3,31 @@ using System.Security.Principal;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.Config.ConfigProviding;
-using Gardalor.ConfigProviding;
 using Gardalor.Misc;
+using Gardalor.ConfigProviding;
 using Gardalor.Util;
+using ConfigStorage.SingleServer;
 
+namespace Gardalor.ConfigProviding
+{
 /// <summary>
 /// Keeps the shared configuration, the server identifier and the server settings in three separate
 /// files, each through its own CycledFileKeeper.
 /// </summary>
-class ServerConfigStorage : IService, IServerSettingsCache, ISingleServerConfigReader, IServerConfigWriter
+class SingleServerConfigModifier : IService, IServerSettingsCache, ISingleServerConfigReader, ISingleServerConfigWriter
 {
-    public ServerConfigStorage()
+    /// <summary>
+    /// useCache: whether the three keepers keep the last data read or written in memory.
+    /// </summary>
+    public SingleServerConfigModifier(bool useCache)
     {
         // The identifier keeper differs from the other two only in its fourth flag.
-        _commonConfigKeeper = new CycledFileKeeper<CommonConfig>(ConfigPaths.GetCommonConfigPath(), _logger,
-                                                                 true, false);
-        _serverIdKeeper = new CycledFileKeeper<string>(ConfigPaths.GetServerIdPath(), _logger,
-                                                       true, true);
-        _serverSettingsKeeper = new CycledFileKeeper<ServerSettings>(ConfigPaths.GetServerSettingsPath(), _logger,
-                                                                     true, false);
+        _commonConfigKeeper = new CycledFileKeeper<CommonConfig>(AppPaths.GetCommonConfigFilePath(), _logger,
+                                                                 useCache, false);
+        _serverIdKeeper = new CycledFileKeeper<string>(AppPaths.GetServerIdFilePath(), _logger,
+                                                       useCache, true);
+        _serverSettingsKeeper = new CycledFileKeeper<ServerSettings>(AppPaths.GetServerSettingsFilePath(), _logger,
+                                                                     useCache, false);
     }
     public Gardalor.ConfigProviding.SingleServerConfig TryGetSingleServerConfig()
     {
@@ -161,5 +167,10 @@ class ServerConfigStorage : IService, IServerSettingsCache, ISingleServerConfigR
     private readonly CycledFileKeeper<ServerSettings> _serverSettingsKeeper;
     private ServerSettings _lastReadServerSettings;
 
-    private readonly IMcLogger _logger = McLoggerFactory.GetLogger("ConfigStorage_Server");
+    public static bool IsRevIdChange(Guid newRevId, SingleServerConfig oldSingleServerConfig) => SingleServerConfigHelper.IsRevIdChange(newRevId, oldSingleServerConfig);
+
+    public static ExceptionTypes ClassifyException(Exception exception) => SingleServerConfigHelper.ClassifyException(exception);
+
+    private readonly IMcLogger _logger = LoggerFactory.GetLogger("ConfigStorage_Server");
+}
 }

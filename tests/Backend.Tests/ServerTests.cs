@@ -183,6 +183,37 @@ namespace Backend.Tests
         // The server's channel reservation (ServiceModule binds IServerReserving to ReservingService; ServerHost takes it
         // under both): the reserved channels fill the tracker, at most the given number of channels reserve at once,
         // and the disabled ones are counted anew from the list.
+        // This server's own settings (SingleServerConfigModifier, the single-server config writer and reader that
+        // SingleServerConfigModule registers): with nothing stored the port is 8080; settings made and saved through
+        // it are read back after a restart (a new modifier over the same folder), stamped with the running server's
+        // edition, and so is the id it made.
+        [Fact]
+        public void ServerSettingsSavedThroughTheModifierAreReadBackAfterARestart()
+        {
+            var folder = System.IO.Path.GetDirectoryName(AppPaths.GetServerSettingsFilePath());
+            foreach (var name in new[] { "Current.CmnConf", "Server.SrvConf", "ServerId" })
+                foreach (var suffix in new[] { "", ".bak" })
+                    if (System.IO.File.Exists(System.IO.Path.Combine(folder, name + suffix)))
+                        System.IO.File.Delete(System.IO.Path.Combine(folder, name + suffix));
+            var modifier = new Gardalor.ConfigProviding.SingleServerConfigModifier(true);
+            Assert.Equal(8080, modifier.GetServerPort());
+            Assert.Equal(Guid.Empty, modifier.TryGetServerId());
+
+            var settings = modifier.GenerateNewServerSettings();
+            settings.ServerPort = 8181;
+            settings.MacroscopEdition = "other";
+            modifier.SaveServerSettings(settings);
+            var id = modifier.GenerateNewServerId();
+
+            var restarted = new Gardalor.ConfigProviding.SingleServerConfigModifier(true);
+            Assert.Equal(8181, restarted.GetServerPort());
+            var read = restarted.GetCachedServerSettings();
+            Assert.Equal(settings.SecretKey, read.SecretKey);
+            Assert.Equal(new ProductVersionInfo().Edition, read.MacroscopEdition);
+            Assert.True(read.GatewaySettings.IsMobilePushEnabled);
+            Assert.Equal(id, restarted.TryGetServerId());
+        }
+
         [Fact]
         public void ReservationKeepsToTheCapAndRecountsDisabledChannels()
         {

@@ -7,6 +7,7 @@ namespace Gardalor.Config
 	/// One archive drive of the server: the archive lives in the folder Path on the drive DriveName.
 	/// </summary>
 	[Serializable]
+	[GardalorSerializable]
 	public class ArchiveDriveSettings
 	{
 		public string DriveName { get; set; }

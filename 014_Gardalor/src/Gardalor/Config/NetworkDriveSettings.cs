@@ -6,6 +6,7 @@ namespace Gardalor.Config
 	/// A network folder the server shares at start: SharedPath attached as DriveLetter with the account given.
 	/// </summary>
 	[Serializable]
+	[GardalorSerializable]
 	public class NetworkDriveSettings
 	{
 		public string DriveLetter { get; set; }

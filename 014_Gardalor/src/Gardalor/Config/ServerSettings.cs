@@ -8,6 +8,7 @@ namespace Gardalor.Config
 	/// it listens on, whether it opens its ports (UPnP) and pushes to a push server, and its multicast interface.
 	/// </summary>
 	[Serializable]
+	[GardalorSerializable]
 	public class ServerSettings
 	{
 		public List<ArchiveDriveSettings> archiveDrivesList = new List<ArchiveDriveSettings>();
@@ -35,5 +36,33 @@ namespace Gardalor.Config
 		public bool IsServerRunNotAsSystem { get; set; }
 
 		public Guid VersionId { get; set; }
+
+		public ServerSettings()
+		{
+		}
+
+		/// <summary>New settings of a server: with the secret key made for it.</summary>
+		public ServerSettings(string secretKey)
+		{
+			SecretKey = secretKey;
+		}
+
+		/// <summary>The server's own secret key, made once with its first settings.</summary>
+		public string SecretKey { get; set; }
+
+		/// <summary>The edition of the server that saved these settings last.</summary>
+		public string MacroscopEdition { get; set; }
+
+		public GatewaySettings GatewaySettings { get; set; } = new GatewaySettings();
+	}
+
+	/// <summary>
+	/// The server's settings for the gateway: whether it sends push notifications to mobile clients.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class GatewaySettings
+	{
+		public bool IsMobilePushEnabled { get; set; }
 	}
 }
