@@ -1,6 +1,6 @@
 namespace Gardalor.Util
 {
-    /// <summary>Byte comparisons of the archive's file checks.</summary>
+    /// <summary>Byte comparisons of the archive's file checks; comparisons of configuration objects by their data.</summary>
     public static class EqualityHelper
     {
         public static bool AreBytesEquals(byte[] a, byte[] b)
@@ -19,6 +19,16 @@ namespace Gardalor.Util
                 if (a[aOffset + i] != b[bOffset + i])
                     return false;
             return true;
+        }
+
+        /// <summary>
+        /// Whether two configuration objects hold the same data: both null, or serialized to the same bytes.
+        /// </summary>
+        public static bool AreObjectsTheSame(object first, object second)
+        {
+            if (first == null || second == null)
+                return first == second;
+            return AreBytesEquals(BinarySerializer.Serialize(first), BinarySerializer.Serialize(second));
         }
 
         /// <summary>True when every byte is zero (unwritten space).</summary>
