@@ -16,15 +16,5 @@ namespace Gardalor.ConfigProviding
 		/// Guid.Empty when this server has no stored id.
 		/// </summary>
 		Guid TryGetServerId();
-
-		/// <summary>
-		/// Null when this server's settings cannot be read.
-		/// </summary>
-		Gardalor.Config.ServerSettings TryGetServerSettings();
-
-		/// <summary>
-		/// The port this server listens on: its entry in the stored configuration, else its settings' port, else 8080.
-		/// </summary>
-		int GetServerPort();
 	}
 }
