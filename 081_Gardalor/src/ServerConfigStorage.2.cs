@@ -3,8 +3,8 @@ using System.Security.Principal;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.Config.ConfigProviding;
-using Gardalor.Misc;
 using Gardalor.ConfigProviding;
+using Gardalor.Misc;
 using Gardalor.Util;
 using ConfigStorage.SingleServer;
 
