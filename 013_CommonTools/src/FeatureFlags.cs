@@ -1,4 +1,4 @@
-public static class FeatureFlags
+public partial class FeatureFlags
 {
     /// <summary>
     /// Always false, so every check of this flag takes the disabled path.

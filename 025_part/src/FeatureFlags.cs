@@ -2,7 +2,7 @@
 /// Every flag returns false unconditionally, so all optional update behaviour stays off for this
 /// edition.
 /// </summary>
-public class FeatureFlags : Gardalor.IService, IFeatureFlags
+public partial class FeatureFlags : Gardalor.IService, IFeatureFlags
 {
     #region Методы
 

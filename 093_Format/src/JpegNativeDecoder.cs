@@ -146,6 +146,71 @@ internal class JpegNativeDecoder : JpegDecoderBase
     [DllImport(LibraryName)]
     private static extern int j_output(ref JpegDecompressState jpeg);
 
+    /// <summary>
+    /// Converts (and scales) a picture given by its planes and row lengths from one libav pixel format into
+    /// another; 0 on success.
+    /// </summary>
+    [DllImport(LibraryName)]
+    internal static extern int ConvertFrame(IntPtr[] planes, int[] strides, int format, int width, int height,
+        IntPtr[] outputPlanes, int[] outputStrides, int outputFormat, int outputWidth, int outputHeight);
+
+    // libav's numbers of the planar full-range (JPEG) formats and of 24-bit B, G, R.
+    private const int Yuvj420P = 12, Yuvj422P = 13, Yuvj444P = 14, Gray8 = 8, Bgr24 = 3;
+
+    internal static int ConvertYCbCr420ToBgr(byte[] source, int width, int height, byte[] output)
+    {
+        return ConvertPlanarToBgr(source, Yuvj420P, width / 2, height / 2, width, height, output);
+    }
+
+    internal static int ConvertYCbCr422ToBgr(byte[] source, int width, int height, byte[] output)
+    {
+        return ConvertPlanarToBgr(source, Yuvj422P, width / 2, height, width, height, output);
+    }
+
+    internal static int ConvertYCbCr444ToBgr(byte[] source, int width, int height, byte[] output)
+    {
+        return ConvertPlanarToBgr(source, Yuvj444P, width, height, width, height, output);
+    }
+
+    internal static int ConvertGrayToBgr(byte[] source, int width, int height, byte[] output)
+    {
+        return ConvertPlanarToBgr(source, Gray8, 0, 0, width, height, output);
+    }
+
+    /// <summary>
+    /// Planes one after another (Y, then Cb and Cr of chromaWidth x chromaHeight) to B, G, R rows of the
+    /// output, each padded to whole 32-bit words.
+    /// </summary>
+    private static int ConvertPlanarToBgr(byte[] source, int format, int chromaWidth, int chromaHeight, int width, int height, byte[] output)
+    {
+        var sourceHandle = GCHandle.Alloc(source, GCHandleType.Pinned);
+        var outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+        try
+        {
+            var luma = sourceHandle.AddrOfPinnedObject();
+            var planes = new IntPtr[8];
+            var strides = new int[8];
+            planes[0] = luma;
+            strides[0] = width;
+            if (chromaWidth > 0)
+            {
+                planes[1] = IntPtr.Add(luma, width * height);
+                planes[2] = IntPtr.Add(planes[1], chromaWidth * chromaHeight);
+                strides[1] = strides[2] = chromaWidth;
+            }
+            var outputPlanes = new IntPtr[8];
+            var outputStrides = new int[8];
+            outputPlanes[0] = outputHandle.AddrOfPinnedObject();
+            outputStrides[0] = BitMath.CalculateStride(width, 24);
+            return ConvertFrame(planes, strides, format, width, height, outputPlanes, outputStrides, Bgr24, width, height);
+        }
+        finally
+        {
+            sourceHandle.Free();
+            outputHandle.Free();
+        }
+    }
+
     #endregion
 
     /// <summary>

@@ -11,7 +11,7 @@ public static class FrameConverter
     {
         // The size is stride times height. checked throws rather than allocating a wrapped-around
         // length.
-        int size = checked(BitMath._22FCFfiG2gyeTzAmEd8FnygHP0ob(width, PixelFormatHelper._MsKqnLx5sxbcQmexAgo6JWVLkJB(format)) * height);
+        int size = checked(BitMath.CalculateStride(width, PixelFormatHelper.GetBitsPerPixel(format)) * height);
         if (buffer is not null && buffer.Length == size)
         {
             return;
@@ -33,7 +33,7 @@ public static class FrameConverter
 
         var format = McPixelFormats.Bgr24;
 
-        Int32Size alignedSize = BitMath._BCHC1LzuwdURV6SVCTM96dsUDPl(frame.InputSize, 8);
+        Int32Size alignedSize = BitMath.AlignUp(frame.InputSize, 8);
         EnsureBufferSize(alignedSize.Width, alignedSize.Height, format, ref frame.OutputData);
 
         frame.OutputWidth = alignedSize.Width;
@@ -45,12 +45,12 @@ public static class FrameConverter
         int srcWidth = frame.OutputSize.Width;
         int srcHeight = frame.OutputSize.Height;
 
-        int srcStride = BitMath._22FCFfiG2gyeTzAmEd8FnygHP0ob(srcWidth, PixelFormatHelper._MsKqnLx5sxbcQmexAgo6JWVLkJB(frame.InputPixelFormat));
+        int srcStride = BitMath.CalculateStride(srcWidth, PixelFormatHelper.GetBitsPerPixel(frame.InputPixelFormat));
         int dstWidth = frame.OutputWidth;
         int dstHeight = frame.OutputHeight;
-        int dstStride = BitMath._22FCFfiG2gyeTzAmEd8FnygHP0ob(dstWidth, PixelFormatHelper._MsKqnLx5sxbcQmexAgo6JWVLkJB(frame.OutputPixelFormat));
+        int dstStride = BitMath.CalculateStride(dstWidth, PixelFormatHelper.GetBitsPerPixel(frame.OutputPixelFormat));
 
-        ImageScaler._lRtSxY5hHqCVqjrouWhAvFeEaqk(frame.InputData, frame.OutputData, 0, srcWidth, srcHeight, srcStride, dstWidth, dstHeight, dstStride);
+        Gardalor.Tools.Jpeg.IppScaler.Resize(frame.InputData, frame.OutputData, 0, srcWidth, srcHeight, 3, srcStride, dstWidth, dstHeight, dstStride, IppScaleQuality.Linear);
     }
 
     public static void ConvertYuv420ToBgr(byte[] source, int width, int height, ref FrameTransferData frame)
@@ -64,9 +64,9 @@ public static class FrameConverter
         frame.OutputPixelFormat = format;
 
         // A nonzero result is only logged; the output keeps whatever the converter wrote.
-        if (ColorConversionInterop._rxMzF9CKwKoRv6q6fFiyf5avNog(source, width, height, frame.OutputData) != 0)
+        if (JpegNativeDecoder.ConvertYCbCr420ToBgr(source, width, height, frame.OutputData) != 0)
         {
-            ErrorLogger._3ArbD6kZ853SYTkN72WqjgeQPCo("YCbCr420_To_BGR_Safe");
+            ErrorLogger.LogError("YCbCr420_To_BGR_Safe");
         }
     }
 
@@ -146,17 +146,17 @@ public static class FrameConverter
     {
         if (sampling == Ipp_JPEG_SAMPLING._444 && channels == 3)
         {
-            return JpegNativeDecoder._Wi6Elr4a7oaGG95Iae2EfqCaaowA(source, width, height, output);
+            return JpegNativeDecoder.ConvertYCbCr444ToBgr(source, width, height, output);
         }
 
         if (sampling == Ipp_JPEG_SAMPLING._422 && channels == 3)
         {
-            return JpegNativeDecoder._u80bXoQr7sPUPT6kmNWT55fJbqP(source, width, height, output);
+            return JpegNativeDecoder.ConvertYCbCr422ToBgr(source, width, height, output);
         }
 
         if (sampling == Ipp_JPEG_SAMPLING._444 && channels == 1)
         {
-            return JpegNativeDecoder._FoU2uCEEWZAepOgSDyIJ71oEDyU(source, width, height, output);
+            return JpegNativeDecoder.ConvertGrayToBgr(source, width, height, output);
         }
 
         return -1;

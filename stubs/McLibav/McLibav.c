@@ -3,7 +3,9 @@
    Codec ids are the wrapper's (FFmpegCodecId), pixel formats libav's own (FFmpegPixelFormat). Every call returns 0
    on success and a negative number on failure, as the callers test it. The codec is opened when the extradata
    (possibly empty) is set; Decode decodes the input buffer set last and keeps the picture it gives for the size,
-   format and fill calls. Without SetOutFrameFormat the picture is put out in its decoded size and format. */
+   format and fill calls. Without SetOutFrameFormat the picture is put out in its decoded size and format.
+   SendPacket and ReceiveFrame are the same decoding split in two; either gives -4 where libavcodec wants more
+   input (EAGAIN). */
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -113,6 +115,63 @@ int Decode(McLibavDecoder **handle)
         return -1; /* no picture yet (or a broken one) */
     d->has_picture = 1;
     return 0;
+}
+
+int SendPacket(McLibavDecoder **handle, const uint8_t *data, uint32_t size)
+{
+    McLibavDecoder *d = *handle;
+    int result;
+    if (!d || !avcodec_is_open(d->ctx))
+        return -1;
+    av_packet_unref(d->packet);
+    if (av_new_packet(d->packet, (int)size) < 0)
+        return -1;
+    memcpy(d->packet->data, data, size);
+    result = avcodec_send_packet(d->ctx, d->packet);
+    av_packet_unref(d->packet);
+    return result == AVERROR(EAGAIN) ? -4 : result < 0 ? -1 : 0;
+}
+
+int ReceiveFrame(McLibavDecoder **handle)
+{
+    McLibavDecoder *d = *handle;
+    int result;
+    if (!d || !avcodec_is_open(d->ctx))
+        return -1;
+    result = avcodec_receive_frame(d->ctx, d->frame);
+    if (result == AVERROR(EAGAIN))
+        return -4;
+    if (result < 0)
+        return -1;
+    d->has_picture = 1;
+    return 0;
+}
+
+/* The decoded picture itself: its planes, row lengths (8 of each), libav format and size. */
+int GetDecoderBackBufferUnsafe(McLibavDecoder **handle, uint8_t **planes, int *strides, int *format, int *width, int *height)
+{
+    McLibavDecoder *d = *handle;
+    int i;
+    if (!d || !d->has_picture)
+        return -1;
+    for (i = 0; i < AV_NUM_DATA_POINTERS; i++) {
+        planes[i] = d->frame->data[i];
+        strides[i] = d->frame->linesize[i];
+    }
+    *format = d->frame->format;
+    *width = d->frame->width;
+    *height = d->frame->height;
+    return 0;
+}
+
+int CalculateBufferSize(int format, int width, int height)
+{
+    return av_image_get_buffer_size(format, width, height, 1);
+}
+
+int CalculatePlaneOffsetsAndStrides(uint8_t *buffer, int format, int width, int height, uint8_t **planes, int *strides)
+{
+    return av_image_fill_arrays(planes, strides, buffer, format, width, height, 1) < 0 ? -1 : 0;
 }
 
 int GetOriginalWidth(McLibavDecoder **handle) { return *handle && (*handle)->has_picture ? (*handle)->frame->width : 0; }

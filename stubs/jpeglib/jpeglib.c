@@ -2,12 +2,15 @@
    j_output and j_free over one decompression state the caller owns, handing on to Debian's libjpeg (libjpeg62-turbo).
    j_header reads the frame's size and colour space; j_output decodes the frame into the caller's buffer as planar
    YUV 4:2:0 (a Y plane, then U and V planes of half width and half height, each chroma sample the mean of its 2x2
-   block). A grayscale frame has no room for chroma in the buffer its caller sizes, so j_output refuses it. */
+   block). A grayscale frame has no room for chroma in the buffer its caller sizes, so j_output refuses it.
+   ConvertFrame (the library's picture conversion) converts and scales planes between libav pixel formats through
+   Debian's libswscale. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <setjmp.h>
 #include <jpeglib.h>
+#include <libswscale/swscale.h>
 
 enum { JcsUnknown, JcsGrayscale, JcsRgb, JcsYuvh2V2, JcsYuvh2V1, JcsIyuv };
 
@@ -139,5 +142,17 @@ int j_output(JpegDecompressState *state) {
     decoder->has_header = 0;
     free(row);
     free(sums);
+    return 0;
+}
+
+int ConvertFrame(const uint8_t *const *planes, const int *strides, int format, int width, int height,
+                 uint8_t *const *out_planes, const int *out_strides, int out_format, int out_width, int out_height)
+{
+    struct SwsContext *sws = sws_getContext(width, height, format, out_width, out_height, out_format, SWS_BILINEAR,
+                                            NULL, NULL, NULL);
+    if (!sws)
+        return -1;
+    sws_scale(sws, planes, strides, 0, height, out_planes, out_strides);
+    sws_freeContext(sws);
     return 0;
 }

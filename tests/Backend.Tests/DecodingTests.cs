@@ -10,6 +10,8 @@ using QuabeTec.Decoders.Video.Common;
 using Gardalor;
 using Gardalor.Sound;
 using Gardalor.Frames.Sound;
+using Gardalor.PlatformInvoke.FFmpeg;
+using QuabeTec.Frames;
 using Xunit;
 
 namespace Backend.Tests
@@ -446,6 +448,43 @@ namespace Backend.Tests
             }
 
             Assert.Throws<GardalorException>(() => factory.CreateFrom(new Gardalor.IpDevices.OutputSoundCodecs.DynamicOutputSoundCodec()));
+        }
+
+        // An H.264 key frame (SPS, PPS and one IDR slice, 32x32, 4:2:0) as a camera sends it: the left half red,
+        // the right half blue.
+        private static readonly byte[] RedBlueH264 = Convert.FromBase64String(
+            "AAABZ0LACtyWhAAAAwAEAAADAMo8SJ4AAAFozgI8gAAAAWWIhDoRigACMbHAAEIuOAAI7kRigACKbHAAEoqOAAJGNdPg");
+
+        // The server's own H.264 decoder decodes a key frame into its raw picture (flag 2: the decoded 4:2:0
+        // planes) and the converted one (flag 1: 32-bit B, G, R, A rows), or scales it to the size asked for.
+        [Fact]
+        public void H264KeyFrameIsDecodedByTheNativeVideoDecoder()
+        {
+            using (var decoder = new NativeVideoDecoder(FFmpegCodecId.H264, McPixelFormats.Bgr24, IppScaleQuality.Linear, Int32Size.Empty))
+            {
+                var transfer = new FrameTransferData();
+                var packet = new VideoPacket(ByteArrayFactory.Create(RedBlueH264), VideoCodecFrameType.Iframe);
+                // Nothing is decoded before the decoder is initialized.
+                Assert.Equal(DecodeStatus.Fail, decoder.Decode(packet, new VideoFormatInfo(Int32Size.Empty, (VideoRequiredTypes)2), ref transfer));
+
+                Assert.Equal(0, decoder.InitializeDefault());
+                Assert.Equal(DecodeStatus.Success, decoder.Decode(packet, new VideoFormatInfo(Int32Size.Empty, (VideoRequiredTypes)3), ref transfer));
+                Assert.Equal(new Int32Size(32, 32), transfer.InputSize);
+                Assert.Equal(McPixelFormats.Yuv420, transfer.InputPixelFormat);
+                Assert.Equal(32 * 32 * 3 / 2, transfer.InputData.Length);
+                Assert.InRange(transfer.InputData[5 * 32 + 4], 71, 91);
+                Assert.InRange(transfer.InputData[5 * 32 + 28], 31, 51);
+                Assert.Equal(new[] { 32, 32, 32 * 32 * 4 }, new[] { transfer.OutputWidth, transfer.OutputHeight, transfer.OutputData.Length });
+                AssertColour(transfer.OutputData, (5 * 32 + 4) * 4, 0, 0, 255);
+                AssertColour(transfer.OutputData, (5 * 32 + 28) * 4, 255, 0, 0);
+
+                Assert.Equal(DecodeStatus.Success, decoder.Decode(packet, new VideoFormatInfo(new Int32Size(16, 8), (VideoRequiredTypes)2), ref transfer));
+                Assert.Equal(new Int32Size(16, 8), transfer.OutputSize);
+                Assert.Equal(McPixelFormats.Bgr24, transfer.InputPixelFormat);
+                Assert.Equal(16 * 8 * 3, transfer.InputData.Length);
+                AssertColour(transfer.InputData, (4 * 16 + 2) * 3, 0, 0, 255);
+                AssertColour(transfer.InputData, (4 * 16 + 14) * 3, 255, 0, 0);
+            }
         }
     }
 }

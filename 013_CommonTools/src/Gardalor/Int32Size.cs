@@ -19,5 +19,18 @@ namespace Gardalor
 		public int Width { get; }
 
 		public int Height { get; }
+
+		/// <summary>
+		/// True for Empty (no size given, e.g. "keep the native frame size").
+		/// </summary>
+		public bool IsEmpty => this == Empty;
+
+		public static bool operator ==(Int32Size left, Int32Size right) => left.Width == right.Width && left.Height == right.Height;
+
+		public static bool operator !=(Int32Size left, Int32Size right) => !(left == right);
+
+		public override bool Equals(object obj) => obj is Int32Size other && this == other;
+
+		public override int GetHashCode() => Width * 397 ^ Height;
 	}
 }
