@@ -484,6 +484,14 @@ namespace Backend.Tests
                 Assert.Equal(16 * 8 * 3, transfer.InputData.Length);
                 AssertColour(transfer.InputData, (4 * 16 + 2) * 3, 0, 0, 255);
                 AssertColour(transfer.InputData, (4 * 16 + 14) * 3, 255, 0, 0);
+
+                // A copy of the last picture in another size, as the decoders' TryDecodeFrame asks for it.
+                byte[] copy = null;
+                var stride = 0;
+                Assert.True(decoder.TryCopyFrame(ref copy, ref stride, new Int32Size(8, 4), McPixelFormats.Bgr24));
+                Assert.Equal(new[] { 24, 8 * 4 * 3 }, new[] { stride, copy.Length });
+                AssertColour(copy, (2 * 8 + 7) * 3, 255, 0, 0);
+                Assert.Throws<ArgumentException>(() => decoder.TryCopyFrame(ref copy, ref stride, Int32Size.Empty, McPixelFormats.Bgra32));
             }
         }
     }
