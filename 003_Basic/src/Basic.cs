@@ -157,6 +157,12 @@ public static class PluginHostHolder
     {
         Factory = factory;
     }
+
+    /// <summary>The factory under the name the buffer users read it by.</summary>
+    public static Gardalor.IPluginHostFactory Host
+    {
+        get { return _factory; }
+    }
 }
 
 public class BasicPlugin : Gardalor.IPlugin

@@ -381,7 +381,7 @@ public static class FtpUrlHelper
         DefaultFtpPort,
         "FtpPortName",
         "FtpPortComment",
-        NetworkPortType.Ftp,
+        NetworkPortType.Tcp,
         ProtocolType.Tcp);
 }
 
@@ -508,7 +508,7 @@ public class TcpByteSender
 
             using (NetworkStream nStream = tc.GetStream())
             {
-                StreamExtensions.WriteAll(nStream, data);
+                StreamExtensions.WriteBytes(nStream, data);
             }
         }
     }
@@ -630,7 +630,7 @@ public abstract class RtcpPacket
     public static RtcpPacket ReadPacket(Stream dataStream)
     {
         //создаём RTCP-заголовок
-        PacketReader rtcpHeader = new PacketReader(RtcpPacketType.NetworkOrdering, dataStream);
+        PacketReader rtcpHeader = new PacketReader(RtcpPacketType.BigEndian, dataStream);
         // Saved before any header byte is read, so the final seek is measured from the packet's
         // first byte; the stream must support Position.
         long startPosition = dataStream.Position;
@@ -655,7 +655,7 @@ public abstract class RtcpPacket
                 result = new StreamSummaryBlock();
                 break;
             case 201:
-                result = new ReceiverReportBlock();
+                result = new ReceiverReportPacket();
                 break;
             case 202:
                 result = new ChunkBlockCollection();
@@ -688,7 +688,7 @@ public class RtcpSenderInfo
     public int NtpSeconds;
     public int NtpFraction;
     public uint RtpTimestamp;
-    public uint PacketCount;
+    public uint Jitter;
     public uint OctetCount;
     public uint Reserved;
     public int ByteSize {  get { return 24; } }

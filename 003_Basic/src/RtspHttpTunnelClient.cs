@@ -163,7 +163,7 @@ public class RtspHttpTunnelClient : RtspConnectionBase
 
         var request = string.Format("POST {0} HTTP/1.1\r\n", streamInfo.VideoCodecLine) +
             "Content-Type: application/x-rtsp-tunnelled\r\n" +
-            string.Format("x-sessioncookie: {0}\r\n", streamInfo.SessionCookie) +
+            string.Format("x-sessioncookie: {0}\r\n", streamInfo.SessionInfo) +
             string.Format("Content-Length: {0}\r\n", contentLength) +
             string.Format("User-Agent: {0}\r\n", streamInfo.ServerName) +
             string.Format("Host: {0}\r\n", streamInfo.SessionName) +
@@ -235,37 +235,37 @@ public class RtspHttpTunnelClient : RtspConnectionBase
     /// </summary>
     protected override string BuildOptionsRequest()
     {
-        return Base64Helper.ToBase64Ascii(base.BuildOptionsRequest());
+        return BitConverterHelper.ToBase64Ascii(base.BuildOptionsRequest());
     }
 
     protected override string BuildDescribeRequest()
     {
-        return Base64Helper.ToBase64Ascii(base.BuildDescribeRequest());
+        return BitConverterHelper.ToBase64Ascii(base.BuildDescribeRequest());
     }
 
     protected override string BuildSetupVideoRequest()
     {
-        return Base64Helper.ToBase64Ascii(base.BuildSetupVideoRequest());
+        return BitConverterHelper.ToBase64Ascii(base.BuildSetupVideoRequest());
     }
 
     protected override string BuildSetupAudioRequest()
     {
-        return Base64Helper.ToBase64Ascii(base.BuildSetupAudioRequest());
+        return BitConverterHelper.ToBase64Ascii(base.BuildSetupAudioRequest());
     }
 
     protected override string BuildSetupMetadataRequest()
     {
-        return Base64Helper.ToBase64Ascii(base.BuildSetupMetadataRequest());
+        return BitConverterHelper.ToBase64Ascii(base.BuildSetupMetadataRequest());
     }
 
     protected override string BuildPlayRequest()
     {
-        return Base64Helper.ToBase64Ascii(base.BuildPlayRequest());
+        return BitConverterHelper.ToBase64Ascii(base.BuildPlayRequest());
     }
 
     protected override string BuildTeardownRequest()
     {
-        return Base64Helper.ToBase64Ascii(base.BuildTeardownRequest());
+        return BitConverterHelper.ToBase64Ascii(base.BuildTeardownRequest());
     }
 
     protected virtual bool OpenSession(string authorization)
@@ -274,7 +274,7 @@ public class RtspHttpTunnelClient : RtspConnectionBase
         {
             // The cookie pairs the GET and POST connections on the camera side. A new value is
             // drawn on every attempt, including the retry after a 401.
-            StreamInfo.SessionCookie =
+            StreamInfo.SessionInfo =
                 ThreadSafeRandom.GetRandom().ToString(CultureInfo.InvariantCulture);
 
             // close any already running streams
@@ -292,7 +292,7 @@ public class RtspHttpTunnelClient : RtspConnectionBase
 
             var request =
                 string.Format("GET {0} {1}1\r\n", MediaPath, HttpVersion) +
-                string.Format("x-sessioncookie: {0}\r\n", StreamInfo.SessionCookie) +
+                string.Format("x-sessioncookie: {0}\r\n", StreamInfo.SessionInfo) +
                 string.Format("User-Agent: {0}\r\n", StreamInfo.ServerName) +
                 string.Format("Host: {0}\r\n", Host) +
                 "Connection: Keep-Alive\r\nAccept: application/x-rtsp-tunnelled\r\nPragma: no-cache\r\n" +
@@ -314,7 +314,7 @@ public class RtspHttpTunnelClient : RtspConnectionBase
             }
 
             var statusCode =
-                StringParseHelper.
+                TextParser.
                     ExtractBetweenChars(response, HttpVersion, new[] { ' ' }, new[] { ' ' });
             // An empty status is not treated as 401. A non-numeric status makes Convert throw, and
             // the catch below turns that into false.
@@ -472,7 +472,7 @@ public class RtspHttpTunnelClient : RtspConnectionBase
             }
 
             var statusCode =
-                StringParseHelper.
+                TextParser.
                     ExtractBetweenChars(response, HttpVersion, new[] { ' ' }, new[] { ' ' });
             if (statusCode == string.Empty ||
                 Convert.ToInt32(statusCode) != 200)

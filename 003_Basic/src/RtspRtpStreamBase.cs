@@ -199,7 +199,7 @@ public abstract class RtspRtpStreamBase : IParser {
             // Called after the interval figures are read, so the next report covers only the
             // following interval.
             s.ResetInterval();
-            RtcpReceiverReport r = new RtcpReceiverReport(Ssrc, new RtcpSenderInfo[] {
+            ReceiverReportPacket r = new ReceiverReportPacket(Ssrc, new RtcpSenderInfo[] {
                 new RtcpSenderInfo {
                     Ssrc = s.Ssrc,
                     NtpSeconds = i,

@@ -38,5 +38,7 @@ namespace Gardalor
     /// <summary>The host's factory of the objects plug-ins create through it, kept for later use.</summary>
     public interface IPluginHostFactory
     {
+        /// <summary>A memory manager for a plug-in's buffers, holding at most maxSize bytes in use at once.</summary>
+        IBytesMemoryManager CreateBytesMemoryManager(long maxSize, int blockSize);
     }
 }

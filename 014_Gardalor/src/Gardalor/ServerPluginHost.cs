@@ -145,6 +145,11 @@ namespace Gardalor
             return this;
         }
 
+        public IBytesMemoryManager CreateBytesMemoryManager(long maxSize, int blockSize)
+        {
+            return new BytesMemoryManager(maxSize, blockSize);
+        }
+
         public global::Localization.ILocalizationManager GetLocalizationManager()
         {
             return global::Localization.LocalizationManager.Instance;
