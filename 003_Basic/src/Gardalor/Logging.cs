@@ -69,12 +69,15 @@ namespace Gardalor
             }
         }
 
-        /// <summary>Throws KeyNotFoundException for a name no log was created under.</summary>
+        /// <summary>A name no log was created under gets its own log (&lt;name&gt;.log) on first use.</summary>
         public IMcLogger GetLogger(string loggerName)
         {
             lock (_loggers)
             {
-                return _loggers[loggerName];
+                IMcLogger logger;
+                if (!_loggers.TryGetValue(loggerName, out logger))
+                    _loggers.Add(loggerName, logger = new FileLogger(loggerName, Path.Combine(_directory, loggerName + ".log")));
+                return logger;
             }
         }
 

@@ -16,12 +16,13 @@ namespace Basic.Protocols.RtspRtp.Rtsp
     }
 
     /// <summary>
-    /// The authorization an RTSP server asks for; Unknown until its first 401 answer says which.
+    /// The authorization an RTSP server asks for; Unknown (None, 0: no authorization sent) until its first 401
+    /// answer says which.
     /// </summary>
     public enum AuthenticationType
     {
         Unknown,
-        None,
+        None = Unknown,
         NoAuth = None,
         Inactive,
         Basic,
