@@ -110,7 +110,7 @@ public class RtspUdpSession : RtspTcpSession
         // bound ports.
         CreateVideoUdpClients();
         
-        string trackUri = ResolveTrackUri(StreamInfo.VideoControl, StreamInfo.ContentBase, StreamInfo.VideoUrl);
+        string trackUri = ResolveTrackUri(StreamInfo.VideoControlPath, StreamInfo.LastSdpResponse, StreamInfo.TrackId);
         string transportHeader = BuildTransportHeader(_udpRtpClient, _udpRtcpClient);
         string setupRequest = BuildSetupRequest(trackUri, transportHeader);
         return setupRequest;
@@ -142,7 +142,7 @@ public class RtspUdpSession : RtspTcpSession
     {
         CreateAudioUdpClients();
         
-        string trackUri = ResolveTrackUri(StreamInfo.AudioControl, StreamInfo.ContentBase, StreamInfo.AudioUrl);
+        string trackUri = ResolveTrackUri(StreamInfo.AudioControlPath, StreamInfo.LastSdpResponse, StreamInfo.AudioTrackId);
         string transportHeader = BuildTransportHeader(_udpRtpClientForAudio, _udpRtcpClientForAudio);
 
         string setupRequest = BuildSetupRequest(trackUri, transportHeader);
@@ -175,7 +175,7 @@ public class RtspUdpSession : RtspTcpSession
     {
         CreateMetadataUdpClients();
         
-        string trackUri = ResolveTrackUri(StreamInfo.MetadataControl, StreamInfo.ContentBase, StreamInfo.MetadataUrl);
+        string trackUri = ResolveTrackUri(StreamInfo.MetadataControlPath, StreamInfo.LastSdpResponse, StreamInfo.MetadataTrackId);
         string transportHeader = BuildTransportHeader(_udpRtpClientForMetadata, _udpRtcpClientForMetadata);
 
         string setupRequest = BuildSetupRequest(trackUri, transportHeader);
