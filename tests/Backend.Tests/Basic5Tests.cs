@@ -168,6 +168,39 @@ namespace Backend.Tests
             }
         }
 
+        [Fact]
+        public void RtspTcpSessionGivesUpWhenTheCameraRefusesItsBasicCredentials()
+        {
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "basic5-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var requests = new List<string>();
+            var camera = Camera(listener, requests);
+            try
+            {
+                var settings = new RtspStreamSettings
+                {
+                    Host = "127.0.0.1",
+                    Port = ((IPEndPoint)listener.LocalEndpoint).Port,
+                    MediaPath = "/stream1",
+                    VideoFormat = Gardalor.Config.VideoStreamFormats.H264,
+                    StreamType = NetworkStreamType.VideoOnly,
+                    Login = "user",
+                    Password = "wrong",
+                };
+                var session = new RtspTcpSession(settings, new StandardTcpClientFactory());
+                Assert.Throws<Gardalor.IpDevices.Exceptions.UnauthorizedException>(() => session.Open());
+                Assert.Equal(3, requests.Count);  // OPTIONS, DESCRIBE, DESCRIBE with the refused credentials: no third try
+                Assert.Contains("Authorization: Basic dXNlcjp3cm9uZw==", requests[2]);
+                session.Teardown();
+            }
+            finally
+            {
+                listener.Stop();
+                camera.Join(5000);
+            }
+        }
+
         private static byte[] Bytes(IReferencedBytes bytes)
         {
             return bytes.Buffer.Skip(bytes.Offset).Take(bytes.Length).ToArray();
