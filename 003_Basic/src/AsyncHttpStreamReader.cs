@@ -23,7 +23,7 @@ public class AsyncHttpStreamReader
     /// <param name="callback">Обработчик завершения.</param>
     /// <param name="userState">Пользовательское состояние.</param>
     /// <returns>Состояние асинхронной операции.</returns>
-    public IAsyncResult BeginRequest(WebRequest request, HttpStreamCommand command, AsyncCallback callback, object userState)
+    public IAsyncResult BeginRequest(WebRequest request, WebRequestData command, AsyncCallback callback, object userState)
     {
         // The body is written synchronously before the asynchronous part starts, so BeginRequest
         // can block on a slow upload.

@@ -71,7 +71,7 @@ public class CgiWebClient : CgiCommandExecutorBase
     /// </summary>
     /// <param name="request">HTTP-запрос.</param>
     /// <param name="command">HTTP-команда.</param>
-    public static void SetRequestBody(WebRequest request, HttpStreamCommand command)
+    public static void SetRequestBody(WebRequest request, WebRequestData command)
     {
         if (command == null)
         {
@@ -118,7 +118,7 @@ public class CgiWebClient : CgiCommandExecutorBase
     /// </summary>
     /// <typeparam name="T">Тип ответа.</typeparam>
     /// <param name="handler">Обработчик http-ответа.</param>
-    private T ExecuteRequest<T>(WebRequest request, HttpStreamCommand command, Dictionary<string, string> headers, List<Cookie> cookies, Func<HttpWebResponse, T> handler) where T : class
+    private T ExecuteRequest<T>(WebRequest request, WebRequestData command, Dictionary<string, string> headers, List<Cookie> cookies, Func<HttpWebResponse, T> handler) where T : class
     {
         try
         {
@@ -168,7 +168,7 @@ public class CgiWebClient : CgiCommandExecutorBase
     /// <param name="headers">Заголовки http-ответа.</param>
     /// <param name="cookies">Cookies из http-ответа.</param>
     /// <returns>Текст ответа.</returns>
-    public string DownloadString(WebRequest request, HttpStreamCommand command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
+    public override string DownloadString(WebRequest request, WebRequestData command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
     {
         return this.ExecuteRequest<string>(request, command, headers, cookies, this.ReadResponseText);
     }
@@ -180,7 +180,7 @@ public class CgiWebClient : CgiCommandExecutorBase
     /// <param name="headers">Заголовки http-ответа.</param>
     /// <param name="cookies">Cookies из http-ответа.</param>
     /// <returns>Байты с ответом.</returns>
-    public byte[] DownloadBytes(WebRequest request, HttpStreamCommand command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
+    public override byte[] DownloadBytes(WebRequest request, WebRequestData command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
     {
         return this.ExecuteRequest<byte[]>(request, command, headers, cookies, this.ReadResponseBytes);
     }
@@ -192,7 +192,7 @@ public class CgiWebClient : CgiCommandExecutorBase
     /// <param name="headers">Заголовки http-ответа.</param>
     /// <param name="cookies">Cookies из http-ответа.</param>
     /// <returns>Поток.</returns>
-    public Stream OpenStream(WebRequest request, HttpStreamCommand command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
+    public override Stream OpenStream(WebRequest request, WebRequestData command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
     {
         // Neither headers nor cookies are filled here, and the caller owns the returned stream and
         // must close it to release the response.
@@ -240,7 +240,7 @@ public class CgiWebClient : CgiCommandExecutorBase
     /// <param name="headers">Заголовки http-ответа.</param>
     /// <param name="cookies">Cookies из http-ответа.</param>
     /// <returns>Строки.</returns>
-    public List<string> ReadResponseLines(WebRequest request, HttpStreamCommand command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
+    public override List<string> ReadResponseLines(WebRequest request, WebRequestData command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
     {
         return this.ExecuteRequest<List<string>>(request, command, headers, cookies, this.ReadLines);
     }
@@ -250,7 +250,7 @@ public class CgiWebClient : CgiCommandExecutorBase
     /// </summary>
     /// <param name="command">HTTP-команда.</param>
     /// <returns>Заголовки http-ответа.</returns>
-    public Dictionary<string, string> GetHeaders(WebRequest request, HttpStreamCommand command)
+    public override Dictionary<string, string> GetHeaders(WebRequest request, WebRequestData command)
     {
         Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
         // Headers are copied before the body is read, so the result contains them even when errors
@@ -266,7 +266,7 @@ public class CgiWebClient : CgiCommandExecutorBase
     /// <param name="headers">Заголовки http-ответа.</param>
     /// <param name="cookies">Cookies из http-ответа.</param>
     /// <returns>Dictionary[string, string]</returns>
-    public Dictionary<string, string> ParseKeyValues(WebRequest request, HttpStreamCommand command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
+    public Dictionary<string, string> ParseKeyValues(WebRequest request, WebRequestData command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
     {
         var list = ReadResponseLines(request, command, headers, cookies);
         if (list == null)

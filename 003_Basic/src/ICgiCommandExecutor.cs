@@ -15,7 +15,7 @@ public interface ICgiCommandExecutor
 	/// <param name="requestParams">Параметры HTTP-заголовка запроса</param>
 	/// <param name="cookies">Cookie, отправляемые вместе с CGI-запросом</param>
 	/// <returns>Ответ на CGI-запрос в виде строки</returns>
-	string ExecuteText(WebRequest request, CgiRequestOptions options = null, Dictionary<string, string> requestParams = null, List<Cookie> cookies = null);
+	string ExecuteText(WebRequest request, WebRequestData options = null, Dictionary<string, string> requestParams = null, List<Cookie> cookies = null);
 
 	/// <summary>
 	/// Выполняет CGI-запрос и возвращает полученные данные в виде массива байт
@@ -25,7 +25,7 @@ public interface ICgiCommandExecutor
 	/// <param name="requestParams">Параметры HTTP-заголовка запроса</param>
 	/// <param name="cookies">Cookie, отправляемые вместе с CGI-запросом</param>
 	/// <returns>Ответ на CGI-запрос в виде массива байт</returns>
-	byte[] ExecuteBytes(WebRequest request, CgiRequestOptions options = null, Dictionary<string, string> requestParams = null, List<Cookie> cookies = null);
+	byte[] ExecuteBytes(WebRequest request, WebRequestData options = null, Dictionary<string, string> requestParams = null, List<Cookie> cookies = null);
 
 	/// <summary>
 	/// Выполняет CGI-запрос и возвращает полученные данные в виде потока
@@ -35,13 +35,13 @@ public interface ICgiCommandExecutor
 	/// <param name="requestParams">Параметры HTTP-заголовка запроса</param>
 	/// <param name="cookies">Cookie, отправляемые вместе с CGI-запросом</param>
 	/// <returns>Поток данных, полученных в ответ на CGI-запрос</returns>
-	Stream ExecuteStream(WebRequest request, CgiRequestOptions options = null, Dictionary<string, string> requestParams = null, List<Cookie> cookies = null);
+	Stream ExecuteStream(WebRequest request, WebRequestData options = null, Dictionary<string, string> requestParams = null, List<Cookie> cookies = null);
 
 	/// <summary>
 	/// Runs the request and returns the response as a list of strings. The optional arguments have
 	/// the same meaning as in ExecuteText.
 	/// </summary>
-	List<string> ExecuteLines(WebRequest request, CgiRequestOptions options = null, Dictionary<string, string> requestParams = null, List<Cookie> cookies = null);
+	List<string> ExecuteLines(WebRequest request, WebRequestData options = null, Dictionary<string, string> requestParams = null, List<Cookie> cookies = null);
 
 	/// <summary>
 	/// Извлекает Cookie из объекта запроса
@@ -49,11 +49,11 @@ public interface ICgiCommandExecutor
 	/// <param name="request">Объект запроса</param>
 	/// <param name="options">Опции запроса</param>
 	/// <returns>Cловарь, содержащий имя и значение Cookie</returns>
-	Dictionary<string, string> ExecuteHeaders(WebRequest request, CgiRequestOptions options);
+	Dictionary<string, string> ExecuteHeaders(WebRequest request, WebRequestData options);
 
 	/// <summary>
 	/// Like ExecuteHeaders, but also takes HTTP header parameters and cookies to send with the
 	/// request.
 	/// </summary>
-	Dictionary<string, string> ExecuteHeadersWithCookies(WebRequest request, CgiRequestOptions options = null, Dictionary<string, string> requestParams = null, List<Cookie> cookies = null);
+	Dictionary<string, string> ExecuteHeadersWithCookies(WebRequest request, WebRequestData options = null, Dictionary<string, string> requestParams = null, List<Cookie> cookies = null);
 }

@@ -230,7 +230,7 @@ public class CameraVideoConfigurator
 
 		var host = new CgiRequest(this._conParams, VideoEncodeUrl);
 		var request = WebRequestFactory.Create(host);
-		var data = new CgiRequestOptions(p);
+		var data = new WebRequestData(p);
 		try
 		{
 			// Success means the reply contains "succeed". Unlike SetVideoInMode, failures here are
@@ -255,7 +255,7 @@ public class CameraVideoConfigurator
 
 		var host = new CgiRequest(this._conParams, VideoInModeUrl);
 		var request = WebRequestFactory.Create(host);
-		var data = new CgiRequestOptions(p);
+		var data = new WebRequestData(p);
 		var r = _cgiExecutor.SendPostRequest(request, data, null, null);
 		if (!NumberParser.Contains(r, "succeed"))
 		{

@@ -62,7 +62,7 @@ internal class DvrPtzController : PtzControllerBase
         int presetId = _intellectPresets.IndexToId(presetIndex);
 
         string requestContent = $"<presetInfo><id>{presetId}</id></presetInfo>";
-        CgiRequestOptions body = new CgiRequestOptions(requestContent);
+        WebRequestData body = new WebRequestData(requestContent);
 
         string commandPath = "/PtzGotoPreset/" + $"{_channelNumber}";
         MakeIntellectRequest(commandPath, body);
@@ -208,14 +208,14 @@ internal class DvrPtzController : PtzControllerBase
         int actualSpeed = IsIntersectGivenRange(speed, _ptzControlSpeedMin, _ptzControlSpeedMax, false);
 
         string requestContent = $"<actionInfo><speed>{actualSpeed}</speed></actionInfo>";
-        CgiRequestOptions body = new CgiRequestOptions(requestContent);
+        WebRequestData body = new WebRequestData(requestContent);
 
         string commandPath = $"PtzControl/{_channelNumber}/{command}";
         MakeIntellectRequest(commandPath, body);
     }
 
 
-    private string MakeIntellectRequest(string commandPath, CgiRequestOptions body = null)
+    private string MakeIntellectRequest(string commandPath, WebRequestData body = null)
     {
         var uri = new CgiRequest(ConParams, commandPath);
         var request = WebRequestFactory.Create(uri);

@@ -475,7 +475,7 @@ public class PsiaChannelClient
         string answer;
         // The whole channel document is sent back, so every other setting is written with its
         // current value.
-        CgiRequestOptions options = new CgiRequestOptions(document.ToString());
+        WebRequestData options = new WebRequestData(document.ToString());
         CgiRequest request = new CgiRequest(ConParams, channel.Path);
 
         using (new HashLock<string>(_address))

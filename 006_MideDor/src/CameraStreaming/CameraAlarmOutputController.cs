@@ -60,7 +60,7 @@ namespace CameraStreaming
 
             var request = WebRequestFactory.Create(alarmRequest);
 
-            HttpStreamCommand requestBody = new HttpStreamCommand(body);
+            WebRequestData requestBody = new WebRequestData(body);
 
             string response = httpSession.DownloadString(request, requestBody, null, null);
 
@@ -90,7 +90,7 @@ namespace CameraStreaming
 
             WebRequest request = WebRequestFactory.Create(loginRequest);
 
-            HttpStreamCommand requestBody = new HttpStreamCommand(body);
+            WebRequestData requestBody = new WebRequestData(body);
             string response = httpSession.DownloadString(request, requestBody, null, null);
 
             // The session ID is read from the vID = "…" assignment in the login page. If nothing

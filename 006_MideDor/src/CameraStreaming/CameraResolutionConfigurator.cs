@@ -250,7 +250,7 @@ namespace CameraStreaming
                 "{{\"StreamID\":2,\"VideoStreamCfg\":{{\"IsEnable\":0,\"EncodeFmt\":6,\"Resolution\":{{\"Width\":352,\"Height\":288}},\"BitRate\":512,\"FrameRate\":15,\"GopType\":0,\"IInterval\":50,\"Quality\":5,\"EncMode\":1,\"SmoothValue\":5}}}}]}}",
      a.resolution.Width, a.resolution.Height, a.frameRate, b.resolution.Width, b.resolution.Height, b.frameRate);
             var request = WebRequestFactory.Create(new CgiRequest(connectionPars, "/LAPI/V1.0/Channel/0/Media/VideoEncode"));
-            var body = new HttpStreamCommand(jsonString);
+            var body = new WebRequestData(jsonString);
             try
             {
                 var response = httpSession.DownloadString(request, body, (Dictionary<string, string>)null, (List<Cookie>)null);
@@ -274,7 +274,7 @@ namespace CameraStreaming
                 , a.resolution.Width, a.resolution.Height, a.frameRate);
 
             var request = WebRequestFactory.Create(new CgiRequest(connectionPars, "/LAPI/V1.0/Channel/0/Media/VideoInMode"));
-            var body = new HttpStreamCommand(jsonString);
+            var body = new WebRequestData(jsonString);
 
             // Unlike the encoding write, a failure here throws and aborts the whole apply.
             var response = httpSession.DownloadString(request, body, (Dictionary<string, string>)null, (List<Cookie>)null);

@@ -60,7 +60,7 @@ namespace CameraStreaming
 		private void Authenticate()
 		{
 			CgiRequest a = new CgiRequest(ConnectionParams, "/auth/validate");
-			HttpStreamCommand b = new HttpStreamCommand("username=" + ConnectionParams.Login + "&password=" + ConnectionParams.Password);
+			WebRequestData b = new WebRequestData("username=" + ConnectionParams.Login + "&password=" + ConnectionParams.Password);
 			WebRequest r = WebRequestFactory.Create(a);
 			Dictionary<string, string> dictionary = HttpHelper.PostAndGetHeaders(r, b);
 			// No Set-Cookie header means the login was rejected; the exception message is the old,
@@ -163,9 +163,9 @@ namespace CameraStreaming
 			// login go without one.
 			cgiRequest.SetCookie(sessionCookie);
 			CgiRequest w = cgiRequest;
-			HttpStreamCommand q = new HttpStreamCommand(b);
+			WebRequestData q = new WebRequestData(b);
 			q.SetContentType("text/xml");
-			HttpStreamCommand r = q;
+			WebRequestData r = q;
 			CameraUrlBuilder.Execute(HttpHelper, w, r);
 		}
 

@@ -83,7 +83,7 @@ namespace CameraStreaming
       var triggerPath = GetBasePath() + "/System/IO/outputs/" + outputId + "/trigger";
       var cgiRequest = new StreamHelpers.CgiRequest(
         ConnectionSettings, triggerPath);
-      var requestBody = new HttpStreamCommand(body, Encoding.UTF8);
+      var requestBody = new WebRequestData(body, Encoding.UTF8);
       var webRequest = StreamHelpers.WebRequestFactory.CreatePutRequest(cgiRequest);
 
       if (string.IsNullOrEmpty(httpSession.DownloadString(webRequest, requestBody)))

@@ -538,7 +538,7 @@ namespace CameraStreaming
         public void PostCommandAsync(string a, string b)
         {
             var req = CreateRequest(a, false);
-            asyncSender.BeginSend(req, new HttpStreamCommand(b), OnAsyncCommandCompleted, req);
+            asyncSender.BeginSend(req, new WebRequestData(b), OnAsyncCommandCompleted, req);
         }
 
         // Асинхронно отправить запрос GET
@@ -561,8 +561,8 @@ namespace CameraStreaming
         private string SendRequest(WebRequest a, string b = "")
         {
             StreamHelpers.Logger.Debug("PTZAxisCamera Send PTZ command " + a.RequestUri + "\ndata: " + b);
-            HttpStreamCommand data = null;
-            if (!string.IsNullOrEmpty(b)) data = new HttpStreamCommand(b);
+            WebRequestData data = null;
+            if (!string.IsNullOrEmpty(b)) data = new WebRequestData(b);
 
             return httpSession.DownloadString(a, data);
         }

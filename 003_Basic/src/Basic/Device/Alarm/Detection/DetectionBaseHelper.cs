@@ -30,7 +30,7 @@ namespace Basic.Device.Alarm.Detection
             get { return false; }
         }
 
-        protected ICgiCommandExecutor CgiCommandExecutor = LoggerProvider.Default;
+        protected ICgiCommandExecutor CgiCommandExecutor = new CgiWebClient();
 
         /// <summary>
         /// Volatile so the detection thread sees a newly swapped list.
