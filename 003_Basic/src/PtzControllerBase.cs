@@ -6,7 +6,7 @@ using Gardalor.IpDevices.PTZ;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
 
-using SupportedMoveDirections = Gardalor.IpDevices.PTZ.PtzMoveDirection;
+using SupportedMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection;
 
 /// <summary>
 /// Эмуляция работы PTZ-контроллера при использовании пакетной передачи команд.
@@ -87,7 +87,7 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
     /// <summary>
     /// Возвращает объект выполняющий http-команды для получения прямой реакции от энкодера.
     /// </summary>
-    protected readonly ICgiCommandExecutor CgiExecutor = LoggerProvider.Default;
+    protected readonly ICgiCommandExecutor CgiExecutor = new CgiWebClient();
 
     /// <summary>
     /// Возможности PTZ-контроллера.
@@ -132,7 +132,7 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
 
       // The field initializers already set these; the constructor repeats them before Initialize
       // runs.
-      CgiExecutor = LoggerProvider.Default;
+      CgiExecutor = new CgiWebClient();
 
       Capabilities = new PtzCapabilities();
 
@@ -544,7 +544,11 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
     protected int ConvertCamSpeed(int speed, int camMinSpeed, int camMaxSpeed, int maxSpeed = 100, int minSpeed = 1,
                                                         bool keepSign = false)
     {
-      return RangeMapper.MapRange(speed, minSpeed, maxSpeed, camMaxSpeed, camMinSpeed, keepSign);
+      // RangeMapper.MapRange (in the deprecated MacroscopSDK.cs, which is not built) is the same map as RangeMapper2.ToTarget.
+      int result = (int)Math.Round(RangeMapper2.ToTarget(keepSign ? Math.Abs(speed) : speed, minSpeed, maxSpeed, camMaxSpeed, camMinSpeed));
+      if (keepSign)
+        result *= Math.Sign(speed);
+      return result;
     }
 
 
@@ -555,7 +559,7 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
     /// </summary>
     protected int ScaleSpeed(int speed, int rangeEnd, int rangeStart, bool keepSign = false)
     {
-      _speedMapper.SetTargetRange(rangeStart, rangeEnd);
+      _speedMapper.SetRange(rangeStart, rangeEnd);
 
       var result = (int)Math.Round(_speedMapper.ToTarget(Math.Abs(speed)));
 
