@@ -11,7 +11,7 @@ public static class HttpRequestExecutor
     /// <summary>
     /// Sends a GET to the camera built from connection parameters and returns the response as text.
     /// </summary>
-    public static string ExecuteGetRequest(CommandExecutor commandExecutor, ConnectionParameters connectionParameters, string query)
+    public static string ExecuteGetRequest(CgiWebClient commandExecutor, ConnectionParameters connectionParameters, string query)
     {
         var request = WebRequestFactory.CreateGetRequest(new HttpRequestParameters(connectionParameters, query));
         return ExecuteRequest(commandExecutor, request, null);
@@ -21,7 +21,7 @@ public static class HttpRequestExecutor
     /// Same as ExecuteGetRequest but returns the raw response bytes, for binary payloads such as
     /// images.
     /// </summary>
-    public static byte[] ExecuteGetRequestBytes(CommandExecutor commandExecutor, ConnectionParameters connectionParameters, string query)
+    public static byte[] ExecuteGetRequestBytes(CgiWebClient commandExecutor, ConnectionParameters connectionParameters, string query)
     {
         var request = WebRequestFactory.CreateGetRequest(new HttpRequestParameters(connectionParameters, query));
         return ExecuteRequestBytes(commandExecutor, request, null);
@@ -31,7 +31,7 @@ public static class HttpRequestExecutor
     /// PUT with caller-built settings, so timeout, content type or authentication type can be set
     /// before the call.
     /// </summary>
-    public static string ExecutePutRequest(CommandExecutor commandExecutor, HttpRequestParameters requestSettings, WebRequestData queryData)
+    public static string ExecutePutRequest(CgiWebClient commandExecutor, HttpRequestParameters requestSettings, WebRequestData queryData)
     {
         var request = WebRequestFactory.CreatePutRequest(requestSettings);
         return ExecuteRequest(commandExecutor, request, queryData);
@@ -40,13 +40,13 @@ public static class HttpRequestExecutor
     /// <summary>
     /// POST with a prepared body; the URL and credentials come from the connection parameters.
     /// </summary>
-    public static string ExecutePostRequest(CommandExecutor commandExecutor, ConnectionParameters connectionParameters, string query, WebRequestData queryData)
+    public static string ExecutePostRequest(CgiWebClient commandExecutor, ConnectionParameters connectionParameters, string query, WebRequestData queryData)
     {
         var requestSettings = new HttpRequestParameters(connectionParameters, query);
         return ExecutePostRequestBody(commandExecutor, requestSettings, queryData);
     }
 
-    public static string ExecutePostRequestBody(CommandExecutor commandExecutor, HttpRequestParameters requestSettings, WebRequestData queryData)
+    public static string ExecutePostRequestBody(CgiWebClient commandExecutor, HttpRequestParameters requestSettings, WebRequestData queryData)
     {
         var request = WebRequestFactory.CreatePostRequest(requestSettings);
         return ExecuteRequest(commandExecutor, request, queryData);
@@ -55,7 +55,7 @@ public static class HttpRequestExecutor
     /// <summary>
     /// String body is wrapped as UTF-8 with the form-urlencoded content type from WebRequestData.
     /// </summary>
-    public static string ExecutePostRequest(CommandExecutor commandExecutor, ConnectionParameters connectionParameters, string query, string postData)
+    public static string ExecutePostRequest(CgiWebClient commandExecutor, ConnectionParameters connectionParameters, string query, string postData)
     {
         var requestSettings = new HttpRequestParameters(connectionParameters, query);
         var data = new WebRequestData(postData);
@@ -66,24 +66,24 @@ public static class HttpRequestExecutor
     /// <summary>
     /// Returns the response as a stream; disposing it is left to the caller.
     /// </summary>
-    public static Stream ExecutePutRequestStream(CommandExecutor commandExecutor, HttpRequestParameters requestSettings, WebRequestData queryData)
+    public static Stream ExecutePutRequestStream(CgiWebClient commandExecutor, HttpRequestParameters requestSettings, WebRequestData queryData)
     {
         var request = WebRequestFactory.CreatePutRequest(requestSettings);
         return ExecuteRequestWithStreamResult(commandExecutor, request, queryData);
     }
 
-    private static string ExecuteRequest(CommandExecutor commandExecutor, WebRequest request, WebRequestData data)
+    private static string ExecuteRequest(CgiWebClient commandExecutor, WebRequest request, WebRequestData data)
     {
-        return commandExecutor.Execute(request, data, null, null);
+        return commandExecutor.DownloadString(request, data, null, null);
     }
 
-    private static byte[] ExecuteRequestBytes(CommandExecutor commandExecutor, WebRequest request, WebRequestData data)
+    private static byte[] ExecuteRequestBytes(CgiWebClient commandExecutor, WebRequest request, WebRequestData data)
     {
-        return commandExecutor.ExecuteBytes(request, data, null, null);
+        return commandExecutor.DownloadBytes(request, data, null, null);
     }
 
-    private static Stream ExecuteRequestWithStreamResult(CommandExecutor commandExecutor, WebRequest request, WebRequestData data)
+    private static Stream ExecuteRequestWithStreamResult(CgiWebClient commandExecutor, WebRequest request, WebRequestData data)
     {
-        return commandExecutor.ExecuteGetStream(request, data, null, null);
+        return commandExecutor.OpenStream(request, data, null, null);
     }
 }

@@ -42,7 +42,7 @@ public class HttpStreamClient {
         }
     }
     private readonly HttpRequestSettings settings = new HttpRequestSettings();
-    private readonly Logger logger = LoggerProvider.Default;
+    private readonly CgiWebClient logger = new CgiWebClient();
     public HttpStreamClient(string host, int port, string path, NetworkCredential credentials, bool useHttps, HttpRequestSettings settings = null, bool useIpv6 = false) {
         this.host = host;
         this.port = port;
@@ -138,7 +138,7 @@ public class HttpStreamClient {
                 Cookie = this.settings.ContentType,
                 Credentials = this.credentials
             };
-            MessageContent messageContent = new MessageContent(this.settings.Message);
+            WebRequestData messageContent = new WebRequestData(this.settings.Message);
             result = HttpRequestExecutor.ExecutePutRequestStream(this.logger, requestParameters, messageContent);
             break;
         }

@@ -23,17 +23,17 @@ public class CgiClient {
 
     public string SendGetRequest (string query)
     {
-        return ExecuteRequest(query, HttpRequestType.GET, String.Empty);
+        return ExecuteRequest(query, HttpRequestType.Get, String.Empty);
     }
 
     public string SendPostRequest (string query, string postData)
     {
-        return ExecuteRequest(query, HttpRequestType.POST, postData);
+        return ExecuteRequest(query, HttpRequestType.Post, postData);
     }
 
     public HttpWebResponse GetRawResponse (string query)
     {
-        return GetResponse(query, HttpRequestType.GET, String.Empty);
+        return GetResponse(query, HttpRequestType.Get, String.Empty);
     }
 
     private string ExecuteRequest (string query, HttpRequestType method, string postData)
@@ -47,9 +47,9 @@ public class CgiClient {
         try {
             CgiRequest2 request = CreateRequest(query);
             switch (method) {
-            case HttpRequestType.GET:
+            case HttpRequestType.Get:
               return SendGet(request);
-            case HttpRequestType.POST:
+            case HttpRequestType.Post:
               return SendPost(request, postData);
             }
         } catch (Exception ex) {

@@ -1,0 +1,12 @@
+namespace Basic.Protocols.Http
+{
+    /// <summary>
+    /// The HTTP method a device request is sent with.
+    /// </summary>
+    public enum HttpRequestType
+    {
+        Get,
+        Post,
+        Put
+    }
+}
