@@ -13,7 +13,7 @@ public static class HttpRequestExecutor
     /// </summary>
     public static string ExecuteGetRequest(CgiWebClient commandExecutor, ConnectionParameters connectionParameters, string query)
     {
-        var request = WebRequestFactory.CreateGetRequest(new HttpRequestParameters(connectionParameters, query));
+        var request = WebRequestFactory.CreateGetRequest(new RequestSettings(connectionParameters, query));
         return ExecuteRequest(commandExecutor, request, null);
     }
 
@@ -23,7 +23,7 @@ public static class HttpRequestExecutor
     /// </summary>
     public static byte[] ExecuteGetRequestBytes(CgiWebClient commandExecutor, ConnectionParameters connectionParameters, string query)
     {
-        var request = WebRequestFactory.CreateGetRequest(new HttpRequestParameters(connectionParameters, query));
+        var request = WebRequestFactory.CreateGetRequest(new RequestSettings(connectionParameters, query));
         return ExecuteRequestBytes(commandExecutor, request, null);
     }
     
@@ -31,7 +31,7 @@ public static class HttpRequestExecutor
     /// PUT with caller-built settings, so timeout, content type or authentication type can be set
     /// before the call.
     /// </summary>
-    public static string ExecutePutRequest(CgiWebClient commandExecutor, HttpRequestParameters requestSettings, WebRequestData queryData)
+    public static string ExecutePutRequest(CgiWebClient commandExecutor, RequestSettings requestSettings, WebRequestData queryData)
     {
         var request = WebRequestFactory.CreatePutRequest(requestSettings);
         return ExecuteRequest(commandExecutor, request, queryData);
@@ -42,11 +42,11 @@ public static class HttpRequestExecutor
     /// </summary>
     public static string ExecutePostRequest(CgiWebClient commandExecutor, ConnectionParameters connectionParameters, string query, WebRequestData queryData)
     {
-        var requestSettings = new HttpRequestParameters(connectionParameters, query);
+        var requestSettings = new RequestSettings(connectionParameters, query);
         return ExecutePostRequestBody(commandExecutor, requestSettings, queryData);
     }
 
-    public static string ExecutePostRequestBody(CgiWebClient commandExecutor, HttpRequestParameters requestSettings, WebRequestData queryData)
+    public static string ExecutePostRequestBody(CgiWebClient commandExecutor, RequestSettings requestSettings, WebRequestData queryData)
     {
         var request = WebRequestFactory.CreatePostRequest(requestSettings);
         return ExecuteRequest(commandExecutor, request, queryData);
@@ -57,7 +57,7 @@ public static class HttpRequestExecutor
     /// </summary>
     public static string ExecutePostRequest(CgiWebClient commandExecutor, ConnectionParameters connectionParameters, string query, string postData)
     {
-        var requestSettings = new HttpRequestParameters(connectionParameters, query);
+        var requestSettings = new RequestSettings(connectionParameters, query);
         var data = new WebRequestData(postData);
         var request = WebRequestFactory.CreatePostRequest(requestSettings);
         return ExecuteRequest(commandExecutor, request, data);
@@ -66,7 +66,7 @@ public static class HttpRequestExecutor
     /// <summary>
     /// Returns the response as a stream; disposing it is left to the caller.
     /// </summary>
-    public static Stream ExecutePutRequestStream(CgiWebClient commandExecutor, HttpRequestParameters requestSettings, WebRequestData queryData)
+    public static Stream ExecutePutRequestStream(CgiWebClient commandExecutor, RequestSettings requestSettings, WebRequestData queryData)
     {
         var request = WebRequestFactory.CreatePutRequest(requestSettings);
         return ExecuteRequestWithStreamResult(commandExecutor, request, queryData);

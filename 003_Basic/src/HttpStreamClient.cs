@@ -134,7 +134,7 @@ public class HttpStreamClient {
         case HttpRequestType.Put: {
             // PUT uses the stored credentials, not the ones passed in, and the content type
             // setting is sent as the cookie.
-            HttpRequestParameters requestParameters = new HttpRequestParameters(url, this.useIpv6) {
+            RequestSettings requestParameters = new RequestSettings(url, this.useIpv6) {
                 Cookie = this.settings.ContentType,
                 Credentials = this.credentials
             };

@@ -25,8 +25,12 @@ namespace Backend.Tests
             public string Url;
             public string Method, Path, ContentType, Body;
 
-            public StandInCamera(int status, string reply)
+            public StandInCamera(int status, string reply, string password = null)
             {
+                if (password != null)
+                {
+                    listener.AuthenticationSchemes = AuthenticationSchemes.Basic;
+                }
                 var probe = new TcpListener(IPAddress.Loopback, 0);
                 probe.Start();
                 int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -46,6 +50,11 @@ namespace Backend.Tests
                             ContentType = context.Request.ContentType;
                             Body = new StreamReader(context.Request.InputStream).ReadToEnd();
                             context.Response.StatusCode = status;
+                            if (password != null && ((HttpListenerBasicIdentity)context.User.Identity).Password != password)
+                            {
+                                context.Response.StatusCode = 401;
+                                context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"cam\"");
+                            }
                             byte[] bytes = Encoding.UTF8.GetBytes(reply);
                             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                             context.Response.Close();
@@ -101,6 +110,41 @@ namespace Backend.Tests
             {
                 var error = Assert.Throws<CgiCommandExecutorException>(() => new CgiWebClient(false).DownloadString(WebRequestFactory.CreateGetRequest(new RequestSettings(camera.Url + "/cgi-bin/param.cgi", false))));
                 Assert.IsType<UnauthorizedException>(error.InnerException);
+            }
+        }
+
+        [Fact]
+        public void StreamIsOpenedAfterTheCamerasLoginChallenge()
+        {
+            using (var camera = new StandInCamera(200, "--frame", "secret"))
+            {
+                int port = new Uri(camera.Url).Port;
+                var client = new HttpStreamClient("127.0.0.1", port, "/video.mjpg", new NetworkCredential("admin", "secret"), false);
+                client.Open();
+
+                Assert.Equal("--frame", new StreamReader(client.ResponseStream).ReadToEnd());
+                Assert.Equal("/video.mjpg", camera.Path);
+                client.Close();
+
+                var refused = new HttpStreamClient("127.0.0.1", port, "/video.mjpg", new NetworkCredential("admin", "wrong"), false);
+                Assert.Throws<UnauthorizedException>(() => refused.Open());
+            }
+        }
+
+        [Fact]
+        public void StreamRequestedByPutCarriesTheMessage()
+        {
+            using (var camera = new StandInCamera(200, "--frame"))
+            {
+                var settings = new HttpRequestSettings { Method = Basic.Protocols.Http.HttpRequestType.Put, Message = "<Stream id=\"1\"/>" };
+                var client = new HttpStreamClient("127.0.0.1", new Uri(camera.Url).Port, "/ISAPI/Streaming/channels/101", new NetworkCredential("admin", "secret"), false, settings);
+                client.Open();
+
+                Assert.Equal("--frame", new StreamReader(client.ResponseStream).ReadToEnd());
+                Assert.Equal("PUT", camera.Method);
+                Assert.Equal("/ISAPI/Streaming/channels/101", camera.Path);
+                Assert.Equal("<Stream id=\"1\"/>", camera.Body);
+                client.Close();
             }
         }
     }
