@@ -42,7 +42,7 @@ public class HttpStreamClient {
         }
     }
     private readonly HttpRequestSettings settings = new HttpRequestSettings();
-    private readonly Logger logger = LoggerProvider.Default;
+    private readonly CgiWebClient logger = new CgiWebClient();
     public HttpStreamClient(string host, int port, string path, NetworkCredential credentials, bool useHttps, HttpRequestSettings settings = null, bool useIpv6 = false) {
         this.host = host;
         this.port = port;
@@ -134,11 +134,11 @@ public class HttpStreamClient {
         case HttpRequestType.Put: {
             // PUT uses the stored credentials, not the ones passed in, and the content type
             // setting is sent as the cookie.
-            HttpRequestParameters requestParameters = new HttpRequestParameters(url, this.useIpv6) {
+            RequestSettings requestParameters = new RequestSettings(url, this.useIpv6) {
                 Cookie = this.settings.ContentType,
                 Credentials = this.credentials
             };
-            MessageContent messageContent = new MessageContent(this.settings.Message);
+            WebRequestData messageContent = new WebRequestData(this.settings.Message);
             result = HttpRequestExecutor.ExecutePutRequestStream(this.logger, requestParameters, messageContent);
             break;
         }
