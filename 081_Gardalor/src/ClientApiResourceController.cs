@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using Gardalor;
+using Gardalor.ClientServer;
 using Gardalor.ClientServer.Rest.Channels.JsonObjects;
 using Gardalor.Config;
 using Gardalor.Rest;
@@ -157,7 +158,7 @@ public abstract class RestControllerBase : RequestProcessorBase {
         if (e is RestForbiddenException) {
             var errorMessage = string.Format(
                 "Resource is forbidden for user {0} ({1} | {2})",
-                GetUserInfo().UserName,
+                GetAuthInfo().UserName,
                 GetRequest().GetAbsolutePath(),
                 GetRequest().GetHttpMethod());
             return BuildErrorResponse(HttpStatusCode.Forbidden, errorMessage, e);
@@ -236,7 +237,7 @@ public class RtspServiceUserInfoService {
     /// <summary>
     /// AvailableCameras is left null here; the overload below fills it in.
     /// </summary>
-    public UserInfo CreateUserInfoForRest(User user) {
+    public Gardalor.Rest.User.UserInfo CreateUserInfoForRest(User user) {
         var group = user.Group;
         var userRights = new UserRights {
             ForbiddenAnaliticModules =
@@ -245,13 +246,13 @@ public class RtspServiceUserInfoService {
             CanConfigure = group.CanConfigure,
             AvailableCameras = null
         };
-        return new UserInfo {
+        return new Gardalor.Rest.User.UserInfo {
             Name = user.Name,
             Rights = userRights
         };
     }
 
-    public UserInfo CreateUserInfoForRest(User user, CommonConfig commonConfig) {
+    public Gardalor.Rest.User.UserInfo CreateUserInfoForRest(User user, CommonConfig commonConfig) {
         // A channel is listed if the user's group may see it live or in the archive. A null config
         // gives an empty list, not null.
         var availableChannels = commonConfig == null

@@ -2,7 +2,7 @@ using Gardalor.ClientServer;
 using Gardalor.ClientServer.WebSockets;
 
 /// <summary>
-/// The server's client connections: the server's channels as the processors read them; the authorizator of its users over the configuration; the raw (HTTP) request manager and the raw request processors it serves;
+/// The server's client connections: the server's channels as the processors read them; the authorizator of its users over the configuration; the raw (HTTP) request manager and the raw request processors it serves (the Client API's REST resources by their resolvers);
 /// the binary requests' processors; the web-socket command processors' registry, their factory and the messages to clients.
 /// </summary>
 public class ConnectionModule : RegistrationModule
@@ -17,6 +17,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<Gardalor.Config.IChannelsConfigReader, Gardalor.Config.ChannelsConfigReader>();
 		registry.Register<Gardalor.Config.IAuthorizator, Gardalor.Config.Authorizator>();
 		registry.Register<Gardalor.Config.IAuthenticator, Gardalor.Config.Authorizator>();
+		registry.Register<Gardalor.Rest.RestResourceContext, Gardalor.Rest.RestResourceContext>();
+		registry.Register<Gardalor.Rest.IRestResourcesResolver, ConfigDescriptionRestResourcesResolver>();
 	}
 
 	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -29,5 +31,6 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<CheckCanConfigureRequestProcessor>();
 		registry.Register<UpdateServerUrlRequestProcessor>();
 		registry.Register<WebSocketSupportRequestProcessor>();
+		registry.Register<ClientApiResourceController>();
 	}
 }

@@ -230,6 +230,73 @@ namespace Backend.Tests
             var description = (Gardalor.ClientServer.Rest.Config.JsonObjects.RestConfigDescription)resource.Get();
             Assert.Equal(new[] { stored.ServerId, stored.Config.Id }, new[] { description.CurrentServerId, description.ConfigId });
         }
+        // The Client API over 127.0.0.1: /api/config/description is answered by the REST controller through the
+        // resolver the ConnectionModule registers, for a configured user's Basic credentials; a user who may not
+        // configure is told it is forbidden (403 and the error's description), a request without credentials 401.
+        private sealed class RestModule : RegistrationModule
+        {
+            public static readonly StoredConfig Stored = new StoredConfig();
+
+            public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
+            {
+                registry.Register<ConnectionModule>();
+            }
+
+            public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
+            {
+                registry.RegisterInstance<ICommonConfigReader>(new CommonConfigHolder(Stored.Config));
+                registry.RegisterInstance<Gardalor.ConfigProviding.ISingleServerConfigReader>(Stored);
+            }
+        }
+
+        private static HttpStatusCode GetAs(string user, string url, out string body)
+        {
+            try
+            {
+                using (var client = new WebClient())
+                {
+                    client.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(
+                        Encoding.UTF8.GetBytes(user + ":" + MD5Helper.MD5Hash("pass").ToLowerInvariant()));
+                    body = client.DownloadString(url);
+                }
+                return HttpStatusCode.OK;
+            }
+            catch (WebException e) when (e.Response is HttpWebResponse)
+            {
+                using (var reader = new System.IO.StreamReader(e.Response.GetResponseStream()))
+                    body = reader.ReadToEnd();
+                return ((HttpWebResponse)e.Response).StatusCode;
+            }
+        }
+
+        [Fact]
+        public void TheConfigDescriptionIsAnsweredOverRestToAConfiguredUserOnly()
+        {
+            var config = RestModule.Stored.Config;
+            var admins = new UserGroup { CanConfigure = true };
+            var viewers = new UserGroup();
+            config.AddUserGroup(admins);
+            config.AddUserGroup(viewers);
+            config.AddUser(new User { Name = "anna", PassHash = MD5Helper.MD5Hash("pass"), Group = admins });
+            config.AddUser(new User { Name = "olga", PassHash = MD5Helper.MD5Hash("pass"), Group = viewers });
+            var app = new App(FreePort());
+            var run = CameraServiceFactory.RunService<RestModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                Assert.Equal(HttpStatusCode.Unauthorized, Get(app.Url + "api/config/description", out _));
+                Assert.Equal(HttpStatusCode.OK, GetAs("anna", app.Url + "api/config/description", out var json));
+                var description = Newtonsoft.Json.JsonConvert.DeserializeObject<Gardalor.ClientServer.Rest.Config.JsonObjects.RestConfigDescription>(json);
+                Assert.Equal(new[] { RestModule.Stored.ServerId, config.Id }, new[] { description.CurrentServerId, description.ConfigId });
+                Assert.Equal(HttpStatusCode.Forbidden, GetAs("olga", app.Url + "api/config/description", out var error));
+                Assert.Contains("Resource is forbidden for user olga", error);
+                Assert.Equal(HttpStatusCode.NotFound, GetAs("anna", app.Url + "api/config/nosuchresource", out _));
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
             // The web-socket message layer as the ConnectionModule registers it: a command that no registered
         // processor serves is refused by the command processors' registry, and the error message the server then sends crosses the wire
         // (64-byte header, JSON payload) with the command's request id and type.

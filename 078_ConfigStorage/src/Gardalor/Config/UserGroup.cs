@@ -46,6 +46,8 @@ namespace Gardalor.Config
 
 		public bool CanReceiveSound { get; set; }
 
+		public bool CanAccessEditingAnalystPluginsInClient { get; set; }
+
 		public List<Guid> ForbiddenPlans { get; set; }
 
 		public List<Guid> ForbiddenAnaliticModules { get; set; }

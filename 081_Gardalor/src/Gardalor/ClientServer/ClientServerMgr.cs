@@ -100,15 +100,20 @@ namespace Gardalor.ClientServer
                     context.Response.StatusCode = (int)HttpStatusCode.NotFound;
                     return;
                 }
-                // Neither the users' authorisation nor the licence is joined to raw requests yet, so a
-                // request that needs either is refused.
-                if (regInfo.NeedAuth || regInfo.NeedLicense)
-                {
-                    context.Response.StatusCode = regInfo.NeedAuth ? (int)HttpStatusCode.Unauthorized : (int)HttpStatusCode.Forbidden;
-                    return;
-                }
                 var processor = CreateProcessor(regInfo.RequestProcessorType);
                 processor.Initialize(context);
+                // A request that needs an authorised user is answered only for credentials the authorizator knows
+                // (HTTP Basic); the licence is not joined to raw requests yet, so a request that needs it is refused.
+                if (regInfo.NeedAuth && !IsAuthorized(processor.GetAuthInfo()))
+                {
+                    context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
+                    return;
+                }
+                if (regInfo.NeedLicense)
+                {
+                    context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
+                    return;
+                }
                 processor.SendResponse();
             }
             catch (Exception ex)
@@ -159,17 +164,10 @@ namespace Gardalor.ClientServer
                 context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
                 return;
             }
-            if (regInfo.NeedAuth)
+            if (regInfo.NeedAuth && !IsAuthorized(request.AuthInfo))
             {
-                var authorizator = _services.TryResolve<Gardalor.Config.IAuthorizator>();
-                if (authorizator == null || request.AuthInfo == null
-                    || (authorizator.TryGetAuthenticatedUser(request.AuthInfo) == null && !authorizator.AuthenticateSuperUser(request.AuthInfo)))
-                {
-                    if (authorizator != null)
-                        Thread.Sleep(RequestProcessor<ServerRequest>.AntiFloodDelayMs);
-                    context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
-                    return;
-                }
+                context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
+                return;
             }
             if (regInfo.NeedLicense)
             {
@@ -191,6 +189,19 @@ namespace Gardalor.ClientServer
             context.Response.ContentType = "application/octet-stream";
             foreach (var item in answer)
                 BinarySerializer.Serialize(context.Response.OutputStream, item);
+        }
+
+        private bool IsAuthorized(AuthInfo authInfo)
+        {
+            var authorizator = _services.TryResolve<Gardalor.Config.IAuthorizator>();
+            if (authorizator == null || authInfo == null
+                || (authorizator.TryGetAuthenticatedUser(authInfo) == null && !authorizator.AuthenticateSuperUser(authInfo)))
+            {
+                if (authorizator != null)
+                    Thread.Sleep(RequestProcessor<ServerRequest>.AntiFloodDelayMs);
+                return false;
+            }
+            return true;
         }
 
         private static byte[] ReadAll(System.IO.Stream stream)

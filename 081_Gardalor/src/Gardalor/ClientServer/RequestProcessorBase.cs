@@ -55,6 +55,46 @@ namespace Gardalor.ClientServer
             return new ProcessorHttpResponse(_context.Response);
         }
 
+        /// <summary>
+        /// The credentials the request comes with (HTTP Basic: the user's name and password hash); null without them.
+        /// </summary>
+        public AuthInfo GetAuthInfo()
+        {
+            var authorization = HttpRequestContext.Headers["Authorization"];
+            const string basic = "Basic ";
+            if (authorization == null || !authorization.StartsWith(basic, StringComparison.OrdinalIgnoreCase))
+                return null;
+            string credentials;
+            try
+            {
+                credentials = Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring(basic.Length).Trim()));
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+            var separator = credentials.IndexOf(':');
+            if (separator < 0)
+                return null;
+            return AuthInfo.CreateFromStrings(credentials.Substring(0, separator), credentials.Substring(separator + 1));
+        }
+
+        /// <summary>
+        /// The headers every answer of the processor carries; a processor that answers other origins adds its own.
+        /// </summary>
+        protected virtual void WriteCorsHeaders()
+        {
+            AddStandardHeaders();
+        }
+
+        /// <summary>
+        /// The server's answers are made for each request and are not to be cached.
+        /// </summary>
+        protected void AddStandardHeaders()
+        {
+            HttpResponse.AddHeader("Cache-Control", "no-cache, no-store");
+        }
+
         protected IMcLogger LoggerInstance
         {
             get { return _logger ?? (_logger = LoggerFactory.GetLogger("ClientServer")); }
@@ -117,6 +157,21 @@ namespace Gardalor.ClientServer
         {
             return _request.Headers;
         }
+
+        public string GetHttpMethod()
+        {
+            return _request.HttpMethod;
+        }
+
+        public string GetAbsolutePath()
+        {
+            return _request.Url.AbsolutePath;
+        }
+
+        public Stream GetInputStream()
+        {
+            return _request.InputStream;
+        }
     }
 
     /// <summary>
@@ -134,6 +189,31 @@ namespace Gardalor.ClientServer
         public void SetContentType(string contentType)
         {
             _response.ContentType = contentType;
+        }
+
+        public void AddHeader(string name, string value)
+        {
+            _response.AddHeader(name, value);
+        }
+
+        public void SetSendChunked(bool sendChunked)
+        {
+            _response.SendChunked = sendChunked;
+        }
+
+        public void SetKeepAlive(bool keepAlive)
+        {
+            _response.KeepAlive = keepAlive;
+        }
+
+        public void SetContentEncoding(Encoding encoding)
+        {
+            _response.ContentEncoding = encoding;
+        }
+
+        public void SetContentLength64(long length)
+        {
+            _response.ContentLength64 = length;
         }
 
         public void SetStatusCode(int statusCode)

@@ -5,6 +5,7 @@ using Newtonsoft.Json.Converters;
 using Gardalor.Rest;
 using Gardalor.Rest.Exceptions;
 using Gardalor.Config;
+using FaceDetector.Common;
 using Gardalor.ClientServer.Rest.Channels.JsonObjects;
 
 namespace Gardalor.ClientServer.Rest.Channels.JsonObjects
