@@ -1,7 +1,7 @@
 using System;
 using Gardalor.Archiving;
 
-internal static class FramePartLinkExtensions
+internal static partial class FramePartLinkExtensions
 {
     /// <summary>
     /// Orders by timestamp, then by id, so links with equal times still have a stable total order.

@@ -128,7 +128,7 @@ namespace Gardalor.Archiving
 	class DbManagerAlreadyStartedException : Exception { }
 }
 
-static class FramePartLinkExtensions
+static partial class FramePartLinkExtensions
 {
 	/// <summary>
 	/// Orders by timestamp first and breaks ties by id, so links with equal timestamps still sort
