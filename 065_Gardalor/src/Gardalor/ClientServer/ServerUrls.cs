@@ -13,6 +13,12 @@ namespace Gardalor.ClientServer
         {
         }
 
+        /// <summary>The addresses of the location for the protocol the client talks.</summary>
+        public ServerUrls(ServerLocation location, Gardalor.Network.NetworkProtocol protocol)
+            : this(location.GetServerUrl(protocol), location.GetExternalServerUrl(protocol))
+        {
+        }
+
         public ServerUrls(string localUrl, string externalUrl)
         {
             LocalUrl = localUrl;

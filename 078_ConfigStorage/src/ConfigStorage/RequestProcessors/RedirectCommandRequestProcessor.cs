@@ -27,12 +27,12 @@ namespace ConfigStorage.RequestProcessors
 				if (request.Lifetime > 4)
 				{
 					var message = $"ЕХК: Обнаруженно зацикливание команды, lifetime={request.Lifetime}";
-					ErrorReporter.ReportError(message);
+					ErrorReporter.WriteError(message);
 					throw new ConfigStorageException(message);
 				}
 				if (!StorageLocationService.IsStorageAvailable())
 				{
-					var protocol = NetworkProtocolProvider.GetProtocol();
+					var protocol = NetworkProtocolProvider.GetNetworkProtocol();
 					var serverUrls = new ServerUrls(StorageLocationService.GetStorageInfo().StorageLocation, protocol);
 
 					var cloneRequest = request.CloneRequest<TRequestType>();

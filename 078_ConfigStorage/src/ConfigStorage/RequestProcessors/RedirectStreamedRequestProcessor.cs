@@ -1,5 +1,6 @@
 using Gardalor;
 using Gardalor.Common;
+using CommonTools.DataQueue;
 using System;
 using Gardalor.ClientServer;
 using Gardalor.ConfigProviding;
@@ -52,12 +53,12 @@ namespace ConfigStorage.RequestProcessors
 				if (request.Lifetime > 4)
 				{
 					var message = $"ЕХК: Обнаруженно зацикливание запроса, lifetime={request.Lifetime}";
-					ErrorReporter.ReportError(message);
+					ErrorReporter.WriteError(message);
 					throw new ConfigStorageException(message);
 				}
 				if (!_storageLocationService.IsStorageAvailable())
 				{
-					var protocol = NetworkProtocolProvider.GetProtocol();
+					var protocol = NetworkProtocolProvider.GetNetworkProtocol();
 					var serverUrls = new ServerUrls(_storageLocationService.GetStorageInfo().StorageLocation, protocol);
 
 					var cloneRequest = request.CloneRequest<TRequestType>();

@@ -25,6 +25,8 @@ namespace Gardalor.Config
 
 		public int Port => ServerNetworkInfo.Port;
 
+		public int SslPort => ServerNetworkInfo.SslPort;
+
 		public bool IsReplicationServer { get; set; }
 
 		public bool UseFastReservation { get; set; }

@@ -112,6 +112,24 @@ namespace Gardalor.ConfigProviding
 	}
 
 	/// <summary>
+	/// The user asking the store is blocked.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class ServerUserBlockedException : ConfigStorageException
+	{
+		protected ServerUserBlockedException(SerializationInfo info, StreamingContext context)
+			: base(info, context)
+		{
+		}
+
+		public ServerUserBlockedException(string message)
+			: base(message)
+		{
+		}
+	}
+
+	/// <summary>
 	/// The login and password given to the store are wrong or lack the right asked for.
 	/// </summary>
 	[Serializable]

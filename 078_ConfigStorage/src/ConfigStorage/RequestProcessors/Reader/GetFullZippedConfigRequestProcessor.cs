@@ -13,10 +13,10 @@ namespace ConfigStorage.RequestProcessors.Reader
     {
         private readonly AuthorizationService _authInfoChecker;
 
-        public GetFullZippedConfigRequestProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService)
-            : base(serverProvidingService.ServerConnector, configStorageService.Synchronizer)
+        public GetFullZippedConfigRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService)
+            : base(serverProvidingService, configStorageService.ConfigStorageReader)
         {
-            this._authInfoChecker = configStorageService.AuthorizationService;
+            this._authInfoChecker = configStorageService.AuthInfoChecker;
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace ConfigStorage.RequestProcessors.Reader
                 throw new ConfigStorageNoRigthsToConfigureException(string.Format("{0}: У пользователя нет прав на конфигрурирование.", (object)this));
             // Returns the whole zipped config, not a per-user one, once configure rights are
             // confirmed.
-            return ConfigStorageReader.GetFullZippedConfig();
+            return ConfigStorageReader.GetSerializedConfig();
         }
 
     }

@@ -12,8 +12,8 @@ namespace ConfigStorage.RequestProcessors.Writer
         private readonly AuthorizationService _authInfoChecker;
         private readonly IServerConfigProvider _configStorageReader;
 
-        public SaveServerPortRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService)
-            : base(serverProvidingService.Logger, configStorageService.ConfigStorageWriter)
+        public SaveServerPortRequestProcessor(IStorageService serverProvidingService, IConfigSynchronizer configStorageService)
+            : base(serverProvidingService, configStorageService.ConfigWriter)
         {
             _authInfoChecker = configStorageService.AuthInfoChecker;
             _configStorageReader = configStorageService.ConfigStorageReader;
@@ -32,7 +32,7 @@ namespace ConfigStorage.RequestProcessors.Writer
             {
                 portRequestSslPort = GetCurrentServerSslPort(request.ChangedServerId);
             }
-            var portData = new PortSettings(
+            var portData = new Gardalor.ClientServer.PortSettings(
                     changedServerPort,
                     portRequestSslPort
                 );
