@@ -1,4 +1,6 @@
+using ConfigStorage.RequestProcessors.Reader;
 using ConfigStorage.RequestProcessors.Storage;
+using ConfigStorage.RequestProcessors.Writer;
 using Gardalor.ConfigProviding;
 
 namespace Gardalor
@@ -6,7 +8,8 @@ namespace Gardalor
 	/// <summary>
 	/// The configuration store's part of the server: the store's service (IConfigSynchronizer, set up over the
 	/// store's files by SynchronizeServerConfig), the build's description it reads, and the binary requests the
-	/// store answers.
+	/// store answers (the configuration's readers and writers pass a request on to the store's own server when this
+	/// server is not the store: IStorageService, registered by the server's storage part).
 	/// </summary>
 	public class ConfigStorageModule : RegistrationModule
 	{
@@ -21,6 +24,9 @@ namespace Gardalor
 			registry.Register<GetStorageDateTimeLabelRequestProcessor>();
 			registry.Register<SaveServerLicenseToStorageRequestProcessor>();
 			registry.Register<SaveClientsInfoToStorageRequestProcessor>();
+			registry.Register<SaveServerPortRequestProcessor>();
+			registry.Register<GetFullZippedConfigRequestProcessor>();
+			registry.Register<GetStorageCommonConfigInfoRequestProcessor>();
 		}
 	}
 }

@@ -11,8 +11,8 @@ namespace ConfigStorage.RequestProcessors.Reader
 	{
 		private readonly AuthorizationService _authInfoChecker;
 
-		public GetStorageCommonConfigInfoRequestProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService)
-			: base(serverProvidingService.StorageLocationService, configStorageService.Writer)
+		public GetStorageCommonConfigInfoRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService)
+			: base(serverProvidingService, configStorageService.ConfigStorageReader)
 		{
 			_authInfoChecker = configStorageService.AuthInfoChecker;
 		}
