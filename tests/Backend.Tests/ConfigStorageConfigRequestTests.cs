@@ -26,11 +26,13 @@ namespace Backend.Tests
                 Directory.Delete(StoragePaths.ConfigStoragePath, true);
         }
 
-        // This server is the store itself.
+        // This server is the store itself, or (Elsewhere set) the store is another server.
         private class OwnStorage : IStorageService
         {
-            public bool IsStorageAvailable() => true;
-            public StorageInfo GetStorageInfo() => StorageInfo.Empty;
+            public static StorageInfo Elsewhere;
+            private readonly StorageInfo _elsewhere = Elsewhere;
+            public bool IsStorageAvailable() => _elsewhere == null;
+            public StorageInfo GetStorageInfo() => _elsewhere ?? StorageInfo.Empty;
             public void SaveStorageInfo(AuthInfo authInfo, StorageInfo storageInfo) { }
             public IServerConfigClient LoadStorageSettings() => null;
             public IServerConfigClient LoadStorageSettings(AuthInfo authInfo) => null;
@@ -100,6 +102,7 @@ namespace Backend.Tests
 
         private static T RunServer<T>(CommonConfig own, Func<ServerUrls, T> requests)
         {
+            OwnStorage.Elsewhere = null;
             var app = new App();
             var run = CameraServiceFactory.RunService<RootModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
@@ -109,7 +112,9 @@ namespace Backend.Tests
                 var settings = app.Locator.Resolve<ConnectionSettings>();
                 store.SynchronizeServerConfig(new OwnConfig(own), new TimedServersConnections(), new VideowallLicenseChecker(settings), settings, new NoMonitoring());
                 store.ConfigWriter.RemoveServerConfig(own.Servers.First().Id);
-                return requests(new ServerUrls(app.Url));
+                var result = requests(new ServerUrls(app.Url));
+                OwnStorage.Elsewhere = null;
+                return result;
             }
             finally
             {
@@ -141,6 +146,34 @@ namespace Backend.Tests
 
             Assert.NotEqual(before.RevId, saved.RevId);
             Assert.Equal(saved.RevId, after.RevId);
+        }
+
+        [Fact]
+        public void AServerThatIsNotTheStorePassesTheReadOnToTheStore()
+        {
+            var passHash = MD5Helper.MD5Hash("secret");
+            var own = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
+            own.AddServer(new SecServer { Name = "main", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = 8080 } });
+            var auth = AuthInfo.CreateFromStrings("root", passHash);
+
+            RunServer(own, storeUrls =>
+            {
+                var stored = (CommonConfigInfo)ServerExecutor.Execute(new GetStorageCommonConfigInfoRequest(storeUrls, auth));
+                OwnStorage.Elsewhere = new StorageInfo(auth, new ServerLocation(storeUrls.LocalUrl, null), Guid.NewGuid());
+                var other = new App();
+                var run = CameraServiceFactory.RunService<RootModule>(other, new CommandLineOptions(new[] { "Server.exe" }, true));
+                run.Start();
+                try
+                {
+                    var passedOn = (CommonConfigInfo)ServerExecutor.Execute(new GetStorageCommonConfigInfoRequest(new ServerUrls(other.Url), auth));
+                    Assert.Equal(stored.RevId, passedOn.RevId);
+                }
+                finally
+                {
+                    run.Stop();
+                }
+                return 0;
+            });
         }
     }
 }
