@@ -1,7 +1,7 @@
 /// <summary>
 /// Calls are expected in the order Prepare, Process, Finish.
 /// </summary>
-public interface IFrameProcessor
+public interface IReplicationFrameProcessor
 {
 	void Prepare();
 

@@ -7,7 +7,7 @@ using Gardalor.Util;
 /// <summary>
 /// Represents the replication class.
 /// </summary>
-public sealed class ReplicationEngine : IFrameProcessor
+public sealed class ReplicationEngine : IReplicationFrameProcessor
 {
     /// <summary>
     /// The interval for waiting between replication actions.
