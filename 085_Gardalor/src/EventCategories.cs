@@ -1,0 +1,11 @@
+namespace Gardalor.RealTimeFrameProviding
+{
+    /// <summary>
+    /// The category an event is filed under in the archive and the event log.
+    /// </summary>
+    public enum EventCategories
+    {
+        System,
+        Error
+    }
+}
