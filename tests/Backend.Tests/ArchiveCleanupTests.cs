@@ -77,6 +77,26 @@ namespace Backend.Tests
             }
         }
 
+        // ArchiveDispatcher and ArchiveQueryService merge the events of several drive parts with List.Sort():
+        // the events must come out by time, system events filed under SystemEventId.
+        [Fact]
+        public void FoundEventsSortByTimeAndSystemEventsGoUnderTheSystemId()
+        {
+            var t0 = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+            var later = new Basic.Device.Analysts.Tampering.CameraBuiltInTamperingEvent(Basic.Device.Analysts.Tampering.TamperingType.Tampering) { EventTime = t0.AddSeconds(5) };
+            var earlier = new Basic.Device.Analysts.Tampering.CameraBuiltInTamperingEvent(Basic.Device.Analysts.Tampering.TamperingType.Tampering) { EventTime = t0 };
+            var channel = Guid.NewGuid();
+            var events = new List<Gardalor.RealTimeFrameProviding.IArchiveEventWithInitiator>
+            {
+                Gardalor.RealTimeFrameProviding.CoreEvent.CreateChannelEvent(channel, later, null, Gardalor.RealTimeFrameProviding.EventCategories.Error),
+                Gardalor.RealTimeFrameProviding.CoreEvent.CreateSystemEvent(earlier, null, Gardalor.RealTimeFrameProviding.EventCategories.System),
+            };
+            events.Sort();
+            Assert.Same(earlier, events[0].RawEvent);
+            Assert.Equal(Gardalor.RealTimeFrameProviding.CoreEvent.SystemEventId, events[0].ChannelId);
+            Assert.Equal(channel, events[1].ChannelId);
+        }
+
         static List<string> Comments(FbConnection db, FirebirdTable table, RawQueryOptions query)
         {
             var result = new List<string>();
