@@ -30,6 +30,11 @@ public static class LoggerFactory
         return GetLogger(name);
     }
 
+    public static void LogWarning(string message)
+    {
+        LogMgr.Value.LogInfo(message);
+    }
+
     public static void LogError(string message)
     {
         LogMgr.Value.LogError(message);

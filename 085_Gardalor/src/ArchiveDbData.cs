@@ -23,6 +23,14 @@ public class ArchiveDbData
         get { return _channelId; }
     }
 
+    /// <summary>
+    /// The archive database the row is saved to (the id the row was made with).
+    /// </summary>
+    public Guid ArchiveId
+    {
+        get { return _valType; }
+    }
+
     public Guid GetValType()
     {
         return _valType;

@@ -551,7 +551,7 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
     /// </summary>
     protected override bool TrySaveTable(Guid dbId, string dbTableName)
     {
-        TableBuffer dbTableLogicObject = null;
+        RecordBuffer dbTableLogicObject = null;
         if (!TableBuffers.ContainsKey(dbId) ||
             (!TableBuffers[dbId].TryGetValue(dbTableName, out dbTableLogicObject) ||
              dbTableLogicObject == null))

@@ -125,7 +125,7 @@ namespace Gardalor.Archiving
 {
 	[Serializable]
 	[GardalorSerializable]
-	class DbManagerAlreadyStartedException : Exception { }
+	partial class DbManagerAlreadyStartedException : Exception { }
 }
 
 static partial class FramePartLinkExtensions
