@@ -9,6 +9,7 @@ using QuabeTec.DecodingServer.Common.SharedMemory;
 using Gardalor.DecodingServer.Exceptions;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 internal class RawFramesReader : IDisposable, IRawFramesProvider
 {
