@@ -7,7 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Keeps one subscriber per channel id and ties each distributor's lifetime to its subscriber.
 /// </summary>
-internal class DecodingSubscriptionService : IDisposable, IDecodingSubscriptionService
+internal class DecodingSubscriptionService : IDisposable, IChannelSubscriptions
 {
 	#region Private Fields
 

@@ -246,7 +246,7 @@ namespace Macroscop.Decoders
             }
         }
 
-        IChannel IChannelFactory.CreateAndAddChannel(
+        IChannelSubscriptions IChannelFactory.CreateAndAddChannel(
             DecodingChannel subscriptionParameters, IRawFramesProvider rawFramesProvider)
         {
             var channel = new DecodingSubscriptionService(_frameDecodingService, rawFramesProvider,
@@ -259,7 +259,7 @@ namespace Macroscop.Decoders
             return channel;
         }
 
-        IChannel IChannelFactory.GetChannel(
+        IChannelSubscriptions IChannelFactory.GetChannel(
             ChannelKey2 key)
         {
             if (_channels.TryGetValue(key, out DecodingSubscriptionService channel))
