@@ -3,6 +3,7 @@ using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Forwards queue attach and detach unchanged but gives each wrapper its own instance id, so two
@@ -17,6 +18,8 @@ public class RawFramesProviderProxy : IRawFramesProvider
     { _rawFramesProvider = rawFramesProvider; }
 
     public Guid InstanceId => _uid;
+
+    public Guid SourceId => _rawFramesProvider.SourceId;
 
     public void AttachFrameQueue(ChannelStreamTypes channelStreamType, Guid subscrId, IQueueWriter<FrameRef> queue)
     { _rawFramesProvider.AttachFrameQueue(channelStreamType, subscrId, queue); }
