@@ -55,7 +55,7 @@ internal class DecodingSubscriber : IDisposable
 		_errorsLogger = errorsLogger;
 
 		// Subscribing last means no frame arrives before the writer and logger are assigned.
-		decodedAsyncDistributor.Subscribe (OnNewDecodedFrame);
+		decodedAsyncDistributor.AddFrameDecodedHandler (OnNewDecodedFrame);
 	}
 
 	#region IDisposable Members
@@ -70,13 +70,13 @@ internal class DecodingSubscriber : IDisposable
 			return;
 		}
 		_stopAllActionsTokenSource.Cancel ();
-		_decodedAsyncDistributor.Unsubscribe (OnNewDecodedFrame);
+		_decodedAsyncDistributor.RemoveFrameDecodedHandler (OnNewDecodedFrame);
 		// Setting the flag under the frame lock guarantees no write is in progress when the writer
 		// is closed next.
 		lock (_lockDisposeAndDistributingObject) {
 			_isDisposed = true;
 		}
-		_decodedFramesWriter.Close ();
+		_decodedFramesWriter.Dispose ();
 		_dataSerializer.Dispose ();
 		if (Disposed != null) {
 			Disposed (this, EventArgs.Empty);
@@ -98,7 +98,7 @@ internal class DecodingSubscriber : IDisposable
 				if (_isDisposed) {
 					return;
 				}
-				_decodedFramesWriter.WriteDecodedFrame (frameStatus, decodedFrame, _stopAllActionsTokenSource.Token);
+				_decodedFramesWriter.WriteFrameInto (frameStatus, decodedFrame, _stopAllActionsTokenSource.Token);
 			}
 		} catch (OperationCanceledException) {
 			//при работе сессии это исключение со 100-тной вероятностью, из-за того что разрывается подключение

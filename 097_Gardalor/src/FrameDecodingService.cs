@@ -1,11 +1,14 @@
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
+using Gardalor.IpDevices;
 
 /// <summary>
 /// The decoding service as the server's parts use it (FrameServiceFactory implements it): builds the raw frame of a
-/// type and encoding around coded data.
+/// type and encoding around coded data, and the distributor that decodes a provider's stream for a subscriber.
 /// </summary>
 public interface FrameDecodingService
 {
     RawFrameWrapper CreateRawFrame(FrameTypes ft, FrameEncodingFormats ef, ReusableArray<byte> undecData);
+
+    DecodedAsyncDistributor CreateCpuAsyncDistributor(IRawFramesProvider rawFramesProvider, ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber);
 }

@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// A subscriber of a channel's decoded frames: its own id and the id of the channel it is subscribed to.
 /// </summary>
-internal interface IFrameSubscriber
+public interface IFrameSubscriber
 {
 	Guid Id { get; }
 
