@@ -28,6 +28,12 @@ namespace Backend.Tests
                 var data = _bytes.CreateReferencedBytesFrom(undecData.Data, undecData.Offset, undecData.Length);
                 return RawFrameWrapper.CreateFromRawFrame(ef == FrameEncodingFormats.H264I ? (RawFrame)new RawH264IFrame(data) : new RawH264PFrame(data));
             }
+
+            // Reading an archive file never asks for a distributor.
+            public DecodedAsyncDistributor CreateCpuAsyncDistributor(IRawFramesProvider rawFramesProvider, Gardalor.IpDevices.ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber)
+            {
+                throw new NotSupportedException();
+            }
         }
 
         public void Dispose()
