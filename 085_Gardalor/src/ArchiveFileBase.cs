@@ -701,7 +701,7 @@ public abstract class ArchiveFileBase
 	{
 		lock (this.WriteLock)
 			if (force || Environment.TickCount - this.lastDisposeTick >= DisposeIntervalMs)
-				if (force || Chrono.IsTimeExpired(lastDisposeTick, 2 * 60 * 1000d))
+				if (force || TimeoutChecks.IsTimedOut(lastDisposeTick, 2 * 60 * 1000d))
 					this.CloseWriteStream();
 	}
 
@@ -717,7 +717,7 @@ public abstract class ArchiveFileBase
 			{
 				// Same double check as for writing, using the 60-second read interval.
 				if (force || Environment.TickCount - this.lastCloseTick >= CloseIntervalMs)
-					if (force || Chrono.IsTimeExpired(lastCloseTick, 60000D))
+					if (force || TimeoutChecks.IsTimedOut(lastCloseTick, 60000D))
 						this.CloseReadStream();
 			}
 			catch (Exception e)

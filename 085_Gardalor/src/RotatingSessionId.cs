@@ -36,7 +36,7 @@ internal class RotatingSessionId
 		}
 		// The age clock starts on the first GetId, not in the constructor; forceNew always rotates
 		// and resets the use count.
-		if ((Gardalor.Util.Chrono.IsTimeExpired(_startTick, (double)_lifetimeMs) || _useCount >= _maxUses) | forceNew)
+		if ((TimeoutChecks.IsTimedOut(_startTick, (double)_lifetimeMs) || _useCount >= _maxUses) | forceNew)
 		{
 			_currentId = Guid.NewGuid();
 			_startTick = Environment.TickCount;
