@@ -1,0 +1,335 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Gardalor.Archiving;
+using Gardalor.Config;
+
+/// <summary>
+/// The archive as the server's parts see it: how fast it stores (bytes a second).
+/// </summary>
+public interface IArchiveContext
+{
+	long GetStorageUsage();
+}
+
+/// <summary>
+/// The archive handed to the channel analysers for writing their frames and events.
+/// </summary>
+public interface ArchiveWriter
+{
+}
+
+/// <summary>
+/// The archive handed to the channel analysers for keeping their channel archives in step.
+/// </summary>
+public interface ArchiveSynchronizer
+{
+}
+
+/// <summary>
+/// The archive the server reads its own archive figures from.
+/// </summary>
+public interface ArchiveReader
+{
+}
+
+/// <summary>
+/// The archive's worker as the server starts, stops and waits for it, with the counts over all archives of the
+/// process (ActiveChannelCount: channels whose archive is on).
+/// </summary>
+public abstract class ArchiveChannelManager
+{
+	/// <summary>The archive channel id a server holds before its archive is loaded.</summary>
+	public static readonly Guid DefaultChannelId = Guid.Empty;
+
+	private static int _activeChannelCount;
+
+	private readonly object _workerLock = new object();
+	private Thread _workerThread;
+	private volatile bool _stopRequested;
+
+	public static int ActiveChannelCount
+	{
+		get { return _activeChannelCount; }
+	}
+
+	protected static void ChangeActiveChannelCount(int delta)
+	{
+		Interlocked.Add(ref _activeChannelCount, delta);
+	}
+
+	protected bool StopRequested
+	{
+		get { return _stopRequested; }
+	}
+
+	/// <summary>Starts the worker thread once; a later call while it runs does nothing.</summary>
+	protected void StartWorker(string name)
+	{
+		lock (_workerLock)
+		{
+			if (_workerThread != null && _workerThread.IsAlive)
+				return;
+			_stopRequested = false;
+			_workerThread = new Thread(WorkerLoop) { Name = name, IsBackground = true };
+			_workerThread.Start();
+		}
+	}
+
+	protected abstract void WorkerLoop();
+
+	/// <summary>Asks the worker to stop; it ends after its current pass.</summary>
+	public void Stop()
+	{
+		_stopRequested = true;
+	}
+
+	/// <summary>Waits up to waitStopMs for the worker to end; true when it has ended (or never ran).</summary>
+	public bool Has(int waitStopMs)
+	{
+		Thread workerThread;
+		lock (_workerLock)
+			workerThread = _workerThread;
+		return workerThread == null || workerThread.Join(waitStopMs);
+	}
+
+	public abstract long GetTotalBytes();
+}
+
+/// <summary>
+/// The server's archive: the archive channels it keeps (main, reserved and replication channels with their thinning
+/// plans), whether each channel's archive is on, and the worker that, once the check is started, keeps the archive
+/// figures (bytes stored on the archive drives, storing speed) and saves the archive config. The frames and events
+/// themselves are written by the archive engine the channels hand them to.
+/// </summary>
+public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, ArchiveWriter, ArchiveSynchronizer, IArchiveContext
+{
+	/// <summary>The archive id of an archive config that has none yet (a new id is made for it).</summary>
+	public static readonly Guid DefaultArchiveId = Guid.Empty;
+
+	private const int WorkerPassMs = 1000;
+	private const int ConfigSaveIntervalMs = 30100;
+
+	private static int _droppedTotal;
+
+	private readonly object _lockObject = new object();
+	private readonly Dictionary<Guid, ArchiveChannel> _channels = new Dictionary<Guid, ArchiveChannel>();
+	private readonly ArchiveConfig _config;
+	private readonly bool _isUseDatabase;
+	private readonly ArchiveDrivesService _drivesService;
+	private readonly ICommonConfigReader _commonConfigReader;
+	private readonly List<string> _archivePaths = new List<string>();
+	private long _totalBytes;
+	private long _bytesPerSecond;
+	private int _shrinkedCount;
+	private int _droppedCount;
+
+	/// <summary>Frames dropped by every archive of the process.</summary>
+	public static int DroppedTotal
+	{
+		get { return _droppedTotal; }
+	}
+
+	public ArchiveChannelSet(ArchiveConfig archiveConfig, bool isUseDatabase, ArchiveDrivesService archiveDrivesService, ICommonConfigReader commonConfigReader)
+	{
+		if (commonConfigReader == null)
+			throw new ArgumentNullException("commonConfigReader");
+		_config = archiveConfig;
+		_isUseDatabase = isUseDatabase;
+		_drivesService = archiveDrivesService;
+		_commonConfigReader = commonConfigReader;
+	}
+
+	/// <summary>Adds the channel; false when the archive already keeps it.</summary>
+	protected bool AddChannel(Guid channelId, Guid serverId, string name, ArchiveChannelType channelType, object thinningPlan)
+	{
+		lock (_lockObject)
+		{
+			if (_channels.ContainsKey(channelId))
+				return false;
+			_channels.Add(channelId, new ArchiveChannel(serverId, name, channelType, thinningPlan));
+			return true;
+		}
+	}
+
+	/// <summary>Turns the archive of a channel the archive keeps on or off.</summary>
+	public void SetArchiveEnabled(Guid channelId, bool enabled)
+	{
+		lock (_lockObject)
+		{
+			ArchiveChannel channel;
+			if (!_channels.TryGetValue(channelId, out channel) || channel.IsEnabled == enabled)
+				return;
+			channel.IsEnabled = enabled;
+			ChangeActiveChannelCount(enabled ? 1 : -1);
+		}
+	}
+
+	/// <summary>True when some channel of the archive has its archive on.</summary>
+	public bool HasStorageChannels()
+	{
+		lock (_lockObject)
+			return _channels.Values.Any(c => c.IsEnabled);
+	}
+
+	/// <summary>A folder on an archive drive (as the archive's logic drives are loaded) whose stored bytes the worker counts.</summary>
+	public void AddArchivePath(string path)
+	{
+		lock (_lockObject)
+			if (!_archivePaths.Contains(path))
+				_archivePaths.Add(path);
+	}
+
+	/// <summary>Starts the archive's worker (after the channels are added).</summary>
+	public void StartCheck()
+	{
+		StartWorker("ArchiveChannelSet");
+	}
+
+	/// <summary>Asks the worker to stop and takes the archive's channels out of the active count.</summary>
+	public void Release()
+	{
+		Stop();
+		lock (_lockObject)
+		{
+			var enabled = _channels.Values.Count(c => c.IsEnabled);
+			foreach (var channel in _channels.Values)
+				channel.IsEnabled = false;
+			ChangeActiveChannelCount(-enabled);
+		}
+	}
+
+	/// <summary>Waits up to waitStopMs for the worker to end.</summary>
+	public bool IsIndexInRange(int waitStopMs)
+	{
+		return Has(waitStopMs);
+	}
+
+	public override long GetTotalBytes()
+	{
+		return Interlocked.Read(ref _totalBytes);
+	}
+
+	public long GetStorageUsage()
+	{
+		return Interlocked.Read(ref _bytesPerSecond);
+	}
+
+	/// <summary>Counts a frame the archive had to thin out (shrinked) or to drop, as its writers report them.</summary>
+	public void CountLostFrame(bool dropped)
+	{
+		if (dropped)
+		{
+			Interlocked.Increment(ref _droppedCount);
+			Interlocked.Increment(ref _droppedTotal);
+		}
+		else
+			Interlocked.Increment(ref _shrinkedCount);
+	}
+
+	public ArchiveStatsSnapshot GetStatsSnapshot()
+	{
+		return new ArchiveStatsSnapshot(Volatile.Read(ref _shrinkedCount), Volatile.Read(ref _droppedCount));
+	}
+
+	/// <summary>
+	/// Fills serverInfo (a new one when null) with this archive's id; true when the archive keeps a channel of
+	/// channelType.
+	/// </summary>
+	public bool TryGetArchiveServerInfo(bool forceReload, ArchiveChannelType channelType, ref ArchiveServerInfo serverInfo)
+	{
+		lock (_lockObject)
+		{
+			if (!_channels.Values.Any(c => c.ChannelType == channelType))
+				return false;
+		}
+		if (serverInfo == null)
+			serverInfo = new ArchiveServerInfo();
+		return true;
+	}
+
+	protected override void WorkerLoop()
+	{
+		var lastTick = Environment.TickCount;
+		var lastConfigSaveTick = lastTick;
+		var lastBytes = CountStoredBytes();
+		Interlocked.Exchange(ref _totalBytes, lastBytes);
+		while (!StopRequested)
+		{
+			Thread.Sleep(WorkerPassMs);
+			try
+			{
+				var tick = Environment.TickCount;
+				var bytes = CountStoredBytes();
+				var elapsedMs = tick - lastTick;
+				if (elapsedMs > 0)
+					Interlocked.Exchange(ref _bytesPerSecond, Math.Max(0, bytes - lastBytes) * 1000 / elapsedMs);
+				Interlocked.Exchange(ref _totalBytes, bytes);
+				lastTick = tick;
+				lastBytes = bytes;
+
+				if (_config != null && TimeoutChecks.RestartIfElapsed(ref lastConfigSaveTick, ConfigSaveIntervalMs))
+					_config.Serialize();
+			}
+			catch (Exception ex)
+			{
+				LoggerFactory.LogException(ex, "Ошибка в потоке архива");
+			}
+		}
+	}
+
+	private long CountStoredBytes()
+	{
+		string[] paths;
+		lock (_lockObject)
+			paths = _archivePaths.ToArray();
+		long total = 0;
+		foreach (var path in paths.Where(Directory.Exists))
+			total += new DirectoryInfo(path).EnumerateFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
+		return total;
+	}
+
+	private sealed class ArchiveChannel
+	{
+		public readonly Guid ServerId;
+		public readonly string Name;
+		public readonly ArchiveChannelType ChannelType;
+		public readonly object ThinningPlan;
+		public bool IsEnabled;
+
+		public ArchiveChannel(Guid serverId, string name, ArchiveChannelType channelType, object thinningPlan)
+		{
+			ServerId = serverId;
+			Name = name;
+			ChannelType = channelType;
+			ThinningPlan = thinningPlan;
+		}
+	}
+}
+
+/// <summary>
+/// The archive's lost-frame counts at one moment: frames thinned out (shrinked) and frames dropped.
+/// </summary>
+public class ArchiveStatsSnapshot
+{
+	private readonly int _shrinkedCount;
+	private readonly int _droppedCount;
+
+	public ArchiveStatsSnapshot(int shrinkedCount, int droppedCount)
+	{
+		_shrinkedCount = shrinkedCount;
+		_droppedCount = droppedCount;
+	}
+
+	public int GetShrinkedCount()
+	{
+		return _shrinkedCount;
+	}
+
+	public int GetDroppedCount()
+	{
+		return _droppedCount;
+	}
+}
