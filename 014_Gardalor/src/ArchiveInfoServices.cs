@@ -19,6 +19,51 @@ public interface IArchiveServerInfoSource
 }
 
 /// <summary>
+/// The archive infos the system's configuration storage keeps (ArchiveServerRegistry: the servers push theirs and
+/// the stale ones drop out), as this server reads them from the storage part it runs: once started, those of the
+/// servers of the current configuration.
+/// </summary>
+internal class ArchiveServerInfoSource : IArchiveServerInfoSource
+{
+	private readonly VideowallService _configStorage;
+	private volatile Func<CommonConfig> _configProvider;
+
+	public ArchiveServerInfoSource(VideowallService configStorage)
+	{
+		if (configStorage == null)
+			throw new ArgumentNullException("configStorage");
+		_configStorage = configStorage;
+	}
+
+	public void Start(Guid serverId, Func<CommonConfig> configProvider, IArchiveInfoRequestCreator requestCreator)
+	{
+		if (configProvider == null)
+			throw new ArgumentNullException("configProvider");
+		_configProvider = configProvider;
+	}
+
+	/// <summary>Empty before Start, after Release and while the storage part has no registry yet.</summary>
+	public Dictionary<Guid, ArchiveServerInfo> GetArchiveServerInfos()
+	{
+		var result = new Dictionary<Guid, ArchiveServerInfo>();
+		var configProvider = _configProvider;
+		var registry = _configStorage.GetArchiveServerRegistry();
+		if (configProvider == null || registry == null)
+			return result;
+		var config = configProvider();
+		foreach (var pair in registry.GetActiveServers())
+			if (config == null || config.HasServer(pair.Key))
+				result.Add(pair.Key, pair.Value);
+		return result;
+	}
+
+	public void Release()
+	{
+		_configProvider = null;
+	}
+}
+
+/// <summary>
 /// Makes the requests by which an application asks the servers for their archive infos, with the credentials that
 /// application has (a server its own, a client its user's).
 /// </summary>
@@ -58,5 +103,16 @@ namespace Gardalor.ConfigProviding
 		ReplicationSheduler GetReplicationSheduler(Guid channelId);
 
 		Guid GetExternalBalancerId(Guid channelId);
+	}
+}
+
+namespace Gardalor.Archiving
+{
+	/// <summary>
+	/// Reads the events, channels and frames of the archives of the system (the plug-ins' and analysers' archive
+	/// reader).
+	/// </summary>
+	public interface IArchiveEventsReader
+	{
 	}
 }

@@ -1,7 +1,7 @@
 /// <summary>
 /// Immutable channel data handed over when a new archive file is created.
 /// </summary>
-internal class ArchiveContext
+internal partial class ArchiveContext
 {
     public ChannelOwner Owner { get; private set; }
 

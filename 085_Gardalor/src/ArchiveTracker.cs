@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-internal class ArchiveTracker
+internal partial class ArchiveTracker
 {
 	private readonly List<nint> _pointers = new List<nint>();
 

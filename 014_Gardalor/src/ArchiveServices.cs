@@ -1,0 +1,104 @@
+using System;
+using Gardalor.ConfigProviding;
+
+/// <summary>
+/// The server's handler of the providers' requests, as the service module binds it (ProviderHandler).
+/// </summary>
+public interface ArchiveInfoSender
+{
+}
+
+/// <summary>
+/// The archive's drives service as the server's connection to the machine hands it over: the drives the archive
+/// lies on (ArchiveDrivesService), for the archive and its config loader.
+/// </summary>
+public class ArchiveProcessor : ArchiveDrivesService
+{
+}
+
+namespace Gardalor.ConfigProviding
+{
+	/// <summary>
+	/// The archive info of this server as it goes to the configuration storage: read from the archive
+	/// (IArchiveContext) under this server's id (ISingleServerConfigReader).
+	/// </summary>
+	public class ArchiveInfoToStorageSender
+	{
+		private readonly IArchiveContext _archiveContext;
+		private readonly ISingleServerConfigReader _singleServerConfigReader;
+
+		public ArchiveInfoToStorageSender(IArchiveContext archiveContext, ISingleServerConfigReader singleServerConfigReader)
+		{
+			if (archiveContext == null)
+				throw new ArgumentNullException("archiveContext");
+			if (singleServerConfigReader == null)
+				throw new ArgumentNullException("singleServerConfigReader");
+			_archiveContext = archiveContext;
+			_singleServerConfigReader = singleServerConfigReader;
+		}
+	}
+}
+
+/// <summary>
+/// The server's tracker of its archive, as the configuration bridge registers it (the archive part keeps the
+/// archive files it has open).
+/// </summary>
+internal partial class ArchiveTracker
+{
+}
+
+/// <summary>
+/// What the archive's thinning plans of the channels are built against (ChannelRegistration.GetThinningsPlanForChannel).
+/// </summary>
+public class ArchiveQueue
+{
+}
+
+/// <summary>
+/// The thinning settings applied to the thinning plan of a replication channel.
+/// </summary>
+public class ReplicationOptions
+{
+}
+
+/// <summary>
+/// The replication side of the server, built when the server is constructed.
+/// </summary>
+public class ReplicationWorker
+{
+}
+
+/// <summary>
+/// The source of the channels' frames for the server's stream server (LicenseMonitor).
+/// </summary>
+public class ArchiveScheduler
+{
+}
+
+/// <summary>
+/// The source of the channels' frame providers and recorders (ChannelMonitor, the channel recorders).
+/// </summary>
+public class ArchiveWriterFactory
+{
+}
+
+/// <summary>
+/// What the channels' archive descriptors and database channels are made with.
+/// </summary>
+public class ChannelArchiveContext
+{
+}
+
+/// <summary>
+/// The server's last cleanup when it is released.
+/// </summary>
+public class CleanupTask
+{
+}
+
+/// <summary>
+/// The archive cleanup sender of the server, released when the server stops.
+/// </summary>
+public class ArchiveCleaner
+{
+}
