@@ -121,6 +121,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 	private readonly ArchiveDrivesService _drivesService;
 	private readonly ICommonConfigReader _commonConfigReader;
 	private readonly List<string> _archivePaths = new List<string>();
+	private ArchiveServerInfo _cachedServerInfo;
 	private long _totalBytes;
 	private long _bytesPerSecond;
 	private int _shrinkedCount;
@@ -235,19 +236,18 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 	}
 
 	/// <summary>
-	/// Fills serverInfo (a new one when null) with this archive's id; true when the archive keeps a channel of
-	/// channelType.
+	/// This archive's info for the servers asking for it: the cached one unless forceReload is set (the cache is
+	/// filled on the first call).
 	/// </summary>
 	public bool TryGetArchiveServerInfo(bool forceReload, ArchiveChannelType channelType, ref ArchiveServerInfo serverInfo)
 	{
 		lock (_lockObject)
 		{
-			if (!_channels.Values.Any(c => c.ChannelType == channelType))
-				return false;
+			if (forceReload || _cachedServerInfo == null)
+				_cachedServerInfo = new ArchiveServerInfo();
+			serverInfo = _cachedServerInfo;
+			return true;
 		}
-		if (serverInfo == null)
-			serverInfo = new ArchiveServerInfo();
-		return true;
 	}
 
 	protected override void WorkerLoop()
