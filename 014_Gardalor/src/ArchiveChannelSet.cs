@@ -119,6 +119,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 	private readonly ArchiveConfig _config;
 	private readonly bool _isUseDatabase;
 	private readonly ArchiveDrivesService _drivesService;
+	private readonly FrameDecodingService _frameDecodingService;
 	private readonly ICommonConfigReader _commonConfigReader;
 	private readonly List<string> _archivePaths = new List<string>();
 	private ArchiveServerInfo _cachedServerInfo;
@@ -133,13 +134,14 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 		get { return _droppedTotal; }
 	}
 
-	public ArchiveChannelSet(ArchiveConfig archiveConfig, bool isUseDatabase, ArchiveDrivesService archiveDrivesService, ICommonConfigReader commonConfigReader)
+	public ArchiveChannelSet(ArchiveConfig archiveConfig, bool isUseDatabase, ArchiveDrivesService archiveDrivesService, FrameDecodingService frameDecodingService, ICommonConfigReader commonConfigReader)
 	{
 		if (commonConfigReader == null)
 			throw new ArgumentNullException("commonConfigReader");
 		_config = archiveConfig;
 		_isUseDatabase = isUseDatabase;
 		_drivesService = archiveDrivesService;
+		_frameDecodingService = frameDecodingService;
 		_commonConfigReader = commonConfigReader;
 	}
 

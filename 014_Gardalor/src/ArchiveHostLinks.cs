@@ -2,18 +2,11 @@ using System;
 using Gardalor.Archiving;
 using Gardalor.Config;
 
-// The archive types' members that take other parts' types (IChannelBindingSource, ChannelRegistration,
-// NotificationTarget); built once those parts are in.
+// The archive types' members that take other parts' types (ChannelRegistration, NotificationTarget,
+// DaemonConnectionInfo); built once those parts are in.
 
 public partial class ArchiveChannelSet
 {
-	public ArchiveChannelSet(ArchiveConfig archiveConfig, bool isUseDatabase, ArchiveProcessor archiveProcessor, IChannelBindingSource channelBindingSource, ICommonConfigReader commonConfigReader)
-		: this(archiveConfig, isUseDatabase, archiveProcessor, commonConfigReader)
-	{
-		if (channelBindingSource == null)
-			throw new ArgumentNullException("channelBindingSource");
-	}
-
 	/// <summary>Adds the channel with its thinning plan; false when the archive already keeps it.</summary>
 	public bool AddChannel(Guid channelId, Guid serverId, string name, ArchiveChannelType channelType, ChannelRegistration thinningPlan)
 	{
@@ -31,5 +24,30 @@ internal partial class ArchiveContext
 	public ArchiveContext(NotificationTarget target)
 	{
 		Target = target;
+	}
+}
+
+/// <summary>
+/// The platform services' archive side: the archive's drives, the drives' health and the system drive.
+/// </summary>
+public partial class DaemonConnectionInfo
+{
+	private readonly ArchiveProcessor _archiveProcessor = new ArchiveProcessor();
+	private readonly DriveHardwareReader _driveHardwareReader = new DriveHardwareReader();
+	private readonly DriveInfoSource _driveInfoSource = new DriveInfoSource();
+
+	public ArchiveProcessor GetArchiveProcessor()
+	{
+		return _archiveProcessor;
+	}
+
+	public DriveHardwareReader GetDriveHardwareReader()
+	{
+		return _driveHardwareReader;
+	}
+
+	public DriveInfoSource GetDriveInfoSource()
+	{
+		return _driveInfoSource;
 	}
 }
