@@ -33,16 +33,11 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   const int SecondaryRetryLimit = 5;
   int port;
 
-  global::Gardalor.ConfigProviding.ISingleServerConfigReader _singleServerConfigReader;
-  bool isFirstStart = true;
-
   volatile bool stopRequested;
 
   global::ILicenseStore licenseChecker;
 
   global::FallbackSettingsReader fallbackSettingsReader;
-
-  string statusText;
   bool isConfigValid;
   int retryCount2;
   int retryCount;
@@ -100,7 +95,6 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   readonly object eventLock = new object();
 
   readonly object replicationLock = new object();
-  System.Collections.Generic.List<global::Gardalor.Config.SecChannel> _myReplicationChannelsDefs = new global::System.Collections.Generic.List<global::Gardalor.Config.SecChannel>();
 
   readonly object serverCacheLock = new object();
   
@@ -109,13 +103,10 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   readonly object replicationMapLock = new object();
   System.Collections.Generic.List<global::Gardalor.Config.SecChannel> _myChannelsDefs = new global::System.Collections.Generic.List<global::Gardalor.Config.SecChannel>();
   System.Collections.Generic.List<global::Gardalor.Config.SecChannel> _myChannelsDefsOld = new global::System.Collections.Generic.List<global::Gardalor.Config.SecChannel>();
-  System.Collections.Generic.List<global::Gardalor.Config.SecChannel> _myReplicationChannelsDefsOld = new global::System.Collections.Generic.List<global::Gardalor.Config.SecChannel>();
   
   readonly System.Collections.Generic.List<global::Gardalor.Config.SecChannel> _myDisabledChannelsDefs = new global::System.Collections.Generic.List<global::Gardalor.Config.SecChannel>();
   
   readonly System.Collections.Generic.List<global::Gardalor.Config.SecChannel> _changeChannels = new global::System.Collections.Generic.List<global::Gardalor.Config.SecChannel>();
-  
-  readonly System.Collections.Generic.List<global::Gardalor.Config.SecChannel> _changeReplicationChannels = new global::System.Collections.Generic.List<global::Gardalor.Config.SecChannel>();
   global::Gardalor.Archiving.ArchiveReplicationConfig archiveReplicationConfig = new global::Gardalor.Archiving.ArchiveReplicationConfig();
 
   readonly global::HeapPressureMonitor heapPressureMonitor = new global::HeapPressureMonitor();
@@ -125,17 +116,6 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   readonly global::Gardalor.IMcLogger statisticsLogger = CreateLogger(Module.aa<string>(2267547698u));
 
   readonly global::SessionTracker sessionTracker = new global::SessionTracker();
-
-  /// <summary>
-  /// A missing replication config reads as disabled.
-  /// </summary>
-  public bool IsManualReplicationEnabled()
-   {
-    lock(this.replicationLock)
-    {
-      return (this.archiveReplicationConfig != null) && this.archiveReplicationConfig.IsEnableManualReplication;
-    }
-  }
   
   /// <summary>
   /// The config is only rebuilt when none exists or the flag actually changes, so repeated calls
@@ -169,10 +149,6 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
       }
     }
   }
-  global::Gardalor.IMcLogger logger;
-
-  global::Gardalor.CommandLineArgs commandLineArgs;
-  global::Gardalor.RealTimeFrameProviding.ServerRealTimeSystemEventsChannel _serverRealTimeSystemEventsChannel;
 
   global::ArchiveChannelSet archiveManager;
   global::Gardalor.ServerProblems problemReports;
@@ -181,7 +157,6 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::AuthSession authSession;
   global::ArchiveConfigSource multicastListener;
   global::ChannelConfigManager serverThread;
-  global::System.Threading.Thread workerThread;
   global::FrameChannel ownerContext;
   global::ReservingService reservedChannelsManager;
   global::LicenseMonitor licenseMonitor;
@@ -189,7 +164,6 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::Gardalor.RealTimeFrameProviding.Statistics.StreamStatisticsUpdater _streamStatisticsUpdater;
   global::ApplicationTerminator serverProblemLog;
   global::ReplicationWorker replicationWorker;
-  global::EventDispatcher eventDispatcher;
   global::ArchiveTracker archiveTracker;
   global::IArchiveServerInfoSource archiveServerInfoSource;
   global::CleanupTask cleanupTask;
@@ -200,10 +174,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::IAnalyserHost serviceHost;
   global::Gardalor.Config.ICommonConfigController _commonConfigController;
   global::Gardalor.Config.IGeneralConfigParamsReader _generalConfigParamsReader;
-  global::Gardalor.Config.IAuthorizator _authorizator;
   global::ChannelStateTracker channelStateTracker;
-  global::Gardalor.Config.IChannelsConfigReader _channelsConfigReader;
-  global::Gardalor.ConfigProviding.ArchiveInfoToStorageSender _archiveInfoToStorageSender;
   global::ArchiveInfoSender archiveInfoSender;
   global::ILicenseAware licenseOwner;
   global::ConfigCache serverCache;
@@ -215,7 +186,6 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::ConfigWatcher configWatcher;
   readonly global::ConfigSnapshot configSnapshot;
   readonly global::Gardalor.DebugServerParams debugParams;
-  readonly global::Gardalor.IncorrectConfigProblem incorrectConfigProblem;
   global::ConfigSnapshot statusTask;
 
   /// <summary>
@@ -254,12 +224,6 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
     }
   }
 
-  public global::Gardalor.RealTimeFrameProviding.IRealTimeSystemEventsChannel ServerRealTimeSystemEventsChannel {
-    get {
-      return this._serverRealTimeSystemEventsChannel;
-    }
-  }
-
   global::Guardant.Handle guardantHandle;
   global::Aladdin.HASP.Hasp haspDevice;
   global::System.Guid ownServerId;
@@ -272,24 +236,6 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   bool hasLicenseFile;
   bool hasSecondaryLicenseFile;
   byte[] licenseKeyBytes;
-
-  /// <summary>
-  /// Access to the license owner's parameters is serialized on channelsLock.
-  /// </summary>
-  public global::Gardalor.Config.LicParams LicenseParameters {
-    get {
-      lock(this.channelsLock)
-      {
-        return this.licenseOwner.LicenseParameters;
-      }
-    }
-    set {
-      lock(this.channelsLock)
-      {
-        this.licenseOwner.LicenseParameters = value;
-      }
-    }
-  }
 
   public global::System.Guid ServerGuid()
    {
@@ -304,16 +250,6 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
     return this.port;
   }
 
-  /// <summary>
-  /// The lock guards only the field read. The caller receives the shared list itself, not a copy.
-  /// </summary>
-  public global::System.Collections.Generic.List<global::Gardalor.DriveHardwareSmartInfo> DriveSmartInfos() {
-    lock(this.driveSmartLock)
-    {
-      return this.driveSmartInfos;
-    }
-  }
-
   public void SetDriveSmartInfos(global::System.Collections.Generic.List<global::Gardalor.DriveHardwareSmartInfo> value)
    {
     lock(this.driveSmartLock)
@@ -321,7 +257,6 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
       this.driveSmartInfos = value;
     }
   }
-  System.Collections.Generic.List<global::Gardalor.DriveHardwareSmartInfo> driveSmartInfos;
 
   /// <summary>
   /// ToList runs the source afresh on every call and returns an independent snapshot.
@@ -332,11 +267,6 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   }
   System.Collections.Generic.IEnumerable<global::ConnectionHandler> driveSmartItemSource;
 
-  public global::Gardalor.Config.LicParams UsedLicenses {
-    get;
-    set;
-  }
-
   /// <summary>
   /// Exposes channelsLock so outside code synchronizes on the same object that guards
   /// LicenseParameters and the server id.
@@ -345,8 +275,6 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
    {
     return this.channelsLock;
   }
-
-  bool isStarted;
   global::System.DateTime startedAtUtc;
 
   const int DefaultIntervalMs = 1000;

@@ -14,9 +14,6 @@ using Gardalor.RealTimeFrameProviding.Statistics;
 using Gardalor.ConfigProviding;
 
 public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwner, IChannelEvents, IChannelComponent {
-public	CommonConfig Config { get; }
-
-public ServerSettings ServerSettings { get; }
 
 private volatile Boolean isShutdownDone;
 public	Boolean IsReplicationServer {
@@ -103,14 +100,6 @@ private ServerStateSaveable serverStateSaveable = new ServerStateSaveable();
 private int lastStateSaveTick = Environment.TickCount;
 
 private Boolean isFirstStart = true;
-
-public ServerHost() {
-	// The rights check runs before anything else, so a non-administrator process fails before
-	// debug parameters are read.
-	EnsureAdministrator();
-	DebugFlags.IsServerProcess = true;
-	debugServerParams = GetDebugServerParams(GetDebugParams());
-}
 
 private static void EnsureAdministrator() {
 	Boolean isAdministrator;
@@ -276,19 +265,6 @@ private void RunServiceLoop() {
 
 private void SaveConfigBackups() {
 	configBackupSaver.SaveBackupsInProgramDataAndInLogicDrives(ChannelId, ServerSettings);
-}
-
-static ServerHost() {
-	configLog = CreateLogger(Module.w<String>(2594540523u));
-	ConfigureLogging(Module.v<String>(2305224616u), Module.aa<String>(168688618u));
-	statisticsLog = CreateLogger(Module.aa<String>(2198920549u));
-	Random random = new Random(GetRandomSeed(DateTime.Now));
-	for (Int32 i = 0; i < 1000; i++) {
-		// Next(10000) returns 0..9999, so each offset lies in -5000..4999. The loop fills all 1000
-		// slots of both arrays.
-		randomOffsetsX[i] = random.Next(10000) - 5000;
-		randomOffsetsY[i] = random.Next(10000) - 5000;
-	}
 }
 
 private Int32 initCounter;

@@ -124,17 +124,9 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         source.SetChannelStreamType(channelId, streamType);
     }
-    internal static void ReportServerProblem(ServerProblems problems)
-    {
-        ServerProblemReporter.Report(problems);
-    }
     internal static ServerRealTimeSystemEventsChannel CreateRealTimeSystemEventsChannel()
     {
         return new ServerRealTimeSystemEventsChannel();
-    }
-    internal static IMcLogger GetMcLogger()
-    {
-        return ErrorLogger.GetMcLogger();
     }
     internal static CommandLineArgs CreateCommandLineArgs()
     {
@@ -219,10 +211,6 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     internal static string CombinePath(string first, string second)
     {
         return Path.Combine(first, second);
-    }
-    internal static bool FileExists(string path)
-    {
-        return File.Exists(path);
     }
     /// <summary>
     /// string.Format throws FormatException when the format refers to an index above {1}, since
@@ -342,10 +330,6 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return new StreamStatisticsUpdater(bindingSource, serverId, configProvider);
     }
-    internal static ServerProblems GetServerProblems()
-    {
-        return ServerProblemReporter.GetProblems();
-    }
     internal static ServerSettings GetServerSettings(ISingleServerConfigReader reader)
     {
         return reader.TryGetServerSettings();
@@ -353,13 +337,6 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     internal static ServerSettings GenerateServerSettings(FallbackSettingsReader reader)
     {
         return reader.GenerateNewServerSettings();
-    }
-    /// <summary>
-    /// Nullable: null means the setting is absent, which callers must tell apart from false.
-    /// </summary>
-    internal static bool? GetPortOpeningEnabled(ServerSettings settings)
-    {
-        return settings.IsPortOpeningEnable;
     }
     internal static LicenseSession GetLicenseSession(DaemonConnectionInfo connection)
     {
@@ -392,13 +369,6 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     internal static bool IsUpnpSupported(BrirarelEditions edition)
     {
         return BrirarelEditionCapabilities.IsSupportUpnp(edition);
-    }
-    /// <summary>
-    /// Nullable like GetPortOpeningEnabled; null means not set.
-    /// </summary>
-    internal static bool? GetUseUpnp(ServerSettings settings)
-    {
-        return settings.IsUseUpnp;
     }
     internal static string GetPushServerPassword(ServerSettings settings)
     {
@@ -486,13 +456,6 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return MD5Helper.MD5HashFromFile(path);
     }
-    /// <summary>
-    /// Ordinal, case-sensitive compare; two nulls are equal, null and "" are not.
-    /// </summary>
-    internal static bool AreStringsEqual(string first, string second)
-    {
-        return first == second;
-    }
     internal static RTSPServerSettings GetRtspSettings(ServerSettings settings)
     {
         return settings.RtspServerSettings;
@@ -572,10 +535,6 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return Convert.FromBase64String(text);
     }
-    internal static string CreateStringFromChars(char[] chars)
-    {
-        return new string(chars);
-    }
     /// <summary>
     /// BinaryReader disposes the stream with itself by default, so disposing this reader closes the
     /// stream passed in.
@@ -590,13 +549,6 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     internal static uint ReadUInt32Value(BinaryReader reader)
     {
         return reader.ReadUInt32();
-    }
-    /// <summary>
-    /// Returns the new position; unseekable streams throw NotSupportedException.
-    /// </summary>
-    internal static long SeekStream(Stream stream, long offset, SeekOrigin origin)
-    {
-        return stream.Seek(offset, origin);
     }
     /// <summary>
     /// May return fewer bytes than count, and 0 at end of stream, so callers must loop or check the

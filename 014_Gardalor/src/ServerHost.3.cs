@@ -558,35 +558,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	{
 	}
 
-	/// <summary>
-	/// Resolves every dependency up front. It must run before Run and InitializeServices, which use
-	/// these fields.
-	/// </summary>
-	public void Construct(IServiceLocator serviceLocator)
-	{
-		frameProviderFactory = serviceLocator.Resolve<ArchiveWriterFactory>();
-		_LaObuNLcamzXus07GZV85jY3K3w = serviceLocator.Resolve<ArchiveService>();
-		_jvfxeJ7FGnsbNr8DFvQoNLiPQ2u = serviceLocator.Resolve<CleanupService>();
-		_isycO66E0QmVkQ1j7UVdJidDi1xA = serviceLocator.Resolve<ShutdownTask>();
-		_00BeYpBmZ28LPRk4fFHOOGE9xqq = serviceLocator.Resolve<ScheduledWork>();
-		frameSource = serviceLocator.Resolve<ChannelRegistry2>();
-		channelContext = serviceLocator.Resolve<ChannelArchiveContext>();
-		licenseConfigSource = serviceLocator.Resolve<ConnectionSource>();
-		_PJDau6uGHnA6xoFT3s6v9p3Qp5m = serviceLocator.Resolve<LicenseStore>();
-		_singleServerConfigReader = serviceLocator.Resolve<ISingleServerConfigReader>();
-		_singleServerConfigWriter = serviceLocator.Resolve<ISingleServerConfigWriter>();
-		_HXIaNvZqFzsAORyc3iJfSZa3doX = serviceLocator.Resolve<ServerStatusService>();
-		channelProviders = serviceLocator.ResolveAll<ChannelDefinition>();
-		_commonConfigReader = serviceLocator.Resolve<ICommonConfigReader>();
-		_authorizator = serviceLocator.Resolve<IAuthorizator>();
-		_channelsConfigReader = serviceLocator.Resolve<IChannelsConfigReader>();
-		_cxbfE9Jaba5ml0nh2Vm4U7HR96z = serviceLocator.Resolve<EventStore>();
-		_0yQW5wJXzo7MEKKcCDXApFimW4c = serviceLocator.Resolve<ConfigService>();
-		DebugFlags.Services = serviceLocator.Resolve<ServiceContract>();
-
-		WriteLogMessage(ServerMessages.Constructed);
-	}
-
 	public void Run(AlarmReporter appTerminator)
 	{
 		ArchiveInfoRequestRunner runner = new ArchiveInfoRequestRunner();
@@ -620,58 +591,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		{
 			LogException(e2, "");
 		}
-	}
-
-	private void InitializeServices()
-	{
-		_4yALiW8BsDDnrVCHPpKaJ8sH6mk = new ServerStatusMonitor(_singleServerConfigReader, _HXIaNvZqFzsAORyc3iJfSZa3doX);
-		_pxKIdVZfJW0g320aInUsswG7YPl = GetServerContext();
-		_serverRealTimeSystemEventsChannel = CreateServerRealTimeSystemEventsChannel();
-		logger = GetMcLogger();
-		instance = this;
-		Thread thread = CreateThread(new ThreadStart(RunMaintenanceLoop), GetThreadStackSize());
-		SetThreadBackground(thread, true);
-		SetThreadName(thread, Wmsg.HalThread);
-		StartThread(thread);
-		commandLineArgs = CreateCommandLineArgs() ?? NewCommandLineArgs();
-		if (!IsPerformanceCountersDisabled(debugServerParams))
-		{
-			ResetLifecycle();
-		}
-
-		// SystemStarted stays false while the server starts under syncRoot, and is set to true
-		// only after StartServer returns.
-		IpDevicesCommon.SystemStarted = false;
-		ContextScope scope = GetContextScope(GetServerContext());
-		timerDispatcher = GetScopeHandle(scope);
-		DisposeScopeHandle(timerDispatcher);
-		ServerBootstrap.Initialize();
-		LoadServerConfig(_PJDau6uGHnA6xoFT3s6v9p3Qp5m);
-		object syncRoot = _oV479Du8TorPM6hYoe1pgHlDaiF;
-		bool lockTaken = false;
-		try
-		{
-			EnterLock(syncRoot, ref lockTaken);
-			StartServer();
-		}
-		finally
-		{
-			if (lockTaken)
-			{
-				ExitLock(syncRoot);
-			}
-		}
-
-		IpDevicesCommon.SystemStarted = true;
-		if (!IsPerformanceCountersDisabled(debugServerParams))
-		{
-			CompleteLifecycle();
-		}
-
-		SetAllChannelsEnabled(_SP85YR79ZyR4esHdyyajChekSYe);
-		NotifyEventSystem(ChannelId);
-		CoreEvent coreEvent = CreateCoreEvent(CreateServerStartedEvent(), GetEventInitiator(SystemInitiatorTypes.Server), EventCategories.System);
-		DistributeCoreEvent(coreEvent);
 	}
 
 	private void LogEnvironmentInfo()
@@ -732,14 +651,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 
 		WriteLog(errorLogger, "commonConfigNotNull==null");
-	}
-
-	private void OnSingleServerConfigChanged(SingleServerConfig singleServerConfig)
-	{
-		// isApplyingConfig is not reset if SetNewCommonConfig throws.
-		isApplyingConfig = true;
-		SetNewCommonConfig(singleServerConfig.Config);
-		isApplyingConfig = false;
 	}
 
 	private void UpdateAvailability(AvailabilityStatus status)

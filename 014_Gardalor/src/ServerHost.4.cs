@@ -341,32 +341,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         return true;
     }
 
-    private List<SecChannel> GetChannelsToDisable(LicParams licParams, CommonConfig config)
-    {
-        List<SecChannel> channelsDefsToRemove = new List<SecChannel>();
-        // Количество каналов для отключения, чтобы обеспечить работоспособность системы
-        var exceedingChannels = GetExcessChannels(licParams, config, serverId);
-        // No excess means no removal and no log entry.
-        if (exceedingChannels.Count == 0)
-        {
-            return new List<SecChannel>();
-        }
-
-        string nm = Module.v<string>(1006572283u);
-        foreach (var camId in exceedingChannels.Keys)
-        {
-            // The found channel may be null. ToStringIfNotNull copes with that for the log, but
-            // the null is still added to the list.
-            var desc = FindChannel(GetSecChannels(config), camId);
-            nm = ConcatStrings(nm, FormatTextThree(Module.w<string>(231879830u), ToStringIfNotNull(desc), camId, exceedingChannels[camId]));
-            channelsDefsToRemove.Add(desc);
-        }
-
-        LogForServer(this, nm);
-
-        return channelsDefsToRemove;
-    }
-
     private void DisableUnlicensedChannels()
     {
         try
@@ -399,25 +373,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
     {
         string fileHash = ComputeFileMd5(CombinePath(GetInstallationPath(), Module.y<string>(3744458617u)));
         return AreStringsEqual(Module.w<string>(3382323385u), fileHash);
-    }
-
-    private void StartLicenseMonitor()
-    {
-        // The monitor is created only when RTSP is enabled and none exists yet, so repeated calls
-        // do not replace it.
-        if (!IsRtspEnabled(GetRtspServerSettings(ServerSettings)))
-            return;
-
-        if (licenseMonitor != null)
-            return;
-        var rtspPort = GetRtspPort(GetRtspServerSettings(ServerSettings));
-        var mjpegEnabled = IsMjpegEnabled(GetRtspServerSettings(ServerSettings));
-        string nm = FormatTextTwo(Module.y<string>(1502307465u), mjpegEnabled, rtspPort);
-        LogInfo(nm);
-        LogForServer(this, nm);
-        IsPortMapped(GetPortMappingService(_pxKIdVZfJW0g320aInUsswG7YPl), rtspPort, Module.aa<string>(935702144u));
-        licenseMonitor = CreateChannelMonitor(licenseConfigSource, frameProviderFactory, _authorizator, _channelsConfigReader, mjpegEnabled, rtspPort, 30000);
-        StopChannelMonitor(licenseMonitor);
     }
 
     public void OnHealthCheckTimer(object state)

@@ -529,65 +529,6 @@ public partial class ServerHost
         }
     }
 
-    public ServerSettings ServerSettings
-    {
-        get
-        {
-            lock (channelsLock)
-            {
-                return this.serverSettings;
-            }
-        }
-    }
-
-    /// <summary>
-    /// Перезагружается конфигурация сервера.
-    /// </summary>
-    /// <param name="settings">Конфигурация сервера.</param>
-    public void SetNewServerSettings(ServerSettings settings)
-    {
-        if (!TryLockUpdateConfig())
-        {
-            LogDebugMessage(staticLogger, "TryLockUpdateConfig failed");
-            return;
-        }
-        try
-        {
-            lock (channelsLock)
-            {
-                this.serverSettings = settings;
-                try
-                {
-                    if (this.serverSettings != null &&
-                        GetServerRunNotAsSystem(this.serverSettings) != !IsSystemIdentity(GetCurrentIdentity()))
-                    {
-                        SetServerRunNotAsSystem(this.serverSettings, !IsSystemIdentity(GetCurrentIdentity()));
-                    }
-
-                }
-                catch (Exception ex)
-                {
-                    LogException(ex, "");
-                }
-
-                LogDebugMessage(staticLogger, "Saving new server settings");
-                SetVersionId(this.serverSettings, Guid.NewGuid());
-                SaveXml(this._singleServerConfigWriter, this.serverSettings);
-
-                ResetInitCounter();
-
-                LogDebugMessage(staticLogger, "SaveXml done");
-            }
-
-            LogDebugMessage(staticLogger, "TryLockUpdate done");
-            SendServerCommand(alarmReporter, 12, "NewServerSettingsSaved");
-        }
-        finally
-        {
-            UnlockUpdateConfig();
-        }
-    }
-
     public ArchiveReader GetArchiveReader()
     {
         return archiveManager;

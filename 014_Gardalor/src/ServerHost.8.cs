@@ -163,11 +163,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 	}
 
-	public string GetFormattedLogStr(string info)
-	{
-		return info;
-	}
-
 	public Gardalor.ClientServer.ReplicationInfo GetReplicationInfo()
 	{
 		Gardalor.Archiving.ArchiveServerInfo asi = null;
@@ -447,23 +442,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		get { return channelProviders.ToList(); }
 	}
 
-	public void DistributeCoreEvent(CoreEvent coreEvent)
-	{
-		// System events go to the system channel. Other events are dropped silently if their
-		// channel is unknown or its receiver is not a ServerEventReceiver.
-		if (IsSystemEvent(coreEvent))
-		{
-			DistributeSystemEvent(_serverRealTimeSystemEventsChannel, coreEvent);
-			return;
-		}
-		RealTimeCameraChannel channel = GetServerRealTimeCameraChannel(GetCoreEventChannelId(coreEvent));
-		if (channel == null)
-			return;
-		ServerEventReceiver receiver = GetEventReceiver(channel) as ServerEventReceiver;
-		if (receiver != null)
-			GenerateEvent(receiver, coreEvent);
-	}
-
 	public IRealTimeSystemEventsChannel ServerRealTimeSystemEventsChannel
 	{
 		get { return _serverRealTimeSystemEventsChannel; }
@@ -641,24 +619,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		Monitor.Exit(lockObject);
 	}
 
-	internal static object CreateLockObject()
-	{
-		return new object();
-	}
-
 	internal static Gardalor.ClientServer.ServerStateSaveable CreateStateSaveable()
 	{
 		return new Gardalor.ClientServer.ServerStateSaveable();
-	}
-
-	internal static int GetTickCount()
-	{
-		return Environment.TickCount;
-	}
-
-	internal static IMcLogger CreateLogger(string name)
-	{
-		return LoggerFactory.GetLogger(name);
 	}
 
 	internal static ArchiveReplicationConfig CreateReplicationConfig()
@@ -669,11 +632,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static DebugParams GetDebugParams()
 	{
 		return DebugParams.Instance;
-	}
-
-	internal static DebugServerParams GetDebugServerParams(DebugParams debugParams)
-	{
-		return debugParams.DebugServerParams;
 	}
 
 	internal static WindowsIdentity GetCurrentIdentity()
@@ -691,21 +649,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return principal.IsInRole(role);
 	}
 
-	internal static void DisposeResource(IDisposable resource)
-	{
-		resource.Dispose();
-	}
-
-	internal static void LogException(Exception ex, string message)
-	{
-		LoggerFactory.LogException(ex, message);
-	}
-
-	internal static GardalorException CreateGardalorException(string message)
-	{
-		return new GardalorException(message);
-	}
-
 	internal static void NotifyError(int code)
 	{
 		DebugFlags.NotifyError(code);
@@ -714,11 +657,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static bool CheckThreshold(int code, double value)
 	{
 		return DebugFlags.CheckThreshold(code, value);
-	}
-
-	internal static System.IO.DriveType GetDriveType(ArchiveDriveSettings settings)
-	{
-		return settings.DriveType;
 	}
 	#endregion
 }

@@ -70,11 +70,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		analyser.Stop();
 	}
 
-	internal static bool IsMulticastEnabled(SecChannel channel)
-	{
-		return channel.MulticastEnabled;
-	}
-
 	internal static SecChannel GetChannelDefinition(RealTimeCameraChannel channel)
 	{
 		return channel.ChDef;
@@ -93,11 +88,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static void RegisterStreamType(MulticastSender sender, Guid channelId, StreamTypes streamType)
 	{
 		sender.RegisterStreamType(channelId, streamType);
-	}
-
-	internal static bool IsChannelDisabled(SecChannel channel)
-	{
-		return channel.IsDisabled;
 	}
 
 	internal static object ProcessChannelRequest(Analyser analyser, int requestType, Guid channelId, object data)
@@ -133,21 +123,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		provider.SaveLicenseParams(licParams);
 	}
 
-	internal static Delegate CombineDelegates(Delegate first, Delegate second)
-	{
-		// The result runs first's targets, then second's. If either argument is null the other is
-		// returned, and if both are null the result is null, so callers must store the returned
-		// value.
-		return Delegate.Combine(first, second);
-	}
-
-	internal static Delegate RemoveDelegate(Delegate source, Delegate value)
-	{
-		// Only the last occurrence of value's invocation list is removed. The result is null once
-		// nothing remains, so a later invoke needs a null check.
-		return Delegate.Remove(source, value);
-	}
-
 	internal static EventArgs CreateEmptyEventArgs()
 	{
 		// This builds a new instance on every call rather than sharing EventArgs.Empty.
@@ -169,22 +144,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		ChannelServer.Register(owner);
 	}
 
-	internal static Task CreateTask(Action action, TaskCreationOptions options)
-	{
-		// The task is created but not scheduled, so it does nothing until StartTask is called.
-		// Starting the same task a second time throws InvalidOperationException.
-		return new Task(action, options);
-	}
-
-	/// <summary>
-	/// This runs the action on the default scheduler. Options given at creation, such as
-	/// LongRunning, apply here.
-	/// </summary>
-	internal static void StartTask(Task task)
-	{
-		task.Start();
-	}
-
 	internal static void ReportServerProblem(ServerProblems problems)
 	{
 		DebugFlags.ReportProblem(problems);
@@ -203,11 +162,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static IMcLogger GetMcLogger()
 	{
 		return LoggerFactory.GetLogger();
-	}
-
-	internal static CommandLineArgs CreateCommandLineArgs()
-	{
-		return CommandLineArgs.Create();
 	}
 
 	internal static CommandLineArgs NewCommandLineArgs()
@@ -250,11 +204,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		EventSystem.Notify(id);
 	}
 
-	internal static ServerStartedEvent CreateServerStartedEvent()
-	{
-		return new ServerStartedEvent();
-	}
-
 	internal static EventInitiator GetEventInitiator(SystemInitiatorTypes initiatorType)
 	{
 		return EventSystem.GetInitiator(initiatorType);
@@ -263,13 +212,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static CoreEvent CreateCoreEvent(RawEvent rawEvent, EventInitiator initiator, EventCategories categories)
 	{
 		return CoreEvent.CreateSystemEvent(rawEvent, initiator, categories);
-	}
-
-	internal static string CombinePath(string first, string second)
-	{
-		// If second is an absolute path, first is discarded and second is returned as is. A null
-		// argument throws.
-		return Path.Combine(first, second);
 	}
 
 	internal static bool FileExists(string path)
@@ -291,12 +233,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static string GetAppVersion()
 	{
 		return AppPaths2.GetAppVersion();
-	}
-
-	internal static string CombinePathThree(string first, string second, string third)
-	{
-		// As with the two-part form, a rooted later segment discards the segments before it.
-		return Path.Combine(first, second, third);
 	}
 
 	internal static string ConcatFourStrings(string first, string second, string third, string fourth)
@@ -359,21 +295,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return reader.TryGetSingleServerConfig();
 	}
 
-	internal static CommonConfig CloneCommonConfig(CommonConfig config)
-	{
-		return config.GetDeepCopy();
-	}
-
-	internal static Guid GetRevisionId(CommonConfig config)
-	{
-		return config.RevId;
-	}
-
-	internal static int GetSecChannelsCount(ChannelsConfig config)
-	{
-		return config.SecChannelsCount;
-	}
-
 	internal static string ConcatStrings(string first, string second)
 	{
 		// Null operands count as empty, so two nulls give an empty string.
@@ -383,11 +304,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static ChannelEntry2 GetChannelEntry(ChannelRegistry2 registry, ChannelKey key)
 	{
 		return registry.GetEntry(key);
-	}
-
-	internal static void TerminateStatisticsUpdater(StreamStatisticsUpdater updater)
-	{
-		updater.Terminate();
 	}
 
 	internal static StreamStatisticsUpdater CreateStatisticsUpdater(Guid serverId, Func<CommonConfig> configProvider)
@@ -459,11 +375,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return BrirarelEditionCapabilities.GetCurrentServerEdition();
 	}
 
-	internal static bool IsUpnpSupported(BrirarelEditions edition)
-	{
-		return BrirarelEditionCapabilities.IsSupportUpnp(edition);
-	}
-
 	/// <summary>
 	/// Null means the setting was not set. UPnP use also depends on edition support, checked
 	/// separately by IsUpnpSupported.
@@ -473,39 +384,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return settings.IsUseUpnp;
 	}
 
-	internal static string GetPushServerAddress(ServerSettings settings)
-	{
-		return settings.PushServerAddress;
-	}
-
-	internal static string GetPushServerLogin(ServerSettings settings)
-	{
-		return settings.PushServerLogin;
-	}
-
-	internal static string GetPushServerPassword(ServerSettings settings)
-	{
-		return settings.PushServerPassword;
-	}
-
 	internal static ClientSession CreateClientSession(string address, string login, string password)
 	{
 		return new ClientSession(address, login, password);
-	}
-
-	internal static IEnumerable<SecChannel> GetSecChannels(ChannelsConfig config)
-	{
-		return config.SecChannels;
-	}
-
-	internal static GatewaySettings GetGatewaySettings(ServerSettings settings)
-	{
-		return settings.GatewaySettings;
-	}
-
-	internal static bool IsGatewayForbidden(GatewaySettings settings)
-	{
-		return settings.ForbidGateway;
 	}
 
 	internal static bool RunMaintenanceTask(GatewayController controller)
@@ -521,13 +402,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static string GetServiceReportText(ChannelDefinition definition)
 	{
 		return definition.GetReportText();
-	}
-
-	internal static void WriteConsoleLine(string format, object arg)
-	{
-		// The format is a composite format string, so literal braces in it must be doubled or the
-		// call throws FormatException.
-		Console.WriteLine(format, arg);
 	}
 
 	internal static ProcessInfo CreateProcessInfo()
@@ -555,24 +429,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return provider.IsLicenseParamsIncorrect(licParams);
 	}
 
-	internal static Dictionary<Guid, string> GetExcessChannels(LicParams licParams, CommonConfig config, Guid serverId)
-	{
-		return LicenseCheckHelper.GetExcessChannels(licParams, config, serverId);
-	}
-
 	internal static string FormatTextThree(string format, object arg0, object arg1, object arg2)
 	{
 		return string.Format(format, arg0, arg1, arg2);
-	}
-
-	internal static void RemoveSecChannel(ChannelsConfig config, Guid channelId)
-	{
-		config.RemoveSecChannel(channelId);
-	}
-
-	internal static string ComputeFileMd5(string path)
-	{
-		return MD5Helper.MD5HashFromFile(path);
 	}
 
 	/// <summary>
@@ -591,21 +450,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return settings.RtspServerSettings;
 	}
 
-	internal static bool IsRtspEnabled(RTSPServerSettings settings)
-	{
-		return settings.IsEnabled;
-	}
-
-	internal static int GetRtspPort(RTSPServerSettings settings)
-	{
-		return settings.Port;
-	}
-
-	internal static bool IsMjpegEnabled(RTSPServerSettings settings)
-	{
-		return settings.IsMjpegEnabled;
-	}
-
 	internal static ChannelMonitor CreateChannelMonitor(ConnectionSource source, ArchiveWriterFactory writerFactory, IAuthorizator authorizator, IChannelsConfigReader configReader, bool flag, int firstValue, int secondValue)
 	{
 		return new ChannelMonitor(source, writerFactory, authorizator, configReader, flag, firstValue, secondValue);
@@ -614,16 +458,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static void StopChannelMonitor(ChannelMonitor monitor)
 	{
 		monitor.Complete();
-	}
-
-	internal static DateTime? GetTimeLimit(LicParams licParams)
-	{
-		return licParams.TimeLimit;
-	}
-
-	internal static string GetTimeLimitText(LicParams licParams)
-	{
-		return licParams.TimeLimitStringValue;
 	}
 
 	internal static bool CheckHardwareKey()
@@ -656,40 +490,15 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return HardwareKeyHelper.GetVersion();
 	}
 
-	internal static LicParams CreateLicParams(IList<int> values)
-	{
-		return new LicParams(values);
-	}
-
 	internal static string GetLicenseLogString(LicParams licParams)
 	{
 		return LicenseCheckHelper.GetLicLogStr(licParams);
-	}
-
-	internal static byte[] DecodeBase64(string text)
-	{
-		// Input that is not valid Base64, including a bad length or stray characters, throws
-		// FormatException. Null throws ArgumentNullException.
-		return Convert.FromBase64String(text);
 	}
 
 	internal static string CreateStringFromChars(char[] chars)
 	{
 		// A null array gives an empty string rather than throwing.
 		return new string(chars);
-	}
-
-	internal static BinaryReader CreateBinaryReader(Stream stream)
-	{
-		// Disposing the returned reader also closes the stream it wraps.
-		return new BinaryReader(stream);
-	}
-
-	internal static uint ReadUInt32Value(BinaryReader reader)
-	{
-		// This reads four bytes as little-endian. It throws EndOfStreamException if fewer than
-		// four remain.
-		return reader.ReadUInt32();
 	}
 
 	/// <summary>
@@ -699,36 +508,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static long SeekStream(Stream stream, long offset, SeekOrigin origin)
 	{
 		return stream.Seek(offset, origin);
-	}
-
-	internal static int ReadStreamBytes(Stream stream, byte[] buffer, int offset, int count)
-	{
-		// This may return fewer bytes than count even before the end of the stream, and returns 0
-		// only at the end. Callers that need exactly count bytes must loop.
-		return stream.Read(buffer, offset, count);
-	}
-
-	internal static long ReadInt64Value(BinaryReader reader)
-	{
-		// This reads eight little-endian bytes and throws EndOfStreamException if fewer remain.
-		return reader.ReadInt64();
-	}
-
-	internal static GrdAlgNum ToGrdAlgNum(uint value)
-	{
-		// The cast does not check that value is a defined member of GrdAlgNum. Any uint passes
-		// through unchanged.
-		return (GrdAlgNum)value;
-	}
-
-	internal static GrdAM AddGrdAm(GrdAM first, GrdAM second)
-	{
-		return first + second;
-	}
-
-	internal static ProductTypes GetProductType(LicParams licParams)
-	{
-		return licParams.ProductType;
 	}
 
 	internal static bool IsServerFeatureEnabled()
@@ -741,11 +520,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return LicenseCheckHelper.DetermineProductEdition(licParams);
 	}
 
-	internal static string GetProductEditionText(ProductEditions edition)
-	{
-		return LicenseCheckHelper.GetProductEditionString(edition);
-	}
-
 	internal static ServiceInfo CreateServiceInfo()
 	{
 		return ServiceInfoFactory.Create();
@@ -754,13 +528,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static string GetServiceInfoText(ServiceInfo info)
 	{
 		return info.GetText();
-	}
-
-	internal static int CompareStrings(string first, string second, StringComparison comparison)
-	{
-		// A null string sorts before any non-null string, and two nulls compare as 0. Only the
-		// sign of the result has meaning.
-		return string.Compare(first, second, comparison);
 	}
 
 	internal static ServiceManager GetServiceManager(ArchiveDatabaseSession session)
@@ -783,26 +550,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		ClientNotifier.ReportError(component, exception, message);
 	}
 
-	internal static LicFileTypes GetLicFileType(byte[] data)
-	{
-		return LicenseHelper.GetLicFileType(data);
-	}
-
-	internal static byte[] ConvertUlongToBytes(ulong value)
-	{
-		return BinaryHelper.ToBytes(value);
-	}
-
-	internal static Guid GetLicFileGuid(LicFileTypes fileType)
-	{
-		return LicenseHelper.GetLicFileGuid(fileType);
-	}
-
-	internal static ServerStoppingEvent CreateServerStoppingEvent()
-	{
-		return new ServerStoppingEvent();
-	}
-
 	internal static void StopArchiveSender(ArchiveInfoToStorageSender sender)
 	{
 		sender.Stop();
@@ -816,14 +563,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static void DisposeMonitor(ChannelMonitor monitor)
 	{
 		monitor.Dispose();
-	}
-
-	/// <summary>
-	/// This is false both before the thread is started and after it ends.
-	/// </summary>
-	internal static bool IsThreadAlive(Thread thread)
-	{
-		return thread.IsAlive;
 	}
 
 	internal static void StopDispatcherTimer(DispatcherTimer timer)
@@ -849,11 +588,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static void FinishScopeHandle(ScopeHandle handle)
 	{
 		handle.Stop();
-	}
-
-	internal static void StopEventProcessorThreads()
-	{
-		RealTimeCameraChannel.StopEventProcessorsThreads();
 	}
 
 	/// <summary>
@@ -888,13 +622,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static void RunScheduledWork(ScheduledWork work)
 	{
 		work.Run();
-	}
-
-	internal static void JoinThread(Thread thread)
-	{
-		// This blocks with no timeout until the thread ends. If that thread is waiting on the
-		// caller, the call never returns.
-		thread.Join();
 	}
 
 	internal static List<SecChannel> GetServerChannels(CommonConfig config, Guid serverId)
@@ -937,21 +664,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return analyser.IsEmpty();
 	}
 
-	internal static bool IsSystemIdentity(WindowsIdentity identity)
-	{
-		// This is true only for the LocalSystem account; other service accounts give false.
-		return identity.IsSystem;
-	}
-
 	internal static void SetServerRunNotAsSystem(ServerSettings settings, bool value)
 	{
 		// This only changes the in-memory settings object. Nothing is persisted here.
 		settings.IsServerRunNotAsSystem = value;
-	}
-
-	internal static void SetVersionId(ServerSettings settings, Guid versionId)
-	{
-		settings.VersionId = versionId;
 	}
 
 	/// <summary>
@@ -967,24 +683,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		provider.SetState(state);
 	}
 
-	internal static SubSystemStates CreateSubSystemStates()
-	{
-		return new SubSystemStates();
-	}
-
 	internal static void SetAnalyseSystemOverload(SubSystemStates states, bool value)
 	{
 		states.AnalyseSystemOverload = value;
-	}
-
-	internal static void SetArchiveOverload(SubSystemStates states, bool value)
-	{
-		states.ArchiveOverload = value;
-	}
-
-	internal static void SetClientServerOverload(SubSystemStates states, bool value)
-	{
-		states.ClientServerOverload = value;
 	}
 
 	internal static bool HasAdminRights()
@@ -1010,21 +711,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static string GetConfigName(CommonConfig config)
 	{
 		return config.Name;
-	}
-
-	internal static int GetSecServerPort(SecServer server)
-	{
-		return server.Port;
-	}
-
-	internal static string GetSecServerUrl(SecServer server)
-	{
-		return SecServerExtensions.GetServerUrl(server);
-	}
-
-	internal static string GetSecServerName(SecServer server)
-	{
-		return server.Name;
 	}
 
 	internal static bool IsReplicationSecServer(SecServer server)
@@ -1057,19 +743,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return config.Users;
 	}
 
-	internal static UserGroup GetUserGroup(User user)
-	{
-		return user.Group;
-	}
-
 	internal static bool CanUserConfigure(UserGroup group)
 	{
 		return group.CanConfigure;
-	}
-
-	internal static string GetUserName(User user)
-	{
-		return user.Name;
 	}
 
 	internal static List<string> GetLicenseErrorsForServer(LicParams licParams, CommonConfig config, Guid serverId)
