@@ -14,6 +14,71 @@ using System.Threading;
 
 public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle, IConfigHost
 {
+    private static bool AttachNetworkDrive(NetworkDriveSettings ds)
+    {
+        // Returns true only when the process finishes within the timeout with exit code 0; any
+        // exception also yields false.
+        bool result = true;
+        try
+        {
+            using (Process process = new Process())
+            {
+                process.StartInfo.UseShellExecute = false;
+                process.StartInfo.RedirectStandardOutput = true;
+                process.StartInfo.RedirectStandardInput = true;
+                process.StartInfo.RedirectStandardError = true;
+                process.EnableRaisingEvents = false;
+                process.StartInfo.CreateNoWindow = true;
+                process.StartInfo.FileName = Module.ac<string>(63965068u);
+
+                StringBuilder arguments = new StringBuilder();
+                arguments.Append(Module.aa<string>(959399779u));
+                // Only the first two characters of the drive letter setting are passed on, and
+                // only when there are at least two.
+                if (!string.IsNullOrEmpty(GetDriveLetter(ds)) && GetDriveLetter(ds).Length >= 2)
+                {
+                    arguments.Append(string.Format(Module.aa<string>(997335815u), GetDriveLetter(ds).Substring(0, 2)));
+                }
+                if (!string.IsNullOrEmpty(GetSharedPath(ds)))
+                {
+                    arguments.Append(string.Format(Module.ac<string>(1188811043u), GetSharedPath(ds)));
+                }
+                if (!string.IsNullOrEmpty(GetPassword(ds)))
+                {
+                    arguments.Append(string.Format(Module.ac<string>(1188811043u), GetPassword(ds)));
+                }
+                if (!string.IsNullOrEmpty(GetUsername(ds)))
+                {
+                    arguments.Append(string.Format(Module.z<string>(4268941794u), GetUsername(ds)));
+                }
+                arguments.Append(Module.aa<string>(4277728634u));
+                process.StartInfo.Arguments = arguments.ToString();
+
+                process.Start();
+                // The external tool gets 60 seconds; if it is still running it is killed and the
+                // attach is reported as failed.
+                if (!process.WaitForExit(60000))
+                {
+                    process.Kill();
+                    LogDebugText(Module.y<string>(2243354720u) + GetSharedPath(ds) + Module.aa<string>(4071020135u));
+                    result = false;
+                }
+                // This check also runs after a kill, so a timed-out process can log a second
+                // failure line with its exit code.
+                if (process.ExitCode != 0)
+                {
+                    LogDebugText(Module.ab<string>(2805587785u) + process.ExitCode + Module.ab<string>(1756639933u) + GetSharedPath(ds) + Module.aa<string>(4071020135u));
+                    result = false;
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            result = false;
+            LogException(ex, Module.ac<string>(2773000831u));
+        }
+        return result;
+    }
 
     private void ShareNetworkDrives()
     {
@@ -46,6 +111,172 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         {
             LogException(ex, Module.aa<string>(727687814u));
         }
+    }
+
+    /// <summary>
+    /// Loads or creates the archive configuration, builds the archive manager, loads logical drives
+    /// and registers every channel. A database failure inside the inner block sets the
+    /// DatabaseError state and returns early, so the analysers and the archive info sender are not
+    /// set up in that case.
+    /// </summary>
+    private void InitializeArchive()
+    {
+        try
+        {
+            LogInfoMessage(CreateLogger(Module.ac<string>(2193265800u)), string.Format(Module.y<string>(96298523u)));
+            string rootArchivePath = GetTimestampText();
+            ArchiveConfig archiveConfig = null;
+
+            // When the path check fails, a fresh configuration is created and its archive start
+            // time is stamped with the current UTC time.
+            if (!IsValidPath(rootArchivePath))
+            {
+                LogInfoMessage(CreateLogger(Module.z<string>(1637163032u)), string.Format(Module.z<string>(649856060u), rootArchivePath));
+                var newConfig = CreateArchiveConfig(rootArchivePath);
+                newConfig.NewArchiveStartTime = DateTime.UtcNow;
+                archiveConfig = newConfig;
+                SaveArchiveConfig(archiveConfig);
+            }
+            else
+            {
+                archiveConfig = DeserializeArchiveConfig(rootArchivePath, rootArchivePath);
+                // An unreadable existing configuration stops startup rather than being replaced,
+                // so archive data already on disk is not re-initialised.
+                if (null == archiveConfig)
+                {
+                    LogInfoMessage(CreateLogger(Module.ab<string>(984574292u)), string.Format(Module.z<string>(4294937250u)));
+                    throw CreateException(Module.aa<string>(3110331988u));
+                }
+
+                // Older configurations may lack a start time; the current UTC time is used so that
+                // the field always has a value before it is serialised.
+                if (!archiveConfig.NewArchiveStartTime.HasValue)
+                {
+                    archiveConfig.NewArchiveStartTime = DateTime.UtcNow;
+                }
+            }
+
+            if (!SerializeArchiveConfig(archiveConfig))
+            {
+                LogInfoMessage(CreateLogger(Module.ac<string>(2193265800u)), string.Format(Module.y<string>(1786806007u)));
+                throw CreateException(Module.z<string>(1378768315u));
+            }
+
+            // Cleared first so that, if creation fails, no manager from an earlier run stays in
+            // place.
+            archiveManager = null;
+            try
+            {
+                // Captured before the id is generated; later it decides whether the startup task
+                // runs, so it runs only for archives that already had an id.
+                bool missingGlobalArchiveId = archiveConfig.ArchiveId == Guid.Empty;
+
+                // if no GlobalArchiveId - generate new
+                if (missingGlobalArchiveId)
+                {
+                    archiveConfig.ArchiveId = Guid.NewGuid();
+                    LogInfoMessage(CreateLogger(Module.aa<string>(2914616360u)), string.Format(Module.ab<string>(1083750180u), archiveConfig.ArchiveId));
+
+                    try
+                    {
+                        IsPlainText(GetProductVersion());
+                    }
+                    catch (Exception regExc)
+                    {
+                        LogException(regExc, "");
+                    }
+                }
+
+                // The manager flag is the inverse of the configuration flag: when
+                // DisableForOldVersion is false, the archive is treated as having no separated
+                // index table.
+                var archiveWithoutSeparatedIndexTable = !archiveConfig.FirebirdConfig.DisableForOldVersion;
+
+                archiveManager = CreateArchiveStorageManager(archiveConfig, archiveWithoutSeparatedIndexTable, GetArchiveConfigSource(daemonConnection), _kYChadPomK0JL77YaD3VuPOcPbj, _commonConfigController);
+                SetArchiveEnabled(archiveManager, _wwtKBkUtEKhwwq92yNziiSOIvoi, true);
+
+                HasArchiveStorageChannels(archiveManager);
+                // Serialised a second time because the archive id may have been generated after
+                // the first save.
+                if (!SerializeArchiveConfig(archiveConfig))
+                {
+                    LogInfoMessage(CreateLogger(Module.z<string>(1637163032u)), string.Format(Module.ab<string>(3068242354u)));
+                    throw CreateException(Module.y<string>(2774033422u));
+                }
+                SaveArchiveSettings(GetArchiveConfigSource(daemonConnection));
+
+                LogInfoMessage(CreateLogger(Module.ab<string>(984574292u)), string.Format(Module.aa<string>(2539135398u)));
+
+                List<Guid> archiveChannelIdForDelete = new List<Guid>();
+                List<string> archiveDrivesForDelete = new List<string>();
+
+                // Drives are loaded from the configuration and the settings are stored under the
+                // channel lock, so the drive list is not changed by channel work while this runs.
+                lock (channelsLock)
+                {
+                    LoadLogicDrivesFromConfigs(GetArchiveConfigSource(daemonConnection), ServerSettings.archiveDrivesList, ServerSettings.archiveDrivesList, archiveChannelIdForDelete, archiveDrivesForDelete, archiveConfig, _wwtKBkUtEKhwwq92yNziiSOIvoi);
+                    StoreServerSettings(fallbackSettingsReader, ServerSettings);
+                }
+
+                // Runs between loading drives from the configuration and loading them from the
+                // disks.
+                EnsureArchiveDrivesOnNetwork();
+
+                LoadLogicDrivesFromDisks(archiveManager, ServerSettings.archiveDrivesList, ServerSettings.archiveDrivesList, archiveChannelIdForDelete, archiveDrivesForDelete, archiveConfig, _wwtKBkUtEKhwwq92yNziiSOIvoi);
+
+                try
+                {
+                    using (MemoryStream ms = new MemoryStream())
+                    {
+                        using (BinaryWriter writer = new BinaryWriter(ms))
+                        {
+                            writer.Write((double)1.24);
+                        }
+
+                        VerifyHash(GetProductVersion(), ms.ToArray());
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LogException(ex, "");
+                }
+
+                // Archives whose id was just generated skip this task.
+                if (!missingGlobalArchiveId)
+                {
+                    LogInfoMessage(CreateLogger(Module.ab<string>(984574292u)), string.Format(Module.aa<string>(2824733693u)));
+                    RunStartupTask(archiveManager._jGbbiHGIhrMLJy2FfYK4mkQDz9Z);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogExceptionText(CreateLogger(Module.ab<string>(984574292u)), ex, Module.ab<string>(3989559034u));
+                LogException(ex, Module.aa<string>(1989924550u));
+                SetServerState(serverStateHolder, ServerStates.DatabaseError);
+                return;
+            }
+
+            RegisterChannels();
+
+            // The heartbeat watchdog starts only when the settings ask for a reboot on archive
+            // problems.
+            if (archiveManager._2JddEn4jOo4XxGWeQxpPkH1c8Ch != null && archiveManager._2JddEn4jOo4XxGWeQxpPkH1c8Ch.IsRebootIfArchiveProblemDetected)
+            {
+                StartThreadWithArgument(MonitorHeartbeat, Module.ab<string>(2047610584u), archiveManager);
+            }
+        }
+        catch (DatabaseException)
+        {
+            throw;
+        }
+        catch (Exception ex)
+        {
+            LogException(ex, Module.ab<string>(2869751376u));
+            throw;
+        }
+
+        _archiveInfoToStorageSender = CreateArchiveInfoSender(archiveManager, _singleServerConfigReader);
+        serviceHost.InitializeAnalysersFabric(archiveManager, archiveManager, licenseChecker);
     }
 
     private void EnsureArchiveDrivesOnNetwork()

@@ -211,6 +211,132 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             return true;
 		}
 
+		/// <summary>
+		/// Shuts the service down. The order matters: the stop event is distributed first, then
+		/// inputs are stopped before the workers, and configuration listeners are detached before
+		/// the shared channel lists are cleared.
+		/// </summary>
+		public void Release()
+		{
+            LogMessageText(Module.ab<string>(1466922100u)); //Server_Service_Release.
+			var serverStopEvent = CreateSystemEvent(CreateServerStoppingEvent(), GetInitiator(SystemInitiatorTypes.Server), EventCategories.Immediate);
+            DistributeCoreEvent(serverStopEvent);
+
+            LogMessageText(Module.z<string>(1742184637u)); //EventlogReader_Stop.
+            // Reads the field once into a local so the null check and the call see the same
+            // instance.
+            var archiveInfoToStorageSender = _archiveInfoToStorageSender;
+            if (archiveInfoToStorageSender != null)
+            {
+                StopArchiveSubsystem(archiveInfoToStorageSender);
+			}
+            ReleaseOwnedResources(resourceOwner);
+			if (licenseMonitor != null)
+			{
+                DisposeStreamServer(licenseMonitor);
+				licenseMonitor = null;
+            }
+            // The stop flags are set before StopReceiving and StopSending so that work still in
+            // flight sees the stop request.
+            stopRequested = true;
+            isStopping = true;
+            serviceHost.StopReceiving();
+            serviceHost.StopSending();
+            isReleased = true;
+            StopTimers();
+            StopWatchdog();
+            if (refreshTask != null) ReleaseAuxiliaryResources(refreshTask);
+			if (frameStatsTask != null)
+                ReleaseAuxiliaryResources(frameStatsTask);
+			if (statisticsTask != null) ReleaseAuxiliaryResources(statisticsTask);
+
+			if (sessionManager != null)
+                ReleaseSessionResources(sessionManager);
+            if (serverCache != null) DisposeResource(serverCache);
+
+            if (archiveManager != null)
+                ReleasePollerResources(archiveManager);
+
+            LogMessageText(Module.ab<string>(198281009u)); //Server_Service_Release;stop_Security.
+            if (ownerContext != null)
+            {
+                ReleaseWorkerResources(ownerContext);
+            }
+
+            // The configuration file is removed unless keepConfigFile asks to keep it.
+            if(!keepConfigFile)
+			DeleteConfigFile();
+
+            LogMessageText(Module.y<string>(2553353259u)); //Server_Service_Release;end stop_Security
+            StopEventProcessorThreads();
+
+            RealTimeChannelRegistry.RemoveAllRtChannels();
+
+            // Unsubscribing after RemoveAllRtChannels keeps this service's handlers attached while
+            // the channels are being removed.
+            RealTimeChannelRegistry.ChannelRemoved -= OnChannelRemoved;
+            RealTimeChannelRegistry.ChannelUpdated -= OnChannelUpdated;
+            RemoveConfigCriticalListener(_commonConfigController, ReloadCommonConfig);            
+            RemoveConfigChangedListener(_commonConfigController, ApplyCommonConfig);
+            RemoveCommonConfigChangingListener(_commonConfigController, CommonConfigControllerOnCommonConfigChanging);
+
+            LogMessageText(Module.ab<string>(262026994u)); //Server_Service_Release;task_wait_finalize.
+
+            if (archiveManager != null)
+            {
+                // Waits up to 120 s for the archive manager to finish before dropping the
+                // reference.
+                IsIndexInRange(archiveManager, 120000);
+                archiveManager = null;
+			}
+
+            // Waits up to 15 s for pending frames to drain.
+            serviceHost.WaitForPendingFrames(15000);
+            lock (configLock)
+            {
+                // _myChannelsDefs is cleared under configLock. _myReplicationChannelsDefs is
+                // cleared outside that lock.
+                _myChannelsDefs.Clear();
+			}
+            _myReplicationChannelsDefs.Clear();
+
+            ReleaseBuffers(serverStateHolder);
+
+            LogMessageText(Module.ab<string>(1792905048u)); //Server_Service_Release; Графы нач%
+            // Dongle handling: with a valid license and a registered handle, the Guardant flag is
+            // set to true on shutdown; otherwise the HASP device is released. Failures are only
+            // logged, so the shutdown continues.
+            try
+            {
+                if (HasValidLicense())
+                {
+                    if (isRegistered)
+                        SetGuardantFlag(guardantHandle, true);
+                }
+                else
+                {
+                    ReleaseSharedObject(haspDevice);
+				}
+            }
+            catch (Exception e)
+            {
+                LogException(e, Module.aa<string>(2012988317u));
+            }
+
+            serviceHost.StopAll();
+			serviceHost.Shutdown();
+
+			ExecuteCleanup(cleanupHandler);
+
+            StopNotifications(notificationService);
+
+            var dispatcher = eventDispatcher;
+            if (dispatcher != null)
+                DisposeResource(dispatcher);
+
+            DisposeResource(pluginService);
+        }
+
         /// <summary>
         /// Reloads channels after a configuration change. It stops the timers and background tasks,
         /// waits for the worker thread, then rebuilds only the channels whose definitions or

@@ -163,62 +163,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 	}
 
-	public Gardalor.ClientServer.ReplicationInfo GetReplicationInfo()
-	{
-		Gardalor.Archiving.ArchiveServerInfo asi = null;
-		lock (replicationLock)
-		{
-			Gardalor.ClientServer.ReplicationInfo info = CreateReplicationInfo();
-			SetServerId(info, ChannelId);
-			if (archiveReplicationConfig != null)
-			{
-				SetManualReplicationEnabled(info, archiveReplicationConfig.IsEnableManualReplication);
-			}
-			CommonConfig config = Config;
-			if (config != null)
-			{
-				SetServerName(info, LookupServerName(config, ChannelId));
-				SetReplicationScheduler(info, LookupReplicationScheduler(config, ChannelId));
-			}
-			ArchiveReader reader = GetArchiveReader();
-			if (reader != null)
-			{
-				// Archive time bounds are copied only when the main archive reports them;
-				// otherwise the replication info keeps its defaults.
-				if (TryGetArchiveServerInfo(archiveManager, false, Gardalor.Archiving.ArchiveChannelType.Main, ref asi) && asi != null)
-				{
-					if (asi.MinArchiveTime.HasValue)
-					{
-						info.FirstReplicationFrameTime = asi.MinArchiveTime.Value;
-					}
-					if (asi.MaxArchiveTime.HasValue)
-					{
-						info.LastReplicationFrameTime = asi.MaxArchiveTime.Value;
-					}
-				}
-				// This converts bytes to megabytes; for example, 2097152 bytes gives 2.0.
-				info.SaveSpeedMBytesPerSecond = GetTotalBytes(reader) / (1024.0 * 1024.0);
-			}
-
-			lock (archiveInfoLock)
-			{
-				Dictionary<Guid, ArchiveServerInfo> dictRepResult = GetArchiveServerInfos(archiveStorage);
-				info.ReplicationServerInfoMap = new Dictionary<Guid, ArchiveServerInfo>();
-				foreach (KeyValuePair<Guid, ArchiveServerInfo> item in dictRepResult)
-				{
-					// This server's own entry is excluded, so the map holds only the other
-					// replication servers.
-					if (item.Key != GetReplicationServerId(info))
-					{
-						info.ReplicationServerInfoMap.Add(item.Key, item.Value);
-					}
-				}
-			}
-
-			return info;
-		}
-	}
-
 	public bool IsManualReplicationEnabled
 	{
 		get
@@ -440,6 +384,23 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	public List<ChannelDefinition> RealTimeChannels
 	{
 		get { return channelProviders.ToList(); }
+	}
+
+	public void DistributeCoreEvent(CoreEvent coreEvent)
+	{
+		// System events go to the system channel. Other events are dropped silently if their
+		// channel is unknown or its receiver is not a ServerEventReceiver.
+		if (IsSystemEvent(coreEvent))
+		{
+			DistributeSystemEvent(_serverRealTimeSystemEventsChannel, coreEvent);
+			return;
+		}
+		RealTimeCameraChannel channel = GetServerRealTimeCameraChannel(GetCoreEventChannelId(coreEvent));
+		if (channel == null)
+			return;
+		ServerEventReceiver receiver = GetEventReceiver(channel) as ServerEventReceiver;
+		if (receiver != null)
+			GenerateEvent(receiver, coreEvent);
 	}
 
 	public IRealTimeSystemEventsChannel ServerRealTimeSystemEventsChannel

@@ -82,6 +82,58 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     }
 
     /// <summary>
+    /// Takes replicationLock first and then ReplicationMapLock; any other code that takes both
+    /// locks has to use the same order.
+    /// </summary>
+    public ReplicationInfo GetReplicationInfo()
+    {
+        lock (replicationLock)
+        {
+            var result = new ReplicationInfo();
+            result.Id = ServerId;
+            if (archiveReplicationConfig != null)
+                SetManualReplicationEnabled(result, archiveReplicationConfig.IsEnableManualReplication);
+
+            var commonConfig = _commonConfigController.CommonConfig;
+            if (commonConfig != null)
+            {
+                SetReplicationServerName(result, GetServerName(commonConfig, ServerId));
+                SetReplicationSheduler(result, GetReplicationSheduler(commonConfig, ServerId));
+            }
+
+            if (archiveManager != null)
+            {
+                ArchiveServerInfo replicationArchiveServerInfo = null;
+                // The archive times are copied only when the lookup succeeds and returns an
+                // object; if not, the ReplicationInfo defaults remain.
+                if (TryGetArchiveServerInfo(archiveManager, false, default(ArchiveChannelType), ref replicationArchiveServerInfo) && replicationArchiveServerInfo != null)
+                {
+                    if (replicationArchiveServerInfo.MinArchiveTime.HasValue)
+                        result.FirstReplicationFrameTime = replicationArchiveServerInfo.MinArchiveTime.Value;
+                    if (replicationArchiveServerInfo.MaxArchiveTime.HasValue)
+                        result.LastReplicationFrameTime = replicationArchiveServerInfo.MaxArchiveTime.Value;
+                }
+                // GetStorageUsage is converted from bytes to megabytes, for example 5242880 /
+                // 1048576 = 5.0.
+                result.SaveSpeedMBytesPerSecond = GetStorageUsage(archiveManager) / (1024.0*1024);
+            }
+
+            lock (ReplicationMapLock)
+            {
+                var replicationsInfo = GetArchiveServerInfos(archiveServerInfoSource);
+                result.ReplicationServerInfoMap = new Dictionary<Guid, ArchiveServerInfo>();
+                // This server's own entry is skipped, so the map holds only the other replication
+                // servers.
+                foreach (var pair in replicationsInfo)
+                    if (pair.Key != result.Id)
+                        result.ReplicationServerInfoMap.Add(pair.Key, pair.Value);
+            }
+
+            return result;
+        }
+    }
+
+    /// <summary>
     /// A channel counts as local when the config binds it to this server or when this server is
     /// reserving it. The binding lookup assumes CommonConfig is not null.
     /// </summary>
@@ -101,26 +153,6 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         lock (ServerCacheLock)
             return ServerCache ?? (ServerCache = CreateGatewayClient(GetGatewaySettings(_serverSettings),
                         GetGatewayCredentials(daemonConnection)));
-    }
-
-    /// <summary>
-    /// System events go to the server-wide system channel. Other events are dropped silently when
-    /// the channel is unknown or its receiver is not a ServerEventReceiver.
-    /// </summary>
-    public void DistributeCoreEvent(CoreEvent coreEvent)
-    {
-        if (coreEvent.IsSystemEvent)
-        {
-            DistributeSystemEvent(_serverRealTimeSystemEventsChannel, coreEvent);
-            return;
-        }
-        
-        var channel = RealTimeChannelRegistry.GetRealTimeCameraChannel(GetCoreEventChannelId(coreEvent));
-        if (channel == null)
-            return;
-        var serverEventReceiver = GetEventReceiver(channel) as ServerEventReceiver;
-        if (serverEventReceiver != null)
-            GenerateEvent(serverEventReceiver, coreEvent);
     }
 
     public void StartServiceWorker(int devicePort, string deviceName)
@@ -484,4 +516,106 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     }
 
     protected bool IsDemoMode => false;
+
+    /// <summary>
+    /// Returns false if the share command throws, if credentials are required but missing, or if
+    /// attaching the drive fails on all attempts. A nonzero exit code from the share command is
+    /// only logged.
+    /// </summary>
+    private bool ShareOneNetworkFolder(NetworkDriveSettings ds)
+    {
+        bool result = true;
+        // Пытаемся расшарить папку
+        try
+        {
+            using (Process proc = new Process())
+            {
+                proc.StartInfo.UseShellExecute = false;
+                proc.StartInfo.RedirectStandardOutput = true;
+                proc.StartInfo.RedirectStandardInput = true;
+                proc.StartInfo.RedirectStandardError = true;
+                proc.EnableRaisingEvents = false;
+                proc.StartInfo.CreateNoWindow = true;
+                proc.StartInfo.FileName = Module.y<string>(3587804568u);
+
+                var args = new StringBuilder();
+
+                args.Append(Module.ac<string>(1721518959u));
+
+                // Only the first two characters of the drive letter are passed, with quotes
+                // removed; a value shorter than two characters is left out of the arguments.
+                if (!string.IsNullOrEmpty(GetDriveLetter(ds)) && GetDriveLetter(ds).Length >= 2)
+                {
+                    args.Append(Module.ab<string>(3486008965u));
+                    args.Append(GetDriveLetter(ds).Substring(0, 2).Replace("\"", string.Empty));
+                    args.Append(Module.y<string>(1317382693u));
+                }
+
+                proc.StartInfo.Arguments = args.ToString();
+                proc.Start();
+
+                // The command gets 60 seconds before it is killed. ExitCode is read afterwards.
+                if (!proc.WaitForExit(60000))
+                {
+                    proc.Kill();
+                    LogDebugText(string.Concat(Module.y<string>(633565521u),
+                        GetSharedPath(ds), Module.z<string>(3269157009u)));
+                }
+
+                if (proc.ExitCode != 0)
+                    LogMessageText(string.Concat(new object[]{
+                        Module.z<string>(1615326847u),
+                        proc.ExitCode,
+                        Module.z<string>(2948373227u),
+                        GetSharedPath(ds),
+                        Module.ac<string>(1489234435u)
+                    }));
+            }
+        }
+        catch (Exception e)
+        {
+            LogMessageText(GetExceptionMessage(e));
+            result = false;
+        }
+
+        // Пытаемся добавить диск через NetUse
+        try
+        {
+            // Short pause between sharing the folder and attaching the drive.
+            Thread.Sleep(200);
+
+            // When ServerSettings is set and IsRunAsNonSystem returns false, a username and a
+            // password are both required; if either is missing, no attach is attempted.
+            if (ServerSettings != null && !IsRunAsNonSystem(ServerSettings) &&
+                (string.IsNullOrEmpty(GetPassword(ds)) || string.IsNullOrEmpty(GetUsername(ds))))
+            {
+                result = false;
+            }
+            else
+            {
+                bool addNetworkDriveSuccess = false;
+            
+                // Up to 5 attach attempts, 2 seconds apart, so about 8 seconds of waiting in total
+                // before giving up.
+                for (int i = 0; i < 5; i++)
+                {
+                    if (AttachNetworkDrive(ds))
+                    {
+                        addNetworkDriveSuccess = true;
+                        break;
+                    }
+                    Thread.Sleep(2000);
+                }
+
+                if (!addNetworkDriveSuccess)
+                    result = false;
+            }
+        }
+        catch (Exception exc)
+        {
+            LogException(exc, "");
+            result = false;
+        }
+        return result;
+    }
 }
