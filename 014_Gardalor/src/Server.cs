@@ -182,7 +182,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::IChannelBindingSource channelBindingSource;
   global::ArchiveScheduler licenseEventSink;
   global::ServerStateHolder serverStateHolder;
-  global::RealTimeChannelManager realTimeChannelManager;
+  global::RealTimeChannelManager RealTimeChannelRegistry;
   global::ConfigWatcher configWatcher;
   readonly global::ConfigSnapshot configSnapshot;
   readonly global::Gardalor.DebugServerParams debugParams;

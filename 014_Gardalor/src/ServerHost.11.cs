@@ -76,17 +76,17 @@ private Object realTimeLocker = new Object();
 private Object analysersLocker = new Object();
 
 private Dictionary<Guid, RealTimeCameraChannel> rtChannels = new Dictionary<Guid, RealTimeCameraChannel>();
-private Dictionary<Guid, Analyser> analysers = new Dictionary<Guid, Analyser>();
-private Dictionary<Guid, Analyser> reservedAnalysers = new Dictionary<Guid, Analyser>();
-private Dictionary<Guid, Analyser> replicationAnalysers = new Dictionary<Guid, Analyser>();
+private Dictionary<Guid, Analyser> activeChannelStreams = new Dictionary<Guid, Analyser>();
+private Dictionary<Guid, Analyser> replicationChannelsById = new Dictionary<Guid, Analyser>();
+private Dictionary<Guid, Analyser> disabledChannelsById = new Dictionary<Guid, Analyser>();
 private Dictionary<Guid, RealTimeCameraChannel> proxyRTchannels = new Dictionary<Guid, RealTimeCameraChannel>();
 /// <summary>
 /// This returns a new list in the order regular, reserved, replication, and takes no lock itself.
 /// </summary>
 private List<Analyser> GetAllAnalysers() {
-	List<Analyser> result = new List<Analyser>(analysers.Values);
-	result.AddRange(reservedAnalysers.Values);
-	result.AddRange(replicationAnalysers.Values);
+	List<Analyser> result = new List<Analyser>(activeChannelStreams.Values);
+	result.AddRange(replicationChannelsById.Values);
+	result.AddRange(disabledChannelsById.Values);
 	return result;
 }
 private ServerRealTimeSystemEventsChannel _serverRealTimeSystemEventsChannel;
@@ -386,14 +386,14 @@ private ServerStatusMonitor serverStatusMonitor;
 private StreamStatisticsUpdater streamStatisticsUpdater;
 private CommandLineArgs commandLineArgs;
 private ConnectionManager connectionManager;
-private AlarmReporter serverSettingsLog;
+private AlarmReporter alarmReporter;
 private EventDispatcher eventDispatcher;
 private ChannelEntry2 pendingArchiveSender;
 private ArchiveCleaner cleanupSender;
 private ShutdownTask shutdownTask;
 private ScheduledWork scheduledWork;
-private ChannelRegistry2 secondaryChannelRegistry;
-private ChannelArchiveContext channelArchiveContext;
+private ChannelRegistry2 channelRegistry2;
+private ChannelArchiveContext channelContext;
 private LicenseStore licenseStore;
 private RemoteServerManager remoteServerManager;
 private GatewayController gatewayController;
@@ -413,11 +413,11 @@ private static ServerHost ServerConfigHolder;
 private volatile Boolean IsStopping;
 private Boolean isConfigApplied;
 private EventHandler stateChanged;
-private ArchiveWriterFactory archiveWriterFactory;
+private ArchiveWriterFactory frameProviderFactory;
 private ConnectionSource connectionSource;
 private Int32 connectionCount;
 private ISingleServerConfigReader _singleServerConfigReader;
-private ChannelOptionsProvider channelOptionsProvider;
+private ChannelOptionsProvider channelOptions;
 private ISingleServerConfigWriter _singleServerConfigWriter;
 private String configText;
 private const Double LoadThreshold = 0.3;
