@@ -6,6 +6,24 @@ using System.Diagnostics;
 /// </summary>
 internal static class DebugFlags
 {
+    /// <summary>Set at each start from a marker file beside the program: more lines in the server's log.</summary>
+    internal static bool VerboseLogging { get; set; }
+
+    /// <summary>Set at each start from a marker file beside the program: the server's timers run 100 times faster.</summary>
+    internal static bool TestMode { get; set; }
+
+    internal static bool TraceEnabled => VerboseLogging;
+
+    internal static bool AccelerateTimers => TestMode;
+
+    /// <summary>Whether the licence activator is started before the server shuts itself down.</summary>
+    internal static bool LaunchActivator { get; set; }
+
+    /// <summary>The gateway and proxy switches of the server's settings, as last applied.</summary>
+    internal static bool GatewayEnabled { get; set; }
+
+    internal static bool ProxyEnabled { get; set; }
+
     internal static ProcessSession CreateSession()
     {
         return new ProcessSession();

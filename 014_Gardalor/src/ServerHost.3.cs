@@ -479,7 +479,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 							CopyBytes(SerializedState, i * 252, array, 24 + i * 312 + ArchiveIntervalMinutes, 252);
 						}
 
-						UpdateLicenseBlob(AppPaths2.LicenseStorage, array);
+						UpdateLicenseBlob(AppPaths.GetLicenseFilePath(), array);
 					}
 
 					SerializedState = null;

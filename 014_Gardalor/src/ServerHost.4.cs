@@ -61,8 +61,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             OnConfigChanged,
             timerDispatcher);
         healthCheckTask.Start();
-        hasLicenseFile = File.Exists(Path.Combine(AppPaths.GetDataDirectory(), Module.w<string>(3865175131u)));
-        hasSecondaryLicenseFile = File.Exists(Path.Combine(AppPaths.GetDataDirectory(), Module.w<string>(747648474u)));
+        hasLicenseFile = File.Exists(Path.Combine(AppPathProvider.GetDataPath(), Module.w<string>(3865175131u)));
+        hasSecondaryLicenseFile = File.Exists(Path.Combine(AppPathProvider.GetDataPath(), Module.w<string>(747648474u)));
 
         // Frame statistics are gathered only when statistics are enabled or the licence file
         // exists. The task fires every second, averaging over 5 s and 30 s windows.
@@ -183,7 +183,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 {
                     try
                     {
-                        ArchiveReplicationConfig repConfig = ArchiveReplicationConfig.Deserialize(AppPaths2.ReplicationConfigPath);
+                        ArchiveReplicationConfig repConfig = ArchiveReplicationConfig.Deserialize(AppPaths.GetArchiveReplicationConfigFilePath());
                         if (repConfig != null && repConfig.ArchiveId == archiveManager.Descriptor.ArchiveId)
                         {
                             archiveReplicationConfig = repConfig;

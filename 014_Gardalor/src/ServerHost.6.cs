@@ -104,7 +104,7 @@ public partial class ServerHost
                     }
                 }
                 var time = DateTime.Now.ToUniversalTime();
-                var rnd = new Random(DebugFlags.GetTimeHash(DateTime.Now));
+                var rnd = new Random(LogSettings.GetTimeSeed(DateTime.Now));
                 var pers = time.Hour;
                 var perm = time.Minute;
                 if (perm == pers)
@@ -136,7 +136,7 @@ public partial class ServerHost
                 vals[pers] = t;
                 vals[perm] = permT;
                 vals[persp] = persT;
-                var xor = DebugFlags.GetTimeHash(time);
+                var xor = LogSettings.GetTimeSeed(time);
                 for (int v = 0; v < vals.Length; v++)
                 {
                     vals[v] = vals[v] ^ xor;
@@ -158,7 +158,7 @@ public partial class ServerHost
                 }
             }
         }
-        StringUtilities.WriteLicenseFile(AppPaths2.LicenseFile, newLicenseData);
+        StringUtilities.WriteLicenseFile(AppPaths.GetLicenseFilePath(), newLicenseData);
     }
 
 

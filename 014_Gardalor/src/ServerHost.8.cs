@@ -188,7 +188,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 						arc.IsEnableManualReplication = value;
 
 						archiveReplicationConfig = arc;
-						SaveArchiveReplicationConfig(archiveReplicationConfig, AppPaths2.ReplicationConfigPath);
+						SaveArchiveReplicationConfig(archiveReplicationConfig, AppPaths.GetArchiveReplicationConfigFilePath());
 					}
 					catch (Exception ex) { LogException(ex, ""); }
 				}
