@@ -350,7 +350,9 @@ private Object loadLocker = new Object();
 private ArchiveDatabaseSession archiveSession;
 private Boolean isArchiveStarted;
 private volatile Boolean isReplicationServer;
-private const Int32 MaxAttempts = 10;
+private const Int32 MaxRetryCount = 10;
+// Seconds in a minute of the timer periods, and the 60-byte stride of the licence state blocks.
+private const Int32 ArchiveIntervalMinutes = 60;
 private const Int32 RetryDelay = 5;
 private ArchiveChannelManager ArchiveDescriptor;
 private String statusText;

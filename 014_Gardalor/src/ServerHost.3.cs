@@ -37,7 +37,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				}
 				else
 				{
-					LogInfo("Can't find ARM: ArchiveReplicationManager.Instance.MyReplicationChannels does not contains channelId");
+					WriteLogMessage("Can't find ARM: ArchiveReplicationManager.Instance.MyReplicationChannels does not contains channelId");
 				}
 			}
 			finally
@@ -56,7 +56,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		var channel = FindChannel(GetChannelsConfig(Config), channelId);
 		if (channel == null || !rtChannels.ContainsKey(channelId))
 		{
-			LogInfo("Can't find ARM: commonConfig.GetChannel(channelId)==null || !rtChannels.ContainsKey(channelId)");
+			WriteLogMessage("Can't find ARM: commonConfig.GetChannel(channelId)==null || !rtChannels.ContainsKey(channelId)");
 			return;
 		}
 
@@ -139,11 +139,11 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			// the session is closed.
 			if (IsPushToCloudEnabled(channel))
 			{
-				UnregisterSession(channelRegistry, GetChannelGuid(channel));
+				UnregisterSession(channelRegistry, GetChannelId(channel));
 				return;
 			}
 
-			CloseSession(channelRegistry, GetChannelGuid(channel));
+			CloseSession(channelRegistry, GetChannelId(channel));
 		}
 	}
 
@@ -162,7 +162,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		SecChannel secChannel = FindChannel(GetChannelsConfig(Config), guid);
 		if (secChannel == null || !rtChannels.ContainsKey(guid))
 		{
-			LogInfo("Can't find ARM: commonConfig.GetChannel(channelId)==null || !rtChannels.ContainsKey(channelId)");
+			WriteLogMessage("Can't find ARM: commonConfig.GetChannel(channelId)==null || !rtChannels.ContainsKey(channelId)");
 			return;
 		}
 
@@ -234,7 +234,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 		if (channelRegistry != null && IsPushToCloudEnabled(secChannel))
 		{
-			CloseSession(channelRegistry, GetChannelGuid(secChannel));
+			CloseSession(channelRegistry, GetChannelId(secChannel));
 		}
 	}
 
@@ -251,7 +251,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				if (!IsChannelDisabled(channelsDef))
 				{
 					InitOneChannel(channelsDef, false);
-					ApplyChannelStreams(GetChannelGuid(channelsDef), false);
+					ApplyChannelStreams(GetChannelId(channelsDef), false);
 				}
 				else
 				{
@@ -270,9 +270,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				try
 				{
 					EnterLock(lockObject, ref lockTaken);
-					if (activeChannelStreams.ContainsKey(GetChannelGuid(channelsDef)))
+					if (activeChannelStreams.ContainsKey(GetChannelId(channelsDef)))
 					{
-						activeChannelStreams.Remove(GetChannelGuid(channelsDef));
+						activeChannelStreams.Remove(GetChannelId(channelsDef));
 					}
 				}
 				finally
@@ -283,9 +283,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					}
 				}
 
-				if (rtChannels.ContainsKey(GetChannelGuid(channelsDef)))
+				if (rtChannels.ContainsKey(GetChannelId(channelsDef)))
 				{
-					rtChannels.Remove(GetChannelGuid(channelsDef));
+					rtChannels.Remove(GetChannelId(channelsDef));
 				}
 			}
 		}
@@ -333,7 +333,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					if (!IsChannelDisabled(channelsDef3))
 					{
 						InitOneChannel(channelsDef3, false);
-						ApplyChannelStreams(GetChannelGuid(channelsDef3), false);
+						ApplyChannelStreams(GetChannelId(channelsDef3), false);
 					}
 				}
 				catch (Exception ex3)
@@ -366,7 +366,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				if (!IsChannelDisabled(channelsDef2))
 				{
 					InitOneChannel(channelsDef2, false);
-					ApplyChannelStreams(GetChannelGuid(channelsDef2), false);
+					ApplyChannelStreams(GetChannelId(channelsDef2), false);
 				}
 			}
 			catch (Exception ex)
@@ -386,9 +386,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					InitOneChannel(channelsDef3, true);
 					// A changed reserved channel gets its streams started only when IsMyChannel is
 					// true. Otherwise it is only initialized.
-					if (IsMyChannel(GetChannelGuid(channelsDef3)))
+					if (IsMyChannel(GetChannelId(channelsDef3)))
 					{
-						ApplyChannelStreams(GetChannelGuid(channelsDef3), true);
+						ApplyChannelStreams(GetChannelId(channelsDef3), true);
 					}
 				}
 			}
@@ -406,7 +406,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				if (!IsChannelDisabled(channelsDef4))
 				{
 					InitOneChannel(channelsDef4, false);
-					ApplyChannelStreams(GetChannelGuid(channelsDef4), false);
+					ApplyChannelStreams(GetChannelId(channelsDef4), false);
 				}
 			}
 			catch (Exception ex3)
@@ -496,7 +496,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			isInitializedOnce = false;
 			if (DebugFlags.TraceEnabled)
 			{
-				LogDebug(this, Wmsg.Application_ShuttingDown);
+				ClientNotifier.Trace(this, Wmsg.Application_ShuttingDown);
 			}
 		}
 		catch (Exception exception)
@@ -600,14 +600,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		bool passportExists = FileExists(passportPath);
 		string signaturePath = CombinePath(AppPaths2.ConfigDirectory, "CheckPassportSignaturelInConfigFile");
 		bool signatureExists = FileExists(signaturePath);
-		WriteLog(mcLogger, ConcatThreeStrings(Wmsg.Optional_options, FormatTextTwo("CheckContaintPassportInConfigFile: {0} {1}", passportPath, (object)passportExists), FormatTextTwo("CheckPassportSignaturelInConfigFile: {0} {1}", signaturePath, (object)signatureExists)));
+		LogInfoMessage(mcLogger, ConcatThreeStrings(Wmsg.Optional_options, FormatTextTwo("CheckContaintPassportInConfigFile: {0} {1}", passportPath, (object)passportExists), FormatTextTwo("CheckPassportSignaturelInConfigFile: {0} {1}", signaturePath, (object)signatureExists)));
 		string driverPath = CombinePath(GetAppVersion(), Wmsg.CheckCameraDriverExists);
 		bool driverExists = FileExists(driverPath);
 		string storeRulesPath = CombinePath(GetAppVersion(), "CheckPassportSignaturelInConfigFile");
 		bool storeRulesExists = FileExists(storeRulesPath);
 		string demoModePath = CombinePathThree("S", "DemoMode", "Startup");
 		bool demoModeExists = FileExists(demoModePath);
-		WriteLog(mcLogger, ConcatFourStrings("debug_options", FormatTextTwo("CheckCameraDriverExists: {0} {1}", driverPath, (object)driverExists), FormatTextTwo("CheckStoreRulesEnabled: {0} {1}", storeRulesPath, (object)storeRulesExists), FormatTextTwo("DemoMode: {0} {1}", demoModePath, (object)demoModeExists)));
+		LogInfoMessage(mcLogger, ConcatFourStrings("debug_options", FormatTextTwo("CheckCameraDriverExists: {0} {1}", driverPath, (object)driverExists), FormatTextTwo("CheckStoreRulesEnabled: {0} {1}", storeRulesPath, (object)storeRulesExists), FormatTextTwo("DemoMode: {0} {1}", demoModePath, (object)demoModeExists)));
 	}
 
 	private void LoadServerConfig(LicenseStore licenseStore)
@@ -627,7 +627,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		if (serverId == Guid.Empty)
 		{
 			serverId = GenerateServerId(_singleServerConfigWriter);
-			WriteLog(errorLogger, FormatText("Server GUID generated at first start: {0}", (object)serverId));
+			LogInfoMessage(errorLogger, FormatText("Server GUID generated at first start: {0}", (object)serverId));
 		}
 
 		channelOptions = GetChannelLicense(licenseStore, configuredPort);
@@ -645,12 +645,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		_cmnConf = commonConfig == null ? null : CloneCommonConfig(commonConfig);
 		if (_cmnConf != null)
 		{
-			WriteLog(errorLogger, ConcatStrings("    ", FormatTextTwo("{0}, {1}", (object)GetRevisionId(_cmnConf), (object)GetSecChannelsCount(GetChannelsConfig(_cmnConf)))));
+			LogInfoMessage(errorLogger, ConcatStrings("    ", FormatTextTwo("{0}, {1}", (object)GetRevisionId(_cmnConf), (object)GetSecChannelsCount(GetChannelsConfig(_cmnConf)))));
 			ApplyCommonConfig();
 			return;
 		}
 
-		WriteLog(errorLogger, "commonConfigNotNull==null");
+		LogInfoMessage(errorLogger, "commonConfigNotNull==null");
 	}
 
 	private void UpdateAvailability(AvailabilityStatus status)

@@ -15,8 +15,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
     {
         if (isFirstRun)
         {
-            LogInfo(Module.aa<string>(2782578569u));
-            LogForServer(this, Module.aa<string>(2782578569u));
+            WriteLogMessage(Module.aa<string>(2782578569u));
+            WriteToLog(this, Module.aa<string>(2782578569u));
             RunShutdownHandler(GetShutdownHandler(_pxKIdVZfJW0g320aInUsswG7YPl));
         }
 
@@ -39,8 +39,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             serverSettings = GenerateServerSettings(_singleServerConfigWriter);
         }
 
-        LogInfo(Module.w<string>(2836971878u));
-        LogForServer(this, Module.y<string>(4034725083u));
+        WriteLogMessage(Module.w<string>(2836971878u));
+        WriteToLog(this, Module.y<string>(4034725083u));
 
         StartNetSecurity();
         StartForbidDisconnectUserThread();
@@ -50,8 +50,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         if (initCounter > MaxRetryCount)
         {
             ServerState = ServerStates.Stopped;
-            LogInfo(Module.z<string>(1973478065u));
-            LogForServer(this, Module.aa<string>(229807120u));
+            WriteLogMessage(Module.z<string>(1973478065u));
+            WriteToLog(this, Module.aa<string>(229807120u));
             return;
         }
         DiagnosticsState timerService = GetDiagnosticsState(_pxKIdVZfJW0g320aInUsswG7YPl);
@@ -332,9 +332,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
     {
         if (HasIncorrectLicense(channelOptions, LicenseParameters))
         {
-            LogInfo(Module.w<string>(3448157181u));
+            WriteLogMessage(Module.w<string>(3448157181u));
 
-            LogForServer(this, Module.z<string>(1880015998u));
+            WriteToLog(this, Module.z<string>(1880015998u));
             ReportServerProblem(ServerProblems.IsUsingMoreLicensedCamerasThenAvaliable);
             return false;
         }
@@ -381,7 +381,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         {
             if (DebugFlags.VerboseLogging)
             {
-                LogForServer(this, Module.w<string>(3216627550u));
+                WriteToLog(this, Module.w<string>(3216627550u));
             }
             StartSyncLoop();
         }
@@ -401,8 +401,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
             if (GetTimeLimit(LicenseParameters).Value < DateTime.Now)
             {
-                LogInfo(AppendText(Module.w<string>(2785373841u), GetTimeLimitText(LicenseParameters)));
-                LogForServer(this, AppendText(Module.z<string>(157775694u), GetTimeLimitText(LicenseParameters)));
+                WriteLogMessage(AppendText(Module.w<string>(2785373841u), GetTimeLimitText(LicenseParameters)));
+                WriteToLog(this, AppendText(Module.z<string>(157775694u), GetTimeLimitText(LicenseParameters)));
                 ReportServerProblem(ServerProblems.IsLicenseOverAvaliableTimeError);
                 SendServerCommand(alarmReporter, 12, AppendText(Module.y<string>(3729524145u), GetTimeLimitText(LicenseParameters)));
             }

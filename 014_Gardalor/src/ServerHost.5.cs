@@ -358,7 +358,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                     Sleep(500);
                 }
 
-                LogInfo("Failed to connect to Daemon");
+                WriteLogMessage("Failed to connect to Daemon");
             }
             catch (DaemonNotFoundException ex)
             {

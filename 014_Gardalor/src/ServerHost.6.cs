@@ -271,7 +271,7 @@ public partial class ServerHost
             var i = 0;
             foreach (var oldChannelDef in oneChannelsDefsOld)
             {
-                if (GetChanID(newChannelDef) == GetChanID(oldChannelDef))
+                if (GetChannelId(newChannelDef) == GetChannelId(oldChannelDef))
                 {
                     isChangedOrAdded = true;
                     bChangedOrAdded[i] = true;
@@ -280,10 +280,10 @@ public partial class ServerHost
                     {
                         lock (analysersLocker)
                         {
-                            var channelGuid = GetChanID(newChannelDef);
+                            var channelGuid = GetChannelId(newChannelDef);
                             oneChangeChannels.Add(newChannelDef);
-                            if (!changedAndRemovedChannels.Contains(GetChanID(newChannelDef)))
-                                changedAndRemovedChannels.Add(GetChanID(newChannelDef));
+                            if (!changedAndRemovedChannels.Contains(GetChannelId(newChannelDef)))
+                                changedAndRemovedChannels.Add(GetChannelId(newChannelDef));
 
                             if (!IsChannelDisabled(oldChannelDef) && oneAnalysers.TryGetValue(channelGuid, out var psa))
                             {
@@ -291,12 +291,12 @@ public partial class ServerHost
                                 removedChannels.Add(channelGuid);
                             }
                         }
-                        if (rtChannelsOrNull != null && !IsChannelDisabled(oldChannelDef) && rtChannelsOrNull.TryGetValue(GetChanID(oldChannelDef), out var channel))
+                        if (rtChannelsOrNull != null && !IsChannelDisabled(oldChannelDef) && rtChannelsOrNull.TryGetValue(GetChannelId(oldChannelDef), out var channel))
                         {
                             StopChannelEventProcessing(channel);
                             FullyStopChannelFrames(channel);
                             DisposeCameraChannel(channel);
-                            rtChannelsOrNull.Remove(GetChanID(newChannelDef));
+                            rtChannelsOrNull.Remove(GetChannelId(newChannelDef));
                         }
                     }
 
@@ -329,7 +329,7 @@ public partial class ServerHost
                 var oldChannelDef = oneChannelsDefsOld[index];
                 lock (analysersLocker)
                 {
-                    var channelGuid = GetChanID(oldChannelDef);
+                    var channelGuid = GetChannelId(oldChannelDef);
                     if (!changedAndRemovedChannels.Contains(channelGuid))
                         changedAndRemovedChannels.Add(channelGuid);
 
@@ -339,12 +339,12 @@ public partial class ServerHost
                         removedChannels.Add(channelGuid);
                     }
                 }
-                if (rtChannelsOrNull != null && !IsChannelDisabled(oldChannelDef) && rtChannelsOrNull.TryGetValue(GetChanID(oldChannelDef), out var channel))
+                if (rtChannelsOrNull != null && !IsChannelDisabled(oldChannelDef) && rtChannelsOrNull.TryGetValue(GetChannelId(oldChannelDef), out var channel))
                 {
                     StopChannelEventProcessing(channel);
                     FullyStopChannelFrames(channel);
                     DisposeCameraChannel(channel);
-                    rtChannelsOrNull.Remove(GetChanID(oldChannelDef));
+                    rtChannelsOrNull.Remove(GetChannelId(oldChannelDef));
                 }
             }
         }

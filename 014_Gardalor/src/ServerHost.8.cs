@@ -26,7 +26,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			}
 			ReleaseCoreHandle();
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "returning server config");
+				ClientNotifier.Trace(this, "returning server config");
 
 			DiagnosticsState diagnostics = GetDiagnosticsState(serverContext);
 			// The getter also starts a repeating watchdog about every 62.3 seconds and overwrites
@@ -276,7 +276,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				if (!IsChannelDisabled(chDef))
 				{
 					InitOneChannel(chDef, false);
-					ApplyChannelStreams(GetChannelGuid(chDef), false);
+					ApplyChannelStreams(GetChannelId(chDef), false);
 				}
 			}
 			catch (Exception ex)
@@ -440,7 +440,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		if (isInitializedOnce)
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			Thread heartbeat = CreateThread(StartHeartbeatLoop);
 			heartbeat.IsBackground = true;
 			heartbeat.Start();
@@ -453,7 +453,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		try
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
 				foreach (Analyser analyser in GetActiveAnalysers())
@@ -473,7 +473,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		try
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
 				foreach (Analyser analyser in GetActiveAnalysers())
@@ -493,7 +493,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		try
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
 				foreach (Analyser analyser in GetActiveAnalysers())
@@ -513,7 +513,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		try
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
 				foreach (Analyser analyser in GetActiveAnalysers())
@@ -533,7 +533,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		try
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
 				foreach (Analyser analyser in GetActiveAnalysers())
@@ -553,7 +553,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		try
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
 				foreach (Analyser analyser in GetActiveAnalysers())

@@ -99,3 +99,12 @@ public static class ClientNotifier
 		LoggerFactory.GetLogger().LogException(exception, message);
 	}
 }
+
+/// <summary>Lines the server writes to its main log without a sender.</summary>
+public static class LogWriter
+{
+	public static void Write(string message)
+	{
+		LoggerFactory.GetLogger().LogInfo(message);
+	}
+}
