@@ -30,7 +30,7 @@ public Guid ChannelId {
 	get { lock (configLocker) { return serverId; } }
 }
 
-private Object channelsLocker = new Object();
+private Object channelsLock2 = new Object();
 public Boolean IsReady {
 	get { return isReady; }
 }
@@ -343,7 +343,7 @@ private readonly ResourceMonitor resourceMonitor = new ResourceMonitor();
 private readonly Object startLocker = new Object();
 private readonly Object stopLocker = new Object();
 private ArchiveReplicationConfig replicationConfig = CreateReplicationConfig();
-private Boolean isFirstCheck = true;
+private Boolean isFirstRun = true;
 private volatile Int32 lastLoadPercent = -1;
 private Object loadLocker = new Object();
 

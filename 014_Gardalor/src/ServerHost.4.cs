@@ -59,7 +59,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             TimeSpan.FromMinutes(5),
             SDKCommon.DefaultPluginDispatcherPriority,
             OnConfigChanged,
-            timerDispatcher);
+            ownerContext);
         healthCheckTask.Start();
         hasLicenseFile = File.Exists(Path.Combine(AppPathProvider.GetDataPath(), Module.w<string>(3865175131u)));
         hasSecondaryLicenseFile = File.Exists(Path.Combine(AppPathProvider.GetDataPath(), Module.w<string>(747648474u)));
@@ -88,7 +88,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 TimeSpan.FromSeconds(1),
                 SDKCommon.DefaultPluginDispatcherPriority,
                 avgShrinkedFramesSpeedTimerCallback.OnTimer,
-                timerDispatcher);
+                ownerContext);
         }
         // Common config is required from here on. Its absence is fatal and is thrown instead of
         // setting Error.
@@ -135,7 +135,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             // Counted cameras are own channels plus all reserved channels plus the stored offset.
             // Reserved channels must already be filled and unlicensed channels disabled above, or
             // the count is off.
-            cameraUsageCounts[LicenseParameters.MaxCameras] = myChannelsDefs.Count + channelRegistry2.MyAllReservedChannelsDefs.Count() + driveFreeSpaceHistory[LicenseParameters.MaxCameras];
+            randomOffsetsB[LicenseParameters.MaxCameras] = myChannelsDefs.Count + channelRegistry2.MyAllReservedChannelsDefs.Count() + randomOffsetsA[LicenseParameters.MaxCameras];
         }
 
         if (isFirstRun)
@@ -278,7 +278,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             TimeSpan.FromMinutes(13).Add(TimeSpan.FromSeconds(6)),
             SDKCommon.DefaultPluginDispatcherPriority,
             OnRestartTimer,
-            instance.timerDispatcher);
+            Instance.ownerContext);
 
         workerThread = new Thread(WorkerLoop)
         {

@@ -41,14 +41,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	{
 		get
 		{
-			return driveFreeSpaceHistory;
+			return randomOffsetsA;
 		}
 	}
 	public Int32[] DisabledChannelIndexes
 	{
 		get
 		{
-			return cameraUsageCounts;
+			return randomOffsetsB;
 		}
 	}
 	public void GetApplicationNames(out String applicationName, out String instanceName)
@@ -623,7 +623,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				MiscUtils.StartProcessFromProgramFilesDirectory(this, "TrassirActivator.exe");
 
 
-			Shutdown(0);
+			ExitWithCode(0);
 		}
 		catch (Exception e)
 		{
@@ -673,7 +673,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 MiscUtils.StartProcessFromProgramFilesDirectory(this, "TrassirActivator.exe");
 
 
-            Shutdown(0);
+            ExitWithCode(0);
         }
         catch (Exception e)
         {
@@ -723,7 +723,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 MiscUtils.StartProcessFromProgramFilesDirectory(this, "TrassirActivator.exe");
 
 
-            Shutdown(0);
+            ExitWithCode(0);
         }
         catch (Exception e)
         {
@@ -773,7 +773,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 MiscUtils.StartProcessFromProgramFilesDirectory(this, "TrassirActivator.exe");
 
 
-            Shutdown(0);
+            ExitWithCode(0);
         }
         catch (Exception e)
         {
@@ -823,7 +823,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 MiscUtils.StartProcessFromProgramFilesDirectory(this, "TrassirActivator.exe");
 
 
-            Shutdown(0);
+            ExitWithCode(0);
         }
         catch (Exception e)
         {
@@ -873,7 +873,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				MiscUtils.StartProcessFromProgramFilesDirectory(this, "TrassirActivator.exe");
 
 
-			Shutdown(0);
+			ExitWithCode(0);
 		}
 		catch (Exception e)
 		{

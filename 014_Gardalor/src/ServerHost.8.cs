@@ -31,7 +31,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			DiagnosticsState diagnostics = GetDiagnosticsState(serverContext);
 			// The getter also starts a repeating watchdog about every 62.3 seconds and overwrites
 			// watchdogTimer on each read.
-			watchdogTimer = diagnostics.StartRepeatedAction(new TimeSpan(0, 0, 0, 62, 324), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(OnWatchdogTick), timerDispatcher);
+			watchdogTimer = diagnostics.StartRepeatedAction(new TimeSpan(0, 0, 0, 62, 324), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(OnWatchdogTick), ownerContext);
 			return cs;
 		}
 		set
@@ -76,7 +76,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	{
 		if (DebugFlags.TraceEnabled)
 			WriteLogMessage(GetMcLogger(), "");
-		Thread retry = CreateThread(instance.StartRetryLoop);
+		Thread retry = CreateThread(Instance.StartRetryLoop);
 		retry.IsBackground = true;
 		retry.Start();
 	}
@@ -86,7 +86,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		get
 		{
 			List<Object> cs = new List<object>();
-			foreach (SecServer server in GetServers(instance.Config))
+			foreach (SecServer server in GetServers(Instance.Config))
 			{
 				cs.Add(server);
 			}
@@ -96,7 +96,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			StopSecondaryTimer();
 			if (DebugFlags.TraceEnabled)
 				WriteLogMessage(GetMcLogger(), "ClientServerConfig");
-			secondaryTimer = GetDiagnosticsState(GetServerContext()).StartRepeatedAction(new TimeSpan(0, 0, 5, 6, 764), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(OnRefreshTimerTick), instance.timerDispatcher);
+			secondaryTimer = GetDiagnosticsState(GetServerContext()).StartRepeatedAction(new TimeSpan(0, 0, 5, 6, 764), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(OnRefreshTimerTick), Instance.ownerContext);
 			return cs;
 		}
 		set
@@ -107,7 +107,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			{
 				if (DebugFlags.TraceEnabled)
 					WriteLogMessage(GetMcLogger(), "ClientServerConfig = ");
-				Thread update_clients = CreateThread(instance.StartCleanupLoop);
+				Thread update_clients = CreateThread(Instance.StartCleanupLoop);
 				update_clients.IsBackground = true;
 				update_clients.Start();
 			}
@@ -120,7 +120,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	private static Guid GetServerIdAt(int id)
 	{
 		// The index must lie within the server list, or an IndexOutOfRangeException is thrown.
-		return GetSecServerId(new List<SecServer>(GetServers(instance.Config)).ToArray()[id]);
+		return GetSecServerId(new List<SecServer>(GetServers(Instance.Config)).ToArray()[id]);
 	}
 
 	public bool IsArchiveAvailable { get { return channelRegistry2.IsArchiveAvailable; } }
@@ -300,9 +300,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				myDisabledChannelsDefs.Add(checkDisabledChannel);
 		}
 		// The usage count is stored under the license camera maximum as the key. It is own
-		// channels plus all reserved channels plus the driveFreeSpaceHistory entry under the same
+		// channels plus all reserved channels plus the randomOffsetsA entry under the same
 		// key; for example, 10 own, 2 reserved and 1 stored gives 13.
-		cameraUsageCounts[GetMaxCameras(LicenseParameters)] = myChannelsDefs.Count + channelRegistry2.MyAllReservedChannelsDefs.Count() + driveFreeSpaceHistory[GetMaxCameras(LicenseParameters)];
+		randomOffsetsB[GetMaxCameras(LicenseParameters)] = myChannelsDefs.Count + channelRegistry2.MyAllReservedChannelsDefs.Count() + randomOffsetsA[GetMaxCameras(LicenseParameters)];
 
 
 		// Archive channels are initialised only for newly added channels, not for changed ones,
@@ -341,7 +341,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		lock (gatewayLock)
 		{
 			// The controller is created lazily once under gatewayLock, and every caller gets the
-			// same instance.
+			// same Instance.
 			if (gatewayController == null)
 			{
 				GatewayControllerImpl created = CreateGatewaySession(GetGatewaySettings(serverSettings), GetServerStateHandle(serverContext));
