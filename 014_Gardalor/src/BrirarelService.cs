@@ -661,7 +661,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
         serviceHost._YvVBzrXFkePY0YtCT3U8xVaav4lA(true);
 
-        NotifyChannelRemoved(ServerId);
+        NotifyChannelRemoved(ChannelId);
 
         CoreEvent StartEvent = CreateSystemEvent(CreateServerStartedEvent(), GetInitiator(SystemInitiatorTypes.Software), EventCategories.Normal);
         DistributeCoreEvent(StartEvent);

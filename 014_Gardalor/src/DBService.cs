@@ -389,9 +389,9 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 // Default, reserved and replication channels are compared separately. Replication
                 // channels pass no real-time channel list, so none of their real-time channels are
                 // torn down.
-                ReInitOneChannelType(changedAnalystList, GetServerChannels2(GetCommonConfig2(_commonConfigController), ServerId), _myChannelsDefsOld, _changeChannels, serviceHost.GetActiveAnalysers(), RealTimeChannelRegistry.GetAllRealTimeCameraChannels(), ChannelInServerType.Default, retReInitVmda);
-                ReInitOneChannelType(changedAnalystList, GetServerReservedChannels2(GetCommonConfig2(_commonConfigController), ServerId), reservedChannelsManager.MyAllReservedChannelsDefsOld, reservedChannelsManager.ChangeReservedChannels, serviceHost.GetActiveAnalysers(), RealTimeChannelRegistry.GetAllRealTimeCameraChannels(), ChannelInServerType.Reserved, retReInitVmda);
-                ReInitOneChannelType(changedAnalystList, GetReplicationChannels2(GetCommonConfig2(_commonConfigController), ServerId), _myReplicationChannelsDefsOld, _changeReplicationChannels, serviceHost.GetActiveAnalysers(), null, ChannelInServerType.Replication, retReInitVmda);
+                ReInitOneChannelType(changedAnalystList, GetServerChannels2(GetCommonConfig2(_commonConfigController), ChannelId), _myChannelsDefsOld, _changeChannels, serviceHost.GetActiveAnalysers(), RealTimeChannelRegistry.GetAllRealTimeCameraChannels(), ChannelInServerType.Default, retReInitVmda);
+                ReInitOneChannelType(changedAnalystList, GetServerReservedChannels2(GetCommonConfig2(_commonConfigController), ChannelId), reservedChannelsManager.MyAllReservedChannelsDefsOld, reservedChannelsManager.ChangeReservedChannels, serviceHost.GetActiveAnalysers(), RealTimeChannelRegistry.GetAllRealTimeCameraChannels(), ChannelInServerType.Reserved, retReInitVmda);
+                ReInitOneChannelType(changedAnalystList, GetReplicationChannels2(GetCommonConfig2(_commonConfigController), ChannelId), _myReplicationChannelsDefsOld, _changeReplicationChannels, serviceHost.GetActiveAnalysers(), null, ChannelInServerType.Replication, retReInitVmda);
             }
             lock (configLock)
             {

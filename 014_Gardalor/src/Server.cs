@@ -25,7 +25,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   
   volatile bool isRestartRequested;
   
-  volatile bool isConfigChanged;
+  volatile bool channelsConfigChanged;
   
   volatile bool isServerReady;
   volatile bool isReloadPending;
@@ -96,11 +96,11 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
 
   readonly object replicationLock = new object();
 
-  readonly object serverCacheLock = new object();
+  readonly object ServerCacheLock = new object();
   
   readonly object driveSmartLock = new object();
   
-  readonly object replicationMapLock = new object();
+  readonly object ReplicationMapLock = new object();
   System.Collections.Generic.List<global::Gardalor.Config.SecChannel> _myChannelsDefs = new global::System.Collections.Generic.List<global::Gardalor.Config.SecChannel>();
   System.Collections.Generic.List<global::Gardalor.Config.SecChannel> _myChannelsDefsOld = new global::System.Collections.Generic.List<global::Gardalor.Config.SecChannel>();
   
@@ -186,7 +186,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::ConfigWatcher configWatcher;
   readonly global::ConfigSnapshot configSnapshot;
   readonly global::Gardalor.DebugServerParams debugParams;
-  global::ConfigSnapshot statusTask;
+  global::ConfigSnapshot checkTimer;
 
   /// <summary>
   /// True only when the push-agent flag is present and set and both the push address and the login
@@ -297,7 +297,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   static bool hasStarted;
   static global::System.DateTime licenseDate;
   static byte[] keyBytes;
-  static global::ConfigSnapshot licenseCheckTask;
+  static global::ConfigSnapshot staticCheckTimer;
   static global::ConfigSnapshot housekeepingTask;
 
   public object GetServerHandle()

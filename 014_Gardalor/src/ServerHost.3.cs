@@ -615,10 +615,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		LogEnvironmentInfo();
 		// A command-line port other than -1 overrides the stored one. A resulting 0 falls back to
 		// 8080.
-		configuredPort = GetCommandLineServerPort(commandLineArgs) != -1 ? GetCommandLineServerPort(commandLineArgs) : ReadServerPort(_singleServerConfigReader);
-		if (configuredPort == 0)
+		port = GetCommandLineServerPort(commandLineArgs) != -1 ? GetCommandLineServerPort(commandLineArgs) : ReadServerPort(_singleServerConfigReader);
+		if (port == 0)
 		{
-			configuredPort = 8080;
+			port = 8080;
 		}
 
 		serverId = ReadServerId(_singleServerConfigReader);
@@ -627,10 +627,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		if (serverId == Guid.Empty)
 		{
 			serverId = GenerateServerId(_singleServerConfigWriter);
-			LogInfoMessage(errorLogger, FormatText("Server GUID generated at first start: {0}", (object)serverId));
+			LogInfoMessage(logger, FormatText("Server GUID generated at first start: {0}", (object)serverId));
 		}
 
-		channelOptions = GetChannelLicense(licenseStore, configuredPort);
+		channelOptions = GetChannelLicense(licenseStore, port);
 		// The reserve manager is created before the change subscriptions, because the
 		// OnChannelAdded and OnChannelReleased handlers use it.
 		channelRegistry2 = new ReservedChannelsManager(this);
@@ -645,12 +645,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		_cmnConf = commonConfig == null ? null : CloneCommonConfig(commonConfig);
 		if (_cmnConf != null)
 		{
-			LogInfoMessage(errorLogger, ConcatStrings("    ", FormatTextTwo("{0}, {1}", (object)GetRevisionId(_cmnConf), (object)GetSecChannelsCount(GetChannelsConfig(_cmnConf)))));
+			LogInfoMessage(logger, ConcatStrings("    ", FormatTextTwo("{0}, {1}", (object)GetRevisionId(_cmnConf), (object)GetSecChannelsCount(GetChannelsConfig(_cmnConf)))));
 			ApplyCommonConfig();
 			return;
 		}
 
-		LogInfoMessage(errorLogger, "commonConfigNotNull==null");
+		LogInfoMessage(logger, "commonConfigNotNull==null");
 	}
 
 	private void UpdateAvailability(AvailabilityStatus status)

@@ -357,9 +357,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 						{
 							needsServerReload = true;
 						}
-						if (configuredPort != GetSecServerPort(GetSecServer(newCommonConfig, serverId)))
+						if (port != GetSecServerPort(GetSecServer(newCommonConfig, serverId)))
 						{
-							errorLogger.Log("New IP " + configuredPort + " != " + GetSecServerPort(GetSecServer(newCommonConfig, serverId)));
+							logger.LogInfo("New IP " + port + " != " + GetSecServerPort(GetSecServer(newCommonConfig, serverId)));
 							needsServerReload = true;
 						}
 					}

@@ -53,7 +53,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 	}
 
-	public byte[] SerializedState { get { return licenseDataBytes; } set { licenseDataBytes = value; } }
+	public byte[] SerializedState { get { return pendingStateTags; } set { pendingStateTags = value; } }
+	private byte[] pendingStateTags;
 
 	public object Owner
 	{

@@ -90,15 +90,15 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         lock (replicationLock)
         {
             var result = new ReplicationInfo();
-            result.Id = ServerId;
+            result.Id = ChannelId;
             if (archiveReplicationConfig != null)
                 SetManualReplicationEnabled(result, archiveReplicationConfig.IsEnableManualReplication);
 
             var commonConfig = _commonConfigController.CommonConfig;
             if (commonConfig != null)
             {
-                SetReplicationServerName(result, GetServerName(commonConfig, ServerId));
-                SetReplicationSheduler(result, GetReplicationSheduler(commonConfig, ServerId));
+                SetReplicationServerName(result, GetServerName(commonConfig, ChannelId));
+                SetReplicationSheduler(result, GetReplicationSheduler(commonConfig, ChannelId));
             }
 
             if (archiveManager != null)
@@ -141,10 +141,12 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     {
         var serverWorks =
             _commonConfigController.CommonConfig.ChannelsBindings.ContainsKey(channelGuid) &&
-            GetChannelBindingServerId(_commonConfigController.CommonConfig.ChannelsBindings[channelGuid]) == ServerId;
+            GetChannelBindingServerId(_commonConfigController.CommonConfig.ChannelsBindings[channelGuid]) == ChannelId;
         var reserve = reservedChannelsManager.IsReserving(channelGuid);
         return serverWorks || reserve;
     }
+
+    private IGatewayClient ServerCache;
 
     public IGatewayClient GetServerCache()
     {
@@ -312,7 +314,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
     private void SaveBackups()
     {
-        SettingsBackup.SaveBackupsInProgramDataAndInLogicDrives(ServerId, ServerSettings);
+        SettingsBackup.SaveBackupsInProgramDataAndInLogicDrives(ChannelId, ServerSettings);
     }
 
     /// <summary>
