@@ -311,7 +311,7 @@ public partial class ServerHost :
             ServerStates.Connected)
         {
           StartArchiveInfoRequest(owner.archiveServerInfoSource,
-            owner.ServerId,
+            owner.ChannelId,
             new Func<CommonConfig>(owner.GetCommonConfig),
             requestCreator);
         }

@@ -97,27 +97,27 @@ public partial class ServerHost
 		this.serverStateHolder.RegisterStage();
 		Console.WriteLine(Module.z<string>(12967682u));
 		ErrorLogWriter.WriteInfo(this, string.Format(Module.aa<string>(1575645878u), this.serverStateHolder.GetElapsedTime()));
-		this.IsReplicationServer = this._commonConfigController.GetCommonConfig().IsReplicationServer(this.ServerId);
+		this.IsReplicationServer = this._commonConfigController.GetCommonConfig().IsReplicationServer(this.ChannelId);
 		ErrorLogger.GetLogger(Module.z<string>(828184798u)).LogInfo(string.Format(Module.ac<string>(252495154u), this.IsReplicationServer));
 		// Channel definitions are read under configLock, because StartChannels and
 		// ApplyChannelChanges use the same lock.
 		Monitor.Enter(this.configLock);
 		try
 		{
-			this._myChannelsDefs = this._commonConfigController.GetCommonConfig().GetServerChannels(this.ServerId);
+			this._myChannelsDefs = this._commonConfigController.GetCommonConfig().GetServerChannels(this.ChannelId);
 		}
 		finally
 		{
 			Monitor.Exit(this.configLock);
 		}
-		this._myReplicationChannelsDefs = this._commonConfigController.GetCommonConfig().GetReplicationChannels(this.ServerId);
-		List<SecChannel> myReservedChannels = this._commonConfigController.GetCommonConfig().GetServerReservedChannels(this.ServerId);
+		this._myReplicationChannelsDefs = this._commonConfigController.GetCommonConfig().GetReplicationChannels(this.ChannelId);
+		List<SecChannel> myReservedChannels = this._commonConfigController.GetCommonConfig().GetServerReservedChannels(this.ChannelId);
 		this.reservedChannelsManager.FillMyReservedChannels(myReservedChannels);
 		// Channels the licence does not cover are removed from the common config before
 		// UsedLicenses is computed and before channels are registered or started. Reserved
 		// channels must already be filled in by this point.
 		this.DisableExcessChannels();
-		this.UsedLicenses = LicenseCheckHelper.GetUsedLicParams(this._commonConfigController.GetCommonConfig(), this.ServerId);
+		this.UsedLicenses = LicenseCheckHelper.GetUsedLicParams(this._commonConfigController.GetCommonConfig(), this.ChannelId);
 		ErrorLogWriter.WriteInfo(this, Module.ac<string>(1459413957u) + LicenseCheckHelper.GetLicLogStr(this.UsedLicenses));
 		Console.WriteLine(Module.y<string>(2575682853u));
 		ErrorLogWriter.WriteInfo(this, Module.aa<string>(384323791u));
@@ -301,7 +301,7 @@ public partial class ServerHost
 		}
 		LicenseGuard.HeartbeatTimer = new Timer(new TimerCallback(this.OnHeartbeat), null, num2, num2);
 		LicenseGuard.LicenseExpiryTimer = new Timer(new TimerCallback(this.OnLicenseExpiryCheck), null, num3, num3);
-		if (LicenseCheckHelper.ServerHasInterserverReservingLicenseError(this._commonConfigController.GetCommonConfig(), this.ServerId, this.LicenseParameters.MaxReservedChannels))
+		if (LicenseCheckHelper.ServerHasInterserverReservingLicenseError(this._commonConfigController.GetCommonConfig(), this.ChannelId, this.LicenseParameters.MaxReservedChannels))
 		{
 			ServerProblemReporter.Report(ServerProblems.ReservedChannelLicenseError);
 		}

@@ -53,7 +53,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 		// Both the config entry and the real-time channel must exist; otherwise the call is only
 		// logged and no stream is touched.
-		var channel = FindChannel(GetChannelsConfig(Config), channelId);
+		var channel = GetChannelById(GetChannelsConfig(Config), channelId);
 		if (channel == null || !rtChannels.ContainsKey(channelId))
 		{
 			WriteLogMessage("Can't find ARM: commonConfig.GetChannel(channelId)==null || !rtChannels.ContainsKey(channelId)");
@@ -159,7 +159,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	/// </summary>
 	private void RefreshChannel(Guid guid, bool isReserved)
 	{
-		SecChannel secChannel = FindChannel(GetChannelsConfig(Config), guid);
+		SecChannel secChannel = GetChannelById(GetChannelsConfig(Config), guid);
 		if (secChannel == null || !rtChannels.ContainsKey(guid))
 		{
 			WriteLogMessage("Can't find ARM: commonConfig.GetChannel(channelId)==null || !rtChannels.ContainsKey(channelId)");
@@ -513,6 +513,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			LogException(exception2, Wmsg.Server_Run_Exception5);
 		}
 	}
+
+	private EventHandler ConfigChanged;
 
 	/// <summary>
 	/// Lock-free add/remove: CompareExchange retries until no other thread has replaced

@@ -1,4 +1,5 @@
 using Gardalor;
+using CommonTools.DataQueue;
 using Gardalor.ClientServer;
 using Gardalor.Common;
 using Gardalor.Config;
@@ -202,7 +203,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			str += Environment.NewLine;
 			foreach (KeyValuePair<Guid, ChannelBindings> channelsBinding in newCommonConfig.ChannelsBindings)
 			{
-				SecChannel channel = FindChannel(GetChannels(newCommonConfig), channelsBinding.Key);
+				SecChannel channel = GetChannelById(GetChannelsConfig(newCommonConfig), channelsBinding.Key);
 				// Disabled channels are left out of the summary. A channel can appear up to three
 				// times, once for each of its primary, secondary and stream locations that resolve
 				// to a known server.
@@ -374,7 +375,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 						isInitialized = false;
 					else
 					{
-						if ((!AreSerializedEqual(GetChannels(oldConfig), GetChannels(Config))) ||
+						if ((!AreSerializedEqual(GetChannelsConfig(oldConfig), GetChannelsConfig(Config))) ||
 							//	 изменились ли настройки своих каналов						
 							!AreSerializedEqual(myChannelsDefsOld, GetServerChannels(Config, ChannelId)) ||
 							//	 Изменилась ли привязка резервируемых каналов

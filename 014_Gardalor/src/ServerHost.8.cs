@@ -273,7 +273,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		{
 			try
 			{
-				var chDef = FindChannel(GetChannelsConfig(Config), chId);
+				var chDef = GetChannelById(GetChannelsConfig(Config), chId);
 				if (!IsChannelDisabled(chDef))
 				{
 					InitOneChannel(chDef, false);
@@ -310,7 +310,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		// and the batch is always closed afterwards, even if nothing was added.
 		foreach (Guid chId in addedChannels)
 		{
-			var chDef = FindChannel(GetChannelsConfig(Config), chId);
+			var chDef = GetChannelById(GetChannelsConfig(Config), chId);
 			var dbchannel = GetDBChannel(chDef, channelContext);
 			SdArchiveInit(archiveManager, serverId2, chId, GetGroupId(chDef), Gardalor.Archiving.ArchiveChannelType.Main, dbchannel);
 		}
@@ -457,7 +457,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetActiveAnalysers())
+				foreach (Analyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -477,7 +477,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetActiveAnalysers())
+				foreach (Analyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -497,7 +497,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetActiveAnalysers())
+				foreach (Analyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -517,7 +517,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetActiveAnalysers())
+				foreach (Analyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -537,7 +537,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetActiveAnalysers())
+				foreach (Analyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -557,7 +557,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetActiveAnalysers())
+				foreach (Analyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Principal;
 using System.Threading;
 using Gardalor;
+using CommonTools.DataQueue;
 using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
