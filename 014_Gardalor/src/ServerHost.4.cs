@@ -264,7 +264,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         // Test mode divides the period by 100 so timers fire quickly. 20000 ms becomes 200 ms.
         if (DebugFlags.TestMode)
             miliseconds /= 100;
-        ServerTimers.SyncTimer = new Timer(ServerTimers.OnSyncTimer, null, miliseconds, miliseconds);
+        LicenseGuard.LicenseCheckTimer = new Timer(LicenseGuard.OnLicenseCheck, null, miliseconds, miliseconds);
         DebugFlags.GatewayEnabled = !ServerSettings.GatewaySettings.ForbidGateway;
         DebugFlags.ProxyEnabled = !ServerSettings.GatewaySettings.ForbidProxy;
         // The previous refresh task is cancelled first so repeated initialisation never leaves two
@@ -301,8 +301,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         if (DebugFlags.TestMode)
             miliseconds2 = miliseconds2 / 10000;
 
-        ServerTimers.HealthCheckTimer = new Timer(OnHealthCheckTimer, null, miliseconds1, miliseconds1);
-        ServerTimers.LicenseExpiryTimer = new Timer(OnLicenseExpiryTimer, null, miliseconds2, miliseconds2);
+        LicenseGuard.LicenseWatchTimer = new Timer(OnHealthCheckTimer, null, miliseconds1, miliseconds1);
+        LicenseGuard.LicenseExpiryTimer = new Timer(OnLicenseExpiryTimer, null, miliseconds2, miliseconds2);
 
         if (LicenseCheckHelper.ServerHasInterserverReservingLicenseError(Config, ChannelId, LicenseParameters.MaxReservedChannels))
         {
@@ -319,7 +319,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         int miliseconds3 = (40 + rand.Next(MaxRetryCount)) * ArchiveIntervalMinutes * 1000;
         if (DebugFlags.TestMode)
             miliseconds3 /= 100;
-        ServerTimers.MaintenanceTimer = new Timer(ServerTimers.OnMaintenanceTimer, null, miliseconds3, miliseconds3);
+        LicenseGuard.LicenseRetryTimer = new Timer(LicenseGuard.OnLicenseRecheck, null, miliseconds3, miliseconds3);
 
         // Cleared last, so every first-run branch above sees true for the whole pass.
         if (isFirstRun)
@@ -377,7 +377,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
     public void OnHealthCheckTimer(object state)
     {
-        if (ServerTimers.IsSyncEnabled)
+        if (LicenseGuard.LicenseViolated)
         {
             if (DebugFlags.VerboseLogging)
             {

@@ -62,7 +62,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
 
                     ClientNotifier.NotifyError(this, "Brirarel licensing daemon startup error (guardant)");
 
-                    DebugFlags.SetProblem(Gardalor.ServerProblems.LicensingKeySearchFailed);
+                    ReportServerProblem(Gardalor.ServerProblems.LicensingKeySearchFailed);
                     return false;
                 }
             }
@@ -78,7 +78,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                 {
                     Console.WriteLine("No key for this device");
                     ClientNotifier.NotifyError(this, "Brirarel licensing daemon startup error (hasp)");
-                    DebugFlags.SetProblem(Gardalor.ServerProblems.InvalidKey);
+                    ReportServerProblem(Gardalor.ServerProblems.InvalidKey);
                     return false;
                 }
 
@@ -92,7 +92,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                 {
                     Console.WriteLine("Key id does not match");
                     ClientNotifier.NotifyError(this, "Brirarel licensing key id mismatch (hasp)");
-                    DebugFlags.SetProblem(Gardalor.ServerProblems.KeyIdMismatch);
+                    ReportServerProblem(Gardalor.ServerProblems.KeyIdMismatch);
                     return false;
                 }
 
@@ -103,7 +103,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                     Console.WriteLine("Cant connect to key");
                     ClientNotifier.NotifyError(this, "Brirarel licensing daemon startup error (hasp)");
 
-                    DebugFlags.SetProblem(Gardalor.ServerProblems.LicensingKeyConnectionESC);
+                    ReportServerProblem(Gardalor.ServerProblems.LicensingKeyConnectionESC);
                     return false;
                 }
 
