@@ -192,8 +192,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 // index table.
                 var archiveWithoutSeparatedIndexTable = !archiveConfig.FirebirdConfig.DisableForOldVersion;
 
-                archiveManager = CreateArchiveStorageManager(archiveConfig, archiveWithoutSeparatedIndexTable, GetArchiveConfigSource(daemonConnection), _kYChadPomK0JL77YaD3VuPOcPbj, _commonConfigController);
-                SetArchiveEnabled(archiveManager, _wwtKBkUtEKhwwq92yNziiSOIvoi, true);
+                archiveManager = CreateArchiveStorageManager(archiveConfig, archiveWithoutSeparatedIndexTable, GetArchiveConfigSource(daemonConnection), channelBindingSource, _commonConfigController);
+                SetArchiveEnabled(archiveManager, defaultArchiveId, true);
 
                 HasArchiveStorageChannels(archiveManager);
                 // Serialised a second time because the archive id may have been generated after
@@ -214,7 +214,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 // channel lock, so the drive list is not changed by channel work while this runs.
                 lock (channelsLock)
                 {
-                    LoadLogicDrivesFromConfigs(GetArchiveConfigSource(daemonConnection), ServerSettings.archiveDrivesList, ServerSettings.archiveDrivesList, archiveChannelIdForDelete, archiveDrivesForDelete, archiveConfig, _wwtKBkUtEKhwwq92yNziiSOIvoi);
+                    LoadLogicDrivesFromConfigs(GetArchiveConfigSource(daemonConnection), ServerSettings.archiveDrivesList, ServerSettings.archiveDrivesList, archiveChannelIdForDelete, archiveDrivesForDelete, archiveConfig, defaultArchiveId);
                     StoreServerSettings(fallbackSettingsReader, ServerSettings);
                 }
 
@@ -222,7 +222,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 // disks.
                 EnsureArchiveDrivesOnNetwork();
 
-                LoadLogicDrivesFromDisks(archiveManager, ServerSettings.archiveDrivesList, ServerSettings.archiveDrivesList, archiveChannelIdForDelete, archiveDrivesForDelete, archiveConfig, _wwtKBkUtEKhwwq92yNziiSOIvoi);
+                LoadLogicDrivesFromDisks(archiveManager, ServerSettings.archiveDrivesList, ServerSettings.archiveDrivesList, archiveChannelIdForDelete, archiveDrivesForDelete, archiveConfig, defaultArchiveId);
 
                 try
                 {
@@ -311,7 +311,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             foreach (SecChannel channelSecSetting in _myChannelsDefs)
             {
                 ChannelRegistration registration = CreateThinningPlan(channelSecSetting, _yrmlN3idZUeHsnj8Ue9yjI3lUFA);
-                AddArchiveChannel(archiveManager, _wwtKBkUtEKhwwq92yNziiSOIvoi, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.Default, registration);
+                AddArchiveChannel(archiveManager, defaultArchiveId, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.Default, registration);
             }
         }
 
@@ -320,7 +320,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         foreach (SecChannel channelSecSetting in reservedChannelsManager.MyAllReservedChannelsDefs)
         {
             ChannelRegistration registration = CreateThinningPlan(channelSecSetting, _yrmlN3idZUeHsnj8Ue9yjI3lUFA);
-            AddArchiveChannel(archiveManager, _wwtKBkUtEKhwwq92yNziiSOIvoi, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.ReservedForServer, registration);
+            AddArchiveChannel(archiveManager, defaultArchiveId, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.ReservedForServer, registration);
         }
 
         // Replication channels
@@ -329,7 +329,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             ChannelRegistration registration = CreateEmptyThinningPlan();
             ReplicationOptions replicationOptions = ReplicationOptions._PlQDv1f9ezM4KboJBB5pINZB9Xv;
             ApplyThinningSettings(registration, replicationOptions);
-            AddArchiveChannel(archiveManager, _wwtKBkUtEKhwwq92yNziiSOIvoi, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.Default, registration);
+            AddArchiveChannel(archiveManager, defaultArchiveId, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.Default, registration);
         }
 
         StartArchiveCheck(archiveManager);
@@ -634,7 +634,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
         LegacyFolderMigrator.RemoveAdditionalSoftComponents();
 
-        ConfigureSingleServer(_dfR5Pr8Dxi1P4eV22SUVWS52cPh);
+        ConfigureSingleServer(channelCollection);
 
         Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
 
@@ -644,8 +644,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         IssueNotifier issueMonitor = CreateIssueMonitor();
         IssueNotifier eventSinkIssueTracker = CreateIssueTrackerFor(eventSink);
         IssueNotifier issueObserver = CreateIssueObserver();
-        IssueNotifier unauthorizedNotifier = CreateServerDeviceUnauthorizedNotifier(_channelsConfigReader, _commonConfigController, _dk8QzFbevft34B23ABwpqzrDlML);
-        IssueNotifier lostConnectionNotifier = CreateServerDeviceLostConnectionNotifier(_channelsConfigReader, _commonConfigController, _dk8QzFbevft34B23ABwpqzrDlML);
+        IssueNotifier unauthorizedNotifier = CreateServerDeviceUnauthorizedNotifier(_channelsConfigReader, _commonConfigController, configWatcher);
+        IssueNotifier lostConnectionNotifier = CreateServerDeviceLostConnectionNotifier(_channelsConfigReader, _commonConfigController, configWatcher);
 
         ServiceRegistry._79fhKemWn3sYgiAB1CvUYtUQ69H<IssueNotifier>(issueRecorder);
         ServiceRegistry._79fhKemWn3sYgiAB1CvUYtUQ69H<IssueNotifier>(issueObserver);
@@ -738,7 +738,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         if (this.ownServerId == Guid.Empty)
         {
             this.ownServerId = GetStoredServerId(fallbackSettingsReader);
-            LogInfoMessage(_OWO52r37z2Ek2FuCyeecYS8HcIS, string.Format(Module.aa<string>(664748312u), ownServerId));
+            LogInfoMessage(logger, string.Format(Module.aa<string>(664748312u), ownServerId));
         }
 
         licenseChecker = GetChannelByIndex(productStateProvider, port);
@@ -752,12 +752,12 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         CommonConfig commonConfig = sourceConfig != null ? CloneCommonConfig(sourceConfig) : null;
         if (commonConfig != null)
         {
-            LogInfoMessage(_OWO52r37z2Ek2FuCyeecYS8HcIS, Module.y<string>(1337700492u) + string.Format(Module.aa<string>(2269487397u), GetRevisionId(commonConfig), GetSecChannelsCount(GetChannelsConfig(commonConfig))));
+            LogInfoMessage(logger, Module.y<string>(1337700492u) + string.Format(Module.aa<string>(2269487397u), GetRevisionId(commonConfig), GetSecChannelsCount(GetChannelsConfig(commonConfig))));
             this.LogSingleServerConfig(commonConfig);
         }
         else
         {
-            LogInfoMessage(_OWO52r37z2Ek2FuCyeecYS8HcIS, Module.z<string>(216252046u));
+            LogInfoMessage(logger, Module.z<string>(216252046u));
         }
 
         RaiseConfigChanged(_commonConfigController);

@@ -423,7 +423,7 @@ public partial class ServerHost
 		WriteConsoleLine(text);
 		WriteToLog(this, text);
 		ValidateLicenseSession(GetLicenseSession(this.daemonConnection), portForWritingClients, Module.z<string>(3520273014u));
-		this.licenseMonitor = CreateStreamServer(this.licenseEventSink, this._kYChadPomK0JL77YaD3VuPOcPbj, this._authorizator, this._channelsConfigReader, useSecureConnectionForWritingClients, portForWritingClients, 30000);
+		this.licenseMonitor = CreateStreamServer(this.licenseEventSink, this.channelBindingSource, this._authorizator, this._channelsConfigReader, useSecureConnectionForWritingClients, portForWritingClients, 30000);
 		StartStreamServer(this.licenseMonitor);
 	}
 

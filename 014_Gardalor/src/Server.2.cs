@@ -40,7 +40,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 			if (streamStatisticsUpdater != null) {
 				TerminateStatisticsUpdater(streamStatisticsUpdater);
 			}
-			this._streamStatisticsUpdater = CreateStatisticsUpdater(this._kYChadPomK0JL77YaD3VuPOcPbj, this.ChannelId, () => GetCommonConfig2(this._commonConfigController));
+			this._streamStatisticsUpdater = CreateStatisticsUpdater(this.channelBindingSource, this.ChannelId, () => GetCommonConfig2(this._commonConfigController));
 		} else {
 			WriteConsoleLine(Module.y<string>(845947584u));
 			WriteToLog(this, Module.z<string>(2857389180u));
