@@ -112,7 +112,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				return;
 			}
 			ju(CreateLogger(Module.aa<global::System.String>(751154277U)), Module.aa<global::System.String>(1387152586U));
-			kp(ka(_pxKIdVZfJW0g320aInUsswG7YPl));
+			kp(ka(archiveSession));
 		}
 		catch (global::System.Exception ex)
 		{

@@ -17,7 +17,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         {
             WriteLogMessage(Module.aa<string>(2782578569u));
             WriteToLog(this, Module.aa<string>(2782578569u));
-            RunShutdownHandler(GetShutdownHandler(_pxKIdVZfJW0g320aInUsswG7YPl));
+            RunShutdownHandler(GetShutdownHandler(archiveSession));
         }
 
         DebugFlags.VerboseLogging = FileExists(CombinePath(GetInstallationPath(), Module.w<string>(316394765u)));
@@ -54,7 +54,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             WriteToLog(this, Module.aa<string>(229807120u));
             return;
         }
-        DiagnosticsState timerService = GetDiagnosticsState(_pxKIdVZfJW0g320aInUsswG7YPl);
+        DiagnosticsState timerService = GetDiagnosticsState(archiveSession);
         healthCheckTask = timerService.RegisterRepeatedTask(
             TimeSpan.FromMinutes(5),
             SDKCommon.DefaultPluginDispatcherPriority,
@@ -220,7 +220,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
                 try
                 {
-                    ConfigBuilder serverCommandsConfigProvider = _pxKIdVZfJW0g320aInUsswG7YPl.CreateConfigBuilder();
+                    ConfigBuilder serverCommandsConfigProvider = archiveSession.CreateConfigBuilder();
                     if (Config.MulticastPort > 0)
                         serverCommandsConfigProvider.AddPortMapping(Config.MulticastPort, Module.y<string>(1546509240u));
                     if (Config.MulticastAltPort > 0)

@@ -21,16 +21,16 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
             }
             catch (Exception)
             {
-                AddProgramStartMessage(ProgramMessages.LICENSING_ENVIRONMENT_INIT_FAILED);
-                AddShellContextMessage(this, ShellContextMessages.LICENSING_ENVIRONMENT_INIT_FAILED);
+                Console.WriteLine(ProgramMessages.LICENSING_ENVIRONMENT_INIT_FAILED);
+                ErrorLogWriter.OnCriticalError(this, ShellContextMessages.LICENSING_ENVIRONMENT_INIT_FAILED);
                 ReportServerProblem(Gardalor.ServerProblems.LicensingEnvironmentInitFailed);
                 return false;
             }
 
             if (!IsLicenseTrial())
             {
-                AddProgramStartMessage(ProgramMessages.LICENSING_DAEMON_NOT_INSTALLED);
-                AddShellContextMessage(this, ShellContextMessages.LICENSING_DAEMON_NOT_INSTALLED);
+                Console.WriteLine(ProgramMessages.LICENSING_DAEMON_NOT_INSTALLED);
+                ErrorLogWriter.OnCriticalError(this, ShellContextMessages.LICENSING_DAEMON_NOT_INSTALLED);
                 ReportServerProblem(Gardalor.ServerProblems.LicensingDaemonNotInstalled);
                 return false;
             }
@@ -41,13 +41,13 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                 // A zero feature word means no Guardant key was found.
                 if (features == 0)
                 {
-                    AddProgramStartMessage(ProgramMessages.LICENSING_KEY_SEARCH_FAILED);
-                    AddShellContextMessage(this, ShellContextMessages.LICENSING_KEY_SEARCH_FAILED);
+                    Console.WriteLine(ProgramMessages.LICENSING_KEY_SEARCH_FAILED);
+                    ErrorLogWriter.OnCriticalError(this, ShellContextMessages.LICENSING_KEY_SEARCH_FAILED);
                     ReportServerProblem(Gardalor.ServerProblems.LicensingEnvironmentInitFailed);
                     return false;
                 }
 
-                _Ib6cG7vnM4xHxJgloxeecoHAquA.LogInfo("Found key. Features = " + features.ToString("X"));
+                logger.LogInfo("Found key. Features = " + features.ToString("X"));
                 // recordingChannel is filled by reference and later used for Guardant decryption.
                 // isRecordingEnabled stays true even if the transaction then fails.
                 bool connected = HardwareKeyHelper.Get(features, ref recordingChannel);
@@ -82,10 +82,10 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                     return false;
                 }
 
-                _Ib6cG7vnM4xHxJgloxeecoHAquA.LogInfo("Found key. Distributor id = " + header._distributorId + ", developer id = " + header._developerId);
+                logger.LogInfo("Found key. Distributor id = " + header._distributorId + ", developer id = " + header._developerId);
 
                 ulong fixedHaspId = BinaryHelper.GetHaspFixedId();
-                _Ib6cG7vnM4xHxJgloxeecoHAquA.LogInfo(string.Format("Key fixed id = {0}", fixedHaspId));
+                logger.LogInfo(string.Format("Key fixed id = {0}", fixedHaspId));
                 // The fixed key id must equal the distributor id in the header, or start is
                 // refused.
                 if (fixedHaspId != header._distributorId)
@@ -97,8 +97,8 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                 }
 
                 // The connection is kept in a field for the later Decrypt calls.
-                _9wPBNtPMJw5pxCkQlj2Nor3xeMN = BinaryHelper.GetHaspConnection();
-                if (_9wPBNtPMJw5pxCkQlj2Nor3xeMN == null)
+                haspDevice = BinaryHelper.GetHaspConnection();
+                if (haspDevice == null)
                 {
                     Console.WriteLine("Cant connect to key");
                     ClientNotifier.NotifyError(this, "Brirarel licensing daemon startup error (hasp)");
@@ -126,19 +126,19 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                 var GrdHasps = GetSupportedCameraIndexes();
                 LicenseParameters = CreateLicParams(GrdHasps);
 
-                AddShellContextMessage(this, GetLicenseLogString(LicenseParameters));
+                ErrorLogWriter.OnCriticalError(this, GetLicenseLogString(LicenseParameters));
 
                 if (!VerifyLicenseOptions())
                 {
-                    AddProgramStartMessage(ProgramMessages.INVALID_FEATURE_SWITCH_SET);
-                    AddShellContextMessage(this, ShellContextMessages.INVALID_FEATURE_SWITCH_SET);
+                    Console.WriteLine(ProgramMessages.INVALID_FEATURE_SWITCH_SET);
+                    ErrorLogWriter.OnCriticalError(this, ShellContextMessages.INVALID_FEATURE_SWITCH_SET);
                     ReportServerProblem(Gardalor.ServerProblems.InvalidSoftware);
                     return false;
                 }
                 if (!BrirarelEditionsIsEqual())
                 {
-                    AddProgramStartMessage(ProgramMessages.INVALID_SYSTEM_SOFTWARE);
-                    AddShellContextMessage(this, ShellContextMessages.INVALID_SYSTEM_SOFTWARE);
+                    Console.WriteLine(ProgramMessages.INVALID_SYSTEM_SOFTWARE);
+                    ErrorLogWriter.OnCriticalError(this, ShellContextMessages.INVALID_SYSTEM_SOFTWARE);
                     ReportServerProblem(Gardalor.ServerProblems.InvalidSoftwareEdition);
                     return false;
                 }
@@ -147,8 +147,8 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                 if (GetTimeLimit(LicenseParameters).HasValue)
                     if (GetTimeLimit(LicenseParameters).Value < DateTime.Now)
                     {
-                        AddProgramStartMessage(ConcatStrings(ProgramMessages.SERVER_KEY_VALIDITY_EXPIRED, GetTimeLimitText(LicenseParameters)));
-                        AddShellContextMessage(this, ConcatStrings(ShellContextMessages.SERVER_KEY_VALIDITY_EXPIRED, GetTimeLimitText(LicenseParameters)));
+                        Console.WriteLine(ConcatStrings(ProgramMessages.SERVER_KEY_VALIDITY_EXPIRED, GetTimeLimitText(LicenseParameters)));
+                        ErrorLogWriter.OnCriticalError(this, ConcatStrings(ShellContextMessages.SERVER_KEY_VALIDITY_EXPIRED, GetTimeLimitText(LicenseParameters)));
                         ReportServerProblem(Gardalor.ServerProblems.TimeByLicenseIsOut);
                         return false;
                     }
@@ -244,7 +244,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                     }
                     else
                     {
-                        BinaryHelper.Decrypt(_9wPBNtPMJw5pxCkQlj2Nor3xeMN, 2, r, K2C.ToFileTimeUtc());
+                        BinaryHelper.Decrypt(haspDevice, 2, r, K2C.ToFileTimeUtc());
                     }
                     _ntsUp3BY38lCcrdSysPWJJddEWp = r;
 
@@ -299,7 +299,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                     }
                     else
                     {
-                        BinaryHelper.Decrypt(_9wPBNtPMJw5pxCkQlj2Nor3xeMN, 4, challangeResponse, LDT.ToFileTimeUtc());
+                        BinaryHelper.Decrypt(haspDevice, 4, challangeResponse, LDT.ToFileTimeUtc());
                     }
                     InfoChannelRequestProcessor.K2CScb = challangeResponse;
                 }
@@ -342,8 +342,8 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
         {
             try
             {
-                var daemon = GetServiceManager(_pxKIdVZfJW0g320aInUsswG7YPl);
-                var serviceName = GetServiceName(GetServiceSettings(_pxKIdVZfJW0g320aInUsswG7YPl));
+                var daemon = GetServiceManager(archiveSession);
+                var serviceName = GetServiceName(GetServiceSettings(archiveSession));
 
                 // Polls up to EntrySize times at 500 ms intervals. If the service was not running
                 // on the first poll, it waits one extra interval after it comes up.
