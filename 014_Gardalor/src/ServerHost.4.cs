@@ -420,7 +420,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             // The entry returned with the cleared flag is dropped.
             while (flag)
             {
-                int item = ReadHardwareKeyData(dongleHandle, index++, ref flag);
+                int item = ReadHardwareKeyData(guardantHandle, index++, ref flag);
                 if (flag)
                 {
                     list.Add(item);

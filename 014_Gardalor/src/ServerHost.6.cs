@@ -148,7 +148,7 @@ public partial class ServerHost
                         wr.Write(vals[v]);
                     data2 = ((MemoryStream)wr.BaseStream).ToArray();
                 }
-                BinaryHelper.WriteKeyBlock(hardwareKey, 0, data2, time.ToFileTimeUtc());
+                BinaryHelper.WriteKeyBlock(haspDevice, 0, data2, time.ToFileTimeUtc());
                 using (var memoryStream2 = new MemoryStream(this.licenseDataBytes))
                 using (var writer2 = new BinaryWriter(memoryStream2))
                 {
@@ -245,11 +245,11 @@ public partial class ServerHost
             if (CheckHardwareKey())
             {
                 if (isRecordingEnabled)
-                    SetHardwareKeyFlag(dongleHandle, false);
+                    SetHardwareKeyFlag(guardantHandle, false);
             }
             else
             {
-                ReleaseObject(hardwareKey);
+                ReleaseObject(haspDevice);
             }
         }
         catch (Exception e)

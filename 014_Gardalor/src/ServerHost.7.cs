@@ -558,7 +558,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
     {
         get
         {
-            return dongleHandle;
+            return guardantHandle;
         }
     }
 
@@ -568,10 +568,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         {
             // Returns null while no key is held. Otherwise the key is resolved again on every read
             // and the result replaces the stored one.
-            if (hardwareKey == null)
+            if (haspDevice == null)
                 return null;
-            hardwareKey = ResolveHasp(hardwareKey);
-            return hardwareKey;
+            haspDevice = ResolveHasp(haspDevice);
+            return haspDevice;
         }
     }
 
