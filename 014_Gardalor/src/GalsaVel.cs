@@ -303,7 +303,7 @@ public partial class ServerHost
 		LicenseGuard.LicenseExpiryTimer = new Timer(new TimerCallback(this.OnLicenseExpiryCheck), null, num3, num3);
 		if (LicenseCheckHelper.ServerHasInterserverReservingLicenseError(this._commonConfigController.GetCommonConfig(), this.ChannelId, this.LicenseParameters.MaxReservedChannels))
 		{
-			DebugFlags.ReportProblem(ServerProblems.ReservedChannelLicenseError);
+			ServerProblemReporter.Report(ServerProblems.ReservedChannelLicenseError);
 		}
 		if (this.reservedChannelsManager.IsReservingAvailable(this.LicenseParameters.MaxReservedChannels))
 		{

@@ -124,6 +124,10 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         source.SetChannelStreamType(channelId, streamType);
     }
+    internal static void ReportServerProblem(ServerProblems problems)
+    {
+        ServerProblemReporter.Report(problems);
+    }
     internal static ServerRealTimeSystemEventsChannel CreateRealTimeSystemEventsChannel()
     {
         return new ServerRealTimeSystemEventsChannel();
@@ -329,6 +333,10 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     internal static StreamStatisticsUpdater CreateStatisticsUpdater(IChannelBindingSource bindingSource, Guid serverId, Func<CommonConfig> configProvider)
     {
         return new StreamStatisticsUpdater(bindingSource, serverId, configProvider);
+    }
+    internal static ServerProblems GetServerProblems()
+    {
+        return ServerProblemReporter.GetProblems();
     }
     internal static ServerSettings GetServerSettings(ISingleServerConfigReader reader)
     {

@@ -306,7 +306,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
         if (LicenseCheckHelper.ServerHasInterserverReservingLicenseError(Config, ChannelId, LicenseParameters.MaxReservedChannels))
         {
-            DebugFlags.ReportProblem(ServerProblems.IsBadSettingListMaxReservedChanngels);
+            ReportServerProblem(ServerProblems.IsBadSettingListMaxReservedChanngels);
         }
 
         if (channelRegistry2.IsReservationActive(LicenseParameters.MaxReservedChannels))

@@ -144,11 +144,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		ChannelServer.Register(owner);
 	}
 
-	internal static void ReportServerProblem(ServerProblems problems)
-	{
-		DebugFlags.ReportProblem(problems);
-	}
-
 	internal static ArchiveDatabaseSession GetServerContext()
 	{
 		return DebugFlags.GetContext();
@@ -309,11 +304,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static StreamStatisticsUpdater CreateStatisticsUpdater(Guid serverId, Func<CommonConfig> configProvider)
 	{
 		return new StreamStatisticsUpdater(serverId, configProvider);
-	}
-
-	internal static ServerProblems GetServerProblems()
-	{
-		return DebugFlags.GetServerProblems();
 	}
 
 	internal static ServerSettings ReadServerSettings(ISingleServerConfigReader reader)
