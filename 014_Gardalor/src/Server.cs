@@ -184,7 +184,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::ServerStateHolder serverStateHolder;
   global::RealTimeChannelManager RealTimeChannelRegistry;
   global::ConfigWatcher configWatcher;
-  readonly global::ConfigSnapshot configSnapshot;
+  readonly global::ConfigSnapshot statisticsTask;
   readonly global::Gardalor.DebugServerParams debugParams;
   global::ConfigSnapshot checkTimer;
 

@@ -198,18 +198,18 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	}
 
 	/// <summary>
-	/// Waits at most 60000 ms (one minute) for the monitor on stateSaveable and throws if it is not
+	/// Waits at most 60000 ms (one minute) for the monitor on serverStateSaveable and throws if it is not
 	/// acquired. On success the monitor stays held, so every successful call must be paired with
 	/// UnlockServerState on the same thread.
 	/// </summary>
 	public Gardalor.ClientServer.ServerStateSaveable TryLockServerState(Gardalor.ServerStateAccess access)
 	{
-		if (!TryEnterMonitor(stateSaveable, 60000))
+		if (!TryEnterMonitor(serverStateSaveable, 60000))
 		{
 			throw CreateGardalorException("Timeout");
 		}
 		serverStateAccess = access;
-		return stateSaveable;
+		return serverStateSaveable;
 	}
 
 	public void UnlockServerState()
@@ -223,7 +223,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 		// Monitor.Exit throws if the calling thread does not hold the lock, so this must run on
 		// the thread that called TryLockServerState.
-		ExitLock(stateSaveable);
+		ExitLock(serverStateSaveable);
 	}
 
 	/// <summary>
