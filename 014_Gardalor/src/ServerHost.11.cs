@@ -14,9 +14,6 @@ using Gardalor.RealTimeFrameProviding.Statistics;
 using Gardalor.ConfigProviding;
 
 public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwner, IChannelEvents, IChannelComponent {
-public	CommonConfig Config { get; }
-
-public ServerSettings ServerSettings { get; }
 
 private volatile Boolean isShutdownDone;
 public	Boolean IsReplicationServer {
@@ -33,7 +30,7 @@ public Guid ChannelId {
 	get { lock (configLocker) { return serverId; } }
 }
 
-private Object channelsLocker = new Object();
+private Object channelsLock2 = new Object();
 public Boolean IsReady {
 	get { return isReady; }
 }
@@ -79,17 +76,17 @@ private Object realTimeLocker = new Object();
 private Object analysersLocker = new Object();
 
 private Dictionary<Guid, RealTimeCameraChannel> rtChannels = new Dictionary<Guid, RealTimeCameraChannel>();
-private Dictionary<Guid, Analyser> analysers = new Dictionary<Guid, Analyser>();
-private Dictionary<Guid, Analyser> reservedAnalysers = new Dictionary<Guid, Analyser>();
-private Dictionary<Guid, Analyser> replicationAnalysers = new Dictionary<Guid, Analyser>();
+private Dictionary<Guid, Analyser> activeChannelStreams = new Dictionary<Guid, Analyser>();
+private Dictionary<Guid, Analyser> replicationChannelsById = new Dictionary<Guid, Analyser>();
+private Dictionary<Guid, Analyser> disabledChannelsById = new Dictionary<Guid, Analyser>();
 private Dictionary<Guid, RealTimeCameraChannel> proxyRTchannels = new Dictionary<Guid, RealTimeCameraChannel>();
 /// <summary>
 /// This returns a new list in the order regular, reserved, replication, and takes no lock itself.
 /// </summary>
 private List<Analyser> GetAllAnalysers() {
-	List<Analyser> result = new List<Analyser>(analysers.Values);
-	result.AddRange(reservedAnalysers.Values);
-	result.AddRange(replicationAnalysers.Values);
+	List<Analyser> result = new List<Analyser>(activeChannelStreams.Values);
+	result.AddRange(replicationChannelsById.Values);
+	result.AddRange(disabledChannelsById.Values);
 	return result;
 }
 private ServerRealTimeSystemEventsChannel _serverRealTimeSystemEventsChannel;
@@ -103,14 +100,6 @@ private ServerStateSaveable serverStateSaveable = new ServerStateSaveable();
 private int lastStateSaveTick = Environment.TickCount;
 
 private Boolean isFirstStart = true;
-
-public ServerHost() {
-	// The rights check runs before anything else, so a non-administrator process fails before
-	// debug parameters are read.
-	EnsureAdministrator();
-	DebugFlags.IsServerProcess = true;
-	debugServerParams = GetDebugServerParams(GetDebugParams());
-}
 
 private static void EnsureAdministrator() {
 	Boolean isAdministrator;
@@ -278,19 +267,6 @@ private void SaveConfigBackups() {
 	configBackupSaver.SaveBackupsInProgramDataAndInLogicDrives(ChannelId, ServerSettings);
 }
 
-static ServerHost() {
-	configLog = CreateLogger(Module.w<String>(2594540523u));
-	ConfigureLogging(Module.v<String>(2305224616u), Module.aa<String>(168688618u));
-	statisticsLog = CreateLogger(Module.aa<String>(2198920549u));
-	Random random = new Random(GetRandomSeed(DateTime.Now));
-	for (Int32 i = 0; i < 1000; i++) {
-		// Next(10000) returns 0..9999, so each offset lies in -5000..4999. The loop fills all 1000
-		// slots of both arrays.
-		randomOffsetsX[i] = random.Next(10000) - 5000;
-		randomOffsetsY[i] = random.Next(10000) - 5000;
-	}
-}
-
 private Int32 initCounter;
 
 private readonly Object statisticsLocker = new Object();
@@ -367,24 +343,26 @@ private readonly ResourceMonitor resourceMonitor = new ResourceMonitor();
 private readonly Object startLocker = new Object();
 private readonly Object stopLocker = new Object();
 private ArchiveReplicationConfig replicationConfig = CreateReplicationConfig();
-private Boolean isFirstCheck = true;
+private Boolean isFirstRun = true;
 private volatile Int32 lastLoadPercent = -1;
 private Object loadLocker = new Object();
 
 private ArchiveDatabaseSession archiveSession;
 private Boolean isArchiveStarted;
 private volatile Boolean isReplicationServer;
-private const Int32 MaxAttempts = 10;
+private const Int32 MaxRetryCount = 10;
+// Seconds in a minute of the timer periods, and the 60-byte stride of the licence state blocks.
+private const Int32 ArchiveIntervalMinutes = 60;
 private const Int32 RetryDelay = 5;
 private ArchiveChannelManager ArchiveDescriptor;
 private String statusText;
 private IncorrectConfigProblem incorrectConfigProblem;
 private ServerProblems serverProblems;
 private DateTime startTime;
-private RefreshableComponent refreshableComponent1;
-private RefreshableComponent refreshableComponent2;
-private RefreshableComponent refreshableComponent3;
-private RefreshableComponent refreshableComponent4;
+private RefreshableComponent workerLoop;
+private RefreshableComponent statsTask;
+private RefreshableComponent cleanupLoop;
+private RefreshableComponent healthCheckTask;
 private const Int32 EntrySize = 60;
 private Boolean isStarted;
 private FrameServer frameServer;
@@ -403,21 +381,21 @@ private Int32[] checkResults;
 private Boolean isLicenseKeyFound;
 private Boolean isLicenseKeyChecked;
 private ReservedChannelsManager ChannelRegistry;
-private DispatcherTimer dispatcherTimer;
+private DispatcherTimer maintenanceTimer;
 private ChannelMonitor pendingConfigSender;
 private volatile Boolean isStateChanged;
 private ServerStatusMonitor serverStatusMonitor;
 private StreamStatisticsUpdater streamStatisticsUpdater;
 private CommandLineArgs commandLineArgs;
 private ConnectionManager connectionManager;
-private AlarmReporter serverSettingsLog;
+private AlarmReporter alarmReporter;
 private EventDispatcher eventDispatcher;
 private ChannelEntry2 pendingArchiveSender;
 private ArchiveCleaner cleanupSender;
 private ShutdownTask shutdownTask;
 private ScheduledWork scheduledWork;
-private ChannelRegistry2 secondaryChannelRegistry;
-private ChannelArchiveContext channelArchiveContext;
+private ChannelRegistry2 channelRegistry2;
+private ChannelArchiveContext channelContext;
 private LicenseStore licenseStore;
 private RemoteServerManager remoteServerManager;
 private GatewayController gatewayController;
@@ -437,11 +415,11 @@ private static ServerHost ServerConfigHolder;
 private volatile Boolean IsStopping;
 private Boolean isConfigApplied;
 private EventHandler stateChanged;
-private ArchiveWriterFactory archiveWriterFactory;
+private ArchiveWriterFactory frameProviderFactory;
 private ConnectionSource connectionSource;
 private Int32 connectionCount;
 private ISingleServerConfigReader _singleServerConfigReader;
-private ChannelOptionsProvider channelOptionsProvider;
+private ChannelOptionsProvider channelOptions;
 private ISingleServerConfigWriter _singleServerConfigWriter;
 private String configText;
 private const Double LoadThreshold = 0.3;
@@ -450,14 +428,14 @@ private const Int32 IntervalMinutes = 5;
 private const Double WarningThreshold = 0.3;
 private static IMcLogger statisticsLog;
 private volatile Boolean isStatisticsEnabled;
-private RefreshableComponent refreshableComponent5;
+private RefreshableComponent watchdogTimer;
 private const Int32 StatisticsSize = 1000;
 private static Int32[] randomOffsetsX = new Int32[1000];
 private static Int32[] randomOffsetsY = new Int32[1000];
 private static Boolean randomOffsetsApplied = false;
 private static DateTime lastCheckTime;
 private static Byte[] sharedBuffer;
-private static RefreshableComponent staticRefresher1;
+private static RefreshableComponent secondaryTimer;
 private static RefreshableComponent staticRefresher2;
 private Byte[] ChannelTimeBuffer;
 }

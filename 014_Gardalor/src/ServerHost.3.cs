@@ -37,7 +37,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				}
 				else
 				{
-					LogInfo("Can't find ARM: ArchiveReplicationManager.Instance.MyReplicationChannels does not contains channelId");
+					WriteLogMessage("Can't find ARM: ArchiveReplicationManager.Instance.MyReplicationChannels does not contains channelId");
 				}
 			}
 			finally
@@ -53,10 +53,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 		// Both the config entry and the real-time channel must exist; otherwise the call is only
 		// logged and no stream is touched.
-		var channel = FindChannel(GetChannelsConfig(Config), channelId);
+		var channel = GetChannelById(GetChannelsConfig(Config), channelId);
 		if (channel == null || !rtChannels.ContainsKey(channelId))
 		{
-			LogInfo("Can't find ARM: commonConfig.GetChannel(channelId)==null || !rtChannels.ContainsKey(channelId)");
+			WriteLogMessage("Can't find ARM: commonConfig.GetChannel(channelId)==null || !rtChannels.ContainsKey(channelId)");
 			return;
 		}
 
@@ -139,11 +139,11 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			// the session is closed.
 			if (IsPushToCloudEnabled(channel))
 			{
-				UnregisterSession(channelRegistry, GetChannelGuid(channel));
+				UnregisterSession(channelRegistry, GetChannelId(channel));
 				return;
 			}
 
-			CloseSession(channelRegistry, GetChannelGuid(channel));
+			CloseSession(channelRegistry, GetChannelId(channel));
 		}
 	}
 
@@ -159,10 +159,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	/// </summary>
 	private void RefreshChannel(Guid guid, bool isReserved)
 	{
-		SecChannel secChannel = FindChannel(GetChannelsConfig(Config), guid);
+		SecChannel secChannel = GetChannelById(GetChannelsConfig(Config), guid);
 		if (secChannel == null || !rtChannels.ContainsKey(guid))
 		{
-			LogInfo("Can't find ARM: commonConfig.GetChannel(channelId)==null || !rtChannels.ContainsKey(channelId)");
+			WriteLogMessage("Can't find ARM: commonConfig.GetChannel(channelId)==null || !rtChannels.ContainsKey(channelId)");
 			return;
 		}
 
@@ -234,7 +234,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 		if (channelRegistry != null && IsPushToCloudEnabled(secChannel))
 		{
-			CloseSession(channelRegistry, GetChannelGuid(secChannel));
+			CloseSession(channelRegistry, GetChannelId(secChannel));
 		}
 	}
 
@@ -251,7 +251,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				if (!IsChannelDisabled(channelsDef))
 				{
 					InitOneChannel(channelsDef, false);
-					ApplyChannelStreams(GetChannelGuid(channelsDef), false);
+					ApplyChannelStreams(GetChannelId(channelsDef), false);
 				}
 				else
 				{
@@ -270,9 +270,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				try
 				{
 					EnterLock(lockObject, ref lockTaken);
-					if (activeChannelStreams.ContainsKey(GetChannelGuid(channelsDef)))
+					if (activeChannelStreams.ContainsKey(GetChannelId(channelsDef)))
 					{
-						activeChannelStreams.Remove(GetChannelGuid(channelsDef));
+						activeChannelStreams.Remove(GetChannelId(channelsDef));
 					}
 				}
 				finally
@@ -283,9 +283,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					}
 				}
 
-				if (rtChannels.ContainsKey(GetChannelGuid(channelsDef)))
+				if (rtChannels.ContainsKey(GetChannelId(channelsDef)))
 				{
-					rtChannels.Remove(GetChannelGuid(channelsDef));
+					rtChannels.Remove(GetChannelId(channelsDef));
 				}
 			}
 		}
@@ -333,7 +333,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					if (!IsChannelDisabled(channelsDef3))
 					{
 						InitOneChannel(channelsDef3, false);
-						ApplyChannelStreams(GetChannelGuid(channelsDef3), false);
+						ApplyChannelStreams(GetChannelId(channelsDef3), false);
 					}
 				}
 				catch (Exception ex3)
@@ -366,7 +366,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				if (!IsChannelDisabled(channelsDef2))
 				{
 					InitOneChannel(channelsDef2, false);
-					ApplyChannelStreams(GetChannelGuid(channelsDef2), false);
+					ApplyChannelStreams(GetChannelId(channelsDef2), false);
 				}
 			}
 			catch (Exception ex)
@@ -386,9 +386,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					InitOneChannel(channelsDef3, true);
 					// A changed reserved channel gets its streams started only when IsMyChannel is
 					// true. Otherwise it is only initialized.
-					if (IsMyChannel(GetChannelGuid(channelsDef3)))
+					if (IsMyChannel(GetChannelId(channelsDef3)))
 					{
-						ApplyChannelStreams(GetChannelGuid(channelsDef3), true);
+						ApplyChannelStreams(GetChannelId(channelsDef3), true);
 					}
 				}
 			}
@@ -406,7 +406,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				if (!IsChannelDisabled(channelsDef4))
 				{
 					InitOneChannel(channelsDef4, false);
-					ApplyChannelStreams(GetChannelGuid(channelsDef4), false);
+					ApplyChannelStreams(GetChannelId(channelsDef4), false);
 				}
 			}
 			catch (Exception ex3)
@@ -479,7 +479,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 							CopyBytes(SerializedState, i * 252, array, 24 + i * 312 + ArchiveIntervalMinutes, 252);
 						}
 
-						UpdateLicenseBlob(AppPaths2.LicenseStorage, array);
+						UpdateLicenseBlob(AppPaths.GetLicenseFilePath(), array);
 					}
 
 					SerializedState = null;
@@ -496,7 +496,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			isInitializedOnce = false;
 			if (DebugFlags.TraceEnabled)
 			{
-				LogDebug(this, Wmsg.Application_ShuttingDown);
+				ClientNotifier.Trace(this, Wmsg.Application_ShuttingDown);
 			}
 		}
 		catch (Exception exception)
@@ -513,6 +513,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			LogException(exception2, Wmsg.Server_Run_Exception5);
 		}
 	}
+
+	private EventHandler ConfigChanged;
 
 	/// <summary>
 	/// Lock-free add/remove: CompareExchange retries until no other thread has replaced
@@ -558,35 +560,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	{
 	}
 
-	/// <summary>
-	/// Resolves every dependency up front. It must run before Run and InitializeServices, which use
-	/// these fields.
-	/// </summary>
-	public void Construct(IServiceLocator serviceLocator)
-	{
-		frameProviderFactory = serviceLocator.Resolve<ArchiveWriterFactory>();
-		_LaObuNLcamzXus07GZV85jY3K3w = serviceLocator.Resolve<ArchiveService>();
-		_jvfxeJ7FGnsbNr8DFvQoNLiPQ2u = serviceLocator.Resolve<CleanupService>();
-		_isycO66E0QmVkQ1j7UVdJidDi1xA = serviceLocator.Resolve<ShutdownTask>();
-		_00BeYpBmZ28LPRk4fFHOOGE9xqq = serviceLocator.Resolve<ScheduledWork>();
-		frameSource = serviceLocator.Resolve<ChannelRegistry2>();
-		channelContext = serviceLocator.Resolve<ChannelArchiveContext>();
-		licenseConfigSource = serviceLocator.Resolve<ConnectionSource>();
-		_PJDau6uGHnA6xoFT3s6v9p3Qp5m = serviceLocator.Resolve<LicenseStore>();
-		_singleServerConfigReader = serviceLocator.Resolve<ISingleServerConfigReader>();
-		_singleServerConfigWriter = serviceLocator.Resolve<ISingleServerConfigWriter>();
-		_HXIaNvZqFzsAORyc3iJfSZa3doX = serviceLocator.Resolve<ServerStatusService>();
-		channelProviders = serviceLocator.ResolveAll<ChannelDefinition>();
-		_commonConfigReader = serviceLocator.Resolve<ICommonConfigReader>();
-		_authorizator = serviceLocator.Resolve<IAuthorizator>();
-		_channelsConfigReader = serviceLocator.Resolve<IChannelsConfigReader>();
-		_cxbfE9Jaba5ml0nh2Vm4U7HR96z = serviceLocator.Resolve<EventStore>();
-		_0yQW5wJXzo7MEKKcCDXApFimW4c = serviceLocator.Resolve<ConfigService>();
-		DebugFlags.Services = serviceLocator.Resolve<ServiceContract>();
-
-		WriteLogMessage(ServerMessages.Constructed);
-	}
-
 	public void Run(AlarmReporter appTerminator)
 	{
 		ArchiveInfoRequestRunner runner = new ArchiveInfoRequestRunner();
@@ -622,58 +595,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 	}
 
-	private void InitializeServices()
-	{
-		_4yALiW8BsDDnrVCHPpKaJ8sH6mk = new ServerStatusMonitor(_singleServerConfigReader, _HXIaNvZqFzsAORyc3iJfSZa3doX);
-		_pxKIdVZfJW0g320aInUsswG7YPl = GetServerContext();
-		_serverRealTimeSystemEventsChannel = CreateServerRealTimeSystemEventsChannel();
-		logger = GetMcLogger();
-		instance = this;
-		Thread thread = CreateThread(new ThreadStart(RunMaintenanceLoop), GetThreadStackSize());
-		SetThreadBackground(thread, true);
-		SetThreadName(thread, Wmsg.HalThread);
-		StartThread(thread);
-		commandLineArgs = CreateCommandLineArgs() ?? NewCommandLineArgs();
-		if (!IsPerformanceCountersDisabled(debugServerParams))
-		{
-			ResetLifecycle();
-		}
-
-		// SystemStarted stays false while the server starts under syncRoot, and is set to true
-		// only after StartServer returns.
-		IpDevicesCommon.SystemStarted = false;
-		ContextScope scope = GetContextScope(GetServerContext());
-		timerDispatcher = GetScopeHandle(scope);
-		DisposeScopeHandle(timerDispatcher);
-		ServerBootstrap.Initialize();
-		LoadServerConfig(_PJDau6uGHnA6xoFT3s6v9p3Qp5m);
-		object syncRoot = _oV479Du8TorPM6hYoe1pgHlDaiF;
-		bool lockTaken = false;
-		try
-		{
-			EnterLock(syncRoot, ref lockTaken);
-			StartServer();
-		}
-		finally
-		{
-			if (lockTaken)
-			{
-				ExitLock(syncRoot);
-			}
-		}
-
-		IpDevicesCommon.SystemStarted = true;
-		if (!IsPerformanceCountersDisabled(debugServerParams))
-		{
-			CompleteLifecycle();
-		}
-
-		SetAllChannelsEnabled(_SP85YR79ZyR4esHdyyajChekSYe);
-		NotifyEventSystem(ChannelId);
-		CoreEvent coreEvent = CreateCoreEvent(CreateServerStartedEvent(), GetEventInitiator(SystemInitiatorTypes.Server), EventCategories.System);
-		DistributeCoreEvent(coreEvent);
-	}
-
 	private void LogEnvironmentInfo()
 	{
 		IMcLogger mcLogger = CreateLogger(Wmsg.Server_Run);
@@ -681,14 +602,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		bool passportExists = FileExists(passportPath);
 		string signaturePath = CombinePath(AppPaths2.ConfigDirectory, "CheckPassportSignaturelInConfigFile");
 		bool signatureExists = FileExists(signaturePath);
-		WriteLog(mcLogger, ConcatThreeStrings(Wmsg.Optional_options, FormatTextTwo("CheckContaintPassportInConfigFile: {0} {1}", passportPath, (object)passportExists), FormatTextTwo("CheckPassportSignaturelInConfigFile: {0} {1}", signaturePath, (object)signatureExists)));
+		LogInfoMessage(mcLogger, ConcatThreeStrings(Wmsg.Optional_options, FormatTextTwo("CheckContaintPassportInConfigFile: {0} {1}", passportPath, (object)passportExists), FormatTextTwo("CheckPassportSignaturelInConfigFile: {0} {1}", signaturePath, (object)signatureExists)));
 		string driverPath = CombinePath(GetAppVersion(), Wmsg.CheckCameraDriverExists);
 		bool driverExists = FileExists(driverPath);
 		string storeRulesPath = CombinePath(GetAppVersion(), "CheckPassportSignaturelInConfigFile");
 		bool storeRulesExists = FileExists(storeRulesPath);
 		string demoModePath = CombinePathThree("S", "DemoMode", "Startup");
 		bool demoModeExists = FileExists(demoModePath);
-		WriteLog(mcLogger, ConcatFourStrings("debug_options", FormatTextTwo("CheckCameraDriverExists: {0} {1}", driverPath, (object)driverExists), FormatTextTwo("CheckStoreRulesEnabled: {0} {1}", storeRulesPath, (object)storeRulesExists), FormatTextTwo("DemoMode: {0} {1}", demoModePath, (object)demoModeExists)));
+		LogInfoMessage(mcLogger, ConcatFourStrings("debug_options", FormatTextTwo("CheckCameraDriverExists: {0} {1}", driverPath, (object)driverExists), FormatTextTwo("CheckStoreRulesEnabled: {0} {1}", storeRulesPath, (object)storeRulesExists), FormatTextTwo("DemoMode: {0} {1}", demoModePath, (object)demoModeExists)));
 	}
 
 	private void LoadServerConfig(LicenseStore licenseStore)
@@ -696,10 +617,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		LogEnvironmentInfo();
 		// A command-line port other than -1 overrides the stored one. A resulting 0 falls back to
 		// 8080.
-		configuredPort = GetCommandLineServerPort(commandLineArgs) != -1 ? GetCommandLineServerPort(commandLineArgs) : ReadServerPort(_singleServerConfigReader);
-		if (configuredPort == 0)
+		port = GetCommandLineServerPort(commandLineArgs) != -1 ? GetCommandLineServerPort(commandLineArgs) : ReadServerPort(_singleServerConfigReader);
+		if (port == 0)
 		{
-			configuredPort = 8080;
+			port = 8080;
 		}
 
 		serverId = ReadServerId(_singleServerConfigReader);
@@ -708,10 +629,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		if (serverId == Guid.Empty)
 		{
 			serverId = GenerateServerId(_singleServerConfigWriter);
-			WriteLog(errorLogger, FormatText("Server GUID generated at first start: {0}", (object)serverId));
+			LogInfoMessage(logger, FormatText("Server GUID generated at first start: {0}", (object)serverId));
 		}
 
-		channelOptions = GetChannelLicense(licenseStore, configuredPort);
+		channelOptions = GetChannelLicense(licenseStore, port);
 		// The reserve manager is created before the change subscriptions, because the
 		// OnChannelAdded and OnChannelReleased handlers use it.
 		channelRegistry2 = new ReservedChannelsManager(this);
@@ -726,20 +647,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		_cmnConf = commonConfig == null ? null : CloneCommonConfig(commonConfig);
 		if (_cmnConf != null)
 		{
-			WriteLog(errorLogger, ConcatStrings("    ", FormatTextTwo("{0}, {1}", (object)GetRevisionId(_cmnConf), (object)GetSecChannelsCount(GetChannelsConfig(_cmnConf)))));
+			LogInfoMessage(logger, ConcatStrings("    ", FormatTextTwo("{0}, {1}", (object)GetRevisionId(_cmnConf), (object)GetSecChannelsCount(GetChannelsConfig(_cmnConf)))));
 			ApplyCommonConfig();
 			return;
 		}
 
-		WriteLog(errorLogger, "commonConfigNotNull==null");
-	}
-
-	private void OnSingleServerConfigChanged(SingleServerConfig singleServerConfig)
-	{
-		// isApplyingConfig is not reset if SetNewCommonConfig throws.
-		isApplyingConfig = true;
-		SetNewCommonConfig(singleServerConfig.Config);
-		isApplyingConfig = false;
+		LogInfoMessage(logger, "commonConfigNotNull==null");
 	}
 
 	private void UpdateAvailability(AvailabilityStatus status)

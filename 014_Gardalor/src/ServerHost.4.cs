@@ -15,9 +15,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
     {
         if (isFirstRun)
         {
-            LogInfo(Module.aa<string>(2782578569u));
-            LogForServer(this, Module.aa<string>(2782578569u));
-            RunShutdownHandler(GetShutdownHandler(_pxKIdVZfJW0g320aInUsswG7YPl));
+            WriteLogMessage(Module.aa<string>(2782578569u));
+            WriteToLog(this, Module.aa<string>(2782578569u));
+            RunShutdownHandler(GetShutdownHandler(archiveSession));
         }
 
         DebugFlags.VerboseLogging = FileExists(CombinePath(GetInstallationPath(), Module.w<string>(316394765u)));
@@ -39,8 +39,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             serverSettings = GenerateServerSettings(_singleServerConfigWriter);
         }
 
-        LogInfo(Module.w<string>(2836971878u));
-        LogForServer(this, Module.y<string>(4034725083u));
+        WriteLogMessage(Module.w<string>(2836971878u));
+        WriteToLog(this, Module.y<string>(4034725083u));
 
         StartNetSecurity();
         StartForbidDisconnectUserThread();
@@ -50,19 +50,19 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         if (initCounter > MaxRetryCount)
         {
             ServerState = ServerStates.Stopped;
-            LogInfo(Module.z<string>(1973478065u));
-            LogForServer(this, Module.aa<string>(229807120u));
+            WriteLogMessage(Module.z<string>(1973478065u));
+            WriteToLog(this, Module.aa<string>(229807120u));
             return;
         }
-        DiagnosticsState timerService = GetDiagnosticsState(_pxKIdVZfJW0g320aInUsswG7YPl);
+        DiagnosticsState timerService = GetDiagnosticsState(archiveSession);
         healthCheckTask = timerService.RegisterRepeatedTask(
             TimeSpan.FromMinutes(5),
             SDKCommon.DefaultPluginDispatcherPriority,
             OnConfigChanged,
-            timerDispatcher);
+            ownerContext);
         healthCheckTask.Start();
-        hasLicenseFile = File.Exists(Path.Combine(AppPaths.GetDataDirectory(), Module.w<string>(3865175131u)));
-        hasSecondaryLicenseFile = File.Exists(Path.Combine(AppPaths.GetDataDirectory(), Module.w<string>(747648474u)));
+        hasLicenseFile = File.Exists(Path.Combine(AppPathProvider.GetDataPath(), Module.w<string>(3865175131u)));
+        hasSecondaryLicenseFile = File.Exists(Path.Combine(AppPathProvider.GetDataPath(), Module.w<string>(747648474u)));
 
         // Frame statistics are gathered only when statistics are enabled or the licence file
         // exists. The task fires every second, averaging over 5 s and 30 s windows.
@@ -88,7 +88,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 TimeSpan.FromSeconds(1),
                 SDKCommon.DefaultPluginDispatcherPriority,
                 avgShrinkedFramesSpeedTimerCallback.OnTimer,
-                timerDispatcher);
+                ownerContext);
         }
         // Common config is required from here on. Its absence is fatal and is thrown instead of
         // setting Error.
@@ -135,7 +135,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             // Counted cameras are own channels plus all reserved channels plus the stored offset.
             // Reserved channels must already be filled and unlicensed channels disabled above, or
             // the count is off.
-            cameraUsageCounts[LicenseParameters.MaxCameras] = myChannelsDefs.Count + channelRegistry2.MyAllReservedChannelsDefs.Count() + driveFreeSpaceHistory[LicenseParameters.MaxCameras];
+            randomOffsetsB[LicenseParameters.MaxCameras] = myChannelsDefs.Count + channelRegistry2.MyAllReservedChannelsDefs.Count() + randomOffsetsA[LicenseParameters.MaxCameras];
         }
 
         if (isFirstRun)
@@ -183,7 +183,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 {
                     try
                     {
-                        ArchiveReplicationConfig repConfig = ArchiveReplicationConfig.Deserialize(AppPaths2.ReplicationConfigPath);
+                        ArchiveReplicationConfig repConfig = ArchiveReplicationConfig.Deserialize(AppPaths.GetArchiveReplicationConfigFilePath());
                         if (repConfig != null && repConfig.ArchiveId == archiveManager.Descriptor.ArchiveId)
                         {
                             archiveReplicationConfig = repConfig;
@@ -220,7 +220,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
                 try
                 {
-                    ConfigBuilder serverCommandsConfigProvider = _pxKIdVZfJW0g320aInUsswG7YPl.CreateConfigBuilder();
+                    ConfigBuilder serverCommandsConfigProvider = archiveSession.CreateConfigBuilder();
                     if (Config.MulticastPort > 0)
                         serverCommandsConfigProvider.AddPortMapping(Config.MulticastPort, Module.y<string>(1546509240u));
                     if (Config.MulticastAltPort > 0)
@@ -264,7 +264,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         // Test mode divides the period by 100 so timers fire quickly. 20000 ms becomes 200 ms.
         if (DebugFlags.TestMode)
             miliseconds /= 100;
-        ServerTimers.SyncTimer = new Timer(ServerTimers.OnSyncTimer, null, miliseconds, miliseconds);
+        LicenseGuard.LicenseCheckTimer = new Timer(LicenseGuard.OnLicenseCheck, null, miliseconds, miliseconds);
         DebugFlags.GatewayEnabled = !ServerSettings.GatewaySettings.ForbidGateway;
         DebugFlags.ProxyEnabled = !ServerSettings.GatewaySettings.ForbidProxy;
         // The previous refresh task is cancelled first so repeated initialisation never leaves two
@@ -278,7 +278,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             TimeSpan.FromMinutes(13).Add(TimeSpan.FromSeconds(6)),
             SDKCommon.DefaultPluginDispatcherPriority,
             OnRestartTimer,
-            instance.timerDispatcher);
+            Instance.ownerContext);
 
         workerThread = new Thread(WorkerLoop)
         {
@@ -301,12 +301,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         if (DebugFlags.TestMode)
             miliseconds2 = miliseconds2 / 10000;
 
-        ServerTimers.HealthCheckTimer = new Timer(OnHealthCheckTimer, null, miliseconds1, miliseconds1);
-        ServerTimers.LicenseExpiryTimer = new Timer(OnLicenseExpiryTimer, null, miliseconds2, miliseconds2);
+        LicenseGuard.LicenseWatchTimer = new Timer(OnHealthCheckTimer, null, miliseconds1, miliseconds1);
+        LicenseGuard.LicenseExpiryTimer = new Timer(OnLicenseExpiryTimer, null, miliseconds2, miliseconds2);
 
         if (LicenseCheckHelper.ServerHasInterserverReservingLicenseError(Config, ChannelId, LicenseParameters.MaxReservedChannels))
         {
-            DebugFlags.ReportProblem(ServerProblems.IsBadSettingListMaxReservedChanngels);
+            ReportServerProblem(ServerProblems.IsBadSettingListMaxReservedChanngels);
         }
 
         if (channelRegistry2.IsReservationActive(LicenseParameters.MaxReservedChannels))
@@ -319,7 +319,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         int miliseconds3 = (40 + rand.Next(MaxRetryCount)) * ArchiveIntervalMinutes * 1000;
         if (DebugFlags.TestMode)
             miliseconds3 /= 100;
-        ServerTimers.MaintenanceTimer = new Timer(ServerTimers.OnMaintenanceTimer, null, miliseconds3, miliseconds3);
+        LicenseGuard.LicenseRetryTimer = new Timer(LicenseGuard.OnLicenseRecheck, null, miliseconds3, miliseconds3);
 
         // Cleared last, so every first-run branch above sees true for the whole pass.
         if (isFirstRun)
@@ -332,39 +332,13 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
     {
         if (HasIncorrectLicense(channelOptions, LicenseParameters))
         {
-            LogInfo(Module.w<string>(3448157181u));
+            WriteLogMessage(Module.w<string>(3448157181u));
 
-            LogForServer(this, Module.z<string>(1880015998u));
+            WriteToLog(this, Module.z<string>(1880015998u));
             ReportServerProblem(ServerProblems.IsUsingMoreLicensedCamerasThenAvaliable);
             return false;
         }
         return true;
-    }
-
-    private List<SecChannel> GetChannelsToDisable(LicParams licParams, CommonConfig config)
-    {
-        List<SecChannel> channelsDefsToRemove = new List<SecChannel>();
-        // Количество каналов для отключения, чтобы обеспечить работоспособность системы
-        var exceedingChannels = GetExcessChannels(licParams, config, serverId);
-        // No excess means no removal and no log entry.
-        if (exceedingChannels.Count == 0)
-        {
-            return new List<SecChannel>();
-        }
-
-        string nm = Module.v<string>(1006572283u);
-        foreach (var camId in exceedingChannels.Keys)
-        {
-            // The found channel may be null. ToStringIfNotNull copes with that for the log, but
-            // the null is still added to the list.
-            var desc = FindChannel(GetSecChannels(config), camId);
-            nm = ConcatStrings(nm, FormatTextThree(Module.w<string>(231879830u), ToStringIfNotNull(desc), camId, exceedingChannels[camId]));
-            channelsDefsToRemove.Add(desc);
-        }
-
-        LogForServer(this, nm);
-
-        return channelsDefsToRemove;
     }
 
     private void DisableUnlicensedChannels()
@@ -401,32 +375,13 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         return AreStringsEqual(Module.w<string>(3382323385u), fileHash);
     }
 
-    private void StartLicenseMonitor()
-    {
-        // The monitor is created only when RTSP is enabled and none exists yet, so repeated calls
-        // do not replace it.
-        if (!IsRtspEnabled(GetRtspServerSettings(ServerSettings)))
-            return;
-
-        if (licenseMonitor != null)
-            return;
-        var rtspPort = GetRtspPort(GetRtspServerSettings(ServerSettings));
-        var mjpegEnabled = IsMjpegEnabled(GetRtspServerSettings(ServerSettings));
-        string nm = FormatTextTwo(Module.y<string>(1502307465u), mjpegEnabled, rtspPort);
-        LogInfo(nm);
-        LogForServer(this, nm);
-        IsPortMapped(GetPortMappingService(_pxKIdVZfJW0g320aInUsswG7YPl), rtspPort, Module.aa<string>(935702144u));
-        licenseMonitor = CreateChannelMonitor(licenseConfigSource, frameProviderFactory, _authorizator, _channelsConfigReader, mjpegEnabled, rtspPort, 30000);
-        StopChannelMonitor(licenseMonitor);
-    }
-
     public void OnHealthCheckTimer(object state)
     {
-        if (ServerTimers.IsSyncEnabled)
+        if (LicenseGuard.LicenseViolated)
         {
             if (DebugFlags.VerboseLogging)
             {
-                LogForServer(this, Module.w<string>(3216627550u));
+                WriteToLog(this, Module.w<string>(3216627550u));
             }
             StartSyncLoop();
         }
@@ -446,8 +401,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
             if (GetTimeLimit(LicenseParameters).Value < DateTime.Now)
             {
-                LogInfo(AppendText(Module.w<string>(2785373841u), GetTimeLimitText(LicenseParameters)));
-                LogForServer(this, AppendText(Module.z<string>(157775694u), GetTimeLimitText(LicenseParameters)));
+                WriteLogMessage(AppendText(Module.w<string>(2785373841u), GetTimeLimitText(LicenseParameters)));
+                WriteToLog(this, AppendText(Module.z<string>(157775694u), GetTimeLimitText(LicenseParameters)));
                 ReportServerProblem(ServerProblems.IsLicenseOverAvaliableTimeError);
                 SendServerCommand(alarmReporter, 12, AppendText(Module.y<string>(3729524145u), GetTimeLimitText(LicenseParameters)));
             }
@@ -465,7 +420,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             // The entry returned with the cleared flag is dropped.
             while (flag)
             {
-                int item = ReadHardwareKeyData(dongleHandle, index++, ref flag);
+                int item = ReadHardwareKeyData(guardantHandle, index++, ref flag);
                 if (flag)
                 {
                     list.Add(item);

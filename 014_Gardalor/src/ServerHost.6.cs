@@ -104,7 +104,7 @@ public partial class ServerHost
                     }
                 }
                 var time = DateTime.Now.ToUniversalTime();
-                var rnd = new Random(DebugFlags.GetTimeHash(DateTime.Now));
+                var rnd = new Random(LogSettings.GetTimeSeed(DateTime.Now));
                 var pers = time.Hour;
                 var perm = time.Minute;
                 if (perm == pers)
@@ -136,7 +136,7 @@ public partial class ServerHost
                 vals[pers] = t;
                 vals[perm] = permT;
                 vals[persp] = persT;
-                var xor = DebugFlags.GetTimeHash(time);
+                var xor = LogSettings.GetTimeSeed(time);
                 for (int v = 0; v < vals.Length; v++)
                 {
                     vals[v] = vals[v] ^ xor;
@@ -148,7 +148,7 @@ public partial class ServerHost
                         wr.Write(vals[v]);
                     data2 = ((MemoryStream)wr.BaseStream).ToArray();
                 }
-                BinaryHelper.WriteKeyBlock(hardwareKey, 0, data2, time.ToFileTimeUtc());
+                BinaryHelper.WriteKeyBlock(haspDevice, 0, data2, time.ToFileTimeUtc());
                 using (var memoryStream2 = new MemoryStream(this.licenseDataBytes))
                 using (var writer2 = new BinaryWriter(memoryStream2))
                 {
@@ -158,7 +158,7 @@ public partial class ServerHost
                 }
             }
         }
-        StringUtilities.WriteLicenseFile(AppPaths2.LicenseFile, newLicenseData);
+        StringUtilities.WriteLicenseFile(AppPaths.GetLicenseFilePath(), newLicenseData);
     }
 
 
@@ -166,165 +166,6 @@ public partial class ServerHost
     public bool Authenticate()
     {
         return true;
-    }
-
-    /// <summary>
-    /// Отпускание всех ресурсов Analyser.
-    /// </summary>
-    public void Release()
-    {
-        LogInfoSource(Localization.Server_ReleaseText);
-        var evnt = CreateCoreEvent(CreateServerStoppingEvent(), GetEventInitiator(SystemInitiatorTypes.System), Gardalor.RealTimeFrameProviding.EventCategories.SystemConfigurationChanged);
-        this.DistributeCoreEvent(evnt);
-
-        LogInfoSource(Localization.Server_Release_SafelyShuttingDown);
-
-        var storageArchiveSender = this._archiveInfoToStorageSender;
-        if (null != storageArchiveSender)
-            StopArchiveSender(storageArchiveSender);
-
-        FinishShutdownTask(shutdownTask);
-
-        if (licenseMonitor != null)
-        {
-            DisposeMonitor(licenseMonitor);
-            licenseMonitor = null;
-        }
-
-        IsStopping = true;
-        IsReleased = true;
-
-        lock (activeChannelStreams)
-        {
-            foreach (var chan in activeChannelStreams.Values)
-                ReleaseChannelSet(chan);
-        }
-
-        lock (activeChannelStreams)
-        {
-            foreach (var chan in replicationChannelsById.Values)
-                ReleaseChannelSet(chan);
-        }
-
-        if (workerThread != null && IsThreadAlive(workerThread))
-            isStopRequested = true;
-
-        // release all services
-        stopRequested = true;
-
-        if (maintenanceTimer != null)
-            StopDispatcherTimer(maintenanceTimer);
-        if (workerLoop != null)
-            FinishWorkerLoop(workerLoop);
-        if (maintenanceTimer != null)
-            StopDispatcherTimer(maintenanceTimer);
-
-        CloseEventsSection();
-        StopPrimaryTimer();
-
-        if (healthCheckTask != null)
-            FinishWorkerLoop(healthCheckTask);
-        if (statsTask != null)
-            FinishWorkerLoop(statsTask);
-        if (cleanupLoop != null)
-            FinishWorkerLoop(cleanupLoop);
-        if (frameServer != null)
-            FinishServerSession(frameServer);
-
-        if (externalResource != null)
-            DisposeResource(externalResource);
-
-        if (workerThread != null && IsThreadAlive(workerThread))
-            isStopRequested = true;
-
-        if (archiveManager != null)
-            FinishPollingWorker(archiveManager);
-
-        LogInfoSource("Safely releasing dispatchers");
-
-        if (timerDispatcher != null)
-            FinishScopeHandle(timerDispatcher);
-
-        if (!isInitialized)
-            ResetInitCounter();
-
-        LogInfoSource(Localization.Server_Release_SafelyReleaseRTChannels);
-
-        StopEventProcessorThreads();
-
-        lock (rtChannelsLock)
-        {
-            // release all channels
-            foreach (var channel in this.rtChannels.Values)
-            {
-                StopChannelEventProcessing(channel);
-                FullyStopChannelFrames(channel);
-                DisposeCameraChannel(channel);
-            }
-
-            this.rtChannels.Clear();
-        }
-
-        LogInfoSource("Safely releasing archive");
-
-        if (archiveManager != null)
-        {
-            IsPollingWorkerActive(archiveManager, 120000);
-            archiveManager = null;
-        }
-
-        // wait for analyser thread
-        var endTime = GetTickCount() + 15000;
-        lock (activeChannelStreams)
-        {
-            foreach (var analyser in GetAllAnalysers())
-            {
-                var waitTime = endTime - GetTickCount();
-                if (waitTime > 0)
-                    HasChannelSetItem(analyser, waitTime);
-            }
-        }
-
-        lock (channelsLock2)
-            this.myChannelsDefs.Clear();
-
-        this._myReplicationChannelsDefs.Clear();
-
-        SaveLicenseData(SerializeLicense(licenseState));
-
-        LogInfoSource(Localization.Server_Release_SafellyReleaseSamplers);
-
-        try
-        {
-            if (CheckHardwareKey())
-            {
-                if (isRecordingEnabled)
-                    SetHardwareKeyFlag(dongleHandle, true);
-            }
-            else
-            {
-                ReleaseObject(hardwareKey);
-            }
-        }
-        catch (Exception e)
-        {
-            LogException(e, Localization.Server_Release_Failed_To_Stop_Collecting);
-        }
-
-        lock (activeChannelStreams)
-        {
-            activeChannelStreams.Clear();
-            replicationChannelsById.Clear();
-        }
-
-        RunScheduledWork(scheduledWork);
-
-        DisposeResource(cleanupSender);
-
-        var subscription = frameSubscription;
-        if (subscription == null)
-            return;
-        DisposeResource(subscription);
     }
 
     /// <summary>
@@ -404,11 +245,11 @@ public partial class ServerHost
             if (CheckHardwareKey())
             {
                 if (isRecordingEnabled)
-                    SetHardwareKeyFlag(dongleHandle, false);
+                    SetHardwareKeyFlag(guardantHandle, false);
             }
             else
             {
-                ReleaseObject(hardwareKey);
+                ReleaseObject(haspDevice);
             }
         }
         catch (Exception e)
@@ -430,7 +271,7 @@ public partial class ServerHost
             var i = 0;
             foreach (var oldChannelDef in oneChannelsDefsOld)
             {
-                if (GetChanID(newChannelDef) == GetChanID(oldChannelDef))
+                if (GetChannelId(newChannelDef) == GetChannelId(oldChannelDef))
                 {
                     isChangedOrAdded = true;
                     bChangedOrAdded[i] = true;
@@ -439,10 +280,10 @@ public partial class ServerHost
                     {
                         lock (analysersLocker)
                         {
-                            var channelGuid = GetChanID(newChannelDef);
+                            var channelGuid = GetChannelId(newChannelDef);
                             oneChangeChannels.Add(newChannelDef);
-                            if (!changedAndRemovedChannels.Contains(GetChanID(newChannelDef)))
-                                changedAndRemovedChannels.Add(GetChanID(newChannelDef));
+                            if (!changedAndRemovedChannels.Contains(GetChannelId(newChannelDef)))
+                                changedAndRemovedChannels.Add(GetChannelId(newChannelDef));
 
                             if (!IsChannelDisabled(oldChannelDef) && oneAnalysers.TryGetValue(channelGuid, out var psa))
                             {
@@ -450,12 +291,12 @@ public partial class ServerHost
                                 removedChannels.Add(channelGuid);
                             }
                         }
-                        if (rtChannelsOrNull != null && !IsChannelDisabled(oldChannelDef) && rtChannelsOrNull.TryGetValue(GetChanID(oldChannelDef), out var channel))
+                        if (rtChannelsOrNull != null && !IsChannelDisabled(oldChannelDef) && rtChannelsOrNull.TryGetValue(GetChannelId(oldChannelDef), out var channel))
                         {
                             StopChannelEventProcessing(channel);
                             FullyStopChannelFrames(channel);
                             DisposeCameraChannel(channel);
-                            rtChannelsOrNull.Remove(GetChanID(newChannelDef));
+                            rtChannelsOrNull.Remove(GetChannelId(newChannelDef));
                         }
                     }
 
@@ -488,7 +329,7 @@ public partial class ServerHost
                 var oldChannelDef = oneChannelsDefsOld[index];
                 lock (analysersLocker)
                 {
-                    var channelGuid = GetChanID(oldChannelDef);
+                    var channelGuid = GetChannelId(oldChannelDef);
                     if (!changedAndRemovedChannels.Contains(channelGuid))
                         changedAndRemovedChannels.Add(channelGuid);
 
@@ -498,12 +339,12 @@ public partial class ServerHost
                         removedChannels.Add(channelGuid);
                     }
                 }
-                if (rtChannelsOrNull != null && !IsChannelDisabled(oldChannelDef) && rtChannelsOrNull.TryGetValue(GetChanID(oldChannelDef), out var channel))
+                if (rtChannelsOrNull != null && !IsChannelDisabled(oldChannelDef) && rtChannelsOrNull.TryGetValue(GetChannelId(oldChannelDef), out var channel))
                 {
                     StopChannelEventProcessing(channel);
                     FullyStopChannelFrames(channel);
                     DisposeCameraChannel(channel);
-                    rtChannelsOrNull.Remove(GetChanID(oldChannelDef));
+                    rtChannelsOrNull.Remove(GetChannelId(oldChannelDef));
                 }
             }
         }
@@ -526,65 +367,6 @@ public partial class ServerHost
             {
                 return this._cmnConf;
             }
-        }
-    }
-
-    public ServerSettings ServerSettings
-    {
-        get
-        {
-            lock (channelsLock)
-            {
-                return this.serverSettings;
-            }
-        }
-    }
-
-    /// <summary>
-    /// Перезагружается конфигурация сервера.
-    /// </summary>
-    /// <param name="settings">Конфигурация сервера.</param>
-    public void SetNewServerSettings(ServerSettings settings)
-    {
-        if (!TryLockUpdateConfig())
-        {
-            LogDebugMessage(staticLogger, "TryLockUpdateConfig failed");
-            return;
-        }
-        try
-        {
-            lock (channelsLock)
-            {
-                this.serverSettings = settings;
-                try
-                {
-                    if (this.serverSettings != null &&
-                        GetServerRunNotAsSystem(this.serverSettings) != !IsSystemIdentity(GetCurrentIdentity()))
-                    {
-                        SetServerRunNotAsSystem(this.serverSettings, !IsSystemIdentity(GetCurrentIdentity()));
-                    }
-
-                }
-                catch (Exception ex)
-                {
-                    LogException(ex, "");
-                }
-
-                LogDebugMessage(staticLogger, "Saving new server settings");
-                SetVersionId(this.serverSettings, Guid.NewGuid());
-                SaveXml(this._singleServerConfigWriter, this.serverSettings);
-
-                ResetInitCounter();
-
-                LogDebugMessage(staticLogger, "SaveXml done");
-            }
-
-            LogDebugMessage(staticLogger, "TryLockUpdate done");
-            SendServerCommand(alarmReporter, 12, "NewServerSettingsSaved");
-        }
-        finally
-        {
-            UnlockUpdateConfig();
         }
     }
 

@@ -1,4 +1,5 @@
 using Gardalor;
+using CommonTools.DataQueue;
 using Gardalor.ClientServer;
 using Gardalor.Common;
 using Gardalor.Config;
@@ -41,14 +42,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	{
 		get
 		{
-			return driveFreeSpaceHistory;
+			return randomOffsetsA;
 		}
 	}
 	public Int32[] DisabledChannelIndexes
 	{
 		get
 		{
-			return cameraUsageCounts;
+			return randomOffsetsB;
 		}
 	}
 	public void GetApplicationNames(out String applicationName, out String instanceName)
@@ -202,7 +203,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			str += Environment.NewLine;
 			foreach (KeyValuePair<Guid, ChannelBindings> channelsBinding in newCommonConfig.ChannelsBindings)
 			{
-				SecChannel channel = FindChannel(GetChannels(newCommonConfig), channelsBinding.Key);
+				SecChannel channel = GetChannelById(GetChannelsConfig(newCommonConfig), channelsBinding.Key);
 				// Disabled channels are left out of the summary. A channel can appear up to three
 				// times, once for each of its primary, secondary and stream locations that resolve
 				// to a known server.
@@ -357,9 +358,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 						{
 							needsServerReload = true;
 						}
-						if (configuredPort != GetSecServerPort(GetSecServer(newCommonConfig, serverId)))
+						if (port != GetSecServerPort(GetSecServer(newCommonConfig, serverId)))
 						{
-							errorLogger.Log("New IP " + configuredPort + " != " + GetSecServerPort(GetSecServer(newCommonConfig, serverId)));
+							logger.LogInfo("New IP " + port + " != " + GetSecServerPort(GetSecServer(newCommonConfig, serverId)));
 							needsServerReload = true;
 						}
 					}
@@ -374,7 +375,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 						isInitialized = false;
 					else
 					{
-						if ((!AreSerializedEqual(GetChannels(oldConfig), GetChannels(Config))) ||
+						if ((!AreSerializedEqual(GetChannelsConfig(oldConfig), GetChannelsConfig(Config))) ||
 							//	 изменились ли настройки своих каналов						
 							!AreSerializedEqual(myChannelsDefsOld, GetServerChannels(Config, ChannelId)) ||
 							//	 Изменилась ли привязка резервируемых каналов
@@ -557,7 +558,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
     {
         get
         {
-            return dongleHandle;
+            return guardantHandle;
         }
     }
 
@@ -567,10 +568,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         {
             // Returns null while no key is held. Otherwise the key is resolved again on every read
             // and the result replaces the stored one.
-            if (hardwareKey == null)
+            if (haspDevice == null)
                 return null;
-            hardwareKey = ResolveHasp(hardwareKey);
-            return hardwareKey;
+            haspDevice = ResolveHasp(haspDevice);
+            return haspDevice;
         }
     }
 
@@ -623,7 +624,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				MiscUtils.StartProcessFromProgramFilesDirectory(this, "TrassirActivator.exe");
 
 
-			Shutdown(0);
+			ExitWithCode(0);
 		}
 		catch (Exception e)
 		{
@@ -673,7 +674,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 MiscUtils.StartProcessFromProgramFilesDirectory(this, "TrassirActivator.exe");
 
 
-            Shutdown(0);
+            ExitWithCode(0);
         }
         catch (Exception e)
         {
@@ -723,7 +724,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 MiscUtils.StartProcessFromProgramFilesDirectory(this, "TrassirActivator.exe");
 
 
-            Shutdown(0);
+            ExitWithCode(0);
         }
         catch (Exception e)
         {
@@ -773,7 +774,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 MiscUtils.StartProcessFromProgramFilesDirectory(this, "TrassirActivator.exe");
 
 
-            Shutdown(0);
+            ExitWithCode(0);
         }
         catch (Exception e)
         {
@@ -823,7 +824,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 MiscUtils.StartProcessFromProgramFilesDirectory(this, "TrassirActivator.exe");
 
 
-            Shutdown(0);
+            ExitWithCode(0);
         }
         catch (Exception e)
         {
@@ -873,7 +874,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				MiscUtils.StartProcessFromProgramFilesDirectory(this, "TrassirActivator.exe");
 
 
-			Shutdown(0);
+			ExitWithCode(0);
 		}
 		catch (Exception e)
 		{

@@ -26,12 +26,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			}
 			ReleaseCoreHandle();
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "returning server config");
+				ClientNotifier.Trace(this, "returning server config");
 
 			DiagnosticsState diagnostics = GetDiagnosticsState(serverContext);
 			// The getter also starts a repeating watchdog about every 62.3 seconds and overwrites
 			// watchdogTimer on each read.
-			watchdogTimer = diagnostics.StartRepeatedAction(new TimeSpan(0, 0, 0, 62, 324), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(OnWatchdogTick), timerDispatcher);
+			watchdogTimer = diagnostics.StartRepeatedAction(new TimeSpan(0, 0, 0, 62, 324), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(OnWatchdogTick), ownerContext);
 			return cs;
 		}
 		set
@@ -53,7 +53,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 	}
 
-	public byte[] SerializedState { get { return licenseDataBytes; } set { licenseDataBytes = value; } }
+	public byte[] SerializedState { get { return pendingStateTags; } set { pendingStateTags = value; } }
+	private byte[] pendingStateTags;
 
 	public object Owner
 	{
@@ -76,7 +77,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	{
 		if (DebugFlags.TraceEnabled)
 			WriteLogMessage(GetMcLogger(), "");
-		Thread retry = CreateThread(instance.StartRetryLoop);
+		Thread retry = CreateThread(Instance.StartRetryLoop);
 		retry.IsBackground = true;
 		retry.Start();
 	}
@@ -86,7 +87,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		get
 		{
 			List<Object> cs = new List<object>();
-			foreach (SecServer server in GetServers(instance.Config))
+			foreach (SecServer server in GetServers(Instance.Config))
 			{
 				cs.Add(server);
 			}
@@ -96,7 +97,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			StopSecondaryTimer();
 			if (DebugFlags.TraceEnabled)
 				WriteLogMessage(GetMcLogger(), "ClientServerConfig");
-			secondaryTimer = GetDiagnosticsState(GetServerContext()).StartRepeatedAction(new TimeSpan(0, 0, 5, 6, 764), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(OnRefreshTimerTick), instance.timerDispatcher);
+			secondaryTimer = GetDiagnosticsState(GetServerContext()).StartRepeatedAction(new TimeSpan(0, 0, 5, 6, 764), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(OnRefreshTimerTick), Instance.ownerContext);
 			return cs;
 		}
 		set
@@ -107,7 +108,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			{
 				if (DebugFlags.TraceEnabled)
 					WriteLogMessage(GetMcLogger(), "ClientServerConfig = ");
-				Thread update_clients = CreateThread(instance.StartCleanupLoop);
+				Thread update_clients = CreateThread(Instance.StartCleanupLoop);
 				update_clients.IsBackground = true;
 				update_clients.Start();
 			}
@@ -120,7 +121,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	private static Guid GetServerIdAt(int id)
 	{
 		// The index must lie within the server list, or an IndexOutOfRangeException is thrown.
-		return GetSecServerId(new List<SecServer>(GetServers(instance.Config)).ToArray()[id]);
+		return GetSecServerId(new List<SecServer>(GetServers(Instance.Config)).ToArray()[id]);
 	}
 
 	public bool IsArchiveAvailable { get { return channelRegistry2.IsArchiveAvailable; } }
@@ -163,67 +164,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 	}
 
-	public string GetFormattedLogStr(string info)
-	{
-		return info;
-	}
-
-	public Gardalor.ClientServer.ReplicationInfo GetReplicationInfo()
-	{
-		Gardalor.Archiving.ArchiveServerInfo asi = null;
-		lock (replicationLock)
-		{
-			Gardalor.ClientServer.ReplicationInfo info = CreateReplicationInfo();
-			SetServerId(info, ChannelId);
-			if (archiveReplicationConfig != null)
-			{
-				SetManualReplicationEnabled(info, archiveReplicationConfig.IsEnableManualReplication);
-			}
-			CommonConfig config = Config;
-			if (config != null)
-			{
-				SetServerName(info, LookupServerName(config, ChannelId));
-				SetReplicationScheduler(info, LookupReplicationScheduler(config, ChannelId));
-			}
-			ArchiveReader reader = GetArchiveReader();
-			if (reader != null)
-			{
-				// Archive time bounds are copied only when the main archive reports them;
-				// otherwise the replication info keeps its defaults.
-				if (TryGetArchiveServerInfo(archiveManager, false, Gardalor.Archiving.ArchiveChannelType.Main, ref asi) && asi != null)
-				{
-					if (asi.MinArchiveTime.HasValue)
-					{
-						info.FirstReplicationFrameTime = asi.MinArchiveTime.Value;
-					}
-					if (asi.MaxArchiveTime.HasValue)
-					{
-						info.LastReplicationFrameTime = asi.MaxArchiveTime.Value;
-					}
-				}
-				// This converts bytes to megabytes; for example, 2097152 bytes gives 2.0.
-				info.SaveSpeedMBytesPerSecond = GetTotalBytes(reader) / (1024.0 * 1024.0);
-			}
-
-			lock (archiveInfoLock)
-			{
-				Dictionary<Guid, ArchiveServerInfo> dictRepResult = GetArchiveServerInfos(archiveStorage);
-				info.ReplicationServerInfoMap = new Dictionary<Guid, ArchiveServerInfo>();
-				foreach (KeyValuePair<Guid, ArchiveServerInfo> item in dictRepResult)
-				{
-					// This server's own entry is excluded, so the map holds only the other
-					// replication servers.
-					if (item.Key != GetReplicationServerId(info))
-					{
-						info.ReplicationServerInfoMap.Add(item.Key, item.Value);
-					}
-				}
-			}
-
-			return info;
-		}
-	}
-
 	public bool IsManualReplicationEnabled
 	{
 		get
@@ -249,7 +189,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 						arc.IsEnableManualReplication = value;
 
 						archiveReplicationConfig = arc;
-						SaveArchiveReplicationConfig(archiveReplicationConfig, AppPaths2.ReplicationConfigPath);
+						SaveArchiveReplicationConfig(archiveReplicationConfig, AppPaths.GetArchiveReplicationConfigFilePath());
 					}
 					catch (Exception ex) { LogException(ex, ""); }
 				}
@@ -258,18 +198,18 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	}
 
 	/// <summary>
-	/// Waits at most 60000 ms (one minute) for the monitor on stateSaveable and throws if it is not
+	/// Waits at most 60000 ms (one minute) for the monitor on serverStateSaveable and throws if it is not
 	/// acquired. On success the monitor stays held, so every successful call must be paired with
 	/// UnlockServerState on the same thread.
 	/// </summary>
 	public Gardalor.ClientServer.ServerStateSaveable TryLockServerState(Gardalor.ServerStateAccess access)
 	{
-		if (!TryEnterMonitor(stateSaveable, 60000))
+		if (!TryEnterMonitor(serverStateSaveable, 60000))
 		{
 			throw CreateGardalorException("Timeout");
 		}
 		serverStateAccess = access;
-		return stateSaveable;
+		return serverStateSaveable;
 	}
 
 	public void UnlockServerState()
@@ -283,7 +223,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 		// Monitor.Exit throws if the calling thread does not hold the lock, so this must run on
 		// the thread that called TryLockServerState.
-		ExitLock(stateSaveable);
+		ExitLock(serverStateSaveable);
 	}
 
 	/// <summary>
@@ -333,11 +273,11 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		{
 			try
 			{
-				var chDef = FindChannel(GetChannelsConfig(Config), chId);
+				var chDef = GetChannelById(GetChannelsConfig(Config), chId);
 				if (!IsChannelDisabled(chDef))
 				{
 					InitOneChannel(chDef, false);
-					ApplyChannelStreams(GetChannelGuid(chDef), false);
+					ApplyChannelStreams(GetChannelId(chDef), false);
 				}
 			}
 			catch (Exception ex)
@@ -361,16 +301,16 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				myDisabledChannelsDefs.Add(checkDisabledChannel);
 		}
 		// The usage count is stored under the license camera maximum as the key. It is own
-		// channels plus all reserved channels plus the driveFreeSpaceHistory entry under the same
+		// channels plus all reserved channels plus the randomOffsetsA entry under the same
 		// key; for example, 10 own, 2 reserved and 1 stored gives 13.
-		cameraUsageCounts[GetMaxCameras(LicenseParameters)] = myChannelsDefs.Count + channelRegistry2.MyAllReservedChannelsDefs.Count() + driveFreeSpaceHistory[GetMaxCameras(LicenseParameters)];
+		randomOffsetsB[GetMaxCameras(LicenseParameters)] = myChannelsDefs.Count + channelRegistry2.MyAllReservedChannelsDefs.Count() + randomOffsetsA[GetMaxCameras(LicenseParameters)];
 
 
 		// Archive channels are initialised only for newly added channels, not for changed ones,
 		// and the batch is always closed afterwards, even if nothing was added.
 		foreach (Guid chId in addedChannels)
 		{
-			var chDef = FindChannel(GetChannelsConfig(Config), chId);
+			var chDef = GetChannelById(GetChannelsConfig(Config), chId);
 			var dbchannel = GetDBChannel(chDef, channelContext);
 			SdArchiveInit(archiveManager, serverId2, chId, GetGroupId(chDef), Gardalor.Archiving.ArchiveChannelType.Main, dbchannel);
 		}
@@ -402,7 +342,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		lock (gatewayLock)
 		{
 			// The controller is created lazily once under gatewayLock, and every caller gets the
-			// same instance.
+			// same Instance.
 			if (gatewayController == null)
 			{
 				GatewayControllerImpl created = CreateGatewaySession(GetGatewaySettings(serverSettings), GetServerStateHandle(serverContext));
@@ -501,7 +441,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		if (isInitializedOnce)
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			Thread heartbeat = CreateThread(StartHeartbeatLoop);
 			heartbeat.IsBackground = true;
 			heartbeat.Start();
@@ -514,10 +454,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		try
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetActiveAnalysers())
+				foreach (Analyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -534,10 +474,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		try
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetActiveAnalysers())
+				foreach (Analyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -554,10 +494,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		try
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetActiveAnalysers())
+				foreach (Analyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -574,10 +514,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		try
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetActiveAnalysers())
+				foreach (Analyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -594,10 +534,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		try
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetActiveAnalysers())
+				foreach (Analyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -614,10 +554,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		try
 		{
 			if (DebugFlags.TraceEnabled)
-				TraceMessage(this, "");
+				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetActiveAnalysers())
+				foreach (Analyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -641,24 +581,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		Monitor.Exit(lockObject);
 	}
 
-	internal static object CreateLockObject()
-	{
-		return new object();
-	}
-
 	internal static Gardalor.ClientServer.ServerStateSaveable CreateStateSaveable()
 	{
 		return new Gardalor.ClientServer.ServerStateSaveable();
-	}
-
-	internal static int GetTickCount()
-	{
-		return Environment.TickCount;
-	}
-
-	internal static IMcLogger CreateLogger(string name)
-	{
-		return LoggerFactory.GetLogger(name);
 	}
 
 	internal static ArchiveReplicationConfig CreateReplicationConfig()
@@ -669,11 +594,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static DebugParams GetDebugParams()
 	{
 		return DebugParams.Instance;
-	}
-
-	internal static DebugServerParams GetDebugServerParams(DebugParams debugParams)
-	{
-		return debugParams.DebugServerParams;
 	}
 
 	internal static WindowsIdentity GetCurrentIdentity()
@@ -691,21 +611,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return principal.IsInRole(role);
 	}
 
-	internal static void DisposeResource(IDisposable resource)
-	{
-		resource.Dispose();
-	}
-
-	internal static void LogException(Exception ex, string message)
-	{
-		LoggerFactory.LogException(ex, message);
-	}
-
-	internal static GardalorException CreateGardalorException(string message)
-	{
-		return new GardalorException(message);
-	}
-
 	internal static void NotifyError(int code)
 	{
 		DebugFlags.NotifyError(code);
@@ -714,11 +619,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static bool CheckThreshold(int code, double value)
 	{
 		return DebugFlags.CheckThreshold(code, value);
-	}
-
-	internal static System.IO.DriveType GetDriveType(ArchiveDriveSettings settings)
-	{
-		return settings.DriveType;
 	}
 	#endregion
 }

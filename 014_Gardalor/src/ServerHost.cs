@@ -90,15 +90,15 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         lock (replicationLock)
         {
             var result = new ReplicationInfo();
-            result.Id = ServerId;
+            result.Id = ChannelId;
             if (archiveReplicationConfig != null)
                 SetManualReplicationEnabled(result, archiveReplicationConfig.IsEnableManualReplication);
 
             var commonConfig = _commonConfigController.CommonConfig;
             if (commonConfig != null)
             {
-                SetReplicationServerName(result, GetServerName(commonConfig, ServerId));
-                SetReplicationSheduler(result, GetReplicationSheduler(commonConfig, ServerId));
+                SetReplicationServerName(result, GetServerName(commonConfig, ChannelId));
+                SetReplicationSheduler(result, GetReplicationSheduler(commonConfig, ChannelId));
             }
 
             if (archiveManager != null)
@@ -141,10 +141,12 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     {
         var serverWorks =
             _commonConfigController.CommonConfig.ChannelsBindings.ContainsKey(channelGuid) &&
-            GetChannelBindingServerId(_commonConfigController.CommonConfig.ChannelsBindings[channelGuid]) == ServerId;
+            GetChannelBindingServerId(_commonConfigController.CommonConfig.ChannelsBindings[channelGuid]) == ChannelId;
         var reserve = reservedChannelsManager.IsReserving(channelGuid);
         return serverWorks || reserve;
     }
+
+    private IGatewayClient ServerCache;
 
     public IGatewayClient GetServerCache()
     {
@@ -153,38 +155,6 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         lock (ServerCacheLock)
             return ServerCache ?? (ServerCache = CreateGatewayClient(GetGatewaySettings(_serverSettings),
                         GetGatewayCredentials(daemonConnection)));
-    }
-
-    /// <summary>
-    /// System events go to the server-wide system channel. Other events are dropped silently when
-    /// the channel is unknown or its receiver is not a ServerEventReceiver.
-    /// </summary>
-    public void DistributeCoreEvent(CoreEvent coreEvent)
-    {
-        if (coreEvent.IsSystemEvent)
-        {
-            DistributeSystemEvent(_serverRealTimeSystemEventsChannel, coreEvent);
-            return;
-        }
-        
-        var channel = RealTimeChannelRegistry.GetRealTimeCameraChannel(GetCoreEventChannelId(coreEvent));
-        if (channel == null)
-            return;
-        var serverEventReceiver = GetEventReceiver(channel) as ServerEventReceiver;
-        if (serverEventReceiver != null)
-            GenerateEvent(serverEventReceiver, coreEvent);
-    }
-
-    public void StartWorkerThread()
-    {
-        try
-        {
-            StartNamedThread(WorkerThreadProc, Module.aa<string>(2996523880u));
-        }
-        catch (Exception e3)
-        {
-            LogException(e3, "");
-        }
     }
 
     public void StartServiceWorker(int devicePort, string deviceName)
@@ -344,7 +314,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
     private void SaveBackups()
     {
-        SettingsBackup.SaveBackupsInProgramDataAndInLogicDrives(ServerId, ServerSettings);
+        SettingsBackup.SaveBackupsInProgramDataAndInLogicDrives(ChannelId, ServerSettings);
     }
 
     /// <summary>
