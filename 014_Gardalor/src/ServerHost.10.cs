@@ -5,6 +5,7 @@ using Gardalor.ConfigProviding.Requests.Server.ArchiveInfo;
 using Gardalor.Tour;
 using Gardalor.Upnp;
 using Gardalor.Util;
+using Basic.Utils.Events;
 using System;
 using System.Collections.Generic;
 using System.Linq;

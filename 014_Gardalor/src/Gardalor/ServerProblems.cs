@@ -56,6 +56,14 @@ namespace Gardalor
     }
 
     /// <summary>
+    /// A fault found in the configuration a server runs with, as the server reports it in its server info.
+    /// </summary>
+    public enum IncorrectConfigProblem
+    {
+        None = 0
+    }
+
+    /// <summary>
     /// Which part of the system raised an event (the kind an EventInitiator is made for).
     /// </summary>
     public enum SystemInitiatorTypes
