@@ -121,11 +121,11 @@ internal static class LicenseGuard
     {
         var licenseData = CryptoHelper.LoadLicenseData();
         var licenseFileType =
-            CryptoHelper.GetLicenseFileType(licenseData);
+            CryptoHelper.GetLicFileType(licenseData);
 
         _keyMaterial =
-            BitConverterHelper.GetKeyBytes(
-                BitConverterHelper.GetKeyMaterialSource().KeyValue);
+            HaspValidator.GetKeyBytes(
+                HaspValidator.GetKeyMaterialSource().KeyValue);
 
         // The 16-byte header starts at offset 8 of the licence data and fills the first 16 bytes
         // of the payload.
@@ -219,7 +219,7 @@ internal static class LicenseGuard
             var coreEvent =
                 CoreEvent.CreateSystemEvent(
                     new ServerUcmMessageEvent(35, Guid.NewGuid()),
-                    ChannelCleaner.GetInitiator(SystemInitiatorTypes.Unknown),
+                    InitiatorProvider.GetInitiator(SystemInitiatorTypes.Unknown),
                     EventCategories.DirectorActionEvent)
                 ;
 
@@ -346,7 +346,7 @@ internal static class LicenseGuard
             var coreEvent =
                 CoreEvent.CreateSystemEvent(
                     new ServerFcmMessageEvent(),
-                    ChannelCleaner.GetInitiator(SystemInitiatorTypes.Unknown),
+                    InitiatorProvider.GetInitiator(SystemInitiatorTypes.Unknown),
                     EventCategories.DirectorActionEvent)
                 ;
             ConfigLockHelper.DistributeCoreEvent(coreEvent);

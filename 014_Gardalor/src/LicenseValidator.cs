@@ -56,25 +56,25 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
       {
         System.Console.WriteLine(Module.ab<string>(963372031u));
         ErrorLogWriter.OnCriticalError(this, Module.aa<string>(3593801961u));
-        ServerProblemReporter.SetErrorCode(Gardalor.ServerProblems.License_KeyNotPresent);
+        ReportServerProblem(Gardalor.ServerProblems.License_KeyNotPresent);
         return false;
       }
     }
     else
     {
       EnsureDaemonRunning();
-      var hapsResoureKeyCode = BitConverterHelper.GetActiveKeyCode();
+      var hapsResoureKeyCode = HaspValidator.GetActiveKeyCode();
       if (hapsResoureKeyCode.KeyNumber == 0)
       {
         System.Console.WriteLine(Module.z<string>(2941094515u));
         ErrorLogWriter.OnCriticalError(this, Module.aa<string>(3710627793u));
-        ServerProblemReporter.SetErrorCode(Gardalor.ServerProblems.License_HaspNotPresent);
+        ReportServerProblem(Gardalor.ServerProblems.License_HaspNotPresent);
         return false;
       }
 
       this.logger.LogInfo(String.Format(Module.ab<string>(3344706959u), hapsResoureKeyCode.KeyNumber, hapsResoureKeyCode.SecurityFlag));
 
-      var activeKeyNumber = BitConverterHelper.GetActiveKeyNumber();
+      var activeKeyNumber = HaspValidator.GetActiveKeyNumber();
       this.logger.LogInfo(String.Format(Module.ab<string>(1105091643u), activeKeyNumber));
 
       // The HASP key reported for the resource must be the active one. A mismatch is reported as
@@ -83,16 +83,16 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
       {
         System.Console.WriteLine(Module.z<string>(2262093512u));
         ErrorLogWriter.OnCriticalError(this, Module.ab<string>(2111495771u));
-        ServerProblemReporter.SetErrorCode(Gardalor.ServerProblems.License_FlashMemoryOfHaspBusy);
+        ReportServerProblem(Gardalor.ServerProblems.License_FlashMemoryOfHaspBusy);
         return false;
       }
 
-      this.haspDevice = BitConverterHelper.CreateSession();
+      this.haspDevice = HaspValidator.CreateSession();
       if (this.haspDevice == null)
       {
         System.Console.WriteLine(Module.ac<string>(746884680u));
         ErrorLogWriter.OnCriticalError(this, Module.ac<string>(3083874693u));
-        ServerProblemReporter.SetErrorCode(Gardalor.ServerProblems.License_CannotGetCapabilities);
+        ReportServerProblem(Gardalor.ServerProblems.License_CannotGetCapabilities);
         return false;
       }
 
@@ -227,7 +227,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         else
         {// записываем в ключ текущее время "последней успешной синхронизации"
           // On HASP the same time and block go to file 2 of the session opened in VerifyHardware.
-          BitConverterHelper.WriteFile(this.haspDevice, 2, bReservedProtectedBlock, lastSyncTime.ToFileTimeUtc());
+          HaspValidator.WriteFile(this.haspDevice, 2, bReservedProtectedBlock, lastSyncTime.ToFileTimeUtc());
         }
         keyBytes = bReservedProtectedBlock;
 
@@ -243,7 +243,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         {
           using (var br = new BinaryReader(ms))
           {
-            if (CryptoHelper.SystemIs64Bit())
+            if (HasValidLicense())
               br.ReadUInt32();
             if (this.licenseKeyBytes == null)
             {
@@ -268,7 +268,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
         Gardalor.ClientServer.InfoChannelRequestProcessor.K2CLdt = lastSyncTime;
 
-        if (CryptoHelper.SystemIs64Bit())
+        if (HasValidLicense())
         {// записываем в ключ текущее время "последней успешной синхронизации"
           // The second record goes to slot 4. This write must come before the block is published
           // to the info channel processor.
@@ -277,7 +277,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         }
         else
         {// записываем в ключ текущее время "последней успешной синхронизации"
-          BitConverterHelper.WriteFile(haspDevice, 4, bReservedProtectedBlock, lastSyncTime.ToFileTimeUtc());
+          HaspValidator.WriteFile(haspDevice, 4, bReservedProtectedBlock, lastSyncTime.ToFileTimeUtc());
         }
 
         Gardalor.ClientServer.InfoChannelRequestProcessor.K2CScb = bReservedProtectedBlock;

@@ -281,15 +281,15 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static void SubscribeAvailabilityChanged(ILicenseStore store, Action<AvailabilityStatus> handler)
     {
-        store.SubscribeAvailabilityChanged(handler);
+        store.AddAvailabilityStatusChanged(handler);
     }
     internal static void AddServerIdListener(ILicenseStore store, Action<Guid> handler)
     {
-        store.AddServerIdListener(handler);
+        store.AddChannelStarted(handler);
     }
     internal static void AddServerIdWatcher(ILicenseStore store, Action<Guid> handler)
     {
-        store.AddServerIdWatcher(handler);
+        store.AddChannelStopped(handler);
     }
     internal static SingleServerConfig GetSingleServerConfig(ISingleServerConfigReader reader)
     {

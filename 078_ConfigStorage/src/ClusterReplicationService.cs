@@ -13,7 +13,7 @@ using BaseTypes.Helpers.Logging;
 /// Serves replication settings, saves the server licence and raises availability and channel events
 /// for one server.
 /// </summary>
-internal class ClusterReplicationService : IService, IConfigChangeListener, IServerConfigProvider, IReplicationArchiveProvider
+internal class ClusterReplicationService : IService, IConfigChangeListener, IServerConfigProvider, IReplicationArchiveProvider, ILicenseStore
 {
     #region поля и свойства
 

@@ -6,6 +6,7 @@ namespace Gardalor.RealTimeFrameProviding
     public enum EventCategories
     {
         System,
-        Error
+        Error,
+        DirectorActionEvent
     }
 }

@@ -88,4 +88,22 @@ namespace Gardalor
         TranscoderServer,
         VideoAnalyticsServer
     }
+
+    /// <summary>
+    /// Holds the problem the server last reported about itself; None until one is reported.
+    /// </summary>
+    public static class ServerProblemReporter
+    {
+        private static volatile ServerProblems _problem;
+
+        public static void Report(ServerProblems problem)
+        {
+            _problem = problem;
+        }
+
+        public static ServerProblems GetProblems()
+        {
+            return _problem;
+        }
+    }
 }

@@ -1,0 +1,25 @@
+using System;
+
+namespace Gardalor.RealTimeFrameProviding
+{
+    /// <summary>An event raised by a part of the system rather than by a user.</summary>
+    [Serializable]
+    public sealed class SystemInitiator : EventInitiator
+    {
+        public SystemInitiator(SystemInitiatorTypes initiatorType)
+        {
+            InitiatorType = initiatorType;
+        }
+
+        public SystemInitiatorTypes InitiatorType { get; private set; }
+    }
+
+    /// <summary>Gives the initiator of events a part of the system raises.</summary>
+    public static class InitiatorProvider
+    {
+        public static EventInitiator GetInitiator(SystemInitiatorTypes initiatorType)
+        {
+            return new SystemInitiator(initiatorType);
+        }
+    }
+}

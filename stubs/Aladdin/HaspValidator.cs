@@ -1,0 +1,47 @@
+// Stand-in for the server's calls into the HASP key (its key code, the active key, a session, the key's
+// memory): no HASP key is present on this machine, so the key number reads 0, no session opens, nothing is
+// written and no key material is given.
+using System;
+using Aladdin.HASP;
+
+/// <summary>The key number and security flag a HASP key reports; 0 when no key is present.</summary>
+public sealed class HaspKeyCode
+{
+    public int KeyNumber { get; set; }
+
+    public int SecurityFlag { get; set; }
+
+    public int KeyValue { get; set; }
+}
+
+public static class HaspValidator
+{
+    public static HaspKeyCode GetActiveKeyCode()
+    {
+        return new HaspKeyCode();
+    }
+
+    public static int GetActiveKeyNumber()
+    {
+        return 0;
+    }
+
+    public static Hasp CreateSession()
+    {
+        return null;
+    }
+
+    public static void WriteFile(Hasp session, int fileId, byte[] block, long fileTime)
+    {
+    }
+
+    public static HaspKeyCode GetKeyMaterialSource()
+    {
+        return GetActiveKeyCode();
+    }
+
+    public static byte[] GetKeyBytes(int keyValue)
+    {
+        throw new InvalidOperationException("No HASP key is present to read key material from.");
+    }
+}
