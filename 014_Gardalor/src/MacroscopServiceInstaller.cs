@@ -3,7 +3,7 @@ using System.IO;
 using System.ServiceProcess;
 using System.Text;
 
-internal sealed class MacroscopServiceInstaller : ProcessRecord
+internal sealed class MacroscopServiceInstaller : ServiceInstaller
 {
     private const string DefaultDisplayName = "Galsavel";
 

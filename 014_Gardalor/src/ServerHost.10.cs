@@ -184,7 +184,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
     private sealed class ArchiveInfoRequestRunner
     {
-        public AlarmReporter Reporter;
+        public ApplicationTerminator Reporter;
         public ServerHost Host;
 
         /// <summary>

@@ -264,7 +264,7 @@ private void RunServiceLoop() {
 				SaveServerState(buff);
 			}
 
-			resourceMonitor.UpdateStatus();
+			resourceMonitor.Tick();
 			serverStatusMonitor.UpdateStatus();
 
 			Thread.Sleep(1000);
@@ -363,7 +363,7 @@ private CommonConfig _initialCmnConf;
 private CommonConfig _cmnConf;
 private ServerSettings serverSettings;
 private ConfigBackupSaver configBackupSaver = new ConfigBackupSaver();
-private readonly ResourceMonitor resourceMonitor = new ResourceMonitor();
+private readonly HeapPressureMonitor resourceMonitor = new HeapPressureMonitor();
 private readonly Object startLocker = new Object();
 private readonly Object stopLocker = new Object();
 private ArchiveReplicationConfig replicationConfig = CreateReplicationConfig();
@@ -410,7 +410,7 @@ private ServerStatusMonitor serverStatusMonitor;
 private StreamStatisticsUpdater streamStatisticsUpdater;
 private CommandLineArgs commandLineArgs;
 private ConnectionManager connectionManager;
-private AlarmReporter serverSettingsLog;
+private ApplicationTerminator serverSettingsLog;
 private EventDispatcher eventDispatcher;
 private ChannelEntry2 pendingArchiveSender;
 private ArchiveCleaner cleanupSender;

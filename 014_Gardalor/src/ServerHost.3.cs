@@ -587,7 +587,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		WriteLogMessage(ServerMessages.Constructed);
 	}
 
-	public void Run(AlarmReporter appTerminator)
+	public void Run(ApplicationTerminator appTerminator)
 	{
 		ArchiveInfoRequestRunner runner = new ArchiveInfoRequestRunner();
 		runner.Host = this;

@@ -72,3 +72,14 @@ public static class PayloadDecoder
         throw new InvalidOperationException("No licence key is present to decode with.");
     }
 }
+
+/// <summary>
+/// The installed licence's status: with no licence installed it names no edition.
+/// </summary>
+public static class LicenseStatusFactory
+{
+    public static LicenseStatus GetStatus()
+    {
+        return new LicenseStatus(string.Empty);
+    }
+}
