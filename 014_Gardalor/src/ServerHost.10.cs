@@ -5,7 +5,6 @@ using Gardalor.ConfigProviding.Requests.Server.ArchiveInfo;
 using Gardalor.Tour;
 using Gardalor.Upnp;
 using Gardalor.Util;
-using Basic.Utils.Events;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -184,7 +183,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
     private sealed class ArchiveInfoRequestRunner
     {
-        public ApplicationTerminator Reporter;
+        public AlarmReporter Reporter;
         public ServerHost Host;
 
         /// <summary>

@@ -264,7 +264,7 @@ private void RunServiceLoop() {
 				SaveServerState(buff);
 			}
 
-			resourceMonitor.Tick();
+			resourceMonitor.UpdateStatus();
 			serverStatusMonitor.UpdateStatus();
 
 			Thread.Sleep(1000);
@@ -363,7 +363,7 @@ private CommonConfig _initialCmnConf;
 private CommonConfig _cmnConf;
 private ServerSettings serverSettings;
 private ConfigBackupSaver configBackupSaver = new ConfigBackupSaver();
-private readonly HeapPressureMonitor resourceMonitor = new HeapPressureMonitor();
+private readonly ResourceMonitor resourceMonitor = new ResourceMonitor();
 private readonly Object startLocker = new Object();
 private readonly Object stopLocker = new Object();
 private ArchiveReplicationConfig replicationConfig = CreateReplicationConfig();
@@ -410,7 +410,7 @@ private ServerStatusMonitor serverStatusMonitor;
 private StreamStatisticsUpdater streamStatisticsUpdater;
 private CommandLineArgs commandLineArgs;
 private ConnectionManager connectionManager;
-private ApplicationTerminator serverSettingsLog;
+private AlarmReporter serverSettingsLog;
 private EventDispatcher eventDispatcher;
 private ChannelEntry2 pendingArchiveSender;
 private ArchiveCleaner cleanupSender;

@@ -281,15 +281,15 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static void SubscribeAvailabilityChanged(ILicenseStore store, Action<AvailabilityStatus> handler)
     {
-        store.AddAvailabilityStatusChanged(handler);
+        store.SubscribeAvailabilityChanged(handler);
     }
     internal static void AddServerIdListener(ILicenseStore store, Action<Guid> handler)
     {
-        store.AddChannelStarted(handler);
+        store.AddServerIdListener(handler);
     }
     internal static void AddServerIdWatcher(ILicenseStore store, Action<Guid> handler)
     {
-        store.AddChannelStopped(handler);
+        store.AddServerIdWatcher(handler);
     }
     internal static SingleServerConfig GetSingleServerConfig(ISingleServerConfigReader reader)
     {

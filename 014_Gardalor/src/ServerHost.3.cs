@@ -587,7 +587,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		WriteLogMessage(ServerMessages.Constructed);
 	}
 
-	public void Run(ApplicationTerminator appTerminator)
+	public void Run(AlarmReporter appTerminator)
 	{
 		ArchiveInfoRequestRunner runner = new ArchiveInfoRequestRunner();
 		runner.Host = this;

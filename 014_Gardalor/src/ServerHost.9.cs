@@ -449,9 +449,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return server.Complete();
 	}
 
-	internal static void SendServerCommand(ApplicationTerminator reporter, int command, string text)
+	internal static void SendServerCommand(AlarmReporter reporter, int command, string text)
 	{
-		reporter.Terminate(command, text);
+		reporter.SendCommand(command, text);
 	}
 
 	internal static BrirarelEditions GetCurrentServerEdition()

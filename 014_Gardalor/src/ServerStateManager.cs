@@ -24,7 +24,7 @@ internal class ServerStateManager : Gardalor.IService, ServerStateHolder
     /// file writes.
     /// </summary>
     public ServerStates GetServerState() { lock (_syncRoot) { return _serverState; } }
-    public void SetServerState(ServerStates value) { lock (_syncRoot) { _serverState = value; _serverConfigProviderGetter._FPVtUmZm8wMBPj0UTCIBnmk3urj()._FbsTb6NdZq62lNRAD2EXzagL7OR(_serverState); } }
+    public void SetServerState(ServerStates value) { lock (_syncRoot) { _serverState = value; _serverConfigProviderGetter.GetServerConfigProvider().NotifyServerStateChanged(_serverState); } }
 
     int _lastSaveTick;
     ServerStateAccess _currentAccess;
@@ -77,7 +77,7 @@ internal class ServerStateManager : Gardalor.IService, ServerStateHolder
         {
             lock (_syncRoot)
             {
-                string serverStateAsString = AppPaths._GglVufh9uL5Q4xB7MMfdc2SDr4Q();
+                string serverStateAsString = AppPaths2.ServerStateFile;
                 if (FileOps.Exists(serverStateAsString))
                 {
                     byte[] serializedState = System.IO.File.ReadAllBytes(serverStateAsString);
@@ -159,7 +159,7 @@ internal class ServerStateManager : Gardalor.IService, ServerStateHolder
         {
             lock (_syncRoot)
             {
-                FileOps.WriteAllBytes(AppPaths._GglVufh9uL5Q4xB7MMfdc2SDr4Q(), state);
+                FileOps.WriteAllBytes(AppPaths2.ServerStateFile, state);
             }
         }
         catch (Exception ex)

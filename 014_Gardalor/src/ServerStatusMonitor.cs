@@ -66,11 +66,11 @@ internal class ServerStatusMonitor
 
     internal static ServerInfo GetServerInfo(ChannelStateTracker tracker)
     {
-        return tracker._y6ZA1oIHC0xreBQgyGwteOx6Ck();
+        return tracker.GetServerInfo();
     }
 
     internal static bool IsServerInfoValid(ServerInfo info)
     {
-        return ServerInfoValidator._cmX5KINl9UHcm2NSF1zbC6IDZLL(info);
+        return ServerInfoChecker.HasError(info);
     }
 }
