@@ -12,29 +12,6 @@ namespace Gardalor.RealTimeFrameProviding
         All = -1
     }
 
-    public delegate void NewChannelEventEventHandler(object sender, NewChannelEventEventArgs e);
-
-    /// <summary>
-    /// One event come in on a channel, with the subscriber it was sent for (empty when sent for all).
-    /// </summary>
-    public class NewChannelEventEventArgs : EventArgs
-    {
-        public NewChannelEventEventArgs(CoreEvent chEvent)
-            : this(chEvent, Guid.Empty)
-        {
-        }
-
-        public NewChannelEventEventArgs(CoreEvent chEvent, Guid subscriberId)
-        {
-            ChEvent = chEvent;
-            SubscriberId = subscriberId;
-        }
-
-        public CoreEvent ChEvent { get; private set; }
-
-        public Guid SubscriberId { get; private set; }
-    }
-
     /// <summary>
     /// Receives one channel's events and passes each on to the listeners of ChannelEventCame while it is
     /// started; events that come while it is stopped are dropped. Subclasses attach it to where the
