@@ -1,22 +1,25 @@
 namespace Gardalor.Common
 {
-    /// <summary>
-    /// How reachable a server or its configuration store is. The copies of the code name the same states in
-    /// several ways: Ok, Healthy and Active stand for Available, Disconnected for Unavailable, Damaged for
-    /// DelayedMessage (the store did not answer this time).
-    /// </summary>
-    public enum AvailabilityStatus
-    {
-        Available = 0,
-        Unavailable,
-        DelayedMessage,
-        NotAvailable,
-        Corrupted,
-        Error,
-        Ok = Available,
-        Healthy = Available,
-        Active = Available,
-        Disconnected = Unavailable,
-        Damaged = DelayedMessage
-    }
+	/// <summary>
+	/// Whether a server, or this server's own configuration, can be worked with. The parts of the
+	/// program name the same states by several names (a reachable server is Active, a usable
+	/// configuration Ok or Healthy; a server out of reach is Disconnected or NotAvailable; a broken
+	/// configuration Damaged); those names stand for one value each.
+	/// </summary>
+	public enum AvailabilityStatus
+	{
+		Available,
+		Unavailable,
+		/// <summary>The configuration storage could not be reached; the configuration is checked again later.</summary>
+		DelayedMessage,
+		Corrupted,
+		Error,
+
+		Ok = Available,
+		Healthy = Available,
+		Active = Available,
+		NotAvailable = Unavailable,
+		Disconnected = Unavailable,
+		Damaged = Corrupted
+	}
 }
