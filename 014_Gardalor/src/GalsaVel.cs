@@ -299,7 +299,7 @@ public partial class ServerHost
 		{
 			num3 /= 10000;
 		}
-		LicenseGuard.HeartbeatTimer = new Timer(new TimerCallback(this.OnHeartbeat), null, num2, num2);
+		LicenseGuard.LicenseWatchTimer = new Timer(new TimerCallback(this.OnHeartbeat), null, num2, num2);
 		LicenseGuard.LicenseExpiryTimer = new Timer(new TimerCallback(this.OnLicenseExpiryCheck), null, num3, num3);
 		if (LicenseCheckHelper.ServerHasInterserverReservingLicenseError(this._commonConfigController.GetCommonConfig(), this.ServerId, this.LicenseParameters.MaxReservedChannels))
 		{

@@ -1,6 +1,6 @@
 // Stand-in for the server's calls into the HASP key (its key code, the active key, a session, the key's
-// memory): no HASP key is present on this machine, so the key number reads 0, no session opens, nothing is
-// written and no key material is given.
+// memory, its licence values): no HASP key is present on this machine, so the key number reads 0, no session
+// opens, nothing is written, no licence value is read and no key material is given.
 using System;
 using Aladdin.HASP;
 
@@ -32,6 +32,17 @@ public static class HaspValidator
     }
 
     public static void WriteFile(Hasp session, int fileId, byte[] block, long fileTime)
+    {
+    }
+
+    /// <summary>The licence values the HASP key holds: none without a key.</summary>
+    public static System.Collections.Generic.IEnumerable<int> EnumerateNumbers()
+    {
+        return new int[0];
+    }
+
+    /// <summary>Closes a HASP session; none is ever open here.</summary>
+    public static void Release(object session)
     {
     }
 
