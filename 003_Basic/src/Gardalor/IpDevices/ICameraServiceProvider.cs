@@ -2,7 +2,7 @@ namespace Gardalor.IpDevices
 {
     /// <summary>
     /// The camera service of one channel (CameraStreamProvider and the proxy services): it starts and stops the
-    /// channel's streams and is released with the channel.
+    /// channel's streams, hands each received frame on (NewRawFrame) and is released with the channel.
     /// </summary>
     public interface ICameraServiceProvider
     {
@@ -11,5 +11,7 @@ namespace Gardalor.IpDevices
         void StopStream(ChannelStreamTypes channelStreamType);
 
         void Release();
+
+        event NewRawFrameEventHandler NewRawFrame;
     }
 }

@@ -1,0 +1,400 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CommonTools.DataQueue;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+
+namespace Gardalor.RealTimeFrameProviding
+{
+	/// <summary>
+	/// The live channel of one camera: takes the frames its camera service (CameraService) receives and hands a copy
+	/// of each to every queue attached to the frame's stream type, and hands the channel's events to every attached
+	/// event queue while events processing runs. A stream of the camera service runs while it is started explicitly
+	/// (StartReceivingFrames) or, with auto start on, while a queue is attached to it; a disabled stream type never
+	/// runs. With frame caging on, each frame goes out with the frames since the last independent frame of its stream
+	/// (its dependencies), so a subscriber can decode from any frame it gets; with caging started at once
+	/// (_startCagingIt) the cage is kept from the first frame, else dependent frames before the first independent one
+	/// are dropped.
+	/// </summary>
+	public class RealTimeCameraChannel : IRawFramesProvider, IDisposable
+	{
+		private readonly object _syncRoot = new object();
+
+		private readonly bool _startCagingIt;
+
+		private readonly bool _isFrameCagingEnabled;
+
+		private readonly Dictionary<ChannelStreamTypes, Dictionary<Guid, FrameSubscriber>> _frameQueues =
+			new Dictionary<ChannelStreamTypes, Dictionary<Guid, FrameSubscriber>>();
+
+		private readonly Dictionary<ChannelStreamTypes, StreamCage> _cages = new Dictionary<ChannelStreamTypes, StreamCage>();
+
+		private readonly Dictionary<Guid, IQueueWriter<CoreEvent>> _eventQueues = new Dictionary<Guid, IQueueWriter<CoreEvent>>();
+
+		private ChannelStreamTypes _disabledStreams;
+
+		private ChannelStreamTypes _noAutoStartStreams;
+
+		private ChannelStreamTypes _startedStreams;
+
+		private ChannelStreamTypes _runningStreams;
+
+		private bool _isEventsProcessing;
+
+		private bool _isDisposed;
+
+		private ICameraServiceProvider _cameraService;
+
+		public RealTimeCameraChannel(bool _startCagingIt, bool _isFrameCagingEnabled = true)
+		{
+			this._startCagingIt = _startCagingIt;
+			this._isFrameCagingEnabled = _isFrameCagingEnabled;
+			CreateTime = DateTime.UtcNow;
+		}
+
+		public Guid ChannelId { get; set; }
+
+		public string Name { get; set; }
+
+		public SecChannel ChDef { get; set; }
+
+		public bool IsMulticast { get; set; }
+
+		public bool IsUpdateCapabilitiesEnabled { get; set; }
+
+		/// <summary>
+		/// When the channel was made (UTC).
+		/// </summary>
+		public DateTime CreateTime { get; }
+
+		Guid IRawFramesProvider.SourceId => ChannelId;
+
+		/// <summary>
+		/// The camera service the frames come from; setting another one stops the streams running on the old one and
+		/// starts them on the new one.
+		/// </summary>
+		public ICameraServiceProvider CameraService
+		{
+			get { return _cameraService; }
+			set
+			{
+				lock (_syncRoot)
+				{
+					if (_cameraService == value)
+						return;
+					var running = _runningStreams;
+					if (_cameraService != null)
+					{
+						StopStreams(running);
+						_cameraService.NewRawFrame -= CameraServiceOnNewRawFrame;
+					}
+					_cameraService = value;
+					if (_cameraService != null)
+					{
+						_cameraService.NewRawFrame += CameraServiceOnNewRawFrame;
+						UpdateStreams();
+					}
+				}
+			}
+		}
+
+		public void AttachFrameQueue(ChannelStreamTypes channelStreamType, Guid subscrId, IQueueWriter<FrameRef> queue)
+		{
+			if (queue == null)
+				throw new ArgumentNullException(nameof(queue));
+			lock (_syncRoot)
+			{
+				if (!_frameQueues.TryGetValue(channelStreamType, out var queues))
+					_frameQueues[channelStreamType] = queues = new Dictionary<Guid, FrameSubscriber>();
+				queues[subscrId] = new FrameSubscriber(queue);
+				UpdateStreams();
+			}
+		}
+
+		public void DetachFrameQueue(ChannelStreamTypes channelStreamType, Guid subscrId)
+		{
+			lock (_syncRoot)
+			{
+				if (_frameQueues.TryGetValue(channelStreamType, out var queues) && queues.Remove(subscrId) && queues.Count == 0)
+					_frameQueues.Remove(channelStreamType);
+				UpdateStreams();
+			}
+		}
+
+		/// <summary>
+		/// Detaches the subscriber's queues from every stream type.
+		/// </summary>
+		public void FullDetachFrameQueue(Guid subscrId)
+		{
+			lock (_syncRoot)
+			{
+				foreach (var streamType in _frameQueues.Keys.ToList())
+				{
+					var queues = _frameQueues[streamType];
+					if (queues.Remove(subscrId) && queues.Count == 0)
+						_frameQueues.Remove(streamType);
+				}
+				UpdateStreams();
+			}
+		}
+
+		/// <summary>
+		/// True when a queue attached to a stream of these types has been attached for at least the given seconds.
+		/// </summary>
+		public bool AnyLongLivedSubscriber(ChannelStreamTypes channelStreamType, double seconds)
+		{
+			var now = DateTime.UtcNow;
+			lock (_syncRoot)
+			{
+				return _frameQueues.Where(pair => (pair.Key & channelStreamType) != 0)
+					.SelectMany(pair => pair.Value.Values)
+					.Any(subscriber => (now - subscriber.AttachTime).TotalSeconds >= seconds);
+			}
+		}
+
+		/// <summary>
+		/// The stream types never run from now on, whatever is attached or started; running ones stop.
+		/// </summary>
+		public void DisableStreamType(ChannelStreamTypes channelStreamType)
+		{
+			lock (_syncRoot)
+			{
+				_disabledStreams |= channelStreamType;
+				UpdateStreams();
+			}
+		}
+
+		public void DisableAutoStart(ChannelStreamTypes channelStreamType)
+		{
+			lock (_syncRoot)
+			{
+				_noAutoStartStreams |= channelStreamType;
+				UpdateStreams();
+			}
+		}
+
+		public void EnableAutoStart(ChannelStreamTypes channelStreamType)
+		{
+			lock (_syncRoot)
+			{
+				_noAutoStartStreams &= ~channelStreamType;
+				UpdateStreams();
+			}
+		}
+
+		public void StartReceivingFrames(ChannelStreamTypes channelStreamType)
+		{
+			lock (_syncRoot)
+			{
+				_startedStreams |= channelStreamType;
+				UpdateStreams();
+			}
+		}
+
+		public void StopReceivingFrames(ChannelStreamTypes channelStreamType)
+		{
+			lock (_syncRoot)
+			{
+				_startedStreams &= ~channelStreamType;
+				UpdateStreams();
+			}
+		}
+
+		/// <summary>
+		/// Stops every running stream of the camera service; the queues stay attached and the explicit starts are
+		/// kept, so FullStartReceivingFrames starts the same streams again.
+		/// </summary>
+		public void FullStopReceivingFrames()
+		{
+			lock (_syncRoot)
+				StopStreams(_runningStreams);
+		}
+
+		public void FullStartReceivingFrames()
+		{
+			lock (_syncRoot)
+				UpdateStreams();
+		}
+
+		public void AttachEventQueue(Guid subscrId, IQueueWriter<CoreEvent> queue)
+		{
+			if (queue == null)
+				throw new ArgumentNullException(nameof(queue));
+			lock (_eventQueues)
+				_eventQueues[subscrId] = queue;
+		}
+
+		public void DetachEventQueue(Guid subscrId)
+		{
+			lock (_eventQueues)
+				_eventQueues.Remove(subscrId);
+		}
+
+		public void StartEventsProcessing()
+		{
+			lock (_eventQueues)
+				_isEventsProcessing = true;
+		}
+
+		public void StopEventsProcessing()
+		{
+			lock (_eventQueues)
+				_isEventsProcessing = false;
+		}
+
+		/// <summary>
+		/// Hands a system event to every attached event queue while events processing runs.
+		/// </summary>
+		public void DistributeSystemEvent(CoreEvent coreEvent)
+		{
+			lock (_eventQueues)
+			{
+				if (!_isEventsProcessing)
+					return;
+				foreach (var queue in _eventQueues.Values)
+					if (!queue.IsDisposed)
+						queue.Enqueue(coreEvent);
+			}
+		}
+
+		/// <summary>
+		/// Stops the streams, lets go of the camera service (Release) and of every attached queue.
+		/// </summary>
+		public void Dispose()
+		{
+			lock (_syncRoot)
+			{
+				if (_isDisposed)
+					return;
+				_isDisposed = true;
+				StopStreams(_runningStreams);
+				if (_cameraService != null)
+				{
+					_cameraService.NewRawFrame -= CameraServiceOnNewRawFrame;
+					_cameraService.Release();
+				}
+				_frameQueues.Clear();
+				_cages.Clear();
+			}
+			lock (_eventQueues)
+			{
+				_isEventsProcessing = false;
+				_eventQueues.Clear();
+			}
+		}
+
+		/// <summary>
+		/// Runs on the camera service the streams that are wanted (started or, with auto start, subscribed to) and
+		/// not disabled, and stops the others.
+		/// </summary>
+		private void UpdateStreams()
+		{
+			if (_cameraService == null || _isDisposed)
+				return;
+			ChannelStreamTypes subscribed = 0;
+			foreach (var streamType in _frameQueues.Keys)
+				subscribed |= streamType;
+			var wanted = (_startedStreams | (subscribed & ~_noAutoStartStreams)) & ~_disabledStreams;
+			StopStreams(_runningStreams & ~wanted);
+			foreach (var streamType in SingleTypes(wanted & ~_runningStreams))
+			{
+				_cameraService.StartStream(streamType);
+				_runningStreams |= streamType;
+			}
+		}
+
+		private void StopStreams(ChannelStreamTypes streamTypes)
+		{
+			foreach (var streamType in SingleTypes(streamTypes & _runningStreams))
+			{
+				_runningStreams &= ~streamType;
+				_cages.Remove(streamType);
+				_cameraService.StopStream(streamType);
+			}
+		}
+
+		private static IEnumerable<ChannelStreamTypes> SingleTypes(ChannelStreamTypes streamTypes)
+		{
+			for (var bit = 1L; bit != 0 && bit <= (long)streamTypes; bit <<= 1)
+				if (((long)streamTypes & bit) != 0)
+					yield return (ChannelStreamTypes)bit;
+		}
+
+		private void CameraServiceOnNewRawFrame(object sender, NewRawFrameEventArgs e)
+		{
+			if (e.Frame == null)
+				return;
+			FrameRef frameRef;
+			List<IQueueWriter<FrameRef>> queues;
+			lock (_syncRoot)
+			{
+				if (_isDisposed || sender != _cameraService || (_disabledStreams & e.StreamType) != 0)
+					return;
+				frameRef = MakeFrameRef(e.StreamType, new RawFrameWrapper(e.Frame) { ReceivedTime = DateTime.UtcNow });
+				if (frameRef == null)
+					return;
+				queues = _frameQueues.Where(pair => (pair.Key & e.StreamType) != 0)
+					.SelectMany(pair => pair.Value.Values)
+					.Select(subscriber => subscriber.Queue)
+					.Distinct()
+					.ToList();
+			}
+			using (frameRef)
+			{
+				foreach (var queue in queues)
+					if (!queue.IsDisposed)
+						queue.Enqueue(frameRef.GetCopy());
+			}
+		}
+
+		/// <summary>
+		/// Numbers the frame in its stream's sequence and, with caging on, puts it in the stream's cage: an
+		/// independent frame starts the cage anew, a dependent one goes out with the cage before it. Returns null for
+		/// a dependent frame that has nothing to depend on when caging did not start at once.
+		/// </summary>
+		private FrameRef MakeFrameRef(ChannelStreamTypes streamType, RawFrameWrapper frame)
+		{
+			if (!_cages.TryGetValue(streamType, out var cage))
+				_cages[streamType] = cage = new StreamCage();
+			var isDependent = frame.IsPFrame;
+			if (isDependent && cage.Frames.Count == 0 && _isFrameCagingEnabled && !_startCagingIt)
+				return null;
+			frame.Id = new FrameId { SeqId = cage.SeqId, NumInSeq = cage.NextNum++ };
+			if (isDependent && cage.Last != null)
+				frame.PrevFrameId = cage.Last.Id;
+			cage.Last = frame;
+			if (!_isFrameCagingEnabled)
+				return new FrameRef(frame, ChannelId);
+			if (!isDependent)
+				cage.Frames.Clear();
+			frame.DependenciesCount = cage.Frames.Count;
+			cage.Frames.Add(frame);
+			return new FrameRef(cage.Frames.ToArray(), ChannelId);
+		}
+
+		private sealed class FrameSubscriber
+		{
+			public FrameSubscriber(IQueueWriter<FrameRef> queue)
+			{
+				Queue = queue;
+				AttachTime = DateTime.UtcNow;
+			}
+
+			public IQueueWriter<FrameRef> Queue { get; }
+
+			public DateTime AttachTime { get; }
+		}
+
+		private sealed class StreamCage
+		{
+			public readonly Guid SeqId = Guid.NewGuid();
+
+			public readonly List<RawFrameWrapper> Frames = new List<RawFrameWrapper>();
+
+			public long NextNum;
+
+			public RawFrameWrapper Last;
+		}
+	}
+}

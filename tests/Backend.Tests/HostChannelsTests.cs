@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using CommonTools.DataQueue;
+using Gardalor;
+using Gardalor.Frames;
+using Gardalor.Frames.Video;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // A live channel: a queue attached to a stream starts that stream on the camera service, each frame the
+    // camera service receives reaches the queue with the frames it depends on, and the last queue detached stops
+    // the stream.
+    public class HostChannelsTests
+    {
+        private sealed class Camera : ICameraServiceProvider
+        {
+            public readonly List<string> Calls = new List<string>();
+            public event NewRawFrameEventHandler NewRawFrame;
+            public void StartStream(ChannelStreamTypes t) { Calls.Add("start " + t); }
+            public void StopStream(ChannelStreamTypes t) { Calls.Add("stop " + t); }
+            public void Release() { Calls.Add("release"); }
+            public void Send(ChannelStreamTypes t, RawFrame f) { NewRawFrame?.Invoke(this, new NewRawFrameEventArgs(t, f)); }
+        }
+
+        private static IReferencedBytes Bytes() => new BytesMemoryManager(1024, 64).CreateReferencedBytes(8);
+
+        [Fact]
+        public void FramesReachTheAttachedQueueWithTheirDependencies()
+        {
+            var camera = new Camera();
+            var id = Guid.NewGuid();
+            var channel = new RealTimeCameraChannel(true, true) { ChannelId = id, CameraService = camera };
+            var queue = new DataQueue<FrameRef>(10);
+            var subscriber = Guid.NewGuid();
+
+            channel.AttachFrameQueue(ChannelStreamTypes.Video, subscriber, queue);
+            camera.Send(ChannelStreamTypes.Video, new RawH264IFrame(Bytes()));
+            camera.Send(ChannelStreamTypes.Video, new RawH264PFrame(Bytes()));
+            camera.Send(ChannelStreamTypes.Sound, new RawH264IFrame(Bytes()));
+            channel.DetachFrameQueue(ChannelStreamTypes.Video, subscriber);
+
+            var first = queue.Dequeue(0);
+            var second = queue.Dequeue(0);
+            Assert.Null(queue.Dequeue(0));
+            Assert.Equal(id, second.SrcId);
+            Assert.Single(first.FrameWithDepends);
+            Assert.Equal(2, second.FrameWithDepends.Length);
+            Assert.Same(first.FrameWrapper, second.FrameWithDepends[0]);
+            Assert.Equal(1, second.FrameWrapper.DependenciesCount);
+            Assert.Equal(first.FrameWrapper.Id, second.FrameWrapper.PrevFrameId);
+            Assert.Equal(new[] { "start Video", "stop Video" }, camera.Calls);
+        }
+
+        [Fact]
+        public void DisabledOrNotAutoStartedStreamsDoNotRunAndEarlyDependentFramesAreDropped()
+        {
+            var camera = new Camera();
+            var channel = new RealTimeCameraChannel(false, true) { CameraService = camera };
+            var queue = new DataQueue<FrameRef>(10);
+            channel.DisableStreamType(ChannelStreamTypes.Sound);
+            channel.DisableAutoStart(ChannelStreamTypes.Video);
+            channel.AttachFrameQueue(ChannelStreamTypes.Sound, Guid.NewGuid(), queue);
+            channel.AttachFrameQueue(ChannelStreamTypes.Video, Guid.NewGuid(), queue);
+            Assert.Empty(camera.Calls);
+
+            channel.StartReceivingFrames(ChannelStreamTypes.Video | ChannelStreamTypes.Sound);
+            camera.Send(ChannelStreamTypes.Video, new RawH264PFrame(Bytes()));
+            camera.Send(ChannelStreamTypes.Sound, new RawH264IFrame(Bytes()));
+            Assert.Null(queue.Dequeue(0));
+
+            channel.Dispose();
+            Assert.Equal(new[] { "start Video", "stop Video", "release" }, camera.Calls);
+        }
+    }
+}
