@@ -180,7 +180,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::ConfigSnapshot frameStatsTask;
   global::AuthSession authSession;
   global::ArchiveConfigSource multicastListener;
-  global::ChannelConfigManager serverThread;
+  global::PushAgentManager serverThread;
   global::System.Threading.Thread workerThread;
   global::FrameChannel ownerContext;
   global::ReservingService reservedChannelsManager;

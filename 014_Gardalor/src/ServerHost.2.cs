@@ -96,13 +96,13 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return channel.PushToCloud;
     }
-    internal static void DetachChannel(ChannelConfigManager manager, Guid channelId)
+    internal static void DetachChannel(PushAgentManager manager, Guid channelId)
     {
-        manager.DetachChannel(channelId);
+        manager.StartChannel(channelId);
     }
-    internal static void AttachChannel(ChannelConfigManager manager, Guid channelId)
+    internal static void AttachChannel(PushAgentManager manager, Guid channelId)
     {
-        manager.AttachChannel(channelId);
+        manager.StopChannel(channelId);
     }
     internal static bool IsMulticastEnabled(SecChannel channel)
     {
@@ -404,9 +404,9 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return settings.PushServerPassword;
     }
-    internal static ChannelConfigManager CreateChannelReader(IChannelsConfigReader reader, string first, string second, string third)
+    internal static PushAgentManager CreateChannelReader(IChannelsConfigReader reader, string first, string second, string third)
     {
-        return new ChannelConfigManager(reader, first, second, third);
+        return new PushAgentManager(reader, first, second, third);
     }
     internal static IEnumerable<SecChannel> GetSecChannels(ChannelsConfig config)
     {
@@ -663,7 +663,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return connection.GetSessionInfo();
     }
-    internal static string GetDisplayName(DisplayNameSource source)
+    internal static string GetDisplayName(IDisplayNameProvider source)
     {
         return source.GetDisplayName();
     }

@@ -15,7 +15,7 @@ using Gardalor.IpDevices;
 /// Factory behind the decoding service: builds raw frames by codec, wraps images and byte buffers
 /// as decoded frames, and hands out sound converters, decoders and frame distributors.
 /// </summary>
-internal class FrameServiceFactory : IService, FrameDecodingService
+internal class FrameServiceFactory : IService, FrameDecodingService, IChannelBindingSource
 {
     private readonly IDecoderFactory _decodersFactory;
     private readonly IChannelsConfigReader _channelsConfigReader;

@@ -15,7 +15,10 @@ namespace Gardalor.Config
 		public ChannelsConfigReader(ICommonConfigReader commonConfigReader)
 		{
 			_commonConfigReader = commonConfigReader;
+			ServerForChannelResolver = new ConfigProviding.ServerForChannelResolver(commonConfigReader);
 		}
+
+		public ConfigProviding.IServerForChannelResolver ServerForChannelResolver { get; }
 
 		public bool ConfigExists
 		{

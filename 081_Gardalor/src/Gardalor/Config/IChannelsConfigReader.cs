@@ -5,7 +5,7 @@ namespace Gardalor.Config
 {
 	/// <summary>
 	/// The server's channels as its configuration holds them: whether it has a configuration at all, the channels,
-	/// and a channel's whole configuration (its definition and bindings) by its id.
+	/// a channel's whole configuration (its definition and bindings) by its id, and the servers its bindings name.
 	/// </summary>
 	public interface IChannelsConfigReader
 	{
@@ -20,5 +20,7 @@ namespace Gardalor.Config
 		ChannelFullConfig TryGetChannelConfig(Guid channelId);
 
 		IEnumerable<ChannelFullConfig> GetAllConfigs();
+
+		ConfigProviding.IServerForChannelResolver ServerForChannelResolver { get; }
 	}
 }
