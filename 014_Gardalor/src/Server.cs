@@ -201,7 +201,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::Gardalor.Config.ICommonConfigController _commonConfigController;
   global::Gardalor.Config.IGeneralConfigParamsReader _generalConfigParamsReader;
   global::Gardalor.Config.IAuthorizator _authorizator;
-  global::ChannelStateTracker channelStateTracker;
+  global::ServerInfoProvider channelStateTracker;
   global::Gardalor.Config.IChannelsConfigReader _channelsConfigReader;
   global::Gardalor.ConfigProviding.ArchiveInfoToStorageSender _archiveInfoToStorageSender;
   global::ArchiveInfoSender archiveInfoSender;

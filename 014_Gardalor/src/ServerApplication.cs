@@ -282,13 +282,13 @@ public partial class ServerHost
 	{
 		ActionHostFactory.Initialize(reader);
 	}
-	internal static ServerChannelsManager CreateServerChannelsManager(ISingleServerConfigReader configReader, IServerChannelsContext channelsContext, IServerChannelsSource channelsSource, DaemonConnectionInfo connectionInfo, IServerReserving reserving)
+	internal static ServerInfoFiller CreateServerChannelsManager(ISingleServerConfigReader configReader, ServerStatusService channelsContext, IpDevicePackInfo channelsSource, DaemonConnectionInfo connectionInfo, IServerReserving reserving)
 	{
-		return new ServerChannelsManager(configReader, channelsContext, channelsSource, connectionInfo, reserving);
+		return new ServerInfoFiller(configReader, channelsContext, channelsSource, connectionInfo, reserving);
 	}
-	internal static ChannelStateTracker CreateServerChannelsProxy(ServerChannelsManager manager)
+	internal static ServerInfoProvider CreateServerChannelsProxy(ServerInfoFiller manager)
 	{
-		return new ChannelStateTracker(manager);
+		return new ServerInfoProvider(manager);
 	}
 	/// <summary>
 	/// Handlers are added without checking for duplicates. Subscribing the same handler twice makes
@@ -314,9 +314,9 @@ public partial class ServerHost
 	{
 		controller.CommonConfigChanging += handler;
 	}
-	internal static RtChannelsWatcher CreateRtChannelsWatcher(IRtChannelsProvider provider)
+	internal static OnvifStreamStatisticsProvider CreateRtChannelsWatcher(IRtChannelsProvider provider)
 	{
-		return new RtChannelsWatcher(provider);
+		return new OnvifStreamStatisticsProvider(provider);
 	}
 	internal static void SynchronizeRtChannels(RtChannelsSynchronizer synchronizer)
 	{
