@@ -310,7 +310,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         {
             foreach (SecChannel channelSecSetting in _myChannelsDefs)
             {
-                ChannelRegistration registration = CreateThinningPlan(channelSecSetting, _yrmlN3idZUeHsnj8Ue9yjI3lUFA);
+                ThinningPlan registration = CreateThinningPlan(channelSecSetting, _yrmlN3idZUeHsnj8Ue9yjI3lUFA);
                 AddArchiveChannel(archiveManager, _wwtKBkUtEKhwwq92yNziiSOIvoi, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.Default, registration);
             }
         }
@@ -319,14 +319,14 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
         foreach (SecChannel channelSecSetting in reservedChannelsManager.MyAllReservedChannelsDefs)
         {
-            ChannelRegistration registration = CreateThinningPlan(channelSecSetting, _yrmlN3idZUeHsnj8Ue9yjI3lUFA);
+            ThinningPlan registration = CreateThinningPlan(channelSecSetting, _yrmlN3idZUeHsnj8Ue9yjI3lUFA);
             AddArchiveChannel(archiveManager, _wwtKBkUtEKhwwq92yNziiSOIvoi, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.ReservedForServer, registration);
         }
 
         // Replication channels
         foreach (SecChannel channelSecSetting in _myReplicationChannelsDefs)
         {
-            ChannelRegistration registration = CreateEmptyThinningPlan();
+            ThinningPlan registration = CreateEmptyThinningPlan();
             ReplicationOptions replicationOptions = ReplicationOptions._PlQDv1f9ezM4KboJBB5pINZB9Xv;
             ApplyThinningSettings(registration, replicationOptions);
             AddArchiveChannel(archiveManager, _wwtKBkUtEKhwwq92yNziiSOIvoi, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.Default, registration);
@@ -718,7 +718,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         LogInfoMessage(log, string.Concat(Module.ab<string>(2444453338u), string.Format(Module.z<string>(3453204763u), hostFirstPath, hostFirstPathExists), string.Format(Module.aa<string>(1108126199u), hostSecondPath, hostSecondPathExists), string.Format(Module.y<string>(3803908230u), combinedPath, combinedPathExists)));
     }
 
-    private void ConfigureSingleServer(ChannelCollection productStateProvider)
+    private void ConfigureSingleServer(ConfigStoragePlugin productStateProvider)
     {
         LogStartupPaths();
 

@@ -195,7 +195,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::CleanupTask cleanupTask;
   global::NetworkMonitor networkMonitor;
   global::ArchiveQueue archiveQueue;
-  global::ChannelCollection channelCollection;
+  global::ConfigStoragePlugin channelCollection;
   global::FrameBuffer frameBuffer;
   global::IAnalyserHost serviceHost;
   global::Gardalor.Config.ICommonConfigController _commonConfigController;

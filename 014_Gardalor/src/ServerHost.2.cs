@@ -36,9 +36,9 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         processor.Shutdown();
     }
-    internal static ChannelRegistration CreateThinningPlan(SecChannel channel, ArchiveQueue queue)
+    internal static ThinningPlan CreateThinningPlan(SecChannel channel, ArchiveQueue queue)
     {
-        return ChannelRegistration.GetThinningsPlanForChannel(channel, queue);
+        return ThinningPlan.GetThinningsPlanForChannel(channel, queue);
     }
     internal static Guid GetChannelId(SecChannel channel)
     {
@@ -52,17 +52,17 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     /// Returns the callee's bool unchanged; a caller that needs to know whether the channel was
     /// added must check this result.
     /// </summary>
-    internal static bool AddArchiveChannel(ArchiveChannelSet channelSet, Guid channelId, Guid serverId, string name, ArchiveChannelType channelType, ChannelRegistration registration)
+    internal static bool AddArchiveChannel(ArchiveChannelSet channelSet, Guid channelId, Guid serverId, string name, ArchiveChannelType channelType, ThinningPlan registration)
     {
         return channelSet.AddChannel(channelId, serverId, name, channelType, registration);
     }
-    internal static ChannelRegistration CreateEmptyThinningPlan()
+    internal static ThinningPlan CreateEmptyThinningPlan()
     {
-        return new ChannelRegistration();
+        return new ThinningPlan();
     }
-    internal static void ApplyThinningSettings(ChannelRegistration registration, ReplicationOptions options)
+    internal static void ApplyThinningSettings(ThinningPlan registration, ReplicationOptions options)
     {
-        registration.ApplyThinningSettings(options);
+        registration.AddRule(options);
     }
     internal static void StartArchiveCheck(ArchiveChannelSet channelSet)
     {
@@ -267,9 +267,9 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return reader.GetServerId();
     }
-    internal static ILicenseStore GetChannelByIndex(ChannelCollection collection, int index)
+    internal static ILicenseStore GetChannelByIndex(ConfigStoragePlugin collection, int index)
     {
-        return collection.GetByIndex(index);
+        return collection.Create(index);
     }
     /// <summary>
     /// Uses +=, so calling twice with the same handler makes it run twice per change;

@@ -25,7 +25,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         networkMonitor = serviceLocator.Resolve<NetworkMonitor>();
         archiveQueue = serviceLocator.Resolve<ArchiveQueue>();
         licenseEventSink = serviceLocator.Resolve<ArchiveScheduler>();
-        channelCollection = serviceLocator.Resolve<ChannelCollection>();
+        channelCollection = serviceLocator.Resolve<ConfigStoragePlugin>();
         _singleServerConfigReader = serviceLocator.Resolve<Gardalor.ConfigProviding.ISingleServerConfigReader>();
         fallbackSettingsReader = serviceLocator.Resolve<FallbackSettingsReader>();
         driveSmartItemSource = serviceLocator.TryResolve<ConnectionHandler>();
