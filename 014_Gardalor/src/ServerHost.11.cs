@@ -404,7 +404,7 @@ private Boolean isLicenseKeyFound;
 private Boolean isLicenseKeyChecked;
 private ReservedChannelsManager ChannelRegistry;
 private DispatcherTimer dispatcherTimer;
-private ChannelMonitor pendingConfigSender;
+private RtspServerHost pendingConfigSender;
 private volatile Boolean isStateChanged;
 private ServerStatusMonitor serverStatusMonitor;
 private StreamStatisticsUpdater streamStatisticsUpdater;

@@ -606,14 +606,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return settings.IsMjpegEnabled;
 	}
 
-	internal static ChannelMonitor CreateChannelMonitor(ConnectionSource source, ArchiveWriterFactory writerFactory, IAuthorizator authorizator, IChannelsConfigReader configReader, bool flag, int firstValue, int secondValue)
+	internal static RtspServerHost CreateChannelMonitor(ConnectionSource source, ArchiveWriterFactory writerFactory, IAuthorizator authorizator, IChannelsConfigReader configReader, bool flag, int firstValue, int secondValue)
 	{
-		return new ChannelMonitor(source, writerFactory, authorizator, configReader, flag, firstValue, secondValue);
+		return new RtspServerHost(source, writerFactory, authorizator, configReader, flag, firstValue, secondValue);
 	}
 
-	internal static void StopChannelMonitor(ChannelMonitor monitor)
+	internal static void StopChannelMonitor(RtspServerHost monitor)
 	{
-		monitor.Complete();
+		monitor.Start();
 	}
 
 	internal static DateTime? GetTimeLimit(LicParams licParams)
@@ -813,7 +813,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		task.Stop();
 	}
 
-	internal static void DisposeMonitor(ChannelMonitor monitor)
+	internal static void DisposeMonitor(RtspServerHost monitor)
 	{
 		monitor.Dispose();
 	}
