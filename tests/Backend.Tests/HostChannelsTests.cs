@@ -54,6 +54,28 @@ namespace Backend.Tests
             Assert.Equal(new[] { "start Video", "stop Video" }, camera.Calls);
         }
 
+        // An event the server generates for a channel reaches the channel's event queues while its events
+        // processing runs.
+        [Fact]
+        public void GeneratedEventsReachTheEventQueuesWhileProcessingRuns()
+        {
+            var id = Guid.NewGuid();
+            var receiver = new ServerEventReceiver(id);
+            receiver.Start();
+            var channel = new RealTimeCameraChannel(true, true) { ChannelId = id, EventReceiver = receiver };
+            var queue = new DataQueue<CoreEvent>(10);
+            channel.AttachEventQueue(Guid.NewGuid(), queue);
+            var before = CoreEvent.CreateChannelEvent(id, null, null, default(EventCategories));
+            var during = CoreEvent.CreateChannelEvent(id, null, null, default(EventCategories));
+
+            receiver.GenerateEvent(before);
+            channel.StartEventsProcessing();
+            receiver.GenerateEvent(during);
+
+            Assert.Same(during, queue.Dequeue(0));
+            Assert.Null(queue.Dequeue(0));
+        }
+
         [Fact]
         public void DisabledOrNotAutoStartedStreamsDoNotRunAndEarlyDependentFramesAreDropped()
         {

@@ -9,8 +9,8 @@ namespace Gardalor.RealTimeFrameProviding
 {
 	/// <summary>
 	/// The live channel of one camera: takes the frames its camera service (CameraService) receives and hands a copy
-	/// of each to every queue attached to the frame's stream type, and hands the channel's events to every attached
-	/// event queue while events processing runs. A stream of the camera service runs while it is started explicitly
+	/// of each to every queue attached to the frame's stream type, and hands the channel's events (those its
+	/// EventReceiver passes on, and system events) to every attached event queue while events processing runs. A stream of the camera service runs while it is started explicitly
 	/// (StartReceivingFrames) or, with auto start on, while a queue is attached to it; a disabled stream type never
 	/// runs. With frame caging on, each frame goes out with the frames since the last independent frame of its stream
 	/// (its dependencies), so a subscriber can decode from any frame it gets; with caging started at once
@@ -45,6 +45,8 @@ namespace Gardalor.RealTimeFrameProviding
 		private bool _isDisposed;
 
 		private ICameraServiceProvider _cameraService;
+
+		private EventReceiver _eventReceiver;
 
 		public RealTimeCameraChannel(bool _startCagingIt, bool _isFrameCagingEnabled = true)
 		{
@@ -217,6 +219,26 @@ namespace Gardalor.RealTimeFrameProviding
 				UpdateStreams();
 		}
 
+		/// <summary>
+		/// Where the channel's own events come from: each event it passes on goes to the event queues like a
+		/// system event.
+		/// </summary>
+		public EventReceiver EventReceiver
+		{
+			get { return _eventReceiver; }
+			set
+			{
+				lock (_eventQueues)
+				{
+					if (_eventReceiver != null)
+						_eventReceiver.ChannelEventCame -= EventReceiverOnChannelEventCame;
+					_eventReceiver = value;
+					if (_eventReceiver != null)
+						_eventReceiver.ChannelEventCame += EventReceiverOnChannelEventCame;
+				}
+			}
+		}
+
 		public void AttachEventQueue(Guid subscrId, IQueueWriter<CoreEvent> queue)
 		{
 			if (queue == null)
@@ -258,6 +280,11 @@ namespace Gardalor.RealTimeFrameProviding
 			}
 		}
 
+		private void EventReceiverOnChannelEventCame(object sender, NewChannelEventEventArgs e)
+		{
+			DistributeSystemEvent(e.ChEvent);
+		}
+
 		/// <summary>
 		/// Stops the streams, lets go of the camera service (Release) and of every attached queue.
 		/// </summary>
@@ -281,6 +308,8 @@ namespace Gardalor.RealTimeFrameProviding
 			{
 				_isEventsProcessing = false;
 				_eventQueues.Clear();
+				if (_eventReceiver != null)
+					_eventReceiver.ChannelEventCame -= EventReceiverOnChannelEventCame;
 			}
 		}
 
