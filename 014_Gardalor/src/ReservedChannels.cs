@@ -65,13 +65,13 @@ public class ReservedChannelTracker
                 }
                 catch (Exception e)
                 {
-                    LoggerFactory.HandleException(e, "");
+                    LoggerFactory.LogException(e, "");
                 }
             }
         }
         catch (Exception e)
         {
-            LoggerFactory.HandleException(e, "");
+            LoggerFactory.LogException(e, "");
         }
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using CommonTools.DataQueue;
 using Gardalor;
+using Gardalor.Config;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
 using Gardalor.IpDevices;
@@ -22,6 +23,7 @@ namespace Backend.Tests
             public void StartStream(ChannelStreamTypes t) { Calls.Add("start " + t); }
             public void StopStream(ChannelStreamTypes t) { Calls.Add("stop " + t); }
             public void Release() { Calls.Add("release"); }
+            public void SendSound(Gardalor.Frames.Sound.RawSoundFrame frame) { Calls.Add("sound"); }
             public void Send(ChannelStreamTypes t, RawFrame f) { NewRawFrame?.Invoke(this, new NewRawFrameEventArgs(t, f)); }
         }
 
@@ -74,6 +76,40 @@ namespace Backend.Tests
 
             Assert.Same(during, queue.Dequeue(0));
             Assert.Null(queue.Dequeue(0));
+        }
+
+        // Reservation: a primary server counts as failed after 2 errors in a row with fast reservation, after 10
+        // without; a success starts the count anew. Only enabled channels with a reserve server are tracked.
+        [Fact]
+        public void ReservedServerFailsAfterErrorsInARow()
+        {
+            var config = new CommonConfig();
+            var fast = new SecServer { Id = Guid.NewGuid(), UseFastReservation = true };
+            var slow = new SecServer { Id = Guid.NewGuid() };
+            config.AddServer(fast);
+            config.AddServer(slow);
+            var reserve = Guid.NewGuid();
+            var channels = new List<SecChannel>();
+            foreach (var server in new[] { fast, slow, slow })
+            {
+                var channel = new SecChannel { Id = Guid.NewGuid(), IsDisabled = channels.Count == 2 };
+                config.ChannelsBindings[channel.Id] = new ChannelBindings { ServerId = server.Id, ReservedServerId = reserve };
+                channels.Add(channel);
+            }
+            var tracker = new ReservedChannelTracker(config);
+            tracker.Initialize(channels);
+
+            Assert.Equal(new[] { channels[1].Id }, tracker.GetChannelIds(slow.Id));
+            tracker.UpdateCounters(fast.Id, false);
+            tracker.UpdateCounters(fast.Id, true);
+            tracker.UpdateCounters(fast.Id, false);
+            Assert.Empty(tracker.GetFailedServers());
+            tracker.UpdateCounters(fast.Id, false);
+            for (var i = 0; i < 9; i++)
+                tracker.UpdateCounters(slow.Id, false);
+            Assert.Equal(new[] { fast.Id }, tracker.GetFailedServers());
+            tracker.UpdateCounters(slow.Id, false);
+            Assert.Equal(2, tracker.GetFailedServers().Count);
         }
 
         [Fact]

@@ -13,5 +13,8 @@ namespace Gardalor.IpDevices
         void Release();
 
         event NewRawFrameEventHandler NewRawFrame;
+
+        /// <summary>Plays a sound frame on the device (the sound going to the camera).</summary>
+        void SendSound(Gardalor.Frames.Sound.RawSoundFrame frame);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CommonTools.DataQueue;
 using Gardalor.Config;
+using Gardalor.Frames.Sound;
 using Gardalor.IpDevices;
 
 namespace Gardalor.RealTimeFrameProviding
@@ -139,6 +140,22 @@ namespace Gardalor.RealTimeFrameProviding
 				}
 				UpdateStreams();
 			}
+		}
+
+		/// <summary>
+		/// Sends a sound frame to the camera through the camera service.
+		/// </summary>
+		public void SendSound(RawSoundFrame frame)
+		{
+			ICameraServiceProvider cameraService;
+			lock (_syncRoot)
+			{
+				if (_isDisposed)
+					return;
+				cameraService = _cameraService;
+			}
+			if (cameraService != null)
+				cameraService.SendSound(frame);
 		}
 
 		/// <summary>
