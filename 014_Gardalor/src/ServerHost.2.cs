@@ -663,7 +663,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return connection.GetSessionInfo();
     }
-    internal static string GetDisplayName(IDisplayNameProvider source)
+    internal static string GetDisplayName(DaemonSettings source)
     {
         return source.GetDisplayName();
     }
