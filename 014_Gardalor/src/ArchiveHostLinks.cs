@@ -2,13 +2,13 @@ using System;
 using Gardalor.Archiving;
 using Gardalor.Config;
 
-// The archive types' members that take other parts' types (ChannelRegistration, NotificationTarget,
+// The archive types' members that take other parts' types (ThinningPlan, NotificationTarget,
 // DaemonConnectionInfo); built once those parts are in.
 
 public partial class ArchiveChannelSet
 {
 	/// <summary>Adds the channel with its thinning plan; false when the archive already keeps it.</summary>
-	public bool AddChannel(Guid channelId, Guid serverId, string name, ArchiveChannelType channelType, ChannelRegistration thinningPlan)
+	public bool AddChannel(Guid channelId, Guid serverId, string name, ArchiveChannelType channelType, ThinningPlan thinningPlan)
 	{
 		return AddChannel(channelId, serverId, name, channelType, (object)thinningPlan);
 	}

@@ -156,7 +156,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::ConfigSnapshot frameStatsTask;
   global::AuthSession authSession;
   global::ArchiveConfigSource multicastListener;
-  global::ChannelConfigManager serverThread;
+  global::PushAgentManager serverThread;
   global::FrameChannel ownerContext;
   global::ReservingService reservedChannelsManager;
   global::LicenseMonitor licenseMonitor;
@@ -169,12 +169,12 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::CleanupTask cleanupTask;
   global::NetworkMonitor networkMonitor;
   global::ArchiveQueue archiveQueue;
-  global::ChannelCollection channelCollection;
+  global::ConfigStoragePlugin channelCollection;
   global::FrameBuffer frameBuffer;
   global::IAnalyserHost serviceHost;
   global::Gardalor.Config.ICommonConfigController _commonConfigController;
   global::Gardalor.Config.IGeneralConfigParamsReader _generalConfigParamsReader;
-  global::ChannelStateTracker channelStateTracker;
+  global::ServerInfoProvider channelStateTracker;
   global::ArchiveInfoSender archiveInfoSender;
   global::ILicenseAware licenseOwner;
   global::ConfigCache serverCache;

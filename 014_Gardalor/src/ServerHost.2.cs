@@ -36,9 +36,9 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         processor.Shutdown();
     }
-    internal static ChannelRegistration CreateThinningPlan(SecChannel channel, ArchiveQueue queue)
+    internal static ThinningPlan CreateThinningPlan(SecChannel channel, ArchiveQueue queue)
     {
-        return ChannelRegistration.GetThinningsPlanForChannel(channel, queue);
+        return ThinningPlan.GetThinningsPlanForChannel(channel, queue);
     }
     internal static Guid GetChannelId(SecChannel channel)
     {
@@ -52,17 +52,17 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     /// Returns the callee's bool unchanged; a caller that needs to know whether the channel was
     /// added must check this result.
     /// </summary>
-    internal static bool AddArchiveChannel(ArchiveChannelSet channelSet, Guid channelId, Guid serverId, string name, ArchiveChannelType channelType, ChannelRegistration registration)
+    internal static bool AddArchiveChannel(ArchiveChannelSet channelSet, Guid channelId, Guid serverId, string name, ArchiveChannelType channelType, ThinningPlan registration)
     {
         return channelSet.AddChannel(channelId, serverId, name, channelType, registration);
     }
-    internal static ChannelRegistration CreateEmptyThinningPlan()
+    internal static ThinningPlan CreateEmptyThinningPlan()
     {
-        return new ChannelRegistration();
+        return new ThinningPlan();
     }
-    internal static void ApplyThinningSettings(ChannelRegistration registration, ReplicationOptions options)
+    internal static void ApplyThinningSettings(ThinningPlan registration, ReplicationOptions options)
     {
-        registration.ApplyThinningSettings(options);
+        registration.AddRule(options);
     }
     internal static void StartArchiveCheck(ArchiveChannelSet channelSet)
     {
@@ -96,13 +96,13 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return channel.PushToCloud;
     }
-    internal static void DetachChannel(ChannelConfigManager manager, Guid channelId)
+    internal static void DetachChannel(PushAgentManager manager, Guid channelId)
     {
-        manager.DetachChannel(channelId);
+        manager.StartChannel(channelId);
     }
-    internal static void AttachChannel(ChannelConfigManager manager, Guid channelId)
+    internal static void AttachChannel(PushAgentManager manager, Guid channelId)
     {
-        manager.AttachChannel(channelId);
+        manager.StopChannel(channelId);
     }
     internal static bool IsMulticastEnabled(SecChannel channel)
     {
@@ -259,9 +259,9 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return reader.GetServerId();
     }
-    internal static ILicenseStore GetChannelByIndex(ChannelCollection collection, int index)
+    internal static ILicenseStore GetChannelByIndex(ConfigStoragePlugin collection, int index)
     {
-        return collection.GetByIndex(index);
+        return collection.Create(index);
     }
     /// <summary>
     /// Uses +=, so calling twice with the same handler makes it run twice per change;
@@ -382,9 +382,9 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return settings.PushServerPassword;
     }
-    internal static ChannelConfigManager CreateChannelReader(IChannelsConfigReader reader, string first, string second, string third)
+    internal static PushAgentManager CreateChannelReader(IChannelsConfigReader reader, string first, string second, string third)
     {
-        return new ChannelConfigManager(reader, first, second, third);
+        return new PushAgentManager(reader, first, second, third);
     }
     internal static IEnumerable<SecChannel> GetSecChannels(ChannelsConfig config)
     {
@@ -623,7 +623,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return connection.GetSessionInfo();
     }
-    internal static string GetDisplayName(DisplayNameSource source)
+    internal static string GetDisplayName(DaemonSettings source)
     {
         return source.GetDisplayName();
     }
