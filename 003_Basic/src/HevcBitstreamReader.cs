@@ -18,6 +18,6 @@ internal class HevcBitstreamReader
 
     protected override bool IsSignificant(int value)
     {
-        return HevcNaluTypeHelper.IsKnownVclSlice((HevcNaluType)value);
+        return HevcNaluTypeExtensions.IsSlice((HevcNaluType)value);
     }
 }

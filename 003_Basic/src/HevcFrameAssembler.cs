@@ -252,7 +252,7 @@ internal class HevcFrameAssembler {
 	
 	public RawHevcFrame GetNextFrame() {
 		lastProcessed = null;
-		if (frameBuffer.Size == 0)
+		if (frameBuffer.Length == 0)
 			return null;
 		if (hasFrameData == false)
 			return null;

@@ -29,7 +29,7 @@ public class HttpMultipartParser : TransportParserBase {
     private int _boundaryRemovalCount;
     private Dictionary<string, string> _headers;
     private string _contentType;
-    private HttpDataParser _httpParameters;
+    private ParserConfigurationStore _httpParameters;
     private Dictionary<string, string> _requestHeaders;
 
     static HttpMultipartParser() {
@@ -60,22 +60,22 @@ public class HttpMultipartParser : TransportParserBase {
         protected set { _contentType = value; }
     }
 
-    public override void InitializeParameters(DataParserBase parameters) {
+    public override void InitializeParameters(ParserParameters parameters) {
         _isFinished = false;
         base.InitializeParameters(parameters);
-        _httpParameters = parameters as HttpDataParser;
+        _httpParameters = parameters as ParserConfigurationStore;
         if (_httpParameters != null) {
             _boundaryRemovalCount = 0;
             _lineChunk = new CharDataChunk(_charBuffer, 0, 0);
             _incomingBorder = IncomingBorder.NoBorders;
-            _requestHeaders = _httpParameters.Headers;
+            _requestHeaders = _httpParameters.Entries;
             _parserMode = HttpParserMode.Auto;
 
-            if (_httpParameters.HttpPayloadMethod != null) {
-                _parserMode = _httpParameters.HttpPayloadMethod.Mode;
-                if (_httpParameters.HttpPayloadMethod.DataChunk != null) {
+            if (_httpParameters.ParserSettings != null) {
+                _parserMode = _httpParameters.ParserSettings.ParserMode;
+                if (_httpParameters.ParserSettings.Payload != null) {
                     _boundary =
-                        new ByteDataChunk(_httpParameters.HttpPayloadMethod.DataChunk);
+                        new ByteDataChunk(_httpParameters.ParserSettings.Payload);
                 }
             }
 

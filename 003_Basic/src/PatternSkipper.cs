@@ -1,6 +1,6 @@
 using System;
 
-internal class PatternSkipper : BitContext
+internal class PatternSkipper : BitSource
 {
     private const int EscapeLength = 2;
     private const byte EscapeMarker = 0x03;
@@ -9,11 +9,11 @@ internal class PatternSkipper : BitContext
     /// Returns the index advanced by one when the current byte must be skipped, otherwise returns
     /// it unchanged.
     /// </summary>
-    public override int ProcessBit(BitReader reader, int index)
+    public override int ReadBit(BitReader reader, int index)
     {
         // Последовательность 00 00 03: байт 03 пропускается
-        if (reader.IsByteAligned() && reader.Buffer[reader.ByteOffset + index] == EscapeMarker
-            && ByteSearch.IsZeroed(reader.Buffer, reader.ByteOffset + index - EscapeLength, EscapeLength))
+        if (reader.IsByteAligned() && reader.Buffer[reader.Offset + index] == EscapeMarker
+            && ByteSearch.IsZeroed(reader.Buffer, reader.Offset + index - EscapeLength, EscapeLength))
         {
             // The skip is only done at a byte boundary, so a 03 value inside a bit field is never
             // removed.

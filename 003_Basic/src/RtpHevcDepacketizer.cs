@@ -27,7 +27,7 @@ internal class RtpHevcDepacketizer
                 throw new PacketFormatException("Truncated NAL unit size in RTP/HEVC aggregation packet");
             }
 
-            int nalSize = RtcpPacketType.ByteOrder.ReadUInt16(bytes, dataStart);
+            int nalSize = RtcpPacketType.BigEndian.GetUInt16FromBytes(bytes, dataStart);
             dataStart += 2; // nalu size is 16-bit value
 
             if (nalSize > dataLimit - dataStart) {
@@ -92,7 +92,7 @@ internal class RtpHevcDepacketizer
         else if (!_waitingForStart) {
             _assembler.Append(bytes, index + 2, length - 2);
             if (endBit) {
-                _chunks.Add(_assembler.TakeChunk());
+                _chunks.Add(_assembler.GetChunk());
                 _waitingForStart = true;
             }
             return _chunks;
@@ -102,12 +102,45 @@ internal class RtpHevcDepacketizer
     }
 
     /// <summary>
+    /// Converts a PACI packet to the NAL unit it carries: its header takes the type from the PACI's cType field,
+    /// the header extension (PHES) is skipped
+    /// </summary>
+    /// <param name="bytes">Byte array with frame data</param>
+    /// <param name="dataStart">Index of data start</param>
+    /// <param name="dataLength">Frame data length</param>
+    /// <returns>List of byte data chunks</returns>
+    public List<ByteDataChunk> ParseReservedPacket(byte[] bytes, int dataStart, int dataLength)
+    {
+        _chunks.Clear();
+
+        // RFC 7798: 4.4.4. PACI Packets
+        // PayloadHdr (2 bytes), A|cType (1 byte), PHSsize|F0|F1|F2|Y (1 byte), PHES (PHSsize bytes), payload
+        if (dataLength < 4) {
+            throw new PacketFormatException("Truncated RTP/HEVC PACI packet");
+        }
+
+        byte cType = (byte)(bytes[dataStart + 2] & 0x3F);
+        int phsSize = bytes[dataStart + 3] >> 3;
+        var index = dataStart + 4 + phsSize - 2;
+        if (index + 2 > dataStart + dataLength) {
+            throw new PacketFormatException("PACI header extension exceeds RTP/HEVC packet length");
+        }
+
+        byte layerAndTid = bytes[dataStart + 1];
+        bytes[index] = (byte)((bytes[dataStart] & 0x81) | (cType << 1));
+        bytes[index + 1] = layerAndTid;
+
+        _chunks.Add(new ByteDataChunk(bytes, index, dataStart + dataLength - index));
+        return _chunks;
+    }
+
+    /// <summary>
     /// Resets the fragmentation state and the assembling buffer
     /// </summary>
     public void ResetState()
     {
         _waitingForStart = true; // wait for the next start fragment
-        _assembler.Reset(); // reset packet assembler
+        _assembler.Clear(); // reset packet assembler
     }
 
     #endregion Public

@@ -65,7 +65,7 @@ internal class SliceHeaderParser
 
         header.FirstSliceInPicture = reader.ReadBit() != 0; // first_slice_segment_in_pic_flag
 
-        if (HevcNaluTypeHelper.IsIrapNaluRange(HevcFrameAssembler.GetNaluType(data[offset]))) {
+        if (HevcNaluTypeExtensions.IsIrapOrReservedIrap(HevcFrameAssembler.GetNaluType(data[offset]))) {
             header.NoOutputOfPriorPics = reader.ReadBit() != 0; // no_output_of_prior_pics_flag
         }
 

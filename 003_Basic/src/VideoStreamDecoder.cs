@@ -82,7 +82,7 @@ public class VideoStreamDecoder
     /// <summary>
     /// Действия при получении готового кадра.
     /// </summary>
-    public Action<RawVideoFrame> FrameReceived;
+    public Action<Gardalor.Frames.Video.RawVideoFrame> FrameReceived;
 
     /// <summary>
     /// Обработать полезную нагрузку видеопотока, полученную от сервера.
@@ -154,7 +154,7 @@ public class VideoStreamDecoder
         {
             // The collected bytes are dropped together with the decoder state. A half-collected
             // frame then does not reach the reset decoder.
-            this._byteFIFO.Flush();
+            this._byteFIFO.Clear();
             this.mpeg4Decoder.Reset();
         }
     }
@@ -316,7 +316,7 @@ public class VideoStreamDecoder
                 mpeg4Parser.SafeCall(FrameReadyHandler, codec.Payload, 0, codec.Payload.Length);
             }
         }
-        _byteFIFO.Add(payload, offset, count);
+        _byteFIFO.Append(payload, offset, count);
         if (isKeyFrame)
         {
             // MPEG-4 blocks collect in the buffer until a block arrives whose flag marks the end
@@ -431,9 +431,9 @@ public class VideoStreamDecoder
         {
             // On every frame end, any collected SPS/PPS/VPS payload is raised before the frame
             // itself. Receivers get the parameter sets first.
-            if (h265Decoder.SPSPPSVPSPayload != null)
+            if (h265Decoder.lastProcessed != null)
             {
-                RaiseFrameReceived(h265Decoder.SPSPPSVPSPayload);
+                RaiseFrameReceived(h265Decoder.lastProcessed);
             }
             RawHevcFrame frame = h265Decoder.GetNextFrame();
             if (frame != null)
@@ -499,14 +499,14 @@ public class VideoStreamDecoder
     /// Генератор события получения кадра.
     /// </summary>
     /// <param name="frame"></param>
-    protected void RaiseFrameReceived(RawVideoFrame frame)
+    protected void RaiseFrameReceived(Gardalor.Frames.Video.RawVideoFrame frame)
     {
         // The frame's timestamp is always overwritten with the UTC time it is raised, not a time
         // from the stream.
         frame.TimeStamp = DateTime.UtcNow;
         // The delegate is copied to a local variable, so an unsubscribe between the null check and
         // the call cannot cause a null call.
-        System.Action<RawVideoFrame> frameReady = FrameReceived;
+        System.Action<Gardalor.Frames.Video.RawVideoFrame> frameReady = FrameReceived;
         if (frameReady != null)
         {
             frameReady.Invoke(frame);
