@@ -18,13 +18,13 @@ public class CameraFrameWorker : StreamState
 
         // Random jitter added once to the first delay so many workers started together do not
         // connect at the same moment.
-        var genDelay = ThreadSafeRandom.GenerateRandomDelay(500, MinRetryDelay);
+        var genDelay = ThreadSafeRandom.GetRandom(500, MinRetryDelay);
 
         Throttle timer = null;
 
         while (
             !cancellationToken.IsCancellationRequested &&
-            !Source.IsDisposing
+            !Source.IsStarted
         )
         {
             // The first pass only creates the throttle and does not wait; each later pass waits on
@@ -89,9 +89,9 @@ public class CameraFrameWorker : StreamState
         // following calls still run.
         WaitWithBackoff(cancellationToken);
 
-        Source.InitialOperationAction();
+        Source.HandleConnected();
 
-        Source.ControlStreamingMode(cancellationToken);
+        Source.WorkingCycle(cancellationToken);
     }
 
     protected void WaitWithBackoff(CancellationToken cancellationToken)
@@ -100,14 +100,14 @@ public class CameraFrameWorker : StreamState
         // stays at 32000. Each sleep adds 50 to 500 ms of jitter.
         while (
             !cancellationToken.IsCancellationRequested &&
-            !Source.TryConnect(cancellationToken)
+            !Source.CheckCanConnect(cancellationToken)
         )
         {
-            Source.OnConnectingStarted();
+            Source.HandleConnectionLost();
 
-            Source.OnError(CurrentRetryDelay);
+            Source.OnReconnectingInSec(CurrentRetryDelay / 1000);
 
-            System.Threading.Thread.Sleep(CurrentRetryDelay + ThreadSafeRandom.GenerateRandomDelay(50, 500));
+            System.Threading.Thread.Sleep(CurrentRetryDelay + ThreadSafeRandom.GetRandom(50, 500));
             if (CurrentRetryDelay < MaxRetryDelay)
             {
                 CurrentRetryDelay *= 2;
@@ -122,9 +122,9 @@ public class CameraFrameWorker : StreamState
     {
         // Source is notified as connecting after closing, so its state reflects the pending
         // reconnect.
-        Source.CloseControlConnection();
+        Source.HandleDisconnected();
 
-        Source.OnConnectingStarted();
+        Source.HandleConnectionLost();
     }
 
     protected int CurrentRetryDelay = MinRetryDelay;

@@ -218,10 +218,10 @@ public abstract class CameraStreamBase : IDisposable, CameraConnection
 
 	private void Init()
 	{
-		this.frameAssembler = new DefaultFrameAssembler();
+		this.frameAssembler = new ParserFactoryImpl();
 		// The two sizes are passed as given; the first is 16 MiB and the second 512 KiB.
-		this.memoryManager = PluginHostHolder.RealTimeFrameProvider.CreateBytesMemoryManager(0x1000000L, 0x80000);
-		this.tcpClientFactory = PluginHostHolder.RealTimeFrameProvider.CreateTcpClientFactory(this.conParams);
+		this.memoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(0x1000000L, 0x80000);
+		this.tcpClientFactory = new StandardTcpClientFactory();
 		this.credentials = new NetworkCredential(this.conParams.Login, this.conParams.Password);
 		this.channelId = this.conParams.Id;
 		// Every enum value gets a flag up front so later indexer writes never miss a key.
@@ -279,7 +279,7 @@ public abstract class CameraStreamBase : IDisposable, CameraConnection
 		// Archive streams omit the stream type; non-primary, non-archive streams get no stream
 		// details at all.
 		bool flag = (this.supportedStreamTypes & ChannelStreamTypes.PrimaryArchive) != ChannelStreamTypes.None;
-		if (!ChannelStreamTypesExtensions.IsPrimaryStreamGroup(this.supportedStreamTypes) && !flag)
+		if (!StreamTypeConverter.IsPrimaryStreamGroup(this.supportedStreamTypes) && !flag)
 		{
 			return text;
 		}
@@ -736,7 +736,7 @@ public abstract class CameraStreamBase : IDisposable, CameraConnection
 				WorkerThread.SleepSafely(ThreadSafeRandom.GetRandom(1, 500));
 			}
 			Thread.Sleep(500);
-			this.currentState.Run(this, token);
+			this.currentState.Configure(this, token);
 		}
 		catch (Exception e)
 		{

@@ -31,7 +31,7 @@ public class EndOfArchiveAwareWorker : CameraFrameWorker
 
     protected virtual void OnArchiveEndReached(out bool isConnected)
     {
-        Source.OnArchiveEndReached();
+        Source.OnArchiveEndOfData();
 
         isConnected = true;
     }

@@ -9,5 +9,5 @@ public interface StreamState
 	/// <summary>
 	/// asyncData carries the connection; cancellation arrives through cancellationToken.
 	/// </summary>
-	void RequestCapabilities(CameraConnection asyncData, CancellationToken cancellationToken);
+	void Configure(CameraConnection asyncData, CancellationToken cancellationToken);
 }

@@ -1,7 +1,6 @@
 using System;
 using Gardalor;
 using Gardalor.IpDevices;
-using DisplayPollingDelegate = System.Func<string, Gardalor.RealTimeFrameProviding.IFrameProvider>;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>

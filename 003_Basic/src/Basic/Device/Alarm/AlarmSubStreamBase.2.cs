@@ -81,10 +81,10 @@ namespace Basic.Device.Alarm
 
                 if (conParams.IsCamMDEnabled && MdHelper != null)
                 {
-                    // AlarmType.None means the data could not be classified, so it is given to
+                    // AlarmType.Empty means the data could not be classified, so it is given to
                     // every enabled helper. Each helper then decides whether it applies.
                     if (event_type.HasFlag(AlarmType.MotionDetection) ||
-                        event_type == AlarmType.None)
+                        event_type == AlarmType.Empty)
                     {
                         MdHelper.ProcessDetectionData(data);
                     }
@@ -93,7 +93,7 @@ namespace Basic.Device.Alarm
                 if (conParams.IsIOProcessingOn && IOHelper != null)
                 {
                     if (event_type.HasFlag(AlarmType.DigitalInput) ||
-                        event_type == AlarmType.None)
+                        event_type == AlarmType.Empty)
                     {
                         IOHelper.ProcessAlarmInData(data);
                     }
