@@ -125,7 +125,7 @@ public static class AddressParser
 
     /// <summary>
     /// Parses the key part first and then takes the path from that result, keeping the same order
-    /// as GetIpAddress and GetPort.
+    /// as GetPort.
     /// </summary>
     public static string GetMediaPath(string uriString, string defaultVal)
     {
@@ -142,7 +142,7 @@ public static class AddressParser
         // capture it.
         return GetAddressPart
                     (
-                    StripScheme(GetAddressPart(uriString, Basic.Utils.Network.AddressPart.KeyOption, String.Empty)),
+                    StripScheme(uriString),
                     Basic.Utils.Network.AddressPart.IpAddress, defaultVal
                     );
     }

@@ -16,9 +16,9 @@ public abstract class HttpStreamProviderBase : ConnectionProviderBase {
     protected override void PlaybackLoop(CancellationToken cancellationToken) {
         // The loop reads a chunk and processes it until cancellation is requested or isRunning
         // becomes true.
-        ChunkIterator iterator = frameAssembler.Create<ChunkIterator>(frameSource);
+        HttpMultipartParser iterator = frameAssembler.CreateParser<HttpMultipartParser>(frameSource);
         while (!cancellationToken.IsCancellationRequested && !isRunning) {
-            ByteDataChunk chunk = iterator.ReadNext(cancellationToken);
+            ByteDataChunk chunk = iterator.ReadChunk(cancellationToken);
             ProcessChunk(chunk, iterator.ContentType, iterator.Headers);
         }
     }

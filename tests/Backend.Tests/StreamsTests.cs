@@ -8,6 +8,9 @@ using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.Frames.Video;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Events;
+using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
 namespace Backend.Tests
@@ -26,14 +29,16 @@ namespace Backend.Tests
             stream.Write(bytes, 0, bytes.Length);
         }
 
-        [Fact]
-        public void MjpegPartsWithoutContentLengthAreCutAtTheBoundaryOfTheAnswersContentType()
+        private static readonly byte[] Jpeg1 = { 0xFF, 0xD8, 1, 2, 3, 0x0D, 0x0A, 4, 0xFF, 0xD9 };
+        private static readonly byte[] Jpeg2 = { 0xFF, 0xD8, 9, 8, 7, 6, 5, 0xFF, 0xD9 };
+
+        // A camera's MJPEG page on loopback: multipart parts without Content-Length, sent in small pieces as a
+        // camera's packets come.
+        private static TcpListener MjpegCamera(out int port)
         {
-            byte[] jpeg1 = { 0xFF, 0xD8, 1, 2, 3, 0x0D, 0x0A, 4, 0xFF, 0xD9 };
-            byte[] jpeg2 = { 0xFF, 0xD8, 9, 8, 7, 6, 5, 0xFF, 0xD9 };
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/video.cgi";
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
             new Thread(() =>
             {
                 try
@@ -44,13 +49,12 @@ namespace Backend.Tests
                         stream.Read(new byte[4096], 0, 4096);
                         var answer = new MemoryStream();
                         Write(answer, Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=myboundary\r\n\r\n"));
-                        foreach (var jpeg in new[] { jpeg1, jpeg2, jpeg1 })
+                        foreach (var jpeg in new[] { Jpeg1, Jpeg2, Jpeg1 })
                         {
                             Write(answer, Encoding.ASCII.GetBytes("--myboundary\r\nContent-Type: image/jpeg\r\n\r\n"));
                             Write(answer, jpeg);
                             Write(answer, Encoding.ASCII.GetBytes("\r\n"));
                         }
-                        // sent in small pieces, as a camera's packets come
                         var bytes = answer.ToArray();
                         for (int i = 0; i < bytes.Length; i += 7)
                         {
@@ -58,7 +62,7 @@ namespace Backend.Tests
                             stream.Flush();
                             Thread.Sleep(2);
                         }
-                        Thread.Sleep(2000);
+                        Thread.Sleep(5000);
                     }
                 }
                 catch (Exception)
@@ -66,14 +70,22 @@ namespace Backend.Tests
                     // The test ended first.
                 }
             }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void MjpegPartsWithoutContentLengthAreCutAtTheBoundaryOfTheAnswersContentType()
+        {
+            int port;
+            var listener = MjpegCamera(out port);
             try
             {
                 Dictionary<string, string> headers;
-                using (var stream = CgiHttpClient.GetStreamWithHeaders(null, url, out headers, false, false))
+                using (var stream = CgiHttpClient.GetStreamWithHeaders(null, "http://127.0.0.1:" + port + "/video.cgi", out headers, false, false))
                 {
                     var parser = new HttpMultipartParser();
                     parser.InitializeParameters(new ParserConfigurationStore(stream, headers));
-                    foreach (var jpeg in new[] { jpeg1, jpeg2 })
+                    foreach (var jpeg in new[] { Jpeg1, Jpeg2 })
                     {
                         var chunk = parser.ReadChunk(CancellationToken.None);
                         Assert.Equal(jpeg, chunk.Buffer.Skip(chunk.BeginOffset).Take(chunk.Length).ToArray());
@@ -84,6 +96,73 @@ namespace Backend.Tests
             finally
             {
                 listener.Stop();
+            }
+        }
+
+        // An HTTP camera stream as a device plug-in writes one: the media path, and each part a JPEG frame.
+        private class MjpegCameraStream : HttpStreamProviderBase
+        {
+            public MjpegCameraStream(ConnectionParameters conParams, SubStreamParameters subParams)
+                : base(conParams, subParams)
+            {
+            }
+
+            protected override string GetMediaPath() => "/mjpg/video.mjpg";
+
+            protected override void ProcessChunk(Basic.Data.ByteDataChunk chunk, string contentType, Dictionary<string, string> headers)
+            {
+                PushFrame(new RawMJPEGFrame(memoryManager.CreateReferencedBytesFrom(chunk.Buffer, chunk.BeginOffset, chunk.Length)) { TimeStamp = DateTime.UtcNow });
+            }
+        }
+
+        [Fact]
+        public void CameraStreamConnectsToTheCameraAndGivesItsJpegFramesOnTheMainStream()
+        {
+            int port;
+            var listener = MjpegCamera(out port);
+            var host = new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "streams-log-" + Guid.NewGuid().ToString("N")), "Cameras"));
+            new BasicPlugin().Initialize(host);
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + port, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false,
+                new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            var frames = new List<NewRawFrameEventArgs>();
+            var events = new List<RawEvent>();
+            var twoFrames = new ManualResetEventSlim();
+            var stream = new MjpegCameraStream(conParams, new SubStreamParameters(StreamTypes.Main));
+            stream.RawFrameReceived += (sender, e) =>
+            {
+                lock (frames)
+                {
+                    frames.Add(e);
+                    if (frames.Count == 2)
+                        twoFrames.Set();
+                }
+            };
+            stream.EventReceived += (sender, e) => { lock (events) events.Add(e.Event); };
+            try
+            {
+                stream.SwitchToFastRetry();
+                stream.StartSessionInternal();
+                Assert.True(twoFrames.Wait(20000));
+                Assert.True(stream.IsConnected);
+            }
+            finally
+            {
+                stream.Dispose();
+                listener.Stop();
+            }
+
+            lock (frames)
+            {
+                Assert.All(frames, f => Assert.Equal(ChannelStreamTypes.MainStream, f.StreamType));
+                Assert.Equal(Jpeg1, Bytes(frames[0].Frame.UndecodedRefData));
+                Assert.Equal(Jpeg2, Bytes(frames[1].Frame.UndecodedRefData));
+            }
+            lock (events)
+            {
+                Assert.IsType<ConnectionAttemptDeviceEvent>(events[0]);
+                Assert.Contains(events, e => e is EstablishedPhysicalConnectionDeviceEvent);
             }
         }
 

@@ -12,7 +12,7 @@ namespace Basic.Parsing.TransportLevel
     /// unread data lies between _readOffset and _dataEnd; after a chunk, _readOffset stands at the start of the
     /// last pattern, which is left for the next read.
     /// </summary>
-    public abstract class TransportParserBase
+    public abstract class TransportParserBase : IParser
     {
         /// <summary>Room a parser keeps for the pattern bytes it takes off the end of a chunk.</summary>
         protected const int EdgeBufferSize = 100;
@@ -59,6 +59,8 @@ namespace Basic.Parsing.TransportLevel
         }
 
         public abstract ParserType ParserKind { get; }
+
+        public ParserType ParserType => ParserKind;
 
         public virtual void InitializeParameters(ParserParameters parameters)
         {
