@@ -192,7 +192,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void HevcStreamGivesAKeyFrameWithItsParameterSetsThenAPredictedFrame()
+        public void HevcStreamWithAFragmentedKeySliceGivesAKeyFrameWithItsParameterSetsThenAPredictedFrame()
         {
             // profile, tier and level of one layer (Main profile, level 3.1)
             string ptl = "00 0 00001 " + "0110".PadRight(32, '0') + " 1001 " + new string('0', 44) + " 01011101";
@@ -214,7 +214,11 @@ namespace Backend.Tests
                 {
                     decoder.Submit(nal, false, codec);
                 }
-                decoder.Submit(idr, true, codec);
+                // The key slice comes as an RTP fragmentation unit in two packets (RFC 7798: payload header type 49,
+                // FU header S/E and the slice's type), as a camera sends a large slice.
+                int half = (idr.Length - 2) / 2;
+                decoder.Submit(new byte[] { 49 << 1, 1, 0x80 | 19 }.Concat(idr.Skip(2).Take(half)).ToArray(), false, codec);
+                decoder.Submit(new byte[] { 49 << 1, 1, 0x40 | 19 }.Concat(idr.Skip(2 + half)).ToArray(), true, codec);
                 // The first picture is held until the next one begins.
                 Assert.Empty(frames);
                 decoder.Submit(p, true, codec);
