@@ -15,6 +15,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    [Collection("LogFacade.LogManager")] // the streams log through the host's camera log manager
     public class StreamsTests
     {
         private static byte[] Bytes(IReferencedBytes data)
@@ -163,6 +164,58 @@ namespace Backend.Tests
             {
                 Assert.IsType<ConnectionAttemptDeviceEvent>(events[0]);
                 Assert.Contains(events, e => e is EstablishedPhysicalConnectionDeviceEvent);
+            }
+        }
+
+        [Fact]
+        public void CameraStreamThatIsRefusedItsCredentialsReportsUnauthorizedAndDoesNotConnect()
+        {
+            // A camera that answers every request with 401, whatever credentials it is sent.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            stream.Read(new byte[4096], 0, 4096);
+                            Write(stream, Encoding.ASCII.GetBytes("HTTP/1.0 401 Unauthorized\r\nWWW-Authenticate: Basic realm=\"cam\"\r\nContent-Length: 0\r\n\r\n"));
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    // The test ended first.
+                }
+            }) { IsBackground = true }.Start();
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "streams-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + port, 1, Guid.Empty, false, false, false, false,
+                "admin", "wrong", false, false, false, false,
+                new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            var refused = new ManualResetEventSlim();
+            var stream = new MjpegCameraStream(conParams, new SubStreamParameters(StreamTypes.Main));
+            stream.EventReceived += (sender, e) =>
+            {
+                if (e.Event is UnauthorizedErrorDeviceEvent)
+                    refused.Set();
+            };
+            try
+            {
+                stream.SwitchToFastRetry();
+                stream.StartSessionInternal();
+                Assert.True(refused.Wait(20000));
+                Assert.False(stream.IsConnected);
+            }
+            finally
+            {
+                stream.Dispose();
+                listener.Stop();
             }
         }
 
