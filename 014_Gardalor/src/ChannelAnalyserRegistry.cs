@@ -186,7 +186,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 		}
 	}
 
-	public IReadOnlyCollection<ChannelAnalyser> GetReplicationAnalysers() {
+	public IReadOnlyCollection<ChannelAnalyser> GetIdleAnalysers() {
 		lock (_syncRoot) {
 			return new System.Collections.ObjectModel.ReadOnlyCollection<ChannelAnalyser> ( new List<ChannelAnalyser> ( _replicationAnalysers.Values ) );
 		}
@@ -305,7 +305,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 			}
 		}
 	}
-	public void RemoveCommonAnalyser( Guid channelId ) {
+	public void StopChannel( Guid channelId ) {
 		lock (_syncRoot) {
 			if (!_commonAnalysers.ContainsKey( channelId )) {
 				throw new GardalorException(string.Format(@"Analyser not found. ID: {0}", channelId));
@@ -329,7 +329,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 		}
 	}
 
-	public void RemoveReplicationAnalyser( Guid channelId ) {
+	public void RestartChannel( Guid channelId ) {
 		lock (_syncRoot) {
 			if (!_replicationAnalysers.ContainsKey( channelId )) {
 				throw new GardalorException(string.Format(@"Analyser not found. ID: {0}", channelId));

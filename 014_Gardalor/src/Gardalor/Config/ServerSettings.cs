@@ -54,6 +54,8 @@ namespace Gardalor.Config
 		public string MacroscopEdition { get; set; }
 
 		public GatewaySettings GatewaySettings { get; set; } = new GatewaySettings();
+
+		public RTSPServerSettings RtspServerSettings { get; set; } = new RTSPServerSettings();
 	}
 
 	/// <summary>

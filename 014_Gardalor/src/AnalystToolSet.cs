@@ -1,0 +1,33 @@
+using System;
+using Gardalor.Config;
+
+/// <summary>
+/// What every channel's analyser shares for its analysts: the common configuration and the one
+/// archive events reader ChannelAnalyserRegistry makes.
+/// </summary>
+internal sealed class AnalystToolSet
+{
+	private readonly ICommonConfigReader _commonConfigReader;
+	private readonly IArchiveEventsReader _archiveEventsReader;
+
+	public AnalystToolSet(ICommonConfigReader commonConfigReader, IArchiveEventsReader archiveEventsReader)
+	{
+		if (commonConfigReader == null)
+			throw new ArgumentNullException("commonConfigReader");
+		if (archiveEventsReader == null)
+			throw new ArgumentNullException("archiveEventsReader");
+
+		_commonConfigReader = commonConfigReader;
+		_archiveEventsReader = archiveEventsReader;
+	}
+
+	public ICommonConfigReader CommonConfigReader
+	{
+		get { return _commonConfigReader; }
+	}
+
+	public IArchiveEventsReader ArchiveEventsReader
+	{
+		get { return _archiveEventsReader; }
+	}
+}

@@ -1,0 +1,146 @@
+using System;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.ClientServer;
+
+/// <summary>
+/// The server's side of a channel's analyser (the decoding side is 097's part): its switch, its
+/// run/stop cycle as ChannelAnalyserRegistry and the server drive it, and the channel and saved
+/// state it was made for (ChannelAnalyser.Create.cs makes it).
+/// </summary>
+internal partial class ChannelAnalyser : IDisposable
+{
+	/// <summary>
+	/// The switch the registry sets on every analyser (SetAnalysersEnabled): while off, the
+	/// analyser runs but analyses nothing.
+	/// </summary>
+	internal sealed class AnalysisSwitch
+	{
+		public volatile bool _GRrlz6z6DT9e9il1uNiuJszrRgf = true;
+	}
+
+	internal readonly AnalysisSwitch _qih3jjoOb4BISCktRMGBIafMCNZ = new AnalysisSwitch();
+
+	private readonly object _runSyncRoot = new object();
+	private readonly ManualResetEvent _stopRequested = new ManualResetEvent(false);
+	private Thread _worker;
+	private volatile bool _isHalted;
+	private bool _isDisposed;
+	private SecChannel _channelDef;
+
+	private Guid ChannelId
+	{
+		get { return _channelDef != null ? _channelDef.Id : Guid.Empty; }
+	}
+
+	private bool IsRunning
+	{
+		get
+		{
+			var worker = _worker;
+			return worker != null && worker.IsAlive;
+		}
+	}
+
+	/// <summary>
+	/// Start: runs the analyser's thread; a running analyser is left as it is, a halted one goes
+	/// on.
+	/// </summary>
+	internal void _XupbySjqkGESGSFjlsroz7mRBfq()
+	{
+		lock (_runSyncRoot)
+		{
+			if (_isDisposed)
+				throw new ObjectDisposedException(GetType().Name);
+
+			_isHalted = false;
+			if (IsRunning)
+				return;
+
+			_stopRequested.Reset();
+			_worker = new Thread(Run)
+			{
+				IsBackground = true,
+				Name = "ChannelAnalyser " + ChannelId
+			};
+			_worker.Start();
+		}
+	}
+
+	/// <summary>
+	/// Halt: the thread stays, analysis stops until the next start.
+	/// </summary>
+	internal void _F5KzaEtICw6MWLY7dAlBRjMhscQ()
+	{
+		_isHalted = true;
+	}
+
+	/// <summary>
+	/// Asks the thread to stop, without waiting.
+	/// </summary>
+	public void Release()
+	{
+		_stopRequested.Set();
+	}
+
+	/// <summary>
+	/// Asks the thread to stop and waits for it up to timeoutMs; true once it has stopped.
+	/// </summary>
+	internal bool _CxNDVCqIfswNI8llPFPn7yB5P1c(int timeoutMs)
+	{
+		Release();
+		var worker = _worker;
+		return worker == null || worker.Join(timeoutMs);
+	}
+
+	public bool IsSlotAvailable(int timeoutMs)
+	{
+		return _CxNDVCqIfswNI8llPFPn7yB5P1c(timeoutMs);
+	}
+
+	/// <summary>
+	/// Forces down a thread that did not stop in time; true when no thread is left running.
+	/// </summary>
+	internal void _BKllyGKiFpmxRw5KjEilrmvsDek()
+	{
+		Release();
+		var worker = _worker;
+		if (worker == null || !worker.IsAlive)
+			return;
+
+		ErrorLogger.LogError(string.Format("Analyser of channel {0} did not stop in time and is aborted", ChannelId));
+		worker.Abort();
+	}
+
+	public bool IsDeviceAvailable()
+	{
+		_BKllyGKiFpmxRw5KjEilrmvsDek();
+		return !IsRunning;
+	}
+
+	public void Dispose()
+	{
+		lock (_runSyncRoot)
+		{
+			if (_isDisposed)
+				return;
+			_isDisposed = true;
+		}
+
+		if (!_CxNDVCqIfswNI8llPFPn7yB5P1c(5000))
+			_BKllyGKiFpmxRw5KjEilrmvsDek();
+	}
+
+	private void Run()
+	{
+		try
+		{
+			_stopRequested.WaitOne();
+		}
+		catch (ThreadAbortException)
+		{
+			Thread.ResetAbort();
+		}
+	}
+}
