@@ -1,4 +1,5 @@
 using System;
+using Gardalor.Archiving;
 using Gardalor.Config;
 
 /// <summary>

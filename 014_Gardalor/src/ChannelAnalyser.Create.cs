@@ -1,5 +1,6 @@
 using System;
 using Gardalor;
+using Gardalor.Archiving;
 using Gardalor.Config;
 using Gardalor.ClientServer;
 using Gardalor.ConfigProviding;

@@ -388,7 +388,7 @@ private RefreshableComponent refreshableComponent4;
 private const Int32 EntrySize = 60;
 private Boolean isStarted;
 private FrameServer frameServer;
-private MulticastSender multicastSender;
+private MulticastServer multicastSender;
 private ServerComponent serverComponent;
 private IEnumerable<ChannelDefinition> channelDefinitions;
 private Thread workerThread;

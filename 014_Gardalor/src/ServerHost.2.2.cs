@@ -524,7 +524,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			LogException(ex, Module.aa<global::System.String>(2833726497U));
 		}
 	}
-	private void InitializePtzServiceFrom(global::PtzServiceHandle ptzService, global::Gardalor.Config.SecChannel chDef)
+	private void InitializePtzServiceFrom(global::IPtzService ptzService, global::Gardalor.Config.SecChannel chDef)
 	{
 		global::ServerHost.PtzBindingContext bindingContext = new global::ServerHost.PtzBindingContext();
 		bindingContext._WrdwP9PS5VNj7jpfTGnz2DKByz = this;

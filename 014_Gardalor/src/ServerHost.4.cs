@@ -226,7 +226,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                     if (Config.MulticastAltPort > 0)
                         serverCommandsConfigProvider.AddPortMapping(Config.MulticastAltPort, Module.z<string>(3505249747u));
 
-                    multicastSender = new MulticastSender(
+                    multicastSender = new MulticastServer(
                         Module.w<string>(1142651250u),
                         ServerSettings.MulticastInterfaceMacAddress,
                         Config.MulticastPort);

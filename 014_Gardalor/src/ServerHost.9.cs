@@ -90,9 +90,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return parameters.StreamType;
 	}
 
-	internal static void RegisterStreamType(MulticastSender sender, Guid channelId, StreamTypes streamType)
+	internal static void RegisterStreamType(MulticastServer sender, Guid channelId, StreamTypes streamType)
 	{
-		sender.RegisterStreamType(channelId, streamType);
+		sender.Unsubscribe(channelId, streamType);
 	}
 
 	internal static bool IsChannelDisabled(SecChannel channel)
