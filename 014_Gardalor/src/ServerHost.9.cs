@@ -85,9 +85,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return parameters.StreamType;
 	}
 
-	internal static void RegisterStreamType(MulticastSender sender, Guid channelId, StreamTypes streamType)
+	internal static void RegisterStreamType(MulticastServer sender, Guid channelId, StreamTypes streamType)
 	{
-		sender.RegisterStreamType(channelId, streamType);
+		sender.Unsubscribe(channelId, streamType);
 	}
 
 	internal static object ProcessChannelRequest(Analyser analyser, int requestType, Guid channelId, object data)
