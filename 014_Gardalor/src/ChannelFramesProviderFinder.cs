@@ -17,7 +17,7 @@ class ChannelFramesProviderFinder : FrameProviderFinderBase
     /// Returns null unless the channel has a configuration and a definition, is enabled, is
     /// proxied, and has a real-time camera.
     /// </summary>
-    public IRawFramesProvider FindRawFramesProvider(Guid channelId)
+    public override IRawFramesProvider FindRawFramesProvider(Guid channelId)
     {
         var config = FindChannelConfig(_channelsConfigReader, channelId);
         // A channel missing from the reader's configuration yields a null definition rather than

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using Gardalor.Util;
+using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// Keeps the server running only while a client app's mutex exists. It terminates with code 0 once
@@ -8,7 +9,7 @@ using Gardalor.Util;
 /// </summary>
 class EmbeddedServerWatchdog : IChannelEvents
 {
-    private ServerInstance serverInstance;
+    private IFrameProvider serverInstance;
     private ServerLauncher serverLauncher;
     private readonly CancellationTokenSource cancellationSource = new CancellationTokenSource();
     private const Int32 CheckIntervalMs = 5000;
@@ -22,7 +23,7 @@ class EmbeddedServerWatchdog : IChannelEvents
 
     public void Run(ApplicationTerminator appTerminator)
     {
-        this.serverInstance = this.serverLauncher.StartServer();
+        this.serverInstance = this.serverLauncher.CreateLocalProvider();
         // Run blocks in this loop until it terminates the app or Release cancels.
         this.WatchForShutdown(appTerminator);
     }

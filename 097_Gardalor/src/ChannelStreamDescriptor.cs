@@ -14,7 +14,7 @@ internal class ChannelStreamDescriptor : SessionBase
         : base(id, parentId)
     {
         ChannelId = channelId;
-        GroupId = groupId;
+        SubscriberId = groupId;
         StreamType = streamType;
     }
 
@@ -25,5 +25,5 @@ internal class ChannelStreamDescriptor : SessionBase
     public Guid ChannelId { get; }
 
 
-    public Guid GroupId { get; }
+    public Guid SubscriberId { get; }
 }

@@ -11,7 +11,7 @@ internal class ClientCommandsProcessor : IDisposable
     private readonly IChannelFactory _channelsStorage;
     private readonly ISharedMemoryFactory _sharedMemoryBuffers;
     private readonly IMcLogger _log;
-    private readonly RawFramesProviderFinder _providerService;
+    private readonly FrameProviderFinderBase _providerService;
 
     private readonly Guid _clientId;
 
@@ -37,7 +37,7 @@ internal class ClientCommandsProcessor : IDisposable
 
     public ClientCommandsProcessor(Guid clientId, IChannelFactory channelsStorage,
         ISharedMemoryFactory sharedMemoryBuffersFactory, IMcLogger errorsLogger,
-        RawFramesProviderFinder providerService = null)
+        FrameProviderFinderBase providerService = null)
     {
         if (clientId == Guid.Empty)
         {
@@ -76,7 +76,7 @@ internal class ClientCommandsProcessor : IDisposable
 
         var subscrId = subscriptionParameters.DecodingSubscriber.SubscriberId;
         var channelKey = new ChannelKey2(subscriptionParameters.StreamType, subscriptionParameters.ChannelId);
-        var frameDecodingChannel = _channelsStorage.FindDecodingChannel(channelKey);
+        var frameDecodingChannel = _channelsStorage.GetChannel(channelKey);
         Guid sourceId = Guid.Empty;
         SubscriptionInfo subscriptionInfo;   
         if (frameDecodingChannel == null)
@@ -125,7 +125,7 @@ internal class ClientCommandsProcessor : IDisposable
     public GroupedItem DetachSubscriber(ChannelStreamDescriptor command)
     {
         var channelKey = new ChannelKey2(command.StreamType, command.ChannelId);
-        var frameDecodingChannel = _channelsStorage.FindDecodingChannel(channelKey);
+        var frameDecodingChannel = _channelsStorage.GetChannel(channelKey);
         if (frameDecodingChannel == null)
         {
             return new GroupedItem(command.Id, Guid.Empty);
@@ -147,7 +147,7 @@ internal class ClientCommandsProcessor : IDisposable
             }
         }
 
-        if (frameDecodingChannel.SubscribersCount == 0 ||
+        if (frameDecodingChannel.SubscriberCount == 0 ||
             removeDecodingChannel) //по соглашению, декодер, подписанный без подключения к реальной камере - должен сам отвалиться, когда подписчики отключатся
         {
             _channelsStorage.RemoveChannel2(channelKey);
@@ -157,10 +157,10 @@ internal class ClientCommandsProcessor : IDisposable
         return new GroupedItem(command.Id, command.SubscriberId);
     }
 
-    public SimpleItem KeepAlive(ClientSession command)
+    public KeepAliveItem KeepAlive(ClientSession command)
     {
         LastPing = Environment.TickCount;
-        return new SimpleItem(command.Id);
+        return new KeepAliveItem(command.Id);
     }
 
     public void Dispose()
@@ -169,7 +169,7 @@ internal class ClientCommandsProcessor : IDisposable
         {
             try
             {
-                _channelsStorage.FindDecodingChannel(channelKeyPair.Value)?.Unsubscribe(channelKeyPair.Key);
+                _channelsStorage.GetChannel(channelKeyPair.Value)?.Unsubscribe(channelKeyPair.Key);
             }
             catch (Exception e)
             {
@@ -206,18 +206,18 @@ internal class ClientCommandsProcessor : IDisposable
             throw new ArgumentException("attachSubscriberCommand: Subscriber is null");
         }
 
-        if (subscriptionParameters.DecodingSubscriber.DecParams == null)
+        if (subscriptionParameters.DecodingSubscriber.SubscriberParams == null)
         {
             throw new ArgumentException("attachSubscriberCommand: DecParams is null");
         }
 
-        if (subscriptionParameters.DecodingSubscriber.DecParams.PostDecodingParameters == null)
+        if (subscriptionParameters.DecodingSubscriber.SubscriberParams.PostDecodingParameters == null)
         {
             throw new ArgumentException("attachSubscriberCommand: PostDecodingParameters is null");
         }
 
-        if (subscriptionParameters.DecodingSubscriber.DecParams.PostDecodingParameters.ScaledWidth < 0 ||
-            subscriptionParameters.DecodingSubscriber.DecParams.PostDecodingParameters.ScaledHeight < 0)
+        if (subscriptionParameters.DecodingSubscriber.SubscriberParams.PostDecodingParameters.ScaledWidth < 0 ||
+            subscriptionParameters.DecodingSubscriber.SubscriberParams.PostDecodingParameters.ScaledHeight < 0)
         {
             throw new ArgumentException("attachSubscriberCommand: PostDecodingParameters size is invalid");
         }

@@ -71,7 +71,7 @@ internal partial class CommandSerializer
                 {
                     // KeepAlive carries only the header; any bytes after it are ignored.
                     case CommandType.KeepAlive:
-                        return new ClientSession(header.ClientId, header.RequestId);
+                        return new ClientSession(header.RequestId, header.ClientId);
 
                     case CommandType.Remove:
                         {
@@ -79,21 +79,21 @@ internal partial class CommandSerializer
 
                             return
                                 new ChannelStreamDescriptor(
-                                    header.ClientId,
                                     header.RequestId,
+                                    header.ClientId,
                                     packet.ChannelStreamType,
                                     packet.ChannelId,
                                     packet.ProviderId);
                         }
 
-                    case CommandType.DecodeFrame:
+                    case CommandType.Attach:
                         {
                             var packet = _decodingRequestDeserializer.Deserialize(ref ptr, ref dataSize);
 
                             return
                                 new DecodingSession(
-                                    header.ClientId,
                                     header.RequestId,
+                                    header.ClientId,
                                     CreateDecodingChannel(packet));
                         }
 
@@ -126,7 +126,7 @@ internal partial class CommandSerializer
         // first match wins.
         switch (commandResult)
         {
-            case SimpleItem simpleItem:
+            case KeepAliveItem simpleItem:
                 return Serialize(simpleItem);
             case GroupedItem groupedItem:
                 return Serialize(groupedItem);
@@ -161,9 +161,9 @@ internal partial class CommandSerializer
                 switch (header.Command)
                 {
                     case CommandType.KeepAlive:
-                        return new SimpleItem(header.SubscriberId);
+                        return new KeepAliveItem(header.SubscriberId);
 
-                    case CommandType.DecodeFrame:
+                    case CommandType.Attach:
                         {
                             var packet = _subscriberPacketDeserializer.Deserialize(ref ptr, ref dataSize);
 
@@ -210,7 +210,7 @@ internal partial class CommandSerializer
                 Gardalor.VideoRequiredTypes.Frame,
                 packet.Position)
             {
-                DecodingParameters =
+                SubscriberParams =
                 {
                     DecodingFps = packet.DecodingFps,
                     DecodingFpsLimitOnlyForMjpeg = packet.DecodingFpsLimitOnlyForMjpeg,

@@ -8,4 +8,8 @@ internal interface IChannelSubscriptions
 	SubscriptionInfo Subscribe(DecodingChannel channel);
 
 	void Unsubscribe(Guid subscriberId);
+
+	int SubscriberCount { get; }
+
+	event EventHandler Disposed;
 }

@@ -68,14 +68,14 @@ internal class DecodingSubscriptionService : IDisposable, IChannelSubscriptions
 		// subscriber.
 		namedPipeSubscriber.Disposed += (sender, args) => ((IDisposable)decodedAsyncDistributor).Dispose();
 
-		// The key is the channel id, so a second subscription to the same channel is rejected
-		// here; the subscriber and distributor already built are left undisposed.
-		if (subscribersById.TryAdd (pipeDecodingInput.ChannelId, namedPipeSubscriber) == false) {
+		// The key is the client's subscriber id (the one Unsubscribe is given), so a second subscription under the
+		// same id is rejected here; the subscriber and distributor already built are left undisposed.
+		if (subscribersById.TryAdd (pipeDecodingInput.SubscriberId, namedPipeSubscriber) == false) {
 			throw new ArgumentException("decodingSubscriber: id duplicate");
 		}
 
-		// The returned id is the subscriber's own generated guid, which differs from the channel
-		// id used as the dictionary key.
+		// The returned id is the subscriber's own generated guid (naming its shared memory), which differs from the
+		// client's subscriber id used as the dictionary key.
 		return new SubscriptionInfo(namedPipeSubscriber.SubscriberId
                                     , namedPipeSubscriber.BufferCount);
 	}

@@ -1,7 +1,8 @@
 using Gardalor;
 using System;
+using Gardalor.RealTimeFrameProviding;
 
-internal class RawFrameProviderService : IService, AudioFrameHandler
+internal class RawFrameProviderService : IService, ServerLauncher
 {
 	#region Private Fields
 
@@ -24,7 +25,7 @@ internal class RawFrameProviderService : IService, AudioFrameHandler
 
 	#region Public Methods
 
-	public IFrameProvider CreateProvider(RawFramesProviderFinder rawFramesProviderSource)
+	public IFrameProvider CreateProvider(FrameProviderFinderBase rawFramesProviderSource)
 	{
 		if (rawFramesProviderSource == null)
 		{
@@ -35,7 +36,7 @@ internal class RawFrameProviderService : IService, AudioFrameHandler
 		// Disposed.
 		var mutexWatcher = new EmbeddedServerMutexWatcher();
 		var sharedMemoryProvider = new GlobalSharedMemoryProvider();
-		var frameProvider = new RawFrameProvider(_frameDecodingService, sharedMemoryProvider, rawFramesProviderSource);
+		var frameProvider = new Macroscop.Decoders.DecodingServer(_frameDecodingService, sharedMemoryProvider, rawFramesProviderSource);
 		frameProvider.Disposed += (sender, e) => mutexWatcher.Dispose();
 		return frameProvider;
 	}
@@ -44,7 +45,7 @@ internal class RawFrameProviderService : IService, AudioFrameHandler
 	{
 		var sharedMemoryProvider = new LocalSharedMemoryProvider();
 		// Local providers take no finder and no mutex watcher.
-		return new RawFrameProvider(_frameDecodingService, sharedMemoryProvider, null);
+		return new Macroscop.Decoders.DecodingServer(_frameDecodingService, sharedMemoryProvider, null);
 	}
 
 	#endregion Public Methods

@@ -1,11 +1,11 @@
 using System;
 
-internal class SimpleItem : IdentifiedItem
+internal class KeepAliveItem : IdentifiedItem
 {
     /// <summary>
     /// This adds nothing to the base class beyond making it concrete.
     /// </summary>
-    public SimpleItem(Guid id) : base(id)
+    public KeepAliveItem(Guid id) : base(id)
     {
     }
 }

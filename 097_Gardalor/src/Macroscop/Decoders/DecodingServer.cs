@@ -12,7 +12,7 @@ namespace Macroscop.Decoders
         IFrameConverter, IChannelFactory
     {
         private readonly Gardalor.IMcLogger _logger;
-        private readonly RawFramesProviderFinder _rawFramesProviderFinder;
+        private readonly FrameProviderFinderBase _rawFramesProviderFinder;
 
         private readonly CancellationTokenSource _cancellationTokenSource =
             new CancellationTokenSource();
@@ -33,7 +33,7 @@ namespace Macroscop.Decoders
         /// rawFramesProviderFinder may be null; it is passed on unchanged to every client
         /// processor.
         /// </summary>
-        public DecodingServer(FrameDecodingService frameDecodingService, ISharedMemoryFactory sharedMemoryFactory, RawFramesProviderFinder rawFramesProviderFinder = null)
+        public DecodingServer(FrameDecodingService frameDecodingService, ISharedMemoryFactory sharedMemoryFactory, FrameProviderFinderBase rawFramesProviderFinder = null)
         {
             if (frameDecodingService == null) throw new ArgumentNullException("frameDecodingService");
             if (sharedMemoryFactory == null) throw new ArgumentNullException("sharedMemoryBuffersFactory");

@@ -1,0 +1,143 @@
+using System;
+using System.Runtime.InteropServices;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using QuabeTec.DecodingServer.Common.Serializing.Commands;
+using QuabeTec.PlatformInvoke;
+
+// The structures that follow a command's CommandHeader, and a result's CommandPacket, in the decoding server's shared
+// memory. Each begins with the size it was written with (IBinaryStructure), so a reader of another version skips or
+// zero-fills what it does not know (BackwardCompatibilityStructureDeserializer).
+
+/// <summary>
+/// Header of a command's result: the command it answers (its type and request id).
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+struct CommandPacket : IBinaryStructure
+{
+    int size;
+    int IBinaryStructure.Size { get => size; set => size = value; }
+
+    public readonly CommandType Command;
+    public readonly Guid SubscriberId;
+
+    public CommandPacket(CommandType command, Guid commandId)
+    {
+        size = Marshal.SizeOf(typeof(CommandPacket));
+        Command = command;
+        SubscriberId = commandId;
+    }
+}
+
+/// <summary>
+/// An attach command: the channel's stream to decode and the subscriber's decoding parameters.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+struct DecodingRequestPacket : IBinaryStructure
+{
+    int size;
+    int IBinaryStructure.Size { get => size; set => size = value; }
+
+    public ChannelStreamTypes ChannelStreamType;
+    public Guid ChannelId;
+    public RotationModes RotationMode;
+    public Guid DecoderId;
+    public int Position;
+    public int DecodingFps;
+    public bool DecodingFpsLimitOnlyForMjpeg;
+    public bool ForceUseAltVideoDecoder;
+    public bool UseIpp;
+    public bool IsUseIpp61H264;
+    public IppDeinterlacingMethod IppDeinterlacingMethod;
+    public int ScaledWidth;
+    public int ScaledHeight;
+    public IppScaleQuality ScalingQuality;
+    public McPixelFormats PixelFormat;
+
+    public DecodingRequestPacket(DecodingChannel channel)
+    {
+        var subscriber = channel.DecodingSubscriber;
+        var parameters = subscriber.SubscriberParams;
+        var info = parameters.AdditionalDecodingInfo ?? Gardalor.DecodingProviding.AdditionalDecodingInfo.Empty;
+        size = Marshal.SizeOf(typeof(DecodingRequestPacket));
+        ChannelStreamType = channel.StreamType;
+        ChannelId = channel.ChannelId;
+        RotationMode = channel.RotationMode;
+        DecoderId = subscriber.SubscriberId;
+        Position = subscriber.Position;
+        DecodingFps = parameters.DecodingFps;
+        DecodingFpsLimitOnlyForMjpeg = parameters.DecodingFpsLimitOnlyForMjpeg;
+        ForceUseAltVideoDecoder = parameters.ForceUseAltVideoDecoder;
+        UseIpp = info.UseIpp;
+        IsUseIpp61H264 = info.IsUseIpp61H264;
+        IppDeinterlacingMethod = info.IppDeinterlacingMethod;
+        ScaledWidth = parameters.PostDecodingParameters.ScaledWidth;
+        ScaledHeight = parameters.PostDecodingParameters.ScaledHeight;
+        ScalingQuality = parameters.PostDecodingParameters.ScalingQuality;
+        PixelFormat = parameters.PostDecodingParameters.PixelFormat;
+    }
+}
+
+/// <summary>
+/// A remove command: the channel's stream and the subscriber to take off it.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+struct ChannelStreamPacket : IBinaryStructure
+{
+    int size;
+    int IBinaryStructure.Size { get => size; set => size = value; }
+
+    public readonly ChannelStreamTypes ChannelStreamType;
+    public readonly Guid ChannelId;
+    public readonly Guid ProviderId;
+
+    public ChannelStreamPacket(ChannelStreamTypes channelStreamType, Guid channelId, Guid subscriberId)
+    {
+        size = Marshal.SizeOf(typeof(ChannelStreamPacket));
+        ChannelStreamType = channelStreamType;
+        ChannelId = channelId;
+        ProviderId = subscriberId;
+    }
+}
+
+/// <summary>
+/// An attach command's result: the raw frames' source the client writes to (empty where the server takes the
+/// channel's frames itself), the subscriber whose decoded frames the client reads, and its buffer size.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+struct SubscriberPacket : IBinaryStructure
+{
+    int size;
+    int IBinaryStructure.Size { get => size; set => size = value; }
+
+    public readonly Guid SourceId;
+    public readonly Guid SubscriberId;
+    public readonly int Flags;
+
+    public SubscriberPacket(Guid sourceId, Guid subscriberId, int flags)
+    {
+        size = Marshal.SizeOf(typeof(SubscriberPacket));
+        SourceId = sourceId;
+        SubscriberId = subscriberId;
+        Flags = flags;
+    }
+}
+
+/// <summary>
+/// A remove command's result: the subscriber taken off (empty where the channel was not found).
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+struct IdPacket : IBinaryStructure
+{
+    int size;
+    int IBinaryStructure.Size { get => size; set => size = value; }
+
+    public readonly Guid SubscriberId;
+
+    public IdPacket(Guid subscriberId)
+    {
+        size = Marshal.SizeOf(typeof(IdPacket));
+        SubscriberId = subscriberId;
+    }
+}
