@@ -5,7 +5,7 @@ class ServerServicesModule : RegistrationModule
     public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
     {
         registry.Register<DecodingModule>();
-        registry.Register<CachingModule>();
+        registry.Register<CacheModule>();
         registry.Register<ManagersModule>();
         registry.Register<CommonConfigModule<CommonConfigHolder>>();
         registry.Register<AccountsModule>();

@@ -157,6 +157,21 @@ internal class JpegNativeDecoder : JpegDecoderBase
     // libav's numbers of the planar full-range (JPEG) formats and of 24-bit B, G, R.
     private const int Yuvj420P = 12, Yuvj422P = 13, Yuvj444P = 14, Gray8 = 8, Bgr24 = 3;
 
+    /// <summary>
+    /// Scales a picture of whole-byte pixels from one unmanaged buffer into another (bilinear where the quality
+    /// asks for it, else nearest pixel), through IppScaler.
+    /// </summary>
+    internal static unsafe void ScaleBi(byte** source, byte** destination, int sourceWidth, int sourceHeight, int bytesPerPixel,
+        int sourceStride, int destinationWidth, int destinationHeight, int destinationStride, IppScaleQuality quality)
+    {
+        var sourceBytes = new byte[sourceHeight * sourceStride];
+        var destinationBytes = new byte[destinationHeight * destinationStride];
+        Marshal.Copy((IntPtr)(*source), sourceBytes, 0, sourceBytes.Length);
+        Gardalor.Tools.Jpeg.IppScaler.Resize(sourceBytes, destinationBytes, 0, sourceWidth, sourceHeight, bytesPerPixel, sourceStride,
+            destinationWidth, destinationHeight, destinationStride, quality);
+        Marshal.Copy(destinationBytes, 0, (IntPtr)(*destination), destinationBytes.Length);
+    }
+
     internal static int ConvertYCbCr420ToBgr(byte[] source, int width, int height, byte[] output)
     {
         return ConvertPlanarToBgr(source, Yuvj420P, width / 2, height / 2, width, height, output);

@@ -1,3 +1,4 @@
+using System;
 using Gardalor;
 
 /// <summary>
@@ -25,6 +26,23 @@ public static class BitMath
     {
         return new Int32Size(AlignUp(size.Width, alignment), AlignUp(size.Height, alignment));
     }
+
+    /// <summary>
+    /// A buffer for a picture of the size and pixel depth, its rows padded as CalculateStride says.
+    /// </summary>
+    internal static PixelBuffer CreatePixelBuffer(int width, int height, int bitsPerPixel)
+    {
+        return new PixelBuffer(new byte[height * CalculateStride(width, bitsPerPixel)], width, height, bitsPerPixel);
+    }
+
+    /// <summary>
+    /// A buffer for the picture that reuses the given array where it is large enough.
+    /// </summary>
+    internal static PixelBuffer EnsureNew(byte[] buffer, int width, int height, int bitsPerPixel)
+    {
+        var length = height * CalculateStride(width, bitsPerPixel);
+        return new PixelBuffer(buffer != null && buffer.Length >= length ? buffer : new byte[length], width, height, bitsPerPixel);
+    }
 }
 
 /// <summary>
@@ -35,5 +53,33 @@ public static class PixelFormatHelper
     public static int GetBitsPerPixel(McPixelFormats format)
     {
         return PixelFormatInfo.GetBytesPerPixel(format) * 8;
+    }
+
+    /// <summary>
+    /// The GDI+ pixel format of the same layout: B, G, R (and A) bytes by the pixel size.
+    /// </summary>
+    public static System.Drawing.Imaging.PixelFormat ToPixelFormat(McPixelFormats format)
+    {
+        switch (format)
+        {
+            case McPixelFormats.Format32bppArgb:
+            case McPixelFormats.Bgra32:
+            case McPixelFormats.BGRA32:
+            case McPixelFormats.RgbWithAlpha:
+                return System.Drawing.Imaging.PixelFormat.Format32bppArgb;
+            case McPixelFormats.Format32bppPArgb:
+                return System.Drawing.Imaging.PixelFormat.Format32bppPArgb;
+            case McPixelFormats.Format16bppRgb555:
+                return System.Drawing.Imaging.PixelFormat.Format16bppRgb555;
+        }
+        switch (PixelFormatInfo.GetBytesPerPixel(format))
+        {
+            case 3:
+                return System.Drawing.Imaging.PixelFormat.Format24bppRgb;
+            case 4:
+                return System.Drawing.Imaging.PixelFormat.Format32bppRgb;
+            default:
+                throw new NotSupportedException("No GDI+ pixel format for " + format);
+        }
     }
 }

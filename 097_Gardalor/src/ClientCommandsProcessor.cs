@@ -78,7 +78,7 @@ internal class ClientCommandsProcessor : IDisposable
         var channelKey = new ChannelKey2(subscriptionParameters.StreamType, subscriptionParameters.ChannelId);
         var frameDecodingChannel = _channelsStorage.GetChannel(channelKey);
         Guid sourceId = Guid.Empty;
-        SubscriptionInfo subscriptionInfo;   
+        DecodingSubscriptionInfo subscriptionInfo;   
         if (frameDecodingChannel == null)
         {
             IRawFramesProvider rawFramesProvider = null;

@@ -18,7 +18,7 @@ internal class DecodedFrameSerializer
     /// <param name="unsafeArray">Контейнер массива байтов.</param>
     /// <returns>Десереализованный расшифрованный видео кадр.</returns>
     /// <exception cref="DecodedFrameSerializerException">Байтовый массив имеет неверный формат.</exception>
-    public IDecodedFrame Deserialize(BlockingUnsafeArray unsafeArray)
+    public IDecodedFrame Deserialize(ISharedImage unsafeArray)
     {
         if(unsafeArray == null)
             throw new ArgumentNullException("unsafeArray");
@@ -29,7 +29,7 @@ internal class DecodedFrameSerializer
             // valid through its own array.
             using(var view = unsafeArray.GetPlaneData())
             {
-                var ptr = view.Pointer;
+                var ptr = view.Ptr;
                 var dataSize = view.Length;
                 var header = _headerDeserializer.Deserialize(ref ptr, ref dataSize);
                 // The consumed header length is the size actually written, not HeaderSize, so
@@ -37,7 +37,7 @@ internal class DecodedFrameSerializer
                 var headerLength = view.Length - dataSize;
                 // The sub-array is disposed after CreateFrame, so the created frame must hold its
                 // own reference to the data.
-                using (var frameArray = unsafeArray.CreateSubBytes(headerLength))
+                using (var frameArray = unsafeArray.CreateReferencedImage(headerLength))
                     return CreateFrame(header, frameArray);
             }
         }
@@ -102,17 +102,17 @@ internal class DecodedFrameSerializer
     /// <param name="store">Доступ к видеоконвертору.</param>
     private void WriteFrame(BufferKey frame, IUnsafeBytes unsafeBytes, IUnsafeBytesStore store)
     {
-        var width = store.OutputFrameParameters.ScaledWidth;
-        var height = store.OutputFrameParameters.ScaledHeight;
+        var width = store.ConvertionParameters.ScaledWidth;
+        var height = store.ConvertionParameters.ScaledHeight;
         // BGR32 output is forced; otherwise the frame keeps its own pixel format.
-        var pixelFormat = store.OutputFrameParameters.PixelFormat == McPixelFormats.BGR32 ? McPixelFormats.BGR32 : ((IVideoFrameInfo)frame).GetPixelFormat();
+        var pixelFormat = store.ConvertionParameters.PixelFormat == McPixelFormats.BGR32 ? McPixelFormats.BGR32 : ((IVideoFrameInfo)frame).Format;
         var bufferSize = store.GetBufferSize(frame);
 
         var header =
             new VideoFrameHeader(
                 (IVideoFrameInfo)frame,
-                ((IDecodedFrame)frame).GetId(),
-                ((IVideoFrameInfo)frame).GetTimestamp(),
+                ((IVideoFrameInfo)frame).TimeStamp,
+                ((IVideoFrameInfo)frame).TimeStamp,
                 width,
                 height,
                 pixelFormat,
@@ -124,7 +124,7 @@ internal class DecodedFrameSerializer
         Marshal.StructureToPtr(header, ptr, true);
 
         // Создадим байтовый массив только для расшифрованного кадра, без заголовка
-        using(var frameBytes = unsafeBytes.CreateSubBytes(header.Size))
+        using(var frameBytes = unsafeBytes.CreateSubBytes(header.SerializableHeaderSize))
             store.StoreBuffer(frame, frameBytes);
     }
 
@@ -134,7 +134,7 @@ internal class DecodedFrameSerializer
     /// <param name="header">Заголовок расшифрованного кадра.</param>
     /// <param name="frameArray">Данные кадра после заголовка.</param>
     /// <returns>Управляемый расшифрованный видео кадр.</returns>
-    private IDecodedFrameResult CreateFrame(VideoFrameHeader header, BlockingUnsafeArray frameArray)
+    private IDecodedFrameResult CreateFrame(VideoFrameHeader header, ISharedImage frameArray)
     {
         return new ReferencedFrame2(header, frameArray);
     }
@@ -146,6 +146,6 @@ internal class DecodedFrameSerializer
         // The buffer size is multiplied by the scaled height, while WriteFrame uses GetBufferSize
         // alone as the header's buffer size, so the reserved space and the recorded size are
         // worked out differently.
-        return HeaderSize + store.OutputFrameParameters.ScaledHeight * store.GetBufferSize(frame);
+        return HeaderSize + store.ConvertionParameters.ScaledHeight * store.GetBufferSize(frame);
     }
 }

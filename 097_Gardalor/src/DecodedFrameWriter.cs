@@ -42,7 +42,7 @@ internal class DecodedFrameWriter
     _framesConvertor = new DecodedFrameSerializer();
     // Sized for the worst case, a 32bpp image at the scaled size, so every slot can hold any
     // converted frame.
-    int expectedBufferLength = videoFramesConvertor.ConvertionParameters.ScaledHeight * BitMath.GetAlignedBytesPerLine(videoFramesConvertor.ConvertionParameters.ScaledWidth, 32);
+    int expectedBufferLength = videoFramesConvertor.ConvertionParameters.ScaledHeight * BitMath.CalculateStride(videoFramesConvertor.ConvertionParameters.ScaledWidth, 32);
     // Adds the serializer header and the leading 4-byte status word.
     _maxFrameByteLength = expectedBufferLength + _framesConvertor.HeaderSize + 4;
 

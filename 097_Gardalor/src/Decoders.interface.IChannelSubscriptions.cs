@@ -5,7 +5,7 @@ using System;
 /// </summary>
 internal interface IChannelSubscriptions
 {
-	SubscriptionInfo Subscribe(DecodingChannel channel);
+	DecodingSubscriptionInfo Subscribe(DecodingChannel channel);
 
 	void Unsubscribe(Guid subscriberId);
 

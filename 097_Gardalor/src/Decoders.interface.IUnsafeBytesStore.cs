@@ -10,4 +10,6 @@ internal interface IUnsafeBytesStore : IDisposable
 	int GetBufferSize(BufferKey key);
 
 	void StoreBuffer(BufferKey key, IUnsafeBytes bytes);
+
+	Gardalor.DecodingSystem.VideoConvertorParameters ConvertionParameters { get; }
 }

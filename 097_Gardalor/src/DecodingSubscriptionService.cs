@@ -48,7 +48,7 @@ internal class DecodingSubscriptionService : IDisposable, IChannelSubscriptions
 
 	#region IDisposable Members
 
-	public SubscriptionInfo Subscribe (DecodingChannel subscriptionParameters)
+	public DecodingSubscriptionInfo Subscribe (DecodingChannel subscriptionParameters)
 	{
 		if (subscriptionParameters == null) {
 			throw new ArgumentNullException ("subscriptionParameters");
@@ -76,7 +76,7 @@ internal class DecodingSubscriptionService : IDisposable, IChannelSubscriptions
 
 		// The returned id is the subscriber's own generated guid (naming its shared memory), which differs from the
 		// client's subscriber id used as the dictionary key.
-		return new SubscriptionInfo(namedPipeSubscriber.SubscriberId
+		return new DecodingSubscriptionInfo(namedPipeSubscriber.SubscriberId
                                     , namedPipeSubscriber.BufferCount);
 	}
 

@@ -16,7 +16,7 @@ internal class EmbeddedServerMutexWatcher : IDisposable
     {
         // When the flag returns true no wait loop starts, so _mutex stays null and Dispose only
         // cancels.
-        if ( !global::FeatureFlags._qOTGQVNn2Ilb7QvIX2KKatkqSM() )
+        if ( !global::FeatureFlags.IsDecodingServerDisabled() )
         {
             Task.Run( RunWaitLoop );
         }
@@ -32,7 +32,7 @@ internal class EmbeddedServerMutexWatcher : IDisposable
         }
         catch ( Exception ex )
         {
-            global::ErrorLogger._xgnvdTzQ7ieuWibiKg4oIQjYXih( ex, "Ошибка при закрытии мютекса, который отвечает за встроенный сервер декодирования" );
+            global::ErrorLogger.LogException( ex, "Ошибка при закрытии мютекса, который отвечает за встроенный сервер декодирования" );
         }
     }
 
@@ -60,7 +60,7 @@ internal class EmbeddedServerMutexWatcher : IDisposable
             }
         }
         catch ( OperationCanceledException ) { /* ignored */ }
-        catch ( Exception ex ) { global::ErrorLogger._xgnvdTzQ7ieuWibiKg4oIQjYXih( ex, "Непредвиденная ошибка в функции ожидания открытия мютекса встроенного сервера декодирования." ); }
+        catch ( Exception ex ) { global::ErrorLogger.LogException( ex, "Непредвиденная ошибка в функции ожидания открытия мютекса встроенного сервера декодирования." ); }
     }
 
     private static bool
@@ -71,15 +71,15 @@ internal class EmbeddedServerMutexWatcher : IDisposable
 
         try
         {
-            mutex = MutexFactory._4LhRhts8O6kAk24ZB2BbBP5QIHj()
-                                            ._7tsSaxnBemGJXteNCLejstQckR4()
-                                            ._S6OMYy6JI1xGk8sP2eDHKodetpO( @"Global\DecodingServerEmbeddedMutex" );
+            mutex = MutexFactory.GetInstance()
+                                            .GetProvider()
+                                            .CreateMutex( @"Global\DecodingServerEmbeddedMutex", out _ );
 
             return true;
         }
         catch ( Exception ex )
         {
-            global::ErrorLogger._xgnvdTzQ7ieuWibiKg4oIQjYXih( ex, "Ошибка при открытии мютекса, который отвечает за встроенный сервер декодирования." );
+            global::ErrorLogger.LogException( ex, "Ошибка при открытии мютекса, который отвечает за встроенный сервер декодирования." );
 
             return false;
         }

@@ -47,9 +47,9 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
     // the source bit depth is kept.
     int pixelSizeInBits = _convertionParameters.PixelFormat == McPixelFormats.Format32bpp
       ? 32
-      : PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)decodedVideoFrame).GetPixelFormat());
+      : PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)decodedVideoFrame).Format);
 
-    int alignedBytesPerLine = BitMath.GetAlignedBytesPerLine(_convertionParameters.ScaledWidth, pixelSizeInBits);
+    int alignedBytesPerLine = BitMath.CalculateStride(_convertionParameters.ScaledWidth, pixelSizeInBits);
     return alignedBytesPerLine;
   }
 
@@ -75,7 +75,7 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
 
       fixed (byte* imagePtr = decodedVideoFrame.ToBytes())
       {
-        _umcConvertor.ConvertImage(new IntPtr(imagePtr), new Int32Size(((IVideoFrameInfo)decodedVideoFrame).GetWidth(), ((IVideoFrameInfo)decodedVideoFrame).GetHeight()),
+        _umcConvertor.ConvertImage(new IntPtr(imagePtr), new Int32Size(((IVideoFrameInfo)decodedVideoFrame).Width, ((IVideoFrameInfo)decodedVideoFrame).Height),
           McPixelFormats.YUY2, destinationBuffer.Ptr, new Int32Size(_convertionParameters.ScaledWidth, _convertionParameters.ScaledHeight), McPixelFormats.YUY2);
       }
     }
@@ -84,8 +84,8 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
       fixed (byte* imagePtr = decodedVideoFrame.ToBytes())
       {
         Convert32bpp(new IntPtr(imagePtr),
-          ((IVideoFrameInfo)decodedVideoFrame).GetWidth(), ((IVideoFrameInfo)decodedVideoFrame).GetHeight(),
-          PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)decodedVideoFrame).GetPixelFormat()), ((IVideoFrameInfo)decodedVideoFrame).GetBytesPerLine(),
+          ((IVideoFrameInfo)decodedVideoFrame).Width, ((IVideoFrameInfo)decodedVideoFrame).Height,
+          PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)decodedVideoFrame).Format), ((IVideoFrameInfo)decodedVideoFrame).Stride,
           destinationBuffer.Ptr);
       }
     }
@@ -93,8 +93,8 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
     {
       fixed (byte* imagePtr = decodedVideoFrame.ToBytes())
       {
-        Resize(new IntPtr(imagePtr), ((IVideoFrameInfo)decodedVideoFrame).GetWidth(), ((IVideoFrameInfo)decodedVideoFrame).GetHeight(),
-          PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)decodedVideoFrame).GetPixelFormat()), ((IVideoFrameInfo)decodedVideoFrame).GetBytesPerLine(),
+        Resize(new IntPtr(imagePtr), ((IVideoFrameInfo)decodedVideoFrame).Width, ((IVideoFrameInfo)decodedVideoFrame).Height,
+          PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)decodedVideoFrame).Format), ((IVideoFrameInfo)decodedVideoFrame).Stride,
           destinationBuffer.Ptr);
       }
     }
@@ -139,7 +139,7 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
   private unsafe void ConvertTo32BppThenResize(BufferKey decodedVideoFrame, IUnsafeBytes destinationBuffer)
   {
     const int bitsPerPixelIn32Bpp = 32;
-    int bytesPerLine32Bpp = BitMath.GetAlignedBytesPerLine(_convertionParameters.ScaledWidth, bitsPerPixelIn32Bpp);
+    int bytesPerLine32Bpp = BitMath.CalculateStride(_convertionParameters.ScaledWidth, bitsPerPixelIn32Bpp);
     int bufferLength32Bpp = _convertionParameters.ScaledHeight * bytesPerLine32Bpp;
 
     EnsureBufferLength(bufferLength32Bpp);
@@ -149,14 +149,14 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
       fixed (byte* tmpBufferPtr = _tmpBuffer)
       {
         Convert32bpp(new IntPtr(sourceBufferPtr),
-          ((IVideoFrameInfo)decodedVideoFrame).GetWidth(), ((IVideoFrameInfo)decodedVideoFrame).GetHeight(),
-          PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)decodedVideoFrame).GetPixelFormat()), ((IVideoFrameInfo)decodedVideoFrame).GetBytesPerLine(),
+          ((IVideoFrameInfo)decodedVideoFrame).Width, ((IVideoFrameInfo)decodedVideoFrame).Height,
+          PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)decodedVideoFrame).Format), ((IVideoFrameInfo)decodedVideoFrame).Stride,
           new IntPtr(tmpBufferPtr));
 
         // The intermediate stride is recomputed from the source width at 32 bits, matching the
         // stride Convert32bpp wrote with.
-        Resize(new IntPtr(tmpBufferPtr), ((IVideoFrameInfo)decodedVideoFrame).GetWidth(), ((IVideoFrameInfo)decodedVideoFrame).GetHeight(),
-          bitsPerPixelIn32Bpp, BitMath.GetAlignedBytesPerLine(((IVideoFrameInfo)decodedVideoFrame).GetWidth(), 32),
+        Resize(new IntPtr(tmpBufferPtr), ((IVideoFrameInfo)decodedVideoFrame).Width, ((IVideoFrameInfo)decodedVideoFrame).Height,
+          bitsPerPixelIn32Bpp, BitMath.CalculateStride(((IVideoFrameInfo)decodedVideoFrame).Width, 32),
           destinationBuffer.Ptr);
       }
     }
@@ -168,8 +168,8 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
   /// </summary>
   private unsafe void ResizeThenConvertTo32Bpp(BufferKey decodedVideoFrame, IUnsafeBytes destinationBuffer)
   {
-    int bitsPerPixel = PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)decodedVideoFrame).GetPixelFormat());
-    int bytesPerLine = BitMath.GetAlignedBytesPerLine(_convertionParameters.ScaledWidth, bitsPerPixel);
+    int bitsPerPixel = PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)decodedVideoFrame).Format);
+    int bytesPerLine = BitMath.CalculateStride(_convertionParameters.ScaledWidth, bitsPerPixel);
     int bufferLength = _convertionParameters.ScaledHeight * bytesPerLine;
 
     EnsureBufferLength(bufferLength);
@@ -178,8 +178,8 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
     {
       fixed (byte* tmpBufferPtr = _tmpBuffer)
       {
-        Resize(new IntPtr(sourceBufferPtr), ((IVideoFrameInfo)decodedVideoFrame).GetWidth(), ((IVideoFrameInfo)decodedVideoFrame).GetHeight(),
-          bitsPerPixel, ((IVideoFrameInfo)decodedVideoFrame).GetBytesPerLine(),
+        Resize(new IntPtr(sourceBufferPtr), ((IVideoFrameInfo)decodedVideoFrame).Width, ((IVideoFrameInfo)decodedVideoFrame).Height,
+          bitsPerPixel, ((IVideoFrameInfo)decodedVideoFrame).Stride,
           new IntPtr(tmpBufferPtr));
 
         // Reads the scratch image at the scaled size and the same aligned stride Resize wrote
@@ -204,10 +204,10 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
   {
     // YUY2 frames are never turned into 32bpp here: they are either passed through or resized as
     // YUY2, whatever the configured output format.
-    if (((IVideoFrameInfo)decodedVideoFrame).GetPixelFormat() == McPixelFormats.YUY2)
+    if (((IVideoFrameInfo)decodedVideoFrame).Format == McPixelFormats.YUY2)
     {
-      if (((IVideoFrameInfo)decodedVideoFrame).GetWidth() == _convertionParameters.ScaledWidth
-          && ((IVideoFrameInfo)decodedVideoFrame).GetHeight() == _convertionParameters.ScaledHeight)
+      if (((IVideoFrameInfo)decodedVideoFrame).Width == _convertionParameters.ScaledWidth
+          && ((IVideoFrameInfo)decodedVideoFrame).Height == _convertionParameters.ScaledHeight)
       {
         return ConvertionSequence.None;
       }
@@ -215,11 +215,11 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
       return ConvertionSequence.ResizeYuv;
     }
 
-    if (((IVideoFrameInfo)decodedVideoFrame).GetWidth() == _convertionParameters.ScaledWidth
-        && ((IVideoFrameInfo)decodedVideoFrame).GetHeight() == _convertionParameters.ScaledHeight)
+    if (((IVideoFrameInfo)decodedVideoFrame).Width == _convertionParameters.ScaledWidth
+        && ((IVideoFrameInfo)decodedVideoFrame).Height == _convertionParameters.ScaledHeight)
     {
       if (_convertionParameters.PixelFormat == McPixelFormats.Format32bpp
-          && ((IVideoFrameInfo)decodedVideoFrame).GetPixelFormat() != McPixelFormats.Format32bpp)
+          && ((IVideoFrameInfo)decodedVideoFrame).Format != McPixelFormats.Format32bpp)
       {
         return ConvertionSequence.ConvertTo32Bpp;
       }
@@ -231,8 +231,8 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
       return ConvertionSequence.Resize;
 
     // Shrinking on either axis counts as shrinking, so the resize runs first on the smaller data.
-    if (((IVideoFrameInfo)decodedVideoFrame).GetWidth() > _convertionParameters.ScaledWidth
-        || ((IVideoFrameInfo)decodedVideoFrame).GetHeight() > _convertionParameters.ScaledHeight)
+    if (((IVideoFrameInfo)decodedVideoFrame).Width > _convertionParameters.ScaledWidth
+        || ((IVideoFrameInfo)decodedVideoFrame).Height > _convertionParameters.ScaledHeight)
     {
       return ConvertionSequence.ResizeThenConvertTo32Bpp;
     }
@@ -250,7 +250,7 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
     int destinationWidth = _convertionParameters.ScaledWidth;
     int destinationHeight = _convertionParameters.ScaledHeight;
 
-    int destinationBytesPerLine = BitMath.GetAlignedBytesPerLine(destinationWidth, sourceBitsPerPixel);
+    int destinationBytesPerLine = BitMath.CalculateStride(destinationWidth, sourceBitsPerPixel);
 
     if (_convertionParameters.RotationMode != RotationModes.Default)
     {
@@ -270,7 +270,7 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
       _tmpImageSize = BitMath.EnsureNew(_tmpImageSize.RgbBuffer, rotatedImageWidth, rotatedImageHeight, sourceBitsPerPixel);
       fixed (byte* intermediateImageBufferPtr = _tmpImageSize.RgbBuffer)
       {
-        int intermediateImageBytesPerLine = BitMath.GetAlignedBytesPerLine(rotatedImageWidth, sourceBitsPerPixel);
+        int intermediateImageBytesPerLine = BitMath.CalculateStride(rotatedImageWidth, sourceBitsPerPixel);
 
         ResizeAndConvert(sourcePtr, sourceWidth, sourceHeight, sourceBitsPerPixel, sourceBytesPerLine, new IntPtr(intermediateImageBufferPtr),
           rotatedImageWidth, rotatedImageHeight, intermediateImageBytesPerLine);
@@ -321,7 +321,7 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
   private void Convert32bpp(IntPtr sourceBuffer, int sourceWidth, int sourceHeight, int sourceBitsPerPixel, int sourceBytesPerLine, IntPtr destinationBuffer)
   {
     int sourceBytesPerPixel = sourceBitsPerPixel / 8;
-    int destinationBytesPerLine = BitMath.GetAlignedBytesPerLine(sourceWidth, 32);
+    int destinationBytesPerLine = BitMath.CalculateStride(sourceWidth, 32);
 
     ImageScaler.Convert32bpp(sourceBuffer, destinationBuffer, sourceWidth, sourceHeight, sourceBytesPerPixel, sourceBytesPerLine, destinationBytesPerLine);
   }

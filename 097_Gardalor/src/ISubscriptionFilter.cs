@@ -7,5 +7,5 @@ using Gardalor;
 /// </summary>
 internal interface ISubscriptionFilter
 {
-    bool ShouldSubscribe(Guid subscriberId, SubscriptionInfo subscriptionInfo);
+    bool ShouldSubscribe(Guid subscriberId, DecodingSubscriptionInfo subscriptionInfo);
 }

@@ -58,7 +58,7 @@ internal class RawFrameSerializer
 
         foreach (var rawFrameWrapper in frameRef.FrameWithDepends)
         {
-            using (var rawFrameWrapperBytes = new IndependentUnsafeBytes(ptr, length))
+            using (var rawFrameWrapperBytes = new UnsafeBytes(ptr, length))
             {
                 var serializedWrapperBytes = SerializeRawFrameWrapper(rawFrameWrapper, rawFrameWrapperBytes);
                 ptr += serializedWrapperBytes;
@@ -102,7 +102,7 @@ internal class RawFrameSerializer
             for (int i = 0; i < frameHeader.FrameCount; i++)
             {
                 RawFrameWrapper frameWrapper;
-                using (var frameWrapperBytes = new IndependentUnsafeBytes(ptr, length))
+                using (var frameWrapperBytes = new UnsafeBytes(ptr, length))
                 {
                     var deserializedWrapperBytes = DeserializeRawFrameWrapper(frameWrapperBytes, out frameWrapper);
                     ptr += deserializedWrapperBytes;

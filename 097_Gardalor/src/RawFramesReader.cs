@@ -148,7 +148,7 @@ internal class RawFramesReader : IDisposable, IRawFramesProvider
         using (var buffer = _sharedMemoryReader.ReadFrame(_readTimeoutInMillis, token))
         using (var bytes = buffer.GetPlaneData())
         {
-            var bytesPtr = bytes.UnsafeDataPtr;
+            var bytesPtr = bytes.Ptr;
                 size = Marshal.ReadInt32(bytesPtr); //первый int значение - это размер сериализованного кадра
 
             if (size <= _bytesBlockSize - 4) //4 - размер первого int
@@ -182,7 +182,7 @@ internal class RawFramesReader : IDisposable, IRawFramesProvider
                 {
                     var blockBytesCount = bytes.Length;
 
-                    Marshal.Copy(bytes.UnsafeDataPtr,
+                    Marshal.Copy(bytes.Ptr,
                         allFrameBytes.Buffer, readingBufferFrameOffset, blockBytesCount);
 
                     readingBufferFrameOffset += blockBytesCount;

@@ -11,7 +11,7 @@ using Gardalor.DecodingProviding;
 /// </summary>
 internal class ReferencedFrame2 : IDisposable, IDecodedFrameResult, IDecodedFrame, IVideoFrameInfo, IReferencedData, IFrameSnapshot
 {
-    public ReferencedFrame2(VideoFrameHeader header, FramePlaneData planeData)
+    public ReferencedFrame2(VideoFrameHeader header, ISharedImage planeData)
     {
         SourceId = header.SourceId;
         TimeStamp = header.TimeStamp;
@@ -20,7 +20,7 @@ internal class ReferencedFrame2 : IDisposable, IDecodedFrameResult, IDecodedFram
         _header = header;
         // The frame takes its own reference to the plane data, so the caller still owns and must
         // dispose the planeData it passed in.
-        _planeData = (FramePlaneData) planeData.CreateReferencedCopy();
+        _planeData = (ISharedImage) planeData.CreateReferencedCopy();
     }
 
 
@@ -51,7 +51,7 @@ internal class ReferencedFrame2 : IDisposable, IDecodedFrameResult, IDecodedFram
     /// <summary>
     /// Video stride.
     /// </summary>
-    public int Stride => _header.Stride;
+    public int Stride => _header.Bitrate;
 
 
     public int Quality => _header.Quality;
@@ -204,7 +204,7 @@ internal class ReferencedFrame2 : IDisposable, IDecodedFrameResult, IDecodedFram
                 {
                     // The buffer holds the converted image: the stride for the target bits per
                     // pixel times Height rows.
-                    var data = new byte[BitMath.GetStride(Width, PixelFormatHelper.GetBitsPerPixel(destinationPixelFormat))*Height];
+                    var data = new byte[BitMath.CalculateStride(Width, PixelFormatHelper.GetBitsPerPixel(destinationPixelFormat))*Height];
                     sourceLength = data.Length;
                     // The array is pinned so the converter and MemoryCopy can write to it through
                     // a raw pointer; the finally block frees the pin.
@@ -213,7 +213,7 @@ internal class ReferencedFrame2 : IDisposable, IDecodedFrameResult, IDecodedFram
 
                     using (var converter = new PixelConverter(false))
                     {
-                        converter.ConvertFrame(sharedMemoryView.Ptr, imageSize, sourcePixelFormat,
+                        converter.ConvertImage(sharedMemoryView.Ptr, imageSize, sourcePixelFormat,
                             sourcePtr, destinationSize, destinationPixelFormat);
                     }
                 }
@@ -255,7 +255,7 @@ internal class ReferencedFrame2 : IDisposable, IDecodedFrameResult, IDecodedFram
     #region fields
 
 
-    private readonly FramePlaneData _planeData;
+    private readonly ISharedImage _planeData;
     private VideoFrameHeader _header;
 
 

@@ -87,7 +87,7 @@ internal sealed class SharedMemoryCommandsListener : IDisposable
             {
                 try
                 {
-                    _commandChannel.Wait(_commandHandler, _cts.Token);
+                    _commandChannel.WriteCommandsResult(_commandHandler, _cts.Token);
                 }
                 catch (OperationCanceledException)
                 {

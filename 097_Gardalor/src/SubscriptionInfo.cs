@@ -4,7 +4,7 @@ using System;
 /// Returned to the subscribing side: the id to unsubscribe with and the count reported by the
 /// subscriber.
 /// </summary>
-internal class SubscriptionInfo
+internal class DecodingSubscriptionInfo
 {
 	private readonly Guid _subscriberId;
 	private readonly int _bufferCount;
@@ -21,7 +21,7 @@ internal class SubscriptionInfo
 		}
 	}
 
-	public SubscriptionInfo(Guid subscriberId, int bufferCount)
+	public DecodingSubscriptionInfo(Guid subscriberId, int bufferCount)
 	{
 		_subscriberId = subscriberId;
 		_bufferCount = bufferCount;

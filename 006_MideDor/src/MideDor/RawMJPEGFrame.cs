@@ -11,5 +11,8 @@ namespace Gardalor.Frames.Video
             : base(undecodedRefData)
         {
         }
+
+        /// <summary>Set by the source that knows the picture is of the NMJPEG kind.</summary>
+        public bool IsNMjpegFrame { get; set; }
     }
 }

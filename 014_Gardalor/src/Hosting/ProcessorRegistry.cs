@@ -7,6 +7,8 @@ using System.Collections.Generic;
 public class ProcessorRegistry
 {
 	private readonly List<Type> _processorTypes = new List<Type>();
+	private readonly Dictionary<Type, object> _handlers = new Dictionary<Type, object>();
+	private readonly Dictionary<Type, Type> _replyTypes = new Dictionary<Type, Type>();
 
 	public IList<Type> ProcessorTypes
 	{
@@ -17,5 +19,23 @@ public class ProcessorRegistry
 	{
 		if (!_processorTypes.Contains(typeof(TProcessor)))
 			_processorTypes.Add(typeof(TProcessor));
+	}
+
+	/// <summary>
+	/// Registers a handler instance under its contract; a later handler of the same contract replaces it.
+	/// </summary>
+	public void RegisterHandler<THandler>(THandler handler) where THandler : class
+	{
+		if (handler == null)
+			throw new ArgumentNullException("handler");
+		_handlers[typeof(THandler)] = handler;
+	}
+
+	/// <summary>
+	/// Pairs a request message type with the type of its reply.
+	/// </summary>
+	public void RegisterMessage<TRequest, TResponse>()
+	{
+		_replyTypes[typeof(TRequest)] = typeof(TResponse);
 	}
 }

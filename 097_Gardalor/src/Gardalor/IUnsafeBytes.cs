@@ -5,7 +5,7 @@ namespace Gardalor
 	/// <summary>
 	/// A window of unmanaged memory (a mapped shared-memory block, for example): Length bytes from Ptr.
 	/// </summary>
-	public interface IUnsafeBytes
+	public interface IUnsafeBytes : IDisposable
 	{
 		IntPtr Ptr { get; }
 

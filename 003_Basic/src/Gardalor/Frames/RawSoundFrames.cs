@@ -25,6 +25,10 @@ namespace Gardalor.Frames.Sound
     /// <summary>One AAC access unit, without its ADTS header, with the stream's parameters.</summary>
     public class RawAACFrame : RawSoundFrame
     {
+        public RawAACFrame()
+        {
+        }
+
         public RawAACFrame(IReferencedBytes undecodedRefData, AACProfile profile, int sampleRate, int bitsPerSample,
             int channels, int tag)
             : base(undecodedRefData)

@@ -40,6 +40,10 @@ namespace Gardalor.Frames.Video
     /// <summary>An H.264 frame in Annex B form (start codes before each NAL unit).</summary>
     public abstract class RawH264Frame : RawVideoFrame
     {
+        protected RawH264Frame()
+        {
+        }
+
         protected RawH264Frame(IReferencedBytes undecodedRefData)
             : base(undecodedRefData)
         {
@@ -51,6 +55,10 @@ namespace Gardalor.Frames.Video
     /// <summary>An H.264 key frame; it carries the parameter sets (SPS, PPS) a decoder starts from.</summary>
     public class RawH264IFrame : RawH264Frame
     {
+        public RawH264IFrame()
+        {
+        }
+
         public RawH264IFrame(IReferencedBytes undecodedRefData)
             : base(undecodedRefData)
         {
@@ -67,6 +75,10 @@ namespace Gardalor.Frames.Video
 
     public class RawH264PFrame : RawH264Frame
     {
+        public RawH264PFrame()
+        {
+        }
+
         public RawH264PFrame(IReferencedBytes undecodedRefData)
             : base(undecodedRefData)
         {
@@ -77,6 +89,10 @@ namespace Gardalor.Frames.Video
 
     public class RawH264BFrame : RawH264Frame
     {
+        public RawH264BFrame()
+        {
+        }
+
         public RawH264BFrame(IReferencedBytes undecodedRefData)
             : base(undecodedRefData)
         {
@@ -88,6 +104,10 @@ namespace Gardalor.Frames.Video
     /// <summary>An MPEG-4 Part 2 frame: the VOP with its start code (and, for a key frame, the headers before it).</summary>
     public abstract class RawMPEG4Frame : RawVideoFrame
     {
+        protected RawMPEG4Frame()
+        {
+        }
+
         protected RawMPEG4Frame(IReferencedBytes undecodedRefData)
             : base(undecodedRefData)
         {
@@ -97,6 +117,10 @@ namespace Gardalor.Frames.Video
     /// <summary>An MPEG-4 key frame; it carries the VOS, VO and VOL headers a decoder starts from.</summary>
     public class RawMPEG4IFrame : RawMPEG4Frame
     {
+        public RawMPEG4IFrame()
+        {
+        }
+
         public RawMPEG4IFrame(IReferencedBytes undecodedRefData, byte[] headers)
             : base(undecodedRefData)
         {
@@ -106,6 +130,10 @@ namespace Gardalor.Frames.Video
 
     public class RawMPEG4PFrame : RawMPEG4Frame
     {
+        public RawMPEG4PFrame()
+        {
+        }
+
         public RawMPEG4PFrame(IReferencedBytes undecodedRefData)
             : base(undecodedRefData)
         {

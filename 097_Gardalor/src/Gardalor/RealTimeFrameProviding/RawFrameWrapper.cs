@@ -46,6 +46,43 @@ namespace Gardalor.RealTimeFrameProviding
 			set { Frame.UndecodedRefData = value; }
 		}
 
+		/// <summary>
+		/// The frame's coding, by its type (the names the transferred frame headers carry).
+		/// </summary>
+		public FrameEncodingFormats EncodingFormat
+		{
+			get
+			{
+				switch (Frame)
+				{
+					case RawMJPEGFrame _: return FrameEncodingFormats.MJPEG;
+					case RawMPEG4IFrame _: return FrameEncodingFormats.MPEG4_I_FRAME;
+					case RawMPEG4PFrame _: return FrameEncodingFormats.MPEG4_P_FRAME;
+					case RawH264IFrame _: return FrameEncodingFormats.H264_I_FRAME;
+					case RawH264PFrame _: return FrameEncodingFormats.H264_P_FRAME;
+					case RawH264BFrame _: return FrameEncodingFormats.H264_B_FRAME;
+					case RawHevcIFrame _: return FrameEncodingFormats.HEVC_I_FRAME;
+					case RawHevcPFrame _: return FrameEncodingFormats.HEVC_P_FRAME;
+					case RawHevcBFrame _: return FrameEncodingFormats.HEVC_B_FRAME;
+					case RawMxPegIFrame _: return FrameEncodingFormats.MX_PEG_I_FRAME;
+					case RawMxPegPFrame _: return FrameEncodingFormats.MX_PEG_P_FRAME;
+					case RawPCMFrame _: return FrameEncodingFormats.PCM;
+					case RawIMAFrame _: return FrameEncodingFormats.IMA;
+					case RawMPEGAudioFrame _: return FrameEncodingFormats.MPEG_AUDIO;
+					case RawMSADPCMFrame _: return FrameEncodingFormats.MS_ADPCM;
+					case RawG711AFrame _: return FrameEncodingFormats.G711_A;
+					case RawG711UFrame _: return FrameEncodingFormats.G711_U;
+					case RawG7221Frame _: return FrameEncodingFormats.G722_1;
+					case RawG726Frame _: return FrameEncodingFormats.G726;
+					case RawG729AFrame _: return FrameEncodingFormats.G729_A;
+					case RawGSMAMRFrame _: return FrameEncodingFormats.AMR_NB;
+					case RawAACFrame _: return FrameEncodingFormats.AAC;
+					case RawRTPAACFrame _: return FrameEncodingFormats.RTP_AAC;
+					default: throw new NotSupportedException("Frame type " + Frame.GetType().Name);
+				}
+			}
+		}
+
 		public bool IsVideoFrame() => Frame is Gardalor.Frames.Video.RawVideoFrame; // not the global RawVideoFrame struct
 
 		public bool IsSoundFrame => Frame is RawSoundFrame;

@@ -101,7 +101,7 @@ namespace Macroscop.Decoders
                 if (command is DecodingSession session)
                 {
                     _logger.LogInfo("Поступила команда на добавление подписчика c идентификатором " +
-                                                          $"{session.Channel.DecodingSubscriber.Id} " +
+                                                          $"{session.Channel.DecodingSubscriber.SubscriberId} " +
                                                           $"on the channel with id {session.Channel.ChannelId} " +
                                                           $"from client with id {session.ClientId}");
                     return client.AttachSubscriber(session);
@@ -215,7 +215,7 @@ namespace Macroscop.Decoders
                     {
                         // Uses the same LongTimeout as the sweep period. A client can therefore
                         // stay idle for up to about twice that long before it is dropped.
-                        if (FrameRateHelper.IsTimeoutExpired(client.LastActivity,
+                        if (TickTimeout.IsTimedOut(client.LastPing,
                                 ServerConstants.LongTimeout.TotalMilliseconds))
                         {
                             _logger.LogInfo(

@@ -5,6 +5,10 @@ namespace Gardalor.Frames.Sound
     /// </summary>
     public class RawG711UFrame : RawSoundFrame
     {
+        public RawG711UFrame()
+        {
+        }
+
         public RawG711UFrame(IReferencedBytes undecodedRefData)
             : base(undecodedRefData)
         {
@@ -18,6 +22,10 @@ namespace Gardalor.Frames.Sound
     /// </summary>
     public class RawG711AFrame : RawSoundFrame
     {
+        public RawG711AFrame()
+        {
+        }
+
         public RawG711AFrame(IReferencedBytes undecodedRefData)
             : base(undecodedRefData)
         {

@@ -5,6 +5,10 @@ namespace Gardalor.Frames.Sound
     /// </summary>
     public class RawG726Frame : RawSoundFrame
     {
+        public RawG726Frame()
+        {
+        }
+
         public RawG726Frame(IReferencedBytes undecodedRefData, int bitrate, GBitOrder bitOrder)
             : base(undecodedRefData)
         {

@@ -1,0 +1,53 @@
+namespace Gardalor.Frames.Video
+{
+    /// <summary>An H.265 (HEVC) frame in Annex B form (start codes before each NAL unit).</summary>
+    public abstract class RawHevcFrame : RawVideoFrame
+    {
+        protected RawHevcFrame()
+        {
+        }
+
+        protected RawHevcFrame(IReferencedBytes undecodedRefData)
+            : base(undecodedRefData)
+        {
+        }
+    }
+
+    /// <summary>An H.265 key frame; it carries the parameter sets (VPS, SPS, PPS) a decoder starts from.</summary>
+    public class RawHevcIFrame : RawHevcFrame
+    {
+        public RawHevcIFrame()
+        {
+        }
+
+        public RawHevcIFrame(IReferencedBytes undecodedRefData, byte[] parameterSets)
+            : base(undecodedRefData)
+        {
+            SpecInitData = parameterSets;
+        }
+    }
+
+    public class RawHevcPFrame : RawHevcFrame
+    {
+        public RawHevcPFrame()
+        {
+        }
+
+        public RawHevcPFrame(IReferencedBytes undecodedRefData)
+            : base(undecodedRefData)
+        {
+        }
+    }
+
+    public class RawHevcBFrame : RawHevcFrame
+    {
+        public RawHevcBFrame()
+        {
+        }
+
+        public RawHevcBFrame(IReferencedBytes undecodedRefData)
+            : base(undecodedRefData)
+        {
+        }
+    }
+}

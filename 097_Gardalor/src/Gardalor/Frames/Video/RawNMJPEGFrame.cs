@@ -1,0 +1,13 @@
+namespace Gardalor.Frames.Video
+{
+    /// <summary>
+    /// An MJPEG frame of the NMJPEG kind (RawMJPEGFrame.IsNMjpegFrame), which the readers of stored and transferred
+    /// frames re-wrap as this type so that its own decoder takes it.
+    /// </summary>
+    public class RawNMJPEGFrame : RawMJPEGFrame
+    {
+        public RawNMJPEGFrame()
+        {
+        }
+    }
+}
