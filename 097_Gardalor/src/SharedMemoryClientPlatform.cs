@@ -6,7 +6,7 @@ using QuabeTec.DecodingServer.Common.SharedMemory;
 internal class SharedMemoryClientPlatform : ISharedMemoryFactory
 {
     public IFrameReader CreateSharedMemoryReader(string name,
-        SharedMemoryFileMode sharedMemoryFileMode, int bufferCount, int bufferSize)
+        SharedMemoryFileMode sharedMemoryFileMode, int bufferSize, int bufferCount)
     {
         // Here bufferCount comes before bufferSize in the constructor arguments, which is the
         // reverse of the order in the parameter list above.
@@ -15,7 +15,7 @@ internal class SharedMemoryClientPlatform : ISharedMemoryFactory
 
 
     public ISharedMemoryAccessor CreateSharedMemoryAccessor(string name,
-        SharedMemoryFileMode sharedMemoryFileMode, int bufferCount, int bufferSize)
+        SharedMemoryFileMode sharedMemoryFileMode, int bufferSize, int bufferCount)
     {
         // The accessor returned here is a writer and is created with the same argument order as
         // the reader.

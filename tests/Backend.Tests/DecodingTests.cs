@@ -200,8 +200,8 @@ namespace Backend.Tests
         {
             var platform = new SharedMemoryClientPlatform();
             var name = "DecodingTests_" + Guid.NewGuid().ToString("N");
-            using (var writer = platform.CreateSharedMemoryAccessor(name, SharedMemoryFileMode.Create, 2, 16))
-            using (var reader = platform.CreateSharedMemoryReader(name, SharedMemoryFileMode.OpenExisting, 2, 16))
+            using (var writer = platform.CreateSharedMemoryAccessor(name, SharedMemoryFileMode.Create, 16, 2))
+            using (var reader = platform.CreateSharedMemoryReader(name, SharedMemoryFileMode.OpenExisting, 16, 2))
             {
                 Assert.False(reader.TryReadFrame(out _));
                 writer.Write(new byte[] { 0, 1, 2, 3 }, 1, 3, 1000, CancellationToken.None);

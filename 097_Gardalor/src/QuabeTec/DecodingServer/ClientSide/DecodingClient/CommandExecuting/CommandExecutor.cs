@@ -105,9 +105,9 @@ internal class CommandExecutor : IDisposable
 			// late answers to earlier timed-out commands. Each read may wait up to the command
 			// timeout, so the total wait has no fixed bound while foreign results keep coming.
 			while (true)
-				using (SharedMemoryLock commandsResultLock = _commandsResultsFile.ReadFrame(_commandsTimeout, CancellationToken.None))
+				using (ISharedImage commandsResultLock = _commandsResultsFile.ReadFrame(_commandsTimeout, CancellationToken.None))
 				using (RefCountedByteView serializedCommandResult = commandsResultLock.GetPlaneData())
-					if ((res = _commandSerializer.DeserializeResult(UnsafeBytesExtensions.ToByteArray(serializedCommandResult))).CommandId == command.Id)
+					if ((res = _commandSerializer.DeserializeResult(UnsafeBytesExtensions.ToByteArray(serializedCommandResult))).Id == command.Id)
 						break;
 		}
 		catch (CommandSerializerException exc)

@@ -90,7 +90,7 @@ internal class DecodedFrameReader
 	/// </summary>
 	public bool TryReadFrame(out DecodedFrameReadingResult frame)
 	{
-		SharedMemoryLock lck;
+		ISharedImage lck;
 
 		try
 		{
@@ -117,7 +117,7 @@ internal class DecodedFrameReader
 	/// Layout: a 4-byte status at offset 0, followed by the serialized frame only when the status
 	/// is Ok.
 	/// </summary>
-	private DecodedFrameReadingResult ReadNextFrameInternal(SharedMemoryLock fileLock)
+	private DecodedFrameReadingResult ReadNextFrameInternal(ISharedImage fileLock)
 	{
 		DecodedFrameStatus sts;
 		using (RefCountedByteView bytes = fileLock.GetPlaneData())
@@ -126,10 +126,10 @@ internal class DecodedFrameReader
 			// never finish.
 			if (bytes.Length < 4)
 				return new DecodedFrameReadingResult(DecodedFrameStatus.ProcessingNotWillNeverFinish, null);
-			sts = (DecodedFrameStatus)Marshal.ReadInt32(bytes.Buffer);
+			sts = (DecodedFrameStatus)Marshal.ReadInt32(bytes.Ptr);
 		}
-		if (sts == DecodedFrameStatus.Ok)
-			using (SharedMemoryLock resultRefBytes = fileLock.GetBytesReference(4))
+		if (sts == DecodedFrameStatus.Success)
+			using (ISharedImage resultRefBytes = fileLock.CreateReferencedImage(4))
 			{
 				try
 				{
