@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Gardalor;
 
 using Gardalor.DecodingProviding;
 using Gardalor.RealTimeFrameProviding;
@@ -29,7 +30,7 @@ internal class RawFrameWriter
         _frameMemorySizeBytes = frameMemorySizeBytes;
         _writeTimeoutMillisec = (int)writeTimeout.TotalMilliseconds;
         // The serializer's scratch memory is sized at 16 MB in 512 KB chunks.
-        var unsafeMemoryManager = BytesMemoryManager.Create(16L * 1024 * 1024, 512 * 1024);
+        var unsafeMemoryManager = BytesMemoryManagerFactory.Create(16L * 1024 * 1024, 512 * 1024);
         _rawFrameSerializer = new RawFrameSerializer(unsafeMemoryManager);
         // Opens an existing queue named from the writer id, so the decoding side must create it
         // first or this fails.
@@ -52,7 +53,7 @@ internal class RawFrameWriter
                 using (var slot = _queueSlot.Reserve(writingByteCount, _writeTimeoutMillisec, cancellationToken))
                 using (var acc = slot.GetPlaneData())
                 {
-                    Marshal.WriteInt32(acc.IntPtr, frameLength);
+                    Marshal.WriteInt32(acc.Ptr, frameLength);
                     using(var bytes = acc.CreateSubBytes(4))
                         _rawFrameSerializer.SerializeTo(frameRef, bytes);
                 }
@@ -111,7 +112,7 @@ internal class RawFrameWriter
             using (var slot = _queueSlot.Reserve(blockLength, _writeTimeoutMillisec, cancellationToken))
             using (var acc = slot.GetPlaneData())
             {
-                var ptr = acc.IntPtr;
+                var ptr = acc.Ptr;
                 int needToCopy;
                 if (isFirstBlock)
                 {
