@@ -53,6 +53,30 @@ namespace Backend.Tests
             }
         }
 
+        // The program's start (ServerStartup: ServerServicesModule, EmbeddedServerWatchdog): the modules give the
+        // watchdog the server's starter, the server opens its command channel, and with no client application running
+        // the run ends at once with exit code 0. The decoding service is not built yet, so the test registers its own.
+        [Fact]
+        public void ProgramStartsTheServerAndStopsWhenNoClientApplicationRuns()
+        {
+            var run = CameraServiceFactory.RunService<ServerServicesModule>(new EmbeddedServerWatchdog(), new CommandLineOptions(new string[0], false));
+            run.Services.RegisterInstance<FrameDecodingService>(new Distributors());
+            run.Start();
+            try
+            {
+                using (Connect(new LocalSharedMemoryProvider()))
+                {
+                }
+                Assert.True(run.Terminator.WaitForTermination(0));
+                Assert.Equal(0, run.Terminator.ExitCode);
+                Assert.Equal("Reason to stop decoding server - there no active clients apps.", run.Terminator.Message);
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
+
         // A client of the decoding server (as the program starts it, RawFrameProviderService.CreateLocalProvider)
         // subscribes to a channel through the shared-memory command channel: the server answers with the raw frames'
         // source it reads the client's frames from and the subscriber whose decoded frames the client reads; what the
