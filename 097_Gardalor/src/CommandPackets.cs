@@ -8,7 +8,9 @@ using QuabeTec.PlatformInvoke;
 
 // The structures that follow a command's CommandHeader, and a result's CommandPacket, in the decoding server's shared
 // memory. Each begins with the size it was written with (IBinaryStructure), so a reader of another version skips or
-// zero-fills what it does not know (BackwardCompatibilityStructureDeserializer).
+// zero-fills what it does not know (BackwardCompatibilityStructureDeserializer). Their layouts are those of the same
+// packets in PxIw4s2mknKSW5aqWHe8jhY.cs (DecodingRequestPacket there is StartDecodingPacket), which cannot come into
+// the build yet; once it does, this file goes.
 
 /// <summary>
 /// Header of a command's result: the command it answers (its type and request id).
@@ -19,14 +21,14 @@ struct CommandPacket : IBinaryStructure
     int size;
     int IBinaryStructure.Size { get => size; set => size = value; }
 
-    public readonly CommandType Command;
     public readonly Guid SubscriberId;
+    public readonly CommandType Command;
 
-    public CommandPacket(CommandType command, Guid commandId)
+    public CommandPacket(Guid commandId, CommandType command)
     {
         size = Marshal.SizeOf(typeof(CommandPacket));
-        Command = command;
         SubscriberId = commandId;
+        Command = command;
     }
 }
 
@@ -41,37 +43,38 @@ struct DecodingRequestPacket : IBinaryStructure
 
     public ChannelStreamTypes ChannelStreamType;
     public Guid ChannelId;
-    public RotationModes RotationMode;
     public Guid DecoderId;
     public int Position;
-    public int DecodingFps;
+    public double DecodingFps;
     public bool DecodingFpsLimitOnlyForMjpeg;
     public bool ForceUseAltVideoDecoder;
-    public bool UseIpp;
-    public bool IsUseIpp61H264;
-    public IppDeinterlacingMethod IppDeinterlacingMethod;
     public int ScaledWidth;
     public int ScaledHeight;
     public IppScaleQuality ScalingQuality;
     public McPixelFormats PixelFormat;
+    public RotationModes RotationMode;
+    public bool UseIpp;
+    public bool IsUseIpp61H264;
+    public IppDeinterlacingMethod IppDeinterlacingMethod;
 
     public DecodingRequestPacket(DecodingChannel channel)
     {
         var subscriber = channel.DecodingSubscriber;
         var parameters = subscriber.SubscriberParams;
-        var info = parameters.AdditionalDecodingInfo ?? Gardalor.DecodingProviding.AdditionalDecodingInfo.Empty;
+        var info = parameters.AdditionalDecodingInfo;
         size = Marshal.SizeOf(typeof(DecodingRequestPacket));
         ChannelStreamType = channel.StreamType;
         ChannelId = channel.ChannelId;
         RotationMode = channel.RotationMode;
         DecoderId = subscriber.SubscriberId;
-        Position = subscriber.Position;
+        Position = parameters.MaxConcurrentUsedDecodedFrame;
         DecodingFps = parameters.DecodingFps;
         DecodingFpsLimitOnlyForMjpeg = parameters.DecodingFpsLimitOnlyForMjpeg;
         ForceUseAltVideoDecoder = parameters.ForceUseAltVideoDecoder;
-        UseIpp = info.UseIpp;
-        IsUseIpp61H264 = info.IsUseIpp61H264;
-        IppDeinterlacingMethod = info.IppDeinterlacingMethod;
+        // Without the channel's own settings the three fields go as false, false and the first method.
+        UseIpp = info != null && info.IsUseFFmpegMpeg4;
+        IsUseIpp61H264 = info != null && info.IsUseIpp61H264;
+        IppDeinterlacingMethod = info != null ? info.IppDeinterlacingMethod : default(IppDeinterlacingMethod);
         ScaledWidth = parameters.PostDecodingParameters.ScaledWidth;
         ScaledHeight = parameters.PostDecodingParameters.ScaledHeight;
         ScalingQuality = parameters.PostDecodingParameters.ScalingQuality;

@@ -25,17 +25,17 @@ internal partial class CommandSerializer
 
     private static byte[] Serialize(KeepAliveItem result)
     {
-        return ToBytes(new CommandPacket(CommandType.KeepAlive, result.Id));
+        return ToBytes(new CommandPacket(result.Id, CommandType.KeepAlive));
     }
 
     private static byte[] Serialize(GroupedItem result)
     {
-        return ToBytes(new CommandPacket(CommandType.Remove, result.Id), new IdPacket(result.GroupId));
+        return ToBytes(new CommandPacket(result.Id, CommandType.Remove), new IdPacket(result.GroupId));
     }
 
     private static byte[] Serialize(ParentedItem result)
     {
-        return ToBytes(new CommandPacket(CommandType.Attach, result.Id), new SubscriberPacket(result.ParentId, result.LinkedId, result.Order));
+        return ToBytes(new CommandPacket(result.Id, CommandType.Attach), new SubscriberPacket(result.ParentId, result.LinkedId, result.Order));
     }
 
     private static byte[] ToBytes(params object[] structures)
