@@ -6,14 +6,14 @@ using QuabeTec.DecodingServer.Common.SharedMemory;
 /// </summary>
 class LocalSharedMemoryProvider : ISharedMemoryFactory
 {
-    public IFrameReader CreateSharedMemoryReader(string name, SharedMemoryFileMode fileMode, int blockCount, int blockSize)
+    public IFrameReader CreateSharedMemoryReader(string name, SharedMemoryFileMode fileMode, int capacity, int count)
     {
-        return m_slave.CreateSharedMemoryReader(name, fileMode, blockCount, blockSize);
+        return m_slave.CreateSharedMemoryReader(name, fileMode, capacity, count);
     }
 
-    public ISharedMemoryAccessor CreateSharedMemoryAccessor(string name, SharedMemoryFileMode fileMode, int blockCount, int blockSize)
+    public ISharedMemoryAccessor CreateSharedMemoryAccessor(string name, SharedMemoryFileMode fileMode, int capacity, int count)
     {
-        return m_slave.CreateSharedMemoryAccessor(name, fileMode, blockCount, blockSize);
+        return m_slave.CreateSharedMemoryAccessor(name, fileMode, capacity, count);
     }
 
     readonly ISharedMemoryFactory m_slave = new SharedMemoryClientPlatform();
