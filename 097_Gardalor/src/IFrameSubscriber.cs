@@ -1,11 +1,23 @@
 using System;
+using Gardalor;
 
 /// <summary>
-/// A subscriber of a channel's decoded frames: its own id and the id of the channel it is subscribed to.
+/// A subscriber of a channel's decoded frames as its client asks for it: its id, what it wants of each frame, and its
+/// decoding parameters (how many decoded frames it may hold at once, rate, decoder choice, size and format of the
+/// output).
 /// </summary>
-public interface IFrameSubscriber
+public class IFrameSubscriber
 {
-	Guid Id { get; }
+	public IFrameSubscriber(Guid subscriberId, VideoRequiredTypes videoRequiredType, int maxConcurrentUsedDecodedFrame)
+	{
+		SubscriberId = subscriberId;
+		VideoRequiredType = videoRequiredType;
+		SubscriberParams = new DecodingSubscriberParams { MaxConcurrentUsedDecodedFrame = maxConcurrentUsedDecodedFrame };
+	}
 
-	Guid ChannelId { get; }
+	public Guid SubscriberId { get; }
+
+	public VideoRequiredTypes VideoRequiredType { get; }
+
+	public DecodingSubscriberParams SubscriberParams { get; }
 }

@@ -1,0 +1,24 @@
+using QuabeTec.PlatformInvoke;
+
+namespace Gardalor.DecodingProviding
+{
+	/// <summary>
+	/// A channel's own decoder settings: whether FFmpeg decodes its MPEG-4 and IPP 6.1 its H.264, and how the picture
+	/// is deinterlaced.
+	/// </summary>
+	public class AdditionalDecodingInfo
+	{
+		public AdditionalDecodingInfo(bool isUseFFmpegMpeg4, bool isUseIpp61H264, IppDeinterlacingMethod ippDeinterlacingMethod)
+		{
+			IsUseFFmpegMpeg4 = isUseFFmpegMpeg4;
+			IsUseIpp61H264 = isUseIpp61H264;
+			IppDeinterlacingMethod = ippDeinterlacingMethod;
+		}
+
+		public bool IsUseFFmpegMpeg4 { get; }
+
+		public bool IsUseIpp61H264 { get; }
+
+		public IppDeinterlacingMethod IppDeinterlacingMethod { get; }
+	}
+}
