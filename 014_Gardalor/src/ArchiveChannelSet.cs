@@ -96,6 +96,9 @@ public abstract class ArchiveChannelManager
 	}
 
 	public abstract long GetTotalBytes();
+
+	/// <summary>The archive's lost-frame counts now (frames thinned out and frames dropped).</summary>
+	public abstract ArchiveStatsSnapshot GetStatsSnapshot();
 }
 
 /// <summary>
@@ -232,7 +235,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 			Interlocked.Increment(ref _shrinkedCount);
 	}
 
-	public ArchiveStatsSnapshot GetStatsSnapshot()
+	public override ArchiveStatsSnapshot GetStatsSnapshot()
 	{
 		return new ArchiveStatsSnapshot(Volatile.Read(ref _shrinkedCount), Volatile.Read(ref _droppedCount));
 	}

@@ -224,8 +224,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 int shrinkedFrameCount = Analyser.ShrinkedFrameCount;
                 int queuedFrameCount = Analyser.GetQueuedFrameCount();
                 // The archive manager may be null; queue and size values then fall back to 0.
-                ArchiveWriteQueueInfo queueInfo = ArchiveManager != null ? ArchiveManager.GetWriteQueueInfo() : null;
-                int queueLength = queueInfo != null ? queueInfo.GetQueueLength() : 0;
+                ArchiveStatsSnapshot queueInfo = ArchiveManager != null ? ArchiveManager.GetStatsSnapshot() : null;
+                int queueLength = queueInfo != null ? queueInfo.GetShrinkedCount() : 0;
                 int droppedCount = queueInfo != null ? queueInfo.GetDroppedCount() : 0;
                 // Frames written since the last tick: queue shrink plus new arrivals. Example:
                 // previous queue 40, now 25, 100 new frames received gives 40 - 25 + 100 = 115.
