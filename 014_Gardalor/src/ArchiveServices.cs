@@ -90,13 +90,6 @@ public class ChannelArchiveContext
 }
 
 /// <summary>
-/// The server's last cleanup when it is released.
-/// </summary>
-public class CleanupTask
-{
-}
-
-/// <summary>
 /// The archive cleanup sender of the server, released when the server stops.
 /// </summary>
 public class ArchiveCleaner

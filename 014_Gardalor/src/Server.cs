@@ -192,7 +192,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::EventDispatcher eventDispatcher;
   global::ArchiveTracker archiveTracker;
   global::IArchiveServerInfoSource archiveServerInfoSource;
-  global::CleanupTask cleanupTask;
+  global::IDisposableService cleanupTask;
   global::NetworkMonitor networkMonitor;
   global::ArchiveQueue archiveQueue;
   global::ChannelCollection channelCollection;

@@ -757,7 +757,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         BitConverterHelper.Release(value);
     }
-    internal static void ExecuteCleanup(CleanupTask task)
+    internal static void ExecuteCleanup(IDisposableService task)
     {
         task.Execute();
     }

@@ -21,7 +21,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         replicationWorker = serviceLocator.Resolve<ReplicationWorker>();
         archiveTracker = serviceLocator.Resolve<ArchiveTracker>();
         archiveServerInfoSource = serviceLocator.Resolve<IArchiveServerInfoSource>();
-        cleanupTask = serviceLocator.Resolve<CleanupTask>();
+        cleanupTask = serviceLocator.Resolve<IDisposableService>();
         networkMonitor = serviceLocator.Resolve<NetworkMonitor>();
         archiveQueue = serviceLocator.Resolve<ArchiveQueue>();
         licenseEventSink = serviceLocator.Resolve<ArchiveScheduler>();
