@@ -15,7 +15,7 @@ using System.Threading;
 /// </summary>
 public class ArchiveEventsReader : IArchiveEventsReader, IDisposable
 {
-    private readonly ArchiveInfoService archiveInfoService;
+    private readonly IArchiveServerInfoSource archiveInfoService;
 
     private readonly FrameDecodingService frameDecodingService;
 
@@ -28,7 +28,7 @@ public class ArchiveEventsReader : IArchiveEventsReader, IDisposable
     private volatile Boolean isDisposed = false;
     private readonly IResultMerger readOnlyDisplayedEventsProvider = new ResultMerger();
 
-    public ArchiveEventsReader(ArchiveInfoService archiveInfoService, FrameDecodingService frameDecodingService,
+    public ArchiveEventsReader(IArchiveServerInfoSource archiveInfoService, FrameDecodingService frameDecodingService,
         ArchiveFramesReceiverFabric archiveFramesReceiverFabric)
     {
         if (archiveInfoService == null)
@@ -457,10 +457,10 @@ public class ArchiveEventsReader : IArchiveEventsReader, IDisposable
     /// Returns false when the server is absent from the archive list, its entry is null, or it has
     /// no type list.
     /// </summary>
-    private static Boolean IsSupport_Motion_ArchiveType(ArchiveInfoService s, NewArchive.ArchiveTypes at, Guid serverId)
+    private static Boolean IsSupport_Motion_ArchiveType(IArchiveServerInfoSource s, NewArchive.ArchiveTypes at, Guid serverId)
     {
         ArchiveServerInfo info;
-        if (!s.GetAvailableServersWithArchives().TryGetValue(serverId, out info))
+        if (!s.GetArchiveServerInfos().TryGetValue(serverId, out info))
         {
             return false;
         }
