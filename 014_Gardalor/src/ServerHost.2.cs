@@ -117,12 +117,13 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
         return parameters.StreamType;
     }
     /// <summary>
-    /// The stream type is stored per channel id, so the caller picks which sub-stream's type is
-    /// recorded, for example from GetStreamType on one element of GetSubStreamParameters.
+    /// Drops the channel's stream of that type from the multicast sender (its next refresh stops
+    /// the old transmission); the caller picks the type, for example from GetStreamType on one
+    /// element of GetSubStreamParameters.
     /// </summary>
-    internal static void SetChannelStreamType(ArchiveConfigSource source, Guid channelId, StreamTypes streamType)
+    internal static void SetChannelStreamType(MulticastServer source, Guid channelId, StreamTypes streamType)
     {
-        source.SetChannelStreamType(channelId, streamType);
+        source.Unsubscribe(channelId, streamType);
     }
     internal static void ReportServerProblem(ServerProblems problems)
     {
