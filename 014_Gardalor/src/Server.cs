@@ -179,7 +179,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::ConfigSnapshot refreshTask;
   global::ConfigSnapshot frameStatsTask;
   global::AuthSession authSession;
-  global::MulticastServer multicastListener;
+  global::ArchiveConfigSource multicastListener;
   global::ChannelConfigManager serverThread;
   global::System.Threading.Thread workerThread;
   global::FrameChannel ownerContext;
