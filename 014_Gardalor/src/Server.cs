@@ -166,7 +166,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::ReplicationWorker replicationWorker;
   global::ArchiveTracker archiveTracker;
   global::IArchiveServerInfoSource archiveServerInfoSource;
-  global::CleanupTask cleanupTask;
+  global::IDisposableService cleanupTask;
   global::NetworkMonitor networkMonitor;
   global::ArchiveQueue archiveQueue;
   global::ConfigStoragePlugin channelCollection;
