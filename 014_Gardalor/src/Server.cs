@@ -155,7 +155,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::ConfigSnapshot refreshTask;
   global::ConfigSnapshot frameStatsTask;
   global::AuthSession authSession;
-  global::ArchiveConfigSource multicastListener;
+  global::MulticastServer multicastListener;
   global::PushAgentManager serverThread;
   global::FrameChannel ownerContext;
   global::ReservingService reservedChannelsManager;
