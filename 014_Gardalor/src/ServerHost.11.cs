@@ -362,7 +362,7 @@ private Guid serverId;
 private CommonConfig _initialCmnConf;
 private CommonConfig _cmnConf;
 private ServerSettings serverSettings;
-private ConfigBackupSaver configBackupSaver = new ConfigBackupSaver();
+private ConfigBackupManager configBackupSaver = new ConfigBackupManager();
 private readonly ResourceMonitor resourceMonitor = new ResourceMonitor();
 private readonly Object startLocker = new Object();
 private readonly Object stopLocker = new Object();

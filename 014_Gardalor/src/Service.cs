@@ -3,22 +3,22 @@ using System.IO;
 using Gardalor;
 using Gardalor.ConfigProviding;
 
-public class ServerStatusService : ComponentContract, IService
+public class ServerStatusService : IAvailabilityStatus, IService
 {
-    public bool IsEnabled { get; set; }
+    public bool IsAvailable { get; set; }
 }
 
 internal class ServerStatusMonitor
 {
     private readonly ISingleServerConfigReader serverConfigReader;
-    private readonly ComponentContract serverStatusService;
+    private readonly IAvailabilityStatus serverStatusService;
     private readonly bool isNeuroDetectLicenseEnabled;
     private DateTime lastCheckingDateTime;
     private readonly StatusBeeper statusReporter = new StatusBeeper();
     private readonly TimeSpan checkInterval = new TimeSpan(0, 1, 0);
 
     public ServerStatusMonitor(ISingleServerConfigReader serverConfigReader,
-        ComponentContract serverStatusService)
+        IAvailabilityStatus serverStatusService)
     {
         if (serverConfigReader == null)
             throw new ArgumentNullException("serverConfigReader");

@@ -20,7 +20,7 @@ public class SingleServerConfigModule : RegistrationModule
 	public override void RegisterServices(ServiceRegistry2 builder, ExecutionContext context)
 	{
 		builder.Register<ServiceContract, ServiceImplementation>();
-		builder.Register<ComponentContract, ServerStatusService>();
+		builder.Register<IAvailabilityStatus, ServerStatusService>();
 
 		// The modifier is built once here, outside the container's type registration, so both
 		// registrations share it.

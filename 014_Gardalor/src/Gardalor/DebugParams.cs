@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+
+namespace Gardalor
+{
+    /// <summary>
+    /// Switches for diagnosing a running program, read once from DebugParams.xml beside it; with no
+    /// file (the normal case) or an unreadable one every switch is off.
+    /// </summary>
+    public class DebugParams
+    {
+        private static readonly Lazy<DebugParams> _instance = new Lazy<DebugParams>(Load, true);
+
+        public DebugParams()
+        {
+            DebugServerParams = new DebugServerParams();
+        }
+
+        public static DebugParams Instance
+        {
+            get { return _instance.Value; }
+        }
+
+        public DebugServerParams DebugServerParams { get; set; }
+
+        internal static string FilePath
+        {
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DebugParams.xml"); }
+        }
+
+        private static DebugParams Load()
+        {
+            try
+            {
+                if (File.Exists(FilePath))
+                {
+                    using (var stream = File.OpenRead(FilePath))
+                    {
+                        var loaded = (DebugParams)new XmlSerializer(typeof(DebugParams)).Deserialize(stream);
+                        if (loaded.DebugServerParams == null)
+                            loaded.DebugServerParams = new DebugServerParams();
+                        return loaded;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                LoggerFactory.LogException(e, FilePath);
+            }
+            return new DebugParams();
+        }
+    }
+
+    /// <summary>The server's debug switches.</summary>
+    public class DebugServerParams
+    {
+        public bool DisablePerformanceCounters { get; set; }
+
+        public bool DisableStreamStatistic { get; set; }
+
+        public bool DisableDbBackups { get; set; }
+    }
+}
