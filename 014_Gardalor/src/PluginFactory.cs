@@ -15,6 +15,12 @@ public static class PluginFactory
         return Host.Value;
     }
 
+    /// <summary>The platform services for the server's static parts, which are not given the registered one.</summary>
+    public static DaemonConnectionInfo CreateDaemonConnectionInfo()
+    {
+        return new DaemonConnectionInfo();
+    }
+
     private static ServerPluginHost LoadPlugins()
     {
         var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
