@@ -13,13 +13,15 @@ namespace Gardalor
     /// with itself as host and keeps what the plug-ins register (the event types they raise, the motion detectors
     /// they bring), so that the channels can create the registered detectors. It is also the factory it hands out.
     /// </summary>
-    public class ServerPluginHost : IPluginHost, IPluginHostFactory
+    public class ServerPluginHost : IPluginHost, IPluginHostFactory, IDeviceRegistry
     {
         private readonly object _syncRoot = new object();
         private readonly IMcLogMgr _camerasLogManager;
         private readonly List<IPlugin> _plugins = new List<IPlugin>();
         private readonly List<Type> _externalEventTypes = new List<Type>();
         private readonly List<Type> _motionDetectorTypes = new List<Type>();
+        private Gardalor.Frozen.ConfigStorage.IPluginConfigDataService _pluginConfigDataService;
+        private IPluginSettings _pluginSettings;
 
         /// <summary>The device types the plug-ins registered, by device type id.</summary>
         public readonly Dictionary<Guid, global::Gardalor.IpDevices.Registration.DevType_RegInfo> Capabilities =
@@ -143,6 +145,25 @@ namespace Gardalor
         public IPluginHostFactory CreatePluginHostFabric()
         {
             return this;
+        }
+
+        /// <summary>The configuration data the server was given for its plug-ins; null until then.</summary>
+        public Gardalor.Frozen.ConfigStorage.IPluginConfigDataService CreatePluginConfigDataService()
+        {
+            lock (_syncRoot)
+                return _pluginConfigDataService;
+        }
+
+        public void SetPluginConfigDataService(Gardalor.Frozen.ConfigStorage.IPluginConfigDataService dataService)
+        {
+            lock (_syncRoot)
+                _pluginConfigDataService = dataService;
+        }
+
+        public void SetPluginSettings(IPluginSettings settings)
+        {
+            lock (_syncRoot)
+                _pluginSettings = settings;
         }
 
         public IBytesMemoryManager CreateBytesMemoryManager(long maxSize, int blockSize)
