@@ -1,0 +1,2 @@
+// Namespaces 014's files name in using directives that hold no type of the build.
+namespace Obfuscation { }
