@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Gardalor.ClientServer;
 
-internal class ServerStatusMonitor
+internal partial class ServerStatusMonitor
 {
     readonly ChannelStateTracker _stateTracker;
     readonly bool _isBeepEnabled;

@@ -8,7 +8,7 @@ public class ServerStatusService : IAvailabilityStatus, IService
     public bool IsAvailable { get; set; }
 }
 
-internal class ServerStatusMonitor
+internal partial class ServerStatusMonitor
 {
     private readonly ISingleServerConfigReader serverConfigReader;
     private readonly IAvailabilityStatus serverStatusService;
