@@ -77,15 +77,15 @@ internal class CommonConfigService: IService, ICommonConfigReader, ICommonConfig
     /// <param name="newCommonConfig">Конфигурационный файл сервера.</param>
     public void SetCommonConfig(CommonConfig newCommonConfig)
     {
-        var currentServerId = ConfigLockHelper.ServerGuid();
+        var currentServerId = ServerContext.ServerGuid();
 
         // Every path after this call reaches EndConfigOperation in the finally block, except the
         // early return for a config owned by another server.
-        ConfigLockHelper.BeginConfigOperation();
+        ServerContext.BeginConfigOperation();
 
         // When the operation is not allowed for this server, the call returns without saving,
         // raising events or ending the operation.
-        if (!ConfigLockHelper.IsOperationAllowed())
+        if (!ServerContext.IsOperationAllowed())
         {
             logger.LogInfo("Not my config");
             return;
@@ -190,7 +190,7 @@ internal class CommonConfigService: IService, ICommonConfigReader, ICommonConfig
         }
         finally
         {
-            ConfigLockHelper.EndConfigOperation();
+            ServerContext.EndConfigOperation();
         }
     }
 
@@ -250,8 +250,8 @@ internal class CommonConfigService: IService, ICommonConfigReader, ICommonConfig
         if(oldConfig == null)
             return false;
 
-        var id = ConfigLockHelper.ServerGuid();
-        var currentPort = ConfigLockHelper.ServerPort();
+        var id = ServerContext.ServerGuid();
+        var currentPort = ServerContext.ServerPort();
         if (oldConfig.IsReplicationServer(id) && newConfig.IsReplicationServer(id))
         {
             //анализ сложного объекта - параметров репликации на критичность

@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using Gardalor;
+using Gardalor.Archiving;
+using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// The running server as the request processors and the server's own services reach it: the server
+/// registers itself when it runs (RegisterSubscriber), and every member asks the registered server.
+/// Asked before a server has registered, the members throw InvalidOperationException, except the
+/// configuration operation: with no server there is nothing to lock, and the operation is allowed.
+/// </summary>
+public static class ServerContext
+{
+    private static volatile ServerHost _server;
+
+    [ThreadStatic]
+    private static bool _isOperationAllowed;
+    [ThreadStatic]
+    private static ServerHost _lockedServer;
+
+    public static void RegisterSubscriber(IChannelConfigSource subscriber)
+    {
+        _server = (ServerHost)subscriber;
+    }
+
+    public static ServerHost GetInstance()
+    {
+        var server = _server;
+        if (server == null)
+            throw new InvalidOperationException("No server is running");
+        return server;
+    }
+
+    public static CommonConfig Config
+    {
+        get { return GetInstance().Config; }
+    }
+
+    public static ServerSettings ServerSettings
+    {
+        get { return GetInstance().ServerSettings; }
+    }
+
+    public static ServerStates GetState()
+    {
+        return GetInstance().ServerState;
+    }
+
+    public static Guid ServerGuid()
+    {
+        return GetInstance().ServerGuid();
+    }
+
+    public static Guid GetServerGuid()
+    {
+        return ServerGuid();
+    }
+
+    public static Guid GetServerId()
+    {
+        return ServerGuid();
+    }
+
+    public static int ServerPort()
+    {
+        return GetInstance().ServerPort();
+    }
+
+    public static bool IsReplicationServer()
+    {
+        return GetInstance().IsReplicationServer;
+    }
+
+    public static bool HasServerChannel(Guid channelId)
+    {
+        return GetInstance().IsChannelOnThisServer(channelId);
+    }
+
+    public static RealTimeCameraChannel GetServerRealTimeCameraChannel(Guid channelId)
+    {
+        return GetInstance().GetServerRealTimeCameraChannel(channelId);
+    }
+
+    public static ArchiveReader GetArchiveReader()
+    {
+        return GetInstance().GetArchiveReader();
+    }
+
+    public static ArchiveReader GetArchiveUtility()
+    {
+        return GetArchiveReader();
+    }
+
+    public static IArchiveEventsReader GetArchiveEventsReader()
+    {
+        return GetInstance().GetArchiveEventsReader();
+    }
+
+    public static ReplicationInfo GetReplicationInfo()
+    {
+        return GetInstance().GetReplicationInfo();
+    }
+
+    public static void SetManualReplication(bool isEnabled)
+    {
+        GetInstance().IsManualReplicationEnabled = isEnabled;
+    }
+
+    public static void DistributeCoreEvent(CoreEvent coreEvent)
+    {
+        GetInstance().DistributeCoreEvent(coreEvent);
+    }
+
+    public static SubSystemStates GetSubsystemStates()
+    {
+        return GetInstance().SubSystemStatus;
+    }
+
+    public static IncorrectConfigProblem IncorrectConfigProblem()
+    {
+        return GetInstance().IncorrectConfigProblem;
+    }
+
+    public static List<DriveHardwareSmartInfo> GetAllSMARTData()
+    {
+        return GetInstance().DriveSmartInfos;
+    }
+
+    /// <summary>
+    /// Tries to take the running server's configuration update lock for this thread; IsOperationAllowed
+    /// then tells whether it was taken, and EndConfigOperation releases it.
+    /// </summary>
+    public static void BeginConfigOperation()
+    {
+        var server = _server;
+        _lockedServer = null;
+        _isOperationAllowed = true;
+        if (server == null)
+            return;
+        _isOperationAllowed = server.TryLockUpdateConfig();
+        if (_isOperationAllowed)
+            _lockedServer = server;
+    }
+
+    public static bool IsOperationAllowed()
+    {
+        return _isOperationAllowed;
+    }
+
+    public static void EndConfigOperation()
+    {
+        var server = _lockedServer;
+        _lockedServer = null;
+        if (server != null)
+            server.UnlockUpdateConfig();
+    }
+}
