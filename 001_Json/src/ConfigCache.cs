@@ -29,7 +29,7 @@ internal class ConfigCache
     {
         lock (this._lockObj)
         {
-            if (this._lastConfig == null || TickCountHelper.HasElapsed(this._lastTimeMs, this._cacheIntervalMs))
+            if (this._lastConfig == null || TimeoutChecks.IsTimedOut(this._lastTimeMs, this._cacheIntervalMs))
             {
                 SingleServerConfig conf = this._singleServerConfigReader.TryGetSingleServerConfig();
                 // A null result is cached too, so callers must handle null.
