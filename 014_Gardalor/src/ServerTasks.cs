@@ -24,6 +24,23 @@ public class ScheduledTaskFactory
 }
 
 /// <summary>
+/// The scheduler of the server's repeating tasks under the names the server's diagnostics start them by:
+/// StartRepeatedAction ticks from now on, RegisterRepeatedTask once started.
+/// </summary>
+public class DiagnosticsState : ScheduledTaskFactory
+{
+    public ConfigSnapshot StartRepeatedAction(TimeSpan interval, DispatcherPriority priority, EventHandler handler, object ownerContext)
+    {
+        return Schedule(interval, priority, handler, ownerContext);
+    }
+
+    public ConfigSnapshot RegisterRepeatedTask(TimeSpan interval, DispatcherPriority priority, EventHandler handler, object ownerContext)
+    {
+        return AddTask(interval, priority, handler, ownerContext);
+    }
+}
+
+/// <summary>
 /// A repeating task of the server: once started, its handler runs every interval with the task as
 /// sender until it is stopped. The tasks of one owner context tick one at a time (as on one
 /// dispatcher), and a task whose owner context has been stopped ticks no more. A failing tick is
