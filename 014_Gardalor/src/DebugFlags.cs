@@ -10,6 +10,14 @@ internal static class DebugFlags
     {
         return new ProcessSession();
     }
+
+    private static readonly System.Lazy<ArchiveDatabaseSession> Context = new System.Lazy<ArchiveDatabaseSession>(() => new ArchiveDatabaseSession(), true);
+
+    /// <summary>The process's one set of platform services, for the server's parts that reach them statically.</summary>
+    internal static ArchiveDatabaseSession GetContext()
+    {
+        return Context.Value;
+    }
 }
 
 internal sealed class ProcessSession
