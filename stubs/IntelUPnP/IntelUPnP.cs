@@ -358,15 +358,29 @@ namespace Intel.UPNP
                 probe.Stop();
                 _listener = new HttpListener();
                 _listener.Prefixes.Add("http://+:" + _port + "/");
-                _listener.Start();
-                _listener.BeginGetContext(OnRequest, _listener);
+                try
+                {
+                    _listener.Start();
+                    _listener.BeginGetContext(OnRequest, _listener);
 
-                _ssdp = new UdpClient();
-                _ssdp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                _ssdp.Client.Bind(new IPEndPoint(IPAddress.Any, SsdpEndPoint.Port));
-                if (IsMulticast(SsdpEndPoint.Address))
-                    _ssdp.JoinMulticastGroup(SsdpEndPoint.Address);
-                _ssdp.BeginReceive(OnSsdp, _ssdp);
+                    _ssdp = new UdpClient();
+                    _ssdp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                    _ssdp.Client.Bind(new IPEndPoint(IPAddress.Any, SsdpEndPoint.Port));
+                    if (IsMulticast(SsdpEndPoint.Address))
+                        _ssdp.JoinMulticastGroup(SsdpEndPoint.Address);
+                    _ssdp.BeginReceive(OnSsdp, _ssdp);
+                }
+                catch
+                {
+                    // a device that cannot listen is left stopped
+                    if (_ssdp != null)
+                        _ssdp.Close();
+                    _listener.Close();
+                    _listener = null;
+                    _ssdp = null;
+                    _port = 0;
+                    throw;
+                }
                 _advertiser = new Timer(state => Announce("ssdp:alive"), null, TimeSpan.Zero, TimeSpan.FromSeconds(Math.Max(1, _advertisementSeconds)));
             }
         }
