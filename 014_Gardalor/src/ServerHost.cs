@@ -28,7 +28,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         channelCollection = serviceLocator.Resolve<ChannelCollection>();
         _singleServerConfigReader = serviceLocator.Resolve<Gardalor.ConfigProviding.ISingleServerConfigReader>();
         fallbackSettingsReader = serviceLocator.Resolve<FallbackSettingsReader>();
-        driveSmartItemSource = serviceLocator.TryResolve<ConnectionHandler>();
+        driveSmartItemSource = serviceLocator.ResolveAll<ConnectionHandler>();
         _commonConfigController = serviceLocator.Resolve<Gardalor.Config.ICommonConfigController>();
         _generalConfigParamsReader = serviceLocator.Resolve<Gardalor.Config.IGeneralConfigParamsReader>();
         _authorizator = serviceLocator.Resolve<Gardalor.Config.IAuthorizator>();
