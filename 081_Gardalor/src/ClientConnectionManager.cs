@@ -9,7 +9,7 @@ using Common.Extensions;
 
 internal class ClientConnectionManager : IService, IRemoteClientRegistry
 {
-    private readonly IRemoteConnectionRegistry _userClientInfoManager;
+    private readonly IRemoteConnectionsStore _userClientInfoManager;
     private readonly object syncRoot = new object();
 
     public ClientConnectionManager()

@@ -10,7 +10,7 @@ using Gardalor.ConfigProviding;
 internal class ClientConnectionsService : IService, ConnectedClientsInfoStorage
 {
     private readonly ISingleServerConfigReader _singleServerConfigReader;
-    private readonly IRemoteConnectionRegistry _userClientInfoManager;
+    private readonly IRemoteConnectionsStore _userClientInfoManager;
     private readonly IClientNameUpdater _userClientInfoNotifier;
 
     private readonly Dictionary<Guid, List<RemoteConnectionInfo>> _connectionsByClientId =

@@ -6,7 +6,7 @@ using Gardalor.ClientServer.RemoteClientControl;
 /// <summary>
 /// Maps user name to server ID to the set of client IDs connected there.
 /// </summary>
-class RemoteConnectionRegistry : IClientServerConnections
+class RemoteConnectionRegistry : IRemoteConnectionsStore
 {
 	private readonly Dictionary<string, Dictionary<Guid, HashSet<Guid>>> _connections =
 		new Dictionary<string, Dictionary<Guid, HashSet<Guid>>>();
