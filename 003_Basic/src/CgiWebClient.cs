@@ -143,9 +143,10 @@ public class CgiWebClient : CgiCommandExecutorBase
         }
         catch (Exception exception)
         {
-            // A 401 is detected by searching the exception text, and it is always thrown
-            // regardless of _throwExceptionOnErrors.
-            if (exception is WebException && exception.ToString().Contains("401"))
+            // A 401 is detected by searching the exception's message (its whole text also holds the
+            // stack trace, where "401" can stand by chance), and it is always thrown regardless of
+            // _throwExceptionOnErrors.
+            if (exception is WebException && exception.Message.Contains("401"))
             {
                 throw new CgiCommandExecutorException("Ошибка авторизации", new UnauthorizedException());
             }
