@@ -8,14 +8,14 @@ namespace CameraStreaming
 {
     #region ActiMotionDetectionHelper
 
-    internal class ActiMotionDetectionHelper : DetectionBaseHelper<byte[], StreamHelpers.DetectionData>
+    internal class ActiMotionDetectionHelper : DetectionBaseHelper<byte[], IAlarmArea>
     {
         #region Конструктор
         public ActiMotionDetectionHelper(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Action<System.Windows.Rect[]> getCurrentDetectionState, System.Action startTimer)
       : base(conParams, getCurrentDetectionState, startTimer, true) { }
         #endregion
 
-        protected override bool? _ProcessDetectionData(StreamHelpers.DetectionData area, byte[] framesPacket)
+        protected override bool? _ProcessDetectionData(IAlarmArea area, byte[] framesPacket)
         {
             if (Regex.IsMatch(Encoding.UTF8.GetString(framesPacket), "ACTi9"))
             {
@@ -55,7 +55,7 @@ namespace CameraStreaming
                 int width = StreamHelpers.IntParser.ParseOrDefault(allArea[4].Value, 0);
                 int height = StreamHelpers.IntParser.ParseOrDefault(allArea[5].Value, 0);
 
-                AddArea(new StreamHelpers.DetectionData(num, left, top, width, height, resolution.Item1, resolution.Item2, 50, false));
+                AddArea(new IAlarmArea(num, left, top, width, height, resolution.Item1, resolution.Item2, 50, false));
             }
         }
 
@@ -81,7 +81,7 @@ namespace CameraStreaming
             var url =
                 $"/cgi-bin/encoder?USER={ConParams.Login}&PWD={ConParams.Password}&CHANNEL={ConParams.ChannelNum}&MOTION_CONFIG=1,1,0,0,{resol.Item1 - 1},{resol.Item2 - 1},80,2,6";
             if (StreamHelpers.CameraUrlBuilder.ExecuteCgiRequest(CgiCommandExecutor, ConParams, url) != null)
-                AddArea(new StreamHelpers.DetectionData(1, 0, 0, resol.Item1, resol.Item2, resol.Item1, resol.Item2, 50, false));
+                AddArea(new IAlarmArea(1, 0, 0, resol.Item1, resol.Item2, resol.Item1, resol.Item2, 50, false));
         }
     }
     #endregion

@@ -45,9 +45,9 @@ namespace CameraStreaming
             return TimeSpan.FromSeconds(2);
         }
 
-        protected override bool _ConnectRoutine(CancellationToken ct)
+        protected override bool OpenStream(CancellationToken ct)
         {
-            if (!base._ConnectRoutine(ct))
+            if (!base.OpenStream(ct))
             {
                 return false;
             }
@@ -76,7 +76,7 @@ namespace CameraStreaming
         }
 
 
-        protected override void _ReceiveFrames(CancellationToken ct)
+        protected override void PlaybackLoop(CancellationToken ct)
         {
             // Playback is started on the recorder before frames are read; if the start request
             // fails, no frames are received in this pass.
@@ -85,7 +85,7 @@ namespace CameraStreaming
                 return;
             }
 
-            base._ReceiveFrames(ct);
+            base.PlaybackLoop(ct);
         }
 
         private bool PlaybackStartFailed()
@@ -109,7 +109,7 @@ namespace CameraStreaming
             return false;
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             // Nothing was registered, so there is nothing to stop or unregister on the recorder.
             if (this.playbackKey == string.Empty)
@@ -151,7 +151,7 @@ namespace CameraStreaming
                 #endregion
             }
 
-            base._DisconnectAndFreeRoutine();
+            base.ClearSources();
         }
 
         protected override string GetStreamPath()

@@ -10,7 +10,7 @@ namespace CameraStreaming
     /// Polls the camera's motion-detection result over HTTP and reports every item as a motion
     /// alarm.
     /// </summary>
-    internal class ArecontAlarmSubStream : AlarmSubStreamBase<String, DetectionData>
+    internal class ArecontAlarmSubStream : AlarmSubStreamBase<String, IAlarmArea>
     {
         private readonly String requestPath = null;
 

@@ -28,7 +28,7 @@ namespace CameraStreaming
 		{
 		}
 
-		protected override bool _ConnectRoutine(CancellationToken a)
+		protected override bool OpenStream(CancellationToken a)
 		{
 			// Port 80 is used unless the connection settings give another port.
 			base.SetDefaultPort(80);
@@ -45,7 +45,7 @@ namespace CameraStreaming
 			return true;
 		}
 
-		protected override void _DisconnectAndFreeRoutine()
+		protected override void ClearSources()
 		{
 			if (audioStream != null)
 			{

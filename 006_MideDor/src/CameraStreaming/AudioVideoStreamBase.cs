@@ -23,11 +23,11 @@ namespace CameraStreaming
         {
         }
 
-        protected override bool _ConnectRoutine(System.Threading.CancellationToken token)
+        protected override bool OpenStream(System.Threading.CancellationToken token)
         {
             // The result of the base routine is ignored; success depends only on the reader
             // connecting.
-            base._ConnectRoutine(token);
+            base.OpenStream(token);
 
             if (DeviceSettings.IsSoundOn)
             {
@@ -45,7 +45,7 @@ namespace CameraStreaming
         /// The base disconnect is not called here. The reader is always cleared, even when
         /// Disconnect throws, so a later connect starts fresh.
         /// </summary>
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -62,7 +62,7 @@ namespace CameraStreaming
             }
         }
 
-        protected override void _ReceiveFrames(CancellationToken token)
+        protected override void PlaybackLoop(CancellationToken token)
         {
             streamReader.StartReceiving(OnVideoData, OnAudioData, null, token);
         }

@@ -278,7 +278,7 @@ namespace CameraStreaming
         }
     }
 
-    public class DigitalInputAlarm : AlarmSubStreamBase<string, DetectionData>
+    public class DigitalInputAlarm : AlarmSubStreamBase<string, IAlarmArea>
     {
         private readonly Regex inputCountRegex;
         private int inputCount;
@@ -307,7 +307,7 @@ namespace CameraStreaming
             return 1;
         }
 
-        protected override bool _ConnectRoutine(System.Threading.CancellationToken token)
+        protected override bool OpenStream(System.Threading.CancellationToken token)
         {
             System.Net.WebRequest request = WebRequestFactory.Create(
                 new CgiRequest(G7RlIDkevo7(),
@@ -351,7 +351,7 @@ namespace CameraStreaming
 
             checkUrl = builder.ToString();
             // The check URL must be built before the base routine starts polling RecieveData.
-            return base._ConnectRoutine(token);
+            return base.OpenStream(token);
         }
 
         protected override AlarmType GetAlarmDataType(string data)

@@ -13,7 +13,7 @@ namespace CameraStreaming
     {
     }
 
-    protected override bool _ConnectRoutine(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
       ParseAddress(80);
       //Запрос HTTP порта RTSP потока.
@@ -37,7 +37,7 @@ namespace CameraStreaming
                       ;
       }
 
-      return base._ConnectRoutine(token);
+      return base.OpenStream(token);
     }
   }
 }

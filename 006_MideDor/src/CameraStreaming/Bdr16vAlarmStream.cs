@@ -18,7 +18,7 @@ namespace CameraStreaming
     /// Polls the recorder's state over HTTP with a login session cookie and feeds the motion flag
     /// and the alarm bit mask to the helpers.
     /// </summary>
-    internal class Bdr16vAlarmStream : AlarmSubStreamBase<BDR16V_AlarmStatus, DetectionData>
+    internal class Bdr16vAlarmStream : AlarmSubStreamBase<BDR16V_AlarmStatus, IAlarmArea>
     {
         private string sessionCookie;
         // Список номеров замкнутых тревожных входов.
@@ -34,7 +34,7 @@ namespace CameraStreaming
             this.MdHelper = new MotionDetectionHelper5(connectionParameters, base.OnMotionDetected, base.OnMotionEnded);
         }
 
-        protected override bool _ConnectRoutine(CancellationToken ct)
+        protected override bool OpenStream(CancellationToken ct)
         {
             // Логинимся на сервере, сохраняем куки сессии.
             var loginRoot = new CgiRequest(this.GetStreamParameters(), "/auth/login");
@@ -66,7 +66,7 @@ namespace CameraStreaming
             }
 
             this.CollectClosedInputs(alarmInValues);
-            return base._ConnectRoutine(ct);
+            return base.OpenStream(ct);
         }
 
         private void CollectClosedInputs(string[] values)
@@ -102,7 +102,7 @@ namespace CameraStreaming
             return AlarmType.Alarm;
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             var logoutCommand = "/logout";
             var logoutRoot = new CgiRequest(this.GetStreamParameters(), logoutCommand);
@@ -111,7 +111,7 @@ namespace CameraStreaming
             // Cleared so the next connect rebuilds the list from fresh config instead of appending
             // duplicates.
             this.closedInputs.Clear();
-            base._DisconnectAndFreeRoutine();
+            base.ClearSources();
         }
 
         protected override BDR16V_AlarmStatus RecieveData(CancellationToken ct)
@@ -124,7 +124,7 @@ namespace CameraStreaming
         }
     }
 
-    internal class MotionDetectionHelper5 : DetectionBaseHelper<BDR16V_AlarmStatus, DetectionData>
+    internal class MotionDetectionHelper5 : DetectionBaseHelper<BDR16V_AlarmStatus, IAlarmArea>
     {
         public MotionDetectionHelper5(ConnectionParameters connectionParameters, Action<Rect[]> onMotionDetected, Action onMotionEnded) : base(connectionParameters, onMotionDetected, onMotionEnded, false)
         {
@@ -133,7 +133,7 @@ namespace CameraStreaming
         /// <summary>
         /// Null means no decision for this poll; otherwise any nonzero Motion counts as motion.
         /// </summary>
-        protected override bool? _ProcessDetectionData(DetectionData detectionData, BDR16V_AlarmStatus status)
+        protected override bool? _ProcessDetectionData(IAlarmArea detectionData, BDR16V_AlarmStatus status)
         {
             if (status == null)
             {

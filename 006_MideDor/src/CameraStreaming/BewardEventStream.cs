@@ -26,7 +26,7 @@ namespace CameraStreaming
             this.portResolver = new CameraPortResolver(connectionParameters, null);
         }
 
-        protected override bool _ConnectRoutine(CancellationToken ct)
+        protected override bool OpenStream(CancellationToken ct)
         {
             this.SetHttpPort(80);
             // Only H.265 high resolution and low resolution set a path; any other combination
@@ -60,7 +60,7 @@ namespace CameraStreaming
                 this.inputHelper = new InputStateHelper(OnDigitalInputChanged, 1);
             }
 
-            return base._ConnectRoutine(ct);
+            return base.OpenStream(ct);
         }
 
         protected override int GetRtspPort()
@@ -100,11 +100,11 @@ namespace CameraStreaming
             }
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             this.motionHelper?.FreeResources();
             this.inputHelper?.FreeResources();
-            base._DisconnectAndFreeRoutine();
+            base.ClearSources();
         }
     }
 

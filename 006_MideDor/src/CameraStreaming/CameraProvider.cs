@@ -571,7 +571,7 @@ namespace CameraStreaming
             frameValidator = new FavorEnumerator(usenalunitvalidation);
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             if (DataConnection != null)
             {
@@ -580,7 +580,7 @@ namespace CameraStreaming
             }
         }
 
-        protected override void _ReceiveFrames(CancellationToken ct)
+        protected override void PlaybackLoop(CancellationToken ct)
         {
             byte[] RTPStream = { 0x30, 0x33, 0x77, 0x62 };
             int indexstart = 0;

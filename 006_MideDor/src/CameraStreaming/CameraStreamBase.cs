@@ -29,11 +29,11 @@ namespace CameraStreaming
         /// One decoder per stream instance, built with the frame granularity of RawG711UFrame.
         /// </summary>
         protected FixedBlockBuffer G711Decoder = new FixedBlockBuffer(RawG711UFrame.Granularity());
-        protected override bool _ConnectRoutine(CancellationToken stop)
+        protected override bool OpenStream(CancellationToken stop)
         {
             // The base routine runs first; its result is not checked, and success depends only on
             // the RTSP connection.
-            base._ConnectRoutine(stop);
+            base.OpenStream(stop);
             try
             {
                 // Audio tracks are requested only when sound is enabled in the device settings.
@@ -57,7 +57,7 @@ namespace CameraStreaming
                 return false;
             }
         }
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             if (rtspClient != null)
             {
@@ -66,7 +66,7 @@ namespace CameraStreaming
                 rtspClient = null;
             }
         }
-        protected override void _ReceiveFrames(CancellationToken stop)
+        protected override void PlaybackLoop(CancellationToken stop)
         {
             // Must run only after a successful connect; otherwise rtspClient is null.
             rtspClient.StartReceive(OnVideoData, OnAudioData);

@@ -20,11 +20,11 @@ namespace CameraStreaming
 
         /* Methods */
         public CameraStreamConnectionBase(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters) { }
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             // The result of the base connect routine is ignored; success depends only on the
             // motion detector and the stream reader.
-            base._ConnectRoutine(cancellationToken);
+            base.OpenStream(cancellationToken);
             if (this.DeviceSettings.IsCamMDEnabled)
             {
                 this.MotionDetector = new MotionDetector(
@@ -74,7 +74,7 @@ namespace CameraStreaming
         /// The reader is cleared even when Disconnect throws, so a repeated disconnect does not act
         /// on it again; the exception still propagates.
         /// </summary>
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -90,7 +90,7 @@ namespace CameraStreaming
                 throw;
             }
         }
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             MainStream.ReadFrames(
                 new Action<byte[]>(this.OnVideoFrame),

@@ -33,7 +33,7 @@ namespace CameraStreaming
             : base(streamConnect, cacheStrmParams) { }
 
         //Последовательность действий, связанных со включением видеокамеры по протоколу RTSP
-        protected override bool _ConnectRoutine(CancellationToken cancelToken)
+        protected override bool OpenStream(CancellationToken cancelToken)
         {
             //Подключение метаданных 
             if (DeviceSettings.IsCamMDEnabled)
@@ -54,7 +54,7 @@ namespace CameraStreaming
         }
 
         //Последовательность действий, связанных с отключением видеокамеры по протоколу RTSP
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -75,7 +75,7 @@ namespace CameraStreaming
         /// получение и обработка кадров с камеры
         /// </summary>
         /// <param name="cancelToken"></param>
-        protected override void _ReceiveFrames(CancellationToken cancelToken)
+        protected override void PlaybackLoop(CancellationToken cancelToken)
         {
             frameChannel = new StreamHelpers.FrameChannel(BufferConverter);
             frameChannel.FrameReady += OnVideoFrame;

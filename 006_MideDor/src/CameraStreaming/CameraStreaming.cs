@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 namespace CameraStreaming
 {
-    public class NotifyStreamAlarm : Basic.Device.Alarm.AlarmSubStreamBase<string, StreamHelpers.DetectionData>
+    public class NotifyStreamAlarm : Basic.Device.Alarm.AlarmSubStreamBase<string, IAlarmArea>
     {
         public NotifyStreamAlarm(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
         {
@@ -14,7 +14,7 @@ namespace CameraStreaming
             MdHelper = new MotionDetectionHelper(conParams, new Action<System.Windows.Rect[]>(SetDetectionMask), new Action(ClearDetectionMask));
             IOHelper = new NotifyStreamInputsHelper(new Action<int, int>(SetDigitalInputState));
         }
-        protected override bool _ConnectRoutine(CancellationToken token)
+        protected override bool OpenStream(CancellationToken token)
         {
             SetDefaultPort(80);
             _tcpClient = StreamHelpers.SocketFactory.CreateTcpClient(DeviceSettings.IsNarrow, DeviceSettings.IsIpv6Enabled);
@@ -23,9 +23,9 @@ namespace CameraStreaming
             // The notify request has to be on the wire before the base routine starts reading, or
             // there is no stream to read.
             SendNotifyRequest();
-            return base._ConnectRoutine(token);
+            return base.OpenStream(token);
         }
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             // The null check and the reset let disconnect run more than once without touching a
             // closed client.
@@ -34,7 +34,7 @@ namespace CameraStreaming
                 _tcpClient.Close();
                 _tcpClient = null;
             }
-            base._DisconnectAndFreeRoutine();
+            base.ClearSources();
         }
         protected override Basic.Device.Alarm.AlarmType GetAlarmDataType(string data)
         {
@@ -85,12 +85,12 @@ namespace CameraStreaming
         private static readonly Regex MotionRegex = new Regex("md\\d+\\s*=\\s*.*\\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
         private static readonly Regex InputRegex = new Regex("input\\d+\\s*=\\s*.*\\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
     }
-    public class MotionDetectionHelper : Basic.Device.Alarm.Detection.DetectionBaseHelper<string, StreamHelpers.DetectionData>
+    public class MotionDetectionHelper : Basic.Device.Alarm.Detection.DetectionBaseHelper<string, IAlarmArea>
     {
         public MotionDetectionHelper(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Action<System.Windows.Rect[]> maskAct, Action clearAct) : base(conParams, maskAct, clearAct, false)
         {
         }
-        protected override bool? _ProcessDetectionData(StreamHelpers.DetectionData detectionData, string data)
+        protected override bool? _ProcessDetectionData(IAlarmArea detectionData, string data)
         {
             Match match = MotionStatusRegex.Match(data);
             if (match.Success)
@@ -128,7 +128,7 @@ namespace CameraStreaming
         {
             return "/dgh264.raw";
         }
-        protected override void _ReceiveFrames(CancellationToken token)
+        protected override void PlaybackLoop(CancellationToken token)
         {
             // A new assembler is made on each receive call, and its FrameReady event forwards each
             // finished frame to OnFrameReceived.
@@ -258,7 +258,7 @@ namespace CameraStreaming
         }
         private int[] _presetIndexes = new int[20];
     }
-    internal class DLinkAlarmSubStream : Basic.Device.Alarm.AlarmSubStreamBase<int, StreamHelpers.DetectionData>
+    internal class DLinkAlarmSubStream : Basic.Device.Alarm.AlarmSubStreamBase<int, IAlarmArea>
     {
         public DLinkAlarmSubStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
         {
@@ -300,7 +300,7 @@ namespace CameraStreaming
         {
             Host = StreamHelpers.NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         }
-        protected override bool _ConnectRoutine(CancellationToken token)
+        protected override bool OpenStream(CancellationToken token)
         {
             // Port is first set to the web port from the address, 80 by default, because
             // GetDataPort queries the setup page on that port. It is then replaced by the data
@@ -322,7 +322,7 @@ namespace CameraStreaming
                 return false;
             }
             Port = int.Parse(portString);
-            return base._ConnectRoutine(token);
+            return base.OpenStream(token);
         }
         protected override string GetMainStreamPath()
         {

@@ -15,7 +15,7 @@ namespace CameraStreaming
     }
 
     //Подключение
-    protected override bool _ConnectRoutine(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
       // Default HTTP port is 80 when the address gives none.
       ParseAddress(80);
@@ -40,7 +40,7 @@ namespace CameraStreaming
                       + BuildResolutionQuery();
       }
 
-      return base._ConnectRoutine(token);
+      return base.OpenStream(token);
     }
 
     private string BuildResolutionQuery()

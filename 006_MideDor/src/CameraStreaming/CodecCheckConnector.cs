@@ -17,7 +17,7 @@ namespace CameraStreaming
         {
         }
 
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             HotlSclHHs3 = StreamHelpers.NetworkAddressHelper.xWMPju4N7nu(DeviceSettings.Address, AddressPart.IP, DeviceSettings.Address);
             oNMlSrSnejO = int.Parse(StreamHelpers.NetworkAddressHelper.xWMPju4N7nu(DeviceSettings.Address, AddressPart.Port, "80"));
@@ -30,7 +30,7 @@ namespace CameraStreaming
             }
 
             aLTlSb6VVgv = text;
-            return base._ConnectRoutine(cancellationToken);
+            return base.OpenStream(cancellationToken);
         }
 
         protected override string GetMainStreamPath()

@@ -45,7 +45,7 @@ namespace CameraStreaming
         /// <summary>
         /// A new connection id and a zeroed byte count mark each attempt as a fresh session.
         /// </summary>
-        protected override bool _ConnectRoutine(CancellationToken token)
+        protected override bool OpenStream(CancellationToken token)
         {
             ConnectionId = Guid.NewGuid();
             ReceivedBytes = 0;
@@ -77,7 +77,7 @@ namespace CameraStreaming
             responseStream = httpResponse.GetResponseStream();
             return true;
         }
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             if (httpRequest != null)
             {
@@ -229,7 +229,7 @@ namespace CameraStreaming
     /// <summary>
     /// A test alarm input that flips its state every 30 s after a random start delay.
     /// </summary>
-    internal class TimedAlarmSubStream : AlarmSubStreamBase<bool, StreamHelpers.DetectionData>
+    internal class TimedAlarmSubStream : AlarmSubStreamBase<bool, IAlarmArea>
     {
         private readonly int initialDelayMs;
         private int? startTimer;

@@ -10,7 +10,7 @@ namespace CameraStreaming
   /// <summary>
   /// Polls the state of input I0 and output O0 over CGI with Digest authentication.
   /// </summary>
-  internal class DigitalInputStatusSubStream : AlarmSubStreamBase<String, StreamHelpers.DetectionData>
+  internal class DigitalInputStatusSubStream : AlarmSubStreamBase<String, IAlarmArea>
   {
     public DigitalInputStatusSubStream(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters)
     {
@@ -32,7 +32,7 @@ namespace CameraStreaming
       return CgiCommandExecutor.Execute(webRequest, null);
     }
 
-    protected override bool _ConnectRoutine(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
       ParseAddress(80);
 

@@ -23,7 +23,7 @@ namespace CameraStreaming
         /// </summary>
         /// <param name="token">Токен отмены.</param>
         /// <returns>Успешность операции.</returns>
-        protected override bool _ConnectRoutine(System.Threading.CancellationToken token)
+        protected override bool OpenStream(System.Threading.CancellationToken token)
         {
             // The host falls back to the whole address string when no host part can be split out
             // of it.
@@ -38,7 +38,7 @@ namespace CameraStreaming
 
             // A port of 0 means the page could not be read or gave no port, and the connect fails
             // without calling the base routine.
-            return Port > 0 && base._ConnectRoutine(token);
+            return Port > 0 && base.OpenStream(token);
         }
 
         /// <summary>

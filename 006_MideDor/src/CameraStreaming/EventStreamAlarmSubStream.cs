@@ -12,7 +12,7 @@ namespace CameraStreaming
     /// <summary>
     /// Reads motion events from a long-lived HTTP event stream in fixed 210-byte records.
     /// </summary>
-    internal class EventStreamAlarmSubStream : AlarmSubStreamBase<String, DetectionData>
+    internal class EventStreamAlarmSubStream : AlarmSubStreamBase<String, IAlarmArea>
     {
         private Stream eventStream;
         private readonly Byte[] buffer = new Byte[210];
@@ -26,7 +26,7 @@ namespace CameraStreaming
 
         #region AlarmSubStreamBase<...> implementation
 
-        protected override Boolean _ConnectRoutine(CancellationToken CloseConnectionSignal)
+        protected override Boolean OpenStream(CancellationToken CloseConnectionSignal)
         {
             var XStreamPath = "/stream/event_stream.php?ch=1&strm=1&motion=1";
 
@@ -39,15 +39,15 @@ namespace CameraStreaming
             var WebResp = (HttpWebResponse)WebReq.GetResponse();
             eventStream = WebResp.GetResponseStream();
 
-            return base._ConnectRoutine(CloseConnectionSignal);
+            return base.OpenStream(CloseConnectionSignal);
         }
 
         protected override AlarmType GetAlarmDataType(String AlarmDataItem) => AlarmType.Motion;
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             eventStream.Dispose();
-            base._DisconnectAndFreeRoutine();
+            base.ClearSources();
         }
 
         protected override String RecieveData(CancellationToken CloseConnectionSignal)

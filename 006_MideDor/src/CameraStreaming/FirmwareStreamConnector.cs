@@ -20,7 +20,7 @@ namespace CameraStreaming
             isInitialized = false;
         }
 
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             // int.Parse throws if the port in the address is not numeric; with no port, 80 is
             // used. The stream-path getters below overwrite this by probing.
@@ -33,7 +33,7 @@ namespace CameraStreaming
                 streamPath = GetSecondaryStreamPath();
 
             // The base routine runs last, so it sees the probed port and the chosen path.
-            return base._ConnectRoutine(cancellationToken);
+            return base.OpenStream(cancellationToken);
         }
 
         protected override void OnFrameReceived(byte[] userBuffer, bool isVarLengthFrameAvailable)

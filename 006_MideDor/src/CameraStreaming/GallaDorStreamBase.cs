@@ -17,15 +17,15 @@ namespace CameraStreaming
         {
         }
 
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
-            base._ConnectRoutine(cancellationToken);
+            base.OpenStream(cancellationToken);
 
             gallaDorClient = new GallaDorClient(Credentials, Host, Port, DeviceSettings.IsNarrow, GallaDorStreamType.VideoOnly, DeviceSettings.IsIpv6Enabled);
             return gallaDorClient.Connect();
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -42,7 +42,7 @@ namespace CameraStreaming
             }
         }
 
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             gallaDorClient.ReceiveData(OnVideoDataReceived, null, cancellationToken);
         }

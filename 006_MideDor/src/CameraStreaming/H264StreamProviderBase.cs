@@ -50,7 +50,7 @@ namespace CameraStreaming
         /// <param name="cancellationToken">Cancellation token.</param>
         /// <returns><b>True</b> if the connection is passed successfully.
         /// <b>False</b> if the connection is canceled.</returns>
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             if (DeviceSettings.IsSoundOn)
             {
@@ -66,7 +66,7 @@ namespace CameraStreaming
         /// <summary>
         /// Disconnection and resource cleaning procedure.
         /// </summary>
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -87,7 +87,7 @@ namespace CameraStreaming
         /// Method receiving and processing frames until cancellation.
         /// </summary>
         /// <param name="cancellationToken">Token of cancellation of receipt of frames.</param>
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             // The channel is rebuilt for each reception run, and it receives the fixed header
             // buffers before any camera data arrives.

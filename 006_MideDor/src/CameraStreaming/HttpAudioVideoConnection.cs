@@ -21,7 +21,7 @@ namespace CameraStreaming
 
         /* Methods */
         public HttpAudioVideoConnection(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters) { }
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             // The whole address is the fallback host and "80" the fallback port when the address
             // has no such part; a port that is not a number makes int.Parse throw.
@@ -55,7 +55,7 @@ namespace CameraStreaming
             }
             return VideoStream.Connect();
         }
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -71,7 +71,7 @@ namespace CameraStreaming
                 throw;
             }
         }
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             VideoStream.ReadFrames(
                 null,

@@ -17,7 +17,7 @@ namespace CameraStreaming
       Diagnostics2.SetEnabled(false);
     }
 
-    protected override bool _ConnectRoutine(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
       // With no host part found, the whole address string is used as the host.
       Host = StreamHelpers.NetworkAddressHelper.GetAddressPart(DeviceSettings.Address, AddressPart.Address, DeviceSettings.Address);
@@ -29,7 +29,7 @@ namespace CameraStreaming
       // Overwrites the HTTP port parsed above with the RTSP port read from the camera.
       Port = ReadRtspPort();
 
-      return base._ConnectRoutine(token);
+      return base.OpenStream(token);
     }
 
     private int ReadRtspPort()

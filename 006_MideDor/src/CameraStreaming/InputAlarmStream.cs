@@ -9,7 +9,7 @@ namespace CameraStreaming
 	/// <summary>
 	/// Represents the sub stream to deal with receiving alarm informations from the devices
 	/// </summary>
-	internal class InputAlarmStream : AlarmSubStreamBase<string, StreamHelpers.DetectionData>
+	internal class InputAlarmStream : AlarmSubStreamBase<string, IAlarmArea>
 	{
 		/// <summary>
 		/// One client per stream, built from the connection settings and reused for each poll.
@@ -31,7 +31,7 @@ namespace CameraStreaming
 		/// </summary>
 		/// <param name="token">The object for warning the new task what need cancel</param>
 		/// <returns>True if connection is successful</returns>
-		protected override bool _ConnectRoutine(CancellationToken token)
+		protected override bool OpenStream(CancellationToken token)
 		{
 			// The value 80 is passed to a member whose meaning is not shown here; it is kept as
 			// is.

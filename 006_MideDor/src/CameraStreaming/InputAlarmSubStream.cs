@@ -9,7 +9,7 @@ namespace CameraStreaming
 	/// <summary>
 	/// Polls the digital inputs over HTTP. Every reply is reported as an input activation alarm.
 	/// </summary>
-	public class InputAlarmSubStream : AlarmSubStreamBase<string, StreamHelpers.DetectionData>
+	public class InputAlarmSubStream : AlarmSubStreamBase<string, IAlarmArea>
 	{
 		private string inputStatePath;
 
@@ -25,12 +25,12 @@ namespace CameraStreaming
 		/// The port defaults to 80. The IO helper and the input path are set up before the base
 		/// connect, because polling depends on both.
 		/// </summary>
-		protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+		protected override bool OpenStream(CancellationToken cancellationToken)
 		{
 			SetDefaultPort(80);
 			base.IOHelper = new InputStateIOHelper(base.OnInputStateChanged);
 			inputStatePath = CgiPathBuilder.BuildPortPath(GetConnectionConfig(), DigitalPortType.Input, CgiSettings.GetBasePath(), CgiSettings.GetInputPath());
-			return base._ConnectRoutine(cancellationToken);
+			return base.OpenStream(cancellationToken);
 		}
 
 		protected override AlarmType GetAlarmDataType(string data)

@@ -16,7 +16,7 @@ namespace CameraStreaming
     /// Alarm sub-stream that reads the device's input count once at connect time and then polls
     /// that many inputs.
     /// </summary>
-    public class InputCountSubStream : AlarmSubStreamBase<string, StreamHelpers.DetectionData>
+    public class InputCountSubStream : AlarmSubStreamBase<string, IAlarmArea>
     {
         public InputCountSubStream(ConnectionParameters paramConnection, SubStreamParameters paramSubStream)
             : base(paramConnection, paramSubStream)
@@ -37,7 +37,7 @@ namespace CameraStreaming
         protected override string RecieveData(CancellationToken token)
         { return string.Empty; }
 
-        protected override bool _ConnectRoutine(CancellationToken token)
+        protected override bool OpenStream(CancellationToken token)
         {
             // Port 80 is set before the address is built below, which reads the port back.
             Y5UlIf4uJcK(80);

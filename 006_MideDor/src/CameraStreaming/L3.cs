@@ -115,20 +115,20 @@ namespace CameraStreaming
         /// Subscribes before the base connects, so thermal alarms raised by the first messages
         /// already reach RaiseEvent.
         /// </summary>
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             thermalAlarmHub.Subscribe(RaiseEvent);
-            return base._ConnectRoutine(cancellationToken);
+            return base.OpenStream(cancellationToken);
         }
 
         /// <summary>
         /// Unsubscribes before the base tears down, so the hub raises no events on a connection
         /// that is being freed.
         /// </summary>
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             thermalAlarmHub.Unsubscribe(RaiseEvent);
-            base._DisconnectAndFreeRoutine();
+            base.ClearSources();
         }
 
         protected override StreamClient CreateStreamClient(string url)

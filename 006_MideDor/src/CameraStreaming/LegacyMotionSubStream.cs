@@ -22,7 +22,7 @@ namespace CameraStreaming
             listenerKey = string.Format("{0}:{1}:{2}", ConnectionParameters.Address, Port, RtspPort);
         }
 
-        protected override bool _ConnectRoutine(CancellationToken CloseConnectionSignal)
+        protected override bool OpenStream(CancellationToken CloseConnectionSignal)
         {
             // Acquire returns the cached listener for the key or builds one with
             // CreateEventsListener, which also starts it.
@@ -34,7 +34,7 @@ namespace CameraStreaming
             return true;
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             if (this.eventsListener != null)
             {
@@ -45,9 +45,9 @@ namespace CameraStreaming
             }
         }
 
-        protected override void _ReceiveFrames(CancellationToken CloseConnectionSignal)
+        protected override void PlaybackLoop(CancellationToken CloseConnectionSignal)
         {
-            //В MD Result Provider'е есть свои ворк треды - дождаться когда можно покинуть _ReceiveFrames()
+            //В MD Result Provider'е есть свои ворк треды - дождаться когда можно покинуть PlaybackLoop()
             while (!IsStreamInactive && !CloseConnectionSignal.IsCancellationRequested)  //IsStreamInactive - признак того, что поток не активен
             {
                 Thread.Sleep(750);

@@ -375,7 +375,7 @@ namespace CameraStreaming
         /// Each connect resets the stream helper and starts new session ids with frame counters at
         /// zero, so frames from an earlier connection are not numbered on from it.
         /// </summary>
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             streamResetHelper.Reset();
             sessionId = Guid.NewGuid();

@@ -30,7 +30,7 @@ namespace CameraStreaming
         {
         }
 
-        protected override bool _ConnectRoutine(CancellationToken token)
+        protected override bool OpenStream(CancellationToken token)
         {
             string relativeUri = "/login.cs";
             // Credentials are inserted without URL encoding, so characters such as & or = change
@@ -44,15 +44,15 @@ namespace CameraStreaming
                 throw new UnauthorizedException();
             }
             _sessionId = (match.Groups["sessionId"].Value);
-            return base._ConnectRoutine(token);
+            return base.OpenStream(token);
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             // Logout uses the stored session id; it is null if the login never succeeded.
             string relativeUri = string.Format("/logout.cs?sessionID={0}&action=logout", _sessionId);
             CameraUrlBuilder.SendGetRequest(_httpSession, GetConnectionParameters(), relativeUri);
-            base._DisconnectAndFreeRoutine();
+            base.ClearSources();
         }
 
         protected override string BuildStreamUrl()

@@ -380,7 +380,7 @@ namespace CameraStreaming
       return true;
     }
     
-    protected override void _ReceiveFrames(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
       runId = Guid.NewGuid();
       

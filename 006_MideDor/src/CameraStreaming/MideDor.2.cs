@@ -153,7 +153,7 @@ namespace CameraStreaming
     #endregion
 
     #region Специализированный источник детекции
-    internal class DataPresenceDetector : DetectionBaseHelper<string, DetectionData>
+    internal class DataPresenceDetector : DetectionBaseHelper<string, IAlarmArea>
     {
         bool IsStarted;
         int? StartTime;
@@ -166,7 +166,7 @@ namespace CameraStreaming
             IsStarted = false;
         }
 
-        protected override bool? _ProcessDetectionData(DetectionData evt, string data)
+        protected override bool? _ProcessDetectionData(IAlarmArea evt, string data)
         {
             if (!string.IsNullOrEmpty(data))
             {
@@ -191,7 +191,7 @@ namespace CameraStreaming
         {
         }
 
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             HttpHeaderStreamParser parser = new HttpHeaderStreamParser(receiveStream);
             while (!cancellationToken.IsCancellationRequested)
@@ -221,7 +221,7 @@ namespace CameraStreaming
         {
         }
 
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             frameDecoder = new Mpeg4Decoder();
             frameDecoder.AfterPacketOutput = OnFrameDecoded;
@@ -270,7 +270,7 @@ namespace CameraStreaming
         {
         }
 
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             SetPort(80);
 
@@ -289,10 +289,10 @@ namespace CameraStreaming
             return true;
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             httpWrapper.TryCloseAndFree();
-            base._DisconnectAndFreeRoutine();
+            base.ClearSources();
         }
 
         protected override IFrameSource CreateFrameSource()
@@ -304,7 +304,7 @@ namespace CameraStreaming
             );
         }
 
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             AlarmDataReader reader = services.GetRequiredService<AlarmDataReader>(ReceiveStream);
             while (!cancellationToken.IsCancellationRequested && !disconnected)

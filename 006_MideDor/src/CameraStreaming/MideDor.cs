@@ -79,17 +79,17 @@ namespace CameraStreaming
         }
     }
 
-    internal class MotionAlarmDetectionHelper : DetectionBaseHelper<byte[], StreamHelpers.DetectionData>
+    internal class MotionAlarmDetectionHelper : DetectionBaseHelper<byte[], IAlarmArea>
     {
         public MotionAlarmDetectionHelper(ConnectionParameters connectionParameters, Action<Rect[]> detectionOnAction, Action detectionOffAction)
             : base(connectionParameters, detectionOnAction, detectionOffAction, false) { }
-        protected override bool? _ProcessDetectionData(StreamHelpers.DetectionData detectionData, byte[] data)
+        protected override bool? _ProcessDetectionData(IAlarmArea detectionData, byte[] data)
         {
             return Encoding.UTF8.GetString(data).IndexOf("Motion Alarm", StringComparison.InvariantCultureIgnoreCase) != -1;
         }
     }
 
-    internal class MotionAlarmSubStream : AlarmSubStreamBase<byte[], StreamHelpers.DetectionData>
+    internal class MotionAlarmSubStream : AlarmSubStreamBase<byte[], IAlarmArea>
     {
         private readonly AlarmHttpClient m_alarmClient;
 
@@ -99,14 +99,14 @@ namespace CameraStreaming
             m_alarmClient = new AlarmHttpClient(connectionParameters);
         }
 
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             MdHelper = new MotionAlarmDetectionHelper(DeviceSettings, ProcessDetectedAction, ProcessUndetectedAction);
             m_alarmClient.Connect();
-            return base._ConnectRoutine(cancellationToken);
+            return base.OpenStream(cancellationToken);
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             m_alarmClient.Disconnect();
         }
@@ -367,7 +367,7 @@ namespace CameraStreaming
             return true;
         }
 
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             while (!cancellationToken.IsCancellationRequested)
             {

@@ -15,7 +15,7 @@ namespace CameraStreaming
 
         #region Прием кадров
 
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             var parser = new MjpegParser(ResponseStream);
             while (!cancellationToken.IsCancellationRequested)

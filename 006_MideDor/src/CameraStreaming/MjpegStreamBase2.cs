@@ -19,7 +19,7 @@ namespace CameraStreaming
         {
         }
 
-        protected override bool _ConnectRoutine(CancellationToken CloseConnectionSignal)
+        protected override bool OpenStream(CancellationToken CloseConnectionSignal)
         {
             // New session ids and zeroed indices on every connect let consumers tell frames of a
             // reconnect apart from the previous session.
@@ -46,7 +46,7 @@ namespace CameraStreaming
             return streamClient.Connect();
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -65,7 +65,7 @@ namespace CameraStreaming
             }
         }
 
-        protected override void _ReceiveFrames(CancellationToken CloseConnectionSignal)
+        protected override void PlaybackLoop(CancellationToken CloseConnectionSignal)
         {
             streamClient.ReceiveLoop(OnVideoData, OnAudioData, CloseConnectionSignal);
         }

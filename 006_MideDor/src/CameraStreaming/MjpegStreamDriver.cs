@@ -40,7 +40,7 @@ namespace CameraStreaming
         /// Value equals true - connection with camera was successful;
         /// Value equals false - connection with camera is not successful.
         /// </returns>
-        protected override bool _ConnectRoutine(CancellationToken cancel)
+        protected override bool OpenStream(CancellationToken cancel)
         {
             // The host part is taken from the configured address, falling back to the whole
             // address when no host part can be extracted.
@@ -68,7 +68,7 @@ namespace CameraStreaming
             }
 
             StreamUrl = string.Format("http://{0}:{1}{2}", m_SourceAddress, HttpPort, UrlSuffix);
-            return base._ConnectRoutine(cancel);
+            return base.OpenStream(cancel);
         }
 
         protected override string QueryPrimaryPort()
@@ -93,7 +93,7 @@ namespace CameraStreaming
             return StreamHelpers.SdpParser.SplitHeaderValue(buffer, "MjpegPort", new[] { '=' }, new char[0]);
         }
 
-        protected override void _ReceiveFrames(CancellationToken cancel)
+        protected override void PlaybackLoop(CancellationToken cancel)
         {
             MjpegFrameParser parser = new MjpegFrameParser(_stream);
             while (!cancel.IsCancellationRequested)

@@ -15,7 +15,7 @@ namespace CameraStreaming     {
 		{
 		}
 
-		protected override void _ReceiveFrames(CancellationToken token)
+		protected override void PlaybackLoop(CancellationToken token)
 		{
 			var parser = new  MjpegFrameReader(vickuDpAwT0);
 

@@ -9,7 +9,7 @@ using StreamHelpers;
 
 namespace CameraStreaming
 {
-	public abstract class MotionAreaHelperBase : DetectionBaseHelper<string, DetectionData>
+	public abstract class MotionAreaHelperBase : DetectionBaseHelper<string, IAlarmArea>
 	{
 		/// <summary>
 		/// Captures a single digit only, so area M12 would be read as area 1; duplicates are
@@ -47,7 +47,7 @@ namespace CameraStreaming
 				throw new DetectionException("Error when receiving motion detector settings");
 			}
 
-			foreach (DetectionData item in ParseMotionAreas(text))
+			foreach (IAlarmArea item in ParseMotionAreas(text))
 			{
 				AddArea(item);
 			}
@@ -83,13 +83,13 @@ namespace CameraStreaming
 
 			// The local area list gets a default entry to match the window just written to the
 			// camera.
-			AddArea(new DetectionData());
+			AddArea(new IAlarmArea());
 		}
 		/// <summary>
 		/// Yields one area per distinct number that has all four coordinates; an area missing any
 		/// coordinate is skipped, not reported. Input with no Motion lines yields nothing.
 		/// </summary>
-		internal static IEnumerable<DetectionData> ParseMotionAreas(string settingsText)
+		internal static IEnumerable<IAlarmArea> ParseMotionAreas(string settingsText)
 		{
 			foreach (int item in GetAreaNumbers(settingsText))
 			{
@@ -106,7 +106,7 @@ namespace CameraStreaming
 
 				// Left, Top, Right, Bottom go in that order; 9999 x 9999 is the grid size matching
 				// the default window's full range.
-				yield return new DetectionData(item, num, num3, num2, num4, 9999, 9999, 50, allowDebug: false);
+				yield return new IAlarmArea(item, num, num3, num2, num4, 9999, 9999, 50, isSizeGiven: false);
 			}
 		}
 

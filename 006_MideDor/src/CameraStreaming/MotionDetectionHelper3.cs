@@ -8,7 +8,7 @@ using StreamHelpers;
 
 namespace CameraStreaming
 {
-    class MotionDetectionHelper3 : DetectionBaseHelper<Basic.Data.ByteDataChunk, DetectionData>
+    class MotionDetectionHelper3 : DetectionBaseHelper<Basic.Data.ByteDataChunk, IAlarmArea>
     {
         public MotionDetectionHelper3(
             ConnectionParameters connectionSettings,
@@ -20,7 +20,7 @@ namespace CameraStreaming
 
         protected override bool IsNullableDataAllowed => true;
 
-        protected override bool? _ProcessDetectionData(DetectionData detectionData, Basic.Data.ByteDataChunk segment)
+        protected override bool? _ProcessDetectionData(IAlarmArea detectionData, Basic.Data.ByteDataChunk segment)
         {
             if (segment == null) return null;
             return segment[20] != (byte)0;

@@ -8,11 +8,11 @@ using StreamHelpers;
 
 namespace CameraStreaming
 {
-    public class MotionDetectionHelper4 : DetectionBaseHelper<string, DetectionData>
+    public class MotionDetectionHelper4 : DetectionBaseHelper<string, IAlarmArea>
     {
         public MotionDetectionHelper4(ConnectionParameters connectionParameters, Action<Rect[]> onMotion, Action onMotionReset) : base(connectionParameters, onMotion, onMotionReset, false) { }
 
-        protected override bool? _ProcessDetectionData(DetectionData data, string message)
+        protected override bool? _ProcessDetectionData(IAlarmArea data, string message)
         {
             return ParseMotionEvent(message);
         }

@@ -18,7 +18,7 @@ namespace CameraStreaming
 		/// level exceeds the threshold, false otherwise; a level equal to the threshold is not an
 		/// alarm.
 		/// </summary>
-		protected override bool? _ProcessDetectionData(DetectionData area, string data)
+		protected override bool? _ProcessDetectionData(IAlarmArea area, string data)
 		{
 			// The group value is inserted into the pattern unescaped, so regex metacharacters in
 			// it would change the match.

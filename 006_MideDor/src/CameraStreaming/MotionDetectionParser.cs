@@ -40,12 +40,12 @@ namespace CameraStreaming
 			}
 		}
 
-		public static List<DetectionData> ParseMotionWindows(string requestResultString)
+		public static List<IAlarmArea> ParseMotionWindows(string requestResultString)
 		{
 			MatchCollection matchCollection = RegionLinePattern.Matches(requestResultString);
 			if (matchCollection.Count == 0)
 			{
-				return new List<DetectionData>();
+				return new List<IAlarmArea>();
 			}
 			// Areas whose lines all have a zero bitmask are dropped, so a later area lookup always
 			// finds a set bit.
@@ -55,8 +55,8 @@ namespace CameraStreaming
 			{
 				return line.fG8GbXBodaq() > 0;
 			})
-			select orderedLines).Select(new Func<IGrouping<int, lqsicUGbCuxZxHp7fUid>, DetectionData>(CreateDetectionArea))
-			select d).ToList<DetectionData>();
+			select orderedLines).Select(new Func<IGrouping<int, lqsicUGbCuxZxHp7fUid>, IAlarmArea>(CreateDetectionArea))
+			select d).ToList<IAlarmArea>();
 		}
 
 		private static lqsicUGbCuxZxHp7fUid ParseRegionLine(Match m)
@@ -73,7 +73,7 @@ namespace CameraStreaming
 		/// Each area is a grid 22 blocks wide and 18 lines high; bit i counts from the right edge,
 		/// so the x range is mirrored.
 		/// </summary>
-		private static DetectionData CreateDetectionArea(IGrouping<int, lqsicUGbCuxZxHp7fUid> linesGroup)
+		private static IAlarmArea CreateDetectionArea(IGrouping<int, lqsicUGbCuxZxHp7fUid> linesGroup)
 		{
 			List<lqsicUGbCuxZxHp7fUid> lines = (from line in linesGroup
 			orderby line.LineIndex
@@ -92,7 +92,7 @@ namespace CameraStreaming
 			// Example: set bits 3..5 give x1 = 19 and y = 16, covering columns 16 to 19.
 			int x1 = 22 - list.Min();
 			int y = 22 - list.Max() - 1;
-			return new DetectionData(linesGroup.Key, (double)y, (double)startLine, (double)x1, (double)(endLine + 1), 22, 18, 50, false);
+			return new IAlarmArea(linesGroup.Key, (double)y, (double)startLine, (double)x1, (double)(endLine + 1), 22, 18, 50, false);
 		}
 
 		private static IEnumerable<int> GetSetBlockIndices(lqsicUGbCuxZxHp7fUid line)

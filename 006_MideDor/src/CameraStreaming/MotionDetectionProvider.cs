@@ -24,17 +24,17 @@ namespace CameraStreaming
     internal class MotionDetectionProvider : HttpStreamBase
     {
         private CgiClient _cgiClient;
-        private DetectionBaseHelper<string, DetectionData> _detectionHelper;
+        private DetectionBaseHelper<string, IAlarmArea> _detectionHelper;
         private int _maxMotionWindows = 10;
         public MotionDetectionProvider(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters)
             : base(connectionParameters, subStreamParameters)
         {
         }
-        protected virtual DetectionBaseHelper<string, DetectionData> CreateDetectionHelper()
+        protected virtual DetectionBaseHelper<string, IAlarmArea> CreateDetectionHelper()
         {
             return new MotionDetectionHelper(DeviceSettings, RaiseMotionDetected, RaiseMotionStopped);
         }
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             SetDefaultPort( 80 );
             // Port 80 is set as the default before the URL is built, so the query uses it when no
@@ -58,7 +58,7 @@ namespace CameraStreaming
             _cgiClient.Start();
             return true;
         }
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             if (_cgiClient != null )
             {
@@ -71,7 +71,7 @@ namespace CameraStreaming
                 _detectionHelper = null;
             }
         }
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             FrameSource2 source = ObjectCaster.As<FrameSource2>(FrameSource);
             while (!cancellationToken.IsCancellationRequested)

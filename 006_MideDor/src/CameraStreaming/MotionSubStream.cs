@@ -7,7 +7,7 @@ using StreamHelpers;
 
 namespace CameraStreaming
 {
-	internal class MotionSubStream : AlarmSubStreamBase<string, DetectionData>
+	internal class MotionSubStream : AlarmSubStreamBase<string, IAlarmArea>
 	{
 		private AlarmDataReader alarmReader;
 
@@ -25,7 +25,7 @@ namespace CameraStreaming
 		/// The detection helper is created and initialized before the CGI client, so area settings
 		/// are loaded before any motion data arrives.
 		/// </summary>
-		protected override bool _ConnectRoutine(CancellationToken token)
+		protected override bool OpenStream(CancellationToken token)
 		{
 			base.Y5UlIf4uJcK(80);
 			MdHelper = new MotionDetectionHelper6(base.G7RlIDkevo7(), base.LWnlIhSvJ2E, base.gA1lI7NeW7O);
@@ -37,10 +37,10 @@ namespace CameraStreaming
 			return true;
 		}
 
-		protected override void _ReceiveFrames(CancellationToken token)
+		protected override void PlaybackLoop(CancellationToken token)
 		{
 			alarmReader = jw4lStesCwO.xxBAOGQGsvU<AlarmDataReader>(wUUlSC0XO2e);
-			base._ReceiveFrames(token);
+			base.PlaybackLoop(token);
 		}
 
 		/// <summary>

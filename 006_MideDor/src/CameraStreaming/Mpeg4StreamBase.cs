@@ -17,7 +17,7 @@ namespace CameraStreaming
             frameParser.FrameParsed = OnMpeg4FrameReceived;
         }
 
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             frameParser.Reset();
 

@@ -43,25 +43,25 @@ namespace CameraStreaming
             detectionActive = false;
         }
 
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             // An empty result from detection setup aborts the connection before streaming starts.
             if (string.IsNullOrEmpty(PrepareDetection()))
             {
                 return false;
             }
-            return base._ConnectRoutine(cancellationToken);
+            return base.OpenStream(cancellationToken);
         }
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             lock (detectionAreas)
             {
                 detectionAreas.Clear();
             }
             activeAreaIds.Clear();
-            base._DisconnectAndFreeRoutine();
+            base.ClearSources();
         }
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             int? lastRefresh = 0;
             FrameSource2 frameSource = connection.Open<FrameSource2>(requestUrl);

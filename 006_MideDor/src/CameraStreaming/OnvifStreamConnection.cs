@@ -23,7 +23,7 @@ namespace CameraStreaming
             listenerKey = host + port.ToString();
         }
 
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             // The factory runs only when no listener exists for the key, so Start is called once
             // per shared listener, not once per connection.
@@ -60,7 +60,7 @@ namespace CameraStreaming
             base.OnResolutionChanged(inputIndex, inputState);
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             if (eventsListener != null)
             {
@@ -74,7 +74,7 @@ namespace CameraStreaming
         /// No frames are read; the loop only keeps the connection alive, checking every 500 ms
         /// until a stop, a cancellation or a failed listener.
         /// </summary>
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             while (!IsStopRequested && !cancellationToken.IsCancellationRequested && !IsClientFailed())
             {

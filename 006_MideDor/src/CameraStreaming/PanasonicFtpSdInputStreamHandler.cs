@@ -92,9 +92,9 @@ namespace CameraStreaming
             frameDecoder = new SdFrameDecoder(c, e, 4);
         }
 
-        protected override bool _ConnectRoutine(CancellationToken abort)
+        protected override bool OpenStream(CancellationToken abort)
         {
-            base._ConnectRoutine(abort);
+            base.OpenStream(abort);
 
             var folder = FtpFileListing.GetRecordingFolder(Credentials, DeviceSettings.Address, VideoStreamFormats.H264);
 
@@ -136,7 +136,7 @@ namespace CameraStreaming
         /// Plays queued clips one by one on this thread, which owns the native player and its
         /// message loop, until downloading ends and the queue runs dry.
         /// </summary>
-        protected override void _ReceiveFrames(CancellationToken abort)
+        protected override void PlaybackLoop(CancellationToken abort)
         {
             frameChannel = new FrameChannel(BufferConverter)
             {

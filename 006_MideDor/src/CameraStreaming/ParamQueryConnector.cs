@@ -33,7 +33,7 @@ namespace CameraStreaming
             return null;
         }
 
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             HotlSclHHs3 = StreamHelpers.NetworkAddressHelper.xWMPju4N7nu(DeviceSettings.Address, AddressPart.IP, DeviceSettings.Address);
             // This query puts the address, with any port, straight into the URL rather than using
@@ -73,7 +73,7 @@ namespace CameraStreaming
             // The URL is split on the RTSP port, and the part after it becomes the path, e.g. a
             // URL with ":554/x" leads to "/x".
             aLTlSb6VVgv = "/" + StreamHelpers.SdpParser.SplitHeaderValue(textByUrl3, oNMlSrSnejO.ToString(), new char[] { '/' }, new char[0]);
-            return base._ConnectRoutine(cancellationToken);
+            return base.OpenStream(cancellationToken);
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ public abstract class HttpStreamConnection3 : StreamHelpers.FrameDispatcher
             readTimeoutMs *= 3;
     }
 
-    protected override bool _ConnectRoutine(CancellationToken killSwitch)
+    protected override bool OpenStream(CancellationToken killSwitch)
     {
         ConnectionId = Guid.NewGuid();
 
@@ -73,7 +73,7 @@ public abstract class HttpStreamConnection3 : StreamHelpers.FrameDispatcher
         return true;
     }
 
-    protected override void _DisconnectAndFreeRoutine()
+    protected override void ClearSources()
     {
         if (httpRequest != null)
         {
@@ -112,7 +112,7 @@ public class CameraStreamConnection : StreamHelpers.FrameDispatcher
     {
     }
 
-    protected override bool _ConnectRoutine(CancellationToken killSwitch)
+    protected override bool OpenStream(CancellationToken killSwitch)
     {
         serverAddress = StreamHelpers.NetworkAddressHelper.GetIPv4WithPort(DeviceSettings.Address, AddressPart.Full, DeviceSettings.Address);
 
@@ -147,7 +147,7 @@ public class CameraStreamConnection : StreamHelpers.FrameDispatcher
         return m_packProcessor.Connect();
     }
 
-    protected override void _DisconnectAndFreeRoutine()
+    protected override void ClearSources()
     {
         try
         {
@@ -166,7 +166,7 @@ public class CameraStreamConnection : StreamHelpers.FrameDispatcher
         }
     }
 
-    protected override void _ReceiveFrames(CancellationToken killSwitch)
+    protected override void PlaybackLoop(CancellationToken killSwitch)
     {
         m_packProcessor.Start(new VideoFrameHandler(ProcessPicPackage), new AudioFrameHandler(ProcessSoundPackage));
     }

@@ -12,7 +12,7 @@ namespace CameraStreaming
   /// Polls the camera's /fresh.xml page for dry-contact alarm data and keeps the frame channel
   /// alive with empty frames.
   /// </summary>
-  public class RombAlarmSubStream : AlarmSubStreamBase<String, StreamHelpers.DetectionData>
+  public class RombAlarmSubStream : AlarmSubStreamBase<String, IAlarmArea>
   {
     private StreamHelpers.FrameChannel frameChannel;
 
@@ -27,7 +27,7 @@ namespace CameraStreaming
       IOHelper = new ActiveAlarmHelper(OnDigitalInputChanged);
     }
 
-    protected override void _ReceiveFrames(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
       frameChannel = new StreamHelpers.FrameChannel(ReferenceDataBuilder);
 
@@ -37,7 +37,7 @@ namespace CameraStreaming
       // receiving starts.
       lastFrameTick = Environment.TickCount;
 
-      base._ReceiveFrames(token);
+      base.PlaybackLoop(token);
     }
 
     protected override AlarmType GetAlarmDataType(string data)

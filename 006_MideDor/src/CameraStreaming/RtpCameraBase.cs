@@ -34,7 +34,7 @@ namespace CameraStreaming
 
         public RtpCameraBase(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters) { }
 
-        protected override bool _ConnectRoutine(System.Threading.CancellationToken cancellationToken)
+        protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
         {
             RtspStreamType streamType = RtspStreamType.None;
 
@@ -63,7 +63,7 @@ namespace CameraStreaming
 
             // The base connect runs before the RTSP client is made; its result is not checked
             // here.
-            base._ConnectRoutine(cancellationToken);
+            base.OpenStream(cancellationToken);
 
             try
             {
@@ -80,7 +80,7 @@ namespace CameraStreaming
             }
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -96,7 +96,7 @@ namespace CameraStreaming
             }
         }
 
-        protected override void _ReceiveFrames(System.Threading.CancellationToken cancellationToken)
+        protected override void PlaybackLoop(System.Threading.CancellationToken cancellationToken)
         {
             // Blocks for the life of the stream; the callbacks run on this thread.
             rtspClient.StartReceiving(

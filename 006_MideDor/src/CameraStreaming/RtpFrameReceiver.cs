@@ -75,7 +75,7 @@ namespace CameraStreaming
             // passed.
             hasSecondStream = (pStreamParameters.Length > 1);
         }
-        protected override bool _ConnectRoutine(CancellationToken token)
+        protected override bool OpenStream(CancellationToken token)
         {
             // Port 80 is applied only if no port was configured; the RTP ports come from external
             // port storage for 9000 and 9001.
@@ -83,7 +83,7 @@ namespace CameraStreaming
             rtpSession = new RtpSession(Host, DeviceSettings.ExternalNetworkPortStorage.GetPort(9000).PortValue, DeviceSettings.ExternalNetworkPortStorage.GetPort(9001).PortValue, DeviceSettings.IsIpv6Enabled);
             return rtpSession.Connect();
         }
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             if (rtpSession != null)
             {
@@ -91,7 +91,7 @@ namespace CameraStreaming
                 rtpSession = null;
             }
         }
-        protected override void _ReceiveFrames(CancellationToken token)
+        protected override void PlaybackLoop(CancellationToken token)
         {
             mainChannel = new StreamHelpers.FrameChannel(BufferConverter);
             mainChannel.FrameReceived += OnMainFrame;

@@ -22,7 +22,7 @@ namespace CameraStreaming
 
         #region Connect Stub
 
-        protected override bool _ConnectRoutine(System.Threading.CancellationToken taskCancellationToken)
+        protected override bool OpenStream(System.Threading.CancellationToken taskCancellationToken)
         {
             this.VideoStreamId = Guid.NewGuid();
             this.VideoFrameCounter = 0L;
@@ -90,7 +90,7 @@ namespace CameraStreaming
 
         #region Disconnect Common
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -111,7 +111,7 @@ namespace CameraStreaming
 
         #region Abstract Receive Stub
 
-        protected override void _ReceiveFrames(System.Threading.CancellationToken cancellationToken)
+        protected override void PlaybackLoop(System.Threading.CancellationToken cancellationToken)
         {
             CameraSession.ReceiveStreams(OnVideoData, OnSoundData, cancellationToken);
         }

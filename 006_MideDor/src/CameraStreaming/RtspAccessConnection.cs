@@ -15,7 +15,7 @@ namespace CameraStreaming
         public RtspAccessConnection(ConnectionParameters parameters, 
             SubStreamParameters currentSubStream) : base(parameters, currentSubStream) { }
 
-        protected override bool _ConnectRoutine(
+        protected override bool OpenStream(
             System.Threading.CancellationToken taskCancellationToken)
         {
             Host = StreamHelpers.NetworkAddressHelper.GetAddressPart(DeviceSettings.Address, AddressPart.Ip, DeviceSettings.Address);
@@ -27,7 +27,7 @@ namespace CameraStreaming
             }
             AccessPath = str;
             RequestUrl = string.Format("http://{0}:{1}{2}", Host, Port, AccessPath);
-            return base._ConnectRoutine(taskCancellationToken);
+            return base.OpenStream(taskCancellationToken);
         }
 
         protected override string GetRtspAccessPath()

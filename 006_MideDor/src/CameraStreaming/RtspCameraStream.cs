@@ -18,7 +18,7 @@ namespace CameraStreaming
             IsRtpOverTcpAvailable = false;
         }
 
-        protected override bool _ConnectRoutine(CancellationToken token)
+        protected override bool OpenStream(CancellationToken token)
         {
             Host = StreamHelpers.NetworkAddressHelper.xWMPju4N7nu(DeviceSettings.Address, AddressPart.Host, DeviceSettings.Address);
             // The port from the device address, or 80 when none is given, is only the HTTP port
@@ -48,17 +48,17 @@ namespace CameraStreaming
                 ptzController.Connect();
             }
 
-            return base._ConnectRoutine(token);
+            return base.OpenStream(token);
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             if (ptzController != null)
             {
                 ptzController.Disconnect();
             }
 
-            base._DisconnectAndFreeRoutine();
+            base.ClearSources();
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace CameraStreaming
             }
             return url;
         }
-        protected override bool _ConnectRoutine(CancellationToken abort)
+        protected override bool OpenStream(CancellationToken abort)
         {
             controlSession = new CameraControlSession(GetConnectionParameters());
 
@@ -51,7 +51,7 @@ namespace CameraStreaming
             }
 
             // Panoramic mode is set through the control session before RTSP starts.
-            return base._ConnectRoutine(abort);
+            return base.OpenStream(abort);
         }
 
         /// <summary>
@@ -75,10 +75,10 @@ namespace CameraStreaming
             }
             return false;
         }
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             controlSession.Close();
-            base._DisconnectAndFreeRoutine();
+            base.ClearSources();
             SessionRegistry<Guid, string>.GetInstance().Set(DeviceSettings.Id, null);
         }
 

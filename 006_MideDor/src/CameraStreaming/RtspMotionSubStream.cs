@@ -42,7 +42,7 @@ namespace CameraStreaming
 			Diagnostics2.U5mPyMa97JY(RtspProtocolConnectionOrder.WaitForRtspAnswer559);
 		}
 
-		protected override bool _ConnectRoutine(CancellationToken token)
+		protected override bool OpenStream(CancellationToken token)
 		{
 			base.Y5UlIf4uJcK(80);
 			// Each helper exists only when its feature is enabled; ProcessReceivedData and the
@@ -58,7 +58,7 @@ namespace CameraStreaming
 				ioAlarmProcessor = new IoAlarmProcessor(base.LovlI4TGHUC);
 			}
 
-			return base._ConnectRoutine(token);
+			return base.OpenStream(token);
 		}
 
 		protected override int GetRtspPort()
@@ -176,7 +176,7 @@ namespace CameraStreaming
 
 		}
 
-		protected override void _DisconnectAndFreeRoutine()
+		protected override void ClearSources()
 		{
 			// Checks for null because the helper is missing if the connect routine failed or the
 			// setting changed after connecting.

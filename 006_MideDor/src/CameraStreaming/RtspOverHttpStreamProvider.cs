@@ -46,7 +46,7 @@ namespace CameraStreaming
         /// Builds the requested stream type from the sound and camera motion-detection settings,
         /// then connects. Returns false only when both transports fail.
         /// </summary>
-        protected override Boolean _ConnectRoutine(CancellationToken cancellationToken)
+        protected override Boolean OpenStream(CancellationToken cancellationToken)
         {
             RtspStreamType requestedStreamType = RtspStreamType.None;
             if (DeviceSettings.IsSoundOn)
@@ -71,7 +71,7 @@ namespace CameraStreaming
                 }
             }
 
-            base._ConnectRoutine(cancellationToken);
+            base.OpenStream(cancellationToken);
             bool connected = false;
             // The HTTP attempt passes useTcpTransport in the same argument position where the TCP
             // provider passes its secure-request flag.
@@ -95,7 +95,7 @@ namespace CameraStreaming
         /// The field is cleared on both success and failure, so a later disconnect never calls
         /// Disconnect twice on the same object. The exception is still rethrown.
         /// </summary>
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -117,7 +117,7 @@ namespace CameraStreaming
         /// Requires a prior successful connect, because activeConnection is dereferenced without a
         /// null check.
         /// </summary>
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             activeConnection.ReceiveFrames(new Action<byte[], bool>(OnVideoFrame), new Action<byte[], bool>(OnSoundFrame), new Action<byte[], bool>(OnMetadataFrame), new Action<byte[]>(OnEventFrame), cancellationToken);
         }

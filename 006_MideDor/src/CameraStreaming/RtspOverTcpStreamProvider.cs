@@ -46,7 +46,7 @@ namespace CameraStreaming
         /// The stream type is chosen the same way as in the HTTP provider. Sound selects video and
         /// audio, and motion detection adds metadata.
         /// </summary>
-        protected override Boolean _ConnectRoutine(CancellationToken cancellationToken)
+        protected override Boolean OpenStream(CancellationToken cancellationToken)
         {
             RtspStreamType requestedStreamType = RtspStreamType.None;
             if (DeviceSettings.IsSoundOn)
@@ -69,7 +69,7 @@ namespace CameraStreaming
                 }
             }
 
-            base._ConnectRoutine(cancellationToken);
+            base.OpenStream(cancellationToken);
             // Unlike the HTTP provider, exceptions from constructing or connecting the connection
             // are logged and turned into a false return.
             try
@@ -89,7 +89,7 @@ namespace CameraStreaming
         /// The field is cleared only on success. If Disconnect throws, tcpConnection keeps the old
         /// object, so a retry calls Disconnect on it again.
         /// </summary>
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -109,7 +109,7 @@ namespace CameraStreaming
         /// <summary>
         /// tcpConnection must be set by a successful connect before this is called.
         /// </summary>
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             tcpConnection.ReceiveFrames(new Action<byte[], bool>(OnVideoFrame), new Action<byte[], bool>(OnSoundFrame), new Action<byte[], bool>(OnMetadataFrame), new Action<byte[]>(OnEventFrame), cancellationToken);
         }

@@ -126,7 +126,7 @@ namespace CameraStreaming     {
 				fwKey);
 		}
 
-		protected override bool _ConnectRoutine(CancellationToken token)
+		protected override bool OpenStream(CancellationToken token)
 		{
 			// Port 80 is set before connecting.
 			Y5UlIf4uJcK(80);
@@ -144,13 +144,13 @@ namespace CameraStreaming     {
 				ioAlarmProcessor = new IoAlarmProcessor(LovlI4TGHUC, 1);
 			}
 
-			return base._ConnectRoutine(token);
+			return base.OpenStream(token);
 		}
 
-		protected override void _DisconnectAndFreeRoutine()
+		protected override void ClearSources()
 		{
 			motionDetectionService?.FreeResources();
-			base._DisconnectAndFreeRoutine();
+			base.ClearSources();
 		}
 
 		protected override void EgJAOkijUNi(Basic.Data.ByteDataChunk buf, string buffAsIs, Dictionary<string, string> headers)

@@ -24,9 +24,9 @@ namespace CameraStreaming
         {
         }
 
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
-            base._ConnectRoutine(cancellationToken);
+            base.OpenStream(cancellationToken);
 
             var isSuccess = false;
 
@@ -65,7 +65,7 @@ namespace CameraStreaming
             return isSuccess;
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -87,7 +87,7 @@ namespace CameraStreaming
         FrameChannel videoChannel;
         SoundChannel soundChannel;
 
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             videoChannel = new FrameChannel(BufferConverter);
             videoChannel.FrameReady += OnFrameReceived;

@@ -20,7 +20,7 @@ namespace CameraStreaming
             Host = StreamHelpers.NetworkAddressHelper.xWMPju4N7nu(connectionParameters.Address, AddressPart.Host, connectionParameters.Address);
         }
 
-        protected override bool _ConnectRoutine(CancellationToken token)
+        protected override bool OpenStream(CancellationToken token)
         {
             string serverPort = GetServerPort();
             // With no port found, the connection fails at once and no reader is created.
@@ -32,7 +32,7 @@ namespace CameraStreaming
             // Port now holds the server port rather than the HTTP port that GetServerPort left in
             // it.
             Port = int.Parse(serverPort);
-            return base._ConnectRoutine(token);
+            return base.OpenStream(token);
         }
 
         /// <summary>

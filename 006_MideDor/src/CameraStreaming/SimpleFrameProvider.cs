@@ -37,7 +37,7 @@ namespace CameraStreaming
         /// <param name="cancellationToken">Cancellation token.</param>
         /// <returns><b>True</b> if the connection is passed successfully.
         /// <b>False</b> if the connection is canceled.</returns>
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             frameChannel = new FrameChannel(FramePool);
             frameChannel.FrameReceived += OnFrameReceived;
@@ -48,7 +48,7 @@ namespace CameraStreaming
         /// <summary>
         /// Disconnection and resource cleaning procedure.
         /// </summary>
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             // Unsubscribing stops late frames from reaching a provider that has been disconnected.
             frameChannel.FrameReceived -= OnFrameReceived;
@@ -58,7 +58,7 @@ namespace CameraStreaming
         /// Method receiving and processing frames until cancellation.
         /// </summary>
         /// <param name="cancellationToken">Token of cancellation of receipt of frames.</param>
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             AlarmTrigger trigger = new AlarmTrigger();
             // The throttle paces the loop so that frames are requested at most once per its 2000

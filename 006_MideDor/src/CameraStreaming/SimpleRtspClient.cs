@@ -661,7 +661,7 @@ namespace CameraStreaming
             depacketizer.HandRequestInfo = OnMpeg4Frame;
         }
 
-        protected override bool _ConnectRoutine(CancellationToken cts)
+        protected override bool OpenStream(CancellationToken cts)
         {
             depacketizer.Reset();
 

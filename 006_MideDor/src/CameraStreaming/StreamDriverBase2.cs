@@ -52,7 +52,7 @@ namespace CameraStreaming
         /// </summary>
         /// <param name="token">Токен отмены.</param>
         /// <returns>Успешность операции.</returns>
-        protected override bool _ConnectRoutine(CancellationToken token)
+        protected override bool OpenStream(CancellationToken token)
         {
             // Base connect timeout in milliseconds; on a slow network it is tripled, so 15000
             // becomes 45000.
@@ -89,7 +89,7 @@ namespace CameraStreaming
         /// <summary>
         /// Отключает камеру, если она подключена.
         /// </summary>
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             // On a failed disconnect the client reference is still cleared before the exception is
             // rethrown, so the next connect always starts from a new client.
@@ -112,7 +112,7 @@ namespace CameraStreaming
         /// Работа с потоками.
         /// </summary>
         /// <param name="token">Токен отмены.</param>
-        protected override void _ReceiveFrames(CancellationToken token)
+        protected override void PlaybackLoop(CancellationToken token)
         {
             // Нужно создать объекты для работы с видеопотоками.
             videoChannel = new FrameChannel(this.BufferConverter);

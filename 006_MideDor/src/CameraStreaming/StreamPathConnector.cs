@@ -15,7 +15,7 @@ namespace CameraStreaming
         {
         }
 
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             HotlSclHHs3 = StreamHelpers.NetworkAddressHelper.xWMPju4N7nu(DeviceSettings.Address, AddressPart.IP, DeviceSettings.Address);
             oNMlSrSnejO = int.Parse(StreamHelpers.NetworkAddressHelper.xWMPju4N7nu(DeviceSettings.Address, AddressPart.Port, "80"));
@@ -32,7 +32,7 @@ namespace CameraStreaming
             // The port field switches from the HTTP port to the returned RTSP port, so the base
             // connect uses RTSP.
             oNMlSrSnejO = int.Parse(text);
-            return base._ConnectRoutine(cancellationToken);
+            return base.OpenStream(cancellationToken);
         }
 
         protected override string GetMainStreamPath()

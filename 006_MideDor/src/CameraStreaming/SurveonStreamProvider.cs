@@ -38,7 +38,7 @@ namespace CameraStreaming
         /// <param name="cancellationToken">Cancellation token.</param>
         /// <returns><b>True</b> if the connection is passed successfully.
         /// <b>False</b> if the connection is canceled.</returns>
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             // The port is set before the base connect runs, so the base uses 80 whatever port is
             // configured.
@@ -47,7 +47,7 @@ namespace CameraStreaming
             // The controller is created on every connect, so a reconnect replaces the previous
             // one.
             AlarmController = alarmControllerFactory.Create(SurveonPortType.TCP);
-            return base._ConnectRoutine(cancellationToken);
+            return base.OpenStream(cancellationToken);
         }
 
         #endregion Protected Methods

@@ -20,7 +20,7 @@ namespace CameraStreaming
 
         public AxisAudioReceiveStream(ConnectionParameters a, SubStreamParameters b) : base(a, b) { }
 
-        protected override bool _ConnectRoutine(CancellationToken a)
+        protected override bool OpenStream(CancellationToken a)
         {
             // The audio session must be read before base connection, because _ReceiveFrames
             // chooses its decoding path from it.
@@ -29,7 +29,7 @@ namespace CameraStreaming
             // Получить параметры аудиосессии
             audioSession = controller.GetAudioSession();
 
-            return base._ConnectRoutine(a);
+            return base.OpenStream(a);
         }
 
         protected override StreamHelpers.IFrameSource CreateFrameSource()
@@ -38,7 +38,7 @@ namespace CameraStreaming
             return new StreamHelpers.RtpFrameSource(Transport.GetStream(), null);
         }
 
-        protected override void _ReceiveFrames(CancellationToken a)
+        protected override void PlaybackLoop(CancellationToken a)
         {
             // The sound channel is created on every receive start, so a reconnect gets a fresh
             // handler subscription.

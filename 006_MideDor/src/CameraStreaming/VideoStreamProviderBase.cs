@@ -51,7 +51,7 @@ namespace CameraStreaming
         /// <param name="cancellationToken">Cancellation token.</param>
         /// <returns><b>True</b> if the connection is passed successfully.
         /// <b>False</b> if the connection is canceled.</returns>
-        protected override bool _ConnectRoutine(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             // Audio is requested from the decoder only when sound is on. Apart from that, both
             // branches pass the same arguments.
@@ -75,7 +75,7 @@ namespace CameraStreaming
         /// <summary>
         /// Disconnection and resource cleaning procedure.
         /// </summary>
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             // The reference is cleared even when Disconnect throws, so a later connect starts
             // fresh, and the exception is still passed on to the caller.
@@ -98,7 +98,7 @@ namespace CameraStreaming
         /// Method receiving and processing frames until cancellation.
         /// </summary>
         /// <param name="cancellationToken">Token of cancellation of receipt of frames.</param>
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             // The channel is created at the start of reception, so frames never reach a channel
             // left over from an earlier session.

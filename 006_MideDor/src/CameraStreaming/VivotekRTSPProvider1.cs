@@ -19,7 +19,7 @@ namespace CameraStreaming
 		protected FixedBlockBuffer g711Decoder=new FixedBlockBuffer(Gardalor.Frames.Sound.RawG711UFrame.Granularity());
 		public RtspStreamBase(Gardalor.RealTimeFrameProviding.ConnectionParameters a,Gardalor.RealTimeFrameProviding.SubStreamParameters b):base(a,b)
 		{}
-		protected override bool _ConnectRoutine(CancellationToken a)
+		protected override bool OpenStream(CancellationToken a)
 		{
 			MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType b=MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.None;
 			if (DeviceSettings.IsSoundOn)
@@ -41,12 +41,12 @@ namespace CameraStreaming
 					b=MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndMetadata;
 				}
 			}
-			base._ConnectRoutine(a);
+			base.OpenStream(a);
 			frameAssembler.Reset();
 			rtspSession=new RtspConfigSession(DeviceSettings.Login,DeviceSettings.Password,b,Host,Port,StreamPath,DeviceSettings.IsNarrow,UseAuthentication,IsTcpTransport,KeepAliveEnabled,EnableRetransmit,EnableMulticast,DeviceSettings.IsIpv6Enabled);
 			return rtspSession.Connect();
 		}
-		protected override void _DisconnectAndFreeRoutine()
+		protected override void ClearSources()
 		{
 			try
 			{
@@ -128,7 +128,7 @@ namespace CameraStreaming
 		protected virtual void OnControlReceived(byte[] a)
 		{
 		}
-		protected override void _ReceiveFrames(CancellationToken a)
+		protected override void PlaybackLoop(CancellationToken a)
 		{
 			rtspSession.ReceiveData(HandleVideoData,HandleSoundData,OnMetadataReceived,OnControlReceived,a);
 		}
@@ -140,7 +140,7 @@ namespace CameraStreaming
 		{
 			frameDispatcher.FrameReady=OnMpeg4Frame;
 		}
-		protected override bool _ConnectRoutine(CancellationToken a)
+		protected override bool OpenStream(CancellationToken a)
 		{
 			frameDispatcher.Reset();
 			videoStreamId=Guid.NewGuid();

@@ -17,7 +17,7 @@ namespace CameraStreaming
             StreamHelper.FrameReceived = new H264FrameParser.FrameReceivedHandler(OnH264Frame);
         }
 
-        protected override bool _ConnectRoutine(CancellationToken cancel)
+        protected override bool OpenStream(CancellationToken cancel)
         {
             // Parser state and per-session ids and counters are reset on each connect, so frames
             // from a previous session are not continued.

@@ -19,7 +19,7 @@ using Basic.Device.Alarm.Detection;
 namespace CameraStreaming
 {
     #region ActiveCamAlarmStream
-    class ActiveCamAlarmStream : AlarmSubStreamBase<byte[], DetectionData>
+    class ActiveCamAlarmStream : AlarmSubStreamBase<byte[], IAlarmArea>
     {
         // настройки портов камеры
         private readonly ActiveCamPorts portSettings;
@@ -43,7 +43,7 @@ namespace CameraStreaming
             portSettings = new ActiveCamPorts(connectionParameters);
         }
 
-        protected override bool _ConnectRoutine(CancellationToken token)
+        protected override bool OpenStream(CancellationToken token)
         {
             // устанавливаем таймаут операций
             Y5UlIf4uJcK(80);
@@ -76,7 +76,7 @@ namespace CameraStreaming
             // The camera's reply is read into the same buffer that held the login packet.
             // Connecting succeeds only if Read returns exactly 128 bytes in this one call; a
             // shorter read counts as a failed login, and the base routine is then not called.
-            return (networkStream.Read(packetBuffer, 0, 128) == 128) && base._ConnectRoutine(token);
+            return (networkStream.Read(packetBuffer, 0, 128) == 128) && base.OpenStream(token);
         }
 
         protected override AlarmType GetAlarmDataType(byte[] data)
@@ -110,13 +110,13 @@ namespace CameraStreaming
             else return null;
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             // закрываем соединение TCP-клиента
             HttpResponseReader.CloseClient(tcpClient);
 
             // высвобождаем ресурсы родительского класса
-            base._DisconnectAndFreeRoutine();
+            base.ClearSources();
         }
     }
     #endregion
@@ -125,7 +125,7 @@ namespace CameraStreaming
 
 
     #region ActiveCamMotionDetectionHelper
-    class ActiveCamMotionDetectionHelper : DetectionBaseHelper<Basic.Data.ByteDataChunk, DetectionData>
+    class ActiveCamMotionDetectionHelper : DetectionBaseHelper<Basic.Data.ByteDataChunk, IAlarmArea>
     {
         // шаблон для разбора тревожного сообщения о движении
         private static readonly Regex MotionEventRegex = new Regex("(?<=" + "group=" + ")(?<Area>\\d+).+" + "(?<=" + "level=" + ")(?<Level>\\d+).+" + "(?<=" + "threshold=" + ")(?<Threshold>\\d+)");
@@ -138,7 +138,7 @@ namespace CameraStreaming
         }
 
 
-        protected override bool? _ProcessDetectionData(DetectionData area, Basic.Data.ByteDataChunk segment)
+        protected override bool? _ProcessDetectionData(IAlarmArea area, Basic.Data.ByteDataChunk segment)
         {
             return EvaluateDetectionData(area, segment);
         }
@@ -147,7 +147,7 @@ namespace CameraStreaming
         /// for this area, the result is null, so the caller cannot tell that case from a matching
         /// area with no motion.
         /// </summary>
-        internal static bool? EvaluateDetectionData(DetectionData area, Basic.Data.ByteDataChunk segment)
+        internal static bool? EvaluateDetectionData(IAlarmArea area, Basic.Data.ByteDataChunk segment)
         {
             byte[] data = new byte[segment.Length];
             System.Buffer.BlockCopy(segment.Buffer, segment.BeginOffset, data, 0, segment.Length);
@@ -203,7 +203,7 @@ namespace CameraStreaming
                         var h = int.Parse(match.Groups["myNumber"].Captures[5].Value);
 
                         // добавляем зону обнаружния в список зон
-                        AddArea(new DetectionData(groupFlags, x1, y1, w, h, resolution.Item1, resolution.Item2, 50));
+                        AddArea(new IAlarmArea(groupFlags, x1, y1, w, h, resolution.Item1, resolution.Item2, 50));
                     }
                 }
             }
@@ -258,7 +258,7 @@ namespace CameraStreaming
                 // The local area uses the full width and height, not the minus-one values sent to
                 // the camera. It is added only when the camera returned some response; a null
                 // response leaves the area list unchanged.
-                AddArea(new DetectionData(1, 0, 0, resolution.Item1, resolution.Item2, resolution.Item1, resolution.Item2, 50));
+                AddArea(new IAlarmArea(1, 0, 0, resolution.Item1, resolution.Item2, resolution.Item1, resolution.Item2, 50));
             }
         }
     }
@@ -274,7 +274,7 @@ namespace CameraStreaming
 
 
 
-        protected override bool _ConnectRoutine(CancellationToken token)
+        protected override bool OpenStream(CancellationToken token)
         {
             // установка таймаута операций
             Y5UlIf4uJcK(80);
@@ -286,7 +286,7 @@ namespace CameraStreaming
 
             // The port and path must be set before the base routine runs, because the base
             // connection is opened after this point.
-            return base._ConnectRoutine(token);
+            return base.OpenStream(token);
         }
     }
     #endregion
