@@ -18,27 +18,27 @@ namespace CameraStreaming
 
     protected override AlarmType GetAlarmDataType(string data)
     {
-      return AlarmType.DryContactSensor;
+      return AlarmType.DigitalInput;
     }
 
     protected override string RecieveData(CancellationToken token)
     {
-      var request = new StreamHelpers.CgiRequest(DeviceSettings,
+      var request = new RequestSettings(conParams,
                                                        "/asp/config.cgi?action=list&group=Input.I0.Active,Output.O0.Active");
-      request.SetAuthentication(WebRequestAuthenticationType.Digest);
+      request.AuthenticationType = WebRequestAuthenticationType.Digest;
 
-      var webRequest = StreamHelpers.WebRequestFactory.CreateGetRequest(request);
+      var webRequest = WebRequestFactory.CreateGetRequest(request);
 
-      return CgiCommandExecutor.Execute(webRequest, null);
+      return CgiCommandExecutor.DownloadString(webRequest, null);
     }
 
     protected override bool OpenStream(CancellationToken token)
     {
-      ParseAddress(80);
+      SetServerAndPort(80);
 
       // Polls a single digital input. The connection is reported as made without any request being
       // sent to the camera.
-      IOHelper = new PollingDigitalInputsHelper(OnDigitalInputChanged, 1);
+      IOHelper = new MideDor.DevCon.QBOR.Models.IO.QBOR_OD2025HD_IOHelper(OnInputSignalLevelChanged, 1);
 
       return true;
     }
