@@ -40,7 +40,7 @@ public class CameraStreamProvider : CameraBuiltInAnalystServiceProvider, ICamera
 	/// <summary>
 	///  Контроллер архива устройства
 	/// </summary>
-	public AnalystController AnalystControllerSource;
+	public IArchiveProvider AnalystControllerSource;
 
 	#endregion Поля.
 
@@ -105,7 +105,7 @@ public class CameraStreamProvider : CameraBuiltInAnalystServiceProvider, ICamera
 		{
 			StartStream(ChannelStreamTypes.AudioDirect);
 			if (_activeStreams[ChannelStreamTypes.AudioDirect] != null)
-				_activeStreams[ChannelStreamTypes.AudioDirect]._GfAa8sXLKlemRMUjRpvaoPXbNdk(frame);
+				_activeStreams[ChannelStreamTypes.AudioDirect].SendSound(frame);
 		}
 	}
 
@@ -284,7 +284,7 @@ public class CameraStreamProvider : CameraBuiltInAnalystServiceProvider, ICamera
 
 		//Инициализация потоков, работающих с UDP
 		if (channelStreamType == ChannelStreamTypes.AudioDirect)
-			chainingRealTimeFrameProvider._HC7J18JiU9LWTgHlmrhe9klK98B();
+			chainingRealTimeFrameProvider.SwitchToFastRetry();
 
 		// The stream records every type mapped to its class, as a combined flag mask.
 		chainingRealTimeFrameProvider.StreamTypes = GetStreamTypesFor(streamClass);
@@ -377,7 +377,7 @@ public class CameraStreamProvider : CameraBuiltInAnalystServiceProvider, ICamera
 			stream.RawFrameReceived += OnStreamRawFrame;
 			stream.EventReceived += OnStreamEvent;
 			if (created)
-				stream._GxAb0O0O4NCgS8WgLWlgAr3NLEE();
+				stream.StartSessionInternal();
 		}
 	}
 
@@ -590,7 +590,7 @@ public class CameraStreamProvider : CameraBuiltInAnalystServiceProvider, ICamera
 		_analystStreams[analystId] = analystStream;
 
 		analystStream.EventReceived += OnStreamEvent;
-		analystStream._GxAb0O0O4NCgS8WgLWlgAr3NLEE();
+		analystStream.StartSessionInternal();
 		LogFacade.LogInformation(string.Format("Started camera analyst stream. СameraAnalystId = {0}; ChannelId = {1}", analystId, analystStream.ConParams.Id));
 	}
 

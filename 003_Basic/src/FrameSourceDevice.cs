@@ -40,22 +40,22 @@ public abstract class FrameSourceDevice : CameraStreamBase
 
     protected void RaiseVideoFrame(int channelIndex, RawFrame frame)
     {
-        this._yVnoSiZMRYW2fo6BVyC3KlOMKjP(new ChannelRawFrameEventArgs(channelIndex, this._4MwowQ37nLNPH8WUQd1EAovd10O(), frame));
+        this.RaiseNewRawFrameEvent(new ChannelRawFrameEventArgs(channelIndex, this.GetChannelStreamTypeAccordingToStreamType(), frame));
     }
 
     protected void RaiseVideoFrame(int channelIndex, ChannelStreamTypes streamType, RawFrame frame)
     {
-        this._yVnoSiZMRYW2fo6BVyC3KlOMKjP(new ChannelRawFrameEventArgs(channelIndex, streamType, frame));
+        this.RaiseNewRawFrameEvent(new ChannelRawFrameEventArgs(channelIndex, streamType, frame));
     }
     
     protected void RaiseSoundFrame(int channelIndex, RawFrame frame)
     {
-        this._yVnoSiZMRYW2fo6BVyC3KlOMKjP(new ChannelRawFrameEventArgs(channelIndex, this._YiOhDPvkAdfMGos0SeGj92UWGWL(), frame));
+        this.RaiseNewRawFrameEvent(new ChannelRawFrameEventArgs(channelIndex, this.GetFrameEventCorrespondingToStreamType(), frame));
     }
 
     protected void RaiseSoundFrame(int channelIndex, ChannelStreamTypes streamType, RawFrame frame)
     {
-        this._yVnoSiZMRYW2fo6BVyC3KlOMKjP(new ChannelRawFrameEventArgs(channelIndex, streamType, frame));
+        this.RaiseNewRawFrameEvent(new ChannelRawFrameEventArgs(channelIndex, streamType, frame));
     }
 
     protected void RaiseMotionDetected(int channelIndex, Rect[] regions)
@@ -64,14 +64,14 @@ public abstract class FrameSourceDevice : CameraStreamBase
         // raised.
         this.streamFlags[ChannelStreamTypes.Event] = true;
 
-        this._j9a3mYYzTdmhukjT6iX2xEclvrh(new ChannelEventArgs(channelIndex, new MotionDetectedDeviceEvent(regions)));
+        this.RaiseEvents(new ChannelEventArgs(channelIndex, new MotionDetectedDeviceEvent(regions)));
     }
 
     protected void RaiseNoMotionDetected(int channelIndex)
     {
         this.streamFlags[ChannelStreamTypes.Event] = true;
 
-        this._j9a3mYYzTdmhukjT6iX2xEclvrh(new ChannelEventArgs(channelIndex, new NoMotionDetectedDeviceEvent()));
+        this.RaiseEvents(new ChannelEventArgs(channelIndex, new NoMotionDetectedDeviceEvent()));
     }
 
     protected VideoStreamDecoder GetVideoSource(int channelIndex)

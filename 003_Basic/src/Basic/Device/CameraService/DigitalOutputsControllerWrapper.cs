@@ -6,7 +6,7 @@ namespace Basic.Device.CameraService
     /// Digital-output controller that follows the main stream through reconnects; every call goes
     /// to the most recently created inner controller.
     /// </summary>
-    internal class DigitalOutputsControllerWrapper : ControllerWrapperBase<DigitalOutputsControllerFactory>, IDigitalOutputsController
+    internal class DigitalOutputsControllerWrapper : ControllerWrapperBase<IDigitalOutputsControllerFactory>, IDigitalOutputsController
     {
         private IDigitalOutputsController _controller;
 
@@ -15,7 +15,7 @@ namespace Basic.Device.CameraService
         {
         }
 
-        protected override void CreateController(DigitalOutputsControllerFactory controllerFactory)
+        protected override void CreateController(IDigitalOutputsControllerFactory controllerFactory)
         {
             // Replaced on each reconnect; calls made before the first creation find the field
             // still null.

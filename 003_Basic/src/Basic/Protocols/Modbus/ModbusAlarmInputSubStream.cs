@@ -12,7 +12,7 @@ namespace Basic.Protocols.Modbus
     /// Alarm stream that polls a Modbus TCP unit's discrete inputs. It also sends a placeholder
     /// MJPEG frame about once a second so the stream still carries video.
     /// </summary>
-    public abstract class ModbusAlarmInputSubStream : AlarmSubStreamBase<List<DigitalPort>, IAlarmArea>, DigitalOutputsControllerFactory
+    public abstract class ModbusAlarmInputSubStream : AlarmSubStreamBase<List<DigitalPort>, IAlarmArea>, IDigitalOutputsControllerFactory
     {
         private const int MockMjpegFrameSendTimeoutMs = 1000;
 
