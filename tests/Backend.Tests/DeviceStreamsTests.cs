@@ -16,7 +16,8 @@ namespace Backend.Tests
     [Collection("LogFacade.LogManager")] // the streams log through the host's camera log manager
     public class DeviceStreamsTests
     {
-        // A camera's CGI page on loopback: every request is answered with the given body and counted.
+        // A camera's CGI page on loopback: every request with Digest credentials is answered with the given body and
+        // counted.
         private static TcpListener CgiCamera(string body, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -32,9 +33,19 @@ namespace Backend.Tests
                         {
                             var buffer = new byte[4096];
                             int read = stream.Read(buffer, 0, buffer.Length);
-                            lock (requests)
-                                requests.Add(Encoding.ASCII.GetString(buffer, 0, read).Split('\r')[0]);
-                            var answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
+                            var request = Encoding.ASCII.GetString(buffer, 0, read);
+                            // The camera asks for Digest authentication and answers only requests that carry it.
+                            byte[] answer;
+                            if (request.Contains("Authorization: Digest username=\"admin\""))
+                            {
+                                lock (requests)
+                                    requests.Add(request.Split('\r')[0]);
+                                answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
+                            }
+                            else
+                            {
+                                answer = Encoding.ASCII.GetBytes("HTTP/1.0 401 Unauthorized\r\nWWW-Authenticate: Digest realm=\"cam\", nonce=\"4d2a\", qop=\"auth\"\r\nContent-Length: 0\r\n\r\n");
+                            }
                             stream.Write(answer, 0, answer.Length);
                         }
                     }
@@ -64,7 +75,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void InputStatusStreamPollsTheCameraAndReportsTheClosedInputOnce()
+        public void InputStatusStreamPollsTheCameraWithDigestCredentialsAndReportsTheClosedInputOnce()
         {
             var requests = new List<string>();
             var listener = CgiCamera("Input.I0.Active=closed\r\nOutput.O0.Active=open\r\n", requests);
