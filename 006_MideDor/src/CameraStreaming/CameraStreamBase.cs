@@ -101,13 +101,13 @@ namespace CameraStreaming
                 var param = System.Text.Encoding.ASCII.GetString(rtspClient.GetAudioCodecData().Data, 4 + sizeLength, rtspClient.GetAudioCodecData().Data.Length - 4 - sizeLength);
                 // "config" is parsed as hexadecimal; the size and index lengths are decimal. A
                 // missing or malformed field throws here.
-                var config = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(param, "config", new[] { '=' }, new[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
-                var sizeLen = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(param, "SizeLength", new[] { '=' }, new[] { ';' }));
-                var indexLen = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(param, "IndexLength", new[] { '=' }, new[] { ';' }));
-                var indexDeltaLen = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(param, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
+                var config = int.Parse(TextParser.ExtractBetweenChars(param, "config", new[] { '=' }, new[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
+                var sizeLen = int.Parse(TextParser.ExtractBetweenChars(param, "SizeLength", new[] { '=' }, new[] { ';' }));
+                var indexLen = int.Parse(TextParser.ExtractBetweenChars(param, "IndexLength", new[] { '=' }, new[] { ';' }));
+                var indexDeltaLen = int.Parse(TextParser.ExtractBetweenChars(param, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
                 var bitrate = 0;
                 // Bitrate is optional: a missing or bad value leaves it 0.
-                int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(param, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
+                int.TryParse(TextParser.ExtractBetweenChars(param, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
                 frame = new RawRTPAACFrame(ReferenceDataBuilder.CloneWithTime(data), config, indexDeltaLen, indexLen, sizeLen, bitrate);
             }
             else if (string.Compare(encodeAudioType, EncodingFormats.AUD_G711U.ToString(), true) == 0)

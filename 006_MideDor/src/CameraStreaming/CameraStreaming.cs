@@ -342,7 +342,7 @@ namespace CameraStreaming
                 // Quotes around value= are stripped.
                 if (array[i].Contains("name=\"video_port\""))
                 {
-                    return StreamHelpers.SdpParser.SplitHeaderValue(array[i + 1], "value=", new char[]
+                    return TextParser.ExtractBetweenChars(array[i + 1], "value=", new char[]
                     {
                         '\'',
                         '"'

@@ -51,7 +51,7 @@ namespace CameraStreaming
         {
           if (answerLines[lineIndex].Contains("rtspport="))
           {
-            portText = StreamHelpers.SdpParser.SplitHeaderValue(answerLines[lineIndex], "rtspport", new[] { '=' }, new[] { '<' });
+            portText = TextParser.ExtractBetweenChars(answerLines[lineIndex], "rtspport", new[] { '=' }, new[] { '<' });
             break;
           }
         }

@@ -148,7 +148,7 @@ namespace CameraStreaming
             sdpText = sdpText.Replace("\n", "%");
             string videoPortStr, audioPortStr, metadataPortStr;
 
-            string contentBase = StreamHelpers.SdpParser.SplitHeaderValue(sdpText, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
+            string contentBase = TextParser.ExtractBetweenChars(sdpText, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
             if (!string.IsNullOrEmpty(contentBase))
             {
                 OptionRequestURL = contentBase;
@@ -156,9 +156,9 @@ namespace CameraStreaming
 
             Regex videoMediaRegex = new Regex("m\\s?=\\s?video");
             Match mediaLine = videoMediaRegex.Match(sdpText);
-            sdpText = StreamHelpers.SdpParser.SplitHeaderValue(sdpText, mediaLine.Value, new char[] { ' ' }, new char[0]);
-            videoMediaDescription = StreamHelpers.SdpParser.SplitHeaderValue(sdpText, "0", new char[] { ' ' }, new char[] { ' ' });
-            videoPortStr = StreamHelpers.SdpParser.SplitHeaderValue(sdpText, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            sdpText = TextParser.ExtractBetweenChars(sdpText, mediaLine.Value, new char[] { ' ' }, new char[0]);
+            videoMediaDescription = TextParser.ExtractBetweenChars(sdpText, "0", new char[] { ' ' }, new char[] { ' ' });
+            videoPortStr = TextParser.ExtractBetweenChars(sdpText, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
             if (string.IsNullOrEmpty(videoPortStr))
             {
                 return false;
@@ -167,9 +167,9 @@ namespace CameraStreaming
 
             if (useTrackNames)
             {
-                videoTrack = "track" + StreamHelpers.SdpParser.SplitHeaderValue(sdpText, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                videoTrack = "track" + TextParser.ExtractBetweenChars(sdpText, "trac", new char[] { 'k' }, new char[] { '%', '?' });
             }
-            videoControlUrl = StreamHelpers.SdpParser.SplitHeaderValue(sdpText, "control", new char[] { ':' }, new char[] { '%' });
+            videoControlUrl = TextParser.ExtractBetweenChars(sdpText, "control", new char[] { ':' }, new char[] { '%' });
             if (!videoControlUrl.Contains("rtsp"))
             {
                 videoControlUrl = "";
@@ -182,23 +182,23 @@ namespace CameraStreaming
             {
                 Regex audioMediaRegex = new Regex("m\\s?=\\s?audio");
                 mediaLine = audioMediaRegex.Match(sdpText);
-                sdpText = StreamHelpers.SdpParser.SplitHeaderValue(sdpText, mediaLine.Value, new char[] { ' ' }, new char[0]);
-                audioPortStr = StreamHelpers.SdpParser.SplitHeaderValue(sdpText, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+                sdpText = TextParser.ExtractBetweenChars(sdpText, mediaLine.Value, new char[] { ' ' }, new char[0]);
+                audioPortStr = TextParser.ExtractBetweenChars(sdpText, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
                 if (!string.IsNullOrEmpty(audioPortStr))
                 {
                     audioStreamPort = Int32.Parse(audioPortStr);
                     if (useTrackNames)
                     {
-                        audioTrack = "track" + StreamHelpers.SdpParser.SplitHeaderValue(sdpText, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                        audioTrack = "track" + TextParser.ExtractBetweenChars(sdpText, "trac", new char[] { 'k' }, new char[] { '%', '?' });
                     }
-                    audioControlUrl = StreamHelpers.SdpParser.SplitHeaderValue(sdpText, "control", new char[] { ':' }, new char[] { '%' });
+                    audioControlUrl = TextParser.ExtractBetweenChars(sdpText, "control", new char[] { ':' }, new char[] { '%' });
                     if (!audioControlUrl.Contains("rtsp"))
                     {
                         audioControlUrl = "";
                     }
 
                     string lowerSdpText = sdpText.ToLower();
-                    string rtpMap = StreamHelpers.SdpParser.SplitHeaderValue(lowerSdpText, "rtpmap", new char[] { ' ' }, new char[] { '/' });
+                    string rtpMap = TextParser.ExtractBetweenChars(lowerSdpText, "rtpmap", new char[] { ' ' }, new char[] { '/' });
                     using (MemoryStream formatStream = new MemoryStream())
                     using (BinaryWriter formatWriter = new BinaryWriter(formatStream))
                     {
@@ -206,7 +206,7 @@ namespace CameraStreaming
                         if (rtpMap.Contains("mpeg"))
                         {
                             formatName = EncodingFormats.AAC.ToString();
-                            string mode = StreamHelpers.SdpParser.SplitHeaderValue(lowerSdpText, "mode", new char[] { ';' }, new char[] { '%' });
+                            string mode = TextParser.ExtractBetweenChars(lowerSdpText, "mode", new char[] { ';' }, new char[] { '%' });
                             formatWriter.Write(formatName.Length);
                             formatWriter.Write(Encoding.UTF8.GetBytes(formatName));
                             formatWriter.Write(Encoding.UTF8.GetBytes(mode));
@@ -214,7 +214,7 @@ namespace CameraStreaming
                         else if (rtpMap.Contains("726"))
                         {
                             formatName = EncodingFormats.G726.ToString();
-                            string bitrate = StreamHelpers.SdpParser.SplitHeaderValue(lowerSdpText, "726", new char[] { '-' }, new char[] { '/' });
+                            string bitrate = TextParser.ExtractBetweenChars(lowerSdpText, "726", new char[] { '-' }, new char[] { '/' });
                             formatWriter.Write(formatName.Length);
                             formatWriter.Write(Encoding.UTF8.GetBytes(formatName));
                             formatWriter.Write(Encoding.UTF8.GetBytes(bitrate));
@@ -248,17 +248,17 @@ namespace CameraStreaming
             {
                 Regex metadataMediaRegex = new Regex("m\\s?=\\s?audio");
                 mediaLine = metadataMediaRegex.Match(sdpText);
-                sdpText = StreamHelpers.SdpParser.SplitHeaderValue(sdpText, mediaLine.Value, new char[] { ' ' }, new char[0]);
-                sdpText = StreamHelpers.SdpParser.SplitHeaderValue(sdpText, "m=", new char[] { ' ' }, new char[0]);
-                metadataPortStr = StreamHelpers.SdpParser.SplitHeaderValue(sdpText, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+                sdpText = TextParser.ExtractBetweenChars(sdpText, mediaLine.Value, new char[] { ' ' }, new char[0]);
+                sdpText = TextParser.ExtractBetweenChars(sdpText, "m=", new char[] { ' ' }, new char[0]);
+                metadataPortStr = TextParser.ExtractBetweenChars(sdpText, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
                 if (!string.IsNullOrEmpty(metadataPortStr))
                 {
                     metadataStreamPort = Int32.Parse(metadataPortStr);
                     if (useTrackNames)
                     {
-                        metadataTrack = "track" + StreamHelpers.SdpParser.SplitHeaderValue(sdpText, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                        metadataTrack = "track" + TextParser.ExtractBetweenChars(sdpText, "trac", new char[] { 'k' }, new char[] { '%', '?' });
                     }
-                    metadataControlUrl = StreamHelpers.SdpParser.SplitHeaderValue(sdpText, "control", new char[] { ':' }, new char[] { '%' });
+                    metadataControlUrl = TextParser.ExtractBetweenChars(sdpText, "control", new char[] { ':' }, new char[] { '%' });
                     if (!metadataControlUrl.Contains("rtsp"))
                     {
                         metadataControlUrl = "";
@@ -299,7 +299,7 @@ namespace CameraStreaming
 
         public override bool ParseSessionHeaders(string responceStr, bool multiCastEnable)
         {
-            string tmpString = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "timeout", new char[] { '=' }, new char[0]);
+            string tmpString = TextParser.ExtractBetweenChars(responceStr, "timeout", new char[] { '=' }, new char[0]);
             if (string.IsNullOrEmpty(tmpString))
             {
                 timeout_ = 15;
@@ -308,47 +308,47 @@ namespace CameraStreaming
             {
                 timeout_ = Int32.Parse(tmpString);
             }
-            serviceIdV_ = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
+            serviceIdV_ = TextParser.ExtractBetweenChars(responceStr, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(serviceIdV_))
             {
                 return false;
             }
 
-            interleaved = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "interleaved", new char[] { '=' }, new char[] { '-' });
+            interleaved = TextParser.ExtractBetweenChars(responceStr, "interleaved", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(interleaved))
             {
-                interleaved = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "client_port", new char[] { '=' }, new char[] { '-' });
+                interleaved = TextParser.ExtractBetweenChars(responceStr, "client_port", new char[] { '=' }, new char[] { '-' });
                 if (string.IsNullOrEmpty(interleaved))
                 {
                     return false;
                 }
             }
-            interleavedEnd = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            interleavedEnd = TextParser.ExtractBetweenChars(responceStr, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(interleavedEnd))
             {
-                interleavedEnd = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+                interleavedEnd = TextParser.ExtractBetweenChars(responceStr, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
                 if (string.IsNullOrEmpty(interleavedEnd))
                 {
                     return false;
                 }
             }
 
-            tmpString = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "client_port", new char[] { '=' }, new char[] { '-' });
+            tmpString = TextParser.ExtractBetweenChars(responceStr, "client_port", new char[] { '=' }, new char[] { '-' });
             if (!string.IsNullOrEmpty(tmpString))
             {
                 clientVideoPortBegin = Int32.Parse(tmpString);
             }
-            tmpString = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            tmpString = TextParser.ExtractBetweenChars(responceStr, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(tmpString))
             {
                 clientVideoPortEnd = Int32.Parse(tmpString);
             }
-            tmpString = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "server_port", new char[] { '=' }, new char[] { '-' });
+            tmpString = TextParser.ExtractBetweenChars(responceStr, "server_port", new char[] { '=' }, new char[] { '-' });
             if (!string.IsNullOrEmpty(tmpString))
             {
                 serverVideoPortBegin = Int32.Parse(tmpString);
             }
-            tmpString = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            tmpString = TextParser.ExtractBetweenChars(responceStr, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(tmpString))
             {
                 serverVideoPortEnd = Int32.Parse(tmpString);
@@ -359,40 +359,40 @@ namespace CameraStreaming
 
         public override bool ParseAudioTransport(string responceStr, bool multiCastEnable)
         {
-            audioInterleaved = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "interleaved", new char[] { '=' }, new char[] { '-' });
+            audioInterleaved = TextParser.ExtractBetweenChars(responceStr, "interleaved", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(audioInterleaved))
             {
-                audioInterleaved = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "client_port", new char[] { '=' }, new char[] { '-' });
+                audioInterleaved = TextParser.ExtractBetweenChars(responceStr, "client_port", new char[] { '=' }, new char[] { '-' });
                 if (string.IsNullOrEmpty(audioInterleaved))
                 {
                     return false;
                 }
             }
-            audioInterleavedEnd = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            audioInterleavedEnd = TextParser.ExtractBetweenChars(responceStr, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(audioInterleavedEnd))
             {
-                audioInterleavedEnd = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+                audioInterleavedEnd = TextParser.ExtractBetweenChars(responceStr, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
                 if (string.IsNullOrEmpty(audioInterleavedEnd))
                 {
                     return false;
                 }
             }
-            string tmpString = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "client_port", new char[] { '=' }, new char[] { '-' });
+            string tmpString = TextParser.ExtractBetweenChars(responceStr, "client_port", new char[] { '=' }, new char[] { '-' });
             if (!string.IsNullOrEmpty(tmpString))
             {
                 clientAudioPortBegin = Int32.Parse(tmpString);
             }
-            tmpString = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            tmpString = TextParser.ExtractBetweenChars(responceStr, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(tmpString))
             {
                 clientAudioPortEnd = Int32.Parse(tmpString);
             }
-            tmpString = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "server_port", new char[] { '=' }, new char[] { '-' });
+            tmpString = TextParser.ExtractBetweenChars(responceStr, "server_port", new char[] { '=' }, new char[] { '-' });
             if (!string.IsNullOrEmpty(tmpString))
             {
                 serverAudioPortBegin = Int32.Parse(tmpString);
             }
-            tmpString = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            tmpString = TextParser.ExtractBetweenChars(responceStr, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(tmpString))
             {
                 serverAudioPortEnd = Int32.Parse(tmpString);
@@ -402,19 +402,19 @@ namespace CameraStreaming
 
         public override bool ParseMetadataPorts(string responceStr, bool multiCastEnable)
         {
-            metadataInterleaved = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "interleaved", new char[] { '=' }, new char[] { '-' });
+            metadataInterleaved = TextParser.ExtractBetweenChars(responceStr, "interleaved", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(metadataInterleaved))
             {
-                metadataInterleaved = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "client_port", new char[] { '=' }, new char[] { '-' });
+                metadataInterleaved = TextParser.ExtractBetweenChars(responceStr, "client_port", new char[] { '=' }, new char[] { '-' });
                 if (string.IsNullOrEmpty(metadataInterleaved))
                 {
                     return false;
                 }
             }
-            metadataInterleavedEnd = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            metadataInterleavedEnd = TextParser.ExtractBetweenChars(responceStr, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(metadataInterleavedEnd))
             {
-                metadataInterleavedEnd = StreamHelpers.SdpParser.SplitHeaderValue(responceStr, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+                metadataInterleavedEnd = TextParser.ExtractBetweenChars(responceStr, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
                 if (string.IsNullOrEmpty(metadataInterleavedEnd))
                 {
                     return false;

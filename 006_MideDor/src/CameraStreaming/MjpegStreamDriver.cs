@@ -90,7 +90,7 @@ namespace CameraStreaming
                         "Answer: " + buffer);
             // The answer is expected as a key=value line, and only the value after '=' for the
             // MjpegPort key is returned.
-            return StreamHelpers.SdpParser.SplitHeaderValue(buffer, "MjpegPort", new[] { '=' }, new char[0]);
+            return TextParser.ExtractBetweenChars(buffer, "MjpegPort", new[] { '=' }, new char[0]);
         }
 
         protected override void PlaybackLoop(CancellationToken cancel)

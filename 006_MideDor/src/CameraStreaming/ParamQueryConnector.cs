@@ -45,7 +45,7 @@ namespace CameraStreaming
                 return false;
             }
 
-            oNMlSrSnejO = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(text, "rtspport", new char[] { '=' }, new char[0]));
+            oNMlSrSnejO = int.Parse(TextParser.ExtractBetweenChars(text, "rtspport", new char[] { '=' }, new char[0]));
             var textByUrl = StreamHelpers.HttpHelper2.mEUlyorJigT(V5glS1bbuGO, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", DeviceSettings.Address));
             var textByUrl2 = StreamHelpers.HttpHelper2.mEUlyorJigT(V5glS1bbuGO, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", DeviceSettings.Address));
             StreamHelpers.Logger.dAelgGgQurS("Definition Codec type." + Environment.NewLine + "Request: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", DeviceSettings.Address) + Environment.NewLine + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", DeviceSettings.Address) + Environment.NewLine + "Answer: " + textByUrl + Environment.NewLine + textByUrl2);
@@ -72,7 +72,7 @@ namespace CameraStreaming
 
             // The URL is split on the RTSP port, and the part after it becomes the path, e.g. a
             // URL with ":554/x" leads to "/x".
-            aLTlSb6VVgv = "/" + StreamHelpers.SdpParser.SplitHeaderValue(textByUrl3, oNMlSrSnejO.ToString(), new char[] { '/' }, new char[0]);
+            aLTlSb6VVgv = "/" + TextParser.ExtractBetweenChars(textByUrl3, oNMlSrSnejO.ToString(), new char[] { '/' }, new char[0]);
             return base.OpenStream(cancellationToken);
         }
 

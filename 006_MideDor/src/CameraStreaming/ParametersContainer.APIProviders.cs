@@ -189,7 +189,7 @@ public class CameraStreamConnection : StreamHelpers.FrameDispatcher
             {
                 // This returns the text between the first pair of single quotes after the option
                 // reference.
-                return StreamHelpers.SdpParser.SplitHeaderValue(line, @"document.fmlogin.port.options[0]", new[] {'\''}, new[] {'\''});
+                return TextParser.ExtractBetweenChars(line, @"document.fmlogin.port.options[0]", new[] {'\''}, new[] {'\''});
             }
         }
 
@@ -197,7 +197,7 @@ public class CameraStreamConnection : StreamHelpers.FrameDispatcher
         {
             if (line.Contains(@"document.outcfg_frm.port.options[0]"))
             {
-                return StreamHelpers.SdpParser.SplitHeaderValue(line, @"document.outcfg_frm.port.options[0]", new[] {'\''}, new[] {'\''});
+                return TextParser.ExtractBetweenChars(line, @"document.outcfg_frm.port.options[0]", new[] {'\''}, new[] {'\''});
             }
         }
 

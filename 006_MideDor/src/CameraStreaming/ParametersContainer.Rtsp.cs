@@ -32,8 +32,8 @@ public class RtspResponseParser3 : RtspParserBase3
 
         // From here on the text is cut at the "video" media line, so the payload type and track
         // name are read from the video section and not from an earlier one.
-        messageSdp = StreamHelpers.SdpParser.SplitHeaderValue(messageSdp, "video", new[] {' '}, new char[] { });
-        videoStreamId = StreamHelpers.SdpParser.SplitHeaderValue(messageSdp, "0", new[] {' '}, new char[] {' '});
+        messageSdp = TextParser.ExtractBetweenChars(messageSdp, "video", new[] {' '}, new char[] { });
+        videoStreamId = TextParser.ExtractBetweenChars(messageSdp, "0", new[] {' '}, new char[] {' '});
         parseString = StreamHelpers.SdpParser
                                    .SplitHeaderValue(messageSdp, "RTP/AVP", new[] {' '}, new[] {'%', '?', ' '});
         if (!string.IsNullOrEmpty(parseString))
@@ -51,7 +51,7 @@ public class RtspResponseParser3 : RtspParserBase3
         // The delimiter 'k' is dropped, so the number after "trac" gets "track" put back in front
         // of it; for "trackID=1" this gives "trackID=1".
         videoTrackName = "track" +
-                         StreamHelpers.SdpParser.SplitHeaderValue(messageSdp, "trac", new[] {'k'},
+                         TextParser.ExtractBetweenChars(messageSdp, "trac", new[] {'k'},
                                                                   new[] {'%', '?'});
 
         if (requestedStreamType == RtspStreamType.AudioOnly || requestedStreamType == RtspStreamType.VideoAndAudio)
@@ -68,7 +68,7 @@ public class RtspResponseParser3 : RtspParserBase3
                 audioPayloadType = int.Parse(parseString);
 
                 audioTrackName = "track" +
-                                 StreamHelpers.SdpParser.SplitHeaderValue(messageSdp, "trac",
+                                 TextParser.ExtractBetweenChars(messageSdp, "trac",
                                                                           new[] {'k'}, new[] {'%', '?'});
 
                 // Lower-casing comes after the track name is read, so the name keeps its case
@@ -90,7 +90,7 @@ public class RtspResponseParser3 : RtspParserBase3
                 {
                     soundFormat = Basic.Deprecated.EncodingFormats.AACLPLATM.ToString();
 
-                    var mode = StreamHelpers.SdpParser.SplitHeaderValue(messageSdp, "mode", new[] {';'},
+                    var mode = TextParser.ExtractBetweenChars(messageSdp, "mode", new[] {';'},
                                                                         new[] {'%'});
 
                     // BinaryWriter writes this as a 4-byte little-endian int. It counts
@@ -103,7 +103,7 @@ public class RtspResponseParser3 : RtspParserBase3
                 {
                     soundFormat = Basic.Deprecated.EncodingFormats.G726_ADPCM.ToString();
 
-                    var bits = StreamHelpers.SdpParser.SplitHeaderValue(messageSdp, "726", new[] {'-'},
+                    var bits = TextParser.ExtractBetweenChars(messageSdp, "726", new[] {'-'},
                                                                         new[] {'/'});
 
                     bw.Write(soundFormat.Length);
@@ -158,7 +158,7 @@ public class RtspResponseParser3 : RtspParserBase3
 
     public override bool ParseTransport(string response, bool flag)
     {
-        var timeoutString = StreamHelpers.SdpParser.SplitHeaderValue(response, "timeout", new[] {'='}, new char[] { });
+        var timeoutString = TextParser.ExtractBetweenChars(response, "timeout", new[] {'='}, new char[] { });
         if (string.IsNullOrEmpty(timeoutString))
         {
             // A Transport reply without a timeout gets a session timeout of 15 seconds.
@@ -170,7 +170,7 @@ public class RtspResponseParser3 : RtspParserBase3
         }
 
         // The session id ends at ';' so a trailing ";timeout=" part is not kept in it.
-        sessionId = StreamHelpers.SdpParser.SplitHeaderValue(response, "Session", new[] {':'}, new[] {';', '\n', '\r'});
+        sessionId = TextParser.ExtractBetweenChars(response, "Session", new[] {':'}, new[] {';', '\n', '\r'});
         if (string.IsNullOrEmpty(sessionId))
         {
             return false;
@@ -179,11 +179,11 @@ public class RtspResponseParser3 : RtspParserBase3
         // The interleaved channel (TCP) is tried first and the client port (UDP) second. In both
         // cases the first number of the "a-b" pair is the RTP channel and the second is the RTCP
         // channel.
-        rtpChannel = StreamHelpers.SdpParser.SplitHeaderValue(response, "interleaved", new[] {'='}, new[] {'-'});
+        rtpChannel = TextParser.ExtractBetweenChars(response, "interleaved", new[] {'='}, new[] {'-'});
         if (string.IsNullOrEmpty(rtpChannel))
         {
             rtpChannel =
-                StreamHelpers.SdpParser.SplitHeaderValue(response, "client_port", new[] {'='}, new[] {'-'});
+                TextParser.ExtractBetweenChars(response, "client_port", new[] {'='}, new[] {'-'});
 
             if (string.IsNullOrEmpty(rtpChannel))
             {
@@ -245,11 +245,11 @@ public class RtspResponseParser3 : RtspParserBase3
     /// </summary>
     public override bool ParseInterleavedTransport(string response, bool flag)
     {
-        transportRtpChannel = StreamHelpers.SdpParser.SplitHeaderValue(response, "interleaved", new[] {'='}, new[] {'-'});
+        transportRtpChannel = TextParser.ExtractBetweenChars(response, "interleaved", new[] {'='}, new[] {'-'});
         if (string.IsNullOrEmpty(transportRtpChannel))
         {
             transportRtpChannel =
-                StreamHelpers.SdpParser.SplitHeaderValue(response, "client_port", new[] {'='}, new[] {'-'});
+                TextParser.ExtractBetweenChars(response, "client_port", new[] {'='}, new[] {'-'});
 
             if (string.IsNullOrEmpty(transportRtpChannel))
             {

@@ -148,15 +148,15 @@ namespace CameraStreaming
                 // The AAC config is hex; SizeLength, IndexLength and IndexDeltaLength are required
                 // and throw when absent, bitrate defaults to 0.
                 int config
-                    = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(fmtp, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
+                    = int.Parse(TextParser.ExtractBetweenChars(fmtp, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
                 int sizeLength
-                    = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(fmtp, "SizeLength", new char[] { '=' }, new char[] { ';' }));
+                    = int.Parse(TextParser.ExtractBetweenChars(fmtp, "SizeLength", new char[] { '=' }, new char[] { ';' }));
                 int indexLength
-                    = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(fmtp, "IndexLength", new char[] { '=' }, new char[] { ';' }));
+                    = int.Parse(TextParser.ExtractBetweenChars(fmtp, "IndexLength", new char[] { '=' }, new char[] { ';' }));
                 int indexDeltaLength
-                    = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(fmtp, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }));
+                    = int.Parse(TextParser.ExtractBetweenChars(fmtp, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }));
                 int bitrate = 0;
-                int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(fmtp, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
+                int.TryParse(TextParser.ExtractBetweenChars(fmtp, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
 
                 frame = new RawRTPAACFrame(BufferConverter.Wrap(data), config, indexDeltaLength, indexLength, sizeLength, bitrate);
             }

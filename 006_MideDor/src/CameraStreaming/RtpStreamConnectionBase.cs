@@ -142,13 +142,13 @@ namespace CameraStreaming
                     (4 + deserializeType),
                     CameraSession.GetSessionState().AudioFormatInfo.Length -
                     (4 + deserializeType));
-                int config = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(configInformationForAAC, "config", new[] { '=' }, new[] { ';' }),
+                int config = int.Parse(TextParser.ExtractBetweenChars(configInformationForAAC, "config", new[] { '=' }, new[] { ';' }),
                     NumberStyles.AllowHexSpecifier);
-                int sizeLength = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(configInformationForAAC, "SizeLength", new[] { '=' }, new[] { ';' }));
-                int indexLength = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(configInformationForAAC, "IndexLength", new[] { '=' }, new[] { ';' }));
-                int indexDeltaLength = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(configInformationForAAC, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
+                int sizeLength = int.Parse(TextParser.ExtractBetweenChars(configInformationForAAC, "SizeLength", new[] { '=' }, new[] { ';' }));
+                int indexLength = int.Parse(TextParser.ExtractBetweenChars(configInformationForAAC, "IndexLength", new[] { '=' }, new[] { ';' }));
+                int indexDeltaLength = int.Parse(TextParser.ExtractBetweenChars(configInformationForAAC, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
                 int bitrate = 0;
-                int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(configInformationForAAC, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
+                int.TryParse(TextParser.ExtractBetweenChars(configInformationForAAC, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
                 rawSoundFrame = new RawRTPAACFrame(
                 BufferConverter.ToFrameData(payloadForChannelOne),
                 config, indexDeltaLength, indexLength, sizeLength, bitrate);

@@ -114,7 +114,7 @@ namespace CameraStreaming
                         // Spaces are removed so that "rtspport = 8554;" is parsed the same as
                         // "rtspport=8554;".
                         lines[index] = lines[index].Replace(" ", string.Empty);
-                        portText = StreamHelpers.SdpParser.SplitHeaderValue(lines[index], "rtspport", new char[] { '=' }, new char[] { ';' });
+                        portText = TextParser.ExtractBetweenChars(lines[index], "rtspport", new char[] { '=' }, new char[] { ';' });
                         break;
                     }
                 }

@@ -166,15 +166,15 @@ namespace CameraStreaming
                 string text = Encoding.ASCII.GetString(formatData, 4 + nameLength, formatData.Length - 4 - nameLength);
                 // config is parsed as hex, while the other AAC fields are decimal. All four are
                 // required.
-                if (!int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(text, "config", new char[] { '=' }, new char[] { ';' }), NumberStyles.AllowHexSpecifier, NumberFormatInfo.CurrentInfo, out int config)
-                    || !int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(text, "SizeLength", new char[] { '=' }, new char[] { ';' }), out int sizeLength)
-                    || !int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(text, "IndexLength", new char[] { '=' }, new char[] { ';' }), out int indexLength)
-                    || !int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(text, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }), out int indexDeltaLength))
+                if (!int.TryParse(TextParser.ExtractBetweenChars(text, "config", new char[] { '=' }, new char[] { ';' }), NumberStyles.AllowHexSpecifier, NumberFormatInfo.CurrentInfo, out int config)
+                    || !int.TryParse(TextParser.ExtractBetweenChars(text, "SizeLength", new char[] { '=' }, new char[] { ';' }), out int sizeLength)
+                    || !int.TryParse(TextParser.ExtractBetweenChars(text, "IndexLength", new char[] { '=' }, new char[] { ';' }), out int indexLength)
+                    || !int.TryParse(TextParser.ExtractBetweenChars(text, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }), out int indexDeltaLength))
                 {
                     return;
                 }
                 int bitrate = 0;
-                int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(text, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
+                int.TryParse(TextParser.ExtractBetweenChars(text, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
                 rawSoundFrame = new RawRTPAACFrame(BufferConverter.ToFrameBuffer(data), config, indexDeltaLength, indexLength, sizeLength, bitrate);
             }
             else if (string.Compare(encodingName, EncodingFormats.PCM_u_.ToString(), ignoreCase: true) == 0)

@@ -33,7 +33,7 @@ namespace CameraStreaming
 
             // Content-Base is kept only when present, so an earlier value survives a reply that
             // lacks the header.
-            string path = StreamHelpers.SdpParser.SplitHeaderValue(text, "Content-Base", new char[]
+            string path = TextParser.ExtractBetweenChars(text, "Content-Base", new char[]
             {
                 ':',
                 ' '
@@ -50,12 +50,12 @@ namespace CameraStreaming
             // From here on the text is narrowed to what follows the first "video" token, so later
             // lookups for "RTP/AVP" and "trac" find the video section's values before any audio
             // ones.
-            text = StreamHelpers.SdpParser.SplitHeaderValue(text, "video", new char[]
+            text = TextParser.ExtractBetweenChars(text, "video", new char[]
             {
                 ' '
             }, new char[0]);
             
-            VideoProtocol = StreamHelpers.SdpParser.SplitHeaderValue(text, "0", new char[]
+            VideoProtocol = TextParser.ExtractBetweenChars(text, "0", new char[]
             {
                 ' '
             }, new char[]
@@ -65,7 +65,7 @@ namespace CameraStreaming
 
             // The payload type is read up to '%', '?' or a space, so "RTP/AVP 96%" gives "96"; a
             // non-numeric value makes int.Parse throw rather than return false.
-            empty = StreamHelpers.SdpParser.SplitHeaderValue(text, "RTP/AVP", new char[]
+            empty = TextParser.ExtractBetweenChars(text, "RTP/AVP", new char[]
             {
                 ' '
             }, new char[]
@@ -85,7 +85,7 @@ namespace CameraStreaming
             }
             // The name is rebuilt as "track" plus whatever follows "trac" and "k", so "trackID=1%"
             // becomes "trackID=1".
-            this.VideoTrack = "track" + StreamHelpers.SdpParser.SplitHeaderValue(text, "trac", new char[]
+            this.VideoTrack = "track" + TextParser.ExtractBetweenChars(text, "trac", new char[]
             {
                 'k'
             }, new char[]
@@ -99,11 +99,11 @@ namespace CameraStreaming
             {
                 // Narrowing again to the text after "audio" makes the following lookups pick the
                 // audio section's payload type and track rather than the video ones.
-                text = StreamHelpers.SdpParser.SplitHeaderValue(text, "audio", new char[]
+                text = TextParser.ExtractBetweenChars(text, "audio", new char[]
                 {
                     ' '
                 }, new char[0]);
-                text2 = StreamHelpers.SdpParser.SplitHeaderValue(text, "RTP/AVP", new char[]
+                text2 = TextParser.ExtractBetweenChars(text, "RTP/AVP", new char[]
                 {
                     ' '
                 }, new char[]
@@ -115,7 +115,7 @@ namespace CameraStreaming
                 if (!string.IsNullOrEmpty(text2))
                 {
                     this.AudioPayloadType = int.Parse(text2);
-                    this.AudioTrack = "track" + StreamHelpers.SdpParser.SplitHeaderValue(text, "trac", new char[]
+                    this.AudioTrack = "track" + TextParser.ExtractBetweenChars(text, "trac", new char[]
                     {
                         'k'
                     }, new char[]
@@ -127,7 +127,7 @@ namespace CameraStreaming
                     // "AMR" in any case; the track name was taken before this, so its case is
                     // kept.
                     text = text.ToLower();
-                    string value = StreamHelpers.SdpParser.SplitHeaderValue(text, "rtpmap", new char[]
+                    string value = TextParser.ExtractBetweenChars(text, "rtpmap", new char[]
                     {
                         ' '
                     }, new char[]
@@ -145,7 +145,7 @@ namespace CameraStreaming
                     if (value.Contains("mpeg"))
                     {
                         value2 = EncodingFormats.AAC.ToString();
-                        string value3 = StreamHelpers.SdpParser.SplitHeaderValue(text, "mode", new char[]
+                        string value3 = TextParser.ExtractBetweenChars(text, "mode", new char[]
                         {
                             ';'
                         }, new char[]
@@ -161,7 +161,7 @@ namespace CameraStreaming
                         value2 = EncodingFormats.G_726.ToString();
                         // For G.726 the text between "726-" and '/' is appended, so "g726-32/8000"
                         // adds "32".
-                        string value3 = StreamHelpers.SdpParser.SplitHeaderValue(text, "726", new char[]
+                        string value3 = TextParser.ExtractBetweenChars(text, "726", new char[]
                         {
                             '-'
                         }, new char[]
@@ -212,7 +212,7 @@ namespace CameraStreaming
         /// </summary>
         public override bool ParseSetupTimeoutAndSession(string msg, bool flag)
         {
-            string text = StreamHelpers.SdpParser.SplitHeaderValue(msg, "timeout", new char[]
+            string text = TextParser.ExtractBetweenChars(msg, "timeout", new char[]
             {
                 '='
             }, new char[0]);
@@ -225,7 +225,7 @@ namespace CameraStreaming
             {
                 this.SessionTimeout = int.Parse(text);
             }
-            this.SessionId = StreamHelpers.SdpParser.SplitHeaderValue(msg, "Session", new char[]
+            this.SessionId = TextParser.ExtractBetweenChars(msg, "Session", new char[]
             {
                 ':'
             }, new char[]
@@ -240,7 +240,7 @@ namespace CameraStreaming
             }
             // Interleaved channels take priority; client_port is used as the channel pair only
             // when the reply has no interleaved attribute, as with UDP transport.
-            this.VideoChannelStart = StreamHelpers.SdpParser.SplitHeaderValue(msg, "interleaved", new char[]
+            this.VideoChannelStart = TextParser.ExtractBetweenChars(msg, "interleaved", new char[]
             {
                 '='
             }, new char[]
@@ -249,7 +249,7 @@ namespace CameraStreaming
             });
             if (string.IsNullOrEmpty(this.VideoChannelStart))
             {
-                this.VideoChannelStart = StreamHelpers.SdpParser.SplitHeaderValue(msg, "client_port", new char[]
+                this.VideoChannelStart = TextParser.ExtractBetweenChars(msg, "client_port", new char[]
                 {
                     '='
                 }, new char[]
@@ -261,7 +261,7 @@ namespace CameraStreaming
                     return false;
                 }
             }
-            this.VideoChannelEnd = StreamHelpers.SdpParser.SplitHeaderValue(msg, "interleaved", new char[]
+            this.VideoChannelEnd = TextParser.ExtractBetweenChars(msg, "interleaved", new char[]
             {
                 '-'
             }, new char[]
@@ -272,7 +272,7 @@ namespace CameraStreaming
             });
             if (string.IsNullOrEmpty(this.VideoChannelEnd))
             {
-                this.VideoChannelEnd = StreamHelpers.SdpParser.SplitHeaderValue(msg, "client_port", new char[]
+                this.VideoChannelEnd = TextParser.ExtractBetweenChars(msg, "client_port", new char[]
                 {
                     '-'
                 }, new char[]
@@ -288,7 +288,7 @@ namespace CameraStreaming
             }
             // The port fields are set only when found, so values from an earlier SETUP remain when
             // the reply omits them.
-            string text2 = StreamHelpers.SdpParser.SplitHeaderValue(msg, "client_port", new char[]
+            string text2 = TextParser.ExtractBetweenChars(msg, "client_port", new char[]
             {
                 '='
             }, new char[]
@@ -299,7 +299,7 @@ namespace CameraStreaming
             {
                 this.VideoClientPortStart = int.Parse(text2);
             }
-            text2 = StreamHelpers.SdpParser.SplitHeaderValue(msg, "client_port", new char[]
+            text2 = TextParser.ExtractBetweenChars(msg, "client_port", new char[]
             {
                 '-'
             }, new char[]
@@ -312,7 +312,7 @@ namespace CameraStreaming
             {
                 this.VideoClientPortEnd = int.Parse(text2);
             }
-            text2 = StreamHelpers.SdpParser.SplitHeaderValue(msg, "server_port", new char[]
+            text2 = TextParser.ExtractBetweenChars(msg, "server_port", new char[]
             {
                 '='
             }, new char[]
@@ -323,7 +323,7 @@ namespace CameraStreaming
             {
                 this.VideoServerPortStart = int.Parse(text2);
             }
-            text2 = StreamHelpers.SdpParser.SplitHeaderValue(msg, "server_port", new char[]
+            text2 = TextParser.ExtractBetweenChars(msg, "server_port", new char[]
             {
                 '-'
             }, new char[]
@@ -344,7 +344,7 @@ namespace CameraStreaming
         /// </summary>
         public override bool ParseTransportPorts(string msg, bool flag)
         {
-            this.AudioChannelStart = StreamHelpers.SdpParser.SplitHeaderValue(msg, "interleaved", new char[]
+            this.AudioChannelStart = TextParser.ExtractBetweenChars(msg, "interleaved", new char[]
             {
                 '='
             }, new char[]
@@ -353,7 +353,7 @@ namespace CameraStreaming
             });
             if (string.IsNullOrEmpty(this.AudioChannelStart))
             {
-                this.AudioChannelStart = StreamHelpers.SdpParser.SplitHeaderValue(msg, "client_port", new char[]
+                this.AudioChannelStart = TextParser.ExtractBetweenChars(msg, "client_port", new char[]
                 {
                     '='
                 }, new char[]
@@ -365,7 +365,7 @@ namespace CameraStreaming
                     return false;
                 }
             }
-            this.AudioChannelEnd = StreamHelpers.SdpParser.SplitHeaderValue(msg, "interleaved", new char[]
+            this.AudioChannelEnd = TextParser.ExtractBetweenChars(msg, "interleaved", new char[]
             {
                 '-'
             }, new char[]
@@ -376,7 +376,7 @@ namespace CameraStreaming
             });
             if (string.IsNullOrEmpty(this.AudioChannelEnd))
             {
-                this.AudioChannelEnd = StreamHelpers.SdpParser.SplitHeaderValue(msg, "client_port", new char[]
+                this.AudioChannelEnd = TextParser.ExtractBetweenChars(msg, "client_port", new char[]
                 {
                     '-'
                 }, new char[]
@@ -390,7 +390,7 @@ namespace CameraStreaming
                     return false;
                 }
             }
-            string text = StreamHelpers.SdpParser.SplitHeaderValue(msg, "client_port", new char[]
+            string text = TextParser.ExtractBetweenChars(msg, "client_port", new char[]
             {
                 '='
             }, new char[]
@@ -401,7 +401,7 @@ namespace CameraStreaming
             {
                 this.AudioClientPortStart = int.Parse(text);
             }
-            text = StreamHelpers.SdpParser.SplitHeaderValue(msg, "client_port", new char[]
+            text = TextParser.ExtractBetweenChars(msg, "client_port", new char[]
             {
                 '-'
             }, new char[]
@@ -414,7 +414,7 @@ namespace CameraStreaming
             {
                 this.AudioClientPortEnd = int.Parse(text);
             }
-            text = StreamHelpers.SdpParser.SplitHeaderValue(msg, "server_port", new char[]
+            text = TextParser.ExtractBetweenChars(msg, "server_port", new char[]
             {
                 '='
             }, new char[]
@@ -425,7 +425,7 @@ namespace CameraStreaming
             {
                 this.AudioServerPortStart = int.Parse(text);
             }
-            text = StreamHelpers.SdpParser.SplitHeaderValue(msg, "server_port", new char[]
+            text = TextParser.ExtractBetweenChars(msg, "server_port", new char[]
             {
                 '-'
             }, new char[]

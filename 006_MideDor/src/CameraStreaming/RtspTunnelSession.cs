@@ -105,7 +105,7 @@ namespace CameraStreaming
                     return false;
                 }
 
-                string statusCode = StreamHelpers.SdpParser.SplitHeaderValue(response, HttpVersion, new char[] { ' ' }, new char[] { ' ' });
+                string statusCode = TextParser.ExtractBetweenChars(response, HttpVersion, new char[] { ' ' }, new char[] { ' ' });
                 if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200) { return false; }
 
                 PostConnection.Connect(Host, Port);
@@ -171,7 +171,7 @@ namespace CameraStreaming
         }
         protected override bool CheckOptionsResponse(string response)
         {
-            string statusCode = StreamHelpers.SdpParser.SplitHeaderValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string statusCode = TextParser.ExtractBetweenChars(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200) { return false; }
             return true;
         }
@@ -210,7 +210,7 @@ namespace CameraStreaming
         }
         protected override bool CheckDescribeResponse(string response)
         {
-            string statusCode = StreamHelpers.SdpParser.SplitHeaderValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string statusCode = TextParser.ExtractBetweenChars(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (statusCode != "" && Convert.ToInt32(statusCode) == 401)
             {
                 if (response.Contains("Basic")) { AuthType = AuthenticationType.Basic; }
@@ -264,7 +264,7 @@ namespace CameraStreaming
         }
         protected override bool CheckSetupResponse(string response)
         {
-            string statusCode = StreamHelpers.SdpParser.SplitHeaderValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string statusCode = TextParser.ExtractBetweenChars(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200) { return false; }
             return true;
         }
@@ -305,7 +305,7 @@ namespace CameraStreaming
         }
         protected override bool CheckSetupWithSessionResponse(string response)
         {
-            string statusCode = StreamHelpers.SdpParser.SplitHeaderValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string statusCode = TextParser.ExtractBetweenChars(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200) { return false; }
             return true;
         }
@@ -346,7 +346,7 @@ namespace CameraStreaming
         }
         protected override bool CheckSetupWithAltSessionResponse(string response)
         {
-            string statusCode = StreamHelpers.SdpParser.SplitHeaderValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string statusCode = TextParser.ExtractBetweenChars(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200) { return false; }
             return true;
         }
@@ -389,7 +389,7 @@ namespace CameraStreaming
         }
         protected override bool CheckPlayResponse(string response)
         {
-            string statusCode = StreamHelpers.SdpParser.SplitHeaderValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string statusCode = TextParser.ExtractBetweenChars(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200) { return false; }
             return true;
         }
@@ -429,7 +429,7 @@ namespace CameraStreaming
         }
         protected override bool CheckTeardownResponse(string response)
         {
-            string statusCode = StreamHelpers.SdpParser.SplitHeaderValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string statusCode = TextParser.ExtractBetweenChars(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200) { return false; }
             return true;
         }

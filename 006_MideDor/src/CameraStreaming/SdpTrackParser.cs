@@ -39,8 +39,8 @@ namespace CameraStreaming
             sdp = sdp.Replace("\n", "%");
             // Narrows the text to what follows "video", so the next "RTP/AVP" lookup reads the
             // video line rather than an earlier one.
-            sdp = StreamHelpers.SdpParser.SplitHeaderValue(sdp, "video", new[] { ' ' }, new char[0]);
-            string c = StreamHelpers.SdpParser.SplitHeaderValue(sdp, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
+            sdp = TextParser.ExtractBetweenChars(sdp, "video", new[] { ' ' }, new char[0]);
+            string c = TextParser.ExtractBetweenChars(sdp, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
             if (!string.IsNullOrEmpty(c))
             {
                 // int.Parse throws on a non-numeric payload type instead of returning false.
@@ -51,11 +51,11 @@ namespace CameraStreaming
                 return false;
             }
 
-            VideoTrack = "track" + StreamHelpers.SdpParser.SplitHeaderValue(sdp, "trac", new[] { 'k' }, new[] { '%', '?' });
+            VideoTrack = "track" + TextParser.ExtractBetweenChars(sdp, "trac", new[] { 'k' }, new[] { '%', '?' });
 
             // The config value is read as hex digits; an empty result means the description cannot
             // be used and parsing fails.
-            string audio = StreamHelpers.SdpParser.SplitHeaderValue(sdp, "config", new[] { '=' }, new[] { ';', '%', '.', ',', ' ', '\t' });
+            string audio = TextParser.ExtractBetweenChars(sdp, "config", new[] { '=' }, new[] { ';', '%', '.', ',', ' ', '\t' });
             if (audio == string.Empty)
             {
                 return false;
@@ -137,16 +137,16 @@ namespace CameraStreaming
             {
                 // Searching continues only in the text after "audio", so the audio payload type
                 // and track are not taken from the video section.
-                sdp = StreamHelpers.SdpParser.SplitHeaderValue(sdp, "audio", new[] { ' ' }, new char[0]);
-                var temp = StreamHelpers.SdpParser.SplitHeaderValue(sdp, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
+                sdp = TextParser.ExtractBetweenChars(sdp, "audio", new[] { ' ' }, new char[0]);
+                var temp = TextParser.ExtractBetweenChars(sdp, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
                 if (!string.IsNullOrEmpty(temp))
                 {
                     AudioPayloadType = int.Parse(temp);
-                    AudioTrack = "track" + StreamHelpers.SdpParser.SplitHeaderValue(sdp, "trac", new[] { 'k' }, new[] { '%', '?' });
+                    AudioTrack = "track" + TextParser.ExtractBetweenChars(sdp, "trac", new[] { 'k' }, new[] { '%', '?' });
 
                     // rtpMap holds the text after "rtpmap " up to the first '/', which is the
                     // encoding name checked below.
-                    string rtpMap = StreamHelpers.SdpParser.SplitHeaderValue(sdp, "rtpmap", new[] { ' ' }, new[] { '/' });
+                    string rtpMap = TextParser.ExtractBetweenChars(sdp, "rtpmap", new[] { ' ' }, new[] { '/' });
 
                     MemoryStream memStream = new MemoryStream();
                     BinaryWriter writer = new BinaryWriter(memStream);
@@ -158,7 +158,7 @@ namespace CameraStreaming
                     if (rtpMap.Contains("mpeg"))
                     {
                         encoding = EncodingFormats.MpegAAC.ToString();
-                        string value = StreamHelpers.SdpParser.SplitHeaderValue(sdp, "mode", new[] { ';' }, new[] { '%' });
+                        string value = TextParser.ExtractBetweenChars(sdp, "mode", new[] { ';' }, new[] { '%' });
 
                         // Layout is a 4-byte little-endian length of the encoding name, then the
                         // ASCII name, then an optional ASCII parameter with no length prefix.
@@ -169,7 +169,7 @@ namespace CameraStreaming
                     else if (rtpMap.Contains("726"))
                     {
                         encoding = EncodingFormats.G726.ToString();
-                        string value = StreamHelpers.SdpParser.SplitHeaderValue(sdp, "726", new[] { '-' }, new[] { '/' });
+                        string value = TextParser.ExtractBetweenChars(sdp, "726", new[] { '-' }, new[] { '/' });
 
                         writer.Write(encoding.Length);
                         writer.Write(Encoding.ASCII.GetBytes(encoding));
@@ -221,7 +221,7 @@ namespace CameraStreaming
         /// </summary>
         public override bool ParseSessionAndPorts(string sessionResponse, bool b)
         {
-            SessionId = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "Session", new[] { ':' }, new[] { ';', '\n', '\r' });
+            SessionId = TextParser.ExtractBetweenChars(sessionResponse, "Session", new[] { ':' }, new[] { ';', '\n', '\r' });
             if(string.IsNullOrEmpty(SessionId))
             {
                 return false;
@@ -229,20 +229,20 @@ namespace CameraStreaming
 
             // The RTP channel is the number before '-' and the RTCP channel the number after it;
             // for "interleaved=0-1" that gives "0" and "1".
-            VideoRtpChannel = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "interleaved", new[] { '=' }, new[] { '-' });
+            VideoRtpChannel = TextParser.ExtractBetweenChars(sessionResponse, "interleaved", new[] { '=' }, new[] { '-' });
             if (string.IsNullOrEmpty(VideoRtpChannel))
             {
-                VideoRtpChannel = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "client_port", new[] { '=' }, new[] { '-' });
+                VideoRtpChannel = TextParser.ExtractBetweenChars(sessionResponse, "client_port", new[] { '=' }, new[] { '-' });
                 if (string.IsNullOrEmpty(VideoRtpChannel))
                 {
                     return false;
                 }
             }
 
-            VideoRtcpChannel = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "interleaved", new[] { '-' }, new[] { ';', '\n', '\r' });
+            VideoRtcpChannel = TextParser.ExtractBetweenChars(sessionResponse, "interleaved", new[] { '-' }, new[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(VideoRtcpChannel))
             {
-                VideoRtcpChannel = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
+                VideoRtcpChannel = TextParser.ExtractBetweenChars(sessionResponse, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
                 if (string.IsNullOrEmpty(VideoRtcpChannel))
                 {
                     return false;
@@ -251,25 +251,25 @@ namespace CameraStreaming
 
             // Port numbers are optional; each one is set only when it is present, and int.Parse
             // throws on malformed digits.
-            string temp = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "client_port", new[] { '=' }, new[] { '-' });
+            string temp = TextParser.ExtractBetweenChars(sessionResponse, "client_port", new[] { '=' }, new[] { '-' });
             if (!string.IsNullOrEmpty(temp))
             {
                VideoClientRtpPort = int.Parse(temp);
             }
 
-            temp = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
+            temp = TextParser.ExtractBetweenChars(sessionResponse, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(temp))
             {
                 VideoClientRtcpPort = int.Parse(temp);
             }
 
-            temp = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "server_port", new[] { '=' }, new[] { '-' });
+            temp = TextParser.ExtractBetweenChars(sessionResponse, "server_port", new[] { '=' }, new[] { '-' });
             if (!string.IsNullOrEmpty(temp))
             {
                 VideoServerRtpPort = int.Parse(temp);
             }
 
-            temp = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "server_port", new[] { '-' }, new[] { ';', '\n', '\r' });
+            temp = TextParser.ExtractBetweenChars(sessionResponse, "server_port", new[] { '-' }, new[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(temp))
             {
                VideoServerRtcpPort = int.Parse(temp);
@@ -282,45 +282,45 @@ namespace CameraStreaming
         /// </summary>
         public override bool ParseTransportPorts(string sessionResponse, bool b)
         {
-            AudioRtpChannel = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "interleaved", new[] { '=' }, new[] { '-' });
+            AudioRtpChannel = TextParser.ExtractBetweenChars(sessionResponse, "interleaved", new[] { '=' }, new[] { '-' });
             if (string.IsNullOrEmpty(AudioRtpChannel))
             {
-                AudioRtpChannel = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "client_port", new[] { '=' }, new[] { '-' });
+                AudioRtpChannel = TextParser.ExtractBetweenChars(sessionResponse, "client_port", new[] { '=' }, new[] { '-' });
                 if (string.IsNullOrEmpty(AudioRtpChannel))
                 {
                     return false;
                 }
             }
 
-            AudioRtcpChannel = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "interleaved", new[] { '-' }, new[] { ';', '\n', '\r' });
+            AudioRtcpChannel = TextParser.ExtractBetweenChars(sessionResponse, "interleaved", new[] { '-' }, new[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(AudioRtcpChannel))
             {
-                AudioRtcpChannel = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
+                AudioRtcpChannel = TextParser.ExtractBetweenChars(sessionResponse, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
                 if (string.IsNullOrEmpty(AudioRtcpChannel))
                 {
                     return false;
                 }
             }
 
-            string temp = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "client_port", new[] { '=' }, new[] { '-' });
+            string temp = TextParser.ExtractBetweenChars(sessionResponse, "client_port", new[] { '=' }, new[] { '-' });
             if (!string.IsNullOrEmpty(temp))
             {
                 AudioClientRtpPort = int.Parse(temp);
             }
 
-            temp = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
+            temp = TextParser.ExtractBetweenChars(sessionResponse, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(temp))
             {
                 AudioClientRtcpPort = int.Parse(temp);
             }
 
-            temp = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "server_port", new[] { '=' }, new[] { '-' });
+            temp = TextParser.ExtractBetweenChars(sessionResponse, "server_port", new[] { '=' }, new[] { '-' });
             if (!string.IsNullOrEmpty(temp))
             {
                 AudioServerRtpPort = int.Parse(temp);
             }
 
-            temp = StreamHelpers.SdpParser.SplitHeaderValue(sessionResponse, "server_port", new[] { '-' }, new[] { ';', '\n', '\r' });
+            temp = TextParser.ExtractBetweenChars(sessionResponse, "server_port", new[] { '-' }, new[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(temp))
             {
                AudioServerRtcpPort = int.Parse(temp);

@@ -69,7 +69,7 @@ namespace CameraStreaming
                 {
                     if (lines[index].Contains("serverport"))
                     {
-                        portText = StreamHelpers.SdpParser.SplitHeaderValue(lines[index], "=", new char[] { ' ' }, new char[] { ';' });
+                        portText = TextParser.ExtractBetweenChars(lines[index], "=", new char[] { ' ' }, new char[] { ';' });
                         break;
                     }
                 }

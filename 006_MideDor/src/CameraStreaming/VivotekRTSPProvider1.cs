@@ -93,12 +93,12 @@ namespace CameraStreaming
 			if (string.Compare(e,Basic.Deprecated.EncodingFormats.AAC.ToString(),true)==0)
 			{
 				string m=Encoding.ASCII.GetString(rtspSession.GetSettings().AudioCodecData,4+c,rtspSession.GetSettings().AudioCodecData.Length-4-c);
-				int n=int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(m,"config",new char[]{'='},new char[]{';'}),NumberStyles.AllowHexSpecifier);
-				int p=int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(m,"SizeLength",new char[]{'='},new char[]{';'}));
-				int s=int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(m,"IndexLength",new char[]{'='},new char[]{';'}));
-				int t=int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(m,"IndexDeltaLength",new char[]{'='},new char[]{';'}));
+				int n=int.Parse(TextParser.ExtractBetweenChars(m,"config",new char[]{'='},new char[]{';'}),NumberStyles.AllowHexSpecifier);
+				int p=int.Parse(TextParser.ExtractBetweenChars(m,"SizeLength",new char[]{'='},new char[]{';'}));
+				int s=int.Parse(TextParser.ExtractBetweenChars(m,"IndexLength",new char[]{'='},new char[]{';'}));
+				int t=int.Parse(TextParser.ExtractBetweenChars(m,"IndexDeltaLength",new char[]{'='},new char[]{';'}));
 				int v=0;
-				int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(m,"bitrate",new char[]{'='},new char[]{';'}),out v);
+				int.TryParse(TextParser.ExtractBetweenChars(m,"bitrate",new char[]{'='},new char[]{';'}),out v);
 				f=new Gardalor.Frames.Sound.RawRTPAACFrame(ReferenceDataBuilder.Build(a),n,t,s,p,v);
 			}
 			else if (string.Compare(e,Basic.Deprecated.EncodingFormats.PCMU.ToString(),true)==0)
