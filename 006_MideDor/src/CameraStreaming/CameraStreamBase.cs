@@ -29,11 +29,11 @@ namespace CameraStreaming
         /// One decoder per stream instance, built with the frame granularity of RawG711UFrame.
         /// </summary>
         protected FixedBlockBuffer G711Decoder = new FixedBlockBuffer(RawG711UFrame.Granularity());
-        protected override bool _ConnectRoutine(CancellationToken stop)
+        protected override bool OpenStream(CancellationToken stop)
         {
             // The base routine runs first; its result is not checked, and success depends only on
             // the RTSP connection.
-            base._ConnectRoutine(stop);
+            base.OpenStream(stop);
             try
             {
                 // Audio tracks are requested only when sound is enabled in the device settings.
@@ -57,7 +57,7 @@ namespace CameraStreaming
                 return false;
             }
         }
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             if (rtspClient != null)
             {
@@ -66,7 +66,7 @@ namespace CameraStreaming
                 rtspClient = null;
             }
         }
-        protected override void _ReceiveFrames(CancellationToken stop)
+        protected override void PlaybackLoop(CancellationToken stop)
         {
             // Must run only after a successful connect; otherwise rtspClient is null.
             rtspClient.StartReceive(OnVideoData, OnAudioData);
@@ -101,13 +101,13 @@ namespace CameraStreaming
                 var param = System.Text.Encoding.ASCII.GetString(rtspClient.GetAudioCodecData().Data, 4 + sizeLength, rtspClient.GetAudioCodecData().Data.Length - 4 - sizeLength);
                 // "config" is parsed as hexadecimal; the size and index lengths are decimal. A
                 // missing or malformed field throws here.
-                var config = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(param, "config", new[] { '=' }, new[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
-                var sizeLen = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(param, "SizeLength", new[] { '=' }, new[] { ';' }));
-                var indexLen = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(param, "IndexLength", new[] { '=' }, new[] { ';' }));
-                var indexDeltaLen = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(param, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
+                var config = int.Parse(TextParser.ExtractBetweenChars(param, "config", new[] { '=' }, new[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
+                var sizeLen = int.Parse(TextParser.ExtractBetweenChars(param, "SizeLength", new[] { '=' }, new[] { ';' }));
+                var indexLen = int.Parse(TextParser.ExtractBetweenChars(param, "IndexLength", new[] { '=' }, new[] { ';' }));
+                var indexDeltaLen = int.Parse(TextParser.ExtractBetweenChars(param, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
                 var bitrate = 0;
                 // Bitrate is optional: a missing or bad value leaves it 0.
-                int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(param, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
+                int.TryParse(TextParser.ExtractBetweenChars(param, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
                 frame = new RawRTPAACFrame(ReferenceDataBuilder.CloneWithTime(data), config, indexDeltaLen, indexLen, sizeLen, bitrate);
             }
             else if (string.Compare(encodeAudioType, EncodingFormats.AUD_G711U.ToString(), true) == 0)

@@ -34,7 +34,7 @@ namespace CameraStreaming
 
         public RtpCameraBase(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters) { }
 
-        protected override bool _ConnectRoutine(System.Threading.CancellationToken cancellationToken)
+        protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
         {
             RtspStreamType streamType = RtspStreamType.None;
 
@@ -63,7 +63,7 @@ namespace CameraStreaming
 
             // The base connect runs before the RTSP client is made; its result is not checked
             // here.
-            base._ConnectRoutine(cancellationToken);
+            base.OpenStream(cancellationToken);
 
             try
             {
@@ -80,7 +80,7 @@ namespace CameraStreaming
             }
         }
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -96,7 +96,7 @@ namespace CameraStreaming
             }
         }
 
-        protected override void _ReceiveFrames(System.Threading.CancellationToken cancellationToken)
+        protected override void PlaybackLoop(System.Threading.CancellationToken cancellationToken)
         {
             // Blocks for the life of the stream; the callbacks run on this thread.
             rtspClient.StartReceiving(
@@ -148,15 +148,15 @@ namespace CameraStreaming
                 // The AAC config is hex; SizeLength, IndexLength and IndexDeltaLength are required
                 // and throw when absent, bitrate defaults to 0.
                 int config
-                    = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(fmtp, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
+                    = int.Parse(TextParser.ExtractBetweenChars(fmtp, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
                 int sizeLength
-                    = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(fmtp, "SizeLength", new char[] { '=' }, new char[] { ';' }));
+                    = int.Parse(TextParser.ExtractBetweenChars(fmtp, "SizeLength", new char[] { '=' }, new char[] { ';' }));
                 int indexLength
-                    = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(fmtp, "IndexLength", new char[] { '=' }, new char[] { ';' }));
+                    = int.Parse(TextParser.ExtractBetweenChars(fmtp, "IndexLength", new char[] { '=' }, new char[] { ';' }));
                 int indexDeltaLength
-                    = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(fmtp, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }));
+                    = int.Parse(TextParser.ExtractBetweenChars(fmtp, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }));
                 int bitrate = 0;
-                int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(fmtp, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
+                int.TryParse(TextParser.ExtractBetweenChars(fmtp, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
 
                 frame = new RawRTPAACFrame(BufferConverter.Wrap(data), config, indexDeltaLength, indexLength, sizeLength, bitrate);
             }

@@ -22,7 +22,7 @@ namespace CameraStreaming
 
         #region Connect Stub
 
-        protected override bool _ConnectRoutine(System.Threading.CancellationToken taskCancellationToken)
+        protected override bool OpenStream(System.Threading.CancellationToken taskCancellationToken)
         {
             this.VideoStreamId = Guid.NewGuid();
             this.VideoFrameCounter = 0L;
@@ -90,7 +90,7 @@ namespace CameraStreaming
 
         #region Disconnect Common
 
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -111,7 +111,7 @@ namespace CameraStreaming
 
         #region Abstract Receive Stub
 
-        protected override void _ReceiveFrames(System.Threading.CancellationToken cancellationToken)
+        protected override void PlaybackLoop(System.Threading.CancellationToken cancellationToken)
         {
             CameraSession.ReceiveStreams(OnVideoData, OnSoundData, cancellationToken);
         }
@@ -142,13 +142,13 @@ namespace CameraStreaming
                     (4 + deserializeType),
                     CameraSession.GetSessionState().AudioFormatInfo.Length -
                     (4 + deserializeType));
-                int config = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(configInformationForAAC, "config", new[] { '=' }, new[] { ';' }),
+                int config = int.Parse(TextParser.ExtractBetweenChars(configInformationForAAC, "config", new[] { '=' }, new[] { ';' }),
                     NumberStyles.AllowHexSpecifier);
-                int sizeLength = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(configInformationForAAC, "SizeLength", new[] { '=' }, new[] { ';' }));
-                int indexLength = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(configInformationForAAC, "IndexLength", new[] { '=' }, new[] { ';' }));
-                int indexDeltaLength = int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(configInformationForAAC, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
+                int sizeLength = int.Parse(TextParser.ExtractBetweenChars(configInformationForAAC, "SizeLength", new[] { '=' }, new[] { ';' }));
+                int indexLength = int.Parse(TextParser.ExtractBetweenChars(configInformationForAAC, "IndexLength", new[] { '=' }, new[] { ';' }));
+                int indexDeltaLength = int.Parse(TextParser.ExtractBetweenChars(configInformationForAAC, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
                 int bitrate = 0;
-                int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(configInformationForAAC, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
+                int.TryParse(TextParser.ExtractBetweenChars(configInformationForAAC, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
                 rawSoundFrame = new RawRTPAACFrame(
                 BufferConverter.ToFrameData(payloadForChannelOne),
                 config, indexDeltaLength, indexLength, sizeLength, bitrate);

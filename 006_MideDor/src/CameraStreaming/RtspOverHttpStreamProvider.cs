@@ -46,7 +46,7 @@ namespace CameraStreaming
         /// Builds the requested stream type from the sound and camera motion-detection settings,
         /// then connects. Returns false only when both transports fail.
         /// </summary>
-        protected override Boolean _ConnectRoutine(CancellationToken cancellationToken)
+        protected override Boolean OpenStream(CancellationToken cancellationToken)
         {
             RtspStreamType requestedStreamType = RtspStreamType.None;
             if (DeviceSettings.IsSoundOn)
@@ -71,7 +71,7 @@ namespace CameraStreaming
                 }
             }
 
-            base._ConnectRoutine(cancellationToken);
+            base.OpenStream(cancellationToken);
             bool connected = false;
             // The HTTP attempt passes useTcpTransport in the same argument position where the TCP
             // provider passes its secure-request flag.
@@ -95,7 +95,7 @@ namespace CameraStreaming
         /// The field is cleared on both success and failure, so a later disconnect never calls
         /// Disconnect twice on the same object. The exception is still rethrown.
         /// </summary>
-        protected override void _DisconnectAndFreeRoutine()
+        protected override void ClearSources()
         {
             try
             {
@@ -117,7 +117,7 @@ namespace CameraStreaming
         /// Requires a prior successful connect, because activeConnection is dereferenced without a
         /// null check.
         /// </summary>
-        protected override void _ReceiveFrames(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             activeConnection.ReceiveFrames(new Action<byte[], bool>(OnVideoFrame), new Action<byte[], bool>(OnSoundFrame), new Action<byte[], bool>(OnMetadataFrame), new Action<byte[]>(OnEventFrame), cancellationToken);
         }
@@ -178,17 +178,17 @@ namespace CameraStreaming
             if (string.Compare(encodingName, EncodingFormats.AAC.ToString(), ignoreCase: true) == 0)
             {
                 string text = Encoding.ASCII.GetString(formatData, 4 + nameLength, formatData.Length - 4 - nameLength);
-                if (!int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(text, "config", new char[] { '=' }, new char[] { ';' }), NumberStyles.AllowHexSpecifier, NumberFormatInfo.CurrentInfo, out int config)
-                    || !int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(text, "SizeLength", new char[] { '=' }, new char[] { ';' }), out int sizeLength)
-                    || !int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(text, "IndexLength", new char[] { '=' }, new char[] { ';' }), out int indexLength)
-                    || !int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(text, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }), out int indexDeltaLength))
+                if (!int.TryParse(TextParser.ExtractBetweenChars(text, "config", new char[] { '=' }, new char[] { ';' }), NumberStyles.AllowHexSpecifier, NumberFormatInfo.CurrentInfo, out int config)
+                    || !int.TryParse(TextParser.ExtractBetweenChars(text, "SizeLength", new char[] { '=' }, new char[] { ';' }), out int sizeLength)
+                    || !int.TryParse(TextParser.ExtractBetweenChars(text, "IndexLength", new char[] { '=' }, new char[] { ';' }), out int indexLength)
+                    || !int.TryParse(TextParser.ExtractBetweenChars(text, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }), out int indexDeltaLength))
                 {
                     return;
                 }
                 int bitrate = 0;
                 // bitrate is optional and stays 0 when absent, because TryParse writes 0 on
                 // failure.
-                int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(text, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
+                int.TryParse(TextParser.ExtractBetweenChars(text, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
                 rawSoundFrame = new RawRTPAACFrame(BufferConverter.ToFrameBuffer(data), config, indexDeltaLength, indexLength, sizeLength, bitrate);
             }
             else if (string.Compare(encodingName, EncodingFormats.PCM_u_.ToString(), ignoreCase: true) == 0)

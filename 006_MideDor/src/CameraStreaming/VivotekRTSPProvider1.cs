@@ -19,7 +19,7 @@ namespace CameraStreaming
 		protected FixedBlockBuffer g711Decoder=new FixedBlockBuffer(Gardalor.Frames.Sound.RawG711UFrame.Granularity());
 		public RtspStreamBase(Gardalor.RealTimeFrameProviding.ConnectionParameters a,Gardalor.RealTimeFrameProviding.SubStreamParameters b):base(a,b)
 		{}
-		protected override bool _ConnectRoutine(CancellationToken a)
+		protected override bool OpenStream(CancellationToken a)
 		{
 			MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType b=MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.None;
 			if (DeviceSettings.IsSoundOn)
@@ -41,12 +41,12 @@ namespace CameraStreaming
 					b=MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndMetadata;
 				}
 			}
-			base._ConnectRoutine(a);
+			base.OpenStream(a);
 			frameAssembler.Reset();
 			rtspSession=new RtspConfigSession(DeviceSettings.Login,DeviceSettings.Password,b,Host,Port,StreamPath,DeviceSettings.IsNarrow,UseAuthentication,IsTcpTransport,KeepAliveEnabled,EnableRetransmit,EnableMulticast,DeviceSettings.IsIpv6Enabled);
 			return rtspSession.Connect();
 		}
-		protected override void _DisconnectAndFreeRoutine()
+		protected override void ClearSources()
 		{
 			try
 			{
@@ -93,12 +93,12 @@ namespace CameraStreaming
 			if (string.Compare(e,Basic.Deprecated.EncodingFormats.AAC.ToString(),true)==0)
 			{
 				string m=Encoding.ASCII.GetString(rtspSession.GetSettings().AudioCodecData,4+c,rtspSession.GetSettings().AudioCodecData.Length-4-c);
-				int n=int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(m,"config",new char[]{'='},new char[]{';'}),NumberStyles.AllowHexSpecifier);
-				int p=int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(m,"SizeLength",new char[]{'='},new char[]{';'}));
-				int s=int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(m,"IndexLength",new char[]{'='},new char[]{';'}));
-				int t=int.Parse(StreamHelpers.SdpParser.SplitHeaderValue(m,"IndexDeltaLength",new char[]{'='},new char[]{';'}));
+				int n=int.Parse(TextParser.ExtractBetweenChars(m,"config",new char[]{'='},new char[]{';'}),NumberStyles.AllowHexSpecifier);
+				int p=int.Parse(TextParser.ExtractBetweenChars(m,"SizeLength",new char[]{'='},new char[]{';'}));
+				int s=int.Parse(TextParser.ExtractBetweenChars(m,"IndexLength",new char[]{'='},new char[]{';'}));
+				int t=int.Parse(TextParser.ExtractBetweenChars(m,"IndexDeltaLength",new char[]{'='},new char[]{';'}));
 				int v=0;
-				int.TryParse(StreamHelpers.SdpParser.SplitHeaderValue(m,"bitrate",new char[]{'='},new char[]{';'}),out v);
+				int.TryParse(TextParser.ExtractBetweenChars(m,"bitrate",new char[]{'='},new char[]{';'}),out v);
 				f=new Gardalor.Frames.Sound.RawRTPAACFrame(ReferenceDataBuilder.Build(a),n,t,s,p,v);
 			}
 			else if (string.Compare(e,Basic.Deprecated.EncodingFormats.PCMU.ToString(),true)==0)
@@ -128,7 +128,7 @@ namespace CameraStreaming
 		protected virtual void OnControlReceived(byte[] a)
 		{
 		}
-		protected override void _ReceiveFrames(CancellationToken a)
+		protected override void PlaybackLoop(CancellationToken a)
 		{
 			rtspSession.ReceiveData(HandleVideoData,HandleSoundData,OnMetadataReceived,OnControlReceived,a);
 		}
@@ -140,7 +140,7 @@ namespace CameraStreaming
 		{
 			frameDispatcher.FrameReady=OnMpeg4Frame;
 		}
-		protected override bool _ConnectRoutine(CancellationToken a)
+		protected override bool OpenStream(CancellationToken a)
 		{
 			frameDispatcher.Reset();
 			videoStreamId=Guid.NewGuid();
