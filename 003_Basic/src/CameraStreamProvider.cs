@@ -284,7 +284,7 @@ public class CameraStreamProvider : CameraBuiltInAnalystServiceProvider, ICamera
 
 		//Инициализация потоков, работающих с UDP
 		if (channelStreamType == ChannelStreamTypes.AudioDirect)
-			chainingRealTimeFrameProvider.SwitchToFastRetry();
+			chainingRealTimeFrameProvider._HC7J18JiU9LWTgHlmrhe9klK98B();
 
 		// The stream records every type mapped to its class, as a combined flag mask.
 		chainingRealTimeFrameProvider.StreamTypes = GetStreamTypesFor(streamClass);
