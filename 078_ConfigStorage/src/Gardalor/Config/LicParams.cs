@@ -5,7 +5,9 @@ using System.Linq;
 namespace Gardalor.Config
 {
 	/// <summary>
-	/// The licence values of a server as its key gives them, and whether the video wall is disabled by them.
+	/// The licence values of a server as its key gives them, and whether the video wall is disabled by them. The
+	/// key's first values are the counts it allows (cameras, servers, reserved channels) and its edition; a key
+	/// that gives fewer values allows none of the missing ones.
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
@@ -21,6 +23,34 @@ namespace Gardalor.Config
 		public LicParams(IList<int> values)
 		{
 			_values = new List<int>(values);
+			MaxCameras = ValueAt(MaxCamerasIndex);
+			MaxServers = ValueAt(MaxServersIndex);
+			MaxReservedChannels = ValueAt(MaxReservedChannelsIndex);
+			Edition = ValueAt(EditionIndex);
+		}
+
+		private const int MaxCamerasIndex = 0;
+
+		private const int MaxServersIndex = 1;
+
+		private const int MaxReservedChannelsIndex = 2;
+
+		private const int EditionIndex = 3;
+
+		public int MaxCameras { get; set; }
+
+		public int MaxServers { get; set; }
+
+		public int MaxReservedChannels { get; set; }
+
+		/// <summary>
+		/// The number of the edition the key grants (ProductEditions); 0 when it names none.
+		/// </summary>
+		public int Edition { get; set; }
+
+		private int ValueAt(int index)
+		{
+			return index < _values.Count ? _values[index] : 0;
 		}
 
 		public bool IsVideoWallDisabled { get; set; }

@@ -5,6 +5,7 @@ using CommonTools.DataQueue;
 using Gardalor.Config;
 using Gardalor.Frames.Sound;
 using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding.Statistics;
 
 namespace Gardalor.RealTimeFrameProviding
 {
@@ -140,6 +141,14 @@ namespace Gardalor.RealTimeFrameProviding
 				}
 				UpdateStreams();
 			}
+		}
+
+		/// <summary>
+		/// The statistics of the channel's streams as the server's StreamStatisticsUpdater last filled them.
+		/// </summary>
+		public ChannelStatistics GetStreamsStatistics()
+		{
+			return ChannelStatisticsCollector.ForChannel(ChannelId).Statistics;
 		}
 
 		/// <summary>
@@ -377,7 +386,9 @@ namespace Gardalor.RealTimeFrameProviding
 			{
 				if (_isDisposed || sender != _cameraService || (_disabledStreams & e.StreamType) != 0)
 					return;
-				frameRef = MakeFrameRef(e.StreamType, new RawFrameWrapper(e.Frame) { ReceivedTime = DateTime.UtcNow });
+				var wrapper = new RawFrameWrapper(e.Frame) { ReceivedTime = DateTime.UtcNow };
+				ChannelStatisticsCollector.ForChannel(ChannelId).AddFrame(e.StreamType, wrapper.ReceivedTime, e.Frame.Length, !wrapper.IsPFrame);
+				frameRef = MakeFrameRef(e.StreamType, wrapper);
 				if (frameRef == null)
 					return;
 				queues = _frameQueues.Where(pair => (pair.Key & e.StreamType) != 0)
