@@ -220,9 +220,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         {
             try
             {
-                int receivedFrameCount = Analyser.ReceivedFrameCount;
-                int shrinkedFrameCount = Analyser.ShrinkedFrameCount;
-                int queuedFrameCount = Analyser.GetQueuedFrameCount();
+                int receivedFrameCount = ChannelAnalyser.ReceivedFrameCount;
+                int shrinkedFrameCount = ChannelAnalyser.ShrinkedFrameCount;
+                int queuedFrameCount = ChannelAnalyser.GetQueuedFrameCount();
                 // The archive manager may be null; queue and size values then fall back to 0.
                 ArchiveWriteQueueInfo queueInfo = ArchiveManager != null ? ArchiveManager.GetWriteQueueInfo() : null;
                 int queueLength = queueInfo != null ? queueInfo.GetQueueLength() : 0;

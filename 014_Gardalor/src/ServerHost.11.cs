@@ -76,15 +76,15 @@ private Object realTimeLocker = new Object();
 private Object analysersLocker = new Object();
 
 private Dictionary<Guid, RealTimeCameraChannel> rtChannels = new Dictionary<Guid, RealTimeCameraChannel>();
-private Dictionary<Guid, Analyser> activeChannelStreams = new Dictionary<Guid, Analyser>();
-private Dictionary<Guid, Analyser> replicationChannelsById = new Dictionary<Guid, Analyser>();
-private Dictionary<Guid, Analyser> disabledChannelsById = new Dictionary<Guid, Analyser>();
+private Dictionary<Guid, ChannelAnalyser> activeChannelStreams = new Dictionary<Guid, ChannelAnalyser>();
+private Dictionary<Guid, ChannelAnalyser> replicationChannelsById = new Dictionary<Guid, ChannelAnalyser>();
+private Dictionary<Guid, ChannelAnalyser> disabledChannelsById = new Dictionary<Guid, ChannelAnalyser>();
 private Dictionary<Guid, RealTimeCameraChannel> proxyRTchannels = new Dictionary<Guid, RealTimeCameraChannel>();
 /// <summary>
 /// This returns a new list in the order regular, reserved, replication, and takes no lock itself.
 /// </summary>
-private List<Analyser> GetAllAnalysers() {
-	List<Analyser> result = new List<Analyser>(activeChannelStreams.Values);
+private List<ChannelAnalyser> GetAllAnalysers() {
+	List<ChannelAnalyser> result = new List<ChannelAnalyser>(activeChannelStreams.Values);
 	result.AddRange(replicationChannelsById.Values);
 	result.AddRange(disabledChannelsById.Values);
 	return result;

@@ -293,7 +293,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				break;
 			}
 		}
-		global::Analyser analyser = mk(chDef, analyserState, archiveManager, archiveManager, eventReceiver, isReservedChannel, channelOptions);
+		global::ChannelAnalyser analyser = mk(chDef, analyserState, archiveManager, archiveManager, eventReceiver, isReservedChannel, channelOptions);
 		analyser._VeylZflKCzCHkAyx0toL11crHXm._26d7mknaC91WiLud6V5dFIfw8DA = useAlternateStreams;
 		// When ml is false, both stream selections are forced to Main, so the extra-stream paths
 		// below are not used.
@@ -383,7 +383,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			nq(rtChannel, analyser._PiIXymkBxtYy1omxt6FEwYpaNsD, np(analyser));
 			if (isReservedChannel)
 			{
-				global::System.Collections.Generic.Dictionary<global::System.Guid, global::Analyser> analysersLock = activeChannelStreams;
+				global::System.Collections.Generic.Dictionary<global::System.Guid, global::ChannelAnalyser> analysersLock = activeChannelStreams;
 				bool lockTaken = false;
 				try
 				{
@@ -407,7 +407,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			}
 			else
 			{
-				global::System.Collections.Generic.Dictionary<global::System.Guid, global::Analyser> analysersLock = activeChannelStreams;
+				global::System.Collections.Generic.Dictionary<global::System.Guid, global::ChannelAnalyser> analysersLock = activeChannelStreams;
 				bool lockTaken = false;
 				try
 				{
@@ -473,7 +473,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 		else
 		{
-			global::System.Collections.Generic.Dictionary<global::System.Guid, global::Analyser> analysersLock = activeChannelStreams;
+			global::System.Collections.Generic.Dictionary<global::System.Guid, global::ChannelAnalyser> analysersLock = activeChannelStreams;
 			bool lockTaken = false;
 			try
 			{

@@ -26,7 +26,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		{
 			// activeChannelStreams is the single lock used for every analyser dictionary in this
 			// class, including replicationChannelsById and disabledChannelsById.
-			Dictionary<Guid, Analyser> lockObject = activeChannelStreams;
+			Dictionary<Guid, ChannelAnalyser> lockObject = activeChannelStreams;
 			Boolean lockTaken = false;
 			try
 			{
@@ -61,12 +61,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 
 		var realTimeCameraChannel = rtChannels[channelId];
-		Analyser analyser;
+		ChannelAnalyser analyser;
 		if (isReserved)
 		{
 			// A failed reservation returns before any lock is taken or stream is started.
 			if (!channelRegistry2.TryReserve(channelId)) { return; }
-			Dictionary<Guid, Analyser> lockObject2 = activeChannelStreams;
+			Dictionary<Guid, ChannelAnalyser> lockObject2 = activeChannelStreams;
 			Boolean lockTaken2 = false;
 			try
 			{
@@ -83,7 +83,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 		else
 		{
-			Dictionary<Guid, Analyser> lockObject1 = activeChannelStreams;
+			Dictionary<Guid, ChannelAnalyser> lockObject1 = activeChannelStreams;
 			Boolean lockTaken1 = false;
 			try
 			{
@@ -168,11 +168,11 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 		RealTimeCameraChannel rtChannel = rtChannels[guid];
 
-		Analyser archive;
+		ChannelAnalyser archive;
 
 		if (isReserved)
 		{
-			Dictionary<Guid, Analyser> lockObject = activeChannelStreams;
+			Dictionary<Guid, ChannelAnalyser> lockObject = activeChannelStreams;
 			Boolean lockTaken = false;
 			try
 			{
@@ -192,7 +192,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 		else
 		{
-			Dictionary<Guid, Analyser> lockObject1 = activeChannelStreams;
+			Dictionary<Guid, ChannelAnalyser> lockObject1 = activeChannelStreams;
 			Boolean lockTaken1 = false;
 			try
 			{
@@ -265,7 +265,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				// activeChannelStreams and rtChannels are removed, so later lookups treat it as
 				// absent.
 				myDisabledChannelsDefs.Add(channelsDef);
-				Dictionary<Guid, Analyser> lockObject = activeChannelStreams;
+				Dictionary<Guid, ChannelAnalyser> lockObject = activeChannelStreams;
 				Boolean lockTaken = false;
 				try
 				{
@@ -427,8 +427,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	/// </summary>
 	public Object ProcessPluginCommand(Guid channelId, Int32 clientId, Guid pluginId, Object cmdObj)
 	{
-		Analyser archive;
-		Dictionary<Guid, Analyser> lockObject = activeChannelStreams;
+		ChannelAnalyser archive;
+		Dictionary<Guid, ChannelAnalyser> lockObject = activeChannelStreams;
 		Boolean lockTaken = false;
 		try
 		{

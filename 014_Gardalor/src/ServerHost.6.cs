@@ -260,7 +260,7 @@ public partial class ServerHost
 
 
 
-    private static void ReInitOneChannelType(List<Guid> changedAndRemovedChannels, List<SecChannel> oneChannelsDefs, List<SecChannel> oneChannelsDefsOld, List<SecChannel> oneChangeChannels, Dictionary<Guid, Analyser> oneAnalysers, object analysersLocker, Dictionary<Guid, RealTimeCameraChannel> rtChannelsOrNull)
+    private static void ReInitOneChannelType(List<Guid> changedAndRemovedChannels, List<SecChannel> oneChannelsDefs, List<SecChannel> oneChannelsDefsOld, List<SecChannel> oneChangeChannels, Dictionary<Guid, ChannelAnalyser> oneAnalysers, object analysersLocker, Dictionary<Guid, RealTimeCameraChannel> rtChannelsOrNull)
     {
         var isChangedOrAdded = false;
         var removedChannels = new List<Guid>();

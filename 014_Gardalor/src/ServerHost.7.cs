@@ -131,12 +131,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			}
 			DataQueueBase<FrameRef>.ClearAnalyserOverloadCounter();
 
-			// The counter increments once per read that finds Analyser hung and resets on any read
+			// The counter increments once per read that finds ChannelAnalyser hung and resets on any read
 			// that does not. The archive overload is set from the fifth consecutive hung read
 			// onward.
-			if (Analyser.IsHung)
+			if (ChannelAnalyser.IsHung)
 			{
-				Analyser.IsHung = false;
+				ChannelAnalyser.IsHung = false;
 				licenseCheckCounter++;
 				if (licenseCheckCounter >= 5)
 					SetArchiveOverload(states, true);
@@ -548,7 +548,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 		lock (activeChannelStreams)
 		{
-			foreach (Analyser analyser in GetAnalysers())
+			foreach (ChannelAnalyser analyser in GetAnalysers())
 			{
 				analyser.Settings.UseAlternateStream = value;
 			}

@@ -19,7 +19,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			List<Object> cs = new List<Object>();
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in activeChannelStreams.Values)
+				foreach (ChannelAnalyser analyser in activeChannelStreams.Values)
 				{
 					cs.Add(analyser);
 				}
@@ -457,7 +457,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetAllAnalysers())
+				foreach (ChannelAnalyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -477,7 +477,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetAllAnalysers())
+				foreach (ChannelAnalyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -497,7 +497,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetAllAnalysers())
+				foreach (ChannelAnalyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -517,7 +517,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetAllAnalysers())
+				foreach (ChannelAnalyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -537,7 +537,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetAllAnalysers())
+				foreach (ChannelAnalyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}
@@ -557,7 +557,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				ClientNotifier.Trace(this, "");
 			lock (activeChannelStreams)
 			{
-				foreach (Analyser analyser in GetAllAnalysers())
+				foreach (ChannelAnalyser analyser in GetAllAnalysers())
 				{
 					ReleaseChannelSet(analyser);
 				}

@@ -60,12 +60,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		channel.FullStopReceivingFrames();
 	}
 
-	internal static void InitializeChannelSet(Analyser analyser)
+	internal static void InitializeChannelSet(ChannelAnalyser analyser)
 	{
 		analyser.Initialize();
 	}
 
-	internal static void ReleaseChannelSet(Analyser analyser)
+	internal static void ReleaseChannelSet(ChannelAnalyser analyser)
 	{
 		analyser.Stop();
 	}
@@ -90,7 +90,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		sender.Unsubscribe(channelId, streamType);
 	}
 
-	internal static object ProcessChannelRequest(Analyser analyser, int requestType, Guid channelId, object data)
+	internal static object ProcessChannelRequest(ChannelAnalyser analyser, int requestType, Guid channelId, object data)
 	{
 		return analyser.ProcessRequest(requestType, channelId, data);
 	}
@@ -594,7 +594,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return manager.Has(index);
 	}
 
-	internal static bool HasChannelSetItem(Analyser analyser, int index)
+	internal static bool HasChannelSetItem(ChannelAnalyser analyser, int index)
 	{
 		return analyser.Has(index);
 	}
@@ -649,7 +649,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return DebugFlags.GetLicenseCapacity();
 	}
 
-	internal static bool IsChannelSetEmpty(Analyser analyser)
+	internal static bool IsChannelSetEmpty(ChannelAnalyser analyser)
 	{
 		return analyser.IsEmpty();
 	}
