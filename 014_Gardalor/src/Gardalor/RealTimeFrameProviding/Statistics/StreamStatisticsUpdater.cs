@@ -106,6 +106,10 @@ namespace Gardalor.RealTimeFrameProviding.Statistics
 				if (!_samples.TryGetValue(streamType, out var samples))
 					_samples[streamType] = samples = new List<FrameSample>();
 				samples.Add(new FrameSample(time, length, isIndependent));
+				// Frames older than the window go at once, so the samples stay bounded while no updater runs.
+				var expired = samples.FindIndex(sample => (time - sample.Time).TotalSeconds <= WindowSeconds);
+				if (expired > 0)
+					samples.RemoveRange(0, expired);
 			}
 		}
 
