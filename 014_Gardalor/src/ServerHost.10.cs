@@ -220,9 +220,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         {
             try
             {
-                int receivedFrameCount = Analyser.ReceivedFrameCount;
-                int shrinkedFrameCount = Analyser.ShrinkedFrameCount;
-                int queuedFrameCount = Analyser.GetQueuedFrameCount();
+                int receivedFrameCount = ChannelAnalyser.ReceivedFrameCount;
+                int shrinkedFrameCount = ChannelAnalyser.ShrinkedFrameCount;
+                int queuedFrameCount = ChannelAnalyser.GetQueuedFrameCount();
                 // The archive manager may be null; queue and size values then fall back to 0.
                 ArchiveStatsSnapshot queueInfo = ArchiveManager != null ? ArchiveManager.GetStatsSnapshot() : null;
                 int queueLength = queueInfo != null ? queueInfo.GetShrinkedCount() : 0;
