@@ -771,7 +771,7 @@ public class ColorClusterAnalyzer2
                         RR = r[ny * jpgW * 3 + nx * 3];
                         RG = r[ny * jpgW * 3 + nx * 3 + 1];
                         RB = r[ny * jpgW * 3 + nx * 3 + 2];
-                        if (w.IsColorMatch(RR, RG, RB))
+                        if (w.MatchesColor(RR, RG, RB))
                         {
                             used[nx, ny] = true;
                             queue.Add(new Point(nx, ny));

@@ -17,7 +17,7 @@ internal class HueMatcher : IColorMatcher
   /// <summary>
   /// A grey colour and a coloured one never match each other.
   /// </summary>
-  public bool IsColorMatch(byte red, byte green, byte blue)
+  public bool MatchesColor(byte red, byte green, byte blue)
   {
     bool achromatic = ColorConverter.IsAchromatic(red, green, blue);
 

@@ -15,7 +15,7 @@ public class MaxChannelTracker : IColorMatcher
   {
     _brightness=Math.Max(red,Math.Max(green,blue));
   }
-  public bool IsColorMatch(byte red,byte green,byte blue)
+  public bool MatchesColor(byte red,byte green,byte blue)
   {
     // The difference must be strictly below 10, so 100 against 110 fails and 100 against 109
     // passes.
