@@ -18,6 +18,10 @@ public class CascadeClassifier
         return _settings.WinH;
     }
 
+    public int ObjectId { get { return _settings.WinW; } }
+
+    public int ClusterId { get { return _settings.WinH; } }
+
     private int _lastImageWidth = -1;
     private int _lastImageHeight = -1;
 
@@ -172,7 +176,7 @@ public class CascadeClassifier
         Stages.RemoveAt(Stages.Count - 1);
     }
 
-    public void Update(IntegralImage image)
+    public void Update(IFrameProcessor image)
     {
         // Stages are refreshed only when the image size changes; a new image of the same size
         // reuses their previous state.
@@ -185,7 +189,7 @@ public class CascadeClassifier
         foreach (
             Classifier2 stage in Stages)
         {                
-            stage.Update(image);
+            stage.UpdateRectPos(image);
         }
 
         _lastImageWidth = image.ImageWidth;
@@ -199,7 +203,7 @@ public class CascadeClassifier
     /// <param name="layers">Если не null, то тут вернется, на каком слое детектор отказал</param>
     /// <returns>=-1 не пройден кандидат</returns>
     public int Classify(
-        IntegralImage image,
+        IFrameProcessor image,
         int x, int y, double scale, out double score, List<LayerStack> layers)
     {
         int stageResult = 0;
@@ -210,7 +214,7 @@ public class CascadeClassifier
         while (stageIndex < Stages.Count && stageResult >= 0)
         {
             double stageScore;
-            stageResult = Stages[stageIndex].Classify(
+            stageResult = Stages[stageIndex].IsObject(
                 image, x, y, scale, out stageScore, layers);
             score += stageScore;
             stageIndex++;
@@ -230,14 +234,14 @@ public class CascadeClassifier
     }
 
     public int EvaluateWithDebug(
-        IntegralImage image,
+        IFrameProcessor image,
         int x, int y, double scale, ref string debugInfo)
     {
         int result = 0;
         int stageIndex = 0;
         while (stageIndex < Stages.Count && result >= 0)
         {
-            result = Stages[stageIndex].EvaluateWithDebug(image, x, y, scale, ref debugInfo);
+            result = Stages[stageIndex].IsObject(image, x, y, scale, ref debugInfo);
             stageIndex++;
         }
 
@@ -252,7 +256,7 @@ public class CascadeClassifier
     /// <param name="height">Высота картинки</param>
     /// <returns> Список объектов, найденный во входной картинке</returns>
     public List<DetectedObjectBase> GetObjects(
-            IntegralImage image, int width, int height)
+            IFrameProcessor image, int width, int height)
     {
         int winWidth = _settings.WinW ;
         int winHeight = _settings.WinH;

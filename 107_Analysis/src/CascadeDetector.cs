@@ -70,7 +70,7 @@ public class CascadeDetector :
     /// <param name="height">Высота картинки</param>
     /// <returns>Список найденных объектов</returns>
     public System.Collections.Generic.List<DetectedObjectBase>
-        GetObjects(IntegralImage image, int width, int height)
+        GetObjects(IFrameProcessor image, int width, int height)
     {
         return Cascade.GetObjects(image, width, height);
     }
@@ -85,12 +85,12 @@ public class CascadeDetector :
     /// <param name="score">Средний результат ступеней</param>
     /// <param name="layers">результат каждого слоя</param>
     /// <returns> =-1,если подходящих объектов не найдено </returns>
-    public int Classify(IntegralImage image, int x, int y, double scale, out double score, System.Collections.Generic.List<LayerStack> layers)
+    public int Classify(IFrameProcessor image, int x, int y, double scale, out double score, System.Collections.Generic.List<LayerStack> layers)
     {
         return Cascade.Classify(image, x, y, scale, out score, layers);
     }
 
-    public void Update(IntegralImage image)
+    public void Update(IFrameProcessor image)
     {
         Cascade.Update(image);
     }

@@ -1,3 +1,4 @@
+using CommonTools.Indexing;
 using Gardalor.Analysis;
 
 /// <summary>
@@ -15,7 +16,7 @@ public class CascadeSettings
 
     public bool IsPreciseMode = false;
 
-    public ClassifierContext IntegralImageSource = null;
+    public PerspectiveModel IntegralImageSource = null;
 
     public const string
         CameraConfigDir     = "cc";

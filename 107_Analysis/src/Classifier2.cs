@@ -172,7 +172,7 @@ public class Classifier2 : IFillable<ObjectGroup>
   /// Если на изображении объект найден => 1,&score
   /// Иначе => -1,&score
   /// </returns>
-  public int IsObject(BmpAccessor acc, int i, int j, double scale, out double score)
+  public int IsObject(IFrameProcessor acc, int i, int j, double scale, out double score)
   {
     return IsObject(acc, i, j, scale, out score, null);
   }
@@ -182,7 +182,7 @@ public class Classifier2 : IFillable<ObjectGroup>
   /// counts as negative. Features whose own response is positive are appended to classifiers when a
   /// list is given.
   /// </summary>
-  public int IsObject(BmpAccessor acc, int i, int j, double scale, out double score, List<LayerStack> classifiers)
+  public int IsObject(IFrameProcessor acc, int i, int j, double scale, out double score, List<LayerStack> classifiers)
   {
     double sum = 0;
     for (var index = 0; index < FeatureCount; ++index)
@@ -200,7 +200,7 @@ public class Classifier2 : IFillable<ObjectGroup>
     return sum > Threshold ? 1 : -1;
   }
 
-  public int IsObject(BmpAccessor acc, int i, int j, double scale, ref string p)
+  public int IsObject(IFrameProcessor acc, int i, int j, double scale, ref string p)
   {
     double sum = 0;
     for (var index = 0; index < FeatureCount; ++index)
@@ -220,7 +220,7 @@ public class Classifier2 : IFillable<ObjectGroup>
   /// (изображения, на которых стадии усиленного классификатора дали положительный ответ)
   /// </summary>
   /// <returns> список объектов (прямоугольников) </returns>
-  public List<Rectangle> GetObjects(BmpAccessor acc, int w, int h)
+  public List<Rectangle> GetObjects(IFrameProcessor acc, int w, int h)
   {
     // Feature offsets depend on the image size, so they must be refreshed before scanning.
     UpdateRectPos(acc);
@@ -294,7 +294,7 @@ public class Classifier2 : IFillable<ObjectGroup>
     }
   }
 
-  public void UpdateRectPos(BmpAccessor acc)
+  public void UpdateRectPos(IFrameProcessor acc)
   {
     //assuming image now has same widht & height
     if (acc.ImageWidth == AssumedImgW && acc.ImageHeight == AssumedImgH)

@@ -52,7 +52,7 @@ public class ClassifierNode : IFillable<ClassifiedFrame>
   /// <param name="scale"> масштаб </param>
   /// <param name="score"> Классификационное знанчение </param>
   /// <param name="classifiers"> оконные классификаторы, выдавшие положительный ответ</param>
-  public int Find(BmpAccessor acc, int i, int j, double scale, ref double score, List<LayerStack> classifiers)
+  public int Find(IFrameProcessor acc, int i, int j, double scale, ref double score, List<LayerStack> classifiers)
   {
     var count = 0;
     var me = this;
@@ -98,7 +98,7 @@ public class ClassifierNode : IFillable<ClassifiedFrame>
     return me.nextID;
   }
 
-  public void UpdateRectPos(BmpAccessor acc)
+  public void UpdateRectPos(IFrameProcessor acc)
   {
     if (_classifier != null)
     {

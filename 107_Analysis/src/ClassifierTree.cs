@@ -2,10 +2,10 @@ using System.Collections.Generic;
 
 /// <summary>
 /// A tree of cascade classifiers whose window size travels as ObjectId (width) and ClusterId
-/// (height) of ClassifierTreeInfo. Until Fill runs, the root is null and the window size is -1, so
+/// (height) of ClusterObject. Until Fill runs, the root is null and the window size is -1, so
 /// Classify, GetObjects, GetLevels, CheckLevels and Update must not be called.
 /// </summary>
-public class ClassifierTree : Gardalor.IFillable<ClassifierTreeInfo>, IClusterClassifier
+public class ClassifierTree : Gardalor.IFillable<ClusterObject>, IClusterClassifier
 {
     private ClassifierNode _root;
     /// <summary>
@@ -16,9 +16,11 @@ public class ClassifierTree : Gardalor.IFillable<ClassifierTreeInfo>, IClusterCl
     private int _windowWidth = -1;
     private int _windowHeight = -1;
     public bool IsFilled { get { return _root != null; } }
+    public int ObjectId { get { return _windowWidth; } }
+    public int ClusterId { get { return _windowHeight; } }
 
     public ClassifierTree() { }
-    public ClassifierTree(ClassifierTreeInfo initialInfo) { Fill(initialInfo); }
+    public ClassifierTree(ClusterObject initialInfo) { Fill(initialInfo); }
     public ClassifierTree(ClassifierTree other)
     {
         _windowWidth = other._windowWidth;
@@ -32,7 +34,7 @@ public class ClassifierTree : Gardalor.IFillable<ClassifierTreeInfo>, IClusterCl
     public ClassifierTree(CascadeClassifier cascade, int label)
     {
         _windowWidth = -1; _windowHeight = -1;
-        ClassifierTreeInfo info = new ClassifierTreeInfo()
+        ClusterObject info = new ClusterObject()
         {
             Payload = new ClassifierNode(),
             ObjectId = cascade.ObjectId,
@@ -94,9 +96,9 @@ public class ClassifierTree : Gardalor.IFillable<ClassifierTreeInfo>, IClusterCl
     /// <summary>
     /// Throws if the tree is not filled. A result of -1 means no class matched.
     /// </summary>
-    public int Classify(IntegralImage image, int x, int y, double scale, out double confidence, List<LayerStack> layers)
-    { confidence = 0d; return _root.Evaluate(image, x, y, scale, ref confidence, layers); }
-    public List<DetectedObjectBase> GetObjects(IntegralImage image, int width, int height)
+    public int Classify(IFrameProcessor image, int x, int y, double scale, out double confidence, List<LayerStack> layers)
+    { confidence = 0d; return _root.Find(image, x, y, scale, ref confidence, layers); }
+    public List<DetectedObjectBase> GetObjects(IFrameProcessor image, int width, int height)
     {
         Update(image);
         List<DetectedObjectBase> objects = new List<DetectedObjectBase>();
@@ -114,7 +116,7 @@ public class ClassifierTree : Gardalor.IFillable<ClassifierTreeInfo>, IClusterCl
                 if (classId != -1)
                 {
                     DetectedObjectBase detected = ClassTable.InvokeFactory(x, y, _windowWidth, _windowHeight, 1d, classId, confidence);
-                    detected.Layers = layers;
+                    detected.layers = layers;
                     objects.Add(detected);
                 }
             }
@@ -142,20 +144,20 @@ public class ClassifierTree : Gardalor.IFillable<ClassifierTreeInfo>, IClusterCl
         return minHeight;
     }
     public bool CheckLevels(List<int> levels) { return _root.CheckLevels(levels); }
-    public void Update(IntegralImage image) { _root.Update(image); }
+    public void Update(IFrameProcessor image) { _root.UpdateRectPos(image); }
     /// <summary>
     /// Returns a copy of the root, so later changes to this tree do not alter the returned info.
     /// </summary>
-    public ClassifierTreeInfo ToInitialInfo()
+    public ClusterObject ToInitialInfo()
     {
-        return new ClassifierTreeInfo()
+        return new ClusterObject()
         {
             ObjectId = _windowWidth,
             ClusterId = _windowHeight,
             Payload = new ClassifierNode(_root)
         };
     }
-    public void Fill(ClassifierTreeInfo initialInfo)
+    public void Fill(ClusterObject initialInfo)
     {
         _windowWidth = initialInfo.ObjectId;
         _windowHeight = initialInfo.ClusterId;

@@ -639,7 +639,7 @@ internal partial class CrossCameraStartLinkFinder
 
         var temp = new List<Gardalor.Archiving.FramePartLink>();
         
-        var convertor = new ClassifierContext(chDef.PerspectiveSettings);
+        var convertor = new PerspectiveModel(chDef.PerspectiveSettings);
 
         foreach (var fp in links)
         {
@@ -650,7 +650,7 @@ internal partial class CrossCameraStartLinkFinder
 
             // Links failing the perspective check are dropped. The 0.9 and 1.8 arguments are
             // passed as is to the check.
-            if (GeometryChecks.FitsPerspective(top, height, 0.9, perspectiveCalibMap.Height,
+            if (GeometryChecks.IsHeightConsistent(top, height, 0.9, perspectiveCalibMap.Height,
                                                convertor,1.8))
                 temp.Add(fp);
         }

@@ -1,7 +1,7 @@
 public static class GeometryChecks
 {
     public static bool IsHeightConsistent(
-        int y, int height, double scale, int x, ClassifierContext context, double realHeight)
+        int y, int height, double scale, int x, PerspectiveModel context, double realHeight)
     {
         bool isConsistent = false;
         // Without a geometry context there is nothing to compare against, so any height passes.
@@ -23,7 +23,7 @@ public static class GeometryChecks
     }
 
     public static double GetExpectedHeight(
-        int y, int height, int x, ClassifierContext context, double realHeight)
+        int y, int height, int x, PerspectiveModel context, double realHeight)
     {
         if (null == context)
         {
@@ -33,6 +33,6 @@ public static class GeometryChecks
         double baseScale = ClassTable.GetScale(0);
         // The pixel scale is taken at the bottom edge of the box (y + height) and normalised by
         // the scale of class 0.
-        return context.GetPixelScale(x, y + height, 0d) * realHeight / baseScale;
+        return context.ComputeLinearResponse(x, y + height, 0d) * realHeight / baseScale;
     }
 }

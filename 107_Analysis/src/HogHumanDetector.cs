@@ -118,7 +118,7 @@ public class HogHumanDetector : IDisposable, IHumanClassifier
                                     // Boxes that fail the height-versus-position check for the
                                     // configured scene are dropped. The 0.9 tolerance and the 1.8
                                     // height ratio are passed straight through.
-                                    if (GeometryChecks._HLx0AI9dWdubatO9gccIAu8ybsJ(
+                                    if (GeometryChecks.IsHeightConsistent(
                                         (int)pixelRect.Y, (int)pixelRect.Height, HeightTolerance, processedImage.Size.Height,
                                         settings.IntegralImageSource, MaxHeightRatio))
                                     {

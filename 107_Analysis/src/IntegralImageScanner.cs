@@ -35,6 +35,9 @@ public class IntegralImageScanner : IFrameProcessor
     public byte[] GetPixelBuffer() { return this.pixelBuffer; }
     public int GetIntegralWidth() { return integralWidth; }
     public int GetIntegralHeight() { return integralHeight; }
+    // The feature offsets cached by Reset follow the integral layout, so callers compare these sizes.
+    public int ImageWidth { get { return integralWidth; } }
+    public int ImageHeight { get { return integralHeight; } }
 
     /// <summary>
     /// Sets up sizes and the ROI for this frame, then rebuilds the integral tables; throws

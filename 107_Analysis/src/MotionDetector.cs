@@ -47,7 +47,7 @@ class MotionDetector : IDisposable, IHumanClassifier
                     detected.IsMarked = true;
                     // Objects are kept only if the height check passes at motion-map scale, before
                     // any rescaling.
-                    if (GeometryChecks.CheckHeight(detected.Y, detected.Height, 1, motionMap.Height, _settings.IntegralImageSource, DpiFactor))
+                    if (GeometryChecks.IsHeightConsistent(detected.Y, detected.Height, 1, motionMap.Height, _settings.IntegralImageSource, DpiFactor))
                     {
                         result.Add(detected);
                     }

@@ -1,3 +1,4 @@
+using CommonTools.Indexing;
 using Gardalor;
 using Gardalor.Analysis;
 using Gardalor.Analysis.Classifier;
@@ -11,7 +12,7 @@ using System.Xml;
 public class TreeClassifierDetector : IDisposable, IHumanClassifier
 {
     private _RvoEpr442D56NYMIEPZVban3wME searchRange;
-    private _0TGsB0rOpMEGe2mqX1HdleOyXUG featureFrame;
+    private IFrameProcessor featureFrame;
     protected readonly List<IClusterClassifier> classifiers = new List<IClusterClassifier>();
     private CascadeSettings settings;
 
@@ -33,8 +34,8 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
 
         // Both feature objects are created once here and shared by every loaded classifier and
         // every scale during detection.
-        searchRange = settings.Features._nJByEctcIu3U0wwpmVhPm4lSiYg();
-        featureFrame = settings.Features._Qgg6KOtdQbiCifHB5Z7s1G5bBXO();
+        searchRange = settings.Features.GetObjectList();
+        featureFrame = settings.Features.GetFrameProcessor();
         LoadFromDirectory(directory);
     }
 
@@ -55,7 +56,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
                     {
                         using (FileStream fileStream = new FileStream(path, FileMode.Open))
                         {
-                            _7S5RP5sF93hRpSJBk1a56ZLudig classifier = ReadClassifier(fileStream);
+                            ClassifierTree classifier = ReadClassifier(fileStream);
                             // The score threshold is applied before the placement filter, so every
                             // kept classifier uses MinScore.
                             classifier.SetThreshold(settings.MinScore);
@@ -75,12 +76,12 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
         }
     }
 
-    private _7S5RP5sF93hRpSJBk1a56ZLudig ReadClassifier(FileStream stream)
+    private ClassifierTree ReadClassifier(FileStream stream)
     {
         XmlReaderSettings readerSettings = new XmlReaderSettings { IgnoreWhitespace = true };
         XmlReader reader = XmlReader.Create(stream, readerSettings);
         TreeClassifierXmlReader treeClassifierXmlReader = new TreeClassifierXmlReader();
-        _7S5RP5sF93hRpSJBk1a56ZLudig classifier = new _7S5RP5sF93hRpSJBk1a56ZLudig();
+        ClassifierTree classifier = new ClassifierTree();
         treeClassifierXmlReader.ReadFromXml(reader, classifier);
         return classifier;
     }
@@ -89,7 +90,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
     /// A classifier is rejected only if none of its levels map to a class allowed for the camera
     /// placement. When some levels are rejected, the classifier itself decides through CheckLevels.
     /// </summary>
-    private bool IsUnsupported(_7S5RP5sF93hRpSJBk1a56ZLudig classifier, CamerasPositions positions)
+    private bool IsUnsupported(ClassifierTree classifier, CamerasPositions positions)
     {
         List<PossibleClasses> allowedClasses = CameraConfiguration._nvDKlM07GQmc17MRCxcUf4s05FC(positions);
         List<int> levels = classifier.GetLevels();
@@ -127,7 +128,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
         // The smallest searched height is 90% of the first classifier's window height, or the
         // scene minimum if that is larger. FindClassifier assumes the list is ordered by ascending
         // window height.
-        int classifierHeight = (int)(classifiers[0]._WVAI81yRFudC75BvFZdqH2PpDVG * 0.9);
+        int classifierHeight = (int)(classifiers[0].ClusterId * 0.9);
         int sceneMinHeight = (int)(settings.MinScaleY * (double)image.Size.Height);
         int minHeight = Math.Max(classifierHeight, sceneMinHeight);
         int maxHeight = Math.Min(image.Size.Height, (int)(settings.MaxScaleY * (double)image.Size.Height));
@@ -178,7 +179,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
 
     protected List<DetectedObjectBase> Detect(
         ImageData image, int minHeight, int maxHeight, List<IClusterClassifier> candidates, List<Rectangle> regions,
-        int step, ClassifierContext context, out ImageData processedImage, bool checkScale)
+        int step, PerspectiveModel context, out ImageData processedImage, bool checkScale)
     {
         bool scaleChosen = false;
         double chosenScale = 1.0;
@@ -204,8 +205,8 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
 
             if (classifier != null)
             {
-                int windowWidth = classifier._dIpzx9wiCzZdCcTjiFRDVdZWAtbA;
-                int windowHeight = classifier._WVAI81yRFudC75BvFZdqH2PpDVG;
+                int windowWidth = classifier.ObjectId;
+                int windowHeight = classifier.ClusterId;
                 double scale = (double)targetHeight / (double)windowHeight;
                 // Scale is greater than 1 when the target is taller than the window, and the image
                 // is then shrunk so that targets fit the fixed window size.
@@ -213,7 +214,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
                 int width = scaled.Size.Width;
                 int height = scaled.Size.Height;
                 double minProb = classifier.GetMinHeight();
-                _0TGsB0rOpMEGe2mqX1HdleOyXUG features = PrepareFeatures(classifier, scaled);
+                IFrameProcessor features = PrepareFeatures(classifier, scaled);
 
                 foreach (Rectangle rectangle in regions)
                 {
@@ -245,7 +246,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
                         {
                             // Rows whose window height is implausible for that position in the
                             // scene are skipped entirely before any column is scanned.
-                            if (GeometryChecks._HLx0AI9dWdubatO9gccIAu8ybsJ(y, windowHeight, 0.9, height, context, minProb))
+                            if (GeometryChecks.IsHeightConsistent(y, windowHeight, 0.9, height, context, minProb))
                             {
                                 for (int x = left; x < right; x += step)
                                 {
@@ -264,7 +265,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
                                             (int)((double)y * scale),
                                             (int)((double)windowWidth * scale),
                                             (int)((double)windowHeight * scale), scale, classId, score);
-                                        item._4SOlsrm2WzJnS39wlX5cQo5KBFB = layers;
+                                        item.layers = layers;
                                         found.Add(item);
                                     }
                                 }
@@ -287,7 +288,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
                 (int)((double)target.Width / chosenScale),
                 (int)((double)target.Height / chosenScale), (double)target.weight / chosenScale,
                 target.Id, target.score);
-            rescaled._4SOlsrm2WzJnS39wlX5cQo5KBFB = target._4SOlsrm2WzJnS39wlX5cQo5KBFB;
+            rescaled.layers = target.layers;
             results.Add(rescaled);
         }
 
@@ -326,7 +327,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
     {
         int index = candidates.Count - 1;
 
-        while (index >= 0 && candidates[index]._WVAI81yRFudC75BvFZdqH2PpDVG > targetHeight)
+        while (index >= 0 && candidates[index].ClusterId > targetHeight)
         {
             index--;
         }
@@ -369,7 +370,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
         return result;
     }
 
-    private _0TGsB0rOpMEGe2mqX1HdleOyXUG PrepareFeatures(IClusterClassifier classifier, ImageData image)
+    private IFrameProcessor PrepareFeatures(IClusterClassifier classifier, ImageData image)
     {
         // The shared search range and feature frame are refreshed for each scale and handed to the
         // classifier. The returned object is the shared instance, so it is overwritten on the next

@@ -47,12 +47,12 @@ public class ObjectCluster : TreeClassifierDetector
 			return this.classifiers[0].GetMinHeight();
 		}
 	}
-	public List<DetectedObjectBase> DetectObjects(Gardalor.ImageData image, int width, int height, List<Rectangle> regions, int frameIndex, ClassifierContext context)
+	public List<DetectedObjectBase> DetectObjects(Gardalor.ImageData image, int width, int height, List<Rectangle> regions, int frameIndex, PerspectiveModel context)
 	{
 		Gardalor.ImageData resultImage;
 		// The result image is discarded, and the final false is passed unchanged on every call;
 		// detection always uses this instance's own classifiers.
-		return this.DetectObjects(image, width, height, this.classifiers, regions, frameIndex, context, out resultImage, false);
+		return this.Detect(image, width, height, this.classifiers, regions, frameIndex, context, out resultImage, false);
 	}
 }
 public interface IFrameProcessor
@@ -61,6 +61,8 @@ public interface IFrameProcessor
 	double ComputeDistance(int x, int y, LayerStack layers);
 	bool TryMatch(byte[] frame, LayerStack layers);
 	void Reset(LayerStack layers);
+	int ImageWidth { get; }
+	int ImageHeight { get; }
 }
 public struct MotionRegion
 {
@@ -82,6 +84,8 @@ public interface IClusterClassifier
 	int Classify(IFrameProcessor processor, int width, int height, double threshold, out double score, List<LayerStack> layers);
 	void Update(IFrameProcessor processor);
 	double GetMinHeight();
+	int ObjectId { get; }
+	int ClusterId { get; }
 }
 internal interface IIndexStorage
 {

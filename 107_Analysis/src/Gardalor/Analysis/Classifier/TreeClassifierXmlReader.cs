@@ -7,7 +7,7 @@ namespace Gardalor.Analysis.Classifier
     /// <summary>
     /// Чтение дерева классификаторов из xml файла
     /// </summary>
-    public class TreeClassifierXmlReader : BaseXmlParser<TreeClassifier, CascadeInfo>
+    public class TreeClassifierXmlReader : BaseXmlParser<ClassifierTree, ClusterObject>
     {
         private static readonly Dictionary<string, ReadTagInfo> Routines;
 
@@ -39,7 +39,7 @@ namespace Gardalor.Analysis.Classifier
                            };
         }
 
-        private static void EnterCascade( XmlReader reader, ref CascadeInfo cascadeInfo )
+        private static void EnterCascade( XmlReader reader, ref ClusterObject cascadeInfo )
         {
         }
 
@@ -47,12 +47,12 @@ namespace Gardalor.Analysis.Classifier
         /// The window width is stored in ObjectId and the height in ClusterId, which serve as
         /// temporary fields until the root stage is read.
         /// </summary>
-        private static void GetWinWidth( XmlReader reader, ref CascadeInfo cascadeInfo )
+        private static void GetWinWidth( XmlReader reader, ref ClusterObject cascadeInfo )
         {
             cascadeInfo.ObjectId = XmlValueReader.ReadInt( reader );
         }
 
-        private static void GetWinHeight( XmlReader reader, ref CascadeInfo cascadeInfo )
+        private static void GetWinHeight( XmlReader reader, ref ClusterObject cascadeInfo )
         {
             cascadeInfo.ClusterId = XmlValueReader.ReadInt( reader );
         }
@@ -60,10 +60,10 @@ namespace Gardalor.Analysis.Classifier
         /// <summary>
         /// Создается каскад, читается корневая ступень
         /// </summary>
-        private static void GetRootStage( XmlReader reader, ref CascadeInfo cascadeInfo )
+        private static void GetRootStage( XmlReader reader, ref ClusterObject cascadeInfo )
         {
             // If width or height is negative, reading the stage is a format error. Whether a
-            // missing tag leaves a negative value depends on CascadeInfo's defaults.
+            // missing tag leaves a negative value depends on ClusterObject's defaults.
             if ( cascadeInfo.ObjectId < 0 || cascadeInfo.ClusterId < 0 )
             {
                 XmlValueReader.ThrowFormatError();
