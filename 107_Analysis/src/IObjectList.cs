@@ -4,42 +4,42 @@ using System.Drawing;
 public interface IObjectList
 {
     /// <summary>
-    /// Ordered list of tracked objects addressed by position.
+    /// Ordered list of tracked objects addressed by position; ShiftRange sets the frame size the list works on.
     /// </summary>
-    void Swap(int first, int second);
+    void ShiftRange(int width, int height);
 
     /// <summary>
-    /// The index overload places the item at a position; the other form lets the list choose.
+    /// The overload with a count limits how many trees are taken; the other form takes them all.
     /// </summary>
-    void Insert(LayerStack item, int index);
+    void Expand(LayerStack item, int maxTrees);
 
-    void Insert(LayerStack item);
+    void Expand(LayerStack item);
 
     void Remove(LayerStack item);
 
-    void Replace(
-        LayerStack oldItem,
-        LayerStack newItem,
-        int index);
+    void MergeAt(
+        LayerStack first,
+        LayerStack second,
+        int maxTrees);
 
-    void Replace(
-        LayerStack oldItem,
-        LayerStack newItem);
+    void Merge(
+        LayerStack first,
+        LayerStack second);
 
-    LayerStack GetLast();
+    LayerStack GetCurrent();
 
     int GetCount();
 
     LayerStack GetAt(int index);
 
-    void Detach(LayerStack item);
+    void Store(LayerStack item);
 
     bool Contains(LayerStack item);
 
     /// <summary>
     /// Area overload restricts the membership check to a rectangle.
     /// </summary>
-    bool Contains(
+    bool ContainsIn(
         LayerStack item,
         Rectangle area);
 }

@@ -124,7 +124,7 @@ public class IntegralImageScanner : IFrameProcessor
 
                 // The plane size is passed as the distance between planes, and integralWidth*4 as
                 // the row pitch in bytes.
-                search.ComputeIntegralImages(frameWidth, frameHeight, stride, u, roiWidth, roiHeight, v, integralWidth * integralHeight, integralWidth * 4);
+                search.Process(frameWidth, frameHeight, stride, u, roiWidth, roiHeight, v, integralWidth * integralHeight, integralWidth * 4);
 		    }
         }
     }

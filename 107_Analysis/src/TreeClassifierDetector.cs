@@ -11,7 +11,7 @@ using System.Xml;
 
 public class TreeClassifierDetector : IDisposable, IHumanClassifier
 {
-    private _RvoEpr442D56NYMIEPZVban3wME searchRange;
+    private IObjectList searchRange;
     private IFrameProcessor featureFrame;
     protected readonly List<IClusterClassifier> classifiers = new List<IClusterClassifier>();
     private CascadeSettings settings;
