@@ -37,7 +37,7 @@ public static class ClassTable
     static ClassTable()
     {
         _classFactories = new ClassFactory[3];
-        _classFactories[0] = PersonObject.Create;
+        _classFactories[0] = HumanObject.Create;
         _classFactories[1] = CarObject.Create;
         _classFactories[2] = HeadObject.Create;
 

@@ -16,13 +16,13 @@ public class HeadObject : DetectedObjectBase
     }
 
     /// <summary>
-    /// The box goes to the description as a MotionTopology, together with the tracked flag, the
+    /// The box goes to the description as an ObjectTopology, together with the tracked flag, the
     /// mark flag and score.
     /// </summary>
     public override Gardalor.Analysis.IMotionObjectDescription CreateDescription(bool tracked)
     {
         return new Gardalor.Analysis.ObjectIndexing.HeadDescription(
-            new MotionTopology (
+            new ObjectTopology (
             new Rect(X, Y, Width, Height)), tracked,
             this.IsMarked, score);
     }
