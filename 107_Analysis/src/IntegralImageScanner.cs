@@ -35,6 +35,9 @@ public class IntegralImageScanner : IFrameProcessor
     public byte[] GetPixelBuffer() { return this.pixelBuffer; }
     public int GetIntegralWidth() { return integralWidth; }
     public int GetIntegralHeight() { return integralHeight; }
+    // The feature offsets cached by Reset follow the integral layout, so callers compare these sizes.
+    public int ImageWidth { get { return integralWidth; } }
+    public int ImageHeight { get { return integralHeight; } }
 
     /// <summary>
     /// Sets up sizes and the ROI for this frame, then rebuilds the integral tables; throws
@@ -121,7 +124,7 @@ public class IntegralImageScanner : IFrameProcessor
 
                 // The plane size is passed as the distance between planes, and integralWidth*4 as
                 // the row pitch in bytes.
-                search.ComputeIntegralImages(frameWidth, frameHeight, stride, u, roiWidth, roiHeight, v, integralWidth * integralHeight, integralWidth * 4);
+                search.Process(frameWidth, frameHeight, stride, u, roiWidth, roiHeight, v, integralWidth * integralHeight, integralWidth * 4);
 		    }
         }
     }
