@@ -7,4 +7,9 @@ public static class ConfigSerializer
     {
         return BinarySerializer.Serialize(value);
     }
+
+    public static T Deserialize<T>(System.IO.Stream stream) where T : class
+    {
+        return (T)BinarySerializer.Deserialize5(stream);
+    }
 }

@@ -5,6 +5,7 @@ using Gardalor.ConfigProviding;
 using ConfigStorage.Common;
 using ConfigStorage.Requests;
 using Localization;
+using Strings = Localization.Strings;
 
 /// <summary>
 /// Thin client over the configuration storage server: every call builds one request with the stored
@@ -55,7 +56,7 @@ class ConfigStorageServerClient : IServerConfigClient
     /// </summary>
     public void RemoveServerConfig(Guid serverId)
     {
-        var request = new ActivateStorageRequest(_serverUrls, _authInfo, serverId: serverId);
+        var request = new ActivateStorageRequest(_serverUrls, _authInfo, storageId: serverId);
         request.TimeoutMs = _timeoutMs;
         // ExecuteCommand returns the error instead of throwing, so a non-null result is the only
         // failure signal here.
@@ -73,7 +74,7 @@ class ConfigStorageServerClient : IServerConfigClient
 
     public void SendServerUrl(string clientsInfo, Guid serverId)
     {
-        var request = new SaveClientsInfoToStorageRequest(_serverUrls, _authInfo, serverId: serverId, clientsInfo: clientsInfo);
+        var request = new SaveClientsInfoToStorageRequest(_serverUrls, _authInfo, serverId: serverId, jsonInfo: clientsInfo);
         request.TimeoutMs = _timeoutMs;
         var error = ServerRequestExecutor.ExecuteCommand(request);
         if (error != null) { throw new ConfigStorageException($@"Ошибка при сохранении клиентской инфы (serverId = {serverId}) на сервере", error); }
@@ -132,13 +133,13 @@ class ConfigStorageServerClient : IServerConfigClient
     /// <summary>
     /// portSettings must not be null; both ports are read from it before the request is built.
     /// </summary>
-    public void SaveServerState(Guid serverId, PortSettings portSettings)
+    public void SaveServerState(Guid serverId, Gardalor.ClientServer.PortSettings portSettings)
     {
         var request = new SaveServerPortRequest(
             _serverUrls,
             serverId: serverId,
-            serverPort: portSettings.GetServerPort(),
-            externalServerPort: portSettings.GetExternalServerPort(),
+            serverPort: portSettings.GetHttpPort(),
+            externalServerPort: portSettings.GetHttpsPort(),
             _authInfo);
         request.TimeoutMs = _timeoutMs;
         var error = ServerRequestExecutor.ExecuteCommand(request);

@@ -16,7 +16,7 @@ public interface IServerConfigClient
 
   void RemoveServerConfig(Guid serverId);
 
-  void SaveServerState(Guid serverId, PortSettings portSettings);
+  void SaveServerState(Guid serverId, Gardalor.ClientServer.PortSettings portSettings);
 
   void SendServerPlatformInformation(Guid changedServerId, PlatformInformation platformInformation);
 

@@ -1,4 +1,5 @@
 using ConfigStorage.RequestProcessors.Reader;
+using ConfigStorage.RequestProcessors.Server;
 using ConfigStorage.RequestProcessors.Storage;
 using ConfigStorage.RequestProcessors.Writer;
 using Gardalor.ConfigProviding;
@@ -9,7 +10,7 @@ namespace Gardalor
 	/// The configuration store's part of the server: the store's service (IConfigSynchronizer, set up over the
 	/// store's files by SynchronizeServerConfig), the build's description it reads, and the binary requests the
 	/// store answers (the configuration's readers and writers pass a request on to the store's own server when this
-	/// server is not the store: IStorageService, registered by the server's storage part).
+	/// server is not the store: IStorageService, StorageAccessService over the storage's location this server keeps).
 	/// </summary>
 	public class ConfigStorageModule : RegistrationModule
 	{
@@ -17,6 +18,7 @@ namespace Gardalor
 		{
 			registry.Register<ConnectionSettings, ConnectionSettings>();
 			registry.Register<IConfigSynchronizer, VideowallService>();
+			registry.Register<IStorageService, StorageAccessService>();
 		}
 
 		public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -27,6 +29,7 @@ namespace Gardalor
 			registry.Register<SaveServerPortRequestProcessor>();
 			registry.Register<GetFullZippedConfigRequestProcessor>();
 			registry.Register<GetStorageCommonConfigInfoRequestProcessor>();
+			registry.Register<ModifyStorageLocationRequestProcessor>();
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace ConfigStorage.Requests
         /// </summary>
         [OptionalField] public Guid ServerId;
 
-        public ServerAttachmentStatusRequest(string storageUrl, AuthInfo authInfo, Guid serverId) : base(storageUrl,
+        public ServerAttachmentStatusRequest(ServerUrls storageUrl, AuthInfo authInfo, Guid serverId) : base(storageUrl,
             Guid.Empty, authInfo)
         {
             ServerId = serverId;

@@ -13,5 +13,11 @@ namespace Gardalor.ClientServer
 		{
 			return $"{protocol.ToString().ToLowerInvariant()}://{host}:{port}";
 		}
+
+		/// <summary>This machine's own server on the given port (the loopback address).</summary>
+		public static string Localhost(int port)
+		{
+			return BuildUrl("127.0.0.1", port, NetworkProtocol.Http);
+		}
 	}
 }

@@ -2,7 +2,6 @@ using ConfigStorage.RequestProcessors.Server;
 using System;
 using System.Net.Http;
 using ConfigStorage.RequestProcessors.Storage;
-using ConfigStorageServer.Utils;
 using ConfigStorage.StorageProviding;
 using Gardalor.ClientServer;
 using Gardalor.ConfigProviding;
@@ -16,10 +15,10 @@ namespace ConfigStorage.RequestProcessors.Server
 
 		private readonly IStorageService _storageLocationService;
 
-		public ModifyStorageLocationRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService)
+		public ModifyStorageLocationRequestProcessor(IStorageService serverProvidingService, IConfigSynchronizer configStorageService)
 		{
 			_configStorageService = configStorageService;
-			_storageLocationService = serverProvidingService.StorageService;
+			_storageLocationService = serverProvidingService;
 		}
 
 		protected override void ProcessRequestInternal(ModifyStorageLocationRequest request)
@@ -43,7 +42,7 @@ namespace ConfigStorage.RequestProcessors.Server
 					// An unreachable new storage gets deactivated instead of being used.
 					if (!_storageLocationService.IsStorageAvailable())
 					{
-						_configStorageService.ConfigSaver.DeactivateStorage();
+						_configStorageService.ConfigWriter.DeactivateStorage();
 					}
 				}
 				catch (ConfigStorageAuthException)

@@ -1,0 +1,96 @@
+using System;
+using Gardalor.Config;
+
+namespace Gardalor.ClientServer
+{
+	/// <summary>
+	/// Запрос состояния хранилища (активно ли оно и доступно ли по своему адресу)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class GetStorageStatusRequest : SingleObjectRequest
+	{
+		public GetStorageStatusRequest(ServerUrls serverUrls, AuthInfo authInfo) : base(serverUrls, Guid.Empty, authInfo)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Запрос конфигурации видеостены из хранилища
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class GetVideowallConfigRequest : SingleObjectRequest
+	{
+		public GetVideowallConfigRequest(ServerUrls serverUrls, AuthInfo authInfo) : base(serverUrls, Guid.Empty, authInfo)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Запрос байтов плана (файла сервера) из хранилища
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class GetPlanRequest : SingleObjectRequest
+	{
+		public Guid PlanId;
+
+		public GetPlanRequest(ServerUrls serverUrls, AuthInfo authInfo, Guid planId) : base(serverUrls, Guid.Empty, authInfo)
+		{
+			PlanId = planId;
+		}
+	}
+
+	/// <summary>
+	/// Запрос на сохранение байтов плана (файла сервера) в хранилище
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class SavePlanRequest : CommandRequest
+	{
+		public Guid PlanId;
+
+		public byte[] DataArray;
+
+		public SavePlanRequest(ServerUrls serverUrls, AuthInfo authInfo, Guid planId, byte[] dataArray) : base(serverUrls, Guid.Empty, authInfo)
+		{
+			PlanId = planId;
+			DataArray = dataArray;
+		}
+	}
+
+	/// <summary>
+	/// Запрос на сохранение сведений о платформе сервера в хранилище
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class SaveServerPlatformInformationRequest : CommandRequest
+	{
+		public Guid ChangedServerId;
+
+		public PlatformInformation PlatformInformation;
+
+		public SaveServerPlatformInformationRequest(ServerUrls serverUrls, Guid changedServerId, PlatformInformation platformInformation, AuthInfo _authInfo)
+			: base(serverUrls, Guid.Empty, _authInfo)
+		{
+			ChangedServerId = changedServerId;
+			PlatformInformation = platformInformation;
+		}
+	}
+}
+
+namespace Gardalor.ClientServer.RemoteClientControl
+{
+	/// <summary>
+	/// Запрос сведений о клиентах, подключённых к серверам системы
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class SystemRemoteClientsInfoRequest : SingleObjectRequest
+	{
+		public SystemRemoteClientsInfoRequest(ServerUrls serverUrls, AuthInfo authInfo) : base(serverUrls, Guid.Empty, authInfo)
+		{
+		}
+	}
+}
