@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using ConfigStorage.Common;
 using ConfigStorage.Requests;
 using Gardalor;
 using Gardalor.ClientServer;
@@ -14,7 +15,8 @@ namespace Backend.Tests
 {
     // The store's location as a server keeps it (StorageAccessService, the server's IStorageService): set through the
     // server's own request processor over 127.0.0.1, it holds after the store restarts, and another server of the
-    // system passes the store's reads on to it (read through the store's client, ConfigStorageServerClient).
+    // system passes the store's reads on to it (read through the store's client, ConfigStorageServerClient): the store's
+    // configuration info and whether a server is attached to the store.
     [Collection("Environment.ExitCode")]
     public class ConfigStoreTests2 : IDisposable
     {
@@ -148,8 +150,11 @@ namespace Backend.Tests
                 var stored = new ConfigStorageServerClient(storeUrls, auth).ReceiveStorageCommonConfigInfo();
                 RunServer(Guid.NewGuid(), FreeUrl(), own, otherUrls =>
                 {
-                    var passedOn = new ConfigStorageServerClient(otherUrls, auth).ReceiveStorageCommonConfigInfo();
-                    Assert.Equal(stored.RevId, passedOn.RevId);
+                    var client = new ConfigStorageServerClient(otherUrls, auth);
+                    Assert.Equal(stored.RevId, client.ReceiveStorageCommonConfigInfo().RevId);
+                    // Whether a server is still one of the store's system, asked of the store the same way.
+                    Assert.Equal(ServerAttachmentStatus.Attached, client.ReceiveServerAttachmentStatus(own.Servers.Single().Id));
+                    Assert.Equal(ServerAttachmentStatus.Detached, client.ReceiveServerAttachmentStatus(Guid.NewGuid()));
                 }, isStore: false);
             });
         }

@@ -30,6 +30,13 @@ namespace Gardalor
 			registry.Register<GetFullZippedConfigRequestProcessor>();
 			registry.Register<GetStorageCommonConfigInfoRequestProcessor>();
 			registry.Register<ModifyStorageLocationRequestProcessor>();
+			registry.Register<ServerAttachmentStatusRequestProcessor>();
+			registry.Register<SystemRemoteClientsInfoRequestProcessor>();
+			registry.Register<GetVideowallConfigRequestProcessor>();
+			registry.Register<GetNonExistedPlansRequestProcessor>();
+			registry.Register<GetPlanRequestProcessor>();
+			registry.Register<SavePlanRequestProcessor>();
+			registry.Register<SaveServerPlatformInformationRequestProcessor>();
 		}
 	}
 }

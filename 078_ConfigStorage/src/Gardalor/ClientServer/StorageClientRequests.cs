@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Gardalor.Config;
 
 namespace Gardalor.ClientServer
@@ -39,6 +40,21 @@ namespace Gardalor.ClientServer
 		public GetPlanRequest(ServerUrls serverUrls, AuthInfo authInfo, Guid planId) : base(serverUrls, Guid.Empty, authInfo)
 		{
 			PlanId = planId;
+		}
+	}
+
+	/// <summary>
+	/// Запрос: каких из названных планов нет в хранилище
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class GetNonExistedPlansRequest : SingleObjectRequest
+	{
+		public List<Guid> PlansIds;
+
+		public GetNonExistedPlansRequest(ServerUrls serverUrls, AuthInfo authInfo, List<Guid> plansIds) : base(serverUrls, Guid.Empty, authInfo)
+		{
+			PlansIds = plansIds;
 		}
 	}
 

@@ -13,8 +13,8 @@ namespace ConfigStorage.RequestProcessors.Reader
     {
         private readonly AuthorizationService _authInfoChecker;
 
-        public GetNonExistedPlansRequestProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService)
-            : base(serverProvidingService.StorageLocationService, configStorageService.Writer)
+        public GetNonExistedPlansRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService)
+            : base(serverProvidingService, configStorageService.ConfigStorageReader)
         {
             _authInfoChecker = configStorageService.AuthInfoChecker;
         }
@@ -29,7 +29,7 @@ namespace ConfigStorage.RequestProcessors.Reader
 
             // The result depends only on request.PlansIds; an empty input list is passed through
             // as it stands.
-            return ConfigStorageReader.GetNonExistedPlansIds(request.PlansIds);
+            return ConfigStorageReader.FilterServerIds(request.PlansIds);
         }
     }
 
@@ -41,8 +41,8 @@ namespace ConfigStorage.RequestProcessors.Reader
     {
         private readonly AuthorizationService _authInfoChecker;
 
-        public GetPlanRequestProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService)
-            : base(serverProvidingService.StorageLocationService, configStorageService.Writer)
+        public GetPlanRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService)
+            : base(serverProvidingService, configStorageService.ConfigStorageReader)
         {
             _authInfoChecker = configStorageService.AuthInfoChecker;
         }
@@ -55,7 +55,7 @@ namespace ConfigStorage.RequestProcessors.Reader
                 throw new ConfigStorageAuthException(string.Format("{0}: Неправильная авторизация на хранилище.", this));
             }
 
-            return ConfigStorageReader.GetPlan(request.PlanId);
+            return ConfigStorageReader.GetServerConfigBytes(request.PlanId);
         }
     }
 }

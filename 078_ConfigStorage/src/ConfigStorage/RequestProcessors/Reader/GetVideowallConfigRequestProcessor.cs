@@ -9,8 +9,8 @@ namespace ConfigStorage.RequestProcessors.Reader
 	{
 		private readonly AuthorizationService _authInfoChecker;
 
-		public GetVideowallConfigRequestProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService)
-            : base(serverProvidingService.StorageLocationService, configStorageService.Writer)
+		public GetVideowallConfigRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService)
+            : base(serverProvidingService, configStorageService.ConfigStorageReader)
         {
 			_authInfoChecker = configStorageService.AuthInfoChecker;
 		}

@@ -14,8 +14,8 @@ namespace ConfigStorage.RequestProcessors.Reader
 		private readonly IConfigSynchronizer _configStorageService;
 		private readonly AuthorizationService _authInfoChecker;
 
-		public SystemRemoteClientsInfoRequestProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService)
-			: base(serverProvidingService.StorageLocationService, configStorageService.Writer)
+		public SystemRemoteClientsInfoRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService)
+			: base(serverProvidingService, configStorageService.ConfigStorageReader)
 		{
 			_configStorageService = configStorageService;
 			_authInfoChecker = configStorageService.AuthInfoChecker;
@@ -31,7 +31,7 @@ namespace ConfigStorage.RequestProcessors.Reader
 				throw new ConfigStorageAuthException(string.Format("{0}: Неправильная авторизация на хранилище.", this));
 			}
 
-			return _configStorageService.Writer.GetSystemRemoteClientsInfo();
+			return _configStorageService.ConfigStorageReader.GetRemoteClientsInfo();
 		}
 	} 
 }

@@ -7,6 +7,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using ConfigStorage.RequestProcessors.Storage;
+using ConfigStorage.Common;
+using ConfigStorage.Requests;
 namespace ConfigStorage.RequestProcessors.Storage
 {
 	[RequestProcessorRegInfo(NeedSameVersion = true, NeedAuth = false, NeedConfig = false, NeedLicense = false, CanExecuteWhenIncorrectState = false)]
@@ -18,9 +20,9 @@ namespace ConfigStorage.RequestProcessors.Storage
 		/// The base receives the storage service and the same config provider, so the request may
 		/// be redirected to the storage instead of answered here.
 		/// </summary>
-		public ServerAttachmentStatusRequestProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService) : base(serverProvidingService.StorageService, configStorageService.ServerConfigProvider)
+		public ServerAttachmentStatusRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService) : base(serverProvidingService, configStorageService.ConfigStorageReader)
 		{
-			_configStorageReader = configStorageService.ServerConfigProvider;
+			_configStorageReader = configStorageService.ConfigStorageReader;
 		}
 
 		/// <summary>

@@ -10,8 +10,8 @@ namespace ConfigStorage.RequestProcessors.Writer
     {
         private readonly AuthorizationService _authInfoChecker;
 
-        public SaveServerPlatformInformationRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService)
-            : base(serverProvidingService.Logger, configStorageService.ConfigStorageWriter)
+        public SaveServerPlatformInformationRequestProcessor(IStorageService serverProvidingService, IConfigSynchronizer configStorageService)
+            : base(serverProvidingService, configStorageService.ConfigWriter)
         {
             _authInfoChecker = configStorageService.AuthInfoChecker;
         }
