@@ -147,6 +147,7 @@ namespace Backend.Tests
 
             RunServer(storeId, storeUrl, own, storeUrls =>
             {
+                Assert.Equal(storeUrl, ((ServerLocation)ServerExecutor.Execute(new GetStorageLocationRequest(storeUrls, auth))).HttpUrl);
                 var stored = new ConfigStorageServerClient(storeUrls, auth).ReceiveStorageCommonConfigInfo();
                 RunServer(Guid.NewGuid(), FreeUrl(), own, otherUrls =>
                 {

@@ -30,6 +30,7 @@ namespace Gardalor
 			registry.Register<GetFullZippedConfigRequestProcessor>();
 			registry.Register<GetStorageCommonConfigInfoRequestProcessor>();
 			registry.Register<ModifyStorageLocationRequestProcessor>();
+			registry.Register<GetStorageLocationRequestProcessor>();
 			registry.Register<ServerAttachmentStatusRequestProcessor>();
 			registry.Register<SystemRemoteClientsInfoRequestProcessor>();
 			registry.Register<GetVideowallConfigRequestProcessor>();

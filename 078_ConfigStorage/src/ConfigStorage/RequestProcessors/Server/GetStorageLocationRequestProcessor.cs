@@ -1,6 +1,5 @@
 using System.Net.Http;
 using ConfigStorage.RequestProcessors.Server;
-using ConfigStorageServer.Utils;
 using Newtonsoft.Json.Linq;
 using Gardalor.ClientServer;
 using Gardalor.ConfigProviding;
@@ -13,9 +12,9 @@ namespace ConfigStorage.RequestProcessors.Server
 	{
 		private readonly IStorageService _storageLocationService;
 
-		public GetStorageLocationRequestProcessor(IConfigService serverProvidingService)
+		public GetStorageLocationRequestProcessor(IStorageService serverProvidingService)
 		{
-			_storageLocationService = serverProvidingService.StorageService;
+			_storageLocationService = serverProvidingService;
 		}
 
 		/// <summary>
