@@ -16,7 +16,8 @@ namespace Backend.Tests
     // The store's location as a server keeps it (StorageAccessService, the server's IStorageService): set through the
     // server's own request processor over 127.0.0.1, it holds after the store restarts, and another server of the
     // system passes the store's reads on to it (read through the store's client, ConfigStorageServerClient): the store's
-    // configuration info and whether a server is attached to the store.
+    // configuration info and whether a server is attached to the store. A store deactivated through the server stays
+    // inactive after the restart.
     [Collection("Environment.ExitCode")]
     public class ConfigStoreTests2 : IDisposable
     {
@@ -103,7 +104,7 @@ namespace Backend.Tests
             return url;
         }
 
-        private static void RunServer(Guid id, string url, CommonConfig own, Action<ServerUrls> requests, bool isStore = true)
+        private static void RunServer(Guid id, string url, CommonConfig own, Action<ServerUrls> requests, bool isStore = true, bool activate = true)
         {
             OwnServer.Id = id;
             OwnServer.Config = own;
@@ -117,7 +118,8 @@ namespace Backend.Tests
                 if (isStore)
                 {
                     store.SynchronizeServerConfig(new OwnConfig(own), new TimedServersConnections(), new VideowallLicenseChecker(settings), settings, new NoMonitoring());
-                    store.ConfigWriter.RemoveServerConfig(own.Servers.First().Id);
+                    if (activate)
+                        store.ConfigWriter.RemoveServerConfig(own.Servers.First().Id);
                 }
                 requests(new ServerUrls(url));
             }
@@ -158,6 +160,31 @@ namespace Backend.Tests
                     Assert.Equal(ServerAttachmentStatus.Detached, client.ReceiveServerAttachmentStatus(Guid.NewGuid()));
                 }, isStore: false);
             });
+        }
+
+        [Fact]
+        public void StoreDeactivatedThroughTheServerStaysInactiveAfterARestart()
+        {
+            var passHash = MD5Helper.MD5Hash("secret");
+            var own = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
+            own.AddServer(new SecServer { Name = "main", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = 8080 } });
+            var auth = AuthInfo.CreateFromStrings("root", passHash);
+            var id = Guid.NewGuid();
+            var url = FreeUrl();
+
+            RunServer(id, url, own, urls =>
+            {
+                CommandServerFacade.ExecuteCommand(new ModifyStorageLocationRequest(urls, auth, auth, new ServerLocation(url, null), id, "test"));
+                Assert.Throws<ConfigStorageException>(() => CommandServerFacade.ExecuteCommand(new DeactivateStorageRequest(url, AuthInfo.CreateFromStrings("nobody", passHash))));
+                CommandServerFacade.ExecuteCommand(new DeactivateStorageRequest(url, auth));
+            });
+
+            RunServer(id, url, own, urls =>
+            {
+                var refused = Assert.Throws<ConfigStorageException>(() => new ConfigStorageServerClient(urls, auth).ReceiveStorageCommonConfigInfo());
+                // An inactive store gives no configuration to check credentials against.
+                Assert.IsType<ConfigStorageAuthException>(refused.InnerException.InnerException);
+            }, activate: false);
         }
     }
 }

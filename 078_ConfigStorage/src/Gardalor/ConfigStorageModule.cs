@@ -31,6 +31,7 @@ namespace Gardalor
 			registry.Register<GetStorageCommonConfigInfoRequestProcessor>();
 			registry.Register<ModifyStorageLocationRequestProcessor>();
 			registry.Register<GetStorageLocationRequestProcessor>();
+			registry.Register<DeactivateStorageRequestProcessor>();
 			registry.Register<ServerAttachmentStatusRequestProcessor>();
 			registry.Register<SystemRemoteClientsInfoRequestProcessor>();
 			registry.Register<GetVideowallConfigRequestProcessor>();

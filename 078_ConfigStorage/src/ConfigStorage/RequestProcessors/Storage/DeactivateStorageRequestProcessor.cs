@@ -1,6 +1,5 @@
 using System.Net.Http;
 using ConfigStorage.RequestProcessors.Server;
-using ConfigStorageServer.Utils;
 using System;
 using Newtonsoft.Json.Linq;
 using Gardalor.Config;
@@ -10,11 +9,11 @@ using ConfigStorage.Requests;
 namespace ConfigStorage.RequestProcessors.Storage
 {
 	[RequestProcessorRegInfo(NeedSameVersion = true, NeedAuth = false, NeedConfig = false, NeedLicense = false, CanExecuteWhenIncorrectState = false)]
-	internal class DeactivateStorageRequestProcessor : RedirectCommandRequestProcessor<Gardalor.ConfigProviding.Requests.ConfigWriter.DeactivateStorageRequest>
+	internal class DeactivateStorageRequestProcessor : RedirectCommandRequestProcessor<DeactivateStorageRequest>
 	{
 		private readonly IConfigSynchronizer _configStorageService;
 
-		public DeactivateStorageRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService) : base(serverProvidingService.StorageService, configStorageService.ConfigSaver)
+		public DeactivateStorageRequestProcessor(IStorageService serverProvidingService, IConfigSynchronizer configStorageService) : base(serverProvidingService, configStorageService.ConfigWriter)
 		{
 			_configStorageService = configStorageService;
 		}
@@ -23,14 +22,14 @@ namespace ConfigStorage.RequestProcessors.Storage
 		/// Reads the config only to check rights; a read failure is logged and rethrown so
 		/// deactivation never proceeds without the check.
 		/// </summary>
-		protected override void ExecuteCommand(Gardalor.ConfigProviding.Requests.ConfigWriter.DeactivateStorageRequest request)
+		protected override void ExecuteCommand(DeactivateStorageRequest request)
 		{
 			try
 			{
 				CommonConfig commonConfig = null;
 				try
 				{
-					commonConfig = _configStorageService.ServerConfigProvider.GetConfig();
+					commonConfig = _configStorageService.ConfigStorageReader.GetConfig();
 				}
 				catch (Exception exception)
 				{
@@ -46,7 +45,7 @@ namespace ConfigStorage.RequestProcessors.Storage
 					ConfigStorageLoggers.ConfigStorageLogger.LogInfo($"Невозможно деактивировать ЕХК. У пользователя {request.AuthInfo} нет прав на конфигурирование.");
 					throw new ConfigStorageNoRigthsToConfigureException($"User {request.AuthInfo} has no access rigths to configure (set storage)");
 				}
-				_configStorageService.ConfigSaver.DeactivateStorage();
+				_configStorageService.ConfigWriter.DeactivateStorage();
 			}
 			catch (Exception ex)
 			{
