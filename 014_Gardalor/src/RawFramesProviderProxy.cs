@@ -2,6 +2,7 @@ using System;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Forwards frame-queue attach and detach calls to the wrapped provider and adds a session id of

@@ -159,7 +159,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::PushAgentManager serverThread;
   global::FrameChannel ownerContext;
   global::ReservingService reservedChannelsManager;
-  global::LicenseMonitor licenseMonitor;
+  global::RtspServerHost licenseMonitor;
   global::ServerStatusMonitor statusMonitor;
   global::Gardalor.RealTimeFrameProviding.Statistics.StreamStatisticsUpdater _streamStatisticsUpdater;
   global::ApplicationTerminator serverProblemLog;

@@ -625,7 +625,7 @@ public partial class ServerHost
 	{
 		return CoreEvent.CreateSystemEvent(rawEvent, initiator, categories);
 	}
-	internal static void NotifyConfigChanged(IConfigChangeListener listener, CommonConfig config)
+	internal static void NotifyConfigChanged(IGatewayClient listener, CommonConfig config)
 	{
 		listener.NotifyConfigChanged(config);
 	}

@@ -5,6 +5,7 @@ using Gardalor.ConfigProviding.Requests.Server.ArchiveInfo;
 using Gardalor.Tour;
 using Gardalor.Upnp;
 using Gardalor.Util;
+using Basic.Utils.Events;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -183,12 +184,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
     private sealed class ArchiveInfoRequestRunner
     {
-        public AlarmReporter Reporter;
+        public ApplicationTerminator Reporter;
         public ServerHost Host;
 
         /// <summary>
         /// Services are initialized first; if that throws, the archive info task is not started and
-        /// an alarm is raised instead.
+        /// the application is terminated instead.
         /// </summary>
         internal void Run()
         {
@@ -206,7 +207,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             catch (Exception ex)
             {
                 LoggerFactory.LogError(ex, "");
-                Reporter.RaiseAlarm(1, "");
+                Reporter.Terminate(1, "");
             }
         }
     }

@@ -172,11 +172,11 @@ private void UpdateDriveTelemetryLoop() {
 				}
 			}
 			
-			ShutdownHandler driveSearch = new ShutdownHandler(archiveSession);
+			DriveHardwareReader driveSearch = archiveSession.GetDriveHardwareReader();
 			
 			foreach(String driveName in drives)
 			{
-				DriveHardwareSmartInfo smartInfo = driveSearch.GetTelemetryValues(driveName);
+				DriveHardwareSmartInfo smartInfo = driveSearch.Read(driveName);
 				// Drives that return no data are left out rather than stored as null.
 				if (smartInfo != null) {
 					temp.Add(smartInfo);
@@ -253,7 +253,7 @@ private void RunServiceLoop() {
 				SaveServerState(buff);
 			}
 
-			resourceMonitor.UpdateStatus();
+			resourceMonitor.Tick();
 			serverStatusMonitor.UpdateStatus();
 
 			Thread.Sleep(1000);
@@ -339,7 +339,7 @@ private CommonConfig _initialCmnConf;
 private CommonConfig _cmnConf;
 private ServerSettings serverSettings;
 private ConfigBackupManager configBackupSaver = new ConfigBackupManager();
-private readonly ResourceMonitor resourceMonitor = new ResourceMonitor();
+private readonly HeapPressureMonitor resourceMonitor = new HeapPressureMonitor();
 private readonly Object startLocker = new Object();
 private readonly Object stopLocker = new Object();
 private ArchiveReplicationConfig replicationConfig = CreateReplicationConfig();
@@ -368,7 +368,7 @@ private Boolean isStarted;
 private FrameServer frameServer;
 private MulticastServer multicastSender;
 private ServerComponent serverComponent;
-private IEnumerable<ChannelDefinition> channelDefinitions;
+private IEnumerable<ConnectionHandler> channelDefinitions;
 private Thread workerThread;
 private Boolean needsRestart;
 private ScopeHandle serverChannelSender;
@@ -388,7 +388,7 @@ private ServerStatusMonitor serverStatusMonitor;
 private StreamStatisticsUpdater streamStatisticsUpdater;
 private CommandLineArgs commandLineArgs;
 private ConnectionManager connectionManager;
-private AlarmReporter alarmReporter;
+private ApplicationTerminator alarmReporter;
 private EventDispatcher eventDispatcher;
 private ChannelEntry2 pendingArchiveSender;
 private ArchiveCleaner cleanupSender;
@@ -419,7 +419,7 @@ private ArchiveWriterFactory frameProviderFactory;
 private ConnectionSource connectionSource;
 private Int32 connectionCount;
 private ISingleServerConfigReader _singleServerConfigReader;
-private ChannelOptionsProvider channelOptions;
+private ILicenseStore channelOptions;
 private ISingleServerConfigWriter _singleServerConfigWriter;
 private String configText;
 private const Double LoadThreshold = 0.3;

@@ -274,15 +274,15 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static void SubscribeAvailabilityChanged(ILicenseStore store, Action<AvailabilityStatus> handler)
     {
-        store.SubscribeAvailabilityChanged(handler);
+        store.AddAvailabilityStatusChanged(handler);
     }
     internal static void AddServerIdListener(ILicenseStore store, Action<Guid> handler)
     {
-        store.AddServerIdListener(handler);
+        store.AddChannelStarted(handler);
     }
     internal static void AddServerIdWatcher(ILicenseStore store, Action<Guid> handler)
     {
-        store.AddServerIdWatcher(handler);
+        store.AddChannelStopped(handler);
     }
     internal static SingleServerConfig GetSingleServerConfig(ISingleServerConfigReader reader)
     {
@@ -395,7 +395,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return settings.ForbidGateway;
     }
-    internal static bool IsHandlerReady(HandlerState state)
+    internal static bool IsHandlerReady(IGatewayClient state)
     {
         return state.IsReady();
     }
@@ -482,14 +482,14 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
         return settings.IsMjpegEnabled;
     }
     /// <summary>
-    /// The object built here is of type LicenseMonitor but is made from the RTSP settings values,
+    /// The RTSP server host built here is made from the RTSP settings values,
     /// such as port and MJPEG flag, and started with StartStreamServer.
     /// </summary>
-    internal static LicenseMonitor CreateStreamServer(ArchiveScheduler scheduler, IChannelBindingSource bindingSource, IAuthorizator authorizator, IChannelsConfigReader channelsReader, bool mjpegEnabled, int port, int maxConnections)
+    internal static RtspServerHost CreateStreamServer(ArchiveScheduler scheduler, IChannelBindingSource bindingSource, IAuthorizator authorizator, IChannelsConfigReader channelsReader, bool mjpegEnabled, int port, int maxConnections)
     {
-        return new LicenseMonitor(scheduler, bindingSource, authorizator, channelsReader, mjpegEnabled, port, maxConnections);
+        return new RtspServerHost(scheduler, bindingSource, authorizator, channelsReader, mjpegEnabled, port, maxConnections);
     }
-    internal static void StartStreamServer(LicenseMonitor server)
+    internal static void StartStreamServer(RtspServerHost server)
     {
         server.Start();
     }
@@ -660,7 +660,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         source.Release();
     }
-    internal static void DisposeStreamServer(LicenseMonitor server)
+    internal static void DisposeStreamServer(RtspServerHost server)
     {
         server.Dispose();
     }

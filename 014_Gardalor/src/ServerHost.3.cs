@@ -560,12 +560,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	{
 	}
 
-	public void Run(AlarmReporter appTerminator)
+	public void Run(ApplicationTerminator appTerminator)
 	{
 		ArchiveInfoRequestRunner runner = new ArchiveInfoRequestRunner();
 		runner.Host = this;
-		runner.AppTerminator = appTerminator;
-		alarmReporter = runner.AppTerminator;
+		runner.Reporter = appTerminator;
+		alarmReporter = runner.Reporter;
 		DispatchEvent(this);
 		RegisterServiceComponent(this);
 		// Shutdown goes through ShutdownWorker, whose steps each catch their own exceptions so

@@ -220,11 +220,11 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
                 try
                 {
-                    ConfigBuilder serverCommandsConfigProvider = archiveSession.CreateConfigBuilder();
+                    LicenseSession serverCommandsConfigProvider = archiveSession.CreateConfigBuilder();
                     if (Config.MulticastPort > 0)
-                        serverCommandsConfigProvider.AddPortMapping(Config.MulticastPort, Module.y<string>(1546509240u));
+                        serverCommandsConfigProvider.RegisterPort(Config.MulticastPort, Module.y<string>(1546509240u));
                     if (Config.MulticastAltPort > 0)
-                        serverCommandsConfigProvider.AddPortMapping(Config.MulticastAltPort, Module.z<string>(3505249747u));
+                        serverCommandsConfigProvider.RegisterPort(Config.MulticastAltPort, Module.z<string>(3505249747u));
 
                     multicastSender = new MulticastServer(
                         Module.w<string>(1142651250u),

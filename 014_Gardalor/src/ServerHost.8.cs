@@ -382,7 +382,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 	}
 
-	public List<ChannelDefinition> RealTimeChannels
+	public List<ConnectionHandler> RealTimeChannels
 	{
 		get { return channelProviders.ToList(); }
 	}

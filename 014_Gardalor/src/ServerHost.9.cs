@@ -118,7 +118,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return LicenseHelper.GetLicenseVersion();
 	}
 
-	internal static void SaveLicenseParameters(ChannelOptionsProvider provider, LicParams licParams)
+	internal static void SaveLicenseParameters(ILicenseStore provider, LicParams licParams)
 	{
 		provider.SaveLicenseParams(licParams);
 	}
@@ -256,7 +256,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return writer.GenerateNewServerId();
 	}
 
-	internal static ChannelOptionsProvider GetChannelLicense(LicenseStore store, int index)
+	internal static ILicenseStore GetChannelLicense(LicenseStore store, int index)
 	{
 		return store.GetChannelLicense(index);
 	}
@@ -265,24 +265,24 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	/// This adds the handler to the event, so calling it twice makes the handler run twice per
 	/// change.
 	/// </summary>
-	internal static void SubscribeSingleServerConfigChanged(ChannelOptionsProvider provider, Action<SingleServerConfig> handler)
+	internal static void SubscribeSingleServerConfigChanged(ILicenseStore provider, Action<SingleServerConfig> handler)
 	{
 		provider.SingleServerConfigChanged += handler;
 	}
 
-	internal static void SubscribeAvailabilityChanged(ChannelOptionsProvider provider, Action<AvailabilityStatus> handler)
+	internal static void SubscribeAvailabilityChanged(ILicenseStore provider, Action<AvailabilityStatus> handler)
 	{
-		provider.SubscribeAvailabilityChanged(handler);
+		provider.AddAvailabilityStatusChanged(handler);
 	}
 
-	internal static void SubscribeRevisionChanged(ChannelOptionsProvider provider, Action<Guid> handler)
+	internal static void SubscribeRevisionChanged(ILicenseStore provider, Action<Guid> handler)
 	{
-		provider.SubscribeRevisionChanged(handler);
+		provider.AddChannelStarted(handler);
 	}
 
-	internal static void SubscribeServerChanged(ChannelOptionsProvider provider, Action<Guid> handler)
+	internal static void SubscribeServerChanged(ILicenseStore provider, Action<Guid> handler)
 	{
-		provider.SubscribeServerChanged(handler);
+		provider.AddChannelStopped(handler);
 	}
 
 	internal static SingleServerConfig ReadSingleServerConfig(ISingleServerConfigReader reader)
@@ -325,14 +325,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return settings.IsPortOpeningEnable;
 	}
 
-	internal static ConfigBuilder GetPortMappingService(ArchiveDatabaseSession session)
+	internal static LicenseSession GetPortMappingService(ArchiveDatabaseSession session)
 	{
 		return session.GetPortMappingService();
 	}
 
-	internal static bool IsPortMapped(ConfigBuilder builder, int port, string protocol)
+	internal static bool IsPortMapped(LicenseSession builder, int port, string protocol)
 	{
-		return builder.IsPortMapped(port, protocol);
+		return builder.Validate(port, protocol);
 	}
 
 	internal static FrameServer CreateServerSession(int port, int secondPort, string address, IAuthenticator authenticator)
@@ -340,7 +340,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return new FrameServer(port, secondPort, address, authenticator);
 	}
 
-	internal static ConfigSnapshot GetConfigSnapshot(ChannelOptionsProvider provider)
+	internal static ConfigSnapshot GetConfigSnapshot(ILicenseStore provider)
 	{
 		return provider.GetConfigSnapshot();
 	}
@@ -355,9 +355,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return server.Complete();
 	}
 
-	internal static void SendServerCommand(AlarmReporter reporter, int command, string text)
+	internal static void SendServerCommand(ApplicationTerminator reporter, int command, string text)
 	{
-		reporter.SendCommand(command, text);
+		reporter.Terminate(command, text);
 	}
 
 	internal static BrirarelEditions GetCurrentServerEdition()
@@ -384,14 +384,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return controller.RunMaintenance();
 	}
 
-	internal static void StartServiceReport(ChannelDefinition definition)
+	internal static void StartServiceReport(ConnectionHandler definition)
 	{
-		definition.StartReport();
+		definition.Start();
 	}
 
-	internal static string GetServiceReportText(ChannelDefinition definition)
+	internal static string GetServiceReportText(ConnectionHandler definition)
 	{
-		return definition.GetReportText();
+		return definition.GetDescription();
 	}
 
 	internal static ProcessInfo CreateProcessInfo()
@@ -414,7 +414,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return session.GetDiagnosticsState();
 	}
 
-	internal static bool HasIncorrectLicense(ChannelOptionsProvider provider, LicParams licParams)
+	internal static bool HasIncorrectLicense(ILicenseStore provider, LicParams licParams)
 	{
 		return provider.IsLicenseParamsIncorrect(licParams);
 	}
@@ -668,9 +668,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return new NotImplementedException();
 	}
 
-	internal static void SetServerState(ChannelOptionsProvider provider, ServerStates state)
+	internal static void SetServerState(ILicenseStore provider, ServerStates state)
 	{
-		provider.SetState(state);
+		provider.NotifyServerStateChanged(state);
 	}
 
 	internal static void SetAnalyseSystemOverload(SubSystemStates states, bool value)

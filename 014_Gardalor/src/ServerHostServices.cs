@@ -1,9 +1,11 @@
 /// <summary>
-/// An auxiliary service of the server, registered by a module: the server's start stops every one the
-/// registry holds and logs it by its description.
+/// An auxiliary service of the server, registered by a module: the server starts (or, in Server.2's start,
+/// stops) every one the registry holds and logs it by its description.
 /// </summary>
 public interface ConnectionHandler
 {
+    void Start();
+
     void Stop();
 
     string GetDescription();

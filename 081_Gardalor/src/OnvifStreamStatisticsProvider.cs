@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Gardalor;
 using Gardalor.Config;
+using Gardalor.ClientServer.RawProcessors;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Util;
 using Gardalor.RealTimeFrameProviding;
