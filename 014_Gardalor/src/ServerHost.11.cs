@@ -398,7 +398,7 @@ private ChannelRegistry2 channelRegistry2;
 private ChannelArchiveContext channelContext;
 private LicenseStore licenseStore;
 private RemoteServerManager remoteServerManager;
-private GatewayController gatewayController;
+private IGatewayClient gatewayController;
 private DebugServerParams debugServerParams;
 private ServerStatusService serverStatusService;
 private const Int32 ReconnectAttempts = 5;

@@ -337,7 +337,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		rtChannels.Remove(clChId);
 	}
 
-	public GatewayController GetGatewayController()
+	public IGatewayClient GetGatewayController()
 	{
 		lock (gatewayLock)
 		{
@@ -345,7 +345,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			// same Instance.
 			if (gatewayController == null)
 			{
-				GatewayControllerImpl created = CreateGatewaySession(GetGatewaySettings(serverSettings), GetServerStateHandle(serverContext));
+				IGatewayClient created = CreateGatewayClient(GetGatewaySettings(serverSettings), GetGatewayCredentials(daemonConnection));
 				gatewayController = created;
 			}
 			return gatewayController;

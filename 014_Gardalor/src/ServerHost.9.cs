@@ -379,9 +379,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return new ClientSession(address, login, password);
 	}
 
-	internal static bool RunMaintenanceTask(GatewayController controller)
+	internal static bool RunMaintenanceTask(IGatewayClient controller)
 	{
-		return controller.RunMaintenance();
+		return controller.IsReady();
 	}
 
 	internal static void StartServiceReport(ConnectionHandler definition)
