@@ -114,5 +114,15 @@ namespace Gardalor.Archiving
 	/// </summary>
 	public interface IArchiveEventsReader
 	{
+		System.Collections.Generic.List<RawChannelInfo> GetChannels(Guid? filteredPlugin);
+
+		System.Collections.Generic.List<EventTypeInfo> GetEventTypes(bool? onlyUnifiedLogEvents, bool isOnlyWithGuiName);
+
+		FindUnifiedLogEventsResult FindUnifiedLogEvents(UnifiedLogEventsSearchParams searchParams);
+
+		FindSpecialEventsResult FindSpecialEvents(SpecialEventsSearchParams searchParams);
+
+		bool FindVideoFrameNearest(Guid srcId, DateTime time, out int width, out int height, out int stride, out int format,
+			out byte[] bytes, out DateTime? frameTime, FrameSearchDirection dir = FrameSearchDirection.Nearest);
 	}
 }

@@ -36,7 +36,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 
 	public ChannelAnalyserRegistry(ICommonConfigReader
 		 commonConfigReader,
-		 ArchiveEventsReaderFactory archiveEventsReaderFactory,
+		 ClientNetworkSystemFabric archiveEventsReaderFactory,
 		 ServerStateHolder serverStatesManager) {
 		if (commonConfigReader == null) {
 			throw new ArgumentNullException( @"commonConfigReader" );
@@ -50,7 +50,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 
 		// The events reader is created once here and shared by every analyser through
 		// _analystToolSet.
-		var archiveEventsReader = archiveEventsReaderFactory._JZoD8806FubC4qtTFAdjGbUZZGi();
+		var archiveEventsReader = archiveEventsReaderFactory.CreateArchiveEventsReader();
 
 		_commonAnalysers = new Dictionary<Guid, ChannelAnalyser>();
 		_reservedAnalysers = new Dictionary<Guid, ChannelAnalyser>();

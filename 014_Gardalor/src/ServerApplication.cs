@@ -234,9 +234,9 @@ public partial class ServerHost
 	{
 		return debugParams.DebugServerParams;
 	}
-	internal static IArchiveEventsReader GetArchiveEventsReader(ArchiveEventsReaderFactory factory)
+	internal static IArchiveEventsReader GetArchiveEventsReader(ClientNetworkSystemFabric factory)
 	{
-		return factory.Create();
+		return factory.CreateArchiveEventsReader();
 	}
 	internal static void SetServerForChannelResolver(IServerForChannelResolver resolver)
 	{

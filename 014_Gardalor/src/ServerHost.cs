@@ -48,7 +48,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         var serverChannelsSource = serviceLocator.Resolve<IServerChannelsSource>();
         var pluginSettings = serviceLocator.Resolve<IPluginSettings>();
         var serverReserving = serviceLocator.Resolve<Gardalor.Config.IServerReserving>();
-        var archiveEventsReader = GetArchiveEventsReader(serviceLocator.Resolve<ArchiveEventsReaderFactory>());
+        var archiveEventsReader = GetArchiveEventsReader(serviceLocator.Resolve<ClientNetworkSystemFabric>());
         SetServerForChannelResolver(serviceLocator.Resolve<Gardalor.Config.ConfigProviding.IServerForChannelResolver>());
         SetAuthorizationDependencies(_authorizator, _generalConfigParamsReader);
         ConfigurePlugin(CreatePluginConfigurator(GetPluginFactory()), pluginConfigDataService, pluginSettings);

@@ -15,6 +15,11 @@ namespace Gardalor
             get { return Items.Count == 0; }
         }
 
+        public bool Contains(T item)
+        {
+            return Items.Contains(item);
+        }
+
         public static SelectedItemsStrict<T> CreateStrictSelective(List<T> items)
         {
             return new SelectedItemsStrict<T> { Items = new List<T>(items) };
