@@ -44,7 +44,7 @@ public static class ErrorLogger
 		GetLogger(CommonLogName).LogException(exception, info);
 	}
 
-	public static void Error(Exception exception, string info)
+	public static void Error(Exception exception, string info = null)
 	{
 		GetLogger(CommonLogName).LogException(exception, info);
 	}

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using NewArchive = Gardalor.NewArchive;
 
 /// <summary>
 /// Reads channels, event types, journal and special-list events, and archived frames for the
@@ -66,7 +67,7 @@ public class ArchiveEventsReader : IArchiveEventsReader, IDisposable
                     // returned.
                     if (filteredPlugin.HasValue && filteredPlugin.Value != Guid.Empty)
                     {
-                        if (sc.AttachedAnalysts.Contains(filteredPlugin.Value))
+                        if (sc.AnalyticModules.Contains(filteredPlugin.Value))
                         {
                             channels.Add(new RawChannelInfo(sc.Id, sc.Name, sc.Ip));
                         }
@@ -233,10 +234,10 @@ public class ArchiveEventsReader : IArchiveEventsReader, IDisposable
         // Next and Prev map to strict searches; any other direction falls back to the nearest
         // frame.
         NewArchive.SearchTypes searchType = dir == FrameSearchDirection.Next ?
-                                            NewArchive.SearchTypes.Strict_Next :
+                                            NewArchive.SearchTypes.StrictNext :
                                             dir == FrameSearchDirection.Prev ?
-                                            NewArchive.SearchTypes.Strict_Prev :
-                                            NewArchive.SearchTypes.Near;
+                                            NewArchive.SearchTypes.StrictPrev :
+                                            NewArchive.SearchTypes.Nearest;
 
         try
         {
@@ -357,7 +358,7 @@ public class ArchiveEventsReader : IArchiveEventsReader, IDisposable
     private FindUnifiedLogEventsResult GetArchiveEventsFromRemoteServer(UnifiedLogEventsSearchParams b, Guid remoteServerId, List<Guid> remoteServerChannelIds)
     {
         SecServer remoteServer = RuntimeContext.Config.GetServer(remoteServerId);
-        String uri = EndpointFormatter.GetServerUri(remoteServer.Ip, remoteServer.Port);
+        String uri = EndpointFormatter.GetServerUri(remoteServer.ServerNetworkInfo.Ip, remoteServer.Port);
         List<FindUnifiedLogEventsOptions> findOptions = new List<FindUnifiedLogEventsOptions>();
         // Schedule archive is always searched; motion archive is added only when the server
         // reports that it supports it.
@@ -399,7 +400,7 @@ public class ArchiveEventsReader : IArchiveEventsReader, IDisposable
     private FindSpecialEventsResult GetSpecialEventsFromRemoteServer(SpecialEventsSearchParams b, Guid remoteServerId)
     {
         SecServer remoteServer = RuntimeContext.Config.GetServer(remoteServerId);
-        String uri = EndpointFormatter.GetServerUri(remoteServer.Ip, remoteServer.Port);
+        String uri = EndpointFormatter.GetServerUri(remoteServer.ServerNetworkInfo.Ip, remoteServer.Port);
         AuthInfo authInfo = AuthInfo.GetCurrent();
 
         List<FindSpecialEventsOptions> findOptions = new List<FindSpecialEventsOptions>();

@@ -8,11 +8,11 @@ using Gardalor.Config;
 /// </summary>
 public class ClientNetworkSystemFabric : IService, IClientNetworkSystemFabric
 {
-    private readonly ArchiveInfoService archiveInfoService;
+    private readonly IArchiveServerInfoSource archiveInfoService;
     private readonly FrameDecodingService frameDecodingService;
     private readonly ArchiveFramesReceiverFabric archiveFramesReceiverFabric;
 
-    public ClientNetworkSystemFabric(ArchiveInfoService archiveInfoService, FrameDecodingService frameDecodingService,
+    public ClientNetworkSystemFabric(IArchiveServerInfoSource archiveInfoService, FrameDecodingService frameDecodingService,
         ArchiveFramesReceiverFabric archiveFramesReceiverFabric)
     {
         if (archiveInfoService == null)

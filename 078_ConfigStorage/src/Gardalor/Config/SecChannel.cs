@@ -23,6 +23,11 @@ namespace Gardalor.Config
 
 		public string Name { get; set; }
 
+		/// <summary>
+		/// The address of the channel's device.
+		/// </summary>
+		public string Ip { get; set; }
+
 		public bool IsDisabled { get; set; }
 
 		/// <summary>

@@ -30,6 +30,8 @@ namespace Gardalor.NewArchive
 		Video,
 		VideoAndMedia,
 		VideoArchive,
+		Schedule,
+		Motiondetection,
 	}
 
 	/// <summary>
@@ -61,5 +63,6 @@ namespace Gardalor.NewArchive
 		PrevRecord,
 		StrictNext,
 		StrictPrev,
+		Nearest,
 	}
 }
