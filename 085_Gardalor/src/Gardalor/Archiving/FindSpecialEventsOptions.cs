@@ -9,6 +9,8 @@ namespace Gardalor.Archiving
     /// categories, the time range and direction, the rows to skip and to return, a comment filter, the archive and
     /// extra query conditions.
     /// </summary>
+    [Serializable]
+    [GardalorSerializable]
     public class FindSpecialEventsOptions
     {
         public FindSpecialEventsOptions(SelectedItemsStrict<Guid> selectedChannels, Guid selectedEventTypeId,

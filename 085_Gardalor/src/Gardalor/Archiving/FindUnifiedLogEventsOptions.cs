@@ -8,6 +8,8 @@ namespace Gardalor.Archiving
     /// A search of the event log of one archive database part: the selected channels, categories, event types and
     /// initiators, the time range and direction, the rows to skip and to return, a comment filter and the archive.
     /// </summary>
+    [Serializable]
+    [GardalorSerializable]
     public class FindUnifiedLogEventsOptions
     {
         public FindUnifiedLogEventsOptions(SelectedItemsStrict<Guid> selectedChannels,

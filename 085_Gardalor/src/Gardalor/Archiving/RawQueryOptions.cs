@@ -6,6 +6,8 @@ namespace Gardalor.Archiving
     /// A query on an archive event table: comparison groups (the items of a group are joined by OR, the groups by AND),
     /// the columns to order by (true: ascending), the new values of an UPDATE by column, and FIRST/SKIP.
     /// </summary>
+    [System.Serializable]
+    [GardalorSerializable]
     public class RawQueryOptions
     {
         private readonly List<List<RawQueryOptionsItem>> _comparisons = new List<List<RawQueryOptionsItem>>();

@@ -3,6 +3,8 @@ using System;
 namespace Gardalor.Archiving
 {
     /// <summary>One comparison of a query: column ColIndex compared by DbDataComparisonTypes with Data.</summary>
+    [System.Serializable]
+    [GardalorSerializable]
     public class RawQueryOptionsItem
     {
         public int ColIndex;

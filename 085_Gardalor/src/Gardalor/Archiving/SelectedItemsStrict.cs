@@ -6,6 +6,8 @@ namespace Gardalor
     /// An explicit selection of items (channels, categories, event types, initiators) for an event search; an
     /// empty selection selects nothing.
     /// </summary>
+    [System.Serializable]
+    [GardalorSerializable]
     public class SelectedItemsStrict<T>
     {
         public List<T> Items { get; private set; }
