@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Buffering;
+using CommonTools.DataQueue;
 using Gardalor.Config;
 using Gardalor.DecodingSystem;
 

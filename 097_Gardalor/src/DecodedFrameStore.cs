@@ -53,7 +53,7 @@ internal class DecodedFrameStore : DisposeNotifier, IDisposable, FrameDecoder, I
     /// With remove false the store keeps its reference while handing out the same object, so a
     /// later frame or Dispose can release it under the caller.
     /// </summary>
-    public IDecodedFrame TakeLatest(bool remove = true)
+    public IDecodedFrame DecodeNext(bool remove = true)
     {
         lock (_syncRoot)
         {

@@ -1,6 +1,7 @@
 using System;
 
 using Gardalor;
+using CommonTools.DataQueue;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>

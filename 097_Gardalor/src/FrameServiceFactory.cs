@@ -19,7 +19,7 @@ internal class FrameServiceFactory : IService, FrameDecodingService, IChannelBin
 {
     private readonly IDecoderFactory _decodersFactory;
     private readonly IChannelsConfigReader _channelsConfigReader;
-    private readonly AsyncDistributorsFactory _rawFramesDistributor;
+    private readonly DistributorFactory _rawFramesDistributor;
 
     public FrameServiceFactory(IDecoderFactory decodersFactory, IChannelsConfigReader channelsConfigReader)
     {
@@ -28,7 +28,7 @@ internal class FrameServiceFactory : IService, FrameDecodingService, IChannelBin
         // One distributor factory is built here and shared by every distributor this instance
         // creates, so all of them use the same decoder factory and channel config reader.
         DecodingSystemFactory config = new DecodingSystemFactory(decodersFactory, channelsConfigReader);
-        _rawFramesDistributor = new AsyncDistributorsFactory(config);
+        _rawFramesDistributor = new DistributorFactory(config);
     }
 
     /// <summary>

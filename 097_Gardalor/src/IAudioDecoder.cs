@@ -1,0 +1,6 @@
+/// <summary>
+/// The synchronous sound and video decoder the decoding service hands out (SyncDecodingCluster).
+/// </summary>
+public interface IAudioDecoder
+{
+}

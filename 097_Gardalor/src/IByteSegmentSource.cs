@@ -1,0 +1,6 @@
+/// <summary>
+/// A decoded picture built from a pixel buffer, as the decoding service hands it out (ReferencedVideoFrame).
+/// </summary>
+public interface IByteSegmentSource
+{
+}
