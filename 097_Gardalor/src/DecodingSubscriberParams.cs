@@ -20,4 +20,6 @@ public class DecodingSubscriberParams
 	public AdditionalDecodingInfo AdditionalDecodingInfo { get; set; }
 
 	public VideoConvertorParameters PostDecodingParameters { get; set; }
+
+	public bool IsUseVideoCardDecoding { get; set; }
 }

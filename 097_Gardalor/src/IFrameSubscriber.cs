@@ -20,4 +20,15 @@ public class IFrameSubscriber
 	public VideoRequiredTypes VideoRequiredType { get; }
 
 	public DecodingSubscriberParams SubscriberParams { get; }
+
+	// The decoding engine reads the subscriber's id and parameters under these names.
+	public Guid Id => SubscriberId;
+
+	public Guid ConsumerId => SubscriberId;
+
+	public Guid ChannelId => SubscriberId;
+
+	public DecodingSubscriberParams DecodingSubscriberParams => SubscriberParams;
+
+	public DecodingSubscriberParams VideoRenderParams => SubscriberParams;
 }
