@@ -48,10 +48,14 @@ internal partial class ArchiveTracker
 }
 
 /// <summary>
-/// What the archive's thinning plans of the channels are built against (ChannelRegistration.GetThinningsPlanForChannel).
+/// What the archive's thinning plans of the channels are built against (ThinningPlan.GetThinningsPlanForChannel):
+/// the features the licence leaves out.
 /// </summary>
-public class ArchiveQueue
+public class ArchiveQueue : DisabledFeatures
 {
+	public ArchiveQueue(bool archiveThinningDisabled) : base(archiveThinningDisabled)
+	{
+	}
 }
 
 /// <summary>

@@ -20,5 +20,5 @@ public class ThinningRule
     public static readonly ThinningRule Disabled =
         new ThinningRule(
             ThinningLayer.Disabled,
-            PointD.Empty);
+            PointD.NoneCoords);
 }

@@ -39,6 +39,18 @@ namespace Gardalor.Config
 
 		public List<ScheduledTask> SheduledTasksList { get; set; }
 
+		/// <summary>
+		/// The archive depth of the channel in days: kept at least the minimum, removed past the maximum.
+		/// </summary>
+		public double ArchiveMinDeepnessInDays { get; set; }
+
+		public double ArchiveMaxDeepnessInDays { get; set; }
+
+		/// <summary>
+		/// The thinning layers of the channel's archive; null when thinning is off.
+		/// </summary>
+		public ArchiveThinningSettings ArchiveThinningSettings { get; set; }
+
 		public void RemoveAnalytics(List<Guid> analyticModuleIds)
 		{
 			AnalyticModules.RemoveAll(analyticModuleIds.Contains);
