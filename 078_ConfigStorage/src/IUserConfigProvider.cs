@@ -9,5 +9,5 @@ public interface IUserConfigProvider : IDisposable
 {
     CommonConfig TryGetConfigForUser(AuthInfo authInfo, string serverUrl, bool isImportantRequest);
     CommonConfig GetConfigForUserInternal(AuthInfo authInfo, string serverUrl);
-    void ApplyLicenseData(byte[] newConfigData);
+    void ApplyConfigBytes(byte[] configBytes);
 }

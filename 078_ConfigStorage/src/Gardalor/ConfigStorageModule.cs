@@ -32,6 +32,7 @@ namespace Gardalor
 			registry.Register<ModifyStorageLocationRequestProcessor>();
 			registry.Register<GetStorageLocationRequestProcessor>();
 			registry.Register<DeactivateStorageRequestProcessor>();
+			registry.Register<ActivateStorageRequestProcessor>();
 			registry.Register<ServerAttachmentStatusRequestProcessor>();
 			registry.Register<SystemRemoteClientsInfoRequestProcessor>();
 			registry.Register<GetVideowallConfigRequestProcessor>();

@@ -55,5 +55,14 @@ namespace Gardalor.Config
 				: $"{scheme}://{info.ExternalIp}:{(https ? info.ExternalSslPort : info.ExternalPort)}";
 			return new ServerUrls(localUrl, externalUrl);
 		}
+
+		/// <summary>
+		/// The server's HTTP addresses, inner and outer, as a location (StorageInfo keeps the store's so).
+		/// </summary>
+		public ServerLocation GetServerLocation()
+		{
+			var urls = GetServerUrls(NetworkProtocol.Http);
+			return new ServerLocation(urls.LocalUrl, urls.ExternalUrl);
+		}
 	}
 }

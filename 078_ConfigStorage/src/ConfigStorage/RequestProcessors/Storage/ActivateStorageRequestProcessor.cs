@@ -11,13 +11,15 @@ namespace ConfigStorage.RequestProcessors.Storage
     [RequestProcessorRegInfo(NeedSameVersion = true, NeedAuth = false, NeedConfig = false, NeedLicense = false, CanExecuteWhenIncorrectState = false)]
     class ActivateStorageRequestProcessor : RequestProcessor<ActivateStorageRequest>
     {
-        private readonly IConfigService _serverProvidingService;
+        private readonly IStorageService _serverProvidingService;
+        private readonly ISingleServerConfigReader _singleServerConfigReader;
         private readonly IConfigSynchronizer _configStorageService;
 
-        public ActivateStorageRequestProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService)
+        public ActivateStorageRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService, ISingleServerConfigReader singleServerConfigReader)
         {
             _configStorageService = configStorageService;
             _serverProvidingService = serverProvidingService;
+            _singleServerConfigReader = singleServerConfigReader;
         }
 
         /// <summary>
@@ -37,7 +39,7 @@ namespace ConfigStorage.RequestProcessors.Storage
                 {
                     // A read failure is logged and then treated as no rights, so the user gets a
                     // rights error.
-                    commonConfig = _serverProvidingService.ConfigReader.GetConfig();
+                    commonConfig = _singleServerConfigReader.TryGetSingleServerConfig()?.Config;
                 }
                 catch (Exception ex)
                 {
@@ -60,7 +62,7 @@ namespace ConfigStorage.RequestProcessors.Storage
 
                 var filledStorageConfig = _configStorageService.ConfigStorageReader.GetConfig();
 
-                var thisId = _serverProvidingService.SingleServerConfigReader.TryGetServerId();
+                var thisId = _singleServerConfigReader.TryGetServerId();
 
                 // The storage location is rebuilt with the config's superuser credentials, not the
                 // requester's.
@@ -72,7 +74,7 @@ namespace ConfigStorage.RequestProcessors.Storage
                 ConfigStorageLoggers.ConfigStorageServerLogger.LogInfo($"ModifyStorageLocation from ActivateStorageRequestProcessor: {storageInfo.StorageUrl}");
                 // The location is changed under the requester's credentials, after the rights
                 // check.
-                _serverProvidingService.ServerInfoProvider.ModifyStorageLocation(request.AuthInfo, storageInfo);
+                _serverProvidingService.SaveStorageInfo(request.AuthInfo, storageInfo);
 
                 return null;
             }
