@@ -24,6 +24,8 @@ public abstract class AbstractIndex
 	/// </summary>
 	public abstract int FindMatches(object indexatorSearchParams, ref double minResValueFor1Index);
 
+	public abstract Gardalor.Analysis.PossibleClasses GetPossibleClass();
+
 	/// <summary>
 	/// The format id followed by the body; null when the index writes no body.
 	/// </summary>

@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+
+using Gardalor.Analysis;
+
+namespace Gardalor.Archiving.InteractiveSearch
+{
+    /// <summary>
+    /// How the examples of an indexator search are applied to an object's indexes.
+    /// </summary>
+    public enum SearchPatternCondition
+    {
+        Unknown,
+        /// <summary>One combined check against all examples, accepted below Threshold.</summary>
+        CheckNegativeSingle,
+        /// <summary>Any similarity to any one example is enough.</summary>
+        Impression,
+        /// <summary>The indexes of the compressed picture are used.</summary>
+        InequalityFullWide
+    }
+
+    /// <summary>
+    /// The indexator part of an interactive search: the example indexes, the object types searched
+    /// for, the distance threshold and how many examples an index must match.
+    /// </summary>
+    public class IndexatorSearchParams
+    {
+        public Guid FormatId;
+
+        public List<AbstractIndex> DeserializedPatternIndexes = new List<AbstractIndex>();
+
+        public List<PossibleClasses> TypeOfObjects = new List<PossibleClasses>();
+
+        public SearchPatternCondition SearchCondition;
+
+        public double Threshold;
+
+        public bool StrongSearch;
+
+        // Comparison buffers kept between comparisons of one search (a FeatureVectors once set).
+        public object TempBuffersForFind;
+
+        public ComparisonOptions comparerParams;
+
+        /// <summary>
+        /// How many examples an index must match to be accepted: one for a single or any-similarity
+        /// search, otherwise every example (at least one).
+        /// </summary>
+        public int GetSimilarCountToAcceptForIndexator()
+        {
+            if (SearchCondition == SearchPatternCondition.CheckNegativeSingle || SearchCondition == SearchPatternCondition.Impression)
+                return 1;
+            return Math.Max(1, DeserializedPatternIndexes.Count);
+        }
+    }
+}
