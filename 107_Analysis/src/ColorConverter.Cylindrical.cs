@@ -40,3 +40,51 @@ static partial class ColorConverter
 		ro = max == 0 ? 0.0 : (max - min) / (double)max;
 	}
 }
+
+static partial class ColorConverter
+{
+	// Half width of a hue sector around red (0), yellow (60), green (120), cyan (180), blue (240), magenta (300):
+	// wider than 30 degrees, so neighbouring sectors overlap.
+	private const double HueSectorHalfWidth = 40.0;
+
+	/// <summary>
+	/// A pixel's flags: every hue sector its hue lies in, or white/neutral for a grey (white only when light).
+	/// </summary>
+	public static ColorFlags GetColorFlags(byte r, byte g, byte b)
+	{
+		return Classify(r, g, b, HueSectorHalfWidth);
+	}
+
+	/// <summary>
+	/// A colour's one class: the nearest hue sector, or neutral for a grey.
+	/// </summary>
+	public static ColorFlags ClassifyColor(byte r, byte g, byte b)
+	{
+		return Classify(r, g, b, 30.0);
+	}
+
+	private static ColorFlags Classify(byte r, byte g, byte b, double halfWidth)
+	{
+		ColorFlags flags = new ColorFlags();
+		if (IsAchromatic(r, g, b))
+		{
+			flags.IsNeutral = true;
+			flags.IsWhite = Math.Max(r, Math.Max(g, b)) >= 128;
+			return flags;
+		}
+		ToCylindrical(r, g, b, out double phi, out double ro, out double z);
+		flags.IsRed = InSector(phi, 0.0, halfWidth);
+		flags.IsYellow = InSector(phi, 60.0, halfWidth);
+		flags.IsGreen = InSector(phi, 120.0, halfWidth);
+		flags.IsCyan = InSector(phi, 180.0, halfWidth);
+		flags.IsBlue = InSector(phi, 240.0, halfWidth);
+		flags.IsMagenta = InSector(phi, 300.0, halfWidth);
+		return flags;
+	}
+
+	private static bool InSector(double phi, double centre, double halfWidth)
+	{
+		double d = Math.Abs(phi - centre) % 360.0;
+		return Math.Min(d, 360.0 - d) <= halfWidth;
+	}
+}

@@ -34,6 +34,8 @@ namespace Gardalor.Analysis
         public System.Drawing.Color Maxclustercolor;
         public cSpotClr[] ColorSpotCenters = new cSpotClr[6];
         public ClusterColor Color;
+        // The colour class of the mean colour (ColorConverter.ClassifyColor).
+        public ColorFlags Hue;
 
         /// <summary>
         /// Writes the descriptor, its length first, so that a reader can take the bytes of one

@@ -1,0 +1,23 @@
+/// <summary>
+/// The colour classes a colour belongs to. Hue sectors overlap at their edges, so a pixel's flags
+/// (ColorConverter.GetColorFlags) may name two neighbouring hues; a cluster's class
+/// (ColorConverter.ClassifyColor) names one.
+/// </summary>
+public struct ColorFlags
+{
+	public bool IsRed;
+	public bool IsYellow;
+	public bool IsGreen;
+	public bool IsCyan;
+	public bool IsBlue;
+	public bool IsMagenta;
+	public bool IsWhite;
+
+	/// <summary>No hue: grey, white or black.</summary>
+	public bool IsNeutral;
+
+	public bool IsPrimary
+	{
+		get { return IsRed || IsGreen || IsBlue; }
+	}
+}
