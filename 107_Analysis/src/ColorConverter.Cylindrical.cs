@@ -1,8 +1,8 @@
 using System;
 
 /// <summary>
-/// The rest of the analysis's colour conversions: grey test, HSL and the cylindrical (hue angle, relative radius,
-/// height) form the colour distances use.
+/// The rest of the analysis's colour conversions: grey test, HSL, HSV and the cylindrical (hue angle, relative
+/// radius, height) form the colour distances use.
 /// </summary>
 static partial class ColorConverter
 {
@@ -29,15 +29,33 @@ static partial class ColorConverter
 
 	/// <summary>
 	/// phi: hue in degrees; ro: the radius from the grey axis relative to the height (chroma / max channel);
-	/// z: the height on the grey axis (max channel, 0..1). z * ro is the chroma.
+	/// z: the height on the grey axis (max channel, 0..1). z * ro is the chroma: the HSV cylinder.
 	/// </summary>
 	public static void ToCylindrical(byte r, byte g, byte b, out double phi, out double ro, out double z)
 	{
-		int max = Math.Max(r, Math.Max(g, b));
-		int min = Math.Min(r, Math.Min(g, b));
-		phi = System.Drawing.Color.FromArgb(r, g, b).GetHue();
-		z = max / 255.0;
-		ro = max == 0 ? 0.0 : (max - min) / (double)max;
+		RgbToHsv(r, g, b, out phi, out ro, out z);
+	}
+
+	/// <summary>
+	/// Channels 0..255 to hue in degrees (0..360, 0 for a grey), saturation and value in 0..1.
+	/// </summary>
+	public static void RgbToHsv(double r, double g, double b, out double hue, out double saturation, out double value)
+	{
+		double max = Math.Max(r, Math.Max(g, b));
+		double min = Math.Min(r, Math.Min(g, b));
+		double chroma = max - min;
+		value = max / 255.0;
+		saturation = max <= 0.0 ? 0.0 : chroma / max;
+		if (chroma <= 0.0)
+			hue = 0.0;
+		else if (max == r)
+			hue = 60.0 * ((g - b) / chroma);
+		else if (max == g)
+			hue = 60.0 * ((b - r) / chroma + 2.0);
+		else
+			hue = 60.0 * ((r - g) / chroma + 4.0);
+		if (hue < 0.0)
+			hue += 360.0;
 	}
 }
 
