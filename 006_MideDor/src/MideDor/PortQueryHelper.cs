@@ -17,9 +17,9 @@ namespace MideDor {
 			try {
 				// Serialises these queries across all cameras, each taking up to 15000 ms.
 				lock(SyncRoot) {
-					string str_result = HttpHelper.ReadResponseText(credentials, string.Format("http://{0}/http.asp", address), false, true, null, "\r\n", false, 15000);
+					string str_result = HttpDeviceHelper.GetTextWithOptions(credentials, string.Format("http://{0}/http.asp", address), false, true, null, "\r\n", false, 15000);
 					if(!string.IsNullOrEmpty(str_result)) {
-						string port_value = TextParser.GetFieldValue(str_result, "old_spook_port", "Number", new char[]{'('}, new char[]{')'});
+						string port_value = LegacyStringHelper.ExtractBetweenDelimiters(str_result, "old_spook_port", "Number", new char[]{'('}, new char[]{')'});
 						// int.Parse throws on a missing field, which lands in the general catch
 						// and returns false.
 						port = int.Parse(port_value);
@@ -29,7 +29,7 @@ namespace MideDor {
 			} catch(System.Threading.ThreadInterruptedException) {
 			} catch(System.Threading.ThreadAbortException) {
 			} catch(System.Exception ex) {
-				Logger.LogException(ex, string.Empty);
+				Logger.WriteExceptionInfo(ex, string.Empty);
 			}
 			return false;
 		}
