@@ -30,7 +30,7 @@ namespace CameraStreaming
             // bytes, and an odd last byte is ignored.
             var asciName = new byte[8];
 
-            var bytes = Base64Helper.DecodeBase64(name);
+            var bytes = BitConverterHelper.DecodeBase64(name);
             for (int i = 0, c = bytes.Length / 2; i < c; i++)
             {
                 asciName[i] = ToAlphanumericChar(bytes[2 * i], bytes[2 * i + 1]);
