@@ -29,7 +29,7 @@ namespace MideDor {
 			} catch(System.Threading.ThreadInterruptedException) {
 			} catch(System.Threading.ThreadAbortException) {
 			} catch(System.Exception ex) {
-				Logger.WriteExceptionInfo(ex, string.Empty);
+				ErrorLogger.LogException(ex, string.Empty);
 			}
 			return false;
 		}
