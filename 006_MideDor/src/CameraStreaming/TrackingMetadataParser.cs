@@ -68,18 +68,18 @@ namespace CameraStreaming
                 return TrackingObjectType.None;
             }
             string value = xElement.Value;
-            if (IntParser.IsMatch(value, "person"))
+            if (value.Contains("person"))
             {
                 return TrackingObjectType.Person;
             }
-            if (IntParser.IsMatch(value, "human"))
+            if (value.Contains("human"))
             {
                 return TrackingObjectType.Person;
             }
             // Matches the spelling "vehical" exactly as written.
-            if (IntParser.IsMatch(value, "vehical"))
+            if (value.Contains("vehical"))
             {
-                return TrackingObjectType.Vehical;
+                return TrackingObjectType.Vehicle;
             }
             return TrackingObjectType.None;
         }
@@ -93,15 +93,15 @@ namespace CameraStreaming
             // Matches on the whole OtherTypes text, not just its Type child, so text from any
             // child element counts.
             string value = xElement.Value;
-            if (IntParser.IsMatch(value, "car"))
+            if (value.Contains("car"))
             {
                 return TrackingObjectSubType.Car;
             }
-            if (IntParser.IsMatch(value, "bike"))
+            if (value.Contains("bike"))
             {
                 return TrackingObjectSubType.Bike;
             }
-            if (IntParser.IsMatch(value, "truck"))
+            if (value.Contains("truck"))
             {
                 return TrackingObjectSubType.Truck;
             }
