@@ -50,8 +50,8 @@ namespace CameraStreaming
                  out int height,
                  out int width)
         {
-            var httpWebRequest = WebRequestFactory.Create(
-                                 new CgiRequest(
+            var httpWebRequest = WebRequestFactory.CreateGetRequest(
+                                 new RequestSettings(
                                           _connectionParameters,
                                           "/cgi-bin/channels.cgi?action=get"));
             var text = _httpSession.DownloadString(
