@@ -17,7 +17,7 @@ public partial class ArchiveChannelSet
 /// <summary>
 /// The archive's event sink: where the archive's issues go.
 /// </summary>
-internal partial class ArchiveContext
+internal partial class ArchiveContext : NotificationTarget
 {
 	public NotificationTarget Target { get; private set; }
 

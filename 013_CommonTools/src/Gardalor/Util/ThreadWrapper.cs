@@ -18,6 +18,8 @@ namespace Gardalor.Util
 		}
 
 		public CancellationToken CancellationToken { get; }
+
+		public bool IsNotCanceled => !CancellationToken.IsCancellationRequested;
 	}
 
 	/// <summary>
