@@ -44,6 +44,11 @@ public static class ErrorLogger
 		GetLogger(CommonLogName).LogException(exception, info);
 	}
 
+	public static void ReportException(Exception exception, string info)
+	{
+		GetLogger(CommonLogName).LogException(exception, info);
+	}
+
 	public static void Error(Exception exception, string info = null)
 	{
 		GetLogger(CommonLogName).LogException(exception, info);

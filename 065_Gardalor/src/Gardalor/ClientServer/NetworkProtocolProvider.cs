@@ -12,5 +12,21 @@ namespace Gardalor.ClientServer
 		{
 			return NetworkProtocol.Http;
 		}
+
+		private static ClientInitArgs _clientInitArgs;
+
+		/// <summary>The user signed in on this client; null until sign-in.</summary>
+		public static Gardalor.Config.User CurrentUser { get; set; }
+
+		/// <summary>What the client started with; null until the client has connected.</summary>
+		public static ClientInitArgs GetClientInitArgs()
+		{
+			return _clientInitArgs;
+		}
+
+		public static void SetClientInitArgs(ClientInitArgs clientInitArgs)
+		{
+			_clientInitArgs = clientInitArgs;
+		}
 	}
 }

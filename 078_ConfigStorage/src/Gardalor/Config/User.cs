@@ -48,5 +48,11 @@ namespace Gardalor.Config
 		{
 			PassHash = passHash;
 		}
+
+		/// <summary>The credentials the user's requests carry: the server compares the password with PassHash.</summary>
+		public AuthInfo GetAuthInfo()
+		{
+			return AuthInfo.CreateFromStrings(Name, PassHash);
+		}
 	}
 }
