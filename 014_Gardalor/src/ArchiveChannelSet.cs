@@ -223,18 +223,6 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 		return Interlocked.Read(ref _bytesPerSecond);
 	}
 
-	/// <summary>Counts a frame the archive had to thin out (shrinked) or to drop, as its writers report them.</summary>
-	public void CountLostFrame(bool dropped)
-	{
-		if (dropped)
-		{
-			Interlocked.Increment(ref _droppedCount);
-			Interlocked.Increment(ref _droppedTotal);
-		}
-		else
-			Interlocked.Increment(ref _shrinkedCount);
-	}
-
 	public override ArchiveStatsSnapshot GetStatsSnapshot()
 	{
 		return new ArchiveStatsSnapshot(Volatile.Read(ref _shrinkedCount), Volatile.Read(ref _droppedCount));
