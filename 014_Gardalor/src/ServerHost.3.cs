@@ -560,20 +560,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	{
 	}
 
-	public void Run(ApplicationTerminator appTerminator)
-	{
-		ArchiveInfoRequestRunner runner = new ArchiveInfoRequestRunner();
-		runner.Host = this;
-		runner.Reporter = appTerminator;
-		alarmReporter = runner.Reporter;
-		DispatchEvent(this);
-		RegisterServiceComponent(this);
-		// Shutdown goes through ShutdownWorker, whose steps each catch their own exceptions so
-		// that Release still runs.
-		LoggerFactory.ShutdownCallback = ShutdownWorker;
-		StartTask(CreateTask(runner.Run, TaskCreationOptions.LongRunning));
-	}
-
 	private void ShutdownWorker()
 	{
 		try

@@ -270,11 +270,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		provider.SingleServerConfigChanged += handler;
 	}
 
-	internal static void SubscribeAvailabilityChanged(ILicenseStore provider, Action<AvailabilityStatus> handler)
-	{
-		provider.AddAvailabilityStatusChanged(handler);
-	}
-
 	internal static void SubscribeRevisionChanged(ILicenseStore provider, Action<Guid> handler)
 	{
 		provider.AddChannelStarted(handler);
