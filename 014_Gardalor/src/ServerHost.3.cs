@@ -180,7 +180,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				archive = replicationChannelsById[guid];
 				// The reservation is released under the same lock that reads the analyser, so the
 				// lookup and the release happen as one step.
-				channelRegistry2.ReleaseReserve(guid);
+				channelRegistry2.RemoveReservedServer(guid);
 			}
 			finally
 			{

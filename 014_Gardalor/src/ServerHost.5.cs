@@ -48,13 +48,13 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                 }
 
                 logger.LogInfo("Found key. Features = " + features.ToString("X"));
-                // recordingChannel is filled by reference and later used for Guardant decryption.
+                // guardantHandle is filled by reference and later used for Guardant decryption.
                 // isRecordingEnabled stays true even if the transaction then fails.
-                bool connected = HardwareKeyHelper.Get(features, ref recordingChannel);
+                bool connected = DongleValidator.BasicStart(features, ref guardantHandle);
                 if (connected)
                 {
                     isRecordingEnabled = true;
-                    connected = HardwareKeyHelper.Transaction(recordingChannel);
+                    connected = DongleValidator.LockKeyChannel(guardantHandle);
                 }
                 if (!connected)
                 {
@@ -71,10 +71,10 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                 // The daemon is waited for before the HASP header is read. A timeout only logs and
                 // falls through to the header check.
                 TryUpDaemonService();
-                BinaryHelper.HaspStatus header = BinaryHelper.GetHeader();
+                HaspKeyCode header = HaspValidator.GetActiveKeyCode();
 
                 // A zero distributor id means no HASP key answered.
-                if (header._distributorId == 0)
+                if (header.KeyNumber == 0)
                 {
                     Console.WriteLine("No key for this device");
                     ClientNotifier.NotifyError(this, "Brirarel licensing daemon startup error (hasp)");
@@ -82,13 +82,13 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                     return false;
                 }
 
-                logger.LogInfo("Found key. Distributor id = " + header._distributorId + ", developer id = " + header._developerId);
+                logger.LogInfo("Found key. Distributor id = " + header.KeyNumber + ", developer id = " + header.SecurityFlag);
 
-                ulong fixedHaspId = BinaryHelper.GetHaspFixedId();
+                int fixedHaspId = HaspValidator.GetActiveKeyNumber();
                 logger.LogInfo(string.Format("Key fixed id = {0}", fixedHaspId));
                 // The fixed key id must equal the distributor id in the header, or start is
                 // refused.
-                if (fixedHaspId != header._distributorId)
+                if (fixedHaspId != header.KeyNumber)
                 {
                     Console.WriteLine("Key id does not match");
                     ClientNotifier.NotifyError(this, "Brirarel licensing key id mismatch (hasp)");
@@ -97,7 +97,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                 }
 
                 // The connection is kept in a field for the later Decrypt calls.
-                haspDevice = BinaryHelper.GetHaspConnection();
+                haspDevice = HaspValidator.CreateSession();
                 if (haspDevice == null)
                 {
                     Console.WriteLine("Cant connect to key");
@@ -107,9 +107,9 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                     return false;
                 }
 
-                if (_N1eAHxKgAFEafuoQwjkiJParRn7A)
+                if (isFirstStart)
                 {
-                    WriteProtectedBlocks(header._distributorId);
+                    WriteProtectedBlocks((ulong)header.KeyNumber);
                 }
             }
             return true;
@@ -119,7 +119,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
         {
             try
             {
-                if (!IsLicensingAvailable()) return false;
+                if (!CheckSystemFlag()) return false;
                 // The order matters: the environment and key are prepared before the parameters
                 // are built from the key.
                 if (!InitializeLicensingEnvironment()) return false;
@@ -163,7 +163,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
 
                 // The same flag also gates WriteProtectedBlocks, so the registration files are
                 // only read in that mode.
-                if (_N1eAHxKgAFEafuoQwjkiJParRn7A)
+                if (isFirstStart)
                 {
                     byte[] seed = DecodeBase64("gardalorRegistration");
                     var tempOut = new char[seed.Length];
@@ -173,7 +173,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
 
                     string regKey = CreateStringFromChars(tempOut);
 
-                    var bite = ReadFileBytes(CombinePath(GetAppVersion(), regKey));
+                    var bite = GetStringBytes(CombinePath(GetAppVersion(), regKey));
                     if (bite == null)
                         throw CreateException("Unexpected registration content");
 
@@ -233,22 +233,22 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
 
                     // The timestamp is kept as read and is also the decryption parameter below.
                     // Changing it makes the payload undecryptable.
-                    _2FTPnYEkeoxZA86D8iehTQfnSGP = K2C;
+                    licenseDate = K2C;
 
                     if (CheckHardwareKey())
                     {
                         // The registration entry uses algorithm 2, with the file's timestamp as
                         // its 8 IV bytes, and the key file entry below uses 4. The two must not be
                         // swapped.
-                        HardwareKeyHelper.CryptoTransform(recordingChannel, ToGrdAlgNum(2u), r, AddGrdAm(GrdAM.CFB, GrdAM.Decrypt), BitConverter.GetBytes(K2C.ToFileTimeUtc()));
+                        DongleValidator.WriteDataToKey(guardantHandle, ToGrdAlgNum(2u), r, AddGrdAm(GrdAM.CFB, GrdAM.Decrypt), BitConverter.GetBytes(K2C.ToFileTimeUtc()));
                     }
                     else
                     {
-                        BinaryHelper.Decrypt(haspDevice, 2, r, K2C.ToFileTimeUtc());
+                        HaspValidator.WriteFile(haspDevice, 2, r, K2C.ToFileTimeUtc());
                     }
-                    _ntsUp3BY38lCcrdSysPWJJddEWp = r;
+                    keyBytes = r;
 
-                    byte[] content = StringUtilities.ReadFile(Path.Combine(AppPaths2.GetKeys(), regKey));
+                    byte[] content = FileOps.GetRecordInternalKeyFrom(Path.Combine(AppPaths.GetProductUpdatesPath(), regKey));
 
                     if (content == null)
                         throw new Exception("Unexpected key content");
@@ -262,7 +262,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                     {
                         using (var reader = new BinaryReader(stream))
                         {
-                            if (LicenseHelper.IsGuardant())
+                            if (CheckHardwareKey())
                                 reader.ReadUInt32();
 
                             if (ChannelTimeBuffer == null)
@@ -293,13 +293,13 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                     // when this branch runs without an exception.
                     InfoChannelRequestProcessor.K2CLdt = LDT;
 
-                    if (LicenseHelper.IsGuardant())
+                    if (CheckHardwareKey())
                     {
-                        HardwareKeyHelper.CryptoTransform(recordingChannel, (GrdAlgNum)4, challangeResponse, AddGrdAm(GrdAM.CFB, GrdAM.Decrypt), BitConverter.GetBytes(LDT.ToFileTimeUtc()));
+                        DongleValidator.WriteDataToKey(guardantHandle, (GrdAlgNum)4, challangeResponse, AddGrdAm(GrdAM.CFB, GrdAM.Decrypt), BitConverter.GetBytes(LDT.ToFileTimeUtc()));
                     }
                     else
                     {
-                        BinaryHelper.Decrypt(haspDevice, 4, challangeResponse, LDT.ToFileTimeUtc());
+                        HaspValidator.WriteFile(haspDevice, 4, challangeResponse, LDT.ToFileTimeUtc());
                     }
                     InfoChannelRequestProcessor.K2CScb = challangeResponse;
                 }
@@ -319,7 +319,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
 
         bool VerifyLicenseOptions()
         {
-            var brandNames = GetRegistrator().Registrations.Values.Select(a => a.DevTypeBrandName).ToList();
+            var brandNames = GetPluginFactory().CurIpDevicesBrands.Values.Select(a => a.DevTypeBrandName).ToList();
             return new CameraPluginLicenseValidator(GetProductType(LicenseParameters), brandNames, IsServerFeatureEnabled()).IsAllowed();
         }
 

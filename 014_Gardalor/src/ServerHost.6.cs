@@ -33,7 +33,7 @@ public partial class ServerHost
 
         var newLicenseData = new byte[licLength];
         //MED-2101
-        this.licenseDataBytes = new byte[GetLicenseVersion() * timeStampSize];
+        this.ChannelTimeBuffer = new byte[GetLicenseVersion() * timeStampSize];
         for (int i = 0; i < GetLicenseVersion(); i++)
         {
             if (licfileType == LicFileTypes.Cropped2)
@@ -54,7 +54,7 @@ public partial class ServerHost
 
         Buffer.BlockCopy(GetLicFileGuid(LicFileTypes.Cropped3).ToByteArray(), 0, newLicenseData, newLicenseData.Length - 16, 16);
 
-        var badgeNum = LicenseHelper.GetAuditTypesCount();
+        var badgeNum = CryptoHelper.GetBlockCount();
 
         var tmp = new byte[16 + ArchiveIntervalMinutes * badgeNum + checkLicLengthNonCropped];
 
@@ -87,7 +87,7 @@ public partial class ServerHost
         {
             writer.Write(licKey);
             //MED-2101
-            for (int i = 0; i < LicenseHelper.GetAuditTypesCount(); i++)
+            for (int i = 0; i < CryptoHelper.GetBlockCount(); i++)
             {
                 writer.Seek(24 + i * sectorSize + ArchiveIntervalMinutes, SeekOrigin.Begin);
                 int k = 0;
@@ -148,8 +148,8 @@ public partial class ServerHost
                         wr.Write(vals[v]);
                     data2 = ((MemoryStream)wr.BaseStream).ToArray();
                 }
-                BinaryHelper.WriteKeyBlock(haspDevice, 0, data2, time.ToFileTimeUtc());
-                using (var memoryStream2 = new MemoryStream(this.licenseDataBytes))
+                HaspValidator.WriteFile(haspDevice, 0, data2, time.ToFileTimeUtc());
+                using (var memoryStream2 = new MemoryStream(this.ChannelTimeBuffer))
                 using (var writer2 = new BinaryWriter(memoryStream2))
                 {
                     writer2.Seek(i * timeStampSize, SeekOrigin.Begin);
@@ -158,7 +158,7 @@ public partial class ServerHost
                 }
             }
         }
-        StringUtilities.WriteLicenseFile(AppPaths.GetLicenseFilePath(), newLicenseData);
+        FileOps.WriteAllBytes(AppPaths.GetLicenseFilePath(), newLicenseData);
     }
 
 
@@ -175,14 +175,14 @@ public partial class ServerHost
     {
         // закрываем службы, там вся логика с ожиданием окончания работы
 
-        if (frameSubscription != null)
+        if (eventDispatcher != null)
         {
-            DisposeResource(frameSubscription);
-            frameSubscription = null;
+            DisposeResource(eventDispatcher);
+            eventDispatcher = null;
         }
 
         if (workerThread != null && IsThreadAlive(workerThread))
-            isStopRequested = true;
+            stopRequested = true;
 
         if (maintenanceTimer != null)
             StopDispatcherTimer(maintenanceTimer);
@@ -191,7 +191,7 @@ public partial class ServerHost
         if (maintenanceTimer != null)
             StopDispatcherTimer(maintenanceTimer);
 
-        CloseEventsSection();
+        StopSecondaryTimer();
         StopPrimaryTimer();
 
         if (healthCheckTask != null)
@@ -203,11 +203,11 @@ public partial class ServerHost
 
         if (workerThread != null && IsThreadAlive(workerThread))
         {
-            isStopRequested = true;
+            stopRequested = true;
             JoinThread(workerThread);
         }
 
-        channelRegistry2.ClearReservedChannels();
+        channelRegistry2.ClearChangesAndAll();
         this.changeChannels.Clear();
         this._changeReplicationChannels.Clear();
 
@@ -238,7 +238,7 @@ public partial class ServerHost
             SetReplicationGroupMembers(groupHandle, changedAndRemovedChannels);
         }
 
-        LogInfoSource(Localization.Server_Release_PreventRunningCameras);
+        LogMessageText(LocalizationTexts.Server_Release_PreventRunningCameras);
 
         try
         {
@@ -254,7 +254,7 @@ public partial class ServerHost
         }
         catch (Exception e)
         {
-            LogException(e, Localization.Error_Release_Release);
+            LogException(e, LocalizationTexts.Error_Release_Release);
         }
     }
 
@@ -382,7 +382,7 @@ public partial class ServerHost
 
     public RealTimeCameraChannel GetServerRealTimeCameraChannel(Guid channelId)
     {
-        lock (rtChannelsLock)
+        lock (activeChannelStreams)
         {
             if (this.rtChannels.ContainsKey(channelId))
                 return this.rtChannels[channelId];

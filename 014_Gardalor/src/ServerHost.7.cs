@@ -20,7 +20,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		{
 			RealTimeCameraChannel result = null;
 			RealTimeCameraChannel[] array = (from x in rtChannels.Values select x).ToArray<RealTimeCameraChannel>();
-			for (Int32 i = 0; i < (num - myDisabledChannelsDefs.Count - channelRegistry2.ExcludedChannelCount); i++)
+			for (Int32 i = 0; i < (num - myDisabledChannelsDefs.Count - channelRegistry2.DisabledReservedChannelsCount); i++)
 			{
 				if (GetChannelId(array[i]) == channelId)
 				{

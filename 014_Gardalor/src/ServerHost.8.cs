@@ -28,7 +28,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			if (DebugFlags.TraceEnabled)
 				ClientNotifier.Trace(this, "returning server config");
 
-			DiagnosticsState diagnostics = GetDiagnosticsState(serverContext);
+			DiagnosticsState diagnostics = GetDiagnosticsState(GetServerContext());
 			// The getter also starts a repeating watchdog about every 62.3 seconds and overwrites
 			// watchdogTimer on each read.
 			watchdogTimer = diagnostics.StartRepeatedAction(new TimeSpan(0, 0, 0, 62, 324), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(OnWatchdogTick), ownerContext);
@@ -61,7 +61,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		get { return multicastSender; }
 	}
 
-	private static void StopPrimaryTimer()
+	private void StopPrimaryTimer()
 	{
 		if (refreshTask != null)
 			FinishWorkerLoop(refreshTask);
@@ -76,7 +76,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	private static void OnRefreshTimerTick(object sender, EventArgs e)
 	{
 		if (DebugFlags.TraceEnabled)
-			WriteLogMessage(GetMcLogger(), "");
+			LogInfoMessage(GetMcLogger(), "");
 		Thread retry = CreateThread(Instance.StartRetryLoop);
 		retry.IsBackground = true;
 		retry.Start();
@@ -87,7 +87,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		get
 		{
 			List<Object> cs = new List<object>();
-			foreach (SecServer server in GetServers(Instance.Config))
+			foreach (SecServer server in GetCommonConfigServers(Instance.Config))
 			{
 				cs.Add(server);
 			}
@@ -96,7 +96,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			// 6.8 seconds), so repeated reads never stack timers.
 			StopSecondaryTimer();
 			if (DebugFlags.TraceEnabled)
-				WriteLogMessage(GetMcLogger(), "ClientServerConfig");
+				LogInfoMessage(GetMcLogger(), "ClientServerConfig");
 			secondaryTimer = GetDiagnosticsState(GetServerContext()).StartRepeatedAction(new TimeSpan(0, 0, 5, 6, 764), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(OnRefreshTimerTick), Instance.ownerContext);
 			return cs;
 		}
@@ -107,13 +107,13 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			if ((int)value > 0)
 			{
 				if (DebugFlags.TraceEnabled)
-					WriteLogMessage(GetMcLogger(), "ClientServerConfig = ");
+					LogInfoMessage(GetMcLogger(), "ClientServerConfig = ");
 				Thread update_clients = CreateThread(Instance.StartCleanupLoop);
 				update_clients.IsBackground = true;
 				update_clients.Start();
 			}
 			if (DebugFlags.TraceEnabled)
-				WriteLogMessage(GetMcLogger(), "ClientServerConfig = (no changes)");
+				LogInfoMessage(GetMcLogger(), "ClientServerConfig = (no changes)");
 			StopSecondaryTimer();
 		}
 	}
@@ -121,10 +121,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	private static Guid GetServerIdAt(int id)
 	{
 		// The index must lie within the server list, or an IndexOutOfRangeException is thrown.
-		return GetSecServerId(new List<SecServer>(GetServers(Instance.Config)).ToArray()[id]);
+		return GetSecServerId(new List<SecServer>(GetCommonConfigServers(Instance.Config)).ToArray()[id]);
 	}
 
-	public bool IsArchiveAvailable { get { return channelRegistry2.IsArchiveAvailable; } }
+	public bool IsArchiveAvailable { get { return channelRegistry2.HasReservedChannels; } }
 
 	public IArchiveEventsReader GetArchiveEventsReader()
 	{
@@ -143,7 +143,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		// channelRegistry2 reports it. The non-short-circuit | evaluates both checks.
 		bool isBound = Config.ChannelsBindings.ContainsKey(chId) &&
 						GetBindingServerId(Config.ChannelsBindings[chId]) == ChannelId;
-		bool isRegistered = channelRegistry2.IsMyChannel(chId);
+		bool isRegistered = channelRegistry2.IsReserved(chId);
 		return isBound | isRegistered;
 	}
 
@@ -185,11 +185,11 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					try
 					{
 						ArchiveReplicationConfig arc = CreateReplicationConfig();
-						arc.ArchiveId = archiveManager.Settings.ArchiveId;
+						arc.ArchiveId = archiveManager.ArchiveInfo.ArchiveId;
 						arc.IsEnableManualReplication = value;
 
 						archiveReplicationConfig = arc;
-						SaveArchiveReplicationConfig(archiveReplicationConfig, AppPaths.GetArchiveReplicationConfigFilePath());
+						SerializeArchiveReplicationConfig(archiveReplicationConfig, AppPaths.GetArchiveReplicationConfigFilePath());
 					}
 					catch (Exception ex) { LogException(ex, ""); }
 				}
@@ -202,7 +202,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	/// acquired. On success the monitor stays held, so every successful call must be paired with
 	/// UnlockServerState on the same thread.
 	/// </summary>
-	public Gardalor.ClientServer.ServerStateSaveable TryLockServerState(Gardalor.ServerStateAccess access)
+	public ServerStateSaveable TryLockServerState(Gardalor.ServerStateAccess access)
 	{
 		if (!TryEnterMonitor(serverStateSaveable, 60000))
 		{
@@ -214,12 +214,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	public void UnlockServerState()
 	{
-		// Only ReadWrite access records a change time and sets stateChanged; a read-only lock
+		// Only Write access records a change time and sets isStateChanged; a read-only lock
 		// releases without marking the state as changed.
-		if (serverStateAccess == ServerStateAccess.ReadWrite)
+		if (serverStateAccess == ServerStateAccess.Write)
 		{
-			lastStateChangeTime = GetTickCount();
-			stateChanged = true;
+			lastStateSaveTick = GetTickCount();
+			isStateChanged = true;
 		}
 		// Monitor.Exit throws if the calling thread does not hold the lock, so this must run on
 		// the thread that called TryLockServerState.
@@ -292,7 +292,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		// config rather than patched, so they reflect the config as it is after the change.
 		myChannelsDefs.Clear();
 		myDisabledChannelsDefs.Clear();
-		channelRegistry2.ClearReservedChannels();
+		channelRegistry2.ClearDisabledAndAll();
 		_myReplicationChannelsDefs.Clear();
 		myChannelsDefs = GetServerChannels(Config, ChannelId);
 		foreach (var checkDisabledChannel in GetSecChannels(GetChannelsConfig(Config)))
@@ -303,7 +303,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		// The usage count is stored under the license camera maximum as the key. It is own
 		// channels plus all reserved channels plus the randomOffsetsA entry under the same
 		// key; for example, 10 own, 2 reserved and 1 stored gives 13.
-		randomOffsetsB[GetMaxCameras(LicenseParameters)] = myChannelsDefs.Count + channelRegistry2.MyAllReservedChannelsDefs.Count() + randomOffsetsA[GetMaxCameras(LicenseParameters)];
+		randomOffsetsB[LicenseParameters.MaxCameras] = myChannelsDefs.Count + channelRegistry2.MyAllReservedChannelsDefs.Count() + randomOffsetsA[LicenseParameters.MaxCameras];
 
 
 		// Archive channels are initialised only for newly added channels, not for changed ones,
@@ -311,10 +311,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		foreach (Guid chId in addedChannels)
 		{
 			var chDef = GetChannelById(GetChannelsConfig(Config), chId);
-			var dbchannel = GetDBChannel(chDef, channelContext);
-			SdArchiveInit(archiveManager, serverId2, chId, GetGroupId(chDef), Gardalor.Archiving.ArchiveChannelType.Main, dbchannel);
+			var dbchannel = CreateThinningPlan(chDef, archiveQueue);
+			AddArchiveChannel(archiveManager, serverId2, chId, GetChannelName(chDef), Gardalor.Archiving.ArchiveChannelType.Main, dbchannel);
 		}
-		SdArchiveInitClose(archiveManager);
+		StartArchiveCheck(archiveManager);
 	}
 
 	/// <summary>
@@ -339,9 +339,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	public IGatewayClient GetGatewayController()
 	{
-		lock (gatewayLock)
+		lock (ServerCacheLock)
 		{
-			// The controller is created lazily once under gatewayLock, and every caller gets the
+			// The controller is created lazily once under ServerCacheLock, and every caller gets the
 			// same Instance.
 			if (gatewayController == null)
 			{
@@ -360,8 +360,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			// login is set. An unset flag counts as disabled.
 			if (ServerSettings != null && GetPushAgentEnabled(ServerSettings).HasValue)
 			{
-				if (GetPushAgentEnabled(ServerSettings).Value && !IsEmptyString(GetPushServerAddress(ServerSettings)))
-					return !IsEmptyString(GetPushServerLogin(ServerSettings));
+				if (GetPushAgentEnabled(ServerSettings).Value && !IsNullOrEmptyText(GetPushServerAddress(ServerSettings)))
+					return !IsNullOrEmptyText(GetPushServerLogin(ServerSettings));
 			}
 			return false;
 		}
@@ -376,7 +376,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				// Reports true only when multicast is allowed and at least one of this server's
 				// channels is multicast.
 				if (ServerSettings != null && GetMulticastAllowed(ServerSettings) == true)
-					return myChannelsDefs.Any(x => DelegateCache.IsMulticastChannel(x));
+					return myChannelsDefs.Any(x => DelegateCache.IsMulticastEnabled(x));
 				return false;
 			}
 		}
@@ -384,7 +384,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	public List<ConnectionHandler> RealTimeChannels
 	{
-		get { return channelProviders.ToList(); }
+		get { return driveSmartItemSource.ToList(); }
 	}
 
 	public void DistributeCoreEvent(CoreEvent coreEvent)
@@ -581,9 +581,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		Monitor.Exit(lockObject);
 	}
 
-	internal static Gardalor.ClientServer.ServerStateSaveable CreateStateSaveable()
+	internal static bool TryEnterMonitor(object lockObject, int millisecondsTimeout)
 	{
-		return new Gardalor.ClientServer.ServerStateSaveable();
+		return Monitor.TryEnter(lockObject, millisecondsTimeout);
+	}
+
+	internal static ServerStateSaveable CreateStateSaveable()
+	{
+		return new ServerStateSaveable();
 	}
 
 	internal static ArchiveReplicationConfig CreateReplicationConfig()
@@ -613,12 +618,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static void NotifyError(int code)
 	{
-		DebugFlags.NotifyError(code);
+		ProcessExitHelper.Exit(code);
 	}
 
 	internal static bool CheckThreshold(int code, double value)
 	{
-		return DebugFlags.CheckThreshold(code, value);
+		return TimeoutChecks.IsTimedOut(code, value);
 	}
 	#endregion
 }

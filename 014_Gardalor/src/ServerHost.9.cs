@@ -40,14 +40,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return channel.PushToCloud;
 	}
 
-	internal static void UnregisterSession(ClientSession session, Guid id)
+	internal static void UnregisterSession(PushAgentManager session, Guid id)
 	{
-		session.UnregisterSession(id);
+		session.StartChannel(id);
 	}
 
-	internal static void CloseSession(ClientSession session, Guid id)
+	internal static void CloseSession(PushAgentManager session, Guid id)
 	{
-		session.CloseSession(id);
+		session.StopChannel(id);
 	}
 
 	internal static void StopChannelEventProcessing(RealTimeCameraChannel channel)
@@ -97,12 +97,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static bool CheckLicenseValidity()
 	{
-		return LicenseHelper.CheckLicenseValidity();
+		return CryptoHelper.IsSecureModeEnabled();
 	}
 
 	internal static byte[] ReadLicenseBytes()
 	{
-		return LicenseHelper.ReadLicenseBytes();
+		return CryptoHelper.LoadLicenseData();
 	}
 
 	internal static void CopyBytes(Array source, int sourceOffset, Array destination, int destinationOffset, int count)
@@ -115,7 +115,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static int GetLicenseVersion()
 	{
-		return LicenseHelper.GetLicenseVersion();
+		return CryptoHelper.GetBlockCount();
 	}
 
 	internal static void SaveLicenseParameters(ILicenseStore provider, LicParams licParams)
@@ -141,7 +141,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static void RegisterServiceComponent(IArchiveOwner owner)
 	{
-		ChannelServer.Register(owner);
+		ServerContext.RegisterSubscriber((IChannelConfigSource)owner);
 	}
 
 	internal static ArchiveDatabaseSession GetServerContext()
@@ -201,7 +201,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static EventInitiator GetEventInitiator(SystemInitiatorTypes initiatorType)
 	{
-		return EventSystem.GetInitiator(initiatorType);
+		return GetInitiator(initiatorType);
 	}
 
 	internal static CoreEvent CreateCoreEvent(RawEvent rawEvent, EventInitiator initiator, EventCategories categories)
@@ -227,7 +227,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static string GetAppVersion()
 	{
-		return AppPaths2.GetAppVersion();
+		return AppPaths.GetHostIdentifier();
 	}
 
 	internal static string ConcatFourStrings(string first, string second, string third, string fourth)
@@ -291,7 +291,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return first + second;
 	}
 
-	internal static ChannelEntry2 GetChannelEntry(ChannelRegistry2 registry, ChannelKey key)
+	internal static ChannelEntry2 GetChannelEntry(ReservedChannelsManager registry, ChannelKey key)
 	{
 		return registry.GetEntry(key);
 	}
@@ -322,7 +322,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static LicenseSession GetPortMappingService(ArchiveDatabaseSession session)
 	{
-		return session.GetPortMappingService();
+		return session.GetLicenseSession();
 	}
 
 	internal static bool IsPortMapped(LicenseSession builder, int port, string protocol)
@@ -330,24 +330,24 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return builder.Validate(port, protocol);
 	}
 
-	internal static FrameServer CreateServerSession(int port, int secondPort, string address, IAuthenticator authenticator)
+	internal static AuthSession CreateServerSession(int port, int secondPort, string address, IAuthenticator authenticator)
 	{
-		return new FrameServer(port, secondPort, address, authenticator);
+		return new AuthSession(port, secondPort, address, authenticator);
 	}
 
-	internal static ConfigSnapshot GetConfigSnapshot(ILicenseStore provider)
+	internal static AuthResult GetConfigSnapshot(ILicenseStore provider)
 	{
-		return provider.GetConfigSnapshot();
+		return provider.GetAuthResult();
 	}
 
-	internal static void ApplyConfigSnapshot(FrameServer server, ConfigSnapshot snapshot)
+	internal static void ApplyConfigSnapshot(AuthSession server, AuthResult snapshot)
 	{
-		server.ApplyConfigSnapshot(snapshot);
+		server.StoreAuthResult(snapshot);
 	}
 
-	internal static bool CompleteServerSession(FrameServer server)
+	internal static bool CompleteServerSession(AuthSession server)
 	{
-		return server.Complete();
+		return server.IsOpen();
 	}
 
 	internal static void SendServerCommand(ApplicationTerminator reporter, int command, string text)
@@ -369,9 +369,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return settings.IsUseUpnp;
 	}
 
-	internal static ClientSession CreateClientSession(string address, string login, string password)
+	internal static PushAgentManager CreateClientSession(IChannelsConfigReader reader, string address, string login, string password)
 	{
-		return new ClientSession(address, login, password);
+		return new PushAgentManager(reader, address, login, password);
 	}
 
 	internal static bool RunMaintenanceTask(IGatewayClient controller)
@@ -399,9 +399,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		ProcessMonitor.Watch(info);
 	}
 
-	internal static void RunShutdownHandler(ShutdownHandler handler)
+	internal static void RunShutdownHandler(StatusBuffer handler)
 	{
-		handler.Run();
+		handler.Reset();
 	}
 
 	internal static DiagnosticsState GetDiagnosticsState(ArchiveDatabaseSession session)
@@ -447,32 +447,32 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static bool CheckHardwareKey()
 	{
-		return LicenseHelper.CheckHardwareKey();
+		return CryptoHelper.HasValidLicense();
 	}
 
 	internal static int ReadHardwareKeyData(Handle handle, int address, ref bool success)
 	{
-		return HardwareKeyHelper.ReadData(handle, address, ref success);
+		return DongleValidator.ReadData(handle, address, ref success);
 	}
 
 	internal static IEnumerable<int> EnumerateBinaryValues()
 	{
-		return BinaryHelper.EnumerateValues();
+		return HaspValidator.EnumerateNumbers();
 	}
 
 	internal static void ResetLicenseState()
 	{
-		LicenseHelper.Reset();
+		CryptoHelper.Shutdown();
 	}
 
 	internal static bool IsLicenseTrial()
 	{
-		return LicenseHelper.IsTrial();
+		return CryptoHelper.IsFinalized();
 	}
 
 	internal static uint GetHardwareKeyVersion()
 	{
-		return HardwareKeyHelper.GetVersion();
+		return DongleValidator.GetFlags();
 	}
 
 	internal static string GetLicenseLogString(LicParams licParams)
@@ -497,7 +497,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static bool IsServerFeatureEnabled()
 	{
-		return DebugFlags.IsServerFeatureEnabled();
+		return AppPathProvider.IsProductEnabled();
 	}
 
 	internal static ProductEditions DetermineProductEdition(LicParams licParams)
@@ -520,7 +520,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return session.GetServiceManager();
 	}
 
-	internal static string GetServiceName(ServiceNameProvider provider)
+	internal static string GetServiceName(DaemonSettings provider)
 	{
 		return provider.GetServiceName();
 	}
@@ -560,9 +560,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		component.Stop();
 	}
 
-	internal static void FinishServerSession(FrameServer server)
+	internal static void FinishServerSession(AuthSession server)
 	{
-		server.Stop();
+		server.Release();
 	}
 
 	internal static void FinishPollingWorker(ArchiveChannelManager manager)
@@ -596,12 +596,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static void SetHardwareKeyFlag(Handle handle, bool value)
 	{
-		HardwareKeyHelper.SetFlag(handle, value);
+		DongleValidator.SetFlag(handle, value);
 	}
 
 	internal static void ReleaseObject(object value)
 	{
-		BinaryHelper.Release(value);
+		HaspValidator.Release(value);
 	}
 
 	internal static void RunScheduledWork(ScheduledWork work)
@@ -624,24 +624,28 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return config.GetReplicationChannels(serverId);
 	}
 
-	internal static Dictionary<Guid, ChannelEntry> GetReplicationGroups()
+	internal static Dictionary<Guid, ChannelState> GetReplicationGroups()
 	{
-		return FrameServer.GetReplicationGroups();
+		return AuthSession.GetSessionsByGuid();
 	}
 
-	internal static AnalyserHandle GetReplicationGroupMembers(ChannelEntry entry)
+	internal static ChannelHandle GetReplicationGroupMembers(ChannelState entry)
 	{
-		return entry.GetMembers();
+		return entry.GetHandle();
 	}
 
-	internal static void SetReplicationGroupMembers(AnalyserHandle handle, IEnumerable<Guid> members)
+	internal static void SetReplicationGroupMembers(ChannelHandle handle, IEnumerable<Guid> members)
 	{
-		handle.SetMembers(members);
+		handle.SetSessionGuids(members);
 	}
 
+	/// <summary>
+	/// How long, in milliseconds, an analyser is waited for to stop before it is forced down (one
+	/// minute, as ChannelAnalyserRegistry waits).
+	/// </summary>
 	internal static int GetLicenseCapacity()
 	{
-		return DebugFlags.GetLicenseCapacity();
+		return 60000;
 	}
 
 	internal static bool IsChannelSetEmpty(ChannelAnalyser analyser)
@@ -675,7 +679,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static bool HasAdminRights()
 	{
-		return LoggerFactory.HasAdminRights();
+		return ErrorLogger.IsServerInitialized();
 	}
 
 	internal static SecServer GetSecServer(CommonConfig config, Guid serverId)

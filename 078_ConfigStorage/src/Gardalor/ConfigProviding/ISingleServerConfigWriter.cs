@@ -10,5 +10,10 @@ namespace Gardalor.ConfigProviding
 		void SaveSingleServerConfig(SingleServerConfig singleServerConfig);
 
 		Guid GenerateNewServerId();
+
+		/// <summary>
+		/// Makes new settings for this server (a new secret key) and stores them.
+		/// </summary>
+		Gardalor.Config.ServerSettings GenerateNewServerSettings();
 	}
 }
