@@ -390,7 +390,7 @@ private CommandLineArgs commandLineArgs;
 private ConnectionManager connectionManager;
 private ApplicationTerminator alarmReporter;
 private EventDispatcher eventDispatcher;
-private ChannelEntry2 pendingArchiveSender;
+private EventDispatcher pendingArchiveSender;
 private ArchiveCleaner cleanupSender;
 private ShutdownTask shutdownTask;
 private ScheduledWork scheduledWork;

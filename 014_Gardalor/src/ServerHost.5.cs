@@ -248,7 +248,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                     }
                     keyBytes = r;
 
-                    byte[] content = FileOps.GetRecordInternalKeyFrom(Path.Combine(AppPaths.GetProductUpdatesPath(), regKey));
+                    byte[] content = FileOps.GetBytes(Path.Combine(AppPaths.GetUpdatesFolder(), regKey));
 
                     if (content == null)
                         throw new Exception("Unexpected key content");
@@ -319,7 +319,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
 
         bool VerifyLicenseOptions()
         {
-            var brandNames = GetPluginFactory().CurIpDevicesBrands.Values.Select(a => a.DevTypeBrandName).ToList();
+            var brandNames = PluginFactory.GetDeviceRegistry().Capabilities.Values.Select(a => a.DevTypeBrandName).ToList();
             return new CameraPluginLicenseValidator(GetProductType(LicenseParameters), brandNames, IsServerFeatureEnabled()).IsAllowed();
         }
 

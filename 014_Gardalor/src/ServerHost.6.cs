@@ -182,7 +182,7 @@ public partial class ServerHost
         }
 
         if (workerThread != null && IsThreadAlive(workerThread))
-            stopRequested = true;
+            IsReleased = true;
 
         if (maintenanceTimer != null)
             StopDispatcherTimer(maintenanceTimer);
@@ -203,7 +203,7 @@ public partial class ServerHost
 
         if (workerThread != null && IsThreadAlive(workerThread))
         {
-            stopRequested = true;
+            IsReleased = true;
             JoinThread(workerThread);
         }
 

@@ -128,7 +128,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	public IArchiveEventsReader GetArchiveEventsReader()
 	{
-		return CreateArchiveTask(archiveStorage, frameProviderFactory, licenseConfigSource);
+		return ConfigBridge.ArchiveEventsReader;
 	}
 
 	#region IServerNetwork

@@ -171,7 +171,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static void ResetLifecycle()
 	{
-		LifecycleHelper.Stop();
+		Gardalor.IpDevices.IpDevicesCommon.SystemStarted = false;
 	}
 
 	internal static ContextScope GetContextScope(ArchiveDatabaseSession session)
@@ -191,12 +191,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static void CompleteLifecycle()
 	{
-		LifecycleHelper.Complete();
+		Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
 	}
 
 	internal static void NotifyEventSystem(Guid id)
 	{
-		EventSystem.Notify(id);
+		NotifyChannelRemoved(id);
 	}
 
 	internal static EventInitiator GetEventInitiator(SystemInitiatorTypes initiatorType)
@@ -291,9 +291,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return first + second;
 	}
 
-	internal static ChannelEntry2 GetChannelEntry(ReservedChannelsManager registry, ChannelKey key)
+	internal static EventDispatcher GetChannelEntry(NetworkMonitor registry, FrameProviderFinderBase key)
 	{
-		return registry.GetEntry(key);
+		return registry.OpenStorageSession(key);
 	}
 
 	internal static StreamStatisticsUpdater CreateStatisticsUpdater(Guid serverId, Func<CommonConfig> configProvider)
@@ -389,14 +389,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return definition.GetDescription();
 	}
 
-	internal static ProcessInfo CreateProcessInfo()
+	internal static ActiveSettings CreateProcessInfo()
 	{
-		return ProcessInfo.Factory.Create();
+		return ActiveSettings.Provider.GetSettings();
 	}
 
-	internal static void MonitorProcess(ProcessInfo info)
+	internal static void MonitorProcess(ActiveSettings info)
 	{
-		ProcessMonitor.Watch(info);
+		SettingsRegistrar.Register(info);
 	}
 
 	internal static void RunShutdownHandler(StatusBuffer handler)
@@ -523,6 +523,11 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static string GetServiceName(DaemonSettings provider)
 	{
 		return provider.GetServiceName();
+	}
+
+	internal static DaemonSettings GetServiceSettings(DaemonConnectionInfo connection)
+	{
+		return connection.GetServiceSettings();
 	}
 
 	internal static ServiceControllerStatus GetServiceStatus(ServiceManager manager, string serviceName)
