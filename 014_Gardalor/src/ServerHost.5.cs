@@ -248,7 +248,7 @@ using Gardalor.PlatformDependent.Daemon.Exceptions;
                     }
                     keyBytes = r;
 
-                    byte[] content = FileOps.GetBytes(Path.Combine(AppPaths.GetUpdatesFolder(), regKey));
+                    byte[] content = GetStringBytes(Path.Combine(AppPaths.GetUpdatesFolder(), regKey));
 
                     if (content == null)
                         throw new Exception("Unexpected key content");

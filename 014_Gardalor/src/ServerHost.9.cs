@@ -629,19 +629,19 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		return config.GetReplicationChannels(serverId);
 	}
 
-	internal static Dictionary<Guid, ChannelState> GetReplicationGroups()
+	internal static Dictionary<Guid, AuthSession> GetReplicationGroups()
 	{
 		return AuthSession.GetSessionsByGuid();
 	}
 
-	internal static ChannelHandle GetReplicationGroupMembers(ChannelState entry)
+	internal static AnalyserHandle GetReplicationGroupMembers(AuthSession entry)
 	{
 		return entry.GetHandle();
 	}
 
-	internal static void SetReplicationGroupMembers(ChannelHandle handle, IEnumerable<Guid> members)
+	internal static void SetReplicationGroupMembers(AnalyserHandle handle, IEnumerable<Guid> members)
 	{
-		handle.SetSessionGuids(members);
+		handle.SetMembers(members);
 	}
 
 	/// <summary>
