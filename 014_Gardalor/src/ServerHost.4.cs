@@ -17,17 +17,17 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         {
             WriteLogMessage(Module.aa<string>(2782578569u));
             WriteToLog(this, Module.aa<string>(2782578569u));
-            RunShutdownHandler(GetShutdownHandler(archiveSession));
+            ResetStatusBuffer(GetDriveHardwareReader(archiveSession));
         }
 
-        DebugFlags.VerboseLogging = FileExists(CombinePath(GetInstallationPath(), Module.w<string>(316394765u)));
-        DebugFlags.TestMode = FileExists(CombinePath(GetInstallationPath(), Module.w<string>(2538497106u)));
+        DebugFlags.VerboseLogging = FileExists(CombinePath(GetAppPath(), Module.w<string>(316394765u)));
+        DebugFlags.TestMode = FileExists(CombinePath(GetAppPath(), Module.w<string>(2538497106u)));
 
         // A server already in Error, a failed server check or an invalid licence stops start-up
         // here. Settings, timers and channels are not touched.
-        if (ServerState == ServerStates.Error || !ServerChecks() || !CheckLicenseValid())
+        if (ServerState == ServerStates.Failed || !ReadSystemKeyParameters() || !CheckLicenseValid())
         {
-            ServerState = ServerStates.Error;
+            ServerState = ServerStates.Failed;
             return;
         }
         serverSettings = ReadServerSettings(_singleServerConfigReader);
@@ -42,8 +42,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         WriteLogMessage(Module.w<string>(2836971878u));
         WriteToLog(this, Module.y<string>(4034725083u));
 
-        StartNetSecurity();
-        StartForbidDisconnectUserThread();
+        ShareNetworkFolders();
+        IncrementInitCounter();
 
         // Once initCounter exceeds MaxRetryCount, start-up gives up in the Stopped state. This
         // happens after network security and the disconnect thread have already started.
@@ -66,20 +66,20 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
         // Frame statistics are gathered only when statistics are enabled or the licence file
         // exists. The task fires every second, averaging over 5 s and 30 s windows.
-        if (LoggerFactory.IsStatisticsEnabled() || hasLicenseFile)
+        if (ErrorLogger.IsShrinkingStatisticsEnabled() || hasLicenseFile)
         {
-            LoggerFactory.RegisterLog(Module.v<string>(3727890733u), Module.z<string>(789437856u));
+            ErrorLogger.WriteInfo(Module.v<string>(3727890733u), Module.z<string>(789437856u));
 
             FrameStatisticsState avgShrinkedFramesSpeedTimerCallback = new FrameStatisticsState
             {
-                owner = this,
-                currentOutputLogger = LoggerFactory.GetLog(Module.y<string>(3059384381u)),
-                intervalCount = 0,
-                frameCount = 0,
-                shrinkedFrameCount = 0,
-                droppedFrameCount = 0,
-                lastFrameCount = 0,
-                frameCounters = new FrameCounterSet(),
+                Host = this,
+                Logger = LoggerFactory.GetLogger(Module.y<string>(3059384381u)),
+                PreviousQueueLength = 0,
+                PreviousReceivedFrameCount = 0,
+                PreviousShrinkedFrameCount = 0,
+                PreviousQueuedFrameCount = 0,
+                PreviousActiveChannelCount = 0,
+                ArchiveSizeStatistics = new FrameCounterSet(),
                 avgShrinkedFramesSpeedIn5Sec = new FlowPerSecondStatistics(5000),
                 avgShrinkedFramesSpeedIn30Sec = new FlowPerSecondStatistics(30000),
             };
@@ -87,7 +87,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             statsTask = timerService.RegisterRepeatedTask(
                 TimeSpan.FromSeconds(1),
                 SDKCommon.DefaultPluginDispatcherPriority,
-                avgShrinkedFramesSpeedTimerCallback.OnTimer,
+                avgShrinkedFramesSpeedTimerCallback.OnTimerTick,
                 ownerContext);
         }
         // Common config is required from here on. Its absence is fatal and is thrown instead of
@@ -98,13 +98,13 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         }
         Console.WriteLine(Module.aa<string>(1060755556u));
         ClientNotifier.Write(this, Module.aa<string>(1060755556u));
-        LoadCommonConfig();
+        LoadServerState();
         Console.WriteLine(Module.y<string>(1661773529u));
         ClientNotifier.Write(this, string.Format(Module.y<string>(540697953u), ServerState));
 
         IsReplicationServer = Config.IsReplicationServer(ChannelId);
 
-        LoggerFactory.GetLog(Module.aa<string>(329286568u)).LogInfo(string.Format(Module.z<string>(1080457521u), IsReplicationServer));
+        LoggerFactory.GetLogger(Module.aa<string>(329286568u)).LogInfo(string.Format(Module.z<string>(1080457521u), IsReplicationServer));
 
         // Channel definitions are replaced under channelsLock2 so readers never see a
         // half-assigned list. The multicast filter below reads the field outside the lock.
@@ -114,7 +114,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         }
 
         myMulticastChannelsDefs = myChannelsDefs
-            .Where(x => DelegateCache.IsMulticastChannel(x))
+            .Where(x => DelegateCache.IsMulticastEnabled(x))
             .ToList();
         _myReplicationChannelsDefs = Config.GetReplicationChannels(ChannelId);
 
@@ -142,14 +142,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         {
             Console.WriteLine(Module.w<string>(3683020847u));
             ClientNotifier.Write(this, Module.y<string>(598630918u));
-            PrepareFirstRun();
+            InitializeArchive();
         }
         else
         {
-            RefreshRunningState();
+            RegisterArchiveChannels();
         }
 
-        noiseTableB[LicenseParameters.MaxServers] = Config.ServersCount + noiseTableA[LicenseParameters.MaxServers];
+        randomOffsetsB[LicenseParameters.MaxServers] = Config.ServersCount + randomOffsetsA[LicenseParameters.MaxServers];
 
         Console.WriteLine(Module.z<string>(323432900u));
         ClientNotifier.Write(this, Module.v<string>(2510407736u));
@@ -158,7 +158,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         // left it running.
         if (isFirstRun)
         {
-            if (archiveManager.GetState() != ArchiveSystemState.NotActive)
+            if (archiveManager.GetSystemState() != ArchiveSystemState.Uninitialized)
             {
                 Console.WriteLine(Module.y<string>(3612454933u));
                 ClientNotifier.Write(this, Module.v<string>(4124641250u));
@@ -166,7 +166,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 Console.WriteLine(Module.w<string>(516118843u));
                 ClientNotifier.Write(this, Module.z<string>(3452082427u));
             }
-            archiveManager.Start();
+            archiveManager.Init();
             Console.WriteLine(Module.w<string>(1872379731u));
             ClientNotifier.Write(this, Module.z<string>(1686002888u));
         }
@@ -184,7 +184,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                     try
                     {
                         ArchiveReplicationConfig repConfig = ArchiveReplicationConfig.Deserialize(AppPaths.GetArchiveReplicationConfigFilePath());
-                        if (repConfig != null && repConfig.ArchiveId == archiveManager.Descriptor.ArchiveId)
+                        if (repConfig != null && repConfig.ArchiveId == archiveManager.ReplicationArchiveConfig.ArchiveId)
                         {
                             archiveReplicationConfig = repConfig;
                         }
@@ -204,7 +204,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         {
             lock (channelsLock2)
             {
-                ReloadChannels();
+                ApplyChangedChannels();
             }
         }
 
@@ -220,7 +220,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
                 try
                 {
-                    LicenseSession serverCommandsConfigProvider = archiveSession.CreateConfigBuilder();
+                    LicenseSession serverCommandsConfigProvider = archiveSession.GetSession();
                     if (Config.MulticastPort > 0)
                         serverCommandsConfigProvider.RegisterPort(Config.MulticastPort, Module.y<string>(1546509240u));
                     if (Config.MulticastAltPort > 0)
@@ -230,7 +230,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                         Module.w<string>(1142651250u),
                         ServerSettings.MulticastInterfaceMacAddress,
                         Config.MulticastPort);
-                    ((IStartable)multicastSender).Start();
+                    ((IMulticastStartable)multicastSender).Start();
                 }
                 catch (OutOfMemoryException)
                 {
@@ -269,7 +269,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         DebugFlags.ProxyEnabled = !ServerSettings.GatewaySettings.ForbidProxy;
         // The previous refresh task is cancelled first so repeated initialisation never leaves two
         // of them running.
-        if (refreshTask != null) refreshTask.Cancel();
+        if (refreshTask != null) refreshTask.Stop();
         if (DebugFlags.VerboseLogging)
         {
             ClientNotifier.Write(this, Module.y<string>(832769342u));
@@ -280,7 +280,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             OnRestartTimer,
             Instance.ownerContext);
 
-        workerThread = new Thread(WorkerLoop)
+        workerThread = new Thread(RunServiceLoop)
         {
             IsBackground = true,
             Name = Module.z<string>(196765062u),
@@ -356,8 +356,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 {
                     foreach (SecChannel channelDef in channelsDefsToRemove)
                     {
-                        RemoveSecChannel(GetSecChannels(Config), GetCameraId(channelDef));
-                        Config.ChannelsBindings.Remove(GetCameraId(channelDef));
+                        RemoveSecChannel(GetChannelsConfig(Config), GetChannelId(channelDef));
+                        Config.ChannelsBindings.Remove(GetChannelId(channelDef));
                     }
                 }
             }
@@ -371,7 +371,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
     private static bool VerifyInstalledFileHash()
     {
-        string fileHash = ComputeFileMd5(CombinePath(GetInstallationPath(), Module.y<string>(3744458617u)));
+        string fileHash = ComputeFileMd5(CombinePath(GetAppPath(), Module.y<string>(3744458617u)));
         return AreStringsEqual(Module.w<string>(3382323385u), fileHash);
     }
 
@@ -401,10 +401,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
             if (GetTimeLimit(LicenseParameters).Value < DateTime.Now)
             {
-                WriteLogMessage(AppendText(Module.w<string>(2785373841u), GetTimeLimitText(LicenseParameters)));
-                WriteToLog(this, AppendText(Module.z<string>(157775694u), GetTimeLimitText(LicenseParameters)));
+                WriteLogMessage(ConcatStrings(Module.w<string>(2785373841u), GetTimeLimitText(LicenseParameters)));
+                WriteToLog(this, ConcatStrings(Module.z<string>(157775694u), GetTimeLimitText(LicenseParameters)));
                 ReportServerProblem(ServerProblems.IsLicenseOverAvaliableTimeError);
-                SendServerCommand(alarmReporter, 12, AppendText(Module.y<string>(3729524145u), GetTimeLimitText(LicenseParameters)));
+                SendServerCommand(alarmReporter, 12, ConcatStrings(Module.y<string>(3729524145u), GetTimeLimitText(LicenseParameters)));
             }
         }
     }

@@ -16,7 +16,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 {
 	public RealTimeCameraChannel GetServerRealTimeCameraChannel(Guid channelId, Int32 num) 
 	{
-		lock (configUpdateLock)
+		lock (channelListLock)
 		{
 			RealTimeCameraChannel result = null;
 			RealTimeCameraChannel[] array = (from x in rtChannels.Values select x).ToArray<RealTimeCameraChannel>();
@@ -84,7 +84,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	{
 		get
 		{
-			return backupFileName;
+			return serverName;
 		}
 	}
 
@@ -92,7 +92,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	{
 		get
 		{
-			return configErrorMessage;
+			return executableUserName;
 		}
 	}
 	public IncorrectConfigProblem ConfigProblem
@@ -134,19 +134,19 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			// The counter increments once per read that finds ChannelAnalyser hung and resets on any read
 			// that does not. The archive overload is set from the fifth consecutive hung read
 			// onward.
-			if (ChannelAnalyser.IsHung)
+			if (ChannelAnalyser.HasDbWriteProblem)
 			{
-				ChannelAnalyser.IsHung = false;
-				licenseCheckCounter++;
-				if (licenseCheckCounter >= 5)
+				ChannelAnalyser.HasDbWriteProblem = false;
+				retryCount++;
+				if (retryCount >= 5)
 					SetArchiveOverload(states, true);
 			}
 			else
 			{
-				licenseCheckCounter = 0;
+				retryCount = 0;
 			}
 
-			description =  description + " Hung Count - " + licenseCheckCounter;
+			description =  description + " Hung Count - " + retryCount;
 			Int32 overloadedCount = DataQueueBase<object>.ClientServerOverloadCounter + DataQueueBase<FrameRef>.ClientServerOverloadCounter;
 			Int32 activeProcessors = StreamedRequestProcessor<ServerRequest, object>.ActiveSRProcessors +StreamedRequestProcessor<ServerRequest, FrameRef>.ActiveSRProcessors;
 			
@@ -166,7 +166,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			// rights or a secondary licence file.
 			if (HasAdminRights() || hasSecondaryLicenseFile)
 			{
-				staticErrorLogger.Log(description);
+				staticErrorLogger.LogInfo(description);
 			}
 
 			return states;
@@ -244,7 +244,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				str = str + Environment.NewLine + String.Format("User\t{0}\tActive = {1}", GetUserName(user), canConfigure);
 			}
 
-			warningLogger.Log(str);
+			configLogger.LogInfo(str);
 		}
 		catch (Exception e)
 		{
@@ -254,8 +254,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 
 	/// <summary>
-	/// The update runs under two guards: the isUpdateConfigLocked flag, which turns a concurrent
-	/// caller away after the retry window, and configUpdateLock. Licence and validation failures
+	/// The update runs under two guards: the isServerStopping flag, which turns a concurrent
+	/// caller away after the retry window, and channelListLock. Licence and validation failures
 	/// throw inside the try, so they are logged by HandleException and the flag is still released
 	/// in finally.
 	/// </summary>
@@ -266,11 +266,11 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		ResetInitCounter();
 		if (!TryLockUpdateConfig())
 		{
-			staticLogger.Log("Предыдущая операция обновления конфигурации еще не завершена, пожалуйста, повторите попытку позже.");
+			staticLogger.LogInfo("Предыдущая операция обновления конфигурации еще не завершена, пожалуйста, повторите попытку позже.");
 			return;
 		}
 
-		lock (configUpdateLock)
+		lock (channelListLock)
 		{
 			try
 			{
@@ -300,9 +300,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 							String value = null;
 							try
 							{
-								ValidateConfig(Config);
+								Config.CheckConfigIntegrityAndFixIfCan();
 								isOldConfigValid = true;
-								ValidateConfig(newCommonConfig);
+								newCommonConfig.CheckConfigIntegrityAndFixIfCan();
 								isNewConfigValid = true;
 							}
 							catch (Exception e)
@@ -342,8 +342,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					// readers of channel state never see a half-applied config.
 					_cmnConf = newCommonConfig;
 
-					SingleServerConfig singleServerConfig = CreateSingleServerConfig(newCommonConfig);
-					WriteSingleServerConfig(_singleServerConfigWriter, singleServerConfig);
+					SingleServerConfig singleServerConfig = new SingleServerConfig(newCommonConfig);
+					_singleServerConfigWriter.SaveSingleServerConfig(singleServerConfig);
 
 					LogConfigSummary();
 
@@ -352,9 +352,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 						// A full reload is needed only when the server is replicated in both
 						// configs and the replication scheduler differs, or when the configured
 						// port changed. Otherwise channels are reinitialised in place.
-						if (IsServerReplicated(oldConfig, serverId) && IsServerReplicated(newCommonConfig, serverId) &&
-							!AreSerializedEqual(GetReplicationScheduler(GetSecServer(oldConfig, serverId)), 
-															GetReplicationScheduler(GetSecServer(newCommonConfig, serverId))))
+						if (oldConfig.IsReplicationServer(serverId) && newCommonConfig.IsReplicationServer(serverId) &&
+							!AreSerializedEqual(GetReplicationSheduler(oldConfig, serverId), 
+															GetReplicationSheduler(newCommonConfig, serverId)))
 						{
 							needsServerReload = true;
 						}
@@ -387,17 +387,17 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 						}
 
 					}
-					staticLogger.Log("Попытка произвести перезапуск без перезагрузки сервера.");
+					staticLogger.LogInfo("Попытка произвести перезапуск без перезагрузки сервера.");
 					ReinitChannels();
 				}
 				else
 				{
-					staticLogger.Log("Инициализация с перезагрузкой сервера.");
+					staticLogger.LogInfo("Инициализация с перезагрузкой сервера.");
 					// On the reload path the server is released and marked as not started. Because
 					// oldConfig is null or needsServerReload is set, the method returns below
 					// before StartServer runs.
 					Release();
-					staticLogger.Log("Запуск сервера отложен, ожидание результатов перезапуска без перезагрузки фреймворка Trassir.");
+					staticLogger.LogInfo("Запуск сервера отложен, ожидание результатов перезапуска без перезагрузки фреймворка Trassir.");
 					isStarted = false;
 					isFirstRun = true;
 				}
@@ -408,7 +408,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					// not-set event and command 12. It is not treated as an error.
 					if (_cmnConf == null)
 					{
-						RaiseEvent(AppPaths2.ConfigNotSetEvent);
+						FileOps.TryDeleteFile(AppPaths.ConfigFilePath);
 						SendServerCommand(alarmReporter, 12, "Конфигурация сервера не задана.");
 						return;
 					}
@@ -426,23 +426,23 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					return;
 				}
 
-				staticLogger.Log("Исключений не найдено. Начинаем процесс обновления.");
-				lock (serverStartLock)
+				staticLogger.LogInfo("Исключений не найдено. Начинаем процесс обновления.");
+				lock (startLocker)
 				{
 					StartServer();
 
 				}
-				staticLogger.Log("Генерация события CoreInitializedEvent.");
-				CoreEvent coreEvent = CreateCoreEvent(CreateConfigChangedEvent(Config), GetEventInitiator(default(SystemInitiatorTypes)), default(EventCategories));
+				staticLogger.LogInfo("Генерация события CoreInitializedEvent.");
+				CoreEvent coreEvent = CreateCoreEvent(CreateCmnConfigChangedEvent(Config), GetEventInitiator(default(SystemInitiatorTypes)), default(EventCategories));
 				DistributeCoreEvent(coreEvent);
-				if (configPublisher != null)
-					PublishConfigChanged(configPublisher, Config);
+				if (gatewayController != null)
+					NotifyConfigChanged(gatewayController, Config);
 				isConfigApplied = true;
 				return;
 			}
 			catch (Exception e)
 			{
-				staticLogger.HandleException(e, "SetNewCommonConfig");
+				staticLogger.LogException(e, "SetNewCommonConfig");
 			}
 			finally
 			{
@@ -492,7 +492,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	/// <summary>
 	/// Polls up to 100 times with 100 ms sleeps, so a caller waits at most about 10 seconds before
-	/// giving up. The monitor on updateConfigSync is held only briefly per attempt, so the owning
+	/// giving up. The monitor on settingsChangeLock is held only briefly per attempt, so the owning
 	/// thread can release the flag between polls.
 	/// </summary>
 	public Boolean TryLockUpdateConfig()
@@ -500,14 +500,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		for (Int32 i = 0; i < 100; i++)
 		{
 			Boolean acquired = false;
-			lock (updateConfigSync)
+			lock (settingsChangeLock)
 			{
-				if (!isUpdateConfigLocked)
+				if (!isServerStopping)
 				{
 					// The owner's managed thread id is recorded so UnlockUpdateConfig can refuse a
 					// release from any other thread.
-					activeStateIndex = Thread.CurrentThread.ManagedThreadId;
-					isUpdateConfigLocked = true;
+					lockOwnerThreadId = Thread.CurrentThread.ManagedThreadId;
+					isServerStopping = true;
 					acquired = true;
 				}
 			}
@@ -515,7 +515,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				return true;
 			Thread.Sleep(100);
 		}
-		SendCommand(this, "TryLockUpdateConfig failed");
+		SendStatusMessage(this, "TryLockUpdateConfig failed");
 
 		return false;
 	}
@@ -526,15 +526,15 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	/// </summary>
 	public void UnlockUpdateConfig()
 	{
-		lock (updateConfigSync)
+		lock (settingsChangeLock)
 		{
-			if (Thread.CurrentThread.ManagedThreadId == activeStateIndex)
+			if (Thread.CurrentThread.ManagedThreadId == lockOwnerThreadId)
 			{
-				isUpdateConfigLocked = false;
-				activeStateIndex = -1;
+				isServerStopping = false;
+				lockOwnerThreadId = -1;
 				return;
 			}
-			SendCommand(this, "UnlockUpdateConfig() from other thread");
+			SendStatusMessage(this, "UnlockUpdateConfig() from other thread");
 
 		}
 	}
@@ -548,7 +548,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 		lock (activeChannelStreams)
 		{
-			foreach (ChannelAnalyser analyser in GetAnalysers())
+			foreach (ChannelAnalyser analyser in GetAllAnalysers())
 			{
 				analyser.Settings.UseAlternateStream = value;
 			}
@@ -570,7 +570,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             // and the result replaces the stored one.
             if (haspDevice == null)
                 return null;
-            haspDevice = ResolveHasp(haspDevice);
+            haspDevice = WrapHasp(haspDevice);
             return haspDevice;
         }
     }
@@ -800,7 +800,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                     num /= 100;
                 Thread.Sleep(num);
             }
-            Thread thread = new Thread(new ThreadStart(StopChannelsOnCleanup));
+            Thread thread = new Thread(new ThreadStart(StopChannelsOnReset));
             thread.IsBackground = true;
             thread.Start();
             thread.Join(5 * 60 * 1000);
