@@ -59,12 +59,15 @@ namespace Gardalor.Config
 	}
 
 	/// <summary>
-	/// The server's settings for the gateway: whether it sends push notifications to mobile clients.
+	/// The server's settings for the gateway: whether it sends push notifications to mobile clients, and whether
+	/// clients may not reach it through the proxy (the server's start turns DebugFlags.ProxyEnabled off then).
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
 	public class GatewaySettings
 	{
 		public bool IsMobilePushEnabled { get; set; }
+
+		public bool ForbidProxy { get; set; }
 	}
 }

@@ -11,6 +11,12 @@ namespace Gardalor.ClientServer
     /// </summary>
     public abstract class StreamedRequestProcessor<TRequest, TData> : IServerRequestProcessor where TRequest : ServerRequest
     {
+        /// <summary>The processors of this kind answering a request now (the server's overload check reads it).</summary>
+        public static int ActiveSRProcessors;
+
+        /// <summary>The processors of this kind started since the server's status last cleared the count.</summary>
+        public static int SRProcessorsCounter;
+
         protected IQueueReader<TData> queueReader;
 
         protected int MaxSentObjects;
@@ -34,6 +40,20 @@ namespace Gardalor.ClientServer
         }
 
         public IList<object> Process(ServerRequest request)
+        {
+            System.Threading.Interlocked.Increment(ref SRProcessorsCounter);
+            System.Threading.Interlocked.Increment(ref ActiveSRProcessors);
+            try
+            {
+                return ProcessRequest(request);
+            }
+            finally
+            {
+                System.Threading.Interlocked.Decrement(ref ActiveSRProcessors);
+            }
+        }
+
+        private IList<object> ProcessRequest(ServerRequest request)
         {
             var typedRequest = (TRequest)request;
             var sent = new List<object>();
