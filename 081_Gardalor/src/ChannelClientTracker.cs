@@ -8,9 +8,9 @@ using System.Linq;
 public class ChannelClientTracker
     {
         private readonly object _syncRoot = new object();
-        private readonly System.Collections.Generic.Dictionary<ChannelKey, System.Collections.Generic.Dictionary<System.Guid, System.DateTime>> _clientsByChannel = new System.Collections.Generic.Dictionary<ChannelKey, System.Collections.Generic.Dictionary<System.Guid, System.DateTime>>();
+        private readonly System.Collections.Generic.Dictionary<ChannelSubscription, System.Collections.Generic.Dictionary<System.Guid, System.DateTime>> _clientsByChannel = new System.Collections.Generic.Dictionary<ChannelSubscription, System.Collections.Generic.Dictionary<System.Guid, System.DateTime>>();
 
-    public void RegisterClient(ChannelKey channel, System.Guid clientId)
+    public void RegisterClient(ChannelSubscription channel, System.Guid clientId)
     {
             lock (_syncRoot)
             {
@@ -27,7 +27,7 @@ public class ChannelClientTracker
             }
     }
 
-    public void UnregisterClient(ChannelKey channel, System.Guid clientId)
+    public void UnregisterClient(ChannelSubscription channel, System.Guid clientId)
     {
     	lock (_syncRoot)
     	{
@@ -41,7 +41,7 @@ public class ChannelClientTracker
         }
     }
 
-    public void RemoveChannel(ChannelKey channel)
+    public void RemoveChannel(ChannelSubscription channel)
     {
     	lock (_syncRoot)
     	{
@@ -52,7 +52,7 @@ public class ChannelClientTracker
     	}
     }
 
-    public bool HasClients(ChannelKey channel)
+    public bool HasClients(ChannelSubscription channel)
     {
     	lock (_syncRoot)
     	{
@@ -66,12 +66,12 @@ public class ChannelClientTracker
     /// Removes clients last seen before threshold and returns the channels left empty, which stay
     /// in the map. Example: threshold = now − 30 s drops clients silent for over 30 s.
     /// </summary>
-    public System.Collections.Generic.List<ChannelKey> PruneExpiredClients(System.DateTime threshold)
+    public System.Collections.Generic.List<ChannelSubscription> PruneExpiredClients(System.DateTime threshold)
     {
     	lock (_syncRoot)
     	{
-    		System.Collections.Generic.List<ChannelKey> list = new System.Collections.Generic.List<ChannelKey>();
-    		foreach (ChannelKey provider in _clientsByChannel.Keys)
+    		System.Collections.Generic.List<ChannelSubscription> list = new System.Collections.Generic.List<ChannelSubscription>();
+    		foreach (ChannelSubscription provider in _clientsByChannel.Keys)
     		{
     			// The client keys are copied because entries are removed inside the loop. The
     			// outer loop changes no outer keys.
@@ -87,10 +87,10 @@ public class ChannelClientTracker
     	}
     }
 
-    public System.Collections.Generic.List<ChannelKey> GetActiveChannels()
+    public System.Collections.Generic.List<ChannelSubscription> GetActiveChannels()
     {
     	lock (_syncRoot)
-    		return System.Linq.Enumerable.ToList<ChannelKey>(System.Linq.Enumerable.Select<System.Collections.Generic.KeyValuePair<ChannelKey, System.Collections.Generic.Dictionary<System.Guid, System.DateTime>>, ChannelKey>(System.Linq.Enumerable.Where<System.Collections.Generic.KeyValuePair<ChannelKey, System.Collections.Generic.Dictionary<System.Guid, System.DateTime>>>(_clientsByChannel, x => x.Value.Count > 0), x => x.Key));
+    		return System.Linq.Enumerable.ToList<ChannelSubscription>(System.Linq.Enumerable.Select<System.Collections.Generic.KeyValuePair<ChannelSubscription, System.Collections.Generic.Dictionary<System.Guid, System.DateTime>>, ChannelSubscription>(System.Linq.Enumerable.Where<System.Collections.Generic.KeyValuePair<ChannelSubscription, System.Collections.Generic.Dictionary<System.Guid, System.DateTime>>>(_clientsByChannel, x => x.Value.Count > 0), x => x.Key));
     }
 
     public void RemoveEmptyChannels()
@@ -98,7 +98,7 @@ public class ChannelClientTracker
     	lock (_syncRoot)
     	{
        		// The channel keys are copied because channels are removed while looping.
-       		foreach (ChannelKey key in System.Linq.Enumerable.ToList<ChannelKey>(_clientsByChannel.Keys))
+       		foreach (ChannelSubscription key in System.Linq.Enumerable.ToList<ChannelSubscription>(_clientsByChannel.Keys))
        		{
        			if (!System.Linq.Enumerable.Any<System.Collections.Generic.KeyValuePair<System.Guid, System.DateTime>>(_clientsByChannel[key]))
        				_clientsByChannel.Remove(key);

@@ -18,7 +18,7 @@ public class MulticastServer : AgentBase
     public const Int32 ExpirationWindowMs = 180 * 1000;
     readonly Object _syncRoot;
     readonly List<MulticastSender> _senders;
-    readonly SubscriptionRegistry _registry;
+    readonly ChannelClientTracker _registry;
     readonly Int32 _basePort;
     readonly String _localAddress;
 
@@ -52,7 +52,7 @@ public class MulticastServer : AgentBase
     {
         _syncRoot = new Object();
         _senders = new List<MulticastSender>();
-        _registry = new SubscriptionRegistry();
+        _registry = new ChannelClientTracker();
 
         var macAddress = configuredMacAddress;
         _basePort = basePort;
@@ -93,13 +93,13 @@ public class MulticastServer : AgentBase
 
     public void AddSubscriber(ChannelSubscription subscription, Guid clientId)
     {
-        _registry.Add(subscription, clientId);
+        _registry.RegisterClient(subscription, clientId);
     }
 
     public void Unsubscribe(ChannelSubscription subscription)
     {
         lock (_syncRoot)
-            _registry.Remove(subscription);
+            _registry.RemoveChannel(subscription);
     }
 
     public void Unsubscribe(Guid channelId, StreamTypes streamType)
@@ -119,7 +119,7 @@ public class MulticastServer : AgentBase
 
     public void ReleaseSubscriber(ChannelSubscription subscription, Guid clientId)
     {
-        _registry.Release(subscription, clientId);
+        _registry.UnregisterClient(subscription, clientId);
     }
 
     /// <summary>
@@ -132,12 +132,12 @@ public class MulticastServer : AgentBase
         {
             RemoveExpiredSubscriptions();
 
-            var enabledChannelPairs = _registry.GetActiveSubscriptions();
+            var enabledChannelPairs = _registry.GetActiveChannels();
 
             StopRemovedChannels(enabledChannelPairs);
             StartNewChannels(enabledChannelPairs);
 
-            _registry.CommitChanges();
+            _registry.RemoveEmptyChannels();
         }
         finally
         {
@@ -216,7 +216,7 @@ public class MulticastServer : AgentBase
 
     void RemoveExpiredSubscriptions()
     {
-        _registry.RemoveExpired(TimeHelper.AddMilliseconds(DateTime.UtcNow, -ExpirationWindowMs));
+        _registry.PruneExpiredClients(DateTime.UtcNow.AddMilliseconds(-ExpirationWindowMs));
     }
 
     /// <summary>

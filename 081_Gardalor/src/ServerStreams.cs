@@ -107,7 +107,7 @@ public class MulticastSender : AgentBase
         try
         {
             RealTimeCameraChannel chan =
-                     GatewayLocatorFactory.GetServerRealTimeCameraChannel(ChannelId);
+                     ServerContext.GetServerRealTimeCameraChannel(ChannelId);
 
             channelsGetter = new MultiplexedStreamSource();
 
@@ -152,7 +152,7 @@ public class MulticastSender : AgentBase
         catch (Exception ex) { ErrorReporter.LogException(this, ex, "Не удалось закрыть соединение с группой " + ep); }
     }
 
-    protected override void SendPendingFrames()
+    protected override void RefreshChannels()
     {
         List<MultiplexedFrame> frames = channelsGetter.CreateFramesList();
 
