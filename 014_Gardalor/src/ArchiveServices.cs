@@ -73,9 +73,10 @@ public class ReplicationWorker
 }
 
 /// <summary>
-/// The source of the channels' frames for the server's stream server (LicenseMonitor).
+/// The source of the channels' frames for the server's stream server (LicenseMonitor): the archive frames receiver
+/// fabric RtspServerHost takes.
 /// </summary>
-public class ArchiveScheduler
+public class ArchiveScheduler : ArchiveFramesReceiverFabric
 {
 }
 
