@@ -76,7 +76,7 @@ public class PushAgentManager
         this.address = address;
         this.login = login;
         this.password = password;
-        log = LoggerFactory.GetLoggerFor("PushAgentServer");
+        log = LoggerFactory.GetLogger("PushAgentServer");
     }
    
     public void StartChannel(Guid channelId)
