@@ -49,6 +49,7 @@ public abstract class ArchiveChannelManager
 	private readonly object _workerLock = new object();
 	private Thread _workerThread;
 	private volatile bool _stopRequested;
+	private int _workerPassCount;
 
 	public static int ActiveChannelCount
 	{
@@ -63,6 +64,17 @@ public abstract class ArchiveChannelManager
 	protected bool StopRequested
 	{
 		get { return _stopRequested; }
+	}
+
+	/// <summary>The worker's passes so far; it keeps growing while the worker runs (the server's archive watchdog samples it).</summary>
+	public int WorkerPassCount
+	{
+		get { return Volatile.Read(ref _workerPassCount); }
+	}
+
+	protected void CountWorkerPass()
+	{
+		Interlocked.Increment(ref _workerPassCount);
 	}
 
 	/// <summary>Starts the worker thread once; a later call while it runs does nothing.</summary>
@@ -252,6 +264,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 		while (!StopRequested)
 		{
 			Thread.Sleep(WorkerPassMs);
+			CountWorkerPass();
 			try
 			{
 				var tick = Environment.TickCount;

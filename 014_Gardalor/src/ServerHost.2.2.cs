@@ -9,18 +9,18 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			try
 			{
 				EnterLock(lockObject, ref lockTaken);
-				global::System.String stateFilePath = AppPaths2._C2MatrtxKDU5A7BTa9XkDqESz7g;
-				if (hs(stateFilePath))
+				global::System.String stateFilePath = AppPaths2.ServerStateFile;
+				if (FileExists(stateFilePath))
 				{
-					global::System.IO.MemoryStream stateStream = hu(ht(stateFilePath));
+					global::System.IO.MemoryStream stateStream = CreateMemoryStream(ReadFileBytes(stateFilePath));
 					try
 					{
 						// A file that does not deserialize to ServerStateSaveable is ignored and
 						// the current state stays in place.
-						global::Gardalor.ClientServer.ServerStateSaveable savedState = id(stateStream) as global::Gardalor.ClientServer.ServerStateSaveable;
+						global::Gardalor.ClientServer.ServerStateSaveable savedState = DeserializeFromStream(stateStream) as global::Gardalor.ClientServer.ServerStateSaveable;
 						if (savedState != null)
 						{
-							_FAIrvBASTzansJXS7HJU8s2e7cG = savedState;
+							serverStateSaveable = savedState;
 						}
 					}
 					finally
@@ -32,14 +32,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					}
 				}
 				// Saved states are pruned only while the server is Workable: any channel state
-				// whose id is no longer found in the configuration is dropped, and stateChanged is
+				// whose id is no longer found in the configuration is dropped, and isStateChanged is
 				// set so the trimmed state gets saved again.
-				if (ServerState == global::Gardalor.ServerStates.Workable)
+				if (ServerState == global::Gardalor.ServerStates.Started)
 				{
 					global::System.Collections.Generic.List<global::System.Tuple<global::System.Guid, global::Gardalor.ClientServer.ChannelAnalyserState>> obsoleteStates = new global::System.Collections.Generic.List<global::System.Tuple<global::System.Guid, global::Gardalor.ClientServer.ChannelAnalyserState>>();
-					foreach (global::System.Tuple<global::System.Guid, global::Gardalor.ClientServer.ChannelAnalyserState> channelState in _FAIrvBASTzansJXS7HJU8s2e7cG.ChannelsStates)
+					foreach (global::System.Tuple<global::System.Guid, global::Gardalor.ClientServer.ChannelAnalyserState> channelState in serverStateSaveable.ChannelsStates)
 					{
-						if (ig(ie(_cmnConf), channelState.Item1) == null)
+						if (GetChannelById(GetChannelsConfig(_cmnConf), channelState.Item1) == null)
 						{
 							obsoleteStates.Add(channelState);
 						}
@@ -48,11 +48,11 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					// enumerating it would throw.
 					foreach (global::System.Tuple<global::System.Guid, global::Gardalor.ClientServer.ChannelAnalyserState> obsoleteState in obsoleteStates)
 					{
-						_FAIrvBASTzansJXS7HJU8s2e7cG.ChannelsStates.Remove(obsoleteState);
+						serverStateSaveable.ChannelsStates.Remove(obsoleteState);
 					}
 					if (obsoleteStates.Count != 0)
 					{
-						stateChanged = true;
+						isStateChanged = true;
 					}
 				}
 			}
@@ -77,9 +77,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			// each ShareOneNetworkFolder call is not checked.
 			if (ServerSettings != null && ServerSettings.networkDrives != null && ServerSettings.networkDrives.Count > 0)
 			{
-				jp(Module.y<global::System.String>(755690418U));
-				jq(this, Module.v<global::System.String>(894439444U));
-				if (js(jr(ServerSettings)))
+				WriteConsoleLine(Module.y<global::System.String>(755690418U));
+				WriteToLog(this, Module.v<global::System.String>(894439444U));
+				if (IsNetworkSharingSupported(GetBrirarelEdition(ServerSettings)))
 				{
 					foreach (global::Gardalor.Config.NetworkDriveSettings networkDrive in ServerSettings.networkDrives)
 					{
@@ -88,11 +88,11 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				}
 				else
 				{
-					jp(Module.z<global::System.String>(1064040460U));
-					jq(this, Module.z<global::System.String>(1064040460U));
+					WriteConsoleLine(Module.z<global::System.String>(1064040460U));
+					WriteToLog(this, Module.z<global::System.String>(1064040460U));
 				}
-				jp(Module.w<global::System.String>(1352377433U));
-				jq(this, Module.aa<global::System.String>(3511662835U));
+				WriteConsoleLine(Module.w<global::System.String>(1352377433U));
+				WriteToLog(this, Module.aa<global::System.String>(3511662835U));
 			}
 		}
 		catch (global::System.Exception ex)
@@ -106,13 +106,13 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		{
 			if (System.Linq.Enumerable.All(ServerSettings.archiveDrivesList, delegate(global::Gardalor.Config.ArchiveDriveSettings drive)
 			{
-				return ServerHost.DelegateCache.yb(drive) != global::System.IO.DriveType.Network;
+				return ServerHost.DelegateCache.GetArchiveDriveType(drive) != global::System.IO.DriveType.Network;
 			}))
 			{
 				return;
 			}
-			ju(CreateLogger(Module.aa<global::System.String>(751154277U)), Module.aa<global::System.String>(1387152586U));
-			kp(ka(archiveSession));
+			LogInfoMessage(CreateLogger(Module.aa<global::System.String>(751154277U)), Module.aa<global::System.String>(1387152586U));
+			ShutdownArchive(GetArchiveConfigSource(archiveSession));
 		}
 		catch (global::System.Exception ex)
 		{
@@ -121,7 +121,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	}
 	/// <summary>
 	/// Ordinary channels are registered under channelsLock2, while reserved and replication
-	/// channels are registered outside it. kw runs only after every channel is added.
+	/// channels are registered outside it. StartArchiveCheck runs only after every channel is added.
 	/// </summary>
 	private void RegisterArchiveChannels()
 	{
@@ -132,8 +132,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			EnterLock(lockObject, ref lockTaken);
 			foreach (global::Gardalor.Config.SecChannel channel in myChannelsDefs)
 			{
-				global::ArchiveChannelDescriptor descriptor = kq(channel, channelContext);
-				kt(archiveManager, serverId2, kr(channel), ks(channel), global::Gardalor.Archiving.ArchiveChannelType.Ordinary, descriptor);
+				global::ThinningPlan descriptor = CreateThinningPlan(channel, archiveQueue);
+				AddArchiveChannel(archiveManager, defaultArchiveId, GetChannelId(channel), GetChannelName(channel), global::Gardalor.Archiving.ArchiveChannelType.Main, descriptor);
 			}
 		}
 		finally
@@ -145,19 +145,19 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}
 		foreach (global::Gardalor.Config.SecChannel reservedChannel in channelRegistry2.MyAllReservedChannelsDefs)
 		{
-			global::ArchiveChannelDescriptor reservedDescriptor = kq(reservedChannel, channelContext);
-			kt(archiveManager, serverId2, kr(reservedChannel), ks(reservedChannel), global::Gardalor.Archiving.ArchiveChannelType.Reserved, reservedDescriptor);
+			global::ThinningPlan reservedDescriptor = CreateThinningPlan(reservedChannel, archiveQueue);
+			AddArchiveChannel(archiveManager, defaultArchiveId, GetChannelId(reservedChannel), GetChannelName(reservedChannel), global::Gardalor.Archiving.ArchiveChannelType.Reserve, reservedDescriptor);
 		}
 		foreach (global::Gardalor.Config.SecChannel replicationChannel in _myReplicationChannelsDefs)
 		{
-			global::ArchiveChannelDescriptor replicationDescriptor = ku();
+			global::ThinningPlan replicationDescriptor = CreateEmptyThinningPlan();
 			// Replication channels get an empty descriptor carrying one fixed flag instead of one
 			// built from the channel definition.
-			global::ArchiveChannelFlags flags = ArchiveChannelFlags._dHOV6Zzzl612yk0tLgtRR43SmXH;
-			kv(replicationDescriptor, flags);
-			kt(archiveManager, serverId2, kr(replicationChannel), ks(replicationChannel), global::Gardalor.Archiving.ArchiveChannelType.Ordinary, replicationDescriptor);
+			global::ThinningRule flags = global::ThinningRule.Disabled;
+			ApplyThinningSettings(replicationDescriptor, flags);
+			AddArchiveChannel(archiveManager, defaultArchiveId, GetChannelId(replicationChannel), GetChannelName(replicationChannel), global::Gardalor.Archiving.ArchiveChannelType.Main, replicationDescriptor);
 		}
-		kw(archiveManager);
+		StartArchiveCheck(archiveManager);
 	}
 	private void ArchiveWatchdog(global::System.Object state)
 	{
@@ -168,7 +168,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			global::ArchiveChannelManager channelManager = state as global::ArchiveChannelManager;
 			if (channelManager == null)
 			{
-				jf(Module.v<global::System.String>(2255966058U));
+				LogDebugText(Module.v<global::System.String>(2255966058U));
 			}
 			else
 			{
@@ -178,7 +178,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					if (CheckThreshold(lastCheckTime, 30000.0))
 					{
 						lastCheckTime = GetTickCount();
-						if (channelManager._hQr8cOV6GHa0w40ONyP1kmMy7nG == lastCounter)
+						if (channelManager.WorkerPassCount == lastCounter)
 						{
 							stalledChecks++;
 							// A reboot is requested only after five samples in a row show no
@@ -186,8 +186,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 							// second interval; any change resets the count to zero.
 							if (stalledChecks > 4)
 							{
-								jf(Module.z<global::System.String>(3568116801U));
-								ky(30, kx(), true);
+								LogDebugText(Module.z<global::System.String>(3568116801U));
+								CheckNetworkAccess(30, GetArchiveCriticalProblemText(), true);
 								// The loop ends after the reboot request so it is issued only
 								// once.
 								break;
@@ -197,11 +197,11 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 						{
 							stalledChecks = 0;
 						}
-						lastCounter = channelManager._hQr8cOV6GHa0w40ONyP1kmMy7nG;
+						lastCounter = channelManager.WorkerPassCount;
 					}
 					else
 					{
-						hg(1000);
+						Sleep(1000);
 					}
 				}
 			}
@@ -214,22 +214,22 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	private void InitializePtzServiceFrom(global::IPtzService ptzService, global::Gardalor.Config.SecChannel chDef)
 	{
 		global::ServerHost.PtzBindingContext bindingContext = new global::ServerHost.PtzBindingContext();
-		bindingContext._WrdwP9PS5VNj7jpfTGnz2DKByz = this;
+		bindingContext.Host = this;
 		bindingContext.chDef = chDef;
 		global::Gardalor.ClientServer.ServerStateSaveable serverState = TryLockServerState(global::Gardalor.ServerStateAccess.Read);
 		try
 		{
 			global::ServerHost.ActiveTourMatcher tourMatcher = new global::ServerHost.ActiveTourMatcher();
-			tourMatcher._eHiNMbLqR2mEF8GU1zOs87YtrKH = kz(serverState, kr(bindingContext.chDef));
+			tourMatcher.State = GetChannelAnalyserState(serverState, GetChannelId(bindingContext.chDef));
 			// A saved tour is resumed only if the channel had an active tour id and that tour is
 			// still among the channel's tours; the server state is read-locked only for this
 			// lookup.
-			if (tourMatcher._eHiNMbLqR2mEF8GU1zOs87YtrKH.ActiveTourId != global::System.Guid.Empty)
+			if (tourMatcher.State.ActiveTourId != global::System.Guid.Empty)
 			{
-				global::Gardalor.Tour.PtzTour activeTour = System.Linq.Enumerable.FirstOrDefault(la(bindingContext.chDef), tourMatcher.yf);
+				global::Gardalor.Tour.PtzTour activeTour = System.Linq.Enumerable.FirstOrDefault(bindingContext.chDef.PTZTours, tourMatcher.IsActiveTour);
 				if (activeTour != null)
 				{
-					lb(ptzService, activeTour, tourMatcher._eHiNMbLqR2mEF8GU1zOs87YtrKH.LastTourPosition);
+					StartPtzTour(ptzService, activeTour, tourMatcher.State.LastTourPosition);
 				}
 			}
 		}
@@ -237,102 +237,102 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		{
 			UnlockServerState();
 		}
-		lc(ptzService, bindingContext.yg);
-		ld(ptzService, bindingContext._hSjrNv3qGxmEYCY9cZivOnhBBas);
-		le(ptzService, bindingContext._3PXkTzZANAwOyko1uAJSAL333PF);
+		AddTourStartedHandler(ptzService, bindingContext.OnTourStarted);
+		AddTourPositionUpdatedHandler(ptzService, bindingContext.OnTourPositionChanged);
+		AddTourStoppedHandler(ptzService, bindingContext.OnTourStopped);
 	}
 	private void InitOneChannel(global::Gardalor.Config.SecChannel chDef, bool isReservedChannel)
 	{
-		global::Gardalor.RealTimeFrameProviding.RealTimeCameraChannel rtChannel = lf(true);
-		global::Gardalor.RealTimeFrameProviding.ServerEventReceiver eventReceiver = lg(kr(chDef));
-		lh(eventReceiver);
-		global::Gardalor.RealTimeFrameProviding.ServerCommandProcessor commandProcessor = li(rtChannel);
-		lk(lj(commandProcessor), eventReceiver);
+		global::Gardalor.RealTimeFrameProviding.RealTimeCameraChannel rtChannel = new global::Gardalor.RealTimeFrameProviding.RealTimeCameraChannel(true);
+		global::Gardalor.RealTimeFrameProviding.ServerEventReceiver eventReceiver = new global::Gardalor.RealTimeFrameProviding.ServerEventReceiver(GetChannelId(chDef));
+		eventReceiver.Start();
+		global::Gardalor.RealTimeFrameProviding.ServerCommandProcessor commandProcessor = new global::Gardalor.RealTimeFrameProviding.ServerCommandProcessor(rtChannel);
+		commandProcessor.IpDeviceCommandsService.EventReceiver = eventReceiver;
 		global::Gardalor.RealTimeFrameProviding.ServerCommandProcessor channelCommandProcessor = commandProcessor;
 		// A replication server builds no camera connection, streams or recording; its analyser is
 		// stored only in disabledChannelsById.
 		if (!IsReplicationServer)
 		{
-			lm(rtChannel, ll(chDef));
+			rtChannel.EventHandlers = chDef.EventHandlers;
 			global::Gardalor.IpDevices.ICameraServiceProvider cameraServiceProvider;
-			if (ln(chDef) == global::Gardalor.Config.PushTypes.RealtimeFramesPubSub)
+			if (chDef.PushDeviceTypes == global::Gardalor.Config.PushTypes.PushAvigilon)
 			{
-				cameraServiceProvider = lq(lo(chDef), lp(chDef));
+				cameraServiceProvider = new global::PushService(_channelsConfigReader.ServerForChannelResolver, pushSubsystem, chDef.ExtractConnectionParameters(), GetSubStreamParameters(chDef));
 			}
 			else
 			{
-				cameraServiceProvider = ls(lr(), chDef);
+				cameraServiceProvider = global::PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
 			}
-			lt(rtChannel, cameraServiceProvider);
-			lu(rtChannel, chDef);
-			lv(rtChannel, eventReceiver);
-			lw(rtChannel, channelCommandProcessor);
-			lx(rtChannel, kr(chDef));
-			ly(rtChannel, ks(chDef));
-			if (lz(chDef))
+			rtChannel.CameraService = cameraServiceProvider;
+			rtChannel.ChDef = chDef;
+			rtChannel.EventReceiver = eventReceiver;
+			rtChannel.CommandProcessor = channelCommandProcessor;
+			rtChannel.ChannelId = GetChannelId(chDef);
+			rtChannel.Name = GetChannelName(chDef);
+			if (chDef.IsPTZ)
 			{
-				me(lj(channelCommandProcessor), mb(ma(rtChannel)), la(chDef), mc(chDef), md(chDef));
+				channelCommandProcessor.IpDeviceCommandsService.SetPtzController(rtChannel.CameraService.GetPtzController(), chDef.PTZTours, chDef.MainStreamRotationMode, chDef.AltStreamRotationMode);
 			}
-			if (mf(chDef))
+			if (chDef.IsIOProcessingOn)
 			{
-				mh(lj(channelCommandProcessor), mg(ma(rtChannel)));
+				channelCommandProcessor.IpDeviceCommandsService.SetDigitalOutputController(rtChannel.CameraService.GetDigitalOutputsController());
 			}
 			global::Gardalor.IpDevices.Registration.DevType_RegInfo devTypeInfo;
-			if (lr()._nMkkKwf3AXWlgjJOLhNMdaKeuQM.TryGetValue(mi(chDef), out devTypeInfo))
+			if (global::PluginFactory.GetDeviceRegistry().Capabilities.TryGetValue(chDef.DevTypeId, out devTypeInfo))
 			{
-				// Bit 0x100 of the device type capabilities is passed to mj as a boolean.
-				mj(rtChannel, ((long)devTypeInfo.Capabilities & 256L) != 0L);
+				// Bit 0x100 of the device type capabilities turns on the channel's capability updates.
+				rtChannel.IsUpdateCapabilitiesEnabled = ((long)devTypeInfo.Capabilities & 256L) != 0L;
 			}
 		}
 		global::Gardalor.ClientServer.ChannelAnalyserState analyserState = null;
-		foreach (global::System.Tuple<global::System.Guid, global::Gardalor.ClientServer.ChannelAnalyserState> channelState in _FAIrvBASTzansJXS7HJU8s2e7cG.ChannelsStates)
+		foreach (global::System.Tuple<global::System.Guid, global::Gardalor.ClientServer.ChannelAnalyserState> channelState in serverStateSaveable.ChannelsStates)
 		{
-			if (channelState.Item1 == kr(chDef))
+			if (channelState.Item1 == GetChannelId(chDef))
 			{
 				analyserState = channelState.Item2;
 				break;
 			}
 		}
-		global::ChannelAnalyser analyser = mk(chDef, analyserState, archiveManager, archiveManager, eventReceiver, isReservedChannel, channelOptions);
-		analyser._VeylZflKCzCHkAyx0toL11crHXm._26d7mknaC91WiLud6V5dFIfw8DA = useAlternateStreams;
-		// When ml is false, both stream selections are forced to Main, so the extra-stream paths
+		global::ChannelAnalyser analyser = CreateChannelAnalyser(chDef, analyserState, archiveManager, archiveManager, eventReceiver, isReservedChannel, channelOptions);
+		analyser.Settings.UseAlternateStream = useAlternateStreams;
+		// Without an alternative stream both stream selections are forced to Main, so the extra-stream paths
 		// below are not used.
-		if (!ml(chDef))
+		if (!chDef.UseAlternativeStream)
 		{
-			mm(chDef, global::Gardalor.StreamTypes.Main);
-			mn(chDef, global::Gardalor.StreamTypes.Main);
+			chDef.ArchiveStreamType = global::Gardalor.StreamTypes.Main;
+			chDef.AnalyseStreamType = global::Gardalor.StreamTypes.Main;
 		}
 		if (!IsReplicationServer)
 		{
-			mp(rtChannel, mo(analyser));
-			mq(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.RawPublish);
-			mq(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.JpegPublish);
-			mq(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.MotionAlarmsPublish);
-			mq(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.ChannelStatusPublish);
-			mq(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.ChannelInfoPublish);
-			mq(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.HandmadeBuildedVideoWithSynchPublish);
-			// Recording happens only when mr is true and ms is false.
-			bool recordArchive = mr(chDef) && !ms(chDef);
-			global::ChannelStreamState streamState = mt(analyser);
-			if (mu(chDef))
+			rtChannel.ArchiveConroller = analyser.GetArchiveController();
+			rtChannel.DisableAutoStart(global::Gardalor.IpDevices.ChannelStreamTypes.SubStreamA);
+			rtChannel.DisableAutoStart(global::Gardalor.IpDevices.ChannelStreamTypes.SubStreamB);
+			rtChannel.DisableAutoStart(global::Gardalor.IpDevices.ChannelStreamTypes.SoundMainStream);
+			rtChannel.DisableAutoStart(global::Gardalor.IpDevices.ChannelStreamTypes.IO);
+			rtChannel.DisableAutoStart(global::Gardalor.IpDevices.ChannelStreamTypes.MdStream);
+			rtChannel.DisableAutoStart(global::Gardalor.IpDevices.ChannelStreamTypes.SubStreamC);
+			// Server-side motion detection runs only when the camera's own detector is off.
+			bool recordArchive = chDef.IsMotionDetectorEnabled && !chDef.IsCamMDEnabled;
+			var streamState = analyser.GetChannelStreams();
+			if (chDef.ArchiveEnabled)
 			{
-				if (mv(chDef) == global::Gardalor.StreamTypes.Main || mw(chDef))
+				if (chDef.ArchiveStreamType == global::Gardalor.StreamTypes.Main || chDef.AllowChangeArchiveStream)
 				{
-					mz(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.RawPublish, mx(streamState), my(streamState));
+					rtChannel.AttachFrameQueue(global::Gardalor.IpDevices.ChannelStreamTypes.SubStreamA, streamState.GetMainArchiveQueueId(), streamState.MainArchVideoFrameQueue);
 				}
-				if (ml(chDef))
+				if (chDef.UseAlternativeStream)
 				{
-					if (mv(chDef) == global::Gardalor.StreamTypes.Extra || mw(chDef))
+					if (chDef.ArchiveStreamType == global::Gardalor.StreamTypes.Extra || chDef.AllowChangeArchiveStream)
 					{
-						mz(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.JpegPublish, na(streamState), nb(streamState));
+						rtChannel.AttachFrameQueue(global::Gardalor.IpDevices.ChannelStreamTypes.SubStreamB, streamState.GetAltArchiveQueueId(), streamState.AltArchVideoFrameQueue);
 					}
 				}
 			}
 			if (recordArchive)
 			{
-				global::VideoDecoderSettings decoderSettings = nc(analyser._239cZE58cFSDmT5EuoWx1SC3BaC, global::Gardalor.VideoRequiredTypes.Archive, analyser._VeylZflKCzCHkAyx0toL11crHXm._Efyoin9KnLRmHKtKM2pUYcrX5Fe);
-				decoderSettings._A24TLylUOAHzrYLtnAGGqeFzqnG.AdditionalDecodingInfo = nd(chDef);
-				ne(decoderSettings, analyser._VeylZflKCzCHkAyx0toL11crHXm);
+				global::VideoRequest decoderSettings = new global::VideoRequest(analyser.MotionDetectionQueueId, global::Gardalor.VideoRequiredTypes.Motion | global::Gardalor.VideoRequiredTypes.Scene, analyser.MotionDecodingRequest.EstimatedSourceFrameRate);
+				decoderSettings.DecodingSettings.AdditionalDecodingInfo = chDef.GetAdditionalDecodingInfo();
+				global::ChannelAnalyser.RegisterVideoRequest(decoderSettings, analyser.MotionDecodingRequest);
 				global::Gardalor.RealTimeFrameProviding.IRawFramesProvider framesProvider = rtChannel;
 				// Reserved channels record through a proxy instead of reading the real-time
 				// channel directly.
@@ -340,47 +340,47 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				{
 					framesProvider = new global::RawFramesProviderProxy(rtChannel);
 				}
-				analyser._AwZCuY9lxofsBwLNtrMoNMJMDPt = ng(frameProviderFactory, framesProvider, nf(chDef) == global::Gardalor.StreamTypes.Main ? global::Gardalor.IpDevices.ChannelStreamTypes.RawPublish : global::Gardalor.IpDevices.ChannelStreamTypes.JpegPublish, decoderSettings);
+				analyser.MotionDetectionCollector = channelBindingSource.CreateCpuSyncDistributor(framesProvider, chDef.AnalyseStreamType == global::Gardalor.StreamTypes.Main ? global::Gardalor.IpDevices.ChannelStreamTypes.SubStreamA : global::Gardalor.IpDevices.ChannelStreamTypes.SubStreamB, decoderSettings);
 			}
-			if (nh(chDef) && lr().RtfrReferences[mi(chDef)].ContainsKey(nj(ni(chDef))))
+			if (chDef.IsSoundOn && global::PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId].ContainsKey(chDef.MainStreamSettings.StreamFormat))
 			{
-				global::Gardalor.IpDevices.Registration.MediaStream_Capabilities capabilities = lr().RtfrReferences[mi(chDef)][nj(ni(chDef))].Capabilities;
-				global::VideoDecoderSettings alarmDecoderSettings = nc(analyser._tsLA09kFceKqCAD3fiAl0ujtnaCB._PiIXymkBxtYy1omxt6FEwYpaNsD, global::Gardalor.VideoRequiredTypes.SmallMainAlarmArchive, 1);
-				alarmDecoderSettings._A24TLylUOAHzrYLtnAGGqeFzqnG.AdditionalDecodingInfo = nd(chDef);
+				global::Gardalor.IpDevices.Registration.MediaStream_Capabilities capabilities = global::PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId][chDef.MainStreamSettings.StreamFormat].Capabilities;
+				global::VideoRequest alarmDecoderSettings = new global::VideoRequest(analyser.SoundProcessor.Id, global::Gardalor.VideoRequiredTypes.None, 1);
+				alarmDecoderSettings.DecodingSettings.AdditionalDecodingInfo = chDef.GetAdditionalDecodingInfo();
 				// Bit 4 of the stream capabilities selects the motion-alarm stream. Without it,
 				// that stream is removed and bit 8 on the other reference selects the JSON stream,
 				// which is removed in turn when bit 8 is not set.
 				if (((int)capabilities.SupportedStreamTypes & 4) != 0)
 				{
-					if (mu(chDef) | recordArchive)
+					if (chDef.ArchiveEnabled | recordArchive)
 					{
-						mz(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.MotionAlarmsPublish, analyser._PiIXymkBxtYy1omxt6FEwYpaNsD, nk(analyser));
+						rtChannel.AttachFrameQueue(global::Gardalor.IpDevices.ChannelStreamTypes.SoundMainStream, analyser.Id, analyser.SoundFrameQueue);
 					}
-					global::ChannelRecorder alarmRecorder = nl(frameProviderFactory, rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.MotionAlarmsPublish, alarmDecoderSettings);
-					nm(analyser._tsLA09kFceKqCAD3fiAl0ujtnaCB, alarmRecorder);
+					var alarmRecorder = channelBindingSource.CreateCpuAsyncDistributor(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.SoundMainStream, alarmDecoderSettings);
+					analyser.SoundProcessor.AddProcessingFrameHandler(alarmRecorder);
 				}
 				else
 				{
-					nn(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.MotionAlarmsPublish);
-					if (lr().RtfrReferences[mi(chDef)].ContainsKey(nj(no(chDef))))
+					rtChannel.DisableStreamType(global::Gardalor.IpDevices.ChannelStreamTypes.SoundMainStream);
+					if (global::PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId].ContainsKey(chDef.AlternativeStreamSettings.StreamFormat))
 					{
-						if (((int)lr().RtfrReferences[mi(chDef)][nj(no(chDef))].Capabilities.SupportedStreamTypes & 8) != 0)
+						if (((int)global::PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId][chDef.AlternativeStreamSettings.StreamFormat].Capabilities.SupportedStreamTypes & 8) != 0)
 						{
-							if (mu(chDef) | recordArchive)
+							if (chDef.ArchiveEnabled | recordArchive)
 							{
-								mz(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.JsonBuildedVideoWithTimePublish, analyser._PiIXymkBxtYy1omxt6FEwYpaNsD, nk(analyser));
+								rtChannel.AttachFrameQueue(global::Gardalor.IpDevices.ChannelStreamTypes.SoundAltStream, analyser.Id, analyser.SoundFrameQueue);
 							}
-							global::ChannelRecorder jsonRecorder = nl(frameProviderFactory, rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.JsonBuildedVideoWithTimePublish, alarmDecoderSettings);
-							nm(analyser._tsLA09kFceKqCAD3fiAl0ujtnaCB, jsonRecorder);
+							var jsonRecorder = channelBindingSource.CreateCpuAsyncDistributor(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.SoundAltStream, alarmDecoderSettings);
+							analyser.SoundProcessor.AddProcessingFrameHandler(jsonRecorder);
 						}
 						else
 						{
-							nn(rtChannel, global::Gardalor.IpDevices.ChannelStreamTypes.JsonBuildedVideoWithTimePublish);
+							rtChannel.DisableStreamType(global::Gardalor.IpDevices.ChannelStreamTypes.SoundAltStream);
 						}
 					}
 				}
 			}
-			nq(rtChannel, analyser._PiIXymkBxtYy1omxt6FEwYpaNsD, np(analyser));
+			rtChannel.AttachEventQueue(analyser.Id, analyser.EventQueue);
 			if (isReservedChannel)
 			{
 				global::System.Collections.Generic.Dictionary<global::System.Guid, global::ChannelAnalyser> analysersLock = activeChannelStreams;
@@ -388,14 +388,14 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				try
 				{
 					EnterLock(analysersLock, ref lockTaken);
-					// If a different analyser is already stored under this id, nr is called on it
+					// If a different analyser is already stored under this id, it is disposed
 					// before it is replaced, so one id never holds two live analysers.
-					if (replicationChannelsById.ContainsKey(kr(chDef)) && replicationChannelsById[kr(chDef)] != analyser)
+					if (replicationChannelsById.ContainsKey(GetChannelId(chDef)) && replicationChannelsById[GetChannelId(chDef)] != analyser)
 					{
-						jf(Module.aa<global::System.String>(4213980776U));
-						nr(replicationChannelsById[kr(chDef)]);
+						LogDebugText(Module.aa<global::System.String>(4213980776U));
+						DisposeAnalyser(replicationChannelsById[GetChannelId(chDef)]);
 					}
-					replicationChannelsById[kr(chDef)] = analyser;
+					replicationChannelsById[GetChannelId(chDef)] = analyser;
 				}
 				finally
 				{
@@ -412,12 +412,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				try
 				{
 					EnterLock(analysersLock, ref lockTaken);
-					if (activeChannelStreams.ContainsKey(kr(chDef)) && activeChannelStreams[kr(chDef)] != analyser)
+					if (activeChannelStreams.ContainsKey(GetChannelId(chDef)) && activeChannelStreams[GetChannelId(chDef)] != analyser)
 					{
-						jf(Module.z<global::System.String>(773020795U));
-						nr(activeChannelStreams[kr(chDef)]);
+						LogDebugText(Module.z<global::System.String>(773020795U));
+						DisposeAnalyser(activeChannelStreams[GetChannelId(chDef)]);
 					}
-					activeChannelStreams[kr(chDef)] = analyser;
+					activeChannelStreams[GetChannelId(chDef)] = analyser;
 				}
 				finally
 				{
@@ -427,10 +427,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					}
 				}
 			}
-			nt(rtChannel, ns(chDef));
+			rtChannel.DetachNotActiveEventProcessors(chDef.AttachedEventProcessors);
 			// Plugin settings that fail to deserialize are logged and left null, and the plugin is
 			// still added, possibly with no settings at all.
-			foreach (global::System.Guid pluginId in ns(chDef))
+			foreach (global::System.Guid pluginId in chDef.AttachedEventProcessors)
 			{
 				global::Gardalor.PluginSettings pluginSettings;
 				pluginSettings.channelSpecificSettings = null;
@@ -438,37 +438,37 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				try
 				{
 					byte[] settingsData;
-					if (nu(chDef).TryGetValue(pluginId, out settingsData))
+					if (chDef.EventProcessorsSettings.TryGetValue(pluginId, out settingsData))
 					{
-						pluginSettings.channelSpecificSettings = nv(settingsData);
+						pluginSettings.channelSpecificSettings = DeserializeBytes(settingsData);
 					}
-					if (nx(nw()).TryGetValue(pluginId, out settingsData))
+					if (GetCommonConfig2(_commonConfigController).PluginSettings.TryGetValue(pluginId, out settingsData))
 					{
-						pluginSettings.generalSettings = nv(settingsData);
+						pluginSettings.generalSettings = DeserializeBytes(settingsData);
 					}
 				}
 				catch (global::System.Exception ex)
 				{
 					LogException(ex, Module.w<global::System.String>(2394816445U));
 				}
-				ny(rtChannel, pluginId, pluginSettings);
+				rtChannel.AttachEventProcessor(pluginId, pluginSettings);
 			}
 			// If a different real-time channel is already registered for this id, RemoveChannel is
 			// called and the new one is not stored.
-			if (rtChannels.ContainsKey(kr(chDef)) && rtChannels[kr(chDef)] != rtChannel)
+			if (rtChannels.ContainsKey(GetChannelId(chDef)) && rtChannels[GetChannelId(chDef)] != rtChannel)
 			{
-				jf(Module.y<global::System.String>(1251429646U));
-				RemoveChannel(kr(chDef));
+				LogDebugText(Module.y<global::System.String>(1251429646U));
+				RemoveChannel(GetChannelId(chDef));
 			}
 			else
 			{
-				rtChannels[kr(chDef)] = rtChannel;
+				rtChannels[GetChannelId(chDef)] = rtChannel;
 			}
 			// The PTZ service is bound last, once the channel and its command processor are fully
 			// set up.
-			if (lz(chDef))
+			if (chDef.IsPTZ)
 			{
-				InitializePtzServiceFrom(nz(lj(channelCommandProcessor)), chDef);
+				InitializePtzServiceFrom(channelCommandProcessor.IpDeviceCommandsService.GetPtzService(), chDef);
 			}
 		}
 		else
@@ -478,12 +478,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			try
 			{
 				EnterLock(analysersLock, ref lockTaken);
-				if (disabledChannelsById.ContainsKey(kr(chDef)) && disabledChannelsById[kr(chDef)] != analyser)
+				if (disabledChannelsById.ContainsKey(GetChannelId(chDef)) && disabledChannelsById[GetChannelId(chDef)] != analyser)
 				{
-					jf(Module.v<global::System.String>(4002624745U));
-					nr(disabledChannelsById[kr(chDef)]);
+					LogDebugText(Module.v<global::System.String>(4002624745U));
+					DisposeAnalyser(disabledChannelsById[GetChannelId(chDef)]);
 				}
-				disabledChannelsById[kr(chDef)] = analyser;
+				disabledChannelsById[GetChannelId(chDef)] = analyser;
 			}
 			finally
 			{
@@ -497,5 +497,64 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	void IChannelControl.SetChannelEnabled(global::System.Guid channelId, bool enabled)
 	{
 		this.ApplyChannelStreams(channelId, enabled);
+	}
+	/// <summary>
+	/// Set by SetAllChannelsEnabled; each analyser InitOneChannel makes starts with it.
+	/// </summary>
+	private bool useAlternateStreams;
+	/// <summary>
+	/// The push subsystem the camera service of a push device reads the pushed streams from.
+	/// </summary>
+	private global::IPluginSettings pushSubsystem;
+	internal static byte[] ReadFileBytes(string path)
+	{
+		return global::System.IO.File.ReadAllBytes(path);
+	}
+	internal static object DeserializeFromStream(global::System.IO.Stream stream)
+	{
+		return global::BinarySerializer.Deserialize5(stream);
+	}
+	internal static object DeserializeBytes(byte[] data)
+	{
+		return global::BinarySerializer.Deserialize3(data);
+	}
+	/// <summary>
+	/// A channel with no saved state gets a new empty one, kept in the server state from then on.
+	/// </summary>
+	internal static global::Gardalor.ClientServer.ChannelAnalyserState GetChannelAnalyserState(global::Gardalor.ClientServer.ServerStateSaveable serverState, global::System.Guid channelId)
+	{
+		return serverState.GetChannelAnalyserState(channelId);
+	}
+	internal static void StartPtzTour(global::IPtzService ptzService, global::Gardalor.Tour.PtzTour tour, int position)
+	{
+		ptzService.StartTour(tour, position);
+	}
+	internal static void AddTourStartedHandler(global::IPtzService ptzService, global::System.EventHandler<global::Basic.Utils.Events.EventArg<global::Gardalor.Tour.PtzTour>> handler)
+	{
+		ptzService.TourStarted += handler;
+	}
+	internal static void AddTourPositionUpdatedHandler(global::IPtzService ptzService, global::System.EventHandler<global::Basic.Utils.Events.EventArg<int>> handler)
+	{
+		ptzService.TourPositionUpdated += handler;
+	}
+	internal static void AddTourStoppedHandler(global::IPtzService ptzService, global::System.EventHandler handler)
+	{
+		ptzService.TourStopped += handler;
+	}
+	/// <summary>
+	/// The analyser of this server version is made with the archive, the channel's event receiver and
+	/// the replication archive; the analyst tools and the multi-server and channel readers of the
+	/// later registry are not part of it.
+	/// </summary>
+	internal static global::ChannelAnalyser CreateChannelAnalyser(global::Gardalor.Config.SecChannel chDef, global::Gardalor.ClientServer.ChannelAnalyserState analyserState, global::ArchiveWriter archiveWriter, global::ArchiveSynchronizer archiveSynchronizer, global::Gardalor.RealTimeFrameProviding.ServerEventReceiver eventReceiver, bool isReservedChannel, global::Gardalor.ConfigProviding.IReplicationArchiveProvider replicationArchiveProvider)
+	{
+		return global::ChannelAnalyser.CreateAnalyser(chDef, analyserState, archiveWriter, archiveSynchronizer, eventReceiver, isReservedChannel, replicationArchiveProvider, null, null, null);
+	}
+	/// <summary>
+	/// Stops the analyser's thread (forcing it down after 5 s) and frees it.
+	/// </summary>
+	internal static void DisposeAnalyser(global::ChannelAnalyser analyser)
+	{
+		analyser.Dispose();
 	}
 }
