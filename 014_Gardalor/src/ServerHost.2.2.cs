@@ -31,7 +31,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 						}
 					}
 				}
-				// Saved states are pruned only while the server is Workable: any channel state
+				// Saved states are pruned only while the server is Started: any channel state
 				// whose id is no longer found in the configuration is dropped, and isStateChanged is
 				// set so the trimmed state gets saved again.
 				if (ServerState == global::Gardalor.ServerStates.Started)
@@ -112,7 +112,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				return;
 			}
 			LogInfoMessage(CreateLogger(Module.aa<global::System.String>(751154277U)), Module.aa<global::System.String>(1387152586U));
-			ShutdownArchive(GetArchiveConfigSource(archiveSession));
+			ShutdownArchive(GetArchiveConfigSource(daemonConnection));
 		}
 		catch (global::System.Exception ex)
 		{
@@ -257,7 +257,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			global::Gardalor.IpDevices.ICameraServiceProvider cameraServiceProvider;
 			if (chDef.PushDeviceTypes == global::Gardalor.Config.PushTypes.PushAvigilon)
 			{
-				cameraServiceProvider = new global::PushService(_channelsConfigReader.ServerForChannelResolver, pushSubsystem, chDef.ExtractConnectionParameters(), GetSubStreamParameters(chDef));
+				cameraServiceProvider = new global::PushService(_channelsConfigReader.ServerForChannelResolver, global::PluginFactory.GetDeviceRegistry().PushSubsystem, chDef.ExtractConnectionParameters(), GetSubStreamParameters(chDef));
 			}
 			else
 			{
@@ -334,8 +334,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				decoderSettings.DecodingSettings.AdditionalDecodingInfo = chDef.GetAdditionalDecodingInfo();
 				global::ChannelAnalyser.RegisterVideoRequest(decoderSettings, analyser.MotionDecodingRequest);
 				global::Gardalor.RealTimeFrameProviding.IRawFramesProvider framesProvider = rtChannel;
-				// Reserved channels record through a proxy instead of reading the real-time
-				// channel directly.
+				// Reserved channels feed the motion detector through a proxy instead of the
+				// real-time channel directly.
 				if (isReservedChannel)
 				{
 					framesProvider = new global::RawFramesProviderProxy(rtChannel);
@@ -347,8 +347,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				global::Gardalor.IpDevices.Registration.MediaStream_Capabilities capabilities = global::PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId][chDef.MainStreamSettings.StreamFormat].Capabilities;
 				global::VideoRequest alarmDecoderSettings = new global::VideoRequest(analyser.SoundProcessor.Id, global::Gardalor.VideoRequiredTypes.None, 1);
 				alarmDecoderSettings.DecodingSettings.AdditionalDecodingInfo = chDef.GetAdditionalDecodingInfo();
-				// Bit 4 of the stream capabilities selects the motion-alarm stream. Without it,
-				// that stream is removed and bit 8 on the other reference selects the JSON stream,
+				// Bit 4 of the stream capabilities selects the main stream's sound. Without it,
+				// that stream is removed and bit 8 on the alternative stream selects its sound,
 				// which is removed in turn when bit 8 is not set.
 				if (((int)capabilities.SupportedStreamTypes & 4) != 0)
 				{
@@ -393,7 +393,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					if (replicationChannelsById.ContainsKey(GetChannelId(chDef)) && replicationChannelsById[GetChannelId(chDef)] != analyser)
 					{
 						LogDebugText(Module.aa<global::System.String>(4213980776U));
-						DisposeAnalyser(replicationChannelsById[GetChannelId(chDef)]);
+						DisposeResource(replicationChannelsById[GetChannelId(chDef)]);
 					}
 					replicationChannelsById[GetChannelId(chDef)] = analyser;
 				}
@@ -415,7 +415,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					if (activeChannelStreams.ContainsKey(GetChannelId(chDef)) && activeChannelStreams[GetChannelId(chDef)] != analyser)
 					{
 						LogDebugText(Module.z<global::System.String>(773020795U));
-						DisposeAnalyser(activeChannelStreams[GetChannelId(chDef)]);
+						DisposeResource(activeChannelStreams[GetChannelId(chDef)]);
 					}
 					activeChannelStreams[GetChannelId(chDef)] = analyser;
 				}
@@ -442,7 +442,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					{
 						pluginSettings.channelSpecificSettings = DeserializeBytes(settingsData);
 					}
-					if (GetCommonConfig2(_commonConfigController).PluginSettings.TryGetValue(pluginId, out settingsData))
+					if (GetPluginSettings(GetCommonConfig2(_commonConfigController)).TryGetValue(pluginId, out settingsData))
 					{
 						pluginSettings.generalSettings = DeserializeBytes(settingsData);
 					}
@@ -481,7 +481,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				if (disabledChannelsById.ContainsKey(GetChannelId(chDef)) && disabledChannelsById[GetChannelId(chDef)] != analyser)
 				{
 					LogDebugText(Module.v<global::System.String>(4002624745U));
-					DisposeAnalyser(disabledChannelsById[GetChannelId(chDef)]);
+					DisposeResource(disabledChannelsById[GetChannelId(chDef)]);
 				}
 				disabledChannelsById[GetChannelId(chDef)] = analyser;
 			}
@@ -502,10 +502,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	/// Set by SetAllChannelsEnabled; each analyser InitOneChannel makes starts with it.
 	/// </summary>
 	private bool useAlternateStreams;
-	/// <summary>
-	/// The push subsystem the camera service of a push device reads the pushed streams from.
-	/// </summary>
-	private global::IPluginSettings pushSubsystem;
 	internal static byte[] ReadFileBytes(string path)
 	{
 		return global::System.IO.File.ReadAllBytes(path);
@@ -549,12 +545,5 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	internal static global::ChannelAnalyser CreateChannelAnalyser(global::Gardalor.Config.SecChannel chDef, global::Gardalor.ClientServer.ChannelAnalyserState analyserState, global::ArchiveWriter archiveWriter, global::ArchiveSynchronizer archiveSynchronizer, global::Gardalor.RealTimeFrameProviding.ServerEventReceiver eventReceiver, bool isReservedChannel, global::Gardalor.ConfigProviding.IReplicationArchiveProvider replicationArchiveProvider)
 	{
 		return global::ChannelAnalyser.CreateAnalyser(chDef, analyserState, archiveWriter, archiveSynchronizer, eventReceiver, isReservedChannel, replicationArchiveProvider, null, null, null);
-	}
-	/// <summary>
-	/// Stops the analyser's thread (forcing it down after 5 s) and frees it.
-	/// </summary>
-	internal static void DisposeAnalyser(global::ChannelAnalyser analyser)
-	{
-		analyser.Dispose();
 	}
 }

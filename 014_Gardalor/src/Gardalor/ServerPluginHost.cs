@@ -166,6 +166,16 @@ namespace Gardalor
                 _pluginSettings = settings;
         }
 
+        /// <summary>The push subsystem the plug-ins were given (SetPluginSettings): where pushed streams arrive.</summary>
+        public IPluginSettings PushSubsystem
+        {
+            get
+            {
+                lock (_syncRoot)
+                    return _pluginSettings;
+            }
+        }
+
         public IBytesMemoryManager CreateBytesMemoryManager(long maxSize, int blockSize)
         {
             return new BytesMemoryManager(maxSize, blockSize);
