@@ -66,7 +66,7 @@ public abstract class ArchiveChannelManager
 		get { return _stopRequested; }
 	}
 
-	/// <summary>The worker's passes so far; it keeps growing while the worker runs (the server's archive watchdog samples it).</summary>
+	/// <summary>The worker's passes so far: a count that stands still while the worker hangs (the server's archive watchdog).</summary>
 	public int WorkerPassCount
 	{
 		get { return Volatile.Read(ref _workerPassCount); }

@@ -8,8 +8,7 @@ using Gardalor.ConfigProviding;
 /// The configuration store's side the server talks to about itself (078's ClusterReplicationService):
 /// it keeps the server's licence, is told the server's state, checks the licence against the common
 /// configuration and tells the server when its single-server configuration changes, when the store's
-/// availability changes and when a server's channels start or stop. It is also the replication side the
-/// channel analysers are made with.
+/// availability changes and when a server's channels start or stop.
 /// </summary>
 public interface ILicenseStore : IReplicationArchiveProvider
 {

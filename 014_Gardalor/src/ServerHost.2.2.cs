@@ -153,7 +153,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			global::ThinningPlan replicationDescriptor = CreateEmptyThinningPlan();
 			// Replication channels get an empty descriptor carrying one fixed flag instead of one
 			// built from the channel definition.
-			global::ThinningRule flags = global::ThinningRule.Disabled;
+			global::ReplicationOptions flags = global::ReplicationOptions.NoThinning;
 			ApplyThinningSettings(replicationDescriptor, flags);
 			AddArchiveChannel(archiveManager, defaultArchiveId, GetChannelId(replicationChannel), GetChannelName(replicationChannel), global::Gardalor.Archiving.ArchiveChannelType.Main, replicationDescriptor);
 		}
