@@ -17,7 +17,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					{
 						// A file that does not deserialize to ServerStateSaveable is ignored and
 						// the current state stays in place.
-						global::Gardalor.ClientServer.ServerStateSaveable savedState = DeserializeFromStream(stateStream) as global::Gardalor.ClientServer.ServerStateSaveable;
+						global::ServerStateSaveable savedState = DeserializeFromStream(stateStream) as global::ServerStateSaveable;
 						if (savedState != null)
 						{
 							serverStateSaveable = savedState;
@@ -216,7 +216,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		global::ServerHost.PtzBindingContext bindingContext = new global::ServerHost.PtzBindingContext();
 		bindingContext.Host = this;
 		bindingContext.chDef = chDef;
-		global::Gardalor.ClientServer.ServerStateSaveable serverState = TryLockServerState(global::Gardalor.ServerStateAccess.Read);
+		global::ServerStateSaveable serverState = TryLockServerState(global::Gardalor.ServerStateAccess.Read);
 		try
 		{
 			global::ServerHost.ActiveTourMatcher tourMatcher = new global::ServerHost.ActiveTourMatcher();
@@ -330,7 +330,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			}
 			if (recordArchive)
 			{
-				global::VideoRequest decoderSettings = new global::VideoRequest(analyser.MotionDetectionQueueId, global::Gardalor.VideoRequiredTypes.Motion | global::Gardalor.VideoRequiredTypes.Scene, analyser.MotionDecodingRequest.EstimatedSourceFrameRate);
+				global::IFrameSubscriber decoderSettings = new global::IFrameSubscriber(analyser.MotionDetectionQueueId, global::Gardalor.VideoRequiredTypes.Motion | global::Gardalor.VideoRequiredTypes.Scene, analyser.MotionDecodingRequest.EstimatedSourceFrameRate);
 				decoderSettings.DecodingSettings.AdditionalDecodingInfo = chDef.GetAdditionalDecodingInfo();
 				global::ChannelAnalyser.RegisterVideoRequest(decoderSettings, analyser.MotionDecodingRequest);
 				global::Gardalor.RealTimeFrameProviding.IRawFramesProvider framesProvider = rtChannel;
@@ -345,12 +345,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			if (chDef.IsSoundOn && global::PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId].ContainsKey(chDef.MainStreamSettings.StreamFormat))
 			{
 				global::Gardalor.IpDevices.Registration.MediaStream_Capabilities capabilities = global::PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId][chDef.MainStreamSettings.StreamFormat].Capabilities;
-				global::VideoRequest alarmDecoderSettings = new global::VideoRequest(analyser.SoundProcessor.Id, global::Gardalor.VideoRequiredTypes.None, 1);
+				global::IFrameSubscriber alarmDecoderSettings = new global::IFrameSubscriber(analyser.SoundProcessor.Id, global::Gardalor.VideoRequiredTypes.None, 1);
 				alarmDecoderSettings.DecodingSettings.AdditionalDecodingInfo = chDef.GetAdditionalDecodingInfo();
-				// Bit 4 of the stream capabilities selects the main stream's sound. Without it,
-				// that stream is removed and bit 8 on the alternative stream selects its sound,
-				// which is removed in turn when bit 8 is not set.
-				if (((int)capabilities.SupportedStreamTypes & 4) != 0)
+				// The main stream's sound is used when its stream format supports sound. Without it,
+				// that stream is removed and the alternative stream's sound is used if its format
+				// supports sound, else that one is removed too.
+				if (((long)capabilities.SupportedStreamTypes & (long)global::Gardalor.IpDevices.ChannelStreamTypes.SoundMainStream) != 0)
 				{
 					if (chDef.ArchiveEnabled | recordArchive)
 					{
@@ -364,7 +364,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					rtChannel.DisableStreamType(global::Gardalor.IpDevices.ChannelStreamTypes.SoundMainStream);
 					if (global::PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId].ContainsKey(chDef.AlternativeStreamSettings.StreamFormat))
 					{
-						if (((int)global::PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId][chDef.AlternativeStreamSettings.StreamFormat].Capabilities.SupportedStreamTypes & 8) != 0)
+						if (((long)global::PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId][chDef.AlternativeStreamSettings.StreamFormat].Capabilities.SupportedStreamTypes & (long)global::Gardalor.IpDevices.ChannelStreamTypes.SoundAltStream) != 0)
 						{
 							if (chDef.ArchiveEnabled | recordArchive)
 							{
@@ -517,7 +517,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	/// <summary>
 	/// A channel with no saved state gets a new empty one, kept in the server state from then on.
 	/// </summary>
-	internal static global::Gardalor.ClientServer.ChannelAnalyserState GetChannelAnalyserState(global::Gardalor.ClientServer.ServerStateSaveable serverState, global::System.Guid channelId)
+	internal static global::Gardalor.ClientServer.ChannelAnalyserState GetChannelAnalyserState(global::ServerStateSaveable serverState, global::System.Guid channelId)
 	{
 		return serverState.GetChannelAnalyserState(channelId);
 	}
