@@ -312,7 +312,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		{
 			var chDef = GetChannelById(GetChannelsConfig(Config), chId);
 			var dbchannel = CreateThinningPlan(chDef, archiveQueue);
-			AddArchiveChannel(archiveManager, serverId2, chId, GetChannelName(chDef), Gardalor.Archiving.ArchiveChannelType.Main, dbchannel);
+			AddArchiveChannel(archiveManager, defaultArchiveId, chId, GetChannelName(chDef), Gardalor.Archiving.ArchiveChannelType.Main, dbchannel);
 		}
 		StartArchiveCheck(archiveManager);
 	}
