@@ -52,7 +52,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     /// Returns the callee's bool unchanged; a caller that needs to know whether the channel was
     /// added must check this result.
     /// </summary>
-    internal static bool AddArchiveChannel(ArchiveChannelSet channelSet, Guid channelId, Guid serverId, string name, ArchiveChannelType channelType, ThinningPlan registration)
+    internal static bool AddArchiveChannel(ArchiveChannelSet channelSet, Guid serverId, Guid channelId, string name, ArchiveChannelType channelType, ThinningPlan registration)
     {
         return channelSet.AddChannel(channelId, serverId, name, channelType, registration);
     }
