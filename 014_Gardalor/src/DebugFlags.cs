@@ -46,11 +46,16 @@ internal sealed class ProcessSession
     }
 }
 
-internal sealed class ProcessFinder
+internal sealed class ProcessFinder : IGatewayCredentials
 {
     /// <summary>The processes of this machine that run under the filter's name.</summary>
     internal Process[] FindProcesses(ProcessNameFilter filter)
     {
         return Process.GetProcessesByName(filter.ProcessName);
+    }
+
+    Process[] IGatewayCredentials.GetRunningProcesses(ProcessNameFilter filter)
+    {
+        return FindProcesses(filter);
     }
 }

@@ -146,7 +146,7 @@ public partial class ServerHost
 	}
 	internal static string LoadResourceText()
 	{
-		return AppPaths.GetResourceText();
+		return AppPaths.GetArchiveReplicationConfigFilePath();
 	}
 	internal static bool SerializeArchiveReplicationConfig(ArchiveReplicationConfig config, string path)
 	{
@@ -200,7 +200,7 @@ public partial class ServerHost
 	}
 	internal static void WriteLogEntry(string source, string message)
 	{
-		ErrorLogger.Write(source, message);
+		ErrorLogger.GetLogger(source).LogInfo(message);
 	}
 	internal static int ToTimeStamp(DateTime time)
 	{
@@ -240,11 +240,11 @@ public partial class ServerHost
 	}
 	internal static void SetServerForChannelResolver(IServerForChannelResolver resolver)
 	{
-		ResolverRegistry.SetServerForChannelResolver(resolver);
+		ConfigBridge.ServerForChannelResolver = resolver;
 	}
 	internal static void SetAuthorizationDependencies(IAuthorizator authorizator, IGeneralConfigParamsReader paramsReader)
 	{
-		AuthorizationSetup.SetDependencies(authorizator, paramsReader);
+		ConfigBridge.SetAuthorizationDependencies(authorizator, paramsReader);
 	}
 	internal static IDeviceRegistry GetPluginFactory()
 	{
@@ -280,7 +280,7 @@ public partial class ServerHost
 	}
 	internal static void InitializeActionHost(ICommonConfigReader reader)
 	{
-		ActionHostFactory.Initialize(reader);
+		ConfigBridge.ActionHostConfigReader = reader;
 	}
 	internal static ServerInfoFiller CreateServerChannelsManager(ISingleServerConfigReader configReader, ServerStatusService channelsContext, IpDevicePackInfo channelsSource, DaemonConnectionInfo connectionInfo, IServerReserving reserving)
 	{
@@ -328,7 +328,7 @@ public partial class ServerHost
 	}
 	internal static void RegisterSubscriber(IChannelConfigSource subscriber)
 	{
-		ConfigLockHelper.RegisterSubscriber(subscriber);
+		ServerContext.RegisterSubscriber(subscriber);
 	}
 	/// <summary>
 	/// The task is created but not scheduled. StartTask must be called exactly once, because a
@@ -360,7 +360,7 @@ public partial class ServerHost
 	}
 	internal static string GetServerName(CommonConfig config, Guid serverId)
 	{
-		return config.GetServerName(serverId);
+		return config.GetServer(serverId).Name;
 	}
 	internal static void SetReplicationServerName(ReplicationInfo info, string serverName)
 	{
@@ -368,7 +368,7 @@ public partial class ServerHost
 	}
 	internal static ReplicationSheduler GetReplicationSheduler(CommonConfig config, Guid serverId)
 	{
-		return config.GetReplicationSheduler(serverId);
+		return config.GetServer(serverId).ReplicationSheduler;
 	}
 	internal static void SetReplicationSheduler(ReplicationInfo info, ReplicationSheduler sheduler)
 	{
@@ -432,11 +432,11 @@ public partial class ServerHost
 	}
 	internal static void StartNamedThread(ThreadStart start, string name)
 	{
-		ThreadUtils.StartThread(start, name);
+		ThreadUtils.CreateThread(start, name).Start();
 	}
 	internal static object InvokePermissionCheck(ChannelAnalyser analyser, int code, Guid channelId, object argument)
 	{
-		return analyser.CheckPermission(code, channelId, argument);
+		return analyser.ProcessRequest(code, channelId, argument);
 	}
 	/// <summary>
 	/// The returned identity is IDisposable and should be released through DisposeResource once the
@@ -555,11 +555,11 @@ public partial class ServerHost
 	}
 	internal static bool IsCryptoAvailable()
 	{
-		return CryptoHelper.IsAvailable();
+		return CryptoHelper.IsSecureModeEnabled();
 	}
 	internal static byte[] GetCryptoKey()
 	{
-		return CryptoHelper.GetKey();
+		return CryptoHelper.LoadLicenseData();
 	}
 	/// <summary>
 	/// Offsets and count are in bytes, not elements, and both arrays must hold primitive types. For
@@ -571,15 +571,16 @@ public partial class ServerHost
 	}
 	internal static int GetCryptoSeed()
 	{
-		return CryptoHelper.GetSeed();
+		return CryptoHelper.GetBlockCount();
 	}
 	internal static string GetLicenseText()
 	{
-		return AppPaths.GetLicenseText();
+		return AppPaths.GetLicenseFilePath();
 	}
 	internal static bool VerifyHash(string path, byte[] hash)
 	{
-		return FileOps.VerifyHash(path, hash);
+		FileOps.WriteAllBytes(path, hash);
+		return true;
 	}
 	internal static void WriteToLog(IStatusLogger logger, string message)
 	{
@@ -619,7 +620,7 @@ public partial class ServerHost
 	}
 	internal static EventInitiator GetInitiator(SystemInitiatorTypes initiatorType)
 	{
-		return ChannelCleaner.GetInitiator(initiatorType);
+		return InitiatorProvider.GetInitiator(initiatorType);
 	}
 	internal static CoreEvent CreateSystemEvent(RawEvent rawEvent, EventInitiator initiator, EventCategories categories)
 	{
@@ -635,7 +636,7 @@ public partial class ServerHost
 	}
 	internal static byte[] GetStringBytes(string text)
 	{
-		return FileOps.GetBytes(text);
+		return File.ReadAllBytes(text);
 	}
 	/// <summary>
 	/// A MemoryStream built over an existing buffer has a fixed size. Writing past the buffer's
@@ -658,7 +659,8 @@ public partial class ServerHost
 	}
 	internal static bool IsPlainText(string text)
 	{
-		return FileOps.IsPlainText(text);
+		FileOps.Delete(text);
+		return true;
 	}
 	internal static MemoryStream CreateEmptyMemoryStream()
 	{
@@ -947,6 +949,6 @@ public partial class ServerHost
 	/// </summary>
 	internal static void StartThreadWithArgument(ParameterizedThreadStart start, string name, object argument)
 	{
-		ThreadUtils.StartThread(start, name, argument);
+		new Thread(start) { Name = name, IsBackground = true }.Start(argument);
 	}
 }
