@@ -14,6 +14,12 @@ public static class ErrorLogger
 
 	private static readonly ConcurrentDictionary<string, IMcLogger> Loggers = new ConcurrentDictionary<string, IMcLogger>();
 
+	/// <summary>Set once the program ends on purpose, so what is logged after it is not taken for a crash.</summary>
+	public static bool IsExiting { get; set; }
+
+	/// <summary>What stops the server when its log tells it to (the server sets it when it runs).</summary>
+	public static Action ShutdownHandler { get; set; }
+
 	public static IMcLogger GetLogger(string name)
 	{
 		return Loggers.GetOrAdd(name, n => new TraceLogger(n));
@@ -22,6 +28,16 @@ public static class ErrorLogger
 	public static void LogException(Exception exception, string info)
 	{
 		GetLogger(CommonLogName).LogException(exception, info);
+	}
+
+	public static void LogDebug(string info)
+	{
+		GetLogger(CommonLogName).LogDebug(info);
+	}
+
+	public static void LogMessage(string info)
+	{
+		GetLogger(CommonLogName).LogInfo(info);
 	}
 
 	public static void LogError(string info)

@@ -22,6 +22,12 @@ internal partial class ChannelAnalyser : IDisposable
 
 	internal readonly AnalysisSwitch _qih3jjoOb4BISCktRMGBIafMCNZ = new AnalysisSwitch();
 
+	/// <summary>
+	/// Set when an analyser could not write to the events database; the server's load check reads and
+	/// clears it.
+	/// </summary>
+	internal static volatile bool HasDbWriteProblem;
+
 	private readonly object _runSyncRoot = new object();
 	private readonly ManualResetEvent _stopRequested = new ManualResetEvent(false);
 	private Thread _worker;

@@ -11,12 +11,14 @@ using Gardalor.Util;
 /// </summary>
 internal class CommonConfigService: IService, ICommonConfigReader, ICommonConfigController
 {
-    public event Action ConfigChangedCritical;
-    public event Action CommonConfigUpdated;
+    public event Action ConfigOnServerChangedCritical;
+    public event Action ConfigOnServerChanged;
 
     public event Action<CommonConfigChangingEventArgs> CommonConfigChanging;
 
     public bool HasCommonConfig { get { return _commonConfig != null; } }
+
+    public bool ConfigExists { get { return HasCommonConfig; } }
 
     private readonly object _lock = new object();
 
@@ -203,7 +205,7 @@ internal class CommonConfigService: IService, ICommonConfigReader, ICommonConfig
         var newConfig = _singleServerConfigReader.TryGetSingleServerConfig();
         _commonConfig = newConfig.Config;
         
-        var handler = ConfigChangedCritical;
+        var handler = ConfigOnServerChangedCritical;
         if(handler != null)
             handler();
     }
@@ -279,13 +281,13 @@ internal class CommonConfigService: IService, ICommonConfigReader, ICommonConfig
     {
         if(critical)
         {
-            var handler = ConfigChangedCritical;
+            var handler = ConfigOnServerChangedCritical;
             if(handler != null)
                 handler();
         }
         else
         {
-            var handler = CommonConfigUpdated;
+            var handler = ConfigOnServerChanged;
             if(handler != null)
                 handler();
         }

@@ -322,6 +322,30 @@ public partial class ServerHost
 	{
 		synchronizer.Synchronize();
 	}
+	internal static void StartAnalyser(ChannelAnalyser analyser)
+	{
+		analyser.StartAllProcessing();
+	}
+	internal static void StartChannelEventProcessing(RealTimeCameraChannel channel)
+	{
+		channel.StartEventsProcessing();
+	}
+	internal static void StopChannelFrameReceiving(RealTimeCameraChannel channel, ChannelStreamTypes streamTypes)
+	{
+		channel.DisableStreamType(streamTypes);
+	}
+	internal static bool HasAdditionalStreams(SecChannel channel)
+	{
+		return channel.IsSoundOn;
+	}
+	internal static bool IsMetadata1Enabled(SecChannel channel)
+	{
+		return channel.IsCamMDEnabled;
+	}
+	internal static bool IsMetadata2Enabled(SecChannel channel)
+	{
+		return channel.IsIOProcessingOn;
+	}
 	internal static void WriteSysMessage(string message)
 	{
 		SysOutputFacade.WriteSysMessage(message);
@@ -846,11 +870,11 @@ public partial class ServerHost
 	{
 		Console.WriteLine(text);
 	}
-	internal static BrirarelEditions GetBrirarelEdition(ServerSettings settings)
+	internal static string GetBrirarelEdition(ServerSettings settings)
 	{
-		return settings.BrirarelEdition;
+		return settings.MacroscopEdition;
 	}
-	internal static bool IsNetworkSharingSupported(BrirarelEditions edition)
+	internal static bool IsNetworkSharingSupported(string edition)
 	{
 		return BrirarelEditionCapabilities.IsSupportNetworkSharing(edition);
 	}

@@ -103,34 +103,34 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		// once streams resume have an archive to go to.
 		StartAnalyser(analyser);
 		StartChannelEventProcessing(realTimeCameraChannel);
-		EnableChannelAutoStart(realTimeCameraChannel, ChannelStreamTypes.Stream1);
-		EnableChannelAutoStart(realTimeCameraChannel, ChannelStreamTypes.Stream2);
+		EnableChannelAutoStart(realTimeCameraChannel, ChannelStreamTypes.SubStreamA);
+		EnableChannelAutoStart(realTimeCameraChannel, ChannelStreamTypes.SubStreamB);
 		// Streams 3 and 4 get auto-start only when the channel defines additional streams. Streams
 		// 1 and 2 always get it.
 		if (HasAdditionalStreams(channel))
 		{
-			EnableChannelAutoStart(realTimeCameraChannel, ChannelStreamTypes.Stream3);
-			EnableChannelAutoStart(realTimeCameraChannel, ChannelStreamTypes.Stream4);
+			EnableChannelAutoStart(realTimeCameraChannel, ChannelStreamTypes.SoundMainStream);
+			EnableChannelAutoStart(realTimeCameraChannel, ChannelStreamTypes.SoundAltStream);
 		}
 
 		// Metadata receiving is explicitly stopped when disabled, so a channel re-applied after a
 		// config change drops metadata it received before.
 		if (IsMetadata1Enabled(channel))
 		{
-			StartChannelFrameReceiving(realTimeCameraChannel, ChannelStreamTypes.Metadata1);
+			StartChannelFrameReceiving(realTimeCameraChannel, ChannelStreamTypes.MdStream);
 		}
 		else
 		{
-			StopChannelFrameReceiving(realTimeCameraChannel, ChannelStreamTypes.Metadata1);
+			StopChannelFrameReceiving(realTimeCameraChannel, ChannelStreamTypes.MdStream);
 		}
 
 		if (IsMetadata2Enabled(channel))
 		{
-			StartChannelFrameReceiving(realTimeCameraChannel, ChannelStreamTypes.Metadata2);
+			StartChannelFrameReceiving(realTimeCameraChannel, ChannelStreamTypes.IO);
 		}
 		else
 		{
-			StopChannelFrameReceiving(realTimeCameraChannel, ChannelStreamTypes.Metadata2);
+			StopChannelFrameReceiving(realTimeCameraChannel, ChannelStreamTypes.IO);
 		}
 
 		if (channelRegistry != null)
@@ -226,7 +226,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		if (multicastSender != null &&
 			IsMulticastEnabled(secChannel))
 		{
-			foreach (SubStreamParameters parameters in GetSubStreams(GetChannelDefinition(rtChannel)))
+			foreach (SubStreamParameters parameters in GetSubStreamParameters(GetChannelDefinition(rtChannel)))
 			{
 				RegisterStreamType(multicastSender, GetChannelId(rtChannel), GetSubStreamType(parameters));
 			}
@@ -294,7 +294,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			IEnumerator<SecChannel> enumerator = channelRegistry2.MyAllReservedChannelsDefs.GetEnumerator();
 			try
 			{
-				while (MoveNext(enumerator))
+				while (MoveNextEnumerator(enumerator))
 				{
 					var channelsDef2 = enumerator.Current;
 					try
@@ -479,7 +479,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 							CopyBytes(SerializedState, i * 252, array, 24 + i * 312 + ArchiveIntervalMinutes, 252);
 						}
 
-						UpdateLicenseBlob(AppPaths.GetLicenseFilePath(), array);
+						FileOps.WriteAllBytes(AppPaths.GetLicenseFilePath(), array);
 					}
 
 					SerializedState = null;
@@ -493,7 +493,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				}
 			}
 
-			isInitializedOnce = false;
+			hasStarted = false;
 			if (DebugFlags.TraceEnabled)
 			{
 				ClientNotifier.Trace(this, Wmsg.Application_ShuttingDown);
@@ -515,6 +515,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	}
 
 	private EventHandler ConfigChanged;
+
+	// The push session the channels are handed to when they go to the cloud; null while push is off.
+	private ClientSession? channelRegistry;
 
 	/// <summary>
 	/// Lock-free add/remove: CompareExchange retries until no other thread has replaced
@@ -644,7 +647,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	private void UpdateAvailability(AvailabilityStatus status)
 	{
 		bool flag = status == AvailabilityStatus.Healthy;
-		_HXIaNvZqFzsAORyc3iJfSZa3doX.IsAvailable = flag;
+		serverStatusService.IsAvailable = flag;
 	}
 
 	private void OnChannelReleased(Guid guid)

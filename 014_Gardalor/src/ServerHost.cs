@@ -38,11 +38,11 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         serviceHost = serviceLocator.Resolve<IAnalyserHost>();
         serverStateHolder = serviceLocator.Resolve<ServerStateHolder>();
         reservedChannelsManager = serviceLocator.Resolve<ReservingService>();
-        licenseAware = serviceLocator.Resolve<ILicenseAware>();
+        licenseOwner = serviceLocator.Resolve<ILicenseAware>();
         RealTimeChannelRegistry = (RealTimeChannelManager)serviceLocator.Resolve<Gardalor.RealTimeFrameProviding.IRtChannelsController>();
         RealTimeChannelRegistry.ChannelStopped += OnChannelRemoved;
         RealTimeChannelRegistry.ChannelStarted += OnChannelUpdated;
-        ServiceRegistry = serviceLocator.Resolve<ArchiveInfoSender>();
+        archiveInfoSender = serviceLocator.Resolve<ArchiveInfoSender>();
         frameBuffer = serviceLocator.Resolve<FrameBuffer>();
         var pluginConfigDataService = serviceLocator.Resolve<Gardalor.Frozen.ConfigStorage.IPluginConfigDataService>();
         var serverChannelsSource = serviceLocator.Resolve<IServerChannelsSource>();
@@ -59,14 +59,14 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         SetCommonConfigReader(_commonConfigController);
         InitializeActionHost(_commonConfigController);
         var serverChannelsManager = CreateServerChannelsManager(_singleServerConfigReader, flagHolder, serverChannelsSource, daemonConnection, serverReserving);
-        serverChannelsProxy = CreateServerChannelsProxy(serverChannelsManager);
+        channelStateTracker = CreateServerChannelsProxy(serverChannelsManager);
 
         AddConfigOnServerChanged(_commonConfigController, ApplyCommonConfig);
         AddConfigOnServerChangedCritical(_commonConfigController, ReloadCommonConfig);
         AddCommonConfigChanging(_commonConfigController, CommonConfigControllerOnCommonConfigChanging);
 
         rtChannelsWatcher = CreateRtChannelsWatcher(RealTimeChannelRegistry);
-        SynchronizeRtChannels((ProviderHandler)ServiceRegistry);
+        SynchronizeRtChannels((ProviderHandler)archiveInfoSender);
         WriteSysMessage(ServerStrings.ServerConstructed);
     }
 
@@ -94,7 +94,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             if (archiveReplicationConfig != null)
                 SetManualReplicationEnabled(result, archiveReplicationConfig.IsEnableManualReplication);
 
-            var commonConfig = _commonConfigController.CommonConfig;
+            var commonConfig = _commonConfigController.ConfigExists ? _commonConfigController.GetCommonConfig() : null;
             if (commonConfig != null)
             {
                 SetReplicationServerName(result, GetServerName(commonConfig, ChannelId));
@@ -140,13 +140,16 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     public bool IsChannelOnThisServer(Guid channelGuid)
     {
         var serverWorks =
-            _commonConfigController.CommonConfig.ChannelsBindings.ContainsKey(channelGuid) &&
-            GetChannelBindingServerId(_commonConfigController.CommonConfig.ChannelsBindings[channelGuid]) == ChannelId;
+            _commonConfigController.GetCommonConfig().ChannelsBindings.ContainsKey(channelGuid) &&
+            GetChannelBindingServerId(_commonConfigController.GetCommonConfig().ChannelsBindings[channelGuid]) == ChannelId;
         var reserve = reservedChannelsManager.IsReserving(channelGuid);
         return serverWorks || reserve;
     }
 
     private IGatewayClient ServerCache;
+
+    // Keeps the stream statistics of the real-time channels for the ONVIF service.
+    private OnvifStreamStatisticsProvider rtChannelsWatcher;
 
     public IGatewayClient GetServerCache()
     {
@@ -225,7 +228,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         var lastTime = Environment.TickCount;
         var waitTimeMs = 360000.0;
         
-        while (!StopRequested)
+        while (!isStopRequested)
         {
             if (IsChanceHit(lastTime, waitTimeMs))
             {
@@ -242,7 +245,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 if (driveLabes != null)
                     foreach (var archiveDrive in driveLabes)
                         if (archiveDrive.DriveType == DriveType.Fixed)
-                            discs.Add(archiveDrive.ArchivePath);
+                            discs.Add(archiveDrive.DriveName);
 
                 // The system drive is always probed, even when no fixed archive drive is
                 // configured; the Contains check keeps it from being listed twice.
@@ -298,23 +301,23 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         _myChannelsDefsOld.Clear();
         reservedChannelsManager.MyAllReservedChannelsDefsOld.Clear();
         _myReplicationChannelsDefsOld.Clear();
-        if (_commonConfigController.IsConfigReady == true)
+        if (_commonConfigController.ConfigExists == true)
         {
-            var config = _commonConfigController.CommonConfig;
+            var config = _commonConfigController.GetCommonConfig();
             _myChannelsDefsOld = GetServerChannels2(config, ownServerId);
             reservedChannelsManager.MyAllReservedChannelsDefsOld = GetServerReservedChannels2(config, ownServerId);
             _myReplicationChannelsDefsOld = GetReplicationChannels2(config, ownServerId);
         }
 
-        if (commonConfigChangingEventArgs.NewConfig != null)
+        if (commonConfigChangingEventArgs.NewCommonConfig != null)
         {
-            LogSingleServerConfig(commonConfigChangingEventArgs.NewConfig);
+            LogSingleServerConfig(commonConfigChangingEventArgs.NewCommonConfig);
         }
     }
 
     private void SaveBackups()
     {
-        SettingsBackup.SaveBackupsInProgramDataAndInLogicDrives(ChannelId, ServerSettings);
+        configBackupSaver.SaveBackupsInProgramDataAndInLogicDrives(ChannelId, ServerSettings);
     }
 
     /// <summary>
@@ -373,7 +376,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
     private void RaiseStateChanged()
     {
-        var handler = StateChanged;
+        var handler = stateChanged;
         if (handler != null)
             handler(this, EventArgs.Empty);
     }
@@ -387,12 +390,12 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     {
         var state = new ConfigChangeState();
         state.owner = this;
-        state.newConfig = _commonConfigController.IsConfigReady == true
-            ? _commonConfigController.CommonConfig
+        state.newConfig = _commonConfigController.ConfigExists == true
+            ? _commonConfigController.GetCommonConfig()
             : null;
 
         // Cleared here; ApplyCommonConfig computes the flag again on the next apply.
-        channelsConfigChanged = false;
+        isInitialized = false;
         
         LogInfoMessage(logger, Module.ac<string>(652619637u));
         Release();
@@ -407,16 +410,16 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
     private void ApplyCommonConfig()
     {
-        var newConfig = _commonConfigController.IsConfigReady == true
-            ? _commonConfigController.CommonConfig
+        var newConfig = _commonConfigController.ConfigExists == true
+            ? _commonConfigController.GetCommonConfig()
             : null;
 
-        channelsConfigChanged = false;
+        isInitialized = false;
 
         // On the first apply there is no previous config to compare against, so channels are not
         // reported as changed.
         if (_oldCommonConfig == null)
-            channelsConfigChanged = false;
+            isInitialized = false;
         else
         {
             // A null new config counts as a change. Otherwise, a difference in the channel config,
@@ -429,16 +432,16 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                                    GetServerReservedChannels2(newConfig, ownServerId)) ||
                 !AreObjectsTheSame(_myReplicationChannelsDefsOld, GetReplicationChannels2(newConfig, ownServerId))
                 )
-                channelsConfigChanged = true;
+                isInitialized = true;
         }
 
         LogInfoMessage(logger, Module.ac<string>(2991351395u));
-        PrepareConfigApply();
+        ReInitChannels();
 
         LogInfoMessage(logger, Module.ab<string>(3932509264u));
-        // Start2 runs under CoreEventLock so that it does not overlap other work done under the
+        // Start2 runs under serverStartLock so that it does not overlap other work done under the
         // same lock.
-        lock (CoreEventLock)
+        lock (serverStartLock)
             Start2();
 
         LogInfoMessage(logger, Module.ab<string>(2996964942u));
@@ -452,7 +455,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
         // The new config is remembered only after it has been applied and announced, so the next
         // apply compares against the config that is actually in effect.
-        configApplied = true;
+        isConfigApplied = true;
         _oldCommonConfig = newConfig;
     }
 

@@ -71,14 +71,14 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
     RealTimeCameraChannel IChannelHost.GetServerRealTimeCameraChannel(Guid channelId, int num)
     {
-        lock (channelListLock)
+        lock (configLock)
         {
             RealTimeCameraChannel[] channels = RealTimeChannelRegistry.GetAllRealTimeCameraChannels().ToArray();
             RealTimeCameraChannel currentChannel = null;
             // The scan bound subtracts disabled and reserved channels from num. If the result is
             // zero or less, no channel is examined and null is returned. When several entries
             // match, the last one wins.
-            for (int i = 0; i < num - _myDisabledChannelsDefs.Count - reservedChannelsManager.ReservedCount; i++)
+            for (int i = 0; i < num - _myDisabledChannelsDefs.Count - reservedChannelsManager.DisabledChannelCount; i++)
             {
 
                 if (GetChannelIdFromRealTime(channels[i]) == channelId)
@@ -101,6 +101,9 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     }
 
     public string ServerName => serverName;
+
+    // The account the server's process runs under.
+    private readonly string executableUserName = Environment.UserName;
 
     public string ExecutableUserName => executableUserName;
 
@@ -244,6 +247,9 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         }
     }
 
+    // The thread that holds the settings-change guard; -1 while none does.
+    private int lockOwnerThreadId = -1;
+
     /// <summary>
     /// Acquires the settings-change guard by polling: up to 100 attempts, 100 ms apart, so a caller
     /// gives up after about 10 seconds. The isServerStopping flag doubles as the "busy" marker, and
@@ -254,7 +260,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         for (int attempt = 0; attempt < 100; attempt++)
         {
             bool acquired = false;
-            lock (settingsChangeLock)
+            lock (stateLock)
             {
                 if (!isServerStopping)
                 {
@@ -279,7 +285,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     /// </summary>
     public void EndSettingsChange()
     {
-        lock (settingsChangeLock)
+        lock (stateLock)
         {
             if (Thread.CurrentThread.ManagedThreadId == lockOwnerThreadId)
             {
@@ -612,7 +618,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 WriteToLog(this, Module.z<string>(971159757u));
             }
 
-            serviceHost.RunCheck();
+            serviceHost.StartAll();
         }
         catch (Exception ex)
         {

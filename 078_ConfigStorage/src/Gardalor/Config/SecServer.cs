@@ -31,6 +31,9 @@ namespace Gardalor.Config
 
 		public bool UseFastReservation { get; set; }
 
+		/// <summary>When this server replicates the archive (a replication server's schedule).</summary>
+		public ReplicationSheduler ReplicationSheduler { get; set; }
+
 		public LicParams LicParams { get; set; }
 
 		public PlatformInformation PlatformInformation { get; set; }
