@@ -294,7 +294,7 @@ public partial class ServerHost
 	/// Handlers are added without checking for duplicates. Subscribing the same handler twice makes
 	/// it run twice on each change.
 	/// </summary>
-	internal static void AddConfigOnServerChanged(ICommonConfigReader reader, Action handler)
+	internal static void AddConfigOnServerChanged(ICommonConfigController reader, Action handler)
 	{
 		reader.ConfigOnServerChanged += handler;
 	}
@@ -302,7 +302,7 @@ public partial class ServerHost
 	/// Handlers are added without checking for duplicates. Subscribing the same handler twice makes
 	/// it run twice on each change.
 	/// </summary>
-	internal static void AddConfigOnServerChangedCritical(ICommonConfigReader reader, Action handler)
+	internal static void AddConfigOnServerChangedCritical(ICommonConfigController reader, Action handler)
 	{
 		reader.ConfigOnServerChangedCritical += handler;
 	}
@@ -330,7 +330,7 @@ public partial class ServerHost
 	{
 		channel.StartEventsProcessing();
 	}
-	internal static void StopChannelFrameReceiving(RealTimeCameraChannel channel, ChannelStreamTypes streamTypes)
+	internal static void StopChannelFrameReceiving(RealTimeCameraChannel channel, Gardalor.IpDevices.ChannelStreamTypes streamTypes)
 	{
 		channel.DisableStreamType(streamTypes);
 	}
@@ -557,7 +557,7 @@ public partial class ServerHost
 	{
 		ThreadUtils.SleepSmart(milliseconds);
 	}
-	internal static bool CommonConfigExists(ICommonConfigReader reader)
+	internal static bool CommonConfigExists(ICommonConfigController reader)
 	{
 		return reader.ConfigExists;
 	}

@@ -13,18 +13,6 @@ public class CommonConfigHolder : ICommonConfigReader
         _commonConfig = commonConfig;
     }
 
-#pragma warning disable 0067
-    // The held configuration never changes, so these are never raised.
-    public event System.Action ConfigOnServerChanged;
-
-    public event System.Action ConfigOnServerChangedCritical;
-#pragma warning restore 0067
-
-    public bool ConfigExists
-    {
-        get { return _commonConfig != null; }
-    }
-
     public CommonConfig GetCommonConfig()
     {
         return _commonConfig;

@@ -12,6 +12,14 @@ namespace Gardalor.Config
 	{
 		event Action<CommonConfigChangingEventArgs> CommonConfigChanging;
 
+		/// <summary>Raised when a new configuration has been taken in.</summary>
+		event Action ConfigOnServerChanged;
+
+		/// <summary>Raised when a new configuration has been taken in that the server must restart for.</summary>
+		event Action ConfigOnServerChangedCritical;
+
+		bool ConfigExists { get; }
+
 		void SetCommonConfig(CommonConfig commonConfig);
 
 		void OnConfigChangedCritical();
