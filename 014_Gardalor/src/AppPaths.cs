@@ -41,6 +41,18 @@ internal static class AppPaths
         return Path.Combine(AppDataLocator.GetAppDataPath(), "ArchiveReplicationConfig");
     }
 
+    /// <summary>The archive's config (ArchiveConfig: its id, sizes, database) the server keeps in its data folder.</summary>
+    internal static string GetArchiveConfigPath()
+    {
+        return Path.Combine(AppDataLocator.GetAppDataPath(), "ArchiveConfig");
+    }
+
+    /// <summary>The file with the archive files' format version the server's archive was last opened with.</summary>
+    internal static string GetArchiveVersionFilePath()
+    {
+        return Path.Combine(AppDataLocator.GetAppDataPath(), "ArchiveVersion");
+    }
+
     // This server's own files in the ServerConfigs folder of its data folder (those the updater saves before an
     // update): the common configuration, the server's id, its settings.
     internal static string GetCommonConfigFilePath() { return Path.Combine(AppDataLocator.GetAppDataPath(), "ServerConfigs", "Current.CmnConf"); }

@@ -887,7 +887,7 @@ public partial class ServerHost
 	}
 	internal static string GetTimestampText()
 	{
-		return AppPaths.GetTimestampText();
+		return AppPaths.GetArchiveConfigPath();
 	}
 	internal static ArchiveConfig CreateArchiveConfig(string path)
 	{
@@ -911,7 +911,7 @@ public partial class ServerHost
 	}
 	internal static string GetProductVersion()
 	{
-		return AppPaths.GetProductVersion();
+		return AppPaths.GetArchiveVersionFilePath();
 	}
 	internal static ArchiveProcessor GetArchiveConfigSource(DaemonConnectionInfo connectionInfo)
 	{

@@ -192,7 +192,7 @@ internal class OnvifStreamStatisticsProvider : IDisposable
             // only the types the channel actually reports.
             foreach (var val in Enum.GetValues(typeof (StreamTypes)))
             {
-                var channelStreamType = ((StreamTypes) val).ToVideoChannelStreamType();
+                var channelStreamType = ((StreamTypes) val).ToPrimaryChannelType();
                 StreamStatistics streamStatistics;
                 if (channelStatistics.TryGetStreamStatistics(channelStreamType, out streamStatistics))
                 {

@@ -19,5 +19,5 @@ internal static class ServerErrorLog
     }
     #endregion
 
-    private static readonly IMcLogger Logger = LoggerFactory.GetLegacyLoggerInstance("OnvifServerErrors");
+    private static readonly IMcLogger Logger = LoggerFactory.GetLogger("OnvifServerErrors");
 }

@@ -8,6 +8,16 @@ namespace Gardalor.ClientServer.RawProcessors
     [Serializable]
     public class Resolution
     {
+        public Resolution()
+        {
+        }
+
+        public Resolution(int width, int height)
+        {
+            Width = width;
+            Height = height;
+        }
+
         /// <summary>
         /// Values come from the stream size statistics of the VideoAudio stream.
         /// </summary>
