@@ -35,6 +35,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         _channelsConfigReader = serviceLocator.Resolve<Gardalor.Config.IChannelsConfigReader>();
         daemonConnection = serviceLocator.Resolve<DaemonConnectionInfo>();
         flagHolder = serviceLocator.Resolve<FlagHolder>();
+        serverStatusService = (ServerStatusService)serviceLocator.Resolve<IAvailabilityStatus>();
         serviceHost = serviceLocator.Resolve<IAnalyserHost>();
         serverStateHolder = serviceLocator.Resolve<ServerStateHolder>();
         reservedChannelsManager = serviceLocator.Resolve<ReservingService>();
@@ -45,7 +46,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         archiveInfoSender = serviceLocator.Resolve<ArchiveInfoSender>();
         frameBuffer = serviceLocator.Resolve<FrameBuffer>();
         var pluginConfigDataService = serviceLocator.Resolve<Gardalor.Frozen.ConfigStorage.IPluginConfigDataService>();
-        var serverChannelsSource = serviceLocator.Resolve<IServerChannelsSource>();
+        var serverChannelsSource = serviceLocator.Resolve<IpDevicePackInfo>();
         var pluginSettings = serviceLocator.Resolve<IPluginSettings>();
         var serverReserving = serviceLocator.Resolve<Gardalor.Config.IServerReserving>();
         var archiveEventsReader = GetArchiveEventsReader(serviceLocator.Resolve<ClientNetworkSystemFabric>());
@@ -58,7 +59,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         SetRtChannelsProvider(RealTimeChannelRegistry);
         SetCommonConfigReader(_commonConfigController);
         InitializeActionHost(_commonConfigController);
-        var serverChannelsManager = CreateServerChannelsManager(_singleServerConfigReader, flagHolder, serverChannelsSource, daemonConnection, serverReserving);
+        var serverChannelsManager = CreateServerChannelsManager(_singleServerConfigReader, serverStatusService, serverChannelsSource, daemonConnection, serverReserving);
         channelStateTracker = CreateServerChannelsProxy(serverChannelsManager);
 
         AddConfigOnServerChanged(_commonConfigController, ApplyCommonConfig);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Gardalor;
+using Gardalor.ClientServer;
 using Gardalor.ConfigProviding;
 
 public class ServerStatusService : IAvailabilityStatus, IService

@@ -28,7 +28,7 @@ public class ServiceModule : RegistrationModule
 		// RealTimeChannelManager under two each below; whether each pair resolves to one shared
 		// instance depends on the registry's lifetime rules.
 		registry.Register<FrameChannelKey, ServerUpdateService>();
-		registry.Register<IUpdateInfoSource, ServerUpdateService>();
+		registry.Register<Gardalor.ServerUpdate.IUpdateInfoSource, ServerUpdateService>();
 		registry.Register<ArchiveInfoSender, ProviderHandler>();
 		registry.Register<IAnalyserHost, ChannelAnalyserRegistry>();
 		registry.Register<IChannelAnalysers, ChannelAnalyserRegistry>();

@@ -6,25 +6,24 @@ using Gardalor.PlatformDependent.IpDevicePack.Exceptions;
 using Microsoft.Win32;
 using CommonTools.RegistryKey;
 using JetBrains.Annotations;
-using Version = System.Version;
 
 /// <summary>
 /// Reads the install path from the registry and the versions from the pack's libraries, caching
 /// each value once it has been read.
 /// </summary>
-internal class IpDevicePackInfo : ConfigModel
+public class IpDevicePackInfo
 {
     [CanBeNull]
     private string _installPath;
 
     [CanBeNull]
-    private Version _fileVersion;
+    private System.Version _fileVersion;
 
     [CanBeNull]
-    private Version _productVersion;
+    private System.Version _productVersion;
 
     [CanBeNull]
-    public Version FileVersion()
+    public System.Version FileVersion()
     {
         // Both versions are cached only after a successful read; a failed read throws again on
         // every call.
@@ -36,7 +35,7 @@ internal class IpDevicePackInfo : ConfigModel
     }
 
     [CanBeNull]
-    public Version ProductVersion()
+    public System.Version ProductVersion()
     {
         if (_productVersion != null)
             return _productVersion;
@@ -44,6 +43,30 @@ internal class IpDevicePackInfo : ConfigModel
         ReadVersions();
 
         return _productVersion;
+    }
+
+    /// <summary>
+    /// The pack's version as the server reports it; null when the pack is not installed or its version
+    /// cannot be read.
+    /// </summary>
+    [CanBeNull]
+    public System.Version Version
+    {
+        get
+        {
+            try
+            {
+                return ProductVersion();
+            }
+            catch (IpDevicePackNotFoundException)
+            {
+                return null;
+            }
+            catch (BadIpDevicePackException)
+            {
+                return null;
+            }
+        }
     }
 
     [CanBeNull]
@@ -95,8 +118,8 @@ internal class IpDevicePackInfo : ConfigModel
         if (string.IsNullOrEmpty(fileVersion) || string.IsNullOrEmpty(productVersion))
             throw new BadIpDevicePackException("Не удалось определить версию ip device pack");
 
-        _fileVersion = new Version(fileVersion);
-        _productVersion = new Version(productVersion);
+        _fileVersion = new System.Version(fileVersion);
+        _productVersion = new System.Version(productVersion);
     }
 
     [NotNull]
@@ -121,7 +144,7 @@ internal class IpDevicePackInfo : ConfigModel
         Microsoft.Win32.RegistryKey subKey;
         string path = null;
         var architecture = Environment.Is64BitProcess ? "x64" : "x86";
-        var keyPath = RegistryAccess.GetKeyPath(string.Format("IPDevicePack_{0}", architecture), RegistryKeyLocation.Default, RegistryKeyLocationMode.Default);
+        var keyPath = RegistryPaths.GetBrandRootPath(string.Format("IPDevicePack_{0}", architecture), RegistryKeyLocation.Default);
 
         if ((subKey = baseKey.OpenSubKey(keyPath, false)) != null)
         {
