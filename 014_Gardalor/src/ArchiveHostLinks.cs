@@ -50,4 +50,10 @@ public partial class DaemonConnectionInfo
 	{
 		return _driveInfoSource;
 	}
+
+	/// <summary>Finds the machine's running processes by name (the push gateway's client is given it).</summary>
+	public IGatewayCredentials GetGatewayCredentials()
+	{
+		return new ProcessFinder();
+	}
 }

@@ -17,12 +17,6 @@ public partial class DaemonConnectionInfo
     {
         return _services;
     }
-
-    /// <summary>Finds the machine's running processes by name (the push gateway's client is given it).</summary>
-    public IGatewayCredentials GetGatewayCredentials()
-    {
-        return new ProcessFinder();
-    }
 }
 
 /// <summary>
