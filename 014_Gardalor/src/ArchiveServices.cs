@@ -2,7 +2,8 @@ using System;
 using Gardalor.ConfigProviding;
 
 /// <summary>
-/// The server's handler of the providers' requests, as the service module binds it (ProviderHandler).
+/// The server's handler of the providers' requests, as the service module binds it (RtChannelsSynchronizer, which
+/// the server also has synchronize its real-time channels).
 /// </summary>
 public interface ArchiveInfoSender
 {

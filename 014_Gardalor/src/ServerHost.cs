@@ -67,7 +67,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         AddCommonConfigChanging(_commonConfigController, CommonConfigControllerOnCommonConfigChanging);
 
         rtChannelsWatcher = CreateRtChannelsWatcher(RealTimeChannelRegistry);
-        SynchronizeRtChannels((ProviderHandler)archiveInfoSender);
+        SynchronizeRtChannels((RtChannelsSynchronizer)archiveInfoSender);
         WriteSysMessage(ServerStrings.ServerConstructed);
     }
 

@@ -29,7 +29,7 @@ public class ServiceModule : RegistrationModule
 		// instance depends on the registry's lifetime rules.
 		registry.Register<FrameChannelKey, ServerUpdateService>();
 		registry.Register<Gardalor.ServerUpdate.IUpdateInfoSource, ServerUpdateService>();
-		registry.Register<ArchiveInfoSender, ProviderHandler>();
+		registry.Register<ArchiveInfoSender, RtChannelsSynchronizer>();
 		registry.Register<IAnalyserHost, ChannelAnalyserRegistry>();
 		registry.Register<IChannelAnalysers, ChannelAnalyserRegistry>();
 		registry.Register<ServerStateHolder, ServerStateManager>();
