@@ -221,7 +221,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     }
 
     /// <summary>
-    /// Runs until StopRequested is set: it wakes every 6 seconds, and IsChanceHit decides whether a
+    /// Runs until IsReleased is set: it wakes every 6 seconds, and IsChanceHit decides whether a
     /// full refresh is due, with a 360000 ms (6 minute) interval measured from lastTime.
     /// </summary>
     private void RefreshDriveStatistics()
@@ -229,7 +229,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         var lastTime = Environment.TickCount;
         var waitTimeMs = 360000.0;
         
-        while (!isStopRequested)
+        while (!IsReleased)
         {
             if (IsChanceHit(lastTime, waitTimeMs))
             {
@@ -440,9 +440,9 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         ReInitChannels();
 
         LogInfoMessage(logger, Module.ab<string>(3932509264u));
-        // Start2 runs under serverStartLock so that it does not overlap other work done under the
+        // Start2 runs under startLocker so that it does not overlap other work done under the
         // same lock.
-        lock (serverStartLock)
+        lock (startLocker)
             Start2();
 
         LogInfoMessage(logger, Module.ab<string>(2996964942u));

@@ -69,9 +69,12 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         return RealTimeChannelRegistry.GetRealTimeCameraChannel(channelId);
     }
 
+    // Held while the channel list is read or the configuration is updated.
+    private readonly object channelListLock = new object();
+
     RealTimeCameraChannel IChannelHost.GetServerRealTimeCameraChannel(Guid channelId, int num)
     {
-        lock (configLock)
+        lock (channelListLock)
         {
             RealTimeCameraChannel[] channels = RealTimeChannelRegistry.GetAllRealTimeCameraChannels().ToArray();
             RealTimeCameraChannel currentChannel = null;
@@ -247,7 +250,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         }
     }
 
-    // The thread that holds the settings-change guard; -1 while none does.
+    // The settings-change guard's monitor, and the thread that holds the guard (-1 while none does).
+    private readonly object settingsChangeLock = new object();
     private int lockOwnerThreadId = -1;
 
     /// <summary>
@@ -260,7 +264,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         for (int attempt = 0; attempt < 100; attempt++)
         {
             bool acquired = false;
-            lock (stateLock)
+            lock (settingsChangeLock)
             {
                 if (!isServerStopping)
                 {
@@ -285,7 +289,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     /// </summary>
     public void EndSettingsChange()
     {
-        lock (stateLock)
+        lock (settingsChangeLock)
         {
             if (Thread.CurrentThread.ManagedThreadId == lockOwnerThreadId)
             {
