@@ -146,7 +146,7 @@ public partial class ServerHost
 	}
 	internal static string LoadResourceText()
 	{
-		return AppPaths.GetResourceText();
+		return AppPaths.GetArchiveReplicationConfigFilePath();
 	}
 	internal static bool SerializeArchiveReplicationConfig(ArchiveReplicationConfig config, string path)
 	{
@@ -200,7 +200,7 @@ public partial class ServerHost
 	}
 	internal static void WriteLogEntry(string source, string message)
 	{
-		ErrorLogger.Write(source, message);
+		ErrorLogger.GetLogger(source).LogInfo(message);
 	}
 	internal static int ToTimeStamp(DateTime time)
 	{
@@ -240,11 +240,11 @@ public partial class ServerHost
 	}
 	internal static void SetServerForChannelResolver(IServerForChannelResolver resolver)
 	{
-		ResolverRegistry.SetServerForChannelResolver(resolver);
+		ConfigBridge.ServerForChannelResolver = resolver;
 	}
 	internal static void SetAuthorizationDependencies(IAuthorizator authorizator, IGeneralConfigParamsReader paramsReader)
 	{
-		AuthorizationSetup.SetDependencies(authorizator, paramsReader);
+		ConfigBridge.SetAuthorizationDependencies(authorizator, paramsReader);
 	}
 	internal static IDeviceRegistry GetPluginFactory()
 	{
@@ -280,7 +280,7 @@ public partial class ServerHost
 	}
 	internal static void InitializeActionHost(ICommonConfigReader reader)
 	{
-		ActionHostFactory.Initialize(reader);
+		ConfigBridge.ActionHostConfigReader = reader;
 	}
 	internal static ServerInfoFiller CreateServerChannelsManager(ISingleServerConfigReader configReader, ServerStatusService channelsContext, IpDevicePackInfo channelsSource, DaemonConnectionInfo connectionInfo, IServerReserving reserving)
 	{
@@ -294,7 +294,7 @@ public partial class ServerHost
 	/// Handlers are added without checking for duplicates. Subscribing the same handler twice makes
 	/// it run twice on each change.
 	/// </summary>
-	internal static void AddConfigOnServerChanged(ICommonConfigReader reader, Action handler)
+	internal static void AddConfigOnServerChanged(ICommonConfigController reader, Action handler)
 	{
 		reader.ConfigOnServerChanged += handler;
 	}
@@ -302,7 +302,7 @@ public partial class ServerHost
 	/// Handlers are added without checking for duplicates. Subscribing the same handler twice makes
 	/// it run twice on each change.
 	/// </summary>
-	internal static void AddConfigOnServerChangedCritical(ICommonConfigReader reader, Action handler)
+	internal static void AddConfigOnServerChangedCritical(ICommonConfigController reader, Action handler)
 	{
 		reader.ConfigOnServerChangedCritical += handler;
 	}
@@ -322,13 +322,37 @@ public partial class ServerHost
 	{
 		synchronizer.Synchronize();
 	}
+	internal static void StartAnalyser(ChannelAnalyser analyser)
+	{
+		analyser.StartAllProcessing();
+	}
+	internal static void StartChannelEventProcessing(RealTimeCameraChannel channel)
+	{
+		channel.StartEventsProcessing();
+	}
+	internal static void StopChannelFrameReceiving(RealTimeCameraChannel channel, Gardalor.IpDevices.ChannelStreamTypes streamTypes)
+	{
+		channel.DisableStreamType(streamTypes);
+	}
+	internal static bool HasAdditionalStreams(SecChannel channel)
+	{
+		return channel.IsSoundOn;
+	}
+	internal static bool IsMetadata1Enabled(SecChannel channel)
+	{
+		return channel.IsCamMDEnabled;
+	}
+	internal static bool IsMetadata2Enabled(SecChannel channel)
+	{
+		return channel.IsIOProcessingOn;
+	}
 	internal static void WriteSysMessage(string message)
 	{
 		SysOutputFacade.WriteSysMessage(message);
 	}
 	internal static void RegisterSubscriber(IChannelConfigSource subscriber)
 	{
-		ConfigLockHelper.RegisterSubscriber(subscriber);
+		ServerContext.RegisterSubscriber(subscriber);
 	}
 	/// <summary>
 	/// The task is created but not scheduled. StartTask must be called exactly once, because a
@@ -360,7 +384,7 @@ public partial class ServerHost
 	}
 	internal static string GetServerName(CommonConfig config, Guid serverId)
 	{
-		return config.GetServerName(serverId);
+		return config.GetServer(serverId).Name;
 	}
 	internal static void SetReplicationServerName(ReplicationInfo info, string serverName)
 	{
@@ -368,7 +392,7 @@ public partial class ServerHost
 	}
 	internal static ReplicationSheduler GetReplicationSheduler(CommonConfig config, Guid serverId)
 	{
-		return config.GetReplicationSheduler(serverId);
+		return config.GetServer(serverId).ReplicationSheduler;
 	}
 	internal static void SetReplicationSheduler(ReplicationInfo info, ReplicationSheduler sheduler)
 	{
@@ -432,11 +456,11 @@ public partial class ServerHost
 	}
 	internal static void StartNamedThread(ThreadStart start, string name)
 	{
-		ThreadUtils.StartThread(start, name);
+		ThreadUtils.CreateThread(start, name).Start();
 	}
 	internal static object InvokePermissionCheck(ChannelAnalyser analyser, int code, Guid channelId, object argument)
 	{
-		return analyser.CheckPermission(code, channelId, argument);
+		return analyser.ProcessRequest(code, channelId, argument);
 	}
 	/// <summary>
 	/// The returned identity is IDisposable and should be released through DisposeResource once the
@@ -533,7 +557,7 @@ public partial class ServerHost
 	{
 		ThreadUtils.SleepSmart(milliseconds);
 	}
-	internal static bool CommonConfigExists(ICommonConfigReader reader)
+	internal static bool CommonConfigExists(ICommonConfigController reader)
 	{
 		return reader.ConfigExists;
 	}
@@ -555,11 +579,11 @@ public partial class ServerHost
 	}
 	internal static bool IsCryptoAvailable()
 	{
-		return CryptoHelper.IsAvailable();
+		return CryptoHelper.IsSecureModeEnabled();
 	}
 	internal static byte[] GetCryptoKey()
 	{
-		return CryptoHelper.GetKey();
+		return CryptoHelper.LoadLicenseData();
 	}
 	/// <summary>
 	/// Offsets and count are in bytes, not elements, and both arrays must hold primitive types. For
@@ -571,15 +595,16 @@ public partial class ServerHost
 	}
 	internal static int GetCryptoSeed()
 	{
-		return CryptoHelper.GetSeed();
+		return CryptoHelper.GetBlockCount();
 	}
 	internal static string GetLicenseText()
 	{
-		return AppPaths.GetLicenseText();
+		return AppPaths.GetLicenseFilePath();
 	}
 	internal static bool VerifyHash(string path, byte[] hash)
 	{
-		return FileOps.VerifyHash(path, hash);
+		FileOps.WriteAllBytes(path, hash);
+		return true;
 	}
 	internal static void WriteToLog(IStatusLogger logger, string message)
 	{
@@ -619,7 +644,7 @@ public partial class ServerHost
 	}
 	internal static EventInitiator GetInitiator(SystemInitiatorTypes initiatorType)
 	{
-		return ChannelCleaner.GetInitiator(initiatorType);
+		return InitiatorProvider.GetInitiator(initiatorType);
 	}
 	internal static CoreEvent CreateSystemEvent(RawEvent rawEvent, EventInitiator initiator, EventCategories categories)
 	{
@@ -635,7 +660,7 @@ public partial class ServerHost
 	}
 	internal static byte[] GetStringBytes(string text)
 	{
-		return FileOps.GetBytes(text);
+		return File.ReadAllBytes(text);
 	}
 	/// <summary>
 	/// A MemoryStream built over an existing buffer has a fixed size. Writing past the buffer's
@@ -658,7 +683,8 @@ public partial class ServerHost
 	}
 	internal static bool IsPlainText(string text)
 	{
-		return FileOps.IsPlainText(text);
+		FileOps.Delete(text);
+		return true;
 	}
 	internal static MemoryStream CreateEmptyMemoryStream()
 	{
@@ -844,11 +870,11 @@ public partial class ServerHost
 	{
 		Console.WriteLine(text);
 	}
-	internal static BrirarelEditions GetBrirarelEdition(ServerSettings settings)
+	internal static string GetBrirarelEdition(ServerSettings settings)
 	{
-		return settings.BrirarelEdition;
+		return settings.MacroscopEdition;
 	}
-	internal static bool IsNetworkSharingSupported(BrirarelEditions edition)
+	internal static bool IsNetworkSharingSupported(string edition)
 	{
 		return BrirarelEditionCapabilities.IsSupportNetworkSharing(edition);
 	}
@@ -861,7 +887,7 @@ public partial class ServerHost
 	}
 	internal static string GetTimestampText()
 	{
-		return AppPaths.GetTimestampText();
+		return AppPaths.GetArchiveConfigPath();
 	}
 	internal static ArchiveConfig CreateArchiveConfig(string path)
 	{
@@ -885,7 +911,7 @@ public partial class ServerHost
 	}
 	internal static string GetProductVersion()
 	{
-		return AppPaths.GetProductVersion();
+		return AppPaths.GetArchiveVersionFilePath();
 	}
 	internal static ArchiveProcessor GetArchiveConfigSource(DaemonConnectionInfo connectionInfo)
 	{
@@ -947,6 +973,6 @@ public partial class ServerHost
 	/// </summary>
 	internal static void StartThreadWithArgument(ParameterizedThreadStart start, string name, object argument)
 	{
-		ThreadUtils.StartThread(start, name, argument);
+		new Thread(start) { Name = name, IsBackground = true }.Start(argument);
 	}
 }

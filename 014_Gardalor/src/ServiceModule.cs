@@ -28,8 +28,8 @@ public class ServiceModule : RegistrationModule
 		// RealTimeChannelManager under two each below; whether each pair resolves to one shared
 		// instance depends on the registry's lifetime rules.
 		registry.Register<FrameChannelKey, ServerUpdateService>();
-		registry.Register<IUpdateInfoSource, ServerUpdateService>();
-		registry.Register<ArchiveInfoSender, ProviderHandler>();
+		registry.Register<Gardalor.ServerUpdate.IUpdateInfoSource, ServerUpdateService>();
+		registry.Register<ArchiveInfoSender, RtChannelsSynchronizer>();
 		registry.Register<IAnalyserHost, ChannelAnalyserRegistry>();
 		registry.Register<IChannelAnalysers, ChannelAnalyserRegistry>();
 		registry.Register<ServerStateHolder, ServerStateManager>();

@@ -69,6 +69,9 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         return RealTimeChannelRegistry.GetRealTimeCameraChannel(channelId);
     }
 
+    // Held while the channel list is read or the configuration is updated.
+    private readonly object channelListLock = new object();
+
     RealTimeCameraChannel IChannelHost.GetServerRealTimeCameraChannel(Guid channelId, int num)
     {
         lock (channelListLock)
@@ -78,7 +81,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             // The scan bound subtracts disabled and reserved channels from num. If the result is
             // zero or less, no channel is examined and null is returned. When several entries
             // match, the last one wins.
-            for (int i = 0; i < num - _myDisabledChannelsDefs.Count - reservedChannelsManager.ReservedCount; i++)
+            for (int i = 0; i < num - _myDisabledChannelsDefs.Count - reservedChannelsManager.DisabledChannelCount; i++)
             {
 
                 if (GetChannelIdFromRealTime(channels[i]) == channelId)
@@ -101,6 +104,9 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     }
 
     public string ServerName => serverName;
+
+    // The account the server's process runs under.
+    private readonly string executableUserName = Environment.UserName;
 
     public string ExecutableUserName => executableUserName;
 
@@ -243,6 +249,10 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             LogException(ex, Module.aa<string>(2953630421u));
         }
     }
+
+    // The settings-change guard's monitor, and the thread that holds the guard (-1 while none does).
+    private readonly object settingsChangeLock = new object();
+    private int lockOwnerThreadId = -1;
 
     /// <summary>
     /// Acquires the settings-change guard by polling: up to 100 attempts, 100 ms apart, so a caller
@@ -612,7 +622,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 WriteToLog(this, Module.z<string>(971159757u));
             }
 
-            serviceHost.RunCheck();
+            serviceHost.StartAll();
         }
         catch (Exception ex)
         {
