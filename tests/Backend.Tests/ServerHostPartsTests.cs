@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Linq;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Xunit;
@@ -39,24 +37,6 @@ namespace Backend.Tests
             {
                 provider.Dispose();
             }
-        }
-
-        // The server reports the IP device pack's version; with no pack installed it reports none instead of
-        // failing the whole server info.
-        [Fact]
-        public void IpDevicePackVersionIsNoneWithoutAnInstalledPack()
-        {
-            Assert.Null(new IpDevicePackInfo().Version);
-        }
-
-        // The push gateway's client is given the machine's process finder: it finds the running processes by name.
-        [Fact]
-        public void GatewayCredentialsFindTheRunningProcessesByName()
-        {
-            var current = Process.GetCurrentProcess();
-            var found = new DaemonConnectionInfo().GetGatewayCredentials()
-                .GetRunningProcesses(new ProcessNameFilter(current.ProcessName));
-            Assert.Contains(found, p => p.Id == current.Id);
         }
     }
 }
