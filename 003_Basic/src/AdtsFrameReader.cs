@@ -13,7 +13,7 @@ public class AdtsFrameReader
     private const int NHF_HEADER_SIZE = 2;
 
     #region AAC
-    private readonly BitReader _bitStreamParser = new BitReader(new PassThroughContext());
+    private readonly BitReader _bitStreamParser = new BitReader(new IdentityBitSource());
     #endregion AAC
 
     public AdtsFrameReader(Gardalor.IBytesMemoryManager memoryManager)
@@ -25,7 +25,7 @@ public class AdtsFrameReader
     {
         _adtsInfo = ParseConfigHex(config.DecoderConfig, _bitStreamParser);
         _adtsInfo.Layout = config.Bitrate;
-        _sizeLength = config.SizeLength;
+        _sizeLength = config.SampleRate;
         _indexLength = config.Channels;
         _indexDeltaLength = config.FrameLength;
     }
@@ -56,7 +56,7 @@ public class AdtsFrameReader
             return result;
 
         _bitStreamParser.Buffer = data;
-        _bitStreamParser.ByteOffset = start + NHF_HEADER_SIZE;
+        _bitStreamParser.Offset = start + NHF_HEADER_SIZE;
         _bitStreamParser.Count = dataSize;
         _bitStreamParser.BitPosition = 0;
 
@@ -67,11 +67,11 @@ public class AdtsFrameReader
         for (int i = 0; i < frames; i++)
         {
             //read length of current frame.
-            frameMetadatas[i].Length = _bitStreamParser.GetBits(_sizeLength);
+            frameMetadatas[i].Length = _bitStreamParser.ReadBits(_sizeLength);
 
             //read frame index, if present.
             if (_indexDeltaLength != 0)
-                frameMetadatas[i].Index = _bitStreamParser.GetBits(_indexDeltaLength);
+                frameMetadatas[i].Index = _bitStreamParser.ReadBits(_indexDeltaLength);
 
             if (i == 0)
             {
@@ -136,24 +136,24 @@ public class AdtsFrameReader
     void HandleADTS(byte[] data, int offset, out int headerLength)
     {
         _bitStreamParser.Buffer = data;
-        _bitStreamParser.ByteOffset = offset;
+        _bitStreamParser.Offset = offset;
         _bitStreamParser.Count = 7;
         _bitStreamParser.BitPosition = 0;
 
-        _bitStreamParser.GetBits(12); // syncword
-        _bitStreamParser.GetBits(1); // 0 == MPEG-4, 1 == MPEG-2
-        _bitStreamParser.GetBits(2); // layer
-        int protectionAbsent = _bitStreamParser.GetBits(1);
+        _bitStreamParser.ReadBits(12); // syncword
+        _bitStreamParser.ReadBits(1); // 0 == MPEG-4, 1 == MPEG-2
+        _bitStreamParser.ReadBits(2); // layer
+        int protectionAbsent = _bitStreamParser.ReadBits(1);
 
         headerLength = protectionAbsent == 1 ? 7 : 9;
 
-        int profileObjectType = _bitStreamParser.GetBits(2) + 1;
+        int profileObjectType = _bitStreamParser.ReadBits(2) + 1;
         _adtsInfo.Profile = (Gardalor.Frames.Sound.AACProfile)profileObjectType;
-        int sampleRateIndex = _bitStreamParser.GetBits(4);
+        int sampleRateIndex = _bitStreamParser.ReadBits(4);
 
         _adtsInfo.SampleRate = _sample_rates[sampleRateIndex]; //samples per second
-        _bitStreamParser.GetBits(1); // private bit
-        int chanelconfig = _bitStreamParser.GetBits(3);
+        _bitStreamParser.ReadBits(1); // private bit
+        int chanelconfig = _bitStreamParser.ReadBits(3);
         _adtsInfo.ChannelCount = _channelCounts[chanelconfig];
     }
 
@@ -162,7 +162,7 @@ public class AdtsFrameReader
         byte[] configData = HexToBytes(configHex);
 
         bitStreamParser.Buffer = configData;
-        bitStreamParser.ByteOffset = 0;
+        bitStreamParser.Offset = 0;
         bitStreamParser.Count = configData.Length;
         bitStreamParser.BitPosition = 0;
 
@@ -193,11 +193,11 @@ public class AdtsFrameReader
 
     private static int ReadAudioObjectType(BitReader bitStreamParser)
     {
-        int objectType = bitStreamParser.GetBits(5);
+        int objectType = bitStreamParser.ReadBits(5);
         if (objectType == 31)
         {
-            objectType = bitStreamParser.GetBits(6);
-            bitStreamParser.GetBits(5);
+            objectType = bitStreamParser.ReadBits(6);
+            bitStreamParser.ReadBits(5);
             objectType += 32;
         }
         return objectType;
@@ -212,15 +212,15 @@ public class AdtsFrameReader
         };
 
         if (info.HasOptionalBits != 0)
-            info.OptionalBits = bitStreamParser.GetBits(14);
+            info.OptionalBits = bitStreamParser.ReadBits(14);
 
         info.ExtensionFlag = bitStreamParser.ReadBit();
 
         if (channelConfig == 0)
         {
-            info.ChannelLayout.FrontChannels = bitStreamParser.GetBits(4);
-            info.ChannelLayout.SideChannels = bitStreamParser.GetBits(2);
-            info.ChannelLayout.BackChannels = bitStreamParser.GetBits(4);
+            info.ChannelLayout.FrontChannels = bitStreamParser.ReadBits(4);
+            info.ChannelLayout.SideChannels = bitStreamParser.ReadBits(2);
+            info.ChannelLayout.BackChannels = bitStreamParser.ReadBits(4);
         }
 
         return info;
@@ -233,13 +233,13 @@ public class AdtsFrameReader
             ChannelConfig = 0,
             ExplicitSampleRate = 0,
             ObjectType = ReadAudioObjectType(bitStreamParser),
-            SampleRateIndex = bitStreamParser.GetBits(4)
+            SampleRateIndex = bitStreamParser.ReadBits(4)
         };
 
         if (15 == config.SampleRateIndex)
-            config.ExplicitSampleRate = bitStreamParser.GetBits(24);
+            config.ExplicitSampleRate = bitStreamParser.ReadBits(24);
 
-        config.ChannelConfig = bitStreamParser.GetBits(4);
+        config.ChannelConfig = bitStreamParser.ReadBits(4);
 
         config.SbrFlag = -1;
         config.PsFlag = -1;
@@ -254,9 +254,9 @@ public class AdtsFrameReader
             if (config.ObjectType == 29)
                 config.PsFlag = 1;
 
-            config.ExtensionSampleRateIndex = bitStreamParser.GetBits(4);
+            config.ExtensionSampleRateIndex = bitStreamParser.ReadBits(4);
             if (config.ExtensionSampleRateIndex == 15)
-                config.ExtensionSampleRate = bitStreamParser.GetBits(24);
+                config.ExtensionSampleRate = bitStreamParser.ReadBits(24);
 
             config.ObjectType = ReadAudioObjectType(bitStreamParser);
         }

@@ -46,7 +46,7 @@ public class AudioFrameDispatcher
             if(_g711Splitter == null)
                 _g711Splitter = new ChunkSplitter(RawG711UFrame.Granularity());
 
-            ByteDataChunk chunk = _g711Splitter.Split(payload, offset, length);
+            ByteDataChunk chunk = _g711Splitter.Add(payload, offset, length);
 
             // A null chunk means not enough bytes for a whole frame yet; the splitter holds them
             // for the next call.
@@ -65,7 +65,7 @@ public class AudioFrameDispatcher
             if (_g711Splitter == null)
                 _g711Splitter = new ChunkSplitter(RawG711UFrame.Granularity());
 
-            ByteDataChunk chunk = _g711Splitter.Split(payload, offset, length);
+            ByteDataChunk chunk = _g711Splitter.Add(payload, offset, length);
 
             if (chunk == null)
                 return;
@@ -85,7 +85,7 @@ public class AudioFrameDispatcher
                 _aacReader.Configure(aacConfig);
             }
 
-            foreach (var frame in _aacReader.ReadFrames(payload, offset, length))
+            foreach (var frame in _aacReader.Split(payload, offset, length))
             {
                 RaiseFrame(frame);
             }
@@ -105,7 +105,7 @@ public class AudioFrameDispatcher
             if (_g726Splitter == null)
                 _g726Splitter = new ChunkSplitter(RawG726Frame.Granularity());
 
-            ByteDataChunk chunk = _g726Splitter.Split(payload, offset, length);
+            ByteDataChunk chunk = _g726Splitter.Add(payload, offset, length);
 
             if (chunk == null)
                 return;
@@ -159,7 +159,7 @@ public class AudioFrameDispatcher
             if (_pcmSplitter == null)
                 _pcmSplitter = new ChunkSplitter(pcm.FrameSize);
 
-            ByteDataChunk chunk = _pcmSplitter.Split(payload, offset, length);
+            ByteDataChunk chunk = _pcmSplitter.Add(payload, offset, length);
 
             if (chunk != null)
             {

@@ -160,7 +160,7 @@ public class CameraStreamProvider : CameraBuiltInAnalystServiceProvider, ICamera
 	/// <summary>
 	///   Обработка нового события. Добавляется к событиию устройства.
 	/// </summary>
-	private void RaiseNewEvent(object deviceEvent)
+	private void RaiseNewEvent(RawEvent deviceEvent)
 	{
 		var eventHandler = NewRawEvent;
 		if (eventHandler != null) eventHandler(this, new NewEventEventArgs(deviceEvent));
@@ -284,7 +284,7 @@ public class CameraStreamProvider : CameraBuiltInAnalystServiceProvider, ICamera
 
 		//Инициализация потоков, работающих с UDP
 		if (channelStreamType == ChannelStreamTypes.AudioDirect)
-			chainingRealTimeFrameProvider._HC7J18JiU9LWTgHlmrhe9klK98B();
+			chainingRealTimeFrameProvider.SwitchToFastRetry();
 
 		// The stream records every type mapped to its class, as a combined flag mask.
 		chainingRealTimeFrameProvider.StreamTypes = GetStreamTypesFor(streamClass);

@@ -255,6 +255,9 @@ namespace Gardalor.IpDevices
 		ExtraArchiveStream = 1L << 30,
 		Extra2ArchiveStream = 1L << 31,
 		Extra3ArchiveStream = 1L << 32,
+		AudioDirect = 1L << 33,
+		Event = 1L << 34,
+		ArchiveMask = PrimaryArchive | SecondaryArchive | MainArchiveStream | ExtraArchiveStream | Extra2ArchiveStream | Extra3ArchiveStream,
 	}
 }
 

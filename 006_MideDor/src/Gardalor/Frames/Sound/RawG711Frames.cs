@@ -15,6 +15,15 @@ namespace Gardalor.Frames.Sound
         }
 
         public int SamplesPerSecond => 8000;
+
+        /// <summary>
+        /// The bytes a splitter cuts G.711 sound into (both laws): 160 bytes, 20 ms at 8000 one-byte samples a
+        /// second.
+        /// </summary>
+        public static int Granularity()
+        {
+            return 160;
+        }
     }
 
     /// <summary>

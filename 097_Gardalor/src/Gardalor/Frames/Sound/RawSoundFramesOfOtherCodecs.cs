@@ -37,6 +37,17 @@ namespace Gardalor.Frames.Sound
             : base(undecodedRefData)
         {
         }
+
+        public RawG7221Frame(IReferencedBytes undecodedRefData, int samplesPerSecond, int bitrate)
+            : base(undecodedRefData)
+        {
+            SamplesPerSecond = samplesPerSecond;
+            Bitrate = bitrate;
+        }
+
+        public int SamplesPerSecond { get; }
+
+        public int Bitrate { get; }
     }
 
     /// <summary>G.729 Annex A sound.</summary>
