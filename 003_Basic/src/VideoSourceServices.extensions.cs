@@ -18,7 +18,7 @@ public static class StreamTypeExtensions
     switch (streamType)
     {
       case StreamTypes.Main:
-        return ChannelStreamTypes.MainStream;
+        return ChannelStreamTypes.Primary;
 
       case StreamTypes.Extra:
         return ChannelStreamTypes.ExtraStream;
@@ -31,7 +31,7 @@ public static class StreamTypeExtensions
 
       // Unrecognised stream types fall back to the main stream.
       default:
-        return ChannelStreamTypes.MainStream;
+        return ChannelStreamTypes.Primary;
     }
   }
 
@@ -41,11 +41,11 @@ public static class StreamTypeExtensions
   /// <param name="streamType"></param>
   public static ChannelStreamTypes ToSecondaryChannelType(this StreamTypes streamType)
   {
-    // Archive counterpart of ToPrimaryChannelType, with the same fallback.
+    // The secondary (sound) counterpart of ToPrimaryChannelType, with the same fallback.
     switch (streamType)
     {
       case StreamTypes.Main:
-        return ChannelStreamTypes.MainArchiveStream;
+        return ChannelStreamTypes.PrimarySecondary;
 
       case StreamTypes.Extra:
         return ChannelStreamTypes.ExtraArchiveStream;
@@ -57,7 +57,7 @@ public static class StreamTypeExtensions
         return ChannelStreamTypes.Extra3ArchiveStream;
 
       default:
-        return ChannelStreamTypes.MainArchiveStream;
+        return ChannelStreamTypes.PrimarySecondary;
     }
   }
 

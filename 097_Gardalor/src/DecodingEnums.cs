@@ -257,7 +257,7 @@ namespace Gardalor.IpDevices
 		Extra3ArchiveStream = 1L << 32,
 		AudioDirect = 1L << 33,
 		Event = 1L << 34,
-		ArchiveMask = PrimaryArchive | SecondaryArchive | MainArchiveStream | ExtraArchiveStream | Extra2ArchiveStream | Extra3ArchiveStream,
+		ArchiveMask = PrimaryArchive | SecondaryArchive,
 	}
 }
 

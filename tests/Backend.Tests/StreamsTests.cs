@@ -156,7 +156,7 @@ namespace Backend.Tests
 
             lock (frames)
             {
-                Assert.All(frames, f => Assert.Equal(ChannelStreamTypes.MainStream, f.StreamType));
+                Assert.All(frames, f => Assert.Equal(ChannelStreamTypes.Primary, f.StreamType));
                 Assert.Equal(Jpeg1, Bytes(frames[0].Frame.UndecodedRefData));
                 Assert.Equal(Jpeg2, Bytes(frames[1].Frame.UndecodedRefData));
             }

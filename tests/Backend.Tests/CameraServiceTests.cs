@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Gardalor;
+using Gardalor.Frames.Video;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Events;
+using Gardalor.IpDevices.Registration;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    [Collection("LogFacade.LogManager")] // the streams log through the host's camera log manager
+    public class CameraServiceTests
+    {
+        private static readonly byte[] Jpeg1 = { 0xFF, 0xD8, 1, 2, 3, 0xFF, 0xD9 };
+        private static readonly byte[] Jpeg2 = { 0xFF, 0xD8, 9, 8, 7, 0xFF, 0xD9 };
+
+        // A camera's MJPEG page on loopback, answering one connection.
+        private static TcpListener MjpegCamera(out int port)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        stream.Read(new byte[4096], 0, 4096);
+                        var answer = new MemoryStream();
+                        var head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=b\r\n\r\n");
+                        answer.Write(head, 0, head.Length);
+                        foreach (var jpeg in new[] { Jpeg1, Jpeg2, Jpeg1 })
+                        {
+                            var part = Encoding.ASCII.GetBytes("--b\r\nContent-Type: image/jpeg\r\n\r\n");
+                            answer.Write(part, 0, part.Length);
+                            answer.Write(jpeg, 0, jpeg.Length);
+                            answer.Write(new byte[] { 0x0D, 0x0A }, 0, 2);
+                        }
+                        stream.Write(answer.ToArray(), 0, (int)answer.Length);
+                        Thread.Sleep(5000);
+                    }
+                }
+                catch (Exception)
+                {
+                    // The test ended first.
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        // The stream class a device plug-in registers for its main stream.
+        private class MjpegStream : HttpStreamProviderBase
+        {
+            public MjpegStream(ConnectionParameters conParams, SubStreamParameters subParams)
+                : base(conParams, subParams)
+            {
+            }
+
+            protected override string GetMediaPath() => "/mjpg/video.mjpg";
+
+            protected override void ProcessChunk(Basic.Data.ByteDataChunk chunk, string contentType, Dictionary<string, string> headers)
+            {
+                PushFrame(new RawMJPEGFrame(memoryManager.CreateReferencedBytesFrom(chunk.Buffer, chunk.BeginOffset, chunk.Length)) { TimeStamp = DateTime.UtcNow });
+            }
+        }
+
+        private static ConnectionParameters Camera(int port)
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "camservice-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + port, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false,
+                new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+        }
+
+        [Fact]
+        public void CameraServiceStartsThePluginsMainStreamAndHandsOnItsFramesUnderTheStartedType()
+        {
+            int port;
+            var listener = MjpegCamera(out port);
+            var service = new CameraService(Camera(port), new[] { new SubStreamParameters(StreamTypes.Primary) });
+            service.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(MjpegStream);
+            var frames = new List<NewRawFrameEventArgs>();
+            var events = new List<RawEvent>();
+            var twoFrames = new ManualResetEventSlim();
+            service.NewRawFrame += (sender, e) =>
+            {
+                lock (frames)
+                {
+                    frames.Add(e);
+                    if (frames.Count == 2)
+                        twoFrames.Set();
+                }
+            };
+            service.NewRawEvent += (sender, e) => { lock (events) events.Add(e.Event); };
+            try
+            {
+                service.StartStream(ChannelStreamTypes.Primary);
+                Assert.True(twoFrames.Wait(20000));
+                Assert.True(service.GetStream(ChannelStreamTypes.Primary).IsConnected);
+            }
+            finally
+            {
+                service.StopStream(ChannelStreamTypes.Primary);
+                listener.Stop();
+            }
+
+            Assert.False(service.IsStreamActive(ChannelStreamTypes.Primary));
+            lock (frames)
+            {
+                Assert.All(frames, f => Assert.Equal(ChannelStreamTypes.Primary, f.StreamType));
+                Assert.Equal(Jpeg1, frames[0].Frame.UndecodedRefData.Buffer.Skip(frames[0].Frame.UndecodedRefData.Offset).Take(frames[0].Frame.UndecodedRefData.Length).ToArray());
+                Assert.Equal(Jpeg2, frames[1].Frame.UndecodedRefData.Buffer.Skip(frames[1].Frame.UndecodedRefData.Offset).Take(frames[1].Frame.UndecodedRefData.Length).ToArray());
+            }
+            lock (events)
+                Assert.Contains(events, e => e is EstablishedPhysicalConnectionDeviceEvent);
+        }
+    }
+}
