@@ -19,14 +19,14 @@ public abstract class HttpMediaStreamProviderBase : HttpStreamProviderBase {
     protected override void PlaybackLoop(CancellationToken cancellationToken) {
         videoCodec = CreateCodec();
         videoSource = new VideoStreamDecoder(memoryManager);
-        videoSource.FrameReceived += OnVideoFrameReceived;
+        videoSource.FrameReceived += PushFrame;
         soundSource = new AudioFrameDispatcher(memoryManager);
-        soundSource.FrameReceived += OnSoundFrameReceived;
+        soundSource.FrameReceived += PushSecondaryFrame;
         base.PlaybackLoop(cancellationToken);
     }
     protected virtual VideoCodec2 CreateCodec() {
         // NAL unit validation is off unless the "usenalunitvalidation" parameter turns it on.
-        bool useNalUnitValidation = GetBoolParameter("usenalunitvalidation", false);
+        bool useNalUnitValidation = GetAdditionalParam("usenalunitvalidation", false);
         return VideoCodec2.CreateVideoCodec(subParams.StreamFormat, useNalUnitValidation, false);
     }
 }
