@@ -125,5 +125,64 @@ namespace Backend.Tests
             lock (events)
                 Assert.Contains(events, e => e is EstablishedPhysicalConnectionDeviceEvent);
         }
+            // A plug-in's stream that gives its camera's video and sound (FrameSourceDevice, so one connection is shared),
+        // and a video frame of a second channel the camera does not have.
+        private class VideoAndSoundStream : FrameSourceDevice
+        {
+            public VideoAndSoundStream(ConnectionParameters conParams, SubStreamParameters subParams)
+                : base(conParams, subParams)
+            {
+            }
+
+            protected override bool OpenStream(CancellationToken token) => true;
+
+            protected override void PlaybackLoop(CancellationToken token)
+            {
+                RaiseVideoFrame(1, new RawMJPEGFrame(memoryManager.CreateReferencedBytesFrom(Jpeg2, 0, Jpeg2.Length)));
+                RaiseVideoFrame(0, new RawMJPEGFrame(memoryManager.CreateReferencedBytesFrom(Jpeg1, 0, Jpeg1.Length)));
+                RaiseSoundFrame(0, new Gardalor.Frames.Sound.RawG711UFrame(memoryManager.CreateReferencedBytesFrom(new byte[160], 0, 160)));
+                token.WaitHandle.WaitOne();
+            }
+        }
+
+        [Fact]
+        public void MainStreamAndItsSoundShareOneStreamThatStaysUntilTheLastOfThemStops()
+        {
+            var service = new CameraService(Camera(1), new[] { new SubStreamParameters(StreamTypes.Primary) });
+            service.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(VideoAndSoundStream);
+            service.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(VideoAndSoundStream);
+            var frames = new List<NewRawFrameEventArgs>();
+            var sound = new ManualResetEventSlim();
+            service.NewRawFrame += (sender, e) =>
+            {
+                lock (frames)
+                    frames.Add(e);
+                if (e.StreamType == ChannelStreamTypes.PrimarySecondary)
+                    sound.Set();
+            };
+            try
+            {
+                service.StartStream(ChannelStreamTypes.Primary);
+                service.StartStream(ChannelStreamTypes.PrimarySecondary);
+                Assert.Same(service.GetStream(ChannelStreamTypes.Primary), service.GetStream(ChannelStreamTypes.PrimarySecondary));
+                Assert.True(sound.Wait(10000));
+
+                service.StopStream(ChannelStreamTypes.Primary);
+                Assert.False(service.IsStreamActive(ChannelStreamTypes.Primary));
+                Assert.True(service.IsStreamActive(ChannelStreamTypes.PrimarySecondary));
+            }
+            finally
+            {
+                service.Release();
+            }
+
+            Assert.False(service.IsStreamActive(ChannelStreamTypes.PrimarySecondary));
+            lock (frames)
+            {
+                Assert.Equal(new[] { ChannelStreamTypes.Primary, ChannelStreamTypes.PrimarySecondary }, frames.Select(f => f.StreamType).ToArray());
+                Assert.IsType<RawMJPEGFrame>(frames[0].Frame);
+                Assert.Equal(Jpeg1.Length, frames[0].Frame.UndecodedRefData.Length);
+            }
+        }
     }
 }
