@@ -184,5 +184,47 @@ namespace Backend.Tests
                 Assert.Equal(Jpeg1.Length, frames[0].Frame.UndecodedRefData.Length);
             }
         }
+            // A plug-in's class for the camera's loudspeaker: it serves all the channel's substreams and takes the sound sent.
+        private class SpeakerStream : CameraStreamBase
+        {
+            public readonly List<Gardalor.Frames.Sound.RawSoundFrame> Sent = new List<Gardalor.Frames.Sound.RawSoundFrame>();
+
+            public SpeakerStream(ConnectionParameters conParams, SubStreamParameters[] subParams)
+                : base(conParams, subParams)
+            {
+            }
+
+            protected override bool OpenStream(CancellationToken token) => true;
+
+            protected override void ClearSources()
+            {
+            }
+
+            protected override void PlaybackLoop(CancellationToken token) => token.WaitHandle.WaitOne();
+
+            protected override void PushSoundFrame(Gardalor.Frames.Sound.RawSoundFrame frame) => Sent.Add(frame);
+        }
+
+        [Fact]
+        public void SoundSentToTheCameraOpensItsDirectAudioStreamOnceAndReachesIt()
+        {
+            var service = new CameraService(Camera(2), new[] { new SubStreamParameters(StreamTypes.Primary) });
+            service.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(SpeakerStream);
+            var first = new Gardalor.Frames.Sound.RawG711UFrame();
+            var second = new Gardalor.Frames.Sound.RawG711UFrame();
+            try
+            {
+                service.SendSound(first);
+                var speaker = (SpeakerStream)service.GetStream(ChannelStreamTypes.AudioDirect);
+                service.SendSound(second);
+                Assert.Same(speaker, service.GetStream(ChannelStreamTypes.AudioDirect));
+                Assert.Equal(new[] { first, second }, speaker.Sent);
+                Assert.Equal(ChannelStreamTypes.AudioDirect, speaker.StreamTypes);
+            }
+            finally
+            {
+                service.Release();
+            }
+        }
     }
 }
