@@ -148,6 +148,12 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 		_commonConfigReader = commonConfigReader;
 	}
 
+	/// <summary>The archive's config (its archive id among it), as the archive was made with.</summary>
+	public ArchiveConfig ArchiveInfo
+	{
+		get { return _config; }
+	}
+
 	/// <summary>Adds the channel; false when the archive already keeps it.</summary>
 	protected bool AddChannel(Guid channelId, Guid serverId, string name, ArchiveChannelType channelType, object thinningPlan)
 	{

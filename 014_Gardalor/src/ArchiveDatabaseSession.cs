@@ -23,4 +23,12 @@ public class ArchiveDatabaseSession : DaemonConnectionInfo
     {
         return _serviceManager;
     }
+
+    /// <summary>
+    /// The root of the drive the server keeps its data on; its health is watched with the archive drives'.
+    /// </summary>
+    public string TelemetryPath
+    {
+        get { return System.IO.Path.GetPathRoot(AppPathProvider.GetDataPath()); }
+    }
 }

@@ -111,7 +111,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         {
             try
             {
-                McUpnpDevice device = new McUpnpDevice(Port, DeviceName, Host.alarmReporter, Host._commonConfigReader, Host._authorizator);
+                McUpnpDevice device = new McUpnpDevice(Host.daemonConnection, Port, DeviceName, Host.alarmReporter, Host._generalConfigParamsReader, Host._authorizator);
                 device.Start();
             }
             catch (Exception ex)
@@ -201,7 +201,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 // initialization may finish after a stop was requested.
                 if (Host.ServerState != ServerStates.Stopping)
                 {
-                    Host.archiveInfoTask.Start(Host.ChannelId, Host.GetCommonConfig, requestCreator);
+                    Host.archiveServerInfoSource.Start(Host.ChannelId, Host.GetCommonConfig, requestCreator);
                 }
             }
             catch (Exception ex)
@@ -221,9 +221,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
         {
             try
             {
-                int receivedFrameCount = ChannelAnalyser.ReceivedFrameCount;
-                int shrinkedFrameCount = ChannelAnalyser.ShrinkedFrameCount;
-                int queuedFrameCount = ChannelAnalyser.GetQueuedFrameCount();
+                int receivedFrameCount = ChannelAnalyser.TotalFrames;
+                int shrinkedFrameCount = ChannelAnalyser.TotalEvents;
+                int queuedFrameCount = GetFrameCounter();
                 // The archive manager may be null; queue and size values then fall back to 0.
                 ArchiveStatsSnapshot queueInfo = ArchiveManager != null ? ArchiveManager.GetStatsSnapshot() : null;
                 int queueLength = queueInfo != null ? queueInfo.GetShrinkedCount() : 0;
@@ -251,10 +251,10 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                     droppedCount,
                     writtenFrameCount,
                     activeChannelCount - State.PreviousActiveChannelCount,
-                    FrameBufferStatistics.Allocated,
-                    FrameBufferStatistics.Released,
-                    FrameBufferStatistics.Pooled,
-                    FrameBufferStatistics.Leaked,
+                    ProcessingCounters.Counter1,
+                    ProcessingCounters.Counter2,
+                    ProcessingCounters.Counter3,
+                    ProcessingCounters.Counter4,
                     shrinkedSpeedIn5Sec,
                     shrinkedSpeedIn30Sec,
                     archiveSizeMb,

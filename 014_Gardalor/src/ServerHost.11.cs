@@ -143,7 +143,7 @@ private void UpdateDriveTelemetryLoop() {
 				foreach(ArchiveDriveSettings archiveDrive in archiveDrives)
 				{
 					if (GetDriveType(archiveDrive) == DriveType.Fixed) {
-						drives.Add(archiveDrive.hardDisk);
+						drives.Add(archiveDrive.DriveName);
 					}
 				}
 			}
@@ -197,7 +197,7 @@ private List<DriveHardwareSmartInfo> driveSmartInfos;
 
 public void StartWorkerThread() {
 	try {
-		Thread workerThread = new Thread(new ThreadStart(RunStartupSafely), GetThreadStackSize());
+		Thread workerThread = new Thread(new ThreadStart(RunStartupSafely), ThreadHelper.DefaultStackSize);
 		workerThread.Name = Module.y<String>(129752429u);
 		// As a background thread it does not keep the process alive at exit. A failure to create
 		// or start the thread is only logged.
@@ -211,10 +211,10 @@ public void StartWorkerThread() {
 public void StartDeviceTask(Int32 index, String path) {
 	UpnpDeviceStarter starter = new UpnpDeviceStarter();
 	starter.Host = this;
-	starter.Index = index;
-	starter.ScanPath = path;
+	starter.Port = index;
+	starter.DeviceName = path;
 	try {
-		Thread deviceThread = new Thread(new ThreadStart(starter.Run), GetThreadStackSize());
+		Thread deviceThread = new Thread(new ThreadStart(starter.Start), ThreadHelper.DefaultStackSize);
 		deviceThread.Name = Module.z<String>(981211857u);
 		deviceThread.IsBackground = true;
 		deviceThread.Start();
@@ -244,7 +244,7 @@ private void RunServiceLoop() {
 			// sets isStateChanged again and is saved on a later pass.
 			lock (serverStateSaveable) {
 				if (isStateChanged && (Environment.TickCount - lastStateSaveTick) > 1000.0) {
-					buff = serverStateSaveable.ToBytes();
+					buff = BinarySerializer.Serialize(serverStateSaveable);
 					isStateChanged = false;
 				}
 			}

@@ -207,7 +207,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static void SetSessionLimit(ServerStateHolder holder, int limit)
     {
-        holder.SetSessionLimit(limit);
+        holder.PersistIfIntervalElapsed(limit);
     }
     /// <summary>
     /// Path.Combine drops the first part when the second is rooted, so ("a", @"C:\b") yields
@@ -514,7 +514,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static IEnumerable<int> EnumerateNumbers()
     {
-        return BitConverterHelper.EnumerateNumbers();
+        return HaspValidator.EnumerateNumbers();
     }
     internal static void ShutdownLicenseService()
     {
@@ -587,7 +587,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     /// </summary>
     internal static GrdAM AddGrdAm(GrdAM first, GrdAM second)
     {
-        return first + second;
+        return first + (int)second;
     }
     internal static ProductTypes GetProductType(LicParams licParams)
     {
@@ -595,7 +595,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static bool IsProductEnabled()
     {
-        return AppPathProvider.IsProductEnabled();
+        return IsServerFeatureEnabled();
     }
     internal static ProductEditions GetProductEdition(LicParams licParams)
     {
@@ -642,7 +642,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static byte[] ConvertUlongToBytes(ulong value)
     {
-        return BitConverterHelper.ToBytes(value);
+        return BitConverter.GetBytes(value);
     }
     internal static Guid GetLicFileGuid(LicFileTypes fileType)
     {
@@ -708,7 +708,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static void ReleaseBuffers(ServerStateHolder holder)
     {
-        holder.ReleaseBuffers();
+        holder.PersistState();
     }
     internal static void SetGuardantFlag(Handle handle, bool value)
     {
@@ -716,7 +716,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static void ReleaseSharedObject(object value)
     {
-        BitConverterHelper.Release(value);
+        HaspValidator.Release(value);
     }
     internal static void ExecuteCleanup(IDisposableService task)
     {

@@ -3,7 +3,8 @@ using Gardalor;
 
 /// <summary>
 /// The server's run state and its saved per-channel states (the saveable state, kept across restarts): a part takes
-/// read or write access to the saveable state and gives it back (RunWithAccess does both around an action).
+/// read or write access to the saveable state and gives it back (RunWithAccess does both around an action), and has it
+/// written to the state file (at once, or once changed and an interval has passed).
 /// </summary>
 public interface ServerStateHolder
 {
@@ -18,4 +19,10 @@ public interface ServerStateHolder
     void ReleaseAccess();
 
     void RunWithAccess(ServerStateAccess accessType, Action action);
+
+    /// <summary>Writes the saveable state to the state file now.</summary>
+    void PersistState();
+
+    /// <summary>Writes the saveable state when it changed and the interval (ms) has passed since the last write access.</summary>
+    void PersistIfIntervalElapsed(int interval);
 }

@@ -10,6 +10,9 @@ public static class LoggerFactory
 {
     private const string MainLoggerName = "Server";
 
+    /// <summary>Set when the server has begun to terminate itself with an error code.</summary>
+    public static bool IsTerminating { get; set; }
+
     private static readonly Lazy<McLogMgr> LogMgr = new Lazy<McLogMgr>(
         () => new McLogMgr(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs"), MainLoggerName), true);
 

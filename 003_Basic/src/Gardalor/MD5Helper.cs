@@ -21,6 +21,19 @@ namespace Gardalor
             return string.IsNullOrEmpty(text) ? string.Empty : MD5Hash(text);
         }
 
+        /// <summary>The hash of a file's bytes, as 32 upper-case hex digits.</summary>
+        public static string MD5HashFromFile(string path)
+        {
+            var hex = new StringBuilder(32);
+            using (var md5 = MD5.Create())
+            using (var stream = System.IO.File.OpenRead(path))
+            {
+                foreach (byte b in md5.ComputeHash(stream))
+                    hex.Append(b.ToString("X2"));
+            }
+            return hex.ToString();
+        }
+
         public static byte[] MD5HashBytes(string text)
         {
             using (var md5 = MD5.Create())

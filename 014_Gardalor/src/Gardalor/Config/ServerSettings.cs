@@ -59,12 +59,15 @@ namespace Gardalor.Config
 	}
 
 	/// <summary>
-	/// The server's settings for the gateway: whether it sends push notifications to mobile clients.
+	/// The server's settings for the gateway: whether it sends push notifications to mobile clients, and whether
+	/// the server may not work through the gateway.
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
 	public class GatewaySettings
 	{
 		public bool IsMobilePushEnabled { get; set; }
+
+		public bool ForbidGateway { get; set; }
 	}
 }

@@ -6,8 +6,9 @@ namespace Gardalor.Config
 {
 	/// <summary>
 	/// The licence values of a server as its key gives them, and whether the video wall is disabled by them. The
-	/// key's first values are the counts it allows (cameras, servers, reserved channels) and its edition; a key
-	/// that gives fewer values allows none of the missing ones.
+	/// key's first values are the counts it allows (cameras, servers, reserved channels), its edition and the
+	/// product it is for; a key that gives fewer values allows none of the missing ones. A time-limited licence
+	/// carries the date it runs out (TimeLimit).
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
@@ -27,6 +28,7 @@ namespace Gardalor.Config
 			MaxServers = ValueAt(MaxServersIndex);
 			MaxReservedChannels = ValueAt(MaxReservedChannelsIndex);
 			Edition = ValueAt(EditionIndex);
+			ProductType = (ProductTypes)ValueAt(ProductTypeIndex);
 		}
 
 		private const int MaxCamerasIndex = 0;
@@ -36,6 +38,8 @@ namespace Gardalor.Config
 		private const int MaxReservedChannelsIndex = 2;
 
 		private const int EditionIndex = 3;
+
+		private const int ProductTypeIndex = 4;
 
 		public int MaxCameras { get; set; }
 
@@ -47,6 +51,24 @@ namespace Gardalor.Config
 		/// The number of the edition the key grants (ProductEditions); 0 when it names none.
 		/// </summary>
 		public int Edition { get; set; }
+
+		/// <summary>
+		/// The product the key is for (ProductTypes); 0 when it names none.
+		/// </summary>
+		public ProductTypes ProductType { get; set; }
+
+		/// <summary>
+		/// The day the licence runs out; null for a licence without a time limit.
+		/// </summary>
+		public DateTime? TimeLimit { get; set; }
+
+		/// <summary>
+		/// TimeLimit as text for the server's messages; empty without a time limit.
+		/// </summary>
+		public string TimeLimitStringValue
+		{
+			get { return TimeLimit.HasValue ? TimeLimit.Value.ToShortDateString() : string.Empty; }
+		}
 
 		private int ValueAt(int index)
 		{
