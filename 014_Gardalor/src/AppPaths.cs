@@ -4,13 +4,25 @@ using System.IO;
 /// <summary>
 /// Folders the server keeps beside its program: the additional software components of the old install
 /// layout and the folder updates of those components go to now; and the files of its data folder that
-/// the configuration backups copy.
+/// the configuration backups copy; the marker file that turns UPnP off and the machine's own data folder.
 /// </summary>
 internal static class AppPaths
 {
     internal static string AdditionalSoftComponentsDirectoryPath
     {
         get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AdditionalSoftComponents"); }
+    }
+
+    /// <summary>A marker file beside the program: while it exists, the server opens no UPnP device.</summary>
+    internal static string NoUpnpMarkerFile
+    {
+        get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NoUpnp"); }
+    }
+
+    /// <summary>The machine's own data folder (common application data), shared by the programs of this host.</summary>
+    internal static string GetHostIdentifier()
+    {
+        return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
     }
 
     internal static string GetAdditionalSoftUpdatesDirectoryPath()

@@ -8,7 +8,7 @@ using Gardalor.ConfigProviding;
 /// The configuration store's side the server talks to about itself (078's ClusterReplicationService):
 /// it keeps the server's licence, is told the server's state, checks the licence against the common
 /// configuration and tells the server when its single-server configuration changes, when the store's
-/// availability changes and when a server's channels start or stop.
+/// availability changes and when a server's channels start or stop; it hands over what serves the clients' requests.
 /// </summary>
 public interface ILicenseStore
 {
@@ -25,4 +25,7 @@ public interface ILicenseStore
     void SaveLicenseParams(LicParams licParams);
 
     void NotifyServerStateChanged(ServerStates serverState);
+
+    /// <summary>What serves the clients' requests of the server's web session.</summary>
+    AuthResult GetAuthResult();
 }

@@ -27,12 +27,12 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 		this.StartServer();
 		// Disposes the previous storage session before opening a new one, so that a repeated call
 		// does not leave the old session open.
-		IDisposable disposable = this._NfHpYSkjgkEAUV2voUjqUkTFDEc;
+		IDisposable disposable = this.eventDispatcher;
 		if (disposable != null) {
 			disposable.Dispose();
 		}
 		ChannelFramesProviderFinder ds = new ChannelFramesProviderFinder(this._channelsConfigReader);
-		this._NfHpYSkjgkEAUV2voUjqUkTFDEc = OpenStorageSession(this._FDfLWgGpcGJ8Hly9iaM79Q0wSK, ds);
+		this.eventDispatcher = OpenStorageSession(this.networkMonitor, ds);
 		if (!IsStreamStatisticDisabled(this.debugParams)) {
 			// Terminates any existing updater before it is replaced, so that two updaters never
 			// run at once.
@@ -76,7 +76,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 			}
 			AuthSession authSession = CreateAuthenticatedSession(this.port, secondaryPort, Module.y<string>(2021517664u), this._authorizator);
 			StoreAuthResult(authSession, GetAuthResult(this.licenseChecker));
-			this._bgcYsfpzZYOyjf0zzgGzaCk1mXf = authSession;
+			this.authSession = authSession;
 			this.isStarted = true;
 			// Started never overwrites a Stopping, Stopped or Failed state, so a shutdown that
 			// began during startup is not undone.
@@ -86,7 +86,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 			// If the session did not open, the method returns early. The port is not saved,
 			// auxiliary services are not started, and no handlers run. isStarted is already true,
 			// so a later call will not retry this block.
-			if (!IsSessionOpen(this._bgcYsfpzZYOyjf0zzgGzaCk1mXf)) {
+			if (!IsSessionOpen(this.authSession)) {
 				LogDebugText(Module.z<string>(1511864987u));
 				SetChannelStatus(this.serverProblemLog, 1, Module.ac<string>(547904124u));
 				return;

@@ -223,7 +223,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             {
                 int receivedFrameCount = ChannelAnalyser.TotalFrames;
                 int shrinkedFrameCount = ChannelAnalyser.TotalEvents;
-                int queuedFrameCount = GetFrameCounter();
+                int queuedFrameCount = ChannelAnalyser.ReadFrameCounter();
                 // The archive manager may be null; queue and size values then fall back to 0.
                 ArchiveStatsSnapshot queueInfo = ArchiveManager != null ? ArchiveManager.GetStatsSnapshot() : null;
                 int queueLength = queueInfo != null ? queueInfo.GetShrinkedCount() : 0;

@@ -389,7 +389,7 @@ private StreamStatisticsUpdater streamStatisticsUpdater;
 private CommandLineArgs commandLineArgs;
 private ConnectionManager connectionManager;
 private ApplicationTerminator alarmReporter;
-private EventDispatcher eventDispatcher;
+private IFrameProvider eventDispatcher;
 private ChannelEntry2 pendingArchiveSender;
 private ArchiveCleaner cleanupSender;
 private ShutdownTask shutdownTask;

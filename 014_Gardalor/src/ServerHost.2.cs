@@ -60,7 +60,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return new ThinningPlan();
     }
-    internal static void ApplyThinningSettings(ThinningPlan registration, ReplicationOptions options)
+    internal static void ApplyThinningSettings(ThinningPlan registration, ThinningRule options)
     {
         registration.AddRule(options);
     }
@@ -319,9 +319,9 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         controller.SetCommonConfig(config);
     }
-    internal static EventDispatcher OpenStorageSession(NetworkMonitor monitor, FrameProviderFinderBase finder)
+    internal static IFrameProvider OpenStorageSession(ServerLauncher monitor, FrameProviderFinderBase finder)
     {
-        return monitor.OpenStorageSession(finder);
+        return monitor.CreateProvider(finder);
     }
     internal static bool IsStreamStatisticDisabled(DebugServerParams debugParams)
     {
@@ -355,9 +355,9 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return session.Validate(code, key);
     }
-    internal static AuthSession CreateAuthenticatedSession(int sessionId, int timeout, string login, IAuthenticator authenticator)
+    internal static AuthSession CreateAuthenticatedSession(int sessionId, int timeout, string login, IAuthorizator authenticator)
     {
-        return new AuthSession(sessionId, timeout, login, authenticator);
+        return new AuthSession(sessionId, timeout, login, (IAuthenticator)authenticator);
     }
     internal static AuthResult GetAuthResult(ILicenseStore store)
     {
@@ -682,7 +682,8 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static void StopEventProcessorThreads()
     {
-        RealTimeCameraChannel.StopEventProcessorsThreads();
+        foreach (RealTimeCameraChannel channel in Instance.RealTimeChannelRegistry.GetAllRealTimeCameraChannels())
+            channel.StopEventsProcessing();
     }
     /// <summary>
     /// Uses -=; removing a handler that was never added does nothing and does not throw.
@@ -742,17 +743,17 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         thread.Join();
     }
-    internal static Dictionary<Guid, ChannelState> GetSessionsByGuid()
+    internal static Dictionary<Guid, AuthSession> GetSessionsByGuid()
     {
         return AuthSession.GetSessionsByGuid();
     }
-    internal static ChannelHandle GetSessionHandle(ChannelState state)
+    internal static AnalyserHandle GetSessionHandle(AuthSession state)
     {
         return state.GetHandle();
     }
-    internal static void SetSessionGuids(ChannelHandle handle, IEnumerable<Guid> sessionIds)
+    internal static void SetSessionGuids(AnalyserHandle handle, IEnumerable<Guid> sessionIds)
     {
-        handle.SetSessionGuids(sessionIds);
+        handle.SetMembers(sessionIds);
     }
     internal static Dictionary<Guid, byte[]> GetPluginSettings(CommonConfig config)
     {
@@ -767,7 +768,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static List<Guid> GetAttachedAnalysts(SecChannel channel)
     {
-        return channel.AttachedAnalysts;
+        return channel.AnalyticModules;
     }
     internal static void ReleaseSubscriber(ChannelAnalyser analyser)
     {
@@ -839,7 +840,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static bool IsServerInitialized()
     {
-        return ErrorLogger.IsServerInitialized();
+        return DebugFlags.TraceEnabled;
     }
     internal static SecServer GetServer(CommonConfig config, Guid serverId)
     {

@@ -16,7 +16,7 @@ namespace Gardalor.ClientServer
     /// of those registered with RequestProcessorRegInfo whose request type it is; the answer's body is the
     /// processor's objects serialized one after another, or, with status 500, the exception it ended in.
     /// </summary>
-    public class ClientServerMgr : IDisposable
+    public class ClientServerMgr : IDisposable, AuthResult
     {
         private readonly Dictionary<string, RawRequestProcessorRegInfoAttribute> _rawProcessors =
             new Dictionary<string, RawRequestProcessorRegInfoAttribute>(StringComparer.OrdinalIgnoreCase);
