@@ -154,7 +154,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 		}
 		this.SaveListenPort();
 		try {
-			this.StartAuxiliaryServices();
+			this.RaiseChanged();
 		} catch (Exception ex) {
 			LogException(ex, "");
 		}

@@ -371,11 +371,11 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return session.IsOpen();
     }
-    internal static BrirarelEditions GetBrirarelEdition()
+    internal static string GetBrirarelEdition()
     {
         return BrirarelEditionCapabilities.GetCurrentServerEdition();
     }
-    internal static bool IsUpnpSupported(BrirarelEditions edition)
+    internal static bool IsUpnpSupported(string edition)
     {
         return BrirarelEditionCapabilities.IsSupportUpnp(edition);
     }
@@ -688,11 +688,11 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     /// <summary>
     /// Uses -=; removing a handler that was never added does nothing and does not throw.
     /// </summary>
-    internal static void RemoveConfigCriticalListener(ICommonConfigReader reader, Action handler)
+    internal static void RemoveConfigCriticalListener(ICommonConfigController reader, Action handler)
     {
         reader.ConfigOnServerChangedCritical -= handler;
     }
-    internal static void RemoveConfigChangedListener(ICommonConfigReader reader, Action handler)
+    internal static void RemoveConfigChangedListener(ICommonConfigController reader, Action handler)
     {
         reader.ConfigOnServerChanged -= handler;
     }
