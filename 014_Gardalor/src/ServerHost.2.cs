@@ -73,12 +73,12 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
         return Strings.GardalorServer.ArchiveCriticalProblemFound;
     }
     /// <summary>
-    /// The result depends on useUpnp as passed in; callers that take the setting from nullable
-    /// server settings must settle the null case before calling.
+    /// Asks for the machine to be restarted after delaySeconds, with the message for its users; true
+    /// once the request has been made.
     /// </summary>
-    internal static bool CheckNetworkAccess(int port, string address, bool useUpnp)
+    internal static bool CheckNetworkAccess(int delaySeconds, string message, bool force)
     {
-        return PortChecker.CheckNetworkAccess(port, address, useUpnp);
+        return MachineRestarter.Restart(delaySeconds, message, force);
     }
     internal static bool IsChannelDisabled(SecChannel channel)
     {
