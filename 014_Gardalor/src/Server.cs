@@ -167,7 +167,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::ArchiveTracker archiveTracker;
   global::IArchiveServerInfoSource archiveServerInfoSource;
   global::IDisposableService cleanupTask;
-  global::ServerLauncher networkMonitor;
+  global::NetworkMonitor networkMonitor;
   global::ArchiveQueue archiveQueue;
   global::ConfigStoragePlugin channelCollection;
   global::FrameBuffer frameBuffer;

@@ -389,7 +389,7 @@ private StreamStatisticsUpdater streamStatisticsUpdater;
 private CommandLineArgs commandLineArgs;
 private ConnectionManager connectionManager;
 private ApplicationTerminator alarmReporter;
-private IFrameProvider eventDispatcher;
+private EventDispatcher eventDispatcher;
 private ChannelEntry2 pendingArchiveSender;
 private ArchiveCleaner cleanupSender;
 private ShutdownTask shutdownTask;

@@ -60,7 +60,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return new ThinningPlan();
     }
-    internal static void ApplyThinningSettings(ThinningPlan registration, ThinningRule options)
+    internal static void ApplyThinningSettings(ThinningPlan registration, ReplicationOptions options)
     {
         registration.AddRule(options);
     }
@@ -319,9 +319,9 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         controller.SetCommonConfig(config);
     }
-    internal static IFrameProvider OpenStorageSession(ServerLauncher monitor, FrameProviderFinderBase finder)
+    internal static EventDispatcher OpenStorageSession(NetworkMonitor monitor, FrameProviderFinderBase finder)
     {
-        return monitor.CreateProvider(finder);
+        return monitor.OpenStorageSession(finder);
     }
     internal static bool IsStreamStatisticDisabled(DebugServerParams debugParams)
     {
