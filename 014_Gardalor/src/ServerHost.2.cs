@@ -73,12 +73,12 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
         return Strings.GardalorServer.ArchiveCriticalProblemFound;
     }
     /// <summary>
-    /// The result depends on useUpnp as passed in; callers that take the setting from nullable
-    /// server settings must settle the null case before calling.
+    /// Asks for the machine to be restarted after delaySeconds, with the message for its users; true
+    /// once the request has been made.
     /// </summary>
-    internal static bool CheckNetworkAccess(int port, string address, bool useUpnp)
+    internal static bool CheckNetworkAccess(int delaySeconds, string message, bool force)
     {
-        return PortChecker.CheckNetworkAccess(port, address, useUpnp);
+        return MachineRestarter.Restart(delaySeconds, message, force);
     }
     internal static bool IsChannelDisabled(SecChannel channel)
     {
@@ -207,7 +207,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static void SetSessionLimit(ServerStateHolder holder, int limit)
     {
-        holder.SetSessionLimit(limit);
+        holder.PersistIfIntervalElapsed(limit);
     }
     /// <summary>
     /// Path.Combine drops the first part when the second is rooted, so ("a", @"C:\b") yields
@@ -355,9 +355,9 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return session.Validate(code, key);
     }
-    internal static AuthSession CreateAuthenticatedSession(int sessionId, int timeout, string login, IAuthenticator authenticator)
+    internal static AuthSession CreateAuthenticatedSession(int sessionId, int timeout, string login, IAuthorizator authenticator)
     {
-        return new AuthSession(sessionId, timeout, login, authenticator);
+        return new AuthSession(sessionId, timeout, login, (IAuthenticator)authenticator);
     }
     internal static AuthResult GetAuthResult(ILicenseStore store)
     {
@@ -371,11 +371,11 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         return session.IsOpen();
     }
-    internal static BrirarelEditions GetBrirarelEdition()
+    internal static string GetBrirarelEdition()
     {
         return BrirarelEditionCapabilities.GetCurrentServerEdition();
     }
-    internal static bool IsUpnpSupported(BrirarelEditions edition)
+    internal static bool IsUpnpSupported(string edition)
     {
         return BrirarelEditionCapabilities.IsSupportUpnp(edition);
     }
@@ -514,7 +514,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static IEnumerable<int> EnumerateNumbers()
     {
-        return BitConverterHelper.EnumerateNumbers();
+        return HaspValidator.EnumerateNumbers();
     }
     internal static void ShutdownLicenseService()
     {
@@ -587,7 +587,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     /// </summary>
     internal static GrdAM AddGrdAm(GrdAM first, GrdAM second)
     {
-        return first + second;
+        return first + (int)second;
     }
     internal static ProductTypes GetProductType(LicParams licParams)
     {
@@ -595,7 +595,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static bool IsProductEnabled()
     {
-        return AppPathProvider.IsProductEnabled();
+        return IsServerFeatureEnabled();
     }
     internal static ProductEditions GetProductEdition(LicParams licParams)
     {
@@ -642,7 +642,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static byte[] ConvertUlongToBytes(ulong value)
     {
-        return BitConverterHelper.ToBytes(value);
+        return BitConverter.GetBytes(value);
     }
     internal static Guid GetLicFileGuid(LicFileTypes fileType)
     {
@@ -682,16 +682,17 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static void StopEventProcessorThreads()
     {
-        RealTimeCameraChannel.StopEventProcessorsThreads();
+        foreach (RealTimeCameraChannel channel in Instance.RealTimeChannelRegistry.GetAllRealTimeCameraChannels())
+            channel.StopEventsProcessing();
     }
     /// <summary>
     /// Uses -=; removing a handler that was never added does nothing and does not throw.
     /// </summary>
-    internal static void RemoveConfigCriticalListener(ICommonConfigReader reader, Action handler)
+    internal static void RemoveConfigCriticalListener(ICommonConfigController reader, Action handler)
     {
         reader.ConfigOnServerChangedCritical -= handler;
     }
-    internal static void RemoveConfigChangedListener(ICommonConfigReader reader, Action handler)
+    internal static void RemoveConfigChangedListener(ICommonConfigController reader, Action handler)
     {
         reader.ConfigOnServerChanged -= handler;
     }
@@ -708,7 +709,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static void ReleaseBuffers(ServerStateHolder holder)
     {
-        holder.ReleaseBuffers();
+        holder.PersistState();
     }
     internal static void SetGuardantFlag(Handle handle, bool value)
     {
@@ -716,7 +717,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static void ReleaseSharedObject(object value)
     {
-        BitConverterHelper.Release(value);
+        HaspValidator.Release(value);
     }
     internal static void ExecuteCleanup(IDisposableService task)
     {
@@ -742,17 +743,17 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         thread.Join();
     }
-    internal static Dictionary<Guid, ChannelState> GetSessionsByGuid()
+    internal static Dictionary<Guid, AuthSession> GetSessionsByGuid()
     {
         return AuthSession.GetSessionsByGuid();
     }
-    internal static ChannelHandle GetSessionHandle(ChannelState state)
+    internal static AnalyserHandle GetSessionHandle(AuthSession state)
     {
         return state.GetHandle();
     }
-    internal static void SetSessionGuids(ChannelHandle handle, IEnumerable<Guid> sessionIds)
+    internal static void SetSessionGuids(AnalyserHandle handle, IEnumerable<Guid> sessionIds)
     {
-        handle.SetSessionGuids(sessionIds);
+        handle.SetMembers(sessionIds);
     }
     internal static Dictionary<Guid, byte[]> GetPluginSettings(CommonConfig config)
     {
@@ -767,7 +768,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static List<Guid> GetAttachedAnalysts(SecChannel channel)
     {
-        return channel.AttachedAnalysts;
+        return channel.AnalyticModules;
     }
     internal static void ReleaseSubscriber(ChannelAnalyser analyser)
     {
@@ -839,7 +840,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static bool IsServerInitialized()
     {
-        return ErrorLogger.IsServerInitialized();
+        return DebugFlags.TraceEnabled;
     }
     internal static SecServer GetServer(CommonConfig config, Guid serverId)
     {
