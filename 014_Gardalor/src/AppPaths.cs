@@ -64,6 +64,24 @@ internal static class AppPaths
     internal static string GetBackupFolderName7() { return AppPaths2.ServerAddressFile; }
     internal static string GetBackupFolderName8() { return Path.Combine(StoragePaths.ConfigStoragePath, StoragePaths.StorageStatusFileName); }
 
+    /// <summary>The folder the running server's program lies in.</summary>
+    internal static string GetInstallFolder()
+    {
+        return AppDomain.CurrentDomain.BaseDirectory;
+    }
+
+    /// <summary>The folder a downloaded server update is unpacked to and its scripts report their result in.</summary>
+    internal static string GetUpdatesFolder()
+    {
+        return Path.Combine(GetInstallFolder(), "ServerUpdate");
+    }
+
+    /// <summary>The folder that holds the installed server versions, one folder each (the running one among them).</summary>
+    internal static string GetBackupFolder()
+    {
+        return Path.GetDirectoryName(GetInstallFolder().TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
+    }
+
     /// <summary>The folder each backup copies whole: the config storage (the common configuration, plans, video walls).</summary>
     internal static string GetArchiveFileNameSource()
     {

@@ -61,11 +61,11 @@ class ChannelFramesProviderFinder : FrameProviderFinderBase
 
     internal static bool HasRealTimeCamera(Guid channelId)
     {
-        return ConfigLockHelper._tzpb9kys6GeCbI6xiPvRGvLZIwg(channelId);
+        return ServerContext.HasServerChannel(channelId);
     }
 
     internal static RealTimeCameraChannel GetRealTimeCameraChannel(Guid channelId)
     {
-        return ConfigLockHelper.GetServerRealTimeCameraChannel(channelId);
+        return ServerContext.GetServerRealTimeCameraChannel(channelId);
     }
 }

@@ -31,7 +31,7 @@ public class RawFramesProviderProxy : IRawFramesProvider
 /// <summary>
 /// Ищет точку входа для IRawFramesProvider.
 /// </summary>
-internal class RawFramesProviderFinder : ChannelKey
+internal class RawFramesProviderFinder
 {
     private readonly IChannelsConfigReader _channelsConfigReader;
 
@@ -56,9 +56,9 @@ internal class RawFramesProviderFinder : ChannelKey
         if (chDef == null || chDef.IsDisabled || !chDef.IsProxyEnabled)
             return null;
 
-        if (!ChannelServer.ChannelExists(channelId) || ChannelServer.IsChannelFaulted(channelId))
+        if (!ServerContext.HasServerChannel(channelId) || ServerContext.IsChannelFaulted(channelId))
             return null;
 
-        return ChannelServer.GetServerRealTimeCameraChannel(channelId);
+        return ServerContext.GetServerRealTimeCameraChannel(channelId);
     }
 }

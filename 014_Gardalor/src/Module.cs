@@ -11,6 +11,16 @@ internal static class Module
 
     internal static T ac<T>(uint id) { return Entry<T>(id); }
 
+    // Where the decompiled code kept only the placeholder name of a hidden string (Module.ac("Error1")), that
+    // placeholder is the text.
+    internal static string ac(string placeholder) { return placeholder; }
+
+    /// <summary>The folder the server's program lies in, without the closing separator.</summary>
+    internal static string app_Location
+    {
+        get { return System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/'); }
+    }
+
     internal static T v<T>(uint id) { return Entry<T>(id); }
 
     internal static T w<T>(uint id) { return Entry<T>(id); }

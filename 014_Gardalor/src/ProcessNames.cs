@@ -17,4 +17,5 @@ internal static class ProcessNames
     internal const string PlayerProcessName = Brand + "Player";
     internal const string UpdaterProcessName = Brand + "Updater";
     internal const string HelperProcessName = Brand + "Helper";
+    internal const string ServerProcessName = AppConstants.GalsaVelExeFileName;
 }

@@ -358,7 +358,7 @@ internal class RealTimeChannelManager
             // Capability updates are enabled only when the registered device type has the
             // AgeCommand flag; unknown device types leave the channel default.
             if (PluginFactory.GetDeviceRegistry().Capabilities.TryGetValue(chDef.DevTypeId, out DevType_RegInfo info))
-                channel.IsUpdateCapabilitiesEnabled = ((info.Capabilities & DevTypeCapabilities.AgeCommand) != 0);
+                channel.IsUpdateCapabilitiesEnabled = ((info.Capabilities & DevType_Capabilities.AgeCommand) != 0);
         }
         ChannelInServerType channelInServerType = ChannelInServerType.Default;
         if (isReservedChannel) channelInServerType = ChannelInServerType.Reserved;
@@ -420,7 +420,7 @@ internal class RealTimeChannelManager
             // Reserved channels feed the motion detector through a wrapper around the channel
             // instead of the channel itself.
             if (isReservedChannel)
-                decRaw = new ReservedChannelRawFramesProvider(channel);
+                decRaw = new RawFramesProviderProxy(channel);
 
             chAnalyser.MotionDetectionCollector = _frameDecodingService
                 .CreateCpuSyncDistributor(decRaw, chDef.AnalyseStreamType == StreamTypes.MainStream ? ChannelStreamTypes.SubStreamA : ChannelStreamTypes.SubStreamB, motDetRequest);
@@ -440,7 +440,7 @@ internal class RealTimeChannelManager
             soundRequest.DecodingSettings.AdditionalDecodingInfo = chDef.GetAdditionalDecodingInfo();
             // The main stream's sound is preferred; the alternative stream's sound is used only
             // when the main stream format does not support sound.
-            if (((int)streamCaps.SupportedStreamTypes & (int)ChannelStreamTypes.SoundMainStream) != 0)
+            if (((long)streamCaps.SupportedStreamTypes & (long)ChannelStreamTypes.SoundMainStream) != 0)
             {
                 // Sound frames go to archive storage only if archiving or server motion detection
                 // is on; live sound processing is attached either way.
@@ -455,7 +455,7 @@ internal class RealTimeChannelManager
                 channel.DisableStreamType(ChannelStreamTypes.SoundMainStream);
                 if (PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId].ContainsKey(chDef.AlternativeStreamSettings.StreamFormat))
                 {
-                    if (((int)PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId][chDef.AlternativeStreamSettings.StreamFormat].Capabilities.SupportedStreamTypes & (int)ChannelStreamTypes.SoundAltStream) != 0)
+                    if (((long)PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId][chDef.AlternativeStreamSettings.StreamFormat].Capabilities.SupportedStreamTypes & (long)ChannelStreamTypes.SoundAltStream) != 0)
                     {
                         if (chDef.ArchiveEnabled || isMdOn)
                             channel.AttachFrameQueue(ChannelStreamTypes.SoundAltStream, chAnalyser.Id, chAnalyser.SoundFrameQueue);
@@ -485,9 +485,9 @@ internal class RealTimeChannelManager
             {
                 byte[] bytes;
                 if (chDef.EventProcessorsSettings.TryGetValue(procId, out bytes))
-                    settings.channelSpecificSettings = SerializationHelper.Deserialize(bytes);
+                    settings.channelSpecificSettings = BinarySerializer.Deserialize3(bytes);
                 if (_commonConfigController.GetCommonConfig().PluginSettings.TryGetValue(procId, out bytes))
-                    settings.generalSettings = SerializationHelper.Deserialize(bytes);
+                    settings.generalSettings = BinarySerializer.Deserialize3(bytes);
             }
             catch (Exception ex)
             {
@@ -599,7 +599,7 @@ internal class RealTimeChannelManager
     {
         get
         {
-            return ConfigLockHelper.IsReplicationServer();
+            return ServerContext.IsReplicationServer();
         }
     }
 }

@@ -26,6 +26,11 @@ public static class ServerContext
         _server = (ServerHost)subscriber;
     }
 
+    public static void Register(IArchiveOwner owner)
+    {
+        _server = (ServerHost)owner;
+    }
+
     public static ServerHost GetInstance()
     {
         var server = _server;
@@ -79,6 +84,14 @@ public static class ServerContext
         return GetInstance().IsChannelOnThisServer(channelId);
     }
 
+    /// <summary>
+    /// A channel this server only holds as the reserve server of another is not served from here.
+    /// </summary>
+    public static bool IsChannelFaulted(Guid channelId)
+    {
+        return GetInstance().IsReservingChannel(channelId);
+    }
+
     public static RealTimeCameraChannel GetServerRealTimeCameraChannel(Guid channelId)
     {
         return GetInstance().GetServerRealTimeCameraChannel(channelId);
@@ -112,6 +125,11 @@ public static class ServerContext
     public static void DistributeCoreEvent(CoreEvent coreEvent)
     {
         GetInstance().DistributeCoreEvent(coreEvent);
+    }
+
+    public static object GetGuardantHandle()
+    {
+        return GetInstance().GetServerHandle();
     }
 
     public static SubSystemStates GetSubsystemStates()

@@ -30,9 +30,9 @@ internal class ServerStateManager : Gardalor.IService, ServerStateHolder
     ServerStateAccess _currentAccess;
     private readonly IChannelsConfigReader _channelsConfigReader;
     private readonly object _syncRoot = new object();
-    private readonly ChannelCollection _serverConfigProviderGetter;
+    private readonly IServerConfigProviderSource _serverConfigProviderGetter;
 
-    public ServerStateManager(IChannelsConfigReader channelsConfigReader, ChannelCollection serverConfigProviderGetter)
+    public ServerStateManager(IChannelsConfigReader channelsConfigReader, IServerConfigProviderSource serverConfigProviderGetter)
     {
         if (channelsConfigReader == null)
             throw new ArgumentNullException("channelsConfigReader");

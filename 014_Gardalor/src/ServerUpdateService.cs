@@ -13,7 +13,7 @@ using UPnP.Common.PlatformServices;
 public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, IUpdateInfoSource
 {
     private readonly IInstallationTypeProvider installationTypeProvider;
-    private readonly ChannelStateTracker channelStateTracker;
+    private readonly ServerInfoProvider channelStateTracker;
     private string latestDownloadedServerVersion;
     private ServerUpdateStates updateState;
     private string revertServerVersion;
@@ -25,14 +25,14 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
     private readonly object syncRoot = new object();
 
     public ServerUpdateService(ISingleServerConfigReader serverConfigReader, ServerStatusService serverStatusService,
-      IServerChannelsSource ipDevicePackInfo, DaemonConnectionInfo platformServicesProvider, IInstallationTypeProvider installationTypeReader,
+      IpDevicePackInfo ipDevicePackInfo, DaemonConnectionInfo platformServicesProvider, IInstallationTypeProvider installationTypeReader,
       IServerReserving serverReserving)
     {
       // A fresh Guid in the logger name gives each service instance its own log identity.
       logger = ErrorLogger.GetLogger($"{nameof(ServerUpdateService)}_TempUpdateId_{Guid.NewGuid()}");
       installationTypeProvider = installationTypeReader;
-      var serverProvider = new ServerChannelsManager(serverConfigReader, serverStatusService, ipDevicePackInfo, platformServicesProvider, serverReserving);
-      channelStateTracker = new ChannelStateTracker(serverProvider);
+      var serverProvider = new ServerInfoFiller(serverConfigReader, serverStatusService, ipDevicePackInfo, platformServicesProvider, serverReserving);
+      channelStateTracker = new ServerInfoProvider(serverProvider);
       updateDirectory = Path.Combine(AppPaths.GetInstallFolder(), "ServerUpdate");
       latestDownloadedServerVersion = GetDownloadedVersion();
 
@@ -94,7 +94,7 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
         {
           // The script name includes the server process name, so each server process has its own
           // script in the update folder.
-          string scriptPath = Path.Combine(UpdateDirectory, string.Format("backupserverupdate{0}.bat", ProcessNames.ServerProcessName));
+          string scriptPath = Path.Combine(updateDirectory, string.Format("backupserverupdate{0}.bat", ProcessNames.ServerProcessName));
           if (!File.Exists(scriptPath)) {
             logger.LogError("Safe servers update not supported! Scripts not found");
             // This is caught below, which records UpdaterNotStarted and rethrows it unchanged.
@@ -238,7 +238,7 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
           serverUpdateInfo.RevertVersion = revertServerVersion;
           serverUpdateInfo.IsRevertPossible = !string.IsNullOrEmpty(revertServerVersion);
           serverUpdateInfo.Error = updateError;
-          string text = JsonSerializer.Serialize< ServerUpdateInfo>(serverUpdateInfo);
+          string text = JsonHelper.Serialize(serverUpdateInfo);
           logger.LogInfo(string.Format("GetServerUpdateInfo.Info\r\n{0}", text));
           return serverUpdateInfo;
         }
@@ -283,7 +283,7 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
       }
     }
 
-    private string GetDownloadedVersion() => ReadPackageVersion(UpdateDirectory);
+    private string GetDownloadedVersion() => ReadPackageVersion(updateDirectory);
 
     private string GetRevertVersion()
     {

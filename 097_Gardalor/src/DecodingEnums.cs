@@ -52,6 +52,8 @@ namespace Gardalor
 		YUV420 = 1L << 43,
 		Yuv4VideoPicture = 1L << 44,
 		YuvSurface = 1L << 45,
+		Motion = 1L << 46,
+		Scene = 1L << 47,
 	}
 
 	/// <summary>The encoding of a frame's data, video or sound.</summary>
@@ -255,6 +257,15 @@ namespace Gardalor.IpDevices
 		ExtraArchiveStream = 1L << 30,
 		Extra2ArchiveStream = 1L << 31,
 		Extra3ArchiveStream = 1L << 32,
+		// The channel's streams as the real-time channel manager wires them: the main, alternative and third video
+		// stream, the sound of the main and of the alternative stream, the camera's motion detector, the inputs.
+		SubStreamA = 1L << 33,
+		SubStreamB = 1L << 34,
+		SubStreamC = 1L << 35,
+		SoundMainStream = 1L << 36,
+		SoundAltStream = 1L << 37,
+		MdStream = 1L << 38,
+		IO = 1L << 39,
 	}
 }
 

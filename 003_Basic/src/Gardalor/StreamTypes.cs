@@ -11,6 +11,7 @@ namespace Gardalor
         MainStream = Main,
         Primary = Main,
         Extra = 2,
+        AltStream = Extra,
         Extra2 = 3,
         Extra3 = 4,
         Mjpeg = 5,

@@ -7,6 +7,7 @@ namespace Gardalor.RealTimeFrameProviding
     /// What one of a channel's streams is asked for: which stream, its format, resolution, frame rate and
     /// compression (each either set here or left to the camera's own setting), the profile and extra parameters.
     /// </summary>
+    [System.Serializable]
     public class SubStreamParameters
     {
         public SubStreamParameters(StreamTypes streamType)
@@ -42,6 +43,7 @@ namespace Gardalor.RealTimeFrameProviding
     }
 
     /// <summary>The least and greatest value a compression level can take.</summary>
+    [System.Serializable]
     public class CompressionRange
     {
         public CompressionRange(int minValue, int maxValue)

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using Gardalor.DecodingProviding;
+using Gardalor.RealTimeFrameProviding;
 using Gardalor.Schedule;
+using Gardalor.Tour;
+using QuabeTec.PlatformInvoke;
 
 namespace Gardalor.Config
 {
@@ -17,6 +21,10 @@ namespace Gardalor.Config
 			AnalyticModules = new List<Guid>();
 			UserScenarios = new List<UserScenario>();
 			SheduledTasksList = new List<ScheduledTask>();
+			PTZTours = new List<PtzTour>();
+			EventHandlers = new Dictionary<Guid, List<ScenarioAction>>();
+			AttachedEventProcessors = new List<Guid>();
+			EventProcessorsSettings = new Dictionary<Guid, byte[]>();
 		}
 
 		public Guid Id { get; set; }
@@ -50,6 +58,106 @@ namespace Gardalor.Config
 		/// The thinning layers of the channel's archive; null when thinning is off.
 		/// </summary>
 		public ArchiveThinningSettings ArchiveThinningSettings { get; set; }
+
+		/// <summary>
+		/// The registered device type of the channel's device.
+		/// </summary>
+		public Guid DevTypeId { get; set; }
+
+		/// <summary>
+		/// How the device delivers its frames when it pushes them to the server instead of being connected to.
+		/// </summary>
+		public PushTypes PushDeviceTypes { get; set; }
+
+		/// <summary>
+		/// Clients and other servers take the channel's frames through this server.
+		/// </summary>
+		public bool IsProxyEnabled { get; set; }
+
+		public bool IsSoundOn { get; set; }
+
+		/// <summary>
+		/// The camera's own motion detector is used (its MD stream is received) instead of the server's.
+		/// </summary>
+		public bool IsCamMDEnabled { get; set; }
+
+		public bool IsMotionDetectorEnabled { get; set; }
+
+		public bool IsIOProcessingOn { get; set; }
+
+		public bool IsPTZ { get; set; }
+
+		public List<PtzTour> PTZTours { get; set; }
+
+		public bool ArchiveEnabled { get; set; }
+
+		/// <summary>
+		/// The channel has an alternative (second) stream beside its main one.
+		/// </summary>
+		public bool UseAlternativeStream { get; set; }
+
+		/// <summary>
+		/// The stream the archive is written from, and the stream the server analyses.
+		/// </summary>
+		public StreamTypes ArchiveStreamType { get; set; }
+
+		public StreamTypes AnalyseStreamType { get; set; }
+
+		/// <summary>
+		/// The archive stream may be switched while the channel runs, so both streams stay wired to the archive.
+		/// </summary>
+		public bool AllowChangeArchiveStream { get; set; }
+
+		/// <summary>
+		/// What the main and the alternative stream are asked for (format, resolution, frame rate).
+		/// </summary>
+		public SubStreamParameters MainStreamSettings { get; set; }
+
+		public SubStreamParameters AlternativeStreamSettings { get; set; }
+
+		public RotationModes MainStreamRotationMode { get; set; }
+
+		public RotationModes AltStreamRotationMode { get; set; }
+
+		/// <summary>
+		/// The decoder choices of the channel's video.
+		/// </summary>
+		public bool IsUseFFmpegMpeg4 { get; set; }
+
+		public bool IsUseIpp61H264 { get; set; }
+
+		public IppDeinterlacingMethod IppDeinterlacingMethod { get; set; }
+
+		/// <summary>
+		/// The scenario actions the channel runs, by the id of the event that starts them.
+		/// </summary>
+		public Dictionary<Guid, List<ScenarioAction>> EventHandlers { get; set; }
+
+		/// <summary>
+		/// The event processor plug-ins attached to the channel, and their settings for it by plug-in id.
+		/// </summary>
+		public List<Guid> AttachedEventProcessors { get; set; }
+
+		public Dictionary<Guid, byte[]> EventProcessorsSettings { get; set; }
+
+		/// <summary>
+		/// The parameters of the channel's streams the camera service is built with: the main one, and the
+		/// alternative one when the channel uses it.
+		/// </summary>
+		public SubStreamParameters[] ExtractSubStreamParameters()
+		{
+			var result = new List<SubStreamParameters>();
+			if (MainStreamSettings != null)
+				result.Add(MainStreamSettings);
+			if (UseAlternativeStream && AlternativeStreamSettings != null)
+				result.Add(AlternativeStreamSettings);
+			return result.ToArray();
+		}
+
+		public AdditionalDecodingInfo GetAdditionalDecodingInfo()
+		{
+			return new AdditionalDecodingInfo(IsUseFFmpegMpeg4, IsUseIpp61H264, IppDeinterlacingMethod);
+		}
 
 		public void RemoveAnalytics(List<Guid> analyticModuleIds)
 		{

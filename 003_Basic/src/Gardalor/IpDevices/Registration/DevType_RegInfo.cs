@@ -80,6 +80,8 @@ namespace Gardalor.IpDevices.Registration
     public enum DevType_Capabilities : long
     {
         None = 0,
+        /// <summary>The device reports changes of its capabilities (the channel updates them).</summary>
+        AgeCommand = 1L << 8,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
