@@ -122,7 +122,7 @@ internal class RealTimeChannelManager
         if (!IsRealTimeCameraChannelExist(channelId))
             throw new GardalorException(string.Format("Realtime channel {0} does not exist", channelId));
         if (((IChannelAnalysers)_channelAnalysersController).HasAnalyser(channelId))
-            _channelAnalysersController.RemoveChannelAnalyser(channelId);
+            _channelAnalysersController.StopChannel(channelId);
         lock (_syncRoot)
         {
             Action synchronizedAction = () =>
@@ -153,7 +153,7 @@ internal class RealTimeChannelManager
                 foreach (var channel in _rtChannels.Values.ToList())
                 {
                     if (((IChannelAnalysers)_channelAnalysersController).HasAnalyser(channel.ChannelId))
-                        _channelAnalysersController.RemoveChannelAnalyser(channel.ChannelId);
+                        _channelAnalysersController.StopChannel(channel.ChannelId);
                     SaveDisposeChannel(channel);
                     _rtChannels.Remove(channel.ChannelId);
                     removedChannelIds.Add(channel.ChannelId);
@@ -410,7 +410,7 @@ internal class RealTimeChannelManager
 
         if (isMdOn)
         {
-            var motDetRequest = new VideoRequest(
+            var motDetRequest = new IFrameSubscriber(
                 chAnalyser.MotionDetectionQueueId,
                 VideoRequiredTypes.Motion | VideoRequiredTypes.Scene,
                 chAnalyser.MotionDecodingRequest.EstimatedSourceFrameRate);
@@ -433,7 +433,7 @@ internal class RealTimeChannelManager
         {
             var streamCaps = (PluginFactory.GetDeviceRegistry().RtfrReferences[chDef.DevTypeId][chDef.MainStreamSettings.StreamFormat].Capabilities);
 
-            var soundRequest = new VideoRequest(
+            var soundRequest = new IFrameSubscriber(
                 chAnalyser.SoundProcessor.Id,
                 VideoRequiredTypes.None,
                 1);

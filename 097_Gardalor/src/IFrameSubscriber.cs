@@ -31,4 +31,6 @@ public class IFrameSubscriber
 	public DecodingSubscriberParams DecodingSubscriberParams => SubscriberParams;
 
 	public DecodingSubscriberParams VideoRenderParams => SubscriberParams;
+
+	public DecodingSubscriberParams DecodingSettings => SubscriberParams;
 }

@@ -42,7 +42,7 @@ namespace Gardalor.Config
 			ServersAllowedToConfigure = new Dictionary<Guid, List<Guid>>();
 			AnalyticScheduledTasks = new List<AnalyticScheduledTaskSettings>();
 			ArchiveMarkCategories = new List<ArchiveMarkCategory>();
-			PluginSettings = new Dictionary<Guid, string>();
+			PluginSettings = new Dictionary<Guid, byte[]>();
 		}
 
 		public Guid Id { get; set; }
@@ -106,7 +106,7 @@ namespace Gardalor.Config
 		/// <summary>
 		/// Plug-in id to the plug-in's settings.
 		/// </summary>
-		public Dictionary<Guid, string> PluginSettings { get; private set; }
+		public Dictionary<Guid, byte[]> PluginSettings { get; private set; }
 
 		/// <summary>
 		/// User group id to the servers the group may configure, for groups that configure only their servers.
