@@ -36,6 +36,22 @@ namespace Gardalor
             _camerasLogManager = camerasLogManager;
         }
 
+        /// <summary>
+        /// The camera service of a channel, built by its registered device type from the channel's connection and
+        /// stream parameters; a device type no plug-in registered has none.
+        /// </summary>
+        public global::Gardalor.IpDevices.ICameraServiceProvider ConstructCameraService(SecChannel chDef)
+        {
+            global::Gardalor.IpDevices.Registration.DevType_RegInfo devType;
+            lock (_syncRoot)
+            {
+                if (!Capabilities.TryGetValue(chDef.DevTypeId, out devType))
+                    throw new GardalorException(string.Format("Device type {0} of channel {1} is not registered", chDef.DevTypeId, chDef.Id));
+            }
+
+            return devType.GetCameraService(chDef.ExtractConnectionParameters(), chDef.ExtractSubStreamParameters());
+        }
+
         public IList<IPlugin> Plugins
         {
             get { lock (_syncRoot) return _plugins.ToList(); }

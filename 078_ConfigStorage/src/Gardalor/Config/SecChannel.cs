@@ -141,6 +141,35 @@ namespace Gardalor.Config
 		public Dictionary<Guid, byte[]> EventProcessorsSettings { get; set; }
 
 		/// <summary>
+		/// The channel's number on its device, and the credentials the device is connected with.
+		/// </summary>
+		public int ChannelNum { get; set; }
+
+		public string Login { get; set; }
+
+		public string Password { get; set; }
+
+		/// <summary>
+		/// Sound is also sent to the device; the device is reached through the HTTP proxy; over IPv6.
+		/// </summary>
+		public bool IsTransmitSoundOn { get; set; }
+
+		public bool IsUseHttpProxyServer { get; set; }
+
+		public bool IsIpv6Enabled { get; set; }
+
+		/// <summary>
+		/// How the camera service reaches the channel's device. The definition keeps no multi-channel, panoramic,
+		/// washer, external device or port settings, so the parameters carry none.
+		/// </summary>
+		public ConnectionParameters ExtractConnectionParameters()
+		{
+			return new ConnectionParameters(Id, Ip, ChannelNum, DevTypeId, false, false, IsSoundOn, IsTransmitSoundOn,
+				Login, Password, IsCamMDEnabled, IsPTZ, IsIOProcessingOn, IsUseHttpProxyServer, null, null, null, null,
+				false, false, IsIpv6Enabled);
+		}
+
+		/// <summary>
 		/// The parameters of the channel's streams the camera service is built with: the main one, and the
 		/// alternative one when the channel uses it.
 		/// </summary>

@@ -68,6 +68,41 @@ namespace Gardalor.RealTimeFrameProviding
 		public bool IsUpdateCapabilitiesEnabled { get; set; }
 
 		/// <summary>
+		/// The channel's scenario actions by the id of the event that starts them (from its definition).
+		/// </summary>
+		public Dictionary<Guid, List<ScenarioAction>> EventHandlers { get; set; }
+
+		/// <summary>
+		/// The channel's command side (its device's PTZ and digital outputs).
+		/// </summary>
+		public ServerCommandProcessor CommandProcessor { get; set; }
+
+		private readonly Dictionary<Guid, PluginSettings> _eventProcessors = new Dictionary<Guid, PluginSettings>();
+
+		/// <summary>
+		/// Attaches an event processor plug-in to the channel with its settings; one attached already takes the new
+		/// settings.
+		/// </summary>
+		public void AttachEventProcessor(Guid processorId, PluginSettings settings)
+		{
+			lock (_eventProcessors)
+				_eventProcessors[processorId] = settings;
+		}
+
+		/// <summary>
+		/// Detaches every event processor that is not among those given.
+		/// </summary>
+		public void DetachNotActiveEventProcessors(IEnumerable<Guid> activeProcessorIds)
+		{
+			var active = new HashSet<Guid>(activeProcessorIds ?? Enumerable.Empty<Guid>());
+			lock (_eventProcessors)
+			{
+				foreach (var processorId in _eventProcessors.Keys.Where(id => !active.Contains(id)).ToList())
+					_eventProcessors.Remove(processorId);
+			}
+		}
+
+		/// <summary>
 		/// When the channel was made (UTC).
 		/// </summary>
 		public DateTime CreateTime { get; }

@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using Gardalor.Config;
+using Gardalor.IpDevices.IO;
+using Gardalor.IpDevices.PTZ;
+using Gardalor.Tour;
+
+namespace Gardalor.RealTimeFrameProviding
+{
+	/// <summary>
+	/// The command side of one of the server's real-time channels: the device commands service the channel's PTZ
+	/// and digital outputs are controlled through.
+	/// </summary>
+	public class ServerCommandProcessor
+	{
+		private readonly RealTimeCameraChannel _channel;
+
+		public ServerCommandProcessor(RealTimeCameraChannel channel)
+		{
+			if (channel == null)
+				throw new ArgumentNullException("channel");
+
+			_channel = channel;
+			IpDeviceCommandsService = new IpDeviceCommandsService();
+		}
+
+		public IpDeviceCommandsService IpDeviceCommandsService { get; }
+	}
+
+	/// <summary>
+	/// The device of a channel as its commands reach it: its PTZ controller (with the channel's tours, run by the PTZ
+	/// service made over the controller, and the rotation of its streams), its digital outputs controller and the
+	/// receiver of its events.
+	/// </summary>
+	public class IpDeviceCommandsService
+	{
+		private readonly object _syncRoot = new object();
+		private IPtzController _ptzController;
+		private List<PtzTour> _ptzTours;
+		private RotationModes _mainStreamRotationMode;
+		private RotationModes _altStreamRotationMode;
+		private IPtzService _ptzService;
+		private IDigitalOutputsController _digitalOutputsController;
+
+		public EventReceiver EventReceiver { get; set; }
+
+		public void SetPtzController(IPtzController ptzController, List<PtzTour> tours, RotationModes mainStreamRotationMode, RotationModes altStreamRotationMode)
+		{
+			var ptzService = new PtzTourService(ptzController);
+			lock (_syncRoot)
+			{
+				_ptzController = ptzController;
+				_ptzTours = tours;
+				_mainStreamRotationMode = mainStreamRotationMode;
+				_altStreamRotationMode = altStreamRotationMode;
+				_ptzService = ptzService;
+			}
+		}
+
+		/// <summary>
+		/// The service running the channel's PTZ tours; null while no PTZ controller is set.
+		/// </summary>
+		public IPtzService GetPtzService()
+		{
+			lock (_syncRoot)
+				return _ptzService;
+		}
+
+		public void SetDigitalOutputController(IDigitalOutputsController digitalOutputsController)
+		{
+			lock (_syncRoot)
+				_digitalOutputsController = digitalOutputsController;
+		}
+	}
+}
