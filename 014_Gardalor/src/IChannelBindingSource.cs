@@ -4,4 +4,5 @@
 /// </summary>
 public interface IChannelBindingSource : FrameDecodingService
 {
+    FrameDecoder CreateCpuSyncDistributor(Gardalor.RealTimeFrameProviding.IRawFramesProvider rawFramesProvider, Gardalor.IpDevices.ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber);
 }

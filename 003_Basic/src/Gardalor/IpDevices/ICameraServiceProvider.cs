@@ -16,10 +16,5 @@ namespace Gardalor.IpDevices
 
         /// <summary>Plays a sound frame on the device (the sound going to the camera).</summary>
         void SendSound(Gardalor.Frames.Sound.RawSoundFrame frame);
-
-        /// <summary>The device's PTZ control, and the control of its digital outputs.</summary>
-        Gardalor.IpDevices.PTZ.IPtzController GetPtzController();
-
-        Gardalor.IpDevices.IO.IDigitalOutputsController GetDigitalOutputsController();
     }
 }
