@@ -328,7 +328,7 @@ public partial class ServerHost
 	}
 	internal static void RegisterSubscriber(IChannelConfigSource subscriber)
 	{
-		ConfigLockHelper.RegisterSubscriber(subscriber);
+		ServerContext.RegisterSubscriber(subscriber);
 	}
 	/// <summary>
 	/// The task is created but not scheduled. StartTask must be called exactly once, because a

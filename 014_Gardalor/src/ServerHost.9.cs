@@ -141,7 +141,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static void RegisterServiceComponent(IArchiveOwner owner)
 	{
-		ChannelServer.Register(owner);
+		ServerContext.Register(owner);
 	}
 
 	internal static ArchiveDatabaseSession GetServerContext()

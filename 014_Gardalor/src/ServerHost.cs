@@ -45,7 +45,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         ServiceRegistry = serviceLocator.Resolve<ArchiveInfoSender>();
         frameBuffer = serviceLocator.Resolve<FrameBuffer>();
         var pluginConfigDataService = serviceLocator.Resolve<Gardalor.Frozen.ConfigStorage.IPluginConfigDataService>();
-        var serverChannelsSource = serviceLocator.Resolve<IServerChannelsSource>();
+        var serverChannelsSource = serviceLocator.Resolve<IpDevicePackInfo>();
         var pluginSettings = serviceLocator.Resolve<IPluginSettings>();
         var serverReserving = serviceLocator.Resolve<Gardalor.Config.IServerReserving>();
         var archiveEventsReader = GetArchiveEventsReader(serviceLocator.Resolve<ClientNetworkSystemFabric>());

@@ -150,6 +150,11 @@ namespace Gardalor.Config
 		public string Password { get; set; }
 
 		/// <summary>
+		/// The device is a recorder or server with several channels, the channel being one of them (ChannelNum).
+		/// </summary>
+		public bool IsMultiChannelServer { get; set; }
+
+		/// <summary>
 		/// Sound is also sent to the device; the device is reached through the HTTP proxy; over IPv6.
 		/// </summary>
 		public bool IsTransmitSoundOn { get; set; }
@@ -159,12 +164,12 @@ namespace Gardalor.Config
 		public bool IsIpv6Enabled { get; set; }
 
 		/// <summary>
-		/// How the camera service reaches the channel's device. The definition keeps no multi-channel, panoramic,
-		/// washer, external device or port settings, so the parameters carry none.
+		/// How the camera service reaches the channel's device. The definition keeps no narrow-band, panoramic,
+		/// washer, external device, port or picture correction settings, so the parameters carry none.
 		/// </summary>
 		public ConnectionParameters ExtractConnectionParameters()
 		{
-			return new ConnectionParameters(Id, Ip, ChannelNum, DevTypeId, false, false, IsSoundOn, IsTransmitSoundOn,
+			return new ConnectionParameters(Id, Ip, ChannelNum, DevTypeId, IsMultiChannelServer, false, IsSoundOn, IsTransmitSoundOn,
 				Login, Password, IsCamMDEnabled, IsPTZ, IsIOProcessingOn, IsUseHttpProxyServer, null, null, null, null,
 				false, false, IsIpv6Enabled);
 		}
