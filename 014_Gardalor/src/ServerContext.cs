@@ -26,11 +26,6 @@ public static class ServerContext
         _server = (ServerHost)subscriber;
     }
 
-    public static void Register(IArchiveOwner owner)
-    {
-        _server = (ServerHost)owner;
-    }
-
     public static ServerHost GetInstance()
     {
         var server = _server;

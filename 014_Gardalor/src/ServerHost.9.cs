@@ -141,7 +141,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static void RegisterServiceComponent(IArchiveOwner owner)
 	{
-		ServerContext.Register(owner);
+		ChannelServer.Register(owner);
 	}
 
 	internal static ArchiveDatabaseSession GetServerContext()
