@@ -66,7 +66,7 @@ internal partial class ServerStatusMonitor
 
     internal static ServerInfo GetServerInfo(ServerInfoProvider tracker)
     {
-        return tracker.GetServerInfo();
+        return tracker.CreateServerInfo();
     }
 
     internal static bool IsServerInfoValid(ServerInfo info)

@@ -208,7 +208,7 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
     {
       try
       {
-        var inf = channelStateTracker .GetServerInfo();
+        var inf = channelStateTracker .CreateServerInfo();
         lock (syncRoot)
         {
           latestDownloadedServerVersion = GetDownloadedVersion();
@@ -266,7 +266,7 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
     {
       try
       {
-        var productEditions = LicenseCheckHelper.DetermineProductEdition(channelStateTracker.GetServerInfo().LicenseParameters);
+        var productEditions = LicenseCheckHelper.DetermineProductEdition(channelStateTracker.CreateServerInfo().LicenseParameters);
         var serverType = new ServerType();
         serverType.InstallationType = installationTypeProvider.GetInstallationType();
         serverType.OsType = Environment.OSVersion.IsWindows() ? OSType.Windows : OSType.Linux;
