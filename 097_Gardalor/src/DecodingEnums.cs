@@ -224,6 +224,15 @@ namespace Gardalor.IpDevices
 	public enum ChannelStreamTypes : long
 	{
 		None = 0,
+		// The channel's streams as the real-time channel manager wires them: the main, alternative and third video
+		// stream, the sound of the main and of the alternative stream, the camera's motion detector, the inputs.
+		SubStreamA = 1L << 35,
+		SubStreamB = 1L << 36,
+		SubStreamC = 1L << 37,
+		SoundMainStream = 1L << 38,
+		SoundAltStream = 1L << 39,
+		MdStream = 1L << 40,
+		IO = 1L << 41,
 		AudioAndPanorama = 1L << 0,
 		Hd = 1L << 1,
 		Low = 1L << 2,
@@ -257,15 +266,6 @@ namespace Gardalor.IpDevices
 		ExtraArchiveStream = 1L << 30,
 		Extra2ArchiveStream = 1L << 31,
 		Extra3ArchiveStream = 1L << 32,
-		// The channel's streams as the real-time channel manager wires them: the main, alternative and third video
-		// stream, the sound of the main and of the alternative stream, the camera's motion detector, the inputs.
-		SubStreamA = 1L << 33,
-		SubStreamB = 1L << 34,
-		SubStreamC = 1L << 35,
-		SoundMainStream = 1L << 36,
-		SoundAltStream = 1L << 37,
-		MdStream = 1L << 38,
-		IO = 1L << 39,
 	}
 }
 
