@@ -52,6 +52,8 @@ namespace Gardalor
 		YUV420 = 1L << 43,
 		Yuv4VideoPicture = 1L << 44,
 		YuvSurface = 1L << 45,
+		Motion = 1L << 46,
+		Scene = 1L << 47,
 	}
 
 	/// <summary>The encoding of a frame's data, video or sound.</summary>
@@ -222,6 +224,15 @@ namespace Gardalor.IpDevices
 	public enum ChannelStreamTypes : long
 	{
 		None = 0,
+		// The channel's streams as the real-time channel manager wires them: the main, alternative and third video
+		// stream, the sound of the main and of the alternative stream, the camera's motion detector, the inputs.
+		SubStreamA = 1L << 35,
+		SubStreamB = 1L << 36,
+		SubStreamC = 1L << 37,
+		SoundMainStream = 1L << 38,
+		SoundAltStream = 1L << 39,
+		MdStream = 1L << 40,
+		IO = 1L << 41,
 		AudioAndPanorama = 1L << 0,
 		Hd = 1L << 1,
 		Low = 1L << 2,
