@@ -24,6 +24,8 @@ namespace Backend.Tests
             public void StopStream(ChannelStreamTypes t) { Calls.Add("stop " + t); }
             public void Release() { Calls.Add("release"); }
             public void SendSound(Gardalor.Frames.Sound.RawSoundFrame frame) { Calls.Add("sound"); }
+            public Gardalor.IpDevices.PTZ.IPtzController GetPtzController() { return null; }
+            public Gardalor.IpDevices.IO.IDigitalOutputsController GetDigitalOutputsController() { return null; }
             public void Send(ChannelStreamTypes t, RawFrame f) { NewRawFrame?.Invoke(this, new NewRawFrameEventArgs(t, f)); }
         }
 

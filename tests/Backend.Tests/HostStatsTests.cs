@@ -44,6 +44,8 @@ namespace Backend.Tests
             public void StopStream(ChannelStreamTypes t) { }
             public void Release() { }
             public void SendSound(Gardalor.Frames.Sound.RawSoundFrame frame) { }
+            public Gardalor.IpDevices.PTZ.IPtzController GetPtzController() { return null; }
+            public Gardalor.IpDevices.IO.IDigitalOutputsController GetDigitalOutputsController() { return null; }
             public void Send(RawFrame f) { NewRawFrame?.Invoke(this, new NewRawFrameEventArgs(ChannelStreamTypes.Video, f)); }
         }
 

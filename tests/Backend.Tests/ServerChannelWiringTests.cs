@@ -19,6 +19,8 @@ namespace Backend.Tests
             public void StopStream(ChannelStreamTypes t) { }
             public void Release() { }
             public void SendSound(Gardalor.Frames.Sound.RawSoundFrame frame) { }
+            public Gardalor.IpDevices.PTZ.IPtzController GetPtzController() { return null; }
+            public Gardalor.IpDevices.IO.IDigitalOutputsController GetDigitalOutputsController() { return null; }
         }
 
         [Fact]

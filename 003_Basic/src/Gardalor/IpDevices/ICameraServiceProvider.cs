@@ -16,5 +16,9 @@ namespace Gardalor.IpDevices
 
         /// <summary>Plays a sound frame on the device (the sound going to the camera).</summary>
         void SendSound(Gardalor.Frames.Sound.RawSoundFrame frame);
+
+        PTZ.IPtzController GetPtzController();
+
+        IO.IDigitalOutputsController GetDigitalOutputsController();
     }
 }
