@@ -246,14 +246,14 @@ public class ArchiveEventsReader : IArchiveEventsReader, IDisposable
                 User u = new User();
                 // In player mode with no logged-in user, the frame is requested with the super
                 // user's name and password hash.
-                if (SecurityConfig.IsPlayerMode && ClientSession.CurrentUser == null)
+                if (SecurityConfig.IsPlayerMode && NetworkProtocolProvider.CurrentUser == null)
                 {
                     u.Name = SecurityConfig.SuperUserConfig.SuperUser.Name;
                     u.PassHash = SecurityConfig.SuperUserConfig.SuperUser.PassHash;
                 }
                 else
                 {
-                    u = ClientSession.CurrentUser;
+                    u = NetworkProtocolProvider.CurrentUser;
                 }
 
                 using (ArchiveFrameSource receiver = new ArchiveFrameSource(archiveFramesReceiverFabric, srcId, u, null, false))

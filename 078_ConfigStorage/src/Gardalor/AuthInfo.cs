@@ -20,6 +20,13 @@ namespace Gardalor
 			return new AuthInfo { UserName = userName, Password = password };
 		}
 
+		/// <summary>The credentials this client connected with (NetworkProtocolProvider's ClientInitArgs); null until it has connected.</summary>
+		public static AuthInfo GetCurrent()
+		{
+			var clientInitArgs = Gardalor.ClientServer.NetworkProtocolProvider.GetClientInitArgs();
+			return clientInitArgs == null ? null : clientInitArgs.GetAuthInfo();
+		}
+
 		public override string ToString()
 		{
 			return UserName;
