@@ -353,7 +353,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 return;
             }
             var currentTime = Environment.TickCount;
-            while (!_b4miQSapcAebGxfVbdVl9abLOPv)
+            while (!stopRequested)
             {
                 // Environment.TickCount wraps around; the difference of the two ints still gives
                 // the elapsed milliseconds until about 24.8 days have passed.
@@ -502,7 +502,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             }
         }
 
-        this.reservedChannelsManager._vdNGgOtTg9y4bJhJfMn70Vxr66();
+        this.reservedChannelsManager.RebuildDisabledChannels();
 
         foreach (SecChannel channelSecSetting in reservedChannelsManager.ChangeReservedChannels)
         {
@@ -546,7 +546,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
         // The change lists are cleared only after every group has been applied successfully.
         _changeChannels.Clear();
-        reservedChannelsManager._ao8Pk1ymwXRjQtQM5SeEfBPKbCk();
+        reservedChannelsManager.ClearChangedChannels();
         _changeReplicationChannels.Clear();
     }
 

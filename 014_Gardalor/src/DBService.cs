@@ -230,7 +230,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             {
                 StopArchiveSubsystem(archiveInfoToStorageSender);
 			}
-            ReleaseOwnedResources(resourceOwner);
+            ReleaseOwnedResources(archiveServerInfoSource);
 			if (licenseMonitor != null)
 			{
                 DisposeStreamServer(licenseMonitor);
@@ -239,19 +239,19 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             // The stop flags are set before StopReceiving and StopSending so that work still in
             // flight sees the stop request.
             stopRequested = true;
-            isStopping = true;
+            isShutdownRequested = true;
             serviceHost.StopReceiving();
             serviceHost.StopSending();
             isReleased = true;
-            StopTimers();
-            StopWatchdog();
+            ReleaseHousekeepingTask();
+            ReleaseCheckTimer();
             if (refreshTask != null) ReleaseAuxiliaryResources(refreshTask);
 			if (frameStatsTask != null)
                 ReleaseAuxiliaryResources(frameStatsTask);
 			if (statisticsTask != null) ReleaseAuxiliaryResources(statisticsTask);
 
-			if (sessionManager != null)
-                ReleaseSessionResources(sessionManager);
+			if (authSession != null)
+                ReleaseSessionResources(authSession);
             if (serverCache != null) DisposeResource(serverCache);
 
             if (archiveManager != null)
@@ -326,15 +326,15 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             serviceHost.StopAll();
 			serviceHost.Shutdown();
 
-			ExecuteCleanup(cleanupHandler);
+			ExecuteCleanup(cleanupTask);
 
-            StopNotifications(notificationService);
+            StopNotifications(archiveTracker);
 
             var dispatcher = eventDispatcher;
             if (dispatcher != null)
                 DisposeResource(dispatcher);
 
-            DisposeResource(pluginService);
+            DisposeResource(networkMonitor);
         }
 
         /// <summary>
@@ -350,8 +350,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 eventDispatcher = null;
             }
 
-            StopTimers();
-            StopWatchdog();
+            ReleaseHousekeepingTask();
+            ReleaseCheckTimer();
             if (refreshTask != null) ReleaseAuxiliaryResources(refreshTask);
             if (frameStatsTask != null)
                 ReleaseAuxiliaryResources(frameStatsTask);
@@ -360,7 +360,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             if (workerThread != null && IsThreadAlive(workerThread))
                 JoinThread(workerThread);
 
-            reservedChannelsManager.ResetChannels();
+            reservedChannelsManager.ClearChangedAndAllChannels();
 
             _changeChannels.Clear();
             _changeReplicationChannels.Clear();

@@ -38,7 +38,7 @@ public partial class ServerHost :
 
   internal static string GetSecServerUrl(SecServer server)
   {
-    return SecServerExtensions.GetServerUrl(server);
+    return server.GetServerUrl();
   }
 
   internal static string GetSecServerName(SecServer server)

@@ -59,10 +59,11 @@ public partial class ServerHost
 			return;
 		}
 		ScheduledTaskFactory scheduler = GetCurrentStatus(this.daemonConnection);
-		// Refreshes the licence state every 5 minutes on the scheduler, for the life of this task.
+		// Five minutes after the start the start-counter file is deleted and the task released
+		// (OnConfigSnapshotExpired), so only starts that fail within 5 minutes count towards the lock.
 		this.refreshTask = scheduler.AddTask(new TimeSpan(0, 5, 0), SDKCommon.DefaultPluginDispatcherPriority, delegate(object sender, EventArgs e)
 		{
-			this.RefreshLicenseState();
+			this.OnConfigSnapshotExpired(sender, e);
 		}, this.ownerContext);
 		this.refreshTask.Start();
 		this.hasLicenseFile = File.Exists(Path.Combine(AppPathProvider.GetDataPath(), Module.y<string>(1372049785u)));
@@ -78,7 +79,7 @@ public partial class ServerHost
 			frameStatistics.logger = ErrorLogger.GetLogger(Module.aa<string>(3640574818u));
 			frameStatistics.lastFrameCount = 0;
 			frameStatistics.lastEventCount = 0;
-			frameStatistics.lastProcessedCount = 0;
+			frameStatistics.lastCounter = 0;
 			frameStatistics.lastShrinkedCount = 0;
 			frameStatistics.lastDroppedCount = 0;
 			frameStatistics.shrinkedSizeCounter = new FrameSpeedStatistics();
@@ -88,7 +89,7 @@ public partial class ServerHost
 		}
 		// A missing common config is fatal here. This point is reached only after the refresh task
 		// has been started.
-		if (!this._commonConfigController.ConfigExists)
+		if (!this._generalConfigParamsReader.ConfigExists)
 		{
 			throw new GardalorException(Module.y<string>(442356159u));
 		}
@@ -145,7 +146,7 @@ public partial class ServerHost
 		}
 		// Same pattern as the camera count, keyed by MaxServers and using the configured server
 		// count.
-		this.randomOffsetsB[this.LicenseParameters.MaxServers] = this._commonConfigController.GetCommonConfig().ServersCount + this.randomOffsetsA[this.LicenseParameters.MaxServers];
+		randomOffsetsB[this.LicenseParameters.MaxServers] = this._commonConfigController.GetCommonConfig().ServersCount + randomOffsetsA[this.LicenseParameters.MaxServers];
 		Console.WriteLine(Module.ac<string>(2582518187u));
 		ErrorLogWriter.WriteInfo(this, Module.ab<string>(3500793415u));
 		if (this.isFirstStart)
@@ -198,7 +199,7 @@ public partial class ServerHost
 				Monitor.Exit(this.configLock);
 			}
 		}
-		else if (this._GxyRabhIfLtEDiH2Njh1UnSkv0P)
+		else if (this.isInitialized)
 		{
 			Monitor.Enter(this.configLock);
 			try
@@ -267,21 +268,21 @@ public partial class ServerHost
 		LicenseGuard.LicenseCheckTimer = new Timer(new TimerCallback(LicenseGuard.OnLicenseCheck), null, num, num);
 		// Any earlier housekeeping task is stopped first, so repeated starts leave only one
 		// scheduled housekeeping task.
-		if (this.housekeepingTask != null)
+		if (housekeepingTask != null)
 		{
-			this.housekeepingTask.Stop();
+			housekeepingTask.Stop();
 		}
 		if (LogSettings.IsTraceEnabled)
 		{
 			ErrorLogWriter.WriteInfo(this, Module.ab<string>(1133546927u));
 		}
-		this.housekeepingTask = scheduler.AddTask(new TimeSpan(0, 13, 6), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(this.OnHousekeepingTask), ServerHost.Instance.ownerContext);
-		this._p7PM4mEhtyEBMkMd3BWGAwiY7N5 = new Thread(new ThreadStart(this.SaveSettingsOnExit))
+		housekeepingTask = scheduler.AddTask(new TimeSpan(0, 13, 6), SDKCommon.DefaultPluginDispatcherPriority, new EventHandler(this.OnVerificationRequested), ServerHost.Instance.ownerContext);
+		this.workerThread = new Thread(new ThreadStart(this.SaveSettingsOnExit))
 		{
 			IsBackground = true,
 			Name = Module.ac<string>(107508693u)
 		};
-		this._p7PM4mEhtyEBMkMd3BWGAwiY7N5.Start();
+		this.workerThread.Start();
 		Console.WriteLine(Module.ab<string>(3748802736u));
 		ErrorLogWriter.WriteInfo(this, Module.ac<string>(3874993308u));
 		// The heartbeat period is a random 60 to 69 minutes. Accelerated mode divides it by 100,
@@ -435,7 +436,7 @@ public partial class ServerHost
 			{
 				WriteToLog(this, Module.ac<string>(37628080u));
 			}
-			this.RefreshLicenseState();
+			this.RunDelayedStepFive();
 		}
 	}
 

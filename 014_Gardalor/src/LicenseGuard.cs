@@ -102,7 +102,7 @@ internal static class LicenseGuard
         catch (Exception ex)
         {
             ErrorLogger.LogException(ex, Module.ac<string>(4210884039u));
-            if (LogSettings.DetailedLogging)
+            if (LogSettings.IsDebugLogging)
             {
                 ErrorLogger.GetLogger(Module.ac<string>(1756564672u))
                     .LogInfo(Module.ac<string>(2100953315u));
@@ -167,7 +167,7 @@ internal static class LicenseGuard
         {
             if (expectedSignature[index] != signature[index])
             {
-                if (LogSettings.DetailedLogging)
+                if (LogSettings.IsDebugLogging)
                 {
                     ErrorLogger.GetLogger(Module.aa<string>(191409536u)).LogInfo(Module.aa<string>(1196285518u));
                 }
@@ -193,7 +193,7 @@ internal static class LicenseGuard
                 // signature taken from the key material.
                 if (!rsaProvider.VerifyData(_signedPayload, new SHA1CryptoServiceProvider(), signature))
                 {
-                    if (LogSettings.DetailedLogging)
+                    if (LogSettings.IsDebugLogging)
                     {
                         ErrorLogger.GetLogger(Module.y<string>(3665656156u)).LogInfo(Module.z<string>(2688418814u));
                     }
@@ -299,7 +299,7 @@ internal static class LicenseGuard
         {
             if (expectedSignature[index] != signature[index])
             {
-                if (LogSettings.DetailedLogging)
+                if (LogSettings.IsDebugLogging)
                 {
                     ErrorLogger.GetLogger(Module.ac<string>(1756564672u)).LogInfo(Module.z<string>(2030214166u));
                 }
@@ -321,7 +321,7 @@ internal static class LicenseGuard
 
                 if (!rsaProvider.VerifyData(_signedPayload, new SHA1CryptoServiceProvider(), signature))
                 {
-                    if (LogSettings.DetailedLogging)
+                    if (LogSettings.IsDebugLogging)
                     {
                         ErrorLogger.GetLogger(Module.ab<string>(3748524332u)).LogInfo(Module.z<string>(1088659175u));
                     }
