@@ -49,6 +49,7 @@ public abstract class ArchiveChannelManager
 	private readonly object _workerLock = new object();
 	private Thread _workerThread;
 	private volatile bool _stopRequested;
+	private int _workerPassCount;
 
 	public static int ActiveChannelCount
 	{
@@ -63,6 +64,17 @@ public abstract class ArchiveChannelManager
 	protected bool StopRequested
 	{
 		get { return _stopRequested; }
+	}
+
+	/// <summary>The worker's passes so far: a count that stands still while the worker hangs (the server's archive watchdog).</summary>
+	public int WorkerPassCount
+	{
+		get { return Volatile.Read(ref _workerPassCount); }
+	}
+
+	protected void CountWorkerPass()
+	{
+		Interlocked.Increment(ref _workerPassCount);
 	}
 
 	/// <summary>Starts the worker thread once; a later call while it runs does nothing.</summary>
@@ -130,6 +142,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 	private long _bytesPerSecond;
 	private int _shrinkedCount;
 	private int _droppedCount;
+	private ArchiveSystemState _systemState = ArchiveSystemState.Uninitialized;
 
 	/// <summary>Frames dropped by every archive of the process.</summary>
 	public static int DroppedTotal
@@ -207,6 +220,45 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 		}
 	}
 
+	/// <summary>The archive's settings (its id, queue and file sizes, the reboot on an archive problem).</summary>
+	public ArchiveConfig ArchiveInfo
+	{
+		get { return _config; }
+	}
+
+	/// <summary>Uninitialized until Init; Run once started, Stop after Shutdown.</summary>
+	public ArchiveSystemState GetSystemState()
+	{
+		lock (_lockObject)
+			return _systemState;
+	}
+
+	/// <summary>Starts the archive: its worker runs (as StartCheck starts it) and the state is Run.</summary>
+	public void Init()
+	{
+		StartCheck();
+		lock (_lockObject)
+			_systemState = ArchiveSystemState.Run;
+	}
+
+	/// <summary>Stops the archive's worker and waits for it to end; the state is Stop.</summary>
+	public void Shutdown()
+	{
+		Stop();
+		Has(Timeout.Infinite);
+		lock (_lockObject)
+			_systemState = ArchiveSystemState.Stop;
+	}
+
+	/// <summary>
+	/// The start-up task of an archive that has files on its drives already: the stored bytes are counted from them
+	/// at once instead of on the worker's first pass.
+	/// </summary>
+	public IStartupTask StoredBytesScan
+	{
+		get { return new StoredBytesScanTask(this); }
+	}
+
 	/// <summary>Waits up to waitStopMs for the worker to end.</summary>
 	public bool IsIndexInRange(int waitStopMs)
 	{
@@ -252,6 +304,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 		while (!StopRequested)
 		{
 			Thread.Sleep(WorkerPassMs);
+			CountWorkerPass();
 			try
 			{
 				var tick = Environment.TickCount;
@@ -282,6 +335,21 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 		foreach (var path in paths.Where(Directory.Exists))
 			total += new DirectoryInfo(path).EnumerateFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
 		return total;
+	}
+
+	private sealed class StoredBytesScanTask : IStartupTask
+	{
+		private readonly ArchiveChannelSet _archive;
+
+		public StoredBytesScanTask(ArchiveChannelSet archive)
+		{
+			_archive = archive;
+		}
+
+		public void Run()
+		{
+			Interlocked.Exchange(ref _archive._totalBytes, _archive.CountStoredBytes());
+		}
 	}
 
 	private sealed class ArchiveChannel

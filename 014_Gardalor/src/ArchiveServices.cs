@@ -59,10 +59,16 @@ public class ArchiveQueue : DisabledFeatures
 }
 
 /// <summary>
-/// The thinning settings applied to the thinning plan of a replication channel.
+/// The thinning settings applied to the thinning plan of a replication channel: the one rule of its plan, thinning
+/// off with no depth range of its own (the replicated archive keeps what the source archive keeps).
 /// </summary>
-public class ReplicationOptions
+public class ReplicationOptions : ThinningRule
 {
+	public static readonly ReplicationOptions NoThinning = new ReplicationOptions();
+
+	private ReplicationOptions() : base(ThinningLayer.Disabled, PointD.NoneCoords)
+	{
+	}
 }
 
 /// <summary>

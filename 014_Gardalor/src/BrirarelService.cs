@@ -245,7 +245,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 if (!missingGlobalArchiveId)
                 {
                     LogInfoMessage(CreateLogger(Module.ab<string>(984574292u)), string.Format(Module.aa<string>(2824733693u)));
-                    RunStartupTask(archiveManager._jGbbiHGIhrMLJy2FfYK4mkQDz9Z);
+                    RunStartupTask(archiveManager.StoredBytesScan);
                 }
             }
             catch (Exception ex)
@@ -260,7 +260,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
             // The heartbeat watchdog starts only when the settings ask for a reboot on archive
             // problems.
-            if (archiveManager._2JddEn4jOo4XxGWeQxpPkH1c8Ch != null && archiveManager._2JddEn4jOo4XxGWeQxpPkH1c8Ch.IsRebootIfArchiveProblemDetected)
+            if (archiveManager.ArchiveInfo != null && archiveManager.ArchiveInfo.IsRebootIfArchiveProblemDetected)
             {
                 StartThreadWithArgument(MonitorHeartbeat, Module.ab<string>(2047610584u), archiveManager);
             }
@@ -301,7 +301,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
     /// <summary>
     /// Ordinary channels are registered under the config lock. Reserved channels get the
-    /// ReservedForServer type, and replication channels get an empty thinning plan with fixed
+    /// Reserve type, and replication channels get an empty thinning plan with fixed
     /// replication options.
     /// </summary>
     private void RegisterChannels()
@@ -310,8 +310,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         {
             foreach (SecChannel channelSecSetting in _myChannelsDefs)
             {
-                ThinningPlan registration = CreateThinningPlan(channelSecSetting, _yrmlN3idZUeHsnj8Ue9yjI3lUFA);
-                AddArchiveChannel(archiveManager, defaultArchiveId, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.Default, registration);
+                ThinningPlan registration = CreateThinningPlan(channelSecSetting, archiveQueue);
+                AddArchiveChannel(archiveManager, defaultArchiveId, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.Main, registration);
             }
         }
 
@@ -319,24 +319,24 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
         foreach (SecChannel channelSecSetting in reservedChannelsManager.MyAllReservedChannelsDefs)
         {
-            ThinningPlan registration = CreateThinningPlan(channelSecSetting, _yrmlN3idZUeHsnj8Ue9yjI3lUFA);
-            AddArchiveChannel(archiveManager, defaultArchiveId, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.ReservedForServer, registration);
+            ThinningPlan registration = CreateThinningPlan(channelSecSetting, archiveQueue);
+            AddArchiveChannel(archiveManager, defaultArchiveId, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.Reserve, registration);
         }
 
         // Replication channels
         foreach (SecChannel channelSecSetting in _myReplicationChannelsDefs)
         {
             ThinningPlan registration = CreateEmptyThinningPlan();
-            ReplicationOptions replicationOptions = ReplicationOptions._PlQDv1f9ezM4KboJBB5pINZB9Xv;
+            ReplicationOptions replicationOptions = ReplicationOptions.NoThinning;
             ApplyThinningSettings(registration, replicationOptions);
-            AddArchiveChannel(archiveManager, defaultArchiveId, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.Default, registration);
+            AddArchiveChannel(archiveManager, defaultArchiveId, GetChannelId(channelSecSetting), GetChannelName(channelSecSetting), Gardalor.Archiving.ArchiveChannelType.Main, registration);
         }
 
         StartArchiveCheck(archiveManager);
     }
 
     /// <summary>
-    /// Watchdog for archive writing. Every 30 seconds it compares the writer's frame counter with
+    /// Watchdog for archive writing. Every 30 seconds it compares the archive worker's pass count with
     /// the previous value; after 5 checks in a row with no change (about 2.5 minutes), it logs the
     /// problem, hands off to the critical problem handler and exits.
     /// </summary>
@@ -361,7 +361,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 if (diff > 30000.0)
                 {
                     currentTime = Environment.TickCount;
-                    if (writer._76cPWFE8XE63admgCIrYCNUcIuH == previousFrameCount)
+                    if (writer.WorkerPassCount == previousFrameCount)
                     {
                         dontWriteSameCountMax++;
                         if (dontWriteSameCountMax > 4)
@@ -375,7 +375,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                     {
                         dontWriteSameCountMax = 0;
                     }
-                    previousFrameCount = writer._76cPWFE8XE63admgCIrYCNUcIuH;
+                    previousFrameCount = writer.WorkerPassCount;
                 }
                 else
                 {
@@ -418,7 +418,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 _myDisabledChannelsDefs.Add(channelSecSetting);
                 if (((IChannelAnalysers)serviceHost).HasAnalyser(GetChannelId(channelSecSetting)))
                 {
-                    serviceHost._m91rBl5dZw4OKVb4RLAS42lhWWA(GetChannelId(channelSecSetting));
+                    serviceHost.StopChannel(GetChannelId(channelSecSetting));
                 }
 
                 if (RealTimeChannelRegistry.IsRealTimeCameraChannelExist(GetChannelId(channelSecSetting)))
@@ -614,7 +614,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
     private void InitializeServices()
     {
-        eventDispatcher = new ServerStatusMonitor(_6NXFAxrb6g5BwRzUDLFMpvkzdFm);
+        eventDispatcher = new ServerStatusMonitor(channelStateTracker);
 
         _serverRealTimeSystemEventsChannel = CreateRealTimeSystemEventsChannel();
         logger = GetMcLogger();
@@ -638,7 +638,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
         Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
 
-        ArchiveContext eventSink = CreateEventSink(_6NXFAxrb6g5BwRzUDLFMpvkzdFm);
+        ArchiveContext eventSink = CreateEventSink(channelStateTracker);
         IssueNotifier issueTracker = CreateIssueTracker();
         IssueNotifier issueRecorder = CreateIssueRecorder();
         IssueNotifier issueMonitor = CreateIssueMonitor();
@@ -647,23 +647,23 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         IssueNotifier unauthorizedNotifier = CreateServerDeviceUnauthorizedNotifier(_channelsConfigReader, _commonConfigController, configWatcher);
         IssueNotifier lostConnectionNotifier = CreateServerDeviceLostConnectionNotifier(_channelsConfigReader, _commonConfigController, configWatcher);
 
-        ServiceRegistry._79fhKemWn3sYgiAB1CvUYtUQ69H<IssueNotifier>(issueRecorder);
-        ServiceRegistry._79fhKemWn3sYgiAB1CvUYtUQ69H<IssueNotifier>(issueObserver);
-        ServiceRegistry._79fhKemWn3sYgiAB1CvUYtUQ69H<IssueNotifier>(eventSinkIssueTracker);
-        ServiceRegistry._79fhKemWn3sYgiAB1CvUYtUQ69H<IssueNotifier>(issueMonitor);
-        ServiceRegistry._79fhKemWn3sYgiAB1CvUYtUQ69H<IssueNotifier>(lostConnectionNotifier);
-        ServiceRegistry._79fhKemWn3sYgiAB1CvUYtUQ69H<IssueNotifier>(unauthorizedNotifier);
+        ServiceRegistry.AddShared<IssueNotifier>(issueRecorder);
+        ServiceRegistry.AddShared<IssueNotifier>(issueObserver);
+        ServiceRegistry.AddShared<IssueNotifier>(eventSinkIssueTracker);
+        ServiceRegistry.AddShared<IssueNotifier>(issueMonitor);
+        ServiceRegistry.AddShared<IssueNotifier>(lostConnectionNotifier);
+        ServiceRegistry.AddShared<IssueNotifier>(unauthorizedNotifier);
         // This notifier is optional; the other notifiers are registered without a null check.
         if (issueTracker != null)
-            ServiceRegistry._79fhKemWn3sYgiAB1CvUYtUQ69H<IssueNotifier>(issueTracker);
+            ServiceRegistry.AddShared<IssueNotifier>(issueTracker);
 
         ToPerformanceServerInfo(GetPerformanceSample(GetPerformanceMonitor(daemonConnection)));
 
-        serviceHost._YvVBzrXFkePY0YtCT3U8xVaav4lA(true);
+        serviceHost.SetAnalysersEnabled(true);
 
         NotifyChannelRemoved(ChannelId);
 
-        CoreEvent StartEvent = CreateSystemEvent(CreateServerStartedEvent(), GetInitiator(SystemInitiatorTypes.Software), EventCategories.Normal);
+        CoreEvent StartEvent = CreateSystemEvent(CreateServerStartedEvent(), GetInitiator(SystemInitiatorTypes.Software), EventCategories.System);
         DistributeCoreEvent(StartEvent);
     }
 
@@ -676,16 +676,16 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             {
                 // A save is forced by the flag, or made after 12 hours (43,200,000 ms) since the
                 // last save.
-                if (_xbJoAt6SXH7eVwsOdN1SdtnEhin || Environment.TickCount - currentTime > 60 * 60 * 1000 * 12)
+                if (isBackupRequested || Environment.TickCount - currentTime > 60 * 60 * 1000 * 12)
                 {
-                    _xbJoAt6SXH7eVwsOdN1SdtnEhin = false;
+                    isBackupRequested = false;
                     currentTime = Environment.TickCount;
                     SaveBackups();
                 }
 
                 SetSessionLimit(serverStateHolder, 1000);
 
-                _S4MasKqEpDWQLTxTGRsMaLnoRie._r4PcxUsPC5MBKwlJriT9KDWH9hf();
+                heapPressureMonitor.Tick();
 
                 eventDispatcher.TryPublishStatus();
 
@@ -703,9 +703,9 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     private void LogStartupPaths()
     {
         IMcLogger log = CreateLogger(Module.ac<string>(1756564672u));
-        string currentDataPath = Path.Combine(AppPaths._0CgtOUhtEiJjeetBVFYofxPMIcu, Module.ab<string>(3337453936u));
+        string currentDataPath = Path.Combine(AppPathProvider.GetDataPath(), Module.ab<string>(3337453936u));
         bool currentDataPathExists = File.Exists(currentDataPath);
-        string legacyDataPath = Path.Combine(AppPaths._0CgtOUhtEiJjeetBVFYofxPMIcu, Module.z<string>(845341797u));
+        string legacyDataPath = Path.Combine(AppPathProvider.GetDataPath(), Module.z<string>(845341797u));
         bool legacyDataPathExists = File.Exists(legacyDataPath);
         LogInfoMessage(log, Module.y<string>(1614204640u) + string.Format(Module.ab<string>(56004589u), currentDataPath, currentDataPathExists) + string.Format(Module.z<string>(4111409411u), legacyDataPath, legacyDataPathExists));
 

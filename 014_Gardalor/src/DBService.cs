@@ -57,17 +57,17 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             // Compact form used for the check: 16 header bytes, then 60 bytes per entry, then the
             // 256-byte tail. Its length must equal the length of idBytes, otherwise the save is
             // rejected.
-            var tmpData = new byte[16 + 60 * CryptoHelper.GetEntryCount() + 256];
+            var tmpData = new byte[16 + 60 * CryptoHelper.GetBlockCount() + 256];
 
             System.Buffer.BlockCopy(licenseData, 0 + 8, tmpData, 0, 16);
 
             if(licFileType == LicFileTypes.LAP1)
-                System.Buffer.BlockCopy(licenseData, 24 + 60 * CryptoHelper.GetEntryCount(), tmpData, 16 + 60 * CryptoHelper.GetEntryCount(), 256);
+                System.Buffer.BlockCopy(licenseData, 24 + 60 * CryptoHelper.GetBlockCount(), tmpData, 16 + 60 * CryptoHelper.GetBlockCount(), 256);
             else
-                System.Buffer.BlockCopy(licenseData, 24 + 312 * CryptoHelper.GetEntryCount(), tmpData, 16 + 60 * CryptoHelper.GetEntryCount(), 256);
+                System.Buffer.BlockCopy(licenseData, 24 + 312 * CryptoHelper.GetBlockCount(), tmpData, 16 + 60 * CryptoHelper.GetBlockCount(), 256);
       
             // Entries are always packed at stride 60 in tmpData, whichever source stride is used.
-            for(var n = 0; n < CryptoHelper.GetEntryCount(); n++)
+            for(var n = 0; n < CryptoHelper.GetBlockCount(); n++)
 			{
                 if (licFileType == LicFileTypes.LAP1)
                     System.Buffer.BlockCopy(licenseData, 24 + n * 60, tmpData, 16 + n * 60, 60);
@@ -98,7 +98,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                     // header bytes that were left out of the copy above.
                     bw.Write(licenseId);
 
-                    for (int i = 0; i < CryptoHelper.GetEntryCount(); i++)
+                    for (int i = 0; i < CryptoHelper.GetBlockCount(); i++)
                     {
                         bw.Seek(24 + i * 312 + 60, System.IO.SeekOrigin.Begin);
                         // sum is 16 times the number of set bits in this entry's 60 bytes of
@@ -185,7 +185,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
                         // The same UTC file time is passed to the device and stored in
                         // licenseKeyBytes, so both carry the same time value for this entry.
-                        BitConverterHelper.WriteToDevice(haspDevice, 0, slotBytes, universal_time.ToFileTimeUtc());
+                        HaspValidator.WriteFile(haspDevice, 0, slotBytes, universal_time.ToFileTimeUtc());
                         using (var ms2 = new MemoryStream(licenseKeyBytes))
                         {
                             using (var bw2 = new BinaryWriter(ms2))
@@ -219,7 +219,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 		public void Release()
 		{
             LogMessageText(Module.ab<string>(1466922100u)); //Server_Service_Release.
-			var serverStopEvent = CreateSystemEvent(CreateServerStoppingEvent(), GetInitiator(SystemInitiatorTypes.Server), EventCategories.Immediate);
+			var serverStopEvent = CreateSystemEvent(CreateServerStoppingEvent(), GetInitiator(SystemInitiatorTypes.Server), EventCategories.System);
             DistributeCoreEvent(serverStopEvent);
 
             LogMessageText(Module.z<string>(1742184637u)); //EventlogReader_Stop.
@@ -275,7 +275,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             // Unsubscribing after RemoveAllRtChannels keeps this service's handlers attached while
             // the channels are being removed.
             RealTimeChannelRegistry.ChannelRemoved -= OnChannelRemoved;
-            RealTimeChannelRegistry.ChannelUpdated -= OnChannelUpdated;
+            RealTimeChannelRegistry.ChannelStarted -= OnChannelUpdated;
             RemoveConfigCriticalListener(_commonConfigController, ReloadCommonConfig);            
             RemoveConfigChangedListener(_commonConfigController, ApplyCommonConfig);
             RemoveCommonConfigChangingListener(_commonConfigController, CommonConfigControllerOnCommonConfigChanging);
@@ -290,8 +290,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 archiveManager = null;
 			}
 
-            // Waits up to 15 s for pending frames to drain.
-            serviceHost.WaitForPendingFrames(15000);
+            // Waits up to 15 s in all for the analysers to stop.
+            serviceHost.SetChannelLimit(15000);
             lock (configLock)
             {
                 // _myChannelsDefs is cleared under configLock. _myReplicationChannelsDefs is

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 /// <summary>
@@ -38,6 +39,20 @@ internal static class FileOps
     internal static void WriteAllBytes(string path, byte[] bytes)
     {
         File.WriteAllBytes(path, bytes);
+    }
+
+    /// <summary>Deletes a file; false when it could not be deleted (in use, no access, a bad path).</summary>
+    internal static bool TryDeleteFile(string path)
+    {
+        try
+        {
+            File.Delete(path);
+            return true;
+        }
+        catch (Exception)
+        {
+            return false;
+        }
     }
 
     /// <summary>A path that is given and names an existing file or folder.</summary>

@@ -402,7 +402,7 @@ public partial class ServerHost :
       if (newConfig == null)
       {
         IsValidIdentifier(AppPaths.
-                      ConfigFilePath);
+                      GetCommonConfigFilePath());
         LogConfigError(owner.serverProblemLog,
           12,
           Module.aa<string>(3310143365));

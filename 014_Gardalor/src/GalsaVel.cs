@@ -95,9 +95,9 @@ public partial class ServerHost
 		}
 		Console.WriteLine(Module.z<string>(1329376978u));
 		ErrorLogWriter.WriteInfo(this, Module.y<string>(3532282574u));
-		this.serverStateHolder.RegisterStage();
+		this.serverStateHolder.LoadState();
 		Console.WriteLine(Module.z<string>(12967682u));
-		ErrorLogWriter.WriteInfo(this, string.Format(Module.aa<string>(1575645878u), this.serverStateHolder.GetElapsedTime()));
+		ErrorLogWriter.WriteInfo(this, string.Format(Module.aa<string>(1575645878u), this.serverStateHolder.GetServerState()));
 		this.IsReplicationServer = this._commonConfigController.GetCommonConfig().IsReplicationServer(this.ChannelId);
 		ErrorLogger.GetLogger(Module.z<string>(828184798u)).LogInfo(string.Format(Module.ac<string>(252495154u), this.IsReplicationServer));
 		// Channel definitions are read under configLock, because StartChannels and
@@ -178,7 +178,7 @@ public partial class ServerHost
 					// archive that was just initialised. Read errors are logged and leave the
 					// current config in place.
 					ArchiveReplicationConfig archiveReplicationConfig = ArchiveReplicationConfig.Deserialize(AppPaths.GetArchiveReplicationConfigFilePath());
-					if (archiveReplicationConfig != null && archiveReplicationConfig.ArchiveId == this.archiveManager.ReplicationArchiveConfig.ArchiveId)
+					if (archiveReplicationConfig != null && archiveReplicationConfig.ArchiveId == this.archiveManager.ArchiveInfo.ArchiveId)
 					{
 						this.archiveReplicationConfig = archiveReplicationConfig;
 					}
@@ -222,7 +222,7 @@ public partial class ServerHost
 				ErrorLogWriter.WriteInfo(this, Module.ab<string>(1927371637u));
 				try
 				{
-					LicenseSession session = this.daemonConnection.GetSession();
+					LicenseSession session = GetLicenseSession(this.daemonConnection);
 					if (this._commonConfigController.GetCommonConfig().MulticastPort > 0)
 					{
 						session.RegisterPort(this._commonConfigController.GetCommonConfig().MulticastPort, Module.ab<string>(1431213793u));
@@ -231,8 +231,8 @@ public partial class ServerHost
 					{
 						session.RegisterPort(this._commonConfigController.GetCommonConfig().MulticastAltPort, Module.aa<string>(650954068u));
 					}
-					this.multicastListener = new ArchiveConfigSource(this.daemonConnection, this._channelsConfigReader, Module.aa<string>(493174476u), this.ServerSettings.MulticastInterfaceMacAddress, this._commonConfigController.GetCommonConfig().MulticastPort);
-					((IMulticastStartable)this.multicastListener).Start();
+					this.multicastListener = new MulticastServer(this.daemonConnection, this._channelsConfigReader, Module.aa<string>(493174476u), this.ServerSettings.MulticastInterfaceMacAddress, this._commonConfigController.GetCommonConfig().MulticastPort);
+					this.multicastListener.Start();
 				}
 				catch (OutOfMemoryException)
 				{

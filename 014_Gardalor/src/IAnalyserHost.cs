@@ -23,7 +23,7 @@ interface IAnalyserHost : IChannelAnalysers, IService
     void Shutdown();
 
     /// <summary>
-    /// Sets how many channels may have analysers.
+    /// Waits for every analyser to stop, up to count milliseconds in all.
     /// </summary>
     void SetChannelLimit(int count);
 

@@ -111,7 +111,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     {
       // The order matters. The system flag is checked first, then hardware. The key handle or HASP
       // session from VerifyHardware is needed by the writes further down.
-      if (!this.CheckSystemFlag())
+      if (!CheckSystemFlag())
       {
         return false;
       }
@@ -124,20 +124,20 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
       var channelsList = this.ReadFrameIndexes();
 
       /// достаём лицензионные параметры
-      this.LicenseParameters = this.CreateLicParams(channelsList);
-      this.WriteToLog(this, this.GetLicLogString(this.LicenseParameters));
+      this.LicenseParameters = CreateLicParams(channelsList);
+      WriteToLog(this, GetLicLogString(this.LicenseParameters));
 
       if (!this.TestIPDevicesLicense())
       {
-        this.WriteConsoleLine(Module.aa<string>(987420969u));
-        this.WriteToLog(this, Module.aa<string>(2426405315u));
+        WriteConsoleLine(Module.aa<string>(987420969u));
+        WriteToLog(this, Module.aa<string>(2426405315u));
         ReportServerProblem(Gardalor.ServerProblems.License_IPDevicesLicenseTestFail);
         return false;
       }
 
       if (!this.CheckEdition())
       {
-        this.WriteConsoleLine(Module.ab<string>(2565527497u));
+        WriteConsoleLine(Module.ab<string>(2565527497u));
         WriteToLog(this, Module.ab<string>(1707956802u));
         ReportServerProblem(Gardalor.ServerProblems.License_EditionDoesNotMatch);
         return false;
@@ -148,9 +148,9 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
       // is earlier than the local clock.
       if (v.HasValue && v.Value < DateTime.Now)
       {
-        this.WriteConsoleLine(FormatText(Module.ab<string>(1211798958u), GetTimeLimitText(LicenseParameters)));
-        this.WriteToLog(this, FormatText(Module.y<string>(851680978u), GetTimeLimitText(LicenseParameters)));
-        this.ReportServerProblem((Gardalor.ServerProblems)ExpiredProblemCode);
+        WriteConsoleLine(FormatText(Module.ab<string>(1211798958u), GetTimeLimitText(LicenseParameters)));
+        WriteToLog(this, FormatText(Module.y<string>(851680978u), GetTimeLimitText(LicenseParameters)));
+        ReportServerProblem((Gardalor.ServerProblems)ExpiredProblemCode);
         return false;
       }
 
@@ -231,8 +231,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         }
         keyBytes = bReservedProtectedBlock;
 
-        var bSectionHash = FileOps.GetRecordInternalKeyFrom(
-            Path.Combine(AppPaths.GetProductUpdatesPath(), InternalVersionHashString));
+        var bSectionHash = FileOps.GetBytes(
+            Path.Combine(AppPaths.GetUpdatesFolder(), InternalVersionHashString));
         if (bSectionHash == null)
         {
           throw new Exception(Module.y<string>(2138597037u));
@@ -273,7 +273,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
           // The second record goes to slot 4. This write must come before the block is published
           // to the info channel processor.
           DongleValidator.WriteDataToKey(guardantHandle, ToGrdAlgNum(4u), bReservedProtectedBlock,
-            Guardant.GrdAM.CFB + Guardant.GrdAM.Decrypt, BitConverter.GetBytes(lastSyncTime.ToFileTimeUtc()));
+            AddGrdAm(Guardant.GrdAM.CFB, Guardant.GrdAM.Decrypt), BitConverter.GetBytes(lastSyncTime.ToFileTimeUtc()));
         }
         else
         {// записываем в ключ текущее время "последней успешной синхронизации"
@@ -330,11 +330,11 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         Thread.Sleep(500);
       }
       // A timeout is only logged. The caller carries on and fails later if no key is found.
-      this.LogDebugText(Module.ac<string>(3165947521u));
+      LogDebugText(Module.ac<string>(3165947521u));
     }
     catch (Gardalor.PlatformDependent.Daemon.Exceptions.DaemonNotFoundException ex)
     {
-      this.LogException(this, ex, Module.y<string>(1024282345u));
+      LogException(this, ex, Module.y<string>(1024282345u));
     }
   }
 }

@@ -11,6 +11,9 @@ public interface ServerStateHolder
 
     ServerStates GetServerState();
 
+    /// <summary>Reads the saved states from the state file (the run state is kept).</summary>
+    void LoadState();
+
     void SetServerState(ServerStates value);
 
     void AcquireAccess(ServerStateAccess accessType);

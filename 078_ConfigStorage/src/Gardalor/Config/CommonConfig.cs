@@ -52,6 +52,11 @@ namespace Gardalor.Config
 		public Guid PrevRevId { get; set; }
 
 		/// <summary>
+		/// The revision the configuration backups go by: renewed only by a save that changes what the backups depend on.
+		/// </summary>
+		public Guid CriticalRevId { get; set; }
+
+		/// <summary>
 		/// The revision's number as the configurator counts them.
 		/// </summary>
 		public int RevNum { get; set; }
@@ -68,6 +73,13 @@ namespace Gardalor.Config
 		public string SuperPass { get; set; }
 
 		public bool OnlySecureConnectionsAllowedForInternalClients { get; set; }
+
+		/// <summary>
+		/// The ports the servers send their channels' main and alternative streams to the multicast group on (0: none).
+		/// </summary>
+		public int MulticastPort { get; set; }
+
+		public int MulticastAltPort { get; set; }
 
 		public IEnumerable<SecServer> Servers => _servers;
 

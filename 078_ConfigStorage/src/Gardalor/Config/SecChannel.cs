@@ -51,6 +51,16 @@ namespace Gardalor.Config
 		/// </summary>
 		public ArchiveThinningSettings ArchiveThinningSettings { get; set; }
 
+		/// <summary>
+		/// The server sends the channel's video to the multicast group as well.
+		/// </summary>
+		public bool MulticastEnabled { get; set; }
+
+		/// <summary>
+		/// The channel's video is pushed to the cloud instead of being served by the server's own thread.
+		/// </summary>
+		public bool PushToCloud { get; set; }
+
 		public void RemoveAnalytics(List<Guid> analyticModuleIds)
 		{
 			AnalyticModules.RemoveAll(analyticModuleIds.Contains);

@@ -58,6 +58,9 @@ namespace Gardalor.Archiving
 
         public ArchiveFirebirdConfig FirebirdConfig { get; set; } = new ArchiveFirebirdConfig();
 
+        /// <summary>The server is rebooted when the archive's worker stops making progress.</summary>
+        public bool IsRebootIfArchiveProblemDetected { get; set; }
+
         /// <summary>Writes the config to its file (a temporary file first, then put in place); false on failure.</summary>
         public bool Serialize()
         {
