@@ -54,6 +54,26 @@ public static class ErrorLogger
 		GetLogger(CommonLogName).LogException(exception, info);
 	}
 
+	public static void Process(Exception exception, string info)
+	{
+		GetLogger(CommonLogName).LogException(exception, info);
+	}
+
+	/// <summary>An info line in the named logger.</summary>
+	public static void WriteInfo(string name, string info)
+	{
+		GetLogger(name).LogInfo(info);
+	}
+
+	/// <summary>
+	/// Whether the server logs its frame statistics (frames thinned out and dropped) every second: with the detailed
+	/// log (trace) on.
+	/// </summary>
+	public static bool IsShrinkingStatisticsEnabled()
+	{
+		return LogSettings.IsTraceEnabled;
+	}
+
 	private sealed class TraceLogger : IMcLogger
 	{
 		public TraceLogger(string name)

@@ -220,12 +220,6 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 		}
 	}
 
-	/// <summary>The archive's settings (its id, queue and file sizes, the reboot on an archive problem).</summary>
-	public ArchiveConfig ArchiveInfo
-	{
-		get { return _config; }
-	}
-
 	/// <summary>Uninitialized until Init; Run once started, Stop after Shutdown.</summary>
 	public ArchiveSystemState GetSystemState()
 	{

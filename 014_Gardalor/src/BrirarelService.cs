@@ -777,7 +777,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     {
         // Any status other than Available counts as inactive.
         bool isLicenseActive = a == Gardalor.Common.AvailabilityStatus.Available;
-        this._x8OB76YswwcikM4cq3nkJg0Qyp1._W6gcwLLehOAnXg99Ev7ikcCGo7oA = isLicenseActive;
+        this.flagHolder.SetIsEnabled(isLicenseActive);
     }
 
     private void StopRealTimeChannel(Guid a)

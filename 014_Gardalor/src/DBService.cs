@@ -239,10 +239,10 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             // The stop flags are set before StopReceiving and StopSending so that work still in
             // flight sees the stop request.
             stopRequested = true;
-            isShutdownRequested = true;
+            IsStopping = true;
             serviceHost.StopReceiving();
             serviceHost.StopSending();
-            isReleased = true;
+            IsReleased = true;
             ReleaseHousekeepingTask();
             ReleaseCheckTimer();
             if (refreshTask != null) ReleaseAuxiliaryResources(refreshTask);
@@ -263,8 +263,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 ReleaseWorkerResources(ownerContext);
             }
 
-            // The configuration file is removed unless keepConfigFile asks to keep it.
-            if(!keepConfigFile)
+            // The start-counter file is removed unless a new configuration has been applied.
+            if(!isConfigApplied)
 			DeleteConfigFile();
 
             LogMessageText(Module.y<string>(2553353259u)); //Server_Service_Release;end stop_Security

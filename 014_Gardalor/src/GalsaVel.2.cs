@@ -551,7 +551,7 @@ public partial class ServerHost :
               hasSecondaryLicenseFile)
         { _ = state.
               owner.
-              SecondaryLicense; }
+              ServerSubSystemStates; }
       }
       catch (Exception ex)
       {

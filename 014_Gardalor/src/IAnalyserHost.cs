@@ -37,4 +37,10 @@ interface IAnalyserHost : IChannelAnalysers, IService
     void Pause();
     void Resume();
     void Flush();
+
+    /// <summary>
+    /// Every analyser is told to stop taking frames (without waiting), and to stop analysing so it sends no more events.
+    /// </summary>
+    void StopReceiving();
+    void StopSending();
 }

@@ -10,7 +10,7 @@ using Gardalor.ConfigProviding;
 /// configuration and tells the server when its single-server configuration changes, when the store's
 /// availability changes and when a server's channels start or stop.
 /// </summary>
-public interface ILicenseStore
+public interface ILicenseStore : IReplicationArchiveProvider
 {
     event Action<SingleServerConfig> SingleServerConfigChanged;
 

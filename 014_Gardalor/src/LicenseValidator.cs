@@ -97,10 +97,11 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
       }
 
 
-      // Private memory parameters are loaded only on first start, and only on the HASP path.
+      // The licence data is written to the key and the licence file only on first start, and only
+      // on the HASP path.
       if (this.isFirstStart)
       {
-        this.LoadParamsFromHaspPrivateMem(hapsResoureKeyCode.KeyNumber);
+        this.SaveLicenseData((ulong)hapsResoureKeyCode.KeyNumber);
       }
     }
     return true;
@@ -293,9 +294,9 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
   private bool TestIPDevicesLicense()
   {
-    var deviceTypesAvailable      = GetPluginFactory().CurIpDevicesBrands.Values.Select(a => a.DevTypeBrandName).ToList();
+    var deviceTypesAvailable      = PluginFactory.GetDeviceRegistry().Capabilities.Values.Select(a => a.DevTypeBrandName).ToList();
     var testIpDevicesLicenseValue = new ProductLimitChecker(GetProductType(this.LicenseParameters), deviceTypesAvailable, IsProductEnabled());
-    return testIpDevicesLicenseValue.TestIPDevicesLicense();
+    return testIpDevicesLicenseValue.IsProductAllowed();
   }
 
   private bool CheckEdition()

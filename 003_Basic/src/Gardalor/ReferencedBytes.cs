@@ -59,8 +59,10 @@ namespace Gardalor
             if (Interlocked.Add(ref _inUse, length) > _maxSize)
             {
                 Interlocked.Add(ref _inUse, -length);
+                ProcessingCounters.CountRefused();
                 throw new OutOfMemoryException("The memory manager has no room for " + length + " bytes.");
             }
+            ProcessingCounters.CountAllocated();
             return new Block(this, new byte[length]).CreateSubReferencedBytes(0, length);
         }
 
@@ -105,7 +107,10 @@ namespace Gardalor
             public void Release()
             {
                 if (Interlocked.Decrement(ref _references) == 0)
+                {
                     Interlocked.Add(ref _owner._inUse, -Buffer.Length);
+                    ProcessingCounters.CountReleased();
+                }
             }
 
             public BytesMemoryManager Owner => _owner;

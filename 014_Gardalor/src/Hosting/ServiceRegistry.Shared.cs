@@ -1,6 +1,6 @@
 /// <summary>
 /// The process-wide services the server adds while it starts (its issue notifiers): each is kept under its contract
-/// for as long as the process runs, several under one contract.
+/// for as long as the process runs (one of each class under a contract: a later one of the same class replaces it).
 /// </summary>
 public partial class ServiceRegistry
 {

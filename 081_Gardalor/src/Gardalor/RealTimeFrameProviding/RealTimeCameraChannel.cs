@@ -387,10 +387,14 @@ namespace Gardalor.RealTimeFrameProviding
 				if (_isDisposed || sender != _cameraService || (_disabledStreams & e.StreamType) != 0)
 					return;
 				var wrapper = new RawFrameWrapper(e.Frame) { ReceivedTime = DateTime.UtcNow };
+				ChannelAnalyser.CountReceivedFrame();
 				ChannelStatisticsCollector.ForChannel(ChannelId).AddFrame(e.StreamType, wrapper.ReceivedTime, e.Frame.Length, !wrapper.IsPFrame);
 				frameRef = MakeFrameRef(e.StreamType, wrapper);
 				if (frameRef == null)
+				{
+					ChannelAnalyser.CountDroppedFrame();
 					return;
+				}
 				queues = _frameQueues.Where(pair => (pair.Key & e.StreamType) != 0)
 					.SelectMany(pair => pair.Value.Values)
 					.Select(subscriber => subscriber.Queue)
@@ -401,7 +405,10 @@ namespace Gardalor.RealTimeFrameProviding
 			{
 				foreach (var queue in queues)
 					if (!queue.IsDisposed)
+					{
 						queue.Enqueue(frameRef.GetCopy());
+						ChannelAnalyser.CountQueuedFrame();
+					}
 			}
 		}
 
