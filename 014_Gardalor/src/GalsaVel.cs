@@ -232,7 +232,7 @@ public partial class ServerHost
 						session.RegisterPort(this._commonConfigController.GetCommonConfig().MulticastAltPort, Module.aa<string>(650954068u));
 					}
 					this.multicastListener = new MulticastServer(this.daemonConnection, this._channelsConfigReader, Module.aa<string>(493174476u), this.ServerSettings.MulticastInterfaceMacAddress, this._commonConfigController.GetCommonConfig().MulticastPort);
-					this.multicastListener.Start();
+					((IMulticastStartable)this.multicastListener).Start();
 				}
 				catch (OutOfMemoryException)
 				{

@@ -38,7 +38,7 @@ internal static class LicenseGuard
     #region Dongle
     private static bool IsDongleValid()
     {
-        return DongleValidator.Validate((Guardant.Handle)ConfigLockHelper.GetGuardantHandle());
+        return DongleValidator.Validate((Guardant.Handle)ServerContext.GetGuardantHandle());
     }
 
     #endregion
@@ -223,7 +223,7 @@ internal static class LicenseGuard
                     EventCategories.DirectorActionEvent)
                 ;
 
-            ConfigLockHelper.DistributeCoreEvent(coreEvent);
+            ServerContext.DistributeCoreEvent(coreEvent);
         }
         catch (Exception ex)
         {
@@ -349,7 +349,7 @@ internal static class LicenseGuard
                     InitiatorProvider.GetInitiator(SystemInitiatorTypes.Unknown),
                     EventCategories.DirectorActionEvent)
                 ;
-            ConfigLockHelper.DistributeCoreEvent(coreEvent);
+            ServerContext.DistributeCoreEvent(coreEvent);
             LicenseViolated = true;
         }
         catch (Exception ex)

@@ -31,6 +31,16 @@ namespace Gardalor.Config
 		public bool IsDisabled { get; set; }
 
 		/// <summary>
+		/// The server sends the channel's video to the multicast group as well.
+		/// </summary>
+		public bool MulticastEnabled { get; set; }
+
+		/// <summary>
+		/// The channel's video is pushed to the cloud instead of being served by the server's own thread.
+		/// </summary>
+		public bool PushToCloud { get; set; }
+
+		/// <summary>
 		/// The ids of the analytics modules working on the channel.
 		/// </summary>
 		public List<Guid> AnalyticModules { get; set; }
@@ -50,16 +60,6 @@ namespace Gardalor.Config
 		/// The thinning layers of the channel's archive; null when thinning is off.
 		/// </summary>
 		public ArchiveThinningSettings ArchiveThinningSettings { get; set; }
-
-		/// <summary>
-		/// The server sends the channel's video to the multicast group as well.
-		/// </summary>
-		public bool MulticastEnabled { get; set; }
-
-		/// <summary>
-		/// The channel's video is pushed to the cloud instead of being served by the server's own thread.
-		/// </summary>
-		public bool PushToCloud { get; set; }
 
 		public void RemoveAnalytics(List<Guid> analyticModuleIds)
 		{

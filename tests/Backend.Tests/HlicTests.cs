@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Gardalor.Archiving;
+using Gardalor.Config;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class HlicTests
+    {
+        private sealed class ConfigReader : ICommonConfigReader
+        {
+            public CommonConfig GetCommonConfig() { return new CommonConfig(); }
+        }
+
+        private static SecChannel AddChannel(CommonConfig config, string name, ChannelBindings bindings)
+        {
+            var channel = new SecChannel { Name = name };
+            config.ChannelsConfig.AddChannel(config.ChannelsConfig.RootSecObject, channel);
+            if (bindings != null)
+                config.ChannelsBindings[channel.Id] = bindings;
+            return channel;
+        }
+
+        // The server takes its own, its reserved and its replicated channels from the common configuration by the
+        // role the channel's bindings give it; a channel without bindings belongs to no server.
+        [Fact]
+        public void ServerChannelListsFollowTheBindings()
+        {
+            var server = Guid.NewGuid();
+            var other = Guid.NewGuid();
+            var config = new CommonConfig();
+            var own = AddChannel(config, "own", new ChannelBindings { ServerId = server, ReservedServerId = other });
+            var reserved = AddChannel(config, "reserved", new ChannelBindings { ServerId = other, ReservedServerId = server });
+            var replicated = AddChannel(config, "replicated", new ChannelBindings { ServerId = other, ReplicationServerId = server });
+            AddChannel(config, "unbound", null);
+
+            Assert.Equal(new[] { own.Id }, config.GetServerChannels(server).Select(c => c.Id));
+            Assert.Equal(new[] { reserved.Id }, config.GetServerReservedChannels(server).Select(c => c.Id));
+            Assert.Equal(new[] { replicated.Id }, config.GetReplicationChannels(server).Select(c => c.Id));
+            Assert.Equal(new[] { own.Id }, config.GetServerReservedChannels(other).Select(c => c.Id));
+        }
+
+        private static void WaitForPasses(ArchiveChannelSet archive, int passes)
+        {
+            for (var i = 0; i < 50 && archive.WorkerPassCount < passes; i++)
+                Thread.Sleep(100);
+        }
+
+        // On its first start the server shuts down an archive already running before it starts it again: the state
+        // goes Uninitialized -> Run -> Stop -> Run, and the worker whose passes the archive watchdog counts runs again
+        // after the restart.
+        [Fact]
+        public void ArchiveRestartsAfterShutdown()
+        {
+            var archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N") + ".xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
+            Assert.Equal(ArchiveSystemState.Uninitialized, archive.GetSystemState());
+
+            archive.Init();
+            Assert.Equal(ArchiveSystemState.Run, archive.GetSystemState());
+            WaitForPasses(archive, 1);
+            Assert.True(archive.WorkerPassCount >= 1);
+
+            archive.Shutdown();
+            Assert.Equal(ArchiveSystemState.Stop, archive.GetSystemState());
+            var passes = archive.WorkerPassCount;
+            Thread.Sleep(1500);
+            Assert.Equal(passes, archive.WorkerPassCount);
+
+            archive.Init();
+            Assert.Equal(ArchiveSystemState.Run, archive.GetSystemState());
+            WaitForPasses(archive, passes + 1);
+            Assert.True(archive.WorkerPassCount > passes);
+            archive.Shutdown();
+        }
+
+        // An archive that already has files on its drives counts their bytes in its start-up task, before its worker
+        // has made a pass.
+        [Fact]
+        public void StoredBytesScanCountsTheFilesOnTheArchiveDrives()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "archive-drive-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "sub"));
+            File.WriteAllBytes(Path.Combine(dir, "a.bin"), new byte[300]);
+            File.WriteAllBytes(Path.Combine(dir, "sub", "b.bin"), new byte[700]);
+            try
+            {
+                var archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
+                archive.AddArchivePath(dir);
+                Assert.Equal(0, archive.GetTotalBytes());
+
+                archive.StoredBytesScan.Run();
+                Assert.Equal(1000, archive.GetTotalBytes());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
