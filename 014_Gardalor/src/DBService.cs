@@ -459,13 +459,13 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         private void _SendNoVideoEventsOnServerStop(Guid channelUuid, ChannelInServerType type)
         {
             if (type == ChannelInServerType.Default && serviceHost.HasAnalyser(channelUuid))
-                serviceHost.SendNoVideoEvent(channelUuid);
+                serviceHost.StopChannel(channelUuid);
 
             if (type == ChannelInServerType.Reserved && serviceHost.IsChannelStopped(channelUuid))
-                serviceHost.SendReservedNoVideoEvent(channelUuid);
+                serviceHost.StartChannel(channelUuid);
 
             if (type == ChannelInServerType.Replication && serviceHost.IsChannelRunning(channelUuid))
-                serviceHost.SendReplicationNoVideoEvent(channelUuid);
+                serviceHost.RestartChannel(channelUuid);
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace Gardalor.Upnp
             device.ManufacturerURL = "http://www.gardalor.example";
             device.ModelName = MacroscopEditionCapabilities.GetEditionDescription(MacroscopEditionCapabilities.GetCurrentServerEdition());
             device.ModelDescription = String.Format("{0} | {1}",
-                VersionInfo.Revision,
+                new VersionInfo().RevisionNumber(),
                 MacroscopEditionCapabilities.GetEditionDescription(MacroscopEditionCapabilities.GetCurrentServerEdition()));
             device.ModelNumber = LicenseStatusFactory.GetStatus().GetVersionString();
             device.HasPresentation = false;
@@ -97,7 +97,7 @@ namespace Gardalor.Upnp
             {
                 if (!MacroscopEditionCapabilities.IsSupportUpnpChangeIp(MacroscopEditionCapabilities.GetCurrentServerEdition()))
                 {
-                    res2 = new UTF8Encoding(true).GetBytes(Localization.Strings.GardalorServer.McUpnpDevice.GetIpThroughUpnpNotSupportedEditionMessage);
+                    res2 = new UTF8Encoding(true).GetBytes(global::Localization.Strings.GardalorServer.McUpnpDevice.GetIpThroughUpnpNotSupportedEditionMessage);
                     return;
                 }
 
@@ -115,7 +115,7 @@ namespace Gardalor.Upnp
                             user.Group == null ||
                             !user.Group.CanConfigure)
                         {
-                            res2 = new UTF8Encoding(true).GetBytes(Localization.Strings.GardalorServer.McUpnpDevice.AuthorizationErrorMessage);
+                            res2 = new UTF8Encoding(true).GetBytes(global::Localization.Strings.GardalorServer.McUpnpDevice.AuthorizationErrorMessage);
                             return;
                         }
                     }
@@ -130,7 +130,7 @@ namespace Gardalor.Upnp
                     byte2 = packet.Serialize();
                     if (byte2 == null)
                     {
-                        res2 = new UTF8Encoding(true).GetBytes(Localization.Strings.GardalorServer.McUpnpDevice.DataPackingErrorMessage);
+                        res2 = new UTF8Encoding(true).GetBytes(global::Localization.Strings.GardalorServer.McUpnpDevice.DataPackingErrorMessage);
                         return;
                     }
                 }
@@ -143,7 +143,7 @@ namespace Gardalor.Upnp
                 // Any exception becomes the generic error message so the UPnP action always
                 // returns a result.
                 ErrorLogger.Process(ex, "");
-                res2 = new UTF8Encoding(true).GetBytes(Localization.Strings.GardalorServer.McUpnpDevice.UnexpectedErrorMessage);
+                res2 = new UTF8Encoding(true).GetBytes(global::Localization.Strings.GardalorServer.McUpnpDevice.UnexpectedErrorMessage);
             }
         }
 
@@ -170,7 +170,7 @@ namespace Gardalor.Upnp
                 {
                     if (!MacroscopEditionCapabilities.IsSupportUpnpChangeIp(MacroscopEditionCapabilities.GetCurrentServerEdition()))
                     {
-                        res1 = new UTF8Encoding(true).GetBytes(Localization.Strings.GardalorServer.McUpnpDevice.SetIpThroughUpnpNotSupportedEditionMessage);
+                        res1 = new UTF8Encoding(true).GetBytes(global::Localization.Strings.GardalorServer.McUpnpDevice.SetIpThroughUpnpNotSupportedEditionMessage);
                         return;
                     }
 
@@ -186,7 +186,7 @@ namespace Gardalor.Upnp
                                 user.Group == null ||
                                 !user.Group.CanConfigure)
                             {
-                                res1 = new UTF8Encoding(true).GetBytes(Localization.Strings.GardalorServer.McUpnpDevice.AuthorizationErrorMessage);
+                                res1 = new UTF8Encoding(true).GetBytes(global::Localization.Strings.GardalorServer.McUpnpDevice.AuthorizationErrorMessage);
                                 return;
                             }
                         }
@@ -216,7 +216,7 @@ namespace Gardalor.Upnp
                                 // always restarts after a Set1 request; the pause gives the reply
                                 // time to leave before exit.
                                 Thread.Sleep(1000);
-                                _appTerminator.ExitApplication(0, "");
+                                _appTerminator.Terminate(0, "");
                             }
                         }
                         catch (Exception exception)
@@ -235,7 +235,7 @@ namespace Gardalor.Upnp
             {
                 ErrorLogger.Process(ex, "");
             }
-            res1 = new UTF8Encoding(true).GetBytes(Localization.Strings.GardalorServer.McUpnpDevice.UnexpectedErrorMessage);
+            res1 = new UTF8Encoding(true).GetBytes(global::Localization.Strings.GardalorServer.McUpnpDevice.UnexpectedErrorMessage);
         }
     }
 }

@@ -1,0 +1,39 @@
+namespace Localization.Strings
+{
+    /// <summary>
+    /// Keys here have three parts, "GardalorServer.&lt;class&gt;.&lt;property&gt;".
+    /// </summary>
+    public static class GardalorServer
+    {
+        /// <summary>
+        /// The answers of the server's UPnP device to the Get1 and Set1 calls that fail.
+        /// </summary>
+        public static class McUpnpDevice
+        {
+            public static string GetIpThroughUpnpNotSupportedEditionMessage
+            {
+                get { return LocalizationManager.Instance.Translate(@"GardalorServer.McUpnpDevice.GetIpThroughUpnpNotSupportedEditionMessage"); }
+            }
+
+            public static string SetIpThroughUpnpNotSupportedEditionMessage
+            {
+                get { return LocalizationManager.Instance.Translate(@"GardalorServer.McUpnpDevice.SetIpThroughUpnpNotSupportedEditionMessage"); }
+            }
+
+            public static string AuthorizationErrorMessage
+            {
+                get { return LocalizationManager.Instance.Translate(@"GardalorServer.McUpnpDevice.AuthorizationErrorMessage"); }
+            }
+
+            public static string DataPackingErrorMessage
+            {
+                get { return LocalizationManager.Instance.Translate(@"GardalorServer.McUpnpDevice.DataPackingErrorMessage"); }
+            }
+
+            public static string UnexpectedErrorMessage
+            {
+                get { return LocalizationManager.Instance.Translate(@"GardalorServer.McUpnpDevice.UnexpectedErrorMessage"); }
+            }
+        }
+    }
+}
