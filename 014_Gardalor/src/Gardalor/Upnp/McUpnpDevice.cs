@@ -198,10 +198,10 @@ namespace Gardalor.Upnp
                     {
                         try
                         {
-                            NetworkService networkService = _platformServicesProvider.GetNetworkService();
+                            INetworkAdapterService networkService = _platformServicesProvider.GetNetworkService();
                             try
                             {
-                                networkService.SetNetworkInterfaceSettings(
+                                networkService.SetAdapterParameters(
                                         packet.AdapterInfo.ServiceName,
                                         packet.AdapterInfo.MacAddress,
                                         packet.AdapterInfo.IsDhcpEnabled ?? false,
