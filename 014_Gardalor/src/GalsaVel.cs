@@ -250,7 +250,8 @@ public partial class ServerHost
 		}
 		Console.WriteLine(Module.y<string>(2030117755u));
 		ErrorLogWriter.WriteInfo(this, Module.ab<string>(3259758713u));
-		RealTimeCameraChannel.RunEventProcessorsThreads();
+		foreach (RealTimeCameraChannel channel in this.RealTimeChannelRegistry.GetAllRealTimeCameraChannels())
+			channel.StartEventsProcessing();
 		Console.WriteLine(Module.aa<string>(1045403048u));
 		ErrorLogWriter.WriteInfo(this, Module.ac<string>(2215697672u));
 		this.StartLicenseMonitor();
