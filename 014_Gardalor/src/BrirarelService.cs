@@ -614,7 +614,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
     private void InitializeServices()
     {
-        eventDispatcher = new ServerStatusMonitor(channelStateTracker);
+        statusMonitor = new ServerStatusMonitor(channelStateTracker);
 
         _serverRealTimeSystemEventsChannel = CreateRealTimeSystemEventsChannel();
         logger = GetMcLogger();
@@ -687,7 +687,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
                 heapPressureMonitor.Tick();
 
-                eventDispatcher.TryPublishStatus();
+                statusMonitor.TryPublishStatus();
 
                 // The loop body runs about once a second; exceptions are logged and the loop
                 // continues until a stop is requested.
@@ -777,7 +777,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     {
         // Any status other than Available counts as inactive.
         bool isLicenseActive = a == Gardalor.Common.AvailabilityStatus.Available;
-        this.flagHolder.SetIsEnabled(isLicenseActive);
+        this.serverStatusService.IsAvailable = isLicenseActive;
     }
 
     private void StopRealTimeChannel(Guid a)

@@ -274,7 +274,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
             // Unsubscribing after RemoveAllRtChannels keeps this service's handlers attached while
             // the channels are being removed.
-            RealTimeChannelRegistry.ChannelRemoved -= OnChannelRemoved;
+            RealTimeChannelRegistry.ChannelStopped -= OnChannelRemoved;
             RealTimeChannelRegistry.ChannelStarted -= OnChannelUpdated;
             RemoveConfigCriticalListener(_commonConfigController, ReloadCommonConfig);            
             RemoveConfigChangedListener(_commonConfigController, ApplyCommonConfig);
@@ -334,7 +334,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             if (dispatcher != null)
                 DisposeResource(dispatcher);
 
-            DisposeResource(networkMonitor);
+            DisposeResource(rtChannelsWatcher);
         }
 
         /// <summary>

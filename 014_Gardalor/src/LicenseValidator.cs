@@ -232,7 +232,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         }
         keyBytes = bReservedProtectedBlock;
 
-        var bSectionHash = FileOps.GetBytes(
+        var bSectionHash = GetStringBytes(
             Path.Combine(AppPaths.GetUpdatesFolder(), InternalVersionHashString));
         if (bSectionHash == null)
         {
