@@ -41,11 +41,11 @@ namespace Gardalor.Upnp
             device.FriendlyName = "Galsavel";
             device.Manufacturer = "Gardalor";
             device.ManufacturerURL = "http://www.gardalor.example";
-            device.ModelName = MacroscopEditionCapabilities.GetEditionDescription(MacroscopEditionCapabilities.GetCurrentServerEdition());
+            device.ModelName = BrirarelEditionCapabilities.GetCurrentServerEdition();
             device.ModelDescription = String.Format("{0} | {1}",
                 new VersionInfo().RevisionNumber(),
-                MacroscopEditionCapabilities.GetEditionDescription(MacroscopEditionCapabilities.GetCurrentServerEdition()));
-            device.ModelNumber = LicenseStatusFactory.GetStatus().GetVersionString();
+                BrirarelEditionCapabilities.GetCurrentServerEdition());
+            device.ModelNumber = new VersionInfo().ProductVersion();
             device.HasPresentation = false;
             device.DeviceURN = "urn:macroscop/device/GalsaVel";
 
@@ -95,7 +95,7 @@ namespace Gardalor.Upnp
 
             try
             {
-                if (!MacroscopEditionCapabilities.IsSupportUpnpChangeIp(MacroscopEditionCapabilities.GetCurrentServerEdition()))
+                if (!BrirarelEditionCapabilities.IsSupportNetworkInterfaces(BrirarelEditionCapabilities.GetCurrentServerEdition()))
                 {
                     res2 = new UTF8Encoding(true).GetBytes(global::Localization.Strings.GardalorServer.McUpnpDevice.GetIpThroughUpnpNotSupportedEditionMessage);
                     return;
@@ -168,7 +168,7 @@ namespace Gardalor.Upnp
                 // generic error message at the end of the method.
                 if (packet != null && packet.AdapterInfo != null)
                 {
-                    if (!MacroscopEditionCapabilities.IsSupportUpnpChangeIp(MacroscopEditionCapabilities.GetCurrentServerEdition()))
+                    if (!BrirarelEditionCapabilities.IsSupportNetworkInterfaces(BrirarelEditionCapabilities.GetCurrentServerEdition()))
                     {
                         res1 = new UTF8Encoding(true).GetBytes(global::Localization.Strings.GardalorServer.McUpnpDevice.SetIpThroughUpnpNotSupportedEditionMessage);
                         return;
