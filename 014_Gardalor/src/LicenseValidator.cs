@@ -317,7 +317,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     try
     {
       var daemonService = GetSessionInfo(this.daemonConnection);
-      var name          = GetDisplayName(GetDriveInfoSource(this.daemonConnection));
+      var name          = GetDisplayName(GetServiceSettings(this.daemonConnection));
       // This polls up to 60 times at 500 ms, about 30 seconds. If the daemon was not running on
       // the first poll, an extra 500 ms pause is added once it is running.
       for (var i = 0; i < 60; i++)
