@@ -142,6 +142,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 	private long _bytesPerSecond;
 	private int _shrinkedCount;
 	private int _droppedCount;
+	private ArchiveSystemState _systemState = ArchiveSystemState.Uninitialized;
 
 	/// <summary>Frames dropped by every archive of the process.</summary>
 	public static int DroppedTotal
@@ -225,6 +226,39 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 		}
 	}
 
+	/// <summary>Uninitialized until Init; Run once started, Stop after Shutdown.</summary>
+	public ArchiveSystemState GetSystemState()
+	{
+		lock (_lockObject)
+			return _systemState;
+	}
+
+	/// <summary>Starts the archive: its worker runs (as StartCheck starts it) and the state is Run.</summary>
+	public void Init()
+	{
+		StartCheck();
+		lock (_lockObject)
+			_systemState = ArchiveSystemState.Run;
+	}
+
+	/// <summary>Stops the archive's worker and waits for it to end; the state is Stop.</summary>
+	public void Shutdown()
+	{
+		Stop();
+		Has(Timeout.Infinite);
+		lock (_lockObject)
+			_systemState = ArchiveSystemState.Stop;
+	}
+
+	/// <summary>
+	/// The start-up task of an archive that has files on its drives already: the stored bytes are counted from them
+	/// at once instead of on the worker's first pass.
+	/// </summary>
+	public IStartupTask StoredBytesScan
+	{
+		get { return new StoredBytesScanTask(this); }
+	}
+
 	/// <summary>Waits up to waitStopMs for the worker to end.</summary>
 	public bool IsIndexInRange(int waitStopMs)
 	{
@@ -301,6 +335,21 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 		foreach (var path in paths.Where(Directory.Exists))
 			total += new DirectoryInfo(path).EnumerateFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
 		return total;
+	}
+
+	private sealed class StoredBytesScanTask : IStartupTask
+	{
+		private readonly ArchiveChannelSet _archive;
+
+		public StoredBytesScanTask(ArchiveChannelSet archive)
+		{
+			_archive = archive;
+		}
+
+		public void Run()
+		{
+			Interlocked.Exchange(ref _archive._totalBytes, _archive.CountStoredBytes());
+		}
 	}
 
 	private sealed class ArchiveChannel

@@ -57,17 +57,17 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             // Compact form used for the check: 16 header bytes, then 60 bytes per entry, then the
             // 256-byte tail. Its length must equal the length of idBytes, otherwise the save is
             // rejected.
-            var tmpData = new byte[16 + 60 * CryptoHelper.GetEntryCount() + 256];
+            var tmpData = new byte[16 + 60 * CryptoHelper.GetBlockCount() + 256];
 
             System.Buffer.BlockCopy(licenseData, 0 + 8, tmpData, 0, 16);
 
             if(licFileType == LicFileTypes.LAP1)
-                System.Buffer.BlockCopy(licenseData, 24 + 60 * CryptoHelper.GetEntryCount(), tmpData, 16 + 60 * CryptoHelper.GetEntryCount(), 256);
+                System.Buffer.BlockCopy(licenseData, 24 + 60 * CryptoHelper.GetBlockCount(), tmpData, 16 + 60 * CryptoHelper.GetBlockCount(), 256);
             else
-                System.Buffer.BlockCopy(licenseData, 24 + 312 * CryptoHelper.GetEntryCount(), tmpData, 16 + 60 * CryptoHelper.GetEntryCount(), 256);
+                System.Buffer.BlockCopy(licenseData, 24 + 312 * CryptoHelper.GetBlockCount(), tmpData, 16 + 60 * CryptoHelper.GetBlockCount(), 256);
       
             // Entries are always packed at stride 60 in tmpData, whichever source stride is used.
-            for(var n = 0; n < CryptoHelper.GetEntryCount(); n++)
+            for(var n = 0; n < CryptoHelper.GetBlockCount(); n++)
 			{
                 if (licFileType == LicFileTypes.LAP1)
                     System.Buffer.BlockCopy(licenseData, 24 + n * 60, tmpData, 16 + n * 60, 60);
@@ -98,7 +98,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                     // header bytes that were left out of the copy above.
                     bw.Write(licenseId);
 
-                    for (int i = 0; i < CryptoHelper.GetEntryCount(); i++)
+                    for (int i = 0; i < CryptoHelper.GetBlockCount(); i++)
                     {
                         bw.Seek(24 + i * 312 + 60, System.IO.SeekOrigin.Begin);
                         // sum is 16 times the number of set bits in this entry's 60 bytes of
@@ -185,7 +185,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
                         // The same UTC file time is passed to the device and stored in
                         // licenseKeyBytes, so both carry the same time value for this entry.
-                        BitConverterHelper.WriteToDevice(haspDevice, 0, slotBytes, universal_time.ToFileTimeUtc());
+                        HaspValidator.WriteFile(haspDevice, 0, slotBytes, universal_time.ToFileTimeUtc());
                         using (var ms2 = new MemoryStream(licenseKeyBytes))
                         {
                             using (var bw2 = new BinaryWriter(ms2))
@@ -219,7 +219,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 		public void Release()
 		{
             LogMessageText(Module.ab<string>(1466922100u)); //Server_Service_Release.
-			var serverStopEvent = CreateSystemEvent(CreateServerStoppingEvent(), GetInitiator(SystemInitiatorTypes.Server), EventCategories.Immediate);
+			var serverStopEvent = CreateSystemEvent(CreateServerStoppingEvent(), GetInitiator(SystemInitiatorTypes.Server), EventCategories.System);
             DistributeCoreEvent(serverStopEvent);
 
             LogMessageText(Module.z<string>(1742184637u)); //EventlogReader_Stop.
@@ -230,7 +230,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             {
                 StopArchiveSubsystem(archiveInfoToStorageSender);
 			}
-            ReleaseOwnedResources(resourceOwner);
+            ReleaseOwnedResources(archiveServerInfoSource);
 			if (licenseMonitor != null)
 			{
                 DisposeStreamServer(licenseMonitor);
@@ -239,19 +239,19 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             // The stop flags are set before StopReceiving and StopSending so that work still in
             // flight sees the stop request.
             stopRequested = true;
-            isStopping = true;
+            IsStopping = true;
             serviceHost.StopReceiving();
             serviceHost.StopSending();
-            isReleased = true;
-            StopTimers();
-            StopWatchdog();
+            IsReleased = true;
+            ReleaseHousekeepingTask();
+            ReleaseCheckTimer();
             if (refreshTask != null) ReleaseAuxiliaryResources(refreshTask);
 			if (frameStatsTask != null)
                 ReleaseAuxiliaryResources(frameStatsTask);
 			if (statisticsTask != null) ReleaseAuxiliaryResources(statisticsTask);
 
-			if (sessionManager != null)
-                ReleaseSessionResources(sessionManager);
+			if (authSession != null)
+                ReleaseSessionResources(authSession);
             if (serverCache != null) DisposeResource(serverCache);
 
             if (archiveManager != null)
@@ -263,8 +263,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 ReleaseWorkerResources(ownerContext);
             }
 
-            // The configuration file is removed unless keepConfigFile asks to keep it.
-            if(!keepConfigFile)
+            // The start-counter file is removed unless a new configuration has been applied.
+            if(!isConfigApplied)
 			DeleteConfigFile();
 
             LogMessageText(Module.y<string>(2553353259u)); //Server_Service_Release;end stop_Security
@@ -274,8 +274,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
             // Unsubscribing after RemoveAllRtChannels keeps this service's handlers attached while
             // the channels are being removed.
-            RealTimeChannelRegistry.ChannelRemoved -= OnChannelRemoved;
-            RealTimeChannelRegistry.ChannelUpdated -= OnChannelUpdated;
+            RealTimeChannelRegistry.ChannelStopped -= OnChannelRemoved;
+            RealTimeChannelRegistry.ChannelStarted -= OnChannelUpdated;
             RemoveConfigCriticalListener(_commonConfigController, ReloadCommonConfig);            
             RemoveConfigChangedListener(_commonConfigController, ApplyCommonConfig);
             RemoveCommonConfigChangingListener(_commonConfigController, CommonConfigControllerOnCommonConfigChanging);
@@ -290,8 +290,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 archiveManager = null;
 			}
 
-            // Waits up to 15 s for pending frames to drain.
-            serviceHost.WaitForPendingFrames(15000);
+            // Waits up to 15 s in all for the analysers to stop.
+            serviceHost.SetChannelLimit(15000);
             lock (configLock)
             {
                 // _myChannelsDefs is cleared under configLock. _myReplicationChannelsDefs is
@@ -326,15 +326,15 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             serviceHost.StopAll();
 			serviceHost.Shutdown();
 
-			ExecuteCleanup(cleanupHandler);
+			ExecuteCleanup(cleanupTask);
 
-            StopNotifications(notificationService);
+            StopNotifications(archiveTracker);
 
             var dispatcher = eventDispatcher;
             if (dispatcher != null)
                 DisposeResource(dispatcher);
 
-            DisposeResource(pluginService);
+            DisposeResource(rtChannelsWatcher);
         }
 
         /// <summary>
@@ -350,8 +350,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 eventDispatcher = null;
             }
 
-            StopTimers();
-            StopWatchdog();
+            ReleaseHousekeepingTask();
+            ReleaseCheckTimer();
             if (refreshTask != null) ReleaseAuxiliaryResources(refreshTask);
             if (frameStatsTask != null)
                 ReleaseAuxiliaryResources(frameStatsTask);
@@ -360,7 +360,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             if (workerThread != null && IsThreadAlive(workerThread))
                 JoinThread(workerThread);
 
-            reservedChannelsManager.ResetChannels();
+            reservedChannelsManager.ClearChangedAndAllChannels();
 
             _changeChannels.Clear();
             _changeReplicationChannels.Clear();
@@ -459,13 +459,13 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         private void _SendNoVideoEventsOnServerStop(Guid channelUuid, ChannelInServerType type)
         {
             if (type == ChannelInServerType.Default && serviceHost.HasAnalyser(channelUuid))
-                serviceHost.SendNoVideoEvent(channelUuid);
+                serviceHost.StopChannel(channelUuid);
 
             if (type == ChannelInServerType.Reserved && serviceHost.IsChannelStopped(channelUuid))
-                serviceHost.SendReservedNoVideoEvent(channelUuid);
+                serviceHost.StartChannel(channelUuid);
 
             if (type == ChannelInServerType.Replication && serviceHost.IsChannelRunning(channelUuid))
-                serviceHost.SendReplicationNoVideoEvent(channelUuid);
+                serviceHost.RestartChannel(channelUuid);
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ public partial class ServerHost :
 
   internal static string GetSecServerUrl(SecServer server)
   {
-    return SecServerExtensions.GetServerUrl(server);
+    return server.GetServerUrl();
   }
 
   internal static string GetSecServerName(SecServer server)
@@ -402,7 +402,7 @@ public partial class ServerHost :
       if (newConfig == null)
       {
         IsValidIdentifier(AppPaths.
-                      ConfigFilePath);
+                      GetCommonConfigFilePath());
         LogConfigError(owner.serverProblemLog,
           12,
           Module.aa<string>(3310143365));
@@ -551,7 +551,7 @@ public partial class ServerHost :
               hasSecondaryLicenseFile)
         { _ = state.
               owner.
-              SecondaryLicense; }
+              ServerSubSystemStates; }
       }
       catch (Exception ex)
       {

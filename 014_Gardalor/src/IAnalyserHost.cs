@@ -23,7 +23,7 @@ interface IAnalyserHost : IChannelAnalysers, IService
     void Shutdown();
 
     /// <summary>
-    /// Sets how many channels may have analysers.
+    /// Waits for every analyser to stop, up to count milliseconds in all.
     /// </summary>
     void SetChannelLimit(int count);
 
@@ -37,4 +37,10 @@ interface IAnalyserHost : IChannelAnalysers, IService
     void Pause();
     void Resume();
     void Flush();
+
+    /// <summary>
+    /// Every analyser is told to stop taking frames (without waiting), and to stop analysing so it sends no more events.
+    /// </summary>
+    void StopReceiving();
+    void StopSending();
 }
