@@ -33,6 +33,18 @@ public interface ArchiveSynchronizer
 /// </summary>
 public interface ArchiveReader
 {
+	/// <summary>The time of the newest record on the archive drives; null when the archive holds none.</summary>
+	DateTime? GetLastRecordTime();
+
+	long GetTotalArchiveSizeMb();
+
+	long GetArchiveWriteBytesPerSecond();
+
+	/// <summary>True when the archive has drives but none of them can be reached.</summary>
+	bool HasAllDrivesCorrupted();
+
+	/// <summary>The kinds of the drives the archive writes to (fixed, network, removable).</summary>
+	List<DriveType> GetArchiveWritingDriveTypes();
 }
 
 /// <summary>

@@ -84,6 +84,11 @@ class ReservingService : IService, IServerReserving
         get { return _activeReservingChannels.Count > 0; }
     }
 
+    public bool IsReservedModeActived
+    {
+        get { return IsActiveReserving; }
+    }
+
 
     /// <summary>
     /// Метод задает максимальное число одновременно резервируемых каналов

@@ -129,6 +129,26 @@ public static class ServerContext
         return GetInstance().DriveSmartInfos;
     }
 
+    public static LicParams LicenseParameters
+    {
+        get { return GetInstance().LicenseParameters; }
+    }
+
+    public static ServerProblems GetServerProblem()
+    {
+        return GetInstance().Problems;
+    }
+
+    public static DateTime GetServerInitTime()
+    {
+        return GetInstance().StartedAtUtc;
+    }
+
+    public static bool IsEnableManualReplication()
+    {
+        return GetInstance().IsManualReplicationEnabled;
+    }
+
     /// <summary>
     /// Tries to take the running server's configuration update lock for this thread; IsOperationAllowed
     /// then tells whether it was taken, and EndConfigOperation releases it.

@@ -12,13 +12,13 @@ using Gardalor.PlatformDependent.SystemDeviceInfo.Exceptions;
 public class ServerInfoFiller
 {
 	private readonly ISingleServerConfigReader _serverConfigReader;
-	private readonly ServerStatusService _serverStatusService;
+	private readonly IAvailabilityStatus _serverStatusService;
 	private readonly IpDevicePackInfo _ipDevicePackInfo;
-	private readonly PlatformServicesProvider _platformServicesProvider;
+	private readonly DaemonConnectionInfo _platformServicesProvider;
 	private readonly IServerReserving _serverReserving;
 
-	public ServerInfoFiller(ISingleServerConfigReader serverConfigReader, ServerStatusService serverStatusService, IpDevicePackInfo ipDevicePackInfo,
-		PlatformServicesProvider platformServicesProvider, IServerReserving serverReserving)
+	public ServerInfoFiller(ISingleServerConfigReader serverConfigReader, IAvailabilityStatus serverStatusService, IpDevicePackInfo ipDevicePackInfo,
+		DaemonConnectionInfo platformServicesProvider, IServerReserving serverReserving)
 	{
 		if (serverConfigReader == null)
 			throw new ArgumentNullException("serverConfigReader");
@@ -41,29 +41,29 @@ public class ServerInfoFiller
 
 	public void FillServerInfo(ServerInfoEx serverInfo)
 	{
-		serverInfo.ServerId = GatewayResolverFactory.GetServerId();
+		serverInfo.ServerId = ServerContext.GetServerId();
 
 		// Port, replication and edition fields are filled only once server settings exist;
 		// otherwise they keep their defaults.
-		if (GatewayResolverFactory.ServerSettings != null)
+		if (ServerContext.ServerSettings != null)
 		{
 			serverInfo.ServerPort = _serverConfigReader.GetServerPort();
-			serverInfo.IsReplicationServer = GatewayResolverFactory.IsReplicationServer();
-			serverInfo.IsEnableManualReplication = GatewayResolverFactory.IsEnableManualReplication();
-			serverInfo.MacroscopEdition = GatewayResolverFactory.ServerSettings.MacroscopEdition;
-			serverInfo.IsClientAutoUpdateEnabled = GatewayResolverFactory.ServerSettings.IsClientAutoUpdateEnabled;
+			serverInfo.IsReplicationServer = ServerContext.IsReplicationServer();
+			serverInfo.IsEnableManualReplication = ServerContext.IsEnableManualReplication();
+			serverInfo.MacroscopEdition = ServerContext.ServerSettings.MacroscopEdition;
+			serverInfo.IsClientAutoUpdateEnabled = ServerContext.ServerSettings.IsClientAutoUpdateEnabled;
 		}
-		serverInfo.UnavailableConfigSynchronization = _serverStatusService.IsEnabled;
-		serverInfo.ServerInitTime = GatewayResolverFactory.GetServerInitTime();
-		serverInfo.ServerState = GatewayResolverFactory.GetServerState();
-		serverInfo.ServerArchiveProblemsDescription = GatewayResolverFactory.GetServerArchiveProblemsDescription();
-		serverInfo.ServerStateDescription = GatewayResolverFactory.GetServerStateDescription();
-		serverInfo.IncorrectConfigProblem = GatewayResolverFactory.GetIncorrectConfigProblem();
-		serverInfo.ServerProblem = GatewayResolverFactory.GetServerProblem();
-		serverInfo.SubSystemStates = GatewayResolverFactory.GetSubSystemStates();
-		serverInfo.LicenseParameters = GatewayResolverFactory.LicenseParameters;
-		serverInfo.HardDrivesSMART = GatewayResolverFactory.GetHardDrivesSmart();
-		serverInfo.ServerVersion = VersionInfo.GetInstance().GetServerVersion();
+		serverInfo.UnavailableConfigSynchronization = _serverStatusService.IsAvailable;
+		serverInfo.ServerInitTime = ServerContext.GetServerInitTime();
+		serverInfo.ServerState = ServerContext.GetState();
+		serverInfo.ServerArchiveProblemsDescription = ServerContext.GetServerArchiveProblemsDescription();
+		serverInfo.ServerStateDescription = ServerContext.GetServerStateDescription();
+		serverInfo.IncorrectConfigProblem = ServerContext.IncorrectConfigProblem();
+		serverInfo.ServerProblem = ServerContext.GetServerProblem();
+		serverInfo.SubSystemStates = ServerContext.GetSubsystemStates();
+		serverInfo.LicenseParameters = ServerContext.LicenseParameters;
+		serverInfo.HardDrivesSMART = ServerContext.GetAllSMARTData();
+		serverInfo.ServerVersion = new VersionInfo().ProductVersion();
 		serverInfo.Is64BitOperatingSystem = Environment.Is64BitOperatingSystem;
 		serverInfo.Is64BitProcess = Environment.Is64BitProcess;
 
@@ -110,7 +110,7 @@ public class ServerInfoFiller
 		// drive list below.
 		try
 		{
-			serverInfo.UsedLicenses = LicenseCheckHelper.GetUsedLicParams(config, GatewayResolverFactory.GetServerId());
+			serverInfo.UsedLicenses = LicenseCheckHelper.GetUsedLicParams(config, ServerContext.GetServerId());
 			serverInfo.ConfigId = config.Id;
 			serverInfo.ConfigName = config.Name;
 			serverInfo.ConfigRevId = config.RevId;
@@ -121,11 +121,11 @@ public class ServerInfoFiller
 			serverInfo.IsDatabaseUnavailable = false;
 
 			// The server name is filled only when the config contains this server's id.
-			if (config.HasServer(GatewayResolverFactory.GetServerId()))
-				if (config.GetServer(GatewayResolverFactory.GetServerId()) != null)
-					serverInfo.ServerName = config.GetServer(GatewayResolverFactory.GetServerId()).Name;
+			if (config.HasServer(ServerContext.GetServerId()))
+				if (config.GetServer(ServerContext.GetServerId()) != null)
+					serverInfo.ServerName = config.GetServer(ServerContext.GetServerId()).Name;
 
-			var serverRecordStatistics = GatewayResolverFactory.GetServerRecordStatistics();
+			var serverRecordStatistics = ServerContext.GetArchiveReader();
 			if (serverRecordStatistics != null)
 			{
 				// A missing last record time is reported as DateTime.MinValue.
@@ -147,7 +147,7 @@ public class ServerInfoFiller
 
 		try
 		{
-			var archiveDriveList = GatewayResolverFactory.ServerSettings?.archiveDrivesList;
+			var archiveDriveList = ServerContext.ServerSettings?.archiveDrivesList;
 			if (archiveDriveList != null)
 			{
 				serverInfo.CachedLogicDrives = LogicDrivesBuilder.Serialize(archiveDriveList);

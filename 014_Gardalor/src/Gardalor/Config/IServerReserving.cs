@@ -13,5 +13,8 @@ namespace Gardalor.Config
 		IEnumerable<IChannelDescription> ChangedReservedChannels { get; }
 
 		IEnumerable<IChannelDescription> AllReservedChannelsOld { get; }
+
+		/// <summary>Whether the server is reserving channels of other servers now.</summary>
+		bool IsReservedModeActived { get; }
 	}
 }

@@ -53,6 +53,9 @@ namespace Gardalor.Config
 		/// <summary>The edition of the server that saved these settings last.</summary>
 		public string MacroscopEdition { get; set; }
 
+		/// <summary>Whether the server hands its client update package to the clients (the configurator's setting).</summary>
+		public bool IsClientAutoUpdateEnabled { get; set; }
+
 		public GatewaySettings GatewaySettings { get; set; } = new GatewaySettings();
 
 		public RTSPServerSettings RtspServerSettings { get; set; } = new RTSPServerSettings();

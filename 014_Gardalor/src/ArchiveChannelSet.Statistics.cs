@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+/// <summary>
+/// The archive's figures the server info gives (ArchiveReader): its size and storing speed as the worker counts
+/// them, the newest record and the drives of the archive folders.
+/// </summary>
+public partial class ArchiveChannelSet
+{
+	public DateTime? GetLastRecordTime()
+	{
+		DateTime? latest = null;
+		foreach (var path in GetArchivePaths().Where(Directory.Exists))
+		{
+			foreach (var file in new DirectoryInfo(path).EnumerateFiles("*", SearchOption.AllDirectories))
+			{
+				if (latest == null || file.LastWriteTimeUtc > latest.Value)
+					latest = file.LastWriteTimeUtc;
+			}
+		}
+		return latest;
+	}
+
+	public long GetTotalArchiveSizeMb()
+	{
+		return GetTotalBytes() / (1024 * 1024);
+	}
+
+	public long GetArchiveWriteBytesPerSecond()
+	{
+		return GetStorageUsage();
+	}
+
+	public bool HasAllDrivesCorrupted()
+	{
+		var paths = GetArchivePaths();
+		return paths.Length > 0 && !paths.Any(Directory.Exists);
+	}
+
+	public List<DriveType> GetArchiveWritingDriveTypes()
+	{
+		return GetArchivePaths()
+			.Where(Directory.Exists)
+			.Select(path => new DriveInfo(Path.GetPathRoot(Path.GetFullPath(path))).DriveType)
+			.Distinct()
+			.ToList();
+	}
+
+	private string[] GetArchivePaths()
+	{
+		lock (_lockObject)
+			return _archivePaths.ToArray();
+	}
+}
