@@ -4,13 +4,13 @@ using Gardalor.ClientServer;
 
 internal partial class ServerStatusMonitor
 {
-    readonly ChannelStateTracker _stateTracker;
+    readonly ServerInfoProvider _stateTracker;
     readonly bool _isBeepEnabled;
     DateTime _lastBeepTime;
     readonly StatusBeeper _beeper = new StatusBeeper();
     readonly TimeSpan _beepInterval = new TimeSpan(0, 1, 0);
 
-    public ServerStatusMonitor(ChannelStateTracker stateTracker)
+    public ServerStatusMonitor(ServerInfoProvider stateTracker)
     {
         if (stateTracker == null)
             throw new ArgumentNullException(Module.ac("Error1"));
@@ -64,9 +64,9 @@ internal partial class ServerStatusMonitor
         return false;
     }
 
-    internal static ServerInfo GetServerInfo(ChannelStateTracker tracker)
+    internal static ServerInfo GetServerInfo(ServerInfoProvider tracker)
     {
-        return tracker.GetServerInfo();
+        return tracker.CreateServerInfo();
     }
 
     internal static bool IsServerInfoValid(ServerInfo info)

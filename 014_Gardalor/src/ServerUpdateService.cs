@@ -13,7 +13,7 @@ using UPnP.Common.PlatformServices;
 public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, IUpdateInfoSource
 {
     private readonly IInstallationTypeProvider installationTypeProvider;
-    private readonly ChannelStateTracker channelStateTracker;
+    private readonly ServerInfoProvider channelStateTracker;
     private string latestDownloadedServerVersion;
     private ServerUpdateStates updateState;
     private string revertServerVersion;
@@ -25,14 +25,14 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
     private readonly object syncRoot = new object();
 
     public ServerUpdateService(ISingleServerConfigReader serverConfigReader, ServerStatusService serverStatusService,
-      IServerChannelsSource ipDevicePackInfo, DaemonConnectionInfo platformServicesProvider, IInstallationTypeProvider installationTypeReader,
+      IpDevicePackInfo ipDevicePackInfo, DaemonConnectionInfo platformServicesProvider, IInstallationTypeProvider installationTypeReader,
       IServerReserving serverReserving)
     {
       // A fresh Guid in the logger name gives each service instance its own log identity.
       logger = ErrorLogger.GetLogger($"{nameof(ServerUpdateService)}_TempUpdateId_{Guid.NewGuid()}");
       installationTypeProvider = installationTypeReader;
-      var serverProvider = new ServerChannelsManager(serverConfigReader, serverStatusService, ipDevicePackInfo, platformServicesProvider, serverReserving);
-      channelStateTracker = new ChannelStateTracker(serverProvider);
+      var serverProvider = new ServerInfoFiller(serverConfigReader, serverStatusService, ipDevicePackInfo, platformServicesProvider, serverReserving);
+      channelStateTracker = new ServerInfoProvider(serverProvider);
       updateDirectory = Path.Combine(AppPaths.GetInstallFolder(), "ServerUpdate");
       latestDownloadedServerVersion = GetDownloadedVersion();
 
@@ -208,7 +208,7 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
     {
       try
       {
-        var inf = channelStateTracker .GetServerInfo();
+        var inf = channelStateTracker .CreateServerInfo();
         lock (syncRoot)
         {
           latestDownloadedServerVersion = GetDownloadedVersion();
@@ -266,7 +266,7 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
     {
       try
       {
-        var productEditions = LicenseCheckHelper.DetermineProductEdition(channelStateTracker.GetServerInfo().LicenseParameters);
+        var productEditions = LicenseCheckHelper.DetermineProductEdition(channelStateTracker.CreateServerInfo().LicenseParameters);
         var serverType = new ServerType();
         serverType.InstallationType = installationTypeProvider.GetInstallationType();
         serverType.OsType = Environment.OSVersion.IsWindows() ? OSType.Windows : OSType.Linux;
