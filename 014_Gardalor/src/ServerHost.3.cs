@@ -133,17 +133,17 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			StopChannelFrameReceiving(realTimeCameraChannel, ChannelStreamTypes.IO);
 		}
 
-		if (channelRegistry != null)
+		if (serverThread != null)
 		{
 			// With push-to-cloud, the session is unregistered and the method returns. Otherwise
 			// the session is closed.
 			if (IsPushToCloudEnabled(channel))
 			{
-				UnregisterSession(channelRegistry, GetChannelId(channel));
+				UnregisterSession(serverThread, GetChannelId(channel));
 				return;
 			}
 
-			CloseSession(channelRegistry, GetChannelId(channel));
+			CloseSession(serverThread, GetChannelId(channel));
 		}
 	}
 
@@ -232,9 +232,9 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			}
 		}
 
-		if (channelRegistry != null && IsPushToCloudEnabled(secChannel))
+		if (serverThread != null && IsPushToCloudEnabled(secChannel))
 		{
-			CloseSession(channelRegistry, GetChannelId(secChannel));
+			CloseSession(serverThread, GetChannelId(secChannel));
 		}
 	}
 
@@ -517,7 +517,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	private EventHandler ConfigChanged;
 
 	// The push session the channels are handed to when they go to the cloud; null while push is off.
-	private ClientSession? channelRegistry;
 
 	/// <summary>
 	/// Lock-free add/remove: CompareExchange retries until no other thread has replaced

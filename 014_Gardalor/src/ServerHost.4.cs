@@ -184,7 +184,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                     try
                     {
                         ArchiveReplicationConfig repConfig = ArchiveReplicationConfig.Deserialize(AppPaths.GetArchiveReplicationConfigFilePath());
-                        if (repConfig != null && repConfig.ArchiveId == archiveManager.ReplicationArchiveConfig.ArchiveId)
+                        if (repConfig != null && repConfig.ArchiveId == archiveManager.ArchiveInfo.ArchiveId)
                         {
                             archiveReplicationConfig = repConfig;
                         }
@@ -220,7 +220,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
                 try
                 {
-                    LicenseSession serverCommandsConfigProvider = archiveSession.GetSession();
+                    LicenseSession serverCommandsConfigProvider = archiveSession.GetLicenseSession();
                     if (Config.MulticastPort > 0)
                         serverCommandsConfigProvider.RegisterPort(Config.MulticastPort, Module.y<string>(1546509240u));
                     if (Config.MulticastAltPort > 0)
@@ -251,7 +251,8 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
         Console.WriteLine(Module.z<string>(1897738438u));
         ClientNotifier.Write(this, Module.y<string>(2856919824u));
-        RealTimeCameraChannel.RunEventProcessorsThreads();
+        foreach (RealTimeCameraChannel channel in RealTimeChannelRegistry.GetAllRealTimeCameraChannels())
+            channel.StartEventsProcessing();
         Console.WriteLine(Module.y<string>(526966763u));
         ClientNotifier.Write(this, Module.z<string>(2234836447u));
         StartLicenseMonitor();

@@ -408,7 +408,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					// not-set event and command 12. It is not treated as an error.
 					if (_cmnConf == null)
 					{
-						FileOps.TryDeleteFile(AppPaths.ConfigFilePath);
+						FileOps.TryDeleteFile(AppPaths.GetCommonConfigFilePath());
 						SendServerCommand(alarmReporter, 12, "Конфигурация сервера не задана.");
 						return;
 					}

@@ -438,7 +438,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	private void OnRestartTimer(object sender, EventArgs e)
 	{
 		// Heartbeats start only after the first initialisation has finished.
-		if (isInitializedOnce)
+		if (hasStarted)
 		{
 			if (DebugFlags.TraceEnabled)
 				ClientNotifier.Trace(this, "");

@@ -134,11 +134,6 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		LogWriter.Write(message);
 	}
 
-	internal static void DispatchEvent(IApplicationHost host)
-	{
-		EventDispatcher.Dispatch(host);
-	}
-
 	internal static void RegisterServiceComponent(IArchiveOwner owner)
 	{
 		ServerContext.RegisterSubscriber((IChannelConfigSource)owner);
@@ -355,7 +350,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		reporter.Terminate(command, text);
 	}
 
-	internal static BrirarelEditions GetCurrentServerEdition()
+	internal static string GetCurrentServerEdition()
 	{
 		return BrirarelEditionCapabilities.GetCurrentServerEdition();
 	}

@@ -5,6 +5,11 @@ namespace Localization.Strings
     /// </summary>
     public static class GardalorServer
     {
+        public static string ArchiveCriticalProblemFound
+        {
+            get { return LocalizationManager.Instance.Translate(@"GardalorServer.ArchiveCriticalProblemFound"); }
+        }
+
         /// <summary>
         /// The answers of the server's UPnP device to the Get1 and Set1 calls that fail.
         /// </summary>
