@@ -24,6 +24,13 @@ internal static class DebugFlags
 
     internal static bool ProxyEnabled { get; set; }
 
+    /// <summary>Whether the server runs as the product's own brand (not another brand's build): this build is the own
+    /// brand's server, as ServiceStartup installs it.</summary>
+    internal static bool IsServerFeatureEnabled()
+    {
+        return true;
+    }
+
     internal static ProcessSession CreateSession()
     {
         return new ProcessSession();

@@ -70,7 +70,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static string GetArchiveCriticalProblemText()
     {
-        return Strings.GardalorServer.ArchiveCriticalProblemFound;
+        return global::Localization.Strings.GardalorServer.ArchiveCriticalProblemFound;
     }
     /// <summary>
     /// Asks for the machine to be restarted after delaySeconds, with the message for its users; true

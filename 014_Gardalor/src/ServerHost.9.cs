@@ -492,7 +492,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static bool IsServerFeatureEnabled()
 	{
-		return AppPathProvider.IsProductEnabled();
+		return DebugFlags.IsServerFeatureEnabled();
 	}
 
 	internal static ProductEditions DetermineProductEdition(LicParams licParams)
@@ -679,7 +679,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static bool HasAdminRights()
 	{
-		return ErrorLogger.IsServerInitialized();
+		return LoggerFactory.HasAdminRights();
 	}
 
 	internal static SecServer GetSecServer(CommonConfig config, Guid serverId)

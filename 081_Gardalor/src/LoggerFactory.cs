@@ -8,6 +8,13 @@ using Gardalor;
 /// </summary>
 public static class LoggerFactory
 {
+    /// <summary>Whether the server's process runs with the administrator's rights.</summary>
+    public static bool HasAdminRights()
+    {
+        using (var identity = System.Security.Principal.WindowsIdentity.GetCurrent())
+            return new System.Security.Principal.WindowsPrincipal(identity).IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
+    }
+
     private const string MainLoggerName = "Server";
 
     /// <summary>Set when the server has begun to terminate itself with an error code.</summary>
