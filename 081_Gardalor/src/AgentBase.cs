@@ -16,7 +16,7 @@ public interface IMulticastStartable
 /// stopped handlers run whenever the thread ends, so a caller that stops a worker on purpose removes its
 /// handler first.
 /// </summary>
-public abstract class AgentBase : IMulticastStartable
+public abstract class AgentBase : IMulticastStartable, IFrameLog
 {
     private readonly string _name;
     private readonly int _maxStackSize;
@@ -45,6 +45,17 @@ public abstract class AgentBase : IMulticastStartable
     public string GetAgentName()
     {
         return _name;
+    }
+
+    /// <summary>The worker's lines in the error reports: its name before the message.</summary>
+    public string GetFormattedLogStr(string info)
+    {
+        return string.Format("[{0}] {1}", _name, info);
+    }
+
+    IMcLogger IFrameLog.LoggerInstance
+    {
+        get { return Logger; }
     }
 
     /// <summary>True from the start until a stop is asked for or the thread ends.</summary>

@@ -17,7 +17,7 @@ static class ConfigLogHolder
 
     static ConfigLogHolder()
     {
-        Log = AppLog.TryGetMcLogger("ApplyConfigs");
+        Log = ErrorReporter.GetLogger("ApplyConfigs");
     }
 }
 
@@ -71,7 +71,7 @@ public class MulticastSender : AgentBase
         : base(sourceRemotingUrl,
          ChannelDirectory.GetIdleSleep(), true)
     {
-        Logger = AppLog.TryGetMcLogger("MulticastServer");
+        Logger = ErrorReporter.GetLogger("MulticastServer");
         st = type;
         ChannelId = startedChannel;
         this.groupInterface = groupInterface;
@@ -80,7 +80,7 @@ public class MulticastSender : AgentBase
         // is created.
         IPAddress ip = IPAddress.Parse(multicastAddress);
         ep = new IPEndPoint(ip, udpPort);
-        IBytesMemoryManager mgr = NullBytesMemoryManager.ValuableManager(1024 * 1024 * 16, 524288);
+        IBytesMemoryManager mgr = BytesMemoryManagerFactory.Create(1024 * 1024 * 16, 524288);
         // Frames are cut into chunks of at most 1400 bytes, small enough for a typical 1500-byte
         // Ethernet MTU.
         allocator = new UdpPacketizer(mgr, 1400);
@@ -154,9 +154,9 @@ public class MulticastSender : AgentBase
 
     protected override void RefreshChannels()
     {
-        List<MultiplexedFrame> frames = channelsGetter.CreateFramesList();
+        List<FrameRef> frames = channelsGetter.CreateFramesList();
 
-        foreach (MultiplexedFrame frame in frames)
+        foreach (FrameRef frame in frames)
         {
 
             var mulFrames = serializer.Serialize(frame);
@@ -173,6 +173,7 @@ public class MulticastSender : AgentBase
                 // Pooled buffers are always returned, even when a send fails.
                 for (int i = 0; i < out_list.Count; i++)
                     ((IDisposable)out_list[i]).Dispose();
+                frame.Dispose();
             }
         }
 

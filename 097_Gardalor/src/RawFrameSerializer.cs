@@ -115,7 +115,7 @@ internal class RawFrameSerializer
             // Takes one extra reference on each frame's bytes for the returned FrameRef; this cast
             // requires that the memory manager hands back ByteArrayReference instances.
             foreach (var rawFrameWrapper in frameWrappers)
-                ((ByteArrayReference)rawFrameWrapper.UndecodedRefData).AddRef(1);
+                (rawFrameWrapper.UndecodedRefData as ByteArrayReference)?.AddRef(1);
 
             return frameRef;
         }

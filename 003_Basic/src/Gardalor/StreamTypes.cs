@@ -20,5 +20,8 @@ namespace Gardalor
         Hd = 9,
         High = 10,
         Low = 11,
+        // The multicast streams: the main one (sent on the multicast port) and the alternative one (on the next port).
+        Constant = Main,
+        VideoAudio = Extra,
     }
 }
