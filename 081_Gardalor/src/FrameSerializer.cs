@@ -1,31 +1,37 @@
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
+using System.IO;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Turns a frame for the multicast senders into the fragments that go on the wire: one fragment, the frame itself
-/// (without the frames it depends on, which went out before it) in the raw frame layout the decoding server's
-/// frames use (batch header, frame header, additional data, body). The client's FrameDeserializer reads it back.
+/// Turns a frame for the multicast senders into the fragments that go on the wire: one fragment holding the frame
+/// itself (without the frames it depends on, which went out before it): its source id, coding, time stamps, place
+/// in its sequence, number of dependencies, additional data and body, little-endian. The client's FrameDeserializer
+/// reads it back.
 /// </summary>
 public class FrameSerializer
 {
-    private readonly RawFrameSerializer _serializer = new RawFrameSerializer(BytesMemoryManagerFactory.Create(16 * 1024 * 1024, 512 * 1024));
-
     public List<ReusableArray<byte>> Serialize(FrameRef frame)
     {
-        var single = new FrameRef(frame.FrameWrapper, frame.SrcId);
-        var data = new byte[_serializer.GetSerializationSize(single)];
-        var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-        try
+        var wrapper = frame.FrameWrapper;
+        var additionalData = wrapper.GetAdditionalData() ?? new byte[0];
+        var body = wrapper.UndecodedRefData;
+        using (var stream = new MemoryStream(body.Length + additionalData.Length + 80))
+        using (var writer = new BinaryWriter(stream))
         {
-            using (var bytes = new UnsafeBytes(handle.AddrOfPinnedObject(), data.Length))
-                _serializer.SerializeTo(single, bytes);
+            writer.Write(frame.SrcId.ToByteArray());
+            writer.Write((int)wrapper.EncodingFormat);
+            writer.Write(wrapper.TimeStamp.ToBinary());
+            writer.Write(wrapper.ReceivedTime.ToBinary());
+            writer.Write(wrapper.Id.SeqId.ToByteArray());
+            writer.Write(wrapper.Id.NumInSeq);
+            writer.Write(wrapper.DependenciesCount);
+            writer.Write(additionalData.Length);
+            writer.Write(additionalData);
+            writer.Write(body.Length);
+            writer.Write(body.Buffer, body.Offset, body.Length);
+            writer.Flush();
+            return new List<ReusableArray<byte>> { new ReusableArray<byte>(stream.GetBuffer(), 0, (int)stream.Length) };
         }
-        finally
-        {
-            handle.Free();
-        }
-        return new List<ReusableArray<byte>> { new ReusableArray<byte>(data) };
     }
 }

@@ -115,7 +115,7 @@ internal class RawFrameSerializer
             // Takes one extra reference on each frame's bytes for the returned FrameRef; this cast
             // requires that the memory manager hands back ByteArrayReference instances.
             foreach (var rawFrameWrapper in frameWrappers)
-                (rawFrameWrapper.UndecodedRefData as ByteArrayReference)?.AddRef(1);
+                ((ByteArrayReference)rawFrameWrapper.UndecodedRefData).AddRef(1);
 
             return frameRef;
         }
@@ -230,7 +230,7 @@ internal class RawFrameSerializer
     /// Each format gets its own empty frame type. Any format not listed here makes deserialization
     /// fail.
     /// </summary>
-    private RawFrame CreateRawFrameFromFrameFormat(FrameEncodingFormats formatType)
+    internal static RawFrame CreateRawFrameFromFrameFormat(FrameEncodingFormats formatType)
     {
         switch (formatType)
         {

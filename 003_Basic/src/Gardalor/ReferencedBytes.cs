@@ -111,7 +111,7 @@ namespace Gardalor
             public BytesMemoryManager Owner => _owner;
         }
 
-        private sealed class Stretch : IReferencedBytes
+        private sealed class Stretch : IReferencedBytes, IReferencedData
         {
             private Block _block;
 
@@ -145,6 +145,12 @@ namespace Gardalor
             public IReferencedBytes CreateReferencedBytesCopy()
             {
                 return Alive().Owner.CreateReferencedBytesFrom(Buffer, Offset, Length);
+            }
+
+            /// <summary>Another reference to the same bytes (as the multicast packet groups keep them).</summary>
+            public IReferencedData CreateReferencedCopy()
+            {
+                return (IReferencedData)CreateSubReferencedBytes(0, Length);
             }
 
             public void Dispose()
