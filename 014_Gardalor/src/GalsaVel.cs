@@ -230,7 +230,7 @@ public partial class ServerHost
 					{
 						session.RegisterPort(this._commonConfigController.GetCommonConfig().MulticastAltPort, Module.aa<string>(650954068u));
 					}
-					this.multicastListener = new ArchiveConfigSource(this.daemonConnection, this._channelsConfigReader, Module.aa<string>(493174476u), this.ServerSettings.MulticastInterfaceMacAddress, this._commonConfigController.GetCommonConfig().MulticastPort);
+					this.multicastListener = new MulticastServer(Module.aa<string>(493174476u), this.ServerSettings.MulticastInterfaceMacAddress, this._commonConfigController.GetCommonConfig().MulticastPort);
 					((IMulticastStartable)this.multicastListener).Start();
 				}
 				catch (OutOfMemoryException)
