@@ -17,8 +17,8 @@ namespace Gardalor.ClientServer
             if (!(ServerContext.GetVideoIn() is MulticastServer multicastServer))
                 return;
 
-            var key = new ChannelKey(request.ChannelId, request.StreamType);
-            multicastServer.RemoveStream(key, request.ClientId);
+            var key = new ChannelSubscription(request.ChannelId, request.StreamType);
+            multicastServer.ReleaseSubscriber(key, request.ClientId);
         }
     }
 }

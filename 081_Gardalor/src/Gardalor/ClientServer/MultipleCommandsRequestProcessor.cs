@@ -61,8 +61,8 @@ namespace Gardalor.ClientServer
             var vs = ServerContext.GetVideoServer() as MulticastServer;
             if (vs == null)
                 return;
-            ChannelKey id = new ChannelKey(request.ChannelId, request.StreamType);
-            vs.AddStream(id, request.ClientId);
+            ChannelSubscription id = new ChannelSubscription(request.ChannelId, request.StreamType);
+            vs.AddSubscriber(id, request.ClientId);
         }
     }
 }
