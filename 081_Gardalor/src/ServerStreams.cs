@@ -143,6 +143,8 @@ public class MulticastSender : AgentBase
     public override void OnStop()
     {
         base.OnStop();
+        if (channelsGetter != null)
+            channelsGetter.Dispose();
 
         try
         {
