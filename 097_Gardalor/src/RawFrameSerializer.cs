@@ -230,7 +230,7 @@ internal class RawFrameSerializer
     /// Each format gets its own empty frame type. Any format not listed here makes deserialization
     /// fail.
     /// </summary>
-    private RawFrame CreateRawFrameFromFrameFormat(FrameEncodingFormats formatType)
+    internal static RawFrame CreateRawFrameFromFrameFormat(FrameEncodingFormats formatType)
     {
         switch (formatType)
         {
