@@ -115,14 +115,14 @@ public class MulticastSender : AgentBase
             // can feed from either.
             if (st == StreamTypes.Constant)
             {
-                channelsGetter.AttachStream(chan, ChannelStreamTypes.Constant);
-                channelsGetter.AttachStream(chan, ChannelStreamTypes.Reserv);
+                channelsGetter.AttachStream(chan, ChannelStreamTypes.SubStreamA);
+                channelsGetter.AttachStream(chan, ChannelStreamTypes.SoundMainStream);
             }
             else
             {
 
-                channelsGetter.AttachStream(chan, ChannelStreamTypes.SubConstant);
-                channelsGetter.AttachStream(chan, ChannelStreamTypes.SubReserv);
+                channelsGetter.AttachStream(chan, ChannelStreamTypes.SubStreamB);
+                channelsGetter.AttachStream(chan, ChannelStreamTypes.SoundAltStream);
             }
 
             base.OnStart();

@@ -269,12 +269,6 @@ namespace Gardalor.IpDevices
 		AudioDirect = 1L << 33,
 		Event = 1L << 34,
 		ArchiveMask = PrimaryArchive | SecondaryArchive,
-		// The streams the multicast sender takes (ServerStreams): the channel's main video stream and its sound, the
-		// alternative video stream and its sound, on the bits the real-time channel manager wires them (35, 38, 36, 39).
-		Constant = 1L << 35,
-		Reserv = 1L << 38,
-		SubConstant = 1L << 36,
-		SubReserv = 1L << 39,
 	}
 }
 

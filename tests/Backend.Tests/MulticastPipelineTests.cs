@@ -25,6 +25,8 @@ namespace Backend.Tests
             public void StopStream(ChannelStreamTypes t) { }
             public void Release() { }
             public void SendSound(Gardalor.Frames.Sound.RawSoundFrame frame) { }
+            public Gardalor.IpDevices.PTZ.IPtzController GetPtzController() { return null; }
+            public Gardalor.IpDevices.IO.IDigitalOutputsController GetDigitalOutputsController() { return null; }
             public void Send(ChannelStreamTypes t, RawFrame f) { NewRawFrame?.Invoke(this, new NewRawFrameEventArgs(t, f)); }
         }
 
@@ -57,9 +59,9 @@ namespace Backend.Tests
             var camera = new Camera();
             var channel = new RealTimeCameraChannel(true, true) { ChannelId = Guid.NewGuid(), CameraService = camera };
             var source = new MultiplexedStreamSource();
-            source.AttachStream(channel, ChannelStreamTypes.Constant);
+            source.AttachStream(channel, ChannelStreamTypes.SubStreamA);
             foreach (var frame in frames)
-                camera.Send(ChannelStreamTypes.Constant, frame);
+                camera.Send(ChannelStreamTypes.SubStreamA, frame);
             return source;
         }
 
