@@ -14,7 +14,8 @@ public interface IMulticastStartable
 /// A named worker of the server (the multicast server, each multicast sender, a push agent): once started, its
 /// thread repeats RefreshChannels until it is stopped. A pass that throws is logged and ends the worker; the
 /// stopped handlers run whenever the thread ends, so a caller that stops a worker on purpose removes its
-/// handler first.
+/// handler first. AgentCompleted tells that the thread ended by an error (not asked to stop), AgentDestroy that the
+/// worker was stopped (raised on the stopping thread once the worker's thread is done).
 /// </summary>
 public abstract class AgentBase : IMulticastStartable
 {
@@ -27,6 +28,10 @@ public abstract class AgentBase : IMulticastStartable
     private EventHandler _stopped;
 
     protected readonly IMcLogger Logger;
+
+    public event EventHandler AgentCompleted;
+
+    public event EventHandler AgentDestroy;
 
     protected AgentBase(string name, bool isBackground)
         : this(name, 0, isBackground)
@@ -106,6 +111,9 @@ public abstract class AgentBase : IMulticastStartable
         }
         if (thread != null && thread != Thread.CurrentThread)
             thread.Join();
+        var destroyed = AgentDestroy;
+        if (destroyed != null)
+            destroyed(this, EventArgs.Empty);
     }
 
     /// <summary>One pass of the worker's job.</summary>
@@ -113,6 +121,7 @@ public abstract class AgentBase : IMulticastStartable
 
     private void Run()
     {
+        var failed = false;
         try
         {
             while (!_stopRequested)
@@ -121,6 +130,7 @@ public abstract class AgentBase : IMulticastStartable
         catch (Exception e)
         {
             Logger.LogException(e, _name);
+            failed = !_stopRequested;
         }
         finally
         {
@@ -132,6 +142,9 @@ public abstract class AgentBase : IMulticastStartable
             }
             if (stopped != null)
                 stopped(this, EventArgs.Empty);
+            var completed = AgentCompleted;
+            if (failed && completed != null)
+                completed(this, EventArgs.Empty);
         }
     }
 }

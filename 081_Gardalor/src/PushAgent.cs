@@ -5,7 +5,7 @@ using Gardalor.Config;
 /// <summary>
 /// Поток push агента. Один поток передает только один канал
 /// </summary>
-public class PushAgent : ThreadedWorker
+public class PushAgent : AgentBase
 {
     /// <summary>
     /// Pause before each reconnect attempt, also used after a redirect.
@@ -57,19 +57,19 @@ public class PushAgent : ThreadedWorker
         {
             ChannelId = secChannel.Id,
             ChannelName = secChannel.Name,
-            UseAlternativeStream = secChannel.UseAlternativeStreams,
+            UseAlternativeStream = secChannel.UseAlternativeStream,
             Login = secChannel.Login,
             Password = secChannel.Password,
             DevTypeId = secChannel.DevTypeId,
             PushDeviceChannel = true,
             MainStreamFormat = secChannel.StreamsSettings[Gardalor.StreamTypes.Main].Parameters.StreamFormat,
-            AltStreamFormat = secChannel.StreamsSettings[Gardalor.StreamTypes.Al1].Parameters.StreamFormat,
-            SecondAltStreamFormat = secChannel.StreamsSettings[Gardalor.StreamTypes.Al2].Parameters.StreamFormat,
-            ThirdAltStreamFormat = secChannel.StreamsSettings[Gardalor.StreamTypes.Al3].Parameters.StreamFormat
+            AltStreamFormat = secChannel.StreamsSettings[Gardalor.StreamTypes.Extra].Parameters.StreamFormat,
+            SecondAltStreamFormat = secChannel.StreamsSettings[Gardalor.StreamTypes.Extra2].Parameters.StreamFormat,
+            ThirdAltStreamFormat = secChannel.StreamsSettings[Gardalor.StreamTypes.Extra3].Parameters.StreamFormat
         };
     }
 
-    protected override void RunStateMachine()
+    protected override void RefreshChannels()
     {   
         //логика конечного автомата
         switch (_state)

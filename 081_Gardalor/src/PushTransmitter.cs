@@ -34,8 +34,8 @@ public class PushTransmitter
     public void Start()
     {
         //аттачим потоки к нашему каналу - для получения данных 
-        streamMultiplexer.AttachStream(VideoChannel, ChannelStreamTypes.ST_Main);
-        streamMultiplexer.AttachStream(VideoChannel, ChannelStreamTypes.ST_Sound);
+        streamMultiplexer.AttachStream(VideoChannel, ChannelStreamTypes.Primary);
+        streamMultiplexer.AttachStream(VideoChannel, ChannelStreamTypes.PrimarySecondary);
         //подключаемся к cloudу
         remoteConnectionLogic.Connect(address, port);
         // Handshake order: channel id, response, frame format, then the client id from the cloud

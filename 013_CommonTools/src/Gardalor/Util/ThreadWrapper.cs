@@ -36,7 +36,7 @@ namespace Gardalor.Util
 			_thread = new Thread(() => workFunc(args)) { Name = name, IsBackground = true };
 		}
 
-		public static ThreadWrapper Run(ThreadWorkFunc workFunc, string name)
+		public static ThreadWrapper Run(ThreadWorkFunc workFunc, string name = null)
 		{
 			var wrapper = new ThreadWrapper(workFunc, name);
 			wrapper._thread.Start();
