@@ -53,10 +53,14 @@ namespace Backend.Tests
             var frames = multiplexer.Receive();
             Assert.Same(key, Assert.Single(frames).FrameWrapper.Frame);
 
-            // Waiting for a frame that does not come, Receive gives up and returns none.
+            Assert.True(Bytes.BytesInUse > 0);
+
+            // Waiting for a frame that does not come, Receive gives up and returns none; the frames it handed out
+            // before are given back.
             var started = DateTime.UtcNow;
             Assert.Empty(multiplexer.Receive());
             Assert.True(DateTime.UtcNow - started >= TimeSpan.FromMilliseconds(400));
+            Assert.Equal(0, Bytes.BytesInUse);
 
             multiplexer.DetachStream(channel);
             Assert.Equal(ChannelStreamTypes.None, camera.Running);

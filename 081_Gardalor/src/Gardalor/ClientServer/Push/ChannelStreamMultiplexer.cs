@@ -10,6 +10,7 @@ namespace Gardalor.ClientServer.Push
 	/// <summary>
 	/// Takes the frames of one or more streams of a channel into one queue, in the order they come: each attached
 	/// stream feeds it under the multiplexer's own subscription, and Receive hands out what came since the last call.
+	/// The frames handed out stay the multiplexer's: they are given back at the next Receive or on detach.
 	/// </summary>
 	public class ChannelStreamMultiplexer : IQueueWriter<FrameRef>
 	{
@@ -20,6 +21,7 @@ namespace Gardalor.ClientServer.Push
 
 		private readonly Guid _subscriptionId = Guid.NewGuid();
 		private readonly Queue<FrameRef> _frames = new Queue<FrameRef>();
+		private List<FrameRef> _handedOut = new List<FrameRef>();
 
 		public void AttachStream(RealTimeCameraChannel channel, ChannelStreamTypes streamType)
 		{
@@ -36,6 +38,7 @@ namespace Gardalor.ClientServer.Push
 			{
 				while (_frames.Count > 0)
 					_frames.Dequeue().Dispose();
+				ReleaseHandedOut();
 				Monitor.PulseAll(_frames);
 			}
 		}
@@ -47,12 +50,20 @@ namespace Gardalor.ClientServer.Push
 		{
 			lock (_frames)
 			{
+				ReleaseHandedOut();
 				if (_frames.Count == 0)
 					Monitor.Wait(_frames, ReceiveWaitMs);
-				var frames = new List<FrameRef>(_frames);
+				_handedOut = new List<FrameRef>(_frames);
 				_frames.Clear();
-				return frames;
+				return _handedOut;
 			}
+		}
+
+		private void ReleaseHandedOut()
+		{
+			foreach (var frame in _handedOut)
+				frame.Dispose();
+			_handedOut = new List<FrameRef>();
 		}
 
 		bool IQueueWriter<FrameRef>.IsDisposed
