@@ -27,6 +27,8 @@ namespace Backend.Tests
             public void Release() { }
 
             public void SendSound(Gardalor.Frames.Sound.RawSoundFrame frame) { }
+            public Gardalor.IpDevices.PTZ.IPtzController GetPtzController() { return null; }
+            public Gardalor.IpDevices.IO.IDigitalOutputsController GetDigitalOutputsController() { return null; }
 
             public void Raise(ChannelStreamTypes streamType, RawFrame frame)
             {
