@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    [Collection("LogFacade.LogManager")] // it sets the host's log manager, as the other camera tests do
     public class Devices4Tests
     {
         public Devices4Tests()
