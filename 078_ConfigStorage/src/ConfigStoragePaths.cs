@@ -38,7 +38,7 @@ public class ConfigStoragePaths
 	{
 		get
 		{
-			return System.IO.Path.Combine(AppPaths.GetDataPath(), "ServerConfigs", StorageInfoFileName);
+			return System.IO.Path.Combine(AppDataLocator.GetAppDataPath(), "ServerConfigs", StorageInfoFileName);
 		}
 	}
 
@@ -46,7 +46,7 @@ public class ConfigStoragePaths
 	{
 		get
 		{
-			return System.IO.Path.Combine(AppPaths.GetDataPath(), "ConfigStorageBackup");
+			return System.IO.Path.Combine(AppDataLocator.GetAppDataPath(), "ConfigStorageBackup");
 		}
 	}
 
@@ -54,7 +54,7 @@ public class ConfigStoragePaths
 	{
 		get
 		{
-			return System.IO.Path.Combine(AppPaths.GetDataPath(), ConfigStorageFolderName);
+			return System.IO.Path.Combine(AppDataLocator.GetAppDataPath(), ConfigStorageFolderName);
 		}
 	}
 }
