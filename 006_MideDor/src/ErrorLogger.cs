@@ -30,6 +30,11 @@ public static class ErrorLogger
 		GetLogger(CommonLogName).LogException(exception, info);
 	}
 
+	public static void LogExceptionWithMessage(Exception exception, string message)
+	{
+		LogException(exception, message);
+	}
+
 	public static void LogDebug(string info)
 	{
 		GetLogger(CommonLogName).LogDebug(info);

@@ -58,7 +58,7 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
    /// The order matters: core members must exist before the license check, the upgrade and the
    /// storage setup use them, and sync starts only after the current server's storage is ensured.
    /// </summary>
-   public IServerConfigProvider Create(int port)
+   public ILicenseStore Create(int port)
    {
       LogFilesInfo();
       _serverPort = port;
@@ -80,7 +80,7 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
       return _clusterReplicationService;
    }
 
-   IServerConfigProvider IServerConfigProviderSource.GetServerConfigProvider()
+   ILicenseStore IServerConfigProviderSource.GetServerConfigProvider()
    {
       // Null here means Create has not run yet, because the field is only assigned in
       // CreateCoreMembers.
@@ -137,7 +137,7 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
          _configStorageService,
          requestProcessor);
 
-      var availabilityNotifier = new ClusterAvailabilityNotifier(_clusterReplicationService);
+      var availabilityNotifier = new ReservingChannelLauncher(_clusterReplicationService);
 
       _serverAvailabilityReceiver = new ServerAvailabilityReceiver(
          _serverProvidingService.StorageService,
