@@ -10,7 +10,7 @@ internal class AudioTrackDescription : TrackDescription
 	public override string GetSdpDescription()
 	{
 		// Payload type 0 is the static RTP number for G.711 mu-law, so no rtpmap line is emitted.
-		return $"m=audio 0 RTP/AVP 0{NalUnitSplitter.NewLine}b=AS:64{NalUnitSplitter.NewLine}a=control:{TrackName}{NalUnitSplitter.NewLine}";
+		return $"m=audio 0 RTP/AVP 0{NalUnitSplitter.LineBreak}b=AS:64{NalUnitSplitter.LineBreak}a=control:{TrackName}{NalUnitSplitter.LineBreak}";
 	}
 
 	public override bool SupportsFrameType(RtpFrameTypes rtpPayloadType)

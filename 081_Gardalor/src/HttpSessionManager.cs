@@ -47,7 +47,7 @@ internal class HttpSessionManager : IPayloadFactory
 			HttpGetChannel getChannel = new HttpGetChannel(netClient, bytesMemoryManager, sessionQueue, xSessionCookie);
 			// Disposing either half removes the whole session, so the handler is attached before
 			// the channel is published.
-			getChannel.Disposing += OnGetChannelDisposing;
+			getChannel.Disposed += OnGetChannelDisposing;
 			sessionQueues.Add(xSessionCookie, sessionQueue);
 			getChannels.Add(xSessionCookie, getChannel);
 			return getChannel;
@@ -66,7 +66,7 @@ internal class HttpSessionManager : IPayloadFactory
 				throw new RtspException($"Can't process HttpPost command: not found xsessioncookie ({xSessionCookie}).");
 			}
 			HttpPostChannel postChannel = new HttpPostChannel(netClient, bytesMemoryManager, value, xSessionCookie);
-			postChannel.Disposing += OnPostChannelDisposing;
+			postChannel.Disposed += OnPostChannelDisposing;
 			// Add throws if a POST channel already exists for this cookie, leaving the new channel
 			// unregistered.
 			postChannels.Add(xSessionCookie, postChannel);

@@ -10,4 +10,5 @@ internal interface IBytesHandleManager
     void Release(IReferencedBytes bytes);
     int GetReferenceCount();
     void Reset();
+    string GetRemoteEndPoint();
 }

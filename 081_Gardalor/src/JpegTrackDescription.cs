@@ -13,7 +13,7 @@ internal class JpegTrackDescription : TrackDescription
 
 	public override string GetSdpDescription()
 	{
-		return $"v=0{NalUnitSplitter.NewLine}s=Macroscop{NalUnitSplitter.NewLine}a=range:npt=0-{NalUnitSplitter.NewLine}m=video 0 RTP/AVP 26{NalUnitSplitter.NewLine}a=control:{TrackName}{NalUnitSplitter.NewLine}a=rtpmap:26 JPEG/90000{NalUnitSplitter.NewLine}";
+		return $"v=0{NalUnitSplitter.LineBreak}s=Macroscop{NalUnitSplitter.LineBreak}a=range:npt=0-{NalUnitSplitter.LineBreak}m=video 0 RTP/AVP 26{NalUnitSplitter.LineBreak}a=control:{TrackName}{NalUnitSplitter.LineBreak}a=rtpmap:26 JPEG/90000{NalUnitSplitter.LineBreak}";
 	}
 
 	public override bool SupportsFrameType(RtpFrameTypes rtpPayloadType)

@@ -60,7 +60,7 @@ internal class PacketsReader : IDisposable, IFrameDataReader
         }
         catch (Exception exc)
         {
-            Helper.WriteLog(exc, "PacketsReader->Dispose");
+            Logger.WriteExceptionInfo(exc, "PacketsReader->Dispose");
         }
     }
 

@@ -10,11 +10,11 @@ internal class PlayResponse : RtspResponseBase
     /// </summary>
     internal class RtpInfoEntry
     {
-        public readonly MediaTrack Track;
+        public readonly TrackDescription Track;
         public readonly uint RtpTime;
         public readonly ushort Sequence;
 
-        public RtpInfoEntry(MediaTrack track, uint rtptime, ushort seq)
+        public RtpInfoEntry(TrackDescription track, uint rtptime, ushort seq)
         {
             Track = track;
             RtpTime = rtptime;

@@ -35,7 +35,7 @@ internal class RtpPackedFrame : IDisposable, IReferencedData
         }
         catch (Exception ex)
         {
-            Logger.LogException(ex, "Rtsp Disposed dfg,dgflfdlg");
+            Logger.WriteExceptionInfo(ex, "Rtsp Disposed dfg,dgflfdlg");
         }
     }
     public IReferencedData CreateReferencedCopy()

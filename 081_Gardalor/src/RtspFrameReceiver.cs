@@ -34,7 +34,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	private readonly ManualResetEvent _frameReceivedEvent = new ManualResetEvent(false);
 	private readonly object _syncRoot = new object();
 
-	public RtspFrameReceiver(MediaSourceCreationParameters mediaSourceCreationParameters, IChannelAccess serverCore, IBytesMemoryManager bytesMemoryManager,
+	public RtspFrameReceiver(RtspSourceParams mediaSourceCreationParameters, IChannelAccess serverCore, IBytesMemoryManager bytesMemoryManager,
 		ArchiveFramesReceiverFabric archiveReader, FrameDecodingService frameDecodingService, int receivingVideoFramesTimeoutMs)
 	{
 		if (frameDecodingService == null)
@@ -74,7 +74,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	/// </summary>
 	uint IFrameHeaderReader.ReadUIntHeader()
 	{
-		return _deterministicTimestampCounter.GetCurrentTimestampValue();
+		return _deterministicTimestampCounter.NextTimestamp();
 	}
 
 	ushort IFrameHeaderReader.ReadUShortField(TrackDescription track)
@@ -99,7 +99,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	{
 		try
 		{
-			var mediaSourceCreationParameters = (MediaSourceCreationParameters)value;
+			var mediaSourceCreationParameters = (RtspSourceParams)value;
 
 			try
 			{
@@ -172,17 +172,17 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 		}
 		catch (TimeoutException exception)
 		{
-			Logger.ProcessWarning(exception, "Rtsp->MediaSource");
+			Logger.WriteExceptionDebug(exception, "Rtsp->MediaSource");
 		}
 		catch (Exception exception)
 		{
-			Logger.ProcessException(exception, "Rtsp->MediaSource");
+			Logger.WriteExceptionInfo(exception, "Rtsp->MediaSource");
 		}
 	}
 
 	private void FramesLoop(DependentAndSoundFrameQueue frameQueue)
 	{
-		using (var soundTranscoder = new MediaSourceSoundTranscoder(FrameEncodingFormats.Pcm16bitMonoSignedLeSampleRate11025Hz, _frameDecodingService))
+		using (var soundTranscoder = new SoundTranscoder(FrameEncodingFormats.Pcm16bitMonoSignedLeSampleRate11025Hz, _frameDecodingService))
 		{
 			var receivingFramesContext = new ReceivingContext(soundTranscoder);
 
@@ -243,7 +243,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 					}
 					catch (Exception exception)
 					{
-						Logger.ProcessException(exception, "Rtsp raw frames receiving->TryConvertFrame");
+						Logger.WriteExceptionInfo(exception, "Rtsp raw frames receiving->TryConvertFrame");
 					}
 				}
 			}
@@ -325,10 +325,10 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	{
 		using (var annexB = NalUnitSplitter.GetAnnexBSpsPps(frameRef.FrameWrapper.Frame.UndecodedRefData, true))
 		{
-			if (_mediaSourceInfo.TrackDescriptions.FirstOrDefault(track => track.SupportsFrameType(RtpFrameTypes.H264I)) == null)
+			if (_mediaSourceInfo.Tracks.FirstOrDefault(track => track.SupportsFrameType(RtpFrameTypes.H264I)) == null)
 				return null;
 
-			var timestamp = _deterministicTimestampCounter.GetCurrentTimestampValue();
+			var timestamp = _deterministicTimestampCounter.NextTimestamp();
 			using (var rtpDatagramsList = new ReferencedList<RtpPacket>())
 			{
 				foreach (var referencedBytes in annexB)
@@ -345,14 +345,14 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	private ReferencedList<RtpPacket> TryPacketizeMjpeg(FrameRef frameRef)
 	{
 		var undecodedFrame = frameRef.FrameWrapper.Frame.UndecodedRefData;
-		if (_mediaSourceInfo.TrackDescriptions.FirstOrDefault(track => track.SupportsFrameType(RtpFrameTypes.Mjpeg)) == null)
+		if (_mediaSourceInfo.Tracks.FirstOrDefault(track => track.SupportsFrameType(RtpFrameTypes.Mjpeg)) == null)
 			return null;
 
 		// MJPEG is packetized only while some user streams it, which skips JPEG work nobody uses.
 		if (!_serverCore.HasUserWhichStreamsMjpeg)
 			return null;
 
-		var timestamp = _deterministicTimestampCounter.GetCurrentTimestampValue();
+		var timestamp = _deterministicTimestampCounter.NextTimestamp();
 		using (var rtpDatagramsList = new ReferencedList<RtpPacket>())
 		{
 			// MJPEG keeps its own sequence counter, so switching codecs does not disturb H.264
@@ -367,7 +367,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 	private ReferencedList<RtpPacket> TryPacketizeG711U(FrameRef frameRef)
 	{
-		if (_mediaSourceInfo.TrackDescriptions.FirstOrDefault(track => track.SupportsFrameType(RtpFrameTypes.G711U)) == null)
+		if (_mediaSourceInfo.Tracks.FirstOrDefault(track => track.SupportsFrameType(RtpFrameTypes.G711U)) == null)
 			return null;
 
 		var undecodedFrame = frameRef.FrameWrapper.Frame.UndecodedRefData;
@@ -452,7 +452,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 				if (elapsedTime > 10000 || elapsedTime < 0)
 				{
 					receivingFramesContext.lastSoundErrorTime = System.Environment.TickCount;
-					Logger.ProcessException(exception, "RtspSource->SoundTranscoding");
+					Logger.WriteExceptionInfo(exception, "RtspSource->SoundTranscoding");
 				}
 			}
 			return null;
@@ -528,7 +528,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 	private class ReceivingContext
 	{
-		public readonly MediaSourceSoundTranscoder soundTranscoder;
+		public readonly SoundTranscoder soundTranscoder;
 		public bool needsMjpegTranscode;
 		public int lastSoundErrorTime;
 		public int lastTranscodeTime;
@@ -540,7 +540,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 		public int lastFrameTick = System.Environment.TickCount;
 		public bool waitingForKeyFrame = true;
 
-		public ReceivingContext(MediaSourceSoundTranscoder mediaSourceSoundTranscoder)
+		public ReceivingContext(SoundTranscoder mediaSourceSoundTranscoder)
 		{
 			if (mediaSourceSoundTranscoder == null)
 				throw new ArgumentNullException("soundTranscoder");

@@ -10,19 +10,19 @@ internal class RtspRequestValidator {
     /// forbidden. A wrong login or password throws instead, so the caller can answer that case
     /// differently.
     /// </summary>
-    public static bool TryParseQuery(string query, IChannelAccess channelAccess, out RtspQueryParams queryParams) {
+    public static bool TryParseQuery(string query, IChannelAccess channelAccess, out RtspSourceParams queryParams) {
         queryParams = null;
         try {
             var parsedParams = RtspQueryParser.Parse(query);
-            queryParams = RtspQueryParams.FromDictionary(parsedParams);
+            queryParams = RtspSourceParams.Parse(parsedParams);
 
             var channel = FindChannel(queryParams, channelAccess);
             if (channel == null) {
-                Logger.LogMessage("Incorrect channelid.");
+                Logger.WriteInfo("Incorrect channelid.");
                 return false;
             }
             if (channel.IsDisabled) {
-                Logger.LogMessage("Channel is disabled.");
+                Logger.WriteInfo("Channel is disabled.");
                 return false;
             }
 
@@ -32,20 +32,20 @@ internal class RtspRequestValidator {
 
             var user = channelAccess.TryGetAuthorizedUser(queryParams.Login, queryParams.Password);
             if (user == null) {
-                Logger.LogMessage("Incorrect login or password.");
+                Logger.WriteInfo("Incorrect login or password.");
                 throw new RtspAuthorizationException("Incorrect login or password.");
             }
             if (channelAccess.IsChannelForbidden(user, channel.Id, queryParams.IsArchiveMode)) {
-                Logger.LogMessage("Forbidden selected channelid.");
+                Logger.WriteInfo("Forbidden selected channelid.");
                 return false;
             }
             return true;
         } catch (RtspAuthorizationException) {
             throw;
-        } catch (RtspQueryParams.RtspParsingParamsException ex) {
-            Logger.LogException(ex, ex.Message);
+        } catch (RtspSourceParams.RtspParsingParamsException ex) {
+            Logger.WriteExceptionInfo(ex, ex.Message);
         } catch (Exception ex) {
-            Logger.LogException(ex, "Parsing rtsp parameters");
+            Logger.WriteExceptionInfo(ex, "Parsing rtsp parameters");
         }
         return false;
     }
@@ -53,7 +53,7 @@ internal class RtspRequestValidator {
     /// <summary>
     /// When a channel number is present it takes precedence over the channel id.
     /// </summary>
-    public static IChannelDescription FindChannel(RtspQueryParams queryParams, IChannelAccess channelAccess) {
+    public static IChannelDescription FindChannel(RtspSourceParams queryParams, IChannelAccess channelAccess) {
         if (queryParams.ChannelNum.HasValue) {
             return channelAccess.GetChannelDescription(queryParams.ChannelNum.Value);
         }

@@ -25,7 +25,9 @@ internal class RtspRequestWorker : IDisposable
 			this.ThrowIfDisposed();
 			// If the thread cannot start, Completed is still raised so the owner releases this
 			// worker.
-			ThreadUtils.StartThread(new ThreadStart(this.Run), "RtspRequest: " + this._session.NetClient.RemoteAddress, ThreadPriority.BelowNormal);
+			Thread thread = ThreadUtils.CreateThread(new ThreadStart(this.Run), "RtspRequest: " + this._session.NetClient.GetRemoteEndPoint());
+			thread.Priority = ThreadPriority.BelowNormal;
+			thread.Start();
 		}
 		catch (Exception)
 		{
@@ -51,7 +53,7 @@ internal class RtspRequestWorker : IDisposable
 				try
 				{
 					RtspLog.Debug("+++Request started");
-					if (this._session.FloodGuard.IsBanned(this._session.NetClient.RemoteAddress))
+					if (this._session.FloodGuard.IsBanned(this._session.NetClient.GetRemoteEndPoint()))
 					{
 						RtspLog.Info("Antiflood ban.");
 					}
@@ -66,7 +68,7 @@ internal class RtspRequestWorker : IDisposable
 					RtspLog.Warning(e, "Rtsp Request (1)");
 					// Only failed authorization counts towards the flood ban; other failures are
 					// just logged.
-					this._session.FloodGuard.RegisterFailedAuthorization(this._session.NetClient.RemoteAddress);
+					this._session.FloodGuard.RegisterFailedAuthorization(this._session.NetClient.GetRemoteEndPoint());
 				}
 				catch (RtspTimeoutException e2)
 				{

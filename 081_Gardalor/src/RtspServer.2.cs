@@ -55,27 +55,27 @@ internal class RtspServer : IDisposable
 		}
 		catch (Exception ex)
 		{
-			Logger.LogException(ex, "RtspServer->Dispose");
+			Logger.WriteExceptionInfo(ex, "RtspServer->Dispose");
 		}
 	}
 
 	public void Start()
 	{
-		ThreadUtils.StartThread(Listen, "RtspServer");
+		ThreadUtils.CreateThread(Listen, "RtspServer").Start();
 	}
 
 	private void Listen()
 	{
 		try
 		{
-			Logger.LogInfo(string.Format("Starting TcpListener, port={0}", _port));
+			Logger.WriteInfo(string.Format("Starting TcpListener, port={0}", _port));
 			var listener = new TcpListener(IPAddress.Any, _port);
 			// One AntiFlooder is shared by every session accepted by this listener.
 			var antiFlooder = new AntiFlooder();
 			try
 			{
 				listener.Start();
-				Logger.LogInfo("Started TcpListener");
+				Logger.WriteInfo("Started TcpListener");
 				while (!_disposed)
 				{
 					try
@@ -103,7 +103,7 @@ internal class RtspServer : IDisposable
 					}
 					catch (Exception ex)
 					{
-						Logger.LogException(ex, "Rtsp Server (3)");
+						Logger.WriteExceptionInfo(ex, "Rtsp Server (3)");
 						// Short pause so a repeating accept or setup failure cannot spin the loop
 						// at full speed.
 						Thread.Sleep(50);
@@ -112,17 +112,17 @@ internal class RtspServer : IDisposable
 			}
 			catch (Exception ex)
 			{
-				Logger.LogException(ex, "Rtsp Server (0)");
+				Logger.WriteExceptionInfo(ex, "Rtsp Server (0)");
 			}
 			finally
 			{
 				listener.Stop();
-				Logger.LogInfo("Stopped TcpListener");
+				Logger.WriteInfo("Stopped TcpListener");
 			}
 		}
 		catch (Exception ex)
 		{
-			Logger.LogException(ex, "Rtsp Server (1)");
+			Logger.WriteExceptionInfo(ex, "Rtsp Server (1)");
 		}
 	}
 

@@ -70,7 +70,7 @@ class RtspSessionHandler : IDisposable
 			throw new RtspException("Can't parse Options command: Incorrect CSeq");
 		var response = options.CreateResponse().Serialize();
 
-		Logger.Trace("Options response: " + response);
+		Logger.WriteDebug("Options response: " + response);
 		messageChannel.SendMessage(response);
 	}
 
@@ -84,9 +84,9 @@ class RtspSessionHandler : IDisposable
 		var source = sessionReader.OpenReader(describe.Url, memoryManager);
 		if (source == null) throw new RtspException("Can't parse Describe command: Source not found.");
 
-		var sdp = describe.CreateResponse(describe.Url, source.Tracks).Serialize();
+		var sdp = describe.CreateResponse(describe.Url, source.GetTracks()).Serialize();
 
-		Logger.Trace("Describe response: " + sdp);
+		Logger.WriteDebug("Describe response: " + sdp);
 		messageChannel.SendMessage(sdp);
 	}
 
@@ -100,7 +100,7 @@ class RtspSessionHandler : IDisposable
 		var source = sessionReader.OpenReader(setup.Url, memoryManager);
 		if (source == null) throw new RtspException("Can't parse Setup command: Source not found.");
 
-		var track = source.Tracks.FirstOrDefault(t => t.TrackName == setup.TrackId);
+		var track = source.GetTracks().FirstOrDefault(t => t.TrackName == setup.TrackId);
 		if (track == null) throw new RtspException("Can't parse Setup command: Track not found.");
 
 		if (currentSource != null && currentSource != source)
@@ -127,7 +127,7 @@ class RtspSessionHandler : IDisposable
 
 		var response = setup.CreateReply(sessionId.Value, setup.RtpChannel, setup.RtcpChannel).Serialize();
 
-		Logger.Trace("Setup response: " + response);
+		Logger.WriteDebug("Setup response: " + response);
 
 		messageChannel.SendMessage(response);
 	}
@@ -140,7 +140,7 @@ class RtspSessionHandler : IDisposable
 			throw new RtspException("Can't parse Teardown command: Incorrect CSeq.");
 		var response = teardown.CreateReply().Serialize();
 
-		Logger.Trace("Teardown response: " + response);
+		Logger.WriteDebug("Teardown response: " + response);
 		messageChannel.SendMessage(response);
 		// Raised after the reply is sent so the caller can end the session.
 		throw new RtspTeardownException();
@@ -148,7 +148,7 @@ class RtspSessionHandler : IDisposable
 
 	public void HandlePlay(string message)
 	{
-		var play = PlayRequest.Parse(message);
+		var play = RtspPlaySessionMessage.Parse(message);
 		if (play == null)
 			throw new RtspException("Can't parse Play command");
 		if (!CheckIncomingSeq(play, ref lastCSeq))
@@ -172,17 +172,17 @@ class RtspSessionHandler : IDisposable
 			new System.Collections.ObjectModel.ReadOnlyCollection<TrackReference>(configuredTracks),
 			memoryManager))
 		{
-			var configuredData = new List<PlayResponse.RtpInfo>();
+			var configuredData = new List<PlayResponse.RtpInfoEntry>();
 			foreach (var track in configured)
 			{
 				var timestamp = channel.ReadUIntField(track);
 				var seq = channel.ReadUShortField(track);
-				PlayResponse.RtpInfo data = new PlayResponse.RtpInfo(track, timestamp, seq);
+				PlayResponse.RtpInfoEntry data = new PlayResponse.RtpInfoEntry(track, timestamp, seq);
 				configuredData.Add(data);
 			}
 			var response = play.CreateResponse(configuredData).Serialize();
 
-			Logger.Trace("Play response: " + response);
+			Logger.WriteDebug("Play response: " + response);
 			messageChannel.SendMessage(response);
 
 			// Blocks inside the using, so the frame reader stays open until the session is
@@ -193,7 +193,7 @@ class RtspSessionHandler : IDisposable
 
 	private void ReceiveFrames(IFrameDataReader reader)
 	{
-		Logger.Trace("Start frames receiving");
+		Logger.WriteDebug("Start frames receiving");
 
 		var lastTry = Environment.TickCount;
 
@@ -206,7 +206,7 @@ class RtspSessionHandler : IDisposable
 				foreach (IReferencedBytes referencedBytes in enumerable)
 					handleManager.Release(referencedBytes);
 				// Runs at most about once per second, between read batches.
-				if (TimeHelper.IsIntervalElapsed(ref lastTry, 1000.0))
+				if (Gardalor.Util.TimeHelper.IsTimeElapsed(ref lastTry, 1000.0))
 					RefreshHandles();
 			}
 		}

@@ -67,7 +67,7 @@ internal class RtspSessionHandler2 : IDisposable
 		{
 			throw new RtspException("Can't read command from network.");
 		}
-		CommandTypes commandTypes = RtspCommandParser.GetCommandType(text);
+		CommandTypes commandTypes = RequestFactory.GetCommandType(text);
 		if (commandTypes == CommandTypes.Unknown)
 		{
 			throw new RtspException("Can't parse Unknown command: " + text);
@@ -114,7 +114,7 @@ internal class RtspSessionHandler2 : IDisposable
 				{
 					throw new RtspException("Can't parse empty string command.");
 				}
-				commandTypes = RtspCommandParser.GetCommandType(text);
+				commandTypes = RequestFactory.GetCommandType(text);
 				RtspLog.Info("Additional request: " + text);
 			}
 		}
@@ -138,9 +138,9 @@ internal class RtspSessionHandler2 : IDisposable
 				}
 				HttpTunnelResponse response = textParseResults.CreateResponse();
 				result = payloadFactory.CreateNamed(this._netClient, this._bytesMemoryManager, textParseResults.Description);
-				result.SendMessage(response.GetResponse());
+				result.SendMessage(response.Serialize());
 				text = result.ReceiveMessage();
-				cmdType = RtspCommandParser.GetCommandType(text);
+				cmdType = RequestFactory.GetCommandType(text);
 			}
 			else
 			{

@@ -22,7 +22,7 @@ internal class RtspSource : IDisposable {
     private readonly RtspFrameReceiver _frameReceiver;
 
     public RtspSource(
-        RtspQueryParams rtspQueryParams, 
+        RtspSourceParams rtspQueryParams, 
         IChannelAccess rtspServerConfigsProvider,
         Gardalor.IBytesMemoryManager bytesMemoryManager,
         ArchiveFramesReceiverFabric archiveFramesReceiverFabric,
@@ -63,7 +63,7 @@ internal class RtspSource : IDisposable {
                 _readers.Clear();
             }
         } catch (Exception ex) {
-            Logger.LogException(ex, "RtspSource->Dispose");
+            Logger.WriteExceptionInfo(ex, "RtspSource->Dispose");
         }
     }
 
@@ -71,7 +71,7 @@ internal class RtspSource : IDisposable {
     /// Tells whether a new request can reuse this source. Channel, stream type and sound have to
     /// match; archive-specific fields are compared only when either side is in archive mode.
     /// </summary>
-    public bool IsSameQuery(RtspQueryParams queryParams) {
+    public bool IsSameQuery(RtspSourceParams queryParams) {
         try {
             var channelDesc = RtspRequestValidator.FindChannel(queryParams, _configsProvider);
             if (channelDesc == null) return false;
@@ -95,7 +95,7 @@ internal class RtspSource : IDisposable {
                 return true;
             }
         } catch (Exception ex) {
-            Logger.LogException(ex, "RtspSource9");
+            Logger.WriteExceptionInfo(ex, "RtspSource9");
             return false;
         }
     }

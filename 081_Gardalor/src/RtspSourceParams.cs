@@ -88,7 +88,7 @@ class RtspSourceParams
     RtspSourceParams()
     {
         Password = string.Empty;
-        StreamType = Gardalor.StreamTypes.FirstVideo;
+        StreamType = Gardalor.StreamTypes.Main;
         Speed = 1;
         IsForward = true;
     }
@@ -138,8 +138,8 @@ class RtspSourceParams
         if (parametersDictionary.TryGetValue("sound", out val)) instance.IsSoundOn = string.Compare(val, "on", StringComparison.InvariantCultureIgnoreCase) == 0;
         if (parametersDictionary.TryGetValue("streamtype", out val))
             instance.StreamType = string.Compare(val, "alternative", StringComparison.InvariantCultureIgnoreCase) == 0
-                ? Gardalor.StreamTypes.SecondVideo
-                : Gardalor.StreamTypes.FirstVideo;
+                ? Gardalor.StreamTypes.Extra
+                : Gardalor.StreamTypes.Main;
     }
 
     static void ParseArchiveParams(IDictionary<string, string> parametersDictionary, RtspSourceParams instance)

@@ -53,7 +53,7 @@ internal class RtspSourceStorage : IDisposable, ISessionProvider, IResultBuilder
         }
         catch (Exception ex)
         {
-            _7B0ysecp7df1xNYpP8Riap4f6Io._2cnvynwhCEOryw2MLkx4aNYHZAE(ex, "Rtsp(890)");
+            Logger.WriteExceptionInfo(ex, "Rtsp(890)");
         }
     }
 
@@ -64,7 +64,7 @@ internal class RtspSourceStorage : IDisposable, ISessionProvider, IResultBuilder
             var provider = new MediaSourcesProvider(this);
             // RemoveSession is passed to the provider so the storage can detach it, and dispose a
             // source left with no sessions.
-            provider._TpR1lddDJ53CuluZ6m6q48aSUPf(RemoveSession);
+            provider.Disposing += RemoveSession;
             return provider;
         }
     }

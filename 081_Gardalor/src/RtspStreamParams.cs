@@ -22,7 +22,7 @@ internal class RtspStreamParams : IMediaSource {
     /// Defaults are stream P1, normal speed 1.0 and audio enabled.
     /// </summary>
     public RtspStreamParams() {
-        StreamType = StreamTypes.P1;
+        StreamType = StreamTypes.Main;
         Speed = 1.0;
         IsAudioEnabled = true;
     }

@@ -23,7 +23,7 @@ class RtspPlayMessage : RtspMessage
 	public static RtspPlayMessage Parse(string s)
 	{
 		string path;
-		if(!RtspRequestParser.TryGetUrl(RtspRequestParser.DescribePattern, s, out path))
+		if(!RequestFactory.TryGetUrl(RequestFactory.DescribePattern, s, out path))
 			return null;
 
 		int cseq;
@@ -34,7 +34,7 @@ class RtspPlayMessage : RtspMessage
 	}
 }
 
-class HttpTunnelGetMessage : RtspRequestParser
+class HttpTunnelGetMessage : RequestFactory
 {
 	public readonly string Url;
 	public readonly string Description;
@@ -56,18 +56,18 @@ class HttpTunnelGetMessage : RtspRequestParser
 	public static HttpTunnelGetMessage Parse(string s)
 	{
 		string path;
-		if(!RtspRequestParser.TryGetUrl(RtspRequestParser.HttpGetPattern, s, out path))
+		if(!RequestFactory.TryGetUrl(RequestFactory.HttpGetPattern, s, out path))
 			return null;
 
 		string cookie;
-		if(!RtspRequestParser.TryGetSessionCookie(s, out cookie))
+		if(!RequestFactory.TryGetSessionCookie(s, out cookie))
 			return null;
 
 		return new HttpTunnelGetMessage(path, cookie);
 	}
 }
 
-class RtspDescribeMessage : RtspRequestParser
+class RtspDescribeMessage : RequestFactory
 {
 	public readonly string Url;
 	public readonly string Description;
@@ -87,7 +87,7 @@ class RtspDescribeMessage : RtspRequestParser
 			return null;
 
 		string cookie;
-		if(!RtspRequestParser.TryGetSessionCookie(s, out cookie))
+		if(!RequestFactory.TryGetSessionCookie(s, out cookie))
 			return null;
 
 		return new RtspDescribeMessage(path, cookie, content);
@@ -102,13 +102,13 @@ class RtspDescribeMessage : RtspRequestParser
 		path = string.Empty;
 		content = null;
 
-		var match = RtspRequestParser.HttpPostPattern.Match(s);
+		var match = RequestFactory.HttpPostPattern.Match(s);
 		if(!match.Success)
 			return false;
 
 		path = match.Groups["url"].Value;
 
-		match = RtspRequestParser.HttpPostBase64Pattern.Match(s);
+		match = RequestFactory.HttpPostBase64Pattern.Match(s);
 		if(match.Success)
 			content = match.Groups["base64"].Value;
 
@@ -116,7 +116,7 @@ class RtspDescribeMessage : RtspRequestParser
 	}
 }
 
-abstract class RtspMessage : RtspRequestParser
+abstract class RtspMessage : RequestFactory
 {
 	public readonly int CSeq;
 
@@ -129,7 +129,7 @@ abstract class RtspMessage : RtspRequestParser
 	{
 		cseq = 0;
 
-		var match = RtspRequestParser.CSeqPattern.Match(s);
+		var match = RequestFactory.CSeqPattern.Match(s);
 		if(!match.Success)
 			return false;
 
@@ -169,7 +169,7 @@ class RtspTeardownMessage : RtspMessage
 
 	public OptionsResponse CreateResponse()
 	{
-		return new OptionsResponse(CSeq);
+		return new OptionsResponse(CSeq, false);
 	}
 
 	/// <summary>
@@ -179,7 +179,7 @@ class RtspTeardownMessage : RtspMessage
 	public static RtspTeardownMessage Parse(string s)
 	{
 		string path;
-		if(!RtspRequestParser.TryGetUrl(RtspRequestParser.OptionsPattern, s, out path))
+		if(!RequestFactory.TryGetUrl(RequestFactory.OptionsPattern, s, out path))
 			return null;
 
 		int cseq;
@@ -202,9 +202,9 @@ class RtspPlaySessionMessage : RtspMessage
 		Session = session;
 	}
 
-	public PlayResponse CreateResponse(IEnumerable<PlayResponse.RtpInfo> rtpInfos)
+	public PlayResponse CreateResponse(IEnumerable<PlayResponse.RtpInfoEntry> rtpInfos)
 	{
-		return new PlayResponse(Url, CSeq, Session, rtpInfos);
+		return new PlayResponse(Url, CSeq, Session, rtpInfos, null);
 	}
 
 	/// <summary>
@@ -213,7 +213,7 @@ class RtspPlaySessionMessage : RtspMessage
 	public static RtspPlaySessionMessage Parse(string s)
 	{
 		string path;
-		if(!RtspRequestParser.TryGetUrl(RtspRequestParser.PlayPattern, s, out path))
+		if(!RequestFactory.TryGetUrl(RequestFactory.PlayPattern, s, out path))
 			return null;
 
 		int cseq;

@@ -36,7 +36,7 @@ abstract class TextMessager : IDisposable, IMessageChannel
 		}
 		catch (Exception exception)
 		{
-			Logger.Error(exception, "TextMessager->Dispose");
+			Logger.WriteExceptionInfo(exception, "TextMessager->Dispose");
 		}
 	}
 
