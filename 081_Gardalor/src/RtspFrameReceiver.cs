@@ -48,7 +48,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 		// Frames are received on a dedicated below-normal-priority thread; a start time of
 		// DateTime.MinValue marks live mode and leaves the time out of the thread name.
-		ThreadUtils.CreateThread(ReceivingFrames, string.Format("RtspSource: id={0},num={1},time={2}", mediaSourceCreationParameters.ChannelId, mediaSourceCreationParameters.ChannelNum, mediaSourceCreationParameters.StartTime == DateTime.MinValue ? "" : mediaSourceCreationParameters.StartTime.ToString("o")), ThreadPriority.BelowNormal).Start(mediaSourceCreationParameters);
+		new Thread(ReceivingFrames) { Name = string.Format("RtspSource: id={0},num={1},time={2}", mediaSourceCreationParameters.ChannelId, mediaSourceCreationParameters.ChannelNum, mediaSourceCreationParameters.StartTime == DateTime.MinValue ? "" : mediaSourceCreationParameters.StartTime.ToString("o")), IsBackground = true, Priority = ThreadPriority.BelowNormal }.Start(mediaSourceCreationParameters);
 	}
 
 	public event Action SessionEnded;
@@ -252,7 +252,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 	private void FillMediaSourceInfo(FrameRef fr)
 	{
-		if (fr.FrameWrapper.IsH264() && fr.FrameWrapper.IsIFrame())
+		if (fr.FrameWrapper.IsH264 && fr.FrameWrapper.IsIFrame)
 		{
 			var bytes = fr.FrameWrapper.GetAdditionalData();
 			using (var referencedBytes = _bytesMemoryManager.CreateReferencedBytesFrom(bytes))
@@ -311,11 +311,11 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 	private ReferencedList<RtpPacket> TryPacketizeFrame(FrameRef convertedFrame)
 	{
-		if (convertedFrame.FrameWrapper.IsH264())
+		if (convertedFrame.FrameWrapper.IsH264)
 			return TryPacketizeH264(convertedFrame);
 		if (convertedFrame.FrameWrapper.IsMjpeg())
 			return TryPacketizeMjpeg(convertedFrame);
-		if (convertedFrame.FrameWrapper.IsSoundFrame())
+		if (convertedFrame.FrameWrapper.IsSoundFrame)
 			return TryPacketizeG711U(convertedFrame);
 
 		return null;
@@ -349,7 +349,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 			return null;
 
 		// MJPEG is packetized only while some user streams it, which skips JPEG work nobody uses.
-		if (!_serverCore.HasUserWhichStreamsMjpeg)
+		if (!_serverCore.IsMjpegAllowed())
 			return null;
 
 		var timestamp = _deterministicTimestampCounter.NextTimestamp();
@@ -416,13 +416,13 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 	private FrameRef TryConvertFrame(FrameRef fr, ReceivingContext receivingFramesContext)
 	{
-		if (fr.FrameWrapper.IsH264() && fr.FrameWrapper.IsIFrame())
+		if (fr.FrameWrapper.IsH264 && fr.FrameWrapper.IsIFrame)
 		{
 			receivingFramesContext.waitingForKeyFrame = false;
 			return fr.GetCopy();
 		}
 
-		if (fr.FrameWrapper.IsMjpeg() && _serverCore.HasUserWhichStreamsMjpeg)
+		if (fr.FrameWrapper.IsMjpeg() && _serverCore.IsMjpegAllowed())
 		{
 			receivingFramesContext.waitingForKeyFrame = false;
 			if (receivingFramesContext.needsMjpegTranscode)
@@ -437,7 +437,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 			return fr.GetCopy();
 		}
 
-		if (fr.FrameWrapper.IsSoundFrame())
+		if (fr.FrameWrapper.IsSoundFrame)
 		{
 			try
 			{
@@ -467,8 +467,8 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 		// this far with packets.
 		var rtpFrameTypes = RtpFrameTypes.G711U;
 
-		if (convertedFrame.FrameWrapper.IsH264())
-			rtpFrameTypes = convertedFrame.FrameWrapper.IsIFrame() ? RtpFrameTypes.H264I : RtpFrameTypes.H264Pbe;
+		if (convertedFrame.FrameWrapper.IsH264)
+			rtpFrameTypes = convertedFrame.FrameWrapper.IsIFrame ? RtpFrameTypes.H264I : RtpFrameTypes.H264Pbe;
 
 		if (convertedFrame.FrameWrapper.IsMjpeg())
 			rtpFrameTypes = RtpFrameTypes.Mjpeg;

@@ -50,7 +50,7 @@ internal class RtspServerConfigsProvider : IChannelAccess {
         var authInfo = new AuthInfo {
             UserName = login,
             Password = password,
-            IsExternalUser = false,
+            UserType = UserType.Native,
         };
 
         return _authorizator.TryGetAuthenticatedUser(authInfo);
