@@ -26,4 +26,9 @@ internal interface IChannelAccess
     /// Возвращает <see langword="true"/>, если канал запрещен пользователю.
     /// </summary>
     bool IsChannelForbidden(User user, Guid channelId, bool isArchiveMode);
+
+    /// <summary>
+    /// Whether the server's RTSP settings let MJPEG channels be streamed.
+    /// </summary>
+    bool IsMjpegAllowed();
 }
