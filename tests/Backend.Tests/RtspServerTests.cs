@@ -4,7 +4,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
-using System.Threading.Tasks;
+using System.Threading;
 using Xunit;
 
 namespace Backend.Tests
@@ -12,6 +12,7 @@ namespace Backend.Tests
     // The RTSP server's connection handling (RtspSessionHandler2 over the accepted socket, as RtspRequestWorker runs
     // it): the first command decides the channel (plain, or an HTTP tunnel whose GET and POST connections share a
     // session cookie), each command is answered on it, and a command out of CSeq order ends the connection.
+    [Collection("Environment.ExitCode")]
     public class RtspServerTests
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -49,8 +50,8 @@ namespace Backend.Tests
 
                     var bytes = Encoding.UTF8.GetBytes("OPTIONS rtsp://127.0.0.1:554/rtsp?channelnum=0 RTSP/1.0\r\nCSeq: 7\r\n\r\n");
                     connection.Stream.Write(bytes, 0, bytes.Length);
-                    Assert.True(connection.Process.Wait(5000));
-                    Assert.Contains("Incorrect CSeq", connection.Process.Result.Message);
+                    Assert.True(connection.Process.Join(5000));
+                    Assert.Contains("Incorrect CSeq", connection.Failure.Message);
                 }
             }
             finally
@@ -63,15 +64,17 @@ namespace Backend.Tests
         sealed class Connection : IDisposable
         {
             public TcpClient Client;
+            TcpClient accepted;
             public NetworkStream Stream;
             public IDisposable Handler;
-            public Task<Exception> Process;
+            public Exception Failure;
+            public Thread Process;
 
             public Connection(TcpListener listener, object payloads)
             {
                 Client = new TcpClient();
                 Client.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
-                var accepted = listener.AcceptTcpClient();
+                accepted = listener.AcceptTcpClient();
                 accepted.ReceiveTimeout = 5000;
                 Client.ReceiveTimeout = 5000;
                 Stream = Client.GetStream();
@@ -80,17 +83,21 @@ namespace Backend.Tests
                 Handler = (IDisposable)Create("RtspSessionHandler2", Create("TcpNetClient", accepted, 51200), reader, payloads,
                     BytesMemoryManagerFactory.Create(16777216L, 524288), 5000);
                 var handler = Handler;
-                Process = Task.Run(() =>
+                // Its own thread, as RtspRequestWorker runs it.
+                Process = new Thread(() =>
                 {
                     try { handler.GetType().GetMethod("Process").Invoke(handler, null); }
-                    catch (TargetInvocationException e) { return e.InnerException; }
-                    return null;
-                });
+                    catch (TargetInvocationException e) { Failure = e.InnerException; }
+                }) { IsBackground = true };
+                Process.Start();
             }
 
             public void Dispose()
             {
+                // As the server ends a connection (NetClient.Reset), before the client lets go of its port.
                 Handler.Dispose();
+                accepted.Close();
+                Client.LingerState = new LingerOption(true, 0);
                 Client.Close();
             }
         }
@@ -120,8 +127,8 @@ namespace Backend.Tests
                     // A second GET may not take a session cookie already open.
                     bytes = Encoding.UTF8.GetBytes(getRequest);
                     again.Stream.Write(bytes, 0, bytes.Length);
-                    Assert.True(again.Process.Wait(5000));
-                    Assert.Contains("dublicate xsessioncookie (4711)", again.Process.Result.Message);
+                    Assert.True(again.Process.Join(5000));
+                    Assert.Contains("dublicate xsessioncookie (4711)", again.Failure.Message);
                 }
             }
             finally
