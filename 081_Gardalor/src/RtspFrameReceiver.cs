@@ -34,7 +34,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	private readonly ManualResetEvent _frameReceivedEvent = new ManualResetEvent(false);
 	private readonly object _syncRoot = new object();
 
-	public RtspFrameReceiver(MediaSourceCreationParameters mediaSourceCreationParameters, IChannelAccess serverCore, IBytesMemoryManager bytesMemoryManager,
+	public RtspFrameReceiver(RtspSourceParams mediaSourceCreationParameters, IChannelAccess serverCore, IBytesMemoryManager bytesMemoryManager,
 		ArchiveFramesReceiverFabric archiveReader, FrameDecodingService frameDecodingService, int receivingVideoFramesTimeoutMs)
 	{
 		if (frameDecodingService == null)
@@ -48,7 +48,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 		// Frames are received on a dedicated below-normal-priority thread; a start time of
 		// DateTime.MinValue marks live mode and leaves the time out of the thread name.
-		ThreadUtils.CreateThread(ReceivingFrames, string.Format("RtspSource: id={0},num={1},time={2}", mediaSourceCreationParameters.ChannelId, mediaSourceCreationParameters.ChannelNum, mediaSourceCreationParameters.StartTime == DateTime.MinValue ? "" : mediaSourceCreationParameters.StartTime.ToString("o")), ThreadPriority.BelowNormal).Start(mediaSourceCreationParameters);
+		new Thread(ReceivingFrames) { Name = string.Format("RtspSource: id={0},num={1},time={2}", mediaSourceCreationParameters.ChannelId, mediaSourceCreationParameters.ChannelNum, mediaSourceCreationParameters.StartTime == DateTime.MinValue ? "" : mediaSourceCreationParameters.StartTime.ToString("o")), IsBackground = true, Priority = ThreadPriority.BelowNormal }.Start(mediaSourceCreationParameters);
 	}
 
 	public event Action SessionEnded;
@@ -74,7 +74,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	/// </summary>
 	uint IFrameHeaderReader.ReadUIntHeader()
 	{
-		return _deterministicTimestampCounter.GetCurrentTimestampValue();
+		return _deterministicTimestampCounter.NextTimestamp();
 	}
 
 	ushort IFrameHeaderReader.ReadUShortField(TrackDescription track)
@@ -99,7 +99,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	{
 		try
 		{
-			var mediaSourceCreationParameters = (MediaSourceCreationParameters)value;
+			var mediaSourceCreationParameters = (RtspSourceParams)value;
 
 			try
 			{
@@ -172,17 +172,17 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 		}
 		catch (TimeoutException exception)
 		{
-			Logger.ProcessWarning(exception, "Rtsp->MediaSource");
+			Logger.WriteExceptionDebug(exception, "Rtsp->MediaSource");
 		}
 		catch (Exception exception)
 		{
-			Logger.ProcessException(exception, "Rtsp->MediaSource");
+			Logger.WriteExceptionInfo(exception, "Rtsp->MediaSource");
 		}
 	}
 
 	private void FramesLoop(DependentAndSoundFrameQueue frameQueue)
 	{
-		using (var soundTranscoder = new MediaSourceSoundTranscoder(FrameEncodingFormats.Pcm16bitMonoSignedLeSampleRate11025Hz, _frameDecodingService))
+		using (var soundTranscoder = new SoundTranscoder(FrameEncodingFormats.Pcm16bitMonoSignedLeSampleRate11025Hz, _frameDecodingService))
 		{
 			var receivingFramesContext = new ReceivingContext(soundTranscoder);
 
@@ -243,7 +243,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 					}
 					catch (Exception exception)
 					{
-						Logger.ProcessException(exception, "Rtsp raw frames receiving->TryConvertFrame");
+						Logger.WriteExceptionInfo(exception, "Rtsp raw frames receiving->TryConvertFrame");
 					}
 				}
 			}
@@ -252,7 +252,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 	private void FillMediaSourceInfo(FrameRef fr)
 	{
-		if (fr.FrameWrapper.IsH264() && fr.FrameWrapper.IsIFrame())
+		if (fr.FrameWrapper.IsH264 && fr.FrameWrapper.IsIFrame)
 		{
 			var bytes = fr.FrameWrapper.GetAdditionalData();
 			using (var referencedBytes = _bytesMemoryManager.CreateReferencedBytesFrom(bytes))
@@ -311,11 +311,11 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 	private ReferencedList<RtpPacket> TryPacketizeFrame(FrameRef convertedFrame)
 	{
-		if (convertedFrame.FrameWrapper.IsH264())
+		if (convertedFrame.FrameWrapper.IsH264)
 			return TryPacketizeH264(convertedFrame);
 		if (convertedFrame.FrameWrapper.IsMjpeg())
 			return TryPacketizeMjpeg(convertedFrame);
-		if (convertedFrame.FrameWrapper.IsSoundFrame())
+		if (convertedFrame.FrameWrapper.IsSoundFrame)
 			return TryPacketizeG711U(convertedFrame);
 
 		return null;
@@ -325,10 +325,10 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	{
 		using (var annexB = NalUnitSplitter.GetAnnexBSpsPps(frameRef.FrameWrapper.Frame.UndecodedRefData, true))
 		{
-			if (_mediaSourceInfo.TrackDescriptions.FirstOrDefault(track => track.SupportsFrameType(RtpFrameTypes.H264I)) == null)
+			if (_mediaSourceInfo.Tracks.FirstOrDefault(track => track.SupportsFrameType(RtpFrameTypes.H264I)) == null)
 				return null;
 
-			var timestamp = _deterministicTimestampCounter.GetCurrentTimestampValue();
+			var timestamp = _deterministicTimestampCounter.NextTimestamp();
 			using (var rtpDatagramsList = new ReferencedList<RtpPacket>())
 			{
 				foreach (var referencedBytes in annexB)
@@ -345,14 +345,14 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	private ReferencedList<RtpPacket> TryPacketizeMjpeg(FrameRef frameRef)
 	{
 		var undecodedFrame = frameRef.FrameWrapper.Frame.UndecodedRefData;
-		if (_mediaSourceInfo.TrackDescriptions.FirstOrDefault(track => track.SupportsFrameType(RtpFrameTypes.Mjpeg)) == null)
+		if (_mediaSourceInfo.Tracks.FirstOrDefault(track => track.SupportsFrameType(RtpFrameTypes.Mjpeg)) == null)
 			return null;
 
 		// MJPEG is packetized only while some user streams it, which skips JPEG work nobody uses.
-		if (!_serverCore.HasUserWhichStreamsMjpeg)
+		if (!_serverCore.IsMjpegAllowed())
 			return null;
 
-		var timestamp = _deterministicTimestampCounter.GetCurrentTimestampValue();
+		var timestamp = _deterministicTimestampCounter.NextTimestamp();
 		using (var rtpDatagramsList = new ReferencedList<RtpPacket>())
 		{
 			// MJPEG keeps its own sequence counter, so switching codecs does not disturb H.264
@@ -367,7 +367,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 	private ReferencedList<RtpPacket> TryPacketizeG711U(FrameRef frameRef)
 	{
-		if (_mediaSourceInfo.TrackDescriptions.FirstOrDefault(track => track.SupportsFrameType(RtpFrameTypes.G711U)) == null)
+		if (_mediaSourceInfo.Tracks.FirstOrDefault(track => track.SupportsFrameType(RtpFrameTypes.G711U)) == null)
 			return null;
 
 		var undecodedFrame = frameRef.FrameWrapper.Frame.UndecodedRefData;
@@ -416,13 +416,13 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 	private FrameRef TryConvertFrame(FrameRef fr, ReceivingContext receivingFramesContext)
 	{
-		if (fr.FrameWrapper.IsH264() && fr.FrameWrapper.IsIFrame())
+		if (fr.FrameWrapper.IsH264 && fr.FrameWrapper.IsIFrame)
 		{
 			receivingFramesContext.waitingForKeyFrame = false;
 			return fr.GetCopy();
 		}
 
-		if (fr.FrameWrapper.IsMjpeg() && _serverCore.HasUserWhichStreamsMjpeg)
+		if (fr.FrameWrapper.IsMjpeg() && _serverCore.IsMjpegAllowed())
 		{
 			receivingFramesContext.waitingForKeyFrame = false;
 			if (receivingFramesContext.needsMjpegTranscode)
@@ -437,7 +437,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 			return fr.GetCopy();
 		}
 
-		if (fr.FrameWrapper.IsSoundFrame())
+		if (fr.FrameWrapper.IsSoundFrame)
 		{
 			try
 			{
@@ -452,7 +452,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 				if (elapsedTime > 10000 || elapsedTime < 0)
 				{
 					receivingFramesContext.lastSoundErrorTime = System.Environment.TickCount;
-					Logger.ProcessException(exception, "RtspSource->SoundTranscoding");
+					Logger.WriteExceptionInfo(exception, "RtspSource->SoundTranscoding");
 				}
 			}
 			return null;
@@ -467,8 +467,8 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 		// this far with packets.
 		var rtpFrameTypes = RtpFrameTypes.G711U;
 
-		if (convertedFrame.FrameWrapper.IsH264())
-			rtpFrameTypes = convertedFrame.FrameWrapper.IsIFrame() ? RtpFrameTypes.H264I : RtpFrameTypes.H264Pbe;
+		if (convertedFrame.FrameWrapper.IsH264)
+			rtpFrameTypes = convertedFrame.FrameWrapper.IsIFrame ? RtpFrameTypes.H264I : RtpFrameTypes.H264Pbe;
 
 		if (convertedFrame.FrameWrapper.IsMjpeg())
 			rtpFrameTypes = RtpFrameTypes.Mjpeg;
@@ -528,7 +528,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 	private class ReceivingContext
 	{
-		public readonly MediaSourceSoundTranscoder soundTranscoder;
+		public readonly SoundTranscoder soundTranscoder;
 		public bool needsMjpegTranscode;
 		public int lastSoundErrorTime;
 		public int lastTranscodeTime;
@@ -540,7 +540,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 		public int lastFrameTick = System.Environment.TickCount;
 		public bool waitingForKeyFrame = true;
 
-		public ReceivingContext(MediaSourceSoundTranscoder mediaSourceSoundTranscoder)
+		public ReceivingContext(SoundTranscoder mediaSourceSoundTranscoder)
 		{
 			if (mediaSourceSoundTranscoder == null)
 				throw new ArgumentNullException("soundTranscoder");
