@@ -136,13 +136,16 @@ internal partial class ChannelAnalyser : IDisposable
 
 		if (!_CxNDVCqIfswNI8llPFPn7yB5P1c(5000))
 			_BKllyGKiFpmxRw5KjEilrmvsDek();
+		ReleaseInputs();
 	}
 
 	private void Run()
 	{
 		try
 		{
-			_stopRequested.WaitOne();
+			var inputs = GetInputWaitHandles();
+			while (WaitHandle.WaitAny(inputs, InputWaitMs) != 0)
+				ProcessInputs();
 		}
 		catch (ThreadAbortException)
 		{

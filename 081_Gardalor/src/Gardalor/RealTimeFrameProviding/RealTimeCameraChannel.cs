@@ -77,6 +77,11 @@ namespace Gardalor.RealTimeFrameProviding
 		/// </summary>
 		public ServerCommandProcessor CommandProcessor { get; set; }
 
+		/// <summary>
+		/// The archive queues of the channel's analyser (its main and alternative video for the archive).
+		/// </summary>
+		internal global::ChannelAnalyser.ChannelStreams ArchiveConroller { get; set; }
+
 		private readonly Dictionary<Guid, PluginSettings> _eventProcessors = new Dictionary<Guid, PluginSettings>();
 
 		/// <summary>
