@@ -330,7 +330,7 @@ internal class RealTimeChannelManager
             // Push devices use the push service; every other device type gets its camera service
             // from the device registry.
             if (chDef.PushDeviceTypes == PushTypes.PushAvigilon)
-                cameraService = new PushService(_channelsConfigReader.ServerForChannelResolver, _pushSubsystem, chDef.ExtractConnectionParameters(), chDef.ExtractSubStreamParameters());
+                cameraService = new PushStreamProvider(_channelsConfigReader.ServerForChannelResolver, _pushSubsystem, chDef.ExtractConnectionParameters(), chDef.ExtractSubStreamParameters());
             else
                 cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
 

@@ -257,7 +257,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 			global::Gardalor.IpDevices.ICameraServiceProvider cameraServiceProvider;
 			if (chDef.PushDeviceTypes == global::Gardalor.Config.PushTypes.PushAvigilon)
 			{
-				cameraServiceProvider = new global::PushService(_channelsConfigReader.ServerForChannelResolver, global::PluginFactory.GetDeviceRegistry().PushSubsystem, chDef.ExtractConnectionParameters(), GetSubStreamParameters(chDef));
+				cameraServiceProvider = new global::PushStreamProvider(_channelsConfigReader.ServerForChannelResolver, global::PluginFactory.GetDeviceRegistry().PushSubsystem, chDef.ExtractConnectionParameters(), GetSubStreamParameters(chDef));
 			}
 			else
 			{

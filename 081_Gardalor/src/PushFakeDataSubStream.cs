@@ -9,7 +9,7 @@ using Gardalor.Frames.Sound;
 /// </summary>
 public class PushFakeDataSubStream : SubStream
 {
-    private PushSubsystem _owner;
+    private IPluginSettings _owner;
     private Socket _tempSocket;
     private FrameReader _streameReader;
 
@@ -20,7 +20,7 @@ public class PushFakeDataSubStream : SubStream
     /// <summary>
     /// Must be called before Connect; Connect dereferences _owner without a null check.
     /// </summary>
-    internal void SetOwner(PushSubsystem owner)
+    internal void SetOwner(IPluginSettings owner)
     {
         _owner = owner;
     }

@@ -7,13 +7,13 @@ using Gardalor.Config.ConfigProviding;
 
 public class PushStreamProvider : StreamProviderBase
 {
-    private readonly PushSubsystem pushSubsystem;
+    private readonly IPluginSettings pushSubsystem;
 
     /// <summary>
     /// This overload also loads the server list from the authentication info; the other one skips
     /// that step.
     /// </summary>
-    public PushStreamProvider(IServerForChannelResolver serverForChannelResolver, PushSubsystem pushSubsystem, ConnectionParameters conParams, SubStreamParameters[] subParams, AuthInfo authInfo) 
+    public PushStreamProvider(IServerForChannelResolver serverForChannelResolver, IPluginSettings pushSubsystem, ConnectionParameters conParams, SubStreamParameters[] subParams, AuthInfo authInfo) 
         : base(serverForChannelResolver, conParams, subParams)
     {
         if (pushSubsystem == null)
@@ -32,7 +32,7 @@ public class PushStreamProvider : StreamProviderBase
         getListOfServers(authInfo);
     }
 
-    public PushStreamProvider(IServerForChannelResolver serverForChannelResolver, PushSubsystem pushSubsystem, ConnectionParameters conParams, SubStreamParameters[] subParams)
+    public PushStreamProvider(IServerForChannelResolver serverForChannelResolver, IPluginSettings pushSubsystem, ConnectionParameters conParams, SubStreamParameters[] subParams)
         : base(serverForChannelResolver, conParams, subParams)
     {
         if (pushSubsystem == null)
