@@ -3,7 +3,7 @@ using System.Linq;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 
-internal class ConfigCache
+internal class ConfigCache : IDisposable
 {
     private readonly ISingleServerConfigReader _singleServerConfigReader;
 
@@ -39,6 +39,18 @@ internal class ConfigCache
             }
 
             return this._lastConfig;
+        }
+    }
+
+    /// <summary>
+    /// Drops the configuration held, so nothing keeps it once the server lets the cache go (a later GetConfig
+    /// loads it again).
+    /// </summary>
+    public void Dispose()
+    {
+        lock (this._lockObj)
+        {
+            this._lastConfig = null;
         }
     }
 

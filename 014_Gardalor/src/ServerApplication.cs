@@ -188,7 +188,7 @@ public partial class ServerHost
 	}
 	internal static Hasp WrapHasp(Hasp hasp)
 	{
-		return BitConverterHelper.Wrap(hasp);
+		return HaspValidator.Wrap(hasp);
 	}
 	internal static ServerStates GetServerState(ServerStateHolder holder)
 	{

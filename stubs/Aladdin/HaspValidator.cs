@@ -46,6 +46,15 @@ public static class HaspValidator
     {
     }
 
+    /// <summary>
+    /// The session of a HASP key looked up again (the server does so each time it hands the session out): with no
+    /// key present there is none.
+    /// </summary>
+    public static Hasp Wrap(Hasp session)
+    {
+        return CreateSession();
+    }
+
     public static HaspKeyCode GetKeyMaterialSource()
     {
         return GetActiveKeyCode();
