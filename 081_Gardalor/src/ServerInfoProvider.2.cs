@@ -4,7 +4,7 @@ using Gardalor.ClientServer;
 /// <summary>
 /// Each call builds and fills a fresh ServerInfoEx, so results are never shared between callers.
 /// </summary>
-public class ServerInfoProvider : IServerInfoProcessor
+public class ServerInfoProvider : Gardalor.Archiving.NotificationTarget, IServerInfoProcessor
 {
 	private readonly ServerInfoFiller _serverInfoFiller;
 	public ServerInfoProvider(ServerInfoFiller serverInfoFiller)
