@@ -31,6 +31,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<CheckCanConfigureRequestProcessor>();
 		registry.Register<UpdateServerUrlRequestProcessor>();
 		registry.Register<WebSocketSupportRequestProcessor>();
+		registry.Register<ServerConfigurationInfoRequestProcessor>();
+		registry.Register<SetOrGetTimeRequestProcessor>();
 		registry.Register<ClientApiResourceController>();
 	}
 }

@@ -6,6 +6,13 @@ using System;
 public class PlatformServicesProvider
 {
 	private readonly PlatformServices _platformServices = new PlatformServices();
+	private readonly SystemClockController _systemClock = new SystemClockController();
+
+	/// <summary>The clock of the computer the server runs on.</summary>
+	internal SystemClockController SystemClock
+	{
+		get { return _systemClock; }
+	}
 
 	public PlatformServices GetPlatformServices()
 	{

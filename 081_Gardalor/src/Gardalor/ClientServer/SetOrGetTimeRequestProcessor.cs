@@ -47,7 +47,7 @@ namespace Gardalor.ClientServer
             {
                 // The clock is set before DateTime.Now is read, so the snapshot shows the new
                 // time. If Set throws, no status is queued.
-                _platformServicesProvider.SystemClock.Set(new DateTime(request.SetTimeInUtcTicks, DateTimeKind.Utc));
+                _platformServicesProvider.SystemClock.SetSystemTime(new DateTime(request.SetTimeInUtcTicks, DateTimeKind.Utc));
                 _workDone = true;
             }
             
