@@ -8,13 +8,13 @@ internal class BalanceGroup
 {
 	private readonly BalanceType _mode;
 
-	private readonly System.Collections.Generic.List<BalancedDecoder> _channels;
+	private readonly System.Collections.Generic.List<DxvaSubscriber> _channels;
 
 	public BalanceType Mode => _mode;
 
-	public System.Collections.Generic.List<BalancedDecoder> Channels => _channels;
+	public System.Collections.Generic.List<DxvaSubscriber> Channels => _channels;
 
-	public BalanceGroup(BalanceType mode, System.Collections.Generic.List<BalancedDecoder> channels)
+	public BalanceGroup(BalanceType mode, System.Collections.Generic.List<DxvaSubscriber> channels)
 	{
 		_mode = mode;
 		_channels = channels;

@@ -18,7 +18,7 @@ class CameraStreamSizeResolver : IFrameSizeProvider
         if (source == null) throw new ArgumentNullException("cameraStreamsInfoService");
         streamsSource = source;
     }
-    public Int32Size GetFrameSize(ChannelKey channel)
+    public Int32Size GetFrameSize(ChannelStreamKey channel)
     {
         // Only the first entry with a matching ChannelId is used.
         CameraStreamsInfo streamsInfo = streamsSource.GetCameraStreams().FirstOrDefault(info =>

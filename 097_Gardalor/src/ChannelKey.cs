@@ -5,7 +5,7 @@ using Gardalor;
 /// Identifies one channel's stream. Two keys are equal only when both channel id and stream type
 /// match.
 /// </summary>
-public struct ChannelKey : IEquatable<ChannelKey>
+public struct ChannelStreamKey : IEquatable<ChannelStreamKey>
 {
     private readonly Guid _channelId;
     private readonly StreamTypes _streamType;
@@ -20,13 +20,13 @@ public struct ChannelKey : IEquatable<ChannelKey>
         get { return _streamType; }
     }
 
-    public ChannelKey(Guid channelId, StreamTypes streamType)
+    public ChannelStreamKey(Guid channelId, StreamTypes streamType)
     {
         _channelId = channelId;
         _streamType = streamType;
     }
 
-    public bool Equals(ChannelKey other)
+    public bool Equals(ChannelStreamKey other)
     {
         return ChannelId.Equals(other.ChannelId) && StreamType.Equals(other.StreamType);
     }

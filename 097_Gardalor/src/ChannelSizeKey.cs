@@ -7,10 +7,10 @@ using Gardalor;
 /// </summary>
 public struct ChannelSizeKey : IEquatable<ChannelSizeKey>
 {
-    private readonly ChannelKey _channel;
+    private readonly ChannelStreamKey _channel;
     private readonly Int32Size _size;
 
-    public ChannelKey Channel
+    public ChannelStreamKey Channel
     {
         get { return _channel; }
     }
@@ -20,7 +20,7 @@ public struct ChannelSizeKey : IEquatable<ChannelSizeKey>
         get { return _size; }
     }
 
-    public ChannelSizeKey(ChannelKey channel, Int32Size size)
+    public ChannelSizeKey(ChannelStreamKey channel, Int32Size size)
     {
         _channel = channel;
         _size = size;

@@ -17,9 +17,9 @@ class DecoderLoggingHelper
 	private readonly double _mMinValueToBePrinted;
 	private readonly object _manageDecoderLock = new object();
 	private readonly List<Decoder> _failedSynchronousDecoders = new List<Decoder>();
-	private readonly List<ChannelKey> _failedSynchronousSessions = new List<ChannelKey>();
+	private readonly List<ChannelStreamKey> _failedSynchronousSessions = new List<ChannelStreamKey>();
 	private readonly Dictionary<Decoder, MegapixelRate> _statistics = new Dictionary<Decoder, MegapixelRate>();
-	private readonly Dictionary<ChannelKey, MegapixelRate> _statisticsForClosedSessions = new Dictionary<ChannelKey, MegapixelRate>();
+	private readonly Dictionary<ChannelStreamKey, MegapixelRate> _statisticsForClosedSessions = new Dictionary<ChannelStreamKey, MegapixelRate>();
 	private readonly Dictionary<Decoder, BalanceType> _balanceTypes = new Dictionary<Decoder, BalanceType>();
 
 	public int SessionCount()
@@ -99,7 +99,7 @@ class DecoderLoggingHelper
 		}
 	}
 
-	public void AddFailedSynchronousSession(ChannelKey aSession)
+	public void AddFailedSynchronousSession(ChannelStreamKey aSession)
 	{
 		lock (_manageDecoderLock)
 		{
@@ -110,7 +110,7 @@ class DecoderLoggingHelper
 		}
 	}
 
-	public void AddStatisticsForClosedSession(ChannelKey aSession, MegapixelRate aStatistics)
+	public void AddStatisticsForClosedSession(ChannelStreamKey aSession, MegapixelRate aStatistics)
 	{
 		lock (_manageDecoderLock)
 			_statisticsForClosedSessions[aSession] = aStatistics;
@@ -143,7 +143,7 @@ class DecoderLoggingHelper
 				.ForEach(key => RemoveStatisticsForClosedSession(key));
 	}
 
-	public bool IsRelevantCpuSession(ChannelKey aSession)
+	public bool IsRelevantCpuSession(ChannelStreamKey aSession)
 	{
 		var lambda = new Lambda1 {MStream = aSession, _mThis = this};
 
@@ -158,7 +158,7 @@ class DecoderLoggingHelper
 		}
 	}
 
-	public bool IsRelevantGpuSession(ChannelKey aSession)
+	public bool IsRelevantGpuSession(ChannelStreamKey aSession)
 	{
 		var lambda = new Lambda2
 		{
@@ -220,12 +220,12 @@ class DecoderLoggingHelper
 		return FrameRateHelper.DiffInSeconds(aPair.Value.LastUpdateTime) > _mMinValueToBePrinted;
 	}
 
-	bool IsOutdatedClosedSession(KeyValuePair<ChannelKey, MegapixelRate> aPair)
+	bool IsOutdatedClosedSession(KeyValuePair<ChannelStreamKey, MegapixelRate> aPair)
 	{
 		return FrameRateHelper.DiffInSeconds(aPair.Value.LastUpdateTime) > _mMinValueToBePrinted;
 	}
 
-	private void RemoveStatisticsForClosedSession(ChannelKey key)
+	private void RemoveStatisticsForClosedSession(ChannelStreamKey key)
 	{
 		_statisticsForClosedSessions.Remove(key);
 	}
@@ -239,10 +239,10 @@ class DecoderLoggingHelper
 
 	private sealed class Lambda1
 	{
-		public ChannelKey MStream;
+		public ChannelStreamKey MStream;
 		public DecoderLoggingHelper _mThis;
 
-		public bool EqualsStream(ChannelKey pair)
+		public bool EqualsStream(ChannelStreamKey pair)
 		{
 			return pair.Equals(MStream);
 		}
@@ -266,7 +266,7 @@ class DecoderLoggingHelper
 
 	private sealed class Lambda2
 	{
-		public ChannelKey MStream;
+		public ChannelStreamKey MStream;
 		public DecoderLoggingHelper _mThis;
 
 		public bool FromThisSession(Decoder key)

@@ -476,7 +476,7 @@ internal class DecoderPool
 				{
 					// применяем декодирование видеокартой
 					StreamTypes requestStreamType = streamType.ToStreamType();
-					var decoderOwner = new ChannelKey(requestKey, requestStreamType);
+					var decoderOwner = new ChannelStreamKey(requestKey, requestStreamType);
 					// An empty size in the key leaves the size unset.
 					var decoderOwnerIndexes = new ChannelSizeKey(decoderOwner, Int32Size.Empty);
 

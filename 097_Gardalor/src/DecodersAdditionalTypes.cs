@@ -24,9 +24,9 @@ interface IChannelRegistry
     /// </summary>
     IChannel CreateAndAddChannel(IDecodingRequest subscriptionParameters, IRawFramesProvider rawFrameReader);
 
-    IChannel FindChannel(ChannelKey key);
+    IChannel FindChannel(ChannelStreamKey key);
 
-    void RemoveChannel(ChannelKey key);
+    void RemoveChannel(ChannelStreamKey key);
 }
 
 interface IStreamRegistry

@@ -6,7 +6,7 @@ using Gardalor.RealTimeFrameProviding;
 /// maxItemsSize the oldest are dropped (their references released); CanEnqueue turns false once denyToEnqueueSize are
 /// waiting. A dependent frame whose predecessor was dropped is refused by the decoding system itself.
 /// </summary>
-internal class DependentFrameQueue : DataQueue<FrameRef>
+public class DependentFrameQueue : DataQueue<FrameRef>
 {
 	public DependentFrameQueue(int maxItemsSize, int denyToEnqueueSize, bool needFullDecode)
 		: base(maxItemsSize, denyToEnqueueSize, null, needFullDecode)

@@ -9,8 +9,8 @@ using QuabeTec.DecodingServer.ClientSide.Dxva;
 internal class DxvaBalanceEvaluator
 {
     private readonly IMcLogger logger = ErrorLogger.GetLogger("HwAccelerationBalancerInfo");
-    private readonly IDecoderChannel decoderChannel;
-    private readonly IDecodingLoadMonitor loadMonitor;
+    private readonly IDxvaControllerParamsProvider decoderChannel;
+    private readonly CpuResourcesPool loadMonitor;
     private readonly IFrameSizeProvider frameSizeProvider;
     private readonly bool forceCpu;
     private readonly bool isGpuEngineOverloaded;
@@ -21,8 +21,8 @@ internal class DxvaBalanceEvaluator
     private readonly int busyCount;
     private readonly double busyMps;
     private readonly double delayMs;
-    public DxvaBalanceEvaluator(IDecoderChannel channel,
-        IDecodingLoadMonitor monitor,
+    public DxvaBalanceEvaluator(IDxvaControllerParamsProvider channel,
+        CpuResourcesPool monitor,
         IFrameSizeProvider sizeProvider,
         bool cpuOnly)
     {
@@ -107,7 +107,7 @@ internal class DxvaBalanceEvaluator
     private bool CanMoveToGpu(IFrameSizeProvider provider,
         DxvaSubscriber subscriber)
     {
-        Gardalor.Int32Size frameSize = provider.GetFrameSize(subscriber.ChannelSize.Key);
+        Gardalor.Int32Size frameSize = provider.GetFrameSize(subscriber.ChannelSize.Channel);
         // A resolution for which IsResolutionSupported returns true is excluded here.
         if (decoderChannel.IsResolutionSupported(frameSize)) return false;
         // The rate is reckoned at a fixed 25 fps; for example, 1920x1080 gives about 51.84 MP/s.

@@ -15,7 +15,7 @@ public class DxvaBalancer : ISubscriptionMatcher
 	private readonly VideoRenderParams m_VideoRenderParams;
 	private readonly List<DxvaChannel> m_GpuSubscribers = new List<DxvaChannel>();
 	private readonly object m_SubscribersSyncRoot = new object();
-	private readonly Gardalor.IMcLogger m_log = ErrorLogger.LogSource("HwAccelerationInfo");
+	private readonly Gardalor.IMcLogger m_log = ErrorLogger.GetLogger("HwAccelerationInfo");
 	private readonly CpuResourcesPool m_CpuResourcesPool = new CpuResourcesPool(60000d);
 
 	public DxvaBalancer(IFrameSizeProvider dxvaFrameSizeProvider, IDxvaControllerParamsProvider dxvaControllerParamsProvider, VideoRenderParams videoRenderParams)
@@ -94,7 +94,7 @@ public class DxvaBalancer : ISubscriptionMatcher
 			return false;
 		}
 
-		var channelKey = new ChannelKey(id, subscriberParams.StreamType);
+		var channelKey = new ChannelStreamKey(id, subscriberParams.StreamType);
 
 		Int32Size liveVideoDirectiveSize = m_DxvaFrameSizeProvider.GetFrameSize(channelKey);
 
@@ -303,7 +303,7 @@ public class DxvaBalancer : ISubscriptionMatcher
 		m_CpuResourcesPool.CheckAnotherCodecCapacity(channelId, anotherCodecCapacityThreshold, anotherCodecCapacity);
 	}
 
-	private void RequireDropping(ChannelKey channelId)
+	private void RequireDropping(ChannelStreamKey channelId)
 	{
 		List<DxvaChannel> subscribers;
 		lock (m_SubscribersSyncRoot)

@@ -5,5 +5,5 @@ public interface IFrameSizeProvider
     /// <summary>
     /// Returns the expected frame size for a channel.
     /// </summary>
-    Int32Size GetFrameSize(ChannelKey channelKey);
+    Int32Size GetFrameSize(ChannelStreamKey channelKey);
 }

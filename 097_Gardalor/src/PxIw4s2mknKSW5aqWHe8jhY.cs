@@ -426,7 +426,7 @@ internal sealed class VideoDistributorFactory : IDisposable, IVideoDistributorFa
     {
         // Subscriptions are keyed by source, stream type and render size, so the same source at
         // two sizes makes two distinct keys.
-        ChannelKey channelKey = new ChannelKey(sourceId, streamType);
+        ChannelStreamKey channelKey = new ChannelStreamKey(sourceId, streamType);
         ChannelSizeKey channelSizeKey = new ChannelSizeKey(channelKey, renderSize);
         return new ChannelSubscriber(channelSizeKey, subscriberId);
     }

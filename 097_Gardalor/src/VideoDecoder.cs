@@ -33,7 +33,7 @@ public abstract class VideoDecoder : VideoDecoderBase2
     /// <summary>
     /// Every video decoder built on this base reports decoding as supported.
     /// </summary>
-    public override bool IsDecodingSupported
+    public bool IsDecodingSupported
     {
         get { return true; }
     }
