@@ -137,7 +137,7 @@ public class MacroscopIndex : AbstractIndex, IPlugin
         }
         catch (Exception ex)
         {
-            ErrorLogger.ProcessException(ex, "");
+            ErrorLogger.LogException(ex, "");
             return false;
         }
     }
@@ -188,7 +188,7 @@ public class MacroscopIndex : AbstractIndex, IPlugin
         }
         catch (Exception ex)
         {
-            ErrorLogger.ProcessException(ex, "Ошибка при серилизации Index.");
+            ErrorLogger.LogException(ex, "Ошибка при серилизации Index.");
             return null;
         }
     }

@@ -96,7 +96,7 @@ public class IndexComparisonParams
         catch (Exception e)
         {
             // Any read or parse error keeps the values read so far, with defaults for the rest.
-            ErrorLogger.Report(e, "Ошибка чтения параметров сравнения индексов");
+            ErrorLogger.LogException(e, "Ошибка чтения параметров сравнения индексов");
         }
         return settings;
     }

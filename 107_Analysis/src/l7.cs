@@ -94,30 +94,6 @@ internal interface IIndexStorage
 	void SaveStructures();
 	void Destroy(Guid channelID);
 }
-internal sealed class FnvHasher
-{
-	/// <summary>
-	/// A null input returns 0, and so does nothing to tell it apart from a string whose hash
-	/// happens to be 0.
-	/// </summary>
-	internal static uint ComputeHash(string value)
-	{
-		uint num = default(uint);
-		if (value != null)
-		{
-			// FNV-1a 32-bit offset basis; an empty string returns this value unchanged.
-			num = 2166136261u;
-			for (int i = 0; i < value.Length; i++)
-			{
-				// XOR before multiply is the FNV-1a order; swapping them changes every hash. Each
-				// UTF-16 char is mixed as one unit, and the uint multiply wraps modulo 2^32 unless
-				// the build checks arithmetic overflow.
-				num = ((uint)value[i] ^ num) * 16777619u;
-			}
-		}
-		return num;
-	}
-}
 public interface IEncoderFactory
 {
 	IImageEncoder CreateEncoder(string name, int quality);

@@ -25,7 +25,7 @@ namespace Gardalor.Analysis.SearchStructures
 
 		private static string CreateSaveFolder()
 		{
-			var folderPath = Path.Combine(ApplicationDataLocator.GetChannelDirectoryName(), IndexateStructureInternalFolder);
+			var folderPath = Path.Combine(AppDataLocator.GetAppDataPath(), IndexateStructureInternalFolder);
 			if (!Directory.Exists(folderPath))
 				Directory.CreateDirectory(folderPath);
 			return folderPath;
