@@ -41,7 +41,7 @@ public class ClassifierTree : Gardalor.IFillable<ClusterObject>, IClusterClassif
             ClusterId = cascade.ClusterId,
         };
         Fill(info);
-        _root.AddLeaf(cascade, label);
+        _root.AddClassifier(cascade, label);
     }
     /// <summary>
     /// Needs at least one cascade and at least as many labels as cascades. The window size is taken
@@ -92,7 +92,7 @@ public class ClassifierTree : Gardalor.IFillable<ClusterObject>, IClusterClassif
         };
         _root = new ClassifierNode(frame);
     }
-    public void SetThreshold(double threshold) { if (_root != null) { _root.SetThreshold(threshold); } }
+    public void SetThreshold(double threshold) { if (_root != null) { _root.StagePrune(threshold); } }
     /// <summary>
     /// Throws if the tree is not filled. A result of -1 means no class matched.
     /// </summary>
@@ -143,7 +143,7 @@ public class ClassifierTree : Gardalor.IFillable<ClusterObject>, IClusterClassif
         }
         return minHeight;
     }
-    public bool CheckLevels(List<int> levels) { return _root.CheckLevels(levels); }
+    public bool CheckLevels(List<int> levels) { return _root.TryDelete(levels); }
     public void Update(IFrameProcessor image) { _root.UpdateRectPos(image); }
     /// <summary>
     /// Returns a copy of the root, so later changes to this tree do not alter the returned info.
