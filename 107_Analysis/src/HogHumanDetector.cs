@@ -173,7 +173,7 @@ public class HogHumanDetector : IDisposable, IHumanClassifier
 
         for (int i = 0; i < count; i++)
         {
-            System.Windows.Rect rect = MotionGeometry._hx7VBx3SfIXTb9qXn3jnfNQC4Wd(motionMap.motionObjects[i]);
+            System.Windows.Rect rect = motionMap.motionObjects[i].GetRect();
             System.Windows.Rect item = ExpandNormalized(new Size(motionMap.Width, motionMap.Height), rect);
             regions.Add(item);
         }

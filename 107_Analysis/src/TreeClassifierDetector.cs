@@ -72,7 +72,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
         }
         catch (Exception ex)
         {
-            ErrorLogger._Yjh55PkOXspFy5bh1lKbmfYqEgN("Ошибка при инициализации классификаторов: " + ex.Message);
+            ErrorLogger.LogError("Ошибка при инициализации классификаторов: " + ex.Message);
         }
     }
 
@@ -148,7 +148,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
 
         for (int i = 0; i < count; i++)
         {
-            System.Windows.Rect rect = MotionGeometry._hx7VBx3SfIXTb9qXn3jnfNQC4Wd(motionMap.motionObjects[i]);
+            System.Windows.Rect rect = motionMap.motionObjects[i].GetRect();
             int mapLeft = Math.Max((int)rect.Left, 0);
             int mapTop = Math.Max((int)rect.Top, 0);
             int mapRight = Math.Min((int)rect.Right, motionMap.Width - 1);
