@@ -271,7 +271,7 @@ public class SampleCollection : IEnumerable<TrainImage>
         double negativeStartWeight = 0;
         foreach (TrainImage sample in _samples)
         {
-            if (sample.Signature != null && sample.IsTrain)    // сигнатура определена
+            if (sample.TrainingFeature != null && sample.IsTrain)    // сигнатура определена
             {
                 if (sample.Label == 1)  // положительный пример
                 {
@@ -286,7 +286,7 @@ public class SampleCollection : IEnumerable<TrainImage>
         double positiveSum = 0;
         foreach (TrainImage sample in _samples)
         {
-            if (sample.Signature != null && sample.IsTrain)    // сигнатура определена
+            if (sample.TrainingFeature != null && sample.IsTrain)    // сигнатура определена
             {
                 if (sample.Label == 1)  // положительный пример
                 {
@@ -309,7 +309,7 @@ public class SampleCollection : IEnumerable<TrainImage>
         double negativeEnd = 0.0;
         foreach (TrainImage sample in _samples)
         {
-            if (sample.Signature != null && sample.IsTrain)    // сигнатура определена
+            if (sample.TrainingFeature != null && sample.IsTrain)    // сигнатура определена
             {
                 if (sample.Label == 1)  // положительный пример
                 {
@@ -341,7 +341,7 @@ public class SampleCollection : IEnumerable<TrainImage>
         int mn = Math.Max(1, NegativeCount);
         foreach (TrainImage sample in _samples)
         {
-            if (sample.Signature != null && sample.IsTrain)
+            if (sample.TrainingFeature != null && sample.IsTrain)
             {
                 if (sample.Label == 1)
                 {
@@ -379,7 +379,7 @@ public class SampleCollection : IEnumerable<TrainImage>
         double NWeight = 0;
         foreach (TrainImage sample in _samples)
         {
-            if (sample.Signature != null && sample.IsTrain)
+            if (sample.TrainingFeature != null && sample.IsTrain)
             {
                 if (sample.Label == 1)
                 {
@@ -402,7 +402,7 @@ public class SampleCollection : IEnumerable<TrainImage>
         double multF_N = nProb * S / (NWeight * prSum);
         foreach (TrainImage sample in _samples)
         {
-            if (sample.Signature != null && sample.IsTrain)
+            if (sample.TrainingFeature != null && sample.IsTrain)
             {
                 if (sample.Label == 1)
                 {

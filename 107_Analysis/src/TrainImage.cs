@@ -9,7 +9,7 @@ public class TrainImage {
 	public double ScoreLow;
 	public double ScoreHigh;
 	public int ImageSize;
-	public TrainingFeature TrainingFeature;
+	public IFrameProcessor TrainingFeature;
 	/// <summary>
 	/// Any non-negative label counts as positive, including zero.
 	/// </summary>
