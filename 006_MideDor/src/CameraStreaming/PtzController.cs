@@ -7,7 +7,7 @@ namespace CameraStreaming
     /// <summary>
     /// Class provides direct control over the PTZ camera channel via cgi.
     /// </summary>
-    public class PtzController : StreamHelpers.PtzControllerBase
+    public class PtzController : PtzControllerBase
     {
         private int? controlDX = null;
         private int? controlDY = null;
@@ -20,7 +20,7 @@ namespace CameraStreaming
         public PtzController(ConnectionParameters parameters)
           : base(parameters)
         {
-            // Tells the base controller that GoHome can be offered for this camera.
+            // Tells the base controller that MoveToHome can be offered for this camera.
             Capabilities.HomePositionSupports = true;//Check this camera support return to home position
             this.connectionParameters = parameters;
         }
@@ -28,11 +28,11 @@ namespace CameraStreaming
         /// Request a list of camera presets.
         /// </summary>
         /// <returns>Preset List</returns>
-        public override string[] GetPresetNames()
+        public override string[] GetPresetsNames()
         {
             // Query camera preset list.
-            var request = StreamHelpers.WebRequestFactory.CreateWebRequest(new StreamHelpers.CgiRequest(connectionParameters, "/cgi-bin/operator/param?action=list&group=PTZ.PresetPos"));
-            var responseLines = HttpHelper.GetStringFromRequest(request, null, null, null);
+            var request = WebRequestFactory.CreateGetRequest(new RequestSettings(connectionParameters, "/cgi-bin/operator/param?action=list&group=PTZ.PresetPos"));
+            var responseLines = CgiExecutor.ExecuteLines(request, null, null, null);
             var result = new List<string>();
             // Filtering preset names among the lines of the received response.
             foreach (var item in responseLines)
@@ -43,44 +43,44 @@ namespace CameraStreaming
                     result.Add(match.Groups["preset"].Value);
                 }
             }
-            // Caches the names so GoToPreset can map a preset number to a name; the number is an
+            // Caches the names so SetPresetPosition can map a preset number to a name; the number is an
             // index into this array.
-            presetList = result.ToArray();
-            return presetList;
+            PresetNames = result.ToArray();
+            return PresetNames;
         }
         /// <summary>
         /// Set the device to a preset.
         /// </summary>
         /// <param name="num">Preset number.</param>
-        public override void GoToPreset(int num)
+        public override void SetPresetPosition(int num)
         {
             // Only numbers past the end of the cached list are ignored; a negative number still
             // reaches the indexer and throws.
-            if (num >= presetList.Length)
+            if (num >= PresetNames.Length)
             {
                 return;
             }
-            // The camera is addressed by preset name, not by number, so GetPresetNames must have
+            // The camera is addressed by preset name, not by number, so GetPresetsNames must have
             // run first.
-            var request = StreamHelpers.WebRequestFactory.CreateWebRequest(new StreamHelpers.CgiRequest(connectionParameters, string.Format("/cgi-bin/operator/ptzset?gotoserverpresetname={0}", presetList[num])));
-            HttpHelper.GetStringFromRequest(request, null, null, null);
+            var request = WebRequestFactory.CreateGetRequest(new RequestSettings(connectionParameters, string.Format("/cgi-bin/operator/ptzset?gotoserverpresetname={0}", PresetNames[num])));
+            CgiExecutor.ExecuteLines(request, null, null, null);
         }
         /// <summary>
         /// Camera request to go to home position
         /// </summary>
-        public override void GoHome()
+        public override void MoveToHome()
         {
-            var request = StreamHelpers.WebRequestFactory.CreateWebRequest(new StreamHelpers.CgiRequest(connectionParameters, "/cgi-bin/operator/ptzset?move=home"));
-            HttpHelper.GetStringFromRequest(request, null, null, null);
+            var request = WebRequestFactory.CreateGetRequest(new RequestSettings(connectionParameters, "/cgi-bin/operator/ptzset?move=home"));
+            CgiExecutor.ExecuteLines(request, null, null, null);
         }
         /// <summary>
         /// Send the command "Stop" to the device.
         /// </summary>
         public override void Stop()
         {
-            var request = StreamHelpers.WebRequestFactory.CreateWebRequest(new StreamHelpers.CgiRequest(connectionParameters, "/cgi-bin/operator/ptzset?move=stop"));
-            HttpHelper.GetStringFromRequest(request, null, null, null);
-            // Clearing the last direction makes the next ContinuousMove send a command even when
+            var request = WebRequestFactory.CreateGetRequest(new RequestSettings(connectionParameters, "/cgi-bin/operator/ptzset?move=stop"));
+            CgiExecutor.ExecuteLines(request, null, null, null);
+            // Clearing the last direction makes the next MoveContinuous send a command even when
             // its direction matches the one before the stop.
             controlDX = null;
             controlDY = null;
@@ -90,7 +90,7 @@ namespace CameraStreaming
         /// </summary>
         /// <param name="dx">Motion along the X axis</param>
         /// <param name="dy">Motion along the Y axis</param>
-        protected override void ContinuousMove(int dx, int dy)
+        protected override void MoveContinuous(int dx, int dy)
         {
             var sdx = Math.Sign(dx);
             var sdy = Math.Sign(dy);
@@ -137,8 +137,8 @@ namespace CameraStreaming
                 direct = "downright";
             }
             // "move=repeat" is sent along with the direction on every call.
-            var request = StreamHelpers.WebRequestFactory.CreateWebRequest(new StreamHelpers.CgiRequest(connectionParameters, string.Format(@"/cgi-bin/operator/ptzset?move={0}&move=repeat", direct)));
-            HttpHelper.GetStringFromRequest(request, null, null, null);
+            var request = WebRequestFactory.CreateGetRequest(new RequestSettings(connectionParameters, string.Format(@"/cgi-bin/operator/ptzset?move={0}&move=repeat", direct)));
+            CgiExecutor.ExecuteLines(request, null, null, null);
         }
     }
 }
