@@ -3,7 +3,7 @@ using Gardalor.RealTimeFrameProviding;
 
 namespace CameraStreaming
 {
-  internal class CgiOutputController : StreamHelpers.OutputControllerBase
+  internal class CgiOutputController : DigitalOutputsControllerBase
   {
     public CgiOutputController(ConnectionParameters connectionParameters): base(connectionParameters)
     {
@@ -13,22 +13,22 @@ namespace CameraStreaming
     /// outputIndex is ignored; only output O0 is switched. State 1 sends "closed", any other value
     /// sends "open".
     /// </summary>
-    public override void SetOutputState(int outputIndex, int state)
+    public override void SetOutput(int outputIndex, int state)
     {
       string response;
-      var urlPrefix = $"http://{DeviceAddress}/asp/config.cgi?action=update&Output.O0.Active=";
+      var urlPrefix = $"http://{Address}/asp/config.cgi?action=update&Output.O0.Active=";
       if (state == 1)
       {
-        response = StreamHelpers.HttpHelper.SendRequest(Credentials, (urlPrefix + "closed"), false);
+        response = HttpDeviceHelper.GetTextWithOptions(Credential, (urlPrefix + "closed"), false);
       }
       else
       {
-        response = StreamHelpers.HttpHelper.SendRequest(Credentials, (urlPrefix + "open"), false);
+        response = HttpDeviceHelper.GetTextWithOptions(Credential, (urlPrefix + "open"), false);
       }
       // An empty or null response is only logged; no exception is thrown.
       if (string.IsNullOrEmpty(response))
       {
-        StreamHelpers.Logger.Warning("2F25C8EF-414A-42B1-B29D-99DB72720818");
+        ErrorLogger.LogError("2F25C8EF-414A-42B1-B29D-99DB72720818");
       }
     }
   }
