@@ -12,10 +12,10 @@ namespace CameraStreaming
   /// <summary>
   /// Switches and reads relay outputs through the PSIA REST API under GetBasePath().
   /// </summary>
-  internal class PsiaOutputController : StreamHelpers.OutputControllerBase
+  internal class PsiaOutputController : DigitalOutputsControllerBase
   {
     /// <summary>
-    /// Filled by LoadOutputs in document order; SetOutputState indexes into it, so LoadOutputs must
+    /// Filled by Reinitialization in document order; SetOutput indexes into it, so Reinitialization must
     /// run first.
     /// </summary>
     private readonly List<String> outputIds = new List<String>();
@@ -23,7 +23,7 @@ namespace CameraStreaming
 
     public PsiaOutputController(ConnectionParameters connectionParameters): base(connectionParameters)
     {
-      Features.OutputsStatesRequestSupported = true;
+      Capabilities.OutputsStatesRequestSupported = true;
     }
 
     /// <summary>
@@ -33,7 +33,7 @@ namespace CameraStreaming
     {
       return "/PSIA";
     }
-    public override void LoadOutputs()
+    public override void Reinitialization()
     {
      // <IOPorts version="1.0" xmlns="urn:psialliance-org">
      //     <IOPort version="1.0">
@@ -44,11 +44,11 @@ namespace CameraStreaming
 
       var outputsPath = GetBasePath() + "/System/IO/outputs";
 
-      var request = StreamHelpers.WebRequestFactory.CreateGetRequest(
-        new StreamHelpers.CgiRequest(
-          ConnectionSettings, outputsPath));
+      var request = WebRequestFactory.CreateGetRequest(
+        new RequestSettings(
+          ConParams, outputsPath));
 
-      // An empty response leaves outputIds empty, and any later SetOutputState call then fails
+      // An empty response leaves outputIds empty, and any later SetOutput call then fails
       // with an index error.
       var response = httpSession.DownloadString(request, null);
 
@@ -69,7 +69,7 @@ namespace CameraStreaming
       }
     }
 
-    public override void SetOutputState(int outputIndex, int state)
+    public override void SetOutput(int outputIndex, int state)
     {
       var outputId = outputIds[outputIndex];
 
@@ -81,26 +81,26 @@ namespace CameraStreaming
         $"<IOPortData xmlns=\"urn:psialliance-org\"><outputState>{stateText}</outputState><pulseDuration>15000</pulseDuration></IOPortData>";
 
       var triggerPath = GetBasePath() + "/System/IO/outputs/" + outputId + "/trigger";
-      var cgiRequest = new StreamHelpers.CgiRequest(
-        ConnectionSettings, triggerPath);
+      var cgiRequest = new RequestSettings(
+        ConParams, triggerPath);
       var requestBody = new WebRequestData(body, Encoding.UTF8);
-      var webRequest = StreamHelpers.WebRequestFactory.CreatePutRequest(cgiRequest);
+      var webRequest = WebRequestFactory.CreatePutRequest(cgiRequest);
 
       if (string.IsNullOrEmpty(httpSession.DownloadString(webRequest, requestBody)))
       {
-        StreamHelpers.Logger.Warning("1EF1385E-352F-4E38-857E-5E5DD3A072A2");
+        ErrorLogger.LogError("1EF1385E-352F-4E38-857E-5E5DD3A072A2");
       }
     }
 
-    public override List<Gardalor.IpDevices.IO.DigitalPort> GetOutputStates()
+    public override List<Gardalor.IpDevices.IO.DigitalPort> GetOutputsStates()
     {
       var states = new List<Gardalor.IpDevices.IO.DigitalPort>();
 
       var statusPath = GetBasePath() + "/System/IO/status";
 
-      var request = StreamHelpers.WebRequestFactory.CreateGetRequest(
-        new StreamHelpers.CgiRequest(
-          ConnectionSettings, statusPath));
+      var request = WebRequestFactory.CreateGetRequest(
+        new RequestSettings(
+          ConParams, statusPath));
 
       var response = httpSession.DownloadString(request, null);
 
