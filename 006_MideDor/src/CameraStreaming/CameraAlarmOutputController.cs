@@ -11,7 +11,7 @@ namespace CameraStreaming
     /// The camera cannot report output states, so the capability is switched off. Each switch logs
     /// in again to obtain a fresh numeric session ID.
     /// </summary>
-    internal class CameraAlarmOutputController : OutputControllerBase
+    internal class CameraAlarmOutputController : DigitalOutputsControllerBase
     {
         #region Private Fields
 
@@ -23,7 +23,7 @@ namespace CameraStreaming
 
         public CameraAlarmOutputController(ConnectionParameters connectionParameters)
         {
-            ConnectionSettings = connectionParameters;
+            ConParams = connectionParameters;
             Capabilities.OutputsStatesRequestSupported = false;
         }
 
@@ -31,7 +31,7 @@ namespace CameraStreaming
 
         #region Public Methods
 
-        public override void SetAlarmOutput(int outputIndex, int level)
+        public override void SetOutput(int outputIndex, int level)
         {
             var sessionId = Login();
             if (sessionId == 0)
@@ -49,16 +49,16 @@ namespace CameraStreaming
                 $"&AlarmOutDeviceType={1}" +
                 $"&ID={sessionId}";
 
-            CgiRequest alarmRequest = new CgiRequest(ConnectionSettings, url);
+            RequestSettings alarmRequest = new RequestSettings(ConParams, url);
 
-            alarmRequest.SetContentType("application/x-www-form-urlencoded;charset=utf-8");
+            alarmRequest.ContentType = "application/x-www-form-urlencoded;charset=utf-8";
 
             // The Referer imitates the camera's own alarm settings page, and it carries the same
             // output and session IDs as the body.
-            alarmRequest.SetReferer($"{ConnectionSettings.Address}" +
-                                                      $"/asppage/common/alarmIOparam.asp?alarminid={1}&alarmoutid={outputId}&ret={1}&ID={sessionId}");
+            alarmRequest.Referer = $"{ConParams.Address}" +
+                                                      $"/asppage/common/alarmIOparam.asp?alarminid={1}&alarmoutid={outputId}&ret={1}&ID={sessionId}";
 
-            var request = WebRequestFactory.Create(alarmRequest);
+            var request = WebRequestFactory.CreatePostRequest(alarmRequest);
 
             WebRequestData requestBody = new WebRequestData(body);
 
@@ -82,19 +82,19 @@ namespace CameraStreaming
 
             string body =
                 $"LanguageParam={1}"+
-                $"&UserName={WebUtility.UrlEncode(ConnectionSettings.Login)}&Password={WebUtility.UrlEncode(ConnectionSettings.Password)}&B1={"Login"}&languageType={1}";
+                $"&UserName={WebUtility.UrlEncode(ConParams.Login)}&Password={WebUtility.UrlEncode(ConParams.Password)}&B1={"Login"}&languageType={1}";
 
-            CgiRequest loginRequest = new CgiRequest(ConnectionSettings, loginUrl);
-            loginRequest.SetContentType("application/x-www-form-urlencoded");
-            loginRequest.SetReferer($"{ConnectionSettings.Address}/asppage/common/login.asp?id={1}&ret={1}");
+            RequestSettings loginRequest = new RequestSettings(ConParams, loginUrl);
+            loginRequest.ContentType = "application/x-www-form-urlencoded";
+            loginRequest.Referer = $"{ConParams.Address}/asppage/common/login.asp?id={1}&ret={1}";
 
-            WebRequest request = WebRequestFactory.Create(loginRequest);
+            WebRequest request = WebRequestFactory.CreatePostRequest(loginRequest);
 
             WebRequestData requestBody = new WebRequestData(body);
             string response = httpSession.DownloadString(request, requestBody, null, null);
 
             // The session ID is read from the vID = "…" assignment in the login page. If nothing
-            // matches, the group is empty and Convert.ToInt32 returns 0, which SetAlarmOutput then
+            // matches, the group is empty and Convert.ToInt32 returns 0, which SetOutput then
             // rejects.
             var sessionIdRegex = new Regex("vID = \"(?<id>\\d*)\"");
             return Convert.ToInt32(sessionIdRegex.Match(response).Groups["id"].Value);
