@@ -38,6 +38,7 @@ public abstract class DigitalOutputsControllerBase : IDigitalOutputsController
         Address = conParams.Address;
         Credential.UserName = conParams.Login;
         Credential.Password = conParams.Password;
+        Capabilities = new DigitalOutputsCapabilities();
     }
 
     public virtual void Reinitialization()
