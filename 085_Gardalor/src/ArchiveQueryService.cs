@@ -16,7 +16,7 @@ public class ArchiveQueryService
     public static int ReservedCounterD;
 
     private readonly IArchiveService _archiveService;
-    private readonly ArchiveMirrorDbManager archiveMirrorDbManager;
+    private readonly DatabaseBackupManager archiveMirrorDbManager;
     private bool archiveMirrorDbManagerIsVisible;
 
     private readonly DbManagerCollection _dbManagers = new DbManagerCollection();
@@ -54,32 +54,32 @@ public class ArchiveQueryService
         {
             // The mirror manager exists only for sequential part search, so every use of it is
             // null-conditional.
-            archiveMirrorDbManager = new ArchiveMirrorDbManager(archiveService, configData, _dbManagers, drivesService);
+            archiveMirrorDbManager = new DatabaseBackupManager(archiveService, configData, _dbManagers, drivesService);
         }
 
         var oldArchiveLinksEventDbManager = new FirebirdArchiveDbManager(_archiveService, configData, "FDB0", drivesService);
-        _dbManagers.AddSpecialDbManager(oldArchiveLinksEventDbManager);
+        _dbManagers.RegisterDbManager(oldArchiveLinksEventDbManager);
 
         // Each special manager is registered under its own key; the fragments, unified-log and
         // motion-object managers set MaxSaveAgeSeconds to 3.0 and the others keep their default.
         var oldArchiveFragmentsEventDbManager = new FirebirdArchiveDbManager(_archiveService, configData, "FDB1", drivesService) { MaxSaveAgeSeconds = 3.0 };
-        _dbManagers.AddSpecialDbManager(oldArchiveFragmentsEventDbManager);
+        _dbManagers.RegisterDbManager(oldArchiveFragmentsEventDbManager);
 
         var engineExceptionEventEvacuationDbManager = new FirebirdArchiveDbManager(_archiveService, configData, "FDB2", drivesService);
-        _dbManagers.AddSpecialDbManager(engineExceptionEventEvacuationDbManager);
+        _dbManagers.RegisterDbManager(engineExceptionEventEvacuationDbManager);
 
         var logEventsDbManager = new FirebirdArchiveDbManager(_archiveService, configData, "FDBU", drivesService) { MaxSaveAgeSeconds = 3.0 };
-        _dbManagers.AddSpecialDbManager(logEventsDbManager);
+        _dbManagers.RegisterDbManager(logEventsDbManager);
 
         var motionObjectsDbManager = new FirebirdArchiveDbManager(_archiveService, configData, "FDBMF", drivesService) { MaxSaveAgeSeconds = 3.0 };
-        _dbManagers.AddSpecialDbManager(motionObjectsDbManager);
+        _dbManagers.RegisterDbManager(motionObjectsDbManager);
     }
 
 
     public void StartRun()
     {
-        _dbManagers.StartRun();
-        archiveMirrorDbManager?.StartRun();
+        _dbManagers.Resume();
+        archiveMirrorDbManager?.Resume();
     }
 
     public void Stop()
@@ -604,7 +604,7 @@ public class ArchiveQueryService
                     }
 
                     int added = _dbManagers.GetDbManager(EventCatalog.GetServerConfig().EventDescriptions[typeof(OldArchiveFragmentsEvent).GUID].Frequency).
-                        FindVideoFragments(part.LogicDriveId, part.Id, guid, cameraId, startTime, finishTime, count, out VideoFragment[] tempLinks);
+                        FindFragments(part.LogicDriveId, part.Id, guid, cameraId, startTime, finishTime, count, out VideoFragment[] tempLinks);
                     if ((added > 0) && (tempLinks != null))
                     {
                         leftCount -= added;
@@ -1019,7 +1019,7 @@ public class ArchiveQueryService
                     int partFind = _dbManagers.GetDbManager(isFaceDetected ?
                         EventCatalog.GetServerConfig().EventDescriptions[typeof(FaceDetectedEvent).GUID].Frequency :
                         EventCatalog.GetServerConfig().EventDescriptions[typeof(MotionObjectEvent).GUID].Frequency).
-                        FindFirstFacePartDevelopment(part.Id, cameraId, guid, t, isFaceDetected, forward, out link);
+                        FindFrameLink(part.Id, cameraId, guid, t, isFaceDetected, forward, out link);
 
                     // link is an out argument of each part query, so a part that finds nothing can
                     // overwrite a link set earlier; returning at once keeps the first one found.

@@ -1227,7 +1227,7 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
     /// Motion objects become TrackerRect links with their data. Faces become TrackedObject links
     /// without data.
     /// </summary>
-    public override int FindFrame(Guid dbId, Guid srcId, Guid frameId, DateTime time, bool isMotionObject,
+    public override int FindFrameLink(Guid dbId, Guid srcId, Guid frameId, DateTime time, bool isMotionObject,
         bool isBegin, out FramePartLink framePartLink)
     {
         framePartLink = null;

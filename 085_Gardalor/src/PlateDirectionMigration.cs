@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Gardalor.MacroscopSDK;
-using Gardalor.MacroscopSDK.Events;
 using FirebirdSql.Data.FirebirdClient;
 
 /// <summary>
@@ -77,7 +75,7 @@ public class PlateDirectionMigration
             using var dbDataReader = fCommand.ExecuteReader();
             // An existing DIRECTION field means the table is already migrated.
             if (dbDataReader.Read()) return true;
-            LoggerFactory.GetInstance("ErrorAutoVPRS").LogDebug("Начали добавлять в таблицу новое поле: Direction");
+            LoggerFactory.GetLogger("ErrorAutoVPRS").LogDebug("Начали добавлять в таблицу новое поле: Direction");
             fCommand.CommandText = "ALTER TABLE plates add direction integer";
             fCommand.ExecuteNonQuery();
             fCommand.CommandText = "ALTER TABLE plates ALTER direction POSITION 21";
@@ -86,11 +84,11 @@ public class PlateDirectionMigration
                 "CREATE INDEX IA4BB77D2C14F4A873BE2B0A1D2BD7D ON plates COMPUTED BY (direction)";
             fCommand.ExecuteNonQuery();
             fbTransaction.Commit();
-            LoggerFactory.GetInstance("ErrorAutoVPRS").LogDebug("В таблицу добавлено новое поле: Direction");
+            LoggerFactory.GetLogger("ErrorAutoVPRS").LogDebug("В таблицу добавлено новое поле: Direction");
         }
         catch (Exception ex)
         {
-            LoggerFactory.GetInstance("ErrorAutoVPRS").LogException(ex, " Не удалось обновить таблицу БД автономеров");
+            LoggerFactory.GetLogger("ErrorAutoVPRS").LogException(ex, " Не удалось обновить таблицу БД автономеров");
             return false;
         }
 

@@ -1,0 +1,28 @@
+using System;
+using Gardalor.NewArchive;
+
+namespace Gardalor.Archiving
+{
+    /// <summary>
+    /// A recorded span of a channel: the frame it begins with, the frame it ends with and its kind.
+    /// </summary>
+    [Serializable]
+    public class VideoFragment
+    {
+        public Guid id;
+
+        public FrameLink begLink;
+
+        public FrameLink endLink;
+
+        public FragmentTypes FragmentType;
+
+        public VideoFragment(Guid id, FrameLink begLink, FrameLink endLink, FragmentTypes fragmentType)
+        {
+            this.id = id;
+            this.begLink = begLink;
+            this.endLink = endLink;
+            FragmentType = fragmentType;
+        }
+    }
+}
