@@ -27,6 +27,26 @@ public class ArchiveDrivesService
         return drive ?? new DriveInfo(Path.GetPathRoot(fullPath));
     }
 
+    /// <summary>
+    /// The path of the database backup tool (nbackup): the one in the given server folder when it is there, else the
+    /// first one found on PATH; empty when there is none, so the caller looks again next time.
+    /// </summary>
+    public string GetIbManagerProcessPath(string serverDirectory)
+    {
+        var folders = new List<string> { serverDirectory, Path.Combine(serverDirectory ?? string.Empty, "bin") };
+        folders.AddRange((Environment.GetEnvironmentVariable("PATH") ?? string.Empty).Split(Path.PathSeparator));
+        foreach (var folder in folders.Where(f => !string.IsNullOrEmpty(f)))
+        {
+            foreach (var name in new[] { "nbackup.exe", "nbackup" })
+            {
+                var candidate = Path.Combine(folder, name);
+                if (File.Exists(candidate))
+                    return candidate;
+            }
+        }
+        return string.Empty;
+    }
+
     private static bool IsUnder(string path, string root)
     {
         var comparison = Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;

@@ -12,7 +12,7 @@ internal class DatabaseBackupChecker
     /// </summary>
     public const int OneDayMs = 86400000;
 
-    private readonly BackupFile _backupFile;
+    private readonly DatabaseFile _backupFile;
     private readonly IDbFileManager _backupOperator;
     private readonly IMcLogger _logger;
 
@@ -21,7 +21,7 @@ internal class DatabaseBackupChecker
     /// </summary>
     /// <param name="backupFile">Файл архива для бэкапа</param>
     /// <param name="backupOperator">Объект для взаимодействия с архивом</param>
-    public DatabaseBackupChecker(BackupFile backupFile, IDbFileManager backupOperator)
+    public DatabaseBackupChecker(DatabaseFile backupFile, IDbFileManager backupOperator)
     {
         _backupFile = backupFile;
         _backupOperator = backupOperator;
@@ -40,12 +40,12 @@ internal class DatabaseBackupChecker
         // The state check must pass before any new backup is made; both failures surface as
         // RestoreException.
         if (!CheckDatabaseStates(_backupFile))
-            throw new RestoreException(string.Format("Failed to check database state on file {0}", _backupFile.ArchiveFilePath));
+            throw new RestoreException(string.Format("Failed to check database state on file {0}", _backupFile.FilePath));
         if (!TryToBackupFile(_backupFile))
-            throw new RestoreException(string.Format("Failed to backup database file {0}", _backupFile.ArchiveFilePath));
+            throw new RestoreException(string.Format("Failed to backup database file {0}", _backupFile.FilePath));
     }
 
-    void CreateAndCheckBackupFile(BackupFile backupFile)
+    void CreateAndCheckBackupFile(DatabaseFile backupFile)
     {
         try
         {
@@ -53,11 +53,11 @@ internal class DatabaseBackupChecker
         }
         catch (Exception e)
         {
-            _logger.LogException(e, string.Format("Error occured during old backups remove {0}", backupFile.ArchiveFilePath));
+            _logger.LogException(e, string.Format("Error occured during old backups remove {0}", backupFile.FilePath));
         }
     }
 
-    bool CheckDatabaseStates(BackupFile backupFile)
+    bool CheckDatabaseStates(DatabaseFile backupFile)
     {
         try
         {
@@ -68,40 +68,40 @@ internal class DatabaseBackupChecker
             {
                 return true;
             }
-            _logger.LogError(string.Format("Проверка файлов БД завершена. Файл нуждается в восстановление: {0}", backupFile.ArchiveFilePath));
+            _logger.LogError(string.Format("Проверка файлов БД завершена. Файл нуждается в восстановление: {0}", backupFile.FilePath));
             return false;
         }
         catch (BackupException e)
         {
             // A state error that can be repaired lets the check go on to the backup step.
-            _logger.LogException(e, string.Format("State corrupted for file {0} : {1}", backupFile.ArchiveFilePath, e.ErrorType));
+            _logger.LogException(e, string.Format("State corrupted for file {0} : {1}", backupFile.FilePath, e.ErrorType));
 
             var stateRestored = TryToFixDatabaseState(backupFile, e);
 
             _logger.LogInfo(string.Format("File {0} restored from state {1} with result : {2}",
-                backupFile.ArchiveFilePath, e.ErrorType, stateRestored));
+                backupFile.FilePath, e.ErrorType, stateRestored));
 
             if (!stateRestored)
             {
-                _logger.LogError(string.Format("Проверка файлов БД завершена. Файл нуждается в восстановление: {0}", backupFile.ArchiveFilePath));
+                _logger.LogError(string.Format("Проверка файлов БД завершена. Файл нуждается в восстановление: {0}", backupFile.FilePath));
                 return false;
             }
         }
         catch (Exception e)
         {
             // Any other error is logged but still counts as a passed check.
-            _logger.LogException(e, string.Format("Произошла ошибка при проверке файла {0}", backupFile.ArchiveFilePath));
+            _logger.LogException(e, string.Format("Произошла ошибка при проверке файла {0}", backupFile.FilePath));
         }
         _logger.LogDebug("Проверка файлов БД завершена успешно");
         return true;
     }
 
 
-    private bool TryToBackupFile(BackupFile backupFile)
+    private bool TryToBackupFile(DatabaseFile backupFile)
     {
 
         // An inactive archive is treated as backed up.
-        if (!backupFile.IsArchiveActive) return true;
+        if (!backupFile.OriginalExists) return true;
 
         try
         {
@@ -115,39 +115,39 @@ internal class DatabaseBackupChecker
             if (e.ErrorType == BackupErrorType.WinApiError)
                 throw;
 
-            _logger.LogException(e, string.Format("State corrupted for file {0} : {1}", backupFile.ArchiveFilePath, e.ErrorType));
+            _logger.LogException(e, string.Format("State corrupted for file {0} : {1}", backupFile.FilePath, e.ErrorType));
 
             var stateRestored = TryToFixDatabaseState(backupFile, e);
 
             _logger.LogInfo(string.Format("File {0} restored from state {1} with result : {2}",
-                backupFile.ArchiveFilePath, e.ErrorType, stateRestored));
+                backupFile.FilePath, e.ErrorType, stateRestored));
 
             if (!stateRestored)
                 return false;
         }
         catch (Exception e)
         {
-            _logger.LogException(e, string.Format("Не удалось выполнить процедуру бэкапа для файла {0}", backupFile.ArchiveFilePath));
+            _logger.LogException(e, string.Format("Не удалось выполнить процедуру бэкапа для файла {0}", backupFile.FilePath));
             return false;
         }
         return true;
     }
 
-    private void TryToRemoveLastLogFile(BackupFile backupFile)
+    private void TryToRemoveLastLogFile(DatabaseFile backupFile)
     {
-        if (backupFile.LogRotationEnabled)
+        if (backupFile.RestoredExists)
             backupFile.IsCompressionEnabled(0);
 
         if (!_backupOperator.HasValidBackup(backupFile))
             return;
 
         _backupOperator.UnlockFile(backupFile, 0);
-        if (backupFile.StateLockingEnabled)
+        if (backupFile.DeltaExists)
             backupFile.IsRecordingEnabled(0);
     }
 
 
-    private bool TryToMakeNeededBackup(BackupFile backupFile)
+    private bool TryToMakeNeededBackup(DatabaseFile backupFile)
     {
         DateTime lastBackupFileModtimeUtc = backupFile.GetStartDate();
 
@@ -174,7 +174,7 @@ internal class DatabaseBackupChecker
                 throw;
             }
             // A restore that leaves no database counts as failure, not an exception.
-            if (!_backupOperator.CheckDatabaseExistence(backupFile))
+            if (!_backupOperator.IsRestoredFileComplete(backupFile))
             {
                 backupFile.IsPlaybackEnabled(0);
                 backupFile.IsCompressionEnabled(0);
@@ -188,7 +188,7 @@ internal class DatabaseBackupChecker
     /// <summary>
     /// Only LevelMissing and DeltaMissing can be repaired; every other error type returns false.
     /// </summary>
-    private bool TryToFixDatabaseState(BackupFile backupFile, BackupException backupException)
+    private bool TryToFixDatabaseState(DatabaseFile backupFile, BackupException backupException)
     {
         if (backupException.ErrorType == BackupErrorType.LevelMissing)
         {
@@ -198,7 +198,7 @@ internal class DatabaseBackupChecker
             }
             catch (Exception e)
             {
-                _logger.LogException(e, string.Format("Failed to restore state for file {0}", backupFile.ArchiveFilePath));
+                _logger.LogException(e, string.Format("Failed to restore state for file {0}", backupFile.FilePath));
                 return false;
             }
         }
@@ -211,7 +211,7 @@ internal class DatabaseBackupChecker
             }
             catch (Exception e)
             {
-                _logger.LogException(e, string.Format("Failed to restore state for file {0}", backupFile.ArchiveFilePath));
+                _logger.LogException(e, string.Format("Failed to restore state for file {0}", backupFile.FilePath));
                 return false;
             }
         }

@@ -289,7 +289,7 @@ internal class DatabaseFile : IDatabaseFile
     var tryNumber = 0;
     const int Attempts = 10;
 
-    while (!DateTime.UtcNow.IsTimeExpired(start, timeout, true) && tryNumber < Attempts)
+    while ((timeout == 0 || !DateTime.UtcNow.IsTimeExpired(start, timeout, true)) && tryNumber < Attempts)
     {
       try
       {

@@ -8,11 +8,11 @@ using Gardalor;
 /// </summary>
 internal class DatabaseRestoreTask
 {
-  private readonly IDatabaseFile _originalFile;
+  private readonly DatabaseFile _originalFile;
   private readonly IDbFileManager _nBackupAdapter;
   private readonly IMcLogger _logger;
   
-  public DatabaseRestoreTask(IDatabaseFile originalFile, IDbFileManager backupAdapter)
+  public DatabaseRestoreTask(DatabaseFile originalFile, IDbFileManager backupAdapter)
   {
     _originalFile = originalFile;
     _nBackupAdapter = backupAdapter;

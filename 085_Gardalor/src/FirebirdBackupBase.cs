@@ -17,15 +17,15 @@ abstract class FirebirdBackupBase : IDbFileManager
 
     protected readonly IMcLogger logger;
 
-    public abstract void BackupFile(DatabaseFileData dbFile, int timeoutMs = 0);
+    public abstract void BackupFile(DatabaseFile dbFile, int timeoutMs = 0);
 
-    public abstract void RestoreFile(DatabaseFileData dbFile, int timeoutMs = 0);
+    public abstract void RestoreFile(DatabaseFile dbFile, int timeoutMs = 0);
 
-    public abstract bool FinalizeFileRestore(DatabaseFileData dbFile);
+    public abstract bool FinalizeFileRestore(DatabaseFile dbFile);
 
-    public abstract void UnlockFile(DatabaseFileData dbFile, int timeoutMs = 0);
+    public abstract void UnlockFile(DatabaseFile dbFile, int timeoutMs = 0);
 
-    public abstract void FixateFile(DatabaseFileData dbFile, int timeoutMs = 0);
+    public abstract void FixateFile(DatabaseFile dbFile, int timeoutMs = 0);
 
     protected FirebirdBackupBase(IArchiveService archiveLogic, ArchiveConfig archiveConfig)
     {
@@ -56,14 +56,14 @@ abstract class FirebirdBackupBase : IDbFileManager
         return true;
     }
 
-    public bool IsBackupNeeded(DatabaseFileData dbFile)
+    public bool IsBackupNeeded(DatabaseFile dbFile)
     {
-        return CheckFile(dbFile.BackupFileFullPath);
+        return CheckFile(dbFile.FilePath);
     }
 
-    public bool IsRestoredFileComplete(DatabaseFileData dbFile)
+    public bool IsRestoredFileComplete(DatabaseFile dbFile)
     {
-        return CheckFile(dbFile.RestoredFileFullPath);
+        return CheckFile(dbFile.RestoredFilePath);
     }
 
     /// <summary>
@@ -128,16 +128,16 @@ abstract class FirebirdBackupBase : IDbFileManager
         return false;
     }
 
-    public bool HasValidBackup(DatabaseFileData dbFile)
+    public bool HasValidBackup(DatabaseFile dbFile)
     {
-        return dbFile.IsBackupNeeded && dbFile.IsProcessed;
+        return dbFile.OriginalExists && dbFile.DeltaExists;
     }
 
-    public bool IsFileRestorable(DatabaseFileData dbFile)
+    public bool IsFileRestorable(DatabaseFile dbFile)
     {
-        var needBackup = dbFile.IsBackupNeeded;
-        var backupNeeded = dbFile.IsAttachNeeded;
-        var copyNeeded = dbFile.IsCopyBackupNeeded;
+        var needBackup = dbFile.OriginalExists;
+        var backupNeeded = dbFile.CorruptedExists;
+        var copyNeeded = dbFile.LatestBackupExists;
 
         // True only when all three flags are set; only then are the byte counts compared.
         var isAnyCondition = needBackup && backupNeeded && copyNeeded;
@@ -186,9 +186,9 @@ abstract class FirebirdBackupBase : IDbFileManager
         return false;
     }
 
-    public void ResetFile(DatabaseFileData dbFile)
+    public void ResetFile(DatabaseFile dbFile)
     {
-        var fileName = dbFile.BackupFileFullPath;
+        var fileName = dbFile.FilePath;
 
         var databasePart = new FileInfo(fileName);
 

@@ -27,9 +27,9 @@ class FirebirdBackupHandler : FirebirdBackupBase
 
     #region IDbFileManager Members
 
-    public override void BackupFile(DatabaseFileData dbFile, int timeoutMs = 0)
+    public override void BackupFile(DatabaseFile dbFile, int timeoutMs = 0)
     {
-        if (!dbFile.IsBackupNeeded)
+        if (!dbFile.OriginalExists)
         {
             return;
         }
@@ -48,15 +48,15 @@ class FirebirdBackupHandler : FirebirdBackupBase
         }
         catch (Exception ex)
         {
-            logger.LogException(ex, $"Не удалось создать бэкап файла {dbFile.BackupFileFullPath}");
+            logger.LogException(ex, $"Не удалось создать бэкап файла {dbFile.FilePath}");
             throw;
         }
     }
 
-    private void PerformBackup(DatabaseFileData dbFile, int timeoutMs)
+    private void PerformBackup(DatabaseFile dbFile, int timeoutMs)
     {
         var backupFilePath = dbFile.GetLocalPath();
-        logger.LogDebug($"Делаем бэкап файла {dbFile.BackupFileFullPath} ==> {backupFilePath}");
+        logger.LogDebug($"Делаем бэкап файла {dbFile.FilePath} ==> {backupFilePath}");
 
         // One more than GetAvailableBackupFileNum, which equals GetMinCount; for a count of 3 the
         // number passed is 3.
@@ -71,11 +71,11 @@ class FirebirdBackupHandler : FirebirdBackupBase
     }
 
     private void TerminateClients(
-        DatabaseFileData dbFile,
+        DatabaseFile dbFile,
         int timeoutMs)
     {
-        var backupTempFileName = $"{dbFile.BackupFileFullPath}.temp";
-        logger.LogDebug($"Делаем бэкап файла {dbFile.BackupFileFullPath} ==> {backupTempFileName}");
+        var backupTempFileName = $"{dbFile.FilePath}.temp";
+        logger.LogDebug($"Делаем бэкап файла {dbFile.FilePath} ==> {backupTempFileName}");
 
         // The temporary backup always uses number 0.
         var fixedBackupNum = 0;
@@ -94,12 +94,12 @@ class FirebirdBackupHandler : FirebirdBackupBase
         File.Move(backupTempFileName, availableBackupFile);
     }
 
-    public override void RestoreFile(DatabaseFileData dbFile, int timeoutMs = 0)
+    public override void RestoreFile(DatabaseFile dbFile, int timeoutMs = 0)
     {
         try
         {
             var backupFilePath = dbFile.GetServerName();
-            logger.LogDebug($"Восстанавливаем файл {dbFile.RestoredFileFullPath} <== {backupFilePath}");
+            logger.LogDebug($"Восстанавливаем файл {dbFile.RestoredFilePath} <== {backupFilePath}");
 
             var restoreParameters = GetRestoreParameters(dbFile);
             var fbServicesPath = GetGFixPath();
@@ -112,7 +112,7 @@ class FirebirdBackupHandler : FirebirdBackupBase
         }
         catch (Exception ex)
         {
-            logger.LogException(ex, $"Не удалось восстановить файл {dbFile.RestoredFileFullPath}");
+            logger.LogException(ex, $"Не удалось восстановить файл {dbFile.RestoredFilePath}");
             throw;
         }
     }
@@ -121,13 +121,13 @@ class FirebirdBackupHandler : FirebirdBackupBase
     /// Backs up, restores, then opens the restored file; playback is switched off on restore
     /// failure and on a failed open, and compression is switched off on every path that returns.
     /// </summary>
-    public override bool FinalizeFileRestore(DatabaseFileData dbFile)
+    public override bool FinalizeFileRestore(DatabaseFile dbFile)
     {
         dbFile.IsPlaybackEnabled(0);
         // BackupFile returns at once when no backup is needed, so the restore can still run on its
         // own.
         BackupFile(dbFile);
-        if (dbFile.EndExclusiveBackupMode)
+        if (dbFile.RestoredExists)
         {
             dbFile.IsCompressionEnabled(0);
         }
@@ -156,11 +156,11 @@ class FirebirdBackupHandler : FirebirdBackupBase
         return attachSuccessful;
     }
 
-    public override void UnlockFile(DatabaseFileData dbFile, int timeoutMs = 0)
+    public override void UnlockFile(DatabaseFile dbFile, int timeoutMs = 0)
     {
         try
         {
-            logger.LogDebug($"Unlocking file {dbFile.BackupFileFullPath}");
+            logger.LogDebug($"Unlocking file {dbFile.FilePath}");
 
             var setUnlockParameters = GetUnlockParameters(dbFile);
             var gfixPath = GetGFixPath();
@@ -169,16 +169,16 @@ class FirebirdBackupHandler : FirebirdBackupBase
         }
         catch (Exception ex)
         {
-            logger.LogException(ex, $"File unlock failed: {dbFile.RestoredFileFullPath}");
+            logger.LogException(ex, $"File unlock failed: {dbFile.RestoredFilePath}");
             throw;
         }
     }
 
-    public override void FixateFile(DatabaseFileData dbFile, int timeoutMs = 0)
+    public override void FixateFile(DatabaseFile dbFile, int timeoutMs = 0)
     {
         try
         {
-            logger.LogDebug($"Fixating file {dbFile.BackupFileFullPath}");
+            logger.LogDebug($"Fixating file {dbFile.FilePath}");
 
             var setUnlockParameters = GetFixateParameters(dbFile);
             var gfixPath = GetGFixPath();
@@ -187,35 +187,35 @@ class FirebirdBackupHandler : FirebirdBackupBase
         }
         catch (Exception ex)
         {
-            logger.LogException(ex, $"File fixate failed {dbFile.RestoredFileFullPath}");
+            logger.LogException(ex, $"File fixate failed {dbFile.RestoredFilePath}");
             throw;
         }
     }
     #endregion
 
     #region Private methods
-    private string GetBackupParameters(DatabaseFileData dbFile, string targetFileName, int backupGdbNum)
+    private string GetBackupParameters(DatabaseFile dbFile, string targetFileName, int backupGdbNum)
     {
         var user = archiveConfig.FirebirdConfig.User;
         var pass = archiveConfig.FirebirdConfig.Password;
 
         var parameterBuilder = new StringBuilder();
         parameterBuilder.Append($"-U {user} -P {pass} ");
-        parameterBuilder.Append($"-B {backupGdbNum} \"{dbFile.BackupFileFullPath}\" \"{targetFileName}\"");
+        parameterBuilder.Append($"-B {backupGdbNum} \"{dbFile.FilePath}\" \"{targetFileName}\"");
 
         logger.LogDebug($"Сформированы параметры бэкапа: {HidePassword(parameterBuilder.ToString(), pass)}");
 
         return parameterBuilder.ToString();
     }
 
-    private string GetRestoreParameters(DatabaseFileData dbFile)
+    private string GetRestoreParameters(DatabaseFile dbFile)
     {
         var user = archiveConfig.FirebirdConfig.User;
         var pass = archiveConfig.FirebirdConfig.Password;
 
         var parameterBuilder = new StringBuilder();
         parameterBuilder.Append($"-U {user} -P {pass} ");
-        parameterBuilder.Append($"-R \"{dbFile.RestoredFileFullPath}\" ");
+        parameterBuilder.Append($"-R \"{dbFile.RestoredFilePath}\" ");
 
         var backupFilesPath = dbFile.GetNames();
         // Paths are sorted shortest first and then case-insensitively, so "a.2" comes before
@@ -232,14 +232,14 @@ class FirebirdBackupHandler : FirebirdBackupBase
         return parameterBuilder.ToString();
     }
 
-    private string GetUnlockParameters(DatabaseFileData dbFile)
+    private string GetUnlockParameters(DatabaseFile dbFile)
     {
         var user = archiveConfig.FirebirdConfig.User;
         var pass = archiveConfig.FirebirdConfig.Password;
 
         var parameterBuilder = new StringBuilder();
         parameterBuilder.Append($"-U {user} -P {pass} ");
-        parameterBuilder.Append($"-N \"{dbFile.BackupFileFullPath}\" ");
+        parameterBuilder.Append($"-N \"{dbFile.FilePath}\" ");
 
         logger.LogDebug($"Сформированы параметры разблокировки: {HidePassword(parameterBuilder.ToString(), pass)}");
 
@@ -249,10 +249,10 @@ class FirebirdBackupHandler : FirebirdBackupBase
     /// <summary>
     /// Unlike the other builders, this one passes no user or password.
     /// </summary>
-    private string GetFixateParameters(DatabaseFileData dbFile)
+    private string GetFixateParameters(DatabaseFile dbFile)
     {
         var parameterBuilder = new StringBuilder();
-        parameterBuilder.Append($"-F \"{dbFile.BackupFileFullPath}\" ");
+        parameterBuilder.Append($"-F \"{dbFile.FilePath}\" ");
 
         logger.LogDebug($"Сформированы параметры разблокировки: {parameterBuilder}");
 
@@ -285,7 +285,7 @@ class FirebirdBackupHandler : FirebirdBackupBase
         return string.Compare(a, b, true);
     }
 
-    private int GetAvailableBackupFileNum(DatabaseFileData dbFile)
+    private int GetAvailableBackupFileNum(DatabaseFile dbFile)
     {
         return dbFile.GetMinCount() - 1;
     }

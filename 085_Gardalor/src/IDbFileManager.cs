@@ -2,27 +2,27 @@
 /// Maintains database files through backup, restore, lock and fixate operations. A timeoutMs of 0
 /// is the default when no timeout is given.
 /// </summary>
-public interface IDbFileManager
+internal interface IDbFileManager
 {
-	void BackupFile(DbFile dbFile, int timeoutMs = 0);
+	void BackupFile(DatabaseFile dbFile, int timeoutMs = 0);
 
-	void RestoreFile(DbFile dbFile, int timeoutMs = 0);
+	void RestoreFile(DatabaseFile dbFile, int timeoutMs = 0);
 
-	void UnlockFile(DbFile dbFile, int timeoutMs = 0);
+	void UnlockFile(DatabaseFile dbFile, int timeoutMs = 0);
 
-	void FixateFile(DbFile dbFile, int timeoutMs = 0);
+	void FixateFile(DatabaseFile dbFile, int timeoutMs = 0);
 
-	bool IsBackupNeeded(DbFile dbFile);
+	bool IsBackupNeeded(DatabaseFile dbFile);
 
-	bool IsFileLocked(DbFile dbFile);
+	bool IsRestoredFileComplete(DatabaseFile dbFile);
 
-	void ResetFile(DbFile dbFile);
+	void ResetFile(DatabaseFile dbFile);
 
-	bool FinalizeFileRestore(DbFile dbFile);
+	bool FinalizeFileRestore(DatabaseFile dbFile);
 
 	bool TryResolvePath(string path, out string resolvedPath);
 
-	bool IsFileRestorable(DbFile dbFile);
+	bool IsFileRestorable(DatabaseFile dbFile);
 
-	bool HasValidBackup(DbFile dbFile);
+	bool HasValidBackup(DatabaseFile dbFile);
 }

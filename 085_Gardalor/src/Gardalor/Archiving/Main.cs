@@ -44,7 +44,7 @@ internal class DatabaseBackupManager
 
 	public void Resume()
 	{
-		m_backupRoutine.Resume();
+		m_backupRoutine.BeginBackupping();
 	}
 
 	public void Start()
@@ -82,9 +82,9 @@ internal class DatabaseBackupManager
 			// writer touches the files being replaced. Each wait is capped at 30 s and its result
 			// is ignored.
 			m_dbManagers.WaitForStop(30000);
-			m_backupRoutine.StopAndWait(30000);
+			m_backupRoutine.WaitStopped(30000);
 
-			allowResetRestoreInProgress = m_restoreRoutine.PerformRestore(15 * 60 * 1000);
+			allowResetRestoreInProgress = m_restoreRoutine.RestoreDbFiles(15 * 60 * 1000);
 		}
 		catch (Exception exception)
 		{
@@ -98,7 +98,7 @@ internal class DatabaseBackupManager
 			{
 				m_dbManagers.Flush();
 				m_dbManagers.Resume();
-				m_backupRoutine.Resume();
+				m_backupRoutine.BeginBackupping();
 			}
 			catch (Exception exception)
 			{
