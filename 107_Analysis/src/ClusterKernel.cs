@@ -24,7 +24,7 @@ public class ClusterKernel : IImageEncoder
         // bitmap can give.
         primaryIndices = new List<int>(kernelWidth * kernelHeight);
         secondaryIndices = new List<int>(kernelWidth * kernelHeight);
-        PixelIndexCollector.Collect(bitmap, primaryIndices, secondaryIndices);
+        PixelIndexCollector.Split(bitmap, primaryIndices, secondaryIndices);
     }
 
     public int Width

@@ -347,9 +347,9 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
         int height = image.Size.Height;
         int scaledWidth = (int)((double)width / scale);
         int scaledHeight = (int)((double)height / scale);
-        PixelBuffer buffer = PixelBufferFactory._tUrZJxCSWkX8F99MYKe0xg1dLpe(scaledWidth, scaledHeight, 24);
-        int stride = buffer._uXsiGBWOvxbk7Z7u1z8GcD6OJdE;
-        byte[] pixels = buffer._7W2C7jwzGLLMuJ5ocwtSqexpgQQ;
+        PixelBuffer buffer = PixelBufferFactory.Create(scaledWidth, scaledHeight, 24);
+        int stride = buffer.Stride;
+        byte[] pixels = buffer.Data;
 
         // When the width does not change, the source bytes are reused without copying and the
         // buffer's stride is kept. This assumes it matches the source stride.
@@ -360,7 +360,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
         else
         {
             // The image is treated as 3 bytes per pixel, so the input must be 24-bit.
-            ImageResizer._V3aKGj5vvkoQquUAB9KMQCFxYUe(data, ref pixels, width, height, 3, image.Stride, scaledWidth, scaledHeight, ref stride, IppScaleQuality.ippResultQualityLow);
+            ImageResizer.Resize(data, ref pixels, width, height, 3, image.Stride, scaledWidth, scaledHeight, ref stride, IppScaleQuality.Fast);
         }
 
         ImageData result = new ImageData();
