@@ -237,7 +237,7 @@ public class IndexSelector : IDescriptorFactory
 
                 // Descriptors of different kinds get Eps, which the next step raises to the Eps
                 // times count maximum.
-                double dist = indexes[i].IsSameKind(indexes[j]) ? indexes[i].CompareTo(indexes[j], buffers, default(ComparisonOptions)) : Constants.Eps;
+                double dist = indexes[i].IsSameKind(indexes[j]) ? indexes[i].ComputeDistance(indexes[j], buffers, default(ComparisonOptions)) : Constants.Eps;
 
                 if (dist >= Constants.Eps)
                     distances[j, i] = distances[i, j] = Constants.Eps * allObjectsIndexes.Count;

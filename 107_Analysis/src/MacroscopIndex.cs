@@ -389,7 +389,7 @@ public class MacroscopIndex : AbstractIndex, IPlugin
         if (this.Pattern == null)
             return Constants.beforeInternalBigInitColor;
 
-        return this.Pattern.CompareTo(index.Pattern, buffers, searchParams.comparerParams);
+        return this.Pattern.ComputeDistance(index.Pattern, buffers, searchParams.comparerParams);
     }
 
     public double CompareIndexes(MacroscopIndex index)
