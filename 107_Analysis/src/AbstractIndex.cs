@@ -18,6 +18,12 @@ public abstract class AbstractIndex
 
 	protected abstract byte[] Serialize();
 
+	/// <summary>Reads a body that SerializeWithId wrote (the part after the format id).</summary>
+	internal bool DeserializeBody(byte[] body)
+	{
+		return TryDeserialize(body);
+	}
+
 	/// <summary>
 	/// Counts the example patterns of the search parameters this index matches; minResValueFor1Index
 	/// receives the match value.
