@@ -121,7 +121,7 @@ public class MacroscopMotionDetector : MotionDetectorBase, IPlugin
 
     private bool useAreaDetection;
 
-    private string LogName = Path.Combine(AppInfo._ITkQa5us8kuYrT0RdYyFf5RTJnm(), @"!TestMotionDetector\" + DateTime.Now.ToString("yyyy.MM.dd HH.mm.ss"));
+    private string LogName = Path.Combine(AppInfo.GetAppPath(), @"!TestMotionDetector\" + DateTime.Now.ToString("yyyy.MM.dd HH.mm.ss"));
     public float maxMotionScore = 100;
     public const int MaxQueueLength = 10;
     int randomization_level = 6;

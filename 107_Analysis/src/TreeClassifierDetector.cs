@@ -20,7 +20,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
     {
         // Classifier models are looked for in the "cc" folder under the application path and the
         // configured classifier path.
-        string directory = Path.Combine(AppInfo._ITkQa5us8kuYrT0RdYyFf5RTJnm(), ClassifierParameters._ue0YFL10DrokuYdEzlrZ4g2UGbS, "cc");
+        string directory = Path.Combine(AppInfo.GetAppPath(), ClassifierParameters.DataFolder, "cc");
         Load(cascadeSettings, directory);
     }
 
@@ -29,7 +29,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
         settings = cascadeSettings;
         if (!Directory.Exists(directory))
         {
-            throw new DirectoryNotFoundException(string.Format("Не найден каталог классификатора + AppInfo.AppPath = {0}, ClassifierParameters.ClassifierPath = {1}", AppInfo._ITkQa5us8kuYrT0RdYyFf5RTJnm(), "cc"));
+            throw new DirectoryNotFoundException(string.Format("Не найден каталог классификатора + AppInfo.AppPath = {0}, ClassifierParameters.ClassifierPath = {1}", AppInfo.GetAppPath(), "cc"));
         }
 
         // Both feature objects are created once here and shared by every loaded classifier and
