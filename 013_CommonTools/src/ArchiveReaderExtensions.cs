@@ -36,7 +36,7 @@ public static class ArchiveReaderExtensions
     /// than throwing.
     /// </summary>
     public static async Task<ArchiveFoundVideoFrame> FindVideoFrameNearestAsync(this IArchiveEventsReader eventArchive,
-        Guid channelId,DateTime dateTime, ArchiveFrameSearchDirection archiveFrameSearchDirection = default)
+        Guid channelId,DateTime dateTime, FrameSearchDirection archiveFrameSearchDirection = default)
     {
         // The blocking search with out parameters runs on a dedicated long-running thread; its
         // outputs are packed into one result object.

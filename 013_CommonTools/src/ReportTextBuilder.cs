@@ -5,6 +5,7 @@ using Gardalor.ScheduledReports;
 using CommonTools.ScheduledReports;
 using Gardalor.Action_;
 using Localization;
+using Strings = Localization.Strings;
 
 /// <summary>
 /// Вспомогательный класс для работы с отчетами по плагинам
@@ -67,7 +68,7 @@ public static class ReportTextBuilder
     /// </summary>
     public static string GetChannelName(Guid cameraId, IArchiveEventsReader archiveEventsReader)
     {
-        List<RawChannelInfo> cameras = archiveEventsReader.GetChannels();
+        List<RawChannelInfo> cameras = archiveEventsReader.GetChannels(null);
         RawChannelInfo find = cameras.Find(a => a.Id == cameraId);
         return find?.Name ?? string.Empty;
     }
