@@ -120,6 +120,8 @@ namespace Gardalor.Archiving
 
 		FindUnifiedLogEventsResult FindUnifiedLogEvents(UnifiedLogEventsSearchParams searchParams);
 
+		System.Threading.Tasks.Task<FindUnifiedLogEventsResult> FindUnifiedLogEventsAsync(UnifiedLogEventsSearchParams searchParams);
+
 		FindSpecialEventsResult FindSpecialEvents(SpecialEventsSearchParams searchParams);
 
 		bool FindVideoFrameNearest(Guid srcId, DateTime time, out int width, out int height, out int stride, out int format,
