@@ -40,6 +40,11 @@ namespace Gardalor
 			registry.Register<GetPlanRequestProcessor>();
 			registry.Register<SavePlanRequestProcessor>();
 			registry.Register<SaveServerPlatformInformationRequestProcessor>();
+			registry.Register<SaveServerIpRequestProcessor>();
+			registry.Register<SaveServerNetworkInfoRequestProcessor>();
+			registry.Register<ChangeUserPasswordRequestProcessor>();
+			registry.Register<SaveVideowallConfigRequestProcessor>();
+			registry.Register<DetachServerRequestProcessor>();
 		}
 	}
 }

@@ -164,4 +164,22 @@ namespace Gardalor.ConfigProviding
 		{
 		}
 	}
+
+	/// <summary>
+	/// The server holds cameras the user may not configure, so the user may not detach it.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class ConfigStorageServerHasForbiddenCamerasException : ConfigStorageException
+	{
+		protected ConfigStorageServerHasForbiddenCamerasException(SerializationInfo info, StreamingContext context)
+			: base(info, context)
+		{
+		}
+
+		public ConfigStorageServerHasForbiddenCamerasException(string message)
+			: base(message)
+		{
+		}
+	}
 }

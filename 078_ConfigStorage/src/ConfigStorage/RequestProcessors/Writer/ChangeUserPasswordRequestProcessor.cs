@@ -9,10 +9,10 @@ namespace ConfigStorage.RequestProcessors.Writer
     {
         private IConfigSaver _configStorageWriter;
 
-        public ChangeUserPasswordRequestProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService)
-            : base(serverProvidingService.Logger, configStorageService.ConfigStorageWriter)
+        public ChangeUserPasswordRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService)
+            : base(serverProvidingService, configStorageService.ConfigWriter)
         {
-            _configStorageWriter = configStorageService.ConfigStorageWriter;
+            _configStorageWriter = configStorageService.ConfigWriter;
         }
 
         protected override void ExecuteCommand(ChangeUserPasswordRequest request)

@@ -9,8 +9,8 @@ namespace ConfigStorage.RequestProcessors.Writer
     {
         private readonly AuthorizationService _authInfoChecker;
 
-        public DetachServerRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService)
-            : base(serverProvidingService.ServerInfoProvider, configStorageService.ConfigWriter)
+        public DetachServerRequestProcessor(IStorageService serverProvidingService, IConfigSynchronizer configStorageService)
+            : base(serverProvidingService, configStorageService.ConfigWriter)
         {
             _authInfoChecker = configStorageService.AuthInfoChecker;
         }
@@ -35,7 +35,7 @@ namespace ConfigStorage.RequestProcessors.Writer
                 throw new ConfigStorageServerHasForbiddenCamerasException($"{this}: На сервере есть запрещенные на конфигурирование камеры.");
             }
 
-            ConfigStorageWriter.DetachServer(request.ServerId);
+            ConfigStorageWriter.DeleteServer(request.ServerId);
         }
     }
 }

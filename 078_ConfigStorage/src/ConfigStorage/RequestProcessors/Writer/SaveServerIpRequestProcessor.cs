@@ -8,8 +8,8 @@ namespace ConfigStorage.RequestProcessors.Writer
     {
         private readonly AuthorizationService _authInfoChecker;
 
-        public SaveServerIpRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService)
-            : base(serverProvidingService.Logger, configStorageService.ConfigStorageWriter)
+        public SaveServerIpRequestProcessor(IStorageService serverProvidingService, IConfigSynchronizer configStorageService)
+            : base(serverProvidingService, configStorageService.ConfigWriter)
         {
             _authInfoChecker = configStorageService.AuthInfoChecker;
         }

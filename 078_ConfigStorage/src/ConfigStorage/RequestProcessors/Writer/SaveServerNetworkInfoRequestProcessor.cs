@@ -9,8 +9,8 @@ namespace ConfigStorage.RequestProcessors.Writer
     {
         private readonly AuthorizationService _authInfoChecker;
 
-        public SaveServerNetworkInfoRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService)
-            : base(serverProvidingService.Logger, configStorageService.ConfigStorageWriter)
+        public SaveServerNetworkInfoRequestProcessor(IStorageService serverProvidingService, IConfigSynchronizer configStorageService)
+            : base(serverProvidingService, configStorageService.ConfigWriter)
         {
             _authInfoChecker = configStorageService.AuthInfoChecker;
         }

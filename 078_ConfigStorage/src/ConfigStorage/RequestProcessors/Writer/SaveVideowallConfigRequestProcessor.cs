@@ -9,8 +9,8 @@ namespace ConfigStorage.RequestProcessors.Writer
     {
         private readonly AuthorizationService _authInfoChecker;
 
-        public SaveVideowallConfigRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService)
-            : base(serverProvidingService.ServerInfoProvider, configStorageService.ConfigWriter)
+        public SaveVideowallConfigRequestProcessor(IStorageService serverProvidingService, IConfigSynchronizer configStorageService)
+            : base(serverProvidingService, configStorageService.ConfigWriter)
         {
             _authInfoChecker = configStorageService.AuthInfoChecker;
         }
