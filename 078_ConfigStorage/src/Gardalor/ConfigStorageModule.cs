@@ -45,6 +45,7 @@ namespace Gardalor
 			registry.Register<ChangeUserPasswordRequestProcessor>();
 			registry.Register<SaveVideowallConfigRequestProcessor>();
 			registry.Register<DetachServerRequestProcessor>();
+			registry.Register<GetConfigForConfigureRequestProcessor>();
 		}
 	}
 }

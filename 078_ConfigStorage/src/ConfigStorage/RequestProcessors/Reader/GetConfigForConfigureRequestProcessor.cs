@@ -15,10 +15,10 @@ namespace ConfigStorage.RequestProcessors.Reader
     {
         private readonly AuthorizationService _authInfoChecker;
 
-        public GetConfigForConfigureRequestProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService)
-            : base(serverProvidingService.ServerConnector, configStorageService.Synchronizer)
+        public GetConfigForConfigureRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService)
+            : base(serverProvidingService, configStorageService.ConfigStorageReader)
         {
-            this._authInfoChecker = configStorageService.AuthorizationService;
+            this._authInfoChecker = configStorageService.AuthInfoChecker;
         }
 
         /// <summary>
