@@ -15,7 +15,7 @@ public abstract class BroadcastDeviceFinder : UdpDeviceSearcher
     {
         // Broadcast targets are read once at construction, so interfaces added later are not
         // probed until a new finder is created.
-        _broadcastAddresses = NetworkHelper.GetBroadcastAddresses();
+        _broadcastAddresses = IPAddressesHelper.GetBroadcastAddresses();
     }
     protected override void CreateClient()
     {

@@ -21,7 +21,7 @@ public abstract class MulticastFinderBase : UdpDeviceSearcher
 
     protected MulticastFinderBase()
     {
-        _localIpv4Addresses = NetworkHelper.GetMulticastAddresses();
+        _localIpv4Addresses = IPAddressesHelper.GetMulticastAddresses();
     }
 
     protected sealed override void SendPacket(byte[] request)

@@ -11,6 +11,12 @@ namespace Gardalor.IpDevices.Discovery
 
         public string ModelName { get; set; }
 
+        /// <summary>Name of the finder that reported the device.</summary>
+        public string FinderName { get; set; }
+
+        /// <summary>Type of the finder that reported the device.</summary>
+        public System.Type FinderType { get; set; }
+
         /// <summary>Further values the device announced (friendly name, description, ...), by name.</summary>
         public Dictionary<string, string> AdditionalParameters { get; } = new Dictionary<string, string>();
     }

@@ -38,7 +38,7 @@ namespace Gardalor.IpDevices.Discovery
 
 		public override void StartSearch()
 		{
-			searchThread = ThreadFactory.CreateThread(
+			searchThread = ThreadFactory.Create(
 				"CustomDeviceFinder", SearchLoop);
 			searchThread.Start();
 		}
