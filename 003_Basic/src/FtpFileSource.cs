@@ -1,7 +1,7 @@
 using System.IO;
 using Gardalor.RealTimeFrameProviding;
 
-public class FtpFileSource : DownloadResponse
+public class FtpFileSource : Basic.IStreamProvider
 {
     private readonly System.Net.WebRequest request;
 

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Net;
 
-public class RemoteFileSource : DownloadResponse
+public class RemoteFileSource : Basic.IStreamProvider
 {
     private readonly System.Net.WebRequest request;
 
