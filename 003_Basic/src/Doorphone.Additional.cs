@@ -16,7 +16,7 @@ public class UserActionController
 
 
 		public UserActionController()
-			: this(new TimeManager())
+			: this(new TickTimeoutChecker())
 		{
 		}
 

@@ -1,7 +1,7 @@
 public interface ITimeoutChecker
 {
     /// <summary>
-    /// Takes an area id and its sensitivity; the threshold rule belongs to implementations.
+    /// Whether the timeout (ms) has passed since the given tick count.
     /// </summary>
-    bool IsAboveThreshold(int id, double sensitivity);
+    bool IsTimedOut(int startTickCount, double timeout);
 }
