@@ -9,7 +9,7 @@ public abstract class FinderBase : IDeviceFinder
 
     public abstract void StopSearch();
 
-    public abstract string Name { get; }
+    public abstract string GetName();
 
     protected void RaiseDeviceFound(DeviceInformation deviceInfo)
     {
@@ -18,7 +18,7 @@ public abstract class FinderBase : IDeviceFinder
             return;
 
         // Every reported device is stamped with the finder that found it.
-        deviceInfo.FinderName = Name;
+        deviceInfo.FinderName = GetName();
         deviceInfo.FinderType = GetType();
 
         DeviceFound?.Invoke(this, new DeviceFoundArgs(deviceInfo));

@@ -8,7 +8,7 @@ class HttpsTransport : RtspHttpTunnelClient
 	{
 	}
 
-	protected override string UriProtocolName => "HTTPS";
+	protected override string ProtocolName => "HTTPS";
 
 	protected override Stream GetNetworkStream(TcpClient client)
 	{
