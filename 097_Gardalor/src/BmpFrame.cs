@@ -184,8 +184,8 @@ public class BmpFrame : FrameImageDecoder
 
             // For example, 1279 x 719 becomes 1280 x 720, so the image is stretched slightly
             // instead of padded.
-            _decodedWidth = BitMath.AlignTo(_width, 8);
-            _decodedHeight = BitMath.AlignTo(_height, 8);
+            _decodedWidth = BitMath.AlignUp(_width, 8);
+            _decodedHeight = BitMath.AlignUp(_height, 8);
 
             var srcData = acquiredItem as byte[];
             var allocator = BitMath.AllocateBuffer(_decodedWidth, _decodedHeight, 24);

@@ -42,7 +42,7 @@ public abstract class DecodedBitmapFrame : DecodableFrame
         _height = size.Height;
         // Stride follows from width and bits per pixel, e.g. width 640 at 24 bits gives 1920 bytes
         // before any row alignment.
-        _stride = BitMath.GetStride(_width, PixelFormatHelper.GetBitsPerPixel(pixelFormat));
+        _stride = BitMath.CalculateStride(_width, PixelFormatHelper.GetBitsPerPixel(pixelFormat));
         _format = pixelFormat;
         // The reference size is kept separately from the output size set above.
         _referenceWidth = partlySize.Width;

@@ -351,7 +351,7 @@ public abstract class FrameImageDecoder : DecodedBitmapFrame
 		}
 		// Stride is derived from width at 24 bits per pixel, so the byte array must be laid out
 		// with that row padding.
-		return new ImageData(width, height, data, TimeStamp, 24, BitMath.GetStride(width, 24));
+		return new ImageData(width, height, data, TimeStamp, 24, BitMath.CalculateStride(width, 24));
 	}
 
 	protected FrameImageDecoder(IReferencedBytes bytes)

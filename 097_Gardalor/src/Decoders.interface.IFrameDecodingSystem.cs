@@ -16,4 +16,14 @@ internal interface IFrameDecodingSystem : IQueueWriter<FrameRef>, IDisposable
 	FrameDecoder GetStatistics(IFrameSubscriber subscriber);
 
 	int GetQueueSize();
+
+	/// <summary>
+	/// Id under which the raw frames provider holds this system's frame queue.
+	/// </summary>
+	Guid FrameQueueId { get; }
+
+	/// <summary>
+	/// Raised when a subscriber leaves, with its stream type and id.
+	/// </summary>
+	event StreamTypeChangedHandler SubscriberRemoved;
 }
