@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Gardalor.ConfigProviding;
 
 /// <summary>
@@ -7,6 +8,32 @@ using Gardalor.ConfigProviding;
 /// </summary>
 public interface ArchiveInfoSender
 {
+}
+
+/// <summary>
+/// Brings the real-time channels in line with the channels' configuration when the server is built: a live channel
+/// whose configuration is gone is removed.
+/// </summary>
+public class RtChannelsSynchronizer : ArchiveInfoSender
+{
+	private readonly Gardalor.RealTimeFrameProviding.IRtChannelsProvider _rtChannelsProvider;
+	private readonly Gardalor.RealTimeFrameProviding.IRtChannelsController _rtChannelsController;
+	private readonly Gardalor.Config.IChannelsConfigReader _channelsConfigReader;
+
+	public RtChannelsSynchronizer(Gardalor.RealTimeFrameProviding.IRtChannelsProvider rtChannelsProvider,
+		Gardalor.RealTimeFrameProviding.IRtChannelsController rtChannelsController, Gardalor.Config.IChannelsConfigReader channelsConfigReader)
+	{
+		_rtChannelsProvider = rtChannelsProvider;
+		_rtChannelsController = rtChannelsController;
+		_channelsConfigReader = channelsConfigReader;
+	}
+
+	public void Synchronize()
+	{
+		foreach (var channel in _rtChannelsProvider.GetAllRealTimeCameraChannels().ToArray())
+			if (_channelsConfigReader.FindChannelConfig(channel.ChannelId) == null)
+				_rtChannelsController.RemoveRtChannel(channel.ChannelId);
+	}
 }
 
 /// <summary>

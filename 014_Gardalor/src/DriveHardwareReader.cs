@@ -17,10 +17,18 @@ public class DriveInfoSource
 }
 
 /// <summary>
+/// What the server resets on its first start (ServerHost.ResetStatusBuffer): the drives' health reader.
+/// </summary>
+public interface StatusBuffer
+{
+	void Reset();
+}
+
+/// <summary>
 /// Reads the S.M.A.R.T. health of the disk a drive lies on with smartctl (from the server's folder, else from the
 /// PATH): "smartctl -H" on the drive ("C:" on Windows, the device of the mount point elsewhere).
 /// </summary>
-public class DriveHardwareReader
+public class DriveHardwareReader : StatusBuffer
 {
 	private const int SmartctlTimeoutMs = 15000;
 
@@ -46,6 +54,11 @@ public class DriveHardwareReader
 		else if (output.IndexOf("FAILED", StringComparison.Ordinal) >= 0)
 			info.IsDriveCorrect = false;
 		return info;
+	}
+
+	/// <summary>Each read asks smartctl anew and keeps no answer, so there is nothing to clear.</summary>
+	public void Reset()
+	{
 	}
 
 	/// <summary>The device smartctl is given for a drive: "C:" for "C:\", the mounted device of a mount point.</summary>
