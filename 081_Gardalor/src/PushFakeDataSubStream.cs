@@ -62,10 +62,10 @@ public class PushFakeDataSubStream : SubStream
             // handlers.
             if (frameWrap.IsVideoFrame())
             {
-                ProcessVideoFrame((RawVideoFrame)frameWrap.Frame);
+                ProcessVideoFrame((Gardalor.Frames.Video.RawVideoFrame)frameWrap.Frame);
             }
 
-            if (frameWrap.IsSoundFrame())
+            if (frameWrap.IsSoundFrame)
             {
                 ProcessAudioFrame((RawSoundFrame)frameWrap.Frame);
             }

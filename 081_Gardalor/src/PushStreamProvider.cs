@@ -25,10 +25,10 @@ public class PushStreamProvider : StreamProviderBase
 
         // All four stream kinds use the push-fed substream, so every frame arrives over the push
         // subsystem rather than from a device connection.
-        _subStreamTypes[ChannelStreamTypes.MainStream] = typeof(PushFakeDataSubStream);
-        _subStreamTypes[ChannelStreamTypes.AdditionalStream] = typeof(PushFakeDataSubStream);
-        _subStreamTypes[ChannelStreamTypes.MainStreamAudio] = typeof(PushFakeDataSubStream);
-        _subStreamTypes[ChannelStreamTypes.AdditionalStreamAudio] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.SubStreamA] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.SubStreamB] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.SoundMainStream] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.SoundAltStream] = typeof(PushFakeDataSubStream);
         getListOfServers(authInfo);
     }
 
@@ -42,10 +42,10 @@ public class PushStreamProvider : StreamProviderBase
 
         this.pushSubsystem = pushSubsystem;
 
-        _subStreamTypes[ChannelStreamTypes.MainStream] = typeof(PushFakeDataSubStream);
-        _subStreamTypes[ChannelStreamTypes.AdditionalStream] = typeof(PushFakeDataSubStream);
-        _subStreamTypes[ChannelStreamTypes.MainStreamAudio] = typeof(PushFakeDataSubStream);
-        _subStreamTypes[ChannelStreamTypes.AdditionalStreamAudio] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.SubStreamA] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.SubStreamB] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.SoundMainStream] = typeof(PushFakeDataSubStream);
+        _subStreamTypes[ChannelStreamTypes.SoundAltStream] = typeof(PushFakeDataSubStream);
     }
 
     /// <summary>

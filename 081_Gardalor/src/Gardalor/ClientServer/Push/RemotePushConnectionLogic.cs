@@ -87,7 +87,7 @@ namespace Gardalor.ClientServer.Push
 
 		[Serializable]
 		[GardalorSerializable]
-		private sealed class FrameData
+		internal sealed class FrameData
 		{
 			public readonly FrameEncodingFormats Format;
 			public readonly DateTime TimeStamp;
