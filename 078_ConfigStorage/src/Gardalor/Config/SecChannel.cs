@@ -44,6 +44,11 @@ namespace Gardalor.Config
 		public bool MulticastEnabled { get; set; }
 
 		/// <summary>
+		/// The multicast group (its address) the channel's video is sent to when multicast is on.
+		/// </summary>
+		public string MulticastGroup { get; set; }
+
+		/// <summary>
 		/// The channel's video is pushed to the cloud instead of being served by the server's own thread.
 		/// </summary>
 		public bool PushToCloud { get; set; }
@@ -124,6 +129,14 @@ namespace Gardalor.Config
 		public SubStreamParameters MainStreamSettings { get; set; }
 
 		public SubStreamParameters AlternativeStreamSettings { get; set; }
+
+		/// <summary>
+		/// The channel's streams by their kind (see ChannelStreamsSettings).
+		/// </summary>
+		public ChannelStreamsSettings StreamsSettings
+		{
+			get { return new ChannelStreamsSettings(this); }
+		}
 
 		public RotationModes MainStreamRotationMode { get; set; }
 
