@@ -88,9 +88,10 @@ public class ArchiveScheduler : ArchiveFramesReceiverFabric
 }
 
 /// <summary>
-/// The source of the channels' frame providers and recorders (ChannelMonitor, the channel recorders).
+/// The source of the channels' frame providers and recorders (ChannelMonitor, the channel recorders): the channels'
+/// decoding service (IChannelBindingSource) under the name ServerHost.9 hands it to the stream server by.
 /// </summary>
-public class ArchiveWriterFactory
+public interface ArchiveWriterFactory : IChannelBindingSource
 {
 }
 

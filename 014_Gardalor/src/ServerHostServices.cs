@@ -40,9 +40,10 @@ public interface ComponentBuilder : IChannelEvents
 /// <summary>
 /// The roles the server's parts are handed to each other under without a member being called through
 /// them: the licence configuration source the channel monitor and the archive task take, the watcher
-/// the device issue notifiers take, and the server's component and connection manager fields.
+/// the device issue notifiers take, and the server's component and connection manager fields. ConnectionSource is the
+/// archive frames receiver fabric ServerHost.9 hands the stream server (RtspServerHost).
 /// </summary>
-public interface ConnectionSource
+public interface ConnectionSource : ArchiveFramesReceiverFabric
 {
 }
 

@@ -45,17 +45,17 @@ public class ArchiveFramesProvider : IDisposable, IFrameSink
         }
 
         this.framesProviderParams = framesProviderParams;
-        channel = GatewayResolverFactory.GetServerRealTimeCameraChannel(framesProviderParams.ChannelId);
+        channel = ServerContext.GetServerRealTimeCameraChannel(framesProviderParams.ChannelId);
         // Main stream params map to the channel's main stream; any other stream type maps to the
         // additional stream.
-        channel.AttachFrameQueue(framesProviderParams.StreamType == StreamTypes.MainStream ? ChannelStreamTypes.MainStream : ChannelStreamTypes.AdditionalStream,
+        channel.AttachFrameQueue(framesProviderParams.StreamType == StreamTypes.MainStream ? ChannelStreamTypes.SubStreamA : ChannelStreamTypes.SubStreamB,
                                     guid,
                                     queue);
         // Audio goes into the same queue as video, so the queue receives both kinds of frames when
         // sound is on.
         if (framesProviderParams.IsSoundOn)
         {
-            channel.AttachFrameQueue(framesProviderParams.StreamType == StreamTypes.MainStream ? ChannelStreamTypes.MainStreamAudio : ChannelStreamTypes.AdditionalStreamAudio,
+            channel.AttachFrameQueue(framesProviderParams.StreamType == StreamTypes.MainStream ? ChannelStreamTypes.SoundMainStream : ChannelStreamTypes.SoundAltStream,
                                         audioGuid,
                                         queue);
         }
@@ -76,11 +76,11 @@ public class ArchiveFramesProvider : IDisposable, IFrameSink
         {
             // Detach must use the same stream type and id as the attach in the constructor, or the
             // queue stays attached.
-            channel.DetachFrameQueue(framesProviderParams.StreamType == StreamTypes.MainStream ? ChannelStreamTypes.MainStream : ChannelStreamTypes.AdditionalStream, 
+            channel.DetachFrameQueue(framesProviderParams.StreamType == StreamTypes.MainStream ? ChannelStreamTypes.SubStreamA : ChannelStreamTypes.SubStreamB, 
                                         guid);
             if (framesProviderParams.IsSoundOn)
             {
-                channel.DetachFrameQueue(framesProviderParams.StreamType == StreamTypes.MainStream ? ChannelStreamTypes.MainStreamAudio : ChannelStreamTypes.AdditionalStreamAudio, 
+                channel.DetachFrameQueue(framesProviderParams.StreamType == StreamTypes.MainStream ? ChannelStreamTypes.SoundMainStream : ChannelStreamTypes.SoundAltStream, 
                                             audioGuid);
             }
             channel = null;

@@ -31,4 +31,9 @@ internal interface IChannelAccess
     /// Whether the server's RTSP settings let MJPEG channels be streamed.
     /// </summary>
     bool IsMjpegAllowed();
+
+    /// <summary>
+    /// Whether requests pass without the user's credentials and rights being checked.
+    /// </summary>
+    bool SkipAuthorization { get; }
 }

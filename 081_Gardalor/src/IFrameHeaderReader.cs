@@ -12,4 +12,9 @@ internal interface IFrameHeaderReader
     /// Читает поле дорожки как беззнаковое 16-битное число.
     /// </summary>
     ushort ReadUShortField(TrackDescription track);
+
+    /// <summary>
+    /// The source's frames, packed into RTP packets, as they arrive.
+    /// </summary>
+    event System.Action<RtpPackedFrame> FrameArrived;
 }

@@ -16,7 +16,7 @@ internal class MjpegTranscoder {
         var buffer = originalMjpegFrame.FrameWrapper.UndecodedRefData;
         using (var originalStream = new MemoryStream(buffer.Buffer, buffer.Offset, buffer.Length)) {
             // validateImageData is false, so a damaged frame may only fail later, inside Save.
-            using (var image = (Bitmap) Image.FromStream(originalStream, useEmbeddedColorManagement: true, validateImageData: false)) {
+            using (var image = (Bitmap) System.Drawing.Image.FromStream(originalStream, useEmbeddedColorManagement: true, validateImageData: false)) {
                 using (var resultMemoryStream = new MemoryStream()) {
                     using (var encoderParameters = new EncoderParameters(3)) {
                         encoderParameters.Param[0] = new EncoderParameter(Encoder.Quality, 85L);
@@ -29,9 +29,8 @@ internal class MjpegTranscoder {
                         ((IDisposable) newFrameRef.FrameWrapper.UndecodedRefData).Dispose();
 
                         var refData = new ReusableArray<byte>(resultMemoryStream.ToArray());
-                        // Registers one consumer, which is the returned frame.
-                        refData.AddConsumers(1);
-                        newFrameRef.FrameWrapper.UndecodedRefData = new ReferencedByteArray(refData);
+                        // The reference starts with one consumer, which is the returned frame.
+                        newFrameRef.FrameWrapper.UndecodedRefData = new ByteArrayReference(refData);
                         return newFrameRef;
                     }
                 }

@@ -129,7 +129,7 @@ internal class PacketsReader : IDisposable, IFrameDataReader
 
     #region Private methods
 
-    private void OnRtpPackedFrameFragmentArrived(RtpFrameData rtpFrameData)
+    private void OnRtpPackedFrameFragmentArrived(RtpPackedFrame rtpFrameData)
     {
         // The copy is made before the type check, so a frame that gets filtered out still leaves
         // its copy undisposed.

@@ -28,7 +28,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	private ushort _sequenceNumber;
 	private ushort _sequenceNumberForMjpeg;
 	private ushort _sequenceNumberForSound;
-	private Action<RtpFrameData> _framesReceived;
+	private Action<RtpPackedFrame> _framesReceived;
 	private readonly RtpClock _deterministicTimestampCounter = new RtpClock(90000d);
 	private readonly SequenceGenerator _deterministicTimestampCounterForSound = new SequenceGenerator();
 	private readonly ManualResetEvent _frameReceivedEvent = new ManualResetEvent(false);
@@ -75,6 +75,12 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	uint IFrameHeaderReader.ReadUIntHeader()
 	{
 		return _deterministicTimestampCounter.NextTimestamp();
+	}
+
+	event Action<RtpPackedFrame> IFrameHeaderReader.FrameArrived
+	{
+		add { AddPacketHandler(value); }
+		remove { RemovePacketHandler(value); }
 	}
 
 	ushort IFrameHeaderReader.ReadUShortField(TrackDescription track)
@@ -228,7 +234,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 								if (rtpDatagrams == null || rtpDatagrams.Count == 0)
 									continue;
 
-								using (var packetizedFrame = new RtpFrameData(DetermineRtpFrameTypes(convertedFrame), rtpDatagrams))
+								using (var packetizedFrame = new RtpPackedFrame(DetermineRtpFrameTypes(convertedFrame), rtpDatagrams))
 								{
 									var handler = _framesReceived;
 									if (handler != null)
@@ -256,7 +262,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 		{
 			var bytes = fr.FrameWrapper.GetAdditionalData();
 			using (var referencedBytes = _bytesMemoryManager.CreateReferencedBytesFrom(bytes))
-			using (var enumerableAnnexB = NalUnitSplitter.GetAnnexBSpsPps(referencedBytes, false))
+			using (var enumerableAnnexB = NalUnitSplitter.SplitNalUnits(referencedBytes, false))
 			{
 				var lstAnnexB = enumerableAnnexB.ToList();
 				// An I-frame needs both SPS and PPS; without them no H.264 track can be described.
@@ -323,7 +329,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 	private ReferencedList<RtpPacket> TryPacketizeH264(FrameRef frameRef)
 	{
-		using (var annexB = NalUnitSplitter.GetAnnexBSpsPps(frameRef.FrameWrapper.Frame.UndecodedRefData, true))
+		using (var annexB = NalUnitSplitter.SplitNalUnits(frameRef.FrameWrapper.Frame.UndecodedRefData, true))
 		{
 			if (_mediaSourceInfo.Tracks.FirstOrDefault(track => track.SupportsFrameType(RtpFrameTypes.H264I)) == null)
 				return null;
@@ -480,14 +486,14 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	/// Lock-free add: retries until no concurrent add or remove has replaced the delegate between
 	/// the read and the swap.
 	/// </summary>
-	public void AddPacketHandler(Action<RtpFrameData> handler)
+	public void AddPacketHandler(Action<RtpPackedFrame> handler)
 	{
 		var current = _framesReceived;
-		Action<RtpFrameData> observed;
+		Action<RtpPackedFrame> observed;
 		do
 		{
 			observed = current;
-			var combined = (Action<RtpFrameData>)Delegate.Combine(observed, handler);
+			var combined = (Action<RtpPackedFrame>)Delegate.Combine(observed, handler);
 			current = Interlocked.CompareExchange(ref _framesReceived, combined, observed);
 		}
 		while (current != observed);
@@ -497,14 +503,14 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	/// Lock-free remove with the same retry as AddPacketHandler; removing a handler that is not
 	/// attached leaves the list unchanged.
 	/// </summary>
-	public void RemovePacketHandler(Action<RtpFrameData> handler)
+	public void RemovePacketHandler(Action<RtpPackedFrame> handler)
 	{
 		var current = _framesReceived;
-		Action<RtpFrameData> observed;
+		Action<RtpPackedFrame> observed;
 		do
 		{
 			observed = current;
-			var reduced = (Action<RtpFrameData>)Delegate.Remove(observed, handler);
+			var reduced = (Action<RtpPackedFrame>)Delegate.Remove(observed, handler);
 			current = Interlocked.CompareExchange(ref _framesReceived, reduced, observed);
 		}
 		while (current != observed);

@@ -17,7 +17,14 @@ internal class RtspServerConfigsProvider : IChannelAccess {
     }
 
     public bool ChannelsLoaded() {
-        return AppDirectories.IsConfigLoaded();
+        return _channelsConfigReader.ConfigExists;
+    }
+
+    /// <summary>
+    /// Nothing in the server's RTSP settings turns the check off: every RTSP request is authorized.
+    /// </summary>
+    public bool SkipAuthorization {
+        get { return false; }
     }
 
     public RtspServerConfigsProvider(

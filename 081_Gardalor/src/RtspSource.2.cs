@@ -112,7 +112,7 @@ internal class RtspSource : IDisposable {
         lock (_syncRoot) {
             ThrowIfDisposed();
             var sink = new PacketsReader(tracks, bytesMemoryManager, _frameReceiver);
-            sink.SetDisposedHandler(OnReaderDisposed);
+            sink.Disposed += OnReaderDisposed;
             _readers.Add(sink);
             return sink;
         }

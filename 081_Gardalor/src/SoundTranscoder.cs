@@ -11,7 +11,7 @@ internal class SoundTranscoder : IDisposable
 {
 	private readonly FrameEncodingFormats _outputEncodingFormat;
 
-	private readonly FrameDecoder _frameDecoder;
+	private readonly ISoundConverter _frameDecoder;
 
 	private int _frameNumber;
 
@@ -24,13 +24,13 @@ internal class SoundTranscoder : IDisposable
 		if (frameDecodingService == null) throw new System.ArgumentNullException("frameDecodingService");
 		// Only sound formats are accepted as output; video, picture and Unknown formats are
 		// rejected up front.
-		if (EncodingFormatChecks.IsVideoFormat(outputEncodingFormats) ||
-			EncodingFormatChecks.IsPictureFormat(outputEncodingFormats) ||
+		if (FrameFormatHelper.IsVideoFormat(outputEncodingFormats) ||
+			FrameFormatHelper.IsPictureFormat(outputEncodingFormats) ||
 			outputEncodingFormats == FrameEncodingFormats.Unknown)
 		{
 			throw new System.ArgumentOutOfRangeException("outputEncodingFormats");
 		}
-		this._frameDecoder = frameDecodingService.CreateDecoder();
+		this._frameDecoder = frameDecodingService.CreateSoundConverter();
 		this._outputEncodingFormat = outputEncodingFormats;
 	}
 
@@ -72,7 +72,7 @@ internal class SoundTranscoder : IDisposable
 		try
 		{
 			// Disposes the decoder; any failure is logged instead of propagating from Dispose.
-			using (this._frameDecoder)
+			using (this._frameDecoder as IDisposable)
 			{
 			}
 		}

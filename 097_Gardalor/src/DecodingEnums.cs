@@ -128,6 +128,9 @@ namespace Gardalor
 		VC_I,
 		VC_II,
 		YUV420,
+		// The RTSP server's sound output (SoundTranscoder) and the value of a format not known.
+		Pcm16bitMonoSignedLeSampleRate11025Hz,
+		Unknown,
 	}
 
 	/// <summary>The pixel layout of a decoded picture.</summary>

@@ -3,12 +3,21 @@ using System;
 namespace Gardalor
 {
 	/// <summary>
-	/// A channel of the configuration as other parts see it: its id and name.
+	/// A channel of the configuration as other parts see it: its id and name, whether it is disabled, whether its
+	/// sound is received and recorded, and whether it is archived (the RTSP server's checks).
 	/// </summary>
 	public interface IChannelDescription
 	{
 		Guid Id { get; }
 
 		string Name { get; }
+
+		bool IsDisabled { get; }
+
+		bool IsSoundOn { get; }
+
+		bool IsSoundRecOn { get; }
+
+		bool ArchiveEnabled { get; }
 	}
 }

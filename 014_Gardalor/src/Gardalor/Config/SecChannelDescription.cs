@@ -25,5 +25,25 @@ namespace Gardalor.Config
 		{
 			get { return _channel.Name; }
 		}
+
+		public bool IsDisabled
+		{
+			get { return _channel.IsDisabled; }
+		}
+
+		public bool IsSoundOn
+		{
+			get { return _channel.IsSoundOn; }
+		}
+
+		public bool IsSoundRecOn
+		{
+			get { return _channel.IsSoundRecOn; }
+		}
+
+		public bool ArchiveEnabled
+		{
+			get { return _channel.ArchiveEnabled; }
+		}
 	}
 }

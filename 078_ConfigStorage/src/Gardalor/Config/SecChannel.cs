@@ -102,6 +102,11 @@ namespace Gardalor.Config
 		public bool ArchiveEnabled { get; set; }
 
 		/// <summary>
+		/// The channel's sound is recorded to the archive with its video (the archive settings' sound switch).
+		/// </summary>
+		public bool IsSoundRecOn { get; set; }
+
+		/// <summary>
 		/// The channel has an alternative (second) stream beside its main one.
 		/// </summary>
 		public bool UseAlternativeStream { get; set; }

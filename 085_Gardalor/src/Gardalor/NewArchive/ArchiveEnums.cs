@@ -64,5 +64,7 @@ namespace Gardalor.NewArchive
 		StrictNext,
 		StrictPrev,
 		Nearest,
+		// Every record, whatever its time (the RTSP server's archive export).
+		All,
 	}
 }
