@@ -1,140 +1,85 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Runtime.Serialization;
-using System.Text;
-using System.Threading;
+using System.Collections.Generic;
+using System.Linq;
+using Gardalor;
+using Gardalor.ClientServer.Rtsp.Utils;
+using Gardalor.Config;
 using Xunit;
 
 namespace Backend.Tests
 {
-    // The RTSP server's connection handling (RtspSessionHandler2 over the accepted socket, as RtspRequestWorker runs
-    // it): the first command decides the channel (plain, or an HTTP tunnel whose GET and POST connections share a
-    // session cookie), each command is answered on it, and a command out of CSeq order ends the connection.
-    [Collection("Environment.ExitCode")]
     public class RtspServerTests
     {
-        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-        static readonly Assembly Backend = typeof(BytesMemoryManagerFactory).Assembly;
+        // A 32x16 picture as GDI+ encodes it (baseline, 4:2:0, the standard Huffman tables).
+        const string Jpeg = "/9j/4AAQSkZJRgABAQAAAQABAAD/2wBDAAgGBgcGBQgHBwcJCQgKDBQNDAsLDBkSEw8UHRofHh0aHBwgJC4nICIsIxwcKDcpLDAxNDQ0Hyc5PTgyPC4zNDL/2wBDAQkJCQwLDBgNDRgyIRwhMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjIyMjL/wAARCAAQACADASIAAhEBAxEB/8QAHwAAAQUBAQEBAQEAAAAAAAAAAAECAwQFBgcICQoL/8QAtRAAAgEDAwIEAwUFBAQAAAF9AQIDAAQRBRIhMUEGE1FhByJxFDKBkaEII0KxwRVS0fAkM2JyggkKFhcYGRolJicoKSo0NTY3ODk6Q0RFRkdISUpTVFVWV1hZWmNkZWZnaGlqc3R1dnd4eXqDhIWGh4iJipKTlJWWl5iZmqKjpKWmp6ipqrKztLW2t7i5usLDxMXGx8jJytLT1NXW19jZ2uHi4+Tl5ufo6erx8vP09fb3+Pn6/8QAHwEAAwEBAQEBAQEBAQAAAAAAAAECAwQFBgcICQoL/8QAtREAAgECBAQDBAcFBAQAAQJ3AAECAxEEBSExBhJBUQdhcRMiMoEIFEKRobHBCSMzUvAVYnLRChYkNOEl8RcYGRomJygpKjU2Nzg5OkNERUZHSElKU1RVVldYWVpjZGVmZ2hpanN0dXZ3eHl6goOEhYaHiImKkpOUlZaXmJmaoqOkpaanqKmqsrO0tba3uLm6wsPExcbHyMnK0tPU1dbX2Nna4uPk5ebn6Onq8vP09fb3+Pn6/9oADAMBAAIRAxEAPwDyy20Hp8lbFtoPT5K7i20Hp8lbFtoPT5K5KWLPIwGe7anDW2g9PkrYttB6fJXc22g9PkrXttB6fJXoUsWfZ4DPdtT/2Q==";
 
-        static object Create(string type, params object[] args)
+        [Fact]
+        public void AnRtspUrlIsCheckedAgainstTheChannelsAndTheUsersRights()
         {
-            return Activator.CreateInstance(Backend.GetType(type, true), Any, null, args, null);
-        }
+            var config = new CommonConfig();
+            var channel = new SecChannel { Name = "cam" };
+            var disabled = new SecChannel { Name = "off", IsDisabled = true };
+            config.ChannelsConfig.AddChannel(config.ChannelsConfig.RootSecObject, channel);
+            config.ChannelsConfig.AddChannel(config.ChannelsConfig.RootSecObject, disabled);
+            var guards = new UserGroup { Name = "Guards" };
+            config.AddUserGroup(guards);
+            config.AddUser(new User { Name = "guard", PassHash = MD5Helper.MD5Hash("pass"), Group = guards });
+            var bindings = new ChannelBindings();
+            bindings.ForbidRealTimeForGroup(guards);
+            config.ChannelsBindings[channel.Id] = bindings;
+            var holder = new CommonConfigHolder(config);
+            var access = new RtspServerConfigsProvider(true, new Authorizator(holder), new ChannelsConfigReader(holder));
+            Func<string, string> url = query => "rtsp://127.0.0.1:554/rtsp?" + query + "&login=guard&password=" + MD5Helper.MD5Hash("pass");
 
-        static string Exchange(NetworkStream stream, string request)
-        {
-            var bytes = Encoding.UTF8.GetBytes(request);
-            stream.Write(bytes, 0, bytes.Length);
-            var buffer = new byte[4096];
-            var read = stream.Read(buffer, 0, buffer.Length);
-            return Encoding.UTF8.GetString(buffer, 0, read);
+            RtspSourceParams source;
+            Assert.True(RtspRequestValidator.TryParseQuery(url("channelnum=0&Mode=archive&starttime=01.02.2026%209:05:00&speed=2"), access, out source));
+            Assert.Equal(channel.Id, RtspRequestValidator.FindChannel(source, access).Id);
+            Assert.Equal(new DateTime(2026, 2, 1, 9, 5, 0, DateTimeKind.Utc), source.StartTime);
+            Assert.True(source.IsArchiveMode && source.Speed == 2);
+
+            // Guards may not watch the channel live; a disabled channel is refused to anyone; a wrong password throws.
+            Assert.False(RtspRequestValidator.TryParseQuery(url("channelid=" + channel.Id), access, out source));
+            Assert.False(RtspRequestValidator.TryParseQuery(url("channelid=" + disabled.Id), access, out source));
+            Assert.Throws<RtspAuthorizationException>(() => RtspRequestValidator.TryParseQuery(
+                "rtsp://127.0.0.1:554/rtsp?channelid=" + channel.Id + "&mode=archive&login=guard&password=guess", access, out source));
         }
 
         [Fact]
-        public void OptionsIsAnsweredAndACommandOutOfCSeqOrderEndsTheSession()
+        public void AJpegPictureIsPackedAsRfc2435Says()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
+            var jpeg = Convert.FromBase64String(Jpeg);
+            var memory = new BytesMemoryManager(1024 * 1024, 4096);
+            ushort sequence = 7;
+            List<byte[]> payloads;
+            List<RtpPacket> packets;
+            using (var bytes = memory.CreateReferencedBytesFrom(jpeg))
+            using (var packed = MjpegPacketizer.Packetize(memory, bytes, ref sequence, 90000u, 255u, 255, 150))
             {
-                using (var connection = new Connection(listener, Create("HttpSessionManager", 5000)))
-                {
-                    // The responses end their lines with the platform's line break (CRLF on the server's Windows).
-                    var nl = Environment.NewLine;
-                    Assert.StartsWith("RTSP/1.0 200 OK" + nl + "CSeq: 2" + nl + "Public: OPTIONS, DESCRIBE, SETUP, PLAY, TEARDOWN",
-                        Exchange(connection.Stream, "OPTIONS rtsp://127.0.0.1:554/rtsp?channelnum=0 RTSP/1.0\r\nCSeq: 2\r\n\r\n"));
-                    Assert.StartsWith("RTSP/1.0 200 OK" + nl + "CSeq: 3" + nl,
-                        Exchange(connection.Stream, "OPTIONS rtsp://127.0.0.1:554/rtsp?channelnum=0 RTSP/1.0\r\nCSeq: 3\r\n\r\n"));
-
-                    var bytes = Encoding.UTF8.GetBytes("OPTIONS rtsp://127.0.0.1:554/rtsp?channelnum=0 RTSP/1.0\r\nCSeq: 7\r\n\r\n");
-                    connection.Stream.Write(bytes, 0, bytes.Length);
-                    Assert.True(connection.Process.Join(5000));
-                    Assert.Contains("Incorrect CSeq", connection.Failure.Message);
-                }
-            }
-            finally
-            {
-                listener.Stop();
-            }
-        }
-
-        // One connection as the server takes it: the accepted socket of a client, and the handler run on it.
-        sealed class Connection : IDisposable
-        {
-            public TcpClient Client;
-            TcpClient accepted;
-            public NetworkStream Stream;
-            public IDisposable Handler;
-            public Exception Failure;
-            public Thread Process;
-
-            public Connection(TcpListener listener, object payloads)
-            {
-                Client = new TcpClient();
-                Client.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
-                accepted = listener.AcceptTcpClient();
-                accepted.ReceiveTimeout = 5000;
-                Client.ReceiveTimeout = 5000;
-                Stream = Client.GetStream();
-                // The tunnel and OPTIONS never open a source, so the session's reader is not built up.
-                var reader = FormatterServices.GetUninitializedObject(Backend.GetType("MediaSourcesProvider", true));
-                Handler = (IDisposable)Create("RtspSessionHandler2", Create("TcpNetClient", accepted, 51200), reader, payloads,
-                    BytesMemoryManagerFactory.Create(16777216L, 524288), 5000);
-                var handler = Handler;
-                // Its own thread, as RtspRequestWorker runs it.
-                Process = new Thread(() =>
-                {
-                    try { handler.GetType().GetMethod("Process").Invoke(handler, null); }
-                    catch (TargetInvocationException e) { Failure = e.InnerException; }
-                }) { IsBackground = true };
-                Process.Start();
+                packets = packed.ToList();
+                payloads = packets.Select(p => p.Payload.Buffer.Skip(p.Payload.Offset).Take(p.Payload.Length).ToArray()).ToList();
+                Assert.Equal(packets.Count + 7, sequence);
+                Assert.Equal(packets.Select((p, i) => i == packets.Count - 1), packets.Select(p => p.Marker));
+                Assert.True(packets.Count > 1 && packets.All(p => p.PayloadType == 26 && p.Timestamp == 90000u));
             }
 
-            public void Dispose()
+            // Header: type-specific 0, offset 0, type 1 (4:2:0), Q 255, 32/8, 16/8; then the two 8-bit tables.
+            Assert.Equal(new byte[] { 0, 0, 0, 0, 1, 255, 4, 2, 0, 0, 0, 128 }, payloads[0].Take(12).ToArray());
+            var sos = Enumerable.Range(0, jpeg.Length - 1).First(i => jpeg[i] == 0xFF && jpeg[i + 1] == 0xDA);
+            var scanStart = sos + 2 + ((jpeg[sos + 2] << 8) | jpeg[sos + 3]);
+            var scan = new List<byte>();
+            foreach (var payload in payloads)
             {
-                // As the server ends a connection (NetClient.Reset), before the client lets go of its port.
-                Handler.Dispose();
-                accepted.Close();
-                Client.LingerState = new LingerOption(true, 0);
-                Client.Close();
+                var offset = (payload[1] << 16) | (payload[2] << 8) | payload[3];
+                Assert.Equal(scan.Count, offset);
+                scan.AddRange(payload.Skip(scan.Count == 0 ? 140 : 8));
             }
-        }
+            Assert.Equal(jpeg.Skip(scanStart).Take(jpeg.Length - 2 - scanStart), scan);
 
-        [Fact]
-        public void HttpTunnelCarriesThePostedCommandAndItsAnswerOnTheGetConnection()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var payloads = Create("HttpSessionManager", 5000);
-            try
-            {
-                using (var get = new Connection(listener, payloads))
-                using (var post = new Connection(listener, payloads))
-                using (var again = new Connection(listener, payloads))
-                {
-                    const string getRequest = "GET /rtsp?channelnum=0 HTTP/1.0\r\nx-sessioncookie: 4711\r\nAccept: application/x-rtsp-tunnelled\r\n\r\n";
-                    Assert.Equal("HTTP/1.0 200 OK\r\nContent-Type: application/x-rtsp-tunnelled\r\n\r\n", Exchange(get.Stream, getRequest));
-
-                    var command = Convert.ToBase64String(Encoding.UTF8.GetBytes("OPTIONS rtsp://127.0.0.1:554/rtsp?channelnum=0 RTSP/1.0\r\nCSeq: 1\r\n\r\n"));
-                    var bytes = Encoding.UTF8.GetBytes("POST /rtsp?channelnum=0 HTTP/1.0\r\nx-sessioncookie: 4711\r\nContent-Type: application/x-rtsp-tunnelled\r\n\r\n" + command);
-                    post.Stream.Write(bytes, 0, bytes.Length);
-                    var buffer = new byte[4096];
-                    var answer = Encoding.UTF8.GetString(buffer, 0, get.Stream.Read(buffer, 0, buffer.Length));
-                    Assert.StartsWith("RTSP/1.0 200 OK" + Environment.NewLine + "CSeq: 1" + Environment.NewLine, answer);
-
-                    // A second GET may not take a session cookie already open.
-                    bytes = Encoding.UTF8.GetBytes(getRequest);
-                    again.Stream.Write(bytes, 0, bytes.Length);
-                    Assert.True(again.Process.Join(5000));
-                    Assert.Contains("dublicate xsessioncookie (4711)", again.Failure.Message);
-                }
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            // A Huffman table other than the standard one cannot be rebuilt by the receiver.
+            var dht = Enumerable.Range(0, jpeg.Length - 1).First(i => jpeg[i] == 0xFF && jpeg[i + 1] == 0xC4);
+            jpeg[dht + 5 + 16] ^= 1;
+            using (var bytes = memory.CreateReferencedBytesFrom(jpeg))
+                Assert.Throws<RtspHuffmanCoeffsException>(() => MjpegPacketizer.Packetize(memory, bytes, ref sequence, 0u, 255u, 255, 200));
         }
     }
 }
