@@ -45,7 +45,7 @@ public class ArchiveFramesProvider2 : System.IDisposable, IFrameSink {
                 sendKeyFrames,
                 sendAllFrames,
                 false,
-                framesProviderParams.StreamParams);
+                framesProviderParams.SearchType);
     }
 
     public void Dispose() {
