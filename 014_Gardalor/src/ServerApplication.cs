@@ -895,7 +895,7 @@ public partial class ServerHost
 	}
 	internal static void SaveArchiveConfig(ArchiveConfig config)
 	{
-		ArchiveConfigLoader.SaveArchiveConfig(config);
+		ArchiveDriveLoader.UpgradeOldArchiveConfig(config);
 	}
 	internal static ArchiveConfig DeserializeArchiveConfig(string path, string name)
 	{
@@ -931,11 +931,11 @@ public partial class ServerHost
 	}
 	internal static void SaveArchiveSettings(ArchiveProcessor processor)
 	{
-		ArchiveConfigLoader.SaveArchiveSettings(processor);
+		ArchiveDriveLoader.LogDrivesFreeSpace(processor);
 	}
 	internal static void LoadLogicDrivesFromConfigs(ArchiveProcessor processor, List<ArchiveDriveSettings> drives, List<ArchiveDriveSettings> otherDrives, List<Guid> ids, List<string> names, ArchiveConfig config, Guid serverId)
 	{
-		ArchiveConfigLoader.LoadLogicDrivesConfigs(processor, drives, otherDrives, ids, names, config, serverId);
+		ArchiveDriveLoader.LoadLogicDrivesConfigs(processor, drives, otherDrives, ids, names, config, serverId);
 	}
 	internal static void StoreServerSettings(FallbackSettingsReader reader, ServerSettings settings)
 	{
@@ -943,7 +943,7 @@ public partial class ServerHost
 	}
 	internal static void LoadLogicDrivesFromDisks(ArchiveChannelSet channelSet, List<ArchiveDriveSettings> drives, List<ArchiveDriveSettings> otherDrives, List<Guid> ids, List<string> names, ArchiveConfig config, Guid serverId)
 	{
-		ArchiveConfigLoader.LoadLogicDrivesFromDisks(channelSet, drives, otherDrives, ids, names, config, serverId);
+		ArchiveDriveLoader.LoadLogicDrivesFromDisks(channelSet, new ArchiveHoleSizeProvider(channelSet.CommonConfigReader, config), drives, otherDrives, ids, names, config, serverId);
 	}
 	internal static BinaryWriter CreateBinaryWriter(Stream stream)
 	{

@@ -10,6 +10,36 @@ namespace Localization.Strings
             get { return LocalizationManager.Instance.Translate(@"GardalorServer.ArchiveCriticalProblemFound"); }
         }
 
+        public static string IncorrectConfigArchiveDriveDublicate
+        {
+            get { return LocalizationManager.Instance.Translate(@"GardalorServer.IncorrectConfigArchiveDriveDublicate"); }
+        }
+
+        public static string IncorrectConfigArchiveDriveNotExists
+        {
+            get { return LocalizationManager.Instance.Translate(@"GardalorServer.IncorrectConfigArchiveDriveNotExists"); }
+        }
+
+        public static string IncorrectConfigArchiveDriveNameDublicate
+        {
+            get { return LocalizationManager.Instance.Translate(@"GardalorServer.IncorrectConfigArchiveDriveNameDublicate"); }
+        }
+
+        public static string IncorrectConfigArchiveDriveConfFilesNotMatch
+        {
+            get { return LocalizationManager.Instance.Translate(@"GardalorServer.IncorrectConfigArchiveDriveConfFilesNotMatch"); }
+        }
+
+        public static string IncorrectConfigArchiveDriveConfFilesBlockedOrCorrupted
+        {
+            get { return LocalizationManager.Instance.Translate(@"GardalorServer.IncorrectConfigArchiveDriveConfFilesBlockedOrCorrupted"); }
+        }
+
+        public static string IncorrectConfigArchiveDriveConfFilesNotExists
+        {
+            get { return LocalizationManager.Instance.Translate(@"GardalorServer.IncorrectConfigArchiveDriveConfFilesNotExists"); }
+        }
+
         /// <summary>
         /// The answers of the server's UPnP device to the Get1 and Set1 calls that fail.
         /// </summary>

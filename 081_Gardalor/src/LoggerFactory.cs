@@ -64,4 +64,9 @@ public static class LoggerFactory
     {
         LogMgr.Value.LogException(exception, message);
     }
+
+    public static void ReportException(Exception exception, string message)
+    {
+        LogMgr.Value.LogException(exception, message);
+    }
 }

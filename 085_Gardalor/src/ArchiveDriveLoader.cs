@@ -10,6 +10,7 @@ using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Util;
 using Localization;
+using Strings = Localization.Strings;
 
 public class ArchiveDriveLoader
 {
@@ -120,7 +121,7 @@ public class ArchiveDriveLoader
 									{
 										// Drives that are not ready within 60000 ms, or are
 										// already claimed, are skipped.
-										if (DriveAvailability.IsDriveReady(driveInfo, 60000) && !foundDriveNames.Contains(driveInfo.Name))
+										if (DriveChecker.IsDriveReady(driveInfo, 60000) && !foundDriveNames.Contains(driveInfo.Name))
 										{
 											if (!configFound)
 											{
@@ -211,7 +212,7 @@ public class ArchiveDriveLoader
 									// The archive path's root is compared, ignoring case, against
 									// the root of every ready drive. A drive that is not ready
 									// counts as absent.
-									if (DriveAvailability.IsDriveReady(drive, 60000) && drive.RootDirectory.ToString().ToUpper() == archiveDrivesService.GetDriveInfo(archiveDirectory.FullName).RootDirectory.ToString().ToUpper())
+									if (DriveChecker.IsDriveReady(drive, 60000) && drive.RootDirectory.ToString().ToUpper() == archiveDrivesService.GetDriveInfo(archiveDirectory.FullName).RootDirectory.ToString().ToUpper())
 									{
 										driveExists = true;
 									}
@@ -337,7 +338,7 @@ public class ArchiveDriveLoader
 										if (driveInfo.Name == driveSettings.DriveName && !Directory.Exists(Path.Combine(driveSettings.DriveName, driveSettings.Path)))
 										{
 											LoggerFactory.GetLogger("ArchiveActions").LogInfo(string.Format("Создаем архивную папку {0}", Path.Combine(driveSettings.DriveName, driveSettings.Path)));
-											if (DriveAvailability.IsDriveReady(driveInfo, 60000))
+											if (DriveChecker.IsDriveReady(driveInfo, 60000))
 											{
 												Directory.CreateDirectory(Path.Combine(driveSettings.DriveName, driveSettings.Path));
 											}
@@ -347,7 +348,7 @@ public class ArchiveDriveLoader
 									DirectoryInfo archiveDirectory = new DirectoryInfo(Path.Combine(driveSettings.DriveName, driveSettings.Path));
 									foreach (DriveInfo drive in drives)
 									{
-										if (DriveAvailability.IsDriveReady(drive, 60000) && drive.RootDirectory.ToString().ToUpper() == archiveDrivesService.GetDriveInfo(archiveDirectory.FullName).RootDirectory.ToString().ToUpper())
+										if (DriveChecker.IsDriveReady(drive, 60000) && drive.RootDirectory.ToString().ToUpper() == archiveDrivesService.GetDriveInfo(archiveDirectory.FullName).RootDirectory.ToString().ToUpper())
 										{
 											// A fresh archive on this drive gets a new random
 											// logic drive id and the current ArchiveId and ring.
@@ -415,7 +416,7 @@ public class ArchiveDriveLoader
 									{
 										try
 										{
-											string filesFolder = Path.Combine(driveSettings.DriveName, driveSettings.Path, ArchiveManager.FilesFolderName);
+											string filesFolder = Path.Combine(driveSettings.DriveName, driveSettings.Path, ArchivePathDefaults.FilesFolderName);
 											// A temporal build takes over a non-temporal archive
 											// from another ArchiveId only when the files folder is
 											// missing or holds less than 5368709120 bytes (5 *
@@ -467,7 +468,7 @@ public class ArchiveDriveLoader
 							DirectoryInfo archiveDirectory = new DirectoryInfo(Path.Combine(driveSettings.DriveName, driveSettings.Path));
 							foreach (DriveInfo drive in drives)
 							{
-								if (DriveAvailability.IsDriveReady(drive, 60000) && drive.RootDirectory.ToString().ToUpper() == archiveDrivesService.GetDriveInfo(archiveDirectory.FullName).RootDirectory.ToString().ToUpper())
+								if (DriveChecker.IsDriveReady(drive, 60000) && drive.RootDirectory.ToString().ToUpper() == archiveDrivesService.GetDriveInfo(archiveDirectory.FullName).RootDirectory.ToString().ToUpper())
 								{
 									driveExists = true;
 								}
@@ -541,7 +542,7 @@ public class ArchiveDriveLoader
 	/// config is read again and its id must still equal DriveId. All other drives are collected and
 	/// reported in one error event. InitializeNewArchive runs even when every drive failed.
 	/// </summary>
-	public static void LoadLogicDrivesFromDisks(ArchiveManager2 archive, IDeepnessCalculator archiveDeepnessMaxHoleResolver, List<ArchiveDriveSettings> archiveDrivesList, List<ArchiveDriveSettings> drivesList, List<Guid> foundDriveGuids, List<string> foundDriveNames, Gardalor.Archiving.ArchiveConfig archiveConfig, Guid ringId)
+	public static void LoadLogicDrivesFromDisks(ArchiveChannelSet archive, IDeepnessCalculator archiveDeepnessMaxHoleResolver, List<ArchiveDriveSettings> archiveDrivesList, List<ArchiveDriveSettings> drivesList, List<Guid> foundDriveGuids, List<string> foundDriveNames, Gardalor.Archiving.ArchiveConfig archiveConfig, Guid ringId)
 	{
 		LoggerFactory.GetLogger("ArchiveActions").LogInfo("Начинаем загрузку архива с логических дисков.");
 		List<string> failedDriveNames = new List<string>();
@@ -587,7 +588,7 @@ public class ArchiveDriveLoader
 		// One event lists all failed drive names. No event is sent when every drive loaded.
 		if (failedDriveNames.Count > 0)
 		{
-			ArchiveServices.DistributeCoreEvent(CoreEvent.CreateSystemEvent(new DetectedProblemsWithFunctioningHddsEvent(failedDriveNames), SystemInitiators.GetInitiator(SystemInitiatorTypes.CoreServer), EventCategories.Error));
+			ServerContext.DistributeCoreEvent(CoreEvent.CreateSystemEvent(new DetectedProblemsWithFunctioningHddsEvent(failedDriveNames), InitiatorProvider.GetInitiator(SystemInitiatorTypes.CoreServer), EventCategories.Error));
 		}
 		// 16777216 = 16 * 1024 * 1024 bytes (16 MB).
 		archive.InitializeNewArchive(archiveConfig, archiveDrivesList, archiveDeepnessMaxHoleResolver, 16777216L, false, false);
@@ -608,7 +609,7 @@ public class ArchiveDriveLoader
 			{
 				LoggerFactory.GetLogger("ArchiveActions").LogInfo(string.Format("Найден файл старой архивной конфигурации {0} - делаем апдейт", path));
 				byte[] buffer = new byte[16];
-				using (MemoryStream memoryStream = new MemoryStream(ArchiveFileHelper.ReadFileBytes(path)))
+				using (MemoryStream memoryStream = new MemoryStream(ArchiveFileHelper.ReadBytes(path)))
 				{
 					// Only a full 16-byte read becomes the old archive id. A shorter file leaves
 					// oldArchiveId empty, so archiveConfig is left unchanged.
@@ -645,7 +646,7 @@ public class ArchiveDriveLoader
 			IEnumerable<DriveInfo> drives = archiveDrivesService.GetDrives();
 			foreach (DriveInfo driveInfo in drives)
 			{
-				if (DriveAvailability.IsDriveReady(driveInfo, 60000))
+				if (DriveChecker.IsDriveReady(driveInfo, 60000))
 				{
 					LoggerFactory.GetLogger("ArchiveActions").LogInfo(string.Format("Обнаружен диск {0}: RootDirectory={1}, DriveFormat={2}, DriveType={3}, VolumeLabel={4}, TotalSize={5}Mb, TotalFreeSpace={6}Mb, AvailableFreeSpace={7}Mb", new object[]
 					{
@@ -680,7 +681,7 @@ public class ArchiveDriveLoader
 			ArchiveLogicDriveConfig archiveLogicDriveConfig = null;
 			try
 			{
-				using (MemoryStream memoryStream = new MemoryStream(ArchiveFileHelper.ReadFileBytes(path)))
+				using (MemoryStream memoryStream = new MemoryStream(ArchiveFileHelper.ReadBytes(path)))
 				{
 					byte[] buffer = new byte[16];
 					// The first 16 bytes of drive.conf are taken as the logic drive id. A shorter

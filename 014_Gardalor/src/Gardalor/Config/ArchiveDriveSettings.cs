@@ -4,7 +4,9 @@ using System.IO;
 namespace Gardalor.Config
 {
 	/// <summary>
-	/// One archive drive of the server: the archive lives in the folder Path on the drive DriveName.
+	/// One archive drive of the server: the archive lives in the folder Path on the drive DriveName; DriveId is the
+	/// id of its logic drive (the ArchiveLogicDrive.xml found there), empty until the drive is first loaded; sizes in
+	/// megabytes.
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
@@ -17,5 +19,15 @@ namespace Gardalor.Config
 		public ArchiveDriveStatus DriveStatus { get; set; }
 
 		public DriveType DriveType { get; set; }
+
+		public Guid DriveId { get; set; }
+
+		public int MaxArchiveSize { get; set; }
+
+		public int MinFreeSpace { get; set; }
+
+		public bool EnableDatabaseOnDrive { get; set; }
+
+		public bool DuplicateDrive { get; set; }
 	}
 }

@@ -39,6 +39,20 @@ namespace Gardalor.Util
             }
         }
 
+        /// <summary>Deletes the file if it is there; a file that cannot be deleted is logged and left.</summary>
+        public static void DeleteFile(string path)
+        {
+            try
+            {
+                if (File.Exists(path))
+                    File.Delete(path);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                LoggerFactory.LogException(e, "Ошибка удаления файла " + path);
+            }
+        }
+
         /// <summary>Writes the bytes as the whole file, flushed to disk; false when it cannot be written.</summary>
         public static bool WriteBytes(string path, byte[] bytes)
         {
