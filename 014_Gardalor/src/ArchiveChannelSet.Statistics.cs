@@ -48,6 +48,31 @@ public partial class ArchiveChannelSet
 			.ToList();
 	}
 
+	/// <summary>
+	/// The frames stored a second: frames are handed to the archive engine, not to this archive, so none are stored
+	/// here, as the engine reports when it has stored none for a while.
+	/// </summary>
+	public double GetArchiveWriteVideoFramesPerSecond()
+	{
+		return 0;
+	}
+
+	public double GetArchiveWriteSoundFramesPerSecond()
+	{
+		return 0;
+	}
+
+	/// <summary>No frame is stored here, so none fails to be (the engine too reports no error before a frame fails).</summary>
+	public bool HasErrorInFramesSaving()
+	{
+		return false;
+	}
+
+	public bool HasErrorInDbSaving()
+	{
+		return _configSaveFailed;
+	}
+
 	private string[] GetArchivePaths()
 	{
 		lock (_lockObject)

@@ -45,6 +45,16 @@ public interface ArchiveReader
 
 	/// <summary>The kinds of the drives the archive writes to (fixed, network, removable).</summary>
 	List<DriveType> GetArchiveWritingDriveTypes();
+
+	double GetArchiveWriteVideoFramesPerSecond();
+
+	double GetArchiveWriteSoundFramesPerSecond();
+
+	/// <summary>True while the archive fails to store the frames handed to it.</summary>
+	bool HasErrorInFramesSaving();
+
+	/// <summary>True when the archive's last save of its own data (its config) failed.</summary>
+	bool HasErrorInDbSaving();
 }
 
 /// <summary>
@@ -154,6 +164,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 	private long _bytesPerSecond;
 	private int _shrinkedCount;
 	private int _droppedCount;
+	private volatile bool _configSaveFailed;
 	private ArchiveSystemState _systemState = ArchiveSystemState.Uninitialized;
 
 	/// <summary>Frames dropped by every archive of the process.</summary>
@@ -329,7 +340,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 				lastBytes = bytes;
 
 				if (_config != null && TimeoutChecks.RestartIfElapsed(ref lastConfigSaveTick, ConfigSaveIntervalMs))
-					_config.Serialize();
+					_configSaveFailed = !_config.Serialize();
 			}
 			catch (Exception ex)
 			{
