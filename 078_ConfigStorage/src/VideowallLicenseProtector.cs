@@ -38,7 +38,7 @@ internal class VideowallLicenseProtector
         {
             // True if at least one server has licence parameters with the videowall enabled. A
             // config with no servers gives false.
-            _isVideowallLicensed = config.Servers.Any((SecServer server) => server.LicParams != null && server.LicParams.VideowallEnabled);
+            _isVideowallLicensed = config.Servers.Any((SecServer server) => server.LicParams != null && !server.LicParams.IsVideoWallDisabled);
         }
         catch (Exception ex)
         {
