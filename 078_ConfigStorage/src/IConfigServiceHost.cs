@@ -8,8 +8,31 @@ internal interface IConfigServiceHost : IService
 		get;
 	}
 
+	ISingleServerConfigWriter SingleServerConfigStore
+	{
+		get;
+	}
+
+	IStorageService StorageService
+	{
+		get;
+	}
+
+	/// <summary>
+	/// The backup of the store's configuration this server keeps (ConfigService); set by Initialize.
+	/// </summary>
+	IConfigStorageService ConfigStorageService
+	{
+		get;
+	}
+
+	DisabledFeaturesInfo DisabledFeaturesInfo
+	{
+		get;
+	}
+
 	/// <summary>
 	/// Must be called before SingleServerConfigReader is used.
 	/// </summary>
-	void Initialize(IConfigStorageService configStorageService, SingleServerConfigProvider singleServerConfigProvider);
+	void Initialize(IConfigStorageService configStorageService, ServerProvidingWorker storageSyncProcessor);
 }

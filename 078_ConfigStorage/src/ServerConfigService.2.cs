@@ -12,14 +12,14 @@ using BaseTypes.Helpers.Logging;
 /// </summary>
 class ServerConfigService : IService, IConfigServiceHost
 {
-    private readonly ISingleServerConfigStore _singleServerConfigWriter;
+    private readonly ISingleServerConfigWriter _singleServerConfigWriter;
     private readonly IStorageService _storageLocationService;
     private IConfigStorageService _multiServerBackuper;
     private readonly DisabledFeaturesInfo _disabledFeaturesInfo;
 
     public ISingleServerConfigReader SingleServerConfigReader { get; }
 
-    public ISingleServerConfigStore GetConfigWriter()
+    public ISingleServerConfigWriter GetConfigWriter()
     {
         return _singleServerConfigWriter;
     }
@@ -50,7 +50,7 @@ class ServerConfigService : IService, IConfigServiceHost
     /// All four dependencies are required. A null one throws ArgumentNullException before any field
     /// is set, so a built instance never holds null for them.
     /// </summary>
-    public ServerConfigService(ISingleServerConfigReader singleServerConfigReader, ISingleServerConfigStore singleServerConfigWriter,
+    public ServerConfigService(ISingleServerConfigReader singleServerConfigReader, ISingleServerConfigWriter singleServerConfigWriter,
 IStorageService storageLocationService, DisabledFeaturesInfo disabledFeaturesInfo)
     {
         if (singleServerConfigReader == null)

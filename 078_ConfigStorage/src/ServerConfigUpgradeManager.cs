@@ -24,7 +24,7 @@ internal class ServerConfigUpgradeManager
     private readonly IMcLogger _logger;
     private readonly IStorageService _storageProvidingService;
     private readonly IConfigStorageService _configDataProvider;
-    private readonly ISingleServerConfigStore _singleServerConfigStore;
+    private readonly ISingleServerConfigWriter _singleServerConfigStore;
     private readonly IConfigStorageWriter _configStorageWriter;
 
     public ServerConfigUpgradeManager(IConfigServiceHost serverProvidingService, IServiceInitializer configStorageService)
@@ -41,10 +41,10 @@ internal class ServerConfigUpgradeManager
             throw new ArgumentNullException(nameof(configStorageService));
         }
 
-        _storageProvidingService = serverProvidingService.StorageProvidingService;
-        _configDataProvider = serverProvidingService.ConfigDataProvider;
+        _storageProvidingService = serverProvidingService.StorageService;
+        _configDataProvider = serverProvidingService.ConfigStorageService;
         _singleServerConfigStore = serverProvidingService.SingleServerConfigStore;
-        _configStorageWriter = configStorageService.ConfigStorageWriter;
+        _configStorageWriter = configStorageService.StorageAccess;
     }
 
     /// <summary>

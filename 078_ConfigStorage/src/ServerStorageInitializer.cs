@@ -5,7 +5,7 @@ using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.Util;
 using ConfigStorage.StorageProviding;
-using Localization.Strings.Configurator;
+using static Localization.Strings.Configurator;
 
 /// <summary>
 /// Makes sure this server has a usable store location and single-server config at startup, and
@@ -23,7 +23,7 @@ internal class ServerStorageInitializer
         _singleServerConfigReader = serviceHost.SingleServerConfigReader;
         _storageLocationService = serviceHost.StorageService;
         _backuper = serviceHost.ConfigStorageService;
-        _configStorageWriter = serviceInitializer.ConfigStorageWriter;
+        _configStorageWriter = serviceInitializer.StorageAccess;
         _singleServerConfigStore = serviceHost.SingleServerConfigStore;
     }
 
@@ -70,7 +70,7 @@ internal class ServerStorageInitializer
 
     #region private
 
-    private readonly ISingleServerConfigStore _singleServerConfigStore;
+    private readonly ISingleServerConfigWriter _singleServerConfigStore;
     private readonly ISingleServerConfigReader _singleServerConfigReader;
     private readonly IStorageService _storageLocationService;
     private readonly IConfigStorageService _backuper;
