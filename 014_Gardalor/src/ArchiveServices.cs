@@ -42,6 +42,13 @@ public class RtChannelsSynchronizer : ArchiveInfoSender
 /// </summary>
 public class ArchiveProcessor : ArchiveDrivesService
 {
+	/// <summary>
+	/// Called when an archive drive is a network drive (ServerHost.EnsureArchiveDrivesOnNetwork): the drives are
+	/// those the system has mounted (GetDrives), so the processor holds no connection of its own to close.
+	/// </summary>
+	public void Shutdown()
+	{
+	}
 }
 
 namespace Gardalor.ConfigProviding
@@ -63,6 +70,14 @@ namespace Gardalor.ConfigProviding
 				throw new ArgumentNullException("singleServerConfigReader");
 			_archiveContext = archiveContext;
 			_singleServerConfigReader = singleServerConfigReader;
+		}
+
+		/// <summary>
+		/// Called when the server stops. The sender sends nothing on its own (no timer or thread of its own), so
+		/// there is nothing to stop.
+		/// </summary>
+		public void Stop()
+		{
 		}
 	}
 }
