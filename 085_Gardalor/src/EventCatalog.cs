@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// The event descriptions of the system: one for each event type (a class derived from RawEvent) of the assemblies
+/// loaded when the catalog is first read, keyed by the type's GUID.
+/// </summary>
+public class EventCatalog
+{
+    private static readonly object SyncRoot = new object();
+    private static EventCatalog _instance;
+
+    private EventCatalog(Dictionary<Guid, EventDescription> eventDescriptions)
+    {
+        EventDescriptions = eventDescriptions;
+    }
+
+    public Dictionary<Guid, EventDescription> EventDescriptions { get; private set; }
+
+    /// <summary>The catalog for reading (the client's archive events reader lists its event types).</summary>
+    public static EventCatalog GetReadOnlyECD()
+    {
+        lock (SyncRoot)
+        {
+            if (_instance == null)
+                _instance = new EventCatalog(CollectEventDescriptions());
+            return _instance;
+        }
+    }
+
+    private static Dictionary<Guid, EventDescription> CollectEventDescriptions()
+    {
+        var descriptions = new Dictionary<Guid, EventDescription>();
+        foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+        {
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                types = ex.Types.Where(t => t != null).ToArray();
+            }
+
+            foreach (Type type in types)
+            {
+                if (type.IsAbstract || !typeof(RawEvent).IsAssignableFrom(type) || descriptions.ContainsKey(type.GUID))
+                    continue;
+                descriptions.Add(type.GUID, new EventDescription(type));
+            }
+        }
+        return descriptions;
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Localization;
+
+namespace Gardalor.RealTimeFrameProviding
+{
+    /// <summary>
+    /// What the system knows of one event type (EventCatalog holds one for each): its id (the type's GUID), the name
+    /// shown for it, its branches in the event tree and how it is kept, all read from the attributes on its class.
+    /// </summary>
+    public class EventDescription
+    {
+        public EventDescription(Type eventType)
+        {
+            if (eventType == null)
+                throw new ArgumentNullException(nameof(eventType));
+
+            EventType = eventType;
+            GUID = eventType.GUID;
+
+            var localizedName = eventType.GetCustomAttribute<EventLocalizedNameAttribute>(false);
+            if (localizedName != null && !string.IsNullOrEmpty(localizedName.Name))
+                GUIName = LocalizationManager.Instance != null ? LocalizationManager.Instance.Translate(localizedName.Name) : localizedName.Name;
+
+            var treePath = eventType.GetCustomAttribute<EventTreePathAttribute>(false);
+            SubClassNames = treePath != null ? treePath.Paths.ToList() : new List<string>();
+
+            var saveable = eventType.GetCustomAttribute<EventSaveableAttribute>(false);
+            SaveMode = saveable != null ? saveable.Mode : EventSaveMode.NoSave;
+        }
+
+        public Type EventType { get; private set; }
+
+        public Guid GUID { get; private set; }
+
+        /// <summary>The translated name; null for a type that declares none.</summary>
+        public string GUIName { get; private set; }
+
+        /// <summary>The localization keys of the event tree's branches the type stands under, root first.</summary>
+        public List<string> SubClassNames { get; private set; }
+
+        public EventSaveMode SaveMode { get; private set; }
+    }
+}
