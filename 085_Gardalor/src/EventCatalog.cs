@@ -48,11 +48,28 @@ public class EventCatalog
 
             foreach (Type type in types)
             {
-                if (type.IsAbstract || !typeof(RawEvent).IsAssignableFrom(type) || descriptions.ContainsKey(type.GUID))
+                if (type.IsAbstract || !IsEventType(type) || descriptions.ContainsKey(type.GUID))
                     continue;
                 descriptions.Add(type.GUID, new EventDescription(type));
             }
         }
         return descriptions;
+    }
+
+    /// <summary>A type whose base classes can't be loaded (a missing dependency of its assembly) is no event type.</summary>
+    private static bool IsEventType(Type type)
+    {
+        try
+        {
+            return type.IsSubclassOf(typeof(RawEvent));
+        }
+        catch (TypeLoadException)
+        {
+            return false;
+        }
+        catch (System.IO.FileNotFoundException)
+        {
+            return false;
+        }
     }
 }
