@@ -358,7 +358,7 @@ public class ArchiveEventsReader : IArchiveEventsReader, IDisposable
     private FindUnifiedLogEventsResult GetArchiveEventsFromRemoteServer(UnifiedLogEventsSearchParams b, Guid remoteServerId, List<Guid> remoteServerChannelIds)
     {
         SecServer remoteServer = RuntimeContext.Config.GetServer(remoteServerId);
-        String uri = EndpointFormatter.GetServerUri(remoteServer.ServerNetworkInfo.Ip, remoteServer.Port);
+        String uri = EndpointFormatter.CreateServerUri(remoteServer.ServerNetworkInfo.Ip, remoteServer.Port);
         List<FindUnifiedLogEventsOptions> findOptions = new List<FindUnifiedLogEventsOptions>();
         // Schedule archive is always searched; motion archive is added only when the server
         // reports that it supports it.
@@ -400,7 +400,7 @@ public class ArchiveEventsReader : IArchiveEventsReader, IDisposable
     private FindSpecialEventsResult GetSpecialEventsFromRemoteServer(SpecialEventsSearchParams b, Guid remoteServerId)
     {
         SecServer remoteServer = RuntimeContext.Config.GetServer(remoteServerId);
-        String uri = EndpointFormatter.GetServerUri(remoteServer.ServerNetworkInfo.Ip, remoteServer.Port);
+        String uri = EndpointFormatter.CreateServerUri(remoteServer.ServerNetworkInfo.Ip, remoteServer.Port);
         AuthInfo authInfo = AuthInfo.GetCurrent();
 
         List<FindSpecialEventsOptions> findOptions = new List<FindSpecialEventsOptions>();

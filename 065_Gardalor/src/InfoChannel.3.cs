@@ -7,6 +7,7 @@ using System.Collections.Concurrent;
 using Gardalor;
 using Common;
 using Localization;
+using Gardalor.Archiving;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.ClientServer;
@@ -467,11 +468,11 @@ public class InfoChannel : LoggableBase
 
   public static CommonConfig Config => _commonConfig;
 
-  public static void Initialize(ServerAddress address)
+  public static void Initialize(ClientInitArgs address)
   {
     // The configuration load uses the long 60000 ms timeout.
-    CommonConfig cmnConf = new ConfigProvider(EndpointFormatter.CreateServerUri(address.Host, address.Port), address.GetAuthInfo(), LongTimeoutMs).GetSingleUserConfig();
-    Initialize(address.Host, address.Port, cmnConf);
+    CommonConfig cmnConf = new ConfigProvider(EndpointFormatter.CreateServerUri(address.ServerIp, address.ServerPort), address.GetAuthInfo(), LongTimeoutMs).GetSingleUserConfig();
+    Initialize(address.ServerIp, address.ServerPort, cmnConf);
   }
 
   /// <summary>
@@ -500,13 +501,13 @@ public class InfoChannel : LoggableBase
     if (_commonConfig.HasServer(si.ServerId))
     {
       var server = _commonConfig.GetServer(si.ServerId);
-      if (String.Compare(server.Ip, serverIp, StringComparison.OrdinalIgnoreCase) != 0) // если сервер был перемещен, тогда ...
-        server.Ip = serverIp;
+      if (String.Compare(server.ServerNetworkInfo.Ip, serverIp, StringComparison.OrdinalIgnoreCase) != 0) // если сервер был перемещен, тогда ...
+        server.ServerNetworkInfo.Ip = serverIp;
       if (server.Port != serverPort) // было такое, что порт поменялся
-        server.Port = serverPort;
+        server.ServerNetworkInfo.Port = serverPort;
 
       EndpointFormatter.LoginServerId = server.Id;
-      EndpointFormatter.LoginServerUri = EndpointFormatter.CreateServerUri(server.Ip, server.Port);
+      EndpointFormatter.LoginServerUri = EndpointFormatter.CreateServerUri(server.ServerNetworkInfo.Ip, server.Port);
     }
     else
     {
@@ -548,7 +549,7 @@ public class InfoChannel : LoggableBase
                                                    AuthInfo authInfo, bool needReloadClientAfterInfoChannelBreak)
   {
     var server = cmnConf.GetServer(serverId);
-    string ipUri = EndpointFormatter.CreateServerUri(server.Ip, server.Port);
+    string ipUri = EndpointFormatter.CreateServerUri(server.ServerNetworkInfo.Ip, server.Port);
 
     // The read timeout depends on whether the server uses fast reservation.
     int timeout = CommandRequestExecutor.GetTimeout(server.UseFastReservation);

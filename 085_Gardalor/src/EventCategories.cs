@@ -7,6 +7,7 @@ namespace Gardalor.RealTimeFrameProviding
     {
         System,
         Error,
-        DirectorActionEvent
+        DirectorActionEvent,
+        None
     }
 }

@@ -1,0 +1,62 @@
+using System;
+using System.Threading;
+using Gardalor.Config;
+
+/// <summary>
+/// The client library's process-wide settings and helpers: which side it runs on, the sync contexts its parts post
+/// to, the server that serves an object, and the thread and time helpers its workers use.
+/// </summary>
+public class SecurityConfig
+{
+    private static readonly SecurityConfig Instance = new SecurityConfig();
+    private readonly UiContextProvider _uiContextProvider = new UiContextProvider();
+
+    private SecurityConfig()
+    {
+        // By default an object (a channel) is served by the server its bindings name in the info channels'
+        // configuration.
+        ServerForChannelResolver = objectId =>
+        {
+            CommonConfig config = InfoChannel.Config;
+            ChannelBindings bindings;
+            if (config == null || config.ChannelsBindings == null || !config.ChannelsBindings.TryGetValue(objectId, out bindings))
+                return null;
+            return config.GetServer(bindings.ServerId);
+        };
+    }
+
+    /// <summary>True where the library runs inside a server (a server's info channel to another server).</summary>
+    public static bool IsServerSide { get; set; }
+
+    /// <summary>Which server serves an object (a channel); null when none does.</summary>
+    public static SecurityConfig ServerResolver => Instance;
+
+    public Func<Guid, SecServer> ServerForChannelResolver { get; set; }
+
+    public static SecurityConfig GetInstance()
+    {
+        return Instance;
+    }
+
+    public UiContextProvider GetUiContextProvider()
+    {
+        return _uiContextProvider;
+    }
+
+    /// <summary>True when more than intervalMs has passed since lastTick (an Environment.TickCount value).</summary>
+    public static bool IsTimeElapsed(int lastTick, double intervalMs)
+    {
+        return unchecked((uint)(Environment.TickCount - lastTick)) > intervalMs;
+    }
+
+    public static void Sleep(int milliseconds)
+    {
+        Thread.Sleep(milliseconds);
+    }
+
+    public static void AbortThread(Thread thread)
+    {
+        if (thread != null && thread.IsAlive)
+            thread.Abort();
+    }
+}
