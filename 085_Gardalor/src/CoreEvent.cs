@@ -7,6 +7,7 @@ namespace Gardalor.RealTimeFrameProviding
     /// and its category. Events sort by their time; one without a raw event sorts first.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public sealed class CoreEvent : IArchiveEventWithInitiator, IComparable
     {
         /// <summary>The channel id that system events (those of no channel) are filed under.</summary>

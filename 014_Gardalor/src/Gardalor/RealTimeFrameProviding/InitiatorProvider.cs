@@ -4,6 +4,7 @@ namespace Gardalor.RealTimeFrameProviding
 {
     /// <summary>An event raised by a part of the system rather than by a user.</summary>
     [Serializable]
+    [GardalorSerializable]
     public sealed class SystemInitiator : EventInitiator
     {
         public SystemInitiator(SystemInitiatorTypes initiatorType)
