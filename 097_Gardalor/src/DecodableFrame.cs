@@ -99,6 +99,14 @@ public abstract class DecodableFrame : FrameBase, IFrameLog
             return this.DecodingStates[(int)decoding].Input;
         }
     }
+    /// <summary>
+    /// The decoding is registered and has its decoder, so the frame can be decoded that way.
+    /// </summary>
+    public bool CanDecode(FrameDecodings decoding)
+    {
+        return this.GetInput(decoding) != null;
+    }
+
     public DecoderBase GetInput()
     {
         return this.GetInput(KnownFrameDecodings.BmpFrameDecoding);

@@ -28,6 +28,19 @@ public abstract class DecodingComponent
 	public virtual bool SupportsDirectOutput => false;
 
 	/// <summary>
+	/// The decoder may be called again while a call is still running (it keeps no state between frames that a second
+	/// call could spoil).
+	/// </summary>
+	public virtual bool IsReentrant => false;
+
+	/// <summary>
+	/// Drops what the decoder keeps from earlier frames; a decoder that keeps nothing has nothing to drop.
+	/// </summary>
+	public virtual void Reset()
+	{
+	}
+
+	/// <summary>
 	/// Frees what the decoder holds outside managed memory; a decoder that holds nothing there has nothing to free.
 	/// </summary>
 	public virtual void ReleaseDecoder()

@@ -28,7 +28,7 @@ internal class FfmpegStreamDecoder : VideoDecoder, IDisposable
     /// <summary>
     /// Готов к декодированию
     /// </summary>
-    public override bool IsReady => _decoder.IsInitialized;
+    public override bool IsInitialized => _decoder.IsInitialized;
 
     /// <summary>
     /// Метод инициализации
@@ -46,7 +46,7 @@ internal class FfmpegStreamDecoder : VideoDecoder, IDisposable
     /// </summary>
     /// <param name="packet">Закодированные данные</param>
     /// <param name="formatInfo">Раскодированные данные</param>
-    public override DecodeStatus DecodePacket(VideoPacket packet, VideoFormatInfo formatInfo, ref FrameTransferData frameData)
+    public override DecodeStatus Decode(VideoPacket packet, VideoFormatInfo formatInfo, ref FrameTransferData frameData)
     {
         return _decoder.Decode(packet, formatInfo, ref frameData);
     }
@@ -71,9 +71,9 @@ internal class FfmpegStreamDecoder : VideoDecoder, IDisposable
     /// <summary>
     /// Метод освобождения ресурсов
     /// </summary>
-    public override void Release()
+    public override void ReleaseDecoder()
     {
-        // After this IsReady is false, and Initialize does not set the decoder up again.
+        // After this IsInitialized is false, and Initialize does not set the decoder up again.
         _decoder.ReleaseDecoder();
     }
 

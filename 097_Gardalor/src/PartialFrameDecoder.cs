@@ -31,7 +31,7 @@ internal abstract class PartialFrameDecoder : FrameImageDecoder
             return bgrData;
         }
 
-        if (VisualByteArray == null)
+        if (blocksData == null)
         {
             return null;
         }
@@ -40,15 +40,15 @@ internal abstract class PartialFrameDecoder : FrameImageDecoder
         {
             // RGB24 output is already in the BGR layout, so the decoded buffer itself is cached
             // without a copy.
-            return bgrData = VisualByteArray;
+            return bgrData = blocksData;
         }
 
         if (PixelFormat == McPixelFormats.Yuv420)
         {
-            AllocateBgrData();
+            PrepareBgrBuffer();
 
-            JpegNativeDecoder.ConvertYuv420ToBgr(
-                VisualByteArray,
+            JpegNativeDecoder.ConvertYCbCr420ToBgr(
+                blocksData,
                 RenderWidth,
                 RenderHeight,
                 bgrData);
@@ -67,7 +67,7 @@ internal abstract class PartialFrameDecoder : FrameImageDecoder
             return yCbCrData;
         }
 
-        if (VisualByteArray == null)
+        if (blocksData == null)
         {
             return null;
         }
@@ -75,7 +75,7 @@ internal abstract class PartialFrameDecoder : FrameImageDecoder
         if (PixelFormat == McPixelFormats.Yuv420)
         {
             // YUV 4:2:0 output is returned as is; other formats except RGB24 give null.
-            return yCbCrData = VisualByteArray;
+            return yCbCrData = blocksData;
         }
 
         if (PixelFormat != McPixelFormats.Rgb24)
@@ -83,10 +83,10 @@ internal abstract class PartialFrameDecoder : FrameImageDecoder
             return null;
         }
 
-        AllocateYCbCrData();
+        PrepareYCbCrBuffer();
 
         ByteSlicer.ConvertBgrToYuv420(
-            VisualByteArray,
+            blocksData,
             RenderWidth,
             RenderHeight,
             yCbCrData);
@@ -121,7 +121,7 @@ internal abstract class PartialFrameDecoder : FrameImageDecoder
             // The lock keeps the buffer swap consistent with readers that lock on this instance.
             lock (this)
             {
-                VisualByteArray = BlocksBuffers.Acquire();
+                blocksData = BlocksBuffers.Acquire();
             }
         }
 
@@ -136,7 +136,7 @@ internal abstract class PartialFrameDecoder : FrameImageDecoder
         FrameTransferData getVisual = new FrameTransferData
             {
                 InputData = acquiredItem as Byte[],
-                OutputData = VisualByteArray,
+                OutputData = blocksData,
                 OutputPixelFormat = PixelFormat
             };
 
@@ -144,7 +144,7 @@ internal abstract class PartialFrameDecoder : FrameImageDecoder
 
         if (frameType == VideoCodecFrameType.Iframe)
         {
-            status = castFrameMessage.DecodeKeyFrame(visualQuant, formatInfo, ref getVisual);
+            status = castFrameMessage.Decode(visualQuant, formatInfo, ref getVisual);
         }
         else if (frameType == VideoCodecFrameType.Pframe)
         {
@@ -163,7 +163,7 @@ internal abstract class PartialFrameDecoder : FrameImageDecoder
         // The sink is set whatever the status, including on failure.
         castFrameMessage.OutputSink = this;
 
-        if (status == DecodeStatus.Ok)
+        if (status == DecodeStatus.Success)
         {
             lock (this)
             {
@@ -177,7 +177,7 @@ internal abstract class PartialFrameDecoder : FrameImageDecoder
                     getVisual.InputPixelFormat,
                     getVisual.InputSize);
 
-                VisualByteArray = getVisual.OutputData;
+                blocksData = getVisual.OutputData;
                 PixelFormat = getVisual.OutputPixelFormat;
                 RenderWidth = getVisual.OutputWidth;
                 RenderHeight = getVisual.OutputHeight;
@@ -186,7 +186,7 @@ internal abstract class PartialFrameDecoder : FrameImageDecoder
                 {
                     // The pool is told which buffer now holds the output, since the codec may
                     // return a different array than the one acquired.
-                    BlocksBuffers.Update(VisualByteArray);
+                    BlocksBuffers.Update(blocksData);
                 }
             }
         }

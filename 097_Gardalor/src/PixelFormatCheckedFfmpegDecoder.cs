@@ -3,16 +3,16 @@ using Gardalor;
 using QuabeTec.Decoders.Video.Common;
 using Gardalor.PlatformInvoke.FFmpeg;
 
-internal class PixelFormatCheckedFfmpegDecoder : FrameDecoderBase, IDisposable
+internal class PixelFormatCheckedFfmpegDecoder : BFrameData, IDisposable
 {
     private readonly NativeVideoDecoder _decoder;
 
-    public override byte[] OutputBuffer => _decoder.SpecInitData;
+    public override byte[] SpecInitData => _decoder.SpecInitData;
 
     /// <summary>
     /// Готов к декодированию
     /// </summary>
-    public override bool IsReady => _decoder.IsInitialized;
+    public override bool IsInitialized => _decoder.IsInitialized;
 
     /// <param name="pixelFormat">Целевой формат раскодированных данных</param>
     /// <param name="scaleQuality">Качество растягивания кадра</param>
@@ -34,12 +34,12 @@ internal class PixelFormatCheckedFfmpegDecoder : FrameDecoderBase, IDisposable
                 McPixelFormats.Format32bppPArgb));
         }
 
-        // Nothing is initialized here; the decoder stays not ready until ParseHeader passes it the
+        // Nothing is initialized here; the decoder stays not ready until Initialize passes it the
         // stream header.
         _decoder = new NativeVideoDecoder(FFmpegCodecId.MPEG4, pixelFormat, scaleQuality, bufferSize);
     }
 
-    public override int ParseHeader(byte[] data)
+    public override int Initialize(byte[] data)
     {
         return _decoder.Initialize(data);
     }
@@ -50,7 +50,7 @@ internal class PixelFormatCheckedFfmpegDecoder : FrameDecoderBase, IDisposable
     /// <param name="packet">Закодированные данные</param>
     /// <param name="formatInfo">Раскодированные данные</param>
     /// <returns>Признак готовности кадра</returns>
-    public override DecodeStatus DecodePacket(VideoPacket packet, VideoFormatInfo formatInfo, ref FrameTransferData frameData)
+    public override DecodeStatus Decode(VideoPacket packet, VideoFormatInfo formatInfo, ref FrameTransferData frameData)
     {
         return _decoder.Decode(packet, formatInfo, ref frameData);
     }
@@ -58,12 +58,12 @@ internal class PixelFormatCheckedFfmpegDecoder : FrameDecoderBase, IDisposable
     /// <summary>
     /// The main, alternative and fallback paths all run the same native decode.
     /// </summary>
-    public override DecodeStatus DecodeFrameAlt(VideoPacket packet, VideoFormatInfo formatInfo, ref FrameTransferData frameData)
+    public override DecodeStatus DecodeFrame(VideoPacket packet, VideoFormatInfo formatInfo, ref FrameTransferData frameData)
     {
         return _decoder.Decode(packet, formatInfo, ref frameData);
     }
 
-    public override DecodeStatus DecodeFrameFallback(VideoPacket packet, VideoFormatInfo formatInfo, ref FrameTransferData frameData)
+    public override DecodeStatus DecodeAndFlush(VideoPacket packet, VideoFormatInfo formatInfo, ref FrameTransferData frameData)
     {
         return _decoder.Decode(packet, formatInfo, ref frameData);
     }
@@ -72,7 +72,7 @@ internal class PixelFormatCheckedFfmpegDecoder : FrameDecoderBase, IDisposable
     /// The frame is always copied as Format32bppPArgb, whatever format was given to the
     /// constructor.
     /// </summary>
-    public override bool TryCopyOutput(ref byte[] buffer, ref int length, Int32Size size)
+    public override bool TryDecodeFrame(ref byte[] buffer, ref int length, Int32Size size)
     {
         return _decoder.TryCopyFrame(ref buffer, ref length, size, McPixelFormats.Format32bppPArgb);
     }
@@ -80,7 +80,7 @@ internal class PixelFormatCheckedFfmpegDecoder : FrameDecoderBase, IDisposable
     /// <summary>
     /// Освобождение ресурсов декодера
     /// </summary>
-    public override void Release()
+    public override void ReleaseDecoder()
     {
         // Frees the native decoder state but not the wrapper; Dispose is still needed to free it.
         _decoder.ReleaseDecoder();

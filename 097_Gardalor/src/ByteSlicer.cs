@@ -1,0 +1,42 @@
+using System;
+using System.Runtime.InteropServices;
+using Gardalor;
+
+/// <summary>
+/// Conversions of a decoded picture between its packed and planar layouts, as the decoded frames hand them out.
+/// </summary>
+internal static class ByteSlicer
+{
+    // libav's numbers of 24-bit B, G, R and of planar full-range YCbCr 4:2:0.
+    private const int Bgr24 = 3, Yuvj420P = 12;
+
+    /// <summary>
+    /// B, G, R rows (each padded to whole 32-bit words) to planar YCbCr 4:2:0: the Y plane, then Cb and Cr of half the
+    /// width and height, one after another in the output.
+    /// </summary>
+    public static int ConvertBgrToYuv420(byte[] source, int width, int height, byte[] output)
+    {
+        var sourceHandle = GCHandle.Alloc(source, GCHandleType.Pinned);
+        var outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+        try
+        {
+            var planes = new IntPtr[8];
+            var strides = new int[8];
+            planes[0] = sourceHandle.AddrOfPinnedObject();
+            strides[0] = BitMath.CalculateStride(width, 24);
+            var outputPlanes = new IntPtr[8];
+            var outputStrides = new int[8];
+            outputPlanes[0] = outputHandle.AddrOfPinnedObject();
+            outputPlanes[1] = IntPtr.Add(outputPlanes[0], width * height);
+            outputPlanes[2] = IntPtr.Add(outputPlanes[1], (width / 2) * (height / 2));
+            outputStrides[0] = width;
+            outputStrides[1] = outputStrides[2] = width / 2;
+            return JpegNativeDecoder.ConvertFrame(planes, strides, Bgr24, width, height, outputPlanes, outputStrides, Yuvj420P, width, height);
+        }
+        finally
+        {
+            sourceHandle.Free();
+            outputHandle.Free();
+        }
+    }
+}
