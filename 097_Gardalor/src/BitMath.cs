@@ -50,9 +50,23 @@ public static class BitMath
 /// </summary>
 public static class PixelFormatHelper
 {
+    /// <summary>
+    /// Bits of one pixel in a row of the picture; a planar format (a decoder's YCbCr back buffer) counts the rows of
+    /// its luma plane, one byte a pixel.
+    /// </summary>
     public static int GetBitsPerPixel(McPixelFormats format)
     {
-        return PixelFormatInfo.GetBytesPerPixel(format) * 8;
+        switch (format)
+        {
+            case McPixelFormats.Nv12:
+            case McPixelFormats.YCbCr420:
+            case McPixelFormats.YUV420P:
+            case McPixelFormats.Yuv420:
+            case McPixelFormats.Yuv444:
+                return 8;
+            default:
+                return PixelFormatInfo.GetBytesPerPixel(format) * 8;
+        }
     }
 
     /// <summary>

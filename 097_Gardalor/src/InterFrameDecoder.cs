@@ -39,8 +39,8 @@ internal class InterFrameDecoder : VideoFrameDecoderBase
         : base(referencedBytes)
     {
         // Both rules share one callback, so changing DecodeFrame changes both stages.
-        this.RegisterDecoder(PrimaryRule, new DecodeCallback(this.DecodeFrame));
-        this.RegisterDecoder(PartialRule, new DecodeCallback(this.DecodeFrame));
+        this.RegisterDecoding(PrimaryRule, new DecodeCallback(this.DecodeFrame));
+        this.RegisterDecoding(PartialRule, new DecodeCallback(this.DecodeFrame));
     }
 
     /// <summary>
@@ -50,8 +50,8 @@ internal class InterFrameDecoder : VideoFrameDecoderBase
     /// <returns>The result of decoding.</returns>
     private DecodeStatus DecodeFrame(DecoderBase frame)
     {
-        // Input that is not PartialFrameData yields Fail instead of throwing.
-        var frameData = frame as PartialFrameData;
+        // Input that is not BFrameData yields Fail instead of throwing.
+        var frameData = frame as BFrameData;
         if (frameData == null)
             return DecodeStatus.Fail;
         return this.DecodeFrameInternal(frameData, VideoCodecFrameType.Pframe);

@@ -38,8 +38,8 @@ internal class InterFrameFullDecoder : FullFrameDecoderBase
         : base(referencedBytes)
     {
         // One callback serves both rules, so a change to DecodeFrame reaches both stages.
-        this.RegisterDecoder(PrimaryRule, new DecodeCallback(this.DecodeFrame));
-        this.RegisterDecoder(PartialRule, new DecodeCallback(this.DecodeFrame));
+        this.RegisterDecoding(PrimaryRule, new DecodeCallback(this.DecodeFrame));
+        this.RegisterDecoding(PartialRule, new DecodeCallback(this.DecodeFrame));
     }
 
     /// <summary>

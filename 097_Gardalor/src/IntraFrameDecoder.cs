@@ -37,8 +37,8 @@ internal class IntraFrameDecoder : VideoFrameDecoderBase
     {
         // Both rules go to the same callback, so one method handles the partial stage and the
         // final one alike.
-        this.RegisterDecoder(PrimaryRule, new DecodeCallback(this.DecodeFrame));
-        this.RegisterDecoder(PartialRule, new DecodeCallback(this.DecodeFrame));
+        this.RegisterDecoding(PrimaryRule, new DecodeCallback(this.DecodeFrame));
+        this.RegisterDecoding(PartialRule, new DecodeCallback(this.DecodeFrame));
     }
 
     public byte[] ReferenceBytes;
@@ -50,9 +50,9 @@ internal class IntraFrameDecoder : VideoFrameDecoderBase
     /// <returns>The result of decoding.</returns>
     private DecodeStatus DecodeFrame(DecoderBase frame)
     {
-        // Any frame that is not PartialFrameData is turned away with Fail rather than an
+        // Any frame that is not BFrameData is turned away with Fail rather than an
         // exception.
-        var frameData = frame as PartialFrameData;
+        var frameData = frame as BFrameData;
         if (frameData == null)
             return DecodeStatus.Fail;
         // Reference data must be applied before the shared routine runs, because that routine sees

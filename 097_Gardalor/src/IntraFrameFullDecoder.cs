@@ -35,8 +35,8 @@ internal class IntraFrameFullDecoder : FullFrameDecoderBase
         : base(referencedBytes)
     {
         // Both stages go to one callback, so the same cast and reference step run for each.
-        this.RegisterDecoder(PrimaryRule, new DecodeCallback(this.DecodeFrame));
-        this.RegisterDecoder(PartialRule, new DecodeCallback(this.DecodeFrame));
+        this.RegisterDecoding(PrimaryRule, new DecodeCallback(this.DecodeFrame));
+        this.RegisterDecoding(PartialRule, new DecodeCallback(this.DecodeFrame));
     }
 
     public byte[] ReferenceBytes;
@@ -49,7 +49,7 @@ internal class IntraFrameFullDecoder : FullFrameDecoderBase
     private DecodeStatus DecodeFrame(DecoderBase frame)
     {
         // Only FullBFrameData is accepted here, unlike the h.264 decoders, which take
-        // PartialFrameData; anything else gives Fail.
+        // BFrameData; anything else gives Fail.
         var frameData = frame as FullBFrameData;
         if (frameData == null)
             return DecodeStatus.Fail;
