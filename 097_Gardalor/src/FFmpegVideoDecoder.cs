@@ -20,9 +20,9 @@ internal class FFmpegVideoDecoder : VideoDecoderBase, IDisposable
 		get { return _ffmpegVideoDecoder.SpecInitData; }
 	}
 
-	public override bool HasSpsPps
+	public override bool IsInitialized
 	{
-		get { return _ffmpegVideoDecoder.HasSPS; }
+		get { return _ffmpegVideoDecoder.IsInitialized; }
 	}
 
 	public override int Initialize(Byte[] sps)
@@ -30,11 +30,11 @@ internal class FFmpegVideoDecoder : VideoDecoderBase, IDisposable
 		return _ffmpegVideoDecoder.Initialize(sps);
 	}
 
-	public override DecodeStatus DecodeForward(VideoPacket stateData,
+	public override DecodeStatus Decode(VideoPacket stateData,
 												 VideoFormatInfo frameInfo,
 												 ref FrameTransferData decodedFrame)
 	{
-		return _ffmpegVideoDecoder.DecodeWithoutProcessing(stateData,
+		return _ffmpegVideoDecoder.Decode(stateData,
 														   frameInfo,
 														   ref decodedFrame);
 	}
@@ -43,7 +43,7 @@ internal class FFmpegVideoDecoder : VideoDecoderBase, IDisposable
 											   VideoFormatInfo frameInfo,
 											   ref FrameTransferData decodedFrame)
 	{
-		return _ffmpegVideoDecoder.DecodeWithoutProcessing(stateData,
+		return _ffmpegVideoDecoder.Decode(stateData,
 														   frameInfo,
 														   ref decodedFrame);
 	}
@@ -60,7 +60,7 @@ internal class FFmpegVideoDecoder : VideoDecoderBase, IDisposable
 													   VideoFormatInfo frameInfo,
 													   ref FrameTransferData decodedFrame)
 	{
-		return _ffmpegVideoDecoder.DecodeWithoutProcessing(stateData,
+		return _ffmpegVideoDecoder.Decode(stateData,
 														   frameInfo,
 														   ref decodedFrame);
 	}
@@ -69,7 +69,7 @@ internal class FFmpegVideoDecoder : VideoDecoderBase, IDisposable
 													  VideoFormatInfo frameInfo,
 													  ref FrameTransferData decodedFrame)
 	{
-		return _ffmpegVideoDecoder.DecodeWithoutProcessing(stateData,
+		return _ffmpegVideoDecoder.Decode(stateData,
 														   frameInfo,
 														   ref decodedFrame);
 	}
