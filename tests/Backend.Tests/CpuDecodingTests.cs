@@ -3,31 +3,41 @@ using System.Linq;
 using Gardalor;
 using QuabeTec.Decoders.Video.Common;
 using QuabeTec.DecodingSystem;
-using QuabeTec.Frames;
 using Xunit;
 
 namespace Backend.Tests
 {
     public class CpuDecodingTests
     {
-        // One MPEG-4 key frame of 32 x 32 (dark left half, bright right half), as libavcodec's encoder writes it: the
-        // stream's header (up to the frame's start code 00 00 01 B6), then the frame.
-        private static readonly byte[] Mpeg4KeyFrame = Convert.FromBase64String(
+        // Two MPEG-4 frames of 32 x 32 as libavcodec's encoder writes them: the key frame (dark left half, bright right
+        // half), led by the stream's header up to the frame's start code 00 00 01 B6; then the next frame, which
+        // depends on it (bright left, dark right).
+        private static readonly byte[] KeyFrame = Convert.FromBase64String(
             "AAABsAEAAAG1iRMAAAEAAAABIADEjYgAzQEEBBRjAAABskxhdmM1OS4zNy4xMDAAAAGzABAHAAABthBgUYKdt/GBoG38bbfxtt+/");
+        private static readonly byte[] FollowingFrame = Convert.FromBase64String("AAABtlDwJOBjcALZwMbgZ38=");
+
+        private static PixelFormatCheckedFfmpegDecoder NewDecoder()
+        {
+            return new PixelFormatCheckedFfmpegDecoder(McPixelFormats.Format32bppArgb, IppScaleQuality.Linear, Int32Size.Empty);
+        }
+
+        // As the decoder pool hands a frame its decoders (one for the full and one for the partial decoding), asking
+        // for the decoder's picture and its conversion (the request's flags as NativeVideoDecoder reads them).
+        private static T Prepare<T>(T frame, DecoderBase decoder) where T : PartialFrameDecoder
+        {
+            frame.InputRequirement = (VideoRequiredTypes)3;
+            Assert.True(frame.SetInput(FrameDecodings.Full, decoder));
+            Assert.True(frame.SetInput(FrameDecodings.Partly, decoder));
+            return frame;
+        }
 
         // A key frame of a stream is decoded on the CPU by its frame class with the FFmpeg decoder the decoder
         // factory gives such frames: the decoder is set up from the stream's header the frame carries.
         [Fact]
         public void KeyFrameIsDecodedOnTheCpuThroughItsFrameAndTheFFmpegDecoder()
         {
-            var header = Mpeg4KeyFrame.Take(54).ToArray();
-            var decoder = new PixelFormatCheckedFfmpegDecoder(McPixelFormats.Format32bppArgb, IppScaleQuality.Linear, Int32Size.Empty);
-            var frame = new IntraFrameDecoder(ByteArrayFactory.Create(Mpeg4KeyFrame)) { ReferenceBytes = header };
-            // The decoder's picture and its conversion, as NativeVideoDecoder reads the request's flags.
-            frame.InputRequirement = (VideoRequiredTypes)3;
-            // As the decoder pool hands a frame its decoders: one for the full and one for the partial decoding.
-            Assert.True(frame.SetInput(FrameDecodings.Full, decoder));
-            Assert.True(frame.SetInput(FrameDecodings.Partly, decoder));
+            var decoder = NewDecoder();
+            var frame = Prepare(new IntraFrameDecoder(ByteArrayFactory.Create(KeyFrame)) { ReferenceBytes = KeyFrame.Take(54).ToArray() }, decoder);
 
             Assert.Equal(DecodeStatus.Success, frame.Decode(FrameDecodings.Full));
             Assert.True(frame.IsDecodedAs(FrameDecodings.Partly));
@@ -38,6 +48,26 @@ namespace Backend.Tests
             var picture = (byte[])frame.DecodedItem;
             Assert.InRange(picture[2], 30, 50);
             Assert.InRange(picture[29], 190, 210);
+        }
+
+        // A frame that depends on the key frame fails (and stays failed) on a decoder the key frame has not set up;
+        // after the key frame, the same frame decodes to its own picture.
+        [Fact]
+        public void FollowingFrameDecodesOnlyOnADecoderItsKeyFrameSetUp()
+        {
+            var decoder = NewDecoder();
+            var early = Prepare(new InterFrameDecoder(ByteArrayFactory.Create(FollowingFrame)), decoder);
+            Assert.Equal(DecodeStatus.Fail, early.Decode(FrameDecodings.Full));
+            Assert.True(early.IsDecodingFailed(FrameDecodings.Full));
+            Assert.False(decoder.IsInitialized);
+
+            var key = Prepare(new IntraFrameDecoder(ByteArrayFactory.Create(KeyFrame)) { ReferenceBytes = KeyFrame.Take(54).ToArray() }, decoder);
+            Assert.Equal(DecodeStatus.Success, key.Decode(FrameDecodings.Full));
+            var next = Prepare(new InterFrameDecoder(ByteArrayFactory.Create(FollowingFrame)), decoder);
+            Assert.Equal(DecodeStatus.Success, next.Decode(FrameDecodings.Full));
+            var picture = (byte[])next.DecodedItem;
+            Assert.InRange(picture[2], 180, 220);
+            Assert.InRange(picture[29], 20, 60);
         }
     }
 }
