@@ -6,6 +6,7 @@ using Gardalor.Config;
 using Gardalor.ClientServer.RawProcessors;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Util;
+using Resolution = Gardalor.IpDevices.Util.Resolution;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.RealTimeFrameProviding.Statistics;
 using Gardalor.Util;
