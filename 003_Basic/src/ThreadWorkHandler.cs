@@ -1,1 +1,3 @@
+using Gardalor.Util;
+
 public delegate void ThreadWorkHandler(ThreadArgs threadArgs);
