@@ -81,7 +81,7 @@ public abstract class PartScoreBase
     private static void ClearFeatures(FeatureVectors features)
     {
         Array.Clear(features.Brightness, 0, features.Brightness.Length);
-        Array.Clear(features.Mass, 0, features.Mass.Length);
+        Array.Clear(features.Gradient, 0, features.Gradient.Length);
         Array.Clear(features.ColorHistogram, 0, features.ColorHistogram.Length);
         Array.Clear(features.EdgeHistogram, 0, features.EdgeHistogram.Length);
         Array.Clear(features.TextureFeatures, 0, features.TextureFeatures.Length);
@@ -99,11 +99,11 @@ public abstract class PartScoreBase
     }
     private static void EnsureCapacity(int firstCount, int secondCount, FeatureVectors features)
     {
-        if (_clusterCount > features.ClusterCapacity)
+        if (_clusterCount > features.ClassIndex)
         {
-            features.ClusterCapacity = _clusterCount;
+            features.ClassIndex = _clusterCount;
             features.Brightness = new double[_clusterCount];
-            features.Mass = new double[_clusterCount];
+            features.Gradient = new double[_clusterCount];
         }
         if (firstCount > features.SideIndex)
         {
@@ -137,10 +137,10 @@ public abstract class PartScoreBase
             // is still copied, because the transport step reads it.
             if (cluster.IsActive && cluster.Density > 0.000001)
             {
-                ColorConverter.ToLab(cluster.MeanRed, cluster.MeanGreen, cluster.MeanBlue, out features.ColorHistogram[i], out features.EdgeHistogram[i], out features.TextureFeatures[i]);
+                ColorConverter.RGB2Lab(cluster.MeanRed, cluster.MeanGreen, cluster.MeanBlue, out features.ColorHistogram[i], out features.EdgeHistogram[i], out features.TextureFeatures[i]);
                 // The byte casts truncate the means before the HSV conversion, while Lab uses the
                 // unrounded values.
-                ColorConverter.ToHsv((byte)cluster.MeanRed, (byte)cluster.MeanGreen, (byte)cluster.MeanBlue, out features.Mean[i], out features.Variance[i], out features.Skewness[i]);
+                ColorConverter.RgbToHsv((byte)cluster.MeanRed, (byte)cluster.MeanGreen, (byte)cluster.MeanBlue, out features.Mean[i], out features.Variance[i], out features.Skewness[i]);
             }
             features.Kurtosis[i] = cluster.Density;
         }
@@ -149,8 +149,8 @@ public abstract class PartScoreBase
             ClusterStatistics cluster = first.Parts[i];
             if (cluster.IsActive && cluster.Density > 0.000001)
             {
-                ColorConverter.ToLab(cluster.MeanRed, cluster.MeanGreen, cluster.MeanBlue, out features.Energy[i], out features.Entropy[i], out features.Contrast[i]);
-                ColorConverter.ToHsv((byte)cluster.MeanRed, (byte)cluster.MeanGreen, (byte)cluster.MeanBlue, out features.Correlation[i], out features.Homogeneity[i], out features.Hue[i]);
+                ColorConverter.RGB2Lab(cluster.MeanRed, cluster.MeanGreen, cluster.MeanBlue, out features.Energy[i], out features.Entropy[i], out features.Contrast[i]);
+                ColorConverter.RgbToHsv((byte)cluster.MeanRed, (byte)cluster.MeanGreen, (byte)cluster.MeanBlue, out features.Correlation[i], out features.Homogeneity[i], out features.Hue[i]);
             }
             features.Saturation[i] = cluster.Density;
         }
@@ -489,13 +489,13 @@ public abstract class PartScoreBase
                     features.Saturation[i] -= transferred;
                     features.Kurtosis[candidateIndex] -= transferred;
                     features.Brightness[clusterId] += candidateDistance * transferred * matchedScale;
-                    features.Mass[clusterId] += transferred;
+                    features.Gradient[clusterId] += transferred;
                 }
                 // Any density that found no partner is charged at the fixed _noEquivalence rate,
                 // so one-sided parts still add to the cluster's cost.
                 double remaining = features.Saturation[i];
                 features.Brightness[clusterId] += _noEquivalence * remaining * unmatchedFirstScale;
-                features.Mass[clusterId] += remaining;
+                features.Gradient[clusterId] += remaining;
             }
         }
         // Second-object parts still holding density after the first pass had no partner and are
@@ -507,7 +507,7 @@ public abstract class PartScoreBase
             if (IsUsable(second.Parts[j], remaining))
             {
                 features.Brightness[clusterId] += _noEquivalence * remaining * unmatchedSecondScale;
-                features.Mass[clusterId] += remaining;
+                features.Gradient[clusterId] += remaining;
             }
         }
         double cost = 0;
@@ -517,12 +517,12 @@ public abstract class PartScoreBase
         {
             if (id != 0)
             {
-                if (features.Mass[id] > Epsilon)
+                if (features.Gradient[id] > Epsilon)
                 {
                     double weight = GetWeight(id);
                     // Mass-weighted mean distance for the cluster. For example, a total of 6 over
                     // mass 0.5 gives 12, scaled by the cluster's weight.
-                    double weighted = features.Brightness[id] * weight / features.Mass[id];
+                    double weighted = features.Brightness[id] * weight / features.Gradient[id];
                     cost = Math.Max(cost, weighted);
                 }
                 else

@@ -1,0 +1,7 @@
+/// <summary>
+/// The classifier's own settings: the id of the indexator plug-in, which names its folder of parameters.
+/// </summary>
+public static class ClassifierParameters
+{
+	public const string GUID = "AAEFB04F-D85A-4A5F-9F28-78CE494BEDCF";
+}

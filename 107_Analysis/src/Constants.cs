@@ -1,0 +1,24 @@
+/// <summary>
+/// The analysis's shared distance limits: the values an index comparison gives when it cannot compare, and the
+/// factors the colour search scales its threshold by.
+/// </summary>
+public static class Constants
+{
+	/// <summary>The colour distance of an index with no clusters to compare: no search threshold accepts it.</summary>
+	public const double beforeInternalBigInitColor = double.MaxValue;
+
+	/// <summary>The distance a search starts from and caps at: above any colour distance two real indexes give.</summary>
+	public const double Eps = 1000000.0;
+
+	/// <summary>A descriptor distance this many times the threshold rules out the colour comparison.</summary>
+	public const double secondaryBigColorSearchMultiplyer = 2.0;
+
+	/// <summary>The descriptor cost of a pattern no part comparison reached.</summary>
+	public const double MaxDistance = 100.0;
+
+	/// <summary>How many times MaxDistance a part comparison that failed costs.</summary>
+	public const double PenaltyFactor = 10.0;
+
+	/// <summary>The cost of two objects that cannot be compared (other class, no usable parts), as for an empty side.</summary>
+	public const double IncompatibleCost = 100500.0;
+}
