@@ -1,0 +1,48 @@
+using System;
+using Gardalor;
+using Gardalor.Analysis;
+using Gardalor.Archiving.InteractiveSearch;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class AnalysisSearchTests
+    {
+        private static ColorCluster Cluster(double x, double y, double r, double g, double b, double share)
+        {
+            return new ColorCluster { sx = x, sy = y, sr = r, sg = g, sb = b, sn = share, active = true };
+        }
+
+        // The index plug-in registers its format with the server's plug-in host; an object's colour index (a red top
+        // over blue legs) is stored as bytes, read back by its format id, and found again by a search for a similar
+        // red-over-blue example, while a green-over-grey example does not find it.
+        [Fact]
+        public void StoredColourIndexIsFoundAgainBySimilarExample()
+        {
+            new MacroscopIndex().Initialize(new ServerPluginHost(null));
+
+            var stored = new MacroscopIndex(true);
+            stored.Clusters.Add(Cluster(0.5, 0.3, 200, 30, 30, 0.6));
+            stored.Clusters.Add(Cluster(0.5, 0.8, 20, 30, 180, 0.4));
+            var found = (MacroscopIndex)IndexSerializer.GetInstance().Deserialize(stored.SerializeWithId());
+
+            Assert.Equal(2, found.Clusters.Count);
+            Assert.True(found.IsPrimary);
+
+            var similar = new MacroscopIndex();
+            similar.Clusters.Add(Cluster(0.5, 0.35, 190, 40, 35, 0.5));
+            similar.Clusters.Add(Cluster(0.5, 0.75, 25, 35, 170, 0.5));
+            var other = new MacroscopIndex();
+            other.Clusters.Add(Cluster(0.5, 0.3, 30, 200, 30, 0.6));
+            other.Clusters.Add(Cluster(0.5, 0.8, 128, 128, 128, 0.4));
+
+            double value = 0;
+            var search = new IndexatorSearchParams { FormatId = stored.GetFormatId(), Threshold = 0.2, SearchCondition = SearchPatternCondition.Impression };
+            search.DeserializedPatternIndexes.Add(similar);
+            Assert.Equal(1, found.FindMatches(search, ref value));
+
+            search.DeserializedPatternIndexes[0] = other;
+            Assert.Equal(0, found.FindMatches(search, ref value));
+        }
+    }
+}
