@@ -8,7 +8,7 @@ using System.Drawing;
 /// Holds a pattern bitmap's size and the pixel index lists collected from it, and builds a region
 /// mask for an object area from them.
 /// </summary>
-public class ClusterKernel : IImageEncoder
+public class ClusterKernel : Gardalor.Analysis.IImageEncoder
 {
     private readonly int kernelWidth;
     private readonly int kernelHeight;

@@ -1,7 +1,10 @@
+namespace Gardalor.Analysis
+{
 /// <summary>
 /// Encodes part of an image given by a rectangle and a polygon into bytes.
 /// </summary>
 public interface IImageEncoder
 {
-    byte[] EncodeRegion(Gardalor.ImageData image, System.Drawing.Rectangle rect, System.Drawing.Point[] polygon);
+    byte[] Encode(Gardalor.ImageData image, System.Drawing.Rectangle rect, System.Drawing.Point[] polygon);
+}
 }

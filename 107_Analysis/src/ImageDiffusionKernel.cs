@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-public class ImageDiffusionKernel : IImageEncoder
+public class ImageDiffusionKernel : Gardalor.Analysis.IImageEncoder
 {
     public const int UncertainLabel = 2;
 

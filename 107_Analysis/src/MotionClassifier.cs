@@ -14,7 +14,7 @@ public class MotionClassifier : IDisposable
     private readonly List<List<short>> pointsX = new List<List<short>>();
     private readonly List<List<short>> pointsY = new List<List<short>>();
     public readonly List<IMotionAnalyzer> classifiers = new List<IMotionAnalyzer>();
-    private readonly SortedList<int, IImageEncoder> encoders = new SortedList<int, IImageEncoder>();
+    private readonly SortedList<int, Gardalor.Analysis.IImageEncoder> encoders = new SortedList<int, Gardalor.Analysis.IImageEncoder>();
     private static int maxCandidateCount;
     private readonly IRegionCollection regionCollection;
     private readonly IFrameRegionProcessor regionProcessor;
@@ -276,7 +276,7 @@ public class MotionClassifier : IDisposable
         // An encoder must exist for the box's class id. Encoders are loaded only when
         // prioritizeLastTraining is set.
         return encoders[boundingBox.ClassId]
-            .EncodeRegion(frame, boundingBox.Bounds, polygonPoints);
+            .Encode(frame, boundingBox.Bounds, polygonPoints);
     }
 
     private unsafe MotionMap BuildMotionMap(List<DetectionBox> classifiedRegions, Size imageSize)

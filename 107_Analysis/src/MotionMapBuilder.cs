@@ -21,7 +21,7 @@ public class MotionMapBuilder : IDisposable
     private readonly System.Collections.Generic.List<IHumanClassifier> m_Bricks;
     private readonly List<List<short>> xs = new List<List<short>>();
     private readonly List<List<short>> ys = new List<List<short>>();
-    private readonly SortedList<int, IImageEncoder> m_PartIdentifiers = new SortedList<int, IImageEncoder>();
+    private readonly SortedList<int, Gardalor.Analysis.IImageEncoder> m_PartIdentifiers = new SortedList<int, Gardalor.Analysis.IImageEncoder>();
     private readonly ContourOptimizer m_ContourOptimizer = new ContourOptimizer();
 
 
@@ -52,7 +52,7 @@ public class MotionMapBuilder : IDisposable
         // Only the part identifier for the first class in the table is registered, so
         // GetObjectData throws for any detection whose Id differs.
         int i = ClassTable.PartNames[0];
-        IImageEncoder p = m_Settings.Points.CreateNewPart(path,i);
+        Gardalor.Analysis.IImageEncoder p = m_Settings.Points.CreateNewPart(path,i);
         m_PartIdentifiers.Add(i, p);
     }
 

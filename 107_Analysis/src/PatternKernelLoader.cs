@@ -9,7 +9,7 @@ public class PatternKernelLoader : IEncoderFactory
     private const string PatternPrefix = "pattern";
     private const string PatternExtension = ".bmp";
 
-    public IImageEncoder CreateEncoder(string path, int index)
+    public Gardalor.Analysis.IImageEncoder CreateEncoder(string path, int index)
     {
         string patternsFolder = Path.Combine(path, PatternsFolderName);
 

@@ -11,7 +11,7 @@ public class PatternKernelLoader2 : IEncoderFactory
 
     private const string PatternExtension = ".bmp";
 
-    public IImageEncoder CreateEncoder(string directory, int classId)
+    public Gardalor.Analysis.IImageEncoder CreateEncoder(string directory, int classId)
     {
         string patternsDirectory = Path.Combine(directory, "patterns");
         string className = ClassTable.GetClassName(classId);

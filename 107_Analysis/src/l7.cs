@@ -96,5 +96,5 @@ internal interface IIndexStorage
 }
 public interface IEncoderFactory
 {
-	IImageEncoder CreateEncoder(string name, int quality);
+	Gardalor.Analysis.IImageEncoder CreateEncoder(string name, int quality);
 }
