@@ -64,7 +64,7 @@ public class ClusterKernel : Gardalor.Analysis.IImageEncoder
         int width = (int)(width_ * widthCoeff);
         int height = (int)(height_ * heightCoeff);
 
-        PixelBuffer buffer = PixelBufferFactory.Create(width, height, 24);
+        ImageData buffer = PixelBufferFactory.Create(width, height, 24);
         int stride = buffer.Stride;
         byte[] resizedBytes = buffer.Data;
         // The source is read as 3 bytes per pixel with a stride of exactly width * 3, so rows must

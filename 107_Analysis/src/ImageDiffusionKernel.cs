@@ -403,18 +403,18 @@ public class ImageDiffusionKernel : Gardalor.Analysis.IImageEncoder
         int top = (int)((double)region.Top * scaleY);
         int scaledWidth = (int)((double)sourceWidth * scaleX);
         int scaledHeight = (int)((double)sourceHeight * scaleY);
-        PixelBuffer buffer = PixelBufferFactory.Create(scaledWidth, scaledHeight, 24);
+        Gardalor.ImageData buffer = PixelBufferFactory.Create(scaledWidth, scaledHeight, 24);
         int stride = buffer.Stride;
         byte[] scaled = buffer.Data;
         // The source is taken as tightly packed 3-byte pixels with a stride of width * 3.
-        ImageResizer.Resize(sourceData, ref scaled, sourceWidth, sourceHeight, 3, sourceWidth * 3, scaledWidth, scaledHeight, ref stride, Gardalor.IppScaleQuality.Low);
+        ImageResizer.Resize(sourceData, ref scaled, sourceWidth, sourceHeight, 3, sourceWidth * 3, scaledWidth, scaledHeight, ref stride, Gardalor.IppScaleQuality.Fast);
         byte[] mask = Diffuse(left, top, stride, 3, scaled);
         int width = region.Width;
         int height = region.Height;
         byte[] result = new byte[width * height];
         int resultStride = width;
         // The pattern-sized 0/1 mask is scaled back to the region's size, one byte per pixel.
-        ImageResizer.Resize(mask, ref result, _width, _height, 1, _width, width, height, ref resultStride, Gardalor.IppScaleQuality.Low);
+        ImageResizer.Resize(mask, ref result, _width, _height, 1, _width, width, height, ref resultStride, Gardalor.IppScaleQuality.Fast);
         return result;
     }
 }

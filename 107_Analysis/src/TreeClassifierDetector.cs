@@ -347,7 +347,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
         int height = image.Size.Height;
         int scaledWidth = (int)((double)width / scale);
         int scaledHeight = (int)((double)height / scale);
-        PixelBuffer buffer = PixelBufferFactory.Create(scaledWidth, scaledHeight, 24);
+        ImageData buffer = PixelBufferFactory.Create(scaledWidth, scaledHeight, 24);
         int stride = buffer.Stride;
         byte[] pixels = buffer.Data;
 
