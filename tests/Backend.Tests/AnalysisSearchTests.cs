@@ -44,5 +44,33 @@ namespace Backend.Tests
             search.DeserializedPatternIndexes[0] = other;
             Assert.Equal(0, found.FindMatches(search, ref value));
         }
+            private static Gardalor.Analysis.ObjectIndexing.HumanIndex Person(double[] top, double[] legs)
+        {
+            var person = new Gardalor.Analysis.ObjectIndexing.HumanIndex();
+            person.Parts.Add(new ClusterStatistics(0.5, 0.3, top[0], top[1], top[2], 0.6, 2));
+            person.Parts.Add(new ClusterStatistics(0.5, 0.8, legs[0], legs[1], legs[2], 0.4, 3));
+            return person;
+        }
+
+        // A strong search compares the people's part descriptors: the stored person (red top, blue legs), read back
+        // from its bytes, is found by a like-dressed example and not by one in a green top and grey trousers.
+        [Fact]
+        public void StrongSearchFindsPersonByPartColours()
+        {
+            var stored = new MacroscopIndex { Pattern = Person(new double[] { 200, 30, 30 }, new double[] { 20, 30, 180 }) };
+            var found = new MacroscopIndex();
+            found.Pattern = ObjectIndex.CreateFromBytes(stored.Pattern.SerializeWithId());
+            Assert.Equal(PossibleClasses.HUMAN, found.GetPossibleClass());
+
+            var search = new IndexatorSearchParams { Threshold = 0.5, StrongSearch = true, SearchCondition = SearchPatternCondition.Impression };
+            search.DeserializedPatternIndexes.Add(new MacroscopIndex { Pattern = Person(new double[] { 190, 40, 35 }, new double[] { 25, 35, 170 }) });
+            double value = 0;
+            Assert.Equal(1, found.FindMatches(search, ref value));
+            Assert.True(value < 0.5);
+
+            search.DeserializedPatternIndexes[0] = new MacroscopIndex { Pattern = Person(new double[] { 30, 200, 30 }, new double[] { 128, 128, 128 }) };
+            Assert.Equal(0, found.FindMatches(search, ref value));
+            Assert.True(value >= 0.5);
+        }
     }
 }
