@@ -10,7 +10,7 @@ using Gardalor.Server;
 using Gardalor.ServerUpdate;
 using UPnP.Common.PlatformServices;
 
-public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, IUpdateInfoSource
+public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, IUpdateInfoSource, ServerUpdateController
 {
     private readonly IInstallationTypeProvider installationTypeProvider;
     private readonly ServerInfoProvider channelStateTracker;
@@ -261,6 +261,12 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
     ServerUpdateInfo FrameChannelKey.GetServerUpdateInfo() => GetServerUpdateInfo();
 
     ServerUpdateInfo IUpdateInfoSource.GetServerUpdateInfo() => GetServerUpdateInfo();
+
+    ServerUpdateStates ServerUpdateController.GetState() => GetUpdateState();
+
+    void ServerUpdateController.SetState(ServerUpdateStates state) => SetUpdateState(state);
+
+    string ServerUpdateController.GetUpdatePacketDirectoryPath() => GetUpdateDirectory();
 
     private ServerType GetServerType()
     {

@@ -7,6 +7,7 @@ public class PlatformServicesProvider
 {
 	private readonly PlatformServices _platformServices = new PlatformServices();
 	private readonly SystemClockController _systemClock = new SystemClockController();
+	private readonly ZipArchiver _zipUtils = new ZipArchiver();
 
 	/// <summary>The clock of the computer the server runs on.</summary>
 	internal SystemClockController SystemClock
@@ -17,6 +18,11 @@ public class PlatformServicesProvider
 	public PlatformServices GetPlatformServices()
 	{
 		return _platformServices;
+	}
+
+	public Gardalor.Util.ZipHelper.IEventBus GetZipUtilsService()
+	{
+		return _zipUtils;
 	}
 }
 
