@@ -152,6 +152,29 @@ public static class ServerContext
         return GetInstance().Problems;
     }
 
+    /// <summary>
+    /// The server's state as the server info tells it, with the problem the server reports when it has one.
+    /// </summary>
+    public static string GetServerStateDescription()
+    {
+        var server = GetInstance();
+        var problem = server.Problems;
+        return problem == ServerProblems.None
+            ? server.ServerState.ToString()
+            : string.Format("{0}: {1}", server.ServerState, problem);
+    }
+
+    /// <summary>
+    /// What keeps the server's archive from writing, from its archive figures; empty when nothing does.
+    /// </summary>
+    public static string GetServerArchiveProblemsDescription()
+    {
+        var archive = GetArchiveReader();
+        if (archive != null && archive.HasAllDrivesCorrupted())
+            return "Недоступны все диски архива";
+        return string.Empty;
+    }
+
     public static DateTime GetServerInitTime()
     {
         return GetInstance().StartedAtUtc;

@@ -66,7 +66,7 @@ internal partial class ServerStatusMonitor
         }
         else
         {
-            var serverInfo = ServerInfoProvider.GetServerInfo(serverConfigReader, serverStatusService); //Получаем информацию о запущенном сервере
+            var serverInfo = ServerInfoFactory.GetServerInfo(serverConfigReader, serverStatusService); //Получаем информацию о запущенном сервере
             if (ServerInfoChecker.HasError(serverInfo))
             {
                 status = StatusBeeper.ServerStatus.Error;

@@ -14,7 +14,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using CommonTools.DataQueue;
 
-public static class ServerInfoFactory
+public static partial class ServerInfoFactory
 {
 	public const string WebSegment = "Web";
 
@@ -41,28 +41,28 @@ public static class ServerInfoFactory
 
 	private static void FillServerInfoRoutine(ISingleServerConfigReader serverConfigReader, IAvailabilityStatus serverStatusService, ServerInfoEx info)
 	{
-		info.ServerId = GatewayLocatorFactory.GetServerId();
+		info.ServerId = ServerContext.GetServerId();
 		// Port, replication flags, edition and auto-update are filled only while server settings
 		// are loaded; otherwise they keep their defaults.
-		if (GatewayLocatorFactory.ServerSettings != null)
+		if (ServerContext.ServerSettings != null)
 		{
 			info.ServerPort = serverConfigReader.GetServerPort();
-			info.IsReplicationServer = GatewayLocatorFactory.IsReplicationServer();
-			info.IsEnableManualReplication = GatewayLocatorFactory.IsEnableManualReplication();
-			info.MacroscopEdition = GatewayLocatorFactory.ServerSettings.MacroscopEdition;
-			info.IsClientAutoUpdateEnabled = GatewayLocatorFactory.ServerSettings.IsClientAutoUpdateEnabled;
+			info.IsReplicationServer = ServerContext.IsReplicationServer();
+			info.IsEnableManualReplication = ServerContext.IsEnableManualReplication();
+			info.MacroscopEdition = ServerContext.ServerSettings.MacroscopEdition;
+			info.IsClientAutoUpdateEnabled = ServerContext.ServerSettings.IsClientAutoUpdateEnabled;
 		}
 		// This field receives the availability flag as it is, with no inversion.
 		info.UnavailableConfigSynchronization = serverStatusService.IsAvailable;
-		info.ServerInitTime = GatewayLocatorFactory.GetServerInitTime();
-		info.ServerState = GatewayLocatorFactory.GetServerState();
-		info.ServerArchiveProblemsDescription = GatewayLocatorFactory.GetServerArchiveProblemsDescription();
-		info.ServerStateDescription = GatewayLocatorFactory.GetServerStateDescription();
-		info.IncorrectConfigProblem = GatewayLocatorFactory.GetIncorrectConfigProblem();
-		info.ServerProblem = GatewayLocatorFactory.GetServerProblem();
-		info.SubSystemStates = GatewayLocatorFactory.GetSubSystemStates();
-		info.LicenseParameters = GatewayLocatorFactory.LicenseParameters;
-		info.HardDrivesSMART = GatewayLocatorFactory.GetHardDrivesSmart();
+		info.ServerInitTime = ServerContext.GetServerInitTime();
+		info.ServerState = ServerContext.GetServerState();
+		info.ServerArchiveProblemsDescription = ServerContext.GetServerArchiveProblemsDescription();
+		info.ServerStateDescription = ServerContext.GetServerStateDescription();
+		info.IncorrectConfigProblem = ServerContext.GetIncorrectConfigProblem();
+		info.ServerProblem = ServerContext.GetServerProblem();
+		info.SubSystemStates = ServerContext.GetSubSystemStates();
+		info.LicenseParameters = ServerContext.LicenseParameters;
+		info.HardDrivesSMART = ServerContext.GetHardDrivesSmart();
 		info.ServerVersion = HostInfoProvider.GetInstance().GetVersion();
 		info.Is64BitOperatingSystem = new bool?(Environment.Is64BitOperatingSystem);
 		info.Is64BitProcess = new bool?(Environment.Is64BitProcess);
@@ -101,7 +101,7 @@ public static class ServerInfoFactory
 		// keep their defaults.
 		try
 		{
-			info.UsedLicenses = Gardalor.Config.LicenseCheckHelper.GetUsedLicParams(configCache, GatewayLocatorFactory.GetServerId());
+			info.UsedLicenses = Gardalor.Config.LicenseCheckHelper.GetUsedLicParams(configCache, ServerContext.GetServerId());
 			info.ConfigId = configCache.Id;
 			info.ConfigName = configCache.Name;
 			info.ConfigRevId = configCache.RevId;
@@ -110,15 +110,15 @@ public static class ServerInfoFactory
 			// This is set only on the success path; if something earlier in this block throws, it
 			// keeps its previous value.
 			info.IsDatabaseUnavailable = false;
-			if (configCache.HasServer(GatewayLocatorFactory.GetServerId()))
+			if (configCache.HasServer(ServerContext.GetServerId()))
 			{
-				Server server = configCache.GetServer(GatewayLocatorFactory.GetServerId());
+				Server server = configCache.GetServer(ServerContext.GetServerId());
 				if (server != null)
 				{
-					info.ServerName = configCache.GetServer(GatewayLocatorFactory.GetServerId()).Name;
+					info.ServerName = configCache.GetServer(ServerContext.GetServerId()).Name;
 				}
 			}
-			ArchiveStatistics archiveStatistics = GatewayLocatorFactory.GetArchiveStatistics();
+			ArchiveStatistics archiveStatistics = ServerContext.GetArchiveStatistics();
 			if (archiveStatistics != null)
 			{
 				DateTime? latestRecordTime = archiveStatistics.GetLatestRecordTime();
@@ -147,7 +147,7 @@ public static class ServerInfoFactory
 		}
 		try
 		{
-			ServerSettings serverSettings = GatewayLocatorFactory.ServerSettings;
+			ServerSettings serverSettings = ServerContext.ServerSettings;
 			if (serverSettings != null)
 			{
 				List<ArchiveDriveSettings> archiveDrives = serverSettings.archiveDrivesList;
@@ -428,7 +428,7 @@ public class LiveFramesProvider : IDisposable, IFramesProvider
 			throw new ArgumentNullException("queue");
 		}
 		this._framesParams = framesProviderParams;
-		this._channel = GatewayLocatorFactory.GetServerRealTimeCameraChannel(framesProviderParams.ChannelId);
+		this._channel = ServerContext.GetServerRealTimeCameraChannel(framesProviderParams.ChannelId);
 		// Main stream maps to the main video feed; any other stream type maps to the sub feed.
 		this._channel.AttachFrameQueue(this._framesParams.StreamType == StreamTypes.Main ? ChannelStreamTypes.MainVideo : ChannelStreamTypes.SubVideo, this._videoQueueId, queue);
 		// Sound is attached to the same queue as video, so the queue receives both kinds of frame.

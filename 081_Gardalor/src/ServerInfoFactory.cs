@@ -14,7 +14,7 @@ using System;
 /// Keeps one shared ServerInfoEx for the process. Each call changes and returns that same instance,
 /// so earlier callers also see later updates.
 /// </summary>
-public static class ServerInfoFactory
+public static partial class ServerInfoFactory
 {
     static ServerInfoEx _serverInfo;
 
@@ -28,7 +28,7 @@ public static class ServerInfoFactory
     /// <summary>
     /// Метод запрашивает значения для полей экземпляра ServerInfo (только Simple). При первом запросе поля инициализиреуются целиком, при последующих обновляются только некоторые поля.
     /// </summary>
-    static public ServerInfo Get(ISingleServerConfigReader serverConfigReader, IServerStatuses serverStatusService, IServerReserving serverReserving,
+    static public ServerInfo Get(ISingleServerConfigReader serverConfigReader, IAvailabilityStatus serverStatusService, IServerReserving serverReserving,
         PlatformServicesProvider platformServicesProvider)
     {
         // Version, ports, init time and the startup problem are set on the first call only and
@@ -50,7 +50,7 @@ public static class ServerInfoFactory
         // These fields are refreshed on every call.
         _serverInfo.IsReplicationServer = ServerContext.ProblemInReplicationAgent();
         _serverInfo.IsReservedModeActivated = serverReserving.IsReservedModeActived;
-        _serverInfo.UnavailableConfigSynchronization = serverStatusService.IsEnabled;
+        _serverInfo.UnavailableConfigSynchronization = serverStatusService.IsAvailable;
         _serverInfo.SubSystemStates = ServerContext.GetSubsystemStates();
         _serverInfo.IncorrectConfigProblem = ServerContext.IncorrectConfigProblem();
         _serverInfo.HardDrivesSMART = ServerContext.GetAllSMARTData();
