@@ -7,7 +7,7 @@ using Gardalor.MobilePush;
 /// Keeps the device list in memory and writes the whole list to disk after every change, all under
 /// one lock.
 /// </summary>
-public class MobileDeviceStorage : IMobileDeviceStorage, IService
+public class MobileDeviceStorage : IMobilePushDeviceRegistry, IService
 {
     private readonly List<MobilePushDeviceInfo> _tokenSet;
     private readonly MobilePushSettingsStorage _settingsStorage = new MobilePushSettingsStorage();
@@ -32,6 +32,10 @@ public class MobileDeviceStorage : IMobileDeviceStorage, IService
             }
         }
     }
+
+    IEnumerable<MobilePushDeviceInfo> IMobilePushDeviceRegistry.MobilePushDevices => Devices;
+
+    bool IMobilePushDeviceRegistry.IsDeviceRegistered(MobilePushDeviceInfo device) => Contains(device);
 
     public bool Contains(MobilePushDeviceInfo device)
     {

@@ -15,7 +15,7 @@ public class MobilePushSettingsStorage
 
     public MobilePushSettingsStorage()
     {
-        _tokenStoragePath = Path.Combine(AppPaths.GetAssemblyLocation(), "MobilePush\\PushConfig.xml");
+        _tokenStoragePath = Path.Combine(AppPaths.GetInstallFolder(), "MobilePush\\PushConfig.xml");
     }
 
     public bool SaveTokens(List<MobilePushDeviceInfo> tokenList)
@@ -34,7 +34,7 @@ public class MobilePushSettingsStorage
 
             var xml = stringBuilder.ToString();
             var data = Encoding.UTF8.GetBytes(xml);
-            FileHelper.WriteFile(_tokenStoragePath, data);
+            Gardalor.Util.FileHelper.WriteAllBytes(_tokenStoragePath, data);
 
             return true;
         }
@@ -57,7 +57,7 @@ public class MobilePushSettingsStorage
             if (!File.Exists(_tokenStoragePath))
                 return new List<MobilePushDeviceInfo>();
 
-            var fileBytes = FileHelper.ReadFile(_tokenStoragePath);
+            var fileBytes = Gardalor.Util.FileHelper.ReadAllBytes(_tokenStoragePath);
             var xml = Encoding.UTF8.GetString(fileBytes);
 
             XmlTextReader reader = new XmlTextReader(new StringReader(xml));

@@ -49,12 +49,12 @@ public class MobilePushHttpClient
 
       // Closing the response releases the connection. The body is not read.
       request.GetResponse().Close();
-      LoggerFactory.Get("MobilePush").LogInfo(
+      LoggerFactory.GetLogger("MobilePush").LogInfo(
         $"{messages.Count()} уведомлений отправлено на устройство с идентификатором: {deviceInfo.Token}");
     }
     catch (Exception ex)
     {
-      LoggerFactory.Get("MobilePush").LogException(ex, "can't send mobile push");
+      LoggerFactory.GetLogger("MobilePush").LogException(ex, "can't send mobile push");
     }
   }
 
@@ -81,7 +81,7 @@ public class MobilePushHttpClient
     }
     catch (Exception ex)
     {
-      LoggerFactory.Get("MobilePush").LogException(ex, "can't get inactive devices");
+      LoggerFactory.GetLogger("MobilePush").LogException(ex, "can't get inactive devices");
     }
 
     return string.Empty;
@@ -95,7 +95,7 @@ public class MobilePushHttpClient
     // iOSDebug selects ostype=debug, and every other OS, Android included, gets release. Example:
     // .../inactivedevices/ios?ostype=debug&brand=Macroscop.
     url = DecorateQueryParamsWithSpecificBrand(url, "Macroscop",
-      mobileOs == MobilePushOs.iOSDebug ? "debug" : "release");
+      mobileOs == MobilePushOs.AppleDebug ? "debug" : "release");
     return url;
   }
 
@@ -103,8 +103,8 @@ public class MobilePushHttpClient
   {
     switch (mobileOs)
     {
-      case MobilePushOs.iOS:
-      case MobilePushOs.iOSDebug:
+      case MobilePushOs.Apple:
+      case MobilePushOs.AppleDebug:
         url += "ios";
         break;
       case MobilePushOs.Android:

@@ -5,6 +5,7 @@ using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.ServerUpdate;
 using Gardalor.Config;
+using Gardalor.MobilePush;
 using Gardalor.ServerUpdate;
 using Gardalor.ServerUpdate.Requests;
 using Xunit;
@@ -91,6 +92,30 @@ namespace Backend.Tests
             {
                 if (Directory.Exists(root))
                     Directory.Delete(root, true);
+            }
+        }
+
+        // The mobile push devices' registry the inactive-device sweeper (IDisposableService) checks: MobileDeviceStorage
+        // over its XML file beside the program.
+        [Fact]
+        public void ARegisteredDeviceIsKeptAcrossRestartsWithItsSystem()
+        {
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobilePush\\PushConfig.xml");
+            try
+            {
+                IMobilePushDeviceRegistry registry = new MobileDeviceStorage();
+                Assert.True(registry.AddDevice(new MobilePushAppleDeviceInfo { Token = "ABC" }));
+
+                IMobilePushDeviceRegistry restarted = new MobileDeviceStorage();
+                var device = Assert.Single(restarted.MobilePushDevices);
+                Assert.Equal(MobilePushOs.Apple, device.MobileOs);
+                Assert.True(restarted.IsDeviceRegistered(new MobilePushAndroidDeviceInfo { Token = "abc" }));
+                Assert.True(restarted.RemoveDevice(device));
+                Assert.Empty(new MobileDeviceStorage().Devices);
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
     }

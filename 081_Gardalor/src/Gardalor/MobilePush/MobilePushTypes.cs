@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace Gardalor.MobilePush
+{
+	/// <summary>The mobile systems push notifications go to (AppleDebug: the debug build of the Apple app).</summary>
+	public enum MobilePushOs
+	{
+		Android,
+		Apple,
+		AppleDebug
+	}
+
+	/// <summary>A mobile device registered for push notifications, known by its token (kept in the devices' XML list).</summary>
+	[Serializable]
+	[XmlInclude(typeof(MobilePushAndroidDeviceInfo))]
+	[XmlInclude(typeof(MobilePushAppleDeviceInfo))]
+	public class MobilePushDeviceInfo
+	{
+		public string Token { get; set; }
+
+		public MobilePushOs MobileOs { get; set; }
+	}
+
+	[Serializable]
+	public class MobilePushAndroidDeviceInfo : MobilePushDeviceInfo
+	{
+		public MobilePushAndroidDeviceInfo()
+		{
+			MobileOs = MobilePushOs.Android;
+		}
+	}
+
+	[Serializable]
+	public class MobilePushAppleDeviceInfo : MobilePushDeviceInfo
+	{
+		public MobilePushAppleDeviceInfo()
+		{
+			MobileOs = MobilePushOs.Apple;
+		}
+	}
+
+	/// <summary>One notification to a device, as PushRequestXmlBuilder writes it to the push relay.</summary>
+	public class MobilePushMessage
+	{
+		public string InitiatorName { get; set; }
+
+		public string EventType { get; set; }
+
+		public string ServerId { get; set; }
+
+		public string ChannelId { get; set; }
+
+		public string ChannelName { get; set; }
+
+		public string MessageToSend { get; set; }
+
+		public DateTime DateTime { get; set; }
+	}
+
+	/// <summary>The push relay's list of the devices that no longer take notifications (their tokens).</summary>
+	[XmlRoot("InactiveDeviceList")]
+	public class InactiveDeviceList
+	{
+		[XmlElement("Token")]
+		public List<string> Tokens { get; set; } = new List<string>();
+
+		public IEnumerable<string> GetDeviceTokens()
+		{
+			return Tokens;
+		}
+	}
+}
