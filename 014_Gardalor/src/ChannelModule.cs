@@ -1,7 +1,14 @@
 /// <summary>
-/// The server's channels: a module of the server's start (ServiceModule, SingleServerConfigModule); none of its services is built yet,
-/// so it registers nothing.
+/// The server's channels: the push subsystem push channels' streams arrive from (no setting names the port its
+/// links come on, so it is registered over any free port and not started), and the registry of the mobile clients'
+/// devices with its daily sweep of inactive ones (the server's cleanup task).
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
+	public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
+	{
+		registry.RegisterInstance<IPluginSettings>(new PushSubsystemImpl(new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0)));
+		registry.Register<IMobilePushDeviceRegistry, MobileDeviceStorage>();
+		registry.Register<IDisposableService, InactiveDeviceSweeper>();
+	}
 }

@@ -1,7 +1,11 @@
 /// <summary>
-/// The server's frame providing and decoding: a module of the server's start (ServiceModule, SingleServerConfigModule); none of its services is built yet,
-/// so it registers nothing.
+/// The server's frame providing and decoding: the decoding server the host opens (NetworkMonitor) is launched
+/// through the raw frames provider service.
 /// </summary>
 public class FrameModule : RegistrationModule
 {
+	public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
+	{
+		registry.Register<ServerLauncher, RawFrameProviderService>();
+	}
 }

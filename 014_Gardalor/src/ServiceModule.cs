@@ -29,6 +29,7 @@ public class ServiceModule : RegistrationModule
 		// instance depends on the registry's lifetime rules.
 		registry.Register<FrameChannelKey, ServerUpdateService>();
 		registry.Register<Gardalor.ServerUpdate.IUpdateInfoSource, ServerUpdateService>();
+		registry.Register<Gardalor.ServerUpdate.ServerUpdateController, ServerUpdateService>();
 		registry.Register<ArchiveInfoSender, RtChannelsSynchronizer>();
 		registry.Register<IAnalyserHost, ChannelAnalyserRegistry>();
 		registry.Register<IChannelAnalysers, ChannelAnalyserRegistry>();
