@@ -19,7 +19,7 @@ public class ServerProvidingWorker
         _timeSynchronizer = timeSynchronizer;
     }
     
-    public void StartSync(IConfigStorageReceiver configDataProvider)
+    public void StartSync(IServerConfigClient configDataProvider)
     {
         if (configDataProvider == null)
         {
@@ -41,7 +41,7 @@ public class ServerProvidingWorker
     /// Runs until the token is cancelled; each failure is logged and retried after 5 minutes, while
     /// success waits 12 hours (43,200,000 ms) before the next sync.
     /// </summary>
-    private async Task RunSyncLoopAsync(IConfigStorageReceiver configDataProvider, CancellationToken ct)
+    private async Task RunSyncLoopAsync(IServerConfigClient configDataProvider, CancellationToken ct)
     {
         try
         {
@@ -74,7 +74,7 @@ public class ServerProvidingWorker
     /// Runs the synchronous SynchronizeTime on its own LongRunning thread so a slow sync does not
     /// hold a pool thread; exceptions surface when the task is awaited.
     /// </summary>
-    private Task GetTimeSyncTask(IConfigStorageReceiver configDataProvider)
+    private Task GetTimeSyncTask(IServerConfigClient configDataProvider)
     {
         Task result = new Task(() =>
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Gardalor;
+using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.Util;
@@ -50,7 +51,7 @@ internal class ServerStorageInitializer
         // store.
         if (singleServerConfigForStorageUrl == null && !string.IsNullOrEmpty(storageUrl))
         {
-            string localhostUrl = ServerEndpoints.GetCurrentStorageUrl(storageUrlPort);
+            string localhostUrl = UrlBuilder.Localhost(storageUrlPort);
             SingleServerConfig singleServerConfig = CreateCurrentServerConfig(localhostUrl);
             _singleServerConfigStore.SaveSingleServerConfig(singleServerConfig);
             return;
@@ -80,7 +81,7 @@ internal class ServerStorageInitializer
     
     private void CreateStorageIfNeed(int storageUrlPort)
     {
-        string storageUrl = ServerEndpoints.GetCurrentStorageUrl(storageUrlPort);
+        string storageUrl = UrlBuilder.Localhost(storageUrlPort);
         CreateNewStorageIfNeed(storageUrl);
     }
 
@@ -92,8 +93,7 @@ internal class ServerStorageInitializer
         SecServer server = new SecServer
         {
             Id = _singleServerConfigReader.TryGetServerId(),
-            Ip = ip,
-            Port = port,
+            ServerNetworkInfo = new ServerNetworkInfo { Ip = ip, Port = port },
             Name = string.Format(ServersConfigEditor.NewServerDefaultName, 1),
             LicParams = new LicParams()
         };
@@ -129,7 +129,7 @@ internal class ServerStorageInitializer
         AuthInfo authInfo = AuthInfo.CreateFromStrings(singleServerConfig.Config.SuperUser, singleServerConfig.Config.SuperPass);
         // This server's id is also used as the store id, so a store created here is identified by
         // the server that hosts it.
-        StorageInfo newStorageInfo = new StorageInfo(authInfo, localHostUrl, serverId);
+        StorageInfo newStorageInfo = new StorageInfo(authInfo, new ServerLocation(localHostUrl, null), serverId);
         _logger.LogInfo($"ModifyStorageLocation from CreateCurrentStorage: {newStorageInfo.StorageUrl}");
         _storageLocationService.SaveStorageInfo(authInfo, newStorageInfo);
     }
@@ -155,7 +155,7 @@ internal class ServerStorageInitializer
             Guid oldServerId = singleServerConfig.Config.Servers.First().Id;
             // A single-server config under another server id keeps its content and takes this
             // server's id instead.
-            return ConfigExtensions.ReplaceServerId(singleServerConfig, serverId, oldServerId);
+            return CommonConfigExtensions.ReplaceServerId(singleServerConfig, serverId, oldServerId);
         }
         _logger.LogInfo($"Создаем ЕХК на основе старого конфига; channelsCount = {singleServerConfig.Config.ChannelsConfig.SecChannelsCount}, serversCount = {singleServerConfig.Config.ServersCount}.");
         return singleServerConfig;
