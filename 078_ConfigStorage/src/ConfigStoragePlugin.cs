@@ -1,7 +1,9 @@
 using Gardalor;
+using Gardalor.ClientServer;
 using Gardalor.Common;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
+using Gardalor.Network;
 using Gardalor.Util;
 using ConfigStorage.StorageProviding;
 using System;
@@ -23,13 +25,13 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
    private readonly DisabledFeaturesInfo _disabledFeaturesInfo;
    private readonly ICommonConfigReader _commonConfigReader;
 
-   private StorageSyncProcessor _storageSyncProcessor;
+   private ServerProvidingWorker _storageSyncProcessor;
    private TimedServersConnectionsTracker _serversConnectionsTracker;
    private VideowallLicenseProtector _videowallLicenseProtector;
    private ServerStorageInitializer _serverStorageInitializer;
    private ClusterReplicationService _clusterReplicationService;
    private ServerAvailabilityReceiver _serverAvailabilityReceiver;
-   private SingleServerConfigProvider _singleServerConfigProvider;
+   private ServerConfigSynchronizer _singleServerConfigProvider;
    private MonitoringReporter _monitoringReporter;
    private ServerClientsInfoSender _serverClientsInfoSender;
    private int _serverPort;
@@ -116,7 +118,7 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
       var configService = new ConfigService(_disabledFeaturesInfo, _serverProvidingService);
       var timeSynchronizer = new TimeSynchronizer(_platformServicesProvider.GetTimeProvider());
 
-      _storageSyncProcessor = new StorageSyncProcessor(timeSynchronizer);
+      _storageSyncProcessor = new ServerProvidingWorker(timeSynchronizer);
       _serversConnectionsTracker = new TimedServersConnectionsTracker();
       _videowallLicenseProtector = new VideowallLicenseProtector(_serverProvidingService.DisabledFeaturesInfo);
 
@@ -161,12 +163,12 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
          serverId = _serverProvidingService.ServerIdProvider.GetServerId();
       }
 
-      _singleServerConfigProvider = new SingleServerConfigProvider(
+      _singleServerConfigProvider = new ServerConfigSynchronizer(
          _serverProvidingService.StorageService,
          serverId,
          _clusterReplicationService,
          singleServerConfigReader,
-         _serverProvidingService.ConfigCache);
+         _serverProvidingService.ConfigStorageService);
       // Subscriptions are made here and never removed, so calling Create twice would attach
       // duplicate handlers to the new objects.
       _singleServerConfigProvider.NewerSingleServerConfigDetected += OnNewerSingleServerConfigDetected;
@@ -201,7 +203,7 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
 
    private void StartStorageSync()
    {
-      IConfigStorageReceiver receiver = _serverProvidingService.StorageService.GetReceiver();
+      IServerConfigClient receiver = _serverProvidingService.StorageService.LoadStorageSettings();
       _storageSyncProcessor.StartSync(receiver);
    }
 
@@ -224,7 +226,7 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
             LoggerHub.ConfigStorageServerLogger.LogInfo($"StorageLocation from EditPortInRemoteStorage: " + $". Url: {storageInfo.StorageUrl}, StorageId: {storageInfo.StorageId}");
          }
 
-         storageService.GetReceiver().SetServerStatus(serverId, _serverPort);
+         storageService.LoadStorageSettings().SaveServerState(serverId, new PortSettings(_serverPort, 0));
       }
       catch (ConfigStorageException ex)
       {
@@ -241,8 +243,8 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
       var serverId = _serverProvidingService.SingleServerConfigReader.TryGetServerId();
       IStorageService storageService = _serverProvidingService.StorageService;
       var storageInfo = storageService.GetStorageInfo();
-      var newUrl = ServerEndpoints.BuildStorageUrl(UrlHelper.GetHostFromUrl(storageInfo.StorageUrl), _serverPort);
-      var newStorageInfo = new StorageInfo(storageInfo.StorageAuthInfo, newUrl, storageInfo.StorageId);
+      var newUrl = UrlBuilder.BuildUrl(UrlHelper.GetHostFromUrl(storageInfo.StorageUrl), _serverPort, NetworkProtocol.Http);
+      var newStorageInfo = new StorageInfo(storageInfo.StorageAuthInfo, new ServerLocation(newUrl, null), storageInfo.StorageId);
       
       LoggerHub.ConfigStorageServerLogger.LogInfo($"ModifyStorageLocation from EditPortInLocalStorage: {newStorageInfo.StorageUrl}");
       storageService.SaveStorageInfo(storageInfo.StorageAuthInfo, newStorageInfo);
@@ -263,7 +265,7 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
    /// </summary>
    private void RestoreAfterDatabaseCorruption()
    {
-      CommonConfig oldConfig = RestoreSettingsProcessor.FindOldConfig();
+      CommonConfig oldConfig = ServerConfigUpgradeManager.FindOldConfig();
 
       if (oldConfig == null)
       {
@@ -275,14 +277,14 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
       if (!SymeZo.IsEnabled() && singleServerConfFileExists)
       {
          LoggerHub.ConfigStorageServerLogger.LogInfo("Старый конфиг есть, но апгрейда не будет, так как есть singleServerConfFile. Удаляем старый конфиг.");
-         RestoreSettingsProcessor.DeleteOldConfigFiles();
+         ServerConfigUpgradeManager.DeleteOldConfigFiles();
          return;
       }
 
       try
       {
          var serverId = _serverProvidingService.SingleServerConfigReader.TryGetServerId();
-         var restoreSettingsProcessor = new RestoreSettingsProcessor(_serverProvidingService, _configStorageService);
+         var restoreSettingsProcessor = new ServerConfigUpgradeManager(_serverProvidingService, _configStorageService);
          restoreSettingsProcessor.Upgrade(serverId, oldConfig, _serverPort);
       }
       catch (Exception ex)
@@ -296,7 +298,7 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
       try
       {
          // A failure in this check is logged and the license update below still runs.
-         if (!_serverProvidingService.StorageService.IsStorageAttached())
+         if (!_serverProvidingService.StorageService.IsStorageAvailable())
          {
             _configStorageService.StorageAccess.DeactivateStorage();
          }
@@ -334,7 +336,7 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
 
    private void OnStorageAttachmentChanged()
    {
-      IConfigStorageReceiver receiver = _serverProvidingService.StorageService.GetReceiver();
+      IServerConfigClient receiver = _serverProvidingService.StorageService.LoadStorageSettings();
       _storageSyncProcessor.StartSync(receiver);
    }
 
@@ -342,7 +344,7 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
    {
       try
       {
-         if (_serverProvidingService.StorageService.IsStorageAttached())
+         if (_serverProvidingService.StorageService.IsStorageAvailable())
          {
             EditPortInLocalStorage();
          }
@@ -371,6 +373,6 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
    private Task StartSyncLoopAfterDelay()
    {
       // 5000 is passed as the loop's delay argument, presumably in milliseconds.
-      return SingleServerConfigProvider.RunSyncLoopAsync(_singleServerConfigProvider, 5000);
+      return ServerConfigSynchronizer.RunSyncLoopAsync(_singleServerConfigProvider, 5000);
    }
 }

@@ -15,4 +15,6 @@ internal interface IConfigChangeListener : IService
 	void NotifyAvailabilityChanged(AvailabilityStatus status);
 
 	void NotifyAboutSingleServerConfigChanged(SingleServerConfig singleServerConfig);
+
+	ServerStates GetServerState();
 }

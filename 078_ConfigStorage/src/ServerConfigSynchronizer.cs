@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Gardalor;
+using Gardalor.ClientServer;
 using Gardalor.Common;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
@@ -98,9 +99,9 @@ internal class ServerConfigSynchronizer
 
     public void TrySynchronizeConfigWithStorage()
     {
-        // The sync check runs only outside the Stopped and Running states.
-        if (_singleServerController.ServerState == ServerStates.Stopped ||
-            _singleServerController.ServerState == ServerStates.Running)
+        // The sync check runs only outside the Stopped and Stopping states.
+        if (_singleServerController.GetServerState() == ServerStates.Stopped ||
+            _singleServerController.GetServerState() == ServerStates.Stopping)
             return;
 
         try
@@ -145,7 +146,7 @@ internal class ServerConfigSynchronizer
     private bool IsServerDetachedFromStorage()
     {
         // Any status other than Attached counts as detached.
-        if (_storageLocationService.CreateServerConfigProvider().ReceiveServerAttachmentStatus(_serverId) == ServerAttachmentStatus.Attached)
+        if (_storageLocationService.LoadStorageSettings().ReceiveServerAttachmentStatus(_serverId) == ServerAttachmentStatus.Attached)
             return false;
 
         AuthInfo authInfo = _storageLocationService.GetStorageInfo().StorageAuthInfo;
@@ -161,7 +162,7 @@ internal class ServerConfigSynchronizer
 
     private void CheckCommonConfigRevIdAndSynchronizeIfNeed()
     {
-        CommonConfigInfo storageCommonConfigInfo = _storageLocationService.CreateServerConfigProvider().ReceiveStorageCommonConfigInfo();
+        CommonConfigInfo storageCommonConfigInfo = _storageLocationService.LoadStorageSettings().ReceiveStorageCommonConfigInfo();
         // Reaching this line means the store answered, so availability goes back to Ok before the
         // revision is compared.
         _singleServerController.NotifyAvailabilityChanged(AvailabilityStatus.Ok);
@@ -181,11 +182,11 @@ internal class ServerConfigSynchronizer
     private void SynchronizeConfigFromStorage()
     {
         //здесь получаем не односерверный конфиг
-        CommonConfig thereCommonConfig = _storageLocationService.CreateServerConfigProvider().ReceiveConfig();
+        CommonConfig thereCommonConfig = _storageLocationService.LoadStorageSettings().ReceiveConfig();
 
         //извлекаем односерверный конфиг, который надо сохранить
         SingleServerConfig storageSingleServerConfig =
-            ConfigExtensions.CutToSingleServersConfig(thereCommonConfig, _serverId);
+            CommonConfigExtensions.CutToSingleServersConfig(thereCommonConfig, _serverId);
 
         //делаем бекап конфигурации из репозитория в локальную папку
         CommonConfig backuperCommonConfig = thereCommonConfig.GetDeepCopy();
@@ -222,12 +223,12 @@ internal class ServerConfigSynchronizer
         if (url != storageUrl && !ServerEndpoints.IsCurrentServerUrl(url))
         {
             Guid storageId = configProvider.GetStorageId();
-            var hereConfigService = _storageLocationService.CreateServerConfigProvider(authInfo, url);
+            var hereConfigService = _storageLocationService.LoadStorageSettings(authInfo, new ServerUrls(url));
             CommonConfig storageCommonConfig = hereConfigService.ReceiveConfig();
             //если сервер есть в конфиге ЕХК по новому адресу, то изменим информацию о местоположении ЕХК
             if (storageCommonConfig.HasServer(_serverId))
             {
-                StorageInfo newStorageInfo = new StorageInfo(authInfo, url, storageId);
+                StorageInfo newStorageInfo = new StorageInfo(authInfo, new ServerLocation(url, null), storageId);
                 _logger.LogInfo($"ModifyStorageLocation from ModifyStorageLocationIfNeed: {newStorageInfo.StorageUrl}");
                 _storageLocationService.SaveStorageInfo(authInfo, newStorageInfo);
             }
@@ -250,7 +251,7 @@ internal class ServerConfigSynchronizer
             User regularUser = SingleServerConfig.Config.Users.First(user => user.Group.CanConfigure);
 
             AuthInfo authInfo = regularUser.GetAuthInfo();
-            CommonConfig storageCommonConfig = _storageLocationService.CreateServerConfigProvider(authInfo).ReceiveConfig();
+            CommonConfig storageCommonConfig = _storageLocationService.LoadStorageSettings(authInfo).ReceiveConfig();
             StorageInfo existingStorageInfo = _storageLocationService.GetStorageInfo();
 
             Guid storageId = existingStorageInfo.StorageId;
@@ -259,10 +260,10 @@ internal class ServerConfigSynchronizer
                 AuthInfo.CreateFromStrings(storageCommonConfig.SuperUser, storageCommonConfig.SuperPass);
 
             // If the store no longer lists this server, the location is left as it is.
-            if (!_storageLocationService.CreateServerConfigProvider(authInfo, storageUrl).ReceiveConfig().HasServer(_serverId))
+            if (!_storageLocationService.LoadStorageSettings(authInfo, new ServerUrls(storageUrl)).ReceiveConfig().HasServer(_serverId))
                 return;
 
-            StorageInfo newStorageInfo = new StorageInfo(storageAuthInfo, storageUrl, storageId);
+            StorageInfo newStorageInfo = new StorageInfo(storageAuthInfo, existingStorageInfo.StorageLocation, storageId);
             _logger.LogInfo($"ModifyStorageLocation from TryModifyStorageLocationForFirstUserInConfig: {newStorageInfo.StorageUrl}");
             _storageLocationService.SaveStorageInfo(authInfo, newStorageInfo);
         }

@@ -76,7 +76,7 @@ internal class ServerConfigUpgradeManager
         
         SecServer mainServerInfo = DetermineMainServer(oldConfig);
 
-        _logger.LogInfo($"Возвращаем актуальный сервер с ЕХК: id:{mainServerInfo.Id}, ip: {mainServerInfo.Ip}, port: {mainServerInfo.Port}");
+        _logger.LogInfo($"Возвращаем актуальный сервер с ЕХК: id:{mainServerInfo.Id}, ip: {mainServerInfo.ServerNetworkInfo.Ip}, port: {mainServerInfo.Port}");
 
         ForceBackup(oldConfig);
 
@@ -121,7 +121,7 @@ internal class ServerConfigUpgradeManager
         var oldConfig = FindOldConfig();
         FileHelper.TryDeleteIfExist(CommonServerConfigFilePath);
         DirectoryHelper.TryDeleteDirectoryWithFiles(ServerConfigsAndTemplatesDirPath);
-        FileHelper.TryDeleteIfExist(Path.Combine(AppPaths.GetDataDirectory(), "VideoWall", "Server", $"{oldConfig.Id:D}.vwc"));
+        FileHelper.TryDeleteIfExist(Path.Combine(AppDataLocator.GetAppDataPath(), "VideoWall", "Server", $"{oldConfig.Id:D}.vwc"));
         LoggerHub.ConfigStorageServerLogger.LogInfo($"Удаляем старый конфиг. revId: {oldConfig.RevId}.");
     }
 
@@ -133,7 +133,7 @@ internal class ServerConfigUpgradeManager
         CommonConfig oldConfig = null;
         if (FileHelper.Exists(CommonServerConfigFilePath))
         {
-            using (var fileStream = new MemoryStream(FileHelper.ReadBinaryDataFromFile(CommonServerConfigFilePath)))
+            using (var fileStream = new MemoryStream(FileHelper.ReadAllBytes(CommonServerConfigFilePath)))
             {
                 var serializer = new BinaryFormatter();
                 oldConfig = (CommonConfig)serializer.Deserialize(fileStream);
@@ -161,7 +161,7 @@ internal class ServerConfigUpgradeManager
         var authInfo = AuthInfo.CreateFromStrings(oldConfig.SuperUser, oldConfig.SuperPass);
         var url = newStorage.GetServerUrl();
 
-        var storageInfo = new ConfigStorage.StorageProviding.StorageInfo(authInfo, url, newStorage.Id);
+        var storageInfo = new ConfigStorage.StorageProviding.StorageInfo(authInfo, newStorage.GetServerLocation(), newStorage.Id);
         _storageProvidingService.SaveStorageInfo(authInfo, storageInfo);
         _logger.LogInfo($"В старом конфиге нашли новый адрес ЕХК: {url}.");
     }
@@ -201,7 +201,7 @@ internal class ServerConfigUpgradeManager
     private void SaveCurrentServerConfig(Guid serverId, CommonConfig oldConfig)
     {
         // Keeps only the part of the old config that belongs to this server.
-        var singleServerConfig = ConfigExtensions.CutToSingleServersConfig(oldConfig, serverId);
+        var singleServerConfig = CommonConfigExtensions.CutToSingleServersConfig(oldConfig, serverId);
         _singleServerConfigStore.SaveSingleServerConfig(singleServerConfig);
         _logger.LogInfo($"Сохраняем новый серверный конфиг. revId: {oldConfig.RevId}.");
     }
@@ -219,7 +219,7 @@ internal class ServerConfigUpgradeManager
         {
             if (server.Id == serverId)
             {
-                server.Port = currentServerPort;
+                server.ServerNetworkInfo.Port = currentServerPort;
                 exist = true;
             }
         }
@@ -234,7 +234,7 @@ internal class ServerConfigUpgradeManager
             // First() throws when the server list is empty.
             var onlyServerInList = oldConfig.Servers.First();
             onlyServerInList.Id = serverId;
-            onlyServerInList.Port = currentServerPort;
+            onlyServerInList.ServerNetworkInfo.Port = currentServerPort;
         }
 
         _logger.LogInfo($"Проверили наличие сервера: id = {serverId} в конфиге, выставили ему текущий порт: {currentServerPort}");
@@ -243,7 +243,7 @@ internal class ServerConfigUpgradeManager
     private string GetVideowallPath(CommonConfig oldConfig)
     {
         // Example form: <data>\VideoWall\Server\<Id in D format>.vwc.
-        return Path.Combine(AppPaths.GetDataDirectory(), "VideoWall", "Server", $"{oldConfig.Id:D}.vwc");
+        return Path.Combine(AppDataLocator.GetAppDataPath(), "VideoWall", "Server", $"{oldConfig.Id:D}.vwc");
     }
 
     private void SaveVideowall(string videowallConfigPath)
@@ -254,7 +254,7 @@ internal class ServerConfigUpgradeManager
 
         VideowallConfig videowallOldStorage;
 
-        using (var stream = new MemoryStream(FileHelper.ReadBinaryDataFromFile(videowallConfigPath)))
+        using (var stream = new MemoryStream(FileHelper.ReadAllBytes(videowallConfigPath)))
         {
             var bf = new BinaryFormatter();
             videowallOldStorage = (VideowallConfig)bf.Deserialize(stream);
@@ -283,7 +283,7 @@ internal class ServerConfigUpgradeManager
         {
             try
             {
-                byte[] bytes = FileHelper.ReadBinaryDataFromFile(planFile.FullName);
+                byte[] bytes = FileHelper.ReadAllBytes(planFile.FullName);
                 _configDataProvider.SaveServerBytes(planFile.Name, bytes);
             }
             catch (Exception exception)
