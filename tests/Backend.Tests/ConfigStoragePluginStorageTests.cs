@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ConfigStorage.Common;
 using ConfigStorage.StorageProviding;
 using Gardalor;
@@ -138,6 +139,41 @@ namespace Backend.Tests
             Assert.Empty(store.Activated);
             Assert.Empty(store.BackedUp);
             Assert.Equal(storeId, host.StorageService.GetStorageInfo().StorageId);
+        }
+
+        // A store's client answering with its clock (the same as this machine's, so no time is set here).
+        private sealed class StoreClock : IServerConfigClient
+        {
+            public int Reads;
+            public DateTimeLabel ReceiveDateTimeLabel() { System.Threading.Interlocked.Increment(ref Reads); return new DateTimeLabel(DateTime.UtcNow); }
+            public void SaveServerLicense(LicParams param, Guid serverId) => throw new NotSupportedException();
+            public void RemoveServerConfig(Guid serverId) => throw new NotSupportedException();
+            public void SaveServerState(Guid serverId, Gardalor.ClientServer.PortSettings portSettings) => throw new NotSupportedException();
+            public void SendServerPlatformInformation(Guid changedServerId, PlatformInformation platformInformation) => throw new NotSupportedException();
+            public void SendServerBytes(byte[] bytes, Guid serverId) => throw new NotSupportedException();
+            public CommonConfig ReceiveConfig() => throw new NotSupportedException();
+            public StorageStatus ReceiveStorageStatus() => throw new NotSupportedException();
+            public byte[] ReceiveServerConfigBytes(Guid serverId) => throw new NotSupportedException();
+            public CommonConfigInfo ReceiveStorageCommonConfigInfo() => throw new NotSupportedException();
+            public VideowallConfig ReceiveVideowallConfig() => throw new NotSupportedException();
+            public ServerAttachmentStatus ReceiveServerAttachmentStatus(Guid serverId) => throw new NotSupportedException();
+            public void SendServerUrl(string url, Guid serverId) => throw new NotSupportedException();
+            public byte[] ReceiveSerializedConfig() => throw new NotSupportedException();
+            public Gardalor.ClientServer.RemoteClientControl.SystemRemoteClientsInfo ReceiveRemoteClientsInfo() => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public void TheStorageSyncComparesClocksWithTheStoreItIsStartedOn()
+        {
+            var worker = new ServerProvidingWorker(new TimeSynchronizer(new ServerTimeSetter()));
+            var first = new StoreClock();
+            var second = new StoreClock();
+
+            worker.StartSync(first);
+            Assert.True(SpinWait.SpinUntil(() => first.Reads == 10, 10000));
+            // A storage change restarts the sync on the new store.
+            worker.StartSync(second);
+            Assert.True(SpinWait.SpinUntil(() => second.Reads == 10, 10000));
         }
     }
 }
