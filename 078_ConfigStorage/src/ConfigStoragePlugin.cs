@@ -226,7 +226,7 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
             LoggerHub.ConfigStorageServerLogger.LogInfo($"StorageLocation from EditPortInRemoteStorage: " + $". Url: {storageInfo.StorageUrl}, StorageId: {storageInfo.StorageId}");
          }
 
-         storageService.LoadStorageSettings().SaveServerState(serverId, new PortSettings(_serverPort, 0));
+         storageService.LoadStorageSettings().SaveServerState(serverId, new Gardalor.ClientServer.PortSettings(_serverPort, 0));
       }
       catch (ConfigStorageException ex)
       {
@@ -274,7 +274,7 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
 
       var singleServerConfFileExists = File.Exists(Path.Combine("ServerConfigs", "ServerConfigs", "SingleServerConfig.CmnConf"));
 
-      if (!SymeZo.IsEnabled() && singleServerConfFileExists)
+      if (!ArchiveAccessControl.HasGlobalArchiveAccess() && singleServerConfFileExists)
       {
          LoggerHub.ConfigStorageServerLogger.LogInfo("Старый конфиг есть, но апгрейда не будет, так как есть singleServerConfFile. Удаляем старый конфиг.");
          ServerConfigUpgradeManager.DeleteOldConfigFiles();

@@ -55,7 +55,7 @@ internal class ServerConfigUpgradeManager
     {
         // In mapping mode everything in the server data directory is removed except the config
         // file itself.
-        if (SymeZo.IsMappingMode() && Directory.Exists(AppPaths.GetServerDataDirectory()))
+        if (ArchiveAccessControl.HasGlobalArchiveAccess() && Directory.Exists(AppPaths.GetServerDataDirectory()))
         {
             var serverDataDirInfo = new DirectoryInfo(AppPaths.GetServerDataDirectory());
             foreach (var fileInfo in serverDataDirInfo.GetFiles())
