@@ -12,6 +12,24 @@ namespace Gardalor.Util
 			return File.Exists(path);
 		}
 
+		/// <summary>
+		/// Deletes the file; a missing file or a failed delete gives false.
+		/// </summary>
+		public static bool TryDeleteIfExist(string path)
+		{
+			try
+			{
+				if (!File.Exists(path))
+					return false;
+				File.Delete(path);
+				return true;
+			}
+			catch (System.Exception)
+			{
+				return false;
+			}
+		}
+
 		public static byte[] ReadAllBytes(string path)
 		{
 			return File.ReadAllBytes(path);
