@@ -1,7 +1,7 @@
 using Gardalor;
 
 // ReSharper disable once CheckNamespace
-internal class ConfigStorageService : IServiceInitializer, IService
+internal class ConfigStorageServiceInitializer : IServiceInitializer, IService
 {
    private StorageReader _storageReader;
 

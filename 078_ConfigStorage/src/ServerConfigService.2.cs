@@ -74,4 +74,14 @@ IStorageService storageLocationService, DisabledFeaturesInfo disabledFeaturesInf
     {
         SetMultiServerBackuper(multiServerBackuper);
     }
+
+    ISingleServerConfigWriter IConfigServiceHost.SingleServerConfigStore => GetConfigWriter();
+    IStorageService IConfigServiceHost.StorageService => GetStorageLocationService();
+    IConfigStorageService IConfigServiceHost.ConfigStorageService => GetMultiServerBackuper();
+    DisabledFeaturesInfo IConfigServiceHost.DisabledFeaturesInfo => GetDisabledFeaturesInfo();
+
+    void IConfigServiceHost.Initialize(IConfigStorageService configStorageService, ServerProvidingWorker storageSyncProcessor)
+    {
+        SetMultiServerBackuper(configStorageService);
+    }
 }

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// Sets this computer's clock to the configuration store's time (UTC), through the system's SetSystemTime.
 /// </summary>
-public class ServerTimeSetter
+public class ServerTimeSetter : ISystemTimeSetter
 {
 	[StructLayout(LayoutKind.Sequential)]
 	private struct SystemTime
@@ -21,6 +21,11 @@ public class ServerTimeSetter
 
 	[DllImport("kernel32.dll", SetLastError = true)]
 	private static extern bool SetSystemTime(ref SystemTime time);
+
+	public void SetUtcTime(DateTime utcTime)
+	{
+		InitializeDateOnStorage(utcTime);
+	}
 
 	public void InitializeDateOnStorage(DateTime utcDateTime)
 	{

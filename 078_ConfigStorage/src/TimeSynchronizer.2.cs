@@ -6,10 +6,9 @@ using Gardalor.ConfigProviding;
 /// <summary>
 /// Sets the system clock to the store's time when the two differ by more than 2 seconds.
 /// </summary>
-public class TimeSynchronizer
+public partial class TimeSynchronizer
 {
     private readonly ISystemTimeSetter _systemTimeSetter;
-    private readonly IMcLogger _logger = LoggerHub.ConfigStorageServerLogger;
 
     public TimeSynchronizer(ISystemTimeSetter systemTimeSetter)
     {

@@ -7,7 +7,7 @@ using Gardalor.ConfigProviding;
 /// Compares the store clock with local UTC and sets the store date when they differ by more than
 /// two seconds.
 /// </summary>
-public class TimeSynchronizer
+public partial class TimeSynchronizer
 {
     private readonly ServerTimeSetter _serverTimeSetter;
     private readonly IMcLogger _logger = ConfigStorageLoggers.ConfigStorageServerLogger;

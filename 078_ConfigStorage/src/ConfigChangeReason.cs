@@ -1,0 +1,6 @@
+/// <summary>
+/// Why the host's store backup was replaced (ServerConfigService.UpdateMultiServerBackuper); no caller names a value.
+/// </summary>
+internal enum ConfigChangeReason
+{
+}
