@@ -22,7 +22,7 @@ class ConfigStorage2
         this._storageSettings = storageSettings;
         this._logger = logger;
         this.commonConfigKeeper = new CycledFileKeeper<CommonConfig>(
-            Path.Combine(storageSettings.ConfigRoot, storageSettings.ConfigFileName),
+            Path.Combine(storageSettings.ConfigRoot, storageSettings.ConfigFileNameInRoot),
             logger,
             true,
             false);
@@ -50,10 +50,10 @@ class ConfigStorage2
     public byte[] ReadPlanData(Guid planID)
     {
         string fileName = Path.Combine(this._storageSettings.BackupRoot, planID.ToString());
-        if (!FileHelper.FileExists(fileName))
+        if (!FileHelper.Exists(fileName))
             return null;
 
-        return FileHelper.ReadFile(fileName);
+        return FileHelper.ReadAllBytes(fileName);
     }
 
 	/// <summary>
@@ -80,7 +80,7 @@ class ConfigStorage2
     {
         List<Guid> result = planIds
             .Select(id => new { planID = id, planPath = Path.Combine(this._storageSettings.BackupRoot, id.ToString()) })
-            .Where(planFile => !FileHelper.FileExists(planFile.planPath))
+            .Where(planFile => !FileHelper.Exists(planFile.planPath))
             .Select(plan => plan.planID).ToList();
 
         return result;
@@ -95,7 +95,7 @@ class ConfigStorage2
     public void WritePlan(string id, byte[] data)
     {
 		this._logger.LogInfo($"Сохраняем план. имя: {id}.");
-		FileHelper.WriteFile(this.GetPlanPath(id), data);
+		FileHelper.WriteAllBytes(this.GetPlanPath(id), data);
     }
 
     private string GetPlanPath(string id)

@@ -12,7 +12,7 @@ using ConfigStorage.Requests;
 /// </summary>
 internal class ConfigStorageClient : IConfigStorageReceiver
 {
-	private readonly string _url;
+	private readonly ServerUrls _url;
 	private readonly AuthInfo _authInfo;
 	private readonly int _timeout;
 
@@ -22,7 +22,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 	/// </summary>
 	public ConfigStorageClient( string url, AuthInfo authInfo, int timeout = 1000 * 60 )
 	{
-		_url = url;
+		_url = new ServerUrls( url );
 		_authInfo = authInfo;
 		_timeout = timeout;
 	}
@@ -34,7 +34,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 		{
 			var request = new GetSingleServerConfigFromStorageRequest( _url, serverId, _authInfo );
 			request.TimeoutMs = _timeout;
-			receiveSingleServerConfig = (SingleServerConfig) RequestSender.SendRequest( request );
+			receiveSingleServerConfig = (SingleServerConfig) ServerExecutor.Execute( request );
 		}
 		catch ( Exception e )
 		{
@@ -58,7 +58,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 		{
 			var request = new ServerAttachmentStatusRequest( _url, _authInfo, serverId );
 			request.TimeoutMs = _timeout;
-			var serverAttachmentStatus = (Box<ServerAttachmentStatus>) RequestSender.SendRequest( request );
+			var serverAttachmentStatus = (Box<ServerAttachmentStatus>) ServerExecutor.Execute( request );
 
 			if ( serverAttachmentStatus == null )
 				throw new ConfigStorageException( string.Format( "Ошибка при получении ReceiveIsServerDetachedFromStorage (serverId = {0}) на сервере", serverId ) );
@@ -78,9 +78,9 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 	/// </summary>
 	public void ResetAttachments()
 	{
-		var deactivateStorageRequest = new DeactivateStorageRequest( _url, _authInfo );
+		var deactivateStorageRequest = new DeactivateStorageRequest( _url.LocalUrl, _authInfo );
 		deactivateStorageRequest.TimeoutMs = _timeout;
-		var exception = RequestSender.SendSimpleRequest( deactivateStorageRequest );
+		var exception = ServerRequestExecutor.ExecuteCommand( deactivateStorageRequest );
 		if ( exception != null )
 			throw new ConfigStorageException( string.Format( "Ошибка при деактивации ЕХК на сервере" ), exception );
 	}
@@ -92,7 +92,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 	{
 		var activateStorageRequest = new ActivateStorageRequest( _url, _authInfo, storageId );
 		activateStorageRequest.TimeoutMs = _timeout;
-		var exception = RequestSender.SendSimpleRequest( activateStorageRequest );
+		var exception = ServerRequestExecutor.ExecuteCommand( activateStorageRequest );
 		if ( exception != null )
 			throw new ConfigStorageException( string.Format( "Ошибка при активации ЕХК на сервере" ), exception );
 	}
@@ -101,7 +101,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 	{
 		var request = new AttachSystemToStorageRequest( _url, attachableConfig, _authInfo );
 		request.TimeoutMs = _timeout;
-		var exception = RequestSender.SendSimpleRequest( request );
+		var exception = ServerRequestExecutor.ExecuteCommand( request );
 		if ( exception != null )
 			throw new ConfigStorageException( string.Format( "Ошибка при SendAttachSystemToStorage на сервере" ), exception );
 	}
@@ -110,7 +110,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 	{
 		var request = new SaveServerLicenseToStorageRequest( _url, _authInfo, serverId, param);
 		request.TimeoutMs = _timeout;
-		var exception = RequestSender.SendSimpleRequest( request );
+		var exception = ServerRequestExecutor.ExecuteCommand( request );
 		if ( exception != null )
 			throw new ConfigStorageException( string.Format( "Ошибка при сохранении лицензий (serverId = {0}) на сервере", serverId ), exception );
 	}
@@ -122,7 +122,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 	{
 		var request = new SaveClientsInfoToStorageRequest( _url, _authInfo, serverId, jsonInfo );
 		request.TimeoutMs = _timeout;
-		var exception = RequestSender.SendSimpleRequest( request );
+		var exception = ServerRequestExecutor.ExecuteCommand( request );
 		if ( exception != null )
 			throw new ConfigStorageException( string.Format( "Ошибка при сохранении клиентской инфы (serverId = {0}) на сервере", serverId ), exception );
 	}
@@ -136,7 +136,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 		{
 			var request = new Gardalor.ClientServer.RemoteClientControl.SystemRemoteClientsInfoRequest( _url, _authInfo );
 			request.TimeoutMs = _timeout;
-			return (Gardalor.ClientServer.RemoteClientControl.SystemRemoteClientsInfo) RequestSender.SendRequest( request );
+			return (Gardalor.ClientServer.RemoteClientControl.SystemRemoteClientsInfo) ServerExecutor.Execute( request );
 		}
 		catch ( Exception e )
 		{
@@ -153,7 +153,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 		{
 			var request = new GetStorageDateTimeLabelRequest( _url, _authInfo );
 			request.TimeoutMs = _timeout;
-			return (DateTimeLabel) RequestSender.SendRequest( request );
+			return (DateTimeLabel) ServerExecutor.Execute( request );
 		}
 		catch ( Exception e )
 		{
@@ -166,18 +166,18 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 	/// </summary>
 	public void SetServerStatus( Guid serverId, int port )
 	{
-		var request = new SaveServerPortRequest( _url, serverId, port, _authInfo );
+		var request = new SaveServerPortRequest( _url, serverId, port, 0, _authInfo );
 		request.TimeoutMs = _timeout;
-		var exception = RequestSender.SendSimpleRequest( request );
+		var exception = ServerRequestExecutor.ExecuteCommand( request );
 		if ( exception != null )
 			throw new ConfigStorageException( Localization.Strings.ConfigStorage.Errors.ErrorChangePort, exception );
 	}
 
 	public void SaveVideowallConfig( Gardalor.ClientServer.Videowall.VideowallConfig config )
 	{
-		var request = new SaveVideowallConfigRequest( _url, _authInfo, config );
+		var request = new SaveVideowallConfigRequest( _url, config, _authInfo );
 		request.TimeoutMs = _timeout;
-		var exception = RequestSender.SendSimpleRequest( request );
+		var exception = ServerRequestExecutor.ExecuteCommand( request );
 		if ( exception != null )
 			throw new ConfigStorageException( Localization.Strings.ConfigStorage.Errors.ErrorSaveVideowallConfig, exception );
 	}
@@ -186,7 +186,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 	{
 		var request = new SavePlanRequest( _url, _authInfo, imageId, image );
 		request.TimeoutMs = _timeout;
-		var exception = RequestSender.SendSimpleRequest( request );
+		var exception = ServerRequestExecutor.ExecuteCommand( request );
 		if ( exception != null )
 			throw new ConfigStorageException( Localization.Strings.ConfigStorage.Errors.ErrorSavePlan, exception );
 	}
@@ -198,7 +198,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 		{
 			var request = new GetFullConfigRequest( _url, _authInfo );
 			request.TimeoutMs = _timeout;
-			attachedConfig = (CommonConfig) RequestSender.SendRequest( request );
+			attachedConfig = (CommonConfig) ServerExecutor.Execute( request );
 		}
 		catch ( Exception ex )
 		{
@@ -221,7 +221,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 			// example, with the default 60 000 ms it waits at most 15 000 ms, and with 5 000 ms it
 			// waits 5 000 ms.
 			request.TimeoutMs = Math.Min( _timeout, 15 * 1000 );
-			status = (StorageStatus) RequestSender.SendRequest( request );
+			status = (StorageStatus) ServerExecutor.Execute( request );
 		}
 		catch ( Exception ex )
 		{
@@ -245,7 +245,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 		{
 			var request = new GetPlanRequest( _url, _authInfo, imageId );
 			request.TimeoutMs = _timeout;
-			imageData = (byte[]) RequestSender.SendRequest( request );
+			imageData = (byte[]) ServerExecutor.Execute( request );
 		}
 		catch ( Exception e )
 		{
@@ -265,7 +265,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 		{
 			var request = new GetStorageCommonConfigInfoRequest( _url, _authInfo );
 			request.TimeoutMs = _timeout;
-			commonConfigInfo = (CommonConfigInfo) RequestSender.SendRequest( request );
+			commonConfigInfo = (CommonConfigInfo) ServerExecutor.Execute( request );
 		}
 		catch ( Exception e )
 		{
@@ -285,7 +285,7 @@ internal class ConfigStorageClient : IConfigStorageReceiver
 		{
 			var request = new GetVideowallConfigRequest( _url, _authInfo );
 			request.TimeoutMs = _timeout;
-			config = (Gardalor.ClientServer.Videowall.VideowallConfig) RequestSender.SendRequest( request );
+			config = (Gardalor.ClientServer.Videowall.VideowallConfig) ServerExecutor.Execute( request );
 		}
 		catch ( Exception e )
 		{

@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 /// <summary>
 /// Groups the storage locations; only two preset sets exist, since the constructor is private.
 /// </summary>
-internal class StoragePaths
+partial class StoragePaths
 {
     // имена файлов
 
@@ -19,7 +19,7 @@ internal class StoragePaths
             ConfigStoragePaths.BackupRootPath,
             ConfigStoragePaths.BackupConfigFileName,
             ConfigStoragePaths.BackupPlansPath,
-            ConfigStoragePaths.BackupStatusPath,
+            ConfigStoragePaths.BackupStorageStatusPath,
             ConfigStoragePaths.BackupVideowallConfigPath);
 
     /// <summary>
@@ -53,7 +53,7 @@ internal class StoragePaths
         get { return _configRoot; }
     }
 
-    public string ConfigFileName
+    public string ConfigFileNameInRoot
     {
         get { return _configFileName; }
     }

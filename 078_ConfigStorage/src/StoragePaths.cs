@@ -1,6 +1,6 @@
 using System.IO;
 
-public class StoragePaths
+public partial class StoragePaths
 {
    /// <summary>
    /// The file path of the storage info file inside the ServerConfigs folder, not a folder path.

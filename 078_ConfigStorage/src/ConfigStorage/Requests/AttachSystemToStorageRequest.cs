@@ -17,7 +17,7 @@ namespace ConfigStorage.Requests
         /// <summary>
         /// Guid.Empty is passed as the object id because the request targets the whole storage.
         /// </summary>
-        public AttachSystemToStorageRequest(string storageUrl, CommonConfig systemConfig, AuthInfo authInfo) : base(
+        public AttachSystemToStorageRequest(ServerUrls storageUrl, CommonConfig systemConfig, AuthInfo authInfo) : base(
             storageUrl,
             Guid.Empty, authInfo)
         {

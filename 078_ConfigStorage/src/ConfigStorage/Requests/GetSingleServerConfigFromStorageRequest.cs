@@ -13,7 +13,7 @@ namespace ConfigStorage.Requests
         /// </summary>
         [OptionalField] public Guid ServerId;
 
-        public GetSingleServerConfigFromStorageRequest(string storageUrl, Guid serverId, AuthInfo authInfo) :
+        public GetSingleServerConfigFromStorageRequest(ServerUrls storageUrl, Guid serverId, AuthInfo authInfo) :
             base(storageUrl, Guid.Empty, authInfo)
         {
             ServerId = serverId;
