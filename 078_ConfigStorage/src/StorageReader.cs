@@ -18,7 +18,7 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
     private readonly object _activateLocker = new object();
     private readonly object _saveConfigLocker = new object();
     private readonly IMcLogger _logger =
-        LoggerHub.ApiLogger;
+        LoggerHub.ConfigStorageLogger;
     private readonly Dictionary<Guid, ServerRemoteClientsInfo> _remoteClients = new Dictionary<Guid, ServerRemoteClientsInfo>();
 
     private readonly ConfigStorage2 _configFileStorage;
@@ -72,7 +72,7 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
                     {
                         shoudSave = true;
 
-                        var logger = ErrorLogger.GetScheduleLogger(
+                        var logger = ErrorLogger.GetLogger(
                             $"Schedule_{channel.Name}");
 
                         task.SetUniqId();
@@ -114,7 +114,7 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
             // RevId check refuses it if another save has happened in between.
             Task.Run(() =>
             {
-                var savedMonServerIds = MonitoringComplyingServersIdsChecker.GetDeletedServersFromMonitoring(config);
+                var savedMonServerIds = MonitoringExtensions.GetDeletedServersFromMonitoring(config);
                 if (savedMonServerIds == null || savedMonServerIds.Count == 0)
                 {
                     return;
@@ -162,7 +162,7 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
         // This call is made only for its check: it throws if the storage is inactive or its config
         // cannot be read.
         GetConfig();
-        if (!_licenseProvider.VideowallLicenseIsCorrectCalculate())
+        if (!_licenseProvider.IsVideowallAllowed())
         {
             throw new ConfigStorageException("StorageReader: обнаружена некорректная лицензия на видеостену на хранилище.");
         }
@@ -264,7 +264,7 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
 
         if (CheckIsServerAttachedBeforeof(serverId))
         {
-            return ConfigExtensions.CutToSingleServersConfig(commonConfig, serverId);
+            return CommonConfigExtensions.CutToSingleServersConfig(commonConfig, serverId);
         }
         else
         {
@@ -333,7 +333,7 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
             if (server.Id == serverId)
             {
                 _logger.LogInfo($"Смена Ip сервера: {serverId}, Ip: {serverIp}");
-                server.Ip = serverIp;
+                server.ServerNetworkInfo.Ip = serverIp;
                 SaveConfig(config);
                 return;
             }
@@ -350,7 +350,7 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
             if (server.Id == serverId && server.Port != serverPort)
             {
                 _logger.LogInfo($"Смена порта сервера: {serverId}, порт: {serverPort}");
-                server.Port = serverPort;
+                server.ServerNetworkInfo.Port = serverPort;
                 SaveConfig(config);
                 return;
             }
@@ -374,7 +374,7 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
             {
                 throw new ConfigStorageConfigurationSaveException(Localization.Strings.ConfigStorage.Errors.ConfigurationSyncronizationError);
             }
-            if (SymeZo.IsDemoMode() &&
+            if (ArchiveAccessControl.HasGlobalArchiveAccess() &&
                 newConfig.AreUsersAndGroupsDifferent(currentConfig))
             {
                 throw new ConfigStorageDemoSaveException(Localization.Strings.ConfigStorage.Errors.ErrorDemoChangedUsers);
@@ -418,7 +418,7 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
         _logger.LogInfo($"Инициируется сохранение конфигурации видеостены: {config.VideowallGridType}");
         GetConfig();
 
-        if (!_licenseProvider.VideowallLicenseIsCorrectCalculate())
+        if (!_licenseProvider.IsVideowallAllowed())
         {
             throw new ConfigStorageException("StorageWriter: обнаружена некорректная лицензия на видеостену на хранилище.");
         }
@@ -428,7 +428,7 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
 
     public void SaveServerPath(string remoteClientsInfoJson, Guid serverId)
     {
-        var remouteClientInfo = InfoSerializer.Deserialize<ServerRemoteClientsInfo>(remoteClientsInfoJson);
+        var remouteClientInfo = ResponseSerializer.Deserialize<ServerRemoteClientsInfo>(remoteClientsInfoJson);
 
         if (remouteClientInfo == null)
             return;
@@ -503,8 +503,8 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
             return true;
         if (secServer.LicParams != null && param != null)
         {
-            int[] licValues = secServer.LicParams.GetLicValues();
-            int[] licValues2 = param.GetLicValues();
+            int[] licValues = secServer.LicParams.GetLicValues().ToArray();
+            int[] licValues2 = param.GetLicValues().ToArray();
             if (licValues.Length != licValues2.Length)
                 return true;
 
