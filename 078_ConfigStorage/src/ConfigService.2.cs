@@ -55,7 +55,7 @@ internal class ConfigService : IService, IConfigStorageService
         // config.
         CommonConfig config = GetConfig().GetDeepCopy();
 
-        ConfigExtensions.ConvertToSingleUserConfig(config, authInfo, connectedServerUrl, connectedServerId);
+        CommonConfigExtensions.ConvertToSingleUserConfig(config, authInfo, connectedServerUrl, connectedServerId);
 
         return config;
     }

@@ -15,6 +15,7 @@ public partial class TimeSynchronizer
     public TimeSynchronizer(ServerTimeSetter serverTimeSetter)
     {
         _serverTimeSetter = serverTimeSetter;
+        _systemTimeSetter = serverTimeSetter;
     }
 
     public void SynchronizeTime(
