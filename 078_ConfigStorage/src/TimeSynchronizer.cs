@@ -7,7 +7,7 @@ using Gardalor.ConfigProviding;
 /// Compares the store clock with local UTC and sets the store date when they differ by more than
 /// two seconds.
 /// </summary>
-public class TimeSynchronizer
+public partial class TimeSynchronizer
 {
     private readonly ServerTimeSetter _serverTimeSetter;
     private readonly IMcLogger _logger = ConfigStorageLoggers.ConfigStorageServerLogger;
@@ -15,6 +15,7 @@ public class TimeSynchronizer
     public TimeSynchronizer(ServerTimeSetter serverTimeSetter)
     {
         _serverTimeSetter = serverTimeSetter;
+        _systemTimeSetter = serverTimeSetter;
     }
 
     public void SynchronizeTime(
