@@ -8,6 +8,8 @@ using Gardalor.Common;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.DynamicDataCollecting;
+using Gardalor.Network;
+using Gardalor.Util;
 
 // ReSharper disable once CheckNamespace
 internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<AvailabilityStatus>>
@@ -71,11 +73,11 @@ internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<Availabilit
 		}
 		if (secServer.UseFastReservation)
 		{
-			var serverRequest = new ServerIsAvailableRequest(ServerEndpoints.Create(secServer.Ip, secServer.Port))
+			var serverRequest = new ServerIsAvailableRequest(secServer.GetServerUrls(NetworkProtocol.Http))
 			{
 				TimeoutMs = 1000
 			};
-			var value = RequestSender.Send(serverRequest) as ServerIsAvailableInfo;
+			var value = ServerExecutor.TryExecute(serverRequest) as ServerIsAvailableInfo;
 			// Answering with a different server id still counts as available when the responder
 			// reports itself active.
 			var availabilityStatus = ((value != null && (value.ServerId == secServer.Id || value.IsActive)) ? AvailabilityStatus.Available : AvailabilityStatus.Unavailable);
@@ -88,8 +90,8 @@ internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<Availabilit
 		var tickCount = Environment.TickCount;
 		while (!TimeHelper.IsElapsed(tickCount, 60000.0))
 		{
-			var serverRequest2 = new ServerIsAvailableRequest(ServerEndpoints.Create(secServer.Ip, secServer.Port));
-			var value2 = RequestSender.Send(serverRequest2) as ServerIsAvailableInfo;
+			var serverRequest2 = new ServerIsAvailableRequest(secServer.GetServerUrls(NetworkProtocol.Http));
+			var value2 = ServerExecutor.TryExecute(serverRequest2) as ServerIsAvailableInfo;
 			if (value2 != null && (value2.ServerId == secServer.Id || value2.IsActive))
 			{
 				lock (_syncRoot)
@@ -99,8 +101,8 @@ internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<Availabilit
 				return new Box<AvailabilityStatus>(AvailabilityStatus.Available);
 			}
 		}
-		var serverRequest3 = new ServerIsAvailableRequest(ServerEndpoints.Create(secServer.Ip, secServer.Port));
-		var value3 = RequestSender.Send(serverRequest3) as ServerIsAvailableInfo;
+		var serverRequest3 = new ServerIsAvailableRequest(secServer.GetServerUrls(NetworkProtocol.Http));
+		var value3 = ServerExecutor.TryExecute(serverRequest3) as ServerIsAvailableInfo;
 		var availabilityStatus2 = ((value3 != null && (value3.ServerId == secServer.Id || value3.IsActive)) ? AvailabilityStatus.Available : AvailabilityStatus.Unavailable);
 		lock (_syncRoot)
 		{
@@ -113,13 +115,13 @@ internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<Availabilit
 	/// Runs on a long-running task because fetching the config and building the watch list may
 	/// block on the network.
 	/// </summary>
-	public void Start()
+	public void Refresh()
 	{
 		Task.Factory.StartNew(delegate
 		{
 			try
 			{
-				_config = _storageService.GetConfigProvider().ReceiveConfig();
+				_config = _storageService.LoadStorageSettings().ReceiveConfig();
 			}
 			catch (Exception exception)
 			{

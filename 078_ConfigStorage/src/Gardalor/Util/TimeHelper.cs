@@ -16,5 +16,14 @@ namespace Gardalor.Util
 			var elapsedMs = (now - since).TotalMilliseconds;
 			return (absolute ? Math.Abs(elapsedMs) : elapsedMs) > timeoutMs;
 		}
+
+		/// <summary>
+		/// True when more than intervalMs has passed since startTick (an Environment.TickCount value); TickCount
+		/// wrapping is taken by unsigned difference.
+		/// </summary>
+		public static bool IsElapsed(int startTick, double intervalMs)
+		{
+			return unchecked((uint)(Environment.TickCount - startTick)) > intervalMs;
+		}
 	}
 }
