@@ -8,16 +8,17 @@ using Gardalor.ConfigProviding;
 using Gardalor.Frozen.ConfigStorage;
 using BaseTypes.Helpers;
 using BaseTypes.Helpers.Logging;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
 
 /// <summary>
 /// Serves replication settings, saves the server licence and raises availability and channel events
 /// for one server.
 /// </summary>
-internal class ClusterReplicationService : IService, IConfigChangeListener, IServerConfigProvider, IReplicationArchiveProvider, ILicenseStore
+internal class ClusterReplicationService : IService, IConfigChangeListener, IReplicationArchiveProvider, ILicenseStore
 {
     #region поля и свойства
 
-    private readonly IRequestProcessor _requestProcessorsFactory;
+    private readonly AuthResult _requestProcessorsFactory;
     private readonly IMcLogger _mcLogger = LoggerHub.ConfigStorageServerLogger;
     private Thread _sendServerLicenseThread;
 
@@ -38,7 +39,7 @@ internal class ClusterReplicationService : IService, IConfigChangeListener, ISer
 
     #region реализация IService
 
-    public IRequestProcessor GetRequestProcessorsFactory()
+    public AuthResult GetAuthResult()
     {
         return _requestProcessorsFactory;
     }
@@ -90,7 +91,7 @@ internal class ClusterReplicationService : IService, IConfigChangeListener, ISer
     public ClusterReplicationService(IStorageService storageLocationService,
         IArchiveFramesReceiverFabric archiveFramesReceiverFabric, IConfigStorageService multiServerBackuper,
         ISingleServerConfigReader singleServerConfigReader, IServiceInitializer configStorageService,
-        IRequestProcessor requestProcessorsFactory)
+        AuthResult requestProcessorsFactory)
     {
         _storageLocationService = storageLocationService;
         _archiveFramesReceiverFabric = archiveFramesReceiverFabric;
@@ -155,10 +156,10 @@ internal class ClusterReplicationService : IService, IConfigChangeListener, ISer
     {
         // With storage attached, the licence is saved at once on the calling thread. Otherwise a
         // background thread keeps retrying until a save succeeds.
-        if (_storageLocationService.IsStorageAttached())
+        if (_storageLocationService.IsStorageAvailable())
         {
             Guid serverId = _singleServerConfigReader.TryGetServerId();
-            _configStorageService.LicenseStorage.SaveServerLicense(licParams, serverId);
+            _configStorageService.StorageAccess.SaveServerLicense(licParams, serverId);
         }
         else
         {
@@ -238,7 +239,7 @@ internal class ClusterReplicationService : IService, IConfigChangeListener, ISer
                 try
                 {
                     Guid serverId = _singleServerConfigReader.TryGetServerId();
-                    _storageLocationService.CreateServiceOnStorageLocation().SaveServerLicense(licParams, serverId);
+                    _storageLocationService.LoadStorageSettings().SaveServerLicense(licParams, serverId);
                     _mcLogger.LogInfo("Успешно сохранили лицензию сервера на ЕХК.");
                     break;
                 }
