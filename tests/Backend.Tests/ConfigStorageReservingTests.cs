@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using Gardalor;
+using Gardalor.ClientServer;
+using Gardalor.ClientServer.Videowall;
+using Gardalor.Common;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using ConfigStorage.StorageProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Reservation watch (ServerAvailabilityReceiver): a server whose channels this server reserves is polled with
+    // ServerIsAvailableRequest; when it does not answer, this server is told to take its reserved channels over.
+    public class ConfigStorageReservingTests
+    {
+        private sealed class OwnId : ISingleServerConfigReader
+        {
+            private readonly Guid _id;
+            public OwnId(Guid id) { _id = id; }
+            public SingleServerConfig TryGetSingleServerConfig() { return null; }
+            public Guid TryGetServerId() { return _id; }
+        }
+
+        // No store can be reached: the configuration comes from the local backup.
+        private sealed class NoStore : IStorageService
+        {
+            public bool IsStorageAvailable() => false;
+            public StorageInfo GetStorageInfo() => StorageInfo.Empty;
+            public void SaveStorageInfo(AuthInfo authInfo, StorageInfo storageInfo) { }
+            public IServerConfigClient LoadStorageSettings() { throw new WebException("no store"); }
+            public IServerConfigClient LoadStorageSettings(AuthInfo authInfo) { throw new WebException("no store"); }
+            public IServerConfigClient LoadStorageSettings(AuthInfo authInfo, ServerUrls serverUrls) { throw new WebException("no store"); }
+        }
+
+        private sealed class Backup : IConfigStorageService
+        {
+            private readonly CommonConfig _config;
+            public Backup(CommonConfig config) { _config = config; }
+            public CommonConfig GetConfig() => _config;
+            public void SaveConfig(CommonConfig config) { }
+            public void SaveVideowallConfig(VideowallConfig config) { }
+            public void SaveServerBytes(string path, byte[] data) { }
+            public CommonConfig GetSingleUserConfig(AuthInfo authInfo, string connectedServerUrl, Guid connectedServerId) => null;
+            public VideowallConfig GetVideowallConfig() => null;
+            public byte[] GetServerFile(Guid serverId) => null;
+            public void MakeBackup(CommonConfig newConfig) { }
+        }
+
+        private sealed class Listener : IConfigChangeListener
+        {
+            public readonly BlockingCollection<Guid> ReservingStarted = new BlockingCollection<Guid>();
+            public void NotifyServerRemoved(Guid serverId) { ReservingStarted.Add(serverId); }
+            public void NotifyServerAttached(Guid serverId) { }
+            public void NotifyAvailabilityChanged(AvailabilityStatus status) { }
+            public void NotifyAboutSingleServerConfigChanged(SingleServerConfig singleServerConfig) { }
+        }
+
+        private static int FreePort()
+        {
+            var socket = new TcpListener(IPAddress.Loopback, 0);
+            socket.Start();
+            var port = ((IPEndPoint)socket.LocalEndpoint).Port;
+            socket.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void ReservedChannelIsTakenOverWhenItsServerDoesNotAnswer()
+        {
+            var config = new CommonConfig("system");
+            var own = new SecServer { Name = "own", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = FreePort() } };
+            var watched = new SecServer { Name = "watched", UseFastReservation = true, ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = FreePort() } };
+            config.AddServer(own);
+            config.AddServer(watched);
+            var reserved = new SecChannel { Name = "reserved" };
+            var notReserved = new SecChannel { Name = "not reserved" };
+            config.ChannelsConfig.AddChannel(config.ChannelsConfig.RootSecObject, reserved);
+            config.ChannelsConfig.AddChannel(config.ChannelsConfig.RootSecObject, notReserved);
+            config.ChannelsBindings[reserved.Id] = new ChannelBindings { ServerId = watched.Id, ReservedServerId = own.Id };
+            config.ChannelsBindings[notReserved.Id] = new ChannelBindings { ServerId = watched.Id };
+
+            var listener = new Listener();
+            var receiver = new ServerAvailabilityReceiver(new NoStore(), new OwnId(own.Id),
+                new ReservingChannelLauncher(listener), new Backup(config));
+            receiver.Refresh();
+
+            Guid channelId;
+            Assert.True(listener.ReservingStarted.TryTake(out channelId, 15000));
+            Assert.Equal(reserved.Id, channelId);
+            Assert.Equal(new[] { watched.Id }, receiver.WatchedServerIds);
+            // Taken over once: later polls of the still silent server start nothing again.
+            Assert.False(listener.ReservingStarted.TryTake(out channelId, 2500));
+        }
+    }
+}
