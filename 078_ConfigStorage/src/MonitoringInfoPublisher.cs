@@ -1,7 +1,10 @@
+using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.Monitoring;
+using Gardalor.Network;
 using Gardalor.Util;
 using Newtonsoft.Json;
+using SylaFen.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +20,7 @@ public class MonitoringInfoPublisher
     private volatile bool m_monitoringIsEnabled;
     private string m_monitoringUrl;
 
-    private readonly Gardalor.IMcLogger m_logger = LoggerHub.InfoLogger;
+    private readonly Gardalor.IMcLogger m_logger = LoggerHub.ConfigStorageLogger;
 
     public MonitoringInfoPublisher(DisabledFeaturesInfo pr)
     {
@@ -126,7 +129,7 @@ public class MonitoringInfoPublisher
 
                     int port = UrlHelper.GetPortFromUrl(url, 8889);
 
-                    var httpUrl = ServerEndpoints.GetHttpSessionForCloud(host, port);
+                    var httpUrl = UrlBuilder.BuildUrl(host, port, NetworkProtocol.Http);
 
                     StringContent content = new StringContent(monitoringInfoJson, Encoding.UTF8, "application/json");
 

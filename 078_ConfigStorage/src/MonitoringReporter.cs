@@ -63,7 +63,7 @@ public class MonitoringReporter
         try
         {
             // Without attached storage there is nothing to report, and this cycle is skipped.
-            if (!_storageService.IsStorageAttached())
+            if (!_storageService.IsStorageAvailable())
             {
                 return;
             }
