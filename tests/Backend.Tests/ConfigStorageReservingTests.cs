@@ -57,6 +57,7 @@ namespace Backend.Tests
             public void NotifyServerAttached(Guid serverId) { }
             public void NotifyAvailabilityChanged(AvailabilityStatus status) { }
             public void NotifyAboutSingleServerConfigChanged(SingleServerConfig singleServerConfig) { }
+            public ServerStates GetServerState() { return ServerStates.Active; }
         }
 
         private static int FreePort()
