@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.Videowall;
@@ -57,7 +58,7 @@ namespace Backend.Tests
             public void NotifyServerAttached(Guid serverId) { }
             public void NotifyAvailabilityChanged(AvailabilityStatus status) { }
             public void NotifyAboutSingleServerConfigChanged(SingleServerConfig singleServerConfig) { }
-            public ServerStates GetServerState() { return ServerStates.Active; }
+            public ServerStates GetServerState() { return ServerStates.Started; }
         }
 
         private static int FreePort()
@@ -69,8 +70,29 @@ namespace Backend.Tests
             return port;
         }
 
+        // Answers every ServerIsAvailableRequest as the watched server would, until stopped.
+        private static HttpListener Answer(int port, Guid serverId)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (Exception) { return; }
+                    var request = BinarySerializer.Deserialize5(context.Request.InputStream);
+                    var answer = BinarySerializer.Serialize(request is ServerIsAvailableRequest ? new ServerIsAvailableInfo { ServerId = serverId } : null);
+                    context.Response.OutputStream.Write(answer, 0, answer.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
         [Fact]
-        public void ReservedChannelIsTakenOverWhenItsServerDoesNotAnswer()
+        public void ReservedChannelIsTakenOverOnceWhenItsServerStopsAnswering()
         {
             var config = new CommonConfig("system");
             var own = new SecServer { Name = "own", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = FreePort() } };
@@ -84,15 +106,20 @@ namespace Backend.Tests
             config.ChannelsBindings[reserved.Id] = new ChannelBindings { ServerId = watched.Id, ReservedServerId = own.Id };
             config.ChannelsBindings[notReserved.Id] = new ChannelBindings { ServerId = watched.Id };
 
+            var server = Answer(watched.ServerNetworkInfo.Port, watched.Id);
             var listener = new Listener();
             var receiver = new ServerAvailabilityReceiver(new NoStore(), new OwnId(own.Id),
                 new ReservingChannelLauncher(listener), new Backup(config));
             receiver.Refresh();
 
             Guid channelId;
+            // While it answers, nothing is taken over.
+            Assert.False(listener.ReservingStarted.TryTake(out channelId, 3000));
+            Assert.Equal(new[] { watched.Id }, receiver.WatchedServerIds);
+
+            server.Close();
             Assert.True(listener.ReservingStarted.TryTake(out channelId, 15000));
             Assert.Equal(reserved.Id, channelId);
-            Assert.Equal(new[] { watched.Id }, receiver.WatchedServerIds);
             // Taken over once: later polls of the still silent server start nothing again.
             Assert.False(listener.ReservingStarted.TryTake(out channelId, 2500));
         }
