@@ -125,7 +125,7 @@ public class ReplicationWorker
 /// The source of the channels' frames for the server's stream server (LicenseMonitor): the archive frames receiver
 /// fabric RtspServerHost takes.
 /// </summary>
-public class ArchiveScheduler : ArchiveFramesReceiverFabric
+public interface ArchiveScheduler : ArchiveFramesReceiverFabric
 {
 }
 

@@ -14,7 +14,7 @@ using NewArchive = Gardalor.NewArchive;
 /// client. After Dispose, searches and frame lookups stop issuing further requests and return
 /// whatever was gathered so far.
 /// </summary>
-public class ArchiveEventsReader : IArchiveEventsReader, IDisposable
+public partial class ArchiveEventsReader : IArchiveEventsReader, IDisposable
 {
     private readonly IArchiveServerInfoSource archiveInfoService;
 

@@ -28,6 +28,15 @@ public class SecurityConfig
     /// <summary>True where the library runs inside a server (a server's info channel to another server).</summary>
     public static bool IsServerSide { get; set; }
 
+    /// <summary>
+    /// True where the library runs in the archive player: no user signs in, the archive is read as the super user
+    /// (SuperUserConfig).
+    /// </summary>
+    public static bool IsPlayerMode { get; set; }
+
+    /// <summary>The super user the archive player reads the archive as.</summary>
+    public static SuperUserConfig SuperUserConfig { get; set; }
+
     /// <summary>Which server serves an object (a channel); null when none does.</summary>
     public static SecurityConfig ServerResolver => Instance;
 
@@ -59,4 +68,12 @@ public class SecurityConfig
         if (thread != null && thread.IsAlive)
             thread.Abort();
     }
+}
+
+/// <summary>
+/// The super user's sign-in (its name and password hash) as the archive player holds it (SecurityConfig).
+/// </summary>
+public class SuperUserConfig
+{
+    public User SuperUser { get; set; }
 }

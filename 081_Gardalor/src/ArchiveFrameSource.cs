@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Gardalor.Archiving;
 
-class ArchiveFrameSource : IAccessTokenProvider
+class ArchiveAccessTokenSource : IAccessTokenProvider
 {
     #region Fields
 
@@ -13,7 +13,7 @@ class ArchiveFrameSource : IAccessTokenProvider
 
     #region Constructors
 
-    public ArchiveFrameSource(Guid channelId, IVideoFragmentProvider videoFragmentProvider)
+    public ArchiveAccessTokenSource(Guid channelId, IVideoFragmentProvider videoFragmentProvider)
     {
         _channelId = channelId;
         _videoFragmentProvider = videoFragmentProvider;

@@ -146,7 +146,7 @@ internal class RtspRequestHandler
         using (RtspSource source = _frameReader.ReadFrameInfo(_connection, cParam, _sessionId))
         {
             IAccessTokenProvider describeInformation = cParam.IsArchiveMode
-                ? new ArchiveFrameSource(cParam.ChannelId, _fragmentProvider)
+                ? new ArchiveAccessTokenSource(cParam.ChannelId, _fragmentProvider)
                 : (IAccessTokenProvider)new LiveFrameSource();
 
             return new HandlingResponse(
