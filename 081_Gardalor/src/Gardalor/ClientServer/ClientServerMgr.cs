@@ -16,7 +16,7 @@ namespace Gardalor.ClientServer
     /// of those registered with RequestProcessorRegInfo whose request type it is; the answer's body is the
     /// processor's objects serialized one after another, or, with status 500, the exception it ended in.
     /// </summary>
-    public class ClientServerMgr : IDisposable, AuthResult
+    public class ClientServerMgr : IDisposable, AuthResult, IRequestProcessorLocator
     {
         private readonly Dictionary<string, RawRequestProcessorRegInfoAttribute> _rawProcessors =
             new Dictionary<string, RawRequestProcessorRegInfoAttribute>(StringComparer.OrdinalIgnoreCase);
@@ -177,7 +177,7 @@ namespace Gardalor.ClientServer
             IList<object> answer;
             try
             {
-                answer = ((IServerRequestProcessor)CreateInstance(processorType)).Process(request);
+                answer = ProcessRequestDirect(request).Process(request);
             }
             catch (Exception ex)
             {
@@ -189,6 +189,14 @@ namespace Gardalor.ClientServer
             context.Response.ContentType = "application/octet-stream";
             foreach (var item in answer)
                 BinarySerializer.Serialize(context.Response.OutputStream, item);
+        }
+
+        public IServerRequestProcessor ProcessRequestDirect<T>(T request) where T : ServerRequest
+        {
+            Type processorType;
+            if (!_requestProcessors.TryGetValue(request.GetType(), out processorType))
+                return null;
+            return (IServerRequestProcessor)CreateInstance(processorType);
         }
 
         private bool IsAuthorized(AuthInfo authInfo)

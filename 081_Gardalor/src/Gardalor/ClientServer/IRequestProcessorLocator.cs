@@ -1,0 +1,11 @@
+namespace Gardalor.ClientServer
+{
+    /// <summary>
+    /// Gives the processor of a binary request (ClientServerMgr: a new processor of the type registered for the
+    /// request's type, null when none is). What the server's plug-ins decorate (ProxyAwareRequestProcessor).
+    /// </summary>
+    public interface IRequestProcessorLocator
+    {
+        IServerRequestProcessor ProcessRequestDirect<T>(T request) where T : ServerRequest;
+    }
+}
