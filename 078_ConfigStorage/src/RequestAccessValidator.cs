@@ -2,12 +2,13 @@ using System;
 using Gardalor;
 using Gardalor.IpDevices.Commands;
 using Gardalor.Config;
+using Gardalor.Archiving.InteractiveSearch;
 using Gardalor.ClientServer;
 using Gardalor.Analysis.CrossCameraTracking;
 using Gardalor.RealTimeFrameProviding;
 using Localization;
 
-internal class RequestAccessValidator : IRequestValidator, IService
+internal class RequestAccessValidator : RequestValidator, IService
 {
     private readonly IAuthorizator _authorizator;
     private readonly IServiceInitializer _configStorgeService;
@@ -31,12 +32,12 @@ internal class RequestAccessValidator : IRequestValidator, IService
         CommonConfig result = null;
         try
         {
-            result = _configStorgeService.CalculatedConfigReader.GetConfig();
+            result = _configStorgeService.StorageStatus.GetConfig();
         }
         catch (Exception) { }
 
         if (result == null)
-            result = _serverProvidingService.ConfigReader.GetConfig();
+            result = _serverProvidingService.ConfigStorageService.GetConfig();
 
         return result;
     }
@@ -58,60 +59,60 @@ internal class RequestAccessValidator : IRequestValidator, IService
         return true;
     }
 
-    public Exception ValidateProxyRequest(ProxyRequest serverRequest, ClientData clientData)
+    public Exception ValidateProxyRequest(ProxyRequest serverRequest, ClientConnection clientData)
     {
         return ValidateChannelAccess(serverRequest.AuthInfo, serverRequest.ChannelId, clientData);
     }
 
-    public Exception ValidateChannelCommandRequest(AuthInfo authInfo, ChannelCommand channelCommand, ClientData clientData)
+    public Exception ValidateChannelCommandRequest(AuthInfo authInfo, ChannelCommand channelCommand, ClientConnection clientData)
     {
         var authenticatedUser = _authorizator.TryGetAuthenticatedUser(authInfo);
         if (authenticatedUser == null)
-            return new IncorrectLoginOrPasswordException(Strings.Common.MsgWrongAuthentificate);
+            return new IncorrectLoginOrPasswordException(Localization.Strings.Common.MsgWrongAuthentificate);
 
         if (authenticatedUser != null &&
             ((channelCommand is SwitchManualRecCommand && !authenticatedUser.Group.CanManageRec) ||
              (channelCommand is PtzCommand && authenticatedUser.Group.CanPTZ != true)))
         {
-            return new ServerRequestErrorException(Strings.Common.MsgNotAuthorizated);
+            return new ServerRequestErrorException(Localization.Strings.Common.MsgNotAuthorizated);
         }
 
         return null;
     }
 
-    public Exception ValidateProxyServerLiveStreamedRequest(ProxyServerStreamedRequest serverRequest, ClientData clientData)
+    public Exception ValidateProxyServerLiveStreamedRequest(ProxyServerStreamedRequest serverRequest, ClientConnection clientData)
     {
         return ValidateChannelAccess(serverRequest.AuthInfo, serverRequest.ChannelId, clientData);
     }
 
-    public Exception ValidateChannelAccess(AuthInfo authInfo, Guid channelId, ClientData clientData)
+    public Exception ValidateChannelAccess(AuthInfo authInfo, Guid channelId, ClientConnection clientData)
     {
         var authenticatedUser = _authorizator.TryGetAuthenticatedUser(authInfo);
         if (authenticatedUser == null)
-            return new IncorrectLoginOrPasswordException(Strings.Common.MsgWrongAuthentificate);
+            return new IncorrectLoginOrPasswordException(Localization.Strings.Common.MsgWrongAuthentificate);
 
         if (!IsAccessSuccess(channelId, authenticatedUser, false))
-            return new GardalorException(Strings.Common.MsgNotAuthorizated);
+            return new GardalorException(Localization.Strings.Common.MsgNotAuthorizated);
 
         return null;
     }
 
-    public Exception ValidateDeviceArchiveFramesRequest(ProxyDeviceArchiveFramesRequest serverRequest, ClientData clientData)
+    public Exception ValidateDeviceArchiveFramesRequest(ProxyDeviceArchiveFramesRequest serverRequest, ClientConnection clientData)
     {
         return ValidateArchiveAccess(serverRequest.AuthInfo, serverRequest.ChannelId, clientData);
     }
 
-    public Exception ValidateDeviceArchiveFragmentsRequest(ProxyDeviceArchiveFragmentsRequest serverRequest, ClientData clientData)
+    public Exception ValidateDeviceArchiveFragmentsRequest(ProxyDeviceArchiveFragmentsRequest serverRequest, ClientConnection clientData)
     {
         return ValidateArchiveAccess(serverRequest.AuthInfo, serverRequest.ChannelId, clientData);
     }
 
-    public Exception ValidateCommonArchiveRequest(ServerRequest serverRequest, ClientData clientData)
+    public Exception ValidateCommonArchiveRequest(ServerRequest serverRequest, ClientConnection clientData)
     {
         return ValidateArchiveAccess(serverRequest.AuthInfo, serverRequest.ChannelId, clientData);
     }
     
-    public Exception ValidateArchiveAccess(AuthInfo authInfo, Guid channelId, ClientData clientData)
+    public Exception ValidateArchiveAccess(AuthInfo authInfo, Guid channelId, ClientConnection clientData)
     {
         try
         {
@@ -120,10 +121,10 @@ internal class RequestAccessValidator : IRequestValidator, IService
             
             var authenticatedUser = _authorizator.TryGetAuthenticatedUser(authInfo);
             if (authenticatedUser == null)
-                return new IncorrectLoginOrPasswordException(Strings.Common.MsgWrongAuthentificate);
+                return new IncorrectLoginOrPasswordException(Localization.Strings.Common.MsgWrongAuthentificate);
 
             if (!IsAccessSuccess(channelId, authenticatedUser, true))
-                return new GardalorException(Strings.Common.MsgNotAuthorizated);
+                return new GardalorException(Localization.Strings.Common.MsgNotAuthorizated);
 
             return null;
         }
@@ -135,7 +136,7 @@ internal class RequestAccessValidator : IRequestValidator, IService
 
     }
 
-    public Exception ValidateInteractiveSearchRequest(InteractiveSearchRequest serverRequest, ClientData clientData)
+    public Exception ValidateInteractiveSearchRequest(InteractiveSearchRequest serverRequest, ClientConnection clientData)
     {
         try
         {
@@ -158,18 +159,18 @@ internal class RequestAccessValidator : IRequestValidator, IService
     }
 
 
-    public Exception ValidateConfigRequest(ServerRequest serverRequest, ClientData clientData)
+    public Exception ValidateConfigRequest(ServerRequest serverRequest, ClientConnection clientData)
     {
         var authenticatedUser = _authorizator.TryGetAuthenticatedUser(serverRequest.AuthInfo);
         if (authenticatedUser != null && authenticatedUser.Group != null && authenticatedUser.Group.CanConfigure == true)
             return null;
 
         if (!_authorizator.AuthenticateSuperUser(serverRequest.AuthInfo))
-            return new ServerRequestErrorException(Strings.Common.MsgWrongAuthentificate);
+            return new ServerRequestErrorException(Localization.Strings.Common.MsgWrongAuthentificate);
 
         return null;
     }
-    public Exception ValidateGroupTrackingStartRequest(CrossCameraTrackingStartRequest serverRequest, ClientData clientData)
+    public Exception ValidateGroupTrackingStartRequest(CrossCameraTrackingStartRequest serverRequest, ClientConnection clientData)
     {
         try
         {
@@ -188,7 +189,7 @@ internal class RequestAccessValidator : IRequestValidator, IService
         }
     }
 
-    public Exception ValidateGroupTrackingProcessStepRequest(CrossCameraTrackingProcessStepRequest serverRequest, ClientData clientData)
+    public Exception ValidateGroupTrackingProcessStepRequest(CrossCameraTrackingProcessStepRequest serverRequest, ClientConnection clientData)
     {
         try
         {
@@ -210,7 +211,7 @@ internal class RequestAccessValidator : IRequestValidator, IService
         }
     }
 
-    public bool CanReceiveSound(ServerRequest request, ClientData clientData)
+    public bool CanReceiveSound(ServerRequest request, ClientConnection clientData)
     {
         try
         {
@@ -227,12 +228,12 @@ internal class RequestAccessValidator : IRequestValidator, IService
         }
     }
 
-    public bool CanGetRtVideo(User user, Guid channelId, ClientData clientData)
+    public bool CanGetRtVideo(User user, Guid channelId, ClientConnection clientData)
     {
         return IsAccessSuccess(channelId, user, false);
     }
 
-    public bool CanGetArchiveVideo(UserGroup group, Guid channelId, ClientData clientData)
+    public bool CanGetArchiveVideo(UserGroup group, Guid channelId, ClientConnection clientData)
     {
         var config = GetConfig();
 

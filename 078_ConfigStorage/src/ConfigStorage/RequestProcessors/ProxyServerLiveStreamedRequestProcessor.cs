@@ -1,4 +1,5 @@
 using System;
+using CommonTools.DataQueue;
 using System.Collections.Generic;
 using Gardalor;
 using Gardalor.Config;

@@ -1,4 +1,5 @@
 using System;
+using CommonTools.DataQueue;
 using System.Linq;
 using Gardalor;
 using Gardalor.ClientServer;

@@ -1,0 +1,31 @@
+using System;
+using Gardalor.ClientServer;
+
+namespace Gardalor.Analysis.CrossCameraTracking
+{
+	/// <summary>
+	/// Starts a cross-camera tracking from a frame of a channel's archive (Parameters: where and how to start).
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class CrossCameraTrackingStartRequest : ServerRequest
+	{
+		public CrossCameraTrackingStartRequest(string serverUrl, Guid channelId, AuthInfo authInfo, CrossCameraTrackingStartParameters parameters)
+			: base(new ServerUrls(serverUrl), channelId, authInfo)
+		{
+			Parameters = parameters;
+		}
+
+		public CrossCameraTrackingStartParameters Parameters { get; private set; }
+	}
+
+	/// <summary>
+	/// Where a cross-camera tracking starts: the channel whose archive frame is tracked from.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class CrossCameraTrackingStartParameters
+	{
+		public Guid ChannelId { get; set; }
+	}
+}
