@@ -69,7 +69,7 @@ return serverIp;
 
 private Gardalor.Config.CommonConfig GetConfigFromBackup()
 {
-return _serverProvidingService.BackupConfigReader.GetConfig();
+return _serverProvidingService.ConfigStorageService.GetConfig();
 }
 
 /// <summary>
@@ -84,8 +84,8 @@ if (server == null)
 {
 return false;
 }
-ip = server.Ip;
-port = server.Port;
+ip = server.ServerNetworkInfo.Ip;
+port = server.ServerNetworkInfo.Port;
 return true;
 }
 }

@@ -12,14 +12,14 @@ using ConfigStorage.RequestProcessors;
 /// Decorates the located processor: requests that are not proxied go straight to it, while proxied
 /// ones get a proxying processor.
 /// </summary>
-internal class ProxyAwareRequestProcessor : IRequestProcessor
+internal class ProxyAwareRequestProcessor : IRequestProcessorLocator
 {
     private readonly IServiceInitializer _configStorageService;
     private readonly IConfigServiceHost _serverProvidingService;
     private readonly Gardalor.Config.IAuthorizator _authorizator;
 
     // реализация, которую декорируем
-    private readonly IRequestProcessor _innerProcessor;
+    private readonly IRequestProcessorLocator _innerProcessor;
 
     public ProxyAwareRequestProcessor(
         IRequestProcessorLocator requestProcessorLocator,
@@ -56,16 +56,16 @@ internal class ProxyAwareRequestProcessor : IRequestProcessor
         _configStorageService = configStorageService;
         _authorizator = authorizator;
         _serverProvidingService = serverProvidingService;
-        _innerProcessor = new RequestProcessorLocator(requestProcessorLocator);
+        _innerProcessor = requestProcessorLocator;
     }
 
     // если подходит проксирующий процессор - возвращаем его
     // иначе берем настоящий процессор
-    public ChannelHandle ProcessRequest<T>(T request, IRequestParameters parameters) where T : IProxyableRequest
+    public IServerRequestProcessor ProcessRequest<T>(T request, IRequestParameters parameters) where T : ServerRequest
     {
         if (!request.IsProxy)
         {
-            return _innerProcessor.ProcessRequest(request, parameters);
+            return _innerProcessor.ProcessRequestDirect(request);
         }
 
         // The cast through object is needed because a generic T cannot be cast straight to a class
@@ -91,15 +91,15 @@ internal class ProxyAwareRequestProcessor : IRequestProcessor
             requestParameters.GetAuthorizationContext());
     }
 
-    public ChannelHandle ProcessRequestDirect<T>(T request) where T : IProxyableRequest
+    public IServerRequestProcessor ProcessRequestDirect<T>(T request) where T : ServerRequest
     {
         // наш внутренний процессор
         return _innerProcessor.ProcessRequestDirect(request);
     }
 
-    private ISpecializingRequestProcessor<ProxyServerStreamedRequest> CreateProxyProcessor<T>(
+    private IServerRequestProcessor CreateProxyProcessor<T>(
         T request,
-        ClientData clientData,
+        ClientConnection clientData,
         System.IO.Stream stream,
         IResponseWriter responseWriter,
         IRequestOptions options,
@@ -107,13 +107,13 @@ internal class ProxyAwareRequestProcessor : IRequestProcessor
     {
         // A proxying processor is built only when this server is the named proxy and the target
         // URL differs from the redirect URL; otherwise the method returns null.
-        if (request.ProxyServerId == ChannelAccessChecker.GetLocalServerId())
+        if (request.ProxyServerId == _serverProvidingService.SingleServerConfigReader.TryGetServerId())
         {
             if (request.ProxyRedirectUrl != request.ServerUrl)
             {
                 IConfigServiceHost host = _serverProvidingService;
 
-                var cdp = host.ConfigDataProvider;
+                var cdp = host.ConfigStorageService;
 
                 // Readers are built over a snapshot of the current config, so the live stream
                 // processor checks channels against the config as it was at this moment.
@@ -129,7 +129,7 @@ internal class ProxyAwareRequestProcessor : IRequestProcessor
                 ProxyServerStreamedRequest proxyServerReq = new ProxyServerStreamedRequest(request.ServerUrl,
                     request.ChannelId, request.AuthInfo, request);
 
-                RequestProcessor<ProxyServerStreamedRequest> proc;
+                IServerRequestProcessor proc;
                 // Order matters if request types derive from one another: the first matching type
                 // picks the processor.
                 if (request is ProxyRequest)

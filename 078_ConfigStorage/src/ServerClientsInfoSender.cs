@@ -119,7 +119,7 @@ LoggerHub.LogExceptionWithMessage(ex, string.Concat(string.Format("error while p
 string value = InfoSerializer.Serialize(new Gardalor.ClientServer.RemoteClientControl.ServerRemoteClientsInfo(serverId, list));
 try
 {
-_serverProvidingService.StorageConnection.GetClient().SendClientsInfo(value, serverId);
+_serverProvidingService.StorageService.LoadStorageSettings().SendServerUrl(value, serverId);
 }
 catch (Gardalor.ConfigProviding.ConfigStorageException ex)
 {
