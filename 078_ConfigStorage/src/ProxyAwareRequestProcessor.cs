@@ -97,6 +97,17 @@ internal class ProxyAwareRequestProcessor : IRequestProcessorLocator
         return _innerProcessor.ProcessRequestDirect(request);
     }
 
+    // the decorated locator serves the server's ports
+    public void Start(params string[] prefixes)
+    {
+        _innerProcessor.Start(prefixes);
+    }
+
+    public void Stop()
+    {
+        _innerProcessor.Stop();
+    }
+
     private IServerRequestProcessor CreateProxyProcessor<T>(
         T request,
         ClientConnection clientData,
