@@ -9,7 +9,7 @@ using Gardalor.ConfigProviding;
 /// </summary>
 class AuthorizationService
 {
-    private readonly IServerConfigProvider _configStorageReader;
+    private readonly ICommonConfigSource _configStorageReader;
     private readonly ConnectionSettings _connectionSettings;
 
     /// <summary>
@@ -17,7 +17,7 @@ class AuthorizationService
     /// </summary>
     /// <param name="configStorageReader">Для получения конфигурации.</param>
     /// <param name="connectionSettings">Настройки подключения.</param>
-    public AuthorizationService(IServerConfigProvider configStorageReader,
+    public AuthorizationService(ICommonConfigSource configStorageReader,
         ConnectionSettings connectionSettings)
     {
         if (configStorageReader == null)

@@ -292,6 +292,40 @@ internal static class CommonConfigExtensions
         AnalyticScheduledTasksSettingsCleaner.RemoveMissingChannelsFromTasks(config);
     }
 
+    ///<summary>
+    /// Определяет, нужно ли создавать новый ID для резервных копий
+    /// </summary>
+    /// <param name="oldConfig"></param>
+    /// <param name="newConfig"></param>
+    /// <returns></returns>
+    public static bool NeedChangeBackupRevId(this CommonConfig oldConfig, CommonConfig newConfig)
+    {
+        // A null on either side never asks for a new revision.
+        if (newConfig == null) return false;
+        if (oldConfig == null) return false;
+
+        if (newConfig.Id != oldConfig.Id) return true;
+        // The counts are cheap checks made before the per-item comparisons below.
+        if (newConfig.ServersCount != oldConfig.ServersCount) return true;
+        if (newConfig.ChannelsConfig.SecChannelsCount != oldConfig.ChannelsConfig.SecChannelsCount) return true;
+        if (newConfig.Plans.Count != oldConfig.Plans.Count) return true;
+
+        // Each comparison runs in both directions because every helper only looks for items of its
+        // second argument that are missing in the first.
+        if (IsChannelsDifferent(oldConfig, newConfig)) return true;
+        if (IsChannelsDifferent(newConfig, oldConfig)) return true;
+
+        // Only removed users and changed password hashes count; a newly added user alone does not
+        // trigger a new revision here.
+        if (AreUsersDifferent(oldConfig, newConfig)) return true;
+        if (AreUsersDifferent(newConfig, oldConfig)) return true;
+
+        if (AreServersDifferent(oldConfig, newConfig)) return true;
+        if (AreServersDifferent(newConfig, oldConfig)) return true;
+
+        return false;
+    }
+
     public static bool AreUsersAndGroupsDifferent(this CommonConfig oldConfig, CommonConfig newConfig)
     {
         // A null on either side reports no difference, not a change.
@@ -512,6 +546,42 @@ internal static class CommonConfigExtensions
 
         foreach (var channel in commonConfig.ChannelsConfig.SecChannels)
             channel.RemoveAnalytics(forbiddenAnalitics);
+    }
+
+    /// <summary>
+    /// Returns true when newConfig has a channel Id that oldConfig lacks; removals are found by
+    /// calling it with the arguments swapped.
+    /// </summary>
+    private static bool IsChannelsDifferent(CommonConfig oldConfig, CommonConfig newConfig)
+    {
+        // проверяем каналы
+        return newConfig.ChannelsConfig.SecChannels.Any(newSc => oldConfig.ChannelsConfig.SecChannels.All(channel=> channel.Id!= newSc.Id));
+    }
+
+    /// <summary>
+    /// Compares port, replication channels and reserved channels per server; a change of Ip alone
+    /// does not count.
+    /// </summary>
+    private static bool AreServersDifferent(CommonConfig oldConfig, CommonConfig newConfig)
+    {
+        // проверяем сервера
+        foreach (var newServer in newConfig.Servers)
+        {
+            if (!oldConfig.HasServer(newServer.Id)) return true;
+            if (oldConfig.GetServer(newServer.Id).Port != newServer.Port) return true;
+
+            var newReplicationChannels = newConfig.GetReplicationChannels(newServer.Id);
+            var oldReplicationChannels = oldConfig.GetReplicationChannels(newServer.Id);
+            if (newReplicationChannels.Any(newReplicationChannel => oldReplicationChannels.All(a => a.Id != newReplicationChannel.Id))) return true;
+            if (oldReplicationChannels.Any(oldReplicationChannel => newReplicationChannels.All(a => a.Id != oldReplicationChannel.Id))) return true;
+
+            var newReservedChannels = newConfig.GetServerReservedChannels(newServer.Id);
+            var oldReservedChannels = oldConfig.GetServerReservedChannels(newServer.Id);
+            if (newReservedChannels.Any(newReservedChannel => oldReservedChannels.All(a => a.Id != newReservedChannel.Id))) return true;
+            if (oldReservedChannels.Any(oldReservedChannel => newReservedChannels.All(a => a.Id != oldReservedChannel.Id))) return true;
+        }
+
+        return false;
     }
 
     private static bool AreUsersDifferent(CommonConfig oldConfig, CommonConfig newConfig)

@@ -86,7 +86,7 @@ internal class ConfigService : IService, IConfigStorageService
         {
             try
             {
-                IConfigStorageReceiver configDataProvider = _serviceHost.ReceiverFactory.CreateReceiver();
+                IServerConfigClient configDataProvider = _serviceHost.StorageService.LoadStorageSettings();
                 UpdatePlansAndVideowall(configDataProvider, newConfig);
             }
             catch (Exception e)
@@ -96,7 +96,7 @@ internal class ConfigService : IService, IConfigStorageService
         });
     }
 
-    private void UpdatePlansAndVideowall(IConfigStorageReceiver configDataProvider, CommonConfig newConfig)
+    private void UpdatePlansAndVideowall(IServerConfigClient configDataProvider, CommonConfig newConfig)
     {
         var plans = newConfig.Plans;
 
@@ -118,7 +118,7 @@ internal class ConfigService : IService, IConfigStorageService
                 {
                     // получаем картинку плана с реального сервера
 
-                    var imageData = configDataProvider.ReceiveServerFile(plan.ImageId);
+                    var imageData = configDataProvider.ReceiveServerConfigBytes(plan.ImageId);
                     if (imageData != null)
                     {
                         // Image files are named by the image id string, the same key later read

@@ -34,7 +34,7 @@ internal class ConfigStorageServiceInitializer : IServiceInitializer, IService
       var configStorage = new ConfigStorage2(StoragePaths.AlternatePaths, LoggerHub.ConfigStorageConfigLogger);
       Authorizator = new MonitoringInfoPublisher(disabledFeaturesInfo);
       _storageReader = new StorageReader(serversConnectionsTracker, configStorageService, videowallLicenseProtector, configStorage, Authorizator, disabledFeaturesInfo);
-      ServerProvider = new AuthorizationService(StorageStatus);
+      ServerProvider = new AuthorizationService(StorageStatus, new Gardalor.ConfigProviding.ConnectionSettings());
       StorageSession = new ArchiveServerRegistry();
    }
 }

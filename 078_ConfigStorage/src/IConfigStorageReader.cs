@@ -11,7 +11,7 @@ using Gardalor.ClientServer.RemoteClientControl;
 /// <summary>
 /// Read-side operations on the config storage.
 /// </summary>
-internal interface IConfigStorageReader
+internal interface IConfigStorageReader : ICommonConfigSource
 {
 	CommonConfig GetConfig();
 

@@ -12,7 +12,7 @@ using ConfigStorage.Common;
 /// Read side of the configuration store, handing the common, per-server, videowall and status data
 /// to callers.
 /// </summary>
-internal interface IServerConfigProvider
+internal interface IServerConfigProvider : ICommonConfigSource
 {
   CommonConfig GetConfig();
 
