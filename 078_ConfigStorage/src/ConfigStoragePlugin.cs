@@ -9,6 +9,7 @@ using ConfigStorage.StorageProviding;
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
 
 /// <summary>
 /// Builds the configuration storage stack for one server port. Create must run before
@@ -148,7 +149,7 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
          configService);
 
       _monitoringReporter = new MonitoringReporter(
-         _configStorageService.Authorizator,
+         new MonitoringInfoPublisher(_disabledFeaturesInfo),
          _disabledFeaturesInfo,
          _configStorageService.StorageStatus,
          _serverProvidingService.StorageService);

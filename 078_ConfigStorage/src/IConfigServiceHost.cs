@@ -32,6 +32,14 @@ internal interface IConfigServiceHost : IService
 	}
 
 	/// <summary>
+	/// Gives this server a new id (stored) when its single-server config holds none.
+	/// </summary>
+	FallbackSettingsReader ServerIdProvider
+	{
+		get;
+	}
+
+	/// <summary>
 	/// Must be called before SingleServerConfigReader is used.
 	/// </summary>
 	void Initialize(IConfigStorageService configStorageService, ServerProvidingWorker storageSyncProcessor);

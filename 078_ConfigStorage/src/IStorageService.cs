@@ -21,4 +21,9 @@ internal interface IStorageService : IService
   IServerConfigClient LoadStorageSettings(AuthInfo authInfo);
 
   IServerConfigClient LoadStorageSettings(AuthInfo authInfo, ServerUrls serverUrls);
+
+  /// <summary>
+  /// Raised when this server is attached to a storage (a storage location with a URL is saved).
+  /// </summary>
+  event System.Action AttachmentChanged;
 }

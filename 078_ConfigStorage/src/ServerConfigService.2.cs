@@ -19,6 +19,8 @@ class ServerConfigService : IService, IConfigServiceHost
 
     public ISingleServerConfigReader SingleServerConfigReader { get; }
 
+    public FallbackSettingsReader ServerIdProvider { get; }
+
     public ISingleServerConfigWriter GetConfigWriter()
     {
         return _singleServerConfigWriter;
@@ -51,7 +53,7 @@ class ServerConfigService : IService, IConfigServiceHost
     /// is set, so a built instance never holds null for them.
     /// </summary>
     public ServerConfigService(ISingleServerConfigReader singleServerConfigReader, ISingleServerConfigWriter singleServerConfigWriter,
-IStorageService storageLocationService, DisabledFeaturesInfo disabledFeaturesInfo)
+IStorageService storageLocationService, DisabledFeaturesInfo disabledFeaturesInfo, FallbackSettingsReader serverIdProvider)
     {
         if (singleServerConfigReader == null)
             throw new ArgumentNullException("singleServerConfigReader");
@@ -65,6 +67,7 @@ IStorageService storageLocationService, DisabledFeaturesInfo disabledFeaturesInf
         SingleServerConfigReader = singleServerConfigReader;
         _singleServerConfigWriter = singleServerConfigWriter;
         _disabledFeaturesInfo = disabledFeaturesInfo;
+        ServerIdProvider = serverIdProvider;
     }
     /// <summary>
     /// Replaces the backuper for every later GetMultiServerBackuper call. The reason argument does

@@ -24,6 +24,8 @@ public class StorageAccessService : IService, IStorageService
     private readonly ISingleServerConfigReader _singleServerConfigReader;
     private Action _configChangedCallback;
 
+    public event Action AttachmentChanged;
+
 
     private readonly IMcLogger _logger = ConfigStorageLoggers.ConfigStorageServerLogger;
 
@@ -50,6 +52,7 @@ public class StorageAccessService : IService, IStorageService
         if (storageInfo.StorageUrl != String.Empty)
         {
             ConfigChangedCallback?.Invoke();
+            AttachmentChanged?.Invoke();
         }
     }
 

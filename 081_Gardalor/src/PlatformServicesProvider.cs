@@ -3,11 +3,12 @@ using System;
 /// <summary>
 /// Gives the request processors the services of the platform the server runs on.
 /// </summary>
-public class PlatformServicesProvider
+public class PlatformServicesProvider : IPlatformServicesProvider
 {
 	private readonly PlatformServices _platformServices = new PlatformServices();
 	private readonly SystemClockController _systemClock = new SystemClockController();
 	private readonly ZipArchiver _zipUtils = new ZipArchiver();
+	private readonly ServerTimeSetter _timeSetter = new ServerTimeSetter();
 
 	/// <summary>The clock of the computer the server runs on.</summary>
 	internal SystemClockController SystemClock
@@ -23,6 +24,12 @@ public class PlatformServicesProvider
 	public Gardalor.Util.ZipHelper.IEventBus GetZipUtilsService()
 	{
 		return _zipUtils;
+	}
+
+	/// <summary>The clock the configuration store's time is set on.</summary>
+	public ISystemTimeSetter GetTimeProvider()
+	{
+		return _timeSetter;
 	}
 }
 

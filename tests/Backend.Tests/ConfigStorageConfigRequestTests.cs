@@ -29,6 +29,7 @@ namespace Backend.Tests
         // This server is the store itself, or (Elsewhere set) the store is another server.
         private class OwnStorage : IStorageService
         {
+            public event Action AttachmentChanged { add { } remove { } }
             public static StorageInfo Elsewhere;
             private readonly StorageInfo _elsewhere = Elsewhere;
             public bool IsStorageAvailable() => _elsewhere == null;

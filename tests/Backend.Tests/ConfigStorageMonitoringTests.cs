@@ -23,6 +23,7 @@ namespace Backend.Tests
     {
         private sealed class OwnStore : IStorageService
         {
+            public event Action AttachmentChanged { add { } remove { } }
             public bool IsStorageAvailable() => true;
             public StorageInfo GetStorageInfo() => StorageInfo.Empty;
             public void SaveStorageInfo(AuthInfo authInfo, StorageInfo storageInfo) { }

@@ -87,6 +87,7 @@ namespace Backend.Tests
             public IStorageService StorageService { get; }
             public IConfigStorageService ConfigStorageService { get; }
             public DisabledFeaturesInfo DisabledFeaturesInfo => null;
+            public FallbackSettingsReader ServerIdProvider => null;
             public IConfigStorageWriter StorageAccess { get; }
             public IConfigStorageReader StorageStatus => null;
             public void Initialize(IConfigStorageService configStorageService, ServerProvidingWorker storageSyncProcessor) => throw new NotSupportedException();

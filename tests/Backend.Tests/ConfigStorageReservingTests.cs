@@ -29,6 +29,7 @@ namespace Backend.Tests
         // No store can be reached: the configuration comes from the local backup.
         private sealed class NoStore : IStorageService
         {
+            public event Action AttachmentChanged { add { } remove { } }
             public bool IsStorageAvailable() => false;
             public StorageInfo GetStorageInfo() => StorageInfo.Empty;
             public void SaveStorageInfo(AuthInfo authInfo, StorageInfo storageInfo) { }
