@@ -18,15 +18,15 @@ internal class PluginConfigStorage : IService, IPluginConfigDataService
     /// </summary>
     public PluginConfigStorage(IConfigServiceHost configServiceHost)
     {
-        _storageLocationService = configServiceHost.StorageLocationService;
+        _storageLocationService = configServiceHost.StorageService;
     }
     public byte[] GetPlan(Guid planId)
     {
         try
         {
-            // Creates a new storage-location service for each request. Only a
+            // Creates a new client of the storage for each request. Only a
             // ConfigStorageException becomes a null result; other exceptions reach the plugin.
-            return _storageLocationService.CreateServiceOnStorageLocation().GetPlan(planId);
+            return _storageLocationService.LoadStorageSettings().ReceiveServerConfigBytes(planId);
         }
         catch (ConfigStorageException ex)
         {

@@ -19,6 +19,10 @@ namespace Gardalor
 			registry.Register<ConnectionSettings, ConnectionSettings>();
 			registry.Register<IConfigSynchronizer, VideowallService>();
 			registry.Register<IStorageService, StorageAccessService>();
+			registry.Register<IConfigServiceHost, ServerConfigService>();
+			registry.Register<IServiceInitializer, ConfigStorageServiceInitializer>();
+			registry.Register<IPlatformServicesProvider, PlatformServicesProvider>();
+			registry.Register<Gardalor.Frozen.ConfigStorage.IPluginConfigDataService, PluginConfigStorage>();
 		}
 
 		public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
