@@ -8,7 +8,7 @@ using Basic.Network.ServiceModel.Discovery;
 
 namespace MideDor
 {
-	public class AxisDigitalOutputs : DigitalOutputsBase
+	public class AxisDigitalOutputs : DigitalOutputsControllerBase
 	{
 		private readonly CallStateMonitor _callStateMonitor;
 		private const string ActivateSeparator = "/";
@@ -21,7 +21,7 @@ namespace MideDor
 
 		public AxisDigitalOutputs(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) : base(conParams)
 		{
-			DeviceCapabilities2.OutputsStatesRequestSupported = true;
+			Capabilities.OutputsStatesRequestSupported = true;
 			_callStateMonitor = new CallStateMonitor(conParams);
 		}
 
@@ -35,11 +35,11 @@ namespace MideDor
 
 		protected virtual string PortCgiPath => "/axis-cgi/io/port.cgi";
 
-		public override void Initialize()
+		public override void Reinitialization()
 		{
-			var b = new CgiRequest(ConParams, $"{OperatorCgiPath}/param.cgi?action=list&group=IOPort");
-			var c = WebRequestFactory.Create(b);
-			var e = HttpCgiClient.ReadResponse(c, null);
+			var b = new RequestSettings(ConParams, $"{OperatorCgiPath}/param.cgi?action=list&group=IOPort");
+			var c = WebRequestFactory.CreateGetRequest(b);
+			var e = CommandExecutor.DownloadString(c, null);
 			if (string.IsNullOrEmpty(e))
 			{
 				throw new DigitalOutputsControllerException("Ошибка при получении списка тревожных выходов");
@@ -73,9 +73,9 @@ namespace MideDor
 				c.Append(@as.Value);
 				e = true;
 			}
-			var f = new CgiRequest(ConParams, c.ToString());
-			var m = WebRequestFactory.Create(f);
-			var p = HttpCgiClient.ReadResponse(m, null);
+			var f = new RequestSettings(ConParams, c.ToString());
+			var m = WebRequestFactory.CreateGetRequest(f);
+			var p = CommandExecutor.DownloadString(m, null);
 			if (string.IsNullOrEmpty(p))
 			{
 				throw new DigitalOutputsControllerException("Ошибка при получении статуса тревожных выходов");
@@ -91,7 +91,7 @@ namespace MideDor
 			return b;
 		}
 
-		public override void ExecuteControl(int b, int c)
+		public override void SetOutput(int b, int c)
 		{
 			// Codes above 1000 are call controls that act only when c is 1 and never reach a port.
 			if (b == 1001 && c == 1)
@@ -113,9 +113,9 @@ namespace MideDor
 			// Index 0 mapped to port 1 gives "action=1:/" for c = 1 and "1:\" otherwise. An
 			// unknown index throws KeyNotFoundException.
 			var e = string.Format($"{PortCgiPath}?action={{0}}:{{1}}", GetPortNumber(b), GetSeparatorFor(c));
-			var f = new CgiRequest(ConParams, e);
-			var m = WebRequestFactory.Create(f);
-			HttpCgiClient.ReadResponse(m, null);
+			var f = new RequestSettings(ConParams, e);
+			var m = WebRequestFactory.CreateGetRequest(f);
+			CommandExecutor.DownloadString(m, null);
 		}
 
 		protected virtual int GetPortNumber(int b)

@@ -14,7 +14,7 @@ namespace MideDor
 		/// </summary>
 		private static readonly ConcurrentDictionary<Guid, bool> _acceptedByConnection = new ConcurrentDictionary<Guid, bool>();
 		private readonly ConnectionParameters _conParams;
-		private readonly HttpResponseReader _responseReader;
+		private readonly CgiWebClient _responseReader;
 
 		public event EventHandler CallStarted;
 
@@ -28,7 +28,7 @@ namespace MideDor
 				// A missing key leaves b false, so the call reads as not accepted.
 				if (!_acceptedByConnection.TryGetValue(_conParams.Id, out b))
 				{
-					Logger.Warn("Не найден ключ в словаре  GuidToAcceptedByLtvGorizontMap");
+					Logger.Warning("Не найден ключ в словаре  GuidToAcceptedByLtvGorizontMap");
 				}
 				return b;
 			}
@@ -42,14 +42,14 @@ namespace MideDor
 		public CallStateMonitor(ConnectionParameters conParams)
 		{
 			_conParams = conParams;
-			_responseReader = new HttpResponseReader();
+			_responseReader = new CgiWebClient(false);
 			SetAccepted(false);
 		}
 
 		public void SendPortCommand()
 		{
-			var b = WebRequestFactory.Create(new CgiRequest(_conParams, "/axis-cgi/io/port.cgi?action=6:/5000%5C"));
-			_responseReader.ReadResponse(b, null);
+			var b = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/axis-cgi/io/port.cgi?action=6:/5000%5C"));
+			_responseReader.DownloadString(b, null);
 
 			SetAccepted(false);
 		}
@@ -59,11 +59,11 @@ namespace MideDor
 			var c = _callStateRegex.Match(b).Groups["callState"].Value;
 			// && binds tighter than ||, so Idle always ends the call and Active ends it only while
 			// not accepted. No match gives an empty state and does nothing.
-			if (NumberParser.AreEqual(c, "Calling"))
+			if (StringMatcher.EqualsIgnoreCase(c, "Calling"))
 			{
 				StartCall();
 			}
-			else if (NumberParser.AreEqual(c, "Idle") || NumberParser.AreEqual(c, "Active") && !IsAccepted)
+			else if (StringMatcher.EqualsIgnoreCase(c, "Idle") || StringMatcher.EqualsIgnoreCase(c, "Active") && !IsAccepted)
 			{
 				EndCall();
 			}
