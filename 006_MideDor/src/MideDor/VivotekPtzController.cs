@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using PtzAction = Basic.Device.Ptz.Enums.PtzAction;
 
 namespace MideDor
 {
@@ -20,7 +21,7 @@ namespace MideDor
   /// mechanical PTZ (camctrl commands, sent once). The mode comes from LoadCapabilities, which must
   /// run first.
   /// </summary>
-  public class VivotekPtzController : PtzDeviceBase
+  public class VivotekPtzController : PtzControllerBase
   {
     private Boolean _isEptz;
     private Int32 _videoWidth;
@@ -39,7 +40,7 @@ namespace MideDor
     /// <summary>
     /// The last started action, so Stop knows which stop command to send.
     /// </summary>
-    private PtzAction _currentAction = PtzAction.None;
+    private PtzAction _currentAction = PtzAction.StopAllCommands;
 
     /// <summary>
     /// Stream numbers substituted into the stream= parameter when a command is sent to all streams.
@@ -53,11 +54,11 @@ namespace MideDor
       _conParams = connectionParameters;
     }
 
-    public override void LoadCapabilities()
+    public override void Reinitialization()
     {
-      PsiaRequest request = new PsiaRequest(_conParams, "/cgi-bin/viewer/getparam.cgi?capability_eptz");
-      WebRequest webRequest = WebRequestFactory.Create(request);
-      String response = HttpTransport.GetResponseString(webRequest);
+      RequestSettings request = new RequestSettings(_conParams, "/cgi-bin/viewer/getparam.cgi?capability_eptz");
+      WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
+      String response = CgiExecutor.ExecuteText(webRequest);
       if (String.IsNullOrEmpty(response))
       {
         throw new PtzControllerException("Некорректный ответ камеры на запрос режима работы PTZ для данной камеры");
@@ -69,9 +70,9 @@ namespace MideDor
       }
       // Any nonzero value selects electronic PTZ.
       _isEptz = Int32.Parse(eptzMatch.Value) != 0;
-      request = new PsiaRequest(_conParams, "/cgi-bin/viewer/getparam.cgi?videoin_c0_s0_resolution");
-      webRequest = WebRequestFactory.Create(request);
-      response = HttpTransport.GetResponseString(webRequest);
+      request = new RequestSettings(_conParams, "/cgi-bin/viewer/getparam.cgi?videoin_c0_s0_resolution");
+      webRequest = WebRequestFactory.CreateGetRequest(request);
+      response = CgiExecutor.ExecuteText(webRequest);
       if (String.IsNullOrEmpty(response))
       {
         throw new PtzControllerException(
@@ -128,21 +129,21 @@ namespace MideDor
     {
       List<String> names = new List<String>();
       _presetIndexes.Clear();
-      PsiaRequest request = new PsiaRequest(_conParams, "/cgi-bin/viewer/getparam.cgi?eptz_c0_s0_preset");
-      WebRequest webRequest = WebRequestFactory.Create(request);
-      List<String> lines = HttpTransport.GetResponseLines(webRequest);
+      RequestSettings request = new RequestSettings(_conParams, "/cgi-bin/viewer/getparam.cgi?eptz_c0_s0_preset");
+      WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
+      List<String> lines = CgiExecutor.ExecuteLines(webRequest);
       // Electronic presets are tried first; if the reply is empty the mechanical camera control
       // parameters are read instead.
       if (!lines.Any())
       {
-        request = new PsiaRequest(_conParams, "/cgi-bin/viewer/getparam.cgi?camctrl_c0");
-        webRequest = WebRequestFactory.Create(request);
-        lines = HttpTransport.GetResponseLines(webRequest);
+        request = new RequestSettings(_conParams, "/cgi-bin/viewer/getparam.cgi?camctrl_c0");
+        webRequest = WebRequestFactory.CreateGetRequest(request);
+        lines = CgiExecutor.ExecuteLines(webRequest);
       }
       if (!lines.Any())
       {
-        ErrorLogger.Write(
-          "Ошибка при получении пресетов PTZ-камеры", "{7B7E67E4-2514-474B-A97B-4E0F5E2AC61D}");
+        ErrorLogger.LogError(
+          "Ошибка при получении пресетов PTZ-камеры");
         return names.ToArray();
       }
       Int32 index = 0;
@@ -158,42 +159,42 @@ namespace MideDor
           index++;
         }
       }
-      presetNames = names.ToArray();
-      return presetNames;
+      PresetNames = names.ToArray();
+      return PresetNames;
     }
 
     public override void SetPresetPosition(Int32 presetNumber)
     {
       // presetNumber indexes the names from the last GetPresetsNames call; calling this before
       // that, or with an out-of-range number, throws.
-      Int32 presetIndex = _presetIndexes[presetNames[presetNumber]];
+      Int32 presetIndex = _presetIndexes[PresetNames[presetNumber]];
       String url = _isEptz
         ? String.Format("/cgi-bin/camctrl/eRecall.cgi?channel=0&stream=0&recall={0}", presetIndex)
         : String.Format("/cgi-bin/viewer/recall.cgi?recall={0}", presetIndex);
       SendCommand(url, _isEptz);
     }
 
-    public override void GoHome()
+    public override void MoveToHome()
     {
       String url = _isEptz ? "/cgi-bin/camctrl/eCamCtrl.cgi?channel=0&stream=0&move=home" : "/cgi-bin/viewer/camctrl.cgi?move=home";
       SendCommand(url, _isEptz);
     }
 
-    public override void ContiniousMove(Int32 panSpeed, Int32 tiltSpeed)
+    protected override void MoveContinuous(Int32 panSpeed, Int32 tiltSpeed)
     {
       _currentAction = PtzAction.MoveTo;
       String url = BuildMoveUrl(panSpeed, tiltSpeed);
       SendCommand(url, _isEptz);
     }
 
-    public override void ContiniousZoomIn(Int32 speed)
+    protected override void ZoomInContinuous(Int32 speed)
     {
       _currentAction = PtzAction.ZoomIn;
       String url = BuildZoomUrl(speed, _currentAction);
       SendCommand(url, _isEptz);
     }
 
-    public override void ContiniousZoomOut(Int32 speed)
+    protected override void ZoomOutContinuous(Int32 speed)
     {
       _currentAction = PtzAction.ZoomOut;
       String url = BuildZoomUrl(speed, _currentAction);
@@ -229,17 +230,17 @@ namespace MideDor
     public override void SetAutoFocus()
     {
       // Focus commands always use camctrl and go to a single stream, whatever the mode.
-      _currentAction = PtzAction.Auto;
+      _currentAction = PtzAction.AutoFocus;
       SendRequest(BuildFocusUrl(_currentAction));
     }
 
-    public override void ContiniousFocusFar(Int32 speed)
+    protected override void FocusFarContinuous(Int32 speed)
     {
       _currentAction = PtzAction.FocusFar;
       SendRequest(BuildFocusUrl(_currentAction));
     }
 
-    public override void ContiniousFocusNear(Int32 speed)
+    protected override void FocusNearContinuous(Int32 speed)
     {
       _currentAction = PtzAction.FocusNear;
       SendRequest(BuildFocusUrl(_currentAction));
@@ -287,7 +288,7 @@ namespace MideDor
         case PtzAction.FocusNear:
           str = "near";
           break;
-        case PtzAction.Auto:
+        case PtzAction.AutoFocus:
           str = "auto";
           break;
       }
@@ -298,7 +299,7 @@ namespace MideDor
     private String BuildZoomUrl(Int32 speed, PtzAction action)
     {
       // Maps a 1..100 request speed onto the camera's zoom range with a top of 4.
-      Int32 zoomSpeed = base.ScaleSpeed(speed, 4, 1, 100, 1, false);
+      Int32 zoomSpeed = base.ConvertCamSpeed(speed, 4, 1, 100, 1, false);
       String str = String.Empty;
       switch (action)
       {
@@ -321,20 +322,20 @@ namespace MideDor
       // With both axes moving the vs speed uses their average; with neither moving it stays 0.
       if (panSpeed != 0 && tiltSpeed != 0)
       {
-        speed = base.ScaleSpeed((panSpeed + tiltSpeed) / 2, 7, 1, 100, 1, false);
+        speed = base.ConvertCamSpeed((panSpeed + tiltSpeed) / 2, 7, 1, 100, 1, false);
       }
       else if (panSpeed == 0 && tiltSpeed != 0)
       {
-        speed = base.ScaleSpeed(tiltSpeed, 7, 1, 100, 1, false);
+        speed = base.ConvertCamSpeed(tiltSpeed, 7, 1, 100, 1, false);
       }
       else if (panSpeed != 0 && tiltSpeed == 0)
       {
-        speed = base.ScaleSpeed(panSpeed, 7, 1, 100, 1, false);
+        speed = base.ConvertCamSpeed(panSpeed, 7, 1, 100, 1, false);
       }
       // Direction values are scaled into a signed range up to 70; an idle axis sends 1 rather than
       // 0.
-      Int32 vx = panSpeed != 0 ? base.ScaleSpeed(panSpeed, 70, 10, 100, 1, true) : 1;
-      Int32 vy = tiltSpeed != 0 ? base.ScaleSpeed(tiltSpeed, 70, 10, 100, 1, true) : 1;
+      Int32 vx = panSpeed != 0 ? base.ConvertCamSpeed(panSpeed, 70, 10, 100, 1, true) : 1;
+      Int32 vy = tiltSpeed != 0 ? base.ConvertCamSpeed(tiltSpeed, 70, 10, 100, 1, true) : 1;
       String result = _isEptz
         ? String.Format("/cgi-bin/camctrl/eCamCtrl.cgi?channel=0&stream=0&vx={0}&vy={1}&vs={2}", vx,
           vy, speed)
@@ -355,9 +356,9 @@ namespace MideDor
 
     private void SendRequest(String url)
     {
-      PsiaRequest request = new PsiaRequest(_conParams, url);
-      WebRequest webRequest = WebRequestFactory.Create(request);
-      HttpTransport.GetResponseString(webRequest);
+      RequestSettings request = new RequestSettings(_conParams, url);
+      WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
+      CgiExecutor.ExecuteText(webRequest);
     }
 
     private void SendToAllStreams(String url)
