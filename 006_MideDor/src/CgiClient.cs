@@ -45,7 +45,7 @@ public class CgiClient {
     private HttpWebResponse GetResponse (string query, HttpRequestType method, string postData)
     {
         try {
-            CgiRequest2 request = CreateRequest(query);
+            RequestSettings request = CreateRequest(query);
             switch (method) {
             case HttpRequestType.Get:
               return SendGet(request);
@@ -64,24 +64,24 @@ public class CgiClient {
         throw new CgiCommandExecutorException(String.Format("Unsupported http request method: {0}. {1}", method, CgiClient.ExecutorId));
     }
 
-    private CgiRequest2 CreateRequest(string query)
+    private RequestSettings CreateRequest(string query)
     {
-        CgiRequest2 request = new CgiRequest2(_connParams, query);
+        RequestSettings request = new RequestSettings(_connParams, query);
         if (_usesHttps.Value) {
             // Replaces every "http" in the URL, not just the scheme, so a host or query containing
             // "http" would be altered too.
-            request.SetUrl(request.GetUrl().Replace("http", "https"));
+            request.Address = request.Address.Replace("http", "https");
         }
         return request;
     }
 
     private bool DetectHttps()
     {
-        CgiRequest2 request = new CgiRequest2(_connParams, String.Empty);
+        RequestSettings request = new RequestSettings(_connParams, String.Empty);
         // Redirects are turned off so the 301 and its Location header are seen instead of being
         // followed.
-        request.SetAllowAutoRedirect(false);
-        CgiRequest2 probeRequest = request;
+        request.AllowAutoRedirect = false;
+        RequestSettings probeRequest = request;
         try {
             HttpWebResponse httpWebResponse = SendGet(probeRequest);
             // Only a 301 counts; any other status, including other redirect codes, means plain
@@ -94,21 +94,21 @@ public class CgiClient {
             bool result = text.StartsWith("https");
             return result;
         } catch (Exception) {
-            Logger.LogError(String.Format("Failed to determine whether the device uses HTTPS. {0}", CgiClient.ExecutorId));
+            ErrorLogger.LogError(String.Format("Failed to determine whether the device uses HTTPS. {0}", CgiClient.ExecutorId));
             // Rethrown so the Lazy stays unset and later requests retry detection.
             throw;
         }
     }
 
-    private static HttpWebResponse SendGet(CgiRequest2 request)
+    private static HttpWebResponse SendGet(RequestSettings request)
     {
-        WebRequest webRequest = WebRequestFactory.CreateWebRequest(request);
+        WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
         // Non-success statuses surface as WebException here and are translated by GetResponse.
         HttpWebResponse httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
         return httpWebResponse;
     }
 
-    private static HttpWebResponse SendPost(CgiRequest2 request, string postData)
+    private static HttpWebResponse SendPost(RequestSettings request, string postData)
     {
         // The body is encoded as UTF-8 before the request stream is opened, so its length is known
         // up front.
