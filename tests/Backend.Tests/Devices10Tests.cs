@@ -12,9 +12,8 @@ namespace Backend.Tests
 {
     public class Devices10Tests
     {
-        // An Axis-style camera's I/O CGI on loopback: notes each request path; lists port 0 as input and port 1 as output,
-        // and reports port 2 (the output's number on the port CGI) as on.
-        private static TcpListener IoCamera(List<string> requests, out int port)
+        // A camera's CGI on loopback: notes each request path and answers it with the body the test gives for it.
+        private static TcpListener CgiCamera(List<string> requests, Func<string, string> answerFor, out int port)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -30,9 +29,7 @@ namespace Backend.Tests
                         {
                             var line = new StreamReader(stream, Encoding.ASCII).ReadLine();
                             lock (requests) requests.Add(line.Split(' ')[1]);
-                            var body = line.Contains("action=list")
-                                ? "root.IOPort.I0.Direction=input\r\nroot.IOPort.I1.Direction=output\r\n"
-                                : line.Contains("check=") ? "port2=1\r\n" : "OK\r\n";
+                            var body = answerFor(line);
                             var answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
                             stream.Write(answer, 0, answer.Length);
                         }
@@ -51,7 +48,10 @@ namespace Backend.Tests
         {
             var requests = new List<string>();
             int port;
-            var listener = IoCamera(requests, out port);
+            // Lists port 0 as input and port 1 as output, and reports port 2 (the output's number on the port CGI) as on.
+            var listener = CgiCamera(requests, line => line.Contains("action=list")
+                ? "root.IOPort.I0.Direction=input\r\nroot.IOPort.I1.Direction=output\r\n"
+                : line.Contains("check=") ? "port2=1\r\n" : "OK\r\n", out port);
             try
             {
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + port, 1, Guid.Empty, false, false, false, false,
@@ -75,6 +75,44 @@ namespace Backend.Tests
                         "/axis-cgi/io/port.cgi?action=2:/",
                         "/axis-cgi/io/port.cgi?action=2:%5C",
                         "/axis-cgi/io/port.cgi?check=2",
+                    }, requests);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+
+        [Fact]
+        public void VivotekPtzControllerInElectronicModeSendsTheScaledMoveAndItsStopToBothStreams()
+        {
+            var requests = new List<string>();
+            int port;
+            var listener = CgiCamera(requests, line => line.Contains("capability_eptz")
+                ? "capability_eptz='1'\r\n"
+                : line.Contains("resolution") ? "videoin_c0_s0_resolution='1280x720'\r\n" : "OK\r\n", out port);
+            try
+            {
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + port, 1, Guid.Empty, false, false, false, false,
+                    "admin", "secret", false, false, false, false,
+                    new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var ptz = new MideDor.VivotekPtzController(conParams);
+
+                ptz.Reinitialization();
+                ptz.ContiniousMove(100, 0);
+                ptz.Stop();
+
+                Assert.True(ptz.GetCapabilities().AreaZoomSupports);
+                lock (requests)
+                    Assert.Equal(new[]
+                    {
+                        "/cgi-bin/viewer/getparam.cgi?capability_eptz",
+                        "/cgi-bin/viewer/getparam.cgi?videoin_c0_s0_resolution",
+                        "/cgi-bin/camctrl/eCamCtrl.cgi?channel=0&stream=0&vx=70&vy=1&vs=7",
+                        "/cgi-bin/camctrl/eCamCtrl.cgi?channel=0&stream=1&vx=70&vy=1&vs=7",
+                        "/cgi-bin/camctrl/eCamCtrl.cgi?channel=0&stream=0&vx=0&vy=0&vs=0",
+                        "/cgi-bin/camctrl/eCamCtrl.cgi?channel=0&stream=1&vx=0&vy=0&vs=0",
                     }, requests);
             }
             finally
