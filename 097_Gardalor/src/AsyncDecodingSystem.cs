@@ -31,7 +31,7 @@ internal class AsyncDecodingSystem :
     private volatile bool _isDisposed;
     
     private Guid _id = Guid.NewGuid();
-    public Guid SourceId { get { return _id; } set { _id = value; } }
+    public Guid FrameQueueId { get { return _id; } set { _id = value; } }
 
     /// <summary>
     /// The marker is written before the frame, so buffering time counts from arrival.

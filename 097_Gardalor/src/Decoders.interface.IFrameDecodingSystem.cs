@@ -25,5 +25,5 @@ internal interface IFrameDecodingSystem : IQueueWriter<FrameRef>, IDisposable
 	/// <summary>
 	/// Raised when a subscriber leaves, with its stream type and id.
 	/// </summary>
-	event StreamTypeChangedHandler SubscriberRemoved;
+	event StreamTypeChangedHandler SubscriberUnsubscribed;
 }

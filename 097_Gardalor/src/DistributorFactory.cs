@@ -37,7 +37,7 @@ internal class DistributorFactory
             if (!_decodingSystems.TryGetValue(key, out decodingSystem))
             {
                 decodingSystem = _decodingSystemFactory.CreateDecodingSystem(channelStreamType, rawFramesProvider.SourceId, 50, rotationMode, subscriber);
-                decodingSystem.SubscriberRemoved += OnSubscriberRemoved;
+                decodingSystem.SubscriberUnsubscribed += OnSubscriberRemoved;
                 _decodingSystems.Add(key, decodingSystem);
                 // Only the call that created the decoding system attaches it to the provider, so
                 // each frame queue is attached once.
@@ -69,7 +69,7 @@ internal class DistributorFactory
             if (!_decodingSystems.TryGetValue(key, out decodingSystem))
             {
                 decodingSystem = _decodingSystemFactory.CreateDecodingSystem(channelStreamType, rawFramesProvider.SourceId, 50, rotationMode, subscriber);
-                decodingSystem.SubscriberRemoved += OnSubscriberRemoved;
+                decodingSystem.SubscriberUnsubscribed += OnSubscriberRemoved;
                 _decodingSystems.Add(key, decodingSystem);
                 subscriberAdded = true;
             }

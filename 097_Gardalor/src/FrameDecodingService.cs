@@ -4,11 +4,13 @@ using Gardalor.IpDevices;
 
 /// <summary>
 /// The decoding service as the server's parts use it (FrameServiceFactory implements it): builds the raw frame of a
-/// type and encoding around coded data, and the distributor that decodes a provider's stream for a subscriber.
+/// type and encoding around coded data, the sound converter, and the distributor that decodes a provider's stream for a subscriber.
 /// </summary>
 public interface FrameDecodingService
 {
     RawFrameWrapper CreateRawFrame(FrameTypes ft, FrameEncodingFormats ef, ReusableArray<byte> undecData);
 
     DecodedAsyncDistributor CreateCpuAsyncDistributor(IRawFramesProvider rawFramesProvider, ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber);
+
+    ISoundConverter CreateSoundConverter();
 }

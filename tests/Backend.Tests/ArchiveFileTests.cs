@@ -34,6 +34,11 @@ namespace Backend.Tests
             {
                 throw new NotSupportedException();
             }
+
+            public ISoundConverter CreateSoundConverter()
+            {
+                throw new NotSupportedException();
+            }
         }
 
         public void Dispose()

@@ -34,6 +34,11 @@ namespace Backend.Tests
                 Distributor.Disposed += () => DistributorDisposed = true;
                 return Distributor;
             }
+
+            public ISoundConverter CreateSoundConverter()
+            {
+                throw new NotSupportedException();
+            }
         }
 
         // The server creates its command channel in the background; a client finds it once it is there.
