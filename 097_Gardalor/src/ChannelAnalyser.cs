@@ -13,7 +13,7 @@ using Gardalor.Util;
 using Gardalor.Util.Logging;
 using Gardalor.Util.Progs;
 
-internal partial class ChannelAnalyser
+internal partial class GopAnalyser
 {
     private readonly DateTimeFlowStatistics _fpsStatistics = new DateTimeFlowStatistics(10000, 5, 3000);
 

@@ -154,7 +154,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 
 	readonly object _lockDecSubscribers = new object();
 
-	readonly ChannelAnalyser _gopAnalayser = new ChannelAnalyser();
+	readonly GopAnalyser _gopAnalayser = new GopAnalyser();
 
 	readonly object _lockDecodingParameters = new object();
 
