@@ -53,7 +53,7 @@ internal partial class GopAnalyser
         {
             // Sums what each subscriber may hold at once, so the shared pool must cover all of
             // them together.
-            DecodingSubscriberParams.MaxConcurrentUsedDecodedFrame += subscriber.Frames._WiOAtSz1WgKcNKobwCbSqbEcEuxA;
+            DecodingSubscriberParams.MaxConcurrentUsedDecodedFrame += subscriber.Frames.MaxConcurrentUsedDecodedFrame;
 
             var subscriberParams = subscriber.Request.SubscriberParams;
 
@@ -233,7 +233,7 @@ internal partial class GopAnalyser
 
         _fpsStatistics.Add(blocked8X8Frame.TimeStamp);
 
-        if (FrameRateHelper._GlpTzXqJYKNTK6JolyUxbuqYJkg(ref _lastCheckTime, 2000))
+        if (TimeHelper.IsTimeElapsed(ref _lastCheckTime, 2000))
         {
             // Decides nothing until both statistics have recent data, leaving the previous state
             // as it is.
@@ -300,7 +300,7 @@ internal partial class GopAnalyser
         }
         else
         {
-            _frameLimiter._tH7KFs5WEwMaJjZQPhLGITnvP5e(fps);
+            _frameLimiter.SetFps(fps);
         }
     }
 
@@ -314,20 +314,20 @@ internal partial class GopAnalyser
 
     public bool IsFrameAllowed(DateTime timestamp)
     {
-        return _frameLimiter._XH836bUUHCdfmkCfigEiihwqjch(timestamp);
+        return _frameLimiter.CanPerformDecodingFpsLimit(timestamp);
     }
 
-    private readonly _oxi5XwNMIXRaGa4RvJFaimtsolw _unlimitedFrameLimiter = new _oxi5XwNMIXRaGa4RvJFaimtsolw();
+    private readonly IntervalThrottle _unlimitedFrameLimiter = new IntervalThrottle();
 
     public bool IsUnlimitedFrameAllowed(DateTime timestamp,
         bool force = false)
     {
-        return _unlimitedFrameLimiter._XH836bUUHCdfmkCfigEiihwqjch(timestamp, force);
+        return _unlimitedFrameLimiter.CanPerformDecodingFpsLimit(timestamp, force);
     }
 
     public bool IsIdleFrameAllowed(DateTime timestamp)
     {
-        return _idleFrameLimiter._XH836bUUHCdfmkCfigEiihwqjch(timestamp);
+        return _idleFrameLimiter.CanPerformDecodingFpsLimit(timestamp);
     }
 
     private sealed class SubscriberGroup

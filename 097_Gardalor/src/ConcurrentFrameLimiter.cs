@@ -60,9 +60,9 @@ internal class ConcurrentFrameLimiter : DisposeNotifier, IDisposable, DecodedAsy
         }
     }
 
-    public int Id()
+    public int MaxConcurrentUsedDecodedFrame
     {
-        return _index;
+        get { return _index; }
     }
 
     #endregion

@@ -118,9 +118,9 @@ internal class DecodedFrameStore : DisposeNotifier, IDisposable, FrameDecoder, I
         }
     }
 
-    public int Id()
+    public int MaxConcurrentUsedDecodedFrame
     {
-        return _id;
+        get { return _id; }
     }
 
     #endregion

@@ -8,4 +8,9 @@ using Gardalor.DecodingSystem;
 internal interface IDecodedFrameListener
 {
 	void OnFrameDecoded(DecodedFrameStatus status, IDecodedFrame frame);
+
+	/// <summary>
+	/// How many decoded frames the subscriber may hold at once (the decoding system's pool covers all of them).
+	/// </summary>
+	int MaxConcurrentUsedDecodedFrame { get; }
 }

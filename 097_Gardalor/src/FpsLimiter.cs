@@ -7,10 +7,18 @@ using System;
 /// </summary>
 internal class FpsLimiter
 {
-	protected readonly double Fps;
+	protected double Fps;
 	private DateTime? _lastPassed;
 
 	public FpsLimiter(double fps)
+	{
+		Fps = fps;
+	}
+
+	/// <summary>
+	/// Changes the rate; the frame last let through stays the one the next interval counts from.
+	/// </summary>
+	public void SetFps(double fps)
 	{
 		Fps = fps;
 	}
