@@ -84,7 +84,7 @@ internal class DecodedSubscriberRegistry : IDisposable
                     // Gdi frames are cropped to each subscriber's scaled size; a subscriber with
                     // no conversion parameters, or a frame that is not a SharedFrameView, is
                     // skipped.
-                    if (((IVideoFrameInfo)lastVideo).GetPixelFormat() == McPixelFormats.Gdi)
+                    if (((IVideoFrameInfo)lastVideo).Format == McPixelFormats.Gdi)
                     {
                         var convertParams = subscriber.Request.DecodingSubscriberParams.PostDecodingParameters;
                         if (convertParams == null)
@@ -97,7 +97,7 @@ internal class DecodedSubscriberRegistry : IDisposable
                         videoToSend = convertedLastVideo;
                     }
 
-                    subscriber.Frames.Send(DecodedFrameStatus.FrameRepeated, videoToSend);
+                    subscriber.Frames.OnFrameDecoded(DecodedFrameStatus.FrameRepeated, videoToSend);
                 }
             }
         }

@@ -426,7 +426,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 						try
 						{
 							var frameDecodingParams = FrameDecodings.Full;
-							var isH264 = frameWrapper.IsH264();
+							var isH264 = frameWrapper.IsH264;
 							bool needSmallImageAdditional = false;
 							
 							var frame = newFrame as FrameImageDecoder;
@@ -575,7 +575,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 		var vfmIsAutoOrFps = (decParams.VideoRequiredFramesSkippingMode == VideoRequiredFramesSkippingModes.Fps
 		                      || decParams.VideoRequiredFramesSkippingMode == VideoRequiredFramesSkippingModes.Auto);
 		_gopAnalayser.CheckChannelAnalyserParams(frame.FrameWrapper, decParams.VideoRequiredFramesSkippingMode);
-		var isH264 = frame.FrameWrapper.IsH264();
+		var isH264 = frame.FrameWrapper.IsH264;
 
 		if (isH264 && vfmIsAutoOrFps && decParams.VideoRequiredType == VideoRequiredTypes.FrameBGRSmall)
 		{
