@@ -102,7 +102,7 @@ internal class AsyncDecodingSystem :
         }
         catch (Exception e)
         {
-            ErrorLogger.Write_Non_UI_Exception(e, "jskfmmgdmfdkdk");
+            ErrorLogger.LogException(e, "jskfmmgdmfdkdk");
         }
     }
 

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// </summary>
 public class DataBuffers<T> where T : class
 {
-	private readonly int _maxCount;
+	private int _maxCount;
 	private readonly Stack<T> _free = new Stack<T>();
 
 	public DataBuffers(int maxCount)
@@ -24,6 +24,31 @@ public class DataBuffers<T> where T : class
 		lock (_free)
 		{
 			return _free.Count > 0 ? _free.Pop() : null;
+		}
+	}
+
+	/// <summary>
+	/// Keeps at most maxCount buffers for reuse from now on (the stream's subscribers may hold that many frames).
+	/// </summary>
+	public void ChangeBuffersCount(int maxCount)
+	{
+		if (maxCount < 0) throw new ArgumentOutOfRangeException(nameof(maxCount));
+		lock (_free)
+		{
+			_maxCount = maxCount;
+			while (_free.Count > _maxCount)
+				_free.Pop();
+		}
+	}
+
+	/// <summary>
+	/// Drops the buffers kept for reuse (the stream stopped decoding).
+	/// </summary>
+	public void ClearBuffers()
+	{
+		lock (_free)
+		{
+			_free.Clear();
 		}
 	}
 

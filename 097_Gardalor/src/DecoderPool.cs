@@ -71,7 +71,7 @@ internal class DecoderPool
 		}
 		catch (Exception ex)
 		{
-			ErrorLogger.Catch(ex, "dxmlf,2222lsdflklsdfolsdfksdfkosdfklsdfkdfsldfs");
+			ErrorLogger.LogException(ex, "dxmlf,2222lsdflklsdfolsdfksdfkosdfklsdfkdfsldfs");
 		}
 	}
 
@@ -89,7 +89,7 @@ internal class DecoderPool
 		}
 		catch (Exception ex)
 		{
-			ErrorLogger.Catch(ex, "fkfdldfg;lgfd;;dfg;gfd;;.dgf.;dgf;dfg");
+			ErrorLogger.LogException(ex, "fkfdldfg;lgfd;;dfg;gfd;;.dgf.;dgf;dfg");
 		}
 	}
 
@@ -121,7 +121,7 @@ internal class DecoderPool
 		}
 		catch (Exception ex)
 		{
-			ErrorLogger.Catch(ex, "dxtghjgmlf,lsdflklsdfolsdfksdfkosdfklsdfkdfsldfs");
+			ErrorLogger.LogException(ex, "dxtghjgmlf,lsdflklsdfolsdfksdfkosdfklsdfkdfsldfs");
 		}
 	}
 
@@ -133,7 +133,7 @@ internal class DecoderPool
 		}
 		catch (Exception ex)
 		{
-			ErrorLogger.Catch(ex, "dxtghjgmlf,lsdflklsdfolsdfksdfkosdfklsdfkdfsldfs");
+			ErrorLogger.LogException(ex, "dxtghjgmlf,lsdflklsdfolsdfksdfkosdfklsdfkdfsldfs");
 		}
 	}
 
@@ -215,7 +215,7 @@ internal class DecoderPool
 			}
 			catch (Exception ex)
 			{
-				ErrorLogger.Catch(ex, "dxfdkgfdmdmfkdfdgddg");
+				ErrorLogger.LogException(ex, "dxfdkgfdmdmfkdfdgddg");
 			}
 			finally
 			{
@@ -278,7 +278,7 @@ internal class DecoderPool
 		}
 		catch (Exception ex)
 		{
-			ErrorLogger.Catch(ex, "dfdfdxmlf,2222lsdflklsdfolsdfksdfkosdfklsdfkdfsldfs");
+			ErrorLogger.LogException(ex, "dfdfdxmlf,2222lsdflklsdfolsdfksdfkosdfklsdfkdfsldfs");
 		}
 	}
 

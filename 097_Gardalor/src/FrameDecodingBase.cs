@@ -210,7 +210,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 			_streamDecodeYCbCrBuffers?.ClearBuffers();
 			_streamDecodeRawYCrCbBuffers?.ClearBuffers();
 		}
-		_framesQueue.ClearQueue();
+		_framesQueue.StopDecodingAndDispose();
 	}
 
 	private bool _isCopyFramesPreviousFrameIdInitialized;
@@ -302,7 +302,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 				if (_isResendDecodingParameters || ShouldClearConstructor(frameId, isFrameWithDepends, _previousNewDecParams))
 				{
 					_isResendDecodingParameters = false;
-					_framesQueue.ClearDependencies();
+					_framesQueue.StopDecoding();
 				}
 
 				_gopAnalayser.SetFrameRateLimit(_previousNewDecParams.SubscriberParams.DecodingFps,
@@ -669,7 +669,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 		}
 
 		var frameDecodingParametersHelper = new AdditionalDecodingInfoProvider(_channelsConfigReader);
-		var isCompleted = _framesQueue.TryFillFrameToDecoding(_streamType, frame, srcId,
+		var isCompleted = _framesQueue.TrySetSubscriberDecodingFrame(_streamType, frame, srcId,
 			_previousNewDecParams.SubscriberParams, frameDecodingParametersHelper);
 		// Null means the frame was not filled and nothing is logged; only an explicit false is
 		// treated as an error.

@@ -60,7 +60,7 @@ public class SyncDecodingCluster :
 		}
 		catch (Exception ex)
 		{
-			ErrorLogger._xgnvdTzQ7ieuWibiKg4oIQjYXih(ex, "Error in SyncDecodingCluster destructor");
+			ErrorLogger.LogException(ex, "Error in SyncDecodingCluster destructor");
 		}
 	}
 

@@ -30,15 +30,25 @@ namespace Gardalor.Util
 		private readonly Thread _thread;
 		private readonly CancellationTokenSource _cancellation = new CancellationTokenSource();
 
-		private ThreadWrapper(ThreadWorkFunc workFunc, string name)
+		private ThreadWrapper(ThreadWorkFunc workFunc, string name, int maxStackSize = 0)
 		{
 			var args = new ThreadArgs(_cancellation.Token);
-			_thread = new Thread(() => workFunc(args)) { Name = name, IsBackground = true };
+			_thread = new Thread(() => workFunc(args), maxStackSize) { Name = name, IsBackground = true };
 		}
 
 		public static ThreadWrapper Run(ThreadWorkFunc workFunc, string name = null)
 		{
 			var wrapper = new ThreadWrapper(workFunc, name);
+			wrapper._thread.Start();
+			return wrapper;
+		}
+
+		/// <summary>
+		/// Runs the work on a thread with the given stack size (ThreadUtils.ThreadMaxStackSize for deep work).
+		/// </summary>
+		public static ThreadWrapper Run(ThreadWorkFunc workFunc, string name, int maxStackSize)
+		{
+			var wrapper = new ThreadWrapper(workFunc, name, maxStackSize);
 			wrapper._thread.Start();
 			return wrapper;
 		}
@@ -59,6 +69,11 @@ namespace Gardalor.Util
 
 	public static class ThreadUtils
 	{
+		/// <summary>
+		/// The stack size of the threads that decode, receive or send streams (16 MiB).
+		/// </summary>
+		public const int ThreadMaxStackSize = 16 * 1024 * 1024;
+
 		public static void SleepSmart(int milliseconds)
 		{
 			Thread.Sleep(milliseconds);
