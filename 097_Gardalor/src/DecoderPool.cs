@@ -151,7 +151,7 @@ internal class DecoderPool
 			{
 				// Only decoders flagged as finalized take part in this handshake; others are
 				// released at once.
-				if (decoder._AlreadyFinalized)
+				if (decoder.IsShared)
 				{
 					bool workStarted = false;
 					while (!workStarted)
@@ -164,20 +164,20 @@ internal class DecoderPool
 
 							// First thread to find the flag clear owns the release; later threads
 							// create the event under the lock and wait on it outside the lock.
-							if (!decoder._FinalizeOrWaitFinalize)
+							if (!decoder.IsBusy)
 							{
-								decoder._FinalizeOrWaitFinalize = true;
+								decoder.IsBusy = true;
 								workStarted = true;
-								if (decoder._WaitFinalizationEvent != null)
+								if (decoder.BusyEvent != null)
 								{
 									// Reset so that a waiter arriving after this point blocks
 									// until this release ends.
-									decoder._WaitFinalizationEvent.Reset();
+									decoder.BusyEvent.Reset();
 								}
 							}
-							else if (decoder._WaitFinalizationEvent == null)
+							else if (decoder.BusyEvent == null)
 							{
-								decoder._WaitFinalizationEvent = new ManualResetEvent(false);
+								decoder.BusyEvent = new ManualResetEvent(false);
 							}
 						}
 						finally
@@ -192,16 +192,16 @@ internal class DecoderPool
 						{
 							// On timeout wellFinished stays false, the loop retries the flag, and
 							// if ownership is then taken the decoder is still not released.
-							wellFinished = decoder._WaitFinalizationEvent.WaitOne(TimeSpan.FromMilliseconds(FinalizationWaitTimeout));
+							wellFinished = decoder.BusyEvent.WaitOne(TimeSpan.FromMilliseconds(FinalizationWaitTimeout));
 						}
 					}
 				}
 
 				// The disposed flag makes a decoder listed twice, or queued twice, be released
 				// only once.
-				if (wellFinished && !decoder._AlreadyDisposed)
+				if (wellFinished && !decoder.IsClosed)
 				{
-					decoder._AlreadyDisposed = true;
+					decoder.IsClosed = true;
 					var disposable = decoder as IDisposable;
 					if ((dispose) && (disposable != null))
 					{
@@ -209,7 +209,7 @@ internal class DecoderPool
 					}
 					else
 					{
-						decoder.Release();
+						decoder.ReleaseDecoder();
 					}
 				}
 			}
@@ -221,7 +221,7 @@ internal class DecoderPool
 			{
 				// Runs even after an exception so that waiting threads are woken and the flag is
 				// cleared.
-				if (decoder._AlreadyFinalized)
+				if (decoder.IsShared)
 				{
 					bool canTakeLock = false;
 					DecoderBase finalizedDecoder = decoder;
@@ -229,10 +229,10 @@ internal class DecoderPool
 					{
 						System.Threading.Monitor.Enter(finalizedDecoder, ref canTakeLock);
 
-						decoder._FinalizeOrWaitFinalize = false;
-						if (decoder._WaitFinalizationEvent != null)
+						decoder.IsBusy = false;
+						if (decoder.BusyEvent != null)
 						{
-							decoder._WaitFinalizationEvent.Set();
+							decoder.BusyEvent.Set();
 						}
 					}
 					finally
@@ -351,7 +351,7 @@ internal class DecoderPool
 		}
 
 		// add frame to decode
-		soundFrame.AddRequestExecutor(KnownFrameDecodings.BmpFrameDecoding, soundDecoder);
+		soundFrame.SetInput(KnownFrameDecodings.BmpFrameDecoding, soundDecoder);
 		return true;
 	}
 
@@ -379,8 +379,8 @@ internal class DecoderPool
 			_partlyDecodingSystems.Add(streamType, frameProvidingWrapper);
 		}
 
-		frame.AddRequestExecutor(QuabeTec.DecodingSystem.FrameDecodings.Full, decodingSystem);
-		frame.AddRequestExecutor(QuabeTec.DecodingSystem.FrameDecodings.Partly, frameProvidingWrapper);
+		frame.SetInput(QuabeTec.DecodingSystem.FrameDecodings.Full, decodingSystem);
+		frame.SetInput(QuabeTec.DecodingSystem.FrameDecodings.Partly, frameProvidingWrapper);
 
 		return true;
 	}
