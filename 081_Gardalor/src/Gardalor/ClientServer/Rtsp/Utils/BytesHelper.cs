@@ -23,15 +23,4 @@ namespace Gardalor.ClientServer.Rtsp.Utils
             return true;
         }
     }
-
-    /// <summary>
-    /// The frame is one whole JPEG picture (an MJPEG stream's frame), which the RTSP server sends as an RFC 2435 track.
-    /// </summary>
-    internal static class MjpegFrameExtensions
-    {
-        public static bool IsMjpeg(this Gardalor.RealTimeFrameProviding.RawFrameWrapper frameWrapper)
-        {
-            return frameWrapper.Frame is Gardalor.Frames.Video.RawMJPEGFrame;
-        }
-    }
 }

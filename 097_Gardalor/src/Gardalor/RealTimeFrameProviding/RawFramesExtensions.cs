@@ -1,0 +1,42 @@
+using Gardalor.Frames;
+using Gardalor.Frames.Video;
+
+namespace Gardalor.RealTimeFrameProviding
+{
+	/// <summary>
+	/// What a raw frame carries, by its frame's kind: the codec (MJPEG, H.264, H.265) and whether the codec's frames
+	/// depend on the frames before them (every video codec but MJPEG, whose frames are whole pictures).
+	/// </summary>
+	public static class RawFramesExtensions
+	{
+		public static bool IsVideoFrame(this RawFrameWrapper frameWrapper)
+		{
+			return frameWrapper.IsVideoFrame();
+		}
+
+		public static bool IsSoundFrame(RawFrameWrapper frameWrapper)
+		{
+			return frameWrapper.IsSoundFrame;
+		}
+
+		public static bool IsMjpeg(this RawFrameWrapper frameWrapper)
+		{
+			return frameWrapper.Frame is RawMJPEGFrame;
+		}
+
+		public static bool IsH264(RawFrameWrapper frameWrapper)
+		{
+			return frameWrapper.IsH264;
+		}
+
+		public static bool IsHevc(RawFrameWrapper frameWrapper)
+		{
+			return frameWrapper.Frame is RawHevcFrame;
+		}
+
+		public static bool IsVideoCodecWithDependencies(this RawFrameWrapper frameWrapper)
+		{
+			return frameWrapper.Frame is Gardalor.Frames.Video.RawVideoFrame && !(frameWrapper.Frame is RawMJPEGFrame);
+		}
+	}
+}
