@@ -788,14 +788,14 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 			if (decodedFrame != null)
 			{
 				if (decParams.VideoRequiredFramesSkippingMode == VideoRequiredFramesSkippingModes.Auto &&
-					_gopAnalayser.AnalyserEnabled && decodedFrame.HasDependencies())
+					_gopAnalayser.AnalyserEnabled && decodedFrame.HasDependencies)
 				{
 					return false;
 				}
 
 				if (decParams.DecodingFps < 25.0)
 				{
-					if (decSubscriber.Limiter.CanPerformDecodingFpsLimit(decodedFrame.ReceivedTime()))
+					if (decSubscriber.Limiter.CanPerformDecodingFpsLimit(decodedFrame.ReceivedTime))
 					{
 						_decodingFpsLimitStarted = false;
 					}
@@ -804,14 +804,14 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 						// When the limit is exceeded, the first PNG frame in Auto or Fps mode
 						// passes anyway and restarts the limiter count; further PNG frames are
 						// dropped until the limiter allows one again.
-						bool decodingPngWithMobileExt = vfmIsAutoOrFps && FrameFormatHelper.IsPng(decodedFrame.EncodingFormat()) && _decodingFpsLimitStarted == false;
+						bool decodingPngWithMobileExt = vfmIsAutoOrFps && FrameFormatHelper.IsPng(decodedFrame.EncodingFormat) && _decodingFpsLimitStarted == false;
 						if (decodingPngWithMobileExt)
 						{
 							_decodingFpsLimitStarted = true;
-							decSubscriber.Limiter.StartCountDecodingFps(decodedFrame.ReceivedTime());
+							decSubscriber.Limiter.StartCountDecodingFps(decodedFrame.ReceivedTime);
 							return true;
 						}
-						else if (decParams.DecodingFpsLimitOnlyForMjpeg && !FrameFormatHelper.IsMjpeg(decodedFrame.EncodingFormat()))
+						else if (decParams.DecodingFpsLimitOnlyForMjpeg && !FrameFormatHelper.IsMjpeg(decodedFrame.EncodingFormat))
 						{
 							return true;
 						}

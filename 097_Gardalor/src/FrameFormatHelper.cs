@@ -48,6 +48,41 @@ public static class FrameFormatHelper
         }
     }
 
+    /// <summary>
+    /// The frame depends on frames before it (a P or B frame of its codec).
+    /// </summary>
+    public static bool HasDependencies(FrameEncodingFormats format)
+    {
+        switch (format)
+        {
+            case FrameEncodingFormats.BFrame:
+            case FrameEncodingFormats.FfmpegPFrame:
+            case FrameEncodingFormats.FullBFrame:
+            case FrameEncodingFormats.H264B:
+            case FrameEncodingFormats.H264P:
+            case FrameEncodingFormats.H264PFrame:
+            case FrameEncodingFormats.H264_B_FRAME:
+            case FrameEncodingFormats.H264_P_FRAME:
+            case FrameEncodingFormats.H265PFrame:
+            case FrameEncodingFormats.HEVC_B_FRAME:
+            case FrameEncodingFormats.HEVC_P_FRAME:
+            case FrameEncodingFormats.HevcB:
+            case FrameEncodingFormats.HevcP:
+            case FrameEncodingFormats.MPEG4_P_FRAME:
+            case FrameEncodingFormats.Mpeg4P:
+            case FrameEncodingFormats.MX_PEG_P_FRAME:
+            case FrameEncodingFormats.MxPegP:
+                return true;
+            default:
+                return false;
+        }
+    }
+
+    public static bool IsMjpeg(FrameEncodingFormats format)
+    {
+        return format == FrameEncodingFormats.MJPEG || format == FrameEncodingFormats.Mjpeg;
+    }
+
     public static bool IsPictureFormat(FrameEncodingFormats format)
     {
         switch (format)

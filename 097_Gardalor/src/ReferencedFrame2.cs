@@ -59,6 +59,8 @@ internal class ReferencedFrame2 : IDisposable, IDecodedFrameResult, IDecodedFram
 
     public DateTime ReceivedTime => _header.ReceivedTime;
 
+    public bool HasDependencies => _header.DependenciesCount > 0;
+
 
     /// <summary>
     /// Pixel format of the frame.

@@ -22,6 +22,16 @@ partial class SharedFrameView
         get { return IsCompressed; }
     }
 
+    public DateTime ReceivedTime
+    {
+        get { return _vFrame.ReceivedTime; }
+    }
+
+    public bool HasDependencies
+    {
+        get { return FrameFormatHelper.HasDependencies(_vFrame.EncodingFormat); }
+    }
+
     public int DependenciesCount
     {
         get { return _vFrame.DependenciesCount; }
