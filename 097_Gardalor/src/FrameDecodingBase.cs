@@ -154,7 +154,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 
 	readonly object _lockDecSubscribers = new object();
 
-	readonly ChannelAnalyser _gopAnalayser = new ChannelAnalyser();
+	readonly GopAnalyser _gopAnalayser = new GopAnalyser();
 
 	readonly object _lockDecodingParameters = new object();
 
@@ -210,7 +210,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 			_streamDecodeYCbCrBuffers?.ClearBuffers();
 			_streamDecodeRawYCrCbBuffers?.ClearBuffers();
 		}
-		_framesQueue.ClearQueue();
+		_framesQueue.StopDecodingAndDispose();
 	}
 
 	private bool _isCopyFramesPreviousFrameIdInitialized;
@@ -302,7 +302,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 				if (_isResendDecodingParameters || ShouldClearConstructor(frameId, isFrameWithDepends, _previousNewDecParams))
 				{
 					_isResendDecodingParameters = false;
-					_framesQueue.ClearDependencies();
+					_framesQueue.StopDecoding();
 				}
 
 				_gopAnalayser.SetFrameRateLimit(_previousNewDecParams.SubscriberParams.DecodingFps,
@@ -426,7 +426,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 						try
 						{
 							var frameDecodingParams = FrameDecodings.Full;
-							var isH264 = frameWrapper.IsH264();
+							var isH264 = frameWrapper.IsH264;
 							bool needSmallImageAdditional = false;
 							
 							var frame = newFrame as FrameImageDecoder;
@@ -575,7 +575,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 		var vfmIsAutoOrFps = (decParams.VideoRequiredFramesSkippingMode == VideoRequiredFramesSkippingModes.Fps
 		                      || decParams.VideoRequiredFramesSkippingMode == VideoRequiredFramesSkippingModes.Auto);
 		_gopAnalayser.CheckChannelAnalyserParams(frame.FrameWrapper, decParams.VideoRequiredFramesSkippingMode);
-		var isH264 = frame.FrameWrapper.IsH264();
+		var isH264 = frame.FrameWrapper.IsH264;
 
 		if (isH264 && vfmIsAutoOrFps && decParams.VideoRequiredType == VideoRequiredTypes.FrameBGRSmall)
 		{
@@ -669,7 +669,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 		}
 
 		var frameDecodingParametersHelper = new AdditionalDecodingInfoProvider(_channelsConfigReader);
-		var isCompleted = _framesQueue.TryFillFrameToDecoding(_streamType, frame, srcId,
+		var isCompleted = _framesQueue.TrySetSubscriberDecodingFrame(_streamType, frame, srcId,
 			_previousNewDecParams.SubscriberParams, frameDecodingParametersHelper);
 		// Null means the frame was not filled and nothing is logged; only an explicit false is
 		// treated as an error.
@@ -788,14 +788,14 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 			if (decodedFrame != null)
 			{
 				if (decParams.VideoRequiredFramesSkippingMode == VideoRequiredFramesSkippingModes.Auto &&
-					_gopAnalayser.AnalyserEnabled && decodedFrame.HasDependencies())
+					_gopAnalayser.AnalyserEnabled && decodedFrame.HasDependencies)
 				{
 					return false;
 				}
 
 				if (decParams.DecodingFps < 25.0)
 				{
-					if (decSubscriber.Limiter.CanPerformDecodingFpsLimit(decodedFrame.ReceivedTime()))
+					if (decSubscriber.Limiter.CanPerformDecodingFpsLimit(decodedFrame.ReceivedTime))
 					{
 						_decodingFpsLimitStarted = false;
 					}
@@ -804,14 +804,14 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 						// When the limit is exceeded, the first PNG frame in Auto or Fps mode
 						// passes anyway and restarts the limiter count; further PNG frames are
 						// dropped until the limiter allows one again.
-						bool decodingPngWithMobileExt = vfmIsAutoOrFps && FrameFormatHelper.IsPng(decodedFrame.EncodingFormat()) && _decodingFpsLimitStarted == false;
+						bool decodingPngWithMobileExt = vfmIsAutoOrFps && FrameFormatHelper.IsPng(decodedFrame.EncodingFormat) && _decodingFpsLimitStarted == false;
 						if (decodingPngWithMobileExt)
 						{
 							_decodingFpsLimitStarted = true;
-							decSubscriber.Limiter.StartCountDecodingFps(decodedFrame.ReceivedTime());
+							decSubscriber.Limiter.StartCountDecodingFps(decodedFrame.ReceivedTime);
 							return true;
 						}
-						else if (decParams.DecodingFpsLimitOnlyForMjpeg && !FrameFormatHelper.IsMjpeg(decodedFrame.EncodingFormat()))
+						else if (decParams.DecodingFpsLimitOnlyForMjpeg && !FrameFormatHelper.IsMjpeg(decodedFrame.EncodingFormat))
 						{
 							return true;
 						}
