@@ -16,6 +16,12 @@ namespace Backend.Tests
 {
     // Reservation watch (ServerAvailabilityReceiver): a server whose channels this server reserves is polled with
     // ServerIsAvailableRequest; when it does not answer, this server is told to take its reserved channels over.
+    [CollectionDefinition("Reserving timing", DisableParallelization = true)]
+    public class ReservingTimingCollection
+    {
+    }
+
+    [Collection("Reserving timing")] // it reads availability from poll timings: it runs alone, not beside other tests
     public class ConfigStorageReservingTests
     {
         private sealed class OwnId : ISingleServerConfigReader
