@@ -65,6 +65,22 @@ public static class LoggerFactory
         LogMgr.Value.LogException(exception, message);
     }
 
+    /// <summary>Written to the debug level only (the archive database's expected failures: locked or missing files).</summary>
+    public static void WriteOnlyDebugInfo(Exception exception, string message)
+    {
+        LogMgr.Value.LogDebugException(exception, message);
+    }
+
+    public static void LogDebug(string message)
+    {
+        LogMgr.Value.LogDebug(message);
+    }
+
+    public static void WriteDebugMessage(string message)
+    {
+        LogMgr.Value.LogDebug(message);
+    }
+
     public static void ReportException(Exception exception, string message)
     {
         LogMgr.Value.LogException(exception, message);

@@ -21,14 +21,26 @@ public class ArchiveDbData
     public Guid DataSource
     {
         get { return _channelId; }
+        set { _channelId = value; }
+    }
+
+    /// <summary>The archive drive (its event database) the row is saved to; set by ArchiveQueryService.SaveEvent.</summary>
+    public Guid LogicDriveId { get; set; }
+
+    /// <summary>How the row's event type is kept (its description's SaveMode): which tables SaveEvent writes it to.</summary>
+    public Gardalor.RealTimeFrameProviding.EventSaveMode SaveMode { get; set; }
+
+    public Guid GetEventTypeId()
+    {
+        return _valType;
     }
 
     /// <summary>
-    /// The archive database the row is saved to (the id the row was made with).
+    /// The archive database the row is saved to: its archive drive (LogicDriveId), by which the saver groups rows.
     /// </summary>
     public Guid ArchiveId
     {
-        get { return _valType; }
+        get { return LogicDriveId; }
     }
 
     public Guid GetValType()
@@ -49,6 +61,16 @@ public class ArchiveDbData
     public int GetColumnsCount()
     {
         return _cols.Count;
+    }
+
+    public int GetFieldCount()
+    {
+        return _cols.Count;
+    }
+
+    public ArchiveEventRecord GetArchiveFieldInfo(int index)
+    {
+        return _cols[index];
     }
 
     public string GetColumnName(int index)

@@ -8,6 +8,12 @@ using System.Linq;
 /// </summary>
 public class ArchiveDrivesService
 {
+    /// <summary>Creates the folder (and its parents) where the archive keeps a file.</summary>
+    public void CreateDirectory(string path)
+    {
+        Directory.CreateDirectory(path);
+    }
+
     public IEnumerable<DriveInfo> GetDrives()
     {
         return DriveInfo.GetDrives();

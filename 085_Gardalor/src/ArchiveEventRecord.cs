@@ -9,4 +9,8 @@ public class ArchiveEventRecord
     public bool indexed;
     public bool skipInSelect;
     public object value;
+    /// <summary>The tables the column is kept in (ArchiveTableCompiler keeps a column only in those).</summary>
+    public EventSaveOptions EventSaveOption = EventSaveOptions.SpecialLog;
+    /// <summary>A column a special table may be compiled without (when its reader does not need it).</summary>
+    public bool IsOptional;
 }

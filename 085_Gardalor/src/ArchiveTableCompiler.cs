@@ -43,6 +43,7 @@ public class ArchiveTableCompiler
             ? new FirebirdTable(typeof(UnifiedLogEvent).GUID, archiveDbData.DataSource,
                 EventCatalog.GetEngine().EventDescriptions[typeof(UnifiedLogEvent).GUID].DatabaseName)
             : new FirebirdTable(archiveDbData.GetValType(), archiveDbData.DataSource, archiveDbData.GetTableName());
+        eF.LogicDriveId = archiveDbData.LogicDriveId;
         var currentIndex = 0;
 
         // Kept fields get consecutive indices from zero, so skipped fields leave no gaps.

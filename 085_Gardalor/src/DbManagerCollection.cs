@@ -100,7 +100,7 @@ class DbManagerCollection
 		lock (m_syncRoot)
 			m_backupRequested = false;
 		foreach (FirebirdArchiveDbManager dbManager in m_dbManagersList)
-			dbManager.Resume();
+			dbManager.Start();
 	}
 
 	public void Start()
@@ -142,7 +142,7 @@ class DbManagerCollection
 	{
 		foreach (FirebirdArchiveDbManager dbManager in m_dbManagersList)
 		{
-			dbManager.EnqueueCommand(new DbCollectionElement(clusterIDToUpdate, dbIdToUpdate));
+			dbManager.EnqueueCommand(new DeleteArchiveContext { ArchiveName = clusterIDToUpdate, ArchiveId = dbIdToUpdate });
 		}
 		return true;
 	}

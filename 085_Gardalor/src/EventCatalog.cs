@@ -31,6 +31,22 @@ public class EventCatalog
         }
     }
 
+    /// <summary>The same catalog, under the names the archive's event database code reads it by.</summary>
+    public static EventCatalog GetInstance()
+    {
+        return GetReadOnlyECD();
+    }
+
+    public static EventCatalog GetServerConfig()
+    {
+        return GetReadOnlyECD();
+    }
+
+    public static EventCatalog GetEngine()
+    {
+        return GetReadOnlyECD();
+    }
+
     private static Dictionary<Guid, EventDescription> CollectEventDescriptions()
     {
         var descriptions = new Dictionary<Guid, EventDescription>();

@@ -257,7 +257,7 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
                 createdTablesGuidsInCurrentRunTime.Add(dbId, new List<string>());
             }
 
-            if (createdTablesGuidsInCurrentRunTime[dbId].Contains(dbTableLogicObject.GetDbTableName()))
+            if (createdTablesGuidsInCurrentRunTime[dbId].Contains(dbTableLogicObject.GetTableName()))
             {
                 containsTableGuidInData = true;
             }
@@ -267,7 +267,7 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
         {
             lock (generalSyncObject)
             {
-                createdTablesGuidsInCurrentRunTime[dbId].Add(dbTableLogicObject.GetDbTableName());
+                createdTablesGuidsInCurrentRunTime[dbId].Add(dbTableLogicObject.GetTableName());
             }
 
             containsTableGuidInData = true;
@@ -581,16 +581,16 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
 
                 // The first save for a database since start, or since DeleteTable, resolves the
                 // path and creates the file when needed. Only then are both caches filled.
-                if (!dbPaths.ContainsKey(fbDbLogicBaseEvent.DbId))
+                if (!dbPaths.ContainsKey(fbDbLogicBaseEvent.LogicDriveId))
                 {
-                    ArchiveLogicDriveConfig cell = Settings.GetDriveConfig(fbDbLogicBaseEvent.DbId);
+                    ArchiveLogicDriveConfig cell = Settings.GetDriveConfig(fbDbLogicBaseEvent.LogicDriveId);
                     if (cell == null)
                     {
                         LoggerFactory.LogDebug("arfgdksuw");
                         return false;
                     }
 
-                    fullPath = FirebirdTable.GetDatabaseFilePath(cell.ArchiveBaseDirectory, fbDbLogicBaseEvent.DbId,
+                    fullPath = FirebirdTable.GetDatabaseFilePath(cell.ArchiveBaseDirectory, fbDbLogicBaseEvent.LogicDriveId,
                         Extension);
 
                     if (!DatabaseExists(fullPath) && !CreateDatabase(fullPath))
@@ -599,16 +599,16 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
                         return false;
                     }
 
-                    dbPaths.Add(fbDbLogicBaseEvent.DbId, fullPath);
-                    loadedTablesDataReferences.Add(fbDbLogicBaseEvent.DbId, new List<string>());
+                    dbPaths.Add(fbDbLogicBaseEvent.LogicDriveId, fullPath);
+                    loadedTablesDataReferences.Add(fbDbLogicBaseEvent.LogicDriveId, new List<string>());
                 }
 
                 var firstMilli = Environment.TickCount;
-                using (FbConnection conn = createFbConnection(dbPaths[fbDbLogicBaseEvent.DbId]))
+                using (FbConnection conn = createFbConnection(dbPaths[fbDbLogicBaseEvent.LogicDriveId]))
                 {
                     // Table creation and AddMissingColumns run once per table per run. Later saves
                     // go straight to inserting.
-                    if (!loadedTablesDataReferences[fbDbLogicBaseEvent.DbId].Contains(fbDbLogicBaseEvent.GetDbTableName()))
+                    if (!loadedTablesDataReferences[fbDbLogicBaseEvent.LogicDriveId].Contains(fbDbLogicBaseEvent.GetTableName()))
                     {
                         using (FbCommand cmd = new FbCommand("", conn))
                         {
@@ -621,8 +621,8 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
                             // instead of failing on every insert.
                             if (fbDbLogicBaseEvent.TableExists(cmd))
                             {
-                                loadedTablesDataReferences[fbDbLogicBaseEvent.DbId]
-                                    .Add(fbDbLogicBaseEvent.GetDbTableName());
+                                loadedTablesDataReferences[fbDbLogicBaseEvent.LogicDriveId]
+                                    .Add(fbDbLogicBaseEvent.GetTableName());
                             }
                             else
                             {
@@ -647,7 +647,7 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
 
                     if (!StatsByTable.ContainsKey(dbTableName))
                     {
-                        StatsByTable.Add(dbTableName, new SaveStatistics { Id = dbTableName });
+                        StatsByTable.Add(dbTableName, new SaveStatistics { Name = dbTableName });
                         StatsByTable[dbTableName].LastReportTick = Environment.TickCount;
                     }
 
@@ -666,7 +666,7 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
 
                                 do
                                 {
-                                    fbDbLogicBaseEvent.Insert(cmd);
+                                    fbDbLogicBaseEvent.WriteRow(cmd);
                                     totalEventNumInTrans++;
                                     insertCnt++;
 

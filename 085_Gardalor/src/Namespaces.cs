@@ -20,6 +20,8 @@ namespace Gardalor.Diagnostic.Unity.Services { }
 namespace Gardalor.Diagnostics { }
 namespace Gardalor.Frames.Video { }
 namespace Gardalor.Localization { }
+namespace Gardalor.MacroscopSDK { }
+namespace Gardalor.MacroscopSDK.Events { }
 namespace Gardalor.Memory { }
 namespace Gardalor.RealTimeFrameProviding { }
 namespace Gardalor.RecordRegions.Interfaces { }

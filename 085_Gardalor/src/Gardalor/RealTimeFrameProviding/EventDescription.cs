@@ -29,6 +29,8 @@ namespace Gardalor.RealTimeFrameProviding
 
             var saveable = eventType.GetCustomAttribute<EventSaveableAttribute>(false);
             SaveMode = saveable != null ? saveable.Mode : EventSaveMode.NoSave;
+            DatabaseName = saveable != null ? saveable.Category : null;
+            Frequency = saveable != null ? saveable.Frequency : EventGenerationFrequency.NotPeriodically;
         }
 
         public Type EventType { get; private set; }
@@ -42,5 +44,11 @@ namespace Gardalor.RealTimeFrameProviding
         public List<string> SubClassNames { get; private set; }
 
         public EventSaveMode SaveMode { get; private set; }
+
+        /// <summary>The name of the archive table the type's events are kept in (EventSaveable's second argument).</summary>
+        public string DatabaseName { get; private set; }
+
+        /// <summary>How often the type is raised: picks the event database (FDB0/FDB1/FDB2/FDBMF) it is kept in.</summary>
+        public EventGenerationFrequency Frequency { get; private set; }
     }
 }
