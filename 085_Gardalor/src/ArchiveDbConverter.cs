@@ -31,7 +31,7 @@ public static class ArchiveDbConverter
         data.AddField(index++, Column("EVENTTYPEID", ArchiveDbDataType.Guid, EventSaveOptions.UnifiedLog, true));
         foreach (var member in SaveableMembers(description.EventType))
         {
-            var column = Column(member.Name.ToUpperInvariant(), DbType(MemberType(member)).Value, EventSaveOptions.SpecialLog, false);
+            var column = Column(ColumnName(member), DbType(MemberType(member)).Value, EventSaveOptions.SpecialLog, false);
             column.IsOptional = true;
             data.AddField(index++, column);
         }
@@ -90,7 +90,7 @@ public static class ArchiveDbConverter
         if (withOptionalFields)
         {
             foreach (var member in SaveableMembers(description.EventType))
-                if (byName.TryGetValue(member.Name, out value))
+                if (byName.TryGetValue(ColumnName(member), out value))
                     Write(member, raw, value);
         }
 
@@ -113,6 +113,13 @@ public static class ArchiveDbConverter
             .Where(x => x.Attribute != null && DbType(MemberType(x.Member)).HasValue)
             .OrderBy(x => x.Attribute.ScenariePropertyIndex)
             .Select(x => x.Member);
+    }
+
+    /// <summary>The member's name in capitals, cut to the 31 characters a Firebird 3 column name may have.</summary>
+    private static string ColumnName(MemberInfo member)
+    {
+        string name = member.Name.ToUpperInvariant();
+        return name.Length > 31 ? name.Substring(0, 31) : name;
     }
 
     private static Type MemberType(MemberInfo member)

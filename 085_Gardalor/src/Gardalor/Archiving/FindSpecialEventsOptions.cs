@@ -16,8 +16,10 @@ namespace Gardalor.Archiving
         public FindSpecialEventsOptions(SelectedItemsStrict<Guid> selectedChannels, Guid selectedEventTypeId,
             SelectedItemsStrict<EventCategories> selectedCategories, DateTime? startTime, DateTime? finishTime,
             bool isSearchFromBegin, int offset, int limit, string comment, ArchiveTypes archiveType,
-            RawQueryOptions queryOptions)
+            RawQueryOptions queryOptions, bool needOptionalFields = true, SelectedItemsStrict<Guid> selectedEventTypeIds = null)
         {
+            NeedOptionalFields = needOptionalFields;
+            SelectedEventTypeIds = selectedEventTypeIds;
             SelectedChannels = selectedChannels;
             SelectedEventTypeId = selectedEventTypeId;
             SelectedCategories = selectedCategories;
@@ -42,5 +44,9 @@ namespace Gardalor.Archiving
         public string Comment { get; private set; }
         public ArchiveTypes ArchiveType { get; private set; }
         public RawQueryOptions QueryOptions { get; private set; }
+        /// <summary>Whether the type's own fields are read (false: only the columns all event tables share).</summary>
+        public bool NeedOptionalFields { get; private set; }
+        /// <summary>The event types searched one after another (ArchiveQueryService); null: SelectedEventTypeId alone.</summary>
+        public SelectedItemsStrict<Guid> SelectedEventTypeIds { get; private set; }
     }
 }

@@ -16,8 +16,9 @@ namespace Gardalor.Archiving
             SelectedItemsStrict<EventCategories> selectedCategories, SelectedItemsStrict<Guid> selectedEventTypes,
             DateTime? startTime, DateTime? finishTime, SelectedItemsStrict<EventInitiatorTypes> selectedInitiatorTypes,
             SelectedItemsStrict<Guid> selectedInitiators, bool isSearchFromBegin, int offset, int limit, string comment,
-            ArchiveTypes archiveType)
+            ArchiveTypes archiveType, ComparisonType typeAndCategoryComparisonType = ComparisonType.AND)
         {
+            TypeAndCategoryComparisonType = typeAndCategoryComparisonType;
             SelectedChannels = selectedChannels;
             SelectedCategories = selectedCategories;
             SelectedEventTypes = selectedEventTypes;
@@ -32,6 +33,8 @@ namespace Gardalor.Archiving
             ArchiveType = archiveType;
         }
 
+        /// <summary>OR: an event of a selected category or of a selected type is found; AND: it must be both.</summary>
+        public ComparisonType TypeAndCategoryComparisonType { get; private set; }
         public SelectedItemsStrict<Guid> SelectedChannels { get; private set; }
         public SelectedItemsStrict<EventCategories> SelectedCategories { get; private set; }
         public SelectedItemsStrict<Guid> SelectedEventTypes { get; private set; }

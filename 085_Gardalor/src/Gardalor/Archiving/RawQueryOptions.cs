@@ -17,6 +17,12 @@ namespace Gardalor.Archiving
         public Dictionary<int, object> UpdateMap = new Dictionary<int, object>();
         public Dictionary<int, bool> OrderByMap = new Dictionary<int, bool>();
 
+        /// <summary>The WHERE groups (joined by AND), each a list of conditions joined by OR.</summary>
+        public List<List<RawQueryOptionsItem>> Comparisons
+        {
+            get { return _comparisons; }
+        }
+
         public int ComparisonsCount
         {
             get { return _comparisons.Count; }
