@@ -8,7 +8,8 @@ using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// Turns an archive event (CoreEvent) into the row of its event table and back. Every row starts with the columns
-/// all event tables share (0 time, 1 channel, 2 comment, 3 category), then those only the unified log keeps
+/// all event tables share (0 time, 1 channel, 2 comment, 3 category: the ALARM column the track search procedure
+/// reads too), then those only the unified log keeps
 /// (4 initiator type, 5 initiator, 6 event name, 7 event type), then the fields the event type marks saveable
 /// (EventFieldSaveableOrScenariesUsable), in their index order, kept in the type's own table only.
 /// </summary>
@@ -24,7 +25,7 @@ public static class ArchiveDbConverter
         data.AddField(index++, Column("TIMESTMP", ArchiveDbDataType.DateTime, Both, true));
         data.AddField(index++, Column("SRCID", ArchiveDbDataType.Guid, Both, true));
         data.AddField(index++, Column("COMMENT", ArchiveDbDataType.String, Both, false));
-        data.AddField(index++, Column("CATEGORY", ArchiveDbDataType.Int, Both, false));
+        data.AddField(index++, Column("ALARM", ArchiveDbDataType.Int, Both, false));
         data.AddField(index++, Column("INITIATORTYPE", ArchiveDbDataType.Int, EventSaveOptions.UnifiedLog, false));
         data.AddField(index++, Column("INITIATORID", ArchiveDbDataType.Guid, EventSaveOptions.UnifiedLog, false));
         data.AddField(index++, Column("EVENTNAME", ArchiveDbDataType.String, EventSaveOptions.UnifiedLog, false));
@@ -95,7 +96,7 @@ public static class ArchiveDbConverter
         }
 
         var channel = byName.TryGetValue("SRCID", out value) && value is Guid ? (Guid)value : CoreEvent.SystemEventId;
-        var category = byName.TryGetValue("CATEGORY", out value) && value is int ? (EventCategories)(int)value : EventCategories.None;
+        var category = byName.TryGetValue("ALARM", out value) && value is int ? (EventCategories)(int)value : EventCategories.None;
         return CoreEvent.CreateChannelEvent(channel, raw, null, category);
     }
 
