@@ -56,7 +56,7 @@ class FaceSearchQuery {
         Gardalor.RealTimeFrameProviding.FaceDetectedEvent faceEvent = (Gardalor.RealTimeFrameProviding.FaceDetectedEvent)(object)coreEvent.RawEvent;
         // The rect is built from two corner points, so it spans L..R and T..B whichever corner is
         // smaller.
-        Gardalor.Archiving.FramePartLink link = new Gardalor.Archiving.FramePartLink(faceEvent.Id, coreEvent.ChannelId, ((Gardalor.RealTimeFrameProviding.RawEvent)faceEvent).EventTime, null, new System.Windows.Rect(new System.Windows.Point(faceEvent.L, faceEvent.T), new System.Windows.Point(faceEvent.R, faceEvent.B)), null, Gardalor.Analysis.FramePartLinkType.FacePhoto);
+        Gardalor.Archiving.FramePartLink link = new Gardalor.Archiving.FramePartLink(faceEvent.Id, coreEvent.ChannelId, ((Gardalor.RealTimeFrameProviding.RawEvent)faceEvent).EventTime, null, new System.Windows.Rect(new System.Windows.Point(faceEvent.L, faceEvent.T), new System.Windows.Point(faceEvent.R, faceEvent.B)), null, Gardalor.Archiving.FramePartLinkType.FacePhoto);
         links.Add(link);
       }
     }

@@ -37,6 +37,9 @@ namespace Gardalor.Archiving.InteractiveSearch
 
         public bool StrongSearch;
 
+        /// <summary>The search follows objects across cameras (its results are not cut to objectsNum).</summary>
+        public bool IsInterCameraSearch;
+
         // Comparison buffers kept between comparisons of one search (a FeatureVectors once set).
         public object TempBuffersForFind;
 

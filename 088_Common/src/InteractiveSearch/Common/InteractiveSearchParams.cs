@@ -8,9 +8,24 @@ namespace Gardalor.Archiving.InteractiveSearch
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
-	public class InteractiveSearchParams
+	public class InteractiveSearchParams : Gardalor.Search.SearchParams
 	{
 		public List<InteractiveSearchChannelParams> ChannelParams { get; set; }
+
+		/// <summary>Searching forward in time from fromTime (true) or back from toTime.</summary>
+		public bool forward;
+
+		/// <summary>The part of the frame (0..1) the objects are looked for in; the whole frame by default.</summary>
+		public System.Windows.Rect place = new System.Windows.Rect(0, 0, 1, 1);
+
+		/// <summary>The objects' size limits (parts of the frame); none by default.</summary>
+		public double minSizeW;
+		public double minSizeH;
+		public double maxSizeW = 1;
+		public double maxSizeH = 1;
+
+		/// <summary>The indexator part of the search (null: none).</summary>
+		public IndexatorSearchParams IndexatorParams;
 	}
 
 	/// <summary>
@@ -21,5 +36,12 @@ namespace Gardalor.Archiving.InteractiveSearch
 	public class InteractiveSearchChannelParams
 	{
 		public Guid Channel { get; set; }
+
+		/// <summary>The channel's own time range.</summary>
+		public DateTime FromTime { get; set; }
+		public DateTime ToTime { get; set; }
+
+		/// <summary>The object found last at FromTime: a continued search goes on after it (Guid.Empty: none).</summary>
+		public Guid StartObject { get; set; }
 	}
 }
