@@ -4,31 +4,19 @@ using Gardalor.Config;
 
 /// <summary>
 /// A notifier of the server's self-diagnostics, as the server makes them on its start and registers them as shared
-/// services (IssueNotifierFactory). Nothing in this source reads them back: the self-diagnostics layer that would
-/// is not part of it, so a notifier only records what it watches.
+/// services (IssueNotifierFactory). Nothing in this source reads them back or calls a member of them: the
+/// self-diagnostics layer that would is not part of it, so a notifier holds nothing.
 /// </summary>
 public class IssueNotifier
 {
 }
 
 /// <summary>
-/// Makes the server's issue notifiers (ServerHost.CreateIssue*): the plain ones, one for a notification target, and
-/// the two that watch the channels' devices (unauthorized, lost connection) over the configuration readers.
+/// Makes the server's issue notifiers (ServerHost.CreateIssue*). What the target and the device notifiers'
+/// configuration readers would be watched for no file tells, so they are taken and not kept.
 /// </summary>
 public static class IssueNotifierFactory
 {
-	private sealed class TargetIssueNotifier : IssueNotifier
-	{
-		public NotificationTarget Target;
-	}
-
-	private sealed class DeviceIssueNotifier : IssueNotifier
-	{
-		public IChannelsConfigReader ChannelsReader;
-		public ICommonConfigReader CommonReader;
-		public ConfigWatcher Watcher;
-	}
-
 	public static IssueNotifier CreateIssueTracker() { return new IssueNotifier(); }
 	public static IssueNotifier CreateIssueRecorder() { return new IssueNotifier(); }
 	public static IssueNotifier CreateIssueMonitor() { return new IssueNotifier(); }
@@ -36,17 +24,17 @@ public static class IssueNotifierFactory
 
 	public static IssueNotifier CreateIssueTrackerFor(NotificationTarget target)
 	{
-		return new TargetIssueNotifier { Target = target };
+		return new IssueNotifier();
 	}
 
 	public static IssueNotifier CreateServerDeviceUnauthorizedIssueNotifier(IChannelsConfigReader channelsReader, ICommonConfigReader commonReader, ConfigWatcher watcher)
 	{
-		return new DeviceIssueNotifier { ChannelsReader = channelsReader, CommonReader = commonReader, Watcher = watcher };
+		return new IssueNotifier();
 	}
 
 	public static IssueNotifier CreateServerDeviceLostConnectionIssueNotifier(IChannelsConfigReader channelsReader, ICommonConfigReader commonReader, ConfigWatcher watcher)
 	{
-		return new DeviceIssueNotifier { ChannelsReader = channelsReader, CommonReader = commonReader, Watcher = watcher };
+		return new IssueNotifier();
 	}
 }
 
