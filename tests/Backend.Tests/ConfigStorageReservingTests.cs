@@ -16,12 +16,12 @@ namespace Backend.Tests
 {
     // Reservation watch (ServerAvailabilityReceiver): a server whose channels this server reserves is polled with
     // ServerIsAvailableRequest; when it does not answer, this server is told to take its reserved channels over.
-    [CollectionDefinition("Reserving timing", DisableParallelization = true)]
-    public class ReservingTimingCollection
+    [CollectionDefinition("Timing", DisableParallelization = true)]
+    public class TimingCollection
     {
     }
 
-    [Collection("Reserving timing")] // it reads availability from poll timings: it runs alone, not beside other tests
+    [Collection("Timing")] // it reads availability from poll timings: it runs alone, not beside other tests
     public class ConfigStorageReservingTests
     {
         private sealed class OwnId : ISingleServerConfigReader
