@@ -106,6 +106,7 @@ namespace Backend.Tests
                 }
                 catch (HttpListenerException) { }
                 catch (ObjectDisposedException) { }
+                catch (IOException) { }
             }) { IsBackground = true };
             server.Start();
 

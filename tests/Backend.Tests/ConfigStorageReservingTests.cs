@@ -88,11 +88,18 @@ namespace Backend.Tests
                 while (listener.IsListening)
                 {
                     HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch (Exception) { return; }
-                    var request = BinarySerializer.Deserialize5(context.Request.InputStream);
-                    var answer = BinarySerializer.Serialize(request is ServerIsAvailableRequest ? new ServerIsAvailableInfo { ServerId = serverId } : null);
-                    context.Response.OutputStream.Write(answer, 0, answer.Length);
-                    context.Response.Close();
+                    try
+                    {
+                        context = listener.GetContext();
+                        var request = BinarySerializer.Deserialize5(context.Request.InputStream);
+                        var answer = BinarySerializer.Serialize(request is ServerIsAvailableRequest ? new ServerIsAvailableInfo { ServerId = serverId } : null);
+                        context.Response.OutputStream.Write(answer, 0, answer.Length);
+                        context.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                        return; // closed by the test while answering
+                    }
                 }
             }) { IsBackground = true }.Start();
             return listener;
