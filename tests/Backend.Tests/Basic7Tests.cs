@@ -43,6 +43,8 @@ namespace Backend.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             var thread = new Thread(() =>
             {
+                try
+                {
                 using (var client = listener.AcceptTcpClient())
                 using (var stream = client.GetStream())
                 {
@@ -84,7 +86,12 @@ namespace Backend.Tests
                             break;
                     }
                 }
-            });
+                }
+                catch (Exception)
+                {
+                    // the client went away: the test's own asserts tell what went wrong
+                }
+            }) { IsBackground = true };
             thread.Start();
             return thread;
         }

@@ -32,6 +32,8 @@ namespace Backend.Tests
             agent.SetFrameFormat(ConnectionState.Initialization);
             new Thread(() =>
             {
+                try
+                {
                 for (var i = 0; i < links; i++)
                 {
                     lock (_commands) _commands.Add(agent.Receive());
@@ -46,6 +48,11 @@ namespace Backend.Tests
                         transmitter.SendObject(frame);
                     if (i < links - 1)
                         transmitter.Stop();
+                }
+                }
+                catch (Exception)
+                {
+                    // the test ended and closed the links while the agent still read
                 }
             }) { IsBackground = true }.Start();
             return agent;
