@@ -251,7 +251,7 @@ public class TimedMetadataBox : FullBox
         : base(16u, Mp4BoxTypes.TrackFragmentHeaderType, 0ul, 0u, flags)
     {
         this.Origin = origin;
-        // All values are kept, but only those whose flag bit is set are counted in ByteLength or
+        // All values are kept, but only those whose flag bit is set are counted in Size or
         // written.
         this.LargeValue = largeValue;
         this.ValueB = valueB;
@@ -260,23 +260,23 @@ public class TimedMetadataBox : FullBox
         this.ValueE = valueE;
         if ((this.Flags & 0x01) != 0)
         {
-            this.ByteLength = this.ByteLength + 8u;
+            this.Size = this.Size + 8u;
         }
         if ((this.Flags & 0x02) != 0)
         {
-            this.ByteLength = this.ByteLength + 4u;
+            this.Size = this.Size + 4u;
         }
         if ((this.Flags & 0x08) != 0)
         {
-            this.ByteLength = this.ByteLength + 4u;
+            this.Size = this.Size + 4u;
         }
         if ((this.Flags & FlagValueD) != 0)
         {
-            this.ByteLength = this.ByteLength + 4u;
+            this.Size = this.Size + 4u;
         }
         if ((this.Flags & FlagValueE) != 0)
         {
-            this.ByteLength = this.ByteLength + 4u;
+            this.Size = this.Size + 4u;
         }
     }
 
@@ -583,25 +583,25 @@ public class SampleTableBox : FullBox
         get { return Samples.Count; }
     }
 
-    public override uint ByteLength
+    public override uint Size
     {
         get
         {
             // Record bytes are added only while the base length is still the bare 24. Once
-            // ByteLength has been set to something else, that value is returned unchanged.
-            if (base.ByteLength == (uint)24 &&
+            // Size has been set to something else, that value is returned unchanged.
+            if (base.Size == (uint)24 &&
                 Samples != null && Samples.Count > 0)
             {
                 var recordSize = FirstEncoding + 1 + (SecondEncoding + 1) +
                        (ThirdEncoding + 1) +
                        2 * ((Version == 1) ? 8 : 4);
-                return base.ByteLength + (uint)(Samples.Count * recordSize);
+                return base.Size + (uint)(Samples.Count * recordSize);
             }
-            return base.ByteLength;
+            return base.Size;
         }
         protected set
         {
-            base.ByteLength = value;
+            base.Size = value;
         }
     }
 

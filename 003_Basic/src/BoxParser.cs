@@ -300,7 +300,7 @@ public class BoxParser
 			}
 			if (this.PeekParent() == Mp4BoxTypes.SampleDescriptionType)
 			{
-				result = new DrmSampleEntry(size32, stream, this);
+				result = new DrmSampleEntryBox(size32, stream, this);
 			}
 		}
 		else if (type == Mp4BoxTypes.DrmInitType)

@@ -27,7 +27,7 @@ public class BoxReader
       Boolean reading = true;
       while(reading)
       {
-         Mp4Box box = parser.ReadBox(stream);
+         Mp4Box box = parser.ParseBox(stream);
          if(box != null)
          {
             Boxes.Add(box);

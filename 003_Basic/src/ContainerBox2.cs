@@ -24,7 +24,7 @@ public class ContainerBox2 : FullBox
       while(remaining-- > 0u)
       {
          Mp4Box box = null;
-         while((box = parser.ReadBox(stream, ref available)) != null)
+         while((box = parser.ParseBox(stream, ref available)) != null)
          {
             Children.Add(box);
          }

@@ -40,4 +40,16 @@ public class ContainerDescriptor : BaseDescriptor {
 			Children.Add(descriptor);
 		}
 	}
+	public override void WriteContent(BoxStream stream) {
+		// 10-bit id, the URL flag, then 5 reserved bits set to 1.
+		stream.WriteUInt16((ushort) ((Identifier << 6) | (HasUrl ? 32 : 0) | 31));
+		if (HasUrl) {
+			byte[] url = Encoding.UTF8.GetBytes(Url);
+			stream.WriteUInt8((byte) url.Length);
+			stream.WriteBytes(url, url.Length);
+		}
+		foreach (BaseDescriptor child in Children) {
+			child.Write(stream);
+		}
+	}
 }

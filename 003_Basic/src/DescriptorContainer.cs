@@ -84,12 +84,12 @@ public class DescriptorContainer : Mp4Box {
         Mp4Box child = null;
         long remaining = size;
 
-        reader.RegisterContainer(Type);
-        while (remaining > 0 && (child = reader.ReadNextChild(file, ref remaining)) != null) {
+        reader.PushParent(Type);
+        while (remaining > 0 && (child = reader.ParseBox(file, ref remaining)) != null) {
             child.Parent = this;
             Children.Add(child);
         }
-        reader.UnregisterContainer();
+        reader.PopParent();
     }
 
 

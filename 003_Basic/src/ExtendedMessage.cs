@@ -2,12 +2,12 @@ public class ExtendedMessage : MessageBase
 {
     private AvcConfigBox config;
 
-    public ExtendedMessage(uint size, BoxStream stream, BoxParser parser) : base(size, Mp4BoxTypes.AvcSampleType, stream, parser)
+    public ExtendedMessage(uint size, BoxStream stream, BoxParser parser) : base(size, Mp4BoxTypes.AvcSampleEntryType, stream, parser)
     {
-        this.Config = this.FindChild<AvcConfigBox>(Mp4BoxTypes.AvcConfigType);
+        this.Config = this.FindChildByTag<AvcConfigBox>(Mp4BoxTypes.AvcConfigType);
     }
 
-    public ExtendedMessage(ushort width, ushort height, ushort depth, string compressorName, AvcConfigBox configBox) : base(Mp4BoxTypes.AvcSampleType, width, height, depth, compressorName)
+    public ExtendedMessage(ushort width, ushort height, ushort depth, string compressorName, AvcConfigBox configBox) : base(Mp4BoxTypes.AvcSampleEntryType, width, height, depth, compressorName)
     {
         this.AddChild((Mp4Box)configBox);
         this.Config = configBox;

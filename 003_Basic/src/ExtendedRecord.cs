@@ -1,4 +1,4 @@
-public class ExtendedRecord : ContainerBox
+public class ExtendedRecord : SampleEntryBase
 {
     private ushort channel;
 

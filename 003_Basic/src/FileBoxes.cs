@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-public class SampleTable : Mp4FullBox {
+public class SampleTable : FullBox {
     SeekState m_seekState;
     List<SampleEntry> m_entries;
 

@@ -131,7 +131,7 @@ public abstract class Mp4Box
             return this.version;
         }
 
-        private set 
+        protected set 
         {
             this.version = value;
         }

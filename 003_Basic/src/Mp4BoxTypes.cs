@@ -126,6 +126,9 @@ public static class Mp4BoxTypes
     public static readonly uint ItunesSltType = ByteConverter.
         ToFourCC('i', 'S', 'L', 'T');
 
+    public static readonly uint ItunesUserType = ByteConverter.
+        ToFourCC('u', 's', 'e', 'r');
+
     /// <summary>
     /// A code may begin with a digit. The value is still just four bytes, packed the same way as
     /// the letter codes.
@@ -283,6 +286,9 @@ public static class Mp4BoxTypes
 
     public static readonly uint TrackHeaderType = ByteConverter.
         ToFourCC('t', 'k', 'h', 'd');
+
+    public static readonly uint TimestampOffsetType = ByteConverter.
+        ToFourCC('t', 's', 'r', 'o');
 
     public static readonly uint TrackFragmentType = ByteConverter.
         ToFourCC('t', 'r', 'a', 'f');

@@ -219,13 +219,13 @@ public class FragmentSequenceBox : FullBox
         private set;
     }
     public FragmentSequenceBox(uint trackID)
-        : base(16, Mp4BoxTypes.FragmentSequenceType, 0, 0, 1)
+        : base(16, Mp4BoxTypes.MovieFragmentRandomAccessOffsetType, 0, 0, 1)
     {
         SequenceNumber = trackID;
     }
 
     public FragmentSequenceBox(uint boxSize, BoxStream reader)
-        : base(boxSize, Mp4BoxTypes.FragmentSequenceType, 0, reader)
+        : base(boxSize, Mp4BoxTypes.MovieFragmentRandomAccessOffsetType, 0, reader)
     {
         SequenceNumber = reader.ReadUInt32();
     }

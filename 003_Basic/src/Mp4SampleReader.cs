@@ -42,7 +42,7 @@ public class Mp4SampleReader: IDisposable, ArchiveReadSession
 			return;
 		_initialized = true;
 
-		foreach( var track in _boxReader.FileHeader.Movie.GetTracks() )
+		foreach( var track in _boxReader.FileHeader.RootBox.GetChildBoxes() )
 		{
 			var tkhd = ( TrackHeaderBox )track.Children.SingleOrDefault( box=>box is TrackHeaderBox );
 			var mdia = ( UserDataBox )track.Children.SingleOrDefault( box=>box is UserDataBox );
@@ -94,7 +94,7 @@ public class Mp4SampleReader: IDisposable, ArchiveReadSession
 						{
 							var sampleByteRange = stsz.Entries[sampleIndex];
 							var d = dur[sampleIndex];
-							var keyframe = IsKeyFrame( stss, i, this._stream, currentChunkByteOffset );
+							var keyframe = IsKeyFrame( stss, sampleIndex + 1, this._stream, currentChunkByteOffset );
 							var vt3 = new FrameInfo {
 								SampleSize = sampleByteRange,
 								FileOffset = currentChunkByteOffset,
@@ -131,10 +131,10 @@ public class Mp4SampleReader: IDisposable, ArchiveReadSession
 		{
 			var vos = _avcConfig.SequenceParameterSets[0];
 			var vjs = _avcConfig.PictureParameterSets[0];
-			_frameBuffer.TransformBlock( H264FrameBuilder.StartCode, 0, H264FrameBuilder.StartCode.Length );
-			_frameBuffer.TransformBlock( vos, 0, vos.Length );
-			_frameBuffer.TransformBlock( H264FrameBuilder.StartCode, 0, H264FrameBuilder.StartCode.Length );
-			_frameBuffer.TransformBlock( vjs, 0, vjs.Length );
+			_frameBuffer.Append( H264FrameBuilder.StartCode, 0, H264FrameBuilder.StartCode.Length );
+			_frameBuffer.Append( vos, 0, vos.Length );
+			_frameBuffer.Append( H264FrameBuilder.StartCode, 0, H264FrameBuilder.StartCode.Length );
+			_frameBuffer.Append( vjs, 0, vjs.Length );
 		}
 		_stream.Seek( r.FileOffset, SeekOrigin.Begin );
 		var nalReader = new NalLengthReader();
@@ -142,25 +142,25 @@ public class Mp4SampleReader: IDisposable, ArchiveReadSession
 		var buffer = new byte[1024];
 		while( rBytes > 4 )
 		{
-			StreamExtensions.ReadExactly( _stream, buffer, 0, 4 );
-			var u32 = nalReader.ReadLength( buffer, 0 );
+			StreamExtensions.ReadFully( _stream, buffer, 0, 4 );
+			var u32 = nalReader.GetInt32FromBytes( buffer, 0 );
 			if( u32 < 0 || u32 > rBytes - 4 )
 				throw new InvalidDataException( "NAL unit length exceeds the sample size." );
-			_frameBuffer.TransformBlock( H264FrameBuilder.StartCode, 0, H264FrameBuilder.StartCode.Length );
+			_frameBuffer.Append( H264FrameBuilder.StartCode, 0, H264FrameBuilder.StartCode.Length );
 			if( buffer.Length < u32 )
 				buffer = new byte[u32];
-			StreamExtensions.ReadExactly( _stream, buffer, 0, u32 );
-			_frameBuffer.TransformBlock( buffer, 0, u32 );
+			StreamExtensions.ReadFully( _stream, buffer, 0, u32 );
+			_frameBuffer.Append( buffer, 0, u32 );
 			rBytes -= 4 + u32;
 		}
 
-		_currentFrame.Chunk = _frameBuffer.TransformFinalBlock();
+		_currentFrame.Chunk = _frameBuffer.GetChunk();
 
 		_frameIndex += 1;
 		frame = _currentFrame;
 		return ReadFrameStatus.Success;
 	}
-	public void SeekTo( TimeSpan time )
+	public void SkipContent( TimeSpan time )
 	{
 		var pos = new { Target = time };
 		if( pos.Target == TimeSpan.Zero )

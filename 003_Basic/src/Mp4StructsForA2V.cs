@@ -56,7 +56,7 @@ public class UintBox : Mp4Box
 }
 
  
-public class TrackHeaderBox : Mp4FullBox
+public class TrackHeaderBox : FullBox
 {
    public uint[] Matrix;
    public byte[] ReservedBytes;
@@ -66,7 +66,7 @@ public class TrackHeaderBox : Mp4FullBox
    public const int FlagInPreview = 4;
 
    #region Constructors
-   public TrackHeaderBox(uint size, BoxStream b) : base(size, Mp4BoxTypes.TrackHeader, 0, b)
+   public TrackHeaderBox(uint size, BoxStream b) : base(size, Mp4BoxTypes.TrackHeaderType, 0, b)
    {
       ReservedBytes = new byte[8];
       Matrix = new uint[9];
@@ -114,7 +114,7 @@ public class TrackHeaderBox : Mp4FullBox
    /// volume and word, a 36-byte matrix, and 8 bytes of width and height.
    /// </summary>
    public TrackHeaderBox(System.DateTime creationTime, System.DateTime modificationTime, uint trackId, 
-      ulong duration, ushort volume, uint width, uint height) : base(104, Mp4BoxTypes.TrackHeader, 0, 1, 0)
+      ulong duration, ushort volume, uint width, uint height) : base(104, Mp4BoxTypes.TrackHeaderType, 0, 1, 0)
    {
       ReservedBytes = new byte[8];
       Matrix = new uint[9];

@@ -23,4 +23,8 @@ public class NameBox : Mp4Box {
 			Name = Encoding.UTF8.GetString(data, 0, data.Length);
 		}
 	}
+	public override void WriteBody(BoxStream stream) {
+		byte[] data = Encoding.UTF8.GetBytes(Name);
+		stream.WriteBytes(data, data.Length);
+	}
 }

@@ -8,4 +8,12 @@ public class UnsupportedBox : Mp4Box
    {
       // Empty
    }
+
+   /// <summary>
+   /// Free space has no fields: only the header is written, and the container pads the rest of
+   /// Size with zeros.
+   /// </summary>
+   public override void WriteBody(BoxStream stream)
+   {
+   }
 }
