@@ -143,7 +143,7 @@ public class BoxParser
 			{
 				throw new Exception("INVALID_FORMAT");
 			}
-			result = new ListBox(size32, stream);
+			result = new HandlerBox(size32, stream);
 		}
 		else if (type == Mp4BoxTypes.TrackHeaderType)
 		{

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Text;
 using Basic.Parsing.ContentLevel.Mp4Parser;
 
-// The remaining ISO/IEC 14496-12 boxes BoxParser builds, under the names it gives them.
+// The remaining ISO/IEC 14496-12 boxes BoxParser builds, under the names it gives them ('hdlr' as
+// HandlerBox: a global ListBox would hide the WPF/WinForms ListBox).
 
 /// <summary>
 /// Track ('trak'): a container of the track's boxes.
@@ -52,9 +53,9 @@ public class PackedBox : EmbeddedStreamBox
 /// <summary>
 /// Handler reference ('hdlr'): the handler type ('vide', 'soun', ...) and a UTF-8 name.
 /// </summary>
-public class ListBox : FullBox
+public class HandlerBox : FullBox
 {
-    public ListBox(uint size, BoxStream stream)
+    public HandlerBox(uint size, BoxStream stream)
         : base(size, Mp4BoxTypes.HandlerType, 0ul, stream)
     {
         // 12 bytes of header and version/flags, then pre_defined, handler_type and 3 reserved words.
