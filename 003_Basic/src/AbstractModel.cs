@@ -280,7 +280,7 @@ public class TimedMetadataBox : FullBox
         }
     }
 
-    public override void WriteBody(BoxStream stream)
+    public override void WriteContent(BoxStream stream)
     {
         stream.WriteUInt32(this.Origin);
         if ((this.Flags & 0x01) != 0)
@@ -460,7 +460,7 @@ public class SampleTableBox : FullBox
         }
     }
 
-    public override void WriteBody(BoxStream data)
+    public override void WriteContent(BoxStream data)
     {
         data.WriteUInt32(Origin);
         // Must mirror the bit layout used by the reading constructor. A LeadingBits value wider

@@ -30,7 +30,7 @@ public class ContainerBox2 : FullBox
          }
       }
    }
-   public override void Write(BoxStream stream)
+   public override void WriteContent(BoxStream stream)
    {
       stream.WriteUInt32((uint)Children.Count);
       foreach(Mp4Box box in Children)

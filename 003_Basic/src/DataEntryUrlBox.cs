@@ -29,7 +29,7 @@ public class DataEntryUrlBox : FullBox
 
 	#region Methods
 
-	public override void Write(BoxStream a)
+	public override void WriteContent(BoxStream a)
 	{
 		if ((Flags & 1) == 0 && Size > 12)
 		{

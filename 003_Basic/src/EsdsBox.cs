@@ -6,7 +6,7 @@ public class EsdsBox : FullBox
       BaseDescriptor descriptor = new DescriptorReader().ReadDescriptor(stream);
       EsDescriptor = descriptor as EsDescriptor;
    }
-   public override void Write(BoxStream stream)
+   public override void WriteContent(BoxStream stream)
    {
       if(EsDescriptor != null)
       {

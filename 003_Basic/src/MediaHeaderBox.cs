@@ -22,7 +22,7 @@ public class MediaHeaderBox : FullBox
 		LanguageCode = m;
 	}
 
-	public override void Write(BoxStream a)
+	public override void WriteContent(BoxStream a)
 	{
 		a.WriteUInt32(CreationTime);
 		a.WriteUInt32(ModificationTime);

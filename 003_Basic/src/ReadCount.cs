@@ -11,7 +11,7 @@ public class CompositionOffsetBox : FullBox
 
 	public CompositionOffsetBox( uint size, BoxStream stream ) : base( size, Mp4BoxTypes.ProgressiveDownloadInfoType, 0, stream )
 	{
-		var nEntries = ( size - 12 ) / 32 / 2;
+		var nEntries = ( size - 12 ) / 8;
 		Entries = new List<CompositionOffsetEntry>( ( int )nEntries );
 		for( int i = 0; i < nEntries; ++i )
 		{
@@ -22,7 +22,7 @@ public class CompositionOffsetBox : FullBox
 		}
 	}
 
-	public override void WriteBody( BoxStream stream )
+	public override void WriteContent( BoxStream stream )
 	{
 		for( int i = 0; i < Entries.Count; ++i )
 		{

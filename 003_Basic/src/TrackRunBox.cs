@@ -56,7 +56,7 @@ public class TrackRunBox : FullBox
 
 	#region Methods
 
-	public override void Write(BoxStream a)
+	public override void WriteContent(BoxStream a)
 	{
 		a.WriteUInt32((UInt32)Samples.Count);
 		if ((Flags & DataOffsetFlag) != 0)
