@@ -8,7 +8,7 @@ using Gardalor.NewArchive;
 /// Reads one channel's archive frames on demand through an archive frames receiver fabric: each GetNextFrames asks a
 /// receiver of its own for the frames at a time and waits for the first batch of video frames.
 /// </summary>
-public class ArchiveFrameSource : IDisposable
+public partial class ArchiveFrameSource : IDisposable
 {
     private readonly ArchiveFramesReceiverFabric _framesReceiverFabric;
     private readonly Guid _channelId;

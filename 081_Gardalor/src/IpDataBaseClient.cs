@@ -171,18 +171,18 @@ public static partial class ServerInfoFactory
 	}
 }
 
-public class ArchiveFramesProvider : IDisposable, IFramesProvider
+public class ArchiveFramesProvider : IDisposable, IFrameSink
 {
-	public IFramesParams GetFramesParams()
+	public IFramesProviderParams GetFramesParams()
 	{
 		return this._framesParams;
 	}
 
-	public ArchiveFramesProvider(ArchiveFramesReceiverFactory archiveFramesReceiverFabric, ArchiveFramesParams framesProviderParams, IQueueWriter<FrameRef> queue)
+	public ArchiveFramesProvider(ArchiveFramesReceiverFabric archiveFramesReceiverFabric, ArchiveFramesParams framesProviderParams, IQueueWriter<FrameRef> queue)
 	{
 		this._framesParams = framesProviderParams;
 		this._queue = queue;
-		this._receiver = new ArchiveFramesReceiver(archiveFramesReceiverFabric, framesProviderParams.ChannelId, framesProviderParams.CurrentUser, null, false);
+		this._receiver = new ArchiveFrameSource(archiveFramesReceiverFabric, framesProviderParams.ChannelId, framesProviderParams.CurrentUser, null, false);
 		this._receiver.SubscribeFramesReceived(new Action<Guid, FrameMessage>(this.OnFramesReceived));
 		// Reverse playback or speed of 2x and above asks the receiver for fast seek; at 1.0
 		// forward it does not.
@@ -245,7 +245,7 @@ public class ArchiveFramesProvider : IDisposable, IFramesProvider
 		this.ProcessFrameMessage(packet);
 	}
 
-	private IArchiveFramesReceiver _receiver;
+	private ArchiveFrameSource _receiver;
 
 	private bool _hasReceivedFrame;
 
@@ -254,7 +254,7 @@ public class ArchiveFramesProvider : IDisposable, IFramesProvider
 	private readonly IQueueWriter<FrameRef> _queue;
 }
 
-public class ArchiveFramesParams : IFramesParams
+public class ArchiveFramesParams : IFramesProviderParams
 {
 	public Guid ChannelId
 	{
@@ -354,7 +354,7 @@ public class ArchiveFramesParams : IFramesParams
 	private SearchTypes _searchType;
 }
 
-public class LiveFramesParams : IFramesParams
+public class LiveFramesParams : IFramesProviderParams
 {
 	public Guid ChannelId
 	{
@@ -406,9 +406,9 @@ public class LiveFramesParams : IFramesParams
 	private StreamTypes _streamType;
 }
 
-public class LiveFramesProvider : IDisposable, IFramesProvider
+public class LiveFramesProvider : IDisposable, IFrameSink
 {
-	public IFramesParams GetFramesParams()
+	public IFramesProviderParams GetFramesParams()
 	{
 		return this._framesParams;
 	}
