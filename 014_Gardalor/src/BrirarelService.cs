@@ -658,6 +658,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             ServiceRegistry.AddShared<IssueNotifier>(issueTracker);
 
         ToPerformanceServerInfo(GetPerformanceSample(GetPerformanceMonitor(daemonConnection)));
+        PerformanceInfoHelper.Initialize(GetPerformanceMonitor(daemonConnection));
 
         serviceHost.SetAnalysersEnabled(true);
 

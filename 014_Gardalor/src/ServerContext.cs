@@ -185,6 +185,12 @@ public static class ServerContext
         return GetInstance().IsManualReplicationEnabled;
     }
 
+    /// <summary>Whether the server is reserving channels of other servers now.</summary>
+    public static bool IsReservedModeActivated()
+    {
+        return GetInstance().IsReservedModeActivated();
+    }
+
     /// <summary>
     /// Tries to take the running server's configuration update lock for this thread; IsOperationAllowed
     /// then tells whether it was taken, and EndConfigOperation releases it.

@@ -154,6 +154,11 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					GetBindingReservedServerId(Config.ChannelsBindings[chId]) == ChannelId);
 	}
 
+	public bool IsReservedModeActivated()
+	{
+		return reservedChannelsManager.IsReservedModeActived;
+	}
+
 	#endregion
 
 	public IMcLogger Logger

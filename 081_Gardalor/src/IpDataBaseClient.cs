@@ -55,41 +55,41 @@ public static partial class ServerInfoFactory
 		// This field receives the availability flag as it is, with no inversion.
 		info.UnavailableConfigSynchronization = serverStatusService.IsAvailable;
 		info.ServerInitTime = ServerContext.GetServerInitTime();
-		info.ServerState = ServerContext.GetServerState();
+		info.ServerState = ServerContext.GetState();
 		info.ServerArchiveProblemsDescription = ServerContext.GetServerArchiveProblemsDescription();
 		info.ServerStateDescription = ServerContext.GetServerStateDescription();
-		info.IncorrectConfigProblem = ServerContext.GetIncorrectConfigProblem();
+		info.IncorrectConfigProblem = ServerContext.IncorrectConfigProblem();
 		info.ServerProblem = ServerContext.GetServerProblem();
-		info.SubSystemStates = ServerContext.GetSubSystemStates();
+		info.SubSystemStates = ServerContext.GetSubsystemStates();
 		info.LicenseParameters = ServerContext.LicenseParameters;
-		info.HardDrivesSMART = ServerContext.GetHardDrivesSmart();
-		info.ServerVersion = HostInfoProvider.GetInstance().GetVersion();
+		info.HardDrivesSMART = ServerContext.GetAllSMARTData();
+		info.ServerVersion = new VersionInfo().ProductVersion();
 		info.Is64BitOperatingSystem = new bool?(Environment.Is64BitOperatingSystem);
 		info.Is64BitProcess = new bool?(Environment.Is64BitProcess);
 		// If the memory status cannot be read, the error is logged and TotalRamBytes keeps its
 		// default, so the rest of the info is still filled.
 		try
 		{
-			MemoryStatus physicalMemoryStatus = ChannelDirectory.GetPlatform().GetPerformanceCountersReader().CreateMemoryStatusReader().ReadPhysicalMemoryStatus();
-			info.TotalRamBytes = physicalMemoryStatus.GetTotalBytes();
+			PhysicalMemoryStatus physicalMemoryStatus = PluginFactory.CreateDaemonConnectionInfo().GetPerformanceCounterProvider().GetMemoryInfoProvider().GetMemoryStatus();
+			info.TotalRamBytes = physicalMemoryStatus.TotalPhiysicalMemory;
 		}
 		catch (MemoryStatusReadException ex)
 		{
 			AppLog.LogException(ex, string.Empty);
 		}
 		info.CoreNumber = Environment.ProcessorCount;
-		info.IpDevicePackVersion = DeviceTypeCatalog.GetInstance().GetInstalledItem<ManufacturerInstallerInfo>().Version?.ToString();
-		CpuInfo deviceInfoProvider = ChannelDirectory.GetPlatform().GetSystemDeviceInfo().GetCpuInfo();
+		info.IpDevicePackVersion = new IpDevicePackInfo().Version?.ToString();
+		CpuInfoProvider deviceInfoProvider = PluginFactory.CreateDaemonConnectionInfo().GetPhysicalDeviceInfoProvider().GetCpuInfoProvider();
 		try
 		{
 			// The clock rate is cast to uint, so a negative value would wrap around.
-			info.ClockRate = (uint)deviceInfoProvider.GetClockRate();
+			info.ClockRate = (uint)deviceInfoProvider.GetCpuClockRate();
 		}
 		catch (CpuInfoException ex2)
 		{
 			AppLog.LogException(ex2, string.Empty);
 		}
-		info.ClientUpdateVersion = ClientVersionProvider.GetClientUpdateVersion().ToString();
+		info.ClientUpdateVersion = UpdateInfoProvider.GetClientUpdateVersion().ToString();
 		// Performance info is read only after its helper has been initialised; before that the
 		// field stays unset.
 		if (PerformanceInfoHelper.IsInitialized())
@@ -112,16 +112,16 @@ public static partial class ServerInfoFactory
 			info.IsDatabaseUnavailable = false;
 			if (configCache.HasServer(ServerContext.GetServerId()))
 			{
-				Server server = configCache.GetServer(ServerContext.GetServerId());
+				SecServer server = configCache.GetServer(ServerContext.GetServerId());
 				if (server != null)
 				{
 					info.ServerName = configCache.GetServer(ServerContext.GetServerId()).Name;
 				}
 			}
-			ArchiveStatistics archiveStatistics = ServerContext.GetArchiveStatistics();
+			ArchiveReader archiveStatistics = ServerContext.GetArchiveReader();
 			if (archiveStatistics != null)
 			{
-				DateTime? latestRecordTime = archiveStatistics.GetLatestRecordTime();
+				DateTime? latestRecordTime = archiveStatistics.GetLastRecordTime();
 				if (latestRecordTime != null)
 				{
 					info.ServerLatestRecordTime = latestRecordTime.Value;
@@ -131,13 +131,13 @@ public static partial class ServerInfoFactory
 					// DateTime.MinValue marks an archive that has no records yet.
 					info.ServerLatestRecordTime = DateTime.MinValue;
 				}
-				info.TotalArchiveSizeInMb = archiveStatistics.GetTotalArchiveSizeInMb();
+				info.TotalArchiveSizeInMb = archiveStatistics.GetTotalArchiveSizeMb();
 				info.ArchiveWriteBytesPerSecond = archiveStatistics.GetArchiveWriteBytesPerSecond();
 				info.ArchiveWriteVideoFramesPerSecond = archiveStatistics.GetArchiveWriteVideoFramesPerSecond();
 				info.ArchiveWriteSoundFramesPerSecond = archiveStatistics.GetArchiveWriteSoundFramesPerSecond();
-				info.IsErrorInFramesSaving = archiveStatistics.IsErrorInFramesSaving();
-				info.IsErrorInDbSaving = archiveStatistics.IsErrorInDbSaving();
-				info.IsErrorInAllDrivesCorrupted = archiveStatistics.IsErrorInAllDrivesCorrupted();
+				info.IsErrorInFramesSaving = archiveStatistics.HasErrorInFramesSaving();
+				info.IsErrorInDbSaving = archiveStatistics.HasErrorInDbSaving();
+				info.IsErrorInAllDrivesCorrupted = archiveStatistics.HasAllDrivesCorrupted();
 				info.ArchiveWritingDriveTypes = archiveStatistics.GetArchiveWritingDriveTypes();
 			}
 		}
@@ -155,7 +155,7 @@ public static partial class ServerInfoFactory
 				{
 					// A deep clone is handed out so that the caller cannot change the live
 					// settings list.
-					info.CachedLogicDrives = ChannelDirectory.DeepClone(archiveDrives) as List<ArchiveDriveSettings>;
+					info.CachedLogicDrives = BinarySerializer.DeepClone(archiveDrives) as List<ArchiveDriveSettings>;
 				}
 			}
 		}
@@ -430,11 +430,11 @@ public class LiveFramesProvider : IDisposable, IFrameSink
 		this._framesParams = framesProviderParams;
 		this._channel = ServerContext.GetServerRealTimeCameraChannel(framesProviderParams.ChannelId);
 		// Main stream maps to the main video feed; any other stream type maps to the sub feed.
-		this._channel.AttachFrameQueue(this._framesParams.StreamType == StreamTypes.Main ? ChannelStreamTypes.MainVideo : ChannelStreamTypes.SubVideo, this._videoQueueId, queue);
+		this._channel.AttachFrameQueue(this._framesParams.StreamType == StreamTypes.Main ? ChannelStreamTypes.SubStreamA : ChannelStreamTypes.SubStreamB, this._videoQueueId, queue);
 		// Sound is attached to the same queue as video, so the queue receives both kinds of frame.
 		if (framesProviderParams.IsSoundOn)
 		{
-			this._channel.AttachFrameQueue(this._framesParams.StreamType == StreamTypes.Main ? ChannelStreamTypes.MainSound : ChannelStreamTypes.SubSound, this._soundQueueId, queue);
+			this._channel.AttachFrameQueue(this._framesParams.StreamType == StreamTypes.Main ? ChannelStreamTypes.SoundMainStream : ChannelStreamTypes.SoundAltStream, this._soundQueueId, queue);
 		}
 	}
 
@@ -446,12 +446,12 @@ public class LiveFramesProvider : IDisposable, IFrameSink
 		}
 		try
 		{
-			this._channel.DetachFrameQueue(this._framesParams.StreamType == StreamTypes.Main ? ChannelStreamTypes.MainVideo : ChannelStreamTypes.SubVideo, this._videoQueueId);
+			this._channel.DetachFrameQueue(this._framesParams.StreamType == StreamTypes.Main ? ChannelStreamTypes.SubStreamA : ChannelStreamTypes.SubStreamB, this._videoQueueId);
 			// Detach mirrors the attach in the constructor, using the same stream mapping and ids,
 			// because the parameters cannot change after construction.
 			if (this._framesParams.IsSoundOn)
 			{
-				this._channel.DetachFrameQueue(this._framesParams.StreamType == StreamTypes.Main ? ChannelStreamTypes.MainSound : ChannelStreamTypes.SubSound, this._soundQueueId);
+				this._channel.DetachFrameQueue(this._framesParams.StreamType == StreamTypes.Main ? ChannelStreamTypes.SoundMainStream : ChannelStreamTypes.SoundAltStream, this._soundQueueId);
 			}
 			// Clearing the channel makes a second Dispose a no-op; if a detach throws, the channel
 			// stays set and a later Dispose tries again.
@@ -482,7 +482,7 @@ internal class SoundTranscoder : IDisposable
 		}
 		// Only a format that is neither raw, nor encoded, nor the default value is accepted as the
 		// output format.
-		if (FormatHelper.IsRawFormat(f) || FormatHelper.IsEncodedFormat(f) || f == default(FrameEncodingFormats))
+		if (FrameFormatHelper.IsPictureFormat(f) || FrameFormatHelper.IsVideoFormat(f) || f == default(FrameEncodingFormats))
 		{
 			throw new ArgumentOutOfRangeException("outputEncodingFormats");
 		}
@@ -531,7 +531,7 @@ internal class SoundTranscoder : IDisposable
 	{
 		try
 		{
-			this._converter?.Dispose();
+			(this._converter as IDisposable)?.Dispose();
 		}
 		catch (Exception ex)
 		{

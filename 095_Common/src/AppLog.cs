@@ -12,6 +12,11 @@ public static class AppLog
 		Trace.TraceError("{0} {1}", message, exception);
 	}
 
+	public static void LogException(Exception exception, string message)
+	{
+		Error(exception, message);
+	}
+
 	public static void Warn(string message)
 	{
 		Trace.TraceWarning(message);
