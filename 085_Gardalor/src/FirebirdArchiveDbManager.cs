@@ -1753,8 +1753,8 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
         foreach (var sourceId in sourceIds)
         {
             DateTime? newMinTime = DateTimeUtils.Max(
-                archiveInfo.GetState(sourceId, ArchiveTypes.Backup, MediaTypes.Video),
-                archiveInfo.GetState(sourceId, ArchiveTypes.Backup, MediaTypes.Audio));
+                archiveInfo.GetState(sourceId, ArchiveTypes.Backup, Gardalor.NewArchive.MediaTypes.Video),
+                archiveInfo.GetState(sourceId, ArchiveTypes.Backup, Gardalor.NewArchive.MediaTypes.Audio));
             minTime = DateTimeUtils.Max(minTime,
                 newMinTime);
         }

@@ -26,6 +26,9 @@ namespace Gardalor.Archiving.InteractiveSearch
 
 		/// <summary>The indexator part of the search (null: none).</summary>
 		public IndexatorSearchParams IndexatorParams;
+
+		/// <summary>The tracker part of the search: tracks that cross a line (null: none).</summary>
+		public TrackerSearchParams TrackerSearchParams;
 	}
 
 	/// <summary>
