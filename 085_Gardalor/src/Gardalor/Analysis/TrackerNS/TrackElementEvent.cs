@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using Gardalor.Events;
 using Gardalor.RealTimeFrameProviding;
 
@@ -14,7 +15,8 @@ namespace Gardalor.Analysis.TrackerNS
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
-	[EventSaveable(EventSaveMode.Saveable, "trackelement", EventGenerationFrequency.High)]
+	[EventSaveable(EventSaveMode.EventLogOnly, "trackelement", EventGenerationFrequency.High)]
+	[Guid("446B6AF0-D431-4A88-A259-E81A74EBE914")]
 	public class TrackElementEvent : RawEvent
 	{
 		/// <summary>DetectionRequest.ScaleUnitsDouble: the frame's width and height in the tracker's units.</summary>
@@ -70,6 +72,7 @@ namespace Gardalor.Analysis.TrackerNS
 	/// <summary>
 	/// A track element event that also carries the element's index data, stored with it for the indexed track search.
 	/// </summary>
+	[Guid("4EFEE336-D5B1-4D9C-B4C5-1F78F6E0EAAC")]
 	public class TrackElementExEvent : TrackElementEvent
 	{
 		public byte[] IndexData;
