@@ -131,16 +131,16 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 					if (authorizedUser == null)
 						throw new RtspException("RtspSource->Not found user.");
 
-					var startParameters = new ArchiveRequest(channelId, mediaSourceCreationParameters.StartTime,
+					var startParameters = new ArchiveFramesParams(channelId, mediaSourceCreationParameters.StartTime,
 						authorizedUser, mediaSourceCreationParameters.Speed,
 						mediaSourceCreationParameters.IsForward, hasSound, SearchTypes.All);
-					mediaSourceProcessing = new ArchiveFramesProvider2(_archiveReader, startParameters, frameQueue);
+					mediaSourceProcessing = new ArchiveFramesProvider(_archiveReader, startParameters, frameQueue);
 				}
 				else // Live
 				{
-					var startParameters = new FramesProviderParams(channelId, hasSound, mediaSourceCreationParameters.StreamType);
+					var startParameters = new LiveFramesParams(channelId, hasSound, mediaSourceCreationParameters.StreamType);
 					// Live frames use the same kind of frame queue as archive playback.
-					mediaSourceProcessing = new ArchiveFramesProvider(startParameters, frameQueue);
+					mediaSourceProcessing = new LiveFramesProvider(startParameters, frameQueue);
 				}
 
 				lock (_syncRoot)
