@@ -55,12 +55,12 @@ internal class ServerConfigUpgradeManager
     {
         // In mapping mode everything in the server data directory is removed except the config
         // file itself.
-        if (ArchiveAccessControl.HasGlobalArchiveAccess() && Directory.Exists(AppPaths.GetServerDataDirectory()))
+        if (ArchiveAccessControl.HasGlobalArchiveAccess() && Directory.Exists(StoragePaths2.GetServerDataDirectory()))
         {
-            var serverDataDirInfo = new DirectoryInfo(AppPaths.GetServerDataDirectory());
+            var serverDataDirInfo = new DirectoryInfo(StoragePaths2.GetServerDataDirectory());
             foreach (var fileInfo in serverDataDirInfo.GetFiles())
             {
-                if (fileInfo.FullName != AppPaths.GetConfigFilePath())
+                if (fileInfo.FullName != StoragePaths2.GetConfigFilePath())
                 {
                     File.Delete(fileInfo.FullName);
                 }

@@ -37,6 +37,8 @@ namespace Gardalor
 			registry.Register<GetStorageCommonConfigInfoRequestProcessor>();
 			registry.Register<ModifyStorageLocationRequestProcessor>();
 			registry.Register<GetStorageLocationRequestProcessor>();
+			registry.Register<GetStorageUrlRequestProcessor>();
+			registry.Register<GetStorageIdRequestProcessor>();
 			registry.Register<DeactivateStorageRequestProcessor>();
 			registry.Register<ActivateStorageRequestProcessor>();
 			registry.Register<ServerAttachmentStatusRequestProcessor>();

@@ -1,3 +1,4 @@
+using System;
 using Gardalor.ClientServer;
 using Gardalor.Config;
 
@@ -24,6 +25,23 @@ namespace Gardalor.ConfigProviding
 		{
 			var request = new CommonConfigRequest(_serverUrl, _authInfo) { TimeoutMs = _timeoutMs };
 			return (CommonConfig)ServerExecutor.Execute(request);
+		}
+
+		/// <summary>
+		/// The storage address the server has saved (GetStorageUrlRequest). safe: a failed request gives null (logged)
+		/// instead of throwing.
+		/// </summary>
+		public string GetStorageUrl(bool safe)
+		{
+			var request = new GetStorageUrlRequest(new ServerUrls(_serverUrl), _authInfo) { TimeoutMs = _timeoutMs };
+			return (string)(safe ? ServerExecutor.TryExecute(request) : ServerExecutor.Execute(request));
+		}
+
+		/// <summary>The id of the storage the server has saved (GetStorageIdRequest).</summary>
+		public Guid GetStorageId()
+		{
+			var request = new GetStorageIdRequest(new ServerUrls(_serverUrl), _authInfo) { TimeoutMs = _timeoutMs };
+			return ((Box<Guid>)ServerExecutor.Execute(request)).Value;
 		}
 	}
 }

@@ -17,6 +17,30 @@ namespace Gardalor.ClientServer
 	}
 
 	/// <summary>
+	/// Запрос адреса хранилища, который сохранён на сервере (GetStorageUrlRequestProcessor)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class GetStorageUrlRequest : SingleObjectRequest
+	{
+		public GetStorageUrlRequest(ServerUrls serverUrls, AuthInfo authInfo) : base(serverUrls, Guid.Empty, authInfo)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Запрос идентификатора хранилища, который сохранён на сервере (GetStorageIdRequestProcessor)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class GetStorageIdRequest : SingleObjectRequest
+	{
+		public GetStorageIdRequest(ServerUrls serverUrls, AuthInfo authInfo) : base(serverUrls, Guid.Empty, authInfo)
+		{
+		}
+	}
+
+	/// <summary>
 	/// Запрос конфигурации видеостены из хранилища
 	/// </summary>
 	[Serializable]

@@ -1,8 +1,7 @@
-using ConfigStorageServer.Services;
+using CommonTools.DataQueue;
 using System;
 using System.Net.Http;
 using ConfigStorage.RequestProcessors.Server;
-using ConfigStorageServer.Utils;
 using System.Net.Sockets;
 using Gardalor;
 using Gardalor.ClientServer;
@@ -21,7 +20,7 @@ namespace ConfigStorage.RequestProcessors.Server
 
 		private Guid _storageId;
 
-		public GetStorageIdRequestProcessor(IConfigService serverProvidingService)
+		public GetStorageIdRequestProcessor(IConfigServiceHost serverProvidingService)
 		{
 			_queue = new DataQueue<Box<Guid>>(1, false, false);
 			_storageLocationService = serverProvidingService.StorageService;

@@ -1,9 +1,8 @@
-using ConfigStorageServer.Services;
+using CommonTools.DataQueue;
 using ConfigStorage.RequestProcessors.Storage;
 using System;
 using System.Net.Http;
 using ConfigStorage.RequestProcessors.Server;
-using ConfigStorageServer.Utils;
 using System.Net.Sockets;
 using Gardalor;
 using Gardalor.ClientServer;
@@ -22,7 +21,7 @@ namespace ConfigStorage.RequestProcessors.Server
 
 		private string _storageUrl;
 
-		public GetStorageUrlRequestProcessor(IConfigService serverProvidingService)
+		public GetStorageUrlRequestProcessor(IConfigServiceHost serverProvidingService)
 		{
 			// Capacity 1 and MaxSentObjects = 1 keep the response to a single string.
 			_queue = new DataQueue<string>(1, false, false);
