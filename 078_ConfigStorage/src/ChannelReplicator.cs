@@ -5,6 +5,7 @@ using Gardalor.Common;
 using Gardalor.Config;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
 
 // ReSharper disable once CheckNamespace
 internal partial class ChannelReplicator : IChannelReplicator
@@ -24,6 +25,10 @@ internal partial class ChannelReplicator : IChannelReplicator
 	private readonly IConfigStorageService _configStorageService;
 
 	private const int MaxAttempts = 4;
+
+	private Action _connectionLost;
+
+	private Action _replicationCompleted;
 
 	private readonly IMcLogger _logger = LoggerHub.ConfigStorageServerLogger;
 
@@ -121,7 +126,7 @@ internal partial class ChannelReplicator : IChannelReplicator
 		CommonConfig commonConfig;
 		try
 		{
-			commonConfig = _storageService.GetConfigProvider().ReceiveConfig();
+			commonConfig = _storageService.LoadStorageSettings().ReceiveConfig();
 		}
 		catch (Exception exception)
 		{
@@ -141,7 +146,7 @@ internal partial class ChannelReplicator : IChannelReplicator
 		_replicationClient = new ReplicationClient(_framesReceiverFabric, _channelId, user, secServer.GetServerUrl(), true);
 		((IReplicationClient)_replicationClient).AddFramesReceivedHandler(OnFramesReceived);
 		((IReplicationClient)_replicationClient).AddRequestFailedHandler(OnFramesReceived);
-		((IReplicationClient)_replicationClient).RequestNextFrames(rotatedFirst: true, SearchDefaults.Default, active: false, wait: true, 32, ServerEndpoints.Default, SearchTypes.Default, startTime, false, false, false);
+		((IReplicationClient)_replicationClient).RequestNextFrames(rotatedFirst: true, 1.0, active: false, wait: true, 32, Guid.Empty, SearchTypes.AfterOrEqual, startTime, false, false, false);
 	}
 
 	/// <summary>
@@ -176,7 +181,7 @@ internal partial class ChannelReplicator : IChannelReplicator
 		}
 		finally
 		{
-			((IReplicationClient)_replicationClient).RequestNextFrames(rotatedFirst: true, SearchDefaults.Default, active: false, wait: true, 32, ServerEndpoints.Default, SearchTypes.Default, null, false, false, false);
+			((IReplicationClient)_replicationClient).RequestNextFrames(rotatedFirst: true, 1.0, active: false, wait: true, 32, Guid.Empty, SearchTypes.AfterOrEqual, null, false, false, false);
 		}
 	}
 

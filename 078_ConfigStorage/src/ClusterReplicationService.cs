@@ -107,7 +107,7 @@ internal class ClusterReplicationService : IService, IConfigChangeListener, IRep
     /// <summary>
     /// Builds a new ChannelReplicator on every call, so no two callers share one.
     /// </summary>
-    public IReplicationArchiveFramesReceiver GetReplicationArchiveFramesReceiver(Guid channelId)
+    public IChannelReplicator GetReplicationArchiveFramesReceiver(Guid channelId)
     {
         return new ChannelReplicator(channelId, _storageLocationService,
             _archiveFramesReceiverFabric, _multiServerBackuper);
