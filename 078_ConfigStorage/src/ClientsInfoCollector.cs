@@ -79,7 +79,7 @@ private bool TryGetServerAddress(System.Guid serverId, out string ip, out int po
 {
 ip = string.Empty;
 port = 0;
-Gardalor.Config.SecServer server = GetConfigFromBackup().GetServerOrNull(serverId);
+Gardalor.Config.SecServer server = GetConfigFromBackup().GetServer(serverId);
 if (server == null)
 {
 return false;

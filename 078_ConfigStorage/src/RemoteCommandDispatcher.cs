@@ -77,7 +77,7 @@ internal class RemoteCommandDispatcher
     {
         throw new ArgumentNullException("authInfo");
     }
-    if (_serverProvidingService.StorageContext.IsStorageServer())
+    if (_serverProvidingService.StorageService.IsStorageAvailable())
     {
         var clientSideProcessor = commandProcessor as ClientSideProcessor;
         if (clientSideProcessor == null)
@@ -91,7 +91,7 @@ internal class RemoteCommandDispatcher
 
 private CommonConfig GetConfigFromBackup()
 {
-    return _serverProvidingService.ConfigBackup.GetConfig();
+    return _serverProvidingService.ConfigStorageService.GetConfig();
 }
 
     public object ExecuteOnClientSide(ClientSideProcessor clientSideProcessor)
@@ -113,7 +113,7 @@ private CommonConfig GetConfigFromBackup()
         // First throws if the backup config does not list the current server id.
         CoreEvent coreEvent = CoreEvent.CreateSystemEvent(new UnifiedExternalCommandEvent(
             GetConfigFromBackup().Servers.First(
-                x => x.Id == ChannelAccessChecker.GetCurrentServerId()).Id,
+                x => x.Id == _serverProvidingService.SingleServerConfigReader.TryGetServerId()).Id,
                         (ClientCommandPayload)clientSideProcessor, clientSideProcessor.MonitorId),
         InitiatorProvider.GetInitiator(
             Gardalor.SystemInitiatorTypes.InfoProvidingRule), EventCategories.None);
@@ -192,9 +192,9 @@ private object RedirectToStorage(CommandProcessor commandProcessor,
     try
     {
         var request = new RedirectClientSideProcessorRequest(
-          _serverProvidingService.StorageContext.GetStorageInfo().StorageUrl,
+          new ServerUrls(_serverProvidingService.StorageService.GetStorageInfo().StorageUrl),
                                                               authInfo, commandProcessor);
-        return RequestSender.SendRequest(
+        return ServerExecutor.Execute(
                request);
     }
     catch (Exception exception)
@@ -245,9 +245,9 @@ private ClientChannel FindClientChannel(ClientSideProcessor clientSideProcessor)
             channel => channel.ClientData.MonitorId == clientSideProcessor.MonitorId);
     }
     SystemRemoteClientsInfo systemRemoteClientsInfo =
-        _serviceInitializer.RemoteClientsProvider.GetRemoteClientsInfo();
+        _serviceInitializer.StorageStatus.GetRemoteClientsInfo();
     List<RemoteClientInfo> list = (from x in systemRemoteClientsInfo.GetAllRemoteClientsInfo(
-                                   ChannelAccessChecker.GetCurrentServerId())
+                                   _serverProvidingService.SingleServerConfigReader.TryGetServerId())
                                    where IsMatchingClient(clientSideProcessor, x)
                                    select x).ToList();
 		if (!list.Any())

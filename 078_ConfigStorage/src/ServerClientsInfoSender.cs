@@ -79,7 +79,7 @@ System.Guid serverId = _serverProvidingService.SingleServerConfigReader.TryGetSe
 System.Collections.Generic.List<Gardalor.ClientServer.RemoteClientControl.RemoteClientInfo> list = new System.Collections.Generic.List<Gardalor.ClientServer.RemoteClientControl.RemoteClientInfo>();
 Gardalor.Config.CommonConfig commonConfig = null;
 // With no common config, rights fall back to defaults rather than failing the round.
-if (_commonConfigReader.ConfigExists)
+if (_commonConfigReader.GetCommonConfig() != null)
 {
 commonConfig = _commonConfigReader.GetCommonConfig();
 }
@@ -116,7 +116,7 @@ LoggerHub.LogExceptionWithMessage(ex, string.Concat(string.Format("error while p
 }
 }
 // The list is sent even when empty, so the store also learns that no clients are connected.
-string value = InfoSerializer.Serialize(new Gardalor.ClientServer.RemoteClientControl.ServerRemoteClientsInfo(serverId, list));
+string value = ResponseSerializer.Serialize(new Gardalor.ClientServer.RemoteClientControl.ServerRemoteClientsInfo(serverId, list));
 try
 {
 _serverProvidingService.StorageService.LoadStorageSettings().SendServerUrl(value, serverId);
@@ -150,7 +150,7 @@ if (remoteConnectionInfo.AuthInfo == null)
 {
 return remoteClientUserRights;
 }
-Gardalor.Config.User user = commonConfig.TryGetStandartAuthenticatedUserOrActiveDirectoryUserWithoutAuthentication(remoteConnectionInfo.AuthInfo);
+Gardalor.Config.User user = commonConfig.GetAuthorizedUser(remoteConnectionInfo.AuthInfo);
 if (user != null)
 {
 remoteClientUserRights.MessengerCanReceiveMessages = user.Group.MessengerCanReceiveMessages;

@@ -35,6 +35,9 @@ namespace Gardalor.Config
 
 		public bool CanBrowsingVideowall { get; set; }
 
+		/// <summary>The group's users receive the messenger's messages.</summary>
+		public bool MessengerCanReceiveMessages { get; set; }
+
 		/// <summary>
 		/// Set when the group configures only the servers given to it.
 		/// </summary>
@@ -58,6 +61,7 @@ namespace Gardalor.Config
 				&& other.IsJuniorAdmin == IsJuniorAdmin && other.CanConfigure == CanConfigure
 				&& other.CanConfigureChannels == CanConfigureChannels && other.CanConfigureVideowall == CanConfigureVideowall
 				&& other.CanBrowsingVideowall == CanBrowsingVideowall
+				&& other.MessengerCanReceiveMessages == MessengerCanReceiveMessages
 				&& other.CanConfigureServers == CanConfigureServers && other.CanManageRec == CanManageRec
 				&& other.CanPTZ == CanPTZ && other.CanReceiveSound == CanReceiveSound && other.ForbiddenPlans.SequenceEqual(ForbiddenPlans)
 				&& other.ForbiddenAnaliticModules.SequenceEqual(ForbiddenAnaliticModules);

@@ -15,7 +15,17 @@ namespace Gardalor.ClientServer.RemoteClientControl
 			ServerId = serverId;
 		}
 
+		[Newtonsoft.Json.JsonConstructor]
+		public ServerRemoteClientsInfo(Guid serverId, List<RemoteClientInfo> remoteClientsInfo)
+			: this(serverId)
+		{
+			RemoteClientsInfo = remoteClientsInfo;
+		}
+
 		public Guid ServerId { get; set; }
+
+		/// <summary>The server's connected clients' monitors.</summary>
+		public List<RemoteClientInfo> RemoteClientsInfo { get; private set; }
 	}
 
 	/// <summary>
@@ -31,5 +41,14 @@ namespace Gardalor.ClientServer.RemoteClientControl
 		}
 
 		public List<ServerRemoteClientsInfo> Servers { get; }
+
+		/// <summary>The connected clients' monitors the server with the id reported (none when it reported none).</summary>
+		public IEnumerable<RemoteClientInfo> GetAllRemoteClientsInfo(Guid serverId)
+		{
+			foreach (var server in Servers)
+				if (server.ServerId == serverId && server.RemoteClientsInfo != null)
+					foreach (var client in server.RemoteClientsInfo)
+						yield return client;
+		}
 	}
 }

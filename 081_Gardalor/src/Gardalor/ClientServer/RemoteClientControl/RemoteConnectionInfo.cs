@@ -25,6 +25,16 @@ namespace Gardalor.ClientServer.RemoteClientControl
 			ClientType = clientType;
 		}
 
+		/// <summary>A client's monitor as its info channel knows it (the connected clients' report).</summary>
+		public RemoteConnectionInfo(string ipAddress, string computerName, string userName, AuthInfo authInfo, Guid clientId, Guid monitorId)
+			: this(clientId, userName)
+		{
+			IpAddress = ipAddress;
+			ComputerName = computerName;
+			AuthInfo = authInfo;
+			MonitorId = monitorId;
+		}
+
 		public Guid ClientId { get; private set; }
 
 		public string UserName { get; private set; }
@@ -34,5 +44,15 @@ namespace Gardalor.ClientServer.RemoteClientControl
 		public ClientType ClientType { get; private set; }
 
 		public string DisplayName { get; set; }
+
+		[JsonProperty]
+		public string ComputerName { get; private set; }
+
+		[JsonProperty]
+		public Guid MonitorId { get; private set; }
+
+		/// <summary>The user's credentials: the server that reports the client reads the user's rights with them.</summary>
+		[JsonIgnore]
+		public AuthInfo AuthInfo { get; private set; }
 	}
 }

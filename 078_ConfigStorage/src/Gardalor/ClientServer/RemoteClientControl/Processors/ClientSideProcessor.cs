@@ -1,0 +1,35 @@
+using System;
+
+namespace Gardalor.ClientServer.RemoteClientControl.Processors
+{
+	/// <summary>
+	/// A command a client runs (sent through its info channel, RemoteCommandDispatcher): its id (the client's answer
+	/// names it), the client it is meant for (its monitor's id, or its address or login with the monitor's number),
+	/// and whether the sender waits for the answer.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public abstract class ClientSideProcessor : ClientCommandPayload
+	{
+		public Guid Id { get; set; } = Guid.NewGuid();
+
+		public Guid MonitorId { get; set; }
+
+		public string ClientIp { get; set; }
+
+		public string ClientLogin { get; set; }
+
+		public int Monitor { get; set; }
+
+		public bool DisableDeliveryNotification { get; set; }
+	}
+
+	/// <summary>
+	/// Asks a client about one of its monitors (MonitorId); the client answers with its ClientMonitorInfo.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class GetMonitorInfoProcessor : ClientSideProcessor
+	{
+	}
+}
