@@ -269,8 +269,8 @@ public partial class ArchiveEventsReader : IArchiveEventsReader, IDisposable
                         // values left at their defaults.
                         if (frame != null && frame.frame != null && frame.frame.FrameWrapper.IsVideoFrame())
                         {
-                            using (var dv = frameDecodingService.GetDecodingVideoProcessor(false))
-                            using (var img = dv.DecodeVideoFrame(frame.frame, force: true))
+                            using (var dv = frameDecodingService.CreateSoundDecoder(false))
+                            using (var img = dv.DecodeVideoFrame(frame.frame, popData: true))
                             {
                                 if (img == null)
                                 {
@@ -282,7 +282,7 @@ public partial class ArchiveEventsReader : IArchiveEventsReader, IDisposable
                                 stride = img.GetStride();
                                 // Format is always reported as 0 for a decoded frame.
                                 format = 0;
-                                bytes = img.GetData();
+                                bytes = img.GetDecodedData();
                                 frameTime = frame.frame.FrameWrapper.TimeStamp;
                                 return true;
                             }

@@ -14,4 +14,13 @@ public interface BufferKey : IReferencedData
     /// The frame's decoded pixel bytes, read row by row at the frame's stride; null when the frame holds none.
     /// </summary>
     byte[] GetDecodedData();
+
+    int GetWidth();
+
+    int GetHeight();
+
+    /// <summary>
+    /// The length in bytes of one row of the decoded pixel bytes.
+    /// </summary>
+    int GetStride();
 }

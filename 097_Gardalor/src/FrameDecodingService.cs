@@ -4,7 +4,8 @@ using Gardalor.IpDevices;
 
 /// <summary>
 /// The decoding service as the server's parts use it (FrameServiceFactory implements it): builds the raw frame of a
-/// type and encoding around coded data, the sound converter, and the distributor that decodes a provider's stream for a subscriber.
+/// type and encoding around coded data, the sound converter, the distributor that decodes a provider's stream for a subscriber,
+/// and the synchronous decoder that decodes single frames on the caller's thread (the client's archive frame lookup).
 /// </summary>
 public interface FrameDecodingService
 {
@@ -13,4 +14,6 @@ public interface FrameDecodingService
     DecodedAsyncDistributor CreateCpuAsyncDistributor(IRawFramesProvider rawFramesProvider, ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber);
 
     ISoundConverter CreateSoundConverter();
+
+    IAudioDecoder CreateSoundDecoder(bool option = false);
 }

@@ -39,6 +39,11 @@ namespace Backend.Tests
             {
                 throw new NotSupportedException();
             }
+
+            public IAudioDecoder CreateSoundDecoder(bool option = false)
+            {
+                throw new NotSupportedException();
+            }
         }
 
         public void Dispose()

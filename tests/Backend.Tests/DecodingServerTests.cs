@@ -39,6 +39,11 @@ namespace Backend.Tests
             {
                 throw new NotSupportedException();
             }
+
+            public IAudioDecoder CreateSoundDecoder(bool option = false)
+            {
+                throw new NotSupportedException();
+            }
         }
 
         // The server creates its command channel in the background; a client finds it once it is there.
