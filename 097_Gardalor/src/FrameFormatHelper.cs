@@ -78,6 +78,14 @@ public static class FrameFormatHelper
         }
     }
 
+    /// <summary>
+    /// A video frame that holds its whole picture: a key frame of its codec, or an MJPEG picture.
+    /// </summary>
+    public static bool IsKey(FrameEncodingFormats format)
+    {
+        return IsVideoFormat(format) && !HasDependencies(format);
+    }
+
     public static bool IsMjpeg(FrameEncodingFormats format)
     {
         return format == FrameEncodingFormats.MJPEG || format == FrameEncodingFormats.Mjpeg;

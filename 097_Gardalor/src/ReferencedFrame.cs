@@ -5,7 +5,7 @@ using Gardalor;
 /// <summary>
 /// Defines video data, contains references to image and initialization parameters
 /// </summary>
-internal class ReferencedFrame : IDisposable, BufferKey, IDecodedFrame, IVideoFrameInfo, IReferencedData
+internal partial class ReferencedFrame : IDisposable, BufferKey, IDecodedFrame, IVideoFrameInfo, IReferencedData
 {
     private readonly byte[] _buffer;
     private readonly FrameEncodingFormats _frameEncodingFormat;
@@ -163,7 +163,7 @@ internal class ReferencedFrame : IDisposable, BufferKey, IDecodedFrame, IVideoFr
 
     public IVideoFrameInfo CloneAsRawFrame()
     {
-        return CreateCopy();
+        return (IVideoFrameInfo)CreateCopy();
     }
 
     public IReferencedData CreateReferencedCopy()

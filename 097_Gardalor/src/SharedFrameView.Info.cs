@@ -51,4 +51,19 @@ partial class SharedFrameView
     {
         return Data;
     }
+
+    public int GetWidth()
+    {
+        return Width;
+    }
+
+    public int GetHeight()
+    {
+        return Height;
+    }
+
+    public int GetStride()
+    {
+        return Stride;
+    }
 }

@@ -122,7 +122,7 @@ partial class SharedFrameView : IDisposable, BufferKey, IDecodedFrame, IVideoFra
     /// </summary>
     public BufferKey Crop(Int32Size rect)
     {
-        VideoDecoderBase2 rvf = _vFrame.GetDecoder() as VideoDecoderBase2;
+        VideoDecoderBase2 rvf = _vFrame.GetInput() as VideoDecoderBase2;
 
         if (rvf == null)
             return null;
@@ -137,8 +137,8 @@ partial class SharedFrameView : IDisposable, BufferKey, IDecodedFrame, IVideoFra
         // The crop owns its own byte buffer, so it holds no consumer reference on the shared
         // frame.
         return new ReferencedFrame(OffsetX, OffsetY, data, rect.Width, rect.Height, withOffset,
-                                   SequenceId, DecodeTime, CaptureTime, Format, SenderLastModifiedTimestampUT, Quality,
-                                   EncodingFormat, IsCompressed, SenderLastProcessedFrameNumber);
+                                   CaptureTime, DecodeTime, SequenceId, Format, Width, Height,
+                                   EncodingFormat, RequiredTypes, OptionalTypes);
     }
 
     /// <summary>
@@ -154,7 +154,7 @@ partial class SharedFrameView : IDisposable, BufferKey, IDecodedFrame, IVideoFra
 
     public IVideoFrameInfo Clone()
     {
-        return CreateConsumerCopy();
+        return (IVideoFrameInfo)CreateConsumerCopy();
     }
 
     public VideoRequiredTypes RequiredTypes
@@ -190,6 +190,6 @@ partial class SharedFrameView : IDisposable, BufferKey, IDecodedFrame, IVideoFra
 
     public ImageData ToImageData()
     {
-        return _vFrame.ToImageData(false);
+        return _vFrame.GetImageData(false);
     }
 }
