@@ -49,8 +49,8 @@ public class BmpFrame : FrameImageDecoder
             new DecodeCallback(DecodeDefault));
         // Both decodings are enabled with a do-nothing decoder, since the work is done by the
         // registered callbacks.
-        EnableDecoding(KnownFrameDecodings.BmpFrameDecoding, NullDecoder);
-        EnableDecoding(DecodingDefaults.DefaultDecoding2, NullDecoder);
+        SetInput(KnownFrameDecodings.BmpFrameDecoding, NullDecoder);
+        SetInput(DecodingDefaults.DefaultDecoding2, NullDecoder);
         this._width = width;
         this._height = height;
     }
@@ -68,7 +68,7 @@ public class BmpFrame : FrameImageDecoder
         Rectangle bitmapRectangle = new Rectangle(0, 0, bmp.Width, bmp.Height);
         // Locking as Format24bppRgb converts any source format to 3 bytes per pixel, matching the
         // 24-bit layout DecodeBmp assumes.
-        BitmapData bitmapData = bmp.LockBits(bitmapRectangle, ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
+        BitmapData bitmapData = bmp.LockBits(bitmapRectangle, ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
         // Stride may include row padding, so the copy length is Height * Stride, not Height *
         // Width * 3.
         int length = bmp.Height * bitmapData.Stride;
@@ -86,14 +86,14 @@ public class BmpFrame : FrameImageDecoder
         {
             throw new ArgumentException("baseFrame.DecodedData is null");
         }
-        var memAllocator = BitMath.AllocateBuffer(rect.Width, rect.Height, PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)frame).GetPixelFormat()));
+        var memAllocator = BitMath.CreatePixelBuffer(rect.Width, rect.Height, PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)frame).Format));
         var imSize = memAllocator.Stride;
-        var destData = memAllocator.Data;
+        var destData = memAllocator.RgbBuffer;
         
-        var channelCount = PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)frame).GetPixelFormat()) / 8;
+        var channelCount = PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)frame).Format) / 8;
         // Byte offset of the region's top-left pixel; for example, X=10, Y=4, stride 1920 and 3
         // channels give 4*1920 + 30 = 7710.
-        var ind = (rect.Y * ((IVideoFrameInfo)frame).GetStride()) + (rect.X * channelCount);
+        var ind = (rect.Y * ((IVideoFrameInfo)frame).Stride) + (rect.X * channelCount);
         var destInd = 0;
         var rectByteLineLength = rect.Width * channelCount;
         for (int y = 0; y < rect.Height; y++)
@@ -102,7 +102,7 @@ public class BmpFrame : FrameImageDecoder
             // stride is left as allocated.
             System.Buffer.BlockCopy(decodedData, ind, destData, destInd, rectByteLineLength);
             
-            ind += ((IVideoFrameInfo)frame).GetStride();
+            ind += ((IVideoFrameInfo)frame).Stride;
             destInd += imSize;
         }
 
@@ -116,16 +116,16 @@ public class BmpFrame : FrameImageDecoder
         {
             throw new ArgumentException("baseFrame.DecodedData is null");
         }
-        var memAllocator = BitMath.AllocateBuffer(newSize.Width, newSize.Height, PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)frame).GetPixelFormat()));
+        var memAllocator = BitMath.CreatePixelBuffer(newSize.Width, newSize.Height, PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)frame).Format));
         var imSize = memAllocator.Stride;
-        var destData = memAllocator.Data;
+        var destData = memAllocator.RgbBuffer;
 
-        var channelCount = PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)frame).GetPixelFormat()) / 8;
-        var ind = (rect.Y * ((IVideoFrameInfo)frame).GetStride()) + (rect.X * channelCount);
+        var channelCount = PixelFormatHelper.GetBitsPerPixel(((IVideoFrameInfo)frame).Format) / 8;
+        var ind = (rect.Y * ((IVideoFrameInfo)frame).Stride) + (rect.X * channelCount);
         // The scaler reads from the source at offset ind with the source stride and writes rows of
         // imSize bytes.
         if (!ImageScaler.ScaleImage(decodedData, destData, ind, rect.Width, rect.Height, channelCount,
-            ((IVideoFrameInfo)frame).GetStride(), newSize.Width, newSize.Height, imSize, IppScaleQuality.Linear))
+            ((IVideoFrameInfo)frame).Stride, newSize.Width, newSize.Height, imSize, IppScaleQuality.Linear))
         {
             throw new ScaleBitmapException();
         }
@@ -145,7 +145,7 @@ public class BmpFrame : FrameImageDecoder
 
     public override bool IsAvailable
     {
-        get { return DecodingEnabled(DecodingDefaults.DefaultDecoding2); }
+        get { return CanDecode(DecodingDefaults.DefaultDecoding2); }
     }
 
     public override DecodeStatus DecodePartly()
@@ -188,8 +188,8 @@ public class BmpFrame : FrameImageDecoder
             _decodedHeight = BitMath.AlignUp(_height, 8);
 
             var srcData = acquiredItem as byte[];
-            var allocator = BitMath.AllocateBuffer(_decodedWidth, _decodedHeight, 24);
-            _decodedData = allocator.Data;
+            var allocator = BitMath.CreatePixelBuffer(_decodedWidth, _decodedHeight, 24);
+            _decodedData = allocator.RgbBuffer;
             var pStep = allocator.Stride;
             // The source stride is computed from the width, which matches the padded rows produced
             // by CreateFromBitmap.

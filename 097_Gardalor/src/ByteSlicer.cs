@@ -11,6 +11,16 @@ internal static class ByteSlicer
     private const int Bgr24 = 3, Yuvj420P = 12;
 
     /// <summary>
+    /// A copy of a 24-bit picture of the size (its rows padded as CalculateStride says), as far as the data holds it.
+    /// </summary>
+    public static byte[] DeepCopy(byte[] data, int width, int height)
+    {
+        var copy = new byte[Math.Min(data.Length, height * BitMath.CalculateStride(width, 24))];
+        Buffer.BlockCopy(data, 0, copy, 0, copy.Length);
+        return copy;
+    }
+
+    /// <summary>
     /// B, G, R rows (each padded to whole 32-bit words) to planar YCbCr 4:2:0: the Y plane, then Cb and Cr of half the
     /// width and height, one after another in the output.
     /// </summary>

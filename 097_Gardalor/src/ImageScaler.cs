@@ -50,6 +50,45 @@ internal static class ImageScaler
     }
 
     /// <summary>
+    /// Scales the source picture (sourceWidth x sourceHeight pixels of 1, 3 or 4 bytes, starting sourceOffset bytes
+    /// into the source, rows sourceStride bytes apart) into the destination (destinationWidth x destinationHeight,
+    /// rows destinationStride apart) through libswscale; false when the pixel size has no format or the scaling fails.
+    /// </summary>
+    public static bool ScaleImage(byte[] source, byte[] destination, int sourceOffset, int sourceWidth, int sourceHeight,
+        int bytesPerPixel, int sourceStride, int destinationWidth, int destinationHeight, int destinationStride,
+        IppScaleQuality quality)
+    {
+        FFmpegPixelFormat format;
+        switch (bytesPerPixel)
+        {
+            case 1: format = FFmpegPixelFormat.GRAY8; break;
+            case 3: format = FFmpegPixelFormat.BGR24; break;
+            case 4: format = FFmpegPixelFormat.BGRA; break;
+            default: return false;
+        }
+        var sourceHandle = GCHandle.Alloc(source, GCHandleType.Pinned);
+        var destinationHandle = GCHandle.Alloc(destination, GCHandleType.Pinned);
+        try
+        {
+            var planes = new IntPtr[8];
+            var strides = new int[8];
+            var outputPlanes = new IntPtr[8];
+            var outputStrides = new int[8];
+            planes[0] = IntPtr.Add(sourceHandle.AddrOfPinnedObject(), sourceOffset);
+            strides[0] = sourceStride;
+            outputPlanes[0] = destinationHandle.AddrOfPinnedObject();
+            outputStrides[0] = destinationStride;
+            return JpegNativeDecoder.ConvertFrame(planes, strides, (int)format, sourceWidth, sourceHeight,
+                outputPlanes, outputStrides, (int)format, destinationWidth, destinationHeight) == 0;
+        }
+        finally
+        {
+            sourceHandle.Free();
+            destinationHandle.Free();
+        }
+    }
+
+    /// <summary>
     /// Widens each pixel to 32 bits (B, G, R, then 255): 1-byte pixels are grey, 3- and 4-byte ones keep their
     /// B, G, R bytes.
     /// </summary>
@@ -114,6 +153,11 @@ internal class PixelBuffer
     public int Height { get; }
 
     public int BitsPerPixel { get; }
+
+    /// <summary>
+    /// Bytes of one row, as CalculateStride pads them.
+    /// </summary>
+    public int Stride { get { return BitMath.CalculateStride(Width, BitsPerPixel); } }
 }
 
 /// <summary>
