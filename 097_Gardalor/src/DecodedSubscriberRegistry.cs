@@ -97,7 +97,7 @@ internal class DecodedSubscriberRegistry : IDisposable
                         videoToSend = convertedLastVideo;
                     }
 
-                    subscriber.Frames.OnFrameDecoded(DecodedFrameStatus.FrameRepeated, videoToSend);
+                    subscriber.Frames.OnFrameDecoded(DecodedFrameStatus.FrameRepeated, (IDecodedFrame)videoToSend);
                 }
             }
         }
