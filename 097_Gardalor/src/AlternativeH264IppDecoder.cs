@@ -3,7 +3,7 @@ using Gardalor;
 using QuabeTec.Decoders.Video.Common;
 using QuabeTec.PlatformInvoke;
 
-internal class AlternativeH264IppDecoder : FrameDecoderBase, IDisposable
+internal class AlternativeH264IppDecoder : BufferedFrameDecoderBase, IDisposable
 {
     private readonly IppDeinterlacingMethod _deinterlacingMethod;
     private bool _isInitialized;

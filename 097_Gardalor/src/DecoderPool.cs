@@ -392,10 +392,10 @@ internal class DecoderPool
 	private static bool IsVideoResolutionChanged(DecodableFrame frame, DecoderBase decodingSystem)
 	{
 		return ((decodingSystem is VideoDecoderBase) && (!(frame is FrameDecoderBase))) ||
-			((decodingSystem is H264DecodingSystem) && (!(frame is VideoFrameDecoderBase))) ||
+			((decodingSystem is BFrameData) && (!(frame is VideoFrameDecoderBase))) ||
 			((decodingSystem is FullBFrameData) && (!(frame is FullFrameDecoderBase))) ||
 			((decodingSystem is ExtendedDecoderBase) && (!(frame is MjpegFrame))) ||
-			((decodingSystem is FfmpegStreamDecoder) && (!(frame is MxPegFrameInfo)));
+			((decodingSystem is FfmpegStreamDecoder) && (!(frame is FfmpegFrameDecoderBase)));
 	}
 
 	private bool ReCreateDecoders(ChannelStreamTypes streamType, DecodableFrame frame, Guid requestKey, DecodingSubscriberParams videoParams, AdditionalDecodingInfoProvider rawWaveFormatRender, ref DecoderBase decodingSystem, ref DecoderBase frameProvidingWrapper)
@@ -420,7 +420,7 @@ internal class DecoderPool
 
 		if (frame is MjpegFrame)
 		{
-			FrameDecoderTypes decoderType = isUseIntelDecoder ? FrameDecoderTypes.MjpegDecoder : FrameDecoderTypes.FFmpegMjpegLav53;
+			FrameDecoderTypes decoderType = isUseIntelDecoder ? FrameDecoderTypes.IntelMjpegDecoder : FrameDecoderTypes.FFmpegMjpegDecoder;
 
 			// Partial MJPEG frames always use the N decoder, whatever was chosen above.
 			if (((MjpegFrame)frame).IsPartial)
@@ -434,7 +434,7 @@ internal class DecoderPool
 		}
 		else if (frame is FrameDecoderBase)
 		{
-			bool useCreatingDecoder = frame is ExtendedMpeg4Frame;
+			bool useCreatingDecoder = frame is SecondaryFrameDecoder;
 			if (useCreatingDecoder)
 			{
 				return false;
@@ -506,9 +506,9 @@ internal class DecoderPool
 			frameProvidingWrapper = _decodersFactory.CreateFrameDecoder(
 			FrameDecoderTypes.FFmpegHevc, videoParams, IppDeinterlacingMethod.None);
 		}
-		else if (frame is MxPegFrameInfo)
+		else if (frame is FfmpegFrameDecoderBase)
 		{
-			if (frame is MxPegExtFrameInfo)
+			if (frame is PFrameDecoder)
 			{
 				return false;
 			}

@@ -762,7 +762,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 			// Full-size PNG frames without post-decoding scaling are withheld from BGR consumers.
 			if (decParams.PostDecodingParameters == null && decParams.VideoRequiredType.HasFlag(VideoRequiredTypes.FrameBGR) &&
 			    videoFrame != null &&
-			    videoFrame.PixelFormat() == McPixelFormats.PNG)
+			    videoFrame.Format == McPixelFormats.PNG)
 			{
 				return false;
 			}
@@ -772,7 +772,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 				return needSmallImage;
 			}
 
-			if (videoFrame != null && videoFrame.RequiredTypes().HasFlag(VideoRequiredTypes.FrameRawYCrCb))
+			if (videoFrame != null && videoFrame.RequiredTypes.HasFlag(VideoRequiredTypes.FrameRawYCrCb))
 			{
 				return true;
 			}

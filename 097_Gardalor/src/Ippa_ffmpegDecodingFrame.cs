@@ -44,7 +44,7 @@ public abstract class SoftwareDecoderBase : DecoderBase
 /// Base for decoders that copy output into caller frame buffers. The protected size fields must be
 /// set before CopyOutputFrame is used.
 /// </summary>
-public abstract class FrameDecoderBase : DecoderBase
+public abstract class BufferedFrameDecoderBase : DecoderBase
 {
     protected Int32 bufferWidth;
     protected Int32 bufferHeight;

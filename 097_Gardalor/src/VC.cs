@@ -28,7 +28,7 @@ internal class PrimaryFrameDecoder : FrameDecoderBase
         // The initial rule starts from the default decoding and produces the default decodings;
         // the partly rule below has empty lists, so it needs nothing further.
         _initialDecodingRule = new FrameDecodingRule(
-            KnownFrameDecodings.DefaultDecoding,
+            FrameDecodings.Full,
             new [] { DefaultDecodingSettings.DefaultDecodings },
             new [] { DefaultDecodingSettings.DefaultDecodings });
 
@@ -41,11 +41,11 @@ internal class PrimaryFrameDecoder : FrameDecoderBase
     public PrimaryFrameDecoder(IReferencedBytes bytes) : base(bytes)
     {
         // The initial and partial callbacks differ only in the last flag passed to DecodeFrame.
-        _AddDecoding(
+        RegisterDecoding(
             _initialDecodingRule,
             new DecodeCallback(DecodeInitial));
 
-        _AddDecoding(
+        RegisterDecoding(
             _partlyDecodingRule,
             new DecodeCallback(DecodeNext));
     }
@@ -106,7 +106,7 @@ internal class SecondaryFrameDecoder : FrameDecoderBase
     static SecondaryFrameDecoder()
     {
         _initialDecodingRule = new FrameDecodingRule(
-            KnownFrameDecodings.DefaultDecoding,
+            FrameDecodings.Full,
             new [] { DefaultDecodingSettings.DefaultDecodings },
             new[] { DefaultDecodingSettings.DefaultDecodings });
 
@@ -118,11 +118,11 @@ internal class SecondaryFrameDecoder : FrameDecoderBase
 
     public SecondaryFrameDecoder(IReferencedBytes bytes) : base(bytes)
     {
-        _AddDecoding(
+        RegisterDecoding(
             _initialDecodingRule,
             new DecodeCallback(DecodeInitial));
 
-        _AddDecoding(
+        RegisterDecoding(
             _partlyDecodingRule,
             new DecodeCallback(DecodeNext));
     }

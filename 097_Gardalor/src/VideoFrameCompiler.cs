@@ -48,7 +48,7 @@ internal static class VideoFrameCompiler
         if (rawFrame.IsIFrame())
             frame = new IFrameDecoder(referencedBytes);
         else
-            frame = new MxPegDeltaFrameDecoder(referencedBytes);
+            frame = new PFrameDecoder(referencedBytes);
 
         return frame;
     }
@@ -70,7 +70,7 @@ internal static class VideoFrameCompiler
         }
         else
         {
-            frame = new Mpeg4DeltaFrameDecoder(referencedBytes);
+            frame = new SecondaryFrameDecoder(referencedBytes);
         }
 
         return frame;

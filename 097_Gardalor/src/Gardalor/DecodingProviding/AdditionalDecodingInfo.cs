@@ -8,6 +8,12 @@ namespace Gardalor.DecodingProviding
 	/// </summary>
 	public class AdditionalDecodingInfo
 	{
+		/// <summary>
+		/// The settings of a channel that has none of its own: FFmpeg's H.264 and IPP's MPEG-4 decoders, deinterlacing
+		/// as the decoder factory does it by default.
+		/// </summary>
+		public static readonly AdditionalDecodingInfo Empty = new AdditionalDecodingInfo(false, false, IppDeinterlacingMethod.Auto);
+
 		public AdditionalDecodingInfo(bool isUseFFmpegMpeg4, bool isUseIpp61H264, IppDeinterlacingMethod ippDeinterlacingMethod)
 		{
 			IsUseFFmpegMpeg4 = isUseFFmpegMpeg4;
