@@ -104,7 +104,7 @@ internal class FrameServiceFactory : IService, FrameDecodingService, IChannelBin
         // and the remaining timing and info from the source frame.
         using (var mcImage = new ImageMessageLease(image))
             return new ReferencedFrame2(
-                new VideoFrameHeader((IVideoFrameInfo)frame, ((IDecodedFrame)frame).CaptureTime(), ((IVideoFrameInfo)frame).DecodeTime(), image.Size.Width, image.Size.Height, outPixelFormat, image.Stride),
+                new VideoFrameHeader((IVideoFrameInfo)frame, ((IVideoFrameInfo)frame).TimeStamp, ((IDecodedFrame)frame).ReceivedTime, image.Size.Width, image.Size.Height, outPixelFormat, image.Stride),
                 mcImage);
     }
 
@@ -168,7 +168,7 @@ internal class FrameServiceFactory : IService, FrameDecodingService, IChannelBin
     /// </summary>
     private void scaleRawFrame(BmpFrame rawFrame)
     {
-        rawFrame.SetReceivedFrameDecoding(QuabeTec.DecodingSystem.FrameDecodings.Full);
+        rawFrame.InitializeDecodedData();
         rawFrame.TimeStamp = DateTime.UtcNow;
         rawFrame.ReceivedTime = DateTime.UtcNow;
     }

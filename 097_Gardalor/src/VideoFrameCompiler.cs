@@ -15,7 +15,7 @@ internal static class VideoFrameCompiler
 
         if (rawFrame.IsVideoCodecWithDependencies())
         {
-            if (rawFrame.IsH264())
+            if (rawFrame.IsH264)
                 return CompileH264Frame(rawFrame);
             if (rawFrame.IsHevc())
                 return CompileHevcFrame(rawFrame);
@@ -45,7 +45,7 @@ internal static class VideoFrameCompiler
         var referencedBytes = rawFrame.UndecodedRefData;
 
         // MxPEG frames are split two ways only: I-frames and delta frames.
-        if (rawFrame.IsIFrame())
+        if (rawFrame.Frame is RawMxPegIFrame)
             frame = new IFrameDecoder(referencedBytes);
         else
             frame = new PFrameDecoder(referencedBytes);
@@ -58,7 +58,7 @@ internal static class VideoFrameCompiler
         DecodableFrame frame;
         IReferencedBytes referencedBytes = rawFrame.UndecodedRefData;
 
-        if (rawFrame.IsIFrame())
+        if (rawFrame.Frame is RawMPEG4IFrame)
         {
             var iFrame = (RawMPEG4IFrame)rawFrame.Frame;
             // Key frames carry the stream's init data as ReferenceBytes. The cast throws unless
@@ -81,7 +81,7 @@ internal static class VideoFrameCompiler
         DecodableFrame frame;
         IReferencedBytes referencedBytes = rawFrame.UndecodedRefData;
 
-        if (rawFrame.IsIFrame())
+        if (rawFrame.IsIFrame)
         {
             // The cast requires every H.264 I-frame to be a RawH264IFrame, whose init data goes
             // into ReferenceBytes.
@@ -91,7 +91,7 @@ internal static class VideoFrameCompiler
                 ReferenceBytes = iFrame.SpecInitData
             };
         }
-        else if (rawFrame.IsPFrame())
+        else if (rawFrame.IsPFrame)
             frame = new InterFrameDecoder(referencedBytes);
         else
             frame = new BFrameDecoder(referencedBytes);
@@ -104,7 +104,7 @@ internal static class VideoFrameCompiler
         DecodableFrame frame;
         var referencedBytes = rawFrame.UndecodedRefData;
 
-        if (rawFrame.IsIFrame())
+        if (rawFrame.Frame is RawHevcIFrame)
         {
             var iFrame = (RawHevcIFrame)rawFrame.Frame;
             frame = new IntraFrameFullDecoder(referencedBytes)
@@ -113,7 +113,7 @@ internal static class VideoFrameCompiler
             };
         }
         else
-            if (rawFrame.IsPFrame())
+            if (rawFrame.Frame is RawHevcPFrame)
             frame = new InterFrameFullDecoder(referencedBytes);
         else
             frame = new FullBFrameDecoder(referencedBytes);

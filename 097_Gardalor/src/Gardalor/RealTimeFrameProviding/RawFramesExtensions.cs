@@ -4,7 +4,7 @@ using Gardalor.Frames.Video;
 namespace Gardalor.RealTimeFrameProviding
 {
 	/// <summary>
-	/// What a raw frame carries, by its frame's kind: the codec (MJPEG, H.264, H.265) and whether the codec's frames
+	/// What a raw frame carries, by its frame's kind: the codec (MJPEG, H.264, H.265, MPEG-4, MxPEG) and whether the codec's frames
 	/// depend on the frames before them (every video codec but MJPEG, whose frames are whole pictures).
 	/// </summary>
 	public static class RawFramesExtensions
@@ -29,9 +29,19 @@ namespace Gardalor.RealTimeFrameProviding
 			return frameWrapper.IsH264;
 		}
 
-		public static bool IsHevc(RawFrameWrapper frameWrapper)
+		public static bool IsHevc(this RawFrameWrapper frameWrapper)
 		{
 			return frameWrapper.Frame is RawHevcFrame;
+		}
+
+		public static bool IsMpeg4(this RawFrameWrapper frameWrapper)
+		{
+			return frameWrapper.Frame is RawMPEG4Frame;
+		}
+
+		public static bool IsMxPeg(this RawFrameWrapper frameWrapper)
+		{
+			return frameWrapper.Frame is RawMxPegFrame;
 		}
 
 		public static bool IsVideoCodecWithDependencies(this RawFrameWrapper frameWrapper)
