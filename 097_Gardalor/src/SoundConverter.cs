@@ -76,27 +76,27 @@ public class SoundConverter : IDisposable, ISoundConverter
     /// </summary>
     public DecodedSoundFrame CreateSilence(DecodedSoundFrame sound, double durationMs)
     {
-        var soundBytesCount = (int)(durationMs * sound.SampleRate() * sound.Channels() * sound.BitsPerSample() / 8.0 / 1000.0);
+        var soundBytesCount = (int)(durationMs * sound.SamplesPerSecond * sound.Channels * sound.BitsPerSample / 8.0 / 1000.0);
         ReusableArray<byte> silenceData;
 
-        switch (sound.BitsPerSample())
+        switch (sound.BitsPerSample)
         {
             case 8:
                 silenceData = new ReusableArray<byte>(new byte[soundBytesCount]);
                 for (int i = 0, size = silenceData.Length; i < size; i++)
-                    silenceData[i] = 127;
+                    silenceData.Data[i] = 127;
                 break;
             case 16:
                 // The 16-bit length is rounded down to a whole number of 2-byte samples.
                 silenceData = new ReusableArray<byte>(new byte[soundBytesCount / 2 * 2]);
                 for (int i = 0, size = silenceData.Length; i < size; i++)
-                    silenceData[i] = 255;
+                    silenceData.Data[i] = 255;
                 break;
             default:
                 return null;
         }
 
-        var rawSoundFrame = RawFrameWrapper.CreateFromRawFrame(new RawPCMFrame(new ByteArrayReference(silenceData), sound.SampleRate(), sound.BitsPerSample(), sound.Channels(), GBitOrder.BigEndian));
+        var rawSoundFrame = RawFrameWrapper.CreateFromRawFrame(new RawPCMFrame(new ByteArrayReference(silenceData), sound.SamplesPerSecond, sound.BitsPerSample, sound.Channels, GBitOrder.BigEndian));
 
         rawSoundFrame.Id = new FrameId
         {
@@ -115,14 +115,14 @@ public class SoundConverter : IDisposable, ISoundConverter
         byte[] es;
 
         // Sound already in the target format (8 kHz, 16-bit, mono) skips the resampler.
-        if (info.SampleRate() == 8000 && info.BitsPerSample() == 16 && info.Channels() == 1)
+        if (info.SamplesPerSecond == 8000 && info.BitsPerSample == 16 && info.Channels == 1)
         {
-            es = info.Data();
+            es = info.Data;
         }
         else
         {
-            _soundResampler.SetConversion(info.SampleRate(), info.BitsPerSample(), info.Channels(), 8000, 16, 1);
-            _soundResampler.Convert(info.Data(), out es);
+            _soundResampler.SetConversion(info.SamplesPerSecond, info.BitsPerSample, info.Channels, 8000, 16, 1);
+            _soundResampler.Convert(info.Data, out es);
         }
 
         // The encoder is created on first use and then reused, so any encoder state carries over
@@ -141,14 +141,14 @@ public class SoundConverter : IDisposable, ISoundConverter
     {
         var info = sound;
         byte[] es;
-        if (info.SampleRate() == 8000 && info.BitsPerSample() == 16 && info.Channels() == 1)
+        if (info.SamplesPerSecond == 8000 && info.BitsPerSample == 16 && info.Channels == 1)
         {
-            es = info.Data();
+            es = info.Data;
         }
         else
         {
-            _soundResampler2.SetConversion(info.SampleRate(), info.BitsPerSample(), info.Channels(), 8000, 16, 1);
-            _soundResampler2.Convert(info.Data(), out es);
+            _soundResampler2.SetConversion(info.SamplesPerSecond, info.BitsPerSample, info.Channels, 8000, 16, 1);
+            _soundResampler2.Convert(info.Data, out es);
         }
 
         SoundEncoder encoder;
