@@ -83,14 +83,6 @@ namespace Gardalor.ConfigProviding
 }
 
 /// <summary>
-/// The server's tracker of its archive, as the configuration bridge registers it (the archive part keeps the
-/// archive files it has open).
-/// </summary>
-internal partial class ArchiveTracker
-{
-}
-
-/// <summary>
 /// What the archive's thinning plans of the channels are built against (ThinningPlan.GetThinningsPlanForChannel):
 /// the features the licence leaves out.
 /// </summary>

@@ -6,14 +6,14 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// The server-wide parts the server hands over once it is constructed (ServerHost.Construct), for the
 /// parts of the program that are not given them by the service registry: the archive events reader and
-/// tracker, the channel bindings, the real-time channels, the common configuration (also for the action
+/// the mobile push service, the channel bindings, the real-time channels, the common configuration (also for the action
 /// host), who serves which channel, and the authorization with its general parameters.
 /// </summary>
 internal static class ConfigBridge
 {
     public static IArchiveEventsReader ArchiveEventsReader { get; private set; }
 
-    public static ArchiveTracker ArchiveTracker { get; private set; }
+    public static Gardalor.MobilePush.IMobilePushService ArchiveTracker { get; private set; }
 
     public static IChannelBindingSource ChannelBindingSource { get; private set; }
 
@@ -34,7 +34,7 @@ internal static class ConfigBridge
         ArchiveEventsReader = reader;
     }
 
-    public static void RegisterArchiveTracker(ArchiveTracker tracker)
+    public static void RegisterArchiveTracker(Gardalor.MobilePush.IMobilePushService tracker)
     {
         ArchiveTracker = tracker;
     }

@@ -164,7 +164,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   global::Gardalor.RealTimeFrameProviding.Statistics.StreamStatisticsUpdater _streamStatisticsUpdater;
   global::ApplicationTerminator serverProblemLog;
   global::ReplicationWorker replicationWorker;
-  global::ArchiveTracker archiveTracker;
+  global::Gardalor.MobilePush.IMobilePushService archiveTracker;
   global::IArchiveServerInfoSource archiveServerInfoSource;
   global::IDisposableService cleanupTask;
   global::NetworkMonitor networkMonitor;

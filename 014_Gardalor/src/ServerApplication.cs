@@ -262,7 +262,7 @@ public partial class ServerHost
 	{
 		ConfigBridge.RegisterArchiveEventsReader(reader);
 	}
-	internal static void RegisterArchiveTracker(ArchiveTracker tracker)
+	internal static void RegisterArchiveTracker(Gardalor.MobilePush.IMobilePushService tracker)
 	{
 		ConfigBridge.RegisterArchiveTracker(tracker);
 	}

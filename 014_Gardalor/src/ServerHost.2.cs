@@ -723,7 +723,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         task.Execute();
     }
-    internal static void StopNotifications(ArchiveTracker tracker)
+    internal static void StopNotifications(Gardalor.MobilePush.IMobilePushService tracker)
     {
         tracker.StopSendingNotifications();
     }

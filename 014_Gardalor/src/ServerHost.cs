@@ -19,7 +19,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
     {
         channelBindingSource = serviceLocator.Resolve<IChannelBindingSource>();
         replicationWorker = serviceLocator.Resolve<ReplicationWorker>();
-        archiveTracker = serviceLocator.Resolve<ArchiveTracker>();
+        archiveTracker = serviceLocator.Resolve<Gardalor.MobilePush.IMobilePushService>();
         archiveServerInfoSource = serviceLocator.Resolve<IArchiveServerInfoSource>();
         cleanupTask = serviceLocator.Resolve<IDisposableService>();
         networkMonitor = serviceLocator.Resolve<NetworkMonitor>();

@@ -58,7 +58,7 @@ public class InactiveDeviceSweeper : IDisposableService, IService, IDisposable {
             return inactiveDevice;
         });
         foreach(var inactiveDevice in inactiveDevices) {
-            _deviceRegistry.IsDeviceRegistered(inactiveDevice);
+            _deviceRegistry.RemoveDevice(inactiveDevice);
         }
     }
 
@@ -69,7 +69,7 @@ public class InactiveDeviceSweeper : IDisposableService, IService, IDisposable {
             return inactiveDevice;
         });
         foreach(var inactiveDevice in inactiveDevices) {
-            _deviceRegistry.IsDeviceRegistered(inactiveDevice);
+            _deviceRegistry.RemoveDevice(inactiveDevice);
         }
     }
 

@@ -18,7 +18,7 @@ public class MessageSender : IService, IMobilePushSender {
         _messageHolder = messageHolder;
     }
 
-    public void SendMessages(IEnumerable<MobilePushRunnableMessage> messages) {
+    public void SendMobilePushMessages(IEnumerable<MobilePushRunnableMessage> messages) {
         var apnsMessages = new List<MobilePushMessage>();
         var messagesToSaveToStorage = new List<MobilePushRunnableMessage>();
         foreach(var message in messages) {
@@ -93,7 +93,7 @@ public class MessageSender : IService, IMobilePushSender {
                 return;
             }
 
-            RequestSender.SendRequest(new MobilePushRequest(serverIp, clientPublicIp, authInfo,
+            CommandRequestExecutor.EnqueueCommand(new MobilePushRequest(serverIp, clientPublicIp, authInfo,
                 mobilePushRunnableMessages.ToArray()));
         }
     }

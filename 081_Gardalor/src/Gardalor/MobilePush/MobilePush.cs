@@ -43,7 +43,7 @@ namespace Gardalor.MobilePush
       // StopSendingNotifications.
       _inactiveDeviceMonitor.Execute();
 
-      LoggerFactory.GetLogger("MobilePush", "%date   %m%n");
+      LoggerFactory.GetLogger("MobilePush");
     }
 
     private void StartLoop()
@@ -51,7 +51,7 @@ namespace Gardalor.MobilePush
       lock (LockObject)
       {
         _loopIsStarted = true;
-        ThreadUtils.StartThread(PollMessagesWorkFunc, "thread mobile push worker");
+        ThreadUtils.CreateThread(PollMessagesWorkFunc, "thread mobile push worker").Start();
       }
     }
 
@@ -87,17 +87,17 @@ namespace Gardalor.MobilePush
 
     public bool SubscribeDevice(MobilePushDeviceInfo device)
     {
-      return _deviceProvider.RemoveDevice(device);
+      return _deviceProvider.AddDevice(device);
     }
 
     public bool UnsubscribeDevice(MobilePushDeviceInfo device)
     {
-      return _deviceProvider.IsDeviceRegistered(device);
+      return _deviceProvider.RemoveDevice(device);
     }
 
     public bool IsDeviceSubscribed(MobilePushDeviceInfo device)
     {
-      return _deviceProvider.AddDevice(device);
+      return _deviceProvider.IsDeviceRegistered(device);
     }
 
     public void StopSendingNotifications()
@@ -129,11 +129,11 @@ namespace Gardalor.MobilePush
             }
 
             var messageList = PollFromQueue();
-            _pushSender.SendMobilePush(messageList);
+            _pushSender.SendMobilePushMessages(messageList);
           }
           catch (Exception ex)
           {
-            LoggerFactory.Get("MobilePush").LogException(ex, "exception while polling mobile push messages");
+            LoggerFactory.GetLogger("MobilePush").LogException(ex, "exception while polling mobile push messages");
           }
 
           Thread.Sleep(100);

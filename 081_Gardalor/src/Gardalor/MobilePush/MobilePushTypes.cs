@@ -20,6 +20,9 @@ namespace Gardalor.MobilePush
 	{
 		public string Token { get; set; }
 
+		/// <summary>The user signed in on the device when it subscribed.</summary>
+		public string UserName { get; set; }
+
 		public MobilePushOs MobileOs { get; set; }
 	}
 
@@ -42,8 +45,12 @@ namespace Gardalor.MobilePush
 	}
 
 	/// <summary>One notification to a device, as PushRequestXmlBuilder writes it to the push relay.</summary>
+	[Serializable]
 	public class MobilePushMessage
 	{
+		/// <summary>The users whose devices get the notification.</summary>
+		public List<Config.User> UsersToSend { get; set; }
+
 		public string InitiatorName { get; set; }
 
 		public string EventType { get; set; }
@@ -57,6 +64,39 @@ namespace Gardalor.MobilePush
 		public string MessageToSend { get; set; }
 
 		public DateTime DateTime { get; set; }
+	}
+
+	/// <summary>Where a queued notification goes: to this server's devices only, or also to the other servers (InStorage).</summary>
+	public enum MobilePushSendType
+	{
+		AppleAndAndroid,
+		InStorage
+	}
+
+	/// <summary>A notification as the push service queues it (MobilePush) and its sender sends it.</summary>
+	[Serializable]
+	public class MobilePushRunnableMessage : MobilePushMessage
+	{
+		public MobilePushSendType SendType { get; set; }
+	}
+
+	/// <summary>
+	/// The server's mobile push service: queues notifications for the sender, subscribes the mobile clients' devices
+	/// (the "mobilepush" request) and stops at the server's shutdown.
+	/// </summary>
+	public interface IMobilePushService
+	{
+		void SendMessage(MobilePushRunnableMessage message);
+
+		void SendMessage(List<MobilePushRunnableMessage> messages);
+
+		bool SubscribeDevice(MobilePushDeviceInfo device);
+
+		bool UnsubscribeDevice(MobilePushDeviceInfo device);
+
+		bool IsDeviceSubscribed(MobilePushDeviceInfo device);
+
+		void StopSendingNotifications();
 	}
 
 	/// <summary>The push relay's list of the devices that no longer take notifications (their tokens).</summary>
