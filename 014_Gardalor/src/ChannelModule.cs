@@ -1,7 +1,8 @@
 /// <summary>
 /// The server's channels: the push subsystem push channels' streams arrive from (no setting names the port its
-/// links come on, so it is registered over any free port and not started), and the registry of the mobile clients'
-/// devices with its daily sweep of inactive ones (the server's cleanup task).
+/// links come on, so it is registered over any free port and not started), the registry of the mobile clients'
+/// devices with its daily sweep of inactive ones (the server's cleanup task), and the mobile push service that sends
+/// the devices their notifications.
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
@@ -10,5 +11,8 @@ public class ChannelModule : RegistrationModule
 		registry.RegisterInstance<IPluginSettings>(new PushSubsystemImpl(new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0)));
 		registry.Register<IMobilePushDeviceRegistry, MobileDeviceStorage>();
 		registry.Register<IDisposableService, InactiveDeviceSweeper>();
+		registry.Register<Gardalor.MobilePush.IMobilePushService, Gardalor.MobilePush.MobilePush>();
+		registry.Register<IMobilePushSender, MessageSender>();
+		registry.Register<IMessageHolder, MobilePushMessageHolder>();
 	}
 }

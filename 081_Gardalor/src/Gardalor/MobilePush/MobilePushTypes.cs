@@ -46,6 +46,7 @@ namespace Gardalor.MobilePush
 
 	/// <summary>One notification to a device, as PushRequestXmlBuilder writes it to the push relay.</summary>
 	[Serializable]
+	[GardalorSerializable]
 	public class MobilePushMessage
 	{
 		/// <summary>The users whose devices get the notification.</summary>
@@ -75,6 +76,7 @@ namespace Gardalor.MobilePush
 
 	/// <summary>A notification as the push service queues it (MobilePush) and its sender sends it.</summary>
 	[Serializable]
+	[GardalorSerializable]
 	public class MobilePushRunnableMessage : MobilePushMessage
 	{
 		public MobilePushSendType SendType { get; set; }
