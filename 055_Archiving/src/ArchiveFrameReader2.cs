@@ -7,8 +7,15 @@ using Gardalor.NewArchive;
 public interface ArchiveFrameReader2 : IDisposable
 {
 
-	FrameCursor OpenCursor
+	FrameCursor ReadFrames
 		( ReaderSource source
 		, bool firstFlag, double rate, bool secondFlag, bool thirdFlag, int count
 		);
+
+	Gardalor.Archiving.ArchiveReadFramesStatus GetStatus();
+	void SetStatus(Gardalor.Archiving.ArchiveReadFramesStatus value);
+	FrameCursor GetBatch();
+	void SetBatch(FrameCursor value);
+	Gardalor.FrameTypes GetFrameType();
+	bool GetIsActive();
 }

@@ -7,6 +7,7 @@ using Gardalor.ClientServer;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Util;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Получение последовательного доступа к видео- и аудиопоследовательностям одного канала архива.
@@ -113,10 +114,10 @@ public class ArchiveFramesSyncReader : IDisposable
     {
         try
         {
-            using (var videoResult = ArchiveReaderFactory.Create(_archive, FrameTypes.Video,
+            using (var videoResult = ArchiveReaderFactory.CreateReader(_archive, FrameTypes.Video,
                 _receiverParams.ChannelId, _receiverParams.VideoLink, backForwardRepeat, _archiveType,
                 _receiverParams.SearchType))
-            using (var soundResult = ArchiveReaderFactory.Create(_archive, FrameTypes.Sound,
+            using (var soundResult = ArchiveReaderFactory.CreateReader(_archive, FrameTypes.Sound,
                 _receiverParams.ChannelId, _receiverParams.SoundLink, backForwardRepeat, _archiveType,
                 _receiverParams.SearchType))
             {
@@ -311,16 +312,16 @@ public class ArchiveFramesSyncReader : IDisposable
     private void InitWorkers(ReaderSource archive, ArchiveFrameReader2 videoResult,
         ArchiveFrameReader2 soundResult)
     {
-        videoResult.Status = ArchiveReadFramesStatus.Initializing;
+        videoResult.SetStatus(ArchiveReadFramesStatus.Initializing);
         // Sound is started only for forward playback at normal speed (within 0.01 of 1) that is
         // not a single-frame lookup. In every other case the sound worker is NotAllowed and
         // ReadFramesLoop reads video alone.
         var preLoadSound = _receiverParams.SoundLink != null &&
                            Math.Abs(_receiverParams.Speed - 1) < 0.01 &&
                            _receiverParams.IsForward && !_receiverParams.OneVideoFrameOnly;
-        soundResult.Status = preLoadSound
+        soundResult.SetStatus(preLoadSound
             ? ArchiveReadFramesStatus.NotAllowed
-            : ArchiveReadFramesStatus.Initializing;
+            : ArchiveReadFramesStatus.Initializing);
 
         var loadFramesCount = _resultQueueSize;
         if (_receiverParams.OneVideoFrameOnly)
@@ -328,28 +329,28 @@ public class ArchiveFramesSyncReader : IDisposable
             // InitFaultedOnceOnRedundantWorker turns off the extra frame, matching how swapWorkers
             // is set in ReadFramesLoop.
             loadFramesCount = (_receiverParams.SearchType == SearchTypes.BeforeOrEqualFilter || _receiverParams.SearchType == SearchTypes.AfterOrEqualFilter) &&
-                              !videoResult.InitFaultedOnceOnRedundantWorker
+                              !videoResult.GetIsActive()
                 ? 2
                 : 1;
         }
 
-        videoResult.Enumerator = videoResult.GetEnumeratorFromLink(archive, _receiverParams.IsForward,
-            _receiverParams.Speed, _receiverParams.CanSkipFrames, _receiverParams.ForceOnlyI, loadFramesCount);
+        videoResult.SetBatch(videoResult.ReadFrames(archive, _receiverParams.IsForward,
+            _receiverParams.Speed, _receiverParams.CanSkipFrames, _receiverParams.ForceOnlyI, loadFramesCount));
 
-        if (videoResult.Enumerator == null)
+        if (videoResult.GetBatch() == null)
         {
-            videoResult.Status = ArchiveReadFramesStatus.Finished;
+            videoResult.SetStatus(ArchiveReadFramesStatus.Finished);
 
-            if (videoResult.InitFaultedOnceOnRedundantWorker)
+            if (videoResult.GetIsActive())
             {
                 _resultQueue.Enqueue(new ServerTransferDataSplitter(_receiverParams.ChannelId, true, true));
             }
 
-            if (soundResult.Status == ArchiveReadFramesStatus.Initializing)
+            if (soundResult.GetStatus() == ArchiveReadFramesStatus.Initializing)
             {
-                soundResult.Status = ArchiveReadFramesStatus.Finished;
+                soundResult.SetStatus(ArchiveReadFramesStatus.Finished);
 
-                if (soundResult.InitFaultedOnceOnRedundantWorker)
+                if (soundResult.GetIsActive())
                 {
                     _resultQueue.Enqueue(new ServerTransferDataSplitter(_receiverParams.ChannelId, false, true));
                 }
@@ -357,45 +358,45 @@ public class ArchiveFramesSyncReader : IDisposable
         }
         else
         {
-            videoResult.Status = ArchiveReadFramesStatus.Downloading;
+            videoResult.SetStatus(ArchiveReadFramesStatus.Downloading);
         }
 
-        if (soundResult.Status == ArchiveReadFramesStatus.Initializing)
+        if (soundResult.GetStatus() == ArchiveReadFramesStatus.Initializing)
         {
-            soundResult.Enumerator = soundResult.GetEnumeratorFromLink(archive, _receiverParams.IsForward,
-                _receiverParams.Speed, _receiverParams.CanSkipFrames, _receiverParams.ForceOnlyI, _resultQueueSize);
+            soundResult.SetBatch(soundResult.ReadFrames(archive, _receiverParams.IsForward,
+                _receiverParams.Speed, _receiverParams.CanSkipFrames, _receiverParams.ForceOnlyI, _resultQueueSize));
 
-            if (soundResult.Enumerator == null)
+            if (soundResult.GetBatch() == null)
             {
-                soundResult.Status = ArchiveReadFramesStatus.Finished;
+                soundResult.SetStatus(ArchiveReadFramesStatus.Finished);
 
-                if (soundResult.InitFaultedOnceOnRedundantWorker)
+                if (soundResult.GetIsActive())
                 {
                     _resultQueue.Enqueue(new ServerTransferDataSplitter(_receiverParams.ChannelId, false, true));
                 }
             }
             else
             {
-                soundResult.Status = ArchiveReadFramesStatus.Downloading;
+                soundResult.SetStatus(ArchiveReadFramesStatus.Downloading);
             }
 
             var iter = 0;
             // Sound is moved forward until it catches up with the first video timestamp, so the
             // merged output does not open with old sound. The loop is capped at 200 steps; if the
             // cap is hit, sound is given up for this pass.
-            while (soundResult.Enumerator != null
-                   && videoResult.Enumerator != null
-                   && soundResult.Status == ArchiveReadFramesStatus.Downloading
+            while (soundResult.GetBatch() != null
+                   && videoResult.GetBatch() != null
+                   && soundResult.GetStatus() == ArchiveReadFramesStatus.Downloading
                    && !_canceled
-                   && soundResult.Enumerator.CurrentTimeStamp < videoResult.Enumerator.CurrentTimeStamp
+                   && soundResult.GetBatch().CurrentTimeStamp < videoResult.GetBatch().CurrentTimeStamp
                    && iter < 200)
             {
-                if (!soundResult.Enumerator.MoveNext())
+                if (!soundResult.GetBatch().MoveNext())
                 {
-                    soundResult.Enumerator = soundResult.GetEnumeratorFromLink(archive, _receiverParams.IsForward,
-                        _receiverParams.Speed, _receiverParams.CanSkipFrames, _receiverParams.ForceOnlyI, _resultQueueSize);
+                    soundResult.SetBatch(soundResult.ReadFrames(archive, _receiverParams.IsForward,
+                        _receiverParams.Speed, _receiverParams.CanSkipFrames, _receiverParams.ForceOnlyI, _resultQueueSize));
 
-                    if (soundResult.Enumerator == null)
+                    if (soundResult.GetBatch() == null)
                     {
                         break;
                     }
@@ -403,11 +404,11 @@ public class ArchiveFramesSyncReader : IDisposable
                 iter++;
             }
 
-            if (soundResult.Enumerator == null || iter >= 200)
+            if (soundResult.GetBatch() == null || iter >= 200)
             {
-                soundResult.Status = ArchiveReadFramesStatus.Finished;
+                soundResult.SetStatus(ArchiveReadFramesStatus.Finished);
 
-                if (soundResult.InitFaultedOnceOnRedundantWorker)
+                if (soundResult.GetIsActive())
                 {
                     _resultQueue.Enqueue(new ServerTransferDataSplitter(_receiverParams.ChannelId, false, true));
                 }
@@ -418,7 +419,7 @@ public class ArchiveFramesSyncReader : IDisposable
     private void ReadFramesLoop(ReaderSource archive, ArchiveFrameReader2 videoResult,
         ArchiveFrameReader2 soundResult)
     {
-        bool swapWorkers = !videoResult.InitFaultedOnceOnRedundantWorker &&
+        bool swapWorkers = !videoResult.GetIsActive() &&
                            (_receiverParams.SearchType == SearchTypes.BeforeOrEqualFilter ||
                             _receiverParams.SearchType == SearchTypes.AfterOrEqualFilter);
 
@@ -429,18 +430,18 @@ public class ArchiveFramesSyncReader : IDisposable
         while (!_canceled)
         {
             ArchiveFrameReader2 statusWrapper;
-            if (soundResult.Status == ArchiveReadFramesStatus.Downloading)
+            if (soundResult.GetStatus() == ArchiveReadFramesStatus.Downloading)
             {
                 // Sound is read only while its cursor is not ahead of video, so the queue receives
                 // frames in timestamp order; on equal stamps video goes first. Both enumerators
                 // are non-null here only because InitWorkers marks a worker Downloading only after
                 // it got an enumerator.
-                statusWrapper = videoResult.Enumerator.CurrentTimeStamp <=
-                                soundResult.Enumerator.CurrentTimeStamp
+                statusWrapper = videoResult.GetBatch().CurrentTimeStamp <=
+                                soundResult.GetBatch().CurrentTimeStamp
                     ? videoResult
                     : soundResult;
             }
-            else if (videoResult.Status == ArchiveReadFramesStatus.Downloading)
+            else if (videoResult.GetStatus() == ArchiveReadFramesStatus.Downloading)
             {
                 statusWrapper = videoResult;
             }
@@ -473,7 +474,7 @@ public class ArchiveFramesSyncReader : IDisposable
                 }
             }
 
-            var enumerator = statusWrapper.Enumerator;
+            var enumerator = statusWrapper.GetBatch();
             var transmit = false;
             if (enumerator.IsSingleFrameWithDepends)
             {
@@ -495,7 +496,7 @@ public class ArchiveFramesSyncReader : IDisposable
                 else
                 {
                     _resultQueue.Enqueue(new ServerTransferDataSplitter(_receiverParams.ChannelId,
-                        statusWrapper.FrameType == FrameTypes.Video));
+                        statusWrapper.GetFrameType() == FrameTypes.Video));
                     if (_receiverParams.OneVideoFrameOnly)
                     {
                         return;
@@ -515,7 +516,7 @@ public class ArchiveFramesSyncReader : IDisposable
                 else
                 {
                     _resultQueue.Enqueue(new ServerTransferDataSplitter(_receiverParams.ChannelId,
-                        statusWrapper.FrameType == FrameTypes.Video));
+                        statusWrapper.GetFrameType() == FrameTypes.Video));
                     if (_receiverParams.OneVideoFrameOnly)
                     {
                         return;
@@ -531,21 +532,21 @@ public class ArchiveFramesSyncReader : IDisposable
             if (transmit)
             {
                 //переход на следующий видеокадр/группу кадров
-                var iFrameLink = statusWrapper.GetEnumeratorFromLink(archive, _receiverParams.IsForward,
+                var iFrameLink = statusWrapper.ReadFrames(archive, _receiverParams.IsForward,
                     _receiverParams.Speed, _receiverParams.CanSkipFrames, _receiverParams.ForceOnlyI,
                     loadFramesCount);
                 if (iFrameLink == null)
                 {
-                    statusWrapper.Status = ArchiveReadFramesStatus.Finished;
-                    if (videoResult.InitFaultedOnceOnRedundantWorker)
+                    statusWrapper.SetStatus(ArchiveReadFramesStatus.Finished);
+                    if (videoResult.GetIsActive())
                     {
                         _resultQueue.Enqueue(new ServerTransferDataSplitter(_receiverParams.ChannelId,
-                            statusWrapper.FrameType == FrameTypes.Video, true));
+                            statusWrapper.GetFrameType() == FrameTypes.Video, true));
                     }
                 }
                 else
                 {
-                    statusWrapper.Enumerator = iFrameLink;
+                    statusWrapper.SetBatch(iFrameLink);
                 }
             }
         }

@@ -7,6 +7,7 @@ using Gardalor.ClientServer;
 using Gardalor.SDKWrapper;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Worker that drains the archive reader's queue, pairing each raw frame with the FrameLink that
@@ -23,7 +24,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 	readonly ArchiveChannelType _channelType;
 
 	public ArchiveReadFramesReceiver
-		( ArchiveFramesReceiverParams parameters, ArchiveFramesConsumer consumer, int id
+		( ArchiveFramesReceiverParams parameters, FrameCallback consumer, int id
 		, ReaderSource readerSource, ArchiveChannelType channelType
 		) : base( parameters, consumer, id)
 	{
@@ -31,11 +32,11 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 		_channelType= channelType;
 	}
 
-	protected override void ArchiveDownloadFramesWorkFunc
-		( ThreadArgs threadArgs
+	protected override void ExecuteReceiving
+		( object state
 		)
 	{
-		ArchiveFramesReceiverParams parameters= threadArgs.Parameter as ArchiveFramesReceiverParams;
+		ArchiveFramesReceiverParams parameters= state as ArchiveFramesReceiverParams;
 
 		if (parameters== null)
 			return;
@@ -51,15 +52,14 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 
 
 			using (ArchiveFramesSyncReader obj = new ArchiveFramesSyncReader
-					 (_readerSource, parameters, queue, _readerOptions, ltype)) 
+					 (_readerSource, parameters, queue, MaxBufferedVideoFrames, ltype)) 
 			{
 				obj.StartReading();
 
 				// Lists are rebuilt per run, so batches never carry over from an earlier download.
 				InitFrameLists();
 
-				while (threadArgs.IsNotCanceled
-					&& ! _isStopping
+				while (! IsStopping
 					) 
 				{
 					object obj2 = null;
@@ -113,7 +113,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 								ServerTransferDataSplitter serverData = obj2 as ServerTransferDataSplitter;
 								if (serverData != null)
 								{
-									if (_isStopping)
+									if (IsStopping)
 									{
 										break;
 									}
@@ -165,14 +165,13 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 								{
 									// Any item that is neither a frame nor a splitter ends the
 									// session with an empty packet.
-									ArchiveFramesPacket value3 = new ArchiveFramesPacket
+									ArchiveFramesMessage value3 = new ArchiveFramesMessage
 										( parameters.SessionId
 										, FrameTypes.VIDEO_AND_SOUND
 										, null
 										, null
-										, null
 										);
-									_consumer.Push(value3);
+									FramesDistributor.SendMessage(value3);
 
 									return;
 								}
@@ -195,13 +194,13 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 				);
 			// An empty packet tells the consumer the read failed, so it does not wait for more
 			// frames.
-			_consumer.Push(new ArchiveFramesPacket(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null, null));
+			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null));
 		}
 		finally
 		{
 			// Runs on every exit path, including early returns, so the consumer is always marked
 			// completed.
-			_consumer.SetCompleted(true);
+			FramesDistributor.SetCompleted(true);
 		}
 	}
 	
@@ -249,9 +248,9 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 		( ArchiveFramesReceiverParams parameters, DataQueue<object> queue, int timeoutMs, ref object item
 		)
 	{
-		if (! _consumer.IsReady())
+		if (! FramesDistributor.CanAcceptFrames())
 		{
-			System.Threading.Thread.Sleep(_idleSleepMs);
+			System.Threading.Thread.Sleep(IdleSleepInterval);
 			return null;
 
 		}
@@ -260,7 +259,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 
 		if (item == null)
 		{
-			_consumer.Push(new ArchiveFramesPacket(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null, null));
+			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null));
 
 			return false;
 		}
@@ -273,7 +272,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 		( ArchiveFramesReceiverParams parameters, DataQueue<object> queue, int timeoutMs, ref object item
 		)
 	{
-		if (_isStopping)
+		if (IsStopping)
 			return false;
 
 		// The raw frame is stored before its link is read, so both lists grow in step: one link
@@ -294,7 +293,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 		else
 		{
 
-			_consumer.Push(new ArchiveFramesPacket(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null, null));
+			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null));
 
 			return false;
 		}
@@ -307,7 +306,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 		( ArchiveFramesReceiverParams parameters, DataQueue<object> queue, int timeoutMs, ref object item
 		)
 	{
-		if (_isStopping)
+		if (IsStopping)
 			return false;
 
 		_rawSoundFrames.Add(item as RawFrameWrapper);
@@ -321,7 +320,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 		}
 		else
 		{
-			_consumer.Push(new ArchiveFramesPacket(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null, null));
+			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null));
 
 			return false;
 		}
@@ -345,7 +344,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 
 			// The last argument true marks this empty packet as end of data, unlike the error
 			// packets.
-			_consumer.Push(new ArchiveFramesPacket(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null, true));
+			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null, true));
 			
 
 			return false;
@@ -358,15 +357,14 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 				( _rawVideoFrames.ToArray()
 				, parameters.ChannelId
 				);
-			using (ArchiveFramesPacket packet = new ArchiveFramesPacket
+			using (ArchiveFramesMessage packet = new ArchiveFramesMessage
 						( parameters.SessionId
 						, FrameTypes.VIDEO_AND_SOUND
 						, footage
 						, _videoFrameLinks.Last<FrameLink>()
-						, null
 						))
 			{
-				_consumer.Push(packet);
+				FramesDistributor.SendMessage(packet);
 
 				RaFrFrIsPush = true;
 
@@ -396,15 +394,14 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 				( _rawSoundFrames.ToArray()
 				, parameters.ChannelId
 				);
-			using (ArchiveFramesPacket packet = new ArchiveFramesPacket
+			using (ArchiveFramesMessage packet = new ArchiveFramesMessage
 						( parameters.SessionId
 						, FrameTypes.SOUND
 						, footage
 						, _soundFrameLinks.Last<FrameLink>()
-						, null
 						))
 			{
-				_consumer.Push(packet);
+				FramesDistributor.SendMessage(packet);
 			}
 			
 			ClearSoundFrames();

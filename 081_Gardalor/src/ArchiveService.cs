@@ -7,7 +7,7 @@ using Gardalor.Config;
 /// <summary>
 /// Gives archive frame receivers over the local archive reader; fragments are not supported.
 /// </summary>
-internal class ArchiveService : IService, IArchiveHttpApiService
+internal class ArchiveService : IService, ArchiveScheduler
 {
     private readonly ArchiveReader _archiveReader;
 
@@ -16,18 +16,18 @@ internal class ArchiveService : IService, IArchiveHttpApiService
         _archiveReader = archiveReader;
     }
 
-    public IFramesReceiver GetFramesReceiver(ArchiveFramesReceiverParams receiverParams,
-                                             IFramesDistributor framesDistributor,
+    public ArchiveFramesReceiverBase GetFramesReceiver(ArchiveFramesReceiverParams receiverParams,
+                                             FrameCallback framesDistributor,
                                              int maxBufferedVideoFrames,
                                              User user = null,
-                                             ServerUrls forceServerUrls = null)
+                                             string forceServerUrl = null)
     {
         // The user and forced server urls are ignored; it always reads the main channel of the
         // local archive.
-        return new ArchiveFramesReceiver(receiverParams, framesDistributor, maxBufferedVideoFrames, new ArchiveChannelSource(_archiveReader), ArchiveChannelType.Main);
+        return new ArchiveReadFramesReceiver(receiverParams, framesDistributor, maxBufferedVideoFrames, new ReaderSource(_archiveReader), ArchiveChannelType.Main);
     }
 
-    public IFragmentsReceiver CreateFragmentsReceiver(AuthInfo authInfo)
+    public IFragmentsProvider CreateFragmentsReceiver(AuthInfo authInfo)
     {
         throw new NotSupportedException();
     }

@@ -11,5 +11,9 @@ namespace Gardalor.Archiving
         Video,
         Other,
         ReservedForFuture,
+        MAX_QUALITY_VIDEO,
+        OPERATIONAL_VIDEO,
+        COMMON_VIDEO,
+        AUDIO,
     }
 }
