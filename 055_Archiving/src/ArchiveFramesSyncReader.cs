@@ -320,8 +320,8 @@ public class ArchiveFramesSyncReader : IDisposable
                            Math.Abs(_receiverParams.Speed - 1) < 0.01 &&
                            _receiverParams.IsForward && !_receiverParams.OneVideoFrameOnly;
         soundResult.SetStatus(preLoadSound
-            ? ArchiveReadFramesStatus.NotAllowed
-            : ArchiveReadFramesStatus.Initializing);
+            ? ArchiveReadFramesStatus.Initializing
+            : ArchiveReadFramesStatus.NotAllowed);
 
         var loadFramesCount = _resultQueueSize;
         if (_receiverParams.OneVideoFrameOnly)

@@ -24,7 +24,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 	readonly ArchiveChannelType _channelType;
 
 	public ArchiveReadFramesReceiver
-		( ArchiveFramesReceiverParams parameters, FrameCallback consumer, int id
+		( ArchiveFramesReceiverParams parameters, Gardalor.Archiving.FrameCallback consumer, int id
 		, ReaderSource readerSource, ArchiveChannelType channelType
 		) : base( parameters, consumer, id)
 	{
@@ -91,7 +91,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 										break;
 									}
 								}
-								else if (rawFrameWrapper.IsSoundFrame())
+								else if (rawFrameWrapper.IsSoundFrame)
 								{
 									bool? flag2 = ReadSoundFrameLink(parameters, queue, 120000, ref obj2);
 									if (flag2 != null)

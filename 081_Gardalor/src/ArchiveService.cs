@@ -17,7 +17,7 @@ internal class ArchiveService : IService, ArchiveScheduler
     }
 
     public ArchiveFramesReceiverBase GetFramesReceiver(ArchiveFramesReceiverParams receiverParams,
-                                             FrameCallback framesDistributor,
+                                             Gardalor.Archiving.FrameCallback framesDistributor,
                                              int maxBufferedVideoFrames,
                                              User user = null,
                                              string forceServerUrl = null)

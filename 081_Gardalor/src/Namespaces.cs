@@ -155,3 +155,4 @@ namespace Gardalor.Util.Streams { }
 namespace Gardalor.Util.TaskUtility { }
 namespace Gardalor.Utils { }
 namespace GlobalConsts { }
+namespace MacroscopSDK.IO { }

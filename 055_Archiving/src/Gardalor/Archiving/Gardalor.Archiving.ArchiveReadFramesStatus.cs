@@ -6,9 +6,9 @@ namespace Gardalor.Archiving
 		Initializing,
 		Downloading,
 		/// <summary>
-		/// Value 3 is skipped, so Finished is 4; keep this if values are stored or compared
-		/// numerically.
+		/// Not read in this pass (the sync reader's sound worker but in forward playback at normal speed with a sound link).
 		/// </summary>
+		NotAllowed,
 		Finished = 4
 	}
 }

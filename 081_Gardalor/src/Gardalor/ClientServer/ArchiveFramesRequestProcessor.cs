@@ -22,7 +22,7 @@ namespace Gardalor.ClientServer
         private bool _accessDenied;
 
         private readonly DataQueue<object> _queue;
-        private ArchiveReadFramesSyncManager _archiveReadFramesSyncManager;
+        private ArchiveFramesSyncReader _archiveReadFramesSyncManager;
 
         public override string ToString()
         {
@@ -73,11 +73,11 @@ namespace Gardalor.ClientServer
                         );
                 }
             }
-            _archiveReadFramesSyncManager = new ArchiveReadFramesSyncManager(new ArchiveChannelSource(ServerContext.GetCameraDataProvider()), receiverParams,
+            _archiveReadFramesSyncManager = new ArchiveFramesSyncReader(new ReaderSource(ServerContext.GetCameraDataProvider()), receiverParams,
                                                                              _queue, reqeust.MaxBufferedVideoFrames, reqeust.ArchiveType);
             // The reader is started here with bandwidth limiting; _WorkDone depends on it still
             // running.
-            _archiveReadFramesSyncManager.InitializeWithBandwidthLimitation();
+            _archiveReadFramesSyncManager.StartReading();
         }
 
         protected override void _PrepareDataForSending(ArchiveFramesRequest reqeust)
@@ -102,7 +102,7 @@ namespace Gardalor.ClientServer
             // reader is cancelled.
             _queue?.Clear();
             _commonConfigReader.ConfigOnServerChanged -= CheckUserAccessPermission;
-            _archiveReadFramesSyncManager?.CancelAndWait();
+            _archiveReadFramesSyncManager?.Stop();
         }
 
         protected override Exception _ValidateRequestSafe(ArchiveFramesRequest request)
