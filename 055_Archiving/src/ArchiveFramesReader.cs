@@ -235,7 +235,7 @@ public class ArchiveFrameReader : IDisposable, ArchiveFrameReader2
             if (reader != null)
                 reader.Dispose();
         }
-        catch (Exception ex) { ErrorLog.Loginformation(ex, "jufgngdfscdbsdsdhdfk"); }
+        catch (Exception ex) { ErrorReporter.LogError(ex, "jufgngdfscdbsdsdhdfk"); }
     }
 
     int Tuples2Nsinvokes(double tuplesCount)

@@ -102,7 +102,7 @@ public class ArchiveFramesSyncReader : IDisposable
         }
         catch (Exception ex)
         {
-            ErrorLog.SendException(ex, "dfsdwegerfidfgkfgkdfdfl");
+            ErrorReporter.LogError(ex, "dfsdwegerfidfgkfgkdfdfl");
         }
         finally
         {
@@ -149,7 +149,7 @@ public class ArchiveFramesSyncReader : IDisposable
         }
         catch (Exception ex)
         {
-            ErrorLog.SendException(ex, "dwegerfidfgkfgkdfdfl");
+            ErrorReporter.LogError(ex, "dwegerfidfgkfgkdfdfl");
         }
     }
 
@@ -176,7 +176,7 @@ public class ArchiveFramesSyncReader : IDisposable
                             obj =>
                             {
                                 var frame = obj as RawFrameWrapper;
-                                if (frame != null && frame.FrameType == FrameTypes.Video)
+                                if (frame != null && frame.IsVideoFrame())
                                 {
                                     return true;
                                 }
@@ -462,7 +462,7 @@ public class ArchiveFramesSyncReader : IDisposable
                         obj =>
                         {
                             var frame = obj as RawFrameWrapper;
-                            if (frame != null && frame.FrameType == FrameTypes.Video)
+                            if (frame != null && frame.IsVideoFrame())
                             {
                                 return true;
                             }

@@ -167,7 +167,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 									// session with an empty packet.
 									ArchiveFramesMessage value3 = new ArchiveFramesMessage
 										( parameters.SessionId
-										, FrameTypes.VIDEO_AND_SOUND
+										, FrameTypes.Video
 										, null
 										, null
 										);
@@ -188,13 +188,13 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 		}
 		catch (Exception ex)
 		{
-			ErrorLog.Write
+			ErrorReporter.LogError
 				( ex
 				, "sdffsdfпрkkgfgdf,dfggf"
 				);
 			// An empty packet tells the consumer the read failed, so it does not wait for more
 			// frames.
-			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null));
+			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.Video, null, null));
 		}
 		finally
 		{
@@ -259,7 +259,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 
 		if (item == null)
 		{
-			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null));
+			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.Video, null, null));
 
 			return false;
 		}
@@ -293,7 +293,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 		else
 		{
 
-			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null));
+			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.Video, null, null));
 
 			return false;
 		}
@@ -320,7 +320,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 		}
 		else
 		{
-			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null));
+			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.Video, null, null));
 
 			return false;
 		}
@@ -344,7 +344,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 
 			// The last argument true marks this empty packet as end of data, unlike the error
 			// packets.
-			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.VIDEO_AND_SOUND, null, null, true));
+			FramesDistributor.SendMessage(new ArchiveFramesMessage(parameters.SessionId, FrameTypes.Video, null, null, true));
 			
 
 			return false;
@@ -359,7 +359,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 				);
 			using (ArchiveFramesMessage packet = new ArchiveFramesMessage
 						( parameters.SessionId
-						, FrameTypes.VIDEO_AND_SOUND
+						, FrameTypes.Video
 						, footage
 						, _videoFrameLinks.Last<FrameLink>()
 						))
@@ -396,7 +396,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 				);
 			using (ArchiveFramesMessage packet = new ArchiveFramesMessage
 						( parameters.SessionId
-						, FrameTypes.SOUND
+						, FrameTypes.Sound
 						, footage
 						, _soundFrameLinks.Last<FrameLink>()
 						))
