@@ -4,7 +4,7 @@ namespace Gardalor.Archiving
 {
     /// <summary>
     /// Thrown when an archived frame cannot be made: its frame type or encoding has no raw frame
-    /// (FrameServiceFactory.CreateRawFrame).
+    /// (FrameServiceFactory.CreateRawFrame), or an archive read cannot be made as asked (ArchiveReaderFactory).
     /// </summary>
     public class ArchiveException : Exception
     {
