@@ -8,7 +8,7 @@ public class ClassifierXmlWriter
     /// Emits one "cascade" element holding width, height and a single root stage tree; numbers use
     /// invariant culture so the XML reads the same under any locale.
     /// </summary>
-    public void WriteCascade(ClassifierCascade cascade)
+    public void WriteCascade(ClassifierTree cascade)
     {
         var cascadeFilterParams = cascade.ToInitialInfo();
         _writer.WriteStartElement("cascade");

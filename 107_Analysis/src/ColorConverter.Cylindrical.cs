@@ -84,13 +84,18 @@ static partial class ColorConverter
 	private static ColorFlags Classify(byte r, byte g, byte b, double halfWidth)
 	{
 		ColorFlags flags = new ColorFlags();
+		flags.IsSkin = IsSkinTone(r, g, b);
 		if (IsAchromatic(r, g, b))
 		{
+			int max = Math.Max(r, Math.Max(g, b));
 			flags.IsNeutral = true;
-			flags.IsWhite = Math.Max(r, Math.Max(g, b)) >= 128;
+			flags.IsWhite = max >= 128;
+			flags.IsBlack = max < DarkLevel;
+			flags.IsGray = !flags.IsWhite && !flags.IsBlack;
 			return flags;
 		}
 		ToCylindrical(r, g, b, out double phi, out double ro, out double z);
+		flags.IsOrange = InSector(phi, 30.0, halfWidth / 2.0);
 		flags.IsRed = InSector(phi, 0.0, halfWidth);
 		flags.IsYellow = InSector(phi, 60.0, halfWidth);
 		flags.IsGreen = InSector(phi, 120.0, halfWidth);
@@ -98,6 +103,24 @@ static partial class ColorConverter
 		flags.IsBlue = InSector(phi, 240.0, halfWidth);
 		flags.IsMagenta = InSector(phi, 300.0, halfWidth);
 		return flags;
+	}
+
+	// A neutral whose brightest channel stays under this is black.
+	private const int DarkLevel = 48;
+
+	public static bool IsWhite(byte r, byte g, byte b)
+	{
+		return GetColorFlags(r, g, b).IsWhite;
+	}
+
+	/// <summary>
+	/// Skin: red leads, clearly ahead of green and blue, with enough light and spread.
+	/// </summary>
+	public static bool IsSkinTone(byte r, byte g, byte b)
+	{
+		int max = Math.Max(r, Math.Max(g, b));
+		int min = Math.Min(r, Math.Min(g, b));
+		return r > 95 && g > 40 && b > 20 && max - min > 15 && r - g > 15 && r > b;
 	}
 
 	private static bool InSector(double phi, double centre, double halfWidth)

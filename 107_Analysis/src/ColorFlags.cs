@@ -16,6 +16,16 @@ public struct ColorFlags
 	/// <summary>No hue: grey, white or black.</summary>
 	public bool IsNeutral;
 
+	/// <summary>A dark neutral; IsGray is a neutral neither dark nor light.</summary>
+	public bool IsBlack;
+	public bool IsGray;
+
+	/// <summary>Between red and yellow (hue about 30 degrees).</summary>
+	public bool IsOrange;
+
+	/// <summary>A skin tone (ColorConverter.IsSkinTone).</summary>
+	public bool IsSkin;
+
 	public bool IsPrimary
 	{
 		get { return IsRed || IsGreen || IsBlue; }

@@ -72,7 +72,7 @@ public static class DetectionMerger
 				rectangles.Add(current.Bounds);
 				ids.Add(current.Id);
 				scores.Add(current.score);
-				layers.Add(current.Layers);
+				layers.Add(current.layers);
 				weights.Add(current.weight);
 			}
 		}
@@ -81,7 +81,7 @@ public static class DetectionMerger
 		{
 			Rectangle rectangle = rectangles[i];
 			DetectedObjectBase item = ClassTable.InvokeFactory(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height, weights[i], ids[i], scores[i]);
-			item.Layers = layers[i];
+			item.layers = layers[i];
 			result.Add(item);
 		}
 		return result;
@@ -98,7 +98,7 @@ public static class DetectionMerger
 		{
 			return;
 		}
-		List<int> groups = RectangleClustering.Partition<Rectangle>(rectangles, new RectangleClustering.EqPredicate<Rectangle>(RectangleClustering.AreSimilar), threshold);
+		List<int> groups = RectangleClustering.ClusterIndices<Rectangle>(rectangles, new RectangleClustering.EqPredicate<Rectangle>(RectangleClustering.RectanglesOverlap), threshold);
 		Rectangle[] bestRectangles = new Rectangle[count];
 		int[] bestIds = new int[count];
 		for (int i = 0; i < count; i++)
@@ -168,7 +168,7 @@ public static class DetectionMerger
 					// Dividing by the larger area bounds each contribution by the other box's
 					// score. Example: an overlap of 50 over a larger area of 100, with a score of
 					// 0.8, adds 0.4.
-					int largerArea = Math.Max(ColorExtractor.Area(rectangle), ColorExtractor.Area(other));
+					int largerArea = Math.Max(GeometryHelpers2.Area(rectangle), GeometryHelpers2.Area(other));
 					accumulated[i] += (double)overlap * scores[j] / (double)largerArea;
 					accumulated[j] += (double)overlap * scores[i] / (double)largerArea;
 				}
@@ -197,7 +197,7 @@ public static class DetectionMerger
 					int candidate = order[m];
 					if (candidate >= 0)
 					{
-						int smallerArea = Math.Min(ColorExtractor.Area(rectangleArray[candidate]), ColorExtractor.Area(rectangleArray[best]));
+						int smallerArea = Math.Min(GeometryHelpers2.Area(rectangleArray[candidate]), GeometryHelpers2.Area(rectangleArray[best]));
 						// Compared against the smaller area, a small box lying mostly inside a
 						// bigger one is suppressed even if the union overlap is low.
 						if ((double)overlaps[best, candidate] >= 0.4000000059604645 * (double)smallerArea)
@@ -212,7 +212,7 @@ public static class DetectionMerger
 
 	public static int IntersectionArea(Rectangle first, Rectangle second)
 	{
-		return ColorExtractor.Area(Rectangle.Intersect(first, second));
+		return GeometryHelpers2.Area(Rectangle.Intersect(first, second));
 	}
 
 	/// <summary>

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using System.Windows;
-using Gardalor.Analysis.ObjectIndexing.HumanIndex;
-using Gardalor.Assert;
+using static Gardalor.Analysis.ObjectIndexing.HumanIndex;
 
 
 /// <summary>

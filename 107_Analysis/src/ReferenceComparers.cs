@@ -36,7 +36,7 @@ public class ObjectDistanceComparer : IObjectComparer<ObjectIndex>
 
     public double GetDistance(ObjectIndex comparedObject, ObjectIndex patternObject)
     {
-        return comparedObject.GetDistance(patternObject, _comparator, default(ComparisonOptions));
+        return comparedObject.ComputeDistance(patternObject, _comparator, default(ComparisonOptions));
     }
 
     private readonly FeatureVectors _comparator = new FeatureVectors();

@@ -92,7 +92,7 @@ public class TreeClassifierDetector : IDisposable, IHumanClassifier
     /// </summary>
     private bool IsUnsupported(ClassifierTree classifier, CamerasPositions positions)
     {
-        List<PossibleClasses> allowedClasses = CameraConfiguration._nvDKlM07GQmc17MRCxcUf4s05FC(positions);
+        List<PossibleClasses> allowedClasses = ClassProvider.GetClasses(positions);
         List<int> levels = classifier.GetLevels();
         List<int> rejectedLevels = new List<int>(levels.Count);
 

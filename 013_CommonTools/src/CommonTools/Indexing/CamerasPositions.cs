@@ -9,6 +9,8 @@ namespace CommonTools.Indexing
 		StreetVertical,
 		BigRoomHorizontal,
 		SmallRoomHorizontal,
-		RoomVertical
+		RoomVertical,
+		/// <summary>Cameras whose views overlap (the default of the analysis' cascade settings).</summary>
+		Overlapping
 	}
 }
