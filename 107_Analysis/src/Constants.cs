@@ -22,8 +22,8 @@ public static class Constants
 	/// <summary>The cost of two objects that cannot be compared (other class, no usable parts), as for an empty side.</summary>
 	public const double IncompatibleCost = 100500.0;
 
-	/// <summary>The descriptor distance under which the search indexes take two objects for the same one.</summary>
-	public const double MostDistance = 10.0;
+	/// <summary>The descriptor distance under which the search indexes take two objects for the same one (like-dressed people give about 0.05, differently dressed about 0.9).</summary>
+	public const double MostDistance = 0.3;
 
 	/// <summary>How many times MostDistance a descriptor distance may be before the colour comparison no longer decides.</summary>
 	public const double DistanceCoefficient = secondaryBigColorSearchMultiplyer;
