@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using Gardalor.IpDevices.IO;
 using Basic.Device.Alarm.DigitalOutputs;
 
-internal class AlarmOutputsProvider : DigitalOutputsBase
+internal class AlarmOutputsProvider : DigitalOutputsControllerBase
 {
     private const int AlarmPortsCount = 10;
 
@@ -13,7 +13,7 @@ internal class AlarmOutputsProvider : DigitalOutputsBase
     public AlarmOutputsProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters connectionParameters)
     {
         ConParams = connectionParameters;
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
     }
 
     public override List<DigitalPort> GetOutputsStates()
@@ -29,7 +29,7 @@ internal class AlarmOutputsProvider : DigitalOutputsBase
                 ConParams.Password,
                 i);
 
-            var response = HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, ConParams, url);
+            var response = HttpRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams, url);
 
             if (response.IndexOf("Error", StringComparison.InvariantCultureIgnoreCase) != -1)
                 break;
@@ -45,12 +45,12 @@ internal class AlarmOutputsProvider : DigitalOutputsBase
         return result;
     }
 
-    public override void SetOutputState(int digitalPort, int portState)
+    public override void SetOutput(int digitalPort, int portState)
     {
         string url = string.Format("/cgi-bin/param.cgi?userName={0}&password={1}&action=set&type=alarmOut&alarmOutID={2}&alarmValidSignal={3}",
             ConParams.Login, ConParams.Password, digitalPort + 1, portState);
 
-        string response = HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, ConParams, url);
+        string response = HttpRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams, url);
         if (!response.Equals("OK\r\n", System.StringComparison.InvariantCultureIgnoreCase))
         {
             throw new DigitalOutputsControllerException(string.Format("Неверный ответ с камеры: {0}", response));

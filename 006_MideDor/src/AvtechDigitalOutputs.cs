@@ -8,7 +8,7 @@ using Basic.Device.Alarm.DigitalOutputs;
 /// <summary>
 /// Controls the camera's alarm output through IO.cgi and reports a single output, index 0.
 /// </summary>
-public class AvtechDigitalOutputs : DigitalOutputsBase
+public class AvtechDigitalOutputs : DigitalOutputsControllerBase
 {
     /// <summary>
     /// The lookbehind returns only the digits after "Output=", e.g. "Output=1" gives 1.
@@ -19,7 +19,7 @@ public class AvtechDigitalOutputs : DigitalOutputsBase
     public AvtechDigitalOutputs(ConnectionParameters conParams) : base(conParams)
     { }
 
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
         return;
     }
@@ -27,18 +27,18 @@ public class AvtechDigitalOutputs : DigitalOutputsBase
     public override DigitalOutputsCapabilities GetCapabilities()
     {
         // Set on every call so that callers always see state queries as supported.
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
-        return DeviceCapabilities2;
+        Capabilities.OutputsStatesRequestSupported = true;
+        return Capabilities;
     }
 
-    public override void SetOutputState(int outputIndex, int newState)
+    public override void SetOutput(int outputIndex, int newState)
     {
-        var request = new CgiRequest2(ConParams, $"/cgi-bin/user/IO.cgi");
+        var request = new RequestSettings(ConParams, $"/cgi-bin/user/IO.cgi");
         // Outputs are numbered from 1 on the camera, so the zero-based index is shifted, e.g.
         // index 0 becomes number=1.
-        var postData = new PostData($"action=set&command=output&number={outputIndex + 1}&value={newState}");
+        var postData = new WebRequestData($"action=set&command=output&number={outputIndex + 1}&value={newState}");
         var webRequest = WebRequestFactory.CreatePostRequest(request);
-        var resp = HttpResponseReader.SendRequest(webRequest, postData, null, null);
+        var resp = CommandExecutor.DownloadString(webRequest, postData, null, null);
 
         // Only an empty reply counts as a failure; the reply text is not checked.
         if (string.IsNullOrEmpty(resp))
@@ -49,9 +49,9 @@ public class AvtechDigitalOutputs : DigitalOutputsBase
 
     public override List<DigitalPort> GetOutputsStates()
     {
-        CgiRequest2 inData = new CgiRequest2(ConParams, $"/cgi-bin/user/IO.cgi?action=query&command=status");
-        WebRequest webRequest = WebRequestFactory.CreateWebRequest(inData);
-        string resp = HttpResponseReader.SendRequest(webRequest, null, null, null);
+        RequestSettings inData = new RequestSettings(ConParams, $"/cgi-bin/user/IO.cgi?action=query&command=status");
+        WebRequest webRequest = WebRequestFactory.CreateGetRequest(inData);
+        string resp = CommandExecutor.DownloadString(webRequest, null, null, null);
 
         if (string.IsNullOrEmpty(resp))
         {

@@ -7,7 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Управление выходами.
 /// </summary>
-internal class BewardAlarmOutputController : DigitalOutputsBase
+internal class BewardAlarmOutputController : DigitalOutputsControllerBase
 {
     #region Constructor
 
@@ -19,9 +19,9 @@ internal class BewardAlarmOutputController : DigitalOutputsBase
 
     #region IOutputControlTuner
 
-    public override void SetAlarmOutput(int output, int status)
+    public override void SetOutput(int output, int status)
     {
-        HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, ConParams,
+        HttpRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams,
             String.Format("/cgi-bin/alarmout_cgi?action=set&Output={0}&user={1}&pwd={2}&Status={3}", output, ConParams.Login, ConParams.Password, status));
     }
 

@@ -1,13 +1,13 @@
 using Gardalor.RealTimeFrameProviding;
 
-class MobotixRelayControl : DigitalOutputsBase
+class MobotixRelayControl : DigitalOutputsControllerBase
 {
     public MobotixRelayControl(ConnectionParameters conParams)
         : base(conParams)
     {
     }
 
-    public override void SetOutputState(int outputNumber, int state)
+    public override void SetOutput(int outputNumber, int state)
     {
         // Only state 1 sets the output high; any other value sets it low.
         var stateText = (state == 1 ? "sigouthigh" : "sigoutlow");
@@ -16,6 +16,6 @@ class MobotixRelayControl : DigitalOutputsBase
 
         string request = string.Format("/control/rcontrol?action={0}&outmask=0x{1:X}", stateText, mask);
 
-        HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams, request);
     }
 }

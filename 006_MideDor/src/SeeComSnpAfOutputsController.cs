@@ -8,28 +8,28 @@ using Gardalor.RealTimeFrameProviding;
 /// Alarm output control for the SNP AF series; the output count comes from asking the camera for
 /// current states.
 /// </summary>
-class SeeComSnpAfOutputsController : DigitalOutputsBase
+class SeeComSnpAfOutputsController : DigitalOutputsControllerBase
 {
     public SeeComSnpAfOutputsController(ConnectionParameters connParams) : base(connParams)
     {
     }
 
-    public override void SetCapabilities()
+    public override void Reinitialization()
     {
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
         // The count is the number of states the camera reports, so an empty or unreadable reply
         // gives zero outputs.
-        DeviceCapabilities2.OutputsCount = _RetrieveOutputsCount();
+        Capabilities.OutputsCount = _RetrieveOutputsCount();
     }
 
-    public override void SetOutputState(int outputNumber, int newState)
+    public override void SetOutput(int outputNumber, int newState)
     {
         // Output 0 uses portoutput; every other number goes to portoutputext.
         var sncCmd = outputNumber == 0 ? "portoutput" : "portoutputext";
 
         var cgiText = String.Format("/vb.htm?page=alarm.3&{0}={1}", sncCmd, newState);
 
-        HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, ConParams, cgiText);
+        HttpRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams, cgiText);
     }
 
     public override List<DigitalPort> GetOutputsStates()
@@ -37,7 +37,7 @@ class SeeComSnpAfOutputsController : DigitalOutputsBase
         // One request asks for both outputs; each answers as a separate "OK name=digit" line in
         // the reply.
         var respText = 
-            HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, 
+            HttpRequestExecutor.ExecuteGetRequest(CommandExecutor, 
                                                 ConParams, 
                                                 "/vb.htm?paratest=docurstatus&paratest=docurstatusext");
 

@@ -2,7 +2,7 @@ using Gardalor.RealTimeFrameProviding;
 using System.Net;
 using System.Text;
 
-internal class TantosDigitalOutputController : DigitalOutputsBase
+internal class TantosDigitalOutputController : DigitalOutputsControllerBase
 {
     public TantosDigitalOutputController(ConnectionParameters conParams):base(conParams)
     {
@@ -12,25 +12,25 @@ internal class TantosDigitalOutputController : DigitalOutputsBase
     /// portNumber is not used, so the request always targets do1. Only state 1 selects trigger type
     /// 2; every other state selects 3. Both use a trigger time of 5.
     /// </summary>
-    public override void SetDigitalOutput(int portNumber, int state)
+    public override void SetOutput(int portNumber, int state)
     {
         string requestStr = "/cgi-bin/gpio.cgi?";
-        CgiRequest2 requestHelper = new CgiRequest2(ConParams, requestStr);
+        RequestSettings requestHelper = new RequestSettings(ConParams, requestStr);
         string responseString;
 
-        HttpPostData postData;
+        WebRequestData postData;
         if (state == 1)
-            postData = new HttpPostData("action=set&do1.triggerType=2&do1.triggerTime=5", Encoding.ASCII);
+            postData = new WebRequestData("action=set&do1.triggerType=2&do1.triggerTime=5", Encoding.ASCII);
         else
-            postData = new HttpPostData("action=set&do1.triggerType=3&do1.triggerTime=5", Encoding.ASCII);
+            postData = new WebRequestData("action=set&do1.triggerType=3&do1.triggerTime=5", Encoding.ASCII);
 
         WebRequest request = WebRequestFactory.CreatePostRequest(requestHelper);
-        responseString = HttpResponseReader.SendRequest(request, postData, null, null);
+        responseString = CommandExecutor.DownloadString(request, postData, null, null);
         // An empty or null response is logged and nothing else happens; no exception is thrown to
         // the caller.
         if (string.IsNullOrEmpty(responseString))
         {
-            Logger.LogError("Ошибка при задании состояния порта Tantos");
+            ErrorLogger.LogError("Ошибка при задании состояния порта Tantos");
             return;
         }
     }
