@@ -4,7 +4,6 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Alarm.DigitalOutputs;
 using System.Collections.Generic;
 using Basic.Utils;
-using Basic.Perceptions.RealTime;
 using System.Text.RegularExpressions;
 using System.Net;
 
@@ -12,7 +11,7 @@ using System.Net;
 /// <summary>
 /// Controls the single digital output through the camera CGI.
 /// </summary>
-internal class BriteVioigitalOutputsController : DigitalOutputsBase
+internal class BriteVioigitalOutputsController : DigitalOutputsControllerBase
 {
    private const string GET_OR_SET_GIOOUTTYPE_REQUEST = "/vb.htm?setgioouttype={0}";
 
@@ -21,19 +20,19 @@ internal class BriteVioigitalOutputsController : DigitalOutputsBase
    {
    }
 
-   public override void EnableOutputStateRequests()
+   public override void Reinitialization()
    {
       // Only sets the capability flag; no request goes to the camera.
-      DeviceCapabilities2.OutputsStatesRequestSupported = true;
+      Capabilities.OutputsStatesRequestSupported = true;
    }
 
-   public override void SetOutputState(int portIndex, int stateIndex)
+   public override void SetOutput(int portIndex, int stateIndex)
    {
       // portIndex is not used; the state index is sent as the output type of the only output.
       string request = string.Format(GET_OR_SET_GIOOUTTYPE_REQUEST, stateIndex);
-      CgiRequest2 uri = new CgiRequest2(this.ConParams, request);
-      WebRequest webRequest = WebRequestFactory.CreateWebRequest(uri);
-      string result = HttpResponseReader.SendRequest(webRequest, null, null, null);
+      RequestSettings uri = new RequestSettings(this.ConParams, request);
+      WebRequest webRequest = WebRequestFactory.CreateGetRequest(uri);
+      string result = CommandExecutor.DownloadString(webRequest, null, null, null);
       // Success means the reply contains "OK" in any case; anything else throws.
       if (string.IsNullOrEmpty(result) || result.IndexOf("OK", StringComparison.InvariantCultureIgnoreCase) == -1)
       {
@@ -43,9 +42,9 @@ internal class BriteVioigitalOutputsController : DigitalOutputsBase
 
    public override List<DigitalPort> GetOutputsStates()
    {
-      CgiRequest2 uri = new CgiRequest2(this.ConParams, "/dio_get.htm?gioouttype");
-      WebRequest webRequest = WebRequestFactory.CreateWebRequest(uri);
-      string result = HttpResponseReader.SendRequest(webRequest, null, null, null);
+      RequestSettings uri = new RequestSettings(this.ConParams, "/dio_get.htm?gioouttype");
+      WebRequest webRequest = WebRequestFactory.CreateGetRequest(uri);
+      string result = CommandExecutor.DownloadString(webRequest, null, null, null);
       if (string.IsNullOrEmpty(result))
       {
          throw new DigitalOutputsControllerException("Некорректный ответ камеры при попытке получения состояний цифровых выходов");

@@ -2,34 +2,32 @@ using System.ServiceModel;
 using System.Threading;
 using System.Windows;
 using Gardalor.Frames.Video;
-using Gardalor.Protocol;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Data;
 using Basic.Device.Analysts.Events;
 using Basic.Net;
-using Basic.ServiceModel;
 
 	/// <summary>
 	/// Sends sample line-crossing events in an endless loop. It opens no connection and pushes no
 	/// video.
 	/// </summary>
-	public class TrackingAnalystStream : FrameProviderBase7
+	public class TrackingAnalystStream : CameraStreamBase
 	{
 		public TrackingAnalystStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 		{
 		}
-		protected override bool Connect(CancellationToken token)
+		protected override bool OpenStream(CancellationToken token)
 		{
 			return true;
 		}
-		protected override void Disconnect()
+		protected override void ClearSources()
 		{
 		}
-		protected override void Run(CancellationToken token)
+		protected override void PlaybackLoop(CancellationToken token)
 		{
 			// One cycle lasts 3 × 6 s plus 5 s, which is 23 s.
-			while (!IsStopped && !token.IsCancellationRequested)
+			while (!isRunning && !token.IsCancellationRequested)
 			{
 				SendLineCrossing(1, 250);
 				SendLineCrossing(2, 500);
