@@ -11,7 +11,7 @@ using Basic.Exceptions;
 /// Switches and reads relay outputs over PSIA IO; LoadOutputIds must run before SetOutputState,
 /// which indexes the loaded ids.
 /// </summary>
-internal class PsiaIoPortControl : DigitalOutputsBase
+internal class PsiaIoPortControl : DigitalOutputsControllerBase
 {
 
     /// <summary>
@@ -21,12 +21,12 @@ internal class PsiaIoPortControl : DigitalOutputsBase
 
     private readonly List<string> _outputsIds = new List<string>();
 
-    private readonly HttpRequestSender _requestSender = new HttpRequestSender(false);
+    private readonly CgiWebClient _requestSender = new CgiWebClient(false);
     #region constructors
     public PsiaIoPortControl(ConnectionParameters conParams) :
         base(conParams)
     {
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
     }
 
     #endregion
@@ -35,13 +35,13 @@ internal class PsiaIoPortControl : DigitalOutputsBase
         get { return "/PSIA"; }
     }
 
-    public override void LoadOutputIds()
+    public override void Reinitialization()
     {
         string commandPath = RootPath + "/System/IO/outputs";
-        CgiRequest2 webClient = new CgiRequest2(ConParams, commandPath);
-        var request = WebRequestFactory.CreateWebRequest(webClient);
+        RequestSettings webClient = new RequestSettings(ConParams, commandPath);
+        var request = WebRequestFactory.CreateGetRequest(webClient);
 
-        string result = _requestSender.SendRequest(request, null, null, null);
+        string result = _requestSender.DownloadString(request, null, null, null);
         if (!string.IsNullOrEmpty(result))
         {
             XDocument xml = XDocument.Parse(result);
@@ -61,7 +61,7 @@ internal class PsiaIoPortControl : DigitalOutputsBase
         }
     }
 
-    public override void SetOutputState(int outputIndex, int state)
+    public override void SetOutput(int outputIndex, int state)
     {
         var id = _outputsIds[outputIndex];
         // Any state other than 1 drives the output low.
@@ -69,13 +69,13 @@ internal class PsiaIoPortControl : DigitalOutputsBase
         string bodyString = string.Format(msgMaskXmlTemplate, signalLevel);
 
         string portPath = string.Format(@"{0}/System/IO/outputs/{1}/trigger", RootPath, id);
-        CgiRequest2 webClient = new CgiRequest2(ConParams, portPath);
-        WebPostDataStr webPost = new WebPostDataStr(bodyString, Encoding.UTF8);
-        var webRequest = WebRequestFactory.CreatePostWebRequest(webClient);
-        string result = _requestSender.SendRequest(webRequest, webPost, null, null);
+        RequestSettings webClient = new RequestSettings(ConParams, portPath);
+        WebRequestData webPost = new WebRequestData(bodyString, Encoding.UTF8);
+        var webRequest = WebRequestFactory.CreatePostRequest(webClient);
+        string result = _requestSender.DownloadString(webRequest, webPost, null, null);
         if (string.IsNullOrEmpty(result))
         {
-            Logger.LogError("1EF1385E-352F-4E38-857E-5E5DD3A072A2");
+            ErrorLogger.LogError("1EF1385E-352F-4E38-857E-5E5DD3A072A2");
         }
     }
 
@@ -83,10 +83,10 @@ internal class PsiaIoPortControl : DigitalOutputsBase
     {
         List<DigitalPort> ports = new List<DigitalPort>();
         string portPath = RootPath + @"/System/IO/status";
-        CgiRequest2 webClient = new CgiRequest2(ConParams, portPath);
-        var webRequest = WebRequestFactory.CreateWebRequest(webClient);
+        RequestSettings webClient = new RequestSettings(ConParams, portPath);
+        var webRequest = WebRequestFactory.CreateGetRequest(webClient);
 
-        string result = _requestSender.SendRequest(webRequest, null, null, null);
+        string result = _requestSender.DownloadString(webRequest, null, null, null);
 
         if (!string.IsNullOrEmpty(result))
         {
