@@ -1,11 +1,9 @@
 using System;
 using System.Text;
 
-using Gardalor.Exchange.LogContracts;
-using Gardalor.IPVideoCapture.LogHelpers.LogProxyWrapperLib;
 using Gardalor.RealTimeFrameProviding;
 
-internal class GpoOutputControl : DigitalOutputsBase
+internal class GpoOutputControl : DigitalOutputsControllerBase
 {
     #region constructor
     public GpoOutputControl(ConnectionParameters conParams)
@@ -21,15 +19,15 @@ internal class GpoOutputControl : DigitalOutputsBase
         // The output number is not put in the request; only the value is sent as setgpo.
         String url = String.Format("http://{0}/setup.cgi?", Address);
 
-        String response = HttpHelper.ReadResponseText(
-                Credentials, url,
+        String response = HttpDeviceHelper.PostFormText(
+                Credential, url,
                                               String.Format("setgpo={0}", value), Encoding.ASCII,
                 false);
 
         // An empty or missing reply is only logged by its fixed identifier; nothing is thrown.
         if (String.IsNullOrEmpty(response))
         {
-            Logger.LogError("25D1810B-8F5B-4425-B705-1311B1680883");
+            ErrorLogger.LogError("25D1810B-8F5B-4425-B705-1311B1680883");
         }
     }
 

@@ -1,12 +1,10 @@
 using Gardalor;
 using Gardalor.Frames.Video;
-using Gardalor.Ipc;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.Utilities;
 using Basic;
 using System;
 
-internal class GpoOutputController : DigitalOutputsBase
+internal class GpoOutputController : DigitalOutputsControllerBase
 {
     #region - Initialize object -
 
@@ -19,24 +17,24 @@ internal class GpoOutputController : DigitalOutputsBase
 
     #region - Public methods -
 
-    public override void SetOutputState(Int32 outputNumber, Int32 state)
+    public override void SetOutput(Int32 outputNumber, Int32 state)
     {
         String response;
-        string url = $"http://{HostAddress}/vb.htm?";
+        string url = $"http://{Address}/vb.htm?";
         // Only state 1 sends setgpo=1; any other value turns the output off. outputNumber is not
         // used.
         if (state == 1)
         {
-            response = HttpHelper.ReadResponseText(Credentials, url + "setgpo=1");
+            response = HttpDeviceHelper.GetTextWithOptions(Credential, url + "setgpo=1");
         }
         else
         {
-            response = HttpHelper.ReadResponseText(Credentials, url + "setgpo=0");
+            response = HttpDeviceHelper.GetTextWithOptions(Credential, url + "setgpo=0");
         }
         // A failed request is only logged and does not throw.
         if (String.IsNullOrEmpty(response))
         {
-            Logger.LogError("9F5B7665-F5BD-44FC-907D-5BDA99486B78");
+            ErrorLogger.LogError("9F5B7665-F5BD-44FC-907D-5BDA99486B78");
         }
     }
 
