@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Threading;
-using Gardalor.Devices.LiveSupport;
 using Gardalor.IpDevices.IO;
 using Gardalor.IpDevices.PTZ;
 using Gardalor.RealTimeFrameProviding;
@@ -73,15 +72,15 @@ public class AvtechPtzController : PtzControllerBase
     public string[] LoadPresetNames()
     {
         var presetsOfCamera = new List<string>();
-        var request = new CgiRequest2(_conParams, _cRequestForPresetsList);
-        var webRequest = WebRequestFactory.CreateWebRequest(request);
+        var request = new RequestSettings(_conParams, _cRequestForPresetsList);
+        var webRequest = WebRequestFactory.CreateGetRequest(request);
         var response = HttpCommandSender.SendRequest(webRequest, null, null, null);
 
         // An empty or missing reply leaves the previous name map and returns an empty array
         // instead of throwing.
         if (string.IsNullOrEmpty(response))
         {
-            Logger.LogError("Ошибка при получении пресетов PTZ-камеры", "{DDC9FB17-6199-408F-9ECB-81AB09C52E71}");
+            ErrorLogger.LogError("Ошибка при получении пресетов PTZ-камеры", "{DDC9FB17-6199-408F-9ECB-81AB09C52E71}");
             return presetsOfCamera.ToArray();
         }
 
@@ -91,7 +90,7 @@ public class AvtechPtzController : PtzControllerBase
         var matches = Regex.Matches(response, @"Preset\.(?<Id>\d+)\.Name=(?<Name>\w+)");
         foreach (Match match in matches)
         {
-            var presetId = IntParser.ParseInt(match.Groups["Id"].Value, 0);
+            var presetId = Basic.ConvertHelper.StringToInt(match.Groups["Id"].Value, 0);
             var presetName = match.Groups["Name"].Value;
             // Dictionary.Add throws if the camera reports the same name twice, which aborts the
             // whole load.
@@ -114,8 +113,8 @@ public class AvtechPtzController : PtzControllerBase
         var hasPan = false;
         var hasTilt = false;
 
-        var request = new CgiRequest2(_conParams, _cRequestForCapabilityInfo);
-        var webRequest = WebRequestFactory.CreateWebRequest(request);
+        var request = new RequestSettings(_conParams, _cRequestForCapabilityInfo);
+        var webRequest = WebRequestFactory.CreateGetRequest(request);
         string response = HttpCommandSender.SendRequest(webRequest, null, null, null);
 
         // The repeated group keeps every comma-separated item as a separate capture, e.g.
@@ -176,8 +175,8 @@ public class AvtechPtzController : PtzControllerBase
         // must have run first; an index outside that array throws.
         var presetString = Presets[presetId];
         var postData = string.Format(_cPreset, presetString);
-        var request = new CgiRequest2(_conParams, postData);
-        var webRequest = WebRequestFactory.CreateWebRequest(request);
+        var request = new RequestSettings(_conParams, postData);
+        var webRequest = WebRequestFactory.CreateGetRequest(request);
         var response = HttpCommandSender.SendRequest(webRequest, null, null, null);
     }
 
@@ -260,10 +259,10 @@ public class AvtechPtzController : PtzControllerBase
 
     private void SendSetValueRequest(string uri, string postData)
     {
-        var request = new CgiRequest2(_conParams, uri);
+        var request = new RequestSettings(_conParams, uri);
         // Every command is a form-encoded POST; the reply is not checked, so a refused command
         // passes silently.
-        var postDataObj = new PostData(postData);
+        var postDataObj = new WebRequestData(postData);
         var webRequest = WebRequestFactory.CreatePostRequest(request);
         var response = HttpCommandSender.SendRequest(webRequest, postDataObj, null, null);
     }
@@ -272,7 +271,7 @@ public class AvtechPtzController : PtzControllerBase
 /// <summary>
 /// Pushes G.711 audio to the camera speaker over a raw TCP connection that stays open.
 /// </summary>
-class AvtechAudioOutput : FrameProviderBase7
+class AvtechAudioOutput : CameraStreamBase
 {
     private Stream _fileWriterStream;
 
@@ -301,13 +300,13 @@ class AvtechAudioOutput : FrameProviderBase7
         : base(conParams, subParams)
     { }
 
-    protected override void EnqueueFrame(RawSoundFrame soundFrame)
+    protected override void PushSoundFrame(RawSoundFrame soundFrame)
     {
         _outputSoundQueue.Enqueue(soundFrame);
     }
 
     // Установка соединения с камерой и отправка запроса на передачу звука
-    protected override bool ConnectToCamera(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         base.Sleep(80);
 
@@ -317,7 +316,7 @@ class AvtechAudioOutput : FrameProviderBase7
 
         _socketClient = SocketFactory.CreateClient(conParams.IsNarrow, 
             conParams.IsIpv6Enabled);
-        _socketClient.Connect(host, port);
+        _socketClient.Connect(ipAddress, port);
         _fileWriterStream = _socketClient.GetStream();
 
         var request = _InitPostMsgRequestForAvTech();
@@ -331,12 +330,12 @@ class AvtechAudioOutput : FrameProviderBase7
     }
 
     // Реализация закрытия соединения с камерой на конкретном storage'е
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         SocketCloser.ReleaseClient(_socketClient);
     }
 
-    protected override void SendQueuedFrames(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         FramePacer2 timer = new FramePacer2(_singleAVTechDataTransmitIntervalMs);
         while (!cancellationToken.IsCancellationRequested)
@@ -361,14 +360,14 @@ class AvtechAudioOutput : FrameProviderBase7
     {
         // Authorization is built by hand because the request is written straight to the socket,
         // not sent through a web request.
-        var authLine = "Basic " + BasicAuthEncoder.EncodeBasic(Credentials2.UserName,
-            Credentials2.Password);
+        var authLine = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName,
+            credentials.Password);
         var request =
             $"POST /cgi-bin/supervisor/Audio.cgi HTTP/1.1\r\n" +
             $"Accept: */*\r\n" +
             $"Accept-Language: en-us\r\n" +
             $"User-Agent: AVTECH/1.0\r\n" +
-            $"Host: {host}:{port}\r\n" +
+            $"Host: {ipAddress}:{port}\r\n" +
             $"Content-Length: {_cHttpRequestPostData.Length}\r\n" +
             $"Content-Type: application/x-www-form-urlencoded\r\n" +
             $"Connection: Keep-Alive\r\n" +

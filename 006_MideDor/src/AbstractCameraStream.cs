@@ -3,12 +3,9 @@ using System.Threading;
 using Gardalor;
 using Gardalor.Frames.Video;
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.Streams.RAWVideo;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Data;
-using Basic.Tasking;
-using MideDor.DevCon.Evidence.Models.Evidence_Dome.Video;
 
 /// <summary>
 /// Receives video over HTTP through VdgHttpStream and passes video chunks to a frame source; audio,
@@ -16,9 +13,9 @@ using MideDor.DevCon.Evidence.Models.Evidence_Dome.Video;
 /// </summary>
 public abstract class AbstractCameraStream: FrameProviderBase7
 {
-	private readonly CameraSettings nalUnitValidator;
+	private readonly VideoCodec2 nalUnitValidator;
 
-	private VideoFrameSource frameSource;
+	private VideoStreamDecoder frameSource;
 
 	protected VdgHttpStream vdgStream;
 
@@ -71,16 +68,16 @@ public abstract class AbstractCameraStream: FrameProviderBase7
 	/// </summary>
 	protected override void OnPrepareStream(CancellationToken token)
 	{
-		frameSource = new VideoFrameSource(referencedBytesFactory);
+		frameSource = new VideoStreamDecoder(referencedBytesFactory);
 		// The handler is attached before ReceiveData starts, so frames from the first chunks are
 		// not lost.
-		frameSource.FrameReady += new Action<RawVideoFrame>(base.OnRawVideoFrame);
+		frameSource.FrameReceived += new Action<RawVideoFrame>(base.OnRawVideoFrame);
 		vdgStream.ReceiveData(OnVideoData, OnAudioData, OnMetadata, OnMotionData, token);
 	}
 
 	private void OnVideoData(ByteDataChunk chunk)
 	{
-		frameSource.ProcessChunk(chunk, isVideo: true, nalUnitValidator);
+		frameSource.Submit(chunk, isVideo: true, nalUnitValidator);
 	}
 
 	private void OnAudioData(ByteDataChunk chunk)

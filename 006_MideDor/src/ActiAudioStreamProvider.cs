@@ -8,13 +8,11 @@ using Basic.Queues;
 using System;
 using System.Net.Sockets;
 using System.Threading;
-using Basic.Data.Readers;
-using MideDor.Common.Helpers;
 
 using MideDor.DevCon.ACTi.Models.ActiCxxKxxTxx.IO;
 using System.Text;
 
-public class ActiAudioStreamProvider : FrameProviderBase7
+public class ActiAudioStreamProvider : CameraStreamBase
 {
     //Сервисная деятельность камеры
     private readonly CameraConfigReader _configReader;
@@ -47,7 +45,7 @@ public class ActiAudioStreamProvider : FrameProviderBase7
 
     #region Реализация абстрактных методов(Общий алгоритм)
 
-    protected override bool ConnectAndLogin(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         //Рассчитаем время на соединение
         CalculateTimeouts(80);
@@ -61,15 +59,15 @@ public class ActiAudioStreamProvider : FrameProviderBase7
             ? ConParams.ExternalNetworkPortStorage[6001].PortValue
             : _configReader.GetControlPort();
 
-        _tcpClient.Connect(host, listeningPort);
+        _tcpClient.Connect(ipAddress, listeningPort);
         _stream = _tcpClient.GetStream();
 
         //Сформируем пакет авторизации
-        var userNameBytes = Encoding.ASCII.GetBytes(Credentials2.UserName);
+        var userNameBytes = Encoding.ASCII.GetBytes(credentials.UserName);
         // Fields are at offsets 0 and 64, and byte 32 is overwritten below. A user name longer
         // than 32 bytes is therefore partly overwritten, and one longer than 64 bytes runs into
         // the password field.
-        var userPasswordBytes = Encoding.ASCII.GetBytes(Credentials2.Password);
+        var userPasswordBytes = Encoding.ASCII.GetBytes(credentials.Password);
 
         Buffer.BlockCopy(userNameBytes, 0, _authBuffer, 0, userNameBytes.Length);
         Buffer.BlockCopy(userPasswordBytes, 0, _authBuffer, 64, userPasswordBytes.Length);
@@ -83,7 +81,7 @@ public class ActiAudioStreamProvider : FrameProviderBase7
         return resultCode == _authBuffer.Length;
     }
 
-    protected override void StreamAudioOut(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         // Room for the 12-byte header and up to 4096 bytes of audio. A larger frame makes
         // BlockCopy throw.
@@ -115,7 +113,7 @@ public class ActiAudioStreamProvider : FrameProviderBase7
         }
     }
 
-    protected override void EnqueueSound(RawSoundFrame tmpFrame)
+    protected override void PushSoundFrame(RawSoundFrame tmpFrame)
     {
         _soundQueue.Enqueue(tmpFrame);
     }
@@ -124,7 +122,7 @@ public class ActiAudioStreamProvider : FrameProviderBase7
 
     #region Подготовка провайдера
 
-    protected override void ReleaseConnection()
+    protected override void ClearSources()
     {
         SocketCloser.ReleaseClient(_tcpClient);
         _tcpClient = null;

@@ -4,28 +4,21 @@ using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 
 using Basic.Parsing.TransportLevel.Custom;
-using Basic.Parsing.TransportLevel.Http.Request;
 using Basic.Parsing.TransportLevel.Tcp;
-using Basic.Parsing.TransportLevel.Http.Basic;
 using Basic.Queues;
-using Basic.Drawing.Models;
 
-using Basic.Parsing.TransportLevel.Udp;
 using MideDor.DevCon.ACTi.Models.ActiCxxKxxTxx.Video;
 using System.Threading;
-using Basic.Time;
 using Basic.Data;
 using Gardalor.IpDevices.Exceptions;
 using System;
 using System.IO;
 using System.Globalization;
-using Basic.Data.Readers;
-using MideDor.Common.Helpers;
 
 /// <summary>
 /// Провайдер кадров видеопотока, сделанного на платформе ACTi Cxx-Kxx-TMx-xx
 /// </summary>
-public class ActiStreamProvider : FrameProviderBase7
+public class ActiStreamProvider : CameraStreamBase
 {
     //Параметры настройки камеры
     private TcpClient _tcpClient;
@@ -36,13 +29,13 @@ public class ActiStreamProvider : FrameProviderBase7
     private Stream _stream;
 
     //Декодеры кадров
-    private CameraSettings _videoCodec;
+    private VideoCodec2 _videoCodec;
 
-    private VideoFrameSource _videoFrameSource;
+    private VideoStreamDecoder _videoFrameSource;
 
-    private AudioCodec _audioCodec;
+    private CodecBase _audioCodec;
 
-    private SoundFrameSource _soundFrameSource;
+    private AudioFrameDispatcher _soundFrameSource;
 
     private int _channelNumber;
 
@@ -55,14 +48,14 @@ public class ActiStreamProvider : FrameProviderBase7
 
     #region Реализация абстрактных методов(Общий алгоритм)
 
-    protected override bool ConnectAndAuthenticate(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         //Рассчитаем время на соединение
         CalculateTimeouts(80);
         _audioCodec = _configReader.GetAudioCodec();
         // Defaults to false when the "usenalunitvalidation" parameter is not set.
         bool useNalUnitValidation = GetBoolParameter("usenalunitvalidation", false);
-        _videoCodec = CameraSettings.CreateVideoCodec(subParams.StreamFormat, useNalUnitValidation, false);
+        _videoCodec = VideoCodec2.CreateVideoCodec(subParams.StreamFormat, useNalUnitValidation, false);
         _channelNumber = 0;
         if (conParams.IsMultiChannelServer)
         {
@@ -95,22 +88,22 @@ public class ActiStreamProvider : FrameProviderBase7
         return true;
     }
 
-    protected override void ReleaseConnection()
+    protected override void ClearSources()
     {
         SocketCloser.ReleaseClient(_tcpClient);
         // Clearing the field lets a later reconnect create a new client.
         _tcpClient = null;
     }
 
-    protected override void ReceiveFrames(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
-        _videoFrameSource = new VideoFrameSource(ReferencedBytesFactory);
+        _videoFrameSource = new VideoStreamDecoder(memoryManager);
         // Handlers are attached before ReadBlocks starts, so no frame arrives before a subscriber
         // exists.
-        _videoFrameSource.FrameReady += base.OnVideoFrame;
+        _videoFrameSource.FrameReceived += base.OnVideoFrame;
 
-        _soundFrameSource = new SoundFrameSource(ReferencedBytesFactory);
-        _soundFrameSource.FrameReady += base.OnSoundFrame;
+        _soundFrameSource = new AudioFrameDispatcher(memoryManager);
+        _soundFrameSource.FrameReceived += base.OnSoundFrame;
 
         HeaderChannel blockReader = ServiceLocator.Resolve<HeaderChannel>(packetReader);
         blockReader
@@ -139,10 +132,10 @@ public class ActiStreamProvider : FrameProviderBase7
 
     #region Реализация абстрактных методов(Подготовка провайдера)
 
-    protected override TransportPattern CreatePacketReader()
+    protected override ParserParameters CreateRtpParser()
     {
         // _stream must already be set by Connect when this is called.
-        return new ActiPacketReader(_stream, (ChunkReaderSettings)null);
+        return new CustomStreamParser(_stream, (ParseStateFlag)null);
     }
 
     #endregion
@@ -154,7 +147,7 @@ public class ActiStreamProvider : FrameProviderBase7
     void ProcessVideoChunk(ByteDataChunk packet)
     {
         //Обработаем кадр
-        _videoFrameSource.ProcessChunk(packet, true, _videoCodec);
+        _videoFrameSource.Submit(packet, true, _videoCodec);
     }
 
     /// <summary>
@@ -163,7 +156,7 @@ public class ActiStreamProvider : FrameProviderBase7
     void ProcessSoundChunk(ByteDataChunk packet)
     {
         //Обработаем кадр
-        _soundFrameSource.ProcessChunk(packet, _audioCodec);
+        _soundFrameSource.PushPayload(packet, _audioCodec);
     }
     #endregion
 
@@ -172,7 +165,7 @@ public class ActiStreamProvider : FrameProviderBase7
     private bool Connect()
     {
         _tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        _tcpClient.Connect(host, port);
+        _tcpClient.Connect(ipAddress, port);
         _stream = _tcpClient.GetStream();
         return true;
     }
@@ -200,7 +193,7 @@ public class ActiStreamProvider : FrameProviderBase7
         int recvBytes = _stream.Read(sendBytes, 0, 128);
         if (recvBytes == 128) return true;
 
-        Logger.LogError("Ответ камеры " + recvBytes.ToString(CultureInfo.InvariantCulture) + " байт " +
+        ErrorLogger.LogError("Ответ камеры " + recvBytes.ToString(CultureInfo.InvariantCulture) + " байт " +
             "вместо " + 128.ToString(CultureInfo.InvariantCulture) + ". Аутентификация не пройдена.");
         return false;
     }

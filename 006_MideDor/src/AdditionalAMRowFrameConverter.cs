@@ -113,25 +113,25 @@ using Gardalor.RealTimeFrameProviding;
             }
     }
 
-public class AlarmOutputController2 : DigitalOutputsBase
+public class AlarmOutputController2 : DigitalOutputsControllerBase
 {
     public AlarmOutputController2(ConnectionParameters conParams)
         : base(conParams)
     {
     }
 
-    public override void InternalAlarmInputParametersGet()
+    public override void Reinitialization()
     {
         string sc = HttpHelper3.HttpPostString(_proxyRC, $"http://{_host}/goform/WEB_setAlarmIOParam?lg=1",
             "AlarmInId=1&AlarmInName=&AlarmInValidLevel=2&AlarmOutId=1&AlarmOutName=&AlarmOutValidSignal=1&AlarmMode=1&Frequency=0&AlarmTime=0&ID=BASE64_CREDENTIALS_PLACEHOLDER&B1=+++OK++",
             Encoding.ASCII);
-        DeviceCapabilities2.ImpulseModeSupports = false;
+        Capabilities.ImpulseModeSupports = false;
     }
 
     /// <summary>
     /// Управление тревогой. Value - 1 или 0.
     /// </summary>
-    public override void SetAlarmOutput(int InputNum, int Value)
+    public override void SetOutput(int InputNum, int Value)
     {
         // Only output 0 is switched; other numbers are ignored.
         if (InputNum == 0)

@@ -7,7 +7,7 @@ using Basic.Utils.Network;
 /// Polls the camera's event status page over HTTP and raises alarm state changes only on
 /// transitions, not on every poll.
 /// </summary>
-public class AlarmFrameProvider : FrameProviderBase7
+public class AlarmFrameProvider : CameraStreamBase
 {
     /// <summary>
     ///     Тайм-аут в миллисекундах повторения циклов алгоритма
@@ -28,28 +28,28 @@ public class AlarmFrameProvider : FrameProviderBase7
         conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address,
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address,
             AddressPart.IpAddress, conParams.Address);
         // Falls back to port 80 when the address carries no port.
         port = Int32.Parse(NetworkAddressHelper.GetAddressPart(
             conParams.Address, AddressPart.Port, "80"));
-        Path2 = "/cgi-bin/action.fcgi?api=get_setup.event.status";
-        ContentBase = String.Format("http://{0}:{1}{2}", host,
-            port, Path2);
+        auxiliaryText = "/cgi-bin/action.fcgi?api=get_setup.event.status";
+        ContentBase = String.Format("http://{0}:{1}{2}", ipAddress,
+            port, auxiliaryText);
     }
 
-    protected override bool OnStart(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         alarmRaised = false;
         return isActive = true;
     }
 
-    protected override void OnStop()
+    protected override void ClearSources()
     {
         isActive = false;
     }
 
-    protected override void PollAlarms(CancellationToken b)
+    protected override void PlaybackLoop(CancellationToken b)
     {
         var nextGenerationTimer = new FramePacer2(PollIntervalMs);
 
@@ -57,7 +57,7 @@ public class AlarmFrameProvider : FrameProviderBase7
         while (isActive && !b.IsCancellationRequested)
         {
             var str =
-                CameraHttpClient3.GetResponseLines(Credentials2,
+                HttpDeviceHelper.GetLines(credentials,
                     ContentBase);
             // The alarm flag is read from the fourth response line; a shorter response throws here
             // and ends the polling loop.

@@ -11,7 +11,7 @@ using System.Threading;
 /// <summary>
 /// Реализация поддержки опроса реле в общем потоке данных камеры.
 /// </summary>
-public class AlarmInputStream : FrameProviderBase7
+public class AlarmInputStream : CameraStreamBase
 {
     private volatile bool isRunning;
     private Dictionary<int, int> relayStates = new Dictionary<int, int>(4);
@@ -24,10 +24,10 @@ public class AlarmInputStream : FrameProviderBase7
     private Dictionary<int, int> GetRelayStates()
     {
         Dictionary<int, int> res = new Dictionary<int, int>();
-        CgiRequest2 loginData = new CgiRequest2(ConParams,
+        RequestSettings loginData = new RequestSettings(ConParams,
             string.Format("http://{0}{1}", conParams.Address, "/goform/device?cmd=get"));
         loginData.SetAuthenticationType(WebRequestAuthenticationType.Basic);
-        WebRequest request = WebRequestFactory.CreateWebRequest(loginData);
+        WebRequest request = WebRequestFactory.CreateGetRequest(loginData);
         try
         {
             var responseStream = request.GetResponse().GetResponseStream();
@@ -64,7 +64,7 @@ public class AlarmInputStream : FrameProviderBase7
     /// </summary>
     /// <param name="ct"></param>
     /// <returns></returns>
-    protected override bool StartStreaming(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         isRunning = true;
         relayStates = GetRelayStates();
@@ -77,7 +77,7 @@ public class AlarmInputStream : FrameProviderBase7
         }
         return true;
     }
-    protected override void RequestStop()
+    protected override void ClearSources()
     {
         isRunning = false;
     }
@@ -85,7 +85,7 @@ public class AlarmInputStream : FrameProviderBase7
     /// Текст потока, опрашивающего реле.
     /// </summary>
     /// <param name="ct"></param>
-    protected override void PollAlarmInputs(CancellationToken ct)
+    protected override void PlaybackLoop(CancellationToken ct)
     {
         while (isRunning)
         {
@@ -101,7 +101,7 @@ public class AlarmInputStream : FrameProviderBase7
             }
             relayStates = rezh;
             // The camera is polled about every 400 ms while isRunning stays true.
-            ThreadHelper.Wait(400);
+            ThreadHelper.SleepSafely(400);
         }
     }
 

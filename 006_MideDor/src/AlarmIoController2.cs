@@ -3,7 +3,7 @@ using Gardalor.IpDevices.IO;
 using Gardalor.RealTimeFrameProviding;
 
 
-public class AlarmIoController2 : DigitalOutputsBase
+public class AlarmIoController2 : DigitalOutputsControllerBase
 {
     private readonly ConnectionParameters _connParams;
 
@@ -14,16 +14,16 @@ public class AlarmIoController2 : DigitalOutputsBase
 	}
 
 
-    public override void EnableOutputStates()
+    public override void Reinitialization()
     {
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
 	}
 
 
     public override List<DigitalPort> GetOutputsStates()
     {
         // The parser reads the output state from the sendetIOtype tag of this reply.
-        string s = HttpRequestHelper.ExecutePostRequest(RequestSender, _connParams, "/cgi-bin/getxml", "cmd=get;func=sensorCfgEx");
+        string s = HttpRequestExecutor.ExecutePostRequest(RequestSender, _connParams, "/cgi-bin/getxml", "cmd=get;func=sensorCfgEx");
         DigitalPort status = AlarmInputParser.ParseInputState(s);
         // Always a single-item list, since only one port is parsed.
         var result = new List<DigitalPort>() { status };
@@ -31,12 +31,12 @@ public class AlarmIoController2 : DigitalOutputsBase
 	}
 
 
-    public override void SetOutputState(int b, int c)
+    public override void SetOutput(int b, int c)
     {
         // The port index b is not sent; only the value c is written, into the same tag read above.
-        HttpRequestHelper.ExecutePostRequest(RequestSender, _connParams, "/cgi-bin/alarmCfgEx", string.Format("cmd=sensoroutput;sendetIOtype={0};", c));
+        HttpRequestExecutor.ExecutePostRequest(RequestSender, _connParams, "/cgi-bin/alarmCfgEx", string.Format("cmd=sensoroutput;sendetIOtype={0};", c));
 	}
 
 
-    private static readonly HttpRequestSender RequestSender = new HttpRequestSender();
+    private static readonly CgiWebClient RequestSender = new CgiWebClient();
 }

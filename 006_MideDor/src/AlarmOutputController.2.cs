@@ -1,36 +1,35 @@
 using Basic.Utils.Network;
-using Basic.Types;
 
     // Управление выходами тревоги камеры
-    public class AlarmOutputController : DigitalOutputsBase
+    public class AlarmOutputController : DigitalOutputsControllerBase
     {
         public AlarmOutputController(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) : base(conParams) { }
         
-        public override void EnableImpulseMode()
+        public override void Reinitialization()
         {
             // Включить режим "импульсный выход" на 1-м выходе тревоги
             string strParams = string.Format("AlarmInId=1&AlarmOutId={0}&AlarmOutValidSignal={1}&AlarmMode=1&Frequency=0&AlarmTime=0&ID={2}%3D&B1=+++OK++",
                 1,
                 1,
                 BasicAuthEncoder.EncodeBasic(
-                    DeviceCredentials.UserName,
-                    DeviceCredentials.Password));
+                    Credential.UserName,
+                    Credential.Password));
 
-            CameraHttpClient3.SendRequest(DeviceCredentials, string.Format("http://{0}/goform/WEB_setAlarmIOParam?lg=1", DeviceAddress), strParams, System.Text.Encoding.ASCII);
+            HttpDeviceHelper.PostFormText(Credential, string.Format("http://{0}/goform/WEB_setAlarmIOParam?lg=1", Address), strParams, System.Text.Encoding.ASCII);
 
-            DeviceCapabilities2.ImpulseModeSupports = true;
+            Capabilities.ImpulseModeSupports = true;
         }
 
-        public override void SetAlarmOutput(int nOutputNumber, int nOutputStatus)
+        public override void SetOutput(int nOutputNumber, int nOutputStatus)
         {
             string strParams = string.Format("AlarmInId=1&AlarmOutId={0}&AlarmOutValidSignal={1}&AlarmMode=1&Frequency=0&AlarmTime=0&ID={2}%3D&B1=+++OK++",
                 ToDeviceOutputNumber(nOutputNumber),
                 ToDeviceOutputSignal(nOutputStatus),
                 BasicAuthEncoder.EncodeBasic(
-                    DeviceCredentials.UserName,
-                    DeviceCredentials.Password));
+                    Credential.UserName,
+                    Credential.Password));
 
-            CameraHttpClient3.SendRequest(DeviceCredentials, string.Format("http://{0}/goform/WEB_setAlarmIOParam?lg=1", DeviceAddress), strParams, System.Text.Encoding.ASCII);
+            HttpDeviceHelper.PostFormText(Credential, string.Format("http://{0}/goform/WEB_setAlarmIOParam?lg=1", Address), strParams, System.Text.Encoding.ASCII);
         }
 
 

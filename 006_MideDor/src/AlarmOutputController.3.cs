@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using Gardalor.IpDevices.IO;
 using Gardalor.RealTimeFrameProviding;
 
-public class AlarmOutputController : DigitalOutputsBase
+public class AlarmOutputController : DigitalOutputsControllerBase
 {
 	private const string ON_CMD_STRING = "out_oper=useron&";
 	private const string OFF_CMD_STRING = "out_oper=useroff&";
@@ -16,19 +16,19 @@ public class AlarmOutputController : DigitalOutputsBase
 	{
 	}
 
-    public override void CheckAndSetCapabilities()
+    public override void Reinitialization()
     {
         DeviceCapabilities2.ImpulseModeSupports = false;
     }
 
-	public override DigitalOutputsCapabilities GetOutputCapabilities()
+	public override DigitalOutputsCapabilities GetCapabilities()
 	{
 		_res = null;
 
         return DeviceCapabilities2;
 	}
 
-    public override void SetAlarmOutput(int number, int state)
+    public override void SetOutput(int number, int state)
     {
         // Nothing is sent when the current settings could not be read or came back empty.
         if (!SetOutputParams() || string.IsNullOrEmpty(_res))
@@ -63,8 +63,8 @@ public class AlarmOutputController : DigitalOutputsBase
 		try
 		{
 			const string uri = "/cgi-bin/action.fcgi";
-			string requestString = string.Format("http://{0}{1}", HostAddress, uri);
-			HttpHelper3.SendRequest(Credentials, requestString, str, System.Text.Encoding.ASCII);
+			string requestString = string.Format("http://{0}{1}", Address, uri);
+			HttpHelper3.SendRequest(Credential, requestString, str, System.Text.Encoding.ASCII);
 		}
 		catch (Exception ex)
 		{
@@ -77,9 +77,9 @@ public class AlarmOutputController : DigitalOutputsBase
 		try
 		{
 			const string path = "/cgi-bin/action.fcgi";
-			string requestString = string.Format("http://{0}{1}", HostAddress, path);
+			string requestString = string.Format("http://{0}{1}", Address, path);
 			string post = "action=get_setup&menu=event.alarm_port";
-			_res = HttpHelper3.SendRequest(Credentials, requestString, post, System.Text.Encoding.ASCII);
+			_res = HttpHelper3.SendRequest(Credential, requestString, post, System.Text.Encoding.ASCII);
 			return true;
 		}
 		catch (Exception ex)

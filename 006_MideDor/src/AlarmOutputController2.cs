@@ -7,27 +7,27 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Switches alarm outputs over the camera's CGI and reports their states.
 /// </summary>
-internal class AlarmOutputController2 : DigitalOutputsBase
+internal class AlarmOutputController2 : DigitalOutputsControllerBase
 {
     public AlarmOutputController2(ConnectionParameters conParams) : base(conParams)
     {
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
     }
-    public override void SetOutputState(int port, int value)
+    public override void SetOutput(int port, int value)
     {
         // The port argument is not part of the request; only the value is sent as the output.
-        string url = string.Format("http://{0}/cgi-bin/alarm.cgi?output={1}", _address, value);
+        string url = string.Format("http://{0}/cgi-bin/alarm.cgi?output={1}", Address, value);
         // An empty or null response is taken as a failure and only logged.
-        string response = HttpHelper.ReadResponseText(_credentials, url, false, true, default(Encoding), "\r\n", false, 15000);
+        string response = HttpDeviceHelper.GetTextWithOptions(Credential, url, false, true, default(Encoding), "\r\n", false, 15000);
         if (string.IsNullOrEmpty(response))
         {
-            Logger.LogError("9F5B7665-F5BD-44FC-907D-5BDA99486B78");
+            ErrorLogger.LogError("9F5B7665-F5BD-44FC-907D-5BDA99486B78");
         }
     }
     public override List<DigitalPort> GetOutputsStates()
     {
-        string url = string.Format("http://{0}{1}", _address, "/cgi-bin/io/output.cgi?check=1");
-        Dictionary<string, string> values = HttpHelper.ReadKeyValues(_credentials, url);
+        string url = string.Format("http://{0}{1}", Address, "/cgi-bin/io/output.cgi?check=1");
+        Dictionary<string, string> values = HttpHelper.ReadKeyValues(Credential, url);
         List<DigitalPort> ports = new List<DigitalPort>();
         int index = 0;
         // Ports are numbered by reply order from 0, not by key; a non-numeric value throws.

@@ -4,25 +4,25 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
 
-public class AlarmOutputController4 : DigitalOutputsBase
+public class AlarmOutputController4 : DigitalOutputsControllerBase
 {
     public AlarmOutputController4(ConnectionParameters conParam)
         : base(conParam)
     {
     }
 
-    public override void InitCapabilities()
+    public override void Reinitialization()
     {
         // Only steady on/off states are offered, with no impulse mode.
-        this.DeviceCapabilities2.ImpulseModeSupports = false;
+        this.Capabilities.ImpulseModeSupports = false;
     }
 
-    public override void SetAlarmOutput(int alarmId, int alarmSignalState)
+    public override void SetOutput(int alarmId, int alarmSignalState)
     {
         // Only output 0 is driven; other ids are ignored.
         if (alarmId == 0)
         {
-            CameraHttpClient3.SendRequest(NetCredentials, String.Format("http://{0}{1}", DeviceAddress, "/cnb-cgi/setAlarmCtrl?forcealarm=" + ToAlarmStateText(alarmSignalState)));
+            HttpDeviceHelper.GetTextWithOptions(Credential, String.Format("http://{0}{1}", Address, "/cnb-cgi/setAlarmCtrl?forcealarm=" + ToAlarmStateText(alarmSignalState)));
         }
     }
 

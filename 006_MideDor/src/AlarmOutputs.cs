@@ -2,29 +2,29 @@ using System;
 using ConnectionParameters = Gardalor.RealTimeFrameProviding.ConnectionParameters;
 using NetworkCredential = System.Net.NetworkCredential;
 
-public class AlarmOutputs : DigitalOutputsBase
+public class AlarmOutputs : DigitalOutputsControllerBase
 {
     public AlarmOutputs(ConnectionParameters conParams) : base(conParams)
     {
     }
 
-    public override void TestAlarmOutput()
+    public override void Reinitialization()
     {
-        CameraHttpClient3.SendRequest(Credentials, String.Format("http://{0}{1}", DeviceAddress, "/cgi-bin/ns_test_alarmout.cgi"), "testout=" + LevelToCode(0), System.Text.Encoding.ASCII);
-        DeviceCapabilities2.ImpulseModeSupports = false;
+        HttpDeviceHelper.PostFormText(Credential, String.Format("http://{0}{1}", Address, "/cgi-bin/ns_test_alarmout.cgi"), "testout=" + LevelToCode(0), System.Text.Encoding.ASCII);
+        Capabilities.ImpulseModeSupports = false;
     }
 
     public override void SetOutput(int portNumber, int level)
     {
-        CameraHttpClient3.SendRequest(Credentials, String.Format("http://{0}{1}", DeviceAddress, "/cgi-bin/ns_test_alarmout.cgi"), "testout=" + LevelToCode(level), System.Text.Encoding.ASCII);
+        HttpDeviceHelper.PostFormText(Credential, String.Format("http://{0}{1}", Address, "/cgi-bin/ns_test_alarmout.cgi"), "testout=" + LevelToCode(level), System.Text.Encoding.ASCII);
     }
 
     public override void SetOutput(int portNumber, Gardalor.IpDevices.IO.DigitalImpulse[] impulses)
     {
         for (int i = 0; i < impulses.Length; i++)
         {
-            CameraHttpClient3.SendRequest(Credentials, String.Format("http://{0}{1}", DeviceAddress, "/cgi-bin/ns_test_alarmout.cgi"), "testout=" + LevelToCode(impulses[i].Level), System.Text.Encoding.ASCII);
-            ThreadHelper.Wait(impulses[i].Duration);
+            HttpDeviceHelper.PostFormText(Credential, String.Format("http://{0}{1}", Address, "/cgi-bin/ns_test_alarmout.cgi"), "testout=" + LevelToCode(impulses[i].Level), System.Text.Encoding.ASCII);
+            ThreadHelper.SleepSafely(impulses[i].Duration);
         }
     }
 

@@ -9,7 +9,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Switches the camera's alarm output by reading the alarm port setup over HTTP and writing it back
 /// with only out_oper changed.
 /// </summary>
-public class AlarmPortDigitalOutputs : DigitalOutputsBase
+public class AlarmPortDigitalOutputs : DigitalOutputsControllerBase
 {
     const String OutputOnParameter = "out_oper=useron&";
     const String OutputOffParameter = "out_oper=useroff&";
@@ -20,7 +20,7 @@ public class AlarmPortDigitalOutputs : DigitalOutputsBase
     {
     }
 
-    public override void DisableImpulseMode()
+    public override void Reinitialization()
     {
         DeviceCapabilities2.ImpulseModeSupports = false;
     }
@@ -36,7 +36,7 @@ public class AlarmPortDigitalOutputs : DigitalOutputsBase
     /// Only states 0 (off) and 1 (on) are accepted. outputId is not used, so all outputs are
     /// handled through the one alarm port menu.
     /// </summary>
-    public override void SetAlarmOutput(int outputId, int state)
+    public override void SetOutput(int outputId, int state)
     {
         if (!LoadAlarmPortSettings() || String.IsNullOrEmpty(alarmPortSettings))
         {
@@ -59,7 +59,7 @@ public class AlarmPortDigitalOutputs : DigitalOutputsBase
                 }
             default:
                 {
-                    Logger.LogError("Неизвестное значение тревожного входа");
+                    ErrorLogger.LogError("Неизвестное значение тревожного входа");
                     return;
                 }
         }
@@ -76,12 +76,12 @@ public class AlarmPortDigitalOutputs : DigitalOutputsBase
     {
         try
         {
-            String url = String.Format("http://{0}{1}", DeviceAddress, "/cgi-bin/action.fcgi");
-            CameraHttpClient3.SendRequest(DeviceCredentials, url, content, Encoding.ASCII);
+            String url = String.Format("http://{0}{1}", Address, "/cgi-bin/action.fcgi");
+            HttpDeviceHelper.PostFormText(Credential, url, content, Encoding.ASCII);
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при установке тревожного выхода на камере");
+            ErrorLogger.LogError(ex, "Ошибка при установке тревожного выхода на камере");
         }
     }
 
@@ -93,14 +93,14 @@ public class AlarmPortDigitalOutputs : DigitalOutputsBase
     {
         try
         {
-            String url = String.Format("http://{0}{1}", DeviceAddress, "/cgi-bin/action.fcgi");
+            String url = String.Format("http://{0}{1}", Address, "/cgi-bin/action.fcgi");
             String content = "action=get_setup&menu=event.alarm_port";
-            alarmPortSettings = CameraHttpClient3.SendRequest(DeviceCredentials, url, content, Encoding.ASCII);
+            alarmPortSettings = HttpDeviceHelper.PostFormText(Credential, url, content, Encoding.ASCII);
             return true;
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при получении настроек тревожного выхода");
+            ErrorLogger.LogError(ex, "Ошибка при получении настроек тревожного выхода");
             return false;
         }
     }

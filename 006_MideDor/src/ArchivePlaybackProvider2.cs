@@ -8,7 +8,6 @@ using Gardalor.Frames.Video;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 
-using MideDor.DevCon.CALLEVEL.NVR.NVR_6.Archive;
 
 using Basic.Data;
 using Basic.Queues;
@@ -19,14 +18,14 @@ using Basic.Parsing.TransportLevel.Custom;
 /// Plays back a recorder archive: chunks are decoded, stamped with the time from their header and
 /// passed through _okQueue to the pacer.
 /// </summary>
-public class ArchivePlaybackProvider2 : FrameProviderBase7
+public class ArchivePlaybackProvider2 : CameraStreamBase
 {
     Stream _stream;
     CgiRecordingDownloader _ftsClient;
-    VideoFrameSource _streamCore;
+    VideoStreamDecoder _streamCore;
     DateTime _curTime;
 
-    readonly CameraSettings _settings;
+    readonly VideoCodec2 _settings;
 
     /// <summary>
     /// Capacity of _okQueue, the buffer between decoding and pacing.
@@ -54,9 +53,9 @@ public class ArchivePlaybackProvider2 : FrameProviderBase7
         _archiveSubParams = subParams;
     }
 
-    protected override bool OpenArchive(CancellationToken stoken)
+    protected override bool OpenStream(CancellationToken stoken)
     {
-        _ftsClient = new CgiRecordingDownloader(Credentials2, conParams.Address, conParams.ChannelNum);
+        _ftsClient = new CgiRecordingDownloader(credentials, conParams.Address, conParams.ChannelNum);
         if (!_ftsClient.TryConnect())
             return false;
 
@@ -71,7 +70,7 @@ public class ArchivePlaybackProvider2 : FrameProviderBase7
                                     _archiveSubParams.StartTime,
                                     CreateStopTimeOfStream());
 
-        // On this or any later false return the extract thread is already running; CloseArchive is
+        // On this or any later false return the extract thread is already running; ClearSources is
         // what stops it.
         if (_stream == null)
             return false;
@@ -85,7 +84,7 @@ public class ArchivePlaybackProvider2 : FrameProviderBase7
         return true;
     }
 
-    protected override void CloseArchive()
+    protected override void ClearSources()
     {
         if (_stream != null)
         {
@@ -98,9 +97,9 @@ public class ArchivePlaybackProvider2 : FrameProviderBase7
         _extractThread?.Stop();
     }
 
-    protected override void RunPlayback(CancellationToken stoken)
+    protected override void PlaybackLoop(CancellationToken stoken)
     {
-        _streamCore = new VideoFrameSource(ReferencedBytesFactory);
+        _streamCore = new VideoStreamDecoder(memoryManager);
         _streamCore.FrameRendered += new Action<RawVideoFrame>(OnFrameReceived);
         HeaderChannel channel = ServiceLocator.Resolve<HeaderChannel>(ChannelContext);
         channel.FrameHeadersReceived += new ChunkHandler(FrameRendered);
@@ -111,9 +110,9 @@ public class ArchivePlaybackProvider2 : FrameProviderBase7
         throw new EndOfArchiveException("Нет фрагментов для воспроизведения");
     }
 
-    protected override TransportPattern CreateReader()
+    protected override ParserParameters CreateRtpParser()
     {
-        return new ActiPacketReader(_stream, (ChunkReaderSettings)null);
+        return new CustomStreamParser(_stream, (ParseStateFlag)null);
     }
 
     // обработчик кадров потока с сервера
@@ -160,7 +159,7 @@ public class ArchivePlaybackProvider2 : FrameProviderBase7
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "348CAB78-8E7E-4050-966E-C7D7E6AEBF8D");
+            ErrorLogger.LogError(ex, "348CAB78-8E7E-4050-966E-C7D7E6AEBF8D");
         }
     }
 

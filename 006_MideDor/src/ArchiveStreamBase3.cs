@@ -36,9 +36,9 @@ public abstract class ArchiveStreamBase3
 
     protected readonly FramePacer speedController;
 
-    protected readonly VideoFrameSource videoFrameSource;
+    protected readonly VideoStreamDecoder videoFrameSource;
 
-    protected readonly SoundFrameSource soundFrameSource;
+    protected readonly AudioFrameDispatcher soundFrameSource;
 
     protected readonly bool isFastForward;
 
@@ -52,10 +52,10 @@ public abstract class ArchiveStreamBase3
         speedController = new FramePacer(subParams.Speed, new FramePacer.FrameDelivery(OnFrameDelivered));
         // Speeds above 2 count as fast forward.
         isFastForward = subParams.Speed > 2;
-        videoFrameSource = new VideoFrameSource(bytesMemoryManager);
+        videoFrameSource = new VideoStreamDecoder(bytesMemoryManager);
         videoFrameSource.VideoFrameReceived += ProcessVideoFrame;
 
-        soundFrameSource = new SoundFrameSource(bytesMemoryManager);
+        soundFrameSource = new AudioFrameDispatcher(bytesMemoryManager);
         soundFrameSource.Received += RtrvAudioFrame_OnReceived;
     }
 

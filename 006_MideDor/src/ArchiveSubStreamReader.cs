@@ -8,14 +8,14 @@ using Basic.Device.Storage.SD;
 using Basic.Exceptions;
 using Basic.Parsing;
 
-internal class ArchiveSubStreamReader : FrameProviderBase7
+internal class ArchiveSubStreamReader : CameraStreamBase
 {
   private readonly ArchiveSubStreamParameters _archiveSubStreamParams;
   private readonly SdCardArchiveReader _archiveReader;
   private readonly FramePacer _framePacer;
   private readonly ArchiveRecordsProviderBase _recordsProvider;
-  private readonly CameraSettings _frameSettings;
-  private VideoFrameSource _videoSource;
+  private readonly VideoCodec2 _frameSettings;
+  private VideoStreamDecoder _videoSource;
   private DateTime _startTime;
   private DateTime _fragmentStartTime;
   private TimeSpan _frameOffset;
@@ -34,7 +34,7 @@ internal class ArchiveSubStreamReader : FrameProviderBase7
     this._frameSettings = new NalUnitValidator(false);
   }
 
-  protected override bool PrepareStream(CancellationToken b)
+  protected override bool OpenStream(CancellationToken b)
   {
     this._needSeek = true;
     this._startTime = this.GetStartTime();
@@ -42,17 +42,17 @@ internal class ArchiveSubStreamReader : FrameProviderBase7
     return true;
   }
 
-  protected override void CloseSource()
+  protected override void ClearSources()
   {
     this._recordsProvider.Stop();
   }
 
-  protected override void ReadFrames(CancellationToken b)
+  protected override void PlaybackLoop(CancellationToken b)
   {
-    this._videoSource = new VideoFrameSource(this.ReferencedBytesFactory);
-    this._videoSource.FrameReady += new Action<RawVideoFrame>(this.OnRawFrame);
+    this._videoSource = new VideoStreamDecoder(this.memoryManager);
+    this._videoSource.FrameReceived += new Action<RawVideoFrame>(this.OnRawFrame);
     MediaFileHandle storageFragment = default(MediaFileHandle);
-    while (!b.IsCancellationRequested && !this.IsStopping)
+    while (!b.IsCancellationRequested && !this.isRunning)
     {
       if (this._recordsProvider.DownloadNext(ref storageFragment) == DownloadStatus.NoMoreFiles)
         throw new EndOfArchiveException("No more files to download.");
@@ -74,7 +74,7 @@ internal class ArchiveSubStreamReader : FrameProviderBase7
     }
     catch (Exception ex)
     {
-      Logger.LogError(string.Format("MP4 file not parsed {0}.", (object) b.GetRecord().GetFilePath()));
+      ErrorLogger.LogError(string.Format("MP4 file not parsed {0}.", (object) b.GetRecord().GetFilePath()));
       return null;
     }
   }
@@ -138,7 +138,7 @@ internal class ArchiveSubStreamReader : FrameProviderBase7
     // Remembered here because OnRawFrame fires from inside PushData and stamps the frame with this
     // offset.
     this._frameOffset = c;
-    this._videoSource.PushData(b, true, this._frameSettings);
+    this._videoSource.Submit(b, true, this._frameSettings);
   }
 
   private void OnRawFrame(RawFrame b)

@@ -6,32 +6,32 @@ using Basic.Protocols.RtspRtp.Rtsp;
 using System;
 using System.Text;
 
-internal class DigitalOutputs : DigitalOutputsBase
+internal class DigitalOutputs : DigitalOutputsControllerBase
 {
     public DigitalOutputs(ConnectionParameters conParams) : base(conParams)
     {
     }
 
     // Задаёт тип тревожного выхода (нормально разомкнутый или замкнутый)
-    public override void SetAlarmOutputType(int outputIndex, int outputType)
+    public override void SetOutput(int outputIndex, int outputType)
     {
         string result;
         // Only 1 selects "no" (normally open); every other value, including 0 and negative values,
         // selects "nc".
         if (outputType == 1)
         {
-            result = HttpHelper.ReadResponseText(Credentials, String.Format("http://{0}/cgi-bin/set?event.alarm.output.type=no", Address), false, true, (Encoding)null, "\r\n", false, 15000);
+            result = HttpDeviceHelper.GetTextWithOptions(Credential, String.Format("http://{0}/cgi-bin/set?event.alarm.output.type=no", Address), false, true, (Encoding)null, "\r\n", false, 15000);
         }
         else
         {
-            result = HttpHelper.ReadResponseText(Credentials, String.Format("http://{0}/cgi-bin/set?event.alarm.output.type=nc", Address), false, true, (Encoding)null, "\r\n", false, 15000);
+            result = HttpDeviceHelper.GetTextWithOptions(Credential, String.Format("http://{0}/cgi-bin/set?event.alarm.output.type=nc", Address), false, true, (Encoding)null, "\r\n", false, 15000);
         }
 
         // An empty or null reply is logged and not thrown, so the caller cannot tell that the
         // setting failed.
         if (string.IsNullOrEmpty(result))
         {
-            Logger.LogError("38D1810B-8F5B-5525-B705-1311B1680883");
+            ErrorLogger.LogError("38D1810B-8F5B-5525-B705-1311B1680883");
         }
     }
 }
@@ -124,7 +124,7 @@ public class PtzController13 : PtzControllerBase
     {
         // presetIndex selects a preset name from Presets, and that name is sent as the preset
         // number. An index outside the array throws before any request is made.
-        HttpHelper.ReadResponseText(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?gotoserverpresetno={1}", GetAddressCam(), Presets[presetIndex]), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?gotoserverpresetno={1}", GetAddressCam(), Presets[presetIndex]), false, true, (Encoding)null, "\r\n", false, 15000);
     }
 
     /// <summary>
@@ -132,7 +132,7 @@ public class PtzController13 : PtzControllerBase
     /// </summary>
     public override void MoveToHome()
     {
-        HttpHelper.ReadResponseText(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?move=home", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?move=home", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
     }
 
     public override void Stop()
@@ -173,15 +173,15 @@ public class PtzController13 : PtzControllerBase
     {
         // A speed pair of 0,0 stops pan and tilt; the zoom and focus stops below use a single 0 in
         // the same way.
-        HttpHelper.ReadResponseText(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove=0,0", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove=0,0", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     private void ZoomStop()
     {
-        HttpHelper.ReadResponseText(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=0", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=0", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     private void FocusStop()
     {
-        HttpHelper.ReadResponseText(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove=0", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove=0", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     /// <summary>
     /// step move of a device
@@ -191,7 +191,7 @@ public class PtzController13 : PtzControllerBase
         // Only the first entry of the returned array is sent; the magnitude of x and y does not
         // reach the camera.
         string[] urlStep = directionMove(x, y);
-        HttpHelper.ReadResponseText(GetAddress(), urlStep[0], false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), urlStep[0], false, true, (Encoding)null, "\r\n", false, 15000);
     }
     /// <summary>
     /// Continuous move of a device
@@ -201,7 +201,7 @@ public class PtzController13 : PtzControllerBase
         // Recorded before the request, so Stop issues a pan/tilt stop even if this request times
         // out.
         actionPtzState = PtzAction.StepDirection;
-        HttpHelper.ReadResponseText(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove={1},{2}", GetAddressCam(), x, y), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove={1},{2}", GetAddressCam(), x, y), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     /// <summary>
     /// Function of changing the picture scaling of a device
@@ -209,7 +209,7 @@ public class PtzController13 : PtzControllerBase
     protected override void ContinuousZoomIn(int speedInPercent)
     {
         actionPtzState = PtzAction.ContinuousZoomTele;
-        HttpHelper.ReadResponseText(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove={1}", GetAddressCam(), speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove={1}", GetAddressCam(), speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     protected override void ContinuousZoomOut(int speedInPercent)
     {
@@ -218,7 +218,7 @@ public class PtzController13 : PtzControllerBase
         actionPtzState = PtzAction.ContinuousZoomTele;
         // A minus sign in front of the speed reverses the direction, e.g. speed 40 gives
         // continuouszoommove=-40.
-        HttpHelper.ReadResponseText(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=-{1}", GetAddressCam(), speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=-{1}", GetAddressCam(), speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     /// <summary>
     /// Function of a focusing of a device on an object
@@ -230,8 +230,8 @@ public class PtzController13 : PtzControllerBase
         bLockCalib = false;
 
         FocusLock("on");
-        HttpHelper.ReadResponseText(GetAddress(), String.Format("{0}cgi-bin/ptz_3x.cgi?autofocus=zoomaf", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
-        HttpHelper.ReadResponseText(GetAddress(), String.Format("{0}cgi-bin/ptz_mot.cgi?autofocus=caliaf", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/ptz_3x.cgi?autofocus=zoomaf", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/ptz_mot.cgi?autofocus=caliaf", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     /// <summary>
     /// Function of continuous focusing near of a device
@@ -249,7 +249,7 @@ public class PtzController13 : PtzControllerBase
         actionPtzState = PtzAction.ContinuousFocusNear;
 
         // A negative speed focuses near and a positive one focuses far, e.g. 25 gives -25 here.
-        HttpHelper.ReadResponseText(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove=-{1}", GetAddressCam(), speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove=-{1}", GetAddressCam(), speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     /// <summary>
     /// Function of continuous focusing far of a device
@@ -263,12 +263,12 @@ public class PtzController13 : PtzControllerBase
 
         actionPtzState = PtzAction.ContinuousFocusFar;
 
-        HttpHelper.ReadResponseText(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove={1}", GetAddressCam(), speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove={1}", GetAddressCam(), speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
     }
 
     private void FocusLock(string param)
     {
-        HttpHelper.ReadResponseText(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?autofocus={1}", GetAddressCam(), param), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?autofocus={1}", GetAddressCam(), param), false, true, (Encoding)null, "\r\n", false, 15000);
     }
 
     /// <summary>

@@ -9,9 +9,9 @@ using MideDor.DevCon.Vidigi.Basic.Video;
 /// Receives the camera's audio-only stream over HTTP and decodes each payload with the codec named
 /// in the header that came before it.
 /// </summary>
-public class AudioStreamProvider5 : FrameProviderBase7
+public class AudioStreamProvider5 : CameraStreamBase
 {
-    private SoundFrameSource decoder;
+    private AudioFrameDispatcher decoder;
     protected VdgStreamReceiver streamClient;
     protected ExtendedFrameHeader audioPacket;
 
@@ -19,23 +19,23 @@ public class AudioStreamProvider5 : FrameProviderBase7
     {
         // The whole address is the fallback when no host part can be split out, so a bare host
         // still works.
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Addr, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Addr, conParams.Address);
         // Falls back to port 80 when the address names none; int.Parse throws if the port part is
         // not numeric.
         Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
 
         path = "/GetStream.cgi?Audio=0";
-        url = $"http://{host}:{Port}{path}";
+        url = $"http://{ipAddress}:{Port}{path}";
     }
 
-    protected override bool StartStream(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {            
-        streamClient = new VdgStreamReceiver(Credentials, host, Port, url, conParams.IsNarrow,
+        streamClient = new VdgStreamReceiver(Credentials, ipAddress, Port, url, conParams.IsNarrow,
             VdgStreamType.AudioOnly, new byte[] { 4 });
         return streamClient.Connect();
     }
 
-    protected override void StopStream()
+    protected override void ClearSources()
     {
         try
         {
@@ -48,15 +48,15 @@ public class AudioStreamProvider5 : FrameProviderBase7
         catch (Exception)
         {
             streamClient = null;
-            // The client is dropped before rethrowing so a later StopStream will not try to
+            // The client is dropped before rethrowing so a later ClearSources will not try to
             // disconnect it again.
             throw;
         }
     }
 
-    protected override void StartSubscriptions(CancellationToken b)
+    protected override void PlaybackLoop(CancellationToken b)
     {
-        decoder = new SoundFrameSource(_realTimeLogger);
+        decoder = new AudioFrameDispatcher(_realTimeLogger);
         decoder._RawSoundFrame += base.PassAssyncSoundFrame;
         // CheckAudioFormat handles header chunks and ReceiveAudioData handles payloads; the header
         // must arrive first, since audioPacket is null until then.
@@ -98,17 +98,17 @@ public class AudioStreamProvider5 : FrameProviderBase7
         // PCM and IMA ADPCM take their remaining format values from header fields; G.711 u-law and
         // G.726 use fixed settings.
         if (this.audioPacket.Contrast == 1)
-            decoder.processChunk(o, new PcmSoundFormat(frequency, (int)audioPacket.Exposure, (int)audioPacket.Sharpness, GBitOrder.MSBFirst));
+            decoder.PushPayload(o, new PcmSoundFormat(frequency, (int)audioPacket.Exposure, (int)audioPacket.Sharpness, GBitOrder.MSBFirst));
         else if (this.audioPacket.Contrast == 4)
             throw new UnsupportedException("Кодек MSADPCM не реализован");
         else if (this.audioPacket.Contrast == 5)
-            decoder.processChunk(o, new ImaAdpcmCodec(frequency, GBitOrder.MSBFirst, (int)audioPacket.Exposure, (int)audioPacket.Sharpness));
+            decoder.PushPayload(o, new ImaAdpcmCodec(frequency, GBitOrder.MSBFirst, (int)audioPacket.Exposure, (int)audioPacket.Sharpness));
         else if (audioPacket.Contrast == 2)
-            decoder.processChunk(o, new G711UCodec());
+            decoder.PushPayload(o, new G711UCodec());
         else if (audioPacket.Contrast == 7)
-            decoder.processChunk(o, new G726Codec(24000, GBitOrder.LSBFirst, 8000));
+            decoder.PushPayload(o, new G726Codec(24000, GBitOrder.LSBFirst, 8000));
         else if (audioPacket.Contrast == 8)
-            decoder.processChunk(o, new G726Codec(32000, GBitOrder.LSBFirst, 8000));
+            decoder.PushPayload(o, new G726Codec(32000, GBitOrder.LSBFirst, 8000));
         else
             throw new UnsupportedException("Неизвестный тип аудиокодека: " + audioPacket.Contrast);
     }

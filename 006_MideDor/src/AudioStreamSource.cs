@@ -8,7 +8,7 @@ using Gardalor.Frames.Sound;
 /// <summary>
 /// Класс отправки аудио данных на камеру
 /// </summary>
-internal class AudioStreamSource : FrameProviderBase7 {
+internal class AudioStreamSource : CameraStreamBase {
     /// <summary>
     /// Поток данных для отправки на камеру
     /// </summary>
@@ -47,7 +47,7 @@ internal class AudioStreamSource : FrameProviderBase7 {
         tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
 
         // The connection goes to the port set by the base call, which is 80 here.
-        tcpClient.Connect(host, _kuSsGUixflv8faQWPtOXR8iEayb);
+        tcpClient.Connect(ipAddress, _kuSsGUixflv8faQWPtOXR8iEayb);
 
         transmitStream = tcpClient.GetStream();
 
@@ -60,14 +60,14 @@ internal class AudioStreamSource : FrameProviderBase7 {
         return true;
     }
 
-    protected override void ReleaseResources() {
+    protected override void ClearSources() {
         if(tcpClient != null) {
             tcpClient.Close();
             tcpClient = null;
         }
     }
 
-    protected override void RunTransmitLoop(CancellationToken b) {
+    protected override void PlaybackLoop(CancellationToken b) {
         // The loop ends when either the stop flag is set or cancellation is requested.
         while(_JaLsUKuTPODFtI2NrKOBwJsoLFI == false && b.IsCancellationRequested == false) {
             byte[] bytes = ByteArrayJoiner.Concat2(audioPacketHeader,
@@ -77,7 +77,7 @@ internal class AudioStreamSource : FrameProviderBase7 {
             if(bytes != null) {
                 transmitStream.Write(bytes, 0, bytes.Length);
                 // There is a 200 ms pause between packets that are sent.
-                ThreadHelper.Wait(200);
+                ThreadHelper.SleepSafely(200);
             }
         }
     }
@@ -86,8 +86,8 @@ internal class AudioStreamSource : FrameProviderBase7 {
     private string BuildTransmitRequest() {
         // Заполняем авторизацию
 
-        string auth = "Basic " + BasicAuthEncoder.EncodeBasic(Credentials2.UserName,
-                                                              Credentials2.Password);
+        string auth = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName,
+                                                              credentials.Password);
 
         var request =
             "POST transmit.cgi HTTP/1.1\r\n" +
@@ -97,6 +97,6 @@ internal class AudioStreamSource : FrameProviderBase7 {
             "Content-Length: 32767\r\n" +
             "x-Codec: G711U\r\n";
 
-        return string.Format(request, ClientInfo.UserAgent, host, auth);
+        return string.Format(request, ClientInfo.UserAgent, ipAddress, auth);
     }
 }

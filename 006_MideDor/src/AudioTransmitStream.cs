@@ -11,7 +11,7 @@ using System.Threading;
 /// Streams buffered sound frames to the camera as the body of one long HTTP POST on its own TCP
 /// connection.
 /// </summary>
-internal class AudioTransmitStream : FrameProviderBase7
+internal class AudioTransmitStream : CameraStreamBase
 {
     private Stream _networkStream;
 
@@ -23,18 +23,18 @@ internal class AudioTransmitStream : FrameProviderBase7
     {
     }
 
-    protected override void ProcessSoundFrame(RawSoundFrame frame)
+    protected override void PushSoundFrame(RawSoundFrame frame)
     {
         _audioBuffer.AddFrame(frame);
     }
 
-    protected override bool ConnectAndSendHeader(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         // The default is set first, then replaced, so the connection always goes to port 7878.
-        base.SetDefaultPort(80);
+        base.SetServerAndPort(80);
         _port = 7878;
         _tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        _tcpClient.Connect(host, _port);
+        _tcpClient.Connect(ipAddress, _port);
         _networkStream = _tcpClient.GetStream();
         OutputSoundCodec codec = OutputCodecProvider.GetOutputCodec(conParams);
         // Chunk size follows the codec: G.711 uses 512 bytes, G.726 scales with bitrate (16000
@@ -74,7 +74,7 @@ internal class AudioTransmitStream : FrameProviderBase7
         return true;
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if (_tcpClient != null)
         {
@@ -87,7 +87,7 @@ internal class AudioTransmitStream : FrameProviderBase7
     /// Spins until cancelled; a chunk is written only after the pacer wait, so output keeps the
     /// pace set by 65.
     /// </summary>
-    protected override void StreamLoop(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         FramePacer2 pacer = new FramePacer2(65);
         while (!token.IsCancellationRequested)
@@ -103,7 +103,7 @@ internal class AudioTransmitStream : FrameProviderBase7
 
     private string BuildRequestHeader()
     {
-        string authorization = "Basic " + BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+        string authorization = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
         // The fixed large Content-Length lets the camera keep reading the open body without a
         // known end.
         string request = string.Format("POST /cgi-bin/audio/transmit.cgi HTTP/1.1\r\nUser-Agent: Audio client\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\nContent-Type: audio/basic\r\nContent-Length: 9999360\r\nAuthorization: {0}\r\n\r\n", authorization);

@@ -3,13 +3,12 @@ using System.Net;
 using System.Threading;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
-using Basic.Web;
 using Basic.Queues;
 
 /// <summary>
 /// Класс отвечает за работу со звуком для Beward_N13xxx.
 /// </summary>
-internal class AudioTransmitStream2 : FrameProviderBase7
+internal class AudioTransmitStream2 : CameraStreamBase
 {
     #region Private fields
 
@@ -25,7 +24,7 @@ internal class AudioTransmitStream2 : FrameProviderBase7
     /// <summary>
     /// Повторное использование соединения - экономит время.
     /// </summary>
-    private readonly HttpRequestSender conn2Cam = new HttpRequestSender(false);
+    private readonly CgiWebClient conn2Cam = new CgiWebClient(false);
 
     #endregion
 
@@ -43,18 +42,18 @@ internal class AudioTransmitStream2 : FrameProviderBase7
     /// <summary>
     /// <see cref="FrameProviderBase7.StartStream"/>
     /// </summary>
-    protected override bool StartStream(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         this._InitHttpPortNumber(80);
 
         //Запросим включение микрофона
         const string reqOption = ("/cgi-bin/operator/param?action=update&microphone=on");
-        CgiRequest2 request = new CgiRequest2(this.ConParams, reqOption);
+        RequestSettings request = new RequestSettings(this.ConParams, reqOption);
 
-        WebRequest webRequest = WebRequestFactory.CreateWebRequest(request);
+        WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
         // The microphone must be switched on before audio is sent. The result of this request does
         // not decide the return value.
-        this.conn2Cam.SendRequest(webRequest, null, null, null);
+        this.conn2Cam.DownloadString(webRequest, null, null, null);
 
         return true;
     }
@@ -62,14 +61,14 @@ internal class AudioTransmitStream2 : FrameProviderBase7
     /// <summary>
     /// <see cref="FrameProviderBase7.StopStream"/>
     /// </summary>
-    protected override void StopStream()
+    protected override void ClearSources()
     {
     }
 
     /// <summary>
     /// <see cref="FrameProviderBase7.ProcessFrames"/>
     /// </summary>
-    protected override void ProcessFrames(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         while (cancellationToken.IsCancellationRequested == false)
         {
@@ -90,7 +89,7 @@ internal class AudioTransmitStream2 : FrameProviderBase7
                 Buffer.BlockCopy(outFrame.UndecodedRefData.Buffer, 0, part, beginPart.Length, outFrame.UndecodedRefData.Length);
                 Buffer.BlockCopy(endPart, 0, part, beginPart.Length + outFrame.UndecodedRefData.Length, endPart.Length);
 
-                CgiRequest2 request = new CgiRequest2(this.ConParams, "/cgi-bin/operator/transmit");
+                RequestSettings request = new RequestSettings(this.ConParams, "/cgi-bin/operator/transmit");
                 HttpPostContent postData = new HttpPostContent(part);
                 // The declared boundary "--myboundary" is written in the body with a further "--"
                 // prefix, as in the header bytes above.
@@ -100,7 +99,7 @@ internal class AudioTransmitStream2 : FrameProviderBase7
 
                 // Each queued frame becomes its own POST, sent over the reused connection to cut
                 // per-frame setup cost.
-                this.conn2Cam.SendRequest(webRequest, postData, null, null);
+                this.conn2Cam.DownloadString(webRequest, postData, null, null);
             }
         }
     }
@@ -110,7 +109,7 @@ internal class AudioTransmitStream2 : FrameProviderBase7
     /// </summary>
     protected override void PushSoundFrame(RawSoundFrame sourceFrame)
     {
-        // Frames are only buffered here; they are sent from the ProcessFrames loop.
+        // Frames are only buffered here; they are sent from the PlaybackLoop loop.
         this.outputSoundQueue.Enqueue(sourceFrame);
     }
 

@@ -1,7 +1,5 @@
 using Gardalor;
 using Gardalor.Frames.Sound;
-using Gardalor.Ipc;
-using Gardalor.IpDevices.InputSoundCodecs;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.RealTimeFrameProviding;
 
@@ -11,7 +9,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
-internal class AudioUplinkStream : FrameProviderBase7
+internal class AudioUplinkStream : CameraStreamBase
 {
     #region - Fields declare -
 
@@ -36,7 +34,7 @@ internal class AudioUplinkStream : FrameProviderBase7
 
     #region - Processing record -
 
-    protected override void ProcessSoundFrame(RawSoundFrame frame)
+    protected override void PushSoundFrame(RawSoundFrame frame)
     {
         _audioBuffer.Enqueue(frame);
     }
@@ -45,14 +43,14 @@ internal class AudioUplinkStream : FrameProviderBase7
 
     #region - Main methods -
 
-    protected override bool OpenConnection(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        SetDefaultPort(80);
+        SetServerAndPort(80);
 
         _tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
         // The client is created before GetStream and the request write, so a failed Connect throws
         // before any stream exists.
-        _tcpClient.Connect(host, port);
+        _tcpClient.Connect(ipAddress, port);
 
         _networkStream = _tcpClient.GetStream();
 
@@ -67,7 +65,7 @@ internal class AudioUplinkStream : FrameProviderBase7
     }
 
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if (_tcpClient == null)
         {
@@ -75,7 +73,7 @@ internal class AudioUplinkStream : FrameProviderBase7
         }
 
         _tcpClient.Close();
-        // Clearing the field makes a second CloseConnection call return early.
+        // Clearing the field makes a second ClearSources call return early.
         _tcpClient = null;
     }
 
@@ -84,7 +82,7 @@ internal class AudioUplinkStream : FrameProviderBase7
     /// Writes each dequeued buffer to the open POST body until cancellation; a null from Dequeue is
     /// skipped and the loop polls again.
     /// </summary>
-    protected override void PumpFrames(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         while (!cancellationToken.IsCancellationRequested)
         {
@@ -103,11 +101,11 @@ internal class AudioUplinkStream : FrameProviderBase7
 
     private String BuildG711URequest()
     {
-        string auth = $"Basic {BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password)}";
+        string auth = $"Basic {BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password)}";
 
         string request = $"POST /audio/toserver.cgi HTTP/1.1\r\n" +
                          $"User-Agent: {ClientInfo.UserAgent}\r\n" +
-                         $"Host: {host}\r\n" +
+                         $"Host: {ipAddress}\r\n" +
                          $"Connection: Keep-Alive\r\n" +
                          $"Cache-Control: no-cache\r\n" +
                          $"Content-Type: audio/basic\r\n" +
@@ -120,11 +118,11 @@ internal class AudioUplinkStream : FrameProviderBase7
 
     private String BuildAdpcmRequest()
     {
-        string auth = $"Basic {BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password)}";
+        string auth = $"Basic {BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password)}";
 
         string request = $"POST /audio/toserver.cgi HTTP/1.1\r\n" +
                          $"User-Agent: {ClientInfo.UserAgent}\r\n" +
-                         $"Host: {host}\r\n" +
+                         $"Host: {ipAddress}\r\n" +
                          $"Connection: Keep-Alive\r\n" +
                          $"Cache-Control: no-cache\r\n" +
                          $"Content-Type: audio/32KADPCM\r\n" +

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 
 using Basic;
-using Basic.NetworkStreaming;
 
 using Gardalor;
 using Gardalor.Frames.Sound;
@@ -13,7 +12,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Sends two-way audio: one long HTTP POST whose body is raw audio in the codec the camera reports.
 /// </summary>
-internal class AudioUploadProvider2 : FrameProviderBase7
+internal class AudioUploadProvider2 : CameraStreamBase
 {
 	private System.IO.Stream stream;
 
@@ -25,20 +24,20 @@ internal class AudioUploadProvider2 : FrameProviderBase7
 		: base(conParams, subParams)
 	{
 		// The two numbers are passed to AudioBuffer unchanged and set how it holds sound frames
-		// between OnSoundFrame and SendLoop.
+		// between PushSoundFrame and PlaybackLoop.
 		audioBuffer = new AudioBuffer(400, 1000);
 	}
 
-	protected override void OnSoundFrame(RawSoundFrame b)
+	protected override void PushSoundFrame(RawSoundFrame b)
 	{
 		audioBuffer.Add(b);
 	}
 
 	protected override bool OpenStream(CancellationToken b)
 	{
-		base.SetDefaultPort(80);
+		base.SetServerAndPort(80);
 		tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-		tcpClient.Connect(host, port);
+		tcpClient.Connect(ipAddress, port);
 		stream = tcpClient.GetStream();
 		// The codec is read before the header is built, because the Content-Type must match the
 		// audio that follows. Any codec other than G.711 gets the ADPCM header.
@@ -51,7 +50,7 @@ internal class AudioUploadProvider2 : FrameProviderBase7
 		return true;
 	}
 
-	protected override void CloseStream()
+	protected override void ClearSources()
 	{
 		if (tcpClient != null)
 		{
@@ -60,7 +59,7 @@ internal class AudioUploadProvider2 : FrameProviderBase7
 		}
 	}
 
-	protected override void SendLoop(CancellationToken b)
+	protected override void PlaybackLoop(CancellationToken b)
 	{
 		// Take may return null. In that case nothing is written and the loop checks for
 		// cancellation again.
@@ -76,14 +75,14 @@ internal class AudioUploadProvider2 : FrameProviderBase7
 
 	private string BuildG726Header()
 	{
-		string base64String = "Basic " + BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+		string base64String = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
 		string r = string.Format("POST /audio/toserver.cgi HTTP/1.1\r\nCache-Control: no-cache\r\nContent-Type: audio/32KADPCM\r\nAuthorization: {0}\r\n\r\n", base64String);
 		return r;
 	}
 
 	private string BuildG711Header()
 	{
-		string base64String = "Basic " + BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+		string base64String = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
 		string r = string.Format("POST /audio/toserver.cgi HTTP/1.1\r\nCache-Control: no-cache\r\nContent-Type: audio/basic\r\nAuthorization: {0}\r\n\r\n", base64String);
 		return r;
 	}

@@ -6,22 +6,21 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Utils.Network;
 using MideDor.DevCon.EverFocus.Models;
-using MideDor.DevCon.EverFocus.Models.EvFocusEan.Video;
 
 /// <summary>
 /// Base for audio/video CGI stream providers. Subclasses must set host, sourcePort and StreamIndex
 /// before calling OpenStream.
 /// </summary>
-public abstract class AudioVideoStreamBase2 : FrameProviderBase7
+public abstract class AudioVideoStreamBase2 : CameraStreamBase
 {
-    private VideoFrameSource frameSender;
-    private SoundFrameSource audioFrameSender;
+    private VideoStreamDecoder frameSender;
+    private AudioFrameDispatcher audioFrameSender;
 
     protected CgiStreamClient StreamClient;
     protected int StreamIndex;
     
-    private readonly CameraSettings videoJoiner = new FrameBuffer6();
-    private readonly AudioCodec soundJoiner = new ImaAdpcmCodec(8000, GBitOrder.BigEndian);
+    private readonly VideoCodec2 videoJoiner = new PlainVideoCodec();
+    private readonly CodecBase soundJoiner = new ImaAdpcmCodec(8000, GBitOrder.BigEndian);
     
     public AudioVideoStreamBase2(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -44,8 +43,8 @@ public abstract class AudioVideoStreamBase2 : FrameProviderBase7
         if (conParams.IsSoundOn)
         {
             StreamClient = new CgiStreamClient(
-                Credentials2,
-                host,
+                credentials,
+                ipAddress,
                 sourcePort,
                 StreamIndex,
                 conParams.IsNarrow,
@@ -56,8 +55,8 @@ public abstract class AudioVideoStreamBase2 : FrameProviderBase7
         else
         {
             StreamClient = new CgiStreamClient(
-                Credentials2,
-                host,
+                credentials,
+                ipAddress,
                 sourcePort,
                 StreamIndex,
                 conParams.IsNarrow,
@@ -74,7 +73,7 @@ public abstract class AudioVideoStreamBase2 : FrameProviderBase7
     /// StreamClient is cleared even when Close throws, so a later close does not retry; the
     /// exception is still rethrown.
     /// </summary>
-    protected override void CloseStream()
+    protected override void ClearSources()
     {
         try
         {
@@ -95,12 +94,12 @@ public abstract class AudioVideoStreamBase2 : FrameProviderBase7
     /// Both sinks must exist before StartReceiving, because the handlers use them as soon as data
     /// arrives.
     /// </summary>
-    protected override void InitializeSinks(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        frameSender = new VideoFrameSource(ReferencedBytesFactory);
+        frameSender = new VideoStreamDecoder(memoryManager);
         frameSender.OnRawVideoFrameReceived += DriverOnRawVideoFrameReceived;
 
-        audioFrameSender = new SoundFrameSource(ReferencedBytesFactory);
+        audioFrameSender = new AudioFrameDispatcher(memoryManager);
         audioFrameSender.OnRawSoundFrameReceived += DriverOnRawSoundFrameReceived;
 
         StreamClient.StartReceiving(RawVideoHandler, OctaVoceJpegAudioHandler, null, token);
@@ -108,7 +107,7 @@ public abstract class AudioVideoStreamBase2 : FrameProviderBase7
 
     private void RawVideoHandler(ByteDataChunk obj)
     {
-        frameSender.ProcessMpeg4Data(obj, true, videoJoiner);
+        frameSender.Submit(obj, true, videoJoiner);
     }
     
     private void OctaVoceJpegAudioHandler(ByteDataChunk obj)

@@ -11,23 +11,23 @@ using Basic.Exceptions;
 /// <summary>
 /// Controls Axis alarm outputs over CGI. Outputs are numbered from 0 here and from 1 on the device.
 /// </summary>
-public class AxisAlarmOutputsController : DigitalOutputsBase {
+public class AxisAlarmOutputsController : DigitalOutputsControllerBase {
     /// <summary>
     /// Количество выходов
     /// </summary>
     private int _nbrOfOutputs = 1;
 
     public AxisAlarmOutputsController(ConnectionParameters conParams) : base(conParams) {
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
     }
 
     /// <summary>
     /// Инициализирует внутренние поля
     /// </summary>
-    public override void Init() {
-        var getOutputsCountWebRequestParams = new CgiRequest2(ConParams, "/axis-cgi/operator/param.cgi?action=list&group=Output");
-        WebRequest getOutputsCountHttpWebRequest = WebRequestFactory.CreateWebRequest(getOutputsCountWebRequestParams);
-        string outputsCountInfoString = HttpResponseReader.SendRequest(getOutputsCountHttpWebRequest, null, null, null);
+    public override void Reinitialization() {
+        var getOutputsCountWebRequestParams = new RequestSettings(ConParams, "/axis-cgi/operator/param.cgi?action=list&group=Output");
+        WebRequest getOutputsCountHttpWebRequest = WebRequestFactory.CreateGetRequest(getOutputsCountWebRequestParams);
+        string outputsCountInfoString = CommandExecutor.DownloadString(getOutputsCountHttpWebRequest, null, null, null);
 
         if (outputsCountInfoString == null) {
             throw new DigitalOutputsControllerException("Ошибка выполнения запроса для получения количества тревожных выходов");
@@ -49,12 +49,12 @@ public class AxisAlarmOutputsController : DigitalOutputsBase {
     /// </summary>
     /// <param name="port">Номер выхода</param>
     /// <param name="state">Новое состояние</param>
-    public override void SetOutputState(int port, int state) {
+    public override void SetOutput(int port, int state) {
         // For example, port 0 with state 1 produces "action=1:/", and any other state produces
         // "action=1:\".
-        var setOutputStateRequestParams = new CgiRequest2(ConParams, $"/axis-cgi/io/output.cgi?action={ConvertToAxisDeviceOutputNumber(port)}{GetOutputMaintenanceStateCharByStateIsOn(state)}");
-        WebRequest setOutputStateHttpWebRequest = WebRequestFactory.CreateWebRequest(setOutputStateRequestParams);
-        HttpResponseReader.SendRequest(setOutputStateHttpWebRequest, null, null, null);
+        var setOutputStateRequestParams = new RequestSettings(ConParams, $"/axis-cgi/io/output.cgi?action={ConvertToAxisDeviceOutputNumber(port)}{GetOutputMaintenanceStateCharByStateIsOn(state)}");
+        WebRequest setOutputStateHttpWebRequest = WebRequestFactory.CreateGetRequest(setOutputStateRequestParams);
+        CommandExecutor.DownloadString(setOutputStateHttpWebRequest, null, null, null);
     }
 
     public override List<DigitalPort> GetOutputsStates() {
@@ -74,9 +74,9 @@ public class AxisAlarmOutputsController : DigitalOutputsBase {
             commaFlag = true;
         }
 
-        var getOutputsWebRequestParameters = new CgiRequest2(ConParams, getOutputsStatesString.ToString());
-        WebRequest getInputsHttpWebRequest = WebRequestFactory.CreateWebRequest(getOutputsWebRequestParameters);
-        var outputsStates = HttpResponseReader.GetLinesArrayFromHttpWebResponse(getInputsHttpWebRequest, null, null, null);
+        var getOutputsWebRequestParameters = new RequestSettings(ConParams, getOutputsStatesString.ToString());
+        WebRequest getInputsHttpWebRequest = WebRequestFactory.CreateGetRequest(getOutputsWebRequestParameters);
+        var outputsStates = CommandExecutor.GetLinesArrayFromHttpWebResponse(getInputsHttpWebRequest, null, null, null);
 
         if (outputsStates == null) {
             throw new DigitalOutputsControllerException("Ошибка выполнения запроса для получения состояния тревожных выходов");

@@ -7,7 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Alarm.DigitalOutputs;
 
 public class AxisDigitalOutputsController
-: DigitalOutputsBase
+: DigitalOutputsControllerBase
 {
     private readonly CallStateMonitor _callStateMonitor;
 
@@ -27,7 +27,7 @@ public class AxisDigitalOutputsController
     public AxisDigitalOutputsController(ConnectionParameters conParams)
         : base(conParams)
     {
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
         _callStateMonitor = new CallStateMonitor(conParams);
     }
 
@@ -39,11 +39,11 @@ public class AxisDigitalOutputsController
     protected virtual string OperatorPath => "/axis-cgi/operator";
 
     protected virtual string PortCgiPath => "/axis-cgi/io/port.cgi";
-    public override void LoadOutputs()
+    public override void Reinitialization()
     {
-        var v = new CgiRequest2(ConParams, $"{OperatorPath}/param.cgi?action=list&group=IOPort");
-        var w = WebRequestFactory.CreateWebRequest(v);
-        var x = HttpResponseReader.SendRequest(w);
+        var v = new RequestSettings(ConParams, $"{OperatorPath}/param.cgi?action=list&group=IOPort");
+        var w = WebRequestFactory.CreateGetRequest(v);
+        var x = CommandExecutor.DownloadString(w);
 
         if (string.IsNullOrEmpty(x))
             throw new Basic.Device.Alarm.DigitalOutputs.DigitalOutputsControllerException("Ошибка при получении списка тревожных выходов");
@@ -77,9 +77,9 @@ public class AxisDigitalOutputsController
             d = true;
         }
 
-        var f = new CgiRequest2(ConParams, c.ToString());
-        var g = WebRequestFactory.CreateWebRequest(f);
-        var h = HttpResponseReader.SendRequest(g);
+        var f = new RequestSettings(ConParams, c.ToString());
+        var g = WebRequestFactory.CreateGetRequest(f);
+        var h = CommandExecutor.DownloadString(g);
 
         if (string.IsNullOrEmpty(h))
             throw new Basic.Device.Alarm.DigitalOutputs.DigitalOutputsControllerException("Ошибка при получении статуса тревожных выходов");
@@ -98,7 +98,7 @@ public class AxisDigitalOutputsController
         return b;
     }
 
-    public override void ProcessCommand(int outPortNumber, int outputState)
+    public override void SetOutput(int outPortNumber, int outputState)
     {
         if (outPortNumber == ThermoBtnInputPort && outputState == 1)
         {
@@ -123,14 +123,14 @@ public class AxisDigitalOutputsController
         string outputActionParam = string.Format(PortCgiPath + "?action={0}:{1}",
             (GetOutputPortIndex(outPortNumber)), GetPathSeparator((outputState)));
 
-        var l = new CgiRequest2(ConParams, outputActionParam);
-        var m = WebRequestFactory.CreateWebRequest(l);
-        HttpResponseReader.SendRequest(m);
+        var l = new RequestSettings(ConParams, outputActionParam);
+        var m = WebRequestFactory.CreateGetRequest(l);
+        CommandExecutor.DownloadString(m);
     }
 
     protected virtual int GetOutputPortIndex(int portNumber)
     {
-        // Throws KeyNotFoundException for a number that LoadOutputs did not register.
+        // Throws KeyNotFoundException for a number that Reinitialization did not register.
         return _outputPortIndexes[portNumber];
     }
 

@@ -9,7 +9,7 @@ using Basic.Queues;
 /// <summary>
 /// Класс отправки звука на камеры Gardalor
 /// </summary>
-internal class GardalorAudioEmulator : FrameProviderBase7
+internal class GardalorAudioEmulator : CameraStreamBase
 {
 	#region Закрытые поля и константы.
 	/// Клиент UDP
@@ -47,7 +47,7 @@ internal class GardalorAudioEmulator : FrameProviderBase7
 	/// Передает звуковой фрейм на обработку
 	/// </summary>
 	/// <param name="rawSoundFrame">Необработанный звуковой фрейм</param>
-	protected override void EnqueueFrame(RawSoundFrame rawSoundFrame)
+	protected override void PushSoundFrame(RawSoundFrame rawSoundFrame)
 	{
 		// Добавляем фрейм в очередь
 		_soundQueue.Enqueue(rawSoundFrame);
@@ -64,7 +64,7 @@ internal class GardalorAudioEmulator : FrameProviderBase7
 	/// <remarks>
 	/// Вызывается из потока работы потока данных
 	/// </remarks>
-	protected override bool StartStreaming(CancellationToken cancel)
+	protected override bool OpenStream(CancellationToken cancel)
 	{
 		// Задаем интервал чтения
 		SetSleepBetweenReadFrame(80);
@@ -101,7 +101,7 @@ internal class GardalorAudioEmulator : FrameProviderBase7
 				false);
 		// Соединяемся
 		_udpClient.Connect(
-			host,
+			ipAddress,
 			7878);
 		// «Выбрасываем» все в очереди, чтобы новое соединение начать с "чистого" листа.
 		_soundQueue.Clear();
@@ -114,7 +114,7 @@ internal class GardalorAudioEmulator : FrameProviderBase7
 	/// <remarks>
 	/// Вызывается из потока работы потока данных
 	/// </remarks>
-	protected override void StopStreaming()
+	protected override void ClearSources()
 	{
 		// Close and null the client together so a repeated stop does nothing.
 		if (_udpClient != null)
@@ -132,7 +132,7 @@ internal class GardalorAudioEmulator : FrameProviderBase7
 	/// <remarks>
 	/// Вызывается из потока работы потока данных
 	/// </remarks>
-	protected override void RunSendLoop(CancellationToken cancel)
+	protected override void PlaybackLoop(CancellationToken cancel)
 	{
 		// The sequence number is a signed 16-bit counter; past 32767 it wraps to -32768, which
 		// still gives two bytes in the header.

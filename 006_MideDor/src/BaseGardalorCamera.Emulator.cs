@@ -8,7 +8,7 @@ using Basic.Device.Alarm.DigitalOutputs;
 /// <summary>
 /// Контроллер цифровых выходов камер Gardalor
 /// </summary>
-internal class GardalorCameraEmulator : DigitalOutputsBase
+internal class GardalorCameraEmulator : DigitalOutputsControllerBase
 {
 	#region Объявления.
 	/// Идентификатор потока выполнения, полученный из контекста Macroscop
@@ -41,7 +41,7 @@ internal class GardalorCameraEmulator : DigitalOutputsBase
 
 	#region Переопределяемые.
 	/// Получение ThreadId
-	public override void RefreshThreadId()
+	public override void Reinitialization()
 	{
 		// Получаем ThreadId камеры
 		_threadId = _getThreadId();
@@ -67,16 +67,16 @@ internal class GardalorCameraEmulator : DigitalOutputsBase
 	public override List<DigitalPort> GetOutputsStates()
 	{
 		// Создаем запрос на URL для получения состояния выходов камеры
-		var f_cgiRequest = new CgiRequest2(ConParams, _relayOutStatusUrl);
+		var f_cgiRequest = new RequestSettings(ConParams, _relayOutStatusUrl);
 		// Status reads go as a plain GET, while relay writes below switch to POST; only channel 0
 		// is ever reported.
 		var f_request =
-			WebRequestFactory.CreateWebRequest(
+			WebRequestFactory.CreateGetRequest(
 				f_cgiRequest);
 
 		// Получаем строку очень похожую на RelayOutA=[0]
 		var f_responce =
-			HttpResponseReader.SendRequest(
+			CommandExecutor.DownloadString(
 				f_request, null, null, null);
 		// A null or empty reply means the request failed, so the controller error is raised
 		// instead of returning an empty list.
@@ -109,24 +109,24 @@ internal class GardalorCameraEmulator : DigitalOutputsBase
 	/// <param name="outputChannelId">Идентификатор канала вывода</param>
 	/// <param name="enabled">Требуемое состояние цифрового выхода</param>
 	/// <exception cref="DigitalOutputsControllerException">Операция не выполнена</exception>
-	public override void SetOutputState(int outputChannelId, int enabled)
+	public override void SetOutput(int outputChannelId, int enabled)
 	{
 		// Cоздание URL команды для камер Gardalor с индикацией Thread Id
 		var f_url = String.Format(_relayOutUrl, enabled, _threadId);
 		
 		// Создаем запрос на его базе
-		var f_cgiRequest = new CgiRequest2(ConParams, f_url);
+		var f_cgiRequest = new RequestSettings(ConParams, f_url);
 		// The relay command is sent as POST; the status query above stays a GET.
 		f_cgiRequest.SetPost(true);
-		// The thread id is whatever the last RefreshThreadId call stored; before the first call it
+		// The thread id is whatever the last Reinitialization call stored; before the first call it
 		// is null and formats as an empty value in the URL.
 		var f_request =
-			WebRequestFactory.CreateWebRequest(
+			WebRequestFactory.CreateGetRequest(
 				f_cgiRequest);
 	
 		// Получаем ответ 
 		var f_responce =
-			HttpResponseReader.SendRequest(
+			CommandExecutor.DownloadString(
 				f_request, null, null, null);
 		// Ответ без признака успеха
 		if (String.IsNullOrEmpty(f_responce) ||

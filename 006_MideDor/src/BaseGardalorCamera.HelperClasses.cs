@@ -15,7 +15,7 @@ public class CameraConfigReader2
 	/// Параметры подключения камеры
 	private readonly ConnectionParameters _conParameters;
 	/// Реализация взаимодействия с камерой
-	private readonly IGardalorCommandExecutor _commandExecutor = new HttpRequestSender(false);
+	private readonly IGardalorCommandExecutor _commandExecutor = new CgiWebClient(false);
 	/// Параметры (настройки)  RTSP из ответа
 	private static readonly Regex _rtspRegex = new Regex(@"root.Network.RTSP.Stream\d+.Accessname=(\S+)");
 	#endregion
@@ -61,19 +61,19 @@ public class CameraConfigReader2
 	
 		// Создаем запрос
 		var f_request =
-			WebRequestFactory.CreateWebRequest(
-				new CgiRequest2(_conParameters, f_url));
+			WebRequestFactory.CreateGetRequest(
+				new RequestSettings(_conParameters, f_url));
 		
 		// Получаем ответ с параметрами звука
 		var f_responce =
-			_commandExecutor.SendRequest(
+			_commandExecutor.DownloadString(
 				f_request, null, null, null);
 		// An empty reply is logged and falls back to G.711 u-law at its default settings, so audio
 		// output still starts.
 		if (String.IsNullOrEmpty(f_responce))
 		{
 			// The fixed identifier tags this log entry so it can be found in the logs.
-			Logger.LogError(
+			ErrorLogger.LogError(
 				"Ошибка при опеределении звукового кодека",
 				"3E3B07C6-4457-4383-B32C-572A8C075C94");
 			// Если возникли проблемы с определением звукового кодека, используем G.711 u-law
@@ -115,12 +115,12 @@ public class CameraConfigReader2
 		// Создаем запрос для камер Gardalor
 
 		var f_request =
-			WebRequestFactory.CreateWebRequest(
-				new CgiRequest2(_conParameters, "/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port"));
+			WebRequestFactory.CreateGetRequest(
+				new RequestSettings(_conParameters, "/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port"));
 
 		// Получаем ответ с параметрами (настройками)  RTSP
 		var f_responce =
-			_commandExecutor.SendRequest(
+			_commandExecutor.DownloadString(
 				f_request, null, null, null);
 		// Any failure here ends in the default RTSP port 554 after logging, so the caller always
 		// gets a port number.
@@ -138,14 +138,14 @@ public class CameraConfigReader2
 				return f_value;
 			}
 			// Ошибка при извлечении значения
-			Logger.LogError(
+			ErrorLogger.LogError(
 				$"Не удалось извлечь RTSP-порт из строки: {f_responce}",
 				"{59DAF34B-C44C-4767-A8D4-C1BB4A661FE4}");
 		}
 		else
 		{
 			// An empty reply is logged separately from an unparsable one.
-			Logger.LogError(
+			ErrorLogger.LogError(
 				"Не удалось получить RTSP-порт",
 				"{9C7E7F15-0D06-4D8B-BCF1-C6D604E4AF46}");
 		}
@@ -163,12 +163,12 @@ public class CameraConfigReader2
 		const string s_gardalorMotionSensitivityUrl = "/cgi-bin/admin/param.cgi?action=list&group=Motion.Sensitivity";
 		// Создаем запрос для камер Gardalor
 		var f_request =
-			WebRequestFactory.CreateWebRequest(
-				new CgiRequest2(_conParameters, s_gardalorMotionSensitivityUrl));
+			WebRequestFactory.CreateGetRequest(
+				new RequestSettings(_conParameters, s_gardalorMotionSensitivityUrl));
 
 		// The reply is expected to contain a line with "Sensitivity=" followed by digits.
 		var f_responce =
-			_commandExecutor.SendRequest(
+			_commandExecutor.DownloadString(
 				f_request, null, null, null);
 		// An empty reply falls through to the default threshold of 15.
 		if (!String.IsNullOrEmpty(f_responce))
@@ -177,7 +177,7 @@ public class CameraConfigReader2
 			// 100.
 			var match = Regex.Match(f_responce, @"(?<=Sensitivity=)(\d+)").Value;
 			// Example: a camera sensitivity of 80 becomes a threshold of 20.
-			return 100 - IntParser.ParseInt(match, 0);
+			return 100 - Basic.ConvertHelper.StringToInt(match, 0);
 		}
 		// Default threshold used when the camera gives no reply.
 		return 15;
@@ -192,7 +192,7 @@ public class CameraConfigReader2
 	public string GetMediaPath(StreamTypes streamType, VideoStreamFormats streamFormat)
 	{
 		// Получаем список путей медиа потока по ip камере
-		var settings = HttpRequestHelper.ExecuteGetRequest(_commandExecutor, _conParameters, "cgi-bin/admin/param.cgi?action=list&group=Network.RTSP");
+		var settings = HttpRequestExecutor.ExecuteGetRequest(_commandExecutor, _conParameters, "cgi-bin/admin/param.cgi?action=list&group=Network.RTSP");
 
 		// Если не нашли путь, берем путь по умолчанию
 		string targetStreamPath;

@@ -12,11 +12,11 @@ using MideDor.DevCon.Beward.Models.B_Series.Video;
 /// <summary>
 /// Класс потока продюсирования видео с телекамеры Beward B-Series.
 /// </summary>
-public class BewardBSeriesVideoProducer : FrameProviderBase7
+public class BewardBSeriesVideoProducer : CameraStreamBase
 {
     /// <summary>
     /// Builds the device client and the video codec once per producer; the port lookup and session
-    /// opening use them later, in TryOpenSession.
+    /// opening use them later, in OpenStream.
     /// </summary>
     public BewardBSeriesVideoProducer(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : 
         base(conParams, subParams)
@@ -29,15 +29,15 @@ public class BewardBSeriesVideoProducer : FrameProviderBase7
         bool bNotUseNalUnitValidation = base.GetBoolParameter("usenalunitvalidation", false);
 
         // создаем декодер видео потока
-        mVideoCodec = CameraSettings.CreateVideoCodec(subParams.StreamFormat, bNotUseNalUnitValidation, false);
+        mVideoCodec = VideoCodec2.CreateVideoCodec(subParams.StreamFormat, bNotUseNalUnitValidation, false);
     }
 
     /// <summary>
-    /// Переопределяем метод TryOpenSession с тем чтобы инициировать телекамеру Beward B-Series
+    /// Переопределяем метод OpenStream с тем чтобы инициировать телекамеру Beward B-Series
     /// на передачу видео и аудио потоков.
     /// </summary>
     /// <param name="cancelation">Токен отмены задачи, если данная операция выполняется асинхронно.</param>
-    protected override bool TryOpenSession(System.Threading.CancellationToken cancelation)
+    protected override bool OpenStream(System.Threading.CancellationToken cancelation)
     {
         SetInitProgress(80);
 
@@ -49,7 +49,7 @@ public class BewardBSeriesVideoProducer : FrameProviderBase7
         // создаем видео-сессию
         mBRtspClient = new BewardVideoSession(conParams, StreamPort);
         // Requests video and audio together on the chosen sub-stream; a failed init leaves
-        // mBRtspClient set, and CloseSession is what releases it.
+        // mBRtspClient set, and ClearSources is what releases it.
         if (!mBRtspClient.InitStream(Beward_BSeries_ChannelStreamType.VideoAndAudio, SubParams.StreamType))
         {
             return false;
@@ -59,11 +59,11 @@ public class BewardBSeriesVideoProducer : FrameProviderBase7
     }
 
     /// <summary>
-    /// Переопределяем метод CloseSession с тем чтобы корректно разорвать соединение с телекамерой Beward B-Series.
+    /// Переопределяем метод ClearSources с тем чтобы корректно разорвать соединение с телекамерой Beward B-Series.
     /// </summary>
-    protected override void CloseSession()
+    protected override void ClearSources()
     {
-        // Null check lets CloseSession run safely when the session never opened or was already
+        // Null check lets ClearSources run safely when the session never opened or was already
         // closed.
         if (mBRtspClient != null)
         {
@@ -76,13 +76,13 @@ public class BewardBSeriesVideoProducer : FrameProviderBase7
     /// Переопределям данный метод с тем чтобы запустить фоновую задачу продюсирования видео и аудио кадров.
     /// </summary>
     /// <param name="cancelation">Токен отмены данной асинхронной операции.</param>
-    protected override void StartStreaming(System.Threading.CancellationToken cancelation)
+    protected override void PlaybackLoop(System.Threading.CancellationToken cancelation)
     {
         // создаем проигрыватель видео потока
-        VideoSource = new VideoFrameSource(ReferencedBytesFactory);
+        VideoSource = new VideoStreamDecoder(memoryManager);
         VideoSource.RawVideoFramePrepared += base.OnRawVideoFramePreparedEventHandler;
 
-        mAudioPlayer = new SoundFrameSource(ReferencedBytesFactory);
+        mAudioPlayer = new AudioFrameDispatcher(memoryManager);
         mAudioPlayer.RawSoundFramePrepared += base.OnRawSoundFramePreparedEventHandler;
 
         // The assembler is created before the channel runs, because OnPayloadLoaded uses it for
@@ -95,12 +95,12 @@ public class BewardBSeriesVideoProducer : FrameProviderBase7
     }
 
     /// <summary>
-    /// Переопределяем метод CreateStream с тем инициировать создание ридера потока байтов Beward B-Series.
+    /// Переопределяем метод CreateRtpParser с тем инициировать создание ридера потока байтов Beward B-Series.
     /// </summary>
-    protected override TransportPattern CreateStream()
+    protected override ParserParameters CreateRtpParser()
     {
-        // Depends on TryOpenSession having created mBRtspClient; otherwise DataStream throws.
-        TransportPattern bReader = new ActiPacketReader(mBRtspClient.DataStream, null);
+        // Depends on OpenStream having created mBRtspClient; otherwise DataStream throws.
+        ParserParameters bReader = new CustomStreamParser(mBRtspClient.DataStream, null);
         return bReader;
     }
 
@@ -250,10 +250,10 @@ public class BewardBSeriesVideoProducer : FrameProviderBase7
 
     BewardVideoSession mBRtspClient;
     FrameAssembler3 mSignatureHelper;
-    readonly CameraSettings mVideoCodec;
+    readonly VideoCodec2 mVideoCodec;
     readonly BewardDeviceClient mBUriParser;
-    protected VideoFrameSource VideoSource;
-    SoundFrameSource mAudioPlayer;
+    protected VideoStreamDecoder VideoSource;
+    AudioFrameDispatcher mAudioPlayer;
     readonly ChecksumCalculator mUpsampler = new ChecksumCalculator(10);
     readonly PayloadLengthReader mAudioPreprocessor = new PayloadLengthReader();
 

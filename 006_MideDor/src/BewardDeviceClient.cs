@@ -42,7 +42,7 @@ public class BewardDeviceClient
     {
         // Falls back to the caller's streamsCount when the page is empty or has no channel-number
         // field.
-        string response = HttpRequestHelper.ExecuteGetRequest(mWebExecutor, conParams, ConstFramePath);
+        string response = HttpRequestExecutor.ExecuteGetRequest(mWebExecutor, conParams, ConstFramePath);
         int iCount;
         if (!TryParseChannelCount(response, out iCount))
             return streamsCount;
@@ -57,9 +57,9 @@ public class BewardDeviceClient
     {
         int iPort = DefaultPort;
 
-        CgiRequest2 pageWithCfgUri = new CgiRequest2(conParams, sComonPathTemplate);
-        System.Net.WebRequest request = WebRequestFactory.CreateWebRequest(pageWithCfgUri);
-        var contentText = mWebExecutor.SendRequest(request, null, null, null);
+        RequestSettings pageWithCfgUri = new RequestSettings(conParams, sComonPathTemplate);
+        System.Net.WebRequest request = WebRequestFactory.CreateGetRequest(pageWithCfgUri);
+        var contentText = mWebExecutor.DownloadString(request, null, null, null);
         if ( string.IsNullOrEmpty(contentText))
             return iPort;
 
@@ -73,13 +73,13 @@ public class BewardDeviceClient
             {
                 portText = Regex.Match(contentText, "(?<=document\\.outcfg_frm\\.port\\.value=')(\\d+)").Value;
                 if (!string.IsNullOrEmpty(portText))
-                    iPort = IntParser.ParseInt(portText, DefaultPort);
+                    iPort = Basic.ConvertHelper.StringToInt(portText, DefaultPort);
             }
             else
-                iPort = IntParser.ParseInt(portText, DefaultPort);
+                iPort = Basic.ConvertHelper.StringToInt(portText, DefaultPort);
         }
         else
-            iPort = IntParser.ParseInt(portText, DefaultPort);
+            iPort = Basic.ConvertHelper.StringToInt(portText, DefaultPort);
 
         return iPort;
     }
@@ -89,13 +89,13 @@ public class BewardDeviceClient
     /// </summary>
     public bool IsDsDevice()
     {
-        System.Net.WebRequest request = WebRequestFactory.CreateWebRequest(
-            new CgiRequest2(conParams, string.Format(sTemplateSystemInfo, conParams.Login, conParams.Password)));
+        System.Net.WebRequest request = WebRequestFactory.CreateGetRequest(
+            new RequestSettings(conParams, string.Format(sTemplateSystemInfo, conParams.Login, conParams.Password)));
         // Short one-second timeout so the model check does not block long.
         request.Timeout = 1 * 1000;
         try
         {
-            string result = mWebExecutor.SendRequest(request, null, null, null);
+            string result = mWebExecutor.DownloadString(request, null, null, null);
             return !string.IsNullOrEmpty(result) &&
                     Regex.IsMatch( result, sModelName, RegexOptions.IgnoreCase );
         }
@@ -121,7 +121,7 @@ public class BewardDeviceClient
     /// </summary>
     bool CheckLoginPageExists()
     {
-        string response = HttpRequestHelper.ExecuteGetRequest(mWebExecutor, conParams, sComonPathTemplate);
+        string response = HttpRequestExecutor.ExecuteGetRequest(mWebExecutor, conParams, sComonPathTemplate);
         return !string.IsNullOrEmpty(response);
     }
 
@@ -133,7 +133,7 @@ public class BewardDeviceClient
         string result;
         try
         {
-            result = HttpRequestHelper.ExecuteGetRequest(mWebExecutor, conParams, sWebViewerPath);
+            result = HttpRequestExecutor.ExecuteGetRequest(mWebExecutor, conParams, sWebViewerPath);
         }
         catch (CgiCommandExecutorException ex)
         {
@@ -181,5 +181,5 @@ public class BewardDeviceClient
     readonly ConnectionParameters conParams;
 
     // инструментарий для выполнения http-запросов
-    static readonly HttpRequestSender mWebExecutor = new HttpRequestSender(false);
+    static readonly CgiWebClient mWebExecutor = new CgiWebClient(false);
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
-public class BewardDigitalIo : DigitalOutputsBase
+public class BewardDigitalIo : DigitalOutputsControllerBase
 {
     protected CgiPaths Paths;
     private string outputsStateQuery;
@@ -11,7 +11,7 @@ public class BewardDigitalIo : DigitalOutputsBase
     public BewardDigitalIo(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
         : base(conParams)
     {
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
         Paths = new CgiPaths();
     }
 
@@ -19,7 +19,7 @@ public class BewardDigitalIo : DigitalOutputsBase
     /// Resets the base state and then rebuilds the cached query, because the output count may have
     /// changed on the camera.
     /// </summary>
-    public override void InitializeOutputsQuery()
+    public override void Reinitialization()
     {
         base.Reinitialization();
         outputsStateQuery = ContactStateQueries.CreateContactStateUpdateQuery(ConParams, Basic.Device.Alarm.DigitalPortType.Out,
@@ -32,15 +32,15 @@ public class BewardDigitalIo : DigitalOutputsBase
     /// </summary>
     public override List<Gardalor.IpDevices.IO.DigitalPort> GetOutputsStates()
     {
-        var cgiRequest = new CgiRequest2(ConParams, outputsStateQuery);
-        var webRequest = WebRequestFactory.CreateWebRequest(cgiRequest);
-        var webRequestHelper = new HttpRequestSender(false);
+        var cgiRequest = new RequestSettings(ConParams, outputsStateQuery);
+        var webRequest = WebRequestFactory.CreateGetRequest(cgiRequest);
+        var webRequestHelper = new CgiWebClient(false);
 
         var response = webRequestHelper.GetResponseString(webRequest, null, null, null);
 
         if (string.IsNullOrEmpty(response))
         {
-            Logger.LogError("Ошибка при получение состоянии выходов Beward N-Series", "{6E37EC08-F21A-4CF9-8B85-A64D5ED01867}");
+            ErrorLogger.LogError("Ошибка при получение состоянии выходов Beward N-Series", "{6E37EC08-F21A-4CF9-8B85-A64D5ED01867}");
             return null;
         }
 
@@ -55,7 +55,7 @@ public class BewardDigitalIo : DigitalOutputsBase
 
         foreach (Match m in matches)
         {
-            digitalPorts.Add(new Gardalor.IpDevices.IO.DigitalPort(outputNummer, IntParser.ParseInt(m.Groups["doValue"].Value, 0)));
+            digitalPorts.Add(new Gardalor.IpDevices.IO.DigitalPort(outputNummer, Basic.ConvertHelper.StringToInt(m.Groups["doValue"].Value, 0)));
 
             outputNummer++;
         }
@@ -67,13 +67,13 @@ public class BewardDigitalIo : DigitalOutputsBase
     /// outputNumber counts from 0 while the camera counts from 1. For example, outputNumber 0 with
     /// state 1 sends "action=1:\".
     /// </summary>
-    public override void SetOutputState(int outputNumber, int outputActionEnum)
+    public override void SetOutput(int outputNumber, int outputActionEnum)
     {
-        var cgiRequest = new CgiRequest2(ConParams,
+        var cgiRequest = new RequestSettings(ConParams,
             string.Format("{0}?action={1}:{2}", Paths.OutputPath, outputNumber + 1, SignalValueToken(outputActionEnum)));
-        var webRequest = WebRequestFactory.CreateWebRequest(cgiRequest);
+        var webRequest = WebRequestFactory.CreateGetRequest(cgiRequest);
 
-        var webRequestHelper = new HttpRequestSender(false);
+        var webRequestHelper = new CgiWebClient(false);
         webRequestHelper.GetResponseString(webRequest, null, null, null);
     }
 

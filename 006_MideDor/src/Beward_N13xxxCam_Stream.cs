@@ -7,19 +7,18 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Device.Alarm.Detection;
 using Basic.Parsing.TransportLevel.Pattern;
-using MideDor.DevCon.Beward.Models.N_Series.Beward_N13xxx.Detection;
 
 /// <summary>
 /// Видеопоток с камеры типа Beward_N13xxx 
 /// </summary>
-internal class Beward_N13xxxCam_Stream : FrameProviderBase7
+internal class Beward_N13xxxCam_Stream : CameraStreamBase
 {
     #region Fileds
 
     private AlarmSession httpDataReader;
     private DetectionBaseHelper<string, DetectionArea3> _detectionHelper;
     /// <summary>
-    /// Number of motion groups to subscribe to; it is replaced in StartStream by the value read
+    /// Number of motion groups to subscribe to; it is replaced in OpenStream by the value read
     /// from the camera.
     /// </summary>
     private int _motionSettingPeriod = 10;
@@ -44,20 +43,20 @@ internal class Beward_N13xxxCam_Stream : FrameProviderBase7
     protected virtual DetectionBaseHelper<string, DetectionArea3> CreateDetectionHelper()
     {
         // Virtual so a derived camera can supply a different detection helper; it is called once
-        // per StartStream.
+        // per OpenStream.
         return new Beward_NSeries_DetectionHelper(this.conParams, this.MoveZonesHandler, this.DetectionChanged);
     }
 
     /// <summary>
     /// <see cref="FrameProviderBase7.StartStream"/>
     /// </summary>
-    protected override bool StartStream(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         this._InitHttpPortNumber(80);
 
         // Reads the motion group count from the camera's Motion.MaxCnt parameter; if no number is
         // found, the parse falls back to 10, the same as the field default.
-        this._motionSettingPeriod = IntParser.ParseInt(System.Text.RegularExpressions.Regex.Match(HttpHelper.ReadResponseText(this.Credentials2, String.Format("http://{0}:{1}{2}", this.host, this.httpPort, "/cgi-bin/admin/param?action=list&group=Motion.MaxCnt"), false, true, null, "\r\n", false, 15000), @"(?<=MaxCnt=)(\d+)").ToString(), 10);
+        this._motionSettingPeriod = Basic.ConvertHelper.StringToInt(System.Text.RegularExpressions.Regex.Match(HttpDeviceHelper.GetTextWithOptions(this.credentials, String.Format("http://{0}:{1}{2}", this.ipAddress, this.httpPort, "/cgi-bin/admin/param?action=list&group=Motion.MaxCnt"), false, true, null, "\r\n", false, 15000), @"(?<=MaxCnt=)(\d+)").ToString(), 10);
 
         // The path lists groups 0..MaxCnt-1, e.g. MaxCnt=4 gives "group=0,1,2,3". A count of 1 or
         // less leaves only group 0.
@@ -71,9 +70,9 @@ internal class Beward_N13xxxCam_Stream : FrameProviderBase7
         // data that arrives already has a handler.
         this._detectionHelper = this.CreateDetectionHelper();
         this._detectionHelper.Initialize();
-        this.httpDataReader = new AlarmSession(this.host, this.httpPort, 
+        this.httpDataReader = new AlarmSession(this.ipAddress, this.httpPort, 
             detSubOption, 
-            this.Credentials2, 
+            this.credentials, 
             ConnectionHelper.IsSecureConnectionEnabled(this.conParams),
             null, this.GetStreamTimeout()
             );
@@ -85,10 +84,10 @@ internal class Beward_N13xxxCam_Stream : FrameProviderBase7
     /// <summary>
     /// <see cref="FrameProviderBase7.StopStream"/>
     /// </summary>
-    protected override void StopStream()
+    protected override void ClearSources()
     {
-        // Each resource is checked and nulled, so StopStream can run more than once, or after a
-        // StartStream that failed partway.
+        // Each resource is checked and nulled, so ClearSources can run more than once, or after a
+        // OpenStream that failed partway.
         if (this.httpDataReader != null)
         {
             this.httpDataReader.Dispose();
@@ -104,7 +103,7 @@ internal class Beward_N13xxxCam_Stream : FrameProviderBase7
     /// <summary>
     /// <see cref="FrameProviderBase7.ProcessFrames"/>
     /// </summary>
-    protected override void ProcessFrames(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         var sourceStream = ServiceLocator.GetService<ChunkReader3>(this.socket);
         while (!cancellationToken.IsCancellationRequested)
@@ -120,11 +119,11 @@ internal class Beward_N13xxxCam_Stream : FrameProviderBase7
     /// <summary>
     /// <see cref="FrameProviderBase7.CreateParser"/>
     /// </summary>
-    protected override TransportPattern CreateParser()
+    protected override ParserParameters CreateRtpParser()
     {
-        // The parser reads from the alarm session's stream, so it depends on StartStream having
+        // The parser reads from the alarm session's stream, so it depends on OpenStream having
         // created httpDataReader first.
-        return new MultipartBorderParser(this.httpDataReader.GetDataStream(),
+        return new PatternParser3(this.httpDataReader.GetDataStream(),
             ClientInfo.JpegBoundary,
             ClientInfo.JpegBoundary, 
             IncomingBorder.Right);

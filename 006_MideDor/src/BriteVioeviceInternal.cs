@@ -8,16 +8,13 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
 using Gardalor;
-using Gardalor.Connections;
 using Gardalor.Frames.Sound;
 using Gardalor.Frames.Video;
-using Gardalor.Frames.Video.Codecs;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Exceptions;
 using Basic.Protocols.Http;
-using Basic.Protocols.Network;
 using Basic.Protocols.RtspRtp.Rtsp;
 using Newtonsoft.Json;
 
@@ -67,7 +64,7 @@ class FramePlaybackProvider : ArchiveStreamBase3 {
 
         mjpegProvider.InitializeParameters(codec);
 
-        var sync = new FrameBuffer6();
+        var sync = new PlainVideoCodec();
 
         while (!token.IsCancellationRequested) {
             var chunk = mjpegProvider._BucX2SqW3nzGDLElGtlfTNgEyuq(token);
@@ -244,7 +241,7 @@ public class RtspPlaySession : RequestSigner {
     }
 }
 
-public class ArchiveStreamProvider : FrameProviderBase7 {
+public class ArchiveStreamProvider : CameraStreamBase {
     private readonly ArchiveSubStreamParameters _archiveSubParams;
 
     private ArchiveRequest currentRequest;
@@ -255,7 +252,7 @@ public class ArchiveStreamProvider : FrameProviderBase7 {
         _archiveSubParams = subParams;
     }
 
-    protected override bool TryInitialize(CancellationToken token) {
+    protected override bool OpenStream(CancellationToken token) {
         var time = _archiveSubParams.StartTime;
         currentRequest = FindFragment(time);
 
@@ -263,7 +260,7 @@ public class ArchiveStreamProvider : FrameProviderBase7 {
             throw new EndOfArchiveException("Нет фрагментов для воспроизведения");
         }
 
-        archiveProvider = new RtspArchiveProvider(conParams, _archiveSubParams, ReferencedBytesFactory);
+        archiveProvider = new RtspArchiveProvider(conParams, _archiveSubParams, memoryManager);
 
         archiveProvider.VideoFrameReceived += _drJpNOPQyE5ztEsb6vXd5z9w8MQ;
         archiveProvider.SoundFrameReceived += _hJeKqP3JEJbW52vbeC6O7T2ch50;
@@ -271,7 +268,7 @@ public class ArchiveStreamProvider : FrameProviderBase7 {
         return true;
     }
 
-    protected override void Cleanup() {
+    protected override void ClearSources() {
         if (archiveProvider != null) {
             archiveProvider.StopPlayback();
         }
@@ -283,7 +280,7 @@ public class ArchiveStreamProvider : FrameProviderBase7 {
     /// follows. It then always throws EndOfArchiveException, so callers treat the end of the
     /// archive as an exception rather than a return.
     /// </summary>
-    protected override void StreamFragments(CancellationToken token) {
+    protected override void PlaybackLoop(CancellationToken token) {
         while (!token.IsCancellationRequested && currentRequest != null) {
             archiveProvider.StartPlayback(currentRequest, token);
 
@@ -298,9 +295,9 @@ public class ArchiveStreamProvider : FrameProviderBase7 {
     }
 
     private XDocument QueryXml(string path) {
-        var http = new HttpRequestSender(false);
-        var endPoint = new CgiRequest2(ConParams, path);
-        var request = WebRequestFactory.CreateWebRequest(endPoint);
+        var http = new CgiWebClient(false);
+        var endPoint = new RequestSettings(ConParams, path);
+        var request = WebRequestFactory.CreateGetRequest(endPoint);
 
         var result = http._T8wNtysPVrpaHjYNN8cvKh6bMs(request);
 

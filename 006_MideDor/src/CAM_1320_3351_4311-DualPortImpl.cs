@@ -10,33 +10,33 @@ using MideDor.DevCon.Surveon.Detection;
 using Basic.Data;
 using Gardalor.Frames.Video;
 
-public abstract class MotionStreamProviderBase : FrameProviderBase7
+public abstract class MotionStreamProviderBase : CameraStreamBase
 {
 	protected Int32 cameraPort;
 	protected TcpStreamSession session;
 
 	// Для возможности детектировать по Motion.
 	protected SurveonMotionDetectionHelper motionHelper;
-	private readonly CameraSettings chunkSettings;
-	private VideoFrameSource videoSource;
+	private readonly VideoCodec2 chunkSettings;
+	private VideoStreamDecoder videoSource;
 
 	protected MotionStreamProviderBase(ConnectionParameters conParams, SubStreamParameters subParams) :
 		base(conParams, subParams)
 	{
-		chunkSettings = new ChunkSink();
+		chunkSettings = new RawVideoCodec();
 		motionHelper = new SurveonMotionDetectionHelper(conParams, this.OnMotionDetected,
 																				OnMotionEnded);
 	}
 
-	protected override bool ConnectCore(CancellationToken b)
+	protected override bool OpenStream(CancellationToken b)
 	{
-		session = new TcpStreamSession(Credentials2,
-			host, cameraPort, subParams.StreamType,
+		session = new TcpStreamSession(credentials,
+			ipAddress, cameraPort, subParams.StreamType,
 			conParams.IsSoundOn, conParams.IsIpv6Enabled);
 		return session.Open();
 	}
 
-	protected override void DisconnectCore()
+	protected override void ClearSources()
 	{
 		if (session != null)
 		{
@@ -45,22 +45,22 @@ public abstract class MotionStreamProviderBase : FrameProviderBase7
 		}
 	}
 
-	protected override void ProcessStream(CancellationToken b)
+	protected override void PlaybackLoop(CancellationToken b)
 	{
-		videoSource = new SurveonMotionStreamFactory(ReferencedBytesFactory, motionHelper);
+		videoSource = new SurveonMotionStreamFactory(memoryManager, motionHelper);
 		videoSource.FrameReceived += OnFrameReceived;
 
 		// MPEG4 visual object sequence and visual object headers.
 		var sequenceHeader = new byte[] { 0x00, 0x00, 0x01, 0xB0, 0x01 };
 		var objectHeader = new byte[] { 0x00, 0x00, 0x01, 0xB5, 0x89, 0x13 };
-		videoSource.PushData(objectHeader, false, chunkSettings);
-		videoSource.PushData(sequenceHeader, false, chunkSettings);
+		videoSource.Submit(objectHeader, false, chunkSettings);
+		videoSource.Submit(sequenceHeader, false, chunkSettings);
 
 		session.StartStreaming(OnVideoChunk, OnAudioChunk, b);
 	}
 	protected virtual void OnVideoChunk(ByteDataChunk chunk, MediaFrame frame)
 	{
-		videoSource.PushData(chunk, true, chunkSettings);
+		videoSource.Submit(chunk, true, chunkSettings);
 	}
 
 	protected void OnAudioChunk(ByteDataChunk chunk, MediaFrame frame)

@@ -10,14 +10,14 @@ using MideDor.DevCon.Surveon.Models;
 using MideDor.DevCon.Surveon.Models.CAM_1320_3351_4311.Video;
 using MideDor.DevCon.Surveon.Models.CAM_1320_3351_4311.Video.Core;
 
-public abstract class BaseStreamProvider : FrameProviderBase7
+public abstract class BaseStreamProvider : CameraStreamBase
 {
 	#region Properties and fields
 
-	private VideoFrameSource videoSource;
+	private VideoStreamDecoder videoSource;
 	protected Int32 cameraPort;
 	protected TcpStreamSession session;
-	private readonly CameraSettings frameSettings = new FrameBuffer6();
+	private readonly VideoCodec2 frameSettings = new PlainVideoCodec();
 	#endregion
 
 	#region Constructors
@@ -29,15 +29,15 @@ public abstract class BaseStreamProvider : FrameProviderBase7
 	#endregion
 
 	#region Overrides
-	protected override bool ConnectCore(CancellationToken b)
+	protected override bool OpenStream(CancellationToken b)
 	{
-		session = new TcpStreamSession(Credentials2,
-			host, cameraPort, subParams.StreamType,
+		session = new TcpStreamSession(credentials,
+			ipAddress, cameraPort, subParams.StreamType,
 			conParams.IsSoundOn, conParams.IsIpv6Enabled);
 		return session.Open();
 	}
 
-	protected override void DisconnectCore()
+	protected override void ClearSources()
 	{
 		if (session != null)
 		{
@@ -47,16 +47,16 @@ public abstract class BaseStreamProvider : FrameProviderBase7
 	}
 	#endregion
 
-	protected override void ProcessStream(CancellationToken b)
+	protected override void PlaybackLoop(CancellationToken b)
 	{
-		videoSource = new VideoFrameSource(ReferencedBytesFactory);
+		videoSource = new VideoStreamDecoder(memoryManager);
 		videoSource.FrameReceived += OnFrameReceived;
 
 		session.StartStreaming(OnVideoChunk, OnAudioChunk, b);
 	}
 	protected virtual void OnVideoChunk(ByteDataChunk chunk, MediaFrame frame)
 	{
-		videoSource.PushData(chunk, true, frameSettings);
+		videoSource.Submit(chunk, true, frameSettings);
 	}
 
 	protected void OnAudioChunk(ByteDataChunk chunk, MediaFrame frame)

@@ -8,13 +8,13 @@ using MideDor.DevCon.Surveon.Detection;
 using Basic.Data;
 using Gardalor.Frames.Video;
 
-public abstract class ValidatedStreamProviderBase : FrameProviderBase7
+public abstract class ValidatedStreamProviderBase : CameraStreamBase
 {
 	protected Int32 cameraPort;
 	protected SurveonMotionDetectionHelper motionHelper;
-	private readonly CameraSettings nalValidator;
+	private readonly VideoCodec2 nalValidator;
 
-	protected VideoFrameSource videoAssembler;
+	protected VideoStreamDecoder videoAssembler;
 	protected TcpStreamSession session;
 
 	protected ValidatedStreamProviderBase(ConnectionParameters conParams, SubStreamParameters subParams) :
@@ -25,14 +25,14 @@ public abstract class ValidatedStreamProviderBase : FrameProviderBase7
 		nalValidator = new NalUnitValidator(useNalUnitValidation);
 	}
 
-	protected override bool ConnectCore(CancellationToken b)
+	protected override bool OpenStream(CancellationToken b)
 	{
-		session = new TcpStreamSession(Credentials2, host, cameraPort,
+		session = new TcpStreamSession(credentials, ipAddress, cameraPort,
 										subParams.StreamType, conParams.IsSoundOn, conParams.IsIpv6Enabled);
 		return session.Open();
 	}
 
-	protected override void DisconnectCore()
+	protected override void ClearSources()
 	{
 		if (session != null)
 		{
@@ -41,9 +41,9 @@ public abstract class ValidatedStreamProviderBase : FrameProviderBase7
 		}
 	}
 
-	protected override void ProcessStream(CancellationToken b)
+	protected override void PlaybackLoop(CancellationToken b)
 	{
-		videoAssembler = new SurveonMotionStreamFactory(ReferencedBytesFactory, motionHelper);
+		videoAssembler = new SurveonMotionStreamFactory(memoryManager, motionHelper);
 		videoAssembler.FrameReceived += OnFrameReceived;
 
 		session.StartStreaming(OnVideoChunk, OnAudioChunk, b);
@@ -51,7 +51,7 @@ public abstract class ValidatedStreamProviderBase : FrameProviderBase7
 
 	protected virtual void OnVideoChunk(ByteDataChunk chunk, MediaFrame frame)
 	{
-		videoAssembler.PushData(chunk, true, nalValidator);
+		videoAssembler.Submit(chunk, true, nalValidator);
 	}
 
 	protected void OnAudioChunk(ByteDataChunk chunk, MediaFrame frame)

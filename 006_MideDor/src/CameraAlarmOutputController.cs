@@ -4,22 +4,22 @@ using System.Text.RegularExpressions;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Alarm.DigitalOutputs;
 
-class CameraAlarmOutputController : DigitalOutputsBase
+class CameraAlarmOutputController : DigitalOutputsControllerBase
 {
 	#region implementation of CameraAlarmOutputController
 
-	private readonly HttpRequestSender _commandExecutor = new HttpRequestSender();
+	private readonly CgiWebClient _commandExecutor = new CgiWebClient();
 	public CameraAlarmOutputController(ConnectionParameters connectionParameters)
 	{
 		ConParams = connectionParameters;
 		// This model cannot report output states, so callers must not query them.
-		DeviceCapabilities2.OutputsStatesRequestSupported = false;
+		Capabilities.OutputsStatesRequestSupported = false;
 	}
 	/// <summary>
 	/// Logs in again on every call, so each switch costs two HTTP round trips: login, then the
 	/// alarm request.
 	/// </summary>
-	public override void SetAlarmOutput(Int32 outputNumberAbsoluteBase0, int switchedOn)
+	public override void SetOutput(Int32 outputNumberAbsoluteBase0, int switchedOn)
 	{
 		Int32 sessionId = GetSessionId2();
 		// The login page is expected to give a nonzero session id; zero is treated as a failed
@@ -31,7 +31,7 @@ class CameraAlarmOutputController : DigitalOutputsBase
 		Int32 outId = outputNumberAbsoluteBase0 + 1;
 		string path = "/asppage/common/Ajax_getAlarm_Request.asp";
 		string postData = String.Format("AlarmOutFlag={0}&AlarmOutId={1}&AlarmOutDeviceType={2}&ID={3}", switchedOn, outId, 1, sessionId);
-		CgiRequest2 webRequest = new CgiRequest2(ConParams, path);
+		RequestSettings webRequest = new RequestSettings(ConParams, path);
 		webRequest.ContentType = "application/x-www-form-urlencoded;charset=utf-8";
 		// The referer mirrors the camera's alarm settings page and carries the same output and
 		// session id as the body.
@@ -53,7 +53,7 @@ class CameraAlarmOutputController : DigitalOutputsBase
 	{
 		string path = "/goform/WEB_UsrLoginProc";
 		string postData = String.Format("LanguageParam={0}&UserName={1}&Password={2}&B1={3}&languageType={4}", 1, ConParams.Login, ConParams.Password, "Login", 1);
-		CgiRequest2 webRequest = new CgiRequest2(ConParams, path);
+		RequestSettings webRequest = new RequestSettings(ConParams, path);
 		webRequest.ContentType = "application/x-www-form-urlencoded";
 		webRequest.RequestReferer = String.Format("{0}/asppage/common/login.asp?id={1}&ret={2}", ConParams.Address, 1, 1);
 

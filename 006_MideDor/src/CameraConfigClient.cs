@@ -241,7 +241,7 @@ internal class CameraConfigClient
         return String.Empty;
     }
 
-    public AudioCodec GetAudioCodec()
+    public CodecBase GetAudioCodec()
     {
         // Only audio profile 1 is read.
         var request = WebRequestFactory.Create(new CgiRequest(_conParams, "/config/audio.cgi?profileid=1"));
@@ -256,7 +256,7 @@ internal class CameraConfigClient
         return ParseAudioCodec(responseBody);
     }
 
-    internal static AudioCodec ParseAudioCodec(String requestBody)
+    internal static CodecBase ParseAudioCodec(String requestBody)
     {
         var matches = audioCodecPattern.Match(requestBody);
         String codecName = matches.Groups["codecName"].Value;

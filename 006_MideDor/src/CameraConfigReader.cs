@@ -8,7 +8,7 @@ public class CameraConfigReader
     
     private readonly Gardalor.RealTimeFrameProviding.ConnectionParameters _conParams;
     private readonly Lazy<string> _portInfo;
-    private readonly HttpRequestSender _requestSender = new HttpRequestSender(false);
+    private readonly CgiWebClient _requestSender = new CgiWebClient(false);
 
     public  CameraConfigReader(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
     {
@@ -55,7 +55,7 @@ public class CameraConfigReader
         return RtspPort;
     }
 
-    internal static AudioCodec ParseAudioCodec(string response)
+    internal static CodecBase ParseAudioCodec(string response)
     {
         if (response != null)
         {
@@ -101,31 +101,31 @@ public class CameraConfigReader
         return ParseControlPort(_portInfo.Value);
     }
 
-    public AudioCodec GetAudioCodec()
+    public CodecBase GetAudioCodec()
     {
         var query = $"/cgi-bin/system?USER={_conParams.Login}&PWD={_conParams.Password}&SYSTEM_INFO";
-        var response = HttpRequestHelper.ExecuteGetRequest(_requestSender, _conParams, query);
+        var response = HttpRequestExecutor.ExecuteGetRequest(_requestSender, _conParams, query);
         return ParseAudioCodec(response);
     }
     
     public int GetRtspPort()
     {
         var query = $"/cgi-bin/cmd/system?user={_conParams.Login}&pwd={_conParams.Password}&V2_PORT_RTSP";
-        var response = HttpRequestHelper.ExecuteGetRequest(_requestSender, _conParams, query);
+        var response = HttpRequestExecutor.ExecuteGetRequest(_requestSender, _conParams, query);
         return ParseRtspPort(response);
     }
 
     public Gardalor.Config.VideoStreamFormats GetCurrentVideoFormat()
     {
         var query = $"/cgi-bin/cmd/encoder?user={_conParams.Login}&pwd={_conParams.Password}&VIDEO_ENCODER";
-        var response = HttpRequestHelper.ExecuteGetRequest(_requestSender, _conParams, query);
+        var response = HttpRequestExecutor.ExecuteGetRequest(_requestSender, _conParams, query);
         return ParseVideoFormat(response);
     }
 
     private string RequestPortInfo()
     {
         var query = $"/cgi-bin/cmd/system?CHANNEL={_conParams.ChannelNum + 1}&PORT";
-        var response = HttpRequestHelper.ExecuteGetRequest(_requestSender, _conParams, query);
+        var response = HttpRequestExecutor.ExecuteGetRequest(_requestSender, _conParams, query);
         return response;
     }
 }

@@ -1,26 +1,25 @@
 using System;
 using System.Linq;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.StreamReceiving;
 
-public class CameraDigitalOutputs : DigitalOutputsBase
+public class CameraDigitalOutputs : DigitalOutputsControllerBase
 {
     private string[] outputIds;
     
     public CameraDigitalOutputs(ConnectionParameters conParams)
         : base(conParams) { }
 
-    public override void Initialize()
+    public override void Reinitialization()
     {
         // Sets output 1 to "/" (state 0) once at startup.
-        CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}/cgi-bin/io/output.cgi?action=1:/", address));
-        // Only output "1" is known, so SetOutputState acts only when the one-based index text is
+        HttpDeviceHelper.GetTextWithOptions(Credential, string.Format("http://{0}/cgi-bin/io/output.cgi?action=1:/", Address));
+        // Only output "1" is known, so SetOutput acts only when the one-based index text is
         // contained in "1".
         outputIds = new string[] { "1" };
-        DeviceCapabilities2.ImpulseModeSupports = false;
+        Capabilities.ImpulseModeSupports = false;
     }
 
-    public override void SetOutputState(int outputIndex, int state)
+    public override void SetOutput(int outputIndex, int state)
     {
         // Callers pass a zero-based index; the camera numbers outputs from 1.
         outputIndex++;
@@ -28,8 +27,8 @@ public class CameraDigitalOutputs : DigitalOutputsBase
             {
                 if (io.Contains(outputIndex.ToString()))
                 {
-                    CameraHttpClient3.SendRequest(credentials, string.Format(@"http://{0}/cgi-bin/io/output.cgi?action={1}:{2}",
-                        address, outputIndex, ToStateSymbol(state)));
+                    HttpDeviceHelper.GetTextWithOptions(Credential, string.Format(@"http://{0}/cgi-bin/io/output.cgi?action={1}:{2}",
+                        Address, outputIndex, ToStateSymbol(state)));
                 }
             }
     }

@@ -3,16 +3,13 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames.Sound;
 using Basic.Device;
 using Basic.Device.CameraService;
-using Basic.EventHandling;
-using Basic.DataProviding.Frames.RealTimeFrameProviding;
 using System.Threading;
-using MideDor.DevCon.CALLEVEL.NVR.NVR_0840.Video;
 
 /// <summary>
 /// Ltv-0840
 /// </summary>
 public abstract
-    class CameraStreamBase4 : FrameProviderBase7
+    class CameraStreamBase4 : CameraStreamBase
 {
     protected       RtspRequest                     streamSession;
     protected       string                          streamUrl;
@@ -21,9 +18,9 @@ public abstract
     /// <summary>
     /// Set in both constructors; archive streams always disable NAL unit validation.
     /// </summary>
-    private readonly    CameraSettings                    nalUnitValidator;
-    private             VideoFrameSource                  videoSource;
-    private             SoundFrameSource                  soundSource;
+    private readonly    VideoCodec2                    nalUnitValidator;
+    private             VideoStreamDecoder                  videoSource;
+    private             AudioFrameDispatcher                  soundSource;
 
     /// <summary>
     /// ctor()
@@ -62,14 +59,14 @@ public abstract
     /// </summary>
     protected
         override
-            bool Connect(
+            bool OpenStream(
                 CancellationToken   token)
     {
         try
         {
-            this.rtspConfig.SetPath      (this.Path2);
+            this.rtspConfig.SetPath      (this.auxiliaryText);
             this.rtspConfig.SetPort      (this.port);
-            this.rtspConfig.SetHost      (this.host);
+            this.rtspConfig.SetHost      (this.ipAddress);
             // Audio tracks are requested only when sound is on for the connection.
             this.rtspConfig.SetStreamType
                 (
@@ -97,35 +94,35 @@ public abstract
     /// </summary>
     protected
         override
-            void Disconnect()
+            void ClearSources()
     {
         try
         {
             if (this.streamSession       !=  null)
             {
                 this.streamSession.Disconnect();
-                // Cleared so a repeated Disconnect does nothing.
+                // Cleared so a repeated ClearSources does nothing.
                 this.streamSession       =   null;
             }                                          
         }
         catch   (Exception      e)
         {
-            Logger.LogError2(e, "5CDE8FB4-A390-4867-ABCE-6B8132E6758C");
+            ErrorLogger.LogError(e, "5CDE8FB4-A390-4867-ABCE-6B8132E6758C");
         }
     }
 
     protected
         override
-            void SubscribeSources(
+            void PlaybackLoop(
                 CancellationToken   token)
         {
             // Sources are created and subscribed before receiving starts, so the first packets
             // have somewhere to go.
-            this.videoSource    = new VideoFrameSource(this.ReferencedBytesFactory);
-            this.videoSource.FrameReady    += this.OnVideoFrame;
+            this.videoSource    = new VideoStreamDecoder(this.memoryManager);
+            this.videoSource.FrameReceived    += this.OnVideoFrame;
 
-            this.soundSource    = new SoundFrameSource(this.ReferencedBytesFactory);
-            this.soundSource.FrameReady   += this.PushSoundFrame;
+            this.soundSource    = new AudioFrameDispatcher(this.memoryManager);
+            this.soundSource.FrameReceived   += this.PushSoundFrame;
 
             var client = this.streamSession as RtspStreamClient3;
 
@@ -166,7 +163,7 @@ public abstract
             throw new SubStreamException("3BAE1A53-81E2-4B74-B428-9F3502D98F53");
         }
 
-        this.videoSource.ProcessData(data,         true,                  this.nalUnitValidator);
+        this.videoSource.Submit(data,         true,                  this.nalUnitValidator);
     }
 
     /// <summary>
@@ -185,7 +182,7 @@ public abstract
 
             // FrameCode gives the audio codec.
             var     type    = (Ltv_0840_AudioCodecType)frame.FrameCode;
-            AudioCodec    audioProt = null;
+            CodecBase    audioProt = null;
 
             switch (type)
             {
@@ -209,7 +206,7 @@ public abstract
                     }
             }
 
-            this.soundSource.ProcessData(data, audioProt);
+            this.soundSource.PushPayload(data, audioProt);
         }
 
     /// <summary>
@@ -218,7 +215,7 @@ public abstract
     /// <param name="frame">звуковой кадр</param>
     protected
         override
-            void OnSoundFrame(
+            void PushSoundFrame(
                 RawSoundFrame                   frame)
     {
         // Outgoing sound frames are sent on the same RTSP session, and only when it is an

@@ -6,13 +6,13 @@ using System;
 using System.IO;
 using System.Threading;
 
-public class CameraStreamProvider6 : FrameProviderBase7, IPtzControllerFactory
+public class CameraStreamProvider6 : CameraStreamBase, IPtzControllerFactory
 {
-	private VideoFrameSource frameFactoryMain;
-	private VideoFrameSource frameFactoryAdditional;
-	private SoundFrameSource frameFactoryAudio;
-	private readonly CameraSettings mediaParameters = new ChunkSink();
-	private readonly AudioCodec renderAudioBuffer = new G726Codec(32000, Gardalor.Frames.Sound.GBitOrder.BigEndian, 8000);
+	private VideoStreamDecoder frameFactoryMain;
+	private VideoStreamDecoder frameFactoryAdditional;
+	private AudioFrameDispatcher frameFactoryAudio;
+	private readonly VideoCodec2 mediaParameters = new RawVideoCodec();
+	private readonly CodecBase renderAudioBuffer = new G726Codec(32000, Gardalor.Frames.Sound.GBitOrder.BigEndian, 8000);
 
 	private readonly byte[] responseBuffer = new byte[]
 		{
@@ -36,16 +36,16 @@ public class CameraStreamProvider6 : FrameProviderBase7, IPtzControllerFactory
 		if (subParams.Length > 1)
 			this.useAdditional = true;
 	}
-	protected override bool OpenConnection(CancellationToken token)
+	protected override bool OpenStream(CancellationToken token)
 	{
 		base.SetConnectionGuardTimeOut(80);
 
-		this.camConnection = new CameraConnection(this.host, this.conParams.ExternalNetworkPortStorage[CameraConnection.ControlPort].PortValue,
+		this.camConnection = new CameraConnection(this.ipAddress, this.conParams.ExternalNetworkPortStorage[CameraConnection.ControlPort].PortValue,
 				this.conParams.ExternalNetworkPortStorage[CameraConnection.StreamPort].PortValue, conParams.IsIpv6Enabled);
 
 		return this.camConnection.Connect();
 	}
-	protected override void CloseConnection()
+	protected override void ClearSources()
 	{
 		if (this.camConnection != null)
 		{
@@ -54,18 +54,18 @@ public class CameraStreamProvider6 : FrameProviderBase7, IPtzControllerFactory
 			this.camConnection = null;
 		}
 	}
-	protected override void StartChannels(CancellationToken token)
+	protected override void PlaybackLoop(CancellationToken token)
 	{
-		this.frameFactoryMain = new VideoFrameSource(ReferencedBytesFactory);
+		this.frameFactoryMain = new VideoStreamDecoder(memoryManager);
 		this.frameFactoryMain.FrameCreated += new Action<RawVideoFrame>(this.CreateFrameMain);
 
 		if (this.useAdditional)
 		{
-			this.frameFactoryAdditional = new VideoFrameSource(ReferencedBytesFactory);
+			this.frameFactoryAdditional = new VideoStreamDecoder(memoryManager);
 			this.frameFactoryAdditional.FrameCreated += new Action<RawVideoFrame>(this.CreateFrameAdditional);
 		}
 
-		this.frameFactoryAudio = new SoundFrameSource(ReferencedBytesFactory);
+		this.frameFactoryAudio = new AudioFrameDispatcher(memoryManager);
 		this.frameFactoryAudio.FrameCreated += new Action<RawSoundFrame>(this.CreateFrameAudio);
 
 		byte[] clonedBuffAudio = (byte[])this.responseBuffer.Clone();

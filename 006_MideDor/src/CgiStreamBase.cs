@@ -8,22 +8,22 @@ using Gardalor.RealTimeFrameProviding;
 /// Base for the main-stream providers. It opens an EpnStreamSession and passes the received video
 /// and audio on as frames.
 /// </summary>
-public abstract class CgiStreamBase : FrameProviderBase7
+public abstract class CgiStreamBase : CameraStreamBase
 {
-    protected VideoFrameSource VideoSink;
-    private SoundFrameSource _audioExtractor;
+    protected VideoStreamDecoder VideoSink;
+    private AudioFrameDispatcher _audioExtractor;
     protected EpnStreamSession session;
     protected int streamId;
 
-    protected CameraSettings PacketBuffer = new FrameBuffer6();
-    private readonly AudioCodec _epnAudioBuffer = new ImaAdpcmCodec(8000, GBitOrder.MSBFirst);
+    protected VideoCodec2 PacketBuffer = new PlainVideoCodec();
+    private readonly CodecBase _epnAudioBuffer = new ImaAdpcmCodec(8000, GBitOrder.MSBFirst);
 
     public CgiStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
     }
 
-    protected override bool StartSession(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         // The inactivity limit is 15000, tripled to 45000 when IsSourceSource2 holds.
         int inactivityTreshold = 15000;
@@ -36,14 +36,14 @@ public abstract class CgiStreamBase : FrameProviderBase7
         if (conParams.IsSoundOn)
         {
             session = new EpnStreamSession(
-                Credentials2, host, port, streamId, conParams.IsNarrow, inactivityTreshold,
+                credentials, ipAddress, port, streamId, conParams.IsNarrow, inactivityTreshold,
                 MideDor.DevCon.EverFocus.Models.EvFocusEpn.Video.EpnStreamType.VideoAndAudio,
                 224, 0);
         }
         else
         {
             session = new EpnStreamSession(
-                Credentials2, host, port, streamId, conParams.IsNarrow, inactivityTreshold,
+                credentials, ipAddress, port, streamId, conParams.IsNarrow, inactivityTreshold,
                 MideDor.DevCon.EverFocus.Models.EvFocusEpn.Video.EpnStreamType.VideoOnly,
                 224, 0);
         }
@@ -55,7 +55,7 @@ public abstract class CgiStreamBase : FrameProviderBase7
     /// The session is cleared even when Disconnect throws, so a later start builds a new one; the
     /// exception is still rethrown.
     /// </summary>
-    protected override void StopSession()
+    protected override void ClearSources()
     {
         try
         {
@@ -76,16 +76,16 @@ public abstract class CgiStreamBase : FrameProviderBase7
     /// Both extractors are created and subscribed before receiving starts, so no frame arrives
     /// before a handler exists.
     /// </summary>
-    protected override void BeginStreaming(System.Threading.CancellationToken b)
+    protected override void PlaybackLoop(System.Threading.CancellationToken b)
     {
-        VideoSink = new VideoFrameSource(ReferencedBytesFactory);
+        VideoSink = new VideoStreamDecoder(memoryManager);
         VideoSink.Extracted += frame => RaiseVideoFrameCaptured(frame);
 
-        _audioExtractor = new SoundFrameSource(ReferencedBytesFactory);
+        _audioExtractor = new AudioFrameDispatcher(memoryManager);
         _audioExtractor.Extracted += frame => this.RaiseSoundFrameCaptured(frame);
 
         session.StartReceiving(
-            b1 => VideoSink.Handle(b1, true, PacketBuffer),
+            b1 => VideoSink.Submit(b1, true, PacketBuffer),
             b1 => _audioExtractor.Handle(b1, _epnAudioBuffer),
             null, b);
     }

@@ -6,7 +6,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Holds the channel index and the H.264 parser that is shared by all stream sources.
 /// </summary>
-public abstract class ChannelStreamSourceBase : FrameProviderBase7
+public abstract class ChannelStreamSourceBase : CameraStreamBase
 {
 	protected int channelIndex;
 	protected H264FrameParser frameDispatcher = new H264FrameParser();
@@ -45,7 +45,7 @@ public abstract class ChannelStreamSourceBase : FrameProviderBase7
 		}
 	}
 
-	protected override bool Connect(CancellationToken token)
+	protected override bool OpenStream(CancellationToken token)
 	{
 		// The parser is cleared on every connect so that partial data from a previous session is
 		// not joined to new frames.

@@ -8,7 +8,6 @@ using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Parsing.TransportLevel.Custom;
-using MideDor.DevCon.Infinity.Models.NsSeries.Video;
 
 /// <summary>
 /// Checks the H.264 unit layout of one received chunk before it is passed on as a frame.
@@ -158,9 +157,9 @@ internal class VideoFrameHeader3 : CustomHeaderBase {
 
 }
 
-internal class ValidatingFrameStream : FrameProviderBase7 {
-    readonly CameraSettings _nalUnitValidator;
-    VideoFrameSource _frameSource;
+internal class ValidatingFrameStream : CameraStreamBase {
+    readonly VideoCodec2 _nalUnitValidator;
+    VideoStreamDecoder _frameSource;
     StreamRequestSession _session;
 
     public ValidatingFrameStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) {
@@ -168,17 +167,17 @@ internal class ValidatingFrameStream : FrameProviderBase7 {
         _nalUnitValidator = new NalUnitValidator(useNalUnitValidation);
     }
 
-    protected override bool Connect(CancellationToken cancellationToken) {
+    protected override bool OpenStream(CancellationToken cancellationToken) {
         _session = new(conParams, BytesMemoryManager);
         _session.StartStream(subParams.StreamType);
         return true;
     }
 
-    protected override void Disconnect() => _session.StopStream();
+    protected override void ClearSources() => _session.StopStream();
 
-    protected override void StartReceiving(CancellationToken cancellationToken) {
-        _frameSource = new VideoFrameSource(BytesMemoryManager);
-        _frameSource.FrameReady += base.OnFrameReceived;
+    protected override void PlaybackLoop(CancellationToken cancellationToken) {
+        _frameSource = new VideoStreamDecoder(BytesMemoryManager);
+        _frameSource.FrameReceived += base.OnFrameReceived;
         var channel = ServiceLocator.Resolve<HeaderChannel>(DeviceContext);
         channel.ChunkReceived += OnChunkReceived;
         channel.Run<VideoFrameHeader3>(cancellationToken);
@@ -190,17 +189,17 @@ internal class ValidatingFrameStream : FrameProviderBase7 {
     void OnChunkReceived(CustomHeaderBase header, ByteDataChunk chunk) {
         var isValid = FrameSequenceValidator.IsValidFrameSequence(chunk);
         if(!isValid) {
-            Logger.LogError("Skip invalid frame", "84F524CD-2DC3-46D9-8424-F182C697E4F2");
+            ErrorLogger.LogError("Skip invalid frame", "84F524CD-2DC3-46D9-8424-F182C697E4F2");
             return;
         }
 
-        _frameSource.ProcessChunk(chunk, true, _nalUnitValidator);
+        _frameSource.Submit(chunk, true, _nalUnitValidator);
     }
 
-    protected override TransportPattern CreateTransportPattern() {
-        // Reads from the command channel's stream, so this needs Connect to have created _session
+    protected override ParserParameters CreateRtpParser() {
+        // Reads from the command channel's stream, so this needs OpenStream to have created _session
         // first.
-        var reader = new ActiPacketReader(_session.Stream, null);
+        var reader = new CustomStreamParser(_session.Stream, null);
         return reader;
     }
 }

@@ -7,7 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Тревожные выходы устройств семейства DLink NIP-CA
 /// </summary>
-internal class DLinkOutputDevice : DigitalOutputsBase
+internal class DLinkOutputDevice : DigitalOutputsControllerBase
 {
     /// <summary>
     /// RightToLeft returns matches from the end of the text, so the resulting list runs from the
@@ -18,7 +18,7 @@ internal class DLinkOutputDevice : DigitalOutputsBase
 
     public DLinkOutputDevice(ConnectionParameters conParams) : base(conParams)
     {
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
     }
 
     /// <summary>
@@ -30,7 +30,7 @@ internal class DLinkOutputDevice : DigitalOutputsBase
     /// <param name="state">
     /// Состояние выхода
     /// </param>
-    public override void SetOutputState(int outputIndex, int state)
+    public override void SetOutput(int outputIndex, int state)
     {
         // http://172.23.4.88/config/io.cgi?out1=on/off (включить/выключить определенный выход)
         string onOffStr;
@@ -51,9 +51,9 @@ internal class DLinkOutputDevice : DigitalOutputsBase
         // outputIndex is zero-based; the device counts from 1, so index 0 addresses out1.
         string url = string.Format("/config/io.cgi?out{0}={1}", outputIndex + 1, onOffStr);
 
-        string command = string.Format("http://{0}{1}", _BaseAuthority, url);
+        string command = string.Format("http://{0}{1}", Address, url);
 
-        HttpHelper.ReadResponseText(_ConParams, command, false, true /*Если камера 403 ошибку выдаст, то пофик: она уже игде-то задействована*/, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(ConParams, command, false, true /*Если камера 403 ошибку выдаст, то пофик: она уже игде-то задействована*/, null, "\r\n", false, 15000);
     }
 
     /// <summary>
@@ -63,12 +63,12 @@ internal class DLinkOutputDevice : DigitalOutputsBase
     public override List<DigitalPort> GetOutputsStates()
     {
         // http://172.23.4.88/config/io.cgi
-        var url = string.Format("http://{0}{1}", _BaseAuthority, "/config/io.cgi");
+        var url = string.Format("http://{0}{1}", Address, "/config/io.cgi");
 
-        var result = HttpHelper.ReadResponseText(_ConParams, url, true, true, null, "\n", false, 15000);
+        var result = HttpDeviceHelper.GetTextWithOptions(ConParams, url, true, true, null, "\n", false, 15000);
         if (string.IsNullOrEmpty(result))
         {
-            Logger.LogError("Не удалось запросить состояние выходов", "747A9228-80D8-4643-9274-26520C32DEB7");
+            ErrorLogger.LogError("Не удалось запросить состояние выходов", "747A9228-80D8-4643-9274-26520C32DEB7");
             // No response gives null. A response with no outN lines gives an empty list.
             return null;
         }
@@ -83,13 +83,13 @@ internal class DLinkOutputDevice : DigitalOutputsBase
             if (string.IsNullOrEmpty(io))
             {
                 // An empty state is logged but the port is still added, as off.
-                Logger.LogError(string.Format("Состояние тревожного выхода №{0} пусто. Исходная строка: {1}", match.Groups["outIndex"].Value, result),
+                ErrorLogger.LogError(string.Format("Состояние тревожного выхода №{0} пусто. Исходная строка: {1}", match.Groups["outIndex"].Value, result),
                         "311DF557-F88F-4291-9FE1-294A1B7A3450");
             }
 
             var state = io.Equals("on", StringComparison.InvariantCultureIgnoreCase) ? 1 : 0;
             // Stored as the device's own number, so out1 yields index 1.
-            var index = IntParser.ParseInt(match.Groups["outIndex"].Value, 0);
+            var index = Basic.ConvertHelper.StringToInt(match.Groups["outIndex"].Value, 0);
 
             digitalOutputsList.Add(new DigitalPort(index, state));
         }

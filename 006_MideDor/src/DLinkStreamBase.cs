@@ -3,20 +3,17 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
 using Gardalor.Events;
-using Gardalor.EventFraming;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
 
-using Basic.Caching;
 using Basic.Data;
-using Basic.Http;
 using Basic.Utils;
 using Basic.Exceptions;
 
 /// <summary>
 /// Opens the HTTP session for the video stream. Derived classes supply the stream URL.
 /// </summary>
-abstract class DLinkStreamBase : FrameProviderBase7
+abstract class DLinkStreamBase : CameraStreamBase
 {
     #region Поля и свойства
     protected CameraConfigClient requestBuilder;
@@ -38,19 +35,19 @@ abstract class DLinkStreamBase : FrameProviderBase7
         return requestBuilder.FetchStreamInfo();
     }
 
-    protected override bool PrepareConnection(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         // Reports 80% connection progress before the stream path request, which may block.
         SetConnectionProgress(80);
         // The stream path comes back from the camera and is passed to BuildStreamUrl as its
         // argument.
         string tokenStr = GetStreamPath();
-        Path2 = BuildStreamUrl(tokenStr);
+        auxiliaryText = BuildStreamUrl(tokenStr);
         _videoRequestHttpHeader = new AlarmSession(
-            host,
+            ipAddress,
             port,
-            Path2,
-            Credentials2,
+            auxiliaryText,
+            credentials,
             ConnectionHelper.IsSecureConnectionEnabled(conParams),
             (ArecontAuthOptions)null,
             GetHttpTimeout());
@@ -60,9 +57,9 @@ abstract class DLinkStreamBase : FrameProviderBase7
         return true;
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
-        // Null-conditional, because Disconnect can run before PrepareConnection has made the
+        // Null-conditional, because ClearSources can run before OpenStream has made the
         // session.
         _videoRequestHttpHeader?.Close();
     }

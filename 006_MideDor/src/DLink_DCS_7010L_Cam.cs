@@ -11,34 +11,34 @@ using Basic.Exceptions;
 using VcmStreamType = MideDor.DevCon.DLink.Models.DLink_3420_66xxCam.Video.VcmStreamType;
 using VcmType = MideDor.DevCon.DLink.Models.DLink_3420_66xxCam.Video.VcmType;
 
-public class DLinkVideoStream : FrameProviderBase7
+public class DLinkVideoStream : CameraStreamBase
 {
-    private CameraSettings                videoCodec;
-    private VideoFrameSource              client;
-    private SoundFrameSource              sdBinMsgRcv;
+    private VideoCodec2                videoCodec;
+    private VideoStreamDecoder              client;
+    private AudioFrameDispatcher              sdBinMsgRcv;
     private VcmTunnelClient               binMsgRcv;
     private MotionRegionMapper            mdState;
 
     private int   audioSapmplingRate;
 
-    private readonly HttpRequestSender    response                = new HttpRequestSender(false);
+    private readonly CgiWebClient    response                = new CgiWebClient(false);
 
     public DLinkVideoStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
     }
 
-    protected override bool InitializeStreams(CancellationToken cancelTkn)
+    protected override bool OpenStream(CancellationToken cancelTkn)
     {
-        SetDefaultPort(80);
+        SetServerAndPort(80);
 
         bool useNauLogic = GetBoolParameter("usenalunitvalidation", false);
 
-        videoCodec = CameraSettings.CreateVideoCodec(subParams.StreamFormat, useNauLogic, false);
+        videoCodec = VideoCodec2.CreateVideoCodec(subParams.StreamFormat, useNauLogic, false);
 
         #region MD SETTINGS
         if (conParams.IsCamMDEnabled)
         {
-            var sizeWebReq    = WebRequestFactory.CreateWebRequest(new CgiRequest2(conParams, "/cgi-bin/admin/getparam.cgi?video.size"));
+            var sizeWebReq    = WebRequestFactory.CreateGetRequest(new RequestSettings(conParams, "/cgi-bin/admin/getparam.cgi?video.size"));
             var respStr       = response.GetResponseString(sizeWebReq, null, null, null);
 
             if(!string.IsNullOrEmpty(respStr))
@@ -72,7 +72,7 @@ public class DLinkVideoStream : FrameProviderBase7
             }
             else
             {
-                Logger.LogError("Не удалось получить разрешение", "{37B39A2D-93D6-4E21-9AC1-FE7F6257D961}");
+                ErrorLogger.LogError("Не удалось получить разрешение", "{37B39A2D-93D6-4E21-9AC1-FE7F6257D961}");
             }
         }
         #endregion
@@ -80,24 +80,24 @@ public class DLinkVideoStream : FrameProviderBase7
         #region SOUND SETTINGS
         if(conParams.IsSoundOn)
         {
-            var sizeWebReq = WebRequestFactory.CreateWebRequest(new CgiRequest2(conParams, "/cgi-bin/admin/getparam.cgi?audio.bitrate"));
+            var sizeWebReq = WebRequestFactory.CreateGetRequest(new RequestSettings(conParams, "/cgi-bin/admin/getparam.cgi?audio.bitrate"));
             var respStr    = response.GetResponseString(sizeWebReq, null, null, null);
             if(string.IsNullOrEmpty(respStr))
                 audioSapmplingRate = 32000; //32000 - default
             else
-                audioSapmplingRate = IntParser.ParseInt(Regex.Match(respStr, @"(?<=bitrate.*)(\d+)").Value, 0);
+                audioSapmplingRate = Basic.ConvertHelper.StringToInt(Regex.Match(respStr, @"(?<=bitrate.*)(\d+)").Value, 0);
         }
         #endregion
 
         #region binMessagesReciever SETTINGS
         // Audio is requested in the tunnel only when sound is on; the codec name is "jpeg" for
         // JPEG streams and "mp4v" for every other format.
-        binMsgRcv = new VcmTunnelClient(Credentials2, host, port, conParams.IsNarrow, conParams.IsSoundOn ? VcmStreamType.AudioVideo : VcmStreamType.Video, subParams.StreamFormat == VideoStreamFormats.JPEG ? VcmType.JPEG.ToString().ToLower() : VcmType.MP4V.ToString().ToLower(), conParams.IsIpv6Enabled);
+        binMsgRcv = new VcmTunnelClient(credentials, ipAddress, port, conParams.IsNarrow, conParams.IsSoundOn ? VcmStreamType.AudioVideo : VcmStreamType.Video, subParams.StreamFormat == VideoStreamFormats.JPEG ? VcmType.JPEG.ToString().ToLower() : VcmType.MP4V.ToString().ToLower(), conParams.IsIpv6Enabled);
         #endregion
         return binMsgRcv.Start();
     }
 
-    protected override void ReleaseStreams()
+    protected override void ClearSources()
     {
         if(binMsgRcv != null)
         {
@@ -106,13 +106,13 @@ public class DLinkVideoStream : FrameProviderBase7
         }
     }
 
-    protected override void StartSending(CancellationToken cancelTkn)
+    protected override void PlaybackLoop(CancellationToken cancelTkn)
     {
-        // Frame sources are created here, after InitializeStreams, because binMsgRcv must already
+        // Frame sources are created here, after OpenStream, because binMsgRcv must already
         // be started before its message callbacks are attached.
-        client = new VideoFrameSource(ReferencedBytesFactory);
+        client = new VideoStreamDecoder(memoryManager);
         client.ImageRecognitionFrameCaptured += base.OnPrimVideoFrame;
-        sdBinMsgRcv  = new SoundFrameSource(ReferencedBytesFactory);
+        sdBinMsgRcv  = new AudioFrameDispatcher(memoryManager);
         sdBinMsgRcv.RawSoundFrameCaptured += base.OnPrimSoundFrame;
         binMsgRcv.OnMessageBufferRecieved(onVideoFrameRecieved, onAudioFrameRecieved, onMetaDataRecieved, onUnknownMessageRecieved, cancelTkn);
     }
@@ -141,7 +141,7 @@ public class DLinkVideoStream : FrameProviderBase7
 
             // The pooled buffer is sized to the packed payload and disposed after hand-off, so the
             // sound source must finish with it inside this block.
-            using(IReferencedBytes refBytes = ReferencedBytesFactory.CreateReferencedBytes(chunkCount * chunkSize))
+            using(IReferencedBytes refBytes = memoryManager.CreateReferencedBytes(chunkCount * chunkSize))
             {
                 int bytesToSendIndx = refBytes.Offset;
                 while(chunkCount > 0)

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using Basic.Data;
-using MideDor.DevCon.EverFocus.Models.EvFocusEan.Video;
 
 public class CgiStreamClient
 {
@@ -109,7 +108,7 @@ public class CgiStreamClient
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "");
+            ErrorLogger.LogError(e, "");
             return false;
         }
     }
@@ -163,7 +162,7 @@ public class CgiStreamClient
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "");
+            ErrorLogger.LogError(e, "");
         }
     }
 
@@ -283,7 +282,7 @@ public class CgiStreamClient
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "");
+            ErrorLogger.LogError(e, "");
             // Null signals any failure (network, auth, timeout); CheckConnection and SelectChannel
             // treat null as false.
             return null;

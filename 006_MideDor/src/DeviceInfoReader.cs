@@ -4,7 +4,7 @@ using Gardalor.RealTimeFrameProviding;
 public class DeviceInfoReader
 {
     private readonly ConnectionParameters conParams;
-    private readonly HttpRequestSender reqHelper = new HttpRequestSender(false);
+    private readonly CgiWebClient reqHelper = new CgiWebClient(false);
 
     public DeviceInfoReader(ConnectionParameters conParams)
     {
@@ -15,9 +15,9 @@ public class DeviceInfoReader
     {
         // The regex is greedy and runs to the last quote on the line, so a reply of
         // system_info_serialnumber='AB12' yields AB12.
-        var restRequest = new CgiRequest2(conParams, "/cgi-bin/viewer/getparam.cgi?system_info_serialnumber");
+        var restRequest = new RequestSettings(conParams, "/cgi-bin/viewer/getparam.cgi?system_info_serialnumber");
 
-        var webRequest = WebRequestFactory.CreateWebRequest(restRequest);
+        var webRequest = WebRequestFactory.CreateGetRequest(restRequest);
         var reqResult = reqHelper.GetRequestResult(webRequest);
 
         var match = Regex.Match(reqResult, @"system_info_serialnumber='(?<serialNumber>.*)'");
@@ -33,14 +33,14 @@ public class DeviceInfoReader
     /// </summary>
     public int GetAudioPort()
     {
-        var restRequest = new CgiRequest2(conParams, "/cgi-bin/admin/getparam_cache.cgi?network_rtp_audioport");
+        var restRequest = new RequestSettings(conParams, "/cgi-bin/admin/getparam_cache.cgi?network_rtp_audioport");
 
-        var webRequest = WebRequestFactory.CreateWebRequest(restRequest);
+        var webRequest = WebRequestFactory.CreateGetRequest(restRequest);
         var reqResult = reqHelper.GetRequestResult(webRequest);
 
         var match = Regex.Match(reqResult, @"network_rtp_audioport='(?<audioPort>.*)'");
         if (!string.IsNullOrEmpty(match.Groups["audioPort"].Value))
-            return IntParser.ParseInt(match.Groups["audioPort"].Value, 0);
+            return Basic.ConvertHelper.StringToInt(match.Groups["audioPort"].Value, 0);
         return 5558;
     }
 
@@ -49,14 +49,14 @@ public class DeviceInfoReader
     /// </summary>
     public int GetSipPort()
     {
-        var restRequest = new CgiRequest2(conParams, "/cgi-bin/admin/getparam_cache.cgi?network_sip_port");
+        var restRequest = new RequestSettings(conParams, "/cgi-bin/admin/getparam_cache.cgi?network_sip_port");
 
-        var webRequest = WebRequestFactory.CreateWebRequest(restRequest);
+        var webRequest = WebRequestFactory.CreateGetRequest(restRequest);
         var reqResult = reqHelper.GetRequestResult(webRequest);
 
         var match = Regex.Match(reqResult, @"network_sip_port='(?<sipPort>.*)'");
         if (!string.IsNullOrEmpty(match.Groups["sipPort"].Value))
-            return IntParser.ParseInt(match.Groups["sipPort"].Value, 0);
+            return Basic.ConvertHelper.StringToInt(match.Groups["sipPort"].Value, 0);
         return 5060;
     }
 }

@@ -2,9 +2,8 @@ using System.Collections.Generic;
 using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
-using Vit.Core.Primitives;
 
-public class DigitalInputMonitor2 : FrameProviderBase7
+public class DigitalInputMonitor2 : CameraStreamBase
 {
     protected Dictionary<string, string> lastInputStates;
 
@@ -18,13 +17,13 @@ public class DigitalInputMonitor2 : FrameProviderBase7
         this.currentInputStates = new Dictionary<string, string>();
     }
 
-    protected override bool OpenConnection(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        Path2 = "/cgi-bin/io/input.cgi?check=1";
+        auxiliaryText = "/cgi-bin/io/input.cgi?check=1";
         
-        ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
         
         // Connection succeeds only if the first poll returns at least one input, and that poll
         // also fills lastInputStates as the baseline.
@@ -33,7 +32,7 @@ public class DigitalInputMonitor2 : FrameProviderBase7
         return isMonitoring;
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         isMonitoring = false;
         
@@ -41,7 +40,7 @@ public class DigitalInputMonitor2 : FrameProviderBase7
         currentInputStates.Clear();
     }
 
-    protected override void ReceiveFrames(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         int num = 1;
         bool variable_changed = false;
@@ -50,7 +49,7 @@ public class DigitalInputMonitor2 : FrameProviderBase7
         {
             // The indexer assumes every key polled now was present in the baseline; a new key
             // throws KeyNotFoundException.
-            currentInputStates = CameraHttpClient3.GetKeyValues(Credentials2, ContentBase, currentInputStates);
+            currentInputStates = CameraHttpClient3.GetKeyValues(credentials, ContentBase, currentInputStates);
             
             foreach (string key in currentInputStates.Keys)
             {
@@ -76,13 +75,13 @@ public class DigitalInputMonitor2 : FrameProviderBase7
             currentInputStates.Clear();
             
             // Inputs are polled about once per second.
-            ThreadHelper.Wait(1000);
+            ThreadHelper.SleepSafely(1000);
         }
     }
     
     private bool RefreshInputStates()
     {
-        lastInputStates = CameraHttpClient3.GetKeyValues(Credentials2, ContentBase);
+        lastInputStates = CameraHttpClient3.GetKeyValues(credentials, ContentBase);
         
         if (lastInputStates.Count > 0)
         return true;

@@ -9,7 +9,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Опрос цифровых входов устройств D-Link.
 /// </summary>
-public class DigitalInputPoller : FrameProviderBase7
+public class DigitalInputPoller : CameraStreamBase
 {
     /// <summary>
     /// последние известные состояния входов устройства
@@ -36,24 +36,24 @@ public class DigitalInputPoller : FrameProviderBase7
     }
 
 
-    protected override bool InitializeConnection(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // анализируем camAddress - разбиваем его на адрес и порт
-        this.host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        this.ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
         // The port defaults to 80 when the address does not give one.
         this.port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-        this.Path2 = "/cgi-bin/dido/getdi.cgi";
+        this.auxiliaryText = "/cgi-bin/dido/getdi.cgi";
 
         this.ContentBase = string.Format("http://{0}:{1}{2}",
-            host, port, Path2);
+            ipAddress, port, auxiliaryText);
 
         // проверяем доступность устройства по данному адресу
         return this.IsPolling = Boolean.Parse(this.GetInitialStateText());
     }
 
 
-    protected override void ResetState()
+    protected override void ClearSources()
     {
         this.IsPolling = false;
 
@@ -62,12 +62,12 @@ public class DigitalInputPoller : FrameProviderBase7
     }
 
 
-    protected override void PollInputs(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         while (IsPolling)
         {
             CurrentStates = CameraHttpClient3.ReadParameters(
-                this.Credentials2, ContentBase, CurrentStates);
+                this.credentials, ContentBase, CurrentStates);
 
             foreach (string state in CurrentStates.Keys)
             {
@@ -83,16 +83,16 @@ public class DigitalInputPoller : FrameProviderBase7
             }
 
             // The buffer is cleared so the next read refills it; polling repeats every 1000 ms
-            // until ResetState clears IsPolling.
+            // until ClearSources clears IsPolling.
             CurrentStates.Clear();
-            ThreadHelper.Wait(1000);
+            ThreadHelper.SleepSafely(1000);
         }
     }
 
 
     private bool RefreshStates()
     {
-        PreviousStates = CameraHttpClient3.ReadParameters(this.Credentials2, this.ContentBase);
+        PreviousStates = CameraHttpClient3.ReadParameters(this.credentials, this.ContentBase);
 
         if (PreviousStates.Count <= 0)
         {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Gardalor.IpDevices.IO;
 
-public class DigitalOutputController : DigitalOutputsBase
+public class DigitalOutputController : DigitalOutputsControllerBase
 {
   private readonly IoStatusClient _requestsExecutor;
 
@@ -13,12 +13,12 @@ public class DigitalOutputController : DigitalOutputsBase
   /// <summary>
   /// The output count comes from a live status read, and parsing exceptions propagate out of here.
   /// </summary>
-  public override void RefreshOutputs()
+  public override void Reinitialization()
   {
     var outputs = GetOutputsStates();
 
-    Features.OutputsCount = outputs.Count;
-    Features.OutputsStatesRequestSupported = true;
+    Capabilities.OutputsCount = outputs.Count;
+    Capabilities.OutputsStatesRequestSupported = true;
   }
 
   public override List<DigitalPort> GetOutputsStates()
@@ -30,7 +30,7 @@ public class DigitalOutputController : DigitalOutputsBase
   /// <summary>
   /// The state argument is not used; only the output number is sent to the device.
   /// </summary>
-  public override void SetOutputState(int outputNumber, int state)
+  public override void SetOutput(int outputNumber, int state)
   {
     _requestsExecutor.SetLed(outputNumber);
   }

@@ -4,7 +4,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Класс для управления реле (IOController)
 /// </summary>
-public class DigitalOutputController3 : DigitalOutputsBase
+public class DigitalOutputController3 : DigitalOutputsControllerBase
 {
 	private readonly Random _rand;
 
@@ -20,14 +20,14 @@ public class DigitalOutputController3 : DigitalOutputsBase
 
 	public override void ResetOutput()
 	{
-		CameraHttpClient3.SendRequest(LogLogin, string.Format("http://{0}/cgi-bin/admin/digitalio.cgi?device=0&Enable=0&rnd={1}", _address, _rand.Next(100000, 999999)));
+		HttpDeviceHelper.GetTextWithOptions(LogLogin, string.Format("http://{0}/cgi-bin/admin/digitalio.cgi?device=0&Enable=0&rnd={1}", Address, _rand.Next(100000, 999999)));
 		// Turns impulse mode off for the device every time the outputs are reset.
-		DeviceCapabilities2.ImpulseModeSupports = false;			
+		Capabilities.ImpulseModeSupports = false;			
 	}
 
 	public override void SetOutput(int idChannel, int value)
 	{
-		CameraHttpClient3.SendRequest(LogLogin, String.Format("http://{0}/cgi-bin/admin/digitalio.cgi?device={1}&Enable={2}&rnd={3}", _address, idChannel, value, _rand.Next(100000, 999999)));
+		HttpDeviceHelper.GetTextWithOptions(LogLogin, String.Format("http://{0}/cgi-bin/admin/digitalio.cgi?device={1}&Enable={2}&rnd={3}", Address, idChannel, value, _rand.Next(100000, 999999)));
 	}
 
 	#endregion	

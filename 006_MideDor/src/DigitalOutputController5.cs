@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 /// <summary>
 /// Controls the camera's single digital output and reports its state through the GPIO CGI pages.
 /// </summary>
-public class DigitalOutputController5 : DigitalOutputsBase
+public class DigitalOutputController5 : DigitalOutputsControllerBase
 {
 	private readonly CgiClient _cgiClient;
 
@@ -15,7 +15,7 @@ public class DigitalOutputController5 : DigitalOutputsBase
 	{
 		this._cgiClient = new CgiClient(conParams);
 		// Tells the host that output states can be polled through GetOutputsStates.
-		DeviceCapabilities2.OutputsStatesRequestSupported = true;
+		Capabilities.OutputsStatesRequestSupported = true;
 	}
 
 	public override void SetOutput(int outputIndex, int outputValue)
@@ -25,7 +25,7 @@ public class DigitalOutputController5 : DigitalOutputsBase
 		string text = this._cgiClient.SetGpio(string.Format("Out1STA={0}", outputValue));
 		if (text == null)
 		{
-			Logger.LogError("25D1810B-8F5B-4425-B705-1311B1680883");
+			ErrorLogger.LogError("25D1810B-8F5B-4425-B705-1311B1680883");
 		}
 	}
 
@@ -36,7 +36,7 @@ public class DigitalOutputController5 : DigitalOutputsBase
 		Match match = Regex.Match(text, "(?<=Output1=)(\\d+)");
 		return new List<DigitalPort>
 		{
-			new DigitalPort(0, IntParser.ParseInt(match.Value, 0))
+			new DigitalPort(0, Basic.ConvertHelper.StringToInt(match.Value, 0))
 		};
 	}
 }

@@ -5,7 +5,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Класс для доступа к выходам камер D-Link
 /// </summary>
-public class DigitalOutputDevice : DigitalOutputsBase
+public class DigitalOutputDevice : DigitalOutputsControllerBase
 {
     private string[] outputNames;
 
@@ -14,15 +14,15 @@ public class DigitalOutputDevice : DigitalOutputsBase
     {
     }
 
-    public override void DetectCapabilities()
+    public override void Reinitialization()
     {
         // do0=0 is sent before the names are read, so output 0 is switched off whenever detection
         // runs.
-        CameraHttpClient3.SendRequest(DeviceCredentials, string.Format("http://{0}{1}", DeviceAddress,
+        HttpDeviceHelper.GetTextWithOptions(Credential, string.Format("http://{0}{1}", Address,
             "/cgi-bin/dido/setdo.cgi?do0=0"));
 
         // узнаем соответствие портов и их имен("do0=Do1", "do1=Do2"...),
-        outputNames = CameraHttpClient3.ReadResponseLines(DeviceCredentials, string.Format("http://{0}{1}", DeviceAddress,
+        outputNames = HttpDeviceHelper.GetLines(Credential, string.Format("http://{0}{1}", Address,
             "/cgi-bin/dido/getdo.cgi"));
 
         // приведем  имена портов к короткому формату, вида "доXХ"(например "do1", "do2"...)
@@ -33,17 +33,17 @@ public class DigitalOutputDevice : DigitalOutputsBase
         }
 
         // импульсный режим не поддерживается
-        DeviceCapabilities2.ImpulseModeSupports = false;
+        Capabilities.ImpulseModeSupports = false;
     }
 
-    public override void SetOutputState(int outputIndex, int state)
+    public override void SetOutput(int outputIndex, int state)
     {
         foreach (string outputName in outputNames)
         {
             // The request is sent once for every name that contains the index digits.
             if (outputName.Contains(outputIndex.ToString()))
             {
-                CameraHttpClient3.SendRequest(DeviceCredentials, string.Format("http://{0}{1}{2}={3}", DeviceAddress,
+                HttpDeviceHelper.GetTextWithOptions(Credential, string.Format("http://{0}{1}{2}={3}", Address,
             "/cgi-bin/dido/setdo.cgi?do", outputIndex, state));
             }
         }

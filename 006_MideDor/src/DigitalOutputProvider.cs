@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.Streaming;
 using Gardalor.IpDevices.IO;
 using System.Xml.XPath;
 
-public class DigitalOutputProvider : DigitalOutputsBase
+public class DigitalOutputProvider : DigitalOutputsControllerBase
 {
     private readonly Gardalor.RealTimeFrameProviding.ConnectionParameters _connParams;
 
@@ -14,10 +13,10 @@ public class DigitalOutputProvider : DigitalOutputsBase
         _connParams = connParams;
     }
 
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
         // Declares that output states can be read, which GetOutputsStates serves.
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;            
+        Capabilities.OutputsStatesRequestSupported = true;            
     }
 
 
@@ -30,7 +29,7 @@ public class DigitalOutputProvider : DigitalOutputsBase
         return outputPorts;
     }
 
-    public override void SetOutputState(int outputNumber, int onOffState)
+    public override void SetOutput(int outputNumber, int onOffState)
     {
         var postData = string.Format("cmd=sensoroutput;sendetIOtype={0};", onOffState);
         CgiRequestExecutor.ExecutePostRequest(HttpCgiClient, _connParams, "/cgi-bin/alarmCfgEx", postData);
@@ -39,5 +38,5 @@ public class DigitalOutputProvider : DigitalOutputsBase
     /// <summary>
     /// One reader is shared by every provider instance, since the field is static.
     /// </summary>
-    private static readonly HttpResponseReader HttpCgiClient = new HttpResponseReader();
+    private static readonly CommandExecutor HttpCgiClient = new CommandExecutor();
 }

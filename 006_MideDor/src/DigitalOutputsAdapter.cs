@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Gardalor.IpDevices.IO;
 using Gardalor.RealTimeFrameProviding;
 
-internal class DigitalOutputsAdapter : DigitalOutputsBase
+internal class DigitalOutputsAdapter : DigitalOutputsControllerBase
 {
     private readonly IOClient _ioClient;
 
@@ -12,10 +12,10 @@ internal class DigitalOutputsAdapter : DigitalOutputsBase
         _ioClient = ioClient;
         
         // Flags that output states can be read back from this device.
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
     }
 
-    public override void SetOutputState(int digitalOutputNumber, int value)
+    public override void SetOutput(int digitalOutputNumber, int value)
     {
         // This call makes two requests: a status read and then the post.
         _ioClient.SetOutput(digitalOutputNumber, value);

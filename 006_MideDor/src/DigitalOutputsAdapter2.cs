@@ -4,7 +4,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Forwards relay output requests to a RelayOutputCamera, built from the connection parameters when
 /// none is injected.
 /// </summary>
-class DigitalOutputsAdapter2 : DigitalOutputsBase
+class DigitalOutputsAdapter2 : DigitalOutputsControllerBase
 {
     private readonly RelayOutputCamera _digitalOutputsClient;
 
@@ -14,7 +14,7 @@ class DigitalOutputsAdapter2 : DigitalOutputsBase
         _digitalOutputsClient = digitalOutputsClient ?? new RelayOutputCamera(conParams);
     }
 
-    public override void Activate()
+    public override void Reinitialization()
     {
         // Device IO must be loaded before SetOutput can address relay channels.
         _digitalOutputsClient.LoadDeviceIo();

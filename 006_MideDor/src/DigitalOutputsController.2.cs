@@ -7,7 +7,7 @@ using Basic.Device.Alarm.DigitalOutputs;
 /// <summary>
 /// Control Digital Output state
 /// </summary>
-internal class DigitalOutputsController : DigitalOutputsBase
+internal class DigitalOutputsController : DigitalOutputsControllerBase
 {
   private readonly CameraClient _cameraClient;
 
@@ -26,7 +26,7 @@ internal class DigitalOutputsController : DigitalOutputsBase
   /// Определяет поддерживаемые контроллером возможности и
   /// заполняет соответствующий класс
   /// </summary>
-  public override void InitCapabilities()
+  public override void Reinitialization()
   {
     // Same choice as CameraClient's own key selection; both hinge on the client's cached firmware
     // probe.
@@ -34,7 +34,7 @@ internal class DigitalOutputsController : DigitalOutputsBase
       _cameraClient.HasFirmwareVersion
       ? AlarmOutputKeys.CameraAlarmOutput
       : AlarmOutputKeys.ModernAlarmOutput;
-    // InitCapabilities must run before SetOutputState; otherwise the prefix is null and only "on"
+    // Reinitialization must run before SetOutput; otherwise the prefix is null and only "on"
     // or "off" is sent.
     _setPrefix = commandStruct.SetPrefix;
 
@@ -42,7 +42,7 @@ internal class DigitalOutputsController : DigitalOutputsBase
 
     //--- Если данный контроллер не поддерживается, то возвращают невалидный/invalid
     //--- response, тогда OutputsStatesRequestSupported=false. Детекция ответного значения
-    DeviceCapabilities2.OutputsStatesRequestSupported =
+    Capabilities.OutputsStatesRequestSupported =
       contextResult.IndexOf("invalid", StringComparison.InvariantCultureIgnoreCase) == -1 &&
       contextResult.IndexOf("ok", StringComparison.InvariantCultureIgnoreCase) != -1;
   }
@@ -66,7 +66,7 @@ internal class DigitalOutputsController : DigitalOutputsBase
     return collectionList;
   }
 
-  public override void SetOutputState(int outputIndex, int stateValue)
+  public override void SetOutput(int outputIndex, int stateValue)
   {
     // Any non-zero state means "on".
     string outValue = stateValue == 0 ? "off" : "on";

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Gardalor.IpDevices.IO;
 using Basic.Device.Alarm.DigitalOutputs;
 
-class DigitalOutputsController : DigitalOutputsBase
+class DigitalOutputsController : DigitalOutputsControllerBase
 {
 	readonly LtvCameraClient _cameraClient;
 	Dictionary<int, bool> _idleStates;
@@ -12,7 +12,7 @@ class DigitalOutputsController : DigitalOutputsBase
 		_cameraClient = new LtvCameraClient(conParams, null);
 	}
 
-	public override void Initialize()
+	public override void Reinitialization()
 	{
 		// Only outputs 1 and 2 are queried, so at most two outputs are ever reported.
 		string response = _cameraClient.SendGetCommand("ipcam.event.sink.alarm_out.1.idle_state&ipcam.event.sink.alarm_out.2.idle_state");
@@ -21,8 +21,8 @@ class DigitalOutputsController : DigitalOutputsBase
 
 		// The output count is the number of idle states the camera actually returned, which may be
 		// fewer than two.
-		DeviceCapabilities2.OutputsCount = _idleStates.Count;
-		DeviceCapabilities2.OutputsStatesRequestSupported = true;
+		Capabilities.OutputsCount = _idleStates.Count;
+		Capabilities.OutputsStatesRequestSupported = true;
 	}
 
 	public override List<DigitalPort> GetOutputsStates()
@@ -34,7 +34,7 @@ class DigitalOutputsController : DigitalOutputsBase
 		return states;
 	}
 
-	public override void SetOutputState(int outputIndex, int state)
+	public override void SetOutput(int outputIndex, int state)
 	{
 		// Any state other than 1 switches the output off.
 		bool isOn = state == 1;

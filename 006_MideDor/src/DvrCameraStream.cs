@@ -18,16 +18,16 @@ using MideDor.DevCon.Aebell.Models.BL_DVR_410_4D;
 /// Frame provider for one channel of the multi-channel DVR; the channel shares its connection with
 /// the other channels through the device manager.
 /// </summary>
-public class DvrCameraStream : FrameProviderBase7
+public class DvrCameraStream : CameraStreamBase
 {
-    private VideoFrameSource videoSource;
-    private SoundFrameSource soundSource;
+    private VideoStreamDecoder videoSource;
+    private AudioFrameDispatcher soundSource;
     private NalUnitValidator nalValidator;
     private FrameAssembler3 frameAssembler;
     private readonly ConnectionInfo connectionInfo;
     private NetworkStream networkStream;
     private readonly int channelIndex;
-    private AudioCodec audioCodec;
+    private CodecBase audioCodec;
     protected ChannelDevice device;
 
     public DvrCameraStream(ConnectionParameters conParams, SubStreamParameters subParams)
@@ -39,9 +39,9 @@ public class DvrCameraStream : FrameProviderBase7
         this.connectionInfo = new ConnectionInfo(conParams.Address, subParams.StreamType);
     }
 
-    protected override bool Connect(System.Threading.CancellationToken token)
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
-        // The device is kept in a field so Disconnect can close the same channel it opened.
+        // The device is kept in a field so ClearSources can close the same channel it opened.
         this.device = ResolveDevice(this.connectionInfo);
         var channel = device.OpenChannel(this.channelIndex, this.conParams, this.subParams, (ArchiveSubStreamParameters)null);
         if (channel == null) return false;
@@ -60,9 +60,9 @@ public class DvrCameraStream : FrameProviderBase7
         return MultiChannelDeviceManager<DvrDevice>.GetDevice(info);
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
-        // Disconnect can run after a failed or skipped Connect, so a null device is skipped, and
+        // ClearSources can run after a failed or skipped OpenStream, so a null device is skipped, and
         // clearing it stops a second call from closing the channel twice.
         if (this.device != null)
         {
@@ -71,7 +71,7 @@ public class DvrCameraStream : FrameProviderBase7
         }
     }
 
-    protected override void ConfigurePipeline(System.Threading.CancellationToken token)
+    protected override void PlaybackLoop(System.Threading.CancellationToken token)
     {
         // Chunks are reassembled in a buffer of 30720 bytes (30 KiB).
         this.frameAssembler = new FrameAssembler3(30720);
@@ -79,11 +79,11 @@ public class DvrCameraStream : FrameProviderBase7
         // on.
         var flag = this.GetExtraParameter("usenalunitvalidation", false);
         this.nalValidator = new NalUnitValidator(flag);
-        this.videoSource = new VideoFrameSource(this.ReferencedBytesFactory);
-        this.videoSource.FrameReady += new Action<RawVideoFrame>(this.OnVideoFrame);
+        this.videoSource = new VideoStreamDecoder(this.memoryManager);
+        this.videoSource.FrameReceived += new Action<RawVideoFrame>(this.OnVideoFrame);
         this.audioCodec = new G711ACodec();
-        this.soundSource = new SoundFrameSource(this.ReferencedBytesFactory);
-        this.soundSource.FrameReady += new Action<RawSoundFrame>(this.OnSoundFrame);
+        this.soundSource = new AudioFrameDispatcher(this.memoryManager);
+        this.soundSource.FrameReceived += new Action<RawSoundFrame>(this.OnSoundFrame);
         var client = ServiceLocator.Get<HeaderChannel>(this.Transport);
         // The handler is combined with the existing one, not set in its place, so other chunk
         // handlers already attached to the channel keep receiving chunks.
@@ -92,13 +92,13 @@ public class DvrCameraStream : FrameProviderBase7
         StartReceiving(client, token);
     }
 
-    protected override TransportPattern CreateDemuxer()
+    protected override ParserParameters CreateRtpParser()
     {
-        var vb = new ChunkReaderSettings();
+        var vb = new ParseStateFlag();
         // Header sync is enabled so the reader resynchronises on packet headers within the shared
         // stream.
         vb.SetHeaderSync(true);
-        return new ActiPacketReader(networkStream, vb);
+        return new CustomStreamParser(networkStream, vb);
     }
 
     protected virtual void StartReceiving(HeaderChannel channel, System.Threading.CancellationToken token)
@@ -111,7 +111,7 @@ public class DvrCameraStream : FrameProviderBase7
         // does not continue from partial data.
         if (chunk == null)
         {
-            videoSource.Reset();
+            videoSource.Flush();
             return;
         }
         // The assembler returns null until a chunk completes a frame, and then nothing is pushed.

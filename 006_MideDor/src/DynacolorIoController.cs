@@ -4,15 +4,13 @@ using System.Linq;
 using System.Net;
 
 using Gardalor.RealTimeFrameProviding;
-using Basic.Device.Alarms;
 using Gardalor.IpDevices.IO;
 using Basic.Device.Alarm.DigitalOutputs;
-using MideDor.DevCon.Dynacolor.IO;
 
 /// <summary>
 /// Цифровой выход камеры Dynacolor;
 /// </summary>
-internal class DynacolorIoController : DigitalOutputsBase
+internal class DynacolorIoController : DigitalOutputsControllerBase
 {
     /// <summary>
     /// The first placeholder is the one-based port number and the second is the state symbol, e.g.
@@ -30,7 +28,7 @@ internal class DynacolorIoController : DigitalOutputsBase
 
     public override List<DigitalPort> GetOutputsStates()
     {
-        String strResponse = HttpRequestHelper.ExecuteGetRequest(cgiConnection, ConParams, PropUriStatus);
+        String strResponse = HttpRequestExecutor.ExecuteGetRequest(cgiConnection, ConParams, PropUriStatus);
         // A null or empty reply is treated as a failed read and throws rather than returning an
         // empty list.
         if (String.IsNullOrEmpty(strResponse))
@@ -41,7 +39,7 @@ internal class DynacolorIoController : DigitalOutputsBase
         return dPortsState; 
     }
 
-    public override void SetOutputState(int itemIndex, int state)
+    public override void SetOutput(int itemIndex, int state)
     {
         String strstate = String.Empty;
         strstate = GetDoSetStateStr(state);
@@ -50,11 +48,11 @@ internal class DynacolorIoController : DigitalOutputsBase
         Int32 portNumber = itemIndex + 1;
         String relativeUri = String.Format(PropUriFormat, portNumber, strstate);
 
-        CgiRequest2 extReq = new CgiRequest2(ConParams, relativeUri);
+        RequestSettings extReq = new RequestSettings(ConParams, relativeUri);
         // Asks for the connection to be closed after this single request.
         extReq.SetCloseConnection(true);
 
-        WebRequest webRequest = WebRequestFactory.CreateWebRequest(extReq);
+        WebRequest webRequest = WebRequestFactory.CreateGetRequest(extReq);
         string ans = cgiConnection.SendRequest(webRequest, null, null, null); 
         // The request counts as successful only when the reply contains "OK". Anything else,
         // including an empty reply, throws.

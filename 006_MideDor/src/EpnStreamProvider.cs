@@ -5,15 +5,15 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using MideDor.DevCon.EverFocus.Models.EvFocusEpn.Video;
 
-public abstract class EpnStreamProvider : FrameProviderBase7
+public abstract class EpnStreamProvider : CameraStreamBase
 {
     #region Приватные переменные и св-ва (основные)
-    private readonly CameraSettings _nalValidator;
-    private VideoFrameSource _videoSource;
-    private SoundFrameSource _soundSource;
+    private readonly VideoCodec2 _nalValidator;
+    private VideoStreamDecoder _videoSource;
+    private AudioFrameDispatcher _soundSource;
     protected EpnStreamSession session;
     protected int _deviceNumber;
-    private readonly AudioCodec _audioCodec = new ImaAdpcmCodec(8000, default(GBitOrder));
+    private readonly CodecBase _audioCodec = new ImaAdpcmCodec(8000, default(GBitOrder));
     #endregion
     #region Кон-ры и деструкторы
     public EpnStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
@@ -25,7 +25,7 @@ public abstract class EpnStreamProvider : FrameProviderBase7
     #endregion
     #region Переопределенные методы (приватные)
 
-    protected override bool StartSession(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         int connectionTimeout = 15 * 1000; //15 сек
         if (reserveHostLive())
@@ -36,8 +36,8 @@ public abstract class EpnStreamProvider : FrameProviderBase7
         if (conParams.IsSoundOn)
         {
             session = new EpnStreamSession(
-                Credentials2,
-                host,
+                credentials,
+                ipAddress,
                 _httpPort,
                 _deviceNumber,
                 conParams.IsNarrow,
@@ -49,8 +49,8 @@ public abstract class EpnStreamProvider : FrameProviderBase7
         else
         {
             session = new EpnStreamSession(
-                Credentials2,
-                host,
+                credentials,
+                ipAddress,
                 _httpPort,
                 _deviceNumber,
                 conParams.IsNarrow,
@@ -62,7 +62,7 @@ public abstract class EpnStreamProvider : FrameProviderBase7
 
         return session.Initialize();
     }
-    protected override void StopSession()
+    protected override void ClearSources()
     {
         try
         {
@@ -78,11 +78,11 @@ public abstract class EpnStreamProvider : FrameProviderBase7
             throw;
         }
     }
-    protected override void BeginStreaming(CancellationToken ct)
+    protected override void PlaybackLoop(CancellationToken ct)
     {
-        _videoSource = new VideoFrameSource(ReferencedBytesFactory);
+        _videoSource = new VideoStreamDecoder(memoryManager);
         _videoSource.OnRawVideoFrame += OnRawVideoFrame;
-        _soundSource = new SoundFrameSource(ReferencedBytesFactory);
+        _soundSource = new AudioFrameDispatcher(memoryManager);
         _soundSource.OnRawSoundFrame += OnRawSoundFrame;
         session.StartReceiving(OnFrameReceived, OnSoundReceived, null, ct);
     }

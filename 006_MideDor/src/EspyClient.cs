@@ -8,15 +8,15 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Чтение из папки с архивами
 /// </summary>
-public abstract class FileWatchFrameSourceBase : FrameProviderBase7
+public abstract class FileWatchFrameSourceBase : CameraStreamBase
 {
-    private VideoFrameSource _vpu265Parser;
+    private VideoStreamDecoder _vpu265Parser;
     private List<string> _fileNames;
     private int _fileNamesIndex;
     private DateTime _filmmakingStart;
     private DateTime _filmmakingRealTimeStart;
 
-    private readonly CameraSettings _statsHolderLive = new FrameBuffer6();
+    private readonly VideoCodec2 _statsHolderLive = new PlainVideoCodec();
 
     public FileWatchFrameSourceBase(ConnectionParameters conParams, SubStreamParameters subParams) :
         base(conParams, subParams)
@@ -28,9 +28,9 @@ public abstract class FileWatchFrameSourceBase : FrameProviderBase7
     /// Replays files in name order, releasing each one when the real time elapsed since the start
     /// reaches its offset from the first file's timestamp.
     /// </summary>
-    protected override void Captioning(CancellationToken b)
+    protected override void PlaybackLoop(CancellationToken b)
     {
-        _vpu265Parser = new VideoFrameSource(ReferencedBytesFactory);
+        _vpu265Parser = new VideoStreamDecoder(memoryManager);
         _vpu265Parser.OnAnalyzeFrame += OnAnalyzeFrame_Handler;
 
         // Directory.GetFiles returns full paths, and Path.Combine keeps a rooted second argument,
@@ -56,12 +56,12 @@ public abstract class FileWatchFrameSourceBase : FrameProviderBase7
                 // past the end.
                 if (_fileNamesIndex >= _fileNames.Count)
                 {
-                    ThreadHelper.Wait(2000);
+                    ThreadHelper.SleepSafely(2000);
                     StartPlayback();
                 }
             }
             else
-                ThreadHelper.Wait(10);
+                ThreadHelper.SleepSafely(10);
         }
     }
 
@@ -89,14 +89,14 @@ public abstract class FileWatchFrameSourceBase : FrameProviderBase7
         _vpu265Parser.Analyze(frameBuf, true, _statsHolderLive);
     }
 
-    protected override bool Init(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         // Здесь только проверка наличия папки. Никаких соединений, разделений вычислений по кадрам
         // и прочего. Проще гораздо.
         return Directory.Exists(subParams.AdditionalParams);
     }
 
-    protected override void Close()
+    protected override void ClearSources()
     {
     }
 }

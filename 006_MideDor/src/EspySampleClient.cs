@@ -6,11 +6,11 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Чтение из папки с пронумерованными файлами
 /// </summary>
-public abstract class SequentialFileFrameSourceBase : FrameProviderBase7
+public abstract class SequentialFileFrameSourceBase : CameraStreamBase
 {
-    private VideoFrameSource _vpu265SampleParser;
+    private VideoStreamDecoder _vpu265SampleParser;
 
-    private readonly CameraSettings _statsHolderLive = new ChunkSink();
+    private readonly VideoCodec2 _statsHolderLive = new RawVideoCodec();
     private int _fileNameIndex = 1;
 
     public SequentialFileFrameSourceBase(ConnectionParameters conParams, SubStreamParameters subParams) :
@@ -22,9 +22,9 @@ public abstract class SequentialFileFrameSourceBase : FrameProviderBase7
     /// <summary>
     /// Plays files named 1, 2, 3 and so on, with or without ".mp4", at the live frame rate.
     /// </summary>
-    protected override void Captioning(CancellationToken b)
+    protected override void PlaybackLoop(CancellationToken b)
     {
-        _vpu265SampleParser = new VideoFrameSource(ReferencedBytesFactory);
+        _vpu265SampleParser = new VideoStreamDecoder(memoryManager);
         _vpu265SampleParser.OnAnalyzeFrame += OnAnalyzeFrame_Handler;
 
         string dir = subParams.AdditionalParams;
@@ -47,7 +47,7 @@ public abstract class SequentialFileFrameSourceBase : FrameProviderBase7
             // than looping.
             if (string.IsNullOrEmpty(fileName))
             {
-                ThreadHelper.Wait(5000);
+                ThreadHelper.SleepSafely(5000);
                 return;
             }
 
@@ -80,14 +80,14 @@ public abstract class SequentialFileFrameSourceBase : FrameProviderBase7
         _vpu265SampleParser.Analyze(frameBuf, true, _statsHolderLive);
     }
 
-    protected override bool Init(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         // Здесь только проверка наличия папки. Никаких соединений, разделений вычислений по кадрам
         // и прочего. Проще гораздо.
         return Directory.Exists(subParams.AdditionalParams);
     }
 
-    protected override void Close()
+    protected override void ClearSources()
     {
     }
 }

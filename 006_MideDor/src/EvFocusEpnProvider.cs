@@ -95,7 +95,7 @@ public class EpnStreamSession
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "");
+            ErrorLogger.LogError(e, "");
             return false;
         }
     }
@@ -144,7 +144,7 @@ public class EpnStreamSession
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "");
+            ErrorLogger.LogError(e, "");
         }
     }
     #endregion
@@ -253,7 +253,7 @@ public class EpnStreamSession
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "");
+            ErrorLogger.LogError(e, "");
             return null;
         }
     }

@@ -1,8 +1,5 @@
 using System;
 using Gardalor.Frames.Video;
-using Basic.WithFrames;
-using Intellect.Utils;
-using Basic.Drivers;
 
 /// <summary>
 /// Owns one MJPEG dispatcher for the provider's whole life and gives every connection a fresh

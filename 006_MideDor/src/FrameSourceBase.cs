@@ -9,10 +9,10 @@ using Basic.Data;
 /// Base for H.264 HTTP sources: subclasses must fill host, httpPort and streamUrl before calling
 /// OpenStream here.
 /// </summary>
-public abstract class FrameSourceBase : FrameProviderBase7
+public abstract class FrameSourceBase : CameraStreamBase
 {
-    private readonly CameraSettings _blockLengthChecker;
-  	private VideoFrameSource _videoArea;
+    private readonly VideoCodec2 _blockLengthChecker;
+  	private VideoStreamDecoder _videoArea;
   	protected VdgStreamReceiver StreamReceiver;
 	protected ExtendedFrameHeader Channel;
 
@@ -29,9 +29,9 @@ protected override bool OpenStream(CancellationToken ct)
 		// Only the stream type differs between branches; the byte array passed to the receiver is
 		// the same in both.
 		if (conParams.IsSoundOn)
-			StreamReceiver = new VdgStreamReceiver(Credentials, host, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] {1, 3, 2});
+			StreamReceiver = new VdgStreamReceiver(Credentials, ipAddress, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] {1, 3, 2});
 		else
-			StreamReceiver = new VdgStreamReceiver(Credentials, host, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] {1, 3, 2});
+			StreamReceiver = new VdgStreamReceiver(Credentials, ipAddress, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] {1, 3, 2});
 
 		return StreamReceiver.Connect();
 	}
@@ -40,7 +40,7 @@ protected override bool OpenStream(CancellationToken ct)
 	/// The reference is cleared even when Disconnect throws, so a later close does not retry a
 	/// broken receiver; the exception is still rethrown.
 	/// </summary>
-	protected override void CloseStream()
+	protected override void ClearSources()
 	{
 		try
 		{
@@ -61,9 +61,9 @@ protected override bool OpenStream(CancellationToken ct)
 	/// The broadcast handler is attached before receiving starts, so no frame arrives before anyone
 	/// listens.
 	/// </summary>
-	protected override void StartStreaming(CancellationToken cts)
+	protected override void PlaybackLoop(CancellationToken cts)
 	{
-	  _videoArea = new VideoFrameSource(ReferencedBytesFactory);
+	  _videoArea = new VideoStreamDecoder(memoryManager);
 
 
 	  _videoArea.BroadcastMethod += BroadcastFrame;

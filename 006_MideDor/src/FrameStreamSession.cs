@@ -9,7 +9,7 @@ using System.IO;
 using System.Security.Cryptography;
 using Gardalor.Config;
 
-public abstract unsafe class FrameStreamSession : FrameProviderBase7
+public abstract unsafe class FrameStreamSession : CameraStreamBase
 {
     #region AUTHENTICATION FRAME
 
@@ -46,8 +46,8 @@ public abstract unsafe class FrameStreamSession : FrameProviderBase7
         protected Stream MediaStream;
 
         protected SocketPacketReader2 PacketReader;
-        protected readonly CameraSettings HeaderValidator;
-        protected VideoFrameSource RawFrameSource;
+        protected readonly VideoCodec2 HeaderValidator;
+        protected VideoStreamDecoder RawFrameSource;
 
         protected abstract bool RequestVideoSetup();
         protected abstract bool RequestAudioSetup();
@@ -85,7 +85,7 @@ public abstract unsafe class FrameStreamSession : FrameProviderBase7
         /// <summary>
         /// Performs the authentication handshake with the device.
         /// </summary>
-        protected override bool PerformAuthentication(CancellationToken token)
+        protected override bool OpenStream(CancellationToken token)
         {
             //Получение 4-ех байтного случайного значения rand
             ClientNonce = new byte[4];
@@ -311,12 +311,12 @@ public abstract unsafe class FrameStreamSession : FrameProviderBase7
     /// This method creates the frame source and starts receiving packets from the device.
     /// It also sets the callback methods for video streams.
     /// </summary>
-    protected override void StartReceiving(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
         {
-            RawFrameSource = new VideoFrameSource(ReferencedBytesFactory);
+            RawFrameSource = new VideoStreamDecoder(memoryManager);
 
             //Подписка на кадры
-            RawFrameSource.FrameReady += OnFrameReceived;
+            RawFrameSource.FrameReceived += OnFrameReceived;
 
             PacketReader = new SocketPacketReader2(ControlStream, ParseFrameHeader, OnStreamDataReceived, NalUnitHeader.HeaderSize, NalUnitHeader.StartCode);
 
@@ -326,7 +326,7 @@ public abstract unsafe class FrameStreamSession : FrameProviderBase7
         /// <summary>
         /// This closes the connection.
         /// </summary>
-        protected override void CloseMediaConnection()
+        protected override void ClearSources()
         {
             CloseConnection(ref ControlClient, ref ControlStream);
         }

@@ -26,7 +26,7 @@ public class PanTiltDevice : PtzControllerBase
     /// </summary>
     public override void InitializeCapabilities()
     {
-        CameraHttpClient3.SendRequest(CreateNewRequest(), string.Format("{0}admin/pantilt.cgi", GetHttpAddress()), "p_speed=2&t_speed=2&p_step=5&t_step=5&p_scan_speed=0&staytime=1", Encoding.ASCII);
+        HttpDeviceHelper.PostFormText(CreateNewRequest(), string.Format("{0}admin/pantilt.cgi", GetHttpAddress()), "p_speed=2&t_speed=2&p_step=5&t_step=5&p_scan_speed=0&staytime=1", Encoding.ASCII);
         PtzCapabilities2.HomePositionSupports = true;
         PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.None;
         PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.All;
@@ -43,7 +43,7 @@ public class PanTiltDevice : PtzControllerBase
     /// <param name="presetNum">Номер заданного положения</param>
     public override void SetPresetPosition(int presetNum)
     {
-        CameraHttpClient3.SendRequest(CreateNewRequest(), string.Format("{0}admin/ptctl.cgi?move=p{1}", GetHttpAddress(), presetNum), "", Encoding.ASCII);
+        HttpDeviceHelper.PostFormText(CreateNewRequest(), string.Format("{0}admin/ptctl.cgi?move=p{1}", GetHttpAddress(), presetNum), "", Encoding.ASCII);
     }
 
     /// <summary>
@@ -51,7 +51,7 @@ public class PanTiltDevice : PtzControllerBase
     /// </summary>
     public override void MoveToHome()
     {
-        CameraHttpClient3.SendRequest(CreateNewRequest(), string.Format("{0}admin/ptctl.cgi?move=h", GetHttpAddress()), "", Encoding.ASCII);
+        HttpDeviceHelper.PostFormText(CreateNewRequest(), string.Format("{0}admin/ptctl.cgi?move=h", GetHttpAddress()), "", Encoding.ASCII);
     }
 
     /// <summary>
@@ -63,7 +63,7 @@ public class PanTiltDevice : PtzControllerBase
     {
         NameValuePair[] mvr = GetCommand(horizontalStep, verticalStep);
         for (int i = 0; i < mvr.Length; i++)
-            CameraHttpClient3.SendRequest(CreateNewRequest(), mvr[i].Name, mvr[i].Value, Encoding.ASCII);
+            HttpDeviceHelper.PostFormText(CreateNewRequest(), mvr[i].Name, mvr[i].Value, Encoding.ASCII);
     }
 
     private NameValuePair[] GetCommand(int horiz, int vert)
@@ -346,7 +346,7 @@ public class SignatureFrameReader : BufferedFrameReader4
 }
 
 
-public class RelayOutputDevice : DigitalOutputsBase
+public class RelayOutputDevice : DigitalOutputsControllerBase
 {
     public RelayOutputDevice(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
         : base(conParams) { }
@@ -354,15 +354,15 @@ public class RelayOutputDevice : DigitalOutputsBase
     /// <summary>
     /// Переключение устройства вывода в режим управления
     /// </summary>
-    public override void ResetOutputs()
+    public override void Reinitialization()
     {
-        CameraHttpClient3.SendRequest(_con, string.Format(@"http://{0}{1}", _addressIP, "/config/io.cgi"), "out1=off", Encoding.ASCII);
-        DeviceCapabilities2.ImpulseModeSupports = false;
+        HttpDeviceHelper.PostFormText(_con, string.Format(@"http://{0}{1}", _addressIP, "/config/io.cgi"), "out1=off", Encoding.ASCII);
+        Capabilities.ImpulseModeSupports = false;
     }
 
     public override void SetOutput(int outID, int state)
     {
-        CameraHttpClient3.SendRequest(_con, string.Format(@"http://{0}{1}", _addressIP, "/config/io.cgi"), String.Format("out{0}={1}", outID, CommandStrStatebyIntState(state)), Encoding.ASCII);
+        HttpDeviceHelper.PostFormText(_con, string.Format(@"http://{0}{1}", _addressIP, "/config/io.cgi"), String.Format("out{0}={1}", outID, CommandStrStatebyIntState(state)), Encoding.ASCII);
     }
 
     string CommandStrStatebyIntState(int st)
@@ -419,7 +419,7 @@ public class InputStateMonitor : FrameProviderBase3
                 }
             }
             LatestStates.Clear();
-            ThreadHelper.Wait(1000);
+            ThreadHelper.SleepSafely(1000);
         }
     }
 

@@ -9,7 +9,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Pushes client sound to the camera as the body of one long-lived HTTP POST. The request headers
 /// go out once on connect, and every later write is raw frame data on the same stream.
 /// </summary>
-internal class GardalorRtspSoundProvider : FrameProviderBase7
+internal class GardalorRtspSoundProvider : CameraStreamBase
 {
     private readonly AudioBuffer _rtpOverUdpReceiver;
     private Stream _stream;
@@ -26,28 +26,28 @@ internal class GardalorRtspSoundProvider : FrameProviderBase7
         _rtpOverUdpReceiver.AddData(frame);
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         // Uses port 80 only when no port was configured.
-        SetDefaultPort(80);
+        SetServerAndPort(80);
         _client = SocketFactory.CreateClient(conParams.IsNarrow, GetConnectionTimeoutMs());
-        _client.Connect(host, _port);
+        _client.Connect(ipAddress, _port);
         _stream = _client.GetStream();
         var reqStr = GetReqString();
         var reqStrEncoded = Encoding.UTF8.GetBytes(reqStr);
-        // No response is read. Connect reports success once the headers are written.
+        // No response is read. OpenStream reports success once the headers are written.
         _stream.Write(reqStrEncoded, 0, reqStrEncoded.Length);
         return true;
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         if (_client == null) return;
         _client.Close();
         _client = null;
     }
 
-    protected override void RunLoop(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         // Only frames the buffer returns as non-null are written. Cancellation is checked between
         // reads.
@@ -64,13 +64,13 @@ internal class GardalorRtspSoundProvider : FrameProviderBase7
 
     private string GetReqString()
     {
-        var authStr = "Basic " + BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+        var authStr = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
         var reqStr =
         string.Format("POST /sendaudio HTTP/1.1\r\n" +
         "User-Agent: {0}\r\n" +
         "Host: {1}\r\n" +
         "Connection: Keep-Alive\r\n" +
-        "Authorization: {2}\r\n\r\n", ClientInfo.UserAgent, host, authStr);
+        "Authorization: {2}\r\n\r\n", ClientInfo.UserAgent, ipAddress, authStr);
         return reqStr;
     }
 }

@@ -1,20 +1,11 @@
 using System;
 using Basic.Utils.Network;
-using Basic.Utils.Diagnostics;
-using Basic.Utils.FrameProvider;
 using Basic.Data;
-using Basic.Utils.Objects;
-using Basic.Data.Serializers;
-using Basic.Utils.Web;
-using Basic.Control;
-using Basic.Utils.Cryptography;
 using System.Threading;
 
-using Basic.Utils.Bindings;
 
 
 using Gardalor.RealTimeFrameProviding;
-using Basic.Data.PoolAccessors;
 using Gardalor.Frames.Video;
 using System.Windows;
 
@@ -22,16 +13,16 @@ using System.Windows;
 /// Base session for H.264 streams that feeds video into a frame source. It has optional camera
 /// motion detection, and audio and auxiliary data are dropped.
 /// </summary>
-public abstract class H264StreamBase4 : FrameProviderBase7
+public abstract class H264StreamBase4 : CameraStreamBase
 	{
-		private VideoFrameSource frameSource;
+		private VideoStreamDecoder frameSource;
 		protected VdgStreamReceiver MediaStream;
 
 		protected byte[] startCode;
 		protected MotionDetector2 MotionDetection;
 		private bool isMotionDetectionStarted;
 
-		private readonly CameraSettings sinkSettings = new ChunkSink();
+		private readonly VideoCodec2 sinkSettings = new RawVideoCodec();
 
 		public H264StreamBase4(ConnectionParameters conParams, SubStreamParameters subParams)
 			: base(conParams, subParams)
@@ -40,12 +31,12 @@ public abstract class H264StreamBase4 : FrameProviderBase7
 			startCode = new byte[] { 0, 0, 1};
 		}
 
-		protected override bool StartStreams(System.Threading.CancellationToken cancellationToken)
+		protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
 		{
 			if(conParams.IsCamMDEnabled)
 			{
-				MotionDetection = new MotionDetector2(Credentials2,
-					host, port, OnMotionDetected, OnMotionStopped);
+				MotionDetection = new MotionDetector2(credentials,
+					ipAddress, port, OnMotionDetected, OnMotionStopped);
 
 				// Detection runs before the media connection starts. A failed start is remembered
 				// so that motion chunks are skipped later.
@@ -54,18 +45,18 @@ public abstract class H264StreamBase4 : FrameProviderBase7
 
 			if (conParams.IsSoundOn)
 			{
-				MediaStream = new VdgStreamReceiver(Credentials2,
-					host, port, ContentBase, conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoAndAudio, new byte[] {1,3,2});
+				MediaStream = new VdgStreamReceiver(credentials,
+					ipAddress, port, ContentBase, conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoAndAudio, new byte[] {1,3,2});
 			}
 			else
 			{
-				MediaStream = new VdgStreamReceiver(Credentials2,
-					host, port, ContentBase, conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoOnly, new byte[] { 1, 3, 2 });
+				MediaStream = new VdgStreamReceiver(credentials,
+					ipAddress, port, ContentBase, conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoOnly, new byte[] { 1, 3, 2 });
 			}
 			return MediaStream.Connect();
 		}
 
-		protected override void StopStreams()
+		protected override void ClearSources()
 		{
 			try
 			{
@@ -84,16 +75,16 @@ public abstract class H264StreamBase4 : FrameProviderBase7
 			}
 		}
 		
-		protected override void SubscribeToStreams(System.Threading.CancellationToken cancellationToken)
+		protected override void PlaybackLoop(System.Threading.CancellationToken cancellationToken)
 		{
-			frameSource = new VideoFrameSource(ReferencedBytesFactory);
-			frameSource.FrameReady += OnFrameReceived;
+			frameSource = new VideoStreamDecoder(memoryManager);
+			frameSource.FrameReceived += OnFrameReceived;
 			byte[] bytrsCountryQMI = new byte[] { 0x00, 0x00, 0x01, 0xb0, 0x01 };
 			byte[] bytrsUserDataQMI = new byte[] { 0x00, 0x00, 0x01, 0xb5, 0x09 };
 			// These two fixed units go into the new frame source before any camera data, in this
 			// order.
-			frameSource.AddData(bytrsCountryQMI, 0, bytrsCountryQMI.Length, true, sinkSettings);
-			frameSource.AddData(bytrsUserDataQMI, 0, bytrsUserDataQMI.Length, true, sinkSettings);
+			frameSource.Submit(bytrsCountryQMI, 0, bytrsCountryQMI.Length, true, sinkSettings);
+			frameSource.Submit(bytrsUserDataQMI, 0, bytrsUserDataQMI.Length, true, sinkSettings);
 			// Receiving starts only after the frame source exists and its FrameReady handler is
 			// attached.
 			MediaStream.StartReceiving(OnVideoData, OnAudioData, OnAuxData, OnMotionData, cancellationToken);
@@ -101,7 +92,7 @@ public abstract class H264StreamBase4 : FrameProviderBase7
 
 		private void OnVideoData(ByteDataChunk chunk)
 		{
-			frameSource.AddData(chunk, true, sinkSettings);	
+			frameSource.Submit(chunk, true, sinkSettings);	
 		}
 
 		private void OnAudioData(ByteDataChunk chunk)

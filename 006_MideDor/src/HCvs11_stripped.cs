@@ -22,7 +22,7 @@ internal partial class PtzCameraControl2 : PtzControllerBase
         // PName2 = "pr2"
         // PName3 = "pr3"
 
-        string respTxt = CameraHttpClient3.SendRequest(GetNetworkCredential(), urlForPresets);
+        string respTxt = HttpDeviceHelper.GetTextWithOptions(GetNetworkCredential(), urlForPresets);
         // The first pass only counts "PName" occurrences so the array can be sized. The second
         // pass must walk the text the same way, or it will index past the end.
         int n = 0;
@@ -78,14 +78,14 @@ internal partial class PtzCameraControl2 : PtzControllerBase
             GetBaseUrl(), pointIndex,
             presetNames[pointIndex]);
 
-        CameraHttpClient3.SendRequest(GetNetworkCredential(), url);
+        HttpDeviceHelper.GetTextWithOptions(GetNetworkCredential(), url);
     }
 
     public override void MoveToHome()
     {
         string url = string.Format("{0}SetPTZ.cgi?Dir=Home",
             GetBaseUrl());
-        CameraHttpClient3.SendRequest(GetNetworkCredential(), url);
+        HttpDeviceHelper.GetTextWithOptions(GetNetworkCredential(), url);
     }
 
     public override void StepMove(int panAngle, int tiltAngle)
@@ -95,9 +95,9 @@ internal partial class PtzCameraControl2 : PtzControllerBase
             return;
         for (int i = 0; i < urls.Length; i++)
         {
-            CameraHttpClient3.SendRequest(GetNetworkCredential(), urls[i]);
+            HttpDeviceHelper.GetTextWithOptions(GetNetworkCredential(), urls[i]);
             // The camera gets 100 ms between the pan and tilt commands.
-            ThreadHelper.Wait(100); // пауза между командами
+            ThreadHelper.SleepSafely(100); // пауза между командами
         }
     }
 
@@ -141,7 +141,7 @@ internal partial class PtzCameraControl2 : PtzControllerBase
             cmd = string.Format("{0}SetPTZ.cgi?Down860={1}&Left860={2}&Dir=GoDownLeft", GetBaseUrl(), tiltAngle, panAngle);
 
         if (!string.IsNullOrEmpty(cmd))
-            CameraHttpClient3.SendRequest(GetNetworkCredential(), cmd);
+            HttpDeviceHelper.GetTextWithOptions(GetNetworkCredential(), cmd);
     }
 
     /// <summary>
@@ -225,7 +225,7 @@ internal partial class PtzCameraControl2 : PtzControllerBase
     }
 }
 
-public class GpioOutputController : DigitalOutputsBase
+public class GpioOutputController : DigitalOutputsControllerBase
 {
     public GpioOutputController(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
         : base(conParams){ }
@@ -242,27 +242,27 @@ public class GpioOutputController : DigitalOutputsBase
     /// Out1 is driven to 0 when the output is initialized. Only steady states are offered, because
     /// impulse mode is reported as unsupported.
     /// </summary>
-    public override void InitializeOutput()
+    public override void Reinitialization()
     { 
-        CameraHttpClient3.SendRequest(NetworkCredential, 
+        HttpDeviceHelper.GetTextWithOptions(NetworkCredential, 
             string.Format("http://{0}/SetGPIO.cgi?Out{1}STA={2}", 
             RmtHost, 1,0));
-        DeviceCapabilities2.ImpulseModeSupports = false;
+        Capabilities.ImpulseModeSupports = false;
     }
 
-    public override void SetOutputState(int number, int state)
+    public override void SetOutput(int number, int state)
     {
         // Only relay 0 is handled. Any other number is ignored without a request.
         if (number == 0)
         {
-            CameraHttpClient3.SendRequest(NetworkCredential,
+            HttpDeviceHelper.GetTextWithOptions(NetworkCredential,
                 string.Format("http://{0}/SetGPIO.cgi?Out{1}STA={2}",
                 RmtHost, MapRelayNumberToOutputNumber(number), state));
         }
     }
 }
 
-public class GpioInputMonitor : FrameProviderBase7
+public class GpioInputMonitor : CameraStreamBase
 {
     protected Dictionary<string, string> CurrentStates;
     protected Dictionary<string, string> PendingStates;
@@ -272,11 +272,11 @@ public class GpioInputMonitor : FrameProviderBase7
     public GpioInputMonitor(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
 
-        Path2 = "/GetGPIO.cgi";
-        ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+        auxiliaryText = "/GetGPIO.cgi";
+        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
         CurrentStates = new Dictionary<string, string>();
         PendingStates = new Dictionary<string, string>();
@@ -284,25 +284,25 @@ public class GpioInputMonitor : FrameProviderBase7
 
     /// <summary>
     /// Monitoring starts only if the first read found at least one Input/Trig line. That read also
-    /// fills CurrentStates, which PollInputs compares against.
+    /// fills CurrentStates, which PlaybackLoop compares against.
     /// </summary>
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         return IsMonitoring = bool.Parse(GetInitialState());
     }
 
-    protected override void ResetState()
+    protected override void ClearSources()
     {
         IsMonitoring = false;
         CurrentStates.Clear();
         PendingStates.Clear();
     }
 
-    protected override void PollInputs(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         while (IsMonitoring && !token.IsCancellationRequested)
         {
-            string respTxt = CameraHttpClient3.SendRequest(Credentials2, ContentBase);
+            string respTxt = HttpDeviceHelper.GetTextWithOptions(credentials, ContentBase);
             // "<br>" separators become '%' so the page splits into one entry per line. The input
             // number is the single character after "Input", and the state is the last character of
             // the line.
@@ -333,13 +333,13 @@ public class GpioInputMonitor : FrameProviderBase7
             // PendingStates is emptied each round so the next Add calls start fresh. The camera is
             // polled once per second.
             PendingStates.Clear();
-            ThreadHelper.Wait(1000);
+            ThreadHelper.SleepSafely(1000);
         }
     }
 
     private bool GetSensorStatus()
     {
-        string respTxt = CameraHttpClient3.SendRequest(Credentials2, ContentBase);
+        string respTxt = HttpDeviceHelper.GetTextWithOptions(credentials, ContentBase);
         respTxt = respTxt.Replace("<br>", "%");
         string[] sensorPoss = respTxt.Split(new char[] { '%' }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -348,7 +348,7 @@ public class GpioInputMonitor : FrameProviderBase7
             if (sensorPoss[i].Contains("Input") && sensorPoss[i].Contains("Trig"))
             {
                 // Add is used here, so this read relies on CurrentStates being empty beforehand;
-                // ResetState clears it.
+                // ClearSources clears it.
                 CurrentStates.Add(sensorPoss[i].Substring("Input".Length, 1), sensorPoss[i].Substring(sensorPoss[i].Length - 1, 1));
             }
         }
@@ -517,7 +517,7 @@ public class MotionDetectionController
                 string commandUrl = string.Format("http://{0}:{1}{2}",
                      host, port, "/SetMotionDetect.cgi?level_sen1=5&md3_ena=0&md2_ena=0&md1_lrc=240&md1_lrr=320&md1_ulc=0&md1_ulr=0&md1_ena=1&md_enable=1");
 
-                CameraHttpClient3.SendRequest(Credentials2, commandUrl);
+                HttpDeviceHelper.GetTextWithOptions(Credentials2, commandUrl);
 
                 lock (_motionCells)
                 {
@@ -531,7 +531,7 @@ public class MotionDetectionController
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, string.Format("http://{0}:{1}{2}",
+            ErrorLogger.LogError(ex, string.Format("http://{0}:{1}{2}",
                 host, port, "/SetMotionDetect.cgi?level_sen1=5&md3_ena=0&md2_ena=0&md1_lrc=240&md1_lrr=320&md1_ulc=0&md1_ulr=0&md1_ena=1&md_enable=1"));
             return false;
         }
@@ -545,7 +545,7 @@ public class MotionDetectionController
         {
             // Дефолтное состояние - одна ячейка по размеру экрана камеры
             // Можно изменять размер ячеек детектирования и включать/выключать
-            string resString = CameraHttpClient3.SendRequest(Credentials2,
+            string resString = HttpDeviceHelper.GetTextWithOptions(Credentials2,
                 string.Format("http://{0}:{1}{2}",
                  host, port, "/GetMotionDetect.cgi"));
 
@@ -584,7 +584,7 @@ public class MotionDetectionController
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, string.Format("http://{0}:{1}{2}",
+            ErrorLogger.LogError(ex, string.Format("http://{0}:{1}{2}",
                host, port, "/GetMotionDetect.cgi"));
         }
     }

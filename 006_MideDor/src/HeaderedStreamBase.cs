@@ -8,20 +8,20 @@ using Gardalor.RealTimeFrameProviding;
 /// Base that sends a fixed byte block to the video extractor once per session, before the first
 /// received video packet.
 /// </summary>
-public abstract class HeaderedStreamBase : FrameProviderBase7
+public abstract class HeaderedStreamBase : CameraStreamBase
 {
-    private VideoFrameSource _videoExtractor;
-    private SoundFrameSource _audioExtractor;
+    private VideoStreamDecoder _videoExtractor;
+    private AudioFrameDispatcher _audioExtractor;
     protected EpnStreamSession session;
     protected int streamId;
 
-    private readonly CameraSettings _sourceRawVideoFrames = new ChunkSink();
-    private readonly AudioCodec _epnAudioBuffer = new ImaAdpcmCodec(8000, GBitOrder.MSBFirst);
+    private readonly VideoCodec2 _sourceRawVideoFrames = new RawVideoCodec();
+    private readonly CodecBase _epnAudioBuffer = new ImaAdpcmCodec(8000, GBitOrder.MSBFirst);
 
     #region SUB-STREAM_VIDEO_CHANNEL_FIRST-FRAME_FIX
 
     /// <summary>
-    /// Reset in OnInitialize, so each new session sends the block again.
+    /// Reset in OpenStream, so each new session sends the block again.
     /// </summary>
     private bool isFirstFrameSent = false;
     byte[] h264_keyFrame = new byte[]{ 0x00, 0x00, 0x01, 0xb0, 0x01, 0x00, 0x00, 0x01,
@@ -39,7 +39,7 @@ public abstract class HeaderedStreamBase : FrameProviderBase7
     /// <summary>
     /// Called on initialization; host, port and streamId must already be set by the subclass.
     /// </summary>
-    protected override bool OnInitialize(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         isFirstFrameSent = false;
         int inactivityTreshold = 15000;
@@ -51,14 +51,14 @@ public abstract class HeaderedStreamBase : FrameProviderBase7
         if (conParams.IsSoundOn)
         {
             session = new EpnStreamSession(
-                Credentials2, host, port, streamId, conParams.IsNarrow, inactivityTreshold,
+                credentials, ipAddress, port, streamId, conParams.IsNarrow, inactivityTreshold,
                 MideDor.DevCon.EverFocus.Models.EvFocusEpn.Video.EpnStreamType.VideoAndAudio,
                 224, 0);
         }
         else
         {
             session = new EpnStreamSession(
-                Credentials2, host, port, streamId, conParams.IsNarrow, inactivityTreshold,
+                credentials, ipAddress, port, streamId, conParams.IsNarrow, inactivityTreshold,
                 MideDor.DevCon.EverFocus.Models.EvFocusEpn.Video.EpnStreamType.VideoOnly,
                 224, 0);
         }
@@ -69,7 +69,7 @@ public abstract class HeaderedStreamBase : FrameProviderBase7
     /// <summary>
     /// The session reference is dropped even when Disconnect throws, and the exception is rethrown.
     /// </summary>
-    protected override void StopSession()
+    protected override void ClearSources()
     {
         try
         {
@@ -86,12 +86,12 @@ public abstract class HeaderedStreamBase : FrameProviderBase7
         }
     }
 
-    protected override void BeginStreaming(System.Threading.CancellationToken b)
+    protected override void PlaybackLoop(System.Threading.CancellationToken b)
     {
-        _videoExtractor = new VideoFrameSource(ReferencedBytesFactory);
+        _videoExtractor = new VideoStreamDecoder(memoryManager);
         _videoExtractor.Extracted += frame => RaiseVideoFrameCaptured(frame);
 
-        _audioExtractor = new SoundFrameSource(ReferencedBytesFactory);
+        _audioExtractor = new AudioFrameDispatcher(memoryManager);
         _audioExtractor.Extracted += frame => this.RaiseSoundFrameCaptured(frame);
 
         session.StartReceiving(
@@ -103,14 +103,14 @@ public abstract class HeaderedStreamBase : FrameProviderBase7
                 // false, while received packets use true.
                 if (isFirstFrameSent == false)
                 {
-                    _videoExtractor.Handle(h264_keyFrame, false, _sourceRawVideoFrames);
+                    _videoExtractor.Submit(h264_keyFrame, false, _sourceRawVideoFrames);
                     isFirstFrameSent = true;
                 }
 
                 #endregion SUB-STREAM_VIDEO_CHANNEL_FIRST-FRAME_FIX
 
                 // Every received packet, including the first, goes on after the injected block.
-                _videoExtractor.Handle(b1, true, _sourceRawVideoFrames);
+                _videoExtractor.Submit(b1, true, _sourceRawVideoFrames);
             },
             b1 =>
             {

@@ -6,23 +6,22 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Utils.Network;
 using MideDor.DevCon.EverFocus.Models;
-using MideDor.DevCon.EverFocus.Models.EvFocusEan.Video;
 
 /// <summary>
-/// Like AudioVideoStreamBase2, but uses ChunkSink and puts a fixed MPEG-4 header packet ahead of
+/// Like AudioVideoStreamBase2, but uses RawVideoCodec and puts a fixed MPEG-4 header packet ahead of
 /// the first video chunk of each opened stream.
 /// </summary>
-public abstract class HeaderedStreamBase2 : FrameProviderBase7
+public abstract class HeaderedStreamBase2 : CameraStreamBase
 {
-    private VideoFrameSource frameSender;
-    private SoundFrameSource audioFrameSender;
+    private VideoStreamDecoder frameSender;
+    private AudioFrameDispatcher audioFrameSender;
 
     protected CgiStreamClient StreamClient;
     protected int StreamIndex;
     bool _isSetupSpecialIPacketSent;
     
-    private readonly CameraSettings videoJoiner = new ChunkSink();
-    private readonly AudioCodec soundJoiner = new ImaAdpcmCodec(8000, GBitOrder.BigEndian);
+    private readonly VideoCodec2 videoJoiner = new RawVideoCodec();
+    private readonly CodecBase soundJoiner = new ImaAdpcmCodec(8000, GBitOrder.BigEndian);
     private byte[] _ispacket = new byte[] { 0x00, 0x00, 0x01, 0xb0, 0x01, 0x00, 0x00, 0x01, 0xb5, 0x89, 0x13, 0x00, 0x00, 0x01, 0x00, 0x00, 0x00, 0x01, 0x20, 0x00, 0xc4, 0x8d, 0x88, 0x00, 0x7d, 0x28, 0x04, 0x80, 0x14, 0x63 };
     
     protected HeaderedStreamBase2(ConnectionParameters conParams, SubStreamParameters subParams)
@@ -47,8 +46,8 @@ public abstract class HeaderedStreamBase2 : FrameProviderBase7
         if (conParams.IsSoundOn)
         {
             StreamClient = new CgiStreamClient(
-                Credentials2,
-                host,
+                credentials,
+                ipAddress,
                 sourcePort,
                 StreamIndex,
                 conParams.IsNarrow,
@@ -59,8 +58,8 @@ public abstract class HeaderedStreamBase2 : FrameProviderBase7
         else
         {
             StreamClient = new CgiStreamClient(
-                Credentials2,
-                host,
+                credentials,
+                ipAddress,
                 sourcePort,
                 StreamIndex,
                 conParams.IsNarrow,
@@ -76,7 +75,7 @@ public abstract class HeaderedStreamBase2 : FrameProviderBase7
     /// <summary>
     /// StreamClient is cleared even if Close throws; the exception still propagates.
     /// </summary>
-    protected override void CloseStream()
+    protected override void ClearSources()
     {
         try
         {
@@ -93,12 +92,12 @@ public abstract class HeaderedStreamBase2 : FrameProviderBase7
         }
     }
 
-    protected override void InitializeSinks(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        frameSender = new VideoFrameSource(ReferencedBytesFactory);
+        frameSender = new VideoStreamDecoder(memoryManager);
         frameSender.OnRawVideoFrameReceived += DriverOnRawVideoFrameReceived;
 
-        audioFrameSender = new SoundFrameSource(ReferencedBytesFactory);
+        audioFrameSender = new AudioFrameDispatcher(memoryManager);
         audioFrameSender.OnRawSoundFrameReceived += DriverOnRawSoundFrameReceived;
 
         StreamClient.StartReceiving(RawVideoHandler, OctaVoceJpegAudioHandler, null, token);
@@ -111,10 +110,10 @@ public abstract class HeaderedStreamBase2 : FrameProviderBase7
         // passed with false as the second argument.
         if (!_isSetupSpecialIPacketSent)
         {
-            frameSender.ProcessMpeg4Data(this._ispacket, false, videoJoiner);
+            frameSender.Submit(this._ispacket, false, videoJoiner);
             _isSetupSpecialIPacketSent = true;
         }
-       frameSender.ProcessMpeg4Data(obj, true, videoJoiner);
+       frameSender.Submit(obj, true, videoJoiner);
     }
 
     private void OctaVoceJpegAudioHandler(ByteDataChunk obj)

@@ -59,7 +59,7 @@ public class H264FrameProvider4 : CameraStreamBase8
 
     string get_mjpeg_url(string streamNumber)
     {
-        string res = CameraHttpClient3.SendRequest(Credentials2,
+        string res = HttpDeviceHelper.GetTextWithOptions(Credentials2,
             string.Format("http://{0}/GetMultimedia.cgi?CH={1}", conParams.Address, streamNumber));
         Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " +
                     string.Format("http://{0}/GetMultimedia.cgi?CH={1}", conParams.Address, streamNumber) + Environment.NewLine + "Ответ:" + Environment.NewLine + res);
@@ -103,7 +103,7 @@ public class H264FrameProvider4 : CameraStreamBase8
         {
             //разрешение
             string res_str = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
-            var resp = CameraHttpClient3.SendRequest(netCredential,
+            var resp = HttpDeviceHelper.GetTextWithOptions(netCredential,
                 string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, chParam, res_str));
             Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " +
                 string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, chParam, res_str) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
@@ -111,7 +111,7 @@ public class H264FrameProvider4 : CameraStreamBase8
         if (!subParams.IsUsingCamFrameRateSetting)
         {
             //фпс
-            var resp = CameraHttpClient3.SendRequest(netCredential,
+            var resp = HttpDeviceHelper.GetTextWithOptions(netCredential,
                 string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, chParam, subParams.LiveFrameRate));
             Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " +
                 string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, chParam, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
@@ -122,13 +122,13 @@ public class H264FrameProvider4 : CameraStreamBase8
 /// <summary>
 /// Базовый приём потока MJPEG.
 /// </summary>
-public abstract class MjpegFrameProviderBase4 : FrameProviderBase7
+public abstract class MjpegFrameProviderBase4 : CameraStreamBase
 {
-    VideoFrameSource _frExtr;
+    VideoStreamDecoder _frExtr;
     protected VdgStreamReceiver Receiver;
     protected MotionDetectPoller Motion;
     bool isMdOn;
-    readonly CameraSettings _frResExtractor = new ChunkBuffer();
+    readonly VideoCodec2 _frResExtractor = new ChunkBuffer();
 
     public MjpegFrameProviderBase4(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
 
@@ -136,16 +136,16 @@ public abstract class MjpegFrameProviderBase4 : FrameProviderBase7
     {
         if (conParams.IsSoundOn)
         {
-            Receiver = new VdgStreamReceiver(Credentials2, host, cam_port, ContentBase,
+            Receiver = new VdgStreamReceiver(credentials, ipAddress, cam_port, ContentBase,
                 conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] { 4 });
         }
         else
         {
-            Receiver = new VdgStreamReceiver(Credentials2, host, cam_port, ContentBase,
+            Receiver = new VdgStreamReceiver(credentials, ipAddress, cam_port, ContentBase,
                 conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] { 4 });
         }
 
-        Motion = new MotionDetectPoller(Credentials2, host, cam_port,
+        Motion = new MotionDetectPoller(credentials, ipAddress, cam_port,
             ShowMotionRects, LogSession);
 
         // Init's result decides whether motion flags are handled later. A failed Init does not
@@ -156,11 +156,11 @@ public abstract class MjpegFrameProviderBase4 : FrameProviderBase7
         return Receiver.Connect();
     }
 
-    protected override void CloseStream()
+    protected override void ClearSources()
     {
         try
         {
-            // This block lets CloseStream run when no receiver was created or when the stream is
+            // This block lets ClearSources run when no receiver was created or when the stream is
             // already closed.
             if (Receiver != null)
             {
@@ -175,9 +175,9 @@ public abstract class MjpegFrameProviderBase4 : FrameProviderBase7
         }
     }
 
-    protected override void StartReceiving(CancellationToken cToken)
+    protected override void PlaybackLoop(CancellationToken cToken)
     {
-        _frExtr = new VideoFrameSource(ReferencedBytesFactory);
+        _frExtr = new VideoStreamDecoder(memoryManager);
         // This assigns the delegate with =, which replaces any earlier handler rather than adding
         // to it.
         _frExtr.FrameReceived = new Action<RawVideoFrame>(RealTimeFrameReceived);
@@ -200,7 +200,7 @@ public abstract class MjpegFrameProviderBase4 : FrameProviderBase7
     void RecvdRtp_DepayH264_AudioFrame(ByteDataChunk v_rtp)
     {
         // isMdOn is set in OpenStream, so this callback assumes OpenStream ran before
-        // StartReceiving.
+        // PlaybackLoop.
         if (conParams.IsCamMDEnabled && isMdOn)
         {
             // Motion flags are parsed from the chunks delivered on the audio RTP callback. They
@@ -259,7 +259,7 @@ public class MjpegFrameProvider6 : MjpegFrameProviderBase4
 
     string get_mjpeg_url(string streamNumber)
     {
-        string res = CameraHttpClient3.SendRequest(Credentials2,
+        string res = HttpDeviceHelper.GetTextWithOptions(Credentials2,
             string.Format("http://{0}/GetMultimedia.cgi?CH={1}", conParams.Address, streamNumber));
         Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " +
                     string.Format("http://{0}/GetMultimedia.cgi?CH={1}", conParams.Address, streamNumber) + Environment.NewLine + "Ответ:" + Environment.NewLine + res);
@@ -299,7 +299,7 @@ public class MjpegFrameProvider6 : MjpegFrameProviderBase4
         {
             //разрешение
             string res_str = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
-            var resp = CameraHttpClient3.SendRequest(netCredential,
+            var resp = HttpDeviceHelper.GetTextWithOptions(netCredential,
                 string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, chParam, res_str));
             Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " +
                 string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, chParam, res_str) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
@@ -308,7 +308,7 @@ public class MjpegFrameProvider6 : MjpegFrameProviderBase4
         {
             //битрейт
             int qual_val = (499 - 99 * subParams.CompressionLevel) / 4;
-            var resp = CameraHttpClient3.SendRequest(netCredential,
+            var resp = HttpDeviceHelper.GetTextWithOptions(netCredential,
                 string.Format("http://{0}/SetMultimedia.cgi?{1}&Jpeg_Quality={2}", conParams.Address, chParam, qual_val));
             Logger.Log("Смена компрессии." + Environment.NewLine + "Запрос: " +
                 string.Format("http://{0}/SetMultimedia.cgi?{1}&Jpeg_Quality={2}", conParams.Address, chParam, qual_val) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
@@ -316,7 +316,7 @@ public class MjpegFrameProvider6 : MjpegFrameProviderBase4
         if (!subParams.IsUsingCamFrameRateSetting)
         {
             //фпс
-            var resp = CameraHttpClient3.SendRequest(netCredential,
+            var resp = HttpDeviceHelper.GetTextWithOptions(netCredential,
                 string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, chParam, subParams.LiveFrameRate));
             Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " +
                 string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, chParam, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
@@ -327,14 +327,14 @@ public class MjpegFrameProvider6 : MjpegFrameProviderBase4
 /// <summary>
 /// Базовый приём потока MPEG4.
 /// </summary>
-public abstract class Mpeg4FrameProviderBase : FrameProviderBase7
+public abstract class Mpeg4FrameProviderBase : CameraStreamBase
 {
-    VideoFrameSource _frExtr;
+    VideoStreamDecoder _frExtr;
     protected VdgStreamReceiver Receiver;
     protected ExtendedFrameHeader Queue;
     protected MotionDetectPoller Motion;
     bool isMdOn;
-    readonly CameraSettings _frResExtractor = new ChunkSink();
+    readonly VideoCodec2 _frResExtractor = new RawVideoCodec();
 
     public Mpeg4FrameProviderBase(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
 
@@ -342,16 +342,16 @@ public abstract class Mpeg4FrameProviderBase : FrameProviderBase7
     {
         if (conParams.IsSoundOn)
         {
-            Receiver = new VdgStreamReceiver(Credentials2, host, cam_port, ContentBase,
+            Receiver = new VdgStreamReceiver(credentials, ipAddress, cam_port, ContentBase,
                 conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] { 1, 3, 2 });
         }
         else
         {
-            Receiver = new VdgStreamReceiver(Credentials2, host, cam_port, ContentBase,
+            Receiver = new VdgStreamReceiver(credentials, ipAddress, cam_port, ContentBase,
                 conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] { 1, 3, 2 });
         }
 
-        Motion = new MotionDetectPoller(Credentials2, host, cam_port,
+        Motion = new MotionDetectPoller(credentials, ipAddress, cam_port,
             ShowMotionRects, LogSession);
 
         isMdOn = Motion.Init();
@@ -359,7 +359,7 @@ public abstract class Mpeg4FrameProviderBase : FrameProviderBase7
         return Receiver.Connect();
     }
 
-    protected override void CloseStream()
+    protected override void ClearSources()
     {
         try
         {
@@ -376,11 +376,11 @@ public abstract class Mpeg4FrameProviderBase : FrameProviderBase7
         }
     }
 
-    protected override void StartReceiving(CancellationToken cToken)
+    protected override void PlaybackLoop(CancellationToken cToken)
     {
-        _frExtr = new VideoFrameSource(ReferencedBytesFactory);
+        _frExtr = new VideoStreamDecoder(memoryManager);
         // This subscribes with += to a fresh extractor, so exactly one handler is attached per
-        // StartReceiving call.
+        // PlaybackLoop call.
         _frExtr.FrameReceived += new Action<RawVideoFrame>(RealTimeFrameReceived);
 
         // The MPEG-4 visual object sequence and visual object start codes are fed to the extractor

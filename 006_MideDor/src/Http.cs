@@ -3,27 +3,27 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
 
-public class DigitalOutputController2 : DigitalOutputsBase
+public class DigitalOutputController2 : DigitalOutputsControllerBase
 {
     public DigitalOutputController2(ConnectionParameters conParams)
         : base(conParams)
     {
     }
 
-    public override void ResetOutput()
+    public override void Reinitialization()
     {
         // The reset drives output 1 low; "L" is the low level and "H" is the high level in this
         // request.
-        CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}{1}", deviceAddress, "/cgi-bin/setdo.cgi?do1=L"));
+        HttpDeviceHelper.GetTextWithOptions(Credential, string.Format("http://{0}{1}", deviceAddress, "/cgi-bin/setdo.cgi?do1=L"));
 
         // The reset also marks impulse mode as unsupported for this device.
-        DeviceCapabilities2.ImpulseModeSupports = false;
+        Capabilities.ImpulseModeSupports = false;
     }
 
     public override void SetOutput(int wiperNum, int value)
     {
-        CameraHttpClient3.SendRequest(
-                credentials,
+        HttpDeviceHelper.GetTextWithOptions(
+                Credential,
                 string.Format("http://{0}{1}", deviceAddress, string.Format("/cgi-bin/setdo.cgi?do{0}={1}", wiperNum, IntToString(value))));
     }
 
@@ -33,7 +33,7 @@ public class DigitalOutputController2 : DigitalOutputsBase
     }
 }
 
-public class DigitalInputMonitor : FrameProviderBase7
+public class DigitalInputMonitor : CameraStreamBase
 {
     protected Dictionary<string, string> previousStates;
     protected Dictionary<string, string> currentStates;
@@ -46,21 +46,21 @@ public class DigitalInputMonitor : FrameProviderBase7
         currentStates = new Dictionary<string, string>();
     }
 
-    protected override bool InitializeConnection(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         devicePort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-        Path2 = "/cgi-bin/getdi.cgi";
+        auxiliaryText = "/cgi-bin/getdi.cgi";
 
-        ContentBase = string.Format("http://{0}:{1}{2}", host, devicePort, Path2);
+        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, devicePort, auxiliaryText);
 
         // The connection counts as running only when the first input read returns at least one
         // entry, which also fills previousStates as the baseline.
         return isRunning = bool.Parse(GetHealthText());
     }
 
-    protected override void ResetState()
+    protected override void ClearSources()
     {
         isRunning = false;
 
@@ -68,13 +68,13 @@ public class DigitalInputMonitor : FrameProviderBase7
         currentStates.Clear();
     }
 
-    protected override void PollInputs(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         while (isRunning && !token.IsCancellationRequested)
         {
             // GetDigitalInputs is passed currentStates, which is cleared after each pass, so each
             // poll starts from an empty set.
-            currentStates = CameraHttpClient3.GetDigitalInputs(Credentials2, ContentBase, currentStates);
+            currentStates = CameraHttpClient3.GetDigitalInputs(credentials, ContentBase, currentStates);
 
             foreach (var key in currentStates.Keys)
             {
@@ -92,13 +92,13 @@ public class DigitalInputMonitor : FrameProviderBase7
             currentStates.Clear();
 
             // Inputs are polled about once per second.
-            ThreadHelper.Wait(1000);
+            ThreadHelper.SleepSafely(1000);
         }
     }
 
     private bool SynchronousGetDigitalInput()
     {
-        previousStates = CameraHttpClient3.GetDigitalInputs(Credentials2, ContentBase);
+        previousStates = CameraHttpClient3.GetDigitalInputs(credentials, ContentBase);
 
         if (previousStates.Count <= 0) {
             return false;

@@ -4,48 +4,48 @@ using Gardalor.Frames;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 
-internal class HttpMjpegFrameProvider : FrameProviderBase7
+internal class HttpMjpegFrameProvider : CameraStreamBase
 {
     private AlarmSession _session;
-    private VideoFrameSource _frameSource;
+    private VideoStreamDecoder _frameSource;
 
-    private readonly CameraSettings
-        _frameBuffer = new FrameBuffer6();
+    private readonly VideoCodec2
+        _frameBuffer = new PlainVideoCodec();
 
     public HttpMjpegFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
     }
 
-    protected override bool Connect(CancellationToken cts)
+    protected override bool OpenStream(CancellationToken cts)
     {
-        SetDefaultPort(80);
+        SetServerAndPort(80);
         // The MJPEG path is fixed; the port becomes 80 only where none was configured.
-        Path2 = "/mjpeg.cgi";
+        auxiliaryText = "/mjpeg.cgi";
 
         var unknownParameters = new ArecontAuthOptions();
         unknownParameters.SetEnabled(true);
 
-        _session = new AlarmSession(host,
-            port, Path2, Credentials2,
+        _session = new AlarmSession(ipAddress,
+            port, auxiliaryText, credentials,
             ConnectionHelper.IsSecureConnectionEnabled(conParams), unknownParameters,
             GetSessionSettings());
-        // The session must be open before the frame parser is created, because CreateFrameParser
+        // The session must be open before the frame parser is created, because CreateRtpParser
         // reads its response stream and content type.
         _session.Open();
         return true;
     }
 
-    protected override void ReceiveFrames(CancellationToken cts)
+    protected override void PlaybackLoop(CancellationToken cts)
     {
-        _frameSource = new VideoFrameSource(ReferencedBytesFactory);
+        _frameSource = new VideoStreamDecoder(memoryManager);
         // Frames leave only through OnVideoFrame, so the handler is attached before any chunk is
         // processed.
-        _frameSource.FrameReady +=
+        _frameSource.FrameReceived +=
             OnVideoFrame;
 
         var parser = new ChunkReader2();
-        ((IChunkReaderInit) parser).InitializeParameters(ParserParameters);
+        ((IParser) parser).InitializeParameters(frameSource);
 
         while (!cts.IsCancellationRequested)
         {
@@ -61,17 +61,17 @@ internal class HttpMjpegFrameProvider : FrameProviderBase7
 
     private void HandleChunk(ByteDataChunk chunk)
     {
-        _frameSource.ProcessChunk(chunk, true,
+        _frameSource.Submit(chunk, true,
             _frameBuffer);
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         // Closing the session also ends the stream that the parser reads.
         _session.Close();
     }
 
-    protected override TransportPattern CreateFrameParser()
+    protected override ParserParameters CreateRtpParser()
     {
         return new ArecontTransport(_session.GetResponseStream(),
             _session.GetContentType(), null);

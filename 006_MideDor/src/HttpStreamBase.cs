@@ -5,7 +5,7 @@ using System.Net;
 using System.Threading;
 using Basic.Net;
 
-    public abstract class HttpStreamBase : FrameProviderBase7
+    public abstract class HttpStreamBase : CameraStreamBase
     {
         protected HttpWebRequest request;
         protected HttpWebResponse response;
@@ -65,9 +65,9 @@ using Basic.Net;
                     request.Proxy = null;
                 }
 
-                if (!string.IsNullOrEmpty(Credentials2.UserName) || !string.IsNullOrEmpty(Credentials2.Password))
+                if (!string.IsNullOrEmpty(credentials.UserName) || !string.IsNullOrEmpty(credentials.Password))
                 {
-                    string credentials = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+                    string credentials = BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
                     request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", credentials));
                 }
 
@@ -96,11 +96,11 @@ using Basic.Net;
                     request.Proxy = null;
                 }
 
-                if (!string.IsNullOrEmpty(Credentials2.UserName) || !string.IsNullOrEmpty(Credentials2.Password))
+                if (!string.IsNullOrEmpty(credentials.UserName) || !string.IsNullOrEmpty(credentials.Password))
                 {
                     var uri = new Uri(ContentBase); 
                     CredentialCache cache = new CredentialCache {
-                        { new Uri(uri.GetLeftPart(UriPartial.Authority)), "Digest", Credentials2 }
+                        { new Uri(uri.GetLeftPart(UriPartial.Authority)), "Digest", credentials }
                     };
                     request.Credentials = cache;
                 }
@@ -121,7 +121,7 @@ using Basic.Net;
             #endregion
         }
 
-        protected override void CloseStream()
+        protected override void ClearSources()
         {
             if (request != null)
             {

@@ -1,6 +1,4 @@
 using Gardalor.RealTimeFrameProviding;
-using MideDor.Client.Basic.Primitives;
-using MideDor.Client.Infrastructure.VideoChannelsCrutch;
 using MideDor.DevCon.Trendnet.Basic;
 using System.IO;
 using System.Threading;

@@ -9,7 +9,7 @@ using Gardalor.RealTimeFrameProviding;
 
 public class IOClient
 {
-    private static readonly HttpRequestSender HttpResponseReader = new HttpRequestSender();
+    private static readonly CgiWebClient HttpResponseReader = new CgiWebClient();
 
     private const string StatusResourceName = "/Eng/Status.htm";
     private const string OutputSetResourceName = "/ConfigStatus";
@@ -60,11 +60,11 @@ public class IOClient
         // overlap.
         lock (_lockObj)
         {
-            CgiRequest2 apiEndpoint = BuildApiUri(OutputSetResourceName);
+            RequestSettings apiEndpoint = BuildApiUri(OutputSetResourceName);
             RequestContent formData = new RequestContent(outputSetParams);
             HttpWebRequest request = (HttpWebRequest)WebRequestFactory.CreatePostRequest(apiEndpoint);
 
-            HttpResponseReader.SendRequest(request, formData, null, null);
+            HttpResponseReader.DownloadString(request, formData, null, null);
         }
     }
 
@@ -72,18 +72,18 @@ public class IOClient
     {
         lock (_lockObj)
         {
-            CgiRequest2 apiEndpoint = BuildApiUri(StatusResourceName);
-            HttpWebRequest request = (HttpWebRequest)WebRequestFactory.CreateWebRequest(apiEndpoint);
+            RequestSettings apiEndpoint = BuildApiUri(StatusResourceName);
+            HttpWebRequest request = (HttpWebRequest)WebRequestFactory.CreateGetRequest(apiEndpoint);
 
-            string responseData = HttpResponseReader.SendRequest(request, null, null, null);
+            string responseData = HttpResponseReader.DownloadString(request, null, null, null);
             return responseData;
         }
     }
 
-    private CgiRequest2 BuildApiUri(string resourceName)
+    private RequestSettings BuildApiUri(string resourceName)
     {
         string url = "https://" + _conParams.Address + resourceName;
-        var uri = new CgiRequest2(url, _conParams.IsIpv6Enabled);
+        var uri = new RequestSettings(url, _conParams.IsIpv6Enabled);
         uri.SetNetworkCredential(new NetworkCredential(_conParams.Login, _conParams.Password));
         uri.IsNarrow(_conParams.IsNarrow);
         return uri;

@@ -199,7 +199,7 @@ public class StreamPacketReader : IParserInitializer
 /// <summary>
 /// Drives the camera's relay outputs through setdo.cgi requests.
 /// </summary>
-public class RelayController2 : DigitalOutputsBase
+public class RelayController2 : DigitalOutputsControllerBase
 {
     public RelayController2(ConnectionParameters conParams)
         : base(conParams)
@@ -207,18 +207,18 @@ public class RelayController2 : DigitalOutputsBase
     }
 
 
-    public override void StartDetection()
+    public override void Reinitialization()
     {
         // Output 1 is driven low when detection starts, and impulse mode is then marked
         // unsupported.
         HttpHelper3.LoadPageFromHost(_networkCredential, String.Format("http://{0}{1}", _hostAddress, "/cgi-bin/setdo.cgi?do1=L"));
 
-        DeviceCapabilities2.ImpulseModeSupports = false;
+        Capabilities.ImpulseModeSupports = false;
     }
 
-    public override void SetRelay(int doNumber, int doMode)
+    public override void SetOutput(int doNumber, int doMode)
     {
-        // For example, SetRelay(2, 1) requests /cgi-bin/setdo.cgi?do2=H.
+        // For example, SetOutput(2, 1) requests /cgi-bin/setdo.cgi?do2=H.
         HttpHelper3.LoadPageFromHost(_networkCredential, String.Format("http://{0}{1}", _hostAddress, String.Format("/cgi-bin/setdo.cgi?do{0}={1}", doNumber, _OutputHighLowMode(doMode))));
     }
 

@@ -10,7 +10,7 @@ using System.Threading;
 /// Sends sound to the camera over one long HTTP POST to instream.cgi. The sound bytes follow the
 /// header on the same socket.
 /// </summary>
-internal class InstreamAudioStream : FrameProviderBase7
+internal class InstreamAudioStream : CameraStreamBase
 {
     private System.IO.Stream _ps;
     private TcpClient _tcpClient;
@@ -24,19 +24,19 @@ internal class InstreamAudioStream : FrameProviderBase7
         
     }
 
-    protected override void EnqueueSoundFrame(RawSoundFrame frame)
+    protected override void PushSoundFrame(RawSoundFrame frame)
     {
         _osq.Enqueue(frame);
     }
 
-    protected override bool StartSession(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         SetConnectionTimeout(80);
         // Frames left from a previous session are dropped so that old sound is not sent after a
         // reconnect.
         _osq.Clear();
         _tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        _tcpClient.Connect(this.host, this.port);
+        _tcpClient.Connect(this.ipAddress, this.port);
         _ps = _tcpClient.GetStream();
 
         //HEADER INIT
@@ -47,7 +47,7 @@ internal class InstreamAudioStream : FrameProviderBase7
         return true;
     }
 
-    protected override void ReleaseResources()
+    protected override void ClearSources()
     {
         if (_ps != null)
         {
@@ -62,7 +62,7 @@ internal class InstreamAudioStream : FrameProviderBase7
         }
     }
 
-    protected override void SendAudioFrames(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         while (!token.IsCancellationRequested)
         {
@@ -82,7 +82,7 @@ internal class InstreamAudioStream : FrameProviderBase7
 
     private string BuildHeader()
     {
-        string authLogin = "Basic " + BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+        string authLogin = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
 
         // The large Content-Length keeps the request body open for the whole session, because the
         // body is an endless audio stream.
@@ -94,7 +94,7 @@ internal class InstreamAudioStream : FrameProviderBase7
                            "Content-Type: audio/basic\r\n" +
                            "Content-Length: 30000000\r\n" +
                            "Authorization: {2}\r\n\r\n";
-        strOutput = string.Format(strOutput, ClientInfo.UserAgent, host, authLogin);
+        strOutput = string.Format(strOutput, ClientInfo.UserAgent, ipAddress, authLogin);
         return strOutput;
     }
 

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using MideDor.DevCon.BELRAVIO.Models.BELRAVIO_ERD.IO.Snmp.Types;
 
-public class IntegerTableBinding : DigitalOutputsBase, IDisposable
+public class IntegerTableBinding : DigitalOutputsControllerBase, IDisposable
 {
 	private readonly SnmpEntityBase _Entity;
 	private readonly SnmpClient _Client;
@@ -15,7 +14,7 @@ public class IntegerTableBinding : DigitalOutputsBase, IDisposable
 		_Client = new SnmpClient(entity.Version, ip, port, user);
 	}
 
-	public override void _SetOutputState(int o, int v)
+	public override void SetOutput(int o, int v)
 	{
 		if (_Entity.ExtraObjectIds == null
 		 || _Entity.ExtraObjectIds.Length == 0)

@@ -9,7 +9,7 @@ public class IoStatusClient
   /// <summary>
   /// Shared by every instance and every request this class sends.
   /// </summary>
-  private static readonly HttpRequestSender ExecutionOptions = new HttpRequestSender(false);
+  private static readonly CgiWebClient ExecutionOptions = new CgiWebClient(false);
 
   /// <summary>
   /// Devices whose status page reports this version or later get the newer switching request;
@@ -40,7 +40,7 @@ public class IoStatusClient
   {
     // An empty path requests the device root; an empty or null reply counts as no connection and
     // leaves the request template unset.
-    var response = HttpRequestHelper.ExecuteGetRequest(ExecutionOptions, _connectionParameters, String.Empty);
+    var response = HttpRequestExecutor.ExecuteGetRequest(ExecutionOptions, _connectionParameters, String.Empty);
     if (String.IsNullOrEmpty(response))
     {
       return false;
@@ -61,7 +61,7 @@ public class IoStatusClient
   {
     // The request only names a switch number and carries no target state.
     var requestString = String.Format(_relayControlRequest, switchNumber);
-    HttpRequestHelper.ExecuteGetRequest(ExecutionOptions, _connectionParameters, requestString);
+    HttpRequestExecutor.ExecuteGetRequest(ExecutionOptions, _connectionParameters, requestString);
   }
 
   /// <summary>
@@ -69,7 +69,7 @@ public class IoStatusClient
   /// </summary>
   public string GetStatusXml()
   {
-    var response = HttpRequestHelper.ExecuteGetRequest(ExecutionOptions, _connectionParameters, "/protect/status.xml");
+    var response = HttpRequestExecutor.ExecuteGetRequest(ExecutionOptions, _connectionParameters, "/protect/status.xml");
     return response;
   }
 

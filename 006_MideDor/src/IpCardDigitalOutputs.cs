@@ -8,7 +8,7 @@ using Basic.Exceptions;
 /// Switches the device outputs with HTTP posts that carry the login user and session id as a
 /// cookie.
 /// </summary>
-public class IpCardDigitalOutputs : DigitalOutputsBase
+public class IpCardDigitalOutputs : DigitalOutputsControllerBase
 {
     private string sessionId;
 
@@ -16,7 +16,7 @@ public class IpCardDigitalOutputs : DigitalOutputsBase
 
     private readonly SurveonCameraClient cameraClient;
 
-    private readonly HttpRequestSender requestSender = new HttpRequestSender(false);
+    private readonly CgiWebClient requestSender = new CgiWebClient(false);
 
     public IpCardDigitalOutputs(ConnectionParameters conParams) : base(conParams)
     {
@@ -27,17 +27,17 @@ public class IpCardDigitalOutputs : DigitalOutputsBase
     /// <summary>
     /// A new session id is fetched before reinitializing, so requests made afterwards carry it.
     /// </summary>
-    public override void RefreshSession()
+    public override void Reinitialization()
     {
         sessionId = cameraClient.GetSessionId();
         Reinitialization();
     }
 
-    public override void ChangeLiveViewType(int outputIndex, int state)
+    public override void SetOutput(int outputIndex, int state)
     {
-        CgiRequest2 obj = new CgiRequest2(ConParams, "/cgi-bin/liveview/changeLiveDO.cgi");
+        RequestSettings obj = new RequestSettings(ConParams, "/cgi-bin/liveview/changeLiveDO.cgi");
         obj.SetCookie($"loginUser={_connectionParameters.Login}; sessionId={sessionId}");
-        CgiRequest2 request = obj;
+        RequestSettings request = obj;
         // The device expects a type that is one more than the state, so state 0 is sent as type=1.
         PostBody data = new PostBody($"type={state + 1}");
         WebRequest webRequest = WebRequestFactory.CreatePostRequest(request);

@@ -195,7 +195,7 @@ public class AmatekPlugin : IPlugin
 /// Класс, отражающий информацию о состоянии устройства по тревожному потоку ONVIF.
 /// </summary>
 [Obsolete(@"Устарел от 24.05.2018. Вместо этого использовать ""OnvifAlarmSubStream""")]
-internal class OnvifAlarmStream : FrameProviderBase7
+internal class OnvifAlarmStream : CameraStreamBase
 {
     /// <summary>
     /// Внешний тревожный порт ONVIF
@@ -219,7 +219,7 @@ internal class OnvifAlarmStream : FrameProviderBase7
     }
     #endregion
 
-    protected override bool TryStart(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         // Get either reuses the client stored under the key or creates one with
         // _CreateEventConsumer.
@@ -228,22 +228,22 @@ internal class OnvifAlarmStream : FrameProviderBase7
         _OnvifAlarmConsumer.Reboot += _HandleReboot;
         return true; // Инициализация прошла успешно
     }
-    protected override void StopCore()
+    protected override void ClearSources()
     {
-        // Null when TryStart never ran.
+        // Null when OpenStream never ran.
         if (_OnvifAlarmConsumer != null)
         {
             _OnvifAlarmConsumer.Dispose();
-            // Every Get in TryStart needs a matching Return here to release the shared entry.
+            // Every Get in OpenStream needs a matching Return here to release the shared entry.
             SharedObject<OnvifClient2>.Return(_SharedKey);
         }
     }
 
-    protected override void RunLoop(CancellationToken cancelToken)
+    protected override void PlaybackLoop(CancellationToken cancelToken)
     {
         // Alarms arrive through events, so this loop only keeps the stream alive until it is
         // closed or cancelled.
-        while (!_IsClosingSignaled && !cancelToken.IsCancellationRequested)
+        while (!isRunning && !cancelToken.IsCancellationRequested)
         {
             Thread.Sleep(750);
         }

@@ -19,7 +19,7 @@ using WebRequest = System.Net.WebRequest;
 /// the form body that sets them.
 /// </summary>
 public class IpPowerClient {
-    private readonly HttpRequestSender _requestSender;
+    private readonly CgiWebClient _requestSender;
     private readonly ConnectionParameters _connectionParameters;
     private const string IoControlUrl = "/tgi/iocontrol.tgi";
     private const string IoReadUrl = "/ioreadr.htm";
@@ -49,16 +49,16 @@ public class IpPowerClient {
     public IpPowerClient() {
     }
 
-    public IpPowerClient(ConnectionParameters connectionParameters, HttpRequestSender commandExecutor) {
+    public IpPowerClient(ConnectionParameters connectionParameters, CgiWebClient commandExecutor) {
         _requestSender = commandExecutor;
         _connectionParameters = connectionParameters;
     }
 
     public IpPowerDevType GetDeviceType() {
-        var requestParameters = new CgiRequest2(_connectionParameters, SetNameUrl);
+        var requestParameters = new RequestSettings(_connectionParameters, SetNameUrl);
         requestParameters.SetAuthorizationString(BuildAuthCookie(_connectionParameters.Password));
-        var webRequest = WebRequestFactory.CreateWebRequest(requestParameters);
-        var xmlString = _requestSender.SendRequest(webRequest, null, null, null);
+        var webRequest = WebRequestFactory.CreateGetRequest(requestParameters);
+        var xmlString = _requestSender.DownloadString(webRequest, null, null, null);
         return ParseDeviceType(xmlString);
     }
 
@@ -150,12 +150,12 @@ public class IpPowerClient {
     }
 
     private string RequestPage(string requestUrl) {
-        var requestParameters = new CgiRequest2(_connectionParameters, requestUrl);
+        var requestParameters = new RequestSettings(_connectionParameters, requestUrl);
         requestParameters.SetAuthorizationString(BuildAuthCookie(_connectionParameters.Password));
-        var webRequest = WebRequestFactory.CreateWebRequest(requestParameters);
-        var response = _requestSender.SendRequest(webRequest, null, null, null);
+        var webRequest = WebRequestFactory.CreateGetRequest(requestParameters);
+        var response = _requestSender.DownloadString(webRequest, null, null, null);
         if(string.IsNullOrEmpty(response)) {
-            Logger.LogError("Не удалось получить состояния портов 1-8 IpPower");
+            ErrorLogger.LogError("Не удалось получить состояния портов 1-8 IpPower");
             return null;
         }
         return response;
@@ -210,7 +210,7 @@ public class IpPowerClient {
 /// Drives the switch's outputs by re-reading the full port list and posting it back with one port
 /// changed.
 /// </summary>
-internal class IpPowerDigitalOutputs : DigitalOutputsBase {
+internal class IpPowerDigitalOutputs : DigitalOutputsControllerBase {
     private readonly IpPowerClient _client;
     private readonly Lazy<IpPowerClient.IpPowerDevType> _deviceType;
     private const string IoControlUrl = "/tgi/iocontrol.tgi";
@@ -236,12 +236,12 @@ internal class IpPowerDigitalOutputs : DigitalOutputsBase {
         if(string.IsNullOrEmpty(payload)) {
             throw new DigitalOutputsControllerException($"Не удалось преобразовать в полезную нагрузку");
         }
-        var webUrlCommandExecutor = new HttpRequestSender();
+        var webUrlCommandExecutor = new CgiWebClient();
         string behaviour;
         try {
-            behaviour = HttpRequestHelper.ExecutePostRequest(webUrlCommandExecutor, ConParams, IoControlUrl, payload);
+            behaviour = HttpRequestExecutor.ExecutePostRequest(webUrlCommandExecutor, ConParams, IoControlUrl, payload);
         } catch(Exception ex) {
-            Logger.LogError2(ex, "execute post request");
+            ErrorLogger.LogError(ex, "execute post request");
             return;
         }
         if(string.IsNullOrEmpty(behaviour)) {

@@ -39,7 +39,7 @@ public class DetectionZone2
 /// Turns camera motion events into rectangles for the zones that are active, and keeps the zone
 /// list refreshed from the camera.
 /// </summary>
-public class MotionZoneProvider : FrameProviderBase7
+public class MotionZoneProvider : CameraStreamBase
 {
     MotionDetectionStream evSocket;
     private volatile bool bStop;
@@ -53,27 +53,27 @@ public class MotionZoneProvider : FrameProviderBase7
         timeOutMs = 15000;
     }
 
-    protected override bool Initialize(System.Threading.CancellationToken token)
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         motionZones = new List<DetectionZone2>();
-        this.host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
+        this.ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         this.Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
-        this.Path2 = "/config/notify_stream.cgi";
-        this.ContentBase = string.Format("http://{0}:{1}{2}", host, Port, Path2);
+        this.auxiliaryText = "/config/notify_stream.cgi";
+        this.ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, Port, auxiliaryText);
         // Zones are loaded before the event stream opens so early events can already be matched.
         GetZonesIDs();
         bStop = false;
-        evSocket = new MotionDetectionStream(this.Credentials2, this.host, this.Port, base.UseUdpNotify(), timeOutMs, MideDor.DevCon.EverFocus.Models.EvFocusEan.Video.EanStreamType.MotionDetection, 0x8A);
+        evSocket = new MotionDetectionStream(this.credentials, this.ipAddress, this.Port, base.UseUdpNotify(), timeOutMs, MideDor.DevCon.EverFocus.Models.EvFocusEan.Video.EanStreamType.MotionDetection, 0x8A);
         return evSocket.Open();
     }
 
-    protected override void StartStreaming(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         evSocket.StartReceiving(null, null, this.OnFrame, token);
         updateSendNoActivity = ThreadHelper.Start(new WorkerCallback(OnSendNoActivity));
     }
 
-    protected override void Stop()
+    protected override void ClearSources()
     {
         bStop = true;
         if (evSocket != null)
@@ -81,7 +81,7 @@ public class MotionZoneProvider : FrameProviderBase7
             evSocket.Close();
             evSocket = null;
         }
-        // Stop before StartStreaming leaves this null and the call throws.
+        // ClearSources before PlaybackLoop leaves this null and the call throws.
         updateSendNoActivity.Cancel();
     }
 
@@ -147,12 +147,12 @@ public class MotionZoneProvider : FrameProviderBase7
                 this.UpdateZones();
                 // Refreshes zones once a minute until cancelled; any exception ends the loop for
                 // good.
-                ThreadHelper.Wait(60000);
+                ThreadHelper.SleepSafely(60000);
             }
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Error while sending keepalive");
+            ErrorLogger.LogError(ex, "Error while sending keepalive");
         }
     }
 
@@ -160,8 +160,8 @@ public class MotionZoneProvider : FrameProviderBase7
     {
         try
         {
-            string url = string.Format("http://{0}:{1}{2}", host, Port, "/cgi-bin/cgiStream?video=2&xml=<CMD>00060202</CMD>");
-            var result = CameraHttpClient3.SendRequest(Credentials2, url);
+            string url = string.Format("http://{0}:{1}{2}", ipAddress, Port, "/cgi-bin/cgiStream?video=2&xml=<CMD>00060202</CMD>");
+            var result = HttpDeviceHelper.GetTextWithOptions(credentials, url);
             var xDoc = new System.Xml.XmlDocument();
             xDoc.LoadXml(result);
             System.Xml.XmlNamespaceManager namespaceManager = new System.Xml.XmlNamespaceManager(xDoc.NameTable);
@@ -192,7 +192,7 @@ public class MotionZoneProvider : FrameProviderBase7
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при обновлении зон детекции");
+            ErrorLogger.LogError(ex, "Ошибка при обновлении зон детекции");
         }
     }
 
@@ -237,7 +237,7 @@ public class MotionZoneProvider : FrameProviderBase7
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogError2(ex, "Исключение при обработке вершин зоны детекции");
+                    ErrorLogger.LogError(ex, "Исключение при обработке вершин зоны детекции");
                 }
             }
 
@@ -247,7 +247,7 @@ public class MotionZoneProvider : FrameProviderBase7
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Исключение при создании зоны детекции");
+            ErrorLogger.LogError(ex, "Исключение при создании зоны детекции");
             return null;
         }
     }
@@ -267,8 +267,8 @@ public class MotionZoneProvider : FrameProviderBase7
     {
         try
         {
-            string url = string.Format("http://{0}:{1}{2}", host, Port, "/cgi-bin/cgiStream?video=2&xml=<CMD>00060201<CHANNEL>1<MOTIONAREA>MD1<ENABLE>TRUE</ENABLE><NAME>MD1</NAME><SENSITIVITY>5</SENSITIVITY><POLYGON>1<APEX>0x00,0x00:0x00,0xffff:0xffff,0xffff:0xffff,0x00</APEX></POLYGON> </MOTIONAREA></CHANNEL></CMD>");
-            var result = CameraHttpClient3.SendRequest(Credentials2, url);
+            string url = string.Format("http://{0}:{1}{2}", ipAddress, Port, "/cgi-bin/cgiStream?video=2&xml=<CMD>00060201<CHANNEL>1<MOTIONAREA>MD1<ENABLE>TRUE</ENABLE><NAME>MD1</NAME><SENSITIVITY>5</SENSITIVITY><POLYGON>1<APEX>0x00,0x00:0x00,0xffff:0xffff,0xffff:0xffff,0x00</APEX></POLYGON> </MOTIONAREA></CHANNEL></CMD>");
+            var result = HttpDeviceHelper.GetTextWithOptions(credentials, url);
             // The local zone is added even if the camera request fails silently; e.g. 0..0xffff on
             // both axes gives the rectangle 0,0 to 1,1.
             var zone = ConvertStringToMotionZone("1", "0x00,0x00:0x00,0xffff:0xffff,0xffff:0xffff,0x00");
@@ -277,7 +277,7 @@ public class MotionZoneProvider : FrameProviderBase7
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при установке зоны по умолчанию");
+            ErrorLogger.LogError(ex, "Ошибка при установке зоны по умолчанию");
         }
     }
 

@@ -8,7 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Для возможности открытия и закрытия реле подключаемся к каналу IP-камеры (виртуальному!), 
 /// который привязвн на Alarm Out порт NVR.
 /// </summary>
-public class LiveAlarmController : DigitalOutputsBase
+public class LiveAlarmController : DigitalOutputsControllerBase
 {
     // номер канала; 
     // хотя в конфигурации всегда ChannelNum = -1, предусматриваем, что он мб и не -1.
@@ -23,26 +23,26 @@ public class LiveAlarmController : DigitalOutputsBase
         _alarmChannel = conParams.ChannelNum - 1; // -1, так как номера каналов в запросах и в конфигурациях отличаются
     }
 
-    public override void InitCapabilities()
+    public override void Reinitialization()
     {
         // Only on/off is offered, not pulse mode.
-        DeviceCapabilities2.ImpulseModeSupports = false;
+        Capabilities.ImpulseModeSupports = false;
     }
 
     /// <summary>
     /// Управление тревогой.
     /// </summary>
-    public override void SetLiveAlarm(int relay, int state)
+    public override void SetOutput(int relay, int state)
     {
         try
         {
             // state goes straight into the on= value.
             string url = string.Format("/cgi-bin/webra_fcgi.fcgi?api=set_live.live.alarm&channel={0}&on={1}",
                 _alarmChannel, state);
-            string uri = string.Format("http://{0}{1}", DeviceAddress, url);
+            string uri = string.Format("http://{0}{1}", Address, url);
             // Failures are only logged, so the caller gets no sign that the relay did not switch.
             HttpHelper4.SendRequest
-                (Credentials, uri, false, true, null, "\r\n", false, 15000);
+                (Credential, uri, false, true, null, "\r\n", false, 15000);
         }
         catch (Exception e)
         {

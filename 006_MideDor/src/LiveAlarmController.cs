@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using Gardalor.RealTimeFrameProviding;
 
-public class LiveAlarmController : DigitalOutputsBase
+public class LiveAlarmController : DigitalOutputsControllerBase
 {
     int _channelIndex;
 
@@ -15,12 +15,12 @@ public class LiveAlarmController : DigitalOutputsBase
     }
 
 
-    public override void DisableImpulseMode()
+    public override void Reinitialization()
     {
-        DeviceCapabilities2.ImpulseModeSupports = false;
+        Capabilities.ImpulseModeSupports = false;
     }
 
-    public override void SetAlarmOutput(int deviceId, int mediaChannelId)
+    public override void SetOutput(int deviceId, int mediaChannelId)
     {
         try
         {
@@ -29,11 +29,11 @@ public class LiveAlarmController : DigitalOutputsBase
             string msgset = string.Format("/cgi-bin/webra_fcgi.fcgi?api=set_live.live.alarm&channel={0}&on={1}", _channelIndex, mediaChannelId);
             string urlset = string.Format("http://{0}{1}", Address, msgset);
 
-            HttpHelper.ReadResponseText(Credentials, urlset, false, true, (Encoding)null, "\r\n", false, 15000);
+            HttpDeviceHelper.GetTextWithOptions(Credential, urlset, false, true, (Encoding)null, "\r\n", false, 15000);
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "1FDD6FE6-1CAD-4638-93AA-CEDCFA171674");
+            ErrorLogger.LogError(ex, "1FDD6FE6-1CAD-4638-93AA-CEDCFA171674");
         }
     }
 }

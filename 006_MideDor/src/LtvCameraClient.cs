@@ -31,8 +31,8 @@ internal class LtvCameraClient
             "rtsp.stream(_|\\.)\\d\\.url\"\\s*:\\s*\\[\\s*\"ok\"\\s*,\\s*\"(?<mediaPath>.*)\"\\s*]",
             RegexOptions.IgnoreCase);
 
-    private static readonly HttpRequestSender
-        _requestSender = new HttpRequestSender(false);
+    private static readonly CgiWebClient
+        _requestSender = new CgiWebClient(false);
 
     private readonly Lazy<bool> _isFirmwareReady;
     private readonly Lazy<CameraCommandNames> _commandNames;
@@ -135,7 +135,7 @@ internal class LtvCameraClient
             return customPath;
         }
         // A missing or unparsable answer is not fatal; the default /streamN path is used instead.
-        Logger.LogError("LTV-T-Series: Got wrong mediaPath from camera. Trying to use default mediaPath");
+        ErrorLogger.LogError("LTV-T-Series: Got wrong mediaPath from camera. Trying to use default mediaPath");
         return path;
     }
 
@@ -147,10 +147,10 @@ internal class LtvCameraClient
     public string SendSetCommand(string query)
     {
         string path = string.Format("/cgi-bin/{0}{1}", CommandNames.SetCommand, query);
-        var request = new CgiRequest2(_conParams, path);
+        var request = new RequestSettings(_conParams, path);
         request._2oY3ZXq7k6egvEWLRDkcZWM7szO("ipcamera=test");
-        var httpWebRequest = WebRequestFactory.CreateWebRequest(request);
-        return _requestSender.SendRequest(httpWebRequest);
+        var httpWebRequest = WebRequestFactory.CreateGetRequest(request);
+        return _requestSender.DownloadString(httpWebRequest);
     }
 
     /// <summary>
@@ -161,10 +161,10 @@ internal class LtvCameraClient
     public string SendGetCommand(string query)
     {
         string path = string.Format("/cgi-bin/{0}{1}", CommandNames.GetCommand, query);
-        var request = new CgiRequest2(_conParams, path);
+        var request = new RequestSettings(_conParams, path);
         request._2oY3ZXq7k6egvEWLRDkcZWM7szO("ipcamera=test");
-        var httpWebRequest = WebRequestFactory.CreateWebRequest(request);
-        return _requestSender.SendRequest(httpWebRequest);
+        var httpWebRequest = WebRequestFactory.CreateGetRequest(request);
+        return _requestSender.DownloadString(httpWebRequest);
     }
 
     /// <summary>
@@ -176,7 +176,7 @@ internal class LtvCameraClient
     {
         // Sent directly rather than through SendGetCommand, because CommandNames itself depends on
         // this result.
-        string response = HttpRequestHelper.ExecuteGetRequest(_requestSender,
+        string response = HttpRequestExecutor.ExecuteGetRequest(_requestSender,
             _conParams, "/cgi-bin/camget?ipcam.system.information.fw_version");
         // No reply means the camget command is unsupported, so the camera falls back to set/get
         // commands.

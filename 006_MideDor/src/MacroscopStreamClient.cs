@@ -5,18 +5,18 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 
-public class MacroscopStreamClient : FrameProviderBase7
+public class MacroscopStreamClient : CameraStreamBase
 {
     private const string UserAgent = "Macroscop";
     
     private Stream stream;
     private TcpClient tcpClient;
-    private VideoFrameSource videoSource;
-    private SoundFrameSource soundSource;
+    private VideoStreamDecoder videoSource;
+    private AudioFrameDispatcher soundSource;
     private PayloadAssembler payloadAssembler;
 
-    private readonly CameraSettings cameraSettings = new ChunkSink();
-    private readonly AudioCodec audioCodec = new MsAdpcmCodec();
+    private readonly VideoCodec2 cameraSettings = new RawVideoCodec();
+    private readonly CodecBase audioCodec = new MsAdpcmCodec();
 
     // класс отделяет байты-видеокадра от заголовка данных переданных камерой
     private readonly CellPacketHeader packetHeader = new CellPacketHeader();
@@ -30,45 +30,45 @@ public class MacroscopStreamClient : FrameProviderBase7
     /// Выполняем действия по запуску потока.
     /// </summary>
     /// <returns></returns>
-    protected override bool LoginAndStart(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         // Port 80 applies only when the connection parameters give no port.
-        SetDefaultPort(80);
+        SetServerAndPort(80);
 
         // Вход в камеру
-        string login = String.Format("http://{0}:{1}{2}", host, port, "/goform/formLogin");
+        string login = String.Format("http://{0}:{1}{2}", ipAddress, port, "/goform/formLogin");
         // The same cookie is used for login, start, audio and the video request, which binds all
         // of them to one session.
         string cookie = AuthHelper.GenerateCookieValue();
-        string crypted = AuthHelper.EncodeCredentials(Credentials2.UserName, Credentials2.Password);
+        string crypted = AuthHelper.EncodeCredentials(credentials.UserName, credentials.Password);
         string postData = String.Format("f_CookieValue={0}&f_LOGIN={1}", cookie, crypted);
-        string s = HttpHelper.ReadResponseText(Credentials2, login, postData, System.Text.Encoding.UTF8, false);
+        string s = HttpDeviceHelper.PostFormText(credentials, login, postData, System.Text.Encoding.UTF8, false);
         // Failures of the login, start and audio requests are only logged; setup continues and
         // only a failing TCP connect or video request aborts the start.
         if (s == null)
         {
-            Logger.LogError("{EE883FDC-25E4-4F4B-A376-964F2F1C79EA}");
+            ErrorLogger.LogError("{EE883FDC-25E4-4F4B-A376-964F2F1C79EA}");
         }
 
-        string startUrl = String.Format("http://{0}:{1}{2}", host, port, "/goform/wv_start");
+        string startUrl = String.Format("http://{0}:{1}{2}", ipAddress, port, "/goform/wv_start");
         string startData = String.Format("cookie={0}", cookie);
-        s = HttpHelper.ReadResponseText(Credentials2, startUrl, startData, System.Text.Encoding.UTF8, false);
+        s = HttpDeviceHelper.PostFormText(credentials, startUrl, startData, System.Text.Encoding.UTF8, false);
         if (s == null)
         {
-            Logger.LogError("{CD0824EC-24E8-41B1-BD81-370F22F3FF68}");
+            ErrorLogger.LogError("{CD0824EC-24E8-41B1-BD81-370F22F3FF68}");
         }
 
         // Выполним необходимые действия, если требуется звук
         if (conParams.IsSoundOn)
         {
-            string sndUrl = String.Format("http://{0}:{1}{2}", host, port,
+            string sndUrl = String.Format("http://{0}:{1}{2}", ipAddress, port,
                                     "/goform/wv_set_audio");
             // The audio request reuses the cookie form data and adds the switch.
             string sndData = String.Format("{0}&audio_on_off=1", startData);
-            s = HttpHelper.ReadResponseText(Credentials2, sndUrl, sndData, System.Text.Encoding.UTF8, false);
+            s = HttpDeviceHelper.PostFormText(credentials, sndUrl, sndData, System.Text.Encoding.UTF8, false);
             if (s == null)
             {
-                Logger.LogError("{BBBCB9C6-9BFD-4F42-BA23-3D3F9230E3B0}");
+                ErrorLogger.LogError("{BBBCB9C6-9BFD-4F42-BA23-3D3F9230E3B0}");
             }
         }
 
@@ -98,13 +98,13 @@ public class MacroscopStreamClient : FrameProviderBase7
             tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
             // The video request uses its own raw TCP connection because the response is a
             // long-lived multipart stream, not a single HTTP reply.
-            tcpClient.Connect(host, port);
+            tcpClient.Connect(ipAddress, port);
             stream = tcpClient.GetStream();
             return true;
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "{7FB0E391-F768-41AE-AE6F-5BA8BB7CFBE7}");
+            ErrorLogger.LogError(e, "{7FB0E391-F768-41AE-AE6F-5BA8BB7CFBE7}");
             return false;
         }
     }
@@ -136,7 +136,7 @@ public class MacroscopStreamClient : FrameProviderBase7
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "{10A525EB-254E-41ED-AA1D-333B787E6A2B}");
+            ErrorLogger.LogError(e, "{10A525EB-254E-41ED-AA1D-333B787E6A2B}");
             return false;
         }
     }
@@ -144,7 +144,7 @@ public class MacroscopStreamClient : FrameProviderBase7
     /// <summary>
     /// Освобождение TCP соединения
     /// </summary>
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if (tcpClient != null)
         {
@@ -157,20 +157,20 @@ public class MacroscopStreamClient : FrameProviderBase7
     /// Подготавливаем буферы и подключаем читаемые из потока данные к обработчикам кадров
     /// </summary>
     /// <param name="b"></param>
-    protected override void RunReceiveLoop(CancellationToken b)
+    protected override void PlaybackLoop(CancellationToken b)
     {
         var mpeg4ConfigHeader = new byte[] { 0x00, 0x00, 0x01, 0xB0, 0x01 };
         var mpeg4StartHeader = new byte[] { 0x00, 0x00, 0x01, 0xB5, 0x09 };
 
-        videoSource = new VideoFrameSource(ReferencedBytesFactory);
-        videoSource.FrameReady += OnVideoFrame;
+        videoSource = new VideoStreamDecoder(memoryManager);
+        videoSource.FrameReceived += OnVideoFrame;
         // Configuration and start headers are fed ahead of any camera data so the decoder is
         // primed before the first frame.
-        videoSource.AddData(mpeg4ConfigHeader, true, cameraSettings);
-        videoSource.AddData(mpeg4StartHeader, true, cameraSettings);
+        videoSource.Submit(mpeg4ConfigHeader, true, cameraSettings);
+        videoSource.Submit(mpeg4StartHeader, true, cameraSettings);
 
-        soundSource = new SoundFrameSource(ReferencedBytesFactory);
-        soundSource.FrameReady += OnSoundFrame;
+        soundSource = new AudioFrameDispatcher(memoryManager);
+        soundSource.FrameReceived += OnSoundFrame;
 
         payloadAssembler = new PayloadAssembler(packetHeader, HandlePayloadChunk);
 
@@ -182,7 +182,7 @@ public class MacroscopStreamClient : FrameProviderBase7
         }
     }
 
-    protected override TransportPattern CreateReader()
+    protected override ParserParameters CreateRtpParser()
     {
         return new ArecontTransport(stream, null, null);
     }
@@ -213,7 +213,7 @@ public class MacroscopStreamClient : FrameProviderBase7
         int dataLength = b.Length - CellPacketHeader.AudioHeaderLength;
         if (dataLength <= 0)
         {
-            Logger.LogError("{96729194-DAE3-41D7-BA83-C300AECDFE8C}");
+            ErrorLogger.LogError("{96729194-DAE3-41D7-BA83-C300AECDFE8C}");
             return;
         }
         soundSource.AddData(b.Buffer, b.BeginOffset + CellPacketHeader.AudioHeaderLength, dataLength, audioCodec);
@@ -224,6 +224,6 @@ public class MacroscopStreamClient : FrameProviderBase7
     /// </summary>
     protected virtual void HandlePayloadChunk(ByteDataChunk b)
     {
-        videoSource.AddData(b, true, cameraSettings);
+        videoSource.Submit(b, true, cameraSettings);
     }
 }

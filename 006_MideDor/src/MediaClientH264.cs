@@ -13,12 +13,12 @@ using Basic.Parsing.TransportLevel.Pattern;
 /// H.264 provider. The main stream requests h264(1) and other stream types request h264(2), falling
 /// back to plain h264 when the camera refuses.
 /// </summary>
-internal class H264Stream3 : FrameProviderBase7
+internal class H264Stream3 : CameraStreamBase
 {
-    private VideoFrameSource parser;
+    private VideoStreamDecoder parser;
     protected TcpClient TcpClient;
     protected System.IO.Stream networkStream;
-    private readonly CameraSettings _mJpegParser;
+    private readonly VideoCodec2 _mJpegParser;
 
     public H264Stream3(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -31,18 +31,18 @@ internal class H264Stream3 : FrameProviderBase7
 
     private string GetRequestMessage()
     {
-        return string.Format("GET /api/video?encode=h264 HTTP/1.1\r\nHost: {0}\r\n\r\n", host);
+        return string.Format("GET /api/video?encode=h264 HTTP/1.1\r\nHost: {0}\r\n\r\n", ipAddress);
     }
 
     private string GetRequestMessage2()
     {
         if (subParams.StreamType == StreamTypes.SubjectAnalysis)
         {
-            return string.Format("GET /api/video?encode=h264(1) HTTP/1.1\r\nHost: {0}\r\n\r\n", host);
+            return string.Format("GET /api/video?encode=h264(1) HTTP/1.1\r\nHost: {0}\r\n\r\n", ipAddress);
         }
         else
         {
-            return string.Format("GET /api/video?encode=h264(2) HTTP/1.1\r\nHost: {0}\r\n\r\n", host);
+            return string.Format("GET /api/video?encode=h264(2) HTTP/1.1\r\nHost: {0}\r\n\r\n", ipAddress);
         }
     }
 
@@ -50,7 +50,7 @@ internal class H264Stream3 : FrameProviderBase7
     /// The first connection is closed before the fallback request, since Request overwrites
     /// TcpClient.
     /// </summary>
-    protected override bool TryOpen(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         EstablishTcpConnection(80);
 
@@ -59,7 +59,7 @@ internal class H264Stream3 : FrameProviderBase7
             return true;
         }
 
-        CloseConnection();
+        ClearSources();
 
         return Request(GetRequestMessage());
     }
@@ -71,7 +71,7 @@ internal class H264Stream3 : FrameProviderBase7
     private bool Request(string req)
     {
         this.TcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        this.TcpClient.Connect(host, securePort);
+        this.TcpClient.Connect(ipAddress, securePort);
 
         this.networkStream = this.TcpClient.GetStream();
 
@@ -100,7 +100,7 @@ internal class H264Stream3 : FrameProviderBase7
         return true;
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if (this.TcpClient != null)
         {
@@ -113,9 +113,9 @@ internal class H264Stream3 : FrameProviderBase7
     /// Uses H264FrameParser2 so that frame borders come from StopByteDetector; chunks are passed
     /// with the flag set to false, unlike the other two clients.
     /// </summary>
-    protected override void ReceiveFrames(CancellationToken ct)
+    protected override void PlaybackLoop(CancellationToken ct)
     {
-        this.parser = new H264FrameParser2(ReferencedBytesFactory);
+        this.parser = new H264FrameParser2(memoryManager);
 
         this.parser.FrameParsed += FrameParsed;
         var reader = ServiceLocator.NewDeferredRefluentReader<ChunkReader3>(BaseReadCycle);
@@ -126,9 +126,9 @@ internal class H264Stream3 : FrameProviderBase7
         }
     }
 
-    protected override TransportPattern CreateTransportPattern()
+    protected override ParserParameters CreateRtpParser()
     {
-        return new MultipartBorderParser(networkStream, ByteBufferReaderBaseSecondary.MJpegHeaderString,
+        return new PatternParser3(networkStream, ByteBufferReaderBaseSecondary.MJpegHeaderString,
             ByteBufferReaderBaseSecondary.MJpegHeaderString, IncomingBorder.QuantityBytes);
     }
 }
@@ -137,7 +137,7 @@ internal class H264Stream3 : FrameProviderBase7
 /// Frame source whose border reader finishes a frame through CompleteFrame whenever a chunk starts
 /// with 'f'.
 /// </summary>
-internal class H264FrameParser2 : VideoFrameSource
+internal class H264FrameParser2 : VideoStreamDecoder
 {
     public H264FrameParser2(IBytesMemoryManager memoryManager)
         : base(memoryManager)

@@ -14,12 +14,12 @@ using Basic.Parsing.TransportLevel.Pattern;
 /// MJPEG provider. It first asks for the numbered stream for the channel and falls back to the
 /// plain jpeg request when the camera refuses.
 /// </summary>
-internal class JpegStream : FrameProviderBase7
+internal class JpegStream : CameraStreamBase
 {
-    private VideoFrameSource parser;
+    private VideoStreamDecoder parser;
     protected TcpClient TcpClient;
     protected System.IO.Stream networkStream;
-    private readonly CameraSettings jpegParser = new FrameBuffer6();
+    private readonly VideoCodec2 jpegParser = new PlainVideoCodec();
 
     public JpegStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -32,10 +32,10 @@ internal class JpegStream : FrameProviderBase7
         // subParams.LiveFrameRate.
         if (subParams.IsUsingCamFrameRateSetting)
         {
-            return string.Format("GET /api/video?encode=jpeg&framerate=30 HTTP/1.1\r\nHost: {0}\r\n\r\n", host);
+            return string.Format("GET /api/video?encode=jpeg&framerate=30 HTTP/1.1\r\nHost: {0}\r\n\r\n", ipAddress);
         }
         return string.Format("GET /api/video?encode=jpeg&framerate=" + subParams.LiveFrameRate +
-            " HTTP/1.1\r\nHost: {0}\r\n\r\n", host);
+            " HTTP/1.1\r\nHost: {0}\r\n\r\n", ipAddress);
     }
 
     private string GetRequestMessage2()
@@ -46,24 +46,24 @@ internal class JpegStream : FrameProviderBase7
         {
             if (subParams.IsUsingCamFrameRateSetting)
             {
-                return string.Format("GET /api/video?encode=jpeg(1)&framerate=30 HTTP/1.1\r\nHost: {0}\r\n\r\n", host);
+                return string.Format("GET /api/video?encode=jpeg(1)&framerate=30 HTTP/1.1\r\nHost: {0}\r\n\r\n", ipAddress);
             }
             else
             {
                 return string.Format("GET /api/video?encode=jpeg(1)&framerate=" + subParams.LiveFrameRate +
-                    " HTTP/1.1\r\nHost: {0}\r\n\r\n", host);
+                    " HTTP/1.1\r\nHost: {0}\r\n\r\n", ipAddress);
             }
         }
         else
         {
             if (subParams.IsUsingCamFrameRateSetting)
             {
-                return string.Format("GET /api/video?encode=jpeg(2)&framerate=30 HTTP/1.1\r\nHost: {0}\r\n\r\n", host);
+                return string.Format("GET /api/video?encode=jpeg(2)&framerate=30 HTTP/1.1\r\nHost: {0}\r\n\r\n", ipAddress);
             }
             else
             {
                 return string.Format("GET /api/video?encode=jpeg(2)&framerate=" + subParams.LiveFrameRate +
-                    " HTTP/1.1\r\nHost: {0}\r\n\r\n", host);
+                    " HTTP/1.1\r\nHost: {0}\r\n\r\n", ipAddress);
             }
         }
     }
@@ -72,7 +72,7 @@ internal class JpegStream : FrameProviderBase7
     /// The connection from the failed first request is closed before the fallback, because Request
     /// replaces TcpClient and the old client would otherwise stay open.
     /// </summary>
-    protected override bool TryOpen(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         EstablishTcpConnection(80);
 
@@ -81,7 +81,7 @@ internal class JpegStream : FrameProviderBase7
             return true;
         }
 
-        CloseConnection();
+        ClearSources();
 
         return Request(GetRequestMessage());
     }
@@ -93,7 +93,7 @@ internal class JpegStream : FrameProviderBase7
     private bool Request(string req)
     {
         this.TcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        this.TcpClient.Connect(host, securePort);
+        this.TcpClient.Connect(ipAddress, securePort);
 
         this.networkStream = this.TcpClient.GetStream();
 
@@ -127,7 +127,7 @@ internal class JpegStream : FrameProviderBase7
     /// <summary>
     /// Safe to call repeatedly; the null check makes a second call a no-op.
     /// </summary>
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if (this.TcpClient != null)
         {
@@ -139,9 +139,9 @@ internal class JpegStream : FrameProviderBase7
     /// <summary>
     /// Reads and parses until cancellation; each chunk is parsed with the flag set to true.
     /// </summary>
-    protected override void ReceiveFrames(CancellationToken ct)
+    protected override void PlaybackLoop(CancellationToken ct)
     {
-        this.parser = new VideoFrameSource(ReferencedBytesFactory);
+        this.parser = new VideoStreamDecoder(memoryManager);
         this.parser.FrameParsed += FrameParsed;
         var reader = ServiceLocator.NewDeferredRefluentReader<ChunkReader3>(BaseReadCycle);
         while (!ct.IsCancellationRequested)
@@ -151,9 +151,9 @@ internal class JpegStream : FrameProviderBase7
         }
     }
 
-    protected override TransportPattern CreateTransportPattern()
+    protected override ParserParameters CreateRtpParser()
     {
-        return new MultipartBorderParser(networkStream, MjpegFrameAssembler.StartMarker,
+        return new PatternParser3(networkStream, MjpegFrameAssembler.StartMarker,
             MjpegFrameAssembler.EndMarker, IncomingBorder.TillClose);
     }
 }

@@ -36,7 +36,7 @@ internal class MelnonexArchiveClient
         }
         catch (Exception ex)
         {
-            _logger.LogException(
+            _logger.ThrottledException(
                 "ArchiveFragmentsError",
                 ex,
                 "Could not to get archive fragments from Melnonex device.",
@@ -65,7 +65,7 @@ internal class MelnonexArchiveClient
             return timeZoneInfo;
         }
 
-        _logger.LogMessage(
+        _logger.ThrottledInfo(
             "TimeZoneError",
             "Could not to get time zone from Melnonex device. The local time zone will be used.",
             false);
@@ -354,7 +354,7 @@ internal class MelnonexArchiveClient
 
     #region  Logger
 
-    private static readonly ErrorLogger _logger = new ErrorLogger(30000, false);
+    private static readonly RateLimitedLogger _logger = new RateLimitedLogger(30000, false);
 
     #endregion
 

@@ -9,15 +9,15 @@ using System.Threading;
 /// <summary>
 /// Provides real-time frame chunk streaming for IP cameras
 /// </summary>
-public class VideoFormatStreamProvider : FrameProviderBase7
+public class VideoFormatStreamProvider : CameraStreamBase
 {
     /// <summary>
     /// Holds the per-format chunk processor; it stays null when the stream format is none of H.264,
     /// MJPEG or MPEG-4.
     /// </summary>
-    readonly CameraSettings _itemProcessor;
+    readonly VideoCodec2 _itemProcessor;
 
-    VideoFrameSource _ctrlLeadingQueue;
+    VideoStreamDecoder _ctrlLeadingQueue;
     VdgStreamReceiver _parser;
     AxisLegacyMotionDetector _motionDetector;
     bool _isListenerValid;
@@ -44,7 +44,7 @@ public class VideoFormatStreamProvider : FrameProviderBase7
 
         if (subParams.StreamFormat == VideoStreamFormats.MJPEG)
         {
-            _itemProcessor = new FrameBuffer6();
+            _itemProcessor = new PlainVideoCodec();
 
             // Set the JPEG header
             _nalUnitHeaders = new byte[] { 4 };
@@ -52,14 +52,14 @@ public class VideoFormatStreamProvider : FrameProviderBase7
 
         if (subParams.StreamFormat == VideoStreamFormats.MPEG4)
         {
-            _itemProcessor = new ChunkSink();
+            _itemProcessor = new RawVideoCodec();
 
             // Set NAL headers for SPS, PPS, and AU
             _nalUnitHeaders = new byte[] { 1, 3, 2 };
         }
     }
 
-	protected override bool StartConnection(CancellationToken cancelToken)
+	protected override bool OpenStream(CancellationToken cancelToken)
 	{
         // Sets the default HTTP port 80 before the stream path and URI are built from
         // _camHostPort.
@@ -67,33 +67,33 @@ public class VideoFormatStreamProvider : FrameProviderBase7
 
         if (subParams.StreamType == StreamTypes.SubStream1)
         {
-            Path2 = "/GetStream.cgi?Video=0";
+            auxiliaryText = "/GetStream.cgi?Video=0";
         }
         else if (subParams.StreamType == StreamTypes.SubStream2)
         {
-            Path2 = "/GetStream.cgi?Video=1";
+            auxiliaryText = "/GetStream.cgi?Video=1";
         }
 
         // Only SubStream1 and SubStream2 get a path; any other stream type leaves Path2 empty and
         // the connection is refused here.
-        if (string.IsNullOrEmpty(Path2))
+        if (string.IsNullOrEmpty(auxiliaryText))
         {
             return false;
         }
 
-        ContentBase = string.Format("http://{0}:{1}{2}", host, _camHostPort, Path2);
+        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, _camHostPort, auxiliaryText);
 
         // The motion detector is created only when camera motion detection is enabled;
         // ProcessMotionData checks the same flag before touching it.
         if (conParams.IsCamMDEnabled)
         {
-			_motionDetector = new AxisLegacyMotionDetector(Credentials2, host, _camHostPort, UpdateMotionAreas, MotionAreaNotFound);
+			_motionDetector = new AxisLegacyMotionDetector(credentials, ipAddress, _camHostPort, UpdateMotionAreas, MotionAreaNotFound);
 			_isListenerValid = _motionDetector.EnableCamMovingEvent();
 		}
 
 		// Create a new persistent streamer object
-        _parser = new VdgStreamReceiver(Credentials2,
-                                        host,
+        _parser = new VdgStreamReceiver(credentials,
+                                        ipAddress,
                                         _camHostPort, ContentBase,
                                         conParams.IsNarrow,
                                         VdgStreamType.VideoOnly,
@@ -103,7 +103,7 @@ public class VideoFormatStreamProvider : FrameProviderBase7
 		return _parser.Connect();
 	}
 
-    protected override void StopStreaming()
+    protected override void ClearSources()
     {
         try
         {
@@ -121,11 +121,11 @@ public class VideoFormatStreamProvider : FrameProviderBase7
             throw;
 		}
 	}
-    protected override void RunStreaming(CancellationToken cancelToken)
+    protected override void PlaybackLoop(CancellationToken cancelToken)
     {
         // The frame source is created here rather than at connect time, so each streaming run gets
         // a fresh source bound to the current processor.
-        _ctrlLeadingQueue = new VideoFrameSource(_itemProcessor, 30);  
+        _ctrlLeadingQueue = new VideoStreamDecoder(_itemProcessor, 30);  
         _ctrlLeadingQueue.RawVideoFrameContentProduced += ReceiveFrame;
         
         // The receiver calls these four handlers as data arrives, until the token is cancelled.

@@ -7,7 +7,7 @@ using Basic.Deprecated;
 /// <summary>
 /// Provides a base type for metadata streams for IP cameras
 /// </summary>
-public abstract class CameraEventMonitor : FrameProviderBase7
+public abstract class CameraEventMonitor : CameraStreamBase
 {
     private const int DEFAULT_DELAY = 500;
 
@@ -16,7 +16,7 @@ public abstract class CameraEventMonitor : FrameProviderBase7
     {
     }
 
-    protected override bool StartConnection(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         // Event monitors need only the HTTP port; there is no stream to connect before polling
         // starts.
@@ -25,11 +25,11 @@ public abstract class CameraEventMonitor : FrameProviderBase7
         return true;
     }
 
-    protected override void RunStreaming(CancellationToken cancelToken)
+    protected override void PlaybackLoop(CancellationToken cancelToken)
     {
         try
         {
-            var metaQueryURL = string.Format("http://{0}:{1}{2}", host, _camHostPort, @"/cgi-bin/EventInfo_tag.cgi?EventInfo_tag=get");
+            var metaQueryURL = string.Format("http://{0}:{1}{2}", ipAddress, _camHostPort, @"/cgi-bin/EventInfo_tag.cgi?EventInfo_tag=get");
 
             // Errors inside one poll are logged and polling goes on; only cancellation ends the
             // loop.
@@ -37,7 +37,7 @@ public abstract class CameraEventMonitor : FrameProviderBase7
             {
                 try
                 {
-                    var wbData = HttpHelper.LoadDataFromURL(Credentials2, metaQueryURL);
+                    var wbData = HttpHelper.LoadDataFromURL(credentials, metaQueryURL);
 
                     // A response without this monitor's key is skipped without notifying anything.
                     if (wbData.ContainsKey(EventKey))
@@ -47,7 +47,7 @@ public abstract class CameraEventMonitor : FrameProviderBase7
 
                     // The 500 ms wait is skipped when a request throws, so a failing camera is
                     // polled again straight away.
-                    ThreadHelper.Wait(DEFAULT_DELAY);
+                    ThreadHelper.SleepSafely(DEFAULT_DELAY);
                 }
                 catch (ThreadAbortException)
                 {
@@ -57,7 +57,7 @@ public abstract class CameraEventMonitor : FrameProviderBase7
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogError2(ex, "6095D34A-8F39-43C1-A10D-614B504B3B80");
+                    ErrorLogger.LogError(ex, "6095D34A-8F39-43C1-A10D-614B504B3B80");
                 }
             }
         }
@@ -69,7 +69,7 @@ public abstract class CameraEventMonitor : FrameProviderBase7
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "4344C7C1-E21E-415A-86B7-71FEB37D08B6");
+            ErrorLogger.LogError(ex, "4344C7C1-E21E-415A-86B7-71FEB37D08B6");
         }
     }
 

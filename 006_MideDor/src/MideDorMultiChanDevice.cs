@@ -382,7 +382,7 @@ class ArchiveQueryBase2
 
         // Without a device offset, host local time is used. Fragment times are then only correct
         // if the host and the device share a time zone.
-        s_logger.E("TimeZoneError", "Could not to get device time zone. The local time zone will be used.", false);
+        s_logger.ThrottledError("TimeZoneError", "Could not to get device time zone. The local time zone will be used.", false);
         return TimeZoneInfo.Local;
     }
 
@@ -423,7 +423,7 @@ class ArchiveQueryBase2
             // warning.
             if ( newArchiveFragment.Duration > TimeSpan.FromDays(30) )
             {
-                s_logger.W("Archive fragment too big duration", "Archive fragment duration more than 30 days.", false);
+                s_logger.ThrottledInfo("Archive fragment too big duration", "Archive fragment duration more than 30 days.", false);
                 continue;
             }
 
@@ -514,20 +514,20 @@ class ArchiveQueryBase2
         // device-local times.
         string requestString = string.Format(requestStringTemplate, startTime.ToString( dateTimeFormat ), endTime.ToString( dateTimeFormat ));
         string cgiAddress = $"SearchByTime/{m_connectionParameters.ChannelNum}";
-        CgiRequest2 request = new CgiRequest2(m_connectionParameters, cgiAddress);
+        RequestSettings request = new RequestSettings(m_connectionParameters, cgiAddress);
 
         // The search endpoint is called with Basic authentication.
         request.SetAuthenticationType(WebRequestAuthenticationType.Basic);
         StringHttpRequestSerializer serializer = new StringHttpRequestSerializer(requestString, Encoding.UTF8);
 
-        string responseString = HttpRequestHelper.ExecutePostRequest(s_requestSender, request, serializer);
+        string responseString = HttpRequestExecutor.ExecutePostRequest(s_requestSender, request, serializer);
 
         return responseString;
     }
 
     bool TryDownloadGetTimeZoneString(out string timeZoneString)
     {
-        timeZoneString = HttpRequestHelper.ExecuteGetRequest(s_requestSender, m_connectionParameters, m_GetDateAndTimeCgi);
+        timeZoneString = HttpRequestExecutor.ExecuteGetRequest(s_requestSender, m_connectionParameters, m_GetDateAndTimeCgi);
 
         return !string.IsNullOrEmpty(timeZoneString);
     }
@@ -542,8 +542,8 @@ class ArchiveQueryBase2
         return utcTime;
     }
 
-    static readonly ErrorLogger
-        s_logger = new ErrorLogger(30000, false);
+    static readonly RateLimitedLogger
+        s_logger = new RateLimitedLogger(30000, false);
 
     /// <summary>
     /// The hours group may carry a sign, and minutes are optional after a colon. A missing minutes
@@ -553,7 +553,7 @@ class ArchiveQueryBase2
         new Regex("<timeZone.+?>.+?\\+?(?<timeZoneHoursOffset>\\-?\\d+)(:(?<timeZoneMinutesOffset>\\-?\\d{2}))?",
                   RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
 
-    static readonly HttpRequestSender s_requestSender = new HttpRequestSender(false);
+    static readonly CgiWebClient s_requestSender = new CgiWebClient(false);
 }
 
 class MideDorArchiveSourceProvider : ArchiveProviderBase

@@ -20,8 +20,8 @@ using System.Threading;
 public class FennoDorAudioProvider : RtspRealTimeFrameProvider
 {
     private G711Codec _g711ACodec;
-    private AudioCodec _adudioFr;
-    private SoundFrameSource _toAudioAssembler;
+    private CodecBase _adudioFr;
+    private AudioFrameDispatcher _toAudioAssembler;
 
     public FennoDorAudioProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
@@ -39,7 +39,7 @@ public class FennoDorAudioProvider : RtspRealTimeFrameProvider
         // The assembler and the audio format are created here, on every loop run, and
         // ParseMessageReq depends on both. The format takes its sample rate, channels, bit depth
         // and frame size from the codec after it has been configured.
-        _toAudioAssembler = new SoundFrameSource(ReferencedBytesFactory);
+        _toAudioAssembler = new AudioFrameDispatcher(ReferencedBytesFactory);
         _toAudioAssembler.OnAudioFrameRecieved += base.AudioFrCallBack;
         _g711ACodec = new G711Codec();
         _g711ACodec.Configure(ConnectionSettings);
@@ -104,7 +104,7 @@ public class DLinkPtzController2 : PtzControllerBase, IPtzController
     {
         string requestUrl = string.Format(
             "http://{0}:{1}{2}", GetIPAddress(), GetIPPort(), @"/pantiltcontrol.cgi");
-        HttpHelper.ReadResponseText(
+        HttpDeviceHelper.PostFormText(
             GetQueryTimeout(), requestUrl, command, Encoding.UTF8, false);
     }
 
@@ -124,7 +124,7 @@ public class DLinkPtzController2 : PtzControllerBase, IPtzController
         }
         else
         {
-            Logger.LogError("Не верный номер пресета {CACCF0A7-ECC2-4C9D-92C0-8D20E4172FC3}");
+            ErrorLogger.LogError("Не верный номер пресета {CACCF0A7-ECC2-4C9D-92C0-8D20E4172FC3}");
         }
     }
 
@@ -192,7 +192,7 @@ public class DLinkPtzController2 : PtzControllerBase, IPtzController
     }
 }
 
-internal class RawVideoProvider : VideoFrameSource
+internal class RawVideoProvider : VideoStreamDecoder
 {
     public RawVideoProvider(IBytesMemoryManager bytesMemoryManager) : base(bytesMemoryManager)
     {
@@ -222,8 +222,8 @@ public class VideoFrameFilter : ByteBufferReaderBaseSecondary
 
 public class H264StreamProvider8 : AlarmProviderBase
 {
-    private readonly CameraSettings _nalUnitValidator;
-    private VideoFrameSource _videoFrameSource;
+    private readonly VideoCodec2 _nalUnitValidator;
+    private VideoStreamDecoder _videoFrameSource;
 
     public H264StreamProvider8(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -286,8 +286,8 @@ public class FirmwareVersionReader2 : CapabilitiesProviderBase
 
     public override IAsyncResult BeginGetFirmwareVersion(AsyncCallback asyncCallback, object state)
     {
-        var cgiRequest = new CgiRequest2(ConnectionParameters, "/isystem.cgi");
-        var request = WebRequestFactory.CreateWebRequest(cgiRequest);
+        var cgiRequest = new RequestSettings(ConnectionParameters, "/isystem.cgi");
+        var request = WebRequestFactory.CreateGetRequest(cgiRequest);
 
         var downloadState = AsyncRequestHelper.BeginGetResponse(request,
                                                                 null, asyncCallback, state);
@@ -311,12 +311,12 @@ public class FirmwareVersionReader2 : CapabilitiesProviderBase
 
 internal class MediaPathStreamProvider : StreamProviderBase8
 {
-    private readonly HttpRequestSender _requestSender;
+    private readonly CgiWebClient _requestSender;
 
     public MediaPathStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams,
                                                                                                          subParams)
     {
-        _requestSender = new HttpRequestSender();
+        _requestSender = new CgiWebClient();
     }
 
     protected override int GetRtspPort()
@@ -327,7 +327,7 @@ internal class MediaPathStreamProvider : StreamProviderBase8
     protected override string GetUriResource()
     {
         const string uriResource = "/setup_network.htm";
-        var content = HttpRequestHelper.ExecuteGetRequest(_requestSender, conParams, uriResource);
+        var content = HttpRequestExecutor.ExecuteGetRequest(_requestSender, conParams, uriResource);
         // Only the default stream type reads raccessName1. Every other stream type reads
         // raccessName2.
         var streamNumber = (SubParams.StreamType == default(StreamTypes)) ? 1 : 2;
@@ -368,7 +368,7 @@ internal class VbPtzController : PtzControllerBase
     public override string[] GetPresetsNames()
     {
         const string serviceUri = "/setup_preset_position.htm";
-        var content = HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, serviceUri);
+        var content = HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, serviceUri);
         // Singleline lets ".*" span line breaks, so the names and the indexes can sit on different
         // lines of the page. The names must come before the indexes in the page.
         var mPathMatch = Regex.Match(content,
@@ -408,13 +408,13 @@ internal class VbPtzController : PtzControllerBase
 
         var utiResource = $"/vb.htm?language=ie&ipncptz={vsPtPresetCode}%1";
 
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
     }
 
     public override void MoveToHome()
     {
         const string utiResource = "/vb.htm?language=ie&ipncptz=ff01000700222a%1";
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
     }
 
     protected override void MoveInternal(int directionX, int directionY)
@@ -444,52 +444,52 @@ internal class VbPtzController : PtzControllerBase
 
         var utiResource = $"/vb.htm?language=ie&ipncptz={ptaCode}%1";
 
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
     }
 
     public override void Stop()
     {
         // Stop uses the rs485output parameter, while the other commands here use ipncptz.
         const string utiResource = "/vb.htm?language=ie&rs485output=ff010000000001";
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
     }
 
     protected override void ZoomInternal(int speed)
     {
         // The speed is ignored, so every zoom uses the same fixed command.
         const string utiResource = "/vb.htm?language=ie&ipncptz=ff010020000021%1";
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
     }
 
     protected override void SendZoomOutCommand(int speed)
     {
         const string utiResource = "/vb.htm?language=ie&ipncptz=ff010040000041%1";
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
     }
 }
 
-internal class FennoDorIOController : DigitalOutputsBase
+internal class FennoDorIOController : DigitalOutputsControllerBase
 {
     public FennoDorIOController(ConnectionParameters conParams) : base(conParams)
     {
     }
 
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
     }
 
-    public override void SetOutputState(int portNum, int lvl)
+    public override void SetOutput(int portNum, int lvl)
     {
         // The port number is sent one-based, so port 0 goes out as "1:lvl".
         var utiResource = $"/vb.htm?giooutalwayson={portNum + 1}:{lvl}";
-        HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, ConParams, utiResource);
+        HttpRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams, utiResource);
     }
 
     public override List<DigitalPort> GetOutputsStates()
     {
         const string utiResource = "/vb.htm?getdlinkalarmstatus";
-        var content = HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, ConParams, utiResource);
+        var content = HttpRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams, utiResource);
         var num = InterpretGetStatus(content);
 
         return CreateOutputsPortsStatusesFromNum(num);

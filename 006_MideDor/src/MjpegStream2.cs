@@ -7,10 +7,10 @@ using System.Threading;
 /// <summary>
 /// Класс, отвечающий за получение кадров MJPEG по HTTP.
 /// </summary>
-internal class MjpegStream2 : FrameProviderBase7
+internal class MjpegStream2 : CameraStreamBase
 {
     private readonly int _RequestKey;
-    private VideoFrameSource _FrameSource;
+    private VideoStreamDecoder _FrameSource;
     private readonly HttpDownloader _Downloader = new HttpDownloader();
 
     public MjpegStream2(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
@@ -19,26 +19,26 @@ internal class MjpegStream2 : FrameProviderBase7
         _RequestKey = RandomSource.Next(0, int.MaxValue);
     }
 
-    protected override bool TryStart(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
-        _FrameSource = new VideoFrameSource(ReferencedBytesFactory);
-        _FrameSource.FrameReady += _ProcessRawFrame;
+        _FrameSource = new VideoStreamDecoder(memoryManager);
+        _FrameSource.FrameReceived += _ProcessRawFrame;
         return true;
     }
 
-    protected override void StopCore()
+    protected override void ClearSources()
     {
     }
 
-    protected override void RunLoop(CancellationToken cancelToken)
+    protected override void PlaybackLoop(CancellationToken cancelToken)
     {
         // The request path stays the same for the whole run, so every request uses the same key.
         string requestPath = string.Format("/jpgmulreq/1/image.jpg?key={0}&lq=", _RequestKey);
-        CgiRequest2 request = new CgiRequest2(ConParams, requestPath);
+        RequestSettings request = new RequestSettings(ConParams, requestPath);
         request.SetUseCredentials(true);
-        while (!_IsClosingSignaled && !cancelToken.IsCancellationRequested)
+        while (!isRunning && !cancelToken.IsCancellationRequested)
         {
-            WebRequest webRequest = WebRequestFactory.CreateWebRequest(request);
+            WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
             ByteDataChunk data = null;
             try
             {
@@ -57,7 +57,7 @@ internal class MjpegStream2 : FrameProviderBase7
             }
             if (data != null)
             {
-                _FrameSource.ProcessData(data, true, _FrameBuffer);
+                _FrameSource.Submit(data, true, _FrameBuffer);
             }
         }
     }
@@ -65,5 +65,5 @@ internal class MjpegStream2 : FrameProviderBase7
     /// <summary>
     /// This buffer is static, so every MjpegStream2 instance passes the same one to ProcessData.
     /// </summary>
-    private static readonly FrameBuffer6 _FrameBuffer = new FrameBuffer6();
+    private static readonly PlainVideoCodec _FrameBuffer = new PlainVideoCodec();
 }

@@ -8,18 +8,18 @@ using Gardalor.Frames.Video;
 /// Base for MJPEG sources: frames assembled by MjpegSource are stamped with the receive time and
 /// passed on through OnFrame.
 /// </summary>
-public abstract class MjpegStreamSource2 : FrameProviderBase7
+public abstract class MjpegStreamSource2 : CameraStreamBase
 {
     protected MjpegFrameAssembler MjpegSource;
 
     public MjpegStreamSource2(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        MjpegSource = new MjpegFrameAssembler(ReferencedBytesFactory);
+        MjpegSource = new MjpegFrameAssembler(memoryManager);
         MjpegSource.Timer = new MjpegFrameAssembler.FrameHandler(OnMjpegFrame);
     }
 
-    protected override bool StartClient(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         return true;
     }

@@ -6,7 +6,7 @@ using Basic.Data;
 /// <summary>
 /// Mjpeg поток с авторизацией по идентификатору сессии.
 /// </summary>
-internal class MjpegVideoStream : FrameProviderBase7
+internal class MjpegVideoStream : CameraStreamBase
 {
     /// <summary>
     /// Minimum spacing in milliseconds between frame requests, applied through FramePacer2 after
@@ -14,21 +14,21 @@ internal class MjpegVideoStream : FrameProviderBase7
     /// </summary>
     private const int pacerInterval = 66;
 
-    private readonly CgiRequest2 mainHandlerUri;
+    private readonly RequestSettings mainHandlerUri;
     private string cookie;
-    private VideoFrameSource mpegSource;
+    private VideoStreamDecoder mpegSource;
     private readonly HttpDownloader stream = new HttpDownloader();
-    private readonly FrameBuffer6 interpreter = new FrameBuffer6();
+    private readonly PlainVideoCodec interpreter = new PlainVideoCodec();
 
     public MjpegVideoStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        var uri = new CgiRequest2(conParams, "/jpeg");
+        var uri = new RequestSettings(conParams, "/jpeg");
         uri.SetIncludeLogin(true);
         mainHandlerUri = uri;
     }
 
-    protected override bool BeginStreaming(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         var optionsClient = new OmnyUriOptionsClient(conParams);
         // The session ID is fetched once per streaming start; without it every frame request would
@@ -36,33 +36,33 @@ internal class MjpegVideoStream : FrameProviderBase7
         var isCookieReceived = optionsClient.TryLogin(out this.cookie);
         if (!isCookieReceived)
         {
-            Logger.LogError("Failed to get authorized session ID");
+            ErrorLogger.LogError("Failed to get authorized session ID");
             return false;
         }
 
-        this.mpegSource = new VideoFrameSource(ReferencedBytesFactory);
+        this.mpegSource = new VideoStreamDecoder(memoryManager);
         // Frames parsed from each response reach the base provider through this handler; it is
         // attached once per start.
         this.mpegSource.FrameReceiving += base.OnFrameReceived;
         return true;
     }
 
-    protected override void ReadFrames(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         var download = new FramePacer2(pacerInterval);
         // Each pass sends one HTTP request for a single frame, so the session cookie has to go on
         // every request.
-        while (!this.IsStopped && !cancellationToken.IsCancellationRequested)
+        while (!this.isRunning && !cancellationToken.IsCancellationRequested)
         {
-            var request = WebRequestFactory.CreateWebRequest(this.mainHandlerUri);
-            // The PHPSESSID value is the session ID obtained in BeginStreaming.
+            var request = WebRequestFactory.CreateGetRequest(this.mainHandlerUri);
+            // The PHPSESSID value is the session ID obtained in OpenStream.
             request.Headers.Add(HttpRequestHeader.Cookie, string.Format(@"mjpeg_opts=0; vidfmt=mjpeg; PHPSESSID={0}", cookie));
             this.OnReceiving(request);
             download.DelayProcess();
         }
     }
 
-    protected override void CloseStream()
+    protected override void ClearSources()
     {
     }
 

@@ -12,7 +12,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Receives thermal frames and temperature grids through native SDK callbacks, re-encodes each
 /// frame to JPEG and publishes temperature events.
 /// </summary>
-internal class MobotixThermalFrameProvider : FrameProviderBase7
+internal class MobotixThermalFrameProvider : CameraStreamBase
 {
 	// ReSharper disable once InconsistentNaming
 
@@ -22,11 +22,11 @@ internal class MobotixThermalFrameProvider : FrameProviderBase7
 
 	private DateTime _lastMessage;
 
-	private VideoFrameSource _videoClient;
+	private VideoStreamDecoder _videoClient;
 	private IReferencedBytes _encodedJpeg;
 	private MemoryStream _writeStream;
 
-	private readonly FrameBuffer6 _rawFrameMemoryNotifier = new FrameBuffer6();
+	private readonly PlainVideoCodec _rawFrameMemoryNotifier = new PlainVideoCodec();
 
 	private static readonly TimeSpan ConnectTimeout = TimeSpan.FromSeconds(15);
 	
@@ -42,12 +42,12 @@ internal class MobotixThermalFrameProvider : FrameProviderBase7
 		_myEncoderParams = encParams;
 	}
 	
-	protected override bool CanStart(CancellationToken ct)
+	protected override bool OpenStream(CancellationToken ct)
 	{
 		return true;
 	}
 
-	protected override void ReleaseResources()
+	protected override void ClearSources()
 	{
 		if (_videoClient != null)
 		{
@@ -61,9 +61,9 @@ internal class MobotixThermalFrameProvider : FrameProviderBase7
 		}
 	}
 
-	protected override void RunCaptureLoop(CancellationToken ct)
+	protected override void PlaybackLoop(CancellationToken ct)
 	{
-		_videoClient = new VideoFrameSource(ReferencedBytesFactory);
+		_videoClient = new VideoStreamDecoder(memoryManager);
 		_videoClient.FrameArrived += OnVideoFrame;
 		try
 		{
@@ -88,7 +88,7 @@ internal class MobotixThermalFrameProvider : FrameProviderBase7
 		}
 		catch (Exception ex)
 		{
-			Logger.LogError2(ex, "Mobotix thermal camera connection error");
+			ErrorLogger.LogError(ex, "Mobotix thermal camera connection error");
 		}
 		throw new EndOfStreamException("Mobotix thermal stream end");
 	}
@@ -131,7 +131,7 @@ internal class MobotixThermalFrameProvider : FrameProviderBase7
 		}
 		catch (Exception ex)
 		{
-			Logger.LogError2(ex, $"Failed to convert temperatures {width}x{height}");
+			ErrorLogger.LogError(ex, $"Failed to convert temperatures {width}x{height}");
 		}
 	}
 	
@@ -149,7 +149,7 @@ internal class MobotixThermalFrameProvider : FrameProviderBase7
 					// Sized to the raw 32-bit frame, width * height * 4 bytes, so the JPEG output
 					// is expected to fit; 320x240 gives 307200.
 					var fakeHeaderSize = width * height * 4;
-					_encodedJpeg = ReferencedBytesFactory.CreateReferencedBytes((int)fakeHeaderSize);
+					_encodedJpeg = memoryManager.CreateReferencedBytes((int)fakeHeaderSize);
 					
 					_writeStream = new MemoryStream(
 						_encodedJpeg.Buffer, _encodedJpeg.Offset, _encodedJpeg.Length);
@@ -173,7 +173,7 @@ internal class MobotixThermalFrameProvider : FrameProviderBase7
 		}
 		catch (Exception ex)
 		{
-			Logger.LogError2(ex, $"Failed to raw frame to jpeg {width}x{height}");
+			ErrorLogger.LogError(ex, $"Failed to raw frame to jpeg {width}x{height}");
 		}
 	}
 }

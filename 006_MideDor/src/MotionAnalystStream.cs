@@ -1,33 +1,31 @@
 using System.ServiceModel;
 using System.Threading;
 using Gardalor.Frames.Video;
-using Gardalor.Protocol;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Data;
 using Basic.Device.Analysts.Events;
 using Basic.Net;
-using Basic.ServiceModel;
 using Gardalor.IpDevices.Events;
 
 	/// <summary>
 	/// Sends a random 5×5 temperature grid every 100 ms.
 	/// </summary>
-	internal class MotionAnalystStream : FrameProviderBase7
+	internal class MotionAnalystStream : CameraStreamBase
 	{
 		public MotionAnalystStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 		{
 		}
-		protected override bool Connect(CancellationToken token)
+		protected override bool OpenStream(CancellationToken token)
 		{
 			return true;
 		}
-		protected override void Disconnect()
+		protected override void ClearSources()
 		{
 		}
-		protected override void Run(CancellationToken token)
+		protected override void PlaybackLoop(CancellationToken token)
 		{
-			while (!IsStopped && !token.IsCancellationRequested)
+			while (!isRunning && !token.IsCancellationRequested)
 			{
 				// A new array each pass, so a grid already sent is never overwritten.
 				var array = new float[5, 5];
@@ -40,7 +38,7 @@ using Gardalor.IpDevices.Events;
 						array[row, col] = temperature;
 					}
 				}
-				base.SendDeviceEvent(new TemperatureMeasurementDeviceEvent(array));
+				base.RaiseEvent(new TemperatureMeasurementDeviceEvent(array));
 				Thread.Sleep(100);
 			}
 		}

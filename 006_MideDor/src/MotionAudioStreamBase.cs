@@ -1,20 +1,11 @@
 using System;
 using Basic.Utils.Network;
-using Basic.Utils.Diagnostics;
-using Basic.Utils.FrameProvider;
 using Basic.Data;
-using Basic.Utils.Objects;
-using Basic.Data.Serializers;
-using Basic.Utils.Web;
-using Basic.Control;
-using Basic.Utils.Cryptography;
 using System.Threading;
 
-using Basic.Utils.Bindings;
 
 
 using Gardalor.RealTimeFrameProviding;
-using Basic.Data.PoolAccessors;
 using Gardalor.Frames.Video;
 using System.Windows;
 
@@ -22,49 +13,49 @@ using System.Windows;
 /// Base session for streams whose video goes to a frame source, with optional camera motion
 /// detection. Audio and auxiliary data are received but dropped.
 /// </summary>
-public abstract class MotionAudioStreamBase : FrameProviderBase7
+public abstract class MotionAudioStreamBase : CameraStreamBase
 	{
-		private VideoFrameSource frameSource;
+		private VideoStreamDecoder frameSource;
 		protected VdgStreamReceiver MediaStream;
 		protected ExtendedFrameHeader frameHeader;
 		protected MotionDetector2 MotionDetection;
 		private bool isMotionDetectionStarted;
 
-		private readonly CameraSettings chunkSettings = new ChunkBuffer();
+		private readonly VideoCodec2 chunkSettings = new ChunkBuffer();
 
 		public MotionAudioStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
 			: base(conParams, subParams)
 		{
 		}
 
-		protected override bool StartStreams(System.Threading.CancellationToken cancellationToken)
+		protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
 		{
 			// Motion detection starts before the media connection, so its result is known when
 			// motion data arrives.
 			if (conParams.IsCamMDEnabled)
 			{
-				MotionDetection = new MotionDetector2(Credentials2,
-					host, port, OnMotionDetected, OnMotionStopped);
+				MotionDetection = new MotionDetector2(credentials,
+					ipAddress, port, OnMotionDetected, OnMotionStopped);
 
 				isMotionDetectionStarted = MotionDetection.Start();
 			}
 
 			if (conParams.IsSoundOn)
 			{
-				MediaStream = new VdgStreamReceiver(Credentials2,
-					host, port, ContentBase, conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoAndAudio, new byte[] { 4});
+				MediaStream = new VdgStreamReceiver(credentials,
+					ipAddress, port, ContentBase, conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoAndAudio, new byte[] { 4});
 			}
 			else
 			{
-				MediaStream = new VdgStreamReceiver(Credentials2,
-					host, port, ContentBase, conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoOnly, new byte[] { 4});
+				MediaStream = new VdgStreamReceiver(credentials,
+					ipAddress, port, ContentBase, conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoOnly, new byte[] { 4});
 			}
 			// The result of Connect is the result of the start, whether or not motion detection
 			// started.
 			return MediaStream.Connect();
 		}
 
-		protected override void StopStreams()
+		protected override void ClearSources()
 		{
 			try
 			{
@@ -83,18 +74,18 @@ public abstract class MotionAudioStreamBase : FrameProviderBase7
 			}
 		}
 
-		protected override void SubscribeToStreams(System.Threading.CancellationToken cancellationToken)
+		protected override void PlaybackLoop(System.Threading.CancellationToken cancellationToken)
 		{
 			// A new frame source is built on every subscribe, and the handler is attached before
 			// receiving starts, so no early frame is lost.
-			frameSource = new VideoFrameSource(ReferencedBytesFactory);
-			frameSource.FrameReady += OnFrameReceived;
+			frameSource = new VideoStreamDecoder(memoryManager);
+			frameSource.FrameReceived += OnFrameReceived;
 			MediaStream.StartReceiving(OnVideoData, OnAudioData, OnAuxData, OnMotionData, cancellationToken);
 		}
 
 		private void OnVideoData(ByteDataChunk chunk)
 		{
-			frameSource.AddData(chunk, true, chunkSettings);	
+			frameSource.Submit(chunk, true, chunkSettings);	
 		}
 
 		private void OnAudioData(ByteDataChunk chunk)

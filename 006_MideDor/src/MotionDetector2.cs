@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Windows;
 using System.Threading;
-using Basic.Logs;
 
 /// <summary>
 /// Maps the camera's per-zone motion bits to rectangles and raises motion-start or motion-end
@@ -115,7 +114,7 @@ public class MotionDetector2
                     + "&md1_ulc=0&md1_ulr=0&md1_ena=1"
                     + "&md_enable=1");
 
-                CameraHttpClient3.SendRequest(this._credentials, url);
+                HttpDeviceHelper.GetTextWithOptions(this._credentials, url);
                 lock (this._regions)
                 {
                     // This stores unscaled 320x240 values, while RefreshSettings stores fractions;
@@ -127,7 +126,7 @@ public class MotionDetector2
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, String.Format("http://{0}:{1}{2}", _host, _port, "/SetMotionDetect.cgi?level_sen1=5&md3_ena=0&md2_ena=0"
+            ErrorLogger.LogError(ex, String.Format("http://{0}:{1}{2}", _host, _port, "/SetMotionDetect.cgi?level_sen1=5&md3_ena=0&md2_ena=0"
                     + "&md1_lrc=240&md1_lrr=320"
                     + "&md1_ulc=0&md1_ulr=0&md1_ena=1"
                     + "&md_enable=1"));
@@ -140,7 +139,7 @@ public class MotionDetector2
         try
         {
             // получение настроек
-            String response = CameraHttpClient3.SendRequest(this._credentials, String.Format("http://{0}:{1}{2}", _host, _port, "/GetMotionDetect.cgi"));
+            String response = HttpDeviceHelper.GetTextWithOptions(this._credentials, String.Format("http://{0}:{1}{2}", _host, _port, "/GetMotionDetect.cgi"));
 
             // The reply comes as key=value lines separated by <br> or newlines; the last piece
             // after the final separator is skipped.
@@ -180,7 +179,7 @@ public class MotionDetector2
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, String.Format("http://{0}:{1}{2}", _host, _port, "/GetMotionDetect.cgi"));
+            ErrorLogger.LogError(ex, String.Format("http://{0}:{1}{2}", _host, _port, "/GetMotionDetect.cgi"));
         }
     }
 }

@@ -1,8 +1,5 @@
 using Gardalor.Frames;
 using Gardalor.RealTimeFrameProviding;
-using Basic.FramesReading;
-using Basic.Parsers;
-using Basic.CGI.Simple;
 using System.Threading;
 using Basic.Net;
 using Gardalor.Frames.Video;
@@ -16,7 +13,7 @@ using System.Windows;
 /// Polls the camera once a second and turns its motion input into start and end events for the
 /// whole frame.
 /// </summary>
-public class MotionEventStream2 : FrameProviderBase7
+public class MotionEventStream2 : CameraStreamBase
 {
     private string s_sGIS_MOTION;
     private bool b_inMotionAlarmMode = false;
@@ -31,14 +28,14 @@ public class MotionEventStream2 : FrameProviderBase7
     public MotionEventStream2(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-        Path2 = "/httpapi/GetState?action=getinput&GIS_MOTION1=0";
-        ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+        auxiliaryText = "/httpapi/GetState?action=getinput&GIS_MOTION1=0";
+        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
     }
 
-    protected override bool PrepareStart(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         // The state is reset on each start so a restart does not reuse the stop flag from the
         // previous run.
@@ -48,23 +45,23 @@ public class MotionEventStream2 : FrameProviderBase7
         return true;
     }
 
-    protected override void OnStopping()
+    protected override void ClearSources()
     {
         b_needStop = true;
     }
 
-    protected override void RunPollLoop(CancellationToken cancelToken)
+    protected override void PlaybackLoop(CancellationToken cancelToken)
     {
         while (!b_needStop && !cancelToken.IsCancellationRequested)
         {
             LookupMovement();
-            ThreadHelper.Wait(1000);
+            ThreadHelper.SleepSafely(1000);
         }
     }
 
     private void LookupMovement()
     {
-        string sRes = CameraHttpClient3.SendRequest(Credentials2, ContentBase);
+        string sRes = HttpDeviceHelper.GetTextWithOptions(credentials, ContentBase);
         ParseMessage(sRes);
     }
 

@@ -7,12 +7,11 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Device.Alarm.Detection;
 using Basic.Parsing.TransportLevel.Pattern;
-using MideDor.DevCon.Beward.Models.N_Series.Beward_N35110Cam.Detection;
 
 /// <summary>
 /// Видеопоток с камеры типа Beward_N35110
 /// </summary>
-public class MotionStream : FrameProviderBase7
+public class MotionStream : CameraStreamBase
 {
     #region Fileds
 
@@ -55,7 +54,7 @@ public class MotionStream : FrameProviderBase7
     /// <summary>
     /// См. базовый класс
     /// </summary>
-    protected override bool StartStream(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         this._InitHttpPortNumber(80);
 
@@ -69,10 +68,10 @@ public class MotionStream : FrameProviderBase7
         const string REQ = "/cgi-bin/admin/detection?type=motion&group=0,1,2,3,4,5";
 
         this.httpDataReader = new AlarmSession(
-            this.host,
+            this.ipAddress,
             this.httpPort,
             REQ,
-            this.Credentials2,
+            this.credentials,
             ConnectionHelper.IsSecureConnectionEnabled(this.conParams),
             null,
             this.GetStreamTimeout());
@@ -85,7 +84,7 @@ public class MotionStream : FrameProviderBase7
     /// <summary>
     /// См. базовый класс
     /// </summary>
-    protected override void StopStream()
+    protected override void ClearSources()
     {
         // Here the helper is freed but its field is not nulled, unlike httpDataReader.
         if (this._detectionHelper != null)
@@ -94,7 +93,7 @@ public class MotionStream : FrameProviderBase7
         }
         if (this.httpDataReader != null)
         {
-            // Disposing the session and nulling the field lets StopStream be called again without
+            // Disposing the session and nulling the field lets ClearSources be called again without
             // effect.
             this.httpDataReader.Dispose();
             this.httpDataReader = null;
@@ -104,7 +103,7 @@ public class MotionStream : FrameProviderBase7
     /// <summary>
     /// См. базовый класс
     /// </summary>
-    protected override void ProcessFrames(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         var sourceStream = ServiceLocator.GetService<ChunkReader3>(this.socket);
         while (!cancellationToken.IsCancellationRequested)
@@ -119,10 +118,10 @@ public class MotionStream : FrameProviderBase7
     /// <summary>
     /// См. базовый класс
     /// </summary>
-    protected override TransportPattern CreateParser()
+    protected override ParserParameters CreateRtpParser()
     {
-        // The parser wraps the alarm session's stream, so StartStream must have run first.
-        return new MultipartBorderParser(this.httpDataReader.GetDataStream(),
+        // The parser wraps the alarm session's stream, so OpenStream must have run first.
+        return new PatternParser3(this.httpDataReader.GetDataStream(),
             ClientInfo.JpegBoundary,
             ClientInfo.JpegBoundary,
             Basic.Parsing.TransportLevel.Pattern.IncomingBorder.Right);

@@ -13,12 +13,12 @@ using Basic.Parsing.TransportLevel.Pattern;
 /// MPEG-4 provider. It asks for mpeg4(2) first and falls back to plain mpeg4. The numbered request
 /// does not depend on the stream type, and no frame rate is sent.
 /// </summary>
-internal class Mpeg4Stream : FrameProviderBase7
+internal class Mpeg4Stream : CameraStreamBase
 {
-    private VideoFrameSource parser;
+    private VideoStreamDecoder parser;
     protected TcpClient TcpClient;
     protected System.IO.Stream networkStream;
-    private readonly CameraSettings mJpegParser = new ChunkSink();
+    private readonly VideoCodec2 mJpegParser = new RawVideoCodec();
 
     public Mpeg4Stream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -27,19 +27,19 @@ internal class Mpeg4Stream : FrameProviderBase7
 
     private string GetRequestMessage()
     {
-        return string.Format("GET /api/video?encode=mpeg4 HTTP/1.1\r\nHost: {0}\r\n\r\n", host);
+        return string.Format("GET /api/video?encode=mpeg4 HTTP/1.1\r\nHost: {0}\r\n\r\n", ipAddress);
     }
 
     private string GetRequestMessage2()
     {
-        return string.Format("GET /api/video?encode=mpeg4(2) HTTP/1.1\r\nHost: {0}\r\n\r\n", host);
+        return string.Format("GET /api/video?encode=mpeg4(2) HTTP/1.1\r\nHost: {0}\r\n\r\n", ipAddress);
     }
 
     /// <summary>
     /// The same two-step open as the MJPEG client; the first connection is closed before the
     /// fallback replaces TcpClient.
     /// </summary>
-    protected override bool TryOpen(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         EstablishTcpConnection(80);
 
@@ -48,7 +48,7 @@ internal class Mpeg4Stream : FrameProviderBase7
             return true;
         }
 
-        CloseConnection();
+        ClearSources();
 
         return Request(GetRequestMessage());
     }
@@ -60,7 +60,7 @@ internal class Mpeg4Stream : FrameProviderBase7
     private bool Request(string req)
     {
         this.TcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        this.TcpClient.Connect(host, securePort);
+        this.TcpClient.Connect(ipAddress, securePort);
 
         this.networkStream = this.TcpClient.GetStream();
 
@@ -89,7 +89,7 @@ internal class Mpeg4Stream : FrameProviderBase7
         return true;
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if (this.TcpClient != null)
         {
@@ -101,9 +101,9 @@ internal class Mpeg4Stream : FrameProviderBase7
     /// <summary>
     /// Chunks are passed with the flag set to true, the same as in the MJPEG client.
     /// </summary>
-    protected override void ReceiveFrames(CancellationToken ct)
+    protected override void PlaybackLoop(CancellationToken ct)
     {
-        this.parser = new VideoFrameSource(ReferencedBytesFactory);
+        this.parser = new VideoStreamDecoder(memoryManager);
         this.parser.FrameParsed += FrameParsed;
         var reader = ServiceLocator.NewDeferredRefluentReader<ChunkReader3>(BaseReadCycle);
         while (!ct.IsCancellationRequested)
@@ -116,9 +116,9 @@ internal class Mpeg4Stream : FrameProviderBase7
     /// <summary>
     /// The same marker is passed for both the start and the end border, with byte-count framing.
     /// </summary>
-    protected override TransportPattern CreateTransportPattern()
+    protected override ParserParameters CreateRtpParser()
     {
-        return new MultipartBorderParser(networkStream, ByteBufferReaderBase.MJpegHeaderString,
+        return new PatternParser3(networkStream, ByteBufferReaderBase.MJpegHeaderString,
             ByteBufferReaderBase.MJpegHeaderString, IncomingBorder.QuantityBytes);
     }
 }

@@ -6,21 +6,21 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Alarm.DigitalOutputs;
 using Basic.Extensions;
 
-internal class NetPingOutputsDevice : DigitalOutputsBase {
+internal class NetPingOutputsDevice : DigitalOutputsControllerBase {
     private readonly NetPingStateReader _stateReader;
     private readonly NetPingStateReader.NetPingDevType _devType;
 
     public NetPingOutputsDevice(ConnectionParameters conParams)
         : base(conParams) {
         _stateReader =
-            new NetPingStateReader(conParams,HttpResponseReader);
+            new NetPingStateReader(conParams,CommandExecutor);
         // The device type is fetched once at construction and reused for every state and relay
         // request.
         _devType=  _stateReader.GetDeviceType();
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
     }
 
-    public override void SetOutputState(int outputIndex, int state) {
+    public override void SetOutput(int outputIndex, int state) {
         string path;
         // Indices 16 and up address relays, numbered from 1 on the device: index 16 sends r1,
         // index 17 sends r2. Lower indices address I/O lines 1-based, so index 0 sends io1.
@@ -31,8 +31,8 @@ internal class NetPingOutputsDevice : DigitalOutputsBase {
             path = string.Format("/io.cgi?io{0}={1}", outputIndex + 1, state);
         }
 
-        WebRequest web = WebRequestFactory.CreateWebRequest(new CgiRequest2(ConParams,path));
-        string ans = HttpResponseReader.SendRequest(web);
+        WebRequest web = WebRequestFactory.CreateGetRequest(new RequestSettings(ConParams,path));
+        string ans = CommandExecutor.DownloadString(web);
         // An empty answer or one without "ok" (any case) counts as a failure, so the caller gets
         // an exception rather than a silent no-op.
         if (string.IsNullOrEmpty(ans) || ans.IndexOf("ok", StringComparison.InvariantCultureIgnoreCase) == -1)

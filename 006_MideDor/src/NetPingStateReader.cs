@@ -1,4 +1,3 @@
-using Gardalor.PluginKit.NetworkUtils;
 using Gardalor.RealTimeFrameProviding;
 using System;
 using System.Collections.Generic;
@@ -18,7 +17,7 @@ using Gardalor.IpDevices.IO;
 public class NetPingStateReader {
   #region FIELDS
 
-  private readonly HttpRequestSender _cmdExecutor;
+  private readonly CgiWebClient _cmdExecutor;
   private readonly ConnectionParameters _conParams;
   
   #endregion
@@ -65,7 +64,7 @@ public class NetPingStateReader {
   
   #region CONSTRUCTORS
 
-  public NetPingStateReader(ConnectionParameters connectionParameters, HttpRequestSender commandExecutor) 
+  public NetPingStateReader(ConnectionParameters connectionParameters, CgiWebClient commandExecutor) 
  {    
   _cmdExecutor = commandExecutor;
   _conParams = connectionParameters;
@@ -77,7 +76,7 @@ public class NetPingStateReader {
   #region Device type
 
   public NetPingDevType GetDeviceType() {
-    WebRequest webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParams, "/devname.cgi"));
+    WebRequest webRequest = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/devname.cgi"));
     string devName = _cmdExecutor.ExecuteCommand(webRequest, null, null, null);
     return ParseDeviceType(devName);
   }
@@ -96,10 +95,10 @@ public class NetPingStateReader {
   /// В UniPing v3 & Server solution v3 – все порты цифровые
   /// </summary>
   private string Get_MdigPortsState() {
-    WebRequest webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParams, "/io_get.cgi"));
+    WebRequest webRequest = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/io_get.cgi"));
     string portsState = _cmdExecutor.ExecuteCommand(webRequest, null, null, null);
     if (string.IsNullOrEmpty(portsState)) {
-      Logger.LogError("Не удалось получить состояния портов NetPing");
+      ErrorLogger.LogError("Не удалось получить состояния портов NetPing");
       return null;
     }
     return portsState;
@@ -113,16 +112,16 @@ public class NetPingStateReader {
   /// </summary>
   private string Get_MedPortsState()
   {
-    WebRequest webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParams, "/c1io_get.cgi"));// 1-8 ports
+    WebRequest webRequest = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/c1io_get.cgi"));// 1-8 ports
     string portsState = _cmdExecutor.ExecuteCommand(webRequest, null, null, null);
     if (string.IsNullOrEmpty(portsState)) {
-      Logger.LogError("Не удалось получить состояния портов 1-8 NetPing");
+      ErrorLogger.LogError("Не удалось получить состояния портов 1-8 NetPing");
       return null;
     }
-    webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParams, "/c9io_get.cgi"));// 9-16 ports
+    webRequest = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/c9io_get.cgi"));// 9-16 ports
     string portsState_more = _cmdExecutor.ExecuteCommand(webRequest, null, null, null);
     if (string.IsNullOrEmpty(portsState_more)) {
-      Logger.LogError("Не удалось получить состояния портов 9-16 NetPing");
+      ErrorLogger.LogError("Не удалось получить состояния портов 9-16 NetPing");
       return null;
     }
     return portsState + portsState_more;
@@ -142,11 +141,11 @@ public class NetPingStateReader {
   /// </summary>
   private List<DigitalPort> Get_MoPortsState()
   {
-    WebRequest webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParams, "/pwr_m_get.cgi"));
+    WebRequest webRequest = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/pwr_m_get.cgi"));
     string portsState = _cmdExecutor.ExecuteCommand(webRequest, null, null, null);
     if (string.IsNullOrEmpty(portsState))
     {
-      Logger.LogError("Не удалось получить состояния реле NetPing");
+      ErrorLogger.LogError("Не удалось получить состояния реле NetPing");
       return null;
     }
     return ParseMedPortsState(portsState);
@@ -179,10 +178,10 @@ public class NetPingStateReader {
     int portNumber = PortsPerBank;
     bool paramExtract = true;
     while (paramExtract) { // retrieving 16-port states sequentially
-      WebRequest webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParams, String.Format("/relay.cgi?r{0}", digiNumber)));
+      WebRequest webRequest = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, String.Format("/relay.cgi?r{0}", digiNumber)));
       string oneDigiInputState = _cmdExecutor.ExecuteCommand(webRequest, null, null, null);
       if (string.IsNullOrEmpty(oneDigiInputState)) {
-        Logger.LogError("Не удалось получить состояние реле NetPing");
+        ErrorLogger.LogError("Не удалось получить состояние реле NetPing");
         return null;
       }
       Match match = _medStateRegex.Match(oneDigiInputState);

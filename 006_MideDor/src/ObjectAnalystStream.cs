@@ -2,33 +2,31 @@ using System.ServiceModel;
 using System.Threading;
 using System.Windows;
 using Gardalor.Frames.Video;
-using Gardalor.Protocol;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Data;
 using Basic.Device.Analysts.Events;
 using Basic.Net;
-using Basic.ServiceModel;
 
 	/// <summary>
 	/// Sends a thermal alarm with a random normalised rectangle every 5 s.
 	/// </summary>
-	public class ObjectAnalystStream : FrameProviderBase7
+	public class ObjectAnalystStream : CameraStreamBase
 	{
 		public ObjectAnalystStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 		{
 		}
-		protected override bool Connect(CancellationToken token)
+		protected override bool OpenStream(CancellationToken token)
 		{
 			return true;
 		}
-		protected override void Disconnect()
+		protected override void ClearSources()
 		{
 		}
-		protected override void Run(CancellationToken token)
+		protected override void PlaybackLoop(CancellationToken token)
 		{
 			Logger.Log("Thermal alarm analyst started");
-			while (!IsStopped && !token.IsCancellationRequested)
+			while (!isRunning && !token.IsCancellationRequested)
 			{
 				var x = RandomSource.Next(0, 100) / 100.0;
 				var y = RandomSource.Next(0, 100) / 100.0;

@@ -9,7 +9,6 @@ using Basic.Utils.Events;
 using Basic.Utils.Network;
 using MideDor.DevCon.Onvif.Core;
 using MideDor.DevCon.Onvif.Exceptions;
-using MideDor.DevCon.Onvif.Events;
 using MideDor.OnvifEvents;
 using Gardalor.RealTimeFrameProviding;
 
@@ -83,7 +82,7 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
                     // Only exceptions that reach this point set Failure. Errors caught inside
                     // ListenOnvifFacts are logged there and do not change the status.
                     ConnectionStatus = ConnectionStatus.Failure;
-                    Logger.LogError2(e, "Ошибка при получении событий", "{D90C760E-A792-4BE6-8036-4B051CAD4D0B}");
+                    ErrorLogger.LogError(e, "Ошибка при получении событий", "{D90C760E-A792-4BE6-8036-4B051CAD4D0B}");
                 }
 
                 // A random pause of 500 to 1000 ms between attempts stops a camera that is down
@@ -93,7 +92,7 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "Ошибка в потоке получения событий", "{293BD1BA-7905-46EA-BAE3-C0246CEA0356}");
+            ErrorLogger.LogError(e, "Ошибка в потоке получения событий", "{293BD1BA-7905-46EA-BAE3-C0246CEA0356}");
         }
     }
 
@@ -213,7 +212,7 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "Catched in listen thread");
+            ErrorLogger.LogError(e, "Catched in listen thread");
         }
         finally
         {

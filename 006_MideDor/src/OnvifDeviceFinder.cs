@@ -2,7 +2,6 @@ using Basic;
 
 using Gardalor.IpDevices.Discovery;
 
-using Basic.Device.Discovery.Interfaces;
 
 using System;
 using System.Collections.Generic;
@@ -30,7 +29,7 @@ public class OnvifDeviceFinder : DeviceFinderBase4, IDisposable
     /// Constructed with 3600000 ms (one hour); used for per-address DeviceInformation failures
     /// below.
     /// </summary>
-    private static readonly ErrorLogger _errorLogger = new ErrorLogger(3600000, false);
+    private static readonly RateLimitedLogger _errorLogger = new RateLimitedLogger(3600000, false);
 
     System.Threading.CancellationTokenSource _cts = null;
 
@@ -210,7 +209,7 @@ public class OnvifDeviceFinder : DeviceFinderBase4, IDisposable
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при парсинга данных при поиске ONVIF");
+            ErrorLogger.LogError(ex, "Ошибка при парсинга данных при поиске ONVIF");
         }
     }
 
@@ -232,7 +231,7 @@ public class OnvifDeviceFinder : DeviceFinderBase4, IDisposable
             }
             catch (Exception ex)
             {
-                Logger.LogError2(ex, "Не удалось получить информацию (Scopes) о камере по ONVIF, адрес: " + ip);
+                ErrorLogger.LogError(ex, "Не удалось получить информацию (Scopes) о камере по ONVIF, адрес: " + ip);
             }
         }
 
@@ -271,7 +270,7 @@ public class OnvifDeviceFinder : DeviceFinderBase4, IDisposable
             }
             catch (Exception ex)
             {
-                _errorLogger.LogError(ip, ex, "Could not get \"DeviceInformation\" about the camera by ONVIF. Possible cause: ONVIF discovery is not supported by device.", false);
+                _errorLogger.ThrottledException(ip, ex, "Could not get \"DeviceInformation\" about the camera by ONVIF. Possible cause: ONVIF discovery is not supported by device.", false);
             }
         }
 

@@ -2,7 +2,7 @@ using Gardalor.RealTimeFrameProviding;
 
 
 
-public class OnvifEventFrameProvider : DigitalOutputsBase
+public class OnvifEventFrameProvider : DigitalOutputsControllerBase
 {
 
     private readonly RelayController _relayController;
@@ -15,13 +15,13 @@ public class OnvifEventFrameProvider : DigitalOutputsBase
     }
 
 
-    public override void InitializeOutputs()
+    public override void Reinitialization()
     {
-        // Configures the relays as bistable before any state is set through NotifyMotion.
+        // Configures the relays as bistable before any state is set through SetOutput.
         _relayController.ConfigureBistableRelays();
     }
 
-    public override void NotifyMotion(int output, int state)
+    public override void SetOutput(int output, int state)
     {
         _relayController.SetRelayState(output, state);
     }

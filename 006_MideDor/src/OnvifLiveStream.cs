@@ -11,7 +11,7 @@ using MideDor.DevCon.Onvif.Core;
 /// Live stream for one ONVIF channel; motion and analytics events come from a client shared by
 /// every stream on the same device address.
 /// </summary>
-public class OnvifLiveStream : FrameProviderBase7
+public class OnvifLiveStream : CameraStreamBase
 {
     #region Member Variables
 
@@ -36,10 +36,10 @@ public class OnvifLiveStream : FrameProviderBase7
 
     #region Member Functions
 
-    protected override bool Start(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         // Get creates the client only when no other stream holds this key; each Get is paired with
-        // the Return in Release.
+        // the Return in ClearSources.
         _subStreamUpdater = SharedObject<OnvifClient2>.Get(_lockId, GetOnvifDeviceSubStreamUpdater);
         if (GetStreamType().HasFlag(Gardalor.IpDevices.ChannelStreamTypes.Motion))
         {
@@ -67,9 +67,9 @@ public class OnvifLiveStream : FrameProviderBase7
         SetMotionState(motionDetectionNumber, isEnabled);
     }
 
-    protected override void Release()
+    protected override void ClearSources()
     {
-        // Returns the shared client only if Start obtained it, so a stream that never started does
+        // Returns the shared client only if OpenStream obtained it, so a stream that never started does
         // not release someone else's reference.
         if (_subStreamUpdater != null)
         {
@@ -77,7 +77,7 @@ public class OnvifLiveStream : FrameProviderBase7
         }
     }
 
-    protected override void WaitUntilStopped(CancellationToken cancelToken)
+    protected override void PlaybackLoop(CancellationToken cancelToken)
     {
         // Polls every 500 ms; a failed shared connection also ends the wait, letting the base
         // class restart the stream.

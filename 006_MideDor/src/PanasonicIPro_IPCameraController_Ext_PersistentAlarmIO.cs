@@ -6,7 +6,7 @@ using MideDor.DevCon.Panasonic.Models.IO;
 /// Maps zero-based output ids to camera terminal numbers and routes each to the alarm or aux CGI
 /// endpoint by which list the terminal appears in.
 /// </summary>
-internal class PanasonicIPro_IPCameraController_Ext_PersistentAlarmIO : DigitalOutputsBase
+internal class PanasonicIPro_IPCameraController_Ext_PersistentAlarmIO : DigitalOutputsControllerBase
 {
     private readonly List<int> alarmInputs = new List<int>();
     private readonly List<int> auxInputs = new List<int>();
@@ -15,16 +15,16 @@ internal class PanasonicIPro_IPCameraController_Ext_PersistentAlarmIO : DigitalO
         :base(conParams)
     { }
 
-    public override void RefreshIOCapabilities()
+    public override void Reinitialization()
     {
-        DeviceCapabilities2.ImpulseModeSupports = false;
+        Capabilities.ImpulseModeSupports = false;
 
         // Cleared first so a repeated refresh replaces, rather than appends to, the terminal
         // lists.
         alarmInputs.Clear();
         auxInputs.Clear();
 
-        var genResStr = HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, ConParams, "/cgi-bin/getdata");
+        var genResStr = HttpRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams, "/cgi-bin/getdata");
         var alarmInList = OutputModeParser.ParseAlarmOutputIndexes(genResStr, OutputMode.AlarmOutput);
         this.alarmInputs.AddRange(alarmInList);
 
@@ -32,7 +32,7 @@ internal class PanasonicIPro_IPCameraController_Ext_PersistentAlarmIO : DigitalO
         this.auxInputs.AddRange(auxInList);
     }
 
-    public override void SetOutputState(int outputId, int outputState)
+    public override void SetOutput(int outputId, int outputState)
     {
         // Callers use zero-based ids while the camera numbers terminals from 1, so output 0 is
         // terminal 1.
@@ -66,7 +66,7 @@ internal class PanasonicIPro_IPCameraController_Ext_PersistentAlarmIO : DigitalO
             return;
         }
 
-        HttpRequestHelper.ExecutePostRequest(HttpResponseReader, ConParams, cgiScriptName, postData);
+        HttpRequestExecutor.ExecutePostRequest(CommandExecutor, ConParams, cgiScriptName, postData);
     }
 
     protected virtual string GeneratePostDataForAlarmOut(string alarmOutState, int camAlarmInputId)

@@ -11,7 +11,7 @@ internal static class PanoramicModeResolver
 {
     private const string InformationCategory = "Axis panoramic mode";
 
-    private static readonly ErrorLogger Notifier = new ErrorLogger(60000, false);
+    private static readonly RateLimitedLogger Notifier = new RateLimitedLogger(60000, false);
 
     private const string EnabledState = "yes";
 
@@ -38,7 +38,7 @@ internal static class PanoramicModeResolver
             return mode;
 
         // Reached when no strategy matched, so the first channel is used.
-        Notifier.LogError(InformationCategory,
+        Notifier.ThrottledError(InformationCategory,
             "Undefined panoramic mode is obtained from the camera, will be used default panoramic mode.", false);
         // "1" is also the value for which stream URIs omit the camera parameter.
         return "1";
@@ -104,7 +104,7 @@ internal static class PanoramicModeResolver
         if (!string.IsNullOrEmpty(areaName))
             return areaName.ToUpper().Replace(" ", string.Empty);
 
-        Logger.LogError("Ошибка при унификации названия зоны{BF0B3DAB-2C21-4D9A-AA65-9D12C28427D5}");
+        ErrorLogger.LogError("Ошибка при унификации названия зоны{BF0B3DAB-2C21-4D9A-AA65-9D12C28427D5}");
         return string.Empty;
     }
 

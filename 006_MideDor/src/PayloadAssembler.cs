@@ -54,7 +54,7 @@ public class PayloadAssembler
                 // длина полезной нагрузки в заголовке некорректна, отбрасываем данные
                 ResetBuffer();
                 bytesToDownload = 0;
-                Logger.LogError(string.Format(
+                ErrorLogger.LogError(string.Format(
                     "Ошибка: некорректная длина полезной нагрузки {0} startPos:{1}",
                     header.PayloadLength, pos));
                 return;
@@ -66,7 +66,7 @@ public class PayloadAssembler
                 // значит кадр еще ждет
                 // Сбросим докачиваемый кадр, но допустим потерю -- кадр не пришел вовремя
                 ResetBuffer();
-                Logger.LogError(string.Format(
+                ErrorLogger.LogError(string.Format(
                     "Ошибка: пакет еще не докачен, но уже пришел следующий startPos:{0} begin:{1} plLength: {2} bytesToDonwload: {3}", 
                     pos, b.BeginOffset, 
                     header.PayloadLength, bytesToDownload));
@@ -108,7 +108,7 @@ public class PayloadAssembler
             pos = ByteSearch.IndexOf2(b, header.Signature);
             if (pos < 0 && b.Length > 0)
             {
-                Logger.LogError("Ошибка #2: заголовков больше нет, но данные есть");
+                ErrorLogger.LogError("Ошибка #2: заголовков больше нет, но данные есть");
             }
         }
 
@@ -132,7 +132,7 @@ public class PayloadAssembler
             if (header.PayloadLength < usedSpace)
             {
                 bytesToDownload = 0;
-                Logger.LogError("Ошибка при заполнении внутренниго бефера: фактический размер пакета превысил длину полезной нагрузки");
+                ErrorLogger.LogError("Ошибка при заполнении внутренниго бефера: фактический размер пакета превысил длину полезной нагрузки");
             }
         }
     }

@@ -185,7 +185,7 @@ public class PinetronDataReceiver
     }
     catch (Exception ex)
     {
-      Logger.LogError2(ex, "Error while processing lost connection");
+      ErrorLogger.LogError(ex, "Error while processing lost connection");
     }
   }
 
@@ -228,7 +228,7 @@ public class PinetronDataReceiver
       {
         if (millis > 1000)
           millis = 1000;
-        ThreadHelper.Wait(millis);
+        ThreadHelper.SleepSafely(millis);
       }
       this._lastTick = Environment.TickCount;
     }

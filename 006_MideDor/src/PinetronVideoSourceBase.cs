@@ -11,11 +11,11 @@ using System.Threading;
 /// Base for live and archive video sources. Live sources on the same host, port and path share one
 /// receiver; channel counts are cached per host and port.
 /// </summary>
-public abstract class PinetronVideoSourceBase : FrameProviderBase7
+public abstract class PinetronVideoSourceBase : CameraStreamBase
 {
   private readonly
-    CameraSettings _nalUnitValidator;
-  private VideoFrameSource _frameSource;
+    VideoCodec2 _nalUnitValidator;
+  private VideoStreamDecoder _frameSource;
   protected int TimeoutMilliseconds;
   private static
     Dictionary<string, System.Tuple<object, int>>
@@ -39,7 +39,7 @@ public abstract class PinetronVideoSourceBase : FrameProviderBase7
       System.Guid.NewGuid();
 
   /// <summary>
-  /// Bounded buffer between the receiver thread and RunLoop.
+  /// Bounded buffer between the receiver thread and PlaybackLoop.
   /// </summary>
   private DataQueue<TimestampedPayload>
     _queue =
@@ -116,7 +116,7 @@ public abstract class PinetronVideoSourceBase : FrameProviderBase7
     try
     {
       var lines =
-      CameraHttpClient3.GetLines(Credentials2,
+      CameraHttpClient3.GetLines(credentials,
       $"http://{this.conParams.Address}/info.cgi");
       if (!(lines is null) && lines.Length != 0)
       {
@@ -141,7 +141,7 @@ public abstract class PinetronVideoSourceBase : FrameProviderBase7
     return result;
   }
 
-  protected override bool ConnectToChannel(CancellationToken token)
+  protected override bool OpenStream(CancellationToken token)
   {
     string str;
     // Each archive source gets a fresh key and so its own receiver, since playback speed and
@@ -152,29 +152,29 @@ public abstract class PinetronVideoSourceBase : FrameProviderBase7
     }
     else
     {
-      str = this.host +
+      str = this.ipAddress +
         this.Port.ToString() +
-        this.Path2;
+        this.auxiliaryText;
     }
     int num1;
     lock (_channelCounts)
     {
-      if (!_channelCounts.TryGetValue(this.host + this.Port.ToString(), out var tuple) || tuple == null)
+      if (!_channelCounts.TryGetValue(this.ipAddress + this.Port.ToString(), out var tuple) || tuple == null)
       {
         num1 = -1;
-        _channelCounts.Add(this.host + this.Port.ToString(), new Tuple<object, int>(new object(), num1));
+        _channelCounts.Add(this.ipAddress + this.Port.ToString(), new Tuple<object, int>(new object(), num1));
       }
     }
     // The per-host lock stops concurrent sources from querying the same recorder at once.
-    lock (_channelCounts[this.host + this.Port.ToString()].Item1)
+    lock (_channelCounts[this.ipAddress + this.Port.ToString()].Item1)
     {
       num1 = this.GetChannelCount();
       lock (_channelCounts)
       {
         if (num1 > 0 &&
-          !_channelCounts.ContainsKey(this.host + this.Port.ToString()))
+          !_channelCounts.ContainsKey(this.ipAddress + this.Port.ToString()))
         {
-          _channelCounts.Add(this.host + this.Port.ToString(), new Tuple<object, int>(new object(), num1));
+          _channelCounts.Add(this.ipAddress + this.Port.ToString(), new Tuple<object, int>(new object(), num1));
         }
       }
     }
@@ -191,7 +191,7 @@ public abstract class PinetronVideoSourceBase : FrameProviderBase7
     else
       num2 |= 1 << this._channel;
     this.ContentBase =
-      $"http://{this.host}:{this.Port}{this.Path2}Channel={num2:X}";
+      $"http://{this.ipAddress}:{this.Port}{this.auxiliaryText}Channel={num2:X}";
     lock (_receivers)
     {
       if (this._receiver ==
@@ -200,7 +200,7 @@ public abstract class PinetronVideoSourceBase : FrameProviderBase7
           out this._receiver))
       {
         this._receiver =
-          new PinetronDataReceiver(this.ReferencedBytesFactory,
+          new PinetronDataReceiver(this.memoryManager,
           this.IsArchive, this._speed);
         _receivers.Add(str,
           this._receiver);
@@ -212,14 +212,14 @@ public abstract class PinetronVideoSourceBase : FrameProviderBase7
     // run.
     this._stopRequested = false;
     if (!this._receiver.Connect(this.ContentBase,
-        this.Credentials2, this.TimeoutMilliseconds))
+        this.credentials, this.TimeoutMilliseconds))
       return false;
     this._receiver.Subscribe(this._subscriptionId,
       this._channel, this._queue);
     return true;
   }
 
-  protected override void Disconnect()
+  protected override void ClearSources()
   {
     this._stopRequested = true;
     // The shared receiver leaves the map only once it has stopped, i.e. when this was its last
@@ -254,10 +254,10 @@ public abstract class PinetronVideoSourceBase : FrameProviderBase7
   /// The 100 ms dequeue timeout lets the loop notice stop requests and cancellation while the
   /// stream is idle.
   /// </summary>
-  protected override void RunLoop(CancellationToken token)
+  protected override void PlaybackLoop(CancellationToken token)
   {
     this._frameSource =
-      new VideoFrameSource(this.ReferencedBytesFactory);
+      new VideoStreamDecoder(this.memoryManager);
     this._frameSource.FrameDecoded += new
       Action<RawVideoFrame>(this.OnFrameDecoded);
     while (!this._stopRequested &&

@@ -62,7 +62,7 @@ internal abstract class PlateDetectorBase
 
     protected TimeZoneInfo RequestCameraTimeZone()
     {
-        string response = HttpRequestHelper.ExecuteGetRequest(DefaultEndpoint, ConParams, "/ISAPI/System/time");
+        string response = HttpRequestExecutor.ExecuteGetRequest(DefaultEndpoint, ConParams, "/ISAPI/System/time");
         bool isEmpty = string.IsNullOrEmpty(response);
         // An empty or null reply keeps the host's local zone.
         TimeZoneInfo timeZone = isEmpty ? TimeZoneInfo.Local : CameraTimeZoneParser.ParseTimeZone(response);

@@ -6,24 +6,24 @@ using Basic.Protocols.Http;
 /// <summary>
 /// Polls the camera for plate events about every 500 ms and passes them on as analyst events.
 /// </summary>
-internal class PlateEventProvider : FrameProviderBase7
+internal class PlateEventProvider : CameraStreamBase
 {
     private PlateDetectorBase _detector;
     private readonly CgiCommandExecutor _executor = CgiCommandExecutorFactory.Create();
     private readonly FramePacer2 _pacer = new FramePacer2(500);
-    private readonly ErrorLogger _errorLogger = new ErrorLogger(10000, false);
+    private readonly RateLimitedLogger _errorLogger = new RateLimitedLogger(10000, false);
 
     public PlateEventProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
     }
 
-    protected override bool StartReceiving(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         bool isSupported = IsVehicleDetectionSupported();
         if (!isSupported)
         {
-            Logger.LogError("Can not start receiving plates events. Camera does not support vehicle detection.");
+            ErrorLogger.LogError("Can not start receiving plates events. Camera does not support vehicle detection.");
             return false;
         }
 
@@ -33,13 +33,13 @@ internal class PlateEventProvider : FrameProviderBase7
         return true;
     }
 
-    protected override void StopReceiving()
+    protected override void ClearSources()
     {
         _detector.PlateFound -= SendCameraBuiltInAnalystEvent;
         _detector.Stop();
     }
 
-    protected override void ReceivingLoop(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         // A failed initialisation ends the loop without retrying.
         if (!_detector.Initialize())
@@ -60,7 +60,7 @@ internal class PlateEventProvider : FrameProviderBase7
             {
                 // Errors are logged through a limiter and the loop continues until cancellation or
                 // stop.
-                _errorLogger.LogError("Plates requesting loop.", ex, "Error while processing plates recognition data.", false);
+                _errorLogger.ThrottledException("Plates requesting loop.", ex, "Error while processing plates recognition data.", false);
             }
         }
     }
@@ -70,21 +70,21 @@ internal class PlateEventProvider : FrameProviderBase7
         bool isTrafficSupported = IsTrafficSupported();
         if (isTrafficSupported)
         {
-            return new PictureDirectoryPlateDetector(conParams, Credentials2);
+            return new PictureDirectoryPlateDetector(conParams, credentials);
         }
 
-        return new PlateRecognitionProvider(conParams, Credentials2);
+        return new PlateRecognitionProvider(conParams, credentials);
     }
 
     private bool IsVehicleDetectionSupported()
     {
-        string response = HttpRequestHelper.ExecuteGetRequest(_executor, conParams, "/ISAPI/ITC/capability");
+        string response = HttpRequestExecutor.ExecuteGetRequest(_executor, conParams, "/ISAPI/ITC/capability");
         return ItcCapabilityParser.IsVehicleDetectionSupported(response);
     }
 
     private bool IsTrafficSupported()
     {
-        string response = HttpRequestHelper.ExecuteGetRequest(_executor, conParams, "/ISAPI/Traffic/capabilities");
+        string response = HttpRequestExecutor.ExecuteGetRequest(_executor, conParams, "/ISAPI/Traffic/capabilities");
         // A reply holding ResponseStatus is the camera's error reply, so Traffic is treated as
         // unsupported.
         if (response != null && !response.Contains("ResponseStatus"))

@@ -3,35 +3,33 @@ using System.ServiceModel;
 using System.Threading;
 using System.Windows;
 using Gardalor.Frames.Video;
-using Gardalor.Protocol;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Data;
 using Basic.Device.Analysts.Events;
 using Basic.Net;
-using Basic.ServiceModel;
 
 	/// <summary>
 	/// Sends three fixed sample plate readings in turn, with the same sample image for each.
 	/// </summary>
-	internal class PlateRecognitionAnalystStream : FrameProviderBase7
+	internal class PlateRecognitionAnalystStream : CameraStreamBase
 	{
 		public PlateRecognitionAnalystStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 		{
 		}
-		protected override bool Connect(CancellationToken token)
+		protected override bool OpenStream(CancellationToken token)
 		{
 			return true;
 		}
-		protected override void Disconnect()
+		protected override void ClearSources()
 		{
 		}
-		protected override void Run(CancellationToken token)
+		protected override void PlaybackLoop(CancellationToken token)
 		{
 			var image = MjpegFrameAssembler.SampleImage;
 			// One plate every 3 s, so the cycle repeats every 9 s. Each plate keeps its own object
 			// id, direction and country code.
-			while (!IsStopped && !token.IsCancellationRequested)
+			while (!isRunning && !token.IsCancellationRequested)
 			{
 				SendPlate("A111AA77", image, "forward", "RUS", 1);
 				Thread.Sleep(3000);

@@ -488,7 +488,7 @@ public class StreamClient
         // stream type cannot be read.
         if ((header_BLSeries = e.Header as Aebell_BL_Series_Header) == null)
         {
-            Logger.LogError("{C91AF6FF-0CCD-48B6-A73C-8CCB3B5F98ED}");
+            ErrorLogger.LogError("{C91AF6FF-0CCD-48B6-A73C-8CCB3B5F98ED}");
             return;
         }
 

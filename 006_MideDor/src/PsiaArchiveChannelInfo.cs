@@ -88,13 +88,13 @@ public class PsiaClient
 
 		if (string.IsNullOrEmpty(channelsXml))
 		{
-			Logger.WriteMessage("Ошибка при опеределениии канала PTZ", "900B6141-CE1A-4459-A351-2B5F1DF1438C", false);
+			Logger.ThrottledError("Ошибка при опеределениии канала PTZ", "900B6141-CE1A-4459-A351-2B5F1DF1438C", false);
 			return defaultChannel;
 		}
 		XDocument doc = XDocument.Parse(channelsXml);
 		if (doc.Root == null)
 		{
-			Logger.WriteMessage("Ошибка при чтении xml", "978278FF-DE02-43DB-8864-AE31E9F7015C", false);
+			Logger.ThrottledError("Ошибка при чтении xml", "978278FF-DE02-43DB-8864-AE31E9F7015C", false);
 			return defaultChannel;
 		}
 		XNamespace ns = doc.Root.GetDefaultNamespace();
@@ -120,7 +120,7 @@ public class PsiaClient
 
 		if (string.IsNullOrEmpty(channelsXml))
 		{
-			Logger.WriteMessage("Ошибка при получении номера канала детектора движения", "58B095E8-AB1F-4F7F-96DE-B812AE94466A", false);
+			Logger.ThrottledError("Ошибка при получении номера канала детектора движения", "58B095E8-AB1F-4F7F-96DE-B812AE94466A", false);
 			return DefaultChannelId;
 		}
 
@@ -192,7 +192,7 @@ public class PsiaClient
 
 		if (chnlXmlInfo == null)
 		{
-			Logger.WriteMessage("Не удалось получить информацию по каналам", "{DB0ECCB0-565A-4069-8806-D63A5F603544}", false);
+			Logger.ThrottledError("Не удалось получить информацию по каналам", "{DB0ECCB0-565A-4069-8806-D63A5F603544}", false);
 			return result;
 		}
 
@@ -246,7 +246,7 @@ public class PsiaClient
 		}
 		if (chnlCapabilityInfo == null)
 		{
-			Logger.WriteMessage("Не удалось получить характеристики канала", "{3508DF3C-4B17-4DE7-851D-2474EB3F2963}", false);
+			Logger.ThrottledError("Не удалось получить характеристики канала", "{3508DF3C-4B17-4DE7-851D-2474EB3F2963}", false);
 			return false;
 		}
 
@@ -299,7 +299,7 @@ public class PsiaClient
 			                                                     RecordTracksPath);
 		}
 		if (trackInfoXml == null) {
-			Logger.WriteMessage("Не удалось получить список архивных каналов", "{AC27F399-DEFB-4B79-B564-EBCDA41D18E7}", false);
+			Logger.ThrottledError("Не удалось получить список архивных каналов", "{AC27F399-DEFB-4B79-B564-EBCDA41D18E7}", false);
 			return archiveChannels;
 		}
 
@@ -432,5 +432,5 @@ public class PsiaClient
 		return false;
 	}
 
-	protected static readonly ErrorLogger Logger = new ErrorLogger(60000, false);
+	protected static readonly RateLimitedLogger Logger = new RateLimitedLogger(60000, false);
 }

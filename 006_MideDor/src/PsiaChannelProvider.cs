@@ -28,7 +28,7 @@ public class PsiaChannelProvider
     protected readonly ConnectionParameters ConParams;
     protected readonly BaseCgiPsiaCommandExecutor CgiExecutor;
 
-    protected static readonly ErrorLogger Notifier = new ErrorLogger(60000, false);
+    protected static readonly RateLimitedLogger Notifier = new RateLimitedLogger(60000, false);
 
     private readonly string _deviceIpAddress;
 
@@ -113,18 +113,18 @@ public class PsiaChannelProvider
         // This number is the fallback result whenever the device gives no usable id.
         var channelIndex = ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams).ToString();
 
-        var httpResponse = HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, path);
+        var httpResponse = HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, path);
         // A failed request degrades to the configured channel number rather than throwing.
         if (string.IsNullOrEmpty(httpResponse))
         {
-            Notifier.LogError("Ошибка при опеределениии канала PTZ", "900B6141-CE1A-4459-A351-2B5F1DF1438C", false);
+            Notifier.ThrottledError("Ошибка при опеределениии канала PTZ", "900B6141-CE1A-4459-A351-2B5F1DF1438C", false);
             return channelIndex;
         }
 
         var deviceAnswerXml = XDocument.Parse(httpResponse);
         if (deviceAnswerXml.Root == null)
         {
-            Notifier.LogError("Ошибка при чтении xml", "978278FF-DE02-43DB-8864-AE31E9F7015C", false);
+            Notifier.ThrottledError("Ошибка при чтении xml", "978278FF-DE02-43DB-8864-AE31E9F7015C", false);
             return channelIndex;
         }
 
@@ -136,7 +136,7 @@ public class PsiaChannelProvider
             return channelIdElement.Value;
         }
 
-        Logger.LogError("Ошибка при опеределениии канала PTZ", "735C2443-CEBC-4B4A-A619-FA2F5FFAC830");
+        ErrorLogger.LogError("Ошибка при опеределениии канала PTZ", "735C2443-CEBC-4B4A-A619-FA2F5FFAC830");
 
         return channelIndex;
     }
@@ -149,10 +149,10 @@ public class PsiaChannelProvider
     {
         var channelNumeral = ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams);
         var motionDetectorUrl = GetMotionDetectionUrl(channelNumeral);
-        var httpResponse = HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, motionDetectorUrl);
+        var httpResponse = HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, motionDetectorUrl);
         if (string.IsNullOrEmpty(httpResponse))
         {
-            Notifier.LogError("Ошибка при получении номера канала детектора движения", "58B095E8-AB1F-4F7F-96DE-B812AE94466A", false);
+            Notifier.ThrottledError("Ошибка при получении номера канала детектора движения", "58B095E8-AB1F-4F7F-96DE-B812AE94466A", false);
             return Default;
         }
 
@@ -219,7 +219,7 @@ public class PsiaChannelProvider
         // false.
         if (allChannels.Count == 0)
         {
-            Logger.LogError("No streaming channels were found");
+            ErrorLogger.LogError("No streaming channels were found");
         }
         var inputChannelNumber = ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams);
         // The quality comes from the mapper with 1 as its second argument. The arithmetic lookup
@@ -254,13 +254,13 @@ public class PsiaChannelProvider
         // address string.
         using (new HashLock<string>(_deviceIpAddress))
         {
-            deviceAnswer = HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, StreamingChannelsUrl);
+            deviceAnswer = HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, StreamingChannelsUrl);
         }
 
         // Only null counts as no answer here. An empty string reaches XDocument.Parse and throws.
         if (deviceAnswer == null)
         {
-            Notifier.LogError("Не удалось получить информацию по каналам", "{DB0ECCB0-565A-4069-8806-D63A5F603544}", false);
+            Notifier.ThrottledError("Не удалось получить информацию по каналам", "{DB0ECCB0-565A-4069-8806-D63A5F603544}", false);
 
             return list;
         }
@@ -286,7 +286,7 @@ public class PsiaChannelProvider
             var portNoElem = elem.Descendants(changedNamespace + "rtspPortNo").FirstOrDefault();
             // The port falls back to 554 only when the element is absent. A present but unparsable
             // value gives 0.
-            var deviceRtspPort = portNoElem == null ? 554 : IntParser.ParseInt(portNoElem.Value, 0);
+            var deviceRtspPort = portNoElem == null ? 554 : Basic.ConvertHelper.StringToInt(portNoElem.Value, 0);
             var transportTypeElem = elem.Descendants(changedNamespace + "rtpTransportType").FirstOrDefault();
             // A channel that does not state its transport is recorded as TCP, so the TCP check
             // later returns at once without asking the device.
@@ -323,12 +323,12 @@ public class PsiaChannelProvider
         string deviceAnswer;
         using (new HashLock<string>(_deviceIpAddress))
         {
-            deviceAnswer = HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, chan.ChannelLabel + CapabilitiesAttributePath);
+            deviceAnswer = HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, chan.ChannelLabel + CapabilitiesAttributePath);
         }
 
         if (deviceAnswer == null)
         {
-            Notifier.LogError("Не удалось получить характеристики канала", "{3508DF3C-4B17-4DE7-851D-2474EB3F2963}", false);
+            Notifier.ThrottledError("Не удалось получить характеристики канала", "{3508DF3C-4B17-4DE7-851D-2474EB3F2963}", false);
 
             return false;
         }
@@ -374,12 +374,12 @@ public class PsiaChannelProvider
         string devAnswer;
         using (new HashLock<string>(_deviceIpAddress))
         {
-            devAnswer = HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, RecordTracksUrl);
+            devAnswer = HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, RecordTracksUrl);
         }
 
         if (devAnswer == null)
         {
-            Notifier.LogError("Не удалось получить список архивных каналов", "{AC27F399-DEFB-4B79-B564-EBCDA41D18E7}", false);
+            Notifier.ThrottledError("Не удалось получить список архивных каналов", "{AC27F399-DEFB-4B79-B564-EBCDA41D18E7}", false);
 
             return list;
         }
@@ -436,7 +436,7 @@ public class PsiaChannelProvider
         var result = new Dictionary<int, string>();
         using (new HashLock<string>(_deviceIpAddress))
         {
-            deviceAnswer = HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, VideoInputsUrl);
+            deviceAnswer = HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, VideoInputsUrl);
         }
         if (string.IsNullOrEmpty(deviceAnswer))
         {
@@ -476,7 +476,7 @@ public class PsiaChannelProvider
         string deviceAnswer;
         using (new HashLock<string>(_deviceIpAddress))
         {
-            deviceAnswer = HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, chan.ChannelLabel);
+            deviceAnswer = HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, chan.ChannelLabel);
         }
         if (string.IsNullOrEmpty(deviceAnswer))
         {
@@ -503,7 +503,7 @@ public class PsiaChannelProvider
         }
 
         string putAnswer;
-        var request = new CgiRequest2(ConParams, chan.ChannelLabel);
+        var request = new RequestSettings(ConParams, chan.ChannelLabel);
         using (new HashLock<string>(_deviceIpAddress))
         {
             // The whole edited channel document is sent back, so the device receives every other

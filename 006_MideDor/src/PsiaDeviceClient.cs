@@ -16,7 +16,7 @@ public class PsiaDeviceClient
     /// <summary>
     /// The logger is shared by all instances of this class.
     /// </summary>
-    private static readonly ErrorLogger Logger = new ErrorLogger(60000, false);
+    private static readonly RateLimitedLogger Logger = new RateLimitedLogger(60000, false);
 
     /// <summary>
     /// Takes the firmware version text that follows a leading "V" inside the firmwareVersion
@@ -142,7 +142,7 @@ public class PsiaDeviceClient
 
     private Version GetVersion(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
     {
-        string devInfo = HttpRequestHelper.ExecuteGetRequest(this.cgiCommandExecutor, conParams, this.DeviceInfoPath);
+        string devInfo = HttpRequestExecutor.ExecuteGetRequest(this.cgiCommandExecutor, conParams, this.DeviceInfoPath);
         string versionValue = VersionRegex.Match(devInfo).Value;
         var version = new Version(versionValue);
         return version;
@@ -166,7 +166,7 @@ public class PsiaDeviceClient
         }
         catch (Exception ex)
         {
-            Logger.LogWarn("Cannot get firmware version of camera", ex, string.Empty, false);
+            Logger.ThrottledDebugException("Cannot get firmware version of camera", ex, string.Empty, false);
         }
 
         return false;
@@ -228,7 +228,7 @@ public class PsiaDeviceClient
             else
             {
                 exit = true;
-                Logger.LogWarn(
+                Logger.ThrottledInfo(
                     "Error occurred while requesting archive fragments. {390695C7-E964-409C-B818-8D3A059393BF}",
                     string.Format(
                         "A Device returned status code \"{0}\"",
@@ -288,7 +288,7 @@ public class PsiaDeviceClient
         }
         catch (Exception ex)
         {
-            Logger.LogWarn(
+            Logger.ThrottledDebugException(
                 "Cannot get firmware version of camera. {43AEC483-ED0F-460A-BD0C-845BF9AEE899}",
                 ex,
                 string.Empty,
@@ -300,7 +300,7 @@ public class PsiaDeviceClient
 
     private Version GetVersionInternal()
     {
-        string devInfo = HttpRequestHelper.ExecuteGetRequest(this.cgiCommandExecutor, this.conParams, this.DeviceInfoPath);
+        string devInfo = HttpRequestExecutor.ExecuteGetRequest(this.cgiCommandExecutor, this.conParams, this.DeviceInfoPath);
         // If the regex does not match, Version receives an empty string and throws. The catch in
         // the caller handles this.
         string versionValue = VersionRegex.Match(devInfo).Value;
@@ -348,7 +348,7 @@ public class PsiaDeviceClient
             searchId,
             additionalChildElement);
 
-        string responseString = HttpRequestHelper.ExecutePostRequest(
+        string responseString = HttpRequestExecutor.ExecutePostRequest(
             this.cgiCommandExecutor,
             this.conParams,
             this.PathPrefix + "/ContentMgmt/search",
@@ -577,10 +577,10 @@ public class PsiaDeviceClient
     private TimeZoneInfo GetTimeZoneInfo()
     {
         // A null or empty reply falls back to the computer's local time zone.
-        string timeZoneInfo = HttpRequestHelper.ExecuteGetRequest(this.cgiCommandExecutor, this.conParams, this.TimeZonePath);
+        string timeZoneInfo = HttpRequestExecutor.ExecuteGetRequest(this.cgiCommandExecutor, this.conParams, this.TimeZonePath);
         if (string.IsNullOrEmpty(timeZoneInfo))
         {
-            Logger.LogWarn(
+            Logger.ThrottledInfo(
                 "Couldn't determine a time zone of the device. The computer local time zone will be use. {C4DA64EA-30A4-41D0-96FF-8E22D144119C}",
                 string.Empty,
                 false);
@@ -650,7 +650,7 @@ public class PsiaDeviceClient
         }
         catch (System.Xml.XmlException exception)
         {
-            Logger.LogWarn(
+            Logger.ThrottledDebugException(
                 "Couldn't parse xml document from archive fragments portion response. {69E375D7-1B65-4D2B-8B5B-3F5BFA7F19A9}",
                 exception,
                 string.Empty,

@@ -1,18 +1,10 @@
 using System.Collections.Generic;
 using System.Text;
 using Gardalor.RealTimeFrameProviding;
-using MacroscopIpCamera;
-using Gardalor.ClRequestSending.ServerReplyValueTypes;
-using Gardalor.ClRequestSending.ServerReplyRootElementTypes;
-using Gardalor.ClRequestSending.RequestGeneration;
-using Gardalor.ClRequestSending;
 using System.Xml;
 using Gardalor.IpDevices;
-using Gardalor.RequestSending;
 using System.Windows;
-using Gardalor.RealTimeFrameProviding.ExtendedFrames;
 using Gardalor.IpDevices.IO;
-using MacroscopSDK.MacroscopV50.Json;
 using Newtonsoft.Json.Linq;
 
 
@@ -22,19 +14,19 @@ using Newtonsoft.Json.Linq;
 /// Drives a camera's relay outputs over HTTP with PSIA XML requests, and reads their states back
 /// from the IO status resource.
 /// </summary>
-class PsiaDigitalOutputs : DigitalOutputsBase
+class PsiaDigitalOutputs : DigitalOutputsControllerBase
 {
 
     public PsiaDigitalOutputs(ConnectionParameters conParams) : base(conParams)
     {
         // Set here so callers know GetOutputsStates can be used on this device.
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
     }
 
 
 
 
-    public override void TriggerOutput(int outputNum, int state)
+    public override void SetOutput(int outputNum, int state)
     {
         string CommandURL = string.Format("http://{0}/PSIA/System/IO/outputs/{1}/trigger", _eBDrc9FFXjocfzaHxOu7v7vtYWb, outputNum);
         string Reply;
@@ -46,20 +38,20 @@ class PsiaDigitalOutputs : DigitalOutputsBase
             // Both branches send the same 15000 pulseDuration, so the body differs only in
             // outputState.
             Request.LoadXml(string.Format("<IOPortData xmlns=\"urn:psialliance-org\"><outputState>{0}</outputState><pulseDuration>15000</pulseDuration></IOPortData>", "high"));
-            Reply = HttpHelper.ReadResponseText(_SAsvBo15DcO22FtRV4hVakxTlpF, CommandURL, Request.OuterXml, "application/xml; charset=\"UTF-8\"", Encoding.UTF8, false, true);
+            Reply = HttpDeviceHelper.GetTextWithOptions(_SAsvBo15DcO22FtRV4hVakxTlpF, CommandURL, Request.OuterXml, "application/xml; charset=\"UTF-8\"", Encoding.UTF8, false, true);
         }
         else
         {
             XmlDocument Request = new XmlDocument();
             Request.LoadXml(string.Format("<IOPortData xmlns=\"urn:psialliance-org\"><outputState>{0}</outputState><pulseDuration>15000</pulseDuration></IOPortData>", "low"));
-            Reply = HttpHelper.ReadResponseText(_SAsvBo15DcO22FtRV4hVakxTlpF, CommandURL, Request.OuterXml, "application/xml; charset=\"UTF-8\"", Encoding.UTF8, false, true);
+            Reply = HttpDeviceHelper.GetTextWithOptions(_SAsvBo15DcO22FtRV4hVakxTlpF, CommandURL, Request.OuterXml, "application/xml; charset=\"UTF-8\"", Encoding.UTF8, false, true);
         }
 
         // A null or empty reply is only logged, so a camera that does not answer never raises an
         // error to the caller.
         if (string.IsNullOrEmpty(Reply))
         {
-            Logger.LogError("9F5B7665-F5BD-44FC-907D-5BDA99486B78");
+            ErrorLogger.LogError("9F5B7665-F5BD-44FC-907D-5BDA99486B78");
         }
     }
 
@@ -70,7 +62,7 @@ class PsiaDigitalOutputs : DigitalOutputsBase
         List<DigitalPort> result = new List<DigitalPort>();
 
         string URL = string.Format("http://{0}{1}", _eBDrc9FFXjocfzaHxOu7v7vtYWb, "/PSIA/System/IO/status");
-        string Reply = HttpHelper.ReadResponseText(_SAsvBo15DcO22FtRV4hVakxTlpF, URL, false, true, null, "\r\n", false, 15000);
+        string Reply = HttpDeviceHelper.GetTextWithOptions(_SAsvBo15DcO22FtRV4hVakxTlpF, URL, false, true, null, "\r\n", false, 15000);
 
         dynamic objects = _sY8HajOfbZ1MYaQlrnterNiQdNj._WMLjJjzW7jstuQJggpinUZx5hKH(Reply, true);
 

@@ -9,7 +9,7 @@ using Basic.Utils.Cgi;
 /// </summary>
 internal class PtzCommandControl : PtzControllerBase
 {
-    private readonly ErrorLogger responseLogger = new ErrorLogger(60000, false);
+    private readonly RateLimitedLogger responseLogger = new RateLimitedLogger(60000, false);
 
     public PtzCommandControl(ConnectionParameters conParams)
         : base(conParams)
@@ -73,7 +73,7 @@ internal class PtzCommandControl : PtzControllerBase
         // type and Digest authentication.
         string p = String.Format("{0}<request><ptzcmd>{1}</ptzcmd></request>", "<?xml version=\"1.0\" encoding=\"utf-8\"?>", b);
 
-        CgiRequest2 c = new CgiRequest2(ConParams, "/action/ptz?subject=ctrl");
+        RequestSettings c = new RequestSettings(ConParams, "/action/ptz?subject=ctrl");
         c.SetContentType("application/x-www-form-urlencoded;charset=utf-8");
         c.SetAuthenticationType(WebRequestAuthenticationType.Digest);
 
@@ -83,6 +83,6 @@ internal class PtzCommandControl : PtzControllerBase
         string r = CgiCommandExecutorFactory.GetInstance().Execute(q, e, null, null);
         // The reply is only logged and never checked, so a command the camera rejects goes
         // unnoticed here.
-        responseLogger.Write("PTZ Command Response", r, false);
+        responseLogger.ThrottledInfo("PTZ Command Response", r, false);
     }
 }

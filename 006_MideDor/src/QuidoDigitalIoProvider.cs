@@ -4,7 +4,7 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.IO;
 using System.Collections.Generic;
 
-internal class QuidoDigitalIoProvider : DigitalOutputsBase
+internal class QuidoDigitalIoProvider : DigitalOutputsControllerBase
 {
     private readonly string statesUrl;
 
@@ -14,21 +14,21 @@ internal class QuidoDigitalIoProvider : DigitalOutputsBase
         : base(conParams)
     {
         // Both URLs are built once from the host address at construction.
-        statesUrl = $"http://{HostAddress}" + "/fresh.xml";
-        setUrl = $"http://{HostAddress}" + "/set.xml";
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        statesUrl = $"http://{Address}" + "/fresh.xml";
+        setUrl = $"http://{Address}" + "/set.xml";
+        Capabilities.OutputsStatesRequestSupported = true;
     }
 
     /// <summary>
     /// num is zero-based and sent one-based, so num 0 goes out as id=1. val 0 sends 'r', 1 sends
     /// 's'; any other value throws before any request.
     /// </summary>
-    public override void SetOutputState(int num, int val)
+    public override void SetOutput(int num, int val)
     {
         char c = GetStateChar(val);
         string uRI = string.Format("{0}?type={1}&id={2}", setUrl, c, num + 1);
         // 15000 ms timeout; the response body is not checked.
-        HttpHelper.ReadResponseText(Credentials, uRI, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credential, uRI, false, true, null, "\r\n", false, 15000);
     }
 
     /// <summary>
@@ -38,13 +38,13 @@ internal class QuidoDigitalIoProvider : DigitalOutputsBase
     public override List<DigitalPort> GetOutputsStates()
     {
         List<DigitalPort> list = new List<DigitalPort>();
-        string text = HttpHelper.ReadResponseText(Credentials, statesUrl, false, true, null, "\r\n", false, 15000);
+        string text = HttpDeviceHelper.GetTextWithOptions(Credential, statesUrl, false, true, null, "\r\n", false, 15000);
         if (string.IsNullOrEmpty(text))
         {
-            Logger.LogError("Не удалось получить сосотояние выходов Quido {35865DCB-7AAC-44E4-8262-4A0433097110}");
+            ErrorLogger.LogError("Не удалось получить сосотояние выходов Quido {35865DCB-7AAC-44E4-8262-4A0433097110}");
             return null;
         }
-        // The parser already turns ids to zero-based, matching SetOutputState's +1.
+        // The parser already turns ids to zero-based, matching SetOutput's +1.
         QuidoXmlParser.ParseDigitalPorts(text, "dout", delegate (int index, int value)
         {
             list.Add(new DigitalPort(index, value));

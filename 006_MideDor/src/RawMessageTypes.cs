@@ -1,6 +1,5 @@
 using System;
 //
-using Basic.Serialization.Binary;
 using Basic.Exceptions;
 
 public class AudioFrameHeader2
@@ -71,7 +70,7 @@ public class Mpeg4IFrame
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Временная метка кадра некорректна");
+            ErrorLogger.LogError(ex, "Временная метка кадра некорректна");
             return DateTime.MinValue;
         }
     }

@@ -9,11 +9,11 @@ using Basic.Utils.Network;
 using Gardalor.Frames.Video;
 using System.ServiceModel.Dispatcher;
 
-public abstract class RealTimeFrameSourceBase : FrameProviderBase7
+public abstract class RealTimeFrameSourceBase : CameraStreamBase
 {
-    private readonly CameraSettings _nalUnitValidator;
+    private readonly VideoCodec2 _nalUnitValidator;
 
-    private VideoFrameSource _frameSource;
+    private VideoStreamDecoder _frameSource;
     protected StreamSession3 _session;
 
     public RealTimeFrameSourceBase(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
@@ -25,22 +25,22 @@ public abstract class RealTimeFrameSourceBase : FrameProviderBase7
             nalIsEnabled);
     }
 
-    protected override bool CheckConnection(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         // The detected data port is passed for both port arguments.
         this._session = new StreamSession3(
-            this.host,
+            this.ipAddress,
             this.port,
             this.port,
             this.conParams.IsNarrow,
-            this.Credentials2, 2,
+            this.credentials, 2,
             this.conParams.Id,
             this.conParams.IsIpv6Enabled);
 
         return this._session.Connect();
     }
 
-    protected override void CancelProcess()
+    protected override void ClearSources()
     {
         try
         {
@@ -61,13 +61,13 @@ public abstract class RealTimeFrameSourceBase : FrameProviderBase7
         }
     }
 
-    protected override void StartCaptureProcess(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
-        this._frameSource = new VideoFrameSource(
-            this.ReferencedBytesFactory);
+        this._frameSource = new VideoStreamDecoder(
+            this.memoryManager);
 
         // Subscribe before the receive loop starts so the first decoded frames are not missed.
-        this._frameSource.NewFrame +=
+        this._frameSource.FrameReceived +=
             this.OnRawVideoFrame;
 
         this._session.RunReceiveLoop(
@@ -79,7 +79,7 @@ public abstract class RealTimeFrameSourceBase : FrameProviderBase7
     protected virtual void OnDataReceived(
         ByteDataChunk dataChunk)
     {
-        this._frameSource.ProcessChunk(
+        this._frameSource.Submit(
             dataChunk, true, this._nalUnitValidator);
     }
 
@@ -155,7 +155,7 @@ public class CameraFrameSource : RealTimeFrameSourceBase
         }
         catch (Exception exp)
         {
-            Logger.LogError2(
+            ErrorLogger.LogError(
                 exp, "Определение порта данных не удалось." + Environment.NewLine + exp.Message);
             // Any failure, whether the request, a missing line or an unparsable value, falls back
             // to this default data port.

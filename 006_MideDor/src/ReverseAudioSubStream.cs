@@ -13,7 +13,7 @@ using System.Text;
 /// Sends two-way-talk audio to the camera over a TCP XML protocol: log in, start reverse audio,
 /// then send queued frames while keeping the session alive with heartbeats.
 /// </summary>
-class ReverseAudioSubStream : FrameProviderBase7
+class ReverseAudioSubStream : CameraStreamBase
 {
 	TcpClient tcpClient;
 
@@ -26,7 +26,7 @@ class ReverseAudioSubStream : FrameProviderBase7
 	readonly byte[] responseBuffer = new byte[3072];
 
 	/// <summary>
-	/// Bounded queue of 16 frames fed by EnqueueSoundFrame and drained by the send loop.
+	/// Bounded queue of 16 frames fed by PushSoundFrame and drained by the send loop.
 	/// </summary>
 	readonly OutputSoundQueue soundQueue = new OutputSoundQueue(16);
 
@@ -146,21 +146,21 @@ DataLen=""{0}""
 	/// Order matters: authenticate first, then start reverse audio, reading one response after each
 	/// before the send loop starts.
 	/// </summary>
-	protected override bool ConnectAndHandshake(CancellationToken token)
+	protected override bool OpenStream(CancellationToken token)
 	{
 		// Starting the heartbeat clock here means the first heartbeat goes out one interval after
 		// connecting, not at once.
 		lastHeartbeatTick = Environment.TickCount;
 
 		// The talk connection goes to the PTZ port reported by the client, not to this default.
-		base.SetDefaultPort(80);
+		base.SetServerAndPort(80);
 		var ptzPort = topSeeClient.GetPtzPort();
 
 		outputCodec = topSeeClient.CreateOutputSoundCodec();
 
 		tcpClient = SocketFactory.CreateClient(base.GetReceiveTimeout(), base.GetSendTimeout());
 
-		tcpClient.Connect(host, ptzPort);
+		tcpClient.Connect(ipAddress, ptzPort);
 
 		stream = tcpClient.GetStream();
 
@@ -173,7 +173,7 @@ DataLen=""{0}""
 		return true;
 	}
 
-	protected override void ReleaseConnection()
+	protected override void ClearSources()
 	{
 		SocketCloser.ReleaseClient(tcpClient);
 	}
@@ -182,7 +182,7 @@ DataLen=""{0}""
 	/// The codec is checked once up front to pick the message text and frame header used on every
 	/// pass.
 	/// </summary>
-	protected override void RunSendLoop(CancellationToken token)
+	protected override void PlaybackLoop(CancellationToken token)
 	{
 		byte[] frameHeader;
 
@@ -252,7 +252,7 @@ DataLen=""{0}""
 		}
 	}
 
-	protected override void EnqueueSoundFrame(RawSoundFrame soundFrame)
+	protected override void PushSoundFrame(RawSoundFrame soundFrame)
 	{
 		soundQueue.Enqueue(soundFrame);
 	}

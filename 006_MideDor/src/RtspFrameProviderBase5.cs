@@ -16,7 +16,7 @@ using Basic.Protocols.RtspRtp.Rtsp;
 /// Базовый класс для провайдеров RTSP-потоков данных
 /// </summary>
 public abstract class RtspFrameProviderBase5
-    : FrameProviderBase7
+    : CameraStreamBase
 {
     #region Properties
 
@@ -38,7 +38,7 @@ public abstract class RtspFrameProviderBase5
     /// <summary>
     /// Параметры Rtp-парсера
     /// </summary>
-    protected RtpParserParameters ParserParameters;
+    protected RtpParserParameters frameSource;
 
     /// <summary>
     /// Декодер видео
@@ -48,7 +48,7 @@ public abstract class RtspFrameProviderBase5
     /// <summary>
     /// Декодер аудио
     /// </summary>
-    protected SoundFrameSource AudioDecoder;
+    protected AudioFrameDispatcher AudioDecoder;
 
     /// <summary>
     /// Хелпер детектора движения сконфигурированного через ONVIF
@@ -147,7 +147,7 @@ public abstract class RtspFrameProviderBase5
     /// </summary>
     /// <param name="cancelToken">Токен останова</param>
     /// <returns>Результат подключения: true - подключение произошло, false - подключения не произошло.</returns>
-    protected override bool TryConnect(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         ClientSession.SetNetworkStreamType(ResolveNetworkStreamType());
         ClientSession.SetIpAddress(HostAddress);
@@ -195,7 +195,7 @@ public abstract class RtspFrameProviderBase5
     /// <summary>
     /// Запуск приёма и обработки данных
     /// </summary>
-    protected override void StartStreaming(CancellationToken cancelToken)
+    protected override void PlaybackLoop(CancellationToken cancelToken)
     {
         // Decoders are created and subscribed before the receiver starts, so no frame decoded in
         // the first packets is lost to a missing handler.
@@ -203,22 +203,22 @@ public abstract class RtspFrameProviderBase5
         VideoDecoder.FrameReceived += VideoFrameCallback;
 
         AudioDecoder = CreateAudioDecoder();
-        AudioDecoder.FrameReady += RawFrameCallback;
+        AudioDecoder.FrameReceived += RawFrameCallback;
 
-        // The stream context is built by BuildStreamContext, which returns RtpParserParameters;
+        // The stream context is built by CreateRtpParser, which returns RtpParserParameters;
         // any other context type cannot be used by the channel handlers below.
-        ParserParameters = (object) StreamContext as RtpParserParameters;
-        if (ParserParameters == null)
+        frameSource = (object) StreamContext as RtpParserParameters;
+        if (frameSource == null)
         {
             throw new NoNullAllowedException(@"Не удалось преобразовать тип параметров Rtp-парсера");
         }
 
         FrameSource = ServiceLocator.Create<RtspRtpReceiver>(StreamContext);
-        // The handler is detached again in StopStreaming; both must use the same base method for
+        // The handler is detached again in ClearSources; both must use the same base method for
         // the unsubscribe to take effect.
         FrameSource.StateChanged += base.OnFrameSourceStateChanged;
 
-        ConfigureChannels(ParserParameters.GetChannels(), ParserParameters.GetStreamInfo());
+        ConfigureChannels(frameSource.GetChannels(), frameSource.GetStreamInfo());
 
         // Запуск сессии
         FrameSource.ReceiveLoop(cancelToken);
@@ -228,7 +228,7 @@ public abstract class RtspFrameProviderBase5
     /// Создание контекста передачи данных между коннектором и парсером
     /// </summary>
     /// <returns>Параметры Rtp-парсера</returns>
-    protected override TransportPattern BuildStreamContext()
+    protected override ParserParameters CreateRtpParser()
     {
         return new RtpParserParameters(StreamReader.GetConnection(),
             StreamReader.GetSessionInfo(),
@@ -269,7 +269,7 @@ public abstract class RtspFrameProviderBase5
     /// <summary>
     /// Событие закрытия соединения
     /// </summary>
-    protected override void StopStreaming()
+    protected override void ClearSources()
     {
         // Either object may be null when connection or start failed partway, so each is checked
         // before use.
@@ -389,9 +389,9 @@ public abstract class RtspFrameProviderBase5
     /// <summary>
     /// Создание декодера аудио
     /// </summary>
-    protected virtual SoundFrameSource CreateAudioDecoder()
+    protected virtual AudioFrameDispatcher CreateAudioDecoder()
     {
-        return new SoundFrameSource(MemoryManager);
+        return new AudioFrameDispatcher(MemoryManager);
     }
 
     /// <summary>
@@ -412,7 +412,7 @@ public abstract class RtspFrameProviderBase5
 
         // The clock comes from the current stream description on every chunk, so a description
         // replaced during the session takes effect at the next packet.
-        VideoDecoder.AddChunk(rtpChunk, isSynchro, ParserParameters.GetStreamInfo().GetClock());
+        VideoDecoder.AddChunk(rtpChunk, isSynchro, frameSource.GetStreamInfo().GetClock());
     }
 
     /// <summary>
@@ -430,7 +430,7 @@ public abstract class RtspFrameProviderBase5
             return;
         }
 
-        AudioDecoder.AddChunk(rtpChunk, ParserParameters.GetStreamInfo().FrameBufferField);
+        AudioDecoder.AddChunk(rtpChunk, frameSource.GetStreamInfo().FrameBufferField);
     }
 
     /// <summary>

@@ -12,21 +12,21 @@ using System.Threading;
 /// <summary>
 /// A base RTSP/RTP sub stream received over an HTTP connection
 /// </summary>
-public abstract class RtspOverHttpSubStreamBase : FrameProviderBase7
+public abstract class RtspOverHttpSubStreamBase : CameraStreamBase
 {
     protected HttpWebRequest httpRequest;
     protected HttpWebResponse httpResponse;
     protected Stream responseStream;
     protected Stream auxStream;
 
-    private VideoFrameSource _video_source;
-    private SoundFrameSource _sound_source;
+    private VideoStreamDecoder _video_source;
+    private AudioFrameDispatcher _sound_source;
     protected RtspMediaStreamInfoBase rtspSettings;
 
     private int _timeoutMs;
 
     private List<RtpChannel> _rtp_channels;
-	private readonly CameraSettings _frame_info = new ChunkSink();
+	private readonly VideoCodec2 _frame_info = new RawVideoCodec();
 
     /// <summary>
     /// Sets the HTTP timeout, tripled for a low priority stream
@@ -45,7 +45,7 @@ public abstract class RtspOverHttpSubStreamBase : FrameProviderBase7
     }
 	
     /// <inheritdoc />
-    protected override bool TryConnect(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
 	{
         this.httpRequest = (HttpWebRequest)WebRequest.Create(this.ContentBase);
 		this.httpRequest.Method = "GET";
@@ -61,9 +61,9 @@ public abstract class RtspOverHttpSubStreamBase : FrameProviderBase7
 
 	    // The Authorization header is added only when a user name or password is set, so empty
 	    // credentials send no header.
-	    if (!string.IsNullOrEmpty(Credentials2.UserName) || !string.IsNullOrEmpty(Credentials2.Password))
+	    if (!string.IsNullOrEmpty(credentials.UserName) || !string.IsNullOrEmpty(credentials.Password))
 	    {
-	        string credentials = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+	        string credentials = BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
 	        this.httpRequest.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", credentials));
 	    }
 
@@ -97,9 +97,9 @@ public abstract class RtspOverHttpSubStreamBase : FrameProviderBase7
 		return true;
 	}
     /// <inheritdoc />
-    protected override void Disconnect()
+    protected override void ClearSources()
 	{
-		// Abort stops any blocking read on the response stream; httpRequest is null if TryConnect
+		// Abort stops any blocking read on the response stream; httpRequest is null if OpenStream
 		// never ran.
 		if (httpRequest != null)
 		{
@@ -108,18 +108,18 @@ public abstract class RtspOverHttpSubStreamBase : FrameProviderBase7
 	}
 	
 	/// <inheritdoc/>
-	protected override void ReadFrames(System.Threading.CancellationToken b)
+	protected override void PlaybackLoop(System.Threading.CancellationToken b)
 	{
-	    this._video_source = new VideoFrameSource(ReferencedBytesFactory);
+	    this._video_source = new VideoStreamDecoder(memoryManager);
         this._video_source.StreamingFrameReceived += this.OnVideoFrameReceived;
 		
-        this._sound_source = new SoundFrameSource(ReferencedBytesFactory);
+        this._sound_source = new AudioFrameDispatcher(memoryManager);
         this._sound_source.StreamingFrameReceived += this.OnSoundFrameReceived;
 
         this._rtp_channels = new List<RtpChannel>();
 
         // The video channel is created when the sound protocol is TCP or UDP, so both settings
-        // from TryConnect produce it.
+        // from OpenStream produce it.
         if (this.rtspSettings.ClientSoundProtoType == NetworkStreamType.RtpRtcpTcp || this.rtspSettings.ClientSoundProtoType == NetworkStreamType.RtpRtcpUdp)
         {
             RtpChannel rtp_video_channel = new RtpChannel(Convert.ToByte(this.rtspSettings.ClientVideoRtpDataPortOrTcpChannel), Convert.ToByte(this.rtspSettings.ClientVideoRtcpPortOrTcpChannel), this.rtspSettings.ClientVideoSsrc, null, false, new ChunkCallback(this.ProcessVideoChunk), null);
@@ -150,7 +150,7 @@ public abstract class RtspOverHttpSubStreamBase : FrameProviderBase7
     }
 
     /// <inheritdoc />
-	protected override TransportPattern CreateTransport()
+	protected override ParserParameters CreateRtpParser()
 	{
         // The HTTP response stream is used for both reading and writing the RTP transport; no
         // authentication is applied at this layer.
@@ -162,11 +162,11 @@ public abstract class RtspOverHttpSubStreamBase : FrameProviderBase7
         // A null chunk resets the video source, dropping any partly assembled frame.
         if (b == null)
         {
-            this._video_source.Reset(); 
+            this._video_source.Flush(); 
         }
         else
         {
-            this._video_source.ProcessData(b, c, this._frame_info);
+            this._video_source.Submit(b, c, this._frame_info);
         }
 	}
 
@@ -176,7 +176,7 @@ public abstract class RtspOverHttpSubStreamBase : FrameProviderBase7
         if (b == null)
             return;
 
-        this._sound_source.ProcessData(b, new G726Codec(32000, GBitOrder.BE_MSB, 8000));
+        this._sound_source.PushPayload(b, new G726Codec(32000, GBitOrder.BE_MSB, 8000));
 
     }
 }

@@ -6,7 +6,6 @@ using Basic;
 using Basic.Data;
 using Basic.Deprecated;
 using Basic.Utils.Network;
-using MideDor.DevCon.ZalvarenPro.Core;
 using System;
 using System.Threading;
 using System.Windows; // Rect is in WindowsBase/PresentationCore.
@@ -15,13 +14,13 @@ using System.Windows; // Rect is in WindowsBase/PresentationCore.
 /// Streaming base that routes video, G.711 sound and motion data from ZalvarenStream into frame
 /// sources and the region monitor.
 /// </summary>
-public abstract class RtspStreamBase4 : FrameProviderBase7
+public abstract class RtspStreamBase4 : CameraStreamBase
 {
-    private readonly CameraSettings nalValidator;
+    private readonly VideoCodec2 nalValidator;
 
-    private VideoFrameSource videoSource;
+    private VideoStreamDecoder videoSource;
 
-    private SoundFrameSource soundSource;
+    private AudioFrameDispatcher soundSource;
 
     protected ZalvarenStream MediaClient;
 
@@ -29,36 +28,36 @@ public abstract class RtspStreamBase4 : FrameProviderBase7
 
     public RtspStreamBase4(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         // If the address has no port, port 80 is used. A port that is not numeric makes int.Parse
         // throw.
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, 80.ToString()));
-        Path2 = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Path, string.Empty);
-        RegionMonitor = new VideoRegionMonitor(Credentials2, host, port, new Action<Rect[]>(OnMotionRegions), new Action(OnNoMotion));
+        auxiliaryText = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Path, string.Empty);
+        RegionMonitor = new VideoRegionMonitor(credentials, ipAddress, port, new Action<Rect[]>(OnMotionRegions), new Action(OnNoMotion));
         // NAL unit validation is off unless the "usenalunitvalidation" setting turns it on.
         bool flag = GetBoolSetting("usenalunitvalidation", false);
         nalValidator = new NalUnitValidator(flag);
     }
 
-    protected override bool OnStartingAsync(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         RegionMonitor.Start();
         return true;
     }
 
-    protected override void OnStopping()
+    protected override void ClearSources()
     {
         RegionMonitor.Stop();
     }
 
-    protected override void OnStreaming(CancellationToken b)
+    protected override void PlaybackLoop(CancellationToken b)
     {
-        // The frame sources are created on every call to OnStreaming, so each streaming run starts
+        // The frame sources are created on every call to PlaybackLoop, so each streaming run starts
         // with fresh sources and event handlers.
-        videoSource = new VideoFrameSource(ReferencedBytesFactory);
-        videoSource.FrameReady += new Action<RawVideoFrame>(OnVideoFrame);
-        soundSource = new SoundFrameSource(ReferencedBytesFactory);
-        soundSource.FrameReady += new Action<RawSoundFrame>(OnSoundFrame);
+        videoSource = new VideoStreamDecoder(memoryManager);
+        videoSource.FrameReceived += new Action<RawVideoFrame>(OnVideoFrame);
+        soundSource = new AudioFrameDispatcher(memoryManager);
+        soundSource.FrameReceived += new Action<RawSoundFrame>(OnSoundFrame);
         // MediaClient must already be set by a derived class, otherwise this line throws
         // NullReferenceException.
         MediaClient.Receive(new Action<ByteDataChunk, byte>(HandleVideoChunk), new Action<ByteDataChunk, byte>(HandleSoundChunk), new Action<ByteDataChunk>(FeedMotionData), b);
@@ -71,7 +70,7 @@ public abstract class RtspStreamBase4 : FrameProviderBase7
         {
             return;
         }
-        videoSource.AddData(b, true, nalValidator);
+        videoSource.Submit(b, true, nalValidator);
     }
 
     protected virtual void HandleSoundChunk(ByteDataChunk b, byte c)
@@ -84,7 +83,7 @@ public abstract class RtspStreamBase4 : FrameProviderBase7
         // The payload byte c is read as an EncodingFormats value. Any format other than G.711
         // A-law or µ-law leaves frameFactory null. G726 throws instead.
         EncodingFormats encodingFormats = (EncodingFormats)c;
-        AudioCodec frameFactory = null;
+        CodecBase frameFactory = null;
         switch (encodingFormats)
         {
             case EncodingFormats.G711A:

@@ -1,5 +1,4 @@
 using Gardalor.RealTimeFrameProviding;
-using MideDor.DevCon.DLink.Models.DLink_NIPCA_Series.Archive;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -82,7 +81,7 @@ internal class SdCardArchiveReader {
 		do {
 			string response = RequestFolderPage(folder, page);
 			if ( string.IsNullOrEmpty(response) ) {
-				Logger.LogError(string.Format("Error while receiving archive fragments. Empty response for folder {0}, page {1}", folder, page));
+				ErrorLogger.LogError(string.Format("Error while receiving archive fragments. Empty response for folder {0}, page {1}", folder, page));
 				yield break;
 			}
 			if ( firstPage ) {
@@ -98,7 +97,7 @@ internal class SdCardArchiveReader {
 	private string RequestFolderPage(string folder, int page) {
 		string query = string.Format("/config/sdcard_list.cgi?type=video&path={0}&page={1}&pagesize=100", folder, page);
 		var executor = CgiCommandExecutorFactory.Create();
-		string response = HttpRequestHelper.ExecuteGetRequest(executor, connectionParameters, query);
+		string response = HttpRequestExecutor.ExecuteGetRequest(executor, connectionParameters, query);
 		return response;
 	}
 

@@ -5,7 +5,7 @@ using Basic.Parsing.TransportLevel.Custom;
 
 class SequenceCheckedStream : DLinkFrameProviderBase
 {
-    private readonly ErrorLogger errorLogger = new ErrorLogger(1800000, false);
+    private readonly RateLimitedLogger errorLogger = new RateLimitedLogger(1800000, false);
 
     // Последний встреченный идентификатор пакета
     private uint? lastPacketId = null;
@@ -43,7 +43,7 @@ class SequenceCheckedStream : DLinkFrameProviderBase
                 if ((det ?? 0) != 1 && sequenceErrorsCount < 10)
                 {
                     sequenceErrorsCount++;
-                    errorLogger.Log("SeqErrorsCount",
+                    errorLogger.ThrottledInfo("SeqErrorsCount",
                         string.Format("Нарушение последовательности пакетов. Был пакет с индексом {0}, стал с индексом {1}", lastPacketId.Value, header.SequenceNumber), false);
                 }
             }

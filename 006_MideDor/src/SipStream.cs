@@ -13,7 +13,7 @@ using Basic.Queues;
 /// Plays audio to the camera: a SIP call over UDP sets up the session, then PCMU frames are sent as
 /// RTP to the camera's audio port.
 /// </summary>
-public class SipStream : FrameProviderBase7
+public class SipStream : CameraStreamBase
 {
     private readonly DeviceInfoReader camLib;
     private UdpClient udpListener;
@@ -126,7 +126,7 @@ public class SipStream : FrameProviderBase7
         camLib = new DeviceInfoReader(conParams);
     }
 
-    protected override bool Start(System.Threading.CancellationToken cancellationToken)
+    protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
     {
         // Backlog set before the call setup below.
         base.SetBacklogSize(80);
@@ -136,17 +136,17 @@ public class SipStream : FrameProviderBase7
         udpListener = SocketFactory2.GetInputUdpClient(null, null, false, true, base.GetSocketSettings(), false);
         // Connecting the socket filters incoming datagrams to the camera's SIP port, so each
         // Receive below reads only camera replies.
-        udpListener.Connect(host, sipPort);
+        udpListener.Connect(ipAddress, sipPort);
 
         // The port is read after Connect, since that is when the socket is bound; it goes into the
         // Via and Contact headers.
         localPort = (udpListener.Client.LocalEndPoint as IPEndPoint).Port;
-        byte[] code = Encoding.UTF8.GetBytes(string.Format(invite, serialNumber, host, sipPort, localPort));
+        byte[] code = Encoding.UTF8.GetBytes(string.Format(invite, serialNumber, ipAddress, sipPort, localPort));
         UdpSender.SendBytes(udpListener, code, code.Length);
         // Receive blocks until the camera answers OPTIONS; the reply is discarded.
         udpListener.Receive(ref deviceEP);
 
-        code = Encoding.UTF8.GetBytes(string.Format(invite2, serialNumber, host, sipPort, localAddress, localPort));
+        code = Encoding.UTF8.GetBytes(string.Format(invite2, serialNumber, ipAddress, sipPort, localAddress, localPort));
         UdpSender.SendBytes(udpListener, code, code.Length);
         // First reply to INVITE is discarded; the next one is parsed for the To tag.
         udpListener.Receive(ref deviceEP);
@@ -158,15 +158,15 @@ public class SipStream : FrameProviderBase7
         var match = Regex.Match(responseText, @"To:.*;tag=(?<tag>\w+)");
         call = match.Groups["tag"].Value;
 
-        code = Encoding.UTF8.GetBytes(string.Format(ack, serialNumber, host, sipPort, call, localAddress, localPort));
+        code = Encoding.UTF8.GetBytes(string.Format(ack, serialNumber, ipAddress, sipPort, call, localAddress, localPort));
         UdpSender.SendBytes(udpListener, code, code.Length);
 
-        // Starts the 34-second keep-alive timer checked in SendAudioFrames.
+        // Starts the 34-second keep-alive timer checked in PlaybackLoop.
         keepAliveTickCount = Environment.TickCount;
 
         // A separate socket carries RTP so audio never mixes with SIP traffic on the listener.
         udpSender = SocketFactory2.GetInputUdpClient(null, null, false, false, base.GetSocketSettings(), false);
-        udpSender.Connect(host, udpPort);
+        udpSender.Connect(ipAddress, udpPort);
 
         // Drops frames queued before the call was set up.
         queue.Clear();
@@ -177,25 +177,25 @@ public class SipStream : FrameProviderBase7
     {
         serialNumber = camLib.GetSerialNumber();
 
-        // A missing serial number stops Start, since every SIP request URI is built from it.
+        // A missing serial number stops OpenStream, since every SIP request URI is built from it.
         if (string.IsNullOrEmpty(serialNumber))
             throw new ParsingException(string.Format("Не удалось выделить адрес из заданной строки: {0}", conParams.Address));
 
-        localAddress = AddressResolver.GetLocalIPv4Address(host);
+        localAddress = AddressResolver.GetLocalIPv4Address(ipAddress);
 
         sipPort = camLib.GetSipPort();
         udpPort = camLib.GetAudioPort();
         // Must come after GetSipPort, since the endpoint uses that port.
-        deviceEP = new IPEndPoint(IPAddress.Parse(host), sipPort);
+        deviceEP = new IPEndPoint(IPAddress.Parse(ipAddress), sipPort);
     }
 
-    protected override void Stop()
+    protected override void ClearSources()
     {
         if (udpListener != null)
         {
             // BYE is sent only if the SIP socket was opened; Receive then blocks for the camera's
             // reply before closing.
-            byte[] code = Encoding.UTF8.GetBytes(string.Format(bye, serialNumber, host, sipPort, call, localAddress, localPort, seq));
+            byte[] code = Encoding.UTF8.GetBytes(string.Format(bye, serialNumber, ipAddress, sipPort, call, localAddress, localPort, seq));
 
             UdpSender.SendBytes(udpListener, code, code.Length);
             udpListener.Receive(ref deviceEP);
@@ -210,7 +210,7 @@ public class SipStream : FrameProviderBase7
         }
     }
 
-    protected override void SendAudioFrames(System.Threading.CancellationToken cancellationToken)
+    protected override void PlaybackLoop(System.Threading.CancellationToken cancellationToken)
     {
         short soundCounter = 0;
         FramePacer2 framePerfCounter = new FramePacer2(frameInterval);
@@ -227,7 +227,7 @@ public class SipStream : FrameProviderBase7
             {
                 string number = RandomString();
 
-                byte[] code = Encoding.UTF8.GetBytes(string.Format(info, serialNumber, host, sipPort, call, localAddress, localPort, number, seq));
+                byte[] code = Encoding.UTF8.GetBytes(string.Format(info, serialNumber, ipAddress, sipPort, call, localAddress, localPort, number, seq));
                 UdpSender.SendBytes(udpListener, code, code.Length);
                 udpListener.Receive(ref deviceEP);
 
@@ -244,7 +244,7 @@ public class SipStream : FrameProviderBase7
                 var match3 = Regex.Match(responseText, @"Call-ID:\s*(?<call>.*)@");
                 string callID = match3.Groups["call"].Value;
 
-                code = Encoding.UTF8.GetBytes(string.Format(infoResponse, serialNumber, host, sipPort, call, branch, callID, localAddress, localPort, sequence));
+                code = Encoding.UTF8.GetBytes(string.Format(infoResponse, serialNumber, ipAddress, sipPort, call, branch, callID, localAddress, localPort, sequence));
                 UdpSender.SendBytes(udpListener, code, code.Length);
 
                 seq++;
@@ -276,7 +276,7 @@ public class SipStream : FrameProviderBase7
         }
     }
 
-    protected override void EnqueueFrame(RawSoundFrame rawSoundFrame)
+    protected override void PushSoundFrame(RawSoundFrame rawSoundFrame)
     {
         queue.Enqueue(rawSoundFrame);
     }

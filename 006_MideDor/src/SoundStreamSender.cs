@@ -9,7 +9,7 @@ using System.Threading;
 /// <summary>
 /// Sends queued sound frames to the device on TCP port 9090, at one frame every 125 ms.
 /// </summary>
-internal class SoundStreamSender : FrameProviderBase7
+internal class SoundStreamSender : CameraStreamBase
 {
     private TcpClient tcpClient;
 
@@ -63,11 +63,11 @@ internal class SoundStreamSender : FrameProviderBase7
     {
     }
 
-    protected override bool Connect(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        SetDefaultPort(80);
+        SetServerAndPort(80);
         tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        tcpClient.Connect(host, 9090);
+        tcpClient.Connect(ipAddress, 9090);
         networkStream = tcpClient.GetStream();
         networkStream.Write(handshakePacket, 0, handshakePacket.Length);
         // The handshake reply is read and never checked.
@@ -75,12 +75,12 @@ internal class SoundStreamSender : FrameProviderBase7
         return true;
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         SocketCloser.ReleaseClient(tcpClient);
     }
 
-    protected override void Process(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         FramePacer2 obj = new FramePacer2(FrameIntervalMs);
         // Packet layout: header at 0 to 13, payload from 14, and a 16-byte zero trailer at 518 to
@@ -109,7 +109,7 @@ internal class SoundStreamSender : FrameProviderBase7
         }
     }
 
-    protected override void EnqueueSound(RawSoundFrame frame)
+    protected override void PushSoundFrame(RawSoundFrame frame)
     {
         soundQueue.Enqueue(frame);
     }

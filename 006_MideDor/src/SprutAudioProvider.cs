@@ -1,4 +1,4 @@
-public class SprutAudioProvider : FrameProviderBase7
+public class SprutAudioProvider : CameraStreamBase
 {
     #region Private
 
@@ -15,16 +15,16 @@ public class SprutAudioProvider : FrameProviderBase7
     /// <summary>
     /// Класс, который можно использовать для получения декодированных PCM-аудиоданных с камеры.
     /// </summary>
-    private readonly SoundFrameSource soundSource;
+    private readonly AudioFrameDispatcher soundSource;
 
-    private readonly VideoFrameSource videoSource;
+    private readonly VideoStreamDecoder videoSource;
 
-    private readonly CameraSettings cameraSettings;
+    private readonly VideoCodec2 cameraSettings;
 
     /// <summary>
     /// RAW 16-bit 8 kHz 1 channel, little endian.
     /// </summary>
-    private readonly AudioCodec audioCodec;
+    private readonly CodecBase audioCodec;
 
     private System.Net.Sockets.TcpClient tcpClient;
     private System.Net.Sockets.NetworkStream networkStream;
@@ -42,7 +42,7 @@ public class SprutAudioProvider : FrameProviderBase7
         : base(conParams, subParams)
     {
         // Camera settings used only when the placeholder JPEG frame is processed.
-        this.cameraSettings = new FrameBuffer6();
+        this.cameraSettings = new PlainVideoCodec();
         this.audioCodec = new PcmSoundFormat(
             8000, 16, 
             1, Gardalor.Frames.Sound.GBitOrder.LittleEndian);
@@ -51,16 +51,16 @@ public class SprutAudioProvider : FrameProviderBase7
         this.port = ConnectionHelper.GetExternalNetworkPort(
             conParams, SprutDevicePlugin.AudioPortDescriptor);
 
-        this.soundSource = new SoundFrameSource(ReferencedBytesFactory);
+        this.soundSource = new AudioFrameDispatcher(memoryManager);
         // Decoded audio and video frames are forwarded to the base class handlers, which pass them
         // to the host.
         this.soundSource.PcmFrameRead += base.OnSoundFrame;
 
-        this.videoSource = new VideoFrameSource(ReferencedBytesFactory);
+        this.videoSource = new VideoStreamDecoder(memoryManager);
         this.videoSource.JpegVideoFrameRead += base.OnVideoFrame;
     }
 
-    protected override bool TryConnect(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         this.tcpClient = SocketFactory.CreateClient(
             this.conParams.IsNarrow, 
@@ -76,7 +76,7 @@ public class SprutAudioProvider : FrameProviderBase7
         var d = string.Format("channel={0}\n", 
             ConnectionHelper.GetChannelNumberThatStartsFromZero(this.conParams));
         using (var x = TextEncodingHelper.ToReferencedBytes(
-            System.Text.Encoding.UTF8, d, ReferencedBytesFactory))
+            System.Text.Encoding.UTF8, d, memoryManager))
         {
             StreamHelper.WriteBytes(this.networkStream, x);
         }
@@ -84,18 +84,18 @@ public class SprutAudioProvider : FrameProviderBase7
         return true;
     }
 
-    protected override void CloseSocket()
+    protected override void ClearSources()
     {
         this.tcpClient.Close();
     }
 
-    protected override void PumpAudio(System.Threading.CancellationToken b)
+    protected override void PlaybackLoop(System.Threading.CancellationToken b)
     {
         var d = new FramePacer2(50);
         // One buffer is reused for every read and released when pumping stops.
-        using (var x = ReferencedBytesFactory.CreateReferencedBytes(ReadBufferSize))
+        using (var x = memoryManager.CreateReferencedBytes(ReadBufferSize))
         {
-            while (!IsStopping && !b.IsCancellationRequested)
+            while (!isRunning && !b.IsCancellationRequested)
             {
                 // About once a second a placeholder JPEG is sent, so an audio-only device still
                 // delivers video frames to the host.

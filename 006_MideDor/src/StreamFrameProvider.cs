@@ -1,25 +1,16 @@
 using System;
-using Basic.Device.Backup;
-using Basic.Device.StreamParsing;
 using Basic.Utils.Network;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Gardalor;
-using Basic.Video.Cameras;
-using Basic.Logs;
 using Basic.Exceptions;
 using Basic.Device.Discovery; 
-using Basic.Device.Discovery.Verificators.HTTP;
 using System.Threading;
 using Basic.Device.Discovery.Verificators.RegularExpression;
-using Basic.Config;
 using Gardalor.Config;
 using Gardalor.Frames;
 using Gardalor.Frames.Sound;
-using Basic.Device.Property;
-using MideDor.DevCon.Vidigi.Basic.Device;
 using Basic.Device;
-using Basic.Video;
 using Gardalor.IpDevices;
 
 
@@ -28,43 +19,43 @@ using Gardalor.IpDevices;
 /// Connects to one camera's GetStream.cgi endpoint and splits the received stream into video and
 /// audio, decoding audio into sound frames.
 /// </summary>
-public class StreamFrameProvider : FrameProviderBase7
+public class StreamFrameProvider : CameraStreamBase
 {
-    private SoundFrameSource _soundCorrector;
+    private AudioFrameDispatcher _soundCorrector;
     protected VdgStreamReceiver videoClient;
     protected ExtendedFrameHeader audioHeader;
     public StreamFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        this.host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        this.ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         // The port falls back to "80" when the address carries none; int.Parse throws if the port
         // part is not numeric.
         this._kuSsGUixflv8faQWPtOXR8iEayb = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         // Audio=0 is part of the request path in both modes; whether audio is delivered is
         // selected by the stream type passed to the receiver.
-        this.Path2 = "/GetStream.cgi?Audio=0";
-        this.ContentBase = String.Format("http://{0}:{1}{2}", this.host, this._kuSsGUixflv8faQWPtOXR8iEayb, this.Path2);
+        this.auxiliaryText = "/GetStream.cgi?Audio=0";
+        this.ContentBase = String.Format("http://{0}:{1}{2}", this.ipAddress, this._kuSsGUixflv8faQWPtOXR8iEayb, this.auxiliaryText);
     }
 
-    protected override Boolean StartStreaming(CancellationToken b)
+    protected override Boolean OpenStream(CancellationToken b)
     {
         // The sound setting picks the VideoAndAudio or VideoOnly stream type; otherwise both
         // receivers are built the same way.
         if (conParams.IsSoundOn)
         {
-            this.videoClient = new VdgStreamReceiver(this.Credentials2, this.host, this._kuSsGUixflv8faQWPtOXR8iEayb, this.ContentBase
+            this.videoClient = new VdgStreamReceiver(this.credentials, this.ipAddress, this._kuSsGUixflv8faQWPtOXR8iEayb, this.ContentBase
                 , this.conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoAndAudio, new Byte[] { 0x04 });
         }
         else
         {
-            this.videoClient = new VdgStreamReceiver(this.Credentials2, this.host, this._kuSsGUixflv8faQWPtOXR8iEayb, this.ContentBase
+            this.videoClient = new VdgStreamReceiver(this.credentials, this.ipAddress, this._kuSsGUixflv8faQWPtOXR8iEayb, this.ContentBase
                 , this.conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoOnly, new Byte[] { 0x04 });
         }
         // The result of Connect is returned as the start result, so a failed connect is reported
         // to the base class rather than thrown here.
         return this.videoClient.Connect();
     }
-    protected override void StopStreaming()
+    protected override void ClearSources()
     {
         // videoClient is cleared even when Disconnect throws, so a later stop does not call
         // Disconnect on a broken receiver; the exception is still rethrown.
@@ -83,13 +74,13 @@ public class StreamFrameProvider : FrameProviderBase7
         }
     }
     /// <summary>
-    /// Requires StartStreaming to have run first, since videoClient is used here without a null
+    /// Requires OpenStream to have run first, since videoClient is used here without a null
     /// check.
     /// </summary>
-    protected override void OpenAudio(CancellationToken b)
+    protected override void PlaybackLoop(CancellationToken b)
     {
        
-        this._soundCorrector = new SoundFrameSource(this.ReferencedBytesFactory);
+        this._soundCorrector = new AudioFrameDispatcher(this.memoryManager);
         this._soundCorrector._D1WCAGcpn7Ft5eN5ap8xlrpxk4J += this._hJeKqP3JEJbW52vbeC6O7T2ch50;
         // Only the audio-data and audio-header callbacks are passed; the other two slots are left
         // null.

@@ -5,34 +5,34 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames.Video;
 using Basic.Data;
 
-public abstract class StreamFrameSourceBase : FrameProviderBase7
+public abstract class StreamFrameSourceBase : CameraStreamBase
 {
-    private VideoFrameSource _frameSource;
+    private VideoStreamDecoder _frameSource;
     protected StreamSession3 _session;
-    private readonly CameraSettings _frameBuffer = new FrameBuffer6();
+    private readonly VideoCodec2 _frameBuffer = new PlainVideoCodec();
 
     public StreamFrameSourceBase(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
     }
 
-    protected override bool CheckConnection(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         // Same setup as the real-time source, but the session is created with 1 instead of 2. Host
         // and port come from the subclass or the base.
         this._session = new StreamSession3(
-                            this.host,
+                            this.ipAddress,
                             this.port,
                             this.port,
                             this.conParams.IsNarrow,
-                            this.Credentials2, 1,
+                            this.credentials, 1,
                             this.conParams.Id,
                             this.conParams.IsIpv6Enabled);
 
         return this._session.Connect();
     }
 
-    protected override void CancelProcess()
+    protected override void ClearSources()
     {
         try
         {
@@ -51,13 +51,13 @@ public abstract class StreamFrameSourceBase : FrameProviderBase7
         }
     }
 
-    protected override void StartCaptureProcess(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
-        this._frameSource = new VideoFrameSource(
-            this.ReferencedBytesFactory);
+        this._frameSource = new VideoStreamDecoder(
+            this.memoryManager);
 
         // Attach the handler before receiving starts, or early frames would have no subscriber.
-        this._frameSource.NewFrame +=
+        this._frameSource.FrameReceived +=
             this.OnRawVideoFrame;
 
         this._session.RunReceiveLoop(
@@ -69,7 +69,7 @@ public abstract class StreamFrameSourceBase : FrameProviderBase7
     protected virtual void OnDataReceived(
         ByteDataChunk dataChunk)
     {
-        this._frameSource.ProcessChunk(
+        this._frameSource.Submit(
             dataChunk, true, this._frameBuffer);
     }
 

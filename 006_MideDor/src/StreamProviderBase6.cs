@@ -3,9 +3,8 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames.Video;
 using Gardalor.Frames.Sound;
 using Basic.Data;
-using MideDor.DevCon.EverFocus.Models.EvFocusEan.Video;
 
-public abstract class StreamProviderBase6 : FrameProviderBase7
+public abstract class StreamProviderBase6 : CameraStreamBase
 {
     #region Constructor
 
@@ -13,13 +12,13 @@ public abstract class StreamProviderBase6 : FrameProviderBase7
 
     protected int channel;
 
-    private readonly CameraSettings _codeHelper;
+    private readonly VideoCodec2 _codeHelper;
 
-    private VideoFrameSource videoFeeder;
+    private VideoStreamDecoder videoFeeder;
 
-    private SoundFrameSource audioFeeder;
+    private AudioFrameDispatcher audioFeeder;
 
-    private readonly AudioCodec audioCodec = new ImaAdpcmCodec(8000, default(GBitOrder));
+    private readonly CodecBase audioCodec = new ImaAdpcmCodec(8000, default(GBitOrder));
 
     protected StreamProviderBase6(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -32,7 +31,7 @@ public abstract class StreamProviderBase6 : FrameProviderBase7
 
     #region Methods
 
-    protected override bool Connect(CancellationToken cancel)
+    protected override bool OpenStream(CancellationToken cancel)
     {
         // Both commands and the live stream use this timeout for connect and each read; slow
         // networks get 45000 ms.
@@ -46,18 +45,18 @@ public abstract class StreamProviderBase6 : FrameProviderBase7
             // 133 and 145 are the frame-type bytes (0x85 and 0x91) matched by the video and audio
             // handlers against header byte 15.
             streamClient = new CgiStreamClient(
-                                credentials, host, port, channel, conParams.IsNarrow, realTimeout, EanStreamType.VideoAndAudio, 133, 145);
+                                credentials, ipAddress, port, channel, conParams.IsNarrow, realTimeout, EanStreamType.VideoAndAudio, 133, 145);
         }
         else
         {
             streamClient = new CgiStreamClient(
-                                credentials, host, port, channel, conParams.IsNarrow, realTimeout, EanStreamType.VideoOnly, 133, 145);
+                                credentials, ipAddress, port, channel, conParams.IsNarrow, realTimeout, EanStreamType.VideoOnly, 133, 145);
         }
         
         return streamClient.Open();
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         try
         {
@@ -74,13 +73,13 @@ public abstract class StreamProviderBase6 : FrameProviderBase7
         }
     }
 
-    protected override void StartStreaming(CancellationToken cancel)
+    protected override void PlaybackLoop(CancellationToken cancel)
     {
         // Feeders are created before StartReceiving so callbacks arriving on the receive path
         // always find them set.
-        videoFeeder = new VideoFrameSource(ReferencedBytesFactory);
+        videoFeeder = new VideoStreamDecoder(memoryManager);
         videoFeeder.OnFrameReady += base.OnFrameReady;
-        audioFeeder = new SoundFrameSource(ReferencedBytesFactory);
+        audioFeeder = new AudioFrameDispatcher(memoryManager);
         audioFeeder.OnFrameReady += base.OnSoundFrameReady;
         streamClient.StartReceiving(
                         onVideoData,

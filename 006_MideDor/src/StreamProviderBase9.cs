@@ -12,34 +12,34 @@ using Basic.Parsing;
 using Basic.Parsing.TransportLevel;
 using Basic.Utils.Network;
 
-public abstract class StreamProviderBase9 : FrameProviderBase7
+public abstract class StreamProviderBase9 : CameraStreamBase
 {
-	private VideoFrameSource videoSource;
+	private VideoStreamDecoder videoSource;
 
-	private SoundFrameSource soundSource;
+	private AudioFrameDispatcher soundSource;
 
 	protected ZalvarenStream ActiveStream;
 
-	private readonly CameraSettings cameraSettings = new FrameBuffer6();
+	private readonly VideoCodec2 cameraSettings = new PlainVideoCodec();
 
 	public StreamProviderBase9(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams)
 	{
-		host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+		ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
 		port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-		Path2 = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Path, string.Empty);
+		auxiliaryText = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Path, string.Empty);
 	}
 
-	protected override void OnStopping()
+	protected override void ClearSources()
 	{
 	}
 
-	protected override void RunStreams(CancellationToken token)
+	protected override void PlaybackLoop(CancellationToken token)
 	{
-		videoSource = new VideoFrameSource(ReferencedBytesFactory);
-		videoSource.FrameReady += base.OnVideoFrame;
-		soundSource = new SoundFrameSource(ReferencedBytesFactory);
-		soundSource.FrameReady += base.OnSoundFrame;
+		videoSource = new VideoStreamDecoder(memoryManager);
+		videoSource.FrameReceived += base.OnVideoFrame;
+		soundSource = new AudioFrameDispatcher(memoryManager);
+		soundSource.FrameReceived += base.OnSoundFrame;
 		ActiveStream.ReceiveLoop(HandleVideoChunk, HandleAudioChunk, HandleMetadata, token);
 	}
 
@@ -51,7 +51,7 @@ public abstract class StreamProviderBase9 : FrameProviderBase7
 	{
 		if (!(chunk == null) && chunk.Length > 0)
 		{
-			videoSource.ProcessChunk(chunk, isMotionDetectionEncoded: true, cameraSettings);
+			videoSource.Submit(chunk, isMotionDetectionEncoded: true, cameraSettings);
 		}
 	}
 
@@ -63,7 +63,7 @@ public abstract class StreamProviderBase9 : FrameProviderBase7
 		}
 		RemoveAudioMarkers(chunk);
 		EncodingFormats encodingFormats = (EncodingFormats)codecId;
-		AudioCodec codec = null;
+		CodecBase codec = null;
 		switch (encodingFormats)
 		{
 		case EncodingFormats.G711a:
@@ -75,7 +75,7 @@ public abstract class StreamProviderBase9 : FrameProviderBase7
 		case EncodingFormats.G726:
 			throw new NotSupportedException("Аудиокодек G726 не поддерживается");
 		}
-		soundSource.ProcessChunk(chunk, codec);
+		soundSource.PushPayload(chunk, codec);
 	}
 
 	private void RemoveAudioMarkers(ByteDataChunk chunk)

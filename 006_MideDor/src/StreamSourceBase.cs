@@ -9,11 +9,11 @@ using Basic.Data;
 /// Base for MJPEG HTTP sources; same lifecycle as the H.264 base but with a chunk buffer instead of
 /// NAL validation.
 /// </summary>
-public abstract class StreamSourceBase : FrameProviderBase7
+public abstract class StreamSourceBase : CameraStreamBase
 {
-	private VideoFrameSource _videoArea;
+	private VideoStreamDecoder _videoArea;
 	protected VdgStreamReceiver StreamReceiver;
-	private readonly CameraSettings _blockLengthChecker = new ChunkBuffer();
+	private readonly VideoCodec2 _blockLengthChecker = new ChunkBuffer();
 
 	public StreamSourceBase(ConnectionParameters conParams, SubStreamParameters subParams) :
 		base(conParams, subParams)
@@ -23,9 +23,9 @@ public abstract class StreamSourceBase : FrameProviderBase7
 	protected override bool OpenStream(CancellationToken ct)
 	{
 		if (conParams.IsSoundOn)
-			StreamReceiver = new VdgStreamReceiver(Credentials, host, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] {4});
+			StreamReceiver = new VdgStreamReceiver(Credentials, ipAddress, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] {4});
 		else
-			StreamReceiver = new VdgStreamReceiver(Credentials, host, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] {4});
+			StreamReceiver = new VdgStreamReceiver(Credentials, ipAddress, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] {4});
 
 		return StreamReceiver.Connect();
 	}
@@ -33,7 +33,7 @@ public abstract class StreamSourceBase : FrameProviderBase7
 	/// <summary>
 	/// Clears the receiver even if Disconnect fails, then rethrows so the caller sees the failure.
 	/// </summary>
-	protected override void CloseStream()
+	protected override void ClearSources()
 	{
 		try
 		{
@@ -53,9 +53,9 @@ public abstract class StreamSourceBase : FrameProviderBase7
 	/// <summary>
 	/// Audio and info callbacks are no-ops, so only video chunks reach the frame source.
 	/// </summary>
-	protected override void StartStreaming(CancellationToken cts)
+	protected override void PlaybackLoop(CancellationToken cts)
 	{
-		_videoArea = new VideoFrameSource(ReferencedBytesFactory);
+		_videoArea = new VideoStreamDecoder(memoryManager);
 
 		_videoArea.BroadcastMethod += BroadcastFrame;
 

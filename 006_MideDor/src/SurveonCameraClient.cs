@@ -15,7 +15,7 @@ public class SurveonCameraClient
     private const string stream2Path = "/stream2";
 
     private readonly Gardalor.RealTimeFrameProviding.ConnectionParameters _conParameters;
-    private readonly HttpRequestSender httpApiHelper = new HttpRequestSender(false);
+    private readonly CgiWebClient httpApiHelper = new CgiWebClient(false);
 
     public SurveonCameraClient(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
     {
@@ -27,7 +27,7 @@ public class SurveonCameraClient
     /// </summary>
     public string GetSessionId()
     {
-        CgiRequest2 httpsWebRequest = new CgiRequest2(_conParameters, "/cgi-bin/checkLogin.cgi");
+        RequestSettings httpsWebRequest = new RequestSettings(_conParameters, "/cgi-bin/checkLogin.cgi");
 
         // Login, password and date go into the form body as they are, without URL encoding.
         var bodyContent = new HttpPostMessageBodyContent(string.Format("username={0}&password={1}&localDate={2}", _conParameters.Login, _conParameters.Password, DateTime.Now.ToString("yyyy-MM-dd")));
@@ -59,7 +59,7 @@ public class SurveonCameraClient
         if (string.IsNullOrEmpty(session))
             return string.Empty;
 
-        CgiRequest2 httpsWebRequest = new CgiRequest2(_conParameters, "/cgi-bin/event/getMotion.cgi");
+        RequestSettings httpsWebRequest = new RequestSettings(_conParameters, "/cgi-bin/event/getMotion.cgi");
         // The session is passed as a cookie-style header built from the login name and the session
         // id, as in every call after login.
         httpsWebRequest.AddHeader(string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session));
@@ -78,7 +78,7 @@ public class SurveonCameraClient
         if (string.IsNullOrEmpty(session))
             return false;
 
-        CgiRequest2 httpsWebRequest = new CgiRequest2(_conParameters, "/cgi-bin/event/saveMotion.cgi");
+        RequestSettings httpsWebRequest = new RequestSettings(_conParameters, "/cgi-bin/event/saveMotion.cgi");
         httpsWebRequest.AddHeader(string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session));
 
         var bodyContent = new HttpPostMessageBodyContent(xml);
@@ -116,7 +116,7 @@ public class SurveonCameraClient
         if (string.IsNullOrEmpty(session))
             return portTypeDefaultPort;
 
-        CgiRequest2 httpsWebRequest = new CgiRequest2(_conParameters, "/cgi-bin/liveview/GetCameraParameter.cgi");
+        RequestSettings httpsWebRequest = new RequestSettings(_conParameters, "/cgi-bin/liveview/GetCameraParameter.cgi");
         httpsWebRequest.AddHeader(string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session));
 
         var bodyContent = new HttpPostMessageBodyContent("type=1");
@@ -133,7 +133,7 @@ public class SurveonCameraClient
 
         if (results.Length > num)
         {
-            portTypeDefaultPort = IntParser.ParseInt(results[num], portTypeDefaultPort);
+            portTypeDefaultPort = Basic.ConvertHelper.StringToInt(results[num], portTypeDefaultPort);
         }
 
         return portTypeDefaultPort;
@@ -166,10 +166,10 @@ public class SurveonCameraClient
         if (string.IsNullOrEmpty(session))
             return streamDefaultPath;
 
-        CgiRequest2 httpsWebRequest = new CgiRequest2(_conParameters, "/cgi-bin/network/network_port.cgi");
+        RequestSettings httpsWebRequest = new RequestSettings(_conParameters, "/cgi-bin/network/network_port.cgi");
         httpsWebRequest.AddHeader(string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session));
 
-        var webRequest = WebRequestFactory.CreateWebRequest(httpsWebRequest);
+        var webRequest = WebRequestFactory.CreateGetRequest(httpsWebRequest);
 
         var response = httpApiHelper.ExecuteRequestGetStringResponse(webRequest, null, null, null);
 
@@ -207,10 +207,10 @@ public class SurveonCameraClient
         if (string.IsNullOrEmpty(session))
             return null;
 
-        CgiRequest2 httpsWebRequest = new CgiRequest2(_conParameters, "/cgi-bin/video/getVideoStream.cgi");
+        RequestSettings httpsWebRequest = new RequestSettings(_conParameters, "/cgi-bin/video/getVideoStream.cgi");
         httpsWebRequest.AddHeader(string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session));
 
-        var webRequest = WebRequestFactory.CreateWebRequest(httpsWebRequest);
+        var webRequest = WebRequestFactory.CreateGetRequest(httpsWebRequest);
 
         var response = httpApiHelper.ExecuteRequestGetStringResponse(webRequest, null, null, null);
         // The reply is HTML-decoded before matching, so encoded markup matches the plain-text
@@ -228,11 +228,11 @@ public class SurveonCameraClient
 
         if (string.IsNullOrEmpty(match.Value))
         {
-            Logger.LogError("Ошибка при получении параметров разрешения видеопотока", "{2A5EEB39-B977-447B-BB0E-D9C0DF907D19}");
+            ErrorLogger.LogError("Ошибка при получении параметров разрешения видеопотока", "{2A5EEB39-B977-447B-BB0E-D9C0DF907D19}");
             return null;
         }
 
-        var selectedValue = IntParser.ParseInt(match.Groups["selectedValue"].Value, 0);
+        var selectedValue = Basic.ConvertHelper.StringToInt(match.Groups["selectedValue"].Value, 0);
         foreach (System.Text.RegularExpressions.Capture captc in match.Groups["case"].Captures)
         {
             // Each captured option is matched again to read its number, width and height; a
@@ -242,15 +242,15 @@ public class SurveonCameraClient
 
             if (string.IsNullOrEmpty(match.Value))
             {
-                Logger.LogError("Ошибка при получении разрешения видеопотока", "{601DDA43-67D3-487D-A761-54F178394649}");
+                ErrorLogger.LogError("Ошибка при получении разрешения видеопотока", "{601DDA43-67D3-487D-A761-54F178394649}");
                 return null;
             }
 
-            var numberValue = IntParser.ParseInt(match.Groups["number"].Value, 0);
+            var numberValue = Basic.ConvertHelper.StringToInt(match.Groups["number"].Value, 0);
             if (selectedValue == numberValue)
             {
-                var width = IntParser.ParseInt(match.Groups["width"].Value, 0);
-                var height = IntParser.ParseInt(match.Groups["height"].Value, 0);
+                var width = Basic.ConvertHelper.StringToInt(match.Groups["width"].Value, 0);
+                var height = Basic.ConvertHelper.StringToInt(match.Groups["height"].Value, 0);
 
                 // For the option "HD(1920x1080)" with value 2 and s = 2, the result is 1920 by
                 // 1080. If no option number equals s, the result is null.

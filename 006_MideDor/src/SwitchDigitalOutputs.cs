@@ -1,18 +1,18 @@
 using System.Collections.Generic;
 using MideDor.DevCon._2N.Models.AccessUnit.IO;
 
-public class SwitchDigitalOutputs : DigitalOutputsBase
+public class SwitchDigitalOutputs : DigitalOutputsControllerBase
 {
     public SwitchDigitalOutputs(Gardalor.RealTimeFrameProviding.ConnectionParameters conParameters) : base(conParameters)
     {
     }
 
-    public override void EnableOutputStatesRequest()
+    public override void Reinitialization()
     {
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
     }
 
-    public override void SetOutputState(int portNumber, int state)
+    public override void SetOutput(int portNumber, int state)
     {
         // Only a state of exactly 1 switches on; any other value, including 2 or -1, sends "off".
         var stateName = state == 1 ? "on" : "off";
@@ -20,7 +20,7 @@ public class SwitchDigitalOutputs : DigitalOutputsBase
         // switch=1 in the request.
         var realPortNumber = portNumber + 1;
 
-        var responseJson = HttpRequestHelper.ExecuteGetRequest(HttpResponseReader,
+        var responseJson = HttpRequestExecutor.ExecuteGetRequest(CommandExecutor,
             ConParams,
             string.Format("/api/switch/ctrl?switch={0}&action={1}", realPortNumber, stateName));
 
@@ -29,13 +29,13 @@ public class SwitchDigitalOutputs : DigitalOutputsBase
         // A failed switch request is only logged, never thrown, so callers cannot tell it failed.
         if (!response.Success)
         {
-            Logger.LogError(string.Format("Error while changing output state: {0}", response));
+            ErrorLogger.LogError(string.Format("Error while changing output state: {0}", response));
         }
     }
 
     public override List<Gardalor.IpDevices.IO.DigitalPort> GetOutputsStates()
     {
-        var statusJson = HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, ConParams, "/api/switch/status");
+        var statusJson = HttpRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams, "/api/switch/status");
 
         var ports = SwitchResponseParser.ParseSwitchStates(statusJson);
 

@@ -10,7 +10,7 @@ using Basic.Queues;
 /// Sends operator talkback audio to the device as one long HTTP POST. The frames go out raw over a
 /// TCP socket after the header.
 /// </summary>
-public class TalkbackAudioSender : FrameProviderBase7
+public class TalkbackAudioSender : CameraStreamBase
 {
     private const int PacingInterval = 130;
     private System.IO.Stream _stream;
@@ -23,18 +23,18 @@ public class TalkbackAudioSender : FrameProviderBase7
     {
     }
 
-    protected override void QueueOutputSound(RawSoundFrame frame)
+    protected override void PushSoundFrame(RawSoundFrame frame)
     {
         _soundQueue.Enqueue(frame);
     }
 
-    protected override bool OpenConnection(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        SetDefaultPort(80);
+        SetServerAndPort(80);
         // Frames from before this connection are dropped so stale speech is not sent.
         _soundQueue.Clear();
         _client = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        _client.Connect(host, port);
+        _client.Connect(ipAddress, port);
         _stream = _client.GetStream();
         var str = BuildRequestHeader();
         var shapesBytes = Encoding.UTF8.GetBytes(str);
@@ -42,12 +42,12 @@ public class TalkbackAudioSender : FrameProviderBase7
         return true;
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         SocketCloser.ReleaseClient(_client);
     }
 
-    protected override void SendQueuedAudio(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         // Writes are spaced by PacingInterval so the audio is not sent faster than real time.
         var tempCountingToWriting = new FramePacer2(PacingInterval);
@@ -73,7 +73,7 @@ public class TalkbackAudioSender : FrameProviderBase7
     {
         // Content-Length is set to int.MaxValue so the device keeps reading the body for as long
         // as the stream stays open, with no chunked encoding. The response is never read.
-        string requestString = string.Format("POST /live/audiocomm.cgi HTTP/1.1\r\nCache-Control: no_cache, must-revalidate\r\nConnection: close\r\nPragma: no_cache\r\nContent-Type: audio/MP4U\r\nExpires: -1\r\nUser-Agent: Ipcms/1.0\r\nContent-Length: 2147483647\r\nHost: {0}\r\n\r\n", host);
+        string requestString = string.Format("POST /live/audiocomm.cgi HTTP/1.1\r\nCache-Control: no_cache, must-revalidate\r\nConnection: close\r\nPragma: no_cache\r\nContent-Type: audio/MP4U\r\nExpires: -1\r\nUser-Agent: Ipcms/1.0\r\nContent-Length: 2147483647\r\nHost: {0}\r\n\r\n", ipAddress);
         return requestString;
     }
 }

@@ -4,20 +4,15 @@ using System.IO;
 using System.Windows;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
-using Gardalor.DriverUtils;
-using Gardalor.StreamReceiving;
-using Gardalor.ConfigurationBackup.ReaderWriter;
 using Basic;
 using Basic.Utils.Network;
 using Basic.Utils.Xml;
-using Vit.Core.Primitives;
-using Vit.Core.Primitives.Xml;
 
 /// <summary>
 /// Raises motion for the whole frame whenever two consecutive 1024-byte reads from a raw TCP feed
 /// differ, and ends motion on the first read that matches.
 /// </summary>
-public class TcpFrameProvider3 : FrameProviderBase7
+public class TcpFrameProvider3 : CameraStreamBase
 {
     private TcpClient RtspConnection; //сокет для подключения к камере
     private Stream stream; //поток для получения медиапотока с камеры
@@ -31,10 +26,10 @@ public class TcpFrameProvider3 : FrameProviderBase7
         : base(conParams, subParams) { }
 
     //устанавливаем соединение:
-    protected override bool OpenConnection(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         //парсим адрес:
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
         //сбрасываем состояние детектора и производим определение параметров детектора:
@@ -45,13 +40,13 @@ public class TcpFrameProvider3 : FrameProviderBase7
 
         RtspConnection = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
         //подключаемся к камере:
-        RtspConnection.Connect(host, port);
+        RtspConnection.Connect(ipAddress, port);
         //получаем ссылку на поток:
         stream = RtspConnection.GetStream();
         return true;
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if (RtspConnection != null)
         {
@@ -63,7 +58,7 @@ public class TcpFrameProvider3 : FrameProviderBase7
         }
     }
 
-    protected override void ReceiveFrames(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         byte[] previous = new byte[1024];
         byte[] current = null;

@@ -68,7 +68,7 @@ public class TcpStreamSession
 		}
 		catch (Exception ex)
 		{
-			Logger.LogError2(ex, "6AC3E6F3-F5C8-4609-A4B1-05D91149A66A");
+			ErrorLogger.LogError(ex, "6AC3E6F3-F5C8-4609-A4B1-05D91149A66A");
 			return false;
 		}
 	}
@@ -122,7 +122,7 @@ public class TcpStreamSession
 		}
 		catch (Exception ex)
 		{
-			Logger.LogError2(ex, "666CAD45-5622-4817-B682-08712D9CA4D4");
+			ErrorLogger.LogError(ex, "666CAD45-5622-4817-B682-08712D9CA4D4");
 		}
 	}
 
@@ -164,7 +164,7 @@ public class TcpStreamSession
 		}
 		catch (Exception ex)
 		{
-			Logger.LogError2(ex, "CA0CC0DE-7763-46A0-B61C-406A957EEC36");
+			ErrorLogger.LogError(ex, "CA0CC0DE-7763-46A0-B61C-406A957EEC36");
 			return false;
 		}
 	}

@@ -6,7 +6,7 @@ using Basic.Device.Analysts.Events;
 /// <summary>
 /// Alarm-only provider: it yields no frames and polls the camera's thermal alarm.
 /// </summary>
-internal class ThermalAlarmAnalyst : FrameProviderBase7
+internal class ThermalAlarmAnalyst : CameraStreamBase
 {
     private readonly ThermalAlarmClient _thermalClient;
 
@@ -16,7 +16,7 @@ internal class ThermalAlarmAnalyst : FrameProviderBase7
         _thermalClient = new ThermalAlarmClient(ConParams);
     }
 
-    protected override bool _VnrB8eoh8ByRhR0FHvHsdVvBJuv(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // Zone discovery runs once per connect. If no active zone is found, zone 0 is used for
         // polling.
@@ -24,9 +24,9 @@ internal class ThermalAlarmAnalyst : FrameProviderBase7
         return true;
     }
 
-    protected override void _HQ84IURMZmRMrps3brnG5izb9Ey() { }
+    protected override void ClearSources() { }
 
-    protected override void _3kDWAdoZbWWGIhTShKXa1AVC5Zc(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         // The measure area is read once per session, so moving the box on the camera takes effect
         // only after a reconnect.

@@ -13,13 +13,13 @@ internal class ThermalAlarmClient
     private int _threadZone;
     private int _thermalMaxTempFuncId;
 
-    private readonly ErrorLogger _errorLogger = new ErrorLogger(60000, false);
+    private readonly RateLimitedLogger _errorLogger = new RateLimitedLogger(60000, false);
     /// <summary>
     /// Maps camera coordinates (0..80) onto normalized 0..1 frame coordinates. For example, 40
     /// gives 0.5.
     /// </summary>
     private readonly RangeMapper _rangeMapper = new RangeMapper(80.0D, 0.0D, 1.0D, 0.0D);
-    private readonly HttpRequestSender _requestSender = new HttpRequestSender();
+    private readonly CgiWebClient _requestSender = new CgiWebClient();
 
     public ThermalAlarmClient(ConnectionParameters connectionParameters)
     {
@@ -114,7 +114,7 @@ internal class ThermalAlarmClient
     private string BrilavioCommand(string resource)
     {
         var content = String.Format("action=get&resource={0}", resource);
-        var respond = HttpRequestHelper.ExecutePostRequest(_requestSender, _connectionParameters, "/res.php", content);
+        var respond = HttpRequestExecutor.ExecutePostRequest(_requestSender, _connectionParameters, "/res.php", content);
 
         // Replies come as JSON strings; the quotes are stripped so that plain comparisons like
         // "true" work.

@@ -47,7 +47,7 @@ public class TopSeeClient {
     /// </summary>
     private readonly byte[] _buffer = new byte[3072];
 
-    private readonly HttpRequestSender _requestSender = new HttpRequestSender(false);
+    private readonly CgiWebClient _requestSender = new CgiWebClient(false);
 
     public TopSeeClient(ConnectionParameters conParams) {
         _conParams = conParams;
@@ -55,16 +55,16 @@ public class TopSeeClient {
 
 
     public int GetPtzPort() {
-        var request = new CgiRequest2(_conParams, "/cgi-bin/getptzport.cgi");
-        var webRequest = WebRequestFactory.CreateWebRequest(request);
-        var ans = _requestSender.SendRequest(webRequest);
+        var request = new RequestSettings(_conParams, "/cgi-bin/getptzport.cgi");
+        var webRequest = WebRequestFactory.CreateGetRequest(request);
+        var ans = _requestSender.DownloadString(webRequest);
         if (ans == null) {
-            Logger.LogError("Ошибка при определении порта для детекции движения", "9E951C61-C71A-4D81-832D-EAA89FA63655");
+            ErrorLogger.LogError("Ошибка при определении порта для детекции движения", "9E951C61-C71A-4D81-832D-EAA89FA63655");
             return DefaultPtzPort;
         }
 
         // A reply that does not parse as an integer falls back to port 8091.
-        return IntParser.ParseInt(ans, DefaultPtzPort);
+        return Basic.ConvertHelper.StringToInt(ans, DefaultPtzPort);
     }
 
     public OutputSoundCodec CreateOutputSoundCodec() {

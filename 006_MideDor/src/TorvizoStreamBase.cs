@@ -6,8 +6,6 @@ using Gardalor.IpDevices.Exceptions;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Data;
-using Basic.MefComponentStorage;
-using Basic.MessageService;
 using Basic.Parsing.TransportLevel.Pattern;
 using MacroscopSDK;
 using MideDor.DevCon.Torvizo.Models.V_Series;
@@ -19,17 +17,17 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
-public abstract class TorvizoStreamBase : FrameProviderBase7
+public abstract class TorvizoStreamBase : CameraStreamBase
 {
 	private Torvizo_VSeries_DetectionHelper detectionHelper;
 
-	private readonly CameraSettings nalUnitValidator;
+	private readonly VideoCodec2 nalUnitValidator;
 
-	private VideoFrameSource mainVideoSource;
+	private VideoStreamDecoder mainVideoSource;
 
-	private VideoFrameSource altVideoSource;
+	private VideoStreamDecoder altVideoSource;
 
-	private SoundFrameSource soundSource;
+	private AudioFrameDispatcher soundSource;
 
 	private TcpClient tcpClient;
 
@@ -47,7 +45,7 @@ public abstract class TorvizoStreamBase : FrameProviderBase7
 		1
 	};
 
-	private readonly AudioCodec soundFormat = new PcmSoundFormat(8000, 16, 1, GBitOrder.LittleEndian);
+	private readonly CodecBase soundFormat = new PcmSoundFormat(8000, 16, 1, GBitOrder.LittleEndian);
 
 	protected TorvizoStreamBase(ConnectionParameters conParams, SubStreamParameters[] subParams) : base(conParams, subParams)
 	{
@@ -59,7 +57,7 @@ public abstract class TorvizoStreamBase : FrameProviderBase7
 		this.nalUnitValidator = new NalUnitValidator(b);
 	}
 
-	protected override bool TryOpen(CancellationToken b)
+	protected override bool OpenStream(CancellationToken b)
 	{
 		this.port = (this.conParams.ExternalNetworkPortStorage[TorvizoDeviceFinder.DefaultVideoPort].IsExternallyDefined ? this.conParams.ExternalNetworkPortStorage[TorvizoDeviceFinder.DefaultVideoPort].PortValue : TorvizoDeviceFinder.DefaultVideoPort);
 		if (this.conParams.IsCamMDEnabled)
@@ -73,7 +71,7 @@ public abstract class TorvizoStreamBase : FrameProviderBase7
 	private bool Connect()
 	{
 		this.tcpClient = SocketFactory.CreateClient(this.conParams.IsNarrow, this.conParams.IsIpv6Enabled);
-		this.tcpClient.Connect(this.host, this.port);
+		this.tcpClient.Connect(this.ipAddress, this.port);
 		this.networkStream = this.tcpClient.GetStream();
 		return true;
 	}
@@ -87,12 +85,12 @@ public abstract class TorvizoStreamBase : FrameProviderBase7
 			49,
 			94
 		};
-		byte[] bytes = Encoding.UTF8.GetBytes(this.Credentials2.UserName);
+		byte[] bytes = Encoding.UTF8.GetBytes(this.credentials.UserName);
 		byte[] source2 = new byte[]
 		{
 			94
 		};
-		byte[] bytes2 = Encoding.UTF8.GetBytes(this.Credentials2.Password);
+		byte[] bytes2 = Encoding.UTF8.GetBytes(this.credentials.Password);
 		byte[] source3 = new byte[]
 		{
 			36,
@@ -454,7 +452,7 @@ public abstract class TorvizoStreamBase : FrameProviderBase7
 		}
 	}
 
-	protected override void CloseConnection()
+	protected override void ClearSources()
 	{
 		if (this.tcpClient != null)
 		{
@@ -463,16 +461,16 @@ public abstract class TorvizoStreamBase : FrameProviderBase7
 		}
 	}
 
-	protected override void ReadFrames(CancellationToken b)
+	protected override void PlaybackLoop(CancellationToken b)
 	{
-		this.mainVideoSource = new VideoFrameSource(this.ReferencedBytesFactory);
+		this.mainVideoSource = new VideoStreamDecoder(this.memoryManager);
 		this.mainVideoSource._XMFYaJcsro6e22AZ6uy5USXXiRA += new Action<RawVideoFrame>(this.OnMainVideoFrame);
 		if (this.hasAltStream)
 		{
-			this.altVideoSource = new VideoFrameSource(this.ReferencedBytesFactory);
+			this.altVideoSource = new VideoStreamDecoder(this.memoryManager);
 			this.altVideoSource._XMFYaJcsro6e22AZ6uy5USXXiRA += new Action<RawVideoFrame>(this.OnAltVideoFrame);
 		}
-		this.soundSource = new SoundFrameSource(this.ReferencedBytesFactory);
+		this.soundSource = new AudioFrameDispatcher(this.memoryManager);
 		this.soundSource._D1WCAGcpn7Ft5eN5ap8xlrpxk4J += new Action<RawSoundFrame>(this.OnSoundFrame);
 		ChunkReader3 chunkReader = ServiceLocator._BuluwqSWHIPFPF0cCxFjsVcROpQ<ChunkReader3>(this._dOhAuJcc7qpgMCYjUfE4jq5VXH4);
 		while (!b.IsCancellationRequested)
@@ -482,7 +480,7 @@ public abstract class TorvizoStreamBase : FrameProviderBase7
 		}
 	}
 
-	protected override TransportPattern CreateMultipartReader()
+	protected override ParserParameters CreateRtpParser()
 	{
 		byte[] array = new byte[]
 		{
@@ -499,7 +497,7 @@ public abstract class TorvizoStreamBase : FrameProviderBase7
 			13,
 			10
 		};
-		return new MultipartBorderParser(this.networkStream, array, array, IncomingBorder.None);
+		return new PatternParser3(this.networkStream, array, array, IncomingBorder.None);
 	}
 
 	private void ProcessChunk(ByteDataChunk b)

@@ -1,13 +1,11 @@
 using Gardalor;
 using Gardalor.Frames.Sound;
-using Gardalor.Ipc;
-using Gardalor.IpDevices.InputSoundCodecs;
 using Gardalor.RealTimeFrameProviding;
 
 using System.Net.Sockets;
 using System.Threading;
 
-internal class UdpAudioUplink : FrameProviderBase7
+internal class UdpAudioUplink : CameraStreamBase
 {
     #region - Fields declare -
 
@@ -29,7 +27,7 @@ internal class UdpAudioUplink : FrameProviderBase7
 
     #region - Processing record -
 
-    protected override void ProcessSoundFrame(RawSoundFrame frame)
+    protected override void PushSoundFrame(RawSoundFrame frame)
     {
         _audioBuffer.Enqueue(frame);
     }
@@ -38,20 +36,20 @@ internal class UdpAudioUplink : FrameProviderBase7
 
     #region - Main methods -
 
-    protected override bool OpenConnection(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // The default port is set but the socket below connects to the fixed port 5432 instead.
-        SetDefaultPort(80);
+        SetServerAndPort(80);
 
         _udpClient = SocketFactory2.CreateUdpClient(null, null, exclusiveAddressUse: false, false, base.GetAddressFamily(), reuseAddress: false);
         // Connecting a UDP client only fixes the remote endpoint; no packet is sent, so an
         // unreachable camera is not detected here.
-        _udpClient.Connect(host, 5432);
+        _udpClient.Connect(ipAddress, 5432);
 
         return true;
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         // The field is not cleared after Close, so a later call closes the same client again.
         if (_udpClient != null)
@@ -64,7 +62,7 @@ internal class UdpAudioUplink : FrameProviderBase7
     /// Each dequeued buffer goes out as one datagram; a null from Dequeue is skipped and the loop
     /// polls again.
     /// </summary>
-    protected override void PumpFrames(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         while (!cancellationToken.IsCancellationRequested)
         {

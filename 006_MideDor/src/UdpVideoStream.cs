@@ -7,16 +7,16 @@ using System.Threading;
 /// Starts a camera UDP stream over HTTP, then reads bordered packets and passes on only those whose
 /// embedded JPEG passes the length and sequence checks.
 /// </summary>
-public class UdpVideoStream : FrameProviderBase7
+public class UdpVideoStream : CameraStreamBase
 {
-    private VideoFrameSource _frameSource;
-    private readonly CameraSettings _frameBuffer = new FrameBuffer6();
+    private VideoStreamDecoder _frameSource;
+    private readonly VideoCodec2 _frameBuffer = new PlainVideoCodec();
     private int _clientPort = -1;
     private int _serverPort = -1;
 
     public UdpVideoStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams) { }
 
-    protected override void ReceiveFrames(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         UdpClient client;
         String localAddress = IPAddress.Any.ToString();
@@ -76,7 +76,7 @@ public class UdpVideoStream : FrameProviderBase7
         UdpSender._5P7A4AqanWImJ4KGesfnpK9jqLh(client, playCommand, playCommand.Length, host, _serverPort);
         UdpSender._5P7A4AqanWImJ4KGesfnpK9jqLh(client, playCommand, playCommand.Length, host, _serverPort);
         UdpSender._5P7A4AqanWImJ4KGesfnpK9jqLh(client, playCommand, playCommand.Length, host, _serverPort);
-        _frameSource = new VideoFrameSource(ReferencedBytesFactory);
+        _frameSource = new VideoStreamDecoder(memoryManager);
         _frameSource._XMFYaJcsro6e22AZ6uy5USXXiRA += _drJpNOPQyE5ztEsb6vXd5z9w8MQ;
         BorderedFrameParser parser = new BorderedFrameParser(client, border, border, MideDor.DevCon.IRZ.Video.IncomingBorder.First);
         while (!cancellationToken.IsCancellationRequested)
@@ -153,7 +153,7 @@ public class UdpVideoStream : FrameProviderBase7
         _frameSource._BRlI5dtpZS0Ezdab7msWVDdxtQb(jpeg, true, _frameBuffer);
     }
 
-    protected override bool StartStreaming(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         _kuSsGUixflv8faQWPtOXR8iEayb = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
@@ -166,8 +166,8 @@ public class UdpVideoStream : FrameProviderBase7
         }
         // The camera is told both ports, so the stop request must reuse the same values; ch=1 is
         // the main stream and ch=2 the secondary.
-        Path2 = (("/udpvideo.cgi?sport=" + _serverPort + "&cport=" + _clientPort) + "&cmd=play&" + ((subParams.StreamType == Gardalor.StreamTypes.First) ? "ch=1" : "ch=2"));
-        ContentBase = String.Format("http://{0}:{1}{2}", host, _kuSsGUixflv8faQWPtOXR8iEayb, Path2);
+        auxiliaryText = (("/udpvideo.cgi?sport=" + _serverPort + "&cport=" + _clientPort) + "&cmd=play&" + ((subParams.StreamType == Gardalor.StreamTypes.First) ? "ch=1" : "ch=2"));
+        ContentBase = String.Format("http://{0}:{1}{2}", host, _kuSsGUixflv8faQWPtOXR8iEayb, auxiliaryText);
 
         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ContentBase);
         request.Method = "GET";
@@ -176,9 +176,9 @@ public class UdpVideoStream : FrameProviderBase7
         {
             request.Proxy = null;
         }
-        if (!String.IsNullOrEmpty(Credentials2.UserName) || !String.IsNullOrEmpty(Credentials2.Password))
+        if (!String.IsNullOrEmpty(credentials.UserName) || !String.IsNullOrEmpty(credentials.Password))
         {
-            String authorization = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+            String authorization = BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
             request.Headers.Add(HttpRequestHeader.Authorization, String.Format("Basic {0}", authorization));
         }
         Logger.Log(("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase));
@@ -187,13 +187,13 @@ public class UdpVideoStream : FrameProviderBase7
         return true;
     }
 
-    protected override void StopStreaming()
+    protected override void ClearSources()
     {
         // A port of -1 means streaming was never started, so there is nothing to stop.
         if (_serverPort != -1)
         {
-            Path2 = (("/udpvideo.cgi?sport=" + _serverPort + "&cport=" + _clientPort) + "&cmd=stop&" + ((subParams.StreamType == Gardalor.StreamTypes.First) ? "ch=1" : "ch=2"));
-            ContentBase = String.Format("http://{0}:{1}{2}", host, _kuSsGUixflv8faQWPtOXR8iEayb, Path2);
+            auxiliaryText = (("/udpvideo.cgi?sport=" + _serverPort + "&cport=" + _clientPort) + "&cmd=stop&" + ((subParams.StreamType == Gardalor.StreamTypes.First) ? "ch=1" : "ch=2"));
+            ContentBase = String.Format("http://{0}:{1}{2}", host, _kuSsGUixflv8faQWPtOXR8iEayb, auxiliaryText);
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ContentBase);
             request.Method = "GET";
@@ -202,9 +202,9 @@ public class UdpVideoStream : FrameProviderBase7
             {
                 request.Proxy = null;
             }
-            if (!String.IsNullOrEmpty(Credentials2.UserName) || !String.IsNullOrEmpty(Credentials2.Password))
+            if (!String.IsNullOrEmpty(credentials.UserName) || !String.IsNullOrEmpty(credentials.Password))
             {
-                String authorization = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+                String authorization = BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
                 request.Headers.Add(HttpRequestHeader.Authorization, String.Format("Basic {0}", authorization));
             }
             Logger.Log(("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase));
@@ -317,7 +317,7 @@ public class UdpVideoStream : FrameProviderBase7
                 resolutionCode = 0;
             }
             request = String.Format("http://{0}/params.cgi?resolution{1}={2}", conParams.Address, channel, resolutionCode);
-            response = CameraHttpClient3.SendRequest(credentials, request);
+            response = HttpDeviceHelper.GetTextWithOptions(credentials, request);
             Logger.Log(("Смена разрешения." + Environment.NewLine + "Запрос: " + request + Environment.NewLine + "Ответ: " + Environment.NewLine + response));
         }
 
@@ -326,7 +326,7 @@ public class UdpVideoStream : FrameProviderBase7
             // The frame rate is sent without a channel suffix, so it applies regardless of the
             // selected stream.
             request = String.Format("http://{0}/params.cgi?fps={1}", conParams.Address, subParams.LiveFrameRate);
-            response = CameraHttpClient3.SendRequest(credentials, request);
+            response = HttpDeviceHelper.GetTextWithOptions(credentials, request);
             Logger.Log(("Смена фпс." + Environment.NewLine + "Запрос: " + request + Environment.NewLine + "Ответ: " + Environment.NewLine + response));
         }
 
@@ -337,7 +337,7 @@ public class UdpVideoStream : FrameProviderBase7
             // 10 = -80.
             Int32 quality = ((90 - (7 * subParams.CompressionLevel)) / 10) * 10;
             request = String.Format("http://{0}/params.cgi?quality{1}={2}", conParams.Address, channel, quality);
-            response = CameraHttpClient3.SendRequest(credentials, request);
+            response = HttpDeviceHelper.GetTextWithOptions(credentials, request);
             Logger.Log(("Смена компрессии." + Environment.NewLine + "Запрос: " + request + Environment.NewLine + "Ответ: " + Environment.NewLine + response));
         }
     }

@@ -90,7 +90,7 @@ public class VcmTunnelClient {
             return false;
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "Ошибка при посылки данных камере по протоколу VCM: \n" + data);
+            ErrorLogger.LogError(ex, "Ошибка при посылки данных камере по протоколу VCM: \n" + data);
             return false;
         }
     }
@@ -136,7 +136,7 @@ public class VcmTunnelClient {
                 // milliseconds. A camera that pauses longer than that mid-reply yields a truncated
                 // response, and the caller gets only what has arrived so far.
                 if (stream.DataAvailable == false) {
-                    ThreadHelper.Wait(waitTime);
+                    ThreadHelper.SleepSafely(waitTime);
                     if (stream.DataAvailable == false) {
                         break;
                     }
@@ -148,7 +148,7 @@ public class VcmTunnelClient {
             return Encoding.ASCII.GetString(receivedAnswer, 0, receivedBytesCnt);
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "Ошибка при чтении данных с камеры по протоколу VCM при установлении соединения.");
+            ErrorLogger.LogError(ex, "Ошибка при чтении данных с камеры по протоколу VCM при установлении соединения.");
             return null;
         }
     }
@@ -196,7 +196,7 @@ public class VcmTunnelClient {
                 throw new ApplicationException("CLOSE failed");
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "");
+            ErrorLogger.LogError(ex, "");
         }
 
         try {
@@ -209,7 +209,7 @@ public class VcmTunnelClient {
             }
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "");
+            ErrorLogger.LogError(ex, "");
         }
 
         try {
@@ -221,7 +221,7 @@ public class VcmTunnelClient {
             }
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "");
+            ErrorLogger.LogError(ex, "");
         }
 
         try {
@@ -233,7 +233,7 @@ public class VcmTunnelClient {
             }
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "");
+            ErrorLogger.LogError(ex, "");
         }
     }
     /// <summary>
@@ -328,7 +328,7 @@ public class VcmTunnelClient {
             return true;
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "");
+            ErrorLogger.LogError(ex, "");
             return false;
         }
     }
@@ -384,7 +384,7 @@ public class VcmTunnelClient {
             return true;
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "");
+            ErrorLogger.LogError(ex, "");
             return false;
         }
     }
@@ -433,7 +433,7 @@ public class VcmTunnelClient {
             return true;
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "");
+            ErrorLogger.LogError(ex, "");
             return false;
         }
     }
@@ -471,7 +471,7 @@ public class VcmTunnelClient {
             return true;
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "");
+            ErrorLogger.LogError(ex, "");
             return false;
         }
     }
@@ -492,7 +492,7 @@ public class VcmTunnelClient {
             return true;
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "");
+            ErrorLogger.LogError(ex, "");
             return false;
         }
     }
@@ -512,7 +512,7 @@ public class VcmTunnelClient {
             return true;
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "");
+            ErrorLogger.LogError(ex, "");
             return false;
         }
     }
@@ -532,7 +532,7 @@ public class VcmTunnelClient {
             return true;
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "");
+            ErrorLogger.LogError(ex, "");
             return false;
         }
     }
@@ -561,7 +561,7 @@ public class VcmTunnelClient {
             return false;
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "Ошибка при посылки данных камере при установлении соединения.");
+            ErrorLogger.LogError(ex, "Ошибка при посылки данных камере при установлении соединения.");
             return false;
         }
     }
@@ -588,7 +588,7 @@ public class VcmTunnelClient {
             }
         }
         catch (Exception ex) {
-            Logger.LogError2(ex, "Ошибка при чтении данных с камеры по протоколу VCM при установлении соединения.");
+            ErrorLogger.LogError(ex, "Ошибка при чтении данных с камеры по протоколу VCM при установлении соединения.");
             return null;
         }
     }

@@ -4,7 +4,6 @@ using System.Net;
 using System.Threading;
 using System.Collections.Generic;
 using Basic.Data;
-using MideDor.DevCon.Evidence.Models.Evidence_Dome.Video;
 
 public class VdgHttpStream
 {

@@ -10,25 +10,25 @@ using Basic.Utils.Network;
 /// <summary>
 /// Base for streams that send each video chunk at once as its own frame, with optional G.711 sound.
 /// </summary>
-public abstract class VideoStreamBase : FrameProviderBase7
+public abstract class VideoStreamBase : CameraStreamBase
 {
-    private VideoFrameSource _videoSource;
-    private SoundFrameSource _soundSource;
+    private VideoStreamDecoder _videoSource;
+    private AudioFrameDispatcher _soundSource;
     protected DataChunkSource _rtspClient;
-    private readonly CameraSettings _chunkSink = new ChunkSink();
+    private readonly VideoCodec2 _chunkSink = new RawVideoCodec();
     private readonly G711UCodec _soundCodec = new G711UCodec();
 
     public VideoStreamBase(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
 
-    protected override bool StartStream(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Address, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Address, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        Path2 = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.OptionalPart, string.Empty);
+        auxiliaryText = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.OptionalPart, string.Empty);
         return true;
     }
 
-    protected override void OnEndWork()
+    protected override void ClearSources()
     {
         if (_rtspClient != null)
         {
@@ -40,11 +40,11 @@ public abstract class VideoStreamBase : FrameProviderBase7
     /// <summary>
     /// _rtspClient must be set by a derived class before this runs.
     /// </summary>
-    protected override void ReadFrames(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        _videoSource = new VideoFrameSource(ReferencedBytesFactory);
-        _videoSource.FrameReady += OnFrame;
-        _soundSource = new SoundFrameSource(ReferencedBytesFactory);
+        _videoSource = new VideoStreamDecoder(memoryManager);
+        _videoSource.FrameReceived += OnFrame;
+        _soundSource = new AudioFrameDispatcher(memoryManager);
         _soundSource.SoundReady += OnSound;
         _rtspClient.Subscribe(OnVideoProviderContentData, OnVideoProviderSoundData, token);
     }
@@ -54,7 +54,7 @@ public abstract class VideoStreamBase : FrameProviderBase7
         // An empty or null chunk resets the video source and skips sending.
         if (chunk == null || chunk.Length <= 0)
         {
-            _videoSource.Reset();
+            _videoSource.Flush();
             return;
         }
 
@@ -96,8 +96,8 @@ public abstract class VideoStreamBase : FrameProviderBase7
         try
         {
             // The body is a URL-encoded JSON object holding the user name.
-            string body = string.Format("%7B%22username%22%3A%22{0}%22%2C%22talktype%22%3A%221%22%2C%22logintype%22%3A%220%22%7D", Credentials2.UserName);
-            string response = CameraHttpClient3.SendRequest(Credentials2, string.Format("http://{0}:{1}/olp.js", host, port), body);
+            string body = string.Format("%7B%22username%22%3A%22{0}%22%2C%22talktype%22%3A%221%22%2C%22logintype%22%3A%220%22%7D", credentials.UserName);
+            string response = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}:{1}/olp.js", ipAddress, port), body);
             // Takes the text between '=' and '>' after "SetHostPort' value".
             string portValue = ResponseParser.GetFieldValue(response, "SetHostPort' value", new char[] { '=' }, new char[] { '>' });
             port = int.Parse(portValue);
@@ -105,7 +105,7 @@ public abstract class VideoStreamBase : FrameProviderBase7
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при определинии порта для передачи данных");
+            ErrorLogger.LogError(ex, "Ошибка при определинии порта для передачи данных");
             port = 37777;
             return true;
         }

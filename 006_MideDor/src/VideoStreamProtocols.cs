@@ -3,18 +3,15 @@ using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Data;
-using Basic.Delegation;
 using Basic.Exceptions;
 using Basic.Parsing.TransportLevel;
 using Basic.Parsing.TransportLevel.Custom;
-using Basic.Serialization.Binary;
-using Basic.Utils.Structure;
 using System;
 using System.Net.Sockets;
 using System.Threading;
 
 internal class FrameStreamProvider
-  : FrameProviderBase7
+  : CameraStreamBase
 {
     #region BufferItemType
     public enum FrameType
@@ -32,15 +29,15 @@ internal class FrameStreamProvider
 
     private const Int32 BackFrameCounterMaxFaults = 5;
 
-    protected VideoFrameSource VideoSource;
-    protected SoundFrameSource SoundSource;
+    protected VideoStreamDecoder VideoSource;
+    protected AudioFrameDispatcher SoundSource;
     protected RawVideoFrameProvider Connection;
     protected FrameType? CurrentFrameType;
 
-    private readonly CameraSettings FrameValidator;
+    private readonly VideoCodec2 FrameValidator;
     private Int32? BackFrameCounter;
     protected readonly ChecksumCalculator PendingBytes = new ChecksumCalculator(10);
-    private readonly AudioCodec SoundCodec = new G711ACodec();
+    private readonly CodecBase SoundCodec = new G711ACodec();
     private readonly PayloadLengthReader LengthReader = new PayloadLengthReader();
 
     #endregion
@@ -61,7 +58,7 @@ internal class FrameStreamProvider
 
     #endregion
 
-    protected override bool TryStart(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         BackFrameCounter = null;
         CreateStream();
@@ -76,7 +73,7 @@ internal class FrameStreamProvider
         this.Connection = new RawVideoFrameProvider(ConParams, SubParams);
     }
 
-    protected override void CloseStream()
+    protected override void ClearSources()
     {
         if (Connection != null)
         {
@@ -85,19 +82,19 @@ internal class FrameStreamProvider
         }
     }
 
-    protected override TransportPattern CreateFrameReader()
+    protected override ParserParameters CreateRtpParser()
     {
-        return new ActiPacketReader(this.Connection.MediaStream, null);
+        return new CustomStreamParser(this.Connection.MediaStream, null);
     }
 
-    protected override void RunReceiveLoop(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         PendingBytes.Clear();
         CreateVideoSource();
 
         if (this.conParams.IsSoundOn == true)
         {
-            SoundSource = new SoundFrameSource(ReferencedBytesFactory);
+            SoundSource = new AudioFrameDispatcher(memoryManager);
             SoundSource.RawSoundFrameExtracted += new Action<RawSoundFrame>(sp_RawSoundFrameExtracted);
         }
 
@@ -109,7 +106,7 @@ internal class FrameStreamProvider
 
     protected virtual void CreateVideoSource()
     {
-        VideoSource = new VideoFrameSource(ReferencedBytesFactory);
+        VideoSource = new VideoStreamDecoder(memoryManager);
         VideoSource.GotFrame += new Action<RawVideoFrame>(tr_GotFrame);
     }
 

@@ -2,15 +2,14 @@ using Gardalor;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
-using MideDor.DevCon.Vidigi.Basic.Device;
 using MideDor.DevCon.Vidigi.Basic.Video;
 using System;
 using System.Threading;
 using System.Windows;
 
-public abstract class VideoStreamSessionBase : FrameProviderBase7 {
-  private readonly CameraSettings NalValidator;
-  private VideoFrameSource FrameSource;
+public abstract class VideoStreamSessionBase : CameraStreamBase {
+  private readonly VideoCodec2 NalValidator;
+  private VideoStreamDecoder FrameSource;
   protected VdgStreamReceiver MediaStream;
   protected MotionDetector2 MotionDetection;
   private bool IsMotionDetectionReady;
@@ -22,7 +21,7 @@ public abstract class VideoStreamSessionBase : FrameProviderBase7 {
     bool useNalValidation = GetBoolSetting("usenalunitvalidation", false);
     NalValidator = new NalUnitValidator(useNalValidation);
   }
-  protected override bool StartStreams(CancellationToken token) {
+  protected override bool OpenStream(CancellationToken token) {
     // Motion detection starts before the video stream. If Start fails, IsMotionDetectionReady
     // stays false and motion data is ignored.
     if (conParams.IsCamMDEnabled) {
@@ -41,7 +40,7 @@ public abstract class VideoStreamSessionBase : FrameProviderBase7 {
     // succeeded.
     return MediaStream.Connect();
   }
-  protected override void StopStreams() {
+  protected override void ClearSources() {
     try {
       if (MediaStream != null) {
         MediaStream.Disconnect();
@@ -54,14 +53,14 @@ public abstract class VideoStreamSessionBase : FrameProviderBase7 {
       throw;
     }
   }
-  protected override void SubscribeToStreams(CancellationToken token) {
+  protected override void PlaybackLoop(CancellationToken token) {
     // The frame source must exist before StartReceiving, because video callbacks call it.
-    FrameSource = new VideoFrameSource(MemoryManager);
-    FrameSource.FrameReady += new Action<RawVideoFrame>(OnVideoFrame);
+    FrameSource = new VideoStreamDecoder(MemoryManager);
+    FrameSource.FrameReceived += new Action<RawVideoFrame>(OnVideoFrame);
     MediaStream.StartReceiving(OnVideoData, OnAudioData, OnExtraData, OnMotionData, token);
   }
   private void OnVideoData(ByteDataChunk chunk) {
-    FrameSource.ProcessChunk(chunk, true, NalValidator);
+    FrameSource.Submit(chunk, true, NalValidator);
   }
   private void OnAudioData(ByteDataChunk chunk) {
   }

@@ -1,14 +1,11 @@
 using Gardalor;
-using Gardalor.Collections;
 using Gardalor.Frames;
 using Gardalor.Frames.Audio;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Data;
-using Basic.Devices;
 using Basic.Exceptions;
-using Basic.MultiThreads;
 using Basic.Utils.Network;
 using MideDor.DevCon.Vidigi.Basic.Video;
 using System;
@@ -24,13 +21,13 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
 
-public abstract class CameraStreamBase3 : FrameProviderBase7
+public abstract class CameraStreamBase3 : CameraStreamBase
 {
-    private VideoFrameSource _udpClient;
+    private VideoStreamDecoder _udpClient;
     protected VdgStreamReceiver FrameSource;
     protected byte[] StartCodePrefix;
 
-    private readonly CameraSettings _prefixMatcher = new ChunkSink();
+    private readonly VideoCodec2 _prefixMatcher = new RawVideoCodec();
 
     public CameraStreamBase3(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -42,18 +39,18 @@ public abstract class CameraStreamBase3 : FrameProviderBase7
     {
         if (conParams.IsSoundOn)
         {
-            FrameSource = new VdgStreamReceiver(Credentials2, host, _destPort, ContentBase, conParams.IsNarrow,
+            FrameSource = new VdgStreamReceiver(credentials, ipAddress, _destPort, ContentBase, conParams.IsNarrow,
                 VdgStreamType.VideoAndAudio, new byte[] { 1, 3, 2 });
         }
         else
         {
-            FrameSource = new VdgStreamReceiver(Credentials2, host, _destPort, ContentBase, conParams.IsNarrow,
+            FrameSource = new VdgStreamReceiver(credentials, ipAddress, _destPort, ContentBase, conParams.IsNarrow,
                 VdgStreamType.VideoOnly, new byte[] { 1, 3, 2 });
         }
         return FrameSource.Connect();
     }
 
-    protected override void CloseStream()
+    protected override void ClearSources()
     {
         try
         {
@@ -70,9 +67,9 @@ public abstract class CameraStreamBase3 : FrameProviderBase7
         }
     }
 
-    protected override void ConfigureStreams(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        _udpClient = new VideoFrameSource(ReferencedBytesFactory);
+        _udpClient = new VideoStreamDecoder(memoryManager);
         _udpClient.OnFrameReceived += OnFrame;
 
         var magicMJPEG = new byte[] { 0, 0, 1, (byte)0xb0, (byte)0x01 };
@@ -80,8 +77,8 @@ public abstract class CameraStreamBase3 : FrameProviderBase7
 
         // Both start-code patterns are pushed before any stream data arrives, so the splitter can
         // recognise them before the first real chunk.
-        _udpClient.PushData(magicMJPEG, 0, magicMJPEG.Length, true, _prefixMatcher);
-        _udpClient.PushData(magicH264, 0, magicH264.Length, true, _prefixMatcher);
+        _udpClient.Submit(magicMJPEG, 0, magicMJPEG.Length, true, _prefixMatcher);
+        _udpClient.Submit(magicH264, 0, magicH264.Length, true, _prefixMatcher);
 
         // Only the MJPEG callback forwards data; MPEG-4 and G.726 chunks are accepted and dropped.
         FrameSource.StartReceiving(OnMjpeg, OnMpeg4, OnG726Sound, OnAdpcmSound, token);
@@ -89,7 +86,7 @@ public abstract class CameraStreamBase3 : FrameProviderBase7
 
     private void OnMjpeg(ByteDataChunk b)
     {
-        _udpClient.PushData(b, true, _prefixMatcher);
+        _udpClient.Submit(b, true, _prefixMatcher);
     }
 
     private void OnMpeg4(ByteDataChunk b)
@@ -167,37 +164,37 @@ public class VideoStreamProvider : CameraStreamBase3
     }
 }
 
-public class AudioStreamProvider4 : FrameProviderBase7
+public class AudioStreamProvider4 : CameraStreamBase
 {
-    private SoundFrameSource _client;
+    private AudioFrameDispatcher _client;
     protected VdgStreamReceiver FrameSource;
     protected ExtendedFrameHeader AudioHeader;
 
     public AudioStreamProvider4(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
         _destPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        Path2 = "/GetStream.cgi?Audio=0";
-        ContentBase = String.Format("http://{0}:{1}{2}", host, _destPort, Path2);
+        auxiliaryText = "/GetStream.cgi?Audio=0";
+        ContentBase = String.Format("http://{0}:{1}{2}", ipAddress, _destPort, auxiliaryText);
     }
 
     protected override bool OpenStream(CancellationToken token)
     {
         if (conParams.IsSoundOn)
         {
-            FrameSource = new VdgStreamReceiver(Credentials2, host, _destPort, ContentBase, conParams.IsNarrow,
+            FrameSource = new VdgStreamReceiver(credentials, ipAddress, _destPort, ContentBase, conParams.IsNarrow,
                 VdgStreamType.VideoAndAudio, new byte[] { 4 });
         }
         else
         {
-            FrameSource = new VdgStreamReceiver(Credentials2, host, _destPort, ContentBase, conParams.IsNarrow,
+            FrameSource = new VdgStreamReceiver(credentials, ipAddress, _destPort, ContentBase, conParams.IsNarrow,
                 VdgStreamType.VideoOnly, new byte[] { 4 });
         }
         return FrameSource.Connect();
     }
 
-    protected override void CloseStream()
+    protected override void ClearSources()
     {
         try
         {
@@ -214,9 +211,9 @@ public class AudioStreamProvider4 : FrameProviderBase7
         }
     }
 
-    protected override void ConfigureStreams(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        _client = new SoundFrameSource(ReferencedBytesFactory);
+        _client = new AudioFrameDispatcher(memoryManager);
         _client.OnFrameReceived += OnSoundFrame;
         // The second callback delivers sound payloads and the third delivers the headers that
         // describe them. The header must arrive first, or AudioHeader is still null when the
@@ -410,7 +407,7 @@ public class MotionDetector
             {
                 String setMDNohup = String.Format("http://{0}:{1}{2}", _ipAddr, _port,
                         "/SetMotionDetect.cgi?level_sen1=5&md3_ena=0&md2_ena=0&md1_lrc=240&md1_lrr=320&md1_ulc=0&md1_ulr=0&md1_ena=1&md_enable=1");
-                CameraHttpClient3.SendRequest(_cred, setMDNohup);
+                HttpDeviceHelper.GetTextWithOptions(_cred, setMDNohup);
                 lock (_mdZoneDictionary)
                 {
                     // This addition is replaced by fractions on the next periodic re-read, if the
@@ -423,7 +420,7 @@ public class MotionDetector
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex,
+            ErrorLogger.LogError(ex,
                 String.Format("http://{0}:{1}{2}", _ipAddr, _port,
                         "/SetMotionDetect.cgi?level_sen1=5&md3_ena=0&md2_ena=0&md1_lrc=240&md1_lrr=320&md1_ulc=0&md1_ulr=0&md1_ena=1&md_enable=1"));
             return false;
@@ -434,7 +431,7 @@ public class MotionDetector
     {
         try
         {
-            String getUnitConf = CameraHttpClient3.SendRequest(_cred,
+            String getUnitConf = HttpDeviceHelper.GetTextWithOptions(_cred,
                     String.Format("http://{0}:{1}{2}", _ipAddr, _port, "/GetMotionDetect.cgi"));
             getUnitConf = getUnitConf.Replace("<br>", "\n");
             String[] tokens = getUnitConf.Split(new char[] { '\n' });
@@ -473,7 +470,7 @@ public class MotionDetector
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex,
+            ErrorLogger.LogError(ex,
                    String.Format("http://{0}:{1}{2}", _ipAddr, _port, "/GetMotionDetect.cgi"));
         }
     }
@@ -483,7 +480,7 @@ public class CommandPortFinder
 {
     readonly ConnectionParameters _conParams;
     const int DefaultDataPort = 5050;
-    readonly HttpRequestSender _client = new HttpRequestSender(false);
+    readonly CgiWebClient _client = new CgiWebClient(false);
 
     public CommandPortFinder(ConnectionParameters conParams)
     {
@@ -492,13 +489,13 @@ public class CommandPortFinder
 
     public int ReadCommandPort()
     {
-        CgiRequest2 path = new CgiRequest2(_conParams, "/Config.html");
-        WebRequest request = WebRequestFactory.CreateWebRequest(path);
+        RequestSettings path = new RequestSettings(_conParams, "/Config.html");
+        WebRequest request = WebRequestFactory.CreateGetRequest(path);
         String macInfo = _client.GetResultAsString(request, null, null, null);
         // The lookbehind matches only the digits after "CommandPort=". When there is no match, the
         // empty value falls back to 5050.
         Match matchRes = Regex.Match(macInfo, "(?<=CommandPort=)(\\d+)");
-        int port = IntParser.ParseInt(matchRes.Value, DefaultDataPort);
+        int port = Basic.ConvertHelper.StringToInt(matchRes.Value, DefaultDataPort);
         return port;
     }
 }

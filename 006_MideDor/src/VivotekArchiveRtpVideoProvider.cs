@@ -15,7 +15,7 @@ public class VivotekArchiveStream : ArchiveStreamBase
     public static readonly double[] SpeedSteps = { 0.2, 0.5, 1, 2, 4 };
 
     private readonly VivotekArchiveProvider _archiveProvider;
-    private readonly ErrorLogger _errorLogger = new ErrorLogger(60000, false);
+    private readonly RateLimitedLogger _errorLogger = new RateLimitedLogger(60000, false);
 
     public VivotekArchiveStream(ConnectionParameters conParams, ArchiveSubStreamParameters archiveSubParams) : base(conParams, archiveSubParams)
     {
@@ -28,7 +28,7 @@ public class VivotekArchiveStream : ArchiveStreamBase
         // Secure connections are refused outright with a warning, before the base check runs.
         if (ConnectionHelper.IsSecureConnectionEnabled(conParams))
         {
-            _errorLogger.UpdateWarning("Vivotek archive video", "Secure connection for the Vivotek archive video not supported.", false);
+            _errorLogger.ThrottledInfo("Vivotek archive video", "Secure connection for the Vivotek archive video not supported.", false);
             return false;
         }
         return base.ValidateSecureConnection(ct);

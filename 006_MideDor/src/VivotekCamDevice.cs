@@ -6,17 +6,17 @@ using Gardalor.IpDevices.IO;
 using Gardalor.RealTimeFrameProviding;
 
 
-public class VivotekCamDevice : DigitalOutputsBase {
-  readonly HttpRequestSender _httpSender = new HttpRequestSender(false);
+public class VivotekCamDevice : DigitalOutputsControllerBase {
+  readonly CgiWebClient _httpSender = new CgiWebClient(false);
   public VivotekCamDevice(ConnectionParameters conParams) : base(conParams) {
-    DeviceCapabilities2.OutputsStatesRequestSupported = true;
+    Capabilities.OutputsStatesRequestSupported = true;
   }
 
   /// <summary>
   /// Sends setdo.cgi with do{number}={state}; the response is read but not checked.
   /// </summary>
-  public override void SetOutputState (int number, int state) {
-    CgiRequest2 req = new CgiRequest2 (ConParams, string.Format ("/cgi-bin/dido/setdo.cgi?do{0}={1}", number, state));
+  public override void SetOutput (int number, int state) {
+    RequestSettings req = new RequestSettings (ConParams, string.Format ("/cgi-bin/dido/setdo.cgi?do{0}={1}", number, state));
     WebRequest _ = WebRequestFactory.CreateWebRequest (req);
     String responseString = _httpSender._T8wNtysPVrpaHjYNN8cvKh6bMs (_, null, null, null);
   }
@@ -27,7 +27,7 @@ public class VivotekCamDevice : DigitalOutputsBase {
   /// </summary>
   public override List<DigitalPort> GetOutputsStates() {
     List<DigitalPort> outputStates = new List<DigitalPort>();
-    CgiRequest2 req = new CgiRequest2 (ConParams, "/cgi-bin/dido/getdo.cgi");
+    RequestSettings req = new RequestSettings (ConParams, "/cgi-bin/dido/getdo.cgi");
     WebRequest request = WebRequestFactory.CreateWebRequest (req);
     string responseString = _httpSender._T8wNtysPVrpaHjYNN8cvKh6bMs (request, null, null, null);
     
@@ -36,7 +36,7 @@ public class VivotekCamDevice : DigitalOutputsBase {
     foreach (Match match in _)
     {
       int val = IntParser.ParseInt (match.Groups["doValue"].Value, 0);
-      int num = IntParser.ParseInt(match.Groups["doNumber"].Value, 0);
+      int num = Basic.ConvertHelper.StringToInt(match.Groups["doNumber"].Value, 0);
       outputStates.Add(new DigitalPort(num, val));
     }
 

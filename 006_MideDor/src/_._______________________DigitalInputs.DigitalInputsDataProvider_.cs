@@ -14,7 +14,7 @@ using MideDor.DevCon.Bosch.RemoteControlProtocol;
 internal class Bosch_DigitalInputsDataProviderLowLevel
 {
     private readonly ConnectionParameters _conParams;
-    private readonly HttpRequestSender _commandExecutor;
+    private readonly CgiWebClient _commandExecutor;
 
     private readonly Bosch_RCP_Commands _boschAlarmCommand;
     private readonly Bosch_RCP_Commands _boschAlarmStateCommand;
@@ -25,7 +25,7 @@ internal class Bosch_DigitalInputsDataProviderLowLevel
     /// </summary>
     private int _alarmCount;
 
-    public Bosch_DigitalInputsDataProviderLowLevel(AlarmType alarmType, ConnectionParameters conParams, HttpRequestSender cgiCommandExecutor)
+    public Bosch_DigitalInputsDataProviderLowLevel(AlarmType alarmType, ConnectionParameters conParams, CgiWebClient cgiCommandExecutor)
     {
         _conParams = conParams;
         _commandExecutor = cgiCommandExecutor;
@@ -63,7 +63,7 @@ internal class Bosch_DigitalInputsDataProviderLowLevel
         for (int i = 1; i <= _alarmCount; i++)
         {
             WebRequest request = GetDigitalPortStateRequest(i);
-            string sResp = _commandExecutor.SendRequest(request, null, null, null);
+            string sResp = _commandExecutor.DownloadString(request, null, null, null);
 
             var xResponse = RcpCommandHelper.ParseXElementFromSring(sResp);
             int value = RcpCommandHelper.ParseRcpScValue(xResponse);
@@ -84,9 +84,9 @@ internal class Bosch_DigitalInputsDataProviderLowLevel
     {
         // The count query always uses line 1 and reads a DWORD.
         string cgiCommand = RcpCommandHelper.CreateRcpString(_boschAlarmCommand, Bosch_RCP_PayloadType.T_DWORD, Bosch_RCP_Direction.READ, 1);
-        CgiRequest2 command = new CgiRequest2(_conParams, cgiCommand);
-        var request = WebRequestFactory.CreateWebRequest(command);
-        string sResp = _commandExecutor.SendRequest(request, null, null, null);
+        RequestSettings command = new RequestSettings(_conParams, cgiCommand);
+        var request = WebRequestFactory.CreateGetRequest(command);
+        string sResp = _commandExecutor.DownloadString(request, null, null, null);
         var xResponse = RcpCommandHelper.ParseXElementFromSring(sResp);
         return RcpCommandHelper.ParseRcpScValue(xResponse);
     }
@@ -104,8 +104,8 @@ internal class Bosch_DigitalInputsDataProviderLowLevel
                                                              Bosch_RCP_Direction.READ,
                                                              digitalPortNum);
 
-        var subjectRequestCommand = new CgiRequest2(_conParams, cgiCommand);
-        return WebRequestFactory.CreateWebRequest(subjectRequestCommand);
+        var subjectRequestCommand = new RequestSettings(_conParams, cgiCommand);
+        return WebRequestFactory.CreateGetRequest(subjectRequestCommand);
     }
 
     private int GetDigitalPortNum(XElement responseXElement)

@@ -7,22 +7,22 @@ using MideDor.DevCon.Bosch.RemoteControlProtocol;
 /// <summary>
 /// Relay outputs of the camera, switched and read through RCP commands over HTTP.
 /// </summary>
-internal class BoschAlarmOutputs : DigitalOutputsBase
+internal class BoschAlarmOutputs : DigitalOutputsControllerBase
 {
     private readonly Bosch_DigitalInputsDataProviderLowLevel _relayOutputController;
     public BoschAlarmOutputs(ConnectionParameters conParams):base(conParams)
     {
-        DeviceCapabilities2.OutputsStatesRequestSupported = true;
-        _relayOutputController = new Bosch_DigitalInputsDataProviderLowLevel(AlarmType.OutputState, ConParams, HttpResponseReader);
+        Capabilities.OutputsStatesRequestSupported = true;
+        _relayOutputController = new Bosch_DigitalInputsDataProviderLowLevel(AlarmType.OutputState, ConParams, CommandExecutor);
     }
 
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
         // The port count is fetched once here; GetOutputsStates reports no ports until this has
         // run.
         _relayOutputController.InitAlarmStatesRetrieving();
     }
-    public override void Operate(int number, int status)
+    public override void SetOutput(int number, int status)
     {
         // Callers number outputs from 0 and the camera from 1, e.g. output 0 is sent as num=1.
         int correctNum = number + 1;
@@ -31,10 +31,10 @@ internal class BoschAlarmOutputs : DigitalOutputsBase
                                                              Bosch_RCP_Direction.WRITE,
                                                              correctNum,
                                                              status);
-        var command = new CgiRequest2(ConParams, cgiCommand);
+        var command = new RequestSettings(ConParams, cgiCommand);
 
-        var request = WebRequestFactory.CreateWebRequest(command);
-        HttpResponseReader.SendRequest(request, null, null, null);
+        var request = WebRequestFactory.CreateGetRequest(command);
+        CommandExecutor.DownloadString(request, null, null, null);
     }
 
     public override List<DigitalPort> GetOutputsStates()

@@ -5,7 +5,6 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Utils.Network;
-using MideDor.DevCon.Evidence.Models.Evidence_Dome.Video;
 
 /// <summary>
 /// Opens a channel only when the camera reports its codec as h264; otherwise OpenStream fails and
@@ -63,7 +62,7 @@ public class H264FrameProvider2 : AbstractCameraStream
 	{
 		// The query goes to the raw configured address, port included, not to host and port as
 		// parsed above.
-		string result = CameraHttpClient3.SendRequest(Credentials2, string.Format("http://{0}/GetMultimedia.cgi?CH={1}", conParams.Address, n));
+		string result = HttpDeviceHelper.GetTextWithOptions(Credentials2, string.Format("http://{0}/GetMultimedia.cgi?CH={1}", conParams.Address, n));
 		Logger.Log("Определение типа кодека." + Environment.NewLine +
 						"Запрос: " + string.Format("http://{0}/GetMultimedia.cgi?CH={1}", conParams.Address, n) + Environment.NewLine +
 					   "Ответ:" + Environment.NewLine + result);
@@ -96,11 +95,11 @@ public class H264FrameProvider2 : AbstractCameraStream
 /// Shared base for the camera stream providers: it opens one HTTP stream with video channel id 4
 /// and passes video packets to the frame collector.
 /// </summary>
-public abstract class VdgStreamProviderBase : FrameProviderBase7
+public abstract class VdgStreamProviderBase : CameraStreamBase
 {
-	private VideoFrameSource mRawVideoFrame_Collector;
+	private VideoStreamDecoder mRawVideoFrame_Collector;
 	protected VdgHttpStream videoStream;
-	private readonly CameraSettings mRVFPacketHeaderVideo = new ChunkBuffer();
+	private readonly VideoCodec2 mRVFPacketHeaderVideo = new ChunkBuffer();
 
 	public VdgStreamProviderBase(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
 
@@ -110,22 +109,22 @@ public abstract class VdgStreamProviderBase : FrameProviderBase7
 		// cases.
 		if (conParams.IsSoundOn)
 		{
-			videoStream = new VdgHttpStream(Credentials2, host, port, ContentBase, conParams.IsNarrow,
+			videoStream = new VdgHttpStream(credentials, ipAddress, port, ContentBase, conParams.IsNarrow,
 				VdgStreamType.VideoAndAudio, new byte[] { 0x04 });
 		}
 		else
 		{
-			videoStream = new VdgHttpStream(Credentials2, host, port, ContentBase, conParams.IsNarrow,
+			videoStream = new VdgHttpStream(credentials, ipAddress, port, ContentBase, conParams.IsNarrow,
 				VdgStreamType.VideoOnly, new byte[] { 0x04 });
 		}
 
 		return videoStream.Connect();
 	}
-	protected override void CloseStream()
+	protected override void ClearSources()
 	{
 		try
 		{
-			// Clearing the field after Disconnect keeps a repeated CloseStream from aborting
+			// Clearing the field after Disconnect keeps a repeated ClearSources from aborting
 			// twice.
 			if (videoStream != null)
 			{
@@ -142,11 +141,11 @@ public abstract class VdgStreamProviderBase : FrameProviderBase7
 		}
 	}
 
-	protected override void StartReceiving(CancellationToken cancelToken)
+	protected override void PlaybackLoop(CancellationToken cancelToken)
 	{
 		// A new collector is made on every start, so frames from an earlier run are not mixed into
 		// this one.
-		mRawVideoFrame_Collector = new VideoFrameSource(ReferencedBytesFactory);
+		mRawVideoFrame_Collector = new VideoStreamDecoder(memoryManager);
 		mRawVideoFrame_Collector.OnBuffer += OnFrameReady;
 
 		// Only the video handler does any work; the archive and audio handlers drop their data.
@@ -155,7 +154,7 @@ public abstract class VdgStreamProviderBase : FrameProviderBase7
 	}
 	private void Video_VdgDataReceived_h264(ByteDataChunk data)
 	{
-		mRawVideoFrame_Collector.AddData(data, true, mRVFPacketHeaderVideo);
+		mRawVideoFrame_Collector.Submit(data, true, mRVFPacketHeaderVideo);
 	}
 	private void ReceivedVideoData_ArchiveHandler(ByteDataChunk data) { }
 	private void ReceivedAudioData_VideoHandler(ByteDataChunk data) { }
@@ -208,7 +207,7 @@ public class MjpegFrameProvider8 : VdgStreamProviderBase
 
 	private string GetUri(string n)
 	{
-		string result = CameraHttpClient3.SendRequest(Credentials2, string.Format("http://{0}/GetMultimedia.cgi?CH={1}", conParams.Address, n));
+		string result = HttpDeviceHelper.GetTextWithOptions(Credentials2, string.Format("http://{0}/GetMultimedia.cgi?CH={1}", conParams.Address, n));
 		Logger.Log("Определение типа кодека." + Environment.NewLine +
 						"Запрос: " + string.Format("http://{0}/GetMultimedia.cgi?CH={1}", conParams.Address, n) + Environment.NewLine +
 					   "Ответ:" + Environment.NewLine + result);

@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using Gardalor.IpDevices.NetworkPorts;
 using MideDor.DevCon.BELRAVIO.Models.BELRAVIO_ERD.IO.Snmp;
-using MideDor.DevCon.BELRAVIO.Models.BELRAVIO_ERD.IO.Snmp.Types;
 
 /// <summary>
 /// Представляет Идентификатор Объекта.

@@ -218,7 +218,7 @@ internal class MacroscopPlugin25 : Gardalor.IPlugin
 /// Pulls frames for one device from the shared external provider and routes each to a video or
 /// sound source by stream type.
 /// </summary>
-internal class CloudProxyFrameProvider : FrameProviderBase7
+internal class CloudProxyFrameProvider : CameraStreamBase
 {
     /// <summary>
     /// Static and set once during plugin initialization, so every instance reads frames from the
@@ -227,15 +227,15 @@ internal class CloudProxyFrameProvider : FrameProviderBase7
     public static Gardalor.CloudProviding.IExternalBinaryFramesProvider ExternalFramesProvider;
 
     readonly System.Guid _deviceId;
-    VideoFrameSource _h264Source;
-    SoundFrameSource _audioSource;
+    VideoStreamDecoder _h264Source;
+    AudioFrameDispatcher _audioSource;
 
-    VideoFrameSource _h265Source;
-    SoundFrameSource _soundSource;
+    VideoStreamDecoder _h265Source;
+    AudioFrameDispatcher _soundSource;
 
     readonly HevcVideoDecoder _hevcDecoder = new HevcVideoDecoder();
 
-    readonly FrameBuffer6 _mjpegBuffer = new FrameBuffer6();
+    readonly PlainVideoCodec _mjpegBuffer = new PlainVideoCodec();
 
     readonly NalUnitValidator _nalValidator = new NalUnitValidator(allowIncompleteData: false);
 
@@ -250,28 +250,28 @@ internal class CloudProxyFrameProvider : FrameProviderBase7
     /// Each stream type gets its own source, so codec state for one stream is never mixed with
     /// another.
     /// </summary>
-    protected override bool SubscribeToSources(System.Threading.CancellationToken token)
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
-        _h264Source = new VideoFrameSource(ReferencedBytesFactory);
+        _h264Source = new VideoStreamDecoder(memoryManager);
         _h264Source.FrameReceived += OnH264Frame;
 
-        _audioSource = new SoundFrameSource(ReferencedBytesFactory);
+        _audioSource = new AudioFrameDispatcher(memoryManager);
         _audioSource.FrameReceived += OnAudioFrame;
 
 
-        _h265Source = new VideoFrameSource(ReferencedBytesFactory);
+        _h265Source = new VideoStreamDecoder(memoryManager);
         _h265Source.FrameReceived += OnH265Frame;
 
-        _soundSource = new SoundFrameSource(ReferencedBytesFactory);
+        _soundSource = new AudioFrameDispatcher(memoryManager);
         _soundSource.FrameReceived += OnSndFrame;
 
         return true;
     }
 
     /// <summary>
-    /// Assumes SubscribeToSources ran first; otherwise the sources are null and this throws.
+    /// Assumes OpenStream ran first; otherwise the sources are null and this throws.
     /// </summary>
-    protected override void UnsubscribeFromSources()
+    protected override void ClearSources()
     {
         _h264Source.FrameReceived -= OnH264Frame;
         _audioSource.FrameReceived -= OnAudioFrame;
@@ -280,7 +280,7 @@ internal class CloudProxyFrameProvider : FrameProviderBase7
         _soundSource.FrameReceived -= OnSndFrame;
     }
 
-    protected override void PollFrames(System.Threading.CancellationToken token)
+    protected override void PlaybackLoop(System.Threading.CancellationToken token)
     {
         // Loops until cancelled. With no provider or no frame pending, it sleeps 50 ms before
         // polling again rather than spinning.
@@ -329,7 +329,7 @@ internal class CloudProxyFrameProvider : FrameProviderBase7
         {
             var h264Settings = GetVideoSettings(binaryFrame.BinaryFrameHeader.EncodingFormat);
 
-            _h264Source.ProcessData(binaryFrame.BinaryFrameData, true, h264Settings);
+            _h264Source.Submit(binaryFrame.BinaryFrameData, true, h264Settings);
             return;
         }
 
@@ -337,7 +337,7 @@ internal class CloudProxyFrameProvider : FrameProviderBase7
         {
             var audioCodec = CreateAudioCodec(binaryFrame.BinaryFrameHeader.EncodingFormat, binaryFrame.BinaryFrameHeader.AudioCodecParameters);
 
-            _audioSource.ProcessData(binaryFrame.BinaryFrameData, audioCodec);
+            _audioSource.PushPayload(binaryFrame.BinaryFrameData, audioCodec);
             return;
         }
 
@@ -345,7 +345,7 @@ internal class CloudProxyFrameProvider : FrameProviderBase7
         {
             var h265Settings = GetVideoSettings(binaryFrame.BinaryFrameHeader.EncodingFormat);
 
-            _h265Source.ProcessData(binaryFrame.BinaryFrameData, true, h265Settings);
+            _h265Source.Submit(binaryFrame.BinaryFrameData, true, h265Settings);
             return;
         }
 
@@ -353,7 +353,7 @@ internal class CloudProxyFrameProvider : FrameProviderBase7
         {
             var soundCodec = CreateAudioCodec(binaryFrame.BinaryFrameHeader.EncodingFormat, binaryFrame.BinaryFrameHeader.AudioCodecParameters);
 
-            _soundSource.ProcessData(binaryFrame.BinaryFrameData, soundCodec);
+            _soundSource.PushPayload(binaryFrame.BinaryFrameData, soundCodec);
         }
     }
 
@@ -364,7 +364,7 @@ internal class CloudProxyFrameProvider : FrameProviderBase7
     /// Always builds a G711U codec from the header's sample rate and channel count, whatever
     /// encodingFormat says.
     /// </summary>
-    private AudioCodec CreateAudioCodec(string encodingFormat, Gardalor.CloudProviding.AudioCodecParameters codecParameters)
+    private CodecBase CreateAudioCodec(string encodingFormat, Gardalor.CloudProviding.AudioCodecParameters codecParameters)
     {
         var codec = new G711UCodec(codecParameters.SamplesRate, codecParameters.ChannelsCount);
         return codec;
@@ -376,7 +376,7 @@ internal class CloudProxyFrameProvider : FrameProviderBase7
     /// MxPeg variants share another, so the state carries across frame kinds. Any other name,
     /// including null, falls back to the NAL validator.
     /// </summary>
-    private CameraSettings GetVideoSettings(string encodingFormat)
+    private VideoCodec2 GetVideoSettings(string encodingFormat)
     {
         if (string.Equals(encodingFormat, "MJPEG", System.StringComparison.InvariantCultureIgnoreCase))
             return _mjpegBuffer;

@@ -15,9 +15,9 @@ namespace MideDor
     /// Stream provider that connects to the camera's GetStream.cgi endpoint and decodes audio
     /// frames by the codec and rate in the last audio header received.
     /// </summary>
-    public class MacroscopFrameStream : FrameProviderBase7
+    public class MacroscopFrameStream : CameraStreamBase
     {
-        private SoundFrameSource soundSource;
+        private AudioFrameDispatcher soundSource;
         protected VdgStreamReceiver VideoClient; // Класс поддержки медиаканала
         protected ExtendedFrameHeader AudioHeader; // Заголовок аудиоданных
 
@@ -26,14 +26,14 @@ namespace MideDor
             : base(conParams, subParams)
         {
             // If the address has no IP part, the whole address string is used as the host.
-            host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Ip, conParams.Address);
+            ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Ip, conParams.Address);
             // Port defaults to 80 when the address carries none; int.Parse throws if the port text
             // is not numeric.
             _kuSsGUixflv8faQWPtOXR8iEayb = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
 
-            Path2 = @"/GetStream.cgi?Audio=0";
+            auxiliaryText = @"/GetStream.cgi?Audio=0";
 
-            ContentBase = string.Format("http://{0}:{1}{2}", host, _kuSsGUixflv8faQWPtOXR8iEayb, Path2);
+            ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, _kuSsGUixflv8faQWPtOXR8iEayb, auxiliaryText);
         }
 
       
@@ -44,11 +44,11 @@ namespace MideDor
             // connection; otherwise the stream carries video only.
             if (conParams.IsSoundOn)
             {
-                VideoClient = new VdgStreamReceiver(Credentials2, host, _kuSsGUixflv8faQWPtOXR8iEayb, ContentBase, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[1] { 0x04 });
+                VideoClient = new VdgStreamReceiver(credentials, ipAddress, _kuSsGUixflv8faQWPtOXR8iEayb, ContentBase, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[1] { 0x04 });
             }
             else
             {
-                VideoClient = new VdgStreamReceiver(Credentials2, host, _kuSsGUixflv8faQWPtOXR8iEayb, ContentBase, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[1] { 0x04 });
+                VideoClient = new VdgStreamReceiver(credentials, ipAddress, _kuSsGUixflv8faQWPtOXR8iEayb, ContentBase, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[1] { 0x04 });
             }
             return VideoClient.Connect();
         }
@@ -78,9 +78,9 @@ namespace MideDor
         /// <summary>
         /// The sound source must exist before receiving starts, because OnAudioData writes into it.
         /// </summary>
-        protected override void ConfigureStream(CancellationToken token)
+        protected override void PlaybackLoop(CancellationToken token)
         {
-            soundSource = new SoundFrameSource(ReferencedBytesFactory);
+            soundSource = new AudioFrameDispatcher(memoryManager);
 
             soundSource._D1WCAGcpn7Ft5eN5ap8xlrpxk4J += _hJeKqP3JEJbW52vbeC6O7T2ch50;
 

@@ -153,7 +153,7 @@ namespace MideDor
                         "&md1_ena=1" +
                         "&md_enable=1");
 
-                    CameraHttpClient3.SendRequest(Credentials2, url);
+                    HttpDeviceHelper.GetTextWithOptions(Credentials2, url);
 
                     lock (regions)
                     {
@@ -172,7 +172,7 @@ namespace MideDor
             }
             catch (Exception exception)
             {
-              Logger.LogError2(exception,
+              ErrorLogger.LogError(exception,
                 String.Format("http://{0}:{1}{2}", host, port,
                 @"/SetMotionDetect.cgi?level_sen1=5" +
                 "&md3_ena=0"+
@@ -192,7 +192,7 @@ namespace MideDor
         {
             try
             {
-                string response = CameraHttpClient3.SendRequest(Credentials2,
+                string response = HttpDeviceHelper.GetTextWithOptions(Credentials2,
                     String.Format("http://{0}:{1}{2}",
                         host,
                         port,
@@ -238,7 +238,7 @@ namespace MideDor
             }
             catch (Exception exception)
             {
-                Logger.LogError2(exception, 
+                ErrorLogger.LogError(exception, 
                     String.Format("http://{0}:{1}{2}",
                         host,
                         port,

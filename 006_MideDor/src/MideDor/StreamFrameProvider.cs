@@ -6,15 +6,15 @@ namespace MideDor
 {
     using System.Threading;
 
-    public abstract class StreamFrameProvider : FrameProviderBase7
+    public abstract class StreamFrameProvider : CameraStreamBase
     {
         private StreamClient streamClient = null;
 
         private FramePacer2 framePacer = null;
 
-        private readonly CameraSettings nalUnitValidator;
+        private readonly VideoCodec2 nalUnitValidator;
 
-        private VideoFrameSource videoFrameSource = null;
+        private VideoStreamDecoder videoFrameSource = null;
 
         public StreamFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
         {
@@ -22,12 +22,12 @@ namespace MideDor
             nalUnitValidator = new NalUnitValidator(enableValidation);
         }
 
-        protected override bool Start(CancellationToken b)
+        protected override bool OpenStream(CancellationToken b)
         {
             // Основным у примочки считается поток с номером 1 (нумерация с единицы)
             int controllerStreamNum = conParams.ChannelNum == 0 ? 0 : conParams.ChannelNum - 1;
             // Channels 0 and 1 both map to controller stream 0; channel 3 maps to stream 2.
-            streamClient = new StreamClient(Credentials2, host, port, subParams.StreamType, conParams.IsNarrow, controllerStreamNum, conParams.IsIpv6Enabled, false);
+            streamClient = new StreamClient(credentials, ipAddress, port, subParams.StreamType, conParams.IsNarrow, controllerStreamNum, conParams.IsIpv6Enabled, false);
             if (!streamClient.Connect())
             {
                 return false;
@@ -50,23 +50,23 @@ namespace MideDor
             return true;
         }
 
-        protected override void Stop()
+        protected override void ClearSources()
         {
             if (streamClient != null)
             {
                 streamClient.Disconnect();
-                // Clearing the reference makes a repeated Stop do nothing.
+                // Clearing the reference makes a repeated ClearSources do nothing.
                 streamClient = null;
             }
         }
 
         /// <summary>
-        /// Relies on Start having connected streamClient. The frame handler is attached before
+        /// Relies on OpenStream having connected streamClient. The frame handler is attached before
         /// receiving starts so no early frame is missed.
         /// </summary>
-        protected override void SubscribeEvents(CancellationToken b)
+        protected override void PlaybackLoop(CancellationToken b)
         {
-            videoFrameSource = new VideoFrameSource(ReferencedBytesFactory);
+            videoFrameSource = new VideoStreamDecoder(memoryManager);
             videoFrameSource.FrameReceived += OnVideoFrameReceived;
             streamClient.StartReceiving(OnChunkReceived);
         }
@@ -76,11 +76,11 @@ namespace MideDor
             // A null or empty chunk resets the frame source, dropping any partly assembled frame.
             if (b == null || b.Length <= 0)
             {
-                videoFrameSource.Reset();
+                videoFrameSource.Flush();
                 return;
             }
 
-            videoFrameSource.ProcessChunk(b, true, nalUnitValidator);
+            videoFrameSource.Submit(b, true, nalUnitValidator);
         }
 
         protected void OnVideoFrameReceived(RawVideoFrame b)

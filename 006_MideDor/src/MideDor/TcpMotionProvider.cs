@@ -9,7 +9,7 @@ using System.Windows;
 
 namespace MideDor
 {
-    public class TcpMotionProvider : FrameProviderBase7
+    public class TcpMotionProvider : CameraStreamBase
     {
         TcpClient RtspConnection;
         Stream stream;
@@ -24,9 +24,9 @@ namespace MideDor
         public TcpMotionProvider(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams) { }
 
-        protected override bool RetrieveStreams(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
-            host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+            ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
             // The port is read with "80" as the default, but FillPorts then overwrites it.
             _port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
@@ -35,14 +35,14 @@ namespace MideDor
             FillPorts();
 
             RtspConnection = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-            RtspConnection.Connect(host, _port);
+            RtspConnection.Connect(ipAddress, _port);
 
             stream = RtspConnection.GetStream();
 
             return true;
         }
 
-        protected override void CloseConnection()
+        protected override void ClearSources()
         {
             if (RtspConnection != null)
             {
@@ -54,7 +54,7 @@ namespace MideDor
             }
         }
 
-        protected override void ReceiveMotionLoop(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             byte[] buffer = new byte[1024];
             int length = 1024;

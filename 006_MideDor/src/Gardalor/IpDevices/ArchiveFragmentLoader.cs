@@ -18,8 +18,8 @@ namespace Gardalor.IpDevices
         private readonly ConnectionParameters _conParams;
         private readonly TimeZoneInfo _deviceTimeZone;
 
-        private readonly ErrorLogger _errorLogger =
-            new ErrorLogger(10000, false);
+        private readonly RateLimitedLogger _errorLogger =
+            new RateLimitedLogger(10000, false);
 
         public ArchiveFragmentLoader(ConnectionParameters conParams, CgiCommandExecutor cgiCommandExecutor, TimeZoneInfo deviceTimeZone)
         {
@@ -49,7 +49,7 @@ namespace Gardalor.IpDevices
 
         private List<ArchiveFragment> LoadDayFragments(DateTime day)
         {
-            CgiRequest2 requestInfo = new CgiRequest2(_conParams, "/action/stream?subject=recsearch");
+            RequestSettings requestInfo = new RequestSettings(_conParams, "/action/stream?subject=recsearch");
             requestInfo.WithAuthentication(WebRequestAuthenticationType.Basic);
 
             string loadFragmentMessage = string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?><request><recsearch><mode>1</mode><chn>1</chn><date>{0:yyyyMMdd}</date><begin>0</begin><end>86400</end><type>3</type><stream>3<stream/></recsearch></request>", day);

@@ -18,7 +18,7 @@ namespace Gardalor.IpDevices
     /// Plays recorded fragments in sequence and stamps frames with time derived from arrival
     /// intervals.
     /// </summary>
-    public class ArchivePlaybackStream3 : FrameProviderBase7
+    public class ArchivePlaybackStream3 : CameraStreamBase
     {
         private readonly DeviceTimeZoneProvider _timeZoneProvider;
         private readonly ArchivePlayTimeHelper<ArchiveFragment> _playTimeHelper;
@@ -37,14 +37,14 @@ namespace Gardalor.IpDevices
             _playTimeHelper = new ArchivePlayTimeHelper<ArchiveFragment>(subParams, fragmentSource.GetArchiveFragments);
         }
 
-        protected override bool PrepareSession(CancellationToken token)
+        protected override bool OpenStream(CancellationToken token)
         {
-            // Must run before PlayFragments, which converts times using this zone.
+            // Must run before PlaybackLoop, which converts times using this zone.
             _deviceTimeZone = _timeZoneProvider.GetTimeZone();
             return true;
         }
 
-        protected override void PlayFragments(CancellationToken token)
+        protected override void PlaybackLoop(CancellationToken token)
         {
             DateTime startTime = _playTimeHelper.GetActualStartTime();
             List<ArchiveFragment> fragments = _playTimeHelper.GetArchiveFragments();
@@ -52,7 +52,7 @@ namespace Gardalor.IpDevices
             // the index is -1 and indexing the list throws.
             int lastOnStartFragment = fragments.FindLastIndex(v => v.StartTime <= startTime);
 
-            while (!base.IsStopping && !token.IsCancellationRequested && lastOnStartFragment < fragments.Count)
+            while (!base.isRunning && !token.IsCancellationRequested && lastOnStartFragment < fragments.Count)
             {
                 ArchiveFragment fragment = fragments[lastOnStartFragment];
                 PlayFragment(startTime, fragment.EndTime, token);
@@ -84,17 +84,17 @@ namespace Gardalor.IpDevices
 
             NalUnitValidator parsingCancellation = new NalUnitValidator(false);
 
-            VideoFrameSource streamDataConverter = new VideoFrameSource(ReferencedBytesFactory);
+            VideoStreamDecoder streamDataConverter = new VideoStreamDecoder(memoryManager);
             streamDataConverter.FrameReceived += OnFrameReceived;
 
             try
             {
                 PlaybackStream playback = PlaybackStream.StartPlayback(ConParams, ServiceLocator, startTimeDeviceLocal, endTimeDeviceLocal);
 
-                while (!base.IsStopping && !token.IsCancellationRequested)
+                while (!base.isRunning && !token.IsCancellationRequested)
                 {
                     ByteDataChunk data = playback.ReadChunk(token);
-                    streamDataConverter.ProcessChunk(data, true, parsingCancellation);
+                    streamDataConverter.Submit(data, true, parsingCancellation);
                 }
             }
             catch (EndOfStreamException)
@@ -117,7 +117,7 @@ namespace Gardalor.IpDevices
             _lastFrameTime = frameTime;
         }
 
-        protected override void OnStop()
+        protected override void ClearSources()
         {
             // Ничего не делаем
         }

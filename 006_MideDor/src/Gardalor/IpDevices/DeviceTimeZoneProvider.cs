@@ -22,8 +22,8 @@ namespace Gardalor.IpDevices
 
         private readonly CgiCommandExecutor _cgiCommandExecutor;
 
-        private readonly ErrorLogger _errorLogger =
-            new ErrorLogger(10000, false);
+        private readonly RateLimitedLogger _errorLogger =
+            new RateLimitedLogger(10000, false);
 
 
         public DeviceTimeZoneProvider(ConnectionParameters conParams, CgiCommandExecutor cgiCommandExecutor)
@@ -62,9 +62,9 @@ namespace Gardalor.IpDevices
 
         private string ExecuteGetRequest(string requestUrlPart)
         {
-            CgiRequest2 requestInfo = new CgiRequest2(_conParams, requestUrlPart);
+            RequestSettings requestInfo = new RequestSettings(_conParams, requestUrlPart);
             requestInfo.WithAuthentication(WebRequestAuthenticationType.Basic);
-            WebRequest request = WebRequestFactory.CreateWebRequest(requestInfo);
+            WebRequest request = WebRequestFactory.CreateGetRequest(requestInfo);
             string result = _cgiCommandExecutor.
                 Execute(request, null, null, null);
             return result;

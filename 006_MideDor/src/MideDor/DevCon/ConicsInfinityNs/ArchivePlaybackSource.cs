@@ -16,12 +16,12 @@ namespace MideDor.DevCon.ConicsInfinityNs
     /// <summary>
     /// Archive video playback for Infinity NS series equipment
     /// </summary>
-    internal class ArchivePlaybackSource : FrameProviderBase7
+    internal class ArchivePlaybackSource : CameraStreamBase
     {
         // *** PRIVATE DATA ********************************************
 
-        private readonly CameraSettings _frameValidator;
-        private readonly VideoFrameSource _videoFrameSource;
+        private readonly VideoCodec2 _frameValidator;
+        private readonly VideoStreamDecoder _videoFrameSource;
         private readonly ArchivePlayTimeHelper<ArchiveFragment> _playTimeHelper;
         private readonly DeviceTimeHelper _deviceTimeHelper;
         private DateTime _lastFrameHostTime;
@@ -41,23 +41,23 @@ namespace MideDor.DevCon.ConicsInfinityNs
                 new ArchivePlayTimeHelper<ArchiveFragment> (archiveSubParams, fragmentProvider.GetArchiveFragments);
             _deviceTimeHelper = DeviceTimeHelperSharing.GetDeviceTimeSharedHelper (conParams);
             _frameValidator = new NalUnitValidator (false);
-            _videoFrameSource = new VideoFrameSource (ReferencedBytesFactory);
+            _videoFrameSource = new VideoStreamDecoder (memoryManager);
             _videoFrameSource._XMFYaJcsro6e22AZ6uy5USXXiRA += OnVideoFrame;
         }
 
         // *** PROTECTED SERVICES **************************************
 
-        protected override bool CanStart (CancellationToken cancellationToken)
+        protected override bool OpenStream (CancellationToken cancellationToken)
         {
             return true;
         }
 
-        protected override void ReleaseDeviceTimeHelper ()
+        protected override void ClearSources ()
         {
             DeviceTimeHelperSharing.ReturnDeviceTimeSharedHelper (ConParams);
         }
 
-        protected override void PlayFragments (CancellationToken cancellationToken)
+        protected override void PlaybackLoop (CancellationToken cancellationToken)
         {
             var currentStart = _playTimeHelper.GetActualStartTime ();
             var fragments = _playTimeHelper.GetArchiveFragments ();
@@ -129,7 +129,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
                 $"&startTime={deviceBeginTime}" +
                 $"&endTime={deviceEndTime}";
 
-            var request = new CgiRequest2 (ConParams, uri);
+            var request = new RequestSettings (ConParams, uri);
             var webRequest = WebRequestFactory.CreateWebRequest (request);
             var response = webRequest.GetResponse ();
             var stream = response.GetResponseStream ();

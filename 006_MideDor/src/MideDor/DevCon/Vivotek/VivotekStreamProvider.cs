@@ -14,7 +14,7 @@ namespace MideDor.DevCon.Vivotek
     /// <summary>
     /// Represents a new generation camera providing real-time frames. 
     /// </summary>
-    public abstract class VivotekStreamProvider : FrameProviderBase7
+    public abstract class VivotekStreamProvider : CameraStreamBase
     {
         protected VivotekStreamSession Session;
 
@@ -58,10 +58,10 @@ namespace MideDor.DevCon.Vivotek
         }
 
         // метод закрытия подключения к медиа сервису устройства
-        protected override void StopStream()
+        protected override void ClearSources()
         {
             // The session is set to null whether the close call succeeds or throws, so a later
-            // StopStream does nothing. The exception is rethrown so the caller still sees the
+            // ClearSources does nothing. The exception is rethrown so the caller still sees the
             // failure.
             try
             {
@@ -79,9 +79,9 @@ namespace MideDor.DevCon.Vivotek
         }
 
         // метод старта трансляции
-        protected override void SubscribeFrames()
+        protected override void ClearSources()
         {
-            // This needs a session from StartStream, because StopStream sets it to null.
+            // This needs a session from StartStream, because ClearSources sets it to null.
             this.Session._XAR4VgBqR8iLsTpnMwb38NFZX8f(
                 this.OnVideoData,
                 this.OnAudioData);
