@@ -358,7 +358,7 @@ internal class MelnonexArchiveClient
 
     #endregion
 
-    private readonly HttpRequester _httpRequester = new HttpRequester();
+    private readonly CgiWebClient _httpRequester = new CgiWebClient();
 
     private readonly Lazy<TimeZoneInfo> _lazyLocalTimeZoneInfo;
 

@@ -55,7 +55,7 @@ public class PsiaClient
 	protected readonly ConnectionParameters ConParams;
 
 	private readonly string _lockString;
-	protected readonly HttpRequester _psiaClient = new HttpRequester(false);
+	protected readonly CgiWebClient _psiaClient = new CgiWebClient(false);
 
 	public PsiaClient(ConnectionParameters conParams)
 	{
