@@ -31,6 +31,8 @@ namespace Gardalor.IpDevices.IO
         public int InputsCount { get; set; }
 
         public bool OutputsStatesRequestSupported { get; set; }
+
+        public bool ImpulseModeSupports { get; set; }
     }
 
     /// <summary>
