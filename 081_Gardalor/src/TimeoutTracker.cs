@@ -23,7 +23,7 @@ internal sealed class TimeoutTracker
     }
 
     public Boolean IsTimedOut() =>
-        TimeoutHelper.IsElapsed(_lastTouchTick, TimeoutMs);
+        TimeoutHelper.IsTimeout(_lastTouchTick, TimeoutMs);
 
     public void Touch() => _lastTouchTick = Environment.TickCount;
 

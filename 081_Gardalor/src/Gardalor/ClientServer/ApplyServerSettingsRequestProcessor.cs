@@ -70,7 +70,7 @@ namespace Gardalor.ClientServer
             if (string.IsNullOrEmpty(request.Login) || !canConfig)
             {
                 Logger.LogInfo("Применение серверных настроек: ошибка авторизации.");
-                return new ServerRequestErrorException(Localization.Strings.Common.MsgWrongAuthentificate);
+                return new ServerRequestErrorException(global::Localization.Strings.Common.MsgWrongAuthentificate);
             }
 
             //проверяем корректность архивных дисков

@@ -76,7 +76,7 @@ namespace Gardalor.ClientServer
             // outright.
             if (!_channelsConfigReader.ConfigExists)
             {
-                return new GardalorException(Localization.Strings.Common.MsgNotConfigured);
+                return new GardalorException(global::Localization.Strings.Common.MsgNotConfigured);
             }
 
 

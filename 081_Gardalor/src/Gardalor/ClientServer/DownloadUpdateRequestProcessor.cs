@@ -66,7 +66,7 @@ namespace Gardalor.ClientServer
             _filePath = AutoUpdateChecker.GetUpdatePath(request.UpdateType);
 
             if (string.IsNullOrEmpty(_filePath))
-                return new ServerRequestErrorException(Localization.Strings.Common.MsgFileNotExists);
+                return new ServerRequestErrorException(global::Localization.Strings.Common.MsgFileNotExists);
 
             return null;
         }

@@ -76,7 +76,7 @@ namespace Gardalor.ClientServer
                 // matched the credentials.
                 if (client == null)
                     CheckAntiFloodWhenIncorrectLoginOrPassword();
-                return new ServerRequestErrorException(Strings.Common.MsgWrongAuthentificate);
+                return new ServerRequestErrorException(global::Localization.Strings.Common.MsgWrongAuthentificate);
             }
 
             return null;
