@@ -8,7 +8,7 @@ class G711Timestamper
 {
     #region Fields
 
-    uint _currentValue = (uint)RandomHelper.GetRandomNumber(0, Int32.MaxValue);
+    uint _currentValue = (uint)ThreadSafeRandom.GetRandom(0, Int32.MaxValue);
 
     #endregion
 
