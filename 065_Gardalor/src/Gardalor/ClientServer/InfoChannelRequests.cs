@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Gardalor.Archiving;
 using Gardalor.RealTimeFrameProviding;
 
@@ -22,12 +23,10 @@ namespace Gardalor.ClientServer
 		/// <summary>False when a server opens the channel to another server.</summary>
 		public bool IsClientSide { get; private set; }
 
-		/// <summary>The info channel's id, which its subscriptions name.</summary>
-		public Guid InfoChannelId { get; private set; }
-
-		public void SetId(Guid infoChannelId)
+		/// <summary>The info channel's id (the request's Id, SetId), which its subscriptions name.</summary>
+		public Guid InfoChannelId
 		{
-			InfoChannelId = infoChannelId;
+			get { return Id; }
 		}
 	}
 
@@ -50,8 +49,6 @@ namespace Gardalor.ClientServer
 			PreviousRequestId = previousRequestId;
 		}
 
-		public Guid Id { get; private set; }
-
 		public Guid InfoChannelId { get; private set; }
 
 		public List<ChannelEventSubscription> ChannelEventSubscriptions { get; private set; }
@@ -59,6 +56,16 @@ namespace Gardalor.ClientServer
 		public SelectedItems<Guid> SystemEvents { get; private set; }
 
 		public Guid PreviousRequestId { get; private set; }
+
+		/// <summary>
+		/// A subscription passed on by a proxy server names the info channel and the request before it by the ids
+		/// the proxy gave them there: their bytes reversed, as the proxy reverses the ids of the requests it passes on.
+		/// </summary>
+		public void ReverseInfoChannelIdAndLastSentRequestId()
+		{
+			InfoChannelId = new Guid(InfoChannelId.ToByteArray().Reverse().ToArray());
+			PreviousRequestId = new Guid(PreviousRequestId.ToByteArray().Reverse().ToArray());
+		}
 	}
 
 	/// <summary>Asks a server who it is (ServerInfoRequestProcessor answers with ServerInfoEx); needs no credentials.</summary>

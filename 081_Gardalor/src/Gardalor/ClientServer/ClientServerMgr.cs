@@ -199,6 +199,15 @@ namespace Gardalor.ClientServer
             return (IServerRequestProcessor)CreateInstance(processorType);
         }
 
+        public IServerRequestProcessor ProcessRequest<T>(T request, IRequestParameters parameters) where T : ServerRequest
+        {
+            var processor = ProcessRequestDirect(request);
+            var handle = processor as ChannelHandle;
+            if (handle != null)
+                handle.SetParameters(parameters as RequestParameters);
+            return processor;
+        }
+
         private bool IsAuthorized(AuthInfo authInfo)
         {
             var authorizator = _services.TryResolve<Gardalor.Config.IAuthorizator>();

@@ -8,5 +8,8 @@ namespace Gardalor.ClientServer
     public interface IRequestProcessorLocator : AuthResult
     {
         IServerRequestProcessor ProcessRequestDirect<T>(T request) where T : ServerRequest;
+
+        /// <summary>The processor of a request that came with its client's parameters (null when none answers it).</summary>
+        IServerRequestProcessor ProcessRequest<T>(T request, IRequestParameters parameters) where T : ServerRequest;
     }
 }

@@ -16,14 +16,14 @@ namespace Gardalor.ClientServer
     /// <summary>
     /// The processor of a request answered with no data (a command): ClientServerMgr makes a new one for each request.
     /// </summary>
-    public abstract class RequestProcessor<TRequest> : IServerRequestProcessor where TRequest : ServerRequest
+    public abstract class RequestProcessor<TRequest> : ChannelHandle, IServerRequestProcessor where TRequest : ServerRequest
     {
         /// <summary>How long a request with wrong credentials holds its answer back, so that passwords are not tried quickly.</summary>
         internal const int AntiFloodDelayMs = 1000;
 
         public System.Collections.Generic.IList<object> Process(ServerRequest request)
         {
-            var typedRequest = (TRequest)request;
+            var typedRequest = (TRequest)GetRequestToProcess(request);
             var error = _ValidateRequestSafe(typedRequest);
             if (error != null)
                 throw error;

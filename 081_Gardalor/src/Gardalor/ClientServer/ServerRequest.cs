@@ -13,6 +13,8 @@ namespace Gardalor.ClientServer
     {
         private string _localUrl;
         private string _externalUrl;
+        private string _proxyRedirectLocalUrl;
+        private string _proxyRedirectExternalUrl;
 
         protected ServerRequest(string serverUrl, AuthInfo authInfo)
             : this(new ServerUrls(serverUrl), authInfo)
@@ -51,6 +53,37 @@ namespace Gardalor.ClientServer
         public string ServerUrl
         {
             get { return _localUrl ?? _externalUrl; }
+        }
+
+        /// <summary>The request's own id (an info channel's id, a subscription's id).</summary>
+        public Guid Id { get; protected set; }
+
+        public void SetId(Guid id)
+        {
+            Id = id;
+        }
+
+        /// <summary>
+        /// True when the request is sent to a server (ProxyServerId, at ServerUrls) that is to pass it on to the
+        /// server at ProxyRedirectUrls.
+        /// </summary>
+        public bool IsProxy { get; set; }
+
+        public Guid ProxyServerId { get; set; }
+
+        public ServerUrls ProxyRedirectUrls
+        {
+            get { return new ServerUrls(_proxyRedirectLocalUrl, _proxyRedirectExternalUrl); }
+            set
+            {
+                _proxyRedirectLocalUrl = value == null ? null : value.LocalUrl;
+                _proxyRedirectExternalUrl = value == null ? null : value.ExternalUrl;
+            }
+        }
+
+        public string ProxyRedirectUrl
+        {
+            get { return _proxyRedirectLocalUrl ?? _proxyRedirectExternalUrl; }
         }
 
         public void SetServerUrls(ServerUrls serverUrls)

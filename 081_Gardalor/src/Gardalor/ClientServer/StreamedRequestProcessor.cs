@@ -9,7 +9,7 @@ namespace Gardalor.ClientServer
     /// _PrepareDataForSending is called until the work is done (_WorkDone), and what it put into the queue
     /// (queueReader) is sent, at most MaxSentObjects objects (0: no limit); _Release ends the request.
     /// </summary>
-    public abstract class StreamedRequestProcessor<TRequest, TData> : IServerRequestProcessor where TRequest : ServerRequest
+    public abstract class StreamedRequestProcessor<TRequest, TData> : ChannelHandle, IServerRequestProcessor where TRequest : ServerRequest
     {
         /// <summary>The processors of this kind answering a request now (the server's overload check reads it).</summary>
         public static int ActiveSRProcessors;
@@ -55,7 +55,7 @@ namespace Gardalor.ClientServer
 
         private IList<object> ProcessRequest(ServerRequest request)
         {
-            var typedRequest = (TRequest)request;
+            var typedRequest = (TRequest)GetRequestToProcess(request);
             var sent = new List<object>();
             _Initialize(typedRequest);
             try
