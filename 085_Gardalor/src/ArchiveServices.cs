@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// The archive as its event database reads it: the loaded archive whose files bound the event searches
 /// (FirebirdArchiveDbManager.GetEarliestArchiveTime).
 /// </summary>
-public class ArchiveServices
+public partial class ArchiveServices
 {
     private static readonly ArchiveServices Instance = new ArchiveServices();
 
