@@ -29,6 +29,30 @@ public class ArchiveInfo
         return Earliest(_entries);
     }
 
+    /// <summary>The time the earliest file of any of these sources begins; null: none.</summary>
+    public DateTime? GetFirstTime(List<Guid> sourceIds)
+    {
+        return Earliest(_entries.Where(e => sourceIds.Contains(e.ArchiveKey.UniqueMediaKey)));
+    }
+
+    /// <summary>The time the latest file of the source's stream of that archive and media ends; null: none.</summary>
+    public DateTime? GetLastTime(Guid sourceId, ArchiveTypes archiveType, Gardalor.NewArchive.MediaTypes mediaType)
+    {
+        return Latest(_entries.Where(e => e.ArchiveKey.UniqueMediaKey == sourceId
+            && e.ArchiveKey.ArchiveType == archiveType && e.ArchiveKey.MediaType == mediaType));
+    }
+
+    /// <summary>The time the latest file of the whole archive ends; null when it holds none.</summary>
+    public DateTime? GetLastTime()
+    {
+        return Latest(_entries);
+    }
+
+    public List<ArchiveDescriptionInfo> GetAllEntries()
+    {
+        return _entries;
+    }
+
     private static DateTime? Earliest(IEnumerable<ArchiveDescriptionInfo> entries)
     {
         DateTime? earliest = null;
@@ -38,5 +62,16 @@ public class ArchiveInfo
                 earliest = entry.Begin;
         }
         return earliest;
+    }
+
+    private static DateTime? Latest(IEnumerable<ArchiveDescriptionInfo> entries)
+    {
+        DateTime? latest = null;
+        foreach (ArchiveDescriptionInfo entry in entries)
+        {
+            if (latest == null || entry.End > latest.Value)
+                latest = entry.End;
+        }
+        return latest;
     }
 }

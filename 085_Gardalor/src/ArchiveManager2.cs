@@ -73,7 +73,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 	void SaveNonChannelEvent( object sender, NewChannelEventEventArgs e )
 	{
 		EventDescription eventDescription;
-		if( EventCatalog.GetCurrent().EventDescriptions.TryGetValue( e.ChEvent.RawEvent.GetType().GUID, out eventDescription ) )
+		if( EventCatalog.GetInstance().EventDescriptions.TryGetValue( e.ChEvent.RawEvent.GetType().GUID, out eventDescription ) )
 		{
 			if( eventDescription.SaveMode != EventSaveMode.NeverSave )
 			{
@@ -216,7 +216,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 			archiveManager.Notifier = _queryService;
 		}
 
-		_queryService.Start();
+		_queryService.StartRun();
 
 		return true;
 	}
@@ -404,8 +404,8 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 											{
 												File.Delete( fileName );
 											}
-											ArchiveFileHelper.TryDeleteFile( string.Format( "{0}.{1}", fileName, "hdr" ) );
-											ArchiveFileHelper.TryDeleteFile( string.Format( "{0}.{1}", fileName, "copy.hdr" ) );
+											ArchiveFileHelper.DeleteFile( string.Format( "{0}.{1}", fileName, "hdr" ) );
+											ArchiveFileHelper.DeleteFile( string.Format( "{0}.{1}", fileName, "copy.hdr" ) );
 											if( File.Exists( string.Format( "{0}.{1}", fileName, "db3" ) ) )
 											{
 												File.Delete( string.Format( "{0}.{1}", fileName, "db3" ) );
@@ -506,12 +506,12 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 	void RegisterMediaIndex( Guid chanelId, ArchiveTypes archiveType, int thumbOffset, StoredRecord _dbData )
 	{
-		MediaIndexKey _dbIndex = new MediaIndexKey( archiveType, MediaTypes.Video, chanelId, thumbOffset );
+		MediaIndexKey _dbIndex = new MediaIndexKey( archiveType, Gardalor.NewArchive.MediaTypes.Video, chanelId, thumbOffset );
 		_descriptionRegistry.Register( _dbIndex, _dbData );
 
 		if( thumbOffset == 0 )
 		{
-			MediaIndexKey _dbSoundIndex = new MediaIndexKey( archiveType, MediaTypes.Sound, chanelId, thumbOffset );
+			MediaIndexKey _dbSoundIndex = new MediaIndexKey( archiveType, Gardalor.NewArchive.MediaTypes.Audio, chanelId, thumbOffset );
 			_descriptionRegistry.Register( _dbSoundIndex, _dbData );
 		}
 	}
@@ -667,7 +667,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 						}
 					}
 
-					logTimeDelayer.Start( "" );
+					logTimeDelayer.RegisterPath( "" );
 
 					// The dequeue waits up to 100 ms, which also paces the loop when no events
 					// arrive.
@@ -786,7 +786,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 				{
 					writer.WriteLine( (int)archiveCurrentState );
 				}
-				if( !ArchiveFileHelper.TryWriteAllBytes( ArchivePathDefaults.GetStateFilePath(), stateMemoryStream.ToArray() ) )
+				if( !ArchiveFileHelper.WriteBytes( ArchivePathDefaults.GetStateFilePath(), stateMemoryStream.ToArray() ) )
 				{
 					throw new Exception( "dfdfddf" );
 				}
@@ -804,7 +804,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 		{
 			if( ArchiveFileHelper.FileExists( ArchivePathDefaults.GetStateFilePath() ) )
 			{
-				using( MemoryStream stateMemoryStream = new MemoryStream( ArchiveFileHelper.ReadAllBytes( ArchivePathDefaults.GetStateFilePath() ) ) )
+				using( MemoryStream stateMemoryStream = new MemoryStream( ArchiveFileHelper.ReadBytes( ArchivePathDefaults.GetStateFilePath() ) ) )
 				{
 					using( StreamReader reader = new StreamReader( stateMemoryStream ) )
 					{
@@ -868,7 +868,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 		}
 	}
 
-	void OnFrameSaved( Guid logicDriveId, MediaTypes mt, int deltaX )
+	void OnFrameSaved( Guid logicDriveId, Gardalor.NewArchive.MediaTypes mt, int deltaX )
 	{
 		ArchiveFrameEvents.RaiseFrameSaved( logicDriveId, mt, deltaX );
 
@@ -887,12 +887,12 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 		CoreEvent coreEvent = queuedEvent.CoreEvent;
 
 		EventDescription eventDescription;
-		if( EventCatalog.GetCurrent().EventDescriptions.TryGetValue( coreEvent.RawEvent.GetType().GUID, out eventDescription ) )
+		if( EventCatalog.GetInstance().EventDescriptions.TryGetValue( coreEvent.RawEvent.GetType().GUID, out eventDescription ) )
 		{
 			if( eventDescription.SaveMode != EventSaveMode.NeverSave )
 			{
 				ArchiveTimer logDelayer = new ArchiveTimer( 1500 );
-				logDelayer.Start( "" );
+				logDelayer.RegisterPath( "" );
 
 				ArchiveDbData archiveData = ArchiveDbConverter.TryConvertToArchiveDbData( coreEvent );
 				logDelayer.UnregisterPath( "TryConvertToArchiveDbData" );
@@ -908,7 +908,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 				{
 					if( archiveData != null )
 					{
-						logDelayer.Start( "" );
+						logDelayer.RegisterPath( "" );
 						_queryService.SaveEvent( ((IQueuedEvent)queuedEvent).EventTime, archiveData, dbType );
 						logDelayer.UnregisterPath( string.Format( "_db.SaveArchiveDbData archiveType = {0}", dbType ) );
 					}
@@ -1807,10 +1807,10 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 	public bool IsTimeBeyondArchive( Guid chanelId, DateTime dt )
 	{
 		var dbAccessor = GetArchiveInfo();
-		DateTime? firstTimeVideo = dbAccessor.GetFirstTime( chanelId, ArchiveTypes.Video, MediaTypes.Video );
-		DateTime? firstTimeVideoHost = dbAccessor.GetFirstTime( chanelId, ArchiveTypes.Host, MediaTypes.Video );
-		DateTime? firstTimeSound = dbAccessor.GetFirstTime( chanelId, ArchiveTypes.Sound, MediaTypes.Video );
-		DateTime? firstTimeVideoPrev = dbAccessor.GetFirstTime( chanelId, ArchiveTypes.Preview, MediaTypes.Video );
+		DateTime? firstTimeVideo = dbAccessor.GetState( chanelId, ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video );
+		DateTime? firstTimeVideoHost = dbAccessor.GetState( chanelId, ArchiveTypes.Host, Gardalor.NewArchive.MediaTypes.Video );
+		DateTime? firstTimeSound = dbAccessor.GetState( chanelId, ArchiveTypes.Sound, Gardalor.NewArchive.MediaTypes.Video );
+		DateTime? firstTimeVideoPrev = dbAccessor.GetState( chanelId, ArchiveTypes.Preview, Gardalor.NewArchive.MediaTypes.Video );
 
 		DateTime? resFirst = DateTimeUtils.Min( firstTimeVideo, firstTimeVideoHost );
 		resFirst = DateTimeUtils.Min( resFirst, firstTimeSound );
@@ -2182,7 +2182,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 					foreach( ArchiveDescriptionInfo dbInfo in framesAccessor.GetAllEntries() )
 					{
-						ArchiveTypes archType = dbInfo.Options.ArchiveType;
+						ArchiveTypes archType = dbInfo.ArchiveKey.ArchiveType;
 
 						if( !arch_TypesFound.Contains( archType ) )
 						{
@@ -2214,10 +2214,10 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 						{
 							// Channel times merge the drive collection's values with the database
 							// times of the main and preview archive types.
-							firstVideo = DateTimeUtils.Min( firstVideo, framesAccessor.GetFirstTime( chanelId, arch, MediaTypes.Video ) );
-							firstSound = DateTimeUtils.Min( firstSound, framesAccessor.GetFirstTime( chanelId, arch, MediaTypes.Sound ) );
-							lastVideo = DateTimeUtils.Max( lastVideo, framesAccessor.GetLastTime( chanelId, arch, MediaTypes.Video ) );
-							lastSound = DateTimeUtils.Max( lastSound, framesAccessor.GetLastTime( chanelId, arch, MediaTypes.Sound ) );
+							firstVideo = DateTimeUtils.Min( firstVideo, framesAccessor.GetState( chanelId, arch, Gardalor.NewArchive.MediaTypes.Video ) );
+							firstSound = DateTimeUtils.Min( firstSound, framesAccessor.GetState( chanelId, arch, Gardalor.NewArchive.MediaTypes.Audio ) );
+							lastVideo = DateTimeUtils.Max( lastVideo, framesAccessor.GetLastTime( chanelId, arch, Gardalor.NewArchive.MediaTypes.Video ) );
+							lastSound = DateTimeUtils.Max( lastSound, framesAccessor.GetLastTime( chanelId, arch, Gardalor.NewArchive.MediaTypes.Audio ) );
 						}
 
 						ArchiveChannelInfo info = new ArchiveChannelInfo( chanelId )
@@ -2669,7 +2669,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 	{
 		if( _isUseDatabase )
 		{
-			return _queryService.GetVideoFragments( ServerSourceId, chanelId, dt1, dt2, splitCount, out res );
+			return _queryService.FindVideoFragments( ServerSourceId, chanelId, dt1, dt2, splitCount, out res );
 		}
 
 		res = null;
