@@ -490,7 +490,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 	void RegisterChannelRule( Guid chanelId, string chanelName, ArchiveChannelType archiveType, ThinningRule thumbnailWriter )
 	{
 		PointD chanel = thumbnailWriter.Deepness;
-		ThinningLayer thumb = thumbnailWriter.Thinning;
+		ThinningLayer thumb = thumbnailWriter.Layer;
 
 		int deltaX = thumb.Layer;
 		ArchiveTypes at = archiveType == ArchiveChannelType.Video ? ArchiveTypes.Video : ArchiveTypes.Sound;
@@ -1985,7 +1985,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 							// is then capped by MaxArchiveSize and converted to whole GiB.
 							long needdAlarms = (archDrive.StartPosition + archDrive.SizeLimit);
 							long needEnd = (archDrive.MaxArchiveSize);
-							long freeWithCurr = driveInfo.AvailableFreeSpace + archDrive.OccupiedSize;
+							long freeWithCurr = driveInfo.AvailableFreeSpace + archDrive.UsedSize;
 							long freeWithoutNeed = freeWithCurr - needdAlarms - archDrive.GetReservedSize();
 							long freeWithOther = Math.Min( freeWithoutNeed, needEnd );
 							long freeWithOtherGb = freeWithOther / 1024 / 1024 / 1024;
@@ -2076,7 +2076,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 			WriteBufferSizer driveQueues = new WriteBufferSizer( fileWriteBuffer );
 			foreach( ArchiveDriveSettings drive in drivesSettings )
 			{
-				if( drive.EnableArchiveOnDrive && drive.DriveStatus == ArchiveDriveStatus.Normal && drive.DriveId != Guid.Empty )
+				if( drive.EnableArchiveOnDrive && drive.DriveStatus == ArchiveDriveStatus.Alive && drive.DriveId != Guid.Empty )
 				{
 					// Minimum free space and maximum archive size are raised to at least 1000 MB.
 					int minFreeSpaceMB = drive.MinFreeSpace;

@@ -19,4 +19,10 @@ public static class ArchivePathDefaults
     {
         return Path.Combine(AppDataLocator.GetAppDataPath(), "archive.conf");
     }
+
+    /// <summary>The file the archive keeps its system state in (ArchiveManager2: Run while it works, Stop once stopped).</summary>
+    public static string GetStateFilePath()
+    {
+        return Path.Combine(AppDataLocator.GetAppDataPath(), "ArchiveState");
+    }
 }

@@ -63,6 +63,14 @@ namespace Gardalor.Archiving
             CurFinishTime = null;
         }
 
+        /// <summary>Makes the database with this id, over minTime..maxTime, the drive's current one.</summary>
+        public void CurInit(Guid id, DateTime minTime, DateTime maxTime)
+        {
+            CurId = id;
+            CurStartTime = minTime;
+            CurFinishTime = maxTime;
+        }
+
         public void PrevClear()
         {
             PrevId = Guid.Empty;
