@@ -163,7 +163,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 					{
 						foreach( ArchiveLogicDrivePart ald in archCur )
 						{
-							List<ArchiveFileBase> archs = DriveCollection.GetLogicDriveFiles( ald.Id );
+							List<ArchiveFileBase> archs = DriveCollection.GetDbFiles( ald.Id );
 							if( archs != null && archs.Count > 0 )
 							{
 								// Only one file is deleted per round, and a failed delete ends the
@@ -2342,7 +2342,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 				{
 					try
 					{
-						List<ArchiveFileBase> list_arch = DriveCollection.GetLogicDriveFiles( logic.Id );
+						List<ArchiveFileBase> list_arch = DriveCollection.GetDbFiles( logic.Id );
 						if( list_arch != null )
 						{
 							if( !forward )
