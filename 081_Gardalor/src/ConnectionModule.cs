@@ -11,6 +11,7 @@ public class ConnectionModule : RegistrationModule
 	{
 		registry.RegisterInstance<IServiceLocator>(registry);
 		registry.Register<ClientServerMgr, ClientServerMgr>();
+		registry.Register<IRequestProcessorLocator, ClientServerMgr>();
 		registry.Register<CommandResponseFactory, ResponseHelperService>();
 		registry.Register<ICommandProcessorsFactory, CommandProcessorsFactory>();
 		registry.Register<ICommandProcessor, CommandProcessorRegistry>();
