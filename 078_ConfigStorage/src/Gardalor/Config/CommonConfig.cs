@@ -230,7 +230,7 @@ namespace Gardalor.Config
 		/// </summary>
 		public bool CheckSuperUser(AuthInfo authInfo)
 		{
-			return authInfo != null && !string.IsNullOrEmpty(SuperUser) && authInfo.UserName == SuperUser
+			return authInfo != null && authInfo.UserName == SuperUser
 				&& string.Equals(authInfo.Password, SuperPass, StringComparison.OrdinalIgnoreCase);
 		}
 
