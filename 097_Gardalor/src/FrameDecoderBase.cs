@@ -30,12 +30,12 @@ abstract class FrameDecoderBase : FrameImageDecoder
         if (source == null)
             return null;
         // In this format the buffer is returned directly as YCbCr, with no copy.
-        if (PixelFormat == McPixelFormats.Bgra32)
+        if (PixelFormat == McPixelFormats.Yuv420)
             return yCbCrData = source;
         if (PixelFormat != McPixelFormats.Rgb24)
             return null;
-        EnsureYCbCrData();
-        ByteSlicer.ExpandGrayToYCbCr(source, RenderWidth, RenderHeight, yCbCrData);
+        PrepareYCbCrBuffer();
+        ByteSlicer.ConvertBgrToYuv420(source, RenderWidth, RenderHeight, yCbCrData);
         return yCbCrData;
     }
 
@@ -49,10 +49,10 @@ abstract class FrameDecoderBase : FrameImageDecoder
         // Rgb24 data is returned directly as the processed output, sharing the pooled buffer.
         if (PixelFormat == McPixelFormats.Rgb24)
             return bgrData = source;
-        if (PixelFormat != McPixelFormats.Bgra32)
+        if (PixelFormat != McPixelFormats.Yuv420)
             return null;
-        EnsureBgrData();
-        JpegNativeDecoder.ConvertRgbToBgr(source, RenderWidth, RenderHeight, bgrData);
+        PrepareBgrBuffer();
+        JpegNativeDecoder.ConvertYCbCr420ToBgr(source, RenderWidth, RenderHeight, bgrData);
         return bgrData;
     }
 
@@ -72,7 +72,7 @@ abstract class FrameDecoderBase : FrameImageDecoder
             lock (this)
                 blocksData = BlocksBuffers.Acquire();
 
-        var frameType = iFrame ? VideoCodecFrameType.Key : VideoCodecFrameType.Interframe;
+        var frameType = iFrame ? VideoCodecFrameType.Iframe : VideoCodecFrameType.Pframe;
 
         var frame = new VideoPacket(SourceBytes, frameType);
         var image = new FrameTransferData
@@ -90,7 +90,7 @@ abstract class FrameDecoderBase : FrameImageDecoder
             var request = new VideoFormatInfo(Int32Size.Empty, InputRequirement);
 
             result = iFrame
-                ? decoder.DecodeKeyFrame(frame, request, ref image)
+                ? decoder.Decode(frame, request, ref image)
                 : decoder.DecodeFrame(frame, request, ref image);
         }
         else
@@ -104,8 +104,8 @@ abstract class FrameDecoderBase : FrameImageDecoder
             image.InputSize = decoder.targetSize;
 
             result = iFrame
-                ? decoder.DecodeKeyFrameWithoutPicture(frame, request, ref image)
-                : decoder.DecodeFrameWithoutPicture(frame, request, ref image);
+                ? decoder.DecodeUsingSwScale(frame, request, ref image)
+                : decoder.DecodeUsingIppScale(frame, request, ref image);
 
             decoder.pixelBuffer = image.InputData;
             decoder.size = image.OutputSize;
