@@ -5,7 +5,7 @@ using System.Text;
 /// <summary>
 /// Each instance owns one consumer count on the shared decoder frame and gives it back on Dispose.
 /// </summary>
-public class DecodedFrameReference : IDisposable,
+public partial class DecodedFrameReference : IDisposable,
     BufferKey, IByteSegmentSource, IDecodedFrame, IVideoFrameInfo, Gardalor.IReferencedData, IFrameCopy
 {
     #region Public & Private: Fields
@@ -86,7 +86,7 @@ public class DecodedFrameReference : IDisposable,
 
     public bool IsEncoded()
     {
-        return FrameFormatHelper.IsEncodedFormat(_frame.EncodingFormat);
+        return FrameFormatHelper.IsKey(_frame.EncodingFormat);
     }
 
     public DateTime ReceivedTime()
@@ -132,7 +132,7 @@ public class DecodedFrameReference : IDisposable,
 
     public IVideoFrameInfo CreateRequirementsLease()
     {
-        return CreateLease();
+        return (IVideoFrameInfo)CreateLease();
     }
 
     public Gardalor.VideoRequiredTypes RequiredTypes
@@ -142,13 +142,13 @@ public class DecodedFrameReference : IDisposable,
             return _frame.OutputRequirement;
         }
     }
-    Gardalor.VideoRequiredTypes IByteSegmentSource.RequiredTypes()
+    Gardalor.VideoRequiredTypes IByteSegmentSource.RequiredTypes
     {
-        return RequiredTypes;
+        get { return RequiredTypes; }
     }
-    Gardalor.VideoRequiredTypes IVideoFrameInfo.RequiredTypes()
+    Gardalor.VideoRequiredTypes IVideoFrameInfo.RequiredTypes
     {
-        return RequiredTypes;
+        get { return RequiredTypes; }
     }
 
     public Gardalor.VideoRequiredTypes SourceRequiredTypes()
@@ -160,7 +160,7 @@ public class DecodedFrameReference : IDisposable,
     {
         // Alpha is reported only when the format can carry it and the output requirement includes
         // every FullMetaInformation bit, not just some.
-        return FrameFormatHelper.CanHaveAlpha(_frame.EncodingFormat) &&
+        return FrameFormatHelper.IsVideoFormat(_frame.EncodingFormat) &&
                ((int)_frame.OutputRequirement & (int)Gardalor.VideoRequiredTypes.FullMetaInformation) == (int)Gardalor.VideoRequiredTypes.FullMetaInformation;
     }
 

@@ -16,11 +16,17 @@ internal interface IFrameSnapshot
 }
 
 /// <summary>
-/// Where a client shows a decoded frame: its pixels, size, row length and format, valid only during the call.
+/// Where a client shows a decoded frame: its pixels, size, row length and format, or its picture on the video device,
+/// valid only during the call.
 /// </summary>
 internal interface IFrameDisplay
 {
     bool DisplayBytes(DateTime timeStamp, int width, int height, int stride, McPixelFormats pixelFormat, IntPtr pixels);
+
+    /// <summary>
+    /// Shows a picture held on the video device (a direct-view frame's buffer).
+    /// </summary>
+    bool DisplayTexture(DateTime timeStamp, Gardalor.DirectView.Base.IDirectViewDeviceBuffer buffer);
 }
 
 /// <summary>

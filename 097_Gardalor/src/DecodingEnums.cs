@@ -131,6 +131,8 @@ namespace Gardalor
 		// The RTSP server's sound output (SoundTranscoder) and the value of a format not known.
 		Pcm16bitMonoSignedLeSampleRate11025Hz,
 		Unknown,
+		// A still picture in PNG (the mobile clients' frames, FrameFormatHelper.IsPng).
+		Png,
 	}
 
 	/// <summary>The pixel layout of a decoded picture.</summary>

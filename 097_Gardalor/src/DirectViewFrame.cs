@@ -21,12 +21,12 @@ internal partial class DirectViewFrame : IDisposable, IDecodedFrame, IVideoFrame
 
         _vFrame = vFrame;
 
-        // Construction fails if the frame's decoder is not a DecoderBase; the direct-view service
+        // Construction fails if the frame's decoder is not an ExtendableDecoderBase; the direct-view service
         // may still be null, and then GetDirectViewBuffer returns null.
-        var decoderBase = _vFrame.GetDecoder() as DecoderBase;
+        var decoderBase = _vFrame.GetInput() as ExtendableDecoderBase;
         if (decoderBase == null)
             throw new NullReferenceException(nameof(decoderBase));
-        _decoderService = (IDirectViewDecoderService)decoderBase.GetProperty(typeof(IDirectViewDecoderService));
+        _decoderService = (IDirectViewDecoderService)decoderBase.GetExtension(typeof(IDirectViewDecoderService));
     }
 
     public void Dispose()
@@ -48,7 +48,7 @@ internal partial class DirectViewFrame : IDisposable, IDecodedFrame, IVideoFrame
 
     public IReferencedData CreateReferencedCopy()
     {
-        return CreateReferenceCopy();
+        return (IReferencedData)CreateReferenceCopy();
     }
 
     /// <summary>
@@ -71,7 +71,7 @@ internal partial class DirectViewFrame : IDisposable, IDecodedFrame, IVideoFrame
         var buffer = GetDirectViewBuffer(viewPortRect);
         if (buffer == null)
             return false;
-        return display.DisplayTexture(ShaderName, buffer);
+        return display.DisplayTexture(TimeStamp, buffer);
     }
 
     public IFrameSnapshot CloneWithOptions(CloneOptions options)
@@ -86,7 +86,7 @@ internal partial class DirectViewFrame : IDisposable, IDecodedFrame, IVideoFrame
     public McPixelFormats PixelFormat => _vFrame.Format;
     public Guid SourceId => _vFrame.SourceId;
     public DateTime CaptureTime => _vFrame.TimeStamp;
-    public bool IsCompressed => FrameFormatHelper.IsCompressedFormat(_vFrame.EncodingFormat);
+    public bool IsCompressed => FrameFormatHelper.IsKey(_vFrame.EncodingFormat);
     public DateTime ReceivedTime => _vFrame.ReceivedTime;
     public byte[] RawData => _vFrame.DecodedItem as byte[];
     public Bitmap ToBitmap()
@@ -110,15 +110,15 @@ internal partial class DirectViewFrame : IDisposable, IDecodedFrame, IVideoFrame
     public bool UsesDecodingFlag => FrameFormatHelper.IsDirectViewFormat(_vFrame.EncodingFormat) && ((_vFrame.OutputRequirement & VideoRequiredTypes.ShouldLayoutFlip) == VideoRequiredTypes.ShouldLayoutFlip);
 
     /// <summary>
-    /// Non-direct-view formats and decoders that are not a DecoderBase both give 0.
+    /// Non-direct-view formats and decoders that are not an ExtendableDecoderBase both give 0.
     /// </summary>
     public double ScaleX =>
         FrameFormatHelper.IsDirectViewFormat(_vFrame.EncodingFormat)
-            ? (_vFrame.GetDecoder() as DecoderBase)?.PanPosition ?? 0
+            ? (_vFrame.GetInput() as ExtendableDecoderBase)?.ScaleX ?? 0
             : 0.0d;
     public double ScaleY =>
         FrameFormatHelper.IsDirectViewFormat(_vFrame.EncodingFormat)
-            ? (_vFrame.GetDecoder() as DecoderBase)?.TiltPosition ?? 0
+            ? (_vFrame.GetInput() as ExtendableDecoderBase)?.ScaleY ?? 0
             : 0.0d;
     public int PayloadLength => _vFrame.Bytes.Length;
 

@@ -3,7 +3,7 @@ using System;
 ///<summary>
 /// Scaled decoder that can be extended.
 /// </summary>
-public abstract class ExtendableDecoderBase : ScaledFrameDecoder
+public abstract class ExtendableDecoderBase : DecoderBase
 {
 	private double _scaleX;
 	private double _scaleY;

@@ -517,7 +517,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 									else if (reqVideoTypes.HasFlag(VideoRequiredTypes.FrameBGR) &&
 											 reqVideoTypes.HasFlag(VideoRequiredTypes.FrameBGRSmall))
 									{
-										decodedFrame = new DecodedFrameWithBgrAndBgrSmall(frame);
+										decodedFrame = new DecodedFrameReference(frame);
 									}
 
 									var bufferKey = decodedFrame as BufferKey;

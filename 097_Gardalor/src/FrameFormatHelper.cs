@@ -86,6 +86,32 @@ public static class FrameFormatHelper
         return IsVideoFormat(format) && !HasDependencies(format);
     }
 
+    public static bool IsPng(FrameEncodingFormats format)
+    {
+        return format == FrameEncodingFormats.Png;
+    }
+
+    /// <summary>
+    /// A format the video card decodes and shows in place (the GPU decoders' H.264).
+    /// </summary>
+    public static bool IsDirectViewFormat(FrameEncodingFormats format)
+    {
+        switch (format)
+        {
+            case FrameEncodingFormats.H264B:
+            case FrameEncodingFormats.H264I:
+            case FrameEncodingFormats.H264IFrame:
+            case FrameEncodingFormats.H264P:
+            case FrameEncodingFormats.H264PFrame:
+            case FrameEncodingFormats.H264_B_FRAME:
+            case FrameEncodingFormats.H264_I_FRAME:
+            case FrameEncodingFormats.H264_P_FRAME:
+                return true;
+            default:
+                return false;
+        }
+    }
+
     public static bool IsMjpeg(FrameEncodingFormats format)
     {
         return format == FrameEncodingFormats.MJPEG || format == FrameEncodingFormats.Mjpeg;

@@ -3,4 +3,5 @@
 /// </summary>
 public interface IByteSegmentSource
 {
+    Gardalor.VideoRequiredTypes RequiredTypes { get; }
 }

@@ -6,7 +6,7 @@ using Gardalor;
 /// frame it came from (source, key frame, encoding, dependencies, sequence, required types), which VideoFrameHeader
 /// copies (ReferencedFrame2 implements it).
 /// </summary>
-internal interface IVideoFrameInfo
+public interface IVideoFrameInfo
 {
     int Width { get; }
 
