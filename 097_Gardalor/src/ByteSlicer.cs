@@ -24,6 +24,31 @@ internal static class ByteSlicer
     /// B, G, R rows (each padded to whole 32-bit words) to planar YCbCr 4:2:0: the Y plane, then Cb and Cr of half the
     /// width and height, one after another in the output.
     /// </summary>
+    /// <summary>
+    /// B, G, R rows (each padded to whole 32-bit words) to planar YCbCr 4:4:4 (the Y, Cb and Cr planes of the full size
+    /// one after another), into the planar array, made anew when its length is not the size's.
+    /// </summary>
+    public static void ConvertBgrToYCbCr444(byte[] source, int width, int height, ref byte[] planar)
+    {
+        int plane = width * height, stride = BitMath.CalculateStride(width, 24);
+        if (planar == null || planar.Length != plane * 3)
+            planar = new byte[plane * 3];
+        for (int y = 0; y < height; y++)
+            for (int x = 0; x < width; x++)
+            {
+                int p = y * stride + x * 3, i = y * width + x;
+                int b = source[p], g = source[p + 1], r = source[p + 2];
+                planar[i] = ToByte(0.299 * r + 0.587 * g + 0.114 * b);
+                planar[plane + i] = ToByte(128 - 0.168736 * r - 0.331264 * g + 0.5 * b);
+                planar[2 * plane + i] = ToByte(128 + 0.5 * r - 0.418688 * g - 0.081312 * b);
+            }
+    }
+
+    private static byte ToByte(double value)
+    {
+        return (byte)Math.Max(0, Math.Min(255, (int)Math.Round(value)));
+    }
+
     public static int ConvertBgrToYuv420(byte[] source, int width, int height, byte[] output)
     {
         var sourceHandle = GCHandle.Alloc(source, GCHandleType.Pinned);

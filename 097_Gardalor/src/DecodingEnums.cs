@@ -199,6 +199,22 @@ namespace Gardalor
 	}
 
 	/// <summary>The colour sampling of a JPEG picture.</summary>
+	/// <summary>The colour space a JPEG frame's header names (JpegNative.DecodeJpegHDUPS).</summary>
+	public enum Ipp_JPEG_COLOR
+	{
+		Unknown,
+		Gray,
+		YCbCr,
+	}
+
+	/// <summary>How a JPEG frame is coded, as its header's SOF marker says.</summary>
+	public enum Ipp_JPEG_MODE
+	{
+		Unknown,
+		Baseline,
+		Progressive,
+	}
+
 	public enum Ipp_JPEG_SAMPLING
 	{
 		Color444,

@@ -87,7 +87,7 @@ public abstract class FrameFactory
         else if (rawFrame.Frame is RawAACFrame)
         {
             RawAACFrame rawSoundFrame = (RawAACFrame)rawFrame.Frame;
-            frame = new AACFrame(rawSoundFrame.UndecodedRefData, rawSoundFrame.Profile, rawSoundFrame.SamplesPerSecond, rawSoundFrame.BitsPerSample, rawSoundFrame.Channels, rawSoundFrame.Bitrate);
+            frame = new AACFrame(rawSoundFrame.UndecodedRefData, rawSoundFrame.Profile, rawSoundFrame.SampleRate, rawSoundFrame.BitsPerSample, rawSoundFrame.Channels, rawSoundFrame.Tag);
         }
         else if (rawFrame.Frame is RawRTPAACFrame)
         {

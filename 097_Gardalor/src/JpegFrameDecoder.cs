@@ -40,7 +40,7 @@ public class JpegFrameDecoder : ExtendedDecoderBase
 
                 // The header is read first so sizes and sampling are known before any buffer is
                 // allocated. A nonzero status aborts before any ref argument is written.
-                int status = JpegNativeDecoder._s2R9BErh13yfkA6Oz0vNALnY7pG(source, frame.Length, &frameWidth, &frameHeight, &channelCount, &color, &frameSampling, &mode, &precision);
+                int status = JpegNative.DecodeJpegHDUPS(source, frame.Length, &frameWidth, &frameHeight, &channelCount, &color, &frameSampling, &mode, &precision);
                 if (status != 0)
                 {
                     return false;
@@ -59,9 +59,9 @@ public class JpegFrameDecoder : ExtendedDecoderBase
 
                 // The stride is computed from the bit count per pixel, channels * 8. The aligned
                 // sizes use a block of 8, so a 1921 x 1081 frame gives a 1928 x 1088 planar area.
-                stride = BitMath._22FCFfiG2gyeTzAmEd8FnygHP0ob(width, channels * 8);
-                alignedWidth = BitMath._miw8Zx1xwGfIr2mJD0qQnU2KUzC(width, 8);
-                alignedHeight = BitMath._miw8Zx1xwGfIr2mJD0qQnU2KUzC(height, 8);
+                stride = BitMath.CalculateStride(width, channels * 8);
+                alignedWidth = BitMath.AlignUp(width, 8);
+                alignedHeight = BitMath.AlignUp(height, 8);
 
                 // checked turns an oversized header into an exception, which the catch below logs
                 // and reports as false.
@@ -103,7 +103,7 @@ public class JpegFrameDecoder : ExtendedDecoderBase
                     var step = stride;
                     // Mode 1 asks for the full decode into both the pixel buffer and the planar
                     // buffer.
-                    status = JpegNativeDecoder._3wfx0hLnSs0MgZ2uTqhrB6NQzoA(source, frame.Length, 1, &bufferCursor, &frameWidth, &frameHeight, &step, &planarCursor, flagsPtr, &auxValue);
+                    status = JpegNative.HybridDecodeJpeg(source, frame.Length, 1, &bufferCursor, &frameWidth, &frameHeight, &step, &planarCursor, flagsPtr, &auxValue);
                 }
 
                 // Status -666 is accepted as success alongside 0.
@@ -116,12 +116,12 @@ public class JpegFrameDecoder : ExtendedDecoderBase
 
                 if (decodedData is not null && flags[0] == 0)
                 {
-                    ErrorLogger._FlebcpnfPQyJtYB7o2ZUhOD5gffA("ErrorDecoder").LogDebug("Старый флаг. JPEG 6.1 не корректно продекодирован");
+                    ErrorLogger.GetLogger("ErrorDecoder").LogDebug("Старый флаг. JPEG 6.1 не корректно продекодирован");
 
                     // On this path the decoded picture is rescaled to the aligned size as
                     // 3-channel data. The planar buffer is then rebuilt from that result, so the
                     // caller must use channels = 3 and 444 sampling.
-                    int scaledStride = BitMath._22FCFfiG2gyeTzAmEd8FnygHP0ob(alignedWidth, 24);
+                    int scaledStride = BitMath.CalculateStride(alignedWidth, 24);
                     int scaledSize = checked(scaledStride * alignedHeight);
                     // _scaledBuffer is a field that is kept between calls and cleared by Reset. It
                     // is reallocated only when the aligned size changes.
@@ -130,17 +130,17 @@ public class JpegFrameDecoder : ExtendedDecoderBase
                         _scaledBuffer = new byte[scaledSize];
                     }
 
-                    ImageScaler._4ApCjsnNHzGxJYavaWzsen3luHW(decodedData, _scaledBuffer, 0, width, height, 3, BitMath._22FCFfiG2gyeTzAmEd8FnygHP0ob(width, 24), alignedWidth, alignedHeight, scaledStride, IppScaleQuality.High);
+                    ImageScaler.ScaleImage(decodedData, _scaledBuffer, 0, width, height, 3, BitMath.CalculateStride(width, 24), alignedWidth, alignedHeight, scaledStride, IppScaleQuality.High);
                     channels = 3;
                     sampling = Ipp_JPEG_SAMPLING._444;
 
-                    ByteSlicer._wStb9Qk3YNlCSgUwQUtqDNiCPD7(_scaledBuffer, alignedWidth, alignedHeight, ref planarData);
+                    ByteSlicer.ConvertBgrToYCbCr444(_scaledBuffer, alignedWidth, alignedHeight, ref planarData);
                 }
             }
         }
         catch (Exception ex)
         {
-            ErrorLogger._FlebcpnfPQyJtYB7o2ZUhOD5gffA("ErrorDecoder").LogInfoException(ex, "Ошибка при полном декодировании кадра JPEG");
+            ErrorLogger.GetLogger("ErrorDecoder").LogInfoException(ex, "Ошибка при полном декодировании кадра JPEG");
             return false;
         }
 
@@ -172,7 +172,7 @@ public class JpegFrameDecoder : ExtendedDecoderBase
                 int frameWidth = 0;
                 int frameHeight = 0;
 
-                int status = JpegNativeDecoder._s2R9BErh13yfkA6Oz0vNALnY7pG(source, frame.Length, &frameWidth, &frameHeight, &channelCount, &color, &frameSampling, &mode, &precision);
+                int status = JpegNative.DecodeJpegHDUPS(source, frame.Length, &frameWidth, &frameHeight, &channelCount, &color, &frameSampling, &mode, &precision);
                 if (status != 0)
                 {
                     return false;
@@ -187,9 +187,9 @@ public class JpegFrameDecoder : ExtendedDecoderBase
 
                 channels = channelCount;
 
-                int stride = BitMath._22FCFfiG2gyeTzAmEd8FnygHP0ob(frameWidth, channels * 8);
-                alignedWidth = BitMath._miw8Zx1xwGfIr2mJD0qQnU2KUzC(frameWidth, 8);
-                alignedHeight = BitMath._miw8Zx1xwGfIr2mJD0qQnU2KUzC(frameHeight, 8);
+                int stride = BitMath.CalculateStride(frameWidth, channels * 8);
+                alignedWidth = BitMath.AlignUp(frameWidth, 8);
+                alignedHeight = BitMath.AlignUp(frameHeight, 8);
 
                 int planarSize = GetPlanarBufferSize(sampling, alignedWidth, alignedHeight, channels);
                 if (planarSize < 0)
@@ -207,7 +207,7 @@ public class JpegFrameDecoder : ExtendedDecoderBase
                     byte* bufferCursor = null;
                     // Mode 2 is the DC-only decode. The pixel buffer pointer is null because
                     // nothing is written there.
-                    status = JpegNativeDecoder._3wfx0hLnSs0MgZ2uTqhrB6NQzoA(source, frame.Length, 2, &bufferCursor, &frameWidth, &frameHeight, &stride, &planarCursor, flagsPtr, &auxValue);
+                    status = JpegNative.HybridDecodeJpeg(source, frame.Length, 2, &bufferCursor, &frameWidth, &frameHeight, &stride, &planarCursor, flagsPtr, &auxValue);
                 }
 
                 if (status != 0 && status != -666)
@@ -219,7 +219,7 @@ public class JpegFrameDecoder : ExtendedDecoderBase
                 // returned unchanged.
                 if (flags[0] == 0)
                 {
-                    ErrorLogger._FlebcpnfPQyJtYB7o2ZUhOD5gffA("ErrorDecoder").LogDebug("Старый флаг. JPEG 6.1 не корректно продекодирован");
+                    ErrorLogger.GetLogger("ErrorDecoder").LogDebug("Старый флаг. JPEG 6.1 не корректно продекодирован");
                 }
 
                 planarData = planar;
@@ -227,7 +227,7 @@ public class JpegFrameDecoder : ExtendedDecoderBase
         }
         catch (Exception ex)
         {
-            ErrorLogger._FlebcpnfPQyJtYB7o2ZUhOD5gffA("ErrorDecoder").LogInfoException(ex, "Ошибка при ч/д кадра JPEG");
+            ErrorLogger.GetLogger("ErrorDecoder").LogInfoException(ex, "Ошибка при ч/д кадра JPEG");
             return false;
         }
 

@@ -50,7 +50,7 @@ public class MjpegFrame : FrameImageDecoder
 	{
 		get
 		{
-			return IsDecodingAvailable(FrameDecodings.Partly);
+			return CanDecode(FrameDecodings.Partly);
 		}
 	}
 
@@ -90,7 +90,7 @@ public class MjpegFrame : FrameImageDecoder
 
 	public override Byte[] GetRawBytes()
 	{
-		var decoder = GetDecoder(FrameDecodings.Partly);
+		var decoder = GetInput(FrameDecodings.Partly);
 		// The output layout depends on which decoder type served the Partly decoding. Any other
 		// decoder type yields null.
 		if (decoder is JpegFrameDecoder)
@@ -102,7 +102,7 @@ public class MjpegFrame : FrameImageDecoder
 
 	public override Byte[] GetProcessedBytes()
 	{
-		var decoder = GetDecoder(FrameDecodings.Partly);
+		var decoder = GetInput(FrameDecodings.Partly);
 		if (decoder is JpegFrameDecoder)
 			return GetJpegBgrBytes();
 		if (decoder is FfmpegSimpleDecoder)
@@ -165,7 +165,7 @@ public class MjpegFrame : FrameImageDecoder
 
 		if (forCalcPicture)
 		{
-			success = decoder.Decode(
+			success = decoder.DecodeFull(
 				SourceBytes, ref iFramePicture,
 				ref rawYCrCbData, ref ChromaSampling,
 				ref ComponentCount, ref frameWidth, ref frameHeight,
@@ -205,7 +205,7 @@ public class MjpegFrame : FrameImageDecoder
 				// Stride equal to width*8 bits means one byte per pixel, so the picture is Gray;
 				// anything else is taken as Rgb24. For example, width 640 with bpp 5120 gives
 				// Gray.
-				var format = pictureBpp == BitMath.Multiply(pictureWidth, 8) ? McPixelFormats.Gray : McPixelFormats.Rgb24;
+				var format = pictureBpp == pictureWidth * 8 ? McPixelFormats.Gray : McPixelFormats.Rgb24;
 				SetFrameSize(size, format, size);
 			}
 		}
@@ -260,7 +260,7 @@ public class MjpegFrame : FrameImageDecoder
 		var source = rawYCrCbData;
 		if (source == null)
 			return null;
-		EnsureYCbCrData();
+		PrepareYCbCrBuffer();
 		FrameConverter.ExpandPlanarSamples(source, ChromaSampling, ComponentCount, RenderWidth, RenderHeight, yCbCrData);
 		return yCbCrData;
 	}
@@ -272,7 +272,7 @@ public class MjpegFrame : FrameImageDecoder
 		var source = rawYCrCbData;
 		if (source == null)
 			return null;
-		EnsureBgrData();
+		PrepareBgrBuffer();
 		var sampling = ChromaSampling;
 		var samplesPerPixel = ComponentCount;
 		// 4:1:1 planes are first expanded to full 4:4:4 YCbCr, and that expanded buffer then feeds
@@ -296,10 +296,10 @@ public class MjpegFrame : FrameImageDecoder
 			return null;
 		if (PixelFormat == McPixelFormats.Rgb24)
 			return bgrData = source;
-		if (PixelFormat != McPixelFormats.Bgra32)
+		if (PixelFormat != McPixelFormats.Yuv420)
 			return null;
-		EnsureBgrData();
-		JpegNativeDecoder.ConvertRgbToBgr(source, RenderWidth, RenderHeight, bgrData);
+		PrepareBgrBuffer();
+		JpegNativeDecoder.ConvertYCbCr420ToBgr(source, RenderWidth, RenderHeight, bgrData);
 		return bgrData;
 	}
 
@@ -310,7 +310,7 @@ public class MjpegFrame : FrameImageDecoder
 		var source = blocksData;
 		if (source == null)
 			return null;
-		if (PixelFormat == McPixelFormats.Bgra32)
+		if (PixelFormat == McPixelFormats.Yuv420)
 			return yCbCrData = source;
 		if (PixelFormat != McPixelFormats.Rgb24)
 			return null;
@@ -318,8 +318,8 @@ public class MjpegFrame : FrameImageDecoder
 		// Without a YCbCr pool there is nowhere to expand into, so null is returned.
 		if (original == null)
 			return null;
-		EnsureYCbCrData();
-		ByteSlicer.ExpandGrayToYCbCr(source, RenderWidth, RenderHeight, yCbCrData);
+		PrepareYCbCrBuffer();
+		ByteSlicer.ConvertBgrToYuv420(source, RenderWidth, RenderHeight, yCbCrData);
 		return yCbCrData;
 	}
 

@@ -24,6 +24,12 @@ namespace Gardalor.Frames.Sound
             : base(undecodedRefData)
         {
         }
+
+        public int SamplesPerSecond { get; set; }
+
+        public int Channels { get; set; }
+
+        public int BitsPerSample { get; set; }
     }
 
     /// <summary>G.722.1 sound.</summary>
@@ -74,6 +80,8 @@ namespace Gardalor.Frames.Sound
             : base(undecodedRefData)
         {
         }
+
+        public int Bitrate { get; set; }
     }
 
     /// <summary>AAC access units as an RTP payload carries them (RFC 3640, with their AU headers).</summary>
@@ -87,5 +95,29 @@ namespace Gardalor.Frames.Sound
             : base(undecodedRefData)
         {
         }
+
+        /// <summary>
+        /// With the stream's AAC configuration (AudioSpecificConfig) and the SDP's AU-header field sizes.
+        /// </summary>
+        public RawRTPAACFrame(IReferencedBytes undecodedRefData, int config, int indexDeltaLength, int indexLength,
+            int sizeLength, int bitrate)
+            : base(undecodedRefData)
+        {
+            Config = config;
+            IndexDeltaLength = indexDeltaLength;
+            IndexLength = indexLength;
+            SizeLength = sizeLength;
+            Bitrate = bitrate;
+        }
+
+        public int Config { get; }
+
+        public int IndexDeltaLength { get; }
+
+        public int IndexLength { get; }
+
+        public int SizeLength { get; }
+
+        public int Bitrate { get; }
     }
 }
