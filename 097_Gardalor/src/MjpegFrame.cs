@@ -34,7 +34,7 @@ public class MjpegFrame : FrameImageDecoder
 	{
 		get
 		{
-			return FrameTypes.I;
+			return FrameTypes.Video;
 		}
 	}
 

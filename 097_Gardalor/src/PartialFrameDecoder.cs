@@ -14,7 +14,7 @@ internal abstract class PartialFrameDecoder : FrameImageDecoder
 {
     protected PartialFrameDecoder(IReferencedBytes bytes) : base(bytes) { }
 
-    public override FrameTypes FrameType => FrameTypes.Media;
+    public override FrameTypes FrameType => FrameTypes.Video;
 
     public override Boolean IsAvailable => CanDecode(FrameDecodings.Partly);
 

@@ -17,7 +17,7 @@ internal class PrimaryFrameDecoder : FrameDecoderBase
 
     public Byte[] ReferenceBytes;
 
-    public override FrameTypes FrameType => FrameTypes.Media;
+    public override FrameTypes FrameType => FrameTypes.Video;
 
     public override FrameEncodingFormats EncodingFormat => FrameEncodingFormats.VC_I;
 
@@ -97,7 +97,7 @@ internal class SecondaryFrameDecoder : FrameDecoderBase
 
     private static readonly FrameDecodingRule _partlyDecodingRule;
 
-    public override FrameTypes FrameType => FrameTypes.Media;
+    public override FrameTypes FrameType => FrameTypes.Video;
 
     public override FrameEncodingFormats EncodingFormat => FrameEncodingFormats.VC_II;
 
