@@ -1,11 +1,12 @@
 /// <summary>
 /// The server's frame providing and decoding: the decoding server the host opens (NetworkMonitor) is launched
-/// through the raw frames provider service.
+/// through the raw frames provider service; the decoding service (FrameDecodingService) is FrameServiceFactory.
 /// </summary>
 public class FrameModule : RegistrationModule
 {
 	public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
 	{
 		registry.Register<ServerLauncher, RawFrameProviderService>();
+		registry.Register<FrameDecodingService, FrameServiceFactory>();
 	}
 }
