@@ -131,6 +131,8 @@ namespace Gardalor
 		// The RTSP server's sound output (SoundTranscoder) and the value of a format not known.
 		Pcm16bitMonoSignedLeSampleRate11025Hz,
 		Unknown,
+		// A still picture in PNG (the mobile clients' frames, FrameFormatHelper.IsPng).
+		Png,
 	}
 
 	/// <summary>The pixel layout of a decoded picture.</summary>
@@ -197,6 +199,22 @@ namespace Gardalor
 	}
 
 	/// <summary>The colour sampling of a JPEG picture.</summary>
+	/// <summary>The colour space a JPEG frame's header names (JpegNative.DecodeJpegHDUPS).</summary>
+	public enum Ipp_JPEG_COLOR
+	{
+		Unknown,
+		Gray,
+		YCbCr,
+	}
+
+	/// <summary>How a JPEG frame is coded, as its header's SOF marker says.</summary>
+	public enum Ipp_JPEG_MODE
+	{
+		Unknown,
+		Baseline,
+		Progressive,
+	}
+
 	public enum Ipp_JPEG_SAMPLING
 	{
 		Color444,
