@@ -130,14 +130,14 @@ internal class ProxyAwareRequestProcessor : IRequestProcessorLocator
                 // processor checks channels against the config as it was at this moment.
                 var config = cdp.GetConfig();
 
-                var cr = new Gardalor.Config.CommonConfigHolder(config);
+                var cr = new CommonConfigHolder(config);
                 var cfr = new ChannelsConfigReader(cr);
                 var msr = new MultiServerConfigReader(cr);
 
                 RequestAccessValidator h = new RequestAccessValidator(_authorizator, _configStorageService,
                     _serverProvidingService);
 
-                ProxyServerStreamedRequest proxyServerReq = new ProxyServerStreamedRequest(request.ServerUrl,
+                ProxyServerStreamedRequest proxyServerReq = new ProxyServerStreamedRequest(request.ServerUrls,
                     request.ChannelId, request.AuthInfo, request);
 
                 IServerRequestProcessor proc;

@@ -34,7 +34,7 @@ namespace ConfigStorage.RequestProcessors
 			}
 			catch (Exception ex)
 			{
-				ErrorReporter.LogErrorMessage("dsfgfdfdffdfidfoidflkdflfdl: " + ex.Message);
+				ErrorReporter.WriteError("dsfgfdfdffdfidfoidflkdflfdl: " + ex.Message);
 				// Rethrows after logging so the caller sees that the forward failed.
 				throw;
 			}

@@ -57,7 +57,7 @@ namespace ConfigStorage.RequestProcessors
 			}
 			catch (Exception ex)
 			{
-				ErrorReporter.LogErrorMessage("dfidfoidflkdflfdl: " + ex.Message);
+				ErrorReporter.WriteError("dfidfoidflkdflfdl: " + ex.Message);
 				_finished = true;
 			}
 		}

@@ -188,7 +188,13 @@ namespace Gardalor.ClientServer
             }
             context.Response.ContentType = "application/octet-stream";
             foreach (var item in answer)
-                BinarySerializer.Serialize(context.Response.OutputStream, item);
+            {
+                var serialized = item as SerializedResponseData;
+                if (serialized != null)
+                    context.Response.OutputStream.Write(serialized.Bytes, 0, serialized.Bytes.Length);
+                else
+                    BinarySerializer.Serialize(context.Response.OutputStream, item);
+            }
         }
 
         public IServerRequestProcessor ProcessRequestDirect<T>(T request) where T : ServerRequest

@@ -90,5 +90,11 @@ namespace Gardalor.ClientServer
         {
             return BinarySerializer.DeepClone(value);
         }
+
+        /// <summary>A copy of a request carried inside another (a proxied request), as the type it is read as.</summary>
+        public static T Deserialize<T>(ServerRequest request) where T : ServerRequest
+        {
+            return (T)BinarySerializer.DeepClone(request);
+        }
     }
 }

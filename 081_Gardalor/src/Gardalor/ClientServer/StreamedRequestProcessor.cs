@@ -21,6 +21,15 @@ namespace Gardalor.ClientServer
 
         protected int MaxSentObjects;
 
+        /// <summary>
+        /// False when the queued objects are an answer's bytes serialized already (a proxied answer): they are sent
+        /// as they are (SerializedResponseData).
+        /// </summary>
+        protected virtual bool NeedSerializeResponseData
+        {
+            get { return true; }
+        }
+
         protected abstract bool _WorkDone { get; }
 
         protected abstract void _Initialize(TRequest request);
@@ -74,7 +83,8 @@ namespace Gardalor.ClientServer
                             break;
                         continue;
                     }
-                    sent.Add(queueReader.Dequeue());
+                    var item = (object)queueReader.Dequeue();
+                    sent.Add(NeedSerializeResponseData ? item : new SerializedResponseData((byte[])item));
                 }
             }
             finally
@@ -83,5 +93,16 @@ namespace Gardalor.ClientServer
             }
             return sent;
         }
+    }
+
+    /// <summary>Bytes of an answer serialized already, written to the client as they are.</summary>
+    public sealed class SerializedResponseData
+    {
+        public SerializedResponseData(byte[] bytes)
+        {
+            Bytes = bytes;
+        }
+
+        public byte[] Bytes { get; private set; }
     }
 }
