@@ -66,4 +66,31 @@ internal static class StreamTypeConverter
             default: return ChannelStreamTypes.ExtendedMjpeg;
         }
     }
+
+    /// <summary>
+    /// The channel stream a stream's video comes on, as the server's channels wire them (StreamProviderBase): the
+    /// main, alternative and third stream; any other kind falls back to the main stream.
+    /// </summary>
+    public static ChannelStreamTypes ToVideoChannelStreamType(this StreamTypes streamType)
+    {
+        switch (streamType)
+        {
+            case StreamTypes.Extra: return ChannelStreamTypes.SubStreamB;
+            case StreamTypes.Extra2: return ChannelStreamTypes.SubStreamC;
+            default: return ChannelStreamTypes.SubStreamA;
+        }
+    }
+
+    /// <summary>
+    /// The channel stream a stream's sound comes on: the main and the alternative stream have one, other kinds none.
+    /// </summary>
+    public static ChannelStreamTypes ToSoundChannelStreamType(this StreamTypes streamType)
+    {
+        switch (streamType)
+        {
+            case StreamTypes.Main: return ChannelStreamTypes.SoundMainStream;
+            case StreamTypes.Extra: return ChannelStreamTypes.SoundAltStream;
+            default: return ChannelStreamTypes.None;
+        }
+    }
 }

@@ -272,6 +272,18 @@ namespace Gardalor.IpDevices
 		AudioDirect = 1L << 33,
 		Event = 1L << 34,
 		ArchiveMask = PrimaryArchive | SecondaryArchive,
+		// The streams a proxied channel's processor (ProxyServerLiveStreamedRequestProcessor) switches by name: the
+		// video streams it lets start on their own, the sound streams it turns off when the channel has no sound, the
+		// camera's motion detection, the virtual skydome and the sound going to the camera.
+		VideoAux = 1L << 42,
+		VideoLive = 1L << 43,
+		VideoLiveAux = 1L << 44,
+		SoundLive = 1L << 45,
+		SoundLiveAux = 1L << 46,
+		SoundLiveAux2 = 1L << 47,
+		MotionDetection = 1L << 48,
+		SkydomeVirtual = 1L << 49,
+		Audio = 1L << 50,
 	}
 }
 

@@ -84,7 +84,7 @@ namespace ConfigStorage.RequestProcessors
             }
             else
             {
-                camSvc = AnalystRegistry.GetInstance().ConstructCameraService(chDef);
+                camSvc = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
             }
 
             // Stream types must be disabled before auto-start is re-enabled below; reversing the

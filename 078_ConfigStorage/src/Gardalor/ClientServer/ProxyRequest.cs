@@ -14,5 +14,11 @@ namespace Gardalor.ClientServer
 		{
 			ChannelId = channelId;
 		}
+
+		/// <summary>The channel's video is asked for (else its sound).</summary>
+		public bool IsVideo { get; set; }
+
+		/// <summary>Which of the channel's streams.</summary>
+		public StreamTypes StreamType { get; set; }
 	}
 }

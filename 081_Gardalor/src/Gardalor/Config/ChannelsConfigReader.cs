@@ -53,6 +53,16 @@ namespace Gardalor.Config
 			return config.ChannelsConfig.SecChannels.Select(channel => CreateFullConfig(config, channel)).ToList();
 		}
 
+		/// <summary>
+		/// The channel's own connection parameters: the proxy's camera service finds the channel's servers by the
+		/// channel's id (ServerForChannelResolver) and reaches them with the requester's credentials.
+		/// </summary>
+		public RealTimeFrameProviding.ConnectionParameters ExtractProxyConnectionParameters(Guid channelId)
+		{
+			var channel = FindChannelConfig(channelId);
+			return channel == null ? null : channel.ChDef.ExtractConnectionParameters();
+		}
+
 		private static ChannelFullConfig CreateFullConfig(CommonConfig config, SecChannel channel)
 		{
 			if (channel == null)

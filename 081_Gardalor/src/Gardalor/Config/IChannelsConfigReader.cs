@@ -22,5 +22,11 @@ namespace Gardalor.Config
 		IEnumerable<ChannelFullConfig> GetAllConfigs();
 
 		ConfigProviding.IServerForChannelResolver ServerForChannelResolver { get; }
+
+		/// <summary>
+		/// What a camera service that takes the channel's frames from its server (a proxy) is built with; null when
+		/// the configuration has no channel with the id.
+		/// </summary>
+		RealTimeFrameProviding.ConnectionParameters ExtractProxyConnectionParameters(Guid channelId);
 	}
 }
