@@ -123,9 +123,11 @@ namespace Gardalor.RealTimeFrameProviding
 					var frame = item is FrameRef ? ((FrameRef)item).FrameWrapper : item as RawFrameWrapper;
 					if (frame == null || connection.IsShutdown)
 						continue;
-					if (frame.Frame is Gardalor.Frames.Video.RawVideoFrame)
+					// A sound request is also answered, while there is no sound, with an empty video frame now and
+					// then (its keep-alive): only the kind asked for goes out.
+					if (isVideo && frame.Frame is Gardalor.Frames.Video.RawVideoFrame)
 						ProcessVideoFrame((Gardalor.Frames.Video.RawVideoFrame)frame.Frame);
-					else if (frame.Frame is RawSoundFrame)
+					else if (!isVideo && frame.Frame is RawSoundFrame)
 						ProcessAudioFrame((RawSoundFrame)frame.Frame);
 				}
 			}
