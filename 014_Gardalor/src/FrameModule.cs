@@ -8,5 +8,6 @@ public class FrameModule : RegistrationModule
 	{
 		registry.Register<ServerLauncher, RawFrameProviderService>();
 		registry.Register<FrameDecodingService, FrameServiceFactory>();
+		registry.Register<IChannelBindingSource, FrameServiceFactory>();
 	}
 }

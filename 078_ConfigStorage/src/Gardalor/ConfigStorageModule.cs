@@ -23,6 +23,7 @@ namespace Gardalor
 			registry.Register<IServiceInitializer, ConfigStorageServiceInitializer>();
 			registry.Register<IPlatformServicesProvider, PlatformServicesProvider>();
 			registry.Register<Gardalor.Frozen.ConfigStorage.IPluginConfigDataService, PluginConfigStorage>();
+			registry.Register<IServerConfigProviderSource, ConfigStoragePlugin>();
 			// The videowall and monitoring are features the licence gives; until a licence says so they are left out.
 			registry.RegisterInstance(new DisabledFeaturesInfo(true, true));
 		}

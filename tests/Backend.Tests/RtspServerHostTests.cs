@@ -70,6 +70,7 @@ namespace Backend.Tests
             public RawFrameWrapper CreateRawFrame(FrameTypes ft, FrameEncodingFormats ef, ReusableArray<byte> undecData) { throw new NotSupportedException(); }
             public DecodedAsyncDistributor CreateCpuAsyncDistributor(IRawFramesProvider rawFramesProvider, ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber) { throw new NotSupportedException(); }
             public ISoundConverter CreateSoundConverter() { return null; }
+            public IAudioDecoder CreateSoundDecoder(bool option = false) { throw new NotSupportedException(); }
         }
 
         static string Exchange(NetworkStream stream, string request)
