@@ -76,6 +76,6 @@ internal class DelayMeasuringStream : Stream
     private void Stats_AttainStat(object sender, EventArgs e)
     {
         LogFacade.LogDebugMessage(string.Format("Statistic: MaxDelay = {0} ms,\tAverageDelay = {1} ms,\tMinDelay = {2},\tAverageDeviation = {3} ms,\tSpikesCount = {4},\tSpikesPerSecond = {5},\tSize = {6} elements,\tGathering time = {7} ms",
-                                        stats.Maximum, stats.Average, stats.Minimum, stats.MeanAbsDeviation, stats.AboveThresholdCount, stats.PerSecondRate, stats.SampleCount, stats.WindowMs));
+                                        stats.Maximum, stats.Mean, stats.Minimum, stats.MeanAbsDeviation, stats.AboveThresholdCount, stats.PerSecondRate, stats.SampleCount, stats.WindowMs));
     }
 }

@@ -39,7 +39,7 @@ namespace Gardalor.IpDevices.Events
     {
     }
 
-    public class ReceiveDataUnknownErrorDeviceEvent : IpDeviceEvent
+    public class ReceiveDataUnknownErrorDeviceEvent : StreamTypeRelatedDeviceEvent
     {
     }
 

@@ -21,7 +21,7 @@ namespace Basic.Device.Alarm.Detection
             // The chunk is read as UTF-8 text, and every area gets the same parsed state.
             var str = System.Text.Encoding.UTF8.GetString(rawDetectionData.Buffer, 
                 rawDetectionData.BeginOffset, rawDetectionData.Length);
-            return MotionStateParser.ParseMotionState(str);
+            return MotionStateParser.IsLaneBusy(str);
         }
     }
 }

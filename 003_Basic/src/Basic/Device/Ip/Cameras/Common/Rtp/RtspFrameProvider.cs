@@ -27,6 +27,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
     public abstract class RtspFrameProvider : CameraStreamBase
     {
         protected RtspStreamSettings client;
+        private readonly RateLimitedLogger debugLog = new RateLimitedLogger(300000, false);
         protected RtspConnectionBase transport;
         protected List<RtpChannelDescription> rtpChannels;
         protected RtpParserSettings rtpParser;
@@ -55,7 +56,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
 
         protected virtual int GetTcpPort()
         {
-            return rtspPort;
+            return port;
         }
 
         protected virtual string GetMediaPath()
@@ -63,11 +64,11 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
             return auxiliaryText;
         }
 
-        protected virtual Action<RawVideoFrame> VideoFrameHandler
+        protected virtual Action<Gardalor.Frames.Video.RawVideoFrame> VideoFrameHandler
         {
             get
             {
-                return OnVideoFrameReceived;
+                return PushFrame;
             }
         }
 
@@ -75,7 +76,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
         {
             get
             {
-                return OnAudioFrameReceived;
+                return PushSecondaryFrame;
             }
         }
 
@@ -120,11 +121,11 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
         protected override bool OpenStream(System.Threading.CancellationToken token)
         {
             client.StreamType = GetStreamType();
-            client.Address = IpAddress;
+            client.Host = IpAddress;
 
             // An empty or null address stops the connect attempt with an exception rather than a
             // false result.
-            if (string.IsNullOrEmpty(client.Address))
+            if (string.IsNullOrEmpty(client.Host))
             {
                 throw new ConnectionException("Отсутствует IP-адрес для подключения");
             }
@@ -209,7 +210,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
             {
                 // Failure is reported by the false return value and logged, and no exception is
                 // thrown.
-                DebugLogger.LogErrorMessage(
+                debugLog.ThrottledError(
                     "RTSP-Substream", "RTSP Connection failed. For more details see DevConDebug.log after enabling \"debug mode\"", false);
             }
 
@@ -220,7 +221,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
         {
             if (eventSource != null)
             {
-                eventSource.StateChanged -= OnStreamStateChanged;
+                eventSource.StateChanged -= OnBuildInSimpleAnalyticsPacketLost;
             }
 
             if (transport != null)
@@ -254,10 +255,10 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
             eventSource = CreateEventSource();
             // Subscribed before RunAsync so the first state change is not missed. ClearSources
             // removes this subscription.
-            eventSource.StateChanged += OnStreamStateChanged;
+            eventSource.StateChanged += OnBuildInSimpleAnalyticsPacketLost;
 
-            ConfigureChannelHandlers(rtpParser.Channels, rtpParser.SdpInfo);
-            CheckSoundSupport(rtpParser.SdpInfo);
+            ConfigureChannelHandlers(rtpParser.Channels, rtpParser.RtpParser);
+            CheckSoundSupport(rtpParser.RtpParser);
 
             // Starts reading in the background, controlled by the token.
             eventSource.RunAsync(token);
@@ -275,7 +276,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
             if (conParams.IsSoundOn && !hasSoundL)
             {
                 var devEventL = new ReceiveDataUnknownErrorDeviceEvent { StreamTypesMask = StreamTypeExtensions.ToSecondaryChannelType(subParams.StreamType)};
-                RaiseDeviceEvent(devEventL);
+                RaiseEvent(devEventL);
                 LogFacade.LogErrorMessage("The camera does not support sound, or an unsupported codec is selected on the camera");
             }
         }
@@ -283,7 +284,9 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
         [NotNull]
         protected virtual RtspRtpStreamBase CreateEventSource()
         {
-            return ServiceLocator.Resolve<InterleavedRtspReceiver>(frameSource);
+            var receiverL = new InterleavedRtspReceiver();
+            receiverL.InitializeParameters(frameSource);
+            return receiverL;
         }
 
         /// <summary>
@@ -349,7 +352,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
         /// </summary>
         protected override ParserParameters CreateRtpParser()
         {
-            return new RtpParserSettings(StreamStatistics.IsGatherStatisticsEnabled(subParams)
+            return new RtpParserSettings(subParams.IsGatherStatisticsEnabled()
                                           ? new DelayMeasuringStream(transport.VideoStream)
                                           : transport.VideoStream,
                                           transport.AudioStream,
@@ -377,8 +380,8 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
                 || infoL.ResolvedStreamType == NetworkStreamType.VideoAndAudioAndMetadata || infoL.ResolvedStreamType == NetworkStreamType.VideoAndMetadata)
             {
                 var videoL = new RtpChannelDescription(
-                    int.Parse(infoL.VideoRtpChannel),
-                    int.Parse(infoL.VideoRtcpChannel),
+                    int.Parse(infoL.RtpChannel),
+                    int.Parse(infoL.RtcpChannel),
                     infoL.VideoPayloadType,
                     null,
                     false,
@@ -489,7 +492,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
             // The custom parameter defaults to false when it is not configured.
             return new VideoStreamDecoder(memoryManager)
             {
-                UseSoftReset = GetCustomParameter("UseSoftResetWhenSkipFrames", false)
+                UseIframeFile = GetAdditionalParam("UseSoftResetWhenSkipFrames", false)
             };
         }
 
@@ -501,7 +504,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
 
         private void OnVideoFormatError(object oo, EventArgs aa)
         {
-            RaiseDeviceEvent(new ReceiveDataUnknownErrorDeviceEvent());
+            RaiseEvent(new ReceiveDataUnknownErrorDeviceEvent());
         }
 
         #region Event handlers
@@ -520,7 +523,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
 
             // SetupState is read from the parser's SDP at each call, so it reflects the current
             // negotiated state.
-            videoProcessor.Submit(packet, aa, rtpParser.SdpInfo.SetupState);
+            videoProcessor.Submit(packet, aa, rtpParser.RtpParser.SetupState);
         }
 
         protected virtual void OnAudioData(ByteDataChunk packet, bool aa, double doubla)
@@ -531,7 +534,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
                 return;
             }
 
-            audioProcessor.PushPayload(packet, rtpParser.SdpInfo.AudioCodec);
+            audioProcessor.PushPayload(packet, rtpParser.RtpParser.AudioCodec);
         }
 
         protected virtual void OnMetadataData(ByteDataChunk eventChunk, bool aa, double doubla)
@@ -545,7 +548,7 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
             // motion detection enabled. After that it is reused for the life of this provider.
             if (detectionHelper == null)
             {
-                detectionHelper = new Device.Alarm.Detection.OnvifDetectionHelper(conParams, this.OnDetectionRegions, this.OnDetectionCleared);
+                detectionHelper = new Device.Alarm.Detection.OnvifDetectionHelper(conParams, this.OnMotionDetected, this.OnNoMotionDetected);
                 detectionHelper.Initialize();
             }
 
