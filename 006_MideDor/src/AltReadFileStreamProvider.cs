@@ -1,24 +1,21 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Text;
 using System.Threading;
-using Gardalor.IpDevices.RtspStreaming;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.Utilities;
-using Basic.CommonUtil;
-using Basic.Config;
 
 /// <summary>
 /// Same steps as ReadFileStreamProvider: query readfile.cgi on port 80, replace the port with the
 /// parsed RTSP port, use "/livestream".
 /// </summary>
-public class AltReadFileStreamProvider : StreamProviderBase8
+public class AltReadFileStreamProvider : RtspFrameProvider
 {
   public AltReadFileStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
     : base(conParams, subParams)
   {
   }
 
-  protected override bool PrepareStream(CancellationToken cancellationToken)
+  protected override bool OpenStream(CancellationToken cancellationToken)
   {
     // SetPort(80) must run before the URL is built, since this.port is reused for the RTSP port
     // afterwards.
@@ -26,11 +23,11 @@ public class AltReadFileStreamProvider : StreamProviderBase8
     string url = string.Format((IFormatProvider) InvariantCulture.Instance, "http://{0}:{1}{2}", (object) this.host, (object) this.port, (object) "/cgi-bin/readfile.cgi?query=RTSP");
     string input = HttpHelper.ReadResponseText(this.Credentials2, url, false, true, (Encoding) null, "\r\n", false, 15000);
     this.port = RtspUrlParser.ParseRtspPort(input, this.subParams.StreamType);
-    this.Path2 = this.GetLivePath();
-    return base.PrepareStream(cancellationToken);
+    this.Path2 = this.GetMediaPath();
+    return base.OpenStream(cancellationToken);
   }
 
-  protected override string GetLivePath()
+  protected override string GetMediaPath()
   {
     return "/livestream";
   }

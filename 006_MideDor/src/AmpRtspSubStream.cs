@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
@@ -5,12 +6,11 @@ using Basic.Protocols.RtspRtp.Rtsp;
 using Basic.Utils.Network;
 using System;
 using System.Net.Sockets;
-using Timings;
 
 /// <summary>
 /// Поток RTSP с ресурсами media.amp.
 /// </summary>
-public class AmpRtspSubStream : StreamProviderBase8
+public class AmpRtspSubStream : RtspFrameProvider
 {
   #region Конструктор
 
@@ -35,7 +35,7 @@ public class AmpRtspSubStream : StreamProviderBase8
   /// Получить номер порта по умолчанию.
   /// </summary>
   /// <returns>Номер порта по умолчанию.</returns>
-  protected override Int32 GetPort()
+  protected override Int32 GetTcpPort()
   {
     return 554;
   }
@@ -56,7 +56,7 @@ public class AmpRtspSubStream : StreamProviderBase8
   /// Получить путь ресурса в формате строки.
   /// </summary>
   /// <returns>Путь ресурса.</returns>
-  protected override String GetResourcePath()
+  protected override String GetMediaPath()
   {
     // Only plain RTSP gets the h264 path, and every other format falls through to mpeg4.
     if (base.SubParams.StreamFormat == VideoStreamFormats.RTSP)

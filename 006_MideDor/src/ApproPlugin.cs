@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
@@ -136,18 +137,18 @@ class ApproMjpegStream : MjpegStream6 {
     /// The audio query value follows the connection's sound flag: with sound on and MPEG4 the path
     /// is "/ipcam/mpeg4.cgi?&amp;audiostream=1".
     /// </summary>
-    protected override string GetStreamPath() {
+    protected override string GetMediaPath() {
         var codec = subParams.StreamFormat == VideoStreamFormats.MJPEG ? "mjpeg" : "mpeg4";
         var mute = conParams.IsSoundOn ? "1" : "0";
         return string.Format("/ipcam/{0}.cgi?&audiostream={1}", codec, mute);
     }
 }
-class AlteronProfileStream : StreamProviderBase8 {
+class AlteronProfileStream : RtspFrameProvider {
     public AlteronProfileStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) {
 
     }
 
-    protected override string GetStreamPath() {
+    protected override string GetMediaPath() {
         // Both branches give the same format, so the path depends only on the stream number chosen
         // below: main gives "/1/stream1/Profile1", any other type gives "/1/stream2/Profile2".
         var format = base.SubParams.StreamType == StreamTypes.Main ? "/1/stream{0}/Profile{0}" : "/1/stream{0}/Profile{0}";
@@ -158,11 +159,11 @@ class AlteronProfileStream : StreamProviderBase8 {
     /// <summary>
     /// The RTSP port is fixed and does not come from the connection parameters.
     /// </summary>
-    protected override int GetPort() {
+    protected override int GetTcpPort() {
         return 554;
     }
 }
-class AlteronCodecStream : StreamProviderBase8 {
+class AlteronCodecStream : RtspFrameProvider {
     public AlteronCodecStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) {
 
     }
@@ -171,7 +172,7 @@ class AlteronCodecStream : StreamProviderBase8 {
     /// Any format other than MPEG4_AVC or MPEG4, whether main or secondary, falls through to
     /// "/mjpeg".
     /// </summary>
-    protected override string GetStreamPath() {
+    protected override string GetMediaPath() {
         if (base.SubParams.StreamType == StreamTypes.Main) {
             if (base.SubParams.StreamFormat == VideoStreamFormats.MPEG4_AVC) {
                 return "/h264main";
@@ -192,11 +193,11 @@ class AlteronCodecStream : StreamProviderBase8 {
         return "/mjpeg";
     }
 
-    protected override int GetPort() {
+    protected override int GetTcpPort() {
         return 554;
     }
 }
-class RtspTokenStream : StreamProviderBase8 {
+class RtspTokenStream : RtspFrameProvider {
     public RtspTokenStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) {
 
     }
@@ -205,12 +206,12 @@ class RtspTokenStream : StreamProviderBase8 {
     /// Main maps to token 0 and every other stream type to token 1, giving
     /// "/rtsp_live/profile_token_0" or "/rtsp_live/profile_token_1".
     /// </summary>
-    protected override string GetStreamPath() {
+    protected override string GetMediaPath() {
         var token = base.SubParams.StreamType == StreamTypes.Main ? 0 : 1;
         return string.Format("/rtsp_live/profile_token_{0}", token);
     }
 
-    protected override int GetPort() {
+    protected override int GetTcpPort() {
         return 554;
     }
 }

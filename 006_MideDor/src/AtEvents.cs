@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Ptz.Enums;
@@ -47,7 +48,7 @@ public class RtspConnectionProvider : SecondarySubStream2
     }
 
     // Порт сервера
-    protected override int GetPort() => NetworkAddressHelper.GetPortFromAddress(conParams.Address, 554);
+    protected override int GetTcpPort() => NetworkAddressHelper.GetPortFromAddress(conParams.Address, 554);
 }
 
 internal class StreamIndexMapper : StreamIndexMapperBase
@@ -67,7 +68,7 @@ internal class StreamIndexMapper : StreamIndexMapperBase
     }
 }
 
-public class RtspMediaStreamProvider : StreamProviderBase8
+public class RtspMediaStreamProvider : RtspFrameProvider
 {
     private readonly StreamIndexMapper _at;
 
@@ -81,10 +82,10 @@ public class RtspMediaStreamProvider : StreamProviderBase8
     }
 
     // Тип сетевого потока
-    protected override NetworkStreamType GetNetworkStreamType() => _at.GetNetworkStreamType(conParams.IsSoundOn);
+    protected override NetworkStreamType GetStreamType() => _at.GetNetworkStreamType(conParams.IsSoundOn);
 
     // Порт сервера
-    protected override int GetPort() => _at.GetPort(Credentials2, conParams.Address);
+    protected override int GetTcpPort() => _at.GetPort(Credentials2, conParams.Address);
 
     // Используемый устройством путь для доступа к видеопотоку
     protected override string GetDevicePath() => _at.CreateMediaPath(subParams.StreamType, subParams.StreamFormat);

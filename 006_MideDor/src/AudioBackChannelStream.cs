@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Threading;
 using Gardalor.IpDevices;
@@ -8,7 +9,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Sends operator audio to the camera as RTP packets interleaved on the RTSP connection; frames
 /// come in through EnqueueSoundFrame and are sent by RunSendLoop.
 /// </summary>
-internal class AudioBackChannelStream : StreamProviderBase8
+internal class AudioBackChannelStream : RtspFrameProvider
 {
     public const int TimestampStep = 0x13c;
     private const int DequeueTimeoutMs = 10000;
@@ -22,12 +23,12 @@ internal class AudioBackChannelStream : StreamProviderBase8
     {
     }
 
-    protected override bool OnStarting(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // Picks a random starting timestamp for each session. Next(0, int.MaxValue) is never
         // negative, so the cast to uint keeps the value unchanged.
         initialTimestamp = (uint)RandomSource.Next(0, int.MaxValue);
-        return base.OnStarting(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 
     protected override void RunSendLoop(CancellationToken cancellationToken)
@@ -52,19 +53,19 @@ internal class AudioBackChannelStream : StreamProviderBase8
         return request;
     }
 
-    protected override Basic.Protocols.RtspRtp.Rtsp.NetworkStreamType GetNetworkStreamType()
+    protected override Basic.Protocols.RtspRtp.Rtsp.NetworkStreamType GetStreamType()
     {
         return Basic.Protocols.RtspRtp.Rtsp.NetworkStreamType.Http;
     }
 
-    protected override string GetUrlPath()
+    protected override string GetMediaPath()
     {
         // The path asks for G.711 µ-law, so the frames queued here must already be in that
         // encoding.
         return "/audioback/ch_00/type_g711u";
     }
 
-    protected override int GetDefaultChannelNumber()
+    protected override int GetTcpPort()
     {
         int defaultValue = NetworkPortCatalog.DefaultPortDescriptor.DefaultValue;
         return defaultValue;

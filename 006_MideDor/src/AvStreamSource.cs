@@ -1,15 +1,16 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 
-internal class AvStreamSource: StreamProviderBase8
+internal class AvStreamSource: RtspFrameProvider
 {
     public AvStreamSource(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
     }
 
 	
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         // Only HD uses /av0_0; every other stream type gets /av0_1.
         if (base.SubParams.StreamType == StreamTypes.HD)
@@ -18,7 +19,7 @@ internal class AvStreamSource: StreamProviderBase8
     }
 
 
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Threading;
 using System.Text.RegularExpressions;
@@ -13,21 +14,17 @@ using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
-using Gardalor.IpDevices.Huffman;
-using Gardalor.IpDevices.VideoDecoders;
 using Gardalor.IpDevices.OutputSoundCodecs;
-using Gardalor.IpDevices.TalkingServers;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.RealTimeFrameProviding;
 
-using MideDor.DevCon.AVTech.Detection;
 using MideDor.DevCon.AVTech.IO;
 
 /// <summary>
 /// RTSP stream provider for AVTech cameras; it builds the live URL from the camera's generation and
 /// feeds motion and alarm text from the stream into the detection and digital-input helpers.
 /// </summary>
-internal class AvtechRtspStream : StreamProviderBase8
+internal class AvtechRtspStream : RtspFrameProvider
 {
     AVTech_DetectionHelper detectionHelper;
     AVTech_DigitalInputsHelper digitalInputsHelper;
@@ -53,7 +50,7 @@ internal class AvtechRtspStream : StreamProviderBase8
         StreamOptions4.SetConnectionOrder(RtspProtocolConnectionOrder.SendSetupBeforePlay);
     }
 
-    protected override bool PrepareSession(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         SetHttpPort(80);
 
@@ -72,15 +69,15 @@ internal class AvtechRtspStream : StreamProviderBase8
 
         // Helpers are set up before the base session starts, so data arriving at once finds them
         // ready.
-        return base.PrepareSession(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 
-    protected override Int32 GetRtspPort()
+    protected override Int32 GetTcpPort()
     {
         return 554;
     }
 
-    protected override String GetRtspUrl()
+    protected override String GetMediaPath()
     {
         string url = "/live/video{0}/{1}";
         string profile = "";

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +13,7 @@ using Basic.Protocols.RtspRtp.Rtsp;
 using Newtonsoft.Json.Linq;
 using MideDor.DevCon.Axis.Models.Axis_MxxxPxxxQxxxCam.Detection;
 
-public class RtspMicrophoneStream : StreamProviderBase8
+public class RtspMicrophoneStream : RtspFrameProvider
 {
     private readonly AxisStreamingSource _camHelper;
 
@@ -26,12 +27,12 @@ public class RtspMicrophoneStream : StreamProviderBase8
         _camHelper = new AxisStreamingSource(conParams, subParams);
     }
 
-    protected override int GetVideoPortNum()
+    protected override int GetTcpPort()
     {
         return _camHelper.GetRtspPort();
     }
 
-    protected override string GetVideoPath()
+    protected override string GetMediaPath()
     {
         return _camHelper.BuildStreamUri();
     }
@@ -120,7 +121,7 @@ public class AxisMotionStream : RtspStreamBase2
     /// Returns required RTSP port used to receive video stream from camera.
     /// </summary>
     /// <returns>Camera`s rtsp port</returns>
-    protected override int GetVideoPortNum()
+    protected override int GetTcpPort()
     {
         return _camHelper.GetRtspPort();
     }
@@ -129,7 +130,7 @@ public class AxisMotionStream : RtspStreamBase2
     /// Returns required RTSP path used to receive video stream from camera.
     /// </summary>
     /// <returns>Camera`s rtsp path</returns>
-    protected override string GetVideoPath()
+    protected override string GetMediaPath()
     {
         return _camHelper.BuildStreamUri();
     }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices.Util;
@@ -6,7 +7,7 @@ using Gardalor.IpDevices.Util;
 /// <summary>
 /// MJPEG stream provider for Bersan cameras
 /// </summary>
-public class BersanMjpegStreamProvider : StreamProviderBase8 {
+public class BersanMjpegStreamProvider : RtspFrameProvider {
   Gardalor.IpDevices.Util.Resolution _resolution;
 
   private readonly BersanDeviceClient _deviceClient;
@@ -16,11 +17,11 @@ public class BersanMjpegStreamProvider : StreamProviderBase8 {
     StreamOptions4.SetEnabled(true);
   }
 
-  protected override int GetRtspPort() {
-    return _deviceClient.GetRtspPort();
+  protected override int GetTcpPort() {
+    return _deviceClient.GetTcpPort();
   }
 
-  protected override string GetStreamPath() {
+  protected override string GetMediaPath() {
     // Stream type maps to the subtype in the URL, with 0 as the fallback index.
     var streamIndex = StreamTypeMapper.GetStreamIndex(SubParams.StreamType, 0);
     // The resolution is only queried for the main MJPEG stream; otherwise _resolution keeps its

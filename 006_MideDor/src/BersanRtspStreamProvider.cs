@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -9,13 +10,12 @@ using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 
-using MideDor.DevCon.Bersan.Models.BSI_S530.Detection;
 using MideDor.DevCon.Bersan.Models.BSI_S530.IO;
 
 /// <summary>
 /// RTSP stream provider for Bersan cameras
 /// </summary>
-internal class BersanRtspStreamProvider : StreamProviderBase8 {
+internal class BersanRtspStreamProvider : RtspFrameProvider {
   /// <summary>
   /// Created only when camera motion detection is on; stays null otherwise.
   /// </summary>
@@ -34,7 +34,7 @@ internal class BersanRtspStreamProvider : StreamProviderBase8 {
     _deviceClient = new BersanDeviceClient(conParams, null);
   }
 
-  protected override bool OnStart(CancellationToken cancellationToken) {
+  protected override bool OpenStream(CancellationToken cancellationToken) {
     SetDefaultHttpPort(80);
     // Main-stream path is set only for H264; other main-stream formats keep whatever Path2 already
     // holds.
@@ -54,10 +54,10 @@ internal class BersanRtspStreamProvider : StreamProviderBase8 {
     if (conParams.IsIOProcessingOn)
       _ioHelper = new BSI_S530_IOHelper(new Action<int, int>(base.ProcessAlarmInputSignal), 1);
 
-    return base.OnStart(cancellationToken);
+    return base.OpenStream(cancellationToken);
   }
 
-  protected override int GetRtspPort() {
+  protected override int GetTcpPort() {
     int port = _deviceClient.GetNetworkRtspPort();
     return port;
   }

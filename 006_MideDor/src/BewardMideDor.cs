@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -55,7 +56,7 @@ public static class PortResolver
     private const int DEFAULT_PORT = 8080, DEFAULT_RTSP_PORT = 554;
 }
 
-internal class HttpStreamProvider4 : StreamProviderBase8
+internal class HttpStreamProvider4 : RtspFrameProvider
 {
     public HttpStreamProvider4(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -68,13 +69,13 @@ internal class HttpStreamProvider4 : StreamProviderBase8
         return PortResolver.ProbeHttpPort(Credentials2, string.Format("http://{0}/", conParams.Address));
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         // Fetches the HTTP port first, so finding the RTSP port costs two page reads.
         return PortResolver.ProbeRtspPort(Credentials2, string.Format("http://{0}:{1}{2}", host, GetHttpPort(), "/network.html"));
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         string streamName = null;
 

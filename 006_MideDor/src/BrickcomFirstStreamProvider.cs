@@ -1,16 +1,16 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Web;
 using System.Threading;
 
 using Newtonsoft.Json;
 using Gardalor.RealTimeFrameProviding;
-using MideDor.DevCon.Tantos.Models.TSiC211F.Detection;
 
 /// <summary>
 /// HttpIpCamera
 /// Устанавливает по умолчанию порт 80 и HTTP - протокол. Если потоку устанавливается тип "MainStrem" - устанавливает Путь к потоку
 /// как "/stream1". 
 /// </summary>
-public class BrickcomFirstStreamProvider : StreamProviderBase8
+public class BrickcomFirstStreamProvider : RtspFrameProvider
 {
     protected Tantos_DetectionHelper DetectionHelper;
     #region constructor
@@ -24,7 +24,7 @@ public class BrickcomFirstStreamProvider : StreamProviderBase8
     /// <summary>
     /// The CancellationToken is passed unchanged to the base open.
     /// </summary>
-    protected override bool OpenConnection(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         //Устанавливаем порт
         base.SetDefaultPort(80);
@@ -37,7 +37,7 @@ public class BrickcomFirstStreamProvider : StreamProviderBase8
         // Ports and path are set before the base call because the base opens the connection with
         // whatever values are set at that moment. Port 80 is only a default, and 554 is the RTSP
         // port. Any stream type other than MainStream keeps the existing path.
-        return base.OpenConnection(b);
+        return base.OpenStream(b);
     }
 
     protected override void CloseConnection()

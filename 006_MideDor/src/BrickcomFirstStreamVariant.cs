@@ -1,10 +1,11 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// Same as the main-stream provider, but it also overrides the path and query hooks to return null,
 /// so only "/stream1" and the base rules apply.
 /// </summary>
-public class BrickcomFirstStreamVariant : StreamProviderBase8
+public class BrickcomFirstStreamVariant : RtspFrameProvider
 {
     #region constructor
     public BrickcomFirstStreamVariant(ConnectionParameters conParams, SubStreamParameters subParams)
@@ -14,7 +15,7 @@ public class BrickcomFirstStreamVariant : StreamProviderBase8
     }
     #endregion
     #region overrides
-    protected override bool OpenConnection(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         //Устанавливаем порт
         base.SetDefaultPort(80);
@@ -24,7 +25,7 @@ public class BrickcomFirstStreamVariant : StreamProviderBase8
         if (this.subParams.StreamType == Gardalor.StreamTypes.MainStream)
             this.Path2 = "/stream1";
 
-        return base.OpenConnection(b);
+        return base.OpenStream(b);
     }
     /// <summary>
     /// Null means no custom path overrides Path2.

@@ -1,12 +1,12 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
-using MideDor.DevCon.Tantos.Models.TSiC211F.Detection;
 
 /// <summary>
 /// Live RTSP stream that also feeds the camera's motion detection data to the detection helper.
 /// </summary>
-public class BrickcomMediaPlayerStream : StreamProviderBase8
+public class BrickcomMediaPlayerStream : RtspFrameProvider
 {
     private Tantos_DetectionHelper _tSiC211FDetectionHelper;
     private StreamChannelResolver _channelResolver;
@@ -19,7 +19,7 @@ public class BrickcomMediaPlayerStream : StreamProviderBase8
         StreamOptions4.SetUserAgent("BRICKCOM_MEDIA_PLAYER (LIVE555 Streaming Media v2007.08.03)");
     }
 
-    protected override bool StartSession(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         SetConnectionTimeout(80);
 
@@ -36,10 +36,10 @@ public class BrickcomMediaPlayerStream : StreamProviderBase8
         if (conParams.IsCamMDEnabled)
             _tSiC211FDetectionHelper.Initialize();
 
-        return base.StartSession(token);
+        return base.OpenStream(token);
     }
 
-    protected override int GetDefaultPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
@@ -5,7 +6,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Устанавливает по умолчанию порт 80 и HTTP - протокол. Если потоку устанавливается тип "SubStrem" - устанавливает Путь к потоку
 /// как "/stream2". 
 /// </summary>
-public class BrickcomSecondStreamProvider : StreamProviderBase8
+public class BrickcomSecondStreamProvider : RtspFrameProvider
 {
     #region constructor
     public BrickcomSecondStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
@@ -19,7 +20,7 @@ public class BrickcomSecondStreamProvider : StreamProviderBase8
     /// Same order as the first-stream provider: port, RTSP port and path are set before the base
     /// opens. Only SubStream gets "/stream2".
     /// </summary>
-    protected override bool OpenConnection(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         //Устанавливаем порт
         base.SetDefaultPort(80);
@@ -29,7 +30,7 @@ public class BrickcomSecondStreamProvider : StreamProviderBase8
         if (this.subParams.StreamType == Gardalor.StreamTypes.SubStream)
             this.Path2 = "/stream2";
 
-        return base.OpenConnection(b);
+        return base.OpenStream(b);
     }
     /// <summary>
     /// Returning null leaves the path to Path2 and the base class.

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -72,7 +73,7 @@ public class CameraCapabilitiesProvider : CapabilitiesProviderBase
   }
 }
 
-class LiveMediaStream : StreamProviderBase8
+class LiveMediaStream : RtspFrameProvider
 {
   public LiveMediaStream(ConnectionParameters conParams, SubStreamParameters subParams) :
     base(conParams, subParams) { }
@@ -98,5 +99,5 @@ class LiveMediaStream : StreamProviderBase8
   /// <summary>
   /// The RTSP port is fixed here and is not read from the camera.
   /// </summary>
-  protected override int GetRtspPort() { return 554; }
+  protected override int GetTcpPort() { return 554; }
 }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Threading;
 using System.Text.RegularExpressions;
@@ -6,23 +7,23 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
 using Basic;
 
-public class CameraStreamProvider3 : StreamProviderBase8
+public class CameraStreamProvider3 : RtspFrameProvider
 {
     private bool forceMainStream;
 
     public CameraStreamProvider3(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams) { }
 
-    protected override bool OpenConnection(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        bool ok = base.OpenConnection(token);
+        bool ok = base.OpenStream(token);
         
         // A failed H.264 substream falls back once to the main stream; the flag stays set, so
         // later paths also use "/h264".
         if (subParams.StreamFormat == VideoStreamFormats.H264 && subParams.StreamType == StreamTypes.slaveStream && !ok)
         {
             forceMainStream = true;
-            return base.OpenConnection(token);
+            return base.OpenStream(token);
         }
         else
         {
@@ -30,7 +31,7 @@ public class CameraStreamProvider3 : StreamProviderBase8
         }
     }
     
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         string request_string = "/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port";
         string response_string = HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, conParams, request_string);
@@ -44,7 +45,7 @@ public class CameraStreamProvider3 : StreamProviderBase8
         return res;
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         if (subParams.StreamFormat == VideoStreamFormats.H264)
             return ((subParams.StreamType == StreamTypes.mainStream) || forceMainStream) ? "/h264" : "/h264_2";

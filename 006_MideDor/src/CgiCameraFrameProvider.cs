@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Linq;
 using Gardalor;
@@ -11,20 +12,20 @@ using System.Threading;
 
 
 
-public class CgiCameraFrameProvider : StreamProviderBase8
+public class CgiCameraFrameProvider : RtspFrameProvider
 {
 	public CgiCameraFrameProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
 	{
 		this.StreamOptions4.SetEnabled(true);
 	}
 
-	protected override bool CanConnect(CancellationToken cancellationToken)
+	protected override bool OpenStream(CancellationToken cancellationToken)
 	{
 		if (!this.ResolveStreamSettings())
 		{
 			return false;
 		}
-		return base.CanConnect(cancellationToken);
+		return base.OpenStream(cancellationToken);
 	}
 
 	private bool ResolveStreamSettings()

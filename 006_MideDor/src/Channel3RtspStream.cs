@@ -1,24 +1,25 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Protocols.RtspRtp.Rtsp;
 
-public class Channel3RtspStream : StreamProviderBase8
+public class Channel3RtspStream : RtspFrameProvider
 {
 	public Channel3RtspStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 	{
 	}
 
-	protected override NetworkStreamType GetNetworkStreamType()
+	protected override NetworkStreamType GetStreamType()
 	{
 		return NetworkStreamType.Tcp;
 	}
 
-	protected override string _Wo9D6XDf3P2ISebiqIAvkINo2SkA()
+	protected override string GetMediaPath()
 	{
 		return "/ch3.h264";
 	}
 
-	protected override int GetPort()
+	protected override int GetTcpPort()
 	{
 		return NetworkAddressHelper._FIcEleyjvCvuGrTiF01jbV4bYCD(this.conParams.Address, 554);
 	}

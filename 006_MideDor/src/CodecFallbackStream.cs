@@ -1,8 +1,9 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 
-class CodecFallbackStream : StreamProviderBase8
+class CodecFallbackStream : RtspFrameProvider
 {
     protected CameraConfigClient streamProvider;
 
@@ -12,7 +13,7 @@ class CodecFallbackStream : StreamProviderBase8
         streamProvider = new CameraConfigClient(conParams);
     }
 
-    protected override int GetCodecMode()
+    protected override int GetTcpPort()
     {
         // The codec mode is taken from the RTSP port reported by the camera configuration.
         return streamProvider.GetRtspPort();
@@ -22,7 +23,7 @@ class CodecFallbackStream : StreamProviderBase8
     /// Подключение с кодеком H264, при неудаче - по ссылке по умолчанию
     /// </summary>
     /// <returns></returns>
-    protected override bool ConnectWithFallback(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         SetDefaultPort(80);
         
@@ -32,7 +33,7 @@ class CodecFallbackStream : StreamProviderBase8
             string path = streamProvider.FetchStreamInfo();
             Path2 = streamProvider.GetStreamUrl(path, "H264", subParams.StreamType);
             // The first attempt uses the H264 stream path read from the camera configuration.
-            isConnected = base.ConnectWithFallback(b);
+            isConnected = base.OpenStream(b);
         }
         catch (OutOfMemoryException)
         {
@@ -51,7 +52,7 @@ class CodecFallbackStream : StreamProviderBase8
         if (!isConnected)
         {
             Path2 = streamProvider.GetRtspUrl(subParams.StreamType);
-            isConnected = base.ConnectWithFallback(b);
+            isConnected = base.OpenStream(b);
         }
         return isConnected;
     }

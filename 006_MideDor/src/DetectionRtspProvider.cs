@@ -1,10 +1,10 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
-using Basic.Utils.General;
 using Basic.Utils.Network;
 using Gardalor;
 
 
-class DetectionRtspProvider : StreamProviderBase8
+class DetectionRtspProvider : RtspFrameProvider
 {
     private MideDor.DevCon.CNB.Models.LDC3050IR.Detection.CNB_LDC3050IR_DetectionHelper videoMotionDetector = null;
 
@@ -17,7 +17,7 @@ class DetectionRtspProvider : StreamProviderBase8
     /// Формирует подсекцию стрима камеры, которая представляет из себя URI определенного трека камеры - основного или дополнительного.
     /// </summary>
     /// <returns></returns>
-    protected override string TryGetStreamInternalSubUri()
+    protected override string GetMediaPath()
     {
         string templStreamU = "/StdCh{0}";
         // Gives /StdCh1 for the main stream and /StdCh2 for every other stream type.
@@ -28,7 +28,7 @@ class DetectionRtspProvider : StreamProviderBase8
     /// Формирует порт доступа к видеопотоку камеры.
     /// </summary>
     /// <returns></returns>
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

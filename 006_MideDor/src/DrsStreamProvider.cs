@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
@@ -6,7 +7,7 @@ using Gardalor.Config;
 /// Stream provider for the WatchMaster type; the path picks MJPEG or H.264 and the port comes from
 /// the camera's own config.
 /// </summary>
-class DrsStreamProvider : StreamProviderBase8
+class DrsStreamProvider : RtspFrameProvider
 {
     public DrsStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -14,7 +15,7 @@ class DrsStreamProvider : StreamProviderBase8
         StreamOptions4.SetEnabled(true);
     }
 
-    protected override string GetUri()
+    protected override string GetMediaPath()
     {
         if (SubParams.StreamFormat == VideoStreamFormats.jpg)
             return "/0?videoCodecType=MJPEG";
@@ -24,7 +25,7 @@ class DrsStreamProvider : StreamProviderBase8
     /// <summary>
     /// Each call performs the full HTTP login and config read.
     /// </summary>
-    protected override int GetRtspPortNumber()
+    protected override int GetTcpPort()
     {
         return RtspPortResolver3.GetRtspPort(ConParams, SubParams);
     }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Discovery;
@@ -5,7 +6,7 @@ using System.ServiceModel.Discovery;
 /// <summary>
 /// Камера Dynacolor
 /// </summary>
-internal class DynacolorMotionDetectionStream : StreamProviderBase8
+internal class DynacolorMotionDetectionStream : RtspFrameProvider
 {
     private MideDor.DevCon.Dynacolor.Detection.DynacolorDetectionHelper _detectionHelper;
 
@@ -17,7 +18,7 @@ internal class DynacolorMotionDetectionStream : StreamProviderBase8
         StreamOptions4.SetDefaultProtocolConnectionOrder(Basic.Protocols.RtspRtp.Rtsp.RtspProtocolConnectionOrder.PriorityTcpWithFallback);
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         // The RTSP port is fixed at 554 and does not come from the connection parameters.
         return 554;
@@ -27,7 +28,7 @@ internal class DynacolorMotionDetectionStream : StreamProviderBase8
     /// Example: an H.264 main stream gives "/h264", H.264 AdditionalMain gives "/h264_2", MJPEG
     /// gives "/jpeg". Any other format or stream type gets an empty suffix.
     /// </summary>
-    protected override String GetRtspPathSuffix()
+    protected override String GetMediaPath()
     {
         String formatSuffix = string.Empty;
         if (SubParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264_RTP)

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
@@ -7,7 +8,7 @@ using MideDor.DevCon.Surveon.Models;
 /// Same start sequence as RtspStreamProvider2; the plugin maps MJPEG sub-streams of CAM-1301 to
 /// this type.
 /// </summary>
-public class FallbackRtspStreamProvider : StreamProviderBase8
+public class FallbackRtspStreamProvider : RtspFrameProvider
 { 
     private readonly SurveonCameraClient cameraClient; 
     public FallbackRtspStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) 
@@ -16,13 +17,13 @@ public class FallbackRtspStreamProvider : StreamProviderBase8
         StreamOptions4.EnableKeepAlive(false); 
     } 
 
-    protected override bool TryStart(CancellationToken b) 
+    protected override bool OpenStream(CancellationToken b) 
     { 
         // Port 80 is the default until the camera reports its RTSP port; path and port are asked
         // on each start.
         SetDefaultPort(80);
         Path2 = cameraClient.GetStreamPath(subParams.StreamType); 
         StreamPort = cameraClient.GetCameraPort(SurveonPortType.RTSP); 
-        return base.TryStart(b); 
+        return base.OpenStream(b); 
     } 
 } 

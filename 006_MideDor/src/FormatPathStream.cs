@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
@@ -7,7 +8,7 @@ using System;
 /// <summary>
 /// Live stream whose path depends on codec and stream type, on fixed RTSP port 554.
 /// </summary>
-internal class FormatPathStream : StreamProviderBase8
+internal class FormatPathStream : RtspFrameProvider
 {
 	
 	
@@ -16,7 +17,7 @@ internal class FormatPathStream : StreamProviderBase8
 	}
 	
 	
-	protected override string GetQueryString()
+	protected override string GetMediaPath()
 	{
 		if (subParams.StreamFormat == VideoStreamFormats.MPEG4)
 		{
@@ -41,7 +42,7 @@ internal class FormatPathStream : StreamProviderBase8
 		}
 	}
 	
-	protected override int GetRtspPort()
+	protected override int GetTcpPort()
 	{
 		return 554;
 	}

@@ -1,22 +1,23 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 
 // ReSharper disable once CheckNamespace
 
-internal class GarvolixLiveSubStream : StreamProviderBase8
+internal class GarvolixLiveSubStream : RtspFrameProvider
 {
     public GarvolixLiveSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
     }
 
-    protected override string GetRequestUrl()
+    protected override string GetMediaPath()
     {
         string url =
             "/GarvoLix/1/" + (SubParams.StreamType == Gardalor.StreamTypes.HighResolutionStream ? "1" : "2");
         return url;
     }
 
-    protected override int GetDefaultPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -1,13 +1,13 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Net.Sockets;
 
 using System.Threading;
-using MideDor.DevCon._3S.Detection;
 using System.Windows;
 
 /// <summary>
 /// Класс для связи с камерой через RTSP
 /// </summary>
-public class H264MotionStreamSource : StreamProviderBase8 {
+public class H264MotionStreamSource : RtspFrameProvider {
     private ThreeS_DetectionHelper detectionHelper = null;
 
     public H264MotionStreamSource(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
@@ -35,7 +35,7 @@ public class H264MotionStreamSource : StreamProviderBase8 {
         return base.OpenStream(b);
     }
 
-    protected override int ReadRtspPort() {
+    protected override int GetTcpPort() {
         var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", host, _kuSsGUixflv8faQWPtOXR8iEayb, "/param.cgi?action=list&group=Network.RTSP.Port"), Credentials2);
         return port;
     }

@@ -1,10 +1,10 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
-using Gardalor.Ipc;
 using Gardalor.RealTimeFrameProviding;
 
 using System.Threading;
 
-internal class H264StreamProvider3 : StreamProviderBase8
+internal class H264StreamProvider3 : RtspFrameProvider
 {
     #region - Initialize object -
 
@@ -17,7 +17,7 @@ internal class H264StreamProvider3 : StreamProviderBase8
 
     #region - Main methods -
 
-    protected override bool OpenConnection(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         SetDefaultPort(80);
         // The HTTP port is kept because the RTSP port lookup is made over HTTP on that port.
@@ -37,7 +37,7 @@ internal class H264StreamProvider3 : StreamProviderBase8
             Path2 = $"/h264";
         }
 
-        return base.OpenConnection(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
     #endregion
 

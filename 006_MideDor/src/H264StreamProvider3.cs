@@ -1,7 +1,7 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Collections.Specialized;
 
 using Basic;
-using Basic.NetworkStreaming;
 
 using Gardalor;
 using Gardalor.Config;
@@ -11,7 +11,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Stream provider for H.264 over RTSP. It works like the MPEG-4 provider, with a different path
 /// and different default resolutions.
 /// </summary>
-internal class H264StreamProvider3 : StreamProviderBase8
+internal class H264StreamProvider3 : RtspFrameProvider
 {
     public H264StreamProvider3(
         ConnectionParameters conParams,

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 using System.Collections.Generic;
 using Gardalor;
@@ -7,7 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Chooses the RTSP path from the camera's profile list. The first known H.264 profile is primary,
 /// and the last known one is secondary.
 /// </summary>
-public class H264StreamProvider4 : StreamProviderBase8
+public class H264StreamProvider4 : RtspFrameProvider
 {
     private readonly List<string> _rootProfileList = new List<string>() {
         "H2641080P",
@@ -20,7 +21,7 @@ public class H264StreamProvider4 : StreamProviderBase8
     {
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         SetDefaultPort(80);
         var storList = CameraHttpHelper.GetProfileNames(Credentials2, string.Format("http://{0}{1}", conParams.Address, "/getstreaming"));
@@ -49,7 +50,7 @@ public class H264StreamProvider4 : StreamProviderBase8
             // If the camera's port query fails, the default RTSP port 554 is used.
             _port = 554;
         }
-        return base.Connect(token);
+        return base.OpenStream(token);
     }
 
     protected override string GetMainStreamUrl()

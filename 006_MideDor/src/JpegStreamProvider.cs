@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 using System.Collections.Generic;
 using Gardalor;
@@ -7,7 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 /// The JPEG counterpart of the H.264 provider. The first known JPEG profile becomes the main path,
 /// and the last known one becomes the sub path.
 /// </summary>
-public class JpegStreamProvider : StreamProviderBase8
+public class JpegStreamProvider : RtspFrameProvider
 {
     private readonly List<string> _jpegProfileList = new List<string>() {
         "JPEG1080P",
@@ -20,7 +21,7 @@ public class JpegStreamProvider : StreamProviderBase8
     {
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         SetDefaultPort(80);
         var storList = CameraHttpHelper.GetProfileNames(Credentials2, string.Format("http://{0}{1}", conParams.Address, "/getstreaming"));
@@ -48,7 +49,7 @@ public class JpegStreamProvider : StreamProviderBase8
             // If the camera's port query fails, the default RTSP port 554 is used.
             _port = 554;
         }
-        return base.Connect(token);
+        return base.OpenStream(token);
     }
 
     protected override string GetMainStreamUrl()

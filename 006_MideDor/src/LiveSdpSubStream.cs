@@ -1,16 +1,16 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp.Rtsp;
 using Basic.Protocols.RtspRtp.Sdp;
 using System;
-using Timings;
 
 /// <summary>
 /// RTSP substream whose resource path picks the stream index and codec; for example, a second
 /// stream in RTSP_MPEG4 gives "/live/1/mjpeg.sdp".
 /// </summary>
-internal class LiveSdpSubStream : StreamProviderBase8
+internal class LiveSdpSubStream : RtspFrameProvider
 {
 
   #region Конструктор класса
@@ -34,7 +34,7 @@ internal class LiveSdpSubStream : StreamProviderBase8
   /// Получить путь ресурса в формате строки.
   /// </summary>
   /// <returns>Путь ресурса.</returns>
-  protected override string GetResourcePath()
+  protected override string GetMediaPath()
   {
     // Only the main stream uses index 0, so every other stream type shares index 1.
     Int32 streamIndex = this.subParams.StreamType == StreamTypes.Main ? 0 : 1;
@@ -54,7 +54,7 @@ internal class LiveSdpSubStream : StreamProviderBase8
   /// Получить номер порта TCP по умолчанию.
   /// </summary>
   /// <returns>Номер порта TCP по умолчанию.</returns>
-  protected override int GetPort()
+  protected override int GetTcpPort()
   {
     return 554;
   }

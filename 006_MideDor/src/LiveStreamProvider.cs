@@ -1,5 +1,5 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Basic;
-using Basic.NetworkStreaming;
 
 using Gardalor;
 using Gardalor.Config;
@@ -9,7 +9,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Stream provider for H.265 channels: it asks the camera for its RTSP port over HTTP and then
 /// opens the fixed live stream path.
 /// </summary>
-public class LiveStreamProvider : StreamProviderBase8
+public class LiveStreamProvider : RtspFrameProvider
 {
     public LiveStreamProvider(
         ConnectionParameters conParams,
@@ -39,12 +39,12 @@ public class LiveStreamProvider : StreamProviderBase8
         this.port =
             RtspUrlParser.ParseRtspPort(r2, this.subParams.StreamType);
 
-        this.Path2 = this.GetStreamPath();
+        this.Path2 = this.GetMediaPath();
         bool r = base.OpenStream(b);
         return r;
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         return "/livestream";
     }

@@ -1,9 +1,10 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Device.MediaStreaming;
 
-public class MacroscopSubStream : StreamProviderBase8 {
+public class MacroscopSubStream : RtspFrameProvider {
 
     public MacroscopSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams) {
@@ -13,7 +14,7 @@ public class MacroscopSubStream : StreamProviderBase8 {
     /// Asks the camera for its RTSP port; 554 is used when the reply is empty or holds no parsable
     /// rtspport value.
     /// </summary>
-    protected override int GetRtspPort() {
+    protected override int GetTcpPort() {
         string url=string.Format("http://{0}:{1}{2}", host, httpPort,"/cgi-bin/netinfo.cgi");
         string s = HttpHelper.ReadResponseText(Credentials2, url, "opType=get",
                                                     System.Text.Encoding.UTF8);
@@ -28,7 +29,7 @@ public class MacroscopSubStream : StreamProviderBase8 {
     /// <summary>
     /// Stream types other than Main and Additional get a null suffix.
     /// </summary>
-    protected override string GetStreamSuffix() {
+    protected override string GetMediaPath() {
         string suffix=null;
         switch (subParams.StreamType) {
             case StreamTypes.Main:

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
@@ -7,7 +8,7 @@ using System.Threading;
 /// <summary>
 /// A video stream provider for IP cameras featuring H.264 video with support of NAL unit validation
 /// </summary>
-public class RtspH264Provider : StreamProviderBase8
+public class RtspH264Provider : RtspFrameProvider
 {
     RtspPortResolver4 _requestParams;
 
@@ -25,7 +26,7 @@ public class RtspH264Provider : StreamProviderBase8
         StreamOptions4.SetEncodingType(EncodingFormats.Windows1251);
     }
 
-    protected override bool StartConnection(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         // Port 80 is needed first because the RTSP port is queried over HTTP on _camHostPort,
         // which is then overwritten with the RTSP port.
@@ -49,7 +50,7 @@ public class RtspH264Provider : StreamProviderBase8
         // Add the RTSP H.264 URI
         ContentBase = string.Format("rtsp://{0}:{1}{2}", host, _camHostPort, Path2);
 
-        return base.StartConnection(cancelToken);
+        return base.OpenStream(cancelToken);
     }
 
     protected override string GetPrimaryPath()

@@ -1,9 +1,10 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Deprecated;
 using System.Threading;
 
-public class RtspMjpegProvider : StreamProviderBase8
+public class RtspMjpegProvider : RtspFrameProvider
 {
     RtspPortResolver4 _requestParams;
 
@@ -22,7 +23,7 @@ public class RtspMjpegProvider : StreamProviderBase8
     /// <summary>
     /// Same sequence as the H.264 provider: HTTP defaults, then the RTSP port lookup, then the URI.
     /// </summary>
-    protected override bool StartConnection(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         SetDefaults(80);
 
@@ -37,7 +38,7 @@ public class RtspMjpegProvider : StreamProviderBase8
         // Add the RTSP MJPEG URI
         ContentBase = string.Format("rtsp://{0}:{1}{2}", host, _camHostPort, Path2);
 
-        return base.StartConnection(cancelToken);
+        return base.OpenStream(cancelToken);
     }
 
     protected override string GetPrimaryPath()

@@ -1,8 +1,8 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Discovery;
-using Gardalor.IpDevices.DeviceControllers;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Ptz;
@@ -155,7 +155,7 @@ public class GtiDevicePlugin : IPlugin {
 /// Класс, соответствующий каналу для ONVIF-устройства GTvs (rtsp-сервер). 
 /// Возвращает путь к потоку вида /cam0_N.
 /// </summary>
-class Cam0RtspStream : StreamProviderBase8 {
+class Cam0RtspStream : RtspFrameProvider {
 	readonly HttpRequestSender requestSender = new HttpRequestSender();
 
 
@@ -166,7 +166,7 @@ class Cam0RtspStream : StreamProviderBase8 {
 	/// <summary>
 	/// Возвращает номер порта удаленного устройства, используемый для rtsp-сервера
 	/// </summary>
-	protected override int GetPort() {
+	protected override int GetTcpPort() {
 		return 554;
 	}
 
@@ -186,7 +186,7 @@ class Cam0RtspStream : StreamProviderBase8 {
 /// Класс, соответствующий каналу для ONVIF-устройства (rtsp-сервер). 
 /// Путь к потоку запрашивается у устройства HTTP-командой.
 /// </summary>
-class StreamUriRtspStream : StreamProviderBase8 {
+class StreamUriRtspStream : RtspFrameProvider {
 	readonly HttpRequestSender requestSender = new HttpRequestSender();
 
 
@@ -198,7 +198,7 @@ class StreamUriRtspStream : StreamProviderBase8 {
 	/// <summary>
 	/// Возвращает номер порта удаленного устройства, используемый для rtsp-сервера
 	/// </summary>
-	protected override int GetPort()
+	protected override int GetTcpPort()
 	{
 		return 554;
 	}

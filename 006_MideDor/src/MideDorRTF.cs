@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.Frames.Sound;
 using Gardalor.Frames.Video;
@@ -309,7 +310,7 @@ public class FirmwareVersionReader2 : CapabilitiesProviderBase
     }
 }
 
-internal class MediaPathStreamProvider : StreamProviderBase8
+internal class MediaPathStreamProvider : RtspFrameProvider
 {
     private readonly CgiWebClient _requestSender;
 
@@ -319,7 +320,7 @@ internal class MediaPathStreamProvider : StreamProviderBase8
         _requestSender = new CgiWebClient();
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

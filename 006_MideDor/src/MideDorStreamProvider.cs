@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Text.RegularExpressions;
 using System;
 using System.Net;
@@ -8,7 +9,7 @@ using System.Threading;
 /// Reads the camera network page before each connect to pick the RTSP port and stream path, falling
 /// back to defaults when the page is unavailable.
 /// </summary>
-public class HttpFrameProvider : StreamProviderBase8
+public class HttpFrameProvider : RtspFrameProvider
 {
     public HttpFrameProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -35,7 +36,7 @@ public class HttpFrameProvider : StreamProviderBase8
 /// <summary>
 /// Same connect sequence as HttpFrameProvider.
 /// </summary>
-public class HttpFrameProviderAlt : StreamProviderBase8
+public class HttpFrameProviderAlt : RtspFrameProvider
 {
     public HttpFrameProviderAlt(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)

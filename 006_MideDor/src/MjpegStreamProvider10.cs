@@ -1,7 +1,7 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Collections.Specialized;
 
 using Basic;
-using Basic.NetworkStreaming;
 
 using Gardalor;
 using Gardalor.Config;
@@ -11,7 +11,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Stream provider for MJPEG over RTSP. The port query for this format goes to the /cgi-bin/admin
 /// path.
 /// </summary>
-internal class MjpegStreamProvider10 : StreamProviderBase8
+internal class MjpegStreamProvider10 : RtspFrameProvider
 {
     public MjpegStreamProvider10(
         ConnectionParameters conParams,

@@ -1,8 +1,8 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
-using MideDor.DevCon.SyleBex.Models.Sylebex_CoProi20DA1RP.Detection;
 
-public class MotionDetectingStream : StreamProviderBase8
+public class MotionDetectingStream : RtspFrameProvider
 {
     private readonly ConnectionParameters _connectionParameters;
     private SyleBex_CoProi20DA1RP_DetectionHelper _onyx_CoProi20DA1RP_DetectionHelper;
@@ -23,9 +23,9 @@ public class MotionDetectingStream : StreamProviderBase8
 	    return rtspLink;
     }
 
-	protected override int GetRtspPort()
+	protected override int GetTcpPort()
 	{
-		return _streamingHelper.GetRtspPort();
+		return _streamingHelper.GetTcpPort();
 	}
 
     protected override void ProcessFrameData(ByteDataChunk detectionData, bool isTimestampPresent, double timestamp)

@@ -1,9 +1,10 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 
 using Basic.Protocols.RtspRtp;
 using Basic.Protocols.RtspRtp.Rtsp;
 
-public class Mp4FrameProvider : StreamProviderBase8
+public class Mp4FrameProvider : RtspFrameProvider
 {
     private readonly HttpRequestSender _httpReq = new HttpRequestSender(false);
 
@@ -16,12 +17,12 @@ public class Mp4FrameProvider : StreamProviderBase8
         StreamOptions4.SetEnabled(true);
 	}
 
-    protected override string GetStreamAddress()
+    protected override string GetMediaPath()
     {
         return "/video.mp4";
     }
 
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         var uri = new CgiRequest2(conParams, @"/cgi-bin/view/param?action=list&group=General.System&group=General.Network.RTSP");
         var req = WebRequestFactory.CreateWebRequest(uri);

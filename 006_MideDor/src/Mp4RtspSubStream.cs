@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp.Rtsp;
@@ -8,7 +9,7 @@ using System.Text.RegularExpressions;
 /// <summary>
 /// Поток RTSP-MPEG4.
 /// </summary>
-public class Mp4RtspSubStream : StreamProviderBase8
+public class Mp4RtspSubStream : RtspFrameProvider
 {
   #region Конструктор
 
@@ -29,7 +30,7 @@ public class Mp4RtspSubStream : StreamProviderBase8
   /// Получить номер порта для RTSP-соединения по умолчанию из конфигурационного файла.
   /// </summary>
   /// <returns>Номер порта для RTSP-соединения по умолчанию.</returns>
-  protected override Int32 GetPort()
+  protected override Int32 GetTcpPort()
   {
     // The RTSP port is looked up from the camera's parameter list each time the port is requested.
     HttpRequestSender executor = new HttpRequestSender(false);
@@ -70,7 +71,7 @@ public class Mp4RtspSubStream : StreamProviderBase8
   /// Получить ресурс для RTSP-потока.
   /// </summary>
   /// <returns>Ресурс для RTSP-потока.</returns>
-  protected override String GetResourcePath()
+  protected override String GetMediaPath()
   {
     return "/video.mp4";
   }

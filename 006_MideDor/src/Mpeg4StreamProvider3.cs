@@ -1,11 +1,11 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
-using Gardalor.Ipc;
 using Gardalor.RealTimeFrameProviding;
 
 using System;
 using System.Threading;
 
-internal class Mpeg4StreamProvider3 : StreamProviderBase8
+internal class Mpeg4StreamProvider3 : RtspFrameProvider
 {
 
     #region - Initialize object -

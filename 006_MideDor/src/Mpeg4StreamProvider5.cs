@@ -1,7 +1,7 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Collections.Specialized;
 
 using Basic;
-using Basic.NetworkStreaming;
 
 using Gardalor;
 using Gardalor.Config;
@@ -11,7 +11,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Stream provider for MPEG-4 over RTSP. The main and sub streams share the same path and differ
 /// only in the resolution query.
 /// </summary>
-internal class Mpeg4StreamProvider5 : StreamProviderBase8
+internal class Mpeg4StreamProvider5 : RtspFrameProvider
 {
     public Mpeg4StreamProvider5(
         ConnectionParameters conParams,

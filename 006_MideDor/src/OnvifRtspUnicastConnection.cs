@@ -1,10 +1,11 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// Fixed RTSP port and path scheme; the substream picks profile 1 for main and 2 otherwise.
 /// </summary>
-public class OnvifRtspUnicastConnection : StreamProviderBase8
+public class OnvifRtspUnicastConnection : RtspFrameProvider
 {
     public const int UnicastRtspPort = 10554;
 
@@ -14,12 +15,12 @@ public class OnvifRtspUnicastConnection : StreamProviderBase8
         StreamOptions4.SetEnabled(force: true);
     }
 
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         return UnicastRtspPort;
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         int profileID = subParams.StreamType == StreamTypes.MAIN ? 1 : 2;
 

@@ -1,10 +1,11 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// RTSP stream for 3DEyes cameras. The port is read from the camera's web page.
 /// </summary>
-public class OnvifStream : StreamProviderBase8
+public class OnvifStream : RtspFrameProvider
 {
     private readonly RtspPortResolver _portResolver;
 
@@ -14,12 +15,12 @@ public class OnvifStream : StreamProviderBase8
         _portResolver = new RtspPortResolver(conParams, DeviceConnector);
     }
 
-    protected override int ResolvePort()
+    protected override int GetTcpPort()
     {
-        return _portResolver.ResolvePort();
+        return _portResolver.GetTcpPort();
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         // Any stream type other than HighQuality gets the second profile path.
         if (subParams.StreamType == StreamTypes.HighQuality)

@@ -1,7 +1,8 @@
-internal class PanoramicAreaStreamProvider : StreamProviderBase8 {
+using Basic.Device.Ip.Cameras.Common.Rtp;
+internal class PanoramicAreaStreamProvider : RtspFrameProvider {
     public PanoramicAreaStreamProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams) {
     }
-    protected override string GetStreamPath() {
+    protected override string GetMediaPath() {
         Gardalor.RealTimeFrameProviding.PanoramicModeAreaNumber areaMode = (Gardalor.RealTimeFrameProviding.PanoramicModeAreaNumber)(object)base.ConParams.PanoramicMode;
         // The stream id is the area number followed by "01", e.g. area 3 gives
         // "/Streaming/Channels/301".
@@ -11,7 +12,7 @@ internal class PanoramicAreaStreamProvider : StreamProviderBase8 {
     /// <summary>
     /// The RTSP port is fixed at 554 and ignores the connection parameters.
     /// </summary>
-    protected override int GetRtspPort() {
+    protected override int GetTcpPort() {
         return 554;
     }
 }

@@ -1,15 +1,16 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp.Rtsp;
 
-public class PathSelectingRtspStream : StreamProviderBase8
+public class PathSelectingRtspStream : RtspFrameProvider
 {
 	public PathSelectingRtspStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 	{
 	}
 
-	protected override bool TryOpen(CancellationToken b)
+	protected override bool OpenStream(CancellationToken b)
 	{
 		base._B9diI2TsLT9N6WWVZLCQoc1DTjq(554);
 		if (this.subParams.StreamType == StreamTypes.Main)
@@ -20,6 +21,6 @@ public class PathSelectingRtspStream : StreamProviderBase8
 		{
 			this.Path2 = "/ch1.h264";
 		}
-		return base.TryOpen(b);
+		return base.OpenStream(b);
 	}
 }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -7,15 +8,10 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.IpDevices.Registration.CameraServices;
-using MideDor.DevCon.Arecont.Detection;
 using Gardalor.IpDevices.Discovery;
-using Basic.Protocols.RtspRtp.CommonData;
 using Basic.Protocols.RtspRtp;
 using Basic.Protocols.RtspRtp.Rtsp;
 using Basic.Device.Discovery.Verificators.RegularExpression;
-using Basic.Protocols.RtspRtp.MultipartMixed;
-using Basic.Protocols.RtspRtp.Rtp.Rtp;
 using Basic.Data;
 using System.Drawing.Imaging;
 
@@ -254,7 +250,7 @@ public class ArecontVideoStream : BdrProviderBase
     #endregion
 }
 
-public class RtspVideoStream : StreamProviderBase8
+public class RtspVideoStream : RtspFrameProvider
 {
     #region private data
 

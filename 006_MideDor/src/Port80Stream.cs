@@ -1,15 +1,16 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 
 using Gardalor.RealTimeFrameProviding;
 
-public class Port80Stream : StreamProviderBase8
+public class Port80Stream : RtspFrameProvider
 {
     public Port80Stream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
     }
 
-    protected override bool InitializeConnection(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // Port 80 is set first as the default, then replaced by the RTSP port from the config,
         // which falls back to 554.
@@ -23,6 +24,6 @@ public class Port80Stream : StreamProviderBase8
 
         this.port = CameraConfigHelper.ParseRtspPort(config);
 
-        return base.InitializeConnection(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 }

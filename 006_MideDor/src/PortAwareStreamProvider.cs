@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
@@ -5,7 +6,7 @@ using Gardalor.Config;
 /// <summary>
 /// Камера Midedor
 /// </summary>
-class PortAwareStreamProvider : StreamProviderBase8
+class PortAwareStreamProvider : RtspFrameProvider
 {
     #region константы - порядковые номера внешних сетевых портов
 
@@ -29,7 +30,7 @@ class PortAwareStreamProvider : StreamProviderBase8
     /// <summary>
     /// Возвращает относительный путь для получения видеопотока
     /// </summary>
-    protected override string _Wo9D6XDf3P2ISebiqIAvkINo2SkA()
+    protected override string GetMediaPath()
     {
         // Any format other than H264 or MPEG4 falls through to the MJPEG path, unlike
         // MediaPathBuilder3, which throws.
@@ -47,7 +48,7 @@ class PortAwareStreamProvider : StreamProviderBase8
     /// <summary>
     /// Возвращает внешний порт в соответствии с форматом видео потока
     /// </summary>
-    protected override int ResolvePort()
+    protected override int GetTcpPort()
     {
         // The port choice mirrors the path choice: Hd selects the main port key and other stream
         // types select the sub key. MJPEG has one key, which also covers unknown formats.

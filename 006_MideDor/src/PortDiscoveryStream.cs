@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 
 using Gardalor;
@@ -6,7 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Device.CameraService;
 using Basic.Utils;
 
-public class PortDiscoveryStream : StreamProviderBase8
+public class PortDiscoveryStream : RtspFrameProvider
 {
     public PortDiscoveryStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -14,7 +15,7 @@ public class PortDiscoveryStream : StreamProviderBase8
 
     }
 
-    protected override bool TryConnect(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         // Port 80 is the default HTTP port for the settings request, before it is replaced with
         // the RTSP port.
@@ -43,7 +44,7 @@ public class PortDiscoveryStream : StreamProviderBase8
                 }
         }
 
-        return base.TryConnect(cancelToken);
+        return base.OpenStream(cancelToken);
     }
 
     protected override IFrameSource CreateFrameSource()

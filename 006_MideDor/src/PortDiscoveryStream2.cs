@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Linq;
 using System.Threading;
@@ -13,7 +14,7 @@ using Gardalor.IpDevices;
 /// <summary>
 /// RTSP connector that reads the RTSP port from the camera's /ini.htm page before connecting.
 /// </summary>
-public class PortDiscoveryStream2 : StreamProviderBase8
+public class PortDiscoveryStream2 : RtspFrameProvider
 {
     public PortDiscoveryStream2(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -21,7 +22,7 @@ public class PortDiscoveryStream2 : StreamProviderBase8
         StreamOptions4.EnableKeepAlive(false);
     }
 
-    protected override bool ConnectAndResolve(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
@@ -36,7 +37,7 @@ public class PortDiscoveryStream2 : StreamProviderBase8
         // replaced by the one the camera reports.
         port = QueryRtspPort();
 
-        return base.ConnectAndResolve(token);
+        return base.OpenStream(token);
     }
 
     /// <summary>

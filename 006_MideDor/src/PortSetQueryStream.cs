@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.Http;
 using System.Threading;
@@ -5,7 +6,7 @@ using System.Threading;
 /// <summary>
 /// Live stream whose RTSP port comes from the portset page read with a query string.
 /// </summary>
-public class PortSetQueryStream : StreamProviderBase8
+public class PortSetQueryStream : RtspFrameProvider
 {
 	
 	
@@ -15,7 +16,7 @@ public class PortSetQueryStream : StreamProviderBase8
 	}
 	
 	
-	protected override bool TryConnect(CancellationToken cancellationToken)
+	protected override bool OpenStream(CancellationToken cancellationToken)
 	{
 		// The configuration page is read over HTTP, defaulting to port 80.
 		base._EnsureCustomHTTPPort(80);
@@ -33,7 +34,7 @@ public class PortSetQueryStream : StreamProviderBase8
 			Path2 = "/g711v2";
 		}
 		
-		bool result = base.TryConnect(cancellationToken);
+		bool result = base.OpenStream(cancellationToken);
 		
 		return result;
 	}

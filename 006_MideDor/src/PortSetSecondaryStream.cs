@@ -1,10 +1,11 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 using System.Threading;
 
 /// <summary>
 /// Same port lookup and path choice as the plain portset stream.
 /// </summary>
-public class PortSetSecondaryStream : StreamProviderBase8
+public class PortSetSecondaryStream : RtspFrameProvider
 {
 	
 	
@@ -14,7 +15,7 @@ public class PortSetSecondaryStream : StreamProviderBase8
 	}
 	
 	
-	protected override bool TryConnect(CancellationToken cancellationToken)
+	protected override bool OpenStream(CancellationToken cancellationToken)
 	{
 		base._EnsureCustomHTTPPort(80);
 		
@@ -33,6 +34,6 @@ public class PortSetSecondaryStream : StreamProviderBase8
 				break;
 		}
 		
-		return base.TryConnect(cancellationToken);
+		return base.OpenStream(cancellationToken);
 	}
 }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.Http;
 using System.Threading;
@@ -5,7 +6,7 @@ using System.Threading;
 /// <summary>
 /// Live stream whose RTSP port comes from the plain portset page.
 /// </summary>
-public class PortSetStream : StreamProviderBase8
+public class PortSetStream : RtspFrameProvider
 {
 	
 	
@@ -15,7 +16,7 @@ public class PortSetStream : StreamProviderBase8
 	}
 	
 	
-	protected override bool TryConnect(CancellationToken cancellationToken)
+	protected override bool OpenStream(CancellationToken cancellationToken)
 	{
 		// The portset page is fetched over HTTP, defaulting to port 80.
 		base._EnsureCustomHTTPPort(80);
@@ -33,7 +34,7 @@ public class PortSetStream : StreamProviderBase8
 			Path2 = "/g711v2";
 		}
 		
-		bool result = base.TryConnect(cancellationToken);
+		bool result = base.OpenStream(cancellationToken);
 		
 		return result;
 	}

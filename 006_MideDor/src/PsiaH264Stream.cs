@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Basic.Utils.Network;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
@@ -5,7 +6,7 @@ using Gardalor.IpDevices;
 /// <summary>
 /// PSIA connector for H.264 on channel 2; the port comes from the address, or 80 when it has none.
 /// </summary>
-public class PsiaH264Stream : StreamProviderBase8
+public class PsiaH264Stream : RtspFrameProvider
 {
     public PsiaH264Stream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {

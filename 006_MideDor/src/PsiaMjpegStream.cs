@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Basic.Utils.Network;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
@@ -5,7 +6,7 @@ using Gardalor.IpDevices;
 /// <summary>
 /// PSIA connector for MJPEG on channel 0; the port comes from the address, or 80 when it has none.
 /// </summary>
-public class PsiaMjpegStream : StreamProviderBase8
+public class PsiaMjpegStream : RtspFrameProvider
 {
     public PsiaMjpegStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Basic.Utils.Network;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
@@ -5,7 +6,7 @@ using Gardalor.IpDevices;
 /// <summary>
 /// PSIA connector for MPEG-4 on channel 1; the port comes from the address, or 80 when it has none.
 /// </summary>
-public class PsiaMpeg4Stream : StreamProviderBase8
+public class PsiaMpeg4Stream : RtspFrameProvider
 {
     public PsiaMpeg4Stream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {

@@ -1,7 +1,7 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Basic;
 using Basic.Data;
 using Basic.Reflection;
-using Gardalor.IpDevices.MediaSourceInitialization;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
 
@@ -9,14 +9,14 @@ using Gardalor.IpDevices;
 /// Stream connector that appends a codec suffix to the data channel URL and strips a fixed 16-byte
 /// footer from the last packet of a frame.
 /// </summary>
-public class PsiaMpeg4Stream2 : StreamProviderBase8
+public class PsiaMpeg4Stream2 : RtspFrameProvider
 {
     public PsiaMpeg4Stream2(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
     }
 
-    protected override string DataChannelUrlToAppend()
+    protected override string GetMediaPath()
     {
         // Any stream type other than the main stream gets the "mpeg4cif" suffix, so an unexpected
         // type falls back to the lower-resolution path.
@@ -25,7 +25,7 @@ public class PsiaMpeg4Stream2 : StreamProviderBase8
         return "/" + "mpeg4";
     }
 
-    protected override int DefaultPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Linq;
 using System.Threading;
@@ -5,7 +6,6 @@ using System.Threading;
 using Basic;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Reflection;
-using Basic.Security;
 using Basic.Network;
 using Basic.Data;
 using Basic.Utils.Network;
@@ -14,14 +14,14 @@ using Gardalor.IpDevices;
 /// <summary>
 /// Connector that always opens the sub channel, with the RTSP port read from /ini.htm.
 /// </summary>
-public class PsiaSubStream : StreamProviderBase8
+public class PsiaSubStream : RtspFrameProvider
 {
     public PsiaSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
         StreamOptions4.EnableKeepAlive(false);
     }
 
-    protected override bool ConnectAndResolve(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         host = NetworkAddressHelper.GetAddressPart(
             conParams.Address, AddressPart.Host, conParams.Address);
@@ -33,7 +33,7 @@ public class PsiaSubStream : StreamProviderBase8
         Path2 = SubChannelPath();
         port = QueryRtspPort();
 
-        return base.ConnectAndResolve(token);
+        return base.OpenStream(token);
     }
 
     /// <summary>

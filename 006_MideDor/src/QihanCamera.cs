@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Threading;
 using Gardalor.IpDevices.PTZ;
@@ -6,7 +7,7 @@ using Basic.Utils.Threading;
 /// <summary>
 /// RTSP stream source for Qihan cameras that also acts as the factory for its HTTP PTZ controller.
 /// </summary>
-public class QihanCamera : StreamProviderBase8, IPtzControllerFactory
+public class QihanCamera : RtspFrameProvider, IPtzControllerFactory
 {
     private HttpPtzController4 _ptz_controller;
 
@@ -16,26 +17,26 @@ public class QihanCamera : StreamProviderBase8, IPtzControllerFactory
         StreamOptions4.EnableKeepAlive(false);
     }
 
-    protected override bool ConnectLocked(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         // Ставим блокировку на base.ConnectLocked
 
-        string lock_str = String.Format("{0}:{1}", host, DefaultPort());
+        string lock_str = String.Format("{0}:{1}", host, GetTcpPort());
 
         // The lock is released by Dispose at the end of the using block, even when
         // base.ConnectLocked throws.
         using (new Basic.Utils.Threading.HashLock<string>(lock_str))
         {
-            return base.ConnectLocked(ct);
+            return base.OpenStream(ct);
         }
     }
 
-    protected override int DefaultPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }
 
-    protected override string SubstreamRelativeUrl()
+    protected override string GetMediaPath()
     {
         string url = null;
 

@@ -1,34 +1,28 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
-using Gardalor.Location;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.Onvif.Operations;
-using Gardalor.IpDevices.Onvif.Operations.GetMediaService;
-using Gardalor.IpDevices.RtspStreaming;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.Utilities;
 using Basic;
-using Basic.CommonUtil;
-using Basic.Config;
 using Basic.Logging;
 
 /// <summary>
 /// Reads the RTSP port from the camera's readfile.cgi over HTTP on port 80, then streams from a
 /// fixed path.
 /// </summary>
-public class ReadFileStreamProvider : StreamProviderBase8
+public class ReadFileStreamProvider : RtspFrameProvider
 {
   public ReadFileStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
     : base(conParams, subParams)
   {
   }
 
-  protected override bool PrepareStream(CancellationToken cancellationToken)
+  protected override bool OpenStream(CancellationToken cancellationToken)
   {
     // Port 80 is set first so the query goes to HTTP; after that, this.port is overwritten with
     // the RTSP port.
@@ -37,11 +31,11 @@ public class ReadFileStreamProvider : StreamProviderBase8
     // 15000 is the request timeout in milliseconds.
     string input = HttpHelper.ReadResponseText(this.Credentials2, url, false, true, (Encoding) null, "\r\n", false, 15000);
     this.port = RtspUrlParser.ParseRtspPort(input, this.subParams.StreamType);
-    this.Path2 = this.GetLivePath();
-    return base.PrepareStream(cancellationToken);
+    this.Path2 = this.GetMediaPath();
+    return base.OpenStream(cancellationToken);
   }
 
-  protected override string GetLivePath()
+  protected override string GetMediaPath()
   {
     return "/livestream";
   }

@@ -1,10 +1,11 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 using Gardalor;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 
-public class RtspAudioStream : StreamProviderBase8
+public class RtspAudioStream : RtspFrameProvider
 {
     private AudioDecoderFactory.AudioInfo audioParams;
     private bool _isAudioDeclarated;
@@ -14,7 +15,7 @@ public class RtspAudioStream : StreamProviderBase8
     {
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         // Every non-main stream type is mapped to path /2, so only the main stream uses /1.
         if (this.subParams.StreamType != StreamTypes.Main)
@@ -25,7 +26,7 @@ public class RtspAudioStream : StreamProviderBase8
         return @"/1";
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -46,7 +47,7 @@ class RtspPortProbe2
     }
 }
 
-public class VidigiRtspStreamProvider : StreamProviderBase8
+public class VidigiRtspStreamProvider : RtspFrameProvider
 {
     public VidigiRtspStreamProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -54,7 +55,7 @@ public class VidigiRtspStreamProvider : StreamProviderBase8
         StreamOptions4.SetEnabled(true);
     }
 
-    protected override NetworkStreamType GetNetworkStreamType()
+    protected override NetworkStreamType GetStreamType()
     {
         return NetworkStreamType.Unicast;
     }
@@ -62,7 +63,7 @@ public class VidigiRtspStreamProvider : StreamProviderBase8
     /// <summary>
     /// The camera is queried over HTTP each time the port is requested.
     /// </summary>
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         return RtspPortProbe2.GetRtspPort(
             Credentials2,

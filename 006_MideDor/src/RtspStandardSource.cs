@@ -1,10 +1,11 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// Чтение потока RTSP: основной (Primary) и дополнительный (Secondary) потоки
 /// </summary>
-internal class RtspStandardSource : StreamProviderBase8
+internal class RtspStandardSource : RtspFrameProvider
 {
     /// <summary>
     /// .
@@ -18,7 +19,7 @@ internal class RtspStandardSource : StreamProviderBase8
     /// Для потока с высоким разрешением - основной поток,
     /// для остальных - дополнительный.
     /// </summary>
-    protected override string BuildUri_Path()
+    protected override string GetMediaPath()
     {
          string highStream = "/Primary";
          string lowStream = "/Secondary";
@@ -29,7 +30,7 @@ internal class RtspStandardSource : StreamProviderBase8
     /// <summary>
     /// Порт по умолчанию - стандартный RTSP-порт (554).
     /// </summary>
-    protected override int GetDefaultPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -1,10 +1,11 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 
 /// <summary>
 /// Драйвер к LTV-H-Series
 /// </summary>
-internal class RtspStreamProvider : StreamProviderBase8
+internal class RtspStreamProvider : RtspFrameProvider
 {
     private readonly LtvCameraClient _cameraClient;
 
@@ -16,7 +17,7 @@ internal class RtspStreamProvider : StreamProviderBase8
         StreamOptions4.SetEnabled(true);
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         // Always the standard RTSP port 554; the port in the connection parameters is not used
         // here.

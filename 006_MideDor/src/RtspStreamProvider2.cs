@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
@@ -7,7 +8,7 @@ using MideDor.DevCon.Surveon.Models;
 /// Resolves the RTSP path and port from the camera for its sub-stream type on each start, then
 /// hands off to the base start.
 /// </summary>
-public class RtspStreamProvider2 : StreamProviderBase8
+public class RtspStreamProvider2 : RtspFrameProvider
 { 
     private readonly SurveonCameraClient cameraClient; 
     public RtspStreamProvider2(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) 
@@ -16,13 +17,13 @@ public class RtspStreamProvider2 : StreamProviderBase8
         StreamOptions4.EnableKeepAlive(false); 
     } 
 
-    protected override bool TryStart(CancellationToken b) 
+    protected override bool OpenStream(CancellationToken b) 
     { 
         // Port 80 is only the default for the camera client when the connection gives none; the
         // RTSP port comes from the camera below.
         SetDefaultPort(80);
         Path2 = cameraClient.GetStreamPath(subParams.StreamType); 
         StreamPort = cameraClient.GetCameraPort(SurveonPortType.RTSP); 
-        return base.TryStart(b); 
+        return base.OpenStream(b); 
     } 
 } 

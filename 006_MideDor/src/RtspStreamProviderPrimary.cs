@@ -1,9 +1,10 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Threading;
 
-public class RtspStreamProviderPrimary : StreamProviderBase8
+public class RtspStreamProviderPrimary : RtspFrameProvider
 {
     private string lockKey;
 
@@ -11,7 +12,7 @@ public class RtspStreamProviderPrimary : StreamProviderBase8
     {
     }
 
-    protected override bool TryConnect(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         SetDefaultPort(80);
         lockKey = string.Format("{0}:{1}", host, port);
@@ -19,7 +20,7 @@ public class RtspStreamProviderPrimary : StreamProviderBase8
         {
             port = BewardRtspHelper.GetRtspPort(Credentials2, conParams.Address);
             Path2 = BewardRtspHelper.BuildStreamPath(subParams.StreamType, conParams.IsMultiChannelServer, conParams.ChannelNum);
-            return base.TryConnect(cancellationToken);
+            return base.OpenStream(cancellationToken);
         }
     }
 }

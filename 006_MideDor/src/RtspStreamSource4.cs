@@ -1,15 +1,13 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Net.Sockets;
 
 using Gardalor.RealTimeFrameProviding;
 
-using Basic.Misc.Helpers;
-using Basic.Protocols.Helpers;
 using Basic.Protocols.RtspRtp.Rtsp;
 using Basic.Protocols.RtspRtp.Rtp;
 using Basic.Data;
-using Basic.Video;
 
-public class RtspStreamSource4 : StreamProviderBase8
+public class RtspStreamSource4 : RtspFrameProvider
 {
     public RtspStreamSource4(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
@@ -17,13 +15,13 @@ public class RtspStreamSource4 : StreamProviderBase8
     }
 
     #region vitual Override region
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         // The RTSP port is always 554, whatever the connection settings say.
         return 554;
     }
 
-    protected override NetworkStreamType GetNetworkStreamType()
+    protected override NetworkStreamType GetStreamType()
     {
         // When sound is off the stream type is RvssVideoRtp; when sound is on it is CIF.
         if (!conParams.IsSoundOn)
@@ -36,7 +34,7 @@ public class RtspStreamSource4 : StreamProviderBase8
         }
     }
 
-    protected override string GetUriPath()
+    protected override string GetMediaPath()
     {
         // Compression substreams request /profile2; every other stream type requests /profile1.
         if (this.subParams.StreamType == Gardalor.StreamTypes.Compression)

@@ -1,17 +1,17 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
-using Gardalor.IpDevices.Responsing;
 using Gardalor.RealTimeFrameProviding;
 
-class RtspSubStream4 : StreamProviderBase8
+class RtspSubStream4 : RtspFrameProvider
 {
     public RtspSubStream4(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
     }
 
-    protected override string CreateRequestString()
+    protected override string GetMediaPath()
     {
         // The main substream uses path /ch2. Any other stream type, Record included, falls back to
         // /ch3.
@@ -23,7 +23,7 @@ class RtspSubStream4 : StreamProviderBase8
     /// <summary>
     /// Fixed at the standard RTSP port 554, whatever port is set in the connection parameters.
     /// </summary>
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.Frames.Sound;
@@ -7,7 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Stream provider for the CIVS-IPC-xxxxx profile; it picks a ".sav" path from codec, stream type
 /// and sound flag.
 /// </summary>
-public class SavStreamProvider : StreamProviderBase8
+public class SavStreamProvider : RtspFrameProvider
 {
     /// <summary>
     /// Sound samples from these streams are read most significant bit first.
@@ -19,7 +20,7 @@ public class SavStreamProvider : StreamProviderBase8
     /// Throws UnsupportedException for any codec other than H264, JpegHttp and Mpeg4, so a new
     /// format registered for this camera needs a branch here.
     /// </summary>
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         // For H264 and Mpeg4, any stream type other than Main gets the "2" path; JpegHttp uses one
         // path for both.
@@ -62,7 +63,7 @@ public class SavStreamProvider : StreamProviderBase8
     /// <summary>
     /// Every path above is served on the same fixed port.
     /// </summary>
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -122,7 +123,7 @@ public class RtspUrlBuilder
 	}
 }
 
-public class RtspStreamProvider4 : StreamProviderBase8
+public class RtspStreamProvider4 : RtspFrameProvider
 {
 	private readonly RtspUrlBuilder _RtspUrlRequester;
 	public RtspStreamProvider4(ConnectionParameters conParams, SubStreamParameters subParams)

@@ -1,14 +1,15 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
-public class SnlLiveFrameProvider : StreamProviderBase8 {
+public class SnlLiveFrameProvider : RtspFrameProvider {
   private readonly LiveStreamClient _liveClient;
 
   public SnlLiveFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base( conParams, subParams ) {
     _liveClient = new LiveStreamClient( conParams );
   }
 
-  protected override string _Wo9D6XDf3P2ISebiqIAvkINo2SkA() {
+  protected override string GetMediaPath() {
     if( subParams.StreamFormat == Config.VideoStreamFormats.MjpegVBrHigh ) {
       // Full quality maps to the last path segment 1 and any other quality to 2; the first segment
       // is always 1 here, e.g. Full gives "/snl/live/1/1".
@@ -22,7 +23,7 @@ public class SnlLiveFrameProvider : StreamProviderBase8 {
     }
   }
 
-  protected override int GetFrameCount() {
+  protected override int GetTcpPort() {
     return _liveClient._4PDSGSGaxgcMQyfFTaJwIQ9rpiU();
   }
 }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 using System;
 
@@ -5,19 +6,19 @@ using System;
 /// Stream with a fixed port 554. HighQuality maps to /stander/livestream/0/0 and all other types to
 /// /stander/livestream/0/1.
 /// </summary>
-internal class StanderLiveStream : StreamProviderBase8
+internal class StanderLiveStream : RtspFrameProvider
 {
     public StanderLiveStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
     }
 
-    protected override int ResolvePort()
+    protected override int GetTcpPort()
     {
         return 554;
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         string psPath =
         String.Format("/stander/livestream/0/{0}",

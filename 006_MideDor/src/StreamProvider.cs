@@ -1,8 +1,9 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 // ReSharper disable once InconsistentNaming
-internal class StreamProvider : StreamProviderBase8
+internal class StreamProvider : RtspFrameProvider
 {
     public StreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -13,7 +14,7 @@ internal class StreamProvider : StreamProviderBase8
     /// Path is CH, the zero-based channel and M for the main stream or D for the sub stream.
     /// Channel 1 main gives "/CH00M".
     /// </summary>
-    protected override string GetPath()
+    protected override string GetMediaPath()
     {
         string streamSuffix = "M";
         if (subParams.StreamType == StreamTypes.SubStream)
@@ -30,7 +31,7 @@ internal class StreamProvider : StreamProviderBase8
         return string.Format("/CH0{0}{1}", conParams.ChannelNum - 1, streamSuffix);
     }
 
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         // The stream port is fixed at 554 whatever the connection parameters hold.
         return 554;

@@ -1,16 +1,14 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 using Gardalor;
 using Gardalor.Data;
-using Gardalor.IPCameras;
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.StreamingPlugins;
-using Gardalor.IpDevices.StreamingPlugins.RTSP;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Utils.Network;
 using Basic.Utils;
 
-public class StreamWithTrackInfo : StreamProviderBase8
+public class StreamWithTrackInfo : RtspFrameProvider
 {
 	public StreamWithTrackInfo(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 	{
@@ -29,10 +27,10 @@ public class StreamWithTrackInfo : StreamProviderBase8
 			Path2 = conParams.IsMultiChannelServer ? "/" + conParams.ChannelNum : "/0";
 	}
 
-    protected override bool TryConnect(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         if (base.subParams.StreamType == StreamTypes.Main)
-            return base.TryConnect(b);
+            return base.OpenStream(b);
 
         // Secondary channels are numbered four above the main ones, so channel 2 tries "/6".
         if (conParams.IsMultiChannelServer)
@@ -45,10 +43,10 @@ public class StreamWithTrackInfo : StreamProviderBase8
         }
 
         // If the offset path fails, "/1" is tried once and its result returned.
-        if (!(base.TryConnect(b)))
+        if (!(base.OpenStream(b)))
         {
             Path2 = "/1";
-            return base.TryConnect(b);
+            return base.OpenStream(b);
         }
 
         return true;

@@ -1,16 +1,14 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 using Gardalor;
 using Gardalor.Data;
-using Gardalor.IPCameras;
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.StreamingPlugins;
-using Gardalor.IpDevices.StreamingPlugins.RTSP;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Utils.Network;
 using Basic.Utils;
 
-public class StreamWithoutTrackInfo : StreamProviderBase8
+public class StreamWithoutTrackInfo : RtspFrameProvider
 {
 	public StreamWithoutTrackInfo(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 	{

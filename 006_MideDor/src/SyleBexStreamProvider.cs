@@ -1,11 +1,10 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Exceptions;
 using Basic.Helpers;
-using MideDor.DevCon.SyleBex.Models.Sylebex_CoPro.Detection;
-using MideDor.DevCon.SyleBex.Models.Sylebex_CoPro.IO;
 using System.Threading;
 using System.Windows;
 
@@ -13,7 +12,7 @@ using System.Windows;
 /// Stream provider for the alarm card: wires motion detection and input handling into the video
 /// stream and sizes MJPEG frames from the resolution the camera client reports.
 /// </summary>
-public class SyleBexStreamProvider : StreamProviderBase8
+public class SyleBexStreamProvider : RtspFrameProvider
 {
     protected VideoResolution3 StreamInfo;
     protected SyleBex_DetectionHelper MotionDetector;
@@ -28,7 +27,7 @@ public class SyleBexStreamProvider : StreamProviderBase8
         cameraClient = new SurveonCameraClient(conParams);
     }
 
-    protected override bool Connect(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // Port 80 applies only when the connection parameters give none.
         SetDefaultPort(80);
@@ -42,15 +41,15 @@ public class SyleBexStreamProvider : StreamProviderBase8
             // size MJPEG frames.
             StreamInfo = cameraClient.GetVideoResolution(base.SubParams.StreamType);
         }
-        return base.Connect(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 
-    protected override string GetRequestPath()
+    protected override string GetMediaPath()
     {
         return cameraClient.GetStreamPath(base.SubParams.StreamType);
     }
 
-    protected override int GetPortTypeCode()
+    protected override int GetTcpPort()
     {
         return cameraClient.GetCameraPort(MideDor.DevCon.Surveon.Models.SurveonPortType.RTSP);
     }

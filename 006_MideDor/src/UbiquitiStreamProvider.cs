@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -7,23 +8,16 @@ using System.Threading;
 using Gardalor;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.NetworkPorts;
-using Gardalor.IpDevices.RtspStreaming;
-using Gardalor.IpDevices.RtspStreaming.Rtsp;
 using Gardalor.IpDevices.Util;
-using Gardalor.PacketLogging;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.Utilities;
 using Basic;
-using Basic.CommonUtil;
-using Basic.Device.Discovery.Location;
-using Basic.Devices.StreamCapabilities;
 using Basic.Exceptions;
 
 /// <summary>
 /// Logs in to the camera's web page, reads its video profiles and takes the RTSP port and media
 /// path from the chosen profile.
 /// </summary>
-public class UbiquitiStreamProvider : StreamProviderBase8
+public class UbiquitiStreamProvider : RtspFrameProvider
 {
   private const int MainProfileIndex = 0;
   private const int AuxiliaryProfileIndex = 2;
@@ -48,7 +42,7 @@ public class UbiquitiStreamProvider : StreamProviderBase8
   /// <summary>
   /// With no profile, falls back to 554 and logs the fact.
   /// </summary>
-  protected override int GetRtspPort()
+  protected override int GetTcpPort()
   {
     if (this.videoProfile == null)
     {
@@ -72,7 +66,7 @@ public class UbiquitiStreamProvider : StreamProviderBase8
   /// The profile must be picked before the base prepares the stream, because the base asks
   /// GetRtspPort and GetMediaPath for the RTSP address.
   /// </summary>
-  protected override bool PrepareStream(CancellationToken cancellationToken)
+  protected override bool OpenStream(CancellationToken cancellationToken)
   {
     List<UbiquitiVideoProfile> profiles = this.GetVideoProfiles();
     // A failed fetch and an empty list both clear the profile, so the defaults are used.
@@ -82,7 +76,7 @@ public class UbiquitiStreamProvider : StreamProviderBase8
       this.videoProfile = this.SelectProfileByResolution((IEnumerable<UbiquitiVideoProfile>) profiles, this.subParams.VideoResolution);
     else
       this.videoProfile = this.SelectProfileByStreamType(profiles, this.subParams.StreamType);
-    return base.PrepareStream(cancellationToken);
+    return base.OpenStream(cancellationToken);
   }
 
   /// <summary>

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -7,7 +8,6 @@ using Gardalor;
 using Gardalor.Config;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
-using Basic.Logger;
 using Basic.Data;
 using Basic.Network;
 using Gardalor.Frames.Video;
@@ -19,7 +19,7 @@ using Timer = System.Timers.Timer;
 /// Stream provider that builds RTSP track paths and pushes resolution and frame-rate settings to
 /// the camera over HTTP.
 /// </summary>
-public class UnicStreamProvider : StreamProviderBase8
+public class UnicStreamProvider : RtspFrameProvider
 {
 	#region Constructors
 
@@ -38,7 +38,7 @@ public class UnicStreamProvider : StreamProviderBase8
 	/// Reads the RTSP port from the camera's network settings page and falls back to 554 when the
 	/// page cannot be read or parsed.
 	/// </summary>
-	protected override int GetRtspPort()
+	protected override int GetTcpPort()
 	{
 		int		vRTSPPort;
 		try

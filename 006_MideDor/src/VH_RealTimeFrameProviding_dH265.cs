@@ -1,21 +1,19 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Net.Sockets;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.Frames.Sound;
 using Gardalor.IpDevices;
-using Gardalor.PluginSupport;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Data;
-using MideDor.DevCon.LG.Models.Lseries.Detection;
-using MideDor.DevCon.LG.Models.Lseries.IO;
 
 /// <summary>
 /// Stream handler for L-series cameras that also feeds motion detection and alarm inputs from the
 /// stream data.
 /// </summary>
-public class VH_RealTimeFrameProviding_dH265 : StreamProviderBase8
+public class VH_RealTimeFrameProviding_dH265 : RtspFrameProvider
 {
     private LG_LSeries_InputsHelper _alarmInputHandler;
     private LG_LSeries_DetectionHelper _detectionDataProcessor;
@@ -31,7 +29,7 @@ public class VH_RealTimeFrameProviding_dH265 : StreamProviderBase8
     /// Main maps to "Master-0" and every other stream to "Slave-0", e.g.
     /// "/Slave-0?profile=Slave-0".
     /// </summary>
-    protected override string ActionProfileName_Get()
+    protected override string GetMediaPath()
     {
         if (!subParams.IsUsingCamProfileSetting) // Слежу за тем включен ли флаг использования профиля
         {
@@ -54,7 +52,7 @@ public class VH_RealTimeFrameProviding_dH265 : StreamProviderBase8
     /// <summary>
     /// Asks the camera's SOAP endpoint for its RTSP port, falling back to 554 when that fails.
     /// </summary>
-    protected override int QueryRtspPort()
+    protected override int GetTcpPort()
     {
         return RtspPortProbe.QueryRtspPort(base.GetAuth(), string.Format("http://{0}/soap", conParams.Address));
     }
@@ -65,7 +63,7 @@ public class VH_RealTimeFrameProviding_dH265 : StreamProviderBase8
     /// Helpers are created only for the features enabled in the connection parameters, before the
     /// base starts its own helpers.
     /// </summary>
-    protected override bool StartHelpers(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         // Connect to the DetectionData-sensitive port
         if (conParams.IsCamMDEnabled)
@@ -80,7 +78,7 @@ public class VH_RealTimeFrameProviding_dH265 : StreamProviderBase8
             _alarmInputHandler = new LG_LSeries_InputsHelper(this.OnAlarmInputStateChanged);
         }
 
-        return base.StartHelpers(token);
+        return base.OpenStream(token);
     }
 
     /// <summary>

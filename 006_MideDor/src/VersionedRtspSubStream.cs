@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp.Rtsp;
@@ -8,7 +9,7 @@ using System;
 /// RTSP substream that chooses "/v00" for the main stream and "/v01" for any other stream, on port
 /// 554.
 /// </summary>
-internal class VersionedRtspSubStream : StreamProviderBase8
+internal class VersionedRtspSubStream : RtspFrameProvider
 {
 
   #region Конструктор класса
@@ -34,7 +35,7 @@ internal class VersionedRtspSubStream : StreamProviderBase8
   /// Получить путь ресурса в формате строки.
   /// </summary>
   /// <returns>Путь ресурса.</returns>
-  protected override String GetResourcePath()
+  protected override String GetMediaPath()
   {
     // Every stream type other than Main shares the "/v01" path.
     if (this.subParams.StreamType != StreamTypes.Main)
@@ -47,7 +48,7 @@ internal class VersionedRtspSubStream : StreamProviderBase8
   /// Получить номер порта TCP по умолчанию.
   /// </summary>
   /// <returns>Номер порта TCP по умолчанию.</returns>
-  protected override Int32 GetPort()
+  protected override Int32 GetTcpPort()
   {
     return 554;
   }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -8,7 +9,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Requests the camera's H.264 stream over RTSP at a fixed media path; the port comes from the
 /// shared path resolver.
 /// </summary>
-public class H264StreamProvider6 : StreamProviderBase8
+public class H264StreamProvider6 : RtspFrameProvider
 {
     private readonly StreamPathResolver _pathResolver;
 
@@ -26,13 +27,13 @@ public class H264StreamProvider6 : StreamProviderBase8
         return "/H264/media.smp";
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
-        return _pathResolver.GetRtspPort();
+        return _pathResolver.GetTcpPort();
     }
 }
 
-public class MjpegStreamProvider4 : StreamProviderBase8
+public class MjpegStreamProvider4 : RtspFrameProvider
 {
     private readonly StreamPathResolver _pathResolver;
     public MjpegStreamProvider4 (Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
@@ -47,16 +48,16 @@ public class MjpegStreamProvider4 : StreamProviderBase8
         return "/MJPEG/media.smp";
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
-        return _pathResolver.GetRtspPort();
+        return _pathResolver.GetTcpPort();
     }
 }
 
 /// <summary>
 /// Same pattern as the H.264 and MJPEG providers; only the media path differs.
 /// </summary>
-public class Mpeg4StreamProvider : StreamProviderBase8
+public class Mpeg4StreamProvider : RtspFrameProvider
 {
     private readonly StreamPathResolver _pathResolver;
     public Mpeg4StreamProvider (Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
@@ -71,9 +72,9 @@ public class Mpeg4StreamProvider : StreamProviderBase8
         return "/MPEG4/media.smp";
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
-        return _pathResolver.GetRtspPort();
+        return _pathResolver.GetTcpPort();
     }
 }
 
@@ -93,9 +94,9 @@ internal class AudioStreamProvider2 : RtspStreamBase2
         _pathResolver = new StreamPathResolver(conParams, subParams);
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
-        return _pathResolver.GetRtspPort();
+        return _pathResolver.GetTcpPort();
     }
 
     protected override string GetMediaPath()

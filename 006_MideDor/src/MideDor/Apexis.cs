@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Net;
 using System.Text;
@@ -266,7 +267,7 @@ namespace MideDor
         }
     }
 
-    public class MjpgReceiver : StreamProviderBase8
+    public class MjpgReceiver : RtspFrameProvider
     {
         public MjpgReceiver(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
             : base(conParams, subParams) { }
@@ -283,7 +284,7 @@ namespace MideDor
         }
     }
 
-    public class Mpeg4FrameProvider7 : StreamProviderBase8
+    public class Mpeg4FrameProvider7 : RtspFrameProvider
     {
         public Mpeg4FrameProvider7(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
             : base(conParams, subParams) { }

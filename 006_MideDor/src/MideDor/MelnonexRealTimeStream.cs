@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 
 namespace MideDor
@@ -5,7 +6,7 @@ namespace MideDor
     /// <summary>
     /// Builds the RTSP path for one channel, choosing the subtype by requested stream quality.
     /// </summary>
-    public class MelnonexRealTimeStream : StreamProviderBase8
+    public class MelnonexRealTimeStream : RtspFrameProvider
     {
         private const int MainStreamSubtype = 0;
         private const int SecondaryStreamSubtype = 1;
@@ -19,12 +20,12 @@ namespace MideDor
         {
         }
 
-        protected override int GetDefaultPort()
+        protected override int GetTcpPort()
         {
             return 554;
         }
 
-        protected override string GetStreamPath()
+        protected override string GetMediaPath()
         {
             // Any stream type other than High or Low falls back to subtype 0, the main stream.
             int subtype = 0;

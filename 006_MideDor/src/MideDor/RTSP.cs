@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
@@ -12,7 +13,7 @@ using System.Net.NetworkInformation;
 
 namespace MideDor
 {
-    public class H264FrameProvider5 : StreamProviderBase8
+    public class H264FrameProvider5 : RtspFrameProvider
     {
         public H264FrameProvider5(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams)
@@ -74,7 +75,7 @@ namespace MideDor
         }
     }
 
-    public class JpegFrameProvider : StreamProviderBase8
+    public class JpegFrameProvider : RtspFrameProvider
     {
         public JpegFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams)

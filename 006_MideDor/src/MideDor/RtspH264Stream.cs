@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Net;
@@ -5,7 +6,7 @@ using Basic.Utils.Network;
 using Basic.Utils.Text;
 
 namespace MideDor {
-	public class RtspH264Stream : StreamProviderBase8 {
+	public class RtspH264Stream : RtspFrameProvider {
 		public RtspH264Stream(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams) {
 			host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
@@ -19,12 +20,12 @@ namespace MideDor {
 			}
 		}
 
-		protected override bool TryConnect(System.Threading.CancellationToken cancellationToken) {
+		protected override bool OpenStream(System.Threading.CancellationToken cancellationToken) {
 			// Falls back to port 553 when http.asp gives no port.
 			if(!PortQueryHelper.TryGetOldSpookPort(Credentials2, conParams.Address, out Port)) {
 				Port = 553;
 			}
-			return base.TryConnect(cancellationToken);
+			return base.OpenStream(cancellationToken);
 		}
 
 		/// <summary>

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
@@ -10,7 +11,7 @@ namespace MideDor
 	/// <summary>
 	/// Поток передачи звука на устройство.
 	/// </summary>
-	internal class RtspSoundStream : StreamProviderBase8
+	internal class RtspSoundStream : RtspFrameProvider
 	{
 		/// <summary>
 		/// The output sound buffer timeout
@@ -75,7 +76,7 @@ namespace MideDor
 		/// <summary>
 		/// Gets the network stream type.
 		/// </summary>
-		protected override NetworkStreamType GetNetworkStreamType()
+		protected override NetworkStreamType GetStreamType()
 		{
 			return NetworkStreamType.RtpOverTcp;
 		}
@@ -84,7 +85,7 @@ namespace MideDor
 		/// Gets the URL.
 		/// </summary>
 		/// <returns>The URL.</returns>
-		protected override string GetUrl()
+		protected override string GetMediaPath()
 		{
 			var url = this._mediaParameters.GetRtspMediaPath();
 			return url;
@@ -93,7 +94,7 @@ namespace MideDor
 		/// <summary>
 		/// Gets the default port.
 		/// </summary>
-		protected override int GetDefaultPort()
+		protected override int GetTcpPort()
 		{
 			var port = this._mediaParameters.GetRtspPort();
 			return port;
@@ -112,9 +113,9 @@ namespace MideDor
 		/// Initializes the stream.
 		/// </summary>
 		/// <param name="cancellationToken">The cancellation token.</param>
-		protected override bool InitializeStream(CancellationToken cancellationToken)
+		protected override bool OpenStream(CancellationToken cancellationToken)
 		{
-			var initialized = base.InitializeStream(cancellationToken);
+			var initialized = base.OpenStream(cancellationToken);
 			if (!initialized)
 				return false;
 
