@@ -26,7 +26,7 @@ public class AmpRtspSubStream : RtspFrameProvider
 
     // Only the IP part of the address is kept; if no IP part can be taken, the full address is
     // used instead.
-    host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpPart, conParams.Address);
+    ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpPart, conParams.Address);
   }
 
   #endregion Конструктор
@@ -49,7 +49,7 @@ public class AmpRtspSubStream : RtspFrameProvider
   protected override Int32 GetHttpPort()
   {
     // The HTTP port is taken from the address and defaults to 80 when no port is given.
-    return NetworkAddressHelper.GetPortPart(base.ConParams.Address, 80);
+    return ConnectionParametersExtensions.GetPortPart(base.ConParams.Address, 80);
   }
 
   /// <summary>

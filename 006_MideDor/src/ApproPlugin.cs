@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// Registers the Appro brand with the host: two models, each with the stream provider types and the
+/// Registers the Appro brand with the ipAddress: two models, each with the stream provider types and the
 /// media stream formats the server may offer for it.
 /// </summary>
 public class ApproPlugin : IPlugin {
@@ -21,7 +21,7 @@ public class ApproPlugin : IPlugin {
     /// model missing here throws KeyNotFoundException during Initialize.
     /// </summary>
     public static Dictionary<Guid, string> ModelNames;
-    void RegisterSpeedDome(IPluginHost host) {
+    void RegisterSpeedDome(IPluginHost ipAddress) {
         DevType_RegInfo info = new DevType_RegInfo {
             DeviceTypeGuid = new Guid(SpeedDomeModelGuid),
         };
@@ -37,7 +37,7 @@ public class ApproPlugin : IPlugin {
             return camera;
         };
 
-        host.RegisterDevType(info);
+        ipAddress.RegisterDevType(info);
 
         {
             MediaStream_RegInfo msInfo = new MediaStream_RegInfo {
@@ -48,7 +48,7 @@ public class ApproPlugin : IPlugin {
             // Both formats declare both stream types, so the MJPEG and MPEG4 entries differ only
             // in StreamFormat.
             msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MPEG4;
-            host.RegisterMediaStreamInfo(msInfo);
+            ipAddress.RegisterMediaStreamInfo(msInfo);
         }
 
         {
@@ -58,16 +58,16 @@ public class ApproPlugin : IPlugin {
                 ConnectionType = NetworkConnectionTypes.NonSecure,
             };
             msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MPEG4;
-            host.RegisterMediaStreamInfo(msInfo);
+            ipAddress.RegisterMediaStreamInfo(msInfo);
         }
     }
-    void RegisterLc(IPluginHost host) {
+    void RegisterLc(IPluginHost ipAddress) {
         DevType_RegInfo info = new DevType_RegInfo {
             DeviceTypeGuid = new Guid(LcModelGuid),
         };
         info.DevTypeModelName = ModelNames[info.DeviceTypeGuid];
         info.DevTypeBrandName = BrandName;
-        // Declares dual streams, but the extra providers below are added only when the host passes
+        // Declares dual streams, but the extra providers below are added only when the ipAddress passes
         // exactly two substream parameter sets.
         info.Capabilities = DevType_Capabilities.DualMediaStream | DevType_Capabilities.DualArchive;
         info.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
@@ -83,7 +83,7 @@ public class ApproPlugin : IPlugin {
             return camera;
         };
 
-        host.RegisterDevType(info);
+        ipAddress.RegisterDevType(info);
 
         {
             MediaStream_RegInfo msInfo = new MediaStream_RegInfo {
@@ -92,7 +92,7 @@ public class ApproPlugin : IPlugin {
                 ConnectionType = NetworkConnectionTypes.NonSecure,
             };
             msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MPEG4 | ChannelStreamTypes.NetworkJpegSnapshot | ChannelStreamTypes.AudioFromCamera;
-            host.RegisterMediaStreamInfo(msInfo);
+            ipAddress.RegisterMediaStreamInfo(msInfo);
         }
 
         {
@@ -102,7 +102,7 @@ public class ApproPlugin : IPlugin {
                 ConnectionType = NetworkConnectionTypes.NonSecure,
             };
             msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MPEG4 | ChannelStreamTypes.NetworkJpegSnapshot | ChannelStreamTypes.AudioFromCamera;
-            host.RegisterMediaStreamInfo(msInfo);
+            ipAddress.RegisterMediaStreamInfo(msInfo);
         }
     }
     /// <summary>
@@ -120,12 +120,12 @@ public class ApproPlugin : IPlugin {
     public Guid Id => Guid.Parse("49077DF1-53D9-4989-884E-0986A4AB2556");
     public string Name => BrandName;
     public string ProductFamily => "Macroscop";
-    public void Initialize(IPluginHost host) {
+    public void Initialize(IPluginHost ipAddress) {
         // Assigned before registration so that anything logged while the models register goes to
-        // the host's camera log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
-        RegisterLc(host);
-        RegisterSpeedDome(host);
+        // the ipAddress's camera log.
+        Logger.CamerasLogManager = ipAddress.GetCamerasLogManager();
+        RegisterLc(ipAddress);
+        RegisterSpeedDome(ipAddress);
     }
 }
 class ApproMjpegStream : MjpegStream6 {
@@ -151,8 +151,8 @@ class AlteronProfileStream : RtspFrameProvider {
     protected override string GetMediaPath() {
         // Both branches give the same format, so the path depends only on the stream number chosen
         // below: main gives "/1/stream1/Profile1", any other type gives "/1/stream2/Profile2".
-        var format = base.SubParams.StreamType == StreamTypes.Main ? "/1/stream{0}/Profile{0}" : "/1/stream{0}/Profile{0}";
-        var stream = base.SubParams.StreamType == StreamTypes.Main ? 1 : 2;
+        var format = base.SubParams.StreamType == Gardalor.StreamTypes.Main ? "/1/stream{0}/Profile{0}" : "/1/stream{0}/Profile{0}";
+        var stream = base.SubParams.StreamType == Gardalor.StreamTypes.Main ? 1 : 2;
         return string.Format(format, stream);
     }
 
@@ -173,7 +173,7 @@ class AlteronCodecStream : RtspFrameProvider {
     /// "/mjpeg".
     /// </summary>
     protected override string GetMediaPath() {
-        if (base.SubParams.StreamType == StreamTypes.Main) {
+        if (base.SubParams.StreamType == Gardalor.StreamTypes.Main) {
             if (base.SubParams.StreamFormat == VideoStreamFormats.MPEG4_AVC) {
                 return "/h264main";
             }
@@ -207,7 +207,7 @@ class RtspTokenStream : RtspFrameProvider {
     /// "/rtsp_live/profile_token_0" or "/rtsp_live/profile_token_1".
     /// </summary>
     protected override string GetMediaPath() {
-        var token = base.SubParams.StreamType == StreamTypes.Main ? 0 : 1;
+        var token = base.SubParams.StreamType == Gardalor.StreamTypes.Main ? 0 : 1;
         return string.Format("/rtsp_live/profile_token_{0}", token);
     }
 

@@ -48,7 +48,7 @@ public class RtspConnectionProvider : SecondarySubStream2
     }
 
     // Порт сервера
-    protected override int GetTcpPort() => NetworkAddressHelper.GetPortFromAddress(conParams.Address, 554);
+    protected override int GetTcpPort() => ConnectionParametersExtensions.GetPortFromAddress(conParams.Address, 554);
 }
 
 internal class StreamIndexMapper : StreamIndexMapperBase
@@ -61,8 +61,8 @@ internal class StreamIndexMapper : StreamIndexMapperBase
     {
         switch (streamType)
         {
-            case StreamTypes.Main: return 1;
-            case StreamTypes.Sub: return 2;
+            case Gardalor.StreamTypes.Main: return 1;
+            case Gardalor.StreamTypes.Sub: return 2;
             default: throw new ConnectionException("Не верный тип потока");
         }
     }
@@ -85,7 +85,7 @@ public class RtspMediaStreamProvider : RtspFrameProvider
     protected override NetworkStreamType GetStreamType() => _at.GetNetworkStreamType(conParams.IsSoundOn);
 
     // Порт сервера
-    protected override int GetTcpPort() => _at.GetPort(Credentials2, conParams.Address);
+    protected override int GetTcpPort() => _at.GetPort(credentials, conParams.Address);
 
     // Используемый устройством путь для доступа к видеопотоку
     protected override string GetDevicePath() => _at.CreateMediaPath(subParams.StreamType, subParams.StreamFormat);

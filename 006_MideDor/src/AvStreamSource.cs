@@ -13,7 +13,7 @@ internal class AvStreamSource: RtspFrameProvider
     protected override string GetMediaPath()
     {
         // Only HD uses /av0_0; every other stream type gets /av0_1.
-        if (base.SubParams.StreamType == StreamTypes.HD)
+        if (base.SubParams.StreamType == Gardalor.StreamTypes.Hd)
             return "/av0_0";
         return "/av0_1";
     }

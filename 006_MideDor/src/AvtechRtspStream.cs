@@ -98,7 +98,7 @@ internal class AvtechRtspStream : RtspFrameProvider
                 profile = subParams.Profile;
             else
             {
-                if (base.SubParams.StreamType == StreamTypes.Main)
+                if (base.SubParams.StreamType == Gardalor.StreamTypes.Main)
                     profile = "profile1";
                 if (base.SubParams.StreamType == StreamTypes.Sub1)
                     profile = "profile2";
@@ -131,7 +131,7 @@ internal class AvtechRtspStream : RtspFrameProvider
         }
         else
         {
-            if (base.SubParams.StreamType == StreamTypes.Main)
+            if (base.SubParams.StreamType == Gardalor.StreamTypes.Main)
                 profile = "/SXGA";
             if (base.SubParams.StreamType == StreamTypes.Sub1)
                 profile = "/VGA";

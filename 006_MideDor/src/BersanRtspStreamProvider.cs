@@ -36,15 +36,15 @@ internal class BersanRtspStreamProvider : RtspFrameProvider {
 
   protected override bool OpenStream(CancellationToken cancellationToken) {
     SetDefaultHttpPort(80);
-    // Main-stream path is set only for H264; other main-stream formats keep whatever Path2 already
+    // Main-stream path is set only for H264; other main-stream formats keep whatever auxiliaryText already
     // holds.
     if (subParams.StreamType == StreamTypes.MainVideoStream && subParams.StreamFormat == VideoStreamFormats.H264)
-      Path2 = "/video1";
+      auxiliaryText = "/video1";
     else if (subParams.StreamType == StreamTypes.SubVideoStream)
-      Path2 = "/video1s";
+      auxiliaryText = "/video1s";
     // Audio is requested by appending "+audio1" to the chosen video path.
     if (conParams.IsSoundOn)
-      Path2 += "+audio1";
+      auxiliaryText += "+audio1";
 
     if (conParams.IsCamMDEnabled) {
       _detectionHelper = new BSI_S530_DetectionHelper(conParams, new Action<Rect[]>(base.ProcessDetectionRegions), new Action(base.ResetDetection), true);

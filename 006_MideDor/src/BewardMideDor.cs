@@ -66,13 +66,13 @@ internal class HttpStreamProvider4 : RtspFrameProvider
     protected override int GetHttpPort()
     {
         // The root page is read on every call, with a 15-second timeout.
-        return PortResolver.ProbeHttpPort(Credentials2, string.Format("http://{0}/", conParams.Address));
+        return PortResolver.ProbeHttpPort(credentials, string.Format("http://{0}/", conParams.Address));
     }
 
     protected override int GetTcpPort()
     {
         // Fetches the HTTP port first, so finding the RTSP port costs two page reads.
-        return PortResolver.ProbeRtspPort(Credentials2, string.Format("http://{0}:{1}{2}", host, GetHttpPort(), "/network.html"));
+        return PortResolver.ProbeRtspPort(credentials, string.Format("http://{0}:{1}{2}", ipAddress, GetHttpPort(), "/network.html"));
     }
 
     protected override string GetMediaPath()

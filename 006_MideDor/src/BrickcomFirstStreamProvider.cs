@@ -27,12 +27,12 @@ public class BrickcomFirstStreamProvider : RtspFrameProvider
     protected override bool OpenStream(CancellationToken b)
     {
         //Устанавливаем порт
-        base.SetDefaultPort(80);
+        base.SetServerAndPort(80);
         //Устанавливаем протокол: RTSP-потоковый
         this.RtspPort = 554;
         //Если идентификатор потока "MainStream", то выбираем "/stream1"
         if (this.subParams.StreamType == Gardalor.StreamTypes.MainStream)
-            this.Path2 = "/stream1";
+            this.auxiliaryText = "/stream1";
 
         // Ports and path are set before the base call because the base opens the connection with
         // whatever values are set at that moment. Port 80 is only a default, and 554 is the RTSP

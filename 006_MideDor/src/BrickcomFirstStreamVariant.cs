@@ -18,17 +18,17 @@ public class BrickcomFirstStreamVariant : RtspFrameProvider
     protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         //Устанавливаем порт
-        base.SetDefaultPort(80);
+        base.SetServerAndPort(80);
         //Устанавливаем протокол: RTSP-потоковый
         this.RtspPort = 554;
         //Если идентификатор потока "MainStream", то выбираем "/stream1"
         if (this.subParams.StreamType == Gardalor.StreamTypes.MainStream)
-            this.Path2 = "/stream1";
+            this.auxiliaryText = "/stream1";
 
         return base.OpenStream(b);
     }
     /// <summary>
-    /// Null means no custom path overrides Path2.
+    /// Null means no custom path overrides auxiliaryText.
     /// </summary>
     protected override string GetCustomPath()
     {

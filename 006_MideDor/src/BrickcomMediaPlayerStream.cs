@@ -27,7 +27,7 @@ public class BrickcomMediaPlayerStream : RtspFrameProvider
 
         // If the stream type has no known path and resolution, the session does not start and no
         // detection helper is created.
-        if (!_channelResolver.TryGetChannelResolution(subParams.StreamType, out Path2, out _width, out _height))
+        if (!_channelResolver.TryGetChannelResolution(subParams.StreamType, out auxiliaryText, out _width, out _height))
             return false;
 
         _tSiC211FDetectionHelper = new Tantos_DetectionHelper(conParams, ProcessMotionRects, ProcessMotionStatus);

@@ -23,17 +23,17 @@ public class BrickcomSecondStreamProvider : RtspFrameProvider
     protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         //Устанавливаем порт
-        base.SetDefaultPort(80);
+        base.SetServerAndPort(80);
         //Устанавливаем протокол: RTSP-потоковый
         this.RtspPort = 554;
         //Если идентификатор потока "SubStream", то выбираем "/stream2"
         if (this.subParams.StreamType == Gardalor.StreamTypes.SubStream)
-            this.Path2 = "/stream2";
+            this.auxiliaryText = "/stream2";
 
         return base.OpenStream(b);
     }
     /// <summary>
-    /// Returning null leaves the path to Path2 and the base class.
+    /// Returning null leaves the path to auxiliaryText and the base class.
     /// </summary>
     protected override string GetCustomPath()
     {

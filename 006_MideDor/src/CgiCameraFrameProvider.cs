@@ -30,8 +30,8 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 
 	private bool ResolveStreamSettings()
 	{
-		this.cameraHost = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Host, this.conParams.Address);
-		this.cameraPort = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Port, "80"));
+		this.cameraHost = AddressParser.GetAddressPart(this.conParams.Address, AddressPart.IpAddress, this.conParams.Address);
+		this.cameraPort = int.Parse(AddressParser.GetAddressPart(this.conParams.Address, AddressPart.Port, "80"));
 		this.mediaPath = this.QueryMediaPath();
 		if (string.IsNullOrEmpty(this.mediaPath))
 		{
@@ -45,7 +45,7 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 	{
 		Uri uri = new Uri(string.Format("http://{0}:{1}{2}", this.cameraHost, this.cameraPort, "/home/monitoring.cgi"));
 		CredentialCache credentialCache = new CredentialCache();
-		credentialCache.Add(new Uri(uri.GetLeftPart(UriPartial.Authority)), "Digest", this.Credentials2);
+		credentialCache.Add(new Uri(uri.GetLeftPart(UriPartial.Authority)), "Digest", this.credentials);
 		string[] response = CameraHttpClient3.Get(credentialCache, uri.AbsoluteUri);
 		Logger.Log(string.Concat(new string[]
 		{
@@ -85,7 +85,7 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 	{
 		Uri uri = new Uri(string.Format("http://{0}:{1}{2}", this.cameraHost, this.cameraPort, "/cgi-bin/basic.cgi?msubmenu=ip&action=view"));
 		CredentialCache credentialCache = new CredentialCache();
-		credentialCache.Add(new Uri(uri.GetLeftPart(UriPartial.Authority)), "Digest", this.Credentials2);
+		credentialCache.Add(new Uri(uri.GetLeftPart(UriPartial.Authority)), "Digest", this.credentials);
 		string[] response = CameraHttpClient3.Get(credentialCache, uri.AbsoluteUri);
 		Logger.Log(string.Concat(new string[]
 		{
@@ -123,8 +123,8 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 	public static void SetCameraSettings(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
 	{
 		NetworkCredential creds = new NetworkCredential(conParams.Login, conParams.Password);
-		string text = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-		int num = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+		string text = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+		int num = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 		Uri uri = new Uri(string.Format("http://{0}:{1}{2}", text, num, "/cgi-bin/basic.cgi?msubmenu=ip&action=view"));
 
 		CredentialCache credentialCache = new CredentialCache();

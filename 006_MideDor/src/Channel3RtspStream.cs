@@ -21,6 +21,6 @@ public class Channel3RtspStream : RtspFrameProvider
 
 	protected override int GetTcpPort()
 	{
-		return NetworkAddressHelper._FIcEleyjvCvuGrTiF01jbV4bYCD(this.conParams.Address, 554);
+		return ConnectionParametersExtensions._FIcEleyjvCvuGrTiF01jbV4bYCD(this.conParams.Address, 554);
 	}
 }

@@ -25,13 +25,13 @@ class CodecFallbackStream : RtspFrameProvider
     /// <returns></returns>
     protected override bool OpenStream(CancellationToken b)
     {
-        SetDefaultPort(80);
+        SetServerAndPort(80);
         
         bool isConnected;
         try
         {
             string path = streamProvider.FetchStreamInfo();
-            Path2 = streamProvider.GetStreamUrl(path, "H264", subParams.StreamType);
+            auxiliaryText = streamProvider.GetStreamUrl(path, "H264", subParams.StreamType);
             // The first attempt uses the H264 stream path read from the camera configuration.
             isConnected = base.OpenStream(b);
         }
@@ -51,7 +51,7 @@ class CodecFallbackStream : RtspFrameProvider
         // connect.
         if (!isConnected)
         {
-            Path2 = streamProvider.GetRtspUrl(subParams.StreamType);
+            auxiliaryText = streamProvider.GetRtspUrl(subParams.StreamType);
             isConnected = base.OpenStream(b);
         }
         return isConnected;

@@ -21,7 +21,7 @@ class DetectionRtspProvider : RtspFrameProvider
     {
         string templStreamU = "/StdCh{0}";
         // Gives /StdCh1 for the main stream and /StdCh2 for every other stream type.
-        return string.Format(templStreamU, base.SubParams.StreamType == StreamTypes.Main ? 1 : 2); // '1' - для основного ('MainStream'), '2' - для альтернативного ('SubStream').
+        return string.Format(templStreamU, base.SubParams.StreamType == Gardalor.StreamTypes.Main ? 1 : 2); // '1' - для основного ('MainStream'), '2' - для альтернативного ('SubStream').
     }
 
     /// <summary>

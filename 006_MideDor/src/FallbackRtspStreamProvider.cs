@@ -21,8 +21,8 @@ public class FallbackRtspStreamProvider : RtspFrameProvider
     { 
         // Port 80 is the default until the camera reports its RTSP port; path and port are asked
         // on each start.
-        SetDefaultPort(80);
-        Path2 = cameraClient.GetStreamPath(subParams.StreamType); 
+        SetServerAndPort(80);
+        auxiliaryText = cameraClient.GetStreamPath(subParams.StreamType); 
         StreamPort = cameraClient.GetCameraPort(SurveonPortType.RTSP); 
         return base.OpenStream(b); 
     } 

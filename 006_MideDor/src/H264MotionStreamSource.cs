@@ -17,12 +17,12 @@ public class H264MotionStreamSource : RtspFrameProvider {
         base._B9diI2TsLT9N6WWVZLCQoc1DTjq(80);
 
         // The general stream uses /cam1/h264 and the additional stream uses /cam1/h264-1. For any
-        // other stream type, Path2 keeps its earlier value.
+        // other stream type, auxiliaryText keeps its earlier value.
         if(subParams.StreamType == Gardalor.StreamTypes.General) {
-            Path2 = "/cam1/h264";
+            auxiliaryText = "/cam1/h264";
         }
         else if(subParams.StreamType == Gardalor.StreamTypes.Additional) {
-            Path2 = "/cam1/h264-1";
+            auxiliaryText = "/cam1/h264-1";
         }
 
         // The detection helper exists only while camera motion detection is enabled. It must be
@@ -36,7 +36,7 @@ public class H264MotionStreamSource : RtspFrameProvider {
     }
 
     protected override int GetTcpPort() {
-        var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", host, _kuSsGUixflv8faQWPtOXR8iEayb, "/param.cgi?action=list&group=Network.RTSP.Port"), Credentials2);
+        var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, _kuSsGUixflv8faQWPtOXR8iEayb, "/param.cgi?action=list&group=Network.RTSP.Port"), credentials);
         return port;
     }
     protected override void ReleaseResources() {

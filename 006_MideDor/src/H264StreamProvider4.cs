@@ -23,8 +23,8 @@ public class H264StreamProvider4 : RtspFrameProvider
 
     protected override bool OpenStream(CancellationToken token)
     {
-        SetDefaultPort(80);
-        var storList = CameraHttpHelper.GetProfileNames(Credentials2, string.Format("http://{0}{1}", conParams.Address, "/getstreaming"));
+        SetServerAndPort(80);
+        var storList = CameraHttpHelper.GetProfileNames(credentials, string.Format("http://{0}{1}", conParams.Address, "/getstreaming"));
         string expStr = string.Empty;
         string musStr = string.Empty;
         var exp = false;
@@ -44,8 +44,8 @@ public class H264StreamProvider4 : RtspFrameProvider
             }
         }
         // When no known profile is found, the path stays empty.
-        Path2 = subParams.StreamType == StreamTypes.Primary ? expStr : musStr;
-        if (!CameraHttpHelper.TryGetSpookPort(Credentials2, conParams.Address, out _port))
+        auxiliaryText = subParams.StreamType == Gardalor.StreamTypes.Primary ? expStr : musStr;
+        if (!CameraHttpHelper.TryGetSpookPort(credentials, conParams.Address, out _port))
         {
             // If the camera's port query fails, the default RTSP port 554 is used.
             _port = 554;

@@ -23,8 +23,8 @@ public class JpegStreamProvider : RtspFrameProvider
 
     protected override bool OpenStream(CancellationToken token)
     {
-        SetDefaultPort(80);
-        var storList = CameraHttpHelper.GetProfileNames(Credentials2, string.Format("http://{0}{1}", conParams.Address, "/getstreaming"));
+        SetServerAndPort(80);
+        var storList = CameraHttpHelper.GetProfileNames(credentials, string.Format("http://{0}{1}", conParams.Address, "/getstreaming"));
         string mainStr = string.Empty;
         string subStr = string.Empty;
         var firstPending = true;
@@ -43,8 +43,8 @@ public class JpegStreamProvider : RtspFrameProvider
                 subStr = "/rtsp" + item.ToLower();
             }
         }
-        Path2 = subParams.StreamType == StreamTypes.Primary ? mainStr : subStr;
-        if (!CameraHttpHelper.TryGetSpookPort(Credentials2, conParams.Address, out _port))
+        auxiliaryText = subParams.StreamType == Gardalor.StreamTypes.Primary ? mainStr : subStr;
+        if (!CameraHttpHelper.TryGetSpookPort(credentials, conParams.Address, out _port))
         {
             // If the camera's port query fails, the default RTSP port 554 is used.
             _port = 554;

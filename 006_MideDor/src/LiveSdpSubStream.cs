@@ -37,7 +37,7 @@ internal class LiveSdpSubStream : RtspFrameProvider
   protected override string GetMediaPath()
   {
     // Only the main stream uses index 0, so every other stream type shares index 1.
-    Int32 streamIndex = this.subParams.StreamType == StreamTypes.Main ? 0 : 1;
+    Int32 streamIndex = this.subParams.StreamType == Gardalor.StreamTypes.Main ? 0 : 1;
 
     String streamFormat = "h264";
 

@@ -23,14 +23,14 @@ public class LiveStreamProvider : RtspFrameProvider
     {
         // Port 80 is only the default for the HTTP query that finds the RTSP port, and this.port
         // is overwritten below.
-        base.SetDefaultPort(80);
+        base.SetServerAndPort(80);
 
         string r1 = string.Format("http://{0}:{1}{2}",
-            this.host,
+            this.ipAddress,
             this.port,
             "/cgi-bin/readfile.cgi?query=RTSP");
 
-        string r2 = HttpHelper.ReadResponseText(this.Credentials2, r1,
+        string r2 = HttpHelper.ReadResponseText(this.credentials, r1,
             false, true, null, "\r\n", false,
             15000);
 
@@ -39,7 +39,7 @@ public class LiveStreamProvider : RtspFrameProvider
         this.port =
             RtspUrlParser.ParseRtspPort(r2, this.subParams.StreamType);
 
-        this.Path2 = this.GetMediaPath();
+        this.auxiliaryText = this.GetMediaPath();
         bool r = base.OpenStream(b);
         return r;
     }

@@ -15,8 +15,8 @@ public class MacroscopSubStream : RtspFrameProvider {
     /// rtspport value.
     /// </summary>
     protected override int GetTcpPort() {
-        string url=string.Format("http://{0}:{1}{2}", host, httpPort,"/cgi-bin/netinfo.cgi");
-        string s = HttpHelper.ReadResponseText(Credentials2, url, "opType=get",
+        string url=string.Format("http://{0}:{1}{2}", ipAddress, httpPort,"/cgi-bin/netinfo.cgi");
+        string s = HttpHelper.ReadResponseText(credentials, url, "opType=get",
                                                     System.Text.Encoding.UTF8);
         if (string.IsNullOrEmpty(s))
             return 554;
@@ -32,7 +32,7 @@ public class MacroscopSubStream : RtspFrameProvider {
     protected override string GetMediaPath() {
         string suffix=null;
         switch (subParams.StreamType) {
-            case StreamTypes.Main:
+            case Gardalor.StreamTypes.Main:
 	            suffix = "/ch0_0.h264";
 	            break;
             case StreamTypes.Additional:

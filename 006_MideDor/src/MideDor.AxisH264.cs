@@ -33,22 +33,22 @@ public class RtspH264Provider : RtspFrameProvider
         SetDefaults(80);
 
         // Create an RTSP request params object
-        _requestParams = new RtspPortResolver4(Credentials2, host, _camHostPort);
+        _requestParams = new RtspPortResolver4(credentials, ipAddress, _camHostPort);
         // Obtain the RTSP port
         _camHostPort = _requestParams.GetRTSPPort(RtspPortResolver4.RtspCmdPortKey, RtspPortResolver4.DefaultRtspPort);
 
         // Define the RTSP H.264 part
         if (subParams.StreamType == StreamTypes.SubStream1)
         {
-            Path2 = GetPrimaryPath();
+            auxiliaryText = GetPrimaryPath();
         }
         else
         {
-            Path2 = GetFallbackPath();
+            auxiliaryText = GetFallbackPath();
         }
 
         // Add the RTSP H.264 URI
-        ContentBase = string.Format("rtsp://{0}:{1}{2}", host, _camHostPort, Path2);
+        ContentBase = string.Format("rtsp://{0}:{1}{2}", ipAddress, _camHostPort, auxiliaryText);
 
         return base.OpenStream(cancelToken);
     }

@@ -39,18 +39,18 @@ public class GtiDevicePlugin : IPlugin {
 	public string Vendor { get { return "Macroscop"; } }
 
 	// Инициализация плагина.
-	public void Initialize(IPluginHost host) {
+	public void Initialize(IPluginHost ipAddress) {
 		// The camera log manager is set before any device type is registered, so code built from
 		// those types can log from the start.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
-		RegisterDeviceTypes(host);
+		Logger.CamerasLogManager = ipAddress.GetCamerasLogManager();
+		RegisterDeviceTypes(ipAddress);
 	}
 
 	/// <summary>
 	/// Регистрация моделей устройств в комплексе
 	/// </summary>
-	/// <param name="host">Интерфейс для взаимодействия с комплексом</param>
-	private void RegisterDeviceTypes(IPluginHost host) {
+	/// <param name="ipAddress">Интерфейс для взаимодействия с комплексом</param>
+	private void RegisterDeviceTypes(IPluginHost ipAddress) {
 		// Оригинальное устройство GTvs
 
 		DevType_RegInfo original =
@@ -102,7 +102,7 @@ public class GtiDevicePlugin : IPlugin {
 		};
 
 		// Регистрируем тип устройства
-		host.RegisterDevType(original);
+		ipAddress.RegisterDevType(original);
 
 		// Сообщаем, какой поток поддерживает данный тип устройства.
 		MediaStream_RegInfo fmtDesc_MJPEG =
@@ -117,7 +117,7 @@ public class GtiDevicePlugin : IPlugin {
 			ChannelStreamTypes.VodMedia | ChannelStreamTypes.RealtimeSecondaryMedia | 
 			ChannelStreamTypes.VodSecondaryMedia | ChannelStreamTypes.VodAudio | ChannelStreamTypes.NetDataMesageInput;
 
-		host.RegisterMediaStreamInfo(fmtDesc_MJPEG);
+		ipAddress.RegisterMediaStreamInfo(fmtDesc_MJPEG);
 
 		// Сообщаем, какой поток поддерживает данный тип устройства.
 		MediaStream_RegInfo fmtDesc_mpeg4 =
@@ -130,7 +130,7 @@ public class GtiDevicePlugin : IPlugin {
 			ChannelStreamTypes.VodMedia | ChannelStreamTypes.RealtimeSecondaryMedia | 
 			ChannelStreamTypes.VodSecondaryMedia | ChannelStreamTypes.VodAudio | ChannelStreamTypes.NetDataMesageInput;
 
-		host.RegisterMediaStreamInfo(fmtDesc_mpeg4);
+		ipAddress.RegisterMediaStreamInfo(fmtDesc_mpeg4);
 	}
 
 	private readonly Regex OnvifRegex = new Regex("ONVIF", RegexOptions.IgnoreCase);
@@ -216,7 +216,7 @@ class StreamUriRtspStream : RtspFrameProvider {
 		string query = string.Format(streamUriQuery, subParams.StreamType == default(StreamTypes) ? 0 : 1);
 		string reply = HttpRequestHelper.ExecuteGetRequest(requestSender, conParams, query);
 
-		// The capture keeps everything after the host part of the URI up to the first whitespace,
+		// The capture keeps everything after the ipAddress part of the URI up to the first whitespace,
 		// so the path keeps its query string. A reply with no StreamUri line makes the method
 		// return null.
 		Regex re = new Regex(@"StreamUri=rtsp://[^/]+(?<mediaPath>\S+)");
@@ -534,9 +534,9 @@ public class EronixDevicePlugin : IPlugin {
 	/// <summary>
 	/// Инициализация плагина.
 	/// </summary>
-	public void Initialize(IPluginHost host) {
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
-		RegisterDeviceTypes(host);
+	public void Initialize(IPluginHost ipAddress) {
+		Logger.CamerasLogManager = ipAddress.GetCamerasLogManager();
+		RegisterDeviceTypes(ipAddress);
 	}
 
 	#region Регистрация моделей устройств в комплексе
@@ -544,8 +544,8 @@ public class EronixDevicePlugin : IPlugin {
 	/// <summary>
 	/// Регистрация моделей устройств в комплексе
 	/// </summary>
-	/// <param name="host">Интерфейс для взаимодействия с комплексом</param>
-	private void RegisterDeviceTypes(IPluginHost host) {
+	/// <param name="ipAddress">Интерфейс для взаимодействия с комплексом</param>
+	private void RegisterDeviceTypes(IPluginHost ipAddress) {
 		#region Оригинальное устройство E-ronix
 
 		// No discovery kit is set here, so this model is not found automatically on the network.
@@ -591,7 +591,7 @@ public class EronixDevicePlugin : IPlugin {
 		};
 
 		// Регистрируем тип устройства
-		host.RegisterDevType(original);
+		ipAddress.RegisterDevType(original);
 
 		// Сообщаем, какой поток поддерживает данный тип устройства.
 		MediaStream_RegInfo fmtDesc_MJPEG =
@@ -605,7 +605,7 @@ public class EronixDevicePlugin : IPlugin {
 		fmtDesc_MJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.RealtimeMedia |
 			ChannelStreamTypes.RealtimeSecondaryMedia;
 
-		host.RegisterMediaStreamInfo(fmtDesc_MJPEG);
+		ipAddress.RegisterMediaStreamInfo(fmtDesc_MJPEG);
 
 		// Сообщаем, какой поток поддерживает данный тип устройства.
 		MediaStream_RegInfo fmtDesc_mpeg4 =
@@ -617,7 +617,7 @@ public class EronixDevicePlugin : IPlugin {
 		fmtDesc_mpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.RealtimeMedia |
 			ChannelStreamTypes.RealtimeSecondaryMedia;
 
-		host.RegisterMediaStreamInfo(fmtDesc_mpeg4);
+		ipAddress.RegisterMediaStreamInfo(fmtDesc_mpeg4);
 
 		#endregion
 	}

@@ -26,13 +26,13 @@ public class FennoDorAudioProvider : RtspRealTimeFrameProvider
 
     public FennoDorAudioProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        // When the address has no IP part, the whole address string is used as the host.
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IPAddress,
+        // When the address has no IP part, the whole address string is used as the ipAddress.
+        ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IPAddress,
                                                    conParams.Address);
         // Port 80 is used when the address gives no port.
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        Path2 = @"/audio.cgi";
-        ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+        port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        auxiliaryText = @"/audio.cgi";
+        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
     }
 
     protected override void RunStreamLoop(CancellationToken cancellationToken)

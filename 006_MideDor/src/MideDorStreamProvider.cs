@@ -21,13 +21,13 @@ public class HttpFrameProvider : RtspFrameProvider
         base.SetRequestTimeout(80);
 
         // A null page is allowed here; both parsers then return their defaults.
-        string page = CameraUrlHelper.MakeGetHtml(Credentials2, conParams.Address);
+        string page = CameraUrlHelper.MakeGetHtml(credentials, conParams.Address);
 
         rtspPort = CameraUrlHelper.ParseRtspPort(page);
 
-        Path2 = CameraUrlHelper.ParseMediaPath(page, subParams.StreamType, subParams.StreamFormat);
+        auxiliaryText = CameraUrlHelper.ParseMediaPath(page, subParams.StreamType, subParams.StreamFormat);
 
-        // rtspPort and Path2 must be set before the base connect uses them.
+        // rtspPort and auxiliaryText must be set before the base connect uses them.
         return base.Connect(token);
     }
     
@@ -47,11 +47,11 @@ public class HttpFrameProviderAlt : RtspFrameProvider
     {
         base.SetRequestTimeout(80);
 
-        string page = CameraUrlHelper.MakeGetHtml(Credentials2, conParams.Address);
+        string page = CameraUrlHelper.MakeGetHtml(credentials, conParams.Address);
 
         rtspPort = CameraUrlHelper.ParseRtspPort(page);
 
-        Path2 = CameraUrlHelper.ParseMediaPath(page, subParams.StreamType, subParams.StreamFormat);
+        auxiliaryText = CameraUrlHelper.ParseMediaPath(page, subParams.StreamType, subParams.StreamFormat);
 
         return base.Connect(token);
     }

@@ -16,7 +16,7 @@ public class MjpegStreamSource : RtspFrameProvider {
         base._B9diI2TsLT9N6WWVZLCQoc1DTjq(80);
 
         // The path is the same for every stream type.
-        Path2 = "/cam1/mjpeg";
+        auxiliaryText = "/cam1/mjpeg";
 
         // The detection helper is created only when camera motion detection is enabled, and before
         // the base class opens the stream.
@@ -29,7 +29,7 @@ public class MjpegStreamSource : RtspFrameProvider {
     }
 
     protected override int GetTcpPort() {
-        var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", host, _kuSsGUixflv8faQWPtOXR8iEayb, "/param.cgi?action=list&group=Network.RTSP.Port"), Credentials2);
+        var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, _kuSsGUixflv8faQWPtOXR8iEayb, "/param.cgi?action=list&group=Network.RTSP.Port"), credentials);
         return port;
     }
     protected override void ReleaseResources() {

@@ -22,22 +22,22 @@ internal class Mpeg4StreamProvider3 : RtspFrameProvider
 
     protected override Boolean OpenConnection(CancellationToken cancellationToken)
     {
-        SetDefaultPort(80);
+        SetServerAndPort(80);
         // The HTTP port is kept because the RTSP port lookup is made over HTTP on that port.
         int previousPort = port;
         // The queried RTSP port replaces port before base.OpenConnection, so the stream connects
         // to RTSP, not HTTP.
-        port = CameraHelper.ReadRtspPort($"http://{(string)host}:{previousPort}{"/axis-cgi/admin/param.cgi?action=list&group=Network.RTSP.Port"}", Credentials2);
+        port = CameraHelper.ReadRtspPort($"http://{(string)ipAddress}:{previousPort}{"/axis-cgi/admin/param.cgi?action=list&group=Network.RTSP.Port"}", credentials);
         
-        // Main and additional streams use the same path; another stream type leaves Path2
+        // Main and additional streams use the same path; another stream type leaves auxiliaryText
         // unchanged.
-        if (base.subParams.StreamType is StreamTypes.MainStream)
+        if (base.subParams.StreamType is Gardalor.StreamTypes.MainStream)
         {
-            Path2 = $"/mpeg4";
+            auxiliaryText = $"/mpeg4";
         }
         else if (base.subParams.StreamType is StreamTypes.AdditionalStream)
         {
-            Path2 = $"/mpeg4";
+            auxiliaryText = $"/mpeg4";
         }
 
         return base.OpenConnection(cancellationToken);

@@ -23,26 +23,26 @@ internal class Mpeg4StreamProvider5 : RtspFrameProvider
 
     protected override bool OpenStream(System.Threading.CancellationToken b)
     {
-        base.SetDefaultPort(80);
+        base.SetServerAndPort(80);
 
         // The HTTP port is kept in a local because this.port is replaced by the RTSP port on the
         // next line.
         int port = this.port;
         this.port = CameraHelper.ReadRtspPort(
             string.Format("http://{0}:{1}{2}",
-                this.host,
+                this.ipAddress,
                 port,
                 "/config.cgi?action=list&group=Network.RTSP.Port"),
-            this.Credentials2);
+            this.credentials);
 
-        if (this.subParams.StreamType == StreamTypes.Main)
+        if (this.subParams.StreamType == Gardalor.StreamTypes.Main)
         {
-            this.Path2 =
+            this.auxiliaryText =
                 "/mpeg4/media.amp" + this.BuildResolutionQuery();
         }
-        else if (this.subParams.StreamType == StreamTypes.Sub)
+        else if (this.subParams.StreamType == Gardalor.StreamTypes.Sub)
         {
-            this.Path2 =
+            this.auxiliaryText =
                 "/mpeg4/media.amp" + this.BuildResolutionQuery();
         }
 
@@ -52,7 +52,7 @@ internal class Mpeg4StreamProvider5 : RtspFrameProvider
     private string BuildResolutionQuery()
     {
         NameValueCollection r = new NameValueCollection();
-        // A resolution set in the host takes priority. Otherwise a fixed default per stream type
+        // A resolution set in the ipAddress takes priority. Otherwise a fixed default per stream type
         // is sent, for example main gives "?resolution=1920x1080".
         if (!this.subParams.IsUsingCamResolutionSetting)
         {
@@ -61,7 +61,7 @@ internal class Mpeg4StreamProvider5 : RtspFrameProvider
             return ClientInfo.ToQueryString(r);
         }
 
-        if (this.subParams.StreamType == StreamTypes.Main)
+        if (this.subParams.StreamType == Gardalor.StreamTypes.Main)
         {
             return "?resolution=1920x1080";
         }

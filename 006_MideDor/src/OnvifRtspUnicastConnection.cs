@@ -22,7 +22,7 @@ public class OnvifRtspUnicastConnection : RtspFrameProvider
 
     protected override string GetMediaPath()
     {
-        int profileID = subParams.StreamType == StreamTypes.MAIN ? 1 : 2;
+        int profileID = subParams.StreamType == Gardalor.StreamTypes.Main ? 1 : 2;
 
         // Yields e.g. "/rtsp/unicast/DefaultProfile-01" for the main stream.
         return string.Format("/rtsp/unicast/DefaultProfile-0{0}", profileID);

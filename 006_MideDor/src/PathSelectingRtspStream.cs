@@ -13,13 +13,13 @@ public class PathSelectingRtspStream : RtspFrameProvider
 	protected override bool OpenStream(CancellationToken b)
 	{
 		base._B9diI2TsLT9N6WWVZLCQoc1DTjq(554);
-		if (this.subParams.StreamType == StreamTypes.Main)
+		if (this.subParams.StreamType == Gardalor.StreamTypes.Main)
 		{
-			this.Path2 = "/ch0.h264";
+			this.auxiliaryText = "/ch0.h264";
 		}
 		else if (this.subParams.StreamType == StreamTypes.Alternative)
 		{
-			this.Path2 = "/ch1.h264";
+			this.auxiliaryText = "/ch1.h264";
 		}
 		return base.OpenStream(b);
 	}

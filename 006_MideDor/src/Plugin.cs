@@ -36,10 +36,10 @@ public class ArecontPlugin : IPlugin
 	public string Name { get { return _arecontBrandName; } }
 	public string VendorName { get { return "Contoso Video"; } }
 
-	public void Initialize(IPluginHost host)
+	public void Initialize(IPluginHost ipAddress)
 	{
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
-		RegisterDevices(host);
+        Logger.CamerasLogManager = ipAddress.GetCamerasLogManager();
+		RegisterDevices(ipAddress);
 	}
 
 	#endregion
@@ -58,7 +58,7 @@ public class ArecontPlugin : IPlugin
             DeviceTypeRegistry.RegisterModel(devId, _arecontDevIds[devId]);
     }
 
-    static void RegisterDevices(IPluginHost host)
+    static void RegisterDevices(IPluginHost ipAddress)
     {
         DevType_RegInfo devReg = new DevType_RegInfo() { DeviceTypeGuid = new Guid(_arecontGuid) };
         // The alternative GUID lets the registry match the same device type under a second
@@ -120,7 +120,7 @@ public class ArecontPlugin : IPlugin
 		    return csd; 
         };
 
-	    host.RegisterDevType(devReg);
+	    ipAddress.RegisterDevType(devReg);
 
        MediaStream_RegInfo reg;
        
@@ -134,7 +134,7 @@ public class ArecontPlugin : IPlugin
             ChannelStreamTypes.StillImage | ChannelStreamTypes.Detection;
        media.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.FrameRateChangeSupport, DeviceParameters.FrameRateChangeSupport };                    
        reg = media;
-       host.RegisterMediaStreamInfo(reg);
+       ipAddress.RegisterMediaStreamInfo(reg);
        
        media = new MediaStream_RegInfo();
        media.DeviceTypeGuid = new Guid(_arecontGuid);
@@ -146,7 +146,7 @@ public class ArecontPlugin : IPlugin
        media.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.FrameRateChangeSupport, DeviceParameters.FrameRateChangeSupport };
        reg = media;
 
-       host.RegisterMediaStreamInfo(reg);
+       ipAddress.RegisterMediaStreamInfo(reg);
     }
 
     #endregion
@@ -185,7 +185,7 @@ public class ArecontVideoStream : BdrProviderBase
         authOptions.SetAuthEnabled(true);
         // The multipart session must be created here, before CreateTransport reads its buffer size
         // and content length.
-        _multipartReq = new AlarmSession(host, port,
+        _multipartReq = new AlarmSession(ipAddress, port,
             mediaPath, GetDeviceCredential(), ConnectionHelper.IsSecureConnectionEnabled(conParams), authOptions, _getHttpKeepAliveMode());
 
         _multipartReq.Start();

@@ -14,12 +14,12 @@ public class Port80Stream : RtspFrameProvider
     {
         // Port 80 is set first as the default, then replaced by the RTSP port from the config,
         // which falls back to 554.
-        base.SetDefaultPort(80);
+        base.SetServerAndPort(80);
 
         string config
-            = CameraConfigHelper.FetchVideoConfig(Credentials2, conParams.Address);
+            = CameraConfigHelper.FetchVideoConfig(credentials, conParams.Address);
 
-        this.Path2 = CameraConfigHelper.ParseMediaPath(config, 
+        this.auxiliaryText = CameraConfigHelper.ParseMediaPath(config, 
             base.subParams.StreamFormat, base.subParams.StreamType);
 
         this.port = CameraConfigHelper.ParseRtspPort(config);

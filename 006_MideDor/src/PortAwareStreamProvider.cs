@@ -55,10 +55,10 @@ class PortAwareStreamProvider : RtspFrameProvider
         switch (subParams.StreamFormat)
         {
             case VideoStreamFormats.H264:
-                return subParams.StreamType == StreamTypes.Hd ? conParams.ExternalNetworkPortStorage[H264MainPortKey].PortValue
+                return subParams.StreamType == Gardalor.StreamTypes.Hd ? conParams.ExternalNetworkPortStorage[H264MainPortKey].PortValue
                                                               : conParams.ExternalNetworkPortStorage[H264SubPortKey].PortValue;
             case VideoStreamFormats.MPEG4:
-                return subParams.StreamType == StreamTypes.Hd ? conParams.ExternalNetworkPortStorage[Mpeg4MainPortKey].PortValue
+                return subParams.StreamType == Gardalor.StreamTypes.Hd ? conParams.ExternalNetworkPortStorage[Mpeg4MainPortKey].PortValue
                                                              : conParams.ExternalNetworkPortStorage[Mpeg4SubPortKey].PortValue;
             default:
                 return conParams.ExternalNetworkPortStorage[MjpegPortKey].PortValue;

@@ -19,27 +19,27 @@ public class PortDiscoveryStream : RtspFrameProvider
     {
         // Port 80 is the default HTTP port for the settings request, before it is replaced with
         // the RTSP port.
-        SetDefaultPort(80);
+        SetServerAndPort(80);
 
-        PortDiscovery lpPortObtainer = new PortDiscovery(Credentials2,
-                                                         host,
+        PortDiscovery lpPortObtainer = new PortDiscovery(credentials,
+                                                         ipAddress,
                                                          port);
         lpPortObtainer.LoadNetworkPorts();
 
         // From here on, port refers to the RTSP port, not the HTTP port.
         port = lpPortObtainer.RtspPort;
 
-        // Only video types choose a channel path; audio types leave Path2 as it is.
+        // Only video types choose a channel path; audio types leave auxiliaryText as it is.
         switch (subParams.StreamType)
         {
             case StreamTypes.Video:
                 {
-                    Path2 = PortDiscovery.Channel1Path;
+                    auxiliaryText = PortDiscovery.Channel1Path;
                     break;
                 }
             case StreamTypes.Video_Low:
                 {
-                    Path2 = PortDiscovery.Channel2Path;
+                    auxiliaryText = PortDiscovery.Channel2Path;
                     break;
                 }
         }

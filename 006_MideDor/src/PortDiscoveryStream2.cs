@@ -24,14 +24,14 @@ public class PortDiscoveryStream2 : RtspFrameProvider
 
     protected override bool OpenStream(CancellationToken token)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+        port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-        // Stream types other than main and sub leave Path2 as it was.
+        // Stream types other than main and sub leave auxiliaryText as it was.
         if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
-            Path2 = MainChannelPath();
+            auxiliaryText = MainChannelPath();
             else if (subParams.StreamType == Gardalor.StreamTypes.SubStream)
-                Path2 = SubChannelPath();
+                auxiliaryText = SubChannelPath();
 
         // The HTTP port parsed above is only used to reach /ini.htm; the port used to connect is
         // replaced by the one the camera reports.
@@ -49,7 +49,7 @@ public class PortDiscoveryStream2 : RtspFrameProvider
         try
         {
             string url = string.Format("http://{0}{1}", conParams.Address, "/ini.htm");
-            String[] lines = CameraHttpClient3.ReadResponseLines(Credentials2, url);
+            String[] lines = CameraHttpClient3.ReadResponseLines(credentials, url);
             Logger.Log("Определение порта данных." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + string.Join("\n", lines));
 
             string buf = string.Empty;

@@ -22,16 +22,16 @@ public class PortSetQueryStream : RtspFrameProvider
 		base._EnsureCustomHTTPPort(80);
 		
 		// The detected RTSP port overwrites the HTTP port, so it must be read before connecting.
-		port = RtspPortDetector.DetectRtspPort(string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/portset.cgi?get=49.32249560859054"), Credentials2);
+		port = RtspPortDetector.DetectRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, port, "/cgi-bin/portset.cgi?get=49.32249560859054"), credentials);
 		
-		// Other stream types leave Path2 unchanged.
+		// Other stream types leave auxiliaryText unchanged.
 		if  (subParams.StreamType == Gardalor.StreamTypes.Main)
 		{
-			Path2 = "/g711";
+			auxiliaryText = "/g711";
 		}
 		else if (subParams.StreamType == Gardalor.StreamTypes.Additional)
 		{
-			Path2 = "/g711v2";
+			auxiliaryText = "/g711v2";
 		}
 		
 		bool result = base.OpenStream(cancellationToken);

@@ -19,18 +19,18 @@ public class PortSetSecondaryStream : RtspFrameProvider
 	{
 		base._EnsureCustomHTTPPort(80);
 		
-		string portSetUrl = string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/portset.cgi");
+		string portSetUrl = string.Format("http://{0}:{1}{2}", ipAddress, port, "/cgi-bin/portset.cgi");
 		// Reuses the port field, so the HTTP port is lost after this call.
-		port = RtspPortDetector.DetectRtspPort(portSetUrl, Credentials2);
+		port = RtspPortDetector.DetectRtspPort(portSetUrl, credentials);
 		
-		// Stream types other than main and additional keep the current Path2.
+		// Stream types other than main and additional keep the current auxiliaryText.
 		switch (subParams.StreamType)
 		{
 			case Gardalor.StreamTypes.Main:
-				Path2 = "/g711";
+				auxiliaryText = "/g711";
 				break;
 			case Gardalor.StreamTypes.Additional:
-				Path2 = "/g711v2";
+				auxiliaryText = "/g711v2";
 				break;
 		}
 		

@@ -22,16 +22,16 @@ public class PortSetStream : RtspFrameProvider
 		base._EnsureCustomHTTPPort(80);
 		
 		// Replaces the HTTP port with the RTSP port before the base connect uses it.
-		port = RtspPortDetector.DetectRtspPort(string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/portset.cgi"), Credentials2);
+		port = RtspPortDetector.DetectRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, port, "/cgi-bin/portset.cgi"), credentials);
 		
-		// Main and additional streams map to separate paths; other types keep the current Path2.
+		// Main and additional streams map to separate paths; other types keep the current auxiliaryText.
 		if  (subParams.StreamType == Gardalor.StreamTypes.Main)
 		{
-			Path2 = "/g711";
+			auxiliaryText = "/g711";
 		}
 		else if (subParams.StreamType == Gardalor.StreamTypes.Additional)
 		{
-			Path2 = "/g711v2";
+			auxiliaryText = "/g711v2";
 		}
 		
 		bool result = base.OpenStream(cancellationToken);

@@ -10,9 +10,9 @@ public class PsiaH264Stream : RtspFrameProvider
 {
     public PsiaH264Stream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
         // int.Parse throws when the address holds a port that is not numeric.
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        Path2 = "/PSIA/Streaming/channels/2?videoCodecType=H.264";
+        port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        auxiliaryText = "/PSIA/Streaming/channels/2?videoCodecType=H.264";
     }
 }

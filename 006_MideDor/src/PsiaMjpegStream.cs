@@ -10,8 +10,8 @@ public class PsiaMjpegStream : RtspFrameProvider
 {
     public PsiaMjpegStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        Path2 = "/PSIA/Streaming/channels/0?videoCodecType=MJPEG";
+        ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+        port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        auxiliaryText = "/PSIA/Streaming/channels/0?videoCodecType=MJPEG";
     }
 }

@@ -10,8 +10,8 @@ public class PsiaMpeg4Stream : RtspFrameProvider
 {
     public PsiaMpeg4Stream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        Path2 = "/PSIA/Streaming/channels/1?videoCodecType=MPEG4";
+        ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+        port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        auxiliaryText = "/PSIA/Streaming/channels/1?videoCodecType=MPEG4";
     }
 }

@@ -23,14 +23,14 @@ public class PsiaSubStream : RtspFrameProvider
 
     protected override bool OpenStream(CancellationToken token)
     {
-        host = NetworkAddressHelper.GetAddressPart(
-            conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = AddressParser.GetAddressPart(
+            conParams.Address, AddressPart.IpAddress, conParams.Address);
         port = int.Parse(
-            NetworkAddressHelper.GetAddressPart(
+            AddressParser.GetAddressPart(
             conParams.Address, AddressPart.Port, "80"));
 
         // The sub channel path is used whatever the requested stream type.
-        Path2 = SubChannelPath();
+        auxiliaryText = SubChannelPath();
         port = QueryRtspPort();
 
         return base.OpenStream(token);
@@ -45,7 +45,7 @@ public class PsiaSubStream : RtspFrameProvider
         try
         {
             string url = string.Format("http://{0}{1}", conParams.Address, "/ini.htm");
-            String[] lines = CameraHttpClient3.ReadResponseLines(Credentials2, url);
+            String[] lines = CameraHttpClient3.ReadResponseLines(credentials, url);
             Logger.Log("Определение порта данных." +Environment.NewLine+ "Запрос: " + url + Environment.NewLine + "Ответ: " + string.Join("\n", lines));
             
             string buf = string.Empty;

@@ -21,7 +21,7 @@ public class QihanCamera : RtspFrameProvider, IPtzControllerFactory
     {
         // Ставим блокировку на base.ConnectLocked
 
-        string lock_str = String.Format("{0}:{1}", host, GetTcpPort());
+        string lock_str = String.Format("{0}:{1}", ipAddress, GetTcpPort());
 
         // The lock is released by Dispose at the end of the using block, even when
         // base.ConnectLocked throws.

@@ -27,11 +27,11 @@ public class ReadFileStreamProvider : RtspFrameProvider
     // Port 80 is set first so the query goes to HTTP; after that, this.port is overwritten with
     // the RTSP port.
     this.SetPort(80);
-    string url = string.Format((IFormatProvider) InvariantCulture.Instance, "http://{0}:{1}{2}", (object) this.host, (object) this.port, (object) "/cgi-bin/readfile.cgi?query=RTSP");
+    string url = string.Format((IFormatProvider) InvariantCulture.Instance, "http://{0}:{1}{2}", (object) this.ipAddress, (object) this.port, (object) "/cgi-bin/readfile.cgi?query=RTSP");
     // 15000 is the request timeout in milliseconds.
-    string input = HttpHelper.ReadResponseText(this.Credentials2, url, false, true, (Encoding) null, "\r\n", false, 15000);
+    string input = HttpHelper.ReadResponseText(this.credentials, url, false, true, (Encoding) null, "\r\n", false, 15000);
     this.port = RtspUrlParser.ParseRtspPort(input, this.subParams.StreamType);
-    this.Path2 = this.GetMediaPath();
+    this.auxiliaryText = this.GetMediaPath();
     return base.OpenStream(cancellationToken);
   }
 

@@ -18,7 +18,7 @@ public class RtspAudioStream : RtspFrameProvider
     protected override string GetMediaPath()
     {
         // Every non-main stream type is mapped to path /2, so only the main stream uses /1.
-        if (this.subParams.StreamType != StreamTypes.Main)
+        if (this.subParams.StreamType != Gardalor.StreamTypes.Main)
         {
             return @"/2";
         }

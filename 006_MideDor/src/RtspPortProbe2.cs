@@ -66,7 +66,7 @@ public class VidigiRtspStreamProvider : RtspFrameProvider
     protected override int GetTcpPort()
     {
         return RtspPortProbe2.GetRtspPort(
-            Credentials2,
+            credentials,
             this.GetCamHost(),
             this.GetCamHttpPort());
     }

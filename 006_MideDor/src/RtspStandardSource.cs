@@ -24,7 +24,7 @@ internal class RtspStandardSource : RtspFrameProvider
          string highStream = "/Primary";
          string lowStream = "/Secondary";
 
-        return  subParams.StreamType == StreamTypes.High ? highStream : lowStream;
+        return  subParams.StreamType == Gardalor.StreamTypes.High ? highStream : lowStream;
     }
 
     /// <summary>

@@ -21,8 +21,8 @@ public class RtspStreamProvider2 : RtspFrameProvider
     { 
         // Port 80 is only the default for the camera client when the connection gives none; the
         // RTSP port comes from the camera below.
-        SetDefaultPort(80);
-        Path2 = cameraClient.GetStreamPath(subParams.StreamType); 
+        SetServerAndPort(80);
+        auxiliaryText = cameraClient.GetStreamPath(subParams.StreamType); 
         StreamPort = cameraClient.GetCameraPort(SurveonPortType.RTSP); 
         return base.OpenStream(b); 
     } 

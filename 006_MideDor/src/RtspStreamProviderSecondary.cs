@@ -14,12 +14,12 @@ public class RtspStreamProviderSecondary : RtspFrameProvider
 
     protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        SetDefaultPort(80);
-        lockKey = string.Format("{0}:{1}", host, port);
+        SetServerAndPort(80);
+        lockKey = string.Format("{0}:{1}", ipAddress, port);
         using (new HashLock<string>(lockKey))
         {
-            port = BewardRtspHelper.GetRtspPort(Credentials2, conParams.Address);
-            Path2 = BewardRtspHelper.BuildStreamPath(subParams.StreamType, conParams.IsMultiChannelServer, conParams.ChannelNum);
+            port = BewardRtspHelper.GetRtspPort(credentials, conParams.Address);
+            auxiliaryText = BewardRtspHelper.BuildStreamPath(subParams.StreamType, conParams.IsMultiChannelServer, conParams.ChannelNum);
             return base.OpenStream(cancellationToken);
         }
     }

@@ -15,7 +15,7 @@ class RtspSubStream4 : RtspFrameProvider
     {
         // The main substream uses path /ch2. Any other stream type, Record included, falls back to
         // /ch3.
-        if (SubParams.StreamType == StreamTypes.Main)
+        if (SubParams.StreamType == Gardalor.StreamTypes.Main)
             return "/ch2";
         return "/ch3";
     }

@@ -26,7 +26,7 @@ public class SavStreamProvider : RtspFrameProvider
         // path for both.
         if (subParams.StreamFormat == VideoStreamFormats.H264)
         {
-            if (subParams.StreamType == StreamTypes.Main)
+            if (subParams.StreamType == Gardalor.StreamTypes.Main)
             {
                 // With sound on, the "media" path is used; otherwise the "video" path.
                 if (conParams.IsSoundOn) { return "/img/h264media.sav"; }
@@ -45,7 +45,7 @@ public class SavStreamProvider : RtspFrameProvider
         }
         else if (subParams.StreamFormat == VideoStreamFormats.Mpeg4)
         {
-            if (subParams.StreamType == StreamTypes.Main)
+            if (subParams.StreamType == Gardalor.StreamTypes.Main)
             {
                 if (conParams.IsSoundOn) { return "/img/media.sav"; }
                 else { return "/img/video.sav"; }

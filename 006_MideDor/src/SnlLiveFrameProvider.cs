@@ -13,7 +13,7 @@ public class SnlLiveFrameProvider : RtspFrameProvider {
     if( subParams.StreamFormat == Config.VideoStreamFormats.MjpegVBrHigh ) {
       // Full quality maps to the last path segment 1 and any other quality to 2; the first segment
       // is always 1 here, e.g. Full gives "/snl/live/1/1".
-      return string.Format( "/snl/live/{0}/{1}", 1, subParams.StreamType == StreamTypes.Full ? 1 : 2 );
+      return string.Format( "/snl/live/{0}/{1}", 1, subParams.StreamType == Gardalor.StreamTypes.Full ? 1 : 2 );
     } else if( subParams.StreamFormat == Config.VideoStreamFormats.Mpeg4 ) {
       // Mpeg4 ignores stream quality and always yields "/snl/live/1/3".
       return string.Format( "/snl/live/{0}/{1}", 1, 3 );

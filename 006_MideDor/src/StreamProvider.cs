@@ -17,7 +17,7 @@ internal class StreamProvider : RtspFrameProvider
     protected override string GetMediaPath()
     {
         string streamSuffix = "M";
-        if (subParams.StreamType == StreamTypes.SubStream)
+        if (subParams.StreamType == Gardalor.StreamTypes.Sub)
         {
             streamSuffix = "D";
         }

@@ -14,38 +14,38 @@ public class StreamWithTrackInfo : RtspFrameProvider
 	{
         StreamOptions4.EnableKeepAlive(true);
 
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
         // Defaults to 80 when the address has no port. Port 80 maps to RTSP port 554; any other
         // port is shifted by 2000, so 8080 becomes 10080.
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         if (port != 80)
             port += 2000;
 		else port = 554;
 
 		// The main stream path is fixed here; the secondary path is chosen on connect.
-		if (subParams.StreamType == StreamTypes.Main)
-			Path2 = conParams.IsMultiChannelServer ? "/" + conParams.ChannelNum : "/0";
+		if (subParams.StreamType == Gardalor.StreamTypes.Main)
+			auxiliaryText = conParams.IsMultiChannelServer ? "/" + conParams.ChannelNum : "/0";
 	}
 
     protected override bool OpenStream(CancellationToken b)
     {
-        if (base.subParams.StreamType == StreamTypes.Main)
+        if (base.subParams.StreamType == Gardalor.StreamTypes.Main)
             return base.OpenStream(b);
 
         // Secondary channels are numbered four above the main ones, so channel 2 tries "/6".
         if (conParams.IsMultiChannelServer)
         {
-            Path2 = "/" + (conParams.ChannelNum + 4);
+            auxiliaryText = "/" + (conParams.ChannelNum + 4);
         }
         else
         {
-            Path2 = "/4";
+            auxiliaryText = "/4";
         }
 
         // If the offset path fails, "/1" is tried once and its result returned.
         if (!(base.OpenStream(b)))
         {
-            Path2 = "/1";
+            auxiliaryText = "/1";
             return base.OpenStream(b);
         }
 

@@ -14,37 +14,37 @@ public class StreamWithoutTrackInfo : RtspFrameProvider
 	{
         StreamOptions4.EnableKeepAlive(true);
 
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+        port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         // Port 80 maps to RTSP port 554; any other given port is shifted by 2000, for example 8000
         // becomes 10000.
         if (port != 80)
             port += 2000;
 		else port = 554;
 
-		if (subParams.StreamType == StreamTypes.Main)
-			Path2 = conParams.IsMultiChannelServer ? "/" + conParams.ChannelNum : "/0";
+		if (subParams.StreamType == Gardalor.StreamTypes.Main)
+			auxiliaryText = conParams.IsMultiChannelServer ? "/" + conParams.ChannelNum : "/0";
 	}
 
     protected override bool TryConnect(CancellationToken b)
     {
-        if (base.subParams.StreamType == StreamTypes.Main)
+        if (base.subParams.StreamType == Gardalor.StreamTypes.Main)
             return base.TryConnect(b);
 
         // Secondary channels sit four above the main channel number, so channel 1 tries "/5".
         if (conParams.IsMultiChannelServer)
         {
-            Path2 = "/" + (conParams.ChannelNum + 4);
+            auxiliaryText = "/" + (conParams.ChannelNum + 4);
         }
         else
         {
-            Path2 = "/4";
+            auxiliaryText = "/4";
         }
 
         // On failure the connection retries once with "/1" and returns that result.
         if (!(base.TryConnect(b)))
         {
-            Path2 = "/1";
+            auxiliaryText = "/1";
             return base.TryConnect(b);
         }
 

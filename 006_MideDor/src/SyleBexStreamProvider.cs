@@ -30,7 +30,7 @@ public class SyleBexStreamProvider : RtspFrameProvider
     protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // Port 80 applies only when the connection parameters give none.
-        SetDefaultPort(80);
+        SetServerAndPort(80);
         if (base.ConParams.IsCamMDEnabled)
         {
             MotionDetector.Initialize();

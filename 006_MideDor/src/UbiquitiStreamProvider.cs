@@ -89,7 +89,7 @@ public class UbiquitiStreamProvider : RtspFrameProvider
     try
     {
       string statusUrl = string.Format((IFormatProvider) InvariantCulture.Instance, "http://{0}:{1}{2}", (object) this.GetHost(), (object) this.GetHttpPort(), (object) "/status.cgi");
-      Dictionary<string, string> dictionary = HttpHelper.GetResponseHeaders(this.Credentials2, statusUrl, false);
+      Dictionary<string, string> dictionary = HttpHelper.GetResponseHeaders(this.credentials, statusUrl, false);
       if (dictionary == null || !dictionary.ContainsKey("Set-Cookie"))
       {
         Logger.LogError("Не удалось получить Cookie для получения видеопрофилей");
@@ -106,8 +106,8 @@ public class UbiquitiStreamProvider : RtspFrameProvider
       byte[] bytes = Encoding.UTF8.GetBytes(s);
       // The login reply is ignored; a failed login shows up only as no profiles being parsed
       // below.
-      HttpHelper.ReadResponseText(this.Credentials2, url, bytes, Encoding.UTF8, false, "multipart/form-data; boundary=----WebKitFormBoundaryoOeYvB24GRKoQ1pd", false, str);
-      string input = HttpHelper.ReadResponseText(this.Credentials2, statusUrl, str, false);
+      HttpHelper.ReadResponseText(this.credentials, url, bytes, Encoding.UTF8, false, "multipart/form-data; boundary=----WebKitFormBoundaryoOeYvB24GRKoQ1pd", false, str);
+      string input = HttpHelper.ReadResponseText(this.credentials, statusUrl, str, false);
       MatchCollection matchCollection = UbiquitiStreamProvider.ProfileRegex.Matches(input);
       List<UbiquitiVideoProfile> profiles = new List<UbiquitiVideoProfile>();
       foreach (Match match in matchCollection)
@@ -136,7 +136,7 @@ public class UbiquitiStreamProvider : RtspFrameProvider
   {
     switch (streamType)
     {
-      case StreamTypes.Main:
+      case Gardalor.StreamTypes.Main:
         if (profiles.Count == 0)
           return (UbiquitiVideoProfile) null;
         return profiles[0];
@@ -159,7 +159,7 @@ public class UbiquitiStreamProvider : RtspFrameProvider
   {
     switch (streamType)
     {
-      case StreamTypes.Main:
+      case Gardalor.StreamTypes.Main:
         return "/live/ch00_0";
       case StreamTypes.Auxiliary:
         return "/live/ch02_0";

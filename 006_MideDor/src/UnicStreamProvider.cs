@@ -43,7 +43,7 @@ public class UnicStreamProvider : RtspFrameProvider
 		int		vRTSPPort;
 		try
 		{
-			Dictionary<string, string> vEGetAnswer = CameraHttpClient3.GetPageFields(Credentials2, string.Format("http://{0}{1}", conParams.Address, "/manager/network.html"));
+			Dictionary<string, string> vEGetAnswer = CameraHttpClient3.GetPageFields(credentials, string.Format("http://{0}{1}", conParams.Address, "/manager/network.html"));
 
 			string			vRTSPTag = "";
 			// Looks for the page field whose key holds the NET_RTSPPORT input; if none matches,
@@ -88,9 +88,9 @@ public class UnicStreamProvider : RtspFrameProvider
 
 		if (conParams.IsSoundOn == true)
 		{
-			// The audio suffix is appended to Path2, not to the returned track id, and is appended
+			// The audio suffix is appended to auxiliaryText, not to the returned track id, and is appended
 			// again on each call while sound is on.
-			Path2 +="+audio1";
+			auxiliaryText +="+audio1";
 		}
 
 		return vTrackId;
@@ -112,10 +112,10 @@ public class UnicStreamProvider : RtspFrameProvider
 	public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
 	{
 		NetworkCredential	vCredential = new NetworkCredential(conParams.Login, conParams.Password);
-		string				vAddress	= NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Ip, conParams.Address);
+		string				vAddress	= AddressParser.GetAddressPart(conParams.Address, AddressPart.Ip, conParams.Address);
 		// Port defaults to "80" when the address has none; Int32.Parse throws if the port part is
 		// not numeric.
-		int					vPort       = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+		int					vPort       = Int32.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
 		//---: --- Изменение разрешения видео
 		string				vAnswer = null;
@@ -202,7 +202,7 @@ public class UnicStreamProvider : RtspFrameProvider
 
 			//---: --- http://192.168.191.171/myEgi.egi?VID_FRAMERATE=5
 			vUrl = string.Format("http://{0}/myEgi.egi", conParams.Address);
-			// Resolution and frame rate go in separate requests, each sent only when the host does
+			// Resolution and frame rate go in separate requests, each sent only when the ipAddress does
 			// not leave that setting to the camera.
 			vAnswer = CameraHttpClient3.SendRequest(vCredential, vUrl, "VID_FRAMERATE=" + vSetFps, Encoding.ASCII);
 			Logger.Log("Смена фпс." + Environment.NewLine + "Запрос: " + vUrl + Environment.NewLine + "Ответ: " + Environment.NewLine + vAnswer);

@@ -37,7 +37,7 @@ public class VH_RealTimeFrameProviding_dH265 : RtspFrameProvider
         }
 
         string _StreamProfileName = string.Empty;
-        if (subParams.StreamType != StreamTypes.Main)
+        if (subParams.StreamType != Gardalor.StreamTypes.Main)
         {
             _StreamProfileName = "Slave-0";
         }

@@ -38,7 +38,7 @@ internal class VersionedRtspSubStream : RtspFrameProvider
   protected override String GetMediaPath()
   {
     // Every stream type other than Main shares the "/v01" path.
-    if (this.subParams.StreamType != StreamTypes.Main)
+    if (this.subParams.StreamType != Gardalor.StreamTypes.Main)
       return "/v01";
     else
       return "/v00";

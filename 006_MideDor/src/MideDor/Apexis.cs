@@ -35,7 +35,7 @@ namespace MideDor
 
         #region Регистрация в Widget
         //Регистрация
-        public void RegisterDeviceTypes(IPluginHost host)
+        public void RegisterDeviceTypes(IPluginHost ipAddress)
         {
             // Регистрация камеры для потока 1
             var reg = new DevType_RegInfo();
@@ -89,7 +89,7 @@ namespace MideDor
                 }
                 return true;
             };
-            host.RegisterDevType(reg);
+            ipAddress.RegisterDevType(reg);
 
             
             // Регистрация видеоканала 1 потока
@@ -109,7 +109,7 @@ namespace MideDor
             // These are two-element arrays whose entries are left at their default values.
             streamSettings.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             streamSettings.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
-            host.RegisterMediaStreamInfo(streamSettings);
+            ipAddress.RegisterMediaStreamInfo(streamSettings);
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace MideDor
         {
             get
             {
-                // This plug-in identifier is a constant. Changing it makes the host treat this as
+                // This plug-in identifier is a constant. Changing it makes the ipAddress treat this as
                 // a different plug-in.
                 return new Guid("52E3BD19-F39C-4B4E-953A-1AAB4828C89D");
             }
@@ -157,11 +157,11 @@ namespace MideDor
         }
 
         //Подключение к хосту включает добавление самих камер плагина
-        public void Initialize(IPluginHost host)
+        public void Initialize(IPluginHost ipAddress)
         {
             //Логгинг камер
-            Logger.CamerasLogManager = host.GetCamerasLogManager();
-            RegisterDeviceTypes(host);
+            Logger.CamerasLogManager = ipAddress.GetCamerasLogManager();
+            RegisterDeviceTypes(ipAddress);
         }
         #endregion
         #endregion
@@ -273,12 +273,12 @@ namespace MideDor
             : base(conParams, subParams) { }
         protected override bool _PerformConnect(CancellationToken cToken)
         {
-            host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+            ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
             // Port 80 is used when the address has none. int.Parse throws if the port part is not
             // numeric.
-            port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-            // This is the MJPEG path on the camera, which is appended to host:port.
-            Path2 = "/cam1/mjpeg";
+            port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+            // This is the MJPEG path on the camera, which is appended to ipAddress:port.
+            auxiliaryText = "/cam1/mjpeg";
 
             return base._PerformConnect(cToken);
         }
@@ -291,9 +291,9 @@ namespace MideDor
 
         protected override bool _PerformConnect(CancellationToken cToken)
         {
-            host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-            port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-            Path2 = "/cam1/mpeg4";
+            ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+            port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+            auxiliaryText = "/cam1/mpeg4";
 
             return base._PerformConnect(cToken);
         }
@@ -311,8 +311,8 @@ namespace MideDor
         public static void SetCameraSettings(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
         {
             var credentials = new NetworkCredential(conParams.Login, conParams.Password);
-            var host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-            int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+            var ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+            int port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
             string base64 = BasicAuthEncoder.EncodeBasic(conParams.Login, conParams.Password);
             bool settingsNeedToBeApplied = false;
@@ -370,8 +370,8 @@ namespace MideDor
         private bool ContiniousStepMove;
         private bool IsMovedLastTime;
 
-        public ApexisPtzController(string host, string username, string password) : 
-            base(host, username, password)
+        public ApexisPtzController(string ipAddress, string username, string password) : 
+            base(ipAddress, username, password)
         {
         }
 

@@ -23,20 +23,20 @@ namespace MideDor
 
         protected override bool RetrieveStreams(CancellationToken cancellationToken)
         {
-            // The host part is taken from conParams.Address, and the whole address is the fallback
-            // when no host part can be split out.
-            host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+            // The ipAddress part is taken from conParams.Address, and the whole address is the fallback
+            // when no ipAddress part can be split out.
+            ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
 
             if (subParams.StreamType == StreamTypes.Aux)
-                Path2 = GetAuxStreamUri();
-            else if (subParams.StreamType == StreamTypes.Main)
-                Path2 = GetMainStreamUri();
+                auxiliaryText = GetAuxStreamUri();
+            else if (subParams.StreamType == Gardalor.StreamTypes.Main)
+                auxiliaryText = GetMainStreamUri();
 
-            // A stream type other than Aux or Main leaves Path2 empty, so the method stops here
+            // A stream type other than Aux or Main leaves auxiliaryText empty, so the method stops here
             // and no connection is attempted.
-            if (String.IsNullOrEmpty(Path2)) return false;
+            if (String.IsNullOrEmpty(auxiliaryText)) return false;
 
-            ContentBase = String.Format("http://{0}:{1}{2}", host, _port, Path2);
+            ContentBase = String.Format("http://{0}:{1}{2}", ipAddress, _port, auxiliaryText);
 
             return base.RetrieveStreams(cancellationToken);
         }
@@ -63,7 +63,7 @@ namespace MideDor
         void getPorts()
         {
             var response = CameraHttpClient3
-                .SendRequest(Credentials2, string.Format("http://{0}/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port", conParams.Address));
+                .SendRequest(credentials, string.Format("http://{0}/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port", conParams.Address));
 
             Logger.Log("Определение параметров." + Environment.NewLine +
                           "Запрос: " + string.Format("http://{0}/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port", conParams.Address) + Environment.NewLine +
@@ -84,17 +84,17 @@ namespace MideDor
 
         protected override bool RetrieveStreams(CancellationToken cancellationToken)
         {
-            host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+            ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
 
             if (subParams.StreamType == StreamTypes.Aux)
-                Path2 = GetAuxStreamUri();
-            else if (subParams.StreamType == StreamTypes.Main)
-                Path2 = GetMainStreamUri();
+                auxiliaryText = GetAuxStreamUri();
+            else if (subParams.StreamType == Gardalor.StreamTypes.Main)
+                auxiliaryText = GetMainStreamUri();
 
-            if (String.IsNullOrEmpty(Path2)) return false;
+            if (String.IsNullOrEmpty(auxiliaryText)) return false;
 
             // Uses the same port lookup and address format as the H.264 provider.
-            ContentBase = String.Format("http://{0}:{1}{2}", host, _port, Path2);
+            ContentBase = String.Format("http://{0}:{1}{2}", ipAddress, _port, auxiliaryText);
 
             return base.RetrieveStreams(cancellationToken);
         }
@@ -117,7 +117,7 @@ namespace MideDor
         void getPorts()
         {
             var response = CameraHttpClient3
-                .SendRequest(Credentials2, string.Format("http://{0}/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port", conParams.Address));
+                .SendRequest(credentials, string.Format("http://{0}/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port", conParams.Address));
 
             Logger.Log("Определение параметров." + Environment.NewLine +
                           "Запрос: " + string.Format("http://{0}/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port", conParams.Address) + Environment.NewLine +

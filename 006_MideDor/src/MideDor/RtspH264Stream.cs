@@ -9,27 +9,27 @@ namespace MideDor {
 	public class RtspH264Stream : RtspFrameProvider {
 		public RtspH264Stream(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams) {
-			host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+			ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
 			// Configured port, default 80; TryConnect replaces it.
-			Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+			Port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 			// Main stream asks for the SXGA path, any other for the 480p path.
-			if(subParams.StreamType == StreamTypes.MainStream) {
-				Path2 = "/rtsph264sxga";
+			if(subParams.StreamType == Gardalor.StreamTypes.MainStream) {
+				auxiliaryText = "/rtsph264sxga";
 			} else {
-				Path2 = "/rtsph264480p";
+				auxiliaryText = "/rtsph264480p";
 			}
 		}
 
 		protected override bool OpenStream(System.Threading.CancellationToken cancellationToken) {
 			// Falls back to port 553 when http.asp gives no port.
-			if(!PortQueryHelper.TryGetOldSpookPort(Credentials2, conParams.Address, out Port)) {
+			if(!PortQueryHelper.TryGetOldSpookPort(credentials, conParams.Address, out Port)) {
 				Port = 553;
 			}
 			return base.OpenStream(cancellationToken);
 		}
 
 		/// <summary>
-		/// Returns null for both builders so Path2 set in the constructor is used.
+		/// Returns null for both builders so auxiliaryText set in the constructor is used.
 		/// </summary>
 		protected override string BuildPrimaryPath() {
 			return null;

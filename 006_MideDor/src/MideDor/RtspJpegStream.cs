@@ -10,26 +10,26 @@ namespace MideDor {
 		public RtspJpegStream(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams) {
 			// Configured port, default 80; TryConnect replaces it.
-			host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
-			Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+			ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+			Port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 			// Main stream asks for the 480p JPEG path, any other for CIF.
-			if(subParams.StreamType == StreamTypes.MainStream) {
-				Path2 = "/rtspjpeg480p";
+			if(subParams.StreamType == Gardalor.StreamTypes.MainStream) {
+				auxiliaryText = "/rtspjpeg480p";
 			} else {
-				Path2 = "/rtspjpegcif";
+				auxiliaryText = "/rtspjpegcif";
 			}
 		}
 
 		protected override bool OpenStream(System.Threading.CancellationToken cancellationToken) {
 			// Falls back to port 553 when http.asp gives no port.
-			if(!PortQueryHelper.TryGetOldSpookPort(Credentials2, conParams.Address, out Port)) {
+			if(!PortQueryHelper.TryGetOldSpookPort(credentials, conParams.Address, out Port)) {
 				Port = 553;
 			}
 			return base.OpenStream(cancellationToken);
 		}
 
 		/// <summary>
-		/// Returns null for both builders so Path2 set in the constructor is used.
+		/// Returns null for both builders so auxiliaryText set in the constructor is used.
 		/// </summary>
 		protected override string BuildPrimaryPath() {
 			return null;
