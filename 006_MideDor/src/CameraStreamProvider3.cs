@@ -55,7 +55,7 @@ public class CameraStreamProvider3 : RtspFrameProvider
             return "/mpeg4";
     }
     
-    private static readonly HttpRequestSender HttpResponseReader = new HttpRequestSender();
+    private static readonly CgiWebClient HttpResponseReader = new CgiWebClient();
     
     public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
     {

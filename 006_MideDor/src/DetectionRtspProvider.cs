@@ -34,7 +34,7 @@ class DetectionRtspProvider : RtspFrameProvider
     }
 
 
-    protected override void ProcessFrame(Basic.Data.ByteDataChunk dataChunk, bool isKeyFrame, double optimizedFrameRate)
+    protected override void OnMetadataData(Basic.Data.ByteDataChunk dataChunk, bool isKeyFrame, double optimizedFrameRate)
     {
         if (dataChunk == null)
             return;

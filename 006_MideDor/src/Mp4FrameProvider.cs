@@ -6,7 +6,7 @@ using Basic.Protocols.RtspRtp.Rtsp;
 
 public class Mp4FrameProvider : RtspFrameProvider
 {
-    private readonly HttpRequestSender _httpReq = new HttpRequestSender(false);
+    private readonly CgiWebClient _httpReq = new CgiWebClient(false);
 
 	public Mp4FrameProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)

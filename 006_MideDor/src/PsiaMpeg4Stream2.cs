@@ -34,11 +34,11 @@ public class PsiaMpeg4Stream2 : RtspFrameProvider
     /// A null chunk is passed to the base unchanged; otherwise at most 16 bytes are removed, and
     /// only from the last packet of a frame.
     /// </summary>
-    protected override void TrimTrailingFooter(ByteDataChunk data, bool isLastPacket, double receivedTime)
+    protected override void OnVideoData(ByteDataChunk data, bool isLastPacket, double receivedTime)
     {
         if (data == null)
         {
-            base.TrimTrailingFooter(null, isLastPacket, receivedTime);
+            base.OnVideoData(null, isLastPacket, receivedTime);
             return;
         }
 
@@ -47,6 +47,6 @@ public class PsiaMpeg4Stream2 : RtspFrameProvider
         // bytes. Any other packet keeps its length.
         data.Length -= (isLastPacket && data.Length >= 16 && data[data.Length - 16] == '\x4D' && data[data.Length - 15] == '<' && data[data.Length - 14] == '+' && data[data.Length - 13] == '\x1A' ? 16 : 0);
 
-        base.TrimTrailingFooter(data,isLastPacket,receivedTime);
+        base.OnVideoData(data,isLastPacket,receivedTime);
     }
 }

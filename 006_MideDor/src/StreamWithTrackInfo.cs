@@ -65,7 +65,7 @@ public class StreamWithTrackInfo : RtspFrameProvider
         return null;
     }
 
-    protected override void ProcessChunk(ByteDataChunk b, bool c, double e)
+    protected override void OnVideoData(ByteDataChunk b, bool c, double e)
     {
         if (b == null) return;
 
@@ -77,6 +77,6 @@ public class StreamWithTrackInfo : RtspFrameProvider
             rtp.Config = "1408";
         }
 
-        base.ProcessChunk(b, c, e);
+        base.OnVideoData(b, c, e);
     }
 }

@@ -50,7 +50,7 @@ public class StreamWithoutTrackInfo : RtspFrameProvider
 
         return true;
     }
-    protected override void ProcessChunk(ByteDataChunk b, bool c, double e)
+    protected override void OnVideoData(ByteDataChunk b, bool c, double e)
     {
         if (b == null) return;
 
@@ -61,6 +61,6 @@ public class StreamWithoutTrackInfo : RtspFrameProvider
             rtp.Config = "1408";
         }
 
-        base.ProcessChunk(b, c, e);
+        base.OnVideoData(b, c, e);
     }
 }
