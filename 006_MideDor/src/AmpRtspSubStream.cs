@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
@@ -5,12 +6,11 @@ using Basic.Protocols.RtspRtp.Rtsp;
 using Basic.Utils.Network;
 using System;
 using System.Net.Sockets;
-using Timings;
 
 /// <summary>
 /// Поток RTSP с ресурсами media.amp.
 /// </summary>
-public class AmpRtspSubStream : StreamProviderBase8
+public class AmpRtspSubStream : RtspFrameProvider
 {
   #region Конструктор
 
@@ -26,7 +26,7 @@ public class AmpRtspSubStream : StreamProviderBase8
 
     // Only the IP part of the address is kept; if no IP part can be taken, the full address is
     // used instead.
-    host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpPart, conParams.Address);
+    ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpPart, conParams.Address);
   }
 
   #endregion Конструктор
@@ -35,7 +35,7 @@ public class AmpRtspSubStream : StreamProviderBase8
   /// Получить номер порта по умолчанию.
   /// </summary>
   /// <returns>Номер порта по умолчанию.</returns>
-  protected override Int32 GetPort()
+  protected override Int32 GetTcpPort()
   {
     return 554;
   }
@@ -49,14 +49,14 @@ public class AmpRtspSubStream : StreamProviderBase8
   protected override Int32 GetHttpPort()
   {
     // The HTTP port is taken from the address and defaults to 80 when no port is given.
-    return NetworkAddressHelper.GetPortPart(base.ConParams.Address, 80);
+    return ConnectionParametersExtensions.GetPortPart(base.ConParams.Address, 80);
   }
 
   /// <summary>
   /// Получить путь ресурса в формате строки.
   /// </summary>
   /// <returns>Путь ресурса.</returns>
-  protected override String GetResourcePath()
+  protected override String GetMediaPath()
   {
     // Only plain RTSP gets the h264 path, and every other format falls through to mpeg4.
     if (base.SubParams.StreamFormat == VideoStreamFormats.RTSP)

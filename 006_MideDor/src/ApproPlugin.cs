@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
@@ -8,7 +9,7 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// Registers the Appro brand with the host: two models, each with the stream provider types and the
+/// Registers the Appro brand with the ipAddress: two models, each with the stream provider types and the
 /// media stream formats the server may offer for it.
 /// </summary>
 public class ApproPlugin : IPlugin {
@@ -20,7 +21,7 @@ public class ApproPlugin : IPlugin {
     /// model missing here throws KeyNotFoundException during Initialize.
     /// </summary>
     public static Dictionary<Guid, string> ModelNames;
-    void RegisterSpeedDome(IPluginHost host) {
+    void RegisterSpeedDome(IPluginHost ipAddress) {
         DevType_RegInfo info = new DevType_RegInfo {
             DeviceTypeGuid = new Guid(SpeedDomeModelGuid),
         };
@@ -36,7 +37,7 @@ public class ApproPlugin : IPlugin {
             return camera;
         };
 
-        host.RegisterDevType(info);
+        ipAddress.RegisterDevType(info);
 
         {
             MediaStream_RegInfo msInfo = new MediaStream_RegInfo {
@@ -47,7 +48,7 @@ public class ApproPlugin : IPlugin {
             // Both formats declare both stream types, so the MJPEG and MPEG4 entries differ only
             // in StreamFormat.
             msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MPEG4;
-            host.RegisterMediaStreamInfo(msInfo);
+            ipAddress.RegisterMediaStreamInfo(msInfo);
         }
 
         {
@@ -57,16 +58,16 @@ public class ApproPlugin : IPlugin {
                 ConnectionType = NetworkConnectionTypes.NonSecure,
             };
             msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MPEG4;
-            host.RegisterMediaStreamInfo(msInfo);
+            ipAddress.RegisterMediaStreamInfo(msInfo);
         }
     }
-    void RegisterLc(IPluginHost host) {
+    void RegisterLc(IPluginHost ipAddress) {
         DevType_RegInfo info = new DevType_RegInfo {
             DeviceTypeGuid = new Guid(LcModelGuid),
         };
         info.DevTypeModelName = ModelNames[info.DeviceTypeGuid];
         info.DevTypeBrandName = BrandName;
-        // Declares dual streams, but the extra providers below are added only when the host passes
+        // Declares dual streams, but the extra providers below are added only when the ipAddress passes
         // exactly two substream parameter sets.
         info.Capabilities = DevType_Capabilities.DualMediaStream | DevType_Capabilities.DualArchive;
         info.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
@@ -82,7 +83,7 @@ public class ApproPlugin : IPlugin {
             return camera;
         };
 
-        host.RegisterDevType(info);
+        ipAddress.RegisterDevType(info);
 
         {
             MediaStream_RegInfo msInfo = new MediaStream_RegInfo {
@@ -91,7 +92,7 @@ public class ApproPlugin : IPlugin {
                 ConnectionType = NetworkConnectionTypes.NonSecure,
             };
             msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MPEG4 | ChannelStreamTypes.NetworkJpegSnapshot | ChannelStreamTypes.AudioFromCamera;
-            host.RegisterMediaStreamInfo(msInfo);
+            ipAddress.RegisterMediaStreamInfo(msInfo);
         }
 
         {
@@ -101,7 +102,7 @@ public class ApproPlugin : IPlugin {
                 ConnectionType = NetworkConnectionTypes.NonSecure,
             };
             msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MPEG4 | ChannelStreamTypes.NetworkJpegSnapshot | ChannelStreamTypes.AudioFromCamera;
-            host.RegisterMediaStreamInfo(msInfo);
+            ipAddress.RegisterMediaStreamInfo(msInfo);
         }
     }
     /// <summary>
@@ -119,12 +120,12 @@ public class ApproPlugin : IPlugin {
     public Guid Id => Guid.Parse("49077DF1-53D9-4989-884E-0986A4AB2556");
     public string Name => BrandName;
     public string ProductFamily => "Macroscop";
-    public void Initialize(IPluginHost host) {
+    public void Initialize(IPluginHost ipAddress) {
         // Assigned before registration so that anything logged while the models register goes to
-        // the host's camera log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
-        RegisterLc(host);
-        RegisterSpeedDome(host);
+        // the ipAddress's camera log.
+        Logger.CamerasLogManager = ipAddress.GetCamerasLogManager();
+        RegisterLc(ipAddress);
+        RegisterSpeedDome(ipAddress);
     }
 }
 class ApproMjpegStream : MjpegStream6 {
@@ -136,33 +137,33 @@ class ApproMjpegStream : MjpegStream6 {
     /// The audio query value follows the connection's sound flag: with sound on and MPEG4 the path
     /// is "/ipcam/mpeg4.cgi?&amp;audiostream=1".
     /// </summary>
-    protected override string GetStreamPath() {
+    protected override string GetMediaPath() {
         var codec = subParams.StreamFormat == VideoStreamFormats.MJPEG ? "mjpeg" : "mpeg4";
         var mute = conParams.IsSoundOn ? "1" : "0";
         return string.Format("/ipcam/{0}.cgi?&audiostream={1}", codec, mute);
     }
 }
-class AlteronProfileStream : StreamProviderBase8 {
+class AlteronProfileStream : RtspFrameProvider {
     public AlteronProfileStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) {
 
     }
 
-    protected override string GetStreamPath() {
+    protected override string GetMediaPath() {
         // Both branches give the same format, so the path depends only on the stream number chosen
         // below: main gives "/1/stream1/Profile1", any other type gives "/1/stream2/Profile2".
-        var format = base.SubParams.StreamType == StreamTypes.Main ? "/1/stream{0}/Profile{0}" : "/1/stream{0}/Profile{0}";
-        var stream = base.SubParams.StreamType == StreamTypes.Main ? 1 : 2;
+        var format = base.SubParams.StreamType == Gardalor.StreamTypes.Main ? "/1/stream{0}/Profile{0}" : "/1/stream{0}/Profile{0}";
+        var stream = base.SubParams.StreamType == Gardalor.StreamTypes.Main ? 1 : 2;
         return string.Format(format, stream);
     }
 
     /// <summary>
     /// The RTSP port is fixed and does not come from the connection parameters.
     /// </summary>
-    protected override int GetPort() {
+    protected override int GetTcpPort() {
         return 554;
     }
 }
-class AlteronCodecStream : StreamProviderBase8 {
+class AlteronCodecStream : RtspFrameProvider {
     public AlteronCodecStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) {
 
     }
@@ -171,8 +172,8 @@ class AlteronCodecStream : StreamProviderBase8 {
     /// Any format other than MPEG4_AVC or MPEG4, whether main or secondary, falls through to
     /// "/mjpeg".
     /// </summary>
-    protected override string GetStreamPath() {
-        if (base.SubParams.StreamType == StreamTypes.Main) {
+    protected override string GetMediaPath() {
+        if (base.SubParams.StreamType == Gardalor.StreamTypes.Main) {
             if (base.SubParams.StreamFormat == VideoStreamFormats.MPEG4_AVC) {
                 return "/h264main";
             }
@@ -192,11 +193,11 @@ class AlteronCodecStream : StreamProviderBase8 {
         return "/mjpeg";
     }
 
-    protected override int GetPort() {
+    protected override int GetTcpPort() {
         return 554;
     }
 }
-class RtspTokenStream : StreamProviderBase8 {
+class RtspTokenStream : RtspFrameProvider {
     public RtspTokenStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) {
 
     }
@@ -205,12 +206,12 @@ class RtspTokenStream : StreamProviderBase8 {
     /// Main maps to token 0 and every other stream type to token 1, giving
     /// "/rtsp_live/profile_token_0" or "/rtsp_live/profile_token_1".
     /// </summary>
-    protected override string GetStreamPath() {
-        var token = base.SubParams.StreamType == StreamTypes.Main ? 0 : 1;
+    protected override string GetMediaPath() {
+        var token = base.SubParams.StreamType == Gardalor.StreamTypes.Main ? 0 : 1;
         return string.Format("/rtsp_live/profile_token_{0}", token);
     }
 
-    protected override int GetPort() {
+    protected override int GetTcpPort() {
         return 554;
     }
 }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Ptz.Enums;
@@ -47,7 +48,7 @@ public class RtspConnectionProvider : SecondarySubStream2
     }
 
     // Порт сервера
-    protected override int GetPort() => NetworkAddressHelper.GetPortFromAddress(conParams.Address, 554);
+    protected override int GetTcpPort() => ConnectionParametersExtensions.GetPortFromAddress(conParams.Address, 554);
 }
 
 internal class StreamIndexMapper : StreamIndexMapperBase
@@ -60,14 +61,14 @@ internal class StreamIndexMapper : StreamIndexMapperBase
     {
         switch (streamType)
         {
-            case StreamTypes.Main: return 1;
-            case StreamTypes.Sub: return 2;
+            case Gardalor.StreamTypes.Main: return 1;
+            case Gardalor.StreamTypes.Sub: return 2;
             default: throw new ConnectionException("Не верный тип потока");
         }
     }
 }
 
-public class RtspMediaStreamProvider : StreamProviderBase8
+public class RtspMediaStreamProvider : RtspFrameProvider
 {
     private readonly StreamIndexMapper _at;
 
@@ -81,10 +82,10 @@ public class RtspMediaStreamProvider : StreamProviderBase8
     }
 
     // Тип сетевого потока
-    protected override NetworkStreamType GetNetworkStreamType() => _at.GetNetworkStreamType(conParams.IsSoundOn);
+    protected override NetworkStreamType GetStreamType() => _at.GetNetworkStreamType(conParams.IsSoundOn);
 
     // Порт сервера
-    protected override int GetPort() => _at.GetPort(Credentials2, conParams.Address);
+    protected override int GetTcpPort() => _at.GetPort(credentials, conParams.Address);
 
     // Используемый устройством путь для доступа к видеопотоку
     protected override string GetDevicePath() => _at.CreateMediaPath(subParams.StreamType, subParams.StreamFormat);

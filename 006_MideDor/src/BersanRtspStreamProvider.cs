@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -9,13 +10,12 @@ using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 
-using MideDor.DevCon.Bersan.Models.BSI_S530.Detection;
 using MideDor.DevCon.Bersan.Models.BSI_S530.IO;
 
 /// <summary>
 /// RTSP stream provider for Bersan cameras
 /// </summary>
-internal class BersanRtspStreamProvider : StreamProviderBase8 {
+internal class BersanRtspStreamProvider : RtspFrameProvider {
   /// <summary>
   /// Created only when camera motion detection is on; stays null otherwise.
   /// </summary>
@@ -34,17 +34,17 @@ internal class BersanRtspStreamProvider : StreamProviderBase8 {
     _deviceClient = new BersanDeviceClient(conParams, null);
   }
 
-  protected override bool OnStart(CancellationToken cancellationToken) {
+  protected override bool OpenStream(CancellationToken cancellationToken) {
     SetDefaultHttpPort(80);
-    // Main-stream path is set only for H264; other main-stream formats keep whatever Path2 already
+    // Main-stream path is set only for H264; other main-stream formats keep whatever auxiliaryText already
     // holds.
     if (subParams.StreamType == StreamTypes.MainVideoStream && subParams.StreamFormat == VideoStreamFormats.H264)
-      Path2 = "/video1";
+      auxiliaryText = "/video1";
     else if (subParams.StreamType == StreamTypes.SubVideoStream)
-      Path2 = "/video1s";
+      auxiliaryText = "/video1s";
     // Audio is requested by appending "+audio1" to the chosen video path.
     if (conParams.IsSoundOn)
-      Path2 += "+audio1";
+      auxiliaryText += "+audio1";
 
     if (conParams.IsCamMDEnabled) {
       _detectionHelper = new BSI_S530_DetectionHelper(conParams, new Action<Rect[]>(base.ProcessDetectionRegions), new Action(base.ResetDetection), true);
@@ -54,10 +54,10 @@ internal class BersanRtspStreamProvider : StreamProviderBase8 {
     if (conParams.IsIOProcessingOn)
       _ioHelper = new BSI_S530_IOHelper(new Action<int, int>(base.ProcessAlarmInputSignal), 1);
 
-    return base.OnStart(cancellationToken);
+    return base.OpenStream(cancellationToken);
   }
 
-  protected override int GetRtspPort() {
+  protected override int GetTcpPort() {
     int port = _deviceClient.GetNetworkRtspPort();
     return port;
   }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -55,7 +56,7 @@ public static class PortResolver
     private const int DEFAULT_PORT = 8080, DEFAULT_RTSP_PORT = 554;
 }
 
-internal class HttpStreamProvider4 : StreamProviderBase8
+internal class HttpStreamProvider4 : RtspFrameProvider
 {
     public HttpStreamProvider4(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -65,16 +66,16 @@ internal class HttpStreamProvider4 : StreamProviderBase8
     protected override int GetHttpPort()
     {
         // The root page is read on every call, with a 15-second timeout.
-        return PortResolver.ProbeHttpPort(Credentials2, string.Format("http://{0}/", conParams.Address));
+        return PortResolver.ProbeHttpPort(credentials, string.Format("http://{0}/", conParams.Address));
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         // Fetches the HTTP port first, so finding the RTSP port costs two page reads.
-        return PortResolver.ProbeRtspPort(Credentials2, string.Format("http://{0}:{1}{2}", host, GetHttpPort(), "/network.html"));
+        return PortResolver.ProbeRtspPort(credentials, string.Format("http://{0}:{1}{2}", ipAddress, GetHttpPort(), "/network.html"));
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         string streamName = null;
 

@@ -1,10 +1,11 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// Same as the main-stream provider, but it also overrides the path and query hooks to return null,
 /// so only "/stream1" and the base rules apply.
 /// </summary>
-public class BrickcomFirstStreamVariant : StreamProviderBase8
+public class BrickcomFirstStreamVariant : RtspFrameProvider
 {
     #region constructor
     public BrickcomFirstStreamVariant(ConnectionParameters conParams, SubStreamParameters subParams)
@@ -14,20 +15,20 @@ public class BrickcomFirstStreamVariant : StreamProviderBase8
     }
     #endregion
     #region overrides
-    protected override bool OpenConnection(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         //Устанавливаем порт
-        base.SetDefaultPort(80);
+        base.SetServerAndPort(80);
         //Устанавливаем протокол: RTSP-потоковый
         this.RtspPort = 554;
         //Если идентификатор потока "MainStream", то выбираем "/stream1"
         if (this.subParams.StreamType == Gardalor.StreamTypes.MainStream)
-            this.Path2 = "/stream1";
+            this.auxiliaryText = "/stream1";
 
-        return base.OpenConnection(b);
+        return base.OpenStream(b);
     }
     /// <summary>
-    /// Null means no custom path overrides Path2.
+    /// Null means no custom path overrides auxiliaryText.
     /// </summary>
     protected override string GetCustomPath()
     {

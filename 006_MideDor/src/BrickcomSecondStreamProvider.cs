@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
@@ -5,7 +6,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Устанавливает по умолчанию порт 80 и HTTP - протокол. Если потоку устанавливается тип "SubStrem" - устанавливает Путь к потоку
 /// как "/stream2". 
 /// </summary>
-public class BrickcomSecondStreamProvider : StreamProviderBase8
+public class BrickcomSecondStreamProvider : RtspFrameProvider
 {
     #region constructor
     public BrickcomSecondStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
@@ -19,20 +20,20 @@ public class BrickcomSecondStreamProvider : StreamProviderBase8
     /// Same order as the first-stream provider: port, RTSP port and path are set before the base
     /// opens. Only SubStream gets "/stream2".
     /// </summary>
-    protected override bool OpenConnection(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         //Устанавливаем порт
-        base.SetDefaultPort(80);
+        base.SetServerAndPort(80);
         //Устанавливаем протокол: RTSP-потоковый
         this.RtspPort = 554;
         //Если идентификатор потока "SubStream", то выбираем "/stream2"
         if (this.subParams.StreamType == Gardalor.StreamTypes.SubStream)
-            this.Path2 = "/stream2";
+            this.auxiliaryText = "/stream2";
 
-        return base.OpenConnection(b);
+        return base.OpenStream(b);
     }
     /// <summary>
-    /// Returning null leaves the path to Path2 and the base class.
+    /// Returning null leaves the path to auxiliaryText and the base class.
     /// </summary>
     protected override string GetCustomPath()
     {

@@ -1,13 +1,13 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Net.Sockets;
 
 using System.Threading;
-using MideDor.DevCon._3S.Detection;
 using System.Windows;
 
 /// <summary>
 /// Класс для связи с камерой через RTSP
 /// </summary>
-public class H264MotionStreamSource : StreamProviderBase8 {
+public class H264MotionStreamSource : RtspFrameProvider {
     private ThreeS_DetectionHelper detectionHelper = null;
 
     public H264MotionStreamSource(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
@@ -17,12 +17,12 @@ public class H264MotionStreamSource : StreamProviderBase8 {
         base._B9diI2TsLT9N6WWVZLCQoc1DTjq(80);
 
         // The general stream uses /cam1/h264 and the additional stream uses /cam1/h264-1. For any
-        // other stream type, Path2 keeps its earlier value.
+        // other stream type, auxiliaryText keeps its earlier value.
         if(subParams.StreamType == Gardalor.StreamTypes.General) {
-            Path2 = "/cam1/h264";
+            auxiliaryText = "/cam1/h264";
         }
         else if(subParams.StreamType == Gardalor.StreamTypes.Additional) {
-            Path2 = "/cam1/h264-1";
+            auxiliaryText = "/cam1/h264-1";
         }
 
         // The detection helper exists only while camera motion detection is enabled. It must be
@@ -35,8 +35,8 @@ public class H264MotionStreamSource : StreamProviderBase8 {
         return base.OpenStream(b);
     }
 
-    protected override int ReadRtspPort() {
-        var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", host, _kuSsGUixflv8faQWPtOXR8iEayb, "/param.cgi?action=list&group=Network.RTSP.Port"), Credentials2);
+    protected override int GetTcpPort() {
+        var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, _kuSsGUixflv8faQWPtOXR8iEayb, "/param.cgi?action=list&group=Network.RTSP.Port"), credentials);
         return port;
     }
     protected override void ReleaseResources() {

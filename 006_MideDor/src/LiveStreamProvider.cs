@@ -1,5 +1,5 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Basic;
-using Basic.NetworkStreaming;
 
 using Gardalor;
 using Gardalor.Config;
@@ -9,7 +9,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Stream provider for H.265 channels: it asks the camera for its RTSP port over HTTP and then
 /// opens the fixed live stream path.
 /// </summary>
-public class LiveStreamProvider : StreamProviderBase8
+public class LiveStreamProvider : RtspFrameProvider
 {
     public LiveStreamProvider(
         ConnectionParameters conParams,
@@ -23,14 +23,14 @@ public class LiveStreamProvider : StreamProviderBase8
     {
         // Port 80 is only the default for the HTTP query that finds the RTSP port, and this.port
         // is overwritten below.
-        base.SetDefaultPort(80);
+        base.SetServerAndPort(80);
 
         string r1 = string.Format("http://{0}:{1}{2}",
-            this.host,
+            this.ipAddress,
             this.port,
             "/cgi-bin/readfile.cgi?query=RTSP");
 
-        string r2 = HttpHelper.ReadResponseText(this.Credentials2, r1,
+        string r2 = HttpHelper.ReadResponseText(this.credentials, r1,
             false, true, null, "\r\n", false,
             15000);
 
@@ -39,12 +39,12 @@ public class LiveStreamProvider : StreamProviderBase8
         this.port =
             RtspUrlParser.ParseRtspPort(r2, this.subParams.StreamType);
 
-        this.Path2 = this.GetStreamPath();
+        this.auxiliaryText = this.GetMediaPath();
         bool r = base.OpenStream(b);
         return r;
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         return "/livestream";
     }

@@ -1,9 +1,10 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Device.MediaStreaming;
 
-public class MacroscopSubStream : StreamProviderBase8 {
+public class MacroscopSubStream : RtspFrameProvider {
 
     public MacroscopSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams) {
@@ -13,9 +14,9 @@ public class MacroscopSubStream : StreamProviderBase8 {
     /// Asks the camera for its RTSP port; 554 is used when the reply is empty or holds no parsable
     /// rtspport value.
     /// </summary>
-    protected override int GetRtspPort() {
-        string url=string.Format("http://{0}:{1}{2}", host, httpPort,"/cgi-bin/netinfo.cgi");
-        string s = HttpHelper.ReadResponseText(Credentials2, url, "opType=get",
+    protected override int GetTcpPort() {
+        string url=string.Format("http://{0}:{1}{2}", ipAddress, httpPort,"/cgi-bin/netinfo.cgi");
+        string s = HttpHelper.ReadResponseText(credentials, url, "opType=get",
                                                     System.Text.Encoding.UTF8);
         if (string.IsNullOrEmpty(s))
             return 554;
@@ -28,10 +29,10 @@ public class MacroscopSubStream : StreamProviderBase8 {
     /// <summary>
     /// Stream types other than Main and Additional get a null suffix.
     /// </summary>
-    protected override string GetStreamSuffix() {
+    protected override string GetMediaPath() {
         string suffix=null;
         switch (subParams.StreamType) {
-            case StreamTypes.Main:
+            case Gardalor.StreamTypes.Main:
 	            suffix = "/ch0_0.h264";
 	            break;
             case StreamTypes.Additional:

@@ -1,9 +1,10 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Deprecated;
 using System.Threading;
 
-public class RtspMjpegProvider : StreamProviderBase8
+public class RtspMjpegProvider : RtspFrameProvider
 {
     RtspPortResolver4 _requestParams;
 
@@ -22,22 +23,22 @@ public class RtspMjpegProvider : StreamProviderBase8
     /// <summary>
     /// Same sequence as the H.264 provider: HTTP defaults, then the RTSP port lookup, then the URI.
     /// </summary>
-    protected override bool StartConnection(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         SetDefaults(80);
 
         // Create an RTSP request params object
-        _requestParams = new RtspPortResolver4(Credentials2, host, _camHostPort);
+        _requestParams = new RtspPortResolver4(credentials, ipAddress, _camHostPort);
         // Obtain the RTSP port
         _camHostPort = _requestParams.GetRTSPPort(RtspPortResolver4.RtspCmdPortKey, RtspPortResolver4.DefaultRtspPort);
 
         // Define the RTSP MJPEG part
-        Path2 = GetFallbackPath();
+        auxiliaryText = GetFallbackPath();
 
         // Add the RTSP MJPEG URI
-        ContentBase = string.Format("rtsp://{0}:{1}{2}", host, _camHostPort, Path2);
+        ContentBase = string.Format("rtsp://{0}:{1}{2}", ipAddress, _camHostPort, auxiliaryText);
 
-        return base.StartConnection(cancelToken);
+        return base.OpenStream(cancelToken);
     }
 
     protected override string GetPrimaryPath()

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Text.RegularExpressions;
 using System;
 using System.Net;
@@ -8,7 +9,7 @@ using System.Threading;
 /// Reads the camera network page before each connect to pick the RTSP port and stream path, falling
 /// back to defaults when the page is unavailable.
 /// </summary>
-public class HttpFrameProvider : StreamProviderBase8
+public class HttpFrameProvider : RtspFrameProvider
 {
     public HttpFrameProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -20,13 +21,13 @@ public class HttpFrameProvider : StreamProviderBase8
         base.SetRequestTimeout(80);
 
         // A null page is allowed here; both parsers then return their defaults.
-        string page = CameraUrlHelper.MakeGetHtml(Credentials2, conParams.Address);
+        string page = CameraUrlHelper.MakeGetHtml(credentials, conParams.Address);
 
         rtspPort = CameraUrlHelper.ParseRtspPort(page);
 
-        Path2 = CameraUrlHelper.ParseMediaPath(page, subParams.StreamType, subParams.StreamFormat);
+        auxiliaryText = CameraUrlHelper.ParseMediaPath(page, subParams.StreamType, subParams.StreamFormat);
 
-        // rtspPort and Path2 must be set before the base connect uses them.
+        // rtspPort and auxiliaryText must be set before the base connect uses them.
         return base.Connect(token);
     }
     
@@ -35,7 +36,7 @@ public class HttpFrameProvider : StreamProviderBase8
 /// <summary>
 /// Same connect sequence as HttpFrameProvider.
 /// </summary>
-public class HttpFrameProviderAlt : StreamProviderBase8
+public class HttpFrameProviderAlt : RtspFrameProvider
 {
     public HttpFrameProviderAlt(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -46,11 +47,11 @@ public class HttpFrameProviderAlt : StreamProviderBase8
     {
         base.SetRequestTimeout(80);
 
-        string page = CameraUrlHelper.MakeGetHtml(Credentials2, conParams.Address);
+        string page = CameraUrlHelper.MakeGetHtml(credentials, conParams.Address);
 
         rtspPort = CameraUrlHelper.ParseRtspPort(page);
 
-        Path2 = CameraUrlHelper.ParseMediaPath(page, subParams.StreamType, subParams.StreamFormat);
+        auxiliaryText = CameraUrlHelper.ParseMediaPath(page, subParams.StreamType, subParams.StreamFormat);
 
         return base.Connect(token);
     }

@@ -1,13 +1,13 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Net.Sockets;
 
 using System.Threading;
-using MideDor.DevCon._3S.Detection;
 using System.Windows;
 
 /// <summary>
 /// Класс для связи с камерой через RTSP
 /// </summary>
-public class MjpegStreamSource : StreamProviderBase8 {
+public class MjpegStreamSource : RtspFrameProvider {
     private ThreeS_DetectionHelper detectionHelper = null;
     public MjpegStreamSource(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
         : base(conParams, subParams) { }
@@ -16,7 +16,7 @@ public class MjpegStreamSource : StreamProviderBase8 {
         base._B9diI2TsLT9N6WWVZLCQoc1DTjq(80);
 
         // The path is the same for every stream type.
-        Path2 = "/cam1/mjpeg";
+        auxiliaryText = "/cam1/mjpeg";
 
         // The detection helper is created only when camera motion detection is enabled, and before
         // the base class opens the stream.
@@ -28,8 +28,8 @@ public class MjpegStreamSource : StreamProviderBase8 {
         return base.OpenStream(b);
     }
 
-    protected override int ReadRtspPort() {
-        var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", host, _kuSsGUixflv8faQWPtOXR8iEayb, "/param.cgi?action=list&group=Network.RTSP.Port"), Credentials2);
+    protected override int GetTcpPort() {
+        var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, _kuSsGUixflv8faQWPtOXR8iEayb, "/param.cgi?action=list&group=Network.RTSP.Port"), credentials);
         return port;
     }
     protected override void ReleaseResources() {

@@ -1,10 +1,11 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// Fixed RTSP port and path scheme; the substream picks profile 1 for main and 2 otherwise.
 /// </summary>
-public class OnvifRtspUnicastConnection : StreamProviderBase8
+public class OnvifRtspUnicastConnection : RtspFrameProvider
 {
     public const int UnicastRtspPort = 10554;
 
@@ -14,14 +15,14 @@ public class OnvifRtspUnicastConnection : StreamProviderBase8
         StreamOptions4.SetEnabled(force: true);
     }
 
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         return UnicastRtspPort;
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
-        int profileID = subParams.StreamType == StreamTypes.MAIN ? 1 : 2;
+        int profileID = subParams.StreamType == Gardalor.StreamTypes.Main ? 1 : 2;
 
         // Yields e.g. "/rtsp/unicast/DefaultProfile-01" for the main stream.
         return string.Format("/rtsp/unicast/DefaultProfile-0{0}", profileID);

@@ -1,25 +1,26 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp.Rtsp;
 
-public class PathSelectingRtspStream : StreamProviderBase8
+public class PathSelectingRtspStream : RtspFrameProvider
 {
 	public PathSelectingRtspStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 	{
 	}
 
-	protected override bool TryOpen(CancellationToken b)
+	protected override bool OpenStream(CancellationToken b)
 	{
 		base._B9diI2TsLT9N6WWVZLCQoc1DTjq(554);
-		if (this.subParams.StreamType == StreamTypes.Main)
+		if (this.subParams.StreamType == Gardalor.StreamTypes.Main)
 		{
-			this.Path2 = "/ch0.h264";
+			this.auxiliaryText = "/ch0.h264";
 		}
 		else if (this.subParams.StreamType == StreamTypes.Alternative)
 		{
-			this.Path2 = "/ch1.h264";
+			this.auxiliaryText = "/ch1.h264";
 		}
-		return base.TryOpen(b);
+		return base.OpenStream(b);
 	}
 }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Linq;
 using System.Threading;
@@ -13,7 +14,7 @@ using Gardalor.IpDevices;
 /// <summary>
 /// RTSP connector that reads the RTSP port from the camera's /ini.htm page before connecting.
 /// </summary>
-public class PortDiscoveryStream2 : StreamProviderBase8
+public class PortDiscoveryStream2 : RtspFrameProvider
 {
     public PortDiscoveryStream2(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -21,22 +22,22 @@ public class PortDiscoveryStream2 : StreamProviderBase8
         StreamOptions4.EnableKeepAlive(false);
     }
 
-    protected override bool ConnectAndResolve(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+        port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-        // Stream types other than main and sub leave Path2 as it was.
+        // Stream types other than main and sub leave auxiliaryText as it was.
         if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
-            Path2 = MainChannelPath();
+            auxiliaryText = MainChannelPath();
             else if (subParams.StreamType == Gardalor.StreamTypes.SubStream)
-                Path2 = SubChannelPath();
+                auxiliaryText = SubChannelPath();
 
         // The HTTP port parsed above is only used to reach /ini.htm; the port used to connect is
         // replaced by the one the camera reports.
         port = QueryRtspPort();
 
-        return base.ConnectAndResolve(token);
+        return base.OpenStream(token);
     }
 
     /// <summary>
@@ -48,7 +49,7 @@ public class PortDiscoveryStream2 : StreamProviderBase8
         try
         {
             string url = string.Format("http://{0}{1}", conParams.Address, "/ini.htm");
-            String[] lines = CameraHttpClient3.ReadResponseLines(Credentials2, url);
+            String[] lines = CameraHttpClient3.ReadResponseLines(credentials, url);
             Logger.Log("Определение порта данных." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + string.Join("\n", lines));
 
             string buf = string.Empty;

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.Http;
 using System.Threading;
@@ -5,7 +6,7 @@ using System.Threading;
 /// <summary>
 /// Live stream whose RTSP port comes from the portset page read with a query string.
 /// </summary>
-public class PortSetQueryStream : StreamProviderBase8
+public class PortSetQueryStream : RtspFrameProvider
 {
 	
 	
@@ -15,25 +16,25 @@ public class PortSetQueryStream : StreamProviderBase8
 	}
 	
 	
-	protected override bool TryConnect(CancellationToken cancellationToken)
+	protected override bool OpenStream(CancellationToken cancellationToken)
 	{
 		// The configuration page is read over HTTP, defaulting to port 80.
 		base._EnsureCustomHTTPPort(80);
 		
 		// The detected RTSP port overwrites the HTTP port, so it must be read before connecting.
-		port = RtspPortDetector.DetectRtspPort(string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/portset.cgi?get=49.32249560859054"), Credentials2);
+		port = RtspPortDetector.DetectRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, port, "/cgi-bin/portset.cgi?get=49.32249560859054"), credentials);
 		
-		// Other stream types leave Path2 unchanged.
+		// Other stream types leave auxiliaryText unchanged.
 		if  (subParams.StreamType == Gardalor.StreamTypes.Main)
 		{
-			Path2 = "/g711";
+			auxiliaryText = "/g711";
 		}
 		else if (subParams.StreamType == Gardalor.StreamTypes.Additional)
 		{
-			Path2 = "/g711v2";
+			auxiliaryText = "/g711v2";
 		}
 		
-		bool result = base.TryConnect(cancellationToken);
+		bool result = base.OpenStream(cancellationToken);
 		
 		return result;
 	}

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.Http;
 using System.Threading;
@@ -5,7 +6,7 @@ using System.Threading;
 /// <summary>
 /// Live stream whose RTSP port comes from the plain portset page.
 /// </summary>
-public class PortSetStream : StreamProviderBase8
+public class PortSetStream : RtspFrameProvider
 {
 	
 	
@@ -15,25 +16,25 @@ public class PortSetStream : StreamProviderBase8
 	}
 	
 	
-	protected override bool TryConnect(CancellationToken cancellationToken)
+	protected override bool OpenStream(CancellationToken cancellationToken)
 	{
 		// The portset page is fetched over HTTP, defaulting to port 80.
 		base._EnsureCustomHTTPPort(80);
 		
 		// Replaces the HTTP port with the RTSP port before the base connect uses it.
-		port = RtspPortDetector.DetectRtspPort(string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/portset.cgi"), Credentials2);
+		port = RtspPortDetector.DetectRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, port, "/cgi-bin/portset.cgi"), credentials);
 		
-		// Main and additional streams map to separate paths; other types keep the current Path2.
+		// Main and additional streams map to separate paths; other types keep the current auxiliaryText.
 		if  (subParams.StreamType == Gardalor.StreamTypes.Main)
 		{
-			Path2 = "/g711";
+			auxiliaryText = "/g711";
 		}
 		else if (subParams.StreamType == Gardalor.StreamTypes.Additional)
 		{
-			Path2 = "/g711v2";
+			auxiliaryText = "/g711v2";
 		}
 		
-		bool result = base.TryConnect(cancellationToken);
+		bool result = base.OpenStream(cancellationToken);
 		
 		return result;
 	}

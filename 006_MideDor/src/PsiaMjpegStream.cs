@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Basic.Utils.Network;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
@@ -5,12 +6,12 @@ using Gardalor.IpDevices;
 /// <summary>
 /// PSIA connector for MJPEG on channel 0; the port comes from the address, or 80 when it has none.
 /// </summary>
-public class PsiaMjpegStream : StreamProviderBase8
+public class PsiaMjpegStream : RtspFrameProvider
 {
     public PsiaMjpegStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        Path2 = "/PSIA/Streaming/channels/0?videoCodecType=MJPEG";
+        ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+        port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        auxiliaryText = "/PSIA/Streaming/channels/0?videoCodecType=MJPEG";
     }
 }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Basic.Utils.Network;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
@@ -5,12 +6,12 @@ using Gardalor.IpDevices;
 /// <summary>
 /// PSIA connector for MPEG-4 on channel 1; the port comes from the address, or 80 when it has none.
 /// </summary>
-public class PsiaMpeg4Stream : StreamProviderBase8
+public class PsiaMpeg4Stream : RtspFrameProvider
 {
     public PsiaMpeg4Stream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        Path2 = "/PSIA/Streaming/channels/1?videoCodecType=MPEG4";
+        ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+        port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        auxiliaryText = "/PSIA/Streaming/channels/1?videoCodecType=MPEG4";
     }
 }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Linq;
 using System.Threading;
@@ -5,7 +6,6 @@ using System.Threading;
 using Basic;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Reflection;
-using Basic.Security;
 using Basic.Network;
 using Basic.Data;
 using Basic.Utils.Network;
@@ -14,26 +14,26 @@ using Gardalor.IpDevices;
 /// <summary>
 /// Connector that always opens the sub channel, with the RTSP port read from /ini.htm.
 /// </summary>
-public class PsiaSubStream : StreamProviderBase8
+public class PsiaSubStream : RtspFrameProvider
 {
     public PsiaSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
         StreamOptions4.EnableKeepAlive(false);
     }
 
-    protected override bool ConnectAndResolve(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        host = NetworkAddressHelper.GetAddressPart(
-            conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = AddressParser.GetAddressPart(
+            conParams.Address, AddressPart.IpAddress, conParams.Address);
         port = int.Parse(
-            NetworkAddressHelper.GetAddressPart(
+            AddressParser.GetAddressPart(
             conParams.Address, AddressPart.Port, "80"));
 
         // The sub channel path is used whatever the requested stream type.
-        Path2 = SubChannelPath();
+        auxiliaryText = SubChannelPath();
         port = QueryRtspPort();
 
-        return base.ConnectAndResolve(token);
+        return base.OpenStream(token);
     }
 
     /// <summary>
@@ -45,7 +45,7 @@ public class PsiaSubStream : StreamProviderBase8
         try
         {
             string url = string.Format("http://{0}{1}", conParams.Address, "/ini.htm");
-            String[] lines = CameraHttpClient3.ReadResponseLines(Credentials2, url);
+            String[] lines = CameraHttpClient3.ReadResponseLines(credentials, url);
             Logger.Log("Определение порта данных." +Environment.NewLine+ "Запрос: " + url + Environment.NewLine + "Ответ: " + string.Join("\n", lines));
             
             string buf = string.Empty;

@@ -1,9 +1,10 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Threading;
 
-public class RtspStreamProviderSecondary : StreamProviderBase8
+public class RtspStreamProviderSecondary : RtspFrameProvider
 {
     private string lockKey;
 
@@ -11,15 +12,15 @@ public class RtspStreamProviderSecondary : StreamProviderBase8
     {
     }
 
-    protected override bool TryConnect(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        SetDefaultPort(80);
-        lockKey = string.Format("{0}:{1}", host, port);
+        SetServerAndPort(80);
+        lockKey = string.Format("{0}:{1}", ipAddress, port);
         using (new HashLock<string>(lockKey))
         {
-            port = BewardRtspHelper.GetRtspPort(Credentials2, conParams.Address);
-            Path2 = BewardRtspHelper.BuildStreamPath(subParams.StreamType, conParams.IsMultiChannelServer, conParams.ChannelNum);
-            return base.TryConnect(cancellationToken);
+            port = BewardRtspHelper.GetRtspPort(credentials, conParams.Address);
+            auxiliaryText = BewardRtspHelper.BuildStreamPath(subParams.StreamType, conParams.IsMultiChannelServer, conParams.ChannelNum);
+            return base.OpenStream(cancellationToken);
         }
     }
 }

@@ -1,18 +1,19 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
-public class SnlLiveFrameProvider : StreamProviderBase8 {
+public class SnlLiveFrameProvider : RtspFrameProvider {
   private readonly LiveStreamClient _liveClient;
 
   public SnlLiveFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base( conParams, subParams ) {
     _liveClient = new LiveStreamClient( conParams );
   }
 
-  protected override string _Wo9D6XDf3P2ISebiqIAvkINo2SkA() {
+  protected override string GetMediaPath() {
     if( subParams.StreamFormat == Config.VideoStreamFormats.MjpegVBrHigh ) {
       // Full quality maps to the last path segment 1 and any other quality to 2; the first segment
       // is always 1 here, e.g. Full gives "/snl/live/1/1".
-      return string.Format( "/snl/live/{0}/{1}", 1, subParams.StreamType == StreamTypes.Full ? 1 : 2 );
+      return string.Format( "/snl/live/{0}/{1}", 1, subParams.StreamType == Gardalor.StreamTypes.Full ? 1 : 2 );
     } else if( subParams.StreamFormat == Config.VideoStreamFormats.Mpeg4 ) {
       // Mpeg4 ignores stream quality and always yields "/snl/live/1/3".
       return string.Format( "/snl/live/{0}/{1}", 1, 3 );
@@ -22,7 +23,7 @@ public class SnlLiveFrameProvider : StreamProviderBase8 {
     }
   }
 
-  protected override int GetFrameCount() {
+  protected override int GetTcpPort() {
     return _liveClient._4PDSGSGaxgcMQyfFTaJwIQ9rpiU();
   }
 }

@@ -1,54 +1,52 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Threading;
 using Gardalor;
 using Gardalor.Data;
-using Gardalor.IPCameras;
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.StreamingPlugins;
-using Gardalor.IpDevices.StreamingPlugins.RTSP;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Utils.Network;
 using Basic.Utils;
 
-public class StreamWithTrackInfo : StreamProviderBase8
+public class StreamWithTrackInfo : RtspFrameProvider
 {
 	public StreamWithTrackInfo(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 	{
         StreamOptions4.EnableKeepAlive(true);
 
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
         // Defaults to 80 when the address has no port. Port 80 maps to RTSP port 554; any other
         // port is shifted by 2000, so 8080 becomes 10080.
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         if (port != 80)
             port += 2000;
 		else port = 554;
 
 		// The main stream path is fixed here; the secondary path is chosen on connect.
-		if (subParams.StreamType == StreamTypes.Main)
-			Path2 = conParams.IsMultiChannelServer ? "/" + conParams.ChannelNum : "/0";
+		if (subParams.StreamType == Gardalor.StreamTypes.Main)
+			auxiliaryText = conParams.IsMultiChannelServer ? "/" + conParams.ChannelNum : "/0";
 	}
 
-    protected override bool TryConnect(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
-        if (base.subParams.StreamType == StreamTypes.Main)
-            return base.TryConnect(b);
+        if (base.subParams.StreamType == Gardalor.StreamTypes.Main)
+            return base.OpenStream(b);
 
         // Secondary channels are numbered four above the main ones, so channel 2 tries "/6".
         if (conParams.IsMultiChannelServer)
         {
-            Path2 = "/" + (conParams.ChannelNum + 4);
+            auxiliaryText = "/" + (conParams.ChannelNum + 4);
         }
         else
         {
-            Path2 = "/4";
+            auxiliaryText = "/4";
         }
 
         // If the offset path fails, "/1" is tried once and its result returned.
-        if (!(base.TryConnect(b)))
+        if (!(base.OpenStream(b)))
         {
-            Path2 = "/1";
-            return base.TryConnect(b);
+            auxiliaryText = "/1";
+            return base.OpenStream(b);
         }
 
         return true;
@@ -67,7 +65,7 @@ public class StreamWithTrackInfo : StreamProviderBase8
         return null;
     }
 
-    protected override void ProcessChunk(ByteDataChunk b, bool c, double e)
+    protected override void OnVideoData(ByteDataChunk b, bool c, double e)
     {
         if (b == null) return;
 
@@ -79,6 +77,6 @@ public class StreamWithTrackInfo : StreamProviderBase8
             rtp.Config = "1408";
         }
 
-        base.ProcessChunk(b, c, e);
+        base.OnVideoData(b, c, e);
     }
 }

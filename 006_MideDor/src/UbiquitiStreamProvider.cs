@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -7,23 +8,16 @@ using System.Threading;
 using Gardalor;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.NetworkPorts;
-using Gardalor.IpDevices.RtspStreaming;
-using Gardalor.IpDevices.RtspStreaming.Rtsp;
 using Gardalor.IpDevices.Util;
-using Gardalor.PacketLogging;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.Utilities;
 using Basic;
-using Basic.CommonUtil;
-using Basic.Device.Discovery.Location;
-using Basic.Devices.StreamCapabilities;
 using Basic.Exceptions;
 
 /// <summary>
 /// Logs in to the camera's web page, reads its video profiles and takes the RTSP port and media
 /// path from the chosen profile.
 /// </summary>
-public class UbiquitiStreamProvider : StreamProviderBase8
+public class UbiquitiStreamProvider : RtspFrameProvider
 {
   private const int MainProfileIndex = 0;
   private const int AuxiliaryProfileIndex = 2;
@@ -48,7 +42,7 @@ public class UbiquitiStreamProvider : StreamProviderBase8
   /// <summary>
   /// With no profile, falls back to 554 and logs the fact.
   /// </summary>
-  protected override int GetRtspPort()
+  protected override int GetTcpPort()
   {
     if (this.videoProfile == null)
     {
@@ -72,7 +66,7 @@ public class UbiquitiStreamProvider : StreamProviderBase8
   /// The profile must be picked before the base prepares the stream, because the base asks
   /// GetRtspPort and GetMediaPath for the RTSP address.
   /// </summary>
-  protected override bool PrepareStream(CancellationToken cancellationToken)
+  protected override bool OpenStream(CancellationToken cancellationToken)
   {
     List<UbiquitiVideoProfile> profiles = this.GetVideoProfiles();
     // A failed fetch and an empty list both clear the profile, so the defaults are used.
@@ -82,7 +76,7 @@ public class UbiquitiStreamProvider : StreamProviderBase8
       this.videoProfile = this.SelectProfileByResolution((IEnumerable<UbiquitiVideoProfile>) profiles, this.subParams.VideoResolution);
     else
       this.videoProfile = this.SelectProfileByStreamType(profiles, this.subParams.StreamType);
-    return base.PrepareStream(cancellationToken);
+    return base.OpenStream(cancellationToken);
   }
 
   /// <summary>
@@ -95,7 +89,7 @@ public class UbiquitiStreamProvider : StreamProviderBase8
     try
     {
       string statusUrl = string.Format((IFormatProvider) InvariantCulture.Instance, "http://{0}:{1}{2}", (object) this.GetHost(), (object) this.GetHttpPort(), (object) "/status.cgi");
-      Dictionary<string, string> dictionary = HttpHelper.GetResponseHeaders(this.Credentials2, statusUrl, false);
+      Dictionary<string, string> dictionary = HttpHelper.GetResponseHeaders(this.credentials, statusUrl, false);
       if (dictionary == null || !dictionary.ContainsKey("Set-Cookie"))
       {
         Logger.LogError("Не удалось получить Cookie для получения видеопрофилей");
@@ -112,8 +106,8 @@ public class UbiquitiStreamProvider : StreamProviderBase8
       byte[] bytes = Encoding.UTF8.GetBytes(s);
       // The login reply is ignored; a failed login shows up only as no profiles being parsed
       // below.
-      HttpHelper.ReadResponseText(this.Credentials2, url, bytes, Encoding.UTF8, false, "multipart/form-data; boundary=----WebKitFormBoundaryoOeYvB24GRKoQ1pd", false, str);
-      string input = HttpHelper.ReadResponseText(this.Credentials2, statusUrl, str, false);
+      HttpHelper.ReadResponseText(this.credentials, url, bytes, Encoding.UTF8, false, "multipart/form-data; boundary=----WebKitFormBoundaryoOeYvB24GRKoQ1pd", false, str);
+      string input = HttpHelper.ReadResponseText(this.credentials, statusUrl, str, false);
       MatchCollection matchCollection = UbiquitiStreamProvider.ProfileRegex.Matches(input);
       List<UbiquitiVideoProfile> profiles = new List<UbiquitiVideoProfile>();
       foreach (Match match in matchCollection)
@@ -142,7 +136,7 @@ public class UbiquitiStreamProvider : StreamProviderBase8
   {
     switch (streamType)
     {
-      case StreamTypes.Main:
+      case Gardalor.StreamTypes.Main:
         if (profiles.Count == 0)
           return (UbiquitiVideoProfile) null;
         return profiles[0];
@@ -165,7 +159,7 @@ public class UbiquitiStreamProvider : StreamProviderBase8
   {
     switch (streamType)
     {
-      case StreamTypes.Main:
+      case Gardalor.StreamTypes.Main:
         return "/live/ch00_0";
       case StreamTypes.Auxiliary:
         return "/live/ch02_0";
