@@ -29,9 +29,9 @@ public interface ArchiveSynchronizer
 }
 
 /// <summary>
-/// The archive the server reads its own archive figures from.
+/// The archive the server reads its own archive figures and its frames (ArchiveAccess) from.
 /// </summary>
-public interface ArchiveReader
+public interface ArchiveReader : ArchiveAccess
 {
 	/// <summary>The time of the newest record on the archive drives; null when the archive holds none.</summary>
 	DateTime? GetLastRecordTime();

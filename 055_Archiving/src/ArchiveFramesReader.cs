@@ -154,9 +154,9 @@ public class ArchiveFrameReader : IDisposable, ArchiveFrameReader2
         }
         else
         {
-            MediaTypes mediaType =
+            Gardalor.NewArchive.MediaTypes mediaType =
                 requestedFrameType == FrameTypes.FRAME_JPEG ?
-                MediaTypes.JPEG : MediaTypes.CODECPACK;
+                Gardalor.NewArchive.MediaTypes.JPEG : Gardalor.NewArchive.MediaTypes.CODECPACK;
 
 
             var request = new MediaRequest(archiveType, mediaType, streamid);

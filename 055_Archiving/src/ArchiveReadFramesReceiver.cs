@@ -418,13 +418,13 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 	/// </summary>
 	void ClearVideoFrames()
 	{
-		RawFramesExtenstions.DelConsumersForIEnumerable(_rawVideoFrames);
+		RawFramesExtensions.DelConsumersForIEnumerable(_rawVideoFrames);
 		_rawVideoFrames.Clear();
 		_videoFrameLinks.Clear();
 	}
 	void ClearSoundFrames()
 	{
-		RawFramesExtenstions.DelConsumersForIEnumerable(_rawSoundFrames);
+		RawFramesExtensions.DelConsumersForIEnumerable(_rawSoundFrames);
 		_rawSoundFrames.Clear();
 		_soundFrameLinks.Clear();
 	}

@@ -182,6 +182,7 @@ namespace Gardalor
 		NoFrame,
 		Sound,
 		Video,
+		FRAME_JPEG,
 	}
 
 	/// <summary>How a picture is scaled: the interpolation the scaler uses.</summary>

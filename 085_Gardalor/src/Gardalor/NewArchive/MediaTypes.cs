@@ -7,5 +7,7 @@ namespace Gardalor.NewArchive
 	{
 		Video,
 		Audio,
+		JPEG,
+		CODECPACK,
 	}
 }

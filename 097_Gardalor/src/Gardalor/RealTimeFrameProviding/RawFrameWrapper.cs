@@ -87,6 +87,9 @@ namespace Gardalor.RealTimeFrameProviding
 
 		public bool IsSoundFrame => Frame is RawSoundFrame;
 
+		/// <summary>Sound for a sound frame, Video for any other.</summary>
+		public FrameTypes FrameType => IsSoundFrame ? FrameTypes.Sound : FrameTypes.Video;
+
 		public bool IsH264 => Frame is RawH264Frame;
 
 		public bool IsIFrame => (Frame as RawH264Frame)?.FrameType == H264_FrameTypes.I;

@@ -48,5 +48,13 @@ namespace Gardalor.RealTimeFrameProviding
 		{
 			return frameWrapper.Frame is Gardalor.Frames.Video.RawVideoFrame && !(frameWrapper.Frame is RawMJPEGFrame);
 		}
+
+		/// <summary>
+		/// A reader lets go of the frames it has sent: their bytes belong to the FrameRef they were sent in, which gives
+		/// them back when its last holder is done, so the reader holds no count of its own to give back.
+		/// </summary>
+		public static void DelConsumersForIEnumerable(this System.Collections.Generic.IEnumerable<RawFrameWrapper> frames)
+		{
+		}
 	}
 }

@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Gardalor;
+using Gardalor.Archiving;
+using Gardalor.NewArchive;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// The archive's frames as the archive frame readers read them (ArchiveAccess): the channel's video frames stored in
+/// the archive files on the archive paths, read as a stream from a time. The link reads (frame links around a link)
+/// are the archive engine's (ArchiveManager2); the channel set keeps no I-frames cache.
+/// </summary>
+public partial class ArchiveChannelSet
+{
+	public ArchiveAccess GetReadFramesMethods()
+	{
+		return this;
+	}
+
+	public ArchiveAccess GetReader()
+	{
+		return this;
+	}
+
+	public bool IsOutsideIFramesCache(Guid channelId, DateTime time)
+	{
+		return true;
+	}
+
+	public int LoadFramesWithDepends(FrameLink link, int offset, int objectsNum, bool forward, RawFrameWrapper[] prevFrames,
+		FrameLink[] prevLinks, bool isLoadOnlyI, out int pos, out RawFrameWrapper[] frames, out FrameLink[] links)
+	{
+		throw new NotSupportedException("The archive's frames are read as streams (CreateStreamReader).");
+	}
+
+	public int LoadFrames(FrameLink link, int offset, int objectsNum, bool forward, bool isCanSkip, double speed, bool isOnlyI,
+		out RawFrameWrapper[] frames, out FrameLink[] links)
+	{
+		throw new NotSupportedException("The archive's frames are read as streams (CreateStreamReader).");
+	}
+
+	public FrameLink RequestPREVRefFrame(Guid channelId, DateTime time, bool? forward, FrameTypes frameType)
+	{
+		throw new NotSupportedException("The archive's frames are read as streams (CreateStreamReader).");
+	}
+
+	public FrameLink GetAroundRef(FrameLink link, FrameTypes frameType, bool forward, bool strictFrameType)
+	{
+		throw new NotSupportedException("The archive's frames are read as streams (CreateStreamReader).");
+	}
+
+	public List<FrameLink> LoadFrameLinks(Guid channelId, DateTime time, bool forward, int count, FrameTypes frameType)
+	{
+		throw new NotSupportedException("The archive's frames are read as streams (CreateStreamReader).");
+	}
+
+	/// <summary>The channel's stored frames, oldest first; null when the archive holds none of the channel.</summary>
+	public IMediaReader<MediaRequest> CreateStreamReader(MediaRequest request)
+	{
+		var frames = new List<StoredFrame>();
+		string[] paths;
+		lock (_lockObject)
+			paths = _archivePaths.ToArray();
+		foreach (var file in paths.Where(Directory.Exists).SelectMany(p => Directory.EnumerateFiles(p, "*.hdr", SearchOption.AllDirectories)))
+		{
+			Guid fileId;
+			long? length;
+			ArchiveFileHeader header;
+			var dataPath = file.Substring(0, file.Length - 4);
+			if (file.EndsWith(".copy.hdr") || !ArchiveStore.TryReadHeader(dataPath, out fileId, out length, out header))
+				continue;
+			var last = header.GetLastFramePosition(request.StreamId, FrameTypes.Image);
+			if (!last.HasValue)
+				continue;
+			// Each frame links back to the channel's frame before it; the walk stays in this file.
+			var store = new ArchiveStore(fileId, Path.GetFileName(dataPath), Path.GetDirectoryName(dataPath), length.Value, false) { Header = header };
+			var pos = new ArchivePos(fileId, last.Value);
+			while (pos != null && pos.FileId == fileId)
+			{
+				var frameHeader = store.ReadFrameHeader(pos.FilePos);
+				if (frameHeader == null)
+					break;
+				frames.Add(new StoredFrame { Store = store, Position = pos.FilePos, Time = frameHeader.Time, IsKey = frameHeader.DependenciesCount == 0 });
+				pos = frameHeader.Prev;
+			}
+		}
+		return frames.Count == 0 ? null : new ChannelStreamReader(frames.OrderBy(f => f.Time).ToList());
+	}
+
+	public DependencyStream CreateSyncStreamReader(MediaStream stream, MediaRequest request)
+	{
+		return new ChannelDependencyStream(this, (ChannelStream)stream);
+	}
+
+	private RawFrameWrapper ReadStoredFrame(StoredFrame frame)
+	{
+		var read = frame.Store.ReadFrame(_frameDecodingService, frame.Position);
+		return read == null ? null : read.frame;
+	}
+
+	private sealed class StoredFrame
+	{
+		public ArchiveStore Store;
+		public long Position;
+		public DateTime Time;
+		public bool IsKey;
+	}
+
+	private sealed class ChannelStreamReader : IMediaReader<MediaRequest>
+	{
+		private readonly List<StoredFrame> _frames;
+
+		public ChannelStreamReader(List<StoredFrame> frames)
+		{
+			_frames = frames;
+		}
+
+		/// <summary>At the frame the search finds: after or before the time for the After/Next and Before/Prev kinds, else the nearest.</summary>
+		public MediaStream CreateStream(DateTime time, SearchTypes searchType)
+		{
+			int index;
+			switch (searchType)
+			{
+				case SearchTypes.After:
+				case SearchTypes.AfterOrEqual:
+				case SearchTypes.AfterOrEqualFilter:
+				case SearchTypes.Next:
+				case SearchTypes.StrictNext:
+				case SearchTypes.ExactForward:
+					index = _frames.FindIndex(f => f.Time >= time);
+					break;
+				case SearchTypes.Before:
+				case SearchTypes.BeforeOrEqual:
+				case SearchTypes.BeforeOrEqualFilter:
+				case SearchTypes.Backward:
+				case SearchTypes.StrictPrev:
+					index = _frames.FindLastIndex(f => f.Time <= time);
+					break;
+				default:
+					index = _frames.IndexOf(_frames.OrderBy(f => Math.Abs((f.Time - time).Ticks)).First());
+					break;
+			}
+			return new ChannelStream(_frames, index);
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+
+	private sealed class ChannelStream : MediaStream
+	{
+		public readonly List<StoredFrame> Frames;
+		public int Index;
+		public bool Started;
+
+		public ChannelStream(List<StoredFrame> frames, int index)
+		{
+			Frames = frames;
+			Index = index;
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+
+	/// <summary>
+	/// The first read gives the stream's frame, the next ones the frames after (or before) the last given, at least
+	/// TimeInterval ms apart; with LoadDepends each frame comes with the frames from its key frame up to it.
+	/// </summary>
+	private sealed class ChannelDependencyStream : DependencyStream
+	{
+		private readonly ArchiveChannelSet _archive;
+		private readonly ChannelStream _stream;
+
+		public ChannelDependencyStream(ArchiveChannelSet archive, ChannelStream stream)
+		{
+			_archive = archive;
+			_stream = stream;
+		}
+
+		public RawFrameWithDependencies[] Read(ReadOptions options, out MediaStreamStatuses status)
+		{
+			var result = new List<RawFrameWithDependencies>();
+			var frames = _stream.Frames;
+			while (result.Count < options.Count)
+			{
+				var index = _stream.Index;
+				if (_stream.Started)
+				{
+					var from = frames[index].Time;
+					do
+						index += options.ForwardNow ? 1 : -1;
+					while (index >= 0 && index < frames.Count && Math.Abs((frames[index].Time - from).TotalMilliseconds) < options.TimeInterval);
+				}
+				if (index < 0 || index >= frames.Count)
+					break;
+				_stream.Index = index;
+				_stream.Started = true;
+
+				var read = new RawFrameWithDependencies { Chunk = _archive.ReadStoredFrame(frames[index]) };
+				if (read.Chunk == null)
+					break;
+				if (options.LoadDepends && !frames[index].IsKey)
+				{
+					var key = frames.FindLastIndex(index, f => f.IsKey);
+					read.Dependencies = frames.Skip(Math.Max(key, 0)).Take(index - Math.Max(key, 0)).Select(_archive.ReadStoredFrame).ToArray();
+				}
+				result.Add(read);
+			}
+			status = result.Count == 0 ? MediaStreamStatuses.EOF : MediaStreamStatuses.OK;
+			return result.ToArray();
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+}

@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using Gardalor;
+using Gardalor.Archiving;
+using Gardalor.NewArchive;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// The regular archive as the archive frame readers read it (ReaderSource's ArchiveSource): frame links and frames
+/// around a link, and the streams of one channel's chunks.
+/// </summary>
+public interface ArchiveAccess
+{
+	ArchiveAccess GetReadFramesMethods();
+
+	ArchiveAccess GetReader();
+
+	/// <summary>True when the time lies outside what the archive's I-frames cache holds for the channel.</summary>
+	bool IsOutsideIFramesCache(Guid channelId, DateTime time);
+
+	int LoadFramesWithDepends(FrameLink link, int offset, int objectsNum, bool forward, RawFrameWrapper[] prevFrames,
+		FrameLink[] prevLinks, bool isLoadOnlyI, out int pos, out RawFrameWrapper[] frames, out FrameLink[] links);
+
+	int LoadFrames(FrameLink link, int offset, int objectsNum, bool forward, bool isCanSkip, double speed, bool isOnlyI,
+		out RawFrameWrapper[] frames, out FrameLink[] links);
+
+	/// <summary>The link of the channel's frame nearest to the time (forward null: either side).</summary>
+	FrameLink RequestPREVRefFrame(Guid channelId, DateTime time, bool? forward, FrameTypes frameType);
+
+	/// <summary>The link next to the given one in the direction asked.</summary>
+	FrameLink GetAroundRef(FrameLink link, FrameTypes frameType, bool forward, bool strictFrameType);
+
+	List<FrameLink> LoadFrameLinks(Guid channelId, DateTime time, bool forward, int count, FrameTypes frameType);
+
+	/// <summary>A reader of the archive's stream the request names; null when the archive has none.</summary>
+	IMediaReader<MediaRequest> CreateStreamReader(MediaRequest request);
+
+	/// <summary>Reads the stream's frames each with the frames it depends on.</summary>
+	DependencyStream CreateSyncStreamReader(MediaStream stream, MediaRequest request);
+}
+
+/// <summary>
+/// An archive file read by frame positions (the archive from an mcm file, ReaderSource's RawSource).
+/// </summary>
+public interface RawArchiveAccess
+{
+	ArchivePos RequestFrameAnyTime(Guid channelId, bool isJpeg, DateTime time, bool loadDepends);
+
+	/// <summary>The frame at the position with the frames it depends on; null when none can be read there.</summary>
+	FrameRef TryReadFrame(Guid channelId, bool isJpeg, ArchivePos pos, bool loadDepends);
+
+	ArchivePos GetPosNext(Guid channelId, bool isJpeg, ArchivePos pos, bool forward, bool loadDepends);
+}
+
+/// <summary>
+/// One stream of the archive: the archive type, the kind of media and the channel.
+/// </summary>
+public class MediaRequest
+{
+	public MediaRequest(ArchiveTypes archiveType, Gardalor.NewArchive.MediaTypes mediaType, Guid streamId)
+	{
+		ArchiveType = archiveType;
+		MediaType = mediaType;
+		StreamId = streamId;
+	}
+
+	public ArchiveTypes ArchiveType { get; private set; }
+
+	public Gardalor.NewArchive.MediaTypes MediaType { get; private set; }
+
+	public Guid StreamId { get; private set; }
+}
+
+/// <summary>
+/// A stream of one channel's chunks, opened at a time.
+/// </summary>
+public interface MediaStream : IDisposable
+{
+}
+
+/// <summary>
+/// Reads a stream's frames, each with the frames it depends on (the frames from the key frame up to it).
+/// </summary>
+public interface DependencyStream : IDisposable
+{
+	RawFrameWithDependencies[] Read(ReadOptions options, out MediaStreamStatuses status);
+}
+
+/// <summary>
+/// How many frames one read gives and in which direction; LoadDepends: each frame comes with its dependencies;
+/// TimeInterval: milliseconds of frames skipped between two frames given.
+/// </summary>
+public class ReadOptions
+{
+	public int Count { get; set; }
+
+	public bool ForwardNow { get; set; }
+
+	public bool LoadDepends { get; set; }
+
+	public int TimeInterval { get; set; }
+}
+
+/// <summary>
+/// A frame read from the archive with the frames it depends on (oldest first; none for a key frame).
+/// </summary>
+public class RawFrameWithDependencies
+{
+	public RawFrameWithDependencies()
+	{
+		Dependencies = new RawFrameWrapper[0];
+	}
+
+	public RawFrameWrapper Chunk { get; set; }
+
+	public RawFrameWrapper[] Dependencies { get; set; }
+}
+
+/// <summary>
+/// How a read of an archive stream ended.
+/// </summary>
+public enum MediaStreamStatuses
+{
+	OK,
+	EOF,
+}
+
+namespace Gardalor.NewArchive
+{
+	/// <summary>
+	/// Opens the streams of the archive stream it reads.
+	/// </summary>
+	public interface IMediaReader<T> : IDisposable
+	{
+		/// <summary>A stream from the frame the search type finds at the time.</summary>
+		MediaStream CreateStream(DateTime time, SearchTypes searchType);
+	}
+}
