@@ -1,6 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Gardalor;
+using Gardalor.Archiving;
+using Gardalor.NewArchive;
+using Gardalor.RealTimeFrameProviding;
+
 /// <summary>
 /// The server's archive: the one drives service that the archive's parts and the drive requests share, and the
-/// archive infos of the system's servers, and the features the licence leaves out of the archive's thinning plans.
+/// archive infos of the system's servers, and the features the licence leaves out of the archive's thinning plans;
+/// the archive service (one instance) gives the archive frame receivers to the stream server and the frame sources.
 /// </summary>
 public class ArchiveModule : RegistrationModule
 {
@@ -10,5 +19,51 @@ public class ArchiveModule : RegistrationModule
 		registry.Register<IArchiveServerInfoSource, ArchiveServerInfoSource>();
 		// Archive thinning is a feature the licence gives; until a licence says so it is left out.
 		registry.RegisterInstance(new ArchiveQueue(true));
+		registry.Register<ArchiveReader, ServerArchiveReader>();
+		registry.Register<ArchiveScheduler, ArchiveService>();
+		registry.Register<ArchiveFramesReceiverFabric, ArchiveService>();
 	}
+}
+
+/// <summary>
+/// The archive of the running server (ServerContext.GetArchiveReader): the server makes its archive when it runs,
+/// after the services that read it are built, so each call goes to the archive the server has then.
+/// </summary>
+public class ServerArchiveReader : ArchiveReader
+{
+	private static ArchiveReader Archive
+	{
+		get { return ServerContext.GetArchiveReader(); }
+	}
+
+	public DateTime? GetLastRecordTime() { return Archive.GetLastRecordTime(); }
+	public long GetTotalArchiveSizeMb() { return Archive.GetTotalArchiveSizeMb(); }
+	public long GetArchiveWriteBytesPerSecond() { return Archive.GetArchiveWriteBytesPerSecond(); }
+	public bool HasAllDrivesCorrupted() { return Archive.HasAllDrivesCorrupted(); }
+	public List<DriveType> GetArchiveWritingDriveTypes() { return Archive.GetArchiveWritingDriveTypes(); }
+	public double GetArchiveWriteVideoFramesPerSecond() { return Archive.GetArchiveWriteVideoFramesPerSecond(); }
+	public double GetArchiveWriteSoundFramesPerSecond() { return Archive.GetArchiveWriteSoundFramesPerSecond(); }
+	public bool HasErrorInFramesSaving() { return Archive.HasErrorInFramesSaving(); }
+	public bool HasErrorInDbSaving() { return Archive.HasErrorInDbSaving(); }
+	public ArchiveAccess GetReadFramesMethods() { return Archive.GetReadFramesMethods(); }
+	public ArchiveAccess GetReader() { return Archive.GetReader(); }
+	public bool IsOutsideIFramesCache(Guid channelId, DateTime time) { return Archive.IsOutsideIFramesCache(channelId, time); }
+	public IMediaReader<MediaRequest> CreateStreamReader(MediaRequest request) { return Archive.CreateStreamReader(request); }
+	public DependencyStream CreateSyncStreamReader(MediaStream stream, MediaRequest request) { return Archive.CreateSyncStreamReader(stream, request); }
+
+	public int LoadFramesWithDepends(FrameLink link, int offset, int objectsNum, bool forward, RawFrameWrapper[] prevFrames,
+		FrameLink[] prevLinks, bool isLoadOnlyI, out int pos, out RawFrameWrapper[] frames, out FrameLink[] links)
+	{
+		return Archive.LoadFramesWithDepends(link, offset, objectsNum, forward, prevFrames, prevLinks, isLoadOnlyI, out pos, out frames, out links);
+	}
+
+	public int LoadFrames(FrameLink link, int offset, int objectsNum, bool forward, bool isCanSkip, double speed, bool isOnlyI,
+		out RawFrameWrapper[] frames, out FrameLink[] links)
+	{
+		return Archive.LoadFrames(link, offset, objectsNum, forward, isCanSkip, speed, isOnlyI, out frames, out links);
+	}
+
+	public FrameLink RequestPREVRefFrame(Guid channelId, DateTime time, bool? forward, FrameTypes frameType) { return Archive.RequestPREVRefFrame(channelId, time, forward, frameType); }
+	public FrameLink GetAroundRef(FrameLink link, FrameTypes frameType, bool forward, bool strictFrameType) { return Archive.GetAroundRef(link, frameType, forward, strictFrameType); }
+	public List<FrameLink> LoadFrameLinks(Guid channelId, DateTime time, bool forward, int count, FrameTypes frameType) { return Archive.LoadFrameLinks(channelId, time, forward, count, frameType); }
 }

@@ -9,5 +9,7 @@ public class FrameModule : RegistrationModule
 		registry.Register<ServerLauncher, RawFrameProviderService>();
 		registry.Register<FrameDecodingService, FrameServiceFactory>();
 		registry.Register<IChannelBindingSource, FrameServiceFactory>();
+		// The host keeps a frame buffer it never reads from; it is one over no stream.
+		registry.RegisterInstance(new FrameBuffer(System.IO.Stream.Null));
 	}
 }
