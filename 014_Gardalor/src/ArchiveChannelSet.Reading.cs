@@ -77,6 +77,7 @@ public partial class ArchiveChannelSet
 			// Each frame links back to the channel's frame before it; the walk stays in this file.
 			var store = new ArchiveStore(fileId, Path.GetFileName(dataPath), Path.GetDirectoryName(dataPath), length.Value, false) { Header = header };
 			var pos = new ArchivePos(fileId, last.Value);
+			var count = frames.Count;
 			while (pos != null && pos.FileId == fileId)
 			{
 				var frameHeader = store.ReadFrameHeader(pos.FilePos);
@@ -85,6 +86,8 @@ public partial class ArchiveChannelSet
 				frames.Add(new StoredFrame { Store = store, Position = pos.FilePos, Time = frameHeader.Time, IsKey = frameHeader.DependenciesCount == 0 });
 				pos = frameHeader.Prev;
 			}
+			if (frames.Count == count)
+				store.TryCloseRead(true);
 		}
 		return frames.Count == 0 ? null : new ChannelStreamReader(frames.OrderBy(f => f.Time).ToList());
 	}
@@ -145,8 +148,11 @@ public partial class ArchiveChannelSet
 			return new ChannelStream(_frames, index);
 		}
 
+		/// <summary>Closes the archive files the reader has read (its streams are disposed before it).</summary>
 		public void Dispose()
 		{
+			foreach (var store in _frames.Select(f => f.Store).Distinct())
+				store.TryCloseRead(true);
 		}
 	}
 
