@@ -1,5 +1,6 @@
 using System;
 using Gardalor.ClientServer;
+using Gardalor.ClientServer.Videowall;
 using Gardalor.Config;
 
 namespace Gardalor.ConfigProviding
@@ -42,6 +43,34 @@ namespace Gardalor.ConfigProviding
 		{
 			var request = new GetStorageIdRequest(new ServerUrls(_serverUrl), _authInfo) { TimeoutMs = _timeoutMs };
 			return ((Box<Guid>)ServerExecutor.Execute(request)).Value;
+		}
+
+		/// <summary>The video-wall layout kept by the configuration store (GetVideowallConfigRequest).</summary>
+		public VideowallConfig GetVideowallConfig()
+		{
+			var request = new GetVideowallConfigRequest(new ServerUrls(_serverUrl), _authInfo) { TimeoutMs = _timeoutMs };
+			try
+			{
+				return (VideowallConfig)ServerExecutor.Execute(request);
+			}
+			catch (Exception ex) when (!(ex is OutOfMemoryException))
+			{
+				throw new ConfigProviderException("Не удалось получить конфигурацию видеостены с " + _serverUrl, ex);
+			}
+		}
+
+		/// <summary>Stores the video-wall layout in the configuration store (SaveVideowallConfigRequest).</summary>
+		public void SaveVideowallConfig(VideowallConfig config)
+		{
+			var request = new SaveVideowallConfigRequest(new ServerUrls(_serverUrl), config, _authInfo) { TimeoutMs = _timeoutMs };
+			try
+			{
+				CommandServerFacade.ExecuteCommand(request);
+			}
+			catch (Exception ex) when (!(ex is OutOfMemoryException))
+			{
+				throw new ConfigProviderException("Не удалось сохранить конфигурацию видеостены на " + _serverUrl, ex);
+			}
 		}
 	}
 }
