@@ -70,6 +70,11 @@ public static class ErrorLogger
 		GetLogger(CommonLogName).LogException(exception, info);
 	}
 
+	public static void ReportMessage(string info)
+	{
+		GetLogger(CommonLogName).LogError(info);
+	}
+
 	public static void Error(Exception exception, string info = null)
 	{
 		GetLogger(CommonLogName).LogException(exception, info);

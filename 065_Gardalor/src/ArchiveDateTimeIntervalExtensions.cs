@@ -13,4 +13,12 @@ static class ArchiveDateTimeIntervalExtensions
         return interval.StartArchiveDateTime.Date <= other.EndArchiveDateTime.Date
             && other.StartArchiveDateTime.Date <= interval.EndArchiveDateTime.Date;
     }
+
+    /// <summary>
+    /// The interval with its times in the local time zone (a server gives them in UTC).
+    /// </summary>
+    public static ArchiveDateTimeInterval ToLocalDateTime(this ArchiveDateTimeInterval interval)
+    {
+        return new ArchiveDateTimeInterval(interval.StartArchiveDateTime.ToLocalTime(), interval.EndArchiveDateTime.ToLocalTime(), interval.ChannelId);
+    }
 }

@@ -20,7 +20,7 @@ internal sealed class ArchiveIntervalService
 
     public async Task<List<ArchiveDateTimeInterval>> GetIntervalsAsync(List<Guid> channelsIds, DateTime startTime, DateTime endTime)
     {
-        var galsaVels = await _serverClient.GetGalsaVels();
+        var galsaVels = await _serverClient.GetServerInfosAsync();
         // Intervals are requested only if at least one server reports support for them.
         var isSupportArchiveIntervals = galsaVels.Any(serverInfoEx => serverInfoEx.IsArchiveIntervalsSupported);
         if (!channelsIds.Any() || !isSupportArchiveIntervals)

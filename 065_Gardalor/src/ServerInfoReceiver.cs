@@ -49,6 +49,6 @@ public class ServerInfoReceiver : IService, IServerClient
     }
     private ServerInfoEx ReceiveServerInfo(ServerUrls serverUrls)
     {
-        return RequestSender.Send(new ServerInfoRequest(serverUrls)) as ServerInfoEx;
+        return ServerExecutor.TryExecute(new ServerInfoRequest(serverUrls)) as ServerInfoEx;
     }
 }

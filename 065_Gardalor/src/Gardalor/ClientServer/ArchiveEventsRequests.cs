@@ -223,7 +223,7 @@ namespace Gardalor.ClientServer
 		public static string ClientIp { get; set; }
 
 		/// <summary>Finds a server by its id in the info channels' configuration (null when none has the id).</summary>
-		public static Func<Guid, Config.SecServer> GetServerResolver()
+		public static Func<Guid, Gardalor.Config.SecServer> GetServerResolver()
 		{
 			return serverId => InfoChannel.Config?.GetServer(serverId);
 		}

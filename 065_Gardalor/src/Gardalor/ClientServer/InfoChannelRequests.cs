@@ -77,6 +77,11 @@ namespace Gardalor.ClientServer
 			: base(serverUrl, null)
 		{
 		}
+
+		public ServerInfoRequest(ServerUrls serverUrls)
+			: base(serverUrls, null)
+		{
+		}
 	}
 
 	/// <summary>Asks a server for the configuration as its user sees it (GetSingleUserConfigRequestProcessor answers it).</summary>

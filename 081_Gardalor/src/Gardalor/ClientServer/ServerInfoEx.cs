@@ -70,6 +70,9 @@ namespace Gardalor.ClientServer
 
         public bool IsDatabaseUnavailable { get; set; }
 
+        /// <summary>The server answers ArchiveDateTimeIntervalsRequest (the clients' archive intervals ask it).</summary>
+        public bool IsArchiveIntervalsSupported { get; set; } = true;
+
         public DateTime ServerLatestRecordTime { get; set; }
 
         public long TotalArchiveSizeInMb { get; set; }

@@ -1,0 +1,6 @@
+/// <summary>
+/// A client's service that answers from the servers it is connected to.
+/// </summary>
+public abstract class RemoteServiceBase
+{
+}
