@@ -71,7 +71,7 @@ namespace Gardalor.ClientServer
         public bool IsDatabaseUnavailable { get; set; }
 
         /// <summary>The server answers ArchiveDateTimeIntervalsRequest (the clients' archive intervals ask it).</summary>
-        public bool IsArchiveIntervalsSupported { get; set; } = true;
+        public bool IsArchiveIntervalsSupported { get; set; }
 
         public DateTime ServerLatestRecordTime { get; set; }
 
