@@ -506,12 +506,12 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 	void RegisterMediaIndex( Guid chanelId, ArchiveTypes archiveType, int thumbOffset, StoredRecord _dbData )
 	{
-		MediaIndexKey _dbIndex = new MediaIndexKey( archiveType, Gardalor.NewArchive.MediaTypes.Video, chanelId, thumbOffset );
+		ArchiveMediaDescriptionKey _dbIndex = new ArchiveMediaDescriptionKey( archiveType, Gardalor.NewArchive.MediaTypes.Video, chanelId, thumbOffset );
 		_descriptionRegistry.Register( _dbIndex, _dbData );
 
 		if( thumbOffset == 0 )
 		{
-			MediaIndexKey _dbSoundIndex = new MediaIndexKey( archiveType, Gardalor.NewArchive.MediaTypes.Audio, chanelId, thumbOffset );
+			ArchiveMediaDescriptionKey _dbSoundIndex = new ArchiveMediaDescriptionKey( archiveType, Gardalor.NewArchive.MediaTypes.Audio, chanelId, thumbOffset );
 			_descriptionRegistry.Register( _dbSoundIndex, _dbData );
 		}
 	}
@@ -2767,9 +2767,9 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 	public Dictionary<Guid, string> GetChannelNames()
 	{
 		Dictionary<Guid, string> result = new Dictionary<Guid, string>();
-		foreach( KeyValuePair<MediaIndexKey, StoredRecord> item in _descriptionRegistry.GetCurrentState().Entries )
+		foreach( KeyValuePair<ArchiveMediaDescriptionKey, StoredRecord> item in _descriptionRegistry.GetCurrentState().Pairs )
 		{
-			Guid id = item.Key.ArchiveKey.ChannelId;
+			Guid id = item.Key.ArchiveKey.UniqueMediaKey;
 			string name = item.Value.Label;
 			// When several entries share a channel, the name of the last one listed wins.
 			result[id] = name;

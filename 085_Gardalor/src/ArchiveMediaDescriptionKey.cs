@@ -11,7 +11,7 @@ internal struct ArchiveMediaDescriptionKey : IEquatable<ArchiveMediaDescriptionK
     public ArchiveMediaDescriptionKey(ArchiveMediaKey key, int dplNumber = 0) : this(key.ArchiveType, key.MediaType, key.UniqueMediaKey, dplNumber)
     {
     }
-    public ArchiveMediaDescriptionKey(ArchiveTypes archiveType, MediaTypes mediaType, Guid uniqueMediaKey, int dplNumber = 0)
+    public ArchiveMediaDescriptionKey(ArchiveTypes archiveType, Gardalor.NewArchive.MediaTypes mediaType, Guid uniqueMediaKey, int dplNumber = 0)
     {
         this.ArchiveKey = new ArchiveMediaKey(archiveType, mediaType, uniqueMediaKey);
         this.Index = dplNumber;

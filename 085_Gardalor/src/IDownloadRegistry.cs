@@ -6,13 +6,13 @@ using System.Collections.Generic;
 /// </summary>
 internal interface IDownloadRegistry
 {
-    void Register(RecordKey key, StoredRecord record);
+    void Register(ArchiveMediaDescriptionKey key, StoredRecord record);
     /// <summary>
     /// Returns false when no entry exists; record is meaningful only on true.
     /// </summary>
-    bool TryGetEntry(ChannelItem item, out StoredRecord record);
-    bool TryGetEntry(RecordKey key, out StoredRecord record);
-    List<ThinningLayer> GetEntries(ChannelItem item);
+    bool TryGetEntry(ArchiveMediaKey item, out StoredRecord record);
+    bool TryGetEntry(ArchiveMediaDescriptionKey key, out StoredRecord record);
+    List<ThinningLayer> GetEntries(ArchiveMediaKey item);
     RecordTable GetCurrentState();
-    void SetState(RecordTable state);
+    void RestoreState(RecordTable state);
 }
