@@ -25,7 +25,7 @@ class ArchiveQueueSizeCalculator
 		{
 			try
 			{
-				frameQueueSize = (int)(EventCatalog.GetInstance().GetSystemInfo().GetHardwareInfo().GetMemoryInfo().TotalBytes / 16 / 1024 / 1024);
+				frameQueueSize = (int)((long)PluginFactory.CreateDaemonConnectionInfo().GetPerformanceCounterProvider().GetMemoryInfoProvider().GetMemoryStatus().TotalPhiysicalMemory / 16 / 1024 / 1024);
 			}
 			catch (System.Exception)
 			{
@@ -60,7 +60,7 @@ class ArchiveQueueSizeCalculator
 			{
 				try
 				{
-					long systemRam = EventCatalog.GetInstance().GetSystemInfo().GetHardwareInfo().GetMemoryInfo().TotalBytes;
+					long systemRam = (long)PluginFactory.CreateDaemonConnectionInfo().GetPerformanceCounterProvider().GetMemoryInfoProvider().GetMemoryStatus().TotalPhiysicalMemory;
 					if (systemRam > 4L * 1024 * 1024 * 1024)
 					{
 						long minRam = 4L * 1024 * 1024 * 1024;

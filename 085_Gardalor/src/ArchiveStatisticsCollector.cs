@@ -41,7 +41,7 @@ public class ArchiveStatisticsCollector : StatisticsProviderBase
             // With no manager or no queue statistics, the queue length counts as 0.
             ArchiveIoStats ioStats = archiveManager?.GetQueueStatistics();
             int writtenDelta = writtenCount - lastWrittenCount;
-            int queueValue = (ioStats == null) ? 0 : ioStats.GetQueueLength();
+            int queueValue = (ioStats == null) ? 0 : ioStats.GetCount();
             int queueLength = queueValue;
             // Frames that left the queue equal the queue shrinkage plus the frames written. For
             // example, if the queue goes from 10 to 4 while 20 frames are written, 10 - 4 + 20 =
