@@ -7,9 +7,9 @@ using Gardalor.NewArchive;
 public class ArchiveCallbacks
 {
     public readonly Action clearCallback;
-    public readonly Action<Guid, MediaTypes, int> chunkCallback;
+    public readonly Action<Guid, Gardalor.NewArchive.MediaTypes, int> chunkCallback;
 
-    public ArchiveCallbacks(Action plmHandler, Action<Guid, MediaTypes, int> mhHandler)
+    public ArchiveCallbacks(Action plmHandler, Action<Guid, Gardalor.NewArchive.MediaTypes, int> mhHandler)
     {
         clearCallback = plmHandler;
         chunkCallback = mhHandler;
