@@ -650,7 +650,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 					if( TimeoutChecks.RestartIfElapsed( ref debugInfoDatabaseSaveTime, 3600000 ) )
 					{
-						ArchiveServices.DistributeCoreEvent( CoreEvent.CreateSystemEvent( new ArchiveWriteSpeedEvent( GetWriteSpeed() / 1024.0 / 1024.0 ), SystemInitiators.GetInitiator( SystemInitiatorTypes.Archive ), EventCategories.System ) );
+						ArchiveServices.DistributeCoreEvent( CoreEvent.CreateSystemEvent( new ArchiveWriteSpeedEvent( GetWriteSpeed() / 1024.0 / 1024.0 ), InitiatorProvider.GetInitiator( SystemInitiatorTypes.Archive ), EventCategories.System ) );
 					}
 
 					// Drive configs are serialized on a separate executor so slow disk writes do
@@ -1262,14 +1262,14 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 						// Skipping starts only at speed SkipSettings.MinSpeedForSkip or above, in
 						// only-I mode, or when the current frame is itself intra-coded. Otherwise
 						// the frame at archPos is read as is.
-						if( speed >= SkipSettings.MinSpeedForSkip | isOnlyI || FrameTypeHelper.IsIntraFrameFormat( tmi.EncodingFormat ) )
+						if( speed >= SkipSettings.MinSpeedForSkip | isOnlyI || FrameFormatHelper.IsKey( tmi.EncodingFormat ) )
 						{
 							DateTime startI = tmi.Time;
 							ArchivePos prevArchPos = null;
 							// prevArchPos holds the last non-predicted frame seen, which is the
 							// only kind of frame the scan may land on. It stays null while the
 							// scan has only passed predicted frames.
-							if( !FrameTypeHelper.IsPredictedFormat( tmi.EncodingFormat ) )
+							if( !FrameFormatHelper.HasDependencies( tmi.EncodingFormat ) )
 							{
 								prevArchPos = archPos;
 							}
@@ -1367,7 +1367,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 								}
 
 								tmi = tmiNext;
-								if( !FrameTypeHelper.IsPredictedFormat( tmi.EncodingFormat ) )
+								if( !FrameFormatHelper.HasDependencies( tmi.EncodingFormat ) )
 								{
 									prevArchPos = nextArchPos;
 								}
@@ -1642,7 +1642,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 				}
 
 				FrameEncodingFormats fef = frame2Load.Header.EncodingFormat;
-				if( !isLoadOnlyI || FrameTypeHelper.IsIntraFrameFormat( fef ) || FrameTypeHelper.IsStillImageFormat( fef ) )
+				if( !isLoadOnlyI || FrameFormatHelper.IsKey( fef ) || FrameFormatHelper.IsPictureFormat( fef ) )
 				{
 					isFrameFound = true;
 					break;
