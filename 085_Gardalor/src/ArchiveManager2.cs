@@ -229,7 +229,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 			return false;
 		}
 
-		return archiveDriver.LoadDriveArchive( logicDriveInfo, startPos, endPos, isCanReadFromSelfDb, isCanWriteFromSelfDb, isCanCorrectBadFrames );
+		return archiveDriver.AddLogicDrive( logicDriveInfo, startPos, endPos, isCanReadFromSelfDb, isCanWriteFromSelfDb, isCanCorrectBadFrames );
 	}
 
 	/// <summary>
@@ -1973,7 +1973,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 				{
 					// Drives that are not ready within 60 s are skipped, so their DataSize keeps
 					// its previous value.
-					if( DriveAvailability.IsReady( driveInfo, 60000 ) )
+					if( DriveChecker.IsDriveReady( driveInfo, 60000 ) )
 					{
 						// Drives are matched by root directory, compared case-insensitively, so
 						// several logic drives on one volume each get a size from the same free
@@ -2093,7 +2093,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 					ExternalArchiveOccupiedSpace asyncGardalorStreamFactory = new ExternalArchiveOccupiedSpace( drive.DriveId, DriveCollection );
 
-					StorageDriveInfo driveInfo = new StorageDriveInfo( drive.DriveId, Path.Combine( drive.DriveName, drive.Path, ArchiveManager.StorageFolderName ), 1048576L * minFreeSpaceMB, 1048576L * maxArchiveSize, globalArchiveFragmentLength, drive.EmergencyDrive, drive.DuplicateDrive, combinatorMaxItems );
+					StorageDriveInfo driveInfo = new StorageDriveInfo( drive.DriveId, Path.Combine( drive.DriveName, drive.Path, ArchiveManager.MediaFolderName ), 1048576L * minFreeSpaceMB, 1048576L * maxArchiveSize, globalArchiveFragmentLength, drive.EmergencyDrive, drive.DuplicateDrive, combinatorMaxItems );
 
 					int driveNameNum = driveQueues.GetOptimalBufferSize( drive.DriveName );
 					drives.Add( new DriveArchiveStore( driveInfo, asyncGardalorStreamFactory, _drivesService, driveNameNum, readonlyMode ) );
@@ -2700,7 +2700,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 	{
 		if( _queryService != null )
 		{
-			return _queryService.FindFramePart( ServerSourceId, chanelId, initiatorId, dateTime, timeOrientedType, forwardDir, archType, out resLink );
+			return _queryService.FindFirstFacePartDevelopment( ServerSourceId, chanelId, initiatorId, dateTime, timeOrientedType, forwardDir, archType, out resLink );
 		}
 		resLink = null;
 		return 0;
