@@ -229,7 +229,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 			return false;
 		}
 
-		return archiveDriver.LoadDriveArchive( logicDriveInfo, startPos, endPos, isCanReadFromSelfDb, isCanWriteFromSelfDb, isCanCorrectBadFrames );
+		return archiveDriver.AddLogicDrive( logicDriveInfo, startPos, endPos, isCanReadFromSelfDb, isCanWriteFromSelfDb, isCanCorrectBadFrames );
 	}
 
 	/// <summary>
@@ -506,12 +506,12 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 	void RegisterMediaIndex( Guid chanelId, ArchiveTypes archiveType, int thumbOffset, StoredRecord _dbData )
 	{
-		MediaIndexKey _dbIndex = new MediaIndexKey( archiveType, Gardalor.NewArchive.MediaTypes.Video, chanelId, thumbOffset );
+		ArchiveMediaDescriptionKey _dbIndex = new ArchiveMediaDescriptionKey( archiveType, Gardalor.NewArchive.MediaTypes.Video, chanelId, thumbOffset );
 		_descriptionRegistry.Register( _dbIndex, _dbData );
 
 		if( thumbOffset == 0 )
 		{
-			MediaIndexKey _dbSoundIndex = new MediaIndexKey( archiveType, Gardalor.NewArchive.MediaTypes.Audio, chanelId, thumbOffset );
+			ArchiveMediaDescriptionKey _dbSoundIndex = new ArchiveMediaDescriptionKey( archiveType, Gardalor.NewArchive.MediaTypes.Audio, chanelId, thumbOffset );
 			_descriptionRegistry.Register( _dbSoundIndex, _dbData );
 		}
 	}
@@ -650,7 +650,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 					if( TimeoutChecks.RestartIfElapsed( ref debugInfoDatabaseSaveTime, 3600000 ) )
 					{
-						ArchiveServices.DistributeCoreEvent( CoreEvent.CreateSystemEvent( new ArchiveWriteSpeedEvent( GetWriteSpeed() / 1024.0 / 1024.0 ), SystemInitiators.GetInitiator( SystemInitiatorTypes.Archive ), EventCategories.System ) );
+						ArchiveServices.DistributeCoreEvent( CoreEvent.CreateSystemEvent( new ArchiveWriteSpeedEvent( GetWriteSpeed() / 1024.0 / 1024.0 ), InitiatorProvider.GetInitiator( SystemInitiatorTypes.Archive ), EventCategories.System ) );
 					}
 
 					// Drive configs are serialized on a separate executor so slow disk writes do
@@ -1262,14 +1262,14 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 						// Skipping starts only at speed SkipSettings.MinSpeedForSkip or above, in
 						// only-I mode, or when the current frame is itself intra-coded. Otherwise
 						// the frame at archPos is read as is.
-						if( speed >= SkipSettings.MinSpeedForSkip | isOnlyI || FrameTypeHelper.IsIntraFrameFormat( tmi.EncodingFormat ) )
+						if( speed >= SkipSettings.MinSpeedForSkip | isOnlyI || FrameFormatHelper.IsKey( tmi.EncodingFormat ) )
 						{
 							DateTime startI = tmi.Time;
 							ArchivePos prevArchPos = null;
 							// prevArchPos holds the last non-predicted frame seen, which is the
 							// only kind of frame the scan may land on. It stays null while the
 							// scan has only passed predicted frames.
-							if( !FrameTypeHelper.IsPredictedFormat( tmi.EncodingFormat ) )
+							if( !FrameFormatHelper.HasDependencies( tmi.EncodingFormat ) )
 							{
 								prevArchPos = archPos;
 							}
@@ -1367,7 +1367,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 								}
 
 								tmi = tmiNext;
-								if( !FrameTypeHelper.IsPredictedFormat( tmi.EncodingFormat ) )
+								if( !FrameFormatHelper.HasDependencies( tmi.EncodingFormat ) )
 								{
 									prevArchPos = nextArchPos;
 								}
@@ -1642,7 +1642,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 				}
 
 				FrameEncodingFormats fef = frame2Load.Header.EncodingFormat;
-				if( !isLoadOnlyI || FrameTypeHelper.IsIntraFrameFormat( fef ) || FrameTypeHelper.IsStillImageFormat( fef ) )
+				if( !isLoadOnlyI || FrameFormatHelper.IsKey( fef ) || FrameFormatHelper.IsPictureFormat( fef ) )
 				{
 					isFrameFound = true;
 					break;
@@ -1973,7 +1973,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 				{
 					// Drives that are not ready within 60 s are skipped, so their DataSize keeps
 					// its previous value.
-					if( DriveAvailability.IsReady( driveInfo, 60000 ) )
+					if( DriveChecker.IsDriveReady( driveInfo, 60000 ) )
 					{
 						// Drives are matched by root directory, compared case-insensitively, so
 						// several logic drives on one volume each get a size from the same free
@@ -2093,7 +2093,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 					ExternalArchiveOccupiedSpace asyncGardalorStreamFactory = new ExternalArchiveOccupiedSpace( drive.DriveId, DriveCollection );
 
-					StorageDriveInfo driveInfo = new StorageDriveInfo( drive.DriveId, Path.Combine( drive.DriveName, drive.Path, ArchiveManager.StorageFolderName ), 1048576L * minFreeSpaceMB, 1048576L * maxArchiveSize, globalArchiveFragmentLength, drive.EmergencyDrive, drive.DuplicateDrive, combinatorMaxItems );
+					StorageDriveInfo driveInfo = new StorageDriveInfo( drive.DriveId, Path.Combine( drive.DriveName, drive.Path, ArchiveManager.MediaFolderName ), 1048576L * minFreeSpaceMB, 1048576L * maxArchiveSize, globalArchiveFragmentLength, drive.EmergencyDrive, drive.DuplicateDrive, combinatorMaxItems );
 
 					int driveNameNum = driveQueues.GetOptimalBufferSize( drive.DriveName );
 					drives.Add( new DriveArchiveStore( driveInfo, asyncGardalorStreamFactory, _drivesService, driveNameNum, readonlyMode ) );
@@ -2700,7 +2700,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 	{
 		if( _queryService != null )
 		{
-			return _queryService.FindFramePart( ServerSourceId, chanelId, initiatorId, dateTime, timeOrientedType, forwardDir, archType, out resLink );
+			return _queryService.FindFirstFacePartDevelopment( ServerSourceId, chanelId, initiatorId, dateTime, timeOrientedType, forwardDir, archType, out resLink );
 		}
 		resLink = null;
 		return 0;
@@ -2767,9 +2767,9 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 	public Dictionary<Guid, string> GetChannelNames()
 	{
 		Dictionary<Guid, string> result = new Dictionary<Guid, string>();
-		foreach( KeyValuePair<MediaIndexKey, StoredRecord> item in _descriptionRegistry.GetCurrentState().Entries )
+		foreach( KeyValuePair<ArchiveMediaDescriptionKey, StoredRecord> item in _descriptionRegistry.GetCurrentState().Pairs )
 		{
-			Guid id = item.Key.ArchiveKey.ChannelId;
+			Guid id = item.Key.ArchiveKey.UniqueMediaKey;
 			string name = item.Value.Label;
 			// When several entries share a channel, the name of the last one listed wins.
 			result[id] = name;
