@@ -129,6 +129,8 @@ public abstract class RtcpPacketType
     public uint GetUInt32FromBytes(byte[] value, int startIndex) {
         return (uint) LongFromBytes(value, startIndex, 4);
     }
+    public ushort ReadUInt16(byte[] value, int startIndex) { return GetUInt16FromBytes(value, startIndex); }
+    public uint ReadUInt32(byte[] value, int startIndex) { return GetUInt32FromBytes(value, startIndex); }
 
     public uint GetUInt32FromBytes(IReferencedBytes bytesRef, int startIndex)
     {

@@ -8,6 +8,12 @@ public static partial class StringMatcher
         return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
     }
 
+    /// <summary>Whether source holds value anywhere, ignoring case (Contains under the name VideoStreamInfo calls).</summary>
+    public static bool ContainsIC(string source, string value)
+    {
+        return Contains(source, value);
+    }
+
     /// <summary>Whether source begins with value, ignoring case (as Contains does).</summary>
     public static bool StartsWith(string source, string value)
     {

@@ -197,7 +197,7 @@ public class WavHeader
     public void Parse(Stream stream)
     {
         var header = new byte[HeaderSize];
-        StreamExtensions.ReadExactly(stream, header, 0, HeaderSize);
+        StreamExtensions.ReadFully(stream, header, 0, HeaderSize);
 
         Parse(header);
     }
