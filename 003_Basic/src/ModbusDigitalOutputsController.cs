@@ -21,7 +21,7 @@ public class ModbusDigitalOutputsController : DigitalOutputsControllerBase
 
     public override List<DigitalPort> GetOutputsStates()
     {
-        return _modbusTcpClient.ReadOutputs();
+        return _modbusTcpClient.GetDigitalOutputs();
     }
 
     public override void SetOutput(int number, int value)

@@ -103,8 +103,8 @@ public class ModbusTcpConnection : IDisposable
 	/// </summary>
 	private List<DigitalPort> Read(byte functionCode, ushort address, ushort portQuantity)
 	{
-		using (var data = RtcpPacketType.Be.WordToBytes(address, _bytesMemoryManager))
-		using (var quantity = RtcpPacketType.Be.WordToBytes(portQuantity, _bytesMemoryManager))
+		using (var data = RtcpPacketType.BigEndian.GetBytesRef(address, _bytesMemoryManager))
+		using (var quantity = RtcpPacketType.BigEndian.GetBytesRef(portQuantity, _bytesMemoryManager))
 		{
 			using (var dataTmp = _bytesMemoryManager.CreateReferencedBytes(4))
 			{
@@ -163,7 +163,7 @@ public class ModbusTcpConnection : IDisposable
 	/// <param name="state">Состояние выхода.</param>
 	public void WriteCoil(ushort address, bool state)
 	{
-		using (var data = RtcpPacketType.Be.WordToBytes(address, _bytesMemoryManager))
+		using (var data = RtcpPacketType.BigEndian.GetBytesRef(address, _bytesMemoryManager))
 		using (var args = _bytesMemoryManager.CreateReferencedBytes(4))
 		{
 			// Function 5 accepts only FF00 for on and 0000 for off as the value word.
@@ -223,7 +223,7 @@ public class ModbusTcpConnection : IDisposable
 			 var stream = _tcpClient.GetStream();
 			 try
 			{
-				StreamExtensions.WriteAll(stream, query);
+				StreamExtensions.WriteBytes(stream, query);
 				// The transaction id goes up only after a successful send. Being a ushort, it
 				// wraps from 65535 to 0.
 				_transactionIdentifier++;
@@ -251,8 +251,8 @@ public class ModbusTcpConnection : IDisposable
 
 		query = _bytesMemoryManager.CreateReferencedBytes(messageLength);
 		
-		using (var transactionIdentifierBytes = RtcpPacketType.Be.WordToBytes(_transactionIdentifier, _bytesMemoryManager))
-		using (var protocolIdentifierBytes = RtcpPacketType.Be.WordToBytes((ushort)6, _bytesMemoryManager))
+		using (var transactionIdentifierBytes = RtcpPacketType.BigEndian.GetBytesRef(_transactionIdentifier, _bytesMemoryManager))
+		using (var protocolIdentifierBytes = RtcpPacketType.BigEndian.GetBytesRef((ushort)6, _bytesMemoryManager))
 		using (var mergeDataToMessageLength = _bytesMemoryManager.CreateReferencedBytes(8))
 		{
 			int startIndex = mergeDataToMessageLength.Offset;
@@ -282,12 +282,12 @@ public class ModbusTcpConnection : IDisposable
 		{
 			var networkStream = _tcpClient.GetStream();
 			var lengthOffset = 4 + headerData.Offset;
-			var messageLength = RtcpPacketType.Be.BytesToWord(headerData.Buffer, lengthOffset);
+			var messageLength = RtcpPacketType.BigEndian.GetUInt16FromBytes(headerData.Buffer, lengthOffset);
 			try
 			{
 				// The first 6 bytes must arrive before the length field at offset 4 can be read.
 				int received = ReadAtLeast(networkStream, headerData, 0, 6, 65535 + 6 + 1);
-				messageLength = RtcpPacketType.Be.BytesToWord(headerData.Buffer, lengthOffset);
+				messageLength = RtcpPacketType.BigEndian.GetUInt16FromBytes(headerData.Buffer, lengthOffset);
 				// The length counts the unit id and the function code, so anything under 2 cannot
 				// be a valid response.
 				if (messageLength < 2)

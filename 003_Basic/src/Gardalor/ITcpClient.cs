@@ -23,6 +23,15 @@ namespace Gardalor
 		ITcpClient CreateTcpClient(bool extendedTimeout, bool ipv6);
 	}
 
+	public static class TcpClientFactoryExtensions
+	{
+		/// <summary>A connection with the standard timeout to the device the parameters name (over IPv6 if they say so).</summary>
+		public static ITcpClient CreateTcpClient(this ITcpClientFactory factory, RealTimeFrameProviding.ConnectionParameters parameters)
+		{
+			return factory.CreateTcpClient(false, parameters.IsIpv6Enabled);
+		}
+	}
+
 	/// <summary>Connections made by TcpClientFactory with its standard settings.</summary>
 	public class StandardTcpClientFactory : ITcpClientFactory
 	{
@@ -31,7 +40,7 @@ namespace Gardalor
 			return new StandardTcpClient(TcpClientFactory.CreateTcpClient(extendedTimeout, ipv6));
 		}
 
-		class StandardTcpClient : ITcpClient
+		class StandardTcpClient : ITcpClient, System.IDisposable
 		{
 			readonly TcpClient _client;
 
@@ -49,6 +58,8 @@ namespace Gardalor
 			public Stream GetStream() => _client.GetStream();
 
 			public void Close() => _client.Close();
+
+			public void Dispose() => _client.Close();
 		}
 	}
 }

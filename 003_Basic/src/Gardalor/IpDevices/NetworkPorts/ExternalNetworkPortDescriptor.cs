@@ -38,5 +38,7 @@ namespace Gardalor.IpDevices.NetworkPorts
     {
         Tcp = 1,
         Main = 1,
+        /// <summary>The port an alarm (detection) channel polls, as the Modbus units' port.</summary>
+        Detection = 2,
     }
 }
