@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 
-public abstract class ArchiveFragmentProvider : AnalystController
+public abstract class ArchiveFragmentProvider : IArchiveProvider
 {
     protected readonly ConnectionParameters ConParams;
 

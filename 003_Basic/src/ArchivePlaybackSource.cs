@@ -34,7 +34,7 @@ public abstract class ArchivePlaybackSource : CameraStreamBase
     protected ArchivePlaybackSource(ConnectionParameters conParams, ArchiveSubStreamParameters subParams) :
         base(conParams, subParams)
     {
-        _frameRateLimiter = new FrameRateLimiter(subParams.Speed, RaiseFrameReceived);
+        _frameRateLimiter = new FrameRateLimiter(subParams.Speed, PushFrame);
         _archiveSubStreamParams = subParams;
     }
 
@@ -53,7 +53,7 @@ public abstract class ArchivePlaybackSource : CameraStreamBase
         // The first fragment may begin before the requested start, so ProcessFragment must skip
         // its leading part once.
         _needsSeek = true;
-        _downloader.ResetWithWindowStart(_playbackPosition);
+        _downloader.Start(_playbackPosition);
         return true;
     }
 
@@ -123,7 +123,7 @@ public abstract class ArchivePlaybackSource : CameraStreamBase
                     session.SkipContent(skippedTime);
                 _needsSeek = false;
             }
-            while (session.ReadFrame(out var frame) != ContentLevel.ReadFrameStatus.EndOfFile)
+            while (session.ReadFrame(out var frame) != Basic.Parsing.ContentLevel.ReadFrameStatus.EndOfFile)
             {
                 // The frame duration is passed as the offset used for the timestamp; the last two
                 // arguments are ignored.

@@ -55,7 +55,7 @@ public abstract class FileDownloadPipeline
 
 	protected abstract int GetChunkCount();
 
-	protected abstract DownloadResponse OpenDownload(RemoteFileInfo fileInfo);
+	protected abstract System.Net.WebResponse OpenDownload(RemoteFileInfo fileInfo);
 
 	protected abstract List<RemoteFileInfo> GetFilesSince(DateTime since);
 
@@ -216,7 +216,7 @@ public abstract class FileDownloadPipeline
 			while ((count = responseStream.Read(this._readBuffer, 0,
 				this._readBuffer.Length)) != 0)
 			{
-				this._buffer.Write(this._readBuffer, 0, count);
+				this._buffer.Append(this._readBuffer, 0, count);
 			}
 
 			if (this._buffer.Length == 0)
@@ -232,7 +232,7 @@ public abstract class FileDownloadPipeline
 			}
 		}
 
-		var rxDataChunk = this._buffer.ToDataChunk();
+		var rxDataChunk = this._buffer.GetChunk();
 		return this._memoryManager.CreateReferencedBytesFrom(rxDataChunk.Buffer,
 			rxDataChunk.BeginOffset, rxDataChunk.Length);
 	}
