@@ -31,7 +31,7 @@ namespace Basic.Protocols.Modbus
         protected ModbusAlarmInputSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams)
         {
-            IOHelper = new ModbusIOHelper(ProcessDigitalInputsSignal);
+            IOHelper = new ModbusIOHelper(OnInputSignalLevelChanged);
         }
 
         protected override bool OpenStream(CancellationToken cancellationToken)
@@ -63,7 +63,7 @@ namespace Basic.Protocols.Modbus
         {
             // The decoder is created here, so RecieveData must not run before PlaybackLoop starts.
             _mockMjpegPayloadProcessor = new VideoStreamDecoder(memoryManager);
-            _mockMjpegPayloadProcessor.FrameReceived += RaiseFrameReceived;
+            _mockMjpegPayloadProcessor.FrameReceived += PushFrame;
 
             base.PlaybackLoop(cancellationToken);
         }
