@@ -77,8 +77,9 @@ namespace Backend.Tests
             Assert.False(unknown.ConfigureStreams(describe.Replace("H265/90000", "VP8/90000"), false));
         }
 
-        // A Modbus TCP unit on loopback with eight coils from address 16: it answers read coils (1) and write single
-        // coil (5) as the protocol says, and an illegal data address (exception 2) for a coil past the eighth.
+        // A Modbus TCP unit on loopback with eight coils from address 16: it answers read coils (1), write single
+        // coil (5) and read discrete inputs (2, the second input closed) as the protocol says, and an illegal data
+        // address (exception 2) for a coil past the eighth.
         private static Thread ModbusUnit(TcpListener listener, List<byte[]> requests)
         {
             var thread = new Thread(() =>
@@ -110,6 +111,10 @@ namespace Backend.Tests
                             {
                                 coils[address] = pdu[3] == 0xFF;
                                 answer = pdu;
+                            }
+                            else if (pdu[0] == 2)
+                            {
+                                answer = new byte[] { 2, 1, 0x02 }; // of the inputs asked for, the second is closed
                             }
                             else if (pdu[0] == 1)
                             {
@@ -253,6 +258,68 @@ namespace Backend.Tests
                 server.Join(5000);
             }
             Assert.False(server.IsAlive);
+        }
+
+        // An I/O module's alarm channel: the server's plug-in sets the stream going, and the module's unit number
+        // and port counts are known.
+        private class IoModuleAlarmStream : Basic.Protocols.Modbus.ModbusAlarmInputSubStream
+        {
+            public IoModuleAlarmStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+            {
+            }
+
+            protected override ModbusDeviceInfo GetModbusDeviceInfomation() => new ModbusDeviceInfo(1, 4, 0, 4, 16);
+        }
+
+        [Fact]
+        public void ModbusAlarmStreamPollsTheUnitsInputsReportsTheClosedOneAndSendsItsPlaceholderPicture()
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "basic8-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var requests = new List<byte[]>();
+            var unit = ModbusUnit(listener, requests);
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false,
+                "", "", false, false, true, false,
+                new Dictionary<int, ExternalNetworkPortInfo> { { 502, new ExternalNetworkPortInfo(((IPEndPoint)listener.LocalEndpoint).Port, false) } },
+                null, null, null, false, false, false);
+            Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
+            var stream = new IoModuleAlarmStream(conParams, new SubStreamParameters(StreamTypes.Main));
+            var inputs = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+            var frames = new List<Gardalor.Frames.RawFrame>();
+            stream.EventReceived += (sender, e) =>
+            {
+                var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                if (input != null)
+                    lock (inputs) inputs.Add(input);
+            };
+            stream.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+            var stopped = new ManualResetEventSlim();
+            stream.Stopped += (sender, args) => stopped.Set();
+            stream.SwitchToFastRetry();
+            stream.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (requests) return requests.Count >= 3; }, 20000));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 5000));
+            }
+            finally
+            {
+                stream.StopSessionInternal();
+                stopped.Wait(20000);
+                listener.Stop();
+                unit.Join(5000);
+            }
+
+            lock (requests)
+                Assert.All(requests, r => Assert.Equal(new byte[] { 0, 6, 1, 2, 0, 0, 0, 4 }, r.Skip(4).ToArray())); // read 4 inputs from 0
+            lock (inputs) // the first poll gives every input's level; the same levels polled again give nothing
+                Assert.Equal(new[] { "1=0", "2=1", "3=0", "4=0" }, inputs.Select(i => i.InputNumber + "=" + i.Level).OrderBy(t => t));
+            lock (frames)
+            {
+                var picture = frames[0].UndecodedRefData;
+                Assert.Equal(FrameKinds.MockMjpegPayload, picture.Buffer.Skip(picture.Offset).Take(picture.Length).ToArray());
+            }
         }
     }
 }
