@@ -129,6 +129,7 @@ public abstract class RtcpPacketType
     public uint GetUInt32FromBytes(byte[] value, int startIndex) {
         return (uint) LongFromBytes(value, startIndex, 4);
     }
+    // The names the header readers (WavHeader, the device frame headers) call these by.
     public ushort ReadUInt16(byte[] value, int startIndex) { return GetUInt16FromBytes(value, startIndex); }
     public uint ReadUInt32(byte[] value, int startIndex) { return GetUInt32FromBytes(value, startIndex); }
 
