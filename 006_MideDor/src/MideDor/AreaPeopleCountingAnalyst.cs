@@ -31,17 +31,17 @@ using Macroscop = MacroscopSDK;
 
 namespace MideDor
 {
-	internal class AreaPeopleCountingAnalyst : FrameProviderBase2
+	internal class AreaPeopleCountingAnalyst : CameraStreamBase
 	{
 		public AreaPeopleCountingAnalyst(ConnectionParameters conParams, SubStreamParameters subParams)
 			: base(conParams, subParams) { }
 
-		protected override bool Connect(CancellationToken cancellationToken)
+		protected override bool OpenStream(CancellationToken cancellationToken)
 		{
 			return true;
 		}
 
-		protected override void Initialize()
+		protected override void ClearSources()
 		{
 		} 
 
@@ -50,7 +50,7 @@ namespace MideDor
 		/// Each 3-second cycle sends the three alarm kinds a second apart, then a counter update
 		/// with no pause before the next cycle starts.
 		/// </summary>
-		protected override void Run(CancellationToken cancellationToken)
+		protected override void PlaybackLoop(CancellationToken cancellationToken)
 		{
 			// The first update reports a count of 0 and no presence. Later ones count up by one
 			// and alternate the presence flag.
@@ -65,7 +65,7 @@ namespace MideDor
 					new PointF(0.85f, 0.85f),
 					new PointF(0.15f, 0.9f)
 			};
-			while (!cancellationToken.IsCancellationRequested && !IsStopped)
+			while (!cancellationToken.IsCancellationRequested && !isRunning)
 			{
 				base.SendCameraBuiltInAnalystEvent(new CameraBuiltInAreaPeopleCountingAlarmEvent(1, AreaPeopleCountingAlarmType.CounterAlarm));
 				System.Threading.Thread.Sleep(1000);

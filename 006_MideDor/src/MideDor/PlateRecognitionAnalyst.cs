@@ -33,29 +33,29 @@ namespace MideDor
 	/// <summary>
 	/// Simulated camera that reports three fixed plate reads in turn until it is stopped.
 	/// </summary>
-	internal class PlateRecognitionAnalyst : FrameProviderBase2
+	internal class PlateRecognitionAnalyst : CameraStreamBase
 	{
 		public PlateRecognitionAnalyst(ConnectionParameters conParams, SubStreamParameters subParams)
 			: base(conParams, subParams) { }
 
-		protected override bool Connect(CancellationToken cancellationToken)
+		protected override bool OpenStream(CancellationToken cancellationToken)
 		{
 			return true;
 		}
 
-		protected override void Initialize()
+		protected override void ClearSources()
 		{
 		} 
 
 
-		protected override void Run(CancellationToken cancellationToken)
+		protected override void PlaybackLoop(CancellationToken cancellationToken)
 		{
 
 			// One image is read once and sent with every event.
 			byte[] plateImage = TestImages.PlateImage;
 			// Stop and cancellation are checked only here, so after a request the loop can still
 			// run up to a full 9-second cycle of sleeps.
-			while (!IsStopped && !cancellationToken.IsCancellationRequested)
+			while (!isRunning && !cancellationToken.IsCancellationRequested)
 			{
 				SendPlateEvent("A111AA77", plateImage, "forward", "RUS", 1);
 				System.Threading.Thread.Sleep(3000);

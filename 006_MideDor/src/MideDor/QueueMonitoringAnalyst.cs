@@ -32,25 +32,25 @@ namespace MideDor
 	/// <summary>
 	/// Simulated camera that reports two queue levels each second.
 	/// </summary>
-	internal class QueueMonitoringAnalyst : FrameProviderBase2
+	internal class QueueMonitoringAnalyst : CameraStreamBase
 	{
 		public QueueMonitoringAnalyst(ConnectionParameters conParams, SubStreamParameters subParams)
 			: base(conParams, subParams) { }
 
-		protected override bool Connect(CancellationToken cancellationToken)
+		protected override bool OpenStream(CancellationToken cancellationToken)
 		{
 			return true;
 		}
 
-		protected override void Initialize()
+		protected override void ClearSources()
 		{
 		} 
 
 
-		protected override void Run(CancellationToken cancellationToken)
+		protected override void PlaybackLoop(CancellationToken cancellationToken)
 		{
 			// Stop is seen only between cycles, so it can lag by up to one second.
-			while (!IsStopped && !cancellationToken.IsCancellationRequested)
+			while (!isRunning && !cancellationToken.IsCancellationRequested)
 			{
 				// Green and yellow are sent back to back with no pause, under indexes 1 and 2, and
 				// then the loop waits a second.

@@ -32,26 +32,26 @@ namespace MideDor
 	/// <summary>
 	/// Simulated camera that reports smoke and fog once a second.
 	/// </summary>
-	internal class SmokeAndFogAnalyst : FrameProviderBase2
+	internal class SmokeAndFogAnalyst : CameraStreamBase
 	{
 		public SmokeAndFogAnalyst(ConnectionParameters conParams, SubStreamParameters subParams)
 			: base(conParams, subParams) { }
 
-		protected override bool Connect(CancellationToken cancellationToken)
+		protected override bool OpenStream(CancellationToken cancellationToken)
 		{
 			return true;
 		}
 
-		protected override void Initialize()
+		protected override void ClearSources()
 		{
 		} 
 
 
-		protected override void Run(CancellationToken cancellationToken)
+		protected override void PlaybackLoop(CancellationToken cancellationToken)
 		{
 			// The event carries no arguments, so every report is identical. Stop is only seen
 			// between sends, so it can lag by up to one second.
-			while (!IsStopped && !cancellationToken.IsCancellationRequested)
+			while (!isRunning && !cancellationToken.IsCancellationRequested)
 			{
 				base.SendCameraBuiltInAnalystEvent(new CameraBuiltInSmokeAndFogDetectionEvent());
 				System.Threading.Thread.Sleep(1000);

@@ -32,25 +32,25 @@ namespace MideDor
 	/// <summary>
 	/// Simulated camera that cycles through three tampering kinds every 4 seconds.
 	/// </summary>
-	internal class TamperingAnalyst2 : FrameProviderBase2
+	internal class TamperingAnalyst2 : CameraStreamBase
 	{
 		public TamperingAnalyst2(ConnectionParameters conParams, SubStreamParameters subParams)
 			: base(conParams, subParams) { }
 
-		protected override bool Connect(CancellationToken cancellationToken)
+		protected override bool OpenStream(CancellationToken cancellationToken)
 		{
 			return true;
 		}
 
-		protected override void Initialize()
+		protected override void ClearSources()
 		{
 		} 
 
 
-		protected override void Run(CancellationToken cancellationToken)
+		protected override void PlaybackLoop(CancellationToken cancellationToken)
 		{
 			// Stop is checked once per cycle, so a request can wait up to 4 seconds.
-			while (!IsStopped && !cancellationToken.IsCancellationRequested)
+			while (!isRunning && !cancellationToken.IsCancellationRequested)
 			{
 				base.SendCameraBuiltInAnalystEvent(new CameraBuiltInTamperingEvent(TamperingType.Defocus));
 				System.Threading.Thread.Sleep(1000);

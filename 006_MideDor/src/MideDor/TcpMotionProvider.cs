@@ -26,16 +26,16 @@ namespace MideDor
 
         protected override bool OpenStream(CancellationToken cancellationToken)
         {
-            ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+            ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
             // The port is read with "80" as the default, but FillPorts then overwrites it.
-            _port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+            port = Int32.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
             paramsIsOK = false;
 
             FillPorts();
 
-            RtspConnection = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-            RtspConnection.Connect(ipAddress, _port);
+            RtspConnection = TcpClientFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+            RtspConnection.Connect(ipAddress, port);
 
             stream = RtspConnection.GetStream();
 
@@ -73,7 +73,7 @@ namespace MideDor
                 if (buffer[0] > 0x30)
                 {
                     paramsIsOK = true;
-                    RaiseMaskRectsChanged(maskRects);
+                    OnMotionDetected(maskRects);
                 }
                 else
                 {
@@ -82,7 +82,7 @@ namespace MideDor
                     if (paramsIsOK)
                     {
                         paramsIsOK = false;
-                        RaiseMaskRectsReset();
+                        OnNoMotionDetected();
                     }
                 }
             }
@@ -92,7 +92,7 @@ namespace MideDor
         {
             // The alarm feed is always opened on port 5656, whatever port conParams.Address
             // contains.
-            _port = 5656;
+            port = 5656;
         }
     }
 }

@@ -32,24 +32,24 @@ namespace MideDor
 	/// <summary>
 	/// Simulated thermal camera that streams 5 by 5 temperature grids about ten times a second.
 	/// </summary>
-	internal class TemperatureMatrixAnalyst : FrameProviderBase2
+	internal class TemperatureMatrixAnalyst : CameraStreamBase
 	{
 		public TemperatureMatrixAnalyst(ConnectionParameters conParams, SubStreamParameters subParams)
 			: base(conParams, subParams) { }
 
-		protected override bool Connect(CancellationToken cancellationToken)
+		protected override bool OpenStream(CancellationToken cancellationToken)
 		{
 			return true;
 		}
 
-		protected override void Initialize()
+		protected override void ClearSources()
 		{
 		} 
 
 
-		protected override void Run(CancellationToken cancellationToken)
+		protected override void PlaybackLoop(CancellationToken cancellationToken)
 		{
-			while (!IsStopped && !cancellationToken.IsCancellationRequested)
+			while (!isRunning && !cancellationToken.IsCancellationRequested)
 			{
 				// A new array is made for each frame, so no grid already sent shares cells with
 				// the next one.
@@ -64,7 +64,7 @@ namespace MideDor
 						frame[rowIndex, colIndex] = sample;
 					}
 				}
-				base.SendDeviceEvent(new TemperatureMeasurementDeviceEvent(frame));
+				base.RaiseEvent(new TemperatureMeasurementDeviceEvent(frame));
 				System.Threading.Thread.Sleep(100);
 			}
 		}

@@ -30,30 +30,30 @@ using Macroscop = MacroscopSDK;
 
 namespace MideDor
 {
-	public class ThermalAlarmAnalyst : FrameProviderBase2
+	public class ThermalAlarmAnalyst : CameraStreamBase
 	{
 		public ThermalAlarmAnalyst(ConnectionParameters conParams, SubStreamParameters subParams)
 			: base(conParams, subParams) { }
 
-		protected override bool Connect(CancellationToken cancellationToken)
+		protected override bool OpenStream(CancellationToken cancellationToken)
 		{
 			return true;
 		}
 
-		protected override void Initialize()
+		protected override void ClearSources()
 		{
 		} 
 
 
-		protected override void Run(CancellationToken cancellationToken)
+		protected override void PlaybackLoop(CancellationToken cancellationToken)
 		{
-			Logger.Log($"Thermal alarm analyst started");
-			while (!IsStopped && !cancellationToken.IsCancellationRequested)
+			Logger.WriteInfo($"Thermal alarm analyst started");
+			while (!isRunning && !cancellationToken.IsCancellationRequested)
 			{
-				var rectX = DefaultValues.RandomNumber(0, 100) / 100.0;
-				var rectY = DefaultValues.RandomNumber(0, 100) / 100.0;
-				var rectW = DefaultValues.RandomNumber(10, 100) / 100.0;
-				var rectH = DefaultValues.RandomNumber(10, 100) / 100.0;
+				var rectX = RandomSource.NextRandom(0, 100) / 100.0;
+				var rectY = RandomSource.NextRandom(0, 100) / 100.0;
+				var rectW = RandomSource.NextRandom(10, 100) / 100.0;
+				var rectH = RandomSource.NextRandom(10, 100) / 100.0;
 				Rect alarmRect = new Rect(rectX, rectY, rectW, rectH);
 				// Moves the box left so its right edge sits on 1 and the box stays inside the
 				// frame. For example, X 0.7 with width 0.5 ends at 1.2 and becomes X 0.5.
@@ -67,7 +67,7 @@ namespace MideDor
 					alarmRect.Y -= alarmRect.Bottom - 1;
 				}
 				// The value is in tenths again: 362 gives 36.2.
-				var temp = DefaultValues.RandomNumber(350, 400)/10.0;
+				var temp = RandomSource.NextRandom(350, 400)/10.0;
 				var alarmEvent = new CameraBuiltInThermalAlarmEvent(temp, alarmRect);
 				base.SendCameraBuiltInAnalystEvent(alarmEvent);
 				// One alarm is sent every 5 seconds, and stop is only seen between alarms.
