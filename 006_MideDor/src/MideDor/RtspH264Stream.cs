@@ -9,9 +9,9 @@ namespace MideDor {
 	public class RtspH264Stream : RtspFrameProvider {
 		public RtspH264Stream(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams) {
-			ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+			ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
 			// Configured port, default 80; TryConnect replaces it.
-			Port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+			port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 			// Main stream asks for the SXGA path, any other for the 480p path.
 			if(subParams.StreamType == Gardalor.StreamTypes.MainStream) {
 				auxiliaryText = "/rtsph264sxga";
@@ -22,8 +22,8 @@ namespace MideDor {
 
 		protected override bool OpenStream(System.Threading.CancellationToken cancellationToken) {
 			// Falls back to port 553 when http.asp gives no port.
-			if(!PortQueryHelper.TryGetOldSpookPort(credentials, conParams.Address, out Port)) {
-				Port = 553;
+			if(!PortQueryHelper.TryGetOldSpookPort(credentials, conParams.Address, out port)) {
+				port = 553;
 			}
 			return base.OpenStream(cancellationToken);
 		}
@@ -31,11 +31,11 @@ namespace MideDor {
 		/// <summary>
 		/// Returns null for both builders so auxiliaryText set in the constructor is used.
 		/// </summary>
-		protected override string BuildPrimaryPath() {
+		protected virtual string BuildPrimaryPath() {
 			return null;
 		}
 
-		protected override string BuildSecondaryPath() {
+		protected virtual string BuildSecondaryPath() {
 			return null;
 		}
 	}

@@ -10,8 +10,8 @@ namespace MideDor {
 		public RtspJpegStream(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams) {
 			// Configured port, default 80; TryConnect replaces it.
-			ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
-			Port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+			ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+			port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 			// Main stream asks for the 480p JPEG path, any other for CIF.
 			if(subParams.StreamType == Gardalor.StreamTypes.MainStream) {
 				auxiliaryText = "/rtspjpeg480p";
@@ -22,8 +22,8 @@ namespace MideDor {
 
 		protected override bool OpenStream(System.Threading.CancellationToken cancellationToken) {
 			// Falls back to port 553 when http.asp gives no port.
-			if(!PortQueryHelper.TryGetOldSpookPort(credentials, conParams.Address, out Port)) {
-				Port = 553;
+			if(!PortQueryHelper.TryGetOldSpookPort(credentials, conParams.Address, out port)) {
+				port = 553;
 			}
 			return base.OpenStream(cancellationToken);
 		}
@@ -31,11 +31,11 @@ namespace MideDor {
 		/// <summary>
 		/// Returns null for both builders so auxiliaryText set in the constructor is used.
 		/// </summary>
-		protected override string BuildPrimaryPath() {
+		protected virtual string BuildPrimaryPath() {
 			return null;
 		}
 
-		protected override string BuildSecondaryPath() {
+		protected virtual string BuildSecondaryPath() {
 			return null;
 		}
 	}

@@ -7,11 +7,11 @@ namespace MideDor.DevCon
 		/// </summary>
 		public static MideDor.OnvifMedia.VideoEncoding ConvertFormat(Gardalor.Config.VideoStreamFormats videoFormat)
 		{
-			if (videoFormat == Gardalor.Config.VideoStreamFormats.MJPG)
+			if (videoFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 				return MideDor.OnvifMedia.VideoEncoding.JPEG;
-			if (videoFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
+			if (videoFormat == Gardalor.Config.VideoStreamFormats.H264)
 				return MideDor.OnvifMedia.VideoEncoding.H264;
-			if (videoFormat == Gardalor.Config.VideoStreamFormats.MPEG4_1)
+			if (videoFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
 				return MideDor.OnvifMedia.VideoEncoding.MPEG4;
 			return MideDor.OnvifMedia.VideoEncoding.JPEG;
 		}
