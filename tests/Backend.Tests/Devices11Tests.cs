@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Gardalor;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Events;
+using Gardalor.RealTimeFrameProviding;
+using MideDor;
+using Xunit;
+
+namespace Backend.Tests
+{
+    [Collection("LogFacade.LogManager")] // the streams log through the host's log manager
+    public class Devices11Tests
+    {
+        private static ConnectionParameters Camera(string address)
+        {
+            // As the camera server starts: the plug-in host gives the streams their memory manager and log.
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "devices11-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            return new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+        }
+
+        private static void Start(CameraStreamBase stream, ManualResetEventSlim stopped)
+        {
+            stream.Stopped += (sender, args) => stopped.Set();
+            stream.StartSessionInternal();
+        }
+
+        [Fact]
+        public void TcpMotionProviderReadsTheAlarmFeedOnPort5656AndRaisesMotionThenItsEnd()
+        {
+            // The stand-in camera's alarm feed: the driver drops the first block, then a byte above '0' is motion, '0' none.
+            var listener = new TcpListener(IPAddress.Loopback, 5656);
+            listener.Start();
+            var events = new List<RawEvent>();
+            var done = new ManualResetEventSlim();
+            var camera = new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var feed = client.GetStream())
+                    {
+                        foreach (byte b in new byte[] { (byte)'9', (byte)'1', (byte)'0' })
+                        {
+                            feed.WriteByte(b);
+                            Thread.Sleep(300);
+                        }
+                        done.Wait(20000);
+                    }
+                }
+                catch (Exception) { } // the listener was stopped
+            });
+            camera.IsBackground = true;
+            camera.Start();
+
+            var stream = new TcpMotionProvider(Camera("127.0.0.1:80"), new SubStreamParameters(Gardalor.StreamTypes.Main));
+            stream.EventReceived += (sender, e) => { lock (events) events.Add(e.Event); };
+            var stopped = new ManualResetEventSlim();
+            Start(stream, stopped);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Exists(e => e is NoMotionDetectedDeviceEvent); }, 10000));
+                lock (events)
+                {
+                    var motion = Assert.IsType<MotionDetectedDeviceEvent>(events.Find(e => e is MotionDetectedDeviceEvent || e is NoMotionDetectedDeviceEvent));
+                    Assert.Equal(new System.Windows.Rect(0, 0, 1, 1), Assert.Single(motion.Rects));
+                }
+            }
+            finally
+            {
+                stream.StopSessionInternal();
+                stopped.Wait(20000);
+                done.Set();
+                listener.Stop();
+                camera.Join(5000);
+            }
+        }
+    }
+}
