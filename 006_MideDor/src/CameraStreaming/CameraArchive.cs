@@ -34,7 +34,7 @@ namespace CameraStreaming
 		{
 			// The lock is keyed by the device address, so concurrent archive queries to the same
 			// camera run one at a time.
-			using (new StreamHelpers.ScopedLock<string>(this.connectionParameters.Address))
+			using (new Basic.Utils.Threading.HashLock<string>(this.connectionParameters.Address))
 			{
 				// Set time constraints
 				var timeZone = GetDeviceTimeZone();
@@ -52,13 +52,13 @@ namespace CameraStreaming
 		{
 			var currentRecordProfile = GetRecordProfile();
 			var request = string.Format("/stw-cgi/media.cgi?msubmenu=videoprofile&action=view&Profile={0}", currentRecordProfile);
-			var response = this.cgiClient.ExecuteRequest(request);
+			var response = this.cgiClient.SendGetRequest(request);
 
 			var match = EncodingTypeRegex.Match(response);
 			var encodingType = match.Groups["encodingtype"].Value;
 
 			if (encodingType.Equals("MJPEG"))
-				return Gardalor.Config.VideoStreamFormats.JFIF;
+				return Gardalor.Config.VideoStreamFormats.MJPEG;
 
 			if (encodingType.Equals("H265"))
 				return Gardalor.Config.VideoStreamFormats.H265;
@@ -78,15 +78,15 @@ namespace CameraStreaming
 
 			try
 			{
-				var viewDate = this.cgiClient.ExecuteRequest("/stw-cgi/system.cgi?msubmenu=date&action=view");
+				var viewDate = this.cgiClient.SendGetRequest("/stw-cgi/system.cgi?msubmenu=date&action=view");
 				if (!TryParseTimeZoneOffset(viewDate, out timeZone))
 				{
-					StreamHelpers.Logger.EnqueueWarning("Failed to paint information about the chamber's time zone.");
+					Logger.Warning("Failed to paint information about the chamber's time zone.");
 				}
 			}
 			catch (Basic.Exceptions.CgiCommandExecutorException ex)
 			{
-				StreamHelpers.Logger.EnqueueError(ex, "Could not execute CGI request for information about the time zone chamber");
+				ErrorLogger.LogError(ex, "Could not execute CGI request for information about the time zone chamber");
 			}
 			// On any failure the offset stays zero, so device times are then treated as UTC
 			// instead of aborting the query.
@@ -106,7 +106,7 @@ namespace CameraStreaming
 
 			string requestParams = "/stw-cgi/recording.cgi?msubmenu=timeline&action=view" +
 				"&Type=Normal&FromDate=" + startTimeParamData + "&ToDate=" + endTimeParamData;
-			var response = this.cgiClient.ExecuteRequest(requestParams);
+			var response = this.cgiClient.SendGetRequest(requestParams);
 
 			return ParseArchiveFragments(response, devTimeZone);
 		}
@@ -131,7 +131,7 @@ namespace CameraStreaming
 		private int GetRecordProfile()
 		{
 			// Request record profile
-			var tStreamProfileList = this.cgiClient.ExecuteRequest("/stw-cgi/media.cgi?msubmenu=videoprofilepolicy&action=view");
+			var tStreamProfileList = this.cgiClient.SendGetRequest("/stw-cgi/media.cgi?msubmenu=videoprofilepolicy&action=view");
 			// If no record profile is found the group value is empty and Convert.ToInt32 throws a
 			// FormatException.
 			return Convert.ToInt32(RecordProfileRegex.Match(tStreamProfileList).Groups["recordprofileid"].Value);
