@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Events;
+using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 using MideDor;
 using Xunit;
@@ -77,6 +79,55 @@ namespace Backend.Tests
                 stream.StopSessionInternal();
                 stopped.Wait(20000);
                 done.Set();
+                listener.Stop();
+                camera.Join(5000);
+            }
+        }
+
+        [Fact]
+        public void CameraArchiveAsksTheCameraForItsTimelineInCameraTimeAndGivesTheFragmentsInUtc()
+        {
+            // A stand-in Samsung WiseNet camera on 127.0.0.1: its clock is UTC+3 (POSIX STWT-3), it has one recording.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var requests = new List<string>();
+            var camera = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var head = new StringBuilder();
+                            while (!head.ToString().EndsWith("\r\n\r\n"))
+                                head.Append((char)stream.ReadByte());
+                            string path = head.ToString().Split(' ')[1];
+                            lock (requests) requests.Add(path);
+                            string body = path.Contains("msubmenu=date") ? "POSIXTimeZone=STWT-3\r\n"
+                                : path.Contains("msubmenu=timeline") ? "Results.0.StartTime=2026-12-01 13:00:00\r\nResults.0.EndTime=2026-12-01 14:30:00\r\n" : "";
+                            var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body);
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
+                }
+                catch (Exception) { } // the listener was stopped
+            });
+            camera.IsBackground = true;
+            camera.Start();
+            try
+            {
+                var archive = Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("CameraStreaming.CameraArchive", true),
+                    Camera("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port));
+                var fragments = (List<ArchiveFragment>)archive.GetType().GetMethod("GetArchiveFragments").Invoke(archive, new object[] {
+                    new DateTime(2026, 12, 1, 9, 0, 0, DateTimeKind.Utc), new DateTime(2026, 12, 1, 12, 0, 0, DateTimeKind.Utc) });
+                var fragment = Assert.Single(fragments);
+                Assert.Equal(new DateTime(2026, 12, 1, 10, 0, 0), fragment.StartTime);
+                Assert.Equal(new DateTime(2026, 12, 1, 11, 30, 0), fragment.EndTime);
+                lock (requests)
+                    Assert.Contains("/stw-cgi/recording.cgi?msubmenu=timeline&action=view&Type=Normal&FromDate=2026-12-01%2012:00:00&ToDate=2026-12-01%2015:00:00", requests);
+            }
+            finally
+            {
                 listener.Stop();
                 camera.Join(5000);
             }
