@@ -14,14 +14,14 @@ namespace Gardalor.IpDevices
     /// </summary>
     internal class ArchiveFragmentLoader
     {
-        private readonly CgiCommandExecutor _cgiCommandExecutor;
+        private readonly CgiWebClient _cgiCommandExecutor;
         private readonly ConnectionParameters _conParams;
         private readonly TimeZoneInfo _deviceTimeZone;
 
         private readonly RateLimitedLogger _errorLogger =
             new RateLimitedLogger(10000, false);
 
-        public ArchiveFragmentLoader(ConnectionParameters conParams, CgiCommandExecutor cgiCommandExecutor, TimeZoneInfo deviceTimeZone)
+        public ArchiveFragmentLoader(ConnectionParameters conParams, CgiWebClient cgiCommandExecutor, TimeZoneInfo deviceTimeZone)
         {
             _cgiCommandExecutor = cgiCommandExecutor;
             _conParams = conParams;

@@ -20,13 +20,13 @@ namespace Gardalor.IpDevices
         private readonly ConnectionParameters _conParams;
         private readonly Lazy<TimeZoneInfo> _timeZone;
 
-        private readonly CgiCommandExecutor _cgiCommandExecutor;
+        private readonly CgiWebClient _cgiCommandExecutor;
 
         private readonly RateLimitedLogger _errorLogger =
             new RateLimitedLogger(10000, false);
 
 
-        public DeviceTimeZoneProvider(ConnectionParameters conParams, CgiCommandExecutor cgiCommandExecutor)
+        public DeviceTimeZoneProvider(ConnectionParameters conParams, CgiWebClient cgiCommandExecutor)
         {
             _cgiCommandExecutor = cgiCommandExecutor;
             _conParams = conParams;
@@ -48,7 +48,7 @@ namespace Gardalor.IpDevices
             if (!TryParseUtcOffset(result, out offset))
             {
                 _errorLogger.
-                    LogError("Omny Base time zone request error.",
+                    ThrottledError("Omny Base time zone request error.",
                         "Couldn't to get device time zone. The local time zone will be used.", false);
                 // On failure the server's local zone is used, so archive times can shift by the
                 // difference between the two zones.
@@ -63,10 +63,10 @@ namespace Gardalor.IpDevices
         private string ExecuteGetRequest(string requestUrlPart)
         {
             RequestSettings requestInfo = new RequestSettings(_conParams, requestUrlPart);
-            requestInfo.WithAuthentication(WebRequestAuthenticationType.Basic);
+            requestInfo.AuthenticationType = WebRequestAuthenticationType.Basic;
             WebRequest request = WebRequestFactory.CreateGetRequest(requestInfo);
             string result = _cgiCommandExecutor.
-                Execute(request, null, null, null);
+                DownloadString(request, null, null, null);
             return result;
         }
 
