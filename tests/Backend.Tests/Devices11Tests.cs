@@ -27,6 +27,36 @@ namespace Backend.Tests
                 "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
         }
 
+        /// <summary>A stand-in HTTP camera on 127.0.0.1: answers each request (one a connection) with the body for its path.</summary>
+        private static TcpListener HttpCamera(Func<string, string> answer, List<string> requests, out Thread camera)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            camera = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var head = new StringBuilder();
+                            while (!head.ToString().EndsWith("\r\n\r\n"))
+                                head.Append((char)stream.ReadByte());
+                            string path = head.ToString().Split(' ')[1];
+                            lock (requests) requests.Add(head.ToString());
+                            string body = answer(path);
+                            var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body);
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
+                }
+                catch (Exception) { } // the listener was stopped
+            });
+            camera.IsBackground = true;
+            camera.Start();
+            return listener;
+        }
+
         private static void Start(CameraStreamBase stream, ManualResetEventSlim stopped)
         {
             stream.Stopped += (sender, args) => stopped.Set();
@@ -88,32 +118,10 @@ namespace Backend.Tests
         public void CameraArchiveAsksTheCameraForItsTimelineInCameraTimeAndGivesTheFragmentsInUtc()
         {
             // A stand-in Samsung WiseNet camera on 127.0.0.1: its clock is UTC+3 (POSIX STWT-3), it has one recording.
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
             var requests = new List<string>();
-            var camera = new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                        using (var client = listener.AcceptTcpClient())
-                        using (var stream = client.GetStream())
-                        {
-                            var head = new StringBuilder();
-                            while (!head.ToString().EndsWith("\r\n\r\n"))
-                                head.Append((char)stream.ReadByte());
-                            string path = head.ToString().Split(' ')[1];
-                            lock (requests) requests.Add(path);
-                            string body = path.Contains("msubmenu=date") ? "POSIXTimeZone=STWT-3\r\n"
-                                : path.Contains("msubmenu=timeline") ? "Results.0.StartTime=2026-12-01 13:00:00\r\nResults.0.EndTime=2026-12-01 14:30:00\r\n" : "";
-                            var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body);
-                            stream.Write(bytes, 0, bytes.Length);
-                        }
-                }
-                catch (Exception) { } // the listener was stopped
-            });
-            camera.IsBackground = true;
-            camera.Start();
+            Thread camera;
+            var listener = HttpCamera(path => path.Contains("msubmenu=date") ? "POSIXTimeZone=STWT-3\r\n"
+                : path.Contains("msubmenu=timeline") ? "Results.0.StartTime=2026-12-01 13:00:00\r\nResults.0.EndTime=2026-12-01 14:30:00\r\n" : "", requests, out camera);
             try
             {
                 var archive = Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("CameraStreaming.CameraArchive", true),
@@ -124,7 +132,34 @@ namespace Backend.Tests
                 Assert.Equal(new DateTime(2026, 12, 1, 10, 0, 0), fragment.StartTime);
                 Assert.Equal(new DateTime(2026, 12, 1, 11, 30, 0), fragment.EndTime);
                 lock (requests)
-                    Assert.Contains("/stw-cgi/recording.cgi?msubmenu=timeline&action=view&Type=Normal&FromDate=2026-12-01%2012:00:00&ToDate=2026-12-01%2015:00:00", requests);
+                    Assert.Contains(requests, r => r.StartsWith("GET /stw-cgi/recording.cgi?msubmenu=timeline&action=view&Type=Normal&FromDate=2026-12-01%2012:00:00&ToDate=2026-12-01%2015:00:00 "));
+            }
+            finally
+            {
+                listener.Stop();
+                camera.Join(5000);
+            }
+        }
+
+        [Fact]
+        public void DeviceTimeZoneProviderReadsTheOmnyDevicesUtcOffsetWithBasicCredentials()
+        {
+            // The device writes its offset with the sign turned round: GMT-3 is UTC+3.
+            var requests = new List<string>();
+            Thread camera;
+            var listener = HttpCamera(path => "<systime><tz>GMT-3:30</tz></systime>", requests, out camera);
+            try
+            {
+                var provider = Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("Gardalor.IpDevices.DeviceTimeZoneProvider", true),
+                    Camera("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port), new CgiWebClient());
+                var zone = (TimeZoneInfo)provider.GetType().GetMethod("GetTimeZone").Invoke(provider, null);
+                Assert.Equal(new TimeSpan(3, 30, 0), zone.BaseUtcOffset);
+                lock (requests)
+                {
+                    var request = Assert.Single(requests);
+                    Assert.StartsWith("GET /action/get?subject=systime ", request);
+                    Assert.Contains("Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:secret")), request);
+                }
             }
             finally
             {
