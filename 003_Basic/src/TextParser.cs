@@ -11,4 +11,10 @@ public static class TextParser
         return LegacyStringHelper.ExtractBetweenChars(text, key, startChars, endChars);
 #pragma warning restore 618
     }
+
+    /// <summary>The same extraction under the name most callers use, also as an extension of the text.</summary>
+    public static string GetFieldValue(this string text, string key, char[] startChars, char[] endChars)
+    {
+        return ExtractBetweenChars(text, key, startChars, endChars);
+    }
 }

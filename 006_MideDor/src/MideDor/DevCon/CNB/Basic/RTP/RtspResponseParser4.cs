@@ -41,7 +41,7 @@ public class RtspResponseParser4 : RtspSessionState {
             return false;
         }
 
-        if (UseTrackId) {
+        if (UseTrackNames) {
             VideoTrackUrl = "track" + sdpMessage.GetFieldValue("trac", new char[] { 'k' }, new char[] { '%', '?' });
         }
 
@@ -61,7 +61,7 @@ public class RtspResponseParser4 : RtspSessionState {
             substringM = sdpMessage.GetFieldValue("RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
             if (!string.IsNullOrEmpty(substringM)) {
                 AudioPayloadType = int.Parse(substringM);
-                if (UseTrackId) {
+                if (UseTrackNames) {
                     AudioTrackUrl = "track" + sdpMessage.GetFieldValue("trac", new char[] { 'k' }, new char[] { '%', '?' });
                 }
                 
@@ -80,7 +80,7 @@ public class RtspResponseParser4 : RtspSessionState {
                 BinaryWriter bw = new BinaryWriter(memStr);
                 string em = string.Empty;
                 if (coding.Contains("mpeg")) {
-                    em = EncodingFormats.mpeg4_generic.ToString();
+                    em = global::Basic.Deprecated.EncodingFormats.AAC.ToString();
                     string mode = sdpMessage.GetFieldValue("mode", new char[] { ';' }, new char[] { '%' });
                     bw.Write(em.Length);
                     bw.Write(Encoding.UTF8.GetBytes(em));
@@ -88,19 +88,19 @@ public class RtspResponseParser4 : RtspSessionState {
 
                 } else if (coding.Contains("726")) {
 
-                    em = EncodingFormats.G726.ToString();
+                    em = global::Basic.Deprecated.EncodingFormats.G726.ToString();
                     string bitrate = sdpMessage.GetFieldValue("726", new char[] { '-' }, new char[] { '/' });
                     bw.Write(em.Length);
                     bw.Write(Encoding.UTF8.GetBytes(em));
                     bw.Write(Encoding.UTF8.GetBytes(bitrate));
 
                 } else if (coding.Contains("amr")) {
-                    em = EncodingFormats.AMR.ToString();
+                    em = global::Basic.Deprecated.EncodingFormats.GSMAMR.ToString();
                     bw.Write(em.Length);
                     bw.Write(Encoding.UTF8.GetBytes(em));
 
                 } else {
-                    em = EncodingFormats.G711.ToString();
+                    em = global::Basic.Deprecated.EncodingFormats.G711A.ToString();
                     bw.Write(em.Length);
                     bw.Write(Encoding.UTF8.GetBytes(em));
                 }
@@ -118,7 +118,7 @@ public class RtspResponseParser4 : RtspSessionState {
                 // The audio section has no payload number, so the session falls back to video only
                 // and still succeeds.
                 NegotiatedStreamType = RtspStreamType.VideoOnly;
-                Logger.LogError("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
+                ErrorLogger.LogError("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
             }
         } else {
             NegotiatedStreamType = RtspStreamType.VideoOnly;
