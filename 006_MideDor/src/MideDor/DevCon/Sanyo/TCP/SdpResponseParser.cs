@@ -259,7 +259,7 @@ namespace MideDor.DevCon.Sanyo.TCP
                         string text8 = string.Empty;
                         if (text7.Contains("mpeg"))
                         {
-                            text8 = Basic.Deprecated.EncodingFormats.MPEG4AACLC.ToString();
+                            text8 = global::Basic.Deprecated.EncodingFormats.AAC.ToString();
                             // For AAC, the text after "mode" and ';' up to end of line, i.e. the
                             // rest of the fmtp parameters.
                             string s = TextParser.GetFieldValue(text6, "mode", new char[]
@@ -277,7 +277,7 @@ namespace MideDor.DevCon.Sanyo.TCP
                         {
                             if (text7.Contains("726"))
                             {
-                                text8 = Basic.Deprecated.EncodingFormats.G726.ToString();
+                                text8 = global::Basic.Deprecated.EncodingFormats.G726.ToString();
                                 // For G.726, the part after "726-" up to '/', e.g. "32" from
                                 // "g726-32/8000".
                                 string s2 = TextParser.GetFieldValue(text6, "726", new char[]
@@ -295,14 +295,14 @@ namespace MideDor.DevCon.Sanyo.TCP
                             {
                                 if (text7.Contains("amr"))
                                 {
-                                    text8 = Basic.Deprecated.EncodingFormats.AMRNB.ToString();
+                                    text8 = global::Basic.Deprecated.EncodingFormats.GSMAMR.ToString();
                                     binaryWriter.Write(text8.Length);
                                     binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(text8));
                                 }
                                 else
                                 {
                                     // Any encoding not recognised above is treated as PCM mu-law.
-                                    text8 = Basic.Deprecated.EncodingFormats.PCMUlaw.ToString();
+                                    text8 = global::Basic.Deprecated.EncodingFormats.G711U.ToString();
                                     binaryWriter.Write(text8.Length);
                                     binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(text8));
                                 }
@@ -321,14 +321,14 @@ namespace MideDor.DevCon.Sanyo.TCP
                     else
                     {
                         this.Availability.AudioDecoderReady = false;
-                        Logger.LogError
+                        ErrorLogger.LogError
                         ("В RTP-сообщении отсутствует информация для аудиодекодера. " + "Возможно, устройство не поддерживает звук.");
                     }
                 }
                 else
                 {
                     this.Availability.AudioDecoderReady = false;
-                    Logger.LogError
+                    ErrorLogger.LogError
                     ("В RTP-сообщении отсутствует информация для аудиодекодера. " + "Возможно, устройство не поддерживает звук.");
                 }
             }
@@ -385,7 +385,7 @@ namespace MideDor.DevCon.Sanyo.TCP
                 else
                 {
                     this.Availability.AudioReady = false;
-                    Logger.LogError
+                    ErrorLogger.LogError
                     ("В RTP-сообщении отсутствует информация для метадаты. Возможно, устройство не поддерживает метаданные.");
                 }
             }
