@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -166,6 +167,27 @@ namespace Backend.Tests
                 listener.Stop();
                 camera.Join(5000);
             }
+        }
+
+        [Fact]
+        public void SanyoSdpReplyGivesTheVideoAndAudioTracksAndTheG726AudioConfig()
+        {
+            var parser = new MideDor.DevCon.Sanyo.TCP.SdpResponseParser
+            {
+                Availability = new MideDor.DevCon.Sanyo.Basic.RTP.Core.StreamAvailability(),
+                RequestedStreamType = MideDor.DevCon.Sanyo.Basic.RTP.Core.RtspStreamType.VideoAndAudio,
+                IncludeConfig = false
+            };
+            string sdp = "v=0\r\nContent-Base: rtsp://127.0.0.1/live/\r\nm=video 0 RTP/AVP 98\r\na=control:rtsp://127.0.0.1/live/trackID=1\r\n"
+                + "m=audio 0 RTP/AVP 100\r\na=rtpmap:100 G726-32/8000\r\na=control:rtsp://127.0.0.1/live/trackID=2\r\n";
+            Assert.True(parser.ParseSdpMedia(sdp, false));
+            Assert.Equal("rtsp://127.0.0.1/live/", parser.ContentBase);
+            Assert.Equal(98, parser.VideoPayloadType);
+            Assert.Equal(100, parser.AudioPayloadType);
+            Assert.Equal("rtsp://127.0.0.1/live/trackID=2", parser.AudioControlUrl);
+            // The audio decoder's config: the format name with its length before it, then the G.726 bit rate.
+            Assert.Equal(new byte[] { 4, 0, 0, 0 }.Concat(Encoding.UTF8.GetBytes("G72632")).ToArray(), parser.AudioConfigBytes);
+            Assert.True(parser.Availability.AudioDecoderReady);
         }
     }
 }
