@@ -14,7 +14,7 @@ namespace MideDor.DevCon.Onvif.Discovery
     /// </summary>
     class OnvifComparer : Basic.Device.Discovery.Comparers.RegexLength.RegexComparer
     {
-        protected override int Compare(Basic.Device.Discovery.Interfaces.IVerificator verificator, Basic.Device.Discovery.Interfaces.IVerificator otherVerificator)
+        protected override int Compare(Basic.Device.Discovery.Comparers.RegexLength.IRegexLengthVerificator verificator, Basic.Device.Discovery.Comparers.RegexLength.IRegexLengthVerificator otherVerificator)
         {
             INamedItem2 typedVerificator = verificator as INamedItem2;
             // An empty verificator on the left sorts it later (1); checked before the right side,
