@@ -17,6 +17,18 @@ namespace Gardalor.ClientServer
 	}
 
 	/// <summary>
+	/// Запрос времён подключения серверов системы к хранилищу (GetTimedServersConnectionsInfoRequestProcessor)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class GetTimedServersConnectionsInfoRequest : SingleObjectRequest
+	{
+		public GetTimedServersConnectionsInfoRequest(ServerUrls serverUrls, AuthInfo authInfo) : base(serverUrls, Guid.Empty, authInfo)
+		{
+		}
+	}
+
+	/// <summary>
 	/// Запрос адреса хранилища, который сохранён на сервере (GetStorageUrlRequestProcessor)
 	/// </summary>
 	[Serializable]

@@ -13,6 +13,9 @@ namespace Gardalor.ConfigProviding
 
 		public static readonly StorageStatus NonActive = new StorageStatus(false);
 
+		/// <summary>Active, but no server answers at the storage's address (GetStorageStatusRequestProcessor).</summary>
+		public static readonly StorageStatus ActiveInCorrectStorageUrl = new StorageStatus(true);
+
 		public StorageStatus(bool isActive)
 		{
 			IsActive = isActive;

@@ -1,4 +1,5 @@
 using System;
+using CommonTools.DataQueue;
 using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.ConfigProviding;
@@ -27,11 +28,11 @@ namespace ConfigStorage.RequestProcessors.Reader
 			get { return _workDone; }
 		}
 
-		public GetStorageStatusRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService)
+		public GetStorageStatusRequestProcessor(IConfigServiceHost serverProvidingService, IConfigSynchronizer configStorageService)
 		{
 			_queue = new DataQueue<StorageStatus>(1);
 			_configStorageService = configStorageService;
-			_storageLocationService = serverProvidingService.StorageLocationService;
+			_storageLocationService = serverProvidingService.StorageService;
 			queueReader = _queue;
 			MaxSentObjects = 1;
 		}
@@ -59,12 +60,12 @@ namespace ConfigStorage.RequestProcessors.Reader
 				if (request.Lifetime > 4)
 				{
 					string text = string.Format("ЕХК: Обнаруженно зацикливание запроса lifetime={0}", request.Lifetime);
-					ErrorReporter.Error(text);
+					ErrorReporter.WriteError(text);
 					// This throw is caught below and returned as a wrapped ConfigStorageException.
 					throw new ConfigStorageException(text);
 				}
 				var serverLocation = _storageLocationService.GetStorageInfo().StorageLocation;
-				NetworkProtocol protocol = NetworkProtocolProvider.GetProtocol();
+				NetworkProtocol protocol = NetworkProtocolProvider.GetNetworkProtocol();
 				var serverUrls = new ServerUrls(serverLocation, protocol);
 				StorageStatus storageStatus;
 				if (!_storageLocationService.IsStorageAvailable())
@@ -78,13 +79,13 @@ namespace ConfigStorage.RequestProcessors.Reader
 				}
 				else
 				{
-					storageStatus = _configStorageService.Writer.GetStorageStatus();
+					storageStatus = _configStorageService.ConfigStorageReader.GetStorageStatus();
 				}
 				// A storage that reports itself active but does not answer an info request at the
 				// computed URL is reported as ActiveInCorrectStorageUrl.
 				if (storageStatus.IsActive)
 				{
-					if (ServerExecutor.TryExecute(new ServerInfoRequest(serverUrls)) == null)
+					if (ServerExecutor.TryExecute(new ServerInfoRequest(serverUrls.LocalUrl)) == null)
 					{
 						_storageStatus = StorageStatus.ActiveInCorrectStorageUrl;
 						return null;

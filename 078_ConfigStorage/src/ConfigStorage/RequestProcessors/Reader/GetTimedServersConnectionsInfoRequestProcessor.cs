@@ -8,8 +8,8 @@ namespace ConfigStorage.RequestProcessors.Reader
     {
         private readonly AuthorizationService _authInfoChecker;
 
-        public GetTimedServersConnectionsInfoRequestProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService)
-            : base(serverProvidingService.StorageLocationService, configStorageService.Writer)
+        public GetTimedServersConnectionsInfoRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService)
+            : base(serverProvidingService, configStorageService.ConfigStorageReader)
         {
             _authInfoChecker = configStorageService.AuthInfoChecker;
         }
