@@ -55,6 +55,10 @@ namespace Gardalor
 			registry.Register<SaveVideowallConfigRequestProcessor>();
 			registry.Register<DetachServerRequestProcessor>();
 			registry.Register<GetConfigForConfigureRequestProcessor>();
+			registry.Register<GetStorageStatusRequestProcessor>();
+			registry.Register<GetTimedServersConnectionsInfoRequestProcessor>();
+			registry.Register<GetSingleServerCommonConfigInfoRequestProcessor>();
+			registry.Register<GetMultiServerBackupCommonConfigInfoRequestProcessor>();
 		}
 	}
 }

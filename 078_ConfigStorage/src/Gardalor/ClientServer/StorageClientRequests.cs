@@ -29,6 +29,30 @@ namespace Gardalor.ClientServer
 	}
 
 	/// <summary>
+	/// Запрос сведений (ревизии, время) об односерверной конфигурации этого сервера (GetSingleServerCommonConfigInfoRequestProcessor)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class GetSingleServerCommonConfigInfoRequest : SingleObjectRequest
+	{
+		public GetSingleServerCommonConfigInfoRequest(ServerUrls serverUrls, AuthInfo authInfo) : base(serverUrls, Guid.Empty, authInfo)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Запрос ревизий резервной копии многосерверной конфигурации на этом сервере (GetMultiServerBackupCommonConfigInfoRequestProcessor)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class GetMultiServerBackupCommonConfigInfoRequest : SingleObjectRequest
+	{
+		public GetMultiServerBackupCommonConfigInfoRequest(ServerUrls serverUrls, AuthInfo authInfo) : base(serverUrls, Guid.Empty, authInfo)
+		{
+		}
+	}
+
+	/// <summary>
 	/// Запрос адреса хранилища, который сохранён на сервере (GetStorageUrlRequestProcessor)
 	/// </summary>
 	[Serializable]

@@ -1,4 +1,5 @@
 using System;
+using CommonTools.DataQueue;
 
 using ConfigStorage.RequestProcessors;
 

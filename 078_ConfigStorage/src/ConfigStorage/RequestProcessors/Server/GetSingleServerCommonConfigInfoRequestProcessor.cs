@@ -1,4 +1,4 @@
-using ConfigStorageServer.Utils;
+using CommonTools.DataQueue;
 using System;
 using Gardalor.ClientServer;
 using Gardalor.ConfigProviding;
