@@ -1,6 +1,7 @@
 using System;
 using Gardalor;
 using Gardalor.Config;
+using Gardalor.IpDevices.Commands;
 using Gardalor.RealTimeFrameProviding;
 using ConfigStorage.RequestProcessors;
 

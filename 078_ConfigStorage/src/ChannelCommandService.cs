@@ -1,6 +1,7 @@
 using System;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
+using Gardalor.IpDevices.Commands;
 using ConfigStorage.RequestProcessors;
 
 internal class ChannelCommandService : IService, CommandContext, IChannelCommandHost
@@ -25,7 +26,7 @@ internal class ChannelCommandService : IService, CommandContext, IChannelCommand
 
     public RealTimeCameraChannel GetRealTimeCameraChannel(Guid channelId)
     {
-        var channel = ChannelAccessChecker.GetServerRealTimeCameraChannel(channelId);
+        var channel = ServerContext.GetServerRealTimeCameraChannel(channelId);
         return channel;
     }
 }

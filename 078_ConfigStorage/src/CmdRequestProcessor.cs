@@ -10,7 +10,7 @@ using Gardalor.Library;
 [RawRequestProcessorRegInfo(NeedAuth = true, RequestName = "cmd", RequestProcessorType = typeof(CmdRequestProcessor))]
 class CmdRequestProcessor : CommandRequestProcessor
 {
-    public CmdRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService, CommandProcessorExecContext commandProcessorExecContext,
+    public CmdRequestProcessor(IConfigServiceHost serverProvidingService, IServiceInitializer configStorageService, CommandContext commandProcessorExecContext,
         RequestProcessorLocator requestProcessorLocator, IAuthorizator authorizator)
     : base(serverProvidingService, commandProcessorExecContext, configStorageService, requestProcessorLocator, authorizator)
     {

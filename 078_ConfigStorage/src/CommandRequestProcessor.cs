@@ -21,13 +21,13 @@ class CommandRequestProcessor : RawRequestProcessor
     private int _networkId;
     private ResponseSender _responseSender;
 
-    private readonly IConfigService _serverProvidingService;
-    private readonly CommandProcessorExecContext _commandProcessorExecContext;
-    private readonly IConfigSynchronizer _configStorageService;
+    private readonly IConfigServiceHost _serverProvidingService;
+    private readonly CommandContext _commandProcessorExecContext;
+    private readonly IServiceInitializer _configStorageService;
     private readonly RequestProcessorLocator _requestProcessorLocator;
     private readonly IAuthorizator _authorizator;
 
-    public CommandRequestProcessor(IConfigService serverProvidingService, CommandProcessorExecContext commandProcessorExecContext, IConfigSynchronizer configStorageService, RequestProcessorLocator requestProcessorLocator, IAuthorizator authorizator)
+    public CommandRequestProcessor(IConfigServiceHost serverProvidingService, CommandContext commandProcessorExecContext, IServiceInitializer configStorageService, RequestProcessorLocator requestProcessorLocator, IAuthorizator authorizator)
     {
         if (serverProvidingService == null)
         {
@@ -76,7 +76,7 @@ class CommandRequestProcessor : RawRequestProcessor
             }
             else
             {
-                var executor = new RemoteClientCommandDispatcher(_serverProvidingService, _configStorageService);
+                var executor = new RemoteCommandDispatcher(_serverProvidingService, _configStorageService);
                 result = executor.ExecuteCommand(_commandProcessor, _commandProcessorExecContext, base.GetAuthInfo());
             }
         }
