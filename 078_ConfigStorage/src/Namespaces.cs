@@ -11,6 +11,8 @@ namespace ConfigStorage.Requests { }
 namespace ConfigStorage.Rest.Api.Dto { }
 namespace ConfigStorage.Rest.Configure.Objects.DeviceManufacturers { }
 namespace ConfigStorage.StorageProviding { }
+namespace ConfigStorageServer.Services { }
+namespace ConfigStorageServer.Utils { }
 namespace Gardalor.ActiveDirectory { }
 namespace Gardalor.AdminActionLogging { }
 namespace Gardalor.Analysis.AutoVPRSCommon { }

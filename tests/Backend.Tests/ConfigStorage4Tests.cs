@@ -12,9 +12,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The store's readers ConfigStorageModule registers, answered by the server over 127.0.0.1: the store's status (read
+    // The store's requests ConfigStorageModule registers, answered by the server over 127.0.0.1: the store's status (read
     // through the store's client), the servers' connection times, this server's own config revisions and those of the
-    // multi-server backup the plug-in keeps.
+    // multi-server backup the plug-in keeps, the store made anew on a server by an admin of this server.
     [Collection("Environment.ExitCode")]
     public class ConfigStorage4Tests : IDisposable
     {
@@ -170,6 +170,27 @@ namespace Backend.Tests
                 var info = (CommonConfigInfo)ServerExecutor.Execute(new GetSingleServerCommonConfigInfoRequest(new ServerUrls(url), Root));
                 Assert.Equal(own.RevId, info.RevId);
                 Assert.Equal(own.PrevRevId, info.PrevRevId);
+            });
+        }
+
+        [Fact]
+        public void AnAdminOfThisServerCreatesTheStoreAnewOnAServer()
+        {
+            var own = Own();
+            own.AddUser(new User { Name = "admin", PassHash = PassHash, Group = new UserGroup { Name = "Admins", IsAdmin = true, CanConfigure = true } });
+            own.AddUser(new User { Name = "operator", PassHash = PassHash, Group = new UserGroup { Name = "Operators" } });
+            RunStore(own, (url, locator) =>
+            {
+                var urls = new ServerUrls(url);
+                CommandServerFacade.ExecuteCommand(new DeactivateStorageRequest(url, Root));
+                Assert.False(new ConfigStorageClient(url, Root).ReceiveStorageStatus().IsActive);
+
+                Assert.Throws<ServerAccessDeniedException>(() => CommandServerFacade.ExecuteCommand(
+                    new EmergencyCreateStorageRequest(urls, AuthInfo.CreateFromStrings("operator", PassHash), urls, own.Servers.Single().Id)));
+                Assert.False(new ConfigStorageClient(url, Root).ReceiveStorageStatus().IsActive);
+
+                CommandServerFacade.ExecuteCommand(new EmergencyCreateStorageRequest(urls, AuthInfo.CreateFromStrings("admin", PassHash), urls, own.Servers.Single().Id));
+                Assert.True(new ConfigStorageClient(url, Root).ReceiveStorageStatus().IsActive);
             });
         }
 

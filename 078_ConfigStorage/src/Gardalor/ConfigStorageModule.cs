@@ -59,6 +59,7 @@ namespace Gardalor
 			registry.Register<GetTimedServersConnectionsInfoRequestProcessor>();
 			registry.Register<GetSingleServerCommonConfigInfoRequestProcessor>();
 			registry.Register<GetMultiServerBackupCommonConfigInfoRequestProcessor>();
+			registry.Register<EmergencyCreateStorageRequestProcessor>();
 		}
 	}
 }

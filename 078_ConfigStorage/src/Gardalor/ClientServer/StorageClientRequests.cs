@@ -53,6 +53,32 @@ namespace Gardalor.ClientServer
 	}
 
 	/// <summary>
+	/// Запрос администратора сервера на срочное создание хранилища на другом сервере: тот сервер активирует хранилище с
+	/// данным идентификатором (EmergencyCreateStorageRequestProcessor)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class EmergencyCreateStorageRequest : CommandRequest
+	{
+		private readonly string _newLocalUrl;
+
+		private readonly string _newExternalUrl;
+
+		public Guid NewStorageId;
+
+		public EmergencyCreateStorageRequest(ServerUrls serverUrls, AuthInfo authInfo, ServerUrls newServerUrls, Guid newStorageId)
+			: base(serverUrls, Guid.Empty, authInfo)
+		{
+			_newLocalUrl = newServerUrls.LocalUrl;
+			_newExternalUrl = newServerUrls.ExternalUrl;
+			NewStorageId = newStorageId;
+		}
+
+		/// <summary>The addresses of the server the store is made on (ServerUrls itself is not serialized).</summary>
+		public ServerUrls NewServerUrls => new ServerUrls(_newLocalUrl, _newExternalUrl);
+	}
+
+	/// <summary>
 	/// Запрос адреса хранилища, который сохранён на сервере (GetStorageUrlRequestProcessor)
 	/// </summary>
 	[Serializable]
