@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Gardalor.Config;
-using Localization.Strings.Configurator;
+using static Localization.Strings.Configurator;
 
 /// <summary>
 /// Converts between a SecMap with its per-channel grid bindings and the REST view profile object.

@@ -194,6 +194,39 @@ namespace Backend.Tests
             });
         }
 
+        // REST configure objects, system: a view profile (a map of the config) as the REST API gives and takes it.
+        [Fact]
+        public void AViewProfileSetThroughRestLaysTheListedChannelsOnItsGrid()
+        {
+            var config = Own();
+            var listed = new SecChannel { Name = "listed" };
+            var other = new SecChannel { Name = "other" };
+            foreach (var channel in new[] { listed, other })
+            {
+                config.ChannelsConfig.AddChannel(config.ChannelsConfig.RootSecObject, channel);
+                config.ChannelsBindings[channel.Id] = new ChannelBindings { ServerId = config.Servers.Single().Id };
+            }
+            var converter = new RestViewProfileConverter();
+            var profile = new ConfigStorage.Rest.Configure.Objects.System.RestViewProfile
+            {
+                Id = Guid.NewGuid(),
+                ChannelsPositions = new System.Collections.Generic.List<ConfigStorage.Rest.Configure.Objects.System.RestViewProfileItem>
+                {
+                    new ConfigStorage.Rest.Configure.Objects.System.RestViewProfileItem { ChannelId = listed.Id, GridIndex = 4 }
+                }
+            };
+            converter.ModifyConfig(config, profile);
+
+            var read = converter.ToRestViewProfile(config, profile.Id);
+            Assert.Equal(GridTypes.Grid3x3, read.GridType);
+            Assert.False(string.IsNullOrEmpty(read.Name));
+            Assert.Equal(4, read.ChannelsPositions.Single(p => p.ChannelId == listed.Id).GridIndex);
+            Assert.DoesNotContain(read.ChannelsPositions, p => p.ChannelId == other.Id);
+
+            profile.ChannelsPositions[0].GridIndex = 9;
+            Assert.Throws<Gardalor.Rest.Exceptions.RestParsingException>(() => converter.ModifyConfig(config, profile));
+        }
+
         [Fact]
         public void TheMultiServerBackupsRevisionsAreAnswered()
         {

@@ -48,6 +48,23 @@ namespace Gardalor.Config
 			MapsList.RemoveAll(link => Equals(link.secMap, map));
 		}
 
+		public bool MapContainsSecMap(SecMap map)
+		{
+			return MapsList.Exists(link => Equals(link.secMap, map));
+		}
+
+		/// <summary>The channel's cell on the map's grid; -1 when the channel is not on the map.</summary>
+		public int MapIndexBySecMap(SecMap map)
+		{
+			var link = MapsList.FirstOrDefault(l => Equals(l.secMap, map));
+			return link == null ? -1 : link.index;
+		}
+
+		public void MapAdd(SecMap map, int index)
+		{
+			MapsList.Add(new SecMapLink { secMap = map, index = index });
+		}
+
 		public bool IsRealTimeForbidden(UserGroup group)
 		{
 			return ForbiddenGroupsRT.Exists(forbidden => forbidden.Id == group.Id);
@@ -90,5 +107,8 @@ namespace Gardalor.Config
 	public class SecMapLink
 	{
 		public SecMap secMap;
+
+		/// <summary>The cell of the map's grid the channel stands in.</summary>
+		public int index;
 	}
 }

@@ -107,6 +107,8 @@ namespace Gardalor.Config
 
 		public IEnumerable<SecMap> SecMaps => _secMaps;
 
+		public int SecMapsCount => _secMaps.Count;
+
 		public IEnumerable<SecMapsSwitcher> SecMapsSwitchers => _secMapsSwitchers;
 
 		public List<Plan> Plans { get; set; }

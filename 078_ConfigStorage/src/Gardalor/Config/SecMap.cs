@@ -19,6 +19,9 @@ namespace Gardalor.Config
 
 		public string Name { get; set; }
 
+		/// <summary>The grid the map's channels stand in.</summary>
+		public GridTypes GridType { get; set; }
+
 		public override bool Equals(object obj)
 		{
 			return obj is SecMap other && other.Id == Id;
