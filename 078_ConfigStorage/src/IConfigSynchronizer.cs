@@ -12,6 +12,8 @@ internal interface IConfigSynchronizer : IService
 
   IConfigSaver ConfigWriter { get; }
 
+  ArchiveServerRegistry MultiServerArchiveInfoKeeper { get; }
+
   void SynchronizeServerConfig(IConfigFileStorage configFileStorage, TimedServersConnections timedServersConnections,
     VideowallLicenseChecker videowallLicenseChecker, ConnectionSettings connectionSettings, IMonitoringInfoPusher monitoringInfoPusher);
 }

@@ -19,6 +19,8 @@ internal partial class VideowallService : IService, IConfigSynchronizer
 
     public IConfigSaver ConfigWriter => GetStorageService();
 
+    public ArchiveServerRegistry MultiServerArchiveInfoKeeper => GetArchiveServerRegistry();
+
     public IConfigSaver GetStorageService()
     {
         return this._configStorageService;

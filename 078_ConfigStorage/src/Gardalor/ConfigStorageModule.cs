@@ -60,6 +60,8 @@ namespace Gardalor
 			registry.Register<GetSingleServerCommonConfigInfoRequestProcessor>();
 			registry.Register<GetMultiServerBackupCommonConfigInfoRequestProcessor>();
 			registry.Register<EmergencyCreateStorageRequestProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.ArchiveInfo.GetMultiServerArchiveInfoRequestProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.ArchiveInfo.PushArchiveServerInfoCommandProcessor>();
 		}
 	}
 }

@@ -15,8 +15,8 @@ namespace ConfigStorage.RequestProcessors.ArchiveInfo
         private readonly AuthorizationService _authInfoChecker;
         private readonly ArchiveServerRegistry _multiServerArchiveInfoKeeper;
 
-        public GetMultiServerArchiveInfoRequestProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService)
-            : base(serverProvidingService.Logger, configStorageService.ConfigStorageReader)
+        public GetMultiServerArchiveInfoRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService)
+            : base(serverProvidingService, configStorageService.ConfigStorageReader)
         {
             _authInfoChecker = configStorageService.AuthInfoChecker;
             _multiServerArchiveInfoKeeper = configStorageService.MultiServerArchiveInfoKeeper;

@@ -11,15 +11,15 @@ namespace ConfigStorage.RequestProcessors.ArchiveInfo
     {
         private readonly ArchiveServerRegistry _multiServerArchiveInfoKeeper;
 
-        public PushArchiveServerInfoCommandProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService)
-            : base(serverProvidingService.Logger, configStorageService.ConfigStorageWriter)
+        public PushArchiveServerInfoCommandProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService)
+            : base(serverProvidingService, configStorageService.ConfigWriter)
         {
             _multiServerArchiveInfoKeeper = configStorageService.MultiServerArchiveInfoKeeper;
         }
 
         protected override void ExecuteCommand(PushArchiveInfoCommand request)
         {
-            _multiServerArchiveInfoKeeper.PushArchiveServerInfo(request.ServerId, request.ArchiveServerInfo);
+            _multiServerArchiveInfoKeeper.AddOrRefreshArchiveServerInfo(request.ServerId, request.ArchiveServerInfo);
         }
     }
 }
