@@ -5,7 +5,7 @@ using Gardalor.ConfigProviding;
 /// Copies the attached system's configuration, plan images and video wall into the current store,
 /// then resets the attached system's attachments.
 /// </summary>
-internal class ConfigMerger
+internal partial class ConfigMerger
 {
 	public static void MergeSystems( IConfigStorageReceiver currentAccessor, IConfigStorageReceiver attachedSystemAccessor )
 	{

@@ -8,7 +8,7 @@ using Gardalor.Config;
 /// Builds a new configuration from the full system configuration plus the edits of a user whose
 /// rights are limited, keeping what that user cannot see.
 /// </summary>
-internal class ConfigMerger
+internal partial class ConfigMerger
 {
    private readonly User applyingConfigUser;
    private readonly CommonConfig fullConfig;

@@ -60,6 +60,7 @@ namespace Gardalor
 			registry.Register<GetSingleServerCommonConfigInfoRequestProcessor>();
 			registry.Register<GetMultiServerBackupCommonConfigInfoRequestProcessor>();
 			registry.Register<EmergencyCreateStorageRequestProcessor>();
+			registry.Register<MergeTwoSystemsRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.ArchiveInfo.GetMultiServerArchiveInfoRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.ArchiveInfo.PushArchiveServerInfoCommandProcessor>();
 		}

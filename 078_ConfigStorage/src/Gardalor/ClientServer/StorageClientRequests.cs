@@ -79,6 +79,33 @@ namespace Gardalor.ClientServer
 	}
 
 	/// <summary>
+	/// Запрос слияния двух систем: конфигурация, планы и видеостена системы присоединяемого сервера переносятся в новое
+	/// хранилище (MergeTwoSystemsRequestProcessor)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class MergeTwoSystemsRequest : CommandRequest
+	{
+		public string AttachedServerUrl;
+
+		public AuthInfo AttachedAuthInfo;
+
+		public string NewStorageUrl;
+
+		public AuthInfo NewStorageSuperAuthInfo;
+
+		public MergeTwoSystemsRequest(ServerUrls serverUrls, AuthInfo authInfo, string attachedServerUrl, AuthInfo attachedAuthInfo,
+			string newStorageUrl, AuthInfo newStorageSuperAuthInfo)
+			: base(serverUrls, Guid.Empty, authInfo)
+		{
+			AttachedServerUrl = attachedServerUrl;
+			AttachedAuthInfo = attachedAuthInfo;
+			NewStorageUrl = newStorageUrl;
+			NewStorageSuperAuthInfo = newStorageSuperAuthInfo;
+		}
+	}
+
+	/// <summary>
 	/// Запрос адреса хранилища, который сохранён на сервере (GetStorageUrlRequestProcessor)
 	/// </summary>
 	[Serializable]
