@@ -55,6 +55,14 @@ namespace Gardalor
 			registry.Register<SaveVideowallConfigRequestProcessor>();
 			registry.Register<DetachServerRequestProcessor>();
 			registry.Register<GetConfigForConfigureRequestProcessor>();
+			registry.Register<GetStorageStatusRequestProcessor>();
+			registry.Register<GetTimedServersConnectionsInfoRequestProcessor>();
+			registry.Register<GetSingleServerCommonConfigInfoRequestProcessor>();
+			registry.Register<GetMultiServerBackupCommonConfigInfoRequestProcessor>();
+			registry.Register<EmergencyCreateStorageRequestProcessor>();
+			registry.Register<MergeTwoSystemsRequestProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.ArchiveInfo.GetMultiServerArchiveInfoRequestProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.ArchiveInfo.PushArchiveServerInfoCommandProcessor>();
 		}
 	}
 }

@@ -17,6 +17,95 @@ namespace Gardalor.ClientServer
 	}
 
 	/// <summary>
+	/// Запрос времён подключения серверов системы к хранилищу (GetTimedServersConnectionsInfoRequestProcessor)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class GetTimedServersConnectionsInfoRequest : SingleObjectRequest
+	{
+		public GetTimedServersConnectionsInfoRequest(ServerUrls serverUrls, AuthInfo authInfo) : base(serverUrls, Guid.Empty, authInfo)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Запрос сведений (ревизии, время) об односерверной конфигурации этого сервера (GetSingleServerCommonConfigInfoRequestProcessor)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class GetSingleServerCommonConfigInfoRequest : SingleObjectRequest
+	{
+		public GetSingleServerCommonConfigInfoRequest(ServerUrls serverUrls, AuthInfo authInfo) : base(serverUrls, Guid.Empty, authInfo)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Запрос ревизий резервной копии многосерверной конфигурации на этом сервере (GetMultiServerBackupCommonConfigInfoRequestProcessor)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class GetMultiServerBackupCommonConfigInfoRequest : SingleObjectRequest
+	{
+		public GetMultiServerBackupCommonConfigInfoRequest(ServerUrls serverUrls, AuthInfo authInfo) : base(serverUrls, Guid.Empty, authInfo)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Запрос администратора сервера на срочное создание хранилища на другом сервере: тот сервер активирует хранилище с
+	/// данным идентификатором (EmergencyCreateStorageRequestProcessor)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class EmergencyCreateStorageRequest : CommandRequest
+	{
+		private readonly string _newLocalUrl;
+
+		private readonly string _newExternalUrl;
+
+		public Guid NewStorageId;
+
+		public EmergencyCreateStorageRequest(ServerUrls serverUrls, AuthInfo authInfo, ServerUrls newServerUrls, Guid newStorageId)
+			: base(serverUrls, Guid.Empty, authInfo)
+		{
+			_newLocalUrl = newServerUrls.LocalUrl;
+			_newExternalUrl = newServerUrls.ExternalUrl;
+			NewStorageId = newStorageId;
+		}
+
+		/// <summary>The addresses of the server the store is made on (ServerUrls itself is not serialized).</summary>
+		public ServerUrls NewServerUrls => new ServerUrls(_newLocalUrl, _newExternalUrl);
+	}
+
+	/// <summary>
+	/// Запрос слияния двух систем: конфигурация, планы и видеостена системы присоединяемого сервера переносятся в новое
+	/// хранилище (MergeTwoSystemsRequestProcessor)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class MergeTwoSystemsRequest : CommandRequest
+	{
+		public string AttachedServerUrl;
+
+		public AuthInfo AttachedAuthInfo;
+
+		public string NewStorageUrl;
+
+		public AuthInfo NewStorageSuperAuthInfo;
+
+		public MergeTwoSystemsRequest(ServerUrls serverUrls, AuthInfo authInfo, string attachedServerUrl, AuthInfo attachedAuthInfo,
+			string newStorageUrl, AuthInfo newStorageSuperAuthInfo)
+			: base(serverUrls, Guid.Empty, authInfo)
+		{
+			AttachedServerUrl = attachedServerUrl;
+			AttachedAuthInfo = attachedAuthInfo;
+			NewStorageUrl = newStorageUrl;
+			NewStorageSuperAuthInfo = newStorageSuperAuthInfo;
+		}
+	}
+
+	/// <summary>
 	/// Запрос адреса хранилища, который сохранён на сервере (GetStorageUrlRequestProcessor)
 	/// </summary>
 	[Serializable]
