@@ -3,7 +3,7 @@ using Gardalor;
 using QuabeTec.Decoders.Video.Common;
 using QuabeTec.PlatformInvoke;
 
-internal class AlternativeH264IppDecoder : BufferedFrameDecoderBase, IDisposable
+internal partial class AlternativeH264IppDecoder : BFrameData, IDisposable
 {
     private readonly IppDeinterlacingMethod _deinterlacingMethod;
     private bool _isInitialized;
@@ -12,9 +12,9 @@ internal class AlternativeH264IppDecoder : BufferedFrameDecoderBase, IDisposable
     private int _imageSize;
     private int _quarterImageSize;
 
-    public override bool IsReady => _isInitialized;
+    public override bool IsInitialized => _isInitialized;
 
-    public override byte[] OutputBuffer => _specInitData;
+    public override byte[] SpecInitData => _specInitData;
 
     private IntPtr _decoder = IntPtr.Zero;
     private IntPtr _info = IntPtr.Zero;
@@ -33,13 +33,13 @@ internal class AlternativeH264IppDecoder : BufferedFrameDecoderBase, IDisposable
     /// Same order as the MPEG-4 decoder: keep the header, free the old native decoder under the
     /// lock, then create a new one.
     /// </summary>
-    public override unsafe int ParseHeader(byte[] data)
+    public override unsafe int Initialize(byte[] data)
     {
         lock (_syncRoot)
         {
             _specInitData = data;
 
-            Release();
+            ReleaseDecoder();
 
             var dec = IntPtr.Zero;
             var info = IntPtr.Zero;
@@ -116,7 +116,7 @@ internal class AlternativeH264IppDecoder : BufferedFrameDecoderBase, IDisposable
         Dispose(false);
     }
 
-    public override unsafe void Release()
+    public override unsafe void ReleaseDecoder()
     {
         lock (_syncRoot)
         {
@@ -151,7 +151,7 @@ internal class AlternativeH264IppDecoder : BufferedFrameDecoderBase, IDisposable
         {
             try
             {
-                Release();
+                ReleaseDecoder();
             }
             catch (Exception ex)
             {

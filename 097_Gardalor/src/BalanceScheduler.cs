@@ -11,7 +11,7 @@ internal class BalanceScheduler
     {
         // One state object holds the balancer, the limits, the stream info and the estimator, so
         // the event handlers and the loop share them.
-        var loopState = new BalanceLoopState { channel = balancer, budget = decoderChannel, state = streamInfo, delayMs = delay, estimator = new LoadEstimator(streamInfo.DeviceId) };
+        var loopState = new BalanceLoopState { channel = balancer, budget = decoderChannel, state = streamInfo, delayMs = delay, estimator = new LoadEstimator(streamInfo.Id) };
         balancer.BeforeUpdate += loopState.OnLoadUpdated;
         balancer.AfterUpdate += loopState.OnChannelClosed;
         // The loop has no exit and no cancellation; it runs until the process ends.

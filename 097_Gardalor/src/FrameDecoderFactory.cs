@@ -76,7 +76,7 @@ public abstract class FrameDecoderFactory : IService, IDecoderFactory
 			IVideoStreamInfo streamInfo = this.CreateDecodeScheduler();
 			DecoderChannel channel = new DecoderChannel(80.0, 70.0, 3.0, 6.0, AppDefaults.DefaultWindowSize, streamInfo);
 			DxvaBalancer balancer = new DxvaBalancer(new CameraStreamSizeResolver(this.cameraStreamsSource), channel, this.renderParams);
-			BalanceScheduler.Schedule(balancer, channel, streamInfo, 10000);
+			BalanceScheduler.Start(balancer, channel, streamInfo, 10000);
 			this.dxvaBalancer = balancer;
 		}
 		return this.dxvaBalancer;

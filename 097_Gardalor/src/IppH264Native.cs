@@ -122,7 +122,7 @@ public static class IppH264Native
         }
         catch (Exception e)
         {
-            ErrorLogger.Exception(e, "Ошибка при преобразовации цвета из YCbCr420 в BGR24");
+            ErrorLogger.LogError(e, "Ошибка при преобразовации цвета из YCbCr420 в BGR24");
             return -1;
         }
         return error;

@@ -6,7 +6,7 @@ using QuabeTec.PlatformInvoke;
 /// <summary>
 /// Декодер Mpeg4 с использованием библиотеки ipp.
 /// </summary>
-internal class Mpeg4IppDecoder : VideoDecoderBase, IDisposable
+internal partial class Mpeg4IppDecoder : VideoDecoderBase, IDisposable
 {
     /// <summary>
     /// Stored only after the native initializer succeeds; a failed call leaves the handles at zero
@@ -29,7 +29,7 @@ internal class Mpeg4IppDecoder : VideoDecoderBase, IDisposable
     private byte[] _frameBuffer;
     private byte _state;
     public override byte[] SpecInitData { get { return _specInitData; } }
-    public override bool IsReady { get { return _isInitialized; } }
+    public override bool IsInitialized { get { return _isInitialized; } }
 
     private readonly object _syncRoot = new object();
 
@@ -68,7 +68,7 @@ internal class Mpeg4IppDecoder : VideoDecoderBase, IDisposable
 
             // Frees the previous native decoder before creating a new one; re-initializing without
             // this would leak it.
-            Release();
+            ReleaseDecoder();
 
             var dec = IntPtr.Zero;
             var info = IntPtr.Zero;
@@ -115,7 +115,7 @@ internal class Mpeg4IppDecoder : VideoDecoderBase, IDisposable
     /// <summary>
     /// Освобождение ресурсов декодера
     /// </summary>
-    public override unsafe void Release()
+    public override unsafe void ReleaseDecoder()
     {
         lock (_syncRoot)
         {
@@ -152,7 +152,7 @@ internal class Mpeg4IppDecoder : VideoDecoderBase, IDisposable
         {
             try
             {
-                Release();
+                ReleaseDecoder();
             }
             catch (Exception ex)
             {

@@ -24,6 +24,11 @@ namespace Gardalor.Sound
             ReleaseDecoder();
         }
 
+        public AACFormat Format
+        {
+            get { return _format; }
+        }
+
         public override FrameEncodingFormats EncodingFormat
         {
             get { return FrameEncodingFormats.AAC; }
