@@ -2,14 +2,20 @@ using System;
 
 /// <summary>
 /// The decoding server's own services: its starter (ServerLauncher, RawFrameProviderService), which the watchdog
-/// resolves to start the server. The decoding service the starter takes (FrameDecodingService, FrameServiceFactory
-/// over the decoders) is not built yet, so it is not registered here.
+/// resolves to start the server, and the decoding service the starter takes (FrameDecodingService, FrameServiceFactory
+/// over the decoder factory DecoderFactory and the channels of the common configuration, which this process is given
+/// none of (an empty CommonConfig); it holds no live channels, so the stream sizes are unknown).
 /// </summary>
 class DecodingModule : RegistrationModule
 {
     public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
     {
         registry.Register<ServerLauncher, RawFrameProviderService>();
+        registry.Register<Gardalor.ICameraStreamsSource, LiveCameraStreamsSource>();
+        registry.Register<IDecoderFactory, DecoderFactory>();
+        registry.Register<FrameDecodingService, FrameServiceFactory>();
+        registry.Register<Gardalor.Config.IChannelsConfigReader, Gardalor.Config.ChannelsConfigReader>();
+        registry.RegisterInstance(new Gardalor.Config.CommonConfig());
     }
 }
 
