@@ -7,7 +7,7 @@ namespace Gardalor
 	{
 		None = 0,
 		Audio = 1L << 0,
-		BlurLevel = 1L << 1,
+		BlurLevel = 1L << 12,
 		BmpDecoderInformationRequired = 1L << 2,
 		Both = 1L << 3,
 		Bytes = 1L << 4,
@@ -18,7 +18,7 @@ namespace Gardalor
 		DirectManagedRGB = 1L << 9,
 		Fast = 1L << 10,
 		Frame = 1L << 11,
-		FrameBGR = 1L << 12,
+		FrameBGR = 1L << 1,
 		FrameBGRSmall = 1L << 13,
 		FrameChanged = 1L << 14,
 		FrameRawYCrCb = 1L << 15,
@@ -39,7 +39,7 @@ namespace Gardalor
 		Normal = 1L << 30,
 		NotSkipDecoding = 1L << 31,
 		PictureParameters = 1L << 32,
-		RawBitmap = 1L << 33,
+		RawBitmap = FrameBGR,
 		ReceiveEntryFrameId = 1L << 34,
 		ReceiveRawData = 1L << 35,
 		ReqTypeInterleaveBuffer = 1L << 36,
@@ -156,7 +156,6 @@ namespace Gardalor
 		PNG,
 		RGB,
 		RGB24,
-		RGB32,
 		Rgb24,
 		Rgb32,
 		RgbWithAlpha,
@@ -168,6 +167,7 @@ namespace Gardalor
 		Yuv,
 		Yuv420,
 		Yuv444,
+		RGB32 = Format32bppArgb,
 	}
 
 	/// <summary>What a frame carries.</summary>

@@ -12,7 +12,7 @@ internal class FFmpegVideoDecoder : VideoDecoderBase, IDisposable
 
 	public FFmpegVideoDecoder(McPixelFormats pixelsFormat, IppScaleQuality scaleQuality, Int32Size decodingResolution)
 	{
-		_ffmpegVideoDecoder = new NativeVideoDecoder(FFmpegCodecId.H264, pixelsFormat, scaleQuality, decodingResolution);
+		_ffmpegVideoDecoder = new NativeVideoDecoder(FFmpegCodecId.MPEG4, pixelsFormat, scaleQuality, decodingResolution);
 	}
 
 	public override Byte[] SpecInitData

@@ -12,7 +12,7 @@ public class IFrameSubscriber
 	{
 		SubscriberId = subscriberId;
 		VideoRequiredType = videoRequiredType;
-		SubscriberParams = new DecodingSubscriberParams { MaxConcurrentUsedDecodedFrame = maxConcurrentUsedDecodedFrame };
+		SubscriberParams = new DecodingSubscriberParams { MaxConcurrentUsedDecodedFrame = maxConcurrentUsedDecodedFrame, VideoRequiredType = videoRequiredType };
 	}
 
 	public Guid SubscriberId { get; }

@@ -28,7 +28,6 @@ public static class PixelFormatInfo
 			case McPixelFormats.Bgra32:
 			case McPixelFormats.BGRA32:
 			case McPixelFormats.Rgb32:
-			case McPixelFormats.RGB32:
 			case McPixelFormats.Format32bpp:
 			case McPixelFormats.Format32bppArgb:
 			case McPixelFormats.Format32bppPArgb:

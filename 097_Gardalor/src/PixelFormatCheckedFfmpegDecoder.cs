@@ -36,7 +36,7 @@ internal class PixelFormatCheckedFfmpegDecoder : BFrameData, IDisposable
 
         // Nothing is initialized here; the decoder stays not ready until Initialize passes it the
         // stream header.
-        _decoder = new NativeVideoDecoder(FFmpegCodecId.MPEG4, pixelFormat, scaleQuality, bufferSize);
+        _decoder = new NativeVideoDecoder(FFmpegCodecId.H264, pixelFormat, scaleQuality, bufferSize);
     }
 
     public override int Initialize(byte[] data)

@@ -9,12 +9,12 @@ namespace Backend.Tests
 {
     public class CpuDecodingTests
     {
-        // Two MPEG-4 frames of 32 x 32 as libavcodec's encoder writes them: the key frame (dark left half, bright right
-        // half), led by the stream's header up to the frame's start code 00 00 01 B6; then the next frame, which
+        // Two H.264 frames of 32 x 32 as libavcodec's x264 encoder writes them: the key frame (dark left half, bright
+        // right half), led by the stream's parameter sets (SPS, PPS: its first 33 bytes); then the next frame, which
         // depends on it (bright left, dark right).
         private static readonly byte[] KeyFrame = Convert.FromBase64String(
-            "AAABsAEAAAG1iRMAAAEAAAABIADEjYgAzQEEBBRjAAABskxhdmM1OS4zNy4xMDAAAAGzABAHAAABthBgUYKdt/GBoG38bbfxtt+/");
-        private static readonly byte[] FollowingFrame = Convert.FromBase64String("AAABtlDwJOBjcALZwMbgZ38=");
+            "AAAAAWdCwAraJaEAAAMAAQAAAwAyjxImoAAAAAFozg/IAAABZYiEOiYoAAjHyYoAAl5V14A=");
+        private static readonly byte[] FollowingFrame = Convert.FromBase64String("AAAAAUGaICKwEB4BAefz+A==");
 
         private static PixelFormatCheckedFfmpegDecoder NewDecoder()
         {
@@ -37,7 +37,7 @@ namespace Backend.Tests
         public void KeyFrameIsDecodedOnTheCpuThroughItsFrameAndTheFFmpegDecoder()
         {
             var decoder = NewDecoder();
-            var frame = Prepare(new IntraFrameDecoder(ByteArrayFactory.Create(KeyFrame)) { ReferenceBytes = KeyFrame.Take(54).ToArray() }, decoder);
+            var frame = Prepare(new IntraFrameDecoder(ByteArrayFactory.Create(KeyFrame)) { ReferenceBytes = KeyFrame.Take(33).ToArray() }, decoder);
 
             Assert.Equal(DecodeStatus.Success, frame.Decode(FrameDecodings.Full));
             Assert.True(frame.IsDecodedAs(FrameDecodings.Partly));
@@ -61,7 +61,7 @@ namespace Backend.Tests
             Assert.True(early.IsDecodingFailed(FrameDecodings.Full));
             Assert.False(decoder.IsInitialized);
 
-            var key = Prepare(new IntraFrameDecoder(ByteArrayFactory.Create(KeyFrame)) { ReferenceBytes = KeyFrame.Take(54).ToArray() }, decoder);
+            var key = Prepare(new IntraFrameDecoder(ByteArrayFactory.Create(KeyFrame)) { ReferenceBytes = KeyFrame.Take(33).ToArray() }, decoder);
             Assert.Equal(DecodeStatus.Success, key.Decode(FrameDecodings.Full));
             var next = Prepare(new InterFrameDecoder(ByteArrayFactory.Create(FollowingFrame)), decoder);
             Assert.Equal(DecodeStatus.Success, next.Decode(FrameDecodings.Full));

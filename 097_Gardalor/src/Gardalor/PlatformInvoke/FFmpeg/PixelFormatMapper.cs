@@ -22,7 +22,6 @@ namespace Gardalor.PlatformInvoke.FFmpeg
 				case McPixelFormats.Bgra32:
 				case McPixelFormats.BGRA32:
 				case McPixelFormats.Rgb32:
-				case McPixelFormats.RGB32:
 				case McPixelFormats.Format32bpp:
 				case McPixelFormats.Format32bppArgb:
 				case McPixelFormats.RgbWithAlpha:
