@@ -8,16 +8,16 @@ using System.Configuration.Install;
 /// Runs the wrapped daemon under a service controller. The controller's run event constructs and
 /// starts the daemon, and its started and stopped events are re-raised from this host.
 /// </summary>
-public class DaemonServiceHost : IDaemon
+public class DaemonServiceHost : IChannelEvents
 {
-    private readonly IDaemon _daemon;
-    private IServiceStatusReporter _statusReporter;
-    private IServiceContainer _container;
+    private readonly IChannelEvents _daemon;
+    private ApplicationTerminator _statusReporter;
+    private IServiceLocator _container;
     private readonly DaemonSettings _settings;
     private IServiceController _controller;
     public DaemonSettings Settings { get { return _settings; } }
 
-    public DaemonServiceHost(IDaemon daemon, DaemonSettings settings)
+    public DaemonServiceHost(IChannelEvents daemon, DaemonSettings settings)
     {
         _daemon = daemon;
         _settings = settings;
@@ -41,37 +41,37 @@ public class DaemonServiceHost : IDaemon
         throw new DaemonInstallerNotFoundException("Требуется установщик приложения в качестве службы в windows");
     }
 
-    public void Construct(IServiceContainer container)
+    public void Construct(IServiceLocator container)
     {
         // Settings must be stored before any installer instance is created, because the
         // DaemonInstallerBase constructor throws while they are null.
         DaemonInstallerBase.Settings = _settings;
         EnsureInstallerExists();
         _container = container;
-        var factory = container.Resolve<IModule>().GetControllerFactory();
-        _controller = factory.CreateController(_settings);
-        _controller.AddStartedHandler(OnControllerStarted);
-        _controller.AddStoppedHandler(OnControllerStopped);
-        _controller.AddRunHandler(OnRunRequested);
-        _controller.AddTerminatedHandler(OnTerminated);
+        var factory = container.Resolve<IDaemonControllerFactory>();
+        _controller = factory.CreateServiceController(_settings);
+        _controller.AddStarting(OnControllerStarted);
+        _controller.AddStopped(OnControllerStopped);
+        _controller.AddStarting(OnRunRequested);
+        _controller.AddStopped(OnTerminated);
     }
 
-    public void Run(IServiceStatusReporter statusReporter)
+    public void Run(ApplicationTerminator statusReporter)
     {
         _statusReporter = statusReporter;
         // The reporter must be set before Start, since the run and terminated handlers use it.
-        _controller.Start();
+        _controller.Launch();
     }
 
     public void Release()
     {
         // Handlers are detached before Stop, so events raised while stopping no longer reach this
         // host.
-        _controller.RemoveStartedHandler(OnControllerStarted);
-        _controller.RemoveStoppedHandler(OnControllerStopped);
-        _controller.RemoveRunHandler(OnRunRequested);
-        _controller.RemoveTerminatedHandler(OnTerminated);
-        _controller.Stop();
+        _controller.RemoveStarting(OnControllerStarted);
+        _controller.RemoveStopped(OnControllerStopped);
+        _controller.RemoveStarting(OnRunRequested);
+        _controller.RemoveStopped(OnTerminated);
+        _controller.Shutdown();
         _daemon.Release();
     }
 
@@ -84,7 +84,7 @@ public class DaemonServiceHost : IDaemon
 
     private void OnTerminated(object sender, EventArgs e)
     {
-        _statusReporter.ReportStatus(0, "ApplicationDemonStopped");
+        _statusReporter.Terminate(0, "ApplicationDemonStopped");
     }
 
     public event System.EventHandler Started;
