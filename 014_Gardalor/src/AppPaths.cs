@@ -94,6 +94,12 @@ internal static class AppPaths
         return AppDomain.CurrentDomain.BaseDirectory;
     }
 
+    /// <summary>The folder the product's helper programs (the JPEG decoder host) lie in: the program's folder.</summary>
+    internal static string GetDataRootPath()
+    {
+        return GetInstallFolder();
+    }
+
     /// <summary>The folder a downloaded server update is unpacked to and its scripts report their result in.</summary>
     internal static string GetUpdatesFolder()
     {

@@ -17,5 +17,6 @@ internal static class ProcessNames
     internal const string PlayerProcessName = Brand + "Player";
     internal const string UpdaterProcessName = Brand + "Updater";
     internal const string HelperProcessName = Brand + "Helper";
+    internal const string NjpegDecoderHost = Brand + "NjpegDecoderHost";
     internal const string ServerProcessName = AppConstants.GalsaVelExeFileName;
 }

@@ -14,7 +14,7 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 	/// </summary>
 	~ExternalProcessJpegDecoder()
 	{
-		this.ReleaseSession();
+		this.ReleaseDecoder();
 	}
 
 	/// <summary>
@@ -110,7 +110,7 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 		catch (Exception ex)
 		{
 			// The message reads "Error while fully decoding an NJPEG frame".
-			LogManager.GetLogger("ErrorDecoder").LogInfoException(ex, "Ошибка при полном декодировании кадра NJPEG");
+			ErrorLogger.GetLogger("ErrorDecoder").LogInfoException(ex, "Ошибка при полном декодировании кадра NJPEG");
 			return false;
 		}
 		return true;
@@ -136,7 +136,7 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 		}
 		catch (Exception ex)
 		{
-			LogManager.Error(ex, "F33C4A2A-8150-4737-BEEA-B659FF2C4B78");
+			ErrorLogger.Error(ex, "F33C4A2A-8150-4737-BEEA-B659FF2C4B78");
 		}
 		finally
 		{
@@ -158,7 +158,7 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 	/// <summary>
 	/// Runs once per instance; after this, DecodeFrame always returns false.
 	/// </summary>
-	public override void ReleaseSession()
+	public override void ReleaseDecoder()
 	{
 		try
 		{
@@ -210,7 +210,7 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 		}
 		catch (Exception ex)
 		{
-			LogManager.Error(ex, "7F829C07-667A-4222-9867-1FEE2E801C73");
+			ErrorLogger.Error(ex, "7F829C07-667A-4222-9867-1FEE2E801C73");
 		}
 	}
 
