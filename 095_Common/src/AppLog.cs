@@ -17,6 +17,11 @@ public static class AppLog
 		Error(exception, message);
 	}
 
+	public static void Exception(Exception exception, string message)
+	{
+		Error(exception, message);
+	}
+
 	public static void Warn(string message)
 	{
 		Trace.TraceWarning(message);

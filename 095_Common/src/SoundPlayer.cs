@@ -151,7 +151,7 @@ public class WaveOutPlayer : ISoundPlayer
             }
             if ( _mThread.IsAlive )
             {
-                _mThread.Join(minuteInMs / 2);
+                _mThread.TryJoin(minuteInMs / 2);
             }
             _mThread = null;
         }

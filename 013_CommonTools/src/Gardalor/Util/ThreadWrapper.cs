@@ -65,6 +65,8 @@ namespace Gardalor.Util
 		{
 			return _thread.Join(timeoutMs);
 		}
+
+		public bool IsAlive => _thread.IsAlive;
 	}
 
 	public static class ThreadUtils
