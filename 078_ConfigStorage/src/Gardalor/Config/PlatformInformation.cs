@@ -11,7 +11,7 @@ namespace Gardalor.Config
 	[GardalorSerializable]
 	public class PlatformInformation
 	{
-		public PlatformInformation(PlatformOperatingSystem operatingSystem, PlatformDisabledFeatures platformDisabledFeatures, Version osVersion)
+		public PlatformInformation(PlatformOperatingSystem operatingSystem, PlatformDisabledFeatures platformDisabledFeatures, System.Version osVersion)
 		{
 			OperatingSystem = operatingSystem;
 			PlatformDisabledFeatures = platformDisabledFeatures;
@@ -22,7 +22,7 @@ namespace Gardalor.Config
 
 		public PlatformDisabledFeatures PlatformDisabledFeatures { get; }
 
-		public Version OsVersion { get; }
+		public System.Version OsVersion { get; }
 
 		public override bool Equals(object obj)
 		{
