@@ -8,10 +8,10 @@ internal class ClientVersionInfo : IClientVersionInfo
         return RegistryReader.GetLocalMachineValue(GuardRegistryKeyPath, Path);
     }
 
-    public Version GetVersion()
+    public System.Version GetVersion()
     {
         // new Version throws if the registry value is missing or not in version format.
-        return new Version(RegistryReader.GetLocalMachineValue(GuardRegistryKeyPath, Version));
+        return new System.Version(RegistryReader.GetLocalMachineValue(GuardRegistryKeyPath, Version));
     }
 
     private const string Path = "Path";
@@ -22,5 +22,5 @@ internal class ClientVersionInfo : IClientVersionInfo
     /// Recomputed on every access, always with the default location and mode.
     /// </summary>
     private static string GuardRegistryKeyPath
-        => RegistryAccess.GetAppRegistryKeyPath(GuardRegistryKey, default(RegistryKeyLocation), default(RegistryKeyLocationMode));
+        => RegistryPaths.GetBrandAppPath(GuardRegistryKey, default(RegistryKeyLocation), default(RegistryKeyLocationMode));
 }

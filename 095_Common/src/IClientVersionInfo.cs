@@ -7,5 +7,5 @@ public interface IClientVersionInfo
 {
 	string GetPath();
 
-	Version GetVersion();
+	System.Version GetVersion();
 }
