@@ -24,6 +24,9 @@ public class FrameSize
 		Height = height;
 	}
 
+	/// <summary>A size of 0 x 0 (a new instance each time, since a FrameSize can be changed).</summary>
+	public static FrameSize Empty => new FrameSize(0, 0);
+
 	public int GetArea()
 	{
 		return Height * Width;
