@@ -1,0 +1,44 @@
+using System;
+using System.Net;
+using System.Threading;
+using Gardalor.ConfigProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // The main server as ServiceStartup.Run starts it (build/Server's Main): the ServerHost in its ServiceWrapper, run
+    // by CameraServiceFactory over SingleServerConfigModule's modules. With no licence key (the dongle stand-ins find
+    // none) the server's own start sets the state Failed; its client-server port still answers, and the run stops and
+    // releases the host.
+    [Collection("Environment.ExitCode")]
+    public class ServerStartTests
+    {
+        [Fact]
+        public void ServerStartsWithoutAKeyAnswersOnItsPortAndStops()
+        {
+            var host = new ServerHost();
+            var wrapper = new ServiceWrapper(host, new ServiceInstaller("GalsaVel"));
+            var stopped = false;
+            wrapper.Stopped += (s, e) => stopped = true;
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(wrapper, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != Gardalor.ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                Assert.Equal(Gardalor.ServerStates.Failed, state.GetServerState());
+
+                var port = run.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
+                using (var client = new WebClient())
+                    Assert.Contains("<IsWebSocketSupported>false</IsWebSocketSupported>", client.DownloadString("http://127.0.0.1:" + port + "/websocketsupport"));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+            Assert.True(stopped);
+        }
+    }
+}
