@@ -54,6 +54,9 @@ internal static class AppPaths
     }
 
     /// <summary>The archive's config (ArchiveConfig: its id, sizes, database) the server keeps in its data folder.</summary>
+    /// <summary>The server's logs folder (LoggerFactory writes there).</summary>
+    internal static string GetLogsDirectoryPath() { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs"); }
+
     internal static string GetArchiveConfigPath()
     {
         return Path.Combine(AppDataLocator.GetAppDataPath(), "ArchiveConfig");

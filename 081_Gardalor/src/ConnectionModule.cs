@@ -36,5 +36,7 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<ServerConfigurationInfoRequestProcessor>();
 		registry.Register<SetOrGetTimeRequestProcessor>();
 		registry.Register<ClientApiResourceController>();
+		registry.Register<GetLogsRequestProcessor>();
+		registry.Register<ChannelStatisticRequestProcessor>();
 	}
 }

@@ -21,6 +21,12 @@ public class PlatformServicesProvider : IPlatformServicesProvider
 		return _platformServices;
 	}
 
+	/// <summary>Zips folders and files (the server's logs for a client).</summary>
+	internal ZipArchiver GetZipService()
+	{
+		return _zipUtils;
+	}
+
 	public Gardalor.Util.ZipHelper.IEventBus GetZipUtilsService()
 	{
 		return _zipUtils;

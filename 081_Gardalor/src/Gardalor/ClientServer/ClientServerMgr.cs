@@ -31,9 +31,8 @@ namespace Gardalor.ClientServer
             _services = services;
             foreach (var type in processors.ProcessorTypes)
             {
-                var regInfo = (RawRequestProcessorRegInfoAttribute)type
-                    .GetCustomAttributes(typeof(RawRequestProcessorRegInfoAttribute), false).FirstOrDefault();
-                if (regInfo != null)
+                foreach (RawRequestProcessorRegInfoAttribute regInfo in type
+                    .GetCustomAttributes(typeof(RawRequestProcessorRegInfoAttribute), false))
                     _rawProcessors[regInfo.RequestName ?? string.Empty] = regInfo;
                 var requestType = GetRequestType(type);
                 if (requestType != null && !type.IsAbstract)

@@ -55,7 +55,7 @@ namespace Gardalor.ClientServer
                         return;
                     }
                     _platformServicesProvider.GetZipService()
-                        .CreateFromDirectory(AppPaths.GetLogsDirectoryPath(), zipLogsFullPath);
+                        .ZipDirectory(AppPaths.GetLogsDirectoryPath(), zipLogsFullPath);
                     lock (_lockObj)
                     {
                         _workStatus = GetLogsRequest.Status.Finished;

@@ -7,7 +7,7 @@ namespace Gardalor.ClientServer
     /// new RequestProcessorType. A processor needs an authorised user unless NeedAuth is false; it needs the
     /// licence only where NeedLicense is set.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public class RawRequestProcessorRegInfoAttribute : Attribute
     {
         public RawRequestProcessorRegInfoAttribute()

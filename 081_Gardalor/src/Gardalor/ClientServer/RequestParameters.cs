@@ -95,9 +95,14 @@ namespace Gardalor.ClientServer
             get { return _parameters == null ? null : _parameters.GetClientData(); }
         }
 
+        /// <summary>The credentials of the request being answered.</summary>
+        protected AuthInfo AuthInfo { get; private set; }
+
         protected ServerRequest GetRequestToProcess(ServerRequest received)
         {
-            return _parameters == null || _parameters.Request == null ? received : _parameters.Request;
+            var request = _parameters == null || _parameters.Request == null ? received : _parameters.Request;
+            AuthInfo = request.AuthInfo;
+            return request;
         }
     }
 }
