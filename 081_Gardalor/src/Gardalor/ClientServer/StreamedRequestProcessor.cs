@@ -5,7 +5,7 @@ using CommonTools.DataQueue;
 namespace Gardalor.ClientServer
 {
     /// <summary>
-    /// The processor of a request answered with data: after _Initialize and a successful _ValidateRequestSafe,
+    /// The processor of a request answered with data: after a successful _ValidateRequestSafe and _Initialize,
     /// _PrepareDataForSending is called until the work is done (_WorkDone), and what it put into the queue
     /// (queueReader) is sent, at most MaxSentObjects objects (0: no limit); _Release ends the request.
     /// </summary>
@@ -66,12 +66,12 @@ namespace Gardalor.ClientServer
         {
             var typedRequest = (TRequest)GetRequestToProcess(request);
             var sent = new List<object>();
+            var error = _ValidateRequestSafe(typedRequest);
+            if (error != null)
+                throw error;
             _Initialize(typedRequest);
             try
             {
-                var error = _ValidateRequestSafe(typedRequest);
-                if (error != null)
-                    throw error;
                 while (MaxSentObjects <= 0 || sent.Count < MaxSentObjects)
                 {
                     var workDone = _WorkDone;
