@@ -4,7 +4,7 @@ using Gardalor;
 /// <summary>
 /// Carries only the license parameters, set from outside.
 /// </summary>
-class LicensedReservingService : ILicenseAware, IService
+class LicensedReservingService : ILicenseAware, IService, ILicenseParametersReader
 {
     public LicParams LicenseParameters { get; set; }
 }
