@@ -2,7 +2,7 @@
 /// The server's channels: the push subsystem push channels' streams arrive from (no setting names the port its
 /// links come on, so it is registered over any free port and not started), the registry of the mobile clients'
 /// devices with its daily sweep of inactive ones (the server's cleanup task), and the mobile push service that sends
-/// the devices their notifications.
+/// the devices their notifications; a client leaving a channel's multicast stream (ExitMulticastRequestProcessor).
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
@@ -14,5 +14,10 @@ public class ChannelModule : RegistrationModule
 		registry.Register<Gardalor.MobilePush.IMobilePushService, Gardalor.MobilePush.MobilePush>();
 		registry.Register<IMobilePushSender, MessageSender>();
 		registry.Register<IMessageHolder, MobilePushMessageHolder>();
+	}
+
+	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
+	{
+		registry.Register<Gardalor.ClientServer.ExitMulticastRequestProcessor>();
 	}
 }

@@ -69,6 +69,12 @@ public static class ServerContext
         return GetInstance().ServerPort();
     }
 
+    /// <summary>The server's video input to clients: its multicast sender (null before the server has made it).</summary>
+    public static object GetVideoIn()
+    {
+        return GetInstance().Owner;
+    }
+
     public static bool IsReplicationServer()
     {
         return GetInstance().IsReplicationServer;
