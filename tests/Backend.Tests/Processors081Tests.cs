@@ -64,7 +64,8 @@ namespace Backend.Tests
         {
             var logs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs");
             Directory.CreateDirectory(logs);
-            File.WriteAllText(Path.Combine(logs, "Processors081Tests.log"), "a line of the log");
+            var log = Path.Combine(logs, "Processors081Tests.log");
+            File.WriteAllText(log, "a line of the log");
             var app = new App(FreePort());
             var run = CameraServiceFactory.RunService<ConfigModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
@@ -82,6 +83,7 @@ namespace Backend.Tests
             finally
             {
                 run.Stop();
+                File.Delete(log);
             }
         }
     }
