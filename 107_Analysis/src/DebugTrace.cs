@@ -30,7 +30,7 @@ public class DebugTrace
     /// A random file name keeps earlier images from being overwritten. If the folder does not
     /// exist, the save fails and only the error is logged.
     /// </summary>
-    public static void SaveImage(Image image)
+    public static void SaveImage(System.Drawing.Image image)
     {
         string path = Path.Combine(FailedImagePath, Path.GetRandomFileName()) + ".bmp";
         try

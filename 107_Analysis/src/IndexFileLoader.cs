@@ -39,7 +39,7 @@ public static class IndexFileLoader
                     // deserializer then gets the short array.
                     byte[] data = reader.ReadBytes(datasize);
 
-                    object pIndex = IndexSerializer.Instance.BinaryDeserialize(data);
+                    object pIndex = IndexSerializer.GetInstance().Deserialize(data);
                     // A deserialized object of any other type also yields null.
                     return pIndex as MacroscopIndex;
                 }
