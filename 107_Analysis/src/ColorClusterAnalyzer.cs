@@ -227,7 +227,7 @@ public partial class ColorClusterAnalyzer
                         // hues across 0.
                         if (IsHueInRange((int)hue, lowHue, highHue, 360) && IsExcludedColor(hue, saturation, value))
                         {
-                            ColorSegmenter.AddPixel(cluster, x, y, image, stride);
+                            ColorClusterAnalyzer2.AddPixelToCluster(cluster, x, y, image, stride);
                             state[x, y] = 2;
                         }
                     }
@@ -354,7 +354,7 @@ public partial class ColorClusterAnalyzer
                             continue;
                         }
 
-                        ColorSegmenter.AddPixel(valueCluster, x, y, image, stride);
+                        ColorClusterAnalyzer2.AddPixelToCluster(valueCluster, x, y, image, stride);
                         state[x, y] = 2;
                     }
                 }
@@ -383,7 +383,7 @@ public partial class ColorClusterAnalyzer
                 {
                     if (state[x, y] == 1)
                     {
-                        ColorSegmenter.AddPixel(restCluster, x, y, image, stride);
+                        ColorClusterAnalyzer2.AddPixelToCluster(restCluster, x, y, image, stride);
                     }
                 }
             }
@@ -443,7 +443,7 @@ public partial class ColorClusterAnalyzer
         var neutral = new bool[count];
         for (var i = 0; i < count; i++)
         {
-            var classification = ColorClassifier.Classify(reds[i], greens[i], blues[i]);
+            var classification = ColorConverter.ClassifyColor(reds[i], greens[i], blues[i]);
             neutral[i] = classification.IsGray || classification.IsWhite || classification.IsBlack || classification.IsBrown;
         }
 
@@ -496,7 +496,7 @@ public partial class ColorClusterAnalyzer
 
             // Roots precede their children in index order, so merged[parent[i]] already exists
             // here.
-            ColorClusterer.AbsorbCluster(merged[parent[i]], clusters[i]);
+            AbsorbCluster(merged[parent[i]], clusters[i]);
         }
 
         var list = new List<ColorCluster>();
@@ -559,7 +559,7 @@ public partial class ColorClusterAnalyzer
         list = SplitIntoConnectedClusters(width, height, list, objectIndex, image, stride);
         foreach (var cluster in list)
         {
-            ColorSegmenter.FinalizeCluster(cluster);
+            ColorClusterAnalyzer2.ComputeClusterStats(cluster);
         }
 
         return list;
@@ -595,7 +595,7 @@ public partial class ColorClusterAnalyzer
         while (queue.Count > 0)
         {
             var point = queue.Dequeue();
-            ColorSegmenter.AddPixel(cluster, point.X, point.Y, image, stride);
+            ColorClusterAnalyzer2.AddPixelToCluster(cluster, point.X, point.Y, image, stride);
             for (var j = 0; j < 4; j++)
             {
                 var nextX = point.X + offsetsX[j];
@@ -618,7 +618,7 @@ public partial class ColorClusterAnalyzer
     private static void CollectGroup(int index, bool[] visited, bool[,] adjacencyMatrix, ColorCluster currentGroup, List<ColorCluster> allClusters)
     {
         visited[index] = true;
-        ColorClusterer.AbsorbCluster(currentGroup, allClusters[index]);
+        AbsorbCluster(currentGroup, allClusters[index]);
 
         for (int i = 0; i < visited.Length; i++)
         {

@@ -96,6 +96,7 @@ static partial class ColorConverter
 		}
 		ToCylindrical(r, g, b, out double phi, out double ro, out double z);
 		flags.IsOrange = InSector(phi, 30.0, halfWidth / 2.0);
+		flags.IsBrown = InSector(phi, 30.0, halfWidth / 2.0) && z < BrownValue;
 		flags.IsRed = InSector(phi, 0.0, halfWidth);
 		flags.IsYellow = InSector(phi, 60.0, halfWidth);
 		flags.IsGreen = InSector(phi, 120.0, halfWidth);
@@ -104,6 +105,9 @@ static partial class ColorConverter
 		flags.IsMagenta = InSector(phi, 300.0, halfWidth);
 		return flags;
 	}
+
+	// An orange hue darker than this value (0..1) is brown.
+	private const double BrownValue = 0.6;
 
 	// A neutral whose brightest channel stays under this is black.
 	private const int DarkLevel = 48;

@@ -26,6 +26,9 @@ public struct ColorFlags
 	/// <summary>A skin tone (ColorConverter.IsSkinTone).</summary>
 	public bool IsSkin;
 
+	/// <summary>A dark orange (ColorClusterAnalyzer merges it as a neutral).</summary>
+	public bool IsBrown;
+
 	public bool IsPrimary
 	{
 		get { return IsRed || IsGreen || IsBlue; }

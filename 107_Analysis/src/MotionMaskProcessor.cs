@@ -280,7 +280,7 @@ public class MotionMaskProcessor
 		}
 		catch (Exception ex)
 		{
-			Logger.LogError(ex, "Ошибка заполнения пустот маски движения");
+			ErrorLogger.LogError(ex, "Ошибка заполнения пустот маски движения");
 		}
 	}
 
