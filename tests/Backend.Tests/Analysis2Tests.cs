@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using Gardalor;
+using Gardalor.Analysis;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class Analysis2Tests
+    {
+        // A motion object that came out as a ring (the outline of a 10x10 square) has its enclosed hole filled: the
+        // map marks the inside as the object and the object is rebuilt with all 100 pixels.
+        [Fact]
+        public void EnclosedHoleOfMotionObjectIsFilled()
+        {
+            const int size = 20;
+            var map = new short[size, size];
+            var xs = new List<short>();
+            var ys = new List<short>();
+            for (short y = 5; y < 15; y++)
+                for (short x = 5; x < 15; x++)
+                    if (x == 5 || x == 14 || y == 5 || y == 14)
+                    {
+                        map[y, x] = 1;
+                        xs.Add(x);
+                        ys.Add(y);
+                    }
+            var motion = new MotionMap(map, new List<MotionObject> { new MotionObject(xs.ToArray(), ys.ToArray(), size, size) });
+
+            MotionMaskProcessor.FillMotionHoles(motion, new byte[size * size * 3]);
+
+            Assert.Equal(1, motion.motionObjectMap[10, 10]);
+            Assert.Equal(0, motion.motionObjectMap[2, 2]);
+            Assert.Equal(100, motion.motionObjects[0].ObjectPixelsCount);
+        }
+
+        // An object in a red coat over blue trousers is split by hue into colour clusters, and unlike ones are not merged:
+        // a red one above a blue one, each holding its half of the object's pixels.
+        [Fact]
+        public void ObjectIsSplitIntoItsColourClusters()
+        {
+            const int width = 20, height = 20;
+            var image = new byte[width * height * 3];
+            var mask = new byte[width, height];
+            for (int x = 5; x < 15; x++)
+                for (int y = 2; y < 18; y++)
+                {
+                    mask[x, y] = 1;
+                    int offset = (y * width + x) * 3;
+                    if (y < 10) image[offset + 2] = 200; else image[offset] = 200;
+                }
+
+            List<ColorCluster> clusters = ColorClusterAnalyzer.AnalyzeColorRegions(image, mask, width * 3, width, height, 1, new Rect(0, 0, width, height));
+
+            Assert.Equal(2, clusters.Count);
+            var red = clusters.Single(c => c.sr > c.sb);
+            var blue = clusters.Single(c => c.sb > c.sr);
+            Assert.Equal(80, red.clpix.Count);
+            Assert.Equal(80, blue.clpix.Count);
+            Assert.True(red.sy < blue.sy);
+        }
+
+        // An index file (its length, then the index's bytes with their format id) is read back into the colour
+        // index it holds, and its person descriptor keeps the parts' colours.
+        [Fact]
+        public void IndexFileIsReadBackIntoItsPersonDescriptor()
+        {
+            new MacroscopIndex().Initialize(new ServerPluginHost(null));
+            var person = new Gardalor.Analysis.ObjectIndexing.HumanIndex();
+            person.Parts.Add(new ClusterStatistics(0.5, 0.3, 200, 30, 30, 0.6, 2));
+            person.Parts.Add(new ClusterStatistics(0.5, 0.8, 20, 30, 180, 0.4, 3));
+            byte[] bytes = new MacroscopIndex { Pattern = person }.SerializeWithId();
+            string path = Path.GetTempFileName();
+            try
+            {
+                using (var writer = new BinaryWriter(File.Create(path)))
+                {
+                    writer.Write(bytes.Length);
+                    writer.Write(bytes);
+                }
+
+                ObjectIndex read = IndexFileLoader.TryLoadIndexData(path);
+
+                Assert.IsType<Gardalor.Analysis.ObjectIndexing.HumanIndex>(read);
+                Assert.Equal(new[] { 200.0, 180.0 }, new[] { read.Parts[0].MeanRed, read.Parts[1].MeanBlue });
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
