@@ -13,12 +13,12 @@ public class ColorClusterExtractor
     private byte _clusterCount;
     private const int ModeAllObjects = 0;
     private const int ModeSingleObject = 1;
-    private ClusterSettings _settings;
+    private ColorClusterSettings _settings;
     private int _searchRadius = 2;
 
     public ColorClusterExtractor()
     {
-        _settings = new ClusterSettings();
+        _settings = new ColorClusterSettings();
         _histogram = new double[_settings.ExtendedValueBins * _settings.ExtendedValueBins * _settings.ExtendedValueBins];
         _labels = new byte[_settings.ExtendedValueBins * _settings.ExtendedValueBins * _settings.ExtendedValueBins];
     }
@@ -175,7 +175,7 @@ public class ColorClusterExtractor
             // still labelled 0, an earlier seed keeps any cells its region reaches first.
             for (int n = 0; n < peakRed.Count; n++)
             {
-                if (_settings.EnableRegionFill)
+                if (_settings.EnableMerging)
                 {
                     FillRegion(histogram, labels, peakRed[n], peakGreen[n], peakBlue[n]);
                 }
