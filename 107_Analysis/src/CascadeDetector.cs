@@ -6,7 +6,7 @@ public class CascadeDetector :
 
     private readonly IProcessingContext _context;
 
-    private readonly ObjectList _objectList;
+    private readonly IObjectList _objectList;
 
     public CascadeDetector(string path)
     {
@@ -52,12 +52,16 @@ public class CascadeDetector :
         return Cascade.GetWindowHeight();
     }
 
+    public int ObjectId { get { return GetWindowWidth(); } }
+
+    public int ClusterId { get { return GetWindowHeight(); } }
+
     public IProcessingContext Features
     {
         get { return _context; }
     }
 
-    public ObjectList Objects
+    public IObjectList Objects
     {
         get { return _objectList; }
     }
