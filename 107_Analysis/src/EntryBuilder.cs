@@ -11,7 +11,7 @@ public static class EntryBuilder
     /// Orders by FirstValue, then SecondValue, then ThirdValue, largest first; CompareAscending is
     /// its exact mirror.
     /// </summary>
-    public static int CompareDescending(Entry a, Entry b)
+    public static int CompareDescending(ColorSample a, ColorSample b)
     {
         if (a.FirstValue > b.FirstValue)
         {
@@ -41,7 +41,7 @@ public static class EntryBuilder
         return 0;
     }
 
-    public static int CompareAscending(Entry a, Entry b)
+    public static int CompareAscending(ColorSample a, ColorSample b)
     {
         if (a.FirstValue < b.FirstValue)
         {
@@ -75,9 +75,9 @@ public static class EntryBuilder
 	/// Expects packed 3-byte pixels with row stride c; width and height of at least 1, or the [0]
 	/// reads and array sizes fail.
 	/// </summary>
-	public static List<Entry> BuildEntries(byte[] a, int width, int height, int c)
+	public static List<ColorSample> BuildEntries(byte[] a, int width, int height, int c)
 	{
-		var result = new List<Entry>();
+		var result = new List<ColorSample>();
 
 		// Summed-area tables: integral[x, y] holds the channel sum of every pixel with both
 		// coordinates at or below (x, y).
@@ -172,10 +172,10 @@ public static class EntryBuilder
 					byte b1 = (byte)motionMeanB[0][x, y];
 
 
-					double distance = CalibrationFolder.ColorDiff(r0, g0, b0, r1, g1, b1);
+					double distance = ClusterMath.WeightedColorDistance(r0, g0, b0, r1, g1, b1);
 					if (distance > 20)
 					{
-						Entry value = new Entry();
+						ColorSample value = new ColorSample();
 						// Takes the color from the last window that still matched; note R is
 						// stored in Blue and B in Red.
 						value.Blue = (byte)motionMeanR[motionSize - 1][x, y];
