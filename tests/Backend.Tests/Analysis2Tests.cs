@@ -91,7 +91,7 @@ namespace Backend.Tests
                 File.Delete(path);
             }
         }
-    
+
         // Each point of a frame gets an entry with the half-size of the widest window around it whose mean colour
         // still matches the point: at the centre of a 5x5 patch on a black frame that is 2 (the 7x7 window takes in
         // the black), and the entry keeps the patch's colour.
@@ -109,5 +109,5 @@ namespace Backend.Tests
             var centre = entries.Single(e => e.SecondValue == 10 && e.ThirdValue == 10);
             Assert.Equal(new[] { 2, 200, 0 }, new[] { centre.FirstValue, (int)centre.Blue, (int)centre.Red });
         }
-}
+    }
 }
