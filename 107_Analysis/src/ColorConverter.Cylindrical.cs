@@ -57,6 +57,16 @@ static partial class ColorConverter
 		if (hue < 0.0)
 			hue += 360.0;
 	}
+
+	/// <summary>
+	/// One HSV component of a colour: 0 the value (brightness, on the channels' 0..255 scale, as the image
+	/// filters threshold it), 1 the saturation (0..1), 2 the hue in degrees.
+	/// </summary>
+	public static double CalculateHSV(double r, double g, double b, int component)
+	{
+		RgbToHsv(r, g, b, out double hue, out double saturation, out double value);
+		return component == 0 ? value * 255.0 : component == 1 ? saturation : hue;
+	}
 }
 
 static partial class ColorConverter
