@@ -109,5 +109,27 @@ namespace Backend.Tests
             var centre = entries.Single(e => e.SecondValue == 10 && e.ThirdValue == 10);
             Assert.Equal(new[] { 2, 200, 0 }, new[] { centre.FirstValue, (int)centre.Blue, (int)centre.Red });
         }
-    }
+            // A frame with a blue cast (BGR 130, 100, 100) is white-balanced against grey: the measured average is
+        // returned, the factors are damped to 70% and the pixels are divided by them, so blue and red come closer.
+        [Fact]
+        public void BlueCastFrameIsWhiteBalanced()
+        {
+            const int width = 4, height = 4;
+            var pixels = new byte[width * height * 3];
+            for (int i = 0; i < pixels.Length; i += 3)
+            {
+                pixels[i] = 130;
+                pixels[i + 1] = 100;
+                pixels[i + 2] = 100;
+            }
+            double redGain = 0, greenGain = 0, blueGain = 0, red = 0, green = 0, blue = 0;
+
+            System.Drawing.Color average = new ImageColorProcessor().CorrectWhiteBalance(null, pixels, width, height,
+                ref redGain, ref greenGain, ref blueGain, ref red, ref green, ref blue);
+
+            Assert.Equal(new[] { 100, 100, 130 }, new[] { (int)average.R, (int)average.G, (int)average.B });
+            Assert.InRange(blue, 1.12, 1.13);
+            Assert.Equal(new[] { 115, 106 }, new[] { (int)pixels[0], (int)pixels[2] });
+        }
+}
 }
