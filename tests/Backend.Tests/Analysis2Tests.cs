@@ -131,5 +131,5 @@ namespace Backend.Tests
             Assert.InRange(blue, 1.12, 1.13);
             Assert.Equal(new[] { 115, 106 }, new[] { (int)pixels[0], (int)pixels[2] });
         }
-}
+    }
 }
