@@ -109,7 +109,8 @@ namespace Backend.Tests
             var centre = entries.Single(e => e.SecondValue == 10 && e.ThirdValue == 10);
             Assert.Equal(new[] { 2, 200, 0 }, new[] { centre.FirstValue, (int)centre.Blue, (int)centre.Red });
         }
-            // A frame with a blue cast (BGR 130, 100, 100) is white-balanced against grey: the measured average is
+
+        // A frame with a blue cast (BGR 130, 100, 100) is white-balanced against grey: the measured average is
         // returned, the factors are damped to 70% and the pixels are divided by them, so blue and red come closer.
         [Fact]
         public void BlueCastFrameIsWhiteBalanced()
