@@ -132,5 +132,26 @@ namespace Backend.Tests
             Assert.InRange(blue, 1.12, 1.13);
             Assert.Equal(new[] { 115, 106 }, new[] { (int)pixels[0], (int)pixels[2] });
         }
+
+        // A frame black on its left half and white on its right has edges only in the Sobel windows that straddle the
+        // border: 2 of the 8 window columns, so a quarter of the windows; a uniform frame has none.
+        [Fact]
+        public void EdgeDensityCountsWindowsOnTheBorder()
+        {
+            const int size = 10;
+            var pixels = new byte[size * size * 3];
+            var mask = new byte[size, size];
+            for (int x = 0; x < size; x++)
+                for (int y = 0; y < size; y++)
+                {
+                    mask[x, y] = 1;
+                    if (x >= 5)
+                        for (int c = 0; c < 3; c++)
+                            pixels[(y * size + x) * 3 + c] = 255;
+                }
+
+            Assert.Equal(0.25, ImageFilters2.ComputeEdgeDensity(pixels, mask, size, size, 100, size * 3));
+            Assert.Equal(0.0, ImageFilters2.ComputeEdgeDensity(new byte[size * size * 3], mask, size, size, 100, size * 3));
+        }
     }
 }
