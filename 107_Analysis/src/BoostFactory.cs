@@ -23,14 +23,14 @@ public class RealBoostTrainer : IMixtureScorer
             double response;
             if (image.PackedBytes != null)
             {
-                if (image.Processor.TryMatch(image.PackedBytes, weakClassifier))
-                    response = image.Processor.ComputeDistance(0, 0, weakClassifier);
+                if (image.TrainingFeature.TryMatch(image.PackedBytes, weakClassifier))
+                    response = image.TrainingFeature.ComputeDistance(0, 0, weakClassifier);
                 else
                     response = -1d;
             }
             else
             {
-                response = image.Processor.ComputeDistance(0, 0, weakClassifier);
+                response = image.TrainingFeature.ComputeDistance(0, 0, weakClassifier);
             }
 
             if (Math.Abs(response) > maxResponse)
@@ -87,7 +87,7 @@ public class RealBoostTrainer : IMixtureScorer
             alpha = 0.5 * Math.Log((1d + correlation) / (1d - correlation)) / maxResponse;
         }
 
-        classifier.AddLayer(weakClassifier, alpha);
+        classifier.AddStageClassifier(weakClassifier, alpha);
 
         if (updateWeights)
         {
@@ -115,7 +115,7 @@ public class RealBoostTrainer : IMixtureScorer
                 continue;
 
             // Unlike ComputeCorrelation, this ignores packed bytes and always uses the distance.
-            double factor = image.Processor.ComputeDistance(0, 0, weakClassifier);
+            double factor = image.TrainingFeature.ComputeDistance(0, 0, weakClassifier);
             factor *= image.Label;
             factor *= scale;
             factor = 1d - factor;
@@ -173,8 +173,8 @@ public class GentleBoostTrainer : IMixtureScorer
             {
                 // When no match is found, the response is set opposite to the label, giving the
                 // largest squared difference of 4.
-                if (image.Processor.TryMatch(image.PackedBytes, weakClassifier))
-                    response = image.Processor.ComputeDistance(0, 0, weakClassifier);
+                if (image.TrainingFeature.TryMatch(image.PackedBytes, weakClassifier))
+                    response = image.TrainingFeature.ComputeDistance(0, 0, weakClassifier);
                 else if (image.Label == -1)
                     response = 1d;
                 else
@@ -182,7 +182,7 @@ public class GentleBoostTrainer : IMixtureScorer
             }
             else
             {
-                response = image.Processor.ComputeDistance(0, 0, weakClassifier);
+                response = image.TrainingFeature.ComputeDistance(0, 0, weakClassifier);
             }
 
             // With label 1 and response 0.5, this adds 0.25 times the image weight.
@@ -214,14 +214,14 @@ public class GentleBoostTrainer : IMixtureScorer
             // has none yet, so the classifier is never left empty.
             if (classifier.FeatureCount == 0)
             {
-                classifier.AddLayer(weakClassifier, 1d);
+                classifier.AddStageClassifier(weakClassifier, 1d);
             }
 
             classifier.IsEnabled = true;
             return false;
         }
 
-        classifier.AddLayer(weakClassifier, step);
+        classifier.AddStageClassifier(weakClassifier, step);
 
         double sum = 0d;
         foreach (TrainImage image in images)
@@ -229,7 +229,7 @@ public class GentleBoostTrainer : IMixtureScorer
             if (!image.IsTrain)
                 continue;
 
-            double response = image.Processor.ComputeDistance(0, 0, weakClassifier);
+            double response = image.TrainingFeature.ComputeDistance(0, 0, weakClassifier);
             // Correctly classified images (label and response of the same sign, positive step)
             // lose weight, and misclassified ones gain weight.
             double factor = Math.Exp(-image.Label * step * response);
@@ -280,7 +280,7 @@ public class GentleBoostTrainer : IMixtureScorer
             if (!image.IsTrain)
                 continue;
 
-            double response = image.Processor.ComputeDistance(0, 0, weakClassifier);
+            double response = image.TrainingFeature.ComputeDistance(0, 0, weakClassifier);
             if (image.Label == 1)
             {
                 positiveLow += response * image.ScoreLow;

@@ -27,7 +27,7 @@ public abstract class BoostTrainer
     /// <summary>
     /// Список объектов, из которого получен пул слабых классификаторов.
     /// </summary>
-    public ObjectList ObjectPool;
+    public IObjectList ObjectPool;
 
     /// <summary>
     /// Count reported by the object list, including null entries that are not added to Classifiers,
@@ -82,7 +82,7 @@ public abstract class BoostTrainer
     /// <param name="currentError">Проверяемая ошибка.</param>
     /// <param name="bestError">Лучшая на данный момент ошибка.</param>
     /// <returns>Истенно, если currentError лучше bestError; иначе — ложь.</returns>
-    protected abstract bool IsBestResult(double currentError, double bestError);
+    protected abstract bool IsBetter(double currentError, double bestError);
 
     /// <summary>
     /// Определяет лучший слабый классификатор.
@@ -103,7 +103,7 @@ public abstract class BoostTrainer
             double weightedError = Evaluate(w, images);
             // Ties keep the earlier candidate whenever IsBestResult is strict, so pool order
             // decides between equal errors.
-            if (IsBestResult(weightedError, bestError))
+            if (IsBetter(weightedError, bestError))
             {
                 bestWeakClassifier = w;
                 bestError = weightedError;
@@ -222,13 +222,13 @@ public abstract class BoostTrainer
 
             // The classifier is updated with each image's processor before classifying; the result
             // depends on this state.
-            classifier.Update(image.Processor);
+            classifier.UpdateRectPos(image.TrainingFeature);
             total++;
 
             double confidence;
             // A zero classifier output or zero label counts as an error, because Math.Sign of zero
             // is not positive.
-            if (Math.Sign(classifier.Classify(image.Processor, 0, 0, 1d, out confidence) * image.Label) > 0)
+            if (Math.Sign(classifier.IsObject(image.TrainingFeature, 0, 0, 1d, out confidence) * image.Label) > 0)
             {
                 errors[index] = 0;
             }
@@ -271,11 +271,11 @@ public abstract class BoostTrainer
             if (!predicate(image))
                 continue;
 
-            classifier.Update(image.Processor);
+            classifier.UpdateRectPos(image.TrainingFeature);
             total++;
 
             double confidence;
-            if (Math.Sign(classifier.Classify(image.Processor, 0, 0, 1d, out confidence) * image.Label) <= 0)
+            if (Math.Sign(classifier.IsObject(image.TrainingFeature, 0, 0, 1d, out confidence) * image.Label) <= 0)
             {
                 errorCount++;
             }
@@ -327,12 +327,12 @@ public abstract class BoostTrainer
             if (!predicate(image))
                 continue;
 
-            classifier.Update(image.Processor);
+            classifier.Update(image.TrainingFeature);
             total++;
 
             double confidence;
             // Only -1 counts as rejection; any other cascade result is treated as +1.
-            int verdict = classifier.Classify(image.Processor, 0, 0, 1d, out confidence, null) == -1 ? -1 : 1;
+            int verdict = classifier.Classify(image.TrainingFeature, 0, 0, 1d, out confidence, null) == -1 ? -1 : 1;
             if (Math.Sign(verdict * image.Label) > 0)
             {
                 errors[index] = 0;
@@ -396,7 +396,7 @@ public abstract class BoostTrainer
         // the poolSize from that first build.
         if (ObjectPool == null)
         {
-            ObjectList pool = context.GetObjectList();
+            IObjectList pool = context.GetObjectList();
             // The object list is shifted to the training window size before it is handed to frame
             // processors.
             pool.ShiftRange(trainingParams.WinW, trainingParams.WinH);
@@ -418,12 +418,12 @@ public abstract class BoostTrainer
         {
             // Images that already have a processor are skipped, so repeated calls only process new
             // images.
-            if (image.Processor == null)
+            if (image.TrainingFeature == null)
             {
-                FrameProcessor processor = context.GetFrameProcessor();
+                IFrameProcessor processor = context.GetFrameProcessor();
                 int size = image.ImageSize;
                 processor.ProcessFrame(image.EncodedBytes, image.Image.Width, image.Image.Height, size, ObjectPool, Rectangle.Empty);
-                image.Processor = processor;
+                image.TrainingFeature = processor;
 
                 // Only the first newly processed training image resets its processor for every
                 // pool classifier; other processors are not reset here.

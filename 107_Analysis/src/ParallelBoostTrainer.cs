@@ -29,7 +29,7 @@ public abstract class ParallelBoostTrainer : BoostTrainer {
 	// Конструктор.
 	protected ParallelBoostTrainer( TrainingSettings settings, IMixtureScorer scorer ) : base( settings ) {
 		_threadsCount = settings.ThreadsCount;
-		MixtureScorer = scorer;
+		Scorer = scorer;
 	}
 
 	#region Потоки
@@ -194,7 +194,7 @@ public abstract class ParallelBoostTrainer : BoostTrainer {
 	}
 	// Добавить базовый признак в обучающее изображение.
 	protected override void ApplyClassifier( Classifier2 classifier, LayerStack feature, ref SampleCollection samples, double weight ) {
-		MixtureScorer.TryUpdate( classifier, feature, ref samples, true );
+		Scorer.TryUpdate( classifier, feature, ref samples, true );
 	}
 	// Менее текущей лучшей.
 	protected override bool IsBetter( double value, double best ) {
