@@ -153,5 +153,37 @@ namespace Backend.Tests
             Assert.Equal(0.25, ImageFilters2.ComputeEdgeDensity(pixels, mask, size, size, 100, size * 3));
             Assert.Equal(0.0, ImageFilters2.ComputeEdgeDensity(new byte[size * size * 3], mask, size, size, 100, size * 3));
         }
+
+        // Of an object's colour clusters, a small round grey patch at the top (background caught in the object) is
+        // removed, while a small grey stripe as long as the body there is kept; the coloured body parts stay.
+        [Fact]
+        public void SmallRoundPatchAtTopOfObjectIsRemoved()
+        {
+            Assert.Equal(2, ClustersLeftWithTopPatch(4, 4));
+            Assert.Equal(3, ClustersLeftWithTopPatch(1, 8));
+        }
+
+        private static int ClustersLeftWithTopPatch(int patchHeight, int patchWidth)
+        {
+            // Centred over the body, so it is neither the leftmost nor the rightmost cluster.
+            var top = Patch(8 - patchWidth / 2, 0, patchWidth, patchHeight, System.Drawing.Color.Gray, 0.1);
+            var coat = Patch(2, 5, 12, 10, System.Drawing.Color.Red, 0.45);
+            var trousers = Patch(2, 15, 12, 10, System.Drawing.Color.Blue, 0.45);
+            var clusters = new List<ColorCluster> { coat, top, trousers };
+            ClusterMath.RemoveEdgeClusters(clusters);
+            Assert.Contains(coat, clusters);
+            return clusters.Count;
+        }
+
+        private static ColorCluster Patch(int left, int topRow, int width, int height, System.Drawing.Color color, double share)
+        {
+            var cluster = new ColorCluster { Maxclustercolor = color, sn = share, active = true };
+            for (int x = left; x < left + width; x++)
+                for (int y = topRow; y < topRow + height; y++)
+                    cluster.clpix.Add(new PixelPoint(x, y));
+            cluster.sx = left + (width - 1) / 2.0;
+            cluster.sy = topRow + (height - 1) / 2.0;
+            return cluster;
+        }
     }
 }
