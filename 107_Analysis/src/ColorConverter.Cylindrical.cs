@@ -57,6 +57,16 @@ static partial class ColorConverter
 		if (hue < 0.0)
 			hue += 360.0;
 	}
+
+	/// <summary>
+	/// One HSV component of a colour: 0 the value (brightness, on the channels' 0..255 scale, as the image
+	/// filters threshold it), 1 the saturation (0..1), 2 the hue in degrees.
+	/// </summary>
+	public static double CalculateHSV(double r, double g, double b, int component)
+	{
+		RgbToHsv(r, g, b, out double hue, out double saturation, out double value);
+		return component == 0 ? value * 255.0 : component == 1 ? saturation : hue;
+	}
 }
 
 static partial class ColorConverter
@@ -96,6 +106,7 @@ static partial class ColorConverter
 		}
 		ToCylindrical(r, g, b, out double phi, out double ro, out double z);
 		flags.IsOrange = InSector(phi, 30.0, halfWidth / 2.0);
+		flags.IsBrown = InSector(phi, 30.0, halfWidth / 2.0) && z < BrownValue;
 		flags.IsRed = InSector(phi, 0.0, halfWidth);
 		flags.IsYellow = InSector(phi, 60.0, halfWidth);
 		flags.IsGreen = InSector(phi, 120.0, halfWidth);
@@ -104,6 +115,9 @@ static partial class ColorConverter
 		flags.IsMagenta = InSector(phi, 300.0, halfWidth);
 		return flags;
 	}
+
+	// An orange hue darker than this value (0..1) is brown.
+	private const double BrownValue = 0.6;
 
 	// A neutral whose brightest channel stays under this is black.
 	private const int DarkLevel = 48;
