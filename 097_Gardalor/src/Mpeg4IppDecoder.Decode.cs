@@ -53,6 +53,12 @@ internal partial class Mpeg4IppDecoder
         frameData.OutputHeight = FrameCount;
         frameData.OutputSize = new Int32Size(Stride, FrameCount);
         frameData.OutputPixelFormat = PixelFormat;
+        // As the FFmpeg decoder fills it (NativeVideoDecoder.FillTransferData): the frame takes the picture, its size
+        // and format from the input side, and RequiredType says which of the asked outputs came out.
+        frameData.InputData = frameData.OutputData;
+        frameData.InputSize = frameData.OutputSize;
+        frameData.InputPixelFormat = PixelFormat;
+        frameData.RequiredType = formatInfo.RequiredTypes & VideoRequiredTypes.FrameBGR;
         return DecodeStatus.Success;
     }
 }
