@@ -7,7 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 /// </summary>
 public static class ModbusDeviceInfoReader
 {
-    private static readonly HttpRequestSender _requestSender = new HttpRequestSender();
+    private static readonly CgiWebClient _requestSender = new CgiWebClient();
 
     /// <summary>
     /// Accepts both "DICH=8" and "dich : 8". Only the first match in the page is used.
@@ -25,19 +25,19 @@ public static class ModbusDeviceInfoReader
         RegexOptions.IgnoreCase);
 
 
-    public static ModbusDeviceInformation GetModbusDeviceInformation(ConnectionParameters connParams)
+    public static ModbusDeviceInfo GetModbusDeviceInformation(ConnectionParameters connParams)
     {
         // Both pages are fetched before any parsing. A failure on one page only replaces the
         // values taken from that page.
-        var javahmiResponse = HttpRequestHelper.ExecuteGetRequest(_requestSender, connParams, "/cgi_get?page=javahmi.htm");
-        var modsetResponse = HttpRequestHelper.ExecuteGetRequest(_requestSender, connParams, "/modset.htm");
+        var javahmiResponse = HttpRequestExecutor.ExecuteGetRequest(_requestSender, connParams, "/cgi_get?page=javahmi.htm");
+        var modsetResponse = HttpRequestExecutor.ExecuteGetRequest(_requestSender, connParams, "/modset.htm");
 
         ushort intInputsCount, intOutputsCount;
         bool success = TryParseIoCounts(javahmiResponse, out intInputsCount, out intOutputsCount);
         // If either count fails to parse, both become 6, even when the other one parsed.
         if (!success)
         {
-            Logger.LogError("Couldn't to get number of IO ports from ICP DAS device. Default number 6 will be used");
+            ErrorLogger.LogError("Couldn't to get number of IO ports from ICP DAS device. Default number 6 will be used");
             intInputsCount = 6;
             intOutputsCount = 6;
         }
@@ -46,11 +46,11 @@ public static class ModbusDeviceInfoReader
         success = TryParseUnitIdentifier(modsetResponse, out unitIdentifier);
         if (!success)
         {
-            Logger.LogError("Couldn't to get modbus unit identifier ICP DAS device. Default unit identifier 0 will be used");
+            ErrorLogger.LogError("Couldn't to get modbus unit identifier ICP DAS device. Default unit identifier 0 will be used");
             unitIdentifier = 0;
         }
 
-        var deviceInfo = new ModbusDeviceInformation(unitIdentifier, intInputsCount, 0, intOutputsCount, 0);
+        var deviceInfo = new ModbusDeviceInfo(unitIdentifier, intInputsCount, 0, intOutputsCount, 0);
         return deviceInfo;
     }
 

@@ -136,7 +136,7 @@ namespace CameraStreaming
 
         protected override bool CheckDescribeResponse(string respVal)
         {
-            String resp = SdpParser.SplitHeaderValue(respVal, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
+            String resp = TextParser.ExtractBetweenChars(respVal, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
             // Only status 200 counts as success. An empty status fails. A status that is not a
             // number makes Convert.ToInt32 throw instead of returning false.
             if (resp == string.Empty || Convert.ToInt32(resp) != 200)
@@ -156,7 +156,7 @@ namespace CameraStreaming
         }
         protected override Boolean CheckSetupResponse(string respVal)
         {
-            String resp = SdpParser.SplitHeaderValue(respVal, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
+            String resp = TextParser.ExtractBetweenChars(respVal, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
             if (resp == string.Empty || Convert.ToInt32(resp) != 200)
                 return false;
             return true;
@@ -189,7 +189,7 @@ namespace CameraStreaming
 
         protected override Boolean CheckSetupSessionResponse(string respVal)
         {
-            String resp = SdpParser.SplitHeaderValue(respVal, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
+            String resp = TextParser.ExtractBetweenChars(respVal, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
             if (resp == string.Empty || Convert.ToInt32(resp) != 200)
                 return false;
             return true;
@@ -211,7 +211,7 @@ namespace CameraStreaming
 
         protected override Boolean CheckPlayResponse(string respVal)
         {
-            String resp = SdpParser.SplitHeaderValue(respVal, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
+            String resp = TextParser.ExtractBetweenChars(respVal, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
             if (resp == string.Empty || Convert.ToInt32(resp) != 200)
                 return false;
             return true;
@@ -231,7 +231,7 @@ namespace CameraStreaming
 
         protected override Boolean CheckTeardownResponse(string respVal)
         {
-            String resp = SdpParser.SplitHeaderValue(respVal, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
+            String resp = TextParser.ExtractBetweenChars(respVal, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
             if (resp == string.Empty || Convert.ToInt32(resp) != 200)
                 return false;
             return true;

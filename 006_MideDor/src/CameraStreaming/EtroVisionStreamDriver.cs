@@ -61,7 +61,7 @@ namespace CameraStreaming
                     // at ' ' or ';'. If it cannot be parsed, TryParse leaves 0.
                     if (infoString.Contains("nPort ="))
                     {
-                        int.TryParse(SdpParser.SplitHeaderValue(infoString, "=", new char[] { ' ' }, new char[] { ';' }), out dataPort);
+                        int.TryParse(TextParser.ExtractBetweenChars(infoString, "=", new char[] { ' ' }, new char[] { ';' }), out dataPort);
                         return dataPort;
                     }
                 }

@@ -124,11 +124,11 @@ namespace CameraStreaming
             if (string.Compare(encodingFormat, EncodingFormats.H264.ToString(), true) == 0)
             {
                 var text = Encoding.UTF8.GetString(rtspClient.GetAudioTrack().Description, 4 + nameLength, rtspClient.GetAudioTrack().Description.Length - 4 - nameLength);
-                var config = SdpParser.SplitHeaderValue(text, "config", new[] { '=' }, new[] { ';' });
-                var sizeLength = int.Parse(SdpParser.SplitHeaderValue(text, "SizeLength", new[] { '=' }, new[] { ';' }));
-                var indexLength = int.Parse(SdpParser.SplitHeaderValue(text, "IndexLength", new[] { '=' }, new[] { ';' }));
-                var indexDeltaLength = int.Parse(SdpParser.SplitHeaderValue(text, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
-                int.TryParse(SdpParser.SplitHeaderValue(text, "bitrate", new[] { '=' }, new[] { ';' }), out int bitrate);
+                var config = TextParser.ExtractBetweenChars(text, "config", new[] { '=' }, new[] { ';' });
+                var sizeLength = int.Parse(TextParser.ExtractBetweenChars(text, "SizeLength", new[] { '=' }, new[] { ';' }));
+                var indexLength = int.Parse(TextParser.ExtractBetweenChars(text, "IndexLength", new[] { '=' }, new[] { ';' }));
+                var indexDeltaLength = int.Parse(TextParser.ExtractBetweenChars(text, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
+                int.TryParse(TextParser.ExtractBetweenChars(text, "bitrate", new[] { '=' }, new[] { ';' }), out int bitrate);
                 soundChannel.ProcessData(rawData,
                     new AacAudioFormat(config, indexDeltaLength, indexLength, sizeLength, bitrate));
             }

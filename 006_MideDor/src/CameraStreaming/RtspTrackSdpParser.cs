@@ -34,7 +34,7 @@ namespace CameraStreaming
 
             // From here on, all lookups see only the text after the "video" header, so a field
             // that appears earlier in the SDP cannot be matched.
-            sdp = SdpParser.SplitHeaderValue(sdp, "video", new[] { ' ' }, new char[0]);
+            sdp = TextParser.ExtractBetweenChars(sdp, "video", new[] { ' ' }, new char[0]);
 
             string videoPayload;
 
@@ -43,7 +43,7 @@ namespace CameraStreaming
             // number comes from the rtpmap attribute, and int.Parse throws if that is missing.
             if (!streamType)
             {
-                videoPayload = SdpParser.SplitHeaderValue(sdp, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
+                videoPayload = TextParser.ExtractBetweenChars(sdp, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
                 if (!string.IsNullOrEmpty(videoPayload))
                 {
                     VideoPayloadType = int.Parse(videoPayload);
@@ -56,17 +56,17 @@ namespace CameraStreaming
             }
             else
             {
-                VideoPayloadType = int.Parse(SdpParser.SplitHeaderValue(sdp, "rtpmap", new[] { ':' }, new[] { ' ', 'H' }));
+                VideoPayloadType = int.Parse(TextParser.ExtractBetweenChars(sdp, "rtpmap", new[] { ':' }, new[] { ' ', 'H' }));
             }
             // The track name is rebuilt as "track" plus whatever follows the next 'k' after
             // "trac", up to the end of the line or a '?'.
-            VideoTrack = "track" + SdpParser.SplitHeaderValue(sdp, "trac", new[] { 'k' }, new[] { '%', '?' });
+            VideoTrack = "track" + TextParser.ExtractBetweenChars(sdp, "trac", new[] { 'k' }, new[] { '%', '?' });
             string audioPayload;
 
             // This expects the value as "SPS,PPS" in base64. If there is no comma, IndexOf returns
             // -1 and Substring throws, and bad base64 makes FromBase64String throw. Neither case
             // returns false.
-            string parameterSets = SdpParser.SplitHeaderValue(sdp, "sprop-parameter-sets", new[] { '=' }, new[] { '%', '?', ' ', ';' });
+            string parameterSets = TextParser.ExtractBetweenChars(sdp, "sprop-parameter-sets", new[] { '=' }, new[] { '%', '?', ' ', ';' });
             string spsBase64 = parameterSets.Substring(0, parameterSets.IndexOf(","));
             string ppsBase64 = parameterSets.Substring(parameterSets.IndexOf(",") + 1, parameterSets.Length - parameterSets.IndexOf(",") - 1);
 
@@ -86,13 +86,13 @@ namespace CameraStreaming
                 RequestedStreamType == RtspStreamType.VideoAndAudio)
             {
 
-                sdp = SdpParser.SplitHeaderValue(sdp, "audio", new[] { ' ' }, new char[0]);
-                audioPayload = SdpParser.SplitHeaderValue(sdp, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
+                sdp = TextParser.ExtractBetweenChars(sdp, "audio", new[] { ' ' }, new char[0]);
+                audioPayload = TextParser.ExtractBetweenChars(sdp, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
                 if (!string.IsNullOrEmpty(audioPayload))
                 {
                     AudioPayloadType = int.Parse(audioPayload);
-                    AudioTrack = "track" + SdpParser.SplitHeaderValue(sdp, "trac", new[] { 'k' }, new[] { '%', '?' });
-                    string rtpMap = SdpParser.SplitHeaderValue(sdp, "rtpmap", new[] { ' ' }, new[] { '/' });
+                    AudioTrack = "track" + TextParser.ExtractBetweenChars(sdp, "trac", new[] { 'k' }, new[] { '%', '?' });
+                    string rtpMap = TextParser.ExtractBetweenChars(sdp, "rtpmap", new[] { ' ' }, new[] { '/' });
 
 
                     // AudioConfig holds the format name's length as a 4-byte integer from
@@ -107,7 +107,7 @@ namespace CameraStreaming
                     if (rtpMap.Contains("mpeg"))
                     {
                         formatName = Basic.Deprecated.EncodingFormats.G_711_Alaw.ToString();
-                        string mode = SdpParser.SplitHeaderValue(sdp, "mode", new[] { ';' }, new[] { '%' });
+                        string mode = TextParser.ExtractBetweenChars(sdp, "mode", new[] { ';' }, new[] { '%' });
 
                         configWriter.Write(formatName.Length);
                         configWriter.Write(System.Text.Encoding.ASCII.GetBytes(formatName));
@@ -116,7 +116,7 @@ namespace CameraStreaming
                     else if (rtpMap.Contains("726"))
                     {
                         formatName = Basic.Deprecated.EncodingFormats.G_726.ToString();
-                        string bitrate = SdpParser.SplitHeaderValue(sdp, "726", new[] { '-' }, new[] { '/' });
+                        string bitrate = TextParser.ExtractBetweenChars(sdp, "726", new[] { '-' }, new[] { '/' });
 
                         configWriter.Write(formatName.Length);
                         configWriter.Write(System.Text.Encoding.ASCII.GetBytes(formatName));
@@ -173,7 +173,7 @@ namespace CameraStreaming
 
             // Without a Session value the SETUP response is rejected, because later requests
             // cannot be tied to a session.
-            SessionId = SdpParser.SplitHeaderValue(header, "Session", new[] { ':' }, new[] { ';', '\n', '\r' });
+            SessionId = TextParser.ExtractBetweenChars(header, "Session", new[] { ':' }, new[] { ';', '\n', '\r' });
             if (String.IsNullOrEmpty(SessionId))
             {
                 return false;
@@ -182,21 +182,21 @@ namespace CameraStreaming
             // For TCP the channel numbers come from "interleaved=a-b"; if that is absent, they
             // come from the UDP "client_port=a-b". The RTP channel is the part before '-', and the
             // RTCP channel is the part after it.
-            VideoRtpChannel = SdpParser.SplitHeaderValue(header, "interleaved", new[] { '=' }, new[] { '-' });
+            VideoRtpChannel = TextParser.ExtractBetweenChars(header, "interleaved", new[] { '=' }, new[] { '-' });
 
             if (VideoRtpChannel == String.Empty)
             {
-                VideoRtpChannel = SdpParser.SplitHeaderValue(header, "client_port", new[] { '=' }, new[] { '-' });
+                VideoRtpChannel = TextParser.ExtractBetweenChars(header, "client_port", new[] { '=' }, new[] { '-' });
                 if (VideoRtpChannel == String.Empty)
                 {
                     return false;
                 }
             }
 
-            VideoRtcpChannel = SdpParser.SplitHeaderValue(header, "interleaved", new[] { '-' }, new[] { ';', '\n', '\r' });
+            VideoRtcpChannel = TextParser.ExtractBetweenChars(header, "interleaved", new[] { '-' }, new[] { ';', '\n', '\r' });
             if (VideoRtcpChannel == String.Empty)
             {
-                VideoRtcpChannel = SdpParser.SplitHeaderValue(header, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
+                VideoRtcpChannel = TextParser.ExtractBetweenChars(header, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
                 if (VideoRtcpChannel == String.Empty)
                 {
                     return false;
@@ -213,20 +213,20 @@ namespace CameraStreaming
         /// <returns>true - completed successfully</returns>
         public override bool ParseInterleavedChannels(string header, bool streamType)
         {
-            AudioRtpChannel = SdpParser.SplitHeaderValue(header, "interleaved", new[] { '=' }, new[] { '-' });
+            AudioRtpChannel = TextParser.ExtractBetweenChars(header, "interleaved", new[] { '=' }, new[] { '-' });
             if (string.IsNullOrEmpty(AudioRtpChannel))
             {
-                AudioRtpChannel = SdpParser.SplitHeaderValue(header, "client_port", new[] { '=' }, new[] { '-' });
+                AudioRtpChannel = TextParser.ExtractBetweenChars(header, "client_port", new[] { '=' }, new[] { '-' });
                 if (string.IsNullOrEmpty(AudioRtpChannel))
                 {
                     return false;
                 }
             }
 
-            AudioRtcpChannel = SdpParser.SplitHeaderValue(header, "interleaved", new[] { '-' }, new[] { ';', '\n', '\r' });
+            AudioRtcpChannel = TextParser.ExtractBetweenChars(header, "interleaved", new[] { '-' }, new[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(AudioRtcpChannel))
             {
-                AudioRtcpChannel = SdpParser.SplitHeaderValue(header, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
+                AudioRtcpChannel = TextParser.ExtractBetweenChars(header, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
                 if (string.IsNullOrEmpty(AudioRtcpChannel))
                 {
                     return false;

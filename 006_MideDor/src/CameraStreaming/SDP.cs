@@ -29,7 +29,7 @@ namespace CameraStreaming
             string pt2 = string.Empty;
             string val = string.Empty;
 
-            string control = SdpParser.SplitHeaderValue(sdp, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
+            string control = TextParser.ExtractBetweenChars(sdp, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
             if (!string.IsNullOrEmpty(control))
             {
                 base.ContentBase = control;
@@ -38,9 +38,9 @@ namespace CameraStreaming
 
             Regex regEx = new Regex("m\\s?=\\s?video");
             Match match = regEx.Match(sdp);
-            sdp = SdpParser.SplitHeaderValue(sdp, match.Value, new char[] { ' ' }, new char[0]);
-            base.FirstTrackId = SdpParser.SplitHeaderValue(sdp, "0", new char[] { ' ' }, new char[] { ' ' });//ID rtsp-track-first
-            pt1 = SdpParser.SplitHeaderValue(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            sdp = TextParser.ExtractBetweenChars(sdp, match.Value, new char[] { ' ' }, new char[0]);
+            base.FirstTrackId = TextParser.ExtractBetweenChars(sdp, "0", new char[] { ' ' }, new char[] { ' ' });//ID rtsp-track-first
+            pt1 = TextParser.ExtractBetweenChars(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
             if (!string.IsNullOrEmpty(pt1))
             {
                 base.VideoPayloadType = int.Parse(pt1);// video pt number
@@ -52,13 +52,13 @@ namespace CameraStreaming
 
             if (base.UseTrackIds)
             {
-                base.VideoTrackId = "track" + SdpParser.SplitHeaderValue(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });//video trackid
+                base.VideoTrackId = "track" + TextParser.ExtractBetweenChars(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });//video trackid
                 if (base.VideoTrackId == "track")
                 {
-                    base.VideoTrackId = "videoID=" + SdpParser.SplitHeaderValue(sdp, "videoID", new char[] { '=' }, new char[] { '%', '?' });
+                    base.VideoTrackId = "videoID=" + TextParser.ExtractBetweenChars(sdp, "videoID", new char[] { '=' }, new char[] { '%', '?' });
                 }
             }
-            base.VideoControlUrl = SdpParser.SplitHeaderValue(sdp, "control", new char[] { ':' }, new char[] { '%' });
+            base.VideoControlUrl = TextParser.ExtractBetweenChars(sdp, "control", new char[] { ':' }, new char[] { '%' });
             base.VideoControlUrl = base.VideoControlUrl.Contains("rtsp") ? base.VideoControlUrl : "";
 
 
@@ -74,8 +74,8 @@ namespace CameraStreaming
                 match = regEx2.Match(sdp);
                 if (!string.IsNullOrEmpty(match.Value))
                 {
-                    sdp = SdpParser.SplitHeaderValue(sdp, match.Value, new char[] { ' ' }, new char[0]);
-                    pt2 = SdpParser.SplitHeaderValue(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+                    sdp = TextParser.ExtractBetweenChars(sdp, match.Value, new char[] { ' ' }, new char[0]);
+                    pt2 = TextParser.ExtractBetweenChars(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
                     if (!string.IsNullOrEmpty(pt2))
                     {
 
@@ -84,18 +84,18 @@ namespace CameraStreaming
 
                         if (base.UseTrackIds)
                         {
-                            base.AudioTrackId = "track" + SdpParser.SplitHeaderValue(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });//audio trackid
+                            base.AudioTrackId = "track" + TextParser.ExtractBetweenChars(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });//audio trackid
                             if (base.AudioTrackId == "track")
                             {
-                                base.AudioTrackId = "audioID=" + SdpParser.SplitHeaderValue(sdp, "audioID", new char[] { '=' }, new char[] { '%', '?' });
+                                base.AudioTrackId = "audioID=" + TextParser.ExtractBetweenChars(sdp, "audioID", new char[] { '=' }, new char[] { '%', '?' });
                             }
                         }
-                        base.AudioControlUrl = SdpParser.SplitHeaderValue(sdp, "control", new char[] { ':' }, new char[] { '%' });
+                        base.AudioControlUrl = TextParser.ExtractBetweenChars(sdp, "control", new char[] { ':' }, new char[] { '%' });
                         base.AudioControlUrl = base.AudioControlUrl.Contains("rtsp") ? base.AudioControlUrl : "";
 
                         string sdp1 = sdp.ToLower();
 
-                        string temp = SdpParser.SplitHeaderValue(sdp1, "rtpmap", new char[] { ' ' }, new char[] { '/' });
+                        string temp = TextParser.ExtractBetweenChars(sdp1, "rtpmap", new char[] { ' ' }, new char[] { '/' });
 
                         MemoryStream memStream = new MemoryStream();
                         BinaryWriter bw = new BinaryWriter(memStream);
@@ -104,7 +104,7 @@ namespace CameraStreaming
                         if (temp.Contains("mpeg"))
                         {
                             dataStr = EncodingFormats.AAC.ToString();
-                            string mode = SdpParser.SplitHeaderValue(sdp1, "mode", new char[] { ';' }, new char[] { '%' });
+                            string mode = TextParser.ExtractBetweenChars(sdp1, "mode", new char[] { ';' }, new char[] { '%' });
                             bw.Write(dataStr.Length);
                             bw.Write(Encoding.UTF8.GetBytes(dataStr));
                             bw.Write(Encoding.UTF8.GetBytes(mode));
@@ -114,7 +114,7 @@ namespace CameraStreaming
                             if (temp.Contains("726"))
                             {
                                 dataStr = EncodingFormats.ADPCM.ToString();
-                                string g726 = SdpParser.SplitHeaderValue(sdp1, "726", new char[] { '-' }, new char[] { '/' });
+                                string g726 = TextParser.ExtractBetweenChars(sdp1, "726", new char[] { '-' }, new char[] { '/' });
 
                                 bw.Write(dataStr.Length);
                                 bw.Write(Encoding.UTF8.GetBytes(dataStr));
@@ -195,9 +195,9 @@ namespace CameraStreaming
             {
                 Regex regEx3 = new Regex("m\\s?=\\s?audio");
                 match = regEx3.Match(sdp);
-                sdp = SdpParser.SplitHeaderValue(sdp, match.Value, new char[] { ' ' }, new char[0]); //begin
-                sdp = SdpParser.SplitHeaderValue(sdp, "m=", new char[] { ' ' }, new char[0]);
-                val = SdpParser.SplitHeaderValue(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+                sdp = TextParser.ExtractBetweenChars(sdp, match.Value, new char[] { ' ' }, new char[0]); //begin
+                sdp = TextParser.ExtractBetweenChars(sdp, "m=", new char[] { ' ' }, new char[0]);
+                val = TextParser.ExtractBetweenChars(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
                 if (!string.IsNullOrEmpty(val))
                 {
                     this.MetadataPayloadType = int.Parse(val);
@@ -205,9 +205,9 @@ namespace CameraStreaming
 
                     if (base.UseTrackIds)
                     {
-                        this.MetadataTrackId = "track" + SdpParser.SplitHeaderValue(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                        this.MetadataTrackId = "track" + TextParser.ExtractBetweenChars(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });
                     }
-                    this.MetadataControlUrl = SdpParser.SplitHeaderValue(sdp, "control", new char[] { ':' }, new char[] { '%' });
+                    this.MetadataControlUrl = TextParser.ExtractBetweenChars(sdp, "control", new char[] { ':' }, new char[] { '%' });
                     this.MetadataControlUrl = this.MetadataControlUrl.Contains("rtsp") ? this.MetadataControlUrl : "";
 
                     this.StreamPresence.HasMetadata = true;
@@ -274,33 +274,33 @@ namespace CameraStreaming
         {
             string val;
 
-            val = SdpParser.SplitHeaderValue(lineParam, "timeout", new char[] { '=' }, new char[0]);
+            val = TextParser.ExtractBetweenChars(lineParam, "timeout", new char[] { '=' }, new char[0]);
             if (string.IsNullOrEmpty(val)) this.SessionTimeout = 15;
             else
             {
                 this.SessionTimeout = int.Parse(val);
             }
 
-            base.SessionId = SdpParser.SplitHeaderValue(lineParam, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
+            base.SessionId = TextParser.ExtractBetweenChars(lineParam, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
 
             if (string.IsNullOrEmpty(base.SessionId))
             {
                 return false;
             }
 
-            base.VideoInterleavedRtp = SdpParser.SplitHeaderValue(lineParam, "interleaved", new char[] { '=' }, new char[] { '-' });
+            base.VideoInterleavedRtp = TextParser.ExtractBetweenChars(lineParam, "interleaved", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(base.VideoInterleavedRtp))
             {
-                base.VideoInterleavedRtp = SdpParser.SplitHeaderValue(lineParam, "client_port", new char[] { '=' }, new char[] { '-' });
+                base.VideoInterleavedRtp = TextParser.ExtractBetweenChars(lineParam, "client_port", new char[] { '=' }, new char[] { '-' });
                 if (string.IsNullOrEmpty(base.VideoInterleavedRtp))
                 {
                     return false;
                 }
             }
-            base.VideoInterleavedRtcp = SdpParser.SplitHeaderValue(lineParam, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            base.VideoInterleavedRtcp = TextParser.ExtractBetweenChars(lineParam, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(base.VideoInterleavedRtcp))
             {
-                base.VideoInterleavedRtcp = SdpParser.SplitHeaderValue(lineParam, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+                base.VideoInterleavedRtcp = TextParser.ExtractBetweenChars(lineParam, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
                 if (string.IsNullOrEmpty(base.VideoInterleavedRtcp))
                 {
                     return false;
@@ -310,24 +310,24 @@ namespace CameraStreaming
 
 
 
-            val = SdpParser.SplitHeaderValue(lineParam, "client_port", new char[] { '=' }, new char[] { '-' });
+            val = TextParser.ExtractBetweenChars(lineParam, "client_port", new char[] { '=' }, new char[] { '-' });
             if (!string.IsNullOrEmpty(val))
             {
                 base.VideoClientRtpPort = int.Parse(val);
             }
-            val = SdpParser.SplitHeaderValue(lineParam, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            val = TextParser.ExtractBetweenChars(lineParam, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(val))
             {
                 base.VideoClientRtcpPort = int.Parse(val);
             }
 
 
-            val = SdpParser.SplitHeaderValue(lineParam, "server_port", new char[] { '=' }, new char[] { '-' });
+            val = TextParser.ExtractBetweenChars(lineParam, "server_port", new char[] { '=' }, new char[] { '-' });
             if (!string.IsNullOrEmpty(val))
             {
                 base.VideoServerRtpPort = int.Parse(val);
             }
-            val = SdpParser.SplitHeaderValue(lineParam, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            val = TextParser.ExtractBetweenChars(lineParam, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(val))
             {
                 this.VideoServerRtcpPort = int.Parse(val);
@@ -340,19 +340,19 @@ namespace CameraStreaming
 
         public override bool ParseTransportHeader(string lineParam, bool bRequest)
         {
-            this.AudioInterleavedRtp = SdpParser.SplitHeaderValue(lineParam, "interleaved", new char[] { '=' }, new char[] { '-' });
+            this.AudioInterleavedRtp = TextParser.ExtractBetweenChars(lineParam, "interleaved", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(this.AudioInterleavedRtp))
             {
-                this.AudioInterleavedRtp = SdpParser.SplitHeaderValue(lineParam, "client_port", new char[] { '=' }, new char[] { '-' });
+                this.AudioInterleavedRtp = TextParser.ExtractBetweenChars(lineParam, "client_port", new char[] { '=' }, new char[] { '-' });
                 if (string.IsNullOrEmpty(this.AudioInterleavedRtp))
                 {
                     return false;
                 }
             }
-            this.AudioInterleavedRtcp = SdpParser.SplitHeaderValue(lineParam, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            this.AudioInterleavedRtcp = TextParser.ExtractBetweenChars(lineParam, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(this.AudioInterleavedRtcp))
             {
-                this.AudioInterleavedRtcp = SdpParser.SplitHeaderValue(lineParam, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+                this.AudioInterleavedRtcp = TextParser.ExtractBetweenChars(lineParam, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
                 if (string.IsNullOrEmpty(this.AudioInterleavedRtcp))
                 {
                     return false;
@@ -361,24 +361,24 @@ namespace CameraStreaming
 
 
 
-            string val = SdpParser.SplitHeaderValue(lineParam, "client_port", new char[] { '=' }, new char[] { '-' });
+            string val = TextParser.ExtractBetweenChars(lineParam, "client_port", new char[] { '=' }, new char[] { '-' });
             if (!string.IsNullOrEmpty(val))
             {
                 this.AudioClientRtpPort = int.Parse(val);
             }
-            val = SdpParser.SplitHeaderValue(lineParam, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            val = TextParser.ExtractBetweenChars(lineParam, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(val))
             {
                 this.AudioClientRtcpPort = int.Parse(val);
             }
 
 
-            val = SdpParser.SplitHeaderValue(lineParam, "server_port", new char[] { '=' }, new char[] { '-' });
+            val = TextParser.ExtractBetweenChars(lineParam, "server_port", new char[] { '=' }, new char[] { '-' });
             if (!string.IsNullOrEmpty(val))
             {
                 this.AudioServerRtpPort = int.Parse(val);
             }
-            val = SdpParser.SplitHeaderValue(lineParam, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            val = TextParser.ExtractBetweenChars(lineParam, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (!string.IsNullOrEmpty(val))
             {
                 this.AudioServerRtcpPort = int.Parse(val);
@@ -389,19 +389,19 @@ namespace CameraStreaming
 
         public override bool ParseInterleavedChannels(string lineParam, bool bRequest)
         {
-            this.MetadataInterleavedRtp = SdpParser.SplitHeaderValue(lineParam, "interleaved", new char[] { '=' }, new char[] { '-' });
+            this.MetadataInterleavedRtp = TextParser.ExtractBetweenChars(lineParam, "interleaved", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(this.MetadataInterleavedRtp))
             {
-                this.MetadataInterleavedRtp = SdpParser.SplitHeaderValue(lineParam, "client_port", new char[] { '=' }, new char[] { '-' });
+                this.MetadataInterleavedRtp = TextParser.ExtractBetweenChars(lineParam, "client_port", new char[] { '=' }, new char[] { '-' });
                 if (string.IsNullOrEmpty(this.MetadataInterleavedRtp))
                 {
                     return false;
                 }
             }
-            this.MetadataInterleavedRtcp = SdpParser.SplitHeaderValue(lineParam, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            this.MetadataInterleavedRtcp = TextParser.ExtractBetweenChars(lineParam, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(this.MetadataInterleavedRtcp))
             {
-                this.MetadataInterleavedRtcp = SdpParser.SplitHeaderValue(lineParam, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+                this.MetadataInterleavedRtcp = TextParser.ExtractBetweenChars(lineParam, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
                 if (string.IsNullOrEmpty(this.MetadataInterleavedRtcp))
                 {
                     return false;
@@ -423,12 +423,12 @@ namespace CameraStreaming
 
         public DigestAuthChallenge(string sAuthenticate, string uri)
         {
-            this.Realm = SdpParser.SplitHeaderValue(sAuthenticate, "realm=", new char[] { '"' }, new char[] { '"' });
-            this.Nonce = SdpParser.SplitHeaderValue(sAuthenticate, "nonce=", new char[] { '"' }, new char[] { '"' });
+            this.Realm = TextParser.ExtractBetweenChars(sAuthenticate, "realm=", new char[] { '"' }, new char[] { '"' });
+            this.Nonce = TextParser.ExtractBetweenChars(sAuthenticate, "nonce=", new char[] { '"' }, new char[] { '"' });
 
             if (sAuthenticate.Contains("qop"))
             {
-                this.Qop = SdpParser.SplitHeaderValue(sAuthenticate, "qop=", new char[] { '"' }, new char[] { ',' });
+                this.Qop = TextParser.ExtractBetweenChars(sAuthenticate, "qop=", new char[] { '"' }, new char[] { ',' });
             }
             this.Uri = uri;
             this.NonceCount = "00000001";

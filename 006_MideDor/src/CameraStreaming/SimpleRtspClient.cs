@@ -32,7 +32,7 @@ namespace CameraStreaming
             String codecIndexString;
             String audioCodecIndexString;
 
-            var contentBase = SdpParser.SplitHeaderValue(tempString, "Content-Base", new[] { ':', ' ' }, new[] { '%' }).Trim();
+            var contentBase = TextParser.ExtractBetweenChars(tempString, "Content-Base", new[] { ':', ' ' }, new[] { '%' }).Trim();
             if (!string.IsNullOrEmpty(contentBase))
             {
                 BaseAddress = contentBase;
@@ -44,12 +44,12 @@ namespace CameraStreaming
             Match matchMediaFormat = mediaFormat.Match(tempString);
 
             // Trim media format string
-            tempString = SdpParser.SplitHeaderValue(tempString, matchMediaFormat.Value, new[] { ' ' }, new char[0]);
+            tempString = TextParser.ExtractBetweenChars(tempString, matchMediaFormat.Value, new[] { ' ' }, new char[0]);
 
-            ControlPath = SdpParser.SplitHeaderValue(tempString, "0", new[] { ' ' }, new[] { ' ' });
+            ControlPath = TextParser.ExtractBetweenChars(tempString, "0", new[] { ' ' }, new[] { ' ' });
 
             // matching VIDEO CODEC
-            codecIndexString = SdpParser.SplitHeaderValue(tempString, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
+            codecIndexString = TextParser.ExtractBetweenChars(tempString, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
             if (!string.IsNullOrEmpty(codecIndexString))
             {
                 serverVideoParameterCodec = int.Parse(codecIndexString);
@@ -60,16 +60,16 @@ namespace CameraStreaming
             }
 
             // Matching TRACK NAME for video
-            if (withTrackNames) trackNameMain = "track" + SdpParser.SplitHeaderValue(tempString, "trac", new[] { 'k' }, new[] { '%', '?' });
+            if (withTrackNames) trackNameMain = "track" + TextParser.ExtractBetweenChars(tempString, "trac", new[] { 'k' }, new[] { '%', '?' });
 
 
             // Matching VIDEO CONTROL parameter file
-            controlMain = SdpParser.SplitHeaderValue(tempString, "control", new[] { ':' }, new[] { '%' });
+            controlMain = TextParser.ExtractBetweenChars(tempString, "control", new[] { ':' }, new[] { '%' });
 			controlMain = controlMain.Contains("rtsp")?controlMain:"";
             // Matching decoder config header
             if (getSpsPpsPicture)
             {
-                var configParam = SdpParser.SplitHeaderValue(tempString, "config", new[] { '=' }, new[] { ';', '%', '.', ',', ' ', '\t' });
+                var configParam = TextParser.ExtractBetweenChars(tempString, "config", new[] { '=' }, new[] { ';', '%', '.', ',', ' ', '\t' });
                 if (configParam == String.Empty)
                 {
                     return false;
@@ -152,22 +152,22 @@ namespace CameraStreaming
                 matchMediaFormat = audiomediaFormat.Match(tempString);
 
                 // Trim media format string
-                tempString = SdpParser.SplitHeaderValue(tempString, matchMediaFormat.Value, new[] { ' ' }, new char[0]);
+                tempString = TextParser.ExtractBetweenChars(tempString, matchMediaFormat.Value, new[] { ' ' }, new char[0]);
 
                 // Matching AUDIO CODEC
-                audioCodecIndexString = SdpParser.SplitHeaderValue(tempString, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
+                audioCodecIndexString = TextParser.ExtractBetweenChars(tempString, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
                 if (!string.IsNullOrEmpty(audioCodecIndexString))
                 {
                     serverAudioParameterCodec = int.Parse(audioCodecIndexString);
 
-                    if (withTrackNames) trackNameAudio = "track" + SdpParser.SplitHeaderValue(tempString, "trac", new[] { 'k' }, new[] { '%', '?' });
+                    if (withTrackNames) trackNameAudio = "track" + TextParser.ExtractBetweenChars(tempString, "trac", new[] { 'k' }, new[] { '%', '?' });
 
-                    controlAudio = SdpParser.SplitHeaderValue(tempString, "control", new[] { ':' }, new[] { '%' });
+                    controlAudio = TextParser.ExtractBetweenChars(tempString, "control", new[] { ':' }, new[] { '%' });
 					controlAudio = controlAudio.Contains("rtsp")?controlAudio:"";
 
                     // Во всех случаях ищем значение "rtpmap" - описание кодека для rtp потока.
                     tempString = tempString.ToLower();
-                    string rtpmap = SdpParser.SplitHeaderValue(tempString, "rtpmap", new[] { ' ' }, new[] { '/' });
+                    string rtpmap = TextParser.ExtractBetweenChars(tempString, "rtpmap", new[] { ' ' }, new[] { '/' });
 
                     MemoryStream str = new MemoryStream();
                     BinaryWriter bw = new BinaryWriter(str);
@@ -178,7 +178,7 @@ namespace CameraStreaming
                     {
                         mime_type_str = EncodingFormats.audio_mpeg4_generic.ToString();
 
-                        string mode = SdpParser.SplitHeaderValue(tempString, "mode", new[] { ';' }, new[] { '%' });
+                        string mode = TextParser.ExtractBetweenChars(tempString, "mode", new[] { ';' }, new[] { '%' });
                         bw.Write(mime_type_str.Length);
                         bw.Write(Encoding.UTF8.GetBytes(mime_type_str));
                         bw.Write(Encoding.UTF8.GetBytes(mode)); // a=fmtp:97 profile-level-id=1;mode=AAC-hbr;sizelength=13;indexlength=3;indexdeltalength=3;config=1410
@@ -186,7 +186,7 @@ namespace CameraStreaming
                     else if (rtpmap.Contains("726")) // a=rtpmap:8 G726-32/8000/1
                     {
                         mime_type_str = EncodingFormats.audio_G726.ToString();
-                        string bitrate = SdpParser.SplitHeaderValue(tempString, "726", new[] { '-' }, new[] { '/' });
+                        string bitrate = TextParser.ExtractBetweenChars(tempString, "726", new[] { '-' }, new[] { '/' });
                         bw.Write(mime_type_str.Length);
                         bw.Write(Encoding.UTF8.GetBytes(mime_type_str));
                         bw.Write(Encoding.UTF8.GetBytes(bitrate)); // a=rtpmap:8 G726-32/8000/1

@@ -390,7 +390,7 @@ namespace MideDor
             {
                 // This takes the text between "Pos=" and the first ':' with quotes stripped, and
                 // uses it as the preset name.
-                Presets[i] = StringParser.GetFieldValue(preset[i], @"Pos=", new[] {'"'},
+                Presets[i] = TextParser.GetFieldValue(preset[i], @"Pos=", new[] {'"'},
                                     new[] { ':' });
             }
             
@@ -555,7 +555,7 @@ namespace MideDor
             var xmlResponse = CameraHttpClient3.SendRequest(GetConnectionInfo(), GetHttpCmdPrefix() + $"ptz.cgi?query=getinfo");
             // This reads the zoom value between the quotes after "zoom=". Double.Parse uses the
             // current culture and throws if the field is missing or not numeric.
-            var NoQuotesString = StringParser.GetFieldValue(xmlResponse, "zoom=", new[]{'"'}, new[]{'"'});
+            var NoQuotesString = TextParser.GetFieldValue(xmlResponse, "zoom=", new[]{'"'}, new[]{'"'});
             return Double.Parse(NoQuotesString);
         }
 

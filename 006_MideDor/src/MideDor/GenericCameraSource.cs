@@ -156,12 +156,12 @@ namespace MideDor
             if (string.Compare(codecName, EncodingFormats.AAC.ToString(), true) == 0)
             {
                 string fmtp = Encoding.UTF8.GetString(Connection.Session.AudioFormatInfo, 4 + codecNameLength, Connection.Session.AudioFormatInfo.Length - 4 - codecNameLength);
-                Int32 config = Int32.Parse(ParameterParser.GetFieldValue(fmtp, "config", new char[1] { '=' }, new char[1] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
-                Int32 sizeLength = Int32.Parse(ParameterParser.GetFieldValue(fmtp, "SizeLength", new char[1] { '=' }, new char[1] { ';' }));
-                Int32 indexLength = Int32.Parse(ParameterParser.GetFieldValue(fmtp, "IndexLength", new char[1] { '=' }, new char[1] { ';' }));
-                Int32 indexDeltaLength = Int32.Parse(ParameterParser.GetFieldValue(fmtp, "IndexDeltaLength", new char[1] { '=' }, new char[1] { ';' }));
+                Int32 config = Int32.Parse(TextParser.GetFieldValue(fmtp, "config", new char[1] { '=' }, new char[1] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
+                Int32 sizeLength = Int32.Parse(TextParser.GetFieldValue(fmtp, "SizeLength", new char[1] { '=' }, new char[1] { ';' }));
+                Int32 indexLength = Int32.Parse(TextParser.GetFieldValue(fmtp, "IndexLength", new char[1] { '=' }, new char[1] { ';' }));
+                Int32 indexDeltaLength = Int32.Parse(TextParser.GetFieldValue(fmtp, "IndexDeltaLength", new char[1] { '=' }, new char[1] { ';' }));
                 int bitrate = 0;
-                int.TryParse(ParameterParser.GetFieldValue(fmtp, "bitrate", new char[1] { '=' }, new char[1] { ';' }), out bitrate);
+                int.TryParse(TextParser.GetFieldValue(fmtp, "bitrate", new char[1] { '=' }, new char[1] { ';' }), out bitrate);
 
                 frame = new RawRTPAACFrame(
                         memoryManager.CreateReferencedBytesFrom(frameData),

@@ -194,13 +194,13 @@ namespace MideDor
                 // config is parsed as hexadecimal; SizeLength, IndexLength and IndexDeltaLength as
                 // decimal. A missing or malformed field throws here, so every AAC packet needs all
                 // four.
-                Int32 config = Int32.Parse(ParameterParser.GetFieldValue(fmtp, "config", new char[1] { '=' }, new char[1] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
-                Int32 sizeLength = Int32.Parse(ParameterParser.GetFieldValue(fmtp, "SizeLength", new char[1] { '=' }, new char[1] { ';' }));
-                Int32 indexLength = Int32.Parse(ParameterParser.GetFieldValue(fmtp, "IndexLength", new char[1] { '=' }, new char[1] { ';' }));
-                Int32 indexDeltaLength = Int32.Parse(ParameterParser.GetFieldValue(fmtp, "IndexDeltaLength", new char[1] { '=' }, new char[1] { ';' }));
+                Int32 config = Int32.Parse(TextParser.GetFieldValue(fmtp, "config", new char[1] { '=' }, new char[1] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
+                Int32 sizeLength = Int32.Parse(TextParser.GetFieldValue(fmtp, "SizeLength", new char[1] { '=' }, new char[1] { ';' }));
+                Int32 indexLength = Int32.Parse(TextParser.GetFieldValue(fmtp, "IndexLength", new char[1] { '=' }, new char[1] { ';' }));
+                Int32 indexDeltaLength = Int32.Parse(TextParser.GetFieldValue(fmtp, "IndexDeltaLength", new char[1] { '=' }, new char[1] { ';' }));
                 int bitrate = 0;
                 // bitrate is optional; if absent or unparsable it stays 0.
-                int.TryParse(ParameterParser.GetFieldValue(fmtp, "bitrate", new char[1] { '=' }, new char[1] { ';' }), out bitrate);
+                int.TryParse(TextParser.GetFieldValue(fmtp, "bitrate", new char[1] { '=' }, new char[1] { ';' }), out bitrate);
                 frame = new RawRTPAACFrame(
                         memoryManager.CreateReferencedBytesFrom(frameData),
                         config,

@@ -156,7 +156,7 @@ namespace MideDor
                          string.Format("http://{0}/GetMultimedia.cgi?CH={1}", conParams.Address, channel) +
                          Environment.NewLine + "Ответ:" + Environment.NewLine + response);
             // Keeps the text after "Mode" between '=' and the next '<'.
-            response = ConfigParser.ExtractValue(response, "Mode", new char[] {'='}, new char[] {'<'});
+            response = TextParser.ExtractBetweenChars(response, "Mode", new char[] {'='}, new char[] {'<'});
             if (response.ToLower() != "h264")
                 return null;
             return "/GetStream.cgi?Video=" + channel;

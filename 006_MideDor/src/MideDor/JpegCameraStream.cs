@@ -165,7 +165,7 @@ namespace MideDor
                          Environment.NewLine + "Ответ:" + Environment.NewLine + response);
 
             // Keeps the text after "Mode" between '=' and the next '<'.
-            response = ConfigParser.ExtractValue(response, "Mode", new char[] {'='}, new char[] {'<'});
+            response = TextParser.ExtractBetweenChars(response, "Mode", new char[] {'='}, new char[] {'<'});
             if (response.ToLower() != "mjpeg")
                 return null;
             return "/GetStream.cgi?Video=" + channel;

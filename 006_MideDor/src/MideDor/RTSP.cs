@@ -71,7 +71,7 @@ namespace MideDor
 
             // Int32.Parse throws when the response has no numeric "Port" value, so a camera that
             // answers without the field fails the stream setup.
-            _port = Int32.Parse(StringParser.GetFieldValue(response, "Port", new[] { '=' }, new char[0]));
+            _port = Int32.Parse(TextParser.GetFieldValue(response, "Port", new[] { '=' }, new char[0]));
         }
     }
 
@@ -123,7 +123,7 @@ namespace MideDor
                           "Запрос: " + string.Format("http://{0}/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port", conParams.Address) + Environment.NewLine +
                           "Ответ: " + response);
 
-            _port = Int32.Parse(StringParser.GetFieldValue(response, "Port", new[] { '=' }, new char[0]));
+            _port = Int32.Parse(TextParser.GetFieldValue(response, "Port", new[] { '=' }, new char[0]));
         }
     }
 }

@@ -14,7 +14,7 @@ namespace MideDor.DevCon.ICP_DAS.IO
         {
         }
 
-        protected override ModbusDeviceInformation GetModbusDeviceInfomation()
+        protected override ModbusDeviceInfo GetModbusDeviceInfomation()
         {
             return ModbusDeviceInfoReader.GetModbusDeviceInformation(ConParams);
         }

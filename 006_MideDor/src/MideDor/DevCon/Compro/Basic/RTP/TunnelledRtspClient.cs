@@ -100,7 +100,7 @@ namespace MideDor.DevCon.Compro.Basic.RTP
                 }
                 // Takes the token after the version prefix. For "HTTP/1.1 200 OK" that gives
                 // "200".
-                string statusCode = ResponseParser.GetFieldValue(response, HttpVersion, new char[]
+                string statusCode = TextParser.GetFieldValue(response, HttpVersion, new char[]
                 {
                     ' '
                 }, new char[]
@@ -187,7 +187,7 @@ namespace MideDor.DevCon.Compro.Basic.RTP
         /// </summary>
         protected override bool ParseOptionsResponse(string response)
         {
-            string statusCode = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[]
+            string statusCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[]
             {
                 ' '
             }, new char[]
@@ -234,7 +234,7 @@ namespace MideDor.DevCon.Compro.Basic.RTP
 
         protected override bool ParseDescribeResponse(string response)
         {
-            string statusCode = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[]
+            string statusCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[]
             {
                 ' '
             }, new char[]
@@ -305,7 +305,7 @@ namespace MideDor.DevCon.Compro.Basic.RTP
 
         protected override bool ParseVideoSetupResponse(string response)
         {
-            string statusCode = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[]
+            string statusCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[]
             {
                 ' '
             }, new char[]
@@ -360,7 +360,7 @@ namespace MideDor.DevCon.Compro.Basic.RTP
 
         protected override bool ParseAudioSetupResponse(string response)
         {
-            string statusCode = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[]
+            string statusCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[]
             {
                 ' '
             }, new char[]
@@ -405,7 +405,7 @@ namespace MideDor.DevCon.Compro.Basic.RTP
 
         protected override bool ParsePlayResponse(string response)
         {
-            string statusCode = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[]
+            string statusCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[]
             {
                 ' '
             }, new char[]
@@ -450,7 +450,7 @@ namespace MideDor.DevCon.Compro.Basic.RTP
 
         protected override bool ParseTeardownResponse(string response)
         {
-            string statusCode = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[]
+            string statusCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[]
             {
                 ' '
             }, new char[]

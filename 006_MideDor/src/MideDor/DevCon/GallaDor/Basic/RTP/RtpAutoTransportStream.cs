@@ -119,29 +119,29 @@ namespace MideDor.DevCon.GallaDor.Basic.RTP
                 string sHeader = System.Text.Encoding.ASCII.GetString(this._activeConnection.SoundInfo.Header, 4 + iHeaderLength, this._activeConnection.SoundInfo.Header.Length - 4 - iHeaderLength);
                 // config is read as hex, so "1210" gives 4624. The three length fields use
                 // int.Parse, which throws if a value is not a number.
-                int iSoundType = int.Parse(ConfigParser.ExtractValue(sHeader, "config", new char[1] {
+                int iSoundType = int.Parse(TextParser.ExtractBetweenChars(sHeader, "config", new char[1] {
                 '='
             }, new char[1] {
                 ';'
             }), System.Globalization.NumberStyles.AllowHexSpecifier);
-                int iSizeLength = int.Parse(ConfigParser.ExtractValue(sHeader, "SizeLength", new char[1] {
+                int iSizeLength = int.Parse(TextParser.ExtractBetweenChars(sHeader, "SizeLength", new char[1] {
                 '='
             }, new char[1] {
                 ';'
             }));
-                int iIndexLength = int.Parse(ConfigParser.ExtractValue(sHeader, "IndexLength", new char[1] {
+                int iIndexLength = int.Parse(TextParser.ExtractBetweenChars(sHeader, "IndexLength", new char[1] {
                 '='
             }, new char[1] {
                 ';'
             }));
-                int iIndexDeltaLength = int.Parse(ConfigParser.ExtractValue(sHeader, "IndexDeltaLength", new char[1] {
+                int iIndexDeltaLength = int.Parse(TextParser.ExtractBetweenChars(sHeader, "IndexDeltaLength", new char[1] {
                 '='
             }, new char[1] {
                 ';'
             }));
                 // bitrate is optional. TryParse leaves 0 when it is missing or not a number.
                 int iBitRate = 0;
-                int.TryParse(ConfigParser.ExtractValue(sHeader, "bitrate", new char[1] {
+                int.TryParse(TextParser.ExtractBetweenChars(sHeader, "bitrate", new char[1] {
                 '='
             }, new char[1] {
                 ';'

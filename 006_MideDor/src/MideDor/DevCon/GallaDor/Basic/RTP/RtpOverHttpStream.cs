@@ -101,29 +101,29 @@ namespace MideDor.DevCon.GallaDor.Basic.RTP
                 string sHeader = System.Text.Encoding.ASCII.GetString(this._activeConnection.SoundInfo.Header, 4 + iHeaderLength, this._activeConnection.SoundInfo.Header.Length - 4 - iHeaderLength);
                 // config is parsed as hex: "1210" gives 4624. The length fields throw on
                 // non-numeric text.
-                int iSoundType = int.Parse(ConfigParser.ExtractValue(sHeader, "config", new char[1] {
+                int iSoundType = int.Parse(TextParser.ExtractBetweenChars(sHeader, "config", new char[1] {
                 '='
             }, new char[1] {
                 ';'
             }), System.Globalization.NumberStyles.AllowHexSpecifier);
-                int iSizeLength = int.Parse(ConfigParser.ExtractValue(sHeader, "SizeLength", new char[1] {
+                int iSizeLength = int.Parse(TextParser.ExtractBetweenChars(sHeader, "SizeLength", new char[1] {
                 '='
             }, new char[1] {
                 ';'
             }));
-                int iIndexLength = int.Parse(ConfigParser.ExtractValue(sHeader, "IndexLength", new char[1] {
+                int iIndexLength = int.Parse(TextParser.ExtractBetweenChars(sHeader, "IndexLength", new char[1] {
                 '='
             }, new char[1] {
                 ';'
             }));
-                int iIndexDeltaLength = int.Parse(ConfigParser.ExtractValue(sHeader, "IndexDeltaLength", new char[1] {
+                int iIndexDeltaLength = int.Parse(TextParser.ExtractBetweenChars(sHeader, "IndexDeltaLength", new char[1] {
                 '='
             }, new char[1] {
                 ';'
             }));
                 // bitrate may be absent; TryParse then leaves 0.
                 int iBitRate = 0;
-                int.TryParse(ConfigParser.ExtractValue(sHeader, "bitrate", new char[1] {
+                int.TryParse(TextParser.ExtractBetweenChars(sHeader, "bitrate", new char[1] {
                 '='
             }, new char[1] {
                 ';'

@@ -99,7 +99,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
                     Logger.Log("Ошибка при чтении ответа на GET-запрос.");
                     return false;
                 }
-                string status = HeaderParser.GetFieldValue(response, HttpVersion, new char[] { ' ' }, new char[] { ' ' });
+                string status = TextParser.GetFieldValue(response, HttpVersion, new char[] { ' ' }, new char[] { ' ' });
                 // A non-numeric status makes Convert.ToInt32 throw; the outer catch logs it and
                 // returns false.
                 if (status == string.Empty || Convert.ToInt32(status) != 200) { return false; }
@@ -187,7 +187,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
         {
             // The status is the token after "RTSP/1.0". Check methods have no try block, so a
             // non-numeric status throws Convert's FormatException to the caller.
-            string status = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string status = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (status == string.Empty || Convert.ToInt32(status) != 200) { return false; }
             return true;
         }
@@ -228,7 +228,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
         /// </summary>
         protected override bool CheckDescribeResponse(string response)
         {
-            string status = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string status = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (status != "" && Convert.ToInt32(status) == 401)
             {
                 if (response.Contains("Basic")) AuthType = AuthenticationType.Basic;
@@ -278,7 +278,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
 
         protected override bool CheckSetupVideoResponse(string response)
         {
-            string status = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string status = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (status == string.Empty || Convert.ToInt32(status) != 200) { return false; }
             return true;
         }
@@ -319,7 +319,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
 
         protected override bool CheckSetupAudioResponse(string response)
         {
-            string status = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string status = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (status == string.Empty || Convert.ToInt32(status) != 200) { return false; }
             return true;
         }
@@ -357,7 +357,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
 
         protected override bool CheckSetupMetadataResponse(string response)
         {
-            string status = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string status = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (status == string.Empty || Convert.ToInt32(status) != 200) { return false; }
             return true;
         }
@@ -393,7 +393,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
 
         protected override bool CheckPlayResponse(string response)
         {
-            string status = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string status = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (status == string.Empty || Convert.ToInt32(status) != 200) { return false; }
             return true;
         }
@@ -427,7 +427,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
 
         protected override bool CheckTeardownResponse(string response)
         {
-            string status = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string status = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (status == string.Empty || Convert.ToInt32(status) != 200) { return false; }
             return true;
         }

@@ -27,7 +27,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
 
             //=Содержит информацию о значении управляющей ссылки (см. rfc 2326). 
             //позволяет установить "базовую" ссылку (общую для всех медиапитоков). 
-            string contentBase = FieldParser.GetFieldValue(s, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
+            string contentBase = TextParser.GetFieldValue(s, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
             if (!string.IsNullOrEmpty(contentBase))
                 ContentBase = contentBase;
 
@@ -36,13 +36,13 @@ namespace MideDor.DevCon.IPc.Basic.RTP
             System.Text.RegularExpressions.Match match = regex.Match(s);
 
             // удаляем в строке все символы m=video, для приведения к виду "1234 RTP/AVP 96...", дабы не "мешали" 
-            s = FieldParser.GetFieldValue(s, match.Value, new char[] { ' ' }, new char[] { });
+            s = TextParser.GetFieldValue(s, match.Value, new char[] { ' ' }, new char[] { });
 
             // выставляем порт для видео
-            StaticPayloadType = FieldParser.GetFieldValue(s, "0", new char[] { ' ' }, new char[] { ' ' });
+            StaticPayloadType = TextParser.GetFieldValue(s, "0", new char[] { ' ' }, new char[] { ' ' });
 
             // получаем формат видеосообщения (RTP/AVP/AVP/AVPF или др.)
-            videoFormat = FieldParser.GetFieldValue(s, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            videoFormat = TextParser.GetFieldValue(s, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
 
             // проверяем, есть ли что то важное в этой переменной
             if (!string.IsNullOrEmpty(videoFormat))
@@ -55,11 +55,11 @@ namespace MideDor.DevCon.IPc.Basic.RTP
 
             if (ExtractTrackNames)
             {
-                VideoTrackUrl = "track" + FieldParser.GetFieldValue(s, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                VideoTrackUrl = "track" + TextParser.GetFieldValue(s, "trac", new char[] { 'k' }, new char[] { '%', '?' });
             }
 
             /// если нужно, то сграббим URL трэка
-            VideoControlUrl = FieldParser.GetFieldValue(s, "control", new char[] { ':' }, new char[] { '%' });
+            VideoControlUrl = TextParser.GetFieldValue(s, "control", new char[] { ':' }, new char[] { '%' });
             // Only an absolute control address containing "rtsp" is kept; relative ones become
             // empty.
             VideoControlUrl = (VideoControlUrl.Contains("rtsp")) ? VideoControlUrl : "";
@@ -67,7 +67,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
             // получаем строку с конфигурацией
             if (ConfigParsingEnabled)
             {
-                string config = FieldParser.GetFieldValue(s, "config", new char[] { '=' }, new char[] { ';', '%', '.', ',', ' ', '\t' });
+                string config = TextParser.GetFieldValue(s, "config", new char[] { '=' }, new char[] { ';', '%', '.', ',', ' ', '\t' });
                 // With config parsing on, a description without a config value is rejected
                 // outright.
                 if (config == String.Empty) return false;
@@ -121,10 +121,10 @@ namespace MideDor.DevCon.IPc.Basic.RTP
                 regex = new System.Text.RegularExpressions.Regex("m\\s?=\\s?audio");
                 match = regex.Match(s);
                 // Trims again past "m=audio" so audio lookups skip the video section.
-                s = FieldParser.GetFieldValue(s, match.Value, new char[] { ' ' }, new char[] { });
+                s = TextParser.GetFieldValue(s, match.Value, new char[] { ' ' }, new char[] { });
 
                 // получаем формат аудиопотока (RTP/AVP/AVP/AVPF или др.)
-                audioFormat = FieldParser.GetFieldValue(s, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+                audioFormat = TextParser.GetFieldValue(s, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
 
                 // проверяем, есть ли что то важное в этой переменной
                 if (!string.IsNullOrEmpty(audioFormat))
@@ -132,9 +132,9 @@ namespace MideDor.DevCon.IPc.Basic.RTP
                     AudioPayloadType = int.Parse(audioFormat);
                     if (ExtractTrackNames)
                     {
-                        AudioTrackUrl = "track" + FieldParser.GetFieldValue(s, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                        AudioTrackUrl = "track" + TextParser.GetFieldValue(s, "trac", new char[] { 'k' }, new char[] { '%', '?' });
                     }
-                    AudioControlUrl = FieldParser.GetFieldValue(s, "control", new char[] { ':' }, new char[] { '%' });
+                    AudioControlUrl = TextParser.GetFieldValue(s, "control", new char[] { ':' }, new char[] { '%' });
                     AudioControlUrl = (AudioControlUrl.Contains("rtsp")) ? AudioControlUrl : "";
 
                     // The codec checks below compare against lower-case names, so the search runs
@@ -142,7 +142,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
                     string lowerText = s.ToLower();
 
                     // выделяем информацию о потоке (ищем rtpmap, информация идет после него)
-                    string rtpmap = FieldParser.GetFieldValue(lowerText, "rtpmap", new char[] { ' ' }, new char[] { '/' });
+                    string rtpmap = TextParser.GetFieldValue(lowerText, "rtpmap", new char[] { ' ' }, new char[] { '/' });
                     MemoryStream ms = new MemoryStream();
                     BinaryWriter bwTemp = new BinaryWriter(ms);
                     string strTemp = string.Empty;
@@ -150,7 +150,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
                     if (rtpmap.Contains("mpeg"))
                     {
                         strTemp = EncodingFormats.MPEG4_ConfigH3.ToString();
-                        string mode = FieldParser.GetFieldValue(lowerText, "mode", new char[] { ';' }, new char[] { '%' });
+                        string mode = TextParser.GetFieldValue(lowerText, "mode", new char[] { ';' }, new char[] { '%' });
                         // Header layout is an int length of the format name, then its UTF-8 bytes,
                         // then codec-specific text (mode for MPEG, bitrate for G.726, nothing for
                         // AMR or LPCM).
@@ -162,7 +162,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
                     else if (rtpmap.Contains("726"))
                     {
                         strTemp = EncodingFormats.G726_H4.ToString();
-                        string bitrate = FieldParser.GetFieldValue(lowerText, "726", new char[] { '-' }, new char[] { '/' });
+                        string bitrate = TextParser.GetFieldValue(lowerText, "726", new char[] { '-' }, new char[] { '/' });
                         bwTemp.Write(strTemp.Length);
                         bwTemp.Write(Encoding.UTF8.GetBytes(strTemp));
                         bwTemp.Write(Encoding.UTF8.GetBytes(bitrate));
@@ -203,21 +203,21 @@ namespace MideDor.DevCon.IPc.Basic.RTP
                 regex = new System.Text.RegularExpressions.Regex("m\\s?=\\s?audio");
                 match = regex.Match(s);
                 // продолжаем вытаскивать параметры аудио-метадатапотока.
-                s = FieldParser.GetFieldValue(s, match.Value, new char[] { ' ' }, new char[] { });
+                s = TextParser.GetFieldValue(s, match.Value, new char[] { ' ' }, new char[] { });
                 // After skipping audio, jumps to the next "m=" line so the metadata section's
                 // fields are read.
-                s = FieldParser.GetFieldValue(s, "m=", new char[] { ' ' }, new char[] { });
+                s = TextParser.GetFieldValue(s, "m=", new char[] { ' ' }, new char[] { });
                 // получаем формат аудиометадатапотока (RTP/AVP/AVP/AVPF или др.)
-                metadataFormat = FieldParser.GetFieldValue(s, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+                metadataFormat = TextParser.GetFieldValue(s, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
                 // проверяем, есть ли что то важное в этой переменной
                 if (!string.IsNullOrEmpty(metadataFormat))
                 {
                     MetadataPayloadType = int.Parse(metadataFormat);
                     if (ExtractTrackNames)
                     {
-                        MetadataTrackUrl = "track" + FieldParser.GetFieldValue(s, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                        MetadataTrackUrl = "track" + TextParser.GetFieldValue(s, "trac", new char[] { 'k' }, new char[] { '%', '?' });
                     }
-                    MetadataControlUrl = FieldParser.GetFieldValue(s, "control", new char[] { ':' }, new char[] { '%' });
+                    MetadataControlUrl = TextParser.GetFieldValue(s, "control", new char[] { ':' }, new char[] { '%' });
                     MetadataControlUrl = (MetadataControlUrl.Contains("rtsp")) ? MetadataControlUrl : "";
                     // HasReceived marks that metadata was found.
                     StreamState.HasReceived = true;
@@ -261,7 +261,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
         public override bool ParseSetupResponse(string b, bool c)
         {
           // A missing timeout defaults to 15 seconds.
-          string strTemp = FieldParser.GetFieldValue(b, "timeout", new char[] { '=' }, new char[] { });
+          string strTemp = TextParser.GetFieldValue(b, "timeout", new char[] { '=' }, new char[] { });
           if (string.IsNullOrEmpty(strTemp))
           {
             TimeoutSeconds = 15;
@@ -271,43 +271,43 @@ namespace MideDor.DevCon.IPc.Basic.RTP
             TimeoutSeconds = int.Parse(strTemp);
           }
 
-          SessionId = FieldParser.GetFieldValue(b, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
+          SessionId = TextParser.GetFieldValue(b, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
           // A reply without a session id is treated as a failed setup.
           if (string.IsNullOrEmpty(SessionId)) return false;
 
           // Interleaved TCP channels are preferred; client_port values stand in for them when the
           // reply uses UDP.
-          InterleavedStartChannel = FieldParser.GetFieldValue(b, "interleaved", new char[] { '=' }, new char[] { '-' });
+          InterleavedStartChannel = TextParser.GetFieldValue(b, "interleaved", new char[] { '=' }, new char[] { '-' });
           if (string.IsNullOrEmpty(InterleavedStartChannel))
           {
-            InterleavedStartChannel = FieldParser.GetFieldValue(b, "client_port", new char[] { '=' }, new char[] { '-' });
+            InterleavedStartChannel = TextParser.GetFieldValue(b, "client_port", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(InterleavedStartChannel)) return false;
           }
-          InterleavedEndChannel = FieldParser.GetFieldValue(b, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+          InterleavedEndChannel = TextParser.GetFieldValue(b, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
           if (string.IsNullOrEmpty(InterleavedEndChannel))
           {
-            InterleavedEndChannel = FieldParser.GetFieldValue(b, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            InterleavedEndChannel = TextParser.GetFieldValue(b, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(InterleavedEndChannel)) return false;
 
           }
           // Port numbers are optional and left unchanged when absent.
-          strTemp = FieldParser.GetFieldValue(b, "client_port", new char[] { '=' }, new char[] { '-' });
+          strTemp = TextParser.GetFieldValue(b, "client_port", new char[] { '=' }, new char[] { '-' });
           if (!string.IsNullOrEmpty(strTemp))
           {
             PrimaryClientRtpPort = int.Parse(strTemp);
           }
-          strTemp = FieldParser.GetFieldValue(b, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+          strTemp = TextParser.GetFieldValue(b, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
           if (!string.IsNullOrEmpty(strTemp))
           {
             PrimaryClientRtcpPort = int.Parse(strTemp);
           }
 
-          strTemp = FieldParser.GetFieldValue(b, "server_port", new char[] { '=' }, new char[] { '-' });
+          strTemp = TextParser.GetFieldValue(b, "server_port", new char[] { '=' }, new char[] { '-' });
           if (!string.IsNullOrEmpty(strTemp))
           {
             PrimaryServerRtpPort = int.Parse(strTemp);
           }
-          strTemp = FieldParser.GetFieldValue(b, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+          strTemp = TextParser.GetFieldValue(b, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
           if (!string.IsNullOrEmpty(strTemp))
           {
             PrimaryServerRtcpPort = int.Parse(strTemp);
@@ -319,35 +319,35 @@ namespace MideDor.DevCon.IPc.Basic.RTP
         public override bool ParseTransportPorts(string b, bool c)
         {
           // Same channel lookup as the setup reply, stored in the second set of fields.
-          SecondInterleavedStart = FieldParser.GetFieldValue(b, "interleaved", new char[] { '=' }, new char[] { '-' });
+          SecondInterleavedStart = TextParser.GetFieldValue(b, "interleaved", new char[] { '=' }, new char[] { '-' });
           if (string.IsNullOrEmpty(SecondInterleavedStart))
           {
-            SecondInterleavedStart = FieldParser.GetFieldValue(b, "client_port", new char[] { '=' }, new char[] { '-' });
+            SecondInterleavedStart = TextParser.GetFieldValue(b, "client_port", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(SecondInterleavedStart)) return false;
           }
-          SecondInterleavedEnd = FieldParser.GetFieldValue(b, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+          SecondInterleavedEnd = TextParser.GetFieldValue(b, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
           if (string.IsNullOrEmpty(SecondInterleavedEnd))
           {
-            SecondInterleavedEnd = FieldParser.GetFieldValue(b, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            SecondInterleavedEnd = TextParser.GetFieldValue(b, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(SecondInterleavedEnd)) return false;
           }
-          string strTemp = FieldParser.GetFieldValue(b, "client_port", new char[] { '=' }, new char[] { '-' });
+          string strTemp = TextParser.GetFieldValue(b, "client_port", new char[] { '=' }, new char[] { '-' });
           if (!string.IsNullOrEmpty(strTemp))
           {
             SecondaryClientRtpPort = int.Parse(strTemp);
           }
-          strTemp = FieldParser.GetFieldValue(b, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+          strTemp = TextParser.GetFieldValue(b, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
           if (!string.IsNullOrEmpty(strTemp))
           {
             SecondaryClientRtcpPort = int.Parse(strTemp);
           }
 
-          strTemp = FieldParser.GetFieldValue(b, "server_port", new char[] { '=' }, new char[] { '-' });
+          strTemp = TextParser.GetFieldValue(b, "server_port", new char[] { '=' }, new char[] { '-' });
           if (!string.IsNullOrEmpty(strTemp))
           {
             SecondaryServerRtpPort = int.Parse(strTemp);
           }
-          strTemp = FieldParser.GetFieldValue(b, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+          strTemp = TextParser.GetFieldValue(b, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
           if (!string.IsNullOrEmpty(strTemp))
           {
             SecondaryServerRtcpPort = int.Parse(strTemp);
@@ -359,16 +359,16 @@ namespace MideDor.DevCon.IPc.Basic.RTP
         {
           
           // Only channels are read here, into the third set; no ports are parsed.
-          ThirdInterleavedStart = FieldParser.GetFieldValue(b, "interleaved", new char[] { '=' }, new char[] { '-' });
+          ThirdInterleavedStart = TextParser.GetFieldValue(b, "interleaved", new char[] { '=' }, new char[] { '-' });
           if (string.IsNullOrEmpty(ThirdInterleavedStart))
           {
-            ThirdInterleavedStart = FieldParser.GetFieldValue(b, "client_port", new char[] { '=' }, new char[] { '-' });
+            ThirdInterleavedStart = TextParser.GetFieldValue(b, "client_port", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(ThirdInterleavedStart)) return false;
           }
-          ThirdInterleavedEnd = FieldParser.GetFieldValue(b, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+          ThirdInterleavedEnd = TextParser.GetFieldValue(b, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
           if (string.IsNullOrEmpty(ThirdInterleavedEnd))
           {
-            ThirdInterleavedEnd = FieldParser.GetFieldValue(b, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            ThirdInterleavedEnd = TextParser.GetFieldValue(b, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(ThirdInterleavedEnd)) return false;
           }
           return true;

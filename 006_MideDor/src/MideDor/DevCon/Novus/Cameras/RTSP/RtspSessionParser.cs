@@ -29,17 +29,17 @@ namespace MideDor.DevCon.Novus.Cameras.RTSP
             // can use as a terminator.
             string text = response.Replace("\r", "%").Replace("\n", "%");
 
-            string contentBase = ConfigParser.ExtractValue(text, "Content-Base", new[] { ':', ' ' }, new[] { '%' }).Trim();
+            string contentBase = TextParser.ExtractBetweenChars(text, "Content-Base", new[] { ':', ' ' }, new[] { '%' }).Trim();
             if (!string.IsNullOrEmpty(contentBase))
                 ContentBase = contentBase;
 
             // From here on, text starts at the video media line. Searches below therefore skip
             // session-level attributes.
             Match videoMedia = Regex.Match(text, "m\\s?=\\s?video");
-            text = ConfigParser.ExtractValue(text, videoMedia.Value, new[] { ' ' }, new char[0]);
-            MediaPort = ConfigParser.ExtractValue(text, "0", new[] { ' ' }, new[] { ' ' });
+            text = TextParser.ExtractBetweenChars(text, videoMedia.Value, new[] { ' ' }, new char[0]);
+            MediaPort = TextParser.ExtractBetweenChars(text, "0", new[] { ' ' }, new[] { ' ' });
 
-            string payload = ConfigParser.ExtractValue(text, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
+            string payload = TextParser.ExtractBetweenChars(text, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
             if (string.IsNullOrEmpty(payload))
                 return false;
             // int.Parse throws on a non-numeric payload type rather than returning false.
@@ -49,9 +49,9 @@ namespace MideDor.DevCon.Novus.Cameras.RTSP
             {
                 // When no "track" key exists the id is exactly "track", which switches to the
                 // videoID= form.
-                VideoTrackId = "track" + ConfigParser.ExtractValue(text, "trac", new[] { 'k' }, new[] { '%', '?' });
+                VideoTrackId = "track" + TextParser.ExtractBetweenChars(text, "trac", new[] { 'k' }, new[] { '%', '?' });
                 if (VideoTrackId == "track")
-                    VideoTrackId = "videoID=" + ConfigParser.ExtractValue(text, "videoID", new[] { '=' }, new[] { '%', '?' });
+                    VideoTrackId = "videoID=" + TextParser.ExtractBetweenChars(text, "videoID", new[] { '=' }, new[] { '%', '?' });
             }
 
             VideoControlUrl = ReadControlUrl(text);
@@ -59,7 +59,7 @@ namespace MideDor.DevCon.Novus.Cameras.RTSP
             if (HasConfig)
             {
                 // Upper-cased before conversion because HexDigitValue reads only 0-9 and A-F.
-                string config = ConfigParser.ExtractValue(text, "config", new[] { '=' }, new[] { ';', '%', '.', ',', ' ', '\t' });
+                string config = TextParser.ExtractBetweenChars(text, "config", new[] { '=' }, new[] { ';', '%', '.', ',', ' ', '\t' });
                 // With HasConfig set, a missing config attribute fails the whole parse.
                 if (config == string.Empty)
                     return false;
@@ -109,13 +109,13 @@ namespace MideDor.DevCon.Novus.Cameras.RTSP
 
         public override bool ParseVideoTransport(string response, bool flag)
         {
-            string timeout = ConfigParser.ExtractValue(response, "timeout", new[] { '=' }, new char[0]);
+            string timeout = TextParser.ExtractBetweenChars(response, "timeout", new[] { '=' }, new char[0]);
             // A missing timeout gives 15. A non-numeric one throws.
             SessionTimeout = string.IsNullOrEmpty(timeout) ? 15 : int.Parse(timeout);
 
             // The id runs up to ';' or a line end, so a trailing ";timeout=" parameter is not part
             // of it.
-            SessionId = ConfigParser.ExtractValue(response, "Session", new[] { ':' }, new[] { ';', '\n', '\r' });
+            SessionId = TextParser.ExtractBetweenChars(response, "Session", new[] { ':' }, new[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(SessionId))
                 return false;
 
@@ -179,8 +179,8 @@ namespace MideDor.DevCon.Novus.Cameras.RTSP
                 return text;
             }
 
-            text = ConfigParser.ExtractValue(text, audioMedia.Value, new[] { ' ' }, new char[0]);
-            string payload = ConfigParser.ExtractValue(text, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
+            text = TextParser.ExtractBetweenChars(text, audioMedia.Value, new[] { ' ' }, new char[0]);
+            string payload = TextParser.ExtractBetweenChars(text, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
             if (string.IsNullOrEmpty(payload))
             {
                 StreamState.HasAudio = false;
@@ -191,9 +191,9 @@ namespace MideDor.DevCon.Novus.Cameras.RTSP
             AudioPayloadType = int.Parse(payload);
             if (UseTrackIds)
             {
-                AudioTrackId = "track" + ConfigParser.ExtractValue(text, "trac", new[] { 'k' }, new[] { '%', '?' });
+                AudioTrackId = "track" + TextParser.ExtractBetweenChars(text, "trac", new[] { 'k' }, new[] { '%', '?' });
                 if (AudioTrackId == "track")
-                    AudioTrackId = "audioID=" + ConfigParser.ExtractValue(text, "audioID", new[] { '=' }, new[] { '%', '?' });
+                    AudioTrackId = "audioID=" + TextParser.ExtractBetweenChars(text, "audioID", new[] { '=' }, new[] { '%', '?' });
             }
 
             AudioControlUrl = ReadControlUrl(text);
@@ -207,10 +207,10 @@ namespace MideDor.DevCon.Novus.Cameras.RTSP
         {
             // The metadata section is taken to be the next "m=" line after the audio media line.
             Match audioMedia = Regex.Match(text, AudioMediaPattern);
-            text = ConfigParser.ExtractValue(text, audioMedia.Value, new[] { ' ' }, new char[0]);
-            text = ConfigParser.ExtractValue(text, "m=", new[] { ' ' }, new char[0]);
+            text = TextParser.ExtractBetweenChars(text, audioMedia.Value, new[] { ' ' }, new char[0]);
+            text = TextParser.ExtractBetweenChars(text, "m=", new[] { ' ' }, new char[0]);
 
-            string payload = ConfigParser.ExtractValue(text, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
+            string payload = TextParser.ExtractBetweenChars(text, "RTP/AVP", new[] { ' ' }, new[] { '%', '?', ' ' });
             if (string.IsNullOrEmpty(payload))
             {
                 StreamState.HasMetadata = false;
@@ -220,7 +220,7 @@ namespace MideDor.DevCon.Novus.Cameras.RTSP
 
             MetadataPayloadType = int.Parse(payload);
             if (UseTrackIds)
-                MetadataTrackId = "track" + ConfigParser.ExtractValue(text, "trac", new[] { 'k' }, new[] { '%', '?' });
+                MetadataTrackId = "track" + TextParser.ExtractBetweenChars(text, "trac", new[] { 'k' }, new[] { '%', '?' });
 
             MetadataControlUrl = ReadControlUrl(text);
             StreamState.HasMetadata = true;
@@ -233,20 +233,20 @@ namespace MideDor.DevCon.Novus.Cameras.RTSP
         /// </summary>
         private static byte[] BuildAudioDecoderConfig(string lowerText)
         {
-            string codec = ConfigParser.ExtractValue(lowerText, "rtpmap", new[] { ' ' }, new[] { '/' });
+            string codec = TextParser.ExtractBetweenChars(lowerText, "rtpmap", new[] { ' ' }, new[] { '/' });
 
             using (MemoryStream stream = new MemoryStream())
             using (BinaryWriter writer = new BinaryWriter(stream))
             {
                 if (codec.Contains("mpeg"))
                 {
-                    string mode = ConfigParser.ExtractValue(lowerText, "mode", new[] { ';' }, new[] { '%' });
+                    string mode = TextParser.ExtractBetweenChars(lowerText, "mode", new[] { ';' }, new[] { '%' });
                     WriteFormat(writer, EncodingFormats.AAC.ToString());
                     writer.Write(Encoding.UTF8.GetBytes(mode));
                 }
                 else if (codec.Contains("726"))
                 {
-                    string bitrate = ConfigParser.ExtractValue(lowerText, "726", new[] { '-' }, new[] { '/' });
+                    string bitrate = TextParser.ExtractBetweenChars(lowerText, "726", new[] { '-' }, new[] { '/' });
                     WriteFormat(writer, EncodingFormats.G726.ToString());
                     writer.Write(Encoding.UTF8.GetBytes(bitrate));
                 }
@@ -275,32 +275,32 @@ namespace MideDor.DevCon.Novus.Cameras.RTSP
 
         private static string ReadControlUrl(string text)
         {
-            string url = ConfigParser.ExtractValue(text, "control", new[] { ':' }, new[] { '%' });
+            string url = TextParser.ExtractBetweenChars(text, "control", new[] { ':' }, new[] { '%' });
             // Only values containing "rtsp" are kept. Anything else yields "".
             return url.Contains("rtsp") ? url : "";
         }
 
         private static string ReadChannelStart(string response)
         {
-            string value = ConfigParser.ExtractValue(response, "interleaved", new[] { '=' }, new[] { '-' });
+            string value = TextParser.ExtractBetweenChars(response, "interleaved", new[] { '=' }, new[] { '-' });
             // With no interleaved pair, the client_port pair is used instead, so channel fields
             // may hold port numbers.
             if (string.IsNullOrEmpty(value))
-                value = ConfigParser.ExtractValue(response, "client_port", new[] { '=' }, new[] { '-' });
+                value = TextParser.ExtractBetweenChars(response, "client_port", new[] { '=' }, new[] { '-' });
             return value;
         }
 
         private static string ReadChannelEnd(string response)
         {
-            string value = ConfigParser.ExtractValue(response, "interleaved", new[] { '-' }, new[] { ';', '\n', '\r' });
+            string value = TextParser.ExtractBetweenChars(response, "interleaved", new[] { '-' }, new[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(value))
-                value = ConfigParser.ExtractValue(response, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
+                value = TextParser.ExtractBetweenChars(response, "client_port", new[] { '-' }, new[] { ';', '\n', '\r' });
             return value;
         }
 
         private static int ReadPort(string response, string key, char[] start, char[] end, int current)
         {
-            string value = ConfigParser.ExtractValue(response, key, start, end);
+            string value = TextParser.ExtractBetweenChars(response, key, start, end);
             // Returns current when the key is absent. A non-numeric value throws.
             return string.IsNullOrEmpty(value) ? current : int.Parse(value);
         }

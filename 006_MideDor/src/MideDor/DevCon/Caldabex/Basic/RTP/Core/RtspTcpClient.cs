@@ -134,7 +134,7 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         response)
         {
             string
-            code = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            code = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (code == string.Empty || Convert.ToInt32(code) != 200)
             {
                 return
@@ -177,7 +177,7 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         response)
         {
             string
-            code = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            code = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (code != "" && Convert.ToInt32(code) == 401)
             {
                 if (response.Contains("Digest") && !response.Contains("qop"))
@@ -240,7 +240,7 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         response)
         {
             string
-            code = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            code = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (code == string.Empty || Convert.ToInt32(code) != 200)
             {
                 return
@@ -296,7 +296,7 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         response)
         {
             string
-            code = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            code = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (code == string.Empty || Convert.ToInt32(code) != 200)
             {
                 return
@@ -340,7 +340,7 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         response)
         {
             string
-            code = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            code = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (code == string.Empty || Convert.ToInt32(code) != 200)
             {
                 return
@@ -382,7 +382,7 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         response)
         {
             string
-            code = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            code = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (code == string.Empty || Convert.ToInt32(code) != 200)
             {
                 return
@@ -424,7 +424,7 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         response)
         {
             string
-            code = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            code = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (code == string.Empty || Convert.ToInt32(code) != 200)
             {
                 return

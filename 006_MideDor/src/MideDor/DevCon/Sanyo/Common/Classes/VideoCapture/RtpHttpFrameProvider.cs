@@ -155,13 +155,13 @@ namespace MideDor.DevCon.Sanyo.Common.Classes.VideoCapture
                 // "config" is read as hexadecimal ("10" gives 16) and the three length fields as
                 // decimal. A value Int32.Parse rejects throws, and no frame is pushed for this
                 // packet.
-                Int32 _audioConfig = Int32.Parse(ConfigParser.ExtractValue(config, "config", new Char[] { '=' }, new Char[] {';'}), System.Globalization.NumberStyles.AllowHexSpecifier);
-                Int32 _audioSizeLength = Int32.Parse(ConfigParser.ExtractValue(config, "SizeLength", new Char[] { '=' }, new Char[] { ';' }));
-                Int32 _audioIndexLength = Int32.Parse(ConfigParser.ExtractValue(config, "IndexLength", new Char[] { '=' }, new Char[] { ';' }));
-                Int32 _audioIndexDeltaLenghth = Int32.Parse(ConfigParser.ExtractValue(config, "IndexDeltaLength", new Char[] { '=' }, new Char[] { ';' }));
+                Int32 _audioConfig = Int32.Parse(TextParser.ExtractBetweenChars(config, "config", new Char[] { '=' }, new Char[] {';'}), System.Globalization.NumberStyles.AllowHexSpecifier);
+                Int32 _audioSizeLength = Int32.Parse(TextParser.ExtractBetweenChars(config, "SizeLength", new Char[] { '=' }, new Char[] { ';' }));
+                Int32 _audioIndexLength = Int32.Parse(TextParser.ExtractBetweenChars(config, "IndexLength", new Char[] { '=' }, new Char[] { ';' }));
+                Int32 _audioIndexDeltaLenghth = Int32.Parse(TextParser.ExtractBetweenChars(config, "IndexDeltaLength", new Char[] { '=' }, new Char[] { ';' }));
                 Int32 audioBitrate = 0;
                 // bitrate is optional; when it is absent or not a number, TryParse leaves 0.
-                Int32.TryParse(ConfigParser.ExtractValue(config, "bitrate", new Char[] { '=' }, new Char[] { ';' }), out audioBitrate);
+                Int32.TryParse(TextParser.ExtractBetweenChars(config, "bitrate", new Char[] { '=' }, new Char[] { ';' }), out audioBitrate);
 
                 // The argument order differs from the parse order: index delta, then index, then
                 // size length.

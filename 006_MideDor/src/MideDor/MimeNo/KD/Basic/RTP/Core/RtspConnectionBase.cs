@@ -148,7 +148,7 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
 
         protected override bool ValidateOptionsResponse(string response)
         {
-            string strCode = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string strCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             // An empty code means no "RTSP/1.0" status line was found. A non-numeric code makes
             // Convert.ToInt32 throw a FormatException. Only 200 counts as success, so any other
             // 2xx is also a failure.
@@ -197,7 +197,7 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
 
         protected override bool ValidateDescribeResponse(string response)
         {
-            string strCode = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string strCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             // A 401 reply is where the login type gets chosen. The challenge text decides between
             // Digest without qop, Digest with qop, and Basic. The method still returns false, so
             // the caller must build and send DESCRIBE again, and the new request will carry the
@@ -213,7 +213,7 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
                 {
                     // The qop value is read from between the opening quote and the next comma.
                     // Only the plain "auth" variant is supported.
-                    string strQopBlock = ResponseParser.GetFieldValue(response, "qop=", new char[] { '"' }, new char[] { ',' });
+                    string strQopBlock = TextParser.GetFieldValue(response, "qop=", new char[] { '"' }, new char[] { ',' });
                     if (strQopBlock.Contains("auth-int"))
                     {
                         // This exception is not caught inside this method, so it reaches whoever
@@ -274,7 +274,7 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
 
         protected override bool ValidateSetupVideoResponse(string response)
         {
-            string strCode = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string strCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (strCode == string.Empty || Convert.ToInt32(strCode) != 200)
             {
                 return false;
@@ -332,7 +332,7 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
 
         protected override bool ValidateSetupAudioResponse(string response)
         {
-            string strCode = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string strCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (strCode == string.Empty || Convert.ToInt32(strCode) != 200)
             {
                 return false;
@@ -378,7 +378,7 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
 
         protected override bool ValidateSetupMetadataResponse(string response)
         {
-            string strCode = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string strCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (strCode == string.Empty || Convert.ToInt32(strCode) != 200)
             {
                 return false;
@@ -421,7 +421,7 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
 
         protected override bool ValidatePlayResponse(string response)
         {
-            string strCode = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string strCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (strCode == string.Empty || Convert.ToInt32(strCode) != 200)
             {
                 return false;
@@ -463,7 +463,7 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
 
         protected override bool ValidateTeardownResponse(string response)
         {
-            string strCode = ResponseParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+            string strCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
             if (strCode == string.Empty || Convert.ToInt32(strCode) != 200)
             {
                 return false;
