@@ -71,5 +71,21 @@ namespace Gardalor.RealTimeFrameProviding
 			lock (_syncRoot)
 				_digitalOutputsController = digitalOutputsController;
 		}
+
+		/// <summary>
+		/// Applies a command to the device: a digital output set goes to the digital outputs controller.
+		/// </summary>
+		public void ExecuteCommand(Gardalor.IpDevices.Commands.ChannelCommand command)
+		{
+			var setOutput = command as Gardalor.IpDevices.Commands.SetDigitalOutputCommand;
+			if (setOutput == null)
+				throw new NotSupportedException("Command " + command.GetType().Name + " is not run by the device.");
+			IDigitalOutputsController controller;
+			lock (_syncRoot)
+				controller = _digitalOutputsController;
+			if (controller == null)
+				throw new GardalorException("The channel's device has no digital outputs controller.");
+			controller.SetOutput(setOutput.OutputIndex, setOutput.OutputValue);
+		}
 	}
 }

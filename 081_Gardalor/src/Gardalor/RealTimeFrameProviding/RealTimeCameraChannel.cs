@@ -78,6 +78,25 @@ namespace Gardalor.RealTimeFrameProviding
 		public ServerCommandProcessor CommandProcessor { get; set; }
 
 		/// <summary>
+		/// Runs a command on the channel's device through its command processor (a digital output set, ...): on the
+		/// caller's thread, or on the thread pool when executeAsync (a failure then is only logged).
+		/// </summary>
+		public void ExecCommand(Gardalor.IpDevices.Commands.ChannelCommand command, bool executeAsync = true)
+		{
+			var service = CommandProcessor.IpDeviceCommandsService;
+			if (!executeAsync)
+			{
+				service.ExecuteCommand(command);
+				return;
+			}
+			System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+			{
+				try { service.ExecuteCommand(command); }
+				catch (Exception ex) { LoggerFactory.GetLogger("RealTimeCameraChannel").LogInfo("Command " + command.GetType().Name + " of channel " + ChannelId + " failed: " + ex.Message); }
+			});
+		}
+
+		/// <summary>
 		/// The archive queues of the channel's analyser (its main and alternative video for the archive).
 		/// </summary>
 		internal global::ChannelAnalyser.ChannelStreams ArchiveConroller { get; set; }

@@ -40,4 +40,22 @@ namespace Gardalor.IpDevices.Commands
 		{
 		}
 	}
+
+	/// <summary>
+	/// Sets one digital output (OutputIndex) of a channel's device to OutputValue; run on the channel itself.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class SetDigitalOutputCommand : ChannelCommand
+	{
+		public SetDigitalOutputCommand(int outputIndex, int outputValue) : base(Guid.Empty)
+		{
+			OutputIndex = outputIndex;
+			OutputValue = outputValue;
+		}
+
+		public int OutputIndex { get; private set; }
+
+		public int OutputValue { get; private set; }
+	}
 }
