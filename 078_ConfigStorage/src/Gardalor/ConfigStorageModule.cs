@@ -26,6 +26,9 @@ namespace Gardalor
 			registry.Register<IServerConfigProviderSource, ConfigStoragePlugin>();
 			// The videowall and monitoring are features the licence gives; until a licence says so they are left out.
 			registry.RegisterInstance(new DisabledFeaturesInfo(true, true));
+			// The channel commands of the raw "command"/"cmd" requests (ExternalCommandInjectConfigurator's bindings).
+			registry.RegisterInstance<CommandContext>(new ChannelCommandService(ErrorLogger.GetLogger("ExternalCommands")));
+			registry.Register<IVideoServerBehaviour, VideoserverBehaviour>();
 		}
 
 		public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -63,6 +66,8 @@ namespace Gardalor
 			registry.Register<MergeTwoSystemsRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.ArchiveInfo.GetMultiServerArchiveInfoRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.ArchiveInfo.PushArchiveServerInfoCommandProcessor>();
+			registry.Register<CommandRequestProcessor>();
+			registry.Register<CmdRequestProcessor>();
 		}
 	}
 }

@@ -16,6 +16,8 @@ namespace Gardalor.ClientServer
 		{
 			{ "getprofiles", typeof(MapListProcessor) },
 			{ "gettime", typeof(ServerTimeProcessor) },
+			{ "recordingondevice", typeof(SetRecordingModeCommandProcessor) },
+			{ "setdeviceoutput", typeof(SetDigitalOutputProcessor) },
 		};
 
 		private readonly IServiceLocator _services;
