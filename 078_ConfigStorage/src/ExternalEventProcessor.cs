@@ -33,7 +33,7 @@ public class ExternalEventProcessor : AuthorizedCommandProcessorBase
 
         var ch = this.CommonConfigReader.GetCommonConfig()?.ChannelsConfig.GetChannel(this.ChannelId);
 
-        if (ch == null || ch.IsDisabled || !ChannelAccessChecker.IsChannelAccessible(this.ChannelId))
+        if (ch == null || ch.IsDisabled || !ServerContext.HasServerChannel(this.ChannelId))
         {
             return false;
         }

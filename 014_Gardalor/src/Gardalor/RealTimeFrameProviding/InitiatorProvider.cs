@@ -18,6 +18,12 @@ namespace Gardalor.RealTimeFrameProviding
     /// <summary>Gives the initiator of events a part of the system raises.</summary>
     public static class InitiatorProvider
     {
+        /// <summary>An initiator of no named kind (an external system's command).</summary>
+        public static EventInitiator GetInitiator()
+        {
+            return GetInitiator(SystemInitiatorTypes.Unknown);
+        }
+
         public static EventInitiator GetInitiator(SystemInitiatorTypes initiatorType)
         {
             return new SystemInitiator(initiatorType);

@@ -15,6 +15,7 @@ namespace Gardalor.ClientServer
 		private static readonly Dictionary<string, Type> CommandTypes = new Dictionary<string, Type>
 		{
 			{ "getprofiles", typeof(MapListProcessor) },
+			{ "generateexternalevent", typeof(ExternalEventProcessor) },
 			{ "gettime", typeof(ServerTimeProcessor) },
 			{ "recordingondevice", typeof(SetRecordingModeCommandProcessor) },
 			{ "setdeviceoutput", typeof(SetDigitalOutputProcessor) },
