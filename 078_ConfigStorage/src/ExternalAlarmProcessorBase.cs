@@ -41,13 +41,13 @@ public abstract class ExternalAlarmProcessorBase : AuthorizedCommandProcessorBas
         }
         var ch = this.CommonConfigReader.GetCommonConfig()?.ChannelsConfig.GetChannel(this.ChannelId);
 
-        if (ch == null || ch.IsDisabled || !ChannelAccessChecker.IsChannelAccessible(this.ChannelId))
+        if (ch == null || ch.IsDisabled || !ServerContext.HasServerChannel(this.ChannelId))
         {
             return false;
         }
 
         DateTime startTime;
-        if (RawRequestProcessorBase.TryParseShortDateTimeString(this.TimeStamp, out startTime))
+        if (Gardalor.ClientServer.RawRequestProcessor.TryParseShortDateTimeString(this.TimeStamp, out startTime))
         {
             this.EventTime = startTime;
         }

@@ -18,10 +18,10 @@ namespace Gardalor.RealTimeFrameProviding
     /// <summary>Gives the initiator of events a part of the system raises.</summary>
     public static class InitiatorProvider
     {
-        /// <summary>An initiator of no named kind (an external system's command).</summary>
+        /// <summary>The initiator of a command that came over the HTTP API (an external system's).</summary>
         public static EventInitiator GetInitiator()
         {
-            return GetInitiator(SystemInitiatorTypes.Unknown);
+            return GetInitiator(SystemInitiatorTypes.WebClient);
         }
 
         public static EventInitiator GetInitiator(SystemInitiatorTypes initiatorType)

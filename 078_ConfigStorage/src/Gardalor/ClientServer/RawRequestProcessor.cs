@@ -27,6 +27,15 @@ namespace Gardalor.ClientServer
 
 		public abstract void ExecuteRequest();
 
+		/// <summary>
+		/// A time of the HTTP API's query ("dd.MM.yyyy H:mm:ss", UTC); false when there is none or it is not one.
+		/// </summary>
+		public static bool TryParseShortDateTimeString(string text, out System.DateTime value)
+		{
+			return System.DateTime.TryParseExact(text, "dd.MM.yyyy H:mm:ss", System.Globalization.CultureInfo.InvariantCulture,
+				System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal, out value);
+		}
+
 		protected Dictionary<string, string> GetQueryParameters()
 		{
 			return GetParameters();

@@ -15,6 +15,8 @@ namespace Gardalor.ClientServer
 		private static readonly Dictionary<string, Type> CommandTypes = new Dictionary<string, Type>
 		{
 			{ "getprofiles", typeof(MapListProcessor) },
+			{ "externalalarmend", typeof(ExternalAlarmEndProcessor) },
+			{ "externalalarmstart", typeof(ExternalAlarmStartProcessor) },
 			{ "generateexternalevent", typeof(ExternalEventProcessor) },
 			{ "gettime", typeof(ServerTimeProcessor) },
 			{ "recordingondevice", typeof(SetRecordingModeCommandProcessor) },

@@ -16,4 +16,22 @@ namespace Gardalor.RealTimeFrameProviding
 
 		public int EventCode { get; set; }
 	}
+
+	/// <summary>
+	/// An alarm an external system set on a channel ("externalalarmstart"); its reason is the event's comment.
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class ExternalAlarmStartEvent : RawEvent
+	{
+	}
+
+	/// <summary>
+	/// The end of an external system's alarm on a channel ("externalalarmend").
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class ExternalAlarmEndEvent : RawEvent
+	{
+	}
 }
