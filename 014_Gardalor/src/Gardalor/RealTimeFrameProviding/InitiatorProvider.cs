@@ -18,6 +18,12 @@ namespace Gardalor.RealTimeFrameProviding
     /// <summary>Gives the initiator of events a part of the system raises.</summary>
     public static class InitiatorProvider
     {
+        /// <summary>The initiator of a command that came over the HTTP API (an external system's).</summary>
+        public static EventInitiator GetInitiator()
+        {
+            return GetInitiator(SystemInitiatorTypes.WebClient);
+        }
+
         public static EventInitiator GetInitiator(SystemInitiatorTypes initiatorType)
         {
             return new SystemInitiator(initiatorType);

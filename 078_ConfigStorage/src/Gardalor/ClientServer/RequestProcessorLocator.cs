@@ -15,7 +15,12 @@ namespace Gardalor.ClientServer
 		private static readonly Dictionary<string, Type> CommandTypes = new Dictionary<string, Type>
 		{
 			{ "getprofiles", typeof(MapListProcessor) },
+			{ "externalalarmend", typeof(ExternalAlarmEndProcessor) },
+			{ "externalalarmstart", typeof(ExternalAlarmStartProcessor) },
+			{ "generateexternalevent", typeof(ExternalEventProcessor) },
 			{ "gettime", typeof(ServerTimeProcessor) },
+			{ "recordingondevice", typeof(SetRecordingModeCommandProcessor) },
+			{ "setdeviceoutput", typeof(SetDigitalOutputProcessor) },
 		};
 
 		private readonly IServiceLocator _services;
