@@ -71,12 +71,17 @@ public class AuthSession
                 prefixes.Add("http://+:" + _secondPort + "/");
             try
             {
+                Gardalor.ClientServer.ClientServerMgr.StartingOver = _requestServer;
                 _requestServer.Start(prefixes.ToArray());
             }
             catch (HttpListenerException ex)
             {
                 LoggerFactory.LogException(ex, string.Format("Сессия {0}: не удалось занять порты {1}", _name, string.Join(", ", prefixes)));
                 return false;
+            }
+            finally
+            {
+                Gardalor.ClientServer.ClientServerMgr.StartingOver = null;
             }
             _isOpen = true;
             lock (OpenSessions)

@@ -25,6 +25,14 @@ namespace Gardalor.ClientServer
         private HttpListener _listener;
         private readonly IServiceLocator _services;
         private Thread _listenThread;
+        private IRequestProcessorLocator _answering;
+
+        /// <summary>
+        /// The outermost locator a web session is starting (AuthSession.IsOpen), set while it starts: the manager it
+        /// starts beneath (a plug-in's ProxyAwareRequestProcessor over this one) answers binary requests through it.
+        /// </summary>
+        [ThreadStatic]
+        internal static AuthResult StartingOver;
 
         public ClientServerMgr(ProcessorRegistry processors, IServiceLocator services)
         {
@@ -42,6 +50,7 @@ namespace Gardalor.ClientServer
 
         public void Start(params string[] prefixes)
         {
+            _answering = StartingOver as IRequestProcessorLocator ?? this;
             _listener = new HttpListener();
             foreach (var prefix in prefixes)
                 _listener.Prefixes.Add(prefix);
@@ -176,7 +185,15 @@ namespace Gardalor.ClientServer
             IList<object> answer;
             try
             {
-                answer = ProcessRequestDirect(request).Process(request);
+                // The parameters carry the client's answer stream; a proxied request not to be passed on gets none.
+                var processor = _answering.ProcessRequest(request,
+                    new RequestParameters(null, context.Response.OutputStream, null, null, null, request.AuthInfo, null));
+                if (processor == null)
+                {
+                    context.Response.StatusCode = (int)HttpStatusCode.NotFound;
+                    return;
+                }
+                answer = processor.Process(request);
             }
             catch (Exception ex)
             {
