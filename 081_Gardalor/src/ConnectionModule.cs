@@ -38,5 +38,6 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<ClientApiResourceController>();
 		registry.Register<GetLogsRequestProcessor>();
 		registry.Register<ChannelStatisticRequestProcessor>();
+		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.KeepAliveCommandProcessor>();
 	}
 }

@@ -40,6 +40,7 @@ namespace Gardalor.ClientServer.WebSockets
             var arguments = constructor.GetParameters()
                 .Select(p => p.ParameterType == typeof(ConnectionController)
                     ? connectionController
+                    : p.HasDefaultValue ? p.DefaultValue
                     : resolve.MakeGenericMethod(p.ParameterType).Invoke(_services, null))
                 .ToArray();
             return (CommandResult)constructor.Invoke(arguments);

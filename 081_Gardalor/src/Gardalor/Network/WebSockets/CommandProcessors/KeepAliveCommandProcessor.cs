@@ -36,10 +36,10 @@ namespace Gardalor.Network.WebSockets.CommandProcessors {
 			_keepAliveTimer.Stop();
 			_keepAliveTimer.Start();
 			// The user name is refreshed only once the connection has a client id.
-			if (ConnectionController.ClientId != Guid.Empty)
-				_singleServerConnectedClientsInfoStorage.UpdateClientUserName(ConnectionController.ClientId,
-					ConnectionController.CurrentUserCredentials.UserName);
-			var response = CommandResponseFactory.GetResponse(keepAliveCommand);
+			if (ConnectionController.GetClientId() != Guid.Empty)
+				_singleServerConnectedClientsInfoStorage.UpdateClientUserName(ConnectionController.GetClientId(),
+					ConnectionController.GetAuthInfo().UserName);
+			var response = CommandResponseFactory.CreateAckMessage(keepAliveCommand);
 			await ConnectionController.SendResponseAsync(response);
 		}
 
@@ -63,11 +63,11 @@ namespace Gardalor.Network.WebSockets.CommandProcessors {
 		private async Task HandleKeepAliveExpiredAsync() {
 			_keepAliveTimer.Stop();
 			await SendKeepAliveExpiredResponseAsync();
-			await ConnectionController.CloseAsync(WebSocketCloseStatus.ProtocolError, "keep-alive expired");
+			await ConnectionController.CloseConnectionAsync(WebSocketCloseStatus.ProtocolError, "keep-alive expired");
 		}
 
 		private async Task SendKeepAliveExpiredResponseAsync() {
-			var errorResponse = CommandResponseFactory.GetFailedResponse("keep-alive expired", CommandType.KeepAlive);
+			var errorResponse = CommandResponseFactory.CreateErrorMessage("keep-alive expired", CommandType.KeepAlive);
 			await ConnectionController.SendResponseAsync(errorResponse);
 		}
 	}
