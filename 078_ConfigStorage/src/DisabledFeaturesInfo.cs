@@ -7,9 +7,12 @@ public class DisabledFeaturesInfo
 {
     private readonly bool _videowallDisabled;
     private readonly bool _monitoringDisabled;
+    private readonly bool _restApiDisabled;
 
-    public DisabledFeaturesInfo(bool videowallDisabled, bool monitoringDisabled)
+    /// <summary>The REST API (/configure) is a licensed feature too: left out unless a licence says otherwise.</summary>
+    public DisabledFeaturesInfo(bool videowallDisabled, bool monitoringDisabled, bool restApiDisabled = true)
     {
+        _restApiDisabled = restApiDisabled;
         _videowallDisabled = videowallDisabled;
         _monitoringDisabled = monitoringDisabled;
     }
@@ -22,5 +25,10 @@ public class DisabledFeaturesInfo
     public bool IsMonitoringDisabled()
     {
         return _monitoringDisabled;
+    }
+
+    public bool IsRestApiDisabled()
+    {
+        return _restApiDisabled;
     }
 }

@@ -181,6 +181,11 @@ namespace Gardalor.Config
 			_users.Add(user);
 		}
 
+		public void RemoveUser(User user)
+		{
+			_users.Remove(user);
+		}
+
 		public void RemoveUsers(IEnumerable<User> users)
 		{
 			foreach (var user in users.ToList())
