@@ -2,7 +2,8 @@
 /// The server's channels: the push subsystem push channels' streams arrive from (no setting names the port its
 /// links come on, so it is registered over any free port and not started), the registry of the mobile clients'
 /// devices with its daily sweep of inactive ones (the server's cleanup task), and the mobile push service that sends
-/// the devices their notifications; a client leaving a channel's multicast stream (ExitMulticastRequestProcessor).
+/// the devices their notifications; a client leaving a channel's multicast stream (ExitMulticastRequestProcessor);
+/// the server's archive info for the clients (ArchiveServerInfoRequestProcessor).
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
@@ -19,5 +20,6 @@ public class ChannelModule : RegistrationModule
 	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
 	{
 		registry.Register<Gardalor.ClientServer.ExitMulticastRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ArchiveServerInfoRequestProcessor>();
 	}
 }

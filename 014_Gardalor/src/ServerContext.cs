@@ -108,6 +108,12 @@ public static class ServerContext
         return GetArchiveReader();
     }
 
+    /// <summary>The server's archive as the archive processors read its data (its archive manager).</summary>
+    public static ArchiveChannelSet GetCameraDataProvider()
+    {
+        return (ArchiveChannelSet)GetArchiveReader();
+    }
+
     public static IArchiveEventsReader GetArchiveEventsReader()
     {
         return GetInstance().GetArchiveEventsReader();

@@ -35,9 +35,9 @@ namespace Gardalor.ClientServer
         {
             try
             {
-                ArchiveServerInfo info;
+                ArchiveServerInfo info = null;
                 // The server name is filled only when the lookup succeeds.
-                if (ServerContext.GetCameraDataProvider().TryGetArchiveServerInfo(true, request.ArchiveChannelType, out info) && info != null)
+                if (ServerContext.GetCameraDataProvider().TryGetArchiveServerInfo(true, request.ArchiveChannelType, ref info) && info != null)
                 {
                     FillServerName(info);
                 }
