@@ -190,6 +190,96 @@ namespace Backend.Tests
             }
         }
 
+        [Fact]
+        public void RateLimitedLoggerWritesAKeyOncePerIntervalWithTheCountItHeldBack()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "basicc-log-" + Guid.NewGuid().ToString("N"));
+            LogFacade.LogManager = new McLogMgr(folder, "Cameras");
+
+            // One message a key in ten seconds (a new key counts as last written at tick 0, so the machine has been up longer).
+            var logger = new RateLimitedLogger(10000, false);
+            logger.ThrottledError("RtpSequenceFailure", "gap 1");
+            logger.ThrottledError("RtpSequenceFailure", "gap 2");
+            logger.ThrottledError("BadBodySize", "size 0");
+            logger.ThrottledError("RtpSequenceFailure", "gap 3");
+            logger.ThrottledError("RtpSequenceFailure", "gap 4", true);
+            logger.ThrottledError("RtpSequenceFailure", "gap 5");
+            // With the partial flag a key's first message waits a whole interval too.
+            new RateLimitedLogger(10000, true).ThrottledError("Partial", "first");
+
+            string log = File.ReadAllText(Path.Combine(folder, "Cameras.log"));
+            Assert.Contains("RtpSequenceFailure\tgap 1 (0)", log);
+            Assert.Contains("BadBodySize\tsize 0 (0)", log);
+            Assert.Contains("RtpSequenceFailure\tgap 4 (2)", log);  // always written, with the two held back
+            Assert.DoesNotContain("gap 2", log);
+            Assert.DoesNotContain("gap 3", log);
+            Assert.DoesNotContain("gap 5", log);
+            Assert.DoesNotContain("Partial", log);
+        }
+
+        // A plug-in's loudspeaker stream over the sound queue (SoundQueueStreamBase): it plays one frame at a time.
+        private class QueuedSpeakerStream : SoundQueueStreamBase
+        {
+            public static readonly List<Gardalor.Frames.Sound.RawSoundFrame> Played = new List<Gardalor.Frames.Sound.RawSoundFrame>();
+            public static readonly ManualResetEventSlim Playing = new ManualResetEventSlim();
+            public static readonly ManualResetEventSlim Speaker = new ManualResetEventSlim();
+            public static readonly ManualResetEventSlim SecondPlayed = new ManualResetEventSlim();
+
+            // Serving all the channel's substreams, as the loudspeaker's plug-in classes take them.
+            public QueuedSpeakerStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
+                : base(conParams, subParams[0])
+            {
+            }
+
+            protected override bool OpenStream(CancellationToken token) => true;
+
+            protected override void ClearSources()
+            {
+            }
+
+            protected override void ProcessSoundFrame(Gardalor.Frames.Sound.RawSoundFrame frame)
+            {
+                lock (Played)
+                    Played.Add(frame);
+                Playing.Set();
+                Speaker.Wait(5000);  // the speaker is busy with this frame
+                if (Played.Count == 2)
+                    SecondPlayed.Set();
+            }
+        }
+
+        [Fact]
+        public void SoundSentFasterThanTheSpeakerPlaysIsDroppedAtOnceWhenItsQueueOverflows()
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "basicc-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
+            var camera = new Gardalor.RealTimeFrameProviding.ConnectionParameters(Guid.NewGuid(), "127.0.0.1:80", 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false,
+                new Dictionary<int, Gardalor.RealTimeFrameProviding.ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            var service = new Gardalor.IpDevices.Registration.CameraService(camera, new[] { new Gardalor.RealTimeFrameProviding.SubStreamParameters(StreamTypes.Primary) });
+            service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioDirect] = typeof(QueuedSpeakerStream);
+            var frames = Enumerable.Range(0, 5).Select(i => new Gardalor.Frames.Sound.RawG711UFrame()).ToArray();
+            try
+            {
+                service.SendSound(frames[0]);
+                Assert.True(QueuedSpeakerStream.Playing.Wait(10000));
+                // Two frames wait; the third is one too many: the queue (OutputSoundQueue of 2) is emptied.
+                service.SendSound(frames[1]);
+                service.SendSound(frames[2]);
+                service.SendSound(frames[3]);
+                service.SendSound(frames[4]);
+                QueuedSpeakerStream.Speaker.Set();
+                Assert.True(QueuedSpeakerStream.SecondPlayed.Wait(10000));
+                lock (QueuedSpeakerStream.Played)
+                    Assert.Equal(new[] { frames[0], frames[4] }, QueuedSpeakerStream.Played);
+            }
+            finally
+            {
+                QueuedSpeakerStream.Speaker.Set();
+                service.Release();
+            }
+        }
+
         private static byte[] Bytes(IReferencedBytes bytes)
         {
             return bytes.Buffer.Skip(bytes.Offset).Take(bytes.Length).ToArray();
