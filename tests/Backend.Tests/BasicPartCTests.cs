@@ -280,6 +280,31 @@ namespace Backend.Tests
             }
         }
 
+        [Fact]
+        public void H264FrameOverTheBuffersTenMegabytesIsRefusedAndTheBuilderGoesOnAfterItsReset()
+        {
+            var slice = new byte[4 << 20];  // 4 MB of one I slice, in the frame builder's byte buffer (ByteStreamBuffer of 10 MB)
+            for (int i = 0; i < slice.Length; i++)
+                slice[i] = 0x55;
+            slice[0] = 0x65;
+            slice[1] = 0x88;
+            using (var memory = new BytesMemoryManager(1 << 20, 4096))
+            {
+                var builder = new H264FrameBuilder(memory);
+                builder.ProcessNalUnit(Sps, 0, Sps.Length);
+                builder.ProcessNalUnit(Pps, 0, Pps.Length);
+                builder.ProcessNalUnit(slice, 0, slice.Length);
+                builder.ProcessNalUnit(slice, 0, slice.Length);
+                Assert.Throws<Basic.Exceptions.DataSizeOutOfRangeException>(() => builder.ProcessNalUnit(slice, 0, slice.Length));
+
+                // As the stream does on an error: the builder starts over and takes the next frame.
+                builder.Reset();
+                builder.ProcessNalUnit(Idr, 0, Idr.Length);
+                var key = Assert.IsType<RawH264IFrame>(builder.GetNextFrame());
+                Assert.Equal(H264FrameBuilder.StartCode.Concat(Idr).ToArray(), Bytes(key.UndecodedRefData));
+            }
+        }
+
         private static byte[] Bytes(IReferencedBytes bytes)
         {
             return bytes.Buffer.Skip(bytes.Offset).Take(bytes.Length).ToArray();
