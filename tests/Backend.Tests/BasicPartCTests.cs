@@ -305,6 +305,66 @@ namespace Backend.Tests
             }
         }
 
+        [Fact]
+        public void RtspOverHttpTunnelGivesUpAfterItsCredentialsAreRefusedOnce()
+        {
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "basicc-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var gets = new List<string>();
+            var camera = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            string get = ReadHeader(stream);
+                            lock (gets)
+                                gets.Add(get);
+                            Send(stream, "HTTP/1.1 401 Unauthorized\r\nWWW-Authenticate: Digest realm=\"camera\", nonce=\"5f3a\"\r\n\r\n");
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    // the listener was stopped
+                }
+            });
+            camera.Start();
+            try
+            {
+                var settings = new RtspStreamSettings
+                {
+                    Host = "127.0.0.1",
+                    Port = ((IPEndPoint)listener.LocalEndpoint).Port,
+                    MediaPath = "/stream1",
+                    VideoFormat = Gardalor.Config.VideoStreamFormats.H264,
+                    StreamType = NetworkStreamType.VideoOnly,
+                    Login = "user",
+                    Password = "wrong",
+                };
+                var tunnel = new RtspHttpTunnelClient(settings);
+                Assert.False(tunnel.Open());
+                lock (gets)
+                {
+                    // The tunnel's GET and once more with the digest answer: a second 401 ends the handshake.
+                    Assert.Equal(2, gets.Count);
+                    Assert.All(gets, g => Assert.StartsWith("GET /stream1 HTTP/1.1", g));
+                    Assert.DoesNotContain("Authorization", gets[0]);
+                    Assert.Contains("Authorization: Digest username=\"user\", realm=\"camera\", nonce=\"5f3a\", uri=\"/stream1\"", gets[1]);
+                }
+                Assert.Equal(AuthenticationType.DigestNoneQop, tunnel.CurrentAuthType);
+            }
+            finally
+            {
+                listener.Stop();
+                camera.Join(5000);
+            }
+        }
+
         private static byte[] Bytes(IReferencedBytes bytes)
         {
             return bytes.Buffer.Skip(bytes.Offset).Take(bytes.Length).ToArray();
