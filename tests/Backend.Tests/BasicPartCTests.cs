@@ -365,6 +365,61 @@ namespace Backend.Tests
             }
         }
 
+        // A PTZ driver that sends its moves as single HTTP commands (a plug-in's class over PtzEmulationController):
+        // the commands sent are recorded in order.
+        private class RepeatedCommandPtz : Basic.Device.Ptz.PtzEmulationController<string>
+        {
+            public readonly List<string> Sent = new List<string>();
+
+            protected override int TimeToSleepMilliseconds => 20;
+
+            protected override void _SendPtzCommand(string command)
+            {
+                lock (Sent)
+                    Sent.Add(command);
+            }
+
+            public override string[] GetPresetsNames() => new string[0];
+
+            public void Move(string command) => StartCommandSending(command);
+
+            public void Stop(string command) => StopCommandSending(command);
+
+            public int Count(string command)
+            {
+                lock (Sent)
+                    return Sent.Count(c => c == command);
+            }
+        }
+
+        [Fact]
+        public void PtzEmulationRepeatsTheHeldMoveUntilTheStopWhichComesOnceAfterTheLastRepeat()
+        {
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "basicc-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            var ptz = new RepeatedCommandPtz();
+            ptz.Reinitialization();
+            try
+            {
+                ptz.Move("left");
+                Assert.True(SpinWait.SpinUntil(() => ptz.Count("left") >= 3, 5000));
+                ptz.Move("right");  // a newer move replaces the one repeated
+                Assert.True(SpinWait.SpinUntil(() => ptz.Count("right") >= 2, 5000));
+                ptz.Stop("stop");
+                Thread.Sleep(100);  // the sender's thread sends nothing more
+                lock (ptz.Sent)
+                {
+                    Assert.Equal("stop", ptz.Sent.Last());
+                    Assert.Equal(1, ptz.Count("stop"));
+                    int firstRight = ptz.Sent.IndexOf("right");
+                    Assert.True(ptz.Sent.Skip(firstRight).Take(ptz.Sent.Count - firstRight - 1).All(c => c == "right"));
+                }
+            }
+            finally
+            {
+                ptz.CleanUp();
+            }
+        }
+
         private static byte[] Bytes(IReferencedBytes bytes)
         {
             return bytes.Buffer.Skip(bytes.Offset).Take(bytes.Length).ToArray();
