@@ -420,6 +420,91 @@ namespace Backend.Tests
             }
         }
 
+        [Fact]
+        public void RtspOverHttpTunnelWithOnePostACommandSendsEachRequestOnItsOwnPostOfTheRequestsLength()
+        {
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "basicc-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var posts = new List<string>();
+            var requests = new List<string>();
+            var camera = new Thread(() =>
+            {
+                try
+                {
+                    using (var get = listener.AcceptTcpClient())
+                    using (var getStream = get.GetStream())
+                    {
+                        ReadHeader(getStream);
+                        Send(getStream, "HTTP/1.0 200 OK\r\nContent-Type: application/x-rtsp-tunnelled\r\n\r\n");
+                        while (true)
+                        {
+                            string request;
+                            using (var post = listener.AcceptTcpClient())
+                            using (var postStream = post.GetStream())
+                            {
+                                string header = ReadHeader(postStream);
+                                posts.Add(header);
+                                var body = new byte[int.Parse(Regex.Match(header, @"Content-Length: (\d+)").Groups[1].Value)];
+                                for (int read = 0; read < body.Length; )
+                                    read += postStream.Read(body, read, body.Length - read);
+                                request = Encoding.UTF8.GetString(Convert.FromBase64String(Encoding.ASCII.GetString(body)));
+                                requests.Add(request);
+                                Send(postStream, "HTTP/1.0 200 OK\r\n\r\n");
+                            }
+                            string head = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value + "\r\n";
+                            if (request.StartsWith("OPTIONS"))
+                                Send(getStream, head + "Public: OPTIONS, DESCRIBE, SETUP, PLAY, TEARDOWN\r\n\r\n");
+                            else if (request.StartsWith("DESCRIBE"))
+                            {
+                                string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
+                                             "a=control:trackID=1\r\n";
+                                Send(getStream, head + "Content-Base: rtsp://127.0.0.1:" + port + "/stream1/\r\nContent-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp);
+                            }
+                            else if (request.StartsWith("SETUP"))
+                                Send(getStream, head + "Session: 4711;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n");
+                            else
+                            {
+                                Send(getStream, head + "Session: 4711\r\n\r\n");
+                                break;
+                            }
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    // the listener was stopped: the client gave up
+                }
+            });
+            camera.Start();
+            try
+            {
+                var settings = new RtspStreamSettings
+                {
+                    Host = "127.0.0.1",
+                    Port = port,
+                    MediaPath = "/stream1",
+                    VideoFormat = Gardalor.Config.VideoStreamFormats.H264,
+                    StreamType = NetworkStreamType.VideoOnly,
+                    UseRtspTcp = true,
+                };
+                var tunnel = new RtspHttpTunnelClient(settings);
+                Assert.True(tunnel.Open());
+
+                Assert.Equal(new[] { "OPTIONS", "DESCRIBE", "SETUP", "PLAY" }, requests.Select(r => r.Substring(0, r.IndexOf(' '))));
+                Assert.Equal(4, posts.Count);
+                Assert.All(posts, p => Assert.StartsWith("POST /stream1 HTTP/1.1", p));
+                Assert.All(posts, p => Assert.DoesNotContain("Authorization", p));  // no credentials: none asked for
+                Assert.Single(posts.Select(p => Regex.Match(p, @"x-sessioncookie: (\S+)").Groups[1].Value).Distinct());
+            }
+            finally
+            {
+                listener.Stop();
+                camera.Join(5000);
+            }
+        }
+
         private static byte[] Bytes(IReferencedBytes bytes)
         {
             return bytes.Buffer.Skip(bytes.Offset).Take(bytes.Length).ToArray();
