@@ -27,4 +27,8 @@ public static class Constants
 
 	/// <summary>How many times MostDistance a descriptor distance may be before the colour comparison no longer decides.</summary>
 	public const double DistanceCoefficient = secondaryBigColorSearchMultiplyer;
+
+	/// <summary>The index distance under which a tracker takes two sightings for the same object (TrajectoryMatcher); also
+	/// the "moved" value of its box comparison, which only has to lie above the "unmoved" 0. The search's MostDistance.</summary>
+	public const double _hA5ackgF7BNnTDsjHCYphSPYIhM = MostDistance;
 }

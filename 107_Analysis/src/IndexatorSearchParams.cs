@@ -25,6 +25,17 @@ namespace Gardalor.Archiving.InteractiveSearch
     /// </summary>
     public class IndexatorSearchParams
     {
+        public IndexatorSearchParams()
+        {
+        }
+
+        /// <summary>A search for one example index, accepted below the given distance.</summary>
+        public IndexatorSearchParams(AbstractIndex pattern, double threshold)
+        {
+            DeserializedPatternIndexes.Add(pattern);
+            Threshold = threshold;
+        }
+
         public Guid FormatId;
 
         public List<AbstractIndex> DeserializedPatternIndexes = new List<AbstractIndex>();

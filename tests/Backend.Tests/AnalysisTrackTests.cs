@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class AnalysisTrackTests
+    {
+        private static readonly DateTime Start = new DateTime(2026, 1, 1, 12, 0, 0);
+
+        private static MacroscopIndex Person(double[] top, double[] legs)
+        {
+            var person = new Gardalor.Analysis.ObjectIndexing.HumanIndex();
+            person.Parts.Add(new ClusterStatistics(0.5, 0.3, top[0], top[1], top[2], 0.6, 2));
+            person.Parts.Add(new ClusterStatistics(0.5, 0.8, legs[0], legs[1], legs[2], 0.4, 3));
+            return new MacroscopIndex(true) { Pattern = person };
+        }
+
+        private static MacroscopIndex RedAndBlue()
+        {
+            return Person(new double[] { 200, 30, 30 }, new double[] { 20, 30, 180 });
+        }
+
+        private static MacroscopIndex GreenAndGrey()
+        {
+            return Person(new double[] { 30, 200, 30 }, new double[] { 128, 128, 128 });
+        }
+
+        private static List<HistoryFrame> SeenOnce()
+        {
+            return new List<HistoryFrame> { new HistoryFrame(new RectangleF(0.30f, 0.40f, 0.10f, 0.30f), Start, RedAndBlue()) };
+        }
+
+        // The tracker's trajectory check: the person in the red top and blue trousers, seen again 200 ms later a little
+        // to the right, continues the track, and the likeness of the clothes is handed back.
+        [Fact]
+        public void SameDressedPersonAFewStepsOnContinuesTheTrack()
+        {
+            double similarity;
+            bool matched = TrajectoryMatcher.MatchesTrajectory(
+                new HistoryFrame(new RectangleF(0.34f, 0.41f, 0.10f, 0.30f), Start.AddMilliseconds(200), RedAndBlue()),
+                SeenOnce(), true, out similarity);
+
+            Assert.True(matched);
+            Assert.True(similarity > 0.99);
+        }
+
+        // Another person in other clothes at the same place whose box is twice as large is no continuation: the clothes
+        // do not decide, so the box size does.
+        [Fact]
+        public void OtherDressedPersonWithADoubledBoxIsNoContinuation()
+        {
+            double similarity;
+            bool matched = TrajectoryMatcher.MatchesTrajectory(
+                new HistoryFrame(new RectangleF(0.30f, 0.40f, 0.20f, 0.30f), Start.AddMilliseconds(200), GreenAndGrey()),
+                SeenOnce(), true, out similarity);
+
+            Assert.False(matched);
+            Assert.True(similarity < 0.5);
+        }
+
+        // A sighting more than ten seconds after the last one never continues a track, even at the same place.
+        [Fact]
+        public void SightingAfterTenSecondsStartsAnew()
+        {
+            double similarity;
+            Assert.False(TrajectoryMatcher.MatchesTrajectory(
+                new HistoryFrame(new RectangleF(0.30f, 0.40f, 0.10f, 0.30f), Start.AddSeconds(11), RedAndBlue()),
+                SeenOnce(), true, out similarity));
+        }
+    }
+}
