@@ -32,6 +32,8 @@ namespace Gardalor.Config
 		{
 			Id = Guid.NewGuid();
 			Children = new List<Guid>();
+			cameras = new List<PlansCamera>();
+			coord_links = new List<PlansCoordLink>();
 		}
 
 		public Guid Id { get; set; }
@@ -43,6 +45,15 @@ namespace Gardalor.Config
 		public List<Guid> Children { get; set; }
 
 		public int ChildrenCount => Children.Count;
+
+		/// <summary>The cameras placed on the plan.</summary>
+		public List<PlansCamera> cameras { get; set; }
+
+		/// <summary>The passages from this plan to other plans.</summary>
+		public List<PlansCoordLink> coord_links { get; set; }
+
+		/// <summary>Scales plan units into the distance the walking speed of the cross-camera model is given in.</summary>
+		public double ScaleFactor { get; set; }
 	}
 
 	/// <summary>
