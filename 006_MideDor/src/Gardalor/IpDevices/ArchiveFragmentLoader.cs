@@ -50,20 +50,20 @@ namespace Gardalor.IpDevices
         private List<ArchiveFragment> LoadDayFragments(DateTime day)
         {
             RequestSettings requestInfo = new RequestSettings(_conParams, "/action/stream?subject=recsearch");
-            requestInfo.WithAuthentication(WebRequestAuthenticationType.Basic);
+            requestInfo.AuthenticationType = WebRequestAuthenticationType.Basic;
 
             string loadFragmentMessage = string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?><request><recsearch><mode>1</mode><chn>1</chn><date>{0:yyyyMMdd}</date><begin>0</begin><end>86400</end><type>3</type><stream>3<stream/></recsearch></request>", day);
-            HttpRequestData httpRequestData = new HttpRequestData(loadFragmentMessage);
-            httpRequestData.WithContentType("application/x-www-form-urlencoded; charset=UTF-8");
+            WebRequestData httpRequestData = new WebRequestData(loadFragmentMessage);
+            httpRequestData.ContentType = "application/x-www-form-urlencoded; charset=UTF-8";
 
-            string result = HttpRequestHelper.SendRequest(_cgiCommandExecutor, requestInfo, httpRequestData);
+            string result = HttpRequestExecutor.ExecutePostRequestBody(_cgiCommandExecutor, requestInfo, httpRequestData);
 
             // An empty reply is logged and treated as a day with no recordings, so one failing day
             // does not drop the other days.
             if (string.IsNullOrEmpty(result))
             {
                 _errorLogger.
-                    LogError("Failed to request archive fragments from Omny Base device.",
+                    ThrottledError("Failed to request archive fragments from Omny Base device.",
                         "The device has returned empty response.", false);
                 return new List<ArchiveFragment>();
             }
@@ -80,7 +80,7 @@ namespace Gardalor.IpDevices
         {
             XDocument doc = XDocument.Parse(response);
 
-            IEnumerable<XElement> fragments = XmlExtensions.FindDescendants(doc, "recorddesc");
+            IEnumerable<XElement> fragments = doc.Descendants("recorddesc");
 
             List<ArchiveFragment> result = new List<ArchiveFragment>();
             foreach (XElement fragment in fragments)
@@ -95,7 +95,7 @@ namespace Gardalor.IpDevices
 
         private static DateTime ParseTime(XElement fragment, string elementName, DateTime dayStartUtc)
         {
-            XElement beginNode = XmlExtensions.FindElement(fragment, elementName);
+            XElement beginNode = XmlExtensions.ElementByPath(fragment, elementName);
             // A missing element or non-numeric value throws here and aborts the whole request.
             int beginSec = int.Parse(beginNode.Value);
             return dayStartUtc.AddSeconds(beginSec);

@@ -10,7 +10,7 @@ namespace Gardalor.IpDevices
     /// <summary>
     /// Supplies archive fragments for a device, reading its time zone once per provider instance.
     /// </summary>
-    public class ArchiveFragmentProvider7 : ArchiveProviderBase
+    public class ArchiveFragmentProvider7 : ArchiveFragmentProvider
     {
         private readonly DeviceTimeZoneProvider _timeZoneProvider;
 
