@@ -61,6 +61,8 @@ namespace Gardalor
 			registry.Register<GetStorageStatusRequestProcessor>();
 			registry.Register<GetTimedServersConnectionsInfoRequestProcessor>();
 			registry.Register<GetSingleServerCommonConfigInfoRequestProcessor>();
+			registry.Register<GetSingleServerConfigFromStorageRequestProcessor>();
+			registry.Register<AttachSystemToStorageRequestProcessor>();
 			registry.Register<GetMultiServerBackupCommonConfigInfoRequestProcessor>();
 			registry.Register<EmergencyCreateStorageRequestProcessor>();
 			registry.Register<MergeTwoSystemsRequestProcessor>();

@@ -7,6 +7,7 @@ using Gardalor.Config;
 namespace ConfigStorage.Requests
 {
     [Serializable]
+    [GardalorSerializable]
     class AttachSystemToStorageRequest : CommandRequest
     {
         /// <summary>

@@ -6,6 +6,7 @@ using Gardalor.ClientServer;
 namespace ConfigStorage.Requests
 {
     [Serializable]
+    [GardalorSerializable]
     class GetSingleServerConfigFromStorageRequest : SingleObjectRequest
     {
         /// <summary>

@@ -187,7 +187,8 @@ namespace Gardalor.ClientServer
             {
                 // The parameters carry the client's answer stream; a proxied request not to be passed on gets none.
                 var processor = _answering.ProcessRequest(request,
-                    new RequestParameters(null, context.Response.OutputStream, null, null, null, request.AuthInfo, null));
+                    new RequestParameters(null, context.Response.OutputStream, null, null,
+                        new AuthorizedUserContext(regInfo.NeedAuth ? GetAuthorizedUser(request.AuthInfo) : null), request.AuthInfo, null));
                 if (processor == null)
                 {
                     context.Response.StatusCode = (int)HttpStatusCode.NotFound;
@@ -228,6 +229,13 @@ namespace Gardalor.ClientServer
             if (handle != null)
                 handle.SetParameters(parameters as RequestParameters);
             return processor;
+        }
+
+        /// <summary>The configuration's user the credentials of an authorised request name, as the registered authorizator knows him.</summary>
+        private Gardalor.Config.User GetAuthorizedUser(AuthInfo authInfo)
+        {
+            var authorizator = _services.TryResolve<Gardalor.Config.IAuthorizator>();
+            return authorizator == null || authInfo == null ? null : authorizator.TryGetAuthenticatedUser(authInfo);
         }
 
         private bool IsAuthorized(AuthInfo authInfo)

@@ -20,6 +20,19 @@ namespace Gardalor.ClientServer
     /// <summary>Who the client's connection is authorised as.</summary>
     public interface IAuthorizationContext
     {
+        /// <summary>The configuration's user the request's credentials name (null for the super user or without credentials).</summary>
+        Gardalor.Config.User User { get; }
+    }
+
+    /// <summary>The user a request was authorised as (ClientServerMgr: the registered authorizator's user for its credentials).</summary>
+    public class AuthorizedUserContext : IAuthorizationContext
+    {
+        public AuthorizedUserContext(Gardalor.Config.User user)
+        {
+            User = user;
+        }
+
+        public Gardalor.Config.User User { get; private set; }
     }
 
     /// <summary>
@@ -97,6 +110,16 @@ namespace Gardalor.ClientServer
 
         /// <summary>The credentials of the request being answered.</summary>
         protected AuthInfo AuthInfo { get; private set; }
+
+        /// <summary>The configuration's user the request is answered for (null when none was authorised).</summary>
+        protected Gardalor.Config.User User
+        {
+            get
+            {
+                var context = _parameters == null ? null : _parameters.GetAuthorizationContext();
+                return context == null ? null : context.User;
+            }
+        }
 
         protected ServerRequest GetRequestToProcess(ServerRequest received)
         {

@@ -1,6 +1,7 @@
 using Gardalor.ClientServer;
 using Gardalor.ConfigProviding;
 using Gardalor.ConfigProviding.Requests.ConfigWriter;
+using ConfigStorage.Requests;
 
 namespace ConfigStorage.RequestProcessors.Storage
 {
@@ -10,8 +11,8 @@ namespace ConfigStorage.RequestProcessors.Storage
         private readonly AuthorizationService _authInfoChecker;
         private readonly IConfigSaver _configStorageWriter;
 
-        public AttachSystemToStorageRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService)
-            : base(serverProvidingService.ServerInfoProvider, configStorageService.ConfigWriter)
+        public AttachSystemToStorageRequestProcessor(IStorageService serverProvidingService, IConfigSynchronizer configStorageService)
+            : base(serverProvidingService, configStorageService.ConfigWriter)
         {
             _authInfoChecker = configStorageService.AuthInfoChecker;
             _configStorageWriter = configStorageService.ConfigWriter;
@@ -28,7 +29,7 @@ namespace ConfigStorage.RequestProcessors.Storage
                     throw new ConfigStorageAuthException($"{this}: Неправильная авторизация на хранилище.");
                 }
 
-                _configStorageWriter.AttachSystemAndSaveConfig(request.AttachedConfig, User);
+                _configStorageWriter.AttachSystemAndSaveConfig(request.SystemConfig, User);
             }
             catch (ConfigStorageServerAlreadyExistsException)
             {

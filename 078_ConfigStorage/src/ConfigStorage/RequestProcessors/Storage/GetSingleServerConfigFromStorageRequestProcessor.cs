@@ -11,10 +11,10 @@ namespace ConfigStorage.RequestProcessors.Storage
     {
         private readonly AuthorizationService _authInfoChecker;
 
-        public GetSingleServerConfigFromStorageRequestProcessor(IServiceInitializer configStorageService, IConfigServiceHost serverProvidingService)
-            : base(serverProvidingService.ServerAgentProvider, configStorageService.ConfigStorageReader)
+        public GetSingleServerConfigFromStorageRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService)
+            : base(serverProvidingService, configStorageService.ConfigStorageReader)
         {
-            _authInfoChecker = configStorageService.AuthorizationService;
+            _authInfoChecker = configStorageService.AuthInfoChecker;
         }
 
         protected override SingleServerConfig GetData(GetSingleServerConfigFromStorageRequest request)
