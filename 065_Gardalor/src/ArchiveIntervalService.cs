@@ -22,7 +22,7 @@ internal sealed class ArchiveIntervalService
     {
         var galsaVels = await _serverClient.GetServerInfosAsync();
         // Intervals are requested only if at least one server reports support for them.
-        var isSupportArchiveIntervals = galsaVels.Any(serverInfoEx => serverInfoEx.IsArchiveIntervalsSupported);
+        var isSupportArchiveIntervals = galsaVels.Any(serverInfoEx => serverInfoEx != null && serverInfoEx.IsArchiveIntervalsSupported);
         if (!channelsIds.Any() || !isSupportArchiveIntervals)
             return new List<ArchiveDateTimeInterval>();
 

@@ -3,7 +3,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using System.Collections.Generic;
 using Gardalor;
+using Gardalor.ClientServer;
 using Gardalor.Videowall.Videowall;
 using Xunit;
 
@@ -25,13 +27,15 @@ namespace Backend.Tests
         private sealed class App : IChannelEvents
         {
             public readonly string Url;
+            public readonly int Port;
             private Gardalor.ClientServer.ClientServerMgr _manager;
 
             public App()
             {
                 var listener = new TcpListener(IPAddress.Loopback, 0);
                 listener.Start();
-                Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                Url = "http://127.0.0.1:" + Port + "/";
                 listener.Stop();
             }
 
@@ -72,6 +76,33 @@ namespace Backend.Tests
             }
             finally
             {
+                run.Stop();
+            }
+        }
+
+        [Fact]
+        public void RemoteArchiveIntervalsFromAServerThatTellsNoInfoAreNone()
+        {
+            var app = new App();
+            var run = CameraServiceFactory.RunService<RootModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            NetworkProtocolProvider.SetClientInitArgs(new ClientInitArgs("127.0.0.1", app.Port, Gardalor.Network.NetworkProtocol.Http,
+                AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("secret")), Guid.NewGuid()));
+            try
+            {
+                // The client's services as its module binds them: the registry with no address of its own falls back to
+                // the server the client connected to; that server has no processor for ServerInfoRequest, so its info
+                // comes back null and the intervals service asks for no intervals.
+                var registry = (IServerUrlRegistry)Activator.CreateInstance(
+                    typeof(IServerUrlRegistry).Assembly.GetType("ServerUrlsRegistry"), true);
+                var service = new RemoteArchiveIntervalsService(new ArchiveIntervalsService(null), new ServerInfoReceiver(registry));
+                var intervals = service.GetArchiveIntervalsAsync(new List<Guid> { Guid.NewGuid() },
+                    DateTime.Today.AddDays(-1), DateTime.Today).Result;
+                Assert.Empty(intervals);
+            }
+            finally
+            {
+                NetworkProtocolProvider.SetClientInitArgs(null);
                 run.Stop();
             }
         }
