@@ -58,6 +58,12 @@ public class SecurityConfig
         return unchecked((uint)(Environment.TickCount - lastTick)) > intervalMs;
     }
 
+    /// <summary>The stack size of the client's own worker threads: 100 KB, as the product's other components give theirs.</summary>
+    public static int GetThreadStackSize()
+    {
+        return 100 * 1024;
+    }
+
     public static void Sleep(int milliseconds)
     {
         Thread.Sleep(milliseconds);

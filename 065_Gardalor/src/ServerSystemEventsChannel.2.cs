@@ -24,9 +24,9 @@ public class ServerSystemEventsChannel : Gardalor.RealTimeFrameProviding.RealTim
     /// </summary>
     protected override void UpdateSubscriptions(bool subscribe)
     {
-        foreach (InfoChannel infoChannel in InfoChannel.GetAll())
+        foreach (InfoChannel infoChannel in InfoChannel.GetAllInfoChannels())
         {
-            infoChannel.SetAvailableSystemEvents(SelectedItemsForAllSubscribers);
+            infoChannel.SubscribeSystemEventsSelected(SelectedItemsForAllSubscribers);
             if (subscribe)
             {
                 // Removing before adding keeps one handler per info channel when subscriptions are

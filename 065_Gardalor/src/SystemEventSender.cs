@@ -38,20 +38,20 @@ internal class SystemEventSender
                 if (coreEvent == null)
                     continue;
 
-                var us = ClientSession.GetServerAddress();
-                Gardalor.Config.User currentUser = ClientSession.CurrentUser;
+                var us = Gardalor.ClientServer.NetworkProtocolProvider.GetClientInitArgs();
+                Gardalor.Config.User currentUser = Gardalor.ClientServer.NetworkProtocolProvider.CurrentUser;
 
                 // With no server address or signed-in user the dequeued event is dropped, not
                 // requeued.
                 if (us == null || currentUser == null)
                     continue;
 
-                var requestToServer = new Gardalor.ClientServer.GenerateSystemEventsRequest(us.GetServerUrl(),
+                var requestToServer = new Gardalor.ClientServer.GenerateSystemEventsRequest(new Gardalor.ClientServer.ServerUrls(us.GetServerUrl()),
                                                                                           currentUser.GetAuthInfo(),
                                                                                           new[] { coreEvent })
                     { UserSessionId = us.UserSessionId };
 
-                CommandRequestExecutor.Execute(requestToServer);
+                Gardalor.ClientServer.CommandRequestExecutor.Execute(requestToServer);
             }
         }
         catch (Exception e)
