@@ -1,5 +1,6 @@
 using Gardalor.RealTimeFrameProviding;
 
+namespace Gardalor.RealTimeFrameProviding {
 /// <summary>
 /// A source that gives out raw frames one at a time.
 /// </summary>
@@ -7,8 +8,9 @@ public interface IFrameSource
 {
     bool IsAvailable();
     void Start();
-    string GetSourceName();
+    string GetEndpointString();
     RawFrameWrapper ReceiveFrame();
     bool CanContinue();
     bool HasNextFrame();
+}
 }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using Gardalor;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
@@ -134,6 +136,55 @@ namespace Backend.Tests
 
             Assert.Single(frames);
             Assert.Equal(100, frames[0].UndecodedRefData.Length);
+        }
+
+        // The client's own receiver of a channel's multicast stream (MulticastConnection, its ports set as the switching
+        // provider's Initialize sets them): a datagram tells it the stream is there, then ReceiveFrame puts the next
+        // whole frame's datagrams back together. The datagrams come over the loopback to the port it binds.
+        [Fact]
+        public void MulticastConnectionTakesTheChannelsFramesWhole()
+        {
+            var bodies = Enumerable.Range(0, 60).Select(i => Body(3000, (byte)i)).ToList();
+            var datagrams = Datagrams(ChannelSending(bodies.Select(b => (RawFrame)new RawH264IFrame(new ByteArrayReference(b))).ToArray()));
+            Assert.Equal(180, datagrams.Count);
+            int port;
+            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 0, Guid.Empty, false, false, false, false, null, null,
+                false, false, false, false, null, null, null, null, false, false, false) { IsMulticast = true, MulticastGroup = "239.255.77.77" };
+            var connection = new MulticastConnection(conParams, new SubStreamParameters(StreamTypes.Primary));
+            // No server configuration: the connection finds no server for the channel and sends it no keep-alive.
+            typeof(MulticastConnection).GetMethod("Initialize", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(connection, new object[] { port, port, null });
+            var sender = new Thread(() =>
+            {
+                using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+                    for (var i = 0; i < datagrams.Count; i++)
+                    {
+                        socket.SendTo(datagrams[i], new IPEndPoint(IPAddress.Loopback, port));
+                        if (i % 3 == 2)
+                            Thread.Sleep(15);
+                    }
+            }) { IsBackground = true };
+            sender.Start();
+            try
+            {
+                Assert.True(connection.IsAvailable());
+                RawFrameWrapper frame = null;
+                for (var i = 0; i < 10 && frame == null; i++)
+                    frame = connection.ReceiveFrame();
+                Assert.NotNull(frame);
+                Assert.IsType<RawH264IFrame>(frame.Frame);
+                var received = frame.UndecodedRefData.Buffer.Skip(frame.UndecodedRefData.Offset).Take(frame.UndecodedRefData.Length).ToArray();
+                Assert.Contains(bodies, b => b.SequenceEqual(received));
+                Assert.True(connection.CanContinue());
+            }
+            finally
+            {
+                sender.Join();
+                // Closes the socket (and would tell the channel's server that this client leaves).
+                connection.Start();
+            }
         }
     }
 }

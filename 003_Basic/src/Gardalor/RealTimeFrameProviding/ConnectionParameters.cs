@@ -90,5 +90,11 @@ namespace Gardalor.RealTimeFrameProviding
 
         /// <summary>The camera's own analysts that are switched on for this channel.</summary>
         public CameraBuiltInAnalystSettings[] EnabledCameraBuiltInAnalystsSettings { get; set; }
+
+        /// <summary>The channel's stream is sent to a multicast group (its MulticastEnabled); set by whoever builds the parameters.</summary>
+        public bool IsMulticast { get; set; }
+
+        /// <summary>The channel's multicast group address (its MulticastGroup).</summary>
+        public string MulticastGroup { get; set; }
     }
 }

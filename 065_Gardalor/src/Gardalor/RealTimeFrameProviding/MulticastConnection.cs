@@ -78,7 +78,7 @@ namespace Gardalor.RealTimeFrameProviding
 			{
 				throw new GardalorException("Невозможно установить мультикаст соединение так как передача по мультикаст выключена или не задан адрес группы.");
 			}
-			_memoryManager = MemoryManagerFactory.CreateMemoryManager(16777216L, 524288);
+			_memoryManager = BytesMemoryManagerFactory.Create(16777216L, 524288);
 			_headerParser = new FrameHeaderParser(_memoryManager, 1400);
 			_packetBuffer = new PacketBuffer(25);
 			_keepAliveTimeout = new OperationTimeout(KeepAliveIntervalMs);
@@ -145,8 +145,8 @@ namespace Gardalor.RealTimeFrameProviding
 			}
 			if (TryGetServerAddress(out string ipPortString))
 			{
-				ExitMulticastRequest request = new ExitMulticastRequest(ipPortString, _channelId, ClientApp.CurrentUser.GetAuthInfo(), _streamType, _connectionId);
-				ServerRequestExecutor.Execute(request);
+				ExitMulticastRequest request = new ExitMulticastRequest(ipPortString, _channelId, NetworkProtocolProvider.CurrentUser.GetAuthInfo(), _streamType, _connectionId);
+				ServerRequestExecutor.ExecuteCommand(request);
 			}
 		}
 
@@ -252,8 +252,8 @@ namespace Gardalor.RealTimeFrameProviding
 				_keepAliveTimeout.Restart();
 				if (TryGetServerAddress(out string ipPortString))
 				{
-					KeepAliveMulticastRequest request = new KeepAliveMulticastRequest(ipPortString, _channelId, ClientApp.CurrentUser.GetAuthInfo(), _streamType, _connectionId);
-					ServerRequestExecutor.Execute(request);
+					KeepAliveMulticastRequest request = new KeepAliveMulticastRequest(ipPortString, _channelId, NetworkProtocolProvider.CurrentUser.GetAuthInfo(), _streamType, _connectionId);
+					ServerRequestExecutor.ExecuteCommand(request);
 				}
 			}
 		}
@@ -269,7 +269,7 @@ namespace Gardalor.RealTimeFrameProviding
 				{
 					return false;
 				}
-				b = ClientSession.FormatServerAddress(secServer.Ip, secServer.Port);
+				b = secServer.GetServerUrl();
 				return true;
 			}
 			catch (Exception x)
