@@ -8,8 +8,8 @@ using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// The archive's frames as the archive frame readers read them (ArchiveAccess): the channel's video frames stored in
-/// the archive files on the archive paths, read as a stream from a time. The link reads (frame links around a link)
+/// The archive's frames as the archive frame readers read them (ArchiveAccess): the channel's video or sound frames
+/// stored in the archive files on the archive paths, read as a stream from a time. The link reads (frame links around a link)
 /// are the archive engine's (ArchiveManager2); the channel set keeps no I-frames cache.
 /// </summary>
 public partial class ArchiveChannelSet
@@ -56,9 +56,13 @@ public partial class ArchiveChannelSet
 		throw new NotSupportedException("The archive's frames are read as streams (CreateStreamReader).");
 	}
 
-	/// <summary>The channel's stored frames, oldest first; null when the archive holds none of the channel.</summary>
+	/// <summary>
+	/// The channel's stored frames of the stream asked for (its sound frames for an Audio stream, else its video
+	/// frames), oldest first; null when the archive holds none of them.
+	/// </summary>
 	public IMediaReader<MediaRequest> CreateStreamReader(MediaRequest request)
 	{
+		var frameType = request.MediaType == Gardalor.NewArchive.MediaTypes.Audio ? FrameTypes.Sound : FrameTypes.Image;
 		var frames = new List<StoredFrame>();
 		string[] paths;
 		lock (_lockObject)
@@ -71,7 +75,7 @@ public partial class ArchiveChannelSet
 			var dataPath = file.Substring(0, file.Length - 4);
 			if (file.EndsWith(".copy.hdr") || !ArchiveStore.TryReadHeader(dataPath, out fileId, out length, out header))
 				continue;
-			var last = header.GetLastFramePosition(request.StreamId, FrameTypes.Image);
+			var last = header.GetLastFramePosition(request.StreamId, frameType);
 			if (!last.HasValue)
 				continue;
 			// Each frame links back to the channel's frame before it; the walk stays in this file.

@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Gardalor;
+using Gardalor.Archiving;
+using Gardalor.Config;
+using Gardalor.Frames;
+using Gardalor.Frames.Sound;
+using Gardalor.Frames.Video;
+using Gardalor.NewArchive;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issue 6 (part d): the server's archive as ServerHost makes and starts it (ArchiveChannelSet over the archive's
+    // drive collection, space cleaner and events database).
+    public class ArchiveIssueTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-issue-" + Guid.NewGuid().ToString("N"));
+        readonly BytesMemoryManager _bytes = new BytesMemoryManager(16 * 1024 * 1024, 64 * 1024);
+        static readonly DateTime Start = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+
+        sealed class ConfigReader : ICommonConfigReader
+        {
+            public CommonConfig GetCommonConfig() { return new CommonConfig(); }
+        }
+
+        // The decoding service's part in reading: the raw frame of the stored encoding around the stored data.
+        sealed class StoredFrames : FrameDecodingService
+        {
+            readonly BytesMemoryManager _bytes;
+            public StoredFrames(BytesMemoryManager bytes) { _bytes = bytes; }
+
+            public RawFrameWrapper CreateRawFrame(FrameTypes ft, FrameEncodingFormats ef, ReusableArray<byte> undecData)
+            {
+                var data = _bytes.CreateReferencedBytesFrom(undecData.Data, undecData.Offset, undecData.Length);
+                return RawFrameWrapper.CreateFromRawFrame(ef == FrameEncodingFormats.G711U ? new RawG711UFrame(data) : (RawFrame)new RawH264IFrame(data));
+            }
+
+            public DecodedAsyncDistributor CreateCpuAsyncDistributor(IRawFramesProvider rawFramesProvider, Gardalor.IpDevices.ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber)
+            {
+                throw new NotSupportedException();
+            }
+
+            public ISoundConverter CreateSoundConverter() { throw new NotSupportedException(); }
+
+            public IAudioDecoder CreateSoundDecoder(bool option = false) { throw new NotSupportedException(); }
+        }
+
+        sealed class Taker : Gardalor.Archiving.FrameCallback
+        {
+            public readonly List<ArchiveFramesMessage> Batches = new List<ArchiveFramesMessage>();
+            public readonly ManualResetEvent Completed = new ManualResetEvent(false);
+
+            public void SendMessage(ArchiveFramesMessage message)
+            {
+                lock (Batches)
+                    Batches.Add(message.GetCopy());
+            }
+
+            public void SetCompleted(bool completed) { Completed.Set(); }
+
+            public bool CanAcceptFrames() { return true; }
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_dir))
+                Directory.Delete(_dir, true);
+        }
+
+        // Records the channel's frames into one archive file as a logic drive does: a video key frame every 200 ms and
+        // a G.711 sound frame 100 ms after each, each frame's header linking back to the channel's frame of its kind.
+        void RecordVideoAndSound(Guid channel, int count)
+        {
+            var fileId = Guid.NewGuid();
+            var store = new ArchiveStore(fileId, fileId.ToString("N"), _dir, 4 * 1024 * 1024, false);
+            store.Header = new ArchiveFileHeader(fileId, Guid.NewGuid());
+            store.Header.FilePosition = 1048576;
+            Assert.True(store.WritePrefix());
+            Guid videoSeq = Guid.NewGuid(), soundSeq = Guid.NewGuid();
+            for (int i = 0; i < 2 * count; i++)
+            {
+                bool sound = i % 2 == 1;
+                var time = Start.AddMilliseconds(100 * i);
+                var payload = Enumerable.Range(0, 40 + i).Select(b => (byte)(b + i)).ToArray();
+                var raw = RawFrameWrapper.CreateFromRawFrame(sound ? (RawFrame)new RawG711UFrame(_bytes.CreateReferencedBytesFrom(payload)) : new RawH264IFrame(_bytes.CreateReferencedBytesFrom(payload)));
+                raw.TimeStamp = time;
+                var kind = sound ? FrameTypes.Sound : FrameTypes.Image;
+                var last = store.Header.GetLastFramePosition(channel, kind);
+                var frame = new ArchiveFrame(null)
+                {
+                    frame = raw,
+                    Header = new ArchiveFrameHeader
+                    {
+                        SourceId = channel, Time = time, FrameId = new FrameId { SeqId = sound ? soundSeq : videoSeq, NumInSeq = i / 2 },
+                        FrameType = sound ? FrameTypes.Sound : FrameTypes.Video,
+                        EncodingFormat = sound ? FrameEncodingFormats.G711U : FrameEncodingFormats.H264I,
+                        DependenciesCount = 0,
+                        Prev = last.HasValue ? new ArchivePos(fileId, last.Value) : null,
+                    },
+                };
+                var pos = store.WriteFrame(frame);
+                store.Header.UpdateHeaderInfo(channel, frame.Header.FrameId, pos.FilePos, time, true, "Cam", kind, ArchiveChannelType.Main);
+            }
+            Assert.True(store.SetLocked(true));
+            store.TryCloseWrite(true);
+        }
+
+        // A forward playback at normal speed that asks for sound (a sound link beside the video link) gets the
+        // channel's sound frames in its sound batches and its video frames in its video batches.
+        [Fact]
+        public void ForwardPlaybackWithSoundGivesTheSoundStreamInItsSoundBatches()
+        {
+            var channel = Guid.NewGuid();
+            RecordVideoAndSound(channel, 4);
+            var archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
+            archive.AddArchivePath(_dir);
+
+            var registry = new ServiceRegistry2();
+            new ArchiveModule().RegisterServices(registry, new ExecutionContext(null));
+            registry.RegisterInstance<ArchiveReader>(archive); // the running server's archive
+            var fabric = registry.Resolve<ArchiveFramesReceiverFabric>();
+
+            var p = new ArchiveFramesReceiverParams(Guid.NewGuid(), channel, new FrameLink(channel, Start, null), new FrameLink(channel, Start, null),
+                Guid.NewGuid(), true, 1, false, false, false, false, SearchTypes.AfterOrEqual, false);
+            var taker = new Taker();
+            var receiver = fabric.GetFramesReceiver(p, taker, 1);
+            receiver.Run();
+            Assert.True(taker.Completed.WaitOne(30000));
+            receiver.Stop();
+
+            List<ArchiveFramesMessage> batches;
+            lock (taker.Batches)
+                batches = taker.Batches.Where(m => m.frame != null).ToList();
+            var sound = batches.Where(m => m.frameType == FrameTypes.Sound).SelectMany(m => m.frame.FrameWithDepends).ToList();
+            var video = batches.Where(m => m.frameType == FrameTypes.Video).SelectMany(m => m.frame.FrameWithDepends).ToList();
+            Assert.NotEmpty(sound);
+            Assert.NotEmpty(video);
+            Assert.All(sound, f => Assert.IsType<RawG711UFrame>(f.Frame));
+            Assert.All(video, f => Assert.IsType<RawH264IFrame>(f.Frame));
+            Assert.Equal(Start.AddMilliseconds(100), sound.Min(f => f.TimeStamp));
+        }
+    }
+}
