@@ -73,7 +73,7 @@ public partial class ArchiveChannelSet
 			long? length;
 			ArchiveFileHeader header;
 			var dataPath = file.Substring(0, file.Length - 4);
-			if (file.EndsWith(".copy.hdr") || !ArchiveStore.TryReadHeader(dataPath, out fileId, out length, out header))
+			if (file.EndsWith(".copy.hdr") || !ArchiveStore.TryReadHeader(dataPath, out fileId, out length, out header) || !IsFileKept(fileId, header))
 				continue;
 			var last = header.GetLastFramePosition(request.StreamId, frameType);
 			if (!last.HasValue)

@@ -143,8 +143,11 @@ public abstract class ArchiveChannelManager
 /// </summary>
 public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, ArchiveWriter, ArchiveSynchronizer, IArchiveContext
 {
-	/// <summary>The archive id of an archive config that has none yet (a new id is made for it).</summary>
-	public static readonly Guid DefaultArchiveId = Guid.Empty;
+	/// <summary>
+	/// The server's own archive: the ring id its logic drives' configs name and its channels are registered under
+	/// (the archive engine's source id, ArchiveManager2.ServerSourceId).
+	/// </summary>
+	public static readonly Guid DefaultArchiveId = ArchiveManager2.ServerSourceId;
 
 	private const int WorkerPassMs = 1000;
 	private const int ConfigSaveIntervalMs = 30100;
@@ -202,9 +205,17 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 		}
 	}
 
-	/// <summary>Turns the archive of a channel the archive keeps on or off.</summary>
+	/// <summary>
+	/// Turns the archive of a channel the archive keeps on or off; turning on an id that is no channel's (the server's
+	/// archive id) adds that ring's archive, which its logic drives are loaded into.
+	/// </summary>
 	public void SetArchiveEnabled(Guid channelId, bool enabled)
 	{
+		bool isChannel;
+		lock (_lockObject)
+			isChannel = _channels.ContainsKey(channelId);
+		if (!isChannel && enabled)
+			AddChannelArchive(channelId, true);
 		lock (_lockObject)
 		{
 			ArchiveChannel channel;
@@ -341,6 +352,8 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 
 				if (_config != null && TimeoutChecks.RestartIfElapsed(ref lastConfigSaveTick, ConfigSaveIntervalMs))
 					_configSaveFailed = !_config.Serialize();
+
+				DeleteFilesByChannelsDeepness();
 			}
 			catch (Exception ex)
 			{

@@ -144,5 +144,95 @@ namespace Backend.Tests
             Assert.All(video, f => Assert.IsType<RawH264IFrame>(f.Frame));
             Assert.Equal(Start.AddMilliseconds(100), sound.Min(f => f.TimeStamp));
         }
+            // Records one archive file of a logic drive into its files folder, as the logic drive writes them: the
+        // channel's video key frames a second apart from the first time, the file of the drive's part dbId.
+        Guid RecordDriveFile(string filesFolder, Guid driveId, Guid dbId, Guid channel, DateTime first, int count)
+        {
+            var fileId = Guid.NewGuid();
+            var store = new ArchiveStore(fileId, fileId.ToString("N"), filesFolder, 4 * 1024 * 1024, false);
+            store.Header = new ArchiveFileHeader(fileId, driveId);
+            store.Header.FilePosition = 1048576;
+            store.Header.DbId = dbId;
+            Assert.True(store.WritePrefix());
+            var seq = Guid.NewGuid();
+            for (int i = 0; i < count; i++)
+            {
+                var time = first.AddSeconds(i);
+                var raw = RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame(_bytes.CreateReferencedBytesFrom(new byte[] { 1, 2, 3, (byte)i })));
+                raw.TimeStamp = time;
+                var last = store.Header.GetLastFramePosition(channel, FrameTypes.Image);
+                var frame = new ArchiveFrame(null)
+                {
+                    frame = raw,
+                    Header = new ArchiveFrameHeader
+                    {
+                        SourceId = channel, Time = time, FrameId = new FrameId { SeqId = seq, NumInSeq = i }, FrameType = FrameTypes.Video,
+                        EncodingFormat = FrameEncodingFormats.H264I, DependenciesCount = 0,
+                        Prev = last.HasValue ? new ArchivePos(fileId, last.Value) : null,
+                    },
+                };
+                var pos = store.WriteFrame(frame);
+                store.Header.UpdateHeaderInfo(channel, frame.Header.FrameId, pos.FilePos, time, true, "Cam", FrameTypes.Image, ArchiveChannelType.Main);
+            }
+            Assert.True(store.SetLocked(true));
+            store.TryCloseWrite(true);
+            return fileId;
+        }
+
+        // The server's archive as BrirarelService starts it: its own archive enabled, the logic drive loaded from the
+        // disk (ArchiveDriveLoader) with its archive files, the channels added with their plans, then the worker run.
+        // A file whose newest frame is older than the channel's configured depth (30 days) is taken out of the
+        // archive on the worker's pass, and a playback from its time starts at the newer file.
+        [Fact]
+        public void WorkerTakesOutTheFilesOlderThanTheChannelsConfiguredDepth()
+        {
+            Guid channel = Guid.NewGuid(), driveId = Guid.NewGuid(), dbId = Guid.NewGuid();
+            var baseDir = Path.Combine(_dir, "drive1");
+            var filesFolder = Path.Combine(baseDir, ArchiveManager.FilesFolderName);
+            Directory.CreateDirectory(filesFolder);
+            var oldTime = DateTime.UtcNow.AddDays(-40);
+            var newTime = DateTime.UtcNow.AddDays(-2);
+            // The drive's current part (the files' dbId) as the drive's config keeps it.
+            var driveConfig = new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, baseDir);
+            driveConfig.CurInit(dbId, oldTime, newTime.AddSeconds(2));
+            driveConfig.Serialize();
+            var oldFile = RecordDriveFile(filesFolder, driveId, dbId, channel, oldTime, 3);
+            var newFile = RecordDriveFile(filesFolder, driveId, dbId, channel, newTime, 3);
+
+            var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
+            var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
+            archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
+            var drives = new List<ArchiveDriveSettings>
+            {
+                new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
+            };
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+            Assert.NotNull(archive.DriveCollection.FindFileById(oldFile));
+            var plan = ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "Cam", ArchiveMinDeepnessInDays = 7, ArchiveMaxDeepnessInDays = 30 }, new ArchiveQueue(true));
+            Assert.True(archive.AddChannel(channel, ArchiveChannelSet.DefaultArchiveId, "Cam", ArchiveChannelType.Main, plan));
+
+            archive.Init();
+            try
+            {
+                var deadline = DateTime.UtcNow.AddSeconds(4);
+                while (archive.DriveCollection.FindFileById(oldFile) != null && DateTime.UtcNow < deadline)
+                    Thread.Sleep(100);
+            }
+            finally
+            {
+                archive.Shutdown();
+            }
+
+            Assert.Null(archive.DriveCollection.FindFileById(oldFile));
+            Assert.NotNull(archive.DriveCollection.FindFileById(newFile));
+            using (var reader = archive.CreateStreamReader(new MediaRequest(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, channel)))
+            using (var stream = reader.CreateStream(oldTime, SearchTypes.AfterOrEqual))
+            using (var frames = archive.CreateSyncStreamReader(stream, null))
+            {
+                MediaStreamStatuses status;
+                var read = frames.Read(new ReadOptions { Count = 1, ForwardNow = true }, out status);
+                Assert.True(Math.Abs((Assert.Single(read).Chunk.TimeStamp - newTime).TotalMilliseconds) < 1);
+            }
+        }
     }
 }

@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Gardalor;
+using Gardalor.Archiving;
+
+/// <summary>
+/// The archive's files as the archive engine (ArchiveManager2) keeps them: the drive collection (ArchiveStorageManager)
+/// holds each loaded logic drive and the archive files found on it, under the archive's logic-drive archive
+/// (ArchiveManager, keyed by the drives' ring id); the space cleaner (DriveSpaceCleaner, made when the archive opens
+/// over its drives) takes out the files older than the channels' configured depth on each pass of the worker.
+/// </summary>
+public partial class ArchiveChannelSet
+{
+	private readonly Dictionary<Guid, ArchiveManager> _channelArchives = new Dictionary<Guid, ArchiveManager>();
+	private ArchiveStorageManager _driveCollection;
+	private DriveSpaceCleaner _spaceCleaner;
+
+	/// <summary>The archive's drive collection: its logic drives and the archive files they hold.</summary>
+	public ArchiveStorageManager DriveCollection
+	{
+		get
+		{
+			lock (_lockObject)
+				return _driveCollection ?? (_driveCollection = new ArchiveStorageManager(_drivesService));
+		}
+	}
+
+	/// <summary>Adds the logic-drive archive of a ring (the drives whose configs name that ring id).</summary>
+	public void AddChannelArchive(Guid archiveId, bool isUseOnlyWriteArchive)
+	{
+		var archiveDriver = new ArchiveManager(archiveId, null, DriveCollection);
+		lock (_lockObject)
+		{
+			if (_channelArchives.ContainsKey(archiveDriver.ArchiveKey))
+				return;
+			_channelArchives.Add(archiveDriver.ArchiveKey, archiveDriver);
+		}
+		DriveCollection.AddLogicDrive(archiveDriver.ArchiveKey);
+	}
+
+	/// <summary>Registers the logic drive with its ring's archive (false when the ring has none, or the drive's folders can't be made).</summary>
+	public bool LoadDriveArchive(ArchiveLogicDriveConfig logicDriveInfo, long startPos, long endPos, bool isCanReadFromSelfDb, bool isCanWriteFromSelfDb, bool isCanCorrectBadFrames)
+	{
+		ArchiveManager archiveDriver;
+		lock (_lockObject)
+			if (!_channelArchives.TryGetValue(logicDriveInfo.RingId, out archiveDriver))
+				return false;
+		return archiveDriver.AddLogicDrive(logicDriveInfo, startPos, endPos, isCanReadFromSelfDb, isCanWriteFromSelfDb, isCanCorrectBadFrames);
+	}
+
+	/// <summary>
+	/// Takes the archive files of the logic drive's files folder into the drive collection, as the archive engine
+	/// loads them: a file whose name is its header's id, of this drive, holding a frame or event time and of the
+	/// drive's current or previous part (or of none: it goes to the current part, or to one new part for the drive).
+	/// </summary>
+	private void LoadDriveFiles(ArchiveLogicDriveConfig logicDriveInfo, Guid ringId)
+	{
+		var folder = Path.Combine(logicDriveInfo.ArchiveBaseDirectory, ArchiveManager.FilesFolderName);
+		if (!Directory.Exists(folder))
+			return;
+		ArchiveManager archiveDriver;
+		lock (_lockObject)
+			if (!_channelArchives.TryGetValue(ringId, out archiveDriver))
+				return;
+		var newDbId = Guid.NewGuid();
+		foreach (var fileName in Directory.GetFiles(folder).Where(f => string.IsNullOrEmpty(Path.GetExtension(f))))
+		{
+			try
+			{
+				Guid fileId;
+				long? length;
+				ArchiveFileHeader header;
+				if (!ArchiveStore.TryReadHeader(fileName, out fileId, out length, out header) || fileId == Guid.Empty || header == null || !length.HasValue
+					|| !string.Equals(Path.GetFileName(fileName), fileId.ToString("N"), StringComparison.OrdinalIgnoreCase)
+					|| header.LogicDriveId != logicDriveInfo.ArchiveLogicDriveId)
+					continue;
+				if ((header.MinDateTime == null && header.MinEventDateTime == null)
+					|| !(header.DbId == logicDriveInfo.CurId || header.DbId == logicDriveInfo.PrevId || header.DbId == fileId || header.DbId == Guid.Empty))
+					continue;
+				if (header.DbId == Guid.Empty || header.DbId == fileId)
+					header.DbId = logicDriveInfo.CurId == Guid.Empty ? newDbId : logicDriveInfo.CurId;
+				// A drive with no current part takes it from its files' part and time range.
+				if (logicDriveInfo.CurId == Guid.Empty && header.MinDateTime.HasValue && header.MaxDateTime.HasValue)
+				{
+					logicDriveInfo.CurInit(header.DbId, header.MinDateTime.Value, header.MaxDateTime.Value);
+					logicDriveInfo.PrevClear();
+					logicDriveInfo.Serialize();
+				}
+				archiveDriver.PrepareArchiveFile(Path.GetFileName(fileName), fileId, logicDriveInfo.ArchiveLogicDriveId, false, true, length, header);
+				foreach (var channelId in header.ChannelsGuids)
+				{
+					var lastTime = header.GetLastFrameDateTime(channelId, FrameTypes.Video);
+					if (lastTime.HasValue)
+						DriveCollection.RegisterFrame(channelId, lastTime.Value, fileId, FrameTypes.Video);
+					lastTime = header.GetLastFrameDateTime(channelId, FrameTypes.Sound);
+					if (lastTime.HasValue)
+						DriveCollection.RegisterFrame(channelId, lastTime.Value, fileId, FrameTypes.Sound);
+				}
+			}
+			catch (Exception ex)
+			{
+				LoggerFactory.LogException(ex, "arerureujjk.");
+			}
+		}
+	}
+
+	/// <summary>True when the archive file may be read: a file of a loaded logic drive only while the drive collection holds it.</summary>
+	private bool IsFileKept(Guid fileId, ArchiveFileHeader header)
+	{
+		ArchiveStorageManager driveCollection;
+		lock (_lockObject)
+			driveCollection = _driveCollection;
+		return driveCollection == null || !driveCollection.ContainsLogicDrive(header.LogicDriveId) || driveCollection.FindFileById(fileId) != null;
+	}
+
+	/// <summary>
+	/// The archive depth in days the cleaner keeps: the deepest of the channels' configured depths (their thinning
+	/// plans' last day); none (0) when the archive keeps no channel or some channel's depth is not positive.
+	/// </summary>
+	public double GetMaxChannelDeepnessInDays()
+	{
+		double maxDays = 0d;
+		lock (_lockObject)
+		{
+			foreach (var channel in _channels.Values)
+			{
+				var plan = channel.ThinningPlan as ThinningPlan;
+				var days = plan == null || plan.Rules.Count == 0 ? 0d : plan.Rules.Max(r => r.Deepness.Y);
+				if (days <= 0)
+					return 0d;
+				maxDays = Math.Max(maxDays, days);
+			}
+		}
+		return maxDays;
+	}
+
+	/// <summary>Takes out the archive files older than the channels' configured depth (nothing before the archive is opened over its drives).</summary>
+	public void DeleteFilesByChannelsDeepness()
+	{
+		var cleaner = _spaceCleaner;
+		var maxDays = GetMaxChannelDeepnessInDays();
+		if (cleaner == null || maxDays <= 0)
+			return;
+		cleaner.DeleteFilesByMaxDeepness(maxDays);
+	}
+}
