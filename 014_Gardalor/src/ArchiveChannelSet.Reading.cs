@@ -93,7 +93,13 @@ public partial class ArchiveChannelSet
 			if (frames.Count == count)
 				store.TryCloseRead(true);
 		}
-		return frames.Count == 0 ? null : new ChannelStreamReader(frames.OrderBy(f => f.Time).ToList());
+		return frames.Count == 0 ? null : new ChannelStreamReader(request.StreamId, frames.OrderBy(f => f.Time).ToList());
+	}
+
+	/// <summary>The stream's reader as CreateStreamReader gives it; an empty reader when the archive holds none of the stream.</summary>
+	public IMediaReader<MediaRequest> GetMediaReader(MediaRequest request)
+	{
+		return CreateStreamReader(request) ?? new ChannelStreamReader(request.StreamId, new List<StoredFrame>());
 	}
 
 	public DependencyStream CreateSyncStreamReader(MediaStream stream, MediaRequest request)
@@ -117,10 +123,12 @@ public partial class ArchiveChannelSet
 
 	private sealed class ChannelStreamReader : IMediaReader<MediaRequest>
 	{
+		private readonly Guid _channelId;
 		private readonly List<StoredFrame> _frames;
 
-		public ChannelStreamReader(List<StoredFrame> frames)
+		public ChannelStreamReader(Guid channelId, List<StoredFrame> frames)
 		{
+			_channelId = channelId;
 			_frames = frames;
 		}
 
@@ -150,6 +158,24 @@ public partial class ArchiveChannelSet
 					break;
 			}
 			return new ChannelStream(_frames, index);
+		}
+
+		/// <summary>
+		/// Each archive file's stretch of the stream (its first to its last frame), cut to the times; the stretches of
+		/// one day joined (FragmentMerger), as the archive engine gives them.
+		/// </summary>
+		public List<ArchiveDateTimeInterval> FindArchiveDateTimeIntervals(DateTime fromTimeUtc, DateTime toTimeUtc)
+		{
+			var intervals = new List<ArchiveDateTimeInterval>();
+			foreach (var file in _frames.GroupBy(f => f.Store))
+			{
+				var begin = file.Min(f => f.Time);
+				var end = file.Max(f => f.Time);
+				if (end < fromTimeUtc || begin > toTimeUtc)
+					continue;
+				intervals.Add(new ArchiveDateTimeInterval(begin > fromTimeUtc ? begin : fromTimeUtc, end < toTimeUtc ? end : toTimeUtc, _channelId));
+			}
+			return FragmentMerger.MergeSameDayIntervals(intervals);
 		}
 
 		/// <summary>Closes the archive files the reader has read (its streams are disposed before it).</summary>

@@ -55,6 +55,9 @@ public interface ArchiveReader : ArchiveAccess
 
 	/// <summary>True when the archive's last save of its own data (its config) failed.</summary>
 	bool HasErrorInDbSaving();
+
+	/// <summary>The reader of one stream of the archive (an empty one when the archive holds none of it).</summary>
+	Gardalor.NewArchive.IMediaReader<MediaRequest> GetMediaReader(MediaRequest request);
 }
 
 /// <summary>

@@ -9,7 +9,8 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// The server's archive: the one drives service that the archive's parts and the drive requests share, and the
 /// archive infos of the system's servers, and the features the licence leaves out of the archive's thinning plans;
-/// the archive service (one instance) gives the archive frame receivers to the stream server and the frame sources.
+/// the archive service (one instance) gives the archive frame receivers to the stream server and the frame sources;
+/// the clients' requests for the intervals the archive holds (ArchiveDateTimeIntervalRequestProcessor) are answered.
 /// </summary>
 public class ArchiveModule : RegistrationModule
 {
@@ -22,6 +23,11 @@ public class ArchiveModule : RegistrationModule
 		registry.Register<ArchiveReader, ServerArchiveReader>();
 		registry.Register<ArchiveScheduler, ArchiveService>();
 		registry.Register<ArchiveFramesReceiverFabric, ArchiveService>();
+	}
+
+	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
+	{
+		registry.Register<Gardalor.ClientServer.ArchiveProcessors.ArchiveDateTimeIntervalRequestProcessor>();
 	}
 }
 
@@ -49,6 +55,7 @@ public class ServerArchiveReader : ArchiveReader
 	public ArchiveAccess GetReader() { return Archive.GetReader(); }
 	public bool IsOutsideIFramesCache(Guid channelId, DateTime time) { return Archive.IsOutsideIFramesCache(channelId, time); }
 	public IMediaReader<MediaRequest> CreateStreamReader(MediaRequest request) { return Archive.CreateStreamReader(request); }
+	public IMediaReader<MediaRequest> GetMediaReader(MediaRequest request) { return Archive.GetMediaReader(request); }
 	public DependencyStream CreateSyncStreamReader(MediaStream stream, MediaRequest request) { return Archive.CreateSyncStreamReader(stream, request); }
 
 	public int LoadFramesWithDepends(FrameLink link, int offset, int objectsNum, bool forward, RawFrameWrapper[] prevFrames,

@@ -134,5 +134,11 @@ namespace Gardalor.NewArchive
 	{
 		/// <summary>A stream from the frame the search type finds at the time.</summary>
 		MediaStream CreateStream(DateTime time, SearchTypes searchType);
+
+		/// <summary>
+		/// The stretches the stream holds between the two times (each archive file's stretch, cut to the times), those
+		/// of one day joined.
+		/// </summary>
+		System.Collections.Generic.List<Gardalor.Archiving.ArchiveDateTimeInterval> FindArchiveDateTimeIntervals(DateTime fromTimeUtc, DateTime toTimeUtc);
 	}
 }

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Threading;
 using Gardalor;
 using Gardalor.Archiving;
+using Gardalor.ClientServer;
+using Gardalor.ConfigProviding;
 using Gardalor.Config;
 using Gardalor.Frames;
 using Gardalor.Frames.Sound;
@@ -232,6 +234,74 @@ namespace Backend.Tests
                 MediaStreamStatuses status;
                 var read = frames.Read(new ReadOptions { Count = 1, ForwardNow = true }, out status);
                 Assert.True(Math.Abs((Assert.Single(read).Chunk.TimeStamp - newTime).TotalMilliseconds) < 1);
+            }
+        }
+
+        // The intervals of a channel as the archive gives them to the intervals request (GetMediaReader): each archive
+        // file's stretch of the channel, cut to the times asked, the stretches of one day joined; other channels' files
+        // are not counted.
+        [Fact]
+        public void ChannelIntervalsAreItsFilesStretchesCutToTheTimesAndJoinedByDay()
+        {
+            var channel = Guid.NewGuid();
+            var day = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+            Directory.CreateDirectory(_dir);
+            RecordDriveFile(_dir, Guid.NewGuid(), Guid.Empty, channel, day, 3);
+            RecordDriveFile(_dir, Guid.NewGuid(), Guid.Empty, channel, day.AddHours(2), 3);
+            RecordDriveFile(_dir, Guid.NewGuid(), Guid.Empty, channel, day.AddDays(1), 3);
+            RecordDriveFile(_dir, Guid.NewGuid(), Guid.Empty, Guid.NewGuid(), day.AddDays(2), 3);
+            var archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
+            archive.AddArchivePath(_dir);
+
+            List<ArchiveDateTimeInterval> intervals;
+            using (var reader = archive.GetMediaReader(new MediaRequest(ArchiveTypes.Archive, Gardalor.NewArchive.MediaTypes.Video, channel)))
+                intervals = reader.FindArchiveDateTimeIntervals(day.AddSeconds(1), day.AddDays(3));
+
+            Assert.Equal(2, intervals.Count);
+            Assert.Equal(day.AddSeconds(1), intervals[0].StartArchiveDateTime);
+            Assert.Equal(day.AddHours(2).AddSeconds(2), intervals[0].EndArchiveDateTime);
+            Assert.Equal(day.AddDays(1), intervals[1].StartArchiveDateTime);
+            Assert.Equal(day.AddDays(1).AddSeconds(2), intervals[1].EndArchiveDateTime);
+            Assert.All(intervals, i => Assert.Equal(channel, i.ChannelId));
+            using (var none = archive.GetMediaReader(new MediaRequest(ArchiveTypes.Archive, Gardalor.NewArchive.MediaTypes.Video, Guid.NewGuid())))
+                Assert.Empty(none.FindArchiveDateTimeIntervals(day, day.AddDays(3)));
+        }
+    }
+
+    // The intervals request as the running main server answers it (as ServerContextTests runs the server): the archive
+    // module registers its processor; over HTTP it needs the licence, so without a key it is refused (403, not 404),
+    // and the server, whose archive is made only once a licence is loaded, has no archive the processor could read.
+    [Collection("Environment.ExitCode")]
+    public class ArchiveIssueServerTests
+    {
+        [Fact]
+        public void RunningServerRefusesTheArchiveIntervalsWithoutALicence()
+        {
+            var channel = Guid.NewGuid();
+            var day = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.SuperUser = "root";
+                config.SuperPass = MD5Helper.MD5Hash("rootpass");
+                var auth = AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"));
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+                var request = new ArchiveDateTimeIntervalsRequest(new ServerUrls(url), new List<Guid> { channel }, day, day.AddDays(1), ArchiveTypes.Archive, auth);
+
+                var refused = Assert.Throws<System.Net.WebException>(() => ServerExecutor.Send(request));
+                Assert.Equal(System.Net.HttpStatusCode.Forbidden, ((System.Net.HttpWebResponse)refused.Response).StatusCode);
+                Assert.Null(ServerContext.GetArchiveReader());
+                Assert.Empty(new Gardalor.ClientServer.ArchiveProcessors.ArchiveDateTimeIntervalRequestProcessor().Process(request));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
             }
         }
     }

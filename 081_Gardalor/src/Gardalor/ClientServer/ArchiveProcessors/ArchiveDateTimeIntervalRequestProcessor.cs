@@ -62,7 +62,7 @@ namespace Gardalor.ClientServer.ArchiveProcessors
             // which channel they came from.
             foreach (var channelId in request.ChannelIds)
             {
-                var mediaId = new ArchiveMediaRequest(request.ArchiveType, MediaTypes.Video, channelId);
+                var mediaId = new MediaRequest(request.ArchiveType, Gardalor.NewArchive.MediaTypes.Video, channelId);
 
                 // A media reader is opened and disposed for each channel, for video only, in the
                 // archive type from the request.
