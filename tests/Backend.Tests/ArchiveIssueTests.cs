@@ -237,6 +237,40 @@ namespace Backend.Tests
             }
         }
 
+        // As the archive engine has it, one channel whose configured depth is not positive (no depth set) turns the
+        // cleanup by depth off for the whole archive: the old file stays.
+        [Fact]
+        public void AChannelWithoutADepthKeepsTheWholeArchive()
+        {
+            Guid channel = Guid.NewGuid(), driveId = Guid.NewGuid(), dbId = Guid.NewGuid();
+            var baseDir = Path.Combine(_dir, "drive1");
+            var filesFolder = Path.Combine(baseDir, ArchiveManager.FilesFolderName);
+            Directory.CreateDirectory(filesFolder);
+            var oldTime = DateTime.UtcNow.AddDays(-40);
+            var driveConfig = new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, baseDir);
+            driveConfig.CurInit(dbId, oldTime, oldTime.AddSeconds(2));
+            driveConfig.Serialize();
+            var oldFile = RecordDriveFile(filesFolder, driveId, dbId, channel, oldTime, 3);
+
+            var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
+            var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
+            archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
+            var drives = new List<ArchiveDriveSettings>
+            {
+                new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
+            };
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+            var queue = new ArchiveQueue(true);
+            archive.AddChannel(channel, ArchiveChannelSet.DefaultArchiveId, "Cam", ArchiveChannelType.Main,
+                ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "Cam", ArchiveMinDeepnessInDays = 7, ArchiveMaxDeepnessInDays = 30 }, queue));
+            archive.AddChannel(Guid.NewGuid(), ArchiveChannelSet.DefaultArchiveId, "NoDepth", ArchiveChannelType.Main,
+                ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "NoDepth" }, queue));
+
+            archive.DeleteFilesByChannelsDeepness();
+
+            Assert.NotNull(archive.DriveCollection.FindFileById(oldFile));
+        }
+
         // The intervals of a channel as the archive gives them to the intervals request (GetMediaReader): each archive
         // file's stretch of the channel, cut to the times asked, the stretches of one day joined; other channels' files
         // are not counted.
