@@ -77,7 +77,7 @@ class ExternalArchiveOccupiedSpace : IDriveSpaceInfo
             var driveInfo = storageManager.GetLogicDriveEntries().Find(IsTargetDrive);
             if (driveInfo != null)
             {
-                driveOccupiedBytes += driveInfo.UsedBytes;
+                driveOccupiedBytes += driveInfo.UsedSize;
 
                 if (driveOccupiedBytes < 0)
                 {
@@ -85,7 +85,7 @@ class ExternalArchiveOccupiedSpace : IDriveSpaceInfo
                 }
                 // The folder walk runs at most every 5 s; between walks the last figure in
                 // dbFolderBytes is reused.
-                if (TimeoutChecker.HasTimedOut(ref lastDirectorySizeCheck, 5000d))
+                if (TimeoutChecks.RestartIfElapsed(ref lastDirectorySizeCheck, 5000d))
                 {
                     string path = Path.Combine(driveInfo.Config.ArchiveBaseDirectory, ArchiveManager.DbFolderName);
                     dbFolderBytes = DirectoryHelper.GetDirectorySize(path, false);
