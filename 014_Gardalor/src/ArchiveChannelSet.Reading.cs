@@ -8,8 +8,8 @@ using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// The archive's frames as the archive frame readers read them (ArchiveAccess): the channel's video frames stored in
-/// the archive files on the archive paths, read as a stream from a time. The link reads (frame links around a link)
+/// The archive's frames as the archive frame readers read them (ArchiveAccess): the channel's video or sound frames
+/// stored in the archive files on the archive paths, read as a stream from a time. The link reads (frame links around a link)
 /// are the archive engine's (ArchiveManager2); the channel set keeps no I-frames cache.
 /// </summary>
 public partial class ArchiveChannelSet
@@ -56,9 +56,13 @@ public partial class ArchiveChannelSet
 		throw new NotSupportedException("The archive's frames are read as streams (CreateStreamReader).");
 	}
 
-	/// <summary>The channel's stored frames, oldest first; null when the archive holds none of the channel.</summary>
+	/// <summary>
+	/// The channel's stored frames of the stream asked for (its sound frames for an Audio stream, else its video
+	/// frames), oldest first; null when the archive holds none of them.
+	/// </summary>
 	public IMediaReader<MediaRequest> CreateStreamReader(MediaRequest request)
 	{
+		var frameType = request.MediaType == Gardalor.NewArchive.MediaTypes.Audio ? FrameTypes.Sound : FrameTypes.Image;
 		var frames = new List<StoredFrame>();
 		string[] paths;
 		lock (_lockObject)
@@ -69,9 +73,9 @@ public partial class ArchiveChannelSet
 			long? length;
 			ArchiveFileHeader header;
 			var dataPath = file.Substring(0, file.Length - 4);
-			if (file.EndsWith(".copy.hdr") || !ArchiveStore.TryReadHeader(dataPath, out fileId, out length, out header))
+			if (file.EndsWith(".copy.hdr") || !ArchiveStore.TryReadHeader(dataPath, out fileId, out length, out header) || !IsFileKept(fileId, header))
 				continue;
-			var last = header.GetLastFramePosition(request.StreamId, FrameTypes.Image);
+			var last = header.GetLastFramePosition(request.StreamId, frameType);
 			if (!last.HasValue)
 				continue;
 			// Each frame links back to the channel's frame before it; the walk stays in this file.
@@ -89,7 +93,13 @@ public partial class ArchiveChannelSet
 			if (frames.Count == count)
 				store.TryCloseRead(true);
 		}
-		return frames.Count == 0 ? null : new ChannelStreamReader(frames.OrderBy(f => f.Time).ToList());
+		return frames.Count == 0 ? null : new ChannelStreamReader(request.StreamId, frames.OrderBy(f => f.Time).ToList());
+	}
+
+	/// <summary>The stream's reader as CreateStreamReader gives it; an empty reader when the archive holds none of the stream.</summary>
+	public IMediaReader<MediaRequest> GetMediaReader(MediaRequest request)
+	{
+		return CreateStreamReader(request) ?? new ChannelStreamReader(request.StreamId, new List<StoredFrame>());
 	}
 
 	public DependencyStream CreateSyncStreamReader(MediaStream stream, MediaRequest request)
@@ -113,10 +123,12 @@ public partial class ArchiveChannelSet
 
 	private sealed class ChannelStreamReader : IMediaReader<MediaRequest>
 	{
+		private readonly Guid _channelId;
 		private readonly List<StoredFrame> _frames;
 
-		public ChannelStreamReader(List<StoredFrame> frames)
+		public ChannelStreamReader(Guid channelId, List<StoredFrame> frames)
 		{
+			_channelId = channelId;
 			_frames = frames;
 		}
 
@@ -146,6 +158,24 @@ public partial class ArchiveChannelSet
 					break;
 			}
 			return new ChannelStream(_frames, index);
+		}
+
+		/// <summary>
+		/// Each archive file's stretch of the stream (its first to its last frame), cut to the times; the stretches of
+		/// one day joined (FragmentMerger), as the archive engine gives them.
+		/// </summary>
+		public List<ArchiveDateTimeInterval> FindArchiveDateTimeIntervals(DateTime fromTimeUtc, DateTime toTimeUtc)
+		{
+			var intervals = new List<ArchiveDateTimeInterval>();
+			foreach (var file in _frames.GroupBy(f => f.Store))
+			{
+				var begin = file.Min(f => f.Time);
+				var end = file.Max(f => f.Time);
+				if (end < fromTimeUtc || begin > toTimeUtc)
+					continue;
+				intervals.Add(new ArchiveDateTimeInterval(begin > fromTimeUtc ? begin : fromTimeUtc, end < toTimeUtc ? end : toTimeUtc, _channelId));
+			}
+			return FragmentMerger.MergeSameDayIntervals(intervals);
 		}
 
 		/// <summary>Closes the archive files the reader has read (its streams are disposed before it).</summary>
