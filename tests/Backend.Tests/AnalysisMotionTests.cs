@@ -40,6 +40,8 @@ namespace Backend.Tests
             var pluginDirectory = Path.Combine(baseDirectory, "Plugins", "MotionDetector");
             Directory.CreateDirectory(pluginDirectory);
             File.Copy(Path.Combine(baseDirectory, "MotionDetector.Server.dll"), Path.Combine(pluginDirectory, "MotionDetector.Server.dll"), true);
+            // Its native library goes beside it: Mono looks for a DllImport's library beside the assembly that declares it.
+            File.Copy(Path.Combine(baseDirectory, "libMotionDetector.so"), Path.Combine(pluginDirectory, "libMotionDetector.so"), true);
 
             var host = PluginFactory.GetDeviceRegistry();
             var detector = host.CreateMotionDetector();

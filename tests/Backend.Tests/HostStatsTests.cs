@@ -54,6 +54,21 @@ namespace Backend.Tests
         [Fact]
         public void UpdaterFillsTheStatisticsOfTheServersChannels()
         {
+            // In a domain of its own: a server another test ran keeps its updater going after its stop, and that one
+            // drops the collectors (statics) of the channels not in its configuration.
+            var domain = AppDomain.CreateDomain("statistics", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(UpdaterFillsTheStatistics);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void UpdaterFillsTheStatistics()
+        {
             var config = new CommonConfig("system");
             var serverId = Guid.NewGuid();
             var channelDef = new SecChannel { Id = Guid.NewGuid(), Name = "cam" };
