@@ -3,7 +3,8 @@
 /// links come on, so it is registered over any free port and not started), the registry of the mobile clients'
 /// devices with its daily sweep of inactive ones (the server's cleanup task), and the mobile push service that sends
 /// the devices their notifications; a client leaving a channel's multicast stream (ExitMulticastRequestProcessor);
-/// the server's archive info for the clients (ArchiveServerInfoRequestProcessor).
+/// the server's archive info for the clients (ArchiveServerInfoRequestProcessor); a client's command to channels
+/// (ChannelCommandRequestProcessor).
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
@@ -21,5 +22,6 @@ public class ChannelModule : RegistrationModule
 	{
 		registry.Register<Gardalor.ClientServer.ExitMulticastRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ArchiveServerInfoRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ChannelCommandRequestProcessor>();
 	}
 }

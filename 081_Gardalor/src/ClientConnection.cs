@@ -40,5 +40,8 @@ public class ClientConnection
 
 	public ClientType ClientType { get; set; }
 
+	/// <summary>The management client the client came through (Guid.Empty when none).</summary>
+	public Guid ManagementClientId { get; set; }
+
 	public Guid ViaServerId { get; private set; }
 }

@@ -1,5 +1,6 @@
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
+using Gardalor.IpDevices.Commands;
 using System;
 
 namespace Gardalor.ClientServer

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 
 namespace Gardalor.IpDevices.Commands
 {
 	/// <summary>
-	/// A command a client sends to a channel (ChannelId): the recording switch, the camera's PTZ, ...
+	/// A command a client sends to channels (ChannelIds; ChannelId is the first of them): the recording switch, the
+	/// camera's PTZ, ... ClientId tells the sending client's commands apart.
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
@@ -11,10 +13,19 @@ namespace Gardalor.IpDevices.Commands
 	{
 		protected ChannelCommand(Guid channelId)
 		{
-			ChannelId = channelId;
+			ChannelIds = new List<Guid>();
+			if (channelId != Guid.Empty)
+				ChannelIds.Add(channelId);
 		}
 
-		public Guid ChannelId { get; private set; }
+		public Guid ChannelId
+		{
+			get { return ChannelIds.Count == 0 ? Guid.Empty : ChannelIds[0]; }
+		}
+
+		public List<Guid> ChannelIds { get; private set; }
+
+		public int ClientId { get; set; }
 	}
 
 	/// <summary>

@@ -1,0 +1,65 @@
+using System;
+using System.Net;
+using System.Threading;
+using Gardalor;
+using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Gardalor.IpDevices.Commands;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Client-server requests of 081 that the main server registers (ChannelModule, ConnectionModule), answered by the
+    // running server (as ServerStartTests runs it). A request whose processor needs the licence is refused over HTTP
+    // without a key; the server's request locator (ClientServerMgr, as a proxying locator calls it) hands the same
+    // request to its processor, which the user's rights are checked by (RequestAccessValidator).
+    [Collection("Environment.ExitCode")]
+    public class ClientServerCommandsTests
+    {
+        [Fact]
+        public void TheRunningServerTakesAClientsChannelCommandAndChecksTheUsersRights()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.AddUser(new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators", CanPTZ = true } });
+                config.AddUser(new User { Name = "guard", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Guards" } });
+                var op = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
+                var guard = AuthInfo.CreateFromStrings("guard", MD5Helper.MD5Hash("pass"));
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+
+                // Registered (not 404), but the command needs the licence.
+                var refused = Assert.Throws<WebException>(() => ServerExecutor.Send(new ChannelCommandRequest(url, new PtzCommand(Guid.NewGuid()), op)));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+
+                var locator = run.Services.Resolve<IRequestProcessorLocator>();
+                var client = new ClientConnection(null, 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
+                Func<ChannelCommandRequest, IServerRequestProcessor> processorOf = request =>
+                    locator.ProcessRequest(request, new RequestParameters(client, null, null, null, null, request.AuthInfo, null));
+
+                // A command listing no channel runs nowhere; it is marked with the client's id.
+                var command = new PtzCommand(Guid.Empty);
+                var allowed = new ChannelCommandRequest(url, command, op);
+                Assert.Empty(processorOf(allowed).Process(allowed));
+                Assert.Equal(string.Concat(client.ClientId, client.ManagementClientId).GetHashCode(), command.ClientId);
+
+                // The guards' group may not move cameras; unknown credentials are refused as such.
+                var ptzByGuard = new ChannelCommandRequest(url, new PtzCommand(Guid.Empty), guard);
+                Assert.Throws<ServerRequestErrorException>(() => processorOf(ptzByGuard).Process(ptzByGuard));
+                var wrong = new ChannelCommandRequest(url, new PtzCommand(Guid.Empty), AuthInfo.CreateFromStrings("op", "wrong"));
+                Assert.Throws<IncorrectLoginOrPasswordException>(() => processorOf(wrong).Process(wrong));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+    }
+}
