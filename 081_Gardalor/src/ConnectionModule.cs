@@ -3,7 +3,7 @@ using Gardalor.ClientServer.WebSockets;
 
 /// <summary>
 /// The server's client connections: the server's channels as the processors read them (and which server holds a channel); the authorizator of its users over the configuration and the validator of their requests' rights (RequestAccessValidator); the raw (HTTP) request manager and the raw request processors it serves (the Client API's REST resources by their resolvers);
-/// the binary requests' processors; the web-socket command processors' registry, their factory and the messages to clients.
+/// the binary requests' processors (the server's status, its drives for the archive); the web-socket command processors' registry, their factory and the messages to clients.
 /// </summary>
 public class ConnectionModule : RegistrationModule
 {
@@ -40,5 +40,7 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<GetLogsRequestProcessor>();
 		registry.Register<ChannelStatisticRequestProcessor>();
 		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.KeepAliveCommandProcessor>();
+		registry.Register<StatusRequestProcessor>();
+		registry.Register<DrivesInfoRequestProcessor>();
 	}
 }

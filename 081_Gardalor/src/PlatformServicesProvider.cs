@@ -9,6 +9,7 @@ public class PlatformServicesProvider : IPlatformServicesProvider
 	private readonly SystemClockController _systemClock = new SystemClockController();
 	private readonly ZipArchiver _zipUtils = new ZipArchiver();
 	private readonly ServerTimeSetter _timeSetter = new ServerTimeSetter();
+	private readonly ArchiveDrivesService _archiveDrivesService = new ArchiveDrivesService();
 
 	/// <summary>The clock of the computer the server runs on.</summary>
 	internal SystemClockController SystemClock
@@ -30,6 +31,12 @@ public class PlatformServicesProvider : IPlatformServicesProvider
 	public Gardalor.Util.ZipHelper.IEventBus GetZipUtilsService()
 	{
 		return _zipUtils;
+	}
+
+	/// <summary>The computer's drives as the archive sees them.</summary>
+	public ArchiveDrivesService GetArchiveDrivesService()
+	{
+		return _archiveDrivesService;
 	}
 
 	/// <summary>The clock the configuration store's time is set on.</summary>

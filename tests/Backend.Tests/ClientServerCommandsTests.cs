@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Threading;
 using Gardalor;
@@ -13,7 +15,8 @@ namespace Backend.Tests
     // Client-server requests of 081 that the main server registers (ChannelModule, ConnectionModule), answered by the
     // running server (as ServerStartTests runs it). A request whose processor needs the licence is refused over HTTP
     // without a key; the server's request locator (ClientServerMgr, as a proxying locator calls it) hands the same
-    // request to its processor, which the user's rights are checked by (RequestAccessValidator).
+    // request to its processor, which the user's rights are checked by (RequestAccessValidator). The raw status and the
+    // drives for the archive need no licence and are answered over HTTP.
     [Collection("Environment.ExitCode")]
     public class ClientServerCommandsTests
     {
@@ -54,6 +57,48 @@ namespace Backend.Tests
                 Assert.Throws<ServerRequestErrorException>(() => processorOf(ptzByGuard).Process(ptzByGuard));
                 var wrong = new ChannelCommandRequest(url, new PtzCommand(Guid.Empty), AuthInfo.CreateFromStrings("op", "wrong"));
                 Assert.Throws<IncorrectLoginOrPasswordException>(() => processorOf(wrong).Process(wrong));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+        [Fact]
+        public void TheRunningServerTellsItsStatusToAnyoneAndItsDrivesToWhoMayConfigure()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.SuperUser = "root";
+                config.SuperPass = MD5Helper.MD5Hash("rootpass");
+                config.AddUser(new User { Name = "guard", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Guards" } });
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+
+                // The raw "status" request needs no credentials: four lines, the last the server's version.
+                var status = (HttpWebRequest)WebRequest.Create(url + "status");
+                using (var response = (HttpWebResponse)status.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                    var lines = reader.ReadToEnd().Split('\n');
+                    Assert.Equal(4, lines.Length);
+                    Assert.EndsWith("3.5.34", lines[3]);
+                    Assert.Contains(state.GetServerState().ToString(), lines[1]);
+                }
+
+                // The drives: one list of the ready drives, sizes in megabytes.
+                var answer = ServerExecutor.Send(new DrivesInfoRequest(url, AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"))));
+                var drives = Assert.IsType<List<ArchiveDriveInfo>>(Assert.Single(answer));
+                Assert.Contains(drives, d => d.Name == "/" && d.TotalSize > 0 && d.FreeSpace <= d.TotalSize);
+
+                // A user whose group may not configure is refused.
+                Assert.Throws<ServerRequestErrorException>(() => ServerExecutor.Send(new DrivesInfoRequest(url, AuthInfo.CreateFromStrings("guard", MD5Helper.MD5Hash("pass")))));
             }
             finally
             {

@@ -41,7 +41,7 @@ namespace Gardalor.ClientServer
             {
                 // Drives not ready within 60000 ms are left out of the reply rather than failing
                 // it, so the list may be empty.
-                bool drivesReady = DriveChecker.DriveIsReadyEx(drive, 60000);
+                bool drivesReady = DriveChecker.IsDriveReady(drive, 60000);
                 if (drivesReady)
                 {
                     // Sizes are converted from bytes to megabytes; 500 GiB (536870912000 bytes)

@@ -6,6 +6,7 @@ using System.Net;
 
 namespace Gardalor.ClientServer
 {
+    using Localization = global::Localization;
     /// <summary>
     /// Plain-text status open without authentication or licence: configuration name, state,
     /// initialisation time and version.
@@ -14,11 +15,11 @@ namespace Gardalor.ClientServer
     class StatusRequestProcessor : RequestProcessorBase
     {
         private readonly IGeneralConfigParamsReader _generalConfigParams;
-        private readonly ServerStatesManager _serverStatesManager;
+        private readonly ServerStateHolder _serverStatesManager;
         
         public StatusRequestProcessor(
           IGeneralConfigParamsReader generalConfigParams,
-          ServerStatesManager serverStatesManager)
+          ServerStateHolder serverStatesManager)
         {            
             _generalConfigParams = generalConfigParams;
             _serverStatesManager = serverStatesManager;
@@ -33,23 +34,23 @@ namespace Gardalor.ClientServer
             string configName = _generalConfigParams.ConfigExists ?
                 _generalConfigParams.Name : Localization.Strings.ServerLib.HtmlServerNotConfigured;
             msgSB.AppendLine(String.Format("{0} {1}",
-                Localization.Strings.MacroscopStatusInfo.MainWindow.ConfigurationName, configName));
+                Localization.Strings.BrirarelStatusInfo.MainWindow.ConfigurationName, configName));
 
             
             // Текущее состояние сервера
-            string serverStateText = GetLocalizedDescription(_serverStatesManager.GetCurrentState());
+            string serverStateText = GetLocalizedDescription(_serverStatesManager.GetServerState());
             msgSB.AppendLine(String.Format("{0} {1}",
-                Localization.Strings.MacroscopStatusInfo.MainWindow.CurrentState, serverStateText));
+                Localization.Strings.BrirarelStatusInfo.MainWindow.CurrentState, serverStateText));
 
             // Время инициализации сервера
             // переводим время инициализации в локальное для вывода оператору
-            var softwareReleasePublicationDate = ServerContext.GetInitializationTime().ToLocalTime();
+            var softwareReleasePublicationDate = ServerContext.GetServerInitTime().ToLocalTime();
             msgSB.AppendLine(String.Format("{0} {1}",
-                Localization.Strings.MacroscopStatusInfo.MainWindow.ServerInitTime, softwareReleasePublicationDate));
+                Localization.Strings.BrirarelStatusInfo.MainWindow.ServerInitTime, softwareReleasePublicationDate));
 
             
             // Версия сервера
-            msgSB.AppendFormat("{0}: {1}", Localization.Strings.MacroscopStatusInfo.MainWindow.ServerVersion, "3.5.34");
+            msgSB.AppendFormat("{0}: {1}", Localization.Strings.BrirarelStatusInfo.MainWindow.ServerVersion, "3.5.34");
 
             
             var result = msgSB.ToString();
