@@ -11,7 +11,7 @@ internal class ClientConnectionsService : IService, ConnectedClientsInfoStorage
 {
     private readonly ISingleServerConfigReader _singleServerConfigReader;
     private readonly IRemoteConnectionsStore _userClientInfoManager;
-    private readonly IClientNameUpdater _userClientInfoNotifier;
+    private readonly ExpiredConnectionCleaner _userClientInfoNotifier;
 
     private readonly Dictionary<Guid, List<RemoteConnectionInfo>> _connectionsByClientId =
         new Dictionary<Guid, List<RemoteConnectionInfo>>();
@@ -23,7 +23,7 @@ internal class ClientConnectionsService : IService, ConnectedClientsInfoStorage
         _singleServerConfigReader = singleServerConfigReader;
         _userClientInfoManager = new RemoteConnectionRegistry();
         _userClientInfoNotifier = new ExpiredConnectionCleaner();
-        _userClientInfoNotifier.RemoteConnectionsWasDisconnected += OnModuleUpdated;
+        _userClientInfoNotifier.ExpiredConnectionsRemoved += OnModuleUpdated;
     }
 
     private void OnModuleUpdated(List<RemoteConnectionInfo> remoteConnectionInfos)
@@ -132,7 +132,7 @@ internal class ClientConnectionsService : IService, ConnectedClientsInfoStorage
         var ipAddress = AddressFormatter.Format(clientData.FromHost, clientData.FromPort);
         var clientType = clientData.ClientType;
         var copy = connections.Select(
-            c => new RemoteConnectionInfo(ipAddress, clientId, c.UserName, clientType)).ToList();
+            c => new RemoteConnectionInfo(ipAddress, clientId, c.UserName, clientType) { DisplayName = c.DisplayName }).ToList();
         _connectionsByClientId[clientId] = copy;
     }
 

@@ -1,16 +1,13 @@
 using System;
-using System.Collections.Concurrent;
+using Gardalor.Config;
 
 /// <summary>
-/// The clients connected to this server, by client id, with the name of the user each one is working as;
-/// one shared instance of the server.
+/// The clients connected to this server (ClientConnectionsService, one shared instance): a client's connection is
+/// added or refreshed as its requests come with the user it works as, and a client's user name is kept by its id.
 /// </summary>
-public class ConnectedClientsInfoStorage
+public interface ConnectedClientsInfoStorage
 {
-    private readonly ConcurrentDictionary<Guid, string> _userNames = new ConcurrentDictionary<Guid, string>();
+    void AddOrUpdateClientConnection(ClientConnection clientData, User user);
 
-    public void UpdateClientUserName(Guid clientId, string userName)
-    {
-        _userNames[clientId] = userName;
-    }
+    void RegisterClientUser(Guid clientId, string userName);
 }

@@ -3,7 +3,7 @@ using Gardalor.ClientServer.WebSockets;
 
 /// <summary>
 /// The server's client connections: the server's channels as the processors read them (and which server holds a channel); the authorizator of its users over the configuration and the validator of their requests' rights (RequestAccessValidator); the raw (HTTP) request manager and the raw request processors it serves (the Client API's REST resources by their resolvers);
-/// the binary requests' processors (the server's status, its drives for the archive); the web-socket command processors' registry, their factory and the messages to clients.
+/// the binary requests' processors (the server's status, its drives for the archive); the clients connected (ClientConnectionsService); the web-socket command processors' registry, their factory and the messages to clients.
 /// </summary>
 public class ConnectionModule : RegistrationModule
 {
@@ -20,6 +20,7 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<Gardalor.Config.IAuthorizator, Gardalor.Config.Authorizator>();
 		registry.Register<Gardalor.Config.IAuthenticator, Gardalor.Config.Authorizator>();
 		registry.Register<RequestValidator, RequestAccessValidator>();
+		registry.Register<ConnectedClientsInfoStorage, ClientConnectionsService>();
 		registry.Register<Gardalor.Rest.RestResourceContext, Gardalor.Rest.RestResourceContext>();
 		registry.Register<Gardalor.Rest.IRestResourcesResolver, ConfigDescriptionRestResourcesResolver>();
 	}
@@ -42,5 +43,6 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.KeepAliveCommandProcessor>();
 		registry.Register<StatusRequestProcessor>();
 		registry.Register<DrivesInfoRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ClientSession.ClientSessionKeepAliveRequestProcessor>();
 	}
 }

@@ -5,6 +5,7 @@ using System.Net;
 using System.Threading;
 using Gardalor;
 using Gardalor.ClientServer;
+using Gardalor.ClientServer.ClientSession;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.IpDevices.Commands;
@@ -99,6 +100,48 @@ namespace Backend.Tests
 
                 // A user whose group may not configure is refused.
                 Assert.Throws<ServerRequestErrorException>(() => ServerExecutor.Send(new DrivesInfoRequest(url, AuthInfo.CreateFromStrings("guard", MD5Helper.MD5Hash("pass")))));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+        [Fact]
+        public void AClientsSessionKeepAliveKeepsItsConnectionAmongTheServersConnectedClients()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                var op = new User { Name = "op", DisplayName = "Operator", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } };
+                config.AddUser(op);
+                var auth = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+
+                var refused = Assert.Throws<WebException>(() => ServerExecutor.Send(new ClientSessionKeepAliveRequest(url, auth)));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+
+                // Through the server's locator, as the request manager hands it on with the client's connection.
+                var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50123), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
+                var request = new ClientSessionKeepAliveRequest(url, auth);
+                var processor = run.Services.Resolve<IRequestProcessorLocator>().ProcessRequest(request,
+                    new RequestParameters(client, null, null, null, null, auth, null) { User = op });
+                Assert.Empty(processor.Process(request));
+                Assert.Empty(processor.Process(request));
+
+                var connections = Assert.IsType<ClientConnectionsService>(run.Services.Resolve<ConnectedClientsInfoStorage>()).GetAllConnections();
+                var connection = Assert.Single(connections);
+                Assert.Equal(client.ClientId, connection.ClientId);
+                Assert.Equal("op", connection.UserName);
+                // The connection's address is taken with its port; the user's display name stays with it.
+                Assert.Equal("127.0.0.1:50123", connection.IpAddress);
+                Assert.Equal("Operator", connection.DisplayName);
+                Assert.Equal(ClientType.Desktop, connection.ClientType);
             }
             finally
             {

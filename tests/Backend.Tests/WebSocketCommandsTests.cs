@@ -20,6 +20,13 @@ namespace Backend.Tests
             {
                 registry.Register<ConnectionModule>();
             }
+
+            // The clients connected (ClientConnectionsService, which the keep-alive tells the client's user) read
+            // this server's id from its single-server configuration, registered as SingleServerConfigModule does.
+            public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
+            {
+                registry.RegisterInstance<Gardalor.ConfigProviding.ISingleServerConfigReader>(SingleServerConfigModule.CreateSingleServerModifier(true));
+            }
         }
 
         private sealed class App : IChannelEvents

@@ -186,8 +186,12 @@ namespace Gardalor.ClientServer
             try
             {
                 // The parameters carry the client's answer stream; a proxied request not to be passed on gets none.
+                var authorizator = _services.TryResolve<Gardalor.Config.IAuthorizator>();
                 var processor = _answering.ProcessRequest(request,
-                    new RequestParameters(null, context.Response.OutputStream, null, null, null, request.AuthInfo, null));
+                    new RequestParameters(null, context.Response.OutputStream, null, null, null, request.AuthInfo, null)
+                    {
+                        User = authorizator == null ? null : authorizator.TryGetAuthenticatedUser(request.AuthInfo)
+                    });
                 if (processor == null)
                 {
                     context.Response.StatusCode = (int)HttpStatusCode.NotFound;

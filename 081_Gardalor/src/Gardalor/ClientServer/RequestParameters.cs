@@ -50,6 +50,9 @@ namespace Gardalor.ClientServer
 
         public ServerRequest Request { get; private set; }
 
+        /// <summary>The user of the configuration the credentials are (null for the super user or unknown ones).</summary>
+        public Gardalor.Config.User User { get; set; }
+
         public ClientConnection GetClientData()
         {
             return _clientData;
@@ -93,6 +96,12 @@ namespace Gardalor.ClientServer
         protected ClientConnection ClientData
         {
             get { return _parameters == null ? null : _parameters.GetClientData(); }
+        }
+
+        /// <summary>The user the request came from (null when no parameters were set or the user is not in the configuration).</summary>
+        protected Gardalor.Config.User User
+        {
+            get { return _parameters == null ? null : _parameters.User; }
         }
 
         /// <summary>The credentials of the request being answered.</summary>

@@ -37,7 +37,7 @@ namespace Gardalor.Network.WebSockets.CommandProcessors {
 			_keepAliveTimer.Start();
 			// The user name is refreshed only once the connection has a client id.
 			if (ConnectionController.GetClientId() != Guid.Empty)
-				_singleServerConnectedClientsInfoStorage.UpdateClientUserName(ConnectionController.GetClientId(),
+				_singleServerConnectedClientsInfoStorage.RegisterClientUser(ConnectionController.GetClientId(),
 					ConnectionController.GetAuthInfo().UserName);
 			var response = CommandResponseFactory.CreateAckMessage(keepAliveCommand);
 			await ConnectionController.SendResponseAsync(response);
