@@ -186,11 +186,11 @@ namespace Gardalor.ClientServer
             try
             {
                 // The parameters carry the client's answer stream; a proxied request not to be passed on gets none.
-                var authorizator = _services.TryResolve<Gardalor.Config.IAuthorizator>();
+                // The user of the configuration the credentials are, for a processor that needs an authorised one.
                 var processor = _answering.ProcessRequest(request,
                     new RequestParameters(null, context.Response.OutputStream, null, null, null, request.AuthInfo, null)
                     {
-                        User = authorizator == null ? null : authorizator.TryGetAuthenticatedUser(request.AuthInfo)
+                        User = regInfo.NeedAuth ? _services.Resolve<Gardalor.Config.IAuthorizator>().TryGetAuthenticatedUser(request.AuthInfo) : null
                     });
                 if (processor == null)
                 {
