@@ -4,7 +4,8 @@
 /// devices with its daily sweep of inactive ones (the server's cleanup task), and the mobile push service that sends
 /// the devices their notifications; a client leaving a channel's multicast stream (ExitMulticastRequestProcessor);
 /// the server's archive info for the clients (ArchiveServerInfoRequestProcessor); a client's command to channels
-/// (ChannelCommandRequestProcessor).
+/// (ChannelCommandRequestProcessor); the archive's replication state (ReplicationInfoRequestProcessor); system events
+/// a client has the server distribute (GenerateSystemEventsRequestProcessor).
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
@@ -23,5 +24,7 @@ public class ChannelModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.ExitMulticastRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ArchiveServerInfoRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ChannelCommandRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ReplicationInfoRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.GenerateSystemEventsRequestProcessor>();
 	}
 }

@@ -149,5 +149,43 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
+        [Fact]
+        public void TheRunningServerGivesTheArchivesReplicationStateToWhoMayConfigure()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.SuperUser = "root";
+                config.SuperPass = MD5Helper.MD5Hash("rootpass");
+                config.AddServer(new SecServer { Id = ServerContext.GetInstance().ChannelId, Name = "this server" });
+                var root = AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"));
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+
+                // Both registered (not 404); both need the licence.
+                var refused = Assert.Throws<WebException>(() => ServerExecutor.Send(new ReplicationInfoRequest(url, root)));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+                refused = Assert.Throws<WebException>(() => ServerExecutor.Send(new GenerateSystemEventsRequest(new ServerUrls(url), root, new Gardalor.RealTimeFrameProviding.CoreEvent[0])));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+
+                // Through the server's locator: the super user gets the state, one object.
+                var locator = run.Services.Resolve<IRequestProcessorLocator>();
+                var request = new ReplicationInfoRequest(url, root);
+                var answer = locator.ProcessRequest(request, new RequestParameters(null, null, null, null, null, root, null)).Process(request);
+                var info = Assert.IsType<ReplicationInfo>(Assert.Single(answer));
+                Assert.Equal("this server", info.ServerName);
+                var wrong = new ReplicationInfoRequest(url, AuthInfo.CreateFromStrings("root", "wrong"));
+                Assert.Throws<ServerRequestErrorException>(() => locator.ProcessRequest(wrong, new RequestParameters(null, null, null, null, null, wrong.AuthInfo, null)).Process(wrong));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
     }
 }
