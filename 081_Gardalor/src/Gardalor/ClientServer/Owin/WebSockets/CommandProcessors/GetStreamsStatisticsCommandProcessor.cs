@@ -57,7 +57,7 @@ namespace Gardalor.ClientServer.Owin.WebSockets.CommandProcessors
         // still appears, marked as waiting.
         callResult = ConstructWaitingStreamsStatisticsResult(camerasIds);
       }
-      var messageStr = JsonHelper.SerializeToJsonString(callResult);
+      var messageStr = JsonHelper.Serialize(callResult);
       var bytes = Encoding.UTF8.GetBytes(messageStr);
       // The answer is always sent with a success code, even when every camera is only waiting.
       var response = new CommandResponse(command.RequestId, command.CommandType, MessageCode.Success, bytes);
