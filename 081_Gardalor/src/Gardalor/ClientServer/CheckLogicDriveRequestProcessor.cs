@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Gardalor.Archiving;
 using Gardalor.Config;
+using Gardalor.RealTimeFrameProviding;
 using Gardalor.Util;
 using Localization;
 using CommonTools.DataQueue;
@@ -74,7 +75,7 @@ namespace Gardalor.ClientServer {
                     var allDrives = _archiveDrivesService.GetDrives();
                     var directoryInfo = new DirectoryInfo(Path.Combine(_request.drive.DriveName, _request.drive.Path));
                     foreach (var driveInfo in allDrives) {
-                        if (DriveChecker.IsReady(driveInfo, 60000) && driveInfo.RootDirectory.ToString().ToUpper() == _archiveDrivesService.GetDriveInfo(directoryInfo.FullName).RootDirectory.ToString().ToUpper()) {
+                        if (DriveChecker.IsDriveReady(driveInfo, 60000) && driveInfo.RootDirectory.ToString().ToUpper() == _archiveDrivesService.GetDriveInfo(directoryInfo.FullName).RootDirectory.ToString().ToUpper()) {
                             drivePresent = true;
                         }
                     }
@@ -204,11 +205,11 @@ namespace Gardalor.ClientServer {
                     var allDrives = _archiveDrivesService.GetDrives();
                     var directoryInfo = new DirectoryInfo(Path.Combine(_request.drive.DriveName, _request.drive.Path));
                     foreach (var driveInfo in allDrives) {
-                        if (DriveChecker.IsReady(driveInfo, 60000) && driveInfo.RootDirectory.ToString().ToUpper() == _archiveDrivesService.GetDriveInfo(directoryInfo.FullName).RootDirectory.ToString().ToUpper()) {
+                        if (DriveChecker.IsDriveReady(driveInfo, 60000) && driveInfo.RootDirectory.ToString().ToUpper() == _archiveDrivesService.GetDriveInfo(directoryInfo.FullName).RootDirectory.ToString().ToUpper()) {
                             var logicDriveConfig = new ArchiveLogicDriveConfig(path) {
                                 ArchiveId = currentConfig == null ? Guid.Empty : currentConfig.ArchiveId,
                                 ArchiveLogicDriveId = Guid.NewGuid(),
-                                IsTemporalArchive = ArchiveFlags.IsTemporalArchive(),
+                                IsTemporalArchive = DevBuildDetector.IsTemporalArchive(),
                                 RingId = new Guid("56D63197-2F88-4ce0-8CB3-C18310A11BCB"),
                                 ArchiveBaseDirectory = Path.Combine(_request.drive.DriveName, _request.drive.Path),
                                 IsUseFirebird = true,
@@ -271,7 +272,7 @@ namespace Gardalor.ClientServer {
                 // контролируем флуд запросами только при неправильной аутентификации
                 CheckAntiFloodWhenIncorrectLoginOrPassword();
 
-                return new ServerRequestErrorException(Strings.Common.MsgWrongAuthentificate);
+                return new ServerRequestErrorException(global::Localization.Strings.Common.MsgWrongAuthentificate);
             }
             return null;
         }
