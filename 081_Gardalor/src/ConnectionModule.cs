@@ -33,6 +33,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<CheckCanConfigureRequestProcessor>();
 		registry.Register<UpdateServerUrlRequestProcessor>();
 		registry.Register<WebSocketSupportRequestProcessor>();
+		// The web client's files under Web/ beside the program (raw request "web").
+		registry.Register<WebRequestProcessor>();
 		registry.Register<ServerConfigurationInfoRequestProcessor>();
 		registry.Register<SetOrGetTimeRequestProcessor>();
 		registry.Register<ClientApiResourceController>();

@@ -6,6 +6,7 @@ using System;
 public class PlatformServicesProvider : IPlatformServicesProvider
 {
 	private readonly PlatformServices _platformServices = new PlatformServices();
+	private readonly ResponseStreamWriterFactory _writerFactory = new ResponseStreamWriterFactory();
 	private readonly SystemClockController _systemClock = new SystemClockController();
 	private readonly ZipArchiver _zipUtils = new ZipArchiver();
 	private readonly ServerTimeSetter _timeSetter = new ServerTimeSetter();
@@ -14,6 +15,12 @@ public class PlatformServicesProvider : IPlatformServicesProvider
 	internal SystemClockController SystemClock
 	{
 		get { return _systemClock; }
+	}
+
+	/// <summary>Makes the writers long answers (files, data streams) are sent to a client through.</summary>
+	public ResponseStreamWriterFactory GetWriterFactory()
+	{
+		return _writerFactory;
 	}
 
 	public PlatformServices GetPlatformServices()

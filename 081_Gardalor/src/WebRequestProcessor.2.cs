@@ -74,9 +74,9 @@ internal class WebRequestProcessor : RequestProcessorBase
 
             // GetFullPath resolves any ".." segments, and the containment check then tests the
             // resolved path.
-            var programRootPath = Path.GetFullPath(Path.Combine(AppDirectories.GetProgramRoot(), "Web", path));
+            var programRootPath = Path.GetFullPath(Path.Combine(AppPathProvider.GetAppPath(), "Web", path));
             var hasAccess = IsPathInside(
-                Path.Combine(AppDirectories.GetProgramRoot(), "Web"), programRootPath); // проверка корректности пути
+                Path.Combine(AppPathProvider.GetAppPath(), "Web"), programRootPath); // проверка корректности пути
             if (!File.Exists(programRootPath) || !hasAccess)
             {
                 SendDefaultPage();

@@ -121,6 +121,16 @@ namespace Gardalor.ClientServer
             HttpResponse.ContentLength64 = 0;
         }
 
+        /// <summary>
+        /// A request for a page the server does not have: answered 400 Bad Request with no body, as the other
+        /// version of the web files' processor answers it (responseBadRequest).
+        /// </summary>
+        protected void SendDefaultPage()
+        {
+            HttpResponse.StatusCode = (int)HttpStatusCode.BadRequest;
+            HttpResponse.ContentLength64 = 0;
+        }
+
         protected void SendResponse(HttpStatusCode statusCode, string text)
         {
             WriteText(statusCode, "text/plain", text);
