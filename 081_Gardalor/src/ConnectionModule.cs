@@ -33,8 +33,9 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<CheckCanConfigureRequestProcessor>();
 		registry.Register<UpdateServerUrlRequestProcessor>();
 		registry.Register<WebSocketSupportRequestProcessor>();
-		// The web client's files under Web/ beside the program (raw request "web").
+		// The web client's files under Web/ beside the program (raw request "web") and its cross-domain policy.
 		registry.Register<WebRequestProcessor>();
+		registry.Register<CrossDomainPolicyProcessor>();
 		registry.Register<ServerConfigurationInfoRequestProcessor>();
 		registry.Register<SetOrGetTimeRequestProcessor>();
 		registry.Register<ClientApiResourceController>();

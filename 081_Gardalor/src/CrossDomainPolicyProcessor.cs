@@ -25,7 +25,7 @@ public class CrossDomainPolicyProcessor : RequestProcessorBase
 			base.responce().InStream().Close();
 			base.context().setResponceType("application/xml");
 			base.context().setProtocolEncoding(Encoding.UTF8);
-			string path = Path.Combine(ArchiveFlags.CurrentDirectoryPath, "Web", "crossdomain.xml");
+			string path = Path.Combine(AppPathProvider.GetAppPath(), "Web", "crossdomain.xml");
 			byte[] array;
 			if (File.Exists(path))
 			{

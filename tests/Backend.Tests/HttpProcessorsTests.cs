@@ -93,5 +93,36 @@ namespace Backend.Tests
                     Directory.Delete(webFolder);
             }
         }
+
+        [Fact]
+        public void TheCrossDomainPolicyIsTheOneUnderWebAndAllowsEveryDomainWithoutIt()
+        {
+            var webFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Web");
+            var created = !Directory.Exists(webFolder);
+            var policyFile = Path.Combine(webFolder, "crossdomain.xml");
+            var app = new App(FreePort());
+            var run = CameraServiceFactory.RunService<RootModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                Assert.False(File.Exists(policyFile));
+                var answer = RawGet(app.Port, "/crossdomain.xml");
+                Assert.StartsWith("HTTP/1.1 200", answer);
+                Assert.Contains("Content-Type: application/xml", answer);
+                Assert.EndsWith("<cross-domain-policy><allow-access-from domain=\"*\" /></cross-domain-policy>", answer);
+
+                Directory.CreateDirectory(webFolder);
+                File.WriteAllText(policyFile, "<cross-domain-policy><allow-access-from domain=\"example.org\" /></cross-domain-policy>");
+                Assert.EndsWith("\r\n\r\n<cross-domain-policy><allow-access-from domain=\"example.org\" /></cross-domain-policy>",
+                    RawGet(app.Port, "/crossdomain.xml"));
+            }
+            finally
+            {
+                run.Stop();
+                File.Delete(policyFile);
+                if (created && Directory.Exists(webFolder))
+                    Directory.Delete(webFolder);
+            }
+        }
     }
 }

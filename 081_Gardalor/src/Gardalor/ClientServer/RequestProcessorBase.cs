@@ -56,6 +56,22 @@ namespace Gardalor.ClientServer
         }
 
         /// <summary>
+        /// The request as the processors of the other form read it (its body through InStream).
+        /// </summary>
+        protected ProcessorHttpRequest responce()
+        {
+            return GetRequest();
+        }
+
+        /// <summary>
+        /// The answer as the processors of the other form write it.
+        /// </summary>
+        protected ProcessorHttpResponse context()
+        {
+            return GetResponse();
+        }
+
+        /// <summary>
         /// The credentials the request comes with (HTTP Basic: the user's name and password hash); null without them.
         /// </summary>
         public AuthInfo GetAuthInfo()
@@ -182,6 +198,11 @@ namespace Gardalor.ClientServer
         {
             return _request.InputStream;
         }
+
+        public Stream InStream()
+        {
+            return _request.InputStream;
+        }
     }
 
     /// <summary>
@@ -232,6 +253,26 @@ namespace Gardalor.ClientServer
         }
 
         public Stream GetOutputStream()
+        {
+            return _response.OutputStream;
+        }
+
+        public void setResponceType(string contentType)
+        {
+            _response.ContentType = contentType;
+        }
+
+        public void setProtocolEncoding(Encoding encoding)
+        {
+            _response.ContentEncoding = encoding;
+        }
+
+        public void setResponceLength(long length)
+        {
+            _response.ContentLength64 = length;
+        }
+
+        public Stream OutStream()
         {
             return _response.OutputStream;
         }
