@@ -29,6 +29,7 @@ public class SingleServerConfigModule : RegistrationModule
 		// anything written through the writer is seen by every reader resolving the same object.
 		builder.RegisterInstance<Gardalor.ConfigProviding.ISingleServerConfigWriter>(i);
 		builder.RegisterInstance<Gardalor.ConfigProviding.ISingleServerConfigReader>(i);
+		builder.RegisterInstance<Gardalor.Config.ConfigProviding.IServerSettingsCache>(i);
 	}
 
 	internal static Gardalor.ConfigProviding.SingleServerConfigModifier CreateSingleServerModifier(bool b) => new Gardalor.ConfigProviding.SingleServerConfigModifier(b);

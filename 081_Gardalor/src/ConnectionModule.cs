@@ -21,6 +21,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<Gardalor.Config.IAuthenticator, Gardalor.Config.Authorizator>();
 		registry.Register<Gardalor.Rest.RestResourceContext, Gardalor.Rest.RestResourceContext>();
 		registry.Register<Gardalor.Rest.IRestResourcesResolver, ConfigDescriptionRestResourcesResolver>();
+		// Where the gateway is, for the raw requests passed on to it.
+		registry.Register<VideoServerProvider, VideoServerProvider>();
 	}
 
 	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -36,6 +38,12 @@ public class ConnectionModule : RegistrationModule
 		// The web client's files under Web/ beside the program (raw request "web") and its cross-domain policy.
 		registry.Register<WebRequestProcessor>();
 		registry.Register<CrossDomainPolicyProcessor>();
+		// The raw requests the gateway answers ("site", "video", "mobile", "archiveevents", "archivefragments").
+		registry.Register<RawRequestProcessorBase>();
+		registry.Register<VideoRequestProcessor>();
+		registry.Register<MobileRawRequestProcessor>();
+		registry.Register<ArchiveEventsRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ArchiveFragmentsRequestProcessor>();
 		registry.Register<ServerConfigurationInfoRequestProcessor>();
 		registry.Register<SetOrGetTimeRequestProcessor>();
 		registry.Register<ClientApiResourceController>();

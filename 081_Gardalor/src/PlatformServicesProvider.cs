@@ -23,6 +23,12 @@ public class PlatformServicesProvider : IPlatformServicesProvider
 		return _writerFactory;
 	}
 
+	/// <summary>The platform services the server passes requests on to the gateway with.</summary>
+	public PlatformServices GetReverseProxyClient()
+	{
+		return _platformServices;
+	}
+
 	public PlatformServices GetPlatformServices()
 	{
 		return _platformServices;

@@ -75,5 +75,10 @@ namespace Gardalor.Config
 		public bool ForbidGateway { get; set; }
 
 		public bool ForbidProxy { get; set; }
+
+		/// <summary>
+		/// The port the gateway (098's GatewayServerBuilder, which gets these settings) listens on; 0: no gateway.
+		/// </summary>
+		public int Port { get; set; }
 	}
 }

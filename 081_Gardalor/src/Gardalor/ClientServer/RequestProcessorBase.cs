@@ -118,7 +118,23 @@ namespace Gardalor.ClientServer
 
         public virtual void SendResponse()
         {
+            SetResponseHeaders();
             ProcessRequest();
+        }
+
+        /// <summary>
+        /// The headers a processor adds to its answer before it is processed; by default none.
+        /// </summary>
+        protected virtual void SetResponseHeaders()
+        {
+        }
+
+        /// <summary>
+        /// The request and its answer, as the processors that pass them on together read them.
+        /// </summary>
+        protected ProcessorHttpContext GetContext()
+        {
+            return new ProcessorHttpContext(_context);
         }
 
         public virtual void ProcessRequest()
@@ -192,6 +208,16 @@ namespace Gardalor.ClientServer
         public string GetAbsolutePath()
         {
             return _request.Url.AbsolutePath;
+        }
+
+        public Uri GetUrl()
+        {
+            return _request.Url;
+        }
+
+        public string GetRawUrl()
+        {
+            return _request.RawUrl;
         }
 
         public Stream GetInputStream()
@@ -280,6 +306,37 @@ namespace Gardalor.ClientServer
         public void Close()
         {
             _response.Close();
+        }
+
+        /// <summary>
+        /// Sends the client on to the address (302 Found).
+        /// </summary>
+        public void Redirect(string url)
+        {
+            _response.Redirect(url);
+        }
+    }
+
+    /// <summary>
+    /// A raw request with its answer.
+    /// </summary>
+    public class ProcessorHttpContext
+    {
+        private readonly HttpListenerContext _context;
+
+        public ProcessorHttpContext(HttpListenerContext context)
+        {
+            _context = context;
+        }
+
+        public ProcessorHttpRequest GetRequest()
+        {
+            return new ProcessorHttpRequest(_context.Request);
+        }
+
+        public ProcessorHttpResponse GetResponse()
+        {
+            return new ProcessorHttpResponse(_context.Response);
         }
     }
 }
