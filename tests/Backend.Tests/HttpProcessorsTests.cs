@@ -196,6 +196,12 @@ namespace Backend.Tests
                 Assert.Contains("Content-Type: text/plain", answer);
                 Assert.Contains("\r\nGET /site/index.html?channel=1 lifetime=1\r\n", answer);
                 Assert.Equal("GET /site/index.html?channel=1 lifetime=1", asked);
+
+                // With passing on forbidden, the client is sent to the gateway itself, to the same address.
+                settings.GatewaySettings.ForbidProxy = true;
+                var redirect = RawGet(app.Port, "/mobile/live?channel=2");
+                Assert.StartsWith("HTTP/1.1 302", redirect);
+                Assert.Contains("Location: http://127.0.0.1:" + gatewayPort + "/mobile/live?channel=2\r\n", redirect);
             }
             finally
             {
