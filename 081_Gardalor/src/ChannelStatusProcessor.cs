@@ -6,10 +6,10 @@ using Gardalor.ClientServer;
 /// SiteRequestProcessor.
 /// </summary>
 [RawRequestProcessorRegInfo(RequestName = "channelstatus", RequestProcessorType = typeof(ChannelStatusProcessor), NeedAuth = true)]
-class ChannelStatusProcessor : SiteRequestProcessor
+class ChannelStatusProcessor : RawRequestProcessorBase
 {
-    public ChannelStatusProcessor(PlatformServicesProvider platformServicesProvider, IServerSettingsCache serverSettingsCache)
-    : base(platformServicesProvider, serverSettingsCache)
+    public ChannelStatusProcessor(PlatformServicesProvider platformServicesProvider, IServerSettingsCache serverSettingsCache, VideoServerProvider videoServerProvider)
+    : base(platformServicesProvider, serverSettingsCache, videoServerProvider)
     {
     }
 }

@@ -38,12 +38,16 @@ public class ConnectionModule : RegistrationModule
 		// The web client's files under Web/ beside the program (raw request "web") and its cross-domain policy.
 		registry.Register<WebRequestProcessor>();
 		registry.Register<CrossDomainPolicyProcessor>();
-		// The raw requests the gateway answers ("site", "video", "mobile", "archiveevents", "archivefragments").
+		// The raw requests the gateway answers ("site", "video", "mobile", "archiveevents", "archivefragments", "events",
+		// "flv", "channelstatus").
 		registry.Register<RawRequestProcessorBase>();
 		registry.Register<VideoRequestProcessor>();
 		registry.Register<MobileRawRequestProcessor>();
 		registry.Register<ArchiveEventsRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ArchiveFragmentsRequestProcessor>();
+		registry.Register<EventsProcessor>();
+		registry.Register<FlvProcessor>();
+		registry.Register<ChannelStatusProcessor>();
 		registry.Register<ServerConfigurationInfoRequestProcessor>();
 		registry.Register<SetOrGetTimeRequestProcessor>();
 		registry.Register<ClientApiResourceController>();

@@ -2,11 +2,11 @@ using Gardalor.ClientServer;
 using Gardalor.Config.ConfigProviding;
 
 [RawRequestProcessorRegInfo(NeedAuth = true, RequestName = "flv", RequestProcessorType=typeof(FlvProcessor))]
-internal class FlvProcessor : SiteRequestProcessor
+internal class FlvProcessor : RawRequestProcessorBase
 {
   public FlvProcessor(PlatformServicesProvider platformServicesProvider,
-                      IServerSettingsCache serverSettingsCache)
-  : base(platformServicesProvider, serverSettingsCache)
+                      IServerSettingsCache serverSettingsCache, VideoServerProvider videoServerProvider)
+  : base(platformServicesProvider, serverSettingsCache, videoServerProvider)
   {
 
   }

@@ -196,6 +196,7 @@ namespace Backend.Tests
                 Assert.Contains("Content-Type: text/plain", answer);
                 Assert.Contains("\r\nGET /site/index.html?channel=1 lifetime=1\r\n", answer);
                 Assert.Equal("GET /site/index.html?channel=1 lifetime=1", asked);
+                Assert.Contains("\r\nGET /events?responsetype=json lifetime=1\r\n", RawGet(app.Port, "/events?responsetype=json"));
 
                 // With passing on forbidden, the client is sent to the gateway itself, to the same address.
                 settings.GatewaySettings.ForbidProxy = true;
