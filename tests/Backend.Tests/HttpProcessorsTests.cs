@@ -88,7 +88,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void TheWebRequestServesTheFilesUnderWebBesideTheProgramAndNothingOutsideIt()
+        public void TheWebRequestServesTheFilesUnderWebBesideTheProgramAndRefusesOneItLacks()
         {
             var webFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Web");
             var created = !Directory.Exists(webFolder);
