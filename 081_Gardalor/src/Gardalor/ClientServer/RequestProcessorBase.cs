@@ -56,6 +56,22 @@ namespace Gardalor.ClientServer
         }
 
         /// <summary>
+        /// The request as the processors of the other form read it (its body through InStream).
+        /// </summary>
+        protected ProcessorHttpRequest responce()
+        {
+            return GetRequest();
+        }
+
+        /// <summary>
+        /// The answer as the processors of the other form write it.
+        /// </summary>
+        protected ProcessorHttpResponse context()
+        {
+            return GetResponse();
+        }
+
+        /// <summary>
         /// The credentials the request comes with (HTTP Basic: the user's name and password hash); null without them.
         /// </summary>
         public AuthInfo GetAuthInfo()
@@ -102,7 +118,23 @@ namespace Gardalor.ClientServer
 
         public virtual void SendResponse()
         {
+            SetResponseHeaders();
             ProcessRequest();
+        }
+
+        /// <summary>
+        /// The headers a processor adds to its answer before it is processed; by default none.
+        /// </summary>
+        protected virtual void SetResponseHeaders()
+        {
+        }
+
+        /// <summary>
+        /// The request and its answer, as the processors that pass them on together read them.
+        /// </summary>
+        protected ProcessorHttpContext GetContext()
+        {
+            return new ProcessorHttpContext(_context);
         }
 
         public virtual void ProcessRequest()
@@ -118,6 +150,16 @@ namespace Gardalor.ClientServer
         protected void DoEmptyRequestProcess()
         {
             HttpResponse.StatusCode = (int)HttpStatusCode.OK;
+            HttpResponse.ContentLength64 = 0;
+        }
+
+        /// <summary>
+        /// A request for a page the server does not have: answered 400 Bad Request with no body, as the other
+        /// version of the web files' processor answers it (responseBadRequest).
+        /// </summary>
+        protected void SendDefaultPage()
+        {
+            HttpResponse.StatusCode = (int)HttpStatusCode.BadRequest;
             HttpResponse.ContentLength64 = 0;
         }
 
@@ -168,7 +210,22 @@ namespace Gardalor.ClientServer
             return _request.Url.AbsolutePath;
         }
 
+        public Uri GetUrl()
+        {
+            return _request.Url;
+        }
+
+        public string GetRawUrl()
+        {
+            return _request.RawUrl;
+        }
+
         public Stream GetInputStream()
+        {
+            return _request.InputStream;
+        }
+
+        public Stream InStream()
         {
             return _request.InputStream;
         }
@@ -226,9 +283,60 @@ namespace Gardalor.ClientServer
             return _response.OutputStream;
         }
 
+        public void setResponceType(string contentType)
+        {
+            _response.ContentType = contentType;
+        }
+
+        public void setProtocolEncoding(Encoding encoding)
+        {
+            _response.ContentEncoding = encoding;
+        }
+
+        public void setResponceLength(long length)
+        {
+            _response.ContentLength64 = length;
+        }
+
+        public Stream OutStream()
+        {
+            return _response.OutputStream;
+        }
+
         public void Close()
         {
             _response.Close();
+        }
+
+        /// <summary>
+        /// Sends the client on to the address (302 Found).
+        /// </summary>
+        public void Redirect(string url)
+        {
+            _response.Redirect(url);
+        }
+    }
+
+    /// <summary>
+    /// A raw request with its answer.
+    /// </summary>
+    public class ProcessorHttpContext
+    {
+        private readonly HttpListenerContext _context;
+
+        public ProcessorHttpContext(HttpListenerContext context)
+        {
+            _context = context;
+        }
+
+        public ProcessorHttpRequest GetRequest()
+        {
+            return new ProcessorHttpRequest(_context.Request);
+        }
+
+        public ProcessorHttpResponse GetResponse()
+        {
+            return new ProcessorHttpResponse(_context.Response);
         }
     }
 }
