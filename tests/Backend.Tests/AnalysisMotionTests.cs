@@ -41,7 +41,10 @@ namespace Backend.Tests
             Directory.CreateDirectory(pluginDirectory);
             File.Copy(Path.Combine(baseDirectory, "MotionDetector.Server.dll"), Path.Combine(pluginDirectory, "MotionDetector.Server.dll"), true);
             // Its native library goes beside it: Mono looks for a DllImport's library beside the assembly that declares it.
-            File.Copy(Path.Combine(baseDirectory, "libMotionDetector.so"), Path.Combine(pluginDirectory, "libMotionDetector.so"), true);
+            // A copy loaded already (a server test loaded the plug-in) is unlinked, not overwritten while mapped.
+            var library = Path.Combine(pluginDirectory, "libMotionDetector.so");
+            File.Delete(library);
+            File.Copy(Path.Combine(baseDirectory, "libMotionDetector.so"), library);
 
             var host = PluginFactory.GetDeviceRegistry();
             var detector = host.CreateMotionDetector();
