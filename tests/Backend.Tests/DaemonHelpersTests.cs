@@ -1,0 +1,22 @@
+using Gardalor.PlatformDependent.Daemon.Exceptions;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class DaemonHelpersTests
+    {
+        // The server's start asks for the state of the platform daemon's service (ServerHost.TryUpDaemonService: the
+        // session's ServiceManager, 095's DaemonControllerFactory, under the session's service names); a service that
+        // cannot be asked about ends in DaemonNotFoundException with the cause inside, which the start reports.
+        [Fact]
+        public void StateOfAServiceNotInstalledEndsInDaemonNotFound()
+        {
+            var session = new ArchiveDatabaseSession();
+            var serviceName = session.GetServiceSettings().GetServiceName();
+
+            var error = Assert.Throws<DaemonNotFoundException>(() => session.GetServiceManager().GetStatus(serviceName));
+            Assert.Equal(string.Empty, error.Message);
+            Assert.NotNull(error.InnerException);
+        }
+    }
+}
