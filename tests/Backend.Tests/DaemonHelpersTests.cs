@@ -18,5 +18,19 @@ namespace Backend.Tests
             Assert.Equal(string.Empty, error.Message);
             Assert.NotNull(error.InnerException);
         }
+
+        // The platform services' network side as the UPnP device and the network adapters request read it
+        // (DaemonConnectionInfo.GetNetworkService: 095's NetworkAdapterService over WMI). Where WMI cannot be asked,
+        // as here, the reading is logged and gives no adapters; setting an adapter fails with the cause inside.
+        [Fact]
+        public void NetworkAdaptersWithoutWmiAreNoneAndSettingOneFails()
+        {
+            var network = new ArchiveDatabaseSession().GetNetworkService();
+
+            Assert.Empty(network.GetNetworkAdapters());
+            var error = Assert.Throws<Gardalor.PlatformDependent.Network.Exceptions.SetNetworkAdapterParametersException>(() =>
+                network.SetAdapterParameters("eth0", null, true, null, null, null, null));
+            Assert.NotNull(error.InnerException);
+        }
     }
 }
