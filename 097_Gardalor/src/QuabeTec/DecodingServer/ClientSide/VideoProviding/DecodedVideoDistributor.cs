@@ -29,7 +29,7 @@ namespace QuabeTec.DecodingServer.ClientSide.VideoProviding
             SubscriberId = subscriberId;
             // Registration happens last, so no callback can arrive before the fields above are
             // set.
-            _decodedAsyncDistributor.RegisterDelegateForDecodedFrame(DecodedAsyncDistributorOnDecoded);
+            _decodedAsyncDistributor.AddFrameDecodedHandler(DecodedAsyncDistributorOnDecoded);
         }
 
         public event Action<DecodedFrameStatus, TFrame> FrameDecoded;
@@ -78,7 +78,7 @@ namespace QuabeTec.DecodingServer.ClientSide.VideoProviding
             // no subscribers to invoke.
             FrameDecoded = null;
             FrameDecodedWithError = null;
-            _decodedAsyncDistributor.UnregisterDelegateForDecodedFrame(DecodedAsyncDistributorOnDecoded);
+            _decodedAsyncDistributor.RemoveFrameDecodedHandler(DecodedAsyncDistributorOnDecoded);
             ((IDisposable)_decodedAsyncDistributor).Dispose();
         }
         /// <summary>

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using Gardalor.DecodingSystem;
+using Gardalor.PlatformDependent.Daemon.Exceptions;
+using QuabeTec.DecodingServer.ClientSide.VideoProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class DecodingDaemonTests
+    {
+        // The server's start asks for the state of the platform daemon's service (ServerHost.TryUpDaemonService: the
+        // session's ServiceManager, 095's DaemonControllerFactory, under the session's service names); a service that
+        // cannot be asked about ends in DaemonNotFoundException with the cause inside, which the start reports.
+        [Fact]
+        public void StateOfAServiceNotInstalledEndsInDaemonNotFound()
+        {
+            var session = new ArchiveDatabaseSession();
+            var serviceName = session.GetServiceSettings().GetServiceName();
+
+            var error = Assert.Throws<DaemonNotFoundException>(() => session.GetServiceManager().GetStatus(serviceName));
+            Assert.Equal(string.Empty, error.Message);
+            Assert.NotNull(error.InnerException);
+        }
+
+        // The platform services' network side as the UPnP device and the network adapters request read it
+        // (DaemonConnectionInfo.GetNetworkService: 095's NetworkAdapterService over WMI). Where WMI cannot be asked,
+        // as here, the reading is logged and gives no adapters; setting an adapter fails with the cause inside.
+        [Fact]
+        public void NetworkAdaptersWithoutWmiAreNoneAndSettingOneFails()
+        {
+            var network = new ArchiveDatabaseSession().GetNetworkService();
+
+            Assert.Empty(network.GetNetworkAdapters());
+            var error = Assert.Throws<Gardalor.PlatformDependent.Network.Exceptions.SetNetworkAdapterParametersException>(() =>
+                network.SetAdapterParameters("eth0", null, true, null, null, null, null));
+            Assert.NotNull(error.InnerException);
+        }
+
+        // A decoding client's distributor of one subscriber's frames (DecodedVideoDistributor over the decoding
+        // service's distributor, ConcurrentFrameLimiter): every status reaches the client, with the frame when it is of
+        // the client's kind (here the frames read back from shared memory) or none; a frame of another kind is held
+        // back; the error notice does not come in the first five seconds; disposing it ends the delivery and disposes
+        // the service's distributor.
+        [Fact]
+        public void ClientsDistributorHandsOnItsKindOfFramesAndEndsWithTheServicesDistributor()
+        {
+            var serviceDistributor = new ConcurrentFrameLimiter(0);
+            var serviceDistributorDisposed = false;
+            serviceDistributor.Disposed += () => serviceDistributorDisposed = true;
+            var subscriberId = Guid.NewGuid();
+            var distributor = new DecodedVideoDistributor<ReferencedFrame2>(serviceDistributor, subscriberId);
+            var statuses = new List<DecodedFrameStatus>();
+            var notices = 0;
+            distributor.FrameDecoded += (status, frame) => { Assert.Null(frame); statuses.Add(status); };
+            distributor.FrameDecodedWithError += () => notices++;
+
+            serviceDistributor.OnFrameDecoded(DecodedFrameStatus.CanNotDecode, null);
+            var sound = new SoundFrameReference(new Gardalor.Sound.MSADPCMFrame(ByteArrayFactory.Create(new byte[256]), 8000, 1));
+            serviceDistributor.OnFrameDecoded(DecodedFrameStatus.Decoded, sound);
+            serviceDistributor.OnFrameDecoded(DecodedFrameStatus.GenerationError, null);
+            Assert.Equal(new List<DecodedFrameStatus> { DecodedFrameStatus.CanNotDecode, DecodedFrameStatus.GenerationError }, statuses);
+            Assert.Equal(0, notices);
+            Assert.Equal(subscriberId, distributor.SubscriberId);
+
+            distributor.Dispose();
+            Assert.True(serviceDistributorDisposed);
+            serviceDistributor.OnFrameDecoded(DecodedFrameStatus.Decoded, null);
+            Assert.Equal(2, statuses.Count);
+        }
+    }
+}
