@@ -90,7 +90,7 @@ internal class DxvaUsageSynchronizer
 		clientsInfo.RemoveAll((DxvaUsedInfo info) => info.ClientId == _clientId || FrameRateHelper.GetElapsedMilliseconds(info.CreationTimeUtc) > 30000.0);
 		var ownInfo = new DxvaUsedInfo(_clientId, _deviceId, megapixelsPerSecond, gpuChannels);
 		clientsInfo.Add(ownInfo);
-		var data = SerializationHelper.Serialize(clientsInfo);
+		var data = BinarySerializer.Serialize(clientsInfo);
 		// An oversized list is silently not written, leaving the previous shared contents in
 		// place.
 		if (data.Length > MaxSharedDataSize)
@@ -112,7 +112,7 @@ internal class DxvaUsageSynchronizer
 			var data = _sharedBuffer.ReadPayload();
 			if (data != null)
 			{
-				clientsInfo = SerializationHelper.Deserialize<List<DxvaUsedInfo>>(data);
+				clientsInfo = BinarySerializer.Deserialize<List<DxvaUsedInfo>>(data);
 			}
 		}
 		catch (Exception ex)

@@ -10,8 +10,16 @@ internal static class FrameRateHelper
     /// Whether more than timeoutMs milliseconds have passed since the tick count startTick (the count's wrap-around
     /// after 24.9 days included).
     /// </summary>
-    public static bool CheckForchangeValueHasPassedTimeout(int startTick, int timeoutMs)
+    public static bool CheckForchangeValueHasPassedTimeout(int startTick, double timeoutMs)
     {
         return unchecked(Environment.TickCount - startTick) > timeoutMs;
+    }
+
+    /// <summary>
+    /// The milliseconds passed since the UTC time utcTime (negative for a time still to come).
+    /// </summary>
+    public static double GetElapsedMilliseconds(DateTime utcTime)
+    {
+        return (DateTime.UtcNow - utcTime).TotalMilliseconds;
     }
 }

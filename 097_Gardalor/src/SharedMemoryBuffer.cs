@@ -13,7 +13,7 @@ internal class SharedMemoryBuffer
 	private readonly string _fileName;
 	private readonly int _maxPayloadSize;
 	private const int PayloadMarker = 789;
-	private SharedMemoryFile _sharedFile;
+	private SharedMemoryFileHandle _sharedFile;
 
 	public SharedMemoryBuffer(string fileName, int maxPayloadSize)
 	{
@@ -71,11 +71,11 @@ internal class SharedMemoryBuffer
 				return;
 			}
 
-			_sharedFile = new SharedMemoryFile(_fileName, QuabeTec.DecodingServer.Common.SharedMemory.SharedMemoryFileMode.OpenExisting, _maxPayloadSize + 8, false);
+			_sharedFile = new SharedMemoryFileHandle(_fileName, QuabeTec.DecodingServer.Common.SharedMemory.SharedMemoryFileMode.OpenExisting, _maxPayloadSize + 8, false);
 		}
 		catch (Exception)
 		{
-			_sharedFile = new SharedMemoryFile(_fileName, QuabeTec.DecodingServer.Common.SharedMemory.SharedMemoryFileMode.Create, _maxPayloadSize + 8, false);
+			_sharedFile = new SharedMemoryFileHandle(_fileName, QuabeTec.DecodingServer.Common.SharedMemory.SharedMemoryFileMode.Create, _maxPayloadSize + 8, false);
 		}
 	}
 }

@@ -68,5 +68,28 @@ namespace Backend.Tests
             serviceDistributor.OnFrameDecoded(DecodedFrameStatus.Decoded, null);
             Assert.Equal(2, statuses.Count);
         }
+
+        // Decoding clients that share a video card tell each other their load (DxvaUsageSynchronizer over the shared
+        // list in SharedMemoryBuffer): each learns the sum of the others' load on its card, not its own, and its own
+        // entry is replaced, not added again.
+        [Fact]
+        public void DecodingClientsOnOneCardLearnEachOthersLoad()
+        {
+            var card = Guid.NewGuid();
+            var first = new DxvaUsageSynchronizer(card);
+            var second = new DxvaUsageSynchronizer(card);
+
+            first.SyncClientsInfo(1.5, 2, out var megapixels, out var channels);
+            Assert.Equal(0.0, megapixels);
+            Assert.Equal(0, channels);
+            second.SyncClientsInfo(2.0, 1, out megapixels, out channels);
+            Assert.Equal(1.5, megapixels);
+            Assert.Equal(2, channels);
+            first.SyncClientsInfo(1.0, 3, out megapixels, out channels);
+            Assert.Equal(2.0, megapixels);
+            Assert.Equal(1, channels);
+            new DxvaUsageSynchronizer(Guid.NewGuid()).SyncClientsInfo(4.0, 4, out megapixels, out channels);
+            Assert.Equal(0, channels);
+        }
     }
 }
