@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
 using Gardalor.DecodingSystem;
 using Gardalor.PlatformDependent.Daemon.Exceptions;
 using QuabeTec.DecodingServer.ClientSide.VideoProviding;
@@ -90,6 +94,54 @@ namespace Backend.Tests
             Assert.Equal(1, channels);
             new DxvaUsageSynchronizer(Guid.NewGuid()).SyncClientsInfo(4.0, 4, out megapixels, out channels);
             Assert.Equal(0, channels);
+        }
+
+        // The decoding server program as its start composes it (ServerServicesModule: DecodingModule's decoding
+        // service FrameServiceFactory over DecoderFactory): with its command channel open, a client attaches a
+        // subscriber to a channel and is answered with the frames' slot of its size, and is removed again.
+        [Fact]
+        public void DecodingServerProgramAttachesAClientThroughItsOwnDecodingService()
+        {
+            var run = CameraServiceFactory.RunService<ServerServicesModule>(new EmbeddedServerWatchdog(), new CommandLineOptions(new string[0], false));
+            run.Start();
+            try
+            {
+                Assert.IsType<FrameServiceFactory>(run.Services.Resolve<FrameDecodingService>());
+                var memory = new LocalSharedMemoryProvider();
+                CommandExecutor client = null;
+                var waited = Stopwatch.StartNew();
+                while (client == null)
+                {
+                    try
+                    {
+                        client = new CommandExecutor(ServerConstants.ProtocolId, TimeSpan.FromSeconds(5), memory);
+                    }
+                    catch (Exception) when (waited.ElapsedMilliseconds < 10000)
+                    {
+                        System.Threading.Thread.Sleep(100);
+                    }
+                }
+                using (client)
+                {
+                    Guid clientId = Guid.NewGuid(), channelId = Guid.NewGuid(), subscriberId = Guid.NewGuid();
+                    var subscriber = new IFrameSubscriber(subscriberId, VideoRequiredTypes.Frame, 0);
+                    subscriber.SubscriberParams.PostDecodingParameters =
+                        new VideoConvertorParameters(32, 16, IppScaleQuality.Linear, McPixelFormats.Bgr24, RotationModes.Default, 2);
+                    var attach = new DecodingSession(Guid.NewGuid(), clientId,
+                        new DecodingChannel(ChannelStreamTypes.Primary, channelId, RotationModes.Default, subscriber));
+
+                    var attached = Assert.IsType<ParentedItem>(client.Execute(attach));
+                    Assert.Equal(attach.Id, attached.Id);
+                    Assert.Equal(4 + System.Runtime.InteropServices.Marshal.SizeOf<VideoFrameHeader>() + 16 * 32 * 4, attached.Order);
+
+                    var remove = new ChannelStreamDescriptor(Guid.NewGuid(), clientId, ChannelStreamTypes.Primary, channelId, subscriberId);
+                    Assert.Equal(subscriberId, Assert.IsType<GroupedItem>(client.Execute(remove)).GroupId);
+                }
+            }
+            finally
+            {
+                run.Stop();
+            }
         }
     }
 }
