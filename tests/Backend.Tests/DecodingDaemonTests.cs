@@ -143,5 +143,19 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
+
+        // The platform services' clock (PlatformServicesProvider.SystemClock, 095's SystemClockController) puts the
+        // computer's name to synchronise with into the net command line, so a name with anything but letters, digits,
+        // '.', '-' and '_' is refused before any program is started.
+        [Fact]
+        public void ClockRefusesToSynchroniseWithAComputerNameThatIsNotSafe()
+        {
+            var clock = new PlatformServicesProvider().SystemClock;
+
+            var error = Assert.Throws<Gardalor.PlatformDependent.SystemClock.Exceptions.SynchronizeSystemTimeException>(() =>
+                clock.SynchronizeTime("server & shutdown"));
+            Assert.Null(error.InnerException);
+            Assert.Contains("server & shutdown", error.Message);
+        }
     }
 }
