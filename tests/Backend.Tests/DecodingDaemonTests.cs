@@ -157,5 +157,27 @@ namespace Backend.Tests
             Assert.Null(error.InnerException);
             Assert.Contains("server & shutdown", error.Message);
         }
+
+        // A decoding client's subscriber (DecodingSubscriberFactory, from the client's render settings): decoded to
+        // RGB32 at the render size; where the client limits MJPEG decoding, the limit applies to MJPEG only, and a
+        // limit of 0 keeps the decoding rate.
+        [Fact]
+        public void ClientsSubscriberLimitsOnlyMjpegDecodingAndOnlyToAPositiveRate()
+        {
+            var render = new VideoRenderParams { MjpegFrameRateLimited = true, MjpegFrameRateLimit = 5 };
+            var limited = DecodingSubscriberFactory.GetDecodingSystemSubscriber(render, Guid.NewGuid(), new Int32Size(320, 240), RotationModes.Default, IppScaleQuality.Linear);
+            Assert.True(limited.SubscriberParams.DecodingFpsLimitOnlyForMjpeg);
+            Assert.Equal(5.0, limited.SubscriberParams.DecodingFps);
+            Assert.Equal(320, limited.SubscriberParams.PostDecodingParameters.ScaledWidth);
+            Assert.Equal(McPixelFormats.RGB32, limited.SubscriberParams.PostDecodingParameters.PixelFormat);
+
+            var unlimitedRate = new IFrameSubscriber(Guid.NewGuid(), VideoRequiredTypes.Normal, 1).SubscriberParams.DecodingFps;
+            render.MjpegFrameRateLimit = 0;
+            var zero = DecodingSubscriberFactory.GetDecodingSystemSubscriber(render, Guid.NewGuid(), new Int32Size(320, 240), RotationModes.Default, IppScaleQuality.Linear);
+            Assert.True(zero.SubscriberParams.DecodingFpsLimitOnlyForMjpeg);
+            Assert.Equal(unlimitedRate, zero.SubscriberParams.DecodingFps);
+            render.MjpegFrameRateLimited = false;
+            Assert.False(DecodingSubscriberFactory.GetDecodingSystemSubscriber(render, Guid.NewGuid(), new Int32Size(320, 240), RotationModes.Default, IppScaleQuality.Linear).SubscriberParams.DecodingFpsLimitOnlyForMjpeg);
+        }
     }
 }
