@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    [Collection("DecodingServer.CommandChannel")] // the decoding server opens its command channel under one name for the process
     public class DecodingDaemonTests
     {
         // The server's start asks for the state of the platform daemon's service (ServerHost.TryUpDaemonService: the
@@ -102,6 +103,7 @@ namespace Backend.Tests
         [Fact]
         public void DecodingServerProgramAttachesAClientThroughItsOwnDecodingService()
         {
+            WaitUntilNoCommandChannelIsOpen();
             var run = CameraServiceFactory.RunService<ServerServicesModule>(new EmbeddedServerWatchdog(), new CommandLineOptions(new string[0], false));
             run.Start();
             try
@@ -141,6 +143,44 @@ namespace Backend.Tests
             finally
             {
                 run.Stop();
+                WaitUntilNoCommandChannelIsOpen();
+            }
+        }
+
+        // A stopped decoding server closes its command channel in the background (SharedMemoryCommandsListener), and
+        // closing it marks the channel's memory as closed for whoever has it open under that name then. Waits (at most
+        // 10 s) until no channel is open or the open one is marked closed, so no server of another test is closed by it.
+        static void WaitUntilNoCommandChannelIsOpen()
+        {
+            var memory = new LocalSharedMemoryProvider();
+            var waited = Stopwatch.StartNew();
+            while (waited.ElapsedMilliseconds < 10000)
+            {
+                CommandExecutor probe;
+                try
+                {
+                    probe = new CommandExecutor(ServerConstants.ProtocolId, TimeSpan.FromMilliseconds(200), memory);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                using (probe)
+                {
+                    try
+                    {
+                        probe.Execute(new ClientSession(Guid.NewGuid(), Guid.NewGuid()));
+                        return;
+                    }
+                    catch (Exception e) when (e.InnerException is SharedMemoryAccessException)
+                    {
+                        return;
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+                System.Threading.Thread.Sleep(50);
             }
         }
 

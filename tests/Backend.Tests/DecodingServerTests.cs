@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    [Collection("DecodingServer.CommandChannel")] // the decoding server opens its command channel under one name for the process
     public class DecodingServerTests
     {
         // The decoding service's part in serving a client: the distributor of a subscriber's decoded frames, over
