@@ -294,8 +294,6 @@ namespace Backend.Tests
                     lock (inputs) inputs.Add(input);
             };
             stream.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
-            var stopped = new ManualResetEventSlim();
-            stream.Stopped += (sender, args) => stopped.Set();
             stream.SwitchToFastRetry();
             stream.StartSessionInternal();
             try
@@ -305,8 +303,7 @@ namespace Backend.Tests
             }
             finally
             {
-                stream.StopSessionInternal();
-                stopped.Wait(20000);
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
                 listener.Stop();
                 unit.Join(5000);
             }

@@ -276,7 +276,7 @@ namespace Backend.Tests
             finally
             {
                 QueuedSpeakerStream.Speaker.Set();
-                service.Release();
+                LiveStreamStop.Await(service.Release, service.GetStream(Gardalor.IpDevices.ChannelStreamTypes.AudioDirect));
             }
         }
 

@@ -111,7 +111,7 @@ namespace Backend.Tests
             }
             finally
             {
-                service.StopStream(ChannelStreamTypes.Primary);
+                LiveStreamStop.Await(() => service.StopStream(ChannelStreamTypes.Primary), service.GetStream(ChannelStreamTypes.Primary));
                 listener.Stop();
             }
 
@@ -173,7 +173,7 @@ namespace Backend.Tests
             }
             finally
             {
-                service.Release();
+                LiveStreamStop.Await(service.Release, service.GetStream(ChannelStreamTypes.Primary), service.GetStream(ChannelStreamTypes.PrimarySecondary));
             }
 
             Assert.False(service.IsStreamActive(ChannelStreamTypes.PrimarySecondary));
@@ -223,7 +223,7 @@ namespace Backend.Tests
             }
             finally
             {
-                service.Release();
+                LiveStreamStop.Await(service.Release, service.GetStream(ChannelStreamTypes.AudioDirect));
             }
         }
     }

@@ -104,7 +104,7 @@ namespace Backend.Tests
             }
             finally
             {
-                stream.Dispose();
+                LiveStreamStop.Await(stream.Dispose, stream);
                 listener.Stop();
             }
 

@@ -58,12 +58,6 @@ namespace Backend.Tests
             return listener;
         }
 
-        private static void Start(CameraStreamBase stream, ManualResetEventSlim stopped)
-        {
-            stream.Stopped += (sender, args) => stopped.Set();
-            stream.StartSessionInternal();
-        }
-
         [Fact]
         public void TcpMotionProviderReadsTheAlarmFeedOnPort5656AndRaisesMotionThenItsEnd()
         {
@@ -94,8 +88,7 @@ namespace Backend.Tests
 
             var stream = new TcpMotionProvider(Camera("127.0.0.1:80"), new SubStreamParameters(Gardalor.StreamTypes.Main));
             stream.EventReceived += (sender, e) => { lock (events) events.Add(e.Event); };
-            var stopped = new ManualResetEventSlim();
-            Start(stream, stopped);
+            stream.StartSessionInternal();
             try
             {
                 Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Exists(e => e is NoMotionDetectedDeviceEvent); }, 10000));
@@ -107,8 +100,7 @@ namespace Backend.Tests
             }
             finally
             {
-                stream.StopSessionInternal();
-                stopped.Wait(20000);
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
                 done.Set();
                 listener.Stop();
                 camera.Join(5000);

@@ -94,8 +94,6 @@ namespace Backend.Tests
             var driver = new PsiaH264Stream(conParams, new SubStreamParameters(Gardalor.StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
             var frames = new List<Gardalor.Frames.RawFrame>();
             driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
-            var stopped = new ManualResetEventSlim();
-            driver.Stopped += (sender, args) => stopped.Set();
             driver.StartSessionInternal();
             try
             {
@@ -105,10 +103,9 @@ namespace Backend.Tests
             }
             finally
             {
-                driver.StopSessionInternal();
                 // The live stop runs on a task of its own: the test ends only when the worker has ended, or the
                 // runner's domain unload waits on that task for good.
-                stopped.Wait(20000);
+                LiveStreamStop.Await(driver.StopSessionInternal, driver);
                 listener.Stop();
             }
         }

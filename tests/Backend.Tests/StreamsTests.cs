@@ -150,7 +150,7 @@ namespace Backend.Tests
             }
             finally
             {
-                stream.Dispose();
+                LiveStreamStop.Await(stream.Dispose, stream);
                 listener.Stop();
             }
 
@@ -214,7 +214,7 @@ namespace Backend.Tests
             }
             finally
             {
-                stream.Dispose();
+                LiveStreamStop.Await(stream.Dispose, stream);
                 listener.Stop();
             }
         }
