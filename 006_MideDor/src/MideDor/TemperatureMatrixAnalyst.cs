@@ -60,7 +60,7 @@ namespace MideDor
 					{
 						// The random whole number is in tenths: 347 gives 34.7, which keeps
 						// readings around 34 to 39.
-						float sample = DefaultValues.RandomNumber(340, 390) / 10f;
+						float sample = RandomSource.NextRandom(340, 390) / 10f;
 						frame[rowIndex, colIndex] = sample;
 					}
 				}
