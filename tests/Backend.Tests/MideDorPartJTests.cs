@@ -68,5 +68,64 @@ namespace Backend.Tests
                 }
             }
         }
+            // Writes value's low `bits` bits, highest first, from bit position `at` (bit 0 is the top bit of bytes[0]).
+        private static void PutBits(byte[] bytes, int at, int bits, int value)
+        {
+            for (int i = 0; i < bits; i++)
+                if (((value >> (bits - 1 - i)) & 1) != 0)
+                    bytes[(at + i) / 8] |= (byte)(0x80 >> ((at + i) % 8));
+        }
+
+        private static void PutMotionRecord(byte[] entries, int at, int kind, int subtype, int flags, int x, int y, int width, int height)
+        {
+            PutBits(entries, at, 1, kind);
+            PutBits(entries, at + 1, 1, subtype);
+            PutBits(entries, at + 2, 7, flags);
+            PutBits(entries, at + 9, 10, x);
+            PutBits(entries, at + 19, 10, y);
+            PutBits(entries, at + 29, 10, width);
+            PutBits(entries, at + 39, 10, height);
+        }
+
+        // The camera's tagged block as the MJPEG stream reader gets it: length, tag, flags, timestamp, the motion
+        // entries (4 bytes each) and the data behind them.
+        private static byte[] TaggedMotionBlock(int blockLength)
+        {
+            var buffer = new byte[38];
+            buffer[0] = (byte)(blockLength >> 24); buffer[1] = (byte)(blockLength >> 16); buffer[2] = (byte)(blockLength >> 8); buffer[3] = (byte)blockLength;
+            Array.Copy(System.Text.Encoding.ASCII.GetBytes("MOTN"), 0, buffer, 4, 4);
+            buffer[8] = 0x2A; // upper nibble 2, flag bits 1010
+            buffer[13] = 0x01; buffer[14] = 0x02; buffer[15] = 0x03; buffer[16] = 0x04;
+            buffer[19] = 4; // four entries: 128 bits, two motion records
+            var entries = new byte[16];
+            PutMotionRecord(entries, 0, 1, 0, 5, 100, 200, 300, 400);
+            PutMotionRecord(entries, 49, 0, 1, 77, 1023, 0, 512, 7);
+            Array.Copy(entries, 0, buffer, 20, 16);
+            buffer[36] = 0xAB; buffer[37] = 0xCD;
+            return buffer;
+        }
+
+        [Fact]
+        public void TaggedBlockDecodesTheMotionRecordsOfAMotionBlockAndKeepsTheDataBehindThem()
+        {
+            var block = new MideDor.TaggedBlock(TaggedMotionBlock(34), 0, 38, 2);
+
+            Assert.Equal("MOTN", block.BlockTag);
+            Assert.Equal(2, block.UpperNibble);
+            Assert.Equal(new byte[] { 1, 0, 1, 0 }, block.FlagBits);
+            Assert.Equal(0x01020304u, block.TimeStamp);
+            Assert.Equal(2, block.MotionBlocks.Length);
+            var first = block.MotionBlocks[0];
+            Assert.Equal(new[] { 1, 0, 5, 100, 200, 300, 400 }, new[] { (int)first.Kind, first.Subtype, first.Flags, first.X, first.Y, first.Width, first.Height });
+            var second = block.MotionBlocks[1];
+            Assert.Equal(new[] { 0, 1, 77, 1023, 0, 512, 7 }, new[] { (int)second.Kind, second.Subtype, second.Flags, second.X, second.Y, second.Width, second.Height });
+            Assert.Equal(new byte[] { 0xAB, 0xCD }, block.Data);
+        }
+
+        [Fact]
+        public void TaggedBlockRejectsABlockLongerThanTheBufferHolds()
+        {
+            Assert.Throws<ArgumentException>(() => new MideDor.TaggedBlock(TaggedMotionBlock(40), 0, 38, 2));
+        }
     }
 }
