@@ -50,7 +50,7 @@ public class DoorPhoneController
             return;
         }
 
-        if (_isDoorOpen && TimeoutChecker.Check(_openTickCount, DoorOpenTimeoutMs))
+        if (_isDoorOpen && TickTimeout.IsTimedOut(_openTickCount, DoorOpenTimeoutMs))
         {
             CloseDoor();
         }

@@ -127,5 +127,27 @@ namespace Backend.Tests
         {
             Assert.Throws<ArgumentException>(() => new MideDor.TaggedBlock(TaggedMotionBlock(40), 0, 38, 2));
         }
+            [Fact]
+        public void KenoDoorPhoneInputOpensTheDoorOnAClosedContactAndReportsEachInputChangeOnce()
+        {
+            var door = new DoorPhoneController();
+            int opened = 0, closed = 0;
+            door.DoorOpened += (sender, e) => opened++;
+            door.DoorClosed += (sender, e) => closed++;
+            var signals = new List<string>();
+            var helper = new MideDor.DevCon.KENO.Models.KN_PVN1BR.IO.KN_PVN1BR_InputHelper((index, level) => signals.Add(index + "=" + level), door);
+
+            helper.ProcessAlarmInData("<AlarmIn01 Name=\"door\" Value=\"true\"/>");
+            helper.ProcessAlarmInData("<AlarmIn01 Name=\"door\" Value=\"true\"/>");
+            // The contact opens again at once: the input goes back to 0, but the door phone keeps the door open (it
+            // closes only when the contact is open 30 minutes after the door opened).
+            helper.ProcessAlarmInData("<AlarmIn01 Name=\"door\" Value=\"false\"/>");
+            // A message without an input is ignored.
+            helper.ProcessAlarmInData("<Heartbeat/>");
+
+            Assert.Equal(new[] { "0=1", "0=0" }, signals);
+            Assert.Equal(2, opened);
+            Assert.Equal(0, closed);
+        }
     }
 }
