@@ -149,5 +149,27 @@ namespace Backend.Tests
             Assert.Equal(2, opened);
             Assert.Equal(0, closed);
         }
+            [Fact]
+        public void DelimitedStreamReaderCutsEachJpegBetweenItsMarkersOutOfTheCameraStream()
+        {
+            var soi = new byte[] { 0xFF, 0xD8 };
+            var eoi = new byte[] { 0xFF, 0xD9 };
+            var data = new List<byte>();
+            data.AddRange(System.Text.Encoding.ASCII.GetBytes("--boundary\r\n\r\n"));
+            data.AddRange(soi); data.AddRange(new byte[] { 1, 2, 3 }); data.AddRange(eoi);
+            data.AddRange(System.Text.Encoding.ASCII.GetBytes("\r\n--boundary\r\n\r\n"));
+            data.AddRange(soi); data.AddRange(new byte[] { 4, 5 }); data.AddRange(eoi);
+            data.AddRange(System.Text.Encoding.ASCII.GetBytes("\r\n"));
+
+            var both = new DelimitedStreamReader(new MemoryStream(data.ToArray()), soi, eoi, MideDor.DevCon.MeritLilin.Models.DALTENIA.Basic.Parser.IncomingBorder.Both);
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 1, 2, 3, 0xFF, 0xD9 }, both.ReadSegment());
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 4, 5, 0xFF, 0xD9 }, both.ReadSegment());
+            // The stream ends without another picture.
+            Assert.Null(both.ReadSegment());
+
+            var bodies = new DelimitedStreamReader(new MemoryStream(data.ToArray()), soi, eoi, MideDor.DevCon.MeritLilin.Models.DALTENIA.Basic.Parser.IncomingBorder.NoBorders);
+            Assert.Equal(new byte[] { 1, 2, 3 }, bodies.ReadSegment());
+            Assert.Equal(new byte[] { 4, 5 }, bodies.ReadSegment());
+        }
     }
 }

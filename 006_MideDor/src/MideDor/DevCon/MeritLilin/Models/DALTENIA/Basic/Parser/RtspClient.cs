@@ -82,7 +82,7 @@ public class DelimitedStreamReader : FrameReaderBase
                 if (SeekingStart)
                 {
                     // Поиск начальной последовательности в буфере:
-                    StartIndex = ByteSearch.IndexOf2(Buffer, StartMarker, FrameStart, AvailableBytes);
+                    StartIndex = ByteSearch.IndexOf(Buffer, StartMarker, FrameStart, AvailableBytes);
 
                     if (StartIndex == -1)
                     {
@@ -112,7 +112,7 @@ public class DelimitedStreamReader : FrameReaderBase
                 if (_isHttpBodySequence)
                 {
                     // ищем конечную последовательность.
-                    EndIndex = ByteSearch.IndexOf2(Buffer, EndMarker, FrameStart, AvailableBytes);
+                    EndIndex = ByteSearch.IndexOf(Buffer, EndMarker, FrameStart, AvailableBytes);
 
                     // Если конечная последовательность не найдена,
                     if (EndIndex == -1)
@@ -212,7 +212,7 @@ public class DelimitedStreamReader : FrameReaderBase
                 }
 
                 // Читаем очередной блок из потока; если данных больше нет, выходим.
-                if (ReadVideoPackage(ReadChunkSize) <= 0)
+                if (ReadMore(ReadChunkSize) <= 0)
                 {
                     break;
                 }
