@@ -171,5 +171,19 @@ namespace Backend.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, bodies.ReadSegment());
             Assert.Equal(new byte[] { 4, 5 }, bodies.ReadSegment());
         }
+            [Fact]
+        public void IpeyeMessageHeaderReadsTheBigEndianPayloadLengthBehindItsSignature()
+        {
+            // Two bytes of a previous packet, then the signature and a payload of 0x0102 = 258 bytes.
+            var buffer = new byte[] { 0xEE, 0xEE, 0x58, 0x91, 0x58, 0x51, 0x00, 0x00, 0x01, 0x02, 0x3C };
+            var header = new MideDor.IpeyeMessageHeader();
+
+            header.Initialize(buffer, 2);
+
+            Assert.Equal(MideDor.IpeyeMessageHeader.SignatureBytes, header.HeaderId);
+            Assert.Equal(8, header.HeaderLength);
+            Assert.Equal(258, header.PayloadLength);
+            Assert.Equal(266, header.PacketLength);
+        }
     }
 }

@@ -1,0 +1,28 @@
+using System;
+
+/// <summary>
+/// Reads and writes the 4-byte packet lengths the camera protocols send highest byte first.
+/// </summary>
+public class BigEndianReader
+{
+    /// <summary>The length held in the four bytes from offset, highest byte first.</summary>
+    public int ReadLength(byte[] buffer, int offset)
+    {
+        if (buffer == null)
+            throw new ArgumentNullException("buffer");
+        if (offset < 0 || offset + 4 > buffer.Length)
+            throw new ArgumentOutOfRangeException("offset");
+        return (buffer[offset] << 24) | (buffer[offset + 1] << 16) | (buffer[offset + 2] << 8) | buffer[offset + 3];
+    }
+
+    /// <summary>The four bytes that send the length, highest byte first.</summary>
+    public byte[] GetLengthBytes(int length)
+    {
+        return new[] { (byte)(length >> 24), (byte)(length >> 16), (byte)(length >> 8), (byte)length };
+    }
+}
+
+/// <summary>The reader of a packet's payload length, as the headers hold it.</summary>
+public class PayloadLengthReader : BigEndianReader
+{
+}
