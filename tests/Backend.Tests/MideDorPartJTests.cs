@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Gardalor;
 using Gardalor.IpDevices;
@@ -184,6 +189,131 @@ namespace Backend.Tests
             Assert.Equal(8, header.HeaderLength);
             Assert.Equal(258, header.PayloadLength);
             Assert.Equal(266, header.PacketLength);
+        }
+            private static byte[] Rtp(ushort seq, bool marker, byte[] payload)
+        {
+            int length = 12 + payload.Length;
+            return new byte[] { 0x24, 0, (byte)(length >> 8), (byte)length, 0x80, (byte)((marker ? 0x80 : 0) | 96), (byte)(seq >> 8), (byte)seq,
+                0, 0, 0, 0, 0x11, 0x22, 0x33, 0x44 }.Concat(payload).ToArray();
+        }
+
+        private static string ReadRequest(Stream stream)
+        {
+            var bytes = new List<byte>();
+            while (bytes.Count < 4 || !bytes.Skip(bytes.Count - 4).SequenceEqual(new byte[] { 13, 10, 13, 10 }))
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                    return null;
+                bytes.Add((byte)b);
+            }
+            return Encoding.ASCII.GetString(bytes.ToArray());
+        }
+
+        // The camera's web page on loopback: http.asp names the port of its RTSP server.
+        private static TcpListener SpookPortPage(int rtspPort, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var request = ReadRequest(stream);
+                            lock (requests) requests.Add(request.Split('\r')[0]);
+                            var body = "var old_spook_port = new Number(" + rtspPort + ");\r\n";
+                            var answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/html\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
+                            stream.Write(answer, 0, answer.Length);
+                        }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        // The camera's RTSP server on loopback: after PLAY it sends H.264 key frames (SPS, PPS, IDR) interleaved.
+        private static TcpListener RtspCamera(List<string> requests)
+        {
+            var sps = new byte[] { 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0 };
+            var pps = new byte[] { 0x68, 0xCE, 0x38, 0x80 };
+            var idr = new byte[] { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        string request;
+                        while ((request = ReadRequest(stream)) != null)
+                        {
+                            lock (requests) requests.Add(request);
+                            string head = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value + "\r\n";
+                            string answer = head + "Session: 7\r\n\r\n";
+                            if (request.StartsWith("DESCRIBE"))
+                            {
+                                string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+                                answer = head + "Content-Base: rtsp://127.0.0.1:" + port + "/rtsph264sxga/\r\nContent-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
+                            }
+                            else if (request.StartsWith("SETUP"))
+                                answer = head + "Session: 7;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n";
+                            var bytes = Encoding.ASCII.GetBytes(answer);
+                            stream.Write(bytes, 0, bytes.Length);
+                            for (ushort seq = 1; request.StartsWith("PLAY"); seq += 3)
+                            {
+                                bytes = Rtp(seq, false, sps).Concat(Rtp((ushort)(seq + 1), false, pps)).Concat(Rtp((ushort)(seq + 2), true, idr)).ToArray();
+                                stream.Write(bytes, 0, bytes.Length);
+                                Thread.Sleep(50);
+                            }
+                        }
+                    }
+                }
+                catch (Exception) { } // the driver hung up or the listener was stopped
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void RtspH264StreamAsksHttpAspForTheRtspPortAndPushesTheCamerasH264KeyFrame()
+        {
+            var rtspRequests = new List<string>();
+            var pageRequests = new List<string>();
+            var rtsp = RtspCamera(rtspRequests);
+            int rtspPort = ((IPEndPoint)rtsp.LocalEndpoint).Port;
+            var page = SpookPortPage(rtspPort, pageRequests);
+            int httpPort = ((IPEndPoint)page.LocalEndpoint).Port;
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-j-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + httpPort, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(554, false) } }, null, null, null, false, false, false);
+            var driver = (CameraStreamBase)Activator.CreateInstance(typeof(MideDor.RtspH264Stream), conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
+            var frames = new List<Gardalor.Frames.RawFrame>();
+            driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+            var stopped = new ManualResetEventSlim();
+            driver.Stopped += (sender, args) => stopped.Set();
+            driver.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000));
+                lock (pageRequests) Assert.StartsWith("GET /http.asp ", pageRequests[0]);
+                lock (rtspRequests) Assert.StartsWith("DESCRIBE rtsp://127.0.0.1:" + rtspPort + "/rtsph264sxga ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0]);
+            }
+            finally
+            {
+                driver.StopSessionInternal();
+                // The live stop runs on a task of its own: the test ends only when the worker has ended.
+                stopped.Wait(20000);
+                rtsp.Stop();
+                page.Stop();
+            }
         }
     }
 }
