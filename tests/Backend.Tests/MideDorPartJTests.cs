@@ -41,6 +41,8 @@ namespace Backend.Tests
                 if (grid != null)
                     lock (grids) grids.Add(grid);
             };
+            var stopped = new ManualResetEventSlim();
+            stream.Stopped += (sender, e) => stopped.Set();
             try
             {
                 stream.StartSessionInternal();
@@ -56,7 +58,9 @@ namespace Backend.Tests
             }
             finally
             {
-                stream.Dispose();
+                stream.StopSessionInternal();
+                // The live stop runs on a task of its own: the test ends only when the worker has ended.
+                stopped.Wait(5000);
             }
 
             lock (grids)
