@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    [Collection("DecodingServer.CommandChannel")] // the decoding server opens its command channel under one name for the process
+    [Collection("Environment.ExitCode")] // the decoding server opens its command channel under one name for the process, as the main server does
     public class DecodingDaemonTests
     {
         // The server's start asks for the state of the platform daemon's service (ServerHost.TryUpDaemonService: the

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    [Collection("DecodingServer.CommandChannel")] // the decoding server opens its command channel under one name for the process
+    [Collection("Environment.ExitCode")] // the decoding server opens its command channel under one name for the process, as the main server does
     public class DecodingServerTests
     {
         // The decoding service's part in serving a client: the distributor of a subscriber's decoded frames, over
@@ -66,10 +66,13 @@ namespace Backend.Tests
 
         // The program's start (ServerStartup: ServerServicesModule, EmbeddedServerWatchdog): the modules give the
         // watchdog the server's starter, the server opens its command channel, and with no client application running
-        // the run ends at once with exit code 0. The decoding service is not built yet, so the test registers its own.
+        // the run ends at once with exit code 0; where a main server another test ran left the embedded server's mutex
+        // (its decoding provider is never disposed), the embedded server is the reason. The test registers its own
+        // decoding service.
         [Fact]
         public void ProgramStartsTheServerAndStopsWhenNoClientApplicationRuns()
         {
+            var embedded = AppMutexChecker.IsAppRunning("Global\\DecodingServerEmbeddedMutex");
             var run = CameraServiceFactory.RunService<ServerServicesModule>(new EmbeddedServerWatchdog(), new CommandLineOptions(new string[0], false));
             run.Services.RegisterInstance<FrameDecodingService>(new Distributors());
             run.Start();
@@ -80,7 +83,8 @@ namespace Backend.Tests
                 }
                 Assert.True(run.Terminator.WaitForTermination(0));
                 Assert.Equal(0, run.Terminator.ExitCode);
-                Assert.Equal("Reason to stop decoding server - there no active clients apps.", run.Terminator.Message);
+                Assert.Equal(embedded ? "Reason to stop decoding server - we find build-in decoding server."
+                    : "Reason to stop decoding server - there no active clients apps.", run.Terminator.Message);
             }
             finally
             {
