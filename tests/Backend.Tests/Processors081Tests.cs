@@ -58,7 +58,7 @@ namespace Backend.Tests
         }
 
         // The super user fetches the server's logs: while the logs folder is zipped the answer carries the work's
-        // status, then the zip itself (one packet, the last, from position 0).
+        // status, then the zip itself (in packets one after another, the last marked).
         [Fact]
         public void TheSuperUserGetsTheServersLogsFolderZipped()
         {
@@ -73,12 +73,13 @@ namespace Backend.Tests
             {
                 var answer = ServerExecutor.Send(new GetLogsRequest(app.Url, AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"))));
 
-                var packet = Assert.IsType<GetLogsRequest.Packet>(answer.Last());
-                Assert.True(packet.IsLast);
-                Assert.Equal(0, packet.Position);
-                Assert.Equal("PK", Encoding.ASCII.GetString(packet.Data, 0, 2));
-                Assert.Contains("Processors081Tests.log", Encoding.ASCII.GetString(packet.Data));
-                Assert.All(answer.Take(answer.Count - 1), status => Assert.Equal(GetLogsRequest.Status.DocumentCreationInProgress, status));
+                var packets = answer.SkipWhile(item => !(item is GetLogsRequest.Packet)).Cast<GetLogsRequest.Packet>().ToList();
+                Assert.True(packets.Last().IsLast);
+                Assert.Equal(packets.Select((item, i) => packets.Take(i).Sum(before => (long)before.Data.Length)), packets.Select(item => (long)item.Position));
+                var zip = packets.SelectMany(item => item.Data).ToArray();
+                Assert.Equal("PK", Encoding.ASCII.GetString(zip, 0, 2));
+                Assert.Contains("Processors081Tests.log", Encoding.ASCII.GetString(zip));
+                Assert.All(answer.Take(answer.Count - packets.Count), status => Assert.Equal(GetLogsRequest.Status.DocumentCreationInProgress, status));
             }
             finally
             {
