@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Gardalor;
 using Gardalor.Archiving;
+using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// The archive's files as the archive engine (ArchiveManager2) keeps them: the drive collection (ArchiveStorageManager)
@@ -38,6 +39,53 @@ public partial class ArchiveChannelSet
 			_channelArchives.Add(archiveDriver.ArchiveKey, archiveDriver);
 		}
 		DriveCollection.AddLogicDrive(archiveDriver.ArchiveKey);
+	}
+
+	private ArchiveQueryService _queryService;
+
+	/// <summary>The archive's events database (null until the archive writer is started).</summary>
+	public ArchiveQueryService QueryService
+	{
+		get { lock (_lockObject) return _queryService; }
+	}
+
+	/// <summary>
+	/// Starts the archive's events database as the archive engine does (ArchiveManager2.StartArchiveWriter): the query
+	/// service over the drive collection (with the databases' backups unless the debug params turn them off), made the
+	/// notifier of each ring's archive, then set running.
+	/// </summary>
+	public bool StartArchiveWriter()
+	{
+		bool backups = !DebugParams.Instance.DebugServerParams.DisableDbBackups;
+		var queryService = new ArchiveQueryService(DriveCollection, _config, _drivesService, backups);
+		lock (_lockObject)
+		{
+			_queryService = queryService;
+			foreach (ArchiveManager archiveManager in _channelArchives.Values)
+				archiveManager.Notifier = queryService;
+		}
+		queryService.StartRun();
+		return true;
+	}
+
+	/// <summary>
+	/// Saves the event into the events database as the archive engine's event queue does (ArchiveManager2.SaveEvent):
+	/// an event whose type the catalog keeps and saves goes, as its database record, to the part of a video drive for
+	/// its time; the drives' index times then move to the event's time.
+	/// </summary>
+	public void WriteEvent(CoreEvent coreEvent, DateTime eventTime)
+	{
+		var queryService = QueryService;
+		EventDescription eventDescription;
+		if (queryService != null
+			&& EventCatalog.GetServerConfig().EventDescriptions.TryGetValue(coreEvent.RawEvent.GetType().GUID, out eventDescription)
+			&& eventDescription.SaveMode != EventSaveMode.NeverSave)
+		{
+			ArchiveDbData archiveData = ArchiveDbConverter.TryConvertToArchiveDbData(coreEvent);
+			if (archiveData != null)
+				queryService.SaveEvent(eventTime, archiveData, Gardalor.NewArchive.ArchiveTypes.Video);
+		}
+		DriveCollection.UpdateArchiveTimes(eventTime);
 	}
 
 	/// <summary>Registers the logic drive with its ring's archive (false when the ring has none, or the drive's folders can't be made).</summary>

@@ -268,7 +268,7 @@ public class ArchiveManager
         }
 
         // withMedia picks VideoAndMedia; otherwise the drive holds video only.
-        ArchiveFileOptions options = new ArchiveFileOptions(config, capacity, reserve, isPrimary, withMedia ? ArchiveTypes.VideoAndMedia : ArchiveTypes.VideoArchive);
+        ArchiveFileOptions options = new ArchiveFileOptions(config, capacity, reserve, isPrimary, withMedia ? ArchiveTypes.VideoAndMedia : ArchiveTypes.Video);
         storageManager.AddLogicDriveEntry(options);
 
         return true;
