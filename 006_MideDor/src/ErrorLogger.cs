@@ -91,6 +91,12 @@ public static class ErrorLogger
 		GetLogger(name).LogInfo(info);
 	}
 
+	/// <summary>An info line in the logger named after the writer's type (its ToString when it is a request processor).</summary>
+	public static void Write(object writer, string info)
+	{
+		GetLogger(writer == null ? CommonLogName : writer.ToString()).LogInfo(info);
+	}
+
 	/// <summary>
 	/// Whether the server logs its frame statistics (frames thinned out and dropped) every second: with the detailed
 	/// log (trace) on.

@@ -5,7 +5,9 @@
 /// the devices their notifications; a client leaving a channel's multicast stream (ExitMulticastRequestProcessor);
 /// the server's archive info for the clients (ArchiveServerInfoRequestProcessor); a client's command to channels
 /// (ChannelCommandRequestProcessor); the archive's replication state (ReplicationInfoRequestProcessor); system events
-/// a client has the server distribute (GenerateSystemEventsRequestProcessor).
+/// a client has the server distribute (GenerateSystemEventsRequestProcessor); who the server is, for anyone who asks
+/// (ServerInfoRequestProcessor); a super user's request that the server set its clock by the client's computer
+/// (SyncTimeRequestProcessor).
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
@@ -26,5 +28,7 @@ public class ChannelModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.ChannelCommandRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ReplicationInfoRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.GenerateSystemEventsRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ServerInfoRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.SyncTimeRequestProcessor>();
 	}
 }

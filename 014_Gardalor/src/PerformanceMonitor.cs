@@ -57,6 +57,8 @@ public class PerformanceSample
 }
 
 /// <summary>The load of the server process as the server's information gives it to clients.</summary>
+[Serializable]
+[GardalorSerializable]
 public class PerformanceServerInfo
 {
     /// <summary>Processor share of the server process, in percent.</summary>

@@ -34,6 +34,12 @@ public class ClientConnection
 
 	public int FromPort { get; private set; }
 
+	/// <summary>The client's computer as the network reaches it (the address it connected from).</summary>
+	public string ComputerName
+	{
+		get { return FromHost; }
+	}
+
 	public int InactivityTimeout { get; private set; }
 
 	public Guid ClientId { get; set; }

@@ -185,15 +185,21 @@ namespace Gardalor.ClientServer
             IList<object> answer;
             try
             {
-                // The parameters carry the client's answer stream; a proxied request not to be passed on gets none.
-                var processor = _answering.ProcessRequest(request,
-                    new RequestParameters(null, context.Response.OutputStream, null, null,
-                        new AuthorizedUserContext(regInfo.NeedAuth ? GetAuthorizedUser(request.AuthInfo) : null), request.AuthInfo, null));
+                // The parameters carry the client (where it connects from, its id and type from the query) and its
+                // answer stream. A locator that hands a request not to be passed on to its own processor (the proxying
+                // locator) sets no parameters on it: they are set here.
+                var query = context.Request.QueryString.AllKeys.Where(k => k != null)
+                    .ToDictionary(k => k, k => context.Request.QueryString[k]);
+                var parameters = new RequestParameters(ClientFactory.CreateClient(context.Request.RemoteEndPoint, 0, query), context.Response.OutputStream, null, null,
+                    new AuthorizedUserContext(regInfo.NeedAuth ? GetAuthorizedUser(request.AuthInfo) : null), request.AuthInfo, null);
+                var processor = _answering.ProcessRequest(request, parameters);
                 if (processor == null)
                 {
                     context.Response.StatusCode = (int)HttpStatusCode.NotFound;
                     return;
                 }
+                if (!request.IsProxy && processor is ChannelHandle)
+                    ((ChannelHandle)processor).SetParameters(parameters);
                 answer = processor.Process(request);
             }
             catch (Exception ex)

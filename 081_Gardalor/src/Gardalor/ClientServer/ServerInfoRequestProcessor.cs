@@ -32,7 +32,7 @@ namespace Gardalor.ClientServer
 				ISingleServerConfigReader serverConfigReader,
 				ServerStatusService serverStatusService,
 				IpDevicePackInfo ipDevicePackInfo,
-				PlatformServicesProvider platformServicesProvider,
+				DaemonConnectionInfo platformServicesProvider,
 				IServerReserving serverReserving,
 				VideoServerProvider videoServerProvider,
 				ILicenseParametersReader licenseParametersReader)
@@ -56,9 +56,7 @@ namespace Gardalor.ClientServer
 				serverStatusService,
 				ipDevicePackInfo,
 				platformServicesProvider,
-				serverReserving,
-				videoServerProvider,
-				licenseParametersReader);
+				serverReserving);
 			_serverInfoGetter = new ServerInfoProvider(infoGetter);
 		}	// ServerInfoRequestProcessor
 
@@ -70,7 +68,7 @@ namespace Gardalor.ClientServer
 		{
 			// The filled info depends on the client's authorizator, so different clients may
 			// receive different server info.
-			var serverInfo = _serverInfoGetter.GetServerInfo(ClientData.Authorizator);
+			var serverInfo = _serverInfoGetter.CreateServerInfoForClient(ClientData.FromHost);
 			_queue.Enqueue(serverInfo);
 			_workDone = true;
 		}	// PrepareDataForSending

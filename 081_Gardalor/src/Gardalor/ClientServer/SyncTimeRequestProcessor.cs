@@ -47,7 +47,7 @@ namespace Gardalor.ClientServer
 			_computerName = ClientData.ComputerName;
             try
             {
-                _platformServicesProvider.SystemClock.SynchronizeWith(_computerName);
+                _platformServicesProvider.SystemClock.SynchronizeTime(_computerName);
 
                 ErrorLogger.Write(this, @"Успешная синхронизация времени с сервером " + _computerName);
             }

@@ -1,0 +1,92 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Threading;
+using Gardalor;
+using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // 081's server-info and time-sync requests, registered by ChannelModule and answered by the running server (as
+    // ClientServerCommandsTests runs it).
+    [Collection("Environment.ExitCode")]
+    public class ServerInfoAndTimeRequestsTests
+    {
+        [Fact]
+        public void TheRunningServerTellsAnyoneWhoItIs()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var port = run.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
+
+                // No credentials, no licence: one ServerInfoEx naming this server.
+                var answer = ServerExecutor.Send(new ServerInfoRequest("http://127.0.0.1:" + port + "/"));
+                var info = Assert.IsType<ServerInfoEx>(Assert.Single(answer));
+                Assert.Equal(ServerContext.GetServerId(), info.ServerId);
+                Assert.Equal(port, info.ServerPort);
+                // The client is told the address it came from.
+                Assert.Equal("127.0.0.1", info.ClientIp);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        [Fact]
+        public void OnlyTheSuperUserHasTheServerSetItsClockByTheClientsComputer()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            var log = new StringWriter();
+            var listener = new TextWriterTraceListener(log);
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.SuperUser = "root";
+                config.SuperPass = MD5Helper.MD5Hash("rootpass");
+                config.AddUser(new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } });
+                var root = AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"));
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+
+                // Registered (not 404), but it needs the licence.
+                var refused = Assert.Throws<WebException>(() => ServerExecutor.Send(new SyncTimeRequest(url, root)));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+
+                // Through the server's locator: an operator is refused once the configuration exists.
+                var locator = run.Services.Resolve<IRequestProcessorLocator>();
+                var client = new ClientConnection(new IPEndPoint(IPAddress.IPv6Loopback, 50124), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
+                var byOperator = new SyncTimeRequest(url, AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass")));
+                Assert.Throws<ServerAccessDeniedException>(() => locator.ProcessRequest(byOperator, new RequestParameters(client, null, null, null, null, byOperator.AuthInfo, null)).Process(byOperator));
+
+                // The super user's request reaches the clock, which takes no computer name with ':' into the net
+                // command: the failure is logged, the request answered.
+                Trace.Listeners.Add(listener);
+                var byRoot = new SyncTimeRequest(url, root);
+                Assert.Empty(locator.ProcessRequest(byRoot, new RequestParameters(client, null, null, null, null, root, null)).Process(byRoot));
+                listener.Flush();
+                Assert.Contains("SyncTimeRequestProcessor", log.ToString());
+                Assert.Contains("::1", log.ToString());
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+    }
+}
