@@ -7,7 +7,8 @@
 /// (ChannelCommandRequestProcessor); the archive's replication state (ReplicationInfoRequestProcessor); system events
 /// a client has the server distribute (GenerateSystemEventsRequestProcessor); who the server is, for anyone who asks
 /// (ServerInfoRequestProcessor); a super user's request that the server set its clock by the client's computer
-/// (SyncTimeRequestProcessor).
+/// (SyncTimeRequestProcessor); a client's batch of events its channels are to raise (MultipleCommandsRequestProcessor);
+/// a client still taking a channel's multicast stream (KeepAliveMulticastRequestProcessor).
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
@@ -30,5 +31,7 @@ public class ChannelModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.GenerateSystemEventsRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ServerInfoRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.SyncTimeRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.MultipleCommandsRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.KeepAliveMulticastRequestProcessor>();
 	}
 }

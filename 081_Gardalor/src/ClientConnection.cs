@@ -40,6 +40,15 @@ public class ClientConnection
 		get { return FromHost; }
 	}
 
+	/// <summary>The client's name: its computer (the address it connected from).</summary>
+	public string ClientName
+	{
+		get { return FromHost; }
+	}
+
+	/// <summary>The login of the user the client's request is answered for (null when none was authorised).</summary>
+	public string UserName { get; set; }
+
 	public int InactivityTimeout { get; private set; }
 
 	public Guid ClientId { get; set; }

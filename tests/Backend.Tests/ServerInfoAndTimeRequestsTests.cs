@@ -88,5 +88,50 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
+
+        [Fact]
+        public void AClientsEventBatchIsMarkedWithItsClientAndUserAndWrongCredentialsAreSkipped()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.AddUser(new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } });
+                var op = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+                Func<Gardalor.RealTimeFrameProviding.GenerateEventCommand> systemEvent = () => new Gardalor.RealTimeFrameProviding.GenerateEventCommand(
+                    Gardalor.RealTimeFrameProviding.CoreEvent.CreateSystemEvent(null, null, Gardalor.RealTimeFrameProviding.EventCategories.System));
+
+                // Registered (not 404), but the batch needs the licence; the multicast keep-alive does not, and with
+                // no multicast sender made it is answered with nothing.
+                var refused = Assert.Throws<WebException>(() => ServerExecutor.Send(new MultipleCommandsRequest(url, new[] { systemEvent() }, op)));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+                Assert.Empty(ServerExecutor.Send(new KeepAliveMulticastRequest(url, Guid.NewGuid(), op, StreamTypes.Main, Guid.NewGuid())));
+
+                // Through the server's locator: a system event's command runs on no channel; it is marked with the
+                // client's name and user.
+                var locator = run.Services.Resolve<IRequestProcessorLocator>();
+                var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50125), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty) { UserName = "op" };
+                var command = systemEvent();
+                var batch = new MultipleCommandsRequest(url, new[] { command }, op);
+                Assert.Empty(locator.ProcessRequest(batch, new RequestParameters(client, null, null, null, null, op, null)).Process(batch));
+                Assert.Equal(("127.0.0.1" + "op").GetHashCode(), command.ClientId);
+
+                // A command under wrong credentials is skipped, not run.
+                var skipped = systemEvent();
+                var wrong = new MultipleCommandsRequest(url, new[] { skipped }, AuthInfo.CreateFromStrings("op", "wrong"));
+                Assert.Empty(locator.ProcessRequest(wrong, new RequestParameters(client, null, null, null, null, wrong.AuthInfo, null)).Process(wrong));
+                Assert.Equal(0, skipped.ClientId);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
     }
 }

@@ -73,10 +73,17 @@ namespace Gardalor.RealTimeFrameProviding
 		}
 
 		/// <summary>
-		/// Applies a command to the device: a digital output set goes to the digital outputs controller.
+		/// Applies a command to the device: a digital output set goes to the digital outputs controller; an event the
+		/// channel is to raise (GenerateEventCommand) is distributed as the server's events are.
 		/// </summary>
 		public void ExecuteCommand(Gardalor.IpDevices.Commands.ChannelCommand command)
 		{
+			var generateEvent = command as GenerateEventCommand;
+			if (generateEvent != null)
+			{
+				ServerContext.DistributeCoreEvent(generateEvent.CoreEvent);
+				return;
+			}
 			var setOutput = command as Gardalor.IpDevices.Commands.SetDigitalOutputCommand;
 			if (setOutput == null)
 				throw new NotSupportedException("Command " + command.GetType().Name + " is not run by the device.");

@@ -190,7 +190,11 @@ namespace Gardalor.ClientServer
                 // locator) sets no parameters on it: they are set here.
                 var query = context.Request.QueryString.AllKeys.Where(k => k != null)
                     .ToDictionary(k => k, k => context.Request.QueryString[k]);
-                var parameters = new RequestParameters(ClientFactory.CreateClient(context.Request.RemoteEndPoint, 0, query), context.Response.OutputStream, null, null,
+                var client = ClientFactory.CreateClient(context.Request.RemoteEndPoint, 0, query);
+                // An authorised request's client is the user its credentials name.
+                if (regInfo.NeedAuth)
+                    client.UserName = request.AuthInfo.UserName;
+                var parameters = new RequestParameters(client, context.Response.OutputStream, null, null,
                     new AuthorizedUserContext(regInfo.NeedAuth ? GetAuthorizedUser(request.AuthInfo) : null), request.AuthInfo, null);
                 var processor = _answering.ProcessRequest(request, parameters);
                 if (processor == null)

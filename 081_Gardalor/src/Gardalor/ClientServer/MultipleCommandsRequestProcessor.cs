@@ -56,9 +56,9 @@ namespace Gardalor.ClientServer
         }
         protected override void ProcessRequestInternal(KeepAliveMulticastRequest request)
         {
-            if (ServerContext.GetVideoServer() == null)
+            if (ServerContext.GetVideoIn() == null)
                 return;
-            var vs = ServerContext.GetVideoServer() as MulticastServer;
+            var vs = ServerContext.GetVideoIn() as MulticastServer;
             if (vs == null)
                 return;
             ChannelSubscription id = new ChannelSubscription(request.ChannelId, request.StreamType);
