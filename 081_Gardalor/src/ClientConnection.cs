@@ -34,6 +34,21 @@ public class ClientConnection
 
 	public int FromPort { get; private set; }
 
+	/// <summary>The client's computer as the network reaches it (the address it connected from).</summary>
+	public string ComputerName
+	{
+		get { return FromHost; }
+	}
+
+	/// <summary>The client's name: its computer (the address it connected from).</summary>
+	public string ClientName
+	{
+		get { return FromHost; }
+	}
+
+	/// <summary>The login of the user the client's request is answered for (null when none was authorised).</summary>
+	public string UserName { get; set; }
+
 	public int InactivityTimeout { get; private set; }
 
 	public Guid ClientId { get; set; }
