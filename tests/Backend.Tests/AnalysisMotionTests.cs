@@ -36,16 +36,7 @@ namespace Backend.Tests
         [Fact]
         public void ServerLoadsTheMotionDetectorPluginAndItsDetectorSeesMotion()
         {
-            var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            var pluginDirectory = Path.Combine(baseDirectory, "Plugins", "MotionDetector");
-            Directory.CreateDirectory(pluginDirectory);
-            File.Copy(Path.Combine(baseDirectory, "MotionDetector.Server.dll"), Path.Combine(pluginDirectory, "MotionDetector.Server.dll"), true);
-            // Its native library goes beside it: Mono looks for a DllImport's library beside the assembly that declares it.
-            // A copy loaded already (a server test loaded the plug-in) is unlinked, not overwritten while mapped.
-            var library = Path.Combine(pluginDirectory, "libMotionDetector.so");
-            File.Delete(library);
-            File.Copy(Path.Combine(baseDirectory, "libMotionDetector.so"), library);
-
+            // The test project's build puts the plug-in under Plugins/MotionDetector beside the tests.
             var host = PluginFactory.GetDeviceRegistry();
             var detector = host.CreateMotionDetector();
 

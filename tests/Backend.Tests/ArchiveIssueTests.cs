@@ -327,7 +327,15 @@ namespace Backend.Tests
                 var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
                 var request = new ArchiveDateTimeIntervalsRequest(new ServerUrls(url), new List<Guid> { channel }, day, day.AddDays(1), ArchiveTypes.Archive, auth);
 
-                var refused = Assert.Throws<System.Net.WebException>(() => ServerExecutor.Send(request));
+                // A connection the just started listener dropped (no answer at all) is tried again.
+                System.Net.WebException refused = null;
+                for (var attempt = 0; attempt < 3 && (refused == null || refused.Response == null); attempt++)
+                {
+                    if (attempt > 0)
+                        Thread.Sleep(1000);
+                    refused = Assert.Throws<System.Net.WebException>(() => ServerExecutor.Send(request));
+                }
+                Assert.True(refused.Response != null, refused.Status + ": " + refused.Message);
                 Assert.Equal(System.Net.HttpStatusCode.Forbidden, ((System.Net.HttpWebResponse)refused.Response).StatusCode);
                 Assert.Null(ServerContext.GetArchiveReader());
                 Assert.Empty(new Gardalor.ClientServer.ArchiveProcessors.ArchiveDateTimeIntervalRequestProcessor().Process(request));

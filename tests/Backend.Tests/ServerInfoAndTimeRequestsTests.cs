@@ -48,8 +48,10 @@ namespace Backend.Tests
         {
             var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
+            // The server's other threads trace too: the log is written under the synchronised writer's lock.
             var log = new StringWriter();
-            var listener = new TextWriterTraceListener(log);
+            var writer = TextWriter.Synchronized(log);
+            var listener = new TextWriterTraceListener(writer);
             try
             {
                 var state = run.Services.Resolve<ServerStateHolder>();
@@ -78,8 +80,11 @@ namespace Backend.Tests
                 var byRoot = new SyncTimeRequest(url, root);
                 Assert.Empty(locator.ProcessRequest(byRoot, new RequestParameters(client, null, null, null, null, root, null)).Process(byRoot));
                 listener.Flush();
-                Assert.Contains("SyncTimeRequestProcessor", log.ToString());
-                Assert.Contains("::1", log.ToString());
+                string text;
+                lock (writer)
+                    text = log.ToString();
+                Assert.Contains("SyncTimeRequestProcessor", text);
+                Assert.Contains("::1", text);
             }
             finally
             {
