@@ -8,6 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Device.Storage.Archive;
 using Basic.Exceptions;
+using Basic.Device.Ip.Cameras.Common.Rtp;
 
 /// <summary>
 /// Replays archive fragments in time order over RTSP, stamping each frame with ActualStartTime plus
@@ -102,20 +103,20 @@ public abstract class ArchiveFrameSourceBase : RtspFrameProvider
         base.OnVideoData(chunk, marker, offsetMs);
     }
 
-    protected override Action<RawVideoFrame> VideoFrameHandler => OnFrameReceived;
+    protected override Action<Gardalor.Frames.Video.RawVideoFrame> VideoFrameHandler => OnFrameReceived;
 
-    protected virtual void OnFrameReceived(RawVideoFrame frame)
+    protected virtual void OnFrameReceived(Gardalor.Frames.Video.RawVideoFrame frame)
     {
         CurrentFrameTime = ActualStartTime.AddMilliseconds(CurrentOffsetMs);
         frame.TimeStamp = CurrentFrameTime;
 
-        PublishFrame(frame);
+        PushFrame(frame);
 
         if (IsPlaybackFinished())
         {
             // At the true end of the archive nothing further is switched; the receiver is left
             // active.
-            Receiver.IsActive = true;
+            eventSource.IsActive = true;
             return;
         }
 
@@ -210,7 +211,7 @@ public abstract class ArchiveFrameSourceBase : RtspFrameProvider
             // fragment.
             if (Math.Abs((nextFragment.StartTime - currentFragment.EndTime).TotalMilliseconds - CurrentOffsetMs) > MaxGapToleranceMs)
             {
-                ((InterleavedRtspReceiver) Receiver).RequestResync();
+                ((InterleavedRtspReceiver) eventSource).RequestResync();
                 ActualStartTime = nextFragment.StartTime;
             }
         }

@@ -24,7 +24,7 @@ public class PlayRequest : RtspHttpTunnelClient, IPlaybackRequest
 
 		if (userAgent != null)
 		{
-			StreamInfo.UserAgent = userAgent;
+			StreamInfo.ServerName = userAgent;
 		}
 	}
 
@@ -35,9 +35,9 @@ public class PlayRequest : RtspHttpTunnelClient, IPlaybackRequest
 			(
 			 "PLAY rtsp://{0}{1} RTSP/1.0\r\nCSeq:{2}\r\nUser-Agent:{3}\r\nRange: clock={5:yyyyMMddTHHmmss.ffffZ}-{6:yyyyMMddTHHmmss.ffffZ}\r\nSession:{4}\r\nScale:{7}\r\n"
 			 , Host
-			 , StreamInfo.UriPath
-			 , StreamInfo.CSeq++
-			 , StreamInfo.UserAgent
+			 , StreamInfo.VideoCodecLine
+			 , StreamInfo.ChannelCount++
+			 , StreamInfo.ServerName
 			 , StreamInfo.SessionId
 			 , _startTime
 			 , _endTime
@@ -90,6 +90,6 @@ public class PlayRequest : RtspHttpTunnelClient, IPlaybackRequest
 		res += "\r\n";
 
 		// Over the HTTP tunnel the whole request, blank line included, is sent Base64-encoded.
-		return StringHelper.ToBase64Ascii(res);
+		return BitConverterHelper.ToBase64Ascii(res);
 	}
 }

@@ -2,8 +2,9 @@ using System;
 using System.Globalization;
 using Gardalor;
 using Gardalor.IpDevices;
+using Basic.Protocols.RtspRtp.Rtsp;
 
-public class RtspPlayRequest : RtspTcpClient, IPlaybackRequest
+public class RtspPlayRequest : RtspTcpSession, IPlaybackRequest
 {
     #region Protected Fields
 
@@ -39,7 +40,7 @@ public class RtspPlayRequest : RtspTcpClient, IPlaybackRequest
 
         if (userAgent != null)
         {
-            StreamInfo.UserAgent = userAgent;
+            StreamInfo.ServerName = userAgent;
         }
     }
 
@@ -52,11 +53,11 @@ public class RtspPlayRequest : RtspTcpClient, IPlaybackRequest
         var range = Range.FormatRange();
 
         // CSeq is incremented here, so every built request consumes one sequence number.
-        var request = $"PLAY {StreamInfo.Url} RTSP/1.0\r\n" +
-                      $"CSeq: {StreamInfo.CSeq++}\r\n" +
-                      $"User-Agent: {StreamInfo.UserAgent}\r\n" +
+        var request = $"PLAY {StreamInfo.LastSdpResponse} RTSP/1.0\r\n" +
+                      $"CSeq: {StreamInfo.ChannelCount++}\r\n" +
+                      $"User-Agent: {StreamInfo.ServerName}\r\n" +
                       $"Range: {range}\r\n" +
-                      $"Session: {StreamInfo.Session}\r\n" +
+                      $"Session: {StreamInfo.SessionId}\r\n" +
                       $"Scale: {ScaleText}\r\n";
 
         if (AuthType != AuthenticationType.None)

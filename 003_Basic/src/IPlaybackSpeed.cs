@@ -1,0 +1,4 @@
+/// <summary>Marks a transport whose PLAY request carries a playback speed (the Scale header).</summary>
+public interface IPlaybackSpeed
+{
+}
