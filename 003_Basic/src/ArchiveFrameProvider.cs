@@ -4,7 +4,6 @@ using System.Threading;
 using Gardalor.Frames.Video;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
-using Basic.Device.Ip.Cameras.Common.Rtp;
 
 public abstract class ArchiveFrameProvider : ArchiveFrameSourceBase
 {
