@@ -252,6 +252,11 @@ namespace Gardalor.Config
 			_userGroups.Add(userGroup);
 		}
 
+		public void RemoveUserGroup(UserGroup userGroup)
+		{
+			_userGroups.Remove(userGroup);
+		}
+
 		public void RemoveUserGroups(IEnumerable<UserGroup> userGroups)
 		{
 			foreach (var userGroup in userGroups.ToList())
