@@ -237,6 +237,43 @@ namespace Backend.Tests
             }
         }
 
+        // The server's start takes its archive drives in two steps (BrirarelService: LoadLogicDrivesFromConfigs, then
+        // LoadLogicDrivesFromDisks): a drive new to the archive (no id yet) gets a logic-drive config of this archive and
+        // ring and is Correct, and then loads into the drive collection; a drive whose config is another archive's is
+        // refused as not matching.
+        [Fact]
+        public void NewDriveGetsAConfigOfThisArchiveAndADriveOfAnotherArchiveIsRefused()
+        {
+            var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml")) { ArchiveId = Guid.NewGuid() };
+            string newRoot = Path.Combine(_dir, "hdd1"), foreignRoot = Path.Combine(_dir, "hdd2");
+            Directory.CreateDirectory(Path.Combine(newRoot, "archive"));
+            Directory.CreateDirectory(Path.Combine(foreignRoot, "archive"));
+            var foreignDriveId = Guid.NewGuid();
+            new ArchiveLogicDriveConfig(Path.Combine(foreignRoot, "archive", "ArchiveLogicDrive.xml"), foreignDriveId, ArchiveChannelSet.DefaultArchiveId, Path.Combine(foreignRoot, "archive")) { ArchiveId = Guid.NewGuid() }.Serialize();
+            var fresh = new ArchiveDriveSettings { DriveName = newRoot, Path = "archive", MinFreeSpace = 1000, MaxArchiveSize = 1000 };
+            var foreign = new ArchiveDriveSettings { DriveName = foreignRoot, Path = "archive", DriveId = foreignDriveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 };
+            var drives = new List<ArchiveDriveSettings> { fresh, foreign };
+            var foundIds = new List<Guid>();
+            var foundNames = new List<string>();
+
+            ArchiveDriveLoader.LoadLogicDrivesConfigs(new ArchiveDrivesService(), drives, drives, foundIds, foundNames, config, ArchiveChannelSet.DefaultArchiveId);
+
+            Assert.Equal(ArchiveDriveStatus.Correct, fresh.DriveStatus);
+            var configPath = Path.Combine(newRoot, "archive", "ArchiveLogicDrive.xml");
+            var written = ArchiveLogicDriveConfig.Deserialize(configPath, configPath);
+            Assert.NotEqual(Guid.Empty, fresh.DriveId);
+            Assert.Equal(fresh.DriveId, written.ArchiveLogicDriveId);
+            Assert.Equal(config.ArchiveId, written.ArchiveId);
+            Assert.Equal(ArchiveChannelSet.DefaultArchiveId, written.RingId);
+            Assert.Equal(ArchiveDriveStatus.ErrorArchiveDriveConfigFilesNotMatch, foreign.DriveStatus);
+
+            var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
+            archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
+            var correct = new List<ArchiveDriveSettings> { fresh };
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, correct, correct, foundIds, foundNames, config, ArchiveChannelSet.DefaultArchiveId);
+            Assert.True(archive.DriveCollection.ContainsLogicDrive(fresh.DriveId));
+        }
+
         // As the archive engine has it, one channel whose configured depth is not positive (no depth set) turns the
         // cleanup by depth off for the whole archive: the old file stays.
         [Fact]
