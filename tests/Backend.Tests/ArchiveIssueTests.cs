@@ -274,6 +274,28 @@ namespace Backend.Tests
             Assert.True(archive.DriveCollection.ContainsLogicDrive(fresh.DriveId));
         }
 
+        // Two drive settings naming the same logic drive (a copied drive, or the same drive configured twice) load it once:
+        // the first is Correct, the second is refused as a duplicate id and not searched for.
+        [Fact]
+        public void ASecondDriveWithTheSameLogicDriveIdIsADuplicate()
+        {
+            var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml")) { ArchiveId = Guid.NewGuid() };
+            var root = Path.Combine(_dir, "hdd1");
+            Directory.CreateDirectory(Path.Combine(root, "archive"));
+            var driveId = Guid.NewGuid();
+            new ArchiveLogicDriveConfig(Path.Combine(root, "archive", "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, Path.Combine(root, "archive")) { ArchiveId = config.ArchiveId }.Serialize();
+            var first = new ArchiveDriveSettings { DriveName = root, Path = "archive", DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 };
+            var second = new ArchiveDriveSettings { DriveName = root, Path = "archive", DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 };
+            var drives = new List<ArchiveDriveSettings> { first, second };
+            var foundIds = new List<Guid>();
+
+            ArchiveDriveLoader.LoadLogicDrivesConfigs(new ArchiveDrivesService(), drives, drives, foundIds, new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+
+            Assert.Equal(ArchiveDriveStatus.Correct, first.DriveStatus);
+            Assert.Equal(ArchiveDriveStatus.ErrorArchiveDriveDublicateId, second.DriveStatus);
+            Assert.Equal(new[] { driveId }, foundIds);
+        }
+
         // As the archive engine has it, one channel whose configured depth is not positive (no depth set) turns the
         // cleanup by depth off for the whole archive: the old file stays.
         [Fact]
