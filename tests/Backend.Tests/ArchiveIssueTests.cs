@@ -237,6 +237,65 @@ namespace Backend.Tests
             }
         }
 
+        // The server's start takes its archive drives in two steps (BrirarelService: LoadLogicDrivesFromConfigs, then
+        // LoadLogicDrivesFromDisks): a drive new to the archive (no id yet) gets a logic-drive config of this archive and
+        // ring and is Correct, and then loads into the drive collection; a drive whose config is another archive's is
+        // refused as not matching.
+        [Fact]
+        public void NewDriveGetsAConfigOfThisArchiveAndADriveOfAnotherArchiveIsRefused()
+        {
+            var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml")) { ArchiveId = Guid.NewGuid() };
+            string newRoot = Path.Combine(_dir, "hdd1"), foreignRoot = Path.Combine(_dir, "hdd2");
+            Directory.CreateDirectory(Path.Combine(newRoot, "archive"));
+            Directory.CreateDirectory(Path.Combine(foreignRoot, "archive"));
+            var foreignDriveId = Guid.NewGuid();
+            new ArchiveLogicDriveConfig(Path.Combine(foreignRoot, "archive", "ArchiveLogicDrive.xml"), foreignDriveId, ArchiveChannelSet.DefaultArchiveId, Path.Combine(foreignRoot, "archive")) { ArchiveId = Guid.NewGuid() }.Serialize();
+            var fresh = new ArchiveDriveSettings { DriveName = newRoot, Path = "archive", MinFreeSpace = 1000, MaxArchiveSize = 1000 };
+            var foreign = new ArchiveDriveSettings { DriveName = foreignRoot, Path = "archive", DriveId = foreignDriveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 };
+            var drives = new List<ArchiveDriveSettings> { fresh, foreign };
+            var foundIds = new List<Guid>();
+            var foundNames = new List<string>();
+
+            ArchiveDriveLoader.LoadLogicDrivesConfigs(new ArchiveDrivesService(), drives, drives, foundIds, foundNames, config, ArchiveChannelSet.DefaultArchiveId);
+
+            Assert.Equal(ArchiveDriveStatus.Correct, fresh.DriveStatus);
+            var configPath = Path.Combine(newRoot, "archive", "ArchiveLogicDrive.xml");
+            var written = ArchiveLogicDriveConfig.Deserialize(configPath, configPath);
+            Assert.NotEqual(Guid.Empty, fresh.DriveId);
+            Assert.Equal(fresh.DriveId, written.ArchiveLogicDriveId);
+            Assert.Equal(config.ArchiveId, written.ArchiveId);
+            Assert.Equal(ArchiveChannelSet.DefaultArchiveId, written.RingId);
+            Assert.Equal(ArchiveDriveStatus.ErrorArchiveDriveConfigFilesNotMatch, foreign.DriveStatus);
+
+            var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
+            archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
+            var correct = new List<ArchiveDriveSettings> { fresh };
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, correct, correct, foundIds, foundNames, config, ArchiveChannelSet.DefaultArchiveId);
+            Assert.True(archive.DriveCollection.ContainsLogicDrive(fresh.DriveId));
+        }
+
+        // Two drive settings naming the same logic drive (a copied drive, or the same drive configured twice) load it once:
+        // the first is Correct, the second is refused as a duplicate id and not searched for.
+        [Fact]
+        public void ASecondDriveWithTheSameLogicDriveIdIsADuplicate()
+        {
+            var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml")) { ArchiveId = Guid.NewGuid() };
+            var root = Path.Combine(_dir, "hdd1");
+            Directory.CreateDirectory(Path.Combine(root, "archive"));
+            var driveId = Guid.NewGuid();
+            new ArchiveLogicDriveConfig(Path.Combine(root, "archive", "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, Path.Combine(root, "archive")) { ArchiveId = config.ArchiveId }.Serialize();
+            var first = new ArchiveDriveSettings { DriveName = root, Path = "archive", DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 };
+            var second = new ArchiveDriveSettings { DriveName = root, Path = "archive", DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 };
+            var drives = new List<ArchiveDriveSettings> { first, second };
+            var foundIds = new List<Guid>();
+
+            ArchiveDriveLoader.LoadLogicDrivesConfigs(new ArchiveDrivesService(), drives, drives, foundIds, new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+
+            Assert.Equal(ArchiveDriveStatus.Correct, first.DriveStatus);
+            Assert.Equal(ArchiveDriveStatus.ErrorArchiveDriveDublicateId, second.DriveStatus);
+            Assert.Equal(new[] { driveId }, foundIds);
+        }
+
         // As the archive engine has it, one channel whose configured depth is not positive (no depth set) turns the
         // cleanup by depth off for the whole archive: the old file stays.
         [Fact]
