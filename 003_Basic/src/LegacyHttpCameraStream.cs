@@ -18,7 +18,7 @@ public abstract class LegacyHttpCameraStream : CameraStreamBase
 		base(conParams, subParams)
 	{
 		timeoutMs = 15 * 1000; // miliseconds
-		if (isDeviceProvider)
+		if (IsNarrow)
 		{ // device provider
 			timeoutMs *= 3;
 		}
@@ -41,7 +41,7 @@ public abstract class LegacyHttpCameraStream : CameraStreamBase
 				request.Timeout = timeoutMs;
 				request.ReadWriteTimeout = timeoutMs;
 
-				if (QueryStringHelper.DisableProxy)
+				if (UrlQueryBuilder.DoNotUseProxy)
 				{
 					request.Proxy = null;
 				}
@@ -79,7 +79,7 @@ public abstract class LegacyHttpCameraStream : CameraStreamBase
 				request.Timeout = timeoutMs;
 				request.ReadWriteTimeout = timeoutMs;
 
-				if (QueryStringHelper.DisableProxy)
+				if (UrlQueryBuilder.DoNotUseProxy)
 				{
 					request.Proxy = null;
 				}
@@ -123,7 +123,7 @@ public abstract class LegacyHttpCameraStream : CameraStreamBase
 				request.Timeout = timeoutMs;
 				request.ReadWriteTimeout = timeoutMs;
 
-				if (QueryStringHelper.DisableProxy)
+				if (UrlQueryBuilder.DoNotUseProxy)
 				{
 					request.Proxy = null;
 				}

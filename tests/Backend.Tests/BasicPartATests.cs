@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    [Collection("LogFacade.LogManager")] // the stream logs through the host's log manager
+    public class BasicPartATests
+    {
+        // The least a driver over LegacyHttpCameraStream gives: its address and a playback loop.
+        private class HttpCameraStream : LegacyHttpCameraStream
+        {
+            public HttpCameraStream(ConnectionParameters conParams, string url)
+                : base(conParams, new SubStreamParameters(Gardalor.StreamTypes.Main))
+            {
+                auxiliaryLabel = url;
+            }
+
+            public bool Open() => OpenStream(CancellationToken.None);
+
+            public string ReadBody() => new StreamReader(stream).ReadToEnd();
+
+            public int Timeout => timeoutMs;
+
+            protected override void PlaybackLoop(CancellationToken token) { }
+        }
+
+        private static ConnectionParameters Camera(string login, string password, bool narrow) =>
+            new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, narrow, false, false,
+                login, password, false, false, true, false, new Dictionary<int, ExternalNetworkPortInfo>(),
+                null, null, null, false, false, false);
+
+        // A camera that asks for Basic authentication: 401 to a request without the right Authorization header.
+        private static HttpListener Camera(out string url, List<string> authorizations)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            url = "http://127.0.0.1:" + port + "/video.mjpg";
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            var thread = new Thread(() =>
+            {
+                while (true)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); }
+                    catch (Exception) { return; }
+                    string auth = context.Request.Headers["Authorization"];
+                    lock (authorizations) authorizations.Add(auth ?? "");
+                    if (auth == "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:secret")))
+                    {
+                        byte[] body = Encoding.ASCII.GetBytes("--frame");
+                        context.Response.StatusCode = 200;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                    }
+                    else
+                    {
+                        context.Response.StatusCode = 401;
+                        context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"camera\"");
+                    }
+                    context.Response.Close();
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void LegacyHttpStreamFallsBackToBasicAuthenticationAndGivesUpOnAWrongPassword()
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "basica-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            bool proxyOff = UrlQueryBuilder.DoNotUseProxy;
+            UrlQueryBuilder.DoNotUseProxy = true;
+            var authorizations = new List<string>();
+            var listener = Camera(out string url, authorizations);
+            try
+            {
+                var good = new HttpCameraStream(Camera("admin", "secret", false), url);
+                Assert.True(good.Open());
+                Assert.Equal("--frame", good.ReadBody());
+                lock (authorizations) // first without credentials, then Basic
+                    Assert.Equal(new[] { "", "Basic YWRtaW46c2VjcmV0" }, authorizations.ToArray());
+
+                var wrong = new HttpCameraStream(Camera("admin", "wrong", true), url);
+                Assert.False(wrong.Open());
+                Assert.Equal(45000, wrong.Timeout); // a narrow channel waits three times as long
+                Assert.Equal(15000, good.Timeout);
+            }
+            finally
+            {
+                UrlQueryBuilder.DoNotUseProxy = proxyOff;
+                listener.Close();
+            }
+        }
+    }
+}
