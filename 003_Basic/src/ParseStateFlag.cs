@@ -1,4 +1,4 @@
-public class ParseStateFlag : ParserDescriptor
+public partial class ParseStateFlag : ParserDescriptor
 {
     private bool	_enabled;
 

@@ -18,9 +18,9 @@ public partial class SingleParser : FrameParserBase
     private const int MaxIncorrectHeaderCount = 10;
 
     private readonly RateLimitedLogger _log;
-    private PacketReceivedHandler _packetHandler;
+    private PacketHandler _packetHandler;
     private CustomStreamParser _settings;
-    private ParsedPacket _packet;
+    private HeaderedChunk _packet;
     private CustomHeaderBase _header;
     private bool _headerCorrect;
     private int _incorrectHeaderCount;
@@ -34,7 +34,7 @@ public partial class SingleParser : FrameParserBase
 
     public override ParserType ParserType => ParserType.SingleParserV3;
 
-    public PacketReceivedHandler PacketHandler
+    public PacketHandler PacketHandler
     {
         get { return _packetHandler; }
         set { _packetHandler = value; }
@@ -45,7 +45,7 @@ public partial class SingleParser : FrameParserBase
         base.InitializeParameters(parameters);
 
         // The packet wraps the base DataChunk, so its payload view points into the shared Buffer.
-        _packet = new ParsedPacket(null, DataChunk);
+        _packet = new HeaderedChunk(null, DataChunk);
         _settings = parameters as CustomStreamParser;
         if (_settings != null && _settings.State != null)
         {
@@ -107,7 +107,7 @@ public partial class SingleParser : FrameParserBase
         }
     }
 
-    public virtual ParsedPacket ReadPacket()
+    public virtual HeaderedChunk ReadPacket()
     {
         _headerCorrect = false;
         while (!_headerCorrect)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
@@ -116,6 +117,49 @@ namespace Backend.Tests
             Assert.Equal(16, (int)Marshal.OffsetOf(typeof(Basic.JobLimitsInfo), "LimitFlags"));
             Assert.Equal(24, (int)Marshal.OffsetOf(typeof(Basic.JobLimitsInfo), "MinimumWorkingSetSize"));
             Assert.Equal(112, (int)Marshal.OffsetOf(typeof(Basic.ProcessResourceInfo), "PeakProcessMemory"));
+        }
+
+        // A stream whose reads fail, as a dropped connection does.
+        private class BrokenStream : MemoryStream
+        {
+            public override int Read(byte[] buffer, int offset, int count) => throw new IOException("connection reset");
+        }
+
+        [Fact]
+        public void CustomHeaderParserSplitsPacketsSkippingJunkAndEndsAtTheStreamsEnd()
+        {
+            // Interleaved packets (signature 0x00 0x10, 13-bit length in bytes 2-3) with junk before and between them.
+            var bytes = new List<byte> { 0xAA, 0xBB, 0x00, 0x10, 0x01, 0x08 };
+            for (byte b = 1; b <= 33; b++) bytes.Add(b);
+            bytes.AddRange(new byte[] { 0x55, 0x00, 0x10, 0x00, 0x10, 7, 8 });
+            var parser = new ParserFactoryImpl().CreateParser<SingleParser>(new CustomStreamParser(new MemoryStream(bytes.ToArray())));
+            var payloads = new List<byte[]>();
+            parser.PacketHandler = (header, data) =>
+            {
+                var copy = new byte[data.Length];
+                Buffer.BlockCopy(data.Buffer, data.BeginOffset, copy, 0, data.Length);
+                payloads.Add(copy);
+            };
+
+            Assert.Throws<EndOfStreamException>(() => parser.ProcessPackets<InterleavedRtpHeader>(CancellationToken.None));
+
+            Assert.Equal(2, payloads.Count);
+            Assert.Equal(Enumerable.Range(1, 33).Select(i => (byte)i).ToArray(), payloads[0]);
+            Assert.Equal(new byte[] { 7, 8 }, payloads[1]);
+        }
+
+        [Fact]
+        public void CustomHeaderParserWrapsAReadErrorUnlessItsStateSuppressesIt()
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "basica-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            var factory = new ParserFactoryImpl();
+            var strict = factory.CreateParser<SingleParser>(new CustomStreamParser(new BrokenStream(), new ParseStateFlag()));
+            var error = Assert.Throws<Basic.Parsing.TransportLevel.Custom.CustomParserException>(
+                () => strict.ProcessPackets<InterleavedRtpHeader>(CancellationToken.None));
+            Assert.IsType<IOException>(error.InnerException);
+
+            var lenient = factory.CreateParser<SingleParser>(new CustomStreamParser(new BrokenStream(), new ParseStateFlag { SuppressExceptions = true }));
+            lenient.ProcessPackets<InterleavedRtpHeader>(CancellationToken.None); // logged, and the processing ends
         }
     }
 }
