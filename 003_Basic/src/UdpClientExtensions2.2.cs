@@ -5,7 +5,7 @@ using System.Net.Sockets;
 /// <summary>
 /// Расширения класса UdpClient
 /// </summary>
-public static class UdpClientExtensions2
+public static partial class UdpClientExtensions2
 {
     /// <summary>
     /// Отсылает UDP-датаграмму на удаленный компьютер

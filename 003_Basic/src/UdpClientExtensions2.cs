@@ -1,4 +1,4 @@
-public static class UdpClientExtensions2 {
+public static partial class UdpClientExtensions2 {
     /// <summary>
     /// Blocks until a datagram arrives or the receive timeout set by the factory runs out.
     /// </summary>

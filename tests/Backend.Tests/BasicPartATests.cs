@@ -161,5 +161,22 @@ namespace Backend.Tests
             var lenient = factory.CreateParser<SingleParser>(new CustomStreamParser(new BrokenStream(), new ParseStateFlag { SuppressExceptions = true }));
             lenient.ProcessPackets<InterleavedRtpHeader>(CancellationToken.None); // logged, and the processing ends
         }
+
+        [Fact]
+        public void UdpDatagramSentFromAnOffsetArrivesWhole()
+        {
+            using (var receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (var sender = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                receiver.Client.ReceiveTimeout = 3000;
+                sender.Connect((IPEndPoint)receiver.Client.LocalEndPoint);
+                sender.SendDatagram(new byte[] { 9, 9, 1, 2, 3, 4 }, 2, 4);
+
+                var buffer = new byte[64];
+                int count = receiver.ReceiveBytes(buffer);
+
+                Assert.Equal(new byte[] { 1, 2, 3, 4 }, buffer.Take(count).ToArray());
+            }
+        }
     }
 }
