@@ -31,6 +31,8 @@ namespace Backend.Tests
 
             public int Timeout => timeoutMs;
 
+            public void Close() => ClearSources();
+
             protected override void PlaybackLoop(CancellationToken token) { }
         }
 
@@ -91,6 +93,7 @@ namespace Backend.Tests
                 var good = new HttpCameraStream(Camera("admin", "secret", false), url);
                 Assert.True(good.Open());
                 Assert.Equal("--frame", good.ReadBody());
+                good.Close();
                 lock (authorizations) // first without credentials, then Basic
                     Assert.Equal(new[] { "", "Basic YWRtaW46c2VjcmV0" }, authorizations.ToArray());
 
