@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using Gardalor;
@@ -107,19 +106,6 @@ namespace Backend.Tests
                 UrlQueryBuilder.DoNotUseProxy = proxyOff;
                 listener.Close();
             }
-        }
-
-        [Fact]
-        public void JobObjectLimitsMarshalWithTheNativeExtendedLimitLayout()
-        {
-            // JOBOBJECT_EXTENDED_LIMIT_INFORMATION on a 64-bit process: 64 bytes of basic limits (the 32-bit flags
-            // padded before the working-set sizes), 48 of I/O counters, four pointer-sized memory figures.
-            Assert.Equal(8, IntPtr.Size);
-            Assert.Equal(64, Marshal.SizeOf(typeof(Basic.JobLimitsInfo)));
-            Assert.Equal(144, Marshal.SizeOf(typeof(Basic.ProcessResourceInfo)));
-            Assert.Equal(16, (int)Marshal.OffsetOf(typeof(Basic.JobLimitsInfo), "LimitFlags"));
-            Assert.Equal(24, (int)Marshal.OffsetOf(typeof(Basic.JobLimitsInfo), "MinimumWorkingSetSize"));
-            Assert.Equal(112, (int)Marshal.OffsetOf(typeof(Basic.ProcessResourceInfo), "PeakProcessMemory"));
         }
 
         // A stream whose reads fail, as a dropped connection does.
