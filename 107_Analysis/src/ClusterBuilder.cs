@@ -22,7 +22,7 @@ public static class ClusterBuilder
         result.ObjectID = objectId;
         result.Clusters = new List<PartCluster>();
         // A null or empty cluster list leaves the result with an empty Clusters list.
-        List<ClusterStatistics> statistics = index.Pattern.Clusters;
+        List<ClusterStatistics> statistics = index.Pattern.Parts;
         if (statistics != null && statistics.Count > 0)
         {
             for (int count = statistics.Count, i = 0; i < count; i++)

@@ -57,12 +57,12 @@ public class TrackingResultSaver
     {
         // Takes the first drive that is clear, has a non-empty id and allows the database. Later
         // drives are not checked.
-        var driveSettings = ArchiveServiceLocator.ServerSettings.archiveDrivesList;
+        var driveSettings = ArchiveServices.ServerSettings.archiveDrivesList;
         int driveCount = driveSettings.Count;
         string csPath = String.Empty;
         for (int i = 0; i < driveCount; i++)
         {
-            if (driveSettings[i].DriveStatus == ArchiveDriveStatus.CLEAR &&
+            if (driveSettings[i].DriveStatus == ArchiveDriveStatus.Correct &&
                 driveSettings[i].DriveId != Guid.Empty &&
                 driveSettings[i].EnableDatabaseOnDrive)
             {
@@ -92,7 +92,7 @@ public class TrackingResultSaver
             {
                 // An empty path tells SaveResults to skip saving entirely.
                 csPath = String.Empty; // Почистим от греха
-                ErrorLogger.Log("Neuro data folder error: " + pex);
+                ErrorLogger.LogMessage("Neuro data folder error: " + pex);
             }
         }
         return csPath;

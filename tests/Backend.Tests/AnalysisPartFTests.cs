@@ -1,11 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using Gardalor;
+using Gardalor.Analysis.NeuroTracking;
+using Gardalor.Config;
 using Gardalor.Archiving.InteractiveSearch;
 using Xunit;
 
 namespace Backend.Tests
 {
+    [Collection("Environment.ExitCode")]
     public class AnalysisPartFTests
     {
         private static readonly DateTime Start = new DateTime(2026, 1, 1, 12, 0, 0);
@@ -49,6 +55,57 @@ namespace Backend.Tests
             Assert.NotNull(chosen);
             Assert.Contains(chosen, IsRedTop);
             Assert.Contains(chosen, x => !IsRedTop(x));
+        }
+
+        // A tracking's outcome kept for training: the running server's save processor writes one file a compared object
+        // (its likeness, then the colour clusters of its tracked parts, made from its stored index) under NeuroData on
+        // the server's first good archive drive that keeps a database, in a folder of the tracked object.
+        [Fact]
+        public void RunningServerKeepsATrackingResultOnItsArchiveDrive()
+        {
+            IndexSerializer.GetInstance().Register(typeof(MacroscopIndex));
+            var root = Path.Combine(Path.GetTempPath(), "neuro-" + Guid.NewGuid().ToString("N"));
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            List<ArchiveDriveSettings> drives = null;
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                drives = ServerContext.ServerSettings.archiveDrivesList;
+                drives.Insert(0, new ArchiveDriveSettings { DriveName = root, Path = "archive", DriveStatus = ArchiveDriveStatus.Correct, DriveId = Guid.NewGuid(), EnableDatabaseOnDrive = true });
+                drives.Insert(0, new ArchiveDriveSettings { DriveName = root, Path = "lost", DriveStatus = ArchiveDriveStatus.ErrorArchiveDriveNotFound, DriveId = Guid.NewGuid(), EnableDatabaseOnDrive = true });
+
+                var target = Guid.NewGuid();
+                var candidate = Guid.NewGuid();
+                var result = new TrackingResult { TargetID = target, Results = new List<NeuroComparison>
+                {
+                    new NeuroComparison { Result = 1.0, NSample = new IndexClusters { ObjectID = target, Index = Person(new double[] { 200, 30, 30 }, new double[] { 20, 30, 180 }).SerializeWithId() } },
+                    new NeuroComparison { Result = 0.0, NSample = new IndexClusters { ObjectID = candidate, Index = Person(new double[] { 30, 200, 30 }, new double[] { 128, 128, 128 }).SerializeWithId() } },
+                    null
+                } };
+
+                new TrackingResultSaveRequestProcessor().Process(new TrackingResultSaveRequest("http://127.0.0.1/", Guid.NewGuid(), AuthInfo.CreateFromStrings("root", "x"), result));
+
+                var folder = Path.Combine(root, "archive", "NeuroData", target.ToString());
+                Assert.False(Directory.Exists(Path.Combine(root, "lost")));
+                Assert.Equal(2, Directory.GetFiles(folder, "*.ndat").Length);
+                var lines = File.ReadAllLines(Path.Combine(folder, target + ".ndat"));
+                Assert.Equal("1.0", lines[0]);
+                Assert.StartsWith("PART", lines[1]);
+                Assert.Equal(new[] { "1", "2" }, lines.Skip(2).Select(l => l.Split('\t')[0]).ToArray());
+                Assert.Equal("0.0", File.ReadAllLines(Path.Combine(folder, candidate + ".ndat"))[0]);
+            }
+            finally
+            {
+                if (drives != null)
+                    drives.RemoveAll(d => d.DriveName == root);
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+                if (Directory.Exists(root))
+                    Directory.Delete(root, true);
+            }
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Gardalor.Analysis.NeuroTracking
             // The count covers only non-null comparisons, and it is zero when no usable folder
             // exists or the result has no entries.
             int n = Storer.SaveResults(request.Result);
-            ErrorLogger.Log("Neuro data save request processed: " + request.Result.TargetID + " (stored items: " + n + ")");
+            ErrorLogger.LogMessage("Neuro data save request processed: " + request.Result.TargetID + " (stored items: " + n + ")");
         }
     }
 }
