@@ -10,7 +10,8 @@ using Gardalor.RealTimeFrameProviding;
 /// The server's archive: the one drives service that the archive's parts and the drive requests share, and the
 /// archive infos of the system's servers, and the features the licence leaves out of the archive's thinning plans;
 /// the archive service (one instance) gives the archive frame receivers to the stream server and the frame sources;
-/// the clients' requests for the intervals the archive holds (ArchiveDateTimeIntervalRequestProcessor) are answered.
+/// the clients' requests for the intervals the archive holds (ArchiveDateTimeIntervalRequestProcessor) are answered,
+/// and a client's cross-camera tracking result is kept on the archive's drive (TrackingResultSaveRequestProcessor).
 /// </summary>
 public class ArchiveModule : RegistrationModule
 {
@@ -28,6 +29,7 @@ public class ArchiveModule : RegistrationModule
 	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
 	{
 		registry.Register<Gardalor.ClientServer.ArchiveProcessors.ArchiveDateTimeIntervalRequestProcessor>();
+		registry.Register<Gardalor.Analysis.NeuroTracking.TrackingResultSaveRequestProcessor>();
 	}
 }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Gardalor;
 using Gardalor.Analysis.NeuroTracking;
+using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.Archiving.InteractiveSearch;
 using Xunit;
@@ -86,7 +87,9 @@ namespace Backend.Tests
                     null
                 } };
 
-                new TrackingResultSaveRequestProcessor().Process(new TrackingResultSaveRequest("http://127.0.0.1/", Guid.NewGuid(), AuthInfo.CreateFromStrings("root", "x"), result));
+                // Through the server's locator, which the archive module registered the processor with.
+                var request = new TrackingResultSaveRequest("http://127.0.0.1/", Guid.NewGuid(), AuthInfo.CreateFromStrings("root", "x"), result);
+                run.Services.Resolve<IRequestProcessorLocator>().ProcessRequest(request, new RequestParameters(null, null, null, null, null, request.AuthInfo, null)).Process(request);
 
                 var folder = Path.Combine(root, "archive", "NeuroData", target.ToString());
                 Assert.False(Directory.Exists(Path.Combine(root, "lost")));
