@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Gardalor;
 using Gardalor.ClientServer;
+using Gardalor.IpDevices.Commands;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Util;
 
@@ -40,7 +41,7 @@ internal class ServerCommandSender
 
 	public void ExecuteCommandSync(ChannelCommand channelCommand)
 	{
-		var exception = CommandRequestSender.Send(new ChannelCommandRequest(_serverUrls, channelCommand, _authInfo));
+		var exception = ServerRequestExecutor.ExecuteCommand(new ChannelCommandRequest(_serverUrls, channelCommand, _authInfo));
 		if (exception != null)
 			ErrorLogger.ReportException(exception, "Ошибка выполнения команды.");
 	}
@@ -58,7 +59,7 @@ internal class ServerCommandSender
 				{
 					// A batch is closed after one second or at 40 commands, whichever comes first;
 					// an empty queue is polled every 16 ms.
-					if (ActivityClock.HasElapsed(ref num, 1000.0) || generateEventCommands.Count >= 40)
+					if (TimeoutChecks.RestartIfElapsed(ref num, 1000.0) || generateEventCommands.Count >= 40)
 						break;
 					GenerateEventCommand command;
 					if (_commandsQueue.TryDequeue(out command))
@@ -75,7 +76,7 @@ internal class ServerCommandSender
 					_asyncExecutor.ExecuteAsync((() =>
 					{
 						var exception =
-							CommandRequestSender.Send(new MultipleCommandsRequest(_serverUrls, commands, _authInfo));
+							ServerRequestExecutor.ExecuteCommand(new MultipleCommandsRequest(_serverUrls, commands, _authInfo));
 						if (exception != null)
 							ErrorLogger.ReportException(exception, "Ошибка выполнения MultipleCommandsRequest.");
 					}));

@@ -54,6 +54,17 @@ namespace Gardalor.Util
 		}
 
 		/// <summary>
+		/// Runs the work on a thread of the given priority and stack size.
+		/// </summary>
+		public static ThreadWrapper Run(ThreadWorkFunc workFunc, string name, ThreadPriority priority, int maxStackSize)
+		{
+			var wrapper = new ThreadWrapper(workFunc, name, maxStackSize);
+			wrapper._thread.Priority = priority;
+			wrapper._thread.Start();
+			return wrapper;
+		}
+
+		/// <summary>
 		/// Asks the thread to stop; the work function sees it through its token.
 		/// </summary>
 		public void InterruptAndStop()

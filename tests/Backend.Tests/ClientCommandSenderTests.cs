@@ -1,0 +1,82 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Gardalor;
+using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Gardalor.IpDevices.Commands;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // 065's client side of channel commands (ServerCommandSender, one a server, as ServerRoutingCommandProcessor makes
+    // it) against the running server (as ServerStartTests runs it).
+    [Collection("Environment.ExitCode")]
+    public class ClientCommandSenderTests
+    {
+        // An event command waits for its batch (sent within a second, as one MultipleCommandsRequest); another command
+        // goes at once on the sender's executor (as a ChannelCommandRequest). Without a licence the server refuses both
+        // (403): the sender logs each failure and throws nothing to its caller.
+        [Fact]
+        public void EventCommandsGoInABatchAndOtherCommandsAtOnceAndTheServersRefusalIsLogged()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            var log = new StringWriter();
+            var writer = TextWriter.Synchronized(log);
+            var listener = new TextWriterTraceListener(writer);
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.AddUser(new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators", CanPTZ = true } });
+                var op = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+
+                var type = typeof(GenerateEventCommand).Assembly.GetType("ServerCommandSender");
+                var sender = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+                    new object[] { new ServerUrls(url), op }, null);
+                var executeAsync = type.GetMethod("ExecuteCommandAsync");
+                Trace.Listeners.Add(listener);
+                var started = DateTime.UtcNow;
+                for (var i = 0; i < 3; i++)
+                    executeAsync.Invoke(sender, new object[] { new GenerateEventCommand(CoreEvent.CreateSystemEvent(null, null, EventCategories.System)) });
+                executeAsync.Invoke(sender, new object[] { new PtzCommand(Guid.Empty) });
+
+                string text = "";
+                for (var i = 0; i < 50 && !(text.Contains("Ошибка выполнения команды.") && text.Contains("Ошибка выполнения MultipleCommandsRequest.")); i++)
+                {
+                    Thread.Sleep(100);
+                    listener.Flush();
+                    lock (writer)
+                        text = log.ToString();
+                }
+                Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(4));
+                // One failure for the single command, one for the whole batch of three.
+                Assert.Single(Occurrences(text, "Ошибка выполнения команды."));
+                Assert.Single(Occurrences(text, "Ошибка выполнения MultipleCommandsRequest."));
+                Assert.Contains("403", text);
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        private static int[] Occurrences(string text, string what)
+        {
+            var found = new System.Collections.Generic.List<int>();
+            for (var at = text.IndexOf(what, StringComparison.Ordinal); at >= 0; at = text.IndexOf(what, at + 1, StringComparison.Ordinal))
+                found.Add(at);
+            return found.ToArray();
+        }
+    }
+}
