@@ -10,6 +10,12 @@ public interface IDeviceRegistry
     void SetPluginConfigDataService(IPluginConfigDataService dataService);
 
     void SetPluginSettings(IPluginSettings settings);
+
+    /// <summary>The registered device types by device type id.</summary>
+    System.Collections.Generic.Dictionary<System.Guid, Gardalor.IpDevices.Registration.DevType_RegInfo> DevTypes { get; }
+
+    /// <summary>The registered media streams by device type id and stream format.</summary>
+    System.Collections.Generic.Dictionary<System.Guid, System.Collections.Generic.Dictionary<Gardalor.Config.VideoStreamFormats, Gardalor.IpDevices.Registration.MediaStream_RegInfo>> RtfrReferences { get; }
 }
 
 /// <summary>

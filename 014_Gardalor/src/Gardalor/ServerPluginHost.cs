@@ -28,8 +28,14 @@ namespace Gardalor
             new Dictionary<Guid, global::Gardalor.IpDevices.Registration.DevType_RegInfo>();
 
         /// <summary>The media streams the plug-ins registered, by device type id and stream format.</summary>
-        public readonly Dictionary<Guid, Dictionary<VideoStreamFormats, global::Gardalor.IpDevices.Registration.MediaStream_RegInfo>> RtfrReferences =
+        public Dictionary<Guid, Dictionary<VideoStreamFormats, global::Gardalor.IpDevices.Registration.MediaStream_RegInfo>> RtfrReferences { get; } =
             new Dictionary<Guid, Dictionary<VideoStreamFormats, global::Gardalor.IpDevices.Registration.MediaStream_RegInfo>>();
+
+        /// <summary>The device types the plug-ins registered (Capabilities), as the client's device type lookups name them.</summary>
+        public Dictionary<Guid, global::Gardalor.IpDevices.Registration.DevType_RegInfo> DevTypes
+        {
+            get { return Capabilities; }
+        }
 
         public ServerPluginHost(IMcLogMgr camerasLogManager)
         {

@@ -82,6 +82,15 @@ namespace Gardalor.IpDevices.Registration
         None = 0,
         /// <summary>The device reports changes of its capabilities (the channel updates them).</summary>
         AgeCommand = 1L << 8,
+
+        /// <summary>The device applies a partial subscription (065's DevTypeCapabilityChecker.HasCapability128).</summary>
+        CapabilityAppliesPartialSubscription = 128,
+
+        /// <summary>The device takes VPMD-specific parameters (065's DevTypeCapabilityChecker.HasCapability1048576).</summary>
+        CapabilitySupportsVpmdSpecificParams = 1048576,
+
+        /// <summary>The device gives supplemental snapshots (065's DevTypeCapabilityChecker.HasCapability2097152).</summary>
+        CapabilitySupportsSupplementalSnapshots = 2097152,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>

@@ -16,7 +16,7 @@ namespace Backend.Tests
     // 065's client side of channel commands (ServerCommandSender, one a server, as ServerRoutingCommandProcessor makes
     // it) against the running server (as ServerStartTests runs it).
     [Collection("Environment.ExitCode")]
-    public class ClientCommandSenderTests
+    public class ClientSide065Tests
     {
         // An event command waits for its batch (sent within a second, as one MultipleCommandsRequest); another command
         // goes at once on the sender's executor (as a ChannelCommandRequest). Without a licence the server refuses both
@@ -69,6 +69,43 @@ namespace Backend.Tests
                 run.Terminator.Terminate(0, "test");
                 run.Stop();
             }
+        }
+
+        // The client's device type lookups (DevTypeLookup, DevTypeCapabilityChecker) over the server's plug-in registry
+        // (PluginFactory's ServerPluginHost, as IDeviceRegistry): a device type a plug-in registers is found with its
+        // capability flags; the combined check wants both of its flags; an unknown type has none and no names.
+        [Fact]
+        public void DeviceTypeCapabilitiesAreReadFromTheTypeAPluginRegistered()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var id = Guid.NewGuid();
+            registry.RegisterDevType(new Gardalor.IpDevices.Registration.DevType_RegInfo
+            {
+                DeviceTypeGuid = id,
+                DevTypeBrandName = "Brand",
+                DevTypeModelName = "Model",
+                Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.CapabilityAppliesPartialSubscription
+                    | Gardalor.IpDevices.Registration.DevType_Capabilities.CapabilitySupportsSupplementalSnapshots
+                    | (Gardalor.IpDevices.Registration.DevType_Capabilities)64,
+            });
+            var assembly = typeof(GenerateEventCommand).Assembly;
+            var lookup = Activator.CreateInstance(assembly.GetType("DevTypeLookup"), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+                null, new object[] { (IDeviceRegistry)registry }, null);
+            var checkerType = assembly.GetType("DevTypeCapabilityChecker");
+            var checker = Activator.CreateInstance(checkerType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { lookup }, null);
+            Func<string, Guid, object> ask = (name, type) => checkerType.GetMethod(name).Invoke(checker, new object[] { type });
+
+            Assert.Equal(true, ask("HasCapability128", id));
+            Assert.Equal(true, ask("HasCapability2097152", id));
+            Assert.Equal(false, ask("HasCapability1048576", id));
+            // 64 without 16.
+            Assert.Equal(false, ask("HasRequiredCapabilities", id));
+            Assert.Equal("Brand", ask("GetDevTypeBrandName", id));
+            Assert.Equal("Model", ask("GetDevTypeModelName", id));
+
+            var unknown = Guid.NewGuid();
+            Assert.Equal(false, ask("HasCapability128", unknown));
+            Assert.Equal(string.Empty, ask("GetDevTypeModelName", unknown));
         }
 
         private static int[] Occurrences(string text, string what)
