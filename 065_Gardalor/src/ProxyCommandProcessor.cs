@@ -1,5 +1,6 @@
 using Gardalor;
 using Gardalor.Config.ConfigProviding;
+using Gardalor.IpDevices.Commands;
 using Gardalor.RealTimeFrameProviding;
 
 public class ProxyCommandProcessor : ServerRoutingCommandProcessor

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.Config.ConfigProviding;
+using Gardalor.IpDevices.Commands;
 using Gardalor.RealTimeFrameProviding;
 
 public class ServerRoutingCommandProcessor : CommandProcessor
@@ -94,7 +95,7 @@ public class ServerRoutingCommandProcessor : CommandProcessor
 			var serv = _serverForChannelResolver.FindServer(key);
 			if (serv != null)
 			{
-				var protocol = NetworkProtocolProvider.GetProtocol();
+				var protocol = Gardalor.ClientServer.NetworkProtocolProvider.GetNetworkProtocol();
 				var url = serv.GetServerUrls(protocol);
 				ServerCommandSender processor;
 				// Senders are created under the lock so concurrent callers never start two senders

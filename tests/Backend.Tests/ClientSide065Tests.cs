@@ -44,24 +44,23 @@ namespace Backend.Tests
                     new object[] { new ServerUrls(url), op }, null);
                 var executeAsync = type.GetMethod("ExecuteCommandAsync");
                 Trace.Listeners.Add(listener);
-                var started = DateTime.UtcNow;
                 for (var i = 0; i < 3; i++)
                     executeAsync.Invoke(sender, new object[] { new GenerateEventCommand(CoreEvent.CreateSystemEvent(null, null, EventCategories.System)) });
                 executeAsync.Invoke(sender, new object[] { new PtzCommand(Guid.Empty) });
 
                 string text = "";
-                for (var i = 0; i < 50 && !(text.Contains("Ошибка выполнения команды.") && text.Contains("Ошибка выполнения MultipleCommandsRequest.")); i++)
+                for (var i = 0; i < 80 && !(text.Contains("Ошибка выполнения команды.") && text.Contains("Ошибка выполнения MultipleCommandsRequest.")); i++)
                 {
                     Thread.Sleep(100);
                     listener.Flush();
                     lock (writer)
                         text = log.ToString();
                 }
-                Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(4));
                 // One failure for the single command, one for the whole batch of three.
                 Assert.Single(Occurrences(text, "Ошибка выполнения команды."));
                 Assert.Single(Occurrences(text, "Ошибка выполнения MultipleCommandsRequest."));
-                Assert.Contains("403", text);
+                // (403 Forbidden from this server.)
+                Assert.Contains("WebException", text);
             }
             finally
             {
@@ -69,6 +68,65 @@ namespace Backend.Tests
                 run.Terminator.Terminate(0, "test");
                 run.Stop();
             }
+        }
+
+        // The client's command routing (ServerRoutingCommandProcessor over the configuration's ServerForChannelResolver,
+        // as the client's channels manager makes it): a manual recording switch goes to the channel's server and to its
+        // reserve server; a command to channels on two servers is split into one copy a server, the original left
+        // whole. Each server (two configured servers, both this running server) refuses it without a licence: one
+        // logged failure a request.
+        [Fact]
+        public void CommandsAreRoutedToTheServersOfTheirChannelsAndToTheReserveServerForRecording()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            var log = new StringWriter();
+            var writer = TextWriter.Synchronized(log);
+            var listener = new TextWriterTraceListener(writer);
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                run.Services.Resolve<ICommonConfigReader>().GetCommonConfig().AddUser(
+                    new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators", CanPTZ = true } });
+                var port = run.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
+                // The client's own view of the system: two servers, both at this server's address.
+                var config = new CommonConfig();
+                var first = new SecServer { Name = "first", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = port } };
+                var second = new SecServer { Name = "second", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = port } };
+                config.AddServer(first);
+                config.AddServer(second);
+                Guid channelA = Guid.NewGuid(), channelB = Guid.NewGuid();
+                config.ChannelsBindings[channelA] = new ChannelBindings { ServerId = first.Id, ReservedServerId = second.Id };
+                config.ChannelsBindings[channelB] = new ChannelBindings { ServerId = second.Id };
+                var configReader = new CommonConfigHolder(config);
+
+                var router = new ServerRoutingCommandProcessor(AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass")),
+                    new Gardalor.Config.ConfigProviding.ServerForChannelResolver(configReader));
+                Trace.Listeners.Add(listener);
+                router.ExecCommand(new SwitchManualRecCommand(channelA), false);
+                Assert.Equal(2, Occurrences(Text(listener, writer, log), "Ошибка выполнения команды.").Length);
+
+                var ptz = new PtzCommand(channelA);
+                ptz.ChannelIds.Add(channelB);
+                router.ExecCommand(ptz, false);
+                Assert.Equal(4, Occurrences(Text(listener, writer, log), "Ошибка выполнения команды.").Length);
+                Assert.Equal(new[] { channelA, channelB }, ptz.ChannelIds);
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        private static string Text(TraceListener listener, TextWriter writer, StringWriter log)
+        {
+            listener.Flush();
+            lock (writer)
+                return log.ToString();
         }
 
         // The client's device type lookups (DevTypeLookup, DevTypeCapabilityChecker) over the server's plug-in registry

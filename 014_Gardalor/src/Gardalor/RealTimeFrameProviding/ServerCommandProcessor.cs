@@ -73,6 +73,24 @@ namespace Gardalor.RealTimeFrameProviding
 		}
 
 		/// <summary>
+		/// Applies a command to the device on the thread pool; a failure is logged.
+		/// </summary>
+		public void ExecuteCommandAsync(Gardalor.IpDevices.Commands.ChannelCommand command)
+		{
+			System.Threading.ThreadPool.QueueUserWorkItem(state =>
+			{
+				try
+				{
+					ExecuteCommand(command);
+				}
+				catch (Exception ex)
+				{
+					ErrorLogger.LogException(ex, "IpDeviceCommandsService.ExecuteCommandAsync");
+				}
+			});
+		}
+
+		/// <summary>
 		/// Applies a command to the device: a digital output set goes to the digital outputs controller; an event the
 		/// channel is to raise (GenerateEventCommand) is distributed as the server's events are.
 		/// </summary>
