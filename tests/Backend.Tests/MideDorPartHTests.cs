@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Gardalor;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    [Collection("LogFacade.LogManager")] // the streams log through the host's camera log manager
+    public class MideDorPartHTests
+    {
+        // As the camera server starts a channel: the plug-in host gives the drivers their memory manager and log, and
+        // the channel's RTSP port (554 on the device) is set to the port the stand-in camera listens on.
+        private static CameraStreamBase CreateStream(Type type, int channel, int rtspPort, SubStreamParameters subParams)
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-h2-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", channel, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false,
+                new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(rtspPort, true) } }, null, null, null, false, false, false);
+            return (CameraStreamBase)Activator.CreateInstance(type, conParams, subParams);
+        }
+
+        private static byte[] Rtp(ushort seq, bool marker, byte[] payload)
+        {
+            int length = 12 + payload.Length;
+            return new byte[] { 0x24, 0, (byte)(length >> 8), (byte)length, 0x80, (byte)((marker ? 0x80 : 0) | 96), (byte)(seq >> 8), (byte)seq,
+                0, 0, 0, 0, 0x11, 0x22, 0x33, 0x44 }.Concat(payload).ToArray();
+        }
+
+        private static string ReadRequest(Stream stream)
+        {
+            var bytes = new List<byte>();
+            while (bytes.Count < 4 || !bytes.Skip(bytes.Count - 4).SequenceEqual(new byte[] { 13, 10, 13, 10 }))
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                    return null;
+                bytes.Add((byte)b);
+            }
+            return Encoding.ASCII.GetString(bytes.ToArray());
+        }
+
+        // A camera's RTSP server on loopback: answers with the given SDP and, after PLAY, sends the given RTP
+        // payloads interleaved on channel 0 (the last one of each round with the marker) until the driver hangs up.
+        private static TcpListener RtspCamera(string sdp, byte[][] frame, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        string request;
+                        while ((request = ReadRequest(stream)) != null)
+                        {
+                            lock (requests) requests.Add(request);
+                            string head = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value + "\r\n";
+                            string answer = head + "Session: 7\r\n\r\n";
+                            if (request.StartsWith("DESCRIBE"))
+                                answer = head + "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
+                            else if (request.StartsWith("SETUP"))
+                                answer = head + "Session: 7;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n";
+                            var bytes = Encoding.ASCII.GetBytes(answer);
+                            stream.Write(bytes, 0, bytes.Length);
+                            for (ushort seq = 1; request.StartsWith("PLAY"); seq += (ushort)frame.Length)
+                            {
+                                bytes = frame.SelectMany((payload, i) => Rtp((ushort)(seq + i), i == frame.Length - 1, payload)).ToArray();
+                                stream.Write(bytes, 0, bytes.Length);
+                                Thread.Sleep(50);
+                            }
+                        }
+                    }
+                }
+                catch (Exception) { } // the driver hung up or the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        // Starts the driver as the channel does, waits for its first frame and stops it; the test ends only when the
+        // driver's worker has ended.
+        private static Gardalor.Frames.RawFrame FirstFrame(CameraStreamBase driver)
+        {
+            var frames = new List<Gardalor.Frames.RawFrame>();
+            driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+            var stopped = new ManualResetEventSlim();
+            driver.Stopped += (sender, args) => stopped.Set();
+            driver.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000));
+                lock (frames) return frames[0];
+            }
+            finally
+            {
+                driver.StopSessionInternal();
+                stopped.Wait(20000);
+            }
+        }
+
+        [Fact]
+        public void IpeyeVideoStreamAsksForTheMpeg4PathAndCutsThePsiaFooterOffTheKeyFrame()
+        {
+            // The VOL header comes in the SDP's config; the I-VOP's last packet ends with the 16-byte PSIA footer
+            // ("M<+\x1A" and 12 more bytes).
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1;config=000001200086C4;\r\na=control:trackID=1\r\n";
+            var vop = new byte[] { 0, 0, 1, 0xB6, 0x10, 0x20, 0x30, 0x40, 0x50 };
+            var footer = new byte[] { 0x4D, (byte)'<', (byte)'+', 0x1A, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 };
+            var requests = new List<string>();
+            var camera = RtspCamera(sdp, new[] { vop.Concat(footer).ToArray() }, requests);
+            try
+            {
+                var driver = CreateStream(typeof(MideDor.IpeyeVideoStream), 1, ((IPEndPoint)camera.LocalEndpoint).Port,
+                    new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4 });
+                var frame = Assert.IsType<Gardalor.Frames.Video.RawMPEG4IFrame>(FirstFrame(driver));
+
+                lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/mpeg4 ", requests.First(r => r.StartsWith("DESCRIBE")));
+                // The key frame is the header block (sequence, visual object, the SDP's VOL) and the VOP without the footer.
+                var data = frame.UndecodedRefData;
+                var bytes = new byte[data.Length];
+                Buffer.BlockCopy(data.Buffer, data.Offset, bytes, 0, data.Length);
+                Assert.Equal(new byte[] { 0, 0, 1, 0xB0, 1, 0, 0, 1, 0xB5, 9, 0, 0, 1, 0x20, 0x00, 0x86, 0xC4 }.Concat(vop), bytes);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        [Fact]
+        public void MelnonexRealTimeStreamAsksForTheChannelsSecondarySubtypeAndPushesTheH264KeyFrame()
+        {
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            var sps = new byte[] { 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0 };
+            var pps = new byte[] { 0x68, 0xCE, 0x38, 0x80 };
+            var idr = new byte[] { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+            var requests = new List<string>();
+            var camera = RtspCamera(sdp, new[] { sps, pps, idr }, requests);
+            try
+            {
+                var driver = CreateStream(typeof(MideDor.MelnonexRealTimeStream), 3, ((IPEndPoint)camera.LocalEndpoint).Port,
+                    new SubStreamParameters(StreamTypes.Low) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
+                Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(FirstFrame(driver));
+
+                lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/cam/realmonitor\?channel=3&subtype=1 ", requests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+    }
+}
