@@ -162,5 +162,74 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+            // A camera's digital-input helper as an alarm stream holds it: the helper reports each input whose state
+        // changed to the stream's callback.
+        private static Basic.Device.Alarm.DigitalInputs.IDigitalInputsHelper<T> InputsHelper<T>(string typeName, List<string> signals)
+        {
+            Action<int, int> signal = (input, level) => signals.Add(input + "=" + level);
+            return (Basic.Device.Alarm.DigitalInputs.IDigitalInputsHelper<T>)Activator.CreateInstance(
+                typeof(CameraStreamBase).Assembly.GetType(typeName, true), signal);
+        }
+
+        [Fact]
+        public void DLinkNipcaInputsHelperNumbersTheInputsFromZeroAndSkipsAStateOtherThanOnOrOff()
+        {
+            var signals = new List<string>();
+            var helper = InputsHelper<string>("MideDor.DevCon.DLink.Models.DLink_NIPCA_Series.Alarm.DLink_NIPCA_IOHelper", signals);
+            helper.ProcessAlarmInData("input1=on\r\ninput2=off\r\ninput3=unknown\r\n");
+            helper.ProcessAlarmInData("input1=on\r\ninput2=on\r\n");
+            // The reply is read right to left, so the last input comes first.
+            Assert.Equal(new[] { "1=0", "0=1", "1=1" }, signals);
+        }
+
+        [Fact]
+        public void ActiInputsHelperReadsEachDiAndItsLevel()
+        {
+            var signals = new List<string>();
+            var helper = InputsHelper<string>("MideDor.DevCon.ACTi.Models.ActiCxxKxxTxx.IO.ACTi_InputsHelper", signals);
+            helper.ProcessAlarmInData("DI=1;level=0\r\nDI=2;level=1\r\n");
+            Assert.Equal(new[] { "0=0", "1=1" }, signals);
+        }
+
+        [Fact]
+        public void OmnyInputsHelperReadsThePortAndStateOfTheInnerAlarmEvent()
+        {
+            var signals = new List<string>();
+            var helper = InputsHelper<byte[]>("MideDor.DevCon.OMNY.OmnyCam.IO.DigitalInputs.OMNY_DigitalInputsHelper", signals);
+            helper.ProcessAlarmInData(Encoding.UTF8.GetBytes("event: inner/alarm/inport/2/1\r\n"));
+            Assert.Equal(new[] { "2=1" }, signals);
+        }
+
+        [Fact]
+        public void PsiaInputsHelperCountsOnlyTheInputPortsOfTheIoPortStatus()
+        {
+            var signals = new List<string>();
+            var helper = InputsHelper<string>("CameraStreaming.PsiaDigitalInputsHelper", signals);
+            helper.ProcessAlarmInData("<IOPortStatus version=\"1.0\" xmlns=\"urn:psialliance-org\">" +
+                "<IOPort><id>1</id><ioPortType>output</ioPortType><ioState>active</ioState></IOPort>" +
+                "<IOPort><id>2</id><ioPortType>input</ioPortType><ioState>inactive</ioState></IOPort>" +
+                "<IOPort><id>3</id><ioPortType>input</ioPortType><ioState>active</ioState></IOPort></IOPortStatus>");
+            Assert.Equal(new[] { "0=0", "1=1" }, signals);
+        }
+
+        [Fact]
+        public void CallevelInputsHelperPrefersTheNewApiReplyAndTakesAnUnnumberedAlarmAsInputOne()
+        {
+            var signals = new List<string>();
+            var helper = InputsHelper<string>("MideDor.DevCon.CALLEVEL.Cameras.T_Series.IO.Callevel_TSeries_InputsHelper", signals);
+            helper.ProcessAlarmInData("alarm_status=on\r\n");
+            helper.ProcessAlarmInData("alarm3_status=on {\"alarm_in.2.info.status\":[\"on\"]}");
+            Assert.Equal(new[] { "0=1", "1=1" }, signals);
+        }
+
+        [Fact]
+        public void GarvolixInputsHelperReleasesEveryActivatedInputWhenTheCameraHasNoAlarmInfo()
+        {
+            var signals = new List<string>();
+            var helper = InputsHelper<string>("MideDor.DevCon.GarvoLix.Models.GarvoLix_IPC43WDN.IO.DigitalInputs.GARVOLIX_IPC43WDN_IOHelper", signals);
+            helper.ProcessAlarmInData("alarmFlag=true alarmType=alarmIO sourceID=1\nalarmFlag=true alarmType=alarmIO sourceID=2");
+            helper.ProcessAlarmInData("Not Find AlarmInfo");
+            Assert.Equal(new[] { "0=1", "1=1", "0=0", "1=0" }, signals);
+        }
     }
 }
