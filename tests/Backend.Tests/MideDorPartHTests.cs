@@ -231,5 +231,140 @@ namespace Backend.Tests
             helper.ProcessAlarmInData("Not Find AlarmInfo");
             Assert.Equal(new[] { "0=1", "1=1", "0=0", "1=0" }, signals);
         }
+            // A camera's web server on 127.0.0.1: reads each request with its body (one a connection) and answers with the
+        // body that answer gives for the request line and body.
+        private static TcpListener HttpCamera(Func<string, string, string> answer, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var head = ReadRequest(stream);
+                            var length = Regex.Match(head, @"Content-Length:\s*(\d+)", RegexOptions.IgnoreCase);
+                            var body = new byte[length.Success ? int.Parse(length.Groups[1].Value) : 0];
+                            for (int read = 0; read < body.Length;)
+                                read += stream.Read(body, read, body.Length - read);
+                            string text = Encoding.UTF8.GetString(body);
+                            lock (requests) requests.Add(head + text);
+                            string reply = answer(head.Split('\r')[0], text);
+                            var bytes = Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + Encoding.UTF8.GetByteCount(reply) + "\r\nConnection: close\r\n\r\n" + reply);
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        // A camera's output controller as the channel creates it for the camera at the given address.
+        private static global::DigitalOutputsControllerBase OutputController(string typeName, TcpListener camera)
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-h2-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            return (global::DigitalOutputsControllerBase)Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType(typeName, true), conParams);
+        }
+
+        [Fact]
+        public void PsiaOutputControllerTriggersTheListedOutputAndReadsTheOutputStates()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera((line, body) =>
+            {
+                if (line.StartsWith("GET /PSIA/System/IO/outputs "))
+                    return "<IOPorts version=\"1.0\" xmlns=\"urn:psialliance-org\"><IOPort><id>7</id></IOPort><IOPort><id>9</id></IOPort></IOPorts>";
+                if (line.StartsWith("GET /PSIA/System/IO/status "))
+                    return "<IOPortStatusList xmlns=\"urn:psialliance-org\">" +
+                        "<IOPortStatus><id>1</id><ioPortType>input</ioPortType><ioState>active</ioState></IOPortStatus>" +
+                        "<IOPortStatus><id>7</id><ioPortType>output</ioPortType><ioState>inactive</ioState></IOPortStatus>" +
+                        "<IOPortStatus><id>9</id><ioPortType>output</ioPortType><ioState>active</ioState></IOPortStatus></IOPortStatusList>";
+                return "<ResponseStatus><statusCode>1</statusCode></ResponseStatus>";
+            }, requests);
+            try
+            {
+                var controller = OutputController("CameraStreaming.PsiaOutputController", camera);
+                controller.Reinitialization();
+                controller.SetOutput(1, 1);
+                var states = controller.GetOutputsStates();
+
+                lock (requests)
+                {
+                    var trigger = Assert.Single(requests, r => r.StartsWith("PUT "));
+                    Assert.StartsWith("PUT /PSIA/System/IO/outputs/9/trigger ", trigger);
+                    Assert.Contains("<outputState>high</outputState><pulseDuration>15000</pulseDuration>", trigger);
+                }
+                // The states are numbered among the outputs only.
+                Assert.Equal(new[] { "0=0", "1=1" }, states.Select(p => p.Index + "=" + p.Value));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        [Fact]
+        public void CameraAlarmOutputControllerLogsInAndSwitchesTheOutputUnderItsSession()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera((line, body) => line.StartsWith("POST /goform/WEB_UsrLoginProc ")
+                ? "<script>var vID = \"4711\";</script>" : "nRet=0", requests);
+            try
+            {
+                OutputController("CameraStreaming.CameraAlarmOutputController", camera).SetOutput(1, 1);
+
+                lock (requests)
+                {
+                    Assert.Contains("UserName=admin&Password=secret", requests[0]);
+                    Assert.StartsWith("POST /asppage/common/Ajax_getAlarm_Request.asp ", requests[1]);
+                    // The device numbers its outputs from one.
+                    Assert.EndsWith("AlarmOutFlag=1&AlarmOutId=2&AlarmOutDeviceType=1&ID=4711", requests[1]);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        [Fact]
+        public void CameraAlarmOutputControllerFailsWhenTheCameraRefusesTheSwitch()
+        {
+            var camera = HttpCamera((line, body) => line.StartsWith("POST /goform/WEB_UsrLoginProc ")
+                ? "var vID = \"12\";" : "nRet=-1", new List<string>());
+            try
+            {
+                var controller = OutputController("CameraStreaming.CameraAlarmOutputController", camera);
+                var error = Assert.ThrowsAny<ApplicationException>(() => controller.SetOutput(0, 0));
+                Assert.Equal("DigitalOutputsControllerException", error.GetType().Name);
+                Assert.Contains("nRet=-1", error.Message);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        [Fact]
+        public void CgiOutputControllerClosesOutputO0ForStateOne()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera((line, body) => "OK", requests);
+            try
+            {
+                OutputController("CameraStreaming.CgiOutputController", camera).SetOutput(3, 1);
+
+                lock (requests) Assert.StartsWith("GET /asp/config.cgi?action=update&Output.O0.Active=closed ", Assert.Single(requests));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }

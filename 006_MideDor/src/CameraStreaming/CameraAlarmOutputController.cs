@@ -21,7 +21,7 @@ namespace CameraStreaming
 
         #region Public Constructors
 
-        public CameraAlarmOutputController(ConnectionParameters connectionParameters)
+        public CameraAlarmOutputController(ConnectionParameters connectionParameters) : base(connectionParameters)
         {
             ConParams = connectionParameters;
             Capabilities.OutputsStatesRequestSupported = false;
