@@ -366,5 +366,80 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+            // An ICP DAS module's Modbus TCP server on loopback: answers read discrete inputs (function 2) with the given
+        // input byte and records each request.
+        private static TcpListener ModbusModule(byte inputs, List<byte[]> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                        while (true)
+                        {
+                            var header = new byte[7];
+                            for (int got = 0; got < 7;)
+                            {
+                                int n = stream.Read(header, got, 7 - got);
+                                if (n <= 0) return;
+                                got += n;
+                            }
+                            var pdu = new byte[((header[4] << 8) | header[5]) - 1];
+                            for (int got = 0; got < pdu.Length; got += stream.Read(pdu, got, pdu.Length - got)) { }
+                            lock (requests) requests.Add(header.Concat(pdu).ToArray());
+                            var answer = pdu[0] == 2 ? new byte[] { 2, 1, inputs } : new byte[] { (byte)(pdu[0] | 0x80), 1 };
+                            var reply = header.Take(4).Concat(new byte[] { 0, (byte)(answer.Length + 1), header[6] }).Concat(answer).ToArray();
+                            stream.Write(reply, 0, reply.Length);
+                        }
+                }
+                catch (Exception) { } // the stream hung up or the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void IcpDasAlarmStreamPollsTheModulesInputsOverModbusAndRaisesTheClosedOnes()
+        {
+            // The module's pages give 8 inputs, 4 outputs and unit 5; of its inputs the first and third are closed.
+            var pages = HttpCamera((line, body) => line.StartsWith("GET /cgi_get?page=javahmi.htm ")
+                ? "<script>var dich : 8; DOCH=4;</script>" : "<script>AO[271] = 5;</script>", new List<string>());
+            var modbusRequests = new List<byte[]>();
+            var module = ModbusModule(0x05, modbusRequests);
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-h2-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)pages.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, true, false,
+                new Dictionary<int, ExternalNetworkPortInfo> { { 502, new ExternalNetworkPortInfo(((IPEndPoint)module.LocalEndpoint).Port, true) } }, null, null, null, false, false, false);
+            var stream = new MideDor.DevCon.ICP_DAS.IO.ICPAlarmSubStream(conParams, new SubStreamParameters(StreamTypes.Main));
+            var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+            stream.EventReceived += (sender, e) =>
+            {
+                var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                if (input != null)
+                    lock (events) events.Add(input);
+            };
+            var stopped = new ManualResetEventSlim();
+            stream.Stopped += (sender, args) => stopped.Set();
+            stream.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 8; }, 10000));
+                lock (events)
+                    Assert.Equal(new[] { "1=1", "2=0", "3=1", "4=0", "5=0", "6=0", "7=0", "8=0" },
+                        events.Take(8).Select(e => e.InputNumber + "=" + e.Level).OrderBy(x => int.Parse(x.Split('=')[0])));
+                // Read discrete inputs of unit 5: from address 0, eight of them.
+                lock (modbusRequests) Assert.Equal(new byte[] { 0, 6, 5, 2, 0, 0, 0, 8 }, modbusRequests[0].Skip(4).ToArray());
+            }
+            finally
+            {
+                stream.StopSessionInternal();
+                stopped.Wait(20000);
+                pages.Stop();
+                module.Stop();
+            }
+        }
     }
 }
