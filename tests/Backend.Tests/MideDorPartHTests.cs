@@ -441,5 +441,51 @@ namespace Backend.Tests
                 module.Stop();
             }
         }
+            // Starts an analyst stream as the channel does and collects its events of type T until the first one came.
+        private static T FirstEvent<T>(string typeName) where T : class
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-h2-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:80", 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            var stream = (CameraStreamBase)Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType(typeName, true), conParams, new SubStreamParameters(StreamTypes.Main));
+            var events = new List<T>();
+            stream.EventReceived += (sender, e) =>
+            {
+                var found = e.Event as T;
+                if (found != null)
+                    lock (events) events.Add(found);
+            };
+            var stopped = new ManualResetEventSlim();
+            stream.Stopped += (sender, e) => stopped.Set();
+            stream.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 4000));
+                lock (events) return events[0];
+            }
+            finally
+            {
+                stream.StopSessionInternal();
+                stopped.Wait(20000);
+            }
+        }
+
+        [Fact]
+        public void SmokeAndFogAnalystReportsSmokeAndFog()
+        {
+            Assert.NotNull(FirstEvent<Basic.Device.Analysts.SmokeAndFogDetection.CameraBuiltInSmokeAndFogDetectionEvent>("MideDor.SmokeAndFogAnalyst"));
+        }
+
+        [Fact]
+        public void ThermalAlarmAnalystReportsATemperatureOf35To40DegreesInAZoneInsideTheFrame()
+        {
+            var alarm = FirstEvent<Basic.Device.Analysts.ThermalAlarm.CameraBuiltInThermalAlarmEvent>("MideDor.ThermalAlarmAnalyst");
+            Assert.InRange(alarm.Temperature, 35.0, 40.0);
+            Assert.InRange(alarm.AlarmZoneLeft, 0.0, 1.0);
+            Assert.InRange(alarm.AlarmZoneTop, 0.0, 1.0);
+            Assert.True(alarm.AlarmZoneLeft + alarm.AlarmZoneWidth <= 1.0 + 1e-9);
+            Assert.True(alarm.AlarmZoneTop + alarm.AlarmZoneHeight <= 1.0 + 1e-9);
+        }
     }
 }
