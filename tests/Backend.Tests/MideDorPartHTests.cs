@@ -487,5 +487,37 @@ namespace Backend.Tests
             Assert.True(alarm.AlarmZoneLeft + alarm.AlarmZoneWidth <= 1.0 + 1e-9);
             Assert.True(alarm.AlarmZoneTop + alarm.AlarmZoneHeight <= 1.0 + 1e-9);
         }
+            [Fact]
+        public void PtzControlDriverZoomsAndStopsTurnsAutofocusOffForAFocusMoveAndGoesToPresetsNumberedFromOne()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera((line, body) => "OK", requests);
+            try
+            {
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                    "admin", "secret", false, true, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var ptz = new CameraStreaming.PtzControlDriver(conParams);
+                ptz.Reinitialization();
+                ptz.ContiniousZoomIn(30);
+                ptz.ContiniousFocusNear(20);
+                ptz.Stop();
+                ptz.SetPresetPosition(0);
+
+                lock (requests)
+                    Assert.Equal(new[]
+                    {
+                        "GET /cgi-bin/com/ptz.cgi?continuouszoommove=30 ",
+                        "GET /cgi-bin/com/ptz.cgi?autofocus=off ",
+                        "GET /cgi-bin/com/ptz.cgi?continuousfocusmove=-20 ",
+                        "GET /cgi-bin/com/ptz.cgi?continuouszoommove=0 ",
+                        "GET /cgi-bin/com/ptz.cgi?continuousfocusmove=0 ",
+                        "GET /cgi-bin/com/ptz.cgi?gotoserverpresetno=1 ",
+                    }, requests.Select(r => r.Substring(0, r.IndexOf("HTTP/1.1", StringComparison.Ordinal))));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
