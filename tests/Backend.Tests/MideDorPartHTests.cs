@@ -519,5 +519,50 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+            [Fact]
+        public void BrinevanInputsHelperReadsEachInputTrigger()
+        {
+            var signals = new List<string>();
+            var helper = InputsHelper<string>("MideDor.DevCon.Brinevan.IO.Brinevan_IOHelper", signals);
+            helper.ProcessAlarmInData("Input1Trig = 0\r\ninput2trig=1\r\n");
+            Assert.Equal(new[] { "0=0", "1=1" }, signals);
+        }
+
+        [Fact]
+        public void TantosInputsHelperTakesOnlyTheDiStatusKeys()
+        {
+            var signals = new List<string>();
+            var helper = InputsHelper<Dictionary<string, string>>("MideDor.DevCon.Tantos.Models.TSiC211F.IO.Tantos_TSiC211F_IOBaseHelper", signals);
+            helper.ProcessAlarmInData(new Dictionary<string, string> { { "do1.status", "1" }, { "di2.status", "1" }, { "di1.status", "0" } });
+            Assert.Equal(new[] { "1=1", "0=0" }, signals);
+        }
+
+        // The older helpers keep a state for each of the camera's inputs and report only a change of it.
+        private static Basic.Device.Alarm.DigitalInputs.IDigitalInputsHelper<string> OldInputsHelper(string typeName, int inputs, List<string> signals)
+        {
+            Action<int, int> signal = (input, level) => signals.Add(input + "=" + level);
+            return (Basic.Device.Alarm.DigitalInputs.IDigitalInputsHelper<string>)Activator.CreateInstance(
+                typeof(CameraStreamBase).Assembly.GetType(typeName, true), signal, inputs);
+        }
+
+        [Fact]
+        public void QborInputsHelperReportsTheInputClosedUnlessItIsOpen()
+        {
+            var signals = new List<string>();
+            var helper = OldInputsHelper("MideDor.DevCon.QBOR.Models.IO.QBOR_OD2025HD_IOHelper", 1, signals);
+            helper.ProcessAlarmInData("Input.I0.Active=openOutput.O0.Active=open");
+            helper.ProcessAlarmInData("Input.I0.Active=closedOutput.O0.Active=open");
+            helper.ProcessAlarmInData("Input.I0.Active=openOutput.O0.Active=open");
+            Assert.Equal(new[] { "0=1", "0=0" }, signals);
+        }
+
+        [Fact]
+        public void BersanInputsHelperReportsTheStateOfTheInputTheOnvifMessageNames()
+        {
+            var signals = new List<string>();
+            var helper = OldInputsHelper("MideDor.DevCon.Bersan.Models.BSI_S530.IO.BSI_S530_IOHelper", 2, signals);
+            helper.ProcessAlarmInData("<tt:Data><tt:SimpleItem Name=\"InputNumber\" Value=\"1\"/><tt:SimpleItem Name=\"State\" Value=\"true\"/></tt:Data>");
+            Assert.Equal(new[] { "1=1" }, signals);
+        }
     }
 }
