@@ -104,7 +104,7 @@ class BackgroundUpdatingOfSubscription : IDisposable
 
                         // An empty resource id means the server has no shared resource for this
                         // subscriber, so any writer still held from an earlier call is closed.
-                        if(result.CentralizedVideoResourceId == Guid.Empty)
+                        if(result.ParentId == Guid.Empty)
                         {
                             if(_link != null)
                             {
@@ -113,19 +113,19 @@ class BackgroundUpdatingOfSubscription : IDisposable
                                 _linkId = Guid.Empty;
                             }
                         }
-                        else if(_linkId != result.CentralizedVideoResourceId)
+                        else if(_linkId != result.ParentId)
                         {
                             if (_link != null)
                                 _link.Close();
 
-                            _link = CreateCentralizedVideoResourceDecoder(result.CentralizedVideoResourceId);
-                            _linkId = result.CentralizedVideoResourceId;
+                            _link = CreateCentralizedVideoResourceDecoder(result.ParentId);
+                            _linkId = result.ParentId;
                         }
 
-                        int decodingBuffersCount = videoResourceSetting.DecodingSubscriber.VideoSource.PostDecodingParameters.DecodingBuffersCount;
+                        int decodingBuffersCount = videoResourceSetting.DecodingSubscriber.SubscriberParams.PostDecodingParameters.DecodingBuffersCount;
 
-                        DecodedFrameReader queueOfDecodingResults = CreateVideoSourceDecodingResultQueue(result.DecodingResultBufferId,
-                                                                                                         result.NumberOfDecodingResultBuffers,
+                        DecodedFrameReader queueOfDecodingResults = CreateVideoSourceDecodingResultQueue(result.LinkedId,
+                                                                                                         result.Order,
                                                                                                          decodingBuffersCount);
                         // Add throws on a duplicate subscriber in the same batch, which goes to
                         // the cleanup below and makes the whole call fail.
@@ -183,7 +183,7 @@ class BackgroundUpdatingOfSubscription : IDisposable
                     var command = new ChannelStreamDescriptor(Guid.NewGuid(), SubscriberId, videoReousrceSetting.StreamType, videoReousrceSetting.ChannelId, videoReousrceSetting.DecodingSubscriber.SubscriberId);
                     var removeSubscriberResult = (GroupedItem)commandExecutor.Execute(command);
 
-                    if(removeSubscriberResult.SubscriberId != videoReousrceSetting.DecodingSubscriber.SubscriberId)
+                    if(removeSubscriberResult.GroupId != videoReousrceSetting.DecodingSubscriber.SubscriberId)
                     {
                         successfulRemovingSubscriber = false;
                     }

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
+using CommonTools.DataQueue;
 
 using Gardalor;
 using Gardalor.Config;
@@ -23,7 +24,7 @@ internal class SharedMemoryFrameWriter : IQueueWriter<FrameRef>, IFrameDecodingS
     private readonly RotationModes _rotationMode;
     private readonly Guid _sourceId;
     private readonly ChannelStreamTypes _streamType;
-    private DecodingServerConnector _connector;
+    private BackgroundUpdatingOfSubscription _connector;
     private bool _isDisposed;
     private RawFrameWriter _rawFrameWriter;
     private int _subscribersChanged;
@@ -52,7 +53,7 @@ internal class SharedMemoryFrameWriter : IQueueWriter<FrameRef>, IFrameDecodingS
         _rotationMode = rotationMode;
         _frameQueue = new DependentFrameQueue(maxRawFramesInQueue, 5000, false);
         _logger = ErrorLogger.GetLogger("SharedMemoryDecoding");
-        _connector = new DecodingServerConnector(_logger);
+        _connector = new BackgroundUpdatingOfSubscription(_logger);
         new Thread(RunFrameDecoding)
         {
             IsBackground = true,
@@ -95,6 +96,10 @@ internal class SharedMemoryFrameWriter : IQueueWriter<FrameRef>, IFrameDecodingS
         return _instanceId;
     }
 
+    // The decoding system's queue id and subscriber-removed event, in the form the interface declares them.
+    Guid IFrameDecodingSystem.FrameQueueId => GetInstanceId();
+    event StreamTypeChangedHandler IFrameDecodingSystem.SubscriberUnsubscribed { add { AddSubscriberRemovedHandler(value); } remove { RemoveSubscriberRemovedHandler(value); } }
+
     public void SetInstanceId(Guid instanceId)
     {
         _instanceId = instanceId;
@@ -132,14 +137,14 @@ internal class SharedMemoryFrameWriter : IQueueWriter<FrameRef>, IFrameDecodingS
 
     public DecodedAsyncDistributor Subscribe(IFrameSubscriber subscriber)
     {
-        var limiter = new ConcurrentFrameLimiter(subscriber.Settings.MaxConcurrentUsedDecodedFrame);
+        var limiter = new ConcurrentFrameLimiter(subscriber.SubscriberParams.MaxConcurrentUsedDecodedFrame);
         AddSubscriber(limiter, subscriber);
         return limiter;
     }
 
     public FrameDecoder GetStatistics(IFrameSubscriber subscriber)
     {
-        var store = new DecodedFrameStore(subscriber.Settings.MaxConcurrentUsedDecodedFrame);
+        var store = new DecodedFrameStore(subscriber.SubscriberParams.MaxConcurrentUsedDecodedFrame);
         AddSubscriber(store, subscriber);
         return store;
     }
@@ -281,7 +286,7 @@ internal class SharedMemoryFrameWriter : IQueueWriter<FrameRef>, IFrameDecodingS
             {
                 try
                 {
-                    DecodedFrameReadResult readResult;
+                    DecodedFrameReadingResult readResult;
                     if (pair.Value.TryReadFrame(out readResult))
                     {
                         _idleStopwatch.Restart();
@@ -368,7 +373,7 @@ internal class SharedMemoryFrameWriter : IQueueWriter<FrameRef>, IFrameDecodingS
         _readers.Clear();
         _connector.Dispose();
         // A fresh connector is created because the old one is disposed and is not reused.
-        _connector = new DecodingServerConnector(_logger);
+        _connector = new BackgroundUpdatingOfSubscription(_logger);
         _idleStopwatch.Restart();
     }
 

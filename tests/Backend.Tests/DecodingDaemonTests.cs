@@ -150,7 +150,7 @@ namespace Backend.Tests
         // A stopped decoding server closes its command channel in the background (SharedMemoryCommandsListener), and
         // closing it marks the channel's memory as closed for whoever has it open under that name then. Waits (at most
         // 10 s) until no channel is open or the open one is marked closed, so no server of another test is closed by it.
-        static void WaitUntilNoCommandChannelIsOpen()
+        internal static void WaitUntilNoCommandChannelIsOpen()
         {
             var memory = new LocalSharedMemoryProvider();
             var waited = Stopwatch.StartNew();
