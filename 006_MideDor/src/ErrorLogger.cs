@@ -45,6 +45,12 @@ public static class ErrorLogger
 		GetLogger(CommonLogName).LogInfo(info);
 	}
 
+	/// <summary>A warning in the common log (the loggers have no level of their own for it: it is logged as information).</summary>
+	public static void Warning(string info)
+	{
+		GetLogger(CommonLogName).LogInfo(info);
+	}
+
 	public static void LogError(string info)
 	{
 		GetLogger(CommonLogName).LogError(info);

@@ -28,7 +28,7 @@ internal class SharedMemoryDecodingSystemFactory : IDisposable, IDecodingSystemF
         {
             if (FrameRateHelper.CheckForchangeValueHasPassedTimeout(startTime, StopTimeoutMs))
             {
-                ErrorLogger.LogMessage("Не дождались завершения всех систем декодирования через разделяемую память");
+                ErrorLogger.Warning("Не дождались завершения всех систем декодирования через разделяемую память");
                 // On timeout it returns after only a warning, so writers that are still active are
                 // left running.
                 return;
