@@ -72,6 +72,7 @@ namespace Backend.Tests
         [Fact]
         public void ProgramStartsTheServerAndStopsWhenNoClientApplicationRuns()
         {
+            DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
             var embedded = AppMutexChecker.IsAppRunning("Global\\DecodingServerEmbeddedMutex");
             var run = CameraServiceFactory.RunService<ServerServicesModule>(new EmbeddedServerWatchdog(), new CommandLineOptions(new string[0], false));
             run.Services.RegisterInstance<FrameDecodingService>(new Distributors());
@@ -89,6 +90,7 @@ namespace Backend.Tests
             finally
             {
                 run.Stop();
+                DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
             }
         }
 
@@ -99,6 +101,7 @@ namespace Backend.Tests
         [Fact]
         public void ClientSubscribesThroughTheCommandChannelAndReadsWhatTheServerWrites()
         {
+            DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
             var decoding = new Distributors();
             var memory = new LocalSharedMemoryProvider();
             using (var server = new RawFrameProviderService(decoding).CreateLocalProvider())
@@ -146,6 +149,7 @@ namespace Backend.Tests
                 Assert.Equal(subscriberId, removed.GroupId);
                 Assert.True(decoding.DistributorDisposed);
             }
+            DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
         }
     }
 }
