@@ -18,7 +18,7 @@ public class DependentFrameQueue : DataQueue<FrameRef>
 		bool shrinked = false;
 		while (Items.Count > MaxItemsSize)
 		{
-			Items.Dequeue().Dispose();
+			Items.Dequeue()?.Dispose();
 			shrinked = true;
 		}
 		return shrinked;
@@ -26,8 +26,9 @@ public class DependentFrameQueue : DataQueue<FrameRef>
 
 	protected override void _Clear()
 	{
+		// A null item is the wake-up a decoding system enqueues when it stops (SharedMemoryFrameWriter.Dispose).
 		foreach (var frame in Items)
-			frame.Dispose();
+			frame?.Dispose();
 		Items.Clear();
 	}
 }

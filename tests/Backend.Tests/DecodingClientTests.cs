@@ -80,9 +80,16 @@ namespace Backend.Tests
                     Assert.Equal(subscriberId, decoding.Subscriber.SubscriberId);
                     Assert.Equal(channelId, Assert.IsType<RawFramesReader>(decoding.Provider).SourceId);
 
-                    decoding.Distributor.OnFrameDecoded(DecodedFrameStatus.CanNotDecode, null);
-                    Tuple<DecodedFrameStatus, IDecodedFrame> received;
-                    Assert.True(statuses.TryTake(out received, 5000));
+                    // The server's subscriber takes what the distributor hands once the attach has finished on the
+                    // server (the distributor is made first), so the status is handed again until one arrives.
+                    Tuple<DecodedFrameStatus, IDecodedFrame> received = null;
+                    var sending = Stopwatch.StartNew();
+                    while (received == null && sending.ElapsedMilliseconds < 5000)
+                    {
+                        decoding.Distributor.OnFrameDecoded(DecodedFrameStatus.CanNotDecode, null);
+                        statuses.TryTake(out received, 200);
+                    }
+                    Assert.NotNull(received);
                     Assert.Equal(DecodedFrameStatus.CanNotDecode, received.Item1);
                     Assert.Null(received.Item2);
                 }
@@ -93,6 +100,21 @@ namespace Backend.Tests
                 Assert.True(decoding.DistributorDisposed.Wait(5000));
             }
             DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
+        }
+
+        // A client's decoding system disposed at once, before its thread has taken a frame: the thread stops and says
+        // so, though its queue then holds the null that Dispose puts in to wake it (clearing the queue passes over it).
+        [Fact]
+        public void ClientsDecodingSystemDisposedAtOnceStops()
+        {
+            var subscriber = DecodingSubscriberFactory.GetDecodingSystemSubscriber(new VideoRenderParams(), Guid.NewGuid(),
+                new Int32Size(32, 16), RotationModes.Default, IppScaleQuality.Linear);
+            var system = (SharedMemoryFrameWriter)new SharedMemoryDecodingSystemFactory().CreateDecodingSystem(
+                ChannelStreamTypes.Primary, Guid.NewGuid(), 10, RotationModes.Default, subscriber);
+            var stopped = new ManualResetEventSlim();
+            system.Stopped += (sender, e) => stopped.Set();
+            system.Dispose();
+            Assert.True(stopped.Wait(5000));
         }
     }
 }
