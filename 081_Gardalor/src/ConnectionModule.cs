@@ -3,7 +3,7 @@ using Gardalor.ClientServer.WebSockets;
 
 /// <summary>
 /// The server's client connections: the server's channels as the processors read them (and which server holds a channel); the authorizator of its users over the configuration and the validator of their requests' rights (RequestAccessValidator); the raw (HTTP) request manager and the raw request processors it serves (the Client API's REST resources by their resolvers);
-/// the binary requests' processors (the server's status, its drives for the archive and the check of a drive's folder for an archive); the clients connected (ClientConnectionsService); the web-socket command processors' registry, their factory and the messages to clients.
+/// the binary requests' processors (the server's status, its drives for the archive and the check of a drive's folder for an archive); the clients connected (ClientConnectionsService); the web-socket command processors' registry, their factory and the messages to clients (a keep-alive; the cameras' stream statistics, StreamsStatisticsService).
 /// </summary>
 public class ConnectionModule : RegistrationModule
 {
@@ -25,6 +25,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<Gardalor.Rest.IRestResourcesResolver, ConfigDescriptionRestResourcesResolver>();
 		// Where the gateway is, for the raw requests passed on to it.
 		registry.Register<VideoServerProvider, VideoServerProvider>();
+		// The cameras' stream statistics a web-socket client asks for, read from this server's own HTTP API.
+		registry.Register<ICameraStatisticsService, StreamsStatisticsService>();
 	}
 
 	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -56,6 +58,7 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<GetLogsRequestProcessor>();
 		registry.Register<ChannelStatisticRequestProcessor>();
 		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.KeepAliveCommandProcessor>();
+		registry.Register<Gardalor.ClientServer.Owin.WebSockets.CommandProcessors.GetStreamsStatisticsCommandProcessor>();
 		registry.Register<StatusRequestProcessor>();
 		registry.Register<DrivesInfoRequestProcessor>();
 		registry.Register<CheckLogicDriveRequestProcessor>();

@@ -1,12 +1,33 @@
 using Newtonsoft.Json;
 
 /// <summary>
-/// The JSON text of an object as the server's answers carry it, indented when asked.
+/// The JSON text of an object as the server's answers carry it, indented when asked; a request's JSON body
+/// (WrapIntoJson) and an answer read back from its JSON text (TryWrapFromStringValuedJson: null when the text is no
+/// JSON of the type).
 /// </summary>
 public static class JsonHelper
 {
 	public static string Serialize(object value, bool indented = false)
 	{
 		return JsonConvert.SerializeObject(value, indented ? Formatting.Indented : Formatting.None);
+	}
+
+	public static string WrapIntoJson(object value)
+	{
+		return Serialize(value);
+	}
+
+	public static T TryWrapFromStringValuedJson<T>(string json) where T : class
+	{
+		if (string.IsNullOrWhiteSpace(json))
+			return null;
+		try
+		{
+			return JsonConvert.DeserializeObject<T>(json);
+		}
+		catch (JsonException)
+		{
+			return null;
+		}
 	}
 }

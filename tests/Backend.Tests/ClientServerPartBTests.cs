@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Gardalor;
+using Gardalor.ClientServer.WebSockets;
+using Gardalor.ConfigProviding;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // 081's web-socket stream-statistics command on the running server (as ServerInfoAndTimeRequestsTests runs it):
+    // ConnectionModule registers the command's processor and StreamsStatisticsService, which asks this server's own
+    // HTTP API (127.0.0.1, the configured client-server port) for the cameras' statistics.
+    [Collection("Environment.ExitCode")]
+    public class ClientServerPartBTests
+    {
+        private sealed class Connection : ConnectionController
+        {
+            public readonly List<CommandResponse> Sent = new List<CommandResponse>();
+            public Guid GetClientId() { return Guid.NewGuid(); }
+            public AuthInfo GetAuthInfo() { return AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass")); }
+            public Task SendResponseAsync(CommandResponse response) { lock (Sent) Sent.Add(response); return Task.CompletedTask; }
+            public Task CloseConnectionAsync(WebSocketCloseStatus closeStatus, string statusDescription) { return Task.CompletedTask; }
+        }
+
+        [Fact]
+        public void TheStreamStatisticsCommandReportsEachCameraWaitingWhileTheServersApiGivesNoStatistics()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                Assert.True(run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() > 0);
+
+                var processors = run.Services.Resolve<ICommandProcessor>();
+                var connection = new Connection();
+                var requestId = Guid.NewGuid();
+                var cameras = new[] { Guid.NewGuid(), Guid.NewGuid() };
+                var command = "{\"requestId\":\"" + requestId + "\",\"commandType\":9,\"parameters\":{\"camerasIds\":[\"" + cameras[0] + "\",\"" + cameras[1] + "\"]}}";
+                try
+                {
+                    // The server's API has no "streamsstatistics" method: the answer is no statistics, so each camera
+                    // asked for is reported waiting, with a success code.
+                    Assert.True(processors.ProcessCommand(CommandType.GetStreamsStatistics, connection).ProcessCommandAsync(command).Wait(20000));
+                }
+                finally
+                {
+                    processors.ShutdownAsync().Wait();
+                }
+
+                var answer = Assert.Single(connection.Sent);
+                Assert.Equal(requestId, answer.RequestId);
+                Assert.Equal(MessageCode.Success, answer.MessageCode);
+                var statistics = (JArray)JObject.Parse(Encoding.UTF8.GetString(answer.Payload))["CamerasStatistics"];
+                Assert.Equal(2, statistics.Count);
+                Assert.Equal(cameras[0], (Guid)statistics[0]["CameraId"]);
+                Assert.Equal("Waiting", (string)statistics[0]["Status"]);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+    }
+}
