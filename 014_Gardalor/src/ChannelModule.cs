@@ -8,7 +8,8 @@
 /// a client has the server distribute (GenerateSystemEventsRequestProcessor); who the server is, for anyone who asks
 /// (ServerInfoRequestProcessor); a super user's request that the server set its clock by the client's computer
 /// (SyncTimeRequestProcessor); a client's batch of events its channels are to raise (MultipleCommandsRequestProcessor);
-/// a client still taking a channel's multicast stream (KeepAliveMulticastRequestProcessor).
+/// a client still taking a channel's multicast stream (KeepAliveMulticastRequestProcessor); the stream sizes of the
+/// running cameras (CameraStreamsInfoRequestProcessor).
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
@@ -33,5 +34,6 @@ public class ChannelModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.SyncTimeRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.MultipleCommandsRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.KeepAliveMulticastRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.CameraStreamsInfoRequestProcessor>();
 	}
 }

@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Net;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Gardalor;
+using Gardalor.ClientServer;
 using Gardalor.ClientServer.WebSockets;
+using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -62,6 +66,40 @@ namespace Backend.Tests
                 Assert.Equal(2, statistics.Count);
                 Assert.Equal(cameras[0], (Guid)statistics[0]["CameraId"]);
                 Assert.Equal("Waiting", (string)statistics[0]["Status"]);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+    
+
+        [Fact]
+        public void ACameraStreamsInfoRequestIsAnsweredWithTheRunningCamerasOnly()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.AddUser(new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } });
+                var op = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+
+                // Registered (not 404), but it needs the licence.
+                var refused = Assert.Throws<WebException>(() => ServerExecutor.Send(new CameraStreamsInfoRequest(url, op)));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+
+                // Through the server's locator: one answer, with no camera while none runs (no key, no channel).
+                var locator = run.Services.Resolve<IRequestProcessorLocator>();
+                var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50126), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
+                var request = new CameraStreamsInfoRequest(url, op);
+                var answer = Assert.IsType<CameraStreamsInfoRequestResponse>(Assert.Single(locator.ProcessRequest(request, new RequestParameters(client, null, null, null, null, op, null)).Process(request).Cast<object>()));
+                Assert.Empty(answer.CamerasStreamsInfo);
             }
             finally
             {
