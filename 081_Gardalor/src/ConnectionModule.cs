@@ -3,7 +3,8 @@ using Gardalor.ClientServer.WebSockets;
 
 /// <summary>
 /// The server's client connections: the server's channels as the processors read them (and which server holds a channel); the authorizator of its users over the configuration and the validator of their requests' rights (RequestAccessValidator); the raw (HTTP) request manager and the raw request processors it serves (the Client API's REST resources by their resolvers);
-/// the binary requests' processors (the server's status, its drives for the archive and the check of a drive's folder for an archive); the clients connected (ClientConnectionsService); the web-socket command processors' registry, their factory and the messages to clients (a keep-alive; the cameras' stream statistics, StreamsStatisticsService).
+/// the binary requests' processors (the server's status, its drives for the archive and the check of a drive's folder for an archive); the clients connected (ClientConnectionsService); the web-socket command processors' registry, their factory and the messages to clients (a keep-alive; the cameras' stream statistics, StreamsStatisticsService; the remote clients' connections another
+/// server counts here, ClientConnectionManager).
 /// </summary>
 public class ConnectionModule : RegistrationModule
 {
@@ -27,6 +28,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<VideoServerProvider, VideoServerProvider>();
 		// The cameras' stream statistics a web-socket client asks for, read from this server's own HTTP API.
 		registry.Register<ICameraStatisticsService, StreamsStatisticsService>();
+		// The remote clients' connections other servers count here, per user, against the group's limit.
+		registry.Register<IRemoteClientRegistry, ClientConnectionManager>();
 	}
 
 	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -59,6 +62,9 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<ChannelStatisticRequestProcessor>();
 		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.KeepAliveCommandProcessor>();
 		registry.Register<Gardalor.ClientServer.Owin.WebSockets.CommandProcessors.GetStreamsStatisticsCommandProcessor>();
+		registry.Register<Gardalor.Network.WebSockets.Dto.TryAddClientConnectionCommandProcessor>();
+		registry.Register<Gardalor.Network.WebSockets.ForceAddClientConnectionsCommandProcessor>();
+		registry.Register<Gardalor.Network.WebSockets.RemoveClientsConnectionsCommandProcessor>();
 		registry.Register<StatusRequestProcessor>();
 		registry.Register<DrivesInfoRequestProcessor>();
 		registry.Register<CheckLogicDriveRequestProcessor>();

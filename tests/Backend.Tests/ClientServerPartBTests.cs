@@ -107,5 +107,59 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
+    
+
+        // A remote client connection another server counts here (web-socket commands through the running server's
+        // command processors): a user's clients are taken up to the group's limit; a client already counted is taken
+        // again; a removed connection frees its place.
+        [Fact]
+        public void RemoteClientConnectionsAreCountedPerUserUpToTheGroupsLimit()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var processors = run.Services.Resolve<ICommandProcessor>();
+                var connection = new Connection();
+                var server = Guid.NewGuid();
+                var first = Guid.NewGuid();
+                var second = Guid.NewGuid();
+                Func<Guid, bool> tryAdd = client =>
+                {
+                    var id = Guid.NewGuid();
+                    var json = "{\"requestId\":\"" + id + "\",\"commandType\":10,\"serverId\":\"" + server + "\",\"clientId\":\"" + client
+                        + "\",\"user\":{\"Name\":\"op\",\"Group\":{\"Name\":\"Operators\",\"LimitOfClientConnectionsPerUser\":1}}}";
+                    Assert.True(processors.ProcessCommand(CommandType.TryAddClientConnection, connection).ProcessCommandAsync(json).Wait(5000));
+                    CommandResponse answer;
+                    lock (connection.Sent)
+                        answer = Assert.Single(connection.Sent, r => r.RequestId == id);
+                    Assert.Equal(MessageCode.Result, answer.MessageCode);
+                    return (bool)JObject.Parse(Encoding.UTF8.GetString(answer.Payload))["IsAddedClientConnection"];
+                };
+                try
+                {
+                    Assert.True(tryAdd(first));
+                    Assert.True(tryAdd(first));
+                    Assert.False(tryAdd(second));
+
+                    var removeId = Guid.NewGuid();
+                    var remove = "{\"requestId\":\"" + removeId + "\",\"commandType\":12,\"serverId\":\"" + server
+                        + "\",\"expiredClientConnections\":[{\"ClientId\":\"" + first + "\",\"UserName\":\"op\"}]}";
+                    Assert.True(processors.ProcessCommand(CommandType.RemoveClientsConnections, connection).ProcessCommandAsync(remove).Wait(5000));
+                    lock (connection.Sent)
+                        Assert.Equal(MessageCode.Success, Assert.Single(connection.Sent, r => r.RequestId == removeId).MessageCode);
+                    Assert.True(tryAdd(second));
+                }
+                finally
+                {
+                    processors.ShutdownAsync().Wait();
+                }
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
     }
 }

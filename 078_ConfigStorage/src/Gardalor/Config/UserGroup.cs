@@ -49,6 +49,9 @@ namespace Gardalor.Config
 
 		public bool CanReceiveSound { get; set; }
 
+		/// <summary>How many client computers a user of the group may be connected from at once (ClientConnectionManager).</summary>
+		public int LimitOfClientConnectionsPerUser { get; set; }
+
 		public bool CanAccessEditingAnalystPluginsInClient { get; set; }
 
 		public List<Guid> ForbiddenPlans { get; set; }
@@ -63,7 +66,8 @@ namespace Gardalor.Config
 				&& other.CanBrowsingVideowall == CanBrowsingVideowall
 				&& other.MessengerCanReceiveMessages == MessengerCanReceiveMessages
 				&& other.CanConfigureServers == CanConfigureServers && other.CanManageRec == CanManageRec
-				&& other.CanPTZ == CanPTZ && other.CanReceiveSound == CanReceiveSound && other.ForbiddenPlans.SequenceEqual(ForbiddenPlans)
+				&& other.CanPTZ == CanPTZ && other.CanReceiveSound == CanReceiveSound
+				&& other.LimitOfClientConnectionsPerUser == LimitOfClientConnectionsPerUser && other.ForbiddenPlans.SequenceEqual(ForbiddenPlans)
 				&& other.ForbiddenAnaliticModules.SequenceEqual(ForbiddenAnaliticModules);
 		}
 
