@@ -1,23 +1,36 @@
 using System;
+using Gardalor.Config.ConfigProviding;
 using Gardalor.ConfigProviding;
 
 /// <summary>
-/// The address ("http://host:port") at which a server's HTTP API answers: the given host, on the client-server port of
-/// this server's configuration.
+/// The address ("http://host:port") at which a server's HTTP API answers: the given host, on this server's client-server
+/// port. The server's settings cache is its single-server configuration (SingleServerConfigModifier), whose port the
+/// client-server manager listens on; a cache that is only a cache gives the port of the settings it holds.
 /// </summary>
 public class ProviderUriFactory
 {
-	private readonly ISingleServerConfigReader _singleServerConfigReader;
+	private readonly IServerSettingsCache _serverSettingsCache;
 
-	public ProviderUriFactory(ISingleServerConfigReader singleServerConfigReader)
+	public ProviderUriFactory(IServerSettingsCache serverSettingsCache)
 	{
-		if (singleServerConfigReader == null)
-			throw new ArgumentNullException(nameof(singleServerConfigReader));
-		_singleServerConfigReader = singleServerConfigReader;
+		if (serverSettingsCache == null)
+			throw new ArgumentNullException(nameof(serverSettingsCache));
+		_serverSettingsCache = serverSettingsCache;
 	}
 
 	public string CreateToServer(string host)
 	{
-		return new UriBuilder(Uri.UriSchemeHttp, host, _singleServerConfigReader.GetServerPort()).Uri.GetLeftPart(UriPartial.Authority);
+		int port;
+		var configReader = _serverSettingsCache as ISingleServerConfigReader;
+		if (configReader != null)
+			port = configReader.GetServerPort();
+		else
+		{
+			var settings = _serverSettingsCache.GetCachedServerSettings();
+			if (settings == null)
+				throw new InvalidOperationException("The server's settings are not read yet: its port is unknown.");
+			port = settings.ServerPort;
+		}
+		return new UriBuilder(Uri.UriSchemeHttp, host, port).Uri.GetLeftPart(UriPartial.Authority);
 	}
 }

@@ -9,10 +9,10 @@ public class VideoServerProvider
 	private readonly GatewayAddressProvider _gatewayAddressProvider;
 	private readonly ProviderUriFactory _providerUriFactory;
 
-	public VideoServerProvider(IServerSettingsCache serverSettingsCache, Gardalor.ConfigProviding.ISingleServerConfigReader singleServerConfigReader)
+	public VideoServerProvider(IServerSettingsCache serverSettingsCache)
 	{
 		_gatewayAddressProvider = new GatewayAddressProvider(serverSettingsCache);
-		_providerUriFactory = new ProviderUriFactory(singleServerConfigReader);
+		_providerUriFactory = new ProviderUriFactory(serverSettingsCache);
 	}
 
 	public ProviderUriFactory GetProviderUriFactory()
