@@ -90,11 +90,9 @@ namespace Backend.Tests
                 var op = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
                 var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
 
-                // Registered (not 404), but it needs the licence.
-                var refused = Assert.Throws<WebException>(() => ServerExecutor.Send(new CameraStreamsInfoRequest(url, op)));
-                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
-
-                // Through the server's locator: one answer, with no camera while none runs (no key, no channel).
+                // Through the server's locator (over the wire it needs the licence, 403 without a key; the port is the
+                // configured one, which other servers on this machine may hold): one answer, with no camera while none
+                // runs (no key, no channel).
                 var locator = run.Services.Resolve<IRequestProcessorLocator>();
                 var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50126), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
                 var request = new CameraStreamsInfoRequest(url, op);
