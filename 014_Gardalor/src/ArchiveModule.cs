@@ -30,6 +30,7 @@ public class ArchiveModule : RegistrationModule
 	{
 		registry.Register<Gardalor.ClientServer.ArchiveProcessors.ArchiveDateTimeIntervalRequestProcessor>();
 		registry.Register<Gardalor.Analysis.NeuroTracking.TrackingResultSaveRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ArchiveFramesRequestProcessor>();
 	}
 }
 

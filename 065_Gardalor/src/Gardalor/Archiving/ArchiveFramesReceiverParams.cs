@@ -9,6 +9,7 @@ namespace Gardalor.Archiving
     /// the direction and speed, and how the frames may be thinned.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class ArchiveFramesReceiverParams
     {
         public ArchiveFramesReceiverParams(Guid groupId, Guid channelId, FrameLink videoLink, FrameLink soundLink,

@@ -15,7 +15,7 @@ namespace Gardalor.ClientServer
     public class ArchiveFramesRequestProcessor : StreamedRequestProcessor<ArchiveFramesRequest, object>
     {
         private readonly RequestValidator _requestValidator;
-        private readonly ICommonConfigReader _commonConfigReader;
+        private readonly ICommonConfigController _commonConfigReader;
         private readonly IAuthorizator _authorizator;
         private AuthInfo _authInfo;
         private Guid _channelId;
@@ -29,7 +29,7 @@ namespace Gardalor.ClientServer
             return "ArchiveFramesRequestProcessor";
         }
 
-        public ArchiveFramesRequestProcessor(RequestValidator requestValidator, ICommonConfigReader commonConfigReader, IAuthorizator authorizator)
+        public ArchiveFramesRequestProcessor(RequestValidator requestValidator, ICommonConfigController commonConfigReader, IAuthorizator authorizator)
         {
             _queue = new DataQueue<object>(2048);
             _requestValidator = requestValidator;

@@ -108,6 +108,30 @@ namespace Gardalor.ClientServer
             get { return _parameters == null ? null : _parameters.GetClientData(); }
         }
 
+        /// <summary>
+        /// Whether the client connected from this server's local network (a loopback, private or link-local address);
+        /// Wan for any other address and when no connection is known.
+        /// </summary>
+        protected NetworkType NetworkType
+        {
+            get
+            {
+                var client = ClientData;
+                System.Net.IPAddress address;
+                if (client == null || !System.Net.IPAddress.TryParse(client.FromHost, out address))
+                    return NetworkType.Wan;
+                if (address.IsIPv4MappedToIPv6)
+                    address = address.MapToIPv4();
+                if (System.Net.IPAddress.IsLoopback(address) || address.IsIPv6LinkLocal || address.IsIPv6SiteLocal)
+                    return NetworkType.Local;
+                var b = address.GetAddressBytes();
+                if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
+                    return (b[0] & 0xFE) == 0xFC ? NetworkType.Local : NetworkType.Wan;
+                var local = b[0] == 10 || (b[0] == 172 && (b[1] & 0xF0) == 16) || (b[0] == 192 && b[1] == 168) || (b[0] == 169 && b[1] == 254);
+                return local ? NetworkType.Local : NetworkType.Wan;
+            }
+        }
+
         /// <summary>The credentials of the request being answered.</summary>
         protected AuthInfo AuthInfo { get; private set; }
 

@@ -6,6 +6,7 @@ namespace Gardalor.Archiving
     /// A frame of a channel at a time; physicLink, when set, is the byte form of the frame's ArchivePos.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class FrameLink
     {
         public Guid srcid;
