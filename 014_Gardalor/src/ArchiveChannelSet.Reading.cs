@@ -178,6 +178,34 @@ public partial class ArchiveChannelSet
 			return FragmentMerger.MergeSameDayIntervals(intervals);
 		}
 
+		public List<RecordFragment> FindFragments(DateTime fromTimeUtc, DateTime toTimeUtc)
+		{
+			return FileStretches()
+				.Where(s => s.Item2 >= fromTimeUtc && s.Item1 <= toTimeUtc)
+				.Select(s => new RecordFragment(s.Item1 > fromTimeUtc ? s.Item1 : fromTimeUtc, s.Item2 < toTimeUtc ? s.Item2 : toTimeUtc, FragmentTypes.Video))
+				.ToList();
+		}
+
+		public List<RecordFragment> FindFragmentsRude(DateTime queryTimeUtc)
+		{
+			var stretches = FileStretches();
+			var after = stretches.Where(s => s.Item1 >= queryTimeUtc).Select(s => (s.Item1 - queryTimeUtc).TotalDays).DefaultIfEmpty(double.MaxValue).Min();
+			var before = stretches.Where(s => s.Item1 < queryTimeUtc).Select(s => (queryTimeUtc - s.Item1).TotalDays).DefaultIfEmpty(double.MaxValue).Min();
+			return stretches
+				.Where(s => s.Item1 >= queryTimeUtc ? (s.Item1 - queryTimeUtc).TotalDays <= after + 1d : (queryTimeUtc - s.Item1).TotalDays <= before + 1d)
+				.Select(s => new RecordFragment(s.Item1, s.Item2, FragmentTypes.Video))
+				.ToList();
+		}
+
+		/// <summary>Each archive file's stretch of the stream (its first to its last frame), oldest first.</summary>
+		private List<Tuple<DateTime, DateTime>> FileStretches()
+		{
+			return _frames.GroupBy(f => f.Store)
+				.Select(file => Tuple.Create(file.Min(f => f.Time), file.Max(f => f.Time)))
+				.OrderBy(s => s.Item1)
+				.ToList();
+		}
+
 		/// <summary>Closes the archive files the reader has read (its streams are disposed before it).</summary>
 		public void Dispose()
 		{

@@ -31,8 +31,14 @@ public interface ArchiveSynchronizer
 /// <summary>
 /// The archive the server reads its own archive figures and its frames (ArchiveAccess) from.
 /// </summary>
-public interface ArchiveReader : ArchiveAccess
+public interface ArchiveReader : ArchiveAccess, ArchiveLimits
 {
+	/// <summary>The reader of one stream of the archive, as GetMediaReader gives it.</summary>
+	Gardalor.NewArchive.IMediaReader<MediaRequest> CreateMediaReader(MediaRequest request);
+
+	/// <summary>Where the fragments the archive failed to record are kept.</summary>
+	IErrorFragmentsSource GetErrorFragmentsSource();
+
 	/// <summary>The time of the newest record on the archive drives; null when the archive holds none.</summary>
 	DateTime? GetLastRecordTime();
 

@@ -31,6 +31,8 @@ public class ArchiveModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.ArchiveProcessors.ArchiveDateTimeIntervalRequestProcessor>();
 		registry.Register<Gardalor.Analysis.NeuroTracking.TrackingResultSaveRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ArchiveFramesRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.GetFragmentsIntervalRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.GetFragmentsRudeRequestProcessor>();
 	}
 }
 
@@ -59,6 +61,11 @@ public class ServerArchiveReader : ArchiveReader
 	public bool IsOutsideIFramesCache(Guid channelId, DateTime time) { return Archive.IsOutsideIFramesCache(channelId, time); }
 	public IMediaReader<MediaRequest> CreateStreamReader(MediaRequest request) { return Archive.CreateStreamReader(request); }
 	public IMediaReader<MediaRequest> GetMediaReader(MediaRequest request) { return Archive.GetMediaReader(request); }
+	public IMediaReader<MediaRequest> CreateMediaReader(MediaRequest request) { return Archive.CreateMediaReader(request); }
+	public IErrorFragmentsSource GetErrorFragmentsSource() { return Archive.GetErrorFragmentsSource(); }
+	public bool IsDepthLimited() { return Archive.IsDepthLimited(); }
+	public DateTime GetLimitTimeUtc() { return Archive.GetLimitTimeUtc(); }
+	public DateTime GetSpaceMaxEndTimestampUtc() { return Archive.GetSpaceMaxEndTimestampUtc(); }
 	public DependencyStream CreateSyncStreamReader(MediaStream stream, MediaRequest request) { return Archive.CreateSyncStreamReader(stream, request); }
 
 	public int LoadFramesWithDepends(FrameLink link, int offset, int objectsNum, bool forward, RawFrameWrapper[] prevFrames,

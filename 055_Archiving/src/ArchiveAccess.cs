@@ -140,5 +140,14 @@ namespace Gardalor.NewArchive
 		/// of one day joined.
 		/// </summary>
 		System.Collections.Generic.List<Gardalor.Archiving.ArchiveDateTimeInterval> FindArchiveDateTimeIntervals(DateTime fromTimeUtc, DateTime toTimeUtc);
+
+		/// <summary>The stream's recorded fragments between the two times (each archive file's stretch, cut to the times), oldest first.</summary>
+		System.Collections.Generic.List<RecordFragment> FindFragments(DateTime fromTimeUtc, DateTime toTimeUtc);
+
+		/// <summary>
+		/// The stream's fragments around the time, roughly: the files starting no further from it than the nearest file
+		/// start on the same side plus one day, each file's whole stretch, oldest first.
+		/// </summary>
+		System.Collections.Generic.List<RecordFragment> FindFragmentsRude(DateTime queryTimeUtc);
 	}
 }

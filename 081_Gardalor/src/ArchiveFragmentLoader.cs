@@ -22,7 +22,7 @@ internal class ArchiveFragmentLoader
                 errorFragments = null;
             }
 
-            using (var reader = arcUtil.GetMediaReader(new ArchiveMediaRequest(archiveType, MediaTypes.Video, id)))
+            using (var reader = arcUtil.GetMediaReader(new MediaRequest(archiveType, Gardalor.NewArchive.MediaTypes.Video, id)))
             {
                 List<RecordFragment> mediaFragments = reader.FindFragments(fromTime, toTime);
 
@@ -64,7 +64,7 @@ internal class ArchiveFragmentLoader
     {
         ArchiveReader arcUtil = ServerContext.GetArchiveUtility();
 
-        using (var reader = arcUtil.GetMediaReader(new ArchiveMediaRequest(ArchiveTypes.MainArchive, MediaTypes.Video, channelId)))
+        using (var reader = arcUtil.GetMediaReader(new MediaRequest(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channelId)))
             return reader.FindArchiveDateTimeIntervals(fromTime, toTime).Select(x =>
                 new VideoFragment(channelId,
                     new FrameLink(channelId, x.StartArchiveDateTime),

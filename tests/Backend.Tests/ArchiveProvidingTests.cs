@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using Gardalor;
@@ -6,7 +9,10 @@ using Gardalor.Archiving;
 using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
+using Gardalor.Frames;
+using Gardalor.Frames.Video;
 using Gardalor.NewArchive;
+using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
 namespace Backend.Tests
@@ -74,6 +80,159 @@ namespace Backend.Tests
             {
                 run.Terminator.Terminate(0, "test");
                 run.Stop();
+            }
+        }
+
+        [Fact]
+        public void RunningServerChecksTheArchiveRightsBeforeGivingAChannelsFragments()
+        {
+            var channel = Guid.NewGuid();
+            var day = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.SuperUser = "root";
+                config.SuperPass = MD5Helper.MD5Hash("rootpass");
+                var guards = new UserGroup { Name = "Guards" };
+                config.AddUser(new User { Name = "guard", PassHash = MD5Helper.MD5Hash("pass"), Group = guards });
+                var stored = run.Services.Resolve<IConfigServiceHost>().ConfigStorageService.GetConfig();
+                stored.ChannelsBindings[channel] = new ChannelBindings();
+                stored.ChannelsBindings[channel].ForbiddenGroupsArchive.Add(guards);
+                var root = AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"));
+                var guard = AuthInfo.CreateFromStrings("guard", MD5Helper.MD5Hash("pass"));
+                var urls = new ServerUrls("http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/");
+
+                WebException refused = null;
+                for (var attempt = 0; attempt < 3 && (refused == null || refused.Response == null); attempt++)
+                {
+                    if (attempt > 0)
+                        Thread.Sleep(1000);
+                    refused = Assert.Throws<WebException>(() => ServerExecutor.Send(new GetFragmentsIntervalRequest(urls, channel, day, day.AddDays(1), 100, ArchiveTypes.Archive, root)));
+                }
+                Assert.True(refused.Response != null, refused.Status + ": " + refused.Message);
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+
+                var locator = run.Services.Resolve<IRequestProcessorLocator>();
+                var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50125), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
+                Func<ServerRequest, IList<object>> answer = request =>
+                    locator.ProcessRequest(request, new RequestParameters(client, null, null, null, null, request.AuthInfo, null)).Process(request);
+
+                Assert.Throws<GardalorException>(() => answer(new GetFragmentsIntervalRequest(urls, channel, day, day.AddDays(1), 100, ArchiveTypes.Archive, guard)));
+                Assert.Throws<GardalorException>(() => answer(new GetFragmentsRudeRequest(urls, channel, ArchiveTypes.Archive, Gardalor.NewArchive.MediaTypes.Video, day, guard)));
+
+                // Without an archive the interval's loader finds nothing to give; the rough search gives an empty list.
+                Assert.Null(ServerContext.GetArchiveReader());
+                Assert.Empty(answer(new GetFragmentsIntervalRequest(urls, channel, day, day.AddDays(1), 100, ArchiveTypes.Archive, root)));
+                Assert.Empty(answer(new GetFragmentsRudeRequest(urls, channel, ArchiveTypes.Archive, Gardalor.NewArchive.MediaTypes.Video, day, root)));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+    }
+
+    // The archive's side of the fragments requests: a channel's recorded fragments read from its archive files.
+    public class ArchiveProvidingTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-providing-" + Guid.NewGuid().ToString("N"));
+        readonly BytesMemoryManager _bytes = new BytesMemoryManager(16 * 1024 * 1024, 64 * 1024);
+
+        sealed class ConfigReader : ICommonConfigReader
+        {
+            public CommonConfig GetCommonConfig() { return new CommonConfig(); }
+        }
+
+        sealed class StoredFrames : FrameDecodingService
+        {
+            readonly BytesMemoryManager _bytes;
+            public StoredFrames(BytesMemoryManager bytes) { _bytes = bytes; }
+
+            public RawFrameWrapper CreateRawFrame(FrameTypes ft, FrameEncodingFormats ef, ReusableArray<byte> undecData)
+            {
+                return RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame(_bytes.CreateReferencedBytesFrom(undecData.Data, undecData.Offset, undecData.Length)));
+            }
+
+            public DecodedAsyncDistributor CreateCpuAsyncDistributor(IRawFramesProvider rawFramesProvider, Gardalor.IpDevices.ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber)
+            {
+                throw new NotSupportedException();
+            }
+
+            public ISoundConverter CreateSoundConverter() { throw new NotSupportedException(); }
+
+            public IAudioDecoder CreateSoundDecoder(bool option = false) { throw new NotSupportedException(); }
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_dir))
+                Directory.Delete(_dir, true);
+        }
+
+        // One archive file of the channel: its video key frames a second apart from the first time.
+        void RecordFile(Guid channel, DateTime first, int count)
+        {
+            var fileId = Guid.NewGuid();
+            var store = new ArchiveStore(fileId, fileId.ToString("N"), _dir, 4 * 1024 * 1024, false);
+            store.Header = new ArchiveFileHeader(fileId, Guid.NewGuid());
+            store.Header.FilePosition = 1048576;
+            Assert.True(store.WritePrefix());
+            var seq = Guid.NewGuid();
+            for (int i = 0; i < count; i++)
+            {
+                var time = first.AddSeconds(i);
+                var raw = RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame(_bytes.CreateReferencedBytesFrom(new byte[] { 1, 2, 3, (byte)i })));
+                raw.TimeStamp = time;
+                var last = store.Header.GetLastFramePosition(channel, FrameTypes.Image);
+                var frame = new ArchiveFrame(null)
+                {
+                    frame = raw,
+                    Header = new ArchiveFrameHeader
+                    {
+                        SourceId = channel, Time = time, FrameId = new FrameId { SeqId = seq, NumInSeq = i }, FrameType = FrameTypes.Video,
+                        EncodingFormat = FrameEncodingFormats.H264I, DependenciesCount = 0,
+                        Prev = last.HasValue ? new ArchivePos(fileId, last.Value) : null,
+                    },
+                };
+                var pos = store.WriteFrame(frame);
+                store.Header.UpdateHeaderInfo(channel, frame.Header.FrameId, pos.FilePos, time, true, "Cam", FrameTypes.Image, ArchiveChannelType.Main);
+            }
+            Assert.True(store.SetLocked(true));
+            store.TryCloseWrite(true);
+        }
+
+        // The fragments between two times are the files' stretches cut to the times; the rough fragments around a time
+        // are the files starting no further from it than the nearest start on its side plus a day.
+        [Fact]
+        public void ChannelFragmentsAreItsFilesStretchesAndTheRoughOnesLieWithinADayOfTheNearest()
+        {
+            var channel = Guid.NewGuid();
+            var day = new DateTime(2026, 12, 10, 10, 0, 0, DateTimeKind.Utc);
+            Directory.CreateDirectory(_dir);
+            RecordFile(channel, day.AddDays(-5), 3);
+            RecordFile(channel, day.AddDays(-2), 3);
+            RecordFile(channel, day.AddDays(-1).AddHours(-1), 3);
+            RecordFile(channel, day.AddHours(1), 3);
+            RecordFile(channel, day.AddDays(3), 3);
+            var archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
+            archive.AddArchivePath(_dir);
+
+            using (var reader = ((ArchiveReader)archive).CreateMediaReader(new MediaRequest(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel)))
+            {
+                var fragments = reader.FindFragments(day.AddDays(-2).AddSeconds(1), day.AddHours(1).AddSeconds(1));
+                Assert.Equal(new[] { day.AddDays(-2).AddSeconds(1), day.AddDays(-1).AddHours(-1), day.AddHours(1) }, fragments.Select(f => f.FromTimeUtc));
+                Assert.Equal(new[] { day.AddDays(-2).AddSeconds(2), day.AddDays(-1).AddHours(-1).AddSeconds(2), day.AddHours(1).AddSeconds(1) }, fragments.Select(f => f.ToTimeUtc));
+
+                // Before the time the nearest start is 1 day 1 hour away (window 2 days 1 hour), after it 1 hour (window 1 day 1 hour).
+                var rough = reader.FindFragmentsRude(day);
+                Assert.Equal(new[] { day.AddDays(-2), day.AddDays(-1).AddHours(-1), day.AddHours(1) }, rough.Select(f => f.FromTimeUtc));
+                Assert.Equal(day.AddHours(1).AddSeconds(2), rough.Last().ToTimeUtc);
             }
         }
     }

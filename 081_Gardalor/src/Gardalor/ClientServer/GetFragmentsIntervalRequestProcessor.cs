@@ -139,7 +139,7 @@ namespace Gardalor.ClientServer
 			var videoFragments = new List<VideoFragment>();
 
 			List<RecordFragment> recordFragments = new List<RecordFragment>();
-			using (var mr = videoManager.CreateMediaReader(new ArchiveMediaRequest(request.ArchiveType, request.MediaType, request.ChannelId)))
+			using (var mr = videoManager.CreateMediaReader(new MediaRequest(request.ArchiveType, request.MediaType, request.ChannelId)))
 			{
 				if (mr == null)
 				{

@@ -15,7 +15,7 @@ namespace Gardalor.Archiving
 
         public byte[] physicLink;
 
-        public FrameLink(Guid srcid, DateTime timestmp, byte[] physicLink)
+        public FrameLink(Guid srcid, DateTime timestmp, byte[] physicLink = null)
         {
             this.srcid = srcid;
             this.timestmp = timestmp;

@@ -7,6 +7,7 @@ namespace Gardalor.Archiving
     /// A recorded span of a channel: the frame it begins with, the frame it ends with and its kind.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class VideoFragment
     {
         public Guid id;
@@ -23,6 +24,12 @@ namespace Gardalor.Archiving
             this.begLink = begLink;
             this.endLink = endLink;
             FragmentType = fragmentType;
+        }
+
+        /// <summary>A span of recorded video (FragmentTypes.Video).</summary>
+        public VideoFragment(Guid id, FrameLink begLink, FrameLink endLink)
+            : this(id, begLink, endLink, FragmentTypes.Video)
+        {
         }
     }
 }

@@ -32,6 +32,9 @@ namespace Gardalor.NewArchive
 		VideoArchive,
 		Schedule,
 		Motiondetection,
+		MainArchive,
+		CHIPSDevice,
+		SecurOS3,
 	}
 
 	/// <summary>

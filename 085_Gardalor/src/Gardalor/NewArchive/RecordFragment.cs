@@ -12,6 +12,7 @@ namespace Gardalor.NewArchive
 		PreAlarm,
 		MotionFragment,
 		Complete,
+		intact,
 	}
 
 	/// <summary>
