@@ -235,5 +235,36 @@ namespace Backend.Tests
                 Assert.Equal(day.AddHours(1).AddSeconds(2), rough.Last().ToTimeUtc);
             }
         }
+
+        sealed class Fragments : IVideoFragmentProvider
+        {
+            public readonly List<VideoFragment> List = new List<VideoFragment>();
+
+            public IEnumerable<VideoFragment> GetVideoFragments(Guid channelId, DateTime from, DateTime to) { return List; }
+        }
+
+        // The RTSP archive token lists the channel's periods merged down to 100: a group of three is joined across its
+        // smaller gap, and the merging stops as soon as 100 remain.
+        [Fact]
+        public void ArchiveTokenMergesTheFirstGroupAcrossItsSmallerGapDownToAHundredPeriods()
+        {
+            var channel = Guid.NewGuid();
+            var start = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+            var fragments = new Fragments();
+            var begin = start;
+            for (int i = 0; i < 101; i++)
+            {
+                fragments.List.Add(new VideoFragment(channel, new FrameLink(channel, begin), new FrameLink(channel, begin.AddSeconds(10))));
+                begin = begin.AddSeconds(10 + (i == 0 ? 5 : 3));
+            }
+
+            var periods = new ArchiveAccessTokenSource(channel, fragments).GetAccessToken().Split(';');
+
+            Assert.Equal(100, periods.Length);
+            Assert.Equal("clock=20261201T100000Z-20261201T100010Z", periods[0]);
+            Assert.Equal("clock=20261201T100015Z-20261201T100038Z", periods[1]);
+            Assert.Equal("clock=20261201T100041Z-20261201T100051Z", periods[2]);
+            Assert.Equal(101, fragments.List.Count);
+        }
     }
 }

@@ -13,6 +13,7 @@ namespace Gardalor.NewArchive
 		MotionFragment,
 		Complete,
 		intact,
+		Continuous,
 	}
 
 	/// <summary>
