@@ -12,6 +12,8 @@ namespace Gardalor.NewArchive
 		PreAlarm,
 		MotionFragment,
 		Complete,
+		intact,
+		Continuous,
 	}
 
 	/// <summary>
