@@ -94,8 +94,6 @@ namespace Backend.Tests
         {
             var frames = new List<Gardalor.Frames.RawFrame>();
             driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
-            var stopped = new ManualResetEventSlim();
-            driver.Stopped += (sender, args) => stopped.Set();
             driver.StartSessionInternal();
             try
             {
@@ -104,8 +102,7 @@ namespace Backend.Tests
             }
             finally
             {
-                driver.StopSessionInternal();
-                stopped.Wait(20000);
+                LiveStreamStop.Await(driver.StopSessionInternal, driver);
             }
         }
 
@@ -421,8 +418,6 @@ namespace Backend.Tests
                 if (input != null)
                     lock (events) events.Add(input);
             };
-            var stopped = new ManualResetEventSlim();
-            stream.Stopped += (sender, args) => stopped.Set();
             stream.StartSessionInternal();
             try
             {
@@ -435,8 +430,7 @@ namespace Backend.Tests
             }
             finally
             {
-                stream.StopSessionInternal();
-                stopped.Wait(20000);
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
                 pages.Stop();
                 module.Stop();
             }
@@ -456,8 +450,6 @@ namespace Backend.Tests
                 if (found != null)
                     lock (events) events.Add(found);
             };
-            var stopped = new ManualResetEventSlim();
-            stream.Stopped += (sender, e) => stopped.Set();
             stream.StartSessionInternal();
             try
             {
@@ -466,8 +458,7 @@ namespace Backend.Tests
             }
             finally
             {
-                stream.StopSessionInternal();
-                stopped.Wait(20000);
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
             }
         }
 

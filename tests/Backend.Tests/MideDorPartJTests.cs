@@ -41,8 +41,6 @@ namespace Backend.Tests
                 if (grid != null)
                     lock (grids) grids.Add(grid);
             };
-            var stopped = new ManualResetEventSlim();
-            stream.Stopped += (sender, e) => stopped.Set();
             try
             {
                 stream.StartSessionInternal();
@@ -58,9 +56,8 @@ namespace Backend.Tests
             }
             finally
             {
-                stream.StopSessionInternal();
                 // The live stop runs on a task of its own: the test ends only when the worker has ended.
-                stopped.Wait(5000);
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
             }
 
             lock (grids)
@@ -300,8 +297,6 @@ namespace Backend.Tests
             var driver = (CameraStreamBase)Activator.CreateInstance(typeof(MideDor.RtspH264Stream), conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
             var frames = new List<Gardalor.Frames.RawFrame>();
             driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
-            var stopped = new ManualResetEventSlim();
-            driver.Stopped += (sender, args) => stopped.Set();
             driver.StartSessionInternal();
             try
             {
@@ -312,9 +307,8 @@ namespace Backend.Tests
             }
             finally
             {
-                driver.StopSessionInternal();
                 // The live stop runs on a task of its own: the test ends only when the worker has ended.
-                stopped.Wait(20000);
+                LiveStreamStop.Await(driver.StopSessionInternal, driver);
                 rtsp.Stop();
                 page.Stop();
             }
