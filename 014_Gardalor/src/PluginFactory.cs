@@ -4,7 +4,7 @@ using Gardalor;
 
 /// <summary>
 /// The server's plug-ins: on first use the host loads them from the Plugins folder beside the program (one subfolder
-/// a plug-in), the camera plug-ins logging to the "Cameras" log of the server's log folder.
+/// a plug-in) and from the server's library, the camera plug-ins logging to the "Cameras" log of the server's log folder.
 /// </summary>
 public static class PluginFactory
 {
@@ -26,6 +26,10 @@ public static class PluginFactory
         var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
         var host = new ServerPluginHost(new McLogMgr(Path.Combine(baseDirectory, "Logs"), "Cameras"));
         host.LoadPlugins(Path.Combine(baseDirectory, "Plugins"));
+        // The plug-ins built into the server's own library (107's index format MacroscopIndex, whose stored bytes the
+        // tracking and search read back through IndexSerializer; 003's BasicPlugin), which lay in the Plugins folder
+        // as their own assemblies.
+        host.LoadPlugins(typeof(PluginFactory).Assembly);
         return host;
     }
 }

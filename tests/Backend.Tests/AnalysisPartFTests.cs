@@ -42,7 +42,7 @@ namespace Backend.Tests
         [Fact]
         public void RepresentativesCoverBothDressedPeople()
         {
-            IndexSerializer.GetInstance().Register(typeof(MacroscopIndex));
+            PluginFactory.GetDeviceRegistry(); // the server's plug-in host, which takes the index format
             var patterns = new List<IndexatorPattern>();
             for (int i = 0; i < 4; i++)
             {
@@ -58,13 +58,24 @@ namespace Backend.Tests
             Assert.Contains(chosen, x => !IsRedTop(x));
         }
 
+        // The server's plug-in host also takes the plug-ins built into its library: the index format plug-in is
+        // initialized there, so a person's stored index bytes are read back as the index that wrote them.
+        [Fact]
+        public void ServerPluginHostTakesTheIndexFormatOfItsLibrary()
+        {
+            var host = PluginFactory.GetDeviceRegistry();
+
+            Assert.Contains(host.Plugins, p => p is MacroscopIndex);
+            var found = IndexSerializer.GetInstance().Deserialize(Person(new double[] { 200, 30, 30 }, new double[] { 20, 30, 180 }).SerializeWithId());
+            Assert.True(IsRedTop(found));
+        }
+
         // A tracking's outcome kept for training: the running server's save processor writes one file a compared object
         // (its likeness, then the colour clusters of its tracked parts, made from its stored index) under NeuroData on
         // the server's first good archive drive that keeps a database, in a folder of the tracked object.
         [Fact]
         public void RunningServerKeepsATrackingResultOnItsArchiveDrive()
         {
-            IndexSerializer.GetInstance().Register(typeof(MacroscopIndex));
             var root = Path.Combine(Path.GetTempPath(), "neuro-" + Guid.NewGuid().ToString("N"));
             var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
             List<ArchiveDriveSettings> drives = null;

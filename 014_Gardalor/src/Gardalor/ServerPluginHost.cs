@@ -118,8 +118,7 @@ namespace Gardalor
 
             foreach (var type in types)
             {
-                if (!type.IsClass || type.IsAbstract || !typeof(IPlugin).IsAssignableFrom(type)
-                    || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+                if (!IsPluginClass(type))
                     continue;
 
                 try
@@ -138,6 +137,27 @@ namespace Gardalor
                 {
                     LoggerFactory.LogException(e, "Plug-in not initialized: " + type.FullName);
                 }
+            }
+        }
+
+        /// <summary>
+        /// A class implementing IPlugin with a constructor without arguments. A type that cannot be loaded here (one
+        /// whose fields are of WPF types, under Mono) is none.
+        /// </summary>
+        private static bool IsPluginClass(Type type)
+        {
+            try
+            {
+                return type.IsClass && !type.IsAbstract && typeof(IPlugin).IsAssignableFrom(type)
+                    && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+            catch (IOException)
+            {
+                return false;
             }
         }
 
