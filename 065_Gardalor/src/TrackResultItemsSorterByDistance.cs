@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Gardalor.Archiving;
 
 public class
-    FrameLinkSorter : ITrackResultItemsSorter
+    FrameLinkSorter : FramePartLinkLocator
 {
     /// <summary>
     /// Links sharing the new link's group go in by color distance; otherwise the link is placed
@@ -12,7 +12,7 @@ public class
     public override int FindInsertionIndex(FramePartLink link, List<FramePartLink> duplicageLinks)
     {
         int leftExcludeCount;
-        var distanceIdx = ITrackResultItemsSorter.SelectSameGroupLinks(duplicageLinks, link, out leftExcludeCount);
+        var distanceIdx = FramePartLinkLocator.SelectSameGroupLinks(duplicageLinks, link, out leftExcludeCount);
         if (distanceIdx.Count != 0)
         {
             var insertIdx = FindLinkGroupIndexByDistance(distanceIdx, link);

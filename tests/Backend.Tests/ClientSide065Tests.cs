@@ -166,6 +166,33 @@ namespace Backend.Tests
             Assert.Equal(string.Empty, ask("GetDevTypeModelName", unknown));
         }
 
+        // Where a cross-camera search puts a found frame part's link in its result list: FramePartLinkLocator by time
+        // within the link's group (the group's first index added), a link of a new group before the first group that
+        // starts later; FrameLinkSorter (its by-distance override) by colour distance, a new group before the first
+        // group whose first link is farther.
+        [Fact]
+        public void FoundLinkGoesIntoItsGroupInOrderAndANewGroupBeforeTheFirstLaterGroup()
+        {
+            Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+            var start = new DateTime(2026, 1, 1, 12, 0, 0);
+            Func<Guid, int, double, Gardalor.Archiving.FramePartLink> link = (group, seconds, distance) =>
+                new Gardalor.Archiving.FramePartLink(Guid.NewGuid(), Guid.NewGuid(), start.AddSeconds(seconds), null,
+                    new System.Windows.Rect(), null) { GroupId = group, ColorDistance = distance };
+            var links = new System.Collections.Generic.List<Gardalor.Archiving.FramePartLink>
+            {
+                link(first, 0, 0.2), link(first, 10, 0.4), link(second, 20, 0.5), link(second, 30, 0.6),
+            };
+
+            var byTime = new FramePartLinkLocator();
+            Assert.Equal(3, byTime.FindInsertionIndex(link(second, 25, 0.9), links));
+            Assert.Equal(2, byTime.FindInsertionIndex(link(Guid.NewGuid(), 15, 0.9), links));
+            Assert.Equal(4, byTime.FindInsertionIndex(link(Guid.NewGuid(), 40, 0.9), links));
+
+            FramePartLinkLocator byDistance = new FrameLinkSorter();
+            Assert.Equal(1, byDistance.FindInsertionIndex(link(first, 99, 0.3), links));
+            Assert.Equal(2, byDistance.FindInsertionIndex(link(Guid.NewGuid(), 0, 0.45), links));
+        }
+
         private static int[] Occurrences(string text, string what)
         {
             var found = new System.Collections.Generic.List<int>();
