@@ -88,5 +88,52 @@ namespace Backend.Tests
                 DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
             }
         }
+
+        // A damaged key frame (bytes with no H.264 unit in them) is reported to the client's subscriber as not decoded, with no
+        // picture, and the decoding system goes on: the next whole key frame of the channel decodes.
+        [Fact]
+        public void DamagedFrameIsReportedNotDecodedAndTheNextKeyFrameDecodes()
+        {
+            DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
+            var run = CameraServiceFactory.RunService<ServerServicesModule>(new EmbeddedServerWatchdog(), new CommandLineOptions(new string[0], false));
+            run.Start();
+            try
+            {
+                var service = run.Services.Resolve<FrameDecodingService>();
+                var source = new HandedFrames();
+                var subscriber = DecodingSubscriberFactory.GetDecodingSystemSubscriber(new VideoRenderParams(), Guid.NewGuid(),
+                    new Int32Size(32, 32), RotationModes.Default, IppScaleQuality.Linear, VideoRequiredTypes.RawBitmap);
+                var decoded = new BlockingCollection<Tuple<DecodedFrameStatus, IDecodedFrame>>();
+                var sequence = Guid.NewGuid();
+                using (var distributor = service.CreateCpuAsyncDistributor(source, ChannelStreamTypes.Primary, subscriber))
+                {
+                    distributor.AddFrameDecodedHandler((status, frame) =>
+                        decoded.Add(Tuple.Create(status, (frame as SharedFrameView)?.CloneAsInterface() ?? frame)));
+                    var damaged = Enumerable.Repeat((byte)0xFF, 48).ToArray();
+                    foreach (var (bytes, number) in new[] { (damaged, 1L), (RedBlueH264, 2L) })
+                    {
+                        var raw = service.CreateRawFrame(FrameTypes.Video, FrameEncodingFormats.H264I, new ReusableArray<byte>(bytes));
+                        raw.Frame.SpecInitData = RedBlueH264.Take(31).ToArray();
+                        raw.Id = new FrameId { SeqId = sequence, NumInSeq = number };
+                        source.Queue.Enqueue(new FrameRef(raw, source.SourceId));
+                    }
+
+                    Assert.True(decoded.TryTake(out var first, 5000));
+                    Assert.Equal(DecodedFrameStatus.NotDecoded, first.Item1);
+                    Assert.Null(first.Item2);
+                    Assert.True(decoded.TryTake(out var second, 5000));
+                    Assert.Equal(DecodedFrameStatus.Decoded, second.Item1);
+                    using (var picture = Assert.IsType<SharedFrameView>(second.Item2))
+                    {
+                        Assert.Equal(32, picture.Width);
+                    }
+                }
+            }
+            finally
+            {
+                run.Stop();
+                DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
+            }
+        }
     }
 }
