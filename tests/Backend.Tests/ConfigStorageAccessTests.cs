@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.Config;
@@ -87,6 +88,53 @@ namespace Backend.Tests
             Assert.Null(validator.ValidateConfigRequest(request, null));
             request.AuthInfo = AuthInfo.CreateFromStrings("root", "");
             Assert.Null(validator.ValidateConfigRequest(request, null));
+        }
+    }
+
+    // The running main server's request validator (RequestValidator: RequestAccessValidator, registered by 081's
+    // ConnectionModule) reads the channels' forbidden groups from the store's configuration for live video, and lets
+    // a configuration request through for a group that may configure or the super user only.
+    [Collection("Environment.ExitCode")]
+    public class ConfigStorageServerAccessTests
+    {
+        [Fact]
+        public void TheRunningServersValidatorChecksLiveVideoAndConfiguringAgainstTheStore()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.SuperUser = "root";
+                config.SuperPass = MD5Helper.MD5Hash("rootpass");
+                var guards = new UserGroup { Name = "Guards" };
+                config.AddUser(new User { Name = "guard", PassHash = MD5Helper.MD5Hash("pass"), Group = guards });
+                config.AddUser(new User { Name = "admin", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Admins", CanConfigure = true } });
+                var channel = Guid.NewGuid();
+                var stored = run.Services.Resolve<IConfigServiceHost>().ConfigStorageService.GetConfig();
+                stored.ChannelsBindings[channel] = new ChannelBindings();
+                stored.ChannelsBindings[channel].ForbiddenGroupsRT.Add(guards);
+
+                var validator = run.Services.Resolve<RequestValidator>();
+                var url = new ServerUrls("http://127.0.0.1:8080/");
+                var guard = AuthInfo.CreateFromStrings("guard", MD5Helper.MD5Hash("pass"));
+                var admin = AuthInfo.CreateFromStrings("admin", MD5Helper.MD5Hash("pass"));
+                var root = AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"));
+
+                Assert.Null(validator.ValidateProxyRequest(new ProxyRequest(url, channel, admin), null));
+                Assert.IsType<GardalorException>(validator.ValidateProxyRequest(new ProxyRequest(url, channel, guard), null));
+                Assert.IsType<ServerRequestErrorException>(validator.ValidateConfigRequest(new ProxyRequest(url, channel, guard), null));
+                Assert.Null(validator.ValidateConfigRequest(new ProxyRequest(url, channel, admin), null));
+                Assert.Null(validator.ValidateConfigRequest(new ProxyRequest(url, channel, root), null));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
         }
     }
 }
