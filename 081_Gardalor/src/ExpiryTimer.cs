@@ -3,7 +3,7 @@ using System.Threading;
 
 class ExpiryTimer : IDisposable
 {
-	private readonly ExpiryCallback _operation;
+	private readonly IAsyncClosable _operation;
 	private readonly Timer _timer;
 	private volatile bool _disposed;
 
@@ -12,7 +12,7 @@ class ExpiryTimer : IDisposable
 	/// <summary>
 	/// A time already past gives a negative delay here.
 	/// </summary>
-	public ExpiryTimer(ExpiryCallback operation, long timeUtcTicks)
+	public ExpiryTimer(IAsyncClosable operation, long timeUtcTicks)
 	{
 		_timeUtcTicks = timeUtcTicks;
 		_operation = operation;
@@ -68,7 +68,7 @@ class ExpiryTimer : IDisposable
 			// it.
 			if (nowUtcTicks > targetTime)
 			{
-				await _operation.InvokeAsync();
+				await _operation.CloseAsync();
 				Dispose();
 				return;
 			}
