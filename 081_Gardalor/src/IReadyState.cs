@@ -1,3 +1,4 @@
+using Gardalor;
 /// <summary>
 /// Services that report whether they are ready to serve.
 /// </summary>
