@@ -159,5 +159,44 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
+
+        // 081's ExpiryTimer (an ONVIF subscription's termination timer): moved later, it closes its owner only at the new
+        // time, and once. The owner is an IAsyncClosable (internal), answered here through a remoting proxy.
+        private sealed class ClosableOwner : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public int Closes;
+            public ClosableOwner(Type contract) : base(contract) { }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                if (call.MethodName == "CloseAsync")
+                    Interlocked.Increment(ref Closes);
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(Task.FromResult(0), null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void ARescheduledExpiryTimerClosesItsOwnerOnlyAtTheNewTimeAndOnce()
+        {
+            var assembly = typeof(ClientServerMgr).Assembly;
+            var owner = new ClosableOwner(assembly.GetType("IAsyncClosable", true));
+            var timer = (IDisposable)Activator.CreateInstance(assembly.GetType("ExpiryTimer", true),
+                owner.GetTransparentProxy(), DateTime.UtcNow.AddMilliseconds(200).Ticks);
+            try
+            {
+                timer.GetType().GetMethod("Reschedule").Invoke(timer, new object[] { DateTime.UtcNow.AddMilliseconds(900).Ticks });
+                Thread.Sleep(500);
+                Assert.Equal(0, owner.Closes);
+                var deadline = DateTime.UtcNow.AddSeconds(3);
+                while (owner.Closes == 0 && DateTime.UtcNow < deadline)
+                    Thread.Sleep(20);
+                Thread.Sleep(300);
+                Assert.Equal(1, owner.Closes);
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+        }
     }
 }
