@@ -20,7 +20,7 @@ namespace Gardalor.ClientServer
 
         public GetOutputSoundCodecRequestProcessor(IChannelsConfigReader channelsConfigReader)
         {
-            _queue = new DataQueue<OutputSoundCodec>(maxCount: 1, synchronizedAdd: false, synchronizedRead: false);
+            _queue = new DataQueue<OutputSoundCodec>(1, false, false);
             _channelsConfigReader = channelsConfigReader;
             base.queueReader = _queue;
             base.MaxSentObjects = 1;
@@ -45,7 +45,7 @@ namespace Gardalor.ClientServer
                 }
             }
 
-            var getSoundCodec = AnalystSource.GetInstance().DevicesTypes[chDef.DevTypeId].GetOutputSoundCodec;
+            var getSoundCodec = PluginFactory.GetDeviceRegistry().DevTypes[chDef.DevTypeId].GetOutputSoundCodec;
             lock (getSoundCodec)
             {
                 bool calculate;

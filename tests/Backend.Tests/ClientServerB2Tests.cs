@@ -1,0 +1,49 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Gardalor;
+using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // 081's binary requests of this pass, answered on the running server through its processor locator (over the wire
+    // they need the licence: 403 without a key).
+    [Collection("Environment.ExitCode")]
+    public class ClientServerB2Tests
+    {
+        // ConnectionModule registers GetOutputSoundCodecRequestProcessor; the codec is asked of the channel's device
+        // type as the plug-ins registered it (PluginFactory's registry), and only for a channel this server holds.
+        [Fact]
+        public void TheOutputSoundCodecIsRefusedForAChannelTheServerDoesNotHold()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.AddUser(new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } });
+                var op = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+
+                var locator = run.Services.Resolve<IRequestProcessorLocator>();
+                var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50127), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
+                var request = new GetOutputSoundCodecRequest(new ServerUrls(url), Guid.NewGuid(), op);
+                var processor = locator.ProcessRequest(request, new RequestParameters(client, null, null, null, null, op, null));
+                Assert.IsType<GetOutputSoundCodecRequestProcessor>(processor);
+                Assert.Throws<GardalorException>(() => processor.Process(request).Cast<object>().ToList());
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+    }
+}
