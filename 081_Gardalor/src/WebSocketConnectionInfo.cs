@@ -64,7 +64,7 @@ public class WebSocketConnectionInfo : IEquatable<WebSocketConnectionInfo>
             return true;
         }
 
-        return ReferenceEquals(WebSocketUrls, other.WebSocketUrls) &&
+        return Equals(WebSocketUrls, other.WebSocketUrls) &&
                this.Login == other.Login &&
                this.Password == other.Password;
     }

@@ -45,5 +45,20 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
+            // Another server's web-socket address as 081's multi-server connections make it from its HTTP addresses: the
+        // same host and port under ws (wss for https) at /webapi/ws; two infos of the same server and user are equal
+        // (the URLs compared by value: it compared them by reference, so no two infos were ever equal).
+        [Fact]
+        public void AServersWebSocketAddressIsItsHttpAddressUnderTheWebSocketScheme()
+        {
+            var auth = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
+            var info = new WebSocketConnectionInfo(new ServerUrls("http://127.0.0.1:8080", "https://127.0.0.1:8443/"), auth);
+            Assert.Equal("ws://127.0.0.1:8080/webapi/ws", info.WebSocketUrls.LocalUrl);
+            Assert.Equal("wss://127.0.0.1:8443/webapi/ws", info.WebSocketUrls.ExternalUrl);
+            Assert.Equal("ws://127.0.0.1/webapi/ws", new WebSocketConnectionInfo(new ServerUrls("127.0.0.1"), auth).WebSocketUrls.LocalUrl);
+            Assert.True(info.Equals(new WebSocketConnectionInfo(new ServerUrls("http://127.0.0.1:8080", "https://127.0.0.1:8443/"), auth)));
+            Assert.False(info.Equals(new WebSocketConnectionInfo(new ServerUrls("http://127.0.0.1:8081"), auth)));
+            Assert.Throws<ArgumentNullException>(() => new WebSocketConnectionInfo(new ServerUrls((string)null), auth));
+        }
     }
 }

@@ -21,6 +21,15 @@ namespace Gardalor.Util
 			return uri.IsDefaultPort && !HasExplicitPort(url, uri) ? defaultPort : uri.Port;
 		}
 
+		/// <summary>
+		/// The address's host with its port ("host:port"), the port left out when the address names its scheme's
+		/// default one (WebSocketConnectionInfo puts it under the web-socket scheme of the same security).
+		/// </summary>
+		public static string GetHostAndPortFromUrl(string url)
+		{
+			return ToUri(url).Authority;
+		}
+
 		private static Uri ToUri(string url)
 		{
 			return new Uri(url.Contains("://") ? url : "http://" + url);
