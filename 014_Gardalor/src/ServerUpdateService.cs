@@ -268,6 +268,10 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
 
     string ServerUpdateController.GetUpdatePacketDirectoryPath() => GetUpdateDirectory();
 
+    ServerUpdateInfo ServerUpdateController.GetServerUpdateInfo() => GetServerUpdateInfo();
+
+    void ServerUpdateController.RunRevert() => RevertUpdate();
+
     private ServerType GetServerType()
     {
       try

@@ -48,5 +48,7 @@ public class ServiceModule : RegistrationModule
 		// Registered in this module so pushed update packets reach a handler whenever
 		// ServiceModule is loaded.
 		registry.Register<Gardalor.ClientServer.ServerUpdate.PushServerUpdatePacketRequestProcessor>();
+		// A revert to the previous server, asked by a user who may configure (ServerUpdateService runs it).
+		registry.Register<Gardalor.ClientServer.ServerUpdate.RunServerRevertRequestProcessor>();
 	}
 }

@@ -6,6 +6,10 @@ using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
+using Gardalor.ClientServer.ServerUpdate;
+using Gardalor.ServerUpdate;
+using Gardalor.ServerUpdate.Exceptions;
+using Gardalor.ServerUpdate.Requests;
 using Xunit;
 
 namespace Backend.Tests
@@ -59,6 +63,42 @@ namespace Backend.Tests
             Assert.True(info.Equals(new WebSocketConnectionInfo(new ServerUrls("http://127.0.0.1:8080", "https://127.0.0.1:8443/"), auth)));
             Assert.False(info.Equals(new WebSocketConnectionInfo(new ServerUrls("http://127.0.0.1:8081"), auth)));
             Assert.Throws<ArgumentNullException>(() => new WebSocketConnectionInfo(new ServerUrls((string)null), auth));
+        }
+            // ServiceModule registers RunServerRevertRequestProcessor over the server's ServerUpdateService (its
+        // ServerUpdateController: RunRevert is the service's RevertUpdate): a user who may configure is refused while
+        // no previous server folder stands beside this one (no revert possible); one who may not is refused access.
+        [Fact]
+        public void ARevertIsRefusedWithoutAPreviousServerAndToAUserWhoMayNotConfigure()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.AddUser(new User { Name = "admin", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Admins", CanConfigure = true } });
+                config.AddUser(new User { Name = "viewer", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Viewers" } });
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+                var locator = run.Services.Resolve<IRequestProcessorLocator>();
+                var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50128), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
+
+                var admin = AuthInfo.CreateFromStrings("admin", MD5Helper.MD5Hash("pass"));
+                var request = new RunServerRevertRequest(url, admin);
+                var processor = locator.ProcessRequest(request, new RequestParameters(client, null, null, null, null, admin, null));
+                Assert.IsType<RunServerRevertRequestProcessor>(processor);
+                Assert.Throws<ServerUpdateStateException>(() => processor.Process(request));
+
+                var viewer = AuthInfo.CreateFromStrings("viewer", MD5Helper.MD5Hash("pass"));
+                var refused = new RunServerRevertRequest(url, viewer);
+                Assert.Throws<ServerAccessDeniedException>(() => locator.ProcessRequest(refused, new RequestParameters(client, null, null, null, null, viewer, null)).Process(refused));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
         }
     }
 }

@@ -23,6 +23,8 @@ namespace Backend.Tests
             public ServerUpdateStates GetState() { return State; }
             public void SetState(ServerUpdateStates state) { State = state; }
             public string GetUpdatePacketDirectoryPath() { return Directory; }
+            public ServerUpdateInfo GetServerUpdateInfo() { return new ServerUpdateInfo { ServerUpdateState = State }; }
+            public void RunRevert() { }
         }
 
         private static readonly AuthInfo Root = AuthInfo.CreateFromStrings("root", "pass");
