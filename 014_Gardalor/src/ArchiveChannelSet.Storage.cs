@@ -68,6 +68,43 @@ public partial class ArchiveChannelSet
 		return true;
 	}
 
+	private readonly Guid _eventsSubscriptionId = Guid.NewGuid();
+
+	/// <summary>
+	/// Starts the events writer when the archive is started (the server's start calls only Init): an archive that uses
+	/// its database starts the events database (StartArchiveWriter, once) and, as the archive engine's constructor does,
+	/// takes every event of the running server's system events channel into it.
+	/// </summary>
+	private void StartEventsWriter()
+	{
+		if (!_isUseDatabase)
+			return;
+		if (QueryService == null)
+			StartArchiveWriter();
+		if (ArchiveServices.IsRealTimeChannelAvailable())
+			ArchiveServices.ServerRealTimeSystemEventsChannel.SubscribeEvents(_eventsSubscriptionId,
+				new SystemEventsSubscriber(SelectedItems<Guid>.CreateAll(), (sender, e) => WriteEvent(e.ChEvent, e.ChEvent.RawEvent.EventTime)));
+	}
+
+	/// <summary>Stops the events writer (as the engine's RequestWriterStop/WaitWriterStop): no more events taken, the database saved and stopped.</summary>
+	private void StopEventsWriter(int waitStopMs)
+	{
+		if (ArchiveServices.IsRealTimeChannelAvailable())
+			ArchiveServices.ServerRealTimeSystemEventsChannel.UnsubscribeEvents(_eventsSubscriptionId);
+		ArchiveQueryService queryService;
+		lock (_lockObject)
+		{
+			queryService = _queryService;
+			_queryService = null;
+			foreach (ArchiveManager archiveManager in _channelArchives.Values)
+				archiveManager.Notifier = null;
+		}
+		if (queryService == null)
+			return;
+		queryService.Stop();
+		queryService.IsChannelActive(waitStopMs);
+	}
+
 	/// <summary>
 	/// Saves the event into the events database as the archive engine's event queue does (ArchiveManager2.SaveEvent):
 	/// an event whose type the catalog keeps and saves goes, as its database record, to the part of a video drive for

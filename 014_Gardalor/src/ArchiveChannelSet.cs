@@ -276,18 +276,20 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 			return _systemState;
 	}
 
-	/// <summary>Starts the archive: its worker runs (as StartCheck starts it) and the state is Run.</summary>
+	/// <summary>Starts the archive: its worker runs (as StartCheck starts it), its events writer too, and the state is Run.</summary>
 	public void Init()
 	{
 		StartCheck();
+		StartEventsWriter();
 		lock (_lockObject)
 			_systemState = ArchiveSystemState.Run;
 	}
 
-	/// <summary>Stops the archive's worker and waits for it to end; the state is Stop.</summary>
+	/// <summary>Stops the archive's worker and its events writer and waits for them to end; the state is Stop.</summary>
 	public void Shutdown()
 	{
 		Stop();
+		StopEventsWriter(30000);
 		Has(Timeout.Infinite);
 		lock (_lockObject)
 			_systemState = ArchiveSystemState.Stop;

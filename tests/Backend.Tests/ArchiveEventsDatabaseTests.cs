@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
+using Gardalor.ConfigProviding;
 using Alrelin.ZalraRo.Lib;
 using Gardalor;
 using Gardalor.Analysis.TrackerNS;
@@ -83,6 +85,91 @@ namespace Backend.Tests
             {
                 archive.QueryService.Stop();
                 archive.QueryService.IsChannelActive(10000);
+            }
+        }
+    }
+    // Issue 6: the events writer as the server starts its archive. The server's start calls only the archive's Init
+    // (ServerHost's first run); an archive that uses its database then starts its events database and takes the running
+    // server's system events into it, as the archive engine's constructor subscribes. The running server here is the
+    // main server without a key (as ServerStartTests runs it): it registers itself and its system events channel.
+    [Collection("Environment.ExitCode")]
+    public class ArchiveEventsWriterServerTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-events-server-" + Guid.NewGuid().ToString("N"));
+
+        sealed class ConfigReader : ICommonConfigReader
+        {
+            public CommonConfig GetCommonConfig() { return new CommonConfig(); }
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(_dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
+
+        [Fact]
+        public void StartedArchiveSavesTheRunningServersSystemEventsAndShutdownStopsItsWriter()
+        {
+            Guid driveId = Guid.NewGuid(), track = Guid.NewGuid();
+            var baseDir = Path.Combine(_dir, "drive1");
+            Directory.CreateDirectory(Path.Combine(baseDir, "db"));
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, baseDir).Serialize();
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                System.Diagnostics.Process.Start("chmod", "-R 777 " + _dir).WaitForExit(); // the Firebird server writes there
+            var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
+            config.FirebirdConfig.User = "SYSDBA";
+            config.FirebirdConfig.Password = Environment.GetEnvironmentVariable("FIREBIRD_PASSWORD") ?? "masterkey";
+            config.FirebirdConfig.Pooling = false;
+
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+
+                // As the server's archive start makes it: its ring archive enabled, the drives loaded from disk, Init.
+                var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), null, new ConfigReader());
+                archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
+                var drives = new List<ArchiveDriveSettings>
+                {
+                    new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
+                };
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+                archive.Init();
+                try
+                {
+                    Assert.NotNull(archive.QueryService);
+                    var time = DateTime.UtcNow;
+                    var element = new TrackElementEvent
+                    {
+                        ID = track, FirstTime = time.ToFileTimeUtc(), EventTime = time,
+                        XLib = 16250, YLib = 32500, WLib = 6500, HLib = 6500,
+                        XNextLib = 48750, YNextLib = 32500, WNextLib = 6500, HNextLib = 6500,
+                    };
+                    ServerContext.DistributeCoreEvent(CoreEvent.CreateSystemEvent(element, null, EventCategories.System));
+                    var options = new FindSpecialEventsOptions(SelectedItemsStrict<Guid>.CreateStrictSelective(new List<Guid> { CoreEvent.SystemEventId }),
+                        typeof(TrackElementEvent).GUID, null, time.AddMinutes(-1), time.AddMinutes(1), true, 0, 10, null, ArchiveTypes.Video, null);
+                    List<IArchiveEvent> events;
+                    var deadline = DateTime.UtcNow.AddSeconds(4);
+                    do
+                        Assert.True(archive.QueryService.IsReady());
+                    while (archive.QueryService.FindSpecialEvents(options, out events) == 0 && DateTime.UtcNow < deadline);
+                    IArchiveEvent found = Assert.Single(events);
+                    Assert.Equal(track, Assert.IsType<TrackElementEvent>(found.RawEvent).ID);
+                }
+                finally
+                {
+                    archive.Shutdown();
+                }
+                Assert.Null(archive.QueryService);
+                Assert.Equal(ArchiveSystemState.Stop, archive.GetSystemState());
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
             }
         }
     }
