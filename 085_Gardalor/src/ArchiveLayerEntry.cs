@@ -1,5 +1,6 @@
 using System;
 using Gardalor.NewArchive;
+using StorageDescription = ArchiveMediaDescriptionKey; // the thinning layer key of a stream under its built name
 
 /// <summary>
 /// Pairs an archive layer with the earliest date in its index.

@@ -1,4 +1,5 @@
 using Gardalor.NewArchive;
+using StorageDescription = ArchiveMediaDescriptionKey; // the thinning layer key of a stream under its built name
 
 //Определяет какой layerDescription будет использован для processingPlan
 internal class ConfigThinningRuleProvider : IRecordLookup

@@ -1,4 +1,5 @@
 using System;
+using StorageDescription = ArchiveMediaDescriptionKey; // the thinning layer key of a stream under its built name
 
 //дроссель
 internal class LayerThrottle
