@@ -1,3 +1,4 @@
+using ConfigStorage.Rest;
 using System;
 using System.Collections.Generic;
 using System.Linq;

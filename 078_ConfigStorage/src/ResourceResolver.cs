@@ -1,3 +1,4 @@
+using ConfigStorage.Rest;
 using System;
 using System.Text.RegularExpressions;
 using Gardalor.Rest.Exceptions;
