@@ -68,6 +68,7 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<StatusRequestProcessor>();
 		registry.Register<DrivesInfoRequestProcessor>();
 		registry.Register<CheckLogicDriveRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ServerSettingsRequestProcessor>();
 		// The sound codec a channel's device takes for playback (asked of the device's plug-in when it is dynamic).
 		registry.Register<GetOutputSoundCodecRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ClientSession.ClientSessionKeepAliveRequestProcessor>();

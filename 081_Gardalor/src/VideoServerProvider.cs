@@ -2,7 +2,7 @@ using Gardalor.Config.ConfigProviding;
 
 /// <summary>
 /// Gives the raw request processors what they need of this video server: where its gateway is, and where its own
-/// HTTP API answers (StreamsStatisticsService).
+/// HTTP API answers (StreamsStatisticsService), and the running server's own settings (ServerSettingsRequestProcessor).
 /// </summary>
 public class VideoServerProvider
 {
@@ -13,6 +13,13 @@ public class VideoServerProvider
 	{
 		_gatewayAddressProvider = new GatewayAddressProvider(serverSettingsCache);
 		_providerUriFactory = new ProviderUriFactory(serverSettingsCache);
+	}
+
+	/// <summary>The settings object the running server holds (ServerContext.ServerSettings, as CheckLogicDriveRequestProcessor
+	/// reads it), not a copy: drive statuses set on it are the server's.</summary>
+	public Gardalor.Config.ServerSettings GetServerSettings()
+	{
+		return ServerContext.ServerSettings;
 	}
 
 	public ProviderUriFactory GetProviderUriFactory()

@@ -5,6 +5,7 @@ using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.Config;
 using CommonTools.DataQueue;
+using FileHelper = Gardalor.Util.ArchiveFileHelper;
 
 //-----------------------------------------------------------------------------
 

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Gardalor;
+using Gardalor.Archiving;
+using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // 081's client-server requests brought in by part r5, answered by the running server (started as the other
+    // client-server tests start it) over HTTP.
+    [Collection("Environment.ExitCode")]
+    public class ClientServerR5Tests
+    {
+        // ConnectionModule registers ServerSettingsRequestProcessor: a user who may configure gets the running server's
+        // settings, their archive drives' statuses refreshed against the archive's config the way the archive's drive
+        // loader checks them (a drive of this archive ok, a second entry on its drive name doubled, a ready drive with
+        // no logic drive file technological files removed); a user who may not configure is refused.
+        [Fact]
+        public void TheRunningServerGivesAConfiguringUserItsSettingsWithTheDrivesStatusesRefreshed()
+        {
+            var tmp = Path.GetTempPath();
+            var folder = "gardalor-r5-drive-" + Guid.NewGuid().ToString("N");
+            var other = Path.Combine(tmp, "gardalor-r5-other-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Path.Combine(tmp, folder));
+            Directory.CreateDirectory(other);
+            var archiveConfigPath = AppPaths.GetArchiveConfigPath();
+            var madeArchiveConfig = false;
+            List<ArchiveDriveSettings> drives = null;
+            List<ArchiveDriveSettings> kept = null;
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.SuperUser = "root";
+                config.SuperPass = MD5Helper.MD5Hash("rootpass");
+                config.AddUser(new User { Name = "guard", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Guards" } });
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+
+                // The archive's config (the server's, when it has one) and a logic drive of that archive in the folder.
+                var archiveConfig = File.Exists(archiveConfigPath) ? ArchiveConfig.Deserialize(archiveConfigPath, archiveConfigPath) : null;
+                if (archiveConfig == null)
+                {
+                    archiveConfig = new ArchiveConfig(archiveConfigPath, Guid.NewGuid());
+                    Assert.True(archiveConfig.Serialize());
+                    madeArchiveConfig = true;
+                }
+                var logicDrivePath = Path.Combine(tmp, folder, "ArchiveLogicDrive.xml");
+                var logicDriveId = Guid.NewGuid();
+                new ArchiveLogicDriveConfig(logicDrivePath, logicDriveId, Guid.NewGuid(), Path.Combine(tmp, folder)) { ArchiveId = archiveConfig.ArchiveId }.Serialize();
+
+                drives = ServerContext.ServerSettings.archiveDrivesList;
+                kept = new List<ArchiveDriveSettings>(drives);
+                drives.Clear();
+                drives.Add(new ArchiveDriveSettings { DriveName = tmp, Path = folder, DriveId = logicDriveId });
+                drives.Add(new ArchiveDriveSettings { DriveName = tmp, Path = "elsewhere" });
+                drives.Add(new ArchiveDriveSettings { DriveName = other, Path = "archive" });
+
+                var answer = ServerExecutor.Send(new ServerSettingsRequest(url, AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"))));
+                var settings = Assert.IsType<ServerSettings>(Assert.Single(answer));
+                Assert.Equal(3, settings.archiveDrivesList.Count);
+                Assert.Equal(ArchiveDriveStatus.ok, settings.archiveDrivesList[0].DriveStatus);
+                Assert.Equal(ArchiveDriveStatus.Alive, drives[0].DriveStatus);
+                Assert.Equal(ArchiveDriveStatus.doubledDrive, settings.archiveDrivesList[1].DriveStatus);
+                Assert.Equal(ArchiveDriveStatus.technologicalFilesIsRemoved, settings.archiveDrivesList[2].DriveStatus);
+
+                Assert.Throws<ServerAccessDeniedException>(() => ServerExecutor.Send(new ServerSettingsRequest(url, AuthInfo.CreateFromStrings("guard", MD5Helper.MD5Hash("pass")))));
+            }
+            finally
+            {
+                if (drives != null)
+                {
+                    drives.Clear();
+                    drives.AddRange(kept);
+                }
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+                if (madeArchiveConfig)
+                    File.Delete(archiveConfigPath);
+                Directory.Delete(Path.Combine(tmp, folder), true);
+                Directory.Delete(other, true);
+            }
+        }
+    }
+}
