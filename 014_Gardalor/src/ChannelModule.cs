@@ -9,7 +9,8 @@
 /// (ServerInfoRequestProcessor); a super user's request that the server set its clock by the client's computer
 /// (SyncTimeRequestProcessor); a client's batch of events its channels are to raise (MultipleCommandsRequestProcessor);
 /// a client still taking a channel's multicast stream (KeepAliveMulticastRequestProcessor); the stream sizes of the
-/// running cameras (CameraStreamsInfoRequestProcessor).
+/// running cameras (CameraStreamsInfoRequestProcessor); the push messages another server forwards, handed to the mobile
+/// push service (MobilePushRequestProcessor).
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
@@ -35,5 +36,6 @@ public class ChannelModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.MultipleCommandsRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.KeepAliveMulticastRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.CameraStreamsInfoRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.MobilePushRequestProcessor>();
 	}
 }

@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
 using System.Threading;
 using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
+using Gardalor.MobilePush;
 using Xunit;
 
 namespace Backend.Tests
@@ -87,6 +90,42 @@ namespace Backend.Tests
                     File.Delete(archiveConfigPath);
                 Directory.Delete(Path.Combine(tmp, folder), true);
                 Directory.Delete(other, true);
+            }
+        }
+            // ChannelModule registers MobilePushRequestProcessor: the push messages another server forwards (MessageSender
+        // sends its stored messages on to the other servers so) are marked Any and handed to the running server's mobile
+        // push service; over HTTP the request needs the licence (403 without a key).
+        [Fact]
+        public void TheRunningServerTakesThePushMessagesAnotherServerForwards()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                var op = new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } };
+                config.AddUser(op);
+                var auth = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+                var message = new MobilePushRunnableMessage { UsersToSend = new List<User> { op }, MessageToSend = "alarm", DateTime = DateTime.Now, SendType = MobilePushSendType.InStorage };
+                var request = new MobilePushRequest(url, Guid.NewGuid(), auth, new[] { message });
+
+                var locator = run.Services.Resolve<IRequestProcessorLocator>();
+                var processor = locator.ProcessRequest(request, new RequestParameters(null, null, null, null, null, auth, null));
+                Assert.IsType<MobilePushRequestProcessor>(processor);
+                Assert.Empty(processor.Process(request));
+                Assert.Equal(MobilePushSendType.Any, message.SendType);
+
+                var refused = Assert.Throws<WebException>(() => ServerExecutor.Send(new MobilePushRequest(url, Guid.NewGuid(), auth, new[] { new MobilePushRunnableMessage { UsersToSend = new List<User> { op } } })));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
             }
         }
     }

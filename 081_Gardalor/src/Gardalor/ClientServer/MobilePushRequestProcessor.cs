@@ -10,9 +10,9 @@ namespace Gardalor.ClientServer
         NeedSameVersion = false)]
     public class MobilePushRequestProcessor : RequestProcessor<MobilePushRequest>
     {
-        private readonly IMobilePushService2 _mobilePush;
+        private readonly Gardalor.MobilePush.IMobilePushService _mobilePush;
 
-        public MobilePushRequestProcessor(IMobilePushService2 mobilePush)
+        public MobilePushRequestProcessor(Gardalor.MobilePush.IMobilePushService mobilePush)
         {
             _mobilePush = mobilePush;
         }
@@ -25,7 +25,7 @@ namespace Gardalor.ClientServer
             foreach (var message in request.MessagesToSend)
                 message.SendType = MobilePushSendType.Any;
 
-            _mobilePush.SendMobilePushMessage(request.MessagesToSend.ToList());
+            _mobilePush.SendMessage(request.MessagesToSend.ToList());
         }
     }
 }

@@ -71,7 +71,10 @@ namespace Gardalor.MobilePush
 	public enum MobilePushSendType
 	{
 		AppleAndAndroid,
-		InStorage
+		InStorage,
+		// The send type MobilePushRequestProcessor gives the messages another server forwards (named only there; its
+		// value and what a sender does with it nothing says: MessageSender sends neither to devices nor on).
+		Any
 	}
 
 	/// <summary>A notification as the push service queues it (MobilePush) and its sender sends it.</summary>
