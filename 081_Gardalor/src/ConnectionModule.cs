@@ -3,7 +3,7 @@ using Gardalor.ClientServer.WebSockets;
 
 /// <summary>
 /// The server's client connections: the server's channels as the processors read them (and which server holds a channel); the authorizator of its users over the configuration and the validator of their requests' rights (RequestAccessValidator); the raw (HTTP) request manager and the raw request processors it serves (the Client API's REST resources by their resolvers);
-/// the binary requests' processors (the server's status, its drives for the archive and the check of a drive's folder for an archive); the clients connected (ClientConnectionsService); the web-socket command processors' registry, their factory and the messages to clients (a keep-alive; the cameras' stream statistics, StreamsStatisticsService; the remote clients' connections another
+/// the binary requests' processors (the server's status, its drives for the archive, the check of a drive's folder for an archive and the server's settings); the clients connected (ClientConnectionsService); the web-socket command processors' registry, their factory and the messages to clients (a keep-alive; the cameras' stream statistics, StreamsStatisticsService; the remote clients' connections another
 /// server counts here, ClientConnectionManager).
 /// </summary>
 public class ConnectionModule : RegistrationModule
@@ -50,6 +50,9 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<RawRequestProcessorBase>();
 		registry.Register<VideoRequestProcessor>();
 		registry.Register<MobileRawRequestProcessor>();
+		// A mobile device subscribing to the server's push notifications, unsubscribing, or asking whether it is
+		// subscribed (raw request "mobilepush").
+		registry.Register<global::MobilePushRequestProcessor>();
 		registry.Register<ArchiveEventsRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ArchiveFragmentsRequestProcessor>();
 		registry.Register<EventsProcessor>();
@@ -68,6 +71,7 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<StatusRequestProcessor>();
 		registry.Register<DrivesInfoRequestProcessor>();
 		registry.Register<CheckLogicDriveRequestProcessor>();
+		// The server's settings, its archive drives' statuses refreshed, for a user who may configure.
 		registry.Register<Gardalor.ClientServer.ServerSettingsRequestProcessor>();
 		// The sound codec a channel's device takes for playback (asked of the device's plug-in when it is dynamic).
 		registry.Register<GetOutputSoundCodecRequestProcessor>();

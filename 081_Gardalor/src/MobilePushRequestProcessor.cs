@@ -10,10 +10,10 @@ internal class MobilePushRequestProcessor : RawRequestProcessorBase
     private const string SubscribeDevice = "SubscribeDevice";
     private const string UnsubscribeDevice = "UnsubscribeDevice";
     private const string IsDeviceSubscribed = "IsDeviceSubscribed";
-    private readonly IMobilePushService2 _mobilePush;
+    private readonly Gardalor.MobilePush.IMobilePushService _mobilePush;
 
     public MobilePushRequestProcessor(PlatformServicesProvider platformServicesProvider,
-        IMobilePushService2 mobilePush, IServerSettingsCache serverSettingsCache,
+        Gardalor.MobilePush.IMobilePushService mobilePush, IServerSettingsCache serverSettingsCache,
         VideoServerProvider videoServerProvider)
         : base(platformServicesProvider, serverSettingsCache, videoServerProvider)
     {
@@ -60,7 +60,7 @@ internal class MobilePushRequestProcessor : RawRequestProcessorBase
             return;
         }
 
-        GetRequestProcessorContext().GetRawRequestSocket().Close();
+        GetRequest().GetInputStream().Close();
         MobilePushDeviceInfo deviceInfo;
         if (deviceType.ToLowerInvariant() == "ios")
         {
@@ -88,10 +88,10 @@ internal class MobilePushRequestProcessor : RawRequestProcessorBase
         switch (requestMode)
         {
             case SubscribeDevice:
-                result = _mobilePush.Subscribe(deviceInfo);
+                result = _mobilePush.SubscribeDevice(deviceInfo);
                 break;
             case UnsubscribeDevice:
-                result = _mobilePush.Unsubscribe(deviceInfo);
+                result = _mobilePush.UnsubscribeDevice(deviceInfo);
                 break;
             case IsDeviceSubscribed:
                 result = _mobilePush.IsDeviceSubscribed(deviceInfo);

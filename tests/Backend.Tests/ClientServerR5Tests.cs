@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.Archiving;
@@ -92,7 +93,7 @@ namespace Backend.Tests
                 Directory.Delete(other, true);
             }
         }
-            // ChannelModule registers MobilePushRequestProcessor: the push messages another server forwards (MessageSender
+        // ChannelModule registers MobilePushRequestProcessor: the push messages another server forwards (MessageSender
         // sends its stored messages on to the other servers so) are marked Any and handed to the running server's mobile
         // push service; over HTTP the request needs the licence (403 without a key).
         [Fact]
@@ -115,12 +116,66 @@ namespace Backend.Tests
 
                 var locator = run.Services.Resolve<IRequestProcessorLocator>();
                 var processor = locator.ProcessRequest(request, new RequestParameters(null, null, null, null, null, auth, null));
-                Assert.IsType<MobilePushRequestProcessor>(processor);
+                Assert.IsType<Gardalor.ClientServer.MobilePushRequestProcessor>(processor);
                 Assert.Empty(processor.Process(request));
                 Assert.Equal(MobilePushSendType.Any, message.SendType);
 
                 var refused = Assert.Throws<WebException>(() => ServerExecutor.Send(new MobilePushRequest(url, Guid.NewGuid(), auth, new[] { new MobilePushRunnableMessage { UsersToSend = new List<User> { op } } })));
                 Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+            // ConnectionModule registers the raw request "mobilepush" (081's MobilePushRequestProcessor.cs): a configured user's
+        // device subscribes to the server's push notifications (kept by the registered device registry under the user's
+        // name, the debug Apple app's os "iosdebug" as AppleDebug), asks whether it is subscribed and unsubscribes; an
+        // os the server does not push to is refused (403), a missing parameter is a bad request.
+        [Fact]
+        public void AUsersMobileDeviceSubscribesToTheRunningServersPushNotifications()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.AddUser(new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } });
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/mobilepush?token=";
+                var token = "r5-" + Guid.NewGuid().ToString("N");
+                Func<string, string, Tuple<HttpStatusCode, string>> ask = (mode, os) =>
+                {
+                    var request = (HttpWebRequest)WebRequest.Create(url + token + "&id=dev1&devicename=phone&os=" + os + (mode == null ? "" : "&mode=" + mode));
+                    request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("op:" + MD5Helper.MD5Hash("pass")));
+                    try
+                    {
+                        using (var response = (HttpWebResponse)request.GetResponse())
+                        using (var reader = new StreamReader(response.GetResponseStream()))
+                            return Tuple.Create(response.StatusCode, reader.ReadToEnd());
+                    }
+                    catch (WebException e) when (e.Response != null)
+                    {
+                        return Tuple.Create(((HttpWebResponse)e.Response).StatusCode, "");
+                    }
+                };
+                var registry = run.Services.Resolve<IMobilePushDeviceRegistry>();
+
+                Assert.Equal(Tuple.Create(HttpStatusCode.OK, "True"), ask("SubscribeDevice", "iosdebug"));
+                var device = Assert.Single(registry.MobilePushDevices, d => d.Token == token);
+                Assert.Equal(MobilePushOs.AppleDebug, device.MobileOs);
+                Assert.Equal("op", device.UserName);
+                Assert.Equal("phone", device.DeviceName);
+                Assert.Equal(Tuple.Create(HttpStatusCode.OK, "True"), ask("IsDeviceSubscribed", "iosdebug"));
+                Assert.Equal(Tuple.Create(HttpStatusCode.OK, "True"), ask("UnsubscribeDevice", "iosdebug"));
+                Assert.Equal(Tuple.Create(HttpStatusCode.OK, "False"), ask("IsDeviceSubscribed", "iosdebug"));
+
+                Assert.Equal(HttpStatusCode.Forbidden, ask("SubscribeDevice", "symbian").Item1);
+                Assert.Equal(HttpStatusCode.BadRequest, ask(null, "android").Item1);
+                Assert.DoesNotContain(registry.MobilePushDevices, d => d.Token == token);
             }
             finally
             {

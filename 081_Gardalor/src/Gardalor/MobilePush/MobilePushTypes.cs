@@ -16,9 +16,15 @@ namespace Gardalor.MobilePush
 	[Serializable]
 	[XmlInclude(typeof(MobilePushAndroidDeviceInfo))]
 	[XmlInclude(typeof(MobilePushAppleDeviceInfo))]
+	[XmlInclude(typeof(MobilePushDebugAppleDeviceInfo))]
 	public class MobilePushDeviceInfo
 	{
 		public string Token { get; set; }
+
+		/// <summary>The device's own id and name, as it gives them when it subscribes ("mobilepush": id, devicename).</summary>
+		public string DeviceId { get; set; }
+
+		public string DeviceName { get; set; }
 
 		/// <summary>The user signed in on the device when it subscribed.</summary>
 		public string UserName { get; set; }
@@ -41,6 +47,16 @@ namespace Gardalor.MobilePush
 		public MobilePushAppleDeviceInfo()
 		{
 			MobileOs = MobilePushOs.Apple;
+		}
+	}
+
+	/// <summary>A device with the debug build of the Apple app (the "mobilepush" request's os "iosdebug").</summary>
+	[Serializable]
+	public class MobilePushDebugAppleDeviceInfo : MobilePushDeviceInfo
+	{
+		public MobilePushDebugAppleDeviceInfo()
+		{
+			MobileOs = MobilePushOs.AppleDebug;
 		}
 	}
 
