@@ -22,8 +22,8 @@ namespace Backend.Tests
     {
         // ConnectionModule registers ServerSettingsRequestProcessor: a user who may configure gets the running server's
         // settings, their archive drives' statuses refreshed against the archive's config the way the archive's drive
-        // loader checks them (a drive of this archive ok, a second entry on its drive name doubled, a ready drive with
-        // no logic drive file technological files removed); a user who may not configure is refused.
+        // loader checks them (a drive of this archive correct, a second entry on its drive name a duplicate name, a ready
+        // drive with no logic drive file config files missing); a user who may not configure is refused.
         [Fact]
         public void TheRunningServerGivesAConfiguringUserItsSettingsWithTheDrivesStatusesRefreshed()
         {
@@ -71,10 +71,10 @@ namespace Backend.Tests
                 var answer = ServerExecutor.Send(new ServerSettingsRequest(url, AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"))));
                 var settings = Assert.IsType<ServerSettings>(Assert.Single(answer));
                 Assert.Equal(3, settings.archiveDrivesList.Count);
-                Assert.Equal(ArchiveDriveStatus.ok, settings.archiveDrivesList[0].DriveStatus);
+                Assert.Equal(ArchiveDriveStatus.Correct, settings.archiveDrivesList[0].DriveStatus);
                 Assert.Equal(ArchiveDriveStatus.Alive, drives[0].DriveStatus);
-                Assert.Equal(ArchiveDriveStatus.doubledDrive, settings.archiveDrivesList[1].DriveStatus);
-                Assert.Equal(ArchiveDriveStatus.technologicalFilesIsRemoved, settings.archiveDrivesList[2].DriveStatus);
+                Assert.Equal(ArchiveDriveStatus.ErrorArchiveDriveNameDublicate, settings.archiveDrivesList[1].DriveStatus);
+                Assert.Equal(ArchiveDriveStatus.ErrorArchiveDriveConfigFilesNotExists, settings.archiveDrivesList[2].DriveStatus);
 
                 Assert.Throws<ServerAccessDeniedException>(() => ServerExecutor.Send(new ServerSettingsRequest(url, AuthInfo.CreateFromStrings("guard", MD5Helper.MD5Hash("pass")))));
             }

@@ -15,16 +15,6 @@ namespace Gardalor.Config
 		ErrorArchiveDriveNameDublicate,
 		ErrorArchiveDriveConfigFilesNotMatch,
 		ErrorArchiveDriveConfigFilesBlockedOrCorrupted,
-		ErrorArchiveDriveConfigFilesNotExists,
-		// The same states under the names ServerSettingsRequestProcessor (081) gives them: it checks a drive in the
-		// order the archive's drive loader (085's ArchiveDriveLoader) does and sets these where the loader sets the
-		// states they stand for.
-		ok = Correct,
-		doubledDriveId = ErrorArchiveDriveDublicateId,
-		notFound = ErrorArchiveDriveNotFound,
-		doubledDrive = ErrorArchiveDriveNameDublicate,
-		anotherArchive = ErrorArchiveDriveConfigFilesNotMatch,
-		unknownArchiveLogicDrive = ErrorArchiveDriveConfigFilesBlockedOrCorrupted,
-		technologicalFilesIsRemoved = ErrorArchiveDriveConfigFilesNotExists
+		ErrorArchiveDriveConfigFilesNotExists
 	}
 }

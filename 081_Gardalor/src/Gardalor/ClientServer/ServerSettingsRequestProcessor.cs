@@ -82,7 +82,7 @@ namespace Gardalor.ClientServer
 			ArchiveDriveSettings archiveDriveSettings,
 			List<Guid> processedDriveIds, List<string> processedDriveNames)
         {
-            archiveDriveSettings.DriveStatus = ArchiveDriveStatus.ok;
+            archiveDriveSettings.DriveStatus = ArchiveDriveStatus.Correct;
 			if (archiveDriveSettings.DriveId != Guid.Empty)
 			{
 				processedDriveIds.Add(archiveDriveSettings.DriveId);
@@ -124,13 +124,13 @@ namespace Gardalor.ClientServer
 			// which ProcessFoundDrive never adds.
 			if (processedDriveIds.Contains(archiveDriveSettings.DriveId))
 			{
-				archiveDriveSettings.DriveStatus = ArchiveDriveStatus.doubledDriveId;
+				archiveDriveSettings.DriveStatus = ArchiveDriveStatus.ErrorArchiveDriveDublicateId;
 				return;
 			}
 
 			if (processedDriveNames.Contains(archiveDriveSettings.DriveName))
 			{
-				archiveDriveSettings.DriveStatus = ArchiveDriveStatus.doubledDrive;
+				archiveDriveSettings.DriveStatus = ArchiveDriveStatus.ErrorArchiveDriveNameDublicate;
 				return;
 			}
 
@@ -149,7 +149,7 @@ namespace Gardalor.ClientServer
 						{
 							if (processedDriveIds.Contains(logicDrive.ArchiveLogicDriveId))
 							{
-								archiveDriveSettings.DriveStatus = ArchiveDriveStatus.doubledDriveId;
+								archiveDriveSettings.DriveStatus = ArchiveDriveStatus.ErrorArchiveDriveDublicateId;
 								return;
 							}
 
@@ -215,7 +215,7 @@ namespace Gardalor.ClientServer
 
 			if (!remote)
 			{
-				archiveDriveSettings.DriveStatus = ArchiveDriveStatus.notFound;
+				archiveDriveSettings.DriveStatus = ArchiveDriveStatus.ErrorArchiveDriveNotFound;
 				return;
 			}
 
@@ -223,7 +223,7 @@ namespace Gardalor.ClientServer
 			// it.
 			if (processedDriveNames.Contains(archiveDriveSettings.DriveName))
 			{
-				archiveDriveSettings.DriveStatus = ArchiveDriveStatus.doubledDrive;
+				archiveDriveSettings.DriveStatus = ArchiveDriveStatus.ErrorArchiveDriveNameDublicate;
 				return;
 			}
 
@@ -239,26 +239,26 @@ namespace Gardalor.ClientServer
 					{
 						if (logicDrive.ArchiveId != archiveConfig.ArchiveId)
 						{
-							archiveDriveSettings.DriveStatus = ArchiveDriveStatus.anotherArchive;
+							archiveDriveSettings.DriveStatus = ArchiveDriveStatus.ErrorArchiveDriveConfigFilesNotMatch;
 							return;
 						}
 					}
 					else
 					{
-						archiveDriveSettings.DriveStatus = ArchiveDriveStatus.anotherArchive;
+						archiveDriveSettings.DriveStatus = ArchiveDriveStatus.ErrorArchiveDriveConfigFilesNotMatch;
 						return;
 					}
 				}
 				else
 				{
-					archiveDriveSettings.DriveStatus = ArchiveDriveStatus.unknownArchiveLogicDrive;
+					archiveDriveSettings.DriveStatus = ArchiveDriveStatus.ErrorArchiveDriveConfigFilesBlockedOrCorrupted;
 					return;
 				}
 			}
 			else
 			{
 				// The drive is reachable but its ArchiveLogicDrive.xml is gone.
-				archiveDriveSettings.DriveStatus = ArchiveDriveStatus.technologicalFilesIsRemoved;
+				archiveDriveSettings.DriveStatus = ArchiveDriveStatus.ErrorArchiveDriveConfigFilesNotExists;
 			}
         }	// ProcessNotFoundDrive()
 	}	// ServerSettingsRequestProcessor
