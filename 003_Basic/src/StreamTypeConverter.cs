@@ -45,6 +45,7 @@ internal static class StreamTypeConverter
             case ChannelStreamTypes.Mjpeg:
             case ChannelStreamTypes.MjpegSecondary:
                 return StreamTypes.Mjpeg;
+            case ChannelStreamTypes.ExtraStream: return StreamTypes.Extra;
             default:
                 return StreamTypes.Undefined;
         }

@@ -80,7 +80,7 @@ public class MacroscopPlugin : IPlugin
     {
         // The logger is set before registration so that anything logged during registration has
         // somewhere to go.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterPlugin(host);
 	}
@@ -103,7 +103,7 @@ public class MacroscopPlugin : IPlugin
         // добавление сетевых портов подключения
         info.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>()
 		{
-			NetworkPortCatalog.DefaultPortDescriptor
+			RtspPortDefaults.RtspPortDescriptor
 		};
 
         // The main stream parameters are always read at index 0, so at least one entry is
@@ -114,9 +114,9 @@ public class MacroscopPlugin : IPlugin
             // Only MPEG-4 streams get the splitter-based provider; other formats keep whatever the
             // service sets by default.
             if (subParams[0].StreamFormat == VideoStreamFormats.Mp4)
-                service.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(PsiaMpeg4Stream2);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PsiaMpeg4Stream2);
             if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.Mp4)
-                service.StreamProviderTypes[ChannelStreamTypes.Sub] = typeof(PsiaMpeg4Stream2);
+                service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PsiaMpeg4Stream2);
             return service;
         };
         host.RegisterDevType(info);
@@ -128,7 +128,7 @@ public class MacroscopPlugin : IPlugin
         videoInfo.StreamFormat = VideoStreamFormats.Mp4;
 
         videoInfo.ConnectionType = NetworkConnectionTypes.Unicast | NetworkConnectionTypes.ConnectionType1;
-        videoInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub;
+        videoInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         // Both arrays are sized two but left with default elements.
         videoInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         videoInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];

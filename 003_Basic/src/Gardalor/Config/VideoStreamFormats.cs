@@ -22,6 +22,7 @@ namespace Gardalor.Config
         Jpeg2000,
         MPEG4,
         Mpeg4 = MPEG4,
+        Mp4 = MPEG4,
         Mpeg2,
         MpegPS,
         MP4,

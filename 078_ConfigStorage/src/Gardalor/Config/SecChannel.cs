@@ -192,13 +192,20 @@ namespace Gardalor.Config
 		public bool IsIpv6Enabled { get; set; }
 
 		/// <summary>
-		/// How the camera service reaches the channel's device. The definition keeps no narrow-band, panoramic,
-		/// washer, external device, port or picture correction settings, so the parameters carry none.
+		/// The device's network ports as the channel's settings keep them (065's GetExternalNetworkPorts: the device
+		/// type's port descriptors, each under its port key, with the ports set for the channel laid over them; 078's
+		/// RestConnectionSettingsApplier stores them here); null when none were set.
+		/// </summary>
+		public Dictionary<int, ExternalNetworkPortInfo> ExternalNetworkPorts { get; set; }
+
+		/// <summary>
+		/// How the camera service reaches the channel's device, on the ports kept for the channel. The definition keeps
+		/// no narrow-band, panoramic, washer, external device or picture correction settings, so the parameters carry none.
 		/// </summary>
 		public ConnectionParameters ExtractConnectionParameters()
 		{
 			return new ConnectionParameters(Id, Ip, ChannelNum, DevTypeId, IsMultiChannelServer, false, IsSoundOn, IsTransmitSoundOn,
-				Login, Password, IsCamMDEnabled, IsPTZ, IsIOProcessingOn, IsUseHttpProxyServer, null, null, null, null,
+				Login, Password, IsCamMDEnabled, IsPTZ, IsIOProcessingOn, IsUseHttpProxyServer, ExternalNetworkPorts, null, null, null,
 				false, false, IsIpv6Enabled);
 		}
 

@@ -7,9 +7,21 @@ namespace Gardalor.IpDevices.Registration
     /// <summary>
     /// The camera service a plug-in's GetCameraService builds: a CameraStreamProvider whose stream classes the
     /// plug-ins fill under the names they give the map.
+    /// The server's channels (RealTimeChannelManager, through ICameraServiceProvider) start and receive a stream under
+    /// the server's names: SubStreamA/SubStreamB/SubStreamC for the video of the main, alternative and third stream,
+    /// SoundMainStream/SoundAltStream for their sound (StreamTypeConverter.ToVideoChannelStreamType/
+    /// ToSoundChannelStreamType); the drivers raise the same streams under theirs (StreamTypeExtensions.
+    /// ToPrimaryChannelType/ToSecondaryChannelType), which the plug-ins fill the map under. Through the interface this
+    /// service takes the one for the other; other names pass as they are.
     /// </summary>
-    public class CameraService : CameraStreamProvider
+    public class CameraService : CameraStreamProvider, ICameraServiceProvider
     {
+        private static readonly global::Gardalor.StreamTypes[] ChannelStreams =
+            { global::Gardalor.StreamTypes.Main, global::Gardalor.StreamTypes.Extra, global::Gardalor.StreamTypes.Extra2 };
+
+        private readonly Dictionary<NewRawFrameEventHandler, NewRawFrameEventHandler> _serverHandlers =
+            new Dictionary<NewRawFrameEventHandler, NewRawFrameEventHandler>();
+
         public CameraService(ConnectionParameters conParams, SubStreamParameters[] subParams)
             : base(conParams, subParams)
         {
@@ -21,5 +33,65 @@ namespace Gardalor.IpDevices.Registration
         public Dictionary<ChannelStreamTypes, Type> StreamSourceTypes => StreamClasses;
         public Dictionary<ChannelStreamTypes, Type> StreamTypes => StreamClasses;
         public Dictionary<ChannelStreamTypes, Type> StreamProviders => StreamClasses;
+
+        /// <summary>The drivers' name of a stream the server names so.</summary>
+        internal static ChannelStreamTypes ToDeviceStreamType(ChannelStreamTypes serverStreamType)
+        {
+            foreach (var stream in ChannelStreams)
+            {
+                if (stream.ToVideoChannelStreamType() == serverStreamType)
+                    return stream.ToPrimaryChannelType();
+                if (stream.ToSoundChannelStreamType() != ChannelStreamTypes.None && stream.ToSoundChannelStreamType() == serverStreamType)
+                    return stream.ToSecondaryChannelType();
+            }
+            return serverStreamType;
+        }
+
+        /// <summary>The server's name of a stream the drivers name so.</summary>
+        internal static ChannelStreamTypes ToServerStreamType(ChannelStreamTypes deviceStreamType)
+        {
+            foreach (var stream in ChannelStreams)
+            {
+                if (stream.ToPrimaryChannelType() == deviceStreamType)
+                    return stream.ToVideoChannelStreamType();
+                if (stream.ToSoundChannelStreamType() != ChannelStreamTypes.None && stream.ToSecondaryChannelType() == deviceStreamType)
+                    return stream.ToSoundChannelStreamType();
+            }
+            return deviceStreamType;
+        }
+
+        void ICameraServiceProvider.StartStream(ChannelStreamTypes channelStreamType)
+        {
+            StartStream(ToDeviceStreamType(channelStreamType));
+        }
+
+        void ICameraServiceProvider.StopStream(ChannelStreamTypes channelStreamType)
+        {
+            StopStream(ToDeviceStreamType(channelStreamType));
+        }
+
+        event NewRawFrameEventHandler ICameraServiceProvider.NewRawFrame
+        {
+            add
+            {
+                if (value == null)
+                    return;
+                NewRawFrameEventHandler serverHandler = (sender, e) => value(sender, new NewRawFrameEventArgs(ToServerStreamType(e.StreamType), e.Frame));
+                lock (_serverHandlers)
+                    _serverHandlers[value] = serverHandler;
+                NewRawFrame += serverHandler;
+            }
+            remove
+            {
+                NewRawFrameEventHandler serverHandler;
+                lock (_serverHandlers)
+                {
+                    if (value == null || !_serverHandlers.TryGetValue(value, out serverHandler))
+                        return;
+                    _serverHandlers.Remove(value);
+                }
+                NewRawFrame -= serverHandler;
+            }
+        }
     }
 }

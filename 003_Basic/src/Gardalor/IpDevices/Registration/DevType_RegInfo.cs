@@ -91,6 +91,12 @@ namespace Gardalor.IpDevices.Registration
 
         /// <summary>The device gives supplemental snapshots (065's DevTypeCapabilityChecker.HasCapability2097152).</summary>
         CapabilitySupportsSupplementalSnapshots = 2097152,
+
+        // The names 006's Colin plug-in (MacroscopPlugin.2.cs) gives its device type; nothing reads them or fixes
+        // their bits, so each takes a bit of its own.
+        Emitter = 1L << 32,
+        WriteRTSPServerB = 1L << 33,
+        NetCameraHost = 1L << 34,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -98,6 +104,10 @@ namespace Gardalor.IpDevices.Registration
     public enum NetworkConnectionTypes
     {
         None = 0,
+        // The connections 006's Colin plug-in (MacroscopPlugin.2.cs) registers its MPEG-4 stream over; nothing reads
+        // them or fixes their bits.
+        Unicast = 1,
+        ConnectionType1 = 2,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
