@@ -144,5 +144,22 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // The Colin type gives a driver only to an MPEG-4 stream: a channel whose main stream is H.264 gets a camera
+        // service on which the server's main stream starts nothing.
+        [Fact]
+        public void ColinChannelOfAnotherFormatStartsNoDriver()
+        {
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = ColinDeviceType, Ip = "127.0.0.1",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            };
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+
+            Assert.Null(((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary));
+            cameraService.Release();
+        }
     }
 }
