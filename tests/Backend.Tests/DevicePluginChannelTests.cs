@@ -161,5 +161,25 @@ namespace Backend.Tests
             Assert.Null(((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary));
             cameraService.Release();
         }
+
+        // The ports saved for a channel go with it through the configuration store's files (CycledFileKeeper writes
+        // the configuration with BinarySerializer) and read back.
+        [Fact]
+        public void ChannelsSavedPortsReadBackFromTheStoredConfiguration()
+        {
+            var config = new CommonConfig("system");
+            var channel = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = ColinDeviceType, Ip = "127.0.0.1",
+                ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(8554, true) } }
+            };
+            config.ChannelsConfig.AddChannel(config.ChannelsConfig.RootSecObject, channel);
+
+            var read = BinarySerializer.Deserialize<CommonConfig>(BinarySerializer.Serialize(config));
+
+            var port = read.ChannelsConfig.GetChannel(channel.Id).ExtractConnectionParameters().ExternalNetworkPortStorage[554];
+            Assert.Equal(8554, port.PortValue);
+            Assert.True(port.IsExternallyDefined);
+        }
     }
 }

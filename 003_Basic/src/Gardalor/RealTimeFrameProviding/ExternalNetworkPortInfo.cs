@@ -4,6 +4,8 @@ namespace Gardalor.RealTimeFrameProviding
     /// The port a device's service is reached on (keyed by the service's default port): the value, and whether
     /// it was set from outside (port forwarding) rather than left at the default.
     /// </summary>
+    [System.Serializable]
+    [GardalorSerializable]
     public class ExternalNetworkPortInfo
     {
         public ExternalNetworkPortInfo(int portValue, bool isExternallyDefined)
