@@ -49,8 +49,8 @@ public partial class ArchiveChannelSet
 	}
 
 	/// <summary>
-	/// The frames stored a second: frames are handed to the archive engine, not to this archive, so none are stored
-	/// here, as the engine reports when it has stored none for a while.
+	/// The frames stored a second: not counted here (ArchiveChannelSet.Writing.cs writes the channels' frames), so
+	/// none, as the engine reports when it has stored none for a while.
 	/// </summary>
 	public double GetArchiveWriteVideoFramesPerSecond()
 	{
@@ -62,10 +62,10 @@ public partial class ArchiveChannelSet
 		return 0;
 	}
 
-	/// <summary>No frame is stored here, so none fails to be (the engine too reports no error before a frame fails).</summary>
+	/// <summary>True while the last frame handed to the archive (or the last save of its file's header) failed; no error before a frame fails.</summary>
 	public bool HasErrorInFramesSaving()
 	{
-		return false;
+		return _framesSavingFailed;
 	}
 
 	public bool HasErrorInDbSaving()

@@ -19,6 +19,8 @@ public interface IArchiveContext
 /// </summary>
 public interface ArchiveWriter
 {
+	/// <summary>The stream a channel's frames are written into the archive by (one a channel and archive type).</summary>
+	ArchiveFramesWriter CreateFramesWriterStream(Gardalor.NewArchive.ArchiveTypes archiveType, Guid chanelId);
 }
 
 /// <summary>
@@ -147,8 +149,8 @@ public abstract class ArchiveChannelManager
 /// <summary>
 /// The server's archive: the archive channels it keeps (main, reserved and replication channels with their thinning
 /// plans), whether each channel's archive is on, and the worker that, once the check is started, keeps the archive
-/// figures (bytes stored on the archive drives, storing speed) and saves the archive config. The frames and events
-/// themselves are written by the archive engine the channels hand them to.
+/// figures (bytes stored on the archive drives, storing speed) and saves the archive config. The channels' frames are
+/// written into its files (ArchiveChannelSet.Writing.cs), the events into its database (ArchiveChannelSet.Storage.cs).
 /// </summary>
 public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, ArchiveWriter, ArchiveSynchronizer, IArchiveContext
 {
@@ -276,19 +278,21 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 			return _systemState;
 	}
 
-	/// <summary>Starts the archive: its worker runs (as StartCheck starts it), its events writer too, and the state is Run.</summary>
+	/// <summary>Starts the archive: its worker runs (as StartCheck starts it), its events and frames writers too, and the state is Run.</summary>
 	public void Init()
 	{
 		StartCheck();
 		StartEventsWriter();
+		StartFramesWriter();
 		lock (_lockObject)
 			_systemState = ArchiveSystemState.Run;
 	}
 
-	/// <summary>Stops the archive's worker and its events writer and waits for them to end; the state is Stop.</summary>
+	/// <summary>Stops the archive's worker and its frames and events writers and waits for them to end; the state is Stop.</summary>
 	public void Shutdown()
 	{
 		Stop();
+		StopFramesWriter();
 		StopEventsWriter(30000);
 		Has(Timeout.Infinite);
 		lock (_lockObject)
@@ -365,6 +369,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 					_configSaveFailed = !_config.Serialize();
 
 				DeleteFilesByChannelsDeepness();
+				SaveWriteFileHeader();
 			}
 			catch (Exception ex)
 			{

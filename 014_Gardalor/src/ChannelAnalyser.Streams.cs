@@ -172,13 +172,17 @@ internal partial class ChannelAnalyser
 		}
 	}
 
-	private static int TakeFrames(AnalyserFrameQueue queue, bool count)
+	private int TakeFrames(AnalyserFrameQueue queue, bool count)
 	{
 		var frames = queue.DequeueAll();
 		if (frames == null)
 			return 0;
 		foreach (var frame in frames)
+		{
+			if (count)
+				RecordFrame(frame);
 			frame.Dispose();
+		}
 		return count ? frames.Count : 0;
 	}
 

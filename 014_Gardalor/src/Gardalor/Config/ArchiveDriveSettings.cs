@@ -28,6 +28,9 @@ namespace Gardalor.Config
 
 		public bool EnableDatabaseOnDrive { get; set; }
 
+		/// <summary>True when the archive writes the channels' frames on this drive.</summary>
+		public bool EnableArchiveOnDrive { get; set; }
+
 		public bool DuplicateDrive { get; set; }
 	}
 }
