@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 
 /// <summary>
 /// The archive's figures the server info gives (ArchiveReader): its size and storing speed as the worker counts
@@ -48,18 +49,15 @@ public partial class ArchiveChannelSet
 			.ToList();
 	}
 
-	/// <summary>
-	/// The frames stored a second: not counted here (ArchiveChannelSet.Writing.cs writes the channels' frames), so
-	/// none, as the engine reports when it has stored none for a while.
-	/// </summary>
+	/// <summary>The video frames written into the archive files a second, as the worker last counted them.</summary>
 	public double GetArchiveWriteVideoFramesPerSecond()
 	{
-		return 0;
+		return Volatile.Read(ref _videoFramesPerSecond);
 	}
 
 	public double GetArchiveWriteSoundFramesPerSecond()
 	{
-		return 0;
+		return Volatile.Read(ref _soundFramesPerSecond);
 	}
 
 	/// <summary>True while the last frame handed to the archive (or the last save of its file's header) failed; no error before a frame fails.</summary>

@@ -176,7 +176,7 @@ public partial class ArchiveChannelSet
 				archiveDriver.PrepareArchiveFile(Path.GetFileName(fileName), fileId, logicDriveInfo.ArchiveLogicDriveId, false, true, length, header);
 				foreach (var channelId in header.ChannelsGuids)
 				{
-					var lastTime = header.GetLastFrameDateTime(channelId, FrameTypes.Video);
+					var lastTime = header.GetLastFrameDateTime(channelId, FrameTypes.Image); // the header keeps video under Image
 					if (lastTime.HasValue)
 						DriveCollection.RegisterFrame(channelId, lastTime.Value, fileId, FrameTypes.Video);
 					lastTime = header.GetLastFrameDateTime(channelId, FrameTypes.Sound);

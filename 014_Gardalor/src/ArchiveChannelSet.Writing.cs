@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.Config;
@@ -28,6 +29,10 @@ public partial class ArchiveChannelSet
 	private ArchiveFileBase _writeFile;
 	private volatile bool _isFramesWriteEnabled;
 	private volatile bool _framesSavingFailed;
+	private long _videoFramesWritten;
+	private long _soundFramesWritten;
+	private double _videoFramesPerSecond;
+	private double _soundFramesPerSecond;
 
 	public ArchiveFramesWriter CreateFramesWriterStream(ArchiveTypes archiveType, Guid chanelId)
 	{
@@ -92,6 +97,8 @@ public partial class ArchiveChannelSet
 		GetChannelInfo(channelId, out name, out channelType);
 		lock (_writeLock)
 		{
+			if (!_isFramesWriteEnabled)
+				return false;
 			if (_writeFile == null || !_writeFile.HasBytesAvailable(ArchiveFrameHeader.Size + (data == null ? 0 : data.Length)))
 			{
 				CloseWriteFile();
@@ -126,6 +133,10 @@ public partial class ArchiveChannelSet
 			}
 			file.Header.UpdateHeaderInfo(channelId, frame.Id, pos.FilePos, frame.TimeStamp, !frame.IsDependentFrame(), name, frameType, channelType);
 			DriveCollection.RegisterFrame(channelId, frame.TimeStamp, file.Id, frame.FrameType);
+			if (storedType == FrameTypes.Audio)
+				Interlocked.Increment(ref _soundFramesWritten);
+			else
+				Interlocked.Increment(ref _videoFramesWritten);
 			_framesSavingFailed = false;
 			return true;
 		}
@@ -204,6 +215,17 @@ public partial class ArchiveChannelSet
 			}
 		}
 		return null;
+	}
+
+	/// <summary>The video and sound frames written a second since the worker's last pass (elapsedMs ago).</summary>
+	private void CountWrittenFrames(int elapsedMs)
+	{
+		var video = Interlocked.Exchange(ref _videoFramesWritten, 0);
+		var sound = Interlocked.Exchange(ref _soundFramesWritten, 0);
+		if (elapsedMs <= 0)
+			return;
+		Interlocked.Exchange(ref _videoFramesPerSecond, video * 1000d / elapsedMs);
+		Interlocked.Exchange(ref _soundFramesPerSecond, sound * 1000d / elapsedMs);
 	}
 
 	/// <summary>Writes out the data of the file being written, then its header (when changed), so readers see both.</summary>

@@ -361,6 +361,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 				var elapsedMs = tick - lastTick;
 				if (elapsedMs > 0)
 					Interlocked.Exchange(ref _bytesPerSecond, Math.Max(0, bytes - lastBytes) * 1000 / elapsedMs);
+				CountWrittenFrames(elapsedMs);
 				Interlocked.Exchange(ref _totalBytes, bytes);
 				lastTick = tick;
 				lastBytes = bytes;

@@ -202,6 +202,19 @@ namespace Backend.Tests
                 var bytes = data.Buffer.Skip(data.Offset).Take(data.Length).ToArray();
                 Assert.Equal(Jpeg(bytes[2]), bytes);
                 Assert.Equal(fragment.FromTimeUtc, batch.frame.FrameWrapper.TimeStamp);
+
+                // Stopped, the archive keeps the whole stretch; the server's next start loads the drive again and
+                // finds the same stretch, with the channel's last frame known.
+                archive.Shutdown();
+                List<RecordFragment> recorded;
+                using (var reader = archive.GetMediaReader(request))
+                    recorded = reader.FindFragments(start.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+                var reloaded = new ArchiveChannelSet(config, false, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
+                reloaded.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(reloaded, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+                using (var reader = reloaded.GetMediaReader(request))
+                    Assert.Equal(recorded.Select(f => Tuple.Create(f.FromTimeUtc, f.ToTimeUtc)), reader.FindFragments(start.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1)).Select(f => Tuple.Create(f.FromTimeUtc, f.ToTimeUtc)));
+                Assert.Equal(recorded.Last().ToTimeUtc, reloaded.DriveCollection.GetLastFrameTime(channel.Id, FrameTypes.Video));
             }
             finally
             {
