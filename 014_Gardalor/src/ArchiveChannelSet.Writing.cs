@@ -86,6 +86,20 @@ public partial class ArchiveChannelSet
 	/// </summary>
 	private bool SaveFrameIfEnabled(Guid channelId, RawFrameWrapper frame)
 	{
+		try
+		{
+			return SaveFrame(channelId, frame);
+		}
+		catch (Exception ex)
+		{
+			LoggerFactory.LogException(ex, "Archive frame write failed");
+			_framesSavingFailed = true;
+			return false;
+		}
+	}
+
+	private bool SaveFrame(Guid channelId, RawFrameWrapper frame)
+	{
 		FrameTypes storedType;
 		FrameEncodingFormats storedFormat;
 		if (!_isFramesWriteEnabled || frame == null || !TryGetStoredFormat(frame.Frame, out storedType, out storedFormat))

@@ -12,7 +12,7 @@ using Gardalor.RealTimeFrameProviding;
 /// the event queue, the motion detector's decoded frames (MotionDetectionCollector, decoded as MotionDecodingRequest
 /// asks) and the sound processor's decoded sound. The analyser's thread takes what comes in while it runs
 /// (ProcessInputs): frames of the stream the channel archives and the channel's events are counted as the
-/// analyser's own, everything is released once taken; a halted or switched-off analyser releases what comes
+/// analyser's own (the frames counted are recorded, ChannelAnalyser.Recording.cs), everything is released once taken; a halted or switched-off analyser releases what comes
 /// without counting it. Stopping the analyser for good (Dispose) detaches its decoders and releases what is queued.
 /// </summary>
 internal partial class ChannelAnalyser
