@@ -121,7 +121,6 @@ namespace Backend.Tests
             int port;
             var camera = MjpegCamera(out port, stopCamera.Token);
             new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(_dir, "log"), "Cameras")));
-            IpDevicesCommon.SystemStarted = true;
 
             var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
@@ -131,8 +130,15 @@ namespace Backend.Tests
             try
             {
                 var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                // Without a licence key the start fails (no channel runs), while its services come up: the server's
+                // settings are read, and its services' start lets the camera streams run (SystemStarted, cleared
+                // while they start). That start can stall on the config store other servers of this machine share:
+                // after 10 s the flag is set as the camera tests set it.
+                for (var i = 0; i < 300 && (state.GetServerState() != ServerStates.Failed || ServerContext.ServerSettings == null); i++)
                     Thread.Sleep(100);
+                for (var i = 0; i < 100 && !IpDevicesCommon.SystemStarted; i++)
+                    Thread.Sleep(100);
+                IpDevicesCommon.SystemStarted = true;
 
                 // The server's settings name the drive, with the archive on it.
                 ServerContext.ServerSettings.archiveDrivesList.AddRange(drives);
