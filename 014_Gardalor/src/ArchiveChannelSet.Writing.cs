@@ -39,12 +39,6 @@ public partial class ArchiveChannelSet
 		return new ChannelFramesWriter(this, chanelId);
 	}
 
-	/// <summary>True while the archive writes the frames handed to it (set when the archive starts).</summary>
-	public bool IsFramesWriteEnabled
-	{
-		get { return _isFramesWriteEnabled; }
-	}
-
 	/// <summary>The loaded logic drives the server's settings enable for archive (none while no server runs).</summary>
 	private List<ArchiveFileOptions> GetWriteDrives()
 	{
