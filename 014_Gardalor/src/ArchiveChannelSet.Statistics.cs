@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 
 /// <summary>
 /// The archive's figures the server info gives (ArchiveReader): its size and storing speed as the worker counts
@@ -48,24 +49,21 @@ public partial class ArchiveChannelSet
 			.ToList();
 	}
 
-	/// <summary>
-	/// The frames stored a second: frames are handed to the archive engine, not to this archive, so none are stored
-	/// here, as the engine reports when it has stored none for a while.
-	/// </summary>
+	/// <summary>The video frames written into the archive files a second, as the worker last counted them.</summary>
 	public double GetArchiveWriteVideoFramesPerSecond()
 	{
-		return 0;
+		return Volatile.Read(ref _videoFramesPerSecond);
 	}
 
 	public double GetArchiveWriteSoundFramesPerSecond()
 	{
-		return 0;
+		return Volatile.Read(ref _soundFramesPerSecond);
 	}
 
-	/// <summary>No frame is stored here, so none fails to be (the engine too reports no error before a frame fails).</summary>
+	/// <summary>True while the last frame handed to the archive (or the last save of its file's header) failed; no error before a frame fails.</summary>
 	public bool HasErrorInFramesSaving()
 	{
-		return false;
+		return _framesSavingFailed;
 	}
 
 	public bool HasErrorInDbSaving()
