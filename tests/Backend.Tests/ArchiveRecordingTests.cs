@@ -72,7 +72,7 @@ namespace Backend.Tests
             return listener;
         }
 
-        // The stream class a device plug-in registers for the channel's main stream (its frames go out under the
+        // The stream class a device plug-in registers for the channel's main stream (as the drivers do, under the
         // channel stream it serves).
         class MjpegStream : HttpStreamProviderBase
         {
@@ -85,7 +85,7 @@ namespace Backend.Tests
 
             protected override void ProcessChunk(Basic.Data.ByteDataChunk chunk, string contentType, Dictionary<string, string> headers)
             {
-                PushFrame(ChannelStreamTypes.SubStreamA, new RawMJPEGFrame(memoryManager.CreateReferencedBytesFrom(chunk.Buffer, chunk.BeginOffset, chunk.Length)) { TimeStamp = DateTime.UtcNow });
+                PushFrame(ChannelStreamTypes.Primary, new RawMJPEGFrame(memoryManager.CreateReferencedBytesFrom(chunk.Buffer, chunk.BeginOffset, chunk.Length)) { TimeStamp = DateTime.UtcNow });
             }
         }
 
@@ -154,7 +154,7 @@ namespace Backend.Tests
                 devType.GetCameraService = (conParams, subParams) =>
                 {
                     var service = new CameraService(conParams, subParams);
-                    service.SubStreamTypes[ChannelStreamTypes.SubStreamA] = typeof(MjpegStream);
+                    service.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(MjpegStream);
                     return service;
                 };
                 PluginFactory.GetDeviceRegistry().RegisterDevType(devType);
