@@ -164,7 +164,10 @@ internal partial class ChannelAnalyser
 			while ((decodedFrame = motionDetectionCollector.DecodeNext(true)) != null)
 			{
 				if (analysing)
+				{
 					Interlocked.Increment(ref _motionFrameCount);
+					DetectMotion(decodedFrame);
+				}
 				var disposable = decodedFrame as IDisposable;
 				if (disposable != null)
 					disposable.Dispose();

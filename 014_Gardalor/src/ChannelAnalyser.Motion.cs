@@ -1,0 +1,94 @@
+using System;
+using Gardalor;
+using Gardalor.Analysis;
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// The server's motion detection on the channel's decoded frames (those MotionDetectionCollector gives, wired only when
+/// the channel's config enables the server's motion detector and not the camera's own): the detector is the first
+/// motion detector a plug-in registered (PluginFactory.GetDeviceRegistry().CreateMotionDetector()), over one zone, the
+/// whole frame, with noise level 10 as a zone is handed to a detector; each frame with motion raises a
+/// MotionDetectionEvent, the first frame without motion after it a NoMotionDetectionEvent, through the channel's
+/// event receiver, so they reach the channel's event queues (clients, the analyser's own queue).
+/// </summary>
+internal partial class ChannelAnalyser
+{
+	private const float MotionZoneNoiseLevel = 10f;
+
+	private ZoneDetectorBase _motionDetector;
+	private bool _isMotionDetectorCreated;
+	private volatile bool _isMotion;
+
+	/// <summary>The last decoded frame the detector looked at showed motion.</summary>
+	public bool IsMotion
+	{
+		get { return _isMotion; }
+	}
+
+	private bool IsServerMotionDetectionOn
+	{
+		get { return _channelDef != null && _channelDef.IsMotionDetectorEnabled && !_channelDef.IsCamMDEnabled; }
+	}
+
+	/// <summary>
+	/// Runs the detector on one decoded frame; a frame holding no picture, or a channel without a detector, is passed
+	/// over.
+	/// </summary>
+	private void DetectMotion(IDecodedFrame decodedFrame)
+	{
+		if (!IsServerMotionDetectionOn)
+			return;
+		var image = GetImage(decodedFrame);
+		if (image == null || image.Data == null)
+			return;
+		var detector = GetMotionDetector();
+		if (detector == null)
+			return;
+
+		var motionMap = detector.Detect(new ImageDataFrame(image, decodedFrame.HasDependencies));
+		var wasMotion = _isMotion;
+		_isMotion = motionMap != null && motionMap.MotionExists;
+		if (_isMotion)
+			GenerateMotionEvent(new MotionDetectionEvent { EventTime = image.Timestamp });
+		else if (wasMotion)
+			GenerateMotionEvent(new NoMotionDetectionEvent { EventTime = image.Timestamp });
+	}
+
+	private static ImageData GetImage(IDecodedFrame decodedFrame)
+	{
+		var frameReference = decodedFrame as DecodedFrameReference;
+		if (frameReference != null)
+			return frameReference.TakeImage();
+		var frameView = decodedFrame as SharedFrameView;
+		return frameView != null ? frameView.ToImageData() : null;
+	}
+
+	private ZoneDetectorBase GetMotionDetector()
+	{
+		if (_isMotionDetectorCreated)
+			return _motionDetector;
+		_isMotionDetectorCreated = true;
+		try
+		{
+			_motionDetector = PluginFactory.GetDeviceRegistry().CreateMotionDetector();
+			if (_motionDetector != null)
+				_motionDetector.SetZones(new[] { new MDZone(new byte[,] { { 1 } }, MotionZoneNoiseLevel, 0f, 0f, Guid.NewGuid()) });
+			else
+				ErrorLogger.LogError(string.Format("Channel {0}: no motion detector is registered, motion is not detected", ChannelId));
+		}
+		catch (Exception ex)
+		{
+			_motionDetector = null;
+			ErrorLogger.LogException(ex, string.Format("Channel {0}: the motion detector could not be created", ChannelId));
+		}
+		return _motionDetector;
+	}
+
+	private void GenerateMotionEvent(RawEvent rawEvent)
+	{
+		if (_serverEventReceiver == null)
+			return;
+		_serverEventReceiver.GenerateEvent(CoreEvent.CreateChannelEvent(ChannelId, rawEvent,
+			InitiatorProvider.GetInitiator(SystemInitiatorTypes.System), EventCategories.None));
+	}
+}
