@@ -31,8 +31,8 @@ internal partial class ChannelAnalyser
 	}
 
 	/// <summary>
-	/// Runs the detector on one decoded frame; a frame holding no picture, or a channel without a detector, is passed
-	/// over.
+	/// Runs the detector on one decoded frame; a frame holding no picture, a channel without a detector, or a frame the
+	/// detector fails on (logged) is passed over, so the analyser's thread goes on.
 	/// </summary>
 	private void DetectMotion(IDecodedFrame decodedFrame)
 	{
@@ -45,7 +45,16 @@ internal partial class ChannelAnalyser
 		if (detector == null)
 			return;
 
-		var motionMap = detector.Detect(new ImageDataFrame(image, decodedFrame.HasDependencies));
+		MotionMap motionMap;
+		try
+		{
+			motionMap = detector.Detect(new ImageDataFrame(image, decodedFrame.HasDependencies));
+		}
+		catch (Exception ex)
+		{
+			ErrorLogger.LogException(ex, string.Format("Channel {0}: motion detection failed on a frame", ChannelId));
+			return;
+		}
 		var wasMotion = _isMotion;
 		_isMotion = motionMap != null && motionMap.MotionExists;
 		if (_isMotion)

@@ -91,8 +91,13 @@ namespace Backend.Tests
         // and waits for the analyser to take it.
         private static void Decoded(ServerChannel ch, int x, int y)
         {
+            Decoded(ch, Picture(ch.Service, x, y));
+        }
+
+        private static void Decoded(ServerChannel ch, IDecodedFrame picture)
+        {
             var collector = ch.Analyser.MotionDetectionCollector;
-            ((IDecodedFrameListener)collector).OnFrameDecoded(DecodedFrameStatus.Decoded, Picture(ch.Service, x, y));
+            ((IDecodedFrameListener)collector).OnFrameDecoded(DecodedFrameStatus.Decoded, picture);
             var watch = Stopwatch.StartNew();
             while (collector.DecodeNext(false) != null && watch.ElapsedMilliseconds < 3000)
                 Thread.Sleep(5);
@@ -119,6 +124,22 @@ namespace Backend.Tests
                 Assert.False(ch.Analyser.IsMotion);
                 Assert.Null(ch.Events.Dequeue(0));
                 Assert.Equal(4, ch.Analyser.MotionFrameCount);
+            }
+        }
+
+        // A decoded picture whose buffer is shorter than its size says (the decoding service does not check it) makes the
+        // detector fail; the analyser logs it and goes on, and motion in the pictures after it is still seen.
+        [Fact]
+        public void PictureTheDetectorFailsOnDoesNotStopTheAnalyser()
+        {
+            using (var ch = Open(new SecChannel { Id = Guid.NewGuid(), Name = "cam", IsMotionDetectorEnabled = true }))
+            {
+                Decoded(ch, (IDecodedFrame)((FrameServiceFactory)ch.Service).CreateByteSource(new byte[10], Width, Height));
+                Decoded(ch, 4, 20);
+                Decoded(ch, 12, 20);
+
+                Assert.IsType<MotionDetectionEvent>(ch.Events.Dequeue(2000).RawEvent);
+                Assert.Equal(3, ch.Analyser.MotionFrameCount);
             }
         }
 
