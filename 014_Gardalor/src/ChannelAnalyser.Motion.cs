@@ -17,13 +17,8 @@ internal partial class ChannelAnalyser
 
 	private ZoneDetectorBase _motionDetector;
 	private bool _isMotionDetectorCreated;
-	private volatile bool _isMotion;
-
 	/// <summary>The last decoded frame the detector looked at showed motion.</summary>
-	public bool IsMotion
-	{
-		get { return _isMotion; }
-	}
+	private bool _isMotion;
 
 	private bool IsServerMotionDetectionOn
 	{

@@ -115,13 +115,11 @@ namespace Backend.Tests
 
                 Decoded(ch, 12, 20);
                 var motion = ch.Events.Dequeue(2000);
-                Assert.True(ch.Analyser.IsMotion);
                 Assert.IsType<MotionDetectionEvent>(motion.RawEvent);
                 Assert.Equal(ch.Channel.ChannelId, motion.ChannelId);
 
                 Decoded(ch, 12, 20);
                 Assert.IsType<NoMotionDetectionEvent>(ch.Events.Dequeue(2000).RawEvent);
-                Assert.False(ch.Analyser.IsMotion);
                 Assert.Null(ch.Events.Dequeue(0));
                 Assert.Equal(4, ch.Analyser.MotionFrameCount);
             }
@@ -144,7 +142,7 @@ namespace Backend.Tests
         }
 
         // While the registry's switch is off the analyser takes the pictures without analysing them: a moving picture
-        // raises nothing.
+        // raises nothing; switched on again, the detector starts from the next picture.
         [Fact]
         public void SwitchedOffAnalyserRaisesNoMotion()
         {
@@ -153,9 +151,12 @@ namespace Backend.Tests
                 ch.Analyser._qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf = false;
                 Decoded(ch, 4, 20);
                 Decoded(ch, 12, 20);
-
-                Assert.False(ch.Analyser.IsMotion);
                 Assert.Null(ch.Events.Dequeue(0));
+
+                ch.Analyser._qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf = true;
+                Decoded(ch, 4, 20);
+                Decoded(ch, 12, 20);
+                Assert.IsType<MotionDetectionEvent>(ch.Events.Dequeue(2000).RawEvent);
             }
         }
     }
