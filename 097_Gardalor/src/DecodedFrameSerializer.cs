@@ -121,7 +121,7 @@ internal class DecodedFrameSerializer
         var ptr = unsafeBytes.Ptr;
         // The header is written at the start of the buffer with the full current size; the frame
         // data follows right after it.
-        Marshal.StructureToPtr(header, ptr, true);
+        BinaryStructureCopier.Write(header, ptr);
 
         // Создадим байтовый массив только для расшифрованного кадра, без заголовка
         using(var frameBytes = unsafeBytes.CreateSubBytes(header.SerializableHeaderSize))

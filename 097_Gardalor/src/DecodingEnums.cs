@@ -17,7 +17,9 @@ namespace Gardalor
 		DirectManagedBgr24 = 1L << 8,
 		DirectManagedRGB = 1L << 9,
 		Fast = 1L << 10,
-		Frame = 1L << 11,
+		// The whole decoded picture, as the decoding server's subscriber asks it (CommandSerializer) and writes it to
+		// the client (DecodedFrameSerializer): the decoding hands a picture for FrameBGR (FrameDecodingBase).
+		Frame = FrameBGR,
 		FrameBGR = 1L << 1,
 		FrameBGRSmall = 1L << 13,
 		FrameChanged = 1L << 14,
@@ -340,7 +342,9 @@ namespace Gardalor.DecodingSystem
 		Ok,
 		ProcessingNotWillNeverFinish,
 		Queued,
-		Success,
+		// The shared memory's name for a decoded frame: the decoding system reports Decoded (FrameDecodingBase), the
+		// decoded-frame writer and reader carry a picture for Success, and the client's store takes Decoded.
+		Success = Decoded,
 		SuccessDecoded,
 		SuspendAndRedecodingLaterWhenNewFramesCome,
 	}

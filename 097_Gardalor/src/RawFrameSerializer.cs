@@ -169,7 +169,7 @@ internal class RawFrameSerializer
             throw new RawFrameSerializerException("Недостаточный размер результирующего буфера");
 
         var ptr = unsafeBytes.Ptr;
-        Marshal.StructureToPtr(header, ptr, true);
+        BinaryStructureCopier.Write(header, ptr);
         ptr += header.SerializableHeaderSize;
         if (additionalData != null)
         {

@@ -116,38 +116,28 @@ namespace Gardalor
             public BytesMemoryManager Owner => _owner;
         }
 
-        private sealed class Stretch : IReferencedBytes, IReferencedData
+        /// <summary>
+        /// A stretch of a block; it gives the block back on its first Dispose (the references AddRef counts are the
+        /// holders' own: FrameRef gives a frame's bytes back once, when its last holder has).
+        /// </summary>
+        private sealed class Stretch : ByteArrayReference, IReferencedData
         {
             private Block _block;
 
             public Stretch(Block block, int offset, int length)
+                : base(block.Buffer, offset, length)
             {
                 _block = block;
-                Buffer = block.Buffer;
-                Offset = offset;
-                Length = length;
             }
 
-            public byte[] Buffer { get; }
-
-            public int Offset { get; }
-
-            public int Length { get; }
-
-            public byte this[int index]
-            {
-                get { return Buffer[Offset + CheckIndex(index)]; }
-                set { Buffer[Offset + CheckIndex(index)] = value; }
-            }
-
-            public IReferencedBytes CreateSubReferencedBytes(int offset, int length)
+            public override IReferencedBytes CreateSubReferencedBytes(int offset, int length)
             {
                 if (offset < 0 || length < 0 || offset + length > Length)
                     throw new ArgumentOutOfRangeException(nameof(length));
                 return Alive().CreateSubReferencedBytes(Offset + offset, length);
             }
 
-            public IReferencedBytes CreateReferencedBytesCopy()
+            public override IReferencedBytes CreateReferencedBytesCopy()
             {
                 return Alive().Owner.CreateReferencedBytesFrom(Buffer, Offset, Length);
             }
@@ -158,21 +148,15 @@ namespace Gardalor
                 return (IReferencedData)CreateSubReferencedBytes(0, Length);
             }
 
-            public void Dispose()
+            public override void Dispose()
             {
+                base.Dispose();
                 Interlocked.Exchange(ref _block, null)?.Release();
             }
 
             private Block Alive()
             {
                 return _block ?? throw new ObjectDisposedException(nameof(IReferencedBytes));
-            }
-
-            private int CheckIndex(int index)
-            {
-                if ((uint)index >= (uint)Length)
-                    throw new IndexOutOfRangeException();
-                return index;
             }
         }
     }

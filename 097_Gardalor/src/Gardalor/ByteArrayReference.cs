@@ -4,10 +4,11 @@ using System.Threading;
 namespace Gardalor
 {
     /// <summary>
-    /// Referenced bytes over a plain array (or a stretch of one) that no memory manager hands out: the frames built
-    /// from arrays hold them. Each holder that takes a reference (AddRef) lets go of it by Dispose.
+    /// Referenced bytes over a plain array (or a stretch of one): the frames built from arrays hold them, and a memory
+    /// manager's stretches are of this class too (BytesMemoryManager; RawFrameSerializer takes a reference on the bytes
+    /// it reads). Each holder that takes a reference (AddRef) lets go of it by Dispose.
     /// </summary>
-    public sealed class ByteArrayReference : IReferencedBytes
+    public class ByteArrayReference : IReferencedBytes
     {
         private int _references = 1;
 
@@ -21,7 +22,7 @@ namespace Gardalor
         {
         }
 
-        private ByteArrayReference(byte[] data, int offset, int length)
+        protected ByteArrayReference(byte[] data, int offset, int length)
         {
             if (data == null)
                 throw new ArgumentNullException(nameof(data));
@@ -61,21 +62,21 @@ namespace Gardalor
             return bytes;
         }
 
-        public IReferencedBytes CreateSubReferencedBytes(int offset, int length)
+        public virtual IReferencedBytes CreateSubReferencedBytes(int offset, int length)
         {
             if (offset < 0 || length < 0 || offset + length > Length)
                 throw new ArgumentOutOfRangeException(nameof(length));
             return new ByteArrayReference(Buffer, Offset + offset, length);
         }
 
-        public IReferencedBytes CreateReferencedBytesCopy()
+        public virtual IReferencedBytes CreateReferencedBytesCopy()
         {
             var bytes = new byte[Length];
             System.Buffer.BlockCopy(Buffer, Offset, bytes, 0, Length);
             return new ByteArrayReference(bytes);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Interlocked.Decrement(ref _references);
         }

@@ -25,6 +25,6 @@ namespace Gardalor.Frames
         public int Length => UndecodedRefData?.Length ?? 0;
 
         /// <summary>Codec initialization data (parameter sets and the like); none unless the frame carries it.</summary>
-        public byte[] SpecInitData { get; set; }
+        public virtual byte[] SpecInitData { get; set; }
     }
 }

@@ -71,6 +71,54 @@ namespace Gardalor.Frames.Video
         }
 
         public override H264_FrameTypes FrameType => H264_FrameTypes.I;
+
+        /// <summary>
+        /// The parameter sets given to the frame; a key frame given none (as the decoding server reads it from the
+        /// shared memory: RawFrameSerializer carries its bytes only, and the H.264 decoder starts from the parameter
+        /// sets) has them among its own bytes: the SPS and PPS units before its first slice, each after 00 00 00 01.
+        /// </summary>
+        public override byte[] SpecInitData
+        {
+            get { return base.SpecInitData ?? FindParameterSets(UndecodedRefData); }
+            set { base.SpecInitData = value; }
+        }
+
+        private static byte[] FindParameterSets(IReferencedBytes bytes)
+        {
+            if (bytes == null)
+                return null;
+            var buffer = bytes.Buffer;
+            int end = bytes.Offset + bytes.Length;
+            var sets = new System.Collections.Generic.List<byte>();
+            for (int unit = NextUnit(buffer, bytes.Offset, end); unit >= 0 && unit < end;)
+            {
+                int next = NextUnit(buffer, unit, end);
+                int unitEnd = next < 0 ? end : next - 3;
+                // A four-byte start code's first zero ends the unit before it.
+                while (unitEnd > unit && buffer[unitEnd - 1] == 0)
+                    unitEnd--;
+                int type = buffer[unit] & 0x1F;
+                if (type >= 1 && type <= 5)
+                    break;
+                if (type == 7 || type == 8)
+                {
+                    sets.AddRange(new byte[] { 0, 0, 0, 1 });
+                    for (int i = unit; i < unitEnd; i++)
+                        sets.Add(buffer[i]);
+                }
+                unit = next;
+            }
+            return sets.Count == 0 ? null : sets.ToArray();
+        }
+
+        /// <summary>The first byte after the next start code (00 00 01) from index on, or -1.</summary>
+        private static int NextUnit(byte[] buffer, int index, int end)
+        {
+            for (int i = index; i + 2 < end; i++)
+                if (buffer[i] == 0 && buffer[i + 1] == 0 && buffer[i + 2] == 1)
+                    return i + 3;
+            return -1;
+        }
     }
 
     public class RawH264PFrame : RawH264Frame

@@ -36,7 +36,7 @@ namespace QuabeTec.DecodingServer.Common.Serializing
             // current 40 means 40 bytes read, ptr moves 48.
             if (writtenSize >= StructureRealSize)
             {
-                result = Marshal.PtrToStructure<T>(ptr);
+                result = BinaryStructureCopier.Read<T>(ptr);
                 ptr += writtenSize;
                 dataSize -= writtenSize;
                 // Size is rewritten to the current layout so the result looks like a native
@@ -58,7 +58,7 @@ namespace QuabeTec.DecodingServer.Common.Serializing
 
             // The buffer is pinned only while marshalling; the structure is copied out by value.
             fixed (byte* bufferPtr = _internalBuffer)
-                result = Marshal.PtrToStructure<T>((IntPtr)bufferPtr);
+                result = BinaryStructureCopier.Read<T>((IntPtr)bufferPtr);
             result.Size = StructureRealSize;
             return result;
         }

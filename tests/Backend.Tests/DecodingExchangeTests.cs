@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using CommonTools.DataQueue;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.DecodingSystem;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    [Collection("Environment.ExitCode")] // the decoding server opens its command channel under one name for the process
+    public class DecodingExchangeTests
+    {
+        // The H.264 key frame of DecoderFactoryTests (32x32, left half red, right half blue; parameter sets: 31 bytes).
+        private static readonly byte[] RedBlueH264 = Convert.FromBase64String(
+            "AAABZ0LACtyWhAAAAwAEAAADAMo8SJ4AAAFozgI8gAAAAWWIhDoRigACMbHAAEIuOAAI7kRigACKbHAAEoqOAAJGNdPg");
+
+        // The decoding server program as its start composes it (ServerServicesModule: the command channel, DecodingModule's
+        // FrameServiceFactory over DecoderFactory) and a client's decoding system over it (SharedMemoryDecodingSystemFactory:
+        // SharedMemoryFrameWriter), in one process with the server's mutex held as ServerStartup holds it: the client hands
+        // an H.264 key frame, its writer puts it into the shared memory (RawFrameSerializer: RawFrameHeader), the server
+        // reads it (RawFramesReader), decodes it with FFmpeg and writes the picture into the subscriber's shared memory
+        // (DecodedFrameSerializer: VideoFrameHeader), and the client's reader hands it to the subscriber's handler.
+        [Fact]
+        public void ClientHandsAFrameAndGetsThePictureBackThroughSharedMemory()
+        {
+            DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
+            var run = CameraServiceFactory.RunService<ServerServicesModule>(new EmbeddedServerWatchdog(), new CommandLineOptions(new string[0], false));
+            using (new Mutex(true, ServerConstants.DecodingServerAppMutexName))
+            {
+                run.Start();
+                try
+                {
+                    using (var factory = new SharedMemoryDecodingSystemFactory())
+                    {
+                        var subscriber = DecodingSubscriberFactory.GetDecodingSystemSubscriber(new VideoRenderParams(), Guid.NewGuid(),
+                            new Int32Size(32, 32), RotationModes.Default, IppScaleQuality.Linear, VideoRequiredTypes.RawBitmap);
+                        var system = factory.CreateDecodingSystem(ChannelStreamTypes.Primary, Guid.NewGuid(), 10, RotationModes.Default, subscriber);
+                        var decoded = new BlockingCollection<Tuple<DecodedFrameStatus, int, int, byte[]>>();
+                        var listener = system.Subscribe(subscriber);
+                        // The frame read from the shared memory is disposed when the handler returns: the handler keeps a copy.
+                        listener.AddFrameDecodedHandler((status, frame) =>
+                        {
+                            var picture = frame as ReferencedFrame2;
+                            byte[] pixels = null;
+                            if (picture != null)
+                                using (var plane = picture.GetPlaneData())
+                                {
+                                    pixels = new byte[plane.Length];
+                                    System.Runtime.InteropServices.Marshal.Copy(plane.Ptr, pixels, 0, plane.Length);
+                                }
+                            decoded.Add(Tuple.Create(status, picture?.Width ?? 0, picture?.Height ?? 0, pixels));
+                        });
+                        try
+                        {
+                            // The server's subscriber takes frames once the attach has finished on both sides, so the key
+                            // frame is handed again (a new sequence each time) until a picture arrives.
+                            Tuple<DecodedFrameStatus, int, int, byte[]> result = null;
+                            var waited = Stopwatch.StartNew();
+                            while (result == null && waited.ElapsedMilliseconds < 8000)
+                            {
+                                var raw = RawFrameWrapper.CreateFromRawFrame(new Gardalor.Frames.Video.RawH264IFrame());
+                                raw.UndecodedRefData = RedBlueH264.ToReferencedBytes();
+                                raw.TimeStamp = raw.ReceivedTime = DateTime.UtcNow;
+                                raw.Id = new FrameId { SeqId = Guid.NewGuid(), NumInSeq = 1 };
+                                ((IQueueWriter<FrameRef>)system).Enqueue(new FrameRef(raw, Guid.NewGuid()));
+                                // With no frame in its queue for 100 ms the server's decoding system says NotReady.
+                                var handed = Stopwatch.StartNew();
+                                while (result == null && decoded.TryTake(out var status, Math.Max(0, 300 - (int)handed.ElapsedMilliseconds)))
+                                    if (status.Item1 != DecodedFrameStatus.NotReady)
+                                        result = status;
+                            }
+                            Assert.NotNull(result);
+                            Assert.Equal(DecodedFrameStatus.Decoded, result.Item1);
+                            Assert.Equal(32, result.Item2);
+                            Assert.Equal(32, result.Item3);
+                            // Four bytes a pixel (blue, green, red first): red on the left, blue on the right.
+                            var pixels = result.Item4;
+                            int left = (5 * 32 + 4) * 4, right = (5 * 32 + 28) * 4;
+                            Assert.True(pixels[left + 2] > 150 && pixels[left] < 100, "left pixel not red");
+                            Assert.True(pixels[right] > 150 && pixels[right + 2] < 100, "right pixel not blue");
+                        }
+                        finally
+                        {
+                            system.Dispose();
+                        }
+                    }
+                }
+                finally
+                {
+                    run.Stop();
+                    DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
+                }
+            }
+        }
+    }
+}
