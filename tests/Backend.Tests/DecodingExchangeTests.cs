@@ -98,5 +98,66 @@ namespace Backend.Tests
                 }
             }
         }
+
+        // A client's frames cross the shared memory with their headers in the marshaller's layout (RawFrameSerializer;
+        // Mono's marshaller refuses the headers' DateTime fields): a frame's times stand at their places as OLE
+        // Automation dates, and the frames read back keep their times, their places in their sequence (the second
+        // follows on the first) and their bytes; the key frame, read with its bytes only, finds its parameter sets
+        // (SPS, PPS) among them, as the H.264 decoder starts from them.
+        [Fact]
+        public void FramesCrossTheSharedMemoryWithTheirHeaders()
+        {
+            var serializer = new RawFrameSerializer(BytesMemoryManagerFactory.Create(1 << 20, 1 << 16));
+            Guid sequence = Guid.NewGuid(), source = Guid.NewGuid();
+            var time = new DateTime(2026, 12, 14, 9, 30, 15, 250);
+            var key = RawFrameWrapper.CreateFromRawFrame(new Gardalor.Frames.Video.RawH264IFrame());
+            key.UndecodedRefData = RedBlueH264.ToReferencedBytes();
+            key.TimeStamp = time;
+            key.ReceivedTime = time.AddMilliseconds(40);
+            key.Id = new FrameId { SeqId = sequence, NumInSeq = 7 };
+            var next = RawFrameWrapper.CreateFromRawFrame(new Gardalor.Frames.Video.RawH264PFrame());
+            next.UndecodedRefData = new byte[] { 0, 0, 1, 0x41, 9, 8, 7 }.ToReferencedBytes();
+            next.TimeStamp = next.ReceivedTime = time.AddMilliseconds(80);
+            next.Id = new FrameId { SeqId = sequence, NumInSeq = 8 };
+            next.DependenciesCount = 1;
+            var frame = new FrameRef(new[] { key, next }, source);
+
+            var size = serializer.GetSerializationSize(frame);
+            var memory = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
+            try
+            {
+                for (var i = 0; i < size; i++)
+                    System.Runtime.InteropServices.Marshal.WriteByte(memory, i, 0);
+                using (var bytes = new UnsafeBytes(memory, size))
+                    serializer.SerializeTo(frame, bytes);
+                var header = memory + serializer.BatchHeaderSize;
+                var timeStamp = (int)System.Runtime.InteropServices.Marshal.OffsetOf<RawFrameHeader>("TimeStamp");
+                Assert.Equal(time.ToOADate(), BitConverter.Int64BitsToDouble(System.Runtime.InteropServices.Marshal.ReadInt64(header + timeStamp)));
+
+                using (var bytes = new UnsafeBytes(memory, size))
+                using (var read = serializer.Deserialize(bytes))
+                {
+                    Assert.Equal(source, read.SrcId);
+                    Assert.Equal(2, read.FrameWithDepends.Length);
+                    var readKey = read.FrameWithDepends[0];
+                    var readNext = read.FrameWithDepends[1];
+                    Assert.Equal(time, readKey.TimeStamp);
+                    Assert.Equal(time.AddMilliseconds(40), readKey.ReceivedTime);
+                    Assert.Equal(time.AddMilliseconds(80), readNext.TimeStamp);
+                    Assert.Equal(key.Id, readKey.Id);
+                    Assert.Equal(readKey.Id, readNext.PrevFrameId);
+                    Assert.Equal(1, readNext.DependenciesCount);
+                    Assert.Equal(RedBlueH264, ((ByteArrayReference)readKey.UndecodedRefData).ReferencedArray());
+                    Assert.IsType<Gardalor.Frames.Video.RawH264PFrame>(readNext.Frame);
+                    var parameterSets = new byte[] { 0, 0, 0, 1 }.Concat(RedBlueH264.Skip(3).Take(20))
+                        .Concat(new byte[] { 0, 0, 0, 1 }).Concat(RedBlueH264.Skip(26).Take(5)).ToArray();
+                    Assert.Equal(parameterSets, Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(readKey.Frame).SpecInitData);
+                }
+            }
+            finally
+            {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(memory);
+            }
+        }
     }
 }
