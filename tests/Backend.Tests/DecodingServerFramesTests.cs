@@ -18,8 +18,8 @@ namespace Backend.Tests
         private static readonly byte[] RedBlueH264 = Convert.FromBase64String(
             "AAABZ0LACtyWhAAAAwAEAAADAMo8SJ4AAAFozgI8gAAAAWWIhDoRigACMbHAAEIuOAAI7kRigACKbHAAEoqOAAJGNdPg");
 
-        // The channel's raw frames as a client hands them to the server (on Windows they come through the shared
-        // memory RawFramesReader reads; under Mono its frame header, with DateTime fields, cannot be marshalled).
+        // The channel's raw frames as a client hands them to the server (through the shared memory RawFramesReader
+        // reads in DecodingExchangeTests; here straight to the decoding).
         sealed class HandedFrames : IRawFramesProvider
         {
             public Guid SourceId { get; } = Guid.NewGuid();
