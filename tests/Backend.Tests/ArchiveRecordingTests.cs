@@ -76,9 +76,12 @@ namespace Backend.Tests
         // channel stream it serves).
         class MjpegStream : HttpStreamProviderBase
         {
+            public static MjpegStream Last;
+
             public MjpegStream(ConnectionParameters conParams, SubStreamParameters[] subParams)
                 : base(conParams, subParams[0])
             {
+                Last = this;
             }
 
             protected override string GetMediaPath() => "/mjpg/video.mjpg";
@@ -184,7 +187,7 @@ namespace Backend.Tests
                         fragments = reader.FindFragments(start.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
                 }
                 while ((fragments.Count == 0 || fragments[0].ToTimeUtc - fragments[0].FromTimeUtc < TimeSpan.FromMilliseconds(300)) && DateTime.UtcNow < deadline);
-                channels.StopRtChannel(channel.Id);
+                LiveStreamStop.Await(() => channels.StopRtChannel(channel.Id), MjpegStream.Last);
 
                 var fragment = Assert.Single(fragments);
                 Assert.True(fragment.FromTimeUtc >= start.AddSeconds(-1));
