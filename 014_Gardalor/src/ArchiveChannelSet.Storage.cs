@@ -125,6 +125,38 @@ public partial class ArchiveChannelSet
 		DriveCollection.UpdateArchiveTimes(eventTime);
 	}
 
+	private readonly System.Collections.Concurrent.ConcurrentQueue<CoreEvent> _eventsQueue = new System.Collections.Concurrent.ConcurrentQueue<CoreEvent>();
+
+	/// <summary>Queues the event for the events database (as ArchiveManager2.WriteEventAsync); the worker saves it on its next pass.</summary>
+	public void WriteEventAsync(CoreEvent coreEvent)
+	{
+		_eventsQueue.Enqueue(coreEvent);
+	}
+
+	/// <summary>
+	/// Saves the queued events as the archive engine's worker does: only events of a channel the archive keeps
+	/// (registered through AddChannel) or system events, only while the archive uses its database; an event that fails
+	/// is logged and the others are still saved.
+	/// </summary>
+	private void SaveQueuedEvents()
+	{
+		CoreEvent coreEvent;
+		while (_eventsQueue.TryDequeue(out coreEvent))
+		{
+			if (!_isUseDatabase || coreEvent.RawEvent == null
+				|| !(DriveCollection.HasChannel(coreEvent.ChannelId) || coreEvent.ChannelId == CoreEvent.SystemEventId))
+				continue;
+			try
+			{
+				WriteEvent(coreEvent, coreEvent.RawEvent.EventTime);
+			}
+			catch (Exception ex)
+			{
+				LoggerFactory.LogException(ex, "Ошибка при сохранении события в архив.");
+			}
+		}
+	}
+
 	/// <summary>Registers the logic drive with its ring's archive (false when the ring has none, or the drive's folders can't be made).</summary>
 	public bool LoadDriveArchive(ArchiveLogicDriveConfig logicDriveInfo, long startPos, long endPos, bool isCanReadFromSelfDb, bool isCanWriteFromSelfDb, bool isCanCorrectBadFrames)
 	{

@@ -15,9 +15,18 @@ public interface IArchiveContext
 }
 
 /// <summary>
+/// Takes an event for the archive's events database; it is saved later, on the archive's own thread (as the archive
+/// engine, ArchiveManager2, queues it).
+/// </summary>
+public interface IWriteEventAsync
+{
+	void WriteEventAsync(Gardalor.RealTimeFrameProviding.CoreEvent coreEvent);
+}
+
+/// <summary>
 /// The archive handed to the channel analysers for writing their frames and events.
 /// </summary>
-public interface ArchiveWriter
+public interface ArchiveWriter : IWriteEventAsync
 {
 	/// <summary>The stream a channel's frames are written into the archive by (one a channel and archive type).</summary>
 	ArchiveFramesWriter CreateFramesWriterStream(Gardalor.NewArchive.ArchiveTypes archiveType, Guid chanelId);
@@ -371,6 +380,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 
 				DeleteFilesByChannelsDeepness();
 				SaveWriteFileHeader();
+				SaveQueuedEvents();
 			}
 			catch (Exception ex)
 			{

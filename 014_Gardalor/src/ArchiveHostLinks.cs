@@ -7,9 +7,13 @@ using Gardalor.Config;
 
 public partial class ArchiveChannelSet
 {
-	/// <summary>Adds the channel with its thinning plan; false when the archive already keeps it.</summary>
+	/// <summary>
+	/// Adds the channel with its thinning plan; false when the archive already keeps it. The drive collection learns
+	/// the channel too (as ArchiveManager2.RegisterArchiveChannel tells it), so the channel's events are saved.
+	/// </summary>
 	public bool AddChannel(Guid channelId, Guid serverId, string name, ArchiveChannelType channelType, ThinningPlan thinningPlan)
 	{
+		DriveCollection.AddChannel(channelId, name, channelType);
 		return AddChannel(channelId, serverId, name, channelType, (object)thinningPlan);
 	}
 }

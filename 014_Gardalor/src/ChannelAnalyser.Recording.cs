@@ -5,7 +5,7 @@ using Gardalor.RealTimeFrameProviding;
 /// The analyser's recording: a channel whose archive is on (SecChannel.ArchiveEnabled, the flag under which the
 /// real-time channel manager attaches the archive queues) hands each frame the analyser takes from its archived
 /// stream and its sound queue to the archive it was made with (ArchiveWriter), through the channel's frames writer
-/// stream (CreateFramesWriterStream, made on the first frame).
+/// stream (CreateFramesWriterStream, made on the first frame); the channel's events go to the same archive.
 /// </summary>
 internal partial class ChannelAnalyser
 {
@@ -18,5 +18,15 @@ internal partial class ChannelAnalyser
 		if (_framesWriter == null)
 			_framesWriter = _archiveWriter.CreateFramesWriterStream(ArchiveTypes.Video, ChannelId);
 		_framesWriter.TryWriteAsync(frame.FrameWrapper);
+	}
+
+	/// <summary>
+	/// An event the channel hands the analyser (its event queue, attached to the channel by ServerHost.InitOneChannel)
+	/// goes to the archive it was made with, for the events database (IWriteEventAsync, as the archive engine takes it).
+	/// </summary>
+	private void RecordEvent(CoreEvent coreEvent)
+	{
+		if (_archiveWriter != null)
+			_archiveWriter.WriteEventAsync(coreEvent);
 	}
 }

@@ -155,7 +155,11 @@ internal partial class ChannelAnalyser
 
 		var events = _eventQueue.DequeueAll();
 		if (events != null && analysing)
+		{
 			Interlocked.Add(ref _eventCount, events.Count);
+			foreach (var coreEvent in events)
+				RecordEvent(coreEvent);
+		}
 
 		var motionDetectionCollector = _motionDetectionCollector;
 		if (motionDetectionCollector != null)
