@@ -8,27 +8,26 @@ using Gardalor.Analysis.TrackerNS;
 using Gardalor.Archiving;
 using Gardalor.Config;
 using Gardalor.IpDevices;
+using Gardalor.IpDevices.Registration;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
+using GardalorServer;
 using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 6 (part ev): a channel's events saved in the archive's events database. The channel is wired as
-    // ServerHost.InitOneChannel wires it (its analyser made with the server's archive as ArchiveWriter, the analyser's
-    // event queue attached to the live channel, the channel's events coming through its ServerEventReceiver), the
-    // channel registered with the archive as RegisterArchiveChannels does (ServerHost.AddArchiveChannel); the archive
-    // is started with Init over a drive loaded from disk, on the Firebird 3 server of .ci/run on 127.0.0.1:3050.
+    // Issue 6 (part ev): a channel's events saved in the archive's events database. The running server starts its
+    // archive (Init over a drive loaded from disk, on the Firebird 3 server of .ci/run on 127.0.0.1:3050), registers the
+    // channel with it (RegisterArchiveChannels: ServerHost.AddArchiveChannel), makes the analysers with it
+    // (InitializeAnalysersFabric) and starts the channel (RealTimeChannelManager: the analyser's event queue attached to
+    // the live channel); an event raised on the channel through its ServerEventReceiver (as ExternalEventProcessor
+    // raises one) reaches the archive's events database and is found by the archive's event query.
     [Collection("Environment.ExitCode")]
     public class ArchiveChannelEventsTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-channel-events-" + Guid.NewGuid().ToString("N"));
 
-        sealed class ConfigReader : ICommonConfigReader
-        {
-            public CommonConfig GetCommonConfig() { return new CommonConfig(); }
-        }
-
+        // The camera of the channel: no stream is asked of it here.
         sealed class Camera : ICameraServiceProvider
         {
             public event NewRawFrameEventHandler NewRawFrame { add { } remove { } }
@@ -46,7 +45,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void ChannelEventOfARunningChannelIsSavedInTheArchivesEventsDatabase()
+        public void EventRaisedOnARunningChannelIsSavedInTheArchivesEventsDatabase()
         {
             Guid driveId = Guid.NewGuid();
             var baseDir = Path.Combine(_dir, "drive1");
@@ -58,74 +57,72 @@ namespace Backend.Tests
             config.FirebirdConfig.User = "SYSDBA";
             config.FirebirdConfig.Password = Environment.GetEnvironmentVariable("FIREBIRD_PASSWORD") ?? "masterkey";
             config.FirebirdConfig.Pooling = false;
+            var drives = new List<ArchiveDriveSettings>
+            {
+                new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
+            };
 
             var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
+            ArchiveChannelSet archive = null;
+            RealTimeChannelManager channels = null;
+            SecChannel channel = null;
             try
             {
                 var state = run.Services.Resolve<ServerStateHolder>();
                 for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
                     Thread.Sleep(100);
 
-                var chDef = new SecChannel { Id = Guid.NewGuid(), Name = "cam" };
-                var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), null, new ConfigReader());
+                var devType = new DevType_RegInfo { DeviceTypeGuid = Guid.NewGuid() };
+                devType.GetCameraService = (conParams, subParams) => new Camera();
+                PluginFactory.GetDeviceRegistry().RegisterDevType(devType);
+                channel = new SecChannel { Name = "cam", DevTypeId = devType.DeviceTypeGuid, Ip = "127.0.0.1:1", MainStreamSettings = new SubStreamParameters(StreamTypes.Main) };
+                var configController = run.Services.Resolve<ICommonConfigController>();
+                var common = configController.GetCommonConfig();
+                common.ChannelsConfig.AddChannel(common.ChannelsConfig.RootSecObject, channel);
+
+                archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
                 archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
-                Assert.True(ServerHost.AddArchiveChannel(archive, ArchiveChannelSet.DefaultArchiveId, chDef.Id, chDef.Name, ArchiveChannelType.Main, ServerHost.CreateEmptyThinningPlan()));
-                var drives = new List<ArchiveDriveSettings>
-                {
-                    new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
-                };
+                Assert.True(ServerHost.AddArchiveChannel(archive, ArchiveChannelSet.DefaultArchiveId, channel.Id, channel.Name, ArchiveChannelType.Main, ServerHost.CreateEmptyThinningPlan()));
                 ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
                 archive.Init();
-                try
-                {
-                    var eventReceiver = new ServerEventReceiver(chDef.Id);
-                    eventReceiver.Start();
-                    var channel = new RealTimeCameraChannel(true) { ChannelId = chDef.Id, CameraService = new Camera(), EventReceiver = eventReceiver };
-                    var analyser = ServerHost.CreateChannelAnalyser(chDef, null, archive, archive, eventReceiver, false, null);
-                    try
-                    {
-                        channel.AttachEventQueue(analyser.Id, analyser.EventQueue);
-                        channel.StartEventsProcessing();
-                        analyser.StartAllProcessing();
 
-                        // A tracked object's step on the channel (the one event type the events database keeps in its
-                        // special log, EventLogOnly), raised as the server raises a channel's events (ServerHost.DistributeCoreEvent,
-                        // ExternalEventProcessor): through the channel's ServerEventReceiver.
-                        var time = DateTime.UtcNow;
-                        var track = Guid.NewGuid();
-                        var element = new TrackElementEvent
-                        {
-                            ID = track, FirstTime = time.ToFileTimeUtc(), EventTime = time,
-                            XLib = 16250, YLib = 32500, WLib = 6500, HLib = 6500,
-                            XNextLib = 48750, YNextLib = 32500, WNextLib = 6500, HNextLib = 6500,
-                        };
-                        eventReceiver.GenerateEvent(CoreEvent.CreateChannelEvent(chDef.Id, element, null, EventCategories.None));
+                run.Services.Resolve<IAnalyserHost>().InitializeAnalysersFabric(archive, archive, new ClusterReplicationService(null, null, null, null, null, null));
+                channels = (RealTimeChannelManager)run.Services.Resolve<IRtChannelsController>();
+                channels.AddChannelInServer(channel.Id, ChannelInServerType.Default);
+                channels.StartRtChannel(channel.Id);
 
-                        var options = new FindSpecialEventsOptions(SelectedItemsStrict<Guid>.CreateStrictSelective(new List<Guid> { chDef.Id }),
-                            typeof(TrackElementEvent).GUID, null, time.AddMinutes(-1), time.AddMinutes(1), true, 0, 10, null, ArchiveTypes.Video, null);
-                        List<IArchiveEvent> events;
-                        var deadline = DateTime.UtcNow.AddSeconds(4); // the archive worker saves its queue once a second
-                        do
-                            Assert.True(archive.QueryService.IsReady());
-                        while (archive.QueryService.FindSpecialEvents(options, out events) == 0 && DateTime.UtcNow < deadline);
-                        IArchiveEvent found = Assert.Single(events);
-                        Assert.Equal(chDef.Id, found.ChannelId);
-                        Assert.Equal(track, Assert.IsType<TrackElementEvent>(found.RawEvent).ID);
-                    }
-                    finally
-                    {
-                        analyser.Dispose();
-                        channel.Dispose();
-                    }
-                }
-                finally
+                // A tracked object's step on the channel (the event type the events database keeps in its special log).
+                var time = DateTime.UtcNow;
+                var track = Guid.NewGuid();
+                var element = new TrackElementEvent
                 {
-                    archive.Shutdown();
-                }
+                    ID = track, FirstTime = time.ToFileTimeUtc(), EventTime = time,
+                    XLib = 16250, YLib = 32500, WLib = 6500, HLib = 6500,
+                    XNextLib = 48750, YNextLib = 32500, WNextLib = 6500, HNextLib = 6500,
+                };
+                var receiver = Assert.IsType<ServerEventReceiver>(channels.GetRealTimeCameraChannel(channel.Id).EventReceiver);
+                receiver.GenerateEvent(CoreEvent.CreateChannelEvent(channel.Id, element, null, EventCategories.None));
+
+                var options = new FindSpecialEventsOptions(SelectedItemsStrict<Guid>.CreateStrictSelective(new List<Guid> { channel.Id }),
+                    typeof(TrackElementEvent).GUID, null, time.AddMinutes(-1), time.AddMinutes(1), true, 0, 10, null, ArchiveTypes.Video, null);
+                List<IArchiveEvent> events;
+                var deadline = DateTime.UtcNow.AddSeconds(4); // the archive's worker saves its queued events once a second
+                do
+                    Assert.True(archive.QueryService.IsReady());
+                while (archive.QueryService.FindSpecialEvents(options, out events) == 0 && DateTime.UtcNow < deadline);
+                IArchiveEvent found = Assert.Single(events);
+                Assert.Equal(channel.Id, found.ChannelId);
+                Assert.Equal(track, Assert.IsType<TrackElementEvent>(found.RawEvent).ID);
             }
             finally
             {
+                if (channels != null && channel != null)
+                    channels.RemoveRtChannel(channel.Id);
+                if (channel != null)
+                    run.Services.Resolve<ICommonConfigController>().GetCommonConfig().ChannelsConfig.RemoveSecChannel(channel.Id);
+                if (archive != null)
+                    archive.Shutdown();
                 run.Terminator.Terminate(0, "test");
                 run.Stop();
             }
