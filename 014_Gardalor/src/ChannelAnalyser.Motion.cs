@@ -64,7 +64,10 @@ internal partial class ChannelAnalyser
 		if (frameReference != null)
 			return frameReference.TakeImage();
 		var frameView = decodedFrame as SharedFrameView;
-		return frameView != null ? frameView.ToImageData() : null;
+		if (frameView != null)
+			return frameView.ToImageData();
+		var videoFrame = decodedFrame as ReferencedVideoFrame;
+		return videoFrame != null ? videoFrame.GetImageData() : null;
 	}
 
 	private ZoneDetectorBase GetMotionDetector()

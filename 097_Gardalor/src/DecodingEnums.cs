@@ -6,7 +6,7 @@ namespace Gardalor
 	public enum VideoRequiredTypes : long
 	{
 		None = 0,
-		Audio = 1L << 0,
+		Audio = 1L << 13,
 		BlurLevel = 1L << 12,
 		BmpDecoderInformationRequired = 1L << 2,
 		Both = 1L << 3,
@@ -21,7 +21,9 @@ namespace Gardalor
 		// the client (DecodedFrameSerializer): the decoding hands a picture for FrameBGR (FrameDecodingBase).
 		Frame = FrameBGR,
 		FrameBGR = 1L << 1,
-		FrameBGRSmall = 1L << 13,
+		// The picture converted for its subscriber (FrameImageDecoder.GetProcessedBytes, ReferencedVideoFrame): the bit
+		// NativeVideoDecoder fills as (VideoRequiredTypes)1 (PixelFormatHelper2.ConvertBackBuffer).
+		FrameBGRSmall = 1L << 0,
 		FrameChanged = 1L << 14,
 		FrameRawYCrCb = 1L << 15,
 		FrameSizeOnly = 1L << 16,
@@ -54,7 +56,9 @@ namespace Gardalor
 		YUV420 = 1L << 43,
 		Yuv4VideoPicture = 1L << 44,
 		YuvSurface = 1L << 45,
-		Motion = 1L << 46,
+		// The channel analyser's motion request asks the small BGR picture: 092's detector reads BGR24, and 097 serves a
+		// FrameBGRSmall request with the processed BGR picture (its GOP analyser, CheckChannelAnalyserParams, keys on it).
+		Motion = FrameBGRSmall,
 		Scene = 1L << 47,
 	}
 
@@ -144,7 +148,9 @@ namespace Gardalor
 		BGR709,
 		BGRA32,
 		Bgr24,
-		Bgr32,
+		// 4: the format NativeVideoDecoder converts the small picture into (PixelFormatHelper2), which FrameDecoderBase
+		// hands on as it is (GetProcessedBytes).
+		Rgb24,
 		Bgra32,
 		Format16bppRgb555,
 		Format32bpp,
@@ -158,7 +164,7 @@ namespace Gardalor
 		PNG,
 		RGB,
 		RGB24,
-		Rgb24,
+		Bgr32,
 		Rgb32,
 		RgbWithAlpha,
 		SoundOnly,
