@@ -58,29 +58,45 @@ namespace Backend.Tests
             }
         }
 
-        // An H.264 key frame (baseline SPS, PPS, one IDR slice of I_PCM macroblocks, Width x Height): a grey picture with
-        // a white 8x8 block at (x, y).
-        private static byte[] KeyFrame(int x, int y, int idrId)
+        // An H.264 frame of the moving picture (Width x Height, a grey picture with a white 8x8 block at (x, y), every
+        // macroblock I_PCM): a key frame (baseline SPS, PPS, one IDR slice), or a dependent frame numbered frameNum in its
+        // group (one P slice).
+        private static byte[] Frame(int x, int y, int frameNum)
         {
             var output = new List<byte>();
-            var sps = new Bits();
-            sps.U(8, 0x67); sps.U(8, 66); sps.U(8, 0xC0); sps.U(8, 10);
-            sps.Ue(0); sps.Ue(0); sps.Ue(2); sps.Ue(1); sps.U(1, 0);
-            sps.Ue(Width / 16 - 1); sps.Ue(Height / 16 - 1); sps.U(1, 1); sps.U(1, 1); sps.U(1, 0); sps.U(1, 0);
-            sps.Trailing();
-            sps.WriteNal(output);
-            var pps = new Bits();
-            pps.U(8, 0x68); pps.Ue(0); pps.Ue(0); pps.U(1, 0); pps.U(1, 0); pps.Ue(0); pps.Ue(0); pps.Ue(0);
-            pps.U(1, 0); pps.U(2, 0); pps.Ue(0); pps.Ue(0); pps.Ue(0); pps.U(1, 1); pps.U(1, 0); pps.U(1, 0);
-            pps.Trailing();
-            pps.WriteNal(output);
+            var key = frameNum == 0;
+            if (key)
+            {
+                var sps = new Bits();
+                sps.U(8, 0x67); sps.U(8, 66); sps.U(8, 0xC0); sps.U(8, 10);
+                sps.Ue(0); sps.Ue(0); sps.Ue(2); sps.Ue(1); sps.U(1, 0);
+                sps.Ue(Width / 16 - 1); sps.Ue(Height / 16 - 1); sps.U(1, 1); sps.U(1, 1); sps.U(1, 0); sps.U(1, 0);
+                sps.Trailing();
+                sps.WriteNal(output);
+                var pps = new Bits();
+                pps.U(8, 0x68); pps.Ue(0); pps.Ue(0); pps.U(1, 0); pps.U(1, 0); pps.Ue(0); pps.Ue(0); pps.Ue(0);
+                pps.U(1, 0); pps.U(2, 0); pps.Ue(0); pps.Ue(0); pps.Ue(0); pps.U(1, 1); pps.U(1, 0); pps.U(1, 0);
+                pps.Trailing();
+                pps.WriteNal(output);
+            }
             var slice = new Bits();
-            slice.U(8, 0x65); slice.Ue(0); slice.Ue(7); slice.Ue(0); slice.U(4, 0); slice.Ue(idrId);
-            slice.U(1, 0); slice.U(1, 0); slice.Ue(0); slice.Ue(1);
+            if (key)
+            {
+                slice.U(8, 0x65); slice.Ue(0); slice.Ue(7); slice.Ue(0); slice.U(4, 0); slice.Ue(0);
+                slice.U(1, 0); slice.U(1, 0);
+            }
+            else
+            {
+                slice.U(8, 0x41); slice.Ue(0); slice.Ue(5); slice.Ue(0); slice.U(4, frameNum);
+                slice.U(1, 0); slice.U(1, 0); slice.U(1, 0);
+            }
+            slice.Ue(0); slice.Ue(1);
             for (int mby = 0; mby < Height / 16; mby++)
                 for (int mbx = 0; mbx < Width / 16; mbx++)
                 {
-                    slice.Ue(25);
+                    if (!key)
+                        slice.Ue(0);
+                    slice.Ue(key ? 25 : 30);
                     slice.Align();
                     for (int row = 0; row < 16; row++)
                         for (int col = 0; col < 16; col++)
@@ -137,13 +153,13 @@ namespace Backend.Tests
             return result;
         }
 
-        private static int _idr;
-
-        // The camera sends one encoded key frame of the moving picture; the test waits for the analyser to take it.
-        private static void Send(ServerChannel ch, int x, int y)
+        // The camera sends one encoded frame of the moving picture (frameNum 0: a key frame); the test waits for the
+        // analyser to take it.
+        private static void Send(ServerChannel ch, int x, int y, int frameNum)
         {
             var before = ch.Analyser.MotionFrameCount;
-            var frame = new RawH264IFrame(new ByteArrayReference(KeyFrame(x, y, _idr++ & 1)));
+            var bytes = new ByteArrayReference(Frame(x, y, frameNum));
+            var frame = frameNum == 0 ? (RawFrame)new RawH264IFrame(bytes) : new RawH264PFrame(bytes);
             frame.TimeStamp = DateTime.UtcNow;
             ch.Camera.Send(ChannelStreamTypes.SubStreamA, frame);
             var watch = Stopwatch.StartNew();
@@ -157,19 +173,58 @@ namespace Backend.Tests
         {
             using (var ch = Open(new SecChannel { Id = Guid.NewGuid(), Name = "cam", IsMotionDetectorEnabled = true }))
             {
-                Send(ch, 4, 20);
-                Send(ch, 4, 20);
+                Send(ch, 4, 20, 0);
+                Send(ch, 4, 20, 1);
                 Assert.Null(ch.Events.Dequeue(0));
 
-                Send(ch, 36, 20);
+                Send(ch, 36, 20, 2);
                 var motion = ch.Events.Dequeue(2000);
                 Assert.NotNull(motion);
                 Assert.IsType<MotionDetectionEvent>(motion.RawEvent);
                 Assert.Equal(ch.Channel.ChannelId, motion.ChannelId);
 
-                Send(ch, 36, 20);
+                Send(ch, 36, 20, 3);
                 Assert.IsType<NoMotionDetectionEvent>(ch.Events.Dequeue(2000).RawEvent);
                 Assert.Equal(4, ch.Analyser.MotionFrameCount);
+            }
+        }
+        // What the motion request gets from the decoding service (before, a FrameBGRSmall request was decoded and given
+        // nothing: the decoder filled the converted picture for another bit, in a 32-bit format the frame does not hand
+        // on): the decoded key frame as 24-bit rows of the frame's size, the block where the camera's picture has it.
+        [Fact]
+        public void MotionRequestGetsTheDecodedPictureAs24BitRows()
+        {
+            var registry = new ServiceRegistry2();
+            new FrameModule().RegisterServices(registry, null);
+            registry.Register<IChannelsConfigReader, ChannelsConfigReader>();
+            registry.Register<ICommonConfigReader, CommonConfigHolder>();
+            registry.RegisterInstance(new CommonConfig());
+            var camera = new Camera();
+            using (var channel = new RealTimeCameraChannel(true) { ChannelId = Guid.NewGuid(), CameraService = camera })
+            {
+                var request = new IFrameSubscriber(Guid.NewGuid(), VideoRequiredTypes.Motion | VideoRequiredTypes.Scene, 5);
+                var collector = registry.Resolve<IChannelBindingSource>().CreateCpuSyncDistributor(channel, ChannelStreamTypes.SubStreamA, request);
+                try
+                {
+                    var frame = new RawH264IFrame(new ByteArrayReference(Frame(16, 24, 0))) { TimeStamp = DateTime.UtcNow };
+                    camera.Send(ChannelStreamTypes.SubStreamA, frame);
+                    IDecodedFrame decoded = null;
+                    var watch = Stopwatch.StartNew();
+                    while ((decoded = collector.DecodeNext(true)) == null && watch.ElapsedMilliseconds < 2000)
+                        Thread.Sleep(10);
+
+                    var image = Assert.IsType<ReferencedVideoFrame>(decoded).GetImageData();
+                    Assert.Equal(Width, image.Width);
+                    Assert.Equal(Height, image.Height);
+                    Assert.Equal(Width * Height * 3, image.Data.Length);
+                    Assert.InRange(image.Data[(28 * Width + 20) * 3], 200, 255);
+                    Assert.InRange(image.Data[(8 * Width + 40) * 3 + 2], 35, 70);
+                    ((IDisposable)decoded).Dispose();
+                }
+                finally
+                {
+                    collector.Dispose();
+                }
             }
         }
     }
