@@ -456,7 +456,7 @@ namespace Backend.Tests
             "AAABZ0LACtyWhAAAAwAEAAADAMo8SJ4AAAFozgI8gAAAAWWIhDoRigACMbHAAEIuOAAI7kRigACKbHAAEoqOAAJGNdPg");
 
         // The server's own H.264 decoder decodes a key frame into its raw picture (flag 2: the decoded 4:2:0
-        // planes) and the converted one (flag 1: 32-bit B, G, R, A rows), or scales it to the size asked for.
+        // planes) and the converted one (flag 1: 24-bit B, G, R rows), or scales it to the size asked for.
         [Fact]
         public void H264KeyFrameIsDecodedByTheNativeVideoDecoder()
         {
@@ -474,9 +474,9 @@ namespace Backend.Tests
                 Assert.Equal(32 * 32 * 3 / 2, transfer.InputData.Length);
                 Assert.InRange(transfer.InputData[5 * 32 + 4], 71, 91);
                 Assert.InRange(transfer.InputData[5 * 32 + 28], 31, 51);
-                Assert.Equal(new[] { 32, 32, 32 * 32 * 4 }, new[] { transfer.OutputWidth, transfer.OutputHeight, transfer.OutputData.Length });
-                AssertColour(transfer.OutputData, (5 * 32 + 4) * 4, 0, 0, 255);
-                AssertColour(transfer.OutputData, (5 * 32 + 28) * 4, 255, 0, 0);
+                Assert.Equal(new[] { 32, 32, 32 * 32 * 3 }, new[] { transfer.OutputWidth, transfer.OutputHeight, transfer.OutputData.Length });
+                AssertColour(transfer.OutputData, (5 * 32 + 4) * 3, 0, 0, 255);
+                AssertColour(transfer.OutputData, (5 * 32 + 28) * 3, 255, 0, 0);
 
                 Assert.Equal(DecodeStatus.Success, decoder.Decode(packet, new VideoFormatInfo(new Int32Size(16, 8), (VideoRequiredTypes)2), ref transfer));
                 Assert.Equal(new Int32Size(16, 8), transfer.OutputSize);

@@ -11,10 +11,11 @@ namespace Gardalor.PlatformInvoke.FFmpeg
 		{
 			switch (format)
 			{
-				case McPixelFormats.Rgb24:
 				case McPixelFormats.RGB24:
 				case McPixelFormats.RGB:
 					return FFmpegPixelFormat.RGB24;
+				// Rgb24 is the frames' 24-bit picture in B, G, R order (FrameDecoderBase keeps it as its BGR bytes).
+				case McPixelFormats.Rgb24:
 				case McPixelFormats.Bgr24:
 					return FFmpegPixelFormat.BGR24;
 				case McPixelFormats.Bgr32:
