@@ -86,9 +86,8 @@ namespace Backend.Tests
             return (IDecodedFrame)((FrameServiceFactory)service).CreateByteSource(data, Width, Height);
         }
 
-        // Hands the collector a decoded picture as the decoding system does (the decoding system itself gives no picture
-        // for the motion request, Motion | Scene: FrameDecodingBase makes a decoded frame only for BGR/YCrCb outputs),
-        // and waits for the analyser to take it.
+        // Hands the collector a decoded picture as the decoding system does (MotionDecodingTests decode one), and waits
+        // for the analyser to take it.
         private static void Decoded(ServerChannel ch, int x, int y)
         {
             Decoded(ch, Picture(ch.Service, x, y));

@@ -1,0 +1,24 @@
+#!/usr/bin/env bash
+# The tests' command (README "Build and test"): builds the tests and runs them under Mono with xunit's console runner.
+# Under Mono 6.8 the runner's AppDomain unload, after the last test, can wait for good on the stop thread of a live
+# stream (README). Once the runner has printed "Finished:" it gets 60 s to end; then it is stopped, and the tests'
+# own results decide: exit code 1 if any test failed, else 0.
+cd "$(dirname "$0")/.."
+dotnet build tests/Backend.Tests -c Release || exit 1
+out=$(mktemp)
+mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/Backend.Tests/bin/Release/net48/Backend.Tests.dll "$@" > "$out" 2>&1 &
+runner=$!
+tail -n +1 -f "$out" --pid=$runner &
+waited=0
+while kill -0 $runner 2>/dev/null; do
+  if grep -q "Finished: *Backend.Tests" "$out"; then
+    waited=$((waited + 1))
+    if [ $waited -gt 60 ]; then
+      kill -9 $runner; sleep 1
+      echo "The runner did not end 60 s after its last test (AppDomain unload under Mono): stopped."
+      grep -q "\[FAIL\]" "$out" && exit 1 || exit 0
+    fi
+  fi
+  sleep 1
+done
+wait $runner
