@@ -30,8 +30,22 @@ namespace Backend.Tests
                 Assert.Equal(Gardalor.ServerStates.Failed, state.GetServerState());
 
                 var port = run.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
-                using (var client = new WebClient())
-                    Assert.Contains("<IsWebSocketSupported>false</IsWebSocketSupported>", client.DownloadString("http://127.0.0.1:" + port + "/websocketsupport"));
+                // The client-server port opens on the start's own thread, which on a loaded machine may come after the
+                // state is set: a refused connection is tried again for up to 10 s.
+                string answer = null;
+                for (var i = 0; answer == null; i++)
+                {
+                    try
+                    {
+                        using (var client = new WebClient())
+                            answer = client.DownloadString("http://127.0.0.1:" + port + "/websocketsupport");
+                    }
+                    catch (WebException) when (i < 100)
+                    {
+                        Thread.Sleep(100);
+                    }
+                }
+                Assert.Contains("<IsWebSocketSupported>false</IsWebSocketSupported>", answer);
             }
             finally
             {
