@@ -23,13 +23,13 @@ internal class MobilePushRequestProcessor : RawRequestProcessorBase
     private bool ParseParamValue(string paramName, out string paramValue)
     {
         paramValue = string.Empty;
-        if (!GetParams().ContainsKey(paramName))
+        if (!GetParameters().ContainsKey(paramName))
         {
-            SetSimpleResponseWithMessage(HttpStatusCode.BadRequest, $"Can't parse {paramName} parameter");
+            SendResponse(HttpStatusCode.BadRequest, $"Can't parse {paramName} parameter");
             return false;
         }
 
-        paramValue = GetParams()[paramName];
+        paramValue = GetParameters()[paramName];
         return true;
     }
 
@@ -76,7 +76,7 @@ internal class MobilePushRequestProcessor : RawRequestProcessorBase
         }
         else
         {
-            SetSimpleResponseWithMessage(HttpStatusCode.Forbidden, "Unsupported mobile OS");
+            SendResponse(HttpStatusCode.Forbidden, "Unsupported mobile OS");
             return;
         }
 
@@ -98,6 +98,6 @@ internal class MobilePushRequestProcessor : RawRequestProcessorBase
                 break;
         }
 
-        SetSimpleResponseWithMessage(HttpStatusCode.OK, result.ToString());
+        SendResponse(HttpStatusCode.OK, result.ToString());
     }
 }

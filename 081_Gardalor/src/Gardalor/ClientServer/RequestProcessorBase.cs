@@ -45,12 +45,6 @@ namespace Gardalor.ClientServer
             return parameters;
         }
 
-        /// <summary>GetParameters under the name the raw mobile push processor (MobilePushRequestProcessor.cs) calls.</summary>
-        protected Dictionary<string, string> GetParams()
-        {
-            return GetParameters();
-        }
-
         protected ProcessorHttpRequest GetRequest()
         {
             return new ProcessorHttpRequest(_context.Request);
@@ -172,12 +166,6 @@ namespace Gardalor.ClientServer
         protected void SendResponse(HttpStatusCode statusCode, string text)
         {
             WriteText(statusCode, "text/plain", text);
-        }
-
-        /// <summary>SendResponse under the name the raw mobile push processor (MobilePushRequestProcessor.cs) calls.</summary>
-        protected void SetSimpleResponseWithMessage(HttpStatusCode statusCode, string text)
-        {
-            SendResponse(statusCode, text);
         }
 
         protected void WriteResponse(string html)
