@@ -58,7 +58,7 @@ namespace Backend.Tests
         [Fact]
         public void ClientsDecodingSystemAttachesToTheServerAndGetsWhatItsSubscriberIsHanded()
         {
-            DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
+            DecodingDaemonTests.UseANewCommandChannelName();
             var decoding = new Distributors();
             using (new Mutex(true, ServerConstants.DecodingServerAppMutexName))
             using (new RawFrameProviderService(decoding).CreateLocalProvider())
@@ -99,7 +99,6 @@ namespace Backend.Tests
                 }
                 Assert.True(decoding.DistributorDisposed.Wait(5000));
             }
-            DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
         }
 
         // A client's decoding system disposed at once, before its thread has taken a frame: the thread stops and says

@@ -103,7 +103,7 @@ namespace Backend.Tests
         [Fact]
         public void DecodingServerProgramAttachesAClientThroughItsOwnDecodingService()
         {
-            WaitUntilNoCommandChannelIsOpen();
+            UseANewCommandChannelName();
             var run = CameraServiceFactory.RunService<ServerServicesModule>(new EmbeddedServerWatchdog(), new CommandLineOptions(new string[0], false));
             run.Start();
             try
@@ -143,45 +143,16 @@ namespace Backend.Tests
             finally
             {
                 run.Stop();
-                WaitUntilNoCommandChannelIsOpen();
             }
         }
 
         // A stopped decoding server closes its command channel in the background (SharedMemoryCommandsListener), and
-        // closing it marks the channel's memory as closed for whoever has it open under that name then. Waits (at most
-        // 10 s) until no channel is open or the open one is marked closed, so no server of another test is closed by it.
-        internal static void WaitUntilNoCommandChannelIsOpen()
+        // closing it marks the channel's memory as closed for whoever has it open under that name then; a main server
+        // of another test opens one too. Each decoding test's server and clients take the channel's name from
+        // ServerConstants.ProtocolId when they are made: a new id gives the test a channel of its own.
+        internal static void UseANewCommandChannelName()
         {
-            var memory = new LocalSharedMemoryProvider();
-            var waited = Stopwatch.StartNew();
-            while (waited.ElapsedMilliseconds < 10000)
-            {
-                CommandExecutor probe;
-                try
-                {
-                    probe = new CommandExecutor(ServerConstants.ProtocolId, TimeSpan.FromMilliseconds(200), memory);
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                using (probe)
-                {
-                    try
-                    {
-                        probe.Execute(new ClientSession(Guid.NewGuid(), Guid.NewGuid()));
-                        return;
-                    }
-                    catch (Exception e) when (e.InnerException is SharedMemoryAccessException)
-                    {
-                        return;
-                    }
-                    catch (Exception)
-                    {
-                    }
-                }
-                System.Threading.Thread.Sleep(50);
-            }
+            ServerConstants.ProtocolId = Guid.NewGuid();
         }
 
         // The platform services' clock (PlatformServicesProvider.SystemClock, 095's SystemClockController) puts the

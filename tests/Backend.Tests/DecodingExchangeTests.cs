@@ -29,7 +29,7 @@ namespace Backend.Tests
         [Fact]
         public void ClientHandsAFrameAndGetsThePictureBackThroughSharedMemory()
         {
-            DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
+            DecodingDaemonTests.UseANewCommandChannelName();
             var run = CameraServiceFactory.RunService<ServerServicesModule>(new EmbeddedServerWatchdog(), new CommandLineOptions(new string[0], false));
             using (new Mutex(true, ServerConstants.DecodingServerAppMutexName))
             {
@@ -94,7 +94,6 @@ namespace Backend.Tests
                 finally
                 {
                     run.Stop();
-                    DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
                 }
             }
         }

@@ -44,7 +44,7 @@ namespace Backend.Tests
         [Fact]
         public void DecodingServerProgramDecodesAFrameForAClientsSubscriber()
         {
-            DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
+            DecodingDaemonTests.UseANewCommandChannelName();
             var run = CameraServiceFactory.RunService<ServerServicesModule>(new EmbeddedServerWatchdog(), new CommandLineOptions(new string[0], false));
             run.Start();
             try
@@ -85,7 +85,6 @@ namespace Backend.Tests
             finally
             {
                 run.Stop();
-                DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
             }
         }
 
@@ -94,7 +93,7 @@ namespace Backend.Tests
         [Fact]
         public void DamagedFrameIsReportedNotDecodedAndTheNextKeyFrameDecodes()
         {
-            DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
+            DecodingDaemonTests.UseANewCommandChannelName();
             var run = CameraServiceFactory.RunService<ServerServicesModule>(new EmbeddedServerWatchdog(), new CommandLineOptions(new string[0], false));
             run.Start();
             try
@@ -132,7 +131,6 @@ namespace Backend.Tests
             finally
             {
                 run.Stop();
-                DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
             }
         }
     }

@@ -72,7 +72,7 @@ namespace Backend.Tests
         [Fact]
         public void ProgramStartsTheServerAndStopsWhenNoClientApplicationRuns()
         {
-            DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
+            DecodingDaemonTests.UseANewCommandChannelName();
             var embedded = AppMutexChecker.IsAppRunning("Global\\DecodingServerEmbeddedMutex");
             var run = CameraServiceFactory.RunService<ServerServicesModule>(new EmbeddedServerWatchdog(), new CommandLineOptions(new string[0], false));
             run.Services.RegisterInstance<FrameDecodingService>(new Distributors());
@@ -90,7 +90,6 @@ namespace Backend.Tests
             finally
             {
                 run.Stop();
-                DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
             }
         }
 
@@ -101,7 +100,7 @@ namespace Backend.Tests
         [Fact]
         public void ClientSubscribesThroughTheCommandChannelAndReadsWhatTheServerWrites()
         {
-            DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
+            DecodingDaemonTests.UseANewCommandChannelName();
             var decoding = new Distributors();
             var memory = new LocalSharedMemoryProvider();
             using (var server = new RawFrameProviderService(decoding).CreateLocalProvider())
@@ -149,7 +148,6 @@ namespace Backend.Tests
                 Assert.Equal(subscriberId, removed.GroupId);
                 Assert.True(decoding.DistributorDisposed);
             }
-            DecodingDaemonTests.WaitUntilNoCommandChannelIsOpen();
         }
     }
 }
