@@ -32,14 +32,14 @@ public class H264FrameBuilder
 		}
 		H264_FrameTypes frameType = H264FrameBuilder.ToFrameType(this._sliceType);
 		int num = 0;
-		if (frameType == H264_FrameTypes.P)
+		if (frameType == H264_FrameTypes.I)
 		{
 			num += this.ParameterSets.Length;
 		}
 		num += this._frameBuffer.Length;
 		IReferencedBytes referencedBytes = this._memoryManager.CreateReferencedBytes(num);
 		int num2 = referencedBytes.Offset;
-		if (frameType == H264_FrameTypes.P)
+		if (frameType == H264_FrameTypes.I)
 		{
 			Buffer.BlockCopy(this.ParameterSets, 0, referencedBytes.Buffer, num2, this.ParameterSets.Length);
 			num2 += this.ParameterSets.Length;

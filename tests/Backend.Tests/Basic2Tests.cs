@@ -24,10 +24,10 @@ namespace Backend.Tests
                 var frame = builder.GetNextFrame();
 
                 var key = Assert.IsType<RawH264IFrame>(frame);
-                // The parameter sets are kept with their start codes; the slice runs to the end of the
-                // block (a slice ends the search, so the second slice stays in it).
+                // The parameter sets are kept with their start codes and lead the key frame's bytes; the slice runs
+                // to the end of the block (a slice ends the search, so the second slice stays in it).
                 Assert.Equal(Concat(H264FrameBuilder.StartCode, sps, H264FrameBuilder.StartCode, pps), key.SpecInitData);
-                Assert.Equal(4 + idr.Length, key.UndecodedRefData.Length);
+                Assert.Equal(key.SpecInitData.Length + 4 + idr.Length, key.UndecodedRefData.Length);
                 Assert.Null(builder.GetNextFrame());
             }
         }
@@ -55,7 +55,7 @@ namespace Backend.Tests
                 var data = key.UndecodedRefData;
                 var bytes = new byte[data.Length];
                 System.Buffer.BlockCopy(data.Buffer, data.Offset, bytes, 0, data.Length);
-                Assert.Equal(new byte[] { 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF }, bytes);
+                Assert.Equal(new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 0, 0, 1, 0x68, 0xCE, 0x38, 0x80, 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF }, bytes);
             }
         }
 

@@ -158,8 +158,9 @@ namespace Backend.Tests
                 Assert.Equal(2, frames.Count);
                 var key = Assert.IsType<RawH264IFrame>(frames[0]);
                 Assert.Equal(start.Concat(Sps).Concat(start).Concat(Pps).ToArray(), key.SpecInitData);
-                Assert.Equal(start.Concat(Idr).ToArray(), Bytes(key.UndecodedRefData));
-                Assert.Equal(start.Concat(Sps).Concat(start).Concat(Pps).Concat(start).Concat(Slice).ToArray(), Bytes(Assert.IsType<RawH264PFrame>(frames[1]).UndecodedRefData));
+                // The key frame leads with the parameter sets (a frame read on its own decodes); the next one does not.
+                Assert.Equal(start.Concat(Sps).Concat(start).Concat(Pps).Concat(start).Concat(Idr).ToArray(), Bytes(key.UndecodedRefData));
+                Assert.Equal(start.Concat(Slice).ToArray(), Bytes(Assert.IsType<RawH264PFrame>(frames[1]).UndecodedRefData));
             }
             finally
             {

@@ -180,7 +180,7 @@ namespace Backend.Tests
                 Assert.Equal(2, frames.Count);
                 var key = Assert.IsType<RawH264IFrame>(frames[0]);
                 Assert.Equal(start.Concat(Sps).Concat(start).Concat(Pps).ToArray(), key.SpecInitData);
-                Assert.Equal(start.Concat(Idr).ToArray(), Bytes(key.UndecodedRefData));
+                Assert.Equal(start.Concat(Sps).Concat(start).Concat(Pps).Concat(start).Concat(Idr).ToArray(), Bytes(key.UndecodedRefData));
                 Assert.IsType<RawH264PFrame>(frames[1]);
             }
             finally
@@ -301,7 +301,8 @@ namespace Backend.Tests
                 builder.Reset();
                 builder.ProcessNalUnit(Idr, 0, Idr.Length);
                 var key = Assert.IsType<RawH264IFrame>(builder.GetNextFrame());
-                Assert.Equal(H264FrameBuilder.StartCode.Concat(Idr).ToArray(), Bytes(key.UndecodedRefData));
+                var start = H264FrameBuilder.StartCode;
+                Assert.Equal(start.Concat(Sps).Concat(start).Concat(Pps).Concat(start).Concat(Idr).ToArray(), Bytes(key.UndecodedRefData));
             }
         }
 
