@@ -273,5 +273,51 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+        // An HEVC key frame of 64 x 64 as libavcodec's x265 encoder writes it (dark left half, bright right half): VPS,
+        // SPS, PPS, then the IDR slice.
+        static readonly byte[] HevcKeyFrame = Convert.FromBase64String(
+            "AAAAAUABDAH//wQIAAADAJ+oAAADAAAeugJAAAAAAUIBAQQIAAADAJ+oAAADAAAeoCCBBZbpKTC5oCAAAAMAIAAAAwMhAAAAAUQBwHGBEgAAASgBreDRF//JtchD3Yv9vuA=");
+
+        // An HEVC key frame in the archive's frame layout reads back (the frame made from its bytes by the decoding
+        // service, as the archive's read path makes it) with its parameter sets, and the decoding service decodes it.
+        [Fact]
+        public void ArchivedHevcKeyFrameReadsBackWithItsParameterSetsAndDecodes()
+        {
+            var registry = new ServiceRegistry2();
+            new FrameModule().RegisterServices(registry, null);
+            registry.Register<IChannelsConfigReader, ChannelsConfigReader>();
+            registry.Register<ICommonConfigReader, CommonConfigHolder>();
+            registry.RegisterInstance(new CommonConfig());
+            var service = registry.Resolve<FrameDecodingService>();
+            var written = RawFrameWrapper.CreateFromRawFrame(new RawHevcIFrame(new ByteArrayReference(HevcKeyFrame), HevcKeyFrame.Take(79).ToArray()) { TimeStamp = DateTime.UtcNow });
+            written.Id = new FrameId { SeqId = Guid.NewGuid(), NumInSeq = 1 };
+            var file = new MemoryStream();
+            new ArchiveFrame(service)
+            {
+                frame = written,
+                Header = new ArchiveFrameHeader { SourceId = Guid.NewGuid(), Time = written.TimeStamp, FrameId = written.Id, FrameType = FrameTypes.Video, EncodingFormat = FrameEncodingFormats.HevcI },
+            }.WriteTo(file);
+            file.Position = 0;
+            var read = new ArchiveFrame(service);
+            Assert.True(read.ReadFrom(file) > 0);
+            var key = Assert.IsType<RawHevcIFrame>(read.frame.Frame);
+            Assert.Equal(HevcKeyFrame.Take(79), key.SpecInitData);
+
+            var source = new ReadBack();
+            var subscriber = new IFrameSubscriber(Guid.NewGuid(), VideoRequiredTypes.Motion | VideoRequiredTypes.Scene, 5);
+            using (var decoder = registry.Resolve<IChannelBindingSource>().CreateCpuSyncDistributor(source, ChannelStreamTypes.SubStreamA, subscriber))
+            {
+                source.Queue.Enqueue(new FrameRef(read.frame, source.SourceId));
+                IDecodedFrame decoded = null;
+                var watch = Stopwatch.StartNew();
+                while ((decoded = decoder.DecodeNext(true)) == null && watch.ElapsedMilliseconds < 3000)
+                    Thread.Sleep(10);
+                var image = Assert.IsType<ReferencedVideoFrame>(decoded).GetImageData();
+                Assert.Equal(64, image.Width);
+                Assert.InRange(image.Data[(32 * 64 + 4) * 3], 20, 60);
+                Assert.InRange(image.Data[(32 * 64 + 60) * 3], 180, 230);
+                ((IDisposable)decoded).Dispose();
+            }
+        }
     }
 }

@@ -25,6 +25,16 @@ namespace Gardalor.Frames.Video
         {
             SpecInitData = parameterSets;
         }
+
+        /// <summary>
+        /// The parameter sets given to the frame; a key frame given none (made from its bytes alone, as the archive
+        /// and the decoding server read it) has them among its own bytes, as the camera layer's assembler puts them.
+        /// </summary>
+        public override byte[] SpecInitData
+        {
+            get { return base.SpecInitData ?? RawH264IFrame.FindParameterSets(UndecodedRefData, true); }
+            set { base.SpecInitData = value; }
+        }
     }
 
     public class RawHevcPFrame : RawHevcFrame

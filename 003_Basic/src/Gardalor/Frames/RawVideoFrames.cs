@@ -83,7 +83,8 @@ namespace Gardalor.Frames.Video
             set { base.SpecInitData = value; }
         }
 
-        private static byte[] FindParameterSets(IReferencedBytes bytes)
+        /// <summary>The parameter sets before the first slice (HEVC: VPS, SPS, PPS, NAL unit types 32-34).</summary>
+        internal static byte[] FindParameterSets(IReferencedBytes bytes, bool hevc = false)
         {
             if (bytes == null)
                 return null;
@@ -97,10 +98,10 @@ namespace Gardalor.Frames.Video
                 // A four-byte start code's first zero ends the unit before it.
                 while (unitEnd > unit && buffer[unitEnd - 1] == 0)
                     unitEnd--;
-                int type = buffer[unit] & 0x1F;
-                if (type >= 1 && type <= 5)
+                int type = hevc ? (buffer[unit] >> 1) & 0x3F : buffer[unit] & 0x1F;
+                if (hevc ? type < 32 : type >= 1 && type <= 5)
                     break;
-                if (type == 7 || type == 8)
+                if (hevc ? type >= 32 && type <= 34 : type == 7 || type == 8)
                 {
                     sets.AddRange(new byte[] { 0, 0, 0, 1 });
                     for (int i = unit; i < unitEnd; i++)
