@@ -68,6 +68,15 @@ public partial class ArchiveChannelSet
 		return true;
 	}
 
+	/// <summary>
+	/// Searches the events database for the saved events of one event type (ArchiveManager2.FindSpecialEvents: the query
+	/// service's search, so the events database must have been started).
+	/// </summary>
+	public int FindSpecialEvents(FindSpecialEventsOptions options, out List<IArchiveEvent> events)
+	{
+		return QueryService.FindSpecialEvents(options, out events);
+	}
+
 	private readonly Guid _eventsSubscriptionId = Guid.NewGuid();
 
 	/// <summary>

@@ -75,6 +75,9 @@ public interface ArchiveReader : ArchiveAccess, ArchiveLimits
 
 	/// <summary>The reader of one stream of the archive (an empty one when the archive holds none of it).</summary>
 	Gardalor.NewArchive.IMediaReader<MediaRequest> GetMediaReader(MediaRequest request);
+
+	/// <summary>The saved events of one event type a client's search asks for (as ArchiveManager2: its events database's query).</summary>
+	int FindSpecialEvents(FindSpecialEventsOptions options, out List<Gardalor.RealTimeFrameProviding.IArchiveEvent> events);
 }
 
 /// <summary>

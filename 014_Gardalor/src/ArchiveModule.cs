@@ -11,7 +11,9 @@ using Gardalor.RealTimeFrameProviding;
 /// archive infos of the system's servers, and the features the licence leaves out of the archive's thinning plans;
 /// the archive service (one instance) gives the archive frame receivers to the stream server and the frame sources;
 /// the clients' requests for the intervals the archive holds (ArchiveDateTimeIntervalRequestProcessor) are answered,
-/// and a client's cross-camera tracking result is kept on the archive's drive (TrackingResultSaveRequestProcessor).
+/// and a client's cross-camera tracking result is kept on the archive's drive (TrackingResultSaveRequestProcessor);
+/// a client's search of the archive's saved events of one type (SpecialEventsRequest) is answered from its events
+/// database (SpecialEventsRequestProcessor).
 /// </summary>
 public class ArchiveModule : RegistrationModule
 {
@@ -33,6 +35,7 @@ public class ArchiveModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.ArchiveFramesRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.GetFragmentsIntervalRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.GetFragmentsRudeRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.SpecialEventsRequestProcessor>();
 	}
 }
 
@@ -63,6 +66,7 @@ public class ServerArchiveReader : ArchiveReader
 	public IMediaReader<MediaRequest> GetMediaReader(MediaRequest request) { return Archive.GetMediaReader(request); }
 	public IMediaReader<MediaRequest> CreateMediaReader(MediaRequest request) { return Archive.CreateMediaReader(request); }
 	public IErrorFragmentsSource GetErrorFragmentsSource() { return Archive.GetErrorFragmentsSource(); }
+	public int FindSpecialEvents(FindSpecialEventsOptions options, out List<IArchiveEvent> events) { return Archive.FindSpecialEvents(options, out events); }
 	public bool IsDepthLimited() { return Archive.IsDepthLimited(); }
 	public DateTime GetLimitTimeUtc() { return Archive.GetLimitTimeUtc(); }
 	public DateTime GetSpaceMaxEndTimestampUtc() { return Archive.GetSpaceMaxEndTimestampUtc(); }

@@ -80,7 +80,7 @@ namespace Gardalor.ClientServer
 				if (findResult > 0
 					&& archiveEvents != null)
 				{
-					DateTime? lastWritingTime = eventsProvider.GetLastDataBarTimeUtc();
+					DateTime? lastWritingTime = eventsProvider.GetLastRecordTime();
 					_queue.Enqueue(new FindSpecialEventsResult(lastWritingTime, archiveEvents.ToArray()));
 				}
 			}

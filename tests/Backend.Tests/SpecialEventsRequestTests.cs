@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Threading;
+using Gardalor;
+using Gardalor.Analysis.TrackerNS;
+using Gardalor.Archiving;
+using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Gardalor.NewArchive;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issue 6 (part ev2): a client's search of the archive's saved events (SpecialEventsRequest, as the client's events
+    // reader sends it) reaches the server's SpecialEventsRequestProcessor, registered by the archive module, which asks
+    // the server's archive (ArchiveReader.FindSpecialEvents: the events database's query) for the saved events.
+    [Collection("Environment.ExitCode")]
+    public class SpecialEventsRequestTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "special-events-" + Guid.NewGuid().ToString("N"));
+
+        sealed class ConfigReader : ICommonConfigReader
+        {
+            public CommonConfig GetCommonConfig() { return new CommonConfig(); }
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(_dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
+
+        static FindSpecialEventsOptions TrackOptions(Guid channel, DateTime time)
+        {
+            return new FindSpecialEventsOptions(SelectedItemsStrict<Guid>.CreateStrictSelective(new List<Guid> { channel }),
+                typeof(TrackElementEvent).GUID, null, time.AddMinutes(-1), time.AddMinutes(1), true, 0, 10, null, ArchiveTypes.Video, null);
+        }
+
+        // The running main server without a key (as ArchiveIssueServerTests runs it): over HTTP the request needs the
+        // licence, so it is refused (403, not 404: the processor is registered); the server's request locator hands the
+        // same request to SpecialEventsRequestProcessor, which answers nothing while the server has no archive (made
+        // only once a licence is loaded).
+        [Fact]
+        public void RunningServerHandsTheClientsEventsSearchToItsProcessor()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.SuperUser = "root";
+                config.SuperPass = MD5Helper.MD5Hash("rootpass");
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
+                var request = new SpecialEventsRequest(url, AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass")), TrackOptions(Guid.NewGuid(), DateTime.UtcNow));
+
+                WebException refused = null;
+                for (var attempt = 0; attempt < 3 && (refused == null || refused.Response == null); attempt++)
+                {
+                    if (attempt > 0)
+                        Thread.Sleep(1000);
+                    refused = Assert.Throws<WebException>(() => ServerExecutor.Send(request));
+                }
+                Assert.True(refused.Response != null, refused.Status + ": " + refused.Message);
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+
+                var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50126), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
+                var processor = run.Services.Resolve<IRequestProcessorLocator>()
+                    .ProcessRequest(request, new RequestParameters(client, null, null, null, null, request.AuthInfo, null));
+                Assert.Equal("SpecialEventsRequestProcessor", processor.ToString());
+                Assert.Null(ServerContext.GetArchiveReader());
+                Assert.Empty(processor.Process(request));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        // The server's archive as the processor reads it (ArchiveReader, ArchiveChannelSet over a drive loaded from disk,
+        // on the Firebird 3 server of .ci/run on 127.0.0.1:3050): an event the archive saved is found with the client's
+        // search options, and the archive tells the time of its newest record (the answer's LastWritingTime).
+        [Fact]
+        public void ServersArchiveFindsTheSavedEventForTheClientsSearch()
+        {
+            Guid channel = Guid.NewGuid(), driveId = Guid.NewGuid(), track = Guid.NewGuid();
+            var baseDir = Path.Combine(_dir, "drive1");
+            Directory.CreateDirectory(Path.Combine(baseDir, "db"));
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, baseDir).Serialize();
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                System.Diagnostics.Process.Start("chmod", "-R 777 " + _dir).WaitForExit(); // the Firebird server writes there
+            var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
+            config.FirebirdConfig.User = "SYSDBA";
+            config.FirebirdConfig.Password = Environment.GetEnvironmentVariable("FIREBIRD_PASSWORD") ?? "masterkey";
+            config.FirebirdConfig.Pooling = false;
+            var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), null, new ConfigReader());
+            archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
+            var drives = new List<ArchiveDriveSettings>
+            {
+                new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
+            };
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+            Assert.True(archive.StartArchiveWriter());
+            try
+            {
+                var time = DateTime.UtcNow;
+                var element = new TrackElementEvent
+                {
+                    ID = track, FirstTime = time.ToFileTimeUtc(), EventTime = time,
+                    XLib = 16250, YLib = 32500, WLib = 6500, HLib = 6500,
+                    XNextLib = 48750, YNextLib = 32500, WNextLib = 6500, HNextLib = 6500,
+                };
+                archive.WriteEvent(CoreEvent.CreateChannelEvent(channel, element, null, EventCategories.None), time);
+                var request = new SpecialEventsRequest("http://127.0.0.1:1", AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass")), TrackOptions(channel, time));
+
+                ArchiveReader reader = archive;
+                List<IArchiveEvent> events;
+                var deadline = DateTime.UtcNow.AddSeconds(4); // the database's save thread takes its queue a pass at a time
+                do
+                    Assert.True(archive.QueryService.IsReady());
+                while (reader.FindSpecialEvents(request.Options, out events) == 0 && DateTime.UtcNow < deadline);
+                IArchiveEvent found = Assert.Single(events);
+                Assert.Equal(channel, found.ChannelId);
+                Assert.Equal(track, Assert.IsType<TrackElementEvent>(found.RawEvent).ID);
+                Assert.NotNull(reader.GetLastRecordTime());
+            }
+            finally
+            {
+                archive.QueryService.Stop();
+                archive.QueryService.IsChannelActive(10000);
+            }
+        }
+    }
+}
