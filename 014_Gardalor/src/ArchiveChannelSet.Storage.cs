@@ -77,6 +77,12 @@ public partial class ArchiveChannelSet
 		return QueryService.FindSpecialEvents(options, out events);
 	}
 
+	/// <summary>Searches the events database's unified log (ArchiveManager2.FindUnifiedLogEvents: the query service's search).</summary>
+	public int FindUnifiedLogEvents(FindUnifiedLogEventsOptions options, out List<IArchiveEventWithInitiator> events)
+	{
+		return QueryService.FindUnifiedLogEvents(options, out events);
+	}
+
 	private readonly Guid _eventsSubscriptionId = Guid.NewGuid();
 
 	/// <summary>

@@ -78,6 +78,9 @@ public interface ArchiveReader : ArchiveAccess, ArchiveLimits
 
 	/// <summary>The saved events of one event type a client's search asks for (as ArchiveManager2: its events database's query).</summary>
 	int FindSpecialEvents(FindSpecialEventsOptions options, out List<Gardalor.RealTimeFrameProviding.IArchiveEvent> events);
+
+	/// <summary>The saved events of the unified log (journal) a client's search asks for (as ArchiveManager2: its events database's query).</summary>
+	int FindUnifiedLogEvents(FindUnifiedLogEventsOptions options, out List<Gardalor.RealTimeFrameProviding.IArchiveEventWithInitiator> events);
 }
 
 /// <summary>

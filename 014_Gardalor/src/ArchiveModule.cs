@@ -12,8 +12,9 @@ using Gardalor.RealTimeFrameProviding;
 /// the archive service (one instance) gives the archive frame receivers to the stream server and the frame sources;
 /// the clients' requests for the intervals the archive holds (ArchiveDateTimeIntervalRequestProcessor) are answered,
 /// and a client's cross-camera tracking result is kept on the archive's drive (TrackingResultSaveRequestProcessor);
-/// a client's search of the archive's saved events of one type (SpecialEventsRequest) is answered from its events
-/// database (SpecialEventsRequestProcessor).
+/// a client's search of the archive's saved events of one type (SpecialEventsRequest) and of its unified log
+/// (UnifiedLogEventsRequest) is answered from its events database (SpecialEventsRequestProcessor,
+/// UnifiedLogEventsRequestProcessor).
 /// </summary>
 public class ArchiveModule : RegistrationModule
 {
@@ -36,6 +37,7 @@ public class ArchiveModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.GetFragmentsIntervalRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.GetFragmentsRudeRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.SpecialEventsRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.UnifiedLogEventsRequestProcessor>();
 	}
 }
 
@@ -67,6 +69,7 @@ public class ServerArchiveReader : ArchiveReader
 	public IMediaReader<MediaRequest> CreateMediaReader(MediaRequest request) { return Archive.CreateMediaReader(request); }
 	public IErrorFragmentsSource GetErrorFragmentsSource() { return Archive.GetErrorFragmentsSource(); }
 	public int FindSpecialEvents(FindSpecialEventsOptions options, out List<IArchiveEvent> events) { return Archive.FindSpecialEvents(options, out events); }
+	public int FindUnifiedLogEvents(FindUnifiedLogEventsOptions options, out List<IArchiveEventWithInitiator> events) { return Archive.FindUnifiedLogEvents(options, out events); }
 	public bool IsDepthLimited() { return Archive.IsDepthLimited(); }
 	public DateTime GetLimitTimeUtc() { return Archive.GetLimitTimeUtc(); }
 	public DateTime GetSpaceMaxEndTimestampUtc() { return Archive.GetSpaceMaxEndTimestampUtc(); }

@@ -15,9 +15,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 6 (part ev2): a client's search of the archive's saved events (SpecialEventsRequest, as the client's events
-    // reader sends it) reaches the server's SpecialEventsRequestProcessor, registered by the archive module, which asks
-    // the server's archive (ArchiveReader.FindSpecialEvents: the events database's query) for the saved events.
+    // Issue 6 (part ev2): a client's search of the archive's saved events (SpecialEventsRequest, and of the unified log,
+    // UnifiedLogEventsRequest, as the client's events reader sends them) reaches the server's processors, registered by
+    // the archive module, which ask the server's archive (ArchiveReader.FindSpecialEvents/FindUnifiedLogEvents: the
+    // events database's query) for the saved events.
     [Collection("Environment.ExitCode")]
     public class SpecialEventsRequestTests : IDisposable
     {
@@ -40,11 +41,11 @@ namespace Backend.Tests
         }
 
         // The running main server without a key (as ArchiveIssueServerTests runs it): over HTTP the request needs the
-        // licence, so it is refused (403, not 404: the processor is registered); the server's request locator hands the
-        // same request to SpecialEventsRequestProcessor, which answers nothing while the server has no archive (made
-        // only once a licence is loaded).
+        // licence, so each is refused (403, not 404: its processor is registered); the server's request locator hands the
+        // same request to its processor, which answers nothing while the server has no archive (made only once a
+        // licence is loaded).
         [Fact]
-        public void RunningServerHandsTheClientsEventsSearchToItsProcessor()
+        public void RunningServerHandsTheClientsEventsSearchesToTheirProcessors()
         {
             var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
@@ -57,24 +58,35 @@ namespace Backend.Tests
                 config.SuperUser = "root";
                 config.SuperPass = MD5Helper.MD5Hash("rootpass");
                 var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
-                var request = new SpecialEventsRequest(url, AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass")), TrackOptions(Guid.NewGuid(), DateTime.UtcNow));
-
-                WebException refused = null;
-                for (var attempt = 0; attempt < 3 && (refused == null || refused.Response == null); attempt++)
+                var auth = AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"));
+                var time = DateTime.UtcNow;
+                var channels = SelectedItemsStrict<Guid>.CreateStrictSelective(new List<Guid> { CoreEvent.SystemEventId });
+                var requests = new Dictionary<ServerRequest, string>
                 {
-                    if (attempt > 0)
-                        Thread.Sleep(1000);
-                    refused = Assert.Throws<WebException>(() => ServerExecutor.Send(request));
-                }
-                Assert.True(refused.Response != null, refused.Status + ": " + refused.Message);
-                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+                    { new SpecialEventsRequest(url, auth, TrackOptions(CoreEvent.SystemEventId, time)), "SpecialEventsRequestProcessor" },
+                    { new UnifiedLogEventsRequest(url, auth, new FindUnifiedLogEventsOptions(channels, null, null, time.AddMinutes(-1), time.AddMinutes(1),
+                        null, null, true, 0, 10, null, ArchiveTypes.Video)), "UnifiedLogEventsRequestProcessor" },
+                };
 
                 var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50126), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
-                var processor = run.Services.Resolve<IRequestProcessorLocator>()
-                    .ProcessRequest(request, new RequestParameters(client, null, null, null, null, request.AuthInfo, null));
-                Assert.Equal("SpecialEventsRequestProcessor", processor.ToString());
-                Assert.Null(ServerContext.GetArchiveReader());
-                Assert.Empty(processor.Process(request));
+                var locator = run.Services.Resolve<IRequestProcessorLocator>();
+                foreach (var request in requests)
+                {
+                    WebException refused = null;
+                    for (var attempt = 0; attempt < 3 && (refused == null || refused.Response == null); attempt++)
+                    {
+                        if (attempt > 0)
+                            Thread.Sleep(1000);
+                        refused = Assert.Throws<WebException>(() => ServerExecutor.Send(request.Key));
+                    }
+                    Assert.True(refused.Response != null, refused.Status + ": " + refused.Message);
+                    Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+
+                    var processor = locator.ProcessRequest(request.Key, new RequestParameters(client, null, null, null, null, auth, null));
+                    Assert.Equal(request.Value, processor.ToString());
+                    Assert.Null(ServerContext.GetArchiveReader());
+                    Assert.Empty(processor.Process(request.Key));
+                }
             }
             finally
             {

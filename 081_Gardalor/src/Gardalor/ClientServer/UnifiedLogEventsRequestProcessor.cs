@@ -72,7 +72,7 @@ namespace Gardalor.ClientServer
 
                 if (archiveUtility.FindUnifiedLogEvents(newOptions, out evQueue) > 0 && evQueue != null)
                 {
-                    var opLastTime = archiveUtility.GetOperationLastTimeUtc();
+                    var opLastTime = archiveUtility.GetLastRecordTime();
                     _queue.Enqueue(new FindUnifiedLogEventsResult(opLastTime, evQueue.ToArray()));
                 }
             }
