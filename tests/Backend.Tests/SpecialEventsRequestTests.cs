@@ -95,13 +95,12 @@ namespace Backend.Tests
             }
         }
 
-        // The server's archive as the processor reads it (ArchiveReader, ArchiveChannelSet over a drive loaded from disk,
-        // on the Firebird 3 server of .ci/run on 127.0.0.1:3050): an event the archive saved is found with the client's
-        // search options, and the archive tells the time of its newest record (the answer's LastWritingTime).
-        [Fact]
-        public void ServersArchiveFindsTheSavedEventForTheClientsSearch()
+        // The server's archive as the processors read it (ArchiveChannelSet over a drive loaded from disk, its events
+        // database started, on the Firebird 3 server of .ci/run on 127.0.0.1:3050), with one tracked object's step saved
+        // on the channel.
+        ArchiveChannelSet ArchiveWithSavedEvent(Guid channel, Guid track, DateTime time)
         {
-            Guid channel = Guid.NewGuid(), driveId = Guid.NewGuid(), track = Guid.NewGuid();
+            var driveId = Guid.NewGuid();
             var baseDir = Path.Combine(_dir, "drive1");
             Directory.CreateDirectory(Path.Combine(baseDir, "db"));
             new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, baseDir).Serialize();
@@ -119,24 +118,42 @@ namespace Backend.Tests
             };
             ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
             Assert.True(archive.StartArchiveWriter());
+            var element = new TrackElementEvent
+            {
+                ID = track, FirstTime = time.ToFileTimeUtc(), EventTime = time,
+                XLib = 16250, YLib = 32500, WLib = 6500, HLib = 6500,
+                XNextLib = 48750, YNextLib = 32500, WNextLib = 6500, HNextLib = 6500,
+            };
+            archive.WriteEvent(CoreEvent.CreateChannelEvent(channel, element, null, EventCategories.None), time);
+            // The database's save thread takes its queue a pass at a time: wait until the event is found (or 4 s passed).
+            List<IArchiveEvent> events;
+            var deadline = DateTime.UtcNow.AddSeconds(4);
+            do
+                Assert.True(archive.QueryService.IsReady());
+            while (archive.QueryService.FindSpecialEvents(TrackOptions(channel, time), out events) == 0 && DateTime.UtcNow < deadline);
+            return archive;
+        }
+
+        static void Stop(ArchiveChannelSet archive)
+        {
+            archive.QueryService.Stop();
+            archive.QueryService.IsChannelActive(10000);
+        }
+
+        // The client's search options, as the processor hands them to the server's archive (ArchiveReader), find the
+        // saved event; the archive tells the time of its newest record (the answer's LastWritingTime).
+        [Fact]
+        public void ServersArchiveFindsTheSavedEventForTheClientsSearch()
+        {
+            Guid channel = Guid.NewGuid(), track = Guid.NewGuid();
+            var time = DateTime.UtcNow;
+            var archive = ArchiveWithSavedEvent(channel, track, time);
             try
             {
-                var time = DateTime.UtcNow;
-                var element = new TrackElementEvent
-                {
-                    ID = track, FirstTime = time.ToFileTimeUtc(), EventTime = time,
-                    XLib = 16250, YLib = 32500, WLib = 6500, HLib = 6500,
-                    XNextLib = 48750, YNextLib = 32500, WNextLib = 6500, HNextLib = 6500,
-                };
-                archive.WriteEvent(CoreEvent.CreateChannelEvent(channel, element, null, EventCategories.None), time);
                 var request = new SpecialEventsRequest("http://127.0.0.1:1", AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass")), TrackOptions(channel, time));
-
                 ArchiveReader reader = archive;
                 List<IArchiveEvent> events;
-                var deadline = DateTime.UtcNow.AddSeconds(4); // the database's save thread takes its queue a pass at a time
-                do
-                    Assert.True(archive.QueryService.IsReady());
-                while (reader.FindSpecialEvents(request.Options, out events) == 0 && DateTime.UtcNow < deadline);
+                reader.FindSpecialEvents(request.Options, out events);
                 IArchiveEvent found = Assert.Single(events);
                 Assert.Equal(channel, found.ChannelId);
                 Assert.Equal(track, Assert.IsType<TrackElementEvent>(found.RawEvent).ID);
@@ -144,8 +161,29 @@ namespace Backend.Tests
             }
             finally
             {
-                archive.QueryService.Stop();
-                archive.QueryService.IsChannelActive(10000);
+                Stop(archive);
+            }
+        }
+
+        // A user granted none of the channels he selected is searched over an empty channel selection
+        // (SpecialEventsRequestProcessor: "empty rather than null"), which selects nothing: no channel's saved event.
+        [Fact]
+        public void SearchOverAnEmptyChannelSelectionFindsNoSavedEvent()
+        {
+            Guid channel = Guid.NewGuid(), track = Guid.NewGuid();
+            var time = DateTime.UtcNow;
+            var archive = ArchiveWithSavedEvent(channel, track, time);
+            try
+            {
+                var none = new FindSpecialEventsOptions(new List<Guid>().ToSelectedItemsStrict(), typeof(TrackElementEvent).GUID, null,
+                    time.AddMinutes(-1), time.AddMinutes(1), true, 0, 10, null, ArchiveTypes.Video, null);
+                List<IArchiveEvent> events;
+                Assert.Equal(0, ((ArchiveReader)archive).FindSpecialEvents(none, out events));
+                Assert.Empty(events);
+            }
+            finally
+            {
+                Stop(archive);
             }
         }
     }

@@ -39,14 +39,17 @@ namespace Gardalor.Archiving
             _comparisons.Add(new List<RawQueryOptionsItem> { new RawQueryOptionsItem { ColIndex = colIndex, DbDataComparisonTypes = comparisonType, Data = data } });
         }
 
-        /// <summary>Adds one group whose comparisons (column, type and value at the same position) are joined by OR.</summary>
+        /// <summary>
+        /// Adds one group whose comparisons (column, type and value at the same position) are joined by OR. An empty list
+        /// adds an empty group too ("an empty channel list adds an empty group", FirebirdArchiveDbManager): the table's
+        /// WHERE then holds an empty condition, which the database refuses, so a search over no channels finds nothing.
+        /// </summary>
         public void AddComparison(List<int> colIndices, List<ArchiveDbDataComparisonTypes> comparisonTypes, List<object> data)
         {
             var group = new List<RawQueryOptionsItem>();
             for (var i = 0; i < colIndices.Count; i++)
                 group.Add(new RawQueryOptionsItem { ColIndex = colIndices[i], DbDataComparisonTypes = comparisonTypes[i], Data = data[i] });
-            if (group.Count > 0)
-                _comparisons.Add(group);
+            _comparisons.Add(group);
         }
 
         public void AddOrderBy(int colIndex, bool ascending)

@@ -21,7 +21,8 @@ namespace Gardalor.Archiving
         /// <summary>All the conditions gathered in the parameters, as one group (any of them matches).</summary>
         public static void AddComparison(RawQueryOptions options, ComparisonParameters parameters)
         {
-            options.AddComparison(parameters.ColIndices, parameters.ComparisonTypes, parameters.Data);
+            if (parameters.ColIndices.Count > 0)
+                options.AddComparison(parameters.ColIndices, parameters.ComparisonTypes, parameters.Data);
         }
     }
 
