@@ -68,6 +68,21 @@ public partial class ArchiveChannelSet
 		return true;
 	}
 
+	/// <summary>
+	/// Searches the events database for the saved events of one event type (ArchiveManager2.FindSpecialEvents: the query
+	/// service's search, so the events database must have been started).
+	/// </summary>
+	public int FindSpecialEvents(FindSpecialEventsOptions options, out List<IArchiveEvent> events)
+	{
+		return QueryService.FindSpecialEvents(options, out events);
+	}
+
+	/// <summary>Searches the events database's unified log (ArchiveManager2.FindUnifiedLogEvents: the query service's search).</summary>
+	public int FindUnifiedLogEvents(FindUnifiedLogEventsOptions options, out List<IArchiveEventWithInitiator> events)
+	{
+		return QueryService.FindUnifiedLogEvents(options, out events);
+	}
+
 	private readonly Guid _eventsSubscriptionId = Guid.NewGuid();
 
 	/// <summary>
