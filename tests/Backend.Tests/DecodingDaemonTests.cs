@@ -125,6 +125,7 @@ namespace Backend.Tests
                 }
                 using (client)
                 {
+                    WaitUntilTheServerAnswers(client);
                     Guid clientId = Guid.NewGuid(), channelId = Guid.NewGuid(), subscriberId = Guid.NewGuid();
                     var subscriber = new IFrameSubscriber(subscriberId, VideoRequiredTypes.Frame, 0);
                     subscriber.SubscriberParams.PostDecodingParameters =
@@ -153,6 +154,24 @@ namespace Backend.Tests
         internal static void UseANewCommandChannelName()
         {
             ServerConstants.ProtocolId = Guid.NewGuid();
+        }
+
+        // The server makes its command channel's memory before it marks the slots free: a client that opens it in between
+        // reads an empty answer or loses its command. Waits (at most 15 s) until a keep-alive of another client is answered.
+        internal static void WaitUntilTheServerAnswers(CommandExecutor client)
+        {
+            var waited = Stopwatch.StartNew();
+            while (true)
+            {
+                try
+                {
+                    client.Execute(new ClientSession(Guid.NewGuid(), Guid.NewGuid()));
+                    return;
+                }
+                catch (QuabeTec.DecodingServer.ClientSide.DecodingClient.CommandExecuting.CommandExecutorException) when (waited.ElapsedMilliseconds < 15000)
+                {
+                }
+            }
         }
 
         // The platform services' clock (PlatformServicesProvider.SystemClock, 095's SystemClockController) puts the

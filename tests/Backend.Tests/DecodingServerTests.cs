@@ -106,6 +106,7 @@ namespace Backend.Tests
             using (var server = new RawFrameProviderService(decoding).CreateLocalProvider())
             using (var client = Connect(memory))
             {
+                DecodingDaemonTests.WaitUntilTheServerAnswers(client);
                 Guid clientId = Guid.NewGuid(), channelId = Guid.NewGuid(), subscriberId = Guid.NewGuid();
                 var subscriber = new IFrameSubscriber(subscriberId, VideoRequiredTypes.Frame, 0);
                 subscriber.SubscriberParams.PostDecodingParameters =
