@@ -117,6 +117,10 @@ namespace Backend.Tests
             run.Start();
             try
             {
+                // The start goes on in the background: stopped before it ends, it would open the server's port after the stop.
+                var state = run.Services.Resolve<ServerStateHolder>();
+                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
+                    Thread.Sleep(100);
                 var processors = run.Services.Resolve<ICommandProcessor>();
                 var connection = new Connection();
                 var server = Guid.NewGuid();
