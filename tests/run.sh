@@ -5,6 +5,13 @@
 # own results decide: exit code 1 if any test failed, else 0.
 cd "$(dirname "$0")/.."
 dotnet build tests/Backend.Tests -c Release || exit 1
+# Mono 6.8's HttpListener can throw on a pool thread when a request comes in while a test's server closes it
+# (HttpConnection.LocalEndPoint), which ends the whole run: the runtime keeps such a thread's exception to the thread
+# (Mono's legacyUnhandledExceptionPolicy, added to a copy of its own config).
+if [ -r /etc/mono/config ]; then
+  export MONO_CONFIG=$(mktemp)
+  sed 's#</configuration>#<legacyUnhandledExceptionPolicy enabled="1"/></configuration>#' /etc/mono/config > "$MONO_CONFIG"
+fi
 out=$(mktemp)
 mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/Backend.Tests/bin/Release/net48/Backend.Tests.dll "$@" > "$out" 2>&1 &
 runner=$!
@@ -22,3 +29,7 @@ while kill -0 $runner 2>/dev/null; do
   sleep 1
 done
 wait $runner
+status=$?
+# A run that ended before its last test (the process ended) has not passed.
+grep -q "Finished: *Backend.Tests" "$out" || status=1
+exit $status

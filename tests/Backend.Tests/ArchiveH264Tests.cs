@@ -25,7 +25,7 @@ namespace Backend.Tests
     // Issue 6: a live H.264 channel recorded by the server's archive reads back decodable. The camera (RTSP over TCP on
     // loopback) sends its parameter sets (SPS, PPS) as units of their own before each key slice; the camera layer's
     // frame builder keeps them as the key frame's SpecInitData, and the archive keeps a frame's bytes only.
-    [Collection("Timing")] // runs alone, as ArchiveRecordingTests: the host's camera log manager, the server's decoding channel
+    [Collection("LogFacade.LogManager")] // the camera's stream logs through the host's camera log manager
     public class ArchiveH264Tests : IDisposable
     {
         // A key frame of 32 x 32 as libavcodec's x264 encoder writes it (dark left half, bright right half): SPS, PPS,

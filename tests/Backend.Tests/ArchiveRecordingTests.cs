@@ -21,9 +21,7 @@ namespace Backend.Tests
 {
     // Issue 6: a live channel with its archive on, started by the running server, records its frames into the
     // server's archive, which reads them back by time.
-    // It runs alone, not beside other tests: its camera's stream logs through the host's camera log manager, and the
-    // server it starts opens the decoding server's command channel under the one name the decoding tests use.
-    [Collection("Timing")]
+    [Collection("LogFacade.LogManager")] // the camera's stream logs through the host's camera log manager
     public class ArchiveRecordingTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-recording-" + Guid.NewGuid().ToString("N"));
