@@ -79,7 +79,23 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         serverProblemLog = starter.logger;
         RegisterSubscriber(this);
         ErrorLogger.ShutdownHandler = ShutdownServer;
-        Task.Factory.StartNew(starter.Run2, TaskCreationOptions.LongRunning);
+        startTask = Task.Factory.StartNew(starter.Run2, TaskCreationOptions.LongRunning);
+    }
+
+    // The start Run sets going; the run's stop waits for it.
+    private Task startTask;
+
+    /// <summary>
+    /// The run's stop (Release is also the critical config reload's first step): a start still going on ends first,
+    /// the server is Stopping while it lets go of everything, its config store's loops end, then it is Stopped.
+    /// </summary>
+    void IChannelEvents.Release()
+    {
+        startTask?.Wait();
+        SetServerState(serverStateHolder, ServerStates.Stopping);
+        channelCollection.Stop();
+        Release();
+        SetServerState(serverStateHolder, ServerStates.Stopped);
     }
 
     /// <summary>

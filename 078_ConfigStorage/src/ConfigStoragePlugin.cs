@@ -195,6 +195,16 @@ internal class ConfigStoragePlugin : Gardalor.IService, IServerConfigProviderSou
       _clusterReplicationService.NotifyAboutSingleServerConfigChanged(singleServerConfig);
    }
 
+   /// <summary>
+   /// The server's stop: ends the loops Create started that do not watch the server's state (the clients' info sent to
+   /// the store every 2 s, the time sync); the config sync loop ends once the server is Stopped.
+   /// </summary>
+   public void Stop()
+   {
+      _serverClientsInfoSender?.Stop();
+      _storageSyncProcessor?.StopSync();
+   }
+
    private void StartPortUpdateTask()
    {
       // LongRunning keeps this possibly blocking storage I/O off the thread pool workers.

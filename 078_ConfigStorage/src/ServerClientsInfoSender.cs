@@ -37,6 +37,12 @@ return SendLoopAsync(collector, _cancellationTokenSource.Token);
 });
 }
 
+/// <summary>Ends the sending loop (the server's stop).</summary>
+public void Stop()
+{
+_cancellationTokenSource?.Cancel();
+}
+
 private async System.Threading.Tasks.Task SendLoopAsync(ClientsInfoCollector collector, System.Threading.CancellationToken cancellationToken)
 {
 try

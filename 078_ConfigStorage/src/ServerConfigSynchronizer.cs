@@ -71,12 +71,12 @@ internal class ServerConfigSynchronizer
     public event Action<SingleServerConfig> NewerSingleServerConfigDetected;
 
     /// <summary>
-    /// Never returns. Each pass runs on its own long-running task, so a slow store call doesn't
-    /// hold a pool thread. Any exception is logged and the loop goes on after the delay.
+    /// Returns once the server is Stopped (its stop). Each pass runs on its own long-running task, so a slow store call
+    /// doesn't hold a pool thread. Any exception is logged and the loop goes on after the delay.
     /// </summary>
     public static async Task RunSyncLoopAsync(ServerConfigSynchronizer synchronizer, int delayMilliseconds = 5000)
     {
-        while (true)
+        while (synchronizer._singleServerController.GetServerState() != ServerStates.Stopped)
         {
             try
             {

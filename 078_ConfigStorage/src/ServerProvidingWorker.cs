@@ -37,6 +37,13 @@ public class ServerProvidingWorker
         }
     }
 
+    /// <summary>Ends the running loop (the server's stop).</summary>
+    public void StopSync()
+    {
+        lock (_sync)
+            _cancellationProvidingTokenSource?.Cancel();
+    }
+
     /// <summary>
     /// Runs until the token is cancelled; each failure is logged and retried after 5 minutes, while
     /// success waits 12 hours (43,200,000 ms) before the next sync.

@@ -82,9 +82,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 drives = ServerContext.ServerSettings.archiveDrivesList;
                 drives.Insert(0, new ArchiveDriveSettings { DriveName = root, Path = "archive", DriveStatus = ArchiveDriveStatus.Correct, DriveId = Guid.NewGuid(), EnableDatabaseOnDrive = true });
                 drives.Insert(0, new ArchiveDriveSettings { DriveName = root, Path = "lost", DriveStatus = ArchiveDriveStatus.ErrorArchiveDriveNotFound, DriveId = Guid.NewGuid(), EnableDatabaseOnDrive = true });

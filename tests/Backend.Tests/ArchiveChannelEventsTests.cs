@@ -69,9 +69,7 @@ namespace Backend.Tests
             SecChannel channel = null;
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
 
                 var devType = new DevType_RegInfo { DeviceTypeGuid = Guid.NewGuid() };
                 devType.GetCameraService = (conParams, subParams) => new Camera();

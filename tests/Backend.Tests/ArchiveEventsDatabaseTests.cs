@@ -125,9 +125,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
 
                 // As the server's archive start makes it: its ring archive enabled, the drives loaded from disk, Init.
                 var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), null, new ConfigReader());

@@ -173,9 +173,7 @@ namespace Backend.Tests
             try
             {
                 // As ArchiveRecordingTests: with no licence key the start fails while its services come up.
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && (state.GetServerState() != ServerStates.Failed || ServerContext.ServerSettings == null); i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 for (var i = 0; i < 100 && !IpDevicesCommon.SystemStarted; i++)
                     Thread.Sleep(100);
                 IpDevicesCommon.SystemStarted = true;

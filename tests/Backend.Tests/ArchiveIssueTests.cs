@@ -376,9 +376,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.SuperUser = "root";
                 config.SuperPass = MD5Helper.MD5Hash("rootpass");

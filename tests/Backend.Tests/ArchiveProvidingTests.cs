@@ -24,6 +24,19 @@ namespace Backend.Tests
     [Collection("Environment.ExitCode")]
     public class ArchiveProvidingServerTests
     {
+        // The rights RequestAccessValidator reads: the active configuration store's configuration, else its backup's.
+        internal static CommonConfig RightsConfig(ServiceRun run)
+        {
+            try
+            {
+                return run.Services.Resolve<IServiceInitializer>().StorageStatus.GetConfig();
+            }
+            catch (Gardalor.ConfigProviding.ConfigStorageException)
+            {
+                return run.Services.Resolve<IConfigServiceHost>().ConfigStorageService.GetConfig();
+            }
+        }
+
         [Fact]
         public void RunningServerChecksTheArchiveRightsBeforeStreamingArchiveFrames()
         {
@@ -32,16 +45,13 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.SuperUser = "root";
                 config.SuperPass = MD5Helper.MD5Hash("rootpass");
                 var guards = new UserGroup { Name = "Guards" };
                 config.AddUser(new User { Name = "guard", PassHash = MD5Helper.MD5Hash("pass"), Group = guards });
-                // The rights are the configuration storage's (RequestAccessValidator reads its configuration).
-                var stored = run.Services.Resolve<IConfigServiceHost>().ConfigStorageService.GetConfig();
+                var stored = RightsConfig(run);
                 stored.ChannelsBindings[channel] = new ChannelBindings();
                 stored.ChannelsBindings[channel].ForbiddenGroupsArchive.Add(guards);
                 var root = AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"));
@@ -92,15 +102,13 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.SuperUser = "root";
                 config.SuperPass = MD5Helper.MD5Hash("rootpass");
                 var guards = new UserGroup { Name = "Guards" };
                 config.AddUser(new User { Name = "guard", PassHash = MD5Helper.MD5Hash("pass"), Group = guards });
-                var stored = run.Services.Resolve<IConfigServiceHost>().ConfigStorageService.GetConfig();
+                var stored = RightsConfig(run);
                 stored.ChannelsBindings[channel] = new ChannelBindings();
                 stored.ChannelsBindings[channel].ForbiddenGroupsArchive.Add(guards);
                 var root = AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"));

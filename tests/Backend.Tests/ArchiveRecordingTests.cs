@@ -132,13 +132,11 @@ namespace Backend.Tests
             SecChannel channel = null;
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
                 // Without a licence key the start fails (no channel runs), while its services come up: the server's
                 // settings are read, and its services' start lets the camera streams run (SystemStarted, cleared
                 // while they start). That start can stall on the config store other servers of this machine share:
                 // after 10 s the flag is set as the camera tests set it.
-                for (var i = 0; i < 300 && (state.GetServerState() != ServerStates.Failed || ServerContext.ServerSettings == null); i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 for (var i = 0; i < 100 && !IpDevicesCommon.SystemStarted; i++)
                     Thread.Sleep(100);
                 IpDevicesCommon.SystemStarted = true;

@@ -28,9 +28,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.AddUser(new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } });
                 var op = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
@@ -74,9 +72,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.AddUser(new User { Name = "admin", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Admins", CanConfigure = true } });
                 config.AddUser(new User { Name = "viewer", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Viewers" } });

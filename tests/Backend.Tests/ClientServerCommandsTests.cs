@@ -28,9 +28,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.AddUser(new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators", CanPTZ = true } });
                 config.AddUser(new User { Name = "guard", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Guards" } });
@@ -72,9 +70,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.SuperUser = "root";
                 config.SuperPass = MD5Helper.MD5Hash("rootpass");
@@ -114,9 +110,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 var op = new User { Name = "op", DisplayName = "Operator", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } };
                 config.AddUser(op);
@@ -156,9 +150,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.SuperUser = "root";
                 config.SuperPass = MD5Helper.MD5Hash("rootpass");
@@ -196,9 +188,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.SuperUser = "root";
                 config.SuperPass = MD5Helper.MD5Hash("rootpass");

@@ -38,9 +38,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 Assert.True(run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() > 0);
 
                 var processors = run.Services.Resolve<ICommandProcessor>();
@@ -82,9 +80,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.AddUser(new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } });
                 var op = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
@@ -118,9 +114,7 @@ namespace Backend.Tests
             try
             {
                 // The start goes on in the background: stopped before it ends, it would open the server's port after the stop.
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var processors = run.Services.Resolve<ICommandProcessor>();
                 var connection = new Connection();
                 var server = Guid.NewGuid();

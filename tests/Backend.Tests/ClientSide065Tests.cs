@@ -31,9 +31,7 @@ namespace Backend.Tests
             var listener = new TextWriterTraceListener(writer);
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.AddUser(new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators", CanPTZ = true } });
                 var op = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
@@ -85,9 +83,7 @@ namespace Backend.Tests
             var listener = new TextWriterTraceListener(writer);
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 run.Services.Resolve<ICommonConfigReader>().GetCommonConfig().AddUser(
                     new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators", CanPTZ = true } });
                 var port = run.Services.Resolve<ISingleServerConfigReader>().GetServerPort();

@@ -104,9 +104,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.SuperUser = "root";
                 config.SuperPass = MD5Helper.MD5Hash("rootpass");
@@ -114,7 +112,7 @@ namespace Backend.Tests
                 config.AddUser(new User { Name = "guard", PassHash = MD5Helper.MD5Hash("pass"), Group = guards });
                 config.AddUser(new User { Name = "admin", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Admins", CanConfigure = true } });
                 var channel = Guid.NewGuid();
-                var stored = run.Services.Resolve<IConfigServiceHost>().ConfigStorageService.GetConfig();
+                var stored = ArchiveProvidingServerTests.RightsConfig(run);
                 stored.ChannelsBindings[channel] = new ChannelBindings();
                 stored.ChannelsBindings[channel].ForbiddenGroupsRT.Add(guards);
 

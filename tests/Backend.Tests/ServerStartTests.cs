@@ -24,9 +24,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != Gardalor.ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 Assert.Equal(Gardalor.ServerStates.Failed, state.GetServerState());
 
                 var port = run.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
