@@ -15,7 +15,7 @@ internal class ConfigReaderModule : AgentModule
     public override void RegisterConfigReader(ServiceRegistry registry, ModuleContext context)
     {
         // A single reader instance is registered and shared by every consumer of the interface.
-        SingleServerConfigReader reader = new SingleServerConfigReader();
+        SingleServerConfigModifier reader = new SingleServerConfigModifier(false);
         registry.RegisterInstance<ISingleServerConfigReader>(reader);
     }
 

@@ -112,9 +112,9 @@ class MonitoringPusher
         try
         {
             // Port 8889 is used when the URL names none.
-            string url = MonitoringEndpoint.BuildUrl(UrlHelper.GetHostFromUrl(u), UrlHelper.GetPortFromUrl(u, 8889));
+            string url = Gardalor.ClientServer.UrlBuilder.BuildUrl(UrlHelper.GetHostFromUrl(u), UrlHelper.GetPortFromUrl(u, 8889), Gardalor.Network.NetworkProtocol.Http);
 
-            if (DebugOptions.Verbose) {
+            if (DebugFlags.VerboseLogging) {
                 Console.WriteLine(string.Format("{0}    __  send data at: {1}", DateTime.Now, url));
             }
             var requestData = JsonConvert.SerializeObject(data);

@@ -10,8 +10,8 @@ internal class Program
                     x.Service<MonitoringHost>(
                         sc =>
                             {
-                                SylaFen sylaFen =
-                                    new SylaFen();
+                                SylaFenAgent sylaFen =
+                                    new SylaFenAgent();
                                 // The agent is created once, outside the factory, so every host
                                 // built by it wraps the same agent.
                                 sc.ConstructUsing(

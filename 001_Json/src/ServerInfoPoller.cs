@@ -60,7 +60,7 @@ internal class ServerInfoPoller
         if (server == null)
             return;
 
-        string url = MonitoringEndpoint.GetBrirarelUrl(server.Port);
+        string url = Gardalor.ClientServer.UrlBuilder.Localhost(server.Port);
 
         using (var webClient = new System.Net.WebClient())
         {
@@ -86,7 +86,7 @@ internal class ServerInfoPoller
                 return;
             }
 
-            ServerMonitoringInfo serverInfo = JsonDeserializer.Deserialize<ServerMonitoringInfo>(serverResponse);
+            ServerMonitoringInfo serverInfo = ResponseSerializer.Deserialize<ServerMonitoringInfo>(serverResponse);
 
             _client.SetServerInfo(serverInfo);
         }

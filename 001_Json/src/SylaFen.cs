@@ -6,7 +6,7 @@ using Gardalor.ConfigProviding;
 
 #endregion
 
-public class SylaFen : IMonitoringAgent
+public class SylaFenAgent : IMonitoringAgent
 {
     private ISingleServerConfigReader _singleServerConfigReader;
     private SamplerHost _samplerHost;

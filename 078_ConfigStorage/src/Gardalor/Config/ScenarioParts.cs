@@ -80,7 +80,7 @@ namespace Gardalor.Config
 		/// <summary>
 		/// How often the system's state is pushed to the monitoring server.
 		/// </summary>
-		public long MonitoringPushIntervalMs { get; set; }
+		public int MonitoringPushIntervalMs { get; set; }
 
 		/// <summary>
 		/// Servers added to the system are watched too.

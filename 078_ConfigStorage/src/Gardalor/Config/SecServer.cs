@@ -23,7 +23,17 @@ namespace Gardalor.Config
 
 		public ServerNetworkInfo ServerNetworkInfo { get; set; }
 
-		public int Port => ServerNetworkInfo.Port;
+		public string Ip
+		{
+			get { return ServerNetworkInfo.Ip; }
+			set { ServerNetworkInfo.Ip = value; }
+		}
+
+		public int Port
+		{
+			get { return ServerNetworkInfo.Port; }
+			set { ServerNetworkInfo.Port = value; }
+		}
 
 		public int SslPort => ServerNetworkInfo.SslPort;
 
