@@ -29,7 +29,7 @@ namespace Gardalor.Monitoring
         /// </summary>
         /// <param name="serverUrl">URL монитора.</param>
         public ApplyMonitoringCommonConfigRequest(string serverUrl, MonitoringCommonConfig commonConfig)
-            : base(serverUrl, Guid.Empty, AuthInfo.CreateFromStrings(string.Empty, string.Empty))
+            : base(new ServerUrls(serverUrl), Guid.Empty, AuthInfo.CreateFromStrings(string.Empty, string.Empty))
         {
             ServerUrl = serverUrl;
             this.commonConfig = commonConfig;

@@ -349,7 +349,7 @@ namespace Gardalor.Monitoring
         /// </summary>
         public static bool CheckIsVideoServer(Guid devTypeId)
         {
-            return (DeviceTypes.SupportedDeviceTypes[devTypeId].Capabilities & (long)DeviceCapability.MultiChannelServer) == 0;
+            return ((long)DeviceTypes.SupportedDeviceTypes[devTypeId].Capabilities & (long)DeviceCapability.MultiChannelServer) == 0;
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Text;
 using System.Net;
 using System.Net.Mail;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace Gardalor.Monitoring
 {
@@ -77,8 +78,8 @@ namespace Gardalor.Monitoring
                 catch (Exception e)
                 {
 
-                    ErrorReporter.Instance.ReportException(e, "(no SSL) Ошибка при отправке сообщения по электронной почте");
-                    ErrorReporter.Instance.ReportException(sslException, "(SSL) Ошибка при отправке сообщения по электронной почте");
+                    ErrorReporter.ReportException(e, "(no SSL) Ошибка при отправке сообщения по электронной почте");
+                    ErrorReporter.ReportException(sslException, "(SSL) Ошибка при отправке сообщения по электронной почте");
                 }
             }
         }

@@ -14,7 +14,7 @@ namespace Gardalor.Monitoring
         /// </summary>
         /// <param name="serverUrl">URL монитора.</param>
         public MonitoringSystemStateRequest(string serverUrl)
-            : base(serverUrl, Guid.Empty, AuthInfo.CreateFromStrings(string.Empty, string.Empty))
+            : base(new ServerUrls(serverUrl), Guid.Empty, AuthInfo.CreateFromStrings(string.Empty, string.Empty))
         {
         }
     }

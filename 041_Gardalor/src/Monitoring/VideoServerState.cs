@@ -100,8 +100,8 @@ namespace Gardalor.Monitoring
         public VideoServerState(string url)
         {
             _serverUrl = url;
-            _serverIp = Gardalor.Helpers.UrlUtils.GetIP(url);
-            _serverPort = Gardalor.Helpers.UrlUtils.GetPort(url, 8080);
+            _serverIp = Gardalor.Util.UrlHelper.GetHostFromUrl(url);
+            _serverPort = Gardalor.Util.UrlHelper.GetPortFromUrl(url, 8080);
         }
         #endregion
 
