@@ -8,6 +8,7 @@ using MonitoringCommon.Snmp;
 
 namespace Gardalor.MonitoringServer
 {
+    using ChannelInfo = Gardalor.Monitoring.ChannelInfo;
    internal static partial class AgentMain
 	{
 		/// <summary>

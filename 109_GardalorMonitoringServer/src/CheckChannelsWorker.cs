@@ -9,8 +9,9 @@ using MacroscopSDK;
 
 namespace Gardalor.MonitoringServer
 {
+    using ChannelInfo = Gardalor.Monitoring.ChannelInfo;
     /// <summary> Воркер, который опрашивает все камеры и делает контроль каждой из них.</summary>
-    internal class CheckChannelsWorker : IMcLogging
+    internal class CheckChannelsWorker : IFrameLog
     {
         /// <summary>Поток, занимающейся опросом.</summary>
         private readonly Thread _workerThread;
@@ -375,7 +376,7 @@ namespace Gardalor.MonitoringServer
                     if (AgentMain.ServersMonitoringSettings.TryGetValue(curCheckResult.ServerUrl, out msSettings))
                     {
                         mustAlarm[ChFuncTypes.RTMainVideo] = msSettings.IsChannelAlarm;
-                        mustAlarm[ChFuncTypes.Archive] = msSettings.IsChannelAlarm;
+                        mustAlarm[ChFuncTypes.ArchiveVideo] = msSettings.IsChannelAlarm;
 
                         mustAlarm_IsAlarmOutput = msSettings.IsAlarmOutput;
                         mustAlarm_IsDvrHddAlarm = msSettings.IsDvrHddAlarm;
@@ -418,7 +419,7 @@ namespace Gardalor.MonitoringServer
                             chs += " " + McMonitorAgent.LabelRTError;
                         }
 
-                        if (curCheckResult.IsFuncError(ChFuncTypes.Archive) && mustAlarm[ChFuncTypes.Archive])
+                        if (curCheckResult.IsFuncError(ChFuncTypes.ArchiveVideo) && mustAlarm[ChFuncTypes.ArchiveVideo])
                         {
                             chs += " " + McMonitorAgent.LabelArchiveError;
                         }
@@ -472,8 +473,8 @@ namespace Gardalor.MonitoringServer
         {
             // Audio is an error only when both sound and sound recording are on; otherwise it is
             // set to off.
-            newState.FuncStatesByVS[ChFuncTypes.RTAudio] = curTestingChannel.IsSoundOn && curTestingChannel.IsSoundRecOn ? ChFuncStates.Error : ChFuncStates.Off;
-            newState.FuncStatesByVS[ChFuncTypes.Archive] = curTestingChannel.ArchiveEnabled ? ChFuncStates.Error : ChFuncStates.Off;
+            newState.FuncStatesByVS[ChFuncTypes.RTSound] = curTestingChannel.IsSoundOn && curTestingChannel.IsSoundRecOn ? ChFuncStates.Error : ChFuncStates.Off;
+            newState.FuncStatesByVS[ChFuncTypes.ArchiveVideo] = curTestingChannel.ArchiveEnabled ? ChFuncStates.Error : ChFuncStates.Off;
         }
 
         private ChannelInfo ConstructStateForUnavailableChannel(SecChannel curTestingChannel, CommonConfig config)
@@ -587,7 +588,7 @@ namespace Gardalor.MonitoringServer
                         SNMPTrapSender.sendSNMPTrapForChannel(
                             chanState.ChannelId.ToString(),
                             chanState.IsFuncError(ChFuncTypes.RTMainVideo),
-                            chanState.IsFuncError(ChFuncTypes.Archive),
+                            chanState.IsFuncError(ChFuncTypes.ArchiveVideo),
                             chanState.Ip,
                             chanState.ServerUrl);
                     }
@@ -611,9 +612,9 @@ namespace Gardalor.MonitoringServer
         }
 
 
-        IMcLogger IMcLogging.LoggerInstance => logger;
+        IMcLogger IFrameLog.LoggerInstance => logger;
 
-        string IMcLogging.GetFormattedLogStr(string info)
+        string IFrameLog.GetFormattedLogStr(string info)
         {
             var retVal = info;
             return retVal;

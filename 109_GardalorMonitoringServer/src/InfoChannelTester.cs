@@ -4,6 +4,7 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.IpDevices;
+using CommonTools.DataQueue;
 
 namespace Gardalor.MonitoringServer
 {

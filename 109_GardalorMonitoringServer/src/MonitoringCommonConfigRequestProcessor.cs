@@ -7,6 +7,7 @@ namespace Gardalor.MonitoringServer
     using Gardalor.ClientServer;
     using Gardalor.Monitoring;
     using Gardalor.Threading;
+    using CommonTools.DataQueue;
 
     using Localization;
 

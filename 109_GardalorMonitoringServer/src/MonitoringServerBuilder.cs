@@ -6,6 +6,7 @@ using Common;
 using MacroscopSDK;
 using Gardalor.QueuedFileWriting;
 using Gardalor.QueueLib;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
 
 namespace Gardalor.MonitoringServer
 {
@@ -39,9 +40,9 @@ namespace Gardalor.MonitoringServer
         }
 
         /// <summary>Метод, который создает экземпляры необходимых классов. </summary>        
-        public void Construct(ServiceLocator serviceLocator)
+        public void Construct(IServiceLocator serviceLocator)
         {
-            MonitoringPlugins = serviceLocator.Resolve<IMonitoringPlugin>();
+            MonitoringPlugins = serviceLocator.ResolveAll<IMonitoringPlugin>();
 
             // The interface instance feeds the network agent, while the concrete decoding service
             // is kept separately for the workers.
@@ -56,6 +57,7 @@ namespace Gardalor.MonitoringServer
             var agentProcess = new AgentProcess(frameDecodingService);
             var netServer = new NetServer(_port, "NetworkServer", new Authenticator(new AuthInfo[0]));
             netServer.Behaviour = agentProcess;
+            netServer.Services = serviceLocator;
             netServer.Init(MonitoringServerApp.GetCurrentDownloadPath());
             // The resolver is registered before the server starts running so requests can map a
             // channel to its server.

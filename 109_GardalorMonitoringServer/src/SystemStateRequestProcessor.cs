@@ -2,6 +2,7 @@ namespace Gardalor.MonitoringServer
 {
     using Gardalor.ClientServer;
     using Gardalor.Monitoring;
+    using CommonTools.DataQueue;
 
     /// <summary>
     /// Registered so that clients with no authentication, configuration, licence or matching

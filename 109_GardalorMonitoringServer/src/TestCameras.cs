@@ -1,5 +1,6 @@
 namespace Gardalor.MonitoringServer
 {
+    using ChannelInfo = Gardalor.Monitoring.ChannelInfo;
     using Gardalor.Config;
     using Gardalor.Monitoring;
     using Gardalor.RealTimeFrameProviding;
@@ -84,14 +85,14 @@ namespace Gardalor.MonitoringServer
             {
                 // The previous archive state is passed to the archive tester along with the new
                 // request.
-                ChFuncStates archSt = chInfo.FuncStatesByMon[ChFuncTypes.Archive];
+                ChFuncStates archSt = chInfo.FuncStatesByMon[ChFuncTypes.ArchiveVideo];
 
                 var archTester = new ArchiveTester(archiveTestingTimeResolver, secCh, serverSettings.ServerLogin, serverSettings.ServerPass, serverSettings.ServerUrl);
-                chInfo.FuncStatesByMon[ChFuncTypes.Archive] = archTester.Test(isDecoding, archSt);
+                chInfo.FuncStatesByMon[ChFuncTypes.ArchiveVideo] = archTester.Test(isDecoding, archSt);
             }
             else
             {
-                chInfo.FuncStatesByMon[ChFuncTypes.Archive] = ChFuncStates.Disabled;
+                chInfo.FuncStatesByMon[ChFuncTypes.ArchiveVideo] = ChFuncStates.Disabled;
             }
 
             if (rtTester.ReceiveFrameThread != null)

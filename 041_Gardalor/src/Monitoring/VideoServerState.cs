@@ -36,7 +36,7 @@ namespace Gardalor.Monitoring
         /// <summary>
         /// Информация о сервере.
         /// </summary>
-        public ServerInfo ServerInformation { get; set; }
+        public ServerInfoEx ServerInformation { get; set; }
         
         /// <summary>
         /// Id сервера.

@@ -25,7 +25,21 @@ namespace Gardalor.ClientServer
 			WriteCorsHeaders();
 		}
 
-		public abstract void ExecuteRequest();
+		/// <summary>The answer; a processor that answers in ProcessRequest itself (the older ones) has none here.</summary>
+		public virtual void ExecuteRequest()
+		{
+		}
+
+		/// <summary>The request and its answer under the names the older raw processors use (109's RawAllRequestProcessor).</summary>
+		protected HttpListenerRequest _request
+		{
+			get { return HttpRequestContext; }
+		}
+
+		protected HttpListenerResponse _response
+		{
+			get { return HttpResponse; }
+		}
 
 		/// <summary>
 		/// A time of the HTTP API's query ("dd.MM.yyyy H:mm:ss", UTC); false when there is none or it is not one.

@@ -112,7 +112,7 @@ namespace Gardalor.MonitoringServer.Classes.XmlQueryProcessors
             xmlRes.Add(new XElement("brand_name", channelState.BrandName));
             xmlRes.Add(new XElement("is_videoserver", channelState.IsVideoServer ? "1" : "0"));
             xmlRes.Add(new XElement("videoserver_channel", channelState.ChannelNum));
-            xmlRes.Add(new XElement("rt_video_errors", channelState.IsFuncError(Monitoring.ChFuncTypes.RealTimeVideo)));
+            xmlRes.Add(new XElement("rt_video_errors", channelState.IsFuncError(Monitoring.ChFuncTypes.RTMainVideo)));
             xmlRes.Add(new XElement("archive_video_errors", channelState.IsFuncError(Monitoring.ChFuncTypes.ArchiveVideo)));
 
             return xmlRes;
@@ -133,7 +133,7 @@ namespace Gardalor.MonitoringServer.Classes.XmlQueryProcessors
                 return xmlRes;
             }
 
-            ClientServer.ServerInfo servInfo = serverState.ServerInformation;
+            ClientServer.ServerInfoEx servInfo = serverState.ServerInformation;
             xmlRes.Add(new XElement("url", serverState.ServerUrl), new XElement("is_available", servInfo.PerformServerInfo.IsAvailable));
             xmlRes.Add(new XElement("id", serverState.ServerId));
             xmlRes.Add(new XElement("name", serverState.ServerName));
