@@ -35,7 +35,3 @@ namespace Gardalor.MonitoringClient
     }
 }
 
-internal class McObfuscationAttribute : System.Attribute
-{
-    public McObfuscationAttribute(string e) { }
-}
