@@ -20,6 +20,19 @@ internal class RealTimeChannelManager
     public event Action<Guid> ChannelStopped; //channel after close
     public event Action<Guid> ChannelStarted; //on channel after open
 
+    // The controller's events (the ONVIF server's event listener) are ChannelStarted and ChannelRemoved.
+    event Action<Guid> Gardalor.RealTimeFrameProviding.IRtChannelsController.RtChannelStarted
+    {
+        add { ChannelStarted += value; }
+        remove { ChannelStarted -= value; }
+    }
+
+    event Action<Guid> Gardalor.RealTimeFrameProviding.IRtChannelsController.RtChannelRemoved
+    {
+        add { ChannelRemoved += value; }
+        remove { ChannelRemoved -= value; }
+    }
+
     private readonly ICommonConfigController _commonConfigController;
     private readonly IChannelBindingSource _frameDecodingService;
     private readonly IAnalyserHost _channelAnalysersController;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.ServiceModel;
 using Gardalor.ClientServer.Onvif.ServiceReferences.AnalyticsDevice;
 using Gardalor.ClientServer.Onvif.ServiceReferences.Schema;
-using Capabilities = Gardalor.ClientServer.Onvif.ServiceReferences.AnalyticsDevice.Capabilities;
+using _fG5ZonAFtawJ4124Rh94REFq2Yf = OnvifObjectsGenerator;
 
 #region Class - APIDeclination
 
@@ -170,7 +170,7 @@ internal class AnalyticsDeviceService : IAnalyticsDevicePort
 
     #region Unimplemented public verbs
 
-    public Capabilities GetServiceCapabilities()
+    public Gardalor.ClientServer.Onvif.ServiceReferences.AnalyticsDevice.Capabilities GetServiceCapabilities()
     {
         throw new NotSupportedException();
     }

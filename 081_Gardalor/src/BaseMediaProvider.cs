@@ -47,16 +47,16 @@ class BaseMediaProvider
                 .OrderBy(streamType => (int)streamType);
 
             var maxImageSize = 0;
-            // If no enabled stream reports a positive area, the source keeps VideoStreamPrimary
+            // If no enabled stream reports a positive area, the source keeps the main stream (SubStreamA)
             // and a 0x0 resolution.
-            ChannelStreamTypes bestStreamType = ChannelStreamTypes.VideoStreamPrimary;
+            ChannelStreamTypes bestStreamType = ChannelStreamTypes.SubStreamA;
             Resolution bestResolution = new Resolution(0, 0);;
 
             // defining best resolution for current channel
             foreach (var streamType in streamTypes)
             {
                 var videoStreamType = streamType.ToVideoChannelStreamType();
-                var currentStreamResolution = _streamStatisticsProvider.GetStreamResolution(channel.Id, videoStreamType);
+                var currentStreamResolution = _streamStatisticsProvider.GetResolution(channel.Id, videoStreamType);
                 var squareSize = currentStreamResolution.GetSquare();
                 if (squareSize > maxImageSize)
                 {

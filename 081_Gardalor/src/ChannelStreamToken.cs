@@ -61,11 +61,11 @@ class ChannelStreamToken
         {
             case StreamTypes.Main:
                 return MainStreamName;
-            case StreamTypes.Alt:
+            case StreamTypes.Extra:
                 return AltStreamName;
-            case StreamTypes.SecondAlt:
+            case StreamTypes.Extra2:
                 return SecondAltStreamName;
-            case StreamTypes.ThirdAlt:
+            case StreamTypes.Extra3:
                 return ThirdAltStreamName;
             default:
                 throw new ArgumentException($"Unexpected stream type format - {streamType}");
@@ -89,11 +89,11 @@ class ChannelStreamToken
             case MainStreamName:
                 return StreamTypes.Main;
             case AltStreamName:
-                return StreamTypes.Alt;
+                return StreamTypes.Extra;
             case SecondAltStreamName:
-                return StreamTypes.SecondAlt;
+                return StreamTypes.Extra2;
             case ThirdAltStreamName:
-                return StreamTypes.ThirdAlt;
+                return StreamTypes.Extra3;
             default:
                 throw new ArgumentException($"Unexpected token stream type format - {rawStreamType}");
         }

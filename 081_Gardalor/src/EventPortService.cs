@@ -68,7 +68,7 @@ internal class EventPortService : IEventPortType, INotificationProducer
         return response;
     }
 
-    Capabilities IEventPortType.GetServiceCapabilities()
+    Gardalor.ClientServer.Onvif.ServiceReferences.Event.Capabilities IEventPortType.GetServiceCapabilities()
     {
         throw new NotImplementedException(nameof(IEventPortType.GetServiceCapabilities));
     }

@@ -22,7 +22,7 @@ internal class H265OnvifServer : OnvifCompatibilityService
     public override bool IsVideoStreamFormatDistributionSupported(VideoStreamFormats videoStreamFormat)
     {
         return base.IsVideoStreamFormatDistributionSupported(videoStreamFormat) ||
-               videoStreamFormat == VideoStreamFormats.Mpeg4Part10plus;
+               videoStreamFormat == VideoStreamFormats.H265;
     }
     #endregion
 }

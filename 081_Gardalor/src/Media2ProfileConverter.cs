@@ -6,7 +6,7 @@ using Gardalor.ClientServer.Onvif.ServiceReferences.Schema;
 using Gardalor.Config;
 
 // ReSharper disable once CheckNamespace
-internal static class Media2ProfileConverter
+internal static class Media2Converter
 {
     #region Public Static Methods
 
@@ -204,8 +204,8 @@ internal static class Media2ProfileConverter
     private static readonly Dictionary<VideoStreamFormats, string> VideoEncodings = new Dictionary<VideoStreamFormats, string>
     {
         { VideoStreamFormats.MJPEG, "JPEG" },
-        { VideoStreamFormats.Mpeg4Part10, "H264" },
-        { VideoStreamFormats.Mpeg4Part10plus, "H265" }
+        { VideoStreamFormats.H264, "H264" },
+        { VideoStreamFormats.H265, "H265" }
     };
 
     private static readonly Dictionary<AudioEncoding, string> AudioEncodings = new Dictionary<AudioEncoding, string>

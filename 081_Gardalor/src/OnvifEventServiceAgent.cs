@@ -120,7 +120,7 @@ partial class OnvifEventListener : IDisposable
                         break;
                 }
 
-                var channelListStoredForTooLong = TimeoutHelper.IsElapsed(_lastSubscriptionUpdateTickCount, SubscriptionListExpirationThreshold);
+                var channelListStoredForTooLong = TimeoutHelper.IsTimeout(_lastSubscriptionUpdateTickCount, SubscriptionListExpirationThreshold);
                 var updateNecessary = _channelsShouldBeUpdated && channelListStoredForTooLong;
 
                 // An empty list is retried on every pass, so channels that become compatible later

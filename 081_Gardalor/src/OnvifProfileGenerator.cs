@@ -10,12 +10,12 @@ using Gardalor.IpDevices.Util;
 /// Turns channel configuration and live stream statistics into the ONVIF media, receiver and
 /// analytics objects sent to clients.
 /// </summary>
-class OnvifProfileGenerator
+class OnvifObjectsGenerator
 {
     private readonly OnvifStreamStatisticsProvider _streamStatisticsProvider;
     private readonly OnvifCompatibilityService _onvifCompatibilityService;
 
-    public OnvifProfileGenerator(
+    public OnvifObjectsGenerator(
         OnvifStreamStatisticsProvider videoStreamResultionProvider,
         OnvifCompatibilityService onvifInformationProvider)
     {
@@ -88,7 +88,7 @@ class OnvifProfileGenerator
 
         Resolution resolution = _streamStatisticsProvider.GetResolution(channelDefinition.Id, streamType);
         int maximumTransferSpeedKbps = _streamStatisticsProvider.GetBitrateKbps(channelDefinition.Id, streamType);
-        int keyFrameInterval = _streamStatisticsProvider.GetKeyFramesInterval(channelDefinition.Id, streamType);
+        int keyFrameInterval = _streamStatisticsProvider.GetGovLength(channelDefinition.Id, streamType);
         int maximumFramerate = _streamStatisticsProvider.GetFrameRate(channelDefinition.Id, streamType);
 
         VideoResolution videoResolution = new VideoResolution()

@@ -12,7 +12,7 @@ using UnableToGetMessagesFaultType = Gardalor.ClientServer.Onvif.ServiceReferenc
 /// Pull-point subscription: pulls are serialized by a one-slot semaphore, and each pull pushes
 /// termination out to twice its timeout.
 /// </summary>
-class OnvifPullPointSubscription : Subscription, IPullPointSubscription
+class OnvifPullPointSubscription : SubscriptionManagerBase, IPullPointSubscription
 {
 	private readonly OnvifNotificationBuilder _notificationMessagesCreator;
 	private readonly EventQueue _bufferedEventsProvider;
@@ -87,7 +87,7 @@ class OnvifPullPointSubscription : Subscription, IPullPointSubscription
 		throw new NotImplementedException(nameof(IPullPointSubscription.SetSynchronizationPoint));
 	}
 
-	protected override ServiceHost CreateServiceHost(string hostName, string hostIp)
+	protected override System.ServiceModel.ServiceHost CreateServiceHost(string hostName, string hostIp)
 	{
 		Type pullingEventsWebServiceType = typeof(IPullPointSubscription);
 		Type subscriptionManagerWebServiceType = typeof(ISubscriptionManager);

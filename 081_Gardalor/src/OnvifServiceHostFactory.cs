@@ -9,7 +9,7 @@ using Gardalor.IpDevices.Util;
 // ReSharper disable once CheckNamespace
 internal class OnvifServiceHostFactory
 {
-    public static ServiceHost CreateHost(object serviceInstance, Type serviceType, string address,
+    public static System.ServiceModel.ServiceHost CreateHost(object serviceInstance, Type serviceType, string address,
         string secondAddress, string authParameter, MessageVersion messageVersion)
     {
         var source = new[]
@@ -24,7 +24,7 @@ internal class OnvifServiceHostFactory
     /// Every service type is exposed on both addresses, usually HTTP and HTTPS, and each gets a
     /// binding built for its own scheme. Calls run concurrently.
     /// </summary>
-    public static ServiceHost CreateHost(object serviceInstance, Type[] serviceTypes, string address,
+    public static System.ServiceModel.ServiceHost CreateHost(object serviceInstance, Type[] serviceTypes, string address,
         string secondAddress, string authParameter, MessageVersion messageVersion)
     {
         var host = CreateServiceHost(serviceInstance, true);
@@ -49,7 +49,7 @@ internal class OnvifServiceHostFactory
     /// <summary>
     /// Unlike the two-address overload, this host processes calls one at a time.
     /// </summary>
-    public static ServiceHost CreateSingleTypeHost(object serviceInstance, Type serviceType, string address,
+    public static System.ServiceModel.ServiceHost CreateSingleTypeHost(object serviceInstance, Type serviceType, string address,
         string authParameter, MessageVersion messageVersion)
     {
         var source = new[]
@@ -60,7 +60,7 @@ internal class OnvifServiceHostFactory
         return CreateHostInternal(serviceInstance, source, address, authParameter, messageVersion, false);
     }
 
-    public static ServiceHost CreateHostInternal(object serviceInstance, Type[] serviceTypes, string address,
+    public static System.ServiceModel.ServiceHost CreateHostInternal(object serviceInstance, Type[] serviceTypes, string address,
         string authParameter, MessageVersion messageVersion, bool allowConcurrentCalls)
     {
         var host = CreateServiceHost(serviceInstance, allowConcurrentCalls);
@@ -95,11 +95,11 @@ internal class OnvifServiceHostFactory
         });
     }
 
-    private static ServiceHost CreateServiceHost(object serviceInstance, bool allowConcurrentCalls)
+    private static System.ServiceModel.ServiceHost CreateServiceHost(object serviceInstance, bool allowConcurrentCalls)
     {
         // Runs a single given instance with no base addresses, because every endpoint is added
         // later with an absolute URI.
-        var serviceHost = new ServiceHost(serviceInstance, Array.Empty<Uri>())
+        var serviceHost = new System.ServiceModel.ServiceHost(serviceInstance, Array.Empty<Uri>())
         {
             Description =
             {
@@ -118,7 +118,7 @@ internal class OnvifServiceHostFactory
         return serviceHost;
     }
 
-    private static ServiceEndpoint AddEndpoint(ServiceHost host, Type serviceType, Uri uri, Binding binding)
+    private static ServiceEndpoint AddEndpoint(System.ServiceModel.ServiceHost host, Type serviceType, Uri uri, Binding binding)
     {
         ServiceEndpoint serviceEndpoint = host.AddServiceEndpoint(serviceType, binding, uri);
         // Stops the Expect: 100-continue handshake for this address across the whole process, not

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using Gardalor.ClientServer.Onvif.ServiceReferences.Receiver;
 using Receiver = Gardalor.ClientServer.Onvif.ServiceReferences.Receiver;
+using _fG5ZonAFtawJ4124Rh94REFq2Yf = OnvifObjectsGenerator;
 
 #region Class - APIDeclination
 
@@ -95,7 +96,7 @@ internal class ReceiverPort : IReceiverPort
 
     #region Unimplemented public verbs
 
-    public Capabilities GetServiceCapabilities()
+    public Receiver.Capabilities GetServiceCapabilities()
     {
         throw new NotSupportedException();
     }

@@ -12,7 +12,7 @@ internal abstract class SubscriptionManagerBase : ISubscriptionManager,
 {
 	protected readonly ExpiryTimer TerminationTimer;
 
-	private ServiceHost _serviceHost;
+	private System.ServiceModel.ServiceHost _serviceHost;
 
 	protected SubscriptionManagerBase(DateTime initialTerminationTimeUtc)
 	{
@@ -49,7 +49,7 @@ internal abstract class SubscriptionManagerBase : ISubscriptionManager,
 		return new UnsubscribeResponse1(new UnsubscribeResponse());
 	}
 
-	Task IAsyncClosable.Close2()
+	Task IAsyncClosable.CloseAsync()
 	{
 		return CloseAsync();
 	}
@@ -68,7 +68,7 @@ internal abstract class SubscriptionManagerBase : ISubscriptionManager,
 		}
 	}
 
-	protected virtual ServiceHost CreateServiceHost(string address, string path)
+	protected virtual System.ServiceModel.ServiceHost CreateServiceHost(string address, string path)
 	{
 		Type contractType = typeof(ISubscriptionManager);
 		return OnvifServiceHostFactory.CreateSingleTypeHost(this, contractType, address, path, OnvifConstants.Soap12WsAddressing10Version);

@@ -212,6 +212,30 @@ namespace Gardalor.RealTimeFrameProviding
         public string Name { get; }
     }
 
+    /// <summary>The event type is sent to the ONVIF server's subscribers, under the given topics.</summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class EventIsUsedInOnvifAttribute : Attribute
+    {
+        public EventIsUsedInOnvifAttribute(params string[] topics)
+        {
+            Topics = topics;
+        }
+
+        public string[] Topics { get; }
+    }
+
+    /// <summary>The field is sent in the event's ONVIF notification (a SimpleItem of its Data).</summary>
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    public sealed class EventFieldIsUsedInOnvifAttribute : Attribute
+    {
+    }
+
+    /// <summary>The field names the event's source in its ONVIF notification, in place of the channel.</summary>
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    public sealed class EventFieldIsUsedAsOnvifSourceAttribute : Attribute
+    {
+    }
+
     /// <summary>Localization key of the field's name.</summary>
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class EventFieldLocalizedNameAttribute : Attribute

@@ -58,6 +58,9 @@ namespace Gardalor.Config
 		/// </summary>
 		public List<Guid> AnalyticModules { get; set; }
 
+		/// <summary>The analytics modules working on the channel, as the analytics callers name them.</summary>
+		public List<Guid> AttachedAnalysts => AnalyticModules;
+
 		public List<UserScenario> UserScenarios { get; set; }
 
 		public List<ScheduledTask> SheduledTasksList { get; set; }

@@ -29,5 +29,11 @@ namespace Gardalor.RealTimeFrameProviding
 		void RemoveRtChannel(Guid channelId);
 
 		void RemoveAllRtChannels();
+
+		/// <summary>A live channel was started (opened), by id.</summary>
+		event Action<Guid> RtChannelStarted;
+
+		/// <summary>A live channel was removed, by id.</summary>
+		event Action<Guid> RtChannelRemoved;
 	}
 }

@@ -15,6 +15,12 @@ namespace Gardalor.IpDevices.Util
 
         public int Height { get; private set; }
 
+        /// <summary>The frame's area in pixels.</summary>
+        public int GetSquare()
+        {
+            return Width * Height;
+        }
+
         public override bool Equals(object obj)
         {
             var other = obj as Resolution;
