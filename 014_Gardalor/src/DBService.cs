@@ -334,6 +334,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             if (dispatcher != null)
                 DisposeResource(dispatcher);
 
+            if (onvifServer != null)
+                DisposeResource(onvifServer);
             DisposeResource(rtChannelsWatcher);
         }
 

@@ -94,6 +94,11 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 			string text = FormatText(Module.aa<string>(969314625u), this.port, secondaryPort);
 			WriteConsoleLine(text);
 			WriteToLog(this, text);
+			// The ONVIF side: no setting names its ports or its "onvif" account's password, so it takes ONVIF's
+			// HTTP port 80 (HTTPS 443) and an empty password.
+			this.onvifServer = new OnvifServer(new OnvifServerContext(80, 443, this.ChannelId, GetRtspSettings(this.ServerSettings), string.Empty,
+				this._channelsConfigReader, this.RealTimeChannelRegistry), this.RealTimeChannelRegistry, this.rtChannelsWatcher);
+			this.onvifServer.Start();
 			// UPnP requires a supporting edition, the absence of the marker file, and UseUpnp not
 			// being false.
 			if (IsUpnpSupported(GetBrirarelEdition()) && !FileExists(AppPaths.NoUpnpMarkerFile) && (this.ServerSettings == null || GetUseUpnp(this.ServerSettings) == true)) {

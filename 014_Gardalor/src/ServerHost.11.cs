@@ -366,6 +366,7 @@ private RefreshableComponent healthCheckTask;
 private const Int32 EntrySize = 60;
 private Boolean isStarted;
 private AuthSession frameServer;
+private OnvifServer onvifServer;
 private MulticastServer multicastSender;
 private ServerComponent serverComponent;
 private IEnumerable<ConnectionHandler> channelDefinitions;
