@@ -214,9 +214,14 @@ namespace Backend.Tests
         {
             const string events = "http://www.onvif.org/ver10/events/wsdl";
             var created = Post("/onvif/events", events + "/EventPortType/CreatePullPointSubscriptionRequest",
-                "<CreatePullPointSubscription xmlns=\"" + events + "\"><InitialTerminationTime>PT60S</InitialTerminationTime></CreatePullPointSubscription>",
+                "<CreatePullPointSubscription xmlns=\"" + events + "\"><InitialTerminationTime>PT1S</InitialTerminationTime></CreatePullPointSubscription>",
                 header: "<a:Action>" + events + "/EventPortType/CreatePullPointSubscriptionRequest</a:Action><a:To>http://127.0.0.1/onvif/events</a:To>");
-            Assert.Matches(":80/onvif/events/[0-9a-f-]{36}</a:Address>", created);
+            var path = System.Text.RegularExpressions.Regex.Match(created, ":80(/onvif/events/[0-9a-f-]{36})</a:Address>").Groups[1].Value;
+            // Its manager answers Unsubscribe (an unqualified element under Mono); under Mono, whose operation contexts raise
+            // no OperationCompleted, it closes its host at its termination time only (1 s here), and then no longer answers.
+            const string unsubscribe = "http://docs.oasis-open.org/wsn/bw-2/SubscriptionManager/UnsubscribeRequest";
+            Func<string> unsubscribed = () => Post(path, unsubscribe, "<Unsubscribe/>", header: "<a:Action>" + unsubscribe + "</a:Action><a:To>http://127.0.0.1" + path + "</a:To>");
+            Assert.Contains("UnsubscribeResponse", unsubscribed());
 
             var reader = _server.Services.Resolve<IChannelsConfigReader>();
             var listener = new OnvifEventListener(new H265OnvifServer(reader, _server.Channels, new RTSPServerSettings(), ""), _server.Channels);
@@ -246,6 +251,8 @@ namespace Backend.Tests
             }
             finally
             {
+                for (var i = 0; i < 50 && unsubscribed().Contains("UnsubscribeResponse"); i++)
+                    Thread.Sleep(100);
                 ((IAsyncClosable)subscription).CloseAsync().Wait();
                 listener.Dispose();
                 factory.Abort();
