@@ -94,11 +94,6 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 			string text = FormatText(Module.aa<string>(969314625u), this.port, secondaryPort);
 			WriteConsoleLine(text);
 			WriteToLog(this, text);
-			// The ONVIF side: no setting names its ports or its "onvif" account's password, so it takes ONVIF's
-			// HTTP port 80 (HTTPS 443) and an empty password.
-			this.onvifServer = new OnvifServer(new OnvifServerContext(80, 443, this.ChannelId, GetRtspSettings(this.ServerSettings), string.Empty,
-				this._channelsConfigReader, this.RealTimeChannelRegistry), this.RealTimeChannelRegistry, this.rtChannelsWatcher);
-			this.onvifServer.Start();
 			// UPnP requires a supporting edition, the absence of the marker file, and UseUpnp not
 			// being false.
 			if (IsUpnpSupported(GetBrirarelEdition()) && !FileExists(AppPaths.NoUpnpMarkerFile) && (this.ServerSettings == null || GetUseUpnp(this.ServerSettings) == true)) {
@@ -164,6 +159,13 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 			LogException(ex, "");
 		}
 		RegisterSettings(GetActiveSettings());
+		// The ONVIF side, once, after the rest of the first start: no setting names its ports or its "onvif" account's
+		// password, so it takes ONVIF's HTTP port 80 (HTTPS 443) and an empty password.
+		if (this.isStarted && this.onvifServer == null) {
+			this.onvifServer = new OnvifServer(new OnvifServerContext(80, 443, this.ChannelId, GetRtspSettings(this.ServerSettings), string.Empty,
+				this._channelsConfigReader, this.RealTimeChannelRegistry), this.RealTimeChannelRegistry, this.rtChannelsWatcher);
+			this.onvifServer.Start();
+		}
 	}
 
 	private void SaveListenPort() {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// The analysers the server knows (GetEnumerations): the analytics engines and preprocessors by id. No plug-in
 /// registers an analyser with this server's plug-in host, so both stay empty.
 /// </summary>
-internal static partial class AnalystSource
+internal static class AnalystSource
 {
     private static readonly AnalystEnumerations Enumerations = new AnalystEnumerations();
 
