@@ -14,12 +14,12 @@ using Gardalor.RealTimeFrameProviding;
 /// </summary>
 public partial class ArchiveChannelSet
 {
-	public ArchiveAccess GetReadFramesMethods()
+	public ArchiveReaderBase GetReadFramesMethods()
 	{
 		return this;
 	}
 
-	public ArchiveAccess GetReader()
+	public ArchiveReaderBase GetReader()
 	{
 		return this;
 	}

@@ -167,7 +167,7 @@ public abstract class ArchiveChannelManager
 /// figures (bytes stored on the archive drives, storing speed) and saves the archive config. The channels' frames are
 /// written into its files (ArchiveChannelSet.Writing.cs), the events into its database (ArchiveChannelSet.Storage.cs).
 /// </summary>
-public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, ArchiveWriter, ArchiveSynchronizer, IArchiveContext
+public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, ArchiveReaderBase, ArchiveWriter, ArchiveSynchronizer, IArchiveContext
 {
 	/// <summary>
 	/// The server's own archive: the ring id its logic drives' configs name and its channels are registered under

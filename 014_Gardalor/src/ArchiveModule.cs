@@ -61,8 +61,8 @@ public class ServerArchiveReader : ArchiveReader
 	public double GetArchiveWriteSoundFramesPerSecond() { return Archive.GetArchiveWriteSoundFramesPerSecond(); }
 	public bool HasErrorInFramesSaving() { return Archive.HasErrorInFramesSaving(); }
 	public bool HasErrorInDbSaving() { return Archive.HasErrorInDbSaving(); }
-	public ArchiveAccess GetReadFramesMethods() { return Archive.GetReadFramesMethods(); }
-	public ArchiveAccess GetReader() { return Archive.GetReader(); }
+	public ArchiveReaderBase GetReadFramesMethods() { return Archive.GetReadFramesMethods(); }
+	public ArchiveReaderBase GetReader() { return Archive.GetReader(); }
 	public bool IsOutsideIFramesCache(Guid channelId, DateTime time) { return Archive.IsOutsideIFramesCache(channelId, time); }
 	public IMediaReader<MediaRequest> CreateStreamReader(MediaRequest request) { return Archive.CreateStreamReader(request); }
 	public IMediaReader<MediaRequest> GetMediaReader(MediaRequest request) { return Archive.GetMediaReader(request); }
@@ -75,19 +75,4 @@ public class ServerArchiveReader : ArchiveReader
 	public DateTime GetSpaceMaxEndTimestampUtc() { return Archive.GetSpaceMaxEndTimestampUtc(); }
 	public DependencyStream CreateSyncStreamReader(MediaStream stream, MediaRequest request) { return Archive.CreateSyncStreamReader(stream, request); }
 
-	public int LoadFramesWithDepends(FrameLink link, int offset, int objectsNum, bool forward, RawFrameWrapper[] prevFrames,
-		FrameLink[] prevLinks, bool isLoadOnlyI, out int pos, out RawFrameWrapper[] frames, out FrameLink[] links)
-	{
-		return Archive.LoadFramesWithDepends(link, offset, objectsNum, forward, prevFrames, prevLinks, isLoadOnlyI, out pos, out frames, out links);
-	}
-
-	public int LoadFrames(FrameLink link, int offset, int objectsNum, bool forward, bool isCanSkip, double speed, bool isOnlyI,
-		out RawFrameWrapper[] frames, out FrameLink[] links)
-	{
-		return Archive.LoadFrames(link, offset, objectsNum, forward, isCanSkip, speed, isOnlyI, out frames, out links);
-	}
-
-	public FrameLink RequestPREVRefFrame(Guid channelId, DateTime time, bool? forward, FrameTypes frameType) { return Archive.RequestPREVRefFrame(channelId, time, forward, frameType); }
-	public FrameLink GetAroundRef(FrameLink link, FrameTypes frameType, bool forward, bool strictFrameType) { return Archive.GetAroundRef(link, frameType, forward, strictFrameType); }
-	public List<FrameLink> LoadFrameLinks(Guid channelId, DateTime time, bool forward, int count, FrameTypes frameType) { return Archive.LoadFrameLinks(channelId, time, forward, count, frameType); }
 }

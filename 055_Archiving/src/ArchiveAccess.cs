@@ -6,18 +6,31 @@ using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// The regular archive as the archive frame readers read it (ReaderSource's ArchiveSource): frame links and frames
-/// around a link, and the streams of one channel's chunks.
+/// The regular archive as the archive frame readers read it (ReaderSource's ArchiveSource): its frame-link reader, and
+/// the streams of one channel's chunks (the archive engine, ArchiveManager2).
 /// </summary>
 public interface ArchiveAccess
 {
-	ArchiveAccess GetReadFramesMethods();
+	ArchiveReaderBase GetReadFramesMethods();
 
-	ArchiveAccess GetReader();
+	ArchiveReaderBase GetReader();
 
 	/// <summary>True when the time lies outside what the archive's I-frames cache holds for the channel.</summary>
 	bool IsOutsideIFramesCache(Guid channelId, DateTime time);
 
+	/// <summary>A reader of the archive's stream the request names; null when the archive has none.</summary>
+	IMediaReader<MediaRequest> CreateStreamReader(MediaRequest request);
+
+	/// <summary>Reads the stream's frames each with the frames it depends on.</summary>
+	DependencyStream CreateSyncStreamReader(MediaStream stream, MediaRequest request);
+}
+
+/// <summary>
+/// The archive's frames read by frame links (the archive engine's reader, ArchiveReaderProxy): frames and links around a
+/// link, the link nearest to a time.
+/// </summary>
+public interface ArchiveReaderBase
+{
 	int LoadFramesWithDepends(FrameLink link, int offset, int objectsNum, bool forward, RawFrameWrapper[] prevFrames,
 		FrameLink[] prevLinks, bool isLoadOnlyI, out int pos, out RawFrameWrapper[] frames, out FrameLink[] links);
 
@@ -31,12 +44,6 @@ public interface ArchiveAccess
 	FrameLink GetAroundRef(FrameLink link, FrameTypes frameType, bool forward, bool strictFrameType);
 
 	List<FrameLink> LoadFrameLinks(Guid channelId, DateTime time, bool forward, int count, FrameTypes frameType);
-
-	/// <summary>A reader of the archive's stream the request names; null when the archive has none.</summary>
-	IMediaReader<MediaRequest> CreateStreamReader(MediaRequest request);
-
-	/// <summary>Reads the stream's frames each with the frames it depends on.</summary>
-	DependencyStream CreateSyncStreamReader(MediaStream stream, MediaRequest request);
 }
 
 /// <summary>

@@ -11,7 +11,7 @@ using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Util;
 
-public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, IArchiveFrameWriter, IReplicationArchiveFactory
+public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, ArchiveWriter, ArchiveSynchronizer
 {
 	const int DriveConfigsSaveIntervalMs = 30100;
 	const int FilesHeaderSaveIntervalMs = 60500;
@@ -824,17 +824,17 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, I
 
 	public long GetWriteSpeed()
 	{
-		return _transferMonitor.WriteSpeed;
+		return _transferMonitor.TotalRate();
 	}
 
 	public long GetFramesWrittenCount()
 	{
-		return _transferMonitor.FramesWrittenCount;
+		return _transferMonitor.FirstFrameTypeRate();
 	}
 
 	public long GetDroppedFrameCount()
 	{
-		return _transferMonitor.DroppedFrameCount;
+		return _transferMonitor.SecondFrameTypeRate();
 	}
 
 	void SaveFrame( FrameSaveRequest evt )

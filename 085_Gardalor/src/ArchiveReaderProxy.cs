@@ -29,7 +29,7 @@ internal class ArchiveReaderProxy : ArchiveReaderBase
         return _archiveManager.LoadFrames(link, offset, framesNum, forward, isCanSkip, speed, isOnlyI, out frames, out linksReadArchiveDataHeader);
     }
 
-    public FrameLink FindLink(FrameLink link, FrameTypes frameType, bool forward, bool strict)
+    public FrameLink GetAroundRef(FrameLink link, FrameTypes frameType, bool forward, bool strict)
     {
         return _archiveManager.GetAdjacentFrameLink(link, frameType, forward, strict);
     }
@@ -41,12 +41,12 @@ internal class ArchiveReaderProxy : ArchiveReaderBase
         return _archiveManager.LoadFramesWithDepends(link, offset, framesNum, forward, prevFrames, prevLinks, isLoadOnlyI, out pos, out frames, out links);
     }
 
-    public FrameLink FindLinkAt(Guid objectId, DateTime time, bool? forward, FrameTypes frameType)
+    public FrameLink RequestPREVRefFrame(Guid objectId, DateTime time, bool? forward, FrameTypes frameType)
     {
         return _archiveManager.FindLinkNearestToTime(objectId, time, forward, frameType);
     }
 
-    public List<FrameLink> GetLinks(Guid objectId, DateTime startTime, bool forward, int count, FrameTypes frameType)
+    public List<FrameLink> LoadFrameLinks(Guid objectId, DateTime startTime, bool forward, int count, FrameTypes frameType)
     {
         return _archiveManager.FindFrameLinksInRange(objectId, startTime, forward, count, frameType);
     }
