@@ -336,6 +336,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
             if (onvifServer != null)
                 DisposeResource(onvifServer);
+            onvifServer = null;
             DisposeResource(rtChannelsWatcher);
         }
 

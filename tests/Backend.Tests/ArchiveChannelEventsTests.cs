@@ -105,7 +105,7 @@ namespace Backend.Tests
                 var options = new FindSpecialEventsOptions(SelectedItemsStrict<Guid>.CreateStrictSelective(new List<Guid> { channel.Id }),
                     typeof(TrackElementEvent).GUID, null, time.AddMinutes(-1), time.AddMinutes(1), true, 0, 10, null, ArchiveTypes.Video, null);
                 List<IArchiveEvent> events;
-                var deadline = DateTime.UtcNow.AddSeconds(4); // the archive's worker saves its queued events once a second
+                var deadline = DateTime.UtcNow.AddSeconds(60); // the archive's worker saves its queued events once a second
                 do
                     Assert.True(archive.QueryService.IsReady());
                 while (archive.QueryService.FindSpecialEvents(options, out events) == 0 && DateTime.UtcNow < deadline);

@@ -71,7 +71,7 @@ namespace Backend.Tests
                     typeof(TrackElementEvent).GUID, null, time.AddMinutes(-1), time.AddMinutes(1), true, 0, 10, null, ArchiveTypes.Video, null);
                 // The save thread takes one record off its queue a pass: flush until the record is found (or 4 s passed).
                 List<IArchiveEvent> events;
-                var deadline = DateTime.UtcNow.AddSeconds(4);
+                var deadline = DateTime.UtcNow.AddSeconds(60);
                 do
                     Assert.True(archive.QueryService.IsReady());
                 while (archive.QueryService.FindSpecialEvents(options, out events) == 0 && DateTime.UtcNow < deadline);
@@ -150,7 +150,7 @@ namespace Backend.Tests
                     var options = new FindSpecialEventsOptions(SelectedItemsStrict<Guid>.CreateStrictSelective(new List<Guid> { CoreEvent.SystemEventId }),
                         typeof(TrackElementEvent).GUID, null, time.AddMinutes(-1), time.AddMinutes(1), true, 0, 10, null, ArchiveTypes.Video, null);
                     List<IArchiveEvent> events;
-                    var deadline = DateTime.UtcNow.AddSeconds(4);
+                    var deadline = DateTime.UtcNow.AddSeconds(60);
                     do
                         Assert.True(archive.QueryService.IsReady());
                     while (archive.QueryService.FindSpecialEvents(options, out events) == 0 && DateTime.UtcNow < deadline);

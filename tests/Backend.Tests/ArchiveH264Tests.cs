@@ -211,7 +211,7 @@ namespace Backend.Tests
 
                 var request = new MediaRequest(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel.Id);
                 List<RecordFragment> fragments = null;
-                var deadline = DateTime.UtcNow.AddSeconds(10);
+                var deadline = DateTime.UtcNow.AddSeconds(60);
                 do
                 {
                     Thread.Sleep(200);

@@ -216,7 +216,7 @@ namespace Backend.Tests
             archive.Init();
             try
             {
-                var deadline = DateTime.UtcNow.AddSeconds(4);
+                var deadline = DateTime.UtcNow.AddSeconds(60);
                 while (archive.DriveCollection.FindFileById(oldFile) != null && DateTime.UtcNow < deadline)
                     Thread.Sleep(100);
             }

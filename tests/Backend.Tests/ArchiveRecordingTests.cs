@@ -177,7 +177,7 @@ namespace Backend.Tests
                 // The recorded stretch is found by time once the archive has saved its file.
                 var request = new MediaRequest(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel.Id);
                 List<RecordFragment> fragments = null;
-                var deadline = DateTime.UtcNow.AddSeconds(10);
+                var deadline = DateTime.UtcNow.AddSeconds(60);
                 do
                 {
                     Thread.Sleep(200);

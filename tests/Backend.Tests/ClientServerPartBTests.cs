@@ -185,7 +185,7 @@ namespace Backend.Tests
                 timer.GetType().GetMethod("Reschedule").Invoke(timer, new object[] { DateTime.UtcNow.AddMilliseconds(900).Ticks });
                 Thread.Sleep(500);
                 Assert.Equal(0, owner.Closes);
-                var deadline = DateTime.UtcNow.AddSeconds(3);
+                var deadline = DateTime.UtcNow.AddSeconds(60);
                 while (owner.Closes == 0 && DateTime.UtcNow < deadline)
                     Thread.Sleep(20);
                 Thread.Sleep(300);

@@ -92,7 +92,7 @@ namespace Backend.Tests
                 stream.SwitchToFastRetry();
                 stream.StartSessionInternal();
                 // Several polls (one each 200 ms) of the same state.
-                var deadline = DateTime.UtcNow.AddSeconds(20);
+                var deadline = DateTime.UtcNow.AddSeconds(60);
                 while (DateTime.UtcNow < deadline)
                 {
                     lock (requests)

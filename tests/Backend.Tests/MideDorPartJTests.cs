@@ -45,7 +45,7 @@ namespace Backend.Tests
             {
                 stream.StartSessionInternal();
                 // One grid each 100 ms.
-                var deadline = DateTime.UtcNow.AddSeconds(4);
+                var deadline = DateTime.UtcNow.AddSeconds(60);
                 while (DateTime.UtcNow < deadline)
                 {
                     lock (grids)

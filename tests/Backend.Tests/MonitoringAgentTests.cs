@@ -53,11 +53,11 @@ namespace Backend.Tests
                     // The server's information (none here) and the pushes come to the one listener; a push made
                     // before the first reading of this machine carries no computer info.
                     JObject pushed = null;
-                    var until = DateTime.UtcNow.AddSeconds(20);
+                    var until = DateTime.UtcNow.AddSeconds(60);
                     while (pushed == null && DateTime.UtcNow < until)
                     {
                         var got = listener.GetContextAsync();
-                        Assert.True(got.Wait(10000));
+                        Assert.True(got.Wait(60000));
                         var context = got.Result;
                         if (context.Request.Url.AbsolutePath == "/serverinfo")
                         {

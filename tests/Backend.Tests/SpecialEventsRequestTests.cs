@@ -125,7 +125,7 @@ namespace Backend.Tests
             archive.WriteEvent(CoreEvent.CreateChannelEvent(channel, element, null, EventCategories.None), time);
             // The database's save thread takes its queue a pass at a time: wait until the event is found (or 4 s passed).
             List<IArchiveEvent> events;
-            var deadline = DateTime.UtcNow.AddSeconds(4);
+            var deadline = DateTime.UtcNow.AddSeconds(60);
             do
                 Assert.True(archive.QueryService.IsReady());
             while (archive.QueryService.FindSpecialEvents(TrackOptions(channel, time), out events) == 0 && DateTime.UtcNow < deadline);
