@@ -10,7 +10,8 @@
 /// (SyncTimeRequestProcessor); a client's batch of events its channels are to raise (MultipleCommandsRequestProcessor);
 /// a client still taking a channel's multicast stream (KeepAliveMulticastRequestProcessor); the stream sizes of the
 /// running cameras (CameraStreamsInfoRequestProcessor); the push messages another server forwards, handed to the mobile
-/// push service (MobilePushRequestProcessor).
+/// push service (MobilePushRequestProcessor); a channel shown in the alarm monitors (ShowInAlarmMonitorRequestProcessor)
+/// and whether this server is up, for the servers watching it (ServerIsAvailableRequestProcessor), both behind the licence.
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
@@ -37,5 +38,7 @@ public class ChannelModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.KeepAliveMulticastRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.CameraStreamsInfoRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.MobilePushRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ShowInAlarmMonitorRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ServerIsAvailableRequestProcessor>();
 	}
 }

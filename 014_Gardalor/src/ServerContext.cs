@@ -204,6 +204,21 @@ public static class ServerContext
     }
 
     /// <summary>
+    /// Unblocks a server locked by too many restarts in a row: the start counter is removed, so the next start is
+    /// not locked (UnblockServerRequestProcessor, ApplyServerSettingsRequestProcessor).
+    /// </summary>
+    public static void UnlockServer()
+    {
+        GetInstance().DeleteConfigFile();
+    }
+
+    /// <summary>Whether the server is applying a new configuration now (its configuration update lock is held).</summary>
+    public static bool IsApplyingSingleServerConfig()
+    {
+        return GetInstance().IsUpdatingConfig;
+    }
+
+    /// <summary>
     /// Tries to take the running server's configuration update lock for this thread; IsOperationAllowed
     /// then tells whether it was taken, and EndConfigOperation releases it.
     /// </summary>

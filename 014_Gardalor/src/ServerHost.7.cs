@@ -490,6 +490,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		}        
 	}
 
+	/// <summary>Whether a configuration update holds the update lock now (TryLockUpdateConfig).</summary>
+	internal bool IsUpdatingConfig
+	{
+		get { lock (settingsChangeLock) return isServerStopping && lockOwnerThreadId != -1; }
+	}
+
 	/// <summary>
 	/// Polls up to 100 times with 100 ms sleeps, so a caller waits at most about 10 seconds before
 	/// giving up. The monitor on settingsChangeLock is held only briefly per attempt, so the owning

@@ -272,6 +272,8 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
 
     void ServerUpdateController.RunRevert() => RevertUpdate();
 
+    void ServerUpdateController.RunUpdate() => ApplyUpdate();
+
     private ServerType GetServerType()
     {
       try

@@ -1,5 +1,7 @@
 // The namespaces that the files of 065_Gardalor and 081_Gardalor import ("using") and that no class of the build
 // stands in yet: declared here so that those directives resolve.
+namespace Alarus.Logging.Log { }
+namespace Alarus.Logging.LogConception { }
 namespace ArchiveChannel { }
 namespace ArchiveChannel.ArchiveEventSupport.EventLookup { }
 namespace ArchiveV3 { }

@@ -11,6 +11,10 @@ public class PlatformServicesProvider : IPlatformServicesProvider
 	private readonly ZipArchiver _zipUtils = new ZipArchiver();
 	private readonly ServerTimeSetter _timeSetter = new ServerTimeSetter();
 	private readonly ArchiveDrivesService _archiveDrivesService = new ArchiveDrivesService();
+	private readonly SystemControlService _systemControlService = new SystemControlService();
+	private readonly NetworkAdapterService _networkAdapterService = new NetworkAdapterService();
+	private readonly Gardalor.PlatformDependent.DriveHardware.DiskDriveService _diskDrivesService = new Gardalor.PlatformDependent.DriveHardware.DiskDriveService();
+	private readonly WindowsPlatformInformationProvider _platformInformation = new WindowsPlatformInformationProvider();
 
 	/// <summary>The clock of the computer the server runs on.</summary>
 	internal SystemClockController SystemClock
@@ -50,6 +54,36 @@ public class PlatformServicesProvider : IPlatformServicesProvider
 	public ArchiveDrivesService GetArchiveDrivesService()
 	{
 		return _archiveDrivesService;
+	}
+
+	/// <summary>Turns the computer off or restarts it.</summary>
+	public ISystemControlService GetSystemControlService()
+	{
+		return _systemControlService;
+	}
+
+	/// <summary>The computer's network adapters, read and set.</summary>
+	public INetworkAdapterService NetworkInterfacesService
+	{
+		get { return _networkAdapterService; }
+	}
+
+	/// <summary>The computer's network adapters as the clients ask for them (the same service).</summary>
+	public INetworkAdapterService GetAppmsRequestProcessor()
+	{
+		return _networkAdapterService;
+	}
+
+	/// <summary>The computer's drives with their health.</summary>
+	public Gardalor.PlatformDependent.DriveHardware.IDiskDriveService DiskDrivesService
+	{
+		get { return _diskDrivesService; }
+	}
+
+	/// <summary>The platform the server runs on, with the features it leaves out.</summary>
+	public Gardalor.PlatformDependent.PlatformInfo.IPlatformInformationProvider GetSoftwareLicense()
+	{
+		return _platformInformation;
 	}
 
 	/// <summary>The clock the configuration store's time is set on.</summary>

@@ -141,7 +141,7 @@ class SingleServerConfigModifier : IService, IServerSettingsCache, ISingleServer
 
     private void SetCorrectEditionValue(ref ServerSettings serverSettings)
     {
-        var macroscopEdition = MacroscopEditionCapabilities.GetCurrentServerEdition();
+        var macroscopEdition = BrirarelEditionCapabilities.GetCurrentServerEdition();
         if (serverSettings.MacroscopEdition != macroscopEdition)
             serverSettings.MacroscopEdition = macroscopEdition;
     }

@@ -29,7 +29,7 @@ namespace Gardalor.RealTimeFrameProviding
 
         public EventCategories EventCategory { get; private set; }
 
-        public static CoreEvent CreateSystemEvent(RawEvent rawEvent, EventInitiator initiator, EventCategories categories)
+        public static CoreEvent CreateSystemEvent(RawEvent rawEvent, EventInitiator initiator, EventCategories categories = EventCategories.None)
         {
             return new CoreEvent(SystemEventId, rawEvent, initiator, categories);
         }

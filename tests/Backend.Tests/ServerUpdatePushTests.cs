@@ -25,6 +25,7 @@ namespace Backend.Tests
             public string GetUpdatePacketDirectoryPath() { return Directory; }
             public ServerUpdateInfo GetServerUpdateInfo() { return new ServerUpdateInfo { ServerUpdateState = State }; }
             public void RunRevert() { }
+            public void RunUpdate() { }
         }
 
         private static readonly AuthInfo Root = AuthInfo.CreateFromStrings("root", "pass");

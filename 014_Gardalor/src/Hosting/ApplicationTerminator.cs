@@ -4,7 +4,7 @@ using System.Threading;
 /// Ends a run: the first Terminate call sets the exit code and message and wakes whoever waits
 /// for the end; later calls change nothing.
 /// </summary>
-public class ApplicationTerminator
+public class ApplicationTerminator : IAppTerminator
 {
 	private readonly ManualResetEvent _terminated = new ManualResetEvent(false);
 	private readonly object _syncRoot = new object();
@@ -25,6 +25,29 @@ public class ApplicationTerminator
 			Message = message;
 		}
 		_terminated.Set();
+	}
+
+	public void TerminateApplication(int code, string message)
+	{
+		Terminate(code, message);
+	}
+
+	public void TerminateGalsaVel(int code, string message)
+	{
+		Terminate(code, message);
+	}
+
+	/// <summary>The server saves its settings as they change, so the action runs at once.</summary>
+	public void SaveSettingsBeforeQuit(System.Action action)
+	{
+		action();
+	}
+
+	/// <summary>Ends this run (code 12) and starts the program again.</summary>
+	public void RestartApplication(RestartReason reason, string message)
+	{
+		Terminate(12, reason + ": " + message);
+		ApplicationHost.StartNewProcessAndExecute(12);
 	}
 
 	public WaitHandle Handle

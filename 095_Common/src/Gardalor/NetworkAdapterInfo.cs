@@ -7,6 +7,7 @@ namespace Gardalor
     /// the settings a client asks to give it (the Conf* addresses, applied when DHCP is off).
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class NetworkAdapterInfo
     {
         public string ServiceName { get; set; }

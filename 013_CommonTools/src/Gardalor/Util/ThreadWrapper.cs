@@ -20,6 +20,9 @@ namespace Gardalor.Util
 		public CancellationToken CancellationToken { get; }
 
 		public bool IsNotCanceled => !CancellationToken.IsCancellationRequested;
+
+		/// <summary>The value the thread was started with (ThreadWrapper.RunWithParameter).</summary>
+		public object Parameter { get; set; }
 	}
 
 	/// <summary>
@@ -41,6 +44,14 @@ namespace Gardalor.Util
 			var wrapper = new ThreadWrapper(workFunc, name);
 			wrapper._thread.Start();
 			return wrapper;
+		}
+
+		/// <summary>
+		/// Runs the work on a thread that gets the parameter in its arguments.
+		/// </summary>
+		public static ThreadWrapper RunWithParameter(object parameter, ThreadWorkFunc workFunc, string name = null)
+		{
+			return Run(args => { args.Parameter = parameter; workFunc(args); }, name);
 		}
 
 		/// <summary>

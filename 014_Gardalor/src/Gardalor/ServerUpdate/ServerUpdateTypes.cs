@@ -58,6 +58,7 @@ namespace Gardalor.ServerUpdate
     /// What a server build is: an update package fits a server only when all of these are the same.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class ServerType
     {
         public InstallationTypes InstallationType { get; set; }
@@ -83,6 +84,7 @@ namespace Gardalor.ServerUpdate
     /// A server's update status as sent to clients.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class ServerUpdateInfo
     {
         public Guid ServerId { get; set; }

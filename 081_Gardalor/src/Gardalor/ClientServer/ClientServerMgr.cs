@@ -214,7 +214,8 @@ namespace Gardalor.ClientServer
                 return;
             }
             context.Response.ContentType = "application/octet-stream";
-            foreach (var item in answer)
+            // A null answer is sent as none (the client's ServerExecutor.Execute reads no object as null).
+            foreach (var item in answer.Where(i => i != null))
             {
                 var serialized = item as SerializedResponseData;
                 if (serialized != null)

@@ -1,5 +1,6 @@
 using System;
 using Gardalor.Config;
+using Gardalor.RealTimeFrameProviding;
 using System.Threading;
 using Gardalor.Util;
 using Gardalor.DriveHardware;
@@ -60,10 +61,8 @@ namespace Gardalor.ClientServer
                     catch (Exception e) { LoggerFactory.LogErrorWithMessage(e, "fdfmkvfkfdkmfkdf"); }
                 }, @"FormatDrive");
 
-            // This is set for every action, including Get. With no format thread,
-            // _PrepareDataForSending returns early, so a Get request finishes only because of the
-            // timeout below.
-            _formatIsWaiting = true;
+            // Only a started format is waited for: a Get request ends once its drives are sent.
+            _formatIsWaiting = _formatThread != null;
             _formatLastKeepAliveTime = Environment.TickCount;
             _formatStartTime = Environment.TickCount;
         }
@@ -76,7 +75,7 @@ namespace Gardalor.ClientServer
 
                 // The join blocks this send round for up to 500 ms, which paces the polling while
                 // the format runs.
-                if (_formatThread.Join(500))
+                if (_formatThread.TryJoin(500))
                 {
                     _formatIsWaiting = false;
                     // Fresh drive data is queued only after a successful format. A failed or
@@ -122,7 +121,7 @@ namespace Gardalor.ClientServer
 
         protected override Exception _ValidateRequestSafe(DriveHardwareRequest request)
         {
-            if (!MacroscopEditionCapabilities.IsSupportDriveHadwareInfo(MacroscopEditionCapabilities.GetCurrentServerEdition()))
+            if (!BrirarelEditionCapabilities.IsSupportDriveHadwareInfo(BrirarelEditionCapabilities.GetCurrentServerEdition()))
                 return new Exception("Установка настроек дисков не поддерживается.");
 
             // Either configure rights or super-user credentials are enough. Failed attempts count

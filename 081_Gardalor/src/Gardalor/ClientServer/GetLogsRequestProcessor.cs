@@ -186,8 +186,8 @@ namespace Gardalor.ClientServer
 
         protected override Exception _ValidateRequestSafe(GetLogsRequest request)
         {
-            if (!MacroscopEditionCapabilities.IsSupportGetLogs(
-                MacroscopEditionCapabilities.GetCurrentServerEdition()))
+            if (!BrirarelEditionCapabilities.IsSupportGetLogs(
+                BrirarelEditionCapabilities.GetCurrentServerEdition()))
                 return new Exception("Получение логов не поддерживается.");
 
             if (_authorizator.CanConfigure(AuthInfo) || _authorizator.AuthenticateSuperUser(AuthInfo))

@@ -30,13 +30,13 @@ namespace Gardalor.ClientServer
                 case NvrCommandsRequest.CommandType.Restart:
                 case NvrCommandsRequest.CommandType.Turn_On:
                 case NvrCommandsRequest.CommandType.Turn_Off:
-                    if (!MacroscopEditionCapabilities.IsSupportRestart(
-                        MacroscopEditionCapabilities.GetCurrentServerEdition()))
+                    if (!BrirarelEditionCapabilities.IsSupportRestart(
+                        BrirarelEditionCapabilities.GetCurrentServerEdition()))
                         return new Exception("Перезагрузка не поддерживается.");
                     break;
                 case NvrCommandsRequest.CommandType.Licence_Update:
-                    if (!MacroscopEditionCapabilities.IsSupportInstallLicence(
-                        MacroscopEditionCapabilities.GetCurrentServerEdition()))
+                    if (!BrirarelEditionCapabilities.IsSupportInstallLicence(
+                        BrirarelEditionCapabilities.GetCurrentServerEdition()))
                         return new Exception("Установка лицензии не поддерживается.");
                     break;
                 default:

@@ -21,6 +21,9 @@ namespace Gardalor.ClientServer
         /// <summary>How long a request with wrong credentials holds its answer back, so that passwords are not tried quickly.</summary>
         internal const int AntiFloodDelayMs = 1000;
 
+        /// <summary>The client-server log the processors write to.</summary>
+        protected static readonly IMcLogger Logger = LoggerFactory.GetLogger("ClientServer");
+
         public System.Collections.Generic.IList<object> Process(ServerRequest request)
         {
             var typedRequest = (TRequest)GetRequestToProcess(request);

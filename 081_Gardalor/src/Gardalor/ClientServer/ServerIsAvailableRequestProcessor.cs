@@ -37,21 +37,15 @@ namespace Gardalor.ClientServer
 		{
 			var serverIsAvailableInfo = new ServerIsAvailableInfo
 			{
-				ServerId = ServerContext.GetImpersonatedServerId() ,
-				IsActive = ServerContext.GetState() == ServerStates.Active,
+				ServerId = ServerContext.GetServerId() ,
+				IsActive = ServerContext.GetState() == ServerStates.Started,
 				IsApplyingSingleServerConfig = ServerContext.IsApplyingSingleServerConfig(),
 			};
 
 			var videoServer = ServerContext.GetArchiveReader();
 			if (videoServer != null)
 			{
-				// When the first query gives null, the second source decides, and null from both
-				// counts as no error.
-				serverIsAvailableInfo.IsErrorInFramesSaving = videoServer.IsFramesSavingErrorOccured() ?? false;
-				if (videoServer.IsFramesSavingErrorOccured() == null)
-				{
-					serverIsAvailableInfo.IsErrorInFramesSaving = videoServer.GetIsFramesSavingError() ?? false;
-				}
+				serverIsAvailableInfo.IsErrorInFramesSaving = videoServer.HasErrorInFramesSaving();
 			}
 
 			_queue.Enqueue(serverIsAvailableInfo);

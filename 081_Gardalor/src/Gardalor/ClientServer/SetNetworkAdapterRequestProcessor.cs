@@ -30,7 +30,7 @@ namespace Gardalor.ClientServer
 
         protected override Exception _ValidateRequestSafe(SetNetworkAdapterRequest request)
         {
-            if (!MacroscopEditionCapabilities.IsSupportNetworkInterfaces(MacroscopEditionCapabilities.GetCurrentServerEdition()))
+            if (!BrirarelEditionCapabilities.IsSupportNetworkInterfaces(BrirarelEditionCapabilities.GetCurrentServerEdition()))
                 return new Exception("Изменение настроек сетевого адаптера не поддерживается.");
 
             if (_authorizator.CanConfigure(request.AuthInfo) || _authorizator.AuthenticateSuperUser(request.AuthInfo)) return null;
@@ -51,12 +51,12 @@ namespace Gardalor.ClientServer
                     System.Threading.Thread.Sleep(1000);
 
                     NetworkAdapterInfo adapterInfo = (NetworkAdapterInfo) threadArgs.Parameter;
-                    INetworkAdapterConfigurator configurator = _platformServicesProvider.NetworkInterfacesService;
+                    INetworkAdapterService configurator = _platformServicesProvider.NetworkInterfacesService;
                     try
                     {
                         // A null DHCP flag counts as DHCP disabled, so the static addresses are
                         // applied.
-                        configurator.SetConfiguration(adapterInfo.ServiceName, adapterInfo.MacAddress, adapterInfo.IsDhcpEnabled.GetValueOrDefault(false),
+                        configurator.SetAdapterParameters(adapterInfo.ServiceName, adapterInfo.MacAddress, adapterInfo.IsDhcpEnabled.GetValueOrDefault(false),
                                                       adapterInfo.ConfIpAddresses, adapterInfo.ConfIpSubnets, adapterInfo.ConfDefaultIpGateways, adapterInfo.ConfDnsServers);
                     }
                     finally

@@ -19,7 +19,7 @@ namespace Gardalor.ClientServer
         protected override void ProcessRequestInternal(ShowInAlarmMonitorRequest request)
         {
             // The initiator is the server itself, not the requesting user.
-            var coreEvent = CoreEvent.CreateSystemEvent(new ShowInAlarmMonitorEvent(request.ChId, request.Msg), initiator: SystemInitiatorProvider.GetInitiator(SystemInitiatorTypes.Server));
+            var coreEvent = CoreEvent.CreateSystemEvent(new ShowInAlarmMonitorEvent(request.ChId, request.Msg), initiator: InitiatorProvider.GetInitiator(SystemInitiatorTypes.Server));
             ServerContext.DistributeCoreEvent(coreEvent);
         }
     }

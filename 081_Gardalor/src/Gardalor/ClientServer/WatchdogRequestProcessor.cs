@@ -34,7 +34,7 @@ namespace Gardalor.ClientServer
                 var watchdogType = _watchdogService.GetSession(portName);
 
                 if (request.RequestAction == WatchdogRequestAction.GetInfo)
-                    _info = watchdogType.GetInfo(default(CancellationToken)).Result;
+                    _info = watchdogType.GetInfoAsync(default(CancellationToken)).Result;
 
                 if (request.RequestAction == WatchdogRequestAction.ToggleReset)
                     watchdogType.StopAsync(default(CancellationToken)).Wait();

@@ -17,5 +17,8 @@ namespace Gardalor.ServerUpdate
 
 		/// <summary>Runs the previous server's revert script (RunServerRevertRequestProcessor).</summary>
 		void RunRevert();
+
+		/// <summary>Runs the received update package's update script (RunServerUpdateRequestProcessor).</summary>
+		void RunUpdate();
 	}
 }

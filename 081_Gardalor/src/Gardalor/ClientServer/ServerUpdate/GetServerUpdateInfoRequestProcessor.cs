@@ -11,13 +11,13 @@ namespace Gardalor.ClientServer.ServerUpdate
 	[RequestProcessorRegInfo(NeedAuth = true, NeedConfig = false, NeedLicense = false, NeedSameVersion = false, CanExecuteWhenIncorrectState = true)]
 	internal class GetServerUpdateInfoRequestProcessor : Gardalor.ClientServer.StreamedRequestProcessor<GetServerUpdateInfoRequest, ServerUpdateInfo>
 		{
-		private readonly ServerUpdateInfoReader _serverUpdateInfoReader;
+		private readonly IUpdateInfoSource _serverUpdateInfoReader;
 
 		private DataQueue<ServerUpdateInfo> _queue;
 		private bool _workDone;
 
 		// Constructors
-		public GetServerUpdateInfoRequestProcessor(ServerUpdateInfoReader serverUpdateInfoReader)
+		public GetServerUpdateInfoRequestProcessor(IUpdateInfoSource serverUpdateInfoReader)
 			{
 			// A queue of capacity 1 matches MaxSentObjects = 1: the reply is a single
 			// ServerUpdateInfo.
