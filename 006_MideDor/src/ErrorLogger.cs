@@ -107,6 +107,37 @@ public static class ErrorLogger
 	/// Whether the server logs its frame statistics (frames thinned out and dropped) every second: with the detailed
 	/// log (trace) on.
 	/// </summary>
+	/// <summary>The log a component writes to: its own (IFrameLog) or the log named after it.</summary>
+	private static IMcLogger LoggerOf(object writer, ref string info)
+	{
+		var component = writer as IFrameLog;
+		if (component == null)
+			return GetLogger(writer == null ? CommonLogName : writer.ToString());
+		info = component.GetFormattedLogStr(info);
+		return component.LoggerInstance;
+	}
+
+	public static void LogInfo(object writer, string info)
+	{
+		LoggerOf(writer, ref info).LogInfo(info);
+	}
+
+	/// <summary>A component's state told in its log.</summary>
+	public static void UpdateStatus(object writer, string info)
+	{
+		LoggerOf(writer, ref info).LogInfo(info);
+	}
+
+	public static void LogException(object writer, Exception exception, string info)
+	{
+		LoggerOf(writer, ref info).LogException(exception, info);
+	}
+
+	public static void LogError(object writer, Exception exception, string info)
+	{
+		LoggerOf(writer, ref info).LogException(exception, info);
+	}
+
 	public static bool IsShrinkingStatisticsEnabled()
 	{
 		return LogSettings.IsTraceEnabled;

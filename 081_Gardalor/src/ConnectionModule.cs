@@ -76,5 +76,7 @@ public class ConnectionModule : RegistrationModule
 		// The sound codec a channel's device takes for playback (asked of the device's plug-in when it is dynamic).
 		registry.Register<GetOutputSoundCodecRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ClientSession.ClientSessionKeepAliveRequestProcessor>();
+		// The XML queries (raw request "xml"): a client's version check, whether an update is there, a people counter.
+		registry.Register<XmlRequestProcessor>();
 	}
 }

@@ -35,6 +35,24 @@ public static class LoggerFactory
         return LogMgr.Value.GetLogger(name);
     }
 
+    /// <summary>Makes the named log; its entries take the server's log layout (time, level, text) whatever layout is asked.</summary>
+    public static void InitializeNewLogFromMemory(string name, string layout)
+    {
+        GetLogger(name);
+    }
+
+    /// <summary>The named log (GetLogger).</summary>
+    public static IMcLogger LogInstanceFor(string name)
+    {
+        return GetLogger(name);
+    }
+
+    /// <summary>The server's main log (GetLogger).</summary>
+    public static IMcLogger LogInstance()
+    {
+        return GetLogger();
+    }
+
     public static IMcLogger CreateLogger(string name)
     {
         return GetLogger(name);

@@ -15,6 +15,8 @@ public class PlatformServicesProvider : IPlatformServicesProvider
 	private readonly NetworkAdapterService _networkAdapterService = new NetworkAdapterService();
 	private readonly Gardalor.PlatformDependent.DriveHardware.DiskDriveService _diskDrivesService = new Gardalor.PlatformDependent.DriveHardware.DiskDriveService();
 	private readonly WindowsPlatformInformationProvider _platformInformation = new WindowsPlatformInformationProvider();
+	private readonly PlatformEnvironment _environment = new PlatformEnvironment();
+	private readonly NativeProcessService _nativeService = new NativeProcessService();
 
 	/// <summary>The clock of the computer the server runs on.</summary>
 	internal SystemClockController SystemClock
@@ -84,6 +86,18 @@ public class PlatformServicesProvider : IPlatformServicesProvider
 	public Gardalor.PlatformDependent.PlatformInfo.IPlatformInformationProvider GetSoftwareLicense()
 	{
 		return _platformInformation;
+	}
+
+	/// <summary>The server's command line and the type of its update archives.</summary>
+	public IPlatformEnvironment GetEnvironmentService()
+	{
+		return _environment;
+	}
+
+	/// <summary>Starts and finds the computer's processes.</summary>
+	public NativeProcessService GetNativeService()
+	{
+		return _nativeService;
 	}
 
 	/// <summary>The clock the configuration store's time is set on.</summary>

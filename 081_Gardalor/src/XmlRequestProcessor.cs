@@ -21,7 +21,7 @@ class XmlRequestProcessor : RequestProcessorBase
     private static readonly IMcLogger _loger;
     private long _uniqueRequestId;
     private readonly IAuthorizator _authorizator;
-    private readonly ArchiveEventsReaderFactory _archiveEventsReaderFactory;
+    private readonly ClientNetworkSystemFabric _archiveEventsReaderFactory;
 
     public long QueryId { get { return _uniqueRequestId; } }
 
@@ -32,7 +32,7 @@ class XmlRequestProcessor : RequestProcessorBase
         _loger = LoggerFactory.GetLogger(_logName);
     }
 
-    public XmlRequestProcessor(IAuthorizator authorizator, ArchiveEventsReaderFactory archiveEventsReaderFactory)
+    public XmlRequestProcessor(IAuthorizator authorizator, ClientNetworkSystemFabric archiveEventsReaderFactory)
     {
         _authorizator = authorizator;
         _archiveEventsReaderFactory = archiveEventsReaderFactory;
@@ -82,7 +82,7 @@ class XmlRequestProcessor : RequestProcessorBase
                 dynamic xmlQueryParams = xmlQueryDoc.query_params;
                 result.QueryName = queryType;
 
-                var queryProcessor = XmlQueryProcessor.GetXmlQueryProcessor(_archiveEventsReaderFactory.GetArchiveManager(), queryType);
+                var queryProcessor = XmlQueryProcessor.GetXmlQueryProcessor(_archiveEventsReaderFactory.CreateArchiveEventsReader(), queryType);
                 if (queryProcessor == null)
                 {
                     var err = "Не найден обработчик для запроса.";
@@ -130,7 +130,7 @@ class XmlRequestProcessor : RequestProcessorBase
                 // exact length is sent below.
                 GetResponse().SetContentType("text/xml");
                 GetResponse().SetContentEncoding(Encoding.UTF8);
-                GetResponse().SetUseChunkedTransferEncoding(false);
+                GetResponse().SetSendChunked(false);
 
                 var text = result.ToString();
                 // An empty reply body is replaced with a fixed text so the client always receives

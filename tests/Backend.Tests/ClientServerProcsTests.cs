@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
 using Gardalor;
 using Gardalor.ClientServer;
+using Gardalor.ClientServer.Requests;
 using Gardalor.ClientServer.Watchdog;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
@@ -95,6 +97,98 @@ namespace Backend.Tests
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new ShowInAlarmMonitorRequest(url, Admin, Guid.NewGuid(), "look")));
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new ServerIsAvailableRequest(new ServerUrls(url))));
             });
+        }
+
+        static System.Xml.Linq.XElement Query(string url, string name, string parameters, string login = "viewer")
+        {
+            using (var client = new WebClient())
+                return System.Xml.Linq.XElement.Parse(client.UploadString(url + "xml", "<query><server_login>" + login
+                    + "</server_login><server_pass_hash>" + MD5Helper.MD5Hash("pass") + "</server_pass_hash><query_name>" + name
+                    + "</query_name><query_params>" + parameters + "</query_params></query>"));
+        }
+
+        // The client update package the updater registers (HKLM, 32-bit view): the XML queries (raw request "xml",
+        // ConnectionModule) tell a client whether an update is there and whether its version may connect, and a
+        // client downloads the installer in chunks (UpdateModule); a people counter needs a known user.
+        [Fact]
+        public void TheXmlQueriesAndTheDownloadFollowTheRegisteredClientUpdatePackage()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "client-update-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var installer = Enumerable.Range(0, 200000).Select(i => (byte)i).ToArray();
+            File.WriteAllBytes(Path.Combine(folder, "brirarel client installer.exe"), installer);
+            var version = AppVersion.GetCurrent().GetVersionString();
+            var key = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32);
+            try
+            {
+                WithServer((url, services) =>
+                {
+                    Assert.Equal("0", Query(url, "check_is_update_available", "<is_x64>1</is_x64><need_packages>0</need_packages><package_type>Client</package_type>").Element("is_exists").Value);
+                    using (var package = key.CreateSubKey(AutoUpdateCheckerKey))
+                    {
+                        package.SetValue("Path", folder);
+                        package.SetValue("Version", "99.0");
+                    }
+                    Assert.Equal("1", Query(url, "check_is_update_available", "<is_x64>1</is_x64><need_packages>0</need_packages><package_type>Client</package_type>").Element("is_exists").Value);
+                    Assert.Equal("0", Query(url, "check_is_update_available", "<is_x64>1</is_x64><need_packages>0</need_packages><package_type>Package</package_type>").Element("is_exists").Value);
+                    var oldClient = Query(url, "check_client_version", "<client_version>1.0</client_version><client_type>" + version + "</client_type>");
+                    Assert.Equal("Ok", oldClient.Element("query_result").Value);
+                    Assert.Equal("0", oldClient.Element("is_allowed").Value);
+                    Assert.Equal("1", Query(url, "check_client_version", "<client_version>99.0</client_version><client_type>" + version + "</client_type>").Element("is_allowed").Value);
+                    Assert.Equal("Error", Query(url, "no_such_query", "").Element("query_result").Value);
+                    Assert.Equal("Error", Query(url, "get_people_counters", "<channel_id>" + Guid.NewGuid() + "</channel_id><search_time>2020-01-01 12:00:00</search_time>", "nobody").Element("query_result").Value);
+
+                    var chunks = ServerExecutor.Send(new DownloadUpdateRequest(url, null, new UpdateType { UpdateTargetType = AutoUpdateType.Client })).Cast<FileChunk>().ToList();
+                    Assert.Equal(2, chunks.Count);
+                    Assert.Equal(installer, chunks.SelectMany(c => c.Chunk).ToArray());
+                    Assert.Equal(new long[] { 0, chunks[0].Chunk.Length }, chunks.Select(c => c.Offset));
+                    Assert.Equal(HttpStatusCode.Forbidden, Refusal(new AutoUpdateStatusRequest(url, Admin, "1.0", true)));
+                });
+            }
+            finally
+            {
+                key.DeleteSubKeyTree(AutoUpdateCheckerKey, false);
+                key.Dispose();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        const string AutoUpdateCheckerKey = @"SOFTWARE\Brirarel\BrirarelClientUpdate";
+
+        // A configuring user's update archive comes in pieces (InstallUpdateRequestProcessor): each piece but the last
+        // is acknowledged; the last has the archive unpacked in the updater's folder, and an archive without the
+        // updater is not run. A viewer may not send one.
+        [Fact]
+        public void AnUpdateArchiveIsTakenInPiecesAndUnpacked()
+        {
+            var updaterFolder = Path.Combine(Path.GetTempPath(), AppConstants.UpdaterName);
+            byte[] archive;
+            using (var zip = new MemoryStream())
+            {
+                using (var entries = new Ionic.Zip.ZipFile())
+                {
+                    entries.AddEntry("New/readme.txt", "new version");
+                    entries.Save(zip);
+                }
+                archive = zip.ToArray();
+            }
+            try
+            {
+                WithServer((url, services) =>
+                {
+                    var half = archive.Length / 2;
+                    Assert.IsType<ServerTransferComplete>(ServerExecutor.Execute(new InstallUpdateRequest(url, Admin, archive.Take(half).ToArray(), 0, true, false)));
+                    Assert.Null(ServerExecutor.Execute(new InstallUpdateRequest(url, Admin, archive.Skip(half).ToArray(), half, false, true)));
+                    Assert.Equal("new version", File.ReadAllText(Path.Combine(updaterFolder, "New", "readme.txt")));
+                    Assert.True(Directory.Exists(Path.Combine(updaterFolder, "Backup")));
+                    Assert.Throws<ServerAccessDeniedException>(() => ServerExecutor.Execute(new InstallUpdateRequest(url, Viewer, archive, 0, true, true)));
+                });
+            }
+            finally
+            {
+                if (Directory.Exists(updaterFolder))
+                    Directory.Delete(updaterFolder, true);
+            }
         }
     }
 }

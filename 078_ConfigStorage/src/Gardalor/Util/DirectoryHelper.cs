@@ -24,6 +24,28 @@ namespace Gardalor.Util
 		}
 
 		/// <summary>
+		/// Copies the folder with its subfolders into dist; false when it could not be copied.
+		/// </summary>
+		public static bool TryCopyDirectory(string source, string dist)
+		{
+			try
+			{
+				var sourceInfo = new DirectoryInfo(source);
+				Directory.CreateDirectory(dist);
+				foreach (var file in sourceInfo.GetFiles())
+					file.CopyTo(Path.Combine(dist, file.Name), true);
+				foreach (var folder in sourceInfo.GetDirectories())
+					if (!TryCopyDirectory(folder.FullName, Path.Combine(dist, folder.Name)))
+						return false;
+				return true;
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
 		/// The total size in bytes of the folder's files (with recursive, of its subfolders' files too); a missing
 		/// folder gives 0.
 		/// </summary>

@@ -358,7 +358,7 @@ namespace Gardalor.ClientServer
                     var processes = _platformServicesProvider.GetNativeService().GetProcessesByName(new ProcessNameQuery(name));
 
                     int currentProcessId;
-                    using (var currentProcess = Process.GetCurrentProcess())
+                    using (var currentProcess = System.Diagnostics.Process.GetCurrentProcess())
                     {
                         currentProcessId = currentProcess.Id;
                     }

@@ -118,8 +118,20 @@ namespace Gardalor.ClientServer
 
         public virtual void SendResponse()
         {
+            AssignQueryId();
             SetResponseHeaders();
             ProcessRequest();
+        }
+
+        /// <summary>Gives the request its number before it is answered (the processors that log their queries).</summary>
+        protected virtual void AssignQueryId()
+        {
+        }
+
+        /// <summary>Holds back the answer to a request with wrong credentials (RequestProcessor's anti-flood delay).</summary>
+        protected void CheckAntiFloodWhenIncorrectLoginOrPassword()
+        {
+            System.Threading.Thread.Sleep(RequestProcessor<ServerRequest>.AntiFloodDelayMs);
         }
 
         /// <summary>

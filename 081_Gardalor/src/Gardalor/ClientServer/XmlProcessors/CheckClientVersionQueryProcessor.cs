@@ -9,7 +9,7 @@ namespace Gardalor.ClientServer.XmlProcessors
     /// </summary>
     [Serializable]
     [GardalorSerializable]
-    internal class CheckClientVersionQueryProcessor : XmlQueryProcessor, ComponentHost
+    internal class CheckClientVersionQueryProcessor : XmlQueryProcessor, IFrameLog
     {
         static IMcLogger logger = LoggerFactory.LogInstanceFor("AutoUpdate");
         public CheckClientVersionQueryProcessor(string queryName)
@@ -58,9 +58,9 @@ namespace Gardalor.ClientServer.XmlProcessors
 
             return result;
         }
-        IMcLogger ComponentHost.LoggerInstance => logger;
+        IMcLogger IFrameLog.LoggerInstance => logger;
 
-        string ComponentHost.GetFormattedLogStr(string info)
+        string IFrameLog.GetFormattedLogStr(string info)
         {
             return info;
         }

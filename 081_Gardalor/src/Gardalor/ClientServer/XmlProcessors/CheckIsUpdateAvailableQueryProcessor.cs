@@ -9,7 +9,7 @@ namespace Gardalor.ClientServer.XmlProcessors
     /// protocol and required OS versions.
     /// </summary>
     [SerializableAttribute, GardalorSerializableAttribute]
-    internal class CheckIsUpdateAvailableQueryProcessor : XmlQueryProcessor, ComponentHost
+    internal class CheckIsUpdateAvailableQueryProcessor : XmlQueryProcessor, IFrameLog
     {
         private static readonly IMcLogger Logger = LoggerFactory.GetLogger("AutoUpdate");
 
@@ -65,7 +65,7 @@ namespace Gardalor.ClientServer.XmlProcessors
             return queryResult;
         }
 
-        IMcLogger ComponentHost.LoggerInstance
+        IMcLogger IFrameLog.LoggerInstance
         {
             get
             {
@@ -73,7 +73,7 @@ namespace Gardalor.ClientServer.XmlProcessors
             }
         }
 
-        string ComponentHost.GetFormattedLogStr(string info)
+        string IFrameLog.GetFormattedLogStr(string info)
         {
             return info;
         }
