@@ -210,7 +210,7 @@ public static class BinarySerializer
     /// </summary>
     /// <param name="obj">Объект для сериализации.</param>
     /// <returns>Массив байт с данными объекта.</returns>
-    public static byte[] TrySerialize(object obj)
+    public static byte[] TrySerialize(this object obj)
     {
         try
         {

@@ -11,7 +11,10 @@
 /// a client still taking a channel's multicast stream (KeepAliveMulticastRequestProcessor); the stream sizes of the
 /// running cameras (CameraStreamsInfoRequestProcessor); the push messages another server forwards, handed to the mobile
 /// push service (MobilePushRequestProcessor); a channel shown in the alarm monitors (ShowInAlarmMonitorRequestProcessor)
-/// and whether this server is up, for the servers watching it (ServerIsAvailableRequestProcessor), both behind the licence.
+/// and whether this server is up, for the servers watching it (ServerIsAvailableRequestProcessor), a client's sound sent
+/// to a channel's camera (OutputSoundRequestProcessor) and a client's command to the channels' analytics plug-ins
+/// (ExecutePluginCommandRequestProcessor, and its older form PluginCommandRequestProcessor, through
+/// AnalystPluginCommandSender and the channels' analysers), all behind the licence.
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
@@ -23,6 +26,7 @@ public class ChannelModule : RegistrationModule
 		registry.Register<Gardalor.MobilePush.IMobilePushService, Gardalor.MobilePush.MobilePush>();
 		registry.Register<IMobilePushSender, MessageSender>();
 		registry.Register<IMessageHolder, MobilePushMessageHolder>();
+		registry.Register<Gardalor.Analysis.IAnalystPluginCommandSender, Gardalor.Analysis.AnalystPluginCommandSender>();
 	}
 
 	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -40,5 +44,8 @@ public class ChannelModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.MobilePushRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ShowInAlarmMonitorRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ServerIsAvailableRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.OutputSoundRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ExecutePluginCommandRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.PluginCommandRequestProcessor>();
 	}
 }

@@ -44,9 +44,10 @@ public static class ServerContext
         get { return GetInstance().ServerSettings; }
     }
 
+    /// <summary>The running server's state, as its start keeps it in the server's state holder.</summary>
     public static ServerStates GetState()
     {
-        return GetInstance().ServerState;
+        return GetInstance().HeldServerState;
     }
 
     public static Guid ServerGuid()

@@ -62,6 +62,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	/// Reads and writes go through channelsLock, so the stored state and the state pushed to
 	/// channelOptions change together.
 	/// </summary>
+	/// <summary>The state the running start keeps in the server's state holder (GalsaVel's start: Failed without a licence).</summary>
+	internal ServerStates HeldServerState
+	{
+		get { return GetServerState(serverStateHolder); }
+	}
+
 	public ServerStates ServerState
 	{
 		get

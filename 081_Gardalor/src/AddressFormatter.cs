@@ -15,4 +15,10 @@ public static class AddressFormatter
     {
         return host + ":" + port;
     }
+
+    /// <summary>The length prefix of a piece of data: the count's four bytes.</summary>
+    public static byte[] GetBytes(int count)
+    {
+        return System.BitConverter.GetBytes(count);
+    }
 }

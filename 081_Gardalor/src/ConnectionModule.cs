@@ -78,5 +78,11 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.ClientSession.ClientSessionKeepAliveRequestProcessor>();
 		// The XML queries (raw request "xml"): a client's version check, whether an update is there, a people counter.
 		registry.Register<XmlRequestProcessor>();
+		// New settings a configuring client sends the server (its drives checked, its certificate installed).
+		registry.Register<ApplyServerSettingsRequestProcessor>();
+		// The channels' ids and names for a configuring user (raw request "config", kept for older clients) and the
+		// archive drives' health (raw request "hddstatus").
+		registry.Register<ChannelsConfigRequestProcessor>();
+		registry.Register<HddStatusRequestProcessor>();
 	}
 }

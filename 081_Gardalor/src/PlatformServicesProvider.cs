@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 /// <summary>
 /// Gives the request processors the services of the platform the server runs on.
@@ -17,6 +18,7 @@ public class PlatformServicesProvider : IPlatformServicesProvider
 	private readonly WindowsPlatformInformationProvider _platformInformation = new WindowsPlatformInformationProvider();
 	private readonly PlatformEnvironment _environment = new PlatformEnvironment();
 	private readonly NativeProcessService _nativeService = new NativeProcessService();
+	private readonly Gardalor.ClientServer.TcpDataServer _tcpServer = new Gardalor.ClientServer.TcpDataServer();
 
 	/// <summary>The clock of the computer the server runs on.</summary>
 	internal SystemClockController SystemClock
@@ -94,6 +96,12 @@ public class PlatformServicesProvider : IPlatformServicesProvider
 		return _environment;
 	}
 
+	/// <summary>The data connections to the clients (long answers written in pieces).</summary>
+	public Gardalor.ClientServer.TcpDataServer GetTcpServer()
+	{
+		return _tcpServer;
+	}
+
 	/// <summary>Starts and finds the computer's processes.</summary>
 	public NativeProcessService GetNativeService()
 	{
@@ -120,5 +128,23 @@ public class PlatformServices
 	{
 		var os = Environment.OSVersion;
 		return Type.GetType("Mono.Runtime") == null && os.Platform == PlatformID.Win32NT && os.Version >= new System.Version(6, 2);
+	}
+
+	/// <summary>The computer's drive of that name ("C:\\", a mount point); null when there is none.</summary>
+	public System.IO.DriveInfo GetDrive(string driveName)
+	{
+		return System.IO.DriveInfo.GetDrives().FirstOrDefault(d => string.Equals(d.Name, driveName, StringComparison.OrdinalIgnoreCase));
+	}
+
+	/// <summary>
+	/// Disconnects a network drive the server attached ("net use X: /delete" on Windows); elsewhere network drives
+	/// take no drive letter and there is nothing to disconnect.
+	/// </summary>
+	public void DetachNetworkDrive(Gardalor.Config.NetworkDriveSettings drive)
+	{
+		if (Environment.OSVersion.Platform != PlatformID.Win32NT || string.IsNullOrEmpty(drive.DriveLetter) || drive.DriveLetter.Length < 2)
+			return;
+		using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("net", "use " + drive.DriveLetter.Substring(0, 2) + " /delete /y") { UseShellExecute = false, CreateNoWindow = true }))
+			process.WaitForExit(60000);
 	}
 }

@@ -22,6 +22,12 @@ public class VideoServerProvider
 		return ServerContext.ServerSettings;
 	}
 
+	/// <summary>The running server takes and saves new settings (ServerHost.SetNewServerSettings).</summary>
+	public void SetNewServerSettings(Gardalor.Config.ServerSettings settings)
+	{
+		ServerContext.GetInstance().SetNewServerSettings(settings);
+	}
+
 	public ProviderUriFactory GetProviderUriFactory()
 	{
 		return _providerUriFactory;

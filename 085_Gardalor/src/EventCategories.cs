@@ -8,6 +8,7 @@ namespace Gardalor.RealTimeFrameProviding
         System,
         Error,
         DirectorActionEvent,
-        None
+        None,
+        Service
     }
 }

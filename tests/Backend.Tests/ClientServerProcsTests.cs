@@ -39,7 +39,21 @@ namespace Backend.Tests
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.AddUser(new User { Name = "admin", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Admins", CanConfigure = true } });
                 config.AddUser(new User { Name = "viewer", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Viewers" } });
-                test("http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/", run.Services);
+                // The client-server port may open after the Failed state on a loaded machine: wait until it takes a connection.
+                var port = run.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
+                for (var i = 0; i < 100; i++)
+                {
+                    try
+                    {
+                        using (new System.Net.Sockets.TcpClient("127.0.0.1", port))
+                            break;
+                    }
+                    catch (System.Net.Sockets.SocketException)
+                    {
+                        Thread.Sleep(100);
+                    }
+                }
+                test("http://127.0.0.1:" + port + "/", run.Services);
             }
             finally
             {
@@ -189,6 +203,78 @@ namespace Backend.Tests
                 if (Directory.Exists(updaterFolder))
                     Directory.Delete(updaterFolder, true);
             }
+        }
+
+        internal static string GetAs(string user, string url)
+        {
+            using (var client = new WebClient())
+            {
+                client.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(
+                    System.Text.Encoding.UTF8.GetBytes(user + ":" + MD5Helper.MD5Hash("pass").ToLowerInvariant()));
+                return client.DownloadString(url);
+            }
+        }
+
+        // A configuring user's new server settings (ApplyServerSettingsRequestProcessor, ConnectionModule) are checked
+        // (the user, an archive drive's sizes, the settings' schema) and then taken and saved by the running server.
+        [Fact]
+        public void NewServerSettingsAreCheckedThenTakenByTheServer()
+        {
+            WithServer((url, services) =>
+            {
+                var current = Assert.IsType<ServerSettings>(ServerExecutor.Execute(new ServerSettingsRequest(url, Admin)));
+                var schema = new ProductVersionInfo().SchemaVersion;
+                Assert.Throws<ServerRequestErrorException>(() => ServerExecutor.Execute(new ApplyServerSettingsRequest(url, Viewer, current, schema)));
+                Assert.Throws<ServerRequestErrorException>(() => ServerExecutor.Execute(new ApplyServerSettingsRequest(url, Admin, current, schema - 1)));
+                current.archiveDrivesList.Add(new ArchiveDriveSettings { DriveName = "/", MaxArchiveSize = 10, MinFreeSpace = 1000 });
+                Assert.Throws<ServerRequestErrorException>(() => ServerExecutor.Execute(new ApplyServerSettingsRequest(url, Admin, current, schema)));
+                current.archiveDrivesList.Clear();
+
+                current.IsClientAutoUpdateEnabled = !current.IsClientAutoUpdateEnabled;
+                Assert.Null(ServerExecutor.Execute(new ApplyServerSettingsRequest(url, Admin, current, schema)));
+                var applied = Assert.IsType<ServerSettings>(ServerExecutor.Execute(new ServerSettingsRequest(url, Admin)));
+                Assert.Equal(current.IsClientAutoUpdateEnabled, applied.IsClientAutoUpdateEnabled);
+                Assert.NotEqual(current.VersionId, applied.VersionId);
+            });
+        }
+
+        // The raw requests of the configurator's older clients (ConnectionModule): the channels' ids and names for a
+        // configuring user only ("config"), the archive drives' health ("hddstatus"); and the requests behind the
+        // licence (sound to a camera, plug-in commands, the plate recognition licence) are refused without a key.
+        [Fact]
+        public void OlderRawRequestsAnswerAndLicensedOnesAreRefused()
+        {
+            WithServer((url, services) =>
+            {
+                Assert.Contains("ArrayOfChannelInfo", GetAs("admin", url + "config"));
+                Assert.Equal("Access denied", GetAs("viewer", url + "config"));
+                var status = System.Xml.Linq.XElement.Parse(GetAs("viewer", url + "hddstatus"));
+                Assert.Equal(ServerStates.Failed.ToString(), status.Descendants().Single(e => e.Name.LocalName == "ServerState").Value);
+
+                var command = new Gardalor.Analysis.PluginCommand { PluginId = Guid.NewGuid(), ChannelIds = new List<Guid> { Guid.NewGuid() }, ObjectBytes = BinarySerializer.Serialize("cmd") };
+                Assert.Equal(HttpStatusCode.Forbidden, Refusal(new ExecutePluginCommandRequest(url, Admin, command)));
+                Assert.Equal(HttpStatusCode.Forbidden, Refusal(new PluginCommandRequest(url, Admin, command)));
+
+                // Sound frames cannot cross the built wire (frames are not serializable): the sound request is handed to
+                // its processor by the server's locator, as the wire would; a user whose group may not send sound is
+                // refused, and a frame for a channel the server does not run is answered with the error.
+                var config = services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.AddUser(new User { Name = "speaker", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Speakers", CanTransmitSound = true } });
+                var speaker = AuthInfo.CreateFromStrings("speaker", MD5Helper.MD5Hash("pass"));
+                var locator = services.Resolve<IRequestProcessorLocator>();
+                var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50129), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
+                var refused = new ProxyContiniousInputSoundRequest(new ServerUrls(url), Guid.NewGuid(), Viewer, Guid.NewGuid(), null);
+                Assert.Throws<ServerAccessDeniedException>(() => locator.ProcessRequest(refused, new RequestParameters(client, new MemoryStream(), null, null, null, Viewer, null)).Process(refused));
+                var answer = new MemoryStream();
+                var sound = new ProxyContiniousInputSoundRequest(new ServerUrls(url), Guid.NewGuid(), speaker, Guid.NewGuid(), null);
+                var processor = locator.ProcessRequest(sound, new RequestParameters(client, answer, null, null, null, speaker, null));
+                Assert.IsType<OutputSoundRequestProcessor>(processor);
+                processor.Process(sound);
+                answer.Position = 0;
+                Assert.IsType<ServerResponseError>(BinarySerializer.DeserializeSafe(answer));
+                Assert.Equal(HttpStatusCode.Forbidden, Refusal(new Gardalor.ClientServer.PluginLicensing.PlateRecognitionLicenseInfoRequest(url, Admin)));
+                Assert.Equal(HttpStatusCode.Forbidden, Refusal(new Gardalor.ClientServer.PluginLicensing.ActivateTrialPlateRecognitionLicenseRequest(url, Admin, Gardalor.PluginsLicensing.PlateRecognitionLicenseType.Trial)));
+            });
         }
     }
 }

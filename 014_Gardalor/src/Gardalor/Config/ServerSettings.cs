@@ -59,6 +59,9 @@ namespace Gardalor.Config
 		public GatewaySettings GatewaySettings { get; set; } = new GatewaySettings();
 
 		public RTSPServerSettings RtspServerSettings { get; set; } = new RTSPServerSettings();
+
+		/// <summary>The server's HTTPS certificate: its own (self-signed) until a client installs another.</summary>
+		public Gardalor.Security.SslCertificate SslCertificate { get; set; } = Gardalor.Security.SslCertificate.CreateSelfSigned();
 	}
 
 	/// <summary>

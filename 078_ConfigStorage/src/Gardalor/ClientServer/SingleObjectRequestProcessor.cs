@@ -20,6 +20,12 @@ namespace Gardalor.ClientServer
 
 		protected abstract TResult ProcessAndGetResult(TRequest request);
 
+		/// <summary>Whether the result may be large; it is sent as any other answer.</summary>
+		protected virtual bool IsBigResult
+		{
+			get { return false; }
+		}
+
 		protected override bool _WorkDone
 		{
 			get { return _workDone; }

@@ -49,6 +49,9 @@ namespace Gardalor.Config
 
 		public bool CanReceiveSound { get; set; }
 
+		/// <summary>Whether the group's users may send sound to the channels' cameras.</summary>
+		public bool CanTransmitSound { get; set; }
+
 		/// <summary>How many client computers a user of the group may be connected from at once (ClientConnectionManager).</summary>
 		public int LimitOfClientConnectionsPerUser { get; set; }
 
@@ -66,7 +69,7 @@ namespace Gardalor.Config
 				&& other.CanBrowsingVideowall == CanBrowsingVideowall
 				&& other.MessengerCanReceiveMessages == MessengerCanReceiveMessages
 				&& other.CanConfigureServers == CanConfigureServers && other.CanManageRec == CanManageRec
-				&& other.CanPTZ == CanPTZ && other.CanReceiveSound == CanReceiveSound
+				&& other.CanPTZ == CanPTZ && other.CanReceiveSound == CanReceiveSound && other.CanTransmitSound == CanTransmitSound
 				&& other.LimitOfClientConnectionsPerUser == LimitOfClientConnectionsPerUser && other.ForbiddenPlans.SequenceEqual(ForbiddenPlans)
 				&& other.ForbiddenAnaliticModules.SequenceEqual(ForbiddenAnaliticModules);
 		}

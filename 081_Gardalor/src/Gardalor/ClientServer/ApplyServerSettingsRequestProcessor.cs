@@ -20,8 +20,8 @@ namespace Gardalor.ClientServer
     {
         private readonly PlatformServicesProvider _platformServicesProvider;
         private readonly IAuthorizator _authorizator;
-        private readonly ServerStatesManager _serverStatesManager;
-        private readonly IVideoServerProvider _videoServerProvider;
+        private readonly ServerStateHolder _serverStatesManager;
+        private readonly VideoServerProvider _videoServerProvider;
         private readonly CoreEventsDistributor _coreEventsDistributor;
         private readonly ServerSideSslCertificateController _serverSideSslCertificateController;
 
@@ -34,8 +34,8 @@ namespace Gardalor.ClientServer
         public ApplyServerSettingsRequestProcessor(
             PlatformServicesProvider platformServicesProvider,
             IAuthorizator authorizator,
-            ServerStatesManager serverStatesManager,
-            IVideoServerProvider videoServerProvider,
+            ServerStateHolder serverStatesManager,
+            VideoServerProvider videoServerProvider,
             CoreEventsDistributor coreEventsDistributor,
             ServerSideSslCertificateController serverSideSslCertificateController)
         {
@@ -63,7 +63,7 @@ namespace Gardalor.ClientServer
             Logger.LogInfo("Применение серверных настроек: инициализация.");
 
             if (_appliedSettings == null)
-                return new ServerRequestErrorException(Localization.Strings.ServerLib.ConfigIsNotSet);
+                return new ServerRequestErrorException(global::Localization.Strings.ServerLib.ConfigIsNotSet);
 
             bool canConfig = _authorizator.CanConfigure(request.AuthInfo) ||
                              _authorizator.AuthenticateSuperUser(request.AuthInfo);
@@ -80,13 +80,13 @@ namespace Gardalor.ClientServer
                 {
                     Logger.LogInfo("Применение серверных настроек: " +
                                    $"Некорректно задан максимальный размер архива для диска {arc.DriveName}. Размер не должен быть меньше {ArcMinMaxSize} Мб.");
-                    return new ServerRequestErrorException(string.Format(Localization.Strings.ServerLib.IncorrectMaxArchiveSize1, arc.DriveName, ArcMinMaxSize));
+                    return new ServerRequestErrorException(string.Format(global::Localization.Strings.ServerLib.IncorrectMaxArchiveSize1, arc.DriveName, ArcMinMaxSize));
                 }
                 if (arc.MinFreeSpace < MinDriveFreeSpace)
                 {
                     Logger.LogInfo("Применение серверных настроек: " +
                                    $"Некорректно задан минимальный размер свободного места на диске {arc.DriveName}. Размер не должен быть меньше {MinDriveFreeSpace} Мб.");
-                    return new ServerRequestErrorException(string.Format(Localization.Strings.ServerLib.IncorrectMinArchiveSize1, arc.DriveName, MinDriveFreeSpace));
+                    return new ServerRequestErrorException(string.Format(global::Localization.Strings.ServerLib.IncorrectMinArchiveSize1, arc.DriveName, MinDriveFreeSpace));
                 }
 
                 DriveInfo d = _platformServicesProvider.GetPlatformServices().GetDrive(arc.DriveName);
@@ -95,7 +95,7 @@ namespace Gardalor.ClientServer
                     if (!d.IsReady)
                     {
                         Logger.LogInfo($"Применение серверных настроек: Не удалось применить настройки, т.к.возникли проблемы с архивным диском({arc.DriveName}), диск недоступен.");
-                        return new ServerRequestErrorException(Localization.Strings.ServerLib.UnavailableArchiveDrive + " " + arc.DriveName);
+                        return new ServerRequestErrorException(global::Localization.Strings.ServerLib.UnavailableArchiveDrive + " " + arc.DriveName);
                     }
                     int driveSize = (int)(d.TotalSize / 1024 / 1024); //Размер диска в Мб
                     if (driveSize < 0)
@@ -107,13 +107,13 @@ namespace Gardalor.ClientServer
                     {
                         Logger.LogInfo("Применение серверных настроек:" +
                                        $"Некорректно задан максимальный размер архива для диска {arc.DriveName}. Размер не должен быть больше {driveSize} Мб.");
-                        return new ServerRequestErrorException(string.Format(Localization.Strings.ServerLib.IncorrectMaxArchiveSize2, arc.DriveName, driveSize));
+                        return new ServerRequestErrorException(string.Format(global::Localization.Strings.ServerLib.IncorrectMaxArchiveSize2, arc.DriveName, driveSize));
                     }
                     if (arc.MinFreeSpace > driveSize && driveSize > 0)
                     {
                         Logger.LogInfo("Применение серверных настроек:" +
                                        $"Некорректно задан минимальный размер свободного места на диске {arc.DriveName}. Размер не должен быть больше {driveSize} Мб.");
-                        return new ServerRequestErrorException(string.Format(Localization.Strings.ServerLib.IncorrectMinArchiveSize2, arc.DriveName, driveSize));
+                        return new ServerRequestErrorException(string.Format(global::Localization.Strings.ServerLib.IncorrectMinArchiveSize2, arc.DriveName, driveSize));
                     }
                 }               
             }
@@ -126,7 +126,7 @@ namespace Gardalor.ClientServer
                 {
                     Logger.LogInfo($"Применение серверных настроек:" +
                                    $"Несовпадение версий, попытка применить устаревшую конфигурацию.");
-                    return new ServerRequestErrorException(Localization.Strings.ServerLib.NewServerConfigIsVersionProblem);
+                    return new ServerRequestErrorException(global::Localization.Strings.ServerLib.NewServerConfigIsVersionProblem);
                 }
             }
 
@@ -136,7 +136,7 @@ namespace Gardalor.ClientServer
             {
                 Logger.LogInfo($"Применение серверных настроек:" +
                                $@"Несовпадение версий схемы, попытка применить конфигурацию с устаревшей схемой. Необходимо проверить версию конфигуратора.");
-                return new ServerRequestErrorException(Localization.Strings.ServerLib.WrongServerSettingsSchema);
+                return new ServerRequestErrorException(global::Localization.Strings.ServerLib.WrongServerSettingsSchema);
             }
 
             if (_currentSettings != null)
@@ -151,7 +151,7 @@ namespace Gardalor.ClientServer
                     {
                         // Удаленный диск определён как архивный в текущих настройках,
                         // поэтому новые настройки нельзя применять.
-                        return new ServerRequestNetworkDiskUsedException(Localization.Strings.ServerLib.WrongServerNetworkDiskSettings);
+                        return new ServerRequestNetworkDiskUsedException(global::Localization.Strings.ServerLib.WrongServerNetworkDiskSettings);
                     }
                 }
             }
@@ -161,7 +161,7 @@ namespace Gardalor.ClientServer
 
         protected override void ProcessRequestInternal(ApplyServerSettingsRequest request)
         {
-            if (_serverStatesManager.GetAppState() == ServerStates.Locked)
+            if (_serverStatesManager.GetServerState() == ServerStates.Locked)
             {
                 Logger.LogInfo("Разблокировка сервера перед применением серверных настроек");
                 ServerContext.UnlockServer();
@@ -173,7 +173,7 @@ namespace Gardalor.ClientServer
 
             var createServerConfigApplyEvent = Gardalor.RealTimeFrameProviding.CoreEvent.CreateSystemEvent(
                 new Gardalor.RealTimeFrameProviding.ServerConfigApplyEvent(this.ClientData.ClientName),
-                SystemInitiatorProvider.GetInitiator(SystemInitiatorTypes.Server),
+                Gardalor.RealTimeFrameProviding.InitiatorProvider.GetInitiator(SystemInitiatorTypes.Server),
                 Gardalor.RealTimeFrameProviding.EventCategories.Service);
             this._coreEventsDistributor.DistributeCoreEvent(createServerConfigApplyEvent);
 

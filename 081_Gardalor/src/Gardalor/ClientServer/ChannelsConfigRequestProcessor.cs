@@ -21,16 +21,16 @@ internal class ChannelsConfigRequestProcessor : RequestProcessorBase
 
     public override void ProcessRequest()
     {
-        if (!this._authorizator.CanConfigure(this.UserGroup()))
-        { MyResponse("Access denied"); return; }
+        if (!this._authorizator.CanConfigure(this.GetAuthInfo()))
+        { WriteResponse("Access denied"); return; }
 
         System.Xml.Serialization.XmlSerializer serializer
-            = new System.Xml.Serialization.XmlSerializer(typeof(List<ChannelInfo>));
-        List<ChannelInfo> chi = new List<ChannelInfo>();
+            = new System.Xml.Serialization.XmlSerializer(typeof(List<Gardalor.ClientServer.ChannelInfo>));
+        List<Gardalor.ClientServer.ChannelInfo> chi = new List<Gardalor.ClientServer.ChannelInfo>();
 
         foreach (SecChannel channel in this._channelsConfigReader.SecChannels)
         {
-            ChannelInfo cif = new ChannelInfo();
+            Gardalor.ClientServer.ChannelInfo cif = new Gardalor.ClientServer.ChannelInfo();
             cif.Id = channel.Id;
             cif.Name = channel.Name;
             chi.Add(cif);
@@ -55,8 +55,8 @@ internal class ChannelsConfigRequestProcessor : RequestProcessorBase
 
         byte[] bytes = mes.ToArray();
 
-        RESPONDER().CONTENT_LENGTH(bytes.Length);
-        RESPONDER().RESPONSE_STREAM().Write(bytes, 0, bytes.Length);
+        GetResponse().SetContentLength64(bytes.Length);
+        GetResponse().GetOutputStream().Write(bytes, 0, bytes.Length);
     }
 }
 

@@ -22,16 +22,16 @@ namespace Gardalor.ClientServer
 
         public override string ToString() => nameof(ExecutePluginCommandRequestProcessor);
 
-        protected override void Initialize(ExecutePluginCommandRequest request)
+        protected override void _Initialize(ExecutePluginCommandRequest request)
         {
-            base.Initialize(request);
+            base._Initialize(request);
 
             var command = request.Command;
 
             try
             {
                 using (var ms = new MemoryStream(command.ObjectBytes))
-                    _commandObject = ObjectSerializer.DeserializeBinary<object>(ms);
+                    _commandObject = BinarySerializer.Deserialize5(ms);
             }
             catch (Exception ex)
             {
@@ -79,10 +79,10 @@ namespace Gardalor.ClientServer
     internal class PluginCommandRequestProcessor : RequestProcessor<PluginCommandRequest>
     {
         private readonly PlatformServicesProvider _platformServicesProvider;
-        private readonly IChannelAnalysersProvider _channelAnalysersProvider;
+        private readonly IChannelAnalysers _channelAnalysersProvider;
 
         public PluginCommandRequestProcessor(PlatformServicesProvider platformServicesProvider,
-            IChannelAnalysersProvider channelAnalysersProvider)
+            IChannelAnalysers channelAnalysersProvider)
         {
             _platformServicesProvider = platformServicesProvider;
             _channelAnalysersProvider = channelAnalysersProvider;
@@ -105,7 +105,7 @@ namespace Gardalor.ClientServer
             object commandObject;
             try
             {
-                commandObject = ObjectSerializer.DeserializeBinary<object>(new MemoryStream(command.ObjectBytes));
+                commandObject = BinarySerializer.Deserialize5(new MemoryStream(command.ObjectBytes));
             }
             catch (Exception ex)
             {
@@ -120,8 +120,8 @@ namespace Gardalor.ClientServer
                 try
                 {
                     var result = _channelAnalysersProvider
-                        .GetAnalysers(channelId, true, false, false)?
-                        .SendCommand(command.ClientId, command.PluginId, commandObject);
+                        .FindOrCreateAnalyser(channelId, true, false, false)?
+                        .ProcessRequest(command.ClientId, command.PluginId, commandObject);
                     results.Add(channelId, result);
                 }
                 catch (Exception ex)

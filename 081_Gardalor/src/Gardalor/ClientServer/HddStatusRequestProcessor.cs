@@ -39,18 +39,18 @@ namespace Gardalor.ClientServer
         public override void Process()
         {
             AccessLogger.LogRequest("HddStatus");
-            var hssi = ToHddServerInfo(ServerInfoFactory.Get(_serverConfigReader, _serverStatusService, _serverReserving, _platformServicesProvider));
+            var hssi = ToHddServerInfo((ServerInfoEx)_serverConfigReader.GetServerInfo(_serverStatusService));
 
 
-            var variant = ResponseSerializer.Create(GetParameters(), GetRequest().GetHeaders(), false);
-            var response = variant.Serialize(hssi);
+            var variant = ResponseFormatter.Create(GetParameters(), GetRequest().GetHeaders(), false);
+            var response = variant.Format(hssi);
             var bytes = Encoding.UTF8.GetBytes(response);
             GetResponse().SetContentType(variant.ContentType);
-            GetResponse().SetContentLength(bytes.Length);
+            GetResponse().SetContentLength64(bytes.Length);
             GetResponse().GetOutputStream().Write(bytes, 0, bytes.Length);
         }
 
-        private static Gardalor.ClientServer.HddServerInfo ToHddServerInfo(Gardalor.ClientServer.ServerInfo c)
+        private static Gardalor.ClientServer.HddServerInfo ToHddServerInfo(Gardalor.ClientServer.ServerInfoEx c)
         {
             var state = ArchiveStatusEvaluator.GetErrorState(c);
             // Inverted error state: an error gives false, no error gives true, and an unknown

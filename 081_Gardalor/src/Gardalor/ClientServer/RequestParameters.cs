@@ -112,6 +112,12 @@ namespace Gardalor.ClientServer
         /// Whether the client connected from this server's local network (a loopback, private or link-local address);
         /// Wan for any other address and when no connection is known.
         /// </summary>
+        /// <summary>The stream the processor's answer is written to.</summary>
+        protected System.IO.Stream OutputStream
+        {
+            get { return _parameters == null ? null : _parameters.GetStream(); }
+        }
+
         protected NetworkType NetworkType
         {
             get

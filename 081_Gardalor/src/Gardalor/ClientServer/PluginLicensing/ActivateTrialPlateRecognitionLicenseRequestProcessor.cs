@@ -24,7 +24,7 @@ namespace Gardalor.ClientServer.PluginLicensing
             IPluginLicenseController licenseController;
             // Fixed identifier of the plate recognition licence controller in the storage.
             var licenseControllerId = new Guid("B102C212-4E53-3BA0-83A3-E761274BCBA9");
-            if (!_pluginLicenseControllersStorage.TryGetController(licenseControllerId, out licenseController))
+            if (!_pluginLicenseControllersStorage.TryGetPluginLicenseController(licenseControllerId, out licenseController))
                 return new LicenseControllerException("License controller for plate recognition was not registered");
 
             var pluginLicenseInfo = new PlateRecognitionPluginLicenseInfo {LicenseType = request.LicenseType};
