@@ -22,6 +22,18 @@ namespace Gardalor.ClientServer.RemoteClientControl.Processors
 		public int Monitor { get; set; }
 
 		public bool DisableDeliveryNotification { get; set; }
+
+		/// <summary>Whether the client answers the command (with the result of its execution).</summary>
+		public virtual bool HasResponse
+		{
+			get { return false; }
+		}
+
+		/// <summary>What the command does in the client that takes it (the client program hands in its context).</summary>
+		protected virtual object ExecuteInternal(ClientProcessorExecContext clientProcessorExecContext)
+		{
+			return null;
+		}
 	}
 
 	/// <summary>
