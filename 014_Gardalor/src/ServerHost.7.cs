@@ -62,6 +62,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	/// Reads and writes go through channelsLock, so the stored state and the state pushed to
 	/// channelOptions change together.
 	/// </summary>
+	/// <summary>This server's address on the host given: its client-server port there over HTTP.</summary>
+	public string BuildBaseUrl(string host)
+	{
+		return "http://" + host + ":" + ServerContext.ServerPort();
+	}
+
 	/// <summary>The state the running start keeps in the server's state holder (GalsaVel's start: Failed without a licence).</summary>
 	internal ServerStates HeldServerState
 	{

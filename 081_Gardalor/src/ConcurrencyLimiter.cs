@@ -168,6 +168,17 @@ internal class ConcurrencyLimiter : Gardalor.IService, IMediaStreamController, D
     this._overloadCount = 0U;
   }
 
+  public Gardalor.ClientServer.WebSockets.ConnectionOverloadStatus GetConnectionStatus()
+  {
+    return this.OverloadStatus;
+  }
+
+  /// <summary>The limit the queues are held to (1 while the connection keeps up).</summary>
+  public double GetQueuesLoadFactor()
+  {
+    return this.Limit;
+  }
+
   public ConcurrencyLimiter()
   {
     this._syncRoot = new object();

@@ -30,6 +30,11 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<ICameraStatisticsService, StreamsStatisticsService>();
 		// The remote clients' connections other servers count here, per user, against the group's limit.
 		registry.Register<IRemoteClientRegistry, ClientConnectionManager>();
+		// A web-socket client's media streams: the queries of the channels' streams (each read from this server's own
+		// "mobile"/"video" requests), the connection's overload control and the servers' configuration for the rights.
+		registry.Register<IArchiveQueryService, RawQueryChannelRegistry>();
+		registry.Register<IMediaStreamController, ConcurrencyLimiter>();
+		registry.Register<Gardalor.ConfigProviding.IServersConfigReader, CommonConfigServersReader>();
 	}
 
 	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -68,6 +73,9 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<Gardalor.Network.WebSockets.Dto.TryAddClientConnectionCommandProcessor>();
 		registry.Register<Gardalor.Network.WebSockets.ForceAddClientConnectionsCommandProcessor>();
 		registry.Register<Gardalor.Network.WebSockets.RemoveClientsConnectionsCommandProcessor>();
+		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.StartMediaStreamCommandProcessor>();
+		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.StopMediaStreamsCommandProcessor>();
+		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.ReceivedMessagesReportCommandProcessor>();
 		registry.Register<StatusRequestProcessor>();
 		registry.Register<DrivesInfoRequestProcessor>();
 		registry.Register<CheckLogicDriveRequestProcessor>();

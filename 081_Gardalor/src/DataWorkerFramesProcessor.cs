@@ -17,7 +17,7 @@ internal class DataWorkerFramesProcessor : IDisposable {
     private readonly AsyncRawHttpDataWorkerResultQueue _resultQueue;
     private readonly AuthInfo _authInfo;
     private readonly DataQueryChannelParams _queryParams;
-    private readonly IQueueWriter<MediaFrame> _inFramesQueueWriter;
+    private readonly IQueueWriter<Gardalor.ClientServer.RawProcessors.MediaFrame> _inFramesQueueWriter;
     private readonly DataQueryCallback _overloadController;
 
     private CancellationTokenSource _cancellationTokenSource;
@@ -34,7 +34,7 @@ internal class DataWorkerFramesProcessor : IDisposable {
         AuthInfo authInfo,
         DataQueryChannelParams queryParams,
         int maxQueueLength,
-        IQueueWriter<MediaFrame> inFramesQueueWriter,
+        IQueueWriter<Gardalor.ClientServer.RawProcessors.MediaFrame> inFramesQueueWriter,
         DataQueryCallback overloadController) {
         var queue = new AsyncRawHttpDataWorkerResultQueue(maxQueueLength);
         _resultQueue = queue;
@@ -109,7 +109,7 @@ internal class DataWorkerFramesProcessor : IDisposable {
                 await Task.Delay(100, cancellationToken);
                 continue;
             }
-            MediaFrame workerResult = await _resultQueue.DequeueAsync(cancellationToken);
+            Gardalor.ClientServer.RawProcessors.MediaFrame workerResult = await _resultQueue.DequeueAsync(cancellationToken);
 
             // A null result carries no frame and is skipped.
             if (workerResult == null) {

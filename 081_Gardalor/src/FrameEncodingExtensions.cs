@@ -16,36 +16,36 @@ using Gardalor.ClientServer;
 
 static class FrameEncodingExtensions
 {
-  public static FrameEncodingFormats GetFrameEncoding(this MediaFrame f)
+  public static FrameEncodingFormats GetFrameEncoding(this Gardalor.ClientServer.RawProcessors.MediaFrame f)
   {
     if (f.ContentType.Contains("video, h264, I-frame"))
-      return FrameEncodingFormats.MendecorH264;
+      return FrameEncodingFormats.H264_I_FRAME;
     if (f.ContentType.Contains("video, h264, P-frame"))
-      return FrameEncodingFormats.MendecorH264p;
+      return FrameEncodingFormats.H264_P_FRAME;
     if (f.ContentType.Contains("video, h264, B-frame"))
-      return FrameEncodingFormats.MendecorH264B;
+      return FrameEncodingFormats.H264_B_FRAME;
     if (f.ContentType.Contains("video, hevc, I-frame"))
-      return FrameEncodingFormats.MendecorH265;
+      return FrameEncodingFormats.HEVC_I_FRAME;
     if (f.ContentType.Contains("video, hevc, P-frame"))
-      return FrameEncodingFormats.MendecorH265p;
+      return FrameEncodingFormats.HEVC_P_FRAME;
     if (f.ContentType.Contains("video, hevc, B-frame"))
-      return FrameEncodingFormats.MendecorH265B;
+      return FrameEncodingFormats.HEVC_B_FRAME;
     if (f.ContentType.Contains("video, mpeg4, I-frame"))
-      return FrameEncodingFormats.MendecorMpeg4;
+      return FrameEncodingFormats.MPEG4_I_FRAME;
     if (f.ContentType.Contains("video, mpeg4, P-frame"))
-      return FrameEncodingFormats.MendecorMpeg4p;
+      return FrameEncodingFormats.MPEG4_P_FRAME;
     if (f.ContentType.Contains("video, mxpeg, I-frame"))
-      return FrameEncodingFormats.MendecorMxpeg;
+      return FrameEncodingFormats.MX_PEG_I_FRAME;
     if (f.ContentType.Contains("video, mxpeg, P-frame"))
-      return FrameEncodingFormats.MendecorMxpegp;
+      return FrameEncodingFormats.MX_PEG_P_FRAME;
     if (f.ContentType.Contains("audio, PCMU") || f.ContentType.Contains("audio, G711U"))
-      return FrameEncodingFormats.MendecorPCMU;
+      return FrameEncodingFormats.G711_U;
     if (f.ContentType.Contains("audio, PCM"))
-      return FrameEncodingFormats.MendecorPCM;
+      return FrameEncodingFormats.PCM;
     if (f.ContentType.Contains("audio, G711A"))
-      return FrameEncodingFormats.MendecorPCMA;
+      return FrameEncodingFormats.G711_A;
     if (f.ContentType.Contains("audio, IMA"))
-      return FrameEncodingFormats.MendecorIMA;
+      return FrameEncodingFormats.IMA;
     return FrameEncodingFormats.Unknown;
   }
 }

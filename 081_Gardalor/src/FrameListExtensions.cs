@@ -8,11 +8,11 @@ static class FrameListExtensions
 	/// Returns the index of the first key frame or image from this source at or after the start
 	/// index, or -1 if there is none.
 	/// </summary>
-	public static int IndexOfIndependentFrame(this ICollection<MediaFrame> frames, int startIndex, Guid sourceId)
+	public static int IndexOfIndependentFrame(this ICollection<Gardalor.ClientServer.RawProcessors.MediaFrame> frames, int startIndex, Guid sourceId)
 	{
 		for (int i = startIndex; i < frames.Count; i++)
 		{
-			MediaFrame frame = frames.ElementAt(i);
+			Gardalor.ClientServer.RawProcessors.MediaFrame frame = frames.ElementAt(i);
 			if (frame != null && frame.SourceId == sourceId && frame.IsImageOrIFrame())
 			{
 				return i;

@@ -11,7 +11,10 @@ using Gardalor.ClientServer.RawProcessors;
 [ServiceRegMode(ServiceRegModeAttribute.Mode.Singleton)]
 internal interface IArchiveQueryService : IService, IDisposable
 {
-  Task<MediaFrame> LoadStatisticsAsync(CancellationToken cancellationToken);
+  /// <summary>The streams queried now.</summary>
+  int ChannelCount { get; }
+
+  Task<Gardalor.ClientServer.RawProcessors.MediaFrame> LoadStatisticsAsync(CancellationToken cancellationToken);
 
   bool TryQueryData(DataQueryChannelParams queryParams, AuthInfo authInfo, DataQueryCallback callback);
 

@@ -11,4 +11,10 @@ public interface IMediaStreamController : IService, DataQueryCallback
   void StopStream(int streamId);
 
   void ResetStreams();
+
+  /// <summary>The connection's client fell behind: frames wait until it reports what it took.</summary>
+  event System.Action Throttled;
+
+  /// <summary>The client took what was sent.</summary>
+  event System.Action Drained;
 }

@@ -1,5 +1,7 @@
 using Gardalor;
 
+namespace Gardalor.ClientServer.RawProcessors;
+
 /// <summary>
 /// кадр
 /// </summary>

@@ -29,11 +29,11 @@ public class RawHttpDataWorker {
     private readonly string _streamType;
     private readonly bool _rawH264;
     private volatile bool _stopped;
-    private readonly DataQueue<MediaFrame> _resultQueue;
+    private readonly DataQueue<Gardalor.ClientServer.RawProcessors.MediaFrame> _resultQueue;
     private string _requestUrl;
     private string _relayState;
 
-    public IQueueReader<MediaFrame> FrameReader => _resultQueue;
+    public IQueueReader<Gardalor.ClientServer.RawProcessors.MediaFrame> FrameReader => _resultQueue;
 
     public Guid ChannelId => _channelId;
 
@@ -52,7 +52,7 @@ public class RawHttpDataWorker {
 
     private readonly DateTimeFlowStatistics _framesIntervalMsStatistics = new DateTimeFlowStatistics(5000, 5);
 
-    public RawHttpDataWorker(AuthInfo authInfo, DataQueryChannelParams channelParams, DataQueue<MediaFrame> resultQueue, string relayState = null) {
+    public RawHttpDataWorker(AuthInfo authInfo, DataQueryChannelParams channelParams, DataQueue<Gardalor.ClientServer.RawProcessors.MediaFrame> resultQueue, string relayState = null) {
         _authInfo = authInfo;
         _queryId = channelParams.QueryId;
         _channelId = channelParams.ChannelId;
@@ -181,7 +181,7 @@ public class RawHttpDataWorker {
                                     continue;
                                 }
                                 if (frameReader.ContentType == "text/html" && IsArchive) {
-                                    MediaFrame entity2 = new MediaFrame {
+                                    Gardalor.ClientServer.RawProcessors.MediaFrame entity2 = new Gardalor.ClientServer.RawProcessors.MediaFrame {
                                         IsKeyFrame = IsArchive,
                                         SourceId = QueryId,
                                         IsSynchronized = true,
@@ -226,7 +226,7 @@ public class RawHttpDataWorker {
             }
 
             if (IsArchive) {
-                MediaFrame entity3 = new MediaFrame {
+                Gardalor.ClientServer.RawProcessors.MediaFrame entity3 = new Gardalor.ClientServer.RawProcessors.MediaFrame {
                     IsKeyFrame = IsArchive,
                     SourceId = QueryId,
                     IsSynchronized = false,
@@ -239,7 +239,7 @@ public class RawHttpDataWorker {
     }
 
     private void EnqueueFrame(ReusableArray<byte> data, MediaFrameReader rawReader) {
-        MediaFrame entity = new MediaFrame {
+        Gardalor.ClientServer.RawProcessors.MediaFrame entity = new Gardalor.ClientServer.RawProcessors.MediaFrame {
             Payload = data,
             IsKeyFrame = IsArchive,
             SourceId = QueryId,

@@ -21,7 +21,7 @@ class RawQueryChannelRegistry : IService, IDisposable, IArchiveQueryService
 {
 	public int ChannelCount => queries.Count;
 	private readonly object @lock = new object();
-	private readonly ConcurrentDictionary<Guid, RawQueryChannel> queries = new ConcurrentDictionary<Guid, RawQueryChannel>();
+	private readonly ConcurrentDictionary<Guid, DataWorkerFramesProcessor> queries = new ConcurrentDictionary<Guid, DataWorkerFramesProcessor>();
 	private const int defaultLogVerbosity = 5;
 	private readonly AsyncRawHttpDataWorkerResultQueue queue = new AsyncRawHttpDataWorkerResultQueue(defaultLogVerbosity, false, false);
 
@@ -29,7 +29,7 @@ class RawQueryChannelRegistry : IService, IDisposable, IArchiveQueryService
 	{
 		lock (@lock)
 		{
-			foreach (RawQueryChannel query in queries.Values)
+			foreach (DataWorkerFramesProcessor query in queries.Values)
 				query.Dispose();
 			queries.Clear();
 		}
@@ -37,7 +37,7 @@ class RawQueryChannelRegistry : IService, IDisposable, IArchiveQueryService
 
 	public bool TryQueryData(DataQueryChannelParams queryChannelParams, AuthInfo authInfo, DataQueryCallback callback)
 	{
-		RawQueryChannel query = new RawQueryChannel(authInfo, queryChannelParams, defaultLogVerbosity, queue, callback);
+		DataWorkerFramesProcessor query = new DataWorkerFramesProcessor(authInfo, queryChannelParams, defaultLogVerbosity, queue, callback);
 		// A duplicate query id keeps the existing channel; the new one was never started, so it is
 		// disposed and the call reports failure.
 		if (!queries.TryAdd(queryChannelParams.QueryId, query))
@@ -54,21 +54,21 @@ class RawQueryChannelRegistry : IService, IDisposable, IArchiveQueryService
 
 	public List<Guid> FilterCameraIds(List<Guid> queriesIds)
 	{
-		List<RawQueryChannel> queriesForDisposing = new List<RawQueryChannel>(queriesIds.Count);
+		List<DataWorkerFramesProcessor> queriesForDisposing = new List<DataWorkerFramesProcessor>(queriesIds.Count);
 		List<Guid> removedQueriesIds = new List<Guid>(queriesIds.Count);
 
 		// Ids with no registered channel are skipped, so the returned list holds only ids that
 		// were found.
 		foreach (Guid queryId in queriesIds)
 		{
-			if (queries.TryGetValue(queryId, out RawQueryChannel query))
+			if (queries.TryGetValue(queryId, out DataWorkerFramesProcessor query))
 			{
 				queriesForDisposing.Add(query);
 				removedQueriesIds.Add(queryId);
 			}
 		}
 
-		foreach (RawQueryChannel query in queriesForDisposing)
+		foreach (DataWorkerFramesProcessor query in queriesForDisposing)
 		{
 			// Channels are stopped and disposed here but left in the dictionary.
 			query.Stop();
@@ -88,13 +88,13 @@ class RawQueryChannelRegistry : IService, IDisposable, IArchiveQueryService
 			});
 	}
 
-	public async Task<MediaFrame> LoadStatisticsAsync(CancellationToken cancellationToken)
+	public async Task<Gardalor.ClientServer.RawProcessors.MediaFrame> LoadStatisticsAsync(CancellationToken cancellationToken)
 	{
 		// Results whose source id no longer has a registered channel are dropped, and the next
 		// result is awaited.
 		for (; ; )
 		{
-			MediaFrame queryResult = await queue.DequeueAsync(cancellationToken);
+			Gardalor.ClientServer.RawProcessors.MediaFrame queryResult = await queue.DequeueAsync(cancellationToken);
 
 			// A null result ends the wait and is passed on as null.
 			if (queryResult == null)
@@ -105,5 +105,25 @@ class RawQueryChannelRegistry : IService, IDisposable, IArchiveQueryService
 
 			return queryResult;
 		}
+	}
+}
+
+/// <summary>
+/// The servers' configuration as a single server's web-socket streams read it (the channels' bindings, for the
+/// users' rights): this server's common configuration. The configuration store's reader (078 ServersConfigReader) reads
+/// the store's file through IConfigService, which the single server does not have.
+/// </summary>
+internal class CommonConfigServersReader : Gardalor.ConfigProviding.IServersConfigReader
+{
+	private readonly Gardalor.Config.ICommonConfigReader _commonConfigReader;
+
+	public CommonConfigServersReader(Gardalor.Config.ICommonConfigReader commonConfigReader)
+	{
+		_commonConfigReader = commonConfigReader;
+	}
+
+	public Gardalor.ConfigProviding.ServersConfig GetConfig()
+	{
+		return new Gardalor.ConfigProviding.ServersConfig(_commonConfigReader.GetCommonConfig());
 	}
 }

@@ -8,6 +8,7 @@ using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.Requests;
 using Gardalor.ClientServer.Watchdog;
+using Gardalor.ClientServer.WebSockets;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.ServerUpdate;
@@ -274,6 +275,77 @@ namespace Backend.Tests
                 Assert.IsType<ServerResponseError>(BinarySerializer.DeserializeSafe(answer));
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new Gardalor.ClientServer.PluginLicensing.PlateRecognitionLicenseInfoRequest(url, Admin)));
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new Gardalor.ClientServer.PluginLicensing.ActivateTrialPlateRecognitionLicenseRequest(url, Admin, Gardalor.PluginsLicensing.PlateRecognitionLicenseType.Trial)));
+            });
+        }
+
+        sealed class SocketConnection : ConnectionController
+        {
+            public readonly List<CommandResponse> Sent = new List<CommandResponse>();
+            private readonly AuthInfo _auth;
+            public SocketConnection(AuthInfo auth) { _auth = auth; }
+            public Guid GetClientId() { return Guid.NewGuid(); }
+            public AuthInfo GetAuthInfo() { return _auth; }
+            public System.Threading.Tasks.Task SendResponseAsync(CommandResponse response) { lock (Sent) Sent.Add(response); return System.Threading.Tasks.Task.CompletedTask; }
+            public System.Threading.Tasks.Task CloseConnectionAsync(System.Net.WebSockets.WebSocketCloseStatus closeStatus, string statusDescription) { return System.Threading.Tasks.Task.CompletedTask; }
+        }
+
+        static string Command(Guid requestId, CommandType type, object parameters)
+        {
+            return Newtonsoft.Json.JsonConvert.SerializeObject(new { requestId, commandType = (int)type, parameters });
+        }
+
+        // A web-socket client's media streams (ConnectionModule, through the command processors' registry as the
+        // connection calls it: Mono's listener takes no web sockets): a channel the user may not watch is refused, a
+        // stream is started once (read from this server's own "mobile" request) and stopped by its request id, and a
+        // report of what the client took is answered with the connection's state.
+        [Fact]
+        public void MediaStreamCommandsStartStopAndReportAsTheConnectionAllows()
+        {
+            WithServer((url, services) =>
+            {
+                var config = services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                var camera = Guid.NewGuid();
+                var bindings = new ChannelBindings();
+                bindings.ForbidRealTimeForGroup(config.GetUserByName("viewer").Group);
+                config.ChannelsBindings[camera] = bindings;
+                var start = new
+                {
+                    cameraId = camera,
+                    displayParameters = new { fps = 25, width = 640, height = 480, isFullScreen = false },
+                    videoStreamParameters = new { streamType = "main", streamFormat = "Jpeg" },
+                };
+                // Each connection has its own command processors' registry.
+                var processors = services.Resolve<ICommandProcessor>();
+                var viewerProcessors = new CommandProcessorRegistry(services.Resolve<ICommandProcessorsFactory>());
+                var admin = new SocketConnection(Admin);
+                var viewer = new SocketConnection(Viewer);
+                var stream = Guid.NewGuid();
+                try
+                {
+                    viewerProcessors.ProcessCommand(CommandType.StartMediaStream, viewer).ProcessCommandAsync(Command(Guid.NewGuid(), CommandType.StartMediaStream, start)).Wait();
+                    var starting = processors.ProcessCommand(CommandType.StartMediaStream, admin);
+                    starting.ProcessCommandAsync(Command(stream, CommandType.StartMediaStream, start)).Wait();
+                    Assert.Empty(admin.Sent);
+                    starting.ProcessCommandAsync(Command(stream, CommandType.StartMediaStream, start)).Wait();
+                    processors.ProcessCommand(CommandType.StopMediaStreams, admin)
+                        .ProcessCommandAsync(Command(Guid.NewGuid(), CommandType.StopMediaStreams, new { requestIdsToStop = new[] { stream } })).Wait();
+                    processors.ProcessCommand(CommandType.ReceivedMessagesReport, admin)
+                        .ProcessCommandAsync(Command(Guid.NewGuid(), CommandType.ReceivedMessagesReport, new { kilobytesReceived = 10 })).Wait();
+                }
+                finally
+                {
+                    processors.ShutdownAsync().Wait();
+                    viewerProcessors.ShutdownAsync().Wait();
+                }
+
+                Assert.Equal(MessageCode.Error, Assert.Single(viewer.Sent).MessageCode);
+                Assert.Equal(3, admin.Sent.Count);
+                Assert.Equal(MessageCode.Error, admin.Sent[0].MessageCode);
+                var stopped = Newtonsoft.Json.Linq.JObject.Parse(System.Text.Encoding.UTF8.GetString(admin.Sent[1].Payload));
+                Assert.Equal(stream, Assert.Single(stopped["successfullyStoppedStreams"]).ToObject<Guid>());
+                Assert.Equal(MessageCode.DataAndExecutionResult, admin.Sent[2].MessageCode);
+                var report = Newtonsoft.Json.Linq.JObject.Parse(System.Text.Encoding.UTF8.GetString(admin.Sent[2].Payload));
+                Assert.Equal(ConnectionOverloadStatus.Normal, report["connectionOverloadStatus"].ToObject<ConnectionOverloadStatus>());
             });
         }
     }

@@ -5,7 +5,7 @@ namespace CommonTools.DataQueue
 {
     public class DataQueue<T> : DataQueueBase<T>
     {
-        protected Queue<T> Items;
+        protected internal Queue<T> Items;
 
         public DataQueue(int maxItemsSize, bool needFullDecode = false, bool isVisualizatorQueue = false) : this(maxItemsSize, null, needFullDecode, isVisualizatorQueue) { }
 

@@ -19,7 +19,7 @@ namespace Gardalor.Util
 		private DateTime? _lastTime;
 		private int _lastAddTick;
 
-		public DateTimeFlowStatistics(double windowMs, int minValuesCount, long resetAfterMs)
+		public DateTimeFlowStatistics(double windowMs, int minValuesCount, long resetAfterMs = 0)
 		{
 			_windowMs = windowMs;
 			_minValuesCount = minValuesCount;

@@ -43,9 +43,9 @@ namespace Gardalor.Network.WebSockets.CommandProcessors
             _serversConfigReader = serversConfigReader;
 
             _connectionOverloadingController = connectionOverloadingController;
-            _connectionOverloadingController.StartedWaitingForClientToReceiveSentMessages +=
+            _connectionOverloadingController.Throttled +=
                 OnStartedWaitingForClientToReceiveSentMessages;
-            _connectionOverloadingController.StoppedWaitingForClientToReceiveSentFrames +=
+            _connectionOverloadingController.Drained +=
                 OnStoppedWaitingForClientToReceiveSentFrames;
         }
 
@@ -91,7 +91,7 @@ namespace Gardalor.Network.WebSockets.CommandProcessors
 
             // When no channel streams are active, the overload controller's stream state is reset
             // before the new stream starts.
-            if (_mediaStreamProvider.ChannelStreamsCount == 0)
+            if (_mediaStreamProvider.ChannelCount == 0)
             {
                 _connectionOverloadingController.ResetStreams();
             }
@@ -100,11 +100,11 @@ namespace Gardalor.Network.WebSockets.CommandProcessors
 
             // A false result means a stream with this request already exists. The client then gets
             // a bad-request error and no second stream is started.
-            var addResult = _mediaStreamProvider.TryQueryData(queryParams, ConnectionController.GetAuthData(), _connectionOverloadingController);
+            var addResult = _mediaStreamProvider.TryQueryData(queryParams, ConnectionController.GetAuthInfo(), _connectionOverloadingController);
 
             if (!addResult)
             {
-                var duplicateRequestError = CommandResponseFactory.GetBadRequestCommandErrorResponse("requesting stream already exists", startCommand);
+                var duplicateRequestError = CommandResponseFactory.CreateErrorMessage("requesting stream already exists", startCommand);
                 await ConnectionController.SendResponseAsync(duplicateRequestError);
             }
         }
@@ -167,7 +167,7 @@ namespace Gardalor.Network.WebSockets.CommandProcessors
                 else
                 {
                     resultClientServerCommand = ConstructVideoFrameResponse(result);
-                    var totalCommandBytesLength = resultClientServerCommand.GetPayloadLength();
+                    var totalCommandBytesLength = resultClientServerCommand.PayloadLength;
                     const int BytesInOneKilobyte = 1024;
                     // Integer division rounds down, so frames under 1024 bytes report 0 KB to the
                     // overload controller. For example, 5041 bytes reports 4 KB.
@@ -181,26 +181,26 @@ namespace Gardalor.Network.WebSockets.CommandProcessors
             }
         }
 
-        private CommandResponse ConstructEndOfArchiveResponse(MediaFrame result)
+        private CommandResponse ConstructEndOfArchiveResponse(Gardalor.ClientServer.RawProcessors.MediaFrame result)
         {
             return new CommandResponse(result.SourceId, CommandType.StartMediaStream, MessageCode.ArchiveEnded);
         }
 
-        private CommandResponse ConstructSoundFrameResponse(MediaFrame result)
+        private CommandResponse ConstructSoundFrameResponse(Gardalor.ClientServer.RawProcessors.MediaFrame result)
         {
             var payloadBytes = ConstructPayloadBytes(result);
 
             return new CommandResponse(result.SourceId, CommandType.StartMediaStream, MessageCode.SoundChannelFrame, payloadBytes);
         }
 
-        private static CommandResponse ConstructVideoFrameResponse(MediaFrame result)
+        private static CommandResponse ConstructVideoFrameResponse(Gardalor.ClientServer.RawProcessors.MediaFrame result)
         {
             var payloadBytes = ConstructPayloadBytes(result);
 
             return new CommandResponse(result.SourceId, CommandType.StartMediaStream, MessageCode.VideoChannelFrame, payloadBytes);
         }
 
-        private static byte[] ConstructPayloadBytes(MediaFrame result)
+        private static byte[] ConstructPayloadBytes(Gardalor.ClientServer.RawProcessors.MediaFrame result)
         {
             var commandEncodingFormat = FrameEncodingExtensions.GetFrameEncoding(result);
             var additionalChannelInfoBytes = result.CodecInitData ?? Array.Empty<byte>();
@@ -254,7 +254,7 @@ namespace Gardalor.Network.WebSockets.CommandProcessors
                 var isRealTimeChannel = startMediaStreamParams.ArchiveParams == null;
                 var cameraId = startMediaStreamParams.CameraId;
                 var authorizedUser = _commonConfigController.GetCommonConfig()
-                    .FindUserByAuthInfo(ConnectionController.GetAuthData());
+                    .GetAuthorizedUser(ConnectionController.GetAuthInfo());
 
                 // The indexer throws for a camera missing from the cached bindings. The exception
                 // is logged and rethrown, so the command fails.
@@ -284,7 +284,7 @@ namespace Gardalor.Network.WebSockets.CommandProcessors
             // handler is not blocked.
             var newServersConfig = await TaskLauncher.RunLongRunningTaskAsync(GetCurrentServersConfig);
             var authorizedUser = _commonConfigController.GetCommonConfig()
-                .FindUserByAuthInfo(ConnectionController.GetAuthData());
+                .GetAuthorizedUser(ConnectionController.GetAuthInfo());
 
             // With no matching user nothing is removed and the cached config stays as it was.
             if (authorizedUser is not null)
@@ -376,13 +376,13 @@ namespace Gardalor.Network.WebSockets.CommandProcessors
 
         private async Task SendForbiddenErrorAsync(Guid requestId)
         {
-            var errorCommand = CommandResponseFactory.GetCommandResponse(requestId, CommandType.StartMediaStream);
+            var errorCommand = CommandResponseFactory.CreateAccessForbiddenMessage(requestId);
             await ConnectionController.SendResponseAsync(errorCommand);
         }
 
         private async Task SendStreamNotFoundErrorAsync(Guid requestId)
         {
-            var errorCommand = CommandResponseFactory.GetStreamNotFoundCommandErrorResponse(requestId, CommandType.StartMediaStream);
+            var errorCommand = CommandResponseFactory.CreateStreamNotFoundMessage(requestId, CommandType.StartMediaStream);
             await ConnectionController.SendResponseAsync(errorCommand);
         }
 
