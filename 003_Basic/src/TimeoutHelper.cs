@@ -54,4 +54,13 @@ public static class TimeoutHelper
 
         return timeOut;
     }
+
+    /// <summary>Whether the period passed since the time stamp (a tick count); if so the stamp becomes now.</summary>
+    public static bool ShouldISendDummySound(ref int timeStamp, double timePeriod)
+    {
+        if (!IsTimeout(timeStamp, timePeriod))
+            return false;
+        timeStamp = Environment.TickCount;
+        return true;
+    }
 }

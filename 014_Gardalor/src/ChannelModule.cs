@@ -14,7 +14,8 @@
 /// and whether this server is up, for the servers watching it (ServerIsAvailableRequestProcessor), a client's sound sent
 /// to a channel's camera (OutputSoundRequestProcessor) and a client's command to the channels' analytics plug-ins
 /// (ExecutePluginCommandRequestProcessor, and its older form PluginCommandRequestProcessor, through
-/// AnalystPluginCommandSender and the channels' analysers), all behind the licence.
+/// AnalystPluginCommandSender and the channels' analysers), another server's receiver of a channel's live video or sound
+/// (ProxyRequestProcessor), all behind the licence.
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
@@ -47,5 +48,6 @@ public class ChannelModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.OutputSoundRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ExecutePluginCommandRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.PluginCommandRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ProxyRequestProcessor>();
 	}
 }

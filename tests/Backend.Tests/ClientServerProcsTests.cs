@@ -255,6 +255,7 @@ namespace Backend.Tests
                 var command = new Gardalor.Analysis.PluginCommand { PluginId = Guid.NewGuid(), ChannelIds = new List<Guid> { Guid.NewGuid() }, ObjectBytes = BinarySerializer.Serialize("cmd") };
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new ExecutePluginCommandRequest(url, Admin, command)));
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new PluginCommandRequest(url, Admin, command)));
+                Assert.Equal(HttpStatusCode.Forbidden, Refusal(new ProxyRequest(new ServerUrls(url), Guid.NewGuid(), Admin) { IsVideo = true, RequesterId = Guid.NewGuid() }));
 
                 // Sound frames cannot cross the built wire (frames are not serializable): the sound request is handed to
                 // its processor by the server's locator, as the wire would; a user whose group may not send sound is

@@ -19,6 +19,9 @@ namespace Gardalor.ClientServer
 		public bool IsVideo { get; set; }
 
 		/// <summary>Which of the channel's streams.</summary>
+		/// <summary>The receiver whose video and sound requests go together (its sound goes while its video is not taken).</summary>
+		public Guid RequesterId { get; set; }
+
 		public StreamTypes StreamType { get; set; }
 	}
 }

@@ -22,7 +22,7 @@ namespace Gardalor.ClientServer
         private static readonly object RequestProcessorsLocker = new object();
 
         private readonly RequestValidator _requestValidator;
-        private readonly ICommonConfigReader _commonConfigReader;
+        private readonly ICommonConfigController _commonConfigReader;
         private readonly IAuthorizator _authorizator;
         private readonly Guid _id;
         private DataQueue<FrameRef> _commonQueue;
@@ -37,7 +37,7 @@ namespace Gardalor.ClientServer
         public override string ToString() => nameof(ProxyRequestProcessor);
 
         public ProxyRequestProcessor(RequestValidator requestValidator,
-            ICommonConfigReader commonConfigReader, IAuthorizator authorizator)
+            ICommonConfigController commonConfigReader, IAuthorizator authorizator)
         {
             _id = Guid.NewGuid();
             _commonQueue = new DependentAndSoundFrameQueue(20, 20);
@@ -136,7 +136,7 @@ namespace Gardalor.ClientServer
                     SendDummySoundTimeout))
                 _commonQueue.Enqueue(new FrameRef(RawFrameWrapper.CreateFromRawFrame(new RawMJPEGFrame
                 {
-                    UndecodedRefData = RefDataFactory.ByteArrayToByteRef(new byte[0])
+                    UndecodedRefData = new ByteArrayReference(new byte[0])
                 }), _proxyRequest.ChannelId));
         }
 

@@ -113,9 +113,12 @@ namespace Gardalor.RealTimeFrameProviding
 			}
 		}
 
+		// The id this receiver's video and sound requests share.
+		private readonly Guid _requesterId = Guid.NewGuid();
+
 		private void ReceiveStream(Connection connection, bool isVideo)
 		{
-			var request = new ProxyRequest(connection.ServerUrl, ConParams.Id, _authInfo) { IsVideo = isVideo, StreamType = SubParams.StreamType };
+			var request = new ProxyRequest(connection.ServerUrl, ConParams.Id, _authInfo) { IsVideo = isVideo, StreamType = SubParams.StreamType, RequesterId = _requesterId };
 			while (!connection.IsShutdown)
 			{
 				foreach (var item in ServerExecutor.Send(request))
