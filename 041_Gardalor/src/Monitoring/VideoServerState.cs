@@ -36,7 +36,7 @@ namespace Gardalor.Monitoring
         /// <summary>
         /// Информация о сервере.
         /// </summary>
-        public ServerInfo ServerInformation { get; set; }
+        public ServerInfoEx ServerInformation { get; set; }
         
         /// <summary>
         /// Id сервера.
@@ -100,8 +100,8 @@ namespace Gardalor.Monitoring
         public VideoServerState(string url)
         {
             _serverUrl = url;
-            _serverIp = Gardalor.Helpers.UrlUtils.GetIP(url);
-            _serverPort = Gardalor.Helpers.UrlUtils.GetPort(url, 8080);
+            _serverIp = Gardalor.Util.UrlHelper.GetHostFromUrl(url);
+            _serverPort = Gardalor.Util.UrlHelper.GetPortFromUrl(url, 8080);
         }
         #endregion
 
