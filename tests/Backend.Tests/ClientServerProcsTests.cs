@@ -34,26 +34,11 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.AddUser(new User { Name = "admin", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Admins", CanConfigure = true } });
                 config.AddUser(new User { Name = "viewer", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Viewers" } });
-                // The client-server port may open after the Failed state on a loaded machine: wait until it takes a connection.
                 var port = run.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
-                for (var i = 0; i < 100; i++)
-                {
-                    try
-                    {
-                        using (new System.Net.Sockets.TcpClient("127.0.0.1", port))
-                            break;
-                    }
-                    catch (System.Net.Sockets.SocketException)
-                    {
-                        Thread.Sleep(100);
-                    }
-                }
                 test("http://127.0.0.1:" + port + "/", run.Services);
             }
             finally
