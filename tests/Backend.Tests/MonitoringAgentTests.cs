@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Newtonsoft.Json.Linq;
@@ -13,9 +13,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The monitoring agent (001_Json) as its program starts it: MonitoringHost over ConfigReaderModule runs the agent,
-    // which reads this server's stored configuration, polls the server's information and pushes this machine's state
-    // with it to the monitoring server named there.
+    // The monitoring agent's program (001_Json, build/MonitoringAgent): MonitoringHost over ConfigReaderModule runs the
+    // agent, which reads this server's stored configuration, polls the server's information and pushes this machine's
+    // state with it to the monitoring server named there.
     public class MonitoringAgentTests
     {
         [Fact]
@@ -38,17 +38,22 @@ namespace Backend.Tests
                 ServerForMonitoring = new List<Guid> { server.Id }
             };
             var configFolder = Path.GetDirectoryName(AppPaths.GetCommonConfigFilePath());
-            var before = Directory.Exists(configFolder) ? Directory.GetFiles(configFolder) : new string[0];
+            var before = Directory.Exists(configFolder) ? Directory.GetFiles(configFolder).ToDictionary(f => f, File.ReadAllBytes) : new Dictionary<string, byte[]>();
             new SingleServerConfigModifier(false).SaveSingleServerConfig(new SingleServerConfig(config));
+            // The agent's program (build/MonitoringAgent) with its alert-message settings: without them it starts nothing.
+            var agentConfig = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MonitoringAgent.exe.config");
+            var shipped = File.Exists(agentConfig) ? File.ReadAllText(agentConfig) : null;
+            File.WriteAllText(agentConfig, "<configuration><appSettings><add key=\"TelegramBotToken\" value=\"test-bot\" />" +
+                "<add key=\"TelegramChatId\" value=\"1\" /></appSettings></configuration>");
+            Process agent = null;
             try
             {
                 using (var listener = new HttpListener())
                 {
                     listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
                     listener.Start();
-                    // Started off the test's synchronization context, as the service host starts it: the agent's
-                    // loops are async void methods that never end, which xunit would wait for.
-                    Task.Run(() => MonitoringHost.Create<ConfigReaderModule>(new SylaFenAgent()).Start()).Wait();
+                    agent = Process.Start(new ProcessStartInfo("mono", "MonitoringAgent.exe")
+                        { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, UseShellExecute = false });
 
                     // The server's information (none here) and the pushes come to the one listener; a push made
                     // before the first reading of this machine carries no computer info.
@@ -86,9 +91,16 @@ namespace Backend.Tests
             }
             finally
             {
-                // The agent's loops find no configuration from here on and push nothing.
-                foreach (var file in Directory.GetFiles(configFolder).Except(before))
+                // The agent runs until its process ends; the machine's configuration is put back.
+                if (agent != null && !agent.HasExited)
+                    agent.Kill();
+                agent?.WaitForExit();
+                if (shipped != null)
+                    File.WriteAllText(agentConfig, shipped);
+                foreach (var file in Directory.GetFiles(configFolder).Except(before.Keys))
                     File.Delete(file);
+                foreach (var file in before)
+                    File.WriteAllBytes(file.Key, file.Value);
             }
         }
     }

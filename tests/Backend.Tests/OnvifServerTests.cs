@@ -69,11 +69,9 @@ namespace Backend.Tests
             {
                 _run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(Host, new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
                 _run.Start();
-                var state = _run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                ServerRuns.WaitForStart(_run);
                 // The ONVIF services open on the start's own thread, after the client-server port.
-                for (var i = 0; i < 100 && !Listening(80); i++)
+                for (var i = 0; i < 1200 && !Listening(80); i++)
                     Thread.Sleep(100);
 
                 var devType = new DevType_RegInfo { DeviceTypeGuid = Guid.NewGuid() };

@@ -66,11 +66,6 @@ namespace Backend.Tests
             Directory.CreateDirectory(logs);
             var log = Path.Combine(logs, "Processors081Tests.log");
             File.WriteAllText(log, "a line of the log");
-            // The zip library's first use under Mono loads and compiles it, which on a loaded machine can outlast the
-            // processor's window of five statuses, 100 ms apart; the server's zip is then the second.
-            var warmZip = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".zip");
-            new ZipArchiver().ZipDirectory(logs, warmZip);
-            File.Delete(warmZip);
             var app = new App(FreePort());
             var run = CameraServiceFactory.RunService<ConfigModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();

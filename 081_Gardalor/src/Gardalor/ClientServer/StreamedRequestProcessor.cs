@@ -7,7 +7,9 @@ namespace Gardalor.ClientServer
     /// <summary>
     /// The processor of a request answered with data: after a successful _ValidateRequestSafe and _Initialize,
     /// _PrepareDataForSending is called until the work is done (_WorkDone), and what it put into the queue
-    /// (queueReader) is sent, at most MaxSentObjects objects (0: no limit); _Release ends the request.
+    /// (queueReader) is sent, MaxSentObjects objects a portion (0: any number); _Release ends the request. The portion
+    /// bounds one write, not the answer: GetLogsRequestProcessor (5 a portion) sends its statuses until the zip is made,
+    /// then the whole zip in chunks. Here the answer is one list, so every portion goes into it.
     /// </summary>
     public abstract class StreamedRequestProcessor<TRequest, TData> : ChannelHandle, IServerRequestProcessor where TRequest : ServerRequest
     {
@@ -72,7 +74,7 @@ namespace Gardalor.ClientServer
             _Initialize(typedRequest);
             try
             {
-                while (MaxSentObjects <= 0 || sent.Count < MaxSentObjects)
+                while (true)
                 {
                     var workDone = _WorkDone;
                     if (!workDone)
