@@ -10,6 +10,9 @@ namespace Gardalor.IpDevices.Registration
     /// <summary>Builds the camera service of one channel of a registered device type.</summary>
     public delegate ICameraServiceProvider GetCameraServiceDelegate(ConnectionParameters conParams, SubStreamParameters[] subParams);
 
+    /// <summary>Gives the kit that finds devices of a registered type on the network.</summary>
+    public delegate global::Gardalor.IpDevices.Discovery.DiscoveryKit GetDiscoveryKitDelegate();
+
     /// <summary>Pushes a channel's stream settings to the device; true when they were applied.</summary>
     public delegate bool SetDeviceParametersDelegate(ConnectionParameters conParams, SubStreamParameters subParams);
 
@@ -33,6 +36,8 @@ namespace Gardalor.IpDevices.Registration
         public List<ExternalNetworkPortDescriptor> ExternalNetworkPortDescriptors;
 
         public GetCameraServiceDelegate GetCameraService;
+
+        public GetDiscoveryKitDelegate GetDiscoveryKit;
 
         public SetDeviceParametersDelegate SetDeviceParameters;
 

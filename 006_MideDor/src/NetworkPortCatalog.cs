@@ -1,0 +1,15 @@
+using System.Net.Sockets;
+using Gardalor.IpDevices.NetworkPorts;
+
+/// <summary>
+/// The network port most device types register: the device's HTTP port, which its drivers' CGI, ONVIF and web
+/// requests go to (read from a channel's ExternalNetworkPortStorage under key 80). Its name and comment are the
+/// localization's HttpPortName/HttpPortComment.
+/// </summary>
+public static class NetworkPortCatalog
+{
+    public const int HttpPort = 80;
+
+    public static readonly ExternalNetworkPortDescriptor DefaultPortDescriptor =
+        new ExternalNetworkPortDescriptor(HttpPort, HttpPort, "HttpPortName", "HttpPortComment", NetworkPortType.Main, ProtocolType.Tcp);
+}
