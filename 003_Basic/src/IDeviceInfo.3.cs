@@ -33,4 +33,6 @@ public interface IDeviceInfo
     string Type { get; set; }
 
     string ModelName { get; set; }
+
+    string DeviceSerialNumber { get; set; }
 }

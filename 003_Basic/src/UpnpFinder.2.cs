@@ -180,7 +180,7 @@ public class UpnpFinder : DeviceFinderBase {
         port.AdditionalParameters.Add("BaseUrl",device.Location);
         port.AdditionalParameters.Add("SerialNumber",device.DeviceSerialNumber);
        
-        HandleNewDevice(port);
+        OnDeviceFound(port);
       }
       catch (Exception e)
       {
@@ -207,7 +207,7 @@ public class UpnpFinder : DeviceFinderBase {
         newPort.AdditionalParameters.Add("ModelDescription", device.ModelDescription);
         newPort.AdditionalParameters.Add("ModelNumber", device.ModelNumber);
   
-        HandleNewDevice(newPort); 
+        OnDeviceFound(newPort); 
     }
     catch (Exception e)
     {

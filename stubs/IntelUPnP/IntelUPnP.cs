@@ -1,5 +1,6 @@
 // Stands in for the Intel UPnP device stack (Intel.UPNP): a root device announced by SSDP whose description, service
-// descriptions and SOAP actions are served over HTTP, the actions dispatched to the service object's methods.
+// descriptions and SOAP actions are served over HTTP, the actions dispatched to the service object's methods; and a
+// control point that finds devices by SSDP search and reads their descriptions.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -328,6 +329,35 @@ namespace Intel.UPNP
 
         public string DeviceURN { get; set; }
 
+        /// <summary>A found device's presentation page (its description's presentationURL); null when it gives none.</summary>
+        public string PresentationURL { get; set; }
+
+        /// <summary>Where a found device's description was read (the LOCATION of its search answer).</summary>
+        public Uri BaseURL { get; set; }
+
+        /// <summary>A device a control point found, as its description at the location tells it.</summary>
+        internal static UPnPDevice FromDescription(Uri location, XElement device)
+        {
+            Func<string, string> value = name => device.Elements().Where(e => e.Name.LocalName == name).Select(e => e.Value).FirstOrDefault();
+            return new UPnPDevice(0, 1.0, value("UDN"))
+            {
+                DeviceURN = value("deviceType"),
+                FriendlyName = value("friendlyName"),
+                Manufacturer = value("manufacturer"),
+                ManufacturerURL = value("manufacturerURL"),
+                ModelDescription = value("modelDescription"),
+                ModelName = value("modelName"),
+                ModelNumber = value("modelNumber"),
+                PresentationURL = value("presentationURL"),
+                BaseURL = location,
+            };
+        }
+
+        internal string UniqueDeviceName
+        {
+            get { return _udn; }
+        }
+
         /// <summary>The port the started device serves HTTP on; 0 while stopped.</summary>
         public int Port
         {
@@ -655,6 +685,138 @@ namespace Intel.UPNP
                 new XAttribute(soap + "encodingStyle", "http://schemas.xmlsoap.org/soap/encoding/"),
                 new XElement(soap + "Body", answer));
             Write(context, status, new XDeclaration("1.0", "utf-8", null) + Environment.NewLine + envelope);
+        }
+    }
+
+    /// <summary>
+    /// Finds the UPnP devices on the network: searches with SSDP M-SEARCH (to UPnPDevice.SsdpEndPoint) every few
+    /// seconds, reads each answering device's description at its LOCATION and tells OnAddedDevice of each device once.
+    /// It searches while anyone listens to OnAddedDevice.
+    /// </summary>
+    public class UPnPSmartControlPoint
+    {
+        public delegate void DeviceHandler(UPnPSmartControlPoint sender, UPnPDevice device);
+
+        private readonly object _syncRoot = new object();
+        private readonly HashSet<string> _found = new HashSet<string>();
+        private DeviceHandler _onAddedDevice;
+        private UdpClient _client;
+        private Timer _searcher;
+
+        public UPnPSmartControlPoint(DeviceHandler onAddedDevice)
+        {
+            OnAddedDevice += onAddedDevice;
+        }
+
+        public event DeviceHandler OnAddedDevice
+        {
+            add
+            {
+                lock (_syncRoot)
+                {
+                    _onAddedDevice += value;
+                    if (_onAddedDevice != null && _client == null)
+                        Start();
+                }
+            }
+            remove
+            {
+                lock (_syncRoot)
+                {
+                    _onAddedDevice -= value;
+                    if (_onAddedDevice == null && _client != null)
+                    {
+                        _searcher.Dispose();
+                        _client.Close();
+                        _client = null;
+                    }
+                }
+            }
+        }
+
+        private void Start()
+        {
+            _client = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
+            _client.BeginReceive(OnAnswer, _client);
+            var client = _client;
+            _searcher = new Timer(state => Search(client), null, TimeSpan.Zero, TimeSpan.FromSeconds(3));
+        }
+
+        private static void Search(UdpClient client)
+        {
+            try
+            {
+                var message = "M-SEARCH * HTTP/1.1\r\nHOST: " + UPnPDevice.SsdpEndPoint + "\r\nMAN: \"ssdp:discover\"\r\nMX: 2\r\nST: upnp:rootdevice\r\n\r\n";
+                var bytes = Encoding.ASCII.GetBytes(message);
+                client.Send(bytes, bytes.Length, UPnPDevice.SsdpEndPoint);
+            }
+            catch (Exception)
+            {
+                // stopped, or no network now: the next round searches again
+            }
+        }
+
+        private void OnAnswer(IAsyncResult result)
+        {
+            var client = (UdpClient)result.AsyncState;
+            IPEndPoint remote = null;
+            byte[] bytes = null;
+            try
+            {
+                bytes = client.EndReceive(result, ref remote);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+            catch (SocketException)
+            {
+            }
+            try
+            {
+                client.BeginReceive(OnAnswer, client);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+            if (bytes == null)
+                return;
+            var location = Encoding.ASCII.GetString(bytes).Split(new[] { "\r\n" }, StringSplitOptions.None)
+                .Where(l => l.StartsWith("LOCATION:", StringComparison.OrdinalIgnoreCase)).Select(l => l.Substring(9).Trim()).FirstOrDefault();
+            Uri uri;
+            if (location == null || !Uri.TryCreate(location, UriKind.Absolute, out uri))
+                return;
+            ThreadPool.QueueUserWorkItem(state => ReadDescription(uri));
+        }
+
+        private void ReadDescription(Uri location)
+        {
+            UPnPDevice device;
+            try
+            {
+                using (var web = new WebClient())
+                {
+                    var root = XElement.Parse(web.DownloadString(location));
+                    var element = root.Elements().FirstOrDefault(e => e.Name.LocalName == "device");
+                    if (element == null)
+                        return;
+                    device = UPnPDevice.FromDescription(location, element);
+                }
+            }
+            catch (Exception)
+            {
+                return; // a description that cannot be read is read again at the next answer
+            }
+            DeviceHandler handler;
+            lock (_syncRoot)
+            {
+                if (_client == null || !_found.Add(device.UniqueDeviceName ?? location.ToString()))
+                    return;
+                handler = _onAddedDevice;
+            }
+            if (handler != null)
+                handler(this, device);
         }
     }
 }
