@@ -4,7 +4,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Gardalor.IpDevices.Discovery;
 
-internal class IcpDasDeviceFinder : DeviceFinderBase
+internal class IcpDasDeviceFinder : UdpDeviceFinderBase
 {
     private List<System.Net.IPAddress> _addresses;
 
@@ -27,14 +27,14 @@ internal class IcpDasDeviceFinder : DeviceFinderBase
         _nameRegex = nameRegex;
     }
 
-    protected override byte[] GetProbeRequest()
+    protected override byte[] SearchPayload
     {
-        return _requestPacket;
+        get { return _requestPacket; }
     }
 
-    protected override string GetErrorMessage()
+    protected override string ServiceName
     {
-        return _displayString;
+        get { return _displayString; }
     }
 
     public override string GetName()
@@ -42,12 +42,12 @@ internal class IcpDasDeviceFinder : DeviceFinderBase
         return _name;
     }
 
-    protected override void _OnBeforeDiscover()
+    protected override void OnSearchStarting()
     {
-        _addresses = LocalAddressProvider.RetrieveIpV4InternalNetworkAddresses();
+        _addresses = LocalIpAddresses.GetBroadcastAddresses();
 
         // Replies are received on the fixed ListenPort, while probes go to DestinationPort.
-        _udpClient = UdpSocketFactory.CreateUdpClient(null, ListenPort, false, true, false, true);
+        udpClient = new System.Net.Sockets.UdpClient(ListenPort) { EnableBroadcast = true };
     }
 
     protected override DeviceInformation ParseResponse(System.Net.IPEndPoint remoteEndPoint,
@@ -76,14 +76,14 @@ internal class IcpDasDeviceFinder : DeviceFinderBase
 
     /// <summary>
     /// The packet argument is not used. The fixed probe is sent to each address collected in
-    /// _OnBeforeDiscover, which must therefore run first.
+    /// OnSearchStarting, which must therefore run first.
     /// </summary>
-    protected override void SendProbes(byte[] packet)
+    protected override void SendPayload(byte[] packet)
     {
         foreach (System.Net.IPAddress ipAddress in _addresses)
         {
             var endPoint = new System.Net.IPEndPoint(ipAddress, DestinationPort);
-            _udpClient.Send(GetProbeRequest(), GetProbeRequest().Length, endPoint);
+            udpClient.Send(SearchPayload, SearchPayload.Length, endPoint);
         }
     }
 }

@@ -8,7 +8,6 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
-using Gardalor.Logging;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.Modbus;
 using MideDor.DevCon.ICP_DAS.IO;
@@ -82,7 +81,7 @@ public class IcpDasPlugin : IPlugin
             {
                 var finder = new IcpDasDeviceFinder(etModelRegex);
                 var credential = new NetworkCredential("Admin", "Admin");
-                var discoveryResult = new CredentialedDiscoveryKit(finder, credential);
+                var discoveryResult = new SingleFinderDiscoveryKit(finder, credential);
                 return discoveryResult;
             }
         };
@@ -94,14 +93,14 @@ public class IcpDasPlugin : IPlugin
             DevType_Capabilities.IODevice;
         devTypeRegistrationInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
-            EtPortCatalog.ModbusPortDescriptor
+            ModbusNetworkPorts.ModbusPortDescriptor
         };
-        // DataFromSource and SourceMainStream are both served by the same ICPAlarmSubStream type.
+        // IO and Primary are both served by the same ICPAlarmSubStream type.
         devTypeRegistrationInfo.GetCameraService = (conParameters, subParameters) =>
         {
             var service = new CameraService(conParameters, subParameters);
-            service.substreamTypesAssociation[ChannelStreamTypes.DataFromSource] = typeof(ICPAlarmSubStream);
-            service.substreamTypesAssociation[ChannelStreamTypes.SourceMainStream] = typeof(ICPAlarmSubStream);
+            service.StreamClasses[ChannelStreamTypes.IO] = typeof(ICPAlarmSubStream);
+            service.StreamClasses[ChannelStreamTypes.Primary] = typeof(ICPAlarmSubStream);
 
             return service;
         };
@@ -118,7 +117,7 @@ public class IcpDasPlugin : IPlugin
         };
 
         streamRegInfoJpeg.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.SourceMainStream | ChannelStreamTypes.DataFromSource;
+            ChannelStreamTypes.Primary | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(streamRegInfoJpeg);
     }
 

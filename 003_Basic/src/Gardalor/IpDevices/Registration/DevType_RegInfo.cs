@@ -102,6 +102,11 @@ namespace Gardalor.IpDevices.Registration
         Emitter = 1L << 32,
         WriteRTSPServerB = 1L << 33,
         NetCameraHost = 1L << 34,
+
+        // The names the device plug-ins brought in by the devices part give their types; nothing reads them or fixes
+        // their bits, so each takes a bit of its own.
+        /// <summary>The device is an input/output module (006 IcpDasPlugin).</summary>
+        IODevice = 1L << 35,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -113,6 +118,8 @@ namespace Gardalor.IpDevices.Registration
         // them or fixes their bits.
         Unicast = 1,
         ConnectionType1 = 2,
+        /// <summary>Over UDP (006 IcpDasPlugin).</summary>
+        UDP = 4,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Gardalor.IpDevices.Discovery;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // The devices part: the discovery kits the device plug-ins register (DevType_RegInfo.GetDiscoveryKit) search the
+    // network through their finders; each search is tried against a stand-in device on this machine.
+    [Collection("LogFacade.LogManager")] // the plug-ins set the host's camera log manager
+    public class DeviceDiscoveryTests
+    {
+        private static List<DeviceInformation> Search(IDeviceFinder finder, Func<List<DeviceInformation>, bool> enough)
+        {
+            var found = new List<DeviceInformation>();
+            EventHandler<DeviceFoundArgs> handler = (sender, e) => { lock (found) found.Add(e.DeviceInformation); };
+            finder.DeviceFound += handler;
+            finder.StartSearch();
+            try
+            {
+                SpinWait.SpinUntil(() => { lock (found) return enough(found); }, 10000);
+            }
+            finally
+            {
+                finder.StopSearch();
+                finder.DeviceFound -= handler;
+            }
+            lock (found) return found.ToList();
+        }
+
+        // The ICP DAS plug-in, loaded by the server's plug-in host, registers the ET/PET-7xxx type with a kit whose
+        // finder broadcasts the vendor's probe: a module answering with its name is found, and only such a module.
+        [Fact]
+        public void IcpDasTypesKitFindsAnEtModuleAnsweringTheBroadcastProbe()
+        {
+            var type = PluginFactory.GetDeviceRegistry().DevTypes[new Guid("50CB6C82-F761-4377-B628-591A88CC41F5")];
+            var kit = type.GetDiscoveryKit();
+            Assert.Equal("Admin", kit.AuthInformation.UserName);
+            var tool = Assert.Single(kit.Tools);
+
+            // The modules listen for the probe on UDP 57188 and answer the port it came from.
+            var probes = new List<string>();
+            using (var module = new UdpClient(new IPEndPoint(IPAddress.Any, 57188)))
+            {
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            var from = new IPEndPoint(IPAddress.Any, 0);
+                            var probe = Encoding.ASCII.GetString(module.Receive(ref from));
+                            lock (probes) probes.Add(probe);
+                            foreach (var answer in new[] { "ICPDAS,MAC=00:0d:e0:01:02:03", "ICPDAS,NAME=pet-7060,MAC=00:0d:e0:01:02:04" })
+                                module.Send(Encoding.ASCII.GetBytes(answer), answer.Length, from);
+                        }
+                    }
+                    catch (Exception) { } // the test closed the module
+                }) { IsBackground = true }.Start();
+
+                var found = Search(tool.Key, list => list.Count > 0);
+
+                var device = Assert.Single(found);
+                Assert.Equal("ICP DAS", device.BrandName);
+                Assert.Equal("NAME=pet-7060", device.ModelName);
+                Assert.Equal("127.0.0.1", device.IpAddress);
+                Assert.Equal(VerificationType.Allowed, tool.Value.IdentifyDevice(device));
+                lock (probes) Assert.Equal("ICPDAS7188E,00\r", probes[0]);
+            }
+        }
+
+        // A UPnP kit (RegexDiscoveryKit: the UPnP finder with a brand and model check) finds a device answering the SSDP
+        // search and reads its description; its verificator allows the brand's models and denies its other devices.
+        [Fact]
+        public void UpnpKitFindsADeviceAnsweringTheSsdpSearchAndChecksItsBrand()
+        {
+            var ssdp = Intel.UPNP.UPnPDevice.SsdpEndPoint;
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Intel.UPNP.UPnPDevice.SsdpEndPoint = new IPEndPoint(IPAddress.Loopback, port);
+            var camera = Intel.UPNP.UPnPDevice.CreateRootDevice(1800, 1.0, "uuid:" + Guid.NewGuid());
+            camera.FriendlyName = "Yard camera";
+            camera.Manufacturer = "Mobotix AG";
+            camera.ModelName = "M16";
+            camera.ModelNumber = "16";
+            camera.DeviceURN = "urn:schemas-upnp-org:device:Basic:1";
+            try
+            {
+                camera.StartDevice();
+                var kit = new RegexDiscoveryKit(new Regex("Mobotix", RegexOptions.IgnoreCase), new Regex(@"^M\d+$"));
+                var tool = Assert.Single(kit.Tools);
+
+                var device = Assert.Single(Search(tool.Key, list => list.Count > 0));
+
+                Assert.Equal("Mobotix AG", device.BrandName);
+                Assert.Equal("M16", device.ModelName);
+                Assert.Equal("127.0.0.1", device.IpAddress);
+                Assert.Equal("Yard camera", device.AdditionalParameters["FriendlyName"]);
+                Assert.Equal(VerificationType.Allowed, tool.Value.IdentifyDevice(device));
+                device.ModelName = "Doorbell";
+                Assert.Equal(VerificationType.Denied, tool.Value.IdentifyDevice(device));
+            }
+            finally
+            {
+                camera.StopDevice();
+                Intel.UPNP.UPnPDevice.SsdpEndPoint = ssdp;
+            }
+        }
+    }
+}
