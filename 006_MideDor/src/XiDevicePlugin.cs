@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 
 using Gardalor.Config;
-using Basic.Reflection;
 using Gardalor.IpDevices.Registration;
 using Basic;
 using Basic.Network;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.DevicesLogic;
 using Basic.Utils;
 
 /// <summary>
@@ -55,7 +53,7 @@ public class XiDevicePlugin : Gardalor.IPlugin
     /// </summary>
     public void Initialize(Gardalor.IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         
         var devTypRegParams = new Gardalor.IpDevices.Registration.DevType_RegInfo();
         devTypRegParams.DeviceTypeGuid = new System.Guid(IpcamDeviceTypeGuidText);
@@ -79,11 +77,11 @@ delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor
 
 		// Only the first sub-stream is used; for any other format no video connector is assigned.
 		if (subParams[0].StreamFormat == VideoStreamFormats.Mjpeg)
-			newCam.conFactoriesTypes[ ChannelStreamTypes.Video] = typeof(PsiaMjpegStream);
-		else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4_3)
-			newCam.conFactoriesTypes[ ChannelStreamTypes.Video] = typeof(PsiaMpeg4Stream);
-		else if (subParams[0].StreamFormat == VideoStreamFormats.H264_3)
-			newCam.conFactoriesTypes[ ChannelStreamTypes.Video] = typeof(PsiaH264Stream);
+			newCam.StreamClasses[ ChannelStreamTypes.Primary] = typeof(PsiaMjpegStream);
+		else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
+			newCam.StreamClasses[ ChannelStreamTypes.Primary] = typeof(PsiaMpeg4Stream);
+		else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
+			newCam.StreamClasses[ ChannelStreamTypes.Primary] = typeof(PsiaH264Stream);
 
 		return newCam;
 	}
@@ -97,23 +95,23 @@ delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor
         mediastream.StreamFormat = VideoStreamFormats.Mjpeg;
         mediastream.ConnectionType = NetworkConnectionTypes.RTSP_over_TCP;
         // Each profile supports only the main video stream, with no second stream or audio.
-        mediastream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video;
+        mediastream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 
         host.RegisterMediaStreamInfo(mediastream);
 
         var mediastream3 = new Gardalor.IpDevices.Registration.MediaStream_RegInfo();
         mediastream3.DeviceTypeGuid = new System.Guid(IpcamDeviceTypeGuidText);
-        mediastream3.StreamFormat = VideoStreamFormats.Mpeg4_3;
+        mediastream3.StreamFormat = VideoStreamFormats.MPEG4;
         mediastream3.ConnectionType = NetworkConnectionTypes.RTSP_over_TCP;
-        mediastream3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video;
+        mediastream3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 
         host.RegisterMediaStreamInfo(mediastream3);
 
         var mediastream4 = new Gardalor.IpDevices.Registration.MediaStream_RegInfo();
         mediastream4.DeviceTypeGuid = new System.Guid(IpcamDeviceTypeGuidText);
-        mediastream4.StreamFormat = VideoStreamFormats.H264_3;
+        mediastream4.StreamFormat = VideoStreamFormats.H264;
         mediastream4.ConnectionType = NetworkConnectionTypes.RTSP_over_TCP;
-        mediastream4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video;
+        mediastream4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         host.RegisterMediaStreamInfo(mediastream4);
     }
 }

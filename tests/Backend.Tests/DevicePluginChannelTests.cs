@@ -145,6 +145,52 @@ namespace Backend.Tests
             }
         }
 
+        // The devices part: the Sigrand IPcam type (006 XiDevicePlugin), registered by the server's plug-in host, gives
+        // each of its three formats its PSIA driver; a channel of the type set to MPEG-4 streams the camera's key frame
+        // to the server under its main stream.
+        [Fact]
+        public void SigrandChannelStreamsTheCamerasMpeg4ThroughThePsiaDriverOfItsFormat()
+        {
+            var sigrand = new Guid("6358A4FD-9B1B-49D8-9BCE-E45FCE3E4D0F");
+            var registry = PluginFactory.GetDeviceRegistry();
+            Assert.Equal("IPcam-1,2/DM368/MT9M034/(D,E)", registry.DevTypes[sigrand].DevTypeModelName);
+            Assert.Equal(new[] { VideoStreamFormats.H264, VideoStreamFormats.MJPEG, VideoStreamFormats.MPEG4 },
+                registry.RtfrReferences[sigrand].Keys.OrderBy(f => f).ToArray());
+
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1;config=000001200086C4;\r\na=control:trackID=1\r\n";
+            var requests = new List<string>();
+            var camera = RtspCamera(sdp, new byte[] { 0, 0, 1, 0xB6, 0x10, 0x20, 0x30, 0x40, 0x50 }, requests);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = sigrand, Ip = "127.0.0.1", Login = "admin", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MPEG4 },
+                ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = registry.ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.IsType<PsiaMpeg4Stream>(driver);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000));
+                lock (frames)
+                {
+                    Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
+                    Assert.IsType<Gardalor.Frames.Video.RawMPEG4IFrame>(frames[0].Frame);
+                }
+                lock (requests) Assert.Contains("/PSIA/Streaming/channels/1?videoCodecType=MPEG4 ", requests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
+            }
+        }
+
         // The Colin type gives a driver only to an MPEG-4 stream: a channel whose main stream is H.264 gets a camera
         // service on which the server's main stream starts nothing.
         [Fact]

@@ -107,6 +107,8 @@ namespace Gardalor.IpDevices.Registration
         // their bits, so each takes a bit of its own.
         /// <summary>The device is an input/output module (006 IcpDasPlugin).</summary>
         IODevice = 1L << 35,
+        /// <summary>Only the user name and password of the device can be set (006 XiDevicePlugin).</summary>
+        Can_SetUserNameAndPass = 1L << 36,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -120,6 +122,8 @@ namespace Gardalor.IpDevices.Registration
         ConnectionType1 = 2,
         /// <summary>Over UDP (006 IcpDasPlugin).</summary>
         UDP = 4,
+        /// <summary>RTSP with its media interleaved over the TCP connection (006 XiDevicePlugin).</summary>
+        RTSP_over_TCP = 8,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
