@@ -57,7 +57,7 @@ public class AlfaVisionPlugin : IPlugin
         b.RegisterDevType(c);
 
         // PRO serves H.264 and H.265 over RTSP; every stream type maps to the same RTSP provider.
-        MediaStreamRegistrar.RegisterMediaStreams(b, new Guid(ProGuid), new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.H265 }, NetworkConnectionTypes.RtspRequest, new MediaStream_Capabilities() { SupportedStreamTypes = ChannelStreamTypes.Jpeg | ChannelStreamTypes.JpegAndH264StreamExtra | ChannelStreamTypes.JpegSystems | ChannelStreamTypes.JpegSystemsParallel });
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(ProGuid), new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.H265 }, NetworkConnectionTypes.RtspRequest, new MediaStream_Capabilities() { SupportedStreamTypes = ChannelStreamTypes.Jpeg | ChannelStreamTypes.JpegAndH264StreamExtra | ChannelStreamTypes.JpegSystems | ChannelStreamTypes.JpegSystemsParallel });
     }
 
     private static void RegisterStdEco(IPluginHost b)
@@ -74,7 +74,7 @@ public class AlfaVisionPlugin : IPlugin
         DevType_RegInfo c = new DevType_RegInfo
         {
             DeviceTypeGuid = new Guid(Model2015Guid),
-            GetDiscoveryKit = () => new CredentialedDiscoveryKit(new DefaultDeviceFinder(), new RegexDeviceVerificator(BrandRegex), new NetworkCredential("admin", ""))
+            GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new DefaultDeviceFinder(), new RegexDeviceVerificator(BrandRegex), new NetworkCredential("admin", ""))
         };
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
         c.DevTypeBrandName = BrandName;

@@ -46,7 +46,7 @@ public class ArecontVisionPlugin : IPlugin
 		devType_RegInfo.GetDiscoveryKit = delegate
 		{
 			IDeviceFinder finder = new ArecontDeviceFinder();
-			return new MelnonexDiscoveryKitFactory(finder, null);
+			return new SingleFinderDiscoveryKit(finder, null);
 		};
 		// The static constructor fills ModelNames before any instance exists, so this lookup finds
 		// the key; a device type GUID missing from the dictionary would throw KeyNotFoundException

@@ -91,7 +91,7 @@ internal class AvigilonPlugin : IPlugin
         //Фабричный метод регистрации типа устройства 
         pluginHost.RegisterDevType(cameraDevTypeRegInfo);
         // H264 and MJPEG get the same stream type set, audio included.
-        MediaStreamRegistrar.RegisterMediaStreams(pluginHost, cameraTypeGuid,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(pluginHost, cameraTypeGuid,
             new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.MJPEG },
             NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp,
             new MediaStream_Capabilities

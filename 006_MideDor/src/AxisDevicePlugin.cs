@@ -311,7 +311,7 @@ public class AxisDevicePlugin : IPlugin
 
         // A single call registers all four formats for Mxxxx. Every one of them shares HTTP and
         // the same capability set, unlike the P series, which registers each format separately.
-        MediaStreamRegistrar.RegisterMediaStreams(b, Guid.Parse(AxisMxxxxDeviceGuid), new[] { VideoStreamFormats.H264, VideoStreamFormats.JPEG_non_interlaced, VideoStreamFormats.JPEG_field_interlaced, VideoStreamFormats.MJPEG },
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, Guid.Parse(AxisMxxxxDeviceGuid), new[] { VideoStreamFormats.H264, VideoStreamFormats.JPEG_non_interlaced, VideoStreamFormats.JPEG_field_interlaced, VideoStreamFormats.MJPEG },
           NetworkConnectionTypes.HTTP,
           new MediaStream_Capabilities
           {

@@ -67,7 +67,7 @@ public class BelravioPlugin : IPlugin
             // changed passwords are not verified this way.
             NetworkCredential credential = new NetworkCredential("admin", "admin");
 
-            return new CredentialedDiscoveryKit(finder, verificator, credential);
+            return new SingleFinderDiscoveryKit(finder, verificator, credential);
         };
     }
     #endregion

@@ -104,7 +104,7 @@ internal class BergerPlugin : IPlugin
 
         b.RegisterDevType(devTypeRegInfo);
 
-        MediaStreamRegistrar.RegisterMediaStreams(
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(
             b,
             devTypeGuid,
             new[] {VideoStreamFormats.H264Ion, VideoStreamFormats.Jpeg},
@@ -175,7 +175,7 @@ internal class BergerPlugin : IPlugin
 
         b.RegisterDevType(devTypeRegInfo);
 
-        MediaStreamRegistrar.RegisterMediaStreams(
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(
             b,
             key1,
             new[] {VideoStreamFormats.H264Ion, VideoStreamFormats.Jpeg},

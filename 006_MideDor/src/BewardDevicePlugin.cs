@@ -160,7 +160,7 @@ class BewardDevicePlugin : IPlugin
 
         plugHost.RegisterDevType(devTypeRegInfo);
         // A single call registers MJPEG, H264 and H265 over UDP/RTSP, each limited to main video.
-        MediaStreamRegistrar.RegisterMediaStreams(plugHost, devTypeRegInfo.DeviceTypeGuid, new VideoStreamFormats[]
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(plugHost, devTypeRegInfo.DeviceTypeGuid, new VideoStreamFormats[]
         {
             VideoStreamFormats.MJPEG,
             VideoStreamFormats.H264,
@@ -346,7 +346,7 @@ class BewardDevicePlugin : IPlugin
             Guid.Parse("BC41CB6B-9F97-4BCE-9B74-6A59F3B14E1F")
         };
         devTypeRegInfo.GetDiscoveryKit = () =>
-            new CredentialedDiscoveryKit(new BewardBSeriesDeviceFinder(), new NetworkCredential("admin", "admin"));
+            new SingleFinderDiscoveryKit(new BewardBSeriesDeviceFinder(), new NetworkCredential("admin", "admin"));
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeGuid];
         devTypeRegInfo.DevTypeBrandName = PluginStringId;
         devTypeRegInfo.ArchivePlaybackSpeeds = BewardBSeriesPlaybackSubStream.PlaybackSpeeds;
@@ -895,14 +895,14 @@ class BewardDevicePlugin : IPlugin
     private readonly Regex BdModelRegex = new Regex(@"BD\d+\w*", RegexOptions.IgnoreCase);
     private DiscoveryKit CreateBdrDiscoveryKit()
     {
-        return new CredentialedDiscoveryKit(new BewardDeviceFinder(),
+        return new SingleFinderDiscoveryKit(new BewardDeviceFinder(),
             new KeyedRegexVerificator(BdrModelRegex,
             "BewardDiscoveryResponseKey", (Enum)Beward_BD_Priority.BDR_1), new NetworkCredential("Admin", "123456"));
     }
 
     private DiscoveryKit CreateBdDiscoveryKit()
     {
-        return new CredentialedDiscoveryKit(new BewardDeviceFinder(),
+        return new SingleFinderDiscoveryKit(new BewardDeviceFinder(),
             new KeyedRegexVerificator(BdModelRegex,
             "BewardDiscoveryResponseKey", (Enum)Beward_BD_Priority.BD_0), new NetworkCredential("admin", "admin"));
     }

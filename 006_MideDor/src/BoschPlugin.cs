@@ -119,6 +119,6 @@ public class BoschPlugin : IPlugin
         host.RegisterDevType(quantumDevType);
         // This registration always lists Ms1 and Ms2. Whether a given connection accepts them is
         // decided by the sub-stream check in GetCameraService.
-        MediaStreamRegistrar.RegisterMediaStreams(host, new Guid(DeviceTypeGuid), new []{ VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.MP4 }, NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Multicast, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.VideoMain | ChannelStreamTypes.VideoHq | ChannelStreamTypes.VideoMs1 | ChannelStreamTypes.VideoMs2 | ChannelStreamTypes.MetaDataDetection | ChannelStreamTypes.MetaDataDigitalInputs });
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid(DeviceTypeGuid), new []{ VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.MP4 }, NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Multicast, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.VideoMain | ChannelStreamTypes.VideoHq | ChannelStreamTypes.VideoMs1 | ChannelStreamTypes.VideoMs2 | ChannelStreamTypes.MetaDataDetection | ChannelStreamTypes.MetaDataDigitalInputs });
     }
 }

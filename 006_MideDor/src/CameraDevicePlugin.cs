@@ -80,7 +80,7 @@ public class CameraDevicePlugin : IPlugin
 			BelravioPriority priority = BelravioPriority.Belravio;
 			// Discovery for this type uses the BELRAVIO device finder with an BELRAVIO priority check, and
 			// tries the fixed credential pair shown here.
-			return new CredentialedDiscoveryKit(new BelravioDeviceFinder(), new PriorityVerificator(priority), new System.Net.NetworkCredential("admin", "admin"));
+			return new SingleFinderDiscoveryKit(new BelravioDeviceFinder(), new PriorityVerificator(priority), new System.Net.NetworkCredential("admin", "admin"));
 		};
 		// Each device type's model name is read from ModelNames by its type Guid. The static
 		// constructor fills that map, so the indexer throws KeyNotFoundException for any Guid

@@ -140,7 +140,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		host.RegisterDevType(dev_RegInfo);
 		// One media-stream entry per listed format, all with the same connection type and
 		// stream-type mask.
-		MediaStreamRegistrar.RegisterMediaStreams(host, guid, new Gardalor.Config.VideoStreamFormats[]
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(host, guid, new Gardalor.Config.VideoStreamFormats[]
 		{
 			Gardalor.Config.VideoStreamFormats.H265,
 			Gardalor.Config.VideoStreamFormats.H264,
@@ -187,7 +187,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			return service;
 		};
 		host.RegisterDevType(dev_RegInfo);
-		MediaStreamRegistrar.RegisterMediaStreams(host, new Guid(Ipc43WdnGuid), new Gardalor.Config.VideoStreamFormats[]
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid(Ipc43WdnGuid), new Gardalor.Config.VideoStreamFormats[]
 		{
 			Gardalor.Config.VideoStreamFormats.H264,
 			Gardalor.Config.VideoStreamFormats.H265
@@ -482,7 +482,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			return service;
 		};
 		host.RegisterDevType(dev_RegInfo);
-		MediaStreamRegistrar.RegisterMediaStreams(host, new Guid(Ipc52Dn20Guid), new Gardalor.Config.VideoStreamFormats[]
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid(Ipc52Dn20Guid), new Gardalor.Config.VideoStreamFormats[]
 		{
 			Gardalor.Config.VideoStreamFormats.H264,
 			Gardalor.Config.VideoStreamFormats.H265
@@ -869,7 +869,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			return service;
 		};
 		host.RegisterDevType(dev_RegInfo);
-		MediaStreamRegistrar.RegisterMediaStreams(host, new Guid(IpcSeriesGuid), new Gardalor.Config.VideoStreamFormats[]
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid(IpcSeriesGuid), new Gardalor.Config.VideoStreamFormats[]
 		{
 			Gardalor.Config.VideoStreamFormats.H264,
 			Gardalor.Config.VideoStreamFormats.H265,
@@ -975,13 +975,13 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
     {
         // A new BELRAVIO finder and filter are created for each call, while the regex itself is shared
         // by the instance.
-        return new CredentialedDiscoveryKit(new BelravioDeviceFinder(),
+        return new SingleFinderDiscoveryKit(new BelravioDeviceFinder(),
             new RegexDiscoveryFilter(GarvolixIpcRegex, BelravioPriority.Garvolix), new NetworkCredential("admin", "admin"));
     }
 
     private Gardalor.IpDevices.Discovery.DiscoveryKit CreateIpc43WdnDiscoveryKit()
     {
-        return new CredentialedDiscoveryKit(new BelravioDeviceFinder(),
+        return new SingleFinderDiscoveryKit(new BelravioDeviceFinder(),
             new RegexDiscoveryFilter(GarvolixIpcRegex, BelravioPriority.Garvolix), new NetworkCredential("admin", "admin"));
     }
 
@@ -1016,7 +1016,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
     {
         // Builds the same kit as Create1NcDiscoveryKit and CreateIpc43WdnDiscoveryKit. Which
         // registered type a device ends up as depends on how the host ranks these identical kits.
-        return new CredentialedDiscoveryKit(new BelravioDeviceFinder(),
+        return new SingleFinderDiscoveryKit(new BelravioDeviceFinder(),
             new RegexDiscoveryFilter(GarvolixIpcRegex, BelravioPriority.Garvolix), new NetworkCredential("admin", "admin"));
     }
 }

@@ -142,7 +142,7 @@ public static class CameraRegistrar
         // One capability set is passed for all three formats. MJPEG, RTSP and UNIVIEW_HTTP_LIVE
         // each advertise MPEG-4 Part 2, H.264 and H.265 on the main, sub and third streams, plus
         // JpegPhoto.
-        MediaStreamRegistrar.RegisterMediaStreams(host,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host,
             deviceTypeReg.DeviceTypeGuid,
             new[]
             {

@@ -126,7 +126,7 @@ internal class DevicePlugin : IPlugin
         };
         var typedStreams = (ChannelStreamTypes)0x1EFF;
 
-        MediaStreamRegistrar.RegisterMediaStreams(host, id, formats,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, id, formats,
             NetworkConnectionTypes.IP4Tcp | NetworkConnectionTypes.IP4Https,
             new MediaStream_Capabilities
             {
@@ -185,7 +185,7 @@ internal class DevicePlugin : IPlugin
         };
         var typedStreams = (ChannelStreamTypes)0x1EFF;
 
-        MediaStreamRegistrar.RegisterMediaStreams(host, id, formats,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, id, formats,
             NetworkConnectionTypes.IP4Tcp | NetworkConnectionTypes.IP4Https,
             new MediaStream_Capabilities
             {
@@ -252,7 +252,7 @@ internal class DevicePlugin : IPlugin
         };
         host.RegisterDevType(regInfo);
 
-        MediaStreamRegistrar.RegisterMediaStreams(host, new Guid(VIDEO_RECORDER_DEV_TYPE_GUID_STR),
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid(VIDEO_RECORDER_DEV_TYPE_GUID_STR),
             new[] {
                 VideoStreamFormats.MJPEG,
                 VideoStreamFormats.H264,

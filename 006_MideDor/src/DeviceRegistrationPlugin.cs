@@ -111,7 +111,7 @@ public class DeviceRegistrationPlugin : IPlugin
         // D110 registers MJPEG and H264 together with one shared capability set, including archive
         // streams. S530 below registers each format separately so that their stream types can
         // differ.
-        MediaStreamRegistrar.RegisterMediaStreams(
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(
             host,
             new Guid(D110DeviceTypeGuid),
             new[] { VideoStreamFormats.MJPEG, VideoStreamFormats.H264 },

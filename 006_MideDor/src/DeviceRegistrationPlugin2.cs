@@ -177,7 +177,7 @@ public class DeviceRegistrationPlugin2 : IPlugin
 
 		// Advertises MJPEG over an external network for all five stream types, including the two
 		// that are mapped only with two substreams.
-		MediaStreamRegistrar.RegisterMediaStreams(
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(
 			host,
 			guid,
 			new VideoStreamFormats[] { VideoStreamFormats.VSTREAM_MJPEG },

@@ -28,6 +28,6 @@ internal class DeviceTypeRegistration {
             regInfo.GetDiscoveryKit = new Gardalor.IpDevices.Registration.GetDiscoveryKitDelegate(() => discoveryKit);
         }
         host.RegisterDevType(regInfo);
-        MediaStreamRegistrar.RegisterMediaStreams(host, deviceTypeGuid, new Gardalor.Config.VideoStreamFormats[]{(Gardalor.Config.VideoStreamFormats)3, (Gardalor.Config.VideoStreamFormats)1, (Gardalor.Config.VideoStreamFormats)4}, (Gardalor.IpDevices.Registration.NetworkConnectionTypes)5, new Gardalor.IpDevices.Registration.MediaStream_Capabilities(){SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes)7871});
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, deviceTypeGuid, new Gardalor.Config.VideoStreamFormats[]{(Gardalor.Config.VideoStreamFormats)3, (Gardalor.Config.VideoStreamFormats)1, (Gardalor.Config.VideoStreamFormats)4}, (Gardalor.IpDevices.Registration.NetworkConnectionTypes)5, new Gardalor.IpDevices.Registration.MediaStream_Capabilities(){SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes)7871});
     }
 }

@@ -75,7 +75,7 @@ static class DeviceTypeRegistration
 
         // Both formats share one capability set over ICMP_WCFsoap and use the same devTypeGuid as
         // the device type registered above.
-        MediaStreamRegistrar.RegisterMediaStreams(
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(
              host,
              devTypeGuid,
              mediaStreamFormats,

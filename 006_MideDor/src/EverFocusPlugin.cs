@@ -371,7 +371,7 @@ public class EverFocusPlugin: IPlugin {
 		// The registrar registers Jpeg and Mpeg4 only, so H264 is not offered for this model. The
 		// stream types run through Aux8, so up to four mapped video slots fit. This matches the
 		// four-entry parameter arrays.
-		MediaStreamRegistrar.RegisterMediaStreams(b, new Guid(Ezn3xxxGuid), new VideoStreamFormats[] { VideoStreamFormats.Jpeg, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.DYNAMIC, new MediaStream_Capabilities() {SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4 |
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(Ezn3xxxGuid), new VideoStreamFormats[] { VideoStreamFormats.Jpeg, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.DYNAMIC, new MediaStream_Capabilities() {SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4 |
 		ChannelStreamTypes.Aux5 | ChannelStreamTypes.Aux6 | ChannelStreamTypes.Aux7 | ChannelStreamTypes.Aux8, SupportedExtraParameters = new DeviceParameters[4], SupportedDeviceParameters = new DeviceParameters[4]});
 	}
 
@@ -406,7 +406,7 @@ public class EverFocusPlugin: IPlugin {
 		b.RegisterDevType(devType);
 		// This has the same stream set as the 3xxx model. Jpeg and Mpeg4 only, with slots through
 		// Aux8 for the mapped sub streams.
-		MediaStreamRegistrar.RegisterMediaStreams(b, new Guid(Epn4xxxGuid), new VideoStreamFormats[] {VideoStreamFormats.Jpeg,  VideoStreamFormats.Mpeg4}, NetworkConnectionTypes.DYNAMIC, new MediaStream_Capabilities() {SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4 |
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(Epn4xxxGuid), new VideoStreamFormats[] {VideoStreamFormats.Jpeg,  VideoStreamFormats.Mpeg4}, NetworkConnectionTypes.DYNAMIC, new MediaStream_Capabilities() {SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4 |
 		ChannelStreamTypes.Aux5 | ChannelStreamTypes.Aux6 | ChannelStreamTypes.Aux7 | ChannelStreamTypes.Aux8, SupportedExtraParameters = new DeviceParameters[4], SupportedDeviceParameters = new DeviceParameters[4]});
 	}
 

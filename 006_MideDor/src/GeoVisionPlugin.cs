@@ -80,7 +80,7 @@ public class GeoVisionPlugin : IPlugin {
 
         // Register Media Stream Info
         // --------------------------
-        MediaStreamRegistrar.RegisterMediaStreams( host, vsDevTypeGuid, new VideoStreamFormats[] { VideoStreamFormats.H264 },
+        MediaStreamRegistrationExtensions.RegisterMediaStreams( host, vsDevTypeGuid, new VideoStreamFormats[] { VideoStreamFormats.H264 },
             NetworkConnectionTypes.RTSP | NetworkConnectionTypes.HTTP,
             new MediaStream_Capabilities() {
                 SupportedStreamTypes = ChannelStreamTypes.ChannelMainStream | ChannelStreamTypes.ChannelSub1Stream | ChannelStreamTypes.MJpegMainStrm | ChannelStreamTypes.MJpegSub1Strm | ChannelStreamTypes.ChannelEventsStream

@@ -97,7 +97,7 @@ public class GnsPlugin : IPlugin
 		devRegInfo.DevTypeBrandName = BrandName;
 		// B-series discovery uses its own finder with the default credentials and no model-text
 		// verification.
-		devRegInfo.GetDiscoveryKit = () => new CredentialedDiscoveryKit(new GnsBSeriesDeviceFinder(), new NetworkCredential("admin", "admin"));
+		devRegInfo.GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new GnsBSeriesDeviceFinder(), new NetworkCredential("admin", "admin"));
 		devRegInfo.Capabilities = DevType_Capabilities.VideoArchive
 								| DevType_Capabilities.VideoDetectors
 								| DevType_Capabilities.DeviceInfoScanSupport
@@ -236,7 +236,7 @@ public class GnsPlugin : IPlugin
 	{
 		// Both C-series kits share GnsDeviceFinder and the response key "GnsDiscoveryResponseKey".
 		// The model regex and the priority value decide which model claims a reply.
-		var gnsKit = new CredentialedDiscoveryKit(new GnsDeviceFinder(), new KeyedRegexVerificator(C3203LE_MachineExp, "GnsDiscoveryResponseKey", Gns_C_Series_Priority.C3203LE_1), new NetworkCredential("admin", "admin"));
+		var gnsKit = new SingleFinderDiscoveryKit(new GnsDeviceFinder(), new KeyedRegexVerificator(C3203LE_MachineExp, "GnsDiscoveryResponseKey", Gns_C_Series_Priority.C3203LE_1), new NetworkCredential("admin", "admin"));
 		// A broadcast reply is accepted only if it contains the literal text "GNS-C3203LE". Unlike
 		// the keyed check, this takes no other separator and ignores no case.
 		gnsKit.AddTools(new BroadcastDeviceFinder3(), new RegexDeviceVerificator(new Regex(String.Empty), new Regex(@"GNS-C3203LE"), RegexVerificationFlags.None));

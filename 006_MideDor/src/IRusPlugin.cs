@@ -67,7 +67,7 @@ internal class IRusPlugin : Gardalor.IPlugin {
         var finder = new IsapiDeviceFinder();
 
         // set up the device command object
-        var discoveryKit = new CredentialedDiscoveryKit(
+        var discoveryKit = new SingleFinderDiscoveryKit(
             finder, verificator, null);
 
         // register toward the plugin host
@@ -89,7 +89,7 @@ internal class IRusPlugin : Gardalor.IPlugin {
         var finder = new IsapiDeviceFinder();
 
         // set up the device command object
-        var discoveryKit = new CredentialedDiscoveryKit(
+        var discoveryKit = new SingleFinderDiscoveryKit(
             finder, verificator, null);
 
         // register toward the plugin host

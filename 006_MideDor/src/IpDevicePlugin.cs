@@ -69,11 +69,11 @@ public class IpDevicePlugin : IPlugin
         b.RegisterDevType(c);
         // Each format gets its own registration with the same connection type and stream types.
         // Entry 4 below is a second, otherwise identical registration.
-        MediaStreamRegistrar.RegisterMediaStreams(b, e, new VideoStreamFormats[] { (VideoStreamFormats)3 }, (NetworkConnectionTypes)5, new MediaStream_Capabilities
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, e, new VideoStreamFormats[] { (VideoStreamFormats)3 }, (NetworkConnectionTypes)5, new MediaStream_Capabilities
         {
             SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | ChannelStreamTypes.MicroframesForDetection
         });
-        MediaStreamRegistrar.RegisterMediaStreams(b, e, new VideoStreamFormats[] { (VideoStreamFormats)4 }, (NetworkConnectionTypes)5, new MediaStream_Capabilities
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, e, new VideoStreamFormats[] { (VideoStreamFormats)4 }, (NetworkConnectionTypes)5, new MediaStream_Capabilities
         {
             SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | ChannelStreamTypes.MicroframesForDetection
         });
@@ -109,7 +109,7 @@ public class IpDevicePlugin : IPlugin
         };
         b.RegisterDevType(c);
 
-        MediaStreamRegistrar.RegisterMediaStreams(b, new Guid(IplModelGuid),
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(IplModelGuid),
             new VideoStreamFormats[] { (VideoStreamFormats)1, (VideoStreamFormats)3, (VideoStreamFormats)4 },
             (NetworkConnectionTypes)5, new MediaStream_Capabilities
             {

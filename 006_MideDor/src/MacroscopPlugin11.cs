@@ -237,7 +237,7 @@ public class MacroscopPlugin11 : IPlugin
         // Unlike the other series, all three formats are registered through one call with a single
         // capability set and the RTSP connection type. The format list must include every format
         // the camera service handles above, H.265 among them.
-        MediaStreamRegistrar.RegisterMediaStreams(
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(
             host,
             deviceTypeGuid,
             new VideoStreamFormats[] { VideoStreamFormats.H264IP, VideoStreamFormats.H265IP, VideoStreamFormats.MjpegIP },
@@ -604,7 +604,7 @@ public class MacroscopPlugin11 : IPlugin
             GetDiscoveryKit = () =>
             {
                 IDeviceFinder deviceFinder = new NetworkDeviceFinder2();
-                return new CredentialedDiscoveryKit(deviceFinder, new NetworkCredential("admin", "12345"));
+                return new SingleFinderDiscoveryKit(deviceFinder, new NetworkCredential("admin", "12345"));
             },
             DeviceTypeGuid = new Guid(IProSeriesGuid)
         };

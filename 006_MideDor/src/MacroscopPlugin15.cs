@@ -178,7 +178,7 @@ public class MacroscopPlugin15 : Gardalor.IPlugin
         // Supported stream types are a raw combined flag value.
         ChannelStreamTypes streamTypes = (ChannelStreamTypes)7791;
 
-        MediaStreamRegistrar.RegisterMediaStreams(host,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host,
             new Guid(MacroscopVirtualIpCamGUID),
             formats,
             NetworkConnectionTypes.IP,

@@ -135,7 +135,7 @@ public class MacroscopPlugin2 : IPlugin
 
 	   // The lambda builds a new kit and finder each time the host asks for one. The default login
 	   // admin/admin is tried on discovered devices.
-	   regInfo.GetDiscoveryKit = () => new CredentialedDiscoveryKit(new TorvizoDeviceFinder(), new NetworkCredential("admin", "admin"));
+	   regInfo.GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new TorvizoDeviceFinder(), new NetworkCredential("admin", "admin"));
 	   regInfo.Capabilities =
 		   DevType_Capabilities.AudioRenderingSupported |
 		   DevType_Capabilities.SubStreamsMaySupported |

@@ -70,7 +70,7 @@ public class MacroscopPlugin29 : IPlugin
         DevType_RegInfo RegInfo = new DevType_RegInfo
         {
             DeviceTypeGuid = new Guid(DeviceTypeGuidText),
-            GetDiscoveryKit = () => new CredentialedDiscoveryKit(new MacroscopDeviceFinder(), new System.Net.NetworkCredential("admin", "admin")),
+            GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new MacroscopDeviceFinder(), new System.Net.NetworkCredential("admin", "admin")),
             DevTypeModelName = ModelNames[new Guid(DeviceTypeGuidText)],
             DevTypeBrandName = BrandName,
             Capabilities = DevType_Capabilities.WebInterfaceSupported | DevType_Capabilities.WebCredentialsSupported | DevType_Capabilities.SoundOutputSupported,

@@ -120,7 +120,7 @@ public class MacroscopPlugin34 : IPlugin
         };
         // Must cover every ChannelStreamTypes value mapped in GetCameraService above.
         ChannelStreamTypes supportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Main_WithSound | ChannelStreamTypes.Auxiliary | ChannelStreamTypes.Auxiliary_WithSound | ChannelStreamTypes.Snapshot | ChannelStreamTypes.Snapshot_WithSound | ChannelStreamTypes.Main_Digital | ChannelStreamTypes.Auxiliary2 | ChannelStreamTypes.Auxiliary2_WithSound;
-        MediaStreamRegistrar.RegisterMediaStreams(b, new Guid(DeviceTypeGuidText), supportedVideoStreamFormats, NetworkConnectionTypes.TCP, new MediaStream_Capabilities
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(DeviceTypeGuidText), supportedVideoStreamFormats, NetworkConnectionTypes.TCP, new MediaStream_Capabilities
         {
             SupportedStreamTypes = supportedStreamTypes
         });

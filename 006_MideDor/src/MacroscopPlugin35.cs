@@ -68,7 +68,7 @@ public class MacroscopPlugin35 : IPlugin
         var dti = new DevType_RegInfo
         {
             DeviceTypeGuid = new Guid(SeriesDeviceTypeGuid),
-            GetDiscoveryKit = () => new CredentialedDiscoveryKit(new StDeviceFinder(), new System.Net.NetworkCredential("admin", "12345")),
+            GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new StDeviceFinder(), new System.Net.NetworkCredential("admin", "12345")),
         };
 
         // Indexing the dictionary throws KeyNotFoundException if the GUID was not added in the

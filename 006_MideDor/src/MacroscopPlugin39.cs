@@ -202,7 +202,7 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
     private void Init_KN_PVN1BR_Device(Gardalor.IPluginHost host)
     {
         var devTypeRegInfo = new DevType_RegInfo { DeviceTypeGuid = new Guid(KnPvnGuid) };
-        devTypeRegInfo.GetDiscoveryKit = () => new CredentialedDiscoveryKit(new KenoDeviceFinder(), new NetworkCredential("admin", "123456"));
+        devTypeRegInfo.GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new KenoDeviceFinder(), new NetworkCredential("admin", "123456"));
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeRegInfo.DeviceTypeGuid];
         devTypeRegInfo.DevTypeBrandName = KENO_Brand;
         devTypeRegInfo.Capabilities = DevType_Capabilities.PtzMovement | DevType_Capabilities.PtzScale | DevType_Capabilities.PtzPreset | DevType_Capabilities.SoundOutput;

@@ -142,7 +142,7 @@ public class MacroscopPlugin40: IPlugin
 		};
 		host.RegisterDevType(devType_RegInfo);
 		// Registers two formats, 1 and 3, with one shared capability set for this model.
-		MediaStreamRegistrar.RegisterMediaStreams(host, new Guid("CF0FD735-1A7D-4741-85E2-D734F31BBE39"), new VideoStreamFormats[2]
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid("CF0FD735-1A7D-4741-85E2-D734F31BBE39"), new VideoStreamFormats[2]
 		{
 			(VideoStreamFormats)1,
 			(VideoStreamFormats)3

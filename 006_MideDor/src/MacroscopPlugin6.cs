@@ -85,7 +85,7 @@ public class MacroscopPlugin6 : IPlugin
         b.RegisterDevType(devType_RegInfo);
         // One call registers both formats with a single capability set, whereas RegisterK200
         // registers each format separately.
-        MediaStreamRegistrar.RegisterMediaStreams(b, devType_RegInfo.DeviceTypeGuid, new VideoStreamFormats[2]
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, devType_RegInfo.DeviceTypeGuid, new VideoStreamFormats[2]
         {
             VideoStreamFormats.MJPEG,
             VideoStreamFormats.H264L

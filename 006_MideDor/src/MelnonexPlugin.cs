@@ -123,7 +123,7 @@ public class MelnonexPlugin : IPlugin
                 {
                     // Unlike HCVI, this series verifies devices by the DeviceClass regex rather
                     // than by product name.
-                    return (new MelnonexDiscoveryKitFactory(
+                    return (new SingleFinderDiscoveryKit(
                         new MelnonexDeviceFinder(),
                         new MelnonexDeviceVerificator(DeviceClassRegex, BelravioPriority.Melnonex_3),
                         new NetworkCredential("admin", "admin")

@@ -222,7 +222,7 @@ public class MicroDigitalPlugin : IPlugin
             {
                 // The credential argument is null, but the initializer then sets AuthInformation
                 // to the default login.
-                var discoveryKit = new AuthenticatedDiscoveryKit( new RegexDeviceFinder(IxxxxRegex), null )
+                var discoveryKit = new SingleFinderDiscoveryKit( new RegexDeviceFinder(IxxxxRegex), null )
                     {
                         AuthInformation = new NetworkCredential("root", "root")
                     };
@@ -306,7 +306,7 @@ public class MicroDigitalPlugin : IPlugin
         devType.GetDiscoveryKit = () =>
             {
                 // Only the regex finder is used, and its credential is passed to the constructor.
-                return new AuthenticatedDiscoveryKit(new RegexDeviceFinder(NSeriesRegex), new NetworkCredential("root", "root"));
+                return new SingleFinderDiscoveryKit(new RegexDeviceFinder(NSeriesRegex), new NetworkCredential("root", "root"));
             };
 
         devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];

@@ -157,7 +157,7 @@ public class PishionPlugin : IPlugin {
         regInfo.DevTypeBrandName = BrandName;
         // Discovery uses ONVIF and accepts a device only when both the brand and model text are
         // exactly IPC, ignoring case.
-        regInfo.GetDiscoveryKit = () => new CredentialedDiscoveryKit(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(new Regex("^IPC$", RegexOptions.IgnoreCase), new Regex("^IPC$", RegexOptions.IgnoreCase), RegexVerificationFlags.CaseInsensetive), new System.Net.NetworkCredential(("admin"), ("admin")));
+        regInfo.GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(new Regex("^IPC$", RegexOptions.IgnoreCase), new Regex("^IPC$", RegexOptions.IgnoreCase), RegexVerificationFlags.CaseInsensetive), new System.Net.NetworkCredential(("admin"), ("admin")));
         // Unlike the POWERTONE series, this type declares channel support and no outside port
         // setting.
         regInfo.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.SupportChannel | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportPortRange | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportAuthorization;

@@ -73,7 +73,7 @@ public static class DeviceRegistrar
 
         privateHost.RegisterDevType(briteVioevTypeInfo);
 
-        MediaStreamRegistrar.RegisterMediaStreams(privateHost, briteVioevTypeGuid,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(privateHost, briteVioevTypeGuid,
                                                   new[]
                                                   {
                                                       VideoStreamFormats.H264, VideoStreamFormats.MJPEG

@@ -90,7 +90,7 @@ internal class MilesightPlugin : IPlugin
 
         // Declares the video formats and stream types the host may request for this model over
         // RTSP.
-        MediaStreamRegistrar.RegisterMediaStreams(host, f100s92Guid, new[]
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, f100s92Guid, new[]
         {
             VideoStreamFormats.H264,
             VideoStreamFormats.H265,

@@ -94,7 +94,7 @@ class MilesightPlugin : Gardalor.IPlugin
 
         // Advertises H.264, H.265 and JPEG over every connection type, for primary, MJPEG and all
         // three substreams.
-        MediaStreamRegistrar.RegisterMediaStreams(host, devId, new Gardalor.Config.VideoStreamFormats[]{ Gardalor.Config.VideoStreamFormats.VFmt_Mpeg4Video_H264,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, devId, new Gardalor.Config.VideoStreamFormats[]{ Gardalor.Config.VideoStreamFormats.VFmt_Mpeg4Video_H264,
                 Gardalor.Config.VideoStreamFormats.VFmt_Mpeg4Video_H265, Gardalor.Config.VideoStreamFormats.VFmt_Jpeg_JFIF, }, Gardalor.IpDevices.Registration.NetworkConnectionTypes.All,
                 new Gardalor.IpDevices.Registration.MediaStream_Capabilities()
                 { SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.Substream
@@ -187,7 +187,7 @@ class MilesightPlugin : Gardalor.IPlugin
 
         // Besides the substreams, this model advertises MotionJpeg1 to MotionJpeg4 and RtspRtp1 to
         // RtspRtp4.
-        MediaStreamRegistrar.RegisterMediaStreams(host, devId, new Gardalor.Config.VideoStreamFormats[]{ Gardalor.Config.VideoStreamFormats.VFmt_Mpeg4Video_H264,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, devId, new Gardalor.Config.VideoStreamFormats[]{ Gardalor.Config.VideoStreamFormats.VFmt_Mpeg4Video_H264,
                             Gardalor.Config.VideoStreamFormats.VFmt_Mpeg4Video_H265, Gardalor.Config.VideoStreamFormats.VFmt_Jpeg_JFIF, }, Gardalor.IpDevices.Registration.NetworkConnectionTypes.All,
                             new Gardalor.IpDevices.Registration.MediaStream_Capabilities() { SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.MotionJpeg1 |
                             Gardalor.IpDevices.ChannelStreamTypes.Substream | Gardalor.IpDevices.ChannelStreamTypes.MotionJpeg2

@@ -59,7 +59,7 @@ public class NetPingPlugin : IPlugin {
 
         //General parameters
         devTypeRegInfo.GetDiscoveryKit =
-            () => new CredentialedDiscoveryKit(new NetPingDeviceFinder(), new NetworkCredential("visor", "ping"));
+            () => new SingleFinderDiscoveryKit(new NetPingDeviceFinder(), new NetworkCredential("visor", "ping"));
         //Delegate for control service get
         devTypeRegInfo.GetCameraService =
             (conParam, subParams) => {

@@ -118,7 +118,7 @@ public class NetworkCameraPlugin : IPlugin {
         // The delegate builds a fresh kit with factory credentials on every call. The ONVIF pair
         // checks the brand name and the model pattern separately.
         e.GetDiscoveryKit = delegate {
-            var f = new CredentialedDiscoveryKit (new RegexDeviceFinder (IxxxxRegex)) { AuthInformation = new NetworkCredential ("root", "root") };
+            var f = new SingleFinderDiscoveryKit (new RegexDeviceFinder (IxxxxRegex)) { AuthInformation = new NetworkCredential ("root", "root") };
             f.AddTools (new OnvifDeviceFinder (), new OnvifDeviceVerificator2 (BrandRegex, IxxxxRegex, default (RegexVerificationFlags)));
             return f;
         };
@@ -277,7 +277,7 @@ public class NetworkCameraPlugin : IPlugin {
     void RegisterNSeries (IPluginHost b) {
         var c = new DevType_RegInfo {
             DeviceTypeGuid = new Guid (NSeriesGuid),
-            GetDiscoveryKit = () => new CredentialedDiscoveryKit (new RegexDeviceFinder (NSeriesRegex), new NetworkCredential ("root", "root")),
+            GetDiscoveryKit = () => new SingleFinderDiscoveryKit (new RegexDeviceFinder (NSeriesRegex), new NetworkCredential ("root", "root")),
             DevTypeBrandName = BrandName,
             Capabilities = DevType_Capabilities.CanPing | DevType_Capabilities.CanChangeIp | DevType_Capabilities.CanMetadata,
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor }

@@ -258,7 +258,7 @@ public class NoviCamPlugin : IPlugin
         host.RegisterDevType(deviceTypeInfo);
         // One capability set is registered for all three formats, so every format advertises the
         // same stream types.
-        MediaStreamRegistrar.RegisterMediaStreams(host, deviceTypeInfo.DeviceTypeGuid,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, deviceTypeInfo.DeviceTypeGuid,
             new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.Mjpeg },
             NetworkConnectionTypes.Http,
             new MediaStream_Capabilities()

@@ -78,7 +78,7 @@ public class OnvifPlugin : IPlugin
         {
             GetDiscoveryKit = () => {
                 // Discovery probes found devices with the admin/admin credentials.
-                return new AuthenticatedDiscoveryKit(
+                return new SingleFinderDiscoveryKit(
                     new DeviceFinder(),
                     new DeviceVerifier(),
                     new NetworkCredential("admin", "admin")

@@ -63,7 +63,7 @@ public class OnvifPlugin : IPlugin
     {
         DevType_RegInfo devRegInfo = new DevType_RegInfo
         {
-            GetDiscoveryKit = () => new CredentialedDiscoveryKit(new OnvifDeviceFinder(), new OnvifDeviceVerificator(), new System.Net.NetworkCredential("admin", "admin")),
+            GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new OnvifDeviceFinder(), new OnvifDeviceVerificator(), new System.Net.NetworkCredential("admin", "admin")),
             DeviceTypeGuid = OnvifCameraDevTypeGuid
         };
 
@@ -125,7 +125,7 @@ public class OnvifPlugin : IPlugin
         DeviceParameters[] extra_params = new DeviceParameters[]
             { DeviceParameters.DataLost, DeviceParameters.DataLost };
 
-        MediaStreamRegistrar.RegisterMediaStreams(
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(
             host,
             OnvifCameraDevTypeGuid,
             new Gardalor.Config.VideoStreamFormats[]

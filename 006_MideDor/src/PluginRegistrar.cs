@@ -47,7 +47,7 @@ public static class PluginRegistrar
             }
         };
         host.RegisterDevType(regInfo);
-        MediaStreamRegistrar.RegisterMediaStreams(host, regInfo.DeviceTypeGuid,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, regInfo.DeviceTypeGuid,
             new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.Mjpeg, VideoStreamFormats.H265 },
             NetworkConnectionTypes.Http,
             new MediaStream_Capabilities()

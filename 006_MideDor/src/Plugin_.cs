@@ -162,7 +162,7 @@ internal class HanwhaPlugin : IPlugin
         pluginHost.RegisterDevType(WNMultiSensorSADescriptor);
 
         // Registered against the same Guid as the device type above.
-        MediaStreamRegistrar.RegisterMediaStreams(pluginHost, WiseNetSAProfileDevTypeGuid,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(pluginHost, WiseNetSAProfileDevTypeGuid,
             new[] { (VideoStreamFormats)1, (VideoStreamFormats)3, (VideoStreamFormats)4 },
             (NetworkConnectionTypes)5, new MediaStream_Capabilities
             {
@@ -226,7 +226,7 @@ internal class HanwhaPlugin : IPlugin
 
         pluginHost.RegisterDevType(WNMultiSensorADescriptor);
 
-        MediaStreamRegistrar.RegisterMediaStreams(pluginHost, WiseNetMultiSensorGuid,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(pluginHost, WiseNetMultiSensorGuid,
             new[] { (VideoStreamFormats)1, (VideoStreamFormats)3, (VideoStreamFormats)4 },
             (NetworkConnectionTypes)5, new MediaStream_Capabilities
             {

@@ -122,7 +122,7 @@ public class PolyvisionPlugin : Gardalor.IPlugin
 	    b.RegisterDevType(c);
 		// PVC registers MpegTS, Rtp and Http formats, all private connections, covering the four
 		// JPEG stream types set in the factory above.
-		MediaStreamRegistrar.RegisterMediaStreams(b, deviceTypeId, new VideoStreamFormats[3]
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, deviceTypeId, new VideoStreamFormats[3]
 		{
 			VideoStreamFormats.MpegTS,
 			VideoStreamFormats.Rtp,

@@ -85,7 +85,7 @@ public class PsiaCameraPlugin : IPlugin
         };
         b.RegisterDevType(c);
         // This registers the media streams after the device type, under the same GUID.
-        MediaStreamRegistrar.RegisterMediaStreams(b, new Guid(PsiaDeviceTypeGuid), new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.MJPEG }, NetworkConnectionTypes.Axis | NetworkConnectionTypes.DiscoveryWS, new MediaStream_Capabilities
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(PsiaDeviceTypeGuid), new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.MJPEG }, NetworkConnectionTypes.Axis | NetworkConnectionTypes.DiscoveryWS, new MediaStream_Capabilities
         {
             SupportedStreamTypes = (ChannelStreamTypes.Ch0 | ChannelStreamTypes.Ch2 | ChannelStreamTypes.Ch3 | ChannelStreamTypes.Ch4 | ChannelStreamTypes.Ch5 | ChannelStreamTypes.TwoWayAudio | ChannelStreamTypes.Ch6 | ChannelStreamTypes.Ch9 | ChannelStreamTypes.Metadata),
             SupportedExtraParameters = new DeviceParameters[4],

@@ -122,7 +122,7 @@ using Gardalor.Config;
 
       // Three video formats over TCP. Secondary and audio stream types are included alongside
       // primary, subsidiary and alarms.
-      MediaStreamRegistrar.RegisterMediaStreams(host,
+      MediaStreamRegistrationExtensions.RegisterMediaStreams(host,
                           new Guid(DeviceGuidText),
                           new VideoStreamFormats[] { VideoStreamFormats.Mpeg4, VideoStreamFormats.MjPeg, VideoStreamFormats.H264 },
                           NetworkConnectionTypes.Tcp,

@@ -116,7 +116,7 @@ using Gardalor.Config;
         host.RegisterDevType(devRegInfo);
 
         // Media streams attach to the GUID of the type registered just above.
-        MediaStreamRegistrar.RegisterMediaStreams(
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(
           host,
           devTypeGuid, 
           new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.MjPeg }, 

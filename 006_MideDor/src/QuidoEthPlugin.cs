@@ -59,7 +59,7 @@ public class QuidoEthPlugin : Gardalor.IPlugin
 
         d.GetDiscoveryKit = delegate
         {
-            return new CredentialedDiscoveryKit(new QuidoEthDeviceFinder(), null);
+            return new SingleFinderDiscoveryKit(new QuidoEthDeviceFinder(), null);
         };
 
 

@@ -90,7 +90,7 @@ public class SatekoCameraPlugin : IPlugin
         host.RegisterDevType(regInfo);
 
         // Регистрация видеопотоков камеры
-        MediaStreamRegistrar.RegisterMediaStreams(host, new Guid(DeviceTypeGuidText),
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid(DeviceTypeGuidText),
             new VideoStreamFormats[] { VideoStreamFormats.MJPEG, VideoStreamFormats.MPEG4 },
             NetworkConnectionTypes.Rtsp | Gardalor.IpDevices.Registration.NetworkConnectionTypes.Http,
             new MediaStream_Capabilities()

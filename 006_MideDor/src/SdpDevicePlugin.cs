@@ -126,7 +126,7 @@ class SdpDevicePlugin: Gardalor.IPlugin
 
         // The advertised SupportedStreamTypes include the low-resolution pair, although the
         // factory maps them only when two sub-streams are passed.
-        MediaStreamRegistrar.RegisterMediaStreams(
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(
             b, c,
             new Gardalor.Config.VideoStreamFormats[] {
                 Gardalor.Config.VideoStreamFormats.MJPEG, 
@@ -192,7 +192,7 @@ class SdpDevicePlugin: Gardalor.IPlugin
 
         b.RegisterDevType(e);
 
-        MediaStreamRegistrar.RegisterMediaStreams(
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(
             b, c,
             new Gardalor.Config.VideoStreamFormats[] {
                 Gardalor.Config.VideoStreamFormats.MJPEG, 

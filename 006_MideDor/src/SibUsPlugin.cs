@@ -82,7 +82,7 @@ class SibUsPlugin : IPlugin
 
         // The same capabilities are registered for each of the three formats over RTSP with TCP.
         // Sound and IO are not offered.
-        MediaStreamRegistrar.RegisterMediaStreams(host, cameraGuid,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, cameraGuid,
             new VideoStreamFormats[] { VideoStreamFormats.MJpeg, VideoStreamFormats.H264, VideoStreamFormats.H265 },
             NetworkConnectionTypes.RSTP_TCP,
             new MediaStream_Capabilities()

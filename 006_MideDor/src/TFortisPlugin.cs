@@ -114,7 +114,7 @@ class DeviceRegistrar
 
         // Declares H264 over TCP or UDP for exactly the two stream types mapped in
         // GetCameraService above.
-        MediaStreamRegistrar.RegisterMediaStreams(host,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host,
             devTypeNetGuid,
             new VideoStreamFormats[] { VideoStreamFormats.H264 },
             NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp,

@@ -251,7 +251,7 @@ public class TantosPlugin : IPlugin
 		                    		// This model is found by a brand-specific finder rather than
 		                    		// ONVIF matching, because one device type covers many model
 		                    		// letters.
-		                    		var ddf = new CredentialedDiscoveryKit(new TantosDeviceFinder(), new NetworkCredential("admin", "admin"));
+		                    		var ddf = new SingleFinderDiscoveryKit(new TantosDeviceFinder(), new NetworkCredential("admin", "admin"));
 		                    		return ddf;
 		                    	};
 		c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.MotionDetection | DevType_Capabilities.SetDevTime | DevType_Capabilities.RelayController;
@@ -549,7 +549,7 @@ public class TantosPlugin : IPlugin
 
 		// One capability set is registered for both H264 and H265 over UDP, so both formats get
 		// the same stream types.
-		MediaStreamRegistrar.RegisterMediaStreams(b, c.DeviceTypeGuid,
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, c.DeviceTypeGuid,
 			new[] { VideoStreamFormats.H264, VideoStreamFormats.H265 },
 			NetworkConnectionTypes.UdpTransport,
 			new MediaStream_Capabilities

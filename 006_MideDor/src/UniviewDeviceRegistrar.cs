@@ -112,7 +112,7 @@ public static class UniviewDeviceRegistrar
 
       // One call covers H.264, H.265 and JPEG over TCP with the same capability set, unlike the
       // recorder, which registers each format separately.
-      MediaStreamRegistrar.RegisterMediaStreams(host, regInfo.DeviceTypeGuid, new[] { VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.Jpeg }, NetworkConnectionTypes.TCPTransport, mediaCaps);
+      MediaStreamRegistrationExtensions.RegisterMediaStreams(host, regInfo.DeviceTypeGuid, new[] { VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.Jpeg }, NetworkConnectionTypes.TCPTransport, mediaCaps);
     }
 
 

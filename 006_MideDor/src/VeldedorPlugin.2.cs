@@ -367,7 +367,7 @@ public class VeldedorPlugin : IPlugin
 
         // Registers H.264 and H.265 with the same capability set, covering every stream type the
         // service above can fill.
-        MediaStreamRegistrar.RegisterMediaStreams(
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(
             host,
             typeId,
             new[] {
@@ -553,7 +553,7 @@ public class VeldedorPlugin : IPlugin
 
         // MJPEG, H.264 and H.265 are all offered on A through D; B and D only get providers when a
         // second substream exists.
-        MediaStreamRegistrar.RegisterMediaStreams(
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(
             host,
             typeId,
             new[] {

@@ -75,7 +75,7 @@ public class ViDigiPlugin : IPlugin
         devReg.DeviceTypeGuid = new Guid(IpcModelGuid);
         // Found with the plugin's own DeviceFinder rather than ONVIF; discovery tries admin/admin
         // as the login.
-        devReg.GetDiscoveryKit = () => new CredentialedDiscoveryKit(new DeviceFinder(), new NetworkCredential("admin", "admin"));
+        devReg.GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new DeviceFinder(), new NetworkCredential("admin", "admin"));
         devReg.DevTypeModelName = ModelNames[devReg.DeviceTypeGuid];
         devReg.DevTypeBrandName = vendorName;
         devReg.Capabilities = DevType_Capabilities.MultipleMediaServersBehindIPAddress

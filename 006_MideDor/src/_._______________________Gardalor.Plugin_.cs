@@ -146,7 +146,7 @@ public class BoschCameraPlugin : IPlugin
         };
         // Formats and stream types registered here should match what CreateMediaPath and
         // GetCameraStreamTypeParameter accept, or connecting fails with NotSupportedException.
-        MediaStreamRegistrar.RegisterMediaStreams(host, new Guid(DevModelGuidNameCppEnc), mediaStreamSupportedFormats,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid(DevModelGuidNameCppEnc), mediaStreamSupportedFormats,
             NetworkConnectionTypes.ServerList, mediaStreamCapabilities);
     }
 

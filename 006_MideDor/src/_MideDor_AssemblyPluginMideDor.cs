@@ -94,7 +94,7 @@ public class VideoDevicePlugin : IPlugin
         var regInfo = new DevType_RegInfo()
         {
             DeviceTypeGuid = new Guid(BlDlSeriesDeviceId),
-            GetDiscoveryKit = () => new CredentialedDiscoveryKit(new DefaultDeviceFinder(),
+            GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new DefaultDeviceFinder(),
                                             new PriorityDeviceVerificator(MideDor.DevCon.KENO.Models.KN_BE_CE_DExxxxxx.Discovery.KenoPriority.FalconEye, FalconNameRegex,
                                                                     SingleChannelIpcRegex),
                                             new NetworkCredential("admin", ""))
@@ -284,7 +284,7 @@ public class VideoDevicePlugin : IPlugin
 
         host.RegisterDevType(regInfo);
 
-        MediaStreamRegistrar.RegisterMediaStreams(host, new Guid(SdSeriesDeviceId),
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid(SdSeriesDeviceId),
                                                             new[] { VideoStreamFormats.Mpeg4, VideoStreamFormats.H264 },
                                                             NetworkConnectionTypes.Rtsp,
                                                             new MediaStream_Capabilities

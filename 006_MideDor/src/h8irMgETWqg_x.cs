@@ -179,7 +179,7 @@ internal class MacroscopPlugin25 : Gardalor.IPlugin
         // stream types must match the keys mapped in the camera service above.
         var streamFormats = new[] { Config.VideoStreamFormats.H264, Config.VideoStreamFormats.MJPEG, Config.VideoStreamFormats.H265, Config.VideoStreamFormats.JPEG };
 
-        MediaStreamRegistrar.RegisterMediaStreams(host,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host,
                                                           deviceTypeId,
                                                           streamFormats,
                                             connectionRequiredForCamPreview: Registration.NetworkConnectionTypes.RTSP,
