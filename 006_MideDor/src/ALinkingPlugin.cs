@@ -122,7 +122,7 @@ public class ALinkingPlugin : IPlugin
   {
     // The logger manager is set before registration so that anything registration logs goes to the
     // host's camera logs.
-    Logger.CamerasLogManager = host.GetCamerasLogManager();
+    LogFacade.LogManager = host.GetCamerasLogManager();
     this.RegisterDeviceType(host);
   }
 

@@ -111,7 +111,7 @@ public class AbusTvipPlugin : IPlugin
 			discoveryKit.AuthInformation = new NetworkCredential("installer", "installer");
 			// A device found over ONVIF is kept only if its header matches the brand name and
 			// "TVIP", case-insensitive.
-			discoveryKit.AddTools(new OnvifDeviceFinder(), new RegexDeviceVerificator(new Regex(BrandName, RegexOptions.IgnoreCase), new Regex("TVIP", RegexOptions.IgnoreCase), RegexVerificationFlags.MatchHeaderOnly));
+			discoveryKit.AddTools(new OnvifDeviceFinder(), new RegexVerificator(new Regex(BrandName, RegexOptions.IgnoreCase), new Regex("TVIP", RegexOptions.IgnoreCase), RegexVerificationFlags.MatchHeaderOnly));
 			return discoveryKit;
 		};
 		devType_RegInfo.Capabilities = (DevType_Capabilities.NetworkMediaStreamingSupported | DevType_Capabilities.GetCamerasCapabilitiesSupported | DevType_Capabilities.CameraMotionDetectionSupported);

@@ -192,7 +192,7 @@ public class ActiPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterLegacyDeviceType(host);
         RegisterRtspDeviceType(host);
     }
@@ -204,7 +204,7 @@ public class ActiPlugin : IPlugin
         var kit = new DiscoveryKit();
 
         kit.AddTools(new AcTiDeviceFinder(), new DefaultDeviceVerificator());
-        kit.AddTools(new BroadcastDeviceFinder3(), new RegexDeviceVerificator(_nameRegex, null, RegexVerificationFlags.NetBiosName));
+        kit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(_nameRegex, null, RegexVerificationFlags.NetBiosName));
         kit.AuthInformation = new NetworkCredential("admin", "123456");
 
         return kit;

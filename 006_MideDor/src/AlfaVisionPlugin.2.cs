@@ -222,7 +222,7 @@ public class AlfaVisionPlugin : IPlugin
                                 // A new kit is built on each call. Found devices are checked with
                                 // BrandRegex, so only replies naming the brand pass.
                                 return new DeviceDiscoveryKit
-                                           (new DeviceFinder(), new RegexDeviceVerificator(BrandRegex),
+                                           (new DeviceFinder(), new RegexVerificator(BrandRegex),
                                             new NetworkCredential("admin",
                                                                   ""));
                             }

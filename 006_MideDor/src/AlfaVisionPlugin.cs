@@ -74,7 +74,7 @@ public class AlfaVisionPlugin : IPlugin
         DevType_RegInfo c = new DevType_RegInfo
         {
             DeviceTypeGuid = new Guid(Model2015Guid),
-            GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new DefaultDeviceFinder(), new RegexDeviceVerificator(BrandRegex), new NetworkCredential("admin", ""))
+            GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new DefaultDeviceFinder(), new RegexVerificator(BrandRegex), new NetworkCredential("admin", ""))
         };
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
         c.DevTypeBrandName = BrandName;

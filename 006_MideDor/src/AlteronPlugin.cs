@@ -201,7 +201,7 @@ public class AlteronPlugin : IPlugin {
     /// type and its media stream entries to the host.
     /// </summary>
     public void Initialize(IPluginHost host) {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterType1(host);
         RegisterType2(host);
         RegisterType3(host);

@@ -109,7 +109,7 @@ public class ApixDevicePlugin : IPlugin
 	{
 		// The camera log manager is set before any model is registered, so handlers created later
 		// by the host can log from their first use.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 
 		// Each call registers one device type and then its stream formats. The methods are
 		// independent and share no state besides the static tables, so their order only affects
@@ -165,18 +165,18 @@ public class ApixDevicePlugin : IPlugin
 		{
 			var camera = new CameraService(conParam, subParams) { AlarmSource = new CameraDigitalOutputs(conParam) };
 
-			camera.Inputs[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
-			camera.Inputs[ChannelStreamTypes.MetaData] = typeof(MotionEventProvider);
-			camera.Inputs[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
-			camera.Inputs[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
+			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(MotionEventProvider);
+			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
 
 			// The extra video and audio inputs are bound only when the host passes exactly two
 			// substreams. With one substream they stay unset, so the extra channels are left
 			// without a provider.
 			if (subParams.Length == 2)
 			{
-				camera.Inputs[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
-				camera.Inputs[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
 			}
 
 			return camera;
@@ -271,15 +271,15 @@ public class ApixDevicePlugin : IPlugin
 
 			camera.AlarmSource = new CameraDigitalOutputs(conParam);
 
-			camera.Inputs[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
-			camera.Inputs[ChannelStreamTypes.MetaData] = typeof(TcpFrameProvider3);
-			camera.Inputs[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
-			camera.Inputs[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
+			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(TcpFrameProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
 
 			if (subParams.Length == 2)
 			{
-				camera.Inputs[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
-				camera.Inputs[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
 			}
 
 			return camera;
@@ -368,15 +368,15 @@ public class ApixDevicePlugin : IPlugin
 
 			camera.AlarmSource = new CameraDigitalOutputs(conParam);
 
-			camera.Inputs[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
-			camera.Inputs[ChannelStreamTypes.MetaData] = typeof(TcpFrameProvider3);
-			camera.Inputs[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
-			camera.Inputs[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
+			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(TcpFrameProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
 
 			if (subParams.Length == 2)
 			{
-				camera.Inputs[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
-				camera.Inputs[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
 			}
 
 			return camera;
@@ -449,18 +449,18 @@ public class ApixDevicePlugin : IPlugin
 
 			// Audio is bound for both substreams before the video format is known, whatever the
 			// substream count.
-			camera.Inputs[ChannelStreamTypes.Audio] = typeof(AudioStreamProvider);
-			camera.Inputs[ChannelStreamTypes.AudioExtra] = typeof(AudioStreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(AudioStreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(AudioStreamProvider);
 
 			// This reads subParams[0] without a length check, so the host must pass at least one
 			// substream. A format other than MJPEG or H264 leaves the Video input unset.
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				camera.Inputs[ChannelStreamTypes.Video] = typeof(MjpegFrameProvider8);
+				camera.StreamClasses[ChannelStreamTypes.Video] = typeof(MjpegFrameProvider8);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				camera.Inputs[ChannelStreamTypes.Video] = typeof(H264FrameProvider2);
+				camera.StreamClasses[ChannelStreamTypes.Video] = typeof(H264FrameProvider2);
 			}
 
 			if (subParams.Length == 2)
@@ -469,11 +469,11 @@ public class ApixDevicePlugin : IPlugin
 				// different format, for example MJPEG main and H264 extra.
 				if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					camera.Inputs[ChannelStreamTypes.VideoExtra] = typeof(MjpegFrameProvider8);
+					camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(MjpegFrameProvider8);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					camera.Inputs[ChannelStreamTypes.VideoExtra] = typeof(H264FrameProvider2);
+					camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(H264FrameProvider2);
 				}
 			}
 
@@ -564,15 +564,15 @@ public class ApixDevicePlugin : IPlugin
 				ArchiveSourceProvider = new PtzController4(conParam)
 			};
 
-			camera.Inputs[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
-			camera.Inputs[ChannelStreamTypes.MetaData] = typeof(MotionEventProvider);
-			camera.Inputs[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
-			camera.Inputs[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
+			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(MotionEventProvider);
+			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
 
 			if (subParams.Length == 2)
 			{
-				camera.Inputs[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
-				camera.Inputs[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
 			}
 
 			return camera;
@@ -659,15 +659,15 @@ public class ApixDevicePlugin : IPlugin
 
 			camera.AlarmSource = new CameraDigitalOutputs(conParam);
 
-			camera.Inputs[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
-			camera.Inputs[ChannelStreamTypes.MetaData] = typeof(TcpFrameProvider3);
-			camera.Inputs[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
-			camera.Inputs[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
+			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(TcpFrameProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
 
 			if (subParams.Length == 2)
 			{
-				camera.Inputs[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
-				camera.Inputs[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
 			}
 
 			return camera;
@@ -758,17 +758,17 @@ public class ApixDevicePlugin : IPlugin
 
 			camera.AlarmSource = new BoxE2DigitalOutputs(conParam);
 
-			camera.Inputs[ChannelStreamTypes.Event] = typeof(Evidence_ApixBoxE2_AlarmSubStream);
+			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(Evidence_ApixBoxE2_AlarmSubStream);
 			// Sound output is bound to the Messages channel and sent by a UDP provider.
-			camera.Inputs[ChannelStreamTypes.Messages] = typeof(UdpSoundStreamProvider);
-			camera.Inputs[ChannelStreamTypes.MetaData] = typeof(Evidence_ApixBoxE2_DetectionSubStream);
-			camera.Inputs[ChannelStreamTypes.Video] = typeof(BoxE2StreamProvider);
-			camera.Inputs[ChannelStreamTypes.Audio] = typeof(BoxE2StreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.Messages] = typeof(UdpSoundStreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(Evidence_ApixBoxE2_DetectionSubStream);
+			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(BoxE2StreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(BoxE2StreamProvider);
 
 			if (subParams.Length == 2)
 			{
-				camera.Inputs[ChannelStreamTypes.VideoExtra] = typeof(BoxE2StreamProvider);
-				camera.Inputs[ChannelStreamTypes.AudioExtra] = typeof(BoxE2StreamProvider);
+				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(BoxE2StreamProvider);
+				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(BoxE2StreamProvider);
 			}
 
 			return camera;
@@ -840,17 +840,17 @@ public class ApixDevicePlugin : IPlugin
 
 			camera.AlarmSource = new DigitalOutputController5(conParam);
 
-			camera.Inputs[ChannelStreamTypes.Event] = typeof(Brinevan_AlarmSubStream);
-			camera.Inputs[ChannelStreamTypes.Messages] = typeof(SoundOutputStreamProvider);
-			camera.Inputs[ChannelStreamTypes.MetaData] = typeof(Brinevan_DetectionSubStream);
-			camera.Inputs[ChannelStreamTypes.Video] = typeof(VideoFormatStreamProvider);
-			camera.Inputs[ChannelStreamTypes.Audio] = typeof(AudioStreamProvider5);
+			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(Brinevan_AlarmSubStream);
+			camera.StreamClasses[ChannelStreamTypes.Messages] = typeof(SoundOutputStreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(Brinevan_DetectionSubStream);
+			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(VideoFormatStreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(AudioStreamProvider5);
 
 
 			if (subParams.Length == 2)
 			{
-				camera.Inputs[ChannelStreamTypes.VideoExtra] = typeof(VideoFormatStreamProvider);
-				camera.Inputs[ChannelStreamTypes.AudioExtra] = typeof(AudioStreamProvider5);
+				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(VideoFormatStreamProvider);
+				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(AudioStreamProvider5);
 			}
 
 			return camera;
@@ -913,14 +913,14 @@ public class ApixDevicePlugin : IPlugin
 		{
 			var camera = new CameraService(conParam, subParams);
 
-			camera.Inputs[ChannelStreamTypes.Video] = typeof(RtspConnectionProvider);
-			camera.Inputs[ChannelStreamTypes.Audio] = typeof(RtspConnectionProvider);
+			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(RtspConnectionProvider);
+			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(RtspConnectionProvider);
 
 
 			if (subParams.Length == 2)
 			{
-				camera.Inputs[ChannelStreamTypes.VideoExtra] = typeof(RtspConnectionProvider);
-				camera.Inputs[ChannelStreamTypes.AudioExtra] = typeof(RtspConnectionProvider);
+				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(RtspConnectionProvider);
+				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(RtspConnectionProvider);
 			}
 
 			return camera;
@@ -979,12 +979,12 @@ public class ApixDevicePlugin : IPlugin
 		{
 			var camera = new CameraService(conParam, subParams);
 
-			camera.Inputs[ChannelStreamTypes.MetaData] = typeof(Evidence_ApixBulletE4_DetectionSubStream);
-			camera.Inputs[ChannelStreamTypes.Video] = typeof(RtspMediaStreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(Evidence_ApixBulletE4_DetectionSubStream);
+			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(RtspMediaStreamProvider);
 
 			if (subParams.Length == 2)
 			{
-				camera.Inputs[ChannelStreamTypes.VideoExtra] = typeof(RtspMediaStreamProvider);
+				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(RtspMediaStreamProvider);
 			}
 
 			return camera;
@@ -1044,12 +1044,12 @@ public class ApixDevicePlugin : IPlugin
 		{
 			var camera = new CameraService(conParam, subParams);
 
-			camera.Inputs[ChannelStreamTypes.MetaData] = typeof(MotionEventProvider);
-			camera.Inputs[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(MotionEventProvider);
+			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
 
 			if (subParams.Length == 2)
 			{
-				camera.Inputs[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
 			}
 
 			return camera;

@@ -123,7 +123,7 @@ public class ApproPlugin : IPlugin {
     public void Initialize(IPluginHost ipAddress) {
         // Assigned before registration so that anything logged while the models register goes to
         // the ipAddress's camera log.
-        Logger.CamerasLogManager = ipAddress.GetCamerasLogManager();
+        LogFacade.LogManager = ipAddress.GetCamerasLogManager();
         RegisterLc(ipAddress);
         RegisterSpeedDome(ipAddress);
     }

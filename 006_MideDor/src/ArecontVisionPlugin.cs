@@ -68,16 +68,16 @@ public class ArecontVisionPlugin : IPlugin
 		{
 			CameraService obj = new CameraService(conParam, subParams);
 			// The services channel always carries detection events, whatever the video format is.
-			obj.StreamImplementations[ChannelStreamTypes.ServicesChannel] = typeof(Arecont_DetectionSubStream);
+			obj.StreamClasses[ChannelStreamTypes.ServicesChannel] = typeof(Arecont_DetectionSubStream);
 			if (subParams[0].StreamFormat == VideoStreamFormats.Mjpeg)
 			{
-				obj.StreamImplementations[ChannelStreamTypes.PrimaryChannel] = typeof(ArecontJpegStream);
+				obj.StreamClasses[ChannelStreamTypes.PrimaryChannel] = typeof(ArecontJpegStream);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				obj.StreamImplementations[ChannelStreamTypes.PrimaryChannel] = typeof(ArecontRtspStream);
+				obj.StreamClasses[ChannelStreamTypes.PrimaryChannel] = typeof(ArecontRtspStream);
 				// The H.264 path serves both video and audio from the same RTSP stream class.
-				obj.StreamImplementations[ChannelStreamTypes.PrimaryAudioSupportingChannel] = typeof(ArecontRtspStream);
+				obj.StreamClasses[ChannelStreamTypes.PrimaryAudioSupportingChannel] = typeof(ArecontRtspStream);
 			}
 			// The secondary channel is set only when exactly two sub-streams are given; with three
 			// or more it stays unset.
@@ -85,12 +85,12 @@ public class ArecontVisionPlugin : IPlugin
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.Mjpeg)
 				{
-					obj.StreamImplementations[ChannelStreamTypes.SecondardChannel] = typeof(ArecontJpegStream);
+					obj.StreamClasses[ChannelStreamTypes.SecondardChannel] = typeof(ArecontJpegStream);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					obj.StreamImplementations[ChannelStreamTypes.SecondardChannel] = typeof(ArecontRtspStream);
-					obj.StreamImplementations[ChannelStreamTypes.SecondardAudioSupportingChannel] = typeof(ArecontRtspStream);
+					obj.StreamClasses[ChannelStreamTypes.SecondardChannel] = typeof(ArecontRtspStream);
+					obj.StreamClasses[ChannelStreamTypes.SecondardAudioSupportingChannel] = typeof(ArecontRtspStream);
 				}
 			}
 			return obj;

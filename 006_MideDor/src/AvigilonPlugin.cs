@@ -50,7 +50,7 @@ internal class AvigilonPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         _RegisterDeviceTypes(host);
     }
 

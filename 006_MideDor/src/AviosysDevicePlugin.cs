@@ -191,7 +191,7 @@ public class AviosysDevicePlugin : IPlugin {
     /// registration has it.
     /// </summary>
     public void Initialize(IPluginHost host) {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterModel9100(host);
         RegisterModel9060(host);
         RegisterModel9070(host);

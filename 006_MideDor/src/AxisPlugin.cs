@@ -54,7 +54,7 @@ public class AxisPlugin : IPlugin
     {
         // The logger is wired first so that anything logged during registration below goes to the
         // host's camera log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         InitPanTiltAxis209(host);
         InitPanTiltAxis617(host);

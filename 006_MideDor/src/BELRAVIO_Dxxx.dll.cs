@@ -67,21 +67,21 @@ static class CameraRegistration
 
                 // Main stream and its stub both map to the RTSP stream class; only the host's
                 // stream type decides which camera profile is requested.
-                service.StreamTypeToClassMapping[ChannelStreamTypes.Stream] = typeof(BELRAVIO_DD_RTSPStream);
-                service.StreamTypeToClassMapping[ChannelStreamTypes.AlarmSubStream] = typeof(BELRAVIO_DD3_AlarmSubStream);
+                service.StreamClasses[ChannelStreamTypes.Stream] = typeof(BELRAVIO_DD_RTSPStream);
+                service.StreamClasses[ChannelStreamTypes.AlarmSubStream] = typeof(BELRAVIO_DD3_AlarmSubStream);
                 // Autotracking arrows are served by the same alarm substream class as alarms.
-                service.StreamTypeToClassMapping[ChannelStreamTypes.AutotrackingArrow] = typeof(BELRAVIO_DD3_AlarmSubStream);
-                service.StreamTypeToClassMapping[ChannelStreamTypes.IvaObjects] = typeof(BELRAVIO_DD_IvaObjectsSubStream);
-                service.StreamTypeToClassMapping[ChannelStreamTypes.MainStreamStub] = typeof(BELRAVIO_DD_RTSPStream);
-                service.StreamTypeToClassMapping[ChannelStreamTypes.ArchiveUnofficial] = typeof(MelnonexArchiveSubStream);
+                service.StreamClasses[ChannelStreamTypes.AutotrackingArrow] = typeof(BELRAVIO_DD3_AlarmSubStream);
+                service.StreamClasses[ChannelStreamTypes.IvaObjects] = typeof(BELRAVIO_DD_IvaObjectsSubStream);
+                service.StreamClasses[ChannelStreamTypes.MainStreamStub] = typeof(BELRAVIO_DD_RTSPStream);
+                service.StreamClasses[ChannelStreamTypes.ArchiveUnofficial] = typeof(MelnonexArchiveSubStream);
 
                 // Потоки, которые присутствуют только при конфигурации 2 вкладки
                 if (subParams.Length == 2)
                 {
                     // These mappings exist only when two parameter sets are passed; with one set,
                     // requests for Stream2 find no class.
-                    service.StreamTypeToClassMapping[ChannelStreamTypes.Stream2] = typeof(BELRAVIO_DD_RTSPStream);
-                    service.StreamTypeToClassMapping[ChannelStreamTypes.MainStreamStub2] = typeof(BELRAVIO_DD_RTSPStream);
+                    service.StreamClasses[ChannelStreamTypes.Stream2] = typeof(BELRAVIO_DD_RTSPStream);
+                    service.StreamClasses[ChannelStreamTypes.MainStreamStub2] = typeof(BELRAVIO_DD_RTSPStream);
                 }
 
                 return service;

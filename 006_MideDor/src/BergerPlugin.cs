@@ -94,8 +94,8 @@ internal class BergerPlugin : IPlugin
                 {
                     ChannelStreamTypes type1 = StreamTypeMapper.ToStartStream(pm.StreamType);
                     ChannelStreamTypes type2 = StreamTypeMapper.ToSubStream(pm.StreamType);
-                    result.AssociatedSubStreams[type1] = typeof (UrlStreamProvider);
-                    result.AssociatedSubStreams[type2] = typeof (UrlStreamProvider);
+                    result.StreamClasses[type1] = typeof (UrlStreamProvider);
+                    result.StreamClasses[type2] = typeof (UrlStreamProvider);
                 }
                 
                 return result;
@@ -157,16 +157,16 @@ internal class BergerPlugin : IPlugin
                 CameraService result = new CameraService(conParam, subParams);
                 result.ArchiveSourceProvider = new PtzCommandControl(conParam);
 
-                result.AssociatedSubStreams[ChannelStreamTypes.MainStream] = typeof(RtspLiveStream2);
-                result.AssociatedSubStreams[ChannelStreamTypes.OnDemandSpecific] = typeof(RtspLiveStream2);
-                result.AssociatedSubStreams[ChannelStreamTypes.Alarm] = typeof(MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream);
+                result.StreamClasses[ChannelStreamTypes.MainStream] = typeof(RtspLiveStream2);
+                result.StreamClasses[ChannelStreamTypes.OnDemandSpecific] = typeof(RtspLiveStream2);
+                result.StreamClasses[ChannelStreamTypes.Alarm] = typeof(MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream);
 
                 // Sub-stream and event stream types are bound only when exactly two sub-stream
                 // parameter sets are given, and with one set only the main stream is used.
                 if (subParams.Length == 2)
                 {
-                    result.AssociatedSubStreams[ChannelStreamTypes.SubStream1] = typeof (RtspLiveStream2);
-                    result.AssociatedSubStreams[ChannelStreamTypes.EventStream1] = typeof (RtspLiveStream2);
+                    result.StreamClasses[ChannelStreamTypes.SubStream1] = typeof (RtspLiveStream2);
+                    result.StreamClasses[ChannelStreamTypes.EventStream1] = typeof (RtspLiveStream2);
                 }
 
                 return result;

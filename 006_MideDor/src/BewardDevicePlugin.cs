@@ -867,7 +867,7 @@ class BewardDevicePlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterBSeries(host);
         RegisterBdSeries(host);
         RegisterNSeries1xxx(host);

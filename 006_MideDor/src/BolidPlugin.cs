@@ -75,7 +75,7 @@ public class BolidPlugin : IPlugin
 
 	public void Initialize(IPluginHost host)
 	{
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		//Устройства
 		RegisterCamera(host);
 	}

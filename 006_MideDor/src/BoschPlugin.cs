@@ -63,7 +63,7 @@ public class BoschPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         // The host's camera log manager is set before registration, so messages written while the
         // device type is being registered go to it.
         _Initialize(host);

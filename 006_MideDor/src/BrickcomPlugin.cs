@@ -142,7 +142,7 @@ public class BrickcomPlugin : IPlugin
     {
         // The log manager is set before registration so that later camera code logs through the
         // host.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDeviceTypes(host); 
     }
 

@@ -72,13 +72,13 @@ public class CaldabexAlertPlugin : IPlugin
 			CameraService obj = new CameraService(conParam, subParams);
 			// The detection sub-stream runs on the services channel and is the reason the extra
 			// port descriptor is declared.
-			obj.StreamImplementations[ChannelStreamTypes.ServicesChannel] = typeof(Caldabex_6xxx_DetectionSubStream);
-			obj.StreamImplementations[ChannelStreamTypes.PrimaryChannel] = typeof(DefaultSubStream);
-			obj.StreamImplementations[ChannelStreamTypes.PrimaryAudioSupportingChannel] = typeof(DefaultSubStream);
+			obj.StreamClasses[ChannelStreamTypes.ServicesChannel] = typeof(Caldabex_6xxx_DetectionSubStream);
+			obj.StreamClasses[ChannelStreamTypes.PrimaryChannel] = typeof(DefaultSubStream);
+			obj.StreamClasses[ChannelStreamTypes.PrimaryAudioSupportingChannel] = typeof(DefaultSubStream);
 			if (subParams.Length == 2)
 			{
-				obj.StreamImplementations[ChannelStreamTypes.SecondardChannel] = typeof(DefaultSubStream);
-				obj.StreamImplementations[ChannelStreamTypes.SecondardAudioSupportingChannel] = typeof(DefaultSubStream);
+				obj.StreamClasses[ChannelStreamTypes.SecondardChannel] = typeof(DefaultSubStream);
+				obj.StreamClasses[ChannelStreamTypes.SecondardAudioSupportingChannel] = typeof(DefaultSubStream);
 			}
 			return obj;
 		};

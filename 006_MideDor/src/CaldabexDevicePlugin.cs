@@ -92,15 +92,15 @@ public class CaldabexDevicePlugin : IPlugin
                 {
                     CameraService realTimeFrameProvider = new CameraService(conParam, subParams);
    
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Main] = typeof(FrameStreamProvider);
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Sub2] = typeof(FrameStreamProvider);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Main] = typeof(FrameStreamProvider);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub2] = typeof(FrameStreamProvider);
 
                     // Sub1 and sound are mapped only when two sub-stream parameter sets are
                     // supplied; with one, those streams have no handler.
                     if (subParams.Length == 2)
                     {
-                        realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Sub1] = typeof(FrameStreamProvider);
-                        realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.SoundStream] = typeof(FrameStreamProvider);
+                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub1] = typeof(FrameStreamProvider);
+                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SoundStream] = typeof(FrameStreamProvider);
                     }
 
                     return realTimeFrameProvider;
@@ -142,13 +142,13 @@ public class CaldabexDevicePlugin : IPlugin
             {
                 CameraService realTimeFrameProvider = new CameraService(conParam, subParams);
 
-                realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Main] = typeof(LG_RtspProcessingHandler);
-                realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Sub2] = typeof(LG_RtspProcessingHandler);
+                realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Main] = typeof(LG_RtspProcessingHandler);
+                realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub2] = typeof(LG_RtspProcessingHandler);
 
                 if (subParams.Length == 2)
                 {
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Sub1] = typeof(LG_RtspProcessingHandler);
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.SoundStream] = typeof(LG_RtspProcessingHandler);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub1] = typeof(LG_RtspProcessingHandler);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SoundStream] = typeof(LG_RtspProcessingHandler);
                 }
 
                 return realTimeFrameProvider;

@@ -51,7 +51,7 @@ public class CaldabexPlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         Register_Caldabex6xxxVingtor(host);
         Register_Caldabex6xxxTanto(host);

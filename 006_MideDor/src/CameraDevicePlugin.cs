@@ -50,8 +50,8 @@ public class CameraDevicePlugin : IPlugin
 			CameraService service = new CameraService(conParam, subParams);
 			// One alarm handler type serves both the sound output and Main channel types. These
 			// match the two stream types registered below.
-			service.StreamHandlerTypes[ChannelStreamTypes.MainSoundOutput] = typeof(BelravioErdAlarmSubStream);
-			service.StreamHandlerTypes[ChannelStreamTypes.Main] = typeof(BelravioErdAlarmSubStream);
+			service.StreamClasses[ChannelStreamTypes.MainSoundOutput] = typeof(BelravioErdAlarmSubStream);
+			service.StreamClasses[ChannelStreamTypes.Main] = typeof(BelravioErdAlarmSubStream);
 			return service;
 		};
 		host.RegisterDevType(devType_RegInfo);
@@ -99,9 +99,9 @@ public class CameraDevicePlugin : IPlugin
 		devType_RegInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
-			service.StreamHandlerTypes[ChannelStreamTypes.MainSoundOutput] = typeof(BELRAVIO_DD3_AlarmSubStream);
-			service.StreamHandlerTypes[ChannelStreamTypes.MainSoundInput] = typeof(BELRAVIO_DD3_AlarmSubStream);
-			service.StreamHandlerTypes[ChannelStreamTypes.Extra5] = typeof(GenericSubStream);
+			service.StreamClasses[ChannelStreamTypes.MainSoundOutput] = typeof(BELRAVIO_DD3_AlarmSubStream);
+			service.StreamClasses[ChannelStreamTypes.MainSoundInput] = typeof(BELRAVIO_DD3_AlarmSubStream);
+			service.StreamClasses[ChannelStreamTypes.Extra5] = typeof(GenericSubStream);
 			// Each sub stream's type is split into a primary and a secondary channel type, and
 			// both get the MJPEG provider. A later sub stream that maps to the same type replaces
 			// the handler, so the last one wins. These assignments come after the fixed ones
@@ -111,8 +111,8 @@ public class CameraDevicePlugin : IPlugin
 			{
 				ChannelStreamTypes primaryType = StreamTypeMapper.GetPrimaryType(subStreamParameters.StreamType);
 				ChannelStreamTypes secondaryType = StreamTypeMapper.GetSecondaryType(subStreamParameters.StreamType);
-				service.StreamHandlerTypes[primaryType] = typeof(BersanMjpegStreamProvider);
-				service.StreamHandlerTypes[secondaryType] = typeof(BersanMjpegStreamProvider);
+				service.StreamClasses[primaryType] = typeof(BersanMjpegStreamProvider);
+				service.StreamClasses[secondaryType] = typeof(BersanMjpegStreamProvider);
 			}
 			return service;
 		};
@@ -182,7 +182,7 @@ public class CameraDevicePlugin : IPlugin
 	/// </summary>
 	public void Initialize(IPluginHost host)
 	{
-	    Logger.CamerasLogManager = host.GetCamerasLogManager();
+	    LogFacade.LogManager = host.GetCamerasLogManager();
 	    RegisterCiHSeries(host);
 		RegisterDvrDxx(host);
 		RegisterCiDSeries(host);
@@ -210,15 +210,15 @@ public class CameraDevicePlugin : IPlugin
 		devType_RegInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
-			service.StreamHandlerTypes[ChannelStreamTypes.MainSoundInput] = typeof(Beward_BSeries_AlarmSubStream);
-			service.StreamHandlerTypes[ChannelStreamTypes.Main] = typeof(CiHSeriesSubStream);
-			service.StreamHandlerTypes[ChannelStreamTypes.ExtraISM1] = typeof(CiHSeriesSubStream);
+			service.StreamClasses[ChannelStreamTypes.MainSoundInput] = typeof(Beward_BSeries_AlarmSubStream);
+			service.StreamClasses[ChannelStreamTypes.Main] = typeof(CiHSeriesSubStream);
+			service.StreamClasses[ChannelStreamTypes.ExtraISM1] = typeof(CiHSeriesSubStream);
 			// The Extra1 and Extra4 handlers are set only when exactly two sub stream parameter
 			// sets are passed. With one set, only Main, ExtraISM1 and sound input have handlers.
 			if (subParams.Length == 2)
 			{
-				service.StreamHandlerTypes[ChannelStreamTypes.Extra1] = typeof(CiHSeriesSubStream);
-				service.StreamHandlerTypes[ChannelStreamTypes.Extra4] = typeof(CiHSeriesSubStream);
+				service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(CiHSeriesSubStream);
+				service.StreamClasses[ChannelStreamTypes.Extra4] = typeof(CiHSeriesSubStream);
 			}
 			return service;
 		};
@@ -270,13 +270,13 @@ public class CameraDevicePlugin : IPlugin
 		    // Main and ExtraISM1 without handlers.
 		    if (subParams[0].StreamFormat == VideoStreamFormats.OnvifPlusVeldedor)
 		    {
-		        service.StreamHandlerTypes[ChannelStreamTypes.Main] = typeof(CameraStreamV2);
-		        service.StreamHandlerTypes[ChannelStreamTypes.ExtraISM1] = typeof(CameraStreamV2);
+		        service.StreamClasses[ChannelStreamTypes.Main] = typeof(CameraStreamV2);
+		        service.StreamClasses[ChannelStreamTypes.ExtraISM1] = typeof(CameraStreamV2);
 		    }
 		    else if (subParams[0].StreamFormat == VideoStreamFormats.Veldedor)
 		    {
-		        service.StreamHandlerTypes[ChannelStreamTypes.Main] = typeof(CameraStreamV3);
-		        service.StreamHandlerTypes[ChannelStreamTypes.ExtraISM1] = typeof(CameraStreamV3);
+		        service.StreamClasses[ChannelStreamTypes.Main] = typeof(CameraStreamV3);
+		        service.StreamClasses[ChannelStreamTypes.ExtraISM1] = typeof(CameraStreamV3);
 		    }
 			return service;
 		};
@@ -335,15 +335,15 @@ public class CameraDevicePlugin : IPlugin
 			// format. An empty subParams throws here.
 			if (subParams[0].StreamFormat == VideoStreamFormats.Veldedor)
 			{
-				service.StreamHandlerTypes[ChannelStreamTypes.Main] = typeof(CameraSubStreamHandler);
-				service.StreamHandlerTypes[ChannelStreamTypes.ExtraISM1] = typeof(CameraSubStreamHandler);
+				service.StreamClasses[ChannelStreamTypes.Main] = typeof(CameraSubStreamHandler);
+				service.StreamClasses[ChannelStreamTypes.ExtraISM1] = typeof(CameraSubStreamHandler);
 			}
 			// The second sub stream drives Extra1 and Extra4. It is checked only when exactly two
 			// sets are passed, so a third or later set is ignored.
 			if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.Veldedor)
 			{
-				service.StreamHandlerTypes[ChannelStreamTypes.Extra1] = typeof(CameraSubStreamHandler);
-				service.StreamHandlerTypes[ChannelStreamTypes.Extra4] = typeof(CameraSubStreamHandler);
+				service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(CameraSubStreamHandler);
+				service.StreamClasses[ChannelStreamTypes.Extra4] = typeof(CameraSubStreamHandler);
 			}
 			return service;
 		};

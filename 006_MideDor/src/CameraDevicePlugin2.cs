@@ -67,7 +67,7 @@ public class CameraDevicePlugin2 : IPlugin
     public void Initialize(IPluginHost host)
     {
         // The log manager is set before any device type is registered.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterIcxx(host);
         RegisterIc59(host);
         RegisterAipY(host);

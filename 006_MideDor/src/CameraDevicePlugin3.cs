@@ -587,7 +587,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 	/// </summary>
 	public void Initialize(Gardalor.IPluginHost host)
 	{
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		RegisterIpc11Device(host);
 		RegisterIpc12Device(host);
 		RegisterIpcSeriesDevice(host);

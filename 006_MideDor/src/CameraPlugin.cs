@@ -129,25 +129,25 @@ public class CameraPlugin : IPlugin
         {
             CameraService fs = new CameraService(conParam, subParams);
             fs.ArchiveSourceProvider = new CredentialCameraConnection(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
-            fs.SupportedStreams[ChannelStreamTypes.Detection] = typeof(MotionEventStream3);
+            fs.StreamClasses[ChannelStreamTypes.Detection] = typeof(MotionEventStream3);
 
             // subParams[0] is read without a length check, so the host must always pass at least
             // one sub-parameter. An empty array throws IndexOutOfRangeException. A format outside
             // the three branches leaves MainChannel and its preview unassigned.
             if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
             {
-                fs.SupportedStreams[ChannelStreamTypes.MainChannel] = typeof(H264CameraHandler);
-                fs.SupportedStreams[ChannelStreamTypes.MainChannelPreview] = typeof(H264CameraHandler);
+                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(H264CameraHandler);
+                fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(H264CameraHandler);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                fs.SupportedStreams[ChannelStreamTypes.MainChannel] = typeof(MjpegCameraHandler);
-                fs.SupportedStreams[ChannelStreamTypes.MainChannelPreview] = typeof(MjpegCameraHandler);
+                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(MjpegCameraHandler);
+                fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(MjpegCameraHandler);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                fs.SupportedStreams[ChannelStreamTypes.MainChannel] = typeof(CameraFrameSource);
-                fs.SupportedStreams[ChannelStreamTypes.MainChannelPreview] = typeof(CameraFrameSource);
+                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(CameraFrameSource);
+                fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(CameraFrameSource);
             }
 
             // Stream1 is configured only when exactly two sub-parameters arrive. With one, or with
@@ -156,18 +156,18 @@ public class CameraPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.JPEG)
                 {
-                    fs.SupportedStreams[ChannelStreamTypes.Stream1] = typeof(H264CameraHandler);
-                    fs.SupportedStreams[ChannelStreamTypes.Stream1_Preview] = typeof(H264CameraHandler);
+                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(H264CameraHandler);
+                    fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(H264CameraHandler);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    fs.SupportedStreams[ChannelStreamTypes.Stream1] = typeof(MjpegCameraHandler);
-                    fs.SupportedStreams[ChannelStreamTypes.Stream1_Preview] = typeof(MjpegCameraHandler);
+                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(MjpegCameraHandler);
+                    fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(MjpegCameraHandler);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    fs.SupportedStreams[ChannelStreamTypes.Stream1] = typeof(CameraFrameSource);
-                    fs.SupportedStreams[ChannelStreamTypes.Stream1_Preview] = typeof(CameraFrameSource);
+                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(CameraFrameSource);
+                    fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(CameraFrameSource);
                 }
             }
 
@@ -258,16 +258,16 @@ public class CameraPlugin : IPlugin
         newDevType.GetCameraService = (conParam, subParams) =>
         {
             CameraService fs = new CameraService(conParam, subParams);
-            fs.SupportedStreams[ChannelStreamTypes.Detection] = typeof(MotionEventStream3);
-            fs.SupportedStreams[ChannelStreamTypes.MainChannel] = typeof(UniversalCameraHandler);
-            fs.SupportedStreams[ChannelStreamTypes.MainChannelPreview] = typeof(UniversalCameraHandler);
+            fs.StreamClasses[ChannelStreamTypes.Detection] = typeof(MotionEventStream3);
+            fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(UniversalCameraHandler);
+            fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(UniversalCameraHandler);
 
             // Only the length is checked here, so a single sub-parameter still gives a working
             // main channel.
             if (subParams.Length == 2)
             {
-                fs.SupportedStreams[ChannelStreamTypes.Stream1] = typeof(UniversalCameraHandler);
-                fs.SupportedStreams[ChannelStreamTypes.Stream1_Preview] = typeof(UniversalCameraHandler);
+                fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(UniversalCameraHandler);
+                fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(UniversalCameraHandler);
             }
 
             return fs;
@@ -365,30 +365,30 @@ public class CameraPlugin : IPlugin
             // unmatched format leaves MainChannel unset.
             if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
             {
-                fs.SupportedStreams[ChannelStreamTypes.MainChannel] = typeof(MjpegStreamProvider4);
+                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(MjpegStreamProvider4);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                fs.SupportedStreams[ChannelStreamTypes.MainChannel] = typeof(Mpeg4StreamProvider);
+                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(Mpeg4StreamProvider);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                fs.SupportedStreams[ChannelStreamTypes.MainChannel] = typeof(H264StreamProvider6);
+                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(H264StreamProvider6);
             }
 
             if (subParams.Length == 2)
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.JPEG)
                 {
-                    fs.SupportedStreams[ChannelStreamTypes.Stream1] = typeof(MjpegStreamProvider4);
+                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(MjpegStreamProvider4);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    fs.SupportedStreams[ChannelStreamTypes.Stream1] = typeof(Mpeg4StreamProvider);
+                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(Mpeg4StreamProvider);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    fs.SupportedStreams[ChannelStreamTypes.Stream1] = typeof(H264StreamProvider6);
+                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(H264StreamProvider6);
                 }
             }
 
@@ -483,15 +483,15 @@ public class CameraPlugin : IPlugin
                 StreamInfo = new ProfileCapabilityReader(conParam)
             };
 
-            fs.SupportedStreams[ChannelStreamTypes.MainChannel] = typeof(AudioStreamProvider2);
-            fs.SupportedStreams[ChannelStreamTypes.MainChannelPreview] = typeof(AudioStreamProvider2);
+            fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(AudioStreamProvider2);
+            fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(AudioStreamProvider2);
 
             // With two sub-parameters, both streams use the same provider, whatever format each
             // one has.
             if (subParams.Length == 2)
             {
-                fs.SupportedStreams[ChannelStreamTypes.Stream1] = typeof(AudioStreamProvider2);
-                fs.SupportedStreams[ChannelStreamTypes.Stream1_Preview] = typeof(AudioStreamProvider2);
+                fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(AudioStreamProvider2);
+                fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(AudioStreamProvider2);
             }
 
             return fs;
@@ -604,10 +604,10 @@ public class CameraPlugin : IPlugin
 
             // The main channel and its preview are mapped to different provider types. Changing
             // one does not change the other.
-            fs.SupportedStreams[ChannelStreamTypes.MainChannel] =
+            fs.StreamClasses[ChannelStreamTypes.MainChannel] =
                 typeof(MjpegFrameProvider7);
 
-            fs.SupportedStreams[ChannelStreamTypes.MainChannelPreview] =
+            fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] =
                 typeof(RtspFrameProvider2);
 
             return fs;
@@ -673,13 +673,13 @@ public class CameraPlugin : IPlugin
             // exist.
             if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
             {
-                fs.SupportedStreams[ChannelStreamTypes.MainChannel] = typeof(HeaderStrippingCameraProvider);
-                fs.SupportedStreams[ChannelStreamTypes.MainChannelPreview] = typeof(HeaderStrippingCameraProvider);
+                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(HeaderStrippingCameraProvider);
+                fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(HeaderStrippingCameraProvider);
             }
             else
             {
-                fs.SupportedStreams[ChannelStreamTypes.MainChannel] = typeof(CgiCameraFrameProvider);
-                fs.SupportedStreams[ChannelStreamTypes.MainChannelPreview] = typeof(CgiCameraFrameProvider);
+                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(CgiCameraFrameProvider);
+                fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(CgiCameraFrameProvider);
             }
 
             // Stream1 follows the same JPEG / non-JPEG split, and only when exactly two
@@ -688,13 +688,13 @@ public class CameraPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.JPEG)
                 {
-                    fs.SupportedStreams[ChannelStreamTypes.Stream1] = typeof(HeaderStrippingCameraProvider);
-                    fs.SupportedStreams[ChannelStreamTypes.Stream1_Preview] = typeof(HeaderStrippingCameraProvider);
+                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(HeaderStrippingCameraProvider);
+                    fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(HeaderStrippingCameraProvider);
                 }
                 else
                 {
-                    fs.SupportedStreams[ChannelStreamTypes.Stream1] = typeof(CgiCameraFrameProvider);
-                    fs.SupportedStreams[ChannelStreamTypes.Stream1_Preview] = typeof(CgiCameraFrameProvider);
+                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(CgiCameraFrameProvider);
+                    fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(CgiCameraFrameProvider);
                 }
             }
 
@@ -840,17 +840,17 @@ public class CameraPlugin : IPlugin
 
             // Archive, alarm, detection and sound are mapped whatever the sub-parameters are. Only
             // Stream1 depends on there being two sub-parameters.
-            fs.SupportedStreams[ChannelStreamTypes.Archive] = typeof(ArchiveStream3);
-            fs.SupportedStreams[ChannelStreamTypes.Alarm] = typeof(Samsung_WiseNet_AlarmSubStream);
-            fs.SupportedStreams[ChannelStreamTypes.Detection] = typeof(Samsung_WiseNet_DetectionSubStream);
-            fs.SupportedStreams[ChannelStreamTypes.Sound] = typeof(SecondaryStream);
-            fs.SupportedStreams[ChannelStreamTypes.MainChannel] = typeof(AudioStreamProvider2);
-            fs.SupportedStreams[ChannelStreamTypes.MainChannelPreview] = typeof(AudioStreamProvider2);
+            fs.StreamClasses[ChannelStreamTypes.Archive] = typeof(ArchiveStream3);
+            fs.StreamClasses[ChannelStreamTypes.Alarm] = typeof(Samsung_WiseNet_AlarmSubStream);
+            fs.StreamClasses[ChannelStreamTypes.Detection] = typeof(Samsung_WiseNet_DetectionSubStream);
+            fs.StreamClasses[ChannelStreamTypes.Sound] = typeof(SecondaryStream);
+            fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(AudioStreamProvider2);
+            fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(AudioStreamProvider2);
 
             if (subParams.Length == 2)
             {
-                fs.SupportedStreams[ChannelStreamTypes.Stream1] = typeof(AudioStreamProvider2);
-                fs.SupportedStreams[ChannelStreamTypes.Stream1_Preview] = typeof(AudioStreamProvider2);
+                fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(AudioStreamProvider2);
+                fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(AudioStreamProvider2);
             }
 
             return fs;
@@ -978,8 +978,8 @@ public class CameraPlugin : IPlugin
         {
             CameraService fs = new CameraService(conParam, subParams);
 
-            fs.SupportedStreams[ChannelStreamTypes.MainChannel] = typeof(SingleFormatCameraHandler);
-            fs.SupportedStreams[ChannelStreamTypes.MainChannelPreview] = typeof(SingleFormatCameraHandler);
+            fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(SingleFormatCameraHandler);
+            fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(SingleFormatCameraHandler);
             return fs;
         };
 

@@ -50,7 +50,7 @@ public class CameraPlugin3: IPlugin {
 	}
 
 	public void Initialize(IPluginHost host) {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDeviceTypes(host);
 	}
 
@@ -71,16 +71,16 @@ public class CameraPlugin3: IPlugin {
             CameraService cameraService = new CameraService(conParam, subParams);
             cameraService.ImageSettings = new ImageSettingsController(conParam);
             if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264_RTSP) {
-                cameraService.FrameProviderTypes[ChannelStreamTypes.Main] = typeof(MjpegCamera2);
+                cameraService.StreamClasses[ChannelStreamTypes.Main] = typeof(MjpegCamera2);
             } else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG_RTSP) {
-                cameraService.FrameProviderTypes[ChannelStreamTypes.Main] = typeof(Mpeg4Camera);
+                cameraService.StreamClasses[ChannelStreamTypes.Main] = typeof(Mpeg4Camera);
             }
 
             if (subParams.Length == 2) {
                 if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264_RTSP) {
-                    cameraService.FrameProviderTypes[ChannelStreamTypes.Extra] = typeof(MjpegCamera2);
+                    cameraService.StreamClasses[ChannelStreamTypes.Extra] = typeof(MjpegCamera2);
                 } else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG_RTSP) {
-                    cameraService.FrameProviderTypes[ChannelStreamTypes.Extra] = typeof(Mpeg4Camera);
+                    cameraService.StreamClasses[ChannelStreamTypes.Extra] = typeof(Mpeg4Camera);
                 }
             }
 

@@ -74,36 +74,36 @@ class CameraRegistrar
                 };
                 // Each optional stream type set here should also appear in SupportedStreamTypes of
                 // at least one media stream entry below, or no format will offer it.
-                service.OptionalStreamTypes[ChannelStreamTypes.BackChannelFromServer] = typeof(IsapiAlarmSubstream);
-                service.OptionalStreamTypes[ChannelStreamTypes.LiveAndArchiveMjpeg] = typeof(VeldedorAudioSubStream);
-                service.OptionalStreamTypes[ChannelStreamTypes.AlarmStream] = typeof(IsapiAnalystSubstream);
+                service.StreamClasses[ChannelStreamTypes.BackChannelFromServer] = typeof(IsapiAlarmSubstream);
+                service.StreamClasses[ChannelStreamTypes.LiveAndArchiveMjpeg] = typeof(VeldedorAudioSubStream);
+                service.StreamClasses[ChannelStreamTypes.AlarmStream] = typeof(IsapiAnalystSubstream);
                 // H264 and H265 video both map to SoundSubStreamProvider, the same type used for
                 // the audio and back-channel slots added below.
-                service.OptionalStreamTypes[ChannelStreamTypes.LiveAndArchiveVideoH264] = typeof(SoundSubStreamProvider);
-                service.OptionalStreamTypes[ChannelStreamTypes.LiveAndArchiveVideoH265] = typeof(SoundSubStreamProvider);
-                service.OptionalStreamTypes[ChannelStreamTypes.HikMetadata] = typeof(VeldeDorMetadataChannel);
+                service.StreamClasses[ChannelStreamTypes.LiveAndArchiveVideoH264] = typeof(SoundSubStreamProvider);
+                service.StreamClasses[ChannelStreamTypes.LiveAndArchiveVideoH265] = typeof(SoundSubStreamProvider);
+                service.StreamClasses[ChannelStreamTypes.HikMetadata] = typeof(VeldeDorMetadataChannel);
                 // Audio and back-channel slots are added only for the substreams this connection
                 // actually has. With an empty subStreams array none of the three blocks runs, and
                 // only the fixed types above are set.
                 if (subStreams.Any(x => x.StreamType == StreamTypes.RealTime))
                 {
-                    service.OptionalStreamTypes[ChannelStreamTypes.LiveAndArchiveAudio] = typeof(SoundSubStreamProvider);
-                    service.OptionalStreamTypes[ChannelStreamTypes.BackChannelToServer] = typeof(SoundSubStreamProvider);
+                    service.StreamClasses[ChannelStreamTypes.LiveAndArchiveAudio] = typeof(SoundSubStreamProvider);
+                    service.StreamClasses[ChannelStreamTypes.BackChannelToServer] = typeof(SoundSubStreamProvider);
                 }
 
                 // Record substream maps to the "Second" audio and back-channel slots.
                 if (subStreams.Any(x => x.StreamType == StreamTypes.Record))
                 {
-                    service.OptionalStreamTypes[ChannelStreamTypes.BackChannelToServerSecond] = typeof(SoundSubStreamProvider);
-                    service.OptionalStreamTypes[ChannelStreamTypes.LiveAndArchiveAudioSecond] = typeof(SoundSubStreamProvider);
+                    service.StreamClasses[ChannelStreamTypes.BackChannelToServerSecond] = typeof(SoundSubStreamProvider);
+                    service.StreamClasses[ChannelStreamTypes.LiveAndArchiveAudioSecond] = typeof(SoundSubStreamProvider);
                 }
 
                 // Stream3 maps to the "Third" slots, which keeps the substream order matched to
                 // the slot suffix.
                 if (subStreams.Any(x => x.StreamType == StreamTypes.Stream3))
                 {
-                    service.OptionalStreamTypes[ChannelStreamTypes.BackChannelToServerThird] = typeof(SoundSubStreamProvider);
-                    service.OptionalStreamTypes[ChannelStreamTypes.LiveAndArchiveAudioThird] = typeof(SoundSubStreamProvider);
+                    service.StreamClasses[ChannelStreamTypes.BackChannelToServerThird] = typeof(SoundSubStreamProvider);
+                    service.StreamClasses[ChannelStreamTypes.LiveAndArchiveAudioThird] = typeof(SoundSubStreamProvider);
                 }
 
                 // The primary and secondary analysts share one provider type; they differ only by

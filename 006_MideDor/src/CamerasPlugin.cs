@@ -54,7 +54,7 @@ public class CamerasPlugin : IPlugin
     public void Initialize(IPluginHost host)
     {
         // Set before registration, so logging is in place before any camera service is created.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDeviceType(host);
     }
 

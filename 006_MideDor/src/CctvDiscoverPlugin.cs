@@ -46,7 +46,7 @@ public class CctvDiscoverPlugin : IPlugin
     public void Initialize(IPluginHost host)
     {
         // Set before registration so camera log output goes to the host's manager.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterMyDevTypes(host);
     }
 
@@ -70,15 +70,15 @@ public class CctvDiscoverPlugin : IPlugin
                 // has no provider entry.
                 if (subParams[0].StreamFormat == VideoStreamFormats.mpeg4)
                 {
-                    service.CamServices[ChannelStreamTypes.MAIN_STREAM] = typeof(CameraStreamProvider6);
-                    service.CamServices[ChannelStreamTypes.AUDIO] = typeof(CameraStreamProvider6);
+                    service.StreamClasses[ChannelStreamTypes.MAIN_STREAM] = typeof(CameraStreamProvider6);
+                    service.StreamClasses[ChannelStreamTypes.AUDIO] = typeof(CameraStreamProvider6);
                 }
 
                 // The length check comes first so a single-stream setup never reads subParams[1].
                 if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.mpeg4)
                 {
-                    service.CamServices[ChannelStreamTypes.SUB_STREAM] = typeof(CameraStreamProvider6);
-                    service.CamServices[ChannelStreamTypes.SUB_AUDIO] = typeof(CameraStreamProvider6);
+                    service.StreamClasses[ChannelStreamTypes.SUB_STREAM] = typeof(CameraStreamProvider6);
+                    service.StreamClasses[ChannelStreamTypes.SUB_AUDIO] = typeof(CameraStreamProvider6);
                 }
                 #endregion
                 return service;

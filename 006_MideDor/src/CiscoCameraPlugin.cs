@@ -282,7 +282,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
     public void Initialize(Gardalor.IPluginHost host)
     {
         // Сохраняем ссылку на логгер.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         // The logger is set before any registration, so code run during registration can already
         // log.

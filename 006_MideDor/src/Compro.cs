@@ -88,7 +88,7 @@ public class DvrPlugin : IPlugin {
 	public void Initialize(IPluginHost host) {
 		// The log manager is set before registration so that cameras created afterwards log
 		// through the host.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		RegisterDriversREBORN(host);
 	}
 	

@@ -59,7 +59,7 @@ public class DallmeierPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         InitModelType_ddz4010smhd(host);
         InitModelType_ddf4220hdv(host);
     }
@@ -87,10 +87,10 @@ public class DallmeierPlugin : IPlugin
         {
             var mideDor = new CameraService(conParam, subParams);
 
-            mideDor._ChannelToProviderMap[ChannelStreamTypes.MJPEG] = typeof(DallmeierFrameReader);
+            mideDor.StreamClasses[ChannelStreamTypes.MJPEG] = typeof(DallmeierFrameReader);
             // The second-rate channel gets a reader only when exactly two sub-parameter sets are
             // passed; with one, only the main MJPEG channel is mapped.
-            if (subParams.Length == 2) mideDor._ChannelToProviderMap[ChannelStreamTypes.MJPEG_Rate2] = typeof(DallmeierFrameReader);
+            if (subParams.Length == 2) mideDor.StreamClasses[ChannelStreamTypes.MJPEG_Rate2] = typeof(DallmeierFrameReader);
 
             return mideDor;
         };
@@ -139,8 +139,8 @@ public class DallmeierPlugin : IPlugin
             // PtzPort being in this model's port descriptor list, which is why only this model
             // builds a CameraConnection2.
             midedor.m_PtzCtrl = new CameraConnection2(conParam.Address, conParam.Login, conParam.Password, conParam.Id, conParam.ExternalNetworkPortStorage[30000].PortValue, conParam.IsIpv6Enabled);
-            midedor._ChannelToProviderMap[ChannelStreamTypes.MJPEG] = typeof(DallmeierFrameReader);
-            if (subParams.Length == 2) midedor._ChannelToProviderMap[ChannelStreamTypes.MJPEG_Rate2] = typeof(DallmeierFrameReader);
+            midedor.StreamClasses[ChannelStreamTypes.MJPEG] = typeof(DallmeierFrameReader);
+            if (subParams.Length == 2) midedor.StreamClasses[ChannelStreamTypes.MJPEG_Rate2] = typeof(DallmeierFrameReader);
             return midedor;
         };
         host.RegisterDevType(dev_info);

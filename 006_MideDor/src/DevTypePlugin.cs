@@ -111,7 +111,7 @@ public class DevTypePlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         //Регистрируем поддержку камеры с проводным соединением (TCP и UDP)
         RegisterDeviceType(host);
     }

@@ -41,24 +41,24 @@ public static class DevTypeRegistrar
                 };
 
                 // Sound gets its handler whatever the video format is.
-                streamFactory.ChannelImplTypes[ChannelStreamTypes.Sound] = typeof(FirstStreamHandler);
+                streamFactory.StreamClasses[ChannelStreamTypes.Sound] = typeof(FirstStreamHandler);
 
 
                 // Reads subParams[0] without a length check, so at least one substream is
                 // required.
                 if (subParams[0].StreamFormat == VideoStreamFormats.H264)
                 {
-                    streamFactory.ChannelImplTypes[ChannelStreamTypes.Main] = typeof (H264FrameSource);
-                    streamFactory.ChannelImplTypes[ChannelStreamTypes.Sub] = typeof(H264FrameSource);
-                    streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream0] = typeof(H264FrameSource);
-                    streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream1] = typeof(H264FrameSource);
+                    streamFactory.StreamClasses[ChannelStreamTypes.Main] = typeof (H264FrameSource);
+                    streamFactory.StreamClasses[ChannelStreamTypes.Sub] = typeof(H264FrameSource);
+                    streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream0] = typeof(H264FrameSource);
+                    streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream1] = typeof(H264FrameSource);
                 }
                 else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    streamFactory.ChannelImplTypes[ChannelStreamTypes.Main] = typeof(MjpegFrameSource2);
-                    streamFactory.ChannelImplTypes[ChannelStreamTypes.Sub] = typeof(MjpegFrameSource2);
-                    streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream0] = typeof(MjpegFrameSource2);
-                    streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream1] = typeof(MjpegFrameSource2);
+                    streamFactory.StreamClasses[ChannelStreamTypes.Main] = typeof(MjpegFrameSource2);
+                    streamFactory.StreamClasses[ChannelStreamTypes.Sub] = typeof(MjpegFrameSource2);
+                    streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream0] = typeof(MjpegFrameSource2);
+                    streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream1] = typeof(MjpegFrameSource2);
                 }
 
                 // With exactly two substreams the second one's format also overwrites both
@@ -68,17 +68,17 @@ public static class DevTypeRegistrar
                 {
                     if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                     {
-                        streamFactory.ChannelImplTypes[ChannelStreamTypes.Aux] = typeof(H264FrameSource);
-                        streamFactory.ChannelImplTypes[ChannelStreamTypes.SubAux] = typeof(H264FrameSource);
-                        streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream0] = typeof(H264FrameSource);
-                        streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream1] = typeof(H264FrameSource);      
+                        streamFactory.StreamClasses[ChannelStreamTypes.Aux] = typeof(H264FrameSource);
+                        streamFactory.StreamClasses[ChannelStreamTypes.SubAux] = typeof(H264FrameSource);
+                        streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream0] = typeof(H264FrameSource);
+                        streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream1] = typeof(H264FrameSource);      
                     }
                     else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                     {
-                        streamFactory.ChannelImplTypes[ChannelStreamTypes.Aux] = typeof(MjpegFrameSource2);
-                        streamFactory.ChannelImplTypes[ChannelStreamTypes.SubAux] = typeof(MjpegFrameSource2);
-                        streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream0] = typeof(MjpegFrameSource2);
-                        streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream1] = typeof(MjpegFrameSource2);
+                        streamFactory.StreamClasses[ChannelStreamTypes.Aux] = typeof(MjpegFrameSource2);
+                        streamFactory.StreamClasses[ChannelStreamTypes.SubAux] = typeof(MjpegFrameSource2);
+                        streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream0] = typeof(MjpegFrameSource2);
+                        streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream1] = typeof(MjpegFrameSource2);
                     }
                 }
                 return streamFactory;

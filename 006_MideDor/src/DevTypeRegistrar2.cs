@@ -62,23 +62,23 @@ internal static class DevTypeRegistrar2
                                                                 // Main video and main audio share one stream type,
                                                                 // so both come from the same source.
                                                                 cameraSrvrProvider.
-                                                                    StreamFactories[ChannelStreamTypes.Main] =
+                                                                    StreamClasses[ChannelStreamTypes.Main] =
                                                                     typeof (SeeComSnpAfSeekingSubStream);
 
                                                                 cameraSrvrProvider.
-                                                                    StreamFactories[ChannelStreamTypes.MainAudio
+                                                                    StreamClasses[ChannelStreamTypes.MainAudio
                                                                         ] =
                                                                     typeof (SeeComSnpAfSeekingSubStream);
 
                                                                 // Both overlay channels are served by the alarm
                                                                 // sub-stream class.
                                                                 cameraSrvrProvider.
-                                                                    StreamFactories[ChannelStreamTypes.
+                                                                    StreamClasses[ChannelStreamTypes.
                                                                                          MainVideoOverlay]
                                                                     =
                                                                     typeof (SeeComSnpAfAlarmSubStream);
                                                                 cameraSrvrProvider.
-                                                                    StreamFactories[ChannelStreamTypes.
+                                                                    StreamClasses[ChannelStreamTypes.
                                                                                          MainPrimaryOverlay]
                                                                     =
                                                                     typeof (SeeComSnpAfAlarmSubStream);
@@ -90,13 +90,13 @@ internal static class DevTypeRegistrar2
                                                                 if (subParams.Length == 2)
                                                                 {
                                                                     cameraSrvrProvider.
-                                                                        StreamFactories[
+                                                                        StreamClasses[
                                                                         ChannelStreamTypes.Sub
                                                                         ] =
                                                                         typeof (SeeComSnpAfSeekingSubStream);
 
                                                                     cameraSrvrProvider.
-                                                                        StreamFactories[
+                                                                        StreamClasses[
                                                                             ChannelStreamTypes.SubAudio
                                                                         ] =
                                                                         typeof (SeeComSnpAfSeekingSubStream);

@@ -14,9 +14,9 @@ public class DeviceDiscoveryKit : DiscoveryKit
 	/// </summary>
 	public DeviceDiscoveryKit(Regex brandRegex = null, Regex modelRegex = null, NetworkCredential credential = null, RegexVerificationFlags flags = RegexVerificationFlags.None)
 	{
-		this.AddTools(new DefaultDeviceFinder(), new RegexDeviceVerificator(brandRegex, modelRegex, flags));
+		this.AddTools(new DefaultDeviceFinder(), new RegexVerificator(brandRegex, modelRegex, flags));
 		this.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(brandRegex, modelRegex, flags));
-		this.AddTools(new AdditionalDeviceFinder(), new RegexDeviceVerificator(brandRegex, modelRegex, flags));
+		this.AddTools(new AdditionalDeviceFinder(), new RegexVerificator(brandRegex, modelRegex, flags));
 		this.AuthInformation = credential;
 	}
 }

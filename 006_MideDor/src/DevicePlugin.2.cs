@@ -44,12 +44,12 @@ public class DevicePlugin : IPlugin
             // stream type unmapped.
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                service.Map[ChannelStreamTypes.Main] = typeof(ConfiguredFrameSource);
+                service.StreamClasses[ChannelStreamTypes.Main] = typeof(ConfiguredFrameSource);
             }
             // The second stream is optional, so its length is checked before it is indexed.
             if (subParams.Length > 1 && subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
-                service.Map[ChannelStreamTypes.Extra1] = typeof(ConfiguredFrameSource);
+                service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(ConfiguredFrameSource);
             }
             return service;
         });
@@ -79,11 +79,11 @@ public class DevicePlugin : IPlugin
             CameraService service = new CameraService(conParam, subParams);
             // The E800H-C20 and E701 map both streams without checking the stream format.
             service.FrameAdjustsController = new ConnectionMonitor(conParam);
-            service.Map[ChannelStreamTypes.Main] = typeof(ConfiguredFrameSource);
+            service.StreamClasses[ChannelStreamTypes.Main] = typeof(ConfiguredFrameSource);
             // Extra1 is mapped whenever a second sub-stream exists, whatever its format.
             if (subParams.Length > 1)
             {
-                service.Map[ChannelStreamTypes.Extra1] = typeof(ConfiguredFrameSource);
+                service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(ConfiguredFrameSource);
             }
             return service;
         });
@@ -113,10 +113,10 @@ public class DevicePlugin : IPlugin
         {
             CameraService service = new CameraService(conParam, subParams);
             service.FrameAdjustsController = new ConnectionMonitor(conParam);
-            service.Map[ChannelStreamTypes.Main] = typeof(ConfiguredFrameSource);
+            service.StreamClasses[ChannelStreamTypes.Main] = typeof(ConfiguredFrameSource);
             if (subParams.Length > 1)
             {
-                service.Map[ChannelStreamTypes.Extra1] = typeof(ConfiguredFrameSource);
+                service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(ConfiguredFrameSource);
             }
             return service;
         });
@@ -153,12 +153,12 @@ public class DevicePlugin : IPlugin
             service.FrameAdjustsController = new PtzCameraController2(conParam);
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                service.Map[ChannelStreamTypes.Main] = typeof(PsiaMpeg4Stream2);
+                service.StreamClasses[ChannelStreamTypes.Main] = typeof(PsiaMpeg4Stream2);
             }
             // The second stream is mapped only when there are exactly two sub-streams.
             if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
-                service.Map[ChannelStreamTypes.Extra1] = typeof(PsiaMpeg4Stream2);
+                service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(PsiaMpeg4Stream2);
             }
             return service;
         });
@@ -199,15 +199,15 @@ public class DevicePlugin : IPlugin
             CameraService service = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                service.Map[ChannelStreamTypes.Main] = typeof(DvrCameraStream);
+                service.StreamClasses[ChannelStreamTypes.Main] = typeof(DvrCameraStream);
                 // The Jpeg stream type is served by the same H.264 DVR stream class as Main, and
                 // Jpeg2 is paired with Extra1 in the same way.
-                service.Map[ChannelStreamTypes.Jpeg] = typeof(DvrCameraStream);
+                service.StreamClasses[ChannelStreamTypes.Jpeg] = typeof(DvrCameraStream);
             }
             if (subParams.Length > 1 && subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
-                service.Map[ChannelStreamTypes.Extra1] = typeof(DvrCameraStream);
-                service.Map[ChannelStreamTypes.Jpeg2] = typeof(DvrCameraStream);
+                service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(DvrCameraStream);
+                service.StreamClasses[ChannelStreamTypes.Jpeg2] = typeof(DvrCameraStream);
             }
             return service;
         });
@@ -248,11 +248,11 @@ public class DevicePlugin : IPlugin
             CameraService service = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                service.Map[ChannelStreamTypes.Main] = typeof(E800StreamProvider);
+                service.StreamClasses[ChannelStreamTypes.Main] = typeof(E800StreamProvider);
             }
             if (subParams.Length > 1 && subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
-                service.Map[ChannelStreamTypes.Extra1] = typeof(E800StreamProvider);
+                service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(E800StreamProvider);
             }
             return service;
         });
@@ -314,7 +314,7 @@ public class DevicePlugin : IPlugin
     public void Initialize(IPluginHost host)
     {
         // The logger has to be set before registration, since the registered services may log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         this.RegisterHd1318(host);
         this.RegisterE800HC20(host);
         this.RegisterE701(host);

@@ -320,7 +320,7 @@ internal class DevicePlugin : IPlugin
     public void Initialize(IPluginHost host)
     {
         // Assigned before any registration runs.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         // Order decides the order in which the host receives the device types.
         RegisterVideoRecorder(host);

@@ -46,22 +46,22 @@ public static class DeviceRegistrationHelper
                                             EventProvider = new EventSource(conParam)
                                         };
                 // The event channel gets a reader regardless of stream format.
-                cameraService.ProcessorTypes[ChannelStreamTypes.Events] = typeof(StreamType16Reader);
+                cameraService.StreamClasses[ChannelStreamTypes.Events] = typeof(StreamType16Reader);
 
                 // If the format is neither Mjpg nor Jpeg, no video channel gets a reader.
                 if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpg)
                 {
-                    cameraService.ProcessorTypes[ChannelStreamTypes.Video0] = typeof(FormatOneStreamReader);
-                    cameraService.ProcessorTypes[ChannelStreamTypes.Video2] = typeof(FormatOneStreamReader);
-                    cameraService.ProcessorTypes[ChannelStreamTypes.Video4] = typeof(FormatOneStreamReader);
-                    cameraService.ProcessorTypes[ChannelStreamTypes.Video5] = typeof(FormatOneStreamReader);
+                    cameraService.StreamClasses[ChannelStreamTypes.Video0] = typeof(FormatOneStreamReader);
+                    cameraService.StreamClasses[ChannelStreamTypes.Video2] = typeof(FormatOneStreamReader);
+                    cameraService.StreamClasses[ChannelStreamTypes.Video4] = typeof(FormatOneStreamReader);
+                    cameraService.StreamClasses[ChannelStreamTypes.Video5] = typeof(FormatOneStreamReader);
                 }
                 else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Jpeg)
                 {
-                    cameraService.ProcessorTypes[ChannelStreamTypes.Video0] = typeof(FormatThreeStreamReader);
-                    cameraService.ProcessorTypes[ChannelStreamTypes.Video2] = typeof(FormatThreeStreamReader);
-                    cameraService.ProcessorTypes[ChannelStreamTypes.Video4] = typeof(FormatThreeStreamReader);
-                    cameraService.ProcessorTypes[ChannelStreamTypes.Video5] = typeof(FormatThreeStreamReader);
+                    cameraService.StreamClasses[ChannelStreamTypes.Video0] = typeof(FormatThreeStreamReader);
+                    cameraService.StreamClasses[ChannelStreamTypes.Video2] = typeof(FormatThreeStreamReader);
+                    cameraService.StreamClasses[ChannelStreamTypes.Video4] = typeof(FormatThreeStreamReader);
+                    cameraService.StreamClasses[ChannelStreamTypes.Video5] = typeof(FormatThreeStreamReader);
                 }
 
                 // When two substreams are passed, the second one's format takes over Video4 and
@@ -71,17 +71,17 @@ public static class DeviceRegistrationHelper
                 {
                     if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpg)
                     {
-                        cameraService.ProcessorTypes[ChannelStreamTypes.Video1] = typeof(FormatOneStreamReader);
-                        cameraService.ProcessorTypes[ChannelStreamTypes.Video3] = typeof(FormatOneStreamReader);
-                        cameraService.ProcessorTypes[ChannelStreamTypes.Video4] = typeof(FormatOneStreamReader);
-                        cameraService.ProcessorTypes[ChannelStreamTypes.Video5] = typeof(FormatOneStreamReader);
+                        cameraService.StreamClasses[ChannelStreamTypes.Video1] = typeof(FormatOneStreamReader);
+                        cameraService.StreamClasses[ChannelStreamTypes.Video3] = typeof(FormatOneStreamReader);
+                        cameraService.StreamClasses[ChannelStreamTypes.Video4] = typeof(FormatOneStreamReader);
+                        cameraService.StreamClasses[ChannelStreamTypes.Video5] = typeof(FormatOneStreamReader);
                     }
                     else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Jpeg)
                     {
-                        cameraService.ProcessorTypes[ChannelStreamTypes.Video1] = typeof(FormatThreeStreamReader);
-                        cameraService.ProcessorTypes[ChannelStreamTypes.Video3] = typeof(FormatThreeStreamReader);
-                        cameraService.ProcessorTypes[ChannelStreamTypes.Video4] = typeof(FormatThreeStreamReader);
-                        cameraService.ProcessorTypes[ChannelStreamTypes.Video5] = typeof(FormatThreeStreamReader);
+                        cameraService.StreamClasses[ChannelStreamTypes.Video1] = typeof(FormatThreeStreamReader);
+                        cameraService.StreamClasses[ChannelStreamTypes.Video3] = typeof(FormatThreeStreamReader);
+                        cameraService.StreamClasses[ChannelStreamTypes.Video4] = typeof(FormatThreeStreamReader);
+                        cameraService.StreamClasses[ChannelStreamTypes.Video5] = typeof(FormatThreeStreamReader);
                     }
                 }
 

@@ -63,7 +63,7 @@ public class DeviceRegistrationPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterD110(host);
         RegisterS530(host);
     }

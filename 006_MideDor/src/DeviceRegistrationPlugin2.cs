@@ -49,7 +49,7 @@ public class DeviceRegistrationPlugin2 : IPlugin
     public void Initialize(IPluginHost host)
     {
         // Set first so the registrations below can log through the host's manager.
-        Logger.CamerasLogManager =
+        LogFacade.LogManager =
             host.GetCamerasLogManager();
 
         RegisterIpCamera(host);

@@ -45,15 +45,15 @@ public class DeviceTypePlugin : Gardalor.IPlugin {
             var cam = new CameraService(conParam, subParams);
             // Only the combined stream uses DeviceChannel, so PTZ and the digital output are
             // offered on that stream alone.
-            cam.ChannelsStreamingService[Gardalor.IpDevices.ChannelStreamTypes.CombinedImgStream] = typeof(DeviceChannel);
-            cam.ChannelsStreamingService[Gardalor.IpDevices.ChannelStreamTypes.LowLatancyMinorStream] = typeof(VideoStreamChannel);
-            cam.ChannelsStreamingService[Gardalor.IpDevices.ChannelStreamTypes.JpegPreview] = typeof(VideoStreamChannel);
-            cam.ChannelsStreamingService[Gardalor.IpDevices.ChannelStreamTypes.MinorLowLatancyStream] = typeof(VideoStreamChannel);
+            cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.CombinedImgStream] = typeof(DeviceChannel);
+            cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.LowLatancyMinorStream] = typeof(VideoStreamChannel);
+            cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.JpegPreview] = typeof(VideoStreamChannel);
+            cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MinorLowLatancyStream] = typeof(VideoStreamChannel);
             // The major streams are mapped only when two sub-stream parameter sets exist. With one
             // set, only the minor and preview streams are served.
             if (subParams.Length == 2) {
-                cam.ChannelsStreamingService[Gardalor.IpDevices.ChannelStreamTypes.MajorLowLatancyStream] = typeof(VideoStreamChannel);
-                cam.ChannelsStreamingService[Gardalor.IpDevices.ChannelStreamTypes.MajorStaticSnapshotStream] = typeof(VideoStreamChannel);
+                cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MajorLowLatancyStream] = typeof(VideoStreamChannel);
+                cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MajorStaticSnapshotStream] = typeof(VideoStreamChannel);
             }
             return cam;
         };
@@ -101,12 +101,12 @@ public class DeviceTypePlugin : Gardalor.IPlugin {
         };
         devType.GetCameraService = (conParam, subParams) => {
             var cam = new CameraService(conParam, subParams);
-            cam.ChannelsStreamingService[Gardalor.IpDevices.ChannelStreamTypes.MajorLatencyStream] = typeof(ChannelBase);
-            cam.ChannelsStreamingService[Gardalor.IpDevices.ChannelStreamTypes.LowLatancyMinorStream] = typeof(VideoStreamChannel);
-            cam.ChannelsStreamingService[Gardalor.IpDevices.ChannelStreamTypes.JpegPreview] = typeof(VideoStreamChannel);
+            cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MajorLatencyStream] = typeof(ChannelBase);
+            cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.LowLatancyMinorStream] = typeof(VideoStreamChannel);
+            cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.JpegPreview] = typeof(VideoStreamChannel);
             if (subParams.Length == 2) {
-                cam.ChannelsStreamingService[Gardalor.IpDevices.ChannelStreamTypes.MajorLowLatancyStream] = typeof(VideoStreamChannel);
-                cam.ChannelsStreamingService[Gardalor.IpDevices.ChannelStreamTypes.MajorStaticSnapshotStream] = typeof(VideoStreamChannel);
+                cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MajorLowLatancyStream] = typeof(VideoStreamChannel);
+                cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MajorStaticSnapshotStream] = typeof(VideoStreamChannel);
             }
             return cam;
         };
@@ -158,16 +158,16 @@ public class DeviceTypePlugin : Gardalor.IPlugin {
         var discoveryKit = new Gardalor.IpDevices.Discovery.DiscoveryKit();
         // ONVIF discovery uses the ContainsBurst flag. IGMP discovery and both legacy finders use
         // DefaultNormal.
-        discoveryKit.AddTools(new OnvifDeviceFinder(), new RegexDeviceVerificator(finderRegex, responseRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.ContainsBurst));
-        discoveryKit.AddTools(new IgmpDeviceFinder(), new RegexDeviceVerificator(finderRegex, responseRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.DefaultNormal));
+        discoveryKit.AddTools(new OnvifDeviceFinder(), new RegexVerificator(finderRegex, responseRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.ContainsBurst));
+        discoveryKit.AddTools(new IgmpDeviceFinder(), new RegexVerificator(finderRegex, responseRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.DefaultNormal));
         // Discovery tries the "admin" user with an empty password.
         discoveryKit.AuthInformation = new System.Net.NetworkCredential("admin", "");
         return discoveryKit;
     }
     private Gardalor.IpDevices.Discovery.DiscoveryKit CreateLegacyDiscoveryKit() {
         var discoveryKit = new Gardalor.IpDevices.Discovery.DiscoveryKit();
-        discoveryKit.AddTools(new OnvifDeviceFinder(), new RegexDeviceVerificator(legacyFinderRegex, legacyResponseRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.DefaultNormal));
-        discoveryKit.AddTools(new IgmpDeviceFinder(), new RegexDeviceVerificator(legacyFinderRegex, legacyResponseRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.DefaultNormal));
+        discoveryKit.AddTools(new OnvifDeviceFinder(), new RegexVerificator(legacyFinderRegex, legacyResponseRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.DefaultNormal));
+        discoveryKit.AddTools(new IgmpDeviceFinder(), new RegexVerificator(legacyFinderRegex, legacyResponseRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.DefaultNormal));
         discoveryKit.AuthInformation = new System.Net.NetworkCredential("admin", "");
         return discoveryKit;
     }

@@ -95,17 +95,17 @@ public class DynacolorPlugin : Gardalor.IPlugin
 				DeviceSettings = new DynacolorDeviceSettings(conParam)
 			};
 
-			cam.StreamHandlerTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(Dynacolor_IO_SubStream);
-			cam.StreamHandlerTypes[Gardalor.IpDevices.ChannelStreamTypes.ArchiveStream] = typeof(DynacolorStreamHandler);
-			cam.StreamHandlerTypes[Gardalor.IpDevices.ChannelStreamTypes.MainStream] = typeof(DynacolorStreamHandler);
-			cam.StreamHandlerTypes[Gardalor.IpDevices.ChannelStreamTypes.MainStreamAudio] = typeof(DynacolorStreamHandler);
+			cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(Dynacolor_IO_SubStream);
+			cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.ArchiveStream] = typeof(DynacolorStreamHandler);
+			cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MainStream] = typeof(DynacolorStreamHandler);
+			cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MainStreamAudio] = typeof(DynacolorStreamHandler);
 
 			// Alternative video and audio are only wired when exactly two sub-stream parameter
 			// sets arrive; with one set, only main, archive and JPEG handlers exist.
 			if (subParams.Length == 2)
 			{
-				cam.StreamHandlerTypes[Gardalor.IpDevices.ChannelStreamTypes.AlternativeStream] = typeof(DynacolorStreamHandler);
-				cam.StreamHandlerTypes[Gardalor.IpDevices.ChannelStreamTypes.AlternativeStreamAudio] = typeof(DynacolorStreamHandler);
+				cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AlternativeStream] = typeof(DynacolorStreamHandler);
+				cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AlternativeStreamAudio] = typeof(DynacolorStreamHandler);
 			}
 
 			return cam;

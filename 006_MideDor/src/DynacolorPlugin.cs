@@ -52,7 +52,7 @@ public class DynacolorPlugin : IPlugin
   /// </summary>
   public void Initialize(IPluginHost host)
   {
-    Logger.CamerasLogManager = host.GetCamerasLogManager();
+    LogFacade.LogManager = host.GetCamerasLogManager();
     RegisterCameras(host);
   }
 
@@ -85,16 +85,16 @@ public class DynacolorPlugin : IPlugin
           OutputsMonitoringService = new DynacolorIoController(conParam)
         };
 
-        srv.MediaStreamChannels[ChannelStreamTypes.Event] = typeof(Dynacolor_IO_SubStream);
-        srv.MediaStreamChannels[ChannelStreamTypes.LowQuality] = typeof(DynacolorMotionDetectionStream);
-        srv.MediaStreamChannels[ChannelStreamTypes.HighQuality] = typeof(DynacolorMotionDetectionStream);
-        srv.MediaStreamChannels[ChannelStreamTypes.Analytics] = typeof(DynacolorMotionDetectionStream);
+        srv.StreamClasses[ChannelStreamTypes.Event] = typeof(Dynacolor_IO_SubStream);
+        srv.StreamClasses[ChannelStreamTypes.LowQuality] = typeof(DynacolorMotionDetectionStream);
+        srv.StreamClasses[ChannelStreamTypes.HighQuality] = typeof(DynacolorMotionDetectionStream);
+        srv.StreamClasses[ChannelStreamTypes.Analytics] = typeof(DynacolorMotionDetectionStream);
         // Audio and external video channels are only mapped when exactly two sub-parameters are
         // supplied; with any other count those stream types stay unassigned.
         if (subParams.Length == 2)
         {
-          srv.MediaStreamChannels[ChannelStreamTypes.Audio] = typeof(DynacolorMotionDetectionStream);
-          srv.MediaStreamChannels[ChannelStreamTypes.ExternalVideo] = typeof(DynacolorMotionDetectionStream);
+          srv.StreamClasses[ChannelStreamTypes.Audio] = typeof(DynacolorMotionDetectionStream);
+          srv.StreamClasses[ChannelStreamTypes.ExternalVideo] = typeof(DynacolorMotionDetectionStream);
         }
 
         return srv;

@@ -180,16 +180,16 @@ internal static class EvcPtRegistration
 
                 // Main and AdditionalMain always map to VideoSubStreamSource. Additional1 always
                 // maps to CameraStreamProvider.
-                camService.ChannelStreamType_DevService_Map[ChannelStreamTypes.Main] = typeof(VideoSubStreamSource);
-                camService.ChannelStreamType_DevService_Map[ChannelStreamTypes.AdditionalMain] = typeof(VideoSubStreamSource);
-                camService.ChannelStreamType_DevService_Map[ChannelStreamTypes.Additional1] = typeof(CameraStreamProvider);
+                camService.StreamClasses[ChannelStreamTypes.Main] = typeof(VideoSubStreamSource);
+                camService.StreamClasses[ChannelStreamTypes.AdditionalMain] = typeof(VideoSubStreamSource);
+                camService.StreamClasses[ChannelStreamTypes.Additional1] = typeof(CameraStreamProvider);
 
                 // Sub and SubSub are mapped only when exactly two sub-stream parameter sets
                 // arrive. With one, three or any other count, those stream types get no service.
                 if (subStreamsParams.Length == 2)
                 {
-                    camService.ChannelStreamType_DevService_Map[ChannelStreamTypes.Sub] = typeof(VideoSubStreamSource);
-                    camService.ChannelStreamType_DevService_Map[ChannelStreamTypes.SubSub] = typeof(VideoSubStreamSource);
+                    camService.StreamClasses[ChannelStreamTypes.Sub] = typeof(VideoSubStreamSource);
+                    camService.StreamClasses[ChannelStreamTypes.SubSub] = typeof(VideoSubStreamSource);
                 }
                 return camService;
             }
@@ -297,16 +297,16 @@ internal static class EvcDnRegistration
 
                 // The DN family maps its main, additional-main and sub streams to
                 // SeeComSnpRtspStream instead of VideoSubStreamSource.
-                camService.ChannelStreamType_DevService_Map[ChannelStreamTypes.Main] = typeof(SeeComSnpRtspStream);
-                camService.ChannelStreamType_DevService_Map[ChannelStreamTypes.AdditionalMain] = typeof(SeeComSnpRtspStream);
-                camService.ChannelStreamType_DevService_Map[ChannelStreamTypes.Additional1] = typeof(CameraStreamProvider);
+                camService.StreamClasses[ChannelStreamTypes.Main] = typeof(SeeComSnpRtspStream);
+                camService.StreamClasses[ChannelStreamTypes.AdditionalMain] = typeof(SeeComSnpRtspStream);
+                camService.StreamClasses[ChannelStreamTypes.Additional1] = typeof(CameraStreamProvider);
 
                 // Same rule as the PT family: sub streams are mapped only for exactly two
                 // sub-stream parameter sets.
                 if (subStreamsParams.Length == 2)
                 {
-                    camService.ChannelStreamType_DevService_Map[ChannelStreamTypes.Sub] = typeof(SeeComSnpRtspStream);
-                    camService.ChannelStreamType_DevService_Map[ChannelStreamTypes.SubSub] = typeof(SeeComSnpRtspStream);
+                    camService.StreamClasses[ChannelStreamTypes.Sub] = typeof(SeeComSnpRtspStream);
+                    camService.StreamClasses[ChannelStreamTypes.SubSub] = typeof(SeeComSnpRtspStream);
                 }
                 return camService;
             }

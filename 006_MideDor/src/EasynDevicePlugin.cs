@@ -47,7 +47,7 @@ public class EasynDevicePlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager =
+        LogFacade.LogManager =
             host.GetCamerasLogManager();
 
         RegisterFSeries(host);

@@ -125,21 +125,21 @@ public class ElexPlugin : IPlugin
 
                                               // The same detection substream type serves all three
                                               // detection and IO channel types.
-                                              cs.ROIServices[ChannelStreamTypes.A_ExternalDeviceIO_Protocol] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-                                              cs.ROIServices[ChannelStreamTypes.B_NonStandardDetection_Protocol] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-                                              cs.ROIServices[ChannelStreamTypes.H_MotionDetection_Protocol] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+                                              cs.StreamClasses[ChannelStreamTypes.A_ExternalDeviceIO_Protocol] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+                                              cs.StreamClasses[ChannelStreamTypes.B_NonStandardDetection_Protocol] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+                                              cs.StreamClasses[ChannelStreamTypes.H_MotionDetection_Protocol] = typeof(iTech_IPe_PTZ_DetectionSubStream);
 
 
 
-                                              cs.ROIServices[ChannelStreamTypes.MainH264] = typeof(H264VideoReceiverStreamingProtocol);
-                                              cs.ROIServices[ChannelStreamTypes.MainMjpeg] = typeof(H264VideoReceiverStreamingProtocol);
+                                              cs.StreamClasses[ChannelStreamTypes.MainH264] = typeof(H264VideoReceiverStreamingProtocol);
+                                              cs.StreamClasses[ChannelStreamTypes.MainMjpeg] = typeof(H264VideoReceiverStreamingProtocol);
                                               // The secondary streams are mapped only for exactly
                                               // two substream parameter sets; any other count
                                               // leaves just the main streams.
                                               if (subParams.Length == 2)
                                               {
-                                                  cs.ROIServices[ChannelStreamTypes.SecH264] = typeof (H264VideoReceiverStreamingProtocol);
-                                                  cs.ROIServices[ChannelStreamTypes.SecMjpeg] = typeof (H264VideoReceiverStreamingProtocol);
+                                                  cs.StreamClasses[ChannelStreamTypes.SecH264] = typeof (H264VideoReceiverStreamingProtocol);
+                                                  cs.StreamClasses[ChannelStreamTypes.SecMjpeg] = typeof (H264VideoReceiverStreamingProtocol);
 
                                               }
 

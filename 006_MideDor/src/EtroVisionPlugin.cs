@@ -197,7 +197,7 @@ public class EtroVisionPlugin : IPlugin
                     discoveryKit.AddTools
                         (
                             new BroadcastDeviceFinder3(),
-                            new RegexDeviceVerificator
+                            new RegexVerificator
                                 (
                                     new Regex(@"Etrovision", RegexOptions.IgnoreCase),
                                     new Regex(@"((EV)|N)(\d{2,5})(\w{1,2})(-?\w{0,2})(/?\w{0,2})"),

@@ -35,7 +35,7 @@ public class EverFocusPlugin: IPlugin {
 	/// providers that run later can already log.
 	/// </summary>
 	public void Initialize(IPluginHost host) {
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		RegisterEpn2700(host);
 		RegisterEan750(host);
 		RegisterEan850A(host);

@@ -79,15 +79,15 @@ public class ExpertPlugin : IPlugin
             // Only the ES model gets a PTZ connection, built from the full connection parameters;
             // the ED model has none.
             midedor.m_PtzCtrl = new CameraControlConnection(conParam);
-            midedor._ChannelToProviderMap[ChannelStreamTypes.MJPEG] = typeof(PortDiscoveryStream);
+            midedor.StreamClasses[ChannelStreamTypes.MJPEG] = typeof(PortDiscoveryStream);
             // The snapshot channel is mapped even for a single sub-parameter set; the assignment
             // inside the block below writes the same key and value again.
-            midedor._ChannelToProviderMap[ChannelStreamTypes.JPEG_SNAP_Any] = typeof(PortDiscoveryStream);
+            midedor.StreamClasses[ChannelStreamTypes.JPEG_SNAP_Any] = typeof(PortDiscoveryStream);
             // MJPEG_Rate2 gets a reader only when exactly two sub-parameter sets are passed.
             if (subParams.Length == 2)
             {
-                midedor._ChannelToProviderMap[ChannelStreamTypes.MJPEG_Rate2] = typeof(PortDiscoveryStream);
-                midedor._ChannelToProviderMap[ChannelStreamTypes.JPEG_SNAP_Any] = typeof(PortDiscoveryStream);
+                midedor.StreamClasses[ChannelStreamTypes.MJPEG_Rate2] = typeof(PortDiscoveryStream);
+                midedor.StreamClasses[ChannelStreamTypes.JPEG_SNAP_Any] = typeof(PortDiscoveryStream);
             }
 
             return midedor;
@@ -130,12 +130,12 @@ public class ExpertPlugin : IPlugin
         dev_info.GetCameraService = (conParam, subParams) =>
         {
             var midedor = new CameraService(conParam, subParams);
-            midedor._ChannelToProviderMap[ChannelStreamTypes.MJPEG] = typeof(PortDiscoveryStream);
-            midedor._ChannelToProviderMap[ChannelStreamTypes.JPEG_SNAP_Any] = typeof(PortDiscoveryStream);
+            midedor.StreamClasses[ChannelStreamTypes.MJPEG] = typeof(PortDiscoveryStream);
+            midedor.StreamClasses[ChannelStreamTypes.JPEG_SNAP_Any] = typeof(PortDiscoveryStream);
             if (subParams.Length == 2)
             {
-                midedor._ChannelToProviderMap[ChannelStreamTypes.MJPEG_Rate2] = typeof(PortDiscoveryStream);
-                midedor._ChannelToProviderMap[ChannelStreamTypes.JPEG_SNAP_Any] = typeof(PortDiscoveryStream);
+                midedor.StreamClasses[ChannelStreamTypes.MJPEG_Rate2] = typeof(PortDiscoveryStream);
+                midedor.StreamClasses[ChannelStreamTypes.JPEG_SNAP_Any] = typeof(PortDiscoveryStream);
             }
             return midedor;
         };

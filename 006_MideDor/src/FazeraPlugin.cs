@@ -51,7 +51,7 @@ public class FazeraPlugin : Gardalor.IPlugin
 
     public void Initialize(Gardalor.IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDevice(host);
     }
 
@@ -83,15 +83,15 @@ public class FazeraPlugin : Gardalor.IPlugin
             CameraService d = new CameraService(conParam, subParams);
 
             // PTZ substreams reuse a detection substream type from another vendor's model.
-            d.SubStreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.All_PTZSubStreams] = typeof(MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection.iTech_IPe_PTZ_DetectionSubStream);
-            d.SubStreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.FirstH264SubStream] = typeof(FazeraSubStream);
-            d.SubStreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.FirstJPEGSubStream] = typeof(FazeraSubStream);
+            d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.All_PTZSubStreams] = typeof(MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection.iTech_IPe_PTZ_DetectionSubStream);
+            d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.FirstH264SubStream] = typeof(FazeraSubStream);
+            d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.FirstJPEGSubStream] = typeof(FazeraSubStream);
 
             // Second-stream types are mapped only when exactly two substreams are configured.
             if (subParams.Length == 2)
             {
-                d.SubStreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.SecondH264SubStream] = typeof(FazeraSubStream);
-                d.SubStreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.SecondJPEGSubStream] = typeof(FazeraSubStream);
+                d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.SecondH264SubStream] = typeof(FazeraSubStream);
+                d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.SecondJPEGSubStream] = typeof(FazeraSubStream);
             }
 
             return d;

@@ -69,7 +69,7 @@ public class FlirCameraPlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         InitializeDs_2Xxxxxx(host);
         InitializeAx(host);
     }
@@ -99,7 +99,7 @@ public class FlirCameraPlugin : IPlugin
                 // Only the H264 stream type is mapped here, which matches the single flag
                 // registered in the stream entry below.
                 var service = new CameraService(connectionParams, subStreams);
-                service.OptionalStreamTypes[ChannelStreamTypes.LiveAndArchiveVideoH264] = typeof(AxChannel);
+                service.StreamClasses[ChannelStreamTypes.LiveAndArchiveVideoH264] = typeof(AxChannel);
                 service.BuiltInAnalysts[axAnalyst.Id] = typeof(ThermalAlarmAnalyst);
                 return service;
             }
@@ -138,12 +138,12 @@ public class FlirCameraPlugin : IPlugin
             {
                 PtzService = new NexusPtzController(connectionParams)
             };
-            service.OptionalStreamTypes[ChannelStreamTypes.LiveAndArchiveVideoH264] = typeof(RtspSubStream4);
+            service.StreamClasses[ChannelStreamTypes.LiveAndArchiveVideoH264] = typeof(RtspSubStream4);
             // Audio is mapped only when exactly two substreams are given. With one, or with three
             // or more, the connection gets video only.
             if (subStreams.Length == 2)
             {
-                service.OptionalStreamTypes[ChannelStreamTypes.LiveAndArchiveAudio] = typeof(RtspSubStream4);
+                service.StreamClasses[ChannelStreamTypes.LiveAndArchiveAudio] = typeof(RtspSubStream4);
             }
             return service;
         };
@@ -192,7 +192,7 @@ public class FlirCameraPlugin : IPlugin
         var kit = new DiscoveryKit();
         // A device is accepted only if its discovered properties match both the brand pattern and
         // the model pattern.
-        kit.AddTools(new BroadcastDeviceFinder3(), new RegexDeviceVerificator(_FlirRX, _AxRX, RegexVerificationFlags.MatchPropertyValue));
+        kit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(_FlirRX, _AxRX, RegexVerificationFlags.MatchPropertyValue));
         // Default login offered to found devices; the user can override it.
         kit.AuthInformation = new NetworkCredential("admin", "admin");
         return kit;
@@ -201,7 +201,7 @@ public class FlirCameraPlugin : IPlugin
     private DiscoveryKit _GetDs_2XxxxxxDiscoveryKit()
     {
         var kit = new DiscoveryKit();
-        kit.AddTools(new BroadcastDeviceFinder3(), new RegexDeviceVerificator(_FlirRX, _Ds_XxxxRX, RegexVerificationFlags.MatchPropertyValue));
+        kit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(_FlirRX, _Ds_XxxxRX, RegexVerificationFlags.MatchPropertyValue));
         kit.AuthInformation = new NetworkCredential("admin", "admin");
         return kit;
     }

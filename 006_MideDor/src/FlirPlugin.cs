@@ -106,7 +106,7 @@ public class FlirPlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterPCamDSeriesDevice(host);
         RegisterPCamAxDevice(host);

@@ -75,7 +75,7 @@ public class FoscamDevicePlugin : IPlugin
     {
         // Set before device registration so the log manager is in place before any camera created
         // through the registered types can log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterDeviceTypes(host);
 

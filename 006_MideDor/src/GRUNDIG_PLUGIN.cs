@@ -51,7 +51,7 @@ public class GRUNDIG_PLUGIN : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterGrundigDevTypes(host);
     }
 
@@ -73,15 +73,15 @@ public class GRUNDIG_PLUGIN : IPlugin
         {
             var mideDor = new CameraService(conParam, subParams);
 
-            mideDor._ChannelToProviderMap[ChannelStreamTypes.MJPEG] = typeof(CameraStreamProvider3);
+            mideDor.StreamClasses[ChannelStreamTypes.MJPEG] = typeof(CameraStreamProvider3);
             // Count() and Length give the same result on an array; both second-rate channels are
             // mapped only for exactly two sub-parameter sets.
-            if (subParams.Count() == 2) mideDor._ChannelToProviderMap[ChannelStreamTypes.MJPEG_Rate2] = typeof(CameraStreamProvider3);
+            if (subParams.Count() == 2) mideDor.StreamClasses[ChannelStreamTypes.MJPEG_Rate2] = typeof(CameraStreamProvider3);
 
             // The snapshot channel is mapped alongside MJPEG, though the registered stream types
             // list only MJPEG and MJPEG_Rate2.
-            mideDor._ChannelToProviderMap[ChannelStreamTypes.JPEG_SNAP] = typeof(CameraStreamProvider3);
-            if (subParams.Length == 2) mideDor._ChannelToProviderMap[ChannelStreamTypes.JPEG_SNAP_Rate2] = typeof(CameraStreamProvider3);
+            mideDor.StreamClasses[ChannelStreamTypes.JPEG_SNAP] = typeof(CameraStreamProvider3);
+            if (subParams.Length == 2) mideDor.StreamClasses[ChannelStreamTypes.JPEG_SNAP_Rate2] = typeof(CameraStreamProvider3);
 
             return mideDor;
         };

@@ -188,7 +188,7 @@ public class GallaDorPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterIrIp2Device(host);
         RegisterSimpleIpDevice(host);
     }

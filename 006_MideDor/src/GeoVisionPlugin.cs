@@ -138,14 +138,14 @@ public class GeoVisionPlugin : IPlugin {
                 PtzController = new OnvifPtzController(connParameters, false)
             };
 
-            ptzDevice.SubStreamProviders [ChannelStreamTypes.ChannelMainStream] = typeof( PsiaRtspFrameProvider );
-            ptzDevice.SubStreamProviders [ChannelStreamTypes.MJpegMainStrm    ] = typeof( PsiaRtspFrameProvider );
+            ptzDevice.StreamClasses [ChannelStreamTypes.ChannelMainStream] = typeof( PsiaRtspFrameProvider );
+            ptzDevice.StreamClasses [ChannelStreamTypes.MJpegMainStrm    ] = typeof( PsiaRtspFrameProvider );
             
             // The sub-stream providers are mapped only when two stream parameter sets are
             // supplied; with one set, only the main streams have providers.
             if( subStreamsParameters.Length == 2 ) {
-                ptzDevice.SubStreamProviders [ChannelStreamTypes.ChannelSub1Stream] = typeof( PsiaRtspFrameProvider );
-                ptzDevice.SubStreamProviders [ChannelStreamTypes.MJpegSub1Strm    ] = typeof( PsiaRtspFrameProvider );
+                ptzDevice.StreamClasses [ChannelStreamTypes.ChannelSub1Stream] = typeof( PsiaRtspFrameProvider );
+                ptzDevice.StreamClasses [ChannelStreamTypes.MJpegSub1Strm    ] = typeof( PsiaRtspFrameProvider );
             }
 
             return ptzDevice;
@@ -203,8 +203,8 @@ public class GeoVisionPlugin : IPlugin {
         devType.GetCameraService = ( conParam, subParams ) => {
             CameraService gvDev = new CameraService( conParam, subParams );
             // The I/O stream and the main stream use the same substream type.
-            gvDev.SubStreamProviders[ChannelStreamTypes.IoStream         ] = typeof( GVIOBox_Substream );
-            gvDev.SubStreamProviders[ChannelStreamTypes.ChannelMainStream] = typeof( GVIOBox_Substream );
+            gvDev.StreamClasses[ChannelStreamTypes.IoStream         ] = typeof( GVIOBox_Substream );
+            gvDev.StreamClasses[ChannelStreamTypes.ChannelMainStream] = typeof( GVIOBox_Substream );
             return gvDev;
         };
 
@@ -264,7 +264,7 @@ public class GeoVisionPlugin : IPlugin {
     {
         // The logger is set before any registration, so log calls made while registering reach the
         // host's log manager.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         // The four families are registered one after another, and each registers its own dev type
         // before that type's streams.
@@ -302,31 +302,31 @@ public class GeoVisionPlugin : IPlugin {
             };
 
             // Motion events come from a separate TCP provider, whatever format the video uses.
-            ret.SubStreamProviders [ChannelStreamTypes.ChannelEventsStream] = typeof( TcpMotionProvider );
+            ret.StreamClasses [ChannelStreamTypes.ChannelEventsStream] = typeof( TcpMotionProvider );
 
             // subParams has to hold at least one entry. If the first format is neither MJPEG nor
             // H.264, the main stream keys get no provider.
             if ( subParams[0].StreamFormat == VideoStreamFormats.MotionJPEG ) {
-                ret.SubStreamProviders [ChannelStreamTypes.ChannelMainStream] = typeof( JpegFrameProvider );
+                ret.StreamClasses [ChannelStreamTypes.ChannelMainStream] = typeof( JpegFrameProvider );
                 // The MJPEG main key takes the same provider as the main stream, so both names
                 // resolve to a single decoder.
-                ret.SubStreamProviders [ChannelStreamTypes.MJpegMainStrm    ] = typeof( JpegFrameProvider );
+                ret.StreamClasses [ChannelStreamTypes.MJpegMainStrm    ] = typeof( JpegFrameProvider );
 
             } else if ( subParams[0].StreamFormat == VideoStreamFormats.H264 ) {
-                ret.SubStreamProviders [ChannelStreamTypes.ChannelMainStream] = typeof( H264FrameProvider5 );
-                ret.SubStreamProviders [ChannelStreamTypes.MJpegMainStrm    ] = typeof( H264FrameProvider5 );
+                ret.StreamClasses [ChannelStreamTypes.ChannelMainStream] = typeof( H264FrameProvider5 );
+                ret.StreamClasses [ChannelStreamTypes.MJpegMainStrm    ] = typeof( H264FrameProvider5 );
             }
 
             // A second parameter set is optional. The sub stream is mapped from its own format,
             // which can differ from the main stream's format.
             if ( subParams.Length == 2 ) {
                 if ( subParams[1].StreamFormat == VideoStreamFormats.MotionJPEG ) {
-                    ret.SubStreamProviders [ChannelStreamTypes.ChannelSub1Stream] = typeof( JpegFrameProvider );
-                    ret.SubStreamProviders [ChannelStreamTypes.MJpegSub1Strm    ] = typeof( JpegFrameProvider );
+                    ret.StreamClasses [ChannelStreamTypes.ChannelSub1Stream] = typeof( JpegFrameProvider );
+                    ret.StreamClasses [ChannelStreamTypes.MJpegSub1Strm    ] = typeof( JpegFrameProvider );
 
                 } else if ( subParams[1].StreamFormat == VideoStreamFormats.H264 ) {
-                    ret.SubStreamProviders [ChannelStreamTypes.ChannelSub1Stream] = typeof( H264FrameProvider5 );
-                    ret.SubStreamProviders [ChannelStreamTypes.MJpegSub1Strm    ] = typeof( H264FrameProvider5 );
+                    ret.StreamClasses [ChannelStreamTypes.ChannelSub1Stream] = typeof( H264FrameProvider5 );
+                    ret.StreamClasses [ChannelStreamTypes.MJpegSub1Strm    ] = typeof( H264FrameProvider5 );
                 }
             }
 

@@ -58,18 +58,18 @@ public class GnsPlugin : IPlugin
 		{
 			var cameraService = new CameraService(con, subs);
 
-			cameraService.subStreamsByType[ChannelStreamTypes.Detection_Data] = typeof(GNS_A_Series_DetectionSubStream);
-			cameraService.subStreamsByType[ChannelStreamTypes.PTZ] = typeof(ASeriesAuxStream);
-			cameraService.subStreamsByType[ChannelStreamTypes.MainStream] = typeof(ASeriesVideoSubStream);
-			cameraService.subStreamsByType[ChannelStreamTypes.MainStream_WithPTS] = typeof(ASeriesVideoSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.Detection_Data] = typeof(GNS_A_Series_DetectionSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.PTZ] = typeof(ASeriesAuxStream);
+			cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(ASeriesVideoSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(ASeriesVideoSubStream);
 
 			// A second sub-stream entry enables the additional-stream handlers. With one entry
 			// only the main stream is mapped. With more than two, no additional-stream handler is
 			// mapped at all.
 			if (subs.Length == 2)
 			{
-				cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream] = typeof(ASeriesVideoSubStream);
-				cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(ASeriesVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(ASeriesVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(ASeriesVideoSubStream);
 			}
 
 			return cameraService;
@@ -112,17 +112,17 @@ public class GnsPlugin : IPlugin
 
 			cameraService.eventSource = new BSeriesEventSource(con);
 
-			cameraService.subStreamsByType[ChannelStreamTypes.Alarm] = typeof(GNS_B_Series_AlarmSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.Alarm] = typeof(GNS_B_Series_AlarmSubStream);
 			// Alarm and detection data are both served by the same handler type on this series.
-			cameraService.subStreamsByType[ChannelStreamTypes.Detection_Data] = typeof(GNS_B_Series_AlarmSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.Detection_Data] = typeof(GNS_B_Series_AlarmSubStream);
 
-			cameraService.subStreamsByType[ChannelStreamTypes.MainStream_WithPTS] = typeof(BSeriesVideoSubStream);
-			cameraService.subStreamsByType[ChannelStreamTypes.MainStream] = typeof(BSeriesVideoSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(BSeriesVideoSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(BSeriesVideoSubStream);
 
 			if (subs.Length == 2)
 			{
-				cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(BSeriesVideoSubStream);
-				cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream] = typeof(BSeriesVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(BSeriesVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(BSeriesVideoSubStream);
 			}
 
 			return cameraService;
@@ -163,26 +163,26 @@ public class GnsPlugin : IPlugin
 			var cameraService = new CameraService(cp, subs);
 
 			cameraService.monitor = new C1201LEventSource(cp);
-			cameraService.subStreamsByType[ChannelStreamTypes.Alarm] = typeof(GNS_C1201L_AlarmSubStream); //General alarm stream
-			cameraService.subStreamsByType[ChannelStreamTypes.Detection_Data] = typeof(VideoFormatStreamProvider);
-			cameraService.subStreamsByType[ChannelStreamTypes.PTZ] = typeof(C1201LPtzSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.Alarm] = typeof(GNS_C1201L_AlarmSubStream); //General alarm stream
+			cameraService.StreamClasses[ChannelStreamTypes.Detection_Data] = typeof(VideoFormatStreamProvider);
+			cameraService.StreamClasses[ChannelStreamTypes.PTZ] = typeof(C1201LPtzSubStream);
 
 			// subs[0] must exist, so an empty array throws here. If the format is none of the
 			// three checked, no main-stream handler is mapped.
 			if (subs[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				cameraService.subStreamsByType[ChannelStreamTypes.MainStream] = typeof(VideoFormatStreamProvider);
-				cameraService.subStreamsByType[ChannelStreamTypes.MainStream_WithPTS] = typeof(AudioStreamProvider5);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(VideoFormatStreamProvider);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(AudioStreamProvider5);
 			}
 			else if (subs[0].StreamFormat == VideoStreamFormats.H264_AnyResolution)
 			{
-				cameraService.subStreamsByType[ChannelStreamTypes.MainStream] = typeof(VideoFormatStreamProvider);
-				cameraService.subStreamsByType[ChannelStreamTypes.MainStream_WithPTS] = typeof(AudioStreamProvider5);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(VideoFormatStreamProvider);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(AudioStreamProvider5);
 			}
 			else if (subs[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				cameraService.subStreamsByType[ChannelStreamTypes.MainStream] = typeof(VideoFormatStreamProvider);
-				cameraService.subStreamsByType[ChannelStreamTypes.MainStream_WithPTS] = typeof(AudioStreamProvider5);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(VideoFormatStreamProvider);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(AudioStreamProvider5);
 			}
 
 			// The additional stream is read from subs[1] only when exactly two entries are given.
@@ -191,18 +191,18 @@ public class GnsPlugin : IPlugin
 			{
 				if (subs[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream] = typeof(VideoFormatStreamProvider);
-					cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(AudioStreamProvider5);
+					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(VideoFormatStreamProvider);
+					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(AudioStreamProvider5);
 				}
 				else if (subs[1].StreamFormat == VideoStreamFormats.H264_AnyResolution)
 				{
-					cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream] = typeof(VideoFormatStreamProvider);
-					cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(AudioStreamProvider5);
+					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(VideoFormatStreamProvider);
+					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(AudioStreamProvider5);
 				}
 				else if (subs[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream] = typeof(VideoFormatStreamProvider);
-					cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(AudioStreamProvider5);
+					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(VideoFormatStreamProvider);
+					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(AudioStreamProvider5);
 				}
 			}
 			return cameraService;
@@ -239,7 +239,7 @@ public class GnsPlugin : IPlugin
 		var gnsKit = new SingleFinderDiscoveryKit(new GnsDeviceFinder(), new KeyedRegexVerificator(C3203LE_MachineExp, "GnsDiscoveryResponseKey", Gns_C_Series_Priority.C3203LE_1), new NetworkCredential("admin", "admin"));
 		// A broadcast reply is accepted only if it contains the literal text "GNS-C3203LE". Unlike
 		// the keyed check, this takes no other separator and ignores no case.
-		gnsKit.AddTools(new BroadcastDeviceFinder3(), new RegexDeviceVerificator(new Regex(String.Empty), new Regex(@"GNS-C3203LE"), RegexVerificationFlags.None));
+		gnsKit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(new Regex(String.Empty), new Regex(@"GNS-C3203LE"), RegexVerificationFlags.None));
 
 		return gnsKit;
 	}
@@ -253,7 +253,7 @@ public class GnsPlugin : IPlugin
 		discoveryKit.AddTools(new GnsDeviceFinder(), new KeyedRegexVerificator(C1201L_MachineExp, "GnsDiscoveryResponseKey", Gns_C_Series_Priority.C1201L_0));
 		// A broadcast reply must match the brand name, case ignored, and the model pattern shared
 		// with the keyed check.
-		discoveryKit.AddTools(new BroadcastDeviceFinder3(), new RegexDeviceVerificator(new Regex(BrandName, RegexOptions.IgnoreCase), C1201L_MachineExp, RegexVerificationFlags.None));
+		discoveryKit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(new Regex(BrandName, RegexOptions.IgnoreCase), C1201L_MachineExp, RegexVerificationFlags.None));
 
 		return discoveryKit;
 	}
@@ -278,43 +278,43 @@ public class GnsPlugin : IPlugin
 
 			cameraService.monitor = new C3203LeEventSource(cp);
 
-			cameraService.subStreamsByType[ChannelStreamTypes.Alarm] = typeof(GNS_C3203LE_AlarmSubStream);
-			cameraService.subStreamsByType[ChannelStreamTypes.Detection_Data] = typeof(GNS_C3203LE_DetectionSubStream); 
+			cameraService.StreamClasses[ChannelStreamTypes.Alarm] = typeof(GNS_C3203LE_AlarmSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.Detection_Data] = typeof(GNS_C3203LE_DetectionSubStream); 
 
 			// The same mapping follows for each of the three formats. A format outside them leaves
 			// the main stream without a handler.
 			if (subs[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				cameraService.subStreamsByType[ChannelStreamTypes.MainStream] = typeof(C3203LeVideoSubStream);
-				cameraService.subStreamsByType[ChannelStreamTypes.MainStream_WithPTS] = typeof(C3203LeVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(C3203LeVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(C3203LeVideoSubStream);
 			}
 			else if (subs[0].StreamFormat == VideoStreamFormats.H264_AnyResolution)
 			{
-				cameraService.subStreamsByType[ChannelStreamTypes.MainStream] = typeof(C3203LeVideoSubStream);
-				cameraService.subStreamsByType[ChannelStreamTypes.MainStream_WithPTS] = typeof(C3203LeVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(C3203LeVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(C3203LeVideoSubStream);
 			}
 			else if (subs[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				cameraService.subStreamsByType[ChannelStreamTypes.MainStream] = typeof(C3203LeVideoSubStream);
-				cameraService.subStreamsByType[ChannelStreamTypes.MainStream_WithPTS] = typeof(C3203LeVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(C3203LeVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(C3203LeVideoSubStream);
 			}
 
 			if (subs.Length == 2)
 			{
 				if (subs[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream] = typeof(C3203LeVideoSubStream);
-					cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(C3203LeVideoSubStream);
+					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(C3203LeVideoSubStream);
+					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(C3203LeVideoSubStream);
 				}
 				else if (subs[1].StreamFormat == VideoStreamFormats.H264_AnyResolution)
 				{
-					cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream] = typeof(C3203LeVideoSubStream);
-					cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(C3203LeVideoSubStream);
+					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(C3203LeVideoSubStream);
+					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(C3203LeVideoSubStream);
 				}
 				else if (subs[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream] = typeof(C3203LeVideoSubStream);
-					cameraService.subStreamsByType[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(C3203LeVideoSubStream);
+					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(C3203LeVideoSubStream);
+					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(C3203LeVideoSubStream);
 				}
 			}
 				
@@ -377,7 +377,7 @@ public class GnsPlugin : IPlugin
 	public void Initialize(IPluginHost host)
 	{
 		// The cameras log manager is assigned before any device type is registered.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 
 		// Each Init_ call registers one device type followed by its media stream formats.
 		Init_C1201LType(host);

@@ -62,7 +62,7 @@ class HanwhaWiseNetPlugin : IPlugin
 	#region Initialize
 	public void Initialize(IPluginHost host)
 	{
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 
 		RegisterWiseNet(host);
 	}
@@ -106,16 +106,16 @@ class HanwhaWiseNetPlugin : IPlugin
 
 				// Main and I-frame-only main streams share one source type; the resolver picks the
 				// profile.
-				cameraService.ConstructorsMap[ChannelStreamTypes.MainStream] = typeof(WiseNetStreamSource);
-				cameraService.ConstructorsMap[ChannelStreamTypes.MainStreamIframeOnly] = typeof(WiseNetStreamSource);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(WiseNetStreamSource);
+				cameraService.StreamClasses[ChannelStreamTypes.MainStreamIframeOnly] = typeof(WiseNetStreamSource);
 
-				cameraService.ConstructorsMap[ChannelStreamTypes.DetectionStream] = typeof(MideDor.DevCon.Hanwha.Models.WiseNet.Detection.Hanwha_WiseNet_DetectionSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.DetectionStream] = typeof(MideDor.DevCon.Hanwha.Models.WiseNet.Detection.Hanwha_WiseNet_DetectionSubStream);
 
 				// Sub-stream sources are mapped only when two stream parameter sets are supplied.
 				if (subParams.Length == 2)
 				{
-					cameraService.ConstructorsMap[ChannelStreamTypes.SubStream]	= typeof(WiseNetStreamSource);
-					cameraService.ConstructorsMap[ChannelStreamTypes.SubStreamIframeOnly] = typeof(WiseNetStreamSource);
+					cameraService.StreamClasses[ChannelStreamTypes.SubStream]	= typeof(WiseNetStreamSource);
+					cameraService.StreamClasses[ChannelStreamTypes.SubStreamIframeOnly] = typeof(WiseNetStreamSource);
 				}
 
 				return cameraService;

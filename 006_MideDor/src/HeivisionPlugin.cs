@@ -37,7 +37,7 @@ public class HeivisionPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterDeviceType(host);
     }
@@ -63,7 +63,7 @@ public class HeivisionPlugin : IPlugin
 				// Only an MPEG-4 first sub-stream gets the custom provider for the secondary
 				// stream; other formats keep the service defaults.
 				if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
-                    f.ProviderTypes[ChannelStreamTypes.Sub] = typeof(CameraStreamProvider6);
+                    f.StreamClasses[ChannelStreamTypes.Sub] = typeof(CameraStreamProvider6);
 
 				return f;
 			};

@@ -55,7 +55,7 @@ public class HilloPlugin : IPlugin
     {
         // The log manager has to be assigned before registration so that any logging during it
         // goes to the host.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDeviceType_Hillo(host);
     }
 }

@@ -63,7 +63,7 @@ public class IQinVisionPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDevice(host);
     }
     private void RegisterDevice(IPluginHost devMan)
@@ -84,7 +84,7 @@ public class IQinVisionPlugin : IPlugin
             // constructor is set and the service has no main channel.
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                camServ.ChannelConstructors[ChannelStreamTypes.Main] = typeof(SnapshotSubStream);
+                camServ.StreamClasses[ChannelStreamTypes.Main] = typeof(SnapshotSubStream);
             }
 
             return camServ;

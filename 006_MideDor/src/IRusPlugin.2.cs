@@ -61,7 +61,7 @@ internal class IRusPlugin : IPlugin
         // Matches "irus-ip" followed by at least one digit, anywhere in the model name, in any
         // case.
         regex = new Regex(@"irus-ip\d+", RegexOptions.IgnoreCase);
-        verificator = new RegexDeviceVerificator(null, regex, RegexVerificationFlags.None);
+        verificator = new RegexVerificator(null, regex, RegexVerificationFlags.None);
         finder = new IsapiDeviceFinder();
         finder = new ModelNameCorrector(finder, verificator, null);
 
@@ -80,7 +80,7 @@ internal class IRusPlugin : IPlugin
         // Matches "irus-nvr" followed by digits, so camera and recorder names fall to separate
         // types.
         regex = new Regex(@"irus-nvr\d+", RegexOptions.IgnoreCase);
-        verificator = new RegexDeviceVerificator(null, regex, RegexVerificationFlags.None);
+        verificator = new RegexVerificator(null, regex, RegexVerificationFlags.None);
         finder = new IsapiDeviceFinder();
         finder = new ModelNameCorrector(finder, verificator, null);
 

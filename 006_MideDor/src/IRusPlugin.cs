@@ -62,7 +62,7 @@ internal class IRusPlugin : Gardalor.IPlugin {
         var verificatorRegex = new Regex("irus-ip\\d+", RegexOptions.IgnoreCase);
         // Only devices whose reported model matches "irus-ip" followed by digits, ignoring case,
         // are accepted as cameras.
-        var verificator = new RegexDeviceVerificator(null, verificatorRegex, RegexVerificationFlags.None);
+        var verificator = new RegexVerificator(null, verificatorRegex, RegexVerificationFlags.None);
 
         var finder = new IsapiDeviceFinder();
 
@@ -84,7 +84,7 @@ internal class IRusPlugin : Gardalor.IPlugin {
         var verificatorRegex = new Regex("irus-nvr\\d+", RegexOptions.IgnoreCase);
         // Recorders match "irus-nvr" followed by digits, so camera and recorder discovery do not
         // accept each other's devices.
-        var verificator = new RegexDeviceVerificator(null, verificatorRegex, RegexVerificationFlags.None);
+        var verificator = new RegexVerificator(null, verificatorRegex, RegexVerificationFlags.None);
 
         var finder = new IsapiDeviceFinder();
 

@@ -351,7 +351,7 @@ public class UmbrellaPlugin : IPlugin {
   public void Initialize (IPluginHost host) {
     // The log manager is assigned before registration so that code created during and after
     // registration writes to the host's camera log.
-    Logger.CamerasLogManager = host.GetCamerasLogManager();
+    LogFacade.LogManager = host.GetCamerasLogManager();
     RegisterUmbrellaDevice(host);
   }
 

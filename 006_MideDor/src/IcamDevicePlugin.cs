@@ -82,16 +82,16 @@ public class IcamDevicePlugin : IPlugin
         {
             var service = new CameraService(conParam, subParams);
 
-            service.StreamHandlerTypes[ChannelStreamTypes.MotionDetection] = typeof(iCam_S2_DetectionSubStream);
-            service.StreamHandlerTypes[ChannelStreamTypes.TamperDetection] = typeof(iCam_S2_DetectionSubStream);
-            service.StreamHandlerTypes[ChannelStreamTypes.AudioDetection] = typeof(iCam_S2_DetectionSubStream);
-            service.StreamHandlerTypes[ChannelStreamTypes.Main] = typeof(StreamFrameProvider);
-            service.StreamHandlerTypes[ChannelStreamTypes.Substream1] = typeof(StreamFrameProvider);
+            service.StreamClasses[ChannelStreamTypes.MotionDetection] = typeof(iCam_S2_DetectionSubStream);
+            service.StreamClasses[ChannelStreamTypes.TamperDetection] = typeof(iCam_S2_DetectionSubStream);
+            service.StreamClasses[ChannelStreamTypes.AudioDetection] = typeof(iCam_S2_DetectionSubStream);
+            service.StreamClasses[ChannelStreamTypes.Main] = typeof(StreamFrameProvider);
+            service.StreamClasses[ChannelStreamTypes.Substream1] = typeof(StreamFrameProvider);
 
             if (subParams.Length == 2)
             {
-                service.StreamHandlerTypes[ChannelStreamTypes.Substream2] = typeof(StreamFrameProvider);
-                service.StreamHandlerTypes[ChannelStreamTypes.Substream3] = typeof(StreamFrameProvider);
+                service.StreamClasses[ChannelStreamTypes.Substream2] = typeof(StreamFrameProvider);
+                service.StreamClasses[ChannelStreamTypes.Substream3] = typeof(StreamFrameProvider);
             }
 
             return service;

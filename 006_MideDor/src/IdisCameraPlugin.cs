@@ -184,12 +184,12 @@ public class IdisCameraPlugin : Gardalor.IPlugin
         var d = new Gardalor.IpDevices.Discovery.DiscoveryKit();
         // ONVIF results are checked against the model name only.
         d.AddTools(new OnvifDeviceFinder(),
-                   new RegexDeviceVerificator(ModelNameRegex,
+                   new RegexVerificator(ModelNameRegex,
                                               DeviceNameRegex,
                                               RegexVerificationFlags.ModelOnly));
         // Broadcast results use the same patterns, with flag None instead of ModelOnly.
         d.AddTools(new BroadcastDeviceFinder2(),
-                   new RegexDeviceVerificator(ModelNameRegex,
+                   new RegexVerificator(ModelNameRegex,
                                               DeviceNameRegex,
                                               RegexVerificationFlags.None));
 

@@ -85,8 +85,8 @@ internal class IpCardPlugin : IPlugin
                             new CameraService(conParameters, subParameters);
 
                         // Both alarm and video channels are served by the same sub-stream type.
-                        cameraServiceFactory.SubStreamsGeneratorsByType[ChannelStreamTypes.AlarmChannel] = typeof(IpCardAlarmSubStream);
-                        cameraServiceFactory.SubStreamsGeneratorsByType[ChannelStreamTypes.Video] = typeof(IpCardAlarmSubStream);
+                        cameraServiceFactory.StreamClasses[ChannelStreamTypes.AlarmChannel] = typeof(IpCardAlarmSubStream);
+                        cameraServiceFactory.StreamClasses[ChannelStreamTypes.Video] = typeof(IpCardAlarmSubStream);
                         return cameraServiceFactory;
                     }
             };

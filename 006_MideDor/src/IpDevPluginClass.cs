@@ -73,7 +73,7 @@ public class AmatekPlugin : IPlugin
     {
         // The log manager is set before any registration so that device types created afterwards
         // can log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         _RegisterAcDeviceType(host);
         _RegisterPtzDeviceType(host);
     }

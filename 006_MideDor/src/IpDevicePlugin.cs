@@ -132,7 +132,7 @@ public class IpDevicePlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterIpc(host);
         RegisterIpl(host);
         RegisterIp2(host);

@@ -90,7 +90,7 @@ public class IpDevicePlugin3 : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterL9210Pha(host);
         RegisterT9000A(host);

@@ -76,7 +76,7 @@ public class JvcPlugin: IPlugin {
 	public void Initialize(Gardalor.IPluginHost host) {
 		// Assigned before any device type is registered, so Logger is set before the host can
 		// create a camera service.
-		Logger.CamerasLogManager= host.GetCamerasLogManager();
+		LogFacade.LogManager= host.GetCamerasLogManager();
 		RegisterDeviceTypes(host);
     }
     

@@ -95,7 +95,7 @@ public class KedacomPlugin : IPlugin
 
                 discoveryKit.AddTools(
                     new BroadcastDeviceFinder(),
-                    new RegexDeviceVerificator(BrandRegex, ModelRegex, RegexVerificationFlags.None)
+                    new RegexVerificator(BrandRegex, ModelRegex, RegexVerificationFlags.None)
                 );
 
                 return discoveryKit;

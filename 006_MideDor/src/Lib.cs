@@ -61,19 +61,19 @@ public class IdisDevicePlugin : IPlugin
       pRegInfo.GetCameraService = (conParam, subParams) =>
       {
         CameraService pCamera = new CameraService(conParam, subParams);
-        pCamera.SubStreamItems[ChannelStreamTypes.Snapshot] = typeof(SnapshotStream);
-        pCamera.SubStreamItems[ChannelStreamTypes.MainVideo] = typeof(Mfd10RtspStreamProvider);
-        pCamera.SubStreamItems[ChannelStreamTypes.MainSound] = typeof(Mfd10RtspStreamProvider);
-        pCamera.SubStreamItems[ChannelStreamTypes.Metadata] = typeof(Mfd10RtspStreamProvider);
+        pCamera.StreamClasses[ChannelStreamTypes.Snapshot] = typeof(SnapshotStream);
+        pCamera.StreamClasses[ChannelStreamTypes.MainVideo] = typeof(Mfd10RtspStreamProvider);
+        pCamera.StreamClasses[ChannelStreamTypes.MainSound] = typeof(Mfd10RtspStreamProvider);
+        pCamera.StreamClasses[ChannelStreamTypes.Metadata] = typeof(Mfd10RtspStreamProvider);
 
         // The alternative video and sound streams are registered only when exactly two sub-stream
         // parameter sets are passed, so a single-stream setup gets no alternative entries.
         if (subParams.Length == 2)
         {
-          pCamera.SubStreamItems[ChannelStreamTypes.AlternativeVideo] =
+          pCamera.StreamClasses[ChannelStreamTypes.AlternativeVideo] =
             typeof(Mfd10RtspStreamProvider);
 
-          pCamera.SubStreamItems[ChannelStreamTypes.AlternativeSound] =
+          pCamera.StreamClasses[ChannelStreamTypes.AlternativeSound] =
             typeof(Mfd10RtspStreamProvider);
         }
         return pCamera;
@@ -173,8 +173,8 @@ public class IdisDevicePlugin : IPlugin
     DiscoveryKit discoveryKit = new DiscoveryKit();
     // The first finder accepts a device on its model name only. The HTTP finder checks with the
     // flags set to None, using both patterns.
-    discoveryKit.AddTools(new DeviceFinder(), new RegexDeviceVerificator(_modelNameRegex, _modelDescriptionRegex, RegexVerificationFlags.ModelOnly));
-    discoveryKit.AddTools(new HttpDeviceFinder(), new RegexDeviceVerificator(_modelNameRegex, _modelDescriptionRegex, RegexVerificationFlags.None));
+    discoveryKit.AddTools(new DeviceFinder(), new RegexVerificator(_modelNameRegex, _modelDescriptionRegex, RegexVerificationFlags.ModelOnly));
+    discoveryKit.AddTools(new HttpDeviceFinder(), new RegexVerificator(_modelNameRegex, _modelDescriptionRegex, RegexVerificationFlags.None));
     // Discovery probes found devices with this credential.
     discoveryKit.AuthInformation = new NetworkCredential("admin", "");
     return discoveryKit;

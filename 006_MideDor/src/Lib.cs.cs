@@ -67,12 +67,12 @@ public class IpCamDevicePlugin : IPlugin
                   CameraService pCamera = new CameraService(conParam, subParams);
                   // Metadata is served by the detection sub-stream, and video is served by
                   // PrimarySubStream.
-                  pCamera.SubStreamItems[ChannelStreamTypes.Metadata] = typeof(MideDor.DevCon.AK.Detection.AK_DetectionSubStream);
-                  pCamera.SubStreamItems[ChannelStreamTypes.MainVideo] = typeof(PrimarySubStream);
+                  pCamera.StreamClasses[ChannelStreamTypes.Metadata] = typeof(MideDor.DevCon.AK.Detection.AK_DetectionSubStream);
+                  pCamera.StreamClasses[ChannelStreamTypes.MainVideo] = typeof(PrimarySubStream);
                   // The alternative video stream is added only when two sub-stream parameter sets
                   // are given.
                   if (subParams.Length == 2)
-                    pCamera.SubStreamItems[ChannelStreamTypes.AlternativeVideo] = typeof(PrimarySubStream);
+                    pCamera.StreamClasses[ChannelStreamTypes.AlternativeVideo] = typeof(PrimarySubStream);
                   return pCamera;
                 };
     host.RegisterDevType(pRegInfo);

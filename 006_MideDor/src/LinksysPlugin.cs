@@ -47,7 +47,7 @@ public class LinksysPlugin : IPlugin
     /// <param name="host">Хост-объект</param>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         
         InitLinksys(host);
 

@@ -143,21 +143,21 @@ public class LogipixPlugin : IPlugin
             };
             // The detection and IO channel types each get their own substream type, unlike the
             // video channels that share one.
-            cs.ROIServices[ChannelStreamTypes.A_ExternalDeviceIO_Protocol] = typeof(Beward_BD_IO_SubStream);
-            cs.ROIServices[ChannelStreamTypes.B_NonStandardDetection_Protocol] = typeof(BewardMacroscopMotionDetectionSubStream);
-            cs.ROIServices[ChannelStreamTypes.H_MotionDetection_Protocol] = typeof(Beward_BD_MotionDetection_SubStream);
+            cs.StreamClasses[ChannelStreamTypes.A_ExternalDeviceIO_Protocol] = typeof(Beward_BD_IO_SubStream);
+            cs.StreamClasses[ChannelStreamTypes.B_NonStandardDetection_Protocol] = typeof(BewardMacroscopMotionDetectionSubStream);
+            cs.StreamClasses[ChannelStreamTypes.H_MotionDetection_Protocol] = typeof(Beward_BD_MotionDetection_SubStream);
 
 
 
 
-            cs.ROIServices[ChannelStreamTypes.MainH264] = typeof(RtspSubStream2);
-            cs.ROIServices[ChannelStreamTypes.MainMjpeg] = typeof(RtspSubStream2);
+            cs.StreamClasses[ChannelStreamTypes.MainH264] = typeof(RtspSubStream2);
+            cs.StreamClasses[ChannelStreamTypes.MainMjpeg] = typeof(RtspSubStream2);
             // The secondary streams are mapped only when exactly two substream parameter sets are
             // given; with one set, or any other count, only the main streams get a handler.
             if (subParams.Length == 2)
             {
-                cs.ROIServices[ChannelStreamTypes.SecH264] = typeof(RtspSubStream2);
-                cs.ROIServices[ChannelStreamTypes.SecMjpeg] = typeof(RtspSubStream2);
+                cs.StreamClasses[ChannelStreamTypes.SecH264] = typeof(RtspSubStream2);
+                cs.StreamClasses[ChannelStreamTypes.SecMjpeg] = typeof(RtspSubStream2);
             }
             return cs;
         };

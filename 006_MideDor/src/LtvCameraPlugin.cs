@@ -179,7 +179,7 @@ public class LtvCameraPlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterDvrHvV1(host);
         RegisterBSeries(host);
@@ -802,7 +802,7 @@ public class LtvCameraPlugin : IPlugin
 
         DiscoveryKit kit = new DiscoveryKit();
         kit.AddTools(new BroadcastDeviceFinder(), new VerificationStrategyBase(MideDor.DevCon.CALLEVEL.Cameras.E_Series_ICDMx_Exxx.Discovery.LtvESeriesPriority.LtvCamESeries));
-        kit.AddTools(new BroadcastDeviceFinder3(), new RegexDeviceVerificator(new Regex("tvtupnp"), new Regex("tvtupnp"), RegexVerificationFlags.TypeMatch));
+        kit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(new Regex("tvtupnp"), new Regex("tvtupnp"), RegexVerificationFlags.TypeMatch));
         kit.AuthInformation = new NetworkCredential("admin", "123456");
 
         // An older type GUID that stays mapped to the E series.
@@ -1224,9 +1224,9 @@ public class LtvCameraPlugin : IPlugin
         // HTTP and broadcast finders share the same verification: type "LTV" and model "LTV CNM"
         // must both match.
         kit.AddTools(new HttpDeviceFinder(),
-            new RegexDeviceVerificator(ltvTypeRegexInvariant, ltvCnmModelRegex, RegexVerificationFlags.TotalMatch));
+            new RegexVerificator(ltvTypeRegexInvariant, ltvCnmModelRegex, RegexVerificationFlags.TotalMatch));
         kit.AddTools(new BroadcastDeviceFinder3(),
-            new RegexDeviceVerificator(ltvTypeRegexInvariant, ltvCnmModelRegex, RegexVerificationFlags.TotalMatch));
+            new RegexVerificator(ltvTypeRegexInvariant, ltvCnmModelRegex, RegexVerificationFlags.TotalMatch));
         kit.AuthInformation = new NetworkCredential("admin", "12345");
 
         return kit;
@@ -1261,9 +1261,9 @@ public class LtvCameraPlugin : IPlugin
         // UPnP and ONVIF results need both a type word from upnpTypeRegex and a model matching
         // ltvModelRegex.
         kit.AddTools(new BroadcastDeviceFinder3(),
-            new RegexDeviceVerificator(upnpTypeRegex, ltvModelRegex, RegexVerificationFlags.TotalMatch));
+            new RegexVerificator(upnpTypeRegex, ltvModelRegex, RegexVerificationFlags.TotalMatch));
         kit.AddTools(new OnvifDeviceFinder(),
-            new RegexDeviceVerificator(upnpTypeRegex, ltvModelRegex, RegexVerificationFlags.TotalMatch));
+            new RegexVerificator(upnpTypeRegex, ltvModelRegex, RegexVerificationFlags.TotalMatch));
         kit.AuthInformation = new NetworkCredential("admin", "123456");
 
         return kit;

@@ -58,7 +58,7 @@ public class MacroscopCaldabexPlugin : Gardalor.IPlugin
   /// </summary>
   public void Initialize(Gardalor.IPluginHost host)
   {
-    Logger.CamerasLogManager = host.GetCamerasLogManager();
+    LogFacade.LogManager = host.GetCamerasLogManager();
 
     RegisterDeviceTypes(host);
   }

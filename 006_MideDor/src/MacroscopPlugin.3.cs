@@ -85,12 +85,12 @@ public class MacroscopPlugin : IPlugin
       ((conParam, subParams) =>
         {
           CameraService returnService = new CameraService(conParam, subParams);
-          returnService.SubStreamWorkerTypes[ChannelStreamTypes.Major] = typeof(RtspStreamProvider2);
+          returnService.StreamClasses[ChannelStreamTypes.Major] = typeof(RtspStreamProvider2);
           // A minor stream worker is attached only when exactly two sub-stream parameters are
           // given; otherwise only the major stream runs.
           if (subParams.Length == 2)
           {
-            returnService.SubStreamWorkerTypes[ChannelStreamTypes.Minor] = typeof(RtspStreamProvider2);
+            returnService.StreamClasses[ChannelStreamTypes.Minor] = typeof(RtspStreamProvider2);
           }
           return returnService;
         });

@@ -94,7 +94,7 @@ public class MacroscopPlugin : IPlugin {
 
 	public void Initialize(IPluginHost host) {
 		// Set first so logging during registration goes to the host's camera log manager.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		RegisterSeriesModel(host);
 		RegisterWdrModel(host);
 		RegisterPtzModel(host);

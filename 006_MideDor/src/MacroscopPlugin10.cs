@@ -54,7 +54,7 @@ public class MacroscopPlugin10 : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterDeviceType(host);
     }

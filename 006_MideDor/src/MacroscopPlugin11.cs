@@ -120,7 +120,7 @@ public class MacroscopPlugin11 : IPlugin
     {
         // Assigned before any registration, so every object the registrations create afterwards
         // can use the cameras log manager.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterSSeries(host);
 

@@ -111,7 +111,7 @@ public class MacroscopPlugin12 : IPlugin
     /// <param name="host">Хост устройства (сервер Macroscop)</param>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDevice(host);
     }
 
@@ -136,12 +136,12 @@ public class MacroscopPlugin12 : IPlugin
         devInfo.GetCameraService = new GetCameraServiceDelegate((conParam, subParams) =>
         {
             var camServ = new CameraService(conParam, subParams);
-            camServ.ChannelConstructors[ChannelStreamTypes.Main] = typeof(UdpVideoStream);
+            camServ.StreamClasses[ChannelStreamTypes.Main] = typeof(UdpVideoStream);
 
             // The additional channel is created only when exactly two sub stream parameter sets
             // are given; otherwise only the main channel is created.
             if (subParams.Length == 2)
-                camServ.ChannelConstructors[ChannelStreamTypes.Additional] = typeof(UdpVideoStream);
+                camServ.StreamClasses[ChannelStreamTypes.Additional] = typeof(UdpVideoStream);
 
             return camServ;
         });

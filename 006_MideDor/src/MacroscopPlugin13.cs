@@ -54,7 +54,7 @@ public class MacroscopPlugin13 : IPlugin
     /// <param name="host">Контейнер с методами авторизации</param>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         // Registration order follows the calls here; each method registers the device type before
         // its media stream info.
         RegisterDevType_0(host);
@@ -79,12 +79,12 @@ public class MacroscopPlugin13 : IPlugin
         regInfo.GetCameraService = (conParam, subParams) =>
             {
                 CameraService cam = new CameraService(conParam, subParams);
-                cam._StreamTypeToVideoDecoderTypeMap[ChannelStreamTypes.Main] = typeof(MjpegStreamHandler);
+                cam.StreamClasses[ChannelStreamTypes.Main] = typeof(MjpegStreamHandler);
                 // With one substream only Main is mapped; with two, Extra gets the same MJPEG
                 // handler.
                 if (subParams.Length == 2)
                 {
-                    cam._StreamTypeToVideoDecoderTypeMap[ChannelStreamTypes.Extra] = typeof(MjpegStreamHandler);
+                    cam.StreamClasses[ChannelStreamTypes.Extra] = typeof(MjpegStreamHandler);
                 }
                 return cam;
             };
@@ -123,7 +123,7 @@ public class MacroscopPlugin13 : IPlugin
             // substream. Only when it is MJPEG is Main mapped to the MPEG-4 handler.
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam._StreamTypeToVideoDecoderTypeMap[ChannelStreamTypes.Main] = typeof(Mpeg4StreamHandler);
+                cam.StreamClasses[ChannelStreamTypes.Main] = typeof(Mpeg4StreamHandler);
             }
             return cam;
         };

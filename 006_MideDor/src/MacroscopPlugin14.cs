@@ -78,7 +78,7 @@ public class MacroscopPlugin14 : IPlugin
 	{
 		// The log manager is set before any model is registered, so logging in the registrars has
 		// a target.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		RegisterModel4031(host);
 		RegisterModel4151(host);
 		RegisterModel23xxx(host);

@@ -97,7 +97,7 @@ public class MacroscopPlugin15 : Gardalor.IPlugin
 
         // Must be set before device registration so that loggers used by created services already
         // have a log manager.
-        Logger.CamerasLogManager = cameraLogManager;
+        LogFacade.LogManager = cameraLogManager;
 
         RegisterDevice_Macroscop(host);
 
@@ -137,11 +137,11 @@ public class MacroscopPlugin15 : Gardalor.IPlugin
             cameraServiceProvider._archiveFrameProviderServiceFactory = new ArchiveFragmentProvider2(conParam, subParams);
 
             //Определение типов потоков и передачи их классу
-            cameraServiceProvider._serviceImplementationByStreamType[ChannelStreamTypes.DigitalInputs] = typeof(Web2IpCam_DigitalInputsSubStream);
+            cameraServiceProvider.StreamClasses[ChannelStreamTypes.DigitalInputs] = typeof(Web2IpCam_DigitalInputsSubStream);
             // Later assignments with the same stream type key overwrite earlier ones, so order
             // matters if mapped types overlap.
-            cameraServiceProvider._serviceImplementationByStreamType[ChannelStreamTypes.MotionDetection] = typeof(Web2IpCam_DetectionSubStream);
-            cameraServiceProvider._serviceImplementationByStreamType[ChannelStreamTypes.Alarms] = typeof(Web2IpCam_AlarmSubStream);
+            cameraServiceProvider.StreamClasses[ChannelStreamTypes.MotionDetection] = typeof(Web2IpCam_DetectionSubStream);
+            cameraServiceProvider.StreamClasses[ChannelStreamTypes.Alarms] = typeof(Web2IpCam_AlarmSubStream);
 
             // Each configured substream maps both its live and its archive channel type to the
             // same stream class.
@@ -149,8 +149,8 @@ public class MacroscopPlugin15 : Gardalor.IPlugin
             {
                 ChannelStreamTypes types = StreamTypeMapper.GetChannelStreamTypeBySubStreamType(sm.StreamType);
                 ChannelStreamTypes types2 = StreamTypeMapper.GetArchiveChannelStreamTypeBySubStreamType(sm.StreamType);
-                cameraServiceProvider._serviceImplementationByStreamType[types] = typeof(VirtualCameraStream);
-                cameraServiceProvider._serviceImplementationByStreamType[types2] = typeof(VirtualCameraStream);
+                cameraServiceProvider.StreamClasses[types] = typeof(VirtualCameraStream);
+                cameraServiceProvider.StreamClasses[types2] = typeof(VirtualCameraStream);
             }
             //Подсистемы обмена данными с устройством
             cameraServiceProvider._deviceCommunicationModulesByType[motionAnalyst.Id] = typeof(MotionAnalystStream);

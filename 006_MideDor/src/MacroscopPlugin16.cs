@@ -58,7 +58,7 @@ public class MacroscopPlugin16 : IPlugin
 	public void Initialize(IPluginHost host)
 	{
 		// Must be set before any registration so that camera services created later can log.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		// Order of these calls is the order families are registered with the host; each throws on
 		// a GUID missing from ModelNames and stops the rest.
 		RegisterPtz20_01(host);

@@ -57,7 +57,7 @@ public class MacroscopPlugin18 : Gardalor.IPlugin
 	{
 		// The log manager is set before registration so that logging from the callbacks registered
 		// below already has a target.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		RegisterDeviceTypes(host);
 	}
 

@@ -54,7 +54,7 @@ public class MacroscopPlugin19 : IPlugin
     public void Initialize(IPluginHost host)
     {
         // Set the logger first, because registration and the stream providers log through it.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         this.RegisterDeviceTypes(host);
     }
 
@@ -93,16 +93,16 @@ public class MacroscopPlugin19 : IPlugin
             CameraService camService = new CameraService(conParam, subParams);
 
             // Для SubStreamType.Archive и SubStreamType.HiddenArchive
-            camService.SubStreamProviderTypes[ChannelStreamTypes.Archive] = typeof(MideDor.DevCon.CALLEVEL.Cameras.ICDMx_Exxx.LTV_ICDMx_Exxx_ServiceSubStream);
+            camService.StreamClasses[ChannelStreamTypes.Archive] = typeof(MideDor.DevCon.CALLEVEL.Cameras.ICDMx_Exxx.LTV_ICDMx_Exxx_ServiceSubStream);
             // Hidden and reverse archive use the same provider as the regular archive.
-            camService.SubStreamProviderTypes[ChannelStreamTypes.HiddenArchive] = typeof(MideDor.DevCon.CALLEVEL.Cameras.ICDMx_Exxx.LTV_ICDMx_Exxx_ServiceSubStream);
-            camService.SubStreamProviderTypes[ChannelStreamTypes.ReverseArchive] = typeof(MideDor.DevCon.CALLEVEL.Cameras.ICDMx_Exxx.LTV_ICDMx_Exxx_ServiceSubStream);
+            camService.StreamClasses[ChannelStreamTypes.HiddenArchive] = typeof(MideDor.DevCon.CALLEVEL.Cameras.ICDMx_Exxx.LTV_ICDMx_Exxx_ServiceSubStream);
+            camService.StreamClasses[ChannelStreamTypes.ReverseArchive] = typeof(MideDor.DevCon.CALLEVEL.Cameras.ICDMx_Exxx.LTV_ICDMx_Exxx_ServiceSubStream);
             
             // Оригинальный подпоток
-            camService.SubStreamProviderTypes[ChannelStreamTypes.MainStream] = typeof(RtspStreamSource4);
+            camService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(RtspStreamSource4);
 
             // Вторичный поток
-            camService.SubStreamProviderTypes[ChannelStreamTypes.SubStream] = typeof(RtspStreamSource4);
+            camService.StreamClasses[ChannelStreamTypes.SubStream] = typeof(RtspStreamSource4);
 
             // Если оба подпотока включены, то для них указываем потоки перетранслятора.
             if (subParams.Length == 2)
@@ -110,8 +110,8 @@ public class MacroscopPlugin19 : IPlugin
                 // The transcoded streams are mapped only when both substreams are present. With a
                 // single substream they stay unmapped, even though the media registration below
                 // still lists them.
-                camService.SubStreamProviderTypes[ChannelStreamTypes.TranscodedMainStream] = typeof(RtspStreamSource4);
-                camService.SubStreamProviderTypes[ChannelStreamTypes.TranscodedSubStream] = typeof(RtspStreamSource4);
+                camService.StreamClasses[ChannelStreamTypes.TranscodedMainStream] = typeof(RtspStreamSource4);
+                camService.StreamClasses[ChannelStreamTypes.TranscodedSubStream] = typeof(RtspStreamSource4);
             }
 
             return camService;

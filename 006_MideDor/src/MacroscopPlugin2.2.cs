@@ -44,15 +44,15 @@ public class MacroscopPlugin2 : IPlugin
 				CameraServiceFactory = new PtzController3(conParam),
 			};
 
-            answer.LiveFramesForwarderMap[ChannelStreamTypes.Slave1] = typeof(BoschStreamSource);
-            answer.LiveFramesForwarderMap[ChannelStreamTypes.SoundSlave1] = typeof(BoschStreamSource);
+            answer.StreamClasses[ChannelStreamTypes.Slave1] = typeof(BoschStreamSource);
+            answer.StreamClasses[ChannelStreamTypes.SoundSlave1] = typeof(BoschStreamSource);
 
             // The second substream and its sound are mapped only when two substream parameter sets
             // are given.
             if (subParams.Length == 2)
             {
-                answer.LiveFramesForwarderMap[ChannelStreamTypes.Slave2] = typeof(BoschStreamSource);
-                answer.LiveFramesForwarderMap[ChannelStreamTypes.SoundSlave2] = typeof(BoschStreamSource);
+                answer.StreamClasses[ChannelStreamTypes.Slave2] = typeof(BoschStreamSource);
+                answer.StreamClasses[ChannelStreamTypes.SoundSlave2] = typeof(BoschStreamSource);
             }
             return answer;
         };

@@ -63,7 +63,7 @@ public class MacroscopPlugin20 : IPlugin {
 	/// One verificator instance is shared by both finders in the PTZxx discovery kit. Its first
 	/// pattern is "AI" and its second is "PTDome-3210M", both matched case-insensitively.
 	/// </summary>
-	private readonly IRegexVerificator ptzDomeVerificator = new RegexVerificator(new Regex("AI", RegexOptions.IgnoreCase), new Regex("PTDome-3210M", RegexOptions.IgnoreCase), Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.None);
+	private readonly Basic.Device.Discovery.Comparers.RegexLength.IRegexLengthVerificator ptzDomeVerificator = new RegexVerificator(new Regex("AI", RegexOptions.IgnoreCase), new Regex("PTDome-3210M", RegexOptions.IgnoreCase), Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.None);
 
 	private DiscoveryKit GetPtzxxDiscoveryKit() {
 		var ret = new DiscoveryKit();

@@ -144,15 +144,15 @@ public class MacroscopPlugin22 : IPlugin
                 camService.Ptz = new PtzController(conParams);
                 camService.AuxiliaryFeatures = new AuxiliaryFeatureProvider(conParams);
 
-                camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.Video] = typeof(RtspStreamClient5);
+                camService.StreamClasses[ChannelStreamTypes.Video] = typeof(RtspStreamClient5);
 
                 // One alarm sub-stream type serves both relay outputs and alarm inputs.
-                camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.RelayOutputsManagement] = typeof(Omny_M54E_AlarmSubStream);
-                camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.AlarmInputs] = typeof(Omny_M54E_AlarmSubStream);
+                camService.StreamClasses[ChannelStreamTypes.RelayOutputsManagement] = typeof(Omny_M54E_AlarmSubStream);
+                camService.StreamClasses[ChannelStreamTypes.AlarmInputs] = typeof(Omny_M54E_AlarmSubStream);
 
                 if (subStreamsParams.Length == 2)
                 {
-                    camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.Video2] = typeof(RtspStreamClient5);
+                    camService.StreamClasses[ChannelStreamTypes.Video2] = typeof(RtspStreamClient5);
                 }
 
                 return camService;
@@ -219,13 +219,13 @@ public class MacroscopPlugin22 : IPlugin
             {
                 var camService = new CameraService(connectionParams, subStreamParams);
 
-                camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.Video] = typeof(RtspStreamClient5);
-                camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.NativeMotion] = typeof(RtspStreamClient5);
+                camService.StreamClasses[ChannelStreamTypes.Video] = typeof(RtspStreamClient5);
+                camService.StreamClasses[ChannelStreamTypes.NativeMotion] = typeof(RtspStreamClient5);
 
                 if (subStreamParams.Length == 2)
                 {
-                    camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.Video2] = typeof(RtspStreamClient5);
-                    camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.NativeMotion2] = typeof(RtspStreamClient5);
+                    camService.StreamClasses[ChannelStreamTypes.Video2] = typeof(RtspStreamClient5);
+                    camService.StreamClasses[ChannelStreamTypes.NativeMotion2] = typeof(RtspStreamClient5);
                 }
 
                 return camService;
@@ -293,19 +293,19 @@ public class MacroscopPlugin22 : IPlugin
                                               // playback stream itself.
                                               camService.PlaybackPortStreamingDelegates = new ArchiveFragmentProvider7(conParam);
 
-                                              camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.Video] = typeof(RtspLiveStream2);
-                                              camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.NativeMotion] = typeof(RtspLiveStream2);
+                                              camService.StreamClasses[ChannelStreamTypes.Video] = typeof(RtspLiveStream2);
+                                              camService.StreamClasses[ChannelStreamTypes.NativeMotion] = typeof(RtspLiveStream2);
 
-                                              camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.AlarmInputs] = typeof(AxyCamAdSeriesAlarmSubStream);
+                                              camService.StreamClasses[ChannelStreamTypes.AlarmInputs] = typeof(AxyCamAdSeriesAlarmSubStream);
 
-                                              camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.AudioInput] = typeof(BvtLiveStream);
+                                              camService.StreamClasses[ChannelStreamTypes.AudioInput] = typeof(BvtLiveStream);
 
-                                              camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.ArchivePlayback] = typeof(ArchivePlaybackStream3);
+                                              camService.StreamClasses[ChannelStreamTypes.ArchivePlayback] = typeof(ArchivePlaybackStream3);
 
                                               if (subParams.Length == 2)
                                               {
-                                                  camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.Video2] = typeof(RtspLiveStream2);
-                                                  camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.NativeMotion2] = typeof(RtspLiveStream2);
+                                                  camService.StreamClasses[ChannelStreamTypes.Video2] = typeof(RtspLiveStream2);
+                                                  camService.StreamClasses[ChannelStreamTypes.NativeMotion2] = typeof(RtspLiveStream2);
                                               }
 
                                               return camService;
@@ -386,18 +386,18 @@ public class MacroscopPlugin22 : IPlugin
                                               // The detection sub-stream handles relays, alarm
                                               // inputs and audio input. Audio does not come from
                                               // the RTSP stream type used for video.
-                                              camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.RelayOutputsManagement] = typeof(OmnyDetectionSubStream);
-                                              camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.AlarmInputs] = typeof(OmnyDetectionSubStream);
+                                              camService.StreamClasses[ChannelStreamTypes.RelayOutputsManagement] = typeof(OmnyDetectionSubStream);
+                                              camService.StreamClasses[ChannelStreamTypes.AlarmInputs] = typeof(OmnyDetectionSubStream);
 
-                                              camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.Video] = typeof(RtspAudioStream);
-                                              camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.NativeMotion] = typeof(RtspAudioStream);
+                                              camService.StreamClasses[ChannelStreamTypes.Video] = typeof(RtspAudioStream);
+                                              camService.StreamClasses[ChannelStreamTypes.NativeMotion] = typeof(RtspAudioStream);
 
-                                              camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.AudioInput] = typeof(OmnyDetectionSubStream);
+                                              camService.StreamClasses[ChannelStreamTypes.AudioInput] = typeof(OmnyDetectionSubStream);
 
                                               if (subParams.Length == 2)
                                               {
-                                                  camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.Video2] = typeof(RtspAudioStream);
-                                                  camService.SubStreamServiceTypesByChannelStreamTypes[ChannelStreamTypes.NativeMotion2] = typeof(RtspAudioStream);
+                                                  camService.StreamClasses[ChannelStreamTypes.Video2] = typeof(RtspAudioStream);
+                                                  camService.StreamClasses[ChannelStreamTypes.NativeMotion2] = typeof(RtspAudioStream);
                                               }
 
                                               return camService;
@@ -469,7 +469,7 @@ public class MacroscopPlugin22 : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-            Logger.CamerasLogManager = host.GetCamerasLogManager();
+            LogFacade.LogManager = host.GetCamerasLogManager();
             _RegisterDevTypeForOmnyPro(host);
             _RegisterDevTypeBasic(host);
             _RegisterForOmnyNVR(host);

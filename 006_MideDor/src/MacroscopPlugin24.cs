@@ -233,7 +233,7 @@ public class MacroscopPlugin24 : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterAbc31x(host);
         RegisterAbc2xx(host);
         RegisterAbr(host);

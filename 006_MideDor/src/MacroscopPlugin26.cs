@@ -89,7 +89,7 @@ public class MacroscopPlugin26 : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         // Each call registers one model's device type and its media stream formats. The calls are
         // independent and read only the shared constants and ports.
@@ -131,18 +131,18 @@ public class MacroscopPlugin26 : IPlugin
             {
                 CameraService deviceEntry = new CameraService(conParam, subParams);
 
-                deviceEntry.SubTypeMap[ChannelStreamTypes.DetectionStreamLow] = typeof(J2000DviDetectionSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamLow] = typeof(J2000DviDetectionSubStream);
 
-                deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(AkSubStream);
-                deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamLow] = typeof(AkSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(AkSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamLow] = typeof(AkSubStream);
 
                 // With exactly two stream parameter sets, the second set also gets the Medium and
                 // MediumDynamic ONVIF types. With one set, or more than two, only High, Low and
                 // detection are mapped.
                 if (subParams.Length == 2)
                 {
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(AkSubStream);
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(AkSubStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(AkSubStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(AkSubStream);
                 }
 
                 return deviceEntry;
@@ -204,14 +204,14 @@ public class MacroscopPlugin26 : IPlugin
             {
                 CameraService deviceEntry = new CameraService(conParam, subParams);
 
-                deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(StanderLiveStream);
-                deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamLow] = typeof(StanderLiveStream);
-                deviceEntry.SubTypeMap[ChannelStreamTypes.DetectionStreamLow] = typeof(J2000PviDetectionSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(StanderLiveStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamLow] = typeof(StanderLiveStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamLow] = typeof(J2000PviDetectionSubStream);
 
                 if (subParams.Length == 2)
                 {
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(StanderLiveStream);
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(StanderLiveStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(StanderLiveStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(StanderLiveStream);
                 }
 
                 return deviceEntry;
@@ -277,16 +277,16 @@ public class MacroscopPlugin26 : IPlugin
                
                 // Both the low and high-frequency detection slots use the same alarm substream
                 // type.
-                deviceEntry.SubTypeMap[ChannelStreamTypes.DetectionStreamLow] = typeof(J2000_Dwv120_AlarmSubStream);
-                deviceEntry.SubTypeMap[ChannelStreamTypes.DetectionStreamHighFrequency] = typeof(J2000_Dwv120_AlarmSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamLow] = typeof(J2000_Dwv120_AlarmSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamHighFrequency] = typeof(J2000_Dwv120_AlarmSubStream);
 
                 // The High and Low ONVIF substreams are mapped only when the first stream is
                 // MJPEG. subParams must hold at least one element, or this index throws before any
                 // mapping is done.
                 if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(SecondarySubStream2);
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamLow] = typeof(SecondarySubStream2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(SecondarySubStream2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamLow] = typeof(SecondarySubStream2);
                 }
 
                 // The Medium and MediumDynamic types are mapped whenever two parameter sets are
@@ -294,8 +294,8 @@ public class MacroscopPlugin26 : IPlugin
                 // mapping above.
                 if (subParams.Length == 2)
                 {
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(SecondarySubStream2);
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(SecondarySubStream2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(SecondarySubStream2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(SecondarySubStream2);
                 }
 
                 return deviceEntry;
@@ -352,18 +352,18 @@ public class MacroscopPlugin26 : IPlugin
                     CameraService deviceEntry = new CameraService(conParam, subParams);                        
                     deviceEntry.AlarmOutputs = new AlarmOutputController(conParam);
 
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.DetectionStreamLow] = typeof(J2000_Dwv120_AlarmSubStream);
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.DetectionStreamHighFrequency] = typeof(J2000_Dwv120_AlarmSubStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamLow] = typeof(J2000_Dwv120_AlarmSubStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamHighFrequency] = typeof(J2000_Dwv120_AlarmSubStream);
 
                     // For this model the High and Low substreams are mapped unconditionally,
                     // whatever format the first stream has.
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(SecondarySubStream2);
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamLow] = typeof(SecondarySubStream2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(SecondarySubStream2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamLow] = typeof(SecondarySubStream2);
 
                     if (subParams.Length == 2)
                     {
-                        deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(SecondarySubStream2);
-                        deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(SecondarySubStream2);
+                        deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(SecondarySubStream2);
+                        deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(SecondarySubStream2);
                     }
                     return deviceEntry;
                 }
@@ -430,15 +430,15 @@ public class MacroscopPlugin26 : IPlugin
             {
                 CameraService deviceEntry = new CameraService(conParam, subParams);
 
-                deviceEntry.SubTypeMap[ChannelStreamTypes.DetectionStreamLow] = typeof(AK_DetectionSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamLow] = typeof(AK_DetectionSubStream);
 
-                deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(AkSubStream);
-                deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamLow] = typeof(AkSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(AkSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamLow] = typeof(AkSubStream);
 
                 if (subParams.Length == 2)
                 {
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(AkSubStream);
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(AkSubStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(AkSubStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(AkSubStream);
                 }
 
                 return deviceEntry;
@@ -501,16 +501,16 @@ public class MacroscopPlugin26 : IPlugin
                 deviceEntry.AlarmOutputs = new AlarmOutputController(conParam);
 
                 // Both detection slots use BcPwAlarmSubStream.
-                deviceEntry.SubTypeMap[ChannelStreamTypes.DetectionStreamLow] = typeof(BcPwAlarmSubStream);
-                deviceEntry.SubTypeMap[ChannelStreamTypes.DetectionStreamHighFrequency] = typeof(BcPwAlarmSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamLow] = typeof(BcPwAlarmSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamHighFrequency] = typeof(BcPwAlarmSubStream);
 
                 // Only an MJPEG first stream gets the High and Low ONVIF types. A first stream in
                 // any other format leaves them unmapped, even though the registered media stream
                 // info below lists them as supported.
                 if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(RtspPortResolver2);
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamLow] = typeof(RtspPortResolver2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(RtspPortResolver2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamLow] = typeof(RtspPortResolver2);
                 }
 
                 // The second stream's substreams are mapped only when two stream parameter sets
@@ -518,8 +518,8 @@ public class MacroscopPlugin26 : IPlugin
                 // stay unmapped.
                 if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(RtspPortResolver2);
-                    deviceEntry.SubTypeMap[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(RtspPortResolver2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(RtspPortResolver2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(RtspPortResolver2);
                 }
 
                 return deviceEntry;

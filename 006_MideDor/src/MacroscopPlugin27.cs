@@ -67,7 +67,7 @@ public class MacroscopPlugin27 : IPlugin
     {
         // The log manager is set before device types are registered, so logging is ready when the
         // host starts calling the registered delegates.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDeviceTypes(host);
     }
 

@@ -42,7 +42,7 @@ public class MacroscopPlugin28 : IPlugin
     public void Initialize(IPluginHost host)
     {
         // The logger must be set before registration so later stream code can log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterPluginInterfaces(host);
     }
@@ -62,9 +62,9 @@ public class MacroscopPlugin28 : IPlugin
         {
             var retunValue =
               new CameraService(conParam, subParams);
-            retunValue._cameaParts[
+            retunValue.StreamClasses[
               ChannelStreamTypes.MajorStream] = typeof(MjpegStream6);
-            retunValue._cameaParts[
+            retunValue.StreamClasses[
               ChannelStreamTypes.MinorStream] = typeof(MjpegStream6);
             return retunValue;
         };

@@ -57,7 +57,7 @@ public class MacroscopPlugin29 : IPlugin
     { 
         // Set before RegisterDevices so code reached from the registration already has a log
         // manager.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDevices(host);
     }
 
@@ -84,11 +84,11 @@ public class MacroscopPlugin29 : IPlugin
 
                 // Detection counts and audio playback are mapped on every camera; the secondary
                 // stream only when two sub-stream parameter sets are passed.
-                param.StreamSubscriptionServiceClientMap[ChannelStreamTypes.MSObjectsCountNotificationStream] = typeof(AK_DetectionSubStream);
-                param.StreamSubscriptionServiceClientMap[ChannelStreamTypes.AudioPlayback] = typeof(AkSubStream);
+                param.StreamClasses[ChannelStreamTypes.MSObjectsCountNotificationStream] = typeof(AK_DetectionSubStream);
+                param.StreamClasses[ChannelStreamTypes.AudioPlayback] = typeof(AkSubStream);
 
                 if (subParams.Length == 2)
-                    param.StreamSubscriptionServiceClientMap[ChannelStreamTypes.MSSecondaryStream] = typeof(AkSubStream);
+                    param.StreamClasses[ChannelStreamTypes.MSSecondaryStream] = typeof(AkSubStream);
 
                 return param;
             }

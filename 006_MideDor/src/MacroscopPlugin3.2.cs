@@ -73,13 +73,13 @@ public class MacroscopPlugin3 : Gardalor.IPlugin
             var cam = new CameraService(conParam, subParams);
             
             cam.PtzService = new HttpPtzController(conParam.Address, conParam.Login, conParam.Password);
-            cam.StreamReaderTypes[ChannelStreamTypes.DetectorEvents] = typeof(MotionPollingStream);
+            cam.StreamClasses[ChannelStreamTypes.DetectorEvents] = typeof(MotionPollingStream);
             // Only the first substream decides whether frames and meta come from
             // CameraSettingsStream.
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                cam.StreamReaderTypes[ChannelStreamTypes.Frames] = typeof(CameraSettingsStream);
-                cam.StreamReaderTypes[ChannelStreamTypes.Meta] = typeof(CameraSettingsStream);
+                cam.StreamClasses[ChannelStreamTypes.Frames] = typeof(CameraSettingsStream);
+                cam.StreamClasses[ChannelStreamTypes.Meta] = typeof(CameraSettingsStream);
             }
           
             return cam;

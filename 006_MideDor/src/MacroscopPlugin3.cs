@@ -53,7 +53,7 @@ public class MacroscopPlugin3 : IPlugin
     public void Initialize(IPluginHost host)
     {
         // The log manager is set before registration so provider logging has a target.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterModel09(host);
         RegisterModel3300(host);
@@ -76,22 +76,22 @@ public class MacroscopPlugin3 : IPlugin
 
                 if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                 {
-                    regFactory.ProviderTypes[ChannelStreamTypes.Main] = typeof(MjpegStreamProvider2);
+                    regFactory.StreamClasses[ChannelStreamTypes.Main] = typeof(MjpegStreamProvider2);
                 }
                 else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                 {
-                    regFactory.ProviderTypes[ChannelStreamTypes.Main] = typeof(IpcH264StreamProvider);
+                    regFactory.StreamClasses[ChannelStreamTypes.Main] = typeof(IpcH264StreamProvider);
                 }
 
                 if (subParams.Length == 2)
                 {
                     if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                     {
-                        regFactory.ProviderTypes[ChannelStreamTypes.Sub] = typeof(MjpegStreamProvider2);
+                        regFactory.StreamClasses[ChannelStreamTypes.Sub] = typeof(MjpegStreamProvider2);
                     }
                     else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                     {
-                        regFactory.ProviderTypes[ChannelStreamTypes.Sub] = typeof(IpcH264StreamProvider);
+                        regFactory.StreamClasses[ChannelStreamTypes.Sub] = typeof(IpcH264StreamProvider);
                     }
                 }
                 return regFactory;
@@ -150,14 +150,14 @@ public class MacroscopPlugin3 : IPlugin
 
                 if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                 {
-                    regFactory.ProviderTypes[ChannelStreamTypes.Main] = typeof(RtspStreamProvider3);
+                    regFactory.StreamClasses[ChannelStreamTypes.Main] = typeof(RtspStreamProvider3);
                 }
 
                 if (subParams.Length == 2)
                 {
                     if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                     {
-                        regFactory.ProviderTypes[ChannelStreamTypes.Sub] = typeof(RtspStreamProvider3);
+                        regFactory.StreamClasses[ChannelStreamTypes.Sub] = typeof(RtspStreamProvider3);
                     }
                 }
                 return regFactory;

@@ -209,7 +209,7 @@ public class MacroscopPlugin30 : IPlugin {
     public void Initialize(IPluginHost host) {
         // The logger is assigned before any device type is registered, so logging is already wired
         // when the host starts calling the factories.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterGeneration1(host);
         RegisterGeneration2(host);

@@ -93,7 +93,7 @@ public class MacroscopPlugin32 : Gardalor.IPlugin
     {
         // Set before the model registrations, so the logger is in place before anything registered
         // here runs.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterBulletModel(host);
 

@@ -60,7 +60,7 @@ public  class MacroscopPlugin33 : IPlugin {
 	public void Initialize(IPluginHost host) {
 		// The logger must be set before registration so that the camera services created later can
 		// log.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 
 		RegisterIpc6049(host);
 		RegisterIpc7061(host);

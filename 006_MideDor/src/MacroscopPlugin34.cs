@@ -69,7 +69,7 @@ public class MacroscopPlugin34 : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDeviceType(host);
     }
 

@@ -87,17 +87,17 @@ public class MacroscopPlugin35 : IPlugin
         dti.GetCameraService = (conParams, subParams) =>
         {
             var cameraService = new OnvifFrameProvider(conParams, subParams);
-            cameraService.VideoGrabbers[ChannelStreamTypes.Ptz] = typeof(AlternativeStreamProvider);
-            cameraService.VideoGrabbers[ChannelStreamTypes.SingleSensor] = typeof(AlternativeStreamProvider);
-            cameraService.VideoGrabbers[ChannelStreamTypes.ArchivePlayback] = typeof(AlternativeStreamProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.Ptz] = typeof(AlternativeStreamProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.SingleSensor] = typeof(AlternativeStreamProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.ArchivePlayback] = typeof(AlternativeStreamProvider);
 
             // Main and AntPursuit get the alternative provider only when exactly two substreams
             // are configured; with any other count the service's own defaults for them stay in
             // place.
             if (subParams.Length == 2)
             {
-                cameraService.VideoGrabbers[ChannelStreamTypes.Main] = typeof(AlternativeStreamProvider);
-                cameraService.VideoGrabbers[ChannelStreamTypes.AntPursuit] = typeof(AlternativeStreamProvider);
+                cameraService.StreamClasses[ChannelStreamTypes.Main] = typeof(AlternativeStreamProvider);
+                cameraService.StreamClasses[ChannelStreamTypes.AntPursuit] = typeof(AlternativeStreamProvider);
             }
 
             return cameraService;
@@ -158,15 +158,15 @@ public class MacroscopPlugin35 : IPlugin
             // The I/O port control is also the alarm source, so alarm events and I/O use the same
             // PSIA channel.
             var cameraService = new CameraService(conParams, subParams) { AlarmSource = new PsiaIoPortControl(conParams) };
-            cameraService.VideoGrabbers[ChannelStreamTypes.AlarmStream] = typeof(Psia_AlarmSubStream);
-            cameraService.VideoGrabbers[ChannelStreamTypes.InputStreams] = typeof(VeldedorAudioSubStream);
-            cameraService.VideoGrabbers[ChannelStreamTypes.Ptz] = typeof(AlertStreamFrameProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.AlarmStream] = typeof(Psia_AlarmSubStream);
+            cameraService.StreamClasses[ChannelStreamTypes.InputStreams] = typeof(VeldedorAudioSubStream);
+            cameraService.StreamClasses[ChannelStreamTypes.Ptz] = typeof(AlertStreamFrameProvider);
 
             cameraService.ArchiveProvider = new ArchiveFragmentProvider3(conParams, null, null);
 
             // DefaultStream is set before the per-substream loop, so a substream mapping to the
             // same type overwrites it.
-            cameraService.VideoGrabbers[ChannelStreamTypes.DefaultStream] = typeof(DefaultSubStreamProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.DefaultStream] = typeof(DefaultSubStreamProvider);
 
             // Every configured substream registers both its plain video type and its audio-capable
             // type with the sound provider; duplicates simply overwrite the same dictionary entry.
@@ -174,8 +174,8 @@ public class MacroscopPlugin35 : IPlugin
             {
                 ChannelStreamTypes preview = StreamTypeMapper.VideoStreamType(stype.StreamType);
                 ChannelStreamTypes subStream = StreamTypeMapper.AudioSupportingVideoStreamType(stype.StreamType);
-                cameraService.VideoGrabbers[preview] = typeof(SoundSubStreamProvider);
-                cameraService.VideoGrabbers[subStream] = typeof(SoundSubStreamProvider);
+                cameraService.StreamClasses[preview] = typeof(SoundSubStreamProvider);
+                cameraService.StreamClasses[subStream] = typeof(SoundSubStreamProvider);
             }
 
             return cameraService;

@@ -92,7 +92,7 @@ public class MacroscopPlugin36 : IPlugin
 			// Only MJPEG gets a Primary provider. Any other format returns a service with no
 			// Primary provider, which matches the single MJPEG stream registered below.
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(MjpegCameraProvider);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegCameraProvider);
 
 			return deviceMediaPlugin;
 		};
@@ -129,7 +129,7 @@ public class MacroscopPlugin36 : IPlugin
 		{
 			CameraService deviceMediaPlugin = new CameraService(conParam, subParams);
 
-			deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(VideoCgiStream);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoCgiStream);
 
 			return deviceMediaPlugin;
 		};
@@ -161,8 +161,8 @@ public class MacroscopPlugin36 : IPlugin
 			// model. Any other format yields no providers.
 			if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
 			{
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(MacroscopStreamClient);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra2] = typeof(MacroscopStreamClient);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(MacroscopStreamClient);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(MacroscopStreamClient);
 			}
 
 			return deviceMediaPlugin;
@@ -192,27 +192,27 @@ public class MacroscopPlugin36 : IPlugin
 
 			// Audio, alarm, output and focus handlers are set whatever the video format. Only the
 			// video providers depend on the format chosen for each sub-stream.
-			deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra2] = typeof(AudioStreamProvider6);
-			deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra3] = typeof(AudioStreamProvider6);
-			deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Alarm1] = typeof(DLink_NIPCA_AlarmSubStream);
-			deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Alarm2] = typeof(DLink_NIPCA_AlarmSubStream);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(AudioStreamProvider6);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra3] = typeof(AudioStreamProvider6);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(DLink_NIPCA_AlarmSubStream);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm2] = typeof(DLink_NIPCA_AlarmSubStream);
 			deviceMediaPlugin.DigitalOutputs = new DLinkOutputDevice(conParam);
 			deviceMediaPlugin.PtzController = new DLinkFocusControllerBase(conParam.Address, conParam.Login, conParam.Password);
 
 			// Any format other than MJPEG (MPEG4 or H264 here) falls to SequenceCheckedStream.
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(DLinkFrameProvider);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(DLinkFrameProvider);
 			else
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(SequenceCheckedStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(SequenceCheckedStream);
 
 			// A second sub-stream is optional. Extra1 is filled only when exactly two sub-stream
 			// parameters are passed, so a single-stream setup never reads subParams[1].
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra1] = typeof(DLinkFrameProvider);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(DLinkFrameProvider);
 				else
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra1] = typeof(SequenceCheckedStream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(SequenceCheckedStream);
 			}
 
 			return deviceMediaPlugin;
@@ -260,12 +260,12 @@ public class MacroscopPlugin36 : IPlugin
 			// registrations below). Other combinations leave that slot without a provider.
 			if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(CodecFallbackStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(CodecFallbackStream);
 			}
 
 			if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra1] = typeof(CodecFallbackStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(CodecFallbackStream);
 			}
 
 			return deviceMediaPlugin;
@@ -322,21 +322,21 @@ public class MacroscopPlugin36 : IPlugin
 
 				// Audio, alarm, speaker and archive providers are set whatever the format. Only
 				// Primary and Extra1 depend on the stream format.
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = subParams[0].StreamFormat == VideoStreamFormats.MJPEG ? typeof(DLinkFrameProvider) : typeof(SequenceCheckedStream);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra2] = typeof(AudioStreamProvider6);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Alarm1] = typeof(DLink_NIPCA_AlarmSubStream);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Alarm2] = typeof(DLink_NIPCA_AlarmSubStream);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.OutputSound] = typeof(SpeakerStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = subParams[0].StreamFormat == VideoStreamFormats.MJPEG ? typeof(DLinkFrameProvider) : typeof(SequenceCheckedStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(AudioStreamProvider6);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(DLink_NIPCA_AlarmSubStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm2] = typeof(DLink_NIPCA_AlarmSubStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.OutputSound] = typeof(SpeakerStream);
 				// Software1 carries the SD card archive reader. Of this device's stream
 				// registrations, only the H264 one lists Software1.
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Software1] = typeof(ArchiveSubStreamReader);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Software1] = typeof(ArchiveSubStreamReader);
 
 				if (subParams.Length == 2)
 				{
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra1] = subParams[1].StreamFormat == VideoStreamFormats.MJPEG ? typeof(DLinkFrameProvider) : typeof(SequenceCheckedStream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = subParams[1].StreamFormat == VideoStreamFormats.MJPEG ? typeof(DLinkFrameProvider) : typeof(SequenceCheckedStream);
 					// The second audio slot, Extra3, is filled only when a second video sub-stream
 					// exists.
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra3] = typeof(AudioStreamProvider6);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra3] = typeof(AudioStreamProvider6);
 				}
 
 				return deviceMediaPlugin;
@@ -382,29 +382,29 @@ public class MacroscopPlugin36 : IPlugin
 			// focus and PTZ controllers of other models here.
 			deviceMediaPlugin.PtzController = new DLinkPtzController2(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
 
-			deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra2] = typeof(DLinkAudioStream9xx);
-			deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra3] = typeof(DLinkAudioStream9xx);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(DLinkAudioStream9xx);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra3] = typeof(DLinkAudioStream9xx);
 
 			// Only H264 and MJPEG map to a provider. Any other format leaves Primary, or Extra1
 			// below, without one.
 			if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(H264StreamProvider8);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(H264StreamProvider8);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(MjpegStreamProvider11);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegStreamProvider11);
 			}
 
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra1] = typeof(H264StreamProvider8);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(H264StreamProvider8);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra1] = typeof(MjpegStreamProvider11);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(MjpegStreamProvider11);
 				}
 			}
 
@@ -440,11 +440,11 @@ public class MacroscopPlugin36 : IPlugin
 			GetCameraService = (conParam, subParams) =>
 			{
 				CameraService deviceMediaPlugin = new CameraService(conParam, subParams);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(IpCamStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(IpCamStream);
 
 				if (subParams.Length == 2)
 				{
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra1] = typeof(IpCamStream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(IpCamStream);
 				}
 
 				return deviceMediaPlugin;
@@ -485,13 +485,13 @@ public class MacroscopPlugin36 : IPlugin
 
 				// Both alarm slots share one provider type, and they are set whatever the video
 				// format.
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Alarm2] = typeof(DLink_Dvs_310_1_AlarmSubStream);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Alarm1] = typeof(DLink_Dvs_310_1_AlarmSubStream);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(MediaPathStreamProvider);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm2] = typeof(DLink_Dvs_310_1_AlarmSubStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(DLink_Dvs_310_1_AlarmSubStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(MediaPathStreamProvider);
 
 				if (subParams.Length == 2)
 				{
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra1] = typeof(MediaPathStreamProvider);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(MediaPathStreamProvider);
 				}
 
 				return deviceMediaPlugin;
@@ -535,21 +535,21 @@ public class MacroscopPlugin36 : IPlugin
 			deviceMediaPlugin.PtzController = new LegacyPtzDriver(conParam.Address, conParam.Login, conParam.Password);
 			// Alarm2 uses the digital input monitor whatever the format. Alarm1 is served by the
 			// video stream type below.
-			deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Alarm2] = typeof(DigitalInputMonitor);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm2] = typeof(DigitalInputMonitor);
 
 			// The MJPEG and MPEG4 branches assign the same types. Any other format leaves Primary,
 			// Extra2 and Alarm1 without a provider.
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(DLinkVideoStream);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra2] = typeof(DLinkVideoStream);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Alarm1] = typeof(DLinkVideoStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(DLinkVideoStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(DLinkVideoStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(DLinkVideoStream);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
 			{
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(DLinkVideoStream);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra2] = typeof(DLinkVideoStream);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Alarm1] = typeof(DLinkVideoStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(DLinkVideoStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(DLinkVideoStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(DLinkVideoStream);
 			}
 
 			return deviceMediaPlugin;
@@ -584,30 +584,30 @@ public class MacroscopPlugin36 : IPlugin
 			CameraService deviceMediaPlugin = new CameraService(conParam, subParams);
 			deviceMediaPlugin.PtzController = new DLinkPtzController(conParam.Address, conParam.Login, conParam.Password);
 			deviceMediaPlugin.DigitalOutputs = new DigitalOutputDevice(conParam);
-			deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Alarm2] = typeof(DigitalInputPoller);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm2] = typeof(DigitalInputPoller);
 
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(CameraStreamSource);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamSource);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
 			{
 				// For MPEG4, Extra2 is set alongside Primary, and Extra3 alongside Extra1 below.
 				// This matches the MPEG4 registration, which alone lists Extra2 and Extra3.
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(Port80Stream);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra2] = typeof(Port80Stream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(Port80Stream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(Port80Stream);
 			}
 
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra1] = typeof(CameraStreamSource);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(CameraStreamSource);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
 				{
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra1] = typeof(Port80Stream);
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra3] = typeof(Port80Stream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(Port80Stream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra3] = typeof(Port80Stream);
 				}
 			}
 
@@ -647,13 +647,13 @@ public class MacroscopPlugin36 : IPlugin
 
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(DLinkMjpegStream68xx);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Alarm1] = typeof(DLinkMjpegStream68xx);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(DLinkMjpegStream68xx);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(DLinkMjpegStream68xx);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
 			{
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(VideoPortLocator);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Alarm1] = typeof(VideoPortLocator);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoPortLocator);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(VideoPortLocator);
 			}
 
 			return deviceMediaPlugin;
@@ -697,24 +697,24 @@ public class MacroscopPlugin36 : IPlugin
 
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(DLinkFrameProvider);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(DLinkFrameProvider);
 			}
 			else
 			{
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Primary] = typeof(CodecFallbackStream);
-				deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra2] = typeof(CodecFallbackStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(CodecFallbackStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(CodecFallbackStream);
 			}
 
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra1] = typeof(DLinkFrameProvider);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(DLinkFrameProvider);
 				}
 				else
 				{
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra1] = typeof(CodecFallbackStream);
-					deviceMediaPlugin.RealTimeFrameProviders[ChannelStreamTypes.Extra3] = typeof(CodecFallbackStream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(CodecFallbackStream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra3] = typeof(CodecFallbackStream);
 				}
 			}
 
@@ -773,7 +773,7 @@ public class MacroscopPlugin36 : IPlugin
 	/// </summary>
 	public void Initialize(IPluginHost host)
 	{
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		RegisterDVS_104_301_MediaStreams(host);
 		Register_DCS_950_MediaStreams(host);
 		Register_DCS_900_MediaStreams(host);

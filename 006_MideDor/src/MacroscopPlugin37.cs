@@ -90,7 +90,7 @@ public class MacroscopPlugin37 : IPlugin {
     public string VendorName => "Macroscop";
 
     public void Initialize(IPluginHost host) {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         // Each model is registered separately, with its own device type and media stream info.
         RegisterMp736Device(host);
         RegisterI2Device(host);

@@ -116,19 +116,19 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
             {
                 var service = new CameraService(conParam, subParams);
                 service.PresetProvider = new PresetNamesProvider(conParam);
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel16Primary] = typeof(ArchiveStream2);
+                service.StreamClasses[ChannelStreamTypes.Channel16Primary] = typeof(ArchiveStream2);
                 // Two stream types share one alarm sub-stream class.
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel32CentralPort] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel64Primary] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel1Primary] = typeof(DefaultVideoStream);
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel1Archive] = typeof(DefaultVideoStream);
+                service.StreamClasses[ChannelStreamTypes.Channel32CentralPort] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
+                service.StreamClasses[ChannelStreamTypes.Channel64Primary] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
+                service.StreamClasses[ChannelStreamTypes.Channel1Primary] = typeof(DefaultVideoStream);
+                service.StreamClasses[ChannelStreamTypes.Channel1Archive] = typeof(DefaultVideoStream);
 
                 // The secondary stream types are mapped only when two sub-parameters are given.
                 // With any other count, only the primary entries exist.
                 if (subParams.Length == 2)
                 {
-                    service.SubStreamServiceClassType[ChannelStreamTypes.Channel3Modulation4] = typeof(DefaultVideoStream);
-                    service.SubStreamServiceClassType[ChannelStreamTypes.Channel3Preview] = typeof(DefaultVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.Channel3Modulation4] = typeof(DefaultVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.Channel3Preview] = typeof(DefaultVideoStream);
                 }
 
                 return service;
@@ -179,10 +179,10 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
             {
                 var service = new CameraService(conParam, subParams);
                 // Raw TCP streams here match the RawTcp connection type registered below.
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel1Primary] = typeof(RawTcpVideoStream);
+                service.StreamClasses[ChannelStreamTypes.Channel1Primary] = typeof(RawTcpVideoStream);
                 if (subParams.Length == 2)
                 {
-                    service.SubStreamServiceClassType[ChannelStreamTypes.Channel3Modulation4] = typeof(RawTcpVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.Channel3Modulation4] = typeof(RawTcpVideoStream);
                 }
                 return service;
             };
@@ -215,18 +215,18 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
         devTypeRegInfo.GetCameraService = (conParam, subParams) =>
             {
                 var service = new CameraService(conParam, subParams);
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel1Primary] = typeof(DefaultVideoStream);
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel1Archive] = typeof(DefaultVideoStream);
+                service.StreamClasses[ChannelStreamTypes.Channel1Primary] = typeof(DefaultVideoStream);
+                service.StreamClasses[ChannelStreamTypes.Channel1Archive] = typeof(DefaultVideoStream);
                 // Type mapping for this family: central-port is ONVIF live, 16 is the audio back
                 // channel, and 64 is the door-phone stream.
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel32CentralPort] = typeof(OnvifLiveStream);
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel16Primary] = typeof(AudioBackChannelStream);
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel64Primary] = typeof(DoorPhoneStream);
+                service.StreamClasses[ChannelStreamTypes.Channel32CentralPort] = typeof(OnvifLiveStream);
+                service.StreamClasses[ChannelStreamTypes.Channel16Primary] = typeof(AudioBackChannelStream);
+                service.StreamClasses[ChannelStreamTypes.Channel64Primary] = typeof(DoorPhoneStream);
 
                 if (subParams.Length == 2)
                 {
-                    service.SubStreamServiceClassType[ChannelStreamTypes.Channel3Modulation4] = typeof(DefaultVideoStream);
-                    service.SubStreamServiceClassType[ChannelStreamTypes.Channel3Preview] = typeof(DefaultVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.Channel3Modulation4] = typeof(DefaultVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.Channel3Preview] = typeof(DefaultVideoStream);
                 }
 
                 return service;
@@ -295,18 +295,18 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
                 // Replaces the default connection handler before any sub-stream is created.
                 service.ConnectionHandler = new GarvolixSeriesConnectionHandler(conParam);
 
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel1Primary] = typeof(SmartSeriesVideoStream);
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel1Archive] = typeof(SmartSeriesVideoStream);
+                service.StreamClasses[ChannelStreamTypes.Channel1Primary] = typeof(SmartSeriesVideoStream);
+                service.StreamClasses[ChannelStreamTypes.Channel1Archive] = typeof(SmartSeriesVideoStream);
                 // Channel16Primary is served by a secondary sub-stream here, not by an archive
                 // stream as in the BE/CE/DE family.
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel16Primary] = typeof(SecondarySubStream);
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel32CentralPort] = typeof(OnvifLiveStream);
-                service.SubStreamServiceClassType[ChannelStreamTypes.Channel64Primary] = typeof(OnvifLiveStream);
+                service.StreamClasses[ChannelStreamTypes.Channel16Primary] = typeof(SecondarySubStream);
+                service.StreamClasses[ChannelStreamTypes.Channel32CentralPort] = typeof(OnvifLiveStream);
+                service.StreamClasses[ChannelStreamTypes.Channel64Primary] = typeof(OnvifLiveStream);
 
                 if (subParams.Length == 2)
                 {
-                    service.SubStreamServiceClassType[ChannelStreamTypes.Channel3Modulation4] = typeof(SmartSeriesVideoStream);
-                    service.SubStreamServiceClassType[ChannelStreamTypes.Channel3Preview] = typeof(SmartSeriesVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.Channel3Modulation4] = typeof(SmartSeriesVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.Channel3Preview] = typeof(SmartSeriesVideoStream);
                 }
 
                 return service;

@@ -61,16 +61,16 @@ public class MacroscopPlugin4 : IPlugin
         devType_RegInfo.GetCameraService = (conParam, subParams) => {
             var device = new CameraService(conParam, subParams);
             // Only the master stream carries detection; the others use the plain sub stream.
-            device.videoProvidersWithTypes[ChannelStreamTypes.Master] = typeof(Caldabex_6xxx_DetectionSubStream);
-            device.videoProvidersWithTypes[ChannelStreamTypes.Formatted] = typeof(DefaultSubStream);
-            device.videoProvidersWithTypes[ChannelStreamTypes.Resized] = typeof(DefaultSubStream);
+            device.StreamClasses[ChannelStreamTypes.Master] = typeof(Caldabex_6xxx_DetectionSubStream);
+            device.StreamClasses[ChannelStreamTypes.Formatted] = typeof(DefaultSubStream);
+            device.StreamClasses[ChannelStreamTypes.Resized] = typeof(DefaultSubStream);
 
             // The extra two stream types are mapped only when two sub-stream parameter sets are
             // supplied.
             if (subParams.Length == 2)
             {
-                device.videoProvidersWithTypes[ChannelStreamTypes.FormattedSub] = typeof(DefaultSubStream);
-                device.videoProvidersWithTypes[ChannelStreamTypes.Special] = typeof(DefaultSubStream);
+                device.StreamClasses[ChannelStreamTypes.FormattedSub] = typeof(DefaultSubStream);
+                device.StreamClasses[ChannelStreamTypes.Special] = typeof(DefaultSubStream);
             }
             return device;
         };

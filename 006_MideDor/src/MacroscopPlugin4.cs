@@ -45,7 +45,7 @@ public class MacroscopPlugin4 : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         ReRegisterDevice(host);
     }
 
@@ -63,29 +63,29 @@ public class MacroscopPlugin4 : IPlugin
         DT_RI.GetCameraService = (conParam, subParams) =>
         {
             CameraService res = new CameraService(conParam, subParams);
-            res.m_channelBaseStreamTypeAssemblies[ChannelStreamTypes.ExternalMic] = typeof(AuxiliaryStream);
+            res.StreamClasses[ChannelStreamTypes.ExternalMic] = typeof(AuxiliaryStream);
             if (subParams[0].StreamFormat == VideoStreamFormats.H264_1CH)
             {
-                res.m_channelBaseStreamTypeAssemblies[ChannelStreamTypes.VideoH264UnitatedLQ] = typeof(PortProbingStreamProvider);
-                res.m_channelBaseStreamTypeAssemblies[ChannelStreamTypes.CommonVideo] = typeof(PortProbingStreamProvider);
+                res.StreamClasses[ChannelStreamTypes.VideoH264UnitatedLQ] = typeof(PortProbingStreamProvider);
+                res.StreamClasses[ChannelStreamTypes.CommonVideo] = typeof(PortProbingStreamProvider);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MJPG_TCP_2CH)
             {
-                res.m_channelBaseStreamTypeAssemblies[ChannelStreamTypes.VideoH264UnitatedLQ] = typeof(MjpegPortProbingProvider);
-                res.m_channelBaseStreamTypeAssemblies[ChannelStreamTypes.CommonVideo] = typeof(MjpegPortProbingProvider);
+                res.StreamClasses[ChannelStreamTypes.VideoH264UnitatedLQ] = typeof(MjpegPortProbingProvider);
+                res.StreamClasses[ChannelStreamTypes.CommonVideo] = typeof(MjpegPortProbingProvider);
             }
 
             if (subParams.Length == 2)
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.H264_1CH)
                 {
-                    res.m_channelBaseStreamTypeAssemblies[ChannelStreamTypes.VideoH264UnitatedHQ] = typeof(PortProbingStreamProvider);
-                    res.m_channelBaseStreamTypeAssemblies[ChannelStreamTypes.HQVideo] = typeof(PortProbingStreamProvider);
+                    res.StreamClasses[ChannelStreamTypes.VideoH264UnitatedHQ] = typeof(PortProbingStreamProvider);
+                    res.StreamClasses[ChannelStreamTypes.HQVideo] = typeof(PortProbingStreamProvider);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MJPG_TCP_2CH)
                 {
-                    res.m_channelBaseStreamTypeAssemblies[ChannelStreamTypes.VideoH264UnitatedHQ] = typeof(MjpegPortProbingProvider);
-                    res.m_channelBaseStreamTypeAssemblies[ChannelStreamTypes.HQVideo] = typeof(MjpegPortProbingProvider);
+                    res.StreamClasses[ChannelStreamTypes.VideoH264UnitatedHQ] = typeof(MjpegPortProbingProvider);
+                    res.StreamClasses[ChannelStreamTypes.HQVideo] = typeof(MjpegPortProbingProvider);
                 }
             }
 

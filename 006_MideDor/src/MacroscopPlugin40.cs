@@ -75,7 +75,7 @@ public class MacroscopPlugin40: IPlugin
 	/// </summary>
 	public void Initialize(IPluginHost host)
 	{
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		// Each model registers independently; a missing entry in ModelNames throws
 		// KeyNotFoundException and stops the remaining registrations.
 		RegisterCaipsd334T(host);

@@ -35,7 +35,7 @@ public class MacroscopPlugin41 : IPlugin
     {
         // The logger must be set before registration so anything logged while registering has a
         // target.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterDeviceType(host);
     }
@@ -68,23 +68,23 @@ public class MacroscopPlugin41 : IPlugin
             {
                 dCon = new ArchiveFragmentProvider11(conParam)
             };
-            dev._streamTypeCameraMap[ChannelStreamTypes.DetectionVideoH264] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-            dev._streamTypeCameraMap[ChannelStreamTypes.DetectionVideoMJpeg] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-            dev._streamTypeCameraMap[ChannelStreamTypes.DetectionVideoH265] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+            dev.StreamClasses[ChannelStreamTypes.DetectionVideoH264] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+            dev.StreamClasses[ChannelStreamTypes.DetectionVideoMJpeg] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+            dev.StreamClasses[ChannelStreamTypes.DetectionVideoH265] = typeof(iTech_IPe_PTZ_DetectionSubStream);
 
-            dev._streamTypeCameraMap[ChannelStreamTypes.VideoMJpeg] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
-            dev._streamTypeCameraMap[ChannelStreamTypes.VideoH264] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
+            dev.StreamClasses[ChannelStreamTypes.VideoMJpeg] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
+            dev.StreamClasses[ChannelStreamTypes.VideoH264] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
 
-            dev._streamTypeCameraMap[ChannelStreamTypes.Archive] = typeof(ArchiveSubStream4);
-            dev._streamTypeCameraMap[ChannelStreamTypes.ArchiveAudio] = typeof(ArchiveSubStream4);
+            dev.StreamClasses[ChannelStreamTypes.Archive] = typeof(ArchiveSubStream4);
+            dev.StreamClasses[ChannelStreamTypes.ArchiveAudio] = typeof(ArchiveSubStream4);
 
             // Sub and Sub1 are mapped only when exactly two sub-stream parameter sets are
             // supplied. With any other count, requests for those stream types find no class in
             // this map.
             if (subParams.Length == 2)
             {
-                dev._streamTypeCameraMap[ChannelStreamTypes.Sub] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
-                dev._streamTypeCameraMap[ChannelStreamTypes.Sub1] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
+                dev.StreamClasses[ChannelStreamTypes.Sub] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
+                dev.StreamClasses[ChannelStreamTypes.Sub1] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
             }
             return dev;
         };

@@ -373,7 +373,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 	/// </summary>
 	public void Initialize (Gardalor.IPluginHost host)
 	{
-		Logger.CamerasLogManager = host.GetCamerasLogManager ();
+		LogFacade.LogManager = host.GetCamerasLogManager ();
 		RegisterAModel (host);
 		RegisterGModel (host);
 		RegisterGModelNvs (host);
@@ -399,7 +399,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 	Gardalor.IpDevices.Discovery.DiscoveryKit CreateLdc3050DiscoveryKit ()
 	{
 		Gardalor.IpDevices.Discovery.DiscoveryKit discoveryKit = new Gardalor.IpDevices.Discovery.DiscoveryKit ();
-		discoveryKit.AddTools (new OnvifDeviceFinder (), new RegexDeviceVerificator (brandRegex, ldcModelRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.VerbalNamesRegex));
+		discoveryKit.AddTools (new OnvifDeviceFinder (), new RegexVerificator (brandRegex, ldcModelRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.VerbalNamesRegex));
 
 		return discoveryKit;
 	}

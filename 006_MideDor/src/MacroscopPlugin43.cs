@@ -95,13 +95,13 @@ public class MacroscopPlugin43 : IPlugin
         devRegInfoM765.GetCameraService = (conParams, subParams) =>
                         {
                             CameraService cam = new CameraService(conParams, subParams);
-                            cam.BaseStreams[ChannelStreamTypes.MainStreamChannel] = typeof(NvrLiveSubStream);
-                            cam.BaseStreams[ChannelStreamTypes.OriginalStreamChannel] = typeof(NvrLiveSubStream);
+                            cam.StreamClasses[ChannelStreamTypes.MainStreamChannel] = typeof(NvrLiveSubStream);
+                            cam.StreamClasses[ChannelStreamTypes.OriginalStreamChannel] = typeof(NvrLiveSubStream);
 
                             if (subParams.Length == 2)
                             {
-                                cam.BaseStreams[ChannelStreamTypes.SubStreamChannel] = typeof(NvrLiveSubStream);
-                                cam.BaseStreams[ChannelStreamTypes.QualitySubStreamChannel] = typeof(NvrLiveSubStream);
+                                cam.StreamClasses[ChannelStreamTypes.SubStreamChannel] = typeof(NvrLiveSubStream);
+                                cam.StreamClasses[ChannelStreamTypes.QualitySubStreamChannel] = typeof(NvrLiveSubStream);
                             }
 
                             return cam;
@@ -154,15 +154,15 @@ public class MacroscopPlugin43 : IPlugin
             OnvifFrameProvider cam = new OnvifFrameProvider(conParams, subParams);
             cam.PtzController = new OnvifPtzController(conParams, false);
             cam.DigitalOutputs = new DigitalOutputsAdapter2(conParams, null);
-            cam.BaseStreams[ChannelStreamTypes.JpegChannel] = typeof(OnvifStreamConnection);
-            cam.BaseStreams[ChannelStreamTypes.JpegLQChannel] = typeof(OnvifStreamConnection);
-            cam.BaseStreams[ChannelStreamTypes.MainStreamChannel] = typeof(OnvifStreamConnection);
-            cam.BaseStreams[ChannelStreamTypes.OriginalStreamChannel] = typeof(OnvifStreamConnection);
+            cam.StreamClasses[ChannelStreamTypes.JpegChannel] = typeof(OnvifStreamConnection);
+            cam.StreamClasses[ChannelStreamTypes.JpegLQChannel] = typeof(OnvifStreamConnection);
+            cam.StreamClasses[ChannelStreamTypes.MainStreamChannel] = typeof(OnvifStreamConnection);
+            cam.StreamClasses[ChannelStreamTypes.OriginalStreamChannel] = typeof(OnvifStreamConnection);
 
             if (subParams.Length == 2)
             {
-                cam.BaseStreams[ChannelStreamTypes.SubStreamChannel] = typeof(OnvifStreamConnection);
-                cam.BaseStreams[ChannelStreamTypes.QualitySubStreamChannel] = typeof(OnvifStreamConnection);
+                cam.StreamClasses[ChannelStreamTypes.SubStreamChannel] = typeof(OnvifStreamConnection);
+                cam.StreamClasses[ChannelStreamTypes.QualitySubStreamChannel] = typeof(OnvifStreamConnection);
             }
 
             return cam;

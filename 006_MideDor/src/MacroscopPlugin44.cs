@@ -137,17 +137,17 @@ public class MacroscopPlugin44: IPlugin
             streamFactory.ArchiveSourceProvider = new KedacomPtzControl(conParams);
             streamFactory.AlarmSource = new DigitalOutputsAdapter2(conParams, null);
             streamFactory.ArchiveFragmentsProvider = new ArchiveFragmentsProvider2(conParams, null);
-            streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream0] = typeof(MacroscopMediaStream);
-            streamFactory.ChannelImplTypes[ChannelStreamTypes.Main] = typeof(MacroscopMediaStream);
-            streamFactory.ChannelImplTypes[ChannelStreamTypes.Sub] = typeof(MacroscopMediaStream);
-            streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream1] = typeof(OnvifLiveStream);
-            streamFactory.ChannelImplTypes[ChannelStreamTypes.OuterCamStream2] = typeof(KedacomArchiveStream);
+            streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream0] = typeof(MacroscopMediaStream);
+            streamFactory.StreamClasses[ChannelStreamTypes.Main] = typeof(MacroscopMediaStream);
+            streamFactory.StreamClasses[ChannelStreamTypes.Sub] = typeof(MacroscopMediaStream);
+            streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream1] = typeof(OnvifLiveStream);
+            streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream2] = typeof(KedacomArchiveStream);
 
             // Aux and SubAux get a handler only when exactly two substreams are configured.
             if (subStreamParams.Length == 2)
             {
-                streamFactory.ChannelImplTypes[ChannelStreamTypes.Aux] = typeof(MacroscopMediaStream);
-                streamFactory.ChannelImplTypes[ChannelStreamTypes.SubAux] = typeof(MacroscopMediaStream);
+                streamFactory.StreamClasses[ChannelStreamTypes.Aux] = typeof(MacroscopMediaStream);
+                streamFactory.StreamClasses[ChannelStreamTypes.SubAux] = typeof(MacroscopMediaStream);
             }
 
             return streamFactory;

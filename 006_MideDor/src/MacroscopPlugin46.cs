@@ -57,44 +57,44 @@ public class MacroscopPlugin46 : IPlugin
 
 		                           		// The IO and PTZ stream slots are filled with the event
 		                           		// stream types whatever the codec is.
-		                           		nack.VideoStreams[ChannelStreamTypes.IOArtefacts] =
+		                           		nack.StreamClasses[ChannelStreamTypes.IOArtefacts] =
 		                           			typeof(EventImageStream);
-		                           		nack.VideoStreams[ChannelStreamTypes.PTZTransportStream] =
+		                           		nack.StreamClasses[ChannelStreamTypes.PTZTransportStream] =
 		                           			typeof(EventViewerStream);
 
 		                           		// Доступ к видеоресурсу основного потока.
 		                           		if(subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
 		                           		{
-		                           			nack.VideoStreams[ChannelStreamTypes.MainStream] = typeof(RtspPortProbeCameraC);
-		                           			nack.VideoStreams[ChannelStreamTypes.ArchiveStream] = typeof(RtspPortProbeCameraC);
+		                           			nack.StreamClasses[ChannelStreamTypes.MainStream] = typeof(RtspPortProbeCameraC);
+		                           			nack.StreamClasses[ChannelStreamTypes.ArchiveStream] = typeof(RtspPortProbeCameraC);
 		                           		}
 		                           		else if(subParams[0].StreamFormat == VideoStreamFormats.H264)
 		                           		{
-		                           			nack.VideoStreams[ChannelStreamTypes.MainStream] = typeof(H267);
-		                           			nack.VideoStreams[ChannelStreamTypes.ArchiveStream] = typeof(H267);
+		                           			nack.StreamClasses[ChannelStreamTypes.MainStream] = typeof(H267);
+		                           			nack.StreamClasses[ChannelStreamTypes.ArchiveStream] = typeof(H267);
 		                           		}
 		                           		// Доступ к видеоресурсу дополнительного потока (если есть).
 		                           		if(subParams.Length == 2)
 		                           		{
 		                           			if(subParams[1].StreamFormat == VideoStreamFormats.MJpg)
 		                           			{
-		                           				nack.VideoStreams[ChannelStreamTypes.ExtraStream] =
+		                           				nack.StreamClasses[ChannelStreamTypes.ExtraStream] =
 		                           					typeof(RtspPortProbeCameraB);
-		                           				nack.VideoStreams[ChannelStreamTypes.MobileStream] =
+		                           				nack.StreamClasses[ChannelStreamTypes.MobileStream] =
 		                           					typeof(RtspPortProbeCameraB);
 		                           			}
 		                           			else if(subParams[1].StreamFormat == VideoStreamFormats.Mpeg4)
 		                           			{
-		                           				nack.VideoStreams[ChannelStreamTypes.ExtraStream] =
+		                           				nack.StreamClasses[ChannelStreamTypes.ExtraStream] =
 		                           					typeof(RtspPortProbeCameraC);
-		                           				nack.VideoStreams[ChannelStreamTypes.MobileStream] =
+		                           				nack.StreamClasses[ChannelStreamTypes.MobileStream] =
 		                           					typeof(RtspPortProbeCameraC);
 		                           			}
 		                           			else if(subParams[1].StreamFormat == VideoStreamFormats.H264)
 		                           			{
-		                           				nack.VideoStreams[ChannelStreamTypes.ExtraStream] =
+		                           				nack.StreamClasses[ChannelStreamTypes.ExtraStream] =
 		                           					typeof(H267);
-		                           				nack.VideoStreams[ChannelStreamTypes.MobileStream] =
+		                           				nack.StreamClasses[ChannelStreamTypes.MobileStream] =
 		                           					typeof(H267);
 		                           			}
 		                           		}
@@ -168,7 +168,7 @@ public class MacroscopPlugin46 : IPlugin
 	public void Initialize(IPluginHost host)
 	{
 		// The host's logger is assigned before Init so that registration code can log.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		Init(host);
 	}
 

@@ -144,7 +144,7 @@ public class MacroscopPlugin6 : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterK200(host);
         Register2300(host);
     }

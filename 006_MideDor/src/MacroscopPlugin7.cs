@@ -169,19 +169,19 @@ public class MacroscopPlugin7 : IPlugin
 
             // The I/O, sound output and detection stream types are kept apart from the video and
             // audio stream class.
-            camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.io] = typeof(VivotekCamIOSubStream);
+            camera.StreamClasses[ChannelStreamTypes.io] = typeof(VivotekCamIOSubStream);
 
-            camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.AudioOutput] = typeof(SipStream);
-            camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.Detection] = typeof(MideDor_Main);
-            camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.Video_Main] = typeof(MideDor_Main);
-            camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.Audio_Main] = typeof(MideDor_Main);
+            camera.StreamClasses[ChannelStreamTypes.AudioOutput] = typeof(SipStream);
+            camera.StreamClasses[ChannelStreamTypes.Detection] = typeof(MideDor_Main);
+            camera.StreamClasses[ChannelStreamTypes.Video_Main] = typeof(MideDor_Main);
+            camera.StreamClasses[ChannelStreamTypes.Audio_Main] = typeof(MideDor_Main);
 
             // Second video and audio are mapped only when exactly two substream parameter sets are
             // given; with one, only the main streams exist.
             if (subParams.Length == 2)
             {
-                camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.Video_Second] = typeof(MideDor_Main);
-                camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.Audio_Second] = typeof(MideDor_Main);
+                camera.StreamClasses[ChannelStreamTypes.Video_Second] = typeof(MideDor_Main);
+                camera.StreamClasses[ChannelStreamTypes.Audio_Second] = typeof(MideDor_Main);
             }
 
             return camera;
@@ -278,18 +278,18 @@ public class MacroscopPlugin7 : IPlugin
                 AlarmSource = new BewardDigitalIo(conParam)
             };
 
-            camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.io] = typeof(Beward_BD_IO_SubStream);
+            camera.StreamClasses[ChannelStreamTypes.io] = typeof(Beward_BD_IO_SubStream);
 
-            camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.AudioOutput] = typeof(BewardSipStream);
-            camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.Detection] = typeof(Beward_BD_MotionDetection_SubStream);
+            camera.StreamClasses[ChannelStreamTypes.AudioOutput] = typeof(BewardSipStream);
+            camera.StreamClasses[ChannelStreamTypes.Detection] = typeof(Beward_BD_MotionDetection_SubStream);
 
-            camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.Video_Main] = typeof(RtspSubStream2);
-            camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.Audio_Main] = typeof(RtspSubStream2);
+            camera.StreamClasses[ChannelStreamTypes.Video_Main] = typeof(RtspSubStream2);
+            camera.StreamClasses[ChannelStreamTypes.Audio_Main] = typeof(RtspSubStream2);
 
             if (subParams.Length == 2)
             {
-                camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.Video_Second] = typeof(RtspSubStream2);
-                camera.ChannelStreamTypeObjTypeDic[ChannelStreamTypes.Audio_Second] = typeof(RtspSubStream2);
+                camera.StreamClasses[ChannelStreamTypes.Video_Second] = typeof(RtspSubStream2);
+                camera.StreamClasses[ChannelStreamTypes.Audio_Second] = typeof(RtspSubStream2);
             }
 
             return camera;

@@ -49,7 +49,7 @@ public class MacroscopPlugin8 : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterIpSource(host);
     }
 
@@ -69,11 +69,11 @@ public class MacroscopPlugin8 : IPlugin
             // format leaves the service without a physical engine.
             if (subParams[0].StreamFormat == VideoStreamFormats.VPU) // VPU
             {
-                svc.ChannelEngines[ChannelStreamTypes.Physical] = typeof(FileWatchFrameSource);
+                svc.StreamClasses[ChannelStreamTypes.Physical] = typeof(FileWatchFrameSource);
             }
             if (subParams[0].StreamFormat == VideoStreamFormats.H265) // H.265
             {
-                svc.ChannelEngines[ChannelStreamTypes.Physical] = typeof(SequentialFileFrameSource);
+                svc.StreamClasses[ChannelStreamTypes.Physical] = typeof(SequentialFileFrameSource);
             }
             return svc;
         };

@@ -62,7 +62,7 @@ internal class BvtProtocolClient
 		}
 		catch (BvtAuthenticationException e)
 		{
-			Logger.CamerasLogManager.LogError(e.Message);
+			LogFacade.LogManager.LogError(e.Message);
 			return false;
 		}
 

@@ -48,16 +48,16 @@ public class MicroDigitalPlugin : IPlugin
         devType.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
             {
                 var cameraService = new CameraService(conParam, subParams);
-                cameraService.ProcessorTypes[ChannelStreamTypes.Video0] = typeof(DefaultStreamReader);
-                cameraService.ProcessorTypes[ChannelStreamTypes.Video2] = typeof(DefaultStreamReader);
+                cameraService.StreamClasses[ChannelStreamTypes.Video0] = typeof(DefaultStreamReader);
+                cameraService.StreamClasses[ChannelStreamTypes.Video2] = typeof(DefaultStreamReader);
 
                 // Video1 and Video3 get readers only when exactly two substreams are passed. With
                 // one substream, or three or more, those channels stay unmapped.
                 if (subParams.Length == 2)
                 {
-                    cameraService.ProcessorTypes[ChannelStreamTypes.Video1] =
+                    cameraService.StreamClasses[ChannelStreamTypes.Video1] =
                         typeof(DefaultStreamReader);
-                    cameraService.ProcessorTypes[ChannelStreamTypes.Video3] =
+                    cameraService.StreamClasses[ChannelStreamTypes.Video3] =
                         typeof(DefaultStreamReader);
                 }
                 return cameraService;
@@ -105,7 +105,7 @@ public class MicroDigitalPlugin : IPlugin
     /// <summary>
     /// One instance is shared by every kit GetLSeriesDiscoveryKit builds.
     /// </summary>
-    private readonly IRegexVerificator lSeriesVerificator = new RegexDeviceVerificator( LSeriesOrBrandRegex, LSeriesRegex, RegexVerificationFlags.CompareThree);
+    private readonly Basic.Device.Discovery.Comparers.RegexLength.IRegexLengthVerificator lSeriesVerificator = new RegexVerificator( LSeriesOrBrandRegex, LSeriesRegex, RegexVerificationFlags.CompareThree);
     private static readonly Regex BrandRegex = new Regex( "microdigital" , RegexOptions.IgnoreCase );
     public Guid Id
     {
@@ -172,7 +172,7 @@ public class MicroDigitalPlugin : IPlugin
     {
         // Set before any device type is registered, so readers created by the camera services can
         // log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         // Each call registers a different GUID, so the order only decides the sequence in which
         // the host receives them.
@@ -195,7 +195,7 @@ public class MicroDigitalPlugin : IPlugin
         var multicastFinder = new MulticastDnsDeviceFinder();
         // The same verificator instance is paired with both the multicast finder and the HTTP
         // finder.
-        var regexVerificator = new RegexDeviceVerificator(BrandRegex, MSeriesRegex, RegexVerificationFlags.OnlyModel);
+        var regexVerificator = new RegexVerificator(BrandRegex, MSeriesRegex, RegexVerificationFlags.OnlyModel);
         var deviceFinder = new DeviceFinder();
         // Name-based counterpart of the regex check, used with the generic DeviceFinder. Both
         // accept only a model match, not a brand match alone.
@@ -252,13 +252,13 @@ public class MicroDigitalPlugin : IPlugin
         devType.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
         {
             var service = new CameraService(conParam, subParams);
-            service.ProcessorTypes[ChannelStreamTypes.Video0] = typeof(LegacyStreamReader);
-            service.ProcessorTypes[ChannelStreamTypes.Video2] = typeof(LegacyStreamReader);
+            service.StreamClasses[ChannelStreamTypes.Video0] = typeof(LegacyStreamReader);
+            service.StreamClasses[ChannelStreamTypes.Video2] = typeof(LegacyStreamReader);
 
             if (subParams.Length == 2)
             {
-                service.ProcessorTypes[ChannelStreamTypes.Video1] = typeof(LegacyStreamReader);
-                service.ProcessorTypes[ChannelStreamTypes.Video3] = typeof(LegacyStreamReader);
+                service.StreamClasses[ChannelStreamTypes.Video1] = typeof(LegacyStreamReader);
+                service.StreamClasses[ChannelStreamTypes.Video3] = typeof(LegacyStreamReader);
             }
 
             return service;
@@ -317,13 +317,13 @@ public class MicroDigitalPlugin : IPlugin
         devType.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
             {
                 var cameraService = new CameraService(conParam, subParams);
-                cameraService.ProcessorTypes[ChannelStreamTypes.Video0] = typeof(SingleStreamReader);
-                cameraService.ProcessorTypes[ChannelStreamTypes.Video2] = typeof(SingleStreamReader);
+                cameraService.StreamClasses[ChannelStreamTypes.Video0] = typeof(SingleStreamReader);
+                cameraService.StreamClasses[ChannelStreamTypes.Video2] = typeof(SingleStreamReader);
 
                 if (subParams.Length == 2)
                 {
-                    cameraService.ProcessorTypes[ChannelStreamTypes.Video1] = typeof(SingleStreamReader);
-                    cameraService.ProcessorTypes[ChannelStreamTypes.Video3] = typeof(SingleStreamReader);
+                    cameraService.StreamClasses[ChannelStreamTypes.Video1] = typeof(SingleStreamReader);
+                    cameraService.StreamClasses[ChannelStreamTypes.Video3] = typeof(SingleStreamReader);
                 }
                 return cameraService;
             };

@@ -47,7 +47,7 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager=host.GetCamerasLogManager();
+        LogFacade.LogManager=host.GetCamerasLogManager();
 
         RegisterDevice(host);
     }

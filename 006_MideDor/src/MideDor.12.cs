@@ -81,29 +81,29 @@ public class MacroscopDevicePlugin : IPlugin
                                             // H264 leaves that stream unmapped.
                                             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
                                             {
-                                                ipDevice.MjpgMux[ChannelStreamTypes.Primary] = typeof(MacroscopStreamFormat1);
+                                                ipDevice.StreamClasses[ChannelStreamTypes.Primary] = typeof(MacroscopStreamFormat1);
                                             }
                                             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
                                             {
-                                                ipDevice.MjpgMux[ChannelStreamTypes.Primary] = typeof(MacroscopStreamFormat2);
+                                                ipDevice.StreamClasses[ChannelStreamTypes.Primary] = typeof(MacroscopStreamFormat2);
                                             }
                                             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
                                             {
-                                                ipDevice.MjpgMux[ChannelStreamTypes.Primary] = typeof(MacroscopStreamFormat3);
+                                                ipDevice.StreamClasses[ChannelStreamTypes.Primary] = typeof(MacroscopStreamFormat3);
                                             }
                                             if (subParams.Length == 2)
                                             {
                                                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                                                 {
-                                                    ipDevice.MjpgMux[ChannelStreamTypes.Secondary] = typeof(MacroscopStreamFormat1);
+                                                    ipDevice.StreamClasses[ChannelStreamTypes.Secondary] = typeof(MacroscopStreamFormat1);
                                                 }
                                                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                                                 {
-                                                    ipDevice.MjpgMux[ChannelStreamTypes.Secondary] = typeof(MacroscopStreamFormat2);
+                                                    ipDevice.StreamClasses[ChannelStreamTypes.Secondary] = typeof(MacroscopStreamFormat2);
                                                 }
                                                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                                                 {
-                                                    ipDevice.MjpgMux[ChannelStreamTypes.Secondary] = typeof(MacroscopStreamFormat3);
+                                                    ipDevice.StreamClasses[ChannelStreamTypes.Secondary] = typeof(MacroscopStreamFormat3);
                                                 }
                                             }
                                             return ipDevice;

@@ -68,16 +68,16 @@ public class SanyoVccPlugin:IPlugin{
       // The code always reads subParams[0]. Only H264 and MJPEG get a main video provider; any
       // other format leaves ProviderTypes without a Video entry.
       if(subParams[0].StreamFormat==VideoStreamFormats.H264)
-        service.ProviderTypes[ChannelStreamTypes.Video]=typeof(HttpFrameProvider);
+        service.StreamClasses[ChannelStreamTypes.Video]=typeof(HttpFrameProvider);
       else if(subParams[0].StreamFormat==VideoStreamFormats.MJPEG)
-        service.ProviderTypes[ChannelStreamTypes.Video]=typeof(HttpFrameProviderAlt);
+        service.StreamClasses[ChannelStreamTypes.Video]=typeof(HttpFrameProviderAlt);
       // A second provider is set only when exactly two sub-stream parameter sets arrive. One set
       // means main stream only.
       if(subParams.Length==2){
         if(subParams[1].StreamFormat==VideoStreamFormats.H264)
-          service.ProviderTypes[ChannelStreamTypes.SubStream_1_Video]=typeof(HttpFrameProvider);
+          service.StreamClasses[ChannelStreamTypes.SubStream_1_Video]=typeof(HttpFrameProvider);
         else if(subParams[1].StreamFormat==VideoStreamFormats.MJPEG)
-         service.ProviderTypes[ChannelStreamTypes.SubStream_1_Video]=typeof(HttpFrameProviderAlt);
+         service.StreamClasses[ChannelStreamTypes.SubStream_1_Video]=typeof(HttpFrameProviderAlt);
       }
       return service;
     };
@@ -122,7 +122,7 @@ public class SanyoVccPlugin:IPlugin{
   public string Name=>BrandName;
   public string Manufacturer=>"Macroscop";
   public void Initialize(IPluginHost host){
-    Logger.CamerasLogManager=host.GetCamerasLogManager();
+    LogFacade.LogManager=host.GetCamerasLogManager();
     RegisterLegacyModel(host);
     RegisterHd4600Model(host);
   }
@@ -157,18 +157,18 @@ public class SanyoVccPlugin:IPlugin{
       // The same mapping rules apply as for the HD4600 model: only H264 and MJPEG get a provider,
       // and the second stream is mapped only when subParams.Length is 2.
       if(subParams[0].StreamFormat==VideoStreamFormats.H264)
-        service.ProviderTypes[ChannelStreamTypes.Video]=typeof(MjpegStreamProvider7);
+        service.StreamClasses[ChannelStreamTypes.Video]=typeof(MjpegStreamProvider7);
       else if(subParams[0].StreamFormat==VideoStreamFormats.MJPEG){
-        service.ProviderTypes[ChannelStreamTypes.Video]=typeof(H264StreamProvider5);
+        service.StreamClasses[ChannelStreamTypes.Video]=typeof(H264StreamProvider5);
         // Audio is registered only on the MJPEG path, which matches the SubStream_0_Audio flag
         // that only the MJPEG stream info below declares.
-        service.ProviderTypes[ChannelStreamTypes.SubStream_0_Audio]=typeof(H264StreamProvider5);
+        service.StreamClasses[ChannelStreamTypes.SubStream_0_Audio]=typeof(H264StreamProvider5);
       }
       if(subParams.Length==2){
         if(subParams[1].StreamFormat==VideoStreamFormats.H264)
-          service.ProviderTypes[ChannelStreamTypes.SubStream_1_Video]=typeof(MjpegStreamProvider7);
+          service.StreamClasses[ChannelStreamTypes.SubStream_1_Video]=typeof(MjpegStreamProvider7);
         else if(subParams[1].StreamFormat==VideoStreamFormats.MJPEG)
-          service.ProviderTypes[ChannelStreamTypes.SubStream_1_Video]=typeof(H264StreamProvider5);
+          service.StreamClasses[ChannelStreamTypes.SubStream_1_Video]=typeof(H264StreamProvider5);
       }
       return service;
     };

@@ -49,7 +49,7 @@ public class PowertonePlugin : IPlugin {
                 var kit = new Gardalor.IpDevices.Discovery.DiscoveryKit();
                 // PIC devices are found by broadcast and accepted when the brand text matches
                 // BrandRegex and the model text starts with MS or contains PIC, ignoring case.
-                kit.AddTools(new BroadcastDeviceFinder3(), new RegexDeviceVerificator(BrandRegex, new Regex("^MS|PIC", RegexOptions.IgnoreCase), RegexVerificationFlags.CaseInsensetive));
+                kit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(BrandRegex, new Regex("^MS|PIC", RegexOptions.IgnoreCase), RegexVerificationFlags.CaseInsensetive));
                 // Default login tried during discovery for PIC devices.
                 kit.AuthInformation = new NetworkCredential("admin", "ms1234");
                 return kit;
@@ -95,7 +95,7 @@ public class PowertonePlugin : IPlugin {
                 var finder = new PowertoneDeviceFinder();
                 // PWT devices are accepted only when the model text contains LC; the None flag
                 // here differs from the case-insensitive flag used for PIC.
-                var verificator = new RegexDeviceVerificator(BrandRegex, LcModelRegex, RegexVerificationFlags.None);
+                var verificator = new RegexVerificator(BrandRegex, LcModelRegex, RegexVerificationFlags.None);
                 kit.AddTools(finder, verificator);
                 // Default login tried during discovery for PWT devices.
                 kit.AuthInformation = new NetworkCredential("admin", "admin");
@@ -147,7 +147,7 @@ public class PishionPlugin : IPlugin {
     public void Initialize(Gardalor.IPluginHost host) {
         // The cameras log manager is set before registration so that components created later have
         // it available.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterPishionCam(host);
     }
     private void RegisterPishionCam(Gardalor.IPluginHost host) {

@@ -260,7 +260,7 @@ public class CamTechPlugin : IPlugin
     {
         // The log manager is assigned before any registration, so logging during RegisterCamera
         // and RegisterDvr goes through the host's manager.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         // The camera is registered before the DVR. Each call registers its device type before that
         // type's stream formats.
         RegisterCamera(host);
@@ -307,7 +307,7 @@ public class BolidPlugin : IPlugin
     public void Initialize(IPluginHost host)
     {
         // The log manager is set here too, before registration.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDevice(host);
     }
 }

@@ -65,7 +65,7 @@ public class ToshibaPlugin : IPlugin
     }
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegMideDorPlugin(host);
     }//Initialize

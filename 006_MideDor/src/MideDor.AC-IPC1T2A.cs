@@ -57,7 +57,7 @@ public class ItCamPlugin : IPlugin {
 
 	public void Initialize(IPluginHost host) {
 		// The log manager is set before registration so that providers created later can log.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 
 		InitDeviceRegistrationInfo(host);
 	}
@@ -80,12 +80,12 @@ public class ItCamPlugin : IPlugin {
 					// Only channels whose stream format is JpgRaw get this provider; other formats
 					// keep whatever driver CameraService chose.
 					if (subParams[0].StreamFormat == VideoStreamFormats.JpgRaw)
-						service.ChannelsDriverTypes[ChannelStreamTypes.Main] = typeof(TimeoutFrameProvider);
+						service.StreamClasses[ChannelStreamTypes.Main] = typeof(TimeoutFrameProvider);
 
 					// The length check guards the index: with a single sub-stream there is no
 					// secondary channel to configure.
 					if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.JpgRaw)
-						service.ChannelsDriverTypes[ChannelStreamTypes.Secondary] = typeof(TimeoutFrameProvider);
+						service.StreamClasses[ChannelStreamTypes.Secondary] = typeof(TimeoutFrameProvider);
 
 					return service;
 				})

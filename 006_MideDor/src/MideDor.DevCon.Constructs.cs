@@ -42,7 +42,7 @@ public class GtiDevicePlugin : IPlugin {
 	public void Initialize(IPluginHost ipAddress) {
 		// The camera log manager is set before any device type is registered, so code built from
 		// those types can log from the start.
-		Logger.CamerasLogManager = ipAddress.GetCamerasLogManager();
+		LogFacade.LogManager = ipAddress.GetCamerasLogManager();
 		RegisterDeviceTypes(ipAddress);
 	}
 
@@ -81,21 +81,21 @@ public class GtiDevicePlugin : IPlugin {
 			svc.AudioSource = new AudioFrameSource(conParam);
 
 			// Привязка потоков по умолчанию
-			svc.SubstreamConnectors[ChannelStreamTypes.NetDataMesageInput] = typeof(MideDor.DevCon.GTvs.IO.DigitalInputs.GTvs_GTI_AlarmSubStream);
+			svc.StreamClasses[ChannelStreamTypes.NetDataMesageInput] = typeof(MideDor.DevCon.GTvs.IO.DigitalInputs.GTvs_GTI_AlarmSubStream);
 			// The VodAudio slot is bound to the alarm stream type, while live audio comes from
 			// AudioSource above.
-			svc.SubstreamConnectors[ChannelStreamTypes.VodAudio] = typeof(AlarmStream);
+			svc.StreamClasses[ChannelStreamTypes.VodAudio] = typeof(AlarmStream);
 
 			// Основной поток
-			svc.SubstreamConnectors[ChannelStreamTypes.RealtimeMedia] = typeof(StreamUriRtspStream);
-			svc.SubstreamConnectors[ChannelStreamTypes.VodMedia] = typeof(StreamUriRtspStream);
+			svc.StreamClasses[ChannelStreamTypes.RealtimeMedia] = typeof(StreamUriRtspStream);
+			svc.StreamClasses[ChannelStreamTypes.VodMedia] = typeof(StreamUriRtspStream);
 
 			// Exactly two substream parameters turn on the secondary stream. One, three or more
 			// leave only the main stream bound.
 			if (subParams.Length == 2) {
 				// Дополнительный поток
-				svc.SubstreamConnectors[ChannelStreamTypes.RealtimeSecondaryMedia] = typeof(StreamUriRtspStream);
-				svc.SubstreamConnectors[ChannelStreamTypes.VodSecondaryMedia] = typeof(StreamUriRtspStream);
+				svc.StreamClasses[ChannelStreamTypes.RealtimeSecondaryMedia] = typeof(StreamUriRtspStream);
+				svc.StreamClasses[ChannelStreamTypes.VodSecondaryMedia] = typeof(StreamUriRtspStream);
 			}
 
 			return svc;
@@ -535,7 +535,7 @@ public class EronixDevicePlugin : IPlugin {
 	/// Инициализация плагина.
 	/// </summary>
 	public void Initialize(IPluginHost ipAddress) {
-		Logger.CamerasLogManager = ipAddress.GetCamerasLogManager();
+		LogFacade.LogManager = ipAddress.GetCamerasLogManager();
 		RegisterDeviceTypes(ipAddress);
 	}
 
@@ -574,7 +574,7 @@ public class EronixDevicePlugin : IPlugin {
 			CameraService svc = new CameraService(conParam, subParams);
 
 			// Привязка потоков, выбранных пользователем
-			svc.SubstreamConnectors[ChannelStreamTypes.RealtimeMedia] = typeof(Cam0RtspStream);
+			svc.StreamClasses[ChannelStreamTypes.RealtimeMedia] = typeof(Cam0RtspStream);
 
 			// A new PTZ controller is created for each camera service, so autofocus state is kept
 			// per service.
@@ -584,7 +584,7 @@ public class EronixDevicePlugin : IPlugin {
 			// /cam0_1.
 			if (subParams.Length == 2) {
 				// Дополнительный поток
-				svc.SubstreamConnectors[ChannelStreamTypes.RealtimeSecondaryMedia] = typeof(Cam0RtspStream);
+				svc.StreamClasses[ChannelStreamTypes.RealtimeSecondaryMedia] = typeof(Cam0RtspStream);
 			}
 
 			return svc;

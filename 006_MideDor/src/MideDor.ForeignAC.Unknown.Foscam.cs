@@ -43,7 +43,7 @@ public class FoscamPlugin : IPlugin {
 	}
 
 	public void Initialize(IPluginHost host) {
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 
 		InitDeviceRegistrationInfo(host);
 	}
@@ -66,7 +66,7 @@ public class FoscamPlugin : IPlugin {
 				// The driver is chosen only for an RTSP_MPEG4 main channel; no secondary channel
 				// is handled, matching the stream registration below.
 				if (subParams[0].StreamFormat == VideoStreamFormats.RTSP_MPEG4)
-					service.ChannelsDriverTypes[ChannelStreamTypes.Main] = typeof(FosCam9804wDriver);
+					service.StreamClasses[ChannelStreamTypes.Main] = typeof(FosCam9804wDriver);
 
 				return service;
 			});

@@ -48,7 +48,7 @@ public class HiQPlugin : IPlugin {
 	}
 
 	public void Initialize(IPluginHost host) {
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 
 		InitDeviceRegistrationInfo(host);
 	}
@@ -84,10 +84,10 @@ public class HiQPlugin : IPlugin {
 				// Both channels use TCAM2mjpegFixedDriver when their format is JpgRaw; the second
 				// is set only when exactly two sub-stream parameters arrive.
 				if (subParams[0].StreamFormat == VideoStreamFormats.JpgRaw)
-					service.ChannelsDriverTypes[ChannelStreamTypes.Main] = typeof(TCAM2mjpegFixedDriver);
+					service.StreamClasses[ChannelStreamTypes.Main] = typeof(TCAM2mjpegFixedDriver);
 
 				if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.JpgRaw)
-					service.ChannelsDriverTypes[ChannelStreamTypes.Secondary] = typeof(TCAM2mjpegFixedDriver);
+					service.StreamClasses[ChannelStreamTypes.Secondary] = typeof(TCAM2mjpegFixedDriver);
 
 				return service;
 			});

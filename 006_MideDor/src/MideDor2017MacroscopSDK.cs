@@ -76,7 +76,7 @@ public class PinetronDevicePlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         InitXSeries(host);
 
@@ -111,8 +111,8 @@ public class PinetronDevicePlugin : IPlugin
             var ret = new CameraService(conParam, subParams) { Archive = new ArchiveProvider(conParam) };
             // Live main stream and archive playback each map a stream type to the handler class
             // the camera service creates for it.
-            ret.dictionaryIPL[ChannelStreamTypes.chMain] = typeof(PinetronCamera);
-            ret.dictionaryIPL[(ChannelStreamTypes)128] = typeof(ArchivePlaybackProvider);
+            ret.StreamClasses[ChannelStreamTypes.chMain] = typeof(PinetronCamera);
+            ret.StreamClasses[(ChannelStreamTypes)128] = typeof(ArchivePlaybackProvider);
 
             return ret;
         };
@@ -168,8 +168,8 @@ public class PinetronDevicePlugin : IPlugin
             // This family uses its own archive fragment provider and archive playback handler,
             // unlike the X-series.
             var ret = new CameraService(conParam, subParams) { Archive = new ArchiveFragmentProvider5(conParam) };
-            ret.dictionaryIPL[ChannelStreamTypes.chMain] = typeof(SubStreamSource2);
-            ret.dictionaryIPL[(ChannelStreamTypes)128] = typeof(XmArchivePlaybackProvider);
+            ret.StreamClasses[ChannelStreamTypes.chMain] = typeof(SubStreamSource2);
+            ret.StreamClasses[(ChannelStreamTypes)128] = typeof(XmArchivePlaybackProvider);
 
             return ret;
         };
@@ -229,19 +229,19 @@ public class PinetronDevicePlugin : IPlugin
         {
             // Alarms for this family come from the camera's digital outputs.
             var ret = new OnvifFrameProvider(conParam, subParams) { AlarmSource = new DigitalOutputsAdapter2(conParam, null) };
-            ret.dictionaryIPL[(ChannelStreamTypes)16] = typeof(TalkbackAudioSender);
-            ret.dictionaryIPL[(ChannelStreamTypes)32] = typeof(OnvifStreamConnection);
-            ret.dictionaryIPL[(ChannelStreamTypes)64] = typeof(OnvifStreamConnection);
-            ret.dictionaryIPL[ChannelStreamTypes.chMain] = typeof(OnvifStreamConnection);
-            ret.dictionaryIPL[ChannelStreamTypes.chAdd] = typeof(OnvifStreamConnection);
+            ret.StreamClasses[(ChannelStreamTypes)16] = typeof(TalkbackAudioSender);
+            ret.StreamClasses[(ChannelStreamTypes)32] = typeof(OnvifStreamConnection);
+            ret.StreamClasses[(ChannelStreamTypes)64] = typeof(OnvifStreamConnection);
+            ret.StreamClasses[ChannelStreamTypes.chMain] = typeof(OnvifStreamConnection);
+            ret.StreamClasses[ChannelStreamTypes.chAdd] = typeof(OnvifStreamConnection);
             
             // Sub-stream handlers are added only when two sub-stream parameter sets are given;
             // with one set, only the main, additional and other mapped stream types are served.
             if (subParams.Length == 2)
             {
-                ret.dictionaryIPL[ChannelStreamTypes.bcChannelCombination_MoniterSub]     = typeof(OnvifStreamConnection);
+                ret.StreamClasses[ChannelStreamTypes.bcChannelCombination_MoniterSub]     = typeof(OnvifStreamConnection);
 
-                ret.dictionaryIPL[ChannelStreamTypes.chSub] = typeof(OnvifStreamConnection);
+                ret.StreamClasses[ChannelStreamTypes.chSub] = typeof(OnvifStreamConnection);
             }
             return ret;
         };
@@ -321,7 +321,7 @@ public class NeovizusDevicePlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         InitNvc(host);
     }
@@ -347,15 +347,15 @@ public class NeovizusDevicePlugin : IPlugin
         Dev.GetCameraService = (conParam, subParams) =>
         {
             var ret = new OnvifFrameProvider(conParam, subParams);
-            ret.dictionaryIPL[ChannelStreamTypes.chMain] = typeof(OnvifStreamConnection);
-            ret.dictionaryIPL[ChannelStreamTypes.chAdd] = typeof(OnvifStreamConnection);
+            ret.StreamClasses[ChannelStreamTypes.chMain] = typeof(OnvifStreamConnection);
+            ret.StreamClasses[ChannelStreamTypes.chAdd] = typeof(OnvifStreamConnection);
 
             // As with the other ONVIF families, the sub stream and the monitor/sub combination are
             // mapped only when two sub-stream parameter sets exist.
             if (subParams.Length == 2)
             {
-                ret.dictionaryIPL[ChannelStreamTypes.chSub] = typeof(OnvifStreamConnection);
-                ret.dictionaryIPL[ChannelStreamTypes.bcChannelCombination_MoniterSub] = typeof(OnvifStreamConnection);
+                ret.StreamClasses[ChannelStreamTypes.chSub] = typeof(OnvifStreamConnection);
+                ret.StreamClasses[ChannelStreamTypes.bcChannelCombination_MoniterSub] = typeof(OnvifStreamConnection);
             }
             return ret;
         };
@@ -490,7 +490,7 @@ public class Win4NetDevicePlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         InitWin4Net(host);
     }
@@ -512,12 +512,12 @@ public class Win4NetDevicePlugin : IPlugin
             var ret = new OnvifFrameProvider(conParam, subParams);
             // Streams go through PortOverrideStream so the camera's reported ONVIF port is used
             // instead of the configured one.
-            ret.dictionaryIPL[ChannelStreamTypes.chMain] = typeof(PortOverrideStream);
+            ret.StreamClasses[ChannelStreamTypes.chMain] = typeof(PortOverrideStream);
             
             // The sub stream is mapped only when two sub-stream parameter sets are given.
             if (subParams.Length == 2)
             {
-                ret.dictionaryIPL[ChannelStreamTypes.chSub] = typeof(PortOverrideStream);
+                ret.StreamClasses[ChannelStreamTypes.chSub] = typeof(PortOverrideStream);
             }
             return ret;
         };

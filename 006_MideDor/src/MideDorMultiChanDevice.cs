@@ -60,10 +60,10 @@ public static class DeviceRegistrar
                                        // main, control and archive streams are mapped.
                                        if ( subStreamParameters.Length == 2 )
                                        {
-                                           cameraService.StartingTypeOfPooledService[ChannelStreamTypes.Sub1] =
+                                           cameraService.StreamClasses[ChannelStreamTypes.Sub1] =
                                                typeof(NvrLiveSubStream);
 
-                                           cameraService.StartingTypeOfPooledService[ChannelStreamTypes.Sub2] =
+                                           cameraService.StreamClasses[ChannelStreamTypes.Sub2] =
                                                typeof(NvrLiveSubStream);
                                        }
 

@@ -71,16 +71,16 @@ internal class MilesightPlugin : IPlugin
             var camera = new CameraService(conParam, subParams);
             camera.ArchiveProvider = new MobotixArchiveProvider(conParam);
 
-            camera.AdditionalPorts[ChannelStreamTypes.Primary] = typeof(MobotixRtspSource);
-            camera.AdditionalPorts[ChannelStreamTypes.Archive] = typeof(ArchivePlaybackStream);
-            camera.AdditionalPorts[ChannelStreamTypes.ArchivePreview] = typeof(MobotixRtspSource);
+            camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(MobotixRtspSource);
+            camera.StreamClasses[ChannelStreamTypes.Archive] = typeof(ArchivePlaybackStream);
+            camera.StreamClasses[ChannelStreamTypes.ArchivePreview] = typeof(MobotixRtspSource);
 
             // Secondary streams are registered only when exactly two sub-stream parameter sets are
             // given.
             if (subParams.Length == 2)
             {
-                camera.AdditionalPorts[ChannelStreamTypes.Secondary] = typeof(MobotixRtspSource);
-                camera.AdditionalPorts[ChannelStreamTypes.SecondaryPreview] = typeof(MobotixRtspSource);
+                camera.StreamClasses[ChannelStreamTypes.Secondary] = typeof(MobotixRtspSource);
+                camera.StreamClasses[ChannelStreamTypes.SecondaryPreview] = typeof(MobotixRtspSource);
             }
 
             return camera;

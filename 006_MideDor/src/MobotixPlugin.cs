@@ -58,7 +58,7 @@ public class MobotixPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegDevs(host);
     }
 
@@ -97,8 +97,8 @@ public class MobotixPlugin : IPlugin
             var camera = new CameraService(connParam, connSubStreamsParams);
 
             camera._iPtzAndZoomMover = new MobotixPtzControl(connParam);
-            camera._registerdFunctionalityHandlingClasses[ChannelStreamTypes.AlarmInputs] = mobotixAlarmSubStream;
-            camera._registerdFunctionalityHandlingClasses[ChannelStreamTypes.AlarmOutputs] = mobotixAlarmSubStream;
+            camera.StreamClasses[ChannelStreamTypes.AlarmInputs] = mobotixAlarmSubStream;
+            camera.StreamClasses[ChannelStreamTypes.AlarmOutputs] = mobotixAlarmSubStream;
 
             camera._iCameraIOController = new MobotixRelayControl(connParam);
 
@@ -111,18 +111,18 @@ public class MobotixPlugin : IPlugin
                 // MxPEG connection.
                 bool isTemperatureReceivingAnalyticsEnabled = ConnectionHelper.IsCameraBuiltInAnalystEnabled(connParam, CameraAnalystsConstants.TemperatureReceivingAnalystGuid);
 
-                camera._registerdFunctionalityHandlingClasses[ChannelStreamTypes.VideoStream] = isTemperatureReceivingAnalyticsEnabled ? typeof(MobotixThermalFrameProvider) : typeof(MobotixJpegStream);
-                camera._registerdFunctionalityHandlingClasses[ChannelStreamTypes.AudioStream] = typeof(MxPegStream);
+                camera.StreamClasses[ChannelStreamTypes.VideoStream] = isTemperatureReceivingAnalyticsEnabled ? typeof(MobotixThermalFrameProvider) : typeof(MobotixJpegStream);
+                camera.StreamClasses[ChannelStreamTypes.AudioStream] = typeof(MxPegStream);
             }
             else if (connSubStreamsParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                camera._registerdFunctionalityHandlingClasses[ChannelStreamTypes.VideoStream] = typeof(H264Stream);
-                camera._registerdFunctionalityHandlingClasses[ChannelStreamTypes.AudioStream] = typeof(H264Stream);
+                camera.StreamClasses[ChannelStreamTypes.VideoStream] = typeof(H264Stream);
+                camera.StreamClasses[ChannelStreamTypes.AudioStream] = typeof(H264Stream);
             }
             else if (connSubStreamsParams[0].StreamFormat == VideoStreamFormats.MxPEG)
             {
-                camera._registerdFunctionalityHandlingClasses[ChannelStreamTypes.VideoStream] = typeof(MobotixCamMjpegImageTransport);
-                camera._registerdFunctionalityHandlingClasses[ChannelStreamTypes.AudioStream] = typeof(MobotixCamMjpegImageTransport);
+                camera.StreamClasses[ChannelStreamTypes.VideoStream] = typeof(MobotixCamMjpegImageTransport);
+                camera.StreamClasses[ChannelStreamTypes.AudioStream] = typeof(MobotixCamMjpegImageTransport);
             }
 
             // A second sub-stream is only looked at when exactly two are given; any further ones
@@ -131,19 +131,19 @@ public class MobotixPlugin : IPlugin
             {
                 if (connSubStreamsParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    camera._registerdFunctionalityHandlingClasses[ChannelStreamTypes.AlternativeVideoStream] = typeof(MobotixJpegStream);
-                    camera._registerdFunctionalityHandlingClasses[ChannelStreamTypes.AlternativeAudioStream] = typeof(MxPegStream);
+                    camera.StreamClasses[ChannelStreamTypes.AlternativeVideoStream] = typeof(MobotixJpegStream);
+                    camera.StreamClasses[ChannelStreamTypes.AlternativeAudioStream] = typeof(MxPegStream);
                 }
                 else if (connSubStreamsParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    camera._registerdFunctionalityHandlingClasses[ChannelStreamTypes.AlternativeVideoStream] = typeof(H264Stream);
-                    camera._registerdFunctionalityHandlingClasses[ChannelStreamTypes.AlternativeAudioStream] = typeof(H264Stream);
+                    camera.StreamClasses[ChannelStreamTypes.AlternativeVideoStream] = typeof(H264Stream);
+                    camera.StreamClasses[ChannelStreamTypes.AlternativeAudioStream] = typeof(H264Stream);
                 }
                 else if (connSubStreamsParams[1].StreamFormat == VideoStreamFormats.MxPEG)
                 {
                     // No alternative audio handler is set for MxPEG, matching the MxPEG
                     // registration below, which omits alternative audio.
-                    camera._registerdFunctionalityHandlingClasses[ChannelStreamTypes.AlternativeVideoStream] = typeof(MobotixCamMjpegImageTransport);
+                    camera.StreamClasses[ChannelStreamTypes.AlternativeVideoStream] = typeof(MobotixCamMjpegImageTransport);
                 }
             }
 

@@ -62,7 +62,7 @@ public class MoxaPlugin : IPlugin
                                                          };
 
                                        // The main stream is always read through UdpSubStream.
-                                       service.substreamTypesAssociation[ChannelStreamTypes.SourceMainStream] =
+                                       service.StreamClasses[ChannelStreamTypes.SourceMainStream] =
                                            typeof(UdpSubStream);
 
                                        // Only when exactly two substream parameter sets are given
@@ -70,7 +70,7 @@ public class MoxaPlugin : IPlugin
                                        // the main stream is mapped.
                                        if (subStreamParams.Length == 2)
                                        {
-                                           service.substreamTypesAssociation[ChannelStreamTypes.LiveEntranceStream] =
+                                           service.StreamClasses[ChannelStreamTypes.LiveEntranceStream] =
                                                typeof(UdpSubStream);
                                        }
 

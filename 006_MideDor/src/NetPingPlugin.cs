@@ -40,7 +40,7 @@ public class NetPingPlugin : IPlugin {
     public string VendorName => "Macroscop";
 
     public void Initialize(IPluginHost host) {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterNetPingDevice(host);
     }
 

@@ -75,8 +75,8 @@ public class NetworkCameraPlugin : IPlugin {
     /// This is an instance field, so CreateLSeriesDiscoveryKit, and with it RegisterLSeries, cannot
     /// be static. Every kit that method builds shares this one verificator.
     /// </summary>
-    readonly IRegexVerificator lSeriesVerificator =
-        new RegexDeviceVerificator(
+    readonly Basic.Device.Discovery.Comparers.RegexLength.IRegexLengthVerificator lSeriesVerificator =
+        new RegexVerificator(
             LSeriesOrBrandRegex,
             LSeriesRegex,
             (RegexVerificationFlags)2);
@@ -100,7 +100,7 @@ public class NetworkCameraPlugin : IPlugin {
     /// do not depend on each other's order.
     /// </summary>
     public void Initialize (IPluginHost host) {
-        Logger.CamerasLogManager = host.GetCamerasLogManager ();
+        LogFacade.LogManager = host.GetCamerasLogManager ();
         RegisterIxxxxModels (host);
         RegisterLSeries (host);
         RegisterNSeries (host);
@@ -258,7 +258,7 @@ public class NetworkCameraPlugin : IPlugin {
             AuthInformation = new NetworkCredential ("root", "root")
         };
         var f = new BroadcastDeviceFinder3 ();
-        var m = new RegexDeviceVerificator (BrandRegex, MSeriesRegex, default (RegexVerificationFlags));
+        var m = new RegexVerificator (BrandRegex, MSeriesRegex, default (RegexVerificationFlags));
 
         var p = new OnvifDeviceFinder ();
         var s = new OnvifDeviceVerificator2 (BrandRegex, MSeriesRegex, default (RegexVerificationFlags));

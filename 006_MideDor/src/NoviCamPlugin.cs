@@ -98,18 +98,18 @@ public class NoviCamPlugin : IPlugin
                 CameraService cameraService = new CameraService(conParam, subParams);
                 // Detection, Sensor and Motion all resolve to the same substream type, so one
                 // provider serves all three event kinds.
-                cameraService.Streams[ChannelStreamTypes.Detection] = typeof(NoviCAM_DetectionSubStream);
-                cameraService.Streams[ChannelStreamTypes.Sensor] = typeof(NoviCAM_DetectionSubStream);
-                cameraService.Streams[ChannelStreamTypes.Motion] = typeof(NoviCAM_DetectionSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.Detection] = typeof(NoviCAM_DetectionSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.Sensor] = typeof(NoviCAM_DetectionSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.Motion] = typeof(NoviCAM_DetectionSubStream);
 
-                cameraService.Streams[ChannelStreamTypes.V1] = typeof(VeldeDor_MjpegSubStream);
-                cameraService.Streams[ChannelStreamTypes.V3] = typeof(VeldeDor_MjpegSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.V1] = typeof(VeldeDor_MjpegSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.V3] = typeof(VeldeDor_MjpegSubStream);
                 // Second-channel video (V2, V4) is bound only when exactly two substream parameter
                 // sets are supplied; with one, or with three or more, only V1 and V3 are bound.
                 if (subParams.Length == 2)
                 {
-                    cameraService.Streams[ChannelStreamTypes.V2] = typeof(VeldeDor_MjpegSubStream);
-                    cameraService.Streams[ChannelStreamTypes.V4] = typeof(VeldeDor_MjpegSubStream);
+                    cameraService.StreamClasses[ChannelStreamTypes.V2] = typeof(VeldeDor_MjpegSubStream);
+                    cameraService.StreamClasses[ChannelStreamTypes.V4] = typeof(VeldeDor_MjpegSubStream);
                 }
                 return cameraService;
             }
@@ -159,12 +159,12 @@ public class NoviCamPlugin : IPlugin
                     ArchiveSourceProvider = new NoviCAM_TrackletExtendingCameraService(conParam),
                     AlarmSource = new PsiaIoPortControl(conParam)
                 };
-                cameraService.Streams[ChannelStreamTypes.Detection] = typeof(Psia_AlarmSubStream);
-                cameraService.Streams[ChannelStreamTypes.Sensor] = typeof(VeldedorAudioSubStream);
-                cameraService.Streams[ChannelStreamTypes.Motion] = typeof(AlertStreamFrameProvider);
+                cameraService.StreamClasses[ChannelStreamTypes.Detection] = typeof(Psia_AlarmSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.Sensor] = typeof(VeldedorAudioSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.Motion] = typeof(AlertStreamFrameProvider);
                 // Both null arguments are passed on as given to ArchiveFragmentProvider3.
                 cameraService.ArchiveFragmentProvider = new ArchiveFragmentProvider3(conParam, null, null);
-                cameraService.Streams[ChannelStreamTypes.ArchiveV1] = typeof(NoviCam_ArchiveSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.ArchiveV1] = typeof(NoviCam_ArchiveSubStream);
                 // Each received substream maps to a main-format and an extra-format stream type;
                 // both get the sound-capable provider. Later entries overwrite earlier ones with
                 // the same key.
@@ -173,8 +173,8 @@ public class NoviCamPlugin : IPlugin
                     var mainStreamType = StreamTypeMapper.ConvertFromRecievedStreamTypeToMainFormatStreamType(subStreamParameters.StreamType);
                     var extraStreamType = StreamTypeMapper.ConvertFromRecievedStreamTypeToExtraFormatStreamType(subStreamParameters.StreamType);
 
-                    cameraService.Streams[mainStreamType] = typeof(SoundSubStreamProvider);
-                    cameraService.Streams[extraStreamType] = typeof(SoundSubStreamProvider);
+                    cameraService.StreamClasses[mainStreamType] = typeof(SoundSubStreamProvider);
+                    cameraService.StreamClasses[extraStreamType] = typeof(SoundSubStreamProvider);
                 }
                 return cameraService;
             }
@@ -244,14 +244,14 @@ public class NoviCamPlugin : IPlugin
             CameraService cameraService = new CameraService(conParam, subParams);
             // Only Motion is bound to the analytics substream; video and sound come from the
             // per-substream loop below.
-            cameraService.Streams[ChannelStreamTypes.Motion] = typeof(IsapiAnalystSubstream);
+            cameraService.StreamClasses[ChannelStreamTypes.Motion] = typeof(IsapiAnalystSubstream);
             foreach (SubStreamParameters subStreamParameters in subParams)
             {
                 var mainStreamType = StreamTypeMapper.ConvertFromRecievedStreamTypeToMainFormatStreamType(subStreamParameters.StreamType);
                 var extraStreamType = StreamTypeMapper.ConvertFromRecievedStreamTypeToExtraFormatStreamType(subStreamParameters.StreamType);
 
-                cameraService.Streams[mainStreamType] = typeof(SoundSubStreamProvider);
-                cameraService.Streams[extraStreamType] = typeof(SoundSubStreamProvider);
+                cameraService.StreamClasses[mainStreamType] = typeof(SoundSubStreamProvider);
+                cameraService.StreamClasses[extraStreamType] = typeof(SoundSubStreamProvider);
             }
             return cameraService;
         };

@@ -7,7 +7,7 @@ using MideDor.DevCon.Onvif.Discovery;
 /// <summary>
 /// Вариант проверщика для OnvifDeviceFinder
 /// </summary>
-public class OnvifDeviceVerificator : RegexDeviceVerificator, IVerificatorInfo, IVerificatorPriority
+public class OnvifDeviceVerificator : RegexVerificator, IVerificatorInfo, IVerificatorPriority
 {
     /// <summary>
     /// One comparer per instance, handed out through Comparer to order verificators.

@@ -7,7 +7,7 @@ using MideDor.DevCon.Onvif.Discovery;
 /// <summary>
 /// Верификатор для OnvifDeviceFinder
 /// </summary>
-public class OnvifDeviceVerificator : RegexDeviceVerificator, IVerificatorInfo, IMediaVerificator
+public class OnvifDeviceVerificator : RegexVerificator, IVerificatorInfo, IMediaVerificator
 {
   /// <summary>
   /// Supplies the ONVIF comparer in place of the base ordering.

@@ -55,7 +55,7 @@ public class OnvifPlugin : IPlugin
     {
         // Set before RegisterDevTypes so that code reached from the registered callbacks can
         // already log through the host's camera log manager.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDevTypes(host);
     }
 

@@ -55,7 +55,7 @@ internal class OsirisPlugin : IPlugin
     {
         // Set before registration so that camera-level logging is available to anything created
         // later.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         this.RegisterOsiris(host);
     }
 

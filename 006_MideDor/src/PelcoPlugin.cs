@@ -103,12 +103,12 @@ public class PelcoPlugin : IPlugin
             // state.
             camServ.PTZControlService = new PelcoPtzCamera(conParam);
 
-            camServ.ChannelServices[ChannelStreamTypes.Primary] = typeof(PelcoMediaStream);
+            camServ.StreamClasses[ChannelStreamTypes.Primary] = typeof(PelcoMediaStream);
             // A second sub-parameter set enables the secondary channel; any other count leaves
             // only the primary one.
             if (subParams.Length == 2)
             {
-                camServ.ChannelServices[ChannelStreamTypes.Secondary] = typeof(PelcoMediaStream);
+                camServ.StreamClasses[ChannelStreamTypes.Secondary] = typeof(PelcoMediaStream);
             }
             return camServ;
         };

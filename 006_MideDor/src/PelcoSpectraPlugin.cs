@@ -65,7 +65,7 @@ public class PelcoSpectraPlugin : IPlugin
 
                 // Only the second stream is served, as paced MJPEG over HTTP, matching the single
                 // MJPEG stream registered below.
-                camService.StreamsPrototypes[ChannelStreamTypes.Second] = typeof(MjpegVideoStream);
+                camService.StreamClasses[ChannelStreamTypes.Second] = typeof(MjpegVideoStream);
 
                 return camService;
             }
@@ -117,12 +117,12 @@ public class PelcoSpectraPlugin : IPlugin
                     PtzService = new PtzDriverIpSxme(conParam)
                 };
 
-            camService.StreamsPrototypes[ChannelStreamTypes.Second] = typeof(IpSxmeStream);
+            camService.StreamClasses[ChannelStreamTypes.Second] = typeof(IpSxmeStream);
             // The third stream is added only when two sub-stream parameter sets are supplied;
             // otherwise the device exposes only the second stream.
             if (subParams.Length == 2)
             {
-                camService.StreamsPrototypes[ChannelStreamTypes.ThirdStream] = typeof(IpSxmeStream);
+                camService.StreamClasses[ChannelStreamTypes.ThirdStream] = typeof(IpSxmeStream);
             }
 
             return camService;

@@ -242,7 +242,7 @@ public class PlanetCameraPlugin : IPlugin
                 // filtered by two regular expressions, and discovery uses fixed admin credentials.
                 DiscoveryKit kit = new DiscoveryKit();
                 kit.AddTools(new BroadcastDeviceFinder3(),
-                             new RegexDeviceVerificator(new Regex("ICA-110|Planet", RegexOptions.IgnoreCase), new Regex("ICA-110", RegexOptions.IgnoreCase), RegexVerificationFlags.None));
+                             new RegexVerificator(new Regex("ICA-110|Planet", RegexOptions.IgnoreCase), new Regex("ICA-110", RegexOptions.IgnoreCase), RegexVerificationFlags.None));
                 kit.AuthInformation = new NetworkCredential("admin", "admin");
                 return kit;
             }

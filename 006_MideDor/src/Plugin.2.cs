@@ -93,7 +93,7 @@ public class SeeComPlugin : IPlugin
 
                                                                discoveryKit.AddTools(
                                                                    new BroadcastDeviceFinder3(),
-                                                                   new RegexDeviceVerificator(
+                                                                   new RegexVerificator(
                                                                        hostNameMatcher,
                                                                        modelNameMatcher,
                           RegexVerificationFlags.MatchModeLogicalAndWithoutNegation
@@ -127,20 +127,20 @@ public class SeeComPlugin : IPlugin
 
                                // Every SNP stream channel, main or sub, uses the same HTTP stream
                                // provider.
-                               cameraSrvrProvider.StreamFactories
+                               cameraSrvrProvider.StreamClasses
                                    [ChannelStreamTypes.Main] = typeof(HttpStreamProvider4);
 
-                               cameraSrvrProvider.StreamFactories
+                               cameraSrvrProvider.StreamClasses
                                    [ChannelStreamTypes.MainAudio] = typeof(HttpStreamProvider4);
 
                                // Sub channels exist only when exactly two sub-stream parameter
                                // sets are given.
                                if (subParams.Length == 2)
                                {
-                                   cameraSrvrProvider.StreamFactories
+                                   cameraSrvrProvider.StreamClasses
                                        [ChannelStreamTypes.Sub] = typeof(HttpStreamProvider4);
 
-                                   cameraSrvrProvider.StreamFactories
+                                   cameraSrvrProvider.StreamClasses
                                        [ChannelStreamTypes.SubAudio] = typeof(HttpStreamProvider4);
                                }
 
@@ -249,18 +249,18 @@ public class SeeComPlugin : IPlugin
                     new CameraService(conParam, subParams);
 
             // All SNC channels use the PSIA MPEG-4 stream class.
-            cameraSrvrProvider.StreamFactories
+            cameraSrvrProvider.StreamClasses
                 [ChannelStreamTypes.Main] = typeof(PsiaMpeg4Stream2);
 
-            cameraSrvrProvider.StreamFactories
+            cameraSrvrProvider.StreamClasses
                 [ChannelStreamTypes.MainAudio] = typeof(PsiaMpeg4Stream2);
 
             if (subParams.Length == 2)
             {
-                cameraSrvrProvider.StreamFactories
+                cameraSrvrProvider.StreamClasses
                     [ChannelStreamTypes.Sub] = typeof(PsiaMpeg4Stream2);
 
-                cameraSrvrProvider.StreamFactories
+                cameraSrvrProvider.StreamClasses
                     [ChannelStreamTypes.SubAudio] = typeof(PsiaMpeg4Stream2);
             }
 

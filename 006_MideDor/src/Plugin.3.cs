@@ -83,7 +83,7 @@ public class Plugin : Gardalor.IPlugin
     /// </summary>
     public void Initialize(Gardalor.IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterOptimusIpDevices(host);
         RegisterIpE0xxDevices(host);
@@ -99,7 +99,7 @@ public class Plugin : Gardalor.IPlugin
         // Every discovery kit shares this one verificator instance. It has to be set before the
         // host calls CreateDiscoveryKit through the delegate, because the factory reads the field
         // at that moment.
-        discoveryKitFactory.Verificator = new RegexDeviceVerificator(
+        discoveryKitFactory.Verificator = new RegexVerificator(
             new Regex("ipcamera", RegexOptions.IgnoreCase),
             new Regex("hisi", RegexOptions.IgnoreCase),
             RegexVerificationFlags.None);
@@ -145,15 +145,15 @@ public class Plugin : Gardalor.IPlugin
                 // Detection_0, Extra2 and Extra3 all use the same detection class. Main and
                 // MainData share one RTSP class, so video and its data channel come from the same
                 // implementation.
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Detection_0]
+                camServ.StreamClasses[ChannelStreamTypes.Detection_0]
                     = typeof(OptimusIP_DetectionSubStream);
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Extra2]
+                camServ.StreamClasses[ChannelStreamTypes.Extra2]
                     = typeof(OptimusIP_DetectionSubStream);
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Main]
+                camServ.StreamClasses[ChannelStreamTypes.Main]
                     = typeof(RtspAudioStream);
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.MainData]
+                camServ.StreamClasses[ChannelStreamTypes.MainData]
                     = typeof(RtspAudioStream);
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Extra3]
+                camServ.StreamClasses[ChannelStreamTypes.Extra3]
                     = typeof(OptimusIP_DetectionSubStream);
 
                 // Extra1 is mapped only when two substream parameter sets arrive. With one set,
@@ -161,9 +161,9 @@ public class Plugin : Gardalor.IPlugin
                 // advertises them.
                 if (subParams.Length == 2)
                 {
-                    camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Extra1]
+                    camServ.StreamClasses[ChannelStreamTypes.Extra1]
                         = typeof(RtspAudioStream);
-                    camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Extra1Data]
+                    camServ.StreamClasses[ChannelStreamTypes.Extra1Data]
                         = typeof(RtspAudioStream);
                 }
                 return camServ;
@@ -248,18 +248,18 @@ public class Plugin : Gardalor.IPlugin
                 var camServ = new CameraService(conParam, subParams);
                 // Only Extra2 gets a detection class. Detection_0 and Extra3 are left unmapped,
                 // which matches their absence from SupportedStreamTypes below.
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Extra2]
+                camServ.StreamClasses[ChannelStreamTypes.Extra2]
                     = typeof(iTech_IPe_PTZ_DetectionSubStream);
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Main]
+                camServ.StreamClasses[ChannelStreamTypes.Main]
                     = typeof(Cam854ChannelStream);
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.MainData]
+                camServ.StreamClasses[ChannelStreamTypes.MainData]
                     = typeof(Cam854ChannelStream);
 
                 if (subParams.Length == 2)
                 {
-                    camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Extra1]
+                    camServ.StreamClasses[ChannelStreamTypes.Extra1]
                         = typeof(Cam854ChannelStream);
-                    camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Extra1Data]
+                    camServ.StreamClasses[ChannelStreamTypes.Extra1Data]
                         = typeof(Cam854ChannelStream);
                 }
 
@@ -335,19 +335,19 @@ public class Plugin : Gardalor.IPlugin
                 // Detection_0 and Extra3 use the NoviCAM detection class, while Extra2 uses the
                 // Caldabex one. That split is why Caldabex6xxxDetectionPort is listed among this model's
                 // ports.
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Detection_0] = typeof(NoviCAM_DetectionSubStream);
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Extra3] = typeof(NoviCAM_DetectionSubStream);
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Extra2] = typeof(Caldabex_6xxx_DetectionSubStream);
+                camServ.StreamClasses[ChannelStreamTypes.Detection_0] = typeof(NoviCAM_DetectionSubStream);
+                camServ.StreamClasses[ChannelStreamTypes.Extra3] = typeof(NoviCAM_DetectionSubStream);
+                camServ.StreamClasses[ChannelStreamTypes.Extra2] = typeof(Caldabex_6xxx_DetectionSubStream);
 
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Main] = typeof(Cam854ChannelStream);
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.MainData] = typeof(Cam854ChannelStream);
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Archive] = typeof(ArchiveSubStream4);
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.ArchiveData] = typeof(ArchiveSubStream4);
+                camServ.StreamClasses[ChannelStreamTypes.Main] = typeof(Cam854ChannelStream);
+                camServ.StreamClasses[ChannelStreamTypes.MainData] = typeof(Cam854ChannelStream);
+                camServ.StreamClasses[ChannelStreamTypes.Archive] = typeof(ArchiveSubStream4);
+                camServ.StreamClasses[ChannelStreamTypes.ArchiveData] = typeof(ArchiveSubStream4);
 
                 if (subParams.Length == 2)
                 {
-                    camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Extra1] = typeof(Cam854ChannelStream);
-                    camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Extra1Data] = typeof(Cam854ChannelStream);
+                    camServ.StreamClasses[ChannelStreamTypes.Extra1] = typeof(Cam854ChannelStream);
+                    camServ.StreamClasses[ChannelStreamTypes.Extra1Data] = typeof(Cam854ChannelStream);
                 }
 
                 return camServ;
@@ -407,16 +407,16 @@ public class Plugin : Gardalor.IPlugin
         devTypeRegInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             var camServ = new CameraService(conParam, subParams);
-            camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Main]
+            camServ.StreamClasses[ChannelStreamTypes.Main]
                 = typeof(OptimusRtspStreamProvider);
-            camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.MainData]
+            camServ.StreamClasses[ChannelStreamTypes.MainData]
                 = typeof(OptimusRtspStreamProvider);
 
             if (subParams.Length == 2)
             {
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Extra1]
+                camServ.StreamClasses[ChannelStreamTypes.Extra1]
                     = typeof(OptimusRtspStreamProvider);
-                camServ.SubStreamTypesToSubStreamClassMap[ChannelStreamTypes.Extra1Data]
+                camServ.StreamClasses[ChannelStreamTypes.Extra1Data]
                     = typeof(OptimusRtspStreamProvider);
             }
             return camServ;
@@ -461,7 +461,7 @@ public class Plugin : Gardalor.IPlugin
     /// </summary>
     private sealed class DiscoveryKitFactory
     {
-        public RegexDeviceVerificator Verificator;
+        public RegexVerificator Verificator;
 
         internal DiscoveryKit CreateDiscoveryKit()
         {

@@ -129,18 +129,18 @@ public class NoviCamPlugin : IPlugin
         {
             var camService = new CameraService(conParam, subParams);
             // Detection and both IVA line streams share one handler type on this series.
-            camService.ChannelTypes[ChannelStreamTypes.DetectionSubStream] = typeof(NoviCAM_DetectionSubStream);
-            camService.ChannelTypes[ChannelStreamTypes.IVASubStreamLine] = typeof(NoviCAM_DetectionSubStream);
-            camService.ChannelTypes[ChannelStreamTypes.IVAOriginalSubStreamLine] = typeof(NoviCAM_DetectionSubStream);
-            camService.ChannelTypes[ChannelStreamTypes.MainSubStreamFrame] = typeof(NoviCamDetectionStreamProvider);
-            camService.ChannelTypes[ChannelStreamTypes.SecondarySubStreamFrame] = typeof(NoviCamDetectionStreamProvider);
+            camService.StreamClasses[ChannelStreamTypes.DetectionSubStream] = typeof(NoviCAM_DetectionSubStream);
+            camService.StreamClasses[ChannelStreamTypes.IVASubStreamLine] = typeof(NoviCAM_DetectionSubStream);
+            camService.StreamClasses[ChannelStreamTypes.IVAOriginalSubStreamLine] = typeof(NoviCAM_DetectionSubStream);
+            camService.StreamClasses[ChannelStreamTypes.MainSubStreamFrame] = typeof(NoviCamDetectionStreamProvider);
+            camService.StreamClasses[ChannelStreamTypes.SecondarySubStreamFrame] = typeof(NoviCamDetectionStreamProvider);
             // Original-frame channel types get a handler only when exactly two sub-parameter sets
             // are passed. With any other count, those stream types have no entry in ChannelTypes.
             // subParams must not be null here.
             if (subParams.Length == 2)
             {
-                camService.ChannelTypes[ChannelStreamTypes.MainSubStreamOriginalFrame] = typeof(NoviCamDetectionStreamProvider);
-                camService.ChannelTypes[ChannelStreamTypes.SecondarySubStreamOriginalFrame] = typeof(NoviCamDetectionStreamProvider);
+                camService.StreamClasses[ChannelStreamTypes.MainSubStreamOriginalFrame] = typeof(NoviCamDetectionStreamProvider);
+                camService.StreamClasses[ChannelStreamTypes.SecondarySubStreamOriginalFrame] = typeof(NoviCamDetectionStreamProvider);
             }
 
             return camService;
@@ -214,19 +214,19 @@ public class NoviCamPlugin : IPlugin
                 PtzController = new PtzChannelController(conParam),
                 EventProvider = new IsapiBase(conParam)
             };
-            camService.ChannelTypes[ChannelStreamTypes.DetectionSubStream] = typeof(Psia_AlarmSubStream);
-            camService.ChannelTypes[ChannelStreamTypes.IVASubStreamLine] = typeof(AlarmSubstream);
-            camService.ChannelTypes[ChannelStreamTypes.IVAOriginalSubStreamLine] = typeof(AlertStreamBase);
-            camService.ChannelTypes[ChannelStreamTypes.MainSubStreamFrame] = typeof(ElderSiblingMjpegSubStreamLine);
-            camService.ChannelTypes[ChannelStreamTypes.SecondarySubStreamFrame] = typeof(ElderSiblingMjpegSubStreamLine);
+            camService.StreamClasses[ChannelStreamTypes.DetectionSubStream] = typeof(Psia_AlarmSubStream);
+            camService.StreamClasses[ChannelStreamTypes.IVASubStreamLine] = typeof(AlarmSubstream);
+            camService.StreamClasses[ChannelStreamTypes.IVAOriginalSubStreamLine] = typeof(AlertStreamBase);
+            camService.StreamClasses[ChannelStreamTypes.MainSubStreamFrame] = typeof(ElderSiblingMjpegSubStreamLine);
+            camService.StreamClasses[ChannelStreamTypes.SecondarySubStreamFrame] = typeof(ElderSiblingMjpegSubStreamLine);
             camService.ArchiveProvider = new ArchiveFragmentProvider(conParam, null, null);
-            camService.ChannelTypes[ChannelStreamTypes.ArchiveSubStream] = typeof(ArchivePlaybackService);
+            camService.StreamClasses[ChannelStreamTypes.ArchiveSubStream] = typeof(ArchivePlaybackService);
             // Same rule as for IP-series: original-frame handlers are added only for exactly two
             // sub-parameter sets.
             if (subParams.Length == 2)
             {
-                camService.ChannelTypes[ChannelStreamTypes.MainSubStreamOriginalFrame] = typeof(ElderSiblingMjpegSubStreamLine);
-                camService.ChannelTypes[ChannelStreamTypes.SecondarySubStreamOriginalFrame] = typeof(ElderSiblingMjpegSubStreamLine);
+                camService.StreamClasses[ChannelStreamTypes.MainSubStreamOriginalFrame] = typeof(ElderSiblingMjpegSubStreamLine);
+                camService.StreamClasses[ChannelStreamTypes.SecondarySubStreamOriginalFrame] = typeof(ElderSiblingMjpegSubStreamLine);
             }
 
             return camService;
@@ -343,20 +343,20 @@ public static class DeviceRegistrar
             camService.EventProvider = new OnvifEventFrameProvider(conParams);
             camService.PtzController = new OnvifPtzController(conParams);
             camService.ArchiveProvider = new TimeZoneArchiveSource(conParams);
-            camService.ChannelTypes[ChannelStreamTypes.DetectionSubStream] = typeof(OnvifFrameProvider);
-            camService.ChannelTypes[ChannelStreamTypes.IVASubStreamLine] = typeof(RtspBackchannelSoundStream);
-            camService.ChannelTypes[ChannelStreamTypes.IVAOriginalSubStreamLine] = typeof(Uniview_Cam_DetectionSubStream);
+            camService.StreamClasses[ChannelStreamTypes.DetectionSubStream] = typeof(OnvifFrameProvider);
+            camService.StreamClasses[ChannelStreamTypes.IVASubStreamLine] = typeof(RtspBackchannelSoundStream);
+            camService.StreamClasses[ChannelStreamTypes.IVAOriginalSubStreamLine] = typeof(Uniview_Cam_DetectionSubStream);
             // Live archive and original archive playback share one handler type.
-            camService.ChannelTypes[ChannelStreamTypes.ArchiveSubStream] = typeof(RtspArchiveSource);
-            camService.ChannelTypes[ChannelStreamTypes.ArchiveOriginalSubStream] = typeof(RtspArchiveSource);
-            camService.ChannelTypes[ChannelStreamTypes.MainSubStreamFrame] = typeof(OnvifVideoSubStream);
-            camService.ChannelTypes[ChannelStreamTypes.SecondarySubStreamFrame] = typeof(OnvifVideoSubStream);
+            camService.StreamClasses[ChannelStreamTypes.ArchiveSubStream] = typeof(RtspArchiveSource);
+            camService.StreamClasses[ChannelStreamTypes.ArchiveOriginalSubStream] = typeof(RtspArchiveSource);
+            camService.StreamClasses[ChannelStreamTypes.MainSubStreamFrame] = typeof(OnvifVideoSubStream);
+            camService.StreamClasses[ChannelStreamTypes.SecondarySubStreamFrame] = typeof(OnvifVideoSubStream);
             // Original-frame handlers are mapped only when exactly two sub-parameter sets are
             // passed.
             if (subParams.Length == 2)
             {
-                camService.ChannelTypes[ChannelStreamTypes.MainSubStreamOriginalFrame] = typeof(OnvifVideoSubStream);
-                camService.ChannelTypes[ChannelStreamTypes.SecondarySubStreamOriginalFrame] = typeof(OnvifVideoSubStream);
+                camService.StreamClasses[ChannelStreamTypes.MainSubStreamOriginalFrame] = typeof(OnvifVideoSubStream);
+                camService.StreamClasses[ChannelStreamTypes.SecondarySubStreamOriginalFrame] = typeof(OnvifVideoSubStream);
             }
 
             return camService;

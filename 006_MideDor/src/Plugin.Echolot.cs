@@ -73,7 +73,7 @@ public class EcholotPlugin : IPlugin
     {
         // The camera log manager is set before registration, so anything logged during
         // registration already uses the host's logger.
-        Logger.CamerasLogManager
+        LogFacade.LogManager
             = host.GetCamerasLogManager();
         this.RegisterEcholotSeries(host);
     }

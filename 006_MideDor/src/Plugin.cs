@@ -38,7 +38,7 @@ public class ArecontPlugin : IPlugin
 
 	public void Initialize(IPluginHost ipAddress)
 	{
-        Logger.CamerasLogManager = ipAddress.GetCamerasLogManager();
+        LogFacade.LogManager = ipAddress.GetCamerasLogManager();
 		RegisterDevices(ipAddress);
 	}
 
@@ -87,20 +87,20 @@ public class ArecontPlugin : IPlugin
 	    devReg.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) 
         {
             CameraService csd = new CameraService(conParam, subParams);                
-            csd._csMappings[ChannelStreamTypes.Detection] = typeof(Arecont_DetectionSubStream);
+            csd.StreamClasses[ChannelStreamTypes.Detection] = typeof(Arecont_DetectionSubStream);
 
             // The first sub-stream's format decides the main video mapping; a format other than
             // these two leaves the main stream unmapped.
             if (subParams[0].StreamFormat == VideoStreamFormats.JpegOverHttp)
             {
-                csd._csMappings[ChannelStreamTypes.MainVideoStream] = typeof(ArecontVideoStream);                   
+                csd.StreamClasses[ChannelStreamTypes.MainVideoStream] = typeof(ArecontVideoStream);                   
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4Rtp)
             {
-                csd._csMappings[ChannelStreamTypes.MainVideoStream] = typeof(RtspVideoStream);                    
+                csd.StreamClasses[ChannelStreamTypes.MainVideoStream] = typeof(RtspVideoStream);                    
                 // RTP streams need the same provider type for the control channel, so it is mapped
                 // alongside the video.
-                csd._csMappings[ChannelStreamTypes.Control] = typeof(RtspVideoStream);  
+                csd.StreamClasses[ChannelStreamTypes.Control] = typeof(RtspVideoStream);  
             }
 
             // A second sub-stream is mapped onto the still-image slot, with its own control
@@ -109,12 +109,12 @@ public class ArecontPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.JpegOverHttp)
                 {
-                    csd._csMappings[ChannelStreamTypes.StillImage] = typeof(ArecontVideoStream);
+                    csd.StreamClasses[ChannelStreamTypes.StillImage] = typeof(ArecontVideoStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.Mpeg4Rtp)
                 {
-                    csd._csMappings[ChannelStreamTypes.StillImage] = typeof(RtspVideoStream);
-                    csd._csMappings[ChannelStreamTypes.SubControl] = typeof(RtspVideoStream);
+                    csd.StreamClasses[ChannelStreamTypes.StillImage] = typeof(RtspVideoStream);
+                    csd.StreamClasses[ChannelStreamTypes.SubControl] = typeof(RtspVideoStream);
                 }
             }
 		    return csd; 

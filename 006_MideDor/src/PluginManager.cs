@@ -58,7 +58,7 @@ public class PluginManager : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         InitPlugin(host);
     }
 
@@ -92,15 +92,15 @@ public class PluginManager : IPlugin
 
             if (subParams[0].StreamFormat == VideoStreamFormats.JpegMjpeg)
             {
-                ptzService.StreamsDescriptions[ChannelStreamTypes.SubjectAnalysis] = typeof(JpegStream);
+                ptzService.StreamClasses[ChannelStreamTypes.SubjectAnalysis] = typeof(JpegStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
             {
-                ptzService.StreamsDescriptions[ChannelStreamTypes.SubjectAnalysis] = typeof(Mpeg4Stream);
+                ptzService.StreamClasses[ChannelStreamTypes.SubjectAnalysis] = typeof(Mpeg4Stream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                ptzService.StreamsDescriptions[ChannelStreamTypes.SubjectAnalysis] = typeof(H264Stream3);
+                ptzService.StreamClasses[ChannelStreamTypes.SubjectAnalysis] = typeof(H264Stream3);
             }
 
             // The second stream is configured only when exactly two sub-stream parameter sets are
@@ -109,15 +109,15 @@ public class PluginManager : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.JpegMjpeg)
                 {
-                    ptzService.StreamsDescriptions[ChannelStreamTypes.UniAnalysis] = typeof(JpegStream);
+                    ptzService.StreamClasses[ChannelStreamTypes.UniAnalysis] = typeof(JpegStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    ptzService.StreamsDescriptions[ChannelStreamTypes.UniAnalysis] = typeof(H264Stream3);
+                    ptzService.StreamClasses[ChannelStreamTypes.UniAnalysis] = typeof(H264Stream3);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.Mpeg4)
                 {
-                    ptzService.StreamsDescriptions[ChannelStreamTypes.UniAnalysis] = typeof(Mpeg4Stream);
+                    ptzService.StreamClasses[ChannelStreamTypes.UniAnalysis] = typeof(Mpeg4Stream);
                 }
             }
 

@@ -33,15 +33,15 @@ public static class PluginRegistrar
                 cameraService.ArchiveFragmentProvider = new ArchiveFragmentReader2(conParams);
                 // Both archive channels use the same reader type, but only ArchiveV1 appears in
                 // the supported types registered below.
-                cameraService.Streams[ChannelStreamTypes.ArchiveV1] = typeof(ArchiveSubStream3);
-                cameraService.Streams[ChannelStreamTypes.ArchiveV2] = typeof(ArchiveSubStream3);
-                cameraService.Streams[ChannelStreamTypes.V1] = typeof(SubStreamSource);
-                cameraService.Streams[ChannelStreamTypes.V3] = typeof(SubStreamSource);
+                cameraService.StreamClasses[ChannelStreamTypes.ArchiveV1] = typeof(ArchiveSubStream3);
+                cameraService.StreamClasses[ChannelStreamTypes.ArchiveV2] = typeof(ArchiveSubStream3);
+                cameraService.StreamClasses[ChannelStreamTypes.V1] = typeof(SubStreamSource);
+                cameraService.StreamClasses[ChannelStreamTypes.V3] = typeof(SubStreamSource);
                 // V2 and V4 are bound only when exactly two substreams are supplied.
                 if (subParams.Length == 2)
                 {
-                    cameraService.Streams[ChannelStreamTypes.V2] = typeof(SubStreamSource);
-                    cameraService.Streams[ChannelStreamTypes.V4] = typeof(SubStreamSource);
+                    cameraService.StreamClasses[ChannelStreamTypes.V2] = typeof(SubStreamSource);
+                    cameraService.StreamClasses[ChannelStreamTypes.V4] = typeof(SubStreamSource);
                 }
                 return cameraService;
             }

@@ -52,7 +52,7 @@ internal class HanwhaPlugin : IPlugin
     {
         // Set before the device types are registered, so the logger is in place before any camera
         // service built from them runs.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterWiseNetSA_Profile(host);
         RegisterWiseNetMultiSensor(host);
     }

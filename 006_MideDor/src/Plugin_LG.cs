@@ -89,21 +89,21 @@ public class Plugin_LG : IPlugin
                         ArchiveQuery = new ArchiveQueryAdapter(conParam),
                     };
 
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.SoundStreamOutput] = typeof(VH_RealTimeFrameProviding_dH265);
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.SubSoundAndSmartProps] = typeof(AudioStreamReceiver);
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Meta] = typeof(VH_RealTimeFrameProviding_dH265);
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Main] = typeof(VH_RealTimeFrameProviding_dH265);
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Sub2] = typeof(VH_RealTimeFrameProviding_dH265);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SoundStreamOutput] = typeof(VH_RealTimeFrameProviding_dH265);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SubSoundAndSmartProps] = typeof(AudioStreamReceiver);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Meta] = typeof(VH_RealTimeFrameProviding_dH265);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Main] = typeof(VH_RealTimeFrameProviding_dH265);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub2] = typeof(VH_RealTimeFrameProviding_dH265);
 
                     // Sound data goes to its own helper type instead of the main stream handler.
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.SoundData] = typeof(LG_AudioStreamSmartDataRequestHelper);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SoundData] = typeof(LG_AudioStreamSmartDataRequestHelper);
 
                     // As in the other plugins, Sub1 and sound are mapped only when two sub-stream
                     // parameter sets are given.
                     if (subParams.Length == 2)
                     {
-                        realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Sub1] = typeof(VH_RealTimeFrameProviding_dH265);
-                        realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.SoundStream] = typeof(VH_RealTimeFrameProviding_dH265);
+                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub1] = typeof(VH_RealTimeFrameProviding_dH265);
+                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SoundStream] = typeof(VH_RealTimeFrameProviding_dH265);
                     }
                     return realTimeFrameProvider;
                 },

@@ -77,7 +77,7 @@ public class PolyvisionPlugin : Gardalor.IPlugin
     public void Initialize(Gardalor.IPluginHost host)
 	{
 		// The camera log manager is set first, so logging is ready before any registration runs.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 
 	    this.RegisterCameras(host);
 		this.RegisterDvr(host);

@@ -35,7 +35,7 @@ public class ProfVideoPlugin : Gardalor.IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterDevices(host);
     }
@@ -64,16 +64,16 @@ public class ProfVideoPlugin : Gardalor.IPlugin
             // these stream types without a handler.
             if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
             {
-                pvc.ManagedStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(PvCamVideoDecoder);
-                pvc.ManagedStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AlarmStream] = typeof(PvCamVideoDecoder);
+                pvc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(PvCamVideoDecoder);
+                pvc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AlarmStream] = typeof(PvCamVideoDecoder);
             }
 
             // The length check comes first so a single-substream configuration never reads
             // subParams[1].
             if (subParams.Length == 2 && subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
             {
-                pvc.ManagedStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AdditionalJpegStream] = typeof(PvCamVideoDecoder);
-                pvc.ManagedStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AdditionalAlarmStream] = typeof(PvCamVideoDecoder);
+                pvc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AdditionalJpegStream] = typeof(PvCamVideoDecoder);
+                pvc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AdditionalAlarmStream] = typeof(PvCamVideoDecoder);
             }
 
             return pvc;

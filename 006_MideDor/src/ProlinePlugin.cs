@@ -92,7 +92,7 @@ public class ProlinePlugin : IPlugin
   {
     // The camera log manager is assigned before registration, so that logging is in place for
     // anything the registration causes.
-    Logger.CamerasLogManager = host.GetCamerasLogManager();
+    LogFacade.LogManager = host.GetCamerasLogManager();
     RegisterDeviceType(host);
   }
 

@@ -57,7 +57,7 @@ using Gardalor.Config;
       {
         // Set before registration so logging during and after it goes through the host's log
         // manager.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDevType(host);
       }
 

@@ -50,7 +50,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 
 		// Set before the Register calls so that anything those calls log goes through the host's
 		// camera log manager.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 
 		// Each call registers its device type before its media stream infos, so every stream info
 		// refers to a GUID the host already knows.

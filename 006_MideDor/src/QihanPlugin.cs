@@ -36,7 +36,7 @@ public class QihanPlugin : Gardalor.IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterDevices(host);
     }
@@ -64,15 +64,15 @@ public class QihanPlugin : Gardalor.IPlugin
         {
             CameraService qc = new CameraService(conParam, subParams);
 
-            qc.ManagedStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(DefaultSubStream);
-            qc.ManagedStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AlarmStream] = typeof(DefaultSubStream);
+            qc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(DefaultSubStream);
+            qc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AlarmStream] = typeof(DefaultSubStream);
 
             // The additional stream types are mapped only when two substreams are configured; with
             // one substream only the main JPEG and alarm streams get a handler.
             if (subParams.Length == 2)
             {
-                qc.ManagedStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AdditionalJpegStream] = typeof(DefaultSubStream);
-                qc.ManagedStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AdditionalAlarmStream] = typeof(DefaultSubStream);
+                qc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AdditionalJpegStream] = typeof(DefaultSubStream);
+                qc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AdditionalAlarmStream] = typeof(DefaultSubStream);
             }
 
             return qc;

@@ -40,7 +40,7 @@ public class QuidoEthPlugin : Gardalor.IPlugin
     {
         // Set before RegisterDevices so anything logged during registration already goes to the
         // host's camera log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterDevices(host);
     }
@@ -70,8 +70,8 @@ public class QuidoEthPlugin : Gardalor.IPlugin
             pc.DigitalIoProvider = new QuidoDigitalIoProvider(conParam);
             // Both the events stream and the JPEG stream are served by the same alarm substream
             // type, matching the two types declared in SupportedStreamTypes below.
-            pc.ManagedStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.EventsStream] = typeof(MideDor.DevCon.Quido.DigitalInputs.Quido_ETH_AlarmSubStream);
-            pc.ManagedStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(MideDor.DevCon.Quido.DigitalInputs.Quido_ETH_AlarmSubStream);
+            pc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.EventsStream] = typeof(MideDor.DevCon.Quido.DigitalInputs.Quido_ETH_AlarmSubStream);
+            pc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(MideDor.DevCon.Quido.DigitalInputs.Quido_ETH_AlarmSubStream);
 
             return pc;
         };

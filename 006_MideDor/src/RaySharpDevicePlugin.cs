@@ -46,7 +46,7 @@ public class RaySharpDevicePlugin : Gardalor.IPlugin
 
     public void Initialize(Gardalor.IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegMacroscopVeldedor(host);
     }
 
@@ -72,12 +72,12 @@ delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor
         var newCam = new CameraService(conParam, subParams);
 
         if (subParams[0].StreamFormat == VideoStreamFormats.H264_3)
-            newCam.conFactoriesTypes[ChannelStreamTypes.Video] = typeof(PortDiscoveryStream2);
+            newCam.StreamClasses[ChannelStreamTypes.Video] = typeof(PortDiscoveryStream2);
         
         // The second video slot is filled only when exactly two sub-streams are given and the
         // second is H.264.
         if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.H264_3)
-            newCam.conFactoriesTypes[ChannelStreamTypes.Video2] = typeof(PortDiscoveryStream2);
+            newCam.StreamClasses[ChannelStreamTypes.Video2] = typeof(PortDiscoveryStream2);
 
         return newCam;
     };

@@ -58,7 +58,7 @@ public class RombPlugin: IPlugin
 	}
 	public void Initialize(IPluginHost host)
 	{
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 
 		RegisterMacroscop0712Plugin(host);
 	}
@@ -82,22 +82,22 @@ public class RombPlugin: IPlugin
 				
 		    if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 		    {
-		        cam.WorkerTypes[ChannelStreamTypes.First] = typeof(MjpegStream4);
+		        cam.StreamClasses[ChannelStreamTypes.First] = typeof(MjpegStream4);
 		    }
 		    else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 		    {
-		        cam.WorkerTypes[ChannelStreamTypes.First] = typeof(CameraFrameProvider);
+		        cam.StreamClasses[ChannelStreamTypes.First] = typeof(CameraFrameProvider);
 		    }
 		    // Only exactly two substreams fill the second slot.
 		    if (subParams.Length == 2)
 		    {
 		        if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 		        {
-		            cam.WorkerTypes[ChannelStreamTypes.Second] = typeof(MjpegStream4);
+		            cam.StreamClasses[ChannelStreamTypes.Second] = typeof(MjpegStream4);
 		        }
 		        else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 		        {
-		            cam.WorkerTypes[ChannelStreamTypes.Second] = typeof(CameraFrameProvider);
+		            cam.StreamClasses[ChannelStreamTypes.Second] = typeof(CameraFrameProvider);
 		        }
 		    }
 			return cam;

@@ -144,7 +144,7 @@ public class VidatecCameraPlugin : IPlugin
     {
         // The log manager is set before registration so that the loggers used later already have
         // it.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDevice(host);
     }
 

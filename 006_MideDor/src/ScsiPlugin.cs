@@ -42,7 +42,7 @@ public class ScsiPlugin : Gardalor.IPlugin
 
     public void Initialize(Gardalor.IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         this.RegisterScsiNvr(host);
     }
@@ -86,15 +86,15 @@ public class ScsiPlugin : Gardalor.IPlugin
                 ArchiveProvider = new DvrArchiveProvider(conParam)
             };
 
-            serv._DevModeltypes[ChannelStreamTypes.ARCHIVE_STREAM] = typeof(DvrArchiveSubStream);
-            serv._DevModeltypes[ChannelStreamTypes.MAINSTREAM_JPEGSTREAM] = typeof(LiveStreamHandler);
-            serv._DevModeltypes[ChannelStreamTypes.MAINSTREAM_RTSPSTREAM] = typeof(LiveStreamHandler);
+            serv.StreamClasses[ChannelStreamTypes.ARCHIVE_STREAM] = typeof(DvrArchiveSubStream);
+            serv.StreamClasses[ChannelStreamTypes.MAINSTREAM_JPEGSTREAM] = typeof(LiveStreamHandler);
+            serv.StreamClasses[ChannelStreamTypes.MAINSTREAM_RTSPSTREAM] = typeof(LiveStreamHandler);
 
             // Substream types get a handler only when both sub-stream parameter sets are present.
             if (subParams.Length == 2)
             {
-                serv._DevModeltypes[ChannelStreamTypes.SUBSTREAM_JPEGSTREAM] = typeof(LiveStreamHandler);
-                serv._DevModeltypes[ChannelStreamTypes.SUBSTREAM_RTSPSTREAM] = typeof(LiveStreamHandler);
+                serv.StreamClasses[ChannelStreamTypes.SUBSTREAM_JPEGSTREAM] = typeof(LiveStreamHandler);
+                serv.StreamClasses[ChannelStreamTypes.SUBSTREAM_RTSPSTREAM] = typeof(LiveStreamHandler);
             }
             return serv;
         };

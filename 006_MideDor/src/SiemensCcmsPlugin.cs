@@ -48,7 +48,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 	{
 		// The logger is set before registration, so code running during registration can already
 		// write to the camera log.
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		RegisterDeviceTypes(host);
 	}
 

@@ -90,7 +90,7 @@ public void Initialize(Gardalor.IPluginHost host)
 {
 	// The camera log manager is set before any registration, so code that logs during registration
 	// already has it.
-	Logger.CamerasLogManager = host.GetCamerasLogManager();
+	LogFacade.LogManager = host.GetCamerasLogManager();
 
 	Register_H_J_SPC6(host);
 	Register_H_J_SPC2_HD(host);
@@ -124,13 +124,13 @@ private void Register_H_J_SPC6_New(Gardalor.IPluginHost host)
             // indexing throws.
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                proxy._cameraTypesDictionary[ChannelStreamTypes.Main] = typeof(CameraStreamSource2);
-                proxy._cameraTypesDictionary[ChannelStreamTypes.SubSanta] = typeof(CameraStreamSource2);
+                proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(CameraStreamSource2);
+                proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(CameraStreamSource2);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                proxy._cameraTypesDictionary[ChannelStreamTypes.Main] = typeof(SimpleIpCameraStream);
-                proxy._cameraTypesDictionary[ChannelStreamTypes.SubSanta] = typeof(SimpleIpCameraStream);
+                proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(SimpleIpCameraStream);
+                proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(SimpleIpCameraStream);
             }
 
             return proxy;
@@ -194,13 +194,13 @@ private void Register_H_J_SPC6_V06(Gardalor.IPluginHost host)
 
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                proxy._cameraTypesDictionary[ChannelStreamTypes.Main] = typeof(RtspFrameProviderVariant);
-                proxy._cameraTypesDictionary[ChannelStreamTypes.SubSanta] = typeof(RtspFrameProviderVariant);
+                proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(RtspFrameProviderVariant);
+                proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(RtspFrameProviderVariant);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                proxy._cameraTypesDictionary[ChannelStreamTypes.Main] = typeof(RtspFrameProvider4);
-                proxy._cameraTypesDictionary[ChannelStreamTypes.SubSanta] = typeof(RtspFrameProvider4);
+                proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(RtspFrameProvider4);
+                proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(RtspFrameProvider4);
             }
 
             // Only subParams[1] is checked for the secondary stream; any entries past the second
@@ -209,13 +209,13 @@ private void Register_H_J_SPC6_V06(Gardalor.IPluginHost host)
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    proxy._cameraTypesDictionary[ChannelStreamTypes.SecondaryStream] = typeof(RtspFrameProviderVariant);
-                    proxy._cameraTypesDictionary[ChannelStreamTypes.SecondaryStreamStub] = typeof(RtspFrameProviderVariant);
+                    proxy.StreamClasses[ChannelStreamTypes.SecondaryStream] = typeof(RtspFrameProviderVariant);
+                    proxy.StreamClasses[ChannelStreamTypes.SecondaryStreamStub] = typeof(RtspFrameProviderVariant);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    proxy._cameraTypesDictionary[ChannelStreamTypes.SecondaryStream] = typeof(RtspFrameProvider4);
-                    proxy._cameraTypesDictionary[ChannelStreamTypes.SecondaryStreamStub] = typeof(RtspFrameProvider4);
+                    proxy.StreamClasses[ChannelStreamTypes.SecondaryStream] = typeof(RtspFrameProvider4);
+                    proxy.StreamClasses[ChannelStreamTypes.SecondaryStreamStub] = typeof(RtspFrameProvider4);
                 }
             }
 
@@ -285,15 +285,15 @@ private void Register_H_J_SPC200HD(Gardalor.IPluginHost host)
         {
             var proxy = new CameraService(conParam, subParams);
 
-            proxy._cameraTypesDictionary[ChannelStreamTypes.Main] = typeof(PortAwareStreamProvider);
-            proxy._cameraTypesDictionary[ChannelStreamTypes.SubSanta] = typeof(PortAwareStreamProvider);
+            proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(PortAwareStreamProvider);
+            proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(PortAwareStreamProvider);
 
             // Exactly two sub-parameters enable the secondary streams; with one, only Main and
             // SubSanta get a handler.
             if (subParams.Length == 2)
             {
-                proxy._cameraTypesDictionary[ChannelStreamTypes.SecondaryStream] = typeof(PortAwareStreamProvider);
-                proxy._cameraTypesDictionary[ChannelStreamTypes.SecondaryStreamStub] = typeof(PortAwareStreamProvider);
+                proxy.StreamClasses[ChannelStreamTypes.SecondaryStream] = typeof(PortAwareStreamProvider);
+                proxy.StreamClasses[ChannelStreamTypes.SecondaryStreamStub] = typeof(PortAwareStreamProvider);
             }
 
             return proxy;
@@ -351,11 +351,11 @@ private void Register_H_J_SPC6(Gardalor.IPluginHost host)
 				// registered below.
 				if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 				{
-					proxy._cameraTypesDictionary[ChannelStreamTypes.Main] = typeof(MjpegStream3);
+					proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(MjpegStream3);
 				}
 				else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
 				{
-					proxy._cameraTypesDictionary[ChannelStreamTypes.Main] = typeof(H264Stream2);
+					proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(H264Stream2);
 				}
 
 				return proxy;
@@ -415,23 +415,23 @@ private void Register_H_J_SPC2_HD(Gardalor.IPluginHost host)
 				
 				// The DeviceAnalog handler is set for every stream format, but only the MPEG-4
 				// registration lists DeviceAnalog as a supported stream type.
-				proxy._cameraTypesDictionary[ChannelStreamTypes.DeviceAnalog] = typeof(SpcAuxStreamHandler);
+				proxy.StreamClasses[ChannelStreamTypes.DeviceAnalog] = typeof(SpcAuxStreamHandler);
 				
 				// No Main or SubSanta handler is assigned when the first stream is H.264; this
 				// matches the H.264 registration below, which offers only the secondary stream
 				// types.
 				if (subParams[0].StreamFormat != VideoStreamFormats.H264)
 				{
-					proxy._cameraTypesDictionary[ChannelStreamTypes.Main] = typeof(FrameStreamProvider2);
-					proxy._cameraTypesDictionary[ChannelStreamTypes.SubSanta] = typeof(FrameStreamProvider2);
+					proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(FrameStreamProvider2);
+					proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(FrameStreamProvider2);
 				}
 
 				// Secondary handlers are added only for exactly two sub-parameters; any other
 				// count leaves the secondary stream types without a handler.
 				if (subParams.Length == 2)
 				{
-					proxy._cameraTypesDictionary[ChannelStreamTypes.SecondaryStream] = typeof(FrameStreamProvider2);
-					proxy._cameraTypesDictionary[ChannelStreamTypes.SecondaryStreamStub] = typeof(FrameStreamProvider2);
+					proxy.StreamClasses[ChannelStreamTypes.SecondaryStream] = typeof(FrameStreamProvider2);
+					proxy.StreamClasses[ChannelStreamTypes.SecondaryStreamStub] = typeof(FrameStreamProvider2);
 				}
 				
 				return proxy;

@@ -43,7 +43,7 @@ class SowaDevicePlugin : Gardalor.IPlugin
 
     public void Initialize(Gardalor.IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         SowaDevicePlugin.RegisterKSeries(host);
         SowaDevicePlugin.RegisterSSeries(host);

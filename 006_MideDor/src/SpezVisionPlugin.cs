@@ -648,7 +648,7 @@ public class SpezVisionPlugin : IPlugin
         DiscoveryKit discoveryKit = new DiscoveryKit();
         // ONVIF search results are kept only when the vendor and model both match the patterns
         // above.
-        discoveryKit.AddTools(new OnvifDeviceFinder(), new RegexDeviceVerificator(SpezVisionVendorRegex, SviX5xxModelRegex, RegexVerificationFlags.None));
+        discoveryKit.AddTools(new OnvifDeviceFinder(), new RegexVerificator(SpezVisionVendorRegex, SviX5xxModelRegex, RegexVerificationFlags.None));
         // Sets the credentials the discovery kit carries for devices it finds.
         discoveryKit.AuthInformation = new NetworkCredential("admin", "");
 
@@ -660,7 +660,7 @@ public class SpezVisionPlugin : IPlugin
         DiscoveryKit discoveryKit = new DiscoveryKit();
         // NotAnchor is passed, so the pattern is used with that flag rather than with
         // RegexVerificationFlags.None.
-        discoveryKit.AddTools(new OnvifDeviceFinder(), new RegexDeviceVerificator(IpcModelRegex, IpcModelRegex, RegexVerificationFlags.NotAnchor));
+        discoveryKit.AddTools(new OnvifDeviceFinder(), new RegexVerificator(IpcModelRegex, IpcModelRegex, RegexVerificationFlags.NotAnchor));
         discoveryKit.AuthInformation = new NetworkCredential("admin", "123456");
 
         return discoveryKit;

@@ -57,7 +57,7 @@ class SprutDevicePlugin : Gardalor.IPlugin
     public void Initialize(Gardalor.IPluginHost host)
     {
         // The log manager is set before registration, so providers created later can log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         SprutDevicePlugin.RegisterSprutDevice(host);
     }

@@ -73,7 +73,7 @@ internal class SprutSrSeriesCameraDevicePlugin : IPlugin
     {
         // Set before registration, so camera services created through the registered delegate log
         // through this manager.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterCameraDeviceFormats(host);
     }
 

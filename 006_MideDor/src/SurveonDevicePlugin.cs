@@ -135,7 +135,7 @@ public class SurveonDevicePlugin : IPlugin
     public void Initialize(IPluginHost host) 
     { 
         // Set first so that registration and later providers log through the host's camera log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterCam1320(host);
         RegisterCam1301(host); 

@@ -190,21 +190,21 @@ public class TantosPlugin : IPlugin
 									// host, so each type must fit the host's handler contract for
 									// that channel. A mismatch shows up only when a stream is
 									// opened, not at registration.
-									camera.ChannelStreamHandlers[ChannelStreamTypes.AlarmInput] = typeof(Tantos_TSiC211F_AlarmSubStream);
-		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.Volume] = typeof(InstreamAudioStream);
+									camera.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(Tantos_TSiC211F_AlarmSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.Volume] = typeof(InstreamAudioStream);
 		     								
 		     								camera.DigitalOutputs = new TantosDigitalOutputController(conParam);
 
-											camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(BrickcomMediaPlayerStream);
-											camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(BrickcomMediaPlayerStream);
-		     								camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(BrickcomMediaPlayerStream);
+											camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(BrickcomMediaPlayerStream);
+											camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(BrickcomMediaPlayerStream);
+		     								camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(BrickcomMediaPlayerStream);
 											// The sub-stream handlers depend on the array length
 											// only, not on the format, so every format registered
 											// below uses the same handler type for both streams.
 											if (subParams.Length == 2)
 											{
-												camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(BrickcomMediaPlayerStream);
-												camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(BrickcomMediaPlayerStream);
+												camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(BrickcomMediaPlayerStream);
+												camera.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(BrickcomMediaPlayerStream);
 		     									
 											}
 		                     		return camera;
@@ -266,14 +266,14 @@ public class TantosPlugin : IPlugin
 									var camera = new CameraService(conParam, subParams);
 		                     		camera.DigitalOutputs = new CameraAlarmOutputController(conParam);
 
-		     								camera.ChannelStreamHandlers[ChannelStreamTypes.AlarmInput] = typeof(GARVOLIX_IPC43WDN_AlarmSubStream);
-		     								camera.ChannelStreamHandlers[ChannelStreamTypes.Volume] = typeof(VolumeSubStream);
+		     								camera.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(GARVOLIX_IPC43WDN_AlarmSubStream);
+		     								camera.StreamClasses[ChannelStreamTypes.Volume] = typeof(VolumeSubStream);
 		     								
 											
-											camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(J2000_Dwv120_AlarmSubStream);
+											camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(J2000_Dwv120_AlarmSubStream);
 
-											camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(SecondarySubStream2);
-		     								camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(SecondarySubStream2);
+											camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(SecondarySubStream2);
+		     								camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(SecondarySubStream2);
 		     								
 		     								// The sub channels get handlers only for exactly two
 		     								// entries in subParams. Any other count leaves
@@ -281,8 +281,8 @@ public class TantosPlugin : IPlugin
 		     								// registration below lists them.
 		     								if (subParams.Length == 2)
 		     								{
-		     									camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
-		     									camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(SecondarySubStream2);
+		     									camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
+		     									camera.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(SecondarySubStream2);
 		     								}
 		                     		return camera;
 		                     	};
@@ -334,24 +334,24 @@ public class TantosPlugin : IPlugin
 		                                                                      conParam.ChannelNum);
 		                     		
 		     
-									camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(QBOR_E5_DetectionSubStream);
+									camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(QBOR_E5_DetectionSubStream);
 		     								// The Volume channel gets its own handler type
 		     								// regardless of stream format, so it is independent of
 		     								// the format checks that follow.
-		     								camera.ChannelStreamHandlers[ChannelStreamTypes.Volume] = typeof(BoundedResolutionProvider);
+		     								camera.StreamClasses[ChannelStreamTypes.Volume] = typeof(BoundedResolutionProvider);
 		     								
 		                     		// subParams[0] is read without a length check, so this factory
 		                     		// relies on the host always passing at least one sub-stream;
 		                     		// an empty array throws IndexOutOfRangeException here.
 		                     		if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 		                     		{
-		     									camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(BrickcomFirstStreamProvider);
-		     									camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(BrickcomFirstStreamProvider);
+		     									camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(BrickcomFirstStreamProvider);
+		     									camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(BrickcomFirstStreamProvider);
 		                     		}
 		                     		else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
 		                     		{
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(BrickcomFirstStreamVariant);
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(BrickcomFirstStreamVariant);
+		                     			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(BrickcomFirstStreamVariant);
+		                     			camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(BrickcomFirstStreamVariant);
 		                     		}
 		                     		// The second sub-stream gets handlers only when it is MJpeg.
 		                     		// An H264 or Mpeg4 second stream leaves AudioSub and VideoSub
@@ -359,8 +359,8 @@ public class TantosPlugin : IPlugin
 		                     		// being the only one that lists the sub types.
 		                     		if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.MJpeg)
 		                     		{
-		     									camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(BrickcomSecondStreamProvider);
-		     									camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(BrickcomSecondStreamProvider);
+		     									camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(BrickcomSecondStreamProvider);
+		     									camera.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(BrickcomSecondStreamProvider);
 		                     		}
 		                     		return camera;
 		                     	};
@@ -407,15 +407,15 @@ public class TantosPlugin : IPlugin
 		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		                     	{
 		                     		var camera = new CameraService(conParam, subParams);
-									camera.ChannelStreamHandlers[ChannelStreamTypes.AlarmInput] = typeof(Tantos_TSiPle1F_DetectionSubStream);
-		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(Tantos_TSiPle1F_DetectionSubStream);
-		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(TantosPleMediaStream);
+									camera.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(Tantos_TSiPle1F_DetectionSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(Tantos_TSiPle1F_DetectionSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(TantosPleMediaStream);
 		                     		// Only AudioSub is added for a second stream; this model
 		                     		// registers no video stream types, matching the handler table
 		                     		// set here.
 		                     		if (subParams.Length == 2)
 		                     		{
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(TantosPleMediaStream);
+		                     			camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(TantosPleMediaStream);
 		                     		}
 		                     		return camera;
 		                     	};
@@ -466,8 +466,8 @@ public class TantosPlugin : IPlugin
 									// above, so both use CameraCredentials.PtzPort.
 									camera.PtzController = new CameraCredentials(conParam);
 									camera.DigitalOutputs = new AlarmOutputController(conParam);
-		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(J2000_Dwv120_AlarmSubStream);
-		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.AlarmInput] = typeof(J2000_Dwv120_AlarmSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(J2000_Dwv120_AlarmSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(J2000_Dwv120_AlarmSubStream);
 
 		                     		// Only an H264 prime stream gets Audio and VideoPrime
 		                     		// handlers; H264 is also the only format registered for this
@@ -475,8 +475,8 @@ public class TantosPlugin : IPlugin
 		                     		// throws here.
 		                     		if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 		                     		{
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(SecondarySubStream2);
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(SecondarySubStream2);
+		                     			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(SecondarySubStream2);
+		                     			camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(SecondarySubStream2);
 		                     		}
 
 		                     		// Sub handlers are added only when exactly two sub-stream
@@ -484,8 +484,8 @@ public class TantosPlugin : IPlugin
 		                     		// sub channels are left without handlers.
 		                     		if (subParams.Length == 2)
 		                     		{
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(SecondarySubStream2);
+		                     			camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
+		                     			camera.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(SecondarySubStream2);
 		                     		}
 		                     		return camera;
 		                     	};
@@ -536,11 +536,11 @@ public class TantosPlugin : IPlugin
 
 			// All four media channels are assigned with no check on subParams, so the sub channels
 			// have handlers even when only one stream is configured.
-			camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(TantosRealTimeStream);
-			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(TantosRealTimeStream);
-			camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(TantosRealTimeStream);
-			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(TantosRealTimeStream);
-			camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(TantosBeDeVnDnAlarmSubStream);
+			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(TantosRealTimeStream);
+			camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(TantosRealTimeStream);
+			camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(TantosRealTimeStream);
+			camera.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(TantosRealTimeStream);
+			camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(TantosBeDeVnDnAlarmSubStream);
 			return camera;
 		};
 		

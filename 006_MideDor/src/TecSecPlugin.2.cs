@@ -57,7 +57,7 @@ public class TecSecPlugin : IPlugin
     {
         // Set before registration so that services created later can log through the host's camera
         // log manager.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         this.RegisterTecSec_xxxv6(host);
         RegisterTecSec_UNI24HDB(host);
@@ -101,17 +101,17 @@ public class TecSecPlugin : IPlugin
 
             // Maps each stream type to the class the camera service instantiates when that stream
             // is opened.
-            serv._DevModeltypes[ChannelStreamTypes.MAINSTREAM_SCENARIO_JPEGSTREAM] = typeof(MideDor.DevCon.Dynacolor.IO.Dynacolor_IO_SubStream);
-            serv._DevModeltypes[ChannelStreamTypes.MOTION_DETECTION_STREAM] = typeof(DynacolorMotionDetectionStream);
-            serv._DevModeltypes[ChannelStreamTypes.MAINSTREAM_JPEGSTREAM] = typeof(DynacolorMotionDetectionStream);
-            serv._DevModeltypes[ChannelStreamTypes.MAINSTREAM_RTSPSTREAM] = typeof(DynacolorMotionDetectionStream);
+            serv.StreamClasses[ChannelStreamTypes.MAINSTREAM_SCENARIO_JPEGSTREAM] = typeof(MideDor.DevCon.Dynacolor.IO.Dynacolor_IO_SubStream);
+            serv.StreamClasses[ChannelStreamTypes.MOTION_DETECTION_STREAM] = typeof(DynacolorMotionDetectionStream);
+            serv.StreamClasses[ChannelStreamTypes.MAINSTREAM_JPEGSTREAM] = typeof(DynacolorMotionDetectionStream);
+            serv.StreamClasses[ChannelStreamTypes.MAINSTREAM_RTSPSTREAM] = typeof(DynacolorMotionDetectionStream);
 
             // Substream handlers are added only when two sub-stream parameter sets are given; with
             // one, substream types have no handler.
             if (subParams.Length == 2)
             {
-                serv._DevModeltypes[ChannelStreamTypes.SUBSTREAM_JPEGSTREAM] = typeof(DynacolorMotionDetectionStream);
-                serv._DevModeltypes[ChannelStreamTypes.SUBSTREAM_RTSPSTREAM] = typeof(DynacolorMotionDetectionStream);
+                serv.StreamClasses[ChannelStreamTypes.SUBSTREAM_JPEGSTREAM] = typeof(DynacolorMotionDetectionStream);
+                serv.StreamClasses[ChannelStreamTypes.SUBSTREAM_RTSPSTREAM] = typeof(DynacolorMotionDetectionStream);
             }
             return serv;
         };

@@ -75,7 +75,7 @@ public class TecSecPlugin : IPlugin
     public void Initialize(IPluginHost host) 
     {
         // Assigned before any registration so that later steps find the log manager already set.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         // E3 is registered before H4/H5.
         GetTecSecXRegInfo(host);    

@@ -87,23 +87,23 @@ public class ThreeDEyesPlugin : IPlugin
 
 			// Primary and third channels always exist; secondary and multicast are added only when
 			// two sub-parameter sets are given.
-			camServ.ChannelServices[ChannelStreamTypes.Primary] = typeof(MacroscopMediaStream);
+			camServ.StreamClasses[ChannelStreamTypes.Primary] = typeof(MacroscopMediaStream);
 
-			camServ.ChannelServices[ChannelStreamTypes.Thirdly] = typeof(MacroscopMediaStream);
+			camServ.StreamClasses[ChannelStreamTypes.Thirdly] = typeof(MacroscopMediaStream);
 			// Alarm input events use a sub-stream type from another device family.
-			camServ.ChannelServices[ChannelStreamTypes.Events] = typeof(MideDor.DevCon.GTvs.IO.DigitalInputs.GTvs_GTI_AlarmSubStream);
+			camServ.StreamClasses[ChannelStreamTypes.Events] = typeof(MideDor.DevCon.GTvs.IO.DigitalInputs.GTvs_GTI_AlarmSubStream);
 
 			camServ.PtzController = new MacroscopPtzController(conParam);
 			
 			if (subParams.Length == 2)
 			{
-				camServ.ChannelServices[ChannelStreamTypes.Secondary] = typeof(MacroscopMediaStream);
-				camServ.ChannelServices[ChannelStreamTypes.Multicast]   = typeof(MacroscopMediaStream);
+				camServ.StreamClasses[ChannelStreamTypes.Secondary] = typeof(MacroscopMediaStream);
+				camServ.StreamClasses[ChannelStreamTypes.Multicast]   = typeof(MacroscopMediaStream);
 			}
 
 			// Audio channel registered for every camera, matching the G.711 A-law output codec
 			// declared below.
-			camServ.ChannelServices[ChannelStreamTypes.Audio] = typeof(AudioStream);
+			camServ.StreamClasses[ChannelStreamTypes.Audio] = typeof(AudioStream);
 
 			return camServ;
 

@@ -44,7 +44,7 @@ public class ThreeSDevicePlugin : IPlugin
   }    
 
   public void Initialize(IPluginHost host) {
-    Logger.CamerasLogManager = host.GetCamerasLogManager();
+    LogFacade.LogManager = host.GetCamerasLogManager();
     RegisterDevcamDevTypes(host);
   }
 
@@ -65,23 +65,23 @@ public class ThreeSDevicePlugin : IPlugin
     devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
     devType_RegInfo.GetCameraService = (conParam, subParams) => {
       var nwCameraService = new CameraService(conParam, subParams) { AlarmSource = new RelayOutputController2(conParam) };
-          nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.IOStream] = typeof(ThreeS_IOSubStream);
+          nwCameraService.StreamClasses[ChannelStreamTypes.IOStream] = typeof(ThreeS_IOSubStream);
           if (subParams[0].StreamFormat==VideoStreamFormats.MJPEG) {
-            nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Primary  ] = typeof(MjpegStreamSource);
-            nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Primary2 ] = typeof(MjpegStreamSource);
-            nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Primary3 ] = typeof(MjpegStreamSource);
+            nwCameraService.StreamClasses[ChannelStreamTypes.Primary  ] = typeof(MjpegStreamSource);
+            nwCameraService.StreamClasses[ChannelStreamTypes.Primary2 ] = typeof(MjpegStreamSource);
+            nwCameraService.StreamClasses[ChannelStreamTypes.Primary3 ] = typeof(MjpegStreamSource);
           } else if (subParams[0].StreamFormat==VideoStreamFormats.H264) {
-            nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Primary  ] = typeof(H264MotionStreamSource);
-            nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Primary2 ] = typeof(H264MotionStreamSource);
-            nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Primary3 ] = typeof(H264MotionStreamSource);
+            nwCameraService.StreamClasses[ChannelStreamTypes.Primary  ] = typeof(H264MotionStreamSource);
+            nwCameraService.StreamClasses[ChannelStreamTypes.Primary2 ] = typeof(H264MotionStreamSource);
+            nwCameraService.StreamClasses[ChannelStreamTypes.Primary3 ] = typeof(H264MotionStreamSource);
           }
           if (subParams.Length==2) {
             if (subParams[1].StreamFormat==VideoStreamFormats.MJPEG) {
-              nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Secondary ] = typeof(MjpegStreamSource);
-              nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Secondary2] = typeof(MjpegStreamSource);
+              nwCameraService.StreamClasses[ChannelStreamTypes.Secondary ] = typeof(MjpegStreamSource);
+              nwCameraService.StreamClasses[ChannelStreamTypes.Secondary2] = typeof(MjpegStreamSource);
             } else if (subParams[1].StreamFormat==VideoStreamFormats.H264) {
-              nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Secondary ] = typeof(H264MotionStreamSource);
-              nwCameraService.NetworkStreamTypeMap[ChannelStreamTypes.Secondary2] = typeof(H264MotionStreamSource);
+              nwCameraService.StreamClasses[ChannelStreamTypes.Secondary ] = typeof(H264MotionStreamSource);
+              nwCameraService.StreamClasses[ChannelStreamTypes.Secondary2] = typeof(H264MotionStreamSource);
             }
           }
       return nwCameraService;

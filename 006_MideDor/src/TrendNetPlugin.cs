@@ -79,7 +79,7 @@ public class TrendNetPlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterDevType_TV_IP501P(host);
         RegisterDevType_TVIPxxx(host);
@@ -107,15 +107,15 @@ public class TrendNetPlugin : IPlugin
         primDevType.GetCameraService = (conParam, subParams) =>
         {
             var cam = new CameraService(conParam, subParams);
-            cam._commands[ChannelStreamTypes.JpegShot] = typeof(HttpAudioFrameProvider);
-            cam._commands[ChannelStreamTypes.MainStream] = typeof(HttpMjpegFrameProvider);
+            cam.StreamClasses[ChannelStreamTypes.JpegShot] = typeof(HttpAudioFrameProvider);
+            cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(HttpMjpegFrameProvider);
 
             // Sub-stream providers are added only when exactly two stream parameter sets are
             // given. Any other count leaves only the main-stream entries.
             if (subParams.Length == 2)
             {
-                cam._commands[ChannelStreamTypes.SubStream] = typeof(HttpMjpegFrameProvider);
-                cam._commands[ChannelStreamTypes.JpegShotSubStream] = typeof(HttpAudioFrameProvider);
+                cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(HttpMjpegFrameProvider);
+                cam.StreamClasses[ChannelStreamTypes.JpegShotSubStream] = typeof(HttpAudioFrameProvider);
             }
             return cam;
         };
@@ -174,14 +174,14 @@ public class TrendNetPlugin : IPlugin
             // The PTZ controller is built from the address and credentials in the connection
             // parameters at creation time.
             cam._ptzController = new PanTiltDevice(conParam.Address, conParam.Login, conParam.Password);
-            cam._commands[ChannelStreamTypes.JpegShot] = typeof(AudioCameraStream);
+            cam.StreamClasses[ChannelStreamTypes.JpegShot] = typeof(AudioCameraStream);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam._commands[ChannelStreamTypes.MainStream] = typeof(MjpegCameraStream4);
+                cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(MjpegCameraStream4);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                cam._commands[ChannelStreamTypes.MainStream] = typeof(Mpeg4CameraStream4);
+                cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(Mpeg4CameraStream4);
             }
 
             // The second parameter set, when present, chooses the SubStream provider in the same
@@ -190,11 +190,11 @@ public class TrendNetPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cam._commands[ChannelStreamTypes.SubStream] = typeof(MjpegCameraStream4);
+                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(MjpegCameraStream4);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    cam._commands[ChannelStreamTypes.SubStream] = typeof(Mpeg4CameraStream4);
+                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(Mpeg4CameraStream4);
                 }
             }
             return cam;
@@ -278,17 +278,17 @@ public class TrendNetPlugin : IPlugin
         {
             var cam = new CameraService(conParam, subParams);
             cam._relayOutput = new RelayOutputDevice(conParam);
-            cam._commands[ChannelStreamTypes.JpegShot] = typeof(AudioSubStream);
-            cam._commands[ChannelStreamTypes.JpegShotSubStream] = typeof(AudioSubStream);
-            cam._commands[ChannelStreamTypes.MJPGShotSubStream] = typeof(InputStateMonitor);
-            cam._commands[ChannelStreamTypes.MJPGShot] = typeof(MotionEventStream);
+            cam.StreamClasses[ChannelStreamTypes.JpegShot] = typeof(AudioSubStream);
+            cam.StreamClasses[ChannelStreamTypes.JpegShotSubStream] = typeof(AudioSubStream);
+            cam.StreamClasses[ChannelStreamTypes.MJPGShotSubStream] = typeof(InputStateMonitor);
+            cam.StreamClasses[ChannelStreamTypes.MJPGShot] = typeof(MotionEventStream);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam._commands[ChannelStreamTypes.MainStream] = typeof(MjpegCameraStream);
+                cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(MjpegCameraStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                cam._commands[ChannelStreamTypes.MainStream] = typeof(AcvsCameraStream);
+                cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(AcvsCameraStream);
             }
             // A sub-stream provider is set only when exactly two parameter sets are given and the
             // second format is MJPEG or MPEG4.
@@ -296,11 +296,11 @@ public class TrendNetPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cam._commands[ChannelStreamTypes.SubStream] = typeof(MjpegCameraStream);
+                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(MjpegCameraStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    cam._commands[ChannelStreamTypes.SubStream] = typeof(AcvsCameraStream);
+                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(AcvsCameraStream);
                 }
             }
             return cam;
@@ -387,7 +387,7 @@ public class TrendNetPlugin : IPlugin
             var cam = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam._commands[ChannelStreamTypes.MainStream] = typeof(MjpegCameraSource2);
+                cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(MjpegCameraSource2);
             }
             return cam;
         };
@@ -434,11 +434,11 @@ public class TrendNetPlugin : IPlugin
             var cam = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam._commands[ChannelStreamTypes.MainStream] = typeof(Mpeg4CameraSource);
+                cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(Mpeg4CameraSource);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                cam._commands[ChannelStreamTypes.MainStream] = typeof(HexMpeg4Source);
+                cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(HexMpeg4Source);
             }
             return cam;
         };
@@ -514,35 +514,35 @@ public class TrendNetPlugin : IPlugin
         {
             var cam = new CameraService(conParam, subParams);
             cam._relayOutput = new RelayOutputDevice(conParam);
-            cam._commands[ChannelStreamTypes.MJPGShot] = typeof(MotionEventStream);
-            cam._commands[ChannelStreamTypes.JpegShot] = typeof(AudioSubStream);
-            cam._commands[ChannelStreamTypes.JpegShotSubStream] = typeof(AudioSubStream);
+            cam.StreamClasses[ChannelStreamTypes.MJPGShot] = typeof(MotionEventStream);
+            cam.StreamClasses[ChannelStreamTypes.JpegShot] = typeof(AudioSubStream);
+            cam.StreamClasses[ChannelStreamTypes.JpegShotSubStream] = typeof(AudioSubStream);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam._commands[ChannelStreamTypes.MainStream] = typeof(MjpegCameraStream);
+                cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(MjpegCameraStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                cam._commands[ChannelStreamTypes.MainStream] = typeof(AcvsSetupStream);
+                cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(AcvsSetupStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                cam._commands[ChannelStreamTypes.MainStream] = typeof(H264CameraStream2);
+                cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(H264CameraStream2);
             }
             // A second parameter set picks the SubStream provider from the same three formats.
             if (subParams.Length == 2)
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cam._commands[ChannelStreamTypes.SubStream] = typeof(MjpegCameraStream);
+                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(MjpegCameraStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    cam._commands[ChannelStreamTypes.SubStream] = typeof(AcvsSetupStream);
+                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(AcvsSetupStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    cam._commands[ChannelStreamTypes.SubStream] = typeof(H264CameraStream2);
+                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(H264CameraStream2);
                 }
             }
             return cam;
@@ -637,20 +637,20 @@ public class TrendNetPlugin : IPlugin
             var cam = new CameraService(conParam, subParams);
             cam._relayOutput = new RelayOutputDevice(conParam);
             cam._ptzController = new HttpPtzController5(conParam);
-            cam._commands[ChannelStreamTypes.MJPGShot] = typeof(MotionEventStream);
-            cam._commands[ChannelStreamTypes.JpegShot] = typeof(AudioSubStream);
-            cam._commands[ChannelStreamTypes.JpegShotSubStream] = typeof(AudioSubStream);
+            cam.StreamClasses[ChannelStreamTypes.MJPGShot] = typeof(MotionEventStream);
+            cam.StreamClasses[ChannelStreamTypes.JpegShot] = typeof(AudioSubStream);
+            cam.StreamClasses[ChannelStreamTypes.JpegShotSubStream] = typeof(AudioSubStream);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam._commands[ChannelStreamTypes.MainStream] = typeof(MjpegCameraStream);
+                cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(MjpegCameraStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                cam._commands[ChannelStreamTypes.MainStream] = typeof(AcvsSetupStream);
+                cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(AcvsSetupStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                cam._commands[ChannelStreamTypes.MainStream] = typeof(H264CameraStream2);
+                cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(H264CameraStream2);
             }
             // A sub-stream provider is set only for exactly two parameter sets, and only when the
             // second format is one of the three handled here.
@@ -658,15 +658,15 @@ public class TrendNetPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cam._commands[ChannelStreamTypes.SubStream] = typeof(MjpegCameraStream);
+                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(MjpegCameraStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    cam._commands[ChannelStreamTypes.SubStream] = typeof(AcvsSetupStream);
+                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(AcvsSetupStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    cam._commands[ChannelStreamTypes.SubStream] = typeof(H264CameraStream2);
+                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(H264CameraStream2);
                 }
             }
             return cam;

@@ -366,7 +366,7 @@ public class CameraPlugin2 : IPlugin
     public void Initialize(IPluginHost host)
     {
         // Set before registration so anything created during registration logs through the host.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         DevTypeRegistration(host);
     }
 
@@ -394,14 +394,14 @@ public class CameraPlugin2 : IPlugin
         {
             CameraService aTruen = new CameraService(conParam, subParams);
             aTruen.m_PtzControl = new TruenCameraPtzControl(conParam.Address, conParam.Login, conParam.Password);
-            aTruen.m_DevicesAddOnsTypes[ChannelStreamTypes.MotionDetector] = typeof(MotionEventStream2);
+            aTruen.StreamClasses[ChannelStreamTypes.MotionDetector] = typeof(MotionEventStream2);
 
             // Stream providers are attached only when the first substream uses this format, and
             // both media streams then get the same provider type.
             if (subParams[0].StreamFormat == VideoStreamFormats.IntelLib)
             {
-                aTruen.m_DevicesAddOnsTypes[ChannelStreamTypes.MediaStream0] = typeof(UnicStreamProvider);
-                aTruen.m_DevicesAddOnsTypes[ChannelStreamTypes.MediaStream1] = typeof(UnicStreamProvider);
+                aTruen.StreamClasses[ChannelStreamTypes.MediaStream0] = typeof(UnicStreamProvider);
+                aTruen.StreamClasses[ChannelStreamTypes.MediaStream1] = typeof(UnicStreamProvider);
             }
             return aTruen;
         };

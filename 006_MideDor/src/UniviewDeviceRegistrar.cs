@@ -202,7 +202,7 @@ public class UniviewPlugin
     public void Initialize(IPluginHost host)
     {
       // Set first so that the logger is ready before any device type is registered.
-      Logger.CamerasLogManager = host.GetCamerasLogManager();
+      LogFacade.LogManager = host.GetCamerasLogManager();
 
       RegisterCamera(host);
       RegisterNvr(host);

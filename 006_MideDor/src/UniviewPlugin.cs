@@ -37,7 +37,7 @@ public class UniviewPlugin : IPlugin
     /// <inheritdoc />
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterUnviewCam(host);
         RegisterUniviewNvr(host);
@@ -81,7 +81,7 @@ public class UniviewPlugin : IPlugin
         var univiewCamDeviceFinder = new HttpProbeFinder();
         // The match is case-insensitive and culture-invariant on the substring "uniview", so
         // "UNIVIEW" and "Uniview" both pass.
-        var univiewCamDiscoveryVerificator = new RegexDeviceVerificator(NameVerificationRegex, null, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.MatchVendor);
+        var univiewCamDiscoveryVerificator = new RegexVerificator(NameVerificationRegex, null, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.MatchVendor);
 
         // These credentials are offered to devices during discovery probing.
         var univiewCamDiscoveryKit = new DiscoveryKit

@@ -58,7 +58,7 @@ public class ValnovanPlugin : IPlugin
 
 	public void Initialize(IPluginHost host)
 	{
-		Logger.CamerasLogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		RegisterDeviceTypes(host);
 	}
 

@@ -32,7 +32,7 @@ public class VeldedorPlugin : IPlugin
     public void Initialize(IPluginHost host)
     {
         // init logger
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterDs2Series(host);
         RegisterSpeedDome(host);

@@ -112,7 +112,7 @@ public class VeldedorPlugin : IPlugin
 	{
 		// The log manager is assigned before any device type is registered, so it is already in
 		// place for anything those registrations set up.
-		Logger.CamerasLogManager = host.GetCamerasLogManager ();
+		LogFacade.LogManager = host.GetCamerasLogManager ();
 		RegisterVeldeDorCamera_Universal ( host );
 		RegisterVeldeDorCamera_DS_2DF5284 ( host );
 		RegisterVeldeDorCamera_6701HWI ( host );

@@ -79,7 +79,7 @@ public class VerintDevicePlugin : IPlugin
 			                             		 DiscoveryKit discoveryKit = new DiscoveryKit();
 			                             		 discoveryKit.AddTools(
 			                             		 	new BroadcastProbe(),
-			                             		 	new RegexDeviceVerificator(new Regex(VerintBrandName, RegexOptions.IgnoreCase),
+			                             		 	new RegexVerificator(new Regex(VerintBrandName, RegexOptions.IgnoreCase),
 			                             		                         new Regex(@"S5\d{3}", RegexOptions.IgnoreCase),
 			                             		                         RegexVerificationFlags.CheckUniquenessByMAC));
 			                             		 // Default credentials used while probing found
@@ -182,7 +182,7 @@ public class VerintDevicePlugin : IPlugin
 			                             		 DiscoveryKit discoveryKit = new DiscoveryKit();
 			                             		 discoveryKit.AddTools(
 			                             		 	new BroadcastProbe(),
-			                             		 	new RegexDeviceVerificator(new Regex(VerintBrandName, RegexOptions.IgnoreCase),
+			                             		 	new RegexVerificator(new Regex(VerintBrandName, RegexOptions.IgnoreCase),
 			                             		                         new Regex(@"V3320", RegexOptions.IgnoreCase),
 			                             		                         RegexVerificationFlags.CheckUniquenessByMAC));
 			                             		 discoveryKit.AuthInformation = new NetworkCredential("admin", "admin");

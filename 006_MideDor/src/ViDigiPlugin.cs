@@ -63,7 +63,7 @@ public class ViDigiPlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterPowerView(host);
         RegisterGS(host);
         RegisterPowerViewS(host);
@@ -95,20 +95,20 @@ public class ViDigiPlugin : IPlugin
                 _requestCompose = new GpioOutputController(conParam),
                 _ptzControl = new PtzCameraControl2(conParam.Address, conParam.Login, conParam.Password)
             };
-            camSvc.supportedSubstreamTypes[ChannelStreamTypes.AlarmInput] = typeof(GpioInputMonitor);
+            camSvc.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(GpioInputMonitor);
             // PTZ is served as a substream by VdgFrameProvider; commands themselves go through
             // _ptzControl.
-            camSvc.supportedSubstreamTypes[ChannelStreamTypes.PTZ] = typeof(VdgFrameProvider);
-            camSvc.supportedSubstreamTypes[ChannelStreamTypes.VideoMain] = typeof(VideoFormatStreamProvider);
-            camSvc.supportedSubstreamTypes[ChannelStreamTypes.Sound] = typeof(AudioStreamProvider5);
-            camSvc.supportedSubstreamTypes[ChannelStreamTypes.Meta] = typeof(VideoFormatStreamProvider);
+            camSvc.StreamClasses[ChannelStreamTypes.PTZ] = typeof(VdgFrameProvider);
+            camSvc.StreamClasses[ChannelStreamTypes.VideoMain] = typeof(VideoFormatStreamProvider);
+            camSvc.StreamClasses[ChannelStreamTypes.Sound] = typeof(AudioStreamProvider5);
+            camSvc.StreamClasses[ChannelStreamTypes.Meta] = typeof(VideoFormatStreamProvider);
             
             if (subParams.Length == 2)
             {
-                camSvc.supportedSubstreamTypes[ChannelStreamTypes.VideoSub] = typeof(VideoFormatStreamProvider);
-                camSvc.supportedSubstreamTypes[ChannelStreamTypes.SoundSub] = typeof(AudioStreamProvider5);
+                camSvc.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(VideoFormatStreamProvider);
+                camSvc.StreamClasses[ChannelStreamTypes.SoundSub] = typeof(AudioStreamProvider5);
                 // Sets the same Meta handler as before; it has no effect.
-                camSvc.supportedSubstreamTypes[ChannelStreamTypes.Meta] = typeof(VideoFormatStreamProvider);
+                camSvc.StreamClasses[ChannelStreamTypes.Meta] = typeof(VideoFormatStreamProvider);
             }
             
             return camSvc;
@@ -199,15 +199,15 @@ public class ViDigiPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService camSvc = new CameraService(conParam, subParams);
-            camSvc.supportedSubstreamTypes[ChannelStreamTypes.Meta] = typeof(MotionDetectionMonitor);
-            camSvc.supportedSubstreamTypes[ChannelStreamTypes.AlarmInput] = typeof(AlarmInputMonitor);
+            camSvc.StreamClasses[ChannelStreamTypes.Meta] = typeof(MotionDetectionMonitor);
+            camSvc.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(AlarmInputMonitor);
             // The main stream and its sound get a handler only when the first stream is H264. With
             // MJPEG, VideoMain and Sound stay unmapped, as the MJPEG stream info below also leaves
             // them out.
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                camSvc.supportedSubstreamTypes[ChannelStreamTypes.VideoMain] = typeof(RtspH264Provider);
-                camSvc.supportedSubstreamTypes[ChannelStreamTypes.Sound] = typeof(RtspH264Provider);
+                camSvc.StreamClasses[ChannelStreamTypes.VideoMain] = typeof(RtspH264Provider);
+                camSvc.StreamClasses[ChannelStreamTypes.Sound] = typeof(RtspH264Provider);
             }
             // The second stream's handler follows its own format, so main and sub may use
             // different RTSP providers.
@@ -215,13 +215,13 @@ public class ViDigiPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    camSvc.supportedSubstreamTypes[ChannelStreamTypes.VideoSub] = typeof(RtspMjpegProvider);
-                    camSvc.supportedSubstreamTypes[ChannelStreamTypes.SoundSub] = typeof(RtspMjpegProvider);
+                    camSvc.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(RtspMjpegProvider);
+                    camSvc.StreamClasses[ChannelStreamTypes.SoundSub] = typeof(RtspMjpegProvider);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    camSvc.supportedSubstreamTypes[ChannelStreamTypes.VideoSub] = typeof(RtspH264Provider);
-                    camSvc.supportedSubstreamTypes[ChannelStreamTypes.SoundSub] = typeof(RtspH264Provider);
+                    camSvc.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(RtspH264Provider);
+                    camSvc.StreamClasses[ChannelStreamTypes.SoundSub] = typeof(RtspH264Provider);
                 }
             }
             return camSvc;
@@ -293,16 +293,16 @@ public class ViDigiPlugin : IPlugin
                 _requestCompose = new VidigiControlStreamProvider(conParam)
             };
 
-            camSvc.supportedSubstreamTypes[ChannelStreamTypes.AlarmInput] = typeof(Vidigi_S_AlarmInputSubStream);
-            camSvc.supportedSubstreamTypes[ChannelStreamTypes.PTZ] = typeof(VidigiCgiSubStreamProvider);
+            camSvc.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(Vidigi_S_AlarmInputSubStream);
+            camSvc.StreamClasses[ChannelStreamTypes.PTZ] = typeof(VidigiCgiSubStreamProvider);
             // Video and sound for each stream share one RTSP provider type.
-            camSvc.supportedSubstreamTypes[ChannelStreamTypes.VideoMain] = typeof(VidigiRtspStreamProvider);
-            camSvc.supportedSubstreamTypes[ChannelStreamTypes.Sound] = typeof(VidigiRtspStreamProvider);
+            camSvc.StreamClasses[ChannelStreamTypes.VideoMain] = typeof(VidigiRtspStreamProvider);
+            camSvc.StreamClasses[ChannelStreamTypes.Sound] = typeof(VidigiRtspStreamProvider);
 
             if (subParams.Length == 2)
             {
-                camSvc.supportedSubstreamTypes[ChannelStreamTypes.VideoSub] = typeof(VidigiRtspStreamProvider);
-                camSvc.supportedSubstreamTypes[ChannelStreamTypes.SoundSub] = typeof(VidigiRtspStreamProvider);
+                camSvc.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(VidigiRtspStreamProvider);
+                camSvc.StreamClasses[ChannelStreamTypes.SoundSub] = typeof(VidigiRtspStreamProvider);
             }
             return camSvc;
         };

@@ -66,7 +66,7 @@ public class VirtualCameraPlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterVirtualCamera(host);
         RegisterPtzVirtualCamera(host);
     }

@@ -79,17 +79,17 @@ public class VivotekPlugin : Gardalor.IPlugin {
 
             // The JPEG auxiliary stream is served by the IO sub-stream, while every other JPEG
             // stream type goes through the H.264 chunk provider.
-            vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_Jpeg_Auxillary] = typeof(VivotekCamIOSubStream);
-            vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_JpegLq_Auxillary] = typeof(VivotekCamH264StreamHQChunkJpeg);
-            vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekCamH264StreamHQChunkJpeg);
-            vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_JpegLq] = typeof(VivotekCamH264StreamHQChunkJpeg);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg_Auxillary] = typeof(VivotekCamIOSubStream);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq_Auxillary] = typeof(VivotekCamH264StreamHQChunkJpeg);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekCamH264StreamHQChunkJpeg);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(VivotekCamH264StreamHQChunkJpeg);
 
             // Secondary JPEG streams are mapped only when two sub-stream parameter sets are given.
             // A single set leaves them unmapped.
             if (subParams.Length == 2)
             {
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Secondary_Jpeg] = typeof(VivotekCamH264StreamHQChunkJpeg);
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Secondary_JpegLq] = typeof(VivotekCamH264StreamHQChunkJpeg);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_Jpeg] = typeof(VivotekCamH264StreamHQChunkJpeg);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_JpegLq] = typeof(VivotekCamH264StreamHQChunkJpeg);
             }
 
             return vivotekCamera;
@@ -192,18 +192,18 @@ public class VivotekPlugin : Gardalor.IPlugin {
             // mapped.
             if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_JPEG)
             {
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_Jpeg] = typeof(MjpegHttpStreamProvider);
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_JpegLq_Auxillary] = typeof(MjpegHttpStreamProvider);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(MjpegHttpStreamProvider);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq_Auxillary] = typeof(MjpegHttpStreamProvider);
             }
             else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL)
             {
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_Jpeg] = typeof(Mpeg4RtspStreamProvider);
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_JpegLq] = typeof(Mpeg4RtspStreamProvider);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(Mpeg4RtspStreamProvider);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(Mpeg4RtspStreamProvider);
             }
             else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_H264)
             {
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekFrameProvider);
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_JpegLq] = typeof(VivotekFrameProvider);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekFrameProvider);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(VivotekFrameProvider);
             }
 
             // Secondary providers are mapped only when exactly two sub-stream parameter sets are
@@ -213,22 +213,22 @@ public class VivotekPlugin : Gardalor.IPlugin {
             {
                 if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_JPEG)
                 {
-                    vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Secondary_Jpeg] = typeof(MjpegHttpStreamProvider);
+                    vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_Jpeg] = typeof(MjpegHttpStreamProvider);
                     // When the secondary stream is JPEG, this overwrites the
                     // Primary_JpegLq_Auxillary entry set from subParams[0] above, so the later
                     // assignment wins. Reordering these blocks changes which provider serves the
                     // auxiliary stream.
-                    vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_JpegLq_Auxillary] = typeof(MjpegHttpStreamProvider);
+                    vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq_Auxillary] = typeof(MjpegHttpStreamProvider);
                 }
                 else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL)
                 {
-                    vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Secondary_Jpeg] = typeof(Mpeg4RtspStreamProvider);
-                    vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Secondary_JpegLq] = typeof(Mpeg4RtspStreamProvider);
+                    vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_Jpeg] = typeof(Mpeg4RtspStreamProvider);
+                    vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_JpegLq] = typeof(Mpeg4RtspStreamProvider);
                 }
                 else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_H264)
                 {
-                    vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Secondary_Jpeg] = typeof(VivotekFrameProvider);
-                    vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Secondary_JpegLq] = typeof(VivotekFrameProvider);
+                    vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_Jpeg] = typeof(VivotekFrameProvider);
+                    vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_JpegLq] = typeof(VivotekFrameProvider);
                 }
             }
             return vivotekCamera;
@@ -334,8 +334,8 @@ public class VivotekPlugin : Gardalor.IPlugin {
             // below. Any other format leaves the service with no stream mapped.
             if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL)
             {
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_Jpeg] = typeof(SysInfoCameraSubStream);
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_JpegLq] = typeof(SysInfoCameraSubStream);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(SysInfoCameraSubStream);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(SysInfoCameraSubStream);
             }
 
             return vivotekCamera;
@@ -401,13 +401,13 @@ public class VivotekPlugin : Gardalor.IPlugin {
             // leaves the primary stream unmapped.
             if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_JPEG)
             {
-                vss_impl.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_Jpeg] = typeof(HttpFrameProvider2);
-                vss_impl.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_JpegLq] = typeof(HttpFrameProvider2);
+                vss_impl.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(HttpFrameProvider2);
+                vss_impl.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(HttpFrameProvider2);
             }
             else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL)
             {
-                vss_impl.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_Jpeg] = typeof(TcpFrameProvider);
-                vss_impl.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_JpegLq] = typeof(TcpFrameProvider);
+                vss_impl.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(TcpFrameProvider);
+                vss_impl.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(TcpFrameProvider);
             }
 
             return vss_impl;
@@ -489,18 +489,18 @@ public class VivotekPlugin : Gardalor.IPlugin {
                 m_archiveProvider = new VivotekArchiveProvider(conParam, null),
             };
 
-            vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_Jpeg_Auxillary] = typeof(VivotekCamIOSubStream);
-            vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_JpegLq_Auxillary] = typeof(VivotekCamH264StreamHQChunkJpeg);
-            vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekCamH264StreamHQChunkJpeg);
-            vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_JpegLq] = typeof(VivotekCamH264StreamHQChunkJpeg);
-            vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_Archive_Playback] = typeof(VivotekArchiveStream);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg_Auxillary] = typeof(VivotekCamIOSubStream);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq_Auxillary] = typeof(VivotekCamH264StreamHQChunkJpeg);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekCamH264StreamHQChunkJpeg);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(VivotekCamH264StreamHQChunkJpeg);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Archive_Playback] = typeof(VivotekArchiveStream);
 
             // As for the other families, secondary streams are mapped only when two sub-stream
             // parameter sets are given.
             if (subParams.Length == 2)
             {
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Secondary_Jpeg] = typeof(VivotekCamH264StreamHQChunkJpeg);
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Secondary_JpegLq] = typeof(VivotekCamH264StreamHQChunkJpeg);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_Jpeg] = typeof(VivotekCamH264StreamHQChunkJpeg);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_JpegLq] = typeof(VivotekCamH264StreamHQChunkJpeg);
             }
 
             return vivotekCamera;
@@ -583,12 +583,12 @@ public class VivotekPlugin : Gardalor.IPlugin {
             // advertises only Primary_Jpeg.
             if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_JPEG)
             {
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekMjpegSubStream);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekMjpegSubStream);
             }
             else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL)
             {
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekMpeg4SubStream);
-                vivotekCamera.m_ServiceClassTypesDict[ChannelStreamTypes.Primary_JpegLq] = typeof(VivotekMpeg4SubStream);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekMpeg4SubStream);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(VivotekMpeg4SubStream);
             }
 
             return vivotekCamera;
@@ -660,7 +660,7 @@ public class VivotekPlugin : Gardalor.IPlugin {
     {
         // The log manager is assigned before any registration, so anything logged while the device
         // types are added goes to the host's cameras log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         // Each call registers one device type and its stream formats with the host. All of them
         // rely on ModelNames, which the static constructor has already filled.
         AddVivotekFD8XXX(host);

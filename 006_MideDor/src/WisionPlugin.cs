@@ -47,7 +47,7 @@ public class WisionPlugin : Gardalor.IPlugin
 
     public void Initialize(Gardalor.IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDevice(host);
     }
    
@@ -66,10 +66,10 @@ public class WisionPlugin : Gardalor.IPlugin
             CameraService d = new CameraService(conParam, subParams);
             // All four stream types use the same HTTP stream class; the stream type then picks the
             // script.
-            d.SubStreamTypeMap[ChannelStreamTypes.FirstJPEGSubStream] = typeof(IpCamHttpStream);
-            d.SubStreamTypeMap[ChannelStreamTypes.SecondJPEGSubStream] = typeof(IpCamHttpStream);
-            d.SubStreamTypeMap[ChannelStreamTypes.FirstH264SubStream] = typeof(IpCamHttpStream);
-            d.SubStreamTypeMap[ChannelStreamTypes.SecondH264SubStream] = typeof(IpCamHttpStream);
+            d.StreamClasses[ChannelStreamTypes.FirstJPEGSubStream] = typeof(IpCamHttpStream);
+            d.StreamClasses[ChannelStreamTypes.SecondJPEGSubStream] = typeof(IpCamHttpStream);
+            d.StreamClasses[ChannelStreamTypes.FirstH264SubStream] = typeof(IpCamHttpStream);
+            d.StreamClasses[ChannelStreamTypes.SecondH264SubStream] = typeof(IpCamHttpStream);
             return d;
         };
 

@@ -52,7 +52,7 @@ public class XviDevicePlugin : Gardalor.IPlugin
 
     public void Initialize(Gardalor.IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegMacroscopVeldedor(host);
     }
 
@@ -80,16 +80,16 @@ public class XviDevicePlugin : Gardalor.IPlugin
             {
                 // Video and audio of the main stream share the same connector type; other formats
                 // leave the factory table as CameraService made it.
-                newCam.conFactoriesTypes[ChannelStreamTypes.Video] = typeof(PsiaMpeg4Stream2);
-                newCam.conFactoriesTypes[ChannelStreamTypes.Audio] = typeof(PsiaMpeg4Stream2);
+                newCam.StreamClasses[ChannelStreamTypes.Video] = typeof(PsiaMpeg4Stream2);
+                newCam.StreamClasses[ChannelStreamTypes.Audio] = typeof(PsiaMpeg4Stream2);
             }
 
             // With fewer or more than two sub-streams, the second video and audio slots are not
             // set.
             if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.H264_3)
             {
-                newCam.conFactoriesTypes[ChannelStreamTypes.Video2] = typeof(PsiaMpeg4Stream2);
-                newCam.conFactoriesTypes[ChannelStreamTypes.Audio2] = typeof(PsiaMpeg4Stream2);
+                newCam.StreamClasses[ChannelStreamTypes.Video2] = typeof(PsiaMpeg4Stream2);
+                newCam.StreamClasses[ChannelStreamTypes.Audio2] = typeof(PsiaMpeg4Stream2);
             }
 
             return newCam;

@@ -70,7 +70,7 @@ public class BoschCameraPlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDeviceTypes(host);
     }
 
@@ -110,18 +110,18 @@ public class BoschCameraPlugin : IPlugin
             };
 
 
-            serviceModel.AlarmInfoProvider[ChannelStreamTypes.Motion] = typeof(Bosch_DetectionSubStream);
-            serviceModel.AlarmInfoProvider[ChannelStreamTypes.DigitalInput] = typeof(Bosch_DigitalInputSubStream);
-            serviceModel.AlarmInfoProvider[ChannelStreamTypes.Primary] = typeof(BoschRtspSubStream);
-            serviceModel.AlarmInfoProvider[ChannelStreamTypes.Secondary] = typeof(BoschRtspSubStream);
+            serviceModel.StreamClasses[ChannelStreamTypes.Motion] = typeof(Bosch_DetectionSubStream);
+            serviceModel.StreamClasses[ChannelStreamTypes.DigitalInput] = typeof(Bosch_DigitalInputSubStream);
+            serviceModel.StreamClasses[ChannelStreamTypes.Primary] = typeof(BoschRtspSubStream);
+            serviceModel.StreamClasses[ChannelStreamTypes.Secondary] = typeof(BoschRtspSubStream);
 
             // The InfoBit and AdditionalStopCadr entries are added only when exactly two
             // substreams are configured, so with one or three or more streams these types have no
             // provider.
             if (substreamParameters.Length == 2)
             {
-                serviceModel.AlarmInfoProvider[ChannelStreamTypes.InfoBit] = typeof(BoschRtspSubStream);
-                serviceModel.AlarmInfoProvider[ChannelStreamTypes.AdditionalStopCadr] = typeof(BoschRtspSubStream);
+                serviceModel.StreamClasses[ChannelStreamTypes.InfoBit] = typeof(BoschRtspSubStream);
+                serviceModel.StreamClasses[ChannelStreamTypes.AdditionalStopCadr] = typeof(BoschRtspSubStream);
             }
 
             return serviceModel;

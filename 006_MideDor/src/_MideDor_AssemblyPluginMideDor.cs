@@ -339,7 +339,7 @@ public class VideoDevicePlugin : IPlugin
     {
         // The camera log manager is set before any device type is registered, so registration code
         // can already log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterBlDlSeriesDevice(host);
         RegisterSdSeriesDevice(host);

@@ -70,8 +70,8 @@ namespace MideDor
                 // channels are then read with the same factory type.
                 if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
                 {
-                    srv._ReceiversTypesList[ChannelStreamTypes.Visible] = typeof(Mpeg4StreamFactory);
-                    srv._ReceiversTypesList[ChannelStreamTypes.Infrared] = typeof(Mpeg4StreamFactory);
+                    srv.StreamClasses[ChannelStreamTypes.Visible] = typeof(Mpeg4StreamFactory);
+                    srv.StreamClasses[ChannelStreamTypes.Infrared] = typeof(Mpeg4StreamFactory);
                 }
 
                 /* Возврат готового сервиса. */
@@ -160,7 +160,7 @@ namespace MideDor
         public void Initialize(IPluginHost ipAddress)
         {
             //Логгинг камер
-            Logger.CamerasLogManager = ipAddress.GetCamerasLogManager();
+            LogFacade.LogManager = ipAddress.GetCamerasLogManager();
             RegisterDeviceTypes(ipAddress);
         }
         #endregion

@@ -108,7 +108,7 @@ namespace MideDor
         public void Initialize(IPluginHost host)
         {
             // Must be set before registration so later device logging has a log manager.
-            Logger.CamerasLogManager = host.GetCamerasLogManager();
+            LogFacade.LogManager = host.GetCamerasLogManager();
             RegisterDeviceType(host);
         }
     }

@@ -171,7 +171,7 @@ namespace MideDor
         {
             // The logger must be set before registration, so failures during registration can be
             // logged.
-            Logger.CamerasLogManager = host.GetCamerasLogManager();
+            LogFacade.LogManager = host.GetCamerasLogManager();
 
             RegisterDeviceTypes(host);
         }

@@ -73,7 +73,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
 
         public void Initialize (IPluginHost host)
         {
-            Logger.CamerasLogManager = host.GetCamerasLogManager ();
+            LogFacade.LogManager = host.GetCamerasLogManager ();
             RegisterIpCameras (host);
             RegisterNsSeries (host);
         }
