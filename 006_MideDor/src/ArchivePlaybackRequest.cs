@@ -4,11 +4,8 @@ using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Data;
-using Basic.Diagnostics;
 using Basic.Device.CameraService;
 using Basic.Exceptions;
-using Basic.Streaming;
-using Basic.Web;
 
 /// <summary>
 /// Describes one recording to replay. A null StopTime leaves the end open.

@@ -1,4 +1,3 @@
-using MideDor.DevCon.GarvoLix.Video;
 using System;
 
 public class GarvoLixFrameHeader {

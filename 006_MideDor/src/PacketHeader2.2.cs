@@ -1,5 +1,4 @@
 using System;
-using Gardalor.TCPStreams;
 using System.Net.Sockets;
 using Gardalor;
 

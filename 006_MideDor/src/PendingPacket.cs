@@ -1,6 +1,5 @@
 using System;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.RealTimeFrameProviding.Sessions;
 using System.Net.Sockets;
 using Gardalor.Frames.Video;
 

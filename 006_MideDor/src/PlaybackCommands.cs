@@ -1,12 +1,7 @@
 using Basic.Exceptions;
-using Basic.Compatiblity.Stream;
 
-using Basic.Disposing;
-using Basic.Utils.Structure;
-using Basic.Net;
 using System.Net.Sockets;
 using Basic.Data;
-using Basic.Terms;
 
 /// <summary>
 /// Command names sent to the device during playback.

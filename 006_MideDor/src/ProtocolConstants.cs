@@ -1,6 +1,4 @@
 using Gardalor.Frames;
-using Basic.Drawing;
-using Basic.Utils.Numeric;
 
 public class ProtocolConstants
 {

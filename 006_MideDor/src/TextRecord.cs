@@ -1,6 +1,5 @@
 using System.Text;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.RealTimeFrameProviding.Sessions;
 using Gardalor.Frames.Video;
 
 //*****************************************************************
