@@ -84,8 +84,8 @@ public class BersanDeviceClient {
     if (GetNetworkSettings(out output)) {
       // Height must appear before Width and both before VideoEnable for the match to succeed.
       Match match = Regex.Match(output, @"MainFormat.*?Height\x22\s:\s(?<Height>\d+).*?Width\x22\s:\s(?<Width>\d+).*?VideoEnable");
-      int height = IntParser.ParseInt(match.Groups["Height"].Value, 0);
-      int width = IntParser.ParseInt(match.Groups["Width"].Value, 0);
+      int height = Basic.ConvertHelper.StringToInt(match.Groups["Height"].Value, 0);
+      int width = Basic.ConvertHelper.StringToInt(match.Groups["Width"].Value, 0);
       return new Gardalor.IpDevices.Util.Resolution(width, height);
     }
     Logger.LogError("Could no to get MJPEG stream resolution.", "FBAC01C6-62E8-4062-8D86-95A5A2667DCE");
@@ -99,7 +99,7 @@ public class BersanDeviceClient {
       // is picked out.
       string input = Regex.Match(settings, @"(?<=\x22Port\x22\s*:\s*)(\d+)(?=,\s*\x22RTP)").Value;
       // Falls back to 0x226 when the value is missing or not a number.
-      return IntParser.ParseInt(input, 0x226);
+      return Basic.ConvertHelper.StringToInt(input, 0x226);
     }
     Logger.LogError("Could not to get RTSP port from the device. The dafault port will be used.", "EFA77B14-FFED-43BC-8163-D28650013271");
     return 0x226;
@@ -180,7 +180,7 @@ public class BersanDeviceClient {
     string response = _commandExecutor.Execute(webRequest, null, null, null);
     if (!string.IsNullOrEmpty(response)) {
       string match = Regex.Match(response, @"(?<=NET_RTSPPORT=)(\d+)").ToString();
-      return IntParser.ParseInt(match, 0x226);
+      return Basic.ConvertHelper.StringToInt(match, 0x226);
     }
     return 0x226;
   }

@@ -24,7 +24,7 @@ public static class PortResolver
         }
 
         // Takes the first run of digits after any colon in the page; if none parse, 8080 is used.
-        int iRtspPort = IntParser.ParseInt(Regex.Match(htmlStr, "(?<=:)(\\d+)").ToString(), DEFAULT_PORT);
+        int iRtspPort = Basic.ConvertHelper.StringToInt(Regex.Match(htmlStr, "(?<=:)(\\d+)").ToString(), DEFAULT_PORT);
         return iRtspPort;
     }
 
@@ -46,7 +46,7 @@ public static class PortResolver
         // Reads the main RTSP port from the input field on the network page; a missing field or
         // unparsable value gives 554.
         Match match = Regex.Match(htmlStr, "<input\\sid=\"mainRtspPort\".*?value=\"(?<rtspPort>\\d+)\"/>");
-        int rtspPort = IntParser.ParseInt(match.Groups["rtspPort"].Value, DEFAULT_RTSP_PORT);
+        int rtspPort = Basic.ConvertHelper.StringToInt(match.Groups["rtspPort"].Value, DEFAULT_RTSP_PORT);
         return rtspPort;
     }
 

@@ -29,7 +29,7 @@ internal static class BewardRtspHelper
         }
 
         string match = DigitsRegex.Match(response).Value;
-        return IntParser.ParseInt(match, 554);
+        return Basic.ConvertHelper.StringToInt(match, 554);
     }
 
     public static string BuildStreamPath(StreamTypes streamType, bool isMultiChannel, int channelNum)

@@ -85,7 +85,7 @@ internal class CameraConfigClient
         foreach (Match match in profileMatches)
         {
             // An empty or unparsable index falls back to 1.
-            var index = IntParser.ParseInt(match.Groups["profileIndex"].Value, 1);
+            var index = Basic.ConvertHelper.StringToInt(match.Groups["profileIndex"].Value, 1);
             // Names are upper-cased with dots removed, so "h.264" becomes "H264". The format
             // passed to GetStreamUrl must be written in this form to match.
             var name = match.Groups["profileName"].Value.ToUpper().Replace(".", "");
@@ -241,7 +241,7 @@ internal class CameraConfigClient
         }
 
         var port = RtspPort.Match(response).Groups["rtspPort"].Value;
-        return IntParser.ParseInt(port, 554);
+        return Basic.ConvertHelper.StringToInt(port, 554);
     }
 
     private static readonly Regex ModelNames = new Regex(@"model=(?<modelName>.*)", RegexOptions.IgnoreCase);

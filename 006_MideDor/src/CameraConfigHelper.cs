@@ -130,7 +130,7 @@ internal static class CameraConfigHelper
 
         // When neither pattern matches, 554 is passed as the fallback port instead of raising an
         // error.
-        return IntParser.ParseInt(rtspPort, 554);
+        return Basic.ConvertHelper.StringToInt(rtspPort, 554);
     }
 
     //----------------------------------------------------------------------

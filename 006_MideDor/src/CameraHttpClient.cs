@@ -74,7 +74,7 @@ public class CameraHttpClient
 		
 		// Only the flag-true branch falls back to 554 on a bad number. The other branch relies on
 		// the regex having captured digits only.
-		int rtspPort =  _isNewFwUsing.Value ? IntParser.ParseInt(responseOfRTSPPortParam.Value, 554) :Int32.Parse(responseOfRTSPPortParam.Groups[1].Value);
+		int rtspPort =  _isNewFwUsing.Value ? Basic.ConvertHelper.StringToInt(responseOfRTSPPortParam.Value, 554) :Int32.Parse(responseOfRTSPPortParam.Groups[1].Value);
 		return rtspPort;
 		
 	}

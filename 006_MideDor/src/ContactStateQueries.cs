@@ -26,7 +26,7 @@ internal static class ContactStateQueries
 
         // Whitespace is removed before matching; ParseInt falls back to 0 when the count group is
         // empty.
-        return IntParser.ParseInt(regex.Match(ResponseDecoder.RemoveAllWhiteSpaces(content)).Groups["count"].Value, 0);
+        return Basic.ConvertHelper.StringToInt(regex.Match(ResponseDecoder.RemoveAllWhiteSpaces(content)).Groups["count"].Value, 0);
     }
 
     /// <summary>

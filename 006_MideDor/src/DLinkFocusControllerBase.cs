@@ -200,7 +200,7 @@ public class DLinkFocusControllerBase : DLinkPtzDevice
                     return false;
                 }
 
-                int focusMode = IntParser.ParseInt(match.Groups["focusMode"].Value, 0);
+                int focusMode = Basic.ConvertHelper.StringToInt(match.Groups["focusMode"].Value, 0);
 
                 // The digit is cast straight to the enum, so values other than 0 and 1 become
                 // modes with no name.

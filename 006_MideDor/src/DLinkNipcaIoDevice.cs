@@ -69,7 +69,7 @@ internal class DLinkNipcaIoDevice : IoDeviceBase
 			int stateValue = outState.Equals("on", StringComparison.InvariantCultureIgnoreCase) ? 1 : 0;
 			// The camera's 1-based number is kept as is, not converted back to the 0-based index
 			// used by SetOutputState.
-			int outIndex = IntParser.ParseOrDefault(match.Groups["outIndex"].Value, 0);
+			int outIndex = Basic.ConvertHelper.StringToInt(match.Groups["outIndex"].Value, 0);
 			outs.Add(new DigitalPort(outIndex, stateValue));
 		}
 

@@ -415,8 +415,8 @@ public class DLinkNipcaPtzCamera : PtzDeviceBase
 				@"<viewAngleVertical>(?<vAngle>\d+)</viewAngleVertical>",
 				RegexOptions.IgnoreCase)
 				.Groups["vAngle"].Value;
-			int horizontalViewAngle = IntParser.ParseOrDefault(hViewAngle, 0);
-			int verticalViewAngle = IntParser.ParseOrDefault(vViewAngle, 0);
+			int horizontalViewAngle = Basic.ConvertHelper.StringToInt(hViewAngle, 0);
+			int verticalViewAngle = Basic.ConvertHelper.StringToInt(vViewAngle, 0);
 			// The output range is plus or minus half the view angle, e.g. a 60 degree horizontal
 			// angle gives 30..-30. Missing or unparsable angles become 0, which collapses the
 			// range while still reporting MoveTo as supported.

@@ -134,7 +134,7 @@ public class DLinkPtzController : PtzControllerBase
                     "Не удалось определить возможности камеры {56C3A4FF-B0F8-4DF1-B1B4-5A360E130543}");
 
             DLink_VCA_PtzCapanilities capabilities =
-                (DLink_VCA_PtzCapanilities) IntParser.ParseInt(capabilityMask, 0);
+                (DLink_VCA_PtzCapanilities) Basic.ConvertHelper.StringToInt(capabilityMask, 0);
 
             // A mask equal to SupportsNothing is rejected, so a camera with no PTZ never reaches
             // the flag checks.
@@ -174,7 +174,7 @@ public class DLinkPtzController : PtzControllerBase
         foreach (Match match in matches)
         {
             int presetIndex =
-                IntParser.ParseInt(match.Groups["presetIndex"].Value, 0);
+                Basic.ConvertHelper.StringToInt(match.Groups["presetIndex"].Value, 0);
             // Only presets 1 to 20 are kept, in reply order, so an array index is a list position,
             // not the camera's preset number.
             if (presetIndex > 0 && presetIndex <= MaxPresetIndex)

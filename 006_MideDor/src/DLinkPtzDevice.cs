@@ -457,8 +457,8 @@ public class DLinkPtzDevice : PtzControllerBase
 
             // Из-за того что синусы максимального поворота относительно ЧЕТЕРТЁЖЛКИ = MAX/2, минимальный = 0.
             // Следует задавать две точки диапазона
-            var maxHAngle = IntParser.ParseInt(hRange, 0);
-            var maxVAngle = IntParser.ParseInt(vRange, 0);
+            var maxHAngle = Basic.ConvertHelper.StringToInt(hRange, 0);
+            var maxVAngle = Basic.ConvertHelper.StringToInt(vRange, 0);
 
             // setting range
             _hValidator.SetOutputRange(maxHAngle / 2, -1 * maxHAngle / 2);

@@ -22,7 +22,7 @@ public static class MacroscopProtocol
             return DefaultPort;
         }
         var portStr = Regex.Match(response, @"(?<=hostport=)(\d+)").ToString();
-        var port = IntParser.ParseInt(portStr, DefaultPort);
+        var port = Basic.ConvertHelper.StringToInt(portStr, DefaultPort);
         return port;
     }
 
@@ -34,7 +34,7 @@ public static class MacroscopProtocol
     {
         var response = Encoding.ASCII.GetString(responseBytes, 0, length);
         var retStr = Regex.Match(response, @"(?<=Ret"" : )(\d+)").ToString();
-        var ret = IntParser.ParseInt(retStr, 0);
+        var ret = Basic.ConvertHelper.StringToInt(retStr, 0);
         return ret;
     }
 

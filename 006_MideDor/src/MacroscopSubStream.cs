@@ -23,7 +23,7 @@ public class MacroscopSubStream : RtspFrameProvider {
         var match = System.Text.RegularExpressions.Regex.Match(s, "rtspport\\s*:\\s*\"(?<rtspPort>\\d+)\"",
                                                     System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
-        return IntParser.ParseInt(match.Groups["rtspPort"].Value, 554);
+        return Basic.ConvertHelper.StringToInt(match.Groups["rtspPort"].Value, 554);
     }
 
     /// <summary>

@@ -39,7 +39,7 @@ public class MediaPathBuilder
     }
 
     string port = Regex.Match(response, @"(?<=rtspport=)\d+").Value;
-    return IntParser.ParseInt(port, 554);
+    return Basic.ConvertHelper.StringToInt(port, 554);
   }
 
   /// <summary>

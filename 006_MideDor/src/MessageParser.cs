@@ -72,14 +72,14 @@ class MessageParser
             // The bitrate from audio-send becomes remoteAudio, and the one from audio-receive
             // becomes clientAudio. A missing element throws, while text that isn't a number falls
             // back to 0.
-            remoteAudio = IntParser.ParseInt(receiveBr, 0);
+            remoteAudio = Basic.ConvertHelper.StringToInt(receiveBr, 0);
 
             var sendBr = xmlSenderInfo.Descendants("audio-receive").Elements("bitrate").First().Value;
-            clientAudio = IntParser.ParseInt(sendBr, 0);
+            clientAudio = Basic.ConvertHelper.StringToInt(sendBr, 0);
 
             var remotePort = xmlSenderInfo.Descendants("audio-receive").Elements("port").First().Value;
             // The audio-receive port is stored as remoteVideo, with 0 if it isn't a number.
-            remoteVideo = IntParser.ParseInt(remotePort, 0);
+            remoteVideo = Basic.ConvertHelper.StringToInt(remotePort, 0);
 
             inviteId = requestMessage.SequenceNumber;
         }

@@ -30,7 +30,7 @@ public static class CameraHelper
 			Logger.LogError("Ошибка при определении RTSP-порта", "653B1789-C428-4095-B27F-D1A833EEA987");
 			return DefaultRtspPort;
 		}
-		int result = IntParser.ParseInt(System.Text.RegularExpressions.Regex.Match(r, "(?<=Network.RTSP.Port=)(\\d+)").ToString(), DefaultRtspPort);
+		int result = Basic.ConvertHelper.StringToInt(System.Text.RegularExpressions.Regex.Match(r, "(?<=Network.RTSP.Port=)(\\d+)").ToString(), DefaultRtspPort);
 		return result;
 	}
 

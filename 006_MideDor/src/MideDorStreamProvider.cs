@@ -119,7 +119,7 @@ public static class CameraUrlHelper
             if (String.IsNullOrEmpty(m.Groups["rtspPort"].Value))
                 return stdPortValue;
             // A value too large for int falls back to 554 through the parser default.
-            return IntParser.ParseInt(m.Groups["rtspPort"].Value, stdPortValue);
+            return Basic.ConvertHelper.StringToInt(m.Groups["rtspPort"].Value, stdPortValue);
         }
         catch (ThreadAbortException)
         {

@@ -34,13 +34,13 @@ public class Mp4FrameProvider : RtspFrameProvider
         if (!string.IsNullOrEmpty(regex.Value))
         {
             // If the matched digits do not parse, 554 is used.
-            return IntParser.ParseInt(regex.Value, 554);
+            return Basic.ConvertHelper.StringToInt(regex.Value, 554);
         }
 
         regex = System.Text.RegularExpressions.Regex.Match(response, @"(?<=root.General.Network.RTSP.R1.Port\s*=\s*)(\d+)");
         if (!string.IsNullOrEmpty(regex.Value))
         {
-            return IntParser.ParseInt(regex.Value, 554);
+            return Basic.ConvertHelper.StringToInt(regex.Value, 554);
         }
 
 

@@ -139,7 +139,7 @@ internal static class PanoramicModeHelper
             if (string.IsNullOrEmpty(state) == false && string.IsNullOrEmpty(strPrefixNumber) == false)
             {
                 // An unparsable index counts as 1.
-                int i0 = IntParser.ParseOrDefault(strPrefixNumber, int.Parse("1"));
+                int i0 = Basic.ConvertHelper.StringToInt(strPrefixNumber, int.Parse("1"));
                 // The state must be exactly lowercase "yes"; any other casing counts as disabled.
                 if (selectedPrefixNumber == i0 && state.Equals(TRUE_STATE))
                 {

@@ -60,10 +60,10 @@ public class PortDiscovery
             // A missing field leaves the group value empty, so the parser falls back to 554.
             Match rtspMatch = Regex.Match(response.ToString(), "rtsp_port=(?<rtspPort>\\d+)");
 
-            RtspPort = IntParser.ParseInt(rtspMatch.Groups["rtspPort"].Value, 554);
+            RtspPort = Basic.ConvertHelper.StringToInt(rtspMatch.Groups["rtspPort"].Value, 554);
 
             Match controlMatch = Regex.Match(response.ToString(), "control_port=(?<controlPort>\\d+)");
-            ControlPort = IntParser.ParseInt(controlMatch.Groups["controlPort"].Value, DefaultControlPort);
+            ControlPort = Basic.ConvertHelper.StringToInt(controlMatch.Groups["controlPort"].Value, DefaultControlPort);
         }
         catch (Exception ex)
         {

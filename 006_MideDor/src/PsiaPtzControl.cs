@@ -172,7 +172,7 @@ internal class PsiaPtzControl : PtzControllerBase
             if (id != null && presetName != null)
             {
                 // A non-numeric id is stored as 0.
-                var intId = IntParser.ParseInt(id.Value, 0);
+                var intId = Basic.ConvertHelper.StringToInt(id.Value, 0);
                 _mideDorPresets.Add(presetName.Value, intId);
              
                 presets.Add(presetName.Value);

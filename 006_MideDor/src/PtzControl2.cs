@@ -125,7 +125,7 @@ class PtzControl2 : PtzControllerBase
             if (id != null && name != null)
             {
                 // An id that does not parse becomes 0.
-                var nId = IntParser.Parse(id.Value, 0);
+                var nId = Basic.ConvertHelper.StringToInt(id.Value, 0);
                 _presetIds.Add(name.Value, nId);
                 toReturn.Add(name.Value);
             }

@@ -170,9 +170,9 @@ public class PtzController8 : PtzControllerBase
         string tiltText = Regex.Match(responceText, @"(?<=q_tilt_pos=)\d+").ToString();
         string zoomLevelText = Regex.Match(responceText, @"(?<=q_zoom_pos=)\d+").ToString();
 
-        int panPosition = IntParser.ParseInt(panText, 0);
-        int tiltPosition = IntParser.ParseInt(tiltText, 0);
-        int zoomLevel = IntParser.ParseInt(zoomLevelText, 0);
+        int panPosition = Basic.ConvertHelper.StringToInt(panText, 0);
+        int tiltPosition = Basic.ConvertHelper.StringToInt(tiltText, 0);
+        int zoomLevel = Basic.ConvertHelper.StringToInt(zoomLevelText, 0);
 
         // The zoom position is inverted against 1024 before scaling, so a larger camera zoom value
         // gives a smaller distance term and therefore a larger angle for the same pixel offset.

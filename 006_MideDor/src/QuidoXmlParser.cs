@@ -35,8 +35,8 @@ internal static class QuidoXmlParser
                 continue;
             }
             // Device ids start at 1, so id "1" gives index 0; an unparsable id gives 0 - 1 = -1.
-            int arg = IntParser.ParseInt(xAttribute.Value, 0) - 1;
-            int arg2 = IntParser.ParseInt(xAttribute2.Value, 0);
+            int arg = Basic.ConvertHelper.StringToInt(xAttribute.Value, 0) - 1;
+            int arg2 = Basic.ConvertHelper.StringToInt(xAttribute2.Value, 0);
             e(arg, arg2);
         }
     }

@@ -25,7 +25,7 @@ internal static class RtspHelper
       return 554;
     }
     string portString = digitsPattern.Match(response).Value;
-    return IntParser.ParseOrDefault(portString, 554);
+    return Basic.ConvertHelper.StringToInt(portString, 554);
   }
 
   public static string BuildStreamPath(StreamTypes streamType, bool isMultiChannel, int channelNum)

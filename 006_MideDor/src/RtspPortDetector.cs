@@ -23,7 +23,7 @@ internal static class RtspPortDetector
 		{
 			var matched = Regex.Match(result, "(?<=<rtsp_port>)(\\d+)").ToString();
 			// A missing rtsp_port tag also yields 553.
-			var port = IntParser.ParseInt(matched, DefaultRtspPort);
+			var port = Basic.ConvertHelper.StringToInt(matched, DefaultRtspPort);
 			
 			return port;
 		}

@@ -35,7 +35,7 @@ public static class RtspPortProbe
 
             // When nothing matches, Match.Value is empty and the parser is given 554 as its
             // fallback.
-            int rtspPortNumber = IntParser.ParseInt(match.Value, _RTSP_DEFAULT_PORT);
+            int rtspPortNumber = Basic.ConvertHelper.StringToInt(match.Value, _RTSP_DEFAULT_PORT);
             return rtspPortNumber;
         }
     }

@@ -37,7 +37,7 @@ class RtspPortProbe2
             // If the key is absent, the group is empty and the parser falls back to 554;
             // "RTSP.Port=8554" gives 8554.
             var match = Regex.Match(settings, @"RTSP.Port=(?<rtspPort>\d+)");
-            return IntParser.ParseInt(match.Groups["rtspPort"].Value, 554);
+            return Basic.ConvertHelper.StringToInt(match.Groups["rtspPort"].Value, 554);
         }
         catch (Exception ex)
         {

@@ -19,7 +19,7 @@ public static class RtspPortReader {
 
         // Takes the digits that follow RTSP.Port=" in the reply. If nothing matches or the value
         // does not parse, 554 is used.
-        int f = IntParser.ParseInt(Regex.Match(e, "(?<=RTSP.Port=\")(\\d+)").ToString(), DefaultRtspPort);
+        int f = Basic.ConvertHelper.StringToInt(Regex.Match(e, "(?<=RTSP.Port=\")(\\d+)").ToString(), DefaultRtspPort);
 
         return f;
     }

@@ -49,6 +49,6 @@ internal class RtspPortResolver
 
         // 554 is also used when the digits fail to parse, for example when the value overflows an
         // int.
-        return IntParser.ParseInt(_rtspPortRegex.Match(response).Value, 554);
+        return Basic.ConvertHelper.StringToInt(_rtspPortRegex.Match(response).Value, 554);
     }
 }

@@ -58,7 +58,7 @@ public static class RtspPortResolver3
             m1 = Regex.Match(text_Frame, @"(?<=rtspPort>)(\d+)");
         // No match or a non-numeric value leaves 554, e.g. "<rtspPort>8554" gives 8554.
         if (m1 != null && !String.IsNullOrEmpty(m1.Value))
-            defaultPort = IntParser.ParseInt(m1.Value, defaultPort);
+            defaultPort = Basic.ConvertHelper.StringToInt(m1.Value, defaultPort);
 
         return defaultPort;
     }

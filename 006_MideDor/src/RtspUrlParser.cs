@@ -39,7 +39,7 @@ public class RtspUrlParser
         Logger.Log("{D380115D-8C6F-4DC9-9A0C-E278A76D24A5}");
         return num1;
       }
-      return IntParser.ParseInt(input, num1);
+      return Basic.ConvertHelper.StringToInt(input, num1);
     }
     catch (ThreadAbortException)
     {

@@ -99,7 +99,7 @@ public class RtspUrlBuilder
 			if (pageSettings.TryGetValue("root.General.Network.RTSP.Port", out var portStr) ||
 				pageSettings.TryGetValue($"root.General.Network.RTSP.R{RotateFishEyeAddition()}.Port", out portStr))
 			{
-				_serverRtspPort = IntParser.ParseInt(portStr, 554);
+				_serverRtspPort = Basic.ConvertHelper.StringToInt(portStr, 554);
 			}
 
 			if (pageSettings.TryGetValue($"root.General.Network.RTSP.R{RotateFishEyeAddition()}.UMEDIA", out var umedia))

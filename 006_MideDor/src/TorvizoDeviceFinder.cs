@@ -50,8 +50,8 @@ public class TorvizoDeviceFinder : DeviceFinderBase2
                 !string.IsNullOrEmpty(match.Groups["videoPort"].Value))
             {
                 // A value that fails to parse becomes 0.
-                int webPort = IntParser.ParseInt(match.Groups["webPort"].Value, 0);
-                int videoPort = IntParser.ParseInt(match.Groups["videoPort"].Value, 0);
+                int webPort = Basic.ConvertHelper.StringToInt(match.Groups["webPort"].Value, 0);
+                int videoPort = Basic.ConvertHelper.StringToInt(match.Groups["videoPort"].Value, 0);
 
                 deviceInfo = ((System.Func<DeviceInformation>)(() => { var info = new DeviceInformation
                 {

@@ -203,7 +203,7 @@ internal class DHDiscovery3 : DeviceFinderBase
 		// When the reply has no HttpPort field the group value is empty and the port falls back to
 		// 80.
 		string value = this.HttpPortRegex.Match(@string).Groups["httpPort"].Value;
-		int port = IntParser.ParseInt(value, 80);
+		int port = Basic.ConvertHelper.StringToInt(value, 80);
 		deviceInformation.AddPort(port, 80, "WebPort");
 		// The full reply text is kept under the same key as DiscoveryResponseKey so later steps
 		// can read other fields from it.

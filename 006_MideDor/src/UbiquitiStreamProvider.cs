@@ -113,9 +113,9 @@ public class UbiquitiStreamProvider : RtspFrameProvider
       foreach (Match match in matchCollection)
       {
         // Fields that don't parse become 0, so a profile can have port 0 or zero size.
-        int num1 = IntParser.ParseInt(match.Groups["width"].Value, 0);
-        int num2 = IntParser.ParseInt(match.Groups["height"].Value, 0);
-        int num3 = IntParser.ParseInt(match.Groups["rtspPort"].Value, 0);
+        int num1 = Basic.ConvertHelper.StringToInt(match.Groups["width"].Value, 0);
+        int num2 = Basic.ConvertHelper.StringToInt(match.Groups["height"].Value, 0);
+        int num3 = Basic.ConvertHelper.StringToInt(match.Groups["rtspPort"].Value, 0);
         string str2 = match.Groups["path"].Value;
         profiles.Add(new UbiquitiVideoProfile(num3, str2, new VideoResolution3(num1, num2)));
       }

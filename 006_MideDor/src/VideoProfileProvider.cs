@@ -59,7 +59,7 @@ public class VideoProfileProvider : CapabilitiesProviderBase
             // Each profile name is paired by position with the digit at the same index in the
             // EnabledAlias list; only a digit equal to 1 adds the profile. If the list is shorter
             // than the profile matches, the index runs past the captures and throws.
-            int e = IntParser.ParseInt(enabled[i].Value, 0);
+            int e = Basic.ConvertHelper.StringToInt(enabled[i].Value, 0);
             if (e == 1)
             {
                 // The list is an instance field, so a second call on the same provider appends to

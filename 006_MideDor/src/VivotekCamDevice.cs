@@ -35,7 +35,7 @@ public class VivotekCamDevice : DigitalOutputsControllerBase {
     MatchCollection _ = Regex.Matches(responseString, @"do(?<doNumber>\d+)\s*=\s*(?<doValue>\d+)");
     foreach (Match match in _)
     {
-      int val = IntParser.ParseInt (match.Groups["doValue"].Value, 0);
+      int val = Basic.ConvertHelper.StringToInt (match.Groups["doValue"].Value, 0);
       int num = Basic.ConvertHelper.StringToInt(match.Groups["doNumber"].Value, 0);
       outputStates.Add(new DigitalPort(num, val));
     }

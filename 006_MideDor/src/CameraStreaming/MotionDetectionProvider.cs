@@ -42,7 +42,7 @@ namespace CameraStreaming
             string paramUrl = string.Format( "http://{0}:{1}{2}" , Host , Port , "/cgi-bin/admin/param?action=list&group=Motion.MaxCnt" );
             string paramResponse = StreamHelpers.HttpHelper.GetString( Credentials , paramUrl , false , true , null , "\r\n" , false , 15000 );
             // When MaxCnt is missing or unparsable the window count stays at 10.
-            _maxMotionWindows = IntParser.ParseOrDefault( Regex.Match( paramResponse , "(?<=MaxCnt=)(\\d+)" ).ToString() , 10 );
+            _maxMotionWindows = Basic.ConvertHelper.StringToInt( Regex.Match( paramResponse , "(?<=MaxCnt=)(\\d+)" ).ToString() , 10 );
             string text = "/cgi-bin/admin/detection?type=motion&group=0";
             // Builds the group list 0..max-1; with a max of 3 the query ends in group=0,1,2.
             for (int i = 1; i < _maxMotionWindows; i++)

@@ -38,7 +38,7 @@ namespace MideDor
       }
       // IntParser.Parse gets an empty string when the field is absent, so the default 554 covers
       // both missing and malformed values.
-      Int32 port = IntParser.Parse(Regex.Match(response, "(?<=network_rtsp_port=')(\\d+)").ToString(), 554);
+      Int32 port = Basic.ConvertHelper.StringToInt(Regex.Match(response, "(?<=network_rtsp_port=')(\\d+)").ToString(), 554);
       return port;
     }
 

@@ -194,7 +194,7 @@ namespace MideDor
                 string httpGetUrl = string.Format(@"http://{0}:{1}{2}", GetAddress(), GetHttpPortNumber(), @"/cgi-bin/getptzport.cgi");
                 string dataJson = HttpHelper.ReadResponseText(GetConnectionParameters(), httpGetUrl, false, true, null, "\r\n", false, ResponseTimeoutMs);
                 // The CGI reply is expected to be a bare port number; unparsable text yields 8091.
-                return IntParser.ParseInt(dataJson, DefaultPtzPort);
+                return Basic.ConvertHelper.StringToInt(dataJson, DefaultPtzPort);
             }
             catch (Exception ex)
             {

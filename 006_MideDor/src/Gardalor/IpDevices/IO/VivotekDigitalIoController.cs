@@ -33,8 +33,8 @@ namespace Gardalor.IpDevices.IO
             var matches = Regex.Matches(respString, @"do(?<doNumber>\d+)\s*=\s*(?<doValue>\d+)");
             foreach (Match match in matches)
             {
-                int portValue = IntParser.ParseOrDefault(match.Groups["doValue"].Value, 0);
-                int portNumber = IntParser.ParseOrDefault(match.Groups["doNumber"].Value, 0);
+                int portValue = Basic.ConvertHelper.StringToInt(match.Groups["doValue"].Value, 0);
+                int portNumber = Basic.ConvertHelper.StringToInt(match.Groups["doNumber"].Value, 0);
                 ports.Add(new DigitalPort(portNumber, portValue));
             }
             return ports;
