@@ -75,7 +75,7 @@ public class AlfaVisionPlugin : IPlugin
 
         foreach (Guid g in ModelNames.Keys)
         {
-            DeviceTypeRegistry.Register(g, ModelNames[g]);
+            DeviceTypeRegistry.RegisterModel(g, ModelNames[g]);
         }
 
     }

@@ -57,7 +57,7 @@ public class AlteronPlugin : IPlugin
 
         foreach (Guid g in ModelNames.Keys)
         {
-            DeviceTypeRegistry.Register(g, ModelNames[g]);
+            DeviceTypeRegistry.RegisterModel(g, ModelNames[g]);
         }
 
     }

@@ -140,7 +140,7 @@ public class ArecontVisionPlugin : IPlugin
 		ArecontCompatPlugin.ModelNames.Add(new Guid("F840AC4C-F23B-4fc6-8857-BF0C7332FB31"), "AVxxxx");
 		foreach (Guid key in ModelNames.Keys)
 		{
-			DeviceTypeRegistry.Register(key, ModelNames[key]);
+			DeviceTypeRegistry.RegisterModel(key, ModelNames[key]);
 		}
 	}
 

@@ -31,7 +31,7 @@ public class BoschPlugin : IPlugin
 
         foreach (var guid in modelNames.Keys)
         {
-            DeviceTypeRegistry.AddSystemSubject(guid, modelNames[guid]);
+            DeviceTypeRegistry.RegisterModel(guid, modelNames[guid]);
         }
     }
 

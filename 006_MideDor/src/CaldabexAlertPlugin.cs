@@ -105,7 +105,7 @@ public class CaldabexAlertPlugin : IPlugin
 		ModelNames.Add(new System.Guid("AD42B1E2-346E-45FF-96CF-312857F679CF"), "APD-xxxx IPC");
 		foreach (System.Guid key in ModelNames.Keys)
 		{
-			DeviceTypeRegistry.Register(key, ModelNames[key]);
+			DeviceTypeRegistry.RegisterModel(key, ModelNames[key]);
 		}
 	}
 }

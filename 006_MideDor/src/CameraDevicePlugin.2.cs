@@ -39,7 +39,7 @@ using Gardalor.RealTimeFrameProviding;
             _ModelName.Add(new Guid(DeviceGuidText), "UIP-250HD");
             foreach (Guid id in _ModelName.Keys)
             {
-                DeviceTypeRegistry.Register(id, _ModelName[id]);
+                DeviceTypeRegistry.RegisterModel(id, _ModelName[id]);
             }
         }
 

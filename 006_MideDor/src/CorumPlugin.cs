@@ -47,7 +47,7 @@ public class CorumPlugin : Gardalor.IPlugin
 
         foreach (var dev in DeviceModels.Keys)
         {
-            DeviceTypeRegistry.Register(dev, DeviceModels[dev]);
+            DeviceTypeRegistry.RegisterModel(dev, DeviceModels[dev]);
         }
     }
 

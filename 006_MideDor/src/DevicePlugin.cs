@@ -65,7 +65,7 @@ internal class DevicePlugin : IPlugin
 
         foreach (var keyValuePair in _devTypeToModelName)
         {
-            DeviceTypeRegistry.CreateCamModelDescrEntry(keyValuePair.Key, keyValuePair.Value);
+            DeviceTypeRegistry.RegisterModel(keyValuePair.Key, keyValuePair.Value);
         }
     }
 

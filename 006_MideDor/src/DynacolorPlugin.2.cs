@@ -26,7 +26,7 @@ public class DynacolorPlugin : Gardalor.IPlugin
 		// entry must stay in step or the lookup throws.
 		ModelNamesByGuid.Add(new Guid(DeviceTypeGuidText), "DynacolorCam");
 		foreach (var key in ModelNamesByGuid.Keys)
-			DeviceTypeRegistry.Register(key, ModelNamesByGuid[key]);
+			DeviceTypeRegistry.RegisterModel(key, ModelNamesByGuid[key]);
 	}
 
 	public Guid Id

@@ -58,7 +58,7 @@ public class FlirPlugin : IPlugin
 
         foreach (Guid deviceTypeId in _deviceModelNames.Keys)
         {
-            DeviceTypeRegistry.AddDeviceModelName(deviceTypeId, _deviceModelNames[deviceTypeId]);
+            DeviceTypeRegistry.RegisterModel(deviceTypeId, _deviceModelNames[deviceTypeId]);
         }
     }
 

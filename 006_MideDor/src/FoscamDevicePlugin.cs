@@ -49,7 +49,7 @@ public class FoscamDevicePlugin : IPlugin
         {
             // Each guid is registered with its model name. Add throws on a duplicate guid, so each
             // model is listed once.
-            DeviceTypeRegistry.RegisterNames(guid, ModelNamesByGuid[guid]);
+            DeviceTypeRegistry.RegisterModel(guid, ModelNamesByGuid[guid]);
         }
     }
 

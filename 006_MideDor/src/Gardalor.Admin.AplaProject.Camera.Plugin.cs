@@ -55,7 +55,7 @@ public class Ti6000Plugin : IPlugin
 
         foreach (Guid g in ModelNames.Keys)
         {            
-            DeviceTypeRegistry.SetDescriptionForVideoStream(g, ModelNames[g]);
+            DeviceTypeRegistry.RegisterModel(g, ModelNames[g]);
         }
     }
 

@@ -62,7 +62,7 @@ public class GeoVisionPlugin : IPlugin
         // Registers each GUID/name pair globally, so the registry holds the same names the host
         // later receives through DevTypeModelName.
         foreach (var deviceTypeGuid in ModelNamesByGuid.Keys) {
-            DeviceTypeRegistry.Register(deviceTypeGuid, ModelNamesByGuid[deviceTypeGuid]);
+            DeviceTypeRegistry.RegisterModel(deviceTypeGuid, ModelNamesByGuid[deviceTypeGuid]);
         }
     }
 

@@ -73,7 +73,7 @@ public class HiSharpPlugin : IPlugin
 
         foreach (var deviceTypeId in DeviceModeNames.Keys)
         {
-            DeviceTypeRegistry.Register(deviceTypeId, DeviceModeNames[deviceTypeId]);
+            DeviceTypeRegistry.RegisterModel(deviceTypeId, DeviceModeNames[deviceTypeId]);
         }
     }
 

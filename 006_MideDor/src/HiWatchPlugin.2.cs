@@ -84,7 +84,7 @@ public class HiWatchPlugin : IPlugin
 
         foreach (var deviceTypeId in DeviceModeNames.Keys)
         {
-            DeviceTypeRegistry.Register(deviceTypeId, DeviceModeNames[deviceTypeId]);
+            DeviceTypeRegistry.RegisterModel(deviceTypeId, DeviceModeNames[deviceTypeId]);
         }
     }
 

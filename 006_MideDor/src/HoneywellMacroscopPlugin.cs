@@ -59,7 +59,7 @@ public class HoneywellMacroscopPlugin : IPlugin
 
         foreach(var key in ModelNames.Keys)
         {
-            DeviceTypeRegistry.AddNewModel(key, ModelNames[key]);
+            DeviceTypeRegistry.RegisterModel(key, ModelNames[key]);
         } 
     }
     

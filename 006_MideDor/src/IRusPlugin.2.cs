@@ -100,7 +100,7 @@ internal class IRusPlugin : IPlugin
 
         foreach (var deviceTypeId in DeviceModeNames.Keys)
         {
-            DeviceTypeRegistry.Register(deviceTypeId, DeviceModeNames[deviceTypeId]);
+            DeviceTypeRegistry.RegisterModel(deviceTypeId, DeviceModeNames[deviceTypeId]);
         }
     }
 

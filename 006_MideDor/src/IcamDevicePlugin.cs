@@ -41,7 +41,7 @@ public class IcamDevicePlugin : IPlugin
 
         foreach (Guid key in DeviceModels.Keys)
         {
-            DeviceTypeRegistry.Register(key, DeviceModels[key]);
+            DeviceTypeRegistry.RegisterModel(key, DeviceModels[key]);
         }
 
     }

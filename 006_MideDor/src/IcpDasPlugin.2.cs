@@ -33,7 +33,7 @@ public class IcpDasPlugin : IPlugin
         // created.
         foreach (var devTypeGuid in _devTypeGuidToModelName.Keys)
         {
-            DeviceTypeRegistry.RegisterDevice(devTypeGuid,
+            DeviceTypeRegistry.RegisterModel(devTypeGuid,
                 _devTypeGuidToModelName[devTypeGuid]);
         }
     }

@@ -47,7 +47,7 @@ public class JvcPlugin: IPlugin {
 		DeviceModels.Add(new Guid(DeviceTypeId), "VN-(Cxxx, Xxxx, Vxxx, Hxxx)");
 
         foreach (var deviceGuid in DeviceModels.Keys) {
-            DeviceTypeRegistry.Register( deviceGuid, DeviceModels[deviceGuid]);
+            DeviceTypeRegistry.RegisterModel( deviceGuid, DeviceModels[deviceGuid]);
         }
     }
 

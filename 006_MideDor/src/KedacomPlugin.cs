@@ -51,7 +51,7 @@ public class KedacomPlugin : IPlugin
 
         foreach (var modelId in ModelNames.Keys)
         {
-            DeviceTypeRegistry.Register(modelId, ModelNames[modelId]);
+            DeviceTypeRegistry.RegisterModel(modelId, ModelNames[modelId]);
         }
     }
 

@@ -30,7 +30,7 @@ public class MacroscopPlugin : IPlugin
 
     foreach (Guid guid in DeviceTypeNames.Keys)
     {
-      DeviceTypeRegistry.Add(guid, DeviceTypeNames[guid]);
+      DeviceTypeRegistry.RegisterModel(guid, DeviceTypeNames[guid]);
     }
   }
 

@@ -79,7 +79,7 @@ public class MacroscopPlugin : IPlugin {
 		ModelNames.Add(new Guid("D40C4D87-650A-4FC8-B980-C14296E52CBE"), "OD-(D,W)IP1xHDV-WDR");
 		// Every model GUID is also registered globally with its name.
 		foreach (Guid key in ModelNames.Keys) {
-			DeviceTypeRegistry.Register(key, ModelNames[key]);
+			DeviceTypeRegistry.RegisterModel(key, ModelNames[key]);
 		}
 	}
 

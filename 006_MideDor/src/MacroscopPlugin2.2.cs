@@ -91,7 +91,7 @@ public class MacroscopPlugin2 : IPlugin
 		ModelNames.Add(new System.Guid(DeviceTypeGuidText), "BP10X-S70E"); 
 		foreach (System.Guid deviceTypeGuid in ModelNames.Keys)
 		{
-			DeviceTypeRegistry.Register(deviceTypeGuid, ModelNames[deviceTypeGuid]);
+			DeviceTypeRegistry.RegisterModel(deviceTypeGuid, ModelNames[deviceTypeGuid]);
 		}
 	}
 	

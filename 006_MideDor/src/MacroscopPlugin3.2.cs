@@ -30,7 +30,7 @@ public class MacroscopPlugin3 : Gardalor.IPlugin
         var keys = new List<Guid>(ModelNames.Keys);
         foreach (var key in keys)
         {
-            DeviceTypeRegistry.RegisterPosition(key, ModelNames[key]);
+            DeviceTypeRegistry.RegisterModel(key, ModelNames[key]);
         }
     }
 

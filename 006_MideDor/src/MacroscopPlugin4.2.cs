@@ -29,7 +29,7 @@ public class MacroscopPlugin4 : IPlugin
     {
         foreach (var uid in modelNames.Keys)
         {
-            DeviceTypeRegistry.AddDevType(uid, modelNames[uid]);
+            DeviceTypeRegistry.RegisterModel(uid, modelNames[uid]);
         }
     }
 

@@ -191,7 +191,7 @@ public class MelnonexPlugin : IPlugin
         foreach (var deviceTypeGuid in ModelNames.Keys)
         {
             // Each series GUID is registered globally with its display name once per process.
-            DeviceTypeRegistry.Register(deviceTypeGuid, ModelNames[deviceTypeGuid]);
+            DeviceTypeRegistry.RegisterModel(deviceTypeGuid, ModelNames[deviceTypeGuid]);
         }
     }
 

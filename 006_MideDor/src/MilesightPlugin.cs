@@ -22,7 +22,7 @@ class MilesightPlugin : Gardalor.IPlugin
 
         foreach (var guid in Models.Keys)
         {
-            DeviceTypeRegistry.Add(guid, Models[guid]);
+            DeviceTypeRegistry.RegisterModel(guid, Models[guid]);
         }
     }
 

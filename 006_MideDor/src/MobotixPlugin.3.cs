@@ -25,7 +25,7 @@ public class MobotixPlugin : IPlugin
 		ModelNames.Add(new Guid(DeviceTypeGuidText), BrandName);
 		foreach (Guid key in ModelNames.Keys)
 		{
-			DeviceTypeRegistry.RegisterDevice(key, ModelNames[key]);
+			DeviceTypeRegistry.RegisterModel(key, ModelNames[key]);
 		}
 	}
 

@@ -27,7 +27,7 @@ public class OnvifPlugin : Gardalor.IPlugin
 
         foreach (Guid id in ModelNames.Keys)
         {
-            DeviceTypeRegistry.RegisterScheme(id, ModelNames[id]);
+            DeviceTypeRegistry.RegisterModel(id, ModelNames[id]);
         }
     }
 

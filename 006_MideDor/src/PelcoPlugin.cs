@@ -39,7 +39,7 @@ public class PelcoPlugin : IPlugin
 
         foreach (var deviceId in ModelNames.Keys)
         {
-            DeviceTypeRegistry.AddDeviceIdentification(deviceId, ModelNames[deviceId]);
+            DeviceTypeRegistry.RegisterModel(deviceId, ModelNames[deviceId]);
         }
     }
 

@@ -48,7 +48,7 @@ public class UniviewPlugin : IPlugin
 
         foreach (Guid devTypeGuid in SupportedModels.Keys)
         {
-            DeviceTypeRegistry.Register(devTypeGuid, SupportedModels[devTypeGuid]);
+            DeviceTypeRegistry.RegisterModel(devTypeGuid, SupportedModels[devTypeGuid]);
         }
     }
 

@@ -63,7 +63,7 @@ public class NoviCamPlugin : IPlugin
         {
             // Each model is entered in DeviceTypeRegistry when the type loads, whether or not
             // Initialize is ever called.
-            DeviceTypeRegistry.Register(keyPair.Key, keyPair.Value);
+            DeviceTypeRegistry.RegisterModel(keyPair.Key, keyPair.Value);
         }
     }
 

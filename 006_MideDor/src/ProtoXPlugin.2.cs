@@ -21,7 +21,7 @@ public class ProtoXPlugin : IPlugin
 		ModelNames.Add(new Guid(DeviceTypeGuid), @"IP-(HW,H1W,TW,HD,TV,D)xxxxxx(IR)");
 		foreach (Guid key in ModelNames.Keys)
 		{
-			DeviceTypeRegistry.RegisterDevice(key, ModelNames[key]);
+			DeviceTypeRegistry.RegisterModel(key, ModelNames[key]);
 		}
 	}
 

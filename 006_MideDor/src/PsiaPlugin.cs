@@ -29,7 +29,7 @@ using Gardalor.Config;
       static PsiaPlugin()
       {
         foreach (Guid modelGuid in _devModelsNames.Keys)
-          DeviceTypeRegistry.RegisterModelName(modelGuid, _devModelsNames[modelGuid]);
+          DeviceTypeRegistry.RegisterModel(modelGuid, _devModelsNames[modelGuid]);
       }
 
 #endregion

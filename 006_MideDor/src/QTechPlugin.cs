@@ -36,7 +36,7 @@ using Gardalor.Config;
       static QTechPlugin()
       {
         foreach (Guid modelGuid in _devModelsNames.Keys)
-          DeviceTypeRegistry.RegisterModelName(modelGuid, _devModelsNames[modelGuid]);
+          DeviceTypeRegistry.RegisterModel(modelGuid, _devModelsNames[modelGuid]);
       }
       
       #endregion

@@ -25,7 +25,7 @@ public class RtspRtpPlugin : IPlugin
     // the other throws KeyNotFoundException.
     RtspRtpPlugin.DeviceTypes.Add(new Guid("3C3CB287-3365-452c-ACF3-9758CECABF4B"), "RTSP/RTP device");
     foreach (Guid key in RtspRtpPlugin.DeviceTypes.Keys)
-      DeviceTypeRegistry.Register(key, RtspRtpPlugin.DeviceTypes[key]);
+      DeviceTypeRegistry.RegisterModel(key, RtspRtpPlugin.DeviceTypes[key]);
   }
 
   public Guid Id

@@ -39,7 +39,7 @@ internal class SprutSrSeriesCameraDevicePlugin : IPlugin
 
         foreach (Guid key in _dictOfSupportedModelInfo.Keys)
         {
-            DeviceTypeRegistry.Register(key, _dictOfSupportedModelInfo[key]);
+            DeviceTypeRegistry.RegisterModel(key, _dictOfSupportedModelInfo[key]);
         }
     }
         

@@ -40,7 +40,7 @@ class TFortisPlugin : IPlugin
 
         foreach (Guid g in modelRegRegInfo.Keys)
         {
-            DeviceTypeRegistry.SetDescriptionForVideoStream(g, modelRegRegInfo[g]);
+            DeviceTypeRegistry.RegisterModel(g, modelRegRegInfo[g]);
         }
     }
 

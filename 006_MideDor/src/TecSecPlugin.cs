@@ -49,7 +49,7 @@ public class TecSecPlugin : IPlugin
         foreach (Guid g in ModelNames.Keys)
         {
             // установить описание моделей
-            DeviceTypeRegistry.SetDescriptionForVideoStream(g, ModelNames[g]);
+            DeviceTypeRegistry.RegisterModel(g, ModelNames[g]);
         }
     }
 

@@ -34,7 +34,7 @@ public class ThreeDEyesPlugin : IPlugin
 
         foreach (var deviceId in ModelNames.Keys)
         {
-            DeviceTypeRegistry.AddDeviceIdentification(deviceId, ModelNames[deviceId]);
+            DeviceTypeRegistry.RegisterModel(deviceId, ModelNames[deviceId]);
         }
     }
 

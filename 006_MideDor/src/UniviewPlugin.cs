@@ -65,7 +65,7 @@ public class UniviewPlugin : IPlugin
         {
             // Every key in DeviceNames gets a registry entry, so a new device variation needs only
             // one Add above.
-            DeviceTypeRegistry.InitDevice(deviceTypeGuid, DeviceNames[deviceTypeGuid]);
+            DeviceTypeRegistry.RegisterModel(deviceTypeGuid, DeviceNames[deviceTypeGuid]);
         }
     }
     

@@ -79,7 +79,7 @@ public class VeldedorPlugin : IPlugin
 	{
 		foreach ( Guid modelGuid in ModelMap.Keys )
 		{
-			DeviceTypeRegistry.Register ( modelGuid, ModelMap [ modelGuid ] );
+			DeviceTypeRegistry.RegisterModel ( modelGuid, ModelMap [ modelGuid ] );
 		}
 	}
 

@@ -56,7 +56,7 @@ public class VerintDevicePlugin : IPlugin
     
         // Registers every entry in the map, so adding a model only needs one Add line above.
         foreach(var guid in ModelNamesByGuid.Keys)
-        	DeviceTypeRegistry.RegisterModelName(guid, ModelNamesByGuid[guid]);
+        	DeviceTypeRegistry.RegisterModel(guid, ModelNamesByGuid[guid]);
     }
 	
     /// <summary>

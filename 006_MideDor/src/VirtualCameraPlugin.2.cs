@@ -44,7 +44,7 @@ public class VirtualCameraPlugin : Gardalor.IPlugin
 
         foreach (Guid modelGuid in ModelNames.Keys)
         {
-            DeviceTypeRegistry.Register(modelGuid, ModelNames[modelGuid]);
+            DeviceTypeRegistry.RegisterModel(modelGuid, ModelNames[modelGuid]);
         }
     }
 

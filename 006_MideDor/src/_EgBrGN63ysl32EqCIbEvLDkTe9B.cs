@@ -26,7 +26,7 @@ public class IpCamPlugin : IPlugin
         ModelNamesByGuid.Add(new Guid(DeviceTypeGuidText), "IP-Cam");
         foreach (Guid net in ModelNamesByGuid.Keys)
         {
-            DeviceTypeRegistry.Register(net, ModelNamesByGuid[net]);
+            DeviceTypeRegistry.RegisterModel(net, ModelNamesByGuid[net]);
         }
     }
     /// <summary>

@@ -40,7 +40,7 @@ namespace IpDevices.JassunJSI
                               
             foreach (Guid model_guid in _ModelsDictionary.Keys)
             {
-                DeviceTypeRegistry.Register(model_guid, _ModelsDictionary[model_guid]);
+                DeviceTypeRegistry.RegisterModel(model_guid, _ModelsDictionary[model_guid]);
             }
         }
 
