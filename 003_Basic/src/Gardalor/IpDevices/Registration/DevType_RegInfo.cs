@@ -109,6 +109,32 @@ namespace Gardalor.IpDevices.Registration
         IODevice = 1L << 35,
         /// <summary>Only the user name and password of the device can be set (006 XiDevicePlugin).</summary>
         Can_SetUserNameAndPass = 1L << 36,
+
+        // The capabilities most 006 plug-ins name, each under its spellings (nothing reads them or fixes a bit).
+        /// <summary>The device turns and zooms its camera.</summary>
+        Ptz = 1L << 37,
+        PTZ = Ptz,
+        SupportsPTZ = Ptz,
+        /// <summary>The device sends sound.</summary>
+        Audio = 1L << 38,
+        Sound = Audio,
+        SupportsAudio = Audio,
+        AudioIn = Audio,
+        SoundIn = Audio,
+        /// <summary>The device plays sound sent to it.</summary>
+        OutputSound = 1L << 39,
+        OutputAudio = OutputSound,
+        /// <summary>The device sends video.</summary>
+        Video = 1L << 40,
+        /// <summary>The device is reached on network ports of its own (its type's port descriptors).</summary>
+        ExternalNetworkPorts = 1L << 41,
+        DTC_HasExternalNetworkPorts = ExternalNetworkPorts,
+        /// <summary>The device is found by its type's discovery kit.</summary>
+        Discovery = 1L << 42,
+        /// <summary>The device keeps an archive the server plays back.</summary>
+        Archive = 1L << 43,
+        /// <summary>The device detects motion itself.</summary>
+        MotionDetection = 1L << 44,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -124,6 +150,15 @@ namespace Gardalor.IpDevices.Registration
         UDP = 4,
         /// <summary>RTSP with its media interleaved over the TCP connection (006 XiDevicePlugin).</summary>
         RTSP_over_TCP = 8,
+        // The connections most 006 plug-ins name, each under its spellings (nothing reads them or fixes a bit).
+        Udp = UDP,
+        Http = 16,
+        HTTP = Http,
+        http = Http,
+        Tcp = 32,
+        TCP = Tcp,
+        Rtsp = 64,
+        RTSP = Rtsp,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
