@@ -397,6 +397,8 @@ namespace Backend.Tests
             return listener;
         }
 
+        // A channel of the ICP DAS type (006 IcpDasPlugin, registered by the server's plug-in host) runs the type's alarm
+        // stream for the server's main stream: it polls the module's inputs over Modbus on the channel's saved port.
         [Fact]
         public void IcpDasAlarmStreamPollsTheModulesInputsOverModbusAndRaisesTheClosedOnes()
         {
@@ -405,22 +407,27 @@ namespace Backend.Tests
                 ? "<script>var dich : 8; DOCH=4;</script>" : "<script>AO[271] = 5;</script>", new List<string>());
             var modbusRequests = new List<byte[]>();
             var module = ModbusModule(0x05, modbusRequests);
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-h2-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            var chDef = new Gardalor.Config.SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "io", DevTypeId = new Guid("50CB6C82-F761-4377-B628-591A88CC41F5"),
+                Ip = "127.0.0.1:" + ((IPEndPoint)pages.LocalEndpoint).Port, Login = "admin", Password = "secret", IsIOProcessingOn = true,
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main),
+                ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 502, new ExternalNetworkPortInfo(((IPEndPoint)module.LocalEndpoint).Port, true) } }
+            };
             IpDevicesCommon.SystemStarted = true;
-            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)pages.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
-                "admin", "secret", false, false, true, false,
-                new Dictionary<int, ExternalNetworkPortInfo> { { 502, new ExternalNetworkPortInfo(((IPEndPoint)module.LocalEndpoint).Port, true) } }, null, null, null, false, false, false);
-            var stream = new MideDor.DevCon.ICP_DAS.IO.ICPAlarmSubStream(conParams, new SubStreamParameters(StreamTypes.Main));
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
             var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
-            stream.EventReceived += (sender, e) =>
+            ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
             {
                 var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
                 if (input != null)
                     lock (events) events.Add(input);
             };
-            stream.StartSessionInternal();
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
             try
             {
+                Assert.IsType<MideDor.DevCon.ICP_DAS.IO.ICPAlarmSubStream>(stream);
                 Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 8; }, 10000));
                 lock (events)
                     Assert.Equal(new[] { "1=1", "2=0", "3=1", "4=0", "5=0", "6=0", "7=0", "8=0" },
@@ -430,7 +437,7 @@ namespace Backend.Tests
             }
             finally
             {
-                LiveStreamStop.Await(stream.StopSessionInternal, stream);
+                LiveStreamStop.Await(cameraService.Release, stream);
                 pages.Stop();
                 module.Stop();
             }
