@@ -92,9 +92,9 @@ public class ALinkingPlugin : IPlugin
       cameraService.PtzController = new ApexisPtzController(conParam.Address, conParam.Login, conParam.Password);
       // subParams must hold at least one entry, or this indexing throws.
       if (subParams[0].StreamFormat == VideoStreamFormats.RTSP)
-        cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof (RtspStreamProvider);
+        cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof (RtspStreamProvider);
       else if (subParams[0].StreamFormat == VideoStreamFormats.RTSP2)
-        cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof (Mpeg4FrameProvider7);
+        cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof (Mpeg4FrameProvider7);
       return cameraService;
     };
     host.RegisterDevType(devType_RegInfo);
@@ -104,7 +104,7 @@ public class ALinkingPlugin : IPlugin
     mediaStream_RegInfo.DeviceTypeGuid = new Guid("00146E5C-A0B8-42cb-8DCB-5796D01B04D7");
     mediaStream_RegInfo.StreamFormat = VideoStreamFormats.RTSP;
     mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.PrimaryStream;
-    mediaStream_RegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Main;
+    mediaStream_RegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary;
     mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
     mediaStream_RegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
     host.RegisterMediaStreamInfo(mediaStream_RegInfo);
@@ -112,7 +112,7 @@ public class ALinkingPlugin : IPlugin
     mediaStream_RegInfo1.DeviceTypeGuid = new Guid("00146E5C-A0B8-42cb-8DCB-5796D01B04D7");
     mediaStream_RegInfo1.StreamFormat = VideoStreamFormats.RTSP2;
     mediaStream_RegInfo1.ConnectionType = NetworkConnectionTypes.PrimaryStream;
-    mediaStream_RegInfo1.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Main;
+    mediaStream_RegInfo1.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary;
     mediaStream_RegInfo1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
     mediaStream_RegInfo1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
     host.RegisterMediaStreamInfo(mediaStream_RegInfo1);

@@ -175,7 +175,7 @@ public class ApixDevicePlugin : IPlugin
 			// without a provider.
 			if (subParams.Length == 2)
 			{
-				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
 				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
 			}
 
@@ -202,7 +202,7 @@ public class ApixDevicePlugin : IPlugin
 
 		// MJPEG here carries no audio or metadata, unlike the MPEG4 and H264 registrations that
 		// follow.
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Event;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Event;
 		// Every registration in this file allocates two parameter slots. They are left at their
 		// default element values.
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -216,7 +216,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.MPEG4;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -228,7 +228,7 @@ public class ApixDevicePlugin : IPlugin
 		r3.StreamFormat = VideoStreamFormats.H264;
 		r3.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
+		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
 		r3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -278,7 +278,7 @@ public class ApixDevicePlugin : IPlugin
 
 			if (subParams.Length == 2)
 			{
-				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
 				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
 			}
 
@@ -313,7 +313,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.MPEG4;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoExtra | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -325,7 +325,7 @@ public class ApixDevicePlugin : IPlugin
 		r3.StreamFormat = VideoStreamFormats.H264;
 		r3.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
+		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
 		r3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -375,7 +375,7 @@ public class ApixDevicePlugin : IPlugin
 
 			if (subParams.Length == 2)
 			{
-				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
 				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
 			}
 
@@ -396,7 +396,7 @@ public class ApixDevicePlugin : IPlugin
 		r1.StreamFormat = VideoStreamFormats.MJPEG;
 		r1.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Event;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Event;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -408,7 +408,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.H264;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -469,11 +469,11 @@ public class ApixDevicePlugin : IPlugin
 				// different format, for example MJPEG main and H264 extra.
 				if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(MjpegFrameProvider8);
+					camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegFrameProvider8);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(H264FrameProvider2);
+					camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(H264FrameProvider2);
 				}
 			}
 
@@ -503,7 +503,7 @@ public class ApixDevicePlugin : IPlugin
 		r1.StreamFormat = VideoStreamFormats.MJPEG;
 		r1.ConnectionType = NetworkConnectionTypes.HTTP;
 
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -515,7 +515,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.H264;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -571,7 +571,7 @@ public class ApixDevicePlugin : IPlugin
 
 			if (subParams.Length == 2)
 			{
-				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
 				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
 			}
 
@@ -592,7 +592,7 @@ public class ApixDevicePlugin : IPlugin
 		r1.StreamFormat = VideoStreamFormats.MJPEG;
 		r1.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -604,7 +604,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.MPEG4;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -616,7 +616,7 @@ public class ApixDevicePlugin : IPlugin
 		r3.StreamFormat = VideoStreamFormats.H264;
 		r3.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
+		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
 		r3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -666,7 +666,7 @@ public class ApixDevicePlugin : IPlugin
 
 			if (subParams.Length == 2)
 			{
-				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
 				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
 			}
 
@@ -687,7 +687,7 @@ public class ApixDevicePlugin : IPlugin
 		r1.StreamFormat = VideoStreamFormats.MJPEG;
 		r1.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Event;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Event;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -699,7 +699,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.MPEG4;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -711,7 +711,7 @@ public class ApixDevicePlugin : IPlugin
 		r3.StreamFormat = VideoStreamFormats.H264;
 		r3.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
+		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
 		r3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -767,7 +767,7 @@ public class ApixDevicePlugin : IPlugin
 
 			if (subParams.Length == 2)
 			{
-				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(BoxE2StreamProvider);
+				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(BoxE2StreamProvider);
 				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(BoxE2StreamProvider);
 			}
 
@@ -849,7 +849,7 @@ public class ApixDevicePlugin : IPlugin
 
 			if (subParams.Length == 2)
 			{
-				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(VideoFormatStreamProvider);
+				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VideoFormatStreamProvider);
 				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(AudioStreamProvider5);
 			}
 
@@ -919,7 +919,7 @@ public class ApixDevicePlugin : IPlugin
 
 			if (subParams.Length == 2)
 			{
-				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(RtspConnectionProvider);
+				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspConnectionProvider);
 				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(RtspConnectionProvider);
 			}
 
@@ -934,7 +934,7 @@ public class ApixDevicePlugin : IPlugin
 		r1.StreamFormat = VideoStreamFormats.MJPEG;
 		r1.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -946,7 +946,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.H264;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -984,7 +984,7 @@ public class ApixDevicePlugin : IPlugin
 
 			if (subParams.Length == 2)
 			{
-				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(RtspMediaStreamProvider);
+				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspMediaStreamProvider);
 			}
 
 			return camera;
@@ -998,7 +998,7 @@ public class ApixDevicePlugin : IPlugin
 		r1.StreamFormat = VideoStreamFormats.MJPEG;
 		r1.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.MetaData;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MetaData;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -1010,7 +1010,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.H264;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.MetaData;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MetaData;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -1049,7 +1049,7 @@ public class ApixDevicePlugin : IPlugin
 
 			if (subParams.Length == 2)
 			{
-				camera.StreamClasses[ChannelStreamTypes.VideoExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
 			}
 
 			return camera;
@@ -1065,7 +1065,7 @@ public class ApixDevicePlugin : IPlugin
 
 		// MJPEG on this model omits MetaData, while H264 (next) includes it, although
 		// MotionEventProvider is bound in both cases.
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -1076,7 +1076,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.DeviceTypeGuid = new Guid(devTypeId_M4_Dome);
 		r2.StreamFormat = VideoStreamFormats.H264;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.VideoExtra | ChannelStreamTypes.MetaData;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MetaData;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 

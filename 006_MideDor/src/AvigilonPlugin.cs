@@ -77,12 +77,12 @@ internal class AvigilonPlugin : IPlugin
             GetCameraService = (conParam, subParams) =>
             {
                 CameraService cameraService = new CameraService(conParam, subParams);
-                cameraService.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(DefaultRtspSource);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(DefaultRtspSource);
                 cameraService.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(DefaultRtspSource);
                 // Alternative providers are set only when the host passes two substreams.
                 if (subParams.Length == 2)
                 {
-                    cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(DefaultRtspSource);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(DefaultRtspSource);
                     cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(DefaultRtspSource);
                 }
                 return cameraService;
@@ -96,7 +96,7 @@ internal class AvigilonPlugin : IPlugin
             NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp,
             new MediaStream_Capabilities
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo |
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
                                        ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio
             });
     }

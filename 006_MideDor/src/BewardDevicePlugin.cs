@@ -167,7 +167,7 @@ class BewardDevicePlugin : IPlugin
             VideoStreamFormats.H265
         }, NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP, new MediaStream_Capabilities
         {
-            SupportedStreamTypes = ChannelStreamTypes.MainVideo
+            SupportedStreamTypes = ChannelStreamTypes.Primary
         });
     }
     /// <summary>
@@ -249,7 +249,7 @@ class BewardDevicePlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.TCP
         };
         mediaStreamRegInfo.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.MainVideo |
+            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.Primary |
             ChannelStreamTypes.Playback | ChannelStreamTypes.AudioOut_G711;
         MediaStream_RegInfo localMediaStreamRegInfo1 = mediaStreamRegInfo;
         plugHost.RegisterMediaStreamInfo(localMediaStreamRegInfo1);
@@ -259,7 +259,7 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.TCP
         };
-        mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MotionDetection | ChannelStreamTypes.MainVideo |
+        mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MotionDetection | ChannelStreamTypes.Primary |
             ChannelStreamTypes.Playback | ChannelStreamTypes.AudioOut_G711;
         MediaStream_RegInfo localMediaStreamRegInfo2 = mediaStreamRegInfo;
         plugHost.RegisterMediaStreamInfo(localMediaStreamRegInfo2);
@@ -320,7 +320,7 @@ class BewardDevicePlugin : IPlugin
                 StreamFormat = streamFormat,
                 ConnectionType = NetworkConnectionTypes.RTSP
             };
-            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.MotionDetection;
+            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MotionDetection;
             mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
             plugHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
@@ -394,7 +394,7 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.TCP
         };
-        mjpegRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AudioOut_G711 |
+        mjpegRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection | ChannelStreamTypes.Playback;
         plugHost.RegisterMediaStreamInfo(mjpegRegInfo);
 
@@ -404,7 +404,7 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.TCP
         };
-        h264RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AudioOut_G711 |
+        h264RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection | ChannelStreamTypes.Playback;
         plugHost.RegisterMediaStreamInfo(h264RegInfo);
 
@@ -414,7 +414,7 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H265,
             ConnectionType = NetworkConnectionTypes.TCP
         };
-        h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AudioOut_G711 |
+        h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
         // H265 omits Playback, so the archive only plays back MJPEG and H264 streams. It also goes
         // through MediaStreamRegistrar instead of registering directly on the host.
@@ -484,7 +484,7 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
         };
-        mjpegRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AudioOut_G711 |
+        mjpegRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
         plugHost.RegisterMediaStreamInfo(mjpegRegInfo);
 
@@ -494,7 +494,7 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
         };
-        h264RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AudioOut_G711 |
+        h264RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
         plugHost.RegisterMediaStreamInfo(h264RegInfo);
 
@@ -504,7 +504,7 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H265,
             ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
         };
-        h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AudioOut_G711 |
+        h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
         MediaStreamRegistrar.RegisterMediaStreamInfo(plugHost, h265RegInfo);
     }
@@ -553,7 +553,7 @@ class BewardDevicePlugin : IPlugin
                 StreamFormat = streamFormat,
                 ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
             };
-            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.MotionDetection;
+            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MotionDetection;
             mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
             plugHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
@@ -609,7 +609,7 @@ class BewardDevicePlugin : IPlugin
                 StreamFormat = streamFormat,
                 ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
             };
-            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AudioOut_G711 |
+            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
                 ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
             plugHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
         }
@@ -685,7 +685,7 @@ class BewardDevicePlugin : IPlugin
                 StreamFormat = streamFormat,
                 ConnectionType = NetworkConnectionTypes.TCP
             };
-            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo |
+            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
                 ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
             mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -746,7 +746,7 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.TCP
         };
-        mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo |
+        mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
         plugHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
     }
@@ -800,7 +800,7 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
         };
-        h264RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AudioOut_G711 |
+        h264RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
         plugHost.RegisterMediaStreamInfo(h264RegInfo);
 
@@ -810,7 +810,7 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
         };
-        mjpegRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AudioOut_G711 |
+        mjpegRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
         plugHost.RegisterMediaStreamInfo(mjpegRegInfo);
 
@@ -820,7 +820,7 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H265,
             ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
         };
-        h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AudioOut_G711 |
+        h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
         MediaStreamRegistrar.RegisterMediaStreamInfo(plugHost, h265RegInfo);
     }

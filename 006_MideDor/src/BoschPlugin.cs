@@ -101,7 +101,7 @@ public class BoschPlugin : IPlugin
                                               };
                                               service.SupportedSubStreamsTypes[ChannelStreamTypes.MetaDataDetection] = typeof (Bosch_DetectionSubStream);
                                               service.SupportedSubStreamsTypes[ChannelStreamTypes.MetaDataDigitalInputs] = typeof (Bosch_DigitalInputSubStream);
-                                              service.SupportedSubStreamsTypes[ChannelStreamTypes.VideoMain] = typeof (BoschVideoStream);
+                                              service.SupportedSubStreamsTypes[ChannelStreamTypes.Primary] = typeof (BoschVideoStream);
                                               service.SupportedSubStreamsTypes[ChannelStreamTypes.VideoHq] = typeof (BoschVideoStream);
                                               // The two extra video sub-streams are offered only
                                               // when exactly two sub-stream parameter sets are
@@ -119,6 +119,6 @@ public class BoschPlugin : IPlugin
         host.RegisterDevType(quantumDevType);
         // This registration always lists Ms1 and Ms2. Whether a given connection accepts them is
         // decided by the sub-stream check in GetCameraService.
-        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid(DeviceTypeGuid), new []{ VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.MP4 }, NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Multicast, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.VideoMain | ChannelStreamTypes.VideoHq | ChannelStreamTypes.VideoMs1 | ChannelStreamTypes.VideoMs2 | ChannelStreamTypes.MetaDataDetection | ChannelStreamTypes.MetaDataDigitalInputs });
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid(DeviceTypeGuid), new []{ VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.MP4 }, NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Multicast, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHq | ChannelStreamTypes.VideoMs1 | ChannelStreamTypes.VideoMs2 | ChannelStreamTypes.MetaDataDetection | ChannelStreamTypes.MetaDataDigitalInputs });
     }
 }

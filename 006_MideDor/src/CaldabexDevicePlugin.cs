@@ -92,7 +92,7 @@ public class CaldabexDevicePlugin : IPlugin
                 {
                     CameraService realTimeFrameProvider = new CameraService(conParam, subParams);
    
-                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Main] = typeof(FrameStreamProvider);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Primary] = typeof(FrameStreamProvider);
                     realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub2] = typeof(FrameStreamProvider);
 
                     // Sub1 and sound are mapped only when two sub-stream parameter sets are
@@ -116,7 +116,7 @@ public class CaldabexDevicePlugin : IPlugin
         };
         // Sub1 is advertised even though a device with one sub-stream parameter set has no handler
         // for it.
-        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2;
+        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2;
 
         host.RegisterMediaStreamInfo(mediaStream_RegInfo);
     }
@@ -142,7 +142,7 @@ public class CaldabexDevicePlugin : IPlugin
             {
                 CameraService realTimeFrameProvider = new CameraService(conParam, subParams);
 
-                realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Main] = typeof(LG_RtspProcessingHandler);
+                realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Primary] = typeof(LG_RtspProcessingHandler);
                 realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub2] = typeof(LG_RtspProcessingHandler);
 
                 if (subParams.Length == 2)
@@ -162,7 +162,7 @@ public class CaldabexDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.Mjpeg,
             ConnectionType = NetworkConnectionTypes.RTSP,
         };
-        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2;
+        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2;
 
         host.RegisterMediaStreamInfo(mediaStream_RegInfo);
     }

@@ -51,7 +51,7 @@ public class CameraDevicePlugin : IPlugin
 			// One alarm handler type serves both the sound output and Main channel types. These
 			// match the two stream types registered below.
 			service.StreamClasses[ChannelStreamTypes.MainSoundOutput] = typeof(BelravioErdAlarmSubStream);
-			service.StreamClasses[ChannelStreamTypes.Main] = typeof(BelravioErdAlarmSubStream);
+			service.StreamClasses[ChannelStreamTypes.Primary] = typeof(BelravioErdAlarmSubStream);
 			return service;
 		};
 		host.RegisterDevType(devType_RegInfo);
@@ -61,7 +61,7 @@ public class CameraDevicePlugin : IPlugin
 			StreamFormat = VideoStreamFormats.Onvif,
 			ConnectionType = (NetworkConnectionTypes.Local | NetworkConnectionTypes.LocalExternal)
 		};
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.MainSoundOutput | ChannelStreamTypes.Main);
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.MainSoundOutput | ChannelStreamTypes.Primary);
 		MediaStream_RegInfo mediaStream_RegInfo2 = mediaStream_RegInfo;
 		host.RegisterMediaStreamInfo(mediaStream_RegInfo2);
 	}
@@ -125,7 +125,7 @@ public class CameraDevicePlugin : IPlugin
 		};
 		// The Veldedor-format entry covers local and cellular connections. The Onvif entry below
 		// covers only local-external connections, with the same set of stream types.
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Main | ChannelStreamTypes.Extra1 | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.Extra4 | ChannelStreamTypes.Extra5 | ChannelStreamTypes.MainSoundInput | ChannelStreamTypes.MainSoundOutput | ChannelStreamTypes.Extra6 | ChannelStreamTypes.Extra8 | ChannelStreamTypes.Extra9 | ChannelStreamTypes.Extra12);
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.Extra4 | ChannelStreamTypes.Extra5 | ChannelStreamTypes.MainSoundInput | ChannelStreamTypes.MainSoundOutput | ChannelStreamTypes.Extra6 | ChannelStreamTypes.Extra8 | ChannelStreamTypes.Extra9 | ChannelStreamTypes.Extra12);
 		MediaStream_RegInfo mediaStream_RegInfo2 = mediaStream_RegInfo;
 		host.RegisterMediaStreamInfo(mediaStream_RegInfo2);
 		MediaStream_RegInfo mediaStream_RegInfo3 = new MediaStream_RegInfo
@@ -134,7 +134,7 @@ public class CameraDevicePlugin : IPlugin
 			StreamFormat = VideoStreamFormats.Onvif,
 			ConnectionType = NetworkConnectionTypes.LocalExternal
 		};
-		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Main | ChannelStreamTypes.Extra1 | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.Extra4 | ChannelStreamTypes.Extra5 | ChannelStreamTypes.MainSoundInput | ChannelStreamTypes.MainSoundOutput | ChannelStreamTypes.Extra6 | ChannelStreamTypes.Extra8 | ChannelStreamTypes.Extra9 | ChannelStreamTypes.Extra12);
+		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.Extra4 | ChannelStreamTypes.Extra5 | ChannelStreamTypes.MainSoundInput | ChannelStreamTypes.MainSoundOutput | ChannelStreamTypes.Extra6 | ChannelStreamTypes.Extra8 | ChannelStreamTypes.Extra9 | ChannelStreamTypes.Extra12);
 		MediaStream_RegInfo mediaStream_RegInfo4 = mediaStream_RegInfo3;
 		host.RegisterMediaStreamInfo(mediaStream_RegInfo4);
 	}
@@ -211,13 +211,13 @@ public class CameraDevicePlugin : IPlugin
 		{
 			CameraService service = new CameraService(conParam, subParams);
 			service.StreamClasses[ChannelStreamTypes.MainSoundInput] = typeof(Beward_BSeries_AlarmSubStream);
-			service.StreamClasses[ChannelStreamTypes.Main] = typeof(CiHSeriesSubStream);
+			service.StreamClasses[ChannelStreamTypes.Primary] = typeof(CiHSeriesSubStream);
 			service.StreamClasses[ChannelStreamTypes.ExtraISM1] = typeof(CiHSeriesSubStream);
 			// The Extra1 and Extra4 handlers are set only when exactly two sub stream parameter
 			// sets are passed. With one set, only Main, ExtraISM1 and sound input have handlers.
 			if (subParams.Length == 2)
 			{
-				service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(CiHSeriesSubStream);
+				service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CiHSeriesSubStream);
 				service.StreamClasses[ChannelStreamTypes.Extra4] = typeof(CiHSeriesSubStream);
 			}
 			return service;
@@ -227,7 +227,7 @@ public class CameraDevicePlugin : IPlugin
 		mediaStream_RegInfo.DeviceTypeGuid = new Guid(CiHSeriesTypeId);
 		mediaStream_RegInfo.StreamFormat = VideoStreamFormats.Veldedor;
 		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.LocalExternal;
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.MainSoundInput | ChannelStreamTypes.Main | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Extra4);
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.MainSoundInput | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra4);
 		// Both the Veldedor and Onvif entries give two slots for extra parameters and two for
 		// device parameters. Only the array lengths are set here; the elements are left at their
 		// defaults.
@@ -239,7 +239,7 @@ public class CameraDevicePlugin : IPlugin
 		mediaStream_RegInfo3.DeviceTypeGuid = new Guid(CiHSeriesTypeId);
 		mediaStream_RegInfo3.StreamFormat = VideoStreamFormats.Onvif;
 		mediaStream_RegInfo3.ConnectionType = NetworkConnectionTypes.LocalExternal;
-		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.MainSoundInput | ChannelStreamTypes.Main | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Extra4);
+		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.MainSoundInput | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra4);
 		mediaStream_RegInfo3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStream_RegInfo3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		MediaStream_RegInfo mediaStream_RegInfo4 = mediaStream_RegInfo3;
@@ -270,12 +270,12 @@ public class CameraDevicePlugin : IPlugin
 		    // Main and ExtraISM1 without handlers.
 		    if (subParams[0].StreamFormat == VideoStreamFormats.OnvifPlusVeldedor)
 		    {
-		        service.StreamClasses[ChannelStreamTypes.Main] = typeof(CameraStreamV2);
+		        service.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamV2);
 		        service.StreamClasses[ChannelStreamTypes.ExtraISM1] = typeof(CameraStreamV2);
 		    }
 		    else if (subParams[0].StreamFormat == VideoStreamFormats.Veldedor)
 		    {
-		        service.StreamClasses[ChannelStreamTypes.Main] = typeof(CameraStreamV3);
+		        service.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamV3);
 		        service.StreamClasses[ChannelStreamTypes.ExtraISM1] = typeof(CameraStreamV3);
 		    }
 			return service;
@@ -299,7 +299,7 @@ public class CameraDevicePlugin : IPlugin
 		mediaStream_RegInfo.DeviceTypeGuid = new Guid(CiDSeriesTypeId);
 		mediaStream_RegInfo.StreamFormat = VideoStreamFormats.OnvifPlusVeldedor;
 		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.LocalExternal;
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Main | ChannelStreamTypes.ExtraISM1);
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraISM1);
 		mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		// The D series gives two extra-parameter slots but only one device-parameter slot, unlike
 		// the H series, which has two of each.
@@ -310,7 +310,7 @@ public class CameraDevicePlugin : IPlugin
 		mediaStream_RegInfo3.DeviceTypeGuid = new Guid(CiDSeriesTypeId);
 		mediaStream_RegInfo3.StreamFormat = VideoStreamFormats.Veldedor;
 		mediaStream_RegInfo3.ConnectionType = NetworkConnectionTypes.LocalExternal;
-		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Main | ChannelStreamTypes.ExtraISM1);
+		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraISM1);
 		mediaStream_RegInfo3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStream_RegInfo3.Capabilities.SupportedDeviceParameters = new DeviceParameters[1];
 		MediaStream_RegInfo mediaStream_RegInfo4 = mediaStream_RegInfo3;
@@ -335,14 +335,14 @@ public class CameraDevicePlugin : IPlugin
 			// format. An empty subParams throws here.
 			if (subParams[0].StreamFormat == VideoStreamFormats.Veldedor)
 			{
-				service.StreamClasses[ChannelStreamTypes.Main] = typeof(CameraSubStreamHandler);
+				service.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraSubStreamHandler);
 				service.StreamClasses[ChannelStreamTypes.ExtraISM1] = typeof(CameraSubStreamHandler);
 			}
 			// The second sub stream drives Extra1 and Extra4. It is checked only when exactly two
 			// sets are passed, so a third or later set is ignored.
 			if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.Veldedor)
 			{
-				service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(CameraSubStreamHandler);
+				service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraSubStreamHandler);
 				service.StreamClasses[ChannelStreamTypes.Extra4] = typeof(CameraSubStreamHandler);
 			}
 			return service;
@@ -352,7 +352,7 @@ public class CameraDevicePlugin : IPlugin
 		mediaStream_RegInfo.DeviceTypeGuid = new Guid(DvrDxxTypeId);
 		mediaStream_RegInfo.StreamFormat = VideoStreamFormats.Veldedor;
 		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.LocalExternal;
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Main | ChannelStreamTypes.Extra1 | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.Extra4);
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.Extra4);
 		mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStream_RegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[1];
 		MediaStream_RegInfo mediaStream_RegInfo2 = mediaStream_RegInfo;

@@ -136,17 +136,17 @@ public class CameraPlugin : IPlugin
             // the three branches leaves MainChannel and its preview unassigned.
             if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
             {
-                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(H264CameraHandler);
+                fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(H264CameraHandler);
                 fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(H264CameraHandler);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(MjpegCameraHandler);
+                fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegCameraHandler);
                 fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(MjpegCameraHandler);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(CameraFrameSource);
+                fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraFrameSource);
                 fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(CameraFrameSource);
             }
 
@@ -197,7 +197,7 @@ public class CameraPlugin : IPlugin
              ConnectionType = NetworkConnectionTypes.TCPIP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -214,7 +214,7 @@ public class CameraPlugin : IPlugin
              ConnectionType = NetworkConnectionTypes.TCPIP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -231,7 +231,7 @@ public class CameraPlugin : IPlugin
              ConnectionType = NetworkConnectionTypes.TCPIP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -259,7 +259,7 @@ public class CameraPlugin : IPlugin
         {
             CameraService fs = new CameraService(conParam, subParams);
             fs.StreamClasses[ChannelStreamTypes.Detection] = typeof(MotionEventStream3);
-            fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(UniversalCameraHandler);
+            fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(UniversalCameraHandler);
             fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(UniversalCameraHandler);
 
             // Only the length is checked here, so a single sub-parameter still gives a working
@@ -297,7 +297,7 @@ public class CameraPlugin : IPlugin
              ConnectionType = NetworkConnectionTypes.TCPIP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -314,7 +314,7 @@ public class CameraPlugin : IPlugin
              ConnectionType = NetworkConnectionTypes.TCPIP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -331,7 +331,7 @@ public class CameraPlugin : IPlugin
              ConnectionType = NetworkConnectionTypes.TCPIP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -365,15 +365,15 @@ public class CameraPlugin : IPlugin
             // unmatched format leaves MainChannel unset.
             if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
             {
-                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(MjpegStreamProvider4);
+                fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegStreamProvider4);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(Mpeg4StreamProvider);
+                fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(Mpeg4StreamProvider);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(H264StreamProvider6);
+                fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(H264StreamProvider6);
             }
 
             if (subParams.Length == 2)
@@ -405,7 +405,7 @@ public class CameraPlugin : IPlugin
              ConnectionType = NetworkConnectionTypes.TCPIP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -422,7 +422,7 @@ public class CameraPlugin : IPlugin
              ConnectionType = NetworkConnectionTypes.TCPIP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -439,7 +439,7 @@ public class CameraPlugin : IPlugin
              ConnectionType = NetworkConnectionTypes.TCPIP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -483,7 +483,7 @@ public class CameraPlugin : IPlugin
                 StreamInfo = new ProfileCapabilityReader(conParam)
             };
 
-            fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(AudioStreamProvider2);
+            fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(AudioStreamProvider2);
             fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(AudioStreamProvider2);
 
             // With two sub-parameters, both streams use the same provider, whatever format each
@@ -514,7 +514,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1 | ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview,
 
                     SupportedExtraParameters = new [] 
                     { 
@@ -539,7 +539,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1 | ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview,
 
                     SupportedExtraParameters = new [] 
                     { 
@@ -564,7 +564,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1 | ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview,
 
                     SupportedExtraParameters = new [] 
                     { 
@@ -604,7 +604,7 @@ public class CameraPlugin : IPlugin
 
             // The main channel and its preview are mapped to different provider types. Changing
             // one does not change the other.
-            fs.StreamClasses[ChannelStreamTypes.MainChannel] =
+            fs.StreamClasses[ChannelStreamTypes.Primary] =
                 typeof(MjpegFrameProvider7);
 
             fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] =
@@ -623,7 +623,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.RTSP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.MainChannelPreview
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainChannelPreview
                 }
             });
     }
@@ -673,12 +673,12 @@ public class CameraPlugin : IPlugin
             // exist.
             if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
             {
-                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(HeaderStrippingCameraProvider);
+                fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(HeaderStrippingCameraProvider);
                 fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(HeaderStrippingCameraProvider);
             }
             else
             {
-                fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(CgiCameraFrameProvider);
+                fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(CgiCameraFrameProvider);
                 fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(CgiCameraFrameProvider);
             }
 
@@ -731,7 +731,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1,
 
                     SupportedExtraParameters = new DeviceParameters[2],
 
@@ -748,7 +748,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1,
 
                     SupportedExtraParameters = new DeviceParameters[2],
 
@@ -765,7 +765,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1,
 
                     SupportedExtraParameters = new DeviceParameters[2],
 
@@ -844,7 +844,7 @@ public class CameraPlugin : IPlugin
             fs.StreamClasses[ChannelStreamTypes.Alarm] = typeof(Samsung_WiseNet_AlarmSubStream);
             fs.StreamClasses[ChannelStreamTypes.Detection] = typeof(Samsung_WiseNet_DetectionSubStream);
             fs.StreamClasses[ChannelStreamTypes.Sound] = typeof(SecondaryStream);
-            fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(AudioStreamProvider2);
+            fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(AudioStreamProvider2);
             fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(AudioStreamProvider2);
 
             if (subParams.Length == 2)
@@ -866,7 +866,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1 |
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 |
                                            ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview |
                                            ChannelStreamTypes.Sound | ChannelStreamTypes.Detection |
                                            ChannelStreamTypes.Alarm | ChannelStreamTypes.Archive,
@@ -889,7 +889,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1 |
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 |
                                            ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview |
                                            ChannelStreamTypes.Sound | ChannelStreamTypes.Detection |
                                            ChannelStreamTypes.Alarm,
@@ -910,7 +910,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1 |
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 |
                                            ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview |
                                            ChannelStreamTypes.Sound | ChannelStreamTypes.Detection |
                                            ChannelStreamTypes.Alarm | ChannelStreamTypes.Archive,
@@ -933,7 +933,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.Stream1 |
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 |
                                            ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview |
                                            ChannelStreamTypes.Sound | ChannelStreamTypes.Detection |
                                            ChannelStreamTypes.Alarm | ChannelStreamTypes.Archive,
@@ -978,7 +978,7 @@ public class CameraPlugin : IPlugin
         {
             CameraService fs = new CameraService(conParam, subParams);
 
-            fs.StreamClasses[ChannelStreamTypes.MainChannel] = typeof(SingleFormatCameraHandler);
+            fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(SingleFormatCameraHandler);
             fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(SingleFormatCameraHandler);
             return fs;
         };
@@ -1003,7 +1003,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.TCPIP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.MainChannel | ChannelStreamTypes.MainChannelPreview,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainChannelPreview,
 
                     SupportedExtraParameters = new DeviceParameters[2],
 

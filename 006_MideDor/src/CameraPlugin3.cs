@@ -71,9 +71,9 @@ public class CameraPlugin3: IPlugin {
             CameraService cameraService = new CameraService(conParam, subParams);
             cameraService.ImageSettings = new ImageSettingsController(conParam);
             if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264_RTSP) {
-                cameraService.StreamClasses[ChannelStreamTypes.Main] = typeof(MjpegCamera2);
+                cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegCamera2);
             } else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG_RTSP) {
-                cameraService.StreamClasses[ChannelStreamTypes.Main] = typeof(Mpeg4Camera);
+                cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(Mpeg4Camera);
             }
 
             if (subParams.Length == 2) {
@@ -105,7 +105,7 @@ public class CameraPlugin3: IPlugin {
         h264_regInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
         h264_regInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.H264_RTSP;
         h264_regInfo.ConnectionType = NetworkConnectionTypes.TCP;
-        h264_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Extra;
+        h264_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra;
         h264_regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.Quality, DeviceParameters.Quality };
         b.RegisterMediaStreamInfo(h264_regInfo);
@@ -115,7 +115,7 @@ public class CameraPlugin3: IPlugin {
         mjpeg_regInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
         mjpeg_regInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG_RTSP;
         mjpeg_regInfo.ConnectionType = NetworkConnectionTypes.TCP;
-        mjpeg_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Extra;
+        mjpeg_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra;
         mjpeg_regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpeg_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.Quality, DeviceParameters.Quality };
         b.RegisterMediaStreamInfo(mjpeg_regInfo);

@@ -61,10 +61,10 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
                 // управление PTZ
                 m.PtzController = new CiscoPtzController(conParam);
                 // регистрируем потоки
-                m.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(CiscoRtspStreamProvider);
+                m.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CiscoRtspStreamProvider);
                 // Alternative video is registered only when the host passes exactly two sub-stream
                 // sets; with one, only main video is served.
-                if (subParams.Length == 2) { m.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(CiscoRtspStreamProvider); }
+                if (subParams.Length == 2) { m.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CiscoRtspStreamProvider); }
                 return m;
             }
         };
@@ -78,7 +78,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(Civs2935TypeGuid),
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.ClrReceiver,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream }
         };
         // The 2935 stream formats are registered as ClrReceiver connections, unlike the other two
         // models, which use Accessible.
@@ -90,7 +90,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(Civs2935TypeGuid),
             StreamFormat = VideoStreamFormats.JpegHttp,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.ClrReceiver,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream }
         };
         host.RegisterMediaStreamInfo(f);
 
@@ -100,7 +100,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(Civs2935TypeGuid),
             StreamFormat = VideoStreamFormats.Mpeg4,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.ClrReceiver,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream }
         };
         host.RegisterMediaStreamInfo(m);
     }
@@ -131,10 +131,10 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
                 // The 3421V uses the session-login provider for both video streams and registers
                 // no PTZ controller or sound provider.
                 var m = new CameraService(conParam, subParams);
-                m.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(SessionStreamProvider);
+                m.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(SessionStreamProvider);
                 // As in the other models, the alternative stream exists only when two sub-stream
                 // sets are given.
-                if (subParams.Length == 2) { m.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(SessionStreamProvider); }
+                if (subParams.Length == 2) { m.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SessionStreamProvider); }
                 return m;
             }
         };
@@ -148,7 +148,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(Civs3421VTypeGuid),
             StreamFormat = VideoStreamFormats.JpegHttp,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.AlternativeVideo }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.ExtraStream }
         };
         // JPEG here is offered only as the alternative stream; H264 below covers both main and
         // alternative.
@@ -160,7 +160,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(Civs3421VTypeGuid),
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream }
         };
         host.RegisterMediaStreamInfo(f);
     }
@@ -191,14 +191,14 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
                 var m = new CameraService(conParam, subParams);
                 // The same SavStreamProvider type serves video and sound; it chooses the path that
                 // carries sound from the connection's sound flag.
-                m.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(SavStreamProvider);
-                m.StreamProviderTypes[ChannelStreamTypes.MainSound] = typeof(SavStreamProvider);
+                m.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(SavStreamProvider);
+                m.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(SavStreamProvider);
                 // Alternative video and sound are added together and only with two sub-stream
                 // sets.
                 if (subParams.Length == 2)
                 {
-                    m.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(SavStreamProvider);
-                    m.StreamProviderTypes[ChannelStreamTypes.AlternativeSound] = typeof(SavStreamProvider);
+                    m.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SavStreamProvider);
+                    m.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(SavStreamProvider);
                 }
                 return m;
             }
@@ -213,7 +213,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(CivsIpcXxxxxTypeGuid),
             StreamFormat = VideoStreamFormats.JpegHttp,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream }
         };
         host.RegisterMediaStreamInfo(e);
 
@@ -223,7 +223,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(CivsIpcXxxxxTypeGuid),
             StreamFormat = VideoStreamFormats.Mpeg4,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream }
         };
         host.RegisterMediaStreamInfo(f);
 
@@ -233,7 +233,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(CivsIpcXxxxxTypeGuid),
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream }
         };
         host.RegisterMediaStreamInfo(m);
     }

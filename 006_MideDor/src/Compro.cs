@@ -110,7 +110,7 @@ public class DvrPlugin : IPlugin {
 			
 			if (subParams[0].StreamFormat == VideoStreamFormats.Mjpeg)
 			{
-				camera.StreamProviderTypes[ChannelStreamTypes.Sub] = typeof(DvrMjpegStreamProvider);
+				camera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(DvrMjpegStreamProvider);
 			}
 
 			return camera;
@@ -133,7 +133,7 @@ public class DvrPlugin : IPlugin {
 		regMediaRTSPInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 		regMediaRTSPInfo.StreamFormat = VideoStreamFormats.Mjpeg;
 		regMediaRTSPInfo.ConnectionType = NetworkConnectionTypes.Http;
-		regMediaRTSPInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Sub;
+		regMediaRTSPInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream;
 		regMediaRTSPInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		regMediaRTSPInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		_plugin.RegisterMediaStreamInfo(regMediaRTSPInfo);

@@ -124,12 +124,12 @@ public class CorumPlugin : Gardalor.IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.Mpeg4_Small)
                 {
-                    devType.StreamTypeMap[ChannelStreamTypes.SubStream] = typeof(Mpeg4CameraStream);
+                    devType.StreamTypeMap[ChannelStreamTypes.ExtraStream] = typeof(Mpeg4CameraStream);
                     devType.StreamTypeMap[ChannelStreamTypes.MPixelStream] = typeof(Mpeg4CameraStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.Jpeg)
                 {
-                    devType.StreamTypeMap[ChannelStreamTypes.SubStream] = typeof(H264CameraStream);
+                    devType.StreamTypeMap[ChannelStreamTypes.ExtraStream] = typeof(H264CameraStream);
                     devType.StreamTypeMap[ChannelStreamTypes.MPixelStream] = typeof(H264CameraStream);
                 }
             }
@@ -161,7 +161,7 @@ public class CorumPlugin : Gardalor.IPlugin
         mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MPixelStream
                                                           | ChannelStreamTypes.ManualSnapshot
                                                           | ChannelStreamTypes.MainStream
-                                                          | ChannelStreamTypes.SubStream
+                                                          | ChannelStreamTypes.ExtraStream
                                                           | ChannelStreamTypes.MotionSnapshot;
         // Both arrays hold two entries, matching the two sub-stream parameter sets the camera
         // service reads. Each set allows bitrate and quality.
@@ -177,7 +177,7 @@ public class CorumPlugin : Gardalor.IPlugin
         jpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MPixelStream
                                                          | ChannelStreamTypes.ManualSnapshot
                                                          | ChannelStreamTypes.MainStream
-                                                         | ChannelStreamTypes.SubStream
+                                                         | ChannelStreamTypes.ExtraStream
                                                          | ChannelStreamTypes.MotionSnapshot;
         jpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         jpegStreamInfo.Capabilities.SupportedDeviceParameters = 

@@ -48,15 +48,15 @@ public static class DevTypeRegistrar
                 // required.
                 if (subParams[0].StreamFormat == VideoStreamFormats.H264)
                 {
-                    streamFactory.StreamClasses[ChannelStreamTypes.Main] = typeof (H264FrameSource);
-                    streamFactory.StreamClasses[ChannelStreamTypes.Sub] = typeof(H264FrameSource);
+                    streamFactory.StreamClasses[ChannelStreamTypes.Primary] = typeof (H264FrameSource);
+                    streamFactory.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(H264FrameSource);
                     streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream0] = typeof(H264FrameSource);
                     streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream1] = typeof(H264FrameSource);
                 }
                 else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    streamFactory.StreamClasses[ChannelStreamTypes.Main] = typeof(MjpegFrameSource2);
-                    streamFactory.StreamClasses[ChannelStreamTypes.Sub] = typeof(MjpegFrameSource2);
+                    streamFactory.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegFrameSource2);
+                    streamFactory.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegFrameSource2);
                     streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream0] = typeof(MjpegFrameSource2);
                     streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream1] = typeof(MjpegFrameSource2);
                 }
@@ -96,7 +96,7 @@ public static class DevTypeRegistrar
             ConnectionType = NetworkConnectionTypes.RtspRtpUdp,
         };
 
-        mStreamRegInfoMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Aux | ChannelStreamTypes.Sub | ChannelStreamTypes.SubAux | ChannelStreamTypes.Sound
+        mStreamRegInfoMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Aux | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubAux | ChannelStreamTypes.Sound
                                                                 | ChannelStreamTypes.OuterCamStream0 | ChannelStreamTypes.OuterCamStream1;
         // Both parameter arrays have two elements that are never filled, so every element is null.
         mStreamRegInfoMjpeg.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -110,7 +110,7 @@ public static class DevTypeRegistrar
             ConnectionType = NetworkConnectionTypes.RtspRtpUdp,
         };
 
-        mStreamRegInfo264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Aux | ChannelStreamTypes.Sub | ChannelStreamTypes.SubAux | ChannelStreamTypes.Sound
+        mStreamRegInfo264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Aux | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubAux | ChannelStreamTypes.Sound
                                                           | ChannelStreamTypes.OuterCamStream0 | ChannelStreamTypes.OuterCamStream1;
         mStreamRegInfo264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mStreamRegInfo264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];

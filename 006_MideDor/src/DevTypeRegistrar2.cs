@@ -62,7 +62,7 @@ internal static class DevTypeRegistrar2
                                                                 // Main video and main audio share one stream type,
                                                                 // so both come from the same source.
                                                                 cameraSrvrProvider.
-                                                                    StreamClasses[ChannelStreamTypes.Main] =
+                                                                    StreamClasses[ChannelStreamTypes.Primary] =
                                                                     typeof (SeeComSnpAfSeekingSubStream);
 
                                                                 cameraSrvrProvider.
@@ -91,7 +91,7 @@ internal static class DevTypeRegistrar2
                                                                 {
                                                                     cameraSrvrProvider.
                                                                         StreamClasses[
-                                                                        ChannelStreamTypes.Sub
+                                                                        ChannelStreamTypes.ExtraStream
                                                                         ] =
                                                                         typeof (SeeComSnpAfSeekingSubStream);
 
@@ -123,8 +123,8 @@ internal static class DevTypeRegistrar2
                                    };
 
         mediaStreamInfo1.Capabilities.SupportedStreamTypes
-            = ChannelStreamTypes.Main
-              | ChannelStreamTypes.Sub
+            = ChannelStreamTypes.Primary
+              | ChannelStreamTypes.ExtraStream
               | ChannelStreamTypes.MainAudio
               | ChannelStreamTypes.SubAudio
               | ChannelStreamTypes.MainVideoOverlay
@@ -145,8 +145,8 @@ internal static class DevTypeRegistrar2
                                    };
 
         mediaStreamInfo2.Capabilities.SupportedStreamTypes
-            = ChannelStreamTypes.Main
-              | ChannelStreamTypes.Sub
+            = ChannelStreamTypes.Primary
+              | ChannelStreamTypes.ExtraStream
               | ChannelStreamTypes.MainAudio
               | ChannelStreamTypes.SubAudio
               | ChannelStreamTypes.MainVideoOverlay
@@ -167,8 +167,8 @@ internal static class DevTypeRegistrar2
                                    };
 
         mediaStreamInfo3.Capabilities.SupportedStreamTypes
-            = ChannelStreamTypes.Main
-              | ChannelStreamTypes.Sub
+            = ChannelStreamTypes.Primary
+              | ChannelStreamTypes.ExtraStream
               | ChannelStreamTypes.MainAudio
               | ChannelStreamTypes.SubAudio
               | ChannelStreamTypes.MainVideoOverlay

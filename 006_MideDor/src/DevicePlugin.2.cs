@@ -44,12 +44,12 @@ public class DevicePlugin : IPlugin
             // stream type unmapped.
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                service.StreamClasses[ChannelStreamTypes.Main] = typeof(ConfiguredFrameSource);
+                service.StreamClasses[ChannelStreamTypes.Primary] = typeof(ConfiguredFrameSource);
             }
             // The second stream is optional, so its length is checked before it is indexed.
             if (subParams.Length > 1 && subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
-                service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(ConfiguredFrameSource);
+                service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(ConfiguredFrameSource);
             }
             return service;
         });
@@ -58,7 +58,7 @@ public class DevicePlugin : IPlugin
         regInfo.DeviceTypeGuid = new Guid(Hd1318TypeGuid);
         regInfo.StreamFormat = VideoStreamFormats.H264;
         regInfo.ConnectionType = (NetworkConnectionTypes)2;
-        regInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Main | ChannelStreamTypes.Extra1);
+        regInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream);
         // These are empty arrays of two slots, not lists of supported parameters.
         regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -79,11 +79,11 @@ public class DevicePlugin : IPlugin
             CameraService service = new CameraService(conParam, subParams);
             // The E800H-C20 and E701 map both streams without checking the stream format.
             service.FrameAdjustsController = new ConnectionMonitor(conParam);
-            service.StreamClasses[ChannelStreamTypes.Main] = typeof(ConfiguredFrameSource);
+            service.StreamClasses[ChannelStreamTypes.Primary] = typeof(ConfiguredFrameSource);
             // Extra1 is mapped whenever a second sub-stream exists, whatever its format.
             if (subParams.Length > 1)
             {
-                service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(ConfiguredFrameSource);
+                service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(ConfiguredFrameSource);
             }
             return service;
         });
@@ -94,7 +94,7 @@ public class DevicePlugin : IPlugin
         };
         regInfo.StreamFormat = VideoStreamFormats.H264;
         regInfo.ConnectionType = (NetworkConnectionTypes)2;
-        regInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Main | ChannelStreamTypes.Extra1);
+        regInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream);
         regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(regInfo);
@@ -113,10 +113,10 @@ public class DevicePlugin : IPlugin
         {
             CameraService service = new CameraService(conParam, subParams);
             service.FrameAdjustsController = new ConnectionMonitor(conParam);
-            service.StreamClasses[ChannelStreamTypes.Main] = typeof(ConfiguredFrameSource);
+            service.StreamClasses[ChannelStreamTypes.Primary] = typeof(ConfiguredFrameSource);
             if (subParams.Length > 1)
             {
-                service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(ConfiguredFrameSource);
+                service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(ConfiguredFrameSource);
             }
             return service;
         });
@@ -127,7 +127,7 @@ public class DevicePlugin : IPlugin
         };
         regInfo.StreamFormat = VideoStreamFormats.H264;
         regInfo.ConnectionType = (NetworkConnectionTypes)2;
-        regInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Main | ChannelStreamTypes.Extra1);
+        regInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream);
         regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(regInfo);
@@ -153,12 +153,12 @@ public class DevicePlugin : IPlugin
             service.FrameAdjustsController = new PtzCameraController2(conParam);
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                service.StreamClasses[ChannelStreamTypes.Main] = typeof(PsiaMpeg4Stream2);
+                service.StreamClasses[ChannelStreamTypes.Primary] = typeof(PsiaMpeg4Stream2);
             }
             // The second stream is mapped only when there are exactly two sub-streams.
             if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
-                service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(PsiaMpeg4Stream2);
+                service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(PsiaMpeg4Stream2);
             }
             return service;
         });
@@ -169,7 +169,7 @@ public class DevicePlugin : IPlugin
         };
         regInfo.StreamFormat = VideoStreamFormats.H264;
         regInfo.ConnectionType = (NetworkConnectionTypes)2;
-        regInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Main | ChannelStreamTypes.Extra1);
+        regInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream);
         regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(regInfo);
@@ -199,14 +199,14 @@ public class DevicePlugin : IPlugin
             CameraService service = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                service.StreamClasses[ChannelStreamTypes.Main] = typeof(DvrCameraStream);
+                service.StreamClasses[ChannelStreamTypes.Primary] = typeof(DvrCameraStream);
                 // The Jpeg stream type is served by the same H.264 DVR stream class as Main, and
                 // Jpeg2 is paired with Extra1 in the same way.
                 service.StreamClasses[ChannelStreamTypes.Jpeg] = typeof(DvrCameraStream);
             }
             if (subParams.Length > 1 && subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
-                service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(DvrCameraStream);
+                service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(DvrCameraStream);
                 service.StreamClasses[ChannelStreamTypes.Jpeg2] = typeof(DvrCameraStream);
             }
             return service;
@@ -217,7 +217,7 @@ public class DevicePlugin : IPlugin
         mediaStream_RegInfo.StreamFormat = VideoStreamFormats.H264;
         mediaStream_RegInfo.ConnectionType = (NetworkConnectionTypes)2;
         // The DVR advertises the two Jpeg stream types as well, to match the map built above.
-        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Main | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Jpeg | ChannelStreamTypes.Jpeg2);
+        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Jpeg | ChannelStreamTypes.Jpeg2);
         mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream_RegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mediaStream_RegInfo);
@@ -248,11 +248,11 @@ public class DevicePlugin : IPlugin
             CameraService service = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                service.StreamClasses[ChannelStreamTypes.Main] = typeof(E800StreamProvider);
+                service.StreamClasses[ChannelStreamTypes.Primary] = typeof(E800StreamProvider);
             }
             if (subParams.Length > 1 && subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
-                service.StreamClasses[ChannelStreamTypes.Extra1] = typeof(E800StreamProvider);
+                service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(E800StreamProvider);
             }
             return service;
         });
@@ -261,7 +261,7 @@ public class DevicePlugin : IPlugin
         regInfo.DeviceTypeGuid = new Guid(E800PcbHc2020TypeGuid);
         regInfo.StreamFormat = VideoStreamFormats.H264;
         regInfo.ConnectionType = (NetworkConnectionTypes)2;
-        regInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Main | ChannelStreamTypes.Extra1);
+        regInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream);
         regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(regInfo);

@@ -41,17 +41,17 @@ internal class DeviceRegistrar
                 {
                     ArchiveProvider = new ArchiveFragmentFinder(conParams, null, inputProxy)
                 };
-                service.StreamTypeMap[ChannelStreamTypes.MainVideo] = typeof(PrimaryLiveStream);
+                service.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(PrimaryLiveStream);
                 // Sound shares the live stream type with video, so one stream class serves both.
-                service.StreamTypeMap[ChannelStreamTypes.MainSound] = typeof(PrimaryLiveStream);
+                service.StreamTypeMap[ChannelStreamTypes.PrimarySecondary] = typeof(PrimaryLiveStream);
                 service.StreamTypeMap[ChannelStreamTypes.ArchiveVideo] = typeof(PlaybackStream);
                 service.StreamTypeMap[ChannelStreamTypes.OutputSound] = typeof(TwoWayAudioStream);
                 // Alternative video and sound are mapped only when exactly two substream parameter
                 // sets are supplied; otherwise those stream types stay unmapped.
                 if (subStreamParams.Length == 2)
                 {
-                    service.StreamTypeMap[ChannelStreamTypes.AlternativeVideo] = typeof(PrimaryLiveStream);
-                    service.StreamTypeMap[ChannelStreamTypes.AlternativeSound] = typeof(PrimaryLiveStream);
+                    service.StreamTypeMap[ChannelStreamTypes.ExtraStream] = typeof(PrimaryLiveStream);
+                    service.StreamTypeMap[ChannelStreamTypes.ExtraArchiveStream] = typeof(PrimaryLiveStream);
                 }
                 return service;
             }
@@ -70,10 +70,10 @@ internal class DeviceRegistrar
             ConnectionType = NetworkConnectionTypes.Rtsp,
             StreamFormat = VideoStreamFormats.H264
         };
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo
-                                                            | ChannelStreamTypes.AlternativeVideo
-                                                            | ChannelStreamTypes.MainSound
-                                                            | ChannelStreamTypes.AlternativeSound
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
+                                                            | ChannelStreamTypes.ExtraStream
+                                                            | ChannelStreamTypes.PrimarySecondary
+                                                            | ChannelStreamTypes.ExtraArchiveStream
                                                             | ChannelStreamTypes.OutputSound;
         host.RegisterMediaStreamInfo(mediaStreamInfo);
     }

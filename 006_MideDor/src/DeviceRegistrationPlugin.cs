@@ -118,8 +118,8 @@ public class DeviceRegistrationPlugin : IPlugin
             NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http,
             new MediaStream_Capabilities
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainVideo
-                                       | ChannelStreamTypes.AlternativeVideo
+                SupportedStreamTypes = ChannelStreamTypes.Primary
+                                       | ChannelStreamTypes.ExtraStream
                                        | ChannelStreamTypes.MainAudio
                                        | ChannelStreamTypes.AlternativeAudio
                                        | ChannelStreamTypes.Events
@@ -160,7 +160,7 @@ public class DeviceRegistrationPlugin : IPlugin
                 AlarmSource = new CameraOutputSender(conParam)
             };
             service.StreamProviderTypes[ChannelStreamTypes.Metadata] = typeof(MetadataSubStream);
-            service.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(BersanRtspStreamProvider);
+            service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(BersanRtspStreamProvider);
             service.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(BersanRtspStreamProvider);
             service.StreamProviderTypes[ChannelStreamTypes.Events] = typeof(BersanRtspStreamProvider);
 
@@ -169,7 +169,7 @@ public class DeviceRegistrationPlugin : IPlugin
             // and metadata only.
             if (subParams.Length == 2)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(BersanRtspStreamProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(BersanRtspStreamProvider);
                 service.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(BersanRtspStreamProvider);
                 service.StreamProviderTypes[ChannelStreamTypes.Events] = typeof(BersanRtspStreamProvider);
             }
@@ -184,7 +184,7 @@ public class DeviceRegistrationPlugin : IPlugin
         mjpegInfo.DeviceTypeGuid = new Guid(S530DeviceTypeGuid);
         mjpegInfo.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegInfo.ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http;
-        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.AlternativeVideo
+        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream
                                                       | ChannelStreamTypes.AlternativeAudio
                                                       | ChannelStreamTypes.Events
                                                       | ChannelStreamTypes.Metadata;
@@ -198,8 +198,8 @@ public class DeviceRegistrationPlugin : IPlugin
         h264Info.DeviceTypeGuid = new Guid(S530DeviceTypeGuid);
         h264Info.StreamFormat = VideoStreamFormats.H264;
         h264Info.ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http;
-        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo
-                                                     | ChannelStreamTypes.AlternativeVideo
+        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
+                                                     | ChannelStreamTypes.ExtraStream
                                                      | ChannelStreamTypes.MainAudio
                                                      | ChannelStreamTypes.AlternativeAudio
                                                      | ChannelStreamTypes.Events

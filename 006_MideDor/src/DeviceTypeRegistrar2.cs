@@ -92,7 +92,7 @@ internal class DeviceTypeRegistrar2
                 // are given; otherwise the service offers no live video types.
                 if (subParams.Length == 2)
                 {
-                    service.SubStreamTypes[ChannelStreamTypes.MainVideo] = typeof(IsapiVideoSubstream);
+                    service.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(IsapiVideoSubstream);
                     service.SubStreamTypes[ChannelStreamTypes.SubVideo] = typeof(IsapiVideoSubstream);
                 }
 
@@ -114,7 +114,7 @@ internal class DeviceTypeRegistrar2
 
         // MJPEG offers no archive stream types, so recorded video is offered only for H264, H265
         // and MPEG4.
-        mainVideoStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.SubVideo | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.Alarm;
+        mainVideoStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubVideo | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.Alarm;
 
         host.RegisterMediaStreamInfo(mainVideoStreamInfo);
 
@@ -126,7 +126,7 @@ internal class DeviceTypeRegistrar2
             ConnectionType = NetworkConnectionTypes.Http
         };
 
-        videoStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.SubVideo | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.Alarm | ChannelStreamTypes.MainArchive | ChannelStreamTypes.SubArchive;
+        videoStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubVideo | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.Alarm | ChannelStreamTypes.MainArchive | ChannelStreamTypes.SubArchive;
 
         host.RegisterMediaStreamInfo(videoStreamInfo);
 
@@ -138,7 +138,7 @@ internal class DeviceTypeRegistrar2
             ConnectionType = NetworkConnectionTypes.Http
         };
 
-        h265StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.SubVideo | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.Alarm | ChannelStreamTypes.MainArchive | ChannelStreamTypes.SubArchive;
+        h265StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubVideo | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.Alarm | ChannelStreamTypes.MainArchive | ChannelStreamTypes.SubArchive;
 
         host.RegisterMediaStreamInfo(h265StreamInfo);
 
@@ -150,7 +150,7 @@ internal class DeviceTypeRegistrar2
             ConnectionType = NetworkConnectionTypes.Http
         };
 
-        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.SubVideo | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.Alarm | ChannelStreamTypes.MainArchive | ChannelStreamTypes.SubArchive;
+        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubVideo | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.Alarm | ChannelStreamTypes.MainArchive | ChannelStreamTypes.SubArchive;
 
         MediaStreamRegistrar.Register(host, mpeg4StreamInfo);
     }

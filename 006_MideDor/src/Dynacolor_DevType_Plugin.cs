@@ -180,7 +180,7 @@ internal static class EvcPtRegistration
 
                 // Main and AdditionalMain always map to VideoSubStreamSource. Additional1 always
                 // maps to CameraStreamProvider.
-                camService.StreamClasses[ChannelStreamTypes.Main] = typeof(VideoSubStreamSource);
+                camService.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoSubStreamSource);
                 camService.StreamClasses[ChannelStreamTypes.AdditionalMain] = typeof(VideoSubStreamSource);
                 camService.StreamClasses[ChannelStreamTypes.Additional1] = typeof(CameraStreamProvider);
 
@@ -188,7 +188,7 @@ internal static class EvcPtRegistration
                 // arrive. With one, three or any other count, those stream types get no service.
                 if (subStreamsParams.Length == 2)
                 {
-                    camService.StreamClasses[ChannelStreamTypes.Sub] = typeof(VideoSubStreamSource);
+                    camService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VideoSubStreamSource);
                     camService.StreamClasses[ChannelStreamTypes.SubSub] = typeof(VideoSubStreamSource);
                 }
                 return camService;
@@ -211,7 +211,7 @@ internal static class EvcPtRegistration
             StreamFormat = VideoStreamFormats.H264_RTP
         };
 
-        streamInfo_1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
+        streamInfo_1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
         host.RegisterMediaStreamInfo(streamInfo_1);
 
         MediaStream_RegInfo streamInfo_3 = new MediaStream_RegInfo()
@@ -221,7 +221,7 @@ internal static class EvcPtRegistration
             StreamFormat = VideoStreamFormats.MPEG4_RTP
         };
 
-        streamInfo_3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
+        streamInfo_3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
         // MPEG-4 goes through MediaStreamRegistrar rather than directly through
         // host.RegisterMediaStreamInfo like the H.264 and MJPEG entries.
         MediaStreamRegistrar.Register(host, streamInfo_3);
@@ -235,7 +235,7 @@ internal static class EvcPtRegistration
 
         // On the PT family, MJPEG is offered only on Sub and SubSub. The DN family offers it on
         // all five stream types.
-        streamInfo_4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Sub | ChannelStreamTypes.SubSub;
+        streamInfo_4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubSub;
         host.RegisterMediaStreamInfo(streamInfo_4);
 
         #endregion
@@ -297,7 +297,7 @@ internal static class EvcDnRegistration
 
                 // The DN family maps its main, additional-main and sub streams to
                 // SeeComSnpRtspStream instead of VideoSubStreamSource.
-                camService.StreamClasses[ChannelStreamTypes.Main] = typeof(SeeComSnpRtspStream);
+                camService.StreamClasses[ChannelStreamTypes.Primary] = typeof(SeeComSnpRtspStream);
                 camService.StreamClasses[ChannelStreamTypes.AdditionalMain] = typeof(SeeComSnpRtspStream);
                 camService.StreamClasses[ChannelStreamTypes.Additional1] = typeof(CameraStreamProvider);
 
@@ -305,7 +305,7 @@ internal static class EvcDnRegistration
                 // sub-stream parameter sets.
                 if (subStreamsParams.Length == 2)
                 {
-                    camService.StreamClasses[ChannelStreamTypes.Sub] = typeof(SeeComSnpRtspStream);
+                    camService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SeeComSnpRtspStream);
                     camService.StreamClasses[ChannelStreamTypes.SubSub] = typeof(SeeComSnpRtspStream);
                 }
                 return camService;
@@ -324,7 +324,7 @@ internal static class EvcDnRegistration
             StreamFormat = VideoStreamFormats.H264_RTP,
         };
 
-        streamInfo_1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
+        streamInfo_1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
         host.RegisterMediaStreamInfo(streamInfo_1);
 
         MediaStream_RegInfo streamInfo_3 = new MediaStream_RegInfo()
@@ -334,7 +334,7 @@ internal static class EvcDnRegistration
             StreamFormat = VideoStreamFormats.MPEG4_RTP
         };
 
-        streamInfo_3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
+        streamInfo_3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
         MediaStreamRegistrar.Register(host, streamInfo_3);
 
         MediaStream_RegInfo streamInfo_4 = new MediaStream_RegInfo()
@@ -344,7 +344,7 @@ internal static class EvcDnRegistration
             StreamFormat = VideoStreamFormats.MJPEG
         };
 
-        streamInfo_4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
+        streamInfo_4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
         host.RegisterMediaStreamInfo(streamInfo_4);
 
         #endregion MediaStream_RegInfo

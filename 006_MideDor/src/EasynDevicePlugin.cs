@@ -79,7 +79,7 @@ public class EasynDevicePlugin : IPlugin
             {
                 CameraService serv = new CameraService(conParam, subParams);
                 if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
-                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(F1SeriesStreamer);
+                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(F1SeriesStreamer);
 
                 return serv;
             };
@@ -100,7 +100,7 @@ public class EasynDevicePlugin : IPlugin
         mediaStream_1.DeviceTypeGuid = new Guid(F1SeriesGuid);
         mediaStream_1.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
         mediaStream_1.ConnectionType = NetworkConnectionTypes.TCP;
-        mediaStream_1.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Main;
+        mediaStream_1.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary;
         mediaStream_1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream_1.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {
             DeviceParameters.AF_FullRange, default(DeviceParameters) };
@@ -132,7 +132,7 @@ public class EasynDevicePlugin : IPlugin
                 serv.PtzController = new FSeriesConnection(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
                 serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.JPEG] = typeof(FSeriesAuxStreamer);
                 if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
-                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(FSeriesStreamer);
+                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(FSeriesStreamer);
 
                 return serv;
             };
@@ -153,7 +153,7 @@ public class EasynDevicePlugin : IPlugin
         mediaStream_0.DeviceTypeGuid = new Guid(FSeriesGuid);
         mediaStream_0.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
         mediaStream_0.ConnectionType = NetworkConnectionTypes.TCP;
-        mediaStream_0.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.JPEG | Gardalor.IpDevices.ChannelStreamTypes.Main;
+        mediaStream_0.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.JPEG | Gardalor.IpDevices.ChannelStreamTypes.Primary;
         mediaStream_0.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream_0.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mediaStream_0);
@@ -185,7 +185,7 @@ public class EasynDevicePlugin : IPlugin
                 if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                 {
                     // ForMain MJPEG
-                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(HttpLivestreamProvider);
+                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(HttpLivestreamProvider);
 
                     // ForExtraStream MJPEG
                     serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(HttpLivestreamProvider);
@@ -196,7 +196,7 @@ public class EasynDevicePlugin : IPlugin
                 else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                 {
                     // ForMain H264
-                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(HttpRtspCamera);
+                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(HttpRtspCamera);
                 }
                 if (subParams.Length == 2 && subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                 {// ForSecond MJPEG
@@ -225,7 +225,7 @@ public class EasynDevicePlugin : IPlugin
         mediaStream_1.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG;
         mediaStream_1.ConnectionType = NetworkConnectionTypes.TCP;
         mediaStream_1.Capabilities.SupportedStreamTypes =
-            Gardalor.IpDevices.ChannelStreamTypes.Main |
+            Gardalor.IpDevices.ChannelStreamTypes.Primary |
             Gardalor.IpDevices.ChannelStreamTypes.Second |
             Gardalor.IpDevices.ChannelStreamTypes.ExtraStream |
             Gardalor.IpDevices.ChannelStreamTypes.JPEG;
@@ -259,7 +259,7 @@ public class EasynDevicePlugin : IPlugin
             delegate (Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
             {
                 CameraService serv = new CameraService(conParam, subParams);
-                serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(HSeriesStreamer);
+                serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(HSeriesStreamer);
                 if (subParams.Length == 2)
                     serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Second] = typeof(HSeriesStreamer);
                 return serv;
@@ -273,7 +273,7 @@ public class EasynDevicePlugin : IPlugin
         mediaStream_1.DeviceTypeGuid = new Guid(HSeriesGuid);
         mediaStream_1.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
         mediaStream_1.ConnectionType = NetworkConnectionTypes.TCP;
-        mediaStream_1.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Main | Gardalor.IpDevices.ChannelStreamTypes.Second;
+        mediaStream_1.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.Second;
         mediaStream_1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream_1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mediaStream_1);
@@ -283,7 +283,7 @@ public class EasynDevicePlugin : IPlugin
         mediaStream_2.DeviceTypeGuid = new Guid(HSeriesGuid);
         mediaStream_2.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG;
         mediaStream_2.ConnectionType = NetworkConnectionTypes.TCP;
-        mediaStream_2.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Main | Gardalor.IpDevices.ChannelStreamTypes.Second;
+        mediaStream_2.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.Second;
         mediaStream_2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream_2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mediaStream_2);

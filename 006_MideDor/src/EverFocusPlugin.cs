@@ -65,15 +65,15 @@ public class EverFocusPlugin: IPlugin {
 			if(subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Jpeg) {
 				// Main and Bitrate get the same provider type, so the bitrate measurement reads
 				// the same kind of stream that is shown.
-				service.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(ModeSwitchingCgiStream);
+				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(ModeSwitchingCgiStream);
 				service.StreamProviderTypes[ChannelStreamTypes.Bitrate] = typeof(ModeSwitchingCgiStream);
 			}
 			// A Sub provider is chosen only when exactly two sub streams are given. With one or
 			// with three or more, Sub keeps its default provider.
 			if(subParams.Length == 2) {
-				if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) service.StreamProviderTypes[ChannelStreamTypes.Sub] = typeof(FixedSubStreamCgiStream);
-				else if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) service.StreamProviderTypes[ChannelStreamTypes.Sub] = typeof(CgiStreamProvider);
-				else if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Jpeg) service.StreamProviderTypes[ChannelStreamTypes.Sub] = typeof(ModeSwitchingCgiStream);
+				if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(FixedSubStreamCgiStream);
+				else if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CgiStreamProvider);
+				else if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Jpeg) service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(ModeSwitchingCgiStream);
 			}
 			return service;
 		};
@@ -93,7 +93,7 @@ public class EverFocusPlugin: IPlugin {
 		mpeg4Stream.DeviceTypeGuid = new Guid(Epn2700Guid);
 		mpeg4Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4;
 		mpeg4Stream.ConnectionType = NetworkConnectionTypes.HTTP;
-		mpeg4Stream.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Sub;
+		mpeg4Stream.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.ExtraStream;
 		// Mpeg4 and H264 are registered only for Sub here, so their first DeviceParameters entry
 		// is None. Jpeg is registered for Main as well and has both entries filled.
 		mpeg4Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -103,7 +103,7 @@ public class EverFocusPlugin: IPlugin {
 		h264Stream.DeviceTypeGuid = new Guid(Epn2700Guid);
 		h264Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
 		h264Stream.ConnectionType = NetworkConnectionTypes.HTTP;
-		h264Stream.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Sub;
+		h264Stream.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.ExtraStream;
 		h264Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		h264Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.None, DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize};
 		b.RegisterMediaStreamInfo(h264Stream);
@@ -113,7 +113,7 @@ public class EverFocusPlugin: IPlugin {
 		jpegStream.ConnectionType = NetworkConnectionTypes.HTTP;
 		// Jpeg is the only format registered for Main and Bitrate. This matches GetCameraService,
 		// which sets those providers only when element 0 is Jpeg.
-		jpegStream.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Main | Gardalor.IpDevices.ChannelStreamTypes.Sub | Gardalor.IpDevices.ChannelStreamTypes.Bitrate;
+		jpegStream.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.Bitrate;
 		jpegStream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		jpegStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize, DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize};
 		b.RegisterMediaStreamInfo(jpegStream);
@@ -130,8 +130,8 @@ public class EverFocusPlugin: IPlugin {
 			CameraService service = new CameraService(conParam, subParams);
 			// Only Main is set, because both formats are registered for Main alone. With any other
 			// format, Main keeps its default provider.
-			if(subParams[0].StreamFormat == VideoStreamFormats.Mpeg4) service.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(DiscoveringStreamProvider);
-			else if(subParams[0].StreamFormat == VideoStreamFormats.H264) service.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(HttpPortDiscoveryProvider);
+			if(subParams[0].StreamFormat == VideoStreamFormats.Mpeg4) service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(DiscoveringStreamProvider);
+			else if(subParams[0].StreamFormat == VideoStreamFormats.H264) service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(HttpPortDiscoveryProvider);
 			return service;
 		};
 		devType.SetDeviceParameters = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) {
@@ -145,7 +145,7 @@ public class EverFocusPlugin: IPlugin {
 		mpeg4Stream.StreamFormat = VideoStreamFormats.Mpeg4;
 		// These streams use TCP, while the other models use HTTP or DYNAMIC.
 		mpeg4Stream.ConnectionType = NetworkConnectionTypes.TCP;
-		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main;
+		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 		mpeg4Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mpeg4Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(mpeg4Stream);
@@ -153,7 +153,7 @@ public class EverFocusPlugin: IPlugin {
 		h264Stream.DeviceTypeGuid = new Guid(Ean750Guid);
 		h264Stream.StreamFormat = VideoStreamFormats.H264;
 		h264Stream.ConnectionType = NetworkConnectionTypes.TCP;
-		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main;
+		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 		h264Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		h264Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(h264Stream);
@@ -172,13 +172,13 @@ public class EverFocusPlugin: IPlugin {
 			// every format registration below includes Aux3.
 			service.StreamProviderTypes[ChannelStreamTypes.Aux3] = typeof(MotionZoneProvider);
 			if(subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Jpeg) {
-				service.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(CgiStreamProvider2);
+				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CgiStreamProvider2);
 				service.StreamProviderTypes[ChannelStreamTypes.Bitrate] = typeof(CgiStreamProvider2);
 			}
 			if(subParams.Length == 2) {
-				if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) service.StreamProviderTypes[ChannelStreamTypes.Sub] = typeof(SecondStreamProvider);
-				else if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) service.StreamProviderTypes[ChannelStreamTypes.Sub] = typeof(CameraSettingsFrameProvider);
-				else if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Jpeg) service.StreamProviderTypes[ChannelStreamTypes.Sub] = typeof(CgiStreamProvider2);
+				if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SecondStreamProvider);
+				else if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CameraSettingsFrameProvider);
+				else if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Jpeg) service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CgiStreamProvider2);
 			}
 			return service;
 		};
@@ -193,7 +193,7 @@ public class EverFocusPlugin: IPlugin {
 		mpeg4Stream.DeviceTypeGuid = new Guid(Ean850AGuid);
 		mpeg4Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4;
 		mpeg4Stream.ConnectionType = NetworkConnectionTypes.HTTP;
-		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Sub | ChannelStreamTypes.Aux3;
+		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux3;
 		mpeg4Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mpeg4Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.None, DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize};
 		b.RegisterMediaStreamInfo(mpeg4Stream);
@@ -201,7 +201,7 @@ public class EverFocusPlugin: IPlugin {
 		h264Stream.DeviceTypeGuid = new Guid(Ean850AGuid);
 		h264Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
 		h264Stream.ConnectionType = NetworkConnectionTypes.HTTP;
-		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Sub | ChannelStreamTypes.Aux3;
+		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux3;
 		h264Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		h264Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.None, DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize};
 		b.RegisterMediaStreamInfo(h264Stream);
@@ -209,7 +209,7 @@ public class EverFocusPlugin: IPlugin {
 		jpegStream.DeviceTypeGuid = new Guid(Ean850AGuid);
 		jpegStream.StreamFormat = Gardalor.Config.VideoStreamFormats.Jpeg;
 		jpegStream.ConnectionType = NetworkConnectionTypes.HTTP;
-		jpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux3;
+		jpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux3;
 		jpegStream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		jpegStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize,  DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize};
 		b.RegisterMediaStreamInfo(jpegStream);
@@ -231,14 +231,14 @@ public class EverFocusPlugin: IPlugin {
 			service.PtzController = new Epn3600PtzController(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
 			service.StreamProviderTypes[ChannelStreamTypes.Aux3] = typeof(MotionZoneProvider);
 			if(subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Jpeg) {
-				service.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(CgiStreamProvider2);
+				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CgiStreamProvider2);
 				service.StreamProviderTypes[ChannelStreamTypes.Bitrate] = typeof(CgiStreamProvider2);
 			}
 			if(subParams.Length == 2) {
-				if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) service.StreamProviderTypes[ChannelStreamTypes.Sub] = typeof(SecondStreamProvider);
-				else if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) service.StreamProviderTypes[ChannelStreamTypes.Sub] = typeof(CameraSettingsFrameProvider);
+				if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SecondStreamProvider);
+				else if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CameraSettingsFrameProvider);
 				else if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Jpeg) {
-					service.StreamProviderTypes[ChannelStreamTypes.Sub] = typeof(CgiStreamProvider2);
+					service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CgiStreamProvider2);
 					service.StreamProviderTypes[ChannelStreamTypes.Aux2] = typeof(CgiStreamProvider2);
 				}
 			}
@@ -249,7 +249,7 @@ public class EverFocusPlugin: IPlugin {
 		mpeg4Stream.DeviceTypeGuid = new Guid(Epn3600Guid);
 		mpeg4Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4;
 		mpeg4Stream.ConnectionType = NetworkConnectionTypes.HTTP;
-		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Sub | ChannelStreamTypes.Aux3;
+		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux3;
 		mpeg4Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mpeg4Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(mpeg4Stream);
@@ -257,7 +257,7 @@ public class EverFocusPlugin: IPlugin {
 		h264Stream.DeviceTypeGuid = new Guid(Epn3600Guid);
 		h264Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
 		h264Stream.ConnectionType = NetworkConnectionTypes.HTTP;
-		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Sub | ChannelStreamTypes.Aux3;
+		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux3;
 		h264Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		h264Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(h264Stream);
@@ -265,7 +265,7 @@ public class EverFocusPlugin: IPlugin {
 		jpegStream.DeviceTypeGuid = new Guid(Epn3600Guid);
 		jpegStream.StreamFormat = Gardalor.Config.VideoStreamFormats.Jpeg;
 		jpegStream.ConnectionType = NetworkConnectionTypes.HTTP;
-		jpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Aux3;
+		jpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Aux3;
 		jpegStream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		jpegStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(jpegStream);
@@ -296,12 +296,12 @@ public class EverFocusPlugin: IPlugin {
 			service.StreamProviderTypes[ChannelStreamTypes.Aux3] = typeof(EverFocusMotionStream);
 			service.StreamProviderTypes[ChannelStreamTypes.Aux4] = typeof(EverFocus_EAN2350_AlarmSubStream);
 			// One provider type serves every video slot, so the format check is not needed here.
-			service.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(CameraStreamProvider3);
+			service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider3);
 			service.StreamProviderTypes[ChannelStreamTypes.Bitrate] = typeof(CameraStreamProvider3);
 			// Sub and Aux2 are set when there is more than one sub stream. Unlike the models
 			// above, this also covers three or more.
 			if(subParams.Length > 1) {
-				service.StreamProviderTypes[ChannelStreamTypes.Sub] = typeof(CameraStreamProvider3);
+				service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
 				service.StreamProviderTypes[ChannelStreamTypes.Aux2] = typeof(CameraStreamProvider3);
 			}
 			return service;
@@ -315,7 +315,7 @@ public class EverFocusPlugin: IPlugin {
 		// DYNAMIC lets the connection type be chosen at run time. This goes with the external port
 		// descriptor set on the device type.
 		jpegStream.ConnectionType = NetworkConnectionTypes.DYNAMIC;
-		jpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4| ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Bitrate;
+		jpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4| ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Bitrate;
 		jpegStream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		jpegStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(jpegStream);
@@ -323,7 +323,7 @@ public class EverFocusPlugin: IPlugin {
 		mpeg4Stream.DeviceTypeGuid = new Guid(Ean23xxGuid);
 		mpeg4Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4;
 		mpeg4Stream.ConnectionType = NetworkConnectionTypes.DYNAMIC;
-		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4| ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Bitrate;
+		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4| ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Bitrate;
 		mpeg4Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mpeg4Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(mpeg4Stream);
@@ -331,7 +331,7 @@ public class EverFocusPlugin: IPlugin {
 		h264Stream.DeviceTypeGuid = new Guid(Ean23xxGuid);
 		h264Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
 		h264Stream.ConnectionType = NetworkConnectionTypes.DYNAMIC;
-		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4| ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Bitrate;
+		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4| ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Bitrate;
 		h264Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		h264Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(h264Stream);
@@ -371,7 +371,7 @@ public class EverFocusPlugin: IPlugin {
 		// The registrar registers Jpeg and Mpeg4 only, so H264 is not offered for this model. The
 		// stream types run through Aux8, so up to four mapped video slots fit. This matches the
 		// four-entry parameter arrays.
-		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(Ezn3xxxGuid), new VideoStreamFormats[] { VideoStreamFormats.Jpeg, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.DYNAMIC, new MediaStream_Capabilities() {SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4 |
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(Ezn3xxxGuid), new VideoStreamFormats[] { VideoStreamFormats.Jpeg, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.DYNAMIC, new MediaStream_Capabilities() {SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4 |
 		ChannelStreamTypes.Aux5 | ChannelStreamTypes.Aux6 | ChannelStreamTypes.Aux7 | ChannelStreamTypes.Aux8, SupportedExtraParameters = new DeviceParameters[4], SupportedDeviceParameters = new DeviceParameters[4]});
 	}
 
@@ -406,7 +406,7 @@ public class EverFocusPlugin: IPlugin {
 		b.RegisterDevType(devType);
 		// This has the same stream set as the 3xxx model. Jpeg and Mpeg4 only, with slots through
 		// Aux8 for the mapped sub streams.
-		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(Epn4xxxGuid), new VideoStreamFormats[] {VideoStreamFormats.Jpeg,  VideoStreamFormats.Mpeg4}, NetworkConnectionTypes.DYNAMIC, new MediaStream_Capabilities() {SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4 |
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(Epn4xxxGuid), new VideoStreamFormats[] {VideoStreamFormats.Jpeg,  VideoStreamFormats.Mpeg4}, NetworkConnectionTypes.DYNAMIC, new MediaStream_Capabilities() {SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4 |
 		ChannelStreamTypes.Aux5 | ChannelStreamTypes.Aux6 | ChannelStreamTypes.Aux7 | ChannelStreamTypes.Aux8, SupportedExtraParameters = new DeviceParameters[4], SupportedDeviceParameters = new DeviceParameters[4]});
 	}
 

@@ -114,7 +114,7 @@ class HanwhaWiseNetPlugin : IPlugin
 				// Sub-stream sources are mapped only when two stream parameter sets are supplied.
 				if (subParams.Length == 2)
 				{
-					cameraService.StreamClasses[ChannelStreamTypes.SubStream]	= typeof(WiseNetStreamSource);
+					cameraService.StreamClasses[ChannelStreamTypes.ExtraStream]	= typeof(WiseNetStreamSource);
 					cameraService.StreamClasses[ChannelStreamTypes.SubStreamIframeOnly] = typeof(WiseNetStreamSource);
 				}
 
@@ -134,7 +134,7 @@ class HanwhaWiseNetPlugin : IPlugin
 
 			Capabilities =
 			{
-				SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SubStream
+				SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream
 									 | ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly
 									 | ChannelStreamTypes.DetectionStream,
 				SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.Mode, DeviceParameters.Mode }
@@ -152,7 +152,7 @@ class HanwhaWiseNetPlugin : IPlugin
 
 			Capabilities =
 			{
-				SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SubStream
+				SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream
 									 | ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly
 									 | ChannelStreamTypes.DetectionStream,
 				SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.Mode, DeviceParameters.Mode }
@@ -171,7 +171,7 @@ class HanwhaWiseNetPlugin : IPlugin
 
 			Capabilities =
 			{
-				SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SubStream
+				SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream
 									 | ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly
 									 | ChannelStreamTypes.DetectionStream,
 				SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.Mode, DeviceParameters.Mode }

@@ -63,7 +63,7 @@ public class HeivisionPlugin : IPlugin
 				// Only an MPEG-4 first sub-stream gets the custom provider for the secondary
 				// stream; other formats keep the service defaults.
 				if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
-                    f.StreamClasses[ChannelStreamTypes.Sub] = typeof(CameraStreamProvider6);
+                    f.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider6);
 
 				return f;
 			};
@@ -76,7 +76,7 @@ public class HeivisionPlugin : IPlugin
         msInfo.StreamFormat = VideoStreamFormats.MPEG4;
         msInfo.ConnectionType = NetworkConnectionTypes.RTSP;
         // MPEG-4 over RTSP is declared for the secondary stream only.
-        msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Sub;
+        msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream;
         msInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         msInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 

@@ -97,7 +97,7 @@ public class HoneywellMacroscopPlugin : IPlugin
             // otherwise the camera service carries just the main and mobile streams.
             if (subParams.Length == 2)
             {
-                service.StreamTypes[ChannelStreamTypes.SubStream] = typeof(RtspPathStream);
+                service.StreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspPathStream);
                 service.StreamTypes[ChannelStreamTypes.SubMobileStream] = typeof(RtspPathStream);
             }
             return service;
@@ -114,7 +114,7 @@ public class HoneywellMacroscopPlugin : IPlugin
                                  ConnectionType = NetworkConnectionTypes.HTTP_MJPEG
                              };
 
-        mediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SubStream | ChannelStreamTypes.MobileStream | ChannelStreamTypes.SubMobileStream;
+        mediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MobileStream | ChannelStreamTypes.SubMobileStream;
         host.RegisterMediaStreamInfo(mediaRegInfo);
         
         mediaRegInfo = new MediaStream_RegInfo
@@ -124,7 +124,7 @@ public class HoneywellMacroscopPlugin : IPlugin
                            ConnectionType = NetworkConnectionTypes.HTTP_MJPEG
                        };
 
-        mediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.SubStream | ChannelStreamTypes.SubMobileStream;
+        mediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubMobileStream;
         host.RegisterMediaStreamInfo(mediaRegInfo);
     }
 
@@ -156,7 +156,7 @@ public class HoneywellMacroscopPlugin : IPlugin
             // arrive.
             if (subParams.Length == 2)
             {
-                service.StreamTypes[ChannelStreamTypes.SubStream] = typeof(GoformMediaStream);
+                service.StreamTypes[ChannelStreamTypes.ExtraStream] = typeof(GoformMediaStream);
                 service.StreamTypes[ChannelStreamTypes.SubMobileStream] = typeof(GoformMediaStream);
             }
             return service;
@@ -170,7 +170,7 @@ public class HoneywellMacroscopPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.HTTP_MJPEG
         };
 
-        mediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SubStream | ChannelStreamTypes.MobileStream | ChannelStreamTypes.SubMobileStream;
+        mediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MobileStream | ChannelStreamTypes.SubMobileStream;
         host.RegisterMediaStreamInfo(mediaRegInfo);
     }
 }

@@ -84,7 +84,7 @@ public class IQinVisionPlugin : IPlugin
             // constructor is set and the service has no main channel.
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                camServ.StreamClasses[ChannelStreamTypes.Main] = typeof(SnapshotSubStream);
+                camServ.StreamClasses[ChannelStreamTypes.Primary] = typeof(SnapshotSubStream);
             }
 
             return camServ;
@@ -102,7 +102,7 @@ public class IQinVisionPlugin : IPlugin
         reginfo_300.StreamFormat = VideoStreamFormats.MJPEG;
         reginfo_300.ConnectionType = NetworkConnectionTypes.Http;
         // Only the main stream type is offered, to match the single channel the service creates.
-        reginfo_300.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main;
+        reginfo_300.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 
         // Both arrays hold default values only, so no extra or device parameters are offered as
         // settable.

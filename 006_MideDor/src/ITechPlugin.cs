@@ -107,7 +107,7 @@ public class ITechPlugin : IPlugin {
       cam.StreamProviderTypes[ChannelStreamTypes.VideoLoHi] = typeof(AudioStreamProvider5);
 
       cam.StreamProviderTypes[ChannelStreamTypes.IpAudioSend] = typeof(VideoFormatStreamProvider);
-      cam.StreamProviderTypes[ChannelStreamTypes.VideoMain] = typeof(VideoFormatStreamProvider);
+      cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(VideoFormatStreamProvider);
 
       // VideoLo only gets a provider when exactly two sub-stream parameter sets are supplied. With
       // one, or with three or more, the low stream stays unmapped.
@@ -128,7 +128,7 @@ public class ITechPlugin : IPlugin {
       ConnectionType = NetworkConnectionTypes.StandardConnectionNone
     };
 
-    jpegMediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoMain | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo |
+    jpegMediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo |
                                                             ChannelStreamTypes.VideoLoHi | ChannelStreamTypes.IpAudioSend | ChannelStreamTypes.AlarmStream;
 
     // These are two-element arrays holding default entries. Their length is what the host sees as
@@ -144,7 +144,7 @@ public class ITechPlugin : IPlugin {
       ConnectionType = NetworkConnectionTypes.StandardConnectionNone
     };
 
-    mpeg4MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoMain | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo |
+    mpeg4MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo |
                                                              ChannelStreamTypes.VideoLoHi | ChannelStreamTypes.IpAudioSend | ChannelStreamTypes.AlarmStream;
 
     mpeg4MediaStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -158,7 +158,7 @@ public class ITechPlugin : IPlugin {
       ConnectionType = NetworkConnectionTypes.StandardConnectionNone
     };
 
-    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoMain | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo |
+    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo |
                                                             ChannelStreamTypes.VideoLoHi | ChannelStreamTypes.IpAudioSend | ChannelStreamTypes.AlarmStream;
 
     h264MediaStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -205,7 +205,7 @@ public class ITechPlugin : IPlugin {
       cam.StreamProviderTypes[ChannelStreamTypes.IpAudioSend] = typeof(iTech_IPe_PTZ_DetectionSubStream);
       cam.StreamProviderTypes[ChannelStreamTypes.AlarmStream] = typeof(iTech_IPe_PTZ_DetectionSubStream);
 
-      cam.StreamProviderTypes[ChannelStreamTypes.VideoMain] = typeof(DvrStreamProvider);
+      cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(DvrStreamProvider);
       cam.StreamProviderTypes[ChannelStreamTypes.VideoHi] = typeof(DvrStreamProvider);
 
       // With exactly two sub-stream parameter sets, both low streams are mapped. Otherwise only
@@ -228,7 +228,7 @@ public class ITechPlugin : IPlugin {
       ConnectionType = NetworkConnectionTypes.Udp
     };
 
-    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoMain | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo |
+    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo |
                                                             ChannelStreamTypes.VideoLoHi | ChannelStreamTypes.IpAudioSend | ChannelStreamTypes.AlarmStream;
 
     host.RegisterMediaStreamInfo(h264MediaStreamInfo);
@@ -297,7 +297,7 @@ public class DivitecPlugin : IPlugin {
       var cam = new CameraService(conParam, subParams);
 
       cam.StreamProviderTypes[ChannelStreamTypes.IpAudioSend] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-      cam.StreamProviderTypes[ChannelStreamTypes.VideoMain] = typeof(DvrStreamProvider);
+      cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(DvrStreamProvider);
 
       if (subParams.Length == 2) {
         cam.StreamProviderTypes[ChannelStreamTypes.VideoLo] = typeof(DvrStreamProvider);
@@ -316,7 +316,7 @@ public class DivitecPlugin : IPlugin {
 
     // Only VideoMain and VideoLo are advertised here, which matches the streams the factory can
     // map.
-    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoMain | ChannelStreamTypes.VideoLo;
+    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoLo;
 
     host.RegisterMediaStreamInfo(h264MediaStreamInfo);
 
@@ -440,7 +440,7 @@ public class UmbrellaPlugin : IPlugin {
       ConnectionType = NetworkConnectionTypes.Udp
     };
 
-    mpeg4MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoMain | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo
+    mpeg4MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo
                                                                                           | ChannelStreamTypes.VideoLoHi
                                                                                           | ChannelStreamTypes.IpAudio | ChannelStreamTypes.IpAudioSend
                                                                                           | ChannelStreamTypes.AlarmStream
@@ -458,7 +458,7 @@ public class UmbrellaPlugin : IPlugin {
       ConnectionType = NetworkConnectionTypes.Udp
     };
 
-    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoMain | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo
+    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo
                                                                                          | ChannelStreamTypes.VideoLoHi
                                                                                          | ChannelStreamTypes.IpAudio | ChannelStreamTypes.IpAudioSend
                                                                                          | ChannelStreamTypes.AlarmStream

@@ -85,7 +85,7 @@ public class IcamDevicePlugin : IPlugin
             service.StreamClasses[ChannelStreamTypes.MotionDetection] = typeof(iCam_S2_DetectionSubStream);
             service.StreamClasses[ChannelStreamTypes.TamperDetection] = typeof(iCam_S2_DetectionSubStream);
             service.StreamClasses[ChannelStreamTypes.AudioDetection] = typeof(iCam_S2_DetectionSubStream);
-            service.StreamClasses[ChannelStreamTypes.Main] = typeof(StreamFrameProvider);
+            service.StreamClasses[ChannelStreamTypes.Primary] = typeof(StreamFrameProvider);
             service.StreamClasses[ChannelStreamTypes.Substream1] = typeof(StreamFrameProvider);
 
             if (subParams.Length == 2)
@@ -103,7 +103,7 @@ public class IcamDevicePlugin : IPlugin
         // Shares the device type's GUID, so this MJPEG-over-HTTP stream description attaches to
         // the type registered above.
         MediaStream_RegInfo streamInfo = new MediaStream_RegInfo { DeviceTypeGuid = regInfo.DeviceTypeGuid, StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.HTTP };
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Substream1 | ChannelStreamTypes.Substream2
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Substream1 | ChannelStreamTypes.Substream2
                                 | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AudioDetection | ChannelStreamTypes.TamperDetection;
         
         host.RegisterMediaStreamInfo(streamInfo);

@@ -76,8 +76,8 @@ public class IdisCameraPlugin : Gardalor.IPlugin
                 // other events use EventStreamProvider.
                 var m = new CameraService(conParam, subParams);
                 m.StreamProviderTypes[ChannelStreamTypes.Events] = typeof(EventStreamProvider);
-                m.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(IdisStreamProvider);
-                m.StreamProviderTypes[ChannelStreamTypes.MainSound] = typeof(IdisStreamProvider);
+                m.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(IdisStreamProvider);
+                m.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(IdisStreamProvider);
                 m.StreamProviderTypes[ChannelStreamTypes.Archive] = typeof(IdisStreamProvider);
                 m.StreamProviderTypes[ChannelStreamTypes.ArchiveSound] = typeof(IdisStreamProvider);
 
@@ -85,8 +85,8 @@ public class IdisCameraPlugin : Gardalor.IPlugin
                 // passed.
                 if (subParams.Length == 2)
                 {
-                    m.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(IdisStreamProvider);
-                    m.StreamProviderTypes[ChannelStreamTypes.AlternativeSound] = typeof(IdisStreamProvider);
+                    m.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(IdisStreamProvider);
+                    m.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(IdisStreamProvider);
                 }
                 return m;
             },
@@ -104,7 +104,7 @@ public class IdisCameraPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(IdisTypeGuid),
             StreamFormat = VideoStreamFormats.JpegHttp,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.MainSound | ChannelStreamTypes.ArchiveSound | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.Archive | ChannelStreamTypes.AlternativeSound | ChannelStreamTypes.Events }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ArchiveSound | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Archive | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Events }
         };
         // Both formats declare the same stream types, events and archive included.
         host.RegisterMediaStreamInfo(e);
@@ -115,7 +115,7 @@ public class IdisCameraPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(IdisTypeGuid),
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.MainSound | ChannelStreamTypes.ArchiveSound | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.Archive | ChannelStreamTypes.AlternativeSound | ChannelStreamTypes.Events }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ArchiveSound | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Archive | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Events }
         };
         host.RegisterMediaStreamInfo(f);
     }

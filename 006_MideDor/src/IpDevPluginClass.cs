@@ -142,22 +142,22 @@ public class AmatekPlugin : IPlugin
             // branch.
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cameraService.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(MjpegStream2);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegStream2);
             }
             else
             {
-                cameraService.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(VideoSubStreamSource);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(VideoSubStreamSource);
                 cameraService.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(VideoSubStreamSource);
             }
             if (subParams.Length == 2)
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(MjpegStream2);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(MjpegStream2);
                 }
                 else
                 {
-                    cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(VideoSubStreamSource);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(VideoSubStreamSource);
                     cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(VideoSubStreamSource);
                 }
             }
@@ -174,7 +174,7 @@ public class AmatekPlugin : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp
         };
-        h264StreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo |
+        h264StreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
                                                              ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio |
                                                              ChannelStreamTypes.MotionDetection;
         pluginHost.RegisterMediaStreamInfo(h264StreamRegInfo);
@@ -185,7 +185,7 @@ public class AmatekPlugin : IPlugin
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp
         };
-        mjpegStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo |
+        mjpegStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
                                                               ChannelStreamTypes.MotionDetection;
         pluginHost.RegisterMediaStreamInfo(mjpegStreamRegInfo);
     }

@@ -55,7 +55,7 @@ public class IpDevicePlugin : IPlugin
         c.GetCameraService = (conParam, subParams) =>
         {
             CameraService x = new CameraService(conParam, subParams);
-            x.SubStreamTypes[ChannelStreamTypes.Main] = typeof(RtspLiveStream);
+            x.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspLiveStream);
             x.SubStreamTypes[ChannelStreamTypes.SmallFrames] = typeof(RtspLiveStream);
             // The Additional and MicroframesForDetection streams are mapped only when two
             // sub-stream parameter sets are passed. With one set, only Main and SmallFrames exist.
@@ -71,11 +71,11 @@ public class IpDevicePlugin : IPlugin
         // Entry 4 below is a second, otherwise identical registration.
         MediaStreamRegistrationExtensions.RegisterMediaStreams(b, e, new VideoStreamFormats[] { (VideoStreamFormats)3 }, (NetworkConnectionTypes)5, new MediaStream_Capabilities
         {
-            SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | ChannelStreamTypes.MicroframesForDetection
+            SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | ChannelStreamTypes.MicroframesForDetection
         });
         MediaStreamRegistrationExtensions.RegisterMediaStreams(b, e, new VideoStreamFormats[] { (VideoStreamFormats)4 }, (NetworkConnectionTypes)5, new MediaStream_Capabilities
         {
-            SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | ChannelStreamTypes.MicroframesForDetection
+            SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | ChannelStreamTypes.MicroframesForDetection
         });
     }
 
@@ -96,7 +96,7 @@ public class IpDevicePlugin : IPlugin
         c.GetCameraService = (conParam, subParams) =>
         {
             CameraService x = new CameraService(conParam, subParams);
-            x.SubStreamTypes[ChannelStreamTypes.Main] = typeof(AkSubStream);
+            x.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(AkSubStream);
             x.SubStreamTypes[ChannelStreamTypes.SmallFrames] = typeof(AkSubStream);
             // The second stream pair is mapped only when two sub-stream parameter sets are
             // supplied.
@@ -113,7 +113,7 @@ public class IpDevicePlugin : IPlugin
             new VideoStreamFormats[] { (VideoStreamFormats)1, (VideoStreamFormats)3, (VideoStreamFormats)4 },
             (NetworkConnectionTypes)5, new MediaStream_Capabilities
             {
-                SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | ChannelStreamTypes.MicroframesForDetection
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | ChannelStreamTypes.MicroframesForDetection
             });
     }
 
@@ -160,7 +160,7 @@ public class IpDevicePlugin : IPlugin
             // Stream type 32 carries detection events. It must match the (ChannelStreamTypes)32
             // flag in the media stream registration below.
             x.SubStreamTypes[(ChannelStreamTypes)32] = typeof(MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection.iTech_IPe_PTZ_DetectionSubStream);
-            x.SubStreamTypes[ChannelStreamTypes.Main] = typeof(FrameStreamProvider);
+            x.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(FrameStreamProvider);
             x.SubStreamTypes[ChannelStreamTypes.SmallFrames] = typeof(FrameStreamProvider);
             if (subParams.Length == 2)
             {
@@ -173,7 +173,7 @@ public class IpDevicePlugin : IPlugin
 
         // Registered directly over RTSP, with one format and the detection stream type in place of
         // MicroframesForDetection.
-        MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo(){DeviceTypeGuid = new Guid(IpcModelGuid), StreamFormat = (VideoStreamFormats)3, ConnectionType = NetworkConnectionTypes.Rtsp, Capabilities = { SupportedStreamTypes = (ChannelStreamTypes.Main | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | (ChannelStreamTypes)32) }};
+        MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo(){DeviceTypeGuid = new Guid(IpcModelGuid), StreamFormat = (VideoStreamFormats)3, ConnectionType = NetworkConnectionTypes.Rtsp, Capabilities = { SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | (ChannelStreamTypes)32) }};
         b.RegisterMediaStreamInfo(mediaStream_RegInfo);
     }
 }

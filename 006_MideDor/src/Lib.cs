@@ -62,18 +62,18 @@ public class IdisDevicePlugin : IPlugin
       {
         CameraService pCamera = new CameraService(conParam, subParams);
         pCamera.StreamClasses[ChannelStreamTypes.Snapshot] = typeof(SnapshotStream);
-        pCamera.StreamClasses[ChannelStreamTypes.MainVideo] = typeof(Mfd10RtspStreamProvider);
-        pCamera.StreamClasses[ChannelStreamTypes.MainSound] = typeof(Mfd10RtspStreamProvider);
+        pCamera.StreamClasses[ChannelStreamTypes.Primary] = typeof(Mfd10RtspStreamProvider);
+        pCamera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(Mfd10RtspStreamProvider);
         pCamera.StreamClasses[ChannelStreamTypes.Metadata] = typeof(Mfd10RtspStreamProvider);
 
         // The alternative video and sound streams are registered only when exactly two sub-stream
         // parameter sets are passed, so a single-stream setup gets no alternative entries.
         if (subParams.Length == 2)
         {
-          pCamera.StreamClasses[ChannelStreamTypes.AlternativeVideo] =
+          pCamera.StreamClasses[ChannelStreamTypes.ExtraStream] =
             typeof(Mfd10RtspStreamProvider);
 
-          pCamera.StreamClasses[ChannelStreamTypes.AlternativeSound] =
+          pCamera.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] =
             typeof(Mfd10RtspStreamProvider);
         }
         return pCamera;
@@ -95,10 +95,10 @@ public class IdisDevicePlugin : IPlugin
         StreamFormat = VideoStreamFormats.Mjpeg,
         ConnectionType = NetworkConnectionTypes.Direct
       };
-      pMediaStreamType.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo |
-                                                           ChannelStreamTypes.AlternativeVideo |
-                                                           ChannelStreamTypes.MainSound |
-                                                           ChannelStreamTypes.AlternativeSound |
+      pMediaStreamType.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                           ChannelStreamTypes.ExtraStream |
+                                                           ChannelStreamTypes.PrimarySecondary |
+                                                           ChannelStreamTypes.ExtraArchiveStream |
                                                            ChannelStreamTypes.Snapshot |
                                                            ChannelStreamTypes.Metadata |
                                                            ChannelStreamTypes.Auxiliary;
@@ -111,10 +111,10 @@ public class IdisDevicePlugin : IPlugin
         StreamFormat = VideoStreamFormats.RtspRtp,
         ConnectionType = NetworkConnectionTypes.Direct
       };
-      pMediaStreamType.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo |
-                                                           ChannelStreamTypes.AlternativeVideo |
-                                                           ChannelStreamTypes.MainSound |
-                                                           ChannelStreamTypes.AlternativeSound |
+      pMediaStreamType.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                           ChannelStreamTypes.ExtraStream |
+                                                           ChannelStreamTypes.PrimarySecondary |
+                                                           ChannelStreamTypes.ExtraArchiveStream |
                                                            ChannelStreamTypes.Snapshot |
                                                            ChannelStreamTypes.Metadata |
                                                            ChannelStreamTypes.Auxiliary;

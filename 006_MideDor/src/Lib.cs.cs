@@ -68,11 +68,11 @@ public class IpCamDevicePlugin : IPlugin
                   // Metadata is served by the detection sub-stream, and video is served by
                   // PrimarySubStream.
                   pCamera.StreamClasses[ChannelStreamTypes.Metadata] = typeof(MideDor.DevCon.AK.Detection.AK_DetectionSubStream);
-                  pCamera.StreamClasses[ChannelStreamTypes.MainVideo] = typeof(PrimarySubStream);
+                  pCamera.StreamClasses[ChannelStreamTypes.Primary] = typeof(PrimarySubStream);
                   // The alternative video stream is added only when two sub-stream parameter sets
                   // are given.
                   if (subParams.Length == 2)
-                    pCamera.StreamClasses[ChannelStreamTypes.AlternativeVideo] = typeof(PrimarySubStream);
+                    pCamera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(PrimarySubStream);
                   return pCamera;
                 };
     host.RegisterDevType(pRegInfo);
@@ -85,7 +85,7 @@ public class IpCamDevicePlugin : IPlugin
                                                                          StreamFormat = VideoStreamFormats.Mjpeg,
                                                                          ConnectionType = NetworkConnectionTypes.Direct
                                                                      };
-    pMediaStreamType.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.Metadata;
+    pMediaStreamType.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Metadata;
     host.RegisterMediaStreamInfo(pMediaStreamType);
 
     MediaStream_RegInfo pMediaStreamType1 = new MediaStream_RegInfo
@@ -94,7 +94,7 @@ public class IpCamDevicePlugin : IPlugin
                                                                            StreamFormat = VideoStreamFormats.RtspRtp,
                                                                            ConnectionType = NetworkConnectionTypes.Direct
                                                                        };
-    pMediaStreamType1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.Metadata;
+    pMediaStreamType1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Metadata;
     host.RegisterMediaStreamInfo(pMediaStreamType1);
   }
 }

@@ -136,7 +136,7 @@ public class MacroscopPlugin12 : IPlugin
         devInfo.GetCameraService = new GetCameraServiceDelegate((conParam, subParams) =>
         {
             var camServ = new CameraService(conParam, subParams);
-            camServ.StreamClasses[ChannelStreamTypes.Main] = typeof(UdpVideoStream);
+            camServ.StreamClasses[ChannelStreamTypes.Primary] = typeof(UdpVideoStream);
 
             // The additional channel is created only when exactly two sub stream parameter sets
             // are given; otherwise only the main channel is created.
@@ -166,7 +166,7 @@ public class MacroscopPlugin12 : IPlugin
 
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Additional,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Additional,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[]
                 {

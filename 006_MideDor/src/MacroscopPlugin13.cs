@@ -79,7 +79,7 @@ public class MacroscopPlugin13 : IPlugin
         regInfo.GetCameraService = (conParam, subParams) =>
             {
                 CameraService cam = new CameraService(conParam, subParams);
-                cam.StreamClasses[ChannelStreamTypes.Main] = typeof(MjpegStreamHandler);
+                cam.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegStreamHandler);
                 // With one substream only Main is mapped; with two, Extra gets the same MJPEG
                 // handler.
                 if (subParams.Length == 2)
@@ -98,7 +98,7 @@ public class MacroscopPlugin13 : IPlugin
                                       };
         // Both Main and Extra are declared for MJPEG over HTTP, matching the two-substream case in
         // the factory above.
-        inf.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Extra;
+        inf.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra;
         MediaStream_RegInfo regInfo1 = inf;
 
         host.RegisterMediaStreamInfo(regInfo1);        
@@ -123,7 +123,7 @@ public class MacroscopPlugin13 : IPlugin
             // substream. Only when it is MJPEG is Main mapped to the MPEG-4 handler.
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam.StreamClasses[ChannelStreamTypes.Main] = typeof(Mpeg4StreamHandler);
+                cam.StreamClasses[ChannelStreamTypes.Primary] = typeof(Mpeg4StreamHandler);
             }
             return cam;
         };
@@ -136,7 +136,7 @@ public class MacroscopPlugin13 : IPlugin
                                            StreamFormat = VideoStreamFormats.MJPEG,
                                            ConnectionType = NetworkConnectionTypes.Http
                                        };
-        regInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main;
+        regInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         // Lets the user set the MJPEG frame rate for this device type.
         regInfo1.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.Get_MJPEG_FPS };
 

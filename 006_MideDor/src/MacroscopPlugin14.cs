@@ -119,24 +119,24 @@ public class MacroscopPlugin14 : IPlugin
 			// A format other than MJPEG or H264 leaves the main stream without a provider type.
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				service.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(FormatPathStream);
+				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(FormatPathStream);
 				service.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(FormatPathStream);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				service.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(FormatPathStream);
+				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(FormatPathStream);
 				service.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(FormatPathStream);
 			}
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					service.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(FormatPathStream);
+					service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(FormatPathStream);
 					service.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(FormatPathStream);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					service.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(FormatPathStream);
+					service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(FormatPathStream);
 					service.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(FormatPathStream);
 				}
 			}
@@ -150,7 +150,7 @@ public class MacroscopPlugin14 : IPlugin
 			StreamFormat = VideoStreamFormats.H264,
 			ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http
 		};
-		h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio;
+		h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio;
 		host.RegisterMediaStreamInfo(h264Info);
 		MediaStream_RegInfo mjpegInfo = new MediaStream_RegInfo
 		{
@@ -158,7 +158,7 @@ public class MacroscopPlugin14 : IPlugin
 			StreamFormat = VideoStreamFormats.MJPEG,
 			ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http
 		};
-		mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio;
+		mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio;
 		host.RegisterMediaStreamInfo(mjpegInfo);
 	}
 
@@ -191,29 +191,29 @@ public class MacroscopPlugin14 : IPlugin
 			// second stream.
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				service.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(PortSetStream);
+				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PortSetStream);
 				service.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(PortSetStream);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				service.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(PortSetQueryStream);
+				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PortSetQueryStream);
 				service.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(PortSetQueryStream);
 			}
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					service.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(PortSetStream);
+					service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PortSetStream);
 					service.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(PortSetStream);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					service.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(PortSetQueryStream);
+					service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PortSetQueryStream);
 					service.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(PortSetQueryStream);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
 				{
-					service.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(PortSetSecondaryStream);
+					service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PortSetSecondaryStream);
 					service.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(PortSetSecondaryStream);
 				}
 			}
@@ -229,7 +229,7 @@ public class MacroscopPlugin14 : IPlugin
 		streamInfo.DeviceTypeGuid = new Guid(Model4031Guid);
 		streamInfo.StreamFormat = VideoStreamFormats.H264;
 		streamInfo.ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http;
-		streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio;
+		streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio;
 		// Both parameter arrays have two slots left at their default values.
 		streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -239,7 +239,7 @@ public class MacroscopPlugin14 : IPlugin
 		streamInfo.DeviceTypeGuid = new Guid(Model4031Guid);
 		streamInfo.StreamFormat = VideoStreamFormats.MJPEG;
 		streamInfo.ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http;
-		streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio;
+		streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio;
 		streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		mjpegInfo = streamInfo;
@@ -249,7 +249,7 @@ public class MacroscopPlugin14 : IPlugin
 		streamInfo.StreamFormat = VideoStreamFormats.MPEG4;
 		streamInfo.ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http;
 		// MPEG4 is registered only for the alternative stream, matching the provider choice above.
-		streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.AlternativeAudio;
+		streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AlternativeAudio;
 		streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		mpeg4Info = streamInfo;

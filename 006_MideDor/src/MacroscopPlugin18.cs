@@ -94,13 +94,13 @@ public class MacroscopPlugin18 : Gardalor.IPlugin
 					if (subParams.Length == 2)
 					{
 						if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
-							vCamera.StreamProviderTypes[ChannelStreamTypes.SubStream] = typeof(
+							vCamera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(
 								MjpegFrameProvider4);
 						else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
-							vCamera.StreamProviderTypes[ChannelStreamTypes.SubStream] = typeof(
+							vCamera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(
 								Mpeg4FrameProvider3);
 						else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
-							vCamera.StreamProviderTypes[ChannelStreamTypes.SubStream] = typeof(
+							vCamera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(
 								IpCameraStream);
 					}
 
@@ -132,7 +132,7 @@ public class MacroscopPlugin18 : Gardalor.IPlugin
 			vRegInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 			vRegInfo.StreamFormat		= VideoStreamFormats.MJPEG;
 			vRegInfo.ConnectionType		= NetworkConnectionTypes.Simple;
-			vRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SubStream;
+			vRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream;
 		    // Two-element arrays whose entries stay at the DeviceParameters default.
 		    vRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             vRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -143,7 +143,7 @@ public class MacroscopPlugin18 : Gardalor.IPlugin
 			vRegInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 			vRegInfo.StreamFormat = VideoStreamFormats.MPEG4;
 			vRegInfo.ConnectionType = NetworkConnectionTypes.Simple;
-			vRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SubStream;
+			vRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream;
 			vRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             vRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
             host.RegisterMediaStreamInfo(vRegInfo);
@@ -153,7 +153,7 @@ public class MacroscopPlugin18 : Gardalor.IPlugin
 			vRegInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 			vRegInfo.StreamFormat = VideoStreamFormats.H264;
 			vRegInfo.ConnectionType = NetworkConnectionTypes.Simple;
-			vRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SubStream;
+			vRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream;
 			vRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             vRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
             host.RegisterMediaStreamInfo(vRegInfo);

@@ -102,7 +102,7 @@ public class MacroscopPlugin19 : IPlugin
             camService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(RtspStreamSource4);
 
             // Вторичный поток
-            camService.StreamClasses[ChannelStreamTypes.SubStream] = typeof(RtspStreamSource4);
+            camService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamSource4);
 
             // Если оба подпотока включены, то для них указываем потоки перетранслятора.
             if (subParams.Length == 2)
@@ -127,7 +127,7 @@ public class MacroscopPlugin19 : IPlugin
             ConnectionType = NetworkConnectionTypes.HttpWithRtsp,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SubStream 
+                SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream 
                     | ChannelStreamTypes.TranscodedMainStream | ChannelStreamTypes.TranscodedSubStream 
                     | ChannelStreamTypes.Archive | ChannelStreamTypes.ReverseArchive | ChannelStreamTypes.HiddenArchive,
             }

@@ -142,16 +142,16 @@ public class MacroscopPlugin20 : IPlugin {
 			cameraService.StreamProviderTypes[ChannelStreamTypes.Alarm] = typeof(Brinevan_AlarmSubStream);
 			cameraService.StreamProviderTypes[ChannelStreamTypes.OutputSound] = typeof(VdgFrameProvider);
 			cameraService.StreamProviderTypes[ChannelStreamTypes.Detection] = typeof(VideoFormatStreamProvider);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.MainSound] = typeof(AudioStreamProvider5);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(VideoFormatStreamProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider5);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(VideoFormatStreamProvider);
 
 			// The alternative video and sound providers are set only when exactly two substream
 			// parameter sets arrive. With one set, or with more than two, the alternative stream
 			// types get no provider even though the media stream info below lists them.
 			if (subParams.Length == 2)
 			{
-				cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(VideoFormatStreamProvider);
-				cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeSound] = typeof(AudioStreamProvider5);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(VideoFormatStreamProvider);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(AudioStreamProvider5);
 			}
 			return cameraService;
 		};
@@ -168,8 +168,8 @@ public class MacroscopPlugin20 : IPlugin {
 		};
 		// All three CO formats advertise the same set of stream types, including OutputSound,
 		// Detection and Alarm.
-		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo
-																 | ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound
+		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+																 | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
 																 | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Detection | ChannelStreamTypes.Alarm;
 		// These arrays have two elements, each left at the default value of DeviceParameters.
 		mediaStreamInfoMJPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -182,8 +182,8 @@ public class MacroscopPlugin20 : IPlugin {
 			StreamFormat = VideoStreamFormats.MP4,
 			ConnectionType = NetworkConnectionTypes.Lan,
 		};
-		mediaStreamInfoMP4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo
-															   | ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound
+		mediaStreamInfoMP4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+															   | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
 															   | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Detection | ChannelStreamTypes.Alarm;
 		mediaStreamInfoMP4.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoMP4.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -195,8 +195,8 @@ public class MacroscopPlugin20 : IPlugin {
 			StreamFormat = VideoStreamFormats.H264,
 			ConnectionType = NetworkConnectionTypes.Lan,
 		};
-		mediaStreamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo
-																| ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound
+		mediaStreamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+																| ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
 																| ChannelStreamTypes.OutputSound | ChannelStreamTypes.Detection | ChannelStreamTypes.Alarm;
 		mediaStreamInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoH264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -239,13 +239,13 @@ public class MacroscopPlugin20 : IPlugin {
 			cameraService.StreamProviderTypes[ChannelStreamTypes.OutputSound] = typeof(SoundStreamSender);
 			cameraService.StreamProviderTypes[ChannelStreamTypes.Alarm] = typeof(SyleBexStreamProvider);
 			cameraService.StreamProviderTypes[ChannelStreamTypes.Detection] = typeof(SyleBexStreamProvider);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(SyleBexStreamProvider);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.MainSound] = typeof(SyleBexStreamProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(SyleBexStreamProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(SyleBexStreamProvider);
 
 			if (subParams.Length == 2)
 			{
-				cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(SyleBexStreamProvider);
-				cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeSound] = typeof(SyleBexStreamProvider);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SyleBexStreamProvider);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(SyleBexStreamProvider);
 			}
 			return cameraService;
 		};
@@ -258,8 +258,8 @@ public class MacroscopPlugin20 : IPlugin {
 			StreamFormat = VideoStreamFormats.MJpeg,
 			ConnectionType = NetworkConnectionTypes.Lan,
 		};
-		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo
-																 | ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound
+		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+																 | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
 																 | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Detection | ChannelStreamTypes.Alarm;
 		mediaStreamInfoMJPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoMJPEG.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -271,8 +271,8 @@ public class MacroscopPlugin20 : IPlugin {
 			StreamFormat = VideoStreamFormats.MP4,
 			ConnectionType = NetworkConnectionTypes.Lan,
 		};
-		mediaStreamInfoMP4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo
-															   | ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound
+		mediaStreamInfoMP4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+															   | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
 															   | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Detection | ChannelStreamTypes.Alarm;
 		mediaStreamInfoMP4.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoMP4.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -284,8 +284,8 @@ public class MacroscopPlugin20 : IPlugin {
 			StreamFormat = VideoStreamFormats.H264,
 			ConnectionType = NetworkConnectionTypes.Lan,
 		};
-		mediaStreamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo
-																| ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound
+		mediaStreamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+																| ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
 																| ChannelStreamTypes.OutputSound | ChannelStreamTypes.Detection | ChannelStreamTypes.Alarm;
 		mediaStreamInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoH264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -327,11 +327,11 @@ public class MacroscopPlugin20 : IPlugin {
 			// one substream parameter set. A format other than MJpeg or H264 leaves the main video
 			// and sound without a provider.
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJpeg) {
-				cameraService.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(JpegFrameProvider);
-				cameraService.StreamProviderTypes[ChannelStreamTypes.MainSound] = typeof(JpegFrameProvider);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(JpegFrameProvider);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(JpegFrameProvider);
 			} else if (subParams[0].StreamFormat == VideoStreamFormats.H264) {
-				cameraService.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(H264FrameProvider5);
-				cameraService.StreamProviderTypes[ChannelStreamTypes.MainSound] = typeof(H264FrameProvider5);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(H264FrameProvider5);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(H264FrameProvider5);
 			}
 
 			if (subParams.Length == 2)
@@ -340,11 +340,11 @@ public class MacroscopPlugin20 : IPlugin {
 				// alternative streams may use different providers. Any format other than MJpeg or
 				// H264 leaves the alternative types unset.
 				if (subParams[1].StreamFormat == VideoStreamFormats.MJpeg) {
-					cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(JpegFrameProvider);
-					cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeSound] = typeof(JpegFrameProvider);
+					cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(JpegFrameProvider);
+					cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(JpegFrameProvider);
 				} else if (subParams[1].StreamFormat == VideoStreamFormats.H264) {
-					cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(H264FrameProvider5);
-					cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeSound] = typeof(H264FrameProvider5);
+					cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(H264FrameProvider5);
+					cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(H264FrameProvider5);
 				}
 			}
 			return cameraService;
@@ -360,8 +360,8 @@ public class MacroscopPlugin20 : IPlugin {
 		};
 		// This model does not advertise OutputSound or Alarm, matching the providers set in its
 		// factory.
-		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo
-																 | ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound
+		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+																 | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
 																 | ChannelStreamTypes.Detection;
 		mediaStreamInfoMJPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoMJPEG.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -373,8 +373,8 @@ public class MacroscopPlugin20 : IPlugin {
 			StreamFormat = VideoStreamFormats.H264,
 			ConnectionType = NetworkConnectionTypes.Lan,
 		};
-		mediaStreamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo
-																| ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound
+		mediaStreamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+																| ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
 																| ChannelStreamTypes.Detection;
 		mediaStreamInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoH264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -407,14 +407,14 @@ public class MacroscopPlugin20 : IPlugin {
 		devType.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
 			var cameraService = new CameraService(conParam, subParams);
 
-			cameraService.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(StanderLiveStream);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.MainSound] = typeof(StanderLiveStream);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(StanderLiveStream);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(StanderLiveStream);
 			cameraService.StreamProviderTypes[ChannelStreamTypes.Detection] = typeof(MBK_DetectionSubStream);
 
 			if (subParams.Length == 2)
 			{
-				cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(StanderLiveStream);
-				cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeSound] = typeof(StanderLiveStream);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(StanderLiveStream);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(StanderLiveStream);
 			}
 			return cameraService;
 		};
@@ -430,8 +430,8 @@ public class MacroscopPlugin20 : IPlugin {
 		;
 		// The CO-L registration leaves SupportedExtraParameters and SupportedDeviceParameters
 		// unset, unlike the models that assign two-element arrays.
-		mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo
-															| ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound
+		mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+															| ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
 															| ChannelStreamTypes.Detection;
 
 		host.RegisterMediaStreamInfo(mediaStreamInfo);
@@ -465,13 +465,13 @@ public class MacroscopPlugin20 : IPlugin {
 			// substream source.
 			cameraService.StreamProviderTypes[ChannelStreamTypes.Detection] = typeof(PTZ20_02_DetectionSubStream);
 
-			cameraService.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(VideoSubStreamSource);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.MainSound] = typeof(VideoSubStreamSource);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(VideoSubStreamSource);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(VideoSubStreamSource);
 
 			if (subParams.Length == 2)
 			{
-				cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(VideoSubStreamSource);
-				cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeSound] = typeof(VideoSubStreamSource);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(VideoSubStreamSource);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(VideoSubStreamSource);
 			}
 
 			return cameraService;
@@ -486,8 +486,8 @@ public class MacroscopPlugin20 : IPlugin {
 			ConnectionType = NetworkConnectionTypes.Lan,
 		}
 		;
-		mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo
-															| ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound
+		mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+															| ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
 															| ChannelStreamTypes.Detection;
 
 		host.RegisterMediaStreamInfo(mediaStreamInfo);
@@ -502,7 +502,7 @@ public class MacroscopPlugin20 : IPlugin {
 		// The MJPEG registration for CO-L PTZ lists only AlternativeVideo and Detection, so MJPEG
 		// is offered for the second stream only. The main stream and both sound types stay limited
 		// to the H264 registration above.
-		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.AlternativeVideo
+		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream
 																 | ChannelStreamTypes.Detection;
 
 		host.RegisterMediaStreamInfo(mediaStreamInfoMJPEG);
@@ -536,13 +536,13 @@ public class MacroscopPlugin20 : IPlugin {
 			cameraService.PtzController = new PtzController11(conParam);
 			// No Detection provider is set for CO-PTZxx, and its media stream registrations do not
 			// list Detection either.
-			cameraService.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(MotionDetectingStream);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.MainSound] = typeof(MotionDetectingStream);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MotionDetectingStream);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(MotionDetectingStream);
 
 			if (subParams.Length == 2)
 			{
-				cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(MotionDetectingStream);
-				cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeSound] = typeof(MotionDetectingStream);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(MotionDetectingStream);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(MotionDetectingStream);
 			}
 			return cameraService;
 		};
@@ -556,8 +556,8 @@ public class MacroscopPlugin20 : IPlugin {
 			ConnectionType = NetworkConnectionTypes.Lan,
 		}
 		;
-		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo
-																 | ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound;
+		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+																 | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 
 		mediaStreamInfoMJPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoMJPEG.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -571,8 +571,8 @@ public class MacroscopPlugin20 : IPlugin {
 			ConnectionType = NetworkConnectionTypes.Lan,
 		}
 		;
-		mediaStreamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo
-																| ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound;
+		mediaStreamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+																| ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 
 		mediaStreamInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoH264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -588,8 +588,8 @@ public class MacroscopPlugin20 : IPlugin {
 			ConnectionType = NetworkConnectionTypes.Lan,
 		}
 		;
-		mediaStreamInfoMP4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo
-															   | ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound;
+		mediaStreamInfoMP4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+															   | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 
 		mediaStreamInfoMP4.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoMP4.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];

@@ -76,22 +76,22 @@ public class MacroscopPlugin3 : IPlugin
 
                 if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                 {
-                    regFactory.StreamClasses[ChannelStreamTypes.Main] = typeof(MjpegStreamProvider2);
+                    regFactory.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegStreamProvider2);
                 }
                 else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                 {
-                    regFactory.StreamClasses[ChannelStreamTypes.Main] = typeof(IpcH264StreamProvider);
+                    regFactory.StreamClasses[ChannelStreamTypes.Primary] = typeof(IpcH264StreamProvider);
                 }
 
                 if (subParams.Length == 2)
                 {
                     if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                     {
-                        regFactory.StreamClasses[ChannelStreamTypes.Sub] = typeof(MjpegStreamProvider2);
+                        regFactory.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegStreamProvider2);
                     }
                     else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                     {
-                        regFactory.StreamClasses[ChannelStreamTypes.Sub] = typeof(IpcH264StreamProvider);
+                        regFactory.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(IpcH264StreamProvider);
                     }
                 }
                 return regFactory;
@@ -120,7 +120,7 @@ public class MacroscopPlugin3 : IPlugin
         // One entry per video format, each declaring main and sub streams; the parameter arrays
         // hold two null elements.
         msRegInfo.ConnectionType = NetworkConnectionTypes.IpMulticast;
-        msRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub;
+        msRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         msRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         msRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         pluginHost.RegisterMediaStreamInfo(msRegInfo);
@@ -129,7 +129,7 @@ public class MacroscopPlugin3 : IPlugin
         msRegInfo.DeviceTypeGuid = new Guid(Model09Guid);
         msRegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
         msRegInfo.ConnectionType = NetworkConnectionTypes.IpMulticast;
-        msRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub;
+        msRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         msRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         msRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         pluginHost.RegisterMediaStreamInfo(msRegInfo);
@@ -150,14 +150,14 @@ public class MacroscopPlugin3 : IPlugin
 
                 if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                 {
-                    regFactory.StreamClasses[ChannelStreamTypes.Main] = typeof(RtspStreamProvider3);
+                    regFactory.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspStreamProvider3);
                 }
 
                 if (subParams.Length == 2)
                 {
                     if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                     {
-                        regFactory.StreamClasses[ChannelStreamTypes.Sub] = typeof(RtspStreamProvider3);
+                        regFactory.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider3);
                     }
                 }
                 return regFactory;
@@ -179,7 +179,7 @@ public class MacroscopPlugin3 : IPlugin
         msRegInfo.DeviceTypeGuid = new Guid(Model3300Guid);
         msRegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
         msRegInfo.ConnectionType = NetworkConnectionTypes.IpMulticast;
-        msRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub;
+        msRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         msRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         msRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         pluginHost.RegisterMediaStreamInfo(msRegInfo);

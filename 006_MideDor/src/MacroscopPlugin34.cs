@@ -90,7 +90,7 @@ public class MacroscopPlugin34 : IPlugin
             CameraService cameraService = new CameraService(conParam, subParams);
             // The main stream kinds are always mapped. Auxiliary, Auxiliary2 and Snapshot are
             // mapped only when the matching substream is configured.
-            cameraService.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(RtspRtpFrameProvider);
+            cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspRtpFrameProvider);
             cameraService.StreamProviderTypes[ChannelStreamTypes.Main_WithSound] = typeof(RtspRtpFrameProvider);
             cameraService.StreamProviderTypes[ChannelStreamTypes.Main_Digital] = typeof(RtspRtpFrameProvider);
             if (Enumerable.Any<SubStreamParameters>(subParams, (SubStreamParameters x) => x.StreamType == StreamTypes.SubStream1))
@@ -119,7 +119,7 @@ public class MacroscopPlugin34 : IPlugin
             VideoStreamFormats.H264
         };
         // Must cover every ChannelStreamTypes value mapped in GetCameraService above.
-        ChannelStreamTypes supportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Main_WithSound | ChannelStreamTypes.Auxiliary | ChannelStreamTypes.Auxiliary_WithSound | ChannelStreamTypes.Snapshot | ChannelStreamTypes.Snapshot_WithSound | ChannelStreamTypes.Main_Digital | ChannelStreamTypes.Auxiliary2 | ChannelStreamTypes.Auxiliary2_WithSound;
+        ChannelStreamTypes supportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Main_WithSound | ChannelStreamTypes.Auxiliary | ChannelStreamTypes.Auxiliary_WithSound | ChannelStreamTypes.Snapshot | ChannelStreamTypes.Snapshot_WithSound | ChannelStreamTypes.Main_Digital | ChannelStreamTypes.Auxiliary2 | ChannelStreamTypes.Auxiliary2_WithSound;
         MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(DeviceTypeGuidText), supportedVideoStreamFormats, NetworkConnectionTypes.TCP, new MediaStream_Capabilities
         {
             SupportedStreamTypes = supportedStreamTypes

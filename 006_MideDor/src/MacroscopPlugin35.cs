@@ -96,7 +96,7 @@ public class MacroscopPlugin35 : IPlugin
             // place.
             if (subParams.Length == 2)
             {
-                cameraService.StreamClasses[ChannelStreamTypes.Main] = typeof(AlternativeStreamProvider);
+                cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(AlternativeStreamProvider);
                 cameraService.StreamClasses[ChannelStreamTypes.AntPursuit] = typeof(AlternativeStreamProvider);
             }
 
@@ -114,7 +114,7 @@ public class MacroscopPlugin35 : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Tcp,
         };
-        msi.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Ptz | ChannelStreamTypes.SingleSensor | ChannelStreamTypes.AntPursuit | ChannelStreamTypes.ArchivePlayback;
+        msi.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Ptz | ChannelStreamTypes.SingleSensor | ChannelStreamTypes.AntPursuit | ChannelStreamTypes.ArchivePlayback;
         // Array of two null entries; it declares room for two extra parameters without defining
         // any.
         msi.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -192,7 +192,7 @@ public class MacroscopPlugin35 : IPlugin
             ConnectionType = NetworkConnectionTypes.Tcp,
         };
         msi.Capabilities.SupportedStreamTypes = 
-                ChannelStreamTypes.Main 
+                ChannelStreamTypes.Primary 
                 | ChannelStreamTypes.Ptz 
                 | ChannelStreamTypes.SingleSensor 
                 | ChannelStreamTypes.ArchivePlayback
@@ -215,7 +215,7 @@ public class MacroscopPlugin35 : IPlugin
         // MJPEG omits SingleSensor and ArchivePlayback, so those stream types are offered only in
         // H.264.
         msiMjpeg.Capabilities.SupportedStreamTypes = 
-            ChannelStreamTypes.Main 
+            ChannelStreamTypes.Primary 
             | ChannelStreamTypes.Ptz 
             | ChannelStreamTypes.AntPursuit
             | ChannelStreamTypes.InputStreams

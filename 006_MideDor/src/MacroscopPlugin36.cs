@@ -210,9 +210,9 @@ public class MacroscopPlugin36 : IPlugin
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(DLinkFrameProvider);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(DLinkFrameProvider);
 				else
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(SequenceCheckedStream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SequenceCheckedStream);
 			}
 
 			return deviceMediaPlugin;
@@ -223,19 +223,19 @@ public class MacroscopPlugin36 : IPlugin
 		MediaStream_RegInfo mediaStreamRegInfo;
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6616ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6616ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6616ModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
@@ -265,7 +265,7 @@ public class MacroscopPlugin36 : IPlugin
 
 			if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(CodecFallbackStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CodecFallbackStream);
 			}
 
 			return deviceMediaPlugin;
@@ -276,7 +276,7 @@ public class MacroscopPlugin36 : IPlugin
 		MediaStream_RegInfo mediaStreamRegInfo;
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6915ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Extra1;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
@@ -333,7 +333,7 @@ public class MacroscopPlugin36 : IPlugin
 
 				if (subParams.Length == 2)
 				{
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = subParams[1].StreamFormat == VideoStreamFormats.MJPEG ? typeof(DLinkFrameProvider) : typeof(SequenceCheckedStream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = subParams[1].StreamFormat == VideoStreamFormats.MJPEG ? typeof(DLinkFrameProvider) : typeof(SequenceCheckedStream);
 					// The second audio slot, Extra3, is filled only when a second video sub-stream
 					// exists.
 					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra3] = typeof(AudioStreamProvider6);
@@ -350,15 +350,15 @@ public class MacroscopPlugin36 : IPlugin
 		host.RegisterDevType(regInfo);
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = regInfo.DeviceTypeGuid, StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = regInfo.DeviceTypeGuid, StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = regInfo.DeviceTypeGuid, StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2 | ChannelStreamTypes.Software1;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2 | ChannelStreamTypes.Software1;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 	}
 	private static void RegisterDCS_9xx_MediaStreams(IPluginHost host)
@@ -400,11 +400,11 @@ public class MacroscopPlugin36 : IPlugin
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(H264StreamProvider8);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(H264StreamProvider8);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(MjpegStreamProvider11);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegStreamProvider11);
 				}
 			}
 
@@ -416,13 +416,13 @@ public class MacroscopPlugin36 : IPlugin
 		MediaStream_RegInfo mediaStreamRegInfo;
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs9xxModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs9xxModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
@@ -444,7 +444,7 @@ public class MacroscopPlugin36 : IPlugin
 
 				if (subParams.Length == 2)
 				{
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(IpCamStream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(IpCamStream);
 				}
 
 				return deviceMediaPlugin;
@@ -456,13 +456,13 @@ public class MacroscopPlugin36 : IPlugin
 		host.RegisterDevType(regInfo);
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs210ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs210ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
@@ -491,7 +491,7 @@ public class MacroscopPlugin36 : IPlugin
 
 				if (subParams.Length == 2)
 				{
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(MediaPathStreamProvider);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MediaPathStreamProvider);
 				}
 
 				return deviceMediaPlugin;
@@ -505,15 +505,15 @@ public class MacroscopPlugin36 : IPlugin
 		// All three formats for this video server are registered over RTSP_HTTP, but
 		// MediaPathStreamProvider is chosen without checking the format.
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs310ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs310ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs310ModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 	}
 	private static void RegisterDCS_3420_66XX_MediaStreams(IPluginHost host)
@@ -602,11 +602,11 @@ public class MacroscopPlugin36 : IPlugin
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(CameraStreamSource);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamSource);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
 				{
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(Port80Stream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(Port80Stream);
 					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra3] = typeof(Port80Stream);
 				}
 			}
@@ -619,13 +619,13 @@ public class MacroscopPlugin36 : IPlugin
 		MediaStream_RegInfo mediaStreamRegInfo;
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs3110ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Alarm2;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs3110ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.Alarm2;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		// Only the MPEG4 entry declares a device parameter, MJpegQuality, in its first slot. The
 		// second slot stays at the enum default.
@@ -709,11 +709,11 @@ public class MacroscopPlugin36 : IPlugin
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(DLinkFrameProvider);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(DLinkFrameProvider);
 				}
 				else
 				{
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra1] = typeof(CodecFallbackStream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CodecFallbackStream);
 					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra3] = typeof(CodecFallbackStream);
 				}
 			}
@@ -726,19 +726,19 @@ public class MacroscopPlugin36 : IPlugin
 		MediaStream_RegInfo mediaStreamRegInfo;
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6112ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6112ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
 		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6112ModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra1 | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3;
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);

@@ -46,7 +46,7 @@ public class MacroscopPlugin37 : IPlugin {
             (conParam, subParams) => {
                 var cS = new CameraService(conParam, subParams);
                 cS.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(AK_DetectionSubStream);
-                cS.SubStreamTypes[ChannelStreamTypes.Main] = typeof(AkSubStream);
+                cS.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(AkSubStream);
                 // The Additional stream is mapped only when exactly two substream parameter sets
                 // are supplied.
                 if (subParams.Length == 2) {
@@ -63,7 +63,7 @@ public class MacroscopPlugin37 : IPlugin {
         };
 
         streamRegInfo.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.Main | ChannelStreamTypes.Additional;
+            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.Primary | ChannelStreamTypes.Additional;
         host.RegisterMediaStreamInfo(streamRegInfo);
     }
 
@@ -115,7 +115,7 @@ public class MacroscopPlugin37 : IPlugin {
                 // Main is mapped only when the first substream is H.264, so the first entry of
                 // subParams must exist.
                 if (subParams[0].StreamFormat == Config.VideoStreamFormats.H264) {
-                    controlService.SubStreamTypes[ChannelStreamTypes.Main] = typeof(MacroscopSubStream);
+                    controlService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(MacroscopSubStream);
                 }
 
                 // Additional is mapped only when a second substream exists and it is also H.264.
@@ -134,7 +134,7 @@ public class MacroscopPlugin37 : IPlugin {
         mediaStreamRegInfo.ConnectionType = NetworkConnectionTypes.RTSP;
         // Motion detection is not declared for this model, unlike i2.
         mediaStreamRegInfo.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.Main | ChannelStreamTypes.Additional;
+            ChannelStreamTypes.Primary | ChannelStreamTypes.Additional;
 
         host.RegisterMediaStreamInfo(mediaStreamRegInfo);
     }

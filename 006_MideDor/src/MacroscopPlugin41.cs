@@ -83,7 +83,7 @@ public class MacroscopPlugin41 : IPlugin
             // this map.
             if (subParams.Length == 2)
             {
-                dev.StreamClasses[ChannelStreamTypes.Sub] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
+                dev.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
                 dev.StreamClasses[ChannelStreamTypes.Sub1] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
             }
             return dev;
@@ -101,7 +101,7 @@ public class MacroscopPlugin41 : IPlugin
         mediaRegInfo.Capabilities.SupportedStreamTypes =
             ChannelStreamTypes.VideoH264 |
             ChannelStreamTypes.VideoMJpeg |
-            ChannelStreamTypes.Sub |
+            ChannelStreamTypes.ExtraStream |
             ChannelStreamTypes.DetectionVideoH264 |
             ChannelStreamTypes.DetectionVideoMJpeg |
             ChannelStreamTypes.DetectionVideoH265 |

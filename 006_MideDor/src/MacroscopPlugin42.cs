@@ -31,13 +31,13 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			CameraService service = new CameraService (conParam, subParams);
 			// The audio provider is set for every service, whatever the number of sub streams.
 			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono] = typeof(DetectionRtspProvider);
-			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(DetectionRtspProvider);
+			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(DetectionRtspProvider);
 			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(DetectionRtspProvider);
 			// Only a two-element subParams array counts as main plus sub; with one element the Sub
 			// and SubJpeg slots stay unset and only main, main JPEG and audio providers are
 			// registered.
 			if (subParams.Length == 2) {
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Sub] = typeof(DetectionRtspProvider);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(DetectionRtspProvider);
 				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.SubJpeg] = typeof(DetectionRtspProvider);
 			}
 			return service;
@@ -49,8 +49,8 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
 		};
 		mjpegStream.Capabilities.SupportedStreamTypes = (
-			Gardalor.IpDevices.ChannelStreamTypes.Main |
-			Gardalor.IpDevices.ChannelStreamTypes.Sub |
+			Gardalor.IpDevices.ChannelStreamTypes.Primary |
+			Gardalor.IpDevices.ChannelStreamTypes.ExtraStream |
 			Gardalor.IpDevices.ChannelStreamTypes.MainJpeg |
 			Gardalor.IpDevices.ChannelStreamTypes.SubJpeg |
 			Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono);
@@ -62,8 +62,8 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
 		};
 		h264Stream.Capabilities.SupportedStreamTypes = (
-			Gardalor.IpDevices.ChannelStreamTypes.Main |
-			Gardalor.IpDevices.ChannelStreamTypes.Sub |
+			Gardalor.IpDevices.ChannelStreamTypes.Primary |
+			Gardalor.IpDevices.ChannelStreamTypes.ExtraStream |
 			Gardalor.IpDevices.ChannelStreamTypes.MainJpeg |
 			Gardalor.IpDevices.ChannelStreamTypes.SubJpeg |
 			Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono);
@@ -94,7 +94,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			// model, even though an MJPEG format is registered below.
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) //h264 main
 			{
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(AModelH264Stream);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(AModelH264Stream);
 				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(AModelH264Stream);
 			}
 			if (subParams.Length == 2) {
@@ -103,10 +103,10 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 				// element is passed.
 				if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpeg) //mjpeg sub
 				{
-					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Sub] = typeof(SubStreamRtspProvider);
+					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(SubStreamRtspProvider);
 					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.SubJpeg] = typeof(SubStreamRtspProvider);
 				} else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) { //h264 sub
-					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Sub] = typeof(AModelH264Stream);
+					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(AModelH264Stream);
 					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.SubJpeg] = typeof(AModelH264Stream);
 				}
 			}
@@ -129,7 +129,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		mjpegInfo.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p;
 		// The MJPEG entry for this model leaves out Main and MainJpeg, which fits the service
 		// factory above, where MJPEG is only given a provider on the sub stream.
-		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.SubJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Sub);
+		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.SubJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream);
 		mjpegInfo.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		mjpegInfo.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		host.RegisterMediaStreamInfo (mjpegInfo);
@@ -138,7 +138,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
 			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
 		};
-		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Main | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.SubJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Sub);
+		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.SubJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream);
 		h264Stream.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		// The two slots of SupportedDeviceParameters appear to line up with the two subParams
 		// positions. Here only the first slot carries a parameter and the second keeps the enum
@@ -172,14 +172,14 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			// each have their own class. Any other format leaves Main and MainJpeg unset.
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) //h264 main
 			{
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(GModelH264Stream);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(GModelH264Stream);
 				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(GModelH264Stream);
 			} else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpeg) //mjpeg main
 			{
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(MjpegCameraStream6);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(MjpegCameraStream6);
 				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(MjpegCameraStream6);
 			} else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) {
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(Mpeg4CameraStream2);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(Mpeg4CameraStream2);
 				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(Mpeg4CameraStream2);
 			}
 			// This model has a sub stream provider for MJPEG only, which matches the MPEG-4 and
@@ -187,7 +187,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			if (subParams.Length == 2) {
 				if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpeg) //mjpeg sub
 				{
-					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Sub] = typeof(MjpegCameraStream6);
+					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(MjpegCameraStream6);
 					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.SubJpeg] = typeof(MjpegCameraStream6);
 				}
 
@@ -211,7 +211,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		mjpegInfo.DeviceTypeGuid = new Guid (GModelGuid);
 		mjpegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpeg;
 		mjpegInfo.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p;
-		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Main | Gardalor.IpDevices.ChannelStreamTypes.Sub | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.SubJpeg | Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MetaData);
+		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.SubJpeg | Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MetaData);
 		mjpegInfo.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		// Both slots carry Calm_IndependentGop because MJPEG is registered for both main and sub,
 		// while the MPEG-4 and H264 entries fill only the first slot.
@@ -222,7 +222,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4,
 			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
 		};
-		mpeg4Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Main);
+		mpeg4Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Primary);
 		mpeg4Stream.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		mpeg4Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop, default(Gardalor.IpDevices.Registration.DeviceParameters)};
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo mpeg4Info = mpeg4Stream;
@@ -232,7 +232,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
 			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
 		};
-		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Main);
+		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Primary);
 		h264Stream.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		h264Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop, default(Gardalor.IpDevices.Registration.DeviceParameters)};
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo h264Info = h264Stream;
@@ -264,20 +264,20 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MetaData] = typeof(MotionDetectionSubStream); //jpeg meta
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) //h264 main
 			{
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(GModelH264Stream);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(GModelH264Stream);
 				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(GModelH264Stream);
 			} else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpeg) //mjpeg main
 			{
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(MjpegCameraStream6);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(MjpegCameraStream6);
 				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(MjpegCameraStream6);
 			} else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) {
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(Mpeg4CameraStream2);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(Mpeg4CameraStream2);
 				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(Mpeg4CameraStream2);
 			}
 			if (subParams.Length == 2) {
 				if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpeg) //mjpeg sub
 				{
-					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Sub] = typeof(MjpegCameraStream6);
+					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(MjpegCameraStream6);
 					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.SubJpeg] = typeof(MjpegCameraStream6);
 				}
 
@@ -301,7 +301,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		mjpegInfo.DeviceTypeGuid = new Guid (GModelNvsGuid);
 		mjpegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpeg;
 		mjpegInfo.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p;
-		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Main | Gardalor.IpDevices.ChannelStreamTypes.Sub | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.SubJpeg | Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MetaData);
+		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.SubJpeg | Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MetaData);
 		mjpegInfo.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		mjpegInfo.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop, Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop};
 		host.RegisterMediaStreamInfo (mjpegInfo);
@@ -310,7 +310,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4,
 			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
 		};
-		mpeg4Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Main);
+		mpeg4Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Primary);
 		mpeg4Stream.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		mpeg4Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop, default(Gardalor.IpDevices.Registration.DeviceParameters)};
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo mpeg4Info = mpeg4Stream;
@@ -320,7 +320,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
 			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
 		};
-		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Main);
+		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Primary);
 		h264Stream.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		h264Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop, default(Gardalor.IpDevices.Registration.DeviceParameters)};
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo h264Info = h264Stream;

@@ -138,8 +138,8 @@ public class MacroscopPlugin44: IPlugin
             streamFactory.AlarmSource = new DigitalOutputsAdapter2(conParams, null);
             streamFactory.ArchiveFragmentsProvider = new ArchiveFragmentsProvider2(conParams, null);
             streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream0] = typeof(MacroscopMediaStream);
-            streamFactory.StreamClasses[ChannelStreamTypes.Main] = typeof(MacroscopMediaStream);
-            streamFactory.StreamClasses[ChannelStreamTypes.Sub] = typeof(MacroscopMediaStream);
+            streamFactory.StreamClasses[ChannelStreamTypes.Primary] = typeof(MacroscopMediaStream);
+            streamFactory.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MacroscopMediaStream);
             streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream1] = typeof(OnvifLiveStream);
             streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream2] = typeof(KedacomArchiveStream);
 
@@ -164,9 +164,9 @@ public class MacroscopPlugin44: IPlugin
         };
         // The H.264, MJPEG and H.265 registrations declare the same set of stream types.
         mStreamRegInfo264.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.Main |
+            ChannelStreamTypes.Primary |
             ChannelStreamTypes.Aux |
-            ChannelStreamTypes.Sub |
+            ChannelStreamTypes.ExtraStream |
             ChannelStreamTypes.SubAux |
             ChannelStreamTypes.OuterCamStream0 |
             ChannelStreamTypes.OuterCamStream1 |
@@ -182,9 +182,9 @@ public class MacroscopPlugin44: IPlugin
             ConnectionType = NetworkConnectionTypes.RtspRtpSsl,
         };
         mStreamRegInfoMjpeg.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.Main |
+            ChannelStreamTypes.Primary |
             ChannelStreamTypes.Aux |
-            ChannelStreamTypes.Sub |
+            ChannelStreamTypes.ExtraStream |
             ChannelStreamTypes.SubAux |
             ChannelStreamTypes.OuterCamStream0 |
             ChannelStreamTypes.OuterCamStream1 |
@@ -200,9 +200,9 @@ public class MacroscopPlugin44: IPlugin
             ConnectionType = NetworkConnectionTypes.RtspRtpSsl,
         };
         mStreamRegInfo265.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.Main |
+            ChannelStreamTypes.Primary |
             ChannelStreamTypes.Aux |
-            ChannelStreamTypes.Sub |
+            ChannelStreamTypes.ExtraStream |
             ChannelStreamTypes.SubAux |
             ChannelStreamTypes.OuterCamStream0 |
             ChannelStreamTypes.OuterCamStream1 |

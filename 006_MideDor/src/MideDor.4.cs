@@ -64,12 +64,12 @@ public class PowertonePlugin : IPlugin {
             var service = new CameraService(conParam, subParams);
             // Every stream kind on this series is read by the same HTTP component, whatever the
             // chosen format.
-            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(HttpStreamProvider4);
+            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(HttpStreamProvider4);
             service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Third] = typeof(HttpStreamProvider4);
             // Sub and Fourth readers are set only when two stream parameter sets are passed; with
             // one set, only Main and Third get a reader.
             if (subParams.Length == 2) {
-                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Sub] = typeof(HttpStreamProvider4);
+                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(HttpStreamProvider4);
                 service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Fourth] = typeof(HttpStreamProvider4);
             };
             return (Gardalor.IpDevices.ICameraService)service;
@@ -78,15 +78,15 @@ public class PowertonePlugin : IPlugin {
         var h264Info = new MediaStream_RegInfo {DeviceTypeGuid = new Guid(PicSeriesGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.TCP};
         // This set must match the kinds given readers in GetCameraService, or a selectable stream
         // would have no component to read it.
-        h264Info.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Main | Gardalor.IpDevices.ChannelStreamTypes.Third) | Gardalor.IpDevices.ChannelStreamTypes.Sub | Gardalor.IpDevices.ChannelStreamTypes.Fourth;
+        h264Info.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.Third) | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.Fourth;
         host.RegisterMediaStreamInfo(h264Info);
         var mjpegInfo = new MediaStream_RegInfo {DeviceTypeGuid = new Guid(PicSeriesGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg, ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.TCP};
         // MJPEG and JPEG are offered only on Sub and Fourth, while H264 covers all four kinds, so
         // Main and Third can only be H264.
-        mjpegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Sub | Gardalor.IpDevices.ChannelStreamTypes.Fourth;
+        mjpegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.Fourth;
         host.RegisterMediaStreamInfo(mjpegInfo);
         var jpegInfo = new MediaStream_RegInfo {DeviceTypeGuid = new Guid(PicSeriesGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.Jpeg, ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.TCP};
-        jpegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Sub | Gardalor.IpDevices.ChannelStreamTypes.Fourth;
+        jpegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.Fourth;
         host.RegisterMediaStreamInfo(jpegInfo);
     }
     private static void RegisterPwtSeries(Gardalor.IPluginHost host) {
@@ -111,18 +111,18 @@ public class PowertonePlugin : IPlugin {
             // is left to whatever CameraService assigns by default. subParams[0] is read
             // unguarded, so an empty array throws here.
             if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
-                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(RtspStreamProvider5);
+                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(RtspStreamProvider5);
             // The Length check comes first so that subParams[1] is never read when only one stream
             // is configured.
             if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.H264)
-                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Sub] = typeof(RtspStreamProvider5);
+                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider5);
             return (Gardalor.IpDevices.ICameraService)service;
         };
         host.RegisterDevType(regInfo);
         var h264Info = new MediaStream_RegInfo {DeviceTypeGuid = new Guid(PwtSeriesGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.TCP};
         // Only H264 on Main and Sub is registered, matching the two kinds that can get an RTSP
         // reader above.
-        h264Info.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Main | Gardalor.IpDevices.ChannelStreamTypes.Sub;
+        h264Info.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream;
         // Both parameter arrays have two slots; each slot holds the default value of
         // DeviceParameters.
         h264Info.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
@@ -168,10 +168,10 @@ public class PishionPlugin : IPlugin {
             var service = new CameraService(conParam, subParams);
             // All stream kinds use the ONVIF RTSP unicast reader; Sub and Fourth are assigned only
             // when two stream parameter sets are passed.
-            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(OnvifRtspUnicastConnection);
+            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(OnvifRtspUnicastConnection);
             service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Third] = typeof(OnvifRtspUnicastConnection);
             if (subParams.Length == 2) {
-                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Sub] = typeof(OnvifRtspUnicastConnection);
+                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(OnvifRtspUnicastConnection);
                 service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Fourth] = typeof(OnvifRtspUnicastConnection);
             }
             return service;
@@ -182,10 +182,10 @@ public class PishionPlugin : IPlugin {
             StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.TCP
         };
-        h264Info.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Main
+        h264Info.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary
                                                    | Gardalor.IpDevices.ChannelStreamTypes.Third
                                                    | Gardalor.IpDevices.ChannelStreamTypes.Fourth
-                                                   | Gardalor.IpDevices.ChannelStreamTypes.Sub;
+                                                   | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream;
         h264Info.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
         h264Info.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264Info);
@@ -195,10 +195,10 @@ public class PishionPlugin : IPlugin {
             StreamFormat = Gardalor.Config.VideoStreamFormats.Jpeg,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.TCP
         };
-        jpegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Main
+        jpegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary
                                                    | Gardalor.IpDevices.ChannelStreamTypes.Third
                                                    | Gardalor.IpDevices.ChannelStreamTypes.Fourth
-                                                   | Gardalor.IpDevices.ChannelStreamTypes.Sub;
+                                                   | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream;
         jpegInfo.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
         jpegInfo.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
         host.RegisterMediaStreamInfo(jpegInfo);

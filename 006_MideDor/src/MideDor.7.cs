@@ -73,7 +73,7 @@ public class CamTechPlugin : IPlugin
             // leaves those stream types without a source, and a null array throws here.
             if (subParams.Length == 2)
             {
-                t.SubStreamTypes[ChannelStreamTypes.SubStream] = typeof(RtspStreamSource);
+                t.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamSource);
                 t.SubStreamTypes[ChannelStreamTypes.Extra] = typeof(RtspStreamSource);
             }
             return t;
@@ -97,7 +97,7 @@ public class CamTechPlugin : IPlugin
         s.DeviceTypeGuid = e.DeviceTypeGuid;
         s.StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg_zlib;
         s.ConnectionType = NetworkConnectionTypes.Multi;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Log | ChannelStreamTypes.SubStream | ChannelStreamTypes.Service | ChannelStreamTypes.Extra | ChannelStreamTypes.SubStreamApp | ChannelStreamTypes.MarkedMetaDetection | ChannelStreamTypes.MarkedMetaInfo;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Log | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Service | ChannelStreamTypes.Extra | ChannelStreamTypes.SubStreamApp | ChannelStreamTypes.MarkedMetaDetection | ChannelStreamTypes.MarkedMetaInfo;
         s.Capabilities.SupportedExtraParameters = new[]
         {
             DeviceParameters.GopSize,
@@ -114,7 +114,7 @@ public class CamTechPlugin : IPlugin
         s.DeviceTypeGuid = e.DeviceTypeGuid;
         s.StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg;
         s.ConnectionType = NetworkConnectionTypes.Multi;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Log | ChannelStreamTypes.SubStream | ChannelStreamTypes.Service | ChannelStreamTypes.Extra | ChannelStreamTypes.SubStreamApp | ChannelStreamTypes.MarkedMetaDetection | ChannelStreamTypes.MarkedMetaInfo;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Log | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Service | ChannelStreamTypes.Extra | ChannelStreamTypes.SubStreamApp | ChannelStreamTypes.MarkedMetaDetection | ChannelStreamTypes.MarkedMetaInfo;
         s.Capabilities.SupportedExtraParameters = new[]
         {
             DeviceParameters.GopSize,
@@ -131,7 +131,7 @@ public class CamTechPlugin : IPlugin
         s.DeviceTypeGuid = e.DeviceTypeGuid;
         s.StreamFormat = Gardalor.Config.VideoStreamFormats.VCIH264;
         s.ConnectionType = NetworkConnectionTypes.Multi;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Log | ChannelStreamTypes.SubStream | ChannelStreamTypes.Service | ChannelStreamTypes.Extra | ChannelStreamTypes.SubStreamApp | ChannelStreamTypes.MarkedMetaDetection | ChannelStreamTypes.MarkedMetaInfo;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Log | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Service | ChannelStreamTypes.Extra | ChannelStreamTypes.SubStreamApp | ChannelStreamTypes.MarkedMetaDetection | ChannelStreamTypes.MarkedMetaInfo;
         s.Capabilities.SupportedExtraParameters = new[]
         {
             DeviceParameters.GopSize,

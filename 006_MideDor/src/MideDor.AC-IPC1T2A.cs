@@ -80,7 +80,7 @@ public class ItCamPlugin : IPlugin {
 					// Only channels whose stream format is JpgRaw get this provider; other formats
 					// keep whatever driver CameraService chose.
 					if (subParams[0].StreamFormat == VideoStreamFormats.JpgRaw)
-						service.StreamClasses[ChannelStreamTypes.Main] = typeof(TimeoutFrameProvider);
+						service.StreamClasses[ChannelStreamTypes.Primary] = typeof(TimeoutFrameProvider);
 
 					// The length check guards the index: with a single sub-stream there is no
 					// secondary channel to configure.
@@ -102,7 +102,7 @@ public class ItCamPlugin : IPlugin {
 				ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp
 			};
 
-			streamInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Secondary;
+			streamInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary;
 
 			host.RegisterMediaStreamInfo(streamInfo1);
 

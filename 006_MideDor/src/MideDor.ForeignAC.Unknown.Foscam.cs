@@ -66,7 +66,7 @@ public class FoscamPlugin : IPlugin {
 				// The driver is chosen only for an RTSP_MPEG4 main channel; no secondary channel
 				// is handled, matching the stream registration below.
 				if (subParams[0].StreamFormat == VideoStreamFormats.RTSP_MPEG4)
-					service.StreamClasses[ChannelStreamTypes.Main] = typeof(FosCam9804wDriver);
+					service.StreamClasses[ChannelStreamTypes.Primary] = typeof(FosCam9804wDriver);
 
 				return service;
 			});
@@ -82,7 +82,7 @@ public class FoscamPlugin : IPlugin {
 			streamInfo1.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
 			// Only the main channel is declared, so subParams beyond index 0 are never read in the
 			// factory above.
-			streamInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main;
+			streamInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 			streamInfo1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 			streamInfo1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 

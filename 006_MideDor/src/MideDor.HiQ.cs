@@ -84,7 +84,7 @@ public class HiQPlugin : IPlugin {
 				// Both channels use TCAM2mjpegFixedDriver when their format is JpgRaw; the second
 				// is set only when exactly two sub-stream parameters arrive.
 				if (subParams[0].StreamFormat == VideoStreamFormats.JpgRaw)
-					service.StreamClasses[ChannelStreamTypes.Main] = typeof(TCAM2mjpegFixedDriver);
+					service.StreamClasses[ChannelStreamTypes.Primary] = typeof(TCAM2mjpegFixedDriver);
 
 				if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.JpgRaw)
 					service.StreamClasses[ChannelStreamTypes.Secondary] = typeof(TCAM2mjpegFixedDriver);
@@ -102,7 +102,7 @@ public class HiQPlugin : IPlugin {
 			streamInfo1.DeviceTypeGuid = new Guid(ModelGuid);
 			streamInfo1.StreamFormat = VideoStreamFormats.JpgRaw;
 			streamInfo1.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
-			streamInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Secondary;
+			streamInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary;
 			// The arrays hold two slots each, left at their default values.
 			streamInfo1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 			streamInfo1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];

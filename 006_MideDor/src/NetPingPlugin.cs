@@ -69,7 +69,7 @@ public class NetPingPlugin : IPlugin {
 
                 // Both the alarm input and the main channel use the same alarm substream type.
                 controlService.SubStreamTypes[ChannelStreamTypes.AlarmInput] = typeof(NetPing_AlarmSubStream);
-                controlService.SubStreamTypes[ChannelStreamTypes.Main] = typeof(NetPing_AlarmSubStream);
+                controlService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(NetPing_AlarmSubStream);
                 return controlService;
             };
 
@@ -83,7 +83,7 @@ public class NetPingPlugin : IPlugin {
 
         };
         mainStreamRegInfo.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.AlarmInput | ChannelStreamTypes.Main;
+            ChannelStreamTypes.AlarmInput | ChannelStreamTypes.Primary;
 
         host.RegisterMediaStreamInfo(mainStreamRegInfo);
     }

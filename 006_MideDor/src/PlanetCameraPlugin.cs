@@ -116,9 +116,9 @@ public class PlanetCameraPlugin : IPlugin
             // video provider type is set here. SubParams must hold at least one element or this
             // line throws.
             if (SubParams[0].StreamFormat == VideoStreamFormats.MJPEG)
-                cam.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(MjpegHttpSubStream);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegHttpSubStream);
             else if (SubParams[0].StreamFormat == VideoStreamFormats.H264 || SubParams[0].StreamFormat == VideoStreamFormats.MPEG4)
-                cam.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(AmpRtspSubStream);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(AmpRtspSubStream);
             return cam;
         };
 
@@ -127,20 +127,20 @@ public class PlanetCameraPlugin : IPlugin
         MediaStream_RegInfo streamInfo;
 
         streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Hm230DeviceTypeGuid), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Http };
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         // These two-element arrays are created and left with default entries.
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(streamInfo);
 
         streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Hm230DeviceTypeGuid), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.Udp };
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(streamInfo);
 
         streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Hm230DeviceTypeGuid), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.Udp };
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(streamInfo);
@@ -161,8 +161,8 @@ public class PlanetCameraPlugin : IPlugin
             var cam = new CameraService(ConParam, SubParams);
             cam.PtzController = new PtzController2(ConParam);
             // Main and alternative video both use the same RTSP provider type.
-            cam.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(RtspSubStream);
-            cam.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(RtspSubStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspSubStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspSubStream);
             return cam;
         };
 
@@ -171,7 +171,7 @@ public class PlanetCameraPlugin : IPlugin
         MediaStream_RegInfo streamInfo;
 
         streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Ica700DeviceTypeGuid), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp };
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(streamInfo);
@@ -191,8 +191,8 @@ public class PlanetCameraPlugin : IPlugin
                 // The device type has no discovery kit, so HM835 cameras are not found by
                 // searching. It declares the default external network port and the
                 // ExternalNetworkModuleIntegration capability.
-                cam.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(VersionedRtspSubStream);
-                cam.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(VersionedRtspSubStream);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(VersionedRtspSubStream);
+                cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(VersionedRtspSubStream);
                 // если не 4хканальная версия, делаем заглушки
                 if(SubParams.Length==2)
                 {
@@ -217,7 +217,7 @@ public class PlanetCameraPlugin : IPlugin
         // на самом деле все 4 потока будут меняться одинаково
 
         streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Hm835DeviceTypeGuid), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp };
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.AlternativeAudio;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainAudio | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AlternativeAudio;
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(streamInfo);
@@ -225,7 +225,7 @@ public class PlanetCameraPlugin : IPlugin
         // Both formats declare all four stream types, so a format change applies the same way to
         // every stream.
         streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Hm835DeviceTypeGuid), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp };
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.AlternativeAudio;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainAudio | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AlternativeAudio;
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(streamInfo);
@@ -255,7 +255,7 @@ public class PlanetCameraPlugin : IPlugin
             var cam = new CameraService(ConParam, SubParams);
             // Video is polled as single JPEG snapshots over HTTP, not streamed. That is why only
             // MJPEG over TCP is registered below.
-            cam.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(HttpJpegFrameProvider);
+            cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(HttpJpegFrameProvider);
             return cam;
         };
 
@@ -264,7 +264,7 @@ public class PlanetCameraPlugin : IPlugin
         MediaStream_RegInfo streamInfo;
 
         streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Ica110DeviceTypeGuid), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Tcp };
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         b.RegisterMediaStreamInfo(streamInfo);
     }
 }

@@ -128,7 +128,7 @@ public class SeeComPlugin : IPlugin
                                // Every SNP stream channel, main or sub, uses the same HTTP stream
                                // provider.
                                cameraSrvrProvider.StreamClasses
-                                   [ChannelStreamTypes.Main] = typeof(HttpStreamProvider4);
+                                   [ChannelStreamTypes.Primary] = typeof(HttpStreamProvider4);
 
                                cameraSrvrProvider.StreamClasses
                                    [ChannelStreamTypes.MainAudio] = typeof(HttpStreamProvider4);
@@ -138,7 +138,7 @@ public class SeeComPlugin : IPlugin
                                if (subParams.Length == 2)
                                {
                                    cameraSrvrProvider.StreamClasses
-                                       [ChannelStreamTypes.Sub] = typeof(HttpStreamProvider4);
+                                       [ChannelStreamTypes.ExtraStream] = typeof(HttpStreamProvider4);
 
                                    cameraSrvrProvider.StreamClasses
                                        [ChannelStreamTypes.SubAudio] = typeof(HttpStreamProvider4);
@@ -162,8 +162,8 @@ public class SeeComPlugin : IPlugin
                                   };
 
         // Only MPEG-4 offers main channels; MPEG-2 and JPEG are registered for sub channels only.
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main
-                                                            | ChannelStreamTypes.Sub
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
+                                                            | ChannelStreamTypes.ExtraStream
                                                             | ChannelStreamTypes.MainAudio
                                                             | ChannelStreamTypes.SubAudio;
 
@@ -181,7 +181,7 @@ public class SeeComPlugin : IPlugin
                                            = NetworkConnectionTypes.StandardRtspOverHttp
                                    };
 
-        mediaStreamInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Sub | ChannelStreamTypes.SubAudio;
+        mediaStreamInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubAudio;
 
         host.RegisterMediaStreamInfo(mediaStreamInfo1);
 
@@ -197,7 +197,7 @@ public class SeeComPlugin : IPlugin
                                            = NetworkConnectionTypes.StandardRtspOverHttp
                                    };
 
-        mediaStreamInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Sub | ChannelStreamTypes.SubAudio;
+        mediaStreamInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubAudio;
 
         host.RegisterMediaStreamInfo(mediaStreamInfo2);
     }
@@ -250,7 +250,7 @@ public class SeeComPlugin : IPlugin
 
             // All SNC channels use the PSIA MPEG-4 stream class.
             cameraSrvrProvider.StreamClasses
-                [ChannelStreamTypes.Main] = typeof(PsiaMpeg4Stream2);
+                [ChannelStreamTypes.Primary] = typeof(PsiaMpeg4Stream2);
 
             cameraSrvrProvider.StreamClasses
                 [ChannelStreamTypes.MainAudio] = typeof(PsiaMpeg4Stream2);
@@ -258,7 +258,7 @@ public class SeeComPlugin : IPlugin
             if (subParams.Length == 2)
             {
                 cameraSrvrProvider.StreamClasses
-                    [ChannelStreamTypes.Sub] = typeof(PsiaMpeg4Stream2);
+                    [ChannelStreamTypes.ExtraStream] = typeof(PsiaMpeg4Stream2);
 
                 cameraSrvrProvider.StreamClasses
                     [ChannelStreamTypes.SubAudio] = typeof(PsiaMpeg4Stream2);
@@ -283,8 +283,8 @@ public class SeeComPlugin : IPlugin
                                   };
 
         // SNC registers only MPEG-4, covering main and sub channels with their audio.
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main
-                                                            | ChannelStreamTypes.Sub
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
+                                                            | ChannelStreamTypes.ExtraStream
                                                             | ChannelStreamTypes.MainAudio
                                                             | ChannelStreamTypes.SubAudio;
 

@@ -149,7 +149,7 @@ public class Plugin : Gardalor.IPlugin
                     = typeof(OptimusIP_DetectionSubStream);
                 camServ.StreamClasses[ChannelStreamTypes.Extra2]
                     = typeof(OptimusIP_DetectionSubStream);
-                camServ.StreamClasses[ChannelStreamTypes.Main]
+                camServ.StreamClasses[ChannelStreamTypes.Primary]
                     = typeof(RtspAudioStream);
                 camServ.StreamClasses[ChannelStreamTypes.MainData]
                     = typeof(RtspAudioStream);
@@ -161,7 +161,7 @@ public class Plugin : Gardalor.IPlugin
                 // advertises them.
                 if (subParams.Length == 2)
                 {
-                    camServ.StreamClasses[ChannelStreamTypes.Extra1]
+                    camServ.StreamClasses[ChannelStreamTypes.ExtraStream]
                         = typeof(RtspAudioStream);
                     camServ.StreamClasses[ChannelStreamTypes.Extra1Data]
                         = typeof(RtspAudioStream);
@@ -183,9 +183,9 @@ public class Plugin : Gardalor.IPlugin
                 };
 
             mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
-            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main |
+            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
                                                                    ChannelStreamTypes.MainData |
-                                                                   ChannelStreamTypes.Extra1 |
+                                                                   ChannelStreamTypes.ExtraStream |
                                                                    ChannelStreamTypes.Extra1Data |
                                                                    ChannelStreamTypes.Extra2 |
                                                                    ChannelStreamTypes.Extra3 |
@@ -203,9 +203,9 @@ public class Plugin : Gardalor.IPlugin
                 };
 
             mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
-            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main |
+            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
                                                                    ChannelStreamTypes.MainData |
-                                                                   ChannelStreamTypes.Extra1 |
+                                                                   ChannelStreamTypes.ExtraStream |
                                                                    ChannelStreamTypes.Extra1Data |
                                                                    ChannelStreamTypes.Extra2 |
                                                                    ChannelStreamTypes.Extra3 |
@@ -250,14 +250,14 @@ public class Plugin : Gardalor.IPlugin
                 // which matches their absence from SupportedStreamTypes below.
                 camServ.StreamClasses[ChannelStreamTypes.Extra2]
                     = typeof(iTech_IPe_PTZ_DetectionSubStream);
-                camServ.StreamClasses[ChannelStreamTypes.Main]
+                camServ.StreamClasses[ChannelStreamTypes.Primary]
                     = typeof(Cam854ChannelStream);
                 camServ.StreamClasses[ChannelStreamTypes.MainData]
                     = typeof(Cam854ChannelStream);
 
                 if (subParams.Length == 2)
                 {
-                    camServ.StreamClasses[ChannelStreamTypes.Extra1]
+                    camServ.StreamClasses[ChannelStreamTypes.ExtraStream]
                         = typeof(Cam854ChannelStream);
                     camServ.StreamClasses[ChannelStreamTypes.Extra1Data]
                         = typeof(Cam854ChannelStream);
@@ -279,10 +279,10 @@ public class Plugin : Gardalor.IPlugin
 
             mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             mediaStreamRegInfo.Capabilities.SupportedStreamTypes =
-                ChannelStreamTypes.Main |
+                ChannelStreamTypes.Primary |
                 ChannelStreamTypes.MainData |
                 ChannelStreamTypes.Extra2 |
-                ChannelStreamTypes.Extra1 |
+                ChannelStreamTypes.ExtraStream |
                 ChannelStreamTypes.Extra1Data;
 
             host.RegisterMediaStreamInfo(mediaStreamRegInfo);
@@ -339,14 +339,14 @@ public class Plugin : Gardalor.IPlugin
                 camServ.StreamClasses[ChannelStreamTypes.Extra3] = typeof(NoviCAM_DetectionSubStream);
                 camServ.StreamClasses[ChannelStreamTypes.Extra2] = typeof(Caldabex_6xxx_DetectionSubStream);
 
-                camServ.StreamClasses[ChannelStreamTypes.Main] = typeof(Cam854ChannelStream);
+                camServ.StreamClasses[ChannelStreamTypes.Primary] = typeof(Cam854ChannelStream);
                 camServ.StreamClasses[ChannelStreamTypes.MainData] = typeof(Cam854ChannelStream);
                 camServ.StreamClasses[ChannelStreamTypes.Archive] = typeof(ArchiveSubStream4);
                 camServ.StreamClasses[ChannelStreamTypes.ArchiveData] = typeof(ArchiveSubStream4);
 
                 if (subParams.Length == 2)
                 {
-                    camServ.StreamClasses[ChannelStreamTypes.Extra1] = typeof(Cam854ChannelStream);
+                    camServ.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(Cam854ChannelStream);
                     camServ.StreamClasses[ChannelStreamTypes.Extra1Data] = typeof(Cam854ChannelStream);
                 }
 
@@ -365,9 +365,9 @@ public class Plugin : Gardalor.IPlugin
                 };
 
             // SupportedExtraParameters is not set here, unlike the other MJPEG registrations.
-            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main |
+            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
                                                                    ChannelStreamTypes.MainData |
-                                                                   ChannelStreamTypes.Extra1 |
+                                                                   ChannelStreamTypes.ExtraStream |
                                                                    ChannelStreamTypes.Extra1Data |
                                                                    ChannelStreamTypes.Extra2 |
                                                                    ChannelStreamTypes.Extra3 |
@@ -407,14 +407,14 @@ public class Plugin : Gardalor.IPlugin
         devTypeRegInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             var camServ = new CameraService(conParam, subParams);
-            camServ.StreamClasses[ChannelStreamTypes.Main]
+            camServ.StreamClasses[ChannelStreamTypes.Primary]
                 = typeof(OptimusRtspStreamProvider);
             camServ.StreamClasses[ChannelStreamTypes.MainData]
                 = typeof(OptimusRtspStreamProvider);
 
             if (subParams.Length == 2)
             {
-                camServ.StreamClasses[ChannelStreamTypes.Extra1]
+                camServ.StreamClasses[ChannelStreamTypes.ExtraStream]
                     = typeof(OptimusRtspStreamProvider);
                 camServ.StreamClasses[ChannelStreamTypes.Extra1Data]
                     = typeof(OptimusRtspStreamProvider);
@@ -446,9 +446,9 @@ public class Plugin : Gardalor.IPlugin
                 ConnectionType = NetworkConnectionTypes.Clients,
             };
 
-        mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main |
+        mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
                                                                ChannelStreamTypes.MainData |
-                                                               ChannelStreamTypes.Extra1 |
+                                                               ChannelStreamTypes.ExtraStream |
                                                                ChannelStreamTypes.Extra1Data;
 
         return mediaStreamRegInfo;

@@ -92,7 +92,7 @@ public class Plugin_LG : IPlugin
                     realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SoundStreamOutput] = typeof(VH_RealTimeFrameProviding_dH265);
                     realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SubSoundAndSmartProps] = typeof(AudioStreamReceiver);
                     realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Meta] = typeof(VH_RealTimeFrameProviding_dH265);
-                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Main] = typeof(VH_RealTimeFrameProviding_dH265);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Primary] = typeof(VH_RealTimeFrameProviding_dH265);
                     realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub2] = typeof(VH_RealTimeFrameProviding_dH265);
 
                     // Sound data goes to its own helper type instead of the main stream handler.
@@ -118,7 +118,7 @@ public class Plugin_LG : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.RTSP,
         };
-        mediaStream_RegInfo_H264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2 |
+        mediaStream_RegInfo_H264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2 |
                 ChannelStreamTypes.SoundStream | ChannelStreamTypes.SubSoundAndSmartProps | ChannelStreamTypes.Meta | ChannelStreamTypes.SoundStreamOutput;
         mediaStream_RegInfo_H264.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.H264Bitrate, DeviceParameters.H264Bitrate };
         mediaStream_RegInfo_H264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -130,7 +130,7 @@ public class Plugin_LG : IPlugin
             StreamFormat = VideoStreamFormats.Mjpeg,
             ConnectionType = NetworkConnectionTypes.RTSP,
         };
-        mediaStream_RegInfo_JPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2 |
+        mediaStream_RegInfo_JPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2 |
                 ChannelStreamTypes.SoundStream | ChannelStreamTypes.SubSoundAndSmartProps | ChannelStreamTypes.Meta | ChannelStreamTypes.SoundStreamOutput;
         mediaStream_RegInfo_JPEG.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.H264Bitrate, DeviceParameters.H264Bitrate };
         mediaStream_RegInfo_JPEG.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];

@@ -121,7 +121,7 @@ public class ProlinePlugin : IPlugin
     devType.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams)
     {
       CameraService cameraService = new CameraService(conParam, subParams);
-      cameraService.SubStreamTypes[ChannelStreamTypes.Main] = typeof(LiveSdpSubStream);
+      cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(LiveSdpSubStream);
       cameraService.SubStreamTypes[ChannelStreamTypes.MainSub] = typeof(LiveSdpSubStream);
 
       // The independent streams are mapped only when exactly two substream parameter sets are
@@ -144,21 +144,21 @@ public class ProlinePlugin : IPlugin
     // mjpeg or mpeg4 path.
     ms.StreamFormat = VideoStreamFormats.RTSP;
     ms.ConnectionType = NetworkConnectionTypes.PassiveTCP | NetworkConnectionTypes.SimpleTCP;
-    ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Independent | ChannelStreamTypes.MainSub | ChannelStreamTypes.IndependentSub;
+    ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Independent | ChannelStreamTypes.MainSub | ChannelStreamTypes.IndependentSub;
     pluginHost.RegisterMediaStreamInfo(ms);
 
     ms = new MediaStream_RegInfo();
     ms.DeviceTypeGuid = new Guid(ProlineModelGuid);
     ms.StreamFormat = VideoStreamFormats.RTSP_MPEG4;
     ms.ConnectionType = NetworkConnectionTypes.PassiveTCP | NetworkConnectionTypes.SimpleTCP;
-    ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Independent | ChannelStreamTypes.MainSub | ChannelStreamTypes.IndependentSub;
+    ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Independent | ChannelStreamTypes.MainSub | ChannelStreamTypes.IndependentSub;
     pluginHost.RegisterMediaStreamInfo(ms);
 
     ms = new MediaStream_RegInfo();
     ms.DeviceTypeGuid = new Guid(ProlineModelGuid);
     ms.StreamFormat = VideoStreamFormats.MPEG4;
     ms.ConnectionType = NetworkConnectionTypes.PassiveTCP | NetworkConnectionTypes.SimpleTCP;
-    ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Independent | ChannelStreamTypes.MainSub | ChannelStreamTypes.IndependentSub;
+    ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Independent | ChannelStreamTypes.MainSub | ChannelStreamTypes.IndependentSub;
     pluginHost.RegisterMediaStreamInfo(ms);
   }
   #endregion Методы

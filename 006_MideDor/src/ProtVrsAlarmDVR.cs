@@ -78,7 +78,7 @@ public class AxyCamPlugin : IPlugin
                         // Stream functions
                         cameraService.SubStreamTypes[ChannelStreamTypes.EventNotifications] = typeof(AxyCamAtnSeriesDetectionSubStream);
                         // The same stream type handles both main and secondary video.
-                        cameraService.SubStreamTypes[ChannelStreamTypes.MainVideo] = typeof(RtspAudioStream);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspAudioStream);
                         // Secondary video is set up only when exactly two sets of stream
                         // parameters are given.
                         if (subParams.Length == 2)
@@ -103,7 +103,7 @@ public class AxyCamPlugin : IPlugin
                 Capabilities =
                 {
                     SupportedStreamTypes =
-                        ChannelStreamTypes.MainVideo |
+                        ChannelStreamTypes.Primary |
                         ChannelStreamTypes.SecondaryVideo,
                 },
             };
@@ -209,10 +209,10 @@ static class ADSeriesCommon
                         };
 
                         // Stream functions
-                        cameraService.SubStreamTypes[ChannelStreamTypes.MainVideo] = typeof(RtspLiveStream2);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspLiveStream2);
                         // One RTSP stream type serves both video and sound, so each sound stream
                         // shares its URL with the matching video stream.
-                        cameraService.SubStreamTypes[ChannelStreamTypes.MainSound] = typeof(RtspLiveStream2);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspLiveStream2);
                         cameraService.SubStreamTypes[ChannelStreamTypes.EventNotifications] = typeof(AxyCamAdSeriesAlarmSubStream);
                         // The external control slot carries the talk-back sound stream.
                         cameraService.SubStreamTypes[ChannelStreamTypes.ExternalControlCommands] = typeof(BvtLiveStream);
@@ -243,7 +243,7 @@ static class ADSeriesCommon
                 Capabilities =
                 {
                     SupportedStreamTypes =
-                        ChannelStreamTypes.MainVideo |
+                        ChannelStreamTypes.Primary |
                         ChannelStreamTypes.SecondaryVideo,
                 },
             };
@@ -260,9 +260,9 @@ static class ADSeriesCommon
                 Capabilities =
                 {
                     SupportedStreamTypes =
-                        ChannelStreamTypes.MainVideo |
+                        ChannelStreamTypes.Primary |
                         ChannelStreamTypes.SecondaryVideo |
-                        ChannelStreamTypes.MainSound |
+                        ChannelStreamTypes.PrimarySecondary |
                         ChannelStreamTypes.SecondarySound |
                         ChannelStreamTypes.ExternalControlCommands |
                         ChannelStreamTypes.EventNotifications,
@@ -281,9 +281,9 @@ static class ADSeriesCommon
                 Capabilities =
                 {
                     SupportedStreamTypes =
-                        ChannelStreamTypes.MainVideo |
+                        ChannelStreamTypes.Primary |
                         ChannelStreamTypes.SecondaryVideo |
-                        ChannelStreamTypes.MainSound |
+                        ChannelStreamTypes.PrimarySecondary |
                         ChannelStreamTypes.SecondarySound |
                         ChannelStreamTypes.ExternalControlCommands |
                         ChannelStreamTypes.EventNotifications,

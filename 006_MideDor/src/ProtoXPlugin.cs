@@ -124,7 +124,7 @@ public class ProtoXPlugin : IPlugin
             // Detection is always mapped, while the independent pair is mapped only when two
             // substream parameter sets arrive.
             cameraService.SubStreamTypes[ChannelStreamTypes.Detection] = typeof(Caldabex_6xxx_DetectionSubStream);
-            cameraService.SubStreamTypes[ChannelStreamTypes.Main] = typeof(ProtoXRtspSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(ProtoXRtspSubStream);
             cameraService.SubStreamTypes[ChannelStreamTypes.MainSub] = typeof(ProtoXRtspSubStream);
 
             // With one parameter set, only the main and main-sub streams are available; any other
@@ -148,7 +148,7 @@ public class ProtoXPlugin : IPlugin
         ms.ConnectionType = NetworkConnectionTypes.PassiveTCP | NetworkConnectionTypes.SimpleTCP;
         // Detection must be listed here as well as in the capabilities, to match the
         // HasDetectionSubStream flag.
-        ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Independent | ChannelStreamTypes.MainSub | ChannelStreamTypes.IndependentSub | ChannelStreamTypes.Detection;
+        ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Independent | ChannelStreamTypes.MainSub | ChannelStreamTypes.IndependentSub | ChannelStreamTypes.Detection;
         pluginHost.RegisterMediaStreamInfo(ms);
     }
     #endregion Методы

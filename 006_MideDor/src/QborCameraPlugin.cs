@@ -122,12 +122,12 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			// before any mapping is done.
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 			{
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(H264StreamProvider3);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(H264StreamProvider3);
 				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(H264StreamProvider3);
 			}
 			else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 			{
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(MjpegStreamProvider10);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegStreamProvider10);
 				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(MjpegStreamProvider10);
 			}
 
@@ -168,7 +168,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 		};
 		// This flag set should match the keys filled in by GetCameraService. A type listed here
 		// but never mapped there has no reader.
-		l_MSInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record ;
+		l_MSInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record ;
 
         l_MSInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         l_MSInfoH264.Capabilities.SupportedExtraParameters[0] = DeviceParameters.FlipH;
@@ -183,7 +183,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record ;
+		l_MSInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record ;
 
         l_MSInfoMJPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         l_MSInfoMJPEG.Capabilities.SupportedExtraParameters[0] = DeviceParameters.FlipH;
@@ -233,17 +233,17 @@ public class QborCameraPlugin : Gardalor.IPlugin
 
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 			{
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(H264StreamProvider3);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(H264StreamProvider3);
 				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(H264StreamProvider3);
 			}
 			else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 			{
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(MjpegStreamProvider10);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegStreamProvider10);
 				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(MjpegStreamProvider10);
 			}
 			else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
 			{
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(Mpeg4StreamProvider5);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(Mpeg4StreamProvider5);
 				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(Mpeg4StreamProvider5);
 			}
 
@@ -280,7 +280,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
+		l_MSInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
 
         l_MSInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         l_MSInfoH264.Capabilities.SupportedExtraParameters[0] = DeviceParameters.FlipH;
@@ -296,7 +296,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
+		l_MSInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
 
         l_MSInfoMJPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         l_MSInfoMJPEG.Capabilities.SupportedExtraParameters[0] = DeviceParameters.FlipH;
@@ -311,7 +311,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoJMPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
+		l_MSInfoJMPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
 
         l_MSInfoJMPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         l_MSInfoJMPEG.Capabilities.SupportedExtraParameters[0] = DeviceParameters.FlipH;
@@ -356,17 +356,17 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			// reader versions for the same formats.
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 			{
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(E5H264StreamProvider);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(E5H264StreamProvider);
 				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(E5H264StreamProvider);
 			}
 			else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
 			{
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(Mpeg4StreamProvider3);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(Mpeg4StreamProvider3);
 				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(Mpeg4StreamProvider3);
 			}
 			else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 			{
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(MjpegStreamProvider3);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegStreamProvider3);
 				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(MjpegStreamProvider3);
 			}
 
@@ -401,7 +401,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
+		l_MSInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
 
         host.RegisterMediaStreamInfo( l_MSInfoH264 );
 
@@ -413,7 +413,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
+		l_MSInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
 
         host.RegisterMediaStreamInfo( l_MSInfoMJPEG );
 
@@ -424,7 +424,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoJMPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
+		l_MSInfoJMPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
 
         host.RegisterMediaStreamInfo( l_MSInfoJMPEG );
 	}

@@ -72,15 +72,15 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 			CameraService customChannelStreamService = new CameraService(conParam, subParams);
 			if (subParams[0].StreamFormat == VideoStreamFormats.H265)
 			{
-				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(LiveStreamProvider);
+				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(LiveStreamProvider);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(AltReadFileStreamProvider);
+				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(AltReadFileStreamProvider);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
 			{
-				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
+				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
 			}
 			// The sub stream is optional, and its provider is chosen only when a second entry is
 			// present.
@@ -88,15 +88,15 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.H265)
 				{
-					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.SubStream] = typeof(LiveStreamProvider);
+					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(LiveStreamProvider);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.SubStream] = typeof(AltReadFileStreamProvider);
+					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(AltReadFileStreamProvider);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.Mpeg4)
 				{
-					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.SubStream] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
+					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
 				}
 			}
 			return customChannelStreamService;
@@ -108,7 +108,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 		mediaStream_RegInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 		mediaStream_RegInfo.StreamFormat = VideoStreamFormats.H265;
 		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.RTSP_UDP;
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.SubStream;
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStream_RegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(mediaStream_RegInfo);
@@ -116,7 +116,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 		mediaStream_RegInfo2.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 		mediaStream_RegInfo2.StreamFormat = VideoStreamFormats.MJPEG;
 		mediaStream_RegInfo2.ConnectionType = NetworkConnectionTypes.RTSP_UDP;
-		mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.SubStream;
+		mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		mediaStream_RegInfo2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStream_RegInfo2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(mediaStream_RegInfo2);
@@ -124,7 +124,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 		mediaStream_RegInfo3.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 		mediaStream_RegInfo3.StreamFormat = VideoStreamFormats.Mpeg4;
 		mediaStream_RegInfo3.ConnectionType = NetworkConnectionTypes.RTSP_UDP;
-		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.SubStream;
+		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		mediaStream_RegInfo3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStream_RegInfo3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(mediaStream_RegInfo3);

@@ -124,12 +124,12 @@ private void Register_H_J_SPC6_New(Gardalor.IPluginHost host)
             // indexing throws.
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(CameraStreamSource2);
+                proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamSource2);
                 proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(CameraStreamSource2);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(SimpleIpCameraStream);
+                proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(SimpleIpCameraStream);
                 proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(SimpleIpCameraStream);
             }
 
@@ -156,7 +156,7 @@ private void Register_H_J_SPC6_New(Gardalor.IPluginHost host)
     regInfoH264.DeviceTypeGuid = new Guid(SpcNewDevTypeGuid);
     regInfoH264.StreamFormat = VideoStreamFormats.H264;
     regInfoH264.ConnectionType = NetworkConnectionTypes.Undefined;
-    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.SubSanta;
+    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta;
 
     // Both parameter arrays have two slots and start with every element at its default value.
     regInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -168,7 +168,7 @@ private void Register_H_J_SPC6_New(Gardalor.IPluginHost host)
     regInfoMpeg4.DeviceTypeGuid = new Guid(SpcNewDevTypeGuid);
     regInfoMpeg4.StreamFormat = VideoStreamFormats.MPEG4;
     regInfoMpeg4.ConnectionType = NetworkConnectionTypes.Undefined;
-    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.SubSanta;
+    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta;
 
     regInfoMpeg4.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
     regInfoMpeg4.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -194,12 +194,12 @@ private void Register_H_J_SPC6_V06(Gardalor.IPluginHost host)
 
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(RtspFrameProviderVariant);
+                proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspFrameProviderVariant);
                 proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(RtspFrameProviderVariant);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(RtspFrameProvider4);
+                proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider4);
                 proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(RtspFrameProvider4);
             }
 
@@ -239,7 +239,7 @@ private void Register_H_J_SPC6_V06(Gardalor.IPluginHost host)
     regInfoH264.StreamFormat = VideoStreamFormats.H264;
     // Streams for this model are registered as RTSP, while the older models register Undefined.
     regInfoH264.ConnectionType = NetworkConnectionTypes.RTSP;
-    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.SubSanta |
+    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta |
                                                     ChannelStreamTypes.SecondaryStream |
                                                     ChannelStreamTypes.SecondaryStreamStub;
 
@@ -252,7 +252,7 @@ private void Register_H_J_SPC6_V06(Gardalor.IPluginHost host)
     regInfoMpeg4.DeviceTypeGuid = new Guid(SpcV06DevTypeGuid);
     regInfoMpeg4.StreamFormat = VideoStreamFormats.MPEG4;
     regInfoMpeg4.ConnectionType = NetworkConnectionTypes.RTSP;
-    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.SubSanta |
+    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta |
                                                     ChannelStreamTypes.SecondaryStream |
                                                     ChannelStreamTypes.SecondaryStreamStub;
 
@@ -285,7 +285,7 @@ private void Register_H_J_SPC200HD(Gardalor.IPluginHost host)
         {
             var proxy = new CameraService(conParam, subParams);
 
-            proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(PortAwareStreamProvider);
+            proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(PortAwareStreamProvider);
             proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(PortAwareStreamProvider);
 
             // Exactly two sub-parameters enable the secondary streams; with one, only Main and
@@ -305,7 +305,7 @@ private void Register_H_J_SPC200HD(Gardalor.IPluginHost host)
     regInfoH264.DeviceTypeGuid = new Guid(SpcHd200aDevTypeGuid);
     regInfoH264.StreamFormat = VideoStreamFormats.H264;
     regInfoH264.ConnectionType = NetworkConnectionTypes.RTSP;
-    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.SubSanta |
+    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta |
                                                     ChannelStreamTypes.SecondaryStream |
                                                     ChannelStreamTypes.SecondaryStreamStub;
 
@@ -315,7 +315,7 @@ private void Register_H_J_SPC200HD(Gardalor.IPluginHost host)
     regInfoMpeg4.DeviceTypeGuid = new Guid(SpcHd200aDevTypeGuid);
     regInfoMpeg4.StreamFormat = VideoStreamFormats.MPEG4;
     regInfoMpeg4.ConnectionType = NetworkConnectionTypes.RTSP;
-    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.SubSanta |
+    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta |
                                                     ChannelStreamTypes.SecondaryStream |
                                                     ChannelStreamTypes.SecondaryStreamStub;
 
@@ -326,7 +326,7 @@ private void Register_H_J_SPC200HD(Gardalor.IPluginHost host)
     regInfoJpeg.DeviceTypeGuid = new Guid(SpcHd200aDevTypeGuid);
     regInfoJpeg.StreamFormat = VideoStreamFormats.Jpeg;
     regInfoJpeg.ConnectionType = NetworkConnectionTypes.RTSP;
-    regInfoJpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.SubSanta |
+    regInfoJpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta |
                                                     ChannelStreamTypes.SecondaryStream |
                                                     ChannelStreamTypes.SecondaryStreamStub;
 
@@ -351,11 +351,11 @@ private void Register_H_J_SPC6(Gardalor.IPluginHost host)
 				// registered below.
 				if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 				{
-					proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(MjpegStream3);
+					proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegStream3);
 				}
 				else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
 				{
-					proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(H264Stream2);
+					proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(H264Stream2);
 				}
 
 				return proxy;
@@ -379,7 +379,7 @@ private void Register_H_J_SPC6(Gardalor.IPluginHost host)
 	regInfoH264.DeviceTypeGuid = new Guid(H_J_SPC6_STR);
 	regInfoH264.StreamFormat = VideoStreamFormats.H264;
 	regInfoH264.ConnectionType = NetworkConnectionTypes.Undefined;
-    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main;
+    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 
 	regInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 	regInfoH264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -390,7 +390,7 @@ private void Register_H_J_SPC6(Gardalor.IPluginHost host)
 	regInfoMpeg4.DeviceTypeGuid = new Guid(H_J_SPC6_STR);
 	regInfoMpeg4.StreamFormat = VideoStreamFormats.MPEG4;
 	regInfoMpeg4.ConnectionType = NetworkConnectionTypes.Undefined;
-    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main;
+    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 
 	regInfoMpeg4.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 	regInfoMpeg4.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -422,7 +422,7 @@ private void Register_H_J_SPC2_HD(Gardalor.IPluginHost host)
 				// types.
 				if (subParams[0].StreamFormat != VideoStreamFormats.H264)
 				{
-					proxy.StreamClasses[ChannelStreamTypes.Main] = typeof(FrameStreamProvider2);
+					proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(FrameStreamProvider2);
 					proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(FrameStreamProvider2);
 				}
 
@@ -452,7 +452,7 @@ private void Register_H_J_SPC2_HD(Gardalor.IPluginHost host)
 	regInfoMpeg4.DeviceTypeGuid = new Guid(SpcHdDevTypeGuid);
 	regInfoMpeg4.StreamFormat = VideoStreamFormats.MPEG4;
 	regInfoMpeg4.ConnectionType = NetworkConnectionTypes.HTTP;
-	regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.SubSanta | ChannelStreamTypes.SecondaryStream | ChannelStreamTypes.SecondaryStreamStub | ChannelStreamTypes.DeviceAnalog;
+	regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta | ChannelStreamTypes.SecondaryStream | ChannelStreamTypes.SecondaryStreamStub | ChannelStreamTypes.DeviceAnalog;
 
 	host.RegisterMediaStreamInfo(regInfoMpeg4);
 
@@ -460,7 +460,7 @@ private void Register_H_J_SPC2_HD(Gardalor.IPluginHost host)
 	regInfoJpeg.DeviceTypeGuid = new Guid(SpcHdDevTypeGuid);
 	regInfoJpeg.StreamFormat = VideoStreamFormats.Jpeg;
 	regInfoJpeg.ConnectionType = NetworkConnectionTypes.HTTP;
-	regInfoJpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.SubSanta | ChannelStreamTypes.SecondaryStream | ChannelStreamTypes.SecondaryStreamStub;
+	regInfoJpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta | ChannelStreamTypes.SecondaryStream | ChannelStreamTypes.SecondaryStreamStub;
 
 	host.RegisterMediaStreamInfo(regInfoJpeg);
 }

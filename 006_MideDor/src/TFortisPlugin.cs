@@ -104,7 +104,7 @@ class DeviceRegistrar
                 // A new provider per call. Main video always maps to LiveFrameSubStream, whatever
                 // the model.
                 CameraServiceProvider sc = new CameraServiceProvider(conParam, subParams);
-                sc.SubStreamTypes[ChannelStreamTypes.MainVideo] = typeof(LiveFrameSubStream);
+                sc.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(LiveFrameSubStream);
                 sc.SubStreamTypes[ChannelStreamTypes.ExtraParametersInterface] = typeof(TAlarmSubStream);
                 
                 return sc;
@@ -120,7 +120,7 @@ class DeviceRegistrar
             NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp,
             new MediaStream_Capabilities()
             { 
-                SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.ExtraParametersInterface
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraParametersInterface
             });
     }
 }

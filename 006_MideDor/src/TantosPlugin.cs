@@ -204,7 +204,7 @@ public class TantosPlugin : IPlugin
 											if (subParams.Length == 2)
 											{
 												camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(BrickcomMediaPlayerStream);
-												camera.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(BrickcomMediaPlayerStream);
+												camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(BrickcomMediaPlayerStream);
 		     									
 											}
 		                     		return camera;
@@ -218,14 +218,14 @@ public class TantosPlugin : IPlugin
 		                               		DeviceTypeGuid = new Guid(CxModelGuid),
 		                               		StreamFormat = VideoStreamFormats.Mpeg4,
 		                               		ConnectionType = NetworkConnectionTypes.HttpTransport,
-		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Volume | ChannelStreamTypes.AlarmInput}
+		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Volume | ChannelStreamTypes.AlarmInput}
 		                               	});
 		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                               	{
 		                               		DeviceTypeGuid = new Guid(CxModelGuid),
 		                               		StreamFormat = VideoStreamFormats.H264,
 		                               		ConnectionType = NetworkConnectionTypes.HttpTransport,
-		                               		Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Volume | ChannelStreamTypes.Alarm | ChannelStreamTypes.AlarmInput },
+		                               		Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Volume | ChannelStreamTypes.Alarm | ChannelStreamTypes.AlarmInput },
 
 		                               	});
 		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
@@ -233,7 +233,7 @@ public class TantosPlugin : IPlugin
 											DeviceTypeGuid = new Guid(CxModelGuid),
 											StreamFormat = VideoStreamFormats.MJpeg,
 											ConnectionType = NetworkConnectionTypes.HttpTransport,
-											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Volume | ChannelStreamTypes.AlarmInput}
+											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Volume | ChannelStreamTypes.AlarmInput}
 										});
 	}
 	
@@ -282,7 +282,7 @@ public class TantosPlugin : IPlugin
 		     								if (subParams.Length == 2)
 		     								{
 		     									camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
-		     									camera.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(SecondarySubStream2);
+		     									camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SecondarySubStream2);
 		     								}
 		                     		return camera;
 		                     	};
@@ -294,7 +294,7 @@ public class TantosPlugin : IPlugin
 		                               		ConnectionType = NetworkConnectionTypes.TcpTransport,
 		                               		Capabilities =
 		                               			{
-		                               				SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.AlarmInput | ChannelStreamTypes.Volume,
+		                               				SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AlarmInput | ChannelStreamTypes.Volume,
 		                               				SupportedExtraParameters = new DeviceParameters[2],
 		                               				SupportedDeviceParameters = new DeviceParameters[2]
 		                               			}
@@ -360,7 +360,7 @@ public class TantosPlugin : IPlugin
 		                     		if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.MJpeg)
 		                     		{
 		     									camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(BrickcomSecondStreamProvider);
-		     									camera.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(BrickcomSecondStreamProvider);
+		     									camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(BrickcomSecondStreamProvider);
 		                     		}
 		                     		return camera;
 		                     	};
@@ -389,7 +389,7 @@ public class TantosPlugin : IPlugin
 		                               		DeviceTypeGuid = new Guid(PtzModelGuid),
 		                               		StreamFormat = VideoStreamFormats.MJpeg,
 		                               		ConnectionType = NetworkConnectionTypes.TcpTransport,												
-											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Volume}
+											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.AudioSub | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Volume}
 		                               	});
 	}
 	
@@ -485,7 +485,7 @@ public class TantosPlugin : IPlugin
 		                     		if (subParams.Length == 2)
 		                     		{
 		                     			camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
-		                     			camera.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(SecondarySubStream2);
+		                     			camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SecondarySubStream2);
 		                     		}
 		                     		return camera;
 		                     	};
@@ -498,7 +498,7 @@ public class TantosPlugin : IPlugin
 		                                                     		ConnectionType = NetworkConnectionTypes.TcpTransport,
 																	Capabilities =
 																		{
-																			SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.AlarmInput,
+																			SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AlarmInput,
 																			SupportedExtraParameters = new DeviceParameters[2],
 																			SupportedDeviceParameters = new DeviceParameters[2]
 																		}
@@ -539,7 +539,7 @@ public class TantosPlugin : IPlugin
 			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(TantosRealTimeStream);
 			camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(TantosRealTimeStream);
 			camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(TantosRealTimeStream);
-			camera.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(TantosRealTimeStream);
+			camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(TantosRealTimeStream);
 			camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(TantosBeDeVnDnAlarmSubStream);
 			return camera;
 		};
@@ -554,7 +554,7 @@ public class TantosPlugin : IPlugin
 			NetworkConnectionTypes.UdpTransport,
 			new MediaStream_Capabilities
 				{
-					SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Alarm
+					SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Alarm
 				});
 	}		
 	#endregion

@@ -104,15 +104,15 @@ public class TecSecPlugin : IPlugin
 
             sc.SubStreamTypes[ChannelStreamTypes.ExtraParametersInterface] = typeof(Dynacolor_IO_SubStream);
             sc.SubStreamTypes[ChannelStreamTypes.SoundOutput] = typeof(GenericSubStream);
-            sc.SubStreamTypes[ChannelStreamTypes.MainVideo] = typeof(GenericSubStream);
+            sc.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(GenericSubStream);
             sc.SubStreamTypes[ChannelStreamTypes.Sound] = typeof(GenericSubStream);
             
             // Alternative video and sound are mapped only when exactly two parameter sets arrive.
             // Two sets map six stream types, while one set (or three) maps four.
             if (subParams.Length == 2)
             {
-                sc.SubStreamTypes[ChannelStreamTypes.AlternativeVideo] = typeof(GenericSubStream);
-                sc.SubStreamTypes[ChannelStreamTypes.AlternativeSound] = typeof(GenericSubStream);
+                sc.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(GenericSubStream);
+                sc.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(GenericSubStream);
             }
             
             return sc; 
@@ -131,10 +131,10 @@ public class TecSecPlugin : IPlugin
             Capabilities = 
             {
                 SupportedStreamTypes =
-                      ChannelStreamTypes.MainVideo
-                    | ChannelStreamTypes.AlternativeVideo
+                      ChannelStreamTypes.Primary
+                    | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.AlternativeSound
+                    | ChannelStreamTypes.ExtraArchiveStream
                     | ChannelStreamTypes.SoundOutput
                     | ChannelStreamTypes.ExtraParametersInterface,
 
@@ -152,10 +152,10 @@ public class TecSecPlugin : IPlugin
             Capabilities =
             {
                 SupportedStreamTypes = 
-                      ChannelStreamTypes.MainVideo
-                    | ChannelStreamTypes.AlternativeVideo
+                      ChannelStreamTypes.Primary
+                    | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.AlternativeSound
+                    | ChannelStreamTypes.ExtraArchiveStream
                     | ChannelStreamTypes.SoundOutput
                     | ChannelStreamTypes.ExtraParametersInterface,
 

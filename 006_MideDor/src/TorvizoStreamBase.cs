@@ -509,10 +509,10 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 		switch ((KmrnPayloadType)int.Parse(Encoding.UTF8.GetString(b.Buffer, b.BeginOffset, 3)))
 		{
 		case KmrnPayloadType.MainVideo:
-			this.ProcessVideoChunk(b, ChannelStreamTypes.MainVideo);
+			this.ProcessVideoChunk(b, ChannelStreamTypes.Primary);
 			break;
 		case KmrnPayloadType.AlternativeVideo:
-			this.ProcessVideoChunk(b, ChannelStreamTypes.AlternativeVideo);
+			this.ProcessVideoChunk(b, ChannelStreamTypes.ExtraStream);
 			break;
 		case KmrnPayloadType.Audio:
 			this.ProcessAudioChunk(b);
@@ -537,12 +537,12 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 		int num2 = num - b.BeginOffset;
 		b.BeginOffset = num;
 		b.Length -= num2;
-		if (c == ChannelStreamTypes.MainVideo)
+		if (c == ChannelStreamTypes.Primary)
 		{
 			this.mainVideoSource._BRlI5dtpZS0Ezdab7msWVDdxtQb(b, true, this.nalUnitValidator);
 			return;
 		}
-		if (c == ChannelStreamTypes.AlternativeVideo)
+		if (c == ChannelStreamTypes.ExtraStream)
 		{
 			this.altVideoSource._BRlI5dtpZS0Ezdab7msWVDdxtQb(b, true, this.nalUnitValidator);
 		}
@@ -550,12 +550,12 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 
 	protected virtual void OnMainVideoFrame(RawVideoFrame b)
 	{
-		base._drJpNOPQyE5ztEsb6vXd5z9w8MQ(ChannelStreamTypes.MainVideo, b);
+		base._drJpNOPQyE5ztEsb6vXd5z9w8MQ(ChannelStreamTypes.Primary, b);
 	}
 
 	protected virtual void OnAltVideoFrame(RawVideoFrame b)
 	{
-		base._drJpNOPQyE5ztEsb6vXd5z9w8MQ(ChannelStreamTypes.AlternativeVideo, b);
+		base._drJpNOPQyE5ztEsb6vXd5z9w8MQ(ChannelStreamTypes.ExtraStream, b);
 	}
 
 	private void ProcessAudioChunk(ByteDataChunk b)
@@ -581,10 +581,10 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 
 	private void OnSoundFrame(RawSoundFrame b)
 	{
-		base._hJeKqP3JEJbW52vbeC6O7T2ch50(ChannelStreamTypes.MainSound, b);
+		base._hJeKqP3JEJbW52vbeC6O7T2ch50(ChannelStreamTypes.PrimarySecondary, b);
 		if (this.hasAltStream)
 		{
-			base._hJeKqP3JEJbW52vbeC6O7T2ch50(ChannelStreamTypes.AlternativeSound, b);
+			base._hJeKqP3JEJbW52vbeC6O7T2ch50(ChannelStreamTypes.ExtraArchiveStream, b);
 		}
 	}
 }

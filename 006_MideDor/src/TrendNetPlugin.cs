@@ -114,7 +114,7 @@ public class TrendNetPlugin : IPlugin
             // given. Any other count leaves only the main-stream entries.
             if (subParams.Length == 2)
             {
-                cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(HttpMjpegFrameProvider);
+                cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(HttpMjpegFrameProvider);
                 cam.StreamClasses[ChannelStreamTypes.JpegShotSubStream] = typeof(HttpAudioFrameProvider);
             }
             return cam;
@@ -131,7 +131,7 @@ public class TrendNetPlugin : IPlugin
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
-                                                             ChannelStreamTypes.SubStream |
+                                                             ChannelStreamTypes.ExtraStream |
                                                              ChannelStreamTypes.JpegShot |
                                                              ChannelStreamTypes.JpegShotSubStream
                                   }
@@ -190,11 +190,11 @@ public class TrendNetPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(MjpegCameraStream4);
+                    cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegCameraStream4);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(Mpeg4CameraStream4);
+                    cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(Mpeg4CameraStream4);
                 }
             }
             return cam;
@@ -225,7 +225,7 @@ public class TrendNetPlugin : IPlugin
             Capabilities =
                 {
                     SupportedStreamTypes = ChannelStreamTypes.MainStream |
-                                           ChannelStreamTypes.SubStream |
+                                           ChannelStreamTypes.ExtraStream |
                                            ChannelStreamTypes.JpegShot,
                     SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
                     SupportedDeviceParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode }
@@ -241,7 +241,7 @@ public class TrendNetPlugin : IPlugin
             Capabilities =
                 {
                     SupportedStreamTypes = ChannelStreamTypes.MainStream |
-                                           ChannelStreamTypes.SubStream |
+                                           ChannelStreamTypes.ExtraStream |
                                            ChannelStreamTypes.JpegShot,
                     SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
                     SupportedDeviceParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode }
@@ -296,11 +296,11 @@ public class TrendNetPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(MjpegCameraStream);
+                    cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegCameraStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(AcvsCameraStream);
+                    cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(AcvsCameraStream);
                 }
             }
             return cam;
@@ -331,7 +331,7 @@ public class TrendNetPlugin : IPlugin
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
-                                                             ChannelStreamTypes.SubStream |
+                                                             ChannelStreamTypes.ExtraStream |
                                                              ChannelStreamTypes.JpegShot |
                                                              ChannelStreamTypes.JpegShotSubStream |
                                                              ChannelStreamTypes.MJPGShot |
@@ -350,7 +350,7 @@ public class TrendNetPlugin : IPlugin
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
-                                                             ChannelStreamTypes.SubStream |
+                                                             ChannelStreamTypes.ExtraStream |
                                                              ChannelStreamTypes.JpegShot |
                                                              ChannelStreamTypes.JpegShotSubStream |
                                                              ChannelStreamTypes.MJPGShot |
@@ -534,15 +534,15 @@ public class TrendNetPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(MjpegCameraStream);
+                    cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegCameraStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(AcvsSetupStream);
+                    cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(AcvsSetupStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(H264CameraStream2);
+                    cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(H264CameraStream2);
                 }
             }
             return cam;
@@ -559,7 +559,7 @@ public class TrendNetPlugin : IPlugin
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
-                                                             ChannelStreamTypes.SubStream |
+                                                             ChannelStreamTypes.ExtraStream |
                                                              ChannelStreamTypes.JpegShot |
                                                              ChannelStreamTypes.JpegShotSubStream |
                                                              ChannelStreamTypes.MJPGShot,
@@ -577,7 +577,7 @@ public class TrendNetPlugin : IPlugin
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
-                                                             ChannelStreamTypes.SubStream |
+                                                             ChannelStreamTypes.ExtraStream |
                                                              ChannelStreamTypes.JpegShot |
                                                              ChannelStreamTypes.JpegShotSubStream |
                                                              ChannelStreamTypes.MJPGShot,
@@ -597,7 +597,7 @@ public class TrendNetPlugin : IPlugin
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
-                                                             ChannelStreamTypes.SubStream |
+                                                             ChannelStreamTypes.ExtraStream |
                                                              ChannelStreamTypes.JpegShot |
                                                              ChannelStreamTypes.JpegShotSubStream |
                                                              ChannelStreamTypes.MJPGShot,
@@ -658,15 +658,15 @@ public class TrendNetPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(MjpegCameraStream);
+                    cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegCameraStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(AcvsSetupStream);
+                    cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(AcvsSetupStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    cam.StreamClasses[ChannelStreamTypes.SubStream] = typeof(H264CameraStream2);
+                    cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(H264CameraStream2);
                 }
             }
             return cam;
@@ -681,7 +681,7 @@ public class TrendNetPlugin : IPlugin
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
-                                                             ChannelStreamTypes.SubStream |
+                                                             ChannelStreamTypes.ExtraStream |
                                                              ChannelStreamTypes.JpegShot |
                                                              ChannelStreamTypes.JpegShotSubStream |
                                                              ChannelStreamTypes.MJPGShot,
@@ -701,7 +701,7 @@ public class TrendNetPlugin : IPlugin
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
-                                                             ChannelStreamTypes.SubStream |
+                                                             ChannelStreamTypes.ExtraStream |
                                                              ChannelStreamTypes.JpegShot |
                                                              ChannelStreamTypes.JpegShotSubStream |
                                                              ChannelStreamTypes.MJPGShot,

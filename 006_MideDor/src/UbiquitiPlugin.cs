@@ -65,7 +65,7 @@ public class UbiquitiPlugin : IPlugin
     devType_RegInfo.GetCameraService = (conParam, subParams) =>
     {
       CameraService cameraService = new CameraService(conParam, subParams);
-      cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof (UbiquitiStreamProvider);
+      cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof (UbiquitiStreamProvider);
       cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof (UbiquitiStreamProvider);
       // Auxiliary and NightVision get a provider only when the camera has exactly two sub-streams
       // configured.
@@ -83,7 +83,7 @@ public class UbiquitiPlugin : IPlugin
     mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.PrimaryStream;
     // One RTSP3 registration covers all four channel stream types, to match the provider mapping
     // above.
-    mediaStream_RegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Main | Gardalor.IpDevices.ChannelStreamTypes.Auxiliary | Gardalor.IpDevices.ChannelStreamTypes.Alarm | Gardalor.IpDevices.ChannelStreamTypes.NightVision;
+    mediaStream_RegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.Auxiliary | Gardalor.IpDevices.ChannelStreamTypes.Alarm | Gardalor.IpDevices.ChannelStreamTypes.NightVision;
     mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2]
     {
       DeviceParameters.PTZ,

@@ -79,7 +79,7 @@ public class ValnovanPlugin : IPlugin
 		devTypeRegInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams)
 		{
 			CameraService cameraService = new CameraService(conParam, subParams);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.Main] = typeof(ValnovanRtspStream);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(ValnovanRtspStream);
 			if (subParams.Length == 2)
 			{
 				cameraService.StreamProviderTypes[ChannelStreamTypes.Sub1] = typeof(ValnovanRtspStream);
@@ -96,14 +96,14 @@ public class ValnovanPlugin : IPlugin
 		// Capabilities is changed through this reference after construction, so it must be set
 		// before RegisterMediaStreamInfo.
 		MediaStream_RegInfo item = mediaStreamRegInfo;
-		item.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub1;
+		item.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1;
 		host.RegisterMediaStreamInfo(item);
 		MediaStream_RegInfo mediaStreamRegInfo2 = new MediaStream_RegInfo();
 		mediaStreamRegInfo2.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 		mediaStreamRegInfo2.StreamFormat = Gardalor.Config.VideoStreamFormats.MotionJPEG;
 		mediaStreamRegInfo2.ConnectionType = NetworkConnectionTypes.RTSP;
 		MediaStream_RegInfo mediaStreamRegInfo3 = mediaStreamRegInfo2;
-		mediaStreamRegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub1;
+		mediaStreamRegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo3);
 	}
 }

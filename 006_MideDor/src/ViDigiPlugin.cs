@@ -99,13 +99,13 @@ public class ViDigiPlugin : IPlugin
             // PTZ is served as a substream by VdgFrameProvider; commands themselves go through
             // _ptzControl.
             camSvc.StreamClasses[ChannelStreamTypes.PTZ] = typeof(VdgFrameProvider);
-            camSvc.StreamClasses[ChannelStreamTypes.VideoMain] = typeof(VideoFormatStreamProvider);
+            camSvc.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoFormatStreamProvider);
             camSvc.StreamClasses[ChannelStreamTypes.Sound] = typeof(AudioStreamProvider5);
             camSvc.StreamClasses[ChannelStreamTypes.Meta] = typeof(VideoFormatStreamProvider);
             
             if (subParams.Length == 2)
             {
-                camSvc.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(VideoFormatStreamProvider);
+                camSvc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VideoFormatStreamProvider);
                 camSvc.StreamClasses[ChannelStreamTypes.SoundSub] = typeof(AudioStreamProvider5);
                 // Sets the same Meta handler as before; it has no effect.
                 camSvc.StreamClasses[ChannelStreamTypes.Meta] = typeof(VideoFormatStreamProvider);
@@ -124,8 +124,8 @@ public class ViDigiPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.VideoMain
-                    | ChannelStreamTypes.VideoSub
+                SupportedStreamTypes = ChannelStreamTypes.Primary
+                    | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.Sound
                     | ChannelStreamTypes.SoundSub
                     | ChannelStreamTypes.PTZ
@@ -146,8 +146,8 @@ public class ViDigiPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.VideoMain
-                    | ChannelStreamTypes.VideoSub
+                SupportedStreamTypes = ChannelStreamTypes.Primary
+                    | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.Sound
                     | ChannelStreamTypes.SoundSub
                     | ChannelStreamTypes.PTZ
@@ -166,8 +166,8 @@ public class ViDigiPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.VideoMain
-                    | ChannelStreamTypes.VideoSub
+                SupportedStreamTypes = ChannelStreamTypes.Primary
+                    | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.Sound
                     | ChannelStreamTypes.SoundSub
                     | ChannelStreamTypes.PTZ
@@ -206,7 +206,7 @@ public class ViDigiPlugin : IPlugin
             // them out.
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                camSvc.StreamClasses[ChannelStreamTypes.VideoMain] = typeof(RtspH264Provider);
+                camSvc.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspH264Provider);
                 camSvc.StreamClasses[ChannelStreamTypes.Sound] = typeof(RtspH264Provider);
             }
             // The second stream's handler follows its own format, so main and sub may use
@@ -215,12 +215,12 @@ public class ViDigiPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    camSvc.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(RtspMjpegProvider);
+                    camSvc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspMjpegProvider);
                     camSvc.StreamClasses[ChannelStreamTypes.SoundSub] = typeof(RtspMjpegProvider);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    camSvc.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(RtspH264Provider);
+                    camSvc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspH264Provider);
                     camSvc.StreamClasses[ChannelStreamTypes.SoundSub] = typeof(RtspH264Provider);
                 }
             }
@@ -239,7 +239,7 @@ public class ViDigiPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.IPWithExternalPorts,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.VideoSub
+                SupportedStreamTypes = ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.SoundSub
                     | ChannelStreamTypes.Meta
                     | ChannelStreamTypes.AlarmInput,
@@ -256,8 +256,8 @@ public class ViDigiPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.IPWithExternalPorts,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.VideoMain
-                    | ChannelStreamTypes.VideoSub
+                SupportedStreamTypes = ChannelStreamTypes.Primary
+                    | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.Sound
                     | ChannelStreamTypes.SoundSub
                     | ChannelStreamTypes.Meta
@@ -296,12 +296,12 @@ public class ViDigiPlugin : IPlugin
             camSvc.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(Vidigi_S_AlarmInputSubStream);
             camSvc.StreamClasses[ChannelStreamTypes.PTZ] = typeof(VidigiCgiSubStreamProvider);
             // Video and sound for each stream share one RTSP provider type.
-            camSvc.StreamClasses[ChannelStreamTypes.VideoMain] = typeof(VidigiRtspStreamProvider);
+            camSvc.StreamClasses[ChannelStreamTypes.Primary] = typeof(VidigiRtspStreamProvider);
             camSvc.StreamClasses[ChannelStreamTypes.Sound] = typeof(VidigiRtspStreamProvider);
 
             if (subParams.Length == 2)
             {
-                camSvc.StreamClasses[ChannelStreamTypes.VideoSub] = typeof(VidigiRtspStreamProvider);
+                camSvc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VidigiRtspStreamProvider);
                 camSvc.StreamClasses[ChannelStreamTypes.SoundSub] = typeof(VidigiRtspStreamProvider);
             }
             return camSvc;
@@ -320,8 +320,8 @@ public class ViDigiPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.IPWithExternalPorts,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.VideoMain
-                    | ChannelStreamTypes.VideoSub
+                SupportedStreamTypes = ChannelStreamTypes.Primary
+                    | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.PTZ
                     | ChannelStreamTypes.AlarmInput
                     | ChannelStreamTypes.Sound
@@ -337,8 +337,8 @@ public class ViDigiPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.IPWithExternalPorts,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.VideoMain
-                    | ChannelStreamTypes.VideoSub
+                SupportedStreamTypes = ChannelStreamTypes.Primary
+                    | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.PTZ
                     | ChannelStreamTypes.AlarmInput
                     | ChannelStreamTypes.Sound

@@ -197,7 +197,7 @@ public class SanetronPlugin : Gardalor.IPlugin
             {
                 var service = new CameraService(conParam, subParams);
                 service.PtzControl = new PtzController5(conParam);
-                service.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(SeeComSnpRtspStream);
+                service.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(SeeComSnpRtspStream);
                 service.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.Tv] = typeof (SeeComSnpRtspStream);
                 // The two additional stream types are mapped only when exactly two sub-stream
                 // parameter sets are given. Otherwise only Main and Tv get a stream type.

@@ -79,16 +79,16 @@ namespace CameraStreaming
                         DeviceController = new GenericDeviceController(connParam),
                     };
 
-                    driver.StreamDrivers[ChannelStreamTypes.MainVideo] = typeof(GenericRtspStream);
-                    driver.StreamDrivers[ChannelStreamTypes.MainSound] = typeof(GenericRtspStream);
+                    driver.StreamDrivers[ChannelStreamTypes.Primary] = typeof(GenericRtspStream);
+                    driver.StreamDrivers[ChannelStreamTypes.PrimarySecondary] = typeof(GenericRtspStream);
                     driver.StreamDrivers[ChannelStreamTypes.SoundOutput] = typeof(GenericControlStream);
 
                     // Alternative video and sound only when exactly two sub-stream parameter sets
                     // are given.
                     if (subStreamsParams.Length == 2)
                     {
-                        driver.StreamDrivers[ChannelStreamTypes.AlternativeVideo] = typeof(GenericRtspStream);
-                        driver.StreamDrivers[ChannelStreamTypes.AlternativeSound] = typeof(GenericRtspStream);
+                        driver.StreamDrivers[ChannelStreamTypes.ExtraStream] = typeof(GenericRtspStream);
+                        driver.StreamDrivers[ChannelStreamTypes.ExtraArchiveStream] = typeof(GenericRtspStream);
                     }
 
                     return driver;
@@ -113,7 +113,7 @@ namespace CameraStreaming
 
                 StreamSettings =
                 {
-                    StreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound | ChannelStreamTypes.SoundOutput, 
+                    StreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.SoundOutput, 
                 }
             };
 
@@ -126,7 +126,7 @@ namespace CameraStreaming
 
                 StreamSettings =
                 {
-                    StreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.MainSound | ChannelStreamTypes.AlternativeSound | ChannelStreamTypes.SoundOutput,
+                    StreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.SoundOutput,
                 }
             };
 
@@ -139,7 +139,7 @@ namespace CameraStreaming
                 
                 StreamSettings =
                 {
-                    StreamTypes = ChannelStreamTypes.AlternativeVideo | ChannelStreamTypes.AlternativeSound,
+                    StreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream,
                 }
             };
             

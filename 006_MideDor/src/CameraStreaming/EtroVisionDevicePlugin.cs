@@ -128,9 +128,9 @@ namespace CameraStreaming
                     // sub-stream parameter sets are given.
                     ConfiguredStream driver = new ConfiguredStream(conParam, subParams);
 
-                    driver.StreamDrivers[ChannelStreamTypes.MainVideo] = typeof(Ev6StreamDriver);
+                    driver.StreamDrivers[ChannelStreamTypes.Primary] = typeof(Ev6StreamDriver);
                     if (subParams.Length == 2)
-                    { driver.StreamDrivers[ChannelStreamTypes.AlternativeVideo] = typeof(Ev6StreamDriver); }
+                    { driver.StreamDrivers[ChannelStreamTypes.ExtraStream] = typeof(Ev6StreamDriver); }
 
                     return driver;
                 }
@@ -152,7 +152,7 @@ namespace CameraStreaming
                 DeviceId = new Guid("E5B9A8E9-59C9-4D09-B2EA-E4A2679C40AE"),
                 StreamFormat = VideoStreamFormats.MJPEG,
                 ConnectionType = NetworkConnectionTypes.Tcp,
-                StreamSettings = { StreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo, }
+                StreamSettings = { StreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream, }
             };
 
             // All three formats share the EV6 device id and TCP, and each one covers both main and
@@ -162,7 +162,7 @@ namespace CameraStreaming
                 DeviceId = new Guid("E5B9A8E9-59C9-4D09-B2EA-E4A2679C40AE"),
                 StreamFormat = VideoStreamFormats.MPEG4,
                 ConnectionType = NetworkConnectionTypes.Tcp,
-                StreamSettings = { StreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo, }
+                StreamSettings = { StreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream, }
             };
 
             ChannelRegistration h264Channel = new ChannelRegistration()
@@ -170,7 +170,7 @@ namespace CameraStreaming
                 DeviceId = new Guid("E5B9A8E9-59C9-4D09-B2EA-E4A2679C40AE"),
                 StreamFormat = VideoStreamFormats.H264,
                 ConnectionType = NetworkConnectionTypes.Tcp,
-                StreamSettings = { StreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo, }
+                StreamSettings = { StreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream, }
             };
             /*/тип подключения*/
 
@@ -258,14 +258,14 @@ namespace CameraStreaming
                     driver.StreamDrivers[ChannelStreamTypes.Ptz] = typeof(EtroVisionControlStream);
                     
                     // Video and sound of the same sub-stream both come from the RTSP stream type.
-                    driver.StreamDrivers[ChannelStreamTypes.MainVideo] = typeof(EtroVisionRtspStream);
-                    driver.StreamDrivers[ChannelStreamTypes.MainSound] = typeof(EtroVisionRtspStream);
+                    driver.StreamDrivers[ChannelStreamTypes.Primary] = typeof(EtroVisionRtspStream);
+                    driver.StreamDrivers[ChannelStreamTypes.PrimarySecondary] = typeof(EtroVisionRtspStream);
                     // Alternative video and sound are added only when exactly two sub-stream
                     // parameter sets are given; any other count gives main only.
                     if (subParams.Length == 2)
                     {
-                        driver.StreamDrivers[ChannelStreamTypes.AlternativeVideo] = typeof(EtroVisionRtspStream);
-                        driver.StreamDrivers[ChannelStreamTypes.AlternativeSound] = typeof(EtroVisionRtspStream);
+                        driver.StreamDrivers[ChannelStreamTypes.ExtraStream] = typeof(EtroVisionRtspStream);
+                        driver.StreamDrivers[ChannelStreamTypes.ExtraArchiveStream] = typeof(EtroVisionRtspStream);
                     }
                     return driver;
                 },
@@ -288,10 +288,10 @@ namespace CameraStreaming
                 ConnectionType = NetworkConnectionTypes.Rtsp,
                 StreamSettings =
                 {
-                    StreamTypes = ChannelStreamTypes.MainVideo
-                        | ChannelStreamTypes.MainSound
-                        | ChannelStreamTypes.AlternativeVideo
-                        | ChannelStreamTypes.AlternativeSound
+                    StreamTypes = ChannelStreamTypes.Primary
+                        | ChannelStreamTypes.PrimarySecondary
+                        | ChannelStreamTypes.ExtraStream
+                        | ChannelStreamTypes.ExtraArchiveStream
                         | ChannelStreamTypes.Events
                         | ChannelStreamTypes.Ptz
                         | ChannelStreamTypes.SoundOutput,
@@ -312,10 +312,10 @@ namespace CameraStreaming
                 ConnectionType = NetworkConnectionTypes.Rtsp,
                 StreamSettings =
                 {
-                    StreamTypes = ChannelStreamTypes.MainVideo
-                        | ChannelStreamTypes.MainSound
-                        | ChannelStreamTypes.AlternativeVideo
-                        | ChannelStreamTypes.AlternativeSound
+                    StreamTypes = ChannelStreamTypes.Primary
+                        | ChannelStreamTypes.PrimarySecondary
+                        | ChannelStreamTypes.ExtraStream
+                        | ChannelStreamTypes.ExtraArchiveStream
                         | ChannelStreamTypes.Events
                         | ChannelStreamTypes.Ptz
                         | ChannelStreamTypes.SoundOutput,
@@ -335,10 +335,10 @@ namespace CameraStreaming
                 ConnectionType = NetworkConnectionTypes.Rtsp,
                 StreamSettings =
                 {
-                    StreamTypes = ChannelStreamTypes.MainVideo
-                        | ChannelStreamTypes.MainSound
-                        | ChannelStreamTypes.AlternativeVideo
-                        | ChannelStreamTypes.AlternativeSound
+                    StreamTypes = ChannelStreamTypes.Primary
+                        | ChannelStreamTypes.PrimarySecondary
+                        | ChannelStreamTypes.ExtraStream
+                        | ChannelStreamTypes.ExtraArchiveStream
                         | ChannelStreamTypes.Events
                         | ChannelStreamTypes.Ptz
                         | ChannelStreamTypes.SoundOutput,

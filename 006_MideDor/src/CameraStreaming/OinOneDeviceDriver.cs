@@ -87,8 +87,8 @@ namespace CameraStreaming
                     // serves each kind of stream.
                     parameters.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.Motion] = typeof(OinOneVideoStreamConnection);
                     parameters.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.Audio] = typeof(OinOneVideoStreamConnection);
-                    parameters.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.VideoMain] = typeof(OinOneVideoStreamConnection);
-                    parameters.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.VideoSub] = typeof(OinOneVideoStreamConnection);
+                    parameters.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(OinOneVideoStreamConnection);
+                    parameters.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(OinOneVideoStreamConnection);
                     // The switch-stream entries are added only when exactly two sub-stream
                     // parameter sets are given; with one or three, switching is not mapped.
                     if (subParams.Length == 2)
@@ -176,8 +176,8 @@ namespace CameraStreaming
                     StreamHelpers.ConfiguredStream stream = new StreamHelpers.ConfiguredStream(conParams, subParams);
                     // Only the video types are mapped for the recorder, which matches the narrower
                     // stream-type value registered for its channel below.
-                    stream.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.VideoMain] = typeof(OinOneAudioStreamConnection);
-                    stream.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.VideoSub] = typeof(OinOneAudioStreamConnection);
+                    stream.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(OinOneAudioStreamConnection);
+                    stream.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(OinOneAudioStreamConnection);
                     if (subParams.Length == 2)
                     {
                         stream.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.VideoSwitchMainStream] = typeof(OinOneAudioStreamConnection);

@@ -76,11 +76,11 @@ descriptor.CreateStream = ((ConnectionParameters conParam, SubStreamParameters[]
                 var stream = new StreamHelpers.ConfiguredStream(conParam, subParams);
                 if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                 {
-                  stream.StreamHandlers[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(StreamFormat1Handler);
+                  stream.StreamHandlers[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(StreamFormat1Handler);
                 }
                 else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                 {
-                  stream.StreamHandlers[Gardalor.IpDevices.ChannelStreamTypes.Main] = typeof(StreamFormat3Handler);
+                  stream.StreamHandlers[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(StreamFormat3Handler);
                 }
 
                 // The Sub handler is only mapped when exactly two sub-streams are given; a third
@@ -89,11 +89,11 @@ descriptor.CreateStream = ((ConnectionParameters conParam, SubStreamParameters[]
                 {
                     if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                     {
-                      stream.StreamHandlers[Gardalor.IpDevices.ChannelStreamTypes.Sub] = typeof(StreamFormat1Handler);
+                      stream.StreamHandlers[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(StreamFormat1Handler);
                     }
                     else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                     {
-                      stream.StreamHandlers[Gardalor.IpDevices.ChannelStreamTypes.Sub] = typeof(StreamFormat3Handler);
+                      stream.StreamHandlers[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(StreamFormat3Handler);
                     }
                 }
 
@@ -122,7 +122,7 @@ descriptor.OnStreamStart = ((conParams, subParams) =>
             mjpegChannel.DeviceTypeId = new Guid("D9E37DD2-C965-4DB3-B7A4-A3E45FD27BE5");
             mjpegChannel.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG;
             mjpegChannel.ConnectionType = NetworkConnectionTypes.Tcp;
-            mjpegChannel.Parameters.StreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub;
+            mjpegChannel.Parameters.StreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
             // Both channel registrations reserve two parameter slots each for Main and Sub,
             // matching the two stream types declared above.
             mjpegChannel.Parameters.PrimaryParameters = new DeviceParameters[2];
@@ -137,7 +137,7 @@ descriptor.OnStreamStart = ((conParams, subParams) =>
             h264Channel.DeviceTypeId = new Guid("D9E37DD2-C965-4DB3-B7A4-A3E45FD27BE5");
             h264Channel.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
             h264Channel.ConnectionType = NetworkConnectionTypes.Tcp;
-            h264Channel.Parameters.StreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub;
+            h264Channel.Parameters.StreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
             h264Channel.Parameters.PrimaryParameters = new DeviceParameters[2];
             h264Channel.Parameters.SecondaryParameters = new DeviceParameters[2];
             host.AddChannel(h264Channel);

@@ -338,14 +338,14 @@ namespace CameraStreaming
                     // основной поток
                     if (subParams[0].StreamFormat == VideoStreamFormats.H264)
                     {
-                        device.StreamHandlers[ChannelStreamTypes.MainVideo] =
+                        device.StreamHandlers[ChannelStreamTypes.Primary] =
                             typeof (ActiveCamRtspStream);
                         device.StreamHandlers[ChannelStreamTypes.SecondaryVideo] =
                             typeof (ActiveCamRtspStream);
                     }
                     else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
                     {
-                        device.StreamHandlers[ChannelStreamTypes.MainVideo] =
+                        device.StreamHandlers[ChannelStreamTypes.Primary] =
                             typeof (ActiveCamRtspStream);
                         device.StreamHandlers[ChannelStreamTypes.SecondaryVideo] =
                             typeof (ActiveCamRtspStream);
@@ -383,7 +383,7 @@ namespace CameraStreaming
                 ConnectionType = NetworkConnectionTypes.MacroscopSA,
                 Settings =
                 {
-                    SupportedStreams = ChannelStreamTypes.MainVideo | ChannelStreamTypes.SecondaryVideo |
+                    SupportedStreams = ChannelStreamTypes.Primary | ChannelStreamTypes.SecondaryVideo |
                                        ChannelStreamTypes.ThirdVideo | ChannelStreamTypes.FourthVideo
                 }
             });
@@ -395,7 +395,7 @@ namespace CameraStreaming
                 ConnectionType = NetworkConnectionTypes.MacroscopSA,
                 Settings =
                 {
-                    SupportedStreams = ChannelStreamTypes.MainVideo | ChannelStreamTypes.SecondaryVideo |
+                    SupportedStreams = ChannelStreamTypes.Primary | ChannelStreamTypes.SecondaryVideo |
                                        ChannelStreamTypes.ThirdVideo | ChannelStreamTypes.FourthVideo
                 }
             });
@@ -428,14 +428,14 @@ namespace CameraStreaming
                     // основной поток
                     if (subParams[0].StreamFormat == VideoStreamFormats.H264)
                     {
-                        device.StreamHandlers[ChannelStreamTypes.MainVideo] =
+                        device.StreamHandlers[ChannelStreamTypes.Primary] =
                             typeof (ActiveCamH264Stream);
                         device.StreamHandlers[ChannelStreamTypes.SecondaryVideo] =
                             typeof (ActiveCamH264Stream);
                     }
                     else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
                     {
-                        device.StreamHandlers[ChannelStreamTypes.MainVideo] =
+                        device.StreamHandlers[ChannelStreamTypes.Primary] =
                             typeof (ActiveCamMjpegStream);
                         device.StreamHandlers[ChannelStreamTypes.SecondaryVideo] =
                             typeof (ActiveCamMjpegStream);
@@ -477,7 +477,7 @@ namespace CameraStreaming
                 ConnectionType = NetworkConnectionTypes.MacroscopSA,
                 Settings =
                 {
-                    SupportedStreams = ChannelStreamTypes.MainVideo | ChannelStreamTypes.SecondaryVideo |
+                    SupportedStreams = ChannelStreamTypes.Primary | ChannelStreamTypes.SecondaryVideo |
                                        ChannelStreamTypes.ThirdVideo | ChannelStreamTypes.FourthVideo,
                     
                     PrimaryParameters = new DeviceParameters[2],
@@ -492,7 +492,7 @@ namespace CameraStreaming
                 ConnectionType = NetworkConnectionTypes.MacroscopSA,
                 Settings =
                 {
-                    SupportedStreams = ChannelStreamTypes.MainVideo | ChannelStreamTypes.SecondaryVideo |
+                    SupportedStreams = ChannelStreamTypes.Primary | ChannelStreamTypes.SecondaryVideo |
                                        ChannelStreamTypes.ThirdVideo | ChannelStreamTypes.FourthVideo,
 
                     PrimaryParameters = new DeviceParameters[2],

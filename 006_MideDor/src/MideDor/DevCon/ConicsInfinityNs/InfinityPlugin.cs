@@ -102,11 +102,11 @@ namespace MideDor.DevCon.ConicsInfinityNs
             {
                 var service = new CameraService (conParam, subParams);
                 service._bvzd9axh05C93vaAFMiEMlwksti = new ArchiveFragmentProvider10 (conParam);
-                service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.MainVideo] = typeof (ValidatingFrameStream);
+                service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.Primary] = typeof (ValidatingFrameStream);
                 service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.Archive] = typeof (ArchivePlaybackSource);
                 if (subParams.Length == 2)
                 {
-                    service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.AlternativeVideo] = typeof (ValidatingFrameStream);
+                    service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.ExtraStream] = typeof (ValidatingFrameStream);
                 }
                 return service;
             };
@@ -119,8 +119,8 @@ namespace MideDor.DevCon.ConicsInfinityNs
                 ConnectionType = NetworkConnectionTypes.Http
             };
             streamInfo.Capabilities.SupportedStreamTypes =
-                ChannelStreamTypes.MainVideo |
-                ChannelStreamTypes.AlternativeVideo |
+                ChannelStreamTypes.Primary |
+                ChannelStreamTypes.ExtraStream |
                 ChannelStreamTypes.Archive;
             host.RegisterMediaStreamInfo (streamInfo);
         }
@@ -142,12 +142,12 @@ namespace MideDor.DevCon.ConicsInfinityNs
                 var service = new CameraService (conParam, subParams);
                 service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.OutputSound] = typeof (_zsvw2nDV1tCft47587umbg00IBB);
                 service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.DetectionIO] = typeof (J2000_Dwv120_AlarmSubStream);
-                service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.MainVideo] = typeof (SecondarySubStream2);
-                service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.MainSound] = typeof (SecondarySubStream2);
+                service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.Primary] = typeof (SecondarySubStream2);
+                service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.PrimarySecondary] = typeof (SecondarySubStream2);
                 if (subParams.Length == 2)
                 {
-                    service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.AlternativeVideo] = typeof (SecondarySubStream2);
-                    service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.AlternativeSound] = typeof (SecondarySubStream2);
+                    service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.ExtraStream] = typeof (SecondarySubStream2);
+                    service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.ExtraArchiveStream] = typeof (SecondarySubStream2);
                 }
                 return service;
             };
@@ -160,10 +160,10 @@ namespace MideDor.DevCon.ConicsInfinityNs
                 ConnectionType = NetworkConnectionTypes.Http
             };
             streamInfo.Capabilities.SupportedStreamTypes =
-                ChannelStreamTypes.MainVideo |
-                ChannelStreamTypes.AlternativeVideo |
-                ChannelStreamTypes.MainSound |
-                ChannelStreamTypes.AlternativeSound |
+                ChannelStreamTypes.Primary |
+                ChannelStreamTypes.ExtraStream |
+                ChannelStreamTypes.PrimarySecondary |
+                ChannelStreamTypes.ExtraArchiveStream |
                 ChannelStreamTypes.OutputSound |
                 ChannelStreamTypes.DetectionIO;
             host.RegisterMediaStreamInfo (streamInfo);

@@ -149,10 +149,10 @@ namespace MideDor.DevCon.Torvizo.Models.V_Series
             switch (type)
             {
                 case KmrnPayloadType.MainVideo:
-                    this.ProcessVideoChunk(chunk, ChannelStreamTypes.MainVideo);
+                    this.ProcessVideoChunk(chunk, ChannelStreamTypes.Primary);
                     break;
                 case KmrnPayloadType.AlternativeVideo:
-                    this.ProcessVideoChunk(chunk, ChannelStreamTypes.AlternativeVideo);
+                    this.ProcessVideoChunk(chunk, ChannelStreamTypes.ExtraStream);
                     break;
                 case KmrnPayloadType.Audio:
                     this.ProcessAudioChunk(chunk);
@@ -175,12 +175,12 @@ namespace MideDor.DevCon.Torvizo.Models.V_Series
             chunk.BeginOffset = startIndex;
             chunk.Length -= skipped;
 
-            if (streamType == ChannelStreamTypes.MainVideo)
+            if (streamType == ChannelStreamTypes.Primary)
             {
                 this._mainVideoAssembler.ProcessChunk(chunk, true, this._frameContext);
                 return;
             }
-            if (streamType == ChannelStreamTypes.AlternativeVideo)
+            if (streamType == ChannelStreamTypes.ExtraStream)
             {
                 this._alternativeVideoAssembler.ProcessChunk(chunk, true, this._frameContext);
             }
@@ -188,12 +188,12 @@ namespace MideDor.DevCon.Torvizo.Models.V_Series
 
         protected virtual void OnPrimaryVideoFrame(RawVideoFrame frame)
         {
-            this.RaiseVideoFrame(ChannelStreamTypes.MainVideo, frame);
+            this.RaiseVideoFrame(ChannelStreamTypes.Primary, frame);
         }
 
         protected virtual void OnAlternateVideoFrame(RawVideoFrame frame)
         {
-            this.RaiseVideoFrame(ChannelStreamTypes.AlternativeVideo, frame);
+            this.RaiseVideoFrame(ChannelStreamTypes.ExtraStream, frame);
         }
 
         private void ProcessAudioChunk(ByteDataChunk chunk)
