@@ -58,13 +58,13 @@ using Basic.Device.Storage.Archive;
 				case VideoStreamFormats.Mjpeg:
 					path += "/mjpeg";
 					break;
-				case VideoStreamFormats.Hevc:
+				case VideoStreamFormats.H265:
 					path += "/hevc";
 					break;
 				case VideoStreamFormats.Mpeg4:
 					path += "/mpeg4";
 					break;
-				case VideoStreamFormats.MxPeg:
+				case VideoStreamFormats.MxPEG:
 					path += "/mxpeg";
 					break;
 				default:

@@ -105,7 +105,7 @@ public class CameraDevicePlugin2 : IPlugin
                 service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(FrameDecodingCameraStream);
                 service.StreamTypes[ChannelStreamTypes.History] = typeof(FrameDecodingCameraStream);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.MotionJPEG)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
                 service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(HttpPortDiscoveryStream);
                 service.StreamTypes[ChannelStreamTypes.History] = typeof(HttpPortDiscoveryStream);
@@ -126,7 +126,7 @@ public class CameraDevicePlugin2 : IPlugin
             {
                 FrameDecodingCameraStream.SetCameraSettings(conParams, subParams);
             }
-            else if (subParams.StreamFormat == VideoStreamFormats.MotionJPEG)
+            else if (subParams.StreamFormat == VideoStreamFormats.MJPEG)
             {
                 HttpPortDiscoveryStream.SetCameraSettings(conParams, subParams);
             }
@@ -162,7 +162,7 @@ public class CameraDevicePlugin2 : IPlugin
 
         MediaStream_RegInfo mjpegInfo = new MediaStream_RegInfo();
         mjpegInfo.DeviceTypeGuid = new Guid(IcxxDeviceTypeGuid);
-        mjpegInfo.StreamFormat = VideoStreamFormats.MotionJPEG;
+        mjpegInfo.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegInfo.ConnectionType = NetworkConnectionTypes.IpAny;
         mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MotionJpegMain | ChannelStreamTypes.History;
         mjpegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -195,7 +195,7 @@ public class CameraDevicePlugin2 : IPlugin
 
         MediaStream_RegInfo mjpegInfo = new MediaStream_RegInfo();
         mjpegInfo.DeviceTypeGuid = new Guid(Ic59DeviceTypeGuid);
-        mjpegInfo.StreamFormat = VideoStreamFormats.MotionJPEG;
+        mjpegInfo.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegInfo.ConnectionType = NetworkConnectionTypes.TransportLayerAny;
         // Only MotionJpegMain is advertised, which matches the single key mapped in
         // GetCameraService.
@@ -235,7 +235,7 @@ public class CameraDevicePlugin2 : IPlugin
                 service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(JpegStreamProvider);
                 service.StreamTypes[ChannelStreamTypes.History] = typeof(JpegStreamProvider);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.MotionJPEG)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
                 service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(H264StreamProvider4);
                 service.StreamTypes[ChannelStreamTypes.History] = typeof(H264StreamProvider4);
@@ -250,7 +250,7 @@ public class CameraDevicePlugin2 : IPlugin
                     service.StreamTypes[ChannelStreamTypes.MotionJpegSub] = typeof(JpegStreamProvider);
                     service.StreamTypes[ChannelStreamTypes.LinkedRealTime] = typeof(JpegStreamProvider);
                 }
-                else if (subParams[1].StreamFormat == VideoStreamFormats.MotionJPEG)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
                     service.StreamTypes[ChannelStreamTypes.MotionJpegSub] = typeof(H264StreamProvider4);
                     service.StreamTypes[ChannelStreamTypes.LinkedRealTime] = typeof(H264StreamProvider4);
@@ -266,7 +266,7 @@ public class CameraDevicePlugin2 : IPlugin
         // mjpegInfo below registers H264Mp4.
         MediaStream_RegInfo mpeg4Info = new MediaStream_RegInfo();
         mpeg4Info.DeviceTypeGuid = new Guid(AipADeviceTypeGuid);
-        mpeg4Info.StreamFormat = VideoStreamFormats.MotionJPEG;
+        mpeg4Info.StreamFormat = VideoStreamFormats.MJPEG;
         mpeg4Info.ConnectionType = NetworkConnectionTypes.IpAny;
         // Both formats advertise the same five stream types, so sub and linked streams are offered
         // even when only one stream is configured.
@@ -331,7 +331,7 @@ public class CameraDevicePlugin2 : IPlugin
                 service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(RtspJpegStream);
                 service.StreamTypes[ChannelStreamTypes.History] = typeof(RtspJpegStream);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.MotionJPEG)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
                 service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(RtspH264Stream);
                 service.StreamTypes[ChannelStreamTypes.History] = typeof(RtspH264Stream);
@@ -344,7 +344,7 @@ public class CameraDevicePlugin2 : IPlugin
                     service.StreamTypes[ChannelStreamTypes.MotionJpegSub] = typeof(RtspJpegStream);
                     service.StreamTypes[ChannelStreamTypes.LinkedRealTime] = typeof(RtspJpegStream);
                 }
-                else if (subParams[1].StreamFormat == VideoStreamFormats.MotionJPEG)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
                     service.StreamTypes[ChannelStreamTypes.MotionJpegSub] = typeof(RtspH264Stream);
                     service.StreamTypes[ChannelStreamTypes.LinkedRealTime] = typeof(RtspH264Stream);
@@ -361,7 +361,7 @@ public class CameraDevicePlugin2 : IPlugin
 
         MediaStream_RegInfo mjpegInfo = new MediaStream_RegInfo();
         mjpegInfo.DeviceTypeGuid = new Guid(AipYDeviceTypeGuid);
-        mjpegInfo.StreamFormat = VideoStreamFormats.MotionJPEG;
+        mjpegInfo.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegInfo.ConnectionType = NetworkConnectionTypes.IpAny;
         // Both entries list the same seven stream types. A type added to GetCameraService needs
         // its flag here and in the H264Mp4 entry below.

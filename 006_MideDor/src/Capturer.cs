@@ -67,7 +67,7 @@ public class RtspSdpMediaParser : RtspParserBase6
         string _1 = _sdp.Substring(0, _sdp.IndexOf(","));
         string _2 = _sdp.Substring(_sdp.IndexOf(",") + 1, _sdp.Length - _sdp.IndexOf(",") - 1);
 
-        byte[] startBytes = FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.h264);
+        byte[] startBytes = FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264);
         // Each parameter set gets the H.264 frame start bytes in front, so it can be fed to the
         // decoder like any other frame.
         SpsData = ByteArrayJoiner.Concat2(startBytes, Convert.FromBase64String(_1)).ToArray();

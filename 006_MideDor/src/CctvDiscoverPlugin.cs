@@ -68,14 +68,14 @@ public class CctvDiscoverPlugin : IPlugin
                 #region serviceChooser
                 // Providers are assigned only for mpeg4 streams; with any other format the channel
                 // has no provider entry.
-                if (subParams[0].StreamFormat == VideoStreamFormats.mpeg4)
+                if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
                 {
                     service.StreamClasses[ChannelStreamTypes.MAIN_STREAM] = typeof(CameraStreamProvider6);
                     service.StreamClasses[ChannelStreamTypes.AUDIO] = typeof(CameraStreamProvider6);
                 }
 
                 // The length check comes first so a single-stream setup never reads subParams[1].
-                if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.mpeg4)
+                if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
                     service.StreamClasses[ChannelStreamTypes.SUB_STREAM] = typeof(CameraStreamProvider6);
                     service.StreamClasses[ChannelStreamTypes.SUB_AUDIO] = typeof(CameraStreamProvider6);
@@ -92,7 +92,7 @@ public class CctvDiscoverPlugin : IPlugin
             info.DeviceTypeGuid = new Guid(CctvDiscoverPlugin.CctvDiscoverDeviceGuid);
             // Only mpeg4 over plain HTTP is registered, matching the format check in the camera
             // service factory.
-            info.StreamFormat = VideoStreamFormats.mpeg4;
+            info.StreamFormat = VideoStreamFormats.MPEG4;
             info.ConnectionType = NetworkConnectionTypes.Http;
             info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MAIN_STREAM | ChannelStreamTypes.SUB_STREAM;
             info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];

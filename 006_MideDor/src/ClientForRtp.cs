@@ -84,7 +84,7 @@ public abstract class RtspAudioVideoProvider2 : RtspVideoProvider
         if (anotherJpegBuffer != null)
         {
             //нарезать кадры
-                List<byte[]> cuttedFrames = ChunkAssembler.SplitAtDelimiterWithMarker(anotherJpegBuffer, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MJPG));
+                List<byte[]> cuttedFrames = ChunkAssembler.SplitAtDelimiterWithMarker(anotherJpegBuffer, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MJPEG));
             foreach (byte[] singleFrame in cuttedFrames)
             {
                 if (singleFrame != null && singleFrame.Length > 0)

@@ -49,7 +49,7 @@ public static class DeviceRegistrationHelper
                 cameraService.StreamClasses[ChannelStreamTypes.Events] = typeof(StreamType16Reader);
 
                 // If the format is neither Mjpg nor Jpeg, no video channel gets a reader.
-                if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpg)
+                if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                 {
                     cameraService.StreamClasses[ChannelStreamTypes.Video0] = typeof(FormatOneStreamReader);
                     cameraService.StreamClasses[ChannelStreamTypes.Video2] = typeof(FormatOneStreamReader);
@@ -69,7 +69,7 @@ public static class DeviceRegistrationHelper
                 // FormatThreeStreamReader.
                 if (subParams.Length == 2)
                 {
-                    if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpg)
+                    if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                     {
                         cameraService.StreamClasses[ChannelStreamTypes.Video1] = typeof(FormatOneStreamReader);
                         cameraService.StreamClasses[ChannelStreamTypes.Video3] = typeof(FormatOneStreamReader);
@@ -94,7 +94,7 @@ public static class DeviceRegistrationHelper
         var mediaStreamInfo = new MediaStream_RegInfo
             {
                 DeviceTypeGuid = deviceTypeGuid,
-                StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpg,
+                StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
                 ConnectionType = NetworkConnectionTypes.Lan10
             };
 

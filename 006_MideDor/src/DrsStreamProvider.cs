@@ -17,7 +17,7 @@ class DrsStreamProvider : RtspFrameProvider
 
     protected override string GetMediaPath()
     {
-        if (SubParams.StreamFormat == VideoStreamFormats.jpg)
+        if (SubParams.StreamFormat == VideoStreamFormats.JPEG)
             return "/0?videoCodecType=MJPEG";
         else
             return "/2?videoCodecType=H.264";

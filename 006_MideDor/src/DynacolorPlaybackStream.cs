@@ -19,7 +19,7 @@ internal class DynacolorPlaybackStream : ArchiveStreamProviderBase
 			new MediaFileFinder(conParams);
 
 		// Sets a shared static format, which affects every user of DynacolorStreamConfig.
-		DynacolorStreamConfig.VideoFormat = Gardalor.Config.VideoStreamFormats.h264;
+		DynacolorStreamConfig.VideoFormat = Gardalor.Config.VideoStreamFormats.H264;
 	}
 
 	protected override String BuildUrl()

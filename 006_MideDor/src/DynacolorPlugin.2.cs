@@ -118,7 +118,7 @@ public class DynacolorPlugin : Gardalor.IPlugin
 			new MediaStream_RegInfo
 			{
 				DeviceTypeGuid = new Guid(DeviceTypeGuidText),
-				StreamFormat = Gardalor.Config.VideoStreamFormats.h264,
+				StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
 				ConnectionType = NetworkConnectionTypes.TCP,
 				Capabilities =
 					{
@@ -140,7 +140,7 @@ public class DynacolorPlugin : Gardalor.IPlugin
 			new MediaStream_RegInfo
 			{
 				DeviceTypeGuid = new Guid(DeviceTypeGuidText),
-				StreamFormat = Gardalor.Config.VideoStreamFormats.jpeg,
+				StreamFormat = Gardalor.Config.VideoStreamFormats.JPEG,
 				ConnectionType = NetworkConnectionTypes.HTTP,
 				Capabilities =
 					{

@@ -48,11 +48,11 @@ internal class EquipInterleavedRtspStream :
     {
         switch (subParams.StreamFormat)
         {
-            case VideoStreamFormats.mpeg4:
+            case VideoStreamFormats.MPEG4:
                 return "/mpeg4";
-            case VideoStreamFormats.h264:
+            case VideoStreamFormats.H264:
                 return "/h264";
-            case VideoStreamFormats.mjpeg:
+            case VideoStreamFormats.MJPEG:
                 return "/mjpeg";
             default:
                 ErrorLogger.LogWarning(

@@ -30,7 +30,7 @@ public class EquipRtspConnection :
     /// <returns>Представляет данные из запроса SETUP.</returns>
     protected override RtspStreamInfo CreateRtspStreamInfo(VideoStreamFormats videoFormat)
     {
-        var streamInfo = (videoFormat == VideoStreamFormats.mpeg4 ?
+        var streamInfo = (videoFormat == VideoStreamFormats.MPEG4 ?
             new AcceptAllStreamInfo() as RtspStreamInfo :
                 base.CreateRtspStreamInfo(videoFormat));
 

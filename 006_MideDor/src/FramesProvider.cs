@@ -113,7 +113,7 @@ internal class RtspArchiveClient : ArchiveSession
 				return new H264StreamInfo("m\\s?=\\s?video.*?H264");
 			case VideoStreamFormats.Mpeg4:
 				return new Mpeg4StreamInfo();
-			case VideoStreamFormats.Mjpg:
+			case VideoStreamFormats.MJPEG:
 				return new MjpegStreamInfo();
 			case VideoStreamFormats.H265:
 				return new H265StreamInfo();

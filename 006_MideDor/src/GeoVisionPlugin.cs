@@ -170,7 +170,7 @@ public class GeoVisionPlugin : IPlugin {
 
         MediaStream_RegInfo mjpegStreamInfo = new MediaStream_RegInfo() {
             DeviceTypeGuid = ptzDevType.DeviceTypeGuid,
-            StreamFormat = VideoStreamFormats.MotionJPEG,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.RTSP | NetworkConnectionTypes.HTTP
         };
         mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJpegMainStrm  | ChannelStreamTypes.ChannelMainStream | ChannelStreamTypes.ChannelSub1Stream | ChannelStreamTypes.MJpegSub1Strm;
@@ -216,7 +216,7 @@ public class GeoVisionPlugin : IPlugin {
         // --------------------------
         MediaStream_RegInfo mStreamInfo = new MediaStream_RegInfo() {
             DeviceTypeGuid = new Guid( GVIOB_ID ),
-            StreamFormat = VideoStreamFormats.MotionJPEG,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.RTSP
         };
         mStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.IoStream | ChannelStreamTypes.ChannelMainStream;
@@ -306,7 +306,7 @@ public class GeoVisionPlugin : IPlugin {
 
             // subParams has to hold at least one entry. If the first format is neither MJPEG nor
             // H.264, the main stream keys get no provider.
-            if ( subParams[0].StreamFormat == VideoStreamFormats.MotionJPEG ) {
+            if ( subParams[0].StreamFormat == VideoStreamFormats.MJPEG ) {
                 ret.StreamClasses [ChannelStreamTypes.ChannelMainStream] = typeof( JpegFrameProvider );
                 // The MJPEG main key takes the same provider as the main stream, so both names
                 // resolve to a single decoder.
@@ -320,7 +320,7 @@ public class GeoVisionPlugin : IPlugin {
             // A second parameter set is optional. The sub stream is mapped from its own format,
             // which can differ from the main stream's format.
             if ( subParams.Length == 2 ) {
-                if ( subParams[1].StreamFormat == VideoStreamFormats.MotionJPEG ) {
+                if ( subParams[1].StreamFormat == VideoStreamFormats.MJPEG ) {
                     ret.StreamClasses [ChannelStreamTypes.ChannelSub1Stream] = typeof( JpegFrameProvider );
                     ret.StreamClasses [ChannelStreamTypes.MJpegSub1Strm    ] = typeof( JpegFrameProvider );
 
@@ -342,7 +342,7 @@ public class GeoVisionPlugin : IPlugin {
         // --------------------------
         MediaStream_RegInfo mjpegStreamInfo = new MediaStream_RegInfo() {
             DeviceTypeGuid = dcDevType.DeviceTypeGuid,
-            StreamFormat = VideoStreamFormats.MotionJPEG,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.RTSP | NetworkConnectionTypes.HTTP
         };
         // Both formats declare the events stream, which matches the TCP motion provider mapped

@@ -127,7 +127,7 @@ public class HexMpeg4Source: Mpeg4StreamBase3
 	{ 
 		if (bytearr == null || bytearr.Length == 0) 
 			return; 
-		List<byte[]> list = FrameAssembler4.SplitOnDelimiter(bytearr, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG_4)); 
+		List<byte[]> list = FrameAssembler4.SplitOnDelimiter(bytearr, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG4)); 
 		foreach (byte[] arr in list) 
 		{ 
 			if (arr != null && arr.Length != 0) 

@@ -35,7 +35,7 @@ internal class HoneywellEquipStreamProvider : RtspStreamBase2
         string param;
         switch (subParams.StreamFormat)
         {
-            case (VideoStreamFormats.MPEG_4):
+            case (VideoStreamFormats.MPEG4):
                 param = "/mpeg4";
                 break;
 

@@ -78,7 +78,7 @@ public static class StreamInfoProvider
             // MJPEG = 3
             if (encodeFmt == 3)
             {
-                videoFormat = VideoStreamFormats.MJPG;
+                videoFormat = VideoStreamFormats.MJPEG;
             }
             var info = new VideoStreamInfo(id, videoFormat);
             streamInfos.Add(info);

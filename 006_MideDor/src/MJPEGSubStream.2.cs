@@ -38,7 +38,7 @@ public class SyleBexStream: CameraStreamBase
             _detectionHelper.Initialize();
         }
 
-        if (SubParams.StreamFormat == VideoStreamFormats.MJPG)
+        if (SubParams.StreamFormat == VideoStreamFormats.MJPEG)
         {
             // The resolution is fetched only for MJPEG streams. ApplyMjpegResolution relies on it
             // being set.
@@ -60,7 +60,7 @@ public class SyleBexStream: CameraStreamBase
 
     protected override void ApplyMjpegResolution()
     {
-        if (SubParams.StreamFormat == VideoStreamFormats.MJPG)
+        if (SubParams.StreamFormat == VideoStreamFormats.MJPEG)
         {
             // An MJPEG stream whose video track is not MJPEG fails the connection.
             if (!(_rtspSession.GetVideoTrack().CodecInfo is

@@ -53,7 +53,7 @@ public class MacroscopPlugin24 : IPlugin
         MediaStream_RegInfo value = new MediaStream_RegInfo
         {
             DeviceTypeGuid = c.DeviceTypeGuid,
-            StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpg,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.HttpGet,
             Capabilities = {
                 SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream | Gardalor.IpDevices.ChannelStreamTypes.AudioIn | Gardalor.IpDevices.ChannelStreamTypes.AudioInSubStream)
@@ -95,7 +95,7 @@ public class MacroscopPlugin24 : IPlugin
         MediaStream_RegInfo value = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Abc31xGuid),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.MxPeg,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MxPEG,
             ConnectionType = NetworkConnectionTypes.RTSP,
             Capabilities = {
                 SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Sensors | Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream)
@@ -106,7 +106,7 @@ public class MacroscopPlugin24 : IPlugin
         MediaStream_RegInfo value2 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Abc31xGuid),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpg,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.RTSP,
             Capabilities = {
                 SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Sensors | Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream)
@@ -161,7 +161,7 @@ public class MacroscopPlugin24 : IPlugin
         MediaStream_RegInfo value = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Abc2xxGuid),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpg,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.HttpGet,
             Capabilities = {
                 SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Sensors | Gardalor.IpDevices.ChannelStreamTypes.AlarmStates | Gardalor.IpDevices.ChannelStreamTypes.AudioOut | Gardalor.IpDevices.ChannelStreamTypes.AudioIn | Gardalor.IpDevices.ChannelStreamTypes.AudioInSubStream | Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream)

@@ -115,7 +115,7 @@ public class MacroscopPlugin34 : IPlugin
         {
             VideoStreamFormats.MPEG4,
             VideoStreamFormats.MJPEG,
-            VideoStreamFormats.MPEG2,
+            VideoStreamFormats.Mpeg2,
             VideoStreamFormats.H264
         };
         // Must cover every ChannelStreamTypes value mapped in GetCameraService above.

@@ -209,7 +209,7 @@ public class MacroscopPlugin35 : IPlugin
         var msiMjpeg = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(St711DeviceTypeGuid),
-            StreamFormat = VideoStreamFormats.Mjpg,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Tcp,
         };
         // MJPEG omits SingleSensor and ArchivePlayback, so those stream types are offered only in

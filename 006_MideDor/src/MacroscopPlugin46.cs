@@ -76,7 +76,7 @@ public class MacroscopPlugin46 : IPlugin
 		                           		// Доступ к видеоресурсу дополнительного потока (если есть).
 		                           		if(subParams.Length == 2)
 		                           		{
-		                           			if(subParams[1].StreamFormat == VideoStreamFormats.MJpg)
+		                           			if(subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 		                           			{
 		                           				nack.StreamClasses[ChannelStreamTypes.ExtraStream] =
 		                           					typeof(RtspPortProbeCameraB);
@@ -121,7 +121,7 @@ public class MacroscopPlugin46 : IPlugin
 		// which matches the selection above.
 		var reg = new MediaStream_RegInfo();
 		reg.DeviceTypeGuid = new Guid(DeviceTypeGuidString);
-		reg.StreamFormat = VideoStreamFormats.MJpg;
+		reg.StreamFormat = VideoStreamFormats.MJPEG;
 		reg.ConnectionType = NetworkConnectionTypes.Rtsp;
 		reg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MobileStream | ChannelStreamTypes.IOArtefacts | ChannelStreamTypes.PTZTransportStream;
 		reg.Capabilities.SupportedExtraParameters = new DeviceParameters[2];

@@ -18,7 +18,7 @@ public class HoneywellRtspClient : RtspStreamReader
     {
         // Only MPEG-4 uses the options with unrestricted path validation; other formats keep the
         // base stream info.
-        RtspMediaStreamInfoBase streamInfo = videoFormat == VideoStreamFormats.MPEG_4 ? new MpegRtspStreamInfo() : base.CreateRtspStreamInfo(videoFormat);
+        RtspMediaStreamInfoBase streamInfo = videoFormat == VideoStreamFormats.MPEG4 ? new MpegRtspStreamInfo() : base.CreateRtspStreamInfo(videoFormat);
         return streamInfo;
     }
 }
@@ -30,7 +30,7 @@ public class StandardRtspClient : RtspStreamReader2
     protected override RtspMediaStreamInfoBase CreateRtspStreamInfo(VideoStreamFormats videoFormat)
     {
         // Same MPEG-4 handling as HoneywellRtspClient, for the non-interleaved reader.
-        RtspMediaStreamInfoBase streamInfo = videoFormat == VideoStreamFormats.MPEG_4 ? new MpegRtspStreamInfo() : base.CreateRtspStreamInfo(videoFormat);
+        RtspMediaStreamInfoBase streamInfo = videoFormat == VideoStreamFormats.MPEG4 ? new MpegRtspStreamInfo() : base.CreateRtspStreamInfo(videoFormat);
         return streamInfo;
     }
 }

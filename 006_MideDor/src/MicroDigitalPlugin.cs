@@ -269,7 +269,7 @@ public class MicroDigitalPlugin : IPlugin
         var mediaStreamInfo = new MediaStream_RegInfo
                               {
                                   DeviceTypeGuid = devType.DeviceTypeGuid,
-                                  StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpg,
+                                  StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
                                   ConnectionType = NetworkConnectionTypes.Lan100
                               };
 
@@ -333,7 +333,7 @@ public class MicroDigitalPlugin : IPlugin
         var mediaStreamInfo = new MediaStream_RegInfo
                               {
                                   DeviceTypeGuid = devType.DeviceTypeGuid,
-                                  StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpg,
+                                  StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
                                   ConnectionType = NetworkConnectionTypes.Lan100
                               };
 

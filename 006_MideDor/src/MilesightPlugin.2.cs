@@ -94,7 +94,7 @@ internal class MilesightPlugin : IPlugin
         {
             VideoStreamFormats.H264,
             VideoStreamFormats.H265,
-            VideoStreamFormats.MxPeg
+            VideoStreamFormats.MxPEG
         }, NetworkConnectionTypes.Rtsp,
             new MediaStream_Capabilities
             {

@@ -24,7 +24,7 @@ public class PanasonicIProRtspStream : RtspStreamBase2
         int cameraMediaNumber = this.SubParams.StreamType == StreamTypes.Master ? 1 : 2;
 
         // h264 для H.264 стримов.
-        string getString = this.subParams.StreamFormat == VideoStreamFormats.MOTIONJPEG
+        string getString = this.subParams.StreamFormat == VideoStreamFormats.MJPEG
             ? string.Format("/MediaInput/stream_{0}", cameraMediaNumber)
             : string.Format("/MediaInput/h264/stream_{0}", cameraMediaNumber);
         return getString;

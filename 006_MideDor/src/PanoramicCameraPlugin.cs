@@ -58,7 +58,7 @@ internal class PanoramicCameraPlugin : IPlugin
         b.RegisterDevType(info);
         // Registers one entry per listed format, MJPEG, H.264 and MPEG-4, all over HTTP GET and
         // all with the same capability set.
-        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, guid, new VideoStreamFormats[] { VideoStreamFormats.Mjpg, VideoStreamFormats.H264, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.HttpGet, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.JpegStream | ChannelStreamTypes.JpegSubStream | ChannelStreamTypes.AudioIn | ChannelStreamTypes.AudioInSubStream | ChannelStreamTypes.Sensors });
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, guid, new VideoStreamFormats[] { VideoStreamFormats.MJPEG, VideoStreamFormats.H264, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.HttpGet, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.JpegStream | ChannelStreamTypes.JpegSubStream | ChannelStreamTypes.AudioIn | ChannelStreamTypes.AudioInSubStream | ChannelStreamTypes.Sensors });
     }
 
     private static void RegisterPanoramic8Mp(IPluginHost b)
@@ -92,7 +92,7 @@ internal class PanoramicCameraPlugin : IPlugin
         b.RegisterDevType(info);
         // Same formats as the 2Mp model but without Sensors, matching the absence of a sensor
         // provider above.
-        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, guid, new VideoStreamFormats[] { VideoStreamFormats.Mjpg, VideoStreamFormats.H264, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.HttpGet, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.JpegStream | ChannelStreamTypes.JpegSubStream | ChannelStreamTypes.AudioIn | ChannelStreamTypes.AudioInSubStream });
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, guid, new VideoStreamFormats[] { VideoStreamFormats.MJPEG, VideoStreamFormats.H264, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.HttpGet, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.JpegStream | ChannelStreamTypes.JpegSubStream | ChannelStreamTypes.AudioIn | ChannelStreamTypes.AudioInSubStream });
     }
 
     /// <summary>

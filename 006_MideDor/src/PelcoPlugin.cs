@@ -132,7 +132,7 @@ public class PelcoPlugin : IPlugin
         MediaStream_RegInfo mediaStreamInfoMJpeg = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(PelcoDeviceTypeGuid),
-            StreamFormat = VideoStreamFormats.MotionJPEG,
+            StreamFormat = VideoStreamFormats.MJPEG,
 			ConnectionType = NetworkConnectionTypes.Native,
         };
 

@@ -40,7 +40,7 @@ public class PlainRtspConnection :
     /// <returns>RtspStreamInfo</returns>
     protected override RtspStreamInfo CreateRtspStreamInfo(VideoStreamFormats videoFormat)
     {
-        var streamInfo = (videoFormat == VideoStreamFormats.mpeg4 ?
+        var streamInfo = (videoFormat == VideoStreamFormats.MPEG4 ?
             new AcceptAllStreamInfo() as RtspStreamInfo :
                 base.CreateRtspStreamInfo(videoFormat) as RtspStreamInfo);             
         

@@ -16,7 +16,7 @@ public class PsiaArchiveFrameProvider : ArchiveFrameProviderBase
 		ArchiveSubStreamParameters archiveSubParams)
 		: base(conParams, archiveSubParams)
 	{
-		subParams.StreamFormat = FeatureFlags.VideoFormat = VideoStreamFormats.MPeg4;
+		subParams.StreamFormat = FeatureFlags.VideoFormat = VideoStreamFormats.MPEG4;
 	}
 
 	protected override bool Initialize()

@@ -124,7 +124,7 @@ using Gardalor.Config;
       // primary, subsidiary and alarms.
       MediaStreamRegistrationExtensions.RegisterMediaStreams(host,
                           new Guid(DeviceGuidText),
-                          new VideoStreamFormats[] { VideoStreamFormats.Mpeg4, VideoStreamFormats.MjPeg, VideoStreamFormats.H264 },
+                          new VideoStreamFormats[] { VideoStreamFormats.Mpeg4, VideoStreamFormats.MJPEG, VideoStreamFormats.H264 },
                           NetworkConnectionTypes.Tcp,
                           new MediaStream_Capabilities
                           {

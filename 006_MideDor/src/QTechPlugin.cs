@@ -119,7 +119,7 @@ using Gardalor.Config;
         MediaStreamRegistrationExtensions.RegisterMediaStreams(
           host,
           devTypeGuid, 
-          new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.MjPeg }, 
+          new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.MJPEG }, 
           NetworkConnectionTypes.Tcp, 
           new MediaStream_Capabilities
           {

@@ -479,7 +479,7 @@ public abstract class RtspStreamProvider : FrameProviderBase3
 
         List<byte[]> frameParts =
             RtpPacketSplitter.Split(data,
-                FrameFormatHelper.GetFrameStartBytes(VideoStreamFormats.Mjpg));
+                FrameFormatHelper.GetFrameStartBytes(VideoStreamFormats.MJPEG));
 
         if (frameParts.Count > 0)
         {

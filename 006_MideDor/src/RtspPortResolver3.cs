@@ -52,7 +52,7 @@ public static class RtspPortResolver3
         int defaultPort = 554;
         // MJPEG reads rtspPort2 and H.264 High reads rtspPort; any other format keeps 554 without
         // matching.
-        if (subParams.StreamFormat == VideoStreamFormats.jpg)
+        if (subParams.StreamFormat == VideoStreamFormats.JPEG)
             m1 = Regex.Match(text_Frame, @"(?<=rtspPort2>)(\d+)");
         else if (subParams.StreamFormat == VideoStreamFormats.h264_High)
             m1 = Regex.Match(text_Frame, @"(?<=rtspPort>)(\d+)");

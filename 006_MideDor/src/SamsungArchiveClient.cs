@@ -68,7 +68,7 @@ internal class SamsungArchiveClient
 		// match, maps to H264.
 		if (encoding.Equals("MJPEG"))
 		{
-			return VideoStreamFormats.Mjpg;
+			return VideoStreamFormats.MJPEG;
 		}
 		else if (encoding.Equals("H265"))
 		{

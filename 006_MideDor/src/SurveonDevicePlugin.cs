@@ -51,7 +51,7 @@ public class SurveonDevicePlugin : IPlugin
                 obj.StreamProviderTypes[ChannelStreamTypes.MainTcp] = typeof(RtspStreamProvider2); 
                 obj.StreamProviderTypes[ChannelStreamTypes.MainHttp] = typeof(RtspStreamProvider2); 
             } 
-            else if (subParams[0].StreamFormat == VideoStreamFormats.Mjpg) 
+            else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) 
             { 
                 obj.StreamProviderTypes[ChannelStreamTypes.MainTcp] = typeof(FallbackRtspStreamProvider); 
                 obj.StreamProviderTypes[ChannelStreamTypes.MainHttp] = typeof(FallbackRtspStreamProvider); 
@@ -65,7 +65,7 @@ public class SurveonDevicePlugin : IPlugin
                     obj.StreamProviderTypes[ChannelStreamTypes.ExtraTcp] = typeof(RtspStreamProvider2); 
                     obj.StreamProviderTypes[ChannelStreamTypes.ExtraHttp] = typeof(RtspStreamProvider2); 
                 } 
-                else if (subParams[1].StreamFormat == VideoStreamFormats.Mjpg) 
+                else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) 
                 { 
                     obj.StreamProviderTypes[ChannelStreamTypes.ExtraTcp] = typeof(FallbackRtspStreamProvider); 
                     obj.StreamProviderTypes[ChannelStreamTypes.ExtraHttp] = typeof(FallbackRtspStreamProvider); 
@@ -80,7 +80,7 @@ public class SurveonDevicePlugin : IPlugin
         b.RegisterDevType(c); 
         MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo(); 
         mediaStream_RegInfo.DeviceTypeGuid = new Guid(Cam1301TypeId); 
-        mediaStream_RegInfo.StreamFormat = VideoStreamFormats.Mjpg; 
+        mediaStream_RegInfo.StreamFormat = VideoStreamFormats.MJPEG; 
         mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.Http; 
         mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainTcp | ChannelStreamTypes.MainHttp | ChannelStreamTypes.ExtraTcp | ChannelStreamTypes.ExtraHttp; 
         // Arrays of two null entries, matching the two sub-streams.
@@ -152,13 +152,13 @@ public class SurveonDevicePlugin : IPlugin
         // Main stream at index 0, extra at index 1. H.264 and JPEG also bind MotionDetection; if
         // both sub-streams do, the extra stream's provider wins because it is assigned last. MJPEG
         // gets no motion detection.
-        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) { CameraService obj = new CameraService(conParam, subParams); if (subParams[0].StreamFormat == VideoStreamFormats.H264) { obj.StreamProviderTypes[ChannelStreamTypes.MainTcp] = typeof(ValidatedMotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(ValidatedMotionStreamProvider); } else if (subParams[0].StreamFormat == VideoStreamFormats.Mjpg) { obj.StreamProviderTypes[ChannelStreamTypes.MainTcp] = typeof(MjpegStreamProvider); } else if (subParams[0].StreamFormat == VideoStreamFormats.Jpeg) { obj.StreamProviderTypes[ChannelStreamTypes.MainTcp] = typeof(MotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(MotionStreamProvider); } if (subParams.Length == 2) { if (subParams[1].StreamFormat == VideoStreamFormats.H264) { obj.StreamProviderTypes[ChannelStreamTypes.ExtraTcp] = typeof(ValidatedMotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(ValidatedMotionStreamProvider); } else if (subParams[1].StreamFormat == VideoStreamFormats.Mjpg) { obj.StreamProviderTypes[ChannelStreamTypes.ExtraTcp] = typeof(MjpegStreamProvider); } else if (subParams[1].StreamFormat == VideoStreamFormats.Jpeg) { obj.StreamProviderTypes[ChannelStreamTypes.ExtraTcp] = typeof(MotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(MotionStreamProvider); } } return obj; };
+        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) { CameraService obj = new CameraService(conParam, subParams); if (subParams[0].StreamFormat == VideoStreamFormats.H264) { obj.StreamProviderTypes[ChannelStreamTypes.MainTcp] = typeof(ValidatedMotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(ValidatedMotionStreamProvider); } else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) { obj.StreamProviderTypes[ChannelStreamTypes.MainTcp] = typeof(MjpegStreamProvider); } else if (subParams[0].StreamFormat == VideoStreamFormats.Jpeg) { obj.StreamProviderTypes[ChannelStreamTypes.MainTcp] = typeof(MotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(MotionStreamProvider); } if (subParams.Length == 2) { if (subParams[1].StreamFormat == VideoStreamFormats.H264) { obj.StreamProviderTypes[ChannelStreamTypes.ExtraTcp] = typeof(ValidatedMotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(ValidatedMotionStreamProvider); } else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) { obj.StreamProviderTypes[ChannelStreamTypes.ExtraTcp] = typeof(MjpegStreamProvider); } else if (subParams[1].StreamFormat == VideoStreamFormats.Jpeg) { obj.StreamProviderTypes[ChannelStreamTypes.ExtraTcp] = typeof(MotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(MotionStreamProvider); } } return obj; };
         c.SetDeviceParameters = null;
         b.RegisterDevType(c);
 
         MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo();
         mediaStream_RegInfo.DeviceTypeGuid = new Guid(Cam1320TypeId);
-        mediaStream_RegInfo.StreamFormat = VideoStreamFormats.Mjpg;
+        mediaStream_RegInfo.StreamFormat = VideoStreamFormats.MJPEG;
         // All three CAM-1320 formats use TcpPreview and never the HTTP stream types, unlike
         // CAM-1301.
         mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.TcpPreview;

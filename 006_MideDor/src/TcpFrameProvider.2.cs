@@ -44,7 +44,7 @@ public abstract class TcpFrameProvider : BaseStreamProvider
     protected byte[] HandshakeTemplate1 = new byte[] { 0, 0, 0, 32, 99, 0, 0, 0, 0, 0, 0, 0, 0, 3, 0, 6, 17, 1, 168, 192, 43, 111, 112, 158, 144, 230, 186, 224, 170, 195, 0, 0 };
     protected byte[] HandshakeTemplate2 = new byte[] { 0, 0, 0, 36, 99, 0, 0, 0, 0, 0, 0, 0, 0, 3, 1, 3, 17, 1, 168, 192, 84, 119, 177, 179, 0, 37, 34, 188, 165, 105, 0, 0, 0, 0, 0, 0 };
     protected byte[] HandshakeTemplate3 = new byte[] { 0, 0, 0, 32, 99, 0, 0, 0, 0, 0, 0, 0, 0, 1, 2, 0, 165, 200, 2, 10, 120, 115, 22, 51, 144, 230, 186, 224, 170, 195, 0, 0 };
-    protected byte[] FrameStartMarker = FrameFormatHelper.GetFrameStartBytes(VideoStreamFormats.mjpeg);
+    protected byte[] FrameStartMarker = FrameFormatHelper.GetFrameStartBytes(VideoStreamFormats.MJPEG);
 
     protected byte[] KeepAliveMessage = new byte[] { 0, 0, 64, 0, 0, 0, 0, 20 };
     protected byte[] PingMessage = new byte[] { 0, 0, 0, 0x88, 0, 0, 0, 20 };

@@ -53,7 +53,7 @@ public class TcpRtspVideoSource : TcpRtspSourceBase
         if (StreamState.NegotiatedStreamType == RtspStreamType.VideoAndAudio || StreamState.NegotiatedStreamType == RtspStreamType.VideoOnly)
         {
             RTPTransmitter aRtpTransmitter = new RTPTransmitter(Convert.ToByte(StreamState.InterleavedRtpChannel), Convert.ToByte(StreamState.InterleavedRtcpChannel),
-                StreamState.VideoPayloadType, FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.H_264), false, OnReceiveCompleteVideo);
+                StreamState.VideoPayloadType, FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.H264), false, OnReceiveCompleteVideo);
             aTransmitterList.Add(aRtpTransmitter);
 
             // SPS is sent before PPS, and both before the reader starts, so the decoder is set up

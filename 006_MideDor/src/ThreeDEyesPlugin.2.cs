@@ -116,7 +116,7 @@ public class ThreeDEyesPlugin : IPlugin
 		MediaStream_RegInfo mediaStreamInfo = new MediaStream_RegInfo
 		{
 			DeviceTypeGuid = new Guid(ModelGuid),
-			StreamFormat = VideoStreamFormats.MotionJPEG,
+			StreamFormat = VideoStreamFormats.MJPEG,
 			ConnectionType = NetworkConnectionTypes.Secure,
 		};
 		// Both formats claim every channel type the camera service can create, including audio and

@@ -100,7 +100,7 @@ public class ValnovanPlugin : IPlugin
 		host.RegisterMediaStreamInfo(item);
 		MediaStream_RegInfo mediaStreamRegInfo2 = new MediaStream_RegInfo();
 		mediaStreamRegInfo2.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-		mediaStreamRegInfo2.StreamFormat = Gardalor.Config.VideoStreamFormats.MotionJPEG;
+		mediaStreamRegInfo2.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG;
 		mediaStreamRegInfo2.ConnectionType = NetworkConnectionTypes.RTSP;
 		MediaStream_RegInfo mediaStreamRegInfo3 = mediaStreamRegInfo2;
 		mediaStreamRegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1;

@@ -22,7 +22,7 @@ internal class ValnovanRtspStream : RtspFrameProviderBase5
 		string streamName = String.Empty;
 
 		// MJPEG uses paths 1 and 2, other formats 3 and 4; Main picks the odd one of each pair.
-		if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MotionJPEG)
+		if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 		{
 			streamName = (subParams.StreamType == StreamTypes.Main ? "/VideoStream1" : "/VideoStream2");
 		}
@@ -41,10 +41,10 @@ internal class ValnovanRtspStream : RtspFrameProviderBase5
 		int port = (subParams.StreamType == StreamTypes.Main)
 				? (conParams.ExternalNetworkPortStorage[MainRtspPort].IsExternallyDefined
 					? conParams.ExternalNetworkPortStorage[MainRtspPort].PortValue
-					: (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MotionJPEG ? MainRtspPort : MainRtspPort + NonMjpegPortOffset))
+					: (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG ? MainRtspPort : MainRtspPort + NonMjpegPortOffset))
 				: (conParams.ExternalNetworkPortStorage[AlternativeRtspPort].IsExternallyDefined
 					? conParams.ExternalNetworkPortStorage[AlternativeRtspPort].PortValue
-					: (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MotionJPEG ? AlternativeRtspPort : AlternativeRtspPort + NonMjpegPortOffset));
+					: (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG ? AlternativeRtspPort : AlternativeRtspPort + NonMjpegPortOffset));
 
 		return port;
 	}

@@ -74,7 +74,7 @@ class VirtualCameraArchiveStream : ArchiveSubStreamBase
             case Gardalor.Config.VideoStreamFormats.MPEG4:
                 sub = "/mpeg4";
                 break;
-            case Gardalor.Config.VideoStreamFormats.MXPEG:
+            case Gardalor.Config.VideoStreamFormats.MxPEG:
                 sub = "/mxpeg";
                 break;
             default:

@@ -185,7 +185,7 @@ public class VirtualCameraPlugin : Gardalor.IPlugin
         // ЗАГЛУШКА mx-peg: регистрация профилей потоков совместимых с моделью
         Gardalor.IpDevices.Registration.MediaStream_RegInfo mxpegInfo = new Gardalor.IpDevices.Registration.MediaStream_RegInfo();
         mxpegInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-        mxpegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.MXPEG;
+        mxpegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.MxPEG;
         mxpegInfo.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.IP;
         // MXPEG offers no alternative streams, only main, sensors and alarms.
         mxpegInfo.Capabilities.SupportedStreamTypes =

@@ -48,7 +48,7 @@ public class VirtualCameraStream : VideoStreamBase3
             case Gardalor.Config.VideoStreamFormats.MJPEG:
                 sub += "/mjpeg";
                 break;
-            case Gardalor.Config.VideoStreamFormats.MXPEG:
+            case Gardalor.Config.VideoStreamFormats.MxPEG:
                 sub += "/mxpeg";
                 break;
             default:

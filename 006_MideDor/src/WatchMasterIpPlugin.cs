@@ -107,7 +107,7 @@ public class WatchMasterIpPlugin : IPlugin
             info.DeviceTypeGuid = new Guid(WatchMasterIpPlugin.WatchMasterDeviceGuid);
             // Two media stream entries share the device GUID, one per format; DrsStreamProvider
             // treats any non-jpg format as H.264.
-            info.StreamFormat = VideoStreamFormats.jpg;
+            info.StreamFormat = VideoStreamFormats.JPEG;
             info.ConnectionType = NetworkConnectionTypes.HttpMjpeg;
             info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MAIN_STREAM | ChannelStreamTypes.SUB_STREAM;
             // Arrays of length two, one slot per stream.

@@ -120,7 +120,7 @@ namespace CameraStreaming
 				text3 = "mpeg4";
 			}
 
-			if (base.VCSlIw3xmhM().StreamFormat == VideoStreamFormats.MJpg)
+			if (base.VCSlIw3xmhM().StreamFormat == VideoStreamFormats.MJPEG)
 			{
 				text3 = "mjpeg";
 			}
