@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -64,13 +65,19 @@ namespace Backend.Tests
                     catch (Exception) { } // the test closed the module
                 }) { IsBackground = true }.Start();
 
+                // The probe goes to every broadcast address of this machine, so the module may answer more than once.
                 var found = Search(tool.Key, list => list.Count > 0);
 
-                var device = Assert.Single(found);
-                Assert.Equal("ICP DAS", device.BrandName);
-                Assert.Equal("NAME=pet-7060", device.ModelName);
-                Assert.Equal("127.0.0.1", device.IpAddress);
-                Assert.Equal(VerificationType.Allowed, tool.Value.IdentifyDevice(device));
+                var local = NetworkInterface.GetAllNetworkInterfaces().SelectMany(i => i.GetIPProperties().UnicastAddresses)
+                    .Select(a => a.Address.ToString()).ToList();
+                Assert.NotEmpty(found);
+                foreach (var device in found)
+                {
+                    Assert.Equal("ICP DAS", device.BrandName);
+                    Assert.Equal("NAME=pet-7060", device.ModelName);
+                    Assert.Contains(device.IpAddress, local);
+                    Assert.Equal(VerificationType.Allowed, tool.Value.IdentifyDevice(device));
+                }
                 lock (probes) Assert.Equal("ICPDAS7188E,00\r", probes[0]);
             }
         }
