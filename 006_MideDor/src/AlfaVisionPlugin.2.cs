@@ -75,7 +75,7 @@ public class AlfaVisionPlugin : IPlugin
 
         foreach (Guid g in ModelNames.Keys)
         {
-            DeviceTypeRegistry.Register(g, ModelNames[g]);
+            DeviceTypeRegistry.RegisterModel(g, ModelNames[g]);
         }
 
     }
@@ -222,7 +222,7 @@ public class AlfaVisionPlugin : IPlugin
                                 // A new kit is built on each call. Found devices are checked with
                                 // BrandRegex, so only replies naming the brand pass.
                                 return new DeviceDiscoveryKit
-                                           (new DeviceFinder(), new RegexDeviceVerificator(BrandRegex),
+                                           (new DeviceFinder(), new RegexVerificator(BrandRegex),
                                             new NetworkCredential("admin",
                                                                   ""));
                             }

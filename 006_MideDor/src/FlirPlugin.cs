@@ -58,7 +58,7 @@ public class FlirPlugin : IPlugin
 
         foreach (Guid deviceTypeId in _deviceModelNames.Keys)
         {
-            DeviceTypeRegistry.AddDeviceModelName(deviceTypeId, _deviceModelNames[deviceTypeId]);
+            DeviceTypeRegistry.RegisterModel(deviceTypeId, _deviceModelNames[deviceTypeId]);
         }
     }
 
@@ -106,7 +106,7 @@ public class FlirPlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterPCamDSeriesDevice(host);
         RegisterPCamAxDevice(host);

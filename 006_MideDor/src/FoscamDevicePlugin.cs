@@ -49,7 +49,7 @@ public class FoscamDevicePlugin : IPlugin
         {
             // Each guid is registered with its model name. Add throws on a duplicate guid, so each
             // model is listed once.
-            DeviceTypeRegistry.RegisterNames(guid, ModelNamesByGuid[guid]);
+            DeviceTypeRegistry.RegisterModel(guid, ModelNamesByGuid[guid]);
         }
     }
 
@@ -75,7 +75,7 @@ public class FoscamDevicePlugin : IPlugin
     {
         // Set before device registration so the log manager is in place before any camera created
         // through the registered types can log.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterDeviceTypes(host);
 

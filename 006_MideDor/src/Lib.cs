@@ -61,19 +61,19 @@ public class IdisDevicePlugin : IPlugin
       pRegInfo.GetCameraService = (conParam, subParams) =>
       {
         CameraService pCamera = new CameraService(conParam, subParams);
-        pCamera.SubStreamItems[ChannelStreamTypes.Snapshot] = typeof(SnapshotStream);
-        pCamera.SubStreamItems[ChannelStreamTypes.MainVideo] = typeof(Mfd10RtspStreamProvider);
-        pCamera.SubStreamItems[ChannelStreamTypes.MainSound] = typeof(Mfd10RtspStreamProvider);
-        pCamera.SubStreamItems[ChannelStreamTypes.Metadata] = typeof(Mfd10RtspStreamProvider);
+        pCamera.StreamClasses[ChannelStreamTypes.Snapshot] = typeof(SnapshotStream);
+        pCamera.StreamClasses[ChannelStreamTypes.Primary] = typeof(Mfd10RtspStreamProvider);
+        pCamera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(Mfd10RtspStreamProvider);
+        pCamera.StreamClasses[ChannelStreamTypes.Metadata] = typeof(Mfd10RtspStreamProvider);
 
         // The alternative video and sound streams are registered only when exactly two sub-stream
         // parameter sets are passed, so a single-stream setup gets no alternative entries.
         if (subParams.Length == 2)
         {
-          pCamera.SubStreamItems[ChannelStreamTypes.AlternativeVideo] =
+          pCamera.StreamClasses[ChannelStreamTypes.ExtraStream] =
             typeof(Mfd10RtspStreamProvider);
 
-          pCamera.SubStreamItems[ChannelStreamTypes.AlternativeSound] =
+          pCamera.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] =
             typeof(Mfd10RtspStreamProvider);
         }
         return pCamera;
@@ -95,10 +95,10 @@ public class IdisDevicePlugin : IPlugin
         StreamFormat = VideoStreamFormats.Mjpeg,
         ConnectionType = NetworkConnectionTypes.Direct
       };
-      pMediaStreamType.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo |
-                                                           ChannelStreamTypes.AlternativeVideo |
-                                                           ChannelStreamTypes.MainSound |
-                                                           ChannelStreamTypes.AlternativeSound |
+      pMediaStreamType.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                           ChannelStreamTypes.ExtraStream |
+                                                           ChannelStreamTypes.PrimarySecondary |
+                                                           ChannelStreamTypes.ExtraArchiveStream |
                                                            ChannelStreamTypes.Snapshot |
                                                            ChannelStreamTypes.Metadata |
                                                            ChannelStreamTypes.Auxiliary;
@@ -111,10 +111,10 @@ public class IdisDevicePlugin : IPlugin
         StreamFormat = VideoStreamFormats.RtspRtp,
         ConnectionType = NetworkConnectionTypes.Direct
       };
-      pMediaStreamType.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo |
-                                                           ChannelStreamTypes.AlternativeVideo |
-                                                           ChannelStreamTypes.MainSound |
-                                                           ChannelStreamTypes.AlternativeSound |
+      pMediaStreamType.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                           ChannelStreamTypes.ExtraStream |
+                                                           ChannelStreamTypes.PrimarySecondary |
+                                                           ChannelStreamTypes.ExtraArchiveStream |
                                                            ChannelStreamTypes.Snapshot |
                                                            ChannelStreamTypes.Metadata |
                                                            ChannelStreamTypes.Auxiliary;
@@ -173,8 +173,8 @@ public class IdisDevicePlugin : IPlugin
     DiscoveryKit discoveryKit = new DiscoveryKit();
     // The first finder accepts a device on its model name only. The HTTP finder checks with the
     // flags set to None, using both patterns.
-    discoveryKit.AddTools(new DeviceFinder(), new RegexDeviceVerificator(_modelNameRegex, _modelDescriptionRegex, RegexVerificationFlags.ModelOnly));
-    discoveryKit.AddTools(new HttpDeviceFinder(), new RegexDeviceVerificator(_modelNameRegex, _modelDescriptionRegex, RegexVerificationFlags.None));
+    discoveryKit.AddTools(new DeviceFinder(), new RegexVerificator(_modelNameRegex, _modelDescriptionRegex, RegexVerificationFlags.ModelOnly));
+    discoveryKit.AddTools(new HttpDeviceFinder(), new RegexVerificator(_modelNameRegex, _modelDescriptionRegex, RegexVerificationFlags.None));
     // Discovery probes found devices with this credential.
     discoveryKit.AuthInformation = new NetworkCredential("admin", "");
     return discoveryKit;

@@ -85,7 +85,7 @@ public class MacroscopPlugin6 : IPlugin
         b.RegisterDevType(devType_RegInfo);
         // One call registers both formats with a single capability set, whereas RegisterK200
         // registers each format separately.
-        MediaStreamRegistrar.RegisterMediaStreams(b, devType_RegInfo.DeviceTypeGuid, new VideoStreamFormats[2]
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, devType_RegInfo.DeviceTypeGuid, new VideoStreamFormats[2]
         {
             VideoStreamFormats.MJPEG,
             VideoStreamFormats.H264L
@@ -144,7 +144,7 @@ public class MacroscopPlugin6 : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterK200(host);
         Register2300(host);
     }

@@ -68,7 +68,7 @@ public class OnvifPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDevices(host);
     }
 
@@ -78,7 +78,7 @@ public class OnvifPlugin : IPlugin
         {
             GetDiscoveryKit = () => {
                 // Discovery probes found devices with the admin/admin credentials.
-                return new AuthenticatedDiscoveryKit(
+                return new SingleFinderDiscoveryKit(
                     new DeviceFinder(),
                     new DeviceVerifier(),
                     new NetworkCredential("admin", "admin")

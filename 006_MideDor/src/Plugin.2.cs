@@ -93,7 +93,7 @@ public class SeeComPlugin : IPlugin
 
                                                                discoveryKit.AddTools(
                                                                    new BroadcastDeviceFinder3(),
-                                                                   new RegexDeviceVerificator(
+                                                                   new RegexVerificator(
                                                                        hostNameMatcher,
                                                                        modelNameMatcher,
                           RegexVerificationFlags.MatchModeLogicalAndWithoutNegation
@@ -127,20 +127,20 @@ public class SeeComPlugin : IPlugin
 
                                // Every SNP stream channel, main or sub, uses the same HTTP stream
                                // provider.
-                               cameraSrvrProvider.StreamFactories
-                                   [ChannelStreamTypes.Main] = typeof(HttpStreamProvider4);
+                               cameraSrvrProvider.StreamClasses
+                                   [ChannelStreamTypes.Primary] = typeof(HttpStreamProvider4);
 
-                               cameraSrvrProvider.StreamFactories
+                               cameraSrvrProvider.StreamClasses
                                    [ChannelStreamTypes.MainAudio] = typeof(HttpStreamProvider4);
 
                                // Sub channels exist only when exactly two sub-stream parameter
                                // sets are given.
                                if (subParams.Length == 2)
                                {
-                                   cameraSrvrProvider.StreamFactories
-                                       [ChannelStreamTypes.Sub] = typeof(HttpStreamProvider4);
+                                   cameraSrvrProvider.StreamClasses
+                                       [ChannelStreamTypes.ExtraStream] = typeof(HttpStreamProvider4);
 
-                                   cameraSrvrProvider.StreamFactories
+                                   cameraSrvrProvider.StreamClasses
                                        [ChannelStreamTypes.SubAudio] = typeof(HttpStreamProvider4);
                                }
 
@@ -162,8 +162,8 @@ public class SeeComPlugin : IPlugin
                                   };
 
         // Only MPEG-4 offers main channels; MPEG-2 and JPEG are registered for sub channels only.
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main
-                                                            | ChannelStreamTypes.Sub
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
+                                                            | ChannelStreamTypes.ExtraStream
                                                             | ChannelStreamTypes.MainAudio
                                                             | ChannelStreamTypes.SubAudio;
 
@@ -181,7 +181,7 @@ public class SeeComPlugin : IPlugin
                                            = NetworkConnectionTypes.StandardRtspOverHttp
                                    };
 
-        mediaStreamInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Sub | ChannelStreamTypes.SubAudio;
+        mediaStreamInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubAudio;
 
         host.RegisterMediaStreamInfo(mediaStreamInfo1);
 
@@ -197,7 +197,7 @@ public class SeeComPlugin : IPlugin
                                            = NetworkConnectionTypes.StandardRtspOverHttp
                                    };
 
-        mediaStreamInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Sub | ChannelStreamTypes.SubAudio;
+        mediaStreamInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubAudio;
 
         host.RegisterMediaStreamInfo(mediaStreamInfo2);
     }
@@ -249,18 +249,18 @@ public class SeeComPlugin : IPlugin
                     new CameraService(conParam, subParams);
 
             // All SNC channels use the PSIA MPEG-4 stream class.
-            cameraSrvrProvider.StreamFactories
-                [ChannelStreamTypes.Main] = typeof(PsiaMpeg4Stream2);
+            cameraSrvrProvider.StreamClasses
+                [ChannelStreamTypes.Primary] = typeof(PsiaMpeg4Stream2);
 
-            cameraSrvrProvider.StreamFactories
+            cameraSrvrProvider.StreamClasses
                 [ChannelStreamTypes.MainAudio] = typeof(PsiaMpeg4Stream2);
 
             if (subParams.Length == 2)
             {
-                cameraSrvrProvider.StreamFactories
-                    [ChannelStreamTypes.Sub] = typeof(PsiaMpeg4Stream2);
+                cameraSrvrProvider.StreamClasses
+                    [ChannelStreamTypes.ExtraStream] = typeof(PsiaMpeg4Stream2);
 
-                cameraSrvrProvider.StreamFactories
+                cameraSrvrProvider.StreamClasses
                     [ChannelStreamTypes.SubAudio] = typeof(PsiaMpeg4Stream2);
             }
 
@@ -283,8 +283,8 @@ public class SeeComPlugin : IPlugin
                                   };
 
         // SNC registers only MPEG-4, covering main and sub channels with their audio.
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main
-                                                            | ChannelStreamTypes.Sub
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
+                                                            | ChannelStreamTypes.ExtraStream
                                                             | ChannelStreamTypes.MainAudio
                                                             | ChannelStreamTypes.SubAudio;
 

@@ -36,7 +36,7 @@ using Gardalor.Config;
       static QTechPlugin()
       {
         foreach (Guid modelGuid in _devModelsNames.Keys)
-          DeviceTypeRegistry.RegisterModelName(modelGuid, _devModelsNames[modelGuid]);
+          DeviceTypeRegistry.RegisterModel(modelGuid, _devModelsNames[modelGuid]);
       }
       
       #endregion
@@ -116,10 +116,10 @@ using Gardalor.Config;
         host.RegisterDevType(devRegInfo);
 
         // Media streams attach to the GUID of the type registered just above.
-        MediaStreamRegistrar.RegisterMediaStreams(
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(
           host,
           devTypeGuid, 
-          new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.MjPeg }, 
+          new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.MJPEG }, 
           NetworkConnectionTypes.Tcp, 
           new MediaStream_Capabilities
           {

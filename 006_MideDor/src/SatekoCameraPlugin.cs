@@ -90,7 +90,7 @@ public class SatekoCameraPlugin : IPlugin
         host.RegisterDevType(regInfo);
 
         // Регистрация видеопотоков камеры
-        MediaStreamRegistrar.RegisterMediaStreams(host, new Guid(DeviceTypeGuidText),
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid(DeviceTypeGuidText),
             new VideoStreamFormats[] { VideoStreamFormats.MJPEG, VideoStreamFormats.MPEG4 },
             NetworkConnectionTypes.Rtsp | Gardalor.IpDevices.Registration.NetworkConnectionTypes.Http,
             new MediaStream_Capabilities()
@@ -144,7 +144,7 @@ public class VidatecCameraPlugin : IPlugin
     {
         // The log manager is set before registration so that the loggers used later already have
         // it.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDevice(host);
     }
 
