@@ -13,8 +13,8 @@ namespace RalraNo
         {
             // The constructor receives its logger here. Services are resolved later, in Construct,
             // through the service locator.
-            var moduleConstructor = new RalraNoConstructor(McLogging.CreateLogger());
-            var loggingUsageIsOnline = new ApplicationArguments(false);
+            var moduleConstructor = new RalraNoConstructor(ErrorLogger.GetLogger("RalraNo"));
+            var loggingUsageIsOnline = new CommandLineOptions(System.Environment.GetCommandLineArgs(), true);
             Factory.ExecConsoleAppWithResultHandling<RalraNoModule>(moduleConstructor, loggingUsageIsOnline).HandleResult();
         }
     }

@@ -8,10 +8,12 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Localization;
+using McLogging = ErrorLogger;
+using Strings = Localization.Strings;
 
 namespace RalraNo
 {
-    internal class RalraNoConstructor : IModuleConstructor
+    internal class RalraNoConstructor : IChannelEvents
     {
         private IMcLogger _logger;
         private ISingleServerConfigReader _serverConfigReader;
@@ -36,7 +38,7 @@ namespace RalraNo
 
         public void Construct(IServiceLocator serviceLocator)
         {
-            _serverConfigReader = serviceLocator.Get<ISingleServerConfigReader>();
+            _serverConfigReader = serviceLocator.Resolve<ISingleServerConfigReader>();
 
             var execRunner = Factory.GetExecRunner();
             _managedProcessService = execRunner.GetManagedProcessService();
@@ -45,7 +47,7 @@ namespace RalraNo
             _processName = appInfo.GetApplicationStartFile();
         }
 
-        public void Run(IApplicationTerminator appTerminator)
+        public void Run(ApplicationTerminator appTerminator)
         {
             // Counts other processes with the Brirarel name before the watchdog loop starts. The
             // array is disposed immediately, because only the count is used here.
@@ -145,10 +147,10 @@ namespace RalraNo
                             // The 30 s timeout can stretch one tick well past PeriodMs. Elapsed
                             // time is therefore judged by _unavailableFirstTime, not by tick
                             // counts.
-                            var request = new ServerInfoRequest(ServerAddress.Create("127.0.0.1", serverPort)) {TimeoutMs = 30_000};
-                            using (var client = new ServerClient(request))
+                            var request = new ServerInfoRequest(EndpointFormatter.CreateServerUri("127.0.0.1", serverPort)) {TimeoutMs = 30_000};
+                            using (var client = new RequestExecutor(request))
                             {
-                                var result = (ServerInfo) client.SendRequest();
+                                var result = (ServerInfo) client.Execute();
                             }
 
                             _unavailableCounter = 0;

@@ -5,24 +5,24 @@ namespace RalraNo
 {
     // ReSharper disable once ClassNeverInstantiated.Global
 
-    internal class RalraNoModule : ModuleBase
+    internal class RalraNoModule : RegistrationModule
     {
         /// <summary>
         /// CommonModule is registered as a submodule so its services are available to this module.
         /// </summary>
-        public override void RegisterSubModules(IModuleRegistrator moduleRegistrator,
-            IApplicationEnvironment environment)
+        public override void RegisterModules(ModuleRegistry moduleRegistrator,
+            ExecutionContext environment)
         {
-          moduleRegistrator.RegisterSubModule<CommonModule>();
+          moduleRegistrator.Register<CommonModule>();
         }
 
-        public override void RegisterServices(IServiceRegistrator serviceRegistrator,
-            IApplicationEnvironment environment)
+        public override void RegisterServices(ServiceRegistry2 serviceRegistrator,
+            ExecutionContext environment)
         {
             // One config reader instance is shared by everyone who resolves
             // ISingleServerConfigReader, including the constructor's port lookups.
-            var reader = new SingleServerConfigReader();
-            serviceRegistrator.Register<ISingleServerConfigReader>(reader);
+            var reader = new SingleServerConfigModifier(false);
+            serviceRegistrator.RegisterInstance<ISingleServerConfigReader>(reader);
         }
     }
 }
