@@ -18,5 +18,15 @@ internal static class ProcessNames
     internal const string UpdaterProcessName = Brand + "Updater";
     internal const string HelperProcessName = Brand + "Helper";
     internal const string NjpegDecoderHost = Brand + "NjpegDecoderHost";
+    // The programs whose logs the log pack utility's analyser knows (Logs_Brirarel<name>).
+    internal const string BlackBox = Brand + "BlackBox";
+    internal const string Repair = Brand + "Repair";
+    internal const string DirectoryService = Brand + "DirectoryService";
+    internal const string IpVideoServer = Brand + "IpVideoServer";
+    internal const string VideoServer = Brand + "VideoServer";
+    internal const string VideoAnalytics = Brand + "VideoAnalytics";
+    internal const string Secondary = Brand + "Secondary";
+    internal const string Reserve = Brand + "Reserve";
+    internal const string Reserve2 = Brand + "Reserve2";
     internal const string ServerProcessName = AppConstants.GalsaVelExeFileName;
 }

@@ -11,7 +11,7 @@ namespace LogPackUtil
         {
             // Bootstraps LogPackUtilModule with LogPackUtilConstructor, passing the command-line
             // arguments.
-            ApplicationMonitoring.PerformInitialization<LogPackUtilModule>(new LogPackUtilConstructor(), new InitializationOptions(e.Args, true)).ExecuterBootstrapper();
+            CameraServiceFactory.RunService<LogPackUtilModule>(new LogPackUtilConstructor(), new CommandLineOptions(e.Args, false)).Start();
             SensorScreenHelper.FixWpfTabletSupportProblems();
             SdkGui.InitializeStandartResources();
         }

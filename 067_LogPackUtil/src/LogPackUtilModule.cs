@@ -9,17 +9,17 @@ namespace LogPackUtil
     /// Registers the user interaction service and the log viewer, path and elevated service
     /// sub-modules.
     /// </summary>
-    internal class LogPackUtilModule : LogPackUtilBaseModule
+    internal class LogPackUtilModule : RegistrationModule
     {
-        public override void RegisterServices(IServiceRegistrator serviceRegistrator, IEnvironment environment)
+        public override void RegisterServices(ServiceRegistry2 serviceRegistrator, ExecutionContext environment)
         {
-            serviceRegistrator.RegisterLocalService<IUserInteractiveService, UserInteractiveService>();
+            serviceRegistrator.Register<IUserInteractiveService, UserInteractiveService>();
         }
-        public override void RegisterSubModules(IModuleRegistrator moduleRegistrator, IEnvironment environment)
+        public override void RegisterModules(ModuleRegistry moduleRegistrator, ExecutionContext environment)
         {
-            moduleRegistrator.RegisterSubModule<LogViewerModule>();
-            moduleRegistrator.RegisterSubModule<PathModule>();
-            moduleRegistrator.RegisterSubModule<ElevatedServiceModule>();
+            moduleRegistrator.Register<LogViewerModule>();
+            moduleRegistrator.Register<PathModule>();
+            moduleRegistrator.Register<ElevatedServiceModule>();
         }
     }
 }

@@ -8,9 +8,9 @@ using Gardalor.Util;
 using GUISDK;
 using GUISDK.Controls;
 using Localization;
-using Localization.Strings.LogPackUtil;
+using static Localization.Strings.LogPackUtil;
 using LogPackUtil.SystemInfos;
-using Path = Gardalor.Util.Path;
+using Path = LogPackUtil.LogsPathProvider;
 
 namespace LogPackUtil
 {

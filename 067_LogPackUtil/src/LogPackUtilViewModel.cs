@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using GUISDK;
 using Gardalor.GUI;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 using Localization;
 using LogPackUtil.Logalizer.ElevatedService;
 

@@ -5,7 +5,7 @@ using GUISDK.Controls;
 using Microsoft.Win32;
 using System.Windows.Forms;
 using Localization;
-using Localization.Strings.LogPackUtil;
+using static Localization.Strings.LogPackUtil;
 
 namespace LogPackUtil
 {

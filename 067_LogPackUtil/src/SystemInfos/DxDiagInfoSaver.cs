@@ -21,7 +21,7 @@ namespace LogPackUtil.SystemInfos
                 // 90000 ms is 90 s, a margin above the roughly 70 s dxdiag normally needs.
                 var executingTime = 90000;     //dxdiag calculates everything within about 70 seconds, so if for some reasons launching process hanged we kill it
 
-                ProcessHelper.LaunchProgrammSilently(program, programArgs, true, executingTime);
+                new PelsaTro.Updaters.ProcessServiceWindows().LaunchProgram(program, programArgs, true, executingTime);
             }
             catch (Exception e)
             {

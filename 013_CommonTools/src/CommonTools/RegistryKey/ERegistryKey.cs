@@ -27,6 +27,14 @@ namespace CommonTools.RegistryKey
         /// <summary>
         /// ОС имеет разрядность 32 или 64 бит
         /// </summary>
-        Wow = 1
+        Wow = 1,
+        /// <summary>
+        /// The 32-bit programs' view of a 64-bit system (Wow6432Node).
+        /// </summary>
+        Version32 = 2,
+        /// <summary>
+        /// The system's own view.
+        /// </summary>
+        Version64 = 3
     }
 }

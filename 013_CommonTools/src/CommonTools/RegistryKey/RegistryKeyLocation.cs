@@ -7,6 +7,10 @@ namespace CommonTools.RegistryKey
 		/// </summary>
 		Default,
 		Hkcu,
-		Hklm
+		Hklm,
+		/// <summary>
+		/// The installed programs' uninstall entries (Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall).
+		/// </summary>
+		UninstallKey
 	}
 }

@@ -7,10 +7,13 @@ using LogPackUtil.Logalizer.Common.Interfaces;
 using LogPackUtil.Logalizer.Common.LogRecords;
 using LogPackUtil.Logalizer.GUI.DrawingPlots;
 using OxyPlot;
+using PlotType = LogPackUtil.Logalizer.Common.Enums.PlotType;
 using OxyPlot.Axes;
 
 namespace LogPackUtil.Logalizer.GUI.InfoObjects
 {
+    using LocalizationHelper = LogPackUtil.Logalizer.Common.LocalizationHelper;
+
     /// <inheritdoc />
     /// <summary>
     /// Provides data bindings for PlotInfo.

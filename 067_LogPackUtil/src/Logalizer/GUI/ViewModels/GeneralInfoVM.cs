@@ -10,6 +10,7 @@ using LogPackUtil.Logalizer.GUI.DrawingPlots;
 using LogPackUtil.Logalizer.GUI.FilterViewModels;
 using LogPackUtil.Logalizer.GUI.InfoObjects;
 using OxyPlot;
+using PlotType = LogPackUtil.Logalizer.Common.Enums.PlotType;
 
 namespace LogPackUtil.Logalizer.GUI.ViewModels
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Gardalor.GUI;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 using GUISDK.Helpers;
 using LogPackUtil.Logalizer.Analytics.Filters;
 using LogPackUtil.Logalizer.Common;
@@ -14,6 +15,7 @@ using LogPackUtil.Logalizer.GUI.FilterViewModels;
 using LogPackUtil.Logalizer.GUI.InfoObjects;
 using GraphVmStrings = Localization.Strings.LogPackUtil.GraphVm;
 using OxyPlot;
+using PlotType = LogPackUtil.Logalizer.Common.Enums.PlotType;
 
 namespace LogPackUtil.Logalizer.GUI.ViewModels
 {

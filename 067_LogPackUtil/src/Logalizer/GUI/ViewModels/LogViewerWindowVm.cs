@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Input;
 using Gardalor;
 using Gardalor.GUI;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 using GUISDK.Helpers;
 using LogPackUtil.Logalizer.Common;
 using LogPackUtil.Logalizer.Common.Logging;
@@ -16,6 +17,8 @@ using LogViewerWindowVmStrings = Localization.Strings.LogPackUtil.LogViewerWindo
 
 namespace LogPackUtil.Logalizer.GUI.ViewModels
 {
+    using Logger = LogPackUtil.Logalizer.Common.Logging.Logger;
+
     /// <summary>
     /// Provides data bindings for app's main window.
     /// </summary>

@@ -5,7 +5,7 @@ using System.Linq;
 using Gardalor;
 using Gardalor.Log.LogService;
 using LogPackUtil.Logalizer.Common.LogRecords;
-using Localization.Strings.LogPackUtil;
+using static Localization.Strings.LogPackUtil;
 
 namespace LogPackUtil.Logalizer.Parsers.Parsers
 {

@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Media;
+
+namespace GUISDK.Helpers
+{
+    public static class AncestorHelper
+    {
+        /// <summary>The nearest element of the type above the given one in the visual tree (the logical one past its top); null when none is.</summary>
+        public static T FindAncestor<T>(DependencyObject element) where T : DependencyObject
+        {
+            while (element != null)
+            {
+                var found = element as T;
+                if (found != null)
+                    return found;
+                element = (element is Visual ? VisualTreeHelper.GetParent(element) : null) ?? LogicalTreeHelper.GetParent(element);
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq.Expressions;
+
+namespace GUISDK.Helpers
+{
+    /// <summary>
+    /// Base of the client screens' view models: a property kept by the base (NotifyPropertyGet/NotifyPropertySet, named
+    /// by the property's expression) tells the bound views when its value changes.
+    /// </summary>
+    public abstract class BaseViewModel : INotifyPropertyChanged
+    {
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>The property's value; its type's default until it is set.</summary>
+        protected T NotifyPropertyGet<T>(Expression<Func<T>> property)
+        {
+            object value;
+            return _values.TryGetValue(GetName(property), out value) ? (T)value : default(T);
+        }
+
+        /// <summary>Keeps the value and raises PropertyChanged when it differs from the kept one.</summary>
+        protected void NotifyPropertySet<T>(Expression<Func<T>> property, T value)
+        {
+            var name = GetName(property);
+            object old;
+            if (_values.TryGetValue(name, out old) && Equals(old, value))
+                return;
+            _values[name] = value;
+            OnPropertyChanged(name);
+        }
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        private static string GetName<T>(Expression<Func<T>> property)
+        {
+            return ((MemberExpression)property.Body).Member.Name;
+        }
+    }
+}
