@@ -159,6 +159,13 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 			LogException(ex, "");
 		}
 		RegisterSettings(GetActiveSettings());
+		// The ONVIF side, once, after the rest of the first start: no setting names its ports or its "onvif" account's
+		// password, so it takes ONVIF's HTTP port 80 (HTTPS 443) and an empty password.
+		if (this.isStarted && this.onvifServer == null) {
+			this.onvifServer = new OnvifServer(new OnvifServerContext(80, 443, this.ChannelId, GetRtspSettings(this.ServerSettings), string.Empty,
+				this._channelsConfigReader, this.RealTimeChannelRegistry), this.RealTimeChannelRegistry, this.rtChannelsWatcher);
+			this.onvifServer.Start();
+		}
 	}
 
 	private void SaveListenPort() {
