@@ -73,4 +73,10 @@ public class PlatformServices
 		var os = Environment.OSVersion;
 		return Type.GetType("Mono.Runtime") == null && os.Platform == PlatformID.Win32NT && os.Version >= new System.Version(6, 2);
 	}
+
+	/// <summary>The computer's load and memory, as the gateway limits its work by them.</summary>
+	public SymeZo.SystemServicesProvider GetSystemServicesProvider()
+	{
+		return SymeZo.PlatformAdapterFactory.PlatformAdapter.GetSystemServicesProvider();
+	}
 }

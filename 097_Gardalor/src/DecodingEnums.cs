@@ -311,6 +311,22 @@ namespace Gardalor.IpDevices
 		MotionDetection = 1L << 48,
 		SkydomeVirtual = 1L << 49,
 		Audio = 1L << 50,
+		// The gateway's names of a channel's streams (098: its real-time channels are fed by the server holding the
+		// channel, ProxyCameraServiceProvider, which runs the SubStream and Sound streams): the main video, the
+		// alternative video (also its thumbnail stream), the third video, the camera's motion and events, the sound
+		// from the camera and the sound to it.
+		Main = SubStreamA,
+		Sub = SubStreamB,
+		Alternative = SubStreamB,
+		VideoAlternative = SubStreamB,
+		Substream = SubStreamB,
+		Thumbnail = SubStreamB,
+		Thumb = SubStreamC,
+		VideoMotion = MdStream,
+		MetaData = Event,
+		AudioSource = SoundMainStream,
+		SoundAlternative = SoundAltStream,
+		AudioSink = AudioDirect,
 	}
 }
 

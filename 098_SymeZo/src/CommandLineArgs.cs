@@ -1,6 +1,7 @@
 using System;
 using Gardalor;
 using Gardalor.Util;
+using Gardalor.Config;
 
 namespace SymeZo
 {
@@ -22,7 +23,7 @@ namespace SymeZo
                         var arg = Environment.GetCommandLineArgs()[i];
                         if (String.Compare(arg, "-settings", StringComparison.OrdinalIgnoreCase) == 0)
                         {
-                            cl.Settings = SerializationHelper.TryDeserializeBase64(Environment.GetCommandLineArgs()[++i]) as GatewaySettings;
+                            cl.Settings = BinarySerializer.TryDeserializeFromBase64(Environment.GetCommandLineArgs()[++i]) as GatewaySettings;
                         }
                         if (String.Compare(Environment.GetCommandLineArgs()[i], "-serverid", StringComparison.OrdinalIgnoreCase) == 0)
                         {

@@ -7,6 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 using ClientServer;
 using SymeZo.Server;
 using SymeZo.Utils;
+using IRequestValidator = Gardalor.ClientServer.RequestValidator;
 
 namespace SymeZo
 {

@@ -9,6 +9,9 @@ using Gardalor.IpDevices.Commands;
 using Localization;
 using Gardalor.DiscreteEvents;
 using Gardalor;
+using IRequestValidator = Gardalor.ClientServer.RequestValidator;
+using IClientData = ClientConnection;
+using Strings = Localization.Strings;
 
 namespace SymeZo
 {

@@ -1,5 +1,6 @@
 using Gardalor;
 using Gardalor.Util;
+using ServerDaemonWindowsInstaller = DaemonInstallerBase;
 
 namespace SymeZo
 {

@@ -87,12 +87,12 @@ namespace SymeZo
             var connectionParameters = channelsConfigReader.ExtractProxyConnectionParameters(channelId);
             var rtChannel = new RealTimeCameraChannel(true, true)
             {
-                CameraService = new CameraServiceProvider(channelsConfigReader.ServerForChannelResolver, multiServerConfigReader, connectionParameters,
+                CameraService = new ProxyCameraServiceProvider(channelsConfigReader.ServerForChannelResolver, multiServerConfigReader, connectionParameters,
                      channelConfig.ExtractSubStreamParameters(), authInfo),
                 ChannelId = channelId,
                 Name = channelConfig.Name,
                 ChDef = channelConfig,
-                EventReceiver = new EventReceiver(channelId, false),
+                EventReceiver = new EventReceiver(channelId),
                 CommandProcessor = new CommandProcessor(authInfo, new ChannelsConfigReader(_commonConfigReader))
             };
 

@@ -18,10 +18,12 @@ using SymeZo.Server;
 using SymeZo.Utils;
 using ServerLib;
 using ServerLib.Archiving.ArchiveInfo;
+using RequestProcessorsLocator = Gardalor.ClientServer.ClientServerMgr;
+using ArchiveInfoService = IArchiveServerInfoSource;
 
 namespace SymeZo
 {
-    public class GatewayServerBuilder : IApplicationBuilder
+    public class GatewayServerBuilder : IChannelEvents
     {
         private Guid _serverId;
         private object _configChangedLock = new object();
@@ -47,18 +49,18 @@ namespace SymeZo
             gatewayServerBuilder = _instance;
             return _instance != null;
         }
-        public void Construct(ServiceLocator serviceLocator)
+        public void Construct(IServiceLocator serviceLocator)
         {
             _instance = this;
             GardalorCoreServerRequestSender.SetServerForChannelResolver(
-                serviceLocator.GetService<Gardalor.Config.ConfigProviding.IServerForChannelResolver>());
-            serviceLocator.GetService<IChannelsConfigReader>();
-            _authorizator = serviceLocator.GetService<IAuthorizator>();
-            _serverConfigReader = serviceLocator.GetService<ISingleServerConfigReader>();
-            _archiveInfoService = serviceLocator.GetService<ArchiveInfoService>();
-            _rtChannelProvider = serviceLocator.GetService<GatewayRtChannelProvider>();
-            _requestProcessorsLocator = serviceLocator.GetService<RequestProcessorsLocator>();
-            _platformServicesProvider = serviceLocator.GetService<PlatformServices>();
+                serviceLocator.Resolve<Gardalor.Config.ConfigProviding.IServerForChannelResolver>());
+            serviceLocator.Resolve<IChannelsConfigReader>();
+            _authorizator = serviceLocator.Resolve<IAuthorizator>();
+            _serverConfigReader = serviceLocator.Resolve<ISingleServerConfigReader>();
+            _archiveInfoService = serviceLocator.Resolve<ArchiveInfoService>();
+            _rtChannelProvider = serviceLocator.Resolve<GatewayRtChannelProvider>();
+            _requestProcessorsLocator = serviceLocator.Resolve<RequestProcessorsLocator>();
+            _platformServicesProvider = serviceLocator.Resolve<PlatformServices>();
             _appLogger = Logger.GetAppLogger();
         }
 
@@ -68,15 +70,15 @@ namespace SymeZo
         }
 
 
-        public void Run(IApplicationTerminator appTerminator)
+        public void Run(ApplicationTerminator appTerminator)
         {
             CommandLineArgs args = CommandLineArgs.Create();
-            Settings = args.Settings;
+            Settings = args?.Settings;
 
             if (Settings == null)
             {
                 Logger.GetAppLogger().LogFatalString("Не указаны настройки в коммандной строке.");
-                appTerminator.TerminateApplication(1, "");
+                appTerminator.Terminate(1, "");
                 return;
             }
 
@@ -104,8 +106,8 @@ namespace SymeZo
             {
                 try
                 {
-                    ClientCore.Instance.Initialize("127.0.0.1", Config.GetServer(_serverId).Port, Config);
-                    ClientCore.Instance.EstablishInfoChannels(Config, new AuthInfo() { Password = "", UserName = "root" });
+                    InfoChannel.Initialize("127.0.0.1", Config.GetServer(_serverId).Port, Config);
+                    InfoChannel.EstablishInfoChannels(Config, new AuthInfo() { Password = "", UserName = "root" }, false);
                 }
                 catch (SocketException se)
                 {
@@ -142,7 +144,7 @@ namespace SymeZo
             catch (Exception ex)
             {
                 Logger.GetAppLogger().LogCriticalError(ex, string.Empty);
-                appTerminator.TerminateApplication(1, "");
+                appTerminator.Terminate(1, "");
             }
 
             try
@@ -171,7 +173,7 @@ namespace SymeZo
             catch (Exception ex)
             {
                 Logger.GetAppLogger().LogCriticalError(ex, string.Empty);
-                appTerminator.TerminateApplication(1, "");
+                appTerminator.Terminate(1, "");
             }
         }
 
@@ -199,7 +201,7 @@ namespace SymeZo
 
         public void Release()
         {
-            _archiveInfoService.Stop();
+            _archiveInfoService.Release();
 
             if (_networkServer != null)
             {
@@ -221,7 +223,7 @@ namespace SymeZo
                 _config = value;
                 if (_serverId != Guid.Empty && _config != null)
                 {
-                    _config.GetServer(_serverId).Ip = "127.0.0.1";
+                    _config.GetServer(_serverId).ServerNetworkInfo.Ip = "127.0.0.1";
                 }
             }
         }
@@ -235,7 +237,7 @@ namespace SymeZo
                 var server = _config.GetServerOrNull(_serverId);
                 if (server != null)
                 {
-                    ip = server.Ip;
+                    ip = server.ServerNetworkInfo.Ip;
                     port = server.Port;
                 }
             }
@@ -253,8 +255,8 @@ namespace SymeZo
         {
             try
             {
-                byte[] byte1 = SerializationHelper.TrySerialize(obj1);
-                byte[] byte2 = SerializationHelper.TrySerialize(obj2);
+                byte[] byte1 = BinarySerializer.TrySerialize(obj1);
+                byte[] byte2 = BinarySerializer.TrySerialize(obj2);
 
                 if (byte1.Length != byte2.Length) return false;
                 return !byte1.Where((t, i) => t != byte2[i]).Any();
@@ -335,10 +337,10 @@ namespace SymeZo
                         }
 
                         Config = newConfig;
-                        ClientCore.Instance.Initialize("127.0.0.1",
+                        InfoChannel.Initialize("127.0.0.1",
                             Config.GetServer(_serverId).Port, Config);
-                        ClientCore.Instance.EstablishInfoChannels(Config,
-                            new AuthInfo() { Password = "", UserName = "root" });
+                        InfoChannel.EstablishInfoChannels(Config,
+                            new AuthInfo() { Password = "", UserName = "root" }, false);
                     }
                 }
 

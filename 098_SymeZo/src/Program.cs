@@ -9,10 +9,10 @@ namespace SymeZo
     {
         private static int Main()
         {
-            var appCreator = new CustomApplicationCreator("SymeZo");
-            var application = PlatformAdapterFactory.CreateApplication<SymeZoModule>(
-                new CustomApplicationBuilder(new GatewayServerBuilder(), appCreator));
-            application.Start();
+            var appCreator = new ServiceInstaller("SymeZo");
+            var application = CameraServiceFactory.RunService<SymeZoModule>(
+                new ServiceWrapper(new GatewayServerBuilder(), appCreator), new CommandLineOptions(System.Environment.GetCommandLineArgs(), true));
+            application.Run();
             return 0;
         }
     }

@@ -1,3 +1,5 @@
+using IRequestValidator = Gardalor.ClientServer.RequestValidator;
+
 namespace SymeZo
 {
     using Gardalor;
@@ -8,35 +10,40 @@ namespace SymeZo
     using Gardalor.RealTimeFrameProviding;
     using ClientServer;
 
-    internal class SymeZoModule : GenericModule
+    internal class SymeZoModule : RegistrationModule
     {
-        public override void RegisterSubModules(IModuleRegistrator moduleRegistrator, IEnvironment environment)
+        public override void RegisterModules(ModuleRegistry moduleRegistrator, ExecutionContext environment)
         {
-            moduleRegistrator.RegisterModule<Modules.Logging.LoggingModule>();
-            moduleRegistrator.RegisterModule<Modules.Security.SecurityModule>();
-            moduleRegistrator.RegisterModule<Modules.Configuration.ConfigurationModule>();
-            moduleRegistrator.RegisterModule<Modules.LocalConfigProviding.LocalConfigProvidingModule>();
-            moduleRegistrator.RegisterModule<Modules.Server.VideoProcessing.VideoProcessingModule>();
-            moduleRegistrator.RegisterModule<CommonConfigModule<GatewayCommonConfigReader>>();
+            moduleRegistrator.Register<LoggingModule>();
+            moduleRegistrator.Register<SecurityModule>();
+            moduleRegistrator.Register<Modules.Configuration.ConfigurationModule>();
+            moduleRegistrator.Register<Modules.LocalConfigProviding.LocalConfigProvidingModule>();
+            moduleRegistrator.Register<Modules.Server.VideoProcessing.VideoProcessingModule>();
+            moduleRegistrator.Register<CommonConfigModule<GatewayCommonConfigReader>>();
         }
 
         public override void RegisterServices(
-            IServiceRegistrator serviceRegistrator,
-            IEnvironment environment)
+            ServiceRegistry2 serviceRegistrator,
+            ExecutionContext environment)
         {
-            serviceRegistrator.RegisterService<IRequestValidator, DefaultRequestValidator>();
-            var serverConfigReader = new SingleServerConfigReader();
-            serviceRegistrator.RegisterSingletonService<ISingleServerConfigReader>(serverConfigReader);
-            serviceRegistrator.RegisterService<IRtChannelsProvider, GatewayRtChannelProvider>();
+            // The locator of the gateway's processors (ClientServerMgr) makes each over the gateway's services.
+            serviceRegistrator.RegisterInstance<IServiceLocator>(serviceRegistrator);
+            serviceRegistrator.Register<IRequestValidator, DefaultRequestValidator>();
+            var serverConfigReader = new SingleServerConfigModifier(true);
+            serviceRegistrator.RegisterInstance<ISingleServerConfigReader>(serverConfigReader);
+            serviceRegistrator.Register<IRtChannelsProvider, GatewayRtChannelProvider>();
             serviceRegistrator
-                .RegisterInterfacedSingletonService<GatewayRtChannelProvider, GatewayRtChannelProvider>();
+                .Register<GatewayRtChannelProvider, GatewayRtChannelProvider>();
         }
 
-        public override void RegisterRequestProcessors(
-            IRequestProcessorRegistrator requestProcessorRegistrator, IEnvironment environment)
+        public override void RegisterProcessors(
+            ProcessorRegistry requestProcessorRegistrator, ExecutionContext environment)
         {
-            requestProcessorRegistrator.RegisterRawRequestAssembly(
-                typeof(CommonVideoChannelRequestProcessor).Assembly);
+            // The gateway's processors one by one: the one library also holds the main server's raw processors of the
+            // same request names, which the gateway's assembly did not.
+            requestProcessorRegistrator.Register<RequestProcessors.HlsRequestProcessor>();
+            requestProcessorRegistrator.Register<RequestProcessors.CrossDomainRequestProcessor>();
+            requestProcessorRegistrator.Register<SetNewConfigRequestProcessor>();
         }
     }
 }

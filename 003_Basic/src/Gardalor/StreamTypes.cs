@@ -24,5 +24,11 @@ namespace Gardalor
         // The multicast streams: the main one (sent on the multicast port) and the alternative one (on the next port).
         Constant = Main,
         VideoAudio = Extra,
+        // The gateway's names (098): its default stream is the main one; the alternative one is asked for as the
+        // secondary (its HLS, which maps it to the channel's Sub stream) or as the alternative.
+        Default = Main,
+        Secondary = Sub,
+        Alternative = Extra,
+        AlternativeStream = Extra,
     }
 }

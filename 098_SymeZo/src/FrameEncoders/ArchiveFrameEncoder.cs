@@ -19,7 +19,7 @@ namespace SymeZo.FrameEncoders
 		/// <summary>
 		/// Конструктор класса
 		/// </summary>
-        public ArchiveFrameEncoder(IFrameDecodingService frameDecodingService, int resolutionX, int resolutionY, int globalFpsLimit, bool usePFrames, bool allowOriginalMjpeg, Config.RotationModes  rotationMode, bool minQueueSize = false)
+        public ArchiveFrameEncoder(IFrameDecodingService frameDecodingService, int resolutionX, int resolutionY, int globalFpsLimit, bool usePFrames, bool allowOriginalMjpeg, Gardalor.Config.RotationModes  rotationMode, bool minQueueSize = false)
             : base(frameDecodingService, resolutionX, resolutionY, globalFpsLimit, usePFrames, allowOriginalMjpeg, rotationMode, minQueueSize)
 		{
 		}

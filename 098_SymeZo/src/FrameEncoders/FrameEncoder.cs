@@ -414,7 +414,7 @@ namespace SymeZo.FrameEncoders
                 // after which the current delta frame is used.
                 while ((frame = GetFrameFromActiveQueue()) != null)
                 {
-                    if (frame.FrameWrapper.IsIFrame())
+                    if (frame.FrameWrapper.IsIFrame)
                         break;
                     if (WaitForIFrame && Helpers.IsTimeLimitExceeded(ref waitingStart, 2000))
                         break;
@@ -441,7 +441,7 @@ namespace SymeZo.FrameEncoders
             // MJPEG frames are all independent, so no waiting applies to them.
             if (!alwaysDecodeFirstFrame && !frameWrapper.IsMjpeg() && (OnlyIFrames || WaitForIFrame))
             {
-                return !frameWrapper.IsIFrame();
+                return !frameWrapper.IsIFrame;
             }
             return false;
         }
@@ -489,7 +489,7 @@ namespace SymeZo.FrameEncoders
                 }
                 // Delta frames are cached only when P-frames are allowed; otherwise only key
                 // frames can be decoded standalone.
-                if ((!OnlyIFrames && !WaitForIFrame) || frame.FrameWrapper.IsIFrame())
+                if ((!OnlyIFrames && !WaitForIFrame) || frame.FrameWrapper.IsIFrame)
                 {
                     using (var converted = ConvertFrame(frame))
                     {

@@ -3,6 +3,7 @@ using System;
 using Gardalor.RealTimeFrameProviding;
 using SymeZo.Hls.FFmpeg;
 using SymeZo.Hls.Utils;
+using Gardalor;
 
 namespace SymeZo.Hls
 {
@@ -34,7 +35,7 @@ namespace SymeZo.Hls
 
             // This repeats the writer's type check so the packager also rejects bad frames when
             // used directly.
-            if (frame.IsVideoFrame() && !frame.IsH264() || frame.IsSoundFrame() && frame.EncodingFormat != FrameEncodingFormats.AAC)
+            if (frame.IsVideoFrame() && !frame.IsH264 || frame.IsSoundFrame && frame.EncodingFormat != FrameEncodingFormats.AAC)
             {
                 throw new HlsException("Wrong frame type came in HLS Packager.");
             }

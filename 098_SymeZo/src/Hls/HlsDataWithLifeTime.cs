@@ -16,7 +16,7 @@ namespace SymeZo.Hls
         {
             get
             {
-                return _startTicks.HasValue && TimeHelper.TimeIsOver(_startTicks.Value, LifeTimeSeconds * 1000);
+                return _startTicks.HasValue && Gardalor.Util.TimeHelper.IsElapsed(_startTicks.Value, LifeTimeSeconds * 1000);
             }
         }
 

@@ -10,6 +10,7 @@ using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Util;
 using SymeZo.Utils;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
 
 
 namespace SymeZo.Hls

@@ -8,6 +8,7 @@ using Gardalor;
 
 using Gardalor.RealTimeFrameProviding;
 using SymeZo.Utils;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
 
 
 namespace SymeZo.Hls

@@ -45,7 +45,7 @@ namespace SymeZo.Hls
         {
             var tempFrame = fr.FrameWrapper;
 
-            if (tempFrame.IsVideoFrame() && !tempFrame.IsH264() || tempFrame.IsSoundFrame() && tempFrame.EncodingFormat != FrameEncodingFormats.AAC)
+            if (tempFrame.IsVideoFrame() && !tempFrame.IsH264 || tempFrame.IsSoundFrame && tempFrame.EncodingFormat != FrameEncodingFormats.AAC)
             {
                 throw new HlsException("Wrong frame type came in processing HLS Worker.");
             }
@@ -107,7 +107,7 @@ namespace SymeZo.Hls
         /// </summary>
         private bool Initialize(RawFrameWrapper rawH264Frame)
         {
-            if (! (rawH264Frame.IsH264() && rawH264Frame.IsIFrame()))
+            if (! (rawH264Frame.IsH264 && rawH264Frame.IsIFrame))
             {
                 return false;
             }

@@ -8,6 +8,7 @@ using Gardalor.ClientServer;
 using Gardalor.ClientServer.RawProcessors;
 using Gardalor.ServerLib;
 using SymeZo.Utils;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
 
 namespace SymeZo.RequestProcessors
 {

@@ -2,6 +2,7 @@ using Gardalor.Config;
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.RawProcessors;
 using Common;
+using CommonHttpRequestProcessor = CrossDomainPolicyProcessor;
 
 namespace SymeZo.RequestProcessors
 {

@@ -8,6 +8,7 @@ using Gardalor.ClientServer.RawProcessors;
 using Gardalor.RealTimeFrameProviding;
 using SymeZo.Utils;
 using Gardalor.Misc;
+using CommonTools.DataQueue;
 
 namespace SymeZo.RequestProcessors
 {

@@ -13,6 +13,7 @@ using Gardalor.Queues;
 using Gardalor.RealTimeFrameProviding;
 using SymeZo.Flv;
 using SymeZo.Utils;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
 
 namespace SymeZo.RequestProcessors
 {
@@ -253,7 +254,7 @@ namespace SymeZo.RequestProcessors
 
                             noTimeoutsRowCnt = 0;
 
-                            if (!frame.FrameWrapper.IsH264() && !frame.FrameWrapper.IsSoundFrame())
+                            if (!frame.FrameWrapper.IsH264 && !frame.FrameWrapper.IsSoundFrame)
                             {
                                 throw new Exception("Received wrong frame. Only H264 channels can be requested.");
                             }
@@ -265,8 +266,8 @@ namespace SymeZo.RequestProcessors
                             // other tag.
                             if (!_gotDecoderInfo)
                             {
-                                if (frame.FrameWrapper.IsH264() &&
-                                    frame.FrameWrapper.IsIFrame())
+                                if (frame.FrameWrapper.IsH264 &&
+                                    frame.FrameWrapper.IsIFrame)
                                 {
                                     _gotDecoderInfo = true;
                                     var decoderInformationInTags = McFlvWriter.GetAvcDecoderConfigurationRecord(((RawH264IFrame)frame.FrameWrapper.Frame).SpecInitData);
@@ -280,7 +281,7 @@ namespace SymeZo.RequestProcessors
 
                             var timestamp = frame.FrameWrapper.TimeStamp;
 
-                            if (frame.FrameWrapper.IsSoundFrame())
+                            if (frame.FrameWrapper.IsSoundFrame)
                             {
                                 if (!TryWriteSoundFrame(preparedOutputStream, flvWriter, frame, timestamp))
                                 {
@@ -387,7 +388,7 @@ namespace SymeZo.RequestProcessors
             }
 
             var frameRefData = frame.FrameWrapper.UndecodedRefData;
-            var isIFrame = frame.FrameWrapper.IsIFrame();
+            var isIFrame = frame.FrameWrapper.IsIFrame;
             var flvTag = mcFlvWriter.GetVideoTagBytes(frameRefData, isIFrame, frameTimestamp);
             if (!windowedStreamWriter.Write(flvTag, 0, flvTag.Length, false))
             {

@@ -7,6 +7,8 @@ using Gardalor.Config;
 using Gardalor.Logging;
 using Gardalor.ServerSideTransform.Storage;
 using SymeZo.Hls;
+using IRequestValidator = Gardalor.ClientServer.RequestValidator;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
 
 namespace SymeZo.RequestProcessors
 {

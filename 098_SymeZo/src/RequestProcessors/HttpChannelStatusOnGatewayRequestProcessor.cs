@@ -6,6 +6,7 @@ using System.IO;
 using System.Text;
 using Gardalor.Config;
 using SymeZo.Hls;
+using IRequestValidator = Gardalor.ClientServer.RequestValidator;
 
 #endregion
 
@@ -89,12 +90,12 @@ namespace SymeZo.RequestProcessors
         private void SendResponse(Gardalor.ClientServer.XmlStructures.ChannelStatusResponse result)
         {
             // The formatter, and with it the content type, is chosen from the request parameters.
-            var formatter = RespFormatterProvider.Get(_requestParameters);
+            var formatter = ResponseFormatter.Create(_requestParameters, _httpListenerContext.Headers);
 
-            var str = formatter.ToStr(result);
+            var str = formatter.Format(result);
             var bytes = Encoding.UTF8.GetBytes(str);
 
-            _httpListenerResponse.ContentType = formatter.GetContentType();
+            _httpListenerResponse.ContentType = formatter.ContentType;
             _httpListenerResponse.ContentLength64 = bytes.Length;
             _httpListenerResponse.OutputStream.Write(bytes, 0, bytes.Length);
         }

@@ -11,6 +11,8 @@ using Gardalor.NewArchive;
 using Gardalor.Queues;
 using Gardalor.RealTimeFrameProviding;
 using SymeZo.FrameEncoders;
+using IRequestValidator = Gardalor.ClientServer.RequestValidator;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
 
 namespace SymeZo.RequestProcessors
 {
@@ -207,7 +209,7 @@ namespace SymeZo.RequestProcessors
                         // passes in.
                         _archiveFrameEncoder.VideoSourceQueue.Enqueue(frameWithId.frame.GetCopy());
                     }
-                    else if (frameWithId.frame.FrameWrapper.IsSoundFrame())
+                    else if (frameWithId.frame.FrameWrapper.IsSoundFrame)
                     {
                         _queue.Enqueue(frameWithId.frame.GetCopy());
                     }
@@ -795,7 +797,7 @@ namespace SymeZo.RequestProcessors
             IReferencedBytes frameData = frame.FrameWrapper.UndecodedRefData;
             byte[] boundaryBuffer;
 
-            if (frame.FrameWrapper.IsSoundFrame())
+            if (frame.FrameWrapper.IsSoundFrame)
             {
                 // Sound is converted to the requested format, while video is sent as the encoder
                 // produced it.

@@ -1,3 +1,6 @@
+using IRequestValidator = Gardalor.ClientServer.RequestValidator;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
+
 namespace SymeZo.RequestProcessors
 {
     using System;
@@ -235,7 +238,7 @@ namespace SymeZo.RequestProcessors
                             // The frame is only read here and must not be kept past this using
                             // block, per the note that holding a frame reference overloads a
                             // background thread.
-                            IReferencedBytes fragment = obj.FrameWrapper.IsSoundFrame() ? _soundFrameConverter.GetSoundFragment(obj) : GetVideoFragment(obj); // только кадры на чтение! ссылку на кадр хранить нельзя - критическая ошибка, вызывает загрузку CPU на 100% настороннего потока и тормоза.
+                            IReferencedBytes fragment = obj.FrameWrapper.IsSoundFrame ? _soundFrameConverter.GetSoundFragment(obj) : GetVideoFragment(obj); // только кадры на чтение! ссылку на кадр хранить нельзя - критическая ошибка, вызывает загрузку CPU на 100% настороннего потока и тормоза.
                             if (fragment == null)
                                 continue;
 
@@ -293,14 +296,14 @@ namespace SymeZo.RequestProcessors
         {
             // Sound frames are always labelled PCMU. Any video codec not matched below is labelled
             // as JPEG.
-            if (rawFrame.IsSoundFrame())
+            if (rawFrame.IsSoundFrame)
                 return "audio, PCMU";
-            if (rawFrame.IsH264())
-                return rawFrame.IsIFrame() ? "video, h264, I-frame" : "video, h264, P-frame";
+            if (rawFrame.IsH264)
+                return rawFrame.IsIFrame ? "video, h264, I-frame" : "video, h264, P-frame";
             if (rawFrame.IsHevc())
-                return rawFrame.IsIFrame() ? "video, hevc, I-frame" : "video, hevc, P-frame";
+                return rawFrame.IsIFrame ? "video, hevc, I-frame" : "video, hevc, P-frame";
             if (rawFrame.IsMpeg4())
-                return rawFrame.IsIFrame() ? "video, mpeg4, I-frame" : "video, mpeg4, P-frame";
+                return rawFrame.IsIFrame ? "video, mpeg4, I-frame" : "video, mpeg4, P-frame";
             return "image/jpeg";
         }
 

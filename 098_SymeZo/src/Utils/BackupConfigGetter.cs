@@ -15,11 +15,11 @@ namespace SymeZo.Utils
         }
 
         private static readonly string FilePath = Path.Combine(Path.Combine(
-            ApplicationPathHelper.GetApplicationPath(), 
+            AppDataLocator.GetAppDataPath(), 
             "ConfigStorageBackup"), 
             "BackupConfig.CmnConf");
 
-        private static readonly IMcLogger Logger = Gardalor.Logger.GetLogger(
+        private static readonly IMcLogger Logger = SymeZo.Logger.GetLogger(
             "Local_Backup_Getter");
 
         private static readonly CycledFileKeeper<CommonConfig>

@@ -44,7 +44,7 @@ namespace SymeZo.Utils
                     throw new GardalorException("null reference gateway server builder, get frame interval");
                 }
 
-                var request = new ChannelStatisticsRequest(string.Empty, parameters.ChannelId, parameters.User)
+                var request = new ChannelStatisticsRequest(string.Empty, parameters.ChannelId, parameters.User.GetAuthInfo())
                 { TimeoutMs = 15000 };
                 using (var factory = new GardalorCoreServerRequestSender(request))
                 {

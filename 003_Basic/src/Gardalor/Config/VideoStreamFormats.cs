@@ -28,5 +28,7 @@ namespace Gardalor.Config
         MP4,
         MxPEG,
         RFC5109,
+        // The gateway's name of a camera's JPEG pictures stream (098).
+        JPEG_Mjpeg = MJPEG,
     }
 }

@@ -96,5 +96,19 @@ namespace Gardalor.Util
 		{
 			return new Thread(start) { Name = name, IsBackground = true };
 		}
+
+		/// <summary>A thread made as CreateThread makes it, started.</summary>
+		public static Thread StartThread(ThreadStart start, string name)
+		{
+			var thread = CreateThread(start, name);
+			thread.Start();
+			return thread;
+		}
+
+		/// <summary>Waits up to timeoutMs for the thread to end; false when it has not.</summary>
+		public static bool TryJoin(Thread thread, int timeoutMs)
+		{
+			return thread.Join(timeoutMs);
+		}
 	}
 }

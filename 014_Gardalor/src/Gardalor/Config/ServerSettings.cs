@@ -80,5 +80,21 @@ namespace Gardalor.Config
 		/// The port the gateway (098's GatewayServerBuilder, which gets these settings) listens on; 0: no gateway.
 		/// </summary>
 		public int Port { get; set; }
+
+		/// <summary>The processors' load (percent) up to which the gateway transcodes at full pace; null or 0: no limit.</summary>
+		public int? CpuUsageLimit { get; set; }
+
+		/// <summary>Pictures a second the gateway's picture streams send at most; null or 0: no limit.</summary>
+		public int? FpsLimit { get; set; }
+
+		/// <summary>The gateway's picture streams are made of every frame, not of the key frames only.</summary>
+		public bool UsePFrames { get; set; }
+
+		/// <summary>The picture sizes the gateway transcodes to, the nearest to the one a client asks for.</summary>
+		public GatewayResolutionSettings HighResolution { get; set; } = new GatewayResolutionSettings(1024, 768);
+
+		public GatewayResolutionSettings MiddleResolution { get; set; } = new GatewayResolutionSettings(640, 480);
+
+		public GatewayResolutionSettings LowResolution { get; set; } = new GatewayResolutionSettings(320, 240);
 	}
 }

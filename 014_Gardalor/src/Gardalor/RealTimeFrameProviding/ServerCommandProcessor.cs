@@ -24,6 +24,15 @@ namespace Gardalor.RealTimeFrameProviding
 			IpDeviceCommandsService = new IpDeviceCommandsService();
 		}
 
+		/// <summary>
+		/// The command side of a channel another server serves (the gateway's channels): no device of this process
+		/// is controlled through it.
+		/// </summary>
+		protected ServerCommandProcessor()
+		{
+			IpDeviceCommandsService = new IpDeviceCommandsService();
+		}
+
 		public IpDeviceCommandsService IpDeviceCommandsService { get; }
 	}
 

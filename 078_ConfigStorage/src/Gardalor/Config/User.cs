@@ -44,6 +44,11 @@ namespace Gardalor.Config
 		/// </summary>
 		public virtual bool IsUnionUser => false;
 
+		/// <summary>
+		/// The user's group administers the system (the gateway's requests skip the group's other rights for it).
+		/// </summary>
+		public bool IsAdministrator => Group != null && Group.IsAdmin;
+
 		public void ApplyPassword(string passHash)
 		{
 			PassHash = passHash;

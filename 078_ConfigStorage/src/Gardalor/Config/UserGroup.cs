@@ -49,6 +49,12 @@ namespace Gardalor.Config
 
 		public bool CanReceiveSound { get; set; }
 
+		/// <summary>Whether the group's users get a channel's main stream (not set: the gateway sends them the alternative one).</summary>
+		public bool? CanReceiveMainStream { get; set; }
+
+		/// <summary>Whether the group's users get video through the gateway (not set: they do).</summary>
+		public bool? CanGetTranscodedVideoFromMobileServer { get; set; }
+
 		/// <summary>How many client computers a user of the group may be connected from at once (ClientConnectionManager).</summary>
 		public int LimitOfClientConnectionsPerUser { get; set; }
 

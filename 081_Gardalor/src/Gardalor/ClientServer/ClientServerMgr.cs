@@ -115,6 +115,8 @@ namespace Gardalor.ClientServer
                 if (regInfo.NeedAuth && !IsAuthorized(processor.GetAuthInfo()))
                 {
                     context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
+                    // The scheme the credentials are taken in (a player or browser asks its user for them).
+                    context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"" + requestName + "\"");
                     return;
                 }
                 if (regInfo.NeedLicense)

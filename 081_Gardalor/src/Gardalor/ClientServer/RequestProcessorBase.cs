@@ -74,7 +74,7 @@ namespace Gardalor.ClientServer
         /// <summary>
         /// The credentials the request comes with (HTTP Basic: the user's name and password hash); null without them.
         /// </summary>
-        public AuthInfo GetAuthInfo()
+        public virtual AuthInfo GetAuthInfo()
         {
             var authorization = HttpRequestContext.Headers["Authorization"];
             const string basic = "Basic ";

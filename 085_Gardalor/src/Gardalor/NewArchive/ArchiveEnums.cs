@@ -69,5 +69,8 @@ namespace Gardalor.NewArchive
 		Nearest,
 		// Every record, whatever its time (the RTSP server's archive export).
 		All,
+		// The gateway's reads (098): the video from a time on (its HLS and raw streams), one frame (its FLV).
+		Video,
+		OneShot,
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using SymeZo.Hls.FFmpeg.Interop;
 using SymeZo.Hls.Utils;
+using Gardalor.RealTimeFrameProviding;
 
 namespace SymeZo.Hls.FFmpeg
 {
@@ -58,6 +59,28 @@ namespace SymeZo.Hls.FFmpeg
             HlsMuxer.Create(ref _hlsMuxerCtx, ref unmanagedHlsMuxerParametrs);
         }
 
+
+        /// <summary>
+        /// Hands one coded frame to the muxer: its time, kept in the timestamp storage (which the segments' times are
+        /// restored from), becomes the packet's timestamp; a key frame is marked as one (flag 1).
+        /// </summary>
+        public void WriteFrame(RawFrameWrapper frame)
+        {
+            var data = frame.UndecodedRefData;
+            long pts = _hlsTimeStampStorage.BackupFrameUtc(frame.TimeStamp, frame.IsIFrame);
+            IntPtr buffer = Marshal.AllocHGlobal(data.Length);
+            try
+            {
+                Marshal.Copy(data.Buffer, data.Offset, buffer, data.Length);
+                var packet = new UnmanagedHlsPaketData(frame.IsSoundFrame ? HlsStreamType.Sound : HlsStreamType.Video,
+                    buffer, data.Length, frame.IsIFrame ? 1 : 0, pts);
+                HlsMuxer.WriteDataPacket(_hlsMuxerCtx, ref packet);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(buffer);
+            }
+        }
 
         public void Dispose()
         {
