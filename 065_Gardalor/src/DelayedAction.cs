@@ -41,6 +41,16 @@ public class DelayedAction
         }
     }
 
+    /// <summary>Runs the pending action now, in place of its timer; nothing when none is pending.</summary>
+    public void DelayedExecRightNow()
+    {
+        object pending;
+        lock (_syncRoot)
+            pending = _pending;
+        if (pending != null)
+            Fire(pending);
+    }
+
     private void Fire(object state)
     {
         lock (_syncRoot)

@@ -209,6 +209,12 @@ public class ArchiveFramesProvider : IDisposable, IFrameSink
 		}
 	}
 
+	/// <summary>The archive has come to its end (in the playback's direction).</summary>
+	public bool IsEndOfArchive()
+	{
+		return this._endOfArchive;
+	}
+
 	public bool HasReceivedFrame
 	{
 		get
@@ -226,6 +232,11 @@ public class ArchiveFramesProvider : IDisposable, IFrameSink
 			if (packet.FrameTime != null)
 			{
 				this._hasReceivedFrame = true;
+			}
+			// The playback's end is a message with a time and no frame.
+			if (packet.frame == null && packet.FrameTime != null)
+			{
+				this._endOfArchive = true;
 			}
 			if (packet.frame != null)
 			{
@@ -248,6 +259,8 @@ public class ArchiveFramesProvider : IDisposable, IFrameSink
 	private ArchiveFrameSource _receiver;
 
 	private bool _hasReceivedFrame;
+
+	private volatile bool _endOfArchive;
 
 	private readonly ArchiveFramesParams _framesParams;
 

@@ -29,6 +29,9 @@ namespace Gardalor.RealTimeFrameProviding
 
         public EventCategories EventCategory { get; private set; }
 
+        /// <summary>The state of the event's channel when its live channel passed the event on (none for others).</summary>
+        public ChannelState ChannelState { get; set; }
+
         public static CoreEvent CreateSystemEvent(RawEvent rawEvent, EventInitiator initiator, EventCategories categories)
         {
             return new CoreEvent(SystemEventId, rawEvent, initiator, categories);

@@ -311,22 +311,6 @@ namespace Gardalor.IpDevices
 		MotionDetection = 1L << 48,
 		SkydomeVirtual = 1L << 49,
 		Audio = 1L << 50,
-		// The gateway's names of a channel's streams (098: its real-time channels are fed by the server holding the
-		// channel, ProxyCameraServiceProvider, which runs the SubStream and Sound streams): the main video, the
-		// alternative video (also its thumbnail stream), the third video, the camera's motion and events, the sound
-		// from the camera and the sound to it.
-		Main = SubStreamA,
-		Sub = SubStreamB,
-		Alternative = SubStreamB,
-		VideoAlternative = SubStreamB,
-		Substream = SubStreamB,
-		Thumbnail = SubStreamB,
-		Thumb = SubStreamC,
-		VideoMotion = MdStream,
-		MetaData = Event,
-		AudioSource = SoundMainStream,
-		SoundAlternative = SoundAltStream,
-		AudioSink = AudioDirect,
 	}
 }
 
@@ -339,6 +323,11 @@ namespace Gardalor.Config
 		Deg270,
 		Deg90,
 		Rotate0CW,
+		// A half turn; and the gateway's names of the others (098).
+		Angle180,
+		None = Default,
+		Angle90 = Deg90,
+		Angle270 = Deg270,
 	}
 }
 

@@ -97,6 +97,14 @@ internal class FrameServiceFactory : IService, FrameDecodingService, IChannelBin
         return new SoundConverter(_decodersFactory, _channelsConfigReader);
     }
 
+    /// <summary>
+    /// A decoder of single frames on the caller's thread over the service's decoders (the gateway's picture encoders).
+    /// </summary>
+    public SyncDecodingCluster CreateSyncDecodingCluster(bool forceUseAltVideoDecoder)
+    {
+        return new SyncDecodingCluster(_decodersFactory, _channelsConfigReader, forceUseAltVideoDecoder);
+    }
+
     public IDecodedFrameResult CreateDecodedImage(IReferencedImage image, IDecodedFrameResult frame, McPixelFormats outPixelFormat)
     {
         // The image lease is disposed when this method returns, so the returned frame must hold

@@ -34,6 +34,10 @@ internal static class ImageScaler
                         sx = sourceWidth - 1 - y;
                         sy = x;
                         break;
+                    case RotationModes.Angle180:
+                        sx = sourceWidth - 1 - x;
+                        sy = sourceHeight - 1 - y;
+                        break;
                     default:
                         sx = x;
                         sy = y;
@@ -47,6 +51,28 @@ internal static class ImageScaler
                     to[c] = from[c];
             }
         }
+    }
+
+    /// <summary>
+    /// Turns a picture in managed memory clockwise by the angle (90, -90 or 180 degrees) into the destination (as
+    /// RotateImage); false for another angle.
+    /// </summary>
+    public static unsafe bool Rotate(byte[] source, int sourceWidth, int sourceHeight, int bytesPerPixel, int sourceStride,
+        byte[] destination, int destinationWidth, int destinationHeight, int destinationStride, int angle)
+    {
+        RotationModes mode;
+        switch (angle)
+        {
+            case 90: mode = RotationModes.Deg90; break;
+            case -90: mode = RotationModes.Deg270; break;
+            case 180: mode = RotationModes.Angle180; break;
+            default: return false;
+        }
+        fixed (byte* src = source)
+        fixed (byte* dst = destination)
+            RotateImage((IntPtr)src, sourceWidth, sourceHeight, bytesPerPixel, sourceStride, (IntPtr)dst, destinationWidth,
+                destinationHeight, destinationStride, mode);
+        return true;
     }
 
     /// <summary>

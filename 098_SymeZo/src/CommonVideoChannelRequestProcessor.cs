@@ -15,7 +15,7 @@ namespace SymeZo
         RequestName = "test",
         NeedAuth = true,
         RequestProcessorType = typeof(CommonVideoChannelRequestProcessor))]
-    internal abstract class CommonVideoChannelRequestProcessor : HttpRequestProcessorBase
+    internal abstract partial class CommonVideoChannelRequestProcessor : HttpRequestProcessorBase
     {
         protected const int MaxVideoQueueSize = 20;
         protected const int MaxSoundQueueSize = 300;

@@ -18,6 +18,13 @@ public class DependentAndSoundFrameQueue : DataQueue<FrameRef>
         _maxSoundItemsSize = maxSoundItemsSize;
     }
 
+    /// <summary>The video frames the queue holds at most.</summary>
+    public int MaxVideoSize
+    {
+        get { return MaxSize; }
+        set { MaxSize = value; }
+    }
+
     protected override bool _Shrink()
     {
         int video = 0, sound = 0;

@@ -97,14 +97,14 @@ namespace SymeZo
             };
 
             // Отключаем ненужные типы потоков.
-            rtChannel.DisableStreamType(ChannelStreamTypes.Thumb); 
-            rtChannel.DisableStreamType(ChannelStreamTypes.VideoMotion);
-            rtChannel.DisableStreamType(ChannelStreamTypes.MetaData);
+            rtChannel.DisableStreamType(ChannelStreamTypes.SubStreamC); 
+            rtChannel.DisableStreamType(ChannelStreamTypes.MdStream);
+            rtChannel.DisableStreamType(ChannelStreamTypes.Event);
 
             if (!channelConfig.IsSoundOn)
             {
-                rtChannel.DisableStreamType(ChannelStreamTypes.AudioSink);
-                rtChannel.DisableStreamType(ChannelStreamTypes.AudioSource);
+                rtChannel.DisableStreamType(ChannelStreamTypes.AudioDirect);
+                rtChannel.DisableStreamType(ChannelStreamTypes.SoundMainStream);
             }
 
             return rtChannel;

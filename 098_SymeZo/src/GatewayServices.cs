@@ -144,11 +144,12 @@ namespace SymeZo.Modules.LocalConfigProviding
 
 namespace SymeZo.Modules.Server.VideoProcessing
 {
-    /// <summary>The gateway's decoding of frames: the decoding service over the decoder factory.</summary>
+    /// <summary>The gateway's decoding of frames: the decoding service over the decoder factory (its frame sizes from the live channels).</summary>
     internal class VideoProcessingModule : RegistrationModule
     {
         public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
         {
+            registry.Register<Gardalor.ICameraStreamsSource, LiveCameraStreamsSource>();
             registry.Register<IDecoderFactory, DecoderFactory>();
             registry.Register<FrameDecodingService, FrameServiceFactory>();
         }

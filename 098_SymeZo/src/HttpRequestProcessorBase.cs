@@ -26,8 +26,8 @@ namespace SymeZo
         /// <summary>The content type of a multipart stream of pictures and sound (the mobile stream with "withcontenttype").</summary>
         public const string ContentType = "multipart/x-mixed-replace; boundary=" + Boundary;
 
-        /// <summary>How the mobile stream reads a channel's archive: its key frames only (the stream is of pictures).</summary>
-        public const ArchiveMode ArchiveKeyFramesOnly = ArchiveMode.KeyFramesOnly;
+        /// <summary>The video frames the mobile stream's archive playback reads ahead (the archive providers' default).</summary>
+        public const int ArchiveKeyFramesOnly = FramesDefaults.DefaultFramesCount;
 
         private const string DateTimeFormat = "dd.MM.yyyy H:mm:ss";
         private const string DateTimeFormatWithMilliseconds = "dd.MM.yyyy H:mm:ss.fff";
@@ -391,12 +391,5 @@ namespace SymeZo
             using (var reader = new StringReader(xml))
                 return (T)new System.Xml.Serialization.XmlSerializer(typeof(T)).Deserialize(reader);
         }
-    }
-
-    /// <summary>How a channel's archive is read: all its frames with their sound, or its key frames only.</summary>
-    public enum ArchiveMode
-    {
-        FrameAndSound,
-        KeyFramesOnly
     }
 }

@@ -34,6 +34,8 @@ namespace SymeZo
             serviceRegistrator.Register<IRtChannelsProvider, GatewayRtChannelProvider>();
             serviceRegistrator
                 .Register<GatewayRtChannelProvider, GatewayRtChannelProvider>();
+            // The archive of the gateway's channels is their servers'.
+            serviceRegistrator.Register<ArchiveFramesReceiverFabric, Hls.HlsArchiveFramesReceiverFabric>();
         }
 
         public override void RegisterProcessors(
@@ -42,6 +44,13 @@ namespace SymeZo
             // The gateway's processors one by one: the one library also holds the main server's raw processors of the
             // same request names, which the gateway's assembly did not.
             requestProcessorRegistrator.Register<RequestProcessors.HlsRequestProcessor>();
+            requestProcessorRegistrator.Register<RequestProcessors.FlvRequestProcessor>();
+            requestProcessorRegistrator.Register<RequestProcessors.RawCommonVideoRequestProcessor>();
+            requestProcessorRegistrator.Register<RequestProcessors.MobileCommonVideoRequestProcessor>();
+            requestProcessorRegistrator.Register<RequestProcessors.SiteVideoRequestProcessor>();
+            requestProcessorRegistrator.Register<RequestProcessors.EventsRequestProcessor>();
+            requestProcessorRegistrator.Register<RequestProcessors.ArchiveFragmentsChannelRequestProcessor>();
+            requestProcessorRegistrator.Register<RequestProcessors.HttpChannelStatusOnGatewayRequestProcessor>();
             requestProcessorRegistrator.Register<RequestProcessors.CrossDomainRequestProcessor>();
             requestProcessorRegistrator.Register<SetNewConfigRequestProcessor>();
         }

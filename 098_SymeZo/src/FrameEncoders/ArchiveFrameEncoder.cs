@@ -3,6 +3,8 @@ using SymeZo.External;
 
 namespace SymeZo.FrameEncoders
 {
+    using IFrameDecodingService = FrameDecodingService;
+
 	/// <summary>
 	/// Кодировщик кадров для архива
 	/// </summary>

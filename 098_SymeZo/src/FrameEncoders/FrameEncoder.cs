@@ -13,6 +13,7 @@ using SymeZo.Decoders;
 using SymeZo.Utils;
 using BrirarelSDK;
 using Util.LogHelper;
+using CommonTools.DataQueue;
 
 namespace SymeZo.FrameEncoders
 {
@@ -130,7 +131,7 @@ namespace SymeZo.FrameEncoders
                 try
                 {
                     var origBitmap = decodedFrame.GetBytes();
-                    var bytesPerPixel = ImageConvert.PixelFormatInfo.GetBitsPerPixel(decodedFrame.PixelFormat) / 8;
+                    var bytesPerPixel = PixelFormatHelper.GetBitsPerPixel(decodedFrame.PixelFormat) / 8;
                     int targetWidth, targetHeight;
                     var originalWidth = decodedFrame.ResolutionX;
                     var originalHeight = decodedFrame.ResolutionY;
@@ -168,11 +169,11 @@ namespace SymeZo.FrameEncoders
                         }
 
                         WaitForIFrame = gatewayServerBuilder.LimitCpuUsage();
-                        var tmpResult = BitmapHelpers.ComputeBuffer(_scaledBitmap, targetWidth, targetHeight, ImageConvert.PixelFormatInfo.GetBitsPerPixel(decodedFrame.PixelFormat));
+                        var tmpResult = BitmapHelpers.ComputeBuffer(_scaledBitmap, targetWidth, targetHeight, PixelFormatHelper.GetBitsPerPixel(decodedFrame.PixelFormat));
                         _scaledBitmap = tmpResult.Buffer;
                         _scaledStride = tmpResult.Stride;
                         if (
-                            !ImageScaler.Resize(origBitmap, _scaledBitmap, 0, decodedFrame.ResolutionX, decodedFrame.ResolutionY, bytesPerPixel,
+                            !ImageScaler.ScaleImage(origBitmap, _scaledBitmap, 0, decodedFrame.ResolutionX, decodedFrame.ResolutionY, bytesPerPixel,
                                 decodedFrame.Stride, targetWidth, targetHeight, _scaledStride, IppScaleQuality.Fast))
                         {
                             usingOriginalBitmap = false;
@@ -259,7 +260,7 @@ namespace SymeZo.FrameEncoders
                     var compressedFrameData = new ReusableArray<byte>(new byte[length]);
                     Buffer.BlockCopy(_compressedBitmap, 0, compressedFrameData.Data, compressedFrameData.Offset, length);
 
-                    var compressedFrame = new RawMJPEGFrame() { UndecodedRefData = new ReusableArrayBytes(compressedFrameData), TimeStamp = decodedFrame.TimeStamp };
+                    var compressedFrame = new RawMJPEGFrame() { UndecodedRefData = new ByteArrayReference(compressedFrameData.Data), TimeStamp = decodedFrame.TimeStamp };
                     var resultFrame = new FrameRef(RawFrameWrapper.CreateFromRawFrame(compressedFrame), frameRef.SrcId);
                     return resultFrame;
                 }

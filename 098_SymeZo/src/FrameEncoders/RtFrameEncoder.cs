@@ -50,8 +50,8 @@ namespace SymeZo.FrameEncoders
         protected override void PrepareFrameEncoder()
         {
             var streamType = _forceUseMainVideoStream
-                ? ChannelStreamTypes.Main
-                : (_rtChannel.ChDef.UseAlternativeStream ? ChannelStreamTypes.Alternative : ChannelStreamTypes.Main);
+                ? ChannelStreamTypes.SubStreamA
+                : (_rtChannel.ChDef.UseAlternativeStream ? ChannelStreamTypes.SubStreamB : ChannelStreamTypes.SubStreamA);
             _rtChannel.AttachFrameQueue(streamType, Id, VideoQueue);
         }
 
@@ -89,7 +89,7 @@ namespace SymeZo.FrameEncoders
 
             if (_switchedToMainStream)
             {
-                _rtChannel.AttachFrameQueue(ChannelStreamTypes.Main, _advancedQueueId, _advancedVideoQueue);
+                _rtChannel.AttachFrameQueue(ChannelStreamTypes.SubStreamA, _advancedQueueId, _advancedVideoQueue);
                 // The current setting is saved so switching back restores it instead of forcing
                 // false.
                 _oldOnlyIFramesState = OnlyIFrames;

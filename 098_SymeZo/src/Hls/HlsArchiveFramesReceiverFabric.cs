@@ -39,6 +39,34 @@ namespace SymeZo.Hls
                 user == null ? null : user.GetAuthInfo());
         }
 
+        /// <summary>The channel's recorded fragments as its server lists them (GetFragmentsIntervalRequest), for a user.</summary>
+        public IFragmentsProvider CreateFragmentsReceiver(AuthInfo authInfo)
+        {
+            return new ServerFragmentsProvider(_serverForChannelResolver);
+        }
+
+        private sealed class ServerFragmentsProvider : IFragmentsProvider
+        {
+            private readonly IServerForChannelResolver _serverForChannelResolver;
+
+            public ServerFragmentsProvider(IServerForChannelResolver serverForChannelResolver)
+            {
+                _serverForChannelResolver = serverForChannelResolver;
+            }
+
+            /// <summary>Null when no server holds the channel.</summary>
+            public List<VideoFragment> GetOriginalFragments(Guid channelId, DateTime from, DateTime to, int count, AuthInfo authInfo)
+            {
+                var server = _serverForChannelResolver.FindServerByChannel(channelId);
+                if (server == null)
+                    return null;
+                var url = EndpointFormatter.CreateServerUri(server.ServerNetworkInfo.Ip, server.Port);
+                var answer = ServerExecutor.Execute(new GetFragmentsIntervalRequest(url, channelId, from, to, count, ArchiveTypes.Archive, authInfo));
+                var fragments = answer as IEnumerable<VideoFragment>;
+                return fragments == null ? null : new List<VideoFragment>(fragments);
+            }
+        }
+
         private sealed class ServerArchiveFramesReceiver : ArchiveFramesReceiverBase
         {
             private readonly string _serverUrl;

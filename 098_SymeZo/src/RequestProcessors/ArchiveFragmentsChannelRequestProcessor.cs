@@ -8,7 +8,7 @@ using Gardalor.ClientServer;
 using Gardalor.ClientServer.RawProcessors;
 using Gardalor.ServerLib;
 using SymeZo.Utils;
-using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
+using IArchiveFramesReceiverFabric = SymeZo.Hls.HlsArchiveFramesReceiverFabric;
 
 namespace SymeZo.RequestProcessors
 {

@@ -90,8 +90,8 @@ namespace SymeZo.RequestProcessors
 
                 Initialize();
 
-                using (var preparedOutputStream = TcpStreamCompressionProvider.I().GetInstance().CreatePrioritizedOutputStreamCompressionAdapterWithBufferedWriting(
-                    CurrentResponse.OutputStream, ImageStreamPriority.Medium, 0))
+                using (var preparedOutputStream = new ResponseStreamWriterFactory().CreateWriter(
+                    CurrentResponse.OutputStream, 3, 0))
                 {
                     // Starts as null so that the first state seen is always sent, whether it is on
                     // or off.

@@ -14,9 +14,14 @@ using Gardalor.RealTimeFrameProviding;
 using SymeZo.Flv;
 using SymeZo.Utils;
 using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
+using PrioritizedWindowedNetworkStreamWriter = ResponseStreamWriter;
+using ISoundFrameConvertor = ISoundConverter;
+using ArchiveFramesProviderParameters = ArchiveFramesParams;
 
 namespace SymeZo.RequestProcessors
 {
+    using IFrameDecodingService = FrameDecodingService;
+
     /// <summary>
     /// Needs sign-in; it streams live or archived H.264 video, with sound if asked, as FLV.
     /// </summary>
@@ -56,7 +61,7 @@ namespace SymeZo.RequestProcessors
         {
             _archiveFramesReceiverFabric = archiveFramesReceiverFabric;
             _gatewayRtChannelProvider = gatewayRtChannelProvider;
-            _soundFrameConverter = frameDecodingService.GetSoundFrameConvertor();
+            _soundFrameConverter = frameDecodingService.CreateSoundConverter();
         }
 
         protected override void AfterConstruct()
@@ -107,11 +112,11 @@ namespace SymeZo.RequestProcessors
             var streamType = streamTypeString.ToLowerInvariant();
             if (streamType == "mainvideo")
             {
-                ChannelStreamType = ChannelStreamTypes.Video;
+                ChannelStreamType = ChannelStreamTypes.SubStreamA;
             }
             else if (streamType == "alternativevideo")
             {
-                ChannelStreamType = ChannelStreamTypes.VideoAlternative;
+                ChannelStreamType = ChannelStreamTypes.SubStreamB;
             }
         }
 
@@ -131,7 +136,7 @@ namespace SymeZo.RequestProcessors
                 {
                     // The main video is paired with the main sound, and the alternative video with
                     // the alternative sound.
-                    var streamTypeForSound = _streamType == ChannelStreamTypes.Video ? ChannelStreamTypes.Sound : ChannelStreamTypes.SoundAlternative;
+                    var streamTypeForSound = _streamType == ChannelStreamTypes.SubStreamA ? ChannelStreamTypes.SoundMainStream : ChannelStreamTypes.SoundAltStream;
                     realTimeChannel.AttachFrameQueue(streamTypeForSound, FramesQueueId, _queue);
                 }
             }
@@ -158,15 +163,15 @@ namespace SymeZo.RequestProcessors
                 throw new GardalorException(string.Format("Requested H264 FLV for channel with no H264 stream, channelId={0}", rtChannel.ChannelId));
             }
 
-            var streamType = ChannelStreamType ?? ChannelStreamTypes.Video;
-            if (!channelSettings.UseAlternativeStream && streamType == ChannelStreamTypes.VideoAlternative)
+            var streamType = ChannelStreamType ?? ChannelStreamTypes.SubStreamA;
+            if (!channelSettings.UseAlternativeStream && streamType == ChannelStreamTypes.SubStreamB)
             {
-                return ChannelStreamTypes.Video;
+                return ChannelStreamTypes.SubStreamA;
             }
 
             if (channelSettings.MainStreamSettings.StreamFormat != VideoStreamFormats.H264)
             {
-                return ChannelStreamTypes.VideoAlternative;
+                return ChannelStreamTypes.SubStreamB;
             }
 
             return streamType;
@@ -187,8 +192,8 @@ namespace SymeZo.RequestProcessors
             var noTimeoutsRowCnt = 0;
 
             CurrentResponse.ContentEncoding = Encoding.UTF8;
-            using (var preparedOutputStream = TcpStreamCompressionProvider.I().GetInstance().CreatePrioritizedOutputStreamCompressionAdapterWithBufferedWriting(
-                CurrentResponse.OutputStream, ImageStreamPriority.High, 0))
+            using (var preparedOutputStream = new ResponseStreamWriterFactory().CreateWriter(
+                CurrentResponse.OutputStream, 3, 0))
             {
                 try
                 {

@@ -72,13 +72,13 @@ namespace SymeZo.RequestProcessors
                     // other is not in error. For example, primary online with the substream
                     // offline counts as stable; primary online with the substream in error does
                     // not.
-                    var isStable = (state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.Primary) ==
+                    var isStable = (state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.SubStreamA) ==
                                     Gardalor.RealTimeFrameProviding.StreamState.Online &&
-                                    (state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.Substream) !=
+                                    (state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.SubStreamB) !=
                                      Gardalor.RealTimeFrameProviding.StreamState.Error)) ||
-                                   ((state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.Substream) ==
+                                   ((state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.SubStreamB) ==
                                      Gardalor.RealTimeFrameProviding.StreamState.Online) &&
-                                    (state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.Primary) !=
+                                    (state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.SubStreamA) !=
                                      Gardalor.RealTimeFrameProviding.StreamState.Error));
                     result.Add(new Gardalor.ClientServer.XmlStructures.ChannelStatus(id, camera.State.ArchiveRec, isStable,
                         true));

@@ -13,9 +13,12 @@ using Gardalor.RealTimeFrameProviding;
 using SymeZo.FrameEncoders;
 using IRequestValidator = Gardalor.ClientServer.RequestValidator;
 using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
+using OperationRunner = DelayedAction;
 
 namespace SymeZo.RequestProcessors
 {
+    using IFrameDecodingService = FrameDecodingService;
+    
     [RawRequestProcessorRegInfo(NeedAuth = true, RequestName = "mobile", RequestProcessorType = typeof(MobileCommonVideoRequestProcessor))]
     internal class MobileCommonVideoRequestProcessor : CommonVideoChannelRequestProcessor
     {
@@ -57,14 +60,14 @@ namespace SymeZo.RequestProcessors
         private const int OneFrameWaitTimeout = 1500;
 
         private ArchiveFrameEncoder _archiveFrameEncoder;
-        private IArchiveProvider _archiveProvider;
+        private ArchiveFrameSource _archiveProvider;
         private VideoStreamFormats _streamFormat;
         private FrameEncodingFormats _soundFormat;
         private bool _fullscreenMode;
         private bool _isForceUseMainStreamType;
         private bool _endOfArchive;
         private DependentAndSoundFrameQueue _queue = new DependentAndSoundFrameQueue(300, 20);
-        private readonly IFrameConverter _soundFrameConverter;
+        private readonly ISoundConverter _soundFrameConverter;
         private bool _withContentType;
 
         public MobileCommonVideoRequestProcessor(IRequestValidator requestValidator, IAuthorizator authorizator,
@@ -75,7 +78,7 @@ namespace SymeZo.RequestProcessors
             _frameDecodingService = frameDecodingService;
             _archiveFramesReceiverFabric = archiveFramesReceiverFabric;
             _channelProvider = channelProvider;
-            _soundFrameConverter = frameDecodingService.CreateFrameConverter();
+            _soundFrameConverter = frameDecodingService.CreateSoundConverter();
         }
 
         protected override void AfterConstruct()
@@ -117,8 +120,8 @@ namespace SymeZo.RequestProcessors
 
         private void InitArchive()
         {
-            _archiveProvider = new ArchiveFramesReceiver(_archiveFramesReceiverFabric, GetChannelUid(), CurrentUser, null, false);
-            _archiveProvider.FrameReceived((sId, frameWithId) => FrameCameFromArchiveFrameChannel(frameWithId));
+            _archiveProvider = new ArchiveFrameSource(_archiveFramesReceiverFabric, GetChannelUid(), CurrentUser, null, false);
+            _archiveProvider.SubscribeFramesReceived((sId, frameWithId) => FrameCameFromArchiveFrameChannel(frameWithId));
             _archiveProvider.Play(_isForward, _archiveSpeed, true, NeedPlaySound,
                 CommonVideoChannelRequestProcessor.ArchiveKeyFramesOnly, _archiveStartTime,
                 !_isForward || _archiveSpeed >= 2, false, false, default(SearchTypes));
@@ -134,7 +137,7 @@ namespace SymeZo.RequestProcessors
             if (NeedPlaySound && !_oneFrameOnly)
             {
                 _channelProvider.FindRealTimeCameraChannelForUser(GetCamUid(), CurrentUser)
-                                .AttachFrameQueue(ChannelStreamTypes.Sound, FramesQueueId, _queue);
+                                .AttachFrameQueue(ChannelStreamTypes.SoundMainStream, FramesQueueId, _queue);
             }
         }
 
@@ -176,7 +179,7 @@ namespace SymeZo.RequestProcessors
                 StreamSwitchOffTimers.Remove(frameEncoder);
                 if (streamSwitchOff != null)
                 {
-                    streamSwitchOff.Cancel();
+                    streamSwitchOff.Stop();
                 }
             }
 
@@ -187,13 +190,13 @@ namespace SymeZo.RequestProcessors
             return frameEncoder;
         }
 
-        private void FrameCameFromArchiveFrameChannel(FrameWithId frameWithId)
+        private void FrameCameFromArchiveFrameChannel(FrameMessage frameWithId)
         {
             try
             {
                 // A PosterBox marks the end of the archive. The loop in ProcessRequest sends the
                 // end message once both queues are empty.
-                if (frameWithId.PosterBox.HasValue)
+                if (frameWithId.FrameTime.HasValue)
                 {
                     _endOfArchive = true;
                     if (frameWithId.frame != null)
@@ -417,7 +420,7 @@ namespace SymeZo.RequestProcessors
                 if (NeedPlaySound)
                 {
                     _channelProvider.FindRealTimeCameraChannelForUser(GetChannelUid(), CurrentUser)
-                                    .DetachFrameQueue(ChannelStreamTypes.Sound, FramesQueueId);
+                                    .DetachFrameQueue(ChannelStreamTypes.SoundMainStream, FramesQueueId);
                 }
             }
 
@@ -426,7 +429,7 @@ namespace SymeZo.RequestProcessors
             _queue.Dispose();
             _queue = null;
 
-            _soundFrameConverter.Dispose();
+            (_soundFrameConverter as IDisposable)?.Dispose();
         }
 
         private void FreeRealtimeFrameEncoder(EncoderSettings gatewayResolutionType)
@@ -708,7 +711,7 @@ namespace SymeZo.RequestProcessors
 
                 Initialize();
 
-                using (var streamWriter = StreamWriterProvider.GetInstance().GetStreamWriterFactory()
+                using (var streamWriter = new ResponseStreamWriterFactory()
                     .CreateWriter(Response.OutputStream, IsLocalRequest ? 1 : 3, 0))
                 {
                     WaitHandle frameAddedHandler = _queue.GetWaitHandle();
@@ -824,7 +827,7 @@ namespace SymeZo.RequestProcessors
             Buffer.BlockCopy(boundaryBuffer, 0, destBuffer, 0, boundaryBuffer.Length);
             Buffer.BlockCopy(frameData.Buffer, frameData.Offset, destBuffer, boundaryBuffer.Length, frameData.Length);
 
-            return BytesRefCounter.GetBytes(destBuffer);
+            return new ByteArrayReference(destBuffer);
         }
     }
 }

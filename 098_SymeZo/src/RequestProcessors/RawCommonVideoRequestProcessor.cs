@@ -17,6 +17,10 @@ namespace SymeZo.RequestProcessors
 
     using SymeZo.Codecs;
     using SymeZo.Interfaces;
+    using IFrameConverter = ISoundConverter;
+    using IResponse = ResponseStreamWriter;
+    using IFrameDecodingService = FrameDecodingService;
+    using ArchiveChannelOptions = ArchiveFramesParams;
 
     /// <inheritdoc />
     /// <summary>
@@ -50,7 +54,7 @@ namespace SymeZo.RequestProcessors
             // A single queue receives both sound and dependent video frames from the live channel
             // or from the archive provider.
             _queue = new DependentAndSoundFrameQueue(MaxSoundQueueSize, 20);
-            _soundFrameConverter = frameDecodingService.GetRawSoundFrameConverter();
+            _soundFrameConverter = frameDecodingService.CreateSoundConverter();
         }
 
 
@@ -86,14 +90,14 @@ namespace SymeZo.RequestProcessors
                 // The thumbnail stream serves as the alternative video stream. Video and sound
                 // share one queue, so the client receives them interleaved in arrival order.
                 channel.AttachFrameQueue(_streamType == StreamTypes.MainStream
-                        ? Gardalor.IpDevices.ChannelStreamTypes.Video
-                        : Gardalor.IpDevices.ChannelStreamTypes.Thumbnail,
+                        ? Gardalor.IpDevices.ChannelStreamTypes.SubStreamA
+                        : Gardalor.IpDevices.ChannelStreamTypes.SubStreamB,
                     FramesQueueId, _queue);
 
                 // Sound follows the same main or alternative choice as video.
                 if (NeedPlaySound)
                     channel.AttachFrameQueue(_streamType == StreamTypes.MainStream
-                            ? Gardalor.IpDevices.ChannelStreamTypes.Sound
+                            ? Gardalor.IpDevices.ChannelStreamTypes.SoundMainStream
                             : Gardalor.IpDevices.ChannelStreamTypes.SoundAltStream,
                         FramesQueueId, _queue);
             }
@@ -193,10 +197,10 @@ namespace SymeZo.RequestProcessors
             WaitHandle dataWaitHandle = _queue.GetWaitHandle();
             int noActivityIters = 0;
             using (IResponse response =
-                FramesTransferingWatcher.GetInstance().Factory.GetOutputStreamResponse(Response.OutputStream,
+                new ResponseStreamWriterFactory().CreateWriter(Response.OutputStream,
                     IsLocalRequest
-                        ? FrameTransferingCrossProcessMessages.Transferer.Gateway
-                        : FrameTransferingCrossProcessMessages.Transferer.TransportGateway, WaitAllTimeout))
+                        ? 1
+                        : 3, 0))
             {
                 try
                 {
@@ -219,7 +223,7 @@ namespace SymeZo.RequestProcessors
                                 // the queue is drained, so frames still queued are sent before the
                                 // end message.
                                 if (_archiveFramesProvider != null &&
-                                    _archiveFramesProvider.ArchiveChannelOptionsRet.ContinueFlag == false &&
+                                    _archiveFramesProvider.IsEndOfArchive() &&
                                     !_queue.HasData)
                                 {
                                     byte[] msg = GetMessageWithHtml("End of archive");

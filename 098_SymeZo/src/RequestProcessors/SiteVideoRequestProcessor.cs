@@ -10,6 +10,7 @@ using Gardalor.RealTimeFrameProviding;
 using SymeZo.FrameEncoders;
 using SymeZo.Helpers;
 using BrirarelSDK.CodecManagement;
+using DelayedOperation = DelayedAction;
 
 namespace SymeZo.RequestProcessors
 {
@@ -163,7 +164,7 @@ namespace SymeZo.RequestProcessors
 
                 // Attached under the lock so that a switch-off delegate, which checks
                 // CountSubscribers under the same lock, cannot dispose the encoder in between.
-                frameEncoder.AttachFrameQueue(FramesQueueId, _realtimeQueue, 0, detachRedundantQueues: true);
+                frameEncoder.AttachFrameQueue(FramesQueueId, _realtimeQueue, 0, false);
             }
         }
 
@@ -227,7 +228,7 @@ namespace SymeZo.RequestProcessors
                         ArchiveSwitchOffTimers.Add(session, switchOffDelayedOperation);
                         // The session is kept for WaitForFrames (15 s) so the client can fetch the
                         // next frame with the returned SessionId.
-                        switchOffDelayedOperation.StartInNewThread(WaitForFrames);
+                        switchOffDelayedOperation.Start(WaitForFrames);
                     }
                 }
             }
@@ -302,7 +303,7 @@ namespace SymeZo.RequestProcessors
                                             }
                                         });
                                     RtStreamsSwitchOffTimers.Add(frameEncoder, switchOffDelayedOperation);
-                                    switchOffDelayedOperation.StartInNewThread(30000);
+                                    switchOffDelayedOperation.Start(30000);
                                 }
                             }
                         }
@@ -492,7 +493,7 @@ namespace SymeZo.RequestProcessors
                         _response.AddHeader("Expires", "Sat, 26 Jul 1997 05:00:00 GMT");
                         if (_isArchiveMode && _oneFrameOnly == false)
                             _response.AddHeader("SessionId", _sessionId.ToString());
-                        using (var streamWrapper = AllocationServices.GetInstance().GetAllocationStreamWrapper().GetHmmappedMemoryStreamWrapper(_response.OutputStream, 1, WaitAllTimeout))
+                        using (var streamWrapper = new ResponseStreamWriterFactory().CreateWriter(_response.OutputStream, 1, 0))
                         {
                             streamWrapper.Write(frameRef.FrameWrapper.UndecodedRefData.Buffer, frameRef.FrameWrapper.UndecodedRefData.Offset, frameRef.FrameWrapper.UndecodedRefData.Length, false);
                         }
@@ -532,7 +533,7 @@ namespace SymeZo.RequestProcessors
         private readonly Guid _id = Guid.NewGuid();
         private ArchiveFrameEncoder _archiveFrameEncoder;
         private readonly DependentFrameQueue _archiveQueue = new DependentFrameQueue(1, 5000, false);
-        private ArchiveFramesReceiver _archiveProvider;
+        private ArchiveFrameSource _archiveProvider;
         private bool _endOfArchive;
 
         /// <summary>
@@ -562,21 +563,21 @@ namespace SymeZo.RequestProcessors
                                                            resolutionY,
                                                            settings.FpsLimit.GetValueOrDefault(),
                                                            settings.UsePFrames, false, rotationMode, false);
-            _archiveProvider = new ArchiveFramesChannelRequestReceiver(archiveFramesReceiverFabric, channelId, user, null, false);
+            _archiveProvider = new ArchiveFrameSource(archiveFramesReceiverFabric, channelId, user, null, false);
             // Runs on the provider's thread. It feeds the encoder, whose output lands in
             // _archiveQueue for GetNextFrame.
-            _archiveProvider.FrameReceived += (srcGuid, frameWithId) => FrameCameFromArchiveFrameChannel(frameWithId);
-            _archiveProvider.Play(isForward, archiveSpeed, true, false, ArchiveMode.FrameAndSound, archiveStartTime, parseTwoFrames: false);
-            _archiveFrameEncoder.AttachFrameQueue(_id, _archiveQueue, fps, detachRedundantQueues: true);
+            _archiveProvider.SubscribeFramesReceived((srcGuid, frameWithId) => FrameCameFromArchiveFrameChannel(frameWithId));
+            _archiveProvider.Play(isForward, archiveSpeed, true, false, FramesDefaults.DefaultFramesCount, archiveStartTime, false, false, false, default(SearchTypes));
+            _archiveFrameEncoder.AttachFrameQueue(_id, _archiveQueue, fps, false);
         }
 
-        private void FrameCameFromArchiveFrameChannel(ApiWithIdFrameEventArgs frameWithId)
+        private void FrameCameFromArchiveFrameChannel(FrameMessage frameWithId)
         {
             try
             {
                 // The frame that carries the end marker is enqueued here, and enqueued again below
                 // if it is a video frame.
-                if (frameWithId.EndArchivePosition != null)
+                if (frameWithId.FrameTime != null)
                 {
                     _endOfArchive = true;
                     if (frameWithId.frame != null)
@@ -608,7 +609,7 @@ namespace SymeZo.RequestProcessors
         /// <returns>Blocking annotated frame</returns>
         public FrameRef GetNextFrame(int maxWaitTimeMs)
         {
-            return _archiveQueue.Dequeue(timeout: maxWaitTimeMs);
+            return _archiveQueue.Dequeue(maxWaitTimeMs);
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace SymeZo.Utils
     {
         public static ChannelStreamTypes ToChannelStreamTypeVideo(this StreamTypes streamTypes)
         {
-            return streamTypes == StreamTypes.Sub ? ChannelStreamTypes.Sub : ChannelStreamTypes.Main;
+            return streamTypes == StreamTypes.Sub ? ChannelStreamTypes.SubStreamB : ChannelStreamTypes.SubStreamA;
         }
     }
 }

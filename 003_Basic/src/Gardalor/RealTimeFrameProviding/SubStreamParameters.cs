@@ -8,6 +8,7 @@ namespace Gardalor.RealTimeFrameProviding
     /// compression (each either set here or left to the camera's own setting), the profile and extra parameters.
     /// </summary>
     [System.Serializable]
+    [GardalorSerializable]
     public class SubStreamParameters
     {
         public SubStreamParameters(StreamTypes streamType)
@@ -44,6 +45,7 @@ namespace Gardalor.RealTimeFrameProviding
 
     /// <summary>The least and greatest value a compression level can take.</summary>
     [System.Serializable]
+    [GardalorSerializable]
     public class CompressionRange
     {
         public CompressionRange(int minValue, int maxValue)

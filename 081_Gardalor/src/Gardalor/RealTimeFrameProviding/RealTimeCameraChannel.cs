@@ -137,6 +137,9 @@ namespace Gardalor.RealTimeFrameProviding
 		/// The camera service the frames come from; setting another one stops the streams running on the old one and
 		/// starts them on the new one.
 		/// </summary>
+		/// <summary>How the channel's streams fare, and its recording.</summary>
+		public ChannelState State { get; } = new ChannelState();
+
 		public ICameraServiceProvider CameraService
 		{
 			get { return _cameraService; }
@@ -359,6 +362,8 @@ namespace Gardalor.RealTimeFrameProviding
 			{
 				if (!_isEventsProcessing)
 					return;
+				if (coreEvent.ChannelId == ChannelId)
+					coreEvent.ChannelState = State.GetCopy();
 				foreach (var queue in _eventQueues.Values)
 					if (!queue.IsDisposed)
 						queue.Enqueue(coreEvent);
@@ -423,6 +428,7 @@ namespace Gardalor.RealTimeFrameProviding
 			foreach (var streamType in SingleTypes(streamTypes & _runningStreams))
 			{
 				_runningStreams &= ~streamType;
+				State.SetStreamState(streamType, StreamState.Offline);
 				_cages.Remove(streamType);
 				_cameraService.StopStream(streamType);
 			}
@@ -446,6 +452,7 @@ namespace Gardalor.RealTimeFrameProviding
 				if (_isDisposed || sender != _cameraService || (_disabledStreams & e.StreamType) != 0)
 					return;
 				var wrapper = new RawFrameWrapper(e.Frame) { ReceivedTime = DateTime.UtcNow };
+				State.SetStreamState(e.StreamType, StreamState.Online);
 				ChannelAnalyser.CountReceivedFrame();
 				ChannelStatisticsCollector.ForChannel(ChannelId).AddFrame(e.StreamType, wrapper.ReceivedTime, e.Frame.Length, !wrapper.IsPFrame);
 				frameRef = MakeFrameRef(e.StreamType, wrapper);
