@@ -27,6 +27,8 @@ namespace Backend.Tests
         // the IDR slice (CpuDecodingTests' key frame).
         public static readonly byte[] KeyFrame = Convert.FromBase64String("AAAAAWdCwAraJaEAAAMAAQAAAwAyjxImoAAAAAFozg/IAAABZYiEOiYoAAjHyYoAAl5V14A=");
 
+        readonly string _backup = Path.Combine(AppDataLocator.GetAppDataPath(), "ConfigStorageBackup", "BackupConfig.CmnConf");
+        readonly byte[] _previousBackup;
         readonly HttpListener _holder = new HttpListener();
         readonly Process _gateway;
 
@@ -60,9 +62,11 @@ namespace Backend.Tests
             config.ChannelsConfig.AddChannel(config.ChannelsConfig.RootSecObject, channel);
             config.ChannelsBindings[channel.Id] = new ChannelBindings { ServerId = holder.Id };
             config.AddUser(new User { Name = "operator", PassHash = Password, Group = new UserGroup { Name = "Operators", CanReceiveMainStream = true } });
-            // The server's backup of the system's configuration, which the gateway reads.
-            var backup = Path.Combine(AppDataLocator.GetAppDataPath(), "ConfigStorageBackup", "BackupConfig.CmnConf");
-            Assert.True(new CycledFileKeeper<CommonConfig>(backup, null, false, false).TrySaveData(config));
+            // The server's backup of the system's configuration, which the gateway reads (one there before is put back
+            // at the end).
+            if (File.Exists(_backup))
+                _previousBackup = File.ReadAllBytes(_backup);
+            Assert.True(new CycledFileKeeper<CommonConfig>(_backup, null, false, false).TrySaveData(config));
 
             _holder.Prefixes.Add("http://127.0.0.1:" + holderPort + "/");
             _holder.Start();
@@ -153,6 +157,10 @@ namespace Backend.Tests
                 _gateway.Kill();
             _gateway.WaitForExit(10000);
             _holder.Close();
+            foreach (var file in Directory.GetFiles(Path.GetDirectoryName(_backup), Path.GetFileName(_backup) + "*"))
+                File.Delete(file);
+            if (_previousBackup != null)
+                File.WriteAllBytes(_backup, _previousBackup);
         }
     }
 
