@@ -109,7 +109,7 @@ namespace SymeZo
                     InfoChannel.Initialize("127.0.0.1", Config.GetServer(_serverId).Port, Config);
                     InfoChannel.EstablishInfoChannels(Config, new AuthInfo() { Password = "", UserName = "root" }, false);
                 }
-                catch (SocketException se)
+                catch (Exception se) // the info channel's server not reached (InfoChannel: no server info, a refused request)
                 {
                     Logger.GetAppLogger().LogCriticalError(se, "Не удалось установить инфоканал к серверу");
                 }
