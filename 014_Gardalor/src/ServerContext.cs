@@ -44,9 +44,10 @@ public static class ServerContext
         get { return GetInstance().ServerSettings; }
     }
 
+    /// <summary>The running server's state, as its start keeps it in the server's state holder.</summary>
     public static ServerStates GetState()
     {
-        return GetInstance().ServerState;
+        return GetInstance().HeldServerState;
     }
 
     public static Guid ServerGuid()
@@ -201,6 +202,21 @@ public static class ServerContext
     public static bool IsReservedModeActivated()
     {
         return GetInstance().IsReservedModeActivated();
+    }
+
+    /// <summary>
+    /// Unblocks a server locked by too many restarts in a row: the start counter is removed, so the next start is
+    /// not locked (UnblockServerRequestProcessor, ApplyServerSettingsRequestProcessor).
+    /// </summary>
+    public static void UnlockServer()
+    {
+        GetInstance().DeleteConfigFile();
+    }
+
+    /// <summary>Whether the server is applying a new configuration now (its configuration update lock is held).</summary>
+    public static bool IsApplyingSingleServerConfig()
+    {
+        return GetInstance().IsUpdatingConfig;
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 /// <summary>
 /// Gives the request processors the services of the platform the server runs on.
@@ -11,6 +12,13 @@ public class PlatformServicesProvider : IPlatformServicesProvider
 	private readonly ZipArchiver _zipUtils = new ZipArchiver();
 	private readonly ServerTimeSetter _timeSetter = new ServerTimeSetter();
 	private readonly ArchiveDrivesService _archiveDrivesService = new ArchiveDrivesService();
+	private readonly SystemControlService _systemControlService = new SystemControlService();
+	private readonly NetworkAdapterService _networkAdapterService = new NetworkAdapterService();
+	private readonly Gardalor.PlatformDependent.DriveHardware.DiskDriveService _diskDrivesService = new Gardalor.PlatformDependent.DriveHardware.DiskDriveService();
+	private readonly WindowsPlatformInformationProvider _platformInformation = new WindowsPlatformInformationProvider();
+	private readonly PlatformEnvironment _environment = new PlatformEnvironment();
+	private readonly NativeProcessService _nativeService = new NativeProcessService();
+	private readonly Gardalor.ClientServer.TcpDataServer _tcpServer = new Gardalor.ClientServer.TcpDataServer();
 
 	/// <summary>The clock of the computer the server runs on.</summary>
 	internal SystemClockController SystemClock
@@ -52,6 +60,54 @@ public class PlatformServicesProvider : IPlatformServicesProvider
 		return _archiveDrivesService;
 	}
 
+	/// <summary>Turns the computer off or restarts it.</summary>
+	public ISystemControlService GetSystemControlService()
+	{
+		return _systemControlService;
+	}
+
+	/// <summary>The computer's network adapters, read and set.</summary>
+	public INetworkAdapterService NetworkInterfacesService
+	{
+		get { return _networkAdapterService; }
+	}
+
+	/// <summary>The computer's network adapters as the clients ask for them (the same service).</summary>
+	public INetworkAdapterService GetAppmsRequestProcessor()
+	{
+		return _networkAdapterService;
+	}
+
+	/// <summary>The computer's drives with their health.</summary>
+	public Gardalor.PlatformDependent.DriveHardware.IDiskDriveService DiskDrivesService
+	{
+		get { return _diskDrivesService; }
+	}
+
+	/// <summary>The platform the server runs on, with the features it leaves out.</summary>
+	public Gardalor.PlatformDependent.PlatformInfo.IPlatformInformationProvider GetSoftwareLicense()
+	{
+		return _platformInformation;
+	}
+
+	/// <summary>The server's command line and the type of its update archives.</summary>
+	public IPlatformEnvironment GetEnvironmentService()
+	{
+		return _environment;
+	}
+
+	/// <summary>The data connections to the clients (long answers written in pieces).</summary>
+	public Gardalor.ClientServer.TcpDataServer GetTcpServer()
+	{
+		return _tcpServer;
+	}
+
+	/// <summary>Starts and finds the computer's processes.</summary>
+	public NativeProcessService GetNativeService()
+	{
+		return _nativeService;
+	}
+
 	/// <summary>The clock the configuration store's time is set on.</summary>
 	public ISystemTimeSetter GetTimeProvider()
 	{
@@ -78,5 +134,23 @@ public class PlatformServices
 	public SymeZo.SystemServicesProvider GetSystemServicesProvider()
 	{
 		return SymeZo.PlatformAdapterFactory.PlatformAdapter.GetSystemServicesProvider();
+	}
+
+	/// <summary>The computer's drive of that name ("C:\\", a mount point); null when there is none.</summary>
+	public System.IO.DriveInfo GetDrive(string driveName)
+	{
+		return System.IO.DriveInfo.GetDrives().FirstOrDefault(d => string.Equals(d.Name, driveName, StringComparison.OrdinalIgnoreCase));
+	}
+
+	/// <summary>
+	/// Disconnects a network drive the server attached ("net use X: /delete" on Windows); elsewhere network drives
+	/// take no drive letter and there is nothing to disconnect.
+	/// </summary>
+	public void DetachNetworkDrive(Gardalor.Config.NetworkDriveSettings drive)
+	{
+		if (Environment.OSVersion.Platform != PlatformID.Win32NT || string.IsNullOrEmpty(drive.DriveLetter) || drive.DriveLetter.Length < 2)
+			return;
+		using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("net", "use " + drive.DriveLetter.Substring(0, 2) + " /delete /y") { UseShellExecute = false, CreateNoWindow = true }))
+			process.WaitForExit(60000);
 	}
 }

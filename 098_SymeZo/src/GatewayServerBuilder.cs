@@ -223,7 +223,7 @@ namespace SymeZo
                 _config = value;
                 if (_serverId != Guid.Empty && _config != null)
                 {
-                    _config.GetServer(_serverId).ServerNetworkInfo.Ip = "127.0.0.1";
+                    _config.GetServer(_serverId).Ip = "127.0.0.1";
                 }
             }
         }
@@ -237,7 +237,7 @@ namespace SymeZo
                 var server = _config.GetServerOrNull(_serverId);
                 if (server != null)
                 {
-                    ip = server.ServerNetworkInfo.Ip;
+                    ip = server.Ip;
                     port = server.Port;
                 }
             }

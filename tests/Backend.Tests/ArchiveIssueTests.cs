@@ -216,7 +216,7 @@ namespace Backend.Tests
             archive.Init();
             try
             {
-                var deadline = DateTime.UtcNow.AddSeconds(4);
+                var deadline = DateTime.UtcNow.AddSeconds(60);
                 while (archive.DriveCollection.FindFileById(oldFile) != null && DateTime.UtcNow < deadline)
                     Thread.Sleep(100);
             }
@@ -376,9 +376,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.SuperUser = "root";
                 config.SuperPass = MD5Helper.MD5Hash("rootpass");

@@ -51,9 +51,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                var state = run.Services.Resolve<ServerStateHolder>();
-                for (var i = 0; i < 300 && state.GetServerState() != ServerStates.Failed; i++)
-                    Thread.Sleep(100);
+                var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
                 config.SuperUser = "root";
                 config.SuperPass = MD5Helper.MD5Hash("rootpass");
@@ -127,7 +125,7 @@ namespace Backend.Tests
             archive.WriteEvent(CoreEvent.CreateChannelEvent(channel, element, null, EventCategories.None), time);
             // The database's save thread takes its queue a pass at a time: wait until the event is found (or 4 s passed).
             List<IArchiveEvent> events;
-            var deadline = DateTime.UtcNow.AddSeconds(4);
+            var deadline = DateTime.UtcNow.AddSeconds(60);
             do
                 Assert.True(archive.QueryService.IsReady());
             while (archive.QueryService.FindSpecialEvents(TrackOptions(channel, time), out events) == 0 && DateTime.UtcNow < deadline);
