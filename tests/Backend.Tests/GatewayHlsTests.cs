@@ -206,6 +206,18 @@ namespace Backend.Tests
             Assert.Contains(Enumerable.Range(0, ts.Length - slice.Length), i => ts.Skip(i).Take(slice.Length).SequenceEqual(slice));
         }
 
+        // Wrong credentials are refused before a session is opened (naming the scheme a player answers with); a
+        // playlist of a session the gateway does not hold is answered with nothing.
+        [Fact]
+        public void GatewayRefusesWrongCredentialsAndUnknownSessions()
+        {
+            var refused = Assert.Throws<WebException>(() => _gateway.Get("hls/?channelid=" + _gateway.ChannelId + "&login=operator&password=" + MD5Helper.MD5Hash("wrong")));
+            var response = (HttpWebResponse)refused.Response;
+            Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+            Assert.StartsWith("Basic", response.Headers[HttpResponseHeader.WwwAuthenticate]);
+            Assert.Empty(_gateway.Get("hls/" + Guid.NewGuid().ToString("N") + ".m3u8", basicCredentials: "operator:" + _gateway.Password));
+        }
+
         // The channel's picture for a web page ("site"): a frame decoded, and encoded as JPEG at the camera's size.
         [Fact]
         public void GatewayAnswersAChannelsPictureAsJpeg()
