@@ -194,7 +194,7 @@ namespace SymeZo.RequestProcessors
         {
             try
             {
-                // A PosterBox marks the end of the archive. The loop in ProcessRequest sends the
+                // A message with a time marks the end of the archive. The loop in ProcessRequest sends the
                 // end message once both queues are empty.
                 if (frameWithId.FrameTime.HasValue)
                 {
