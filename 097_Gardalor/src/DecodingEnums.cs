@@ -323,6 +323,11 @@ namespace Gardalor.Config
 		Deg270,
 		Deg90,
 		Rotate0CW,
+		// A half turn; and the gateway's names of the others (098).
+		Angle180,
+		None = Default,
+		Angle90 = Deg90,
+		Angle270 = Deg270,
 	}
 }
 

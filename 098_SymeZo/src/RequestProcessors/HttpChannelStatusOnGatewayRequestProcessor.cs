@@ -6,6 +6,7 @@ using System.IO;
 using System.Text;
 using Gardalor.Config;
 using SymeZo.Hls;
+using IRequestValidator = Gardalor.ClientServer.RequestValidator;
 
 #endregion
 
@@ -71,13 +72,13 @@ namespace SymeZo.RequestProcessors
                     // other is not in error. For example, primary online with the substream
                     // offline counts as stable; primary online with the substream in error does
                     // not.
-                    var isStable = (state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.Primary) ==
+                    var isStable = (state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.SubStreamA) ==
                                     Gardalor.RealTimeFrameProviding.StreamState.Online &&
-                                    (state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.Substream) !=
+                                    (state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.SubStreamB) !=
                                      Gardalor.RealTimeFrameProviding.StreamState.Error)) ||
-                                   ((state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.Substream) ==
+                                   ((state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.SubStreamB) ==
                                      Gardalor.RealTimeFrameProviding.StreamState.Online) &&
-                                    (state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.Primary) !=
+                                    (state.GetStreamState(Gardalor.IpDevices.ChannelStreamTypes.SubStreamA) !=
                                      Gardalor.RealTimeFrameProviding.StreamState.Error));
                     result.Add(new Gardalor.ClientServer.XmlStructures.ChannelStatus(id, camera.State.ArchiveRec, isStable,
                         true));
@@ -89,12 +90,12 @@ namespace SymeZo.RequestProcessors
         private void SendResponse(Gardalor.ClientServer.XmlStructures.ChannelStatusResponse result)
         {
             // The formatter, and with it the content type, is chosen from the request parameters.
-            var formatter = RespFormatterProvider.Get(_requestParameters);
+            var formatter = ResponseFormatter.Create(_requestParameters, _httpListenerContext.Headers);
 
-            var str = formatter.ToStr(result);
+            var str = formatter.Format(result);
             var bytes = Encoding.UTF8.GetBytes(str);
 
-            _httpListenerResponse.ContentType = formatter.GetContentType();
+            _httpListenerResponse.ContentType = formatter.ContentType;
             _httpListenerResponse.ContentLength64 = bytes.Length;
             _httpListenerResponse.OutputStream.Write(bytes, 0, bytes.Length);
         }

@@ -1,3 +1,6 @@
+using IRequestValidator = Gardalor.ClientServer.RequestValidator;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
+
 namespace SymeZo.RequestProcessors
 {
     using System;
@@ -14,6 +17,10 @@ namespace SymeZo.RequestProcessors
 
     using SymeZo.Codecs;
     using SymeZo.Interfaces;
+    using IFrameConverter = ISoundConverter;
+    using IResponse = ResponseStreamWriter;
+    using IFrameDecodingService = FrameDecodingService;
+    using ArchiveChannelOptions = ArchiveFramesParams;
 
     /// <inheritdoc />
     /// <summary>
@@ -47,7 +54,7 @@ namespace SymeZo.RequestProcessors
             // A single queue receives both sound and dependent video frames from the live channel
             // or from the archive provider.
             _queue = new DependentAndSoundFrameQueue(MaxSoundQueueSize, 20);
-            _soundFrameConverter = frameDecodingService.GetRawSoundFrameConverter();
+            _soundFrameConverter = frameDecodingService.CreateSoundConverter();
         }
 
 
@@ -83,14 +90,14 @@ namespace SymeZo.RequestProcessors
                 // The thumbnail stream serves as the alternative video stream. Video and sound
                 // share one queue, so the client receives them interleaved in arrival order.
                 channel.AttachFrameQueue(_streamType == StreamTypes.MainStream
-                        ? Gardalor.IpDevices.ChannelStreamTypes.Video
-                        : Gardalor.IpDevices.ChannelStreamTypes.Thumbnail,
+                        ? Gardalor.IpDevices.ChannelStreamTypes.SubStreamA
+                        : Gardalor.IpDevices.ChannelStreamTypes.SubStreamB,
                     FramesQueueId, _queue);
 
                 // Sound follows the same main or alternative choice as video.
                 if (NeedPlaySound)
                     channel.AttachFrameQueue(_streamType == StreamTypes.MainStream
-                            ? Gardalor.IpDevices.ChannelStreamTypes.Sound
+                            ? Gardalor.IpDevices.ChannelStreamTypes.SoundMainStream
                             : Gardalor.IpDevices.ChannelStreamTypes.SoundAltStream,
                         FramesQueueId, _queue);
             }
@@ -190,10 +197,10 @@ namespace SymeZo.RequestProcessors
             WaitHandle dataWaitHandle = _queue.GetWaitHandle();
             int noActivityIters = 0;
             using (IResponse response =
-                FramesTransferingWatcher.GetInstance().Factory.GetOutputStreamResponse(Response.OutputStream,
+                new ResponseStreamWriterFactory().CreateWriter(Response.OutputStream,
                     IsLocalRequest
-                        ? FrameTransferingCrossProcessMessages.Transferer.Gateway
-                        : FrameTransferingCrossProcessMessages.Transferer.TransportGateway, WaitAllTimeout))
+                        ? 1
+                        : 3, 0))
             {
                 try
                 {
@@ -216,7 +223,7 @@ namespace SymeZo.RequestProcessors
                                 // the queue is drained, so frames still queued are sent before the
                                 // end message.
                                 if (_archiveFramesProvider != null &&
-                                    _archiveFramesProvider.ArchiveChannelOptionsRet.ContinueFlag == false &&
+                                    _archiveFramesProvider.IsEndOfArchive() &&
                                     !_queue.HasData)
                                 {
                                     byte[] msg = GetMessageWithHtml("End of archive");
@@ -235,7 +242,7 @@ namespace SymeZo.RequestProcessors
                             // The frame is only read here and must not be kept past this using
                             // block, per the note that holding a frame reference overloads a
                             // background thread.
-                            IReferencedBytes fragment = obj.FrameWrapper.IsSoundFrame() ? _soundFrameConverter.GetSoundFragment(obj) : GetVideoFragment(obj); // только кадры на чтение! ссылку на кадр хранить нельзя - критическая ошибка, вызывает загрузку CPU на 100% настороннего потока и тормоза.
+                            IReferencedBytes fragment = obj.FrameWrapper.IsSoundFrame ? _soundFrameConverter.GetSoundFragment(obj) : GetVideoFragment(obj); // только кадры на чтение! ссылку на кадр хранить нельзя - критическая ошибка, вызывает загрузку CPU на 100% настороннего потока и тормоза.
                             if (fragment == null)
                                 continue;
 
@@ -293,14 +300,14 @@ namespace SymeZo.RequestProcessors
         {
             // Sound frames are always labelled PCMU. Any video codec not matched below is labelled
             // as JPEG.
-            if (rawFrame.IsSoundFrame())
+            if (rawFrame.IsSoundFrame)
                 return "audio, PCMU";
-            if (rawFrame.IsH264())
-                return rawFrame.IsIFrame() ? "video, h264, I-frame" : "video, h264, P-frame";
+            if (rawFrame.IsH264)
+                return rawFrame.IsIFrame ? "video, h264, I-frame" : "video, h264, P-frame";
             if (rawFrame.IsHevc())
-                return rawFrame.IsIFrame() ? "video, hevc, I-frame" : "video, hevc, P-frame";
+                return rawFrame.IsIFrame ? "video, hevc, I-frame" : "video, hevc, P-frame";
             if (rawFrame.IsMpeg4())
-                return rawFrame.IsIFrame() ? "video, mpeg4, I-frame" : "video, mpeg4, P-frame";
+                return rawFrame.IsIFrame ? "video, mpeg4, I-frame" : "video, mpeg4, P-frame";
             return "image/jpeg";
         }
 
