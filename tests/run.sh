@@ -17,7 +17,14 @@ mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/
 runner=$!
 tail -n +1 -f "$out" --pid=$runner &
 waited=0
+started=$(date +%s)
 while kill -0 $runner 2>/dev/null; do
+  # A run that has not ended after 40 minutes hangs: its threads are written to the log (Mono's SIGQUIT), and it fails.
+  if [ $(( $(date +%s) - started )) -gt 2400 ]; then
+    kill -QUIT $runner; sleep 5; kill -9 $runner; sleep 1
+    echo "The runner had not ended after 40 minutes: stopped (its threads are above)."
+    exit 1
+  fi
   if grep -q "Finished: *Backend.Tests" "$out"; then
     waited=$((waited + 1))
     if [ $waited -gt 60 ]; then

@@ -46,8 +46,9 @@ internal class IcpDasDeviceFinder : UdpDeviceFinderBase
     {
         _addresses = LocalIpAddresses.GetBroadcastAddresses();
 
-        // Replies are received on the fixed ListenPort, while probes go to DestinationPort.
-        udpClient = new System.Net.Sockets.UdpClient(ListenPort) { EnableBroadcast = true };
+        // Replies are received on the fixed ListenPort, while probes go to DestinationPort. A round waits 15 s for
+        // replies at most (as PowertoneDeviceFinder's), so the search loop never blocks for good and its stop ends it.
+        udpClient = new System.Net.Sockets.UdpClient(ListenPort) { EnableBroadcast = true, Client = { ReceiveTimeout = 15000 } };
     }
 
     protected override DeviceInformation ParseResponse(System.Net.IPEndPoint remoteEndPoint,
