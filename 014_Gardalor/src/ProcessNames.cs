@@ -29,4 +29,6 @@ internal static class ProcessNames
     internal const string Reserve = Brand + "Reserve";
     internal const string Reserve2 = Brand + "Reserve2";
     internal const string ServerProcessName = AppConstants.GalsaVelExeFileName;
+    // The guardian (036, build/RalraNo), which the standalone server ends with itself.
+    internal const string Guardian = "RalraNo";
 }

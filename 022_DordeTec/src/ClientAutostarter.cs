@@ -31,7 +31,7 @@ namespace DordeTec
             var passHash = cmdLineArgs.PassHash;
             var serverIp = cmdLineArgs.ServerIp;
             var serverPort = cmdLineArgs.ServerPort;
-            var auth = cmdLineArgs.IsExternalUser ? UserType.External : UserType.Normal;
+            var auth = cmdLineArgs.IsExternalUser ? UserType.External : UserType.Native;
 
             // All four values are required; a port of -1 means none was given.
             _needtoRunClient = serverPort != -1
@@ -103,8 +103,10 @@ namespace DordeTec
             {
                 // Opening and immediately closing a connection is the online test; any exception
                 // counts as offline.
-                using (new ConnectionToServer(new ServerInfoRequest(_credentials.Username)))
-                {}
+                using (var connection = new RequestExecutor(new ServerInfoRequest(EndpointFormatter.CreateServerUri(_credentials.ServerInfo, _credentials.ServerPort))))
+                {
+                    connection.Execute();
+                }
                 
                 return true;
             }

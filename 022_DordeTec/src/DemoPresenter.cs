@@ -9,6 +9,7 @@ namespace DordeTec
 	using Gardalor.Server;
 	using GUISDK.Controls;
 	using Localization;
+	using Strings = Localization.Strings;
 
 	/// <summary>
 	/// Представляет методы для работы с сообщениями для демо-версии

@@ -4,6 +4,7 @@ namespace DordeTec
     using System.Windows;
     using System.Windows.Input;
     using Gardalor.GUI;
+    using GUISDK.Controls;
     using GUISDK.Helpers;
 
     /// <summary>

@@ -12,7 +12,7 @@ namespace DordeTec
         private ProcessTitleSetter _processTitleSetter;
         private bool _disposed;
 
-        private readonly ManagedProcessService _managedProcessService;
+        private readonly IManagedProcessService _managedProcessService;
         private readonly int _serverInstanceCmdValue;
         private readonly IMcLogger _logger;
 
@@ -22,7 +22,7 @@ namespace DordeTec
         /// </summary>
         public bool MultiServerOnOneMachineMode { get; private set; }
 
-        public ProgramProcessesWatchDog(ManagedProcessService managedProcessService, int serverInstanceCmdValue, IMcLogger logger)
+        public ProgramProcessesWatchDog(IManagedProcessService managedProcessService, int serverInstanceCmdValue, IMcLogger logger)
         {
             _managedProcessService = managedProcessService;
             _serverInstanceCmdValue = serverInstanceCmdValue;
@@ -66,7 +66,7 @@ namespace DordeTec
 
         private void CheckAnotherProcessesAndCrushIfDetect()
         {
-            var anotherServerInstances = _managedProcessService.GetGalsaVelProcesses(new ProcessNameFilter(PlatformInfo.MainProcessName));
+            var anotherServerInstances = _managedProcessService.GetProcessesByName(new ProcessName(PlatformInfo.MainProcessName));
             // The list includes the current process, so only more than one entry means another
             // copy is running.
             if (anotherServerInstances != null && anotherServerInstances.Length > 1)

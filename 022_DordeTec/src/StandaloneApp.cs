@@ -66,10 +66,17 @@ using GalsaVel.Performance.Monitoring;
 using Gardalor.Server.Streams.StreamReceivers;
 using Gardalor.OCSProviding;
 using Gardalor.StorageArea;
+using IAppTerminator = ApplicationTerminator;
+using IPushSender = Gardalor.MobilePush.IMobilePushService;
+using McLogger = ErrorLogger;
+using Strings = Localization.Strings;
+using SensorScreenHelper = GUISDK.SensorScreenHelper;
+using IGuiForeignBehaviorManager = Gardalor.Server.ISelfDiagnosticsCollector;
+using ServerBuilder = ServerHost;
 
 namespace DordeTec
 {
-    public partial class App
+    public partial class App : Application
     {
         private const int UpgradeAndRestartExitCode = 12;
 
@@ -95,12 +102,12 @@ namespace DordeTec
             // Tablet support and the SDK style templates are applied before any window is built,
             // so the status window picks them up when it is created.
             SensorScreenHelper.FixWpfTabletSupportProblems();
-            GuiSdkStyleDictionary.ApplyTemplates(Application.Current);
+            GUISDK.SdkGui.InitializeStandartResources();
 
             var builder = new StandaloneConstructor();
             // The command line arguments go to the data binder; the container builds the
             // constructor and module graph but starts nothing yet.
-            _app = AppContainer.BuildContainer<StandaloneModule>(builder, new StandaloneDataBinder(e.Args, true));
+            _app = AppContainer.BuildContainer<StandaloneModule>(builder, new CommandLineOptions(e.Args, false));
 
             _app.Start();
 
@@ -125,16 +132,16 @@ namespace DordeTec
             // leaves the guardian alive.
             if (exitCode != UpgradeAndRestartExitCode)
             {
-                McLogger.Get("Application").LogInfo("Exit App With Killing Guardian And Client");
+                McLogger.GetLogger("Application").LogInfo("Exit App With Killing Guardian And Client");
             }
 
             var processService = AppContainer.GetPlatformServices().GetManagedProcessService();
 
             // The client is always killed. The guardian is added only on a normal exit, because on
             // upgrade and restart it is the one expected to bring the server back.
-            var processes = processService.GetProcessesByMnemonic(new ProcessMnemonic(ProcessMnemonicList.Client)).ToList();
+            var processes = processService.GetProcessesByName(new ProcessName(ProcessNames.ClientProcessName)).ToList();
             if (exitCode != UpgradeAndRestartExitCode)
-                processes.AddRange(processService.GetProcessesByMnemonic(new ProcessMnemonic(ProcessMnemonicList.Guardian)));
+                processes.AddRange(processService.GetProcessesByName(new ProcessName(ProcessNames.Guardian)));
 
             // All kills are sent first and the waits follow, so the processes shut down in
             // parallel instead of one after another.
@@ -167,7 +174,7 @@ namespace DordeTec
 
         private void ApplicationDispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
-            McLogger.LogFatal(string.Format("Необработанное исключение.\n{0}", e.Exception));
+            McLogger.LogError(string.Format("Необработанное исключение.\n{0}", e.Exception));
             // The exception is marked handled after logging, so any UI thread fault is only logged
             // and the server process keeps running.
             e.Handled = true;
@@ -180,10 +187,10 @@ namespace DordeTec
     /// undoes both.
     /// </summary>
     internal class StandaloneConstructor :
-        IModuleConstructor,
-        IStandaloneConstructorBehavior
+        IChannelEvents,
+        IIntArrayPair
     {
-        private readonly IMcLogger _logger = McLogger.Create();
+        private readonly IMcLogger _logger = McLogger.GetLogger("Standalone");
         private IAuthorizator _authorizator;
         private NvrHelper _nvrHelper;
         private ServerBuilder _serverBuilder;
@@ -210,24 +217,24 @@ namespace DordeTec
 
         public void Construct(IServiceLocator serviceLocator)
         {
-            var args = CommandLineArgs.Create();
-            var processServices = serviceLocator.GetDependence<IProcessServices>();
+            var args = CommandLineArgs.Create() ?? new CommandLineArgs();
+            var processServices = serviceLocator.TryResolve<IProcessServices>();
             var processService = processServices.GetManagedProcessService();
             // The watchdog starts before everything else is built, so helper processes are watched
             // even if construction fails later.
             _processesWatchDog = new ProgramProcessesWatchDog(processService, args.ServerInstance, _logger);
             _processesWatchDog.StartWatch();
 
-            _authorizator = serviceLocator.GetDependence<IAuthorizator>();
-            _mobilePush = serviceLocator.GetDependence<IPushSender>();
+            _authorizator = serviceLocator.TryResolve<IAuthorizator>();
+            _mobilePush = serviceLocator.TryResolve<IPushSender>();
 
-            var configReader = serviceLocator.GetDependence<ISingleServerConfigReader>();
-            var overlayRenderer = serviceLocator.GetDependence<IOverlayRenderer>();
-            var screenshotMaker = serviceLocator.GetDependence<IScreenshotMaker>();
-            var appTerminator = serviceLocator.GetDependence<IAppTerminator>();
-            var channelsConfigReader = serviceLocator.GetDependence<IChannelsConfigReader>();
-            var guiForeignBehavior = serviceLocator.GetDependence<IGuiForeignBehaviorManager>();
-            var serverReserving = serviceLocator.GetDependence<IServerReserving>();
+            var configReader = serviceLocator.TryResolve<ISingleServerConfigReader>();
+            var overlayRenderer = serviceLocator.TryResolve<IOverlayRenderer>();
+            var screenshotMaker = serviceLocator.TryResolve<IScreenshotMaker>();
+            var appTerminator = serviceLocator.TryResolve<IAppTerminator>();
+            var channelsConfigReader = serviceLocator.TryResolve<IChannelsConfigReader>();
+            var guiForeignBehavior = serviceLocator.TryResolve<IGuiForeignBehaviorManager>();
+            var serverReserving = serviceLocator.TryResolve<IServerReserving>();
             var exportTaskReminder = processServices.GetExportTaskReminder();
 
             // This must run on the UI thread, because it names the dispatcher's own thread.
@@ -298,7 +305,7 @@ namespace DordeTec
                 DemoPresenter.ShowDemoInfo(_standaloneWindow);
             }
             _serverBuilder.Run(appTerminator);
-            McLogger.OutOfMemoryReleaseAction = OutOfMemoryReleaseAction;
+            McLogger.ShutdownHandler = OutOfMemoryReleaseAction;
 
             // The guardian check is skipped under a debugger and when several servers share one
             // machine.
@@ -383,7 +390,7 @@ namespace DordeTec
 
                 try
                 {
-                    _serverBuilder.Release();
+                    ((IChannelEvents)_serverBuilder).Release();
                 }
                 catch (Exception exc)
                 {
@@ -410,19 +417,19 @@ namespace DordeTec
             }
         }
 
-        int[] IStandaloneConstructorBehavior.K2Arr1
+        int[] IIntArrayPair.K2Arr1
         {
             get
             {
-                return _serverBuilder.GetK2Arr1();
+                return _serverBuilder.K2Arr1;
             }
         }
 
-        int[] IStandaloneConstructorBehavior.K2Arr2
+        int[] IIntArrayPair.K2Arr2
         {
             get
             {
-                return _serverBuilder.GetK2Arr2();
+                return _serverBuilder.K2Arr2;
             }
         }
     }
@@ -553,7 +560,7 @@ namespace DordeTec
                     {
                         try
                         {
-                            guardianProcesses = _managedProcessService.GetProcessesByMnemonic(new ProcessMnemonic(ProcessMnemonicList.Guardian));
+                            guardianProcesses = _managedProcessService.GetProcessesByName(new ProcessName(ProcessNames.Guardian));
                             if (guardianProcesses == null || guardianProcesses.Length == 0)
                             {
                                 // The flag is cleared before release, so the loop stops after this
@@ -565,7 +572,7 @@ namespace DordeTec
                                 {
                                     // The release goes through the UI thread and blocks this
                                     // thread until it returns.
-                                    _appTerminator.Release(0, "nvr firmware update");
+                                    _appTerminator.Terminate(0, "nvr firmware update");
                                 });
                             }
                         }
@@ -610,9 +617,9 @@ namespace DordeTec
     /// </summary>
     public class StandaloneInfo : IStandaloneInfo
     {
-        private readonly ServerInfo _serverInfo;
+        private readonly ServerInfoEx _serverInfo;
 
-        public StandaloneInfo(ServerInfo serverInfo)
+        public StandaloneInfo(ServerInfoEx serverInfo)
         {
             _serverInfo = serverInfo;
         }
@@ -626,7 +633,7 @@ namespace DordeTec
                 if (_serverInfo.ServerState == ServerStates.Unknown)
                     return string.Empty;
 
-                return EnumsHelper.GetLocalizedTextFromEnum(_serverInfo.ServerState);
+                return EnumDescriptionProvider.GetLocalizedDescription(_serverInfo.ServerState);
             }
         }
 
@@ -642,7 +649,7 @@ namespace DordeTec
                 if (_serverInfo.ServerState == ServerStates.Unknown)
                     return string.Empty;
 
-                return EnumsHelper.GetLocalizedTextFromEnum(_serverInfo.ServerState);
+                return EnumDescriptionProvider.GetLocalizedDescription(_serverInfo.ServerState);
             }
         }
 

@@ -72,14 +72,14 @@ namespace DordeTec
         private void RunClient(string user, string password, string additionalCommandLineArgs)
         {
             // Always targets the local server on port 8080 as a normal user.
-            var credentials = new UserCredentials("127.0.0.1", 8080, user, password, UserType.Normal);
+            var credentials = new UserCredentials("127.0.0.1", 8080, user, password, UserType.Native);
             var clientLauncher = new ExternalClientLauncher();
             clientLauncher.StartClient(credentials, additionalCommandLineArgs);
         }
 
         private void RunConfigurator(string user, string password, string additionalCommandLineArgs)
         {
-            var credentials = new UserCredentials("127.0.0.1", 8080, user, password, UserType.Normal);
+            var credentials = new UserCredentials("127.0.0.1", 8080, user, password, UserType.Native);
             StartConfiguratorHelper.LaunchConfigurator(credentials, additionalCommandLineArgs);
         }
 

@@ -6,19 +6,19 @@ namespace DordeTec
     /// <summary>
     /// Модуль для автономной версии сервера
     /// </summary>
-    public class StandaloneModule : GardalorServiceModule
+    public class StandaloneModule : RegistrationModule
     {
-        public override void RegisterSubModules(ISubModuleRegistrator moduleRegistrator, IEnvironment environment)
+        public override void RegisterModules(ModuleRegistry moduleRegistrator, ExecutionContext environment)
         {
             // Loads the shared server services before this module registers its own.
-            moduleRegistrator.LoadModule<GardalorServicesModule>();
+            moduleRegistrator.Register<GardalorServicesModule>();
         }
 
-        public override void RegisterServices(IServiceRegistrator serviceRegistrator, IEnvironment environment)
+        public override void RegisterServices(ServiceRegistry2 serviceRegistrator, ExecutionContext environment)
         {
             var installationTypes = InstallationTypes.Standalone;
             // Self-diagnostics are tagged as a standalone installation.
-            serviceRegistrator.RegisterService<ISelfDiagnosticsCollector>(new ServerSelfDiagnosticsCollector(installationTypes));
+            serviceRegistrator.RegisterInstance<ISelfDiagnosticsCollector>(new ServerSelfDiagnosticsCollector(installationTypes));
         }
     }
 }

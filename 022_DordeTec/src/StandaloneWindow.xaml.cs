@@ -7,6 +7,7 @@ namespace DordeTec
     using System.Windows;
     using System.Windows.Input;
     using System.Windows.Interop;
+    using Basic.Utils.Events;
     using Gardalor;
     using Gardalor.Bugtool.Shared;
     using Gardalor.Config;
@@ -19,10 +20,11 @@ namespace DordeTec
     using Gardalor.SelfDiagnostics.Issues;
     using GUISDK.Helpers;
     using Localization.Strings;
-    using MessageBox = GUISDK.Controls.MessageBox;
+    using MessageBox = GUISDK.Controls.McMessageBox;
+    using Strings = Localization.Strings;
     using User = Gardalor.Config.User;
 
-    public partial class StandaloneWindow : DxHostWindow, IDisposable, IAppUpdateableWindow, IWindowLanguageChanger
+    public partial class StandaloneWindow : DxHostWindow, IDisposable, IAppUpdateableWindow, IWindowLanguageChanger, global::DordeTec.Utils.Auth.IClientAuthorizationService
     {
         /// <summary>
         /// Raised when authentication against the authorizator fails with an exception.
@@ -250,7 +252,7 @@ namespace DordeTec
             User user;
             try
             {
-                user = _authorizator.TryGetAuthenticatedUser(credentials.PassHash);
+                user = _authorizator.TryGetAuthenticatedUser(credentials.ClientCredentials);
             }
             catch (Exception)
             {

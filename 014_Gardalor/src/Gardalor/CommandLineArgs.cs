@@ -11,6 +11,25 @@ namespace Gardalor
     {
         public int ServerPort = -1;
         public bool NvrFlag;
+        // The standalone server's switches: "-instance N" (one of several servers on the computer, N >= 0), "-hide"
+        // (its status window hidden once shown), and the login its client is started with ("-server", "-user",
+        // "-ph" the password's hash, "-usertype" as GetUserTypeString writes it, as the client's own command line).
+        public int ServerInstance = -1;
+        public bool HideStandaloneStatusWindow;
+        public string ServerIp;
+        public string UserName;
+        public string PassHash;
+        public bool IsExternalUser;
+
+        public static string GetUserTypeString(AuthInfo credentials)
+        {
+            return ((int)credentials.UserType).ToString();
+        }
+
+        public static string GetUserPasswordString(AuthInfo credentials)
+        {
+            return credentials.Password;
+        }
 
         public static CommandLineArgs Create()
         {
@@ -27,6 +46,18 @@ namespace Gardalor
                             cl.ServerPort = int.Parse(args[++i]);
                         else if (string.Compare(args[i], "-nvrmode", StringComparison.OrdinalIgnoreCase) == 0)
                             cl.NvrFlag = true;
+                        else if (string.Compare(args[i], "-instance", StringComparison.OrdinalIgnoreCase) == 0)
+                            cl.ServerInstance = int.Parse(args[++i]);
+                        else if (string.Compare(args[i], "-hide", StringComparison.OrdinalIgnoreCase) == 0)
+                            cl.HideStandaloneStatusWindow = true;
+                        else if (string.Compare(args[i], "-server", StringComparison.OrdinalIgnoreCase) == 0)
+                            cl.ServerIp = args[++i];
+                        else if (string.Compare(args[i], "-user", StringComparison.OrdinalIgnoreCase) == 0)
+                            cl.UserName = args[++i];
+                        else if (string.Compare(args[i], "-ph", StringComparison.OrdinalIgnoreCase) == 0)
+                            cl.PassHash = args[++i];
+                        else if (string.Compare(args[i], "-usertype", StringComparison.OrdinalIgnoreCase) == 0)
+                            cl.IsExternalUser = int.Parse(args[++i]) == (int)UserType.External;
                     }
                 }
                 catch (Exception e)

@@ -15,6 +15,7 @@ namespace Gardalor
         public DebugParams()
         {
             DebugServerParams = new DebugServerParams();
+            DebugVisualizationParams = new DebugVisualizationParams();
         }
 
         public static DebugParams Instance
@@ -23,6 +24,8 @@ namespace Gardalor
         }
 
         public DebugServerParams DebugServerParams { get; set; }
+
+        public DebugVisualizationParams DebugVisualizationParams { get; set; }
 
         internal static string FilePath
         {
@@ -40,6 +43,8 @@ namespace Gardalor
                         var loaded = (DebugParams)new XmlSerializer(typeof(DebugParams)).Deserialize(stream);
                         if (loaded.DebugServerParams == null)
                             loaded.DebugServerParams = new DebugServerParams();
+                        if (loaded.DebugVisualizationParams == null)
+                            loaded.DebugVisualizationParams = new DebugVisualizationParams();
                         return loaded;
                     }
                 }
@@ -60,5 +65,11 @@ namespace Gardalor
         public bool DisableStreamStatistic { get; set; }
 
         public bool DisableDbBackups { get; set; }
+    }
+
+    /// <summary>The GUI's debug switches (the standalone server's tray icon).</summary>
+    public class DebugVisualizationParams
+    {
+        public bool DisableIconTray { get; set; }
     }
 }

@@ -2,7 +2,9 @@ namespace Gardalor
 {
 	/// <summary>
 	/// The run state of the server: Stopped until it has started; Locked when too many restarts in a row
-	/// stopped it, Failed when its start failed (no licence), DatabaseError when its database did not open.
+	/// stopped it, Failed when its start failed (no licence), DatabaseError when its database did not open. The
+	/// standalone server's status also names Unknown (no info yet), Unconfigured, Invalid and NoLicense, which nothing
+	/// in the source sets.
 	/// </summary>
 	public enum ServerStates
 	{
@@ -12,7 +14,11 @@ namespace Gardalor
 		Failed,
 		Locked,
 		DatabaseError,
-		Connected
+		Connected,
+		Unknown,
+		Unconfigured,
+		Invalid,
+		NoLicense
 	}
 
 	/// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 
 /// <summary>
@@ -11,6 +12,14 @@ public class ApplicationTerminator
 	private bool _isTerminated;
 
 	public int ExitCode { get; private set; }
+
+	/// <summary>What runs, with the exit code, before the run's application is released (ServiceRun.Stop).</summary>
+	public Action<int> BeforeRelease { get; private set; }
+
+	public void Initialize(Action<int> beforeRelease)
+	{
+		BeforeRelease = beforeRelease;
+	}
 
 	public string Message { get; private set; }
 

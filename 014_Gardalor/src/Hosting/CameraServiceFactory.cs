@@ -103,6 +103,9 @@ public class ServiceRun
 				return;
 			_isStopped = true;
 		}
+		var beforeRelease = Terminator.BeforeRelease;
+		if (beforeRelease != null)
+			beforeRelease(Terminator.ExitCode);
 		_application.Release();
 	}
 

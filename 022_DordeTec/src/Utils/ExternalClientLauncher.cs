@@ -4,6 +4,8 @@ using System.IO;
 using System.Text.RegularExpressions;
 using Gardalor.MicroServicesFramework.Utils;
 using DordeTec.Utils.Auth;
+using ClientCredentialsAndContextInfo = Gardalor.Configurator.UserCredentials;
+using IssueResolvingHandler = Gardalor.SelfDiagnostics.Issues.IssueEventHandler;
 
 namespace DordeTec.Utils
 {
@@ -43,7 +45,7 @@ namespace DordeTec.Utils
             // Disposing releases only the Process handle, and the started client keeps running.
             using (Process process = new Process())
             {
-                process.StartInfo.FileName = Path.Combine(ApplicationIOPathHelper.ApplicationDirectoryPath(), Localization.Strings.CommonHelper.ClientFileName);
+                process.StartInfo.FileName = Path.Combine(Gardalor.ApplicationInfo.GetAppRoot(), ProcessNames.ClientProcessName + ".exe");
                 process.StartInfo.Arguments += " -server ";
                 process.StartInfo.Arguments += credentials.ServerInfo;
 

@@ -63,12 +63,22 @@ namespace Gardalor
         }
     }
 
-    /// <summary>What a console program reaches of the computer it runs on.</summary>
-    public class ExecRunner
+    /// <summary>What a program reaches of the computer it runs on.</summary>
+    public class ExecRunner : IProcessServices
     {
         public IManagedProcessService GetManagedProcessService()
         {
             return new ProcessManager();
+        }
+
+        public IServerTimerFactory GetServerTimerFactory()
+        {
+            return new ServerTimerFactory();
+        }
+
+        public ExportTaskReminder GetExportTaskReminder()
+        {
+            return new ExportTaskReminder();
         }
 
         public ApplicationInfo GetApplicationInfo()

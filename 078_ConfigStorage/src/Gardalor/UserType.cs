@@ -1,11 +1,13 @@
 namespace Gardalor
 {
 	/// <summary>
-	/// Who a login is: one of the configuration's users, or the cloud's screenshot generator.
+	/// Who a login is: one of the configuration's users, the cloud's screenshot generator, or a user of an external
+	/// directory (the standalone server's client start).
 	/// </summary>
 	public enum UserType
 	{
 		Native,
-		CloudScreenshotGenerator
+		CloudScreenshotGenerator,
+		External
 	}
 }

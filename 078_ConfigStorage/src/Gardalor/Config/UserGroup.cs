@@ -49,6 +49,9 @@ namespace Gardalor.Config
 
 		public bool CanReceiveSound { get; set; }
 
+		/// <summary>Whether a user of the group may stop the standalone server (close it from its tray).</summary>
+		public bool CanShutdown { get; set; }
+
 		/// <summary>How many client computers a user of the group may be connected from at once (ClientConnectionManager).</summary>
 		public int LimitOfClientConnectionsPerUser { get; set; }
 

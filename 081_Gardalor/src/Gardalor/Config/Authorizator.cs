@@ -17,6 +17,9 @@ namespace Gardalor.Config
 			_commonConfigReader = commonConfigReader;
 		}
 
+		/// <summary>The user logged in to this program's GUI; null while none is (the standalone server's window).</summary>
+		public static User CurrentUser { get; set; }
+
 		public User TryGetAuthenticatedUser(AuthInfo authInfo)
 		{
 			return _commonConfigReader.GetCommonConfig().GetAuthorizedUser(authInfo);

@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Gardalor.GUI
+{
+    /// <summary>A program's main window that hosts one view (AttachContent) as its content.</summary>
+    public class DxHostWindow : Window
+    {
+        public void AttachContent(object content)
+        {
+            Content = content;
+        }
+    }
+
+    /// <summary>A window the program's update can close (the standalone's status window).</summary>
+    public interface IAppUpdateableWindow
+    {
+    }
+
+    /// <summary>A window whose texts follow the interface language.</summary>
+    public interface IWindowLanguageChanger
+    {
+    }
+
+    /// <summary>The program's dialogs' window: a plain window of the program's style.</summary>
+    public class McStyledWindow : Window
+    {
+    }
+
+    /// <summary>The demo edition's feedback form shown when it closes.</summary>
+    public class DemoQuestionary : UserControl
+    {
+    }
+
+    /// <summary>The UI thread's calls and the program's message boxes.</summary>
+    public static class GUIcommon
+    {
+        /// <summary>Runs the action on the UI thread, waiting for it (at once when called there or with no UI).</summary>
+        public static void InvokeIfRequired(Action action)
+        {
+            var dispatcher = AppContainer.GetMainDispatcher();
+            if (dispatcher == null || dispatcher.CheckAccess())
+                action();
+            else
+                dispatcher.Invoke(action);
+        }
+
+        /// <summary>Runs the action on the UI thread without waiting (at once when called there or with no UI).</summary>
+        public static void BeginInvokeIfRequired(Action action)
+        {
+            var dispatcher = AppContainer.GetMainDispatcher();
+            if (dispatcher == null || dispatcher.CheckAccess())
+                action();
+            else
+                dispatcher.BeginInvoke(action);
+        }
+
+        public static bool ConfirmDlg(Window owner, string text)
+        {
+            return (owner != null ? MessageBox.Show(owner, text, string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question)
+                : MessageBox.Show(text, string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question)) == MessageBoxResult.Yes;
+        }
+
+        public static void ShowInfo(Window owner, string format, params object[] args)
+        {
+            global::GUISDK.Controls.McMessageBox.ShowInfo(owner, args.Length == 0 ? format : string.Format(format, args));
+        }
+    }
+
+    /// <summary>Moves a native window (user32).</summary>
+    public static class SetWindowPosJob
+    {
+        private const uint SwpNoSize = 0x0001, SwpNoMove = 0x0002, SwpNoZOrder = 0x0004, SwpHideWindow = 0x0080;
+
+        public static void HideWindow(IntPtr hWnd)
+        {
+            SetWindowPos(hWnd, IntPtr.Zero, 0, 0, 0, 0, SwpNoSize | SwpNoMove | SwpNoZOrder | SwpHideWindow);
+        }
+
+        [DllImport("user32.dll")]
+        private static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int x, int y, int cx, int cy, uint flags);
+    }
+
+    /// <summary>The reports' spreadsheets, written to a temporary folder to be opened.</summary>
+    public static class ExcelHelper
+    {
+        public static string TmpDir
+        {
+            get { return Path.Combine(Path.GetTempPath(), "BrirarelReports"); }
+        }
+
+        public static void ClearTmpDir()
+        {
+            try
+            {
+                if (Directory.Exists(TmpDir))
+                    Directory.Delete(TmpDir, true);
+            }
+            catch (Exception ex)
+            {
+                ExceptionLogger.LogException(ex, "Reports' temporary folder not cleared");
+            }
+        }
+    }
+}
