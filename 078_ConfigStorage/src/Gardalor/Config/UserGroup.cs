@@ -58,6 +58,9 @@ namespace Gardalor.Config
 		/// <summary>Whether the group's users may send sound to the channels' cameras.</summary>
 		public bool CanTransmitSound { get; set; }
 
+		/// <summary>Whether a user of the group may stop the standalone server (close it from its tray).</summary>
+		public bool CanShutdown { get; set; }
+
 		/// <summary>How many client computers a user of the group may be connected from at once (ClientConnectionManager).</summary>
 		public int LimitOfClientConnectionsPerUser { get; set; }
 
