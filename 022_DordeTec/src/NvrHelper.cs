@@ -12,11 +12,11 @@ namespace DordeTec
     public class NvrHelper
     {
         private readonly StandaloneInfoUpdater _standaloneInfoUpdater;
-        private readonly ApplicationTerminator _appTerminator;
+        private readonly IAppTerminator _appTerminator;
         private readonly IAuthorizator _authorizator;
         private readonly ExportTaskReminder _exportTaskReminder;
 
-        public NvrHelper(bool nvrFlag, StandaloneInfoUpdater standaloneInfoUpdater, ApplicationTerminator appTerminator, IAuthorizator authorizator,
+        public NvrHelper(bool nvrFlag, StandaloneInfoUpdater standaloneInfoUpdater, IAppTerminator appTerminator, IAuthorizator authorizator,
             ExportTaskReminder exportTaskReminder)
         {
             IsNvrMode = nvrFlag;

@@ -66,7 +66,6 @@ using GalsaVel.Performance.Monitoring;
 using Gardalor.Server.Streams.StreamReceivers;
 using Gardalor.OCSProviding;
 using Gardalor.StorageArea;
-using IAppTerminator = ApplicationTerminator;
 using IPushSender = Gardalor.MobilePush.IMobilePushService;
 using McLogger = ErrorLogger;
 using Strings = Localization.Strings;
@@ -292,7 +291,7 @@ namespace DordeTec
             _guardianHelper = new GuardianHelper(_nvrHelper, appTerminator, processService);
         }
 
-        public void Run(IAppTerminator appTerminator)
+        public void Run(ApplicationTerminator appTerminator)
         {
             // The before-release hook is registered before anything starts, so a termination that
             // arrives during Run still waits for startup to finish.
