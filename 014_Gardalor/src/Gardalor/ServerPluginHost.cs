@@ -10,10 +10,13 @@ namespace Gardalor
 {
     /// <summary>
     /// The server's side of the plug-in contract: it loads plug-in assemblies, initializes every IPlugin they hold
-    /// with itself as host and keeps what the plug-ins register (the event types they raise, the motion detectors
-    /// they bring), so that the channels can create the registered detectors. It is also the factory it hands out.
+    /// with itself as host and keeps what the plug-ins register (the event types they raise, the motion detectors,
+    /// analysts, event processors, actions, external systems, indexators and converters they bring), so that the
+    /// server's parts can create and find them. What is registered for the client (analyst clients, visualizers, menu
+    /// items, reports, settings controls, input controllers) is kept too. It is also the factory and the application
+    /// info it hands out.
     /// </summary>
-    public class ServerPluginHost : IPluginHost, IPluginHostFactory, IDeviceRegistry
+    public class ServerPluginHost : IPluginHost, IPluginHostFactory, IDeviceRegistry, IPluginAppInfo
     {
         private readonly object _syncRoot = new object();
         private readonly IMcLogMgr _camerasLogManager;
@@ -22,6 +25,25 @@ namespace Gardalor
         private readonly List<Type> _motionDetectorTypes = new List<Type>();
         private Gardalor.Frozen.ConfigStorage.IPluginConfigDataService _pluginConfigDataService;
         private IPluginSettings _pluginSettings;
+        private readonly Dictionary<Guid, AnalystRegistration> _analysts = new Dictionary<Guid, AnalystRegistration>();
+        private readonly Dictionary<Guid, Type> _eventProcessorTypes = new Dictionary<Guid, Type>();
+        private readonly Dictionary<Guid, Type> _eventProcessorConfigurators = new Dictionary<Guid, Type>();
+        private readonly Dictionary<Guid, Type> _externalActionTypes = new Dictionary<Guid, Type>();
+        private readonly Dictionary<Guid, string> _externalSystems = new Dictionary<Guid, string>();
+        private readonly Dictionary<Guid, global::Gardalor.ExternalSystemSync.IExternalFaceProviderFactory> _faceProviderFactories =
+            new Dictionary<Guid, global::Gardalor.ExternalSystemSync.IExternalFaceProviderFactory>();
+        private readonly List<Type> _indexatorTypes = new List<Type>();
+        private readonly List<Type> _indexTypes = new List<Type>();
+        private readonly Dictionary<Type, global::Gardalor.Events.Dto.IEventToDtoConverter> _convertersByType =
+            new Dictionary<Type, global::Gardalor.Events.Dto.IEventToDtoConverter>();
+        private readonly List<Type> _fieldOfViewPictureProviderTypes = new List<Type>();
+        private readonly List<Type> _analystClientTypes = new List<Type>();
+        private readonly Dictionary<Type, List<Guid>> _rtVisualizers = new Dictionary<Type, List<Guid>>();
+        private readonly Dictionary<Type, List<Guid>> _menuItems = new Dictionary<Type, List<Guid>>();
+        private readonly List<Type> _reportTypes = new List<Type>();
+        private readonly Dictionary<Guid, global::Gardalor.ExternalSystemSync.IExternalSystemSettingsControlFactory> _settingsControlFactories =
+            new Dictionary<Guid, global::Gardalor.ExternalSystemSync.IExternalSystemSettingsControlFactory>();
+        private readonly List<Type> _inputControllerServiceTypes = new List<Type>();
 
         /// <summary>The device types the plug-ins registered, by device type id.</summary>
         public readonly Dictionary<Guid, global::Gardalor.IpDevices.Registration.DevType_RegInfo> Capabilities =
@@ -250,6 +272,231 @@ namespace Gardalor
                 if (!RtfrReferences.TryGetValue(mediaStreamInfo.DeviceTypeGuid, out var streams))
                     RtfrReferences[mediaStreamInfo.DeviceTypeGuid] = streams = new Dictionary<VideoStreamFormats, global::Gardalor.IpDevices.Registration.MediaStream_RegInfo>();
                 streams[mediaStreamInfo.StreamFormat] = mediaStreamInfo;
+            }
+        }
+
+        /// <summary>The plug-ins log through the server's plug-in log manager, each under its own log name.</summary>
+        public IMcLogMgr GetLogManager()
+        {
+            return _camerasLogManager;
+        }
+
+        public IPluginAppInfo GetAppInfo()
+        {
+            return this;
+        }
+
+        /// <summary>The server's folder.</summary>
+        public string AppPath
+        {
+            get { return AppDomain.CurrentDomain.BaseDirectory; }
+        }
+
+        public IJsonConverter GetJsonConverter()
+        {
+            return new NewtonsoftJsonConverter();
+        }
+
+        /// <summary>The video analysts the plug-ins registered, by the analyst type's GUID (the id a channel attaches one by).</summary>
+        public IDictionary<Guid, AnalystRegistration> Analysts
+        {
+            get { lock (_syncRoot) return new Dictionary<Guid, AnalystRegistration>(_analysts); }
+        }
+
+        public void RegisterAnalyst(Type analystType)
+        {
+            lock (_syncRoot)
+                _analysts[analystType.GUID] = new AnalystRegistration(analystType);
+        }
+
+        /// <summary>The event processor types the plug-ins registered, by type GUID (the id a channel attaches one by).</summary>
+        public IDictionary<Guid, Type> EventProcessorTypes
+        {
+            get { lock (_syncRoot) return new Dictionary<Guid, Type>(_eventProcessorTypes); }
+        }
+
+        public void RegisterEventProcessor(Type eventProcessorType)
+        {
+            lock (_syncRoot)
+                _eventProcessorTypes[eventProcessorType.GUID] = eventProcessorType;
+        }
+
+        public IDictionary<Guid, Type> EventProcessorConfigurators
+        {
+            get { lock (_syncRoot) return new Dictionary<Guid, Type>(_eventProcessorConfigurators); }
+        }
+
+        public void RegisterEventProcessorConfigurator(Guid eventProcessorId, Type configuratorType)
+        {
+            lock (_syncRoot)
+                _eventProcessorConfigurators[eventProcessorId] = configuratorType;
+        }
+
+        /// <summary>The scenario action types the plug-ins registered, by type GUID.</summary>
+        public IDictionary<Guid, Type> ExternalActionTypes
+        {
+            get { lock (_syncRoot) return new Dictionary<Guid, Type>(_externalActionTypes); }
+        }
+
+        public void RegisterExternalAction(Type externalActionType)
+        {
+            lock (_syncRoot)
+                _externalActionTypes[externalActionType.GUID] = externalActionType;
+        }
+
+        /// <summary>The external systems' names, by id.</summary>
+        public IDictionary<Guid, string> ExternalSystems
+        {
+            get { lock (_syncRoot) return new Dictionary<Guid, string>(_externalSystems); }
+        }
+
+        public void RegisterExternalSystem(Guid externalSystemId, string name)
+        {
+            lock (_syncRoot)
+                _externalSystems[externalSystemId] = name;
+        }
+
+        /// <summary>The face provider factories of the external systems, by system id.</summary>
+        public IDictionary<Guid, global::Gardalor.ExternalSystemSync.IExternalFaceProviderFactory> FaceProviderFactories
+        {
+            get { lock (_syncRoot) return new Dictionary<Guid, global::Gardalor.ExternalSystemSync.IExternalFaceProviderFactory>(_faceProviderFactories); }
+        }
+
+        public void RegisterExternalFaceProviderFactory(Guid externalSystemId, global::Gardalor.ExternalSystemSync.IExternalFaceProviderFactory factory)
+        {
+            lock (_syncRoot)
+                _faceProviderFactories[externalSystemId] = factory;
+        }
+
+        public IList<Type> IndexatorTypes
+        {
+            get { lock (_syncRoot) return _indexatorTypes.ToList(); }
+        }
+
+        public void RegisterIndexator(Type indexatorType)
+        {
+            lock (_syncRoot)
+            {
+                if (!_indexatorTypes.Contains(indexatorType))
+                    _indexatorTypes.Add(indexatorType);
+            }
+        }
+
+        public IList<Type> IndexTypes
+        {
+            get { lock (_syncRoot) return _indexTypes.ToList(); }
+        }
+
+        /// <summary>Stored index bytes of the type's format are read back as that type (IndexSerializer).</summary>
+        public void RegisterIndex(Type indexType)
+        {
+            lock (_syncRoot)
+            {
+                if (!_indexTypes.Contains(indexType))
+                    _indexTypes.Add(indexType);
+            }
+            IndexSerializer.GetInstance().Register(indexType);
+        }
+
+        /// <summary>The converters of the events to their transfer objects, by event type.</summary>
+        public IDictionary<Type, global::Gardalor.Events.Dto.IEventToDtoConverter> ConvertersByType
+        {
+            get { lock (_syncRoot) return new Dictionary<Type, global::Gardalor.Events.Dto.IEventToDtoConverter>(_convertersByType); }
+        }
+
+        public void RegisterEventToDtoConverter(Type eventType, global::Gardalor.Events.Dto.IEventToDtoConverter converter)
+        {
+            lock (_syncRoot)
+                _convertersByType[eventType] = converter;
+        }
+
+        public IList<Type> FieldOfViewPictureProviderTypes
+        {
+            get { lock (_syncRoot) return _fieldOfViewPictureProviderTypes.ToList(); }
+        }
+
+        public void RegisterCameraFieldOfViewPictureProvider(Type providerType)
+        {
+            lock (_syncRoot)
+            {
+                if (!_fieldOfViewPictureProviderTypes.Contains(providerType))
+                    _fieldOfViewPictureProviderTypes.Add(providerType);
+            }
+        }
+
+        public IList<Type> AnalystClientTypes
+        {
+            get { lock (_syncRoot) return _analystClientTypes.ToList(); }
+        }
+
+        public void RegisterAnalystClient(Type analystClientType)
+        {
+            lock (_syncRoot)
+            {
+                if (!_analystClientTypes.Contains(analystClientType))
+                    _analystClientTypes.Add(analystClientType);
+            }
+        }
+
+        /// <summary>The visualizers, each with the ids of what it shows.</summary>
+        public IDictionary<Type, List<Guid>> RTVisualizers
+        {
+            get { lock (_syncRoot) return _rtVisualizers.ToDictionary(p => p.Key, p => p.Value.ToList()); }
+        }
+
+        public void RegisterRTVisualizer(Type visualizerType, IEnumerable<Guid> analystIds)
+        {
+            lock (_syncRoot)
+                _rtVisualizers[visualizerType] = analystIds.ToList();
+        }
+
+        public IDictionary<Type, List<Guid>> MenuItems
+        {
+            get { lock (_syncRoot) return _menuItems.ToDictionary(p => p.Key, p => p.Value.ToList()); }
+        }
+
+        public void RegisterMenuItem(Type menuItemType, IEnumerable<Guid> analystIds)
+        {
+            lock (_syncRoot)
+                _menuItems[menuItemType] = analystIds.ToList();
+        }
+
+        public IList<Type> ReportTypes
+        {
+            get { lock (_syncRoot) return _reportTypes.ToList(); }
+        }
+
+        public void RegisterReport(Type reportType)
+        {
+            lock (_syncRoot)
+            {
+                if (!_reportTypes.Contains(reportType))
+                    _reportTypes.Add(reportType);
+            }
+        }
+
+        public IDictionary<Guid, global::Gardalor.ExternalSystemSync.IExternalSystemSettingsControlFactory> SettingsControlFactories
+        {
+            get { lock (_syncRoot) return new Dictionary<Guid, global::Gardalor.ExternalSystemSync.IExternalSystemSettingsControlFactory>(_settingsControlFactories); }
+        }
+
+        public void RegisterExternalSystemSettingsControlFactory(Guid externalSystemId, global::Gardalor.ExternalSystemSync.IExternalSystemSettingsControlFactory factory)
+        {
+            lock (_syncRoot)
+                _settingsControlFactories[externalSystemId] = factory;
+        }
+
+        public IList<Type> InputControllerServiceTypes
+        {
+            get { lock (_syncRoot) return _inputControllerServiceTypes.ToList(); }
+        }
+
+        public void RegisterInputControllerService(Type serviceType)
+        {
+            lock (_syncRoot)
+            {
+                if (!_inputControllerServiceTypes.Contains(serviceType))
+                    _inputControllerServiceTypes.Add(serviceType);
             }
         }
     }

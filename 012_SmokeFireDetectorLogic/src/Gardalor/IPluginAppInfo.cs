@@ -1,0 +1,9 @@
+namespace Gardalor
+{
+    /// <summary>What a plug-in is told of the program it runs in (IPluginHost.GetAppInfo).</summary>
+    public interface IPluginAppInfo
+    {
+        /// <summary>The program's folder: the plug-ins find their resources under it.</summary>
+        string AppPath { get; }
+    }
+}
