@@ -4,9 +4,9 @@ using Gardalor.Config;
 
 /// <summary>
 /// What every channel's analyser shares for its analysts: the common configuration and the one
-/// archive events reader ChannelAnalyserRegistry makes.
+/// archive events reader ChannelAnalyserRegistry makes (the analysts' tool set).
 /// </summary>
-internal sealed class AnalystToolSet
+internal sealed class AnalystToolSet : Gardalor.Analysis.IPluginAnalystToolSet
 {
 	private readonly ICommonConfigReader _commonConfigReader;
 	private readonly IArchiveEventsReader _archiveEventsReader;

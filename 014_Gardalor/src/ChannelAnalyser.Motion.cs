@@ -26,29 +26,45 @@ internal partial class ChannelAnalyser
 	}
 
 	/// <summary>
-	/// Runs the detector on one decoded frame; a frame holding no picture, a channel without a detector, or a frame the
-	/// detector fails on (logged) is passed over, so the analyser's thread goes on.
+	/// One decoded frame the analyser takes: the detector runs on it, then the channel's analysts get it with the motion
+	/// found (ChannelAnalyser.Analysts.cs). A frame holding no picture is passed over.
 	/// </summary>
-	private void DetectMotion(IDecodedFrame decodedFrame)
+	private void AnalyseFrame(IDecodedFrame decodedFrame)
 	{
-		if (!IsServerMotionDetectionOn)
-			return;
 		var image = GetImage(decodedFrame);
 		if (image == null || image.Data == null)
 			return;
+		BackgroundImage background;
+		var motionMap = DetectMotion(image, decodedFrame.HasDependencies, out background);
+		if (HasAnalysts)
+			RunAnalysts(image, motionMap, background);
+	}
+
+	/// <summary>
+	/// Runs the detector on one decoded picture and gives the motion it found (and, for the channel's analysts, the
+	/// background it has learned); a channel without a detector, or a picture the detector fails on (logged), gives
+	/// none, so the analyser's thread goes on.
+	/// </summary>
+	private MotionMap DetectMotion(ImageData image, bool hasDependencies, out BackgroundImage background)
+	{
+		background = null;
+		if (!IsServerMotionDetectionOn)
+			return null;
 		var detector = GetMotionDetector();
 		if (detector == null)
-			return;
+			return null;
 
 		MotionMap motionMap;
 		try
 		{
-			motionMap = detector.Detect(new ImageDataFrame(image, decodedFrame.HasDependencies));
+			motionMap = detector.Detect(new ImageDataFrame(image, hasDependencies));
+			if (HasAnalysts)
+				background = detector.GetBackgroundImage();
 		}
 		catch (Exception ex)
 		{
 			ErrorLogger.LogException(ex, string.Format("Channel {0}: motion detection failed on a frame", ChannelId));
-			return;
+			return null;
 		}
 		var wasMotion = _isMotion;
 		_isMotion = motionMap != null && motionMap.MotionExists;
@@ -56,6 +72,7 @@ internal partial class ChannelAnalyser
 			GenerateMotionEvent(new MotionDetectionEvent { EventTime = image.Timestamp });
 		else if (wasMotion)
 			GenerateMotionEvent(new NoMotionDetectionEvent { EventTime = image.Timestamp });
+		return motionMap;
 	}
 
 	private static ImageData GetImage(IDecodedFrame decodedFrame)

@@ -30,14 +30,4 @@ internal partial class ChannelAnalyser
 	{
 		_F5KzaEtICw6MWLY7dAlBRjMhscQ();
 	}
-
-	/// <summary>
-	/// A client's command for one of the channel's analytics plug-ins (ServerHost.ProcessPluginCommand). No plug-in
-	/// analyst runs inside this analyser (the analysts' layer is not part of this source), so no plug-in takes the
-	/// command and there is no result.
-	/// </summary>
-	public object ProcessRequest(int clientId, Guid pluginId, object command)
-	{
-		return null;
-	}
 }

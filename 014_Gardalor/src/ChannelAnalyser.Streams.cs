@@ -13,7 +13,8 @@ using Gardalor.RealTimeFrameProviding;
 /// asks) and the sound processor's decoded sound. The analyser's thread takes what comes in while it runs
 /// (ProcessInputs): frames of the stream the channel archives and the channel's events are counted as the
 /// analyser's own (the frames counted are recorded, ChannelAnalyser.Recording.cs), everything is released once taken; a halted or switched-off analyser releases what comes
-/// without counting it. Stopping the analyser for good (Dispose) detaches its decoders and releases what is queued.
+/// without counting it. Stopping the analyser for good (Dispose) detaches its decoders, stops its analysts and releases
+/// what is queued.
 /// </summary>
 internal partial class ChannelAnalyser
 {
@@ -170,7 +171,7 @@ internal partial class ChannelAnalyser
 				if (analysing)
 				{
 					Interlocked.Increment(ref _motionFrameCount);
-					DetectMotion(decodedFrame);
+					AnalyseFrame(decodedFrame);
 				}
 				var disposable = decodedFrame as IDisposable;
 				if (disposable != null)
@@ -199,6 +200,7 @@ internal partial class ChannelAnalyser
 	private void ReleaseInputs()
 	{
 		MotionDetectionCollector = null;
+		ReleaseAnalysts();
 		_soundProcessor.Dispose();
 		_channelStreams.MainArchVideoFrameQueue.Dispose();
 		_channelStreams.AltArchVideoFrameQueue.Dispose();

@@ -2,8 +2,9 @@ using System;
 using System.Collections.Generic;
 using Gardalor;
 using Gardalor.GUI;
-using Gardalor.Analysis.Tampering;
+using Tampering.Common;
 using Localization;
+using Strings = Localization.Strings;
 
 /// <summary>
 /// Plugin Id: {9F59DE23-32AB-4E39-A540-1B14D22CEA59}

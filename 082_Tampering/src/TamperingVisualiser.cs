@@ -1,5 +1,5 @@
 using System;
-using Gardalor.Analysis.Tampering;
+using Tampering.Common;
 using GUISDK.Themes;
 using System.Windows.Media;
 using Gardalor;
@@ -22,7 +22,7 @@ internal class TamperingVisualiser : PluginVisualiser
 
     public override DrawingVisual RenderVisual => _overlayVisual;
 
-    public override void Initialization(Guid channelId, IPluginClientToolSet toolset, IPluginVisualizerSet p)
+    public override void Initialize(Guid channelId, IPluginClientToolSet toolset, IPluginVisualizerSet p)
     {
         this._drawingPanel = p.DrawingPanel;
         // The visual is added to the panel once; later redraws replace its content instead of
@@ -40,7 +40,7 @@ internal class TamperingVisualiser : PluginVisualiser
     /// <param name="isAlarm">true - тревога, false - штатная информация</param>
     public override void ProcessEvent(Guid channelId, Gardalor.RealTimeFrameProviding.RawEvent chEv, bool isAlarm)
     {
-        if (chEv is Gardalor.Analysis.Tampering.TamperingOnScreenEvent)
+        if (chEv is Tampering.Common.TamperingOnScreenEvent)
         {
             // Rotation is rechecked on every on-screen event, so a change in channel rotation
             // takes effect on the next redraw.

@@ -323,6 +323,8 @@ namespace Gardalor.Config
 		Deg270,
 		Deg90,
 		Rotate0CW,
+		/// <summary>Turned upside down (180 degrees).</summary>
+		RotateOn180,
 	}
 }
 

@@ -5,7 +5,7 @@ namespace Gardalor
 {
     /// <summary>
     /// What the client hands a plug-in's client side (visualizers, reports, settings controls):
-    /// the archive's events, the names of event types and the user's rights.
+    /// the archive's events, the names of event types, the user's rights and the configuration.
     /// </summary>
     public interface IPluginClientToolSet
     {
@@ -18,5 +18,8 @@ namespace Gardalor
         bool CanUseReports { get; }
 
         bool CanAccessEditingAnalystPluginsInClient { get; }
+
+        /// <summary>The configuration as the plug-ins read it.</summary>
+        IPluginsConfigReader ConfigReader { get; }
     }
 }

@@ -309,6 +309,18 @@ namespace Gardalor
                 _analysts[analystType.GUID] = new AnalystRegistration(analystType);
         }
 
+        /// <summary>A new analyst of the registered type of the given id; null when no plug-in registered one.</summary>
+        public VideoAnalyst CreateAnalyst(Guid analystId)
+        {
+            AnalystRegistration registration;
+            lock (_syncRoot)
+            {
+                if (!_analysts.TryGetValue(analystId, out registration))
+                    return null;
+            }
+            return (VideoAnalyst)Activator.CreateInstance(registration.AnalystType, true);
+        }
+
         /// <summary>The event processor types the plug-ins registered, by type GUID (the id a channel attaches one by).</summary>
         public IDictionary<Guid, Type> EventProcessorTypes
         {

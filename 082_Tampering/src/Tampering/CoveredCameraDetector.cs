@@ -1,6 +1,5 @@
 using Gardalor;
 using Gardalor.Analysis;
-using Gardalor.DirectShow;
 using Gardalor.Common;
 
 

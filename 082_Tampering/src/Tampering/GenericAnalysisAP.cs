@@ -3,7 +3,9 @@ using System.Linq;
 using Gardalor;
 using Gardalor.Analysis;
 using Gardalor.GUI;
-using Gardalor.Analysis.Tampering;
+using TamperingAlertEvent = Tampering.Common.TamperingAlertEvent;
+using TamperingOnScreenEvent = Tampering.Common.TamperingOnScreenEvent;
+using TamperingNoAlertEvent = Tampering.Common.TamperingNoAlertEvent;
 using Tampering;
 
 /// <summary>
@@ -39,7 +41,7 @@ public class TamperingAnalyser : VideoAnalyst
     #endregion
 
     /// <summary>
-    /// Filled from index 0 by Initialization; unused slots stay null and ProcessFrame skips them.
+    /// Filled from index 0 by Initialize; unused slots stay null and ProcessFrame skips them.
     /// </summary>
     private readonly TamperingDetectorBase[] _tampers = new TamperingDetectorBase[NUMBER_OF_TAMPERS];
 
@@ -58,7 +60,7 @@ public class TamperingAnalyser : VideoAnalyst
 
     #region VideoAnalyst methods overrides
 
-    public override void Initialization(Guid channelId, IPluginAnalystToolSet toolset, PluginEnvironment pluginEnvironment)
+    public override void Initialize(Guid channelId, IPluginAnalystToolSet toolset, PluginEnvironment pluginEnvironment)
     {
         // The saved settings are read here, but the detector set below is built from
         // TamperingType.All.
@@ -77,7 +79,7 @@ public class TamperingAnalyser : VideoAnalyst
 
         if (IsTamperingEnabled(TamperingType.Lightering, _tamperingsToDetect))
         {
-            _tampers[tamperNum] = new LighteringTamperer();
+            _tampers[tamperNum] = new LighteringDetector();
             tamperNum++;
         }
 
@@ -276,7 +278,7 @@ public class TamperingAnalyser : VideoAnalyst
 
     #region VideoAnalyst ui and settings
 
-    public override void Shutdown()
+    public override void Dispose()
     {
     }
 
@@ -349,7 +351,7 @@ public class TamperingAnalyser : VideoAnalyst
             _detectedTamperings |= detectionResult;
             _lastAlertSendedTime = DateTime.Now;
 
-            TamperingAlertEvent evt = new TamperingAlertEvent(Localization.Strings.Plugins.Tampering.TamperingDetectedMessage);
+            TamperingAlertEvent evt = new TamperingAlertEvent(Localization.Strings.Plugins.Tampering.TamperingDetectedMessage, (Tampering.Common.TamperingType)detectionResult);
             GenerateEvent(evt, true);
         }
 

@@ -212,6 +212,30 @@ namespace Gardalor.RealTimeFrameProviding
         public string Name { get; }
     }
 
+    /// <summary>The event type is sent to the ONVIF server's subscribers, under the given topics.</summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class EventIsUsedInOnvifAttribute : Attribute
+    {
+        public EventIsUsedInOnvifAttribute(params string[] topics)
+        {
+            Topics = topics;
+        }
+
+        public string[] Topics { get; }
+    }
+
+    /// <summary>The field is sent in the event's ONVIF notification (a SimpleItem of its Data).</summary>
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    public sealed class EventFieldIsUsedInOnvifAttribute : Attribute
+    {
+    }
+
+    /// <summary>The field names the event's source in its ONVIF notification, in place of the channel.</summary>
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    public sealed class EventFieldIsUsedAsOnvifSourceAttribute : Attribute
+    {
+    }
+
     /// <summary>Localization key of the field's name.</summary>
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class EventFieldLocalizedNameAttribute : Attribute
@@ -234,5 +258,41 @@ namespace Gardalor.RealTimeFrameProviding
         }
 
         public Type EnumType { get; }
+    }
+
+    /// <summary>
+    /// How an archive server passes on the event type when another server's analytics raise it: as an event of its
+    /// own, and back to the analyst that raised it.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class DistributeEventOnArchiveServerAttribute : Attribute
+    {
+        public DistributeEventOnArchiveServerAttribute(bool distributeAsEvent, bool sendToInitiator)
+        {
+            DistributeAsEvent = distributeAsEvent;
+            SendToInitiator = sendToInitiator;
+        }
+
+        public bool DistributeAsEvent { get; }
+
+        public bool SendToInitiator { get; }
+    }
+
+    /// <summary>The id of the plug-in (its analyst or event processor) that raises the event type.</summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class EventSourceAttribute : Attribute
+    {
+        public EventSourceAttribute(string sourceId)
+        {
+            SourceId = new Guid(sourceId);
+        }
+
+        public Guid SourceId { get; }
+    }
+
+    /// <summary>The event type is an alarm unless configured otherwise.</summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class EventGeneratesAlarmByDefaultAttribute : Attribute
+    {
     }
 }

@@ -15,6 +15,19 @@ namespace Gardalor.RealTimeFrameProviding
         public SystemInitiatorTypes InitiatorType { get; private set; }
     }
 
+    /// <summary>An event raised by a plug-in (a video analyst or an event processor), known by its id.</summary>
+    [Serializable]
+    [GardalorSerializable]
+    public sealed class ExternalEventInitiator : EventInitiator
+    {
+        public ExternalEventInitiator(Guid externalPluginId)
+        {
+            ExternalPluginId = externalPluginId;
+        }
+
+        public Guid ExternalPluginId { get; private set; }
+    }
+
     /// <summary>Gives the initiator of events a part of the system raises.</summary>
     public static class InitiatorProvider
     {

@@ -25,6 +25,7 @@ namespace Gardalor.Config
 			EventHandlers = new Dictionary<Guid, List<ScenarioAction>>();
 			AttachedEventProcessors = new List<Guid>();
 			EventProcessorsSettings = new Dictionary<Guid, byte[]>();
+			AnalystsSettings = new Dictionary<Guid, byte[]>();
 		}
 
 		public Guid Id { get; set; }
@@ -167,6 +168,11 @@ namespace Gardalor.Config
 		public List<Guid> AttachedEventProcessors { get; set; }
 
 		public Dictionary<Guid, byte[]> EventProcessorsSettings { get; set; }
+
+		/// <summary>
+		/// The settings of the analytics modules (AnalyticModules) for the channel, by module id.
+		/// </summary>
+		public Dictionary<Guid, byte[]> AnalystsSettings { get; set; }
 
 		/// <summary>
 		/// The channel's number on its device, and the credentials the device is connected with.

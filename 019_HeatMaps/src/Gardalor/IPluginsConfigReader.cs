@@ -1,0 +1,12 @@
+using System;
+using Gardalor.Config;
+
+namespace Gardalor
+{
+    /// <summary>The configuration as the plug-ins read it.</summary>
+    public interface IPluginsConfigReader
+    {
+        /// <summary>The channel of the given id.</summary>
+        SecChannel FindChannel(Guid channelId);
+    }
+}

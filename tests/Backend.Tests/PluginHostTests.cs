@@ -1,0 +1,96 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using CommonTools.DataQueue;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.DecodingSystem;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issue 23: what the plug-ins register through IPluginHost, loaded by the server's plug-in host (PluginFactory) and
+    // used by the running server's parts.
+    public class PluginHostTests
+    {
+        private const int Width = 64, Height = 48;
+
+        private sealed class Camera : ICameraServiceProvider
+        {
+            public event NewRawFrameEventHandler NewRawFrame { add { } remove { } }
+            public void StartStream(ChannelStreamTypes t) { }
+            public void StopStream(ChannelStreamTypes t) { }
+            public void Release() { }
+            public void SendSound(Gardalor.Frames.Sound.RawSoundFrame frame) { }
+            public Gardalor.IpDevices.PTZ.IPtzController GetPtzController() { return null; }
+            public Gardalor.IpDevices.IO.IDigitalOutputsController GetDigitalOutputsController() { return null; }
+        }
+
+        // A decoded BGR24 picture, as the decoding service hands the analyser's collector one: a chequered scene, or (a
+        // covered lens) one grey with a white 8x8 block at column x, row 20, which moves.
+        private static void Decoded(FrameDecodingService service, FrameDecoder collector, bool covered, int x = 0)
+        {
+            var data = new byte[Width * Height * 3];
+            for (int i = 0; i < Width * Height; i++)
+                for (int c = 0; c < 3; c++)
+                    data[i * 3 + c] = !covered ? (byte)(((i % Width) / 8 + i / Width / 8) % 2 == 0 ? 30 : 220)
+                        : i % Width >= x && i % Width < x + 8 && i / Width >= 20 && i / Width < 28 ? (byte)250 : (byte)40;
+            ((IDecodedFrameListener)collector).OnFrameDecoded(DecodedFrameStatus.Decoded, (IDecodedFrame)((FrameServiceFactory)service).CreateByteSource(data, Width, Height));
+            var watch = Stopwatch.StartNew();
+            while (collector.DecodeNext(false) != null && watch.ElapsedMilliseconds < 3000)
+                Thread.Sleep(5);
+            Thread.Sleep(50);
+        }
+
+        // The tampering plug-in (082), loaded from the server's library by PluginFactory, registers its analyst; a channel
+        // it is attached to runs it in its analyser (wired as ServerHost.InitOneChannel wires one with the server's
+        // motion detector) on the decoded pictures with the motion found on them. A covered lens after the scene was
+        // learned is tampering: the analyst's alert reaches the channel's event queues (which the analyser records in
+        // the archive) as the analyst's event. The analyst passes over its first 15 s.
+        [Fact]
+        public void AnalystRegisteredByAPluginRunsOnTheChannelsPicturesAndRaisesItsEvents()
+        {
+            var analystId = new Guid("37EA4B56-949B-4AB7-B8A7-80EB116BF56D");
+            Assert.True(PluginFactory.GetDeviceRegistry().Analysts.ContainsKey(analystId));
+
+            var chDef = new SecChannel { Id = Guid.NewGuid(), Name = "cam", IsMotionDetectorEnabled = true };
+            chDef.AnalyticModules.Add(analystId);
+            var registry = new ServiceRegistry2();
+            new FrameModule().RegisterServices(registry, null);
+            registry.Register<IChannelsConfigReader, ChannelsConfigReader>();
+            registry.Register<ICommonConfigReader, CommonConfigHolder>();
+            registry.RegisterInstance(new CommonConfig());
+            var service = registry.Resolve<FrameDecodingService>();
+            var eventReceiver = new ServerEventReceiver(chDef.Id);
+            eventReceiver.Start();
+            var events = new DataQueue<CoreEvent>(1000);
+            using (var channel = new RealTimeCameraChannel(true) { ChannelId = chDef.Id, CameraService = new Camera(), EventReceiver = eventReceiver })
+            using (var analyser = ServerHost.CreateChannelAnalyser(chDef, null, null, null, eventReceiver, false, null))
+            {
+                var request = new IFrameSubscriber(analyser.MotionDetectionQueueId, VideoRequiredTypes.Motion | VideoRequiredTypes.Scene,
+                    analyser.MotionDecodingRequest.EstimatedSourceFrameRate);
+                ChannelAnalyser.RegisterVideoRequest(request, analyser.MotionDecodingRequest);
+                analyser.MotionDetectionCollector = registry.Resolve<IChannelBindingSource>().CreateCpuSyncDistributor(channel, ChannelStreamTypes.SubStreamA, request);
+                channel.AttachEventQueue(analyser.Id, analyser.EventQueue);
+                channel.AttachEventQueue(Guid.NewGuid(), events);
+                channel.StartEventsProcessing();
+                analyser.StartAllProcessing();
+
+                Decoded(service, analyser.MotionDetectionCollector, false);
+                Thread.Sleep(15500);
+                for (int i = 0; i < 3; i++)
+                    Decoded(service, analyser.MotionDetectionCollector, true, 4 + 8 * i);
+
+                CoreEvent alert = null;
+                for (var e = events.Dequeue(2000); e != null && alert == null; e = events.Dequeue(2000))
+                    if (e.RawEvent is Tampering.Common.TamperingAlertEvent)
+                        alert = e;
+                Assert.NotNull(alert);
+                Assert.Equal(chDef.Id, alert.ChannelId);
+                Assert.Equal(analystId, Assert.IsType<ExternalEventInitiator>(alert.EventInitiator).ExternalPluginId);
+            }
+        }
+    }
+}
