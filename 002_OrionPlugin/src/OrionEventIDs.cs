@@ -1,7 +1,4 @@
 using System.ComponentModel;
-using Device.Localization.VariableProvider;
-using EventsSys.DataTypes;
-using GUI.Localization;
 
 namespace OrionPlugin
 {

@@ -66,7 +66,7 @@ namespace OrionPlugin
         /// Shows the dialog modally. Settings are replaced only when it closes with OK; otherwise
         /// they are returned unchanged. A missing or foreign channel object gives empty settings.
         /// </summary>
-        public override PluginSettings SetSettings(PluginSettings settings)
+        public override PluginSettings EditSettings(PluginSettings settings)
         {
             var view = new WindowPluginView();
             var orionSettings = new OrionSettings();

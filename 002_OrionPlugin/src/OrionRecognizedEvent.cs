@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using Gardalor.Events;
 using Gardalor.RealTimeFrameProviding;
 using Localization;
+using Strings = Localization.Strings;
 using OrionPlugin;
 
 namespace OrionPlugin
@@ -116,7 +117,7 @@ namespace OrionPlugin
         {
             var eventIdName =
                 EnumDescriptionUtils.GetEnumDescriptionFromIntValue(
-                    typeof (OrionEventIDs), ID, PluginServices.GetInstance().GetLocalizationManager());
+                    typeof (OrionEventIDs), ID, Localization.LocalizationManager.Instance);
 
             var descrText = String.Format(Strings.UnifiedLog.EventDescriptions.OrionRecognizedDescription, ID);
             // The name in brackets is added only when OrionEventIDs has a non-empty description

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Gardalor.GUI;
 using GUISDK.Controls;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace OrionPlugin
 {

@@ -92,5 +92,30 @@ namespace Backend.Tests
                 Assert.Equal(analystId, Assert.IsType<ExternalEventInitiator>(alert.EventInitiator).ExternalPluginId);
             }
         }
+
+        // The Orion plug-in (002), loaded by PluginFactory, registers its event processor; attached to a channel (as the
+        // real-time channel manager attaches a channel's AttachedEventProcessors) the channel makes and starts it with the
+        // channel's settings for it: it polls the Orion database those settings name (here a closed local port) and
+        // logs each attempt to its log.
+        [Fact]
+        public void EventProcessorRegisteredByAPluginIsStartedByTheChannelItIsAttachedTo()
+        {
+            var processorId = new Guid("BBC8E094-EBDD-41D0-8646-2A43ED894A5B");
+            Assert.True(PluginFactory.GetDeviceRegistry().EventProcessorTypes.ContainsKey(processorId));
+
+            var database = "orion-" + Guid.NewGuid().ToString("N");
+            var log = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", "ErrorOrion.log");
+            using (var channel = new RealTimeCameraChannel(true) { ChannelId = Guid.NewGuid(), CameraService = new Camera() })
+            {
+                channel.AttachEventProcessor(processorId, new PluginSettings
+                {
+                    channelSpecificSettings = new OrionPlugin.OrionSettings { Server = "127.0.0.1,1", DataBase = database, User = "u", Password = "p" }
+                });
+                var watch = Stopwatch.StartNew();
+                while (!(System.IO.File.Exists(log) && System.IO.File.ReadAllText(log).Contains("bd: " + database)) && watch.ElapsedMilliseconds < 10000)
+                    Thread.Sleep(50);
+                Assert.Contains("Orion Login: 127.0.0.1,1, bd: " + database, System.IO.File.ReadAllText(log));
+            }
+        }
     }
 }

@@ -96,5 +96,8 @@ namespace Gardalor
     {
         /// <summary>A memory manager for a plug-in's buffers, holding at most maxSize bytes in use at once.</summary>
         IBytesMemoryManager CreateBytesMemoryManager(long maxSize, int blockSize);
+
+        /// <summary>The files a plug-in keeps its state in, each written whole or not at all.</summary>
+        IFileTransactionManager CreateFileTransactionManager();
     }
 }

@@ -240,6 +240,11 @@ namespace Gardalor
             }
         }
 
+        public IFileTransactionManager CreateFileTransactionManager()
+        {
+            return new TransactionalFileManager();
+        }
+
         public IBytesMemoryManager CreateBytesMemoryManager(long maxSize, int blockSize)
         {
             return new BytesMemoryManager(maxSize, blockSize);
@@ -331,6 +336,18 @@ namespace Gardalor
         {
             lock (_syncRoot)
                 _eventProcessorTypes[eventProcessorType.GUID] = eventProcessorType;
+        }
+
+        /// <summary>A new event processor of the registered type of the given id; null when no plug-in registered one.</summary>
+        public global::Gardalor.RealTimeFrameProviding.EventProcessor CreateEventProcessor(Guid eventProcessorId)
+        {
+            Type processorType;
+            lock (_syncRoot)
+            {
+                if (!_eventProcessorTypes.TryGetValue(eventProcessorId, out processorType))
+                    return null;
+            }
+            return (global::Gardalor.RealTimeFrameProviding.EventProcessor)Activator.CreateInstance(processorType, true);
         }
 
         public IDictionary<Guid, Type> EventProcessorConfigurators

@@ -8,16 +8,19 @@ namespace Gardalor.Util
 	public delegate void ThreadWorkFunc(ThreadArgs threadArgs);
 
 	/// <summary>
-	/// What a worker thread gets: the token that tells it to stop.
+	/// What a worker thread gets: the token that tells it to stop, and the value it was started with.
 	/// </summary>
 	public class ThreadArgs
 	{
-		public ThreadArgs(CancellationToken cancellationToken)
+		public ThreadArgs(CancellationToken cancellationToken, object parameter = null)
 		{
 			CancellationToken = cancellationToken;
+			Parameter = parameter;
 		}
 
 		public CancellationToken CancellationToken { get; }
+
+		public object Parameter { get; }
 
 		public bool IsNotCanceled => !CancellationToken.IsCancellationRequested;
 	}
@@ -30,9 +33,9 @@ namespace Gardalor.Util
 		private readonly Thread _thread;
 		private readonly CancellationTokenSource _cancellation = new CancellationTokenSource();
 
-		private ThreadWrapper(ThreadWorkFunc workFunc, string name, int maxStackSize = 0)
+		private ThreadWrapper(ThreadWorkFunc workFunc, string name, int maxStackSize = 0, object parameter = null)
 		{
-			var args = new ThreadArgs(_cancellation.Token);
+			var args = new ThreadArgs(_cancellation.Token, parameter);
 			_thread = new Thread(() => workFunc(args), maxStackSize) { Name = name, IsBackground = true };
 		}
 
@@ -59,6 +62,17 @@ namespace Gardalor.Util
 		public static ThreadWrapper Run(ThreadWorkFunc workFunc, string name, ThreadPriority priority, int maxStackSize)
 		{
 			var wrapper = new ThreadWrapper(workFunc, name, maxStackSize);
+			wrapper._thread.Priority = priority;
+			wrapper._thread.Start();
+			return wrapper;
+		}
+
+		/// <summary>
+		/// Runs the work on a thread of the given priority; the work gets the parameter (ThreadArgs.Parameter).
+		/// </summary>
+		public static ThreadWrapper RunWithParameter(object parameter, ThreadWorkFunc workFunc, string name, ThreadPriority priority)
+		{
+			var wrapper = new ThreadWrapper(workFunc, name, 0, parameter);
 			wrapper._thread.Priority = priority;
 			wrapper._thread.Start();
 			return wrapper;

@@ -103,26 +103,103 @@ namespace Gardalor.RealTimeFrameProviding
 
 		private readonly Dictionary<Guid, PluginSettings> _eventProcessors = new Dictionary<Guid, PluginSettings>();
 
+		private readonly Dictionary<Guid, EventProcessor> _runningEventProcessors = new Dictionary<Guid, EventProcessor>();
+
 		/// <summary>
-		/// Attaches an event processor plug-in to the channel with its settings; one attached already takes the new
-		/// settings.
+		/// Attaches an event processor plug-in to the channel with its settings: the processor the plug-in registered
+		/// under that id (PluginFactory.GetDeviceRegistry().CreateEventProcessor) is made and started with them, and
+		/// what it raises becomes the channel's event (its initiator the processor's id). One attached already is
+		/// stopped and started again with the new settings. A processor no plug-in registered, or one that fails to
+		/// start, is logged and does not run.
 		/// </summary>
 		public void AttachEventProcessor(Guid processorId, PluginSettings settings)
 		{
+			EventProcessor previous;
 			lock (_eventProcessors)
+			{
 				_eventProcessors[processorId] = settings;
+				if (_runningEventProcessors.TryGetValue(processorId, out previous))
+					_runningEventProcessors.Remove(processorId);
+			}
+			StopEventProcessor(processorId, previous);
+
+			var processor = StartEventProcessor(processorId, settings);
+			if (processor == null)
+				return;
+			lock (_eventProcessors)
+			{
+				if (!_isDisposed && _eventProcessors.ContainsKey(processorId) && !_runningEventProcessors.ContainsKey(processorId))
+				{
+					_runningEventProcessors[processorId] = processor;
+					return;
+				}
+			}
+			StopEventProcessor(processorId, processor);
 		}
 
 		/// <summary>
-		/// Detaches every event processor that is not among those given.
+		/// Detaches (and stops) every event processor that is not among those given.
 		/// </summary>
 		public void DetachNotActiveEventProcessors(IEnumerable<Guid> activeProcessorIds)
 		{
 			var active = new HashSet<Guid>(activeProcessorIds ?? Enumerable.Empty<Guid>());
+			var stopped = new List<KeyValuePair<Guid, EventProcessor>>();
 			lock (_eventProcessors)
 			{
 				foreach (var processorId in _eventProcessors.Keys.Where(id => !active.Contains(id)).ToList())
+				{
 					_eventProcessors.Remove(processorId);
+					EventProcessor processor;
+					if (_runningEventProcessors.TryGetValue(processorId, out processor))
+					{
+						_runningEventProcessors.Remove(processorId);
+						stopped.Add(new KeyValuePair<Guid, EventProcessor>(processorId, processor));
+					}
+				}
+			}
+			foreach (var pair in stopped)
+				StopEventProcessor(pair.Key, pair.Value);
+		}
+
+		private EventProcessor StartEventProcessor(Guid processorId, PluginSettings settings)
+		{
+			EventProcessor processor = null;
+			try
+			{
+				processor = global::PluginFactory.GetDeviceRegistry().CreateEventProcessor(processorId);
+				if (processor == null)
+				{
+					LoggerFactory.LogError(string.Format("Channel {0}: event processor {1} is not registered", ChannelId, processorId));
+					return null;
+				}
+				var initiator = new ExternalEventInitiator(processorId);
+				processor.GenerateEvent = (rawEvent, isAlarm) =>
+				{
+					if (rawEvent != null)
+						DistributeSystemEvent(CoreEvent.CreateChannelEvent(ChannelId, rawEvent, initiator, EventCategories.None));
+				};
+				processor.Initialize(settings);
+				return processor;
+			}
+			catch (Exception ex)
+			{
+				LoggerFactory.LogException(ex, string.Format("Channel {0}: event processor {1} could not be started", ChannelId, processorId));
+				StopEventProcessor(processorId, processor);
+				return null;
+			}
+		}
+
+		private void StopEventProcessor(Guid processorId, EventProcessor processor)
+		{
+			if (processor == null)
+				return;
+			try
+			{
+				processor.Dispose();
+			}
+			catch (Exception ex)
+			{
+				LoggerFactory.LogException(ex, string.Format("Channel {0}: event processor {1} failed to stop", ChannelId, processorId));
 			}
 		}
 
@@ -396,6 +473,7 @@ namespace Gardalor.RealTimeFrameProviding
 				if (_eventReceiver != null)
 					_eventReceiver.ChannelEventCame -= EventReceiverOnChannelEventCame;
 			}
+			DetachNotActiveEventProcessors(null);
 		}
 
 		/// <summary>

@@ -1,0 +1,30 @@
+using Gardalor.Action_;
+
+namespace Gardalor.RealTimeFrameProviding
+{
+    /// <summary>
+    /// An event processor a plug-in brings (IPluginHost.RegisterEventProcessor), known by its type's GUID: a source of
+    /// a channel's events outside the video (an access-control system, a till, ...). The server makes one for each
+    /// channel it is attached to (SecChannel.AttachedEventProcessors) and starts it with its settings for the channel;
+    /// what it raises (GenerateEvent) becomes the channel's event. It is stopped (Dispose) when it is detached or the
+    /// channel ends.
+    /// </summary>
+    public abstract class EventProcessor
+    {
+        /// <summary>Raises an event on the channel (set by the channel before Initialize).</summary>
+        public GenerateEventDelegate GenerateEvent;
+
+        public abstract void Initialize(PluginSettings settings);
+
+        /// <summary>The client's settings editor of the processor; the settings are kept as they are by default.</summary>
+        public virtual PluginSettings EditSettings(PluginSettings settings)
+        {
+            return settings;
+        }
+
+        /// <summary>Stops the processor: it raises nothing after it.</summary>
+        public virtual void Dispose()
+        {
+        }
+    }
+}

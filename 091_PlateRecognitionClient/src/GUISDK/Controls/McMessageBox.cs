@@ -1,0 +1,100 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+
+namespace GUISDK.Controls
+{
+    public enum McMessageBoxButton
+    {
+        Ok
+    }
+
+    public enum MessageBoxType
+    {
+        Warning
+    }
+
+    /// <summary>The client's message box, over the owner window.</summary>
+    public static class McMessageBox
+    {
+        public static MessageBoxResult Show(Window owner, string text, string caption, McMessageBoxButton button, MessageBoxType type)
+        {
+            return owner != null
+                ? MessageBox.Show(owner, text, caption, MessageBoxButton.OK, MessageBoxImage.Warning)
+                : MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Warning);
+        }
+
+        public static MessageBoxResult ShowInfo(Window owner, string text)
+        {
+            return owner != null
+                ? MessageBox.Show(owner, text, string.Empty, MessageBoxButton.OK, MessageBoxImage.Information)
+                : MessageBox.Show(text, string.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
+        }
+    }
+
+    public static class GUIcommon
+    {
+        /// <summary>The application's active window; null when none is active.</summary>
+        public static Window FindActiveWindow()
+        {
+            return Application.Current == null ? null : Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
+        }
+    }
+
+    /// <summary>
+    /// Runs a job on a worker thread while a modal window over the owner says what is being waited for (Run); the window
+    /// closes when the job ends. The job's result (or the exception it threw, rethrown by Run) is kept.
+    /// </summary>
+    public class WaitDialog : IDisposable
+    {
+        private readonly Window _window;
+        private readonly Func<object, object> _job;
+        private Exception _error;
+
+        public WaitDialog(Window owner, string text, Func<object, object> job)
+        {
+            _job = job;
+            _window = new Window
+            {
+                Owner = owner,
+                Content = text,
+                SizeToContent = SizeToContent.WidthAndHeight,
+                WindowStartupLocation = owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen,
+                ResizeMode = ResizeMode.NoResize,
+                WindowStyle = WindowStyle.ToolWindow
+            };
+        }
+
+        public object Result { get; private set; }
+
+        public void Run()
+        {
+            var worker = new Thread(() =>
+            {
+                try
+                {
+                    Result = _job(this);
+                }
+                catch (Exception ex)
+                {
+                    _error = ex;
+                }
+                finally
+                {
+                    _window.Dispatcher.BeginInvoke(new Action(_window.Close));
+                }
+            }) { IsBackground = true };
+            _window.Loaded += (sender, args) => worker.Start();
+            _window.ShowDialog();
+            if (_error != null)
+                throw _error;
+        }
+
+        public void Dispose()
+        {
+            if (_window.IsVisible)
+                _window.Close();
+        }
+    }
+}
