@@ -334,6 +334,9 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
             if (dispatcher != null)
                 DisposeResource(dispatcher);
 
+            if (onvifServer != null)
+                DisposeResource(onvifServer);
+            onvifServer = null;
             DisposeResource(rtChannelsWatcher);
         }
 

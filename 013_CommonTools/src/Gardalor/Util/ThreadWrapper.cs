@@ -8,21 +8,21 @@ namespace Gardalor.Util
 	public delegate void ThreadWorkFunc(ThreadArgs threadArgs);
 
 	/// <summary>
-	/// What a worker thread gets: the token that tells it to stop, and the value it was started with.
+	/// What a worker thread gets: the token that tells it to stop.
 	/// </summary>
 	public class ThreadArgs
 	{
-		public ThreadArgs(CancellationToken cancellationToken, object parameter = null)
+		public ThreadArgs(CancellationToken cancellationToken)
 		{
 			CancellationToken = cancellationToken;
-			Parameter = parameter;
 		}
 
 		public CancellationToken CancellationToken { get; }
 
-		public object Parameter { get; }
-
 		public bool IsNotCanceled => !CancellationToken.IsCancellationRequested;
+
+		/// <summary>The value the thread was started with (ThreadWrapper.RunWithParameter).</summary>
+		public object Parameter { get; set; }
 	}
 
 	/// <summary>
@@ -33,9 +33,9 @@ namespace Gardalor.Util
 		private readonly Thread _thread;
 		private readonly CancellationTokenSource _cancellation = new CancellationTokenSource();
 
-		private ThreadWrapper(ThreadWorkFunc workFunc, string name, int maxStackSize = 0, object parameter = null)
+		private ThreadWrapper(ThreadWorkFunc workFunc, string name, int maxStackSize = 0)
 		{
-			var args = new ThreadArgs(_cancellation.Token, parameter);
+			var args = new ThreadArgs(_cancellation.Token);
 			_thread = new Thread(() => workFunc(args), maxStackSize) { Name = name, IsBackground = true };
 		}
 
@@ -44,6 +44,14 @@ namespace Gardalor.Util
 			var wrapper = new ThreadWrapper(workFunc, name);
 			wrapper._thread.Start();
 			return wrapper;
+		}
+
+		/// <summary>
+		/// Runs the work on a thread that gets the parameter in its arguments.
+		/// </summary>
+		public static ThreadWrapper RunWithParameter(object parameter, ThreadWorkFunc workFunc, string name = null)
+		{
+			return Run(args => { args.Parameter = parameter; workFunc(args); }, name);
 		}
 
 		/// <summary>
@@ -68,14 +76,11 @@ namespace Gardalor.Util
 		}
 
 		/// <summary>
-		/// Runs the work on a thread of the given priority; the work gets the parameter (ThreadArgs.Parameter).
+		/// Runs the work on a thread of the given priority that gets the parameter in its arguments.
 		/// </summary>
 		public static ThreadWrapper RunWithParameter(object parameter, ThreadWorkFunc workFunc, string name, ThreadPriority priority)
 		{
-			var wrapper = new ThreadWrapper(workFunc, name, 0, parameter);
-			wrapper._thread.Priority = priority;
-			wrapper._thread.Start();
-			return wrapper;
+			return Run(args => { args.Parameter = parameter; workFunc(args); }, name, priority, 0);
 		}
 
 		/// <summary>
