@@ -6,7 +6,7 @@ using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// The event descriptions of the system: one for each event type (a class derived from RawEvent) of the assemblies
-/// loaded when the catalog is first read, keyed by the type's GUID.
+/// loaded when the catalog is first read (the plug-ins' among them), keyed by the type's GUID.
 /// </summary>
 public class EventCatalog
 {
@@ -49,6 +49,9 @@ public class EventCatalog
 
     private static Dictionary<Guid, EventDescription> CollectEventDescriptions()
     {
+        // The plug-ins are loaded first (the server's plug-in host loads their assemblies once), so the event types
+        // they bring and register are among the loaded assemblies' types.
+        PluginFactory.GetDeviceRegistry();
         var descriptions = new Dictionary<Guid, EventDescription>();
         foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
         {

@@ -48,11 +48,14 @@ namespace Backend.Tests
         // it is attached to runs it in its analyser (wired as ServerHost.InitOneChannel wires one with the server's
         // motion detector) on the decoded pictures with the motion found on them. A covered lens after the scene was
         // learned is tampering: the analyst's alert reaches the channel's event queues (which the analyser records in
-        // the archive) as the analyst's event. The analyst passes over its first 15 s.
+        // the archive) as the analyst's event. The analyst passes over its first 15 s. The event catalog, read first,
+        // loads the plug-ins before it looks at the library's types (under Mono a look at the plug-in's visualizer, of
+        // WPF types, before the plug-in's Initialize made that Initialize fail).
         [Fact]
         public void AnalystRegisteredByAPluginRunsOnTheChannelsPicturesAndRaisesItsEvents()
         {
             var analystId = new Guid("37EA4B56-949B-4AB7-B8A7-80EB116BF56D");
+            EventCatalog.GetReadOnlyECD();
             Assert.True(PluginFactory.GetDeviceRegistry().Analysts.ContainsKey(analystId));
 
             var chDef = new SecChannel { Id = Guid.NewGuid(), Name = "cam", IsMotionDetectorEnabled = true };
