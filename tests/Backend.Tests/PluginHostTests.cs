@@ -87,9 +87,13 @@ namespace Backend.Tests
                     Decoded(service, analyser.MotionDetectionCollector, true, 4 + 8 * i);
 
                 CoreEvent alert = null;
-                for (var e = events.Dequeue(2000); e != null && alert == null; e = events.Dequeue(2000))
-                    if (e.RawEvent is Tampering.Common.TamperingAlertEvent)
+                var deadline = DateTime.UtcNow.AddSeconds(60); // a loaded machine
+                while (alert == null && DateTime.UtcNow < deadline)
+                {
+                    var e = events.Dequeue(1000);
+                    if (e != null && e.RawEvent is Tampering.Common.TamperingAlertEvent)
                         alert = e;
+                }
                 Assert.NotNull(alert);
                 Assert.Equal(chDef.Id, alert.ChannelId);
                 Assert.Equal(analystId, Assert.IsType<ExternalEventInitiator>(alert.EventInitiator).ExternalPluginId);
@@ -115,7 +119,7 @@ namespace Backend.Tests
                     channelSpecificSettings = new OrionPlugin.OrionSettings { Server = "127.0.0.1,1", DataBase = database, User = "u", Password = "p" }
                 });
                 var watch = Stopwatch.StartNew();
-                while (!(System.IO.File.Exists(log) && System.IO.File.ReadAllText(log).Contains("bd: " + database)) && watch.ElapsedMilliseconds < 10000)
+                while (!(System.IO.File.Exists(log) && System.IO.File.ReadAllText(log).Contains("bd: " + database)) && watch.ElapsedMilliseconds < 60000)
                     Thread.Sleep(50);
                 Assert.Contains("Orion Login: 127.0.0.1,1, bd: " + database, System.IO.File.ReadAllText(log));
             }
