@@ -259,4 +259,40 @@ namespace Gardalor.RealTimeFrameProviding
 
         public Type EnumType { get; }
     }
+
+    /// <summary>
+    /// How an archive server passes on the event type when another server's analytics raise it: as an event of its
+    /// own, and back to the analyst that raised it.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class DistributeEventOnArchiveServerAttribute : Attribute
+    {
+        public DistributeEventOnArchiveServerAttribute(bool distributeAsEvent, bool sendToInitiator)
+        {
+            DistributeAsEvent = distributeAsEvent;
+            SendToInitiator = sendToInitiator;
+        }
+
+        public bool DistributeAsEvent { get; }
+
+        public bool SendToInitiator { get; }
+    }
+
+    /// <summary>The id of the plug-in (its analyst or event processor) that raises the event type.</summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class EventSourceAttribute : Attribute
+    {
+        public EventSourceAttribute(string sourceId)
+        {
+            SourceId = new Guid(sourceId);
+        }
+
+        public Guid SourceId { get; }
+    }
+
+    /// <summary>The event type is an alarm unless configured otherwise.</summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class EventGeneratesAlarmByDefaultAttribute : Attribute
+    {
+    }
 }
