@@ -33,15 +33,6 @@ namespace GUISDK.Controls
         }
     }
 
-    public static class GUIcommon
-    {
-        /// <summary>The application's active window; null when none is active.</summary>
-        public static Window FindActiveWindow()
-        {
-            return Application.Current == null ? null : Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
-        }
-    }
-
     /// <summary>
     /// Runs a job on a worker thread while a modal window over the owner says what is being waited for (Run); the window
     /// closes when the job ends. The job's result (or the exception it threw, rethrown by Run) is kept.
