@@ -20,8 +20,6 @@ namespace Gardalor.Util
 
 		public CancellationToken CancellationToken { get; }
 
-		public object Parameter { get; }
-
 		public bool IsNotCanceled => !CancellationToken.IsCancellationRequested;
 
 		/// <summary>The value the thread was started with (ThreadWrapper.RunWithParameter).</summary>
