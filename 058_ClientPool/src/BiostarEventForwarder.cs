@@ -3,6 +3,7 @@ using System.Linq;
 using Gardalor.Action_;
 using Gardalor.RealTimeFrameProviding;
 using CalneTia;
+using CalneTia.Common;
 using CalneTia.Settings.ChannelSettings;
 
 /// <summary>
@@ -22,41 +23,41 @@ internal class BiostarEventForwarder
             _eventReceivingSettings = eventReceivingSettings;
         }
 
-        public void Forward(BiostarEventArgs eventArgs)
+        public void Forward(AccessEvent eventArgs)
         {
             if (!ShouldForward(eventArgs))
                 return;
             // Any missing device, door, user or group leaves its fields empty rather than null.
             // When an event lists several doors, only the first door's id and name are sent.
             string empty = string.Empty;
-            BiostarEventType info = eventArgs.GetEventType();
-            BiostarObjectInfo doorNode = eventArgs.GetDoors()?.FirstOrDefault();
-            BiostarDeviceInfo deviceNode = eventArgs.GetDevice();
-            BiostarUser userNode = eventArgs.GetUser();
+            AlertSettings info = eventArgs.EventType;
+            Door2 doorNode = eventArgs.Doors?.FirstOrDefault();
+            DeviceId deviceNode = eventArgs.Device;
+            EventUser userNode = eventArgs.User;
             // int.Parse throws on a code that isn't numeric. That exception is not caught here, so
             // it reaches the caller.
             BiostarRawEvent rawEvent = new BiostarRawEvent()
             {
-                EventTypeCode = int.Parse(info.GetCode()),
-                EventTypeNumberCode = int.Parse(info.GetCode()),
-                EventTypeDescription = info.GetDescription(),
-                Index = eventArgs.GetIndex(),
-                DeviceId = deviceNode?.GetId() ?? empty,
-                DeviceName = deviceNode?.GetName() ?? empty,
-                DoorId = doorNode?.GetId() ?? empty,
-                DoorName = doorNode?.GetName() ?? empty,
-                UserId = userNode?.GetUserId() ?? empty,
-                UserName = userNode?.GetName() ?? empty,
-                UserGroupId = eventArgs.GetUserGroup()?.GetId() ?? empty,
-                UserGroupName = eventArgs.GetUserGroup()?.GetName() ?? empty
+                EventTypeCode = int.Parse(info.Code),
+                EventTypeNumberCode = int.Parse(info.Code),
+                EventTypeDescription = info.Description,
+                Index = eventArgs.Index,
+                DeviceId = deviceNode?.Id ?? empty,
+                DeviceName = deviceNode?.Name ?? empty,
+                DoorId = doorNode?.Id ?? empty,
+                DoorName = doorNode?.Name ?? empty,
+                UserId = userNode?.UserId ?? empty,
+                UserName = userNode?.Name ?? empty,
+                UserGroupId = eventArgs.UserGroup?.GroupId ?? empty,
+                UserGroupName = eventArgs.UserGroup?.GroupName ?? empty
             };
             _generateEventDelegate((RawEvent)rawEvent, false);
         }
 
-        private bool ShouldForward(BiostarEventArgs eventArgs)
+        private bool ShouldForward(AccessEvent eventArgs)
         {
             // An event with neither doors nor a device is dropped, even when filtering is off.
-            if (eventArgs.GetDoors() == null && eventArgs.GetDevice() == null)
+            if (eventArgs.Doors == null && eventArgs.Device == null)
                 return false;
             if (!_eventReceivingSettings.IsObjectFilteringEnabled)
                 return true;
@@ -64,15 +65,15 @@ internal class BiostarEventForwarder
             // only a null entry in the list can match it.
             foreach (BiostarMonitoringObject deviceMonitoring in _eventReceivingSettings.DeviceMonitoringList)
             {
-                if (deviceMonitoring.Id == eventArgs.GetDevice()?.GetId())
+                if (deviceMonitoring.Id == eventArgs.Device?.Id)
                     return true;
             }
             foreach (BiostarMonitoringObject doorMonitoring in _eventReceivingSettings.DoorMonitoringList)
             {
                 BiostarMonitoringObject currentDoorMonitoring = doorMonitoring;
-                IList<BiostarObjectInfo> doors = eventArgs.GetDoors();
+                IList<Door2> doors = eventArgs.Doors;
                 // A null door list gives no value, so it counts as no match rather than throwing.
-                bool? nullable = doors != null ? new bool?(doors.Any(d => d.GetId() == currentDoorMonitoring.Id)) : new bool?();
+                bool? nullable = doors != null ? new bool?(doors.Any(d => d.Id == currentDoorMonitoring.Id)) : new bool?();
                 bool flag = true;
                 if (nullable.GetValueOrDefault() == flag & nullable.HasValue)
                     return true;

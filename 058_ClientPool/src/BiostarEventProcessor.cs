@@ -12,7 +12,7 @@ using CalneTia.Settings.ChannelSettings;
   [PluginGUILocalizedName("Plugins.Integration.Biostar2.PluginName")]
   internal class BiostarEventProcessor : EventProcessor
   {
-    private BiostarEventsClient _eventsClient;
+    private BiostarEventListener _eventsClient;
     private BiostarChannelSettings _channelSettings;
     private bool _isInitialized;
     private CancellationTokenSource _cancellationTokenSource;
@@ -22,11 +22,11 @@ using CalneTia.Settings.ChannelSettings;
     /// This is async void, so exceptions are caught inside the method. Stop may run while the pool
     /// call is still waiting, and the token lets that wait be cancelled.
     /// </summary>
-    public override async void Start(PluginSettings settings)
+    public override async void Initialize(PluginSettings settings)
     {
       if (settings.generalSettings is null || settings.channelSpecificSettings is null)
       {
-        LogProvider.GetLogger().LogError("An error occured while initialize Biostar plugin. Empty configuration..");
+        AppLogger.Logger.LogError("An error occured while initialize Biostar plugin. Empty configuration..");
       }
       else
       {
@@ -42,16 +42,16 @@ using CalneTia.Settings.ChannelSettings;
           _eventsClient = await BiostarEventsClientPool.Instance.GetResourceAsync(generalSettings, _cancellationTokenSource.Token);
           // Subscribing happens after the forwarder is built, so incoming events never meet a null
           // forwarder.
-          _eventsClient.Subscribe(OnEventReceived);
-          LogProvider.GetLogger().LogInfo($"Torvinix.Biostar event processor initialized. Current number of active consumers = {BiostarEventsClientPool.Instance.ConsumersCount}");
+          _eventsClient.EventReceived += OnEventReceived;
+          AppLogger.Logger.LogInfo($"Torvinix.Biostar event processor initialized. Current number of active consumers = {BiostarEventsClientPool.Instance.ConsumersCount}");
         }
         catch (OperationCanceledException exception)
         {
-          LogProvider.GetLogger().LogDebugException(exception, "Biostar plugin was stopped while trying to initialize");
+          AppLogger.Logger.LogDebugException(exception, "Biostar plugin was stopped while trying to initialize");
         }
         catch (Exception exception2)
         {
-          LogProvider.GetLogger().LogException(exception2, "An error occured while initializing Biostar plugin");
+          AppLogger.Logger.LogException(exception2, "An error occured while initializing Biostar plugin");
         }
       }
     }
@@ -59,9 +59,9 @@ using CalneTia.Settings.ChannelSettings;
     /// <summary>
     /// Settings changes are not accepted through this path, and calling it always throws.
     /// </summary>
-    public override PluginSettings ApplySettings(PluginSettings value) => throw new NotImplementedException("SetSettings moved to IEventProcessorConfigurator");
+    public override PluginSettings EditSettings(PluginSettings value) => throw new NotImplementedException("SetSettings moved to IEventProcessorConfigurator");
 
-    public override void Stop()
+    public override void Dispose()
     {
       if (!_isInitialized)
         return;
@@ -71,13 +71,13 @@ using CalneTia.Settings.ChannelSettings;
       BiostarEventsClientPool.Instance.RemoveConsumer();
       if (_eventsClient == null)
         return;
-      _eventsClient.Unsubscribe(OnEventReceived);
-      LogProvider.GetLogger().LogDebug($"Torvinix.Biostar stopped event processor. Current number of active consumers = {BiostarEventsClientPool.Instance.ConsumersCount}");
+      _eventsClient.EventReceived -= OnEventReceived;
+      AppLogger.Logger.LogDebug($"Torvinix.Biostar stopped event processor. Current number of active consumers = {BiostarEventsClientPool.Instance.ConsumersCount}");
     }
 
     private void OnEventReceived(
       object sender,
-      BiostarEventArgs eventArgs)
+      AccessEvent eventArgs)
     {
       _eventForwarder.Forward(eventArgs);
     }

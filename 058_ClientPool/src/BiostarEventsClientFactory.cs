@@ -3,18 +3,18 @@ using System.Threading.Tasks;
 using CommonTools.Tools.SharedResource;
 
 internal class BiostarEventsClientFactory : 
-    IResourceFactory<BiostarEventsClient, CalneTia.Settings.BiostarGeneralSettings>
+    IResourceFactory<BiostarEventListener, CalneTia.Settings.BiostarGeneralSettings>
   {
     /// <summary>
     /// Creation is synchronous and ignores the token, and the finished client is wrapped in a
     /// completed task.
     /// </summary>
-    public Task<BiostarEventsClient> CreateResourceAsync(
+    public Task<BiostarEventListener> CreateResourceAsync(
       CalneTia.Settings.BiostarGeneralSettings settings,
       CancellationToken cancellationToken)
     {
-      BiostarClientConfig clientConfig = new BiostarClientConfig(settings);
-      BiostarEventsClient client = new BiostarEventsClient(clientConfig);
-      return Task.FromResult<BiostarEventsClient>(client);
+      WebSocketConnector clientConfig = new WebSocketConnector(settings);
+      BiostarEventListener client = new BiostarEventListener(clientConfig);
+      return Task.FromResult<BiostarEventListener>(client);
     }
   }

@@ -5,7 +5,7 @@ using CalneTia;
 
 [PluginGUILocalizedName("Plugins.Integration.Biostar2.PluginName")]
 [System.Runtime.InteropServices.Guid("9013C772-CFFD-4F66-BA35-E1977B61F8A8")]
-class BiostarPlugin : IPlugin
+class BiostarConfiguratorPlugin : IPlugin
 {
     /// <summary>
     /// Plugin identity is fixed; changing it would detach settings stored under the old id.

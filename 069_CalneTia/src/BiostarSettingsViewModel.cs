@@ -1,4 +1,5 @@
 using GUISDK.Helpers;
+using CalneTia.Common;
 using CalneTia.Settings;
 using CalneTia.Settings.ChannelSettings;
 
@@ -17,7 +18,7 @@ class BiostarSettingsViewModel : BaseViewModel
         GeneralSettingsVm.TestResultReceived += OnCheckConnection;
     }
 
-    void OnCheckConnection(BiostarGatewaySettings biostarGatewaySettings)
+    void OnCheckConnection(EventCollections biostarGatewaySettings)
     {
         ChannelSettingsVm.LoadTree(biostarGatewaySettings);
     }

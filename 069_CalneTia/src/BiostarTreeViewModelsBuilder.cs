@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GUISDK;
 using GUISDK.Controls.Trees.ViewModels.TreeViewModels;
+using CalneTia.Common;
 using CalneTia.Settings.ChannelSettings;
 using Strings = Localization.Strings.Plugins.Integration.Biostar2.Settings.ChannelSettings;
 using TreeViewModel = GUISDK.TreeViewModel;
@@ -25,7 +26,7 @@ internal class ObjectTreeBuilder
 
     public List<BiostarMonitoringObject> GetSelectedDevices() => GenerateMonitoringObjects(_devicesTreeViewModels);
 
-    public void LoadTree(ReadDevicesAndDoorsQueryResponse readDevicesAndDoorsQueryResponse)
+    public void LoadTree(EventCollections readDevicesAndDoorsQueryResponse)
     {
         // Clearing first lets LoadTree run again without duplicating branches or keeping stale
         // selection lists.
@@ -34,9 +35,9 @@ internal class ObjectTreeBuilder
         var allObjectsRootViewModel = new FolderTreeViewModel(Strings.AllObjectsRootSectionName);
         rootViewModel.Children.Add(allObjectsRootViewModel);
 
-        BuildObjectsTreeBranch(Strings.DoorsTreeSectionName, readDevicesAndDoorsQueryResponse.Doors.ToList(), readDevicesAndDoorsQueryResponse.DoorGroups.ToList(), _doorsTreeViewModels,
+        BuildObjectsTreeBranch(Strings.DoorsTreeSectionName, readDevicesAndDoorsQueryResponse.SecondaryItems.ToList(), readDevicesAndDoorsQueryResponse.SecondaryLogs.ToList(), _doorsTreeViewModels,
             _initialChannelSettings.EventReceivingSettings.DoorMonitoringList, allObjectsRootViewModel, "Entrance16");
-        BuildObjectsTreeBranch(Strings.DevicesTreeSectionName, readDevicesAndDoorsQueryResponse.Devices.ToList(), readDevicesAndDoorsQueryResponse.DeviceGroups.ToList(),
+        BuildObjectsTreeBranch(Strings.DevicesTreeSectionName, readDevicesAndDoorsQueryResponse.PrimaryItems.ToList(), readDevicesAndDoorsQueryResponse.PrimaryLogs.ToList(),
             _devicesTreeViewModels, _initialChannelSettings.EventReceivingSettings.DeviceMonitoringList, allObjectsRootViewModel, "Hierarchy26Px");
         rootViewModel.SetExpandRecursiveFromParent(true);
 
@@ -49,7 +50,7 @@ internal class ObjectTreeBuilder
     /// Adds one section under the shared root, hangs each object under its group and ticks it when
     /// its Id is in the saved list.
     /// </summary>
-    private static void BuildObjectsTreeBranch(string branchName, List<ObjectInfoDto> objects, List<ObjectGroupInfo> objectGroups, List<ObjectTreeViewModel> objectsVms,
+    private static void BuildObjectsTreeBranch(string branchName, List<AccessItem> objects, List<AccessGroup> objectGroups, List<ObjectTreeViewModel> objectsVms,
         List<BiostarMonitoringObject> initialMonitoringObjects, TreeViewModel allObjectsRootVm, string iconName)
     {
         var objectsRootVm = new FolderTreeViewModel(branchName);
@@ -73,7 +74,7 @@ internal class ObjectTreeBuilder
     /// Groups are added level by level so that each parent already exists when its children arrive;
     /// a group whose parent is missing or deeper goes under the section folder.
     /// </summary>
-    private static List<ObjectGroupTreeViewModel> BuildGroupsTree(List<ObjectGroupInfo> objectsGroups, FolderTreeViewModel objectsRootVm)
+    private static List<ObjectGroupTreeViewModel> BuildGroupsTree(List<AccessGroup> objectsGroups, FolderTreeViewModel objectsRootVm)
     {
         var groupTreeViewModels = new List<ObjectGroupTreeViewModel>();
         // Max throws on an empty group list, so the response must contain at least one group for
@@ -145,28 +146,28 @@ internal class FolderTreeViewModel : CheckableTreeViewModelWithIcon
 internal class ObjectGroupTreeViewModel : FolderTreeViewModel
 {
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private readonly ObjectGroupInfo _objectGroupDto;
+    private readonly AccessGroup _objectGroupDto;
 
-    public ObjectGroupTreeViewModel(ObjectGroupInfo treeObject)
+    public ObjectGroupTreeViewModel(AccessGroup treeObject)
         : base(treeObject.Name)
     {
         _objectGroupDto = treeObject;
     }
 
-    public ObjectGroupInfo ObjectGroupDto => _objectGroupDto;
+    public AccessGroup ObjectGroupDto => _objectGroupDto;
 }
 
 [System.Diagnostics.DebuggerDisplay("{ObjectDto.Name}")]
 internal class ObjectTreeViewModel : CheckableTreeViewModelWithIcon
 {
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private readonly ObjectInfoDto _objectdDto;
+    private readonly AccessItem _objectdDto;
 
-    public ObjectTreeViewModel(ObjectInfoDto treeObject, string iconName)
+    public ObjectTreeViewModel(AccessItem treeObject, string iconName)
         : base(treeObject.Name, iconName)
     {
         _objectdDto = treeObject;
     }
 
-    public ObjectInfoDto ObjectDto => _objectdDto;
+    public AccessItem ObjectDto => _objectdDto;
 }

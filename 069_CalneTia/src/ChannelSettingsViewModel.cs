@@ -35,7 +35,7 @@ internal class ChannelSettingsViewModel : BaseViewModel
     /// </summary>
     public void SetDeviceTree(GUISDK.ExtendedTree deviceTree) => _biostarTreeViewModelsBuilder = new ObjectTreeBuilder(deviceTree, _initialChannelSettings);
 
-    public void LoadTree(ReadDevicesAndDoorsQueryResponse readDevicesAndDoorsQueryResponse)
+    public void LoadTree(CalneTia.Common.EventCollections readDevicesAndDoorsQueryResponse)
     {
         _biostarTreeViewModelsBuilder.LoadTree(readDevicesAndDoorsQueryResponse);
         // Set only after the tree loads without throwing, so a failed load leaves the panel marked

@@ -2,7 +2,7 @@ using GUISDK.Themes;
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using static CalneTia.Settings.GeneralSettings;
+using CalneTia.Settings.GeneralSettings;
 
 internal class ConnectionStatusToBrushConverter : IValueConverter
 {

@@ -1,4 +1,5 @@
 using Gardalor.GUI;
+using GUISDK.Controls;
 using GUISDK.Helpers;
 using CalneTia.Settings;
 using System;
@@ -9,6 +10,8 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using _dY7hXbdeOSOeYXIOWMONF4107oe = CalneTia.Common.EventCollections;
+using GeneralSettings = CalneTia.Settings.GeneralSettings;
 
 internal class ConnectionTestViewModel : BaseViewModel
 {
@@ -50,7 +53,7 @@ internal class ConnectionTestViewModel : BaseViewModel
 
     public BiostarGeneralSettings GetCurrentSettings()
     {
-        var settings = ConnectionSettingsVm._w95TOndoTyBCjfdAPxkaIRe9zkJ();
+        var settings = ConnectionSettingsVm.GetGeneralSettings();
         return settings;
     }
 
@@ -62,14 +65,14 @@ internal class ConnectionTestViewModel : BaseViewModel
     {
         try
         {
-            var sessionManager = new BiostarLoginClient(settings);
+            var sessionManager = new WebSocketConnector(settings);
             using var tokenSource = new CancellationTokenSource(ConnectionTestTimeout);
             // The scope is declared with using var, so it stays alive until the end of the try
             // block. It is still open while the server information is fetched on line 63.
-            using var tempScope = await sessionManager._wJUxYiSc8qguCEHKXQ1zzLOZ3Nu(tokenSource.Token);
-            var httpClient = new BiostarApiRequest(settings.BaseHttpUrl, tempScope._QsZWYSgWYSQQAJgL7KfTq3xiBfl());
-            var deviceService = new ApiCallExecutor(httpClient);
-            var info = await deviceService._WaSe9cWComkQxO9J7POwz3Le3rf();
+            using var tempScope = await sessionManager.ConnectAsync(tokenSource.Token);
+            var httpClient = new RestClient(settings.BaseHttpUrl, tempScope.Host);
+            var deviceService = new AccessControlDataClient(httpClient);
+            var info = await deviceService.GetAccessDataAsync();
 
             // Subscribers are notified before the status becomes TestSuccessful. This happens only
             // when both the login and the fetch succeeded.
@@ -77,14 +80,14 @@ internal class ConnectionTestViewModel : BaseViewModel
 
             return GeneralSettings.ConnectionTestStatus.TestSuccessful;
         }
-        catch (BiostarUnauthorizedException ex)
+        catch (LoginSessionException ex)
         {
-             LogProvider._ixjs1iAtASPaE2Pb0SzMzV10GUz().LogInfoException(ex, $"CalneTia. Unauthorized error while testing connection");
+             AppLogger.Logger.LogInfoException(ex, $"CalneTia. Unauthorized error while testing connection");
             return GeneralSettings.ConnectionTestStatus.HttpUnauthorized;
         }
         catch (HttpRequestException ex)
         {
-             LogProvider._ixjs1iAtASPaE2Pb0SzMzV10GUz().LogInfoException(ex, $"CalneTia. Http error while testing connection");
+             AppLogger.Logger.LogInfoException(ex, $"CalneTia. Http error while testing connection");
             // A SocketException two levels deep means the host could not be reached. It maps to
             // NoConnection. Every other HTTP failure maps to UnknownError.
             return ex.InnerException?.InnerException is SocketException 
@@ -93,24 +96,24 @@ internal class ConnectionTestViewModel : BaseViewModel
                     ? GeneralSettings.ConnectionTestStatus.UnknownError
                     : GeneralSettings.ConnectionTestStatus.UnknownError;
         }
-        catch (BiostarInternalException ex)
+        catch (WebSocketFailure ex)
         {
-             LogProvider._ixjs1iAtASPaE2Pb0SzMzV10GUz().LogInfoException(ex, $"CalneTia. Internal Biostar error while testing connection");
+             AppLogger.Logger.LogInfoException(ex, $"CalneTia. Internal Biostar error while testing connection");
             return GeneralSettings.ConnectionTestStatus.UnknownError;
         }
         catch (TaskCanceledException ex)
         {
-             LogProvider._ixjs1iAtASPaE2Pb0SzMzV10GUz().LogInfoException(ex, $"CalneTia. Timeout exceeded while testing connection");
+             AppLogger.Logger.LogInfoException(ex, $"CalneTia. Timeout exceeded while testing connection");
             return GeneralSettings.ConnectionTestStatus.Timeout;
         }
-        catch (BiostarResponseFormatException ex)
+        catch (ResponseParseException ex)
         {
-             LogProvider._ixjs1iAtASPaE2Pb0SzMzV10GUz().LogInfoException(ex, $"CalneTia. Response format error. Wrong application port or HTTPS protocol.");
+             AppLogger.Logger.LogInfoException(ex, $"CalneTia. Response format error. Wrong application port or HTTPS protocol.");
             return GeneralSettings.ConnectionTestStatus.UnknownError;
         }
         catch (Exception ex)
         {
-             LogProvider._ixjs1iAtASPaE2Pb0SzMzV10GUz().LogInfoException(ex, $"CalneTia. Unknown error while testing connection");
+             AppLogger.Logger.LogInfoException(ex, $"CalneTia. Unknown error while testing connection");
             return GeneralSettings.ConnectionTestStatus.UnknownError;
         }
     }

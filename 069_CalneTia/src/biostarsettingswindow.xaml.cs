@@ -7,4 +7,9 @@ internal partial class BiostarSettingsWindow : Window
         // Builds the window from its XAML markup.
         InitializeComponent();
     }
+
+    private void OnOkClick(object sender, RoutedEventArgs e)
+    {
+        DialogResult = true;
+    }
 }

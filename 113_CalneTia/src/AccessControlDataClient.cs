@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using CalneTia.Common;
 
 public class AccessControlDataClient
 {
@@ -22,7 +23,7 @@ public class AccessControlDataClient
 
 	public async Task<List<AccessGroup>> GetDeviceGroupsAsync()
 	{
-		List<AccessGroup> deviceGroups = (await GetResourceAsync<DeviceGroupResponse>("device_groups")).DeviceGroups.Rows.Cast<AccessGroup>().ToList();
+		List<AccessGroup> deviceGroups = (await GetResourceAsync<DeviceGroupResponse>("device_groups")).Groups.Rows.Cast<AccessGroup>().ToList();
 		return deviceGroups;
 	}
 

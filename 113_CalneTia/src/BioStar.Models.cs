@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using CalneTia.Common;
 
-public class UserGroup
+public class EventUserGroup
 {
     [JsonProperty("id")]
     public string GroupId { get; set; }
@@ -28,12 +29,12 @@ public class EventUser
 /// <summary>
 /// Common base for the event types mapped from the server.
 /// </summary>
-public abstract class BioStarEvent
+public abstract class EventMsg
 {
 }
 
 [System.Diagnostics.DebuggerDisplay("{EventTypeId.Name} {DeviceId.Name} {UserIdentifier.Name}")]
-public class AccessEvent : BioStarEvent
+public class AccessEvent : EventMsg
 {
     [JsonProperty("id")]
     public string Id { get; set; }
@@ -91,7 +92,7 @@ public class AccessEvent : BioStarEvent
     public EventUser User { get; set; }
 
     [JsonProperty("user_group_id")]
-    public UserGroup UserGroup { get; set; }
+    public EventUserGroup UserGroup { get; set; }
 }
 
 public class DeviceId

@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 
 #region Newtonsoft.Json messages
 
-class ApiResponse
+class BiostarApiResponse
 {
     [JsonProperty("Response")]
     public ResponseStatus Response { get; set; }
@@ -34,7 +34,7 @@ class ResponseChecker
         if (string.IsNullOrEmpty(content))
             return;
 
-        var result = JsonConvert.DeserializeObject<ApiResponse>(content);
+        var result = JsonConvert.DeserializeObject<BiostarApiResponse>(content);
 
         // Code 101 is the one code mapped to LoginSessionException, so callers can re-authenticate
         // rather than treat it as a general failure.

@@ -12,7 +12,7 @@ public class RestClient : IAsyncRequestClient
     /// </summary>
     public RestClient(string endpoint, string session)
     {
-        client = HttpClientFactory.CreateHttpClient();
+        client = BiostarHttpClientFactory.CreateHttpClient();
         client.BaseAddress = new Uri(endpoint);
 
         client.DefaultRequestHeaders.Add("bs-session-id", session);

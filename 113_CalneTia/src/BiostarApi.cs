@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using CalneTia.Common;
 
 public class BiostarEventListener : IDisposable
 {
@@ -44,7 +45,7 @@ public class BiostarEventListener : IDisposable
                 {
                     // Cancellation during Dispose also lands here and is logged before the outer
                     // loop sees the cancelled token and exits.
-                    AppLogger.Instance.LogException(ex, "CalneTia. Error receiving events.");
+                    AppLogger.Logger.LogException(ex, "CalneTia. Error receiving events.");
                 }
             }
         }, _cancellationTokenSource.Token);
@@ -56,7 +57,7 @@ public class BiostarEventListener : IDisposable
         entities = null;
         if (!EventParser.TryParseEvent(serverMessage, out var serverMessageObj))
         {
-            AppLogger.Instance.LogDebug($"Can't parse Json message:\r\n{serverMessage} ");
+            AppLogger.Logger.LogDebug($"Can't parse Json message:\r\n{serverMessage} ");
             return false;
         }
 
@@ -64,7 +65,7 @@ public class BiostarEventListener : IDisposable
         entities = ((object)serverMessageObj as AccessEvent);
         if (entities == null)
         {
-            AppLogger.Instance.LogDebug($"Received unknown entity:\r\n{serverMessage} ");
+            AppLogger.Logger.LogDebug($"Received unknown entity:\r\n{serverMessage} ");
             return false;
         }
         return true;

@@ -10,15 +10,15 @@ class Device2 : AccessItem
     /// Name and Id carry no JsonProperty, so Newtonsoft matches them by property name,
     /// case-insensitively.
     /// </summary>
-    public string Name { get; set; }
+    public override string Name { get; set; }
 
     /// <summary>
     /// Throws NullReferenceException when the reply has no device_group_id, since DeviceGroupId is
     /// then null.
     /// </summary>
-    public string GroupId { get { return DeviceGroupId.Id; } }
+    public override string ParentId { get { return DeviceGroupId.Id; } }
 
-    public string Id { get; set; }
+    public override string Id { get; set; }
 
 
     /// <summary>
@@ -34,10 +34,10 @@ class Device2 : AccessItem
     public DeviceRef DeviceGroupId { get; set; }
 
     [JsonProperty("version")]
-    public DeviceInfo Version { get; set; }
+    public DeviceVersionInfo Version { get; set; }
 
     [JsonProperty("system")]
-    public DeviceSettings SystemSettings { get; set; }
+    public DeviceSystemSettings SystemSettings { get; set; }
 
     [JsonProperty("dst1")]
     public string PrimaryDestination { get; set; }

@@ -38,7 +38,7 @@ internal class DeviceNode : AccessGroup
     /// Throws NullReferenceException when the payload has no parent_id object, as a root node may;
     /// check Parent before calling this.
     /// </summary>
-    public string GetParentId() => Parent.Id;
+    public override string ParentId => Parent.Id;
 
     public string GetName() => name;
     public void SetName(string e) => name = e;
@@ -95,7 +95,7 @@ internal class DeviceRef
     public string Name { get; set; }
 }
 
-internal class DeviceInfo
+internal class DeviceVersionInfo
 {
     [JsonProperty("product_name")]
     public string ProductName { get; set; }
@@ -125,7 +125,7 @@ internal class DeviceMode
     public string Mode { get; set; }
 }
 
-internal class DeviceSettings
+internal class DeviceSystemSettings
 {
     [JsonProperty("timezone")]
     public string Timezone { get; set; }

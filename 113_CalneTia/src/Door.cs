@@ -29,7 +29,7 @@ internal class Door : AccessItem
     [JsonProperty("open_once")]
     public string OpenOnce { get; set; }
     [JsonProperty("door_group_id")]
-    public NamedItem DoorGroupId { get; set; }
+    public BiostarNamedItem DoorGroupId { get; set; }
     [JsonProperty("relay_output_id")]
     public RelayBinding RelayOutputId { get; set; }
     [JsonProperty("sensor_input_id")]
@@ -47,5 +47,5 @@ internal class Door : AccessItem
     /// <summary>
     /// Throws NullReferenceException when the response carried no door_group_id object.
     /// </summary>
-    public string GetDoorGroupId() => DoorGroupId.Id;
+    public override string ParentId => DoorGroupId.Id;
 }

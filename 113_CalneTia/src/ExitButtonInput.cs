@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 internal class ExitButtonInput
 {
     [JsonProperty("device_id")]
-    public DeviceReference DeviceId { get; set; }
+    public DeviceRef DeviceId { get; set; }
     [JsonProperty("input_index")]
     public string InputIndex { get; set; }
     [JsonProperty("type")]

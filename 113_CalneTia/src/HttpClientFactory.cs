@@ -3,7 +3,7 @@ using System.Net.Http.Headers;
 using System.Net.Security;
 using System.Security.Authentication;
 
-static class HttpClientFactory
+static class BiostarHttpClientFactory
 {
     public static HttpClient CreateHttpClient()
     {

@@ -25,7 +25,7 @@ internal class SessionClient
         this.password = password;
         string scheme = useSecureConnection ? "https" : "http";
         baseUrl = string.Format("{0}://{1}", scheme, host);
-        httpClient = HttpClientFactory.CreateHttpClient();
+        httpClient = BiostarHttpClientFactory.CreateHttpClient();
     }
 
     public async Task<string> LoginAsync(CancellationToken cancellationToken)
@@ -56,7 +56,7 @@ internal class SessionClient
         // used when several are present.
         IEnumerable<string> hs = resp.Headers.GetValues("bs-session-id");
         string sid = hs.First<string>();
-        AppLogger.Instance.LogDebug(string.Format("Successfuly created Login Session={0} ", sid));
+        AppLogger.Logger.LogDebug(string.Format("Successfuly created Login Session={0} ", sid));
         return sid;
     }
 

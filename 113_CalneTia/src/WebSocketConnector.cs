@@ -32,10 +32,10 @@ public class WebSocketConnector {
         while (!e.IsCancellationRequested) {
             try {
                 WebSocketClient  ws = await ConnectAsync(e);
-                AppLogger._pGbFxOZXveRZ8WXnvSP2zDdd8zp.LogInfo($"CalneTia. Successful connected websocket to {_host}");
+                AppLogger.Logger.LogInfo($"CalneTia. Successful connected websocket to {_host}");
                 return ws;
             } catch (Exception ex) {
-                AppLogger._pGbFxOZXveRZ8WXnvSP2zDdd8zp.LogException(ex, $"CalneTia. Connection error to {_host}.");
+                AppLogger.Logger.LogException(ex, $"CalneTia. Connection error to {_host}.");
                 await Task.Delay(ReconnectDelayMs, e);
             }
         }
@@ -99,7 +99,7 @@ public class WebSocketConnector {
         try {
             await _sessionClient.LogoutAsync(ws.Host, CancellationToken.None);
         } catch (Exception ex) {
-            AppLogger._pGbFxOZXveRZ8WXnvSP2zDdd8zp.LogException(ex, $"CalneTia. Dispose WebSocketClient error.");
+            AppLogger.Logger.LogException(ex, $"CalneTia. Dispose WebSocketClient error.");
         }
     }
 }

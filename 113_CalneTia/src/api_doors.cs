@@ -37,7 +37,7 @@ internal class Room : AccessGroup
     /// Throws NullReferenceException when the reply has no parent_id, since ParentBuilding stays
     /// null.
     /// </summary>
-    public string GetParentId() => ParentBuilding.Id;
+    public override string ParentId => ParentBuilding.Id;
 }
 
 internal class Building

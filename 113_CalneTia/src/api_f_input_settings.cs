@@ -79,7 +79,7 @@ internal class Channel
 /// <summary>
 /// Only id and name bind; any other key in the payload is ignored.
 /// </summary>
-internal class NamedItem
+internal class BiostarNamedItem
 {
     [JsonProperty(PropertyName = "id")]
     public string Id { get; set; } = null;

@@ -82,6 +82,7 @@ namespace CalneTia
 	using System.Net.Security;
 	using System.Security.Cryptography.X509Certificates;
 	using System.Threading;
+	using CalneTia.Common;
 	using CalneTia.Settings;
 
 	public class ConsoleTest

@@ -3,11 +3,11 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using Gardalor;
-using Alarus.Events;
+using Gardalor.Events;
 using Gardalor.RealTimeFrameProviding;
 using Alarus.Serialization;
 using Localization;
-using LocalizationEnumExtensions = Localization.EnumExtensions;
+using LocalizationEnumExtensions = EnumLocalizationExtensions;
 using CalneTia.Biostar;
 using BiostarStrings = Localization.Strings.Plugins.Integration.Biostar2;
 

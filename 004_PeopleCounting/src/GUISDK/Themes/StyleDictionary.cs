@@ -8,5 +8,7 @@ namespace GUISDK.Themes
         public static readonly FontFamily RegularFontFamily = new FontFamily("Segoe UI");
 
         public static readonly Brush OrangeBrush = Brushes.Orange;
+
+        public static readonly Brush BlueBrush = Brushes.DodgerBlue;
     }
 }

@@ -7,7 +7,7 @@ namespace CalneTia.ClientPool
     /// One shared holder per process. It hands out events clients keyed by general settings and
     /// counts their consumers.
     /// </summary>
-    internal class BiostarEventsClientPool : SharedResourceHolder<global::BiostarEventsClient, BiostarGeneralSettings, global::BiostarEventsClientFactory>
+    internal class BiostarEventsClientPool : SharedResourceHolder<global::BiostarEventListener, BiostarGeneralSettings, global::BiostarEventsClientFactory>
     {
     }
 }

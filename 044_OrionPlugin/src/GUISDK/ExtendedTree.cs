@@ -1,0 +1,87 @@
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+
+namespace GUISDK
+{
+    /// <summary>
+    /// A node of the client's trees (ExtendedTree): its name, its children and whether it is shown expanded.
+    /// </summary>
+    public class TreeViewModel : INotifyPropertyChanged
+    {
+        private bool _isExpanded;
+
+        public TreeViewModel(string name = null)
+        {
+            Name = name;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string Name { get; }
+
+        public ObservableCollection<TreeViewModel> Children { get; } = new ObservableCollection<TreeViewModel>();
+
+        public bool IsExpanded
+        {
+            get { return _isExpanded; }
+            set
+            {
+                _isExpanded = value;
+                OnPropertyChanged(nameof(IsExpanded));
+            }
+        }
+
+        /// <summary>Expands (or collapses) this node and every node under it.</summary>
+        public void SetExpandRecursiveFromParent(bool isExpanded)
+        {
+            IsExpanded = isExpanded;
+            foreach (var child in Children)
+                child.SetExpandRecursiveFromParent(isExpanded);
+        }
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+
+    /// <summary>
+    /// The client's tree control: it shows the nodes under one root (GetRoot), each with its name, and a check box where
+    /// the node is checkable (IsChecked).
+    /// </summary>
+    public class ExtendedTree : TreeView
+    {
+        public ExtendedTree()
+        {
+            var item = new FrameworkElementFactory(typeof(CheckBox));
+            item.SetBinding(ContentControl.ContentProperty, new Binding("Name"));
+            item.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, new Binding("IsChecked"));
+            ItemTemplate = new HierarchicalDataTemplate { ItemsSource = new Binding("Children"), VisualTree = item };
+            var expanded = new Style(typeof(TreeViewItem));
+            expanded.Setters.Add(new Setter(TreeViewItem.IsExpandedProperty, new Binding("IsExpanded") { Mode = BindingMode.TwoWay }));
+            ItemContainerStyle = expanded;
+            ItemsSource = Collection;
+        }
+
+        /// <summary>The tree's top nodes (the root, once GetRoot made it).</summary>
+        public ObservableCollection<TreeViewModel> Collection { get; } = new ObservableCollection<TreeViewModel>();
+
+        /// <summary>The tree's root node (made on first use and after the collection was cleared).</summary>
+        public TreeViewModel GetRoot()
+        {
+            if (Collection.Count == 0)
+                Collection.Add(new TreeViewModel());
+            return Collection[0];
+        }
+
+        /// <summary>Expands (or collapses) every node.</summary>
+        public void ExpandAllTree(bool isExpanded)
+        {
+            foreach (var node in Collection)
+                node.SetExpandRecursiveFromParent(isExpanded);
+        }
+    }
+}
