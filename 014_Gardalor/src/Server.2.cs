@@ -166,6 +166,8 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 				this._channelsConfigReader, this.RealTimeChannelRegistry), this.RealTimeChannelRegistry, this.rtChannelsWatcher);
 			this.onvifServer.Start();
 		}
+		if (this.isStarted)
+			StartExternalSystemSync();
 	}
 
 	private void SaveListenPort() {

@@ -68,6 +68,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
         rtChannelsWatcher = CreateRtChannelsWatcher(RealTimeChannelRegistry);
         SynchronizeRtChannels((RtChannelsSynchronizer)archiveInfoSender);
+        ConstructExternalSystemSync(serviceLocator);
         WriteSysMessage(ServerStrings.ServerConstructed);
     }
 
@@ -94,6 +95,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         startTask?.Wait();
         SetServerState(serverStateHolder, ServerStates.Stopping);
         channelCollection.Stop();
+        externalSystemSynchronizer.Stop();
         Release();
         SetServerState(serverStateHolder, ServerStates.Stopped);
     }

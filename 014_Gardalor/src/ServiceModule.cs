@@ -18,6 +18,7 @@ public class ServiceModule : RegistrationModule
 		registry.Register<DiagnosticsModule>();
 		registry.Register<Gardalor.ConfigStorageModule>();
 		registry.Register<UpdateModule>();
+		registry.Register<DependencyRegistrationVisitor>();
 		registry.Register<Gardalor.Config.CommonConfigModule<CommonConfigService>>();
 	}
 

@@ -14,6 +14,7 @@ public class SingleServerConfigModule : RegistrationModule
 		builder.Register<DiagnosticsModule>();
 		builder.Register<Gardalor.ConfigStorageModule>();
 		builder.Register<UpdateModule>();
+		builder.Register<DependencyRegistrationVisitor>();
 		builder.Register<Gardalor.Config.CommonConfigModule<CommonConfigService>>();
 	}
 

@@ -130,7 +130,7 @@ internal class ExternalSystemSyncWorker : IDisposable
             // counterpart. All four steps share one session and one provider.
             await _groupSynchronizer.SynchronizeAsync(provider, session, cancellationToken);
             await _externalGroupSync.SyncGroupsAsync(provider, session, cancellationToken);
-            await _personSynchronizer.SynchronizePersonsAsync(provider, session, cancellationToken);
+            await _personSynchronizer.ProcessFacesAsync(provider, session, cancellationToken);
             await _externalPersonSync.SyncPersonsAsync(provider, session, cancellationToken);
 
             _logger.LogInfo("Synchronization finished.");

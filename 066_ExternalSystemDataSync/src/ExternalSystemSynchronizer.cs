@@ -1,12 +1,12 @@
 internal class ExternalSystemSynchronizer : global::Gardalor.IService, IExternalSystemSynchronizer
 {
-	private readonly global::Gardalor.ConfigProviding.ISingleServerConfigReader _singleServerConfigReader;
+	private readonly global::Gardalor.ConfigProviding.SingleServerConfigModifier _singleServerConfigReader;
 	private readonly ISyncStatusWriter _synchronizationStatusWriter;
 	private readonly IExternalSystemStorage _externalSystemStorage;
 	private readonly global::Gardalor.IMcLogger _logger = LoggerFactory.GetLogger(nameof(ExternalSystemDataSync));
 	private readonly global::System.Threading.CancellationTokenSource _cancellationTokenSource = new global::System.Threading.CancellationTokenSource();
 
-	public ExternalSystemSynchronizer(global::Gardalor.ConfigProviding.ISingleServerConfigReader singleServerConfigReader, ISyncStatusWriter synchronizationStatusNotification, IExternalSystemStorage externalSystemStorage)
+	public ExternalSystemSynchronizer(global::Gardalor.ConfigProviding.SingleServerConfigModifier singleServerConfigReader, ISyncStatusWriter synchronizationStatusNotification, IExternalSystemStorage externalSystemStorage)
 	{
 		_singleServerConfigReader = singleServerConfigReader;
 		_synchronizationStatusWriter = synchronizationStatusNotification;
@@ -32,7 +32,7 @@ internal class ExternalSystemSynchronizer : global::Gardalor.IService, IExternal
 			return;
 		}
 
-		var port = _singleServerConfigReader.GetPortSettings().GetPort();
+		var port = _singleServerConfigReader.GetServerPort();
 		var serverAddress = ServerAddressBuilder.BuildAddress(port);
 		var synchronizationSettingsJsonString = serverSettings.ExternalSystemDataSynchronizationSettingsJsonString;
 
@@ -75,7 +75,7 @@ internal class ExternalSystemSynchronizer : global::Gardalor.IService, IExternal
 			// logs it and the loop never starts.
 			var externalFaceProviderFactory = _externalSystemStorage.GetFaceProviderFactory(externalSystemType);
 
-			using (var synchronizationWorkflow = new FaceWithCarsSynchronizationWorkflow(_logger, faceModuleFactory, externalFaceProviderFactory, _synchronizationStatusWriter, synchronizationPortion, synchronizationId, externalSystemSettingsString))
+			using (var synchronizationWorkflow = new ExternalSystemSyncWorker(_logger, faceModuleFactory, externalFaceProviderFactory, _synchronizationStatusWriter, synchronizationPortion, synchronizationId, externalSystemSettingsString))
 			{
 				// One workflow instance is reused across all passes and disposed once when the
 				// loop ends.

@@ -48,7 +48,7 @@ internal static class FaceMapper
             Patronymic = q.Patronymic,
             SecondName = q.SecondName,
             AdditionalInfo = q.AdditionalInfo,
-            ModificationTimeUtc = q.ModificationTimeUtc,
+            ModificationTimeUtc = q.ModifyDate,
             Groups = q.Groups.Select(groupId => new GroupId { Id = groupId }).ToList(),
             FaceImagesInBase64 = q.GroupNames.ToList(),
             ExternaSyslId = q.Code,

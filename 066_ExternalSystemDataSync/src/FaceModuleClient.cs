@@ -80,9 +80,9 @@ internal class FaceModuleClient : IDisposable, IModuleSession
 	/// </summary>
 	public Task<int> CountExpertFacesAsync() => _groupsClient.GetGroupsCount();
 	public Task<IEnumerable<ExternalItem>> GetExpertFacesPageAsync(int take, int skip) => _groupsClient.GetGroups(take, skip);
-	public Task<ColoredExternalItem> GetExpertFaceAsync(string groupId) => _groupsClient.GetGroup(groupId);
-	public Task<ColoredExternalItem> GetExpertFaceWithPreviewAsync(string groupId) => _groupsClient.GetGroupWithPreview(groupId);
-	public Task AddExpertFaceAsync(ColoredExternalItem group) => _groupsClient.CreateGroup(group);
+	public Task<ColoredExternalItem> FindExpertFaceByNameAsync(string groupId) => _groupsClient.GetGroupByExternalId(groupId);
+	public Task<ColoredExternalItem> CreateExpertFaceAsync(string groupName = null) => _groupsClient.CreateGroupByName(groupName);
+	public Task AddExpertFaceAsync(ColoredExternalItem group) => _groupsClient.AddGroup(group);
 	public Task UpdateExpertFaceAsync(ColoredExternalItem group) => _groupsClient.UpdateGroup(group);
 	public Task DeleteExpertFaceAsync(Guid groupId) => _groupsClient.DeleteGroup(groupId);
 

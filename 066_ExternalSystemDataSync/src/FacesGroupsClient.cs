@@ -314,4 +314,12 @@ internal class FacesGroupsClient
         //Возвращаем объект описывающий группу
         return GroupMapper.ToDetailModel(JsonConvert.DeserializeObject<DetailedGroupDescription>(response));
     }
+
+    /// <summary>A new group of this synchronization with the name only (no external key), added to the face module.</summary>
+    public async Task<ColoredExternalItem> CreateGroupByName(string groupName)
+    {
+        var group = new ColoredExternalItem(Guid.NewGuid(), null, groupName, null, _sysId.ToString("D"), DateTime.UtcNow, null);
+        await AddGroup(group);
+        return group;
+    }
 }

@@ -2,6 +2,7 @@ using System;
 using Gardalor;
 using Gardalor.ExternalSystemSync;
 using Localization;
+using Strings = Localization.Strings;
 
 /// <summary>
 /// Plugin entry point that makes the file-system source available as an external system for face

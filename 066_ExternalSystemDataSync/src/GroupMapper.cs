@@ -36,7 +36,7 @@ internal static class GroupMapper
             ExternalId = q.ExternalKey,
             Name = q.Name,
             Intercept = q.Intercept,
-            ModificationTimeUtc = q.ModificationTimeUtc,
+            ModificationTimeUtc = q.ModifyDate,
             Color = q.Color,
             ExternalSysId = q.Code,
         };

@@ -79,7 +79,7 @@ internal class GroupSynchronizer
           continue;
         }
         
-        var faceGroup = await faceDB.FindFaceGroupByExternalIdAsync(externalGroupsCheck.ExternalId);
+        var faceGroup = await faceDB.FindExpertFaceByNameAsync(externalGroupsCheck.ExternalId);
 
         if (faceGroup == null)
         {
@@ -89,7 +89,7 @@ internal class GroupSynchronizer
                  externalGroup.Intercept,
                  externalGroupsCheck.ExternalSystemId,
                  now, externalGroupsCheck.Color);
-          await faceDB.AddFaceGroupAsync(newFaceGroup);
+          await faceDB.AddExpertFaceAsync(newFaceGroup);
         }
         else
         {

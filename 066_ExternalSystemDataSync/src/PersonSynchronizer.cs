@@ -111,7 +111,7 @@ internal class PersonSynchronizer
                         continue;
                     }
 
-                    await store.UpdatePersonAsync(newPerson);
+                    await store.UpdateBasicFaceAsync(newPerson);
                 }
                 else
                 {
@@ -202,7 +202,7 @@ internal class PersonSynchronizer
         IExternalFaceProvider externalProvider,
         IModuleSession store)
     {
-        ColoredExternalItem groupDescription = await store.FindGroupByExternalIdAsync(externalGroupId);
+        ColoredExternalItem groupDescription = await store.FindExpertFaceByNameAsync(externalGroupId);
         if (groupDescription != null)
             return groupDescription;
 
@@ -211,7 +211,7 @@ internal class PersonSynchronizer
 
         // Creates the group by name only, so the next lookup by external ID relies on the store
         // linking it to this external ID.
-        groupDescription = await store.CreateGroupAsync(externalGroup.Name);
+        groupDescription = await store.CreateExpertFaceAsync(externalGroup.Name);
 
         return groupDescription;
     }

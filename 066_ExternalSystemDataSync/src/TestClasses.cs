@@ -66,7 +66,7 @@ internal class SynchronizationStatusResource : global::Gardalor.Rest.RestResourc
 		_synchronizationId = synchronizationId;
 	}
 
-	public override object GetResourceObject()
+	public override object Get()
 	{
 		// A null status means the id is unknown and is reported as a REST not-found error.
 		var synchronizationStatus = _synchronizationStatusProvider.GetSynchronizationStatus(_synchronizationId);
@@ -83,24 +83,25 @@ internal class SynchronizationStatusResource : global::Gardalor.Rest.RestResourc
 	private readonly ISynchronizationStatusProvider _synchronizationStatusProvider;
 }
 
-internal class DependencyRegistrationVisitor : RegistrationVisitorBase
+internal class DependencyRegistrationVisitor : RegistrationModule
 {
-	public override void VisitModule(ModuleDescriptor module, RegistrationContext context)
+	public override void RegisterModules(ModuleRegistry module, ExecutionContext context)
 	{
 	}
 
-	public override void VisitBindings(BindingRegistry bindings, RegistrationContext context)
+	public override void RegisterServices(ServiceRegistry2 bindings, ExecutionContext context)
 	{
-		bindings.Bind<IExternalSystemSynchronizer, ExternalSystemSynchronizer>();
+		bindings.Register<IExternalSystemSynchronizer, ExternalSystemSynchronizer>();
 		// The same store type backs both the reader and the writer interfaces.
-		bindings.Bind<ISynchronizationStatusProvider, SyncStatusStore>();
-		bindings.Bind<ISyncStatusWriter, SyncStatusStore>();
-		bindings.Bind<ISynchronizationSettingsRegistry, ExternalSystemRegistry>();
-		bindings.Bind<IExternalSystemStorage, ExternalSystemRegistry>();
+		bindings.Register<ISynchronizationStatusProvider, SyncStatusStore>();
+		bindings.Register<ISyncStatusWriter, SyncStatusStore>();
+		bindings.Register<ISynchronizationSettingsRegistry, ExternalSystemRegistry>();
+		bindings.Register<IExternalSystemStorage, ExternalSystemRegistry>();
+		VisitResolvers(bindings);
 	}
 
-	public override void VisitResolvers(ResolverRegistry resolvers, RegistrationContext context)
+	private void VisitResolvers(ServiceRegistry2 resolvers)
 	{
-		resolvers.AddResolver<SynchronizationRestResourcesResolver>();
+		resolvers.Register<global::Gardalor.Rest.IRestResourcesResolver, SynchronizationRestResourcesResolver>();
 	}
 }

@@ -12,6 +12,18 @@ public static class JsonHelper
 		return JsonConvert.SerializeObject(value, indented ? Formatting.Indented : Formatting.None);
 	}
 
+	/// <summary>The object of the JSON text (the settings and answers of 047's and 066's clients).</summary>
+	public static T Deserialize<T>(string json)
+	{
+		return JsonConvert.DeserializeObject<T>(json);
+	}
+
+	/// <summary>The JSON text of settings kept as text (066's synchronization settings).</summary>
+	public static string SerializeToStringAlarus(object value)
+	{
+		return Serialize(value);
+	}
+
 	public static string WrapIntoJson(object value)
 	{
 		return Serialize(value);

@@ -62,6 +62,12 @@ namespace Gardalor.Config
 
 		/// <summary>The server's HTTPS certificate: its own (self-signed) until a client installs another.</summary>
 		public Gardalor.Security.SslCertificate SslCertificate { get; set; } = Gardalor.Security.SslCertificate.CreateSelfSigned();
+
+		/// <summary>Whether the server synchronizes the face module's persons with an external system (066).</summary>
+		public bool IsExternalSystemDataSynchronizationEnabled { get; set; }
+
+		/// <summary>The synchronizations' settings (JSON: a list of ExternalSystemDataSync.Settings.SynchronizationSettings).</summary>
+		public string ExternalSystemDataSynchronizationSettingsJsonString { get; set; }
 	}
 
 	/// <summary>

@@ -12,9 +12,21 @@ namespace Gardalor.ExternalSystemSync
         Task<IExternalFaceProvider> CreateConnectionAsync(string settingsString, Guid synchronizationId);
     }
 
-    /// <summary>A connection to an external system's persons and groups (what the synchronization reads of it).</summary>
-    public interface IExternalFaceProvider
+    /// <summary>A connection to an external system's persons and groups (what the synchronization reads of it), paged by
+    /// offset and portion size; a person or group the system no longer has is found as null.</summary>
+    public interface IExternalFaceProvider : IDisposable
     {
+        Task<int> GetPersonsCountAsync();
+
+        Task<System.Collections.Generic.IEnumerable<ExternalPersonDescription>> GetPersonsAsync(int offset, int portionSize);
+
+        Task<ExternalPersonDescriptionWithPhoto> FindPersonWithPhotoByIdAsync(string externalId);
+
+        Task<int> GetGroupsCountAsync();
+
+        Task<System.Collections.Generic.IEnumerable<ExternalGroupDescription>> GetGroupsAsync(int offset, int portionSize);
+
+        Task<ExternalGroupDescriptionWithColor> FindGroupByIdAsync(string externalId);
     }
 
     /// <summary>The client's settings controls of an external system (IPluginHost.RegisterExternalSystemSettingsControlFactory).</summary>
