@@ -92,15 +92,15 @@ public class CaldabexDevicePlugin : IPlugin
                 {
                     CameraService realTimeFrameProvider = new CameraService(conParam, subParams);
    
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Main] = typeof(FrameStreamProvider);
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Sub2] = typeof(FrameStreamProvider);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Primary] = typeof(FrameStreamProvider);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub2] = typeof(FrameStreamProvider);
 
                     // Sub1 and sound are mapped only when two sub-stream parameter sets are
                     // supplied; with one, those streams have no handler.
                     if (subParams.Length == 2)
                     {
-                        realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Sub1] = typeof(FrameStreamProvider);
-                        realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.SoundStream] = typeof(FrameStreamProvider);
+                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub1] = typeof(FrameStreamProvider);
+                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SoundStream] = typeof(FrameStreamProvider);
                     }
 
                     return realTimeFrameProvider;
@@ -116,7 +116,7 @@ public class CaldabexDevicePlugin : IPlugin
         };
         // Sub1 is advertised even though a device with one sub-stream parameter set has no handler
         // for it.
-        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2;
+        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2;
 
         host.RegisterMediaStreamInfo(mediaStream_RegInfo);
     }
@@ -142,13 +142,13 @@ public class CaldabexDevicePlugin : IPlugin
             {
                 CameraService realTimeFrameProvider = new CameraService(conParam, subParams);
 
-                realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Main] = typeof(LG_RtspProcessingHandler);
-                realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Sub2] = typeof(LG_RtspProcessingHandler);
+                realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Primary] = typeof(LG_RtspProcessingHandler);
+                realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub2] = typeof(LG_RtspProcessingHandler);
 
                 if (subParams.Length == 2)
                 {
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.Sub1] = typeof(LG_RtspProcessingHandler);
-                    realTimeFrameProvider.SupportedConnectionTypes[ChannelStreamTypes.SoundStream] = typeof(LG_RtspProcessingHandler);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub1] = typeof(LG_RtspProcessingHandler);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SoundStream] = typeof(LG_RtspProcessingHandler);
                 }
 
                 return realTimeFrameProvider;
@@ -162,7 +162,7 @@ public class CaldabexDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.Mjpeg,
             ConnectionType = NetworkConnectionTypes.RTSP,
         };
-        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2;
+        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2;
 
         host.RegisterMediaStreamInfo(mediaStream_RegInfo);
     }

@@ -49,7 +49,7 @@ public class DeviceRegistrationPlugin2 : IPlugin
     public void Initialize(IPluginHost host)
     {
         // Set first so the registrations below can log through the host's manager.
-        Logger.CamerasLogManager =
+        LogFacade.LogManager =
             host.GetCamerasLogManager();
 
         RegisterIpCamera(host);
@@ -177,7 +177,7 @@ public class DeviceRegistrationPlugin2 : IPlugin
 
 		// Advertises MJPEG over an external network for all five stream types, including the two
 		// that are mapped only with two substreams.
-		MediaStreamRegistrar.RegisterMediaStreams(
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(
 			host,
 			guid,
 			new VideoStreamFormats[] { VideoStreamFormats.VSTREAM_MJPEG },

@@ -26,7 +26,7 @@ public class DynacolorPlugin : Gardalor.IPlugin
 		// entry must stay in step or the lookup throws.
 		ModelNamesByGuid.Add(new Guid(DeviceTypeGuidText), "DynacolorCam");
 		foreach (var key in ModelNamesByGuid.Keys)
-			DeviceTypeRegistry.Register(key, ModelNamesByGuid[key]);
+			DeviceTypeRegistry.RegisterModel(key, ModelNamesByGuid[key]);
 	}
 
 	public Guid Id
@@ -95,17 +95,17 @@ public class DynacolorPlugin : Gardalor.IPlugin
 				DeviceSettings = new DynacolorDeviceSettings(conParam)
 			};
 
-			cam.StreamHandlerTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(Dynacolor_IO_SubStream);
-			cam.StreamHandlerTypes[Gardalor.IpDevices.ChannelStreamTypes.ArchiveStream] = typeof(DynacolorStreamHandler);
-			cam.StreamHandlerTypes[Gardalor.IpDevices.ChannelStreamTypes.MainStream] = typeof(DynacolorStreamHandler);
-			cam.StreamHandlerTypes[Gardalor.IpDevices.ChannelStreamTypes.MainStreamAudio] = typeof(DynacolorStreamHandler);
+			cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(Dynacolor_IO_SubStream);
+			cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.ArchiveStream] = typeof(DynacolorStreamHandler);
+			cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MainStream] = typeof(DynacolorStreamHandler);
+			cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MainStreamAudio] = typeof(DynacolorStreamHandler);
 
 			// Alternative video and audio are only wired when exactly two sub-stream parameter
 			// sets arrive; with one set, only main, archive and JPEG handlers exist.
 			if (subParams.Length == 2)
 			{
-				cam.StreamHandlerTypes[Gardalor.IpDevices.ChannelStreamTypes.AlternativeStream] = typeof(DynacolorStreamHandler);
-				cam.StreamHandlerTypes[Gardalor.IpDevices.ChannelStreamTypes.AlternativeStreamAudio] = typeof(DynacolorStreamHandler);
+				cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AlternativeStream] = typeof(DynacolorStreamHandler);
+				cam.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AlternativeStreamAudio] = typeof(DynacolorStreamHandler);
 			}
 
 			return cam;
@@ -118,7 +118,7 @@ public class DynacolorPlugin : Gardalor.IPlugin
 			new MediaStream_RegInfo
 			{
 				DeviceTypeGuid = new Guid(DeviceTypeGuidText),
-				StreamFormat = Gardalor.Config.VideoStreamFormats.h264,
+				StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
 				ConnectionType = NetworkConnectionTypes.TCP,
 				Capabilities =
 					{
@@ -140,7 +140,7 @@ public class DynacolorPlugin : Gardalor.IPlugin
 			new MediaStream_RegInfo
 			{
 				DeviceTypeGuid = new Guid(DeviceTypeGuidText),
-				StreamFormat = Gardalor.Config.VideoStreamFormats.jpeg,
+				StreamFormat = Gardalor.Config.VideoStreamFormats.JPEG,
 				ConnectionType = NetworkConnectionTypes.HTTP,
 				Capabilities =
 					{

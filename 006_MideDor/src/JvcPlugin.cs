@@ -47,7 +47,7 @@ public class JvcPlugin: IPlugin {
 		DeviceModels.Add(new Guid(DeviceTypeId), "VN-(Cxxx, Xxxx, Vxxx, Hxxx)");
 
         foreach (var deviceGuid in DeviceModels.Keys) {
-            DeviceTypeRegistry.Register( deviceGuid, DeviceModels[deviceGuid]);
+            DeviceTypeRegistry.RegisterModel( deviceGuid, DeviceModels[deviceGuid]);
         }
     }
 
@@ -76,7 +76,7 @@ public class JvcPlugin: IPlugin {
 	public void Initialize(Gardalor.IPluginHost host) {
 		// Assigned before any device type is registered, so Logger is set before the host can
 		// create a camera service.
-		Logger.CamerasLogManager= host.GetCamerasLogManager();
+		LogFacade.LogManager= host.GetCamerasLogManager();
 		RegisterDeviceTypes(host);
     }
     

@@ -51,7 +51,7 @@ public class KedacomPlugin : IPlugin
 
         foreach (var modelId in ModelNames.Keys)
         {
-            DeviceTypeRegistry.Register(modelId, ModelNames[modelId]);
+            DeviceTypeRegistry.RegisterModel(modelId, ModelNames[modelId]);
         }
     }
 
@@ -95,7 +95,7 @@ public class KedacomPlugin : IPlugin
 
                 discoveryKit.AddTools(
                     new BroadcastDeviceFinder(),
-                    new RegexDeviceVerificator(BrandRegex, ModelRegex, RegexVerificationFlags.None)
+                    new RegexVerificator(BrandRegex, ModelRegex, RegexVerificationFlags.None)
                 );
 
                 return discoveryKit;

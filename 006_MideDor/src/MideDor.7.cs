@@ -73,7 +73,7 @@ public class CamTechPlugin : IPlugin
             // leaves those stream types without a source, and a null array throws here.
             if (subParams.Length == 2)
             {
-                t.SubStreamTypes[ChannelStreamTypes.SubStream] = typeof(RtspStreamSource);
+                t.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamSource);
                 t.SubStreamTypes[ChannelStreamTypes.Extra] = typeof(RtspStreamSource);
             }
             return t;
@@ -97,7 +97,7 @@ public class CamTechPlugin : IPlugin
         s.DeviceTypeGuid = e.DeviceTypeGuid;
         s.StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg_zlib;
         s.ConnectionType = NetworkConnectionTypes.Multi;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Log | ChannelStreamTypes.SubStream | ChannelStreamTypes.Service | ChannelStreamTypes.Extra | ChannelStreamTypes.SubStreamApp | ChannelStreamTypes.MarkedMetaDetection | ChannelStreamTypes.MarkedMetaInfo;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Log | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Service | ChannelStreamTypes.Extra | ChannelStreamTypes.SubStreamApp | ChannelStreamTypes.MarkedMetaDetection | ChannelStreamTypes.MarkedMetaInfo;
         s.Capabilities.SupportedExtraParameters = new[]
         {
             DeviceParameters.GopSize,
@@ -114,7 +114,7 @@ public class CamTechPlugin : IPlugin
         s.DeviceTypeGuid = e.DeviceTypeGuid;
         s.StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg;
         s.ConnectionType = NetworkConnectionTypes.Multi;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Log | ChannelStreamTypes.SubStream | ChannelStreamTypes.Service | ChannelStreamTypes.Extra | ChannelStreamTypes.SubStreamApp | ChannelStreamTypes.MarkedMetaDetection | ChannelStreamTypes.MarkedMetaInfo;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Log | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Service | ChannelStreamTypes.Extra | ChannelStreamTypes.SubStreamApp | ChannelStreamTypes.MarkedMetaDetection | ChannelStreamTypes.MarkedMetaInfo;
         s.Capabilities.SupportedExtraParameters = new[]
         {
             DeviceParameters.GopSize,
@@ -131,7 +131,7 @@ public class CamTechPlugin : IPlugin
         s.DeviceTypeGuid = e.DeviceTypeGuid;
         s.StreamFormat = Gardalor.Config.VideoStreamFormats.VCIH264;
         s.ConnectionType = NetworkConnectionTypes.Multi;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Log | ChannelStreamTypes.SubStream | ChannelStreamTypes.Service | ChannelStreamTypes.Extra | ChannelStreamTypes.SubStreamApp | ChannelStreamTypes.MarkedMetaDetection | ChannelStreamTypes.MarkedMetaInfo;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Log | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Service | ChannelStreamTypes.Extra | ChannelStreamTypes.SubStreamApp | ChannelStreamTypes.MarkedMetaDetection | ChannelStreamTypes.MarkedMetaInfo;
         s.Capabilities.SupportedExtraParameters = new[]
         {
             DeviceParameters.GopSize,
@@ -260,7 +260,7 @@ public class CamTechPlugin : IPlugin
     {
         // The log manager is assigned before any registration, so logging during RegisterCamera
         // and RegisterDvr goes through the host's manager.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         // The camera is registered before the DVR. Each call registers its device type before that
         // type's stream formats.
         RegisterCamera(host);
@@ -307,7 +307,7 @@ public class BolidPlugin : IPlugin
     public void Initialize(IPluginHost host)
     {
         // The log manager is set here too, before registration.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDevice(host);
     }
 }

@@ -40,7 +40,7 @@ public class NetPingPlugin : IPlugin {
     public string VendorName => "Macroscop";
 
     public void Initialize(IPluginHost host) {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterNetPingDevice(host);
     }
 
@@ -59,7 +59,7 @@ public class NetPingPlugin : IPlugin {
 
         //General parameters
         devTypeRegInfo.GetDiscoveryKit =
-            () => new CredentialedDiscoveryKit(new NetPingDeviceFinder(), new NetworkCredential("visor", "ping"));
+            () => new SingleFinderDiscoveryKit(new NetPingDeviceFinder(), new NetworkCredential("visor", "ping"));
         //Delegate for control service get
         devTypeRegInfo.GetCameraService =
             (conParam, subParams) => {
@@ -69,7 +69,7 @@ public class NetPingPlugin : IPlugin {
 
                 // Both the alarm input and the main channel use the same alarm substream type.
                 controlService.SubStreamTypes[ChannelStreamTypes.AlarmInput] = typeof(NetPing_AlarmSubStream);
-                controlService.SubStreamTypes[ChannelStreamTypes.Main] = typeof(NetPing_AlarmSubStream);
+                controlService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(NetPing_AlarmSubStream);
                 return controlService;
             };
 
@@ -83,7 +83,7 @@ public class NetPingPlugin : IPlugin {
 
         };
         mainStreamRegInfo.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.AlarmInput | ChannelStreamTypes.Main;
+            ChannelStreamTypes.AlarmInput | ChannelStreamTypes.Primary;
 
         host.RegisterMediaStreamInfo(mainStreamRegInfo);
     }

@@ -29,7 +29,7 @@ using Gardalor.Config;
       static PsiaPlugin()
       {
         foreach (Guid modelGuid in _devModelsNames.Keys)
-          DeviceTypeRegistry.RegisterModelName(modelGuid, _devModelsNames[modelGuid]);
+          DeviceTypeRegistry.RegisterModel(modelGuid, _devModelsNames[modelGuid]);
       }
 
 #endregion
@@ -57,7 +57,7 @@ using Gardalor.Config;
       {
         // Set before registration so logging during and after it goes through the host's log
         // manager.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDevType(host);
       }
 
@@ -122,9 +122,9 @@ using Gardalor.Config;
 
       // Three video formats over TCP. Secondary and audio stream types are included alongside
       // primary, subsidiary and alarms.
-      MediaStreamRegistrar.RegisterMediaStreams(host,
+      MediaStreamRegistrationExtensions.RegisterMediaStreams(host,
                           new Guid(DeviceGuidText),
-                          new VideoStreamFormats[] { VideoStreamFormats.Mpeg4, VideoStreamFormats.MjPeg, VideoStreamFormats.H264 },
+                          new VideoStreamFormats[] { VideoStreamFormats.Mpeg4, VideoStreamFormats.MJPEG, VideoStreamFormats.H264 },
                           NetworkConnectionTypes.Tcp,
                           new MediaStream_Capabilities
                           {

@@ -52,13 +52,13 @@ public static class RtspPortResolver3
         int defaultPort = 554;
         // MJPEG reads rtspPort2 and H.264 High reads rtspPort; any other format keeps 554 without
         // matching.
-        if (subParams.StreamFormat == VideoStreamFormats.jpg)
+        if (subParams.StreamFormat == VideoStreamFormats.JPEG)
             m1 = Regex.Match(text_Frame, @"(?<=rtspPort2>)(\d+)");
         else if (subParams.StreamFormat == VideoStreamFormats.h264_High)
             m1 = Regex.Match(text_Frame, @"(?<=rtspPort>)(\d+)");
         // No match or a non-numeric value leaves 554, e.g. "<rtspPort>8554" gives 8554.
         if (m1 != null && !String.IsNullOrEmpty(m1.Value))
-            defaultPort = IntParser.ParseInt(m1.Value, defaultPort);
+            defaultPort = Basic.ConvertHelper.StringToInt(m1.Value, defaultPort);
 
         return defaultPort;
     }

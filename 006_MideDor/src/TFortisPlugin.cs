@@ -40,7 +40,7 @@ class TFortisPlugin : IPlugin
 
         foreach (Guid g in modelRegRegInfo.Keys)
         {
-            DeviceTypeRegistry.SetDescriptionForVideoStream(g, modelRegRegInfo[g]);
+            DeviceTypeRegistry.RegisterModel(g, modelRegRegInfo[g]);
         }
     }
 
@@ -104,7 +104,7 @@ class DeviceRegistrar
                 // A new provider per call. Main video always maps to LiveFrameSubStream, whatever
                 // the model.
                 CameraServiceProvider sc = new CameraServiceProvider(conParam, subParams);
-                sc.SubStreamTypes[ChannelStreamTypes.MainVideo] = typeof(LiveFrameSubStream);
+                sc.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(LiveFrameSubStream);
                 sc.SubStreamTypes[ChannelStreamTypes.ExtraParametersInterface] = typeof(TAlarmSubStream);
                 
                 return sc;
@@ -114,13 +114,13 @@ class DeviceRegistrar
 
         // Declares H264 over TCP or UDP for exactly the two stream types mapped in
         // GetCameraService above.
-        MediaStreamRegistrar.RegisterMediaStreams(host,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host,
             devTypeNetGuid,
             new VideoStreamFormats[] { VideoStreamFormats.H264 },
             NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp,
             new MediaStream_Capabilities()
             { 
-                SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.ExtraParametersInterface
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraParametersInterface
             });
     }
 }

@@ -112,7 +112,7 @@ public static class UniviewDeviceRegistrar
 
       // One call covers H.264, H.265 and JPEG over TCP with the same capability set, unlike the
       // recorder, which registers each format separately.
-      MediaStreamRegistrar.RegisterMediaStreams(host, regInfo.DeviceTypeGuid, new[] { VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.Jpeg }, NetworkConnectionTypes.TCPTransport, mediaCaps);
+      MediaStreamRegistrationExtensions.RegisterMediaStreams(host, regInfo.DeviceTypeGuid, new[] { VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.Jpeg }, NetworkConnectionTypes.TCPTransport, mediaCaps);
     }
 
 
@@ -202,7 +202,7 @@ public class UniviewPlugin
     public void Initialize(IPluginHost host)
     {
       // Set first so that the logger is ready before any device type is registered.
-      Logger.CamerasLogManager = host.GetCamerasLogManager();
+      LogFacade.LogManager = host.GetCamerasLogManager();
 
       RegisterCamera(host);
       RegisterNvr(host);

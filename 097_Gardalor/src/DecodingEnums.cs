@@ -323,8 +323,13 @@ namespace Gardalor.Config
 		Deg270,
 		Deg90,
 		Rotate0CW,
-		/// <summary>Turned upside down (180 degrees).</summary>
-		RotateOn180,
+		// A half turn; and the gateway's names of the others (098).
+		Angle180,
+		None = Default,
+		Angle90 = Deg90,
+		Angle270 = Deg270,
+		/// <summary>Turned upside down (180 degrees): the half turn under the name the tampering plug-in gives it.</summary>
+		RotateOn180 = Angle180,
 	}
 }
 

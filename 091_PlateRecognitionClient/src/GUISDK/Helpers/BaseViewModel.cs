@@ -6,8 +6,8 @@ using System.Linq.Expressions;
 namespace GUISDK.Helpers
 {
     /// <summary>
-    /// The client's view models' base: a property keeps its value here by its name (NotifyPropertyGet/NotifyPropertySet),
-    /// and setting a new value tells the bound views (PropertyChanged).
+    /// Base of the client screens' view models: a property kept by the base (NotifyPropertyGet/NotifyPropertySet, named
+    /// by the property's expression) tells the bound views when its value changes.
     /// </summary>
     public abstract class BaseViewModel : INotifyPropertyChanged
     {
@@ -15,24 +15,25 @@ namespace GUISDK.Helpers
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        /// <summary>The property's value; its type's default while none was set.</summary>
+        /// <summary>The property's value; its type's default until it is set.</summary>
         protected T NotifyPropertyGet<T>(Expression<Func<T>> property)
         {
             object value;
             return _values.TryGetValue(GetName(property), out value) ? (T)value : default(T);
         }
 
+        /// <summary>Keeps the value and raises PropertyChanged when it differs from the kept one.</summary>
         protected void NotifyPropertySet<T>(Expression<Func<T>> property, T value)
         {
             var name = GetName(property);
-            object oldValue;
-            if (_values.TryGetValue(name, out oldValue) && Equals(oldValue, value))
+            object old;
+            if (_values.TryGetValue(name, out old) && Equals(old, value))
                 return;
             _values[name] = value;
             OnPropertyChanged(name);
         }
 
-        protected virtual void OnPropertyChanged(string propertyName)
+        protected void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }

@@ -10,6 +10,9 @@ namespace Gardalor.IpDevices.Registration
     /// <summary>Builds the camera service of one channel of a registered device type.</summary>
     public delegate ICameraServiceProvider GetCameraServiceDelegate(ConnectionParameters conParams, SubStreamParameters[] subParams);
 
+    /// <summary>Gives the kit that finds devices of a registered type on the network.</summary>
+    public delegate global::Gardalor.IpDevices.Discovery.DiscoveryKit GetDiscoveryKitDelegate();
+
     /// <summary>Pushes a channel's stream settings to the device; true when they were applied.</summary>
     public delegate bool SetDeviceParametersDelegate(ConnectionParameters conParams, SubStreamParameters subParams);
 
@@ -33,6 +36,8 @@ namespace Gardalor.IpDevices.Registration
         public List<ExternalNetworkPortDescriptor> ExternalNetworkPortDescriptors;
 
         public GetCameraServiceDelegate GetCameraService;
+
+        public GetDiscoveryKitDelegate GetDiscoveryKit;
 
         public SetDeviceParametersDelegate SetDeviceParameters;
 
@@ -97,6 +102,39 @@ namespace Gardalor.IpDevices.Registration
         Emitter = 1L << 32,
         WriteRTSPServerB = 1L << 33,
         NetCameraHost = 1L << 34,
+
+        // The names the device plug-ins brought in by the devices part give their types; nothing reads them or fixes
+        // their bits, so each takes a bit of its own.
+        /// <summary>The device is an input/output module (006 IcpDasPlugin).</summary>
+        IODevice = 1L << 35,
+        /// <summary>Only the user name and password of the device can be set (006 XiDevicePlugin).</summary>
+        Can_SetUserNameAndPass = 1L << 36,
+
+        // The capabilities most 006 plug-ins name, each under its spellings (nothing reads them or fixes a bit).
+        /// <summary>The device turns and zooms its camera.</summary>
+        Ptz = 1L << 37,
+        PTZ = Ptz,
+        SupportsPTZ = Ptz,
+        /// <summary>The device sends sound.</summary>
+        Audio = 1L << 38,
+        Sound = Audio,
+        SupportsAudio = Audio,
+        AudioIn = Audio,
+        SoundIn = Audio,
+        /// <summary>The device plays sound sent to it.</summary>
+        OutputSound = 1L << 39,
+        OutputAudio = OutputSound,
+        /// <summary>The device sends video.</summary>
+        Video = 1L << 40,
+        /// <summary>The device is reached on network ports of its own (its type's port descriptors).</summary>
+        ExternalNetworkPorts = 1L << 41,
+        DTC_HasExternalNetworkPorts = ExternalNetworkPorts,
+        /// <summary>The device is found by its type's discovery kit.</summary>
+        Discovery = 1L << 42,
+        /// <summary>The device keeps an archive the server plays back.</summary>
+        Archive = 1L << 43,
+        /// <summary>The device detects motion itself.</summary>
+        MotionDetection = 1L << 44,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -108,6 +146,19 @@ namespace Gardalor.IpDevices.Registration
         // them or fixes their bits.
         Unicast = 1,
         ConnectionType1 = 2,
+        /// <summary>Over UDP (006 IcpDasPlugin).</summary>
+        UDP = 4,
+        /// <summary>RTSP with its media interleaved over the TCP connection (006 XiDevicePlugin).</summary>
+        RTSP_over_TCP = 8,
+        // The connections most 006 plug-ins name, each under its spellings (nothing reads them or fixes a bit).
+        Udp = UDP,
+        Http = 16,
+        HTTP = Http,
+        http = Http,
+        Tcp = 32,
+        TCP = Tcp,
+        Rtsp = 64,
+        RTSP = Rtsp,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
