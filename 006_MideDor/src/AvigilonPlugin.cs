@@ -50,7 +50,7 @@ internal class AvigilonPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         _RegisterDeviceTypes(host);
     }
 
@@ -77,12 +77,12 @@ internal class AvigilonPlugin : IPlugin
             GetCameraService = (conParam, subParams) =>
             {
                 CameraService cameraService = new CameraService(conParam, subParams);
-                cameraService.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(DefaultRtspSource);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(DefaultRtspSource);
                 cameraService.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(DefaultRtspSource);
                 // Alternative providers are set only when the host passes two substreams.
                 if (subParams.Length == 2)
                 {
-                    cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(DefaultRtspSource);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(DefaultRtspSource);
                     cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(DefaultRtspSource);
                 }
                 return cameraService;
@@ -91,12 +91,12 @@ internal class AvigilonPlugin : IPlugin
         //Фабричный метод регистрации типа устройства 
         pluginHost.RegisterDevType(cameraDevTypeRegInfo);
         // H264 and MJPEG get the same stream type set, audio included.
-        MediaStreamRegistrar.RegisterMediaStreams(pluginHost, cameraTypeGuid,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(pluginHost, cameraTypeGuid,
             new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.MJPEG },
             NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp,
             new MediaStream_Capabilities
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainVideo | ChannelStreamTypes.AlternativeVideo |
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
                                        ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio
             });
     }

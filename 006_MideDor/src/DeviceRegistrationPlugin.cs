@@ -63,7 +63,7 @@ public class DeviceRegistrationPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterD110(host);
         RegisterS530(host);
     }
@@ -111,15 +111,15 @@ public class DeviceRegistrationPlugin : IPlugin
         // D110 registers MJPEG and H264 together with one shared capability set, including archive
         // streams. S530 below registers each format separately so that their stream types can
         // differ.
-        MediaStreamRegistrar.RegisterMediaStreams(
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(
             host,
             new Guid(D110DeviceTypeGuid),
             new[] { VideoStreamFormats.MJPEG, VideoStreamFormats.H264 },
             NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http,
             new MediaStream_Capabilities
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainVideo
-                                       | ChannelStreamTypes.AlternativeVideo
+                SupportedStreamTypes = ChannelStreamTypes.Primary
+                                       | ChannelStreamTypes.ExtraStream
                                        | ChannelStreamTypes.MainAudio
                                        | ChannelStreamTypes.AlternativeAudio
                                        | ChannelStreamTypes.Events
@@ -160,7 +160,7 @@ public class DeviceRegistrationPlugin : IPlugin
                 AlarmSource = new CameraOutputSender(conParam)
             };
             service.StreamProviderTypes[ChannelStreamTypes.Metadata] = typeof(MetadataSubStream);
-            service.StreamProviderTypes[ChannelStreamTypes.MainVideo] = typeof(BersanRtspStreamProvider);
+            service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(BersanRtspStreamProvider);
             service.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(BersanRtspStreamProvider);
             service.StreamProviderTypes[ChannelStreamTypes.Events] = typeof(BersanRtspStreamProvider);
 
@@ -169,7 +169,7 @@ public class DeviceRegistrationPlugin : IPlugin
             // and metadata only.
             if (subParams.Length == 2)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.AlternativeVideo] = typeof(BersanRtspStreamProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(BersanRtspStreamProvider);
                 service.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(BersanRtspStreamProvider);
                 service.StreamProviderTypes[ChannelStreamTypes.Events] = typeof(BersanRtspStreamProvider);
             }
@@ -184,7 +184,7 @@ public class DeviceRegistrationPlugin : IPlugin
         mjpegInfo.DeviceTypeGuid = new Guid(S530DeviceTypeGuid);
         mjpegInfo.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegInfo.ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http;
-        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.AlternativeVideo
+        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream
                                                       | ChannelStreamTypes.AlternativeAudio
                                                       | ChannelStreamTypes.Events
                                                       | ChannelStreamTypes.Metadata;
@@ -198,8 +198,8 @@ public class DeviceRegistrationPlugin : IPlugin
         h264Info.DeviceTypeGuid = new Guid(S530DeviceTypeGuid);
         h264Info.StreamFormat = VideoStreamFormats.H264;
         h264Info.ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http;
-        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideo
-                                                     | ChannelStreamTypes.AlternativeVideo
+        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
+                                                     | ChannelStreamTypes.ExtraStream
                                                      | ChannelStreamTypes.MainAudio
                                                      | ChannelStreamTypes.AlternativeAudio
                                                      | ChannelStreamTypes.Events

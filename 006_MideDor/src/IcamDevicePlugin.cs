@@ -41,7 +41,7 @@ public class IcamDevicePlugin : IPlugin
 
         foreach (Guid key in DeviceModels.Keys)
         {
-            DeviceTypeRegistry.Register(key, DeviceModels[key]);
+            DeviceTypeRegistry.RegisterModel(key, DeviceModels[key]);
         }
 
     }
@@ -82,16 +82,16 @@ public class IcamDevicePlugin : IPlugin
         {
             var service = new CameraService(conParam, subParams);
 
-            service.StreamHandlerTypes[ChannelStreamTypes.MotionDetection] = typeof(iCam_S2_DetectionSubStream);
-            service.StreamHandlerTypes[ChannelStreamTypes.TamperDetection] = typeof(iCam_S2_DetectionSubStream);
-            service.StreamHandlerTypes[ChannelStreamTypes.AudioDetection] = typeof(iCam_S2_DetectionSubStream);
-            service.StreamHandlerTypes[ChannelStreamTypes.Main] = typeof(StreamFrameProvider);
-            service.StreamHandlerTypes[ChannelStreamTypes.Substream1] = typeof(StreamFrameProvider);
+            service.StreamClasses[ChannelStreamTypes.MotionDetection] = typeof(iCam_S2_DetectionSubStream);
+            service.StreamClasses[ChannelStreamTypes.TamperDetection] = typeof(iCam_S2_DetectionSubStream);
+            service.StreamClasses[ChannelStreamTypes.AudioDetection] = typeof(iCam_S2_DetectionSubStream);
+            service.StreamClasses[ChannelStreamTypes.Primary] = typeof(StreamFrameProvider);
+            service.StreamClasses[ChannelStreamTypes.Substream1] = typeof(StreamFrameProvider);
 
             if (subParams.Length == 2)
             {
-                service.StreamHandlerTypes[ChannelStreamTypes.Substream2] = typeof(StreamFrameProvider);
-                service.StreamHandlerTypes[ChannelStreamTypes.Substream3] = typeof(StreamFrameProvider);
+                service.StreamClasses[ChannelStreamTypes.Substream2] = typeof(StreamFrameProvider);
+                service.StreamClasses[ChannelStreamTypes.Substream3] = typeof(StreamFrameProvider);
             }
 
             return service;
@@ -103,7 +103,7 @@ public class IcamDevicePlugin : IPlugin
         // Shares the device type's GUID, so this MJPEG-over-HTTP stream description attaches to
         // the type registered above.
         MediaStream_RegInfo streamInfo = new MediaStream_RegInfo { DeviceTypeGuid = regInfo.DeviceTypeGuid, StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.HTTP };
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Substream1 | ChannelStreamTypes.Substream2
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Substream1 | ChannelStreamTypes.Substream2
                                 | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AudioDetection | ChannelStreamTypes.TamperDetection;
         
         host.RegisterMediaStreamInfo(streamInfo);

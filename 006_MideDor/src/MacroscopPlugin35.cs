@@ -68,7 +68,7 @@ public class MacroscopPlugin35 : IPlugin
         var dti = new DevType_RegInfo
         {
             DeviceTypeGuid = new Guid(SeriesDeviceTypeGuid),
-            GetDiscoveryKit = () => new CredentialedDiscoveryKit(new StDeviceFinder(), new System.Net.NetworkCredential("admin", "12345")),
+            GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new StDeviceFinder(), new System.Net.NetworkCredential("admin", "12345")),
         };
 
         // Indexing the dictionary throws KeyNotFoundException if the GUID was not added in the
@@ -87,17 +87,17 @@ public class MacroscopPlugin35 : IPlugin
         dti.GetCameraService = (conParams, subParams) =>
         {
             var cameraService = new OnvifFrameProvider(conParams, subParams);
-            cameraService.VideoGrabbers[ChannelStreamTypes.Ptz] = typeof(AlternativeStreamProvider);
-            cameraService.VideoGrabbers[ChannelStreamTypes.SingleSensor] = typeof(AlternativeStreamProvider);
-            cameraService.VideoGrabbers[ChannelStreamTypes.ArchivePlayback] = typeof(AlternativeStreamProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.Ptz] = typeof(AlternativeStreamProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.SingleSensor] = typeof(AlternativeStreamProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.ArchivePlayback] = typeof(AlternativeStreamProvider);
 
             // Main and AntPursuit get the alternative provider only when exactly two substreams
             // are configured; with any other count the service's own defaults for them stay in
             // place.
             if (subParams.Length == 2)
             {
-                cameraService.VideoGrabbers[ChannelStreamTypes.Main] = typeof(AlternativeStreamProvider);
-                cameraService.VideoGrabbers[ChannelStreamTypes.AntPursuit] = typeof(AlternativeStreamProvider);
+                cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(AlternativeStreamProvider);
+                cameraService.StreamClasses[ChannelStreamTypes.AntPursuit] = typeof(AlternativeStreamProvider);
             }
 
             return cameraService;
@@ -114,7 +114,7 @@ public class MacroscopPlugin35 : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Tcp,
         };
-        msi.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main | ChannelStreamTypes.Ptz | ChannelStreamTypes.SingleSensor | ChannelStreamTypes.AntPursuit | ChannelStreamTypes.ArchivePlayback;
+        msi.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Ptz | ChannelStreamTypes.SingleSensor | ChannelStreamTypes.AntPursuit | ChannelStreamTypes.ArchivePlayback;
         // Array of two null entries; it declares room for two extra parameters without defining
         // any.
         msi.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -158,15 +158,15 @@ public class MacroscopPlugin35 : IPlugin
             // The I/O port control is also the alarm source, so alarm events and I/O use the same
             // PSIA channel.
             var cameraService = new CameraService(conParams, subParams) { AlarmSource = new PsiaIoPortControl(conParams) };
-            cameraService.VideoGrabbers[ChannelStreamTypes.AlarmStream] = typeof(Psia_AlarmSubStream);
-            cameraService.VideoGrabbers[ChannelStreamTypes.InputStreams] = typeof(VeldedorAudioSubStream);
-            cameraService.VideoGrabbers[ChannelStreamTypes.Ptz] = typeof(AlertStreamFrameProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.AlarmStream] = typeof(Psia_AlarmSubStream);
+            cameraService.StreamClasses[ChannelStreamTypes.InputStreams] = typeof(VeldedorAudioSubStream);
+            cameraService.StreamClasses[ChannelStreamTypes.Ptz] = typeof(AlertStreamFrameProvider);
 
             cameraService.ArchiveProvider = new ArchiveFragmentProvider3(conParams, null, null);
 
             // DefaultStream is set before the per-substream loop, so a substream mapping to the
             // same type overwrites it.
-            cameraService.VideoGrabbers[ChannelStreamTypes.DefaultStream] = typeof(DefaultSubStreamProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.DefaultStream] = typeof(DefaultSubStreamProvider);
 
             // Every configured substream registers both its plain video type and its audio-capable
             // type with the sound provider; duplicates simply overwrite the same dictionary entry.
@@ -174,8 +174,8 @@ public class MacroscopPlugin35 : IPlugin
             {
                 ChannelStreamTypes preview = StreamTypeMapper.VideoStreamType(stype.StreamType);
                 ChannelStreamTypes subStream = StreamTypeMapper.AudioSupportingVideoStreamType(stype.StreamType);
-                cameraService.VideoGrabbers[preview] = typeof(SoundSubStreamProvider);
-                cameraService.VideoGrabbers[subStream] = typeof(SoundSubStreamProvider);
+                cameraService.StreamClasses[preview] = typeof(SoundSubStreamProvider);
+                cameraService.StreamClasses[subStream] = typeof(SoundSubStreamProvider);
             }
 
             return cameraService;
@@ -192,7 +192,7 @@ public class MacroscopPlugin35 : IPlugin
             ConnectionType = NetworkConnectionTypes.Tcp,
         };
         msi.Capabilities.SupportedStreamTypes = 
-                ChannelStreamTypes.Main 
+                ChannelStreamTypes.Primary 
                 | ChannelStreamTypes.Ptz 
                 | ChannelStreamTypes.SingleSensor 
                 | ChannelStreamTypes.ArchivePlayback
@@ -209,13 +209,13 @@ public class MacroscopPlugin35 : IPlugin
         var msiMjpeg = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(St711DeviceTypeGuid),
-            StreamFormat = VideoStreamFormats.Mjpg,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Tcp,
         };
         // MJPEG omits SingleSensor and ArchivePlayback, so those stream types are offered only in
         // H.264.
         msiMjpeg.Capabilities.SupportedStreamTypes = 
-            ChannelStreamTypes.Main 
+            ChannelStreamTypes.Primary 
             | ChannelStreamTypes.Ptz 
             | ChannelStreamTypes.AntPursuit
             | ChannelStreamTypes.InputStreams

@@ -75,8 +75,8 @@ public class NetworkCameraPlugin : IPlugin {
     /// This is an instance field, so CreateLSeriesDiscoveryKit, and with it RegisterLSeries, cannot
     /// be static. Every kit that method builds shares this one verificator.
     /// </summary>
-    readonly IRegexVerificator lSeriesVerificator =
-        new RegexDeviceVerificator(
+    readonly Basic.Device.Discovery.Comparers.RegexLength.IRegexLengthVerificator lSeriesVerificator =
+        new RegexVerificator(
             LSeriesOrBrandRegex,
             LSeriesRegex,
             (RegexVerificationFlags)2);
@@ -100,7 +100,7 @@ public class NetworkCameraPlugin : IPlugin {
     /// do not depend on each other's order.
     /// </summary>
     public void Initialize (IPluginHost host) {
-        Logger.CamerasLogManager = host.GetCamerasLogManager ();
+        LogFacade.LogManager = host.GetCamerasLogManager ();
         RegisterIxxxxModels (host);
         RegisterLSeries (host);
         RegisterNSeries (host);
@@ -118,7 +118,7 @@ public class NetworkCameraPlugin : IPlugin {
         // The delegate builds a fresh kit with factory credentials on every call. The ONVIF pair
         // checks the brand name and the model pattern separately.
         e.GetDiscoveryKit = delegate {
-            var f = new CredentialedDiscoveryKit (new RegexDeviceFinder (IxxxxRegex)) { AuthInformation = new NetworkCredential ("root", "root") };
+            var f = new SingleFinderDiscoveryKit (new RegexDeviceFinder (IxxxxRegex)) { AuthInformation = new NetworkCredential ("root", "root") };
             f.AddTools (new OnvifDeviceFinder (), new OnvifDeviceVerificator2 (BrandRegex, IxxxxRegex, default (RegexVerificationFlags)));
             return f;
         };
@@ -258,7 +258,7 @@ public class NetworkCameraPlugin : IPlugin {
             AuthInformation = new NetworkCredential ("root", "root")
         };
         var f = new BroadcastDeviceFinder3 ();
-        var m = new RegexDeviceVerificator (BrandRegex, MSeriesRegex, default (RegexVerificationFlags));
+        var m = new RegexVerificator (BrandRegex, MSeriesRegex, default (RegexVerificationFlags));
 
         var p = new OnvifDeviceFinder ();
         var s = new OnvifDeviceVerificator2 (BrandRegex, MSeriesRegex, default (RegexVerificationFlags));
@@ -277,7 +277,7 @@ public class NetworkCameraPlugin : IPlugin {
     void RegisterNSeries (IPluginHost b) {
         var c = new DevType_RegInfo {
             DeviceTypeGuid = new Guid (NSeriesGuid),
-            GetDiscoveryKit = () => new CredentialedDiscoveryKit (new RegexDeviceFinder (NSeriesRegex), new NetworkCredential ("root", "root")),
+            GetDiscoveryKit = () => new SingleFinderDiscoveryKit (new RegexDeviceFinder (NSeriesRegex), new NetworkCredential ("root", "root")),
             DevTypeBrandName = BrandName,
             Capabilities = DevType_Capabilities.CanPing | DevType_Capabilities.CanChangeIp | DevType_Capabilities.CanMetadata,
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor }

@@ -39,7 +39,7 @@ internal class SprutSrSeriesCameraDevicePlugin : IPlugin
 
         foreach (Guid key in _dictOfSupportedModelInfo.Keys)
         {
-            DeviceTypeRegistry.Register(key, _dictOfSupportedModelInfo[key]);
+            DeviceTypeRegistry.RegisterModel(key, _dictOfSupportedModelInfo[key]);
         }
     }
         
@@ -73,7 +73,7 @@ internal class SprutSrSeriesCameraDevicePlugin : IPlugin
     {
         // Set before registration, so camera services created through the registered delegate log
         // through this manager.
-        Logger.CamerasLogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterCameraDeviceFormats(host);
     }
 

@@ -190,21 +190,21 @@ public class TantosPlugin : IPlugin
 									// host, so each type must fit the host's handler contract for
 									// that channel. A mismatch shows up only when a stream is
 									// opened, not at registration.
-									camera.ChannelStreamHandlers[ChannelStreamTypes.AlarmInput] = typeof(Tantos_TSiC211F_AlarmSubStream);
-		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.Volume] = typeof(InstreamAudioStream);
+									camera.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(Tantos_TSiC211F_AlarmSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.Volume] = typeof(InstreamAudioStream);
 		     								
 		     								camera.DigitalOutputs = new TantosDigitalOutputController(conParam);
 
-											camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(BrickcomMediaPlayerStream);
-											camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(BrickcomMediaPlayerStream);
-		     								camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(BrickcomMediaPlayerStream);
+											camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(BrickcomMediaPlayerStream);
+											camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(BrickcomMediaPlayerStream);
+		     								camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(BrickcomMediaPlayerStream);
 											// The sub-stream handlers depend on the array length
 											// only, not on the format, so every format registered
 											// below uses the same handler type for both streams.
 											if (subParams.Length == 2)
 											{
-												camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(BrickcomMediaPlayerStream);
-												camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(BrickcomMediaPlayerStream);
+												camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(BrickcomMediaPlayerStream);
+												camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(BrickcomMediaPlayerStream);
 		     									
 											}
 		                     		return camera;
@@ -218,14 +218,14 @@ public class TantosPlugin : IPlugin
 		                               		DeviceTypeGuid = new Guid(CxModelGuid),
 		                               		StreamFormat = VideoStreamFormats.Mpeg4,
 		                               		ConnectionType = NetworkConnectionTypes.HttpTransport,
-		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Volume | ChannelStreamTypes.AlarmInput}
+		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Volume | ChannelStreamTypes.AlarmInput}
 		                               	});
 		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                               	{
 		                               		DeviceTypeGuid = new Guid(CxModelGuid),
 		                               		StreamFormat = VideoStreamFormats.H264,
 		                               		ConnectionType = NetworkConnectionTypes.HttpTransport,
-		                               		Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Volume | ChannelStreamTypes.Alarm | ChannelStreamTypes.AlarmInput },
+		                               		Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Volume | ChannelStreamTypes.Alarm | ChannelStreamTypes.AlarmInput },
 
 		                               	});
 		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
@@ -233,7 +233,7 @@ public class TantosPlugin : IPlugin
 											DeviceTypeGuid = new Guid(CxModelGuid),
 											StreamFormat = VideoStreamFormats.MJpeg,
 											ConnectionType = NetworkConnectionTypes.HttpTransport,
-											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Volume | ChannelStreamTypes.AlarmInput}
+											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Volume | ChannelStreamTypes.AlarmInput}
 										});
 	}
 	
@@ -251,7 +251,7 @@ public class TantosPlugin : IPlugin
 		                    		// This model is found by a brand-specific finder rather than
 		                    		// ONVIF matching, because one device type covers many model
 		                    		// letters.
-		                    		var ddf = new CredentialedDiscoveryKit(new TantosDeviceFinder(), new NetworkCredential("admin", "admin"));
+		                    		var ddf = new SingleFinderDiscoveryKit(new TantosDeviceFinder(), new NetworkCredential("admin", "admin"));
 		                    		return ddf;
 		                    	};
 		c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.MotionDetection | DevType_Capabilities.SetDevTime | DevType_Capabilities.RelayController;
@@ -266,14 +266,14 @@ public class TantosPlugin : IPlugin
 									var camera = new CameraService(conParam, subParams);
 		                     		camera.DigitalOutputs = new CameraAlarmOutputController(conParam);
 
-		     								camera.ChannelStreamHandlers[ChannelStreamTypes.AlarmInput] = typeof(GARVOLIX_IPC43WDN_AlarmSubStream);
-		     								camera.ChannelStreamHandlers[ChannelStreamTypes.Volume] = typeof(VolumeSubStream);
+		     								camera.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(GARVOLIX_IPC43WDN_AlarmSubStream);
+		     								camera.StreamClasses[ChannelStreamTypes.Volume] = typeof(VolumeSubStream);
 		     								
 											
-											camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(J2000_Dwv120_AlarmSubStream);
+											camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(J2000_Dwv120_AlarmSubStream);
 
-											camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(SecondarySubStream2);
-		     								camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(SecondarySubStream2);
+											camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(SecondarySubStream2);
+		     								camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(SecondarySubStream2);
 		     								
 		     								// The sub channels get handlers only for exactly two
 		     								// entries in subParams. Any other count leaves
@@ -281,8 +281,8 @@ public class TantosPlugin : IPlugin
 		     								// registration below lists them.
 		     								if (subParams.Length == 2)
 		     								{
-		     									camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
-		     									camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(SecondarySubStream2);
+		     									camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
+		     									camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SecondarySubStream2);
 		     								}
 		                     		return camera;
 		                     	};
@@ -294,7 +294,7 @@ public class TantosPlugin : IPlugin
 		                               		ConnectionType = NetworkConnectionTypes.TcpTransport,
 		                               		Capabilities =
 		                               			{
-		                               				SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.AlarmInput | ChannelStreamTypes.Volume,
+		                               				SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AlarmInput | ChannelStreamTypes.Volume,
 		                               				SupportedExtraParameters = new DeviceParameters[2],
 		                               				SupportedDeviceParameters = new DeviceParameters[2]
 		                               			}
@@ -334,24 +334,24 @@ public class TantosPlugin : IPlugin
 		                                                                      conParam.ChannelNum);
 		                     		
 		     
-									camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(QBOR_E5_DetectionSubStream);
+									camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(QBOR_E5_DetectionSubStream);
 		     								// The Volume channel gets its own handler type
 		     								// regardless of stream format, so it is independent of
 		     								// the format checks that follow.
-		     								camera.ChannelStreamHandlers[ChannelStreamTypes.Volume] = typeof(BoundedResolutionProvider);
+		     								camera.StreamClasses[ChannelStreamTypes.Volume] = typeof(BoundedResolutionProvider);
 		     								
 		                     		// subParams[0] is read without a length check, so this factory
 		                     		// relies on the host always passing at least one sub-stream;
 		                     		// an empty array throws IndexOutOfRangeException here.
 		                     		if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 		                     		{
-		     									camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(BrickcomFirstStreamProvider);
-		     									camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(BrickcomFirstStreamProvider);
+		     									camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(BrickcomFirstStreamProvider);
+		     									camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(BrickcomFirstStreamProvider);
 		                     		}
 		                     		else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
 		                     		{
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(BrickcomFirstStreamVariant);
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(BrickcomFirstStreamVariant);
+		                     			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(BrickcomFirstStreamVariant);
+		                     			camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(BrickcomFirstStreamVariant);
 		                     		}
 		                     		// The second sub-stream gets handlers only when it is MJpeg.
 		                     		// An H264 or Mpeg4 second stream leaves AudioSub and VideoSub
@@ -359,8 +359,8 @@ public class TantosPlugin : IPlugin
 		                     		// being the only one that lists the sub types.
 		                     		if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.MJpeg)
 		                     		{
-		     									camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(BrickcomSecondStreamProvider);
-		     									camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(BrickcomSecondStreamProvider);
+		     									camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(BrickcomSecondStreamProvider);
+		     									camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(BrickcomSecondStreamProvider);
 		                     		}
 		                     		return camera;
 		                     	};
@@ -389,7 +389,7 @@ public class TantosPlugin : IPlugin
 		                               		DeviceTypeGuid = new Guid(PtzModelGuid),
 		                               		StreamFormat = VideoStreamFormats.MJpeg,
 		                               		ConnectionType = NetworkConnectionTypes.TcpTransport,												
-											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Volume}
+											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.AudioSub | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Volume}
 		                               	});
 	}
 	
@@ -407,15 +407,15 @@ public class TantosPlugin : IPlugin
 		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		                     	{
 		                     		var camera = new CameraService(conParam, subParams);
-									camera.ChannelStreamHandlers[ChannelStreamTypes.AlarmInput] = typeof(Tantos_TSiPle1F_DetectionSubStream);
-		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(Tantos_TSiPle1F_DetectionSubStream);
-		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(TantosPleMediaStream);
+									camera.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(Tantos_TSiPle1F_DetectionSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(Tantos_TSiPle1F_DetectionSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(TantosPleMediaStream);
 		                     		// Only AudioSub is added for a second stream; this model
 		                     		// registers no video stream types, matching the handler table
 		                     		// set here.
 		                     		if (subParams.Length == 2)
 		                     		{
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(TantosPleMediaStream);
+		                     			camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(TantosPleMediaStream);
 		                     		}
 		                     		return camera;
 		                     	};
@@ -466,8 +466,8 @@ public class TantosPlugin : IPlugin
 									// above, so both use CameraCredentials.PtzPort.
 									camera.PtzController = new CameraCredentials(conParam);
 									camera.DigitalOutputs = new AlarmOutputController(conParam);
-		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(J2000_Dwv120_AlarmSubStream);
-		                     		camera.ChannelStreamHandlers[ChannelStreamTypes.AlarmInput] = typeof(J2000_Dwv120_AlarmSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(J2000_Dwv120_AlarmSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(J2000_Dwv120_AlarmSubStream);
 
 		                     		// Only an H264 prime stream gets Audio and VideoPrime
 		                     		// handlers; H264 is also the only format registered for this
@@ -475,8 +475,8 @@ public class TantosPlugin : IPlugin
 		                     		// throws here.
 		                     		if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 		                     		{
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(SecondarySubStream2);
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(SecondarySubStream2);
+		                     			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(SecondarySubStream2);
+		                     			camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(SecondarySubStream2);
 		                     		}
 
 		                     		// Sub handlers are added only when exactly two sub-stream
@@ -484,8 +484,8 @@ public class TantosPlugin : IPlugin
 		                     		// sub channels are left without handlers.
 		                     		if (subParams.Length == 2)
 		                     		{
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
-		                     			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(SecondarySubStream2);
+		                     			camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
+		                     			camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SecondarySubStream2);
 		                     		}
 		                     		return camera;
 		                     	};
@@ -498,7 +498,7 @@ public class TantosPlugin : IPlugin
 		                                                     		ConnectionType = NetworkConnectionTypes.TcpTransport,
 																	Capabilities =
 																		{
-																			SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.AlarmInput,
+																			SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AlarmInput,
 																			SupportedExtraParameters = new DeviceParameters[2],
 																			SupportedDeviceParameters = new DeviceParameters[2]
 																		}
@@ -536,11 +536,11 @@ public class TantosPlugin : IPlugin
 
 			// All four media channels are assigned with no check on subParams, so the sub channels
 			// have handlers even when only one stream is configured.
-			camera.ChannelStreamHandlers[ChannelStreamTypes.Audio] = typeof(TantosRealTimeStream);
-			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoPrime] = typeof(TantosRealTimeStream);
-			camera.ChannelStreamHandlers[ChannelStreamTypes.AudioSub] = typeof(TantosRealTimeStream);
-			camera.ChannelStreamHandlers[ChannelStreamTypes.VideoSub] = typeof(TantosRealTimeStream);
-			camera.ChannelStreamHandlers[ChannelStreamTypes.Alarm] = typeof(TantosBeDeVnDnAlarmSubStream);
+			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(TantosRealTimeStream);
+			camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(TantosRealTimeStream);
+			camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(TantosRealTimeStream);
+			camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(TantosRealTimeStream);
+			camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(TantosBeDeVnDnAlarmSubStream);
 			return camera;
 		};
 		
@@ -549,12 +549,12 @@ public class TantosPlugin : IPlugin
 
 		// One capability set is registered for both H264 and H265 over UDP, so both formats get
 		// the same stream types.
-		MediaStreamRegistrar.RegisterMediaStreams(b, c.DeviceTypeGuid,
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, c.DeviceTypeGuid,
 			new[] { VideoStreamFormats.H264, VideoStreamFormats.H265 },
 			NetworkConnectionTypes.UdpTransport,
 			new MediaStream_Capabilities
 				{
-					SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.VideoSub | ChannelStreamTypes.Alarm
+					SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Alarm
 				});
 	}		
 	#endregion

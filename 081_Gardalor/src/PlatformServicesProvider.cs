@@ -130,6 +130,12 @@ public class PlatformServices
 		return Type.GetType("Mono.Runtime") == null && os.Platform == PlatformID.Win32NT && os.Version >= new System.Version(6, 2);
 	}
 
+	/// <summary>The computer's load and memory, as the gateway limits its work by them.</summary>
+	public SymeZo.SystemServicesProvider GetSystemServicesProvider()
+	{
+		return SymeZo.PlatformAdapterFactory.PlatformAdapter.GetSystemServicesProvider();
+	}
+
 	/// <summary>The computer's drive of that name ("C:\\", a mount point); null when there is none.</summary>
 	public System.IO.DriveInfo GetDrive(string driveName)
 	{

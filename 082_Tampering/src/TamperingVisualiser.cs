@@ -99,7 +99,7 @@ internal class TamperingVisualiser : PluginVisualiser
         if (visual == null)
             return;
 
-        if (rotationMode == Gardalor.Config.RotationModes.RotateOn180)
+        if (rotationMode == Gardalor.Config.RotationModes.Angle180)
         {
             // Rotates 180 degrees about the panel centre. Other modes leave any earlier transform
             // in place.

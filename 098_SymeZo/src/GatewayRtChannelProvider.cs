@@ -87,24 +87,24 @@ namespace SymeZo
             var connectionParameters = channelsConfigReader.ExtractProxyConnectionParameters(channelId);
             var rtChannel = new RealTimeCameraChannel(true, true)
             {
-                CameraService = new CameraServiceProvider(channelsConfigReader.ServerForChannelResolver, multiServerConfigReader, connectionParameters,
+                CameraService = new ProxyCameraServiceProvider(channelsConfigReader.ServerForChannelResolver, multiServerConfigReader, connectionParameters,
                      channelConfig.ExtractSubStreamParameters(), authInfo),
                 ChannelId = channelId,
                 Name = channelConfig.Name,
                 ChDef = channelConfig,
-                EventReceiver = new EventReceiver(channelId, false),
+                EventReceiver = new EventReceiver(channelId),
                 CommandProcessor = new CommandProcessor(authInfo, new ChannelsConfigReader(_commonConfigReader))
             };
 
             // Отключаем ненужные типы потоков.
-            rtChannel.DisableStreamType(ChannelStreamTypes.Thumb); 
-            rtChannel.DisableStreamType(ChannelStreamTypes.VideoMotion);
-            rtChannel.DisableStreamType(ChannelStreamTypes.MetaData);
+            rtChannel.DisableStreamType(ChannelStreamTypes.SubStreamC); 
+            rtChannel.DisableStreamType(ChannelStreamTypes.MdStream);
+            rtChannel.DisableStreamType(ChannelStreamTypes.Event);
 
             if (!channelConfig.IsSoundOn)
             {
-                rtChannel.DisableStreamType(ChannelStreamTypes.AudioSink);
-                rtChannel.DisableStreamType(ChannelStreamTypes.AudioSource);
+                rtChannel.DisableStreamType(ChannelStreamTypes.AudioDirect);
+                rtChannel.DisableStreamType(ChannelStreamTypes.SoundMainStream);
             }
 
             return rtChannel;

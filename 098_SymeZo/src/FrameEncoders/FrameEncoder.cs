@@ -13,6 +13,7 @@ using SymeZo.Decoders;
 using SymeZo.Utils;
 using BrirarelSDK;
 using Util.LogHelper;
+using CommonTools.DataQueue;
 
 namespace SymeZo.FrameEncoders
 {
@@ -130,7 +131,7 @@ namespace SymeZo.FrameEncoders
                 try
                 {
                     var origBitmap = decodedFrame.GetBytes();
-                    var bytesPerPixel = ImageConvert.PixelFormatInfo.GetBitsPerPixel(decodedFrame.PixelFormat) / 8;
+                    var bytesPerPixel = PixelFormatHelper.GetBitsPerPixel(decodedFrame.PixelFormat) / 8;
                     int targetWidth, targetHeight;
                     var originalWidth = decodedFrame.ResolutionX;
                     var originalHeight = decodedFrame.ResolutionY;
@@ -168,11 +169,11 @@ namespace SymeZo.FrameEncoders
                         }
 
                         WaitForIFrame = gatewayServerBuilder.LimitCpuUsage();
-                        var tmpResult = BitmapHelpers.ComputeBuffer(_scaledBitmap, targetWidth, targetHeight, ImageConvert.PixelFormatInfo.GetBitsPerPixel(decodedFrame.PixelFormat));
+                        var tmpResult = BitmapHelpers.ComputeBuffer(_scaledBitmap, targetWidth, targetHeight, PixelFormatHelper.GetBitsPerPixel(decodedFrame.PixelFormat));
                         _scaledBitmap = tmpResult.Buffer;
                         _scaledStride = tmpResult.Stride;
                         if (
-                            !ImageScaler.Resize(origBitmap, _scaledBitmap, 0, decodedFrame.ResolutionX, decodedFrame.ResolutionY, bytesPerPixel,
+                            !ImageScaler.ScaleImage(origBitmap, _scaledBitmap, 0, decodedFrame.ResolutionX, decodedFrame.ResolutionY, bytesPerPixel,
                                 decodedFrame.Stride, targetWidth, targetHeight, _scaledStride, IppScaleQuality.Fast))
                         {
                             usingOriginalBitmap = false;
@@ -259,7 +260,7 @@ namespace SymeZo.FrameEncoders
                     var compressedFrameData = new ReusableArray<byte>(new byte[length]);
                     Buffer.BlockCopy(_compressedBitmap, 0, compressedFrameData.Data, compressedFrameData.Offset, length);
 
-                    var compressedFrame = new RawMJPEGFrame() { UndecodedRefData = new ReusableArrayBytes(compressedFrameData), TimeStamp = decodedFrame.TimeStamp };
+                    var compressedFrame = new RawMJPEGFrame() { UndecodedRefData = new ByteArrayReference(compressedFrameData.Data), TimeStamp = decodedFrame.TimeStamp };
                     var resultFrame = new FrameRef(RawFrameWrapper.CreateFromRawFrame(compressedFrame), frameRef.SrcId);
                     return resultFrame;
                 }
@@ -414,7 +415,7 @@ namespace SymeZo.FrameEncoders
                 // after which the current delta frame is used.
                 while ((frame = GetFrameFromActiveQueue()) != null)
                 {
-                    if (frame.FrameWrapper.IsIFrame())
+                    if (frame.FrameWrapper.IsIFrame)
                         break;
                     if (WaitForIFrame && Helpers.IsTimeLimitExceeded(ref waitingStart, 2000))
                         break;
@@ -441,7 +442,7 @@ namespace SymeZo.FrameEncoders
             // MJPEG frames are all independent, so no waiting applies to them.
             if (!alwaysDecodeFirstFrame && !frameWrapper.IsMjpeg() && (OnlyIFrames || WaitForIFrame))
             {
-                return !frameWrapper.IsIFrame();
+                return !frameWrapper.IsIFrame;
             }
             return false;
         }
@@ -489,7 +490,7 @@ namespace SymeZo.FrameEncoders
                 }
                 // Delta frames are cached only when P-frames are allowed; otherwise only key
                 // frames can be decoded standalone.
-                if ((!OnlyIFrames && !WaitForIFrame) || frame.FrameWrapper.IsIFrame())
+                if ((!OnlyIFrames && !WaitForIFrame) || frame.FrameWrapper.IsIFrame)
                 {
                     using (var converted = ConvertFrame(frame))
                     {
