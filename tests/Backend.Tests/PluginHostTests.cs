@@ -124,5 +124,14 @@ namespace Backend.Tests
                 Assert.Contains("Orion Login: 127.0.0.1,1, bd: " + database, System.IO.File.ReadAllText(log));
             }
         }
+
+        // The Andromeda plug-in (059), loaded by PluginFactory, registers its scenario action: the server's plug-in host
+        // keeps its type under its GUID (no built part of the server runs scenario actions).
+        [Fact]
+        public void ExternalActionRegisteredByAPluginIsKeptByTheServersPluginHost()
+        {
+            var actions = PluginFactory.GetDeviceRegistry().ExternalActionTypes;
+            Assert.Equal("AndromedaExternalAction", actions[new Guid("CEF36C0F-7C52-4300-A922-C7590269D5B4")].Name);
+        }
     }
 }
