@@ -75,6 +75,12 @@ namespace Gardalor.GUI
         {
             global::GUISDK.Controls.McMessageBox.ShowInfo(owner, args.Length == 0 ? format : string.Format(format, args));
         }
+
+        /// <summary>The application's active window; null when none is active.</summary>
+        public static Window FindActiveWindow()
+        {
+            return Application.Current == null ? null : Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
+        }
     }
 
     /// <summary>Moves a native window (user32).</summary>
