@@ -39,12 +39,6 @@ namespace Gardalor.GUI
     /// <summary>The UI thread's calls and the program's message boxes.</summary>
     public static class GUIcommon
     {
-        /// <summary>The application's active window; null when none is active.</summary>
-        public static Window FindActiveWindow()
-        {
-            return Application.Current == null ? null : Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
-        }
-
         /// <summary>Runs the action on the UI thread, waiting for it (at once when called there or with no UI).</summary>
         public static void InvokeIfRequired(Action action)
         {
