@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 
 /// <summary>
@@ -68,6 +69,44 @@ public class PerformanceServerInfo
     public double BrirarelRam { get; set; }
 
     public int ThreadsCount { get; set; }
+
+    /// <summary>The monitoring server's view (ServerInfoWorker): the server answers its requests.</summary>
+    public bool IsAvailable { get; set; }
+
+    /// <summary>How often the monitoring server saw the server start again.</summary>
+    public int ReloadCount { get; set; }
+
+    /// <summary>The server machine's processor load and used memory (MB), as its monitoring agent last sent them.</summary>
+    public int CurrentCPU { get; set; }
+
+    public int CurrentRAM { get; set; }
+
+    /// <summary>The mean of the agent's last processor loads.</summary>
+    public int AvgCPU { get; set; }
+
+    /// <summary>The load of the busiest network adapter, in percent.</summary>
+    public int NetworkLoad { get; set; }
+
+    public List<NtwAdapterInfo> NtwAdaptersList { get; set; }
+
+    /// <summary>Over the thresholds of the server's monitoring settings.</summary>
+    public bool IsCPUAlarm { get; set; }
+
+    public bool IsRAMAlarm { get; set; }
+
+    public bool IsNtwAlarm { get; set; }
+}
+
+/// <summary>A network adapter of a monitored server: its load in percent and whether it is over the threshold.</summary>
+[Serializable]
+[GardalorSerializable]
+public class NtwAdapterInfo
+{
+    public string Name { get; set; }
+
+    public double Load { get; set; }
+
+    public bool IsAlarm { get; set; }
 }
 
 /// <summary>Turns a sample of the server process into the information given to clients.</summary>

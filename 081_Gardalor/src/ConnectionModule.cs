@@ -3,7 +3,7 @@ using Gardalor.ClientServer.WebSockets;
 
 /// <summary>
 /// The server's client connections: the server's channels as the processors read them (and which server holds a channel); the authorizator of its users over the configuration and the validator of their requests' rights (RequestAccessValidator); the raw (HTTP) request manager and the raw request processors it serves (the Client API's REST resources by their resolvers);
-/// the binary requests' processors (the server's status, its drives for the archive, the check of a drive's folder for an archive and the server's settings); the clients connected (ClientConnectionsService); the web-socket command processors' registry, their factory and the messages to clients (a keep-alive; the cameras' stream statistics, StreamsStatisticsService; the remote clients' connections another
+/// the binary requests' processors (the server's status, its drives for the archive, the check of a drive's folder for an archive and the server's settings); the clients connected (ClientConnectionsService); the monitoring pushes it passes on as the monitoring's proxy (SaveMonitoringInfo, SaveMonitoringServers); the web-socket command processors' registry, their factory and the messages to clients (a keep-alive; the cameras' stream statistics, StreamsStatisticsService; the remote clients' connections another
 /// server counts here, ClientConnectionManager).
 /// </summary>
 public class ConnectionModule : RegistrationModule
@@ -76,5 +76,8 @@ public class ConnectionModule : RegistrationModule
 		// The sound codec a channel's device takes for playback (asked of the device's plug-in when it is dynamic).
 		registry.Register<GetOutputSoundCodecRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ClientSession.ClientSessionKeepAliveRequestProcessor>();
+		// The monitoring pushes this server passes on to the monitoring server when it is the monitoring's proxy.
+		registry.Register<SaveMonitoringInfoProcessor>();
+		registry.Register<SaveMonitoringServersProcessor>();
 	}
 }

@@ -11,6 +11,12 @@ public class ForwardHeaders
 {
 	private readonly Dictionary<string, string> _headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
+	/// <summary>The headers by name, to add to.</summary>
+	public IDictionary<string, string> GetHeaders()
+	{
+		return _headers;
+	}
+
 	public void Set(string name, string value)
 	{
 		_headers[name] = value;

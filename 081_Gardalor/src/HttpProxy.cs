@@ -31,22 +31,22 @@ public class HttpProxy
       string localUrl = Gardalor.Util.UrlHelper.CombineUrl(urls.LocalUrl, rawUrl);
       string externalUrl = Gardalor.Util.UrlHelper.CombineUrl(urls.ExternalUrl, rawUrl);
       Gardalor.ClientServer.ServerUrls targetUrls = new Gardalor.ClientServer.ServerUrls(localUrl, externalUrl);
-      Gardalor.Action_.HttpRequestMethod method;
+      HttpRequestMethod method;
       // If the method name does not parse, method keeps its default value; the switch then routes
       // it like that value, or to the not-found exception when that value has no case.
       Enum.TryParse(request.GetHttpMethod(), true, out method);
       switch (method)
       {
-        case Gardalor.Action_.HttpRequestMethod.Get:
+        case HttpRequestMethod.Get:
           await SendGetAsync(targetUrls);
           break;
-        case Gardalor.Action_.HttpRequestMethod.Post:
+        case HttpRequestMethod.Post:
           await SendPostAsync(targetUrls);
           break;
-        case Gardalor.Action_.HttpRequestMethod.Put:
+        case HttpRequestMethod.Put:
           await SendPutAsync(targetUrls);
           break;
-        case Gardalor.Action_.HttpRequestMethod.Delete:
+        case HttpRequestMethod.Delete:
           await SendDeleteAsync(targetUrls);
           break;
         default:

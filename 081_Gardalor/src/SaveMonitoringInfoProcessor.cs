@@ -4,7 +4,7 @@ using Gardalor.Config;
 
 [RawRequestProcessorRegInfo(RequestProcessorType = typeof(SaveMonitoringInfoProcessor)
     , RequestName = "SaveMonitoringInfo", NeedAuth = false)]
-class SaveMonitoringInfoProcessor : BaseArchiveServerRawRequestProcessor
+class SaveMonitoringInfoProcessor : ProxyRequestProcessor
 {
     public SaveMonitoringInfoProcessor(ICommonConfigReader commonConfigReader)
         : base(commonConfigReader)

@@ -4,7 +4,7 @@ using Gardalor.Config;
 
 [RawRequestProcessorRegInfo(RequestProcessorType = typeof(SaveMonitoringServersProcessor)
     , RequestName = "SaveMonitoringServers", NeedAuth = false)]
-class SaveMonitoringServersProcessor : BaseArchiveServerRawRequestProcessor
+class SaveMonitoringServersProcessor : ProxyRequestProcessor
 {
     public SaveMonitoringServersProcessor(ICommonConfigReader commonConfigReader) 
         : base(commonConfigReader)

@@ -41,8 +41,7 @@ namespace Gardalor.MonitoringServer
                 // The module is built and started before the optional settings are read, so the
                 // other blocks cannot stop it from starting.
                 _builder = new MonitoringServerBuilder(logger, port);
-                ModuleLoader.Load<MonitoringServerModule>(_builder, new ModuleStartArgs(Environment.GetCommandLineArgs(), true)).Start();
-                ModuleRegistry.Initialize();
+                (_run = CameraServiceFactory.RunService<MonitoringServerModule>(_builder, new CommandLineOptions(Environment.GetCommandLineArgs(), true))).Start();
 
                 // (необязательно) отключено по умолчанию
                 if (settings.isDecoding != null)

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net.Security;
 using System.Xml.Serialization;
 using System.Security.Cryptography;
+using Gardalor.Config;
 
 namespace Gardalor.MonitoringServer
 {
@@ -76,7 +77,7 @@ namespace Gardalor.MonitoringServer
         {
             try
             {
-                string channelConfigFilePath = Path.Combine(AppDomainData.GetServerPath(), SettingsFileName);
+                string channelConfigFilePath = Path.Combine(Paths.GetExecutableDir(), SettingsFileName);
 
                 using (var memoryStream = new MemoryStream())
                 {
@@ -378,8 +379,20 @@ namespace Gardalor.MonitoringServer
         }
         #endregion
 
+        /// <summary>Stops the watching: the servers' workers, the channels' testers and checkers, and the monitoring's run (its network server).</summary>
         public static void Release()
-        {      
+        {
+            foreach (var worker in ServerInfoWorkers.Values)
+                worker.Stop();
+            foreach (var worker in HeartbeatWorkers)
+                worker.Stop();
+            foreach (var worker in CheckChannelWorkers.Values)
+                worker.Stop();
+            lock (ChannelInfoTesterLockObject)
+                foreach (var tester in channelInfoTesters.Values)
+                    tester.TestStop();
+            if (_run != null)
+                _run.Stop();
         }
 
         public static void Log(string str)
@@ -391,7 +404,7 @@ namespace Gardalor.MonitoringServer
             AuthInfo authInfo = AuthInfo.CreateFromStrings(settings.ServerLogin, settings.ServerPass);
             // 60000 is passed as the third ConfigProvider argument. It is not explained here.
             var cp = new Gardalor.ConfigProviding.ConfigProvider(settings.ServerUrl, authInfo, 60000);
-            var serverInfo = (ServerInfo)new ServerInfoRequest(settings.ServerUrl).Process();
+            var serverInfo = (ServerInfo)ServerExecutor.Execute(new ServerInfoRequest(settings.ServerUrl));
             Config.CommonConfig cmnCnf = cp.GetSingleUserConfig();
             var serverId = serverInfo.ServerId;
             // GetServer may return null when the config has no server with this id. In that case

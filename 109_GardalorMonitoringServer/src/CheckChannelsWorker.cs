@@ -175,7 +175,7 @@ namespace Gardalor.MonitoringServer
 
                 this.LogInfo("Запущен поток получения информации о камерах.");
 
-                SecServer server = _config.Servers.FirstOrDefault(srv => srv.Ip.GetServerUrl(srv.Port) == _serverSettings.ServerUrl);
+                SecServer server = _config.Servers.FirstOrDefault(srv => srv.GetServerUrl() == _serverSettings.ServerUrl);
 
                 // Only enabled channels bound to this worker's server are polled; if no configured
                 // server matches the settings URL the list is empty and the loop just idles. The
@@ -481,7 +481,7 @@ namespace Gardalor.MonitoringServer
         {
             // Throws if no server is bound to the channel or the returned server is null.
             SecServer cameraServer = config.GetServerByChannel(curTestingChannel.Id);
-            string curServerUrl = cameraServer.Ip.GetServerUrl(cameraServer.Port);
+            string curServerUrl = cameraServer.GetServerUrl();
 
             var retVal = new ChannelInfo(curTestingChannel, cameraServer.Id, curServerUrl)
             {

@@ -114,39 +114,40 @@ namespace Gardalor.MonitoringServer
                 if (channelConf.IsProxyEnabled)
                 {
                     //Создаем объект отправки команд
-                    channel.CommandProcessor = new ProxyCommandProcessor(AuthInfo.CreateFromStrings(login, password));
+                    channel.CommandProcessor = new ServerCommandProcessor(channel);
 
                     //Создаем объект обеспечения различных типов доступа к видеопотоку
-                    channel.CameraService = new ProxyCameraService(channelConf.ExtractConnectionParameters(),
-                                                                   channelConf.ExtractSubStreamParameters());
+                    channel.CameraService = new ProxyCameraServiceProvider(new Gardalor.Config.ConfigProviding.ServerForChannelResolver(new CommonConfigHolder(cmnConf)), new MultiServerConfigReader(new CommonConfigHolder(cmnConf)),
+                                                                   channelConf.ExtractConnectionParameters(),
+                                                                   channelConf.ExtractSubStreamParameters(), AuthInfo.CreateFromStrings(login, password));
                 }
                 else //Иначе канал работает напрямую
                 {
                     //Создаем объект отправки команд
-                    channel.CommandProcessor = new DirectCommandProcessor(AuthInfo.CreateFromStrings(login, password));
+                    channel.CommandProcessor = new ServerCommandProcessor(channel);
 
                     //Создаем объект обеспечения различных типов доступа к видеопотоку
-                    channel.CameraService = TypesManager.GetConfigurator().ConstructCameraService(channelConf);
+                    channel.CameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(channelConf);
                 }
 
                 channel.ChannelId = channelId;
                 channel.Name = channelConf.Name;
                 // The detector video and talk-back streams do not start on their own. The checks
                 // below can also switch them off completely when configuration forbids them.
-                channel.DisableAutoStart(ChannelStreamTypes.ReceiveMdVideo);
-                channel.DisableAutoStart(ChannelStreamTypes.TransmitSound);
+                channel.DisableAutoStart(ChannelStreamTypes.MdStream);
+                channel.DisableAutoStart(ChannelStreamTypes.Audio);
 
                 //Если звук на камере запрещен, то должен быть запрещен задматыватель звука
                 if (!channelConf.IsSoundOn)
-                    channel.DisableStreamType(ChannelStreamTypes.RecieveSound);
+                    channel.DisableStreamType(ChannelStreamTypes.SoundMainStream);
 
                 //Если говорилка запрещена в конфигурации - никакая программа их заварить не может
                 if (!channelConf.IsTransmitSoundOn)
-                    channel.DisableStreamType(ChannelStreamTypes.TransmitSound);
+                    channel.DisableStreamType(ChannelStreamTypes.Audio);
 
                 //Если детектор запрещен в конфигурации - никакая программа их заварить не может
                 if (!channelConf.IsCamMDEnabled)
-                    channel.DisableStreamType(ChannelStreamTypes.ReceiveMdVideo);
+                    channel.DisableStreamType(ChannelStreamTypes.MdStream);
 
                 return channel;
             }

@@ -10,6 +10,7 @@ namespace Gardalor.MonitoringServer
     using CommonTools.DataQueue;
 
     using Localization;
+    using Strings = global::Localization.Strings;
 
     /// <summary>
     /// Процессор для применения общей конфигурации
@@ -22,7 +23,7 @@ namespace Gardalor.MonitoringServer
 
         static ApplyMonitoringCommonConfigRequestProcessor()
         {
-            ApplyLogger = McLoggerFactory.CreateLogger("ApplyConfigs");
+            ApplyLogger = LoggerFactory.CreateLogger("ApplyConfigs");
         }
 
         /// <inheritdoc />
@@ -82,7 +83,7 @@ namespace Gardalor.MonitoringServer
         {
             MonitoringCommonConfig config = new MonitoringCommonConfig();
 
-            using (MemoryStream ms = new MemoryStream(File.ReadAllBytes(Path.Combine(ConfigurationPaths.CreateAppDataPath(), "MonitoringSettings.xml"))))
+            using (MemoryStream ms = new MemoryStream(File.ReadAllBytes(Path.Combine(Paths.GetExecutableDir(), AgentMain.SettingsFileName))))
             {
                 XmlSerializer serializer = new XmlSerializer(config.GetType());
                 config = (MonitoringCommonConfig)serializer.Deserialize(ms);

@@ -33,6 +33,10 @@ namespace Gardalor.MonitoringServer
 
         internal static ClientBehaviour ClientBehaviour { get; private set; }
 
+        internal static ClientServerService ClientServerService { get; } = new ClientServerService();
+
+        private NetServer _netServer;
+
         public MonitoringServerBuilder(IMcLogger logger, int port)
         {
             _port = port;
@@ -50,12 +54,12 @@ namespace Gardalor.MonitoringServer
 
             FrameDecodingService = serviceLocator.Resolve<FrameDecodingService>();
             MonitoringBehaviour = serviceLocator.Resolve<IMonitoringBehaviour>();
-            ArchiveFramesReceiverFabric = serviceLocator.Resolve<IArchiveFramesReceiverFabric>();
+            ArchiveFramesReceiverFabric = serviceLocator.TryResolve<IArchiveFramesReceiverFabric>();
             ClientBehaviour = serviceLocator.Resolve<ClientBehaviour>();
 
 
             var agentProcess = new AgentProcess(frameDecodingService);
-            var netServer = new NetServer(_port, "NetworkServer", new Authenticator(new AuthInfo[0]));
+            var netServer = _netServer = new NetServer(_port, "NetworkServer", new Authenticator(new AuthInfo[0]));
             netServer.Behaviour = agentProcess;
             netServer.Services = serviceLocator;
             netServer.Init(MonitoringServerApp.GetCurrentDownloadPath());
@@ -74,6 +78,7 @@ namespace Gardalor.MonitoringServer
         /// <summary>Освобождение ресурсов всех запущенных логических устройств, систем и других объектов.</summary>
         public void Release()
         {
+            _netServer?.Stop();
         }
 
         private static SecServer MyServerForChannelResolver(Guid channelId)

@@ -74,7 +74,7 @@ namespace Gardalor.MonitoringServer
         /// </summary>
         Guid _chId = Guid.Empty;
 
-        readonly IFrameDecodingService _frameDecodingService;
+        readonly FrameDecodingService _frameDecodingService;
 
         /// <summary>
         /// Объект для блокировок проверочных атрибутов класса.
@@ -89,7 +89,7 @@ namespace Gardalor.MonitoringServer
         /// </summary>
         public bool HasSoundErrors = true;
 
-        public static IMcLogger RtTesterLogger = McLoggerFactory.CreateLogger("RtTesterInfo");
+        public static IMcLogger RtTesterLogger = LoggerFactory.CreateLogger("RtTesterInfo");
 
         /// <summary>
         /// Создает экземпляр класса RtTester.
@@ -100,7 +100,7 @@ namespace Gardalor.MonitoringServer
         /// <param name="password">Пароль для подключения к серверу.</param>
         /// <param name="needUpdateFrameSize">Нужно ли обновлять размер кадра.</param>
         public RtTester(CommonConfig config, Guid chId, string login, string password,
-            bool needUpdateFrameSize, IMonitoringBehaviour behaviour, IFrameDecodingService frameDecodingService)
+            bool needUpdateFrameSize, IMonitoringBehaviour behaviour, FrameDecodingService frameDecodingService)
         {
             if (behaviour == null)
                 throw new ArgumentNullException("behaviour");
@@ -112,7 +112,7 @@ namespace Gardalor.MonitoringServer
             _cmnConf = config;
             _secCh = _cmnConf.ChannelsConfig.GetChannel(chId);
             SecServer srv = config.GetServerByChannel(chId);
-            _serverUrl = NetworkUtils.CreateServerUrl(srv.Ip, srv.Port);
+            _serverUrl = srv.GetServerUrl();
             _login = login;
             _password = password;
             _behaviour = behaviour;
@@ -138,7 +138,7 @@ namespace Gardalor.MonitoringServer
                 try
                 {
                     int iFrame = 0;
-                    channel.AttachFrameQueue(ChannelStreamTypes.Основной, _subscrId, frames_rtvideo);//Подписались на видео
+                    channel.AttachFrameQueue(ChannelStreamTypes.SubStreamA, _subscrId, frames_rtvideo);//Подписались на видео
                     bool waitMoreFrame = false;
 
                     for (; iFrame < RtFramesCnt; iFrame++)
@@ -155,14 +155,14 @@ namespace Gardalor.MonitoringServer
                             //Получаем ширину и высоту кадра.
                             if (_behaviour.MustCheckFrameResolution && frame != null && frame.FrameWrapper.IsVideoFrame() && frame.IsCompleteFrameRef() && this._needUpdateResolution)
                             {
-                                using (var decoder = _frameDecodingService.GetDecoder(false))
+                                using (var decoder = _frameDecodingService.CreateSoundDecoder(false))
                                 {
-                                    using (RawFrame rawFrame = decoder.DecodeVideoFrame(frame, true))
+                                    using (var rawFrame = decoder.DecodeVideoFrame(frame, true))
                                     {
                                         if (rawFrame != null)
                                         {
-                                            FrameWidth = rawFrame.Width;
-                                            FrameHeight = rawFrame.Height;
+                                            FrameWidth = rawFrame.GetWidth();
+                                            FrameHeight = rawFrame.GetHeight();
                                         }
                                     }
                                 }
@@ -180,10 +180,10 @@ namespace Gardalor.MonitoringServer
                     {
                         if (_secCh.IsSoundOn)
                         {
-                            channel.AttachFrameQueue(ChannelStreamTypes.Звуковой, _subscrId, frames_sound);
+                            channel.AttachFrameQueue(ChannelStreamTypes.SoundMainStream, _subscrId, frames_sound);
                             FrameRef sndframe = frames_sound.Dequeue(30000);
                             HasSoundErrors = (sndframe == null);
-                            channel.DetachFrameQueue(ChannelStreamTypes.Звуковой, _subscrId);
+                            channel.DetachFrameQueue(ChannelStreamTypes.SoundMainStream, _subscrId);
                         }
                         else
                             HasSoundErrors = false;
@@ -196,7 +196,7 @@ namespace Gardalor.MonitoringServer
                 }
                 finally
                 {
-                    channel.DetachFrameQueue(ChannelStreamTypes.Основной, _subscrId);
+                    channel.DetachFrameQueue(ChannelStreamTypes.SubStreamA, _subscrId);
                     channel.FullStopReceivingFrames();
                     frames_rtvideo.Dispose();
                     frames_sound.Dispose();
@@ -267,24 +267,24 @@ namespace Gardalor.MonitoringServer
                 SecChannel c = _cmnConf.ChannelsConfig.GetChannel(channelId);
 
                 RealTimeCameraChannel channel = new RealTimeCameraChannel(true);
-                Gardalor.Legacy.SingleCommandProcessor cmdProcessor = new Gardalor.Legacy.SingleCommandProcessor(AuthInfo.CreateFromStrings(_login, _password));
-                channel.CameraService = new Gardalor.Legacy.CameraServiceProvider(c.ExtractConnectionParameters(),
+                ServerCommandProcessor cmdProcessor = new ServerCommandProcessor(channel);
+                channel.CameraService = new ProxyCameraServiceProvider(new Gardalor.Config.ConfigProviding.ServerForChannelResolver(new CommonConfigHolder(_cmnConf)), new MultiServerConfigReader(new CommonConfigHolder(_cmnConf)), c.ExtractConnectionParameters(),
                     c.ExtractSubStreamParameters(),
                     AuthInfo.CreateFromStrings(_login, _password));
                 channel.CommandProcessor = cmdProcessor;
                 channel.ChannelId = channelId;
                 channel.Name = c.Name;
-                channel.DisableAutoStart(ChannelStreamTypes.Детекция_движения);
-                channel.DisableAutoStart(ChannelStreamTypes.Речевой);
+                channel.DisableAutoStart(ChannelStreamTypes.MdStream);
+                channel.DisableAutoStart(ChannelStreamTypes.Audio);
 
                 if (!c.IsSoundOn)
-                    channel.DisableStreamType(ChannelStreamTypes.Звуковой);
+                    channel.DisableStreamType(ChannelStreamTypes.SoundMainStream);
 
                 if (!c.IsTransmitSoundOn)
-                    channel.DisableStreamType(ChannelStreamTypes.Речевой);
+                    channel.DisableStreamType(ChannelStreamTypes.Audio);
 
                 if (!c.IsCamMDEnabled)
-                    channel.DisableStreamType(ChannelStreamTypes.Детекция_движения);
+                    channel.DisableStreamType(ChannelStreamTypes.MdStream);
 
                 return channel;
             }

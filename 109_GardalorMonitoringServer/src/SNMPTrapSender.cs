@@ -4,6 +4,7 @@ namespace Gardalor.MonitoringServer
     using Lextm.SharpSnmpLib.Messaging;
     using Lextm.SharpSnmpLib.Objects;
     using Lextm.SharpSnmpLib.Pipeline;
+    using MonitoringCommon.Snmp;
 
     using System;
     using System.Collections.Generic;

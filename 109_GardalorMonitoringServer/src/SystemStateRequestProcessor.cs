@@ -52,7 +52,7 @@ namespace Gardalor.MonitoringServer
                     data.serverStates[ServerUrl].DvrsInformation = new System.Collections.Generic.Dictionary<string, DvrInfo>();
 
                     var server = data.serverStates[ServerUrl].ServerInformation;
-                    if (server != null && server.ServerState == ServerStates.Running)
+                    if (server != null && server.ServerState == ServerStates.Started)
                     {
                         foreach (var chState in AgentMain.ChannelStates.Keys)
                         {

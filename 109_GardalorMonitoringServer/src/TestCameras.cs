@@ -15,7 +15,7 @@ namespace Gardalor.MonitoringServer
     /// </summary>
     internal static class TestCameras
     {
-        public static ChannelInfo CheckCamera(ArchiveTestingTimeResolver archiveTestingTimeResolver, SecChannel secCh, CommonConfig config, MonitoringServerSettings serverSettings, bool isDecoding, bool NeedUpdateFrameSize, IMonitoringBehaviour behaviour, IFrameDecodingService frameDecodingService)
+        public static ChannelInfo CheckCamera(ArchiveTestingTimeResolver archiveTestingTimeResolver, SecChannel secCh, CommonConfig config, MonitoringServerSettings serverSettings, bool isDecoding, bool NeedUpdateFrameSize, IMonitoringBehaviour behaviour, FrameDecodingService frameDecodingService)
         {
             if (behaviour == null)
             {
@@ -66,7 +66,7 @@ namespace Gardalor.MonitoringServer
             }
 
             var server = config.GetServerByChannel(secCh.Id);
-            var chInfo = new ChannelInfo(secCh, server.Id, AddressHelper.MakeAddress(server.Ip, server.Port));
+            var chInfo = new ChannelInfo(secCh, server.Id, server.GetServerUrl());
 
             var rtTester = new RtTester(
                                     config,
@@ -92,7 +92,7 @@ namespace Gardalor.MonitoringServer
             }
             else
             {
-                chInfo.FuncStatesByMon[ChFuncTypes.ArchiveVideo] = ChFuncStates.Disabled;
+                chInfo.FuncStatesByMon[ChFuncTypes.ArchiveVideo] = ChFuncStates.Off;
             }
 
             if (rtTester.ReceiveFrameThread != null)
@@ -112,15 +112,15 @@ namespace Gardalor.MonitoringServer
             {
                 bool hasVideoErrors = rtTester.HasVideoErrors;
 
-                chInfo.FuncStatesByMon[ChFuncTypes.Video] = hasVideoErrors ? ChFuncStates.Error : ChFuncStates.Ok;
+                chInfo.FuncStatesByMon[ChFuncTypes.RTMainVideo] = hasVideoErrors ? ChFuncStates.Error : ChFuncStates.Ok;
 
                 if (secCh.IsSoundOn)
                 {
-                    chInfo.FuncStatesByMon[ChFuncTypes.Sound] = rtTester.HasSoundErrors ? ChFuncStates.Error : ChFuncStates.Ok;
+                    chInfo.FuncStatesByMon[ChFuncTypes.RTSound] = rtTester.HasSoundErrors ? ChFuncStates.Error : ChFuncStates.Ok;
                 }
                 else
                 {
-                    chInfo.FuncStatesByMon[ChFuncTypes.Sound] = ChFuncStates.Disabled;
+                    chInfo.FuncStatesByMon[ChFuncTypes.RTSound] = ChFuncStates.Off;
                 }
 
                 // A video error also sets error statuses for the other functions through
@@ -150,7 +150,7 @@ namespace Gardalor.MonitoringServer
             int lastEqual = 0;
             byte[] lastFrameBuf = null;
 
-            using (var decoder = MonitoringServerBuilder.FrameDecodingService.CreateDecoder(false))
+            using (var decoder = MonitoringServerBuilder.FrameDecodingService.CreateSoundDecoder(false))
             {
                 foreach (var frRef in listOfFrames)
                 {
@@ -179,16 +179,16 @@ namespace Gardalor.MonitoringServer
                             continue;
                         }
 
-                        var buf = frame.GetBuffer();
+                        var buf = frame.GetDecodedData();
 
                         if (lastFrameBuf != null)
                         {
                             if (IsBufTheSame(
                                         lastFrameBuf,
                                         buf,
-                                        ((IVideoFrameInfo)frame).GetWidth(),
-                                        ((IVideoFrameInfo)frame).GetHeight(),
-                                        ((IVideoFrameInfo)frame).GetStride()))
+                                        frame.GetWidth(),
+                                        frame.GetHeight(),
+                                        frame.GetStride()))
                             {
                                 ++lastEqual;
                             }

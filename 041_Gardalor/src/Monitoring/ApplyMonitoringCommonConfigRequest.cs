@@ -8,6 +8,7 @@ namespace Gardalor.Monitoring
     /// Запрос применения общей конфигурации сервера к монитору.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class ApplyMonitoringCommonConfigRequest : CommandRequest
     {
         private MonitoringCommonConfig commonConfig;

@@ -9,6 +9,7 @@ using Gardalor.IpDevices;
 namespace Gardalor.Monitoring
 {
     [Serializable]
+    [GardalorSerializable]
     public class ChannelInfo
     {
         #region Внутренние поля

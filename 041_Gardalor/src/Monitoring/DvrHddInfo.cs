@@ -6,6 +6,7 @@ namespace Gardalor.Monitoring
     /// Информация о диске регистратора.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class DvrHddInfo
     {
         /// <summary>

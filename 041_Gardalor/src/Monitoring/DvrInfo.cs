@@ -8,6 +8,7 @@ namespace Gardalor.Monitoring
     /// Информация о регистраторах на сервере.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class DvrInfo
     {
         /// <summary>

@@ -8,6 +8,7 @@ namespace Gardalor.Monitoring
     /// Настройки монитора.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class MonitoringCommonConfig
     {
         #region Внутренние поля

@@ -7,6 +7,7 @@ namespace Gardalor.Monitoring
     /// Настройки сервера мониторинга.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class MonitoringServerSettings
     {
         private bool isAlarmCpu;

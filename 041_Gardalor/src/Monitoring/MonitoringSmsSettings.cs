@@ -7,6 +7,7 @@ namespace Gardalor.Monitoring
     /// Настройки отправки СМС сообщений.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class MonitoringSmsSettings
     {
         /// <summary>

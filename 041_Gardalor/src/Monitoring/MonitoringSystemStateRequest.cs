@@ -7,6 +7,7 @@ namespace Gardalor.Monitoring
     /// Запрос состояния системы видеонаблюдения монитору.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class MonitoringSystemStateRequest : SingleObjectRequest
     {
         /// <summary>

@@ -11,6 +11,7 @@ namespace Gardalor.Monitoring
     /// Состояние видеосервера.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class VideoServerState
     {
         #region Внутренние поля и их проводники

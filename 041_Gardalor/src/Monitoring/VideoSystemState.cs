@@ -11,6 +11,7 @@ namespace Gardalor.Monitoring
     /// Состояние системы видеонаблюдения.
     /// </summary>
     [Serializable]
+    [GardalorSerializable]
     public class VideoSystemState
     {
         /// <summary>

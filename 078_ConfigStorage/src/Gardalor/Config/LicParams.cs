@@ -47,6 +47,42 @@ namespace Gardalor.Config
 
 		public int MaxReservedChannels { get; set; }
 
+		/// <summary>The channel counts of the analysts and functions a server reports it is licensed for (none unless set).</summary>
+		public int MaxSoundChannels { get; set; }
+
+		public int MaxPTZChannels { get; set; }
+
+		public int MaxFaceDetectorChannels { get; set; }
+
+		public int MaxInteractiveSearchChannels { get; set; }
+
+		public int MaxFaceRecognChannels { get; set; }
+
+		public int MaxPlateRecognChannels { get; set; }
+
+		public int MaxPeopleCntChannels { get; set; }
+
+		public int MaxTrackingChannels { get; set; }
+
+		public int MaxCrowdCountingChannels { get; set; }
+
+		public int MaxHeatMapChannels { get; set; }
+
+		public int MaxQueueCounterChannels { get; set; }
+
+		public int MaxAbandonedObjectChannels { get; set; }
+
+		public int MaxFireAndSmokeChannels { get; set; }
+
+		public int MaxPersonalControlChannels { get; set; }
+
+		public int MaxLoudSoundChannels { get; set; }
+
+		public int MaxFishEyeChannels { get; set; }
+
+		public int MaxLannoNiaChannels { get; set; }
+
+
 		/// <summary>
 		/// The number of the edition the key grants (ProductEditions); 0 when it names none.
 		/// </summary>

@@ -35,6 +35,20 @@ namespace Gardalor.Util
 			return new Uri(url.Contains("://") ? url : "http://" + url);
 		}
 
+		/// <summary>
+		/// The address with the parts after it, one '/' between each ("http://host:8889/" and "api" give
+		/// "http://host:8889/api"); no address (a server's missing outer one) stays none.
+		/// </summary>
+		public static string CombineUrl(string url, params string[] parts)
+		{
+			if (url == null)
+				return null;
+			var combined = url.TrimEnd('/');
+			foreach (var part in parts)
+				combined += "/" + part.Trim('/');
+			return combined;
+		}
+
 		private static bool HasExplicitPort(string url, Uri uri)
 		{
 			return url.Contains(":" + uri.Port);

@@ -137,6 +137,12 @@ namespace Gardalor.ClientServer
             return new ProcessorHttpContext(_context);
         }
 
+        /// <summary>The request and its answer, as a proxy passes them on.</summary>
+        protected ProcessorHttpContext Context
+        {
+            get { return GetContext(); }
+        }
+
         public virtual void ProcessRequest()
         {
             Process();
@@ -186,7 +192,7 @@ namespace Gardalor.ClientServer
     /// <summary>
     /// The request a raw processor answers, as the processors read it.
     /// </summary>
-    public class ProcessorHttpRequest
+    public class ProcessorHttpRequest : IncomingRequest
     {
         private readonly HttpListenerRequest _request;
 
@@ -220,6 +226,11 @@ namespace Gardalor.ClientServer
             return _request.RawUrl;
         }
 
+        public string GetContentType()
+        {
+            return _request.ContentType;
+        }
+
         public Stream GetInputStream()
         {
             return _request.InputStream;
@@ -234,7 +245,7 @@ namespace Gardalor.ClientServer
     /// <summary>
     /// The answer a raw processor writes.
     /// </summary>
-    public class ProcessorHttpResponse
+    public class ProcessorHttpResponse : IResponseSink
     {
         private readonly HttpListenerResponse _response;
 
@@ -269,6 +280,11 @@ namespace Gardalor.ClientServer
         }
 
         public void SetContentLength64(long length)
+        {
+            _response.ContentLength64 = length;
+        }
+
+        public void SetContentLength(long length)
         {
             _response.ContentLength64 = length;
         }
@@ -320,7 +336,7 @@ namespace Gardalor.ClientServer
     /// <summary>
     /// A raw request with its answer.
     /// </summary>
-    public class ProcessorHttpContext
+    public class ProcessorHttpContext : IProxyContext
     {
         private readonly HttpListenerContext _context;
 
@@ -337,6 +353,16 @@ namespace Gardalor.ClientServer
         public ProcessorHttpResponse GetResponse()
         {
             return new ProcessorHttpResponse(_context.Response);
+        }
+
+        IncomingRequest IProxyContext.GetRequest()
+        {
+            return GetRequest();
+        }
+
+        IResponseSink IProxyContext.GetResponse()
+        {
+            return GetResponse();
         }
     }
 }

@@ -37,15 +37,15 @@ namespace Gardalor.MonitoringServer.Classes.XmlQueryProcessors
                 }
             }
 
-            // Channels are fetched after the server snapshot and without its lock, so a server
-            // added in between would have no channelsInfo entry and the indexer would throw.
+            // Channels are fetched after the server snapshot and without its lock; a server with no
+            // channel states has no channelsInfo entry and gets an empty list, as in get_server_state.
             Dictionary<string, List<ChannelInfo>> channelsInfo = XQP_GetServerState.GetServerChannels();
 
             XElement root = new XElement("servers");
 
             foreach (var ServerUrl in data.Keys)
             {
-                root.Add(XQP_GetServerState.ConstructServerXml(data[ServerUrl], channelsInfo[ServerUrl]));
+                root.Add(XQP_GetServerState.ConstructServerXml(data[ServerUrl], channelsInfo.ContainsKey(ServerUrl) ? channelsInfo[ServerUrl] : new List<ChannelInfo>()));
             }
 
             return root;

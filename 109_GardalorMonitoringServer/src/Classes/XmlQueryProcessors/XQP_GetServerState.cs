@@ -25,7 +25,7 @@ namespace Gardalor.MonitoringServer.Classes.XmlQueryProcessors
         {
             // Answers without authentication (NeedAuth is false). An unknown or empty URL throws
             // GardalorException instead of returning a result.
-            XmlQueryResult xmlRes = new XmlQueryResult(queryName, true);
+            XmlQueryResult xmlRes = new XmlQueryResult(queryName, true, string.Empty, null);
 
             // The parameters are read through dynamic binding, so a parameter object without a
             // server_url member fails at run time rather than at compile time.
@@ -40,9 +40,8 @@ namespace Gardalor.MonitoringServer.Classes.XmlQueryProcessors
             // read after the lock is released.
             lock (Gardalor.MonitoringServer.AgentMain.ServerStatesLockObj)
             {
-                // ServerStates is keyed by a hash of the URL, so the query URL has to match the
-                // stored URL exactly for the lookup to succeed.
-                string key = serverUrl.StringToStringHash();
+                // ServerStates is keyed by the normalised URL, as the settings' servers are stored.
+                string key = UrlUtils.NormalizeUrl(serverUrl);
                 if(Gardalor.MonitoringServer.AgentMain.ServerStates.Keys.Contains(key))
                 {
                     serverState = Gardalor.MonitoringServer.AgentMain.ServerStates[key];

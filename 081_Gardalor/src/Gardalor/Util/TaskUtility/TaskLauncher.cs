@@ -27,6 +27,12 @@ namespace Gardalor.Util.TaskUtility
                 task => LogFault(task, errorMessage));
         }
 
+        /// <summary>Runs the asynchronous work on the thread pool and waits for its result (a caller that cannot wait asynchronously).</summary>
+        public static T RunTaskSynchronously<T>(Func<Task<T>> taskFunc)
+        {
+            return Task.Run(taskFunc).GetAwaiter().GetResult();
+        }
+
         private static void LogFault(Task task, string errorMessage)
         {
             if (task.IsFaulted)

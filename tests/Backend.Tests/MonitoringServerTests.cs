@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+using Gardalor;
+using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Gardalor.Monitoring;
+using Gardalor.MonitoringServer;
+using Newtonsoft.Json;
+using SylaFen.Json;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // The monitoring server (109) as its program starts it (AgentMain over MonitoringSettings.xml beside the program)
+    // watching the running main server: it reports the server, and what the server's monitoring agent pushes (the
+    // agent's JSON, straight to it or passed on by the main server as the monitoring's proxy) is what it reports of the
+    // server's machine, to the XML queries and to its clients' system state.
+    [Collection("Environment.ExitCode")]
+    public class MonitoringServerTests
+    {
+        [Fact]
+        public void TheMonitoringServerReportsTheWatchedServerAsItsAgentPushesIt()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            var settingsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AgentMain.SettingsFileName);
+            try
+            {
+                ServerRuns.WaitForStart(run);
+                var serverPort = run.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                File.WriteAllText(settingsFile, "<MonitoringCommonConfig><port>" + port + "</port><globalTestingInterval>1</globalTestingInterval>"
+                    + "<snmpTrap>false</snmpTrap><servers><MonitoringServerSettings><ServerUrl>127.0.0.1:" + serverPort + "</ServerUrl>"
+                    + "<ServerLogin>root</ServerLogin><ServerPass></ServerPass><isAlarmCpu>true</isAlarmCpu><alarm_cpu>50</alarm_cpu>"
+                    + "</MonitoringServerSettings></servers></MonitoringCommonConfig>");
+                var monitoring = "http://127.0.0.1:" + port;
+                AgentMain.Initialize();
+                try
+                {
+                    // The server's worker finds the server answering.
+                    XElement server = null;
+                    for (var i = 0; i < 600 && (server == null || (string)server.Element("is_available") != "true"); i++)
+                    {
+                        Thread.Sleep(100);
+                        server = QueryServer(monitoring, serverPort);
+                    }
+                    Assert.Equal("true", (string)server.Element("is_available"));
+                    Assert.Equal(ServerContext.GetServerId(), (Guid)server.Element("id"));
+
+                    // The agent's push, as its pusher sends it: the server's address as "ip:port".
+                    Assert.Equal(HttpStatusCode.OK, Post(monitoring + "/api/SaveMonitoringInfo", Push("127.0.0.1:" + serverPort, 37.4, 2048)));
+                    server = QueryServer(monitoring, serverPort);
+                    Assert.Equal("37", (string)server.Element("cpu"));
+                    Assert.Equal("2048", (string)server.Element("ram"));
+
+                    // Passed on by the main server, the monitoring's proxy (its configuration names it).
+                    var monitoringInfo = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig().MonitoringInfo;
+                    monitoringInfo.MonitoringUrl = monitoring;
+                    monitoringInfo.ProxySettings.IsProxyServerEnabled = true;
+                    Assert.Equal(HttpStatusCode.OK, Post("http://127.0.0.1:" + serverPort + "/SaveMonitoringInfo", Push("127.0.0.1:" + serverPort, 64.6, 4096)));
+
+                    // The clients' system state: the same machine, over the server's threshold.
+                    var state = (VideoSystemState)ServerExecutor.Execute(new MonitoringSystemStateRequest(monitoring));
+                    var performance = state.serverStates["http://127.0.0.1:" + serverPort].ServerInformation.PerformServerInfo;
+                    Assert.True(performance.IsAvailable);
+                    Assert.Equal(65, performance.CurrentCPU);
+                    Assert.Equal(4096, performance.CurrentRAM);
+                    Assert.True(performance.IsCPUAlarm);
+
+                    // A push about a server it does not watch is refused.
+                    Assert.Equal(HttpStatusCode.NotFound, Post(monitoring + "/api/SaveMonitoringInfo", Push("127.0.0.1:1", 10, 10)));
+                }
+                finally
+                {
+                    AgentMain.Release();
+                }
+            }
+            finally
+            {
+                File.Delete(settingsFile);
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        private static string Push(string serverUrl, double cpu, double ramMb)
+        {
+            var workstation = new WorkstationInfo
+            {
+                ServerUrl = serverUrl,
+                ComputerInfo = new ComputerInfo { Cpu = cpu, RamMb = ramMb, TotalRamMb = 8192, Adapters = new List<SylaFen.Json.NetworkAdapterInfo>() }
+            };
+            return JsonConvert.SerializeObject(new SerializedDataWithAuth<WorkstationInfo>("watcher", "hash", workstation));
+        }
+
+        private static XElement QueryServer(string monitoring, int serverPort)
+        {
+            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                var answer = client.UploadString(monitoring + "/xml", "<query><query_name>get_server_state</query_name><query_params>"
+                    + "<server_url>http://127.0.0.1:" + serverPort + "</server_url></query_params></query>");
+                return XDocument.Parse(answer).Root.Element("server");
+            }
+        }
+
+        private static HttpStatusCode Post(string url, string json)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Method = "POST";
+            request.ContentType = "application/json";
+            var body = Encoding.UTF8.GetBytes(json);
+            using (var stream = request.GetRequestStream())
+                stream.Write(body, 0, body.Length);
+            try
+            {
+                using (var response = (HttpWebResponse)request.GetResponse())
+                    return response.StatusCode;
+            }
+            catch (WebException ex) when (ex.Response is HttpWebResponse)
+            {
+                using (var response = (HttpWebResponse)ex.Response)
+                    return response.StatusCode;
+            }
+        }
+    }
+}
