@@ -732,6 +732,54 @@ namespace Localization.Strings
             }       
 
             
+            public static string SMSModemComPort
+            {
+                get
+                {
+                    return LocalizationManager.Instance.Translate("Common.Action.SMSModemComPort");
+                }
+            }
+
+            public static string SMSModemTransferSpeed
+            {
+                get
+                {
+                    return LocalizationManager.Instance.Translate("Common.Action.SMSModemTransferSpeed");
+                }
+            }
+
+            public static string SMSModemTransferSpeedMeasure
+            {
+                get
+                {
+                    return LocalizationManager.Instance.Translate("Common.Action.SMSModemTransferSpeedMeasure");
+                }
+            }
+
+            public static string SMSModemParityControl
+            {
+                get
+                {
+                    return LocalizationManager.Instance.Translate("Common.Action.SMSModemParityControl");
+                }
+            }
+
+            public static string SMSModemDataBits
+            {
+                get
+                {
+                    return LocalizationManager.Instance.Translate("Common.Action.SMSModemDataBits");
+                }
+            }
+
+            public static string SMSModemStopBits
+            {
+                get
+                {
+                    return LocalizationManager.Instance.Translate("Common.Action.SMSModemStopBits");
+                }
+            }
+
             /// <summary>
             /// Items 1 to 5 are separate keys that differ only by their numeric suffix. Code that
             /// lists them depends on all five keys existing.

@@ -12,6 +12,7 @@ using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.Monitoring;
+using Gardalor.MonitoringClient;
 using Gardalor.MonitoringServer;
 using Newtonsoft.Json;
 using SylaFen.Json;
@@ -20,78 +21,113 @@ using Xunit;
 namespace Backend.Tests
 {
     // The monitoring server (109) as its program starts it (AgentMain over MonitoringSettings.xml beside the program)
-    // watching the running main server: it reports the server, and what the server's monitoring agent pushes (the
-    // agent's JSON, straight to it or passed on by the main server as the monitoring's proxy) is what it reports of the
-    // server's machine, to the XML queries and to its clients' system state.
-    [Collection("Environment.ExitCode")]
-    public class MonitoringServerTests
+    // watching the running main server, once for the class (AgentMain is the process's).
+    public sealed class MonitoringServerRun : IDisposable
     {
+        private readonly ServiceRun _server;
+        private readonly string _settingsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AgentMain.SettingsFileName);
+
+        public MonitoringServerRun()
+        {
+            _server = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            _server.Start();
+            ServerRuns.WaitForStart(_server);
+            ServerPort = _server.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            File.WriteAllText(_settingsFile, "<MonitoringCommonConfig><port>" + port + "</port><globalTestingInterval>1</globalTestingInterval>"
+                + "<snmpTrap>false</snmpTrap><servers><MonitoringServerSettings><ServerUrl>127.0.0.1:" + ServerPort + "</ServerUrl>"
+                + "<ServerLogin>root</ServerLogin><ServerPass></ServerPass><isAlarmCpu>true</isAlarmCpu><alarm_cpu>50</alarm_cpu>"
+                + "</MonitoringServerSettings></servers></MonitoringCommonConfig>");
+            Url = "http://127.0.0.1:" + port;
+            AgentMain.Initialize();
+        }
+
+        public int ServerPort { get; private set; }
+
+        public string Url { get; private set; }
+
+        public MonitoringInfo ServerMonitoringInfo
+        {
+            get { return _server.Services.Resolve<ICommonConfigReader>().GetCommonConfig().MonitoringInfo; }
+        }
+
+        public void Dispose()
+        {
+            AgentMain.Release();
+            File.Delete(_settingsFile);
+            _server.Terminator.Terminate(0, "test");
+            _server.Stop();
+        }
+    }
+
+    // It reports the server, and what the server's monitoring agent pushes (the agent's JSON, straight to it or passed
+    // on by the main server as the monitoring's proxy) is what it reports of the server's machine, to the XML queries
+    // and to its clients' system state; the client's settings screen reads and applies its settings.
+    [Collection("Environment.ExitCode")]
+    public class MonitoringServerTests : IClassFixture<MonitoringServerRun>
+    {
+        private readonly MonitoringServerRun _run;
+
+        public MonitoringServerTests(MonitoringServerRun run)
+        {
+            _run = run;
+        }
+
         [Fact]
         public void TheMonitoringServerReportsTheWatchedServerAsItsAgentPushesIt()
         {
-            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
-            run.Start();
-            var settingsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AgentMain.SettingsFileName);
-            try
+            var monitoring = _run.Url;
+            var serverPort = _run.ServerPort;
+            // The server's worker finds the server answering.
+            XElement server = null;
+            for (var i = 0; i < 600 && (server == null || (string)server.Element("is_available") != "true"); i++)
             {
-                ServerRuns.WaitForStart(run);
-                var serverPort = run.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                File.WriteAllText(settingsFile, "<MonitoringCommonConfig><port>" + port + "</port><globalTestingInterval>1</globalTestingInterval>"
-                    + "<snmpTrap>false</snmpTrap><servers><MonitoringServerSettings><ServerUrl>127.0.0.1:" + serverPort + "</ServerUrl>"
-                    + "<ServerLogin>root</ServerLogin><ServerPass></ServerPass><isAlarmCpu>true</isAlarmCpu><alarm_cpu>50</alarm_cpu>"
-                    + "</MonitoringServerSettings></servers></MonitoringCommonConfig>");
-                var monitoring = "http://127.0.0.1:" + port;
-                AgentMain.Initialize();
-                try
-                {
-                    // The server's worker finds the server answering.
-                    XElement server = null;
-                    for (var i = 0; i < 600 && (server == null || (string)server.Element("is_available") != "true"); i++)
-                    {
-                        Thread.Sleep(100);
-                        server = QueryServer(monitoring, serverPort);
-                    }
-                    Assert.Equal("true", (string)server.Element("is_available"));
-                    Assert.Equal(ServerContext.GetServerId(), (Guid)server.Element("id"));
-
-                    // The agent's push, as its pusher sends it: the server's address as "ip:port".
-                    Assert.Equal(HttpStatusCode.OK, Post(monitoring + "/api/SaveMonitoringInfo", Push("127.0.0.1:" + serverPort, 37.4, 2048)));
-                    server = QueryServer(monitoring, serverPort);
-                    Assert.Equal("37", (string)server.Element("cpu"));
-                    Assert.Equal("2048", (string)server.Element("ram"));
-
-                    // Passed on by the main server, the monitoring's proxy (its configuration names it).
-                    var monitoringInfo = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig().MonitoringInfo;
-                    monitoringInfo.MonitoringUrl = monitoring;
-                    monitoringInfo.ProxySettings.IsProxyServerEnabled = true;
-                    Assert.Equal(HttpStatusCode.OK, Post("http://127.0.0.1:" + serverPort + "/SaveMonitoringInfo", Push("127.0.0.1:" + serverPort, 64.6, 4096)));
-
-                    // The clients' system state: the same machine, over the server's threshold.
-                    var state = (VideoSystemState)ServerExecutor.Execute(new MonitoringSystemStateRequest(monitoring));
-                    var performance = state.serverStates["http://127.0.0.1:" + serverPort].ServerInformation.PerformServerInfo;
-                    Assert.True(performance.IsAvailable);
-                    Assert.Equal(65, performance.CurrentCPU);
-                    Assert.Equal(4096, performance.CurrentRAM);
-                    Assert.True(performance.IsCPUAlarm);
-
-                    // A push about a server it does not watch is refused.
-                    Assert.Equal(HttpStatusCode.NotFound, Post(monitoring + "/api/SaveMonitoringInfo", Push("127.0.0.1:1", 10, 10)));
-                }
-                finally
-                {
-                    AgentMain.Release();
-                }
+                Thread.Sleep(100);
+                server = QueryServer(monitoring, serverPort);
             }
-            finally
-            {
-                File.Delete(settingsFile);
-                run.Terminator.Terminate(0, "test");
-                run.Stop();
-            }
+            Assert.Equal("true", (string)server.Element("is_available"));
+            Assert.Equal(ServerContext.GetServerId(), (Guid)server.Element("id"));
+
+            // The agent's push, as its pusher sends it: the server's address as "ip:port".
+            Assert.Equal(HttpStatusCode.OK, Post(monitoring + "/api/SaveMonitoringInfo", Push("127.0.0.1:" + serverPort, 37.4, 2048)));
+            server = QueryServer(monitoring, serverPort);
+            Assert.Equal("37", (string)server.Element("cpu"));
+            Assert.Equal("2048", (string)server.Element("ram"));
+
+            // Passed on by the main server, the monitoring's proxy (its configuration names it).
+            _run.ServerMonitoringInfo.MonitoringUrl = monitoring;
+            _run.ServerMonitoringInfo.ProxySettings.IsProxyServerEnabled = true;
+            Assert.Equal(HttpStatusCode.OK, Post("http://127.0.0.1:" + serverPort + "/SaveMonitoringInfo", Push("127.0.0.1:" + serverPort, 64.6, 4096)));
+
+            // The clients' system state: the same machine, over the server's threshold.
+            var state = (VideoSystemState)new MonitoringSystemStateRequest(monitoring).Execute();
+            var performance = state.serverStates["http://127.0.0.1:" + serverPort].ServerInformation.PerformServerInfo;
+            Assert.True(performance.IsAvailable);
+            Assert.Equal(65, performance.CurrentCPU);
+            Assert.Equal(4096, performance.CurrentRAM);
+            Assert.True(performance.IsCPUAlarm);
+
+            // A push about a server it does not watch is refused.
+            Assert.Equal(HttpStatusCode.NotFound, Post(monitoring + "/api/SaveMonitoringInfo", Push("127.0.0.1:1", 10, 10)));
+        }
+
+        [Fact]
+        public void TheClientReadsTheSettingsTheMonitoringServerSavesAndStartsFrom()
+        {
+            // As the client's login and settings screen ask (MainWindow, SettingsControl).
+            var settings = (MonitoringCommonConfig)new CommonConfigRequest(_run.Url, AuthInfo.CreateFromStrings(string.Empty, string.Empty)).Execute();
+            Assert.Equal("127.0.0.1:" + _run.ServerPort, settings.ServerSettings.Single().ServerUrl);
+            settings.SnmpInterval = 77;
+            settings.ServerSettings.Single().Alarm_cpu = 90;
+            Assert.Null(ServerRequester.SendCommand(new ApplyMonitoringCommonConfigRequest(_run.Url, settings)));
+
+            var saved = (MonitoringCommonConfig)new CommonConfigRequest(_run.Url, AuthInfo.CreateFromStrings(string.Empty, string.Empty)).Execute();
+            Assert.Equal(77, saved.SnmpInterval);
+            Assert.Equal(90, saved.ServerSettings.Single().Alarm_cpu);
+            Assert.Equal(_run.Url, "http://127.0.0.1:" + saved.Port);
         }
 
         private static string Push(string serverUrl, double cpu, double ramMb)

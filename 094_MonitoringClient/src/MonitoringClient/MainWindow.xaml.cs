@@ -28,8 +28,8 @@ namespace MonitoringClient
             {
                 // The culture is set before the title and the login dialog are built, so both
                 // format with the program culture.
-                System.Threading.Thread.CurrentThread.CurrentCulture = Localization.Localization.ProgramCulture;
-                this.Title = Strings.ProgramName + " " + Localization.Localization.GetFullSoftVersionString();
+                System.Threading.Thread.CurrentThread.CurrentCulture = LocalizationManager.Instance.CurrentLanguage;
+                this.Title = Strings.ProgramName + " " + new VersionInfo().ProductVersion();
 
                 MonitoringCommonConfig monCmnConfig;
                 MonAuthData monAuthData;
@@ -110,8 +110,8 @@ namespace MonitoringClient
                         // The request uses empty credentials; only the server address comes from
                         // the dialog. A reply of another type throws InvalidCastException and is
                         // handled below.
-                        monConfig = (MonitoringCommonConfig)new CommonConfigRequest(CommonConfigManager.CreateMonServerUrl(credentials.ServerIp, credentials.Port),
-                                                    AuthInfo.CreateFromStrings(string.Empty, string.Empty)).Request();
+                        monConfig = (MonitoringCommonConfig)new CommonConfigRequest(UrlBuilder.BuildUrl(credentials.ServerIp, credentials.Port, Gardalor.Network.NetworkProtocol.Http),
+                                                    AuthInfo.CreateFromStrings(string.Empty, string.Empty)).Execute();
 
                         // The server is added to the history only after the config was received,
                         // so addresses that fail to connect are not remembered.
@@ -140,7 +140,7 @@ namespace MonitoringClient
                 }
 
                 // The URL is built from the credentials of the last, successful attempt.
-                data.MonServerUrl = CommonConfigManager.CreateMonServerUrl(credentials.ServerIp, credentials.Port);
+                data.MonServerUrl = UrlBuilder.BuildUrl(credentials.ServerIp, credentials.Port, Gardalor.Network.NetworkProtocol.Http);
                 monAuthData = data;
                 monCmnConfig = monConfig;
 

@@ -18,6 +18,9 @@ using System.Windows.Shapes;
 
 namespace MonitoringClient
 {
+    using ChannelInfo = Gardalor.Monitoring.ChannelInfo;
+    using Image = System.Windows.Controls.Image;
+
     /// <summary>
     /// Interaction logic for ObserveControl.xaml
     /// </summary>
@@ -661,8 +664,8 @@ namespace MonitoringClient
                     // A recorder channel whose real-time function is in Error and whose archive is
                     // not OK is drawn green despite HasErrors.
                     if (channelState.IsDvrChannel && 
-                        channelState.GetFuncState(ChFuncTypes.FUNC_TYPE_REALTIME) == ChFuncStates.Error &&
-                        !channelState.IsFuncOk(ChFuncTypes.FUNC_TYPE_ARCHIVE))
+                        channelState.GetFuncState(ChFuncTypes.RTMainVideo) == ChFuncStates.Error &&
+                        !channelState.IsFuncOk(ChFuncTypes.ArchiveVideo))
                     {
                         sp.Children[0].Visibility = Visibility.Visible;
                         sp.Children[1].Visibility = Visibility.Hidden;
@@ -686,7 +689,7 @@ namespace MonitoringClient
                     // is red in the recorder header; otherwise it goes to index 0, green.
                     if (parentTreeView.Tag is DvrInfo)
                     {
-                        if(channelState.IsFuncError(ChFuncTypes.FUNC_TYPE_REALTIME))
+                        if(channelState.IsFuncError(ChFuncTypes.RTMainVideo))
                         {
                             parentTreeStackPanel.Children[0].Visibility = Visibility.Hidden;
                             parentTreeStackPanel.Children[1].Visibility = Visibility.Visible;
@@ -922,7 +925,7 @@ namespace MonitoringClient
         /// </summary>
         /// <param name="serverInfo"></param>
         /// <param name="serverIp"></param>
-        private void UpdateServerData(ServerInfo serverInfo, string serverIp)
+        private void UpdateServerData(ServerInfoEx serverInfo, string serverIp)
         {
             try
             {
@@ -956,23 +959,23 @@ namespace MonitoringClient
 
                 if (serverInfo != null)
                 {
-                    if (serverInfo.ServerState == ServerStates.STATE_OK) 
+                    if (serverInfo.ServerState == ServerStates.Started) 
                     {
                         labelState.Content = Localization.Strings.McMonitorClient.ObserveControl.ActiveState;
                     }
-                    if (serverInfo.ServerState == ServerStates.STATE_ERROR_ARCHIVE)
+                    if (serverInfo.ServerState == ServerStates.DatabaseError)
                     {
                         labelState.Content = Localization.Strings.McMonitorClient.ObserveControl.ErrorArchive;
                     }
-                    if (serverInfo.ServerState == ServerStates.STATE_BLOCK)
+                    if (serverInfo.ServerState == ServerStates.Locked)
                     {
                         labelState.Content = Localization.Strings.McMonitorClient.ObserveControl.BlockState;
                     }
-                    if (serverInfo.ServerState == ServerStates.STATE_NO_LICENSE)
+                    if (serverInfo.ServerState == ServerStates.Failed)
                     {
                         labelState.Content = Localization.Strings.McMonitorClient.ObserveControl.NoLicense;
                     }
-                    if (serverInfo.ServerState == ServerStates.STATE_UNKNOWN)
+                    if (serverInfo.ServerState == ServerStates.Stopped)
                     {
                         labelState.Content = Localization.Strings.McMonitorClient.ObserveControl.UnknownState;
                     }
@@ -1261,7 +1264,7 @@ namespace MonitoringClient
                     tbChName.Text = channelState.Name + "  (" + channelState.Ip + ")";
                 }
 
-                if (channelState.IsFuncError(ChFuncTypes.FUNC_TYPE_REALTIME))
+                if (channelState.IsFuncError(ChFuncTypes.RTMainVideo))
                 {
                     labelRTLb.Foreground = Brushes.Red;
                     labelRTAv.Foreground = Brushes.Red;
@@ -1274,13 +1277,13 @@ namespace MonitoringClient
                     labelRTAv.Content = Localization.Strings.McMonitorClient.ObserveControl.Work;
                 }
 
-                if (channelState.IsFuncOff(ChFuncTypes.FUNC_TYPE_SOUND))
+                if (channelState.IsFuncOff(ChFuncTypes.RTSound))
                 {
                     labelSoundLb.Foreground = Brushes.Black;
                     labelSoundAv.Foreground = Brushes.Black;
                     labelSoundAv.Content = Localization.Strings.McMonitorClient.ObserveControl.FuncSwitchedOff;
                 }
-                else if (channelState.IsFuncError(ChFuncTypes.FUNC_TYPE_SOUND))
+                else if (channelState.IsFuncError(ChFuncTypes.RTSound))
                 {
                     labelSoundLb.Foreground = Brushes.Red;
                     labelSoundAv.Foreground = Brushes.Red;
@@ -1293,13 +1296,13 @@ namespace MonitoringClient
                     labelSoundAv.Content = Localization.Strings.McMonitorClient.ObserveControl.Work;
                 }
 
-                if (channelState.IsFuncOff(ChFuncTypes.FUNC_TYPE_ARCHIVE))
+                if (channelState.IsFuncOff(ChFuncTypes.ArchiveVideo))
                 {
                     labelArchLb.Foreground = Brushes.Black;
                     labelArchAv.Foreground = Brushes.Black;
                     labelArchAv.Content = Localization.Strings.McMonitorClient.ObserveControl.ArchSwitchOff;
                 }
-                else if (channelState.IsFuncError(ChFuncTypes.FUNC_TYPE_ARCHIVE))
+                else if (channelState.IsFuncError(ChFuncTypes.ArchiveVideo))
                 {
                     labelArchLb.Foreground = Brushes.Red;
                     labelArchAv.Foreground = Brushes.Red;
@@ -1374,11 +1377,11 @@ namespace MonitoringClient
                     {
                         ip = chInfo.Ip;
                         name = chInfo.BrandName;
-                        if (chInfo.IsFuncError(ChFuncTypes.FUNC_TYPE_ARCHIVE))
+                        if (chInfo.IsFuncError(ChFuncTypes.ArchiveVideo))
                         {
                             ArchiveReady = false;
                         }
-                        if (chInfo.IsFuncError(ChFuncTypes.FUNC_TYPE_REALTIME))
+                        if (chInfo.IsFuncError(ChFuncTypes.RTMainVideo))
                         {
                             RealTimeReady = false;
                         }
@@ -1389,7 +1392,7 @@ namespace MonitoringClient
                         // Indexes FuncStatesByMon directly; a channel lacking the availability
                         // entry throws into the catch. The last unavailable channel is remembered
                         // for DrawIO.
-                        if (chInfo.FuncStatesByMon[ChFuncTypes.FUNC_TYPE_AVAILABILITY] != ChFuncStates.Ok)
+                        if (chInfo.FuncStatesByMon[ChFuncTypes.IO] != ChFuncStates.Ok)
                         {
                             inaccChFinded = chInfo;
                             errorChannelFound = true;
@@ -1540,7 +1543,7 @@ namespace MonitoringClient
             {
                 ledCount = 4;
             }
-            if (channelState.FuncStatesByMon[ChFuncTypes.FUNC_TYPE_AVAILABILITY] != ChFuncStates.Ok)
+            if (channelState.FuncStatesByMon[ChFuncTypes.IO] != ChFuncStates.Ok)
             {
                 this.IO.Visibility = Visibility.Visible;
                 // The I/O panel starts with only its label; when that is all it holds, the LEDs

@@ -14,6 +14,9 @@ using System.Windows.Media.Imaging;
 
 namespace MonitoringClient
 {
+    using Image = System.Windows.Controls.Image;
+    using SelectActionTemplate = PelsaTro.ClientUpdaters.SelectActionTemplate;
+
     /// <summary>
 	/// Interaction logic for SettingsControl.xaml
 	/// </summary>
@@ -57,7 +60,7 @@ namespace MonitoringClient
             {
                 GUIcommon.ShowInfo(null, ex.Message);
             }
-            catch (Gardalor.ClientServer.ClientLib.ServerConnectionException)
+            catch (Gardalor.ClientServer.ServerConnectionException)
             {
                 GUIcommon.ShowInfo(null, Localization.Strings.Common.MsgServerUnavailable);
             }
@@ -87,10 +90,10 @@ namespace MonitoringClient
                 }
                 else
                 {
-                    string text = AddressHelper.GetHost(tbIp.Text);
-                    int num = AddressHelper.GetPort(tbIp.Text, 8080);
+                    string text = Gardalor.Util.UrlHelper.GetHostFromUrl(tbIp.Text);
+                    int num = Gardalor.Util.UrlHelper.GetPortFromUrl(tbIp.Text, 8080);
                     string serverUrl = text + ":" + num;
-                    string text2 = ServerUrlHelper.MakeUrl(text, num);
+                    string text2 = Gardalor.ClientServer.UrlBuilder.BuildUrl(text, num, Gardalor.Network.NetworkProtocol.Http);
                     if (serversUrl.Contains(serverUrl))
                     {
                         GUIcommon.ShowInfo(null, Localization.Strings.McMonitorAgent.SettingsControl.ServerAlreadyExistMsg);

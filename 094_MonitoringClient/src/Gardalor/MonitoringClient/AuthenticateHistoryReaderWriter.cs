@@ -55,7 +55,7 @@ namespace Gardalor.MonitoringClient
                 {
                     // A file holding some other type yields null through the "as" cast and is
                     // replaced below by an empty history.
-                    _history = SerializationHelper.Deserialize(File.ReadAllText(filePath)) as MonitoringAuthenticateHistory;
+                    _history = BinarySerializer.TryDeserializeFromBase64(File.ReadAllText(filePath)) as MonitoringAuthenticateHistory;
                 }
 
                 if (_history == null)
@@ -77,7 +77,7 @@ namespace Gardalor.MonitoringClient
             {
                 try
                 {
-                    File.WriteAllText(Path.Combine(PathService.GetConfigurationPath(), AuthHistoryFileName), SerializationHelper.Serialize(_history));
+                    File.WriteAllText(Path.Combine(PathService.GetConfigurationPath(), AuthHistoryFileName), BinarySerializer.TrySerializeToBase64(_history));
                 }
                 catch (ArgumentException ex)
                 {
@@ -88,6 +88,7 @@ namespace Gardalor.MonitoringClient
     }
 
     [Serializable]
+    [GardalorSerializable]
     public class MonitoringAuthenticateHistory
     {
         /// <summary>
