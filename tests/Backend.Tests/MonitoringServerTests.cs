@@ -63,8 +63,8 @@ namespace Backend.Tests
         }
     }
 
-    // It reports the server, and what the server's monitoring agent pushes (the agent's JSON, straight to it or passed
-    // on by the main server as the monitoring's proxy) is what it reports of the server's machine, to the XML queries
+    // It reports the server, and what the server's monitoring agent pushes (the agent's pusher straight to it, or the
+    // agent's JSON passed on by the main server as the monitoring's proxy) is what it reports of the server's machine, to the XML queries
     // and to its clients' system state; the client's settings screen reads and applies its settings.
     [Collection("Environment.ExitCode")]
     public class MonitoringServerTests : IClassFixture<MonitoringServerRun>
@@ -91,8 +91,21 @@ namespace Backend.Tests
             Assert.Equal("true", (string)server.Element("is_available"));
             Assert.Equal(ServerContext.GetServerId(), (Guid)server.Element("id"));
 
-            // The agent's push, as its pusher sends it: the server's address as "ip:port".
-            Assert.Equal(HttpStatusCode.OK, Post(monitoring + "/api/SaveMonitoringInfo", Push("127.0.0.1:" + serverPort, 37.4, 2048)));
+            // The server's agent pushes its machine (its pusher over the server's configuration, which names the
+            // monitoring server).
+            var config = new CommonConfig("system");
+            config.AddServer(new SecServer { Name = "main", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = serverPort } });
+            config.MonitoringInfo = new MonitoringInfo
+            {
+                MonitoringIsEnabled = true,
+                MonitoringUrl = monitoring,
+                MonitoringUserName = "watcher",
+                MonitoringPass = "abc",
+                ServerForMonitoring = new List<Guid> { config.Servers.First().Id }
+            };
+            var agentState = new MonitoringState();
+            agentState.SetComputerInfo(new ComputerInfo { Cpu = 37.4, RamMb = 2048, TotalRamMb = 8192, Adapters = new List<SylaFen.Json.NetworkAdapterInfo>() });
+            new MonitoringPusher(agentState, new ConfigCache(new StoredConfig(config), 15000)).PushMonitoringInfoAsync().Wait();
             server = QueryServer(monitoring, serverPort);
             Assert.Equal("37", (string)server.Element("cpu"));
             Assert.Equal("2048", (string)server.Element("ram"));
@@ -128,6 +141,27 @@ namespace Backend.Tests
             Assert.Equal(77, saved.SnmpInterval);
             Assert.Equal(90, saved.ServerSettings.Single().Alarm_cpu);
             Assert.Equal(_run.Url, "http://127.0.0.1:" + saved.Port);
+        }
+
+        // The server's stored configuration, as the agent's configuration reader gives it.
+        private sealed class StoredConfig : ISingleServerConfigReader
+        {
+            private readonly CommonConfig _config;
+
+            public StoredConfig(CommonConfig config)
+            {
+                _config = config;
+            }
+
+            public SingleServerConfig TryGetSingleServerConfig()
+            {
+                return new SingleServerConfig(_config);
+            }
+
+            public Guid TryGetServerId()
+            {
+                return _config.Servers.First().Id;
+            }
         }
 
         private static string Push(string serverUrl, double cpu, double ramMb)
