@@ -48,7 +48,7 @@ namespace Gardalor.MonitoringServer
             {
                 foreach (var ServerUrl in data.serverStates.Keys)
                 {
-                    data.serverStates[ServerUrl].ChannelsInformation = new System.Collections.Generic.Dictionary<System.Guid, ChannelInfo>();
+                    data.serverStates[ServerUrl].ChannelsInformation = new System.Collections.Generic.Dictionary<System.Guid, Gardalor.Monitoring.ChannelInfo>();
                     data.serverStates[ServerUrl].DvrsInformation = new System.Collections.Generic.Dictionary<string, DvrInfo>();
 
                     var server = data.serverStates[ServerUrl].ServerInformation;

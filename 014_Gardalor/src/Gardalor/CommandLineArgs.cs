@@ -21,6 +21,31 @@ namespace Gardalor
         public string PassHash;
         public bool IsExternalUser;
 
+        // A client's "-name value" options, read by name (null when the line has none).
+        private readonly System.Collections.Generic.Dictionary<string, string> _options = new System.Collections.Generic.Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        public CommandLineArgs()
+        {
+        }
+
+        public CommandLineArgs(string[] args, bool namedOptions)
+        {
+            for (var i = 0; args != null && i < args.Length; i++)
+            {
+                if (namedOptions && args[i].StartsWith("-") && i + 1 < args.Length)
+                    _options[args[i].TrimStart('-')] = args[++i];
+            }
+        }
+
+        public string this[string name]
+        {
+            get
+            {
+                string value;
+                return _options.TryGetValue(name, out value) ? value : null;
+            }
+        }
+
         public static string GetUserTypeString(AuthInfo credentials)
         {
             return ((int)credentials.UserType).ToString();

@@ -1,5 +1,7 @@
 using System.Windows;
+using Gardalor;
 using Gardalor.GUI;
+using GUISDK;
 using Gardalor.MonitoringClient;
 
 namespace MonitoringClient

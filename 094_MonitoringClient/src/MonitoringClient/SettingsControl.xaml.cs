@@ -1,6 +1,7 @@
 using Gardalor;
 using Gardalor.ConfigProviding;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using Gardalor.Monitoring;
 using Gardalor.MonitoringClient;
 using System;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace Gardalor.GUI
 {
@@ -74,6 +75,40 @@ namespace Gardalor.GUI
         public static Window FindActiveWindow()
         {
             return Application.Current == null ? null : Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
+        }
+
+        /// <summary>A message to the user, over the window of the element given (none: the program's).</summary>
+        public static void ShowInfo(DependencyObject owner, string text)
+        {
+            InvokeIfRequired(() =>
+            {
+                var window = owner == null ? null : owner as Window ?? FindAncestor<Window>(owner);
+                if (window != null)
+                    MessageBox.Show(window, text, window.Title);
+                else
+                    MessageBox.Show(text);
+            });
+        }
+
+        /// <summary>The nearest element of the type above the element (its visual, else its logical parents); null when none.</summary>
+        public static T FindAncestor<T>(DependencyObject element) where T : DependencyObject
+        {
+            var current = element;
+            while (current != null)
+            {
+                var parent = current is Visual ? VisualTreeHelper.GetParent(current) : null;
+                current = parent ?? LogicalTreeHelper.GetParent(current);
+                if (current is T)
+                    return (T)current;
+            }
+            return null;
+        }
+
+        /// <summary>An error of a screen: logged, and its message shown to the user.</summary>
+        public static void Catch(Exception exception, string message)
+        {
+            ErrorLogger.LogException(exception, message);
+            ShowInfo(null, exception.Message);
         }
     }
 

@@ -113,9 +113,6 @@ namespace Gardalor.Config
 
 		public bool IsVideoWallDisabled { get; set; }
 
-		/// <summary>The plate recognition channels the licence gives (no key value is known to hold it: 0 until set).</summary>
-		public int MaxPlateRecognChannels { get; set; }
-
 		public IList<int> GetLicValues()
 		{
 			return _values.AsReadOnly();

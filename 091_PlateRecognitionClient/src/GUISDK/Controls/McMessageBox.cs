@@ -32,6 +32,11 @@ namespace GUISDK.Controls
         }
     }
 
+    public enum WaitDialogStyle
+    {
+        Standard,
+    }
+
     /// <summary>
     /// Runs a job on a worker thread while a modal window over the owner says what is being waited for (Run); the window
     /// closes when the job ends. The job's result (or the exception it threw, rethrown by Run) is kept.
@@ -54,6 +59,12 @@ namespace GUISDK.Controls
                 ResizeMode = ResizeMode.NoResize,
                 WindowStyle = WindowStyle.ToolWindow
             };
+        }
+
+        /// <summary>The monitoring client's form: the owner is the window that holds the visual given.</summary>
+        public WaitDialog(System.Windows.Media.Visual owner, string text, Func<WaitDialog, object> job, bool canCancel, WaitDialogStyle style)
+            : this(owner as Window ?? (owner != null ? Window.GetWindow(owner) : null), text, dialog => job((WaitDialog)dialog))
+        {
         }
 
         public object Result { get; private set; }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Gardalor.GUI;
+using GUISDK.Controls;
 
 namespace Gardalor.MonitoringClient
 {
