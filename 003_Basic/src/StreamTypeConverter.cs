@@ -46,6 +46,8 @@ internal static class StreamTypeConverter
             case ChannelStreamTypes.MjpegSecondary:
                 return StreamTypes.Mjpeg;
             case ChannelStreamTypes.ExtraStream: return StreamTypes.Extra;
+            // The camera's detector and inputs, which the server's channel starts on their own, come with its main stream.
+            case ChannelStreamTypes.MdStream: case ChannelStreamTypes.IO: return StreamTypes.Main;
             default:
                 return StreamTypes.Undefined;
         }

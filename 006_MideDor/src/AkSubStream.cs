@@ -1,12 +1,12 @@
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.Interchanges.MSG;
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 
 
 /// <summary>
 /// RTSP stream for AK cameras on port 554, with the path chosen by stream type.
 /// </summary>
-class AkSubStream : RtspStreamBase2
+class AkSubStream : RtspFrameProvider
 {
   public AkSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
     : base(conParams, subParams)
@@ -15,14 +15,14 @@ class AkSubStream : RtspStreamBase2
   // -----------------------------------------------
   // *** Media Stream
 
-  protected override string GetStreamPath()
+  protected override string GetMediaPath()
   {
-    // Auto maps to path "/0" and every other stream type maps to "/1".
-    int subStrIdNum = (subParams.StreamType == Gardalor.StreamTypes.Auto) ? 0 : 1;
+    // The main stream maps to path "/0" and every other stream type maps to "/1".
+    int subStrIdNum = (subParams.StreamType == Gardalor.StreamTypes.Main) ? 0 : 1;
     return "/" + subStrIdNum.ToString();
   }
 
 
-  protected override int StreamPort()
+  protected override int GetTcpPort()
   { return 554; }
 }

@@ -23,6 +23,11 @@ public class AkTechnologyPlugin : Gardalor.IPlugin
 
   public static Dictionary<Guid, string> AkModelNames;
 
+  // All the streams the camera service maps: the camera's motion detection, the main and the alternative stream's video
+  // and sound.
+  private const ChannelStreamTypes AllStreams = ChannelStreamTypes.MdStream | ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary
+    | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
+
   private void RegisterDeviceTypes(Gardalor.IPluginHost host)
   {
     Guid          deviceTypeGuid=new Guid(AkDeviceTypeGuidText);
@@ -53,16 +58,16 @@ public class AkTechnologyPlugin : Gardalor.IPlugin
     regInfo.GetCameraService = (Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) =>
     {
       var cameraService = new CameraService(conParam, subParams);
-      cameraService.SubStreamTypes[ChannelStreamTypes.Detection] = typeof(AK_DetectionSubStream);
-      cameraService.SubStreamTypes[ChannelStreamTypes.Visual] = typeof(AkSubStream);
-      cameraService.SubStreamTypes[ChannelStreamTypes.Thermal] = typeof(AkSubStream);
+      cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(AK_DetectionSubStream);
+      cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(AkSubStream);
+      cameraService.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(AkSubStream);
 
       // As with the Caldabex plug-in, Short and Medium are mapped only when exactly two sub-stream
       // parameters are passed.
       if (subParams.Length == 2)
       {
-        cameraService.SubStreamTypes[ChannelStreamTypes.Short] = typeof(AkSubStream);
-        cameraService.SubStreamTypes[ChannelStreamTypes.Medium] = typeof(AkSubStream);
+        cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(AkSubStream);
+        cameraService.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(AkSubStream);
       }
 
       return cameraService;
@@ -74,9 +79,9 @@ public class AkTechnologyPlugin : Gardalor.IPlugin
     {
       DeviceTypeGuid = deviceTypeGuid,
       StreamFormat = VideoStreamFormats.MJpeg,
-      ConnectionType = NetworkConnectionTypes.RtspStreaming
+      ConnectionType = NetworkConnectionTypes.Rtsp
     };
-    mI.Capabilities.SupportedStreamTypes = ChannelStreamTypes.All;
+    mI.Capabilities.SupportedStreamTypes = AllStreams;
 
 
     host.RegisterMediaStreamInfo(mI);
@@ -89,9 +94,9 @@ public class AkTechnologyPlugin : Gardalor.IPlugin
     {
       DeviceTypeGuid = deviceTypeGuid,
       StreamFormat = VideoStreamFormats.H264,
-      ConnectionType = NetworkConnectionTypes.RtspStreaming
+      ConnectionType = NetworkConnectionTypes.Rtsp
     };
-    mI.Capabilities.SupportedStreamTypes = ChannelStreamTypes.All;
+    mI.Capabilities.SupportedStreamTypes = AllStreams;
 
     host.RegisterMediaStreamInfo(mI);
 
@@ -100,12 +105,11 @@ public class AkTechnologyPlugin : Gardalor.IPlugin
     {
       DeviceTypeGuid = deviceTypeGuid,
       StreamFormat = VideoStreamFormats.H265,
-      ConnectionType = NetworkConnectionTypes.RtspStreaming
+      ConnectionType = NetworkConnectionTypes.Rtsp
     };
-    mI.Capabilities.SupportedStreamTypes = ChannelStreamTypes.All;
+    mI.Capabilities.SupportedStreamTypes = AllStreams;
 
-    // H.265 goes through MediaStreamRegistrar, while MJPEG and H.264 call the host directly.
-    MediaStreamRegistrar.Register(host, mI);
+    host.RegisterMediaStreamInfo(mI);
 
     return regInfo;
   }

@@ -73,12 +73,12 @@ public class CamerasPlugin : IPlugin
 
             // Only the high-quality stream is mapped. The low-quality stream is not used by this
             // model.
-            cameraService.StreamTypeMap[ChannelStreamTypes.LiveHigh] = typeof(Ch00Stream);
+            cameraService.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(Ch00Stream);
 
             // Archive is mapped only with exactly two sub-stream parameter sets, yet ArchiveHigh
             // is always listed in the supported types below.
             if (subParams.Length == 2)
-                cameraService.StreamTypeMap[ChannelStreamTypes.ArchiveHigh] = typeof(Ch00Stream);
+                cameraService.StreamTypeMap[ChannelStreamTypes.PrimaryArchive] = typeof(Ch00Stream);
 
             return cameraService;
         };
@@ -88,9 +88,9 @@ public class CamerasPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(DeviceTypeGuidText),
             StreamFormat = VideoStreamFormats.MJpeg,
-            ConnectionType = NetworkConnectionTypes.RTSP_ON_TCP
+            ConnectionType = NetworkConnectionTypes.RTSP_over_TCP
         };
-        mediaStreamManager.Capabilities.SupportedStreamTypes = ChannelStreamTypes.LiveHigh | ChannelStreamTypes.ArchiveHigh;
+        mediaStreamManager.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimaryArchive;
         b.RegisterMediaStreamInfo(mediaStreamManager);
     }
 }

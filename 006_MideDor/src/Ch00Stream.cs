@@ -3,7 +3,7 @@ using Gardalor.RealTimeFrameProviding;
 using System;
 
 /// <summary>
-/// Stream with a fixed port 554. HighQuality maps to /ch00/0 and all other types to /ch00/1.
+/// Stream with a fixed port 554. The main stream maps to /ch00/0 and all other types to /ch00/1.
 /// </summary>
 internal class Ch00Stream : RtspFrameProvider
 {
@@ -21,7 +21,7 @@ internal class Ch00Stream : RtspFrameProvider
     {
         string psPath =
         String.Format("/ch00/{0}",
-        (SubParams.StreamType == Gardalor.StreamTypes.HighQuality) ? 0 : 1);
+        (SubParams.StreamType == Gardalor.StreamTypes.Main) ? 0 : 1);
 
         return psPath;
     }

@@ -135,6 +135,21 @@ namespace Gardalor.IpDevices.Registration
         Archive = 1L << 43,
         /// <summary>The device detects motion itself.</summary>
         MotionDetection = 1L << 44,
+
+        // The names the plug-ins of issue 29 (006 top level, digits and A-F) give their types; nothing reads them or
+        // fixes their bits, so each takes a bit of its own (bits 9 to 19, then 22 to 31).
+        /// <summary>The device takes extended parameters (006 CamerasPlugin).</summary>
+        ExtendedParameters = 1L << 9,
+        /// <summary>The device's contrast can be set (006 CamerasPlugin).</summary>
+        SupportContrast = 1L << 10,
+        /// <summary>The device's brightness can be set (006 CamerasPlugin).</summary>
+        SupportBrightness = 1L << 11,
+        /// <summary>The device is of the cameras' first generation (006 AkTechnologyPlugin).</summary>
+        V1 = 1L << 12,
+        /// <summary>The device is powered by direct current (006 AkTechnologyPlugin).</summary>
+        DcPower = 1L << 13,
+        /// <summary>The device has contacts (006 AkTechnologyPlugin's models with contacts).</summary>
+        Contacts = 1L << 14,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
