@@ -38,13 +38,7 @@ namespace Backend.Tests
 
         // A camera's RTSP server on loopback: answers with the SDP and, after PLAY, sends the payload interleaved on
         // channel 0 (with the marker) every 50 ms until the driver hangs up.
-        internal static TcpListener RtspCamera(string sdp, byte[] payload, List<string> requests)
-        {
-            return RtspCamera(sdp, requests, payload);
-        }
-
-        // The same with a frame of several units (RTP packets, the marker on the last), such as H.264's SPS, PPS and slice.
-        internal static TcpListener RtspCamera(string sdp, List<string> requests, params byte[][] units)
+        private static TcpListener RtspCamera(string sdp, byte[] payload, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -67,16 +61,13 @@ namespace Backend.Tests
                                 answer = head + "Session: 7;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n";
                             var bytes = Encoding.ASCII.GetBytes(answer);
                             stream.Write(bytes, 0, bytes.Length);
-                            for (ushort seq = 1; request.StartsWith("PLAY"); Thread.Sleep(50))
+                            for (ushort seq = 1; request.StartsWith("PLAY"); seq++)
                             {
-                                foreach (var payload in units)
-                                {
-                                    int length = 12 + payload.Length;
-                                    byte marker = (byte)(payload == units.Last() ? 0x80 : 0);
-                                    bytes = new byte[] { 0x24, 0, (byte)(length >> 8), (byte)length, 0x80, (byte)(marker | 96), (byte)(seq >> 8), (byte)seq++,
-                                        0, 0, 0, 0, 0x11, 0x22, 0x33, 0x44 }.Concat(payload).ToArray();
-                                    stream.Write(bytes, 0, bytes.Length);
-                                }
+                                int length = 12 + payload.Length;
+                                bytes = new byte[] { 0x24, 0, (byte)(length >> 8), (byte)length, 0x80, 0x80 | 96, (byte)(seq >> 8), (byte)seq,
+                                    0, 0, 0, 0, 0x11, 0x22, 0x33, 0x44 }.Concat(payload).ToArray();
+                                stream.Write(bytes, 0, bytes.Length);
+                                Thread.Sleep(50);
                             }
                         }
                     }

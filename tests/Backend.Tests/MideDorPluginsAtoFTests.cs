@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
@@ -16,10 +20,60 @@ namespace Backend.Tests
     [Collection("LogFacade.LogManager")] // the plug-ins and their drivers log through the host's camera log manager
     public class MideDorPluginsAtoFTests
     {
-        private const string Mpeg4Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
-            "a=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1;config=000001200086C4;\r\na=control:trackID=1\r\n";
+        private static string ReadRequest(Stream stream)
+        {
+            var bytes = new List<byte>();
+            while (bytes.Count < 4 || !bytes.Skip(bytes.Count - 4).SequenceEqual(new byte[] { 13, 10, 13, 10 }))
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                    return null;
+                bytes.Add((byte)b);
+            }
+            return Encoding.ASCII.GetString(bytes.ToArray());
+        }
 
-        private static readonly byte[] Mpeg4Vop = { 0, 0, 1, 0xB6, 0x10, 0x20, 0x30, 0x40, 0x50 };
+        // A camera's RTSP server on loopback: answers with the SDP and, after PLAY, sends a frame every 50 ms, each of
+        // its units (such as H.264's SPS, PPS and slice) an RTP packet interleaved on channel 0, the marker on the last.
+        private static TcpListener RtspCamera(string sdp, List<string> requests, params byte[][] units)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        string request;
+                        while ((request = ReadRequest(stream)) != null)
+                        {
+                            lock (requests) requests.Add(request);
+                            string head = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value + "\r\n";
+                            string answer = head + "Session: 7\r\n\r\n";
+                            if (request.StartsWith("DESCRIBE"))
+                                answer = head + "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
+                            else if (request.StartsWith("SETUP"))
+                                answer = head + "Session: 7;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n";
+                            var bytes = Encoding.ASCII.GetBytes(answer);
+                            stream.Write(bytes, 0, bytes.Length);
+                            for (ushort seq = 1; request.StartsWith("PLAY"); Thread.Sleep(50))
+                                foreach (var unit in units)
+                                {
+                                    int length = 12 + unit.Length;
+                                    byte marker = (byte)(unit == units.Last() ? 0x80 : 0);
+                                    bytes = new byte[] { 0x24, 0, (byte)(length >> 8), (byte)length, 0x80, (byte)(marker | 96), (byte)(seq >> 8), (byte)seq++,
+                                        0, 0, 0, 0, 0x11, 0x22, 0x33, 0x44 }.Concat(unit).ToArray();
+                                    stream.Write(bytes, 0, bytes.Length);
+                                }
+                        }
+                    }
+                }
+                catch (Exception) { } // the driver hung up or the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
 
         // A channel of the type whose main stream (the server's SubStreamA) has the given format, its ports as saved.
         private static ICameraServiceProvider Channel(Guid deviceType, VideoStreamFormats format, Dictionary<int, int> ports)
@@ -72,7 +126,7 @@ namespace Backend.Tests
             string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
                 "a=fmtp:96 packetization-mode=1;profile-level-id=42c00a\r\na=control:trackID=1\r\n";
             var requests = new List<string>();
-            var camera = DevicePluginChannelTests.RtspCamera(sdp, requests, keyFrame.Skip(4).Take(21).ToArray(),
+            var camera = RtspCamera(sdp, requests, keyFrame.Skip(4).Take(21).ToArray(),
                 keyFrame.Skip(29).Take(4).ToArray(), keyFrame.Skip(36).ToArray());
             var cameraService = Channel(new Guid("D827694F-8627-4E47-BBC6-CA668BF7A151"), VideoStreamFormats.H264,
                 new Dictionary<int, int> { { 554, ((IPEndPoint)camera.LocalEndpoint).Port } });
