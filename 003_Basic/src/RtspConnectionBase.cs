@@ -264,6 +264,8 @@ public abstract class RtspConnectionBase
 				parser = new Mpeg4FormatHandler();
 				break;
 
+			// A channel's MJPEG video comes as RTP's JPEG pictures.
+			case	Gardalor.Config.VideoStreamFormats.MJPEG:
 			case	Gardalor.Config.VideoStreamFormats.Jpeg:
 				parser = new JpegFormatHandler();
 				break;

@@ -33,6 +33,8 @@ public abstract class VideoCodec2 : BaseStreamingCodecOptions
             case VideoStreamFormats.H264:
                 return new H264VideoCodec(useNalUnitValidation);
 
+            // A channel's MJPEG video is the codec's JPEG pictures.
+            case VideoStreamFormats.MJPEG:
             case VideoStreamFormats.Jpeg:
             {
                 if (useRtspJpegCodec)

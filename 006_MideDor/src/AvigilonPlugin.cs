@@ -70,7 +70,7 @@ internal class AvigilonPlugin : IPlugin
             DevTypeBrandName = _BrandNameString,
             // Что значит что можно использовать потоки sub1 и sub2 (могут быть активированы)
             Capabilities =
-                    DevType_Capabilities.Audiovideo |
+                    DevType_Capabilities.Audio | DevType_Capabilities.Video |
                     DevType_Capabilities.ControlableViaDevCon |
                     DevType_Capabilities.ChannelQuantity_2, // 2 канала видеопотока (главный и сторонний)
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor },
@@ -78,12 +78,12 @@ internal class AvigilonPlugin : IPlugin
             {
                 CameraService cameraService = new CameraService(conParam, subParams);
                 cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(DefaultRtspSource);
-                cameraService.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(DefaultRtspSource);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(DefaultRtspSource);
                 // Alternative providers are set only when the host passes two substreams.
                 if (subParams.Length == 2)
                 {
                     cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(DefaultRtspSource);
-                    cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(DefaultRtspSource);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(DefaultRtspSource);
                 }
                 return cameraService;
             }
@@ -97,7 +97,7 @@ internal class AvigilonPlugin : IPlugin
             new MediaStream_Capabilities
             {
                 SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
-                                       ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio
+                                       ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
             });
     }
 }

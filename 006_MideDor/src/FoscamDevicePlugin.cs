@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using Gardalor.IpCameras;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor;
-using Gardalor.Exceptions;
 using Gardalor.IpDevices;
-using Gardalor.Calculations;
 using Gardalor.IpDevices.Registration;
 
 /// <summary>
@@ -103,10 +100,10 @@ public class FoscamDevicePlugin : IPlugin
         {
             // When the first substream is MJPEG, the video stream service is replaced with
             // FoscamVideoStream. Other formats keep the provider's default stream type.
-            CameraServiceProvider foscamCCC = new CameraServiceProvider(conParam, subParams);
+            CameraService foscamCCC = new CameraService(conParam, subParams);
             ///Для MJPEG видеопоток берется по HTTP через videostream.cgi.
             if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
-                foscamCCC.SeviceOverrideRegistry[Gardalor.IpDevices.ChannelStreamTypes.VideoStream] = typeof(FoscamVideoStream);
+                foscamCCC.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(FoscamVideoStream);
             return foscamCCC;
         };
         host.RegisterDevType(devTypeRegInfo);
@@ -118,7 +115,7 @@ public class FoscamDevicePlugin : IPlugin
         stream.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG;
         stream.ConnectionType = NetworkConnectionTypes.HTTP;
 
-        stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoStream;
+        stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 
         stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];

@@ -75,12 +75,38 @@ namespace Backend.Tests
             return listener;
         }
 
+        // A camera's MJPEG page on loopback: notes the request and answers with a multipart stream, a JPEG part every
+        // 50 ms until the driver hangs up.
+        private static TcpListener MjpegCamera(byte[] jpeg, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        lock (requests) requests.Add(ReadRequest(stream));
+                        var head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=frame\r\n\r\n");
+                        stream.Write(head, 0, head.Length);
+                        var part = Encoding.ASCII.GetBytes("--frame\r\nContent-Type: image/jpeg\r\n\r\n").Concat(jpeg).Concat(new byte[] { 13, 10 }).ToArray();
+                        for (;; Thread.Sleep(50))
+                            stream.Write(part, 0, part.Length);
+                    }
+                }
+                catch (Exception) { } // the driver hung up or the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
         // A channel of the type whose main stream (the server's SubStreamA) has the given format, its ports as saved.
-        private static ICameraServiceProvider Channel(Guid deviceType, VideoStreamFormats format, Dictionary<int, int> ports)
+        private static ICameraServiceProvider Channel(Guid deviceType, VideoStreamFormats format, Dictionary<int, int> ports, string address = "127.0.0.1")
         {
             var chDef = new SecChannel
             {
-                Id = Guid.NewGuid(), Name = "cam", DevTypeId = deviceType, Ip = "127.0.0.1", Login = "admin", Password = "secret",
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = deviceType, Ip = address, Login = "admin", Password = "secret",
                 MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = format },
                 ExternalNetworkPorts = ports.ToDictionary(p => p.Key, p => new ExternalNetworkPortInfo(p.Value, true))
             };
@@ -109,6 +135,8 @@ namespace Backend.Tests
                 { "D827694F-8627-4E47-BBC6-CA668BF7A151", "AK Technology AK-series " },
                 { "8BA2B67E-0F43-47F8-BE05-73EE9CCB039C", "AXX JASxxx, LIRDxxx, LBFxxx, LBDxxx" },
                 { "2B21342C-B656-4CB4-BCE5-12E4DFE5EF62", "Anfrax AFX-IP-xxx xxx (xxx)" },
+                { "CF451146-535D-4577-AC8C-4995A824D571", "Avigilon xxx-H3-xxx" },
+                { "F6CBC668-8411-41AC-817B-A063CAA79027", "Foscam FI-8909W" },
             };
             foreach (var type in expected)
             {
@@ -138,6 +166,33 @@ namespace Backend.Tests
                 Assert.Equal(ChannelStreamTypes.SubStreamA, frame.StreamType);
                 Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frame.Frame);
                 lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/0 ", requests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
+            }
+        }
+
+        // HTTP/MJPEG: the Foscam type's FoscamVideoStream reads the camera's /videostream.cgi multipart stream on the
+        // channel's address and gives each JPEG part to the server's main stream.
+        [Fact]
+        public void FoscamChannelStreamsTheHttpCamerasJpegPictures()
+        {
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 4, 1, 2, 0xFF, 0xD9 };
+            var requests = new List<string>();
+            var camera = MjpegCamera(jpeg, requests);
+            var cameraService = Channel(new Guid("F6CBC668-8411-41AC-817B-A063CAA79027"), VideoStreamFormats.MJPEG,
+                new Dictionary<int, int>(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port);
+            CameraStreamBase driver = null;
+            try
+            {
+                var frame = FirstMainFrame(cameraService, out driver);
+                Assert.Equal("FoscamVideoStream", driver.GetType().Name);
+                Assert.Equal(ChannelStreamTypes.SubStreamA, frame.StreamType);
+                var data = frame.Frame.UndecodedRefData;
+                Assert.Equal(jpeg, data.Buffer.Skip(data.Offset).Take(data.Length).ToArray());
+                lock (requests) Assert.StartsWith("GET /videostream.cgi ", requests[0]);
             }
             finally
             {

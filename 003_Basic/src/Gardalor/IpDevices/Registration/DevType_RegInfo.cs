@@ -150,6 +150,12 @@ namespace Gardalor.IpDevices.Registration
         DcPower = 1L << 13,
         /// <summary>The device has contacts (006 AkTechnologyPlugin's models with contacts).</summary>
         Contacts = 1L << 14,
+        /// <summary>The device is controlled through the device connection (006 AvigilonPlugin).</summary>
+        ControlableViaDevCon = 1L << 15,
+        /// <summary>The device has two video channels, the main and the alternative one (006 AvigilonPlugin).</summary>
+        ChannelQuantity_2 = 1L << 16,
+        /// <summary>The device is a camera (006 FoscamDevicePlugin).</summary>
+        IsCamera = 1L << 17,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
