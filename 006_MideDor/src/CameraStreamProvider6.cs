@@ -28,7 +28,7 @@ public class CameraStreamProvider6 : CameraStreamBase, IPtzControllerFactory
 
 	private readonly bool useAdditional;
 
-	private CameraConnection camConnection;
+	private MideDorConnection camConnection;
 
 	public CameraStreamProvider6(ConnectionParameters conParams, SubStreamParameters[] subParams)
 		: base(conParams, subParams)
@@ -38,10 +38,10 @@ public class CameraStreamProvider6 : CameraStreamBase, IPtzControllerFactory
 	}
 	protected override bool OpenStream(CancellationToken token)
 	{
-		base.SetConnectionGuardTimeOut(80);
+		base.SetServerAndPort(80);
 
-		this.camConnection = new CameraConnection(this.ipAddress, this.conParams.ExternalNetworkPortStorage[CameraConnection.ControlPort].PortValue,
-				this.conParams.ExternalNetworkPortStorage[CameraConnection.StreamPort].PortValue, conParams.IsIpv6Enabled);
+		this.camConnection = new MideDorConnection(this.ipAddress, this.conParams.ExternalNetworkPortStorage[MideDorConnection.ControlPort].PortValue,
+				this.conParams.ExternalNetworkPortStorage[MideDorConnection.StreamPort].PortValue, conParams.IsIpv6Enabled);
 
 		return this.camConnection.Connect();
 	}
@@ -57,28 +57,28 @@ public class CameraStreamProvider6 : CameraStreamBase, IPtzControllerFactory
 	protected override void PlaybackLoop(CancellationToken token)
 	{
 		this.frameFactoryMain = new VideoStreamDecoder(memoryManager);
-		this.frameFactoryMain.FrameCreated += new Action<RawVideoFrame>(this.CreateFrameMain);
+		this.frameFactoryMain.FrameReceived += new Action<Gardalor.Frames.Video.RawVideoFrame>(this.CreateFrameMain);
 
 		if (this.useAdditional)
 		{
 			this.frameFactoryAdditional = new VideoStreamDecoder(memoryManager);
-			this.frameFactoryAdditional.FrameCreated += new Action<RawVideoFrame>(this.CreateFrameAdditional);
+			this.frameFactoryAdditional.FrameReceived += new Action<Gardalor.Frames.Video.RawVideoFrame>(this.CreateFrameAdditional);
 		}
 
 		this.frameFactoryAudio = new AudioFrameDispatcher(memoryManager);
-		this.frameFactoryAudio.FrameCreated += new Action<RawSoundFrame>(this.CreateFrameAudio);
+		this.frameFactoryAudio.FrameReceived += new Action<RawSoundFrame>(this.CreateFrameAudio);
 
 		byte[] clonedBuffAudio = (byte[])this.responseBuffer.Clone();
 
 		FillFrame(clonedBuffAudio, this.camConnection.PrimaryStreamId, this.camConnection.PrimaryStreamFlags);
 
-		this.HandleCompleteData(new Basic.Data.ByteDataChunk(clonedBuffAudio), Gardalor.StreamTypes.MAIN);
+		this.HandleCompleteData(new Basic.Data.ByteDataChunk(clonedBuffAudio), Gardalor.StreamTypes.Main);
 
 		if (this.useAdditional)
 		{
 			FillFrame(clonedBuffAudio, this.camConnection.SecondaryStreamId, this.camConnection.SecondaryStreamFlags);
 
-			this.HandleCompleteData(new Basic.Data.ByteDataChunk(clonedBuffAudio), Gardalor.StreamTypes.ADDITIONAL);
+			this.HandleCompleteData(new Basic.Data.ByteDataChunk(clonedBuffAudio), Gardalor.StreamTypes.Extra);
 		}
 
 		this.camConnection.Painter(this.HandleCompleteData,
@@ -91,7 +91,7 @@ public class CameraStreamProvider6 : CameraStreamBase, IPtzControllerFactory
 		if (buff == null || buff.Length == 0)
 			return;
 
-		this.frameFactoryAudio.HandleData(buff, this.renderAudioBuffer);
+		this.frameFactoryAudio.PushPayload(buff, this.renderAudioBuffer);
 
 	}
 	private void HandleCompleteData(Basic.Data.ByteDataChunk buff, Gardalor.StreamTypes stream)
@@ -99,13 +99,13 @@ public class CameraStreamProvider6 : CameraStreamBase, IPtzControllerFactory
 		if (buff == null || buff.Length == 0)
 			return;
 
-		if (stream == Gardalor.StreamTypes.MAIN)
+		if (stream == Gardalor.StreamTypes.Main)
 		{
-			this.frameFactoryMain.HandleData(buff, true, this.mediaParameters);
+			this.frameFactoryMain.Submit(buff, true, this.mediaParameters);
 		}
-		else if (this.useAdditional && stream == Gardalor.StreamTypes.ADDITIONAL)
+		else if (this.useAdditional && stream == Gardalor.StreamTypes.Extra)
 		{
-			this.frameFactoryAdditional.HandleData(buff, true, this.mediaParameters);
+			this.frameFactoryAdditional.Submit(buff, true, this.mediaParameters);
 		}
 	}
 	private void FillFrame(byte[] clonedbuffAudio, int width, int height)
@@ -130,21 +130,21 @@ public class CameraStreamProvider6 : CameraStreamBase, IPtzControllerFactory
 		return new StreamPtzController(this.GetDataStream);
 
 	}
-	private void CreateFrameMain(RawVideoFrame frame)
+	private void CreateFrameMain(Gardalor.Frames.Video.RawVideoFrame frame)
 	{
-		this.NotifyOnFrameReceived(Gardalor.IpDevices.ChannelStreamTypes.Primary, frame);
+		this.PushFrame(Gardalor.IpDevices.ChannelStreamTypes.Primary, frame);
 	}
-	private void CreateFrameAdditional(RawVideoFrame frame)
+	private void CreateFrameAdditional(Gardalor.Frames.Video.RawVideoFrame frame)
 	{
-		this.NotifyOnFrameReceived(Gardalor.IpDevices.ChannelStreamTypes.Secondary, frame);
+		this.PushFrame(Gardalor.IpDevices.ChannelStreamTypes.ExtraStream, frame);
 	}
 	private void CreateFrameAudio(RawSoundFrame frame)
 	{
-		this.NotifyOnSoundReceived(Gardalor.IpDevices.ChannelStreamTypes.Sound, frame);
+		this.PushSecondaryFrame(Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary, frame);
 
 		if (this.useAdditional)
 		{
-			this.NotifyOnSoundReceived(Gardalor.IpDevices.ChannelStreamTypes.OutputSound, frame);
+			this.PushSecondaryFrame(Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream, frame);
 		}
 	}
 	private Stream GetDataStream()

@@ -15,14 +15,13 @@ public class CctvDiscoverPlugin : IPlugin
 
     #region static constructor
     /// <summary>
-    /// The model is added to both ModelNames and ModelCatalog.ModelNames; Dictionary.Add throws if
-    /// the type initializer finds the GUID already in the catalog.
+    /// The model is added to both ModelNames and the model catalog (DeviceTypeRegistry).
     /// </summary>
     static CctvDiscoverPlugin()
     {
         ModelNames = new Dictionary<Guid, string>();
         ModelNames.Add(new Guid(CctvDiscoverDeviceGuid), "HD-730QPI");
-        ModelCatalog.ModelNames.Add(new Guid(CctvDiscoverDeviceGuid), "HD-730QPI");
+        DeviceTypeRegistry.RegisterModel(new Guid(CctvDiscoverDeviceGuid), "HD-730QPI");
 
         {
             foreach (var guid in ModelNames.Keys)
@@ -70,15 +69,15 @@ public class CctvDiscoverPlugin : IPlugin
                 // has no provider entry.
                 if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    service.StreamClasses[ChannelStreamTypes.MAIN_STREAM] = typeof(CameraStreamProvider6);
-                    service.StreamClasses[ChannelStreamTypes.AUDIO] = typeof(CameraStreamProvider6);
+                    service.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider6);
+                    service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(CameraStreamProvider6);
                 }
 
                 // The length check comes first so a single-stream setup never reads subParams[1].
                 if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    service.StreamClasses[ChannelStreamTypes.SUB_STREAM] = typeof(CameraStreamProvider6);
-                    service.StreamClasses[ChannelStreamTypes.SUB_AUDIO] = typeof(CameraStreamProvider6);
+                    service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider6);
+                    service.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(CameraStreamProvider6);
                 }
                 #endregion
                 return service;
@@ -94,7 +93,7 @@ public class CctvDiscoverPlugin : IPlugin
             // service factory.
             info.StreamFormat = VideoStreamFormats.MPEG4;
             info.ConnectionType = NetworkConnectionTypes.Http;
-            info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MAIN_STREAM | ChannelStreamTypes.SUB_STREAM;
+            info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
             info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
             host.RegisterMediaStreamInfo(info);

@@ -3,7 +3,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 
-public class CameraConnection
+public class MideDorConnection
 {
 	public const int ControlPort = 9000;
 	public const int StreamPort = 9001;
@@ -66,7 +66,7 @@ public class CameraConnection
 			return this._frameHeight2;
 		}
 	}
-	public CameraConnection(string c_ip, int _vidPort, int _datPort, bool useIpv6)
+	public MideDorConnection(string c_ip, int _vidPort, int _datPort, bool useIpv6)
 	{
 		this.Host = c_ip;
 
@@ -97,8 +97,8 @@ public class CameraConnection
 	public virtual void Disconnect()
 	{
 		//close all clients on exit
-		SocketCloser.ReleaseClient(this.ControlClient);
-		SocketCloser.ReleaseClient(this.DataClient);
+		NetworkExtensions.CloseSafely(this.ControlClient);
+		NetworkExtensions.CloseSafely(this.DataClient);
 	}
 	public virtual void Painter(Action<Basic.Data.ByteDataChunk, Gardalor.StreamTypes> vidCallback, Action<Basic.Data.ByteDataChunk> soundCallback, bool bSound, CancellationToken ctkn)
 	{
@@ -112,9 +112,9 @@ public class CameraConnection
 	{
 		try
 		{
-			SocketCloser.ReleaseClient(this.DataClient);
+			NetworkExtensions.CloseSafely(this.DataClient);
 
-			this.DataClient = SocketFactory.CreateClient(false, UseIpv6);
+			this.DataClient = TcpClientFactory.CreateTcpClient(false, UseIpv6);
 
 			this.DataClient.Connect(this.Host, this.StreamPortNumber);
 
@@ -122,9 +122,9 @@ public class CameraConnection
 		}
 		catch (System.Exception e)
 		{
-			SocketCloser.ReleaseClient(this.DataClient);
+			NetworkExtensions.CloseSafely(this.DataClient);
 
-			Logger.Log(String.Format("Неудачное установление соединения с камерой.\n{0}", e));
+			LogFacade.LogDebugMessage(String.Format("Неудачное установление соединения с камерой.\n{0}", e));
 
 			return false;
 		}
@@ -158,7 +158,7 @@ public class CameraConnection
 			//проверка кол-ва принятых байт на данном этапе аутентификации
 			if (readCount != 16)
 			{
-				Logger.Log("readCount равно " + readCount.ToString() + " вместо 16. Аутентификация не пройдена");
+				LogFacade.LogDebugMessage("readCount равно " + readCount.ToString() + " вместо 16. Аутентификация не пройдена");
 				return false;
 			}
 
@@ -171,15 +171,15 @@ public class CameraConnection
 			this._frameWidth2 = _responseBuf[9] << 8 | _responseBuf[8];
 			this._frameHeight2 = _responseBuf[11] << 8 | _responseBuf[10];
 
-			Logger.Log("Аутентификация пройдена");
+			LogFacade.LogDebugMessage("Аутентификация пройдена");
 			return true;
 		}
 		catch (Exception e)
 		{
-			SocketCloser.ReleaseClient(this.ControlClient);
-			SocketCloser.ReleaseClient(this.DataClient);
+			NetworkExtensions.CloseSafely(this.ControlClient);
+			NetworkExtensions.CloseSafely(this.DataClient);
 
-			Logger.Log("Аутентификация не пройдена." + e);
+			LogFacade.LogDebugMessage("Аутентификация не пройдена." + e);
 			return false;
 		}
 	}
@@ -187,9 +187,9 @@ public class CameraConnection
 	{
 		try
 		{
-			SocketCloser.ReleaseClient(this.ControlClient);
+			NetworkExtensions.CloseSafely(this.ControlClient);
 
-			this.ControlClient = SocketFactory.CreateClient(false, UseIpv6);
+			this.ControlClient = TcpClientFactory.CreateTcpClient(false, UseIpv6);
 
 			this.ControlClient.Connect(this.Host, this.ControlPortNumber);
 
@@ -197,8 +197,8 @@ public class CameraConnection
 		}
 		catch (System.Exception e)
 		{
-			SocketCloser.ReleaseClient(this.ControlClient);
-			Logger.Log(String.Format("Неудачное установление соединения с камерой.\n{0}", e));
+			NetworkExtensions.CloseSafely(this.ControlClient);
+			LogFacade.LogDebugMessage(String.Format("Неудачное установление соединения с камерой.\n{0}", e));
 
 			return false;
 		}
@@ -222,94 +222,94 @@ public class PacketHeader5
 	//data header length
 	public static readonly int HeaderSize = 16;
 }
-public class StreamWorker : IChunkReaderInit
+public class StreamWorker : FrameParserBase
 {
 	private readonly Action<Basic.Data.ByteDataChunk, Gardalor.StreamTypes> _callbackVideo;
 	private readonly Action<Basic.Data.ByteDataChunk> _callbackSound;
 	private readonly Boolean _byteSound;
 
-	public override Basic.Parsing.TransportLevel.ParserType GetParserType() { return Basic.Parsing.TransportLevel.ParserType.One_Stream_With_RTD; }
+	public override Basic.Parsing.TransportLevel.ParserType ParserType { get { return Basic.Parsing.TransportLevel.ParserType.One_Stream_With_RTD; } }
 
 	public StreamWorker(Stream _stream, Action<Basic.Data.ByteDataChunk, Gardalor.StreamTypes> callbackVideo, Action<Basic.Data.ByteDataChunk> callbackSound, Boolean bSound)
 	{
-		this._streamToRead = _stream;
+		this.InputStream = _stream;
 		this._callbackVideo = callbackVideo;
 		this._callbackSound = callbackSound;
-		this.remainingThreshold = PacketHeader5.HeaderSize;
+		this.RequiredLength = PacketHeader5.HeaderSize;
 		this._byteSound = bSound;
 	}
 	public virtual void DataReceiver(CancellationToken ctkn)
 	{
 		Int32 currentReadCount = 0;
 
-		while ((currentReadCount = this._streamToRead.Read(buffer, bufferLength, 102400)) > 0 && !ctkn.IsCancellationRequested)
+		while ((currentReadCount = this.InputStream.Read(Buffer, DataEnd, 102400)) > 0 && !ctkn.IsCancellationRequested)
 		{
-			this.bufferLength += currentReadCount;
-			this._count = this.bufferLength - this.readPosition;
+			this.DataEnd += currentReadCount;
+			this.Count = this.DataEnd - this.StartOffset;
 
 			if (currentReadCount <= 0)
 				throw new Basic.Exceptions.ConnectionException("Ошибка чтения из сокета 1");
 
-			if (this._count < remainingThreshold) //header length is 16 byte always
+			if (this.Count < RequiredLength) //header length is 16 byte always
 				continue;
 
-			while (this._count >= remainingThreshold)
+			while (this.Count >= RequiredLength)
 			{
-				PacketHeader5 item = new PacketHeader5(buffer, readPosition, _count);
+				PacketHeader5 item = new PacketHeader5(Buffer, StartOffset, this.Count);
 				if (item.PayloadLength < 0 || item.PayloadLength > Int32.MaxValue - PacketHeader5.HeaderSize)
 					throw new Basic.Exceptions.ConnectionException("Некорректный размер полезной нагрузки: " + item.PayloadLength.ToString());
 
-				while (this._count < (item.PayloadLength + PacketHeader5.HeaderSize))
+				while (this.Count < (item.PayloadLength + PacketHeader5.HeaderSize))
 				{
-					if (this.streamOffset - this.bufferLength < 102400)
+					if (this.BufferCapacity - this.DataEnd < 102400)
 					{
 						// copy partial data to the beginning of buffer
-						Buffer.BlockCopy(buffer, this.readPosition, buffer, 0, this._count);
+						System.Buffer.BlockCopy(Buffer, this.StartOffset, Buffer, 0, this.Count);
 
 						// adjust pointers
-						this.readPosition = 0;
-						this.bufferLength = this._count;
+						this.StartOffset = 0;
+						this.DataEnd = this.Count;
 					}
 
 					// increase buffsize
-					base.BufferExpand(102400);
+					base.ReadFromStream(102400);
 				}
 
-				this.readPosition = this.readPosition + (item.PayloadLength + PacketHeader5.HeaderSize);
-				this._count = this.bufferLength - this.readPosition;
+				this.StartOffset = this.StartOffset + (item.PayloadLength + PacketHeader5.HeaderSize);
+				this.Count = this.DataEnd - this.StartOffset;
 
-				this.currentChunk.BeginOffset = this.readPosition - item.PayloadLength;
-				this.currentChunk.Length = item.PayloadLength;
+				this.DataChunk.BeginOffset = this.StartOffset - item.PayloadLength;
+				this.DataChunk.Length = item.PayloadLength;
 
 				if (item.Type == 0x00 || item.Type == 0x80) // не звуковой сигнал
 				{
-					_callbackVideo(this.currentChunk, Gardalor.StreamTypes.MAIN);
+					_callbackVideo(this.DataChunk, Gardalor.StreamTypes.Main);
 				}
 				else if (item.Type == 0x02 || item.Type == 0x82)
 				{
-					_callbackVideo(this.currentChunk, Gardalor.StreamTypes.ADDITIONAL);
+					_callbackVideo(this.DataChunk, Gardalor.StreamTypes.Extra);
 				}
 				else if (this._byteSound && item.Type == 0x01) //сигнал
 				{
-					this._callbackSound(this.currentChunk);
+					this._callbackSound(this.DataChunk);
 				}
 				else
 				{
-					Logger.Log(
+					LogFacade.LogDebugMessage(
 						"\nНеизвестный тип полезной нагрузки: 0x" + ((Byte)item.Type).ToString("x2") +
-						"\nРазмер полезной нагрузки: " + this.currentChunk.Length.ToString());
+						"\nРазмер полезной нагрузки: " + this.DataChunk.Length.ToString());
 				}
 			}
 
-			if (this._count != 0)
+			if (this.Count != 0)
 			{
-				Buffer.BlockCopy(buffer, this.readPosition, this.buffer, 0, this._count);
+				System.Buffer.BlockCopy(Buffer, this.StartOffset, this.Buffer, 0, this.Count);
 			}
 
-			this.readPosition = 0;
-			this.bufferLength = this._count;
+			this.StartOffset = 0;
+			this.DataEnd = this.Count;
 
-			base.BufferNarrow(102400);
+			base._ensureMemory(102400);
 		}
 	}
 }

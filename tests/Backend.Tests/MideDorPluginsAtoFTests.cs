@@ -137,6 +137,7 @@ namespace Backend.Tests
                 { "2B21342C-B656-4CB4-BCE5-12E4DFE5EF62", "Anfrax AFX-IP-xxx xxx (xxx)" },
                 { "CF451146-535D-4577-AC8C-4995A824D571", "Avigilon xxx-H3-xxx" },
                 { "F6CBC668-8411-41AC-817B-A063CAA79027", "Foscam FI-8909W" },
+                { "281A57C5-77B5-49C0-8607-23D06626053E", "CCTV Discover HD-730QPI" },
             };
             foreach (var type in expected)
             {
@@ -198,6 +199,67 @@ namespace Backend.Tests
             {
                 LiveStreamStop.Await(cameraService.Release, driver);
                 camera.Stop();
+            }
+        }
+
+        // Vendor TCP: the CCTV Discover type's CameraStreamProvider6 opens the camera's control and data ports (the
+        // channel's saved ports 9000 and 9001), logs in as MideDorConnection does (a request on the control port, the
+        // stream's sizes back on the data port, the confirmation), then reads the data port's packets (a 16-byte header
+        // with the type and the payload's length) and hands the main stream's MPEG-4 pictures to the server's main stream.
+        [Fact]
+        public void CctvDiscoverChannelStreamsTheVendorTcpCamerasMainStream()
+        {
+            var control = new TcpListener(IPAddress.Loopback, 0);
+            var data = new TcpListener(IPAddress.Loopback, 0);
+            control.Start();
+            data.Start();
+            var commands = new List<byte[]>();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var controlClient = control.AcceptTcpClient())
+                    using (var dataClient = data.AcceptTcpClient())
+                    {
+                        var controlStream = controlClient.GetStream();
+                        var dataStream = dataClient.GetStream();
+                        for (int n = 0; n < 2; n++)
+                        {
+                            var command = new byte[12];
+                            for (int read = 0; read < 12; )
+                                read += controlStream.Read(command, read, 12 - read);
+                            lock (commands) commands.Add(command);
+                            if (n == 0) // the main stream 640 x 480, the alternative one 320 x 240
+                                dataStream.Write(new byte[] { 0, 0, 0, 0, 0x80, 2, 0xE0, 1, 0x40, 1, 0xF0, 0, 0, 0, 0, 0 }, 0, 16);
+                        }
+                        var vop = new byte[] { 0, 0, 1, 0xB6, 0x10, 0x20, 0x30, 0x40, 0x50 };
+                        var packet = new byte[] { 0x80, 0, 0, 0, (byte)vop.Length, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 }.Concat(vop).ToArray();
+                        for (;; Thread.Sleep(50))
+                            dataStream.Write(packet, 0, packet.Length);
+                    }
+                }
+                catch (Exception) { } // the driver hung up or the test stopped the listeners
+            }) { IsBackground = true }.Start();
+            var cameraService = Channel(new Guid("281A57C5-77B5-49C0-8607-23D06626053E"), VideoStreamFormats.MPEG4,
+                new Dictionary<int, int> { { 9000, ((IPEndPoint)control.LocalEndpoint).Port }, { 9001, ((IPEndPoint)data.LocalEndpoint).Port } });
+            CameraStreamBase driver = null;
+            try
+            {
+                var frame = FirstMainFrame(cameraService, out driver);
+                Assert.Equal("CameraStreamProvider6", driver.GetType().Name);
+                Assert.Equal(ChannelStreamTypes.SubStreamA, frame.StreamType);
+                Assert.IsType<Gardalor.Frames.Video.RawMPEG4IFrame>(frame.Frame);
+                lock (commands)
+                {
+                    Assert.Equal(new byte[] { 1, 0, 34, 0, 0, 0, 12, 0, 3, 0, 0, 0 }, commands[0]);
+                    Assert.Equal(new byte[] { 1, 0, 2, 0, 0, 0, 12, 0, 1, 0, 0, 0 }, commands[1]);
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                control.Stop();
+                data.Stop();
             }
         }
     }

@@ -11,5 +11,7 @@ namespace Basic.Parsing.TransportLevel
         PatternParser,
         RtpParser,
         HttpPayloadParser,
+        /// <summary>A device's own packets, each a 16-byte header and its payload, on one stream (006 MideDorConnection's StreamWorker).</summary>
+        One_Stream_With_RTD,
     }
 }

@@ -156,6 +156,10 @@ namespace Gardalor.IpDevices.Registration
         ChannelQuantity_2 = 1L << 16,
         /// <summary>The device is a camera (006 FoscamDevicePlugin).</summary>
         IsCamera = 1L << 17,
+        /// <summary>The device has a main stream (006 CctvDiscoverPlugin).</summary>
+        SupportsMainStream = 1L << 18,
+        /// <summary>The device has an alternative stream (006 CctvDiscoverPlugin).</summary>
+        SupportsSubStream = 1L << 19,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
