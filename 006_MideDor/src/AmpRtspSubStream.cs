@@ -22,11 +22,11 @@ public class AmpRtspSubStream : RtspFrameProvider
   public AmpRtspSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
   {
     // The connection order is set in the constructor, before any connection is made.
-    StreamOptions4.SetConnectionOrder(RtspProtocolConnectionOrder.TcpServer);
+    client.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
 
     // Only the IP part of the address is kept; if no IP part can be taken, the full address is
     // used instead.
-    ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpPart, conParams.Address);
+    ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
   }
 
   #endregion Конструктор
@@ -46,10 +46,10 @@ public class AmpRtspSubStream : RtspFrameProvider
   /// Получить номер порта http.
   /// </summary>
   /// <returns>Номер порта http.</returns>
-  protected override Int32 GetHttpPort()
+  protected override Int32 HttpPort
   {
     // The HTTP port is taken from the address and defaults to 80 when no port is given.
-    return ConnectionParametersExtensions.GetPortPart(base.ConParams.Address, 80);
+    get { return ConnectionParametersExtensions.GetNetworkPortFromAddress(base.ConParams, 80); }
   }
 
   /// <summary>
@@ -58,8 +58,8 @@ public class AmpRtspSubStream : RtspFrameProvider
   /// <returns>Путь ресурса.</returns>
   protected override String GetMediaPath()
   {
-    // Only plain RTSP gets the h264 path, and every other format falls through to mpeg4.
-    if (base.SubParams.StreamFormat == VideoStreamFormats.RTSP)
+    // Only H.264 gets the h264 path, and every other format falls through to mpeg4.
+    if (base.SubParams.StreamFormat == VideoStreamFormats.H264)
     {
       return "/h264/media.amp";
     }
