@@ -33,6 +33,8 @@ public abstract class VideoCodec2 : BaseStreamingCodecOptions
             case VideoStreamFormats.H264:
                 return new H264VideoCodec(useNalUnitValidation);
 
+            // An MJPEG stream is a stream of JPEG pictures (VideoStreamFormats holds it under its own name).
+            case VideoStreamFormats.MJPEG:
             case VideoStreamFormats.Jpeg:
             {
                 if (useRtspJpegCodec)

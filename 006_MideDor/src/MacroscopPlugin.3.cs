@@ -10,7 +10,7 @@ using System.Runtime.CompilerServices;
 
 // На базе этого класса формируется драйвер (имя, id, описание и т.д.)
 // Так же для регистрации плагина в системе нужно передать/получить необходимые данные для работы системы DeviceControl
-public class MacroscopPlugin : IPlugin
+public class NessPlugin : IPlugin
 {
   /// <summary>
   /// This GUID is the device type key used in the registry and in both registration calls, so it
@@ -24,7 +24,7 @@ public class MacroscopPlugin : IPlugin
   /// <summary>
   /// Fills the type names once per process and copies them into the global DeviceTypeRegistry.
   /// </summary>
-  static MacroscopPlugin()
+  static NessPlugin()
   {
     DeviceTypeNames.Add(new Guid(C_S_ID), "Cameras");
 
@@ -65,7 +65,7 @@ public class MacroscopPlugin : IPlugin
   /// </summary>
   public void Initialize(IPluginHost host)
   {
-    ErrorLogger.LogManager = host.GetCamerasLogManager();
+    LogFacade.LogManager = host.GetCamerasLogManager();
     RegisterDevices(host);
   }
 
@@ -85,12 +85,12 @@ public class MacroscopPlugin : IPlugin
       ((conParam, subParams) =>
         {
           CameraService returnService = new CameraService(conParam, subParams);
-          returnService.StreamClasses[ChannelStreamTypes.Major] = typeof(RtspStreamProvider2);
+          returnService.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspStreamProvider2);
           // A minor stream worker is attached only when exactly two sub-stream parameters are
           // given; otherwise only the major stream runs.
           if (subParams.Length == 2)
           {
-            returnService.StreamClasses[ChannelStreamTypes.Minor] = typeof(RtspStreamProvider2);
+            returnService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider2);
           }
           return returnService;
         });
@@ -100,12 +100,12 @@ public class MacroscopPlugin : IPlugin
     MediaStream_RegInfo lMediaRegInfo = new MediaStream_RegInfo
       {
         DeviceTypeGuid = new Guid(C_S_ID), 
-        StreamFormat = Gardalor.Config.VideoStreamFormats.Rtsp, 
+        StreamFormat = Gardalor.Config.VideoStreamFormats.H264, 
         ConnectionType = NetworkConnectionTypes.Both
       };
 
     // The media info declares both stream types even when a camera is configured with one.
-    lMediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MajorAndMinor;
+    lMediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
     host.RegisterMediaStreamInfo(lMediaRegInfo);
   }
 }

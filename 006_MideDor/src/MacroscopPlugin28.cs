@@ -63,9 +63,9 @@ public class MacroscopPlugin28 : IPlugin
             var retunValue =
               new CameraService(conParam, subParams);
             retunValue.StreamClasses[
-              ChannelStreamTypes.MajorStream] = typeof(MjpegStream6);
+              ChannelStreamTypes.Primary] = typeof(MjpegStream6);
             retunValue.StreamClasses[
-              ChannelStreamTypes.MinorStream] = typeof(MjpegStream6);
+              ChannelStreamTypes.ExtraStream] = typeof(MjpegStream6);
             return retunValue;
         };
         // The device type is registered before its media formats, which all refer to the same
@@ -74,10 +74,10 @@ public class MacroscopPlugin28 : IPlugin
 
         var video264StreamRegInfo = new MediaStream_RegInfo();
         video264StreamRegInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-        video264StreamRegInfo.StreamFormat = VideoStreamFormats.Video264;
+        video264StreamRegInfo.StreamFormat = VideoStreamFormats.H264;
         video264StreamRegInfo.ConnectionType = NetworkConnectionTypes.Rtsp;
         video264StreamRegInfo.Capabilities.SupportedStreamTypes =
-          ChannelStreamTypes.MajorStream | ChannelStreamTypes.MinorStream;
+          ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         host.RegisterMediaStreamInfo(video264StreamRegInfo);
 
         var mjpegStreamRegInfo = new MediaStream_RegInfo();
@@ -85,17 +85,17 @@ public class MacroscopPlugin28 : IPlugin
         mjpegStreamRegInfo.StreamFormat = VideoStreamFormats.MJpeg;
         mjpegStreamRegInfo.ConnectionType = NetworkConnectionTypes.Rtsp;
         mjpegStreamRegInfo.Capabilities.SupportedStreamTypes =
-          ChannelStreamTypes.MajorStream | ChannelStreamTypes.MinorStream;
+          ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         // MJPEG goes through a registrar helper instead of the host call used for the other
         // formats.
-        MediaStreamRegistrar.RegisterMediaStreamInfo(host, mjpegStreamRegInfo);
+        MediaStreamRegistrationExtensions.RegisterIfKnownFormat(host, mjpegStreamRegInfo);
 
         var mP4StreamRegInfo = new MediaStream_RegInfo();
         mP4StreamRegInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
         mP4StreamRegInfo.StreamFormat = VideoStreamFormats.Mpeg4;
         mP4StreamRegInfo.ConnectionType = NetworkConnectionTypes.Rtsp;
         mP4StreamRegInfo.Capabilities.SupportedStreamTypes =
-          ChannelStreamTypes.MajorStream | ChannelStreamTypes.MinorStream;
+          ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         host.RegisterMediaStreamInfo(mP4StreamRegInfo);
 
         var custStreamRegInfo = new MediaStream_RegInfo();
@@ -103,7 +103,7 @@ public class MacroscopPlugin28 : IPlugin
         custStreamRegInfo.StreamFormat = VideoStreamFormats.Custom;
         custStreamRegInfo.ConnectionType = NetworkConnectionTypes.Rtsp;
         custStreamRegInfo.Capabilities.SupportedStreamTypes =
-          ChannelStreamTypes.MajorStream | ChannelStreamTypes.MinorStream;
+          ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         host.RegisterMediaStreamInfo(custStreamRegInfo);
     }
     #endregion

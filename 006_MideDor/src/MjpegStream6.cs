@@ -7,7 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Utils.Network;
 
-public class MjpegStream6 : MJPEGStreamBase
+public class MjpegStream6 : HttpMediaStreamProviderBase
 {
     readonly string _videoType;
     readonly Func<string, bool> _imageContentTypeSupplyer;
@@ -44,15 +44,15 @@ public class MjpegStream6 : MJPEGStreamBase
         // A custom boundary replaces the default multipart separator only when one is given.
         if (!String.IsNullOrEmpty(boundary))
         {
-            StreamPreambleWriter.SetWrittenArray(Encoding.UTF8.GetBytes(boundary));
+            buffer.Payload = Encoding.UTF8.GetBytes(boundary);
         }
     }
 
-    protected override string getUrl()
+    protected override string GetMediaPath()
     {
         // Only the path of the configured address is used; an address with no path gives an empty
         // string.
-        return NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Path, String.Empty);
+        return AddressParser.GetAddressPart(conParams.Address, AddressPart.MediaPath, String.Empty);
     }
 
 
@@ -60,7 +60,7 @@ public class MjpegStream6 : MJPEGStreamBase
     {
         if (_imageContentTypeSupplyer(contentType))
         {
-            FrameDispatcher2.checkSessionCanceled(mediaPackage, true, _imageBufferProvider);
+            videoSource.Submit(mediaPackage, true, videoCodec);
         }
         else if (conParams.IsSoundOn && contentType.Contains("audio"))
         {
@@ -89,16 +89,16 @@ public class MjpegStream6 : MJPEGStreamBase
         var codedType = contentType.ToLowerInvariant();
         if (codedType.Contains("pcmu") || codedType.Contains("g711"))
         {
-            AudioChunkHandler.CheckSessionCanceled(mediaPackage, new G711UCodec());
+            soundSource.PushPayload(mediaPackage, new G711UCodec());
         }
         else if (codedType.Contains("adpcm"))
         {
             // The ADPCM rate is read from the text between '/' and 'k', for example audio/adpcm32k
             // gives 32, so 32000 bit/s.
-            var rate = ContentTypeParser.GetFieldValue(contentType, "audio", new[] { '/' }, new[] { 'k' });
+            var rate = TextParser.ExtractBetweenChars(contentType, "audio", new[] { '/' }, new[] { 'k' });
 
             // Int32.Parse throws if the rate field is missing or not numeric.
-            AudioChunkHandler.CheckSessionCanceled(mediaPackage, new G726Codec(Int32.Parse(rate) * 1000 /*kbit in sec*/, GBitOrder.MSB, 8000));
+            soundSource.PushPayload(mediaPackage, new G726Codec(Int32.Parse(rate) * 1000 /*kbit in sec*/, GBitOrder.Msb, 8000));
         }
     }
 

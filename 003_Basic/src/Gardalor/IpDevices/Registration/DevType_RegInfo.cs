@@ -85,6 +85,16 @@ namespace Gardalor.IpDevices.Registration
     public enum DevType_Capabilities : long
     {
         None = 0,
+        // The names the plug-ins of issue 30 (006 top level, G to O) give their types; nothing reads them or fixes their
+        // bits, so each takes a bit of its own (bits 45 to 60).
+        /// <summary>The device streams media (006 NessPlugin, MacroscopPlugin.3.cs).</summary>
+        HasMediaStreams = 1L << 45,
+        /// <summary>The device turns its camera (006 NessPlugin).</summary>
+        HasAxis = 1L << 46,
+        /// <summary>The device zooms its camera (006 NessPlugin).</summary>
+        HasZoom = 1L << 47,
+        /// <summary>The device gives an instance of its configurator (006 MacroscopPlugin28, the HTTP (MJPEG) device).</summary>
+        CanProvideConfiguratorIstance = 1L << 48,
         /// <summary>The device reports changes of its capabilities (the channel updates them).</summary>
         AgeCommand = 1L << 8,
 
@@ -142,6 +152,10 @@ namespace Gardalor.IpDevices.Registration
     public enum NetworkConnectionTypes
     {
         None = 0,
+        // The connections the plug-ins of issue 30 (006 top level, G to O) name; nothing reads them or fixes a bit (bits
+        // 16 to 23).
+        /// <summary>Over both of the device's connections (006 NessPlugin).</summary>
+        Both = 1 << 16,
         // The connections 006's Colin plug-in (MacroscopPlugin.2.cs) registers its MPEG-4 stream over; nothing reads
         // them or fixes their bits.
         Unicast = 1,

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Devices 3 (issue 30): the 006 plug-ins of files G to O, registered by the server's plug-in host, and their drivers
+    // against stand-in cameras on 127.0.0.1, a channel of each type started as the server's channel starts it.
+    [Collection("LogFacade.LogManager")]
+    public class MideDorPartGOTests
+    {
+        private static List<NewRawFrameEventArgs> Stream(SecChannel chDef, Type driverType, Func<string> requests)
+        {
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.IsType(driverType, driver);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), requests());
+                lock (frames) Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+            }
+            return frames;
+        }
+
+        // RTSP: the NESS "Cameras" type (MacroscopPlugin.3.cs, its class renamed NessPlugin beside the built Colin plug-in
+        // of that name) asks its camera for /ch2 on the RTSP port for the main stream.
+        [Fact]
+        public void NessChannelStreamsTheCamerasMainRtspStream()
+        {
+            var ness = new Guid("5BB19BCD-223B-4AF9-99D6-DF11F8743598");
+            Assert.Equal("NESS", PluginFactory.GetDeviceRegistry().DevTypes[ness].DevTypeBrandName);
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            // The key frame's SPS, PPS and IDR slice in one aggregation packet (STAP-A).
+            var stapA = new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+            var requests = new List<string>();
+            var camera = DevicePluginChannelTests.RtspCamera(sdp, stapA, requests);
+            try
+            {
+                var frames = Stream(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = ness, Ip = "127.0.0.1", Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 },
+                    ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } }
+                }, typeof(RtspStreamProvider2), () => { lock (requests) return string.Join("|", requests); });
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/ch2 ", requests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // A camera's MJPEG page on loopback: after the request it sends a JPEG picture as a part of a multipart answer every
+        // 50 ms until the driver hangs up.
+        private static TcpListener MjpegCamera(byte[] jpeg, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        var request = new byte[4096];
+                        int read = stream.Read(request, 0, request.Length);
+                        lock (requests) requests.Add(Encoding.ASCII.GetString(request, 0, read));
+                        var head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=b\r\n\r\n");
+                        stream.Write(head, 0, head.Length);
+                        while (true)
+                        {
+                            var part = Encoding.ASCII.GetBytes("--b\r\nContent-Type: image/jpeg\r\nContent-Length: " + jpeg.Length + "\r\n\r\n")
+                                .Concat(jpeg).Concat(new byte[] { 13, 10 }).ToArray();
+                            stream.Write(part, 0, part.Length);
+                            Thread.Sleep(50);
+                        }
+                    }
+                }
+                catch (Exception) { } // the driver hung up or the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        // HTTP/MJPEG: the "HTTP (MJPEG) device" type (MacroscopPlugin28) reads the page its channel's address names, and
+        // its pictures (content type image/...) come to the server as the main stream's JPEG frames.
+        [Fact]
+        public void HttpMjpegDeviceChannelStreamsThePicturesOfThePageItsAddressNames()
+        {
+            var jpeg = new byte[] { 0xFF, 0xD8, 1, 2, 3, 0xFF, 0xD9 };
+            var requests = new List<string>();
+            var camera = MjpegCamera(jpeg, requests);
+            try
+            {
+                var frames = Stream(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid("47B2C08D-6D65-4302-A882-58D18720701D"),
+                    Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port + "/video/live.mjpg", Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+                }, typeof(MjpegStream6), () => { lock (requests) return string.Join("|", requests); });
+                lock (frames)
+                {
+                    var data = frames[0].Frame.UndecodedRefData;
+                    Assert.Equal(jpeg, data.Buffer.Skip(data.Offset).Take(data.Length).ToArray());
+                }
+                lock (requests) Assert.StartsWith("GET /video/live.mjpg ", requests[0]);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+    }
+}
