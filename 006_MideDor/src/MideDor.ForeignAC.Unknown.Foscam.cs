@@ -5,9 +5,7 @@ using Gardalor;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices.NetworkPorts;
-using Gardalor.IpDevices.NetworkPorts.ReadingPorts;
-using Gardalor.IpDevices.ChannelStreamDataInterpretation;
-using Gardalor.Diagnostics;
+using Gardalor.IpDevices;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using Gardalor.Config;
 
@@ -65,7 +63,7 @@ public class FoscamPlugin : IPlugin {
 
 				// The driver is chosen only for an RTSP_MPEG4 main channel; no secondary channel
 				// is handled, matching the stream registration below.
-				if (subParams[0].StreamFormat == VideoStreamFormats.RTSP_MPEG4)
+				if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 					service.StreamClasses[ChannelStreamTypes.Primary] = typeof(FosCam9804wDriver);
 
 				return service;
@@ -78,7 +76,7 @@ public class FoscamPlugin : IPlugin {
 
 			var streamInfo1 = new MediaStream_RegInfo();
 			streamInfo1.DeviceTypeGuid = new Guid(ModelGuid);
-			streamInfo1.StreamFormat = VideoStreamFormats.RTSP_MPEG4;
+			streamInfo1.StreamFormat = VideoStreamFormats.MJPEG;
 			streamInfo1.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
 			// Only the main channel is declared, so subParams beyond index 0 are never read in the
 			// factory above.
@@ -104,7 +102,7 @@ public class FosCam9804wDriver : MjpegStream6 {
 	/// <summary>
 	/// The returned path is relative; the base supplies host and port.
 	/// </summary>
-	protected override string MakeUriToGetJpgRawFrame() {
+	protected override string GetMediaPath() {
 		return "/videostream.cgi";
 	}
 }

@@ -130,5 +130,28 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // The Foscam FI-8909W type (FoscamPlugin) reads its camera's /videostream.cgi page whatever path its channel's
+        // address has.
+        [Fact]
+        public void FoscamChannelStreamsThePicturesOfTheCamerasVideoStreamPage()
+        {
+            var requests = new List<string>();
+            var camera = MjpegCamera(new byte[] { 0xFF, 0xD8, 4, 5, 0xFF, 0xD9 }, requests);
+            try
+            {
+                Stream(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid(FoscamPlugin.ModelGuid),
+                    Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+                }, typeof(FosCam9804wDriver), () => { lock (requests) return string.Join("|", requests); });
+                lock (requests) Assert.StartsWith("GET /videostream.cgi ", requests[0]);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }

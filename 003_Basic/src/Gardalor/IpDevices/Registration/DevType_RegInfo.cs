@@ -95,6 +95,8 @@ namespace Gardalor.IpDevices.Registration
         HasZoom = 1L << 47,
         /// <summary>The device gives an instance of its configurator (006 MacroscopPlugin28, the HTTP (MJPEG) device).</summary>
         CanProvideConfiguratorIstance = 1L << 48,
+        /// <summary>The device gives a plain JPEG pictures stream (006 FoscamPlugin).</summary>
+        HasNormalJpgStream = 1L << 49,
         /// <summary>The device reports changes of its capabilities (the channel updates them).</summary>
         AgeCommand = 1L << 8,
 
