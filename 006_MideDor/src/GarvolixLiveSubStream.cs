@@ -13,7 +13,7 @@ internal class GarvolixLiveSubStream : RtspFrameProvider
     protected override string GetMediaPath()
     {
         string url =
-            "/GarvoLix/1/" + (SubParams.StreamType == Gardalor.StreamTypes.HighResolutionStream ? "1" : "2");
+            "/GarvoLix/1/" + (SubParams.StreamType == Gardalor.StreamTypes.Main ? "1" : "2");
         return url;
     }
 

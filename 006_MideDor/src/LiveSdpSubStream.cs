@@ -8,7 +8,7 @@ using System;
 
 /// <summary>
 /// RTSP substream whose resource path picks the stream index and codec; for example, a second
-/// stream in RTSP_MPEG4 gives "/live/1/mjpeg.sdp".
+/// stream in MJPEG gives "/live/1/mjpeg.sdp".
 /// </summary>
 internal class LiveSdpSubStream : RtspFrameProvider
 {
@@ -41,10 +41,10 @@ internal class LiveSdpSubStream : RtspFrameProvider
 
     String streamFormat = "h264";
 
-    if (this.subParams.StreamFormat != VideoStreamFormats.RTSP)
+    if (this.subParams.StreamFormat != VideoStreamFormats.H264)
     {
-      // RTSP_MPEG4 maps to "mjpeg" here, and any other non-RTSP format maps to "mpeg4".
-      streamFormat = this.subParams.StreamFormat == VideoStreamFormats.RTSP_MPEG4 ? "mjpeg" : "mpeg4";
+      // MJPEG maps to "mjpeg" here, and any other format but H.264 maps to "mpeg4".
+      streamFormat = this.subParams.StreamFormat == VideoStreamFormats.MJPEG ? "mjpeg" : "mpeg4";
     }
 
     return "/live/" + streamIndex + "/" + streamFormat + ".sdp";

@@ -15,8 +15,8 @@ public class MacroscopSubStream : RtspFrameProvider {
     /// rtspport value.
     /// </summary>
     protected override int GetTcpPort() {
-        string url=string.Format("http://{0}:{1}{2}", ipAddress, httpPort,"/cgi-bin/netinfo.cgi");
-        string s = HttpHelper.ReadResponseText(credentials, url, "opType=get",
+        string url=string.Format("http://{0}:{1}{2}", ipAddress, HttpPort,"/cgi-bin/netinfo.cgi");
+        string s = HttpDeviceHelper.PostFormText(credentials, url, "opType=get",
                                                     System.Text.Encoding.UTF8);
         if (string.IsNullOrEmpty(s))
             return 554;
@@ -35,7 +35,7 @@ public class MacroscopSubStream : RtspFrameProvider {
             case Gardalor.StreamTypes.Main:
 	            suffix = "/ch0_0.h264";
 	            break;
-            case StreamTypes.Additional:
+            case Gardalor.StreamTypes.Extra:
 	            suffix = "/ch0_1.h264";
 	            break;
         }
