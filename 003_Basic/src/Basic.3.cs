@@ -117,6 +117,14 @@ public sealed class RtspStreamSettings
 
     public bool UseNalUnitValidation { get; private set; }
 
+    /// <summary>
+    /// Video packets whose NAL units fail the check are dropped (the H.264 parser and decoder validate them).
+    /// </summary>
+    public void BypassCorruptedVideoPackets(bool bypass)
+    {
+        UseNalUnitValidation = bypass;
+    }
+
     public int BufferSize { get; set; }
 
     public string StreamOptions { get; set; }

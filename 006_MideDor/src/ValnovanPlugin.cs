@@ -23,9 +23,9 @@ public class ValnovanPlugin : IPlugin
 	/// The same constant is passed as both port values of the descriptor, so the main and
 	/// alternative ports each default to their own RTSP port number.
 	/// </summary>
-	private static readonly ExternalNetworkPortDescriptor MainPortDescriptor = new ExternalNetworkPortDescriptor(ValnovanRtspStream.MainRtspPort, ValnovanRtspStream.MainRtspPort, "MainRtspPort", "RtspMainPortComment", NetworkPortType.ApplicationLayer_TCP, ProtocolType.Tcp);
+	private static readonly ExternalNetworkPortDescriptor MainPortDescriptor = new ExternalNetworkPortDescriptor(ValnovanRtspStream.MainRtspPort, ValnovanRtspStream.MainRtspPort, "MainRtspPort", "RtspMainPortComment", NetworkPortType.Tcp, ProtocolType.Tcp);
 
-	private static readonly ExternalNetworkPortDescriptor AlternativePortDescriptor = new ExternalNetworkPortDescriptor(ValnovanRtspStream.AlternativeRtspPort, ValnovanRtspStream.AlternativeRtspPort, "AlternativeRtspPort", "RtspAlternativePortComment", NetworkPortType.ApplicationLayer_TCP, ProtocolType.Tcp);
+	private static readonly ExternalNetworkPortDescriptor AlternativePortDescriptor = new ExternalNetworkPortDescriptor(ValnovanRtspStream.AlternativeRtspPort, ValnovanRtspStream.AlternativeRtspPort, "AlternativeRtspPort", "RtspAlternativePortComment", NetworkPortType.Tcp, ProtocolType.Tcp);
 
 	public Guid Id
 	{
@@ -79,10 +79,10 @@ public class ValnovanPlugin : IPlugin
 		devTypeRegInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams)
 		{
 			CameraService cameraService = new CameraService(conParam, subParams);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(ValnovanRtspStream);
+			cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(ValnovanRtspStream);
 			if (subParams.Length == 2)
 			{
-				cameraService.StreamProviderTypes[ChannelStreamTypes.Sub1] = typeof(ValnovanRtspStream);
+				cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(ValnovanRtspStream);
 			}
 			return cameraService;
 		};
@@ -91,19 +91,19 @@ public class ValnovanPlugin : IPlugin
 		// both over RTSP and both on main and sub streams.
 		MediaStream_RegInfo mediaStreamRegInfo = new MediaStream_RegInfo();
 		mediaStreamRegInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-		mediaStreamRegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4_ASP;
+		mediaStreamRegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4;
 		mediaStreamRegInfo.ConnectionType = NetworkConnectionTypes.RTSP;
 		// Capabilities is changed through this reference after construction, so it must be set
 		// before RegisterMediaStreamInfo.
 		MediaStream_RegInfo item = mediaStreamRegInfo;
-		item.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1;
+		item.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		host.RegisterMediaStreamInfo(item);
 		MediaStream_RegInfo mediaStreamRegInfo2 = new MediaStream_RegInfo();
 		mediaStreamRegInfo2.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 		mediaStreamRegInfo2.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG;
 		mediaStreamRegInfo2.ConnectionType = NetworkConnectionTypes.RTSP;
 		MediaStream_RegInfo mediaStreamRegInfo3 = mediaStreamRegInfo2;
-		mediaStreamRegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1;
+		mediaStreamRegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo3);
 	}
 }

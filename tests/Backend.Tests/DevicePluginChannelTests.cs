@@ -38,7 +38,7 @@ namespace Backend.Tests
 
         // A camera's RTSP server on loopback: answers with the SDP and, after PLAY, sends the payload interleaved on
         // channel 0 (with the marker) every 50 ms until the driver hangs up.
-        private static TcpListener RtspCamera(string sdp, byte[] payload, List<string> requests)
+        internal static TcpListener RtspCamera(string sdp, byte[] payload, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

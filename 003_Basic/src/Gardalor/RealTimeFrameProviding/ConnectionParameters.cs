@@ -31,7 +31,7 @@ namespace Gardalor.RealTimeFrameProviding
             IsPTZ = isPTZ;
             IsIOProcessingOn = isIOProcessingOn;
             IsUseHttpProxyServer = isUseHttpProxyServer;
-            ExternalNetworkPortStorage = externalNetworkPortStorage;
+            ExternalNetworkPortStorage = new ExternalNetworkPortStorage(externalNetworkPortStorage);
             PanoramicMode = panoramicMode;
             WasherParameters = washerParameters;
             ExternalDeviceinformation = externalDeviceinformation;
@@ -68,7 +68,7 @@ namespace Gardalor.RealTimeFrameProviding
 
         public bool IsUseHttpProxyServer { get; }
 
-        public Dictionary<int, ExternalNetworkPortInfo> ExternalNetworkPortStorage { get; }
+        public ExternalNetworkPortStorage ExternalNetworkPortStorage { get; }
 
         public PanoramicMode PanoramicMode { get; }
 

@@ -107,6 +107,10 @@ namespace Gardalor.IpDevices.Registration
         // their bits, so each takes a bit of its own.
         /// <summary>The device is an input/output module (006 IcpDasPlugin).</summary>
         IODevice = 1L << 35,
+        /// <summary>The device type stands for several brands' devices (006 ValnovanPlugin).</summary>
+        MULTIPLE_BRAND_NAMES = 1L << 62,
+        /// <summary>A device of the type is added without a hardware id (006 ValnovanPlugin).</summary>
+        NO_HW_ID_REQIRED = 1L << 61,
         /// <summary>Only the user name and password of the device can be set (006 XiDevicePlugin).</summary>
         Can_SetUserNameAndPass = 1L << 36,
 
