@@ -328,6 +328,60 @@ public class AxisJoystickController : InputControllerNotifier, IInputController
 
     #region Implementation of IInputController
 
+    /// <summary>
+    /// Takes the devices' moves and presses; the service switches a device on when the first controller using it
+    /// starts listening (AxesChanged).
+    /// </summary>
+    public void StartListen()
+    {
+        if (_joystick != null)
+        {
+            _joystick.AxisChange += _joystick_AxisChange;
+            _joystick.ButtonDown += _joystick_ButtonDown;
+            _joystick.ButtonUp += _joystick_ButtonUp;
+        }
+        if (_jogDial != null)
+        {
+            _jogDial.JogRotated += _jogDial_JogRotated;
+            _jogDial.WheelChanged += _jogDial_WheelChanged;
+            _jogDial.ButtonDown += _jogDial_ButtonDown;
+            _jogDial.ButtonUp += _jogDial_ButtonUp;
+        }
+        if (_keyPad != null)
+        {
+            _keyPad.ButtonDown += _keyPad_ButtonDown;
+            _keyPad.ButtonUp += _keyPad_ButtonUp;
+        }
+        OnAxesChanged();
+    }
+
+    /// <summary>
+    /// Stops taking the devices' events; the service switches a device off when its last controller stops
+    /// (ButtonsChanged).
+    /// </summary>
+    public void StopListen()
+    {
+        if (_joystick != null)
+        {
+            _joystick.AxisChange -= _joystick_AxisChange;
+            _joystick.ButtonDown -= _joystick_ButtonDown;
+            _joystick.ButtonUp -= _joystick_ButtonUp;
+        }
+        if (_jogDial != null)
+        {
+            _jogDial.JogRotated -= _jogDial_JogRotated;
+            _jogDial.WheelChanged -= _jogDial_WheelChanged;
+            _jogDial.ButtonDown -= _jogDial_ButtonDown;
+            _jogDial.ButtonUp -= _jogDial_ButtonUp;
+        }
+        if (_keyPad != null)
+        {
+            _keyPad.ButtonDown -= _keyPad_ButtonDown;
+            _keyPad.ButtonUp -= _keyPad_ButtonUp;
+        }
+        OnButtonsChanged();
+    }
+
     public event EventHandler AxesChanged;
 
     protected void OnAxesChanged()

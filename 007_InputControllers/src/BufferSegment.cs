@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Indexed view over part of a byte array, where index 0 maps to Buffer[Offset].
 /// </summary>
-public class BufferSegment
+public class SerialBufferSegment
 {
     private int _offset;
     private int _count;
@@ -27,14 +27,14 @@ public class BufferSegment
         set { _buffer = value; }
     }
 
-    public BufferSegment(byte[] buff)
+    public SerialBufferSegment(byte[] buff)
     {
         this.Buffer = buff;
         this.Offset = 0;
         this.Count = buff.Length;
     }
 
-    public BufferSegment(byte[] buf, int offset, int count)
+    public SerialBufferSegment(byte[] buf, int offset, int count)
     {
         this.Buffer = buf;
         this.Offset = offset;

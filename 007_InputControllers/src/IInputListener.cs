@@ -1,5 +1,8 @@
 public interface IInputListener
 {
+    /// <summary>One frame the device sent.</summary>
+    event System.EventHandler<SerialFrameEventArgs> FrameReceived;
+
     /// <summary>
     /// The code parameter defaults to 0 when omitted.
     /// </summary>

@@ -49,7 +49,7 @@ class MelnonexKeyboardFinder : IInputControllerService
     private static IEnumerable<IInputController> FindDevices()
     {
         // если там нет нашей клавы уходим
-        if (!MelnonexRawInputController.HasKeyboard())
+        if (!MelnonexRawInputController.IsConnected())
         {
             // No matching keyboard means the caller gets an empty list, not null.
             return Enumerable.Empty<IInputController>();

@@ -121,9 +121,8 @@ internal sealed class MelnonexRawInputController : InputControllerNotifier, IInp
     }
 
     /// <summary>
-    /// Axis directions map to movement, zoom and focus. The numeric codes 75 to 105 map to presets.
-    /// Code 75 maps to preset 0, and from 76 onward the preset number is the code minus 74, so
-    /// preset 1 is never assigned.
+    /// Axis directions map to movement, zoom and focus. The numeric codes 75 to 105 map to presets:
+    /// the preset number is the code minus 74 (the keyboard sends a typed preset number plus 74).
     /// </summary>
     public List<KeyValuePair<HotInputCombination, ActionTypeBase>> GetDefaultConfiguration() {
         return new List<KeyValuePair<HotInputCombination, ActionTypeBase>> {
@@ -136,7 +135,7 @@ internal sealed class MelnonexRawInputController : InputControllerNotifier, IInp
             new KeyValuePair<HotInputCombination, ActionTypeBase>( new HotInputCombination( InputControllerAxis.RZ, AxisValueSign.NEGATIVE_AXIS),      new FocusNearActionType()),
             new KeyValuePair<HotInputCombination, ActionTypeBase>( new HotInputCombination( InputControllerAxis.RZ, AxisValueSign.POSITIVE_AXIS),      new FocusFarActionType()),
 
-            new KeyValuePair<HotInputCombination, ActionTypeBase>( new HotInputCombination( 75 ), new PresetActionType(0)),
+            new KeyValuePair<HotInputCombination, ActionTypeBase>( new HotInputCombination( 75 ), new PresetActionType(1)),
             new KeyValuePair<HotInputCombination, ActionTypeBase>( new HotInputCombination( 76 ), new PresetActionType(2)),
             new KeyValuePair<HotInputCombination, ActionTypeBase>( new HotInputCombination( 77 ), new PresetActionType(3)),
             new KeyValuePair<HotInputCombination, ActionTypeBase>( new HotInputCombination( 78 ), new PresetActionType(4)),
@@ -177,7 +176,7 @@ internal sealed class MelnonexRawInputController : InputControllerNotifier, IInp
     public void StartListen() {
         _hwndSource = new HwndSource(0, 0, 0, 0, 0, String.Empty, IntPtr.Zero);
 
-        if (RawInputNative.RegisterRawInputDevices(_hwndSource.Handle, RawInputDeviceFlags.NONE) == false) {
+        if (RawInputNative.BindKeyboard(_hwndSource.Handle, RawInputDeviceFlags.NONE) == false) {
             LoggerHolder.Logger.LogError("Could not register Melnonex raw input device.");
             return;
         }
@@ -200,7 +199,7 @@ internal sealed class MelnonexRawInputController : InputControllerNotifier, IInp
     /// </summary>
     public void StopListen() {
         RawInputNative.UnregisterDeviceNotification(_cameraStandRawInputHandle);
-        RawInputNative.RegisterRawInputDevices(_hwndSource.Handle, RawInputDeviceFlags.REMOVE);
+        RawInputNative.BindKeyboard(_hwndSource.Handle, RawInputDeviceFlags.REMOVE);
         ComponentDispatcher.ThreadFilterMessage -= OnThreadFilterMessage;
     }
 
@@ -270,7 +269,7 @@ internal sealed class MelnonexRawInputController : InputControllerNotifier, IInp
 
         handled = true;
 
-        int keyCode = raw.Value.Keyboard.VKey;
+        int keyCode = raw.Value.Keyboard.KeyCode;
         // A virtual-key value of 255 carries no usable key, so such packets are consumed but not
         // forwarded.
         if (keyCode == NoVirtualKey) {

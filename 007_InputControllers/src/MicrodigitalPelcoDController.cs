@@ -88,14 +88,14 @@ public class MicrodigitalPelcoDController : InputControllerNotifier, IInputContr
 	/// </summary>
 	public void StartListen()
 	{
-		_joystickTypeHandle.OnParseDataFromJoysticToPc += _joystickTypeHandle_OnParseDataFromJoysticToPc;
+		_joystickTypeHandle.FrameReceived += _joystickTypeHandle_OnParseDataFromJoysticToPc;
 		try
 		{
 			_joystickTypeHandle.StartListen();
 		}
 		catch (Exception e)
 		{
-			LoggerHolder.Log.LogException(e, "Error while opening COM port");
+			LoggerHolder.Logger.LogException(e, "Error while opening COM port");
 		}
 	}
 
@@ -105,14 +105,14 @@ public class MicrodigitalPelcoDController : InputControllerNotifier, IInputContr
 	/// </summary>
 	public void StopListen()
 	{
-		_joystickTypeHandle.OnParseDataFromJoysticToPc -= _joystickTypeHandle_OnParseDataFromJoysticToPc;
+		_joystickTypeHandle.FrameReceived -= _joystickTypeHandle_OnParseDataFromJoysticToPc;
 		try
 		{
 			_joystickTypeHandle.StopListen();
 		}
 		catch (Exception e)
 		{
-			LoggerHolder.Log.LogException(e, "Error while closing COM port");
+			LoggerHolder.Logger.LogException(e, "Error while closing COM port");
 		}
 	}
 
@@ -121,7 +121,7 @@ public class MicrodigitalPelcoDController : InputControllerNotifier, IInputContr
 		ParseCommand(args.Frame);
 	}
 
-	private void ParseCommand(BufferSegment command)
+	private void ParseCommand(SerialBufferSegment command)
 	{
 		// Reads a frame laid out as sync byte, address, command 1, command 2, data 1, data 2;
 		// index 1 (address) is never examined, so frames for any address are accepted.
@@ -129,7 +129,7 @@ public class MicrodigitalPelcoDController : InputControllerNotifier, IInputContr
 
 		if (startByte != 0xFF)
 		{
-			LoggerHolder.Log.LogInfo($"Got wrong starting byte = {startByte.ToString("X2")}");
+			LoggerHolder.Logger.LogInfo($"Got wrong starting byte = {startByte.ToString("X2")}");
 			return;
 		}
 
@@ -178,7 +178,7 @@ public class MicrodigitalPelcoDController : InputControllerNotifier, IInputContr
 				OnButtonReleased(byte4);
 				break;
 			default:
-				LoggerHolder.Log.LogInfo($"Got wrong extended command byte = {cmdCode.ToString("X2")}");
+				LoggerHolder.Logger.LogInfo($"Got wrong extended command byte = {cmdCode.ToString("X2")}");
 				break;
 		}
 	}

@@ -33,7 +33,7 @@ public class PluginEntry : Gardalor.IPlugin
     // set when the host starts them.
     Gardalor.IMcLogMgr logManager = host.GetLogManager();
     logManager.CreateLogger("InputController");
-    LoggerHolder.Log = logManager.GetLogger("InputController");
+    LoggerHolder.Logger = logManager.GetLogger("InputController");
 
     host.RegisterInputControllerService(typeof (JoystickInputControllerService));
     host.RegisterInputControllerService(typeof (AxisInputControllerService));

@@ -18,7 +18,7 @@ internal static class SharedSerialPort
     static readonly Byte[] mBufferIn = new Byte[7 * 100];
 
     // This segment covers one message of the receive buffer. It's moved over the buffer when new data is read from port.
-    static readonly BufferSegment mBigMessage = new BufferSegment(mBufferIn, 0, 7);
+    static readonly SerialBufferSegment mBigMessage = new SerialBufferSegment(mBufferIn, 0, 7);
 
     /// <summary>
     /// Raised once per 7-byte frame; the segment passed points into the shared buffer and is

@@ -5,14 +5,14 @@ using System;
 /// </summary>
 public class SerialFrameEventArgs : EventArgs
 {
-    private readonly BufferSegment data;
+    private readonly SerialBufferSegment data;
 
-    public BufferSegment Frame
+    public SerialBufferSegment Frame
     {
         get { return data; }
     }
 
-    public SerialFrameEventArgs(BufferSegment data)
+    public SerialFrameEventArgs(SerialBufferSegment data)
     {
         this.data = data;
     }

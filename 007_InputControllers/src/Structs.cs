@@ -35,7 +35,7 @@ internal struct RawInputDevice
 internal struct ValuePair
 {
     public RawInputData Key;
-    public RawInputPayload Value;
+    public RAWINPUT Value;
 }
 
 /// <summary>

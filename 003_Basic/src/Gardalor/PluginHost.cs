@@ -33,6 +33,12 @@ namespace Gardalor
 
         /// <summary>Makes a video format a registered device type streams known to the server.</summary>
         void RegisterMediaStreamInfo(global::Gardalor.IpDevices.Registration.MediaStream_RegInfo mediaStreamInfo);
+
+        /// <summary>The log manager of the plug-ins (each plug-in's log by its name).</summary>
+        IMcLogMgr GetLogManager();
+
+        /// <summary>A client's input controller service (joysticks, keyboards).</summary>
+        void RegisterInputControllerService(Type serviceType);
     }
 
     /// <summary>The host's factory of the objects plug-ins create through it, kept for later use.</summary>

@@ -20,6 +20,7 @@ namespace Gardalor
         private readonly List<IPlugin> _plugins = new List<IPlugin>();
         private readonly List<Type> _externalEventTypes = new List<Type>();
         private readonly List<Type> _motionDetectorTypes = new List<Type>();
+        private readonly List<Type> _inputControllerServiceTypes = new List<Type>();
         private Gardalor.Frozen.ConfigStorage.IPluginConfigDataService _pluginConfigDataService;
         private IPluginSettings _pluginSettings;
 
@@ -250,6 +251,26 @@ namespace Gardalor
                 if (!RtfrReferences.TryGetValue(mediaStreamInfo.DeviceTypeGuid, out var streams))
                     RtfrReferences[mediaStreamInfo.DeviceTypeGuid] = streams = new Dictionary<VideoStreamFormats, global::Gardalor.IpDevices.Registration.MediaStream_RegInfo>();
                 streams[mediaStreamInfo.StreamFormat] = mediaStreamInfo;
+            }
+        }
+
+        /// <summary>The plug-ins log through the server's plug-in log manager, each under its own log name.</summary>
+        public IMcLogMgr GetLogManager()
+        {
+            return _camerasLogManager;
+        }
+
+        public IList<Type> InputControllerServiceTypes
+        {
+            get { lock (_syncRoot) return _inputControllerServiceTypes.ToList(); }
+        }
+
+        public void RegisterInputControllerService(Type serviceType)
+        {
+            lock (_syncRoot)
+            {
+                if (!_inputControllerServiceTypes.Contains(serviceType))
+                    _inputControllerServiceTypes.Add(serviceType);
             }
         }
     }

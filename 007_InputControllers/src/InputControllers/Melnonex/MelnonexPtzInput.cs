@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using InputControllers.Melnonex.RawInput;
+using static InputControllers.Melnonex.RawInput.RawInput;
 
 /// <summary>
 /// All three fields start at offset 0, so they overlay one buffer and only the one matching the
@@ -21,11 +22,11 @@ internal struct RawInputData
 {
     public uint Type;
     public uint Size;
-    public nint DeviceHandle;
+    public nint Device;
     public nint WParam;
 }
 
-internal struct RAWINPUTHEADER
+internal struct DEV_BROADCAST_DEVICEINTERFACE
 {
     public int Size;
     public BroadcastDeviceType DeviceType;
@@ -49,7 +50,7 @@ internal struct RAWKEYBOARD
 /// </summary>
 internal struct RawInputDeviceEntry
 {
-    public nint DeviceHandle;
+    public nint Device;
     public uint Type;
 }
 
@@ -88,6 +89,22 @@ namespace InputControllers.Melnonex
         Preset,
         Zoom,
         Focus
+    }
+
+    /// <summary>
+    /// The keys the keyboard's modes read (a move's speed D0 to D8, a preset's digits on the number pad); other keys
+    /// are passed on as buttons.
+    /// </summary>
+    internal enum ReservedMelnonexKey
+    {
+        D0 = System.Windows.Input.Key.D0, D1 = System.Windows.Input.Key.D1, D2 = System.Windows.Input.Key.D2,
+        D3 = System.Windows.Input.Key.D3, D4 = System.Windows.Input.Key.D4, D5 = System.Windows.Input.Key.D5,
+        D6 = System.Windows.Input.Key.D6, D7 = System.Windows.Input.Key.D7, D8 = System.Windows.Input.Key.D8,
+        NumPad0 = System.Windows.Input.Key.NumPad0, NumPad1 = System.Windows.Input.Key.NumPad1,
+        NumPad2 = System.Windows.Input.Key.NumPad2, NumPad3 = System.Windows.Input.Key.NumPad3,
+        NumPad4 = System.Windows.Input.Key.NumPad4, NumPad5 = System.Windows.Input.Key.NumPad5,
+        NumPad6 = System.Windows.Input.Key.NumPad6, NumPad7 = System.Windows.Input.Key.NumPad7,
+        NumPad8 = System.Windows.Input.Key.NumPad8, NumPad9 = System.Windows.Input.Key.NumPad9,
     }
 }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace InputControllers.Melnonex
+namespace InputControllers.Melnonex.RawInput
 {
     public class RawInput
     {

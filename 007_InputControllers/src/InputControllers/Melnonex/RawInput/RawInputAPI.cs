@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using static InputControllers.Melnonex.RawInput.RawInput;
 
 namespace InputControllers.Melnonex.RawInput
 {

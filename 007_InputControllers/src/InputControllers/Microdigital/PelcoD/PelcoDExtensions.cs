@@ -8,6 +8,7 @@ namespace InputControllers.Microdigital.PelcoD
     [Flags]
     internal enum CommandByte1Functions : byte
     {
+        None = 0,
         FocusNear = 0x01,
     }
 
