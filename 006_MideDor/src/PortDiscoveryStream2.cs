@@ -19,7 +19,7 @@ public class PortDiscoveryStream2 : RtspFrameProvider
     public PortDiscoveryStream2(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        StreamOptions4.EnableKeepAlive(false);
+        client.UseKeepAlive = false;
     }
 
     protected override bool OpenStream(CancellationToken token)
@@ -30,7 +30,7 @@ public class PortDiscoveryStream2 : RtspFrameProvider
         // Stream types other than main and sub leave auxiliaryText as it was.
         if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
             auxiliaryText = MainChannelPath();
-            else if (subParams.StreamType == Gardalor.StreamTypes.SubStream)
+            else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
                 auxiliaryText = SubChannelPath();
 
         // The HTTP port parsed above is only used to reach /ini.htm; the port used to connect is
@@ -49,33 +49,33 @@ public class PortDiscoveryStream2 : RtspFrameProvider
         try
         {
             string url = string.Format("http://{0}{1}", conParams.Address, "/ini.htm");
-            String[] lines = CameraHttpClient3.ReadResponseLines(credentials, url);
-            Logger.Log("Определение порта данных." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + string.Join("\n", lines));
+            String[] lines = HttpDeviceHelper.GetLines(credentials, url);
+            Logger.WriteInfo("Определение порта данных." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + string.Join("\n", lines));
 
             string buf = string.Empty;
 
             foreach (var l in lines)
                 if (l.Contains("rtspport="))
                 {
-                    buf = KeyValueText.GetFieldValue(l, "rtspport", new char[] { '=' }, new char[] { '<' });
+                    buf = TextParser.GetFieldValue(l, "rtspport", new char[] { '=' }, new char[] { '<' });
                     break;
                 }
             return int.Parse(buf);
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Определение порта данных не удалось.\r\n" + ex.Message);
+            Logger.WriteExceptionInfo(ex, "Определение порта данных не удалось.\r\n" + ex.Message);
             // Any failure, HTTP or parse, falls back to 554.
             return 554;
         }
     }
 
-    protected override string MainChannelPath()
+    protected string MainChannelPath()
     {
         return "/0";
     }
 
-    protected override string SubChannelPath()
+    protected string SubChannelPath()
     {
         return "/1";
     }

@@ -8,7 +8,6 @@ using Basic;
 using Basic.Network;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.DevicesLogic;
 
 /// <summary>
 /// Registers the RaySharp device type with one H.264 profile over RTSP/TCP, covering the main and
@@ -71,13 +70,13 @@ delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor
     {
         var newCam = new CameraService(conParam, subParams);
 
-        if (subParams[0].StreamFormat == VideoStreamFormats.H264_3)
-            newCam.StreamClasses[ChannelStreamTypes.Video] = typeof(PortDiscoveryStream2);
+        if (subParams[0].StreamFormat == VideoStreamFormats.H264)
+            newCam.StreamClasses[ChannelStreamTypes.Primary] = typeof(PortDiscoveryStream2);
         
         // The second video slot is filled only when exactly two sub-streams are given and the
         // second is H.264.
-        if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.H264_3)
-            newCam.StreamClasses[ChannelStreamTypes.Video2] = typeof(PortDiscoveryStream2);
+        if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.H264)
+            newCam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(PortDiscoveryStream2);
 
         return newCam;
     };
@@ -88,10 +87,10 @@ delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor
 
         var mediastreamA = new Gardalor.IpDevices.Registration.MediaStream_RegInfo();
         mediastreamA.DeviceTypeGuid = new System.Guid(DevTypeGuidString1);
-        mediastreamA.StreamFormat = VideoStreamFormats.H264_3;
+        mediastreamA.StreamFormat = VideoStreamFormats.H264;
         mediastreamA.ConnectionType = NetworkConnectionTypes.RTSP_over_TCP;
         // Audio is not listed, and no audio connector is set above.
-        mediastreamA.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2;
+        mediastreamA.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         mediastreamA.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediastreamA.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 

@@ -2,20 +2,11 @@ using System;
 using System.Collections.Generic;
 using Gardalor;
 using Gardalor.Config;
-using Gardalor.Config.XmlCompiler;
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.Errors;
 using Gardalor.IpDevices.NetworkPorts;
-using Gardalor.IpDevices.Onvif;
 using Gardalor.IpDevices.Registration;
-using Gardalor.IpDevices.RtspStreaming;
-using Gardalor.PacketLogging;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.Utilities;
 using Basic;
-using Basic.CommonUtil;
-using Basic.Config.SettingsComparing;
-using Basic.Config.SettingsComparing.Numeric;
 using Microsoft.Win32;
 
 /// <summary>

@@ -1,7 +1,10 @@
 using System;
+using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
@@ -16,6 +19,42 @@ namespace Backend.Tests
     [Collection("LogFacade.LogManager")]
     public class MideDorPartPZTests
     {
+        // An H.264 key frame (SPS, PPS, IDR slice) as one RTP packet, the units aggregated (STAP-A).
+        private static readonly byte[] H264KeyFrame = StapA(Convert.FromBase64String("AAAAAWdCwAraJaEAAAMAAQAAAwAyjxImoAAAAAFozg/IAAABZYiEOiYoAAjHyYoAAl5V14A="));
+        private const string H264Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
+            "a=fmtp:96 packetization-mode=1;profile-level-id=42c00a\r\na=control:trackID=1\r\n";
+
+        private static byte[] StapA(byte[] annexB)
+        {
+            var units = new[] { annexB.Skip(4).Take(21), annexB.Skip(29).Take(4), annexB.Skip(36) }.Select(u => u.ToArray());
+            return new byte[] { 0x78 }.Concat(units.SelectMany(u => new[] { (byte)(u.Length >> 8), (byte)u.Length }.Concat(u))).ToArray();
+        }
+
+        // A camera's web server on loopback: answers each request with the page the path asks for, notes the requests.
+        private static TcpListener WebCamera(Func<string, string> page, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    for (;;)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var request = new StreamReader(stream).ReadLine();
+                            lock (requests) requests.Add(request);
+                            var body = page(request.Split(' ')[1]);
+                            var bytes = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/html\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
         private static List<NewRawFrameEventArgs> Stream(SecChannel chDef, ChannelStreamTypes driverStream, Type driverType, List<string> requests)
         {
             IpDevicesCommon.SystemStarted = true;
@@ -63,6 +102,34 @@ namespace Backend.Tests
             finally
             {
                 camera.Stop();
+            }
+        }
+
+        // RTSP whose port the camera's web page tells: the RaySharp type (RaySharpDevicePlugin) reads the RTSP port from
+        // /ini.htm on the channel's address and asks for /0 for the main stream.
+        [Fact]
+        public void RaySharpChannelAsksTheCamerasPageForItsRtspPortAndStreamsItsH264()
+        {
+            var raySharp = new Guid("33F32704-83E0-4991-B5E8-9654F374642B");
+            var requests = new List<string>();
+            var camera = DevicePluginChannelTests.RtspCamera(H264Sdp, H264KeyFrame, requests);
+            var pages = new List<string>();
+            var web = WebCamera(path => path == "/ini.htm" ? "<html>rtspport=" + ((IPEndPoint)camera.LocalEndpoint).Port + "<br></html>" : "", pages);
+            try
+            {
+                var frames = Stream(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = raySharp, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 },
+                }, ChannelStreamTypes.Primary, typeof(PortDiscoveryStream2), requests);
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                lock (pages) Assert.Equal("GET /ini.htm HTTP/1.1", pages[0]);
+                lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/0 ", requests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                camera.Stop();
+                web.Stop();
             }
         }
     }

@@ -111,6 +111,8 @@ namespace Gardalor.IpDevices.Registration
         MULTIPLE_BRAND_NAMES = 1L << 62,
         /// <summary>A device of the type is added without a hardware id (006 ValnovanPlugin).</summary>
         NO_HW_ID_REQIRED = 1L << 61,
+        /// <summary>The device's network settings can be set (006 RaySharpDevicePlugin, XviDevicePlugin).</summary>
+        Can_SetNetParam = 1L << 0,
         /// <summary>Only the user name and password of the device can be set (006 XiDevicePlugin).</summary>
         Can_SetUserNameAndPass = 1L << 36,
 
