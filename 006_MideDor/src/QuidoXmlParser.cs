@@ -15,7 +15,7 @@ internal static class QuidoXmlParser
         XDocument xDocument = XDocument.Parse(b);
         if (xDocument.Root == null)
         {
-            Logger.LogError("Отсутствует корневой XML-элемент цифровых входов Quido {1873FC48-9D78-4020-AF70-BC51C6840214}");
+            Logger.Warning("Отсутствует корневой XML-элемент цифровых входов Quido {1873FC48-9D78-4020-AF70-BC51C6840214}");
             return;
         }
         XNamespace xmlns = xDocument.Root.Name.Namespace;
@@ -26,12 +26,12 @@ internal static class QuidoXmlParser
             XAttribute xAttribute2 = item.Attribute("val");
             if (xAttribute == null || xAttribute2 == null)
             {
-                Logger.LogError("Отсутствуют атрибуты XML-элемента цифрового входа Quido  {F888420D-53E7-4670-8D5B-2CFF06BB4199}");
+                Logger.Warning("Отсутствуют атрибуты XML-элемента цифрового входа Quido  {F888420D-53E7-4670-8D5B-2CFF06BB4199}");
                 continue;
             }
             if (string.IsNullOrEmpty(xAttribute.Value) || string.IsNullOrEmpty(xAttribute2.Value))
             {
-                Logger.LogError("Не удалось распарсить индекс и значение цифрового выхода Quido {F0AEC228-8A93-4900-A2AA-AE94A6531F2E}");
+                Logger.Warning("Не удалось распарсить индекс и значение цифрового выхода Quido {F0AEC228-8A93-4900-A2AA-AE94A6531F2E}");
                 continue;
             }
             // Device ids start at 1, so id "1" gives index 0; an unparsable id gives 0 - 1 = -1.

@@ -16,7 +16,7 @@ internal class ScreamDetector : AnalystEventDetector
 
     public override RawEvent GetCameraBuiltInAnalystEvent()
     {
-        // The Scream flag is reported as Shouting.
-        return new CameraBuiltInAudioDetectionEvent(AudioDetectionType.Shouting);
+        // The Scream flag is reported as a scream.
+        return new CameraBuiltInAudioDetectionEvent(AudioDetectionType.Scream);
     }
 }

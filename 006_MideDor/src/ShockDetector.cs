@@ -13,7 +13,7 @@ internal class ShockDetector : AnalystEventDetector
 
     public override RawEvent GetCameraBuiltInAnalystEvent()
     {
-        // The shock flag maps to the Shock tampering type.
-        return new CameraBuiltInTamperingEvent(TamperingType.Shock);
+        // The shock flag maps to the ShockDetection tampering type.
+        return new CameraBuiltInTamperingEvent(TamperingType.ShockDetection);
     }
 }

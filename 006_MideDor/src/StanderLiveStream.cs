@@ -3,7 +3,7 @@ using Gardalor.RealTimeFrameProviding;
 using System;
 
 /// <summary>
-/// Stream with a fixed port 554. HighQuality maps to /stander/livestream/0/0 and all other types to
+/// Stream with a fixed port 554. Main maps to /stander/livestream/0/0 and all other types to
 /// /stander/livestream/0/1.
 /// </summary>
 internal class StanderLiveStream : RtspFrameProvider
@@ -22,7 +22,7 @@ internal class StanderLiveStream : RtspFrameProvider
     {
         string psPath =
         String.Format("/stander/livestream/0/{0}",
-        (SubParams.StreamType == Gardalor.StreamTypes.HighQuality) ? 0 : 1);
+        (SubParams.StreamType == Gardalor.StreamTypes.Main) ? 0 : 1);
 
         return psPath;
     }

@@ -33,7 +33,7 @@ static class SwitchResponseParser
             var portName = portStatus.PortName;
             // Only ports whose name contains "input" are reported; outputs and relays in the same
             // list are skipped.
-            if (!IntParser.ContainsIgnoreCase(portName, "input"))
+            if (!StringExtensions.ContainsIgnoreCase(portName, "input"))
             {
                 continue;
             }

@@ -13,7 +13,7 @@ internal class TamperingDetector : AnalystEventDetector
 
     public override RawEvent GetCameraBuiltInAnalystEvent()
     {
-        // The general tampering flag is reported as a SceneChange tampering event.
-        return new CameraBuiltInTamperingEvent(TamperingType.SceneChange);
+        // The general tampering flag is reported as a Tampering event.
+        return new CameraBuiltInTamperingEvent(TamperingType.Tampering);
     }
 }

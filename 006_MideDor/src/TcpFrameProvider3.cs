@@ -29,8 +29,8 @@ public class TcpFrameProvider3 : CameraStreamBase
     protected override bool OpenStream(CancellationToken token)
     {
         //парсим адрес:
-        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+        port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
         //сбрасываем состояние детектора и производим определение параметров детектора:
         isDetecting = false;
@@ -38,7 +38,7 @@ public class TcpFrameProvider3 : CameraStreamBase
         // from the address is never used for the connection.
         SetupDetector();
 
-        RtspConnection = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+        RtspConnection = TcpClientFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
         //подключаемся к камере:
         RtspConnection.Connect(ipAddress, port);
         //получаем ссылку на поток:
@@ -72,7 +72,7 @@ public class TcpFrameProvider3 : CameraStreamBase
             bytesRead = stream.Read(current, 0, size);
             // The whole buffers are compared, not just bytesRead bytes, so a short read leaves
             // zeros in the tail and differs from a full one.
-            if (!ByteSearch.RangeEquals(previous, current))
+            if (!ByteSearch.RangeEquals(previous, 0, previous.Length, current, 0, current.Length))
             {
 
                 isDetecting = true;
@@ -81,12 +81,12 @@ public class TcpFrameProvider3 : CameraStreamBase
                 previous = current;
                 current = null;
 
-                RaiseMotionDetected(fullFrameRegion);
+                OnMotionDetected(fullFrameRegion);
             }
             else if (isDetecting)
             {
                 isDetecting = false;
-                RaiseMotionEnded();
+                OnNoMotionDetected();
             }
         }
     }

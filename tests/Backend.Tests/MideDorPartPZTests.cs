@@ -132,5 +132,51 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+    
+        // Vendor TCP: the motion feed (TcpFrameProvider3, the driver of 006's Apix type) connects to the camera's port
+        // 5656 and raises motion over the whole frame when a 1024-byte block differs from the one before, its end when
+        // the next block is the same.
+        [Fact]
+        public void TcpMotionFeedRaisesMotionOnAChangedBlockAndItsEndOnARepeatedOne()
+        {
+            var camera = new TcpListener(IPAddress.Loopback, 5656);
+            camera.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = camera.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                        foreach (byte fill in new byte[] { 1, 2, 2 })
+                        {
+                            stream.Write(Enumerable.Repeat(fill, 1024).ToArray(), 0, 1024);
+                            Thread.Sleep(300);
+                        }
+                }
+                catch (Exception) { } // the driver hung up
+            }) { IsBackground = true }.Start();
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, null, null, null, null, false, false, false);
+            var stream = new TcpFrameProvider3(conParams, new SubStreamParameters(StreamTypes.Main));
+            var events = new List<object>();
+            stream.EventReceived += (sender, e) => { lock (events) events.Add(e.Event); };
+            try
+            {
+                stream.StartSessionInternal();
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e is Gardalor.IpDevices.Events.NoMotionDetectedDeviceEvent); }, 10000));
+                lock (events)
+                {
+                    var motion = events.OfType<Gardalor.IpDevices.Events.MotionDetectedDeviceEvent>().ToArray();
+                    Assert.Single(motion);
+                    Assert.True(events.IndexOf(motion[0]) < events.FindIndex(e => e is Gardalor.IpDevices.Events.NoMotionDetectedDeviceEvent));
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(stream.Dispose, stream);
+                camera.Stop();
+            }
+        }
     }
 }
