@@ -76,6 +76,14 @@ namespace Gardalor.Util
 		}
 
 		/// <summary>
+		/// Runs the work on a thread of the given priority that gets the parameter in its arguments.
+		/// </summary>
+		public static ThreadWrapper RunWithParameter(object parameter, ThreadWorkFunc workFunc, string name, ThreadPriority priority)
+		{
+			return Run(args => { args.Parameter = parameter; workFunc(args); }, name, priority, 0);
+		}
+
+		/// <summary>
 		/// Asks the thread to stop; the work function sees it through its token.
 		/// </summary>
 		public void InterruptAndStop()

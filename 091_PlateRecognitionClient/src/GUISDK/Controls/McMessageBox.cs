@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Threading;
 using System.Windows;
 
@@ -30,15 +29,6 @@ namespace GUISDK.Controls
             return owner != null
                 ? MessageBox.Show(owner, text, string.Empty, MessageBoxButton.OK, MessageBoxImage.Information)
                 : MessageBox.Show(text, string.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
-        }
-    }
-
-    public static class GUIcommon
-    {
-        /// <summary>The application's active window; null when none is active.</summary>
-        public static Window FindActiveWindow()
-        {
-            return Application.Current == null ? null : Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
         }
     }
 

@@ -17,5 +17,14 @@ namespace GUISDK.Helpers
             }
             return null;
         }
+
+        /// <summary>The application's active window (its main window when none is active); null outside an application.</summary>
+        public static Window FindActiveWindow()
+        {
+            var application = Application.Current;
+            if (application == null)
+                return null;
+            return System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.OfType<Window>(application.Windows), w => w.IsActive) ?? application.MainWindow;
+        }
     }
 }
