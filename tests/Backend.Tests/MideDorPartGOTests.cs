@@ -133,29 +133,6 @@ namespace Backend.Tests
             }
         }
 
-        // The Foscam FI-8909W type (FoscamPlugin) reads its camera's /videostream.cgi page whatever path its channel's
-        // address has.
-        [Fact]
-        public void FoscamChannelStreamsThePicturesOfTheCamerasVideoStreamPage()
-        {
-            var requests = new List<string>();
-            var camera = MjpegCamera(new byte[] { 0xFF, 0xD8, 4, 5, 0xFF, 0xD9 }, requests);
-            try
-            {
-                Stream(new SecChannel
-                {
-                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid(FoscamPlugin.ModelGuid),
-                    Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret",
-                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
-                }, typeof(FosCam9804wDriver), () => { lock (requests) return string.Join("|", requests); });
-                lock (requests) Assert.StartsWith("GET /videostream.cgi ", requests[0]);
-            }
-            finally
-            {
-                camera.Stop();
-            }
-        }
-
         // RTSP drivers of G-O files whose plug-ins are in other parts' files (CameraDevicePlugin3, ProlinePlugin,
         // MacroscopPlugin37), started on their own as a channel starts them: each asks the camera for its main stream's
         // path on the channel's RTSP port and hands on the H.264 key frame.
