@@ -249,7 +249,9 @@ namespace Backend.Tests
             }
             finally
             {
-                for (var i = 0; i < 50 && unsubscribed().Contains("UnsubscribeResponse"); i++)
+                // Until its host has closed (a request that comes in while it closes finds the connection shut down).
+                Func<bool> answers = () => { try { return unsubscribed().Contains("UnsubscribeResponse"); } catch (WebException) { return false; } };
+                for (var i = 0; i < 50 && answers(); i++)
                     Thread.Sleep(100);
                 ((IAsyncClosable)subscription).CloseAsync().Wait();
                 listener.Dispose();
