@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Text;
@@ -70,8 +69,9 @@ namespace Backend.Tests
                 _run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(Host, new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
                 _run.Start();
                 ServerRuns.WaitForStart(_run);
-                // The ONVIF services open on the start's own thread, after the client-server port.
-                for (var i = 0; i < 1200 && !Listening(80); i++)
+                // The ONVIF services open one by one on the start's own thread, after the client-server port: port 80
+                // listens from the first one on, and a service's path answers (not "400 Invalid host") once it is open.
+                for (var i = 0; i < 1200 && !Paths.All(Answers); i++)
                     Thread.Sleep(100);
 
                 var devType = new DevType_RegInfo { DeviceTypeGuid = Guid.NewGuid() };
@@ -94,14 +94,17 @@ namespace Backend.Tests
 
             public ServiceRegistry2 Services => _run.Services;
 
-            static bool Listening(int port)
+            static readonly string[] Paths = { "device_service", "media", "media2", "events", "analytics", "analytics_device", "receiver" };
+
+            static bool Answers(string path)
             {
                 try
                 {
-                    using (new TcpClient("127.0.0.1", port))
-                        return true;
+                    using (var client = new WebClient())
+                        client.DownloadString("http://127.0.0.1/onvif/" + path);
+                    return true;
                 }
-                catch (SocketException)
+                catch (WebException)
                 {
                     return false;
                 }
