@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using Gardalor;
 
 [Guid("2da2778d-cb72-4117-a486-40286100893a")]
-internal class TamperingPlugin : IPlugin
+internal class TamperingCommonPlugin : IPlugin
 {
     public Guid Id
     {

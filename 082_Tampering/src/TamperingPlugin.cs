@@ -33,6 +33,7 @@ public class TamperingPlugin : IPlugin
         host.RegisterRTVisualizer(typeof(TamperingVisualiser), rtvisualizer);
 
         host.RegisterExternalEvent(typeof(TamperingAlertEvent));
+        host.RegisterAnalystClient(typeof(TamperingAnalystClient));
     }
 
     #endregion

@@ -83,7 +83,7 @@ class TamperingAnalystClient : IVideoAnalystClient
     /// <param name="channelSpecificSettings"> Настройки вкладки "Аналитика".</param>
     public object GetChannelSpecificSettingsCopy(Object channelSpecificSettings)
     {
-        return SettingsCloner.Clone<Object>(channelSpecificSettings);
+        return BinarySerializer.DeepClone<Object>(channelSpecificSettings);
     }
 
     /// <summary>

@@ -44,4 +44,10 @@ partial class TamperingSettingsWindow : Window
         this.viewModel = (TamperingSettingsViewModel)this.DataContext;
         this.InitializeZoneEditor(this.channelId);
     }
+
+    /// <summary>OK keeps the edited settings (SetSettings reads them from the view model).</summary>
+    private void OnOkClick(Object sender, RoutedEventArgs e)
+    {
+        DialogResult = true;
+    }
 }

@@ -35,6 +35,25 @@ namespace GUISDK
 
 		public byte[,] Map { get; set; }
 
+		/// <summary>The zone's id (the events' zone id); a new zone gets a new one.</summary>
+		public Guid Id { get; set; } = Guid.NewGuid();
+
+		public string Name { get; set; }
+
+		/// <summary>The map stretched over a frame of the given size (InitPixelMap): pixelMap[row, column].</summary>
+		[NonSerialized]
+		public byte[,] pixelMap;
+
+		/// <summary>Fills pixelMap with the map stretched over a frame of the given size.</summary>
+		public void InitPixelMap(int width, int height)
+		{
+			var pixels = new byte[height, width];
+			for (var row = 0; row < height; row++)
+				for (var column = 0; column < width; column++)
+					pixels[row, column] = Map[row * MapHeight / height, column * MapWidth / width];
+			pixelMap = pixels;
+		}
+
 		public int MapWidth => Map.GetLength(1);
 
 		public int MapHeight => Map.GetLength(0);
