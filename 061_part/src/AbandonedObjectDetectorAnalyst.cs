@@ -19,7 +19,7 @@ public class AbandonedObjectDetectorAnalyst : VideoAnalyst {
     bool isInitialized = false;
     bool fatalError = false;
     private readonly object syncRoot = new object();
-    public override void InitializeAnalyst(Guid sessionId, Gardalor.Archiving.IArchiveEventsReader eventsReader, PluginEnvironment environment) {
+    public override void Initialize(Guid sessionId, IPluginAnalystToolSet toolSet, PluginEnvironment environment) {
         // Falls back to default settings when the channel has none of this type.
         var settings = ((environment.pluginSettings.channelSpecificSettings as AnalystSettings) ?? AnalystSettings.DefaultSettings());
         analystSettings = settings;
@@ -65,7 +65,7 @@ public class AbandonedObjectDetectorAnalyst : VideoAnalyst {
                 startParams.Margin = SceneAdaptationRate;
                 startParams.Mode = CheckingFrequency;
                 // 1 selects static object mode for the zone, 0 the other mode.
-                startParams.ZoneMode = analystSettings.ZonesWithSettings[i].ZoneSettings.ZoneAnalystMode == ZoneAnalystMode.StaticObject ? 1 : 0;
+                startParams.ZoneMode = analystSettings.ZonesWithSettings[i].ZoneSettings.ZoneAnalystMode == ZoneAnalystMode.WithWarning ? 1 : 0;
                 // Times are whole seconds; 2.6 s becomes 3.
                 startParams.AlarmSeconds = (int)Math.Round(analystSettings.ZonesWithSettings[i].ZoneSettings.AlarmTime.TotalSeconds);
                 startParams.WarningSeconds = (int)Math.Round(analystSettings.ZonesWithSettings[i].ZoneSettings.WarningTime.TotalSeconds);
@@ -92,7 +92,7 @@ public class AbandonedObjectDetectorAnalyst : VideoAnalyst {
             // the Process calls.
             fixed (byte* pixels = image.Data) {
                 frame.DataPointer = pixels;
-                // Shares a lock with ReleaseHandles so handles are not disposed while a frame is
+                // Shares a lock with Dispose so handles are not disposed while a frame is
                 // in flight.
                 lock (syncRoot) {
                     for (int zoneIndex = 0; zoneIndex < zoneCount; zoneIndex++) {
@@ -135,7 +135,7 @@ public class AbandonedObjectDetectorAnalyst : VideoAnalyst {
                     case 1: {
                             // Box coordinates are scaled pixels and are normalised to 0..1 by the
                             // scaled frame size.
-                            var region = new ObjectRegion(new Rect(data.BoundingBoxes[box] / (double)scaledWidth, data.BoundingBoxes[box + 1] / (double)scaledHeight, data.BoundingBoxes[box + 2] / (double)scaledWidth, data.BoundingBoxes[box + 3] / (double)scaledHeight), data.Durations[objectIndex], objectId);
+                            var region = new AbandonedObjectRecord(new Rect(data.BoundingBoxes[box] / (double)scaledWidth, data.BoundingBoxes[box + 1] / (double)scaledHeight, data.BoundingBoxes[box + 2] / (double)scaledWidth, data.BoundingBoxes[box + 3] / (double)scaledHeight), data.Durations[objectIndex], objectId);
                             // Only reports objects covering more than half of this zone's pixels.
                             if (IsRegionOccupied(region, scaledWidth, scaledHeight, analystSettings.ZonesWithSettings[zoneIndex])) {
                                 var warningEvent = new AbandonedObjectWarningEvent(region, analystSettings.ZonesWithSettings[zoneIndex].Base.Id);
@@ -144,7 +144,7 @@ public class AbandonedObjectDetectorAnalyst : VideoAnalyst {
                         }
                         break;
                     case 2: {
-                            var region = new ObjectRegion(new Rect(data.BoundingBoxes[box] / (double)scaledWidth, data.BoundingBoxes[box + 1] / (double)scaledHeight, data.BoundingBoxes[box + 2] / (double)scaledWidth, data.BoundingBoxes[box + 3] / (double)scaledHeight), data.Durations[objectIndex], objectId);
+                            var region = new AbandonedObjectRecord(new Rect(data.BoundingBoxes[box] / (double)scaledWidth, data.BoundingBoxes[box + 1] / (double)scaledHeight, data.BoundingBoxes[box + 2] / (double)scaledWidth, data.BoundingBoxes[box + 3] / (double)scaledHeight), data.Durations[objectIndex], objectId);
                             if (IsRegionOccupied(region, scaledWidth, scaledHeight, analystSettings.ZonesWithSettings[zoneIndex])) {
                                 var alertEvent = new AbandonedObjectAlertEvent(region, analystSettings.ZonesWithSettings[zoneIndex].Base.Id);
                                 // Alarm events are generated with true, warnings with false.
@@ -161,9 +161,8 @@ public class AbandonedObjectDetectorAnalyst : VideoAnalyst {
             }
         }
     }
-    public override void ReleaseHandles() {
-        // Handles are not reset to zero here, so later frames would still call into disposed
-        // detectors.
+    public override void Dispose() {
+        // The library zeroes each handle it disposes, so a later frame stops at the zero handle.
         lock (syncRoot) {
             for (int i = 0; i < zoneCount; i++) {
                 if (detectorInstances[i] != IntPtr.Zero) {
@@ -172,10 +171,10 @@ public class AbandonedObjectDetectorAnalyst : VideoAnalyst {
             }
         }
     }
-    public override object PrepareSettings(object settingsObject) {
+    public override object ProcessCommand(object settingsObject) {
         return null;
     }
-    public override PluginSettings ValidatePluginSettings(Guid deviceId, ISettingsHost host, PluginSettings channelSettings) {
+    public override PluginSettings ShowSettings(Guid deviceId, ISettingsHost host, PluginSettings channelSettings) {
         return channelSettings;
     }
     /// <summary>
@@ -199,12 +198,12 @@ public class AbandonedObjectDetectorAnalyst : VideoAnalyst {
     /// Returns true when more than half the box pixels have a positive zone mask value; the mask is
     /// built at the scaled frame size.
     /// </summary>
-    public bool IsRegionOccupied(ObjectRegion region, int width, int height, AodZone zone) {
+    public bool IsRegionOccupied(AbandonedObjectRecord region, int width, int height, AodZone zone) {
         bool flag = false;
         int j = 0;
         zone.Base.InitPixelMap(width, height);
         // A 0.1-wide box on a 427-pixel frame becomes round(42.7)=43 pixels.
-        var r = new System.Windows.Int32Rect((int)Math.Round(region.GetRect().X * width), (int)Math.Round(region.GetRect().Y * height), (int)Math.Round(region.GetRect().Width * width), (int)Math.Round(region.GetRect().Height * height));
+        var r = new System.Windows.Int32Rect((int)Math.Round(region.BoundingRect.X * width), (int)Math.Round(region.BoundingRect.Y * height), (int)Math.Round(region.BoundingRect.Width * width), (int)Math.Round(region.BoundingRect.Height * height));
         for (int k = r.X; k < r.X + r.Width; k++) {
             for (int n = r.Y; n < r.Y + r.Height; n++) {
                 // The pixel map is indexed row first, then column.
@@ -218,7 +217,7 @@ public class AbandonedObjectDetectorAnalyst : VideoAnalyst {
     /// <summary>
     /// Returns an empty list for foreign settings objects or missing zones rather than failing.
     /// </summary>
-    public override List<VideoAnalystZone> GetZones(object settingsObject) {
+    public List<VideoAnalystZone> GetZones(object settingsObject) {
         var tmpList = new List<VideoAnalystZone>();
         AnalystSettings analystSettings = (settingsObject as AnalystSettings);
         if (analystSettings == null || analystSettings.ZonesWithSettings == null)

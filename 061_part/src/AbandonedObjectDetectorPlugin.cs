@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 /// Must stay equal to the Guid returned by Id.
 /// </summary>
 [Guid(@"FE9E559D-B9A8-496E-AA15-86715C864BA1")]
-public class AbandonedObjectDetectorPlugin : IPlugin {
+public class AbandonedObjectDetectorServerPlugin : IPlugin {
     /// <summary>
     /// Builds a new Guid each call from the same literal as the attribute above, so the two must be
     /// edited together.

@@ -115,6 +115,21 @@ internal static class ImageScaler
     }
 
     /// <summary>
+    /// A copy of the picture scaled to the given size (rows without padding), with the same pixel size and time; the
+    /// picture itself when its pixel size cannot be scaled.
+    /// </summary>
+    public static Gardalor.ImageData Resize(Gardalor.ImageData image, System.Drawing.Size size, IppScaleQuality quality)
+    {
+        var bytesPerPixel = image.BitsPerPixel / 8;
+        var stride = size.Width * bytesPerPixel;
+        var scaled = new byte[stride * size.Height];
+        if (!ScaleImage(image.Data, scaled, 0, image.Size.Width, image.Size.Height, bytesPerPixel, image.Stride,
+                size.Width, size.Height, stride, quality))
+            return image;
+        return new Gardalor.ImageData(size.Width, size.Height, scaled, image.Timestamp, image.BitsPerPixel, stride);
+    }
+
+    /// <summary>
     /// Widens each pixel to 32 bits (B, G, R, then 255): 1-byte pixels are grey, 3- and 4-byte ones keep their
     /// B, G, R bytes.
     /// </summary>

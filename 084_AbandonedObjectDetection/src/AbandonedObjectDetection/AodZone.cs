@@ -1,5 +1,6 @@
 using GUISDK;
 using Localization;
+using Strings = Localization.Strings;
 using System;
 
 namespace AbandonedObjectDetection
