@@ -51,7 +51,7 @@ public class AbandonedObjectPluginCompatibility : AnalystSettingsCompatibilityAt
     public override object _IEsBYiMSp9Rdgm4KOy9JWTi99o3(byte[] data)
     {
         var binder = new AbandonedObjectSerializationBinder();
-        var s = BinarySerialization.Deserialize(data, binder);
+        var s = BinarySerializer.Deserialize2(data, binder);
 
         var list = s as AbandonedObjectDetection.AnalystSettings;
 

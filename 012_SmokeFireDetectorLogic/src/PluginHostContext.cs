@@ -3,7 +3,7 @@ using Gardalor;
 /// <summary>
 /// Holds host services for static access. They are only usable after InitializeHost has run.
 /// </summary>
-public static class PluginHostContext
+public static class SmokeFireHostContext
 {
     public static IPluginAppInfo? AppInfo;
 

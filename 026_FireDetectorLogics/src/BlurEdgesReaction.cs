@@ -115,7 +115,7 @@ public static class WaveletFilters
     public static readonly double[] DetailKernel = { -0.25, 0.5, -0.25 }; 
 }
 
-public class ExponentialWeightMap : IFrameConverter
+public class ExponentialWeightMap : IFireFrameConverter
 {
     private readonly double _sigma;
 

@@ -1,4 +1,4 @@
-public abstract class ColorFeatureExtractor : IFrameConverter
+public abstract class ColorFeatureExtractor : IFireFrameConverter
 {
     public static string ImagesFolder = "D:\\SmokeDetector\\ImagesFire";
 

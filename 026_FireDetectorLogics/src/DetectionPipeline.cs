@@ -23,9 +23,9 @@ public class DetectionPipeline : IMotionAnalysis
 
     private ColorFeatureExtractor _colorExtractor;
 
-    private IFrameConverter _temporalConverter;
+    private IFireFrameConverter _temporalConverter;
 
-    private IFrameConverter _spatialConverter;
+    private IFireFrameConverter _spatialConverter;
 
     private IImageProcessor _pixelProcessor;
 
@@ -75,7 +75,7 @@ public class DetectionPipeline : IMotionAnalysis
             _spatialThreshold
             );
 
-        _pixelProcessor = new FirePixelClassifier(
+        _pixelProcessor = new MultiplyEdgesReaction(
             _fireThreshold
             );
 

@@ -1,5 +1,6 @@
 using Gardalor;
 using SmokeFireDetector.Server;
+using FireDetectorLogics = SmokeFireDetector.Server.FireDetectorLogics;
 using System;
 using System.Linq;
 using System.Windows;

@@ -213,12 +213,12 @@ public class RgbPixel
         {
           // On failure pixels keeps whatever was read before the bad line, even though false is
           // returned.
-          DiagnosticLog.Error((Exception) ex, "Ошибка при чтении Rgb-компонентов пикселей огня");
+          DiagnosticLog.LogError((Exception) ex, "Ошибка при чтении Rgb-компонентов пикселей огня");
           return false;
         }
         catch (FormatException ex)
         {
-          DiagnosticLog.Error((Exception) ex, "Ошибка при чтении Rgb-компонентов пикселей огня");
+          DiagnosticLog.LogError((Exception) ex, "Ошибка при чтении Rgb-компонентов пикселей огня");
           return false;
         }
         finally
@@ -283,11 +283,6 @@ public class DetectionResult
     }
 }
 
-internal class McObfuscationAttribute : Attribute
-{
-    public McObfuscationAttribute(string target) { }
-}
-
 /// <summary>
 /// The layout is sequential with 8-byte packing so that the pointer, size and stride fields stay in
 /// a fixed order in memory.
@@ -310,7 +305,7 @@ public interface IImageProcessor
   DoubleMatrix ProcessFrame(PixelBufferDescriptor frame, DoubleMatrix matrix1, DoubleMatrix matrix2, DoubleMatrix matrix3, DoubleMatrix matrix4, DoubleMatrix matrix5);
 }
 
-internal interface IFrameConverter
+internal interface IFireFrameConverter
 {
   DoubleMatrix ConvertFrame(PixelBufferDescriptor frame);
 }
@@ -348,7 +343,7 @@ public interface IDetectionSession : IDisposable
     DetectionResult DetectEvent(AnalysisContext context);
 }
 
-public struct NormalizedRect
+public struct FireNormalizedRect
 {
     public double X;
     public double Y;

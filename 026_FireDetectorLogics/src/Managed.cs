@@ -14,7 +14,7 @@ public class NativeDetector
     public const string LibraryName = "sfd64.dll";
 
     [DllImport(LibraryName, CallingConvention = CallingConvention.StdCall)]
-    public extern static int InitBigDetector(ref IntPtr detector, int width, int height, ref SmokeFireDetectorCtorParams parameters);
+    public extern static int InitBigDetector(ref IntPtr detector, int width, int height, ref BufferSpan parameters);
 
     [DllImport(LibraryName, CallingConvention = CallingConvention.StdCall)]
     public extern static void ProcessBigDetector(ref IntPtr detector, ref PixelBufferDescriptor image);
@@ -65,11 +65,11 @@ public class SmokeDetector : IDisposable, IDetectionSession
     public bool IsValidSize(Size size)
     {
         _detector = new IntPtr();
-        _lastState = SmokeFireDetectorLogic.DetectorState.Clear;
+        _lastState = SmokeFireDetectorLogic.DetectorState.Nothing;
 
-        var path = Path.Combine(AppContext.Current.AppPath, SmokeFireDetectorAnalyst.ResourcesPath, ClassifierName);
+        var path = Path.Combine(AppInfoHolder.AppInfo.AppPath, SmokeFireDetectorAnalyst.ResourcesPath, ClassifierName);
 
-        var ctorParams = new SmokeFireDetectorCtorParams();
+        var ctorParams = new BufferSpan();
         // Length counts characters, and each character is cast to a single byte. A character above
         // 255 therefore loses its high bits.
         ctorParams.Length = path.Length;
@@ -118,17 +118,17 @@ public class SmokeDetector : IDisposable, IDetectionSession
             NativeDetector.GetResultBigDetector(ref _detector, ref unmanagedOutput);
         }
 
-        var state = SmokeFireDetectorLogic.DetectorState.Clear;
+        var state = SmokeFireDetectorLogic.DetectorState.Nothing;
 
         // A score in [0.7, 0.85) only marks the area on screen. A score of 0.85 or higher counts
         // as smoke.
         if (unmanagedOutput.Score >= SMOKE_THRESHOLD_VISUALIZATION && unmanagedOutput.Score < SMOKE_THRESHOLD_ALARM)
         {
-            state = SmokeFireDetectorLogic.DetectorState.DoubtfulSmoke;
+            state = SmokeFireDetectorLogic.DetectorState.Warning;
         }
         else if (unmanagedOutput.Score >= SMOKE_THRESHOLD_ALARM)
         {
-            state = SmokeFireDetectorLogic.DetectorState.Smoke;
+            state = SmokeFireDetectorLogic.DetectorState.Alarm;
         }
 
         return _ProcessNewState(state, unmanagedOutput.ToRect());
@@ -143,7 +143,7 @@ public class SmokeDetector : IDisposable, IDetectionSession
 
         // An unchanged Clear state produces no event, so nothing is drawn while the scene stays
         // clear.
-        if (isStayed && currentState == SmokeFireDetectorLogic.DetectorState.Clear)
+        if (isStayed && currentState == SmokeFireDetectorLogic.DetectorState.Nothing)
         {
             return new DetectionResult(null, false);
         }
@@ -153,7 +153,7 @@ public class SmokeDetector : IDisposable, IDetectionSession
 
         // The alarm fires only on the transition into Smoke. While smoke persists, only
         // visualisation events are produced.
-        if (isStayed == false && currentState == SmokeFireDetectorLogic.DetectorState.Smoke)
+        if (isStayed == false && currentState == SmokeFireDetectorLogic.DetectorState.Alarm)
         {
             rawEvent = new SmokeFireDetectorLogic.SmokeAlarmEvent(rect);
             expert = true;
@@ -256,21 +256,21 @@ public class FireDetector : IDisposable, IDetectionSession
 
     private DetectionResult _ProcessNewState(bool fireFindedNow, Rect rect)
     {
-        // The Smoke state is reused here to mean that fire is present.
-        var currentState = fireFindedNow ? SmokeFireDetectorLogic.DetectorState.Smoke : SmokeFireDetectorLogic.DetectorState.Clear;
+        // The Alarm state is reused here to mean that fire is present.
+        var currentState = fireFindedNow ? SmokeFireDetectorLogic.DetectorState.Alarm : SmokeFireDetectorLogic.DetectorState.Nothing;
 
         bool isStayed = (currentState == _lastState);
 
         _lastState = currentState;
 
-        if (isStayed && currentState == SmokeFireDetectorLogic.DetectorState.Clear)
+        if (isStayed && currentState == SmokeFireDetectorLogic.DetectorState.Nothing)
         {
             return new DetectionResult(null, false);
         }
 
         // While fire persists, the timestamp keeps moving forward, so the 30 s throttle counts
         // from the last frame with fire.
-        if (isStayed && currentState == SmokeFireDetectorLogic.DetectorState.Smoke)
+        if (isStayed && currentState == SmokeFireDetectorLogic.DetectorState.Alarm)
         {
             _lastFrameOnResultTime = DateTime.UtcNow;
         }
@@ -279,7 +279,7 @@ public class FireDetector : IDisposable, IDetectionSession
 
         var expert = false;
 
-        if (isStayed == false && currentState == SmokeFireDetectorLogic.DetectorState.Smoke)
+        if (isStayed == false && currentState == SmokeFireDetectorLogic.DetectorState.Alarm)
         {
             // A new fire alarm is raised only if more than 30 s have passed since fire was last
             // seen. Otherwise only a visualisation event is sent.

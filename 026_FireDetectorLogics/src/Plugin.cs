@@ -8,7 +8,7 @@ using Gardalor.Archiving;
 /// This GUID must stay equal to the one returned by Id, because both identify the same plug-in.
 /// </summary>
 [Guid("71CC342F-9243-4B68-B93C-B387A470AF57")]
-public class SmokeFireDetectorPlugin : IPlugin
+public class SmokeFireDetectorServerPlugin : IPlugin
 {
     public Guid Id
     {
@@ -33,8 +33,8 @@ public class SmokeFireDetectorPlugin : IPlugin
     public void Initialize(IPluginHost host)
     {
         // This must run before the analyst is registered, because SmokeDetector builds its
-        // classifier path from AppContext.Current.AppPath.
-        AppContext.Current = host.GetAppInfo();
+        // classifier path from AppInfoHolder.AppInfo.AppPath.
+        AppInfoHolder.AppInfo = host.GetAppInfo();
         host.RegisterAnalyst(typeof(SmokeFireDetectorAnalyst));
     }
 }
@@ -59,12 +59,12 @@ public class SmokeFireDetectorAnalyst : VideoAnalyst
     /// Settings are re-read whenever a channel is configured, and clearing _initialized makes the
     /// next frame rebuild the detectors from them.
     /// </summary>
-    public override void Configure(Guid channelId, IArchiveEventsReader archive, PluginEnvironment pluginEnvironment)
+    public override void Initialize(Guid channelId, IPluginAnalystToolSet toolSet, PluginEnvironment pluginEnvironment)
     {
         _settings = pluginEnvironment.pluginSettings.channelSpecificSettings as SmokeFireDetectorLogic.SmokeFireDetectorSettings;
         if (_settings == null)
         {
-            _settings = SmokeFireDetectorLogic.SmokeFireDetectorSettings.DefaultSettings();
+            _settings = SmokeFireDetectorLogic.SmokeFireDetectorSettings.GetDefaultSettings();
         }
         _initialized = false;
     }
@@ -86,7 +86,7 @@ public class SmokeFireDetectorAnalyst : VideoAnalyst
         var height = (int)Math.Round(imageData.Size.Height / scaleFactor);
 
         var quadResolution = new System.Drawing.Size(width, height);
-        imageData = ImageScaler.Scaled(imageData, quadResolution, IppScaleQuality.Linear);
+        imageData = ImageScaler.Resize(imageData, quadResolution, IppScaleQuality.Linear);
 
         try
         {
@@ -130,12 +130,12 @@ public class SmokeFireDetectorAnalyst : VideoAnalyst
         }
     }
 
-    public override object GetCustomData(object status)
+    public override object ProcessCommand(object status)
     {
         return null;
     }
 
-    public override void ReleaseDetectors()
+    public override void Dispose()
     {
         if (_algorithms != null)
         {
@@ -145,12 +145,12 @@ public class SmokeFireDetectorAnalyst : VideoAnalyst
             }
             _algorithms.Clear();
             // Setting the list to null means a later ProcessFrame depends on _initialized being
-            // reset by Configure before detectors exist again.
+            // reset by Initialize before detectors exist again.
             _algorithms = null;
         }
     }
 
-    public override Gardalor.PluginSettings FilterSettings(Guid channelId, ISettingsHost settingsHost, Gardalor.PluginSettings settings)
+    public override Gardalor.PluginSettings ShowSettings(Guid channelId, ISettingsHost settingsHost, Gardalor.PluginSettings settings)
     {
         return settings;
     }
@@ -166,7 +166,7 @@ public class SmokeFireDetectorAnalyst : VideoAnalyst
 
         if (_settings.DetectFire)
         {
-            if (_settings.FireLogicType == SmokeFireDetectorLogic.FireLogicType.ConvolutionNeuralNetwork)
+            if (_settings.FireLogicType == SmokeFireDetectorLogic.FireLogicType.FireLogicKonst)
             {
                 _algorithms.Add(new FireDetector(
                     new FDConvolutionNeuralNetwork(), 
@@ -189,13 +189,13 @@ public class SmokeFireDetectorAnalyst : VideoAnalyst
                 if (algorithm is SmokeDetector)
                 {
                     throw new System.IO.DirectoryNotFoundException(string.Format("Не найден каталог классификатора детектора дыма: AppInfo.AppPath = {0}, ClassifierPath = {1}, ClassifierName = {2}",
-                        AppContext.Current.AppPath, ResourcesPath, SmokeDetector.ClassifierName));
+                        AppInfoHolder.AppInfo.AppPath, ResourcesPath, SmokeDetector.ClassifierName));
                 }
             }
         }
     }
 
-    public override TimeSpan GetFrameInterval()
+    public TimeSpan GetFrameInterval()
     {
         // Frames are requested at most every 100 ms, which is about 10 per second.
         return new TimeSpan(0, 0, 0, 0, 100);

@@ -7,4 +7,9 @@ internal static class DiagnosticLog
     {
         ErrorLogger.LogException(exception, message);
     }
+
+    public static void Warn(string message)
+    {
+        ErrorLogger.Warning(message);
+    }
 }

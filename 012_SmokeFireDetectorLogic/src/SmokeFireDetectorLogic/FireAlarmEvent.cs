@@ -12,7 +12,7 @@ namespace SmokeFireDetectorLogic
     [Serializable]
     [EventSource("F41B3543-2738-4D8B-9FCE-E2399A7E9220")]
     [EventIsUsedInHttpApi]
-    [DistributeEventOnArchiveServer(redistribute: true, spanStorageMode: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     [EventIsUsedInOnvif("tns1:VideoAnalytics/FireDetected")]
     [EventSaveable(mode: EventSaveMode.FramesAndPreview, category: "SmokeDetector")]
     [GardalorSerializable]

@@ -10,7 +10,7 @@ namespace SmokeFireDetectorLogic
     /// </summary>
     [Serializable]
     [GuidAttribute("D32D7394-1CC6-4BEB-8ED4-7800C249CC40")]
-    [DistributeEventOnArchiveServer(redistribute: true, spanStorageMode: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     [GardalorSerializable]
     public class GpuNotWorkingEvent : StatusEvent
     {

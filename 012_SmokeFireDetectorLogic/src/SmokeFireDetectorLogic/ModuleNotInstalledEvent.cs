@@ -9,7 +9,7 @@ namespace SmokeFireDetectorLogic
     /// </summary>
     [Serializable]
     [GuidAttribute("906DA154-F616-4CBA-B3B2-3405304130DA")]
-    [DistributeEventOnArchiveServer(redistribute: true, spanStorageMode: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     [GardalorSerializable]
     public sealed class ModuleNotInstalledEvent : StatusEvent
     {

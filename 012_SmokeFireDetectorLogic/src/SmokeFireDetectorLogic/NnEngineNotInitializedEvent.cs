@@ -10,7 +10,7 @@ namespace SmokeFireDetectorLogic
     /// </summary>
     [Serializable]
     [GuidAttribute("E3482406-6B0B-4553-B555-DD7EAFC632A7")]
-    [DistributeEventOnArchiveServer(redistribute: true, spanStorageMode: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     [GardalorSerializable]
     public sealed class NnEngineNotInitializedEvent : StatusEvent
     {

@@ -12,7 +12,7 @@ namespace SmokeFireDetectorLogic
     [Serializable]
     [EventSource("F41B3543-2738-4D8B-9FCE-E2399A7E9220")]
     [EventIsUsedInHttpApi]
-    [DistributeEventOnArchiveServer(redistribute: true, spanStorageMode: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     [EventIsUsedInOnvif("tns1:VideoAnalytics/SmokeDetected")]
     [EventSaveable(mode: EventSaveMode.FramesAndPreview, category: "SmokeDetector")]
     [GardalorSerializable]
@@ -46,7 +46,7 @@ namespace SmokeFireDetectorLogic
 {
     /// <summary> Событие с обнаруженным состоянием сцены. </summary>
     [Serializable]
-    [DistributeEventOnArchiveServer(redistribute: true, spanStorageMode: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     [GardalorSerializable]
     public class SmokeFireBaseEvent : RectContainingEvent
     {

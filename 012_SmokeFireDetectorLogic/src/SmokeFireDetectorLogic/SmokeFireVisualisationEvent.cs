@@ -11,7 +11,7 @@ namespace SmokeFireDetectorLogic
     [GardalorSerializable]
     [EventNotUseInScenarios]
     [EventSource("F41B3543-2738-4D8B-9FCE-E2399A7E9220")]
-    [DistributeEventOnArchiveServer(redistribute: true, spanStorageMode: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     public class SmokeFireVisualisationEvent : RawEvent
     {
         /// <summary>

@@ -10,7 +10,7 @@ namespace SmokeFireDetectorLogic
     /// </summary>
     [Serializable]
     [GuidAttribute("F8DDD9FC-5480-4337-A0DA-BC8C5A4CA4CA")]
-    [DistributeEventOnArchiveServer(redistribute: true, spanStorageMode: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     [GardalorSerializable]
     public class StatusEvent : RawEvent
     {

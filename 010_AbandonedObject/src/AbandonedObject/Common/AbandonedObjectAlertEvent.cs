@@ -5,7 +5,7 @@ namespace AbandonedObject.Common
     using Gardalor.Events;
     using Gardalor.RealTimeFrameProviding;
 
-    using Localization.Strings.Plugins;
+    using static Localization.Strings.Plugins;
 
     using Guid = System.Guid;
 
