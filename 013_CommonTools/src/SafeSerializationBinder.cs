@@ -42,7 +42,9 @@ internal class SafeSerializationBinder : SerializationBinder
       {
         return true;
       }
-      if (type.GetCustomAttribute<GardalorSerializableAttribute>() != null)
+      // The product's serializable mark stands under two names (the motion blur, face detector and data sync settings
+      // carry AlarusSerializable).
+      if (type.GetCustomAttribute<GardalorSerializableAttribute>() != null || type.GetCustomAttribute<AlarusSerializableAttribute>() != null)
       {
         return true;
       }

@@ -28,5 +28,6 @@ sealed class CommonPlugin : Gardalor.IPlugin
     public void Initialize(Gardalor.IPluginHost host)
     {
         LogManagerHolder.InitializeLogManager(host);
+        host.RegisterAnalyst(typeof(MotionBlurAnalyst));
     }
 }

@@ -76,6 +76,11 @@ namespace Backend.Tests
                 Thread.Sleep(50);
             }
 
+            public object Command(Guid analystId, object command)
+            {
+                return _analyser.ProcessRequest(0, analystId, command);
+            }
+
             public CoreEvent Next<T>() where T : RawEvent
             {
                 var deadline = DateTime.UtcNow.AddSeconds(60); // a loaded machine
@@ -95,15 +100,15 @@ namespace Backend.Tests
             }
         }
 
-        // A grey scene (level 120) with, where given, a dark box (level 20) of w x h pixels at x, y.
-        private static byte[] Scene(int x = 0, int y = 0, int w = 0, int h = 0)
+        // A grey scene (level 120) with, where given, a box of w x h pixels at x, y (dark, level 20, unless given).
+        private static byte[] Scene(int x = 0, int y = 0, int w = 0, int h = 0, byte level = 20)
         {
             var data = new byte[Width * Height * 3];
             for (int i = 0; i < Width * Height; i++)
             {
                 int col = i % Width, row = i / Width;
                 var inBox = col >= x && col < x + w && row >= y && row < y + h;
-                data[i * 3] = data[i * 3 + 1] = data[i * 3 + 2] = (byte)(inBox ? 20 : 120);
+                data[i * 3] = data[i * 3 + 1] = data[i * 3 + 2] = (byte)(inBox ? level : 120);
             }
             return data;
         }
@@ -133,6 +138,51 @@ namespace Backend.Tests
                 var deleted = channel.Next<Gardalor.Analysis.AbandonedObjectDetector.AbandonedObjectDeleteEvent>();
                 Assert.NotNull(deleted);
                 Assert.Equal(raised.AlertId, ((Gardalor.Analysis.AbandonedObjectDetector.AbandonedObjectDeleteEvent)deleted.RawEvent).AbanObjId);
+            }
+        }
+
+        // The smoke and fire detector's analyst (026, its smoke library sfd64's stand-in, the classifier shipped beside
+        // the program) with smoke alone: a pale grey cloud over the learned scene raises the smoke alarm with the cloud's
+        // place once the detector gives results (a minute after its start).
+        [Fact]
+        public void SmokeOverTheSceneRaisesTheSmokeAlarm()
+        {
+            var analystId = new Guid("F41B3543-2738-4D8B-9FCE-E2399A7E9220");
+            var start = new DateTime(2024, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+            using (var channel = new AnalysedChannel(analystId, new SmokeFireDetectorLogic.SmokeFireDetectorSettings { DetectSmoke = true }))
+            {
+                channel.Frame(Scene(), start);
+                var started = Stopwatch.StartNew();
+                for (int i = 1; i <= 10; i++)
+                    channel.Frame(Scene(16, 16, 24, 16, 180), start.AddSeconds(i));
+                Thread.Sleep(TimeSpan.FromSeconds(62) - started.Elapsed);
+                channel.Frame(Scene(16, 16, 24, 16, 180), start.AddSeconds(70));
+                var alarm = channel.Next<SmokeFireDetectorLogic.SmokeAlarmEvent>();
+                Assert.NotNull(alarm);
+                var rect = ((SmokeFireDetectorLogic.SmokeAlarmEvent)alarm.RawEvent).Rect;
+                Assert.Equal(0.25, rect.X, 1);
+                Assert.Equal(0.33, rect.Y, 1);
+            }
+        }
+
+        // The motion blur analyst (062): the client's request for its mask (MaskRequester's command, as the server hands
+        // a client's command to the channel's analyst) gets the channel's zone as 8x8 cells and the zone's blur level.
+        [Fact]
+        public void MotionBlurMaskCoversTheChannelsBlurZone()
+        {
+            var analystId = new Guid("9B4CFCBB-8144-4F27-865D-D5DFAA8C44F9");
+            var zone = new MotionBlur.Common.BlurZone(Guid.NewGuid(), new[] { new System.Windows.Point(0.5, 0), new System.Windows.Point(1, 0.5) }, "z");
+            var settings = new MotionBlur.Common.ChannelSpecificSettings(new System.Collections.Generic.List<MotionBlur.Common.BlurZone> { zone }, MotionBlur.Common.BlurOptions.High);
+            using (var channel = new AnalysedChannel(analystId, settings))
+            {
+                var result = Assert.IsType<MotionBlur.Common.MotionBlurGetMaskAndSettingsCommandResult>(
+                    channel.Command(analystId, new MotionBlur.Common.MotionBlurGetMaskAndSettingsCommand(Width, Height)));
+                Assert.Equal(MotionBlur.Common.BlurOptions.High, result.BlurOptions);
+                Assert.Equal(new[] { 6, 8 }, new[] { result.MotionMask.GetLength(0), result.MotionMask.GetLength(1) });
+                Assert.Equal(1, result.MotionMask[0, 7]);
+                Assert.Equal(1, result.MotionMask[2, 4]);
+                Assert.Equal(0, result.MotionMask[0, 3]);
+                Assert.Equal(0, result.MotionMask[3, 7]);
             }
         }
     }

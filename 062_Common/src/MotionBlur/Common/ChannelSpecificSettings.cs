@@ -53,7 +53,7 @@ namespace MotionBlur.Common
             // zone id.
             var zone = new BlurZone(Guid.NewGuid(),
                 new[] { new Point(0, 0), new Point(1, 1) },
-                $"{Strings.MacroscopSDK.ZoneDefaultName} 1");
+                $"{Localization.Strings.BrirarelSDK.ZoneDefaultName} 1");
             // The default is one zone, named with the localized default zone name plus " 1", at
             // medium blur.
             return new ChannelSpecificSettings(new List<BlurZone> { zone }, BlurOptions.Medium);
