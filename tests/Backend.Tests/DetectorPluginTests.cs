@@ -165,6 +165,40 @@ namespace Backend.Tests
             }
         }
 
+        // The same analyst with fire alone (the computer-vision logic): a flickering orange flame (two fire colours by
+        // turns) in the learned scene raises the fire alarm with the flame's place.
+        [Fact]
+        public void FlickeringFlameRaisesTheFireAlarm()
+        {
+            var analystId = new Guid("F41B3543-2738-4D8B-9FCE-E2399A7E9220");
+            var settings = new SmokeFireDetectorLogic.SmokeFireDetectorSettings { DetectFire = true, FireLogicType = SmokeFireDetectorLogic.FireLogicType.FireLogicYastr };
+            var start = new DateTime(2024, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+            using (var channel = new AnalysedChannel(analystId, settings))
+            {
+                channel.Frame(Scene(), start);
+                for (int i = 1; i <= 8; i++)
+                {
+                    var frame = Scene();
+                    for (int row = 16; row < 32; row++)
+                    {
+                        for (int col = 16; col < 40; col++)
+                        {
+                            int at = (row * Width + col) * 3;
+                            frame[at] = 0;
+                            frame[at + 1] = (byte)(i % 2 == 0 ? 160 : 120);
+                            frame[at + 2] = 255;
+                        }
+                    }
+                    channel.Frame(frame, start.AddSeconds(i));
+                }
+                var alarm = channel.Next<SmokeFireDetectorLogic.FireAlarmEvent>();
+                Assert.NotNull(alarm);
+                var rect = ((SmokeFireDetectorLogic.FireAlarmEvent)alarm.RawEvent).Rect;
+                Assert.InRange(rect.X, 0.2, 0.3);
+                Assert.InRange(rect.Y, 0.28, 0.38);
+            }
+        }
+
         // The motion blur analyst (062): the client's request for its mask (MaskRequester's command, as the server hands
         // a client's command to the channel's analyst) gets the channel's zone as 8x8 cells and the zone's blur level.
         [Fact]
