@@ -8,7 +8,7 @@ using System.Collections.Generic;
 /// Maps a stored object class to its deserializer; deserializers return null on bad data, but an
 /// unknown class throws.
 /// </summary>
-internal static class ObjectIndexes
+internal static class IndexHelper
 {
     public static IMotionObjectIndex CreateIndex(PossibleClasses objectClass, byte[] data)
     {

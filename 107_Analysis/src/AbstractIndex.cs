@@ -6,6 +6,7 @@ using System.IO;
 /// type writes and reads itself. SerializeWithId puts the format id before the body, so a reader can
 /// tell the type of a stored index.
 /// </summary>
+[Serializable]
 public abstract class AbstractIndex
 {
 	protected const int GuidSize = 16;

@@ -16,7 +16,9 @@ namespace Gardalor.Archiving.InteractiveSearch
         /// <summary>Any similarity to any one example is enough.</summary>
         Impression,
         /// <summary>The indexes of the compressed picture are used.</summary>
-        InequalityFullWide
+        InequalityFullWide,
+        /// <summary>Every example must be matched (McIndex: one matching example stands for all of them).</summary>
+        All
     }
 
     /// <summary>

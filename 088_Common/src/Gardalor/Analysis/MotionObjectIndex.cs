@@ -9,9 +9,26 @@ namespace Gardalor.Analysis
     /// </summary>
     [Serializable]
     [GardalorSerializable]
-    public abstract class MotionObjectIndex
+    public abstract class MotionObjectIndex : StoredMotionObjectIndex
+    {
+        public abstract int GetObjectSubClass();
+
+        public new byte[] Serialize()
+        {
+            return SerializeRoutine();
+        }
+    }
+
+    /// <summary>
+    /// A motion object's index as the indexator plug-ins store it (AbstractIndex: format id and body, read back by
+    /// IndexSerializer for the formats registered through the plug-in host), told in MotionObjectIndex's terms.
+    /// </summary>
+    [Serializable]
+    public abstract class StoredMotionObjectIndex : AbstractIndex
     {
         public abstract Guid FormatId { get; }
+
+        public abstract PossibleClasses GetObjectClass();
 
         protected abstract bool DeserializeRoutine(byte[] indexData);
 
@@ -19,13 +36,22 @@ namespace Gardalor.Analysis
 
         public abstract int CountPatternMatches(object searchSettings, out float avgDist);
 
-        public abstract PossibleClasses GetObjectClass();
+        public override Guid GetFormatId() => FormatId;
 
-        public abstract int GetObjectSubClass();
+        public override PossibleClasses GetPossibleClass() => GetObjectClass();
 
-        public byte[] Serialize()
+        /// <summary>No object class: the index describes no object.</summary>
+        public override bool IsEmpty() => (int)GetObjectClass() < 0 || GetObjectClass() == PossibleClasses.Empty;
+
+        protected override bool TryDeserialize(byte[] serIndex) => DeserializeRoutine(serIndex);
+
+        protected override byte[] Serialize() => SerializeRoutine();
+
+        public override int FindMatches(object indexatorSearchParams, ref double minResValueFor1Index)
         {
-            return SerializeRoutine();
+            int matches = CountPatternMatches(indexatorSearchParams, out float avgDist);
+            minResValueFor1Index = avgDist;
+            return matches;
         }
     }
 }

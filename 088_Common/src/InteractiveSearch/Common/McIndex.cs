@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using System.Linq;
 
 using Gardalor;
 using Gardalor.Analysis;
@@ -171,7 +172,7 @@ public class McIndex : MotionObjectIndex, IPlugin
             return -1;
         }
 
-        List<MotionObjectIndex> patterns = indexatorParams.DeserializedPatternIndexes;
+        List<MotionObjectIndex> patterns = indexatorParams.DeserializedPatternIndexes.Cast<MotionObjectIndex>().ToList();
 
         if (patterns.Count == 0)
         {

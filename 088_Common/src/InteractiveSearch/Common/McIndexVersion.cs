@@ -6,6 +6,9 @@ namespace InteractiveSearch.Common
 	enum McIndexVersion
 	{
 		VerOld = 0,
-		NnIndex = 2
+		NnIndex = 2,
+		// McIndex's names: the format without an object index, and the newest it writes.
+		Old = VerOld,
+		Latest = NnIndex
 	}
 }

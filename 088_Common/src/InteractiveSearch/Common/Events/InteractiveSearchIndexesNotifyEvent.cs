@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Gardalor.Analysis;
+using JetBrains.Annotations;
 using Gardalor.RealTimeFrameProviding;
 using CommonTools.Algorithms.Tracking;
 

@@ -22,6 +22,14 @@ namespace InteractiveSearch.Common.Indexes
 
         public double SimilarThreshold => 0;
 
+
+        // IMotionObjectIndex names the subclass IndexId and the similarity threshold Score.
+
+        public int IndexId => ObjectSubClass;
+
+
+        public double Score => SimilarThreshold;
+
         public byte[] Serialize()
         {
             return new byte[0];

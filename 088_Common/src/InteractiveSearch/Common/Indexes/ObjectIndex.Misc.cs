@@ -35,6 +35,14 @@ namespace InteractiveSearch.Common.Indexes
 
         public double SimilarThreshold => 0;
 
+
+        // IMotionObjectIndex names the subclass IndexId and the similarity threshold Score.
+
+        public int IndexId => ObjectSubClass;
+
+
+        public double Score => SimilarThreshold;
+
         /// <summary>
         /// Cериализация индекса в байтовый массив.
         /// </summary>

@@ -72,6 +72,14 @@ namespace InteractiveSearch.Common.Indexes
 
         public double SimilarThreshold => GetSimilarThreshold();
 
+
+        // IMotionObjectIndex names the subclass IndexId and the similarity threshold Score.
+
+        public int IndexId => ObjectSubClass;
+
+
+        public double Score => SimilarThreshold;
+
         public static double GetSimilarThreshold()
         {
             return 50;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using JetBrains.Annotations;
 using Gardalor.Analysis;
 using CommonTools;
 
@@ -66,6 +67,9 @@ namespace InteractiveSearch.Common.Indexes
 		/// giving about 73.07 as the database cut-off.
 		/// </summary>
 		public double SimilarThreshold => GetSimilarThreshold();
+
+		// IMotionObjectIndex names the subclass IndexId.
+		public int IndexId => ObjectSubClass;
 
 		double IMotionObjectIndex.Score => SimilarThreshold;
 
