@@ -16,4 +16,18 @@ public static class PluginHostContext
 	{
 		PluginHostFactory = factory;
 	}
+
+	// The tracking plug-in's members (060's copy of this class): the host's services, the last host attached wins.
+	public static Gardalor.IPluginAppInfo AppInfo { get; private set; }
+
+	public static Gardalor.IMcLogMgr LogManager { get; private set; }
+
+	public static Gardalor.IPluginHostFactory HostFactory { get { return PluginHostFactory; } }
+
+	public static void Attach(Gardalor.IPluginHost host)
+	{
+		AppInfo = host.GetAppInfo();
+		LogManager = host.GetLogManager();
+		PluginHostFactory = host.CreatePluginHostFabric();
+	}
 }

@@ -37,7 +37,7 @@ namespace Tracking.Common.Events
 				TrackingAlertZone value;
 				using (var stream = new MemoryStream(serializedSettings))
 				{
-					value = Serializer.Deserialize<TrackingAlertZone>(stream);
+					value = BinarySerializer.Deserialize<TrackingAlertZone>(stream);
 				}
 
 				return value;
@@ -46,7 +46,7 @@ namespace Tracking.Common.Events
 			{
 				using (var stream = new MemoryStream())
 				{
-					Serializer.Serialize(stream, value);
+					BinarySerializer.Serialize(stream, value);
 					stream.Position = 0;
 						
 					serializedSettings = stream.ToArray();

@@ -1,3 +1,0 @@
-// The namespaces that the files of 088_Common import ("using") and that no class of the build stands in
-// yet: declared here so that those directives resolve.
-namespace Gardalor.Analysis.VideoAnalysts { }
