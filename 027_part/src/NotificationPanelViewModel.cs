@@ -4,6 +4,7 @@ using System.Linq.Expressions;
 using GUISDK.Helpers;
 using InteractiveSearch.Common.Events.StatusEvents;
 using Localization;
+using Strings = Localization.Strings;
 using Environment = System.Environment;
 
 

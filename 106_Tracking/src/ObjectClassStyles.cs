@@ -6,6 +6,7 @@ using Gardalor.Analysis.TrackerNS;
 using CommonTools.Algorithms.Tracking;
 using GUISDK.Themes;
 using Localization;
+using Strings = Localization.Strings;
 
 /// <summary>
 /// Maps detector class names to drawing pens and localized labels. Lookups are exact and
