@@ -28,7 +28,7 @@ internal class FrameGrouper
 			for (var i = 0; i < sourceCount; i++)
 			{
 				var timestamps = GetTimestamps(sourceGroups[i]);
-				var timeGroups = GroupSplitter.SplitByTime(sourceGroups[i],
+				var timeGroups = TrackMatching.SplitByTimeGaps(sourceGroups[i],
 					timestamps, GroupingThresholds.TimeGap);
 				var timeGroupCount = timeGroups.Count;
 				for (var j = 0; j < timeGroupCount; j++)
@@ -46,7 +46,7 @@ internal class FrameGrouper
 				var centers = GetCenters(frameGroups);
 				var frameTimestamps = GetTimestamps(frameGroups);
 				// Uses the top-centre of each box, not its middle, as the trajectory point.
-				var trajectoryGroups = GroupSplitter.SplitByTrajectory(
+				var trajectoryGroups = TrackMatching.ChainGroupMatches(
 					frameGroups, centers,
 					frameTimestamps, GroupingThresholds.TrajectoryDistance);
 				var trajectoryCount = trajectoryGroups.Count;
@@ -186,7 +186,7 @@ internal class FrameGrouper
 						if (groups[i][k].id == id)
 						{
 							num++;
-							ErrorLogger.LogWarning(
+							ErrorLogger.Warning(
 								$"Группа {i} содержит одинаковые объекты {j} и {k}.");
 						}
 					}
