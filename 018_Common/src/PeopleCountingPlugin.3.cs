@@ -1,5 +1,5 @@
 [System.Runtime.InteropServices.Guid("81E5BD6E-9B1D-48EF-9A0E-AB1361B06245")]
-internal sealed class PeopleCountingPlugin : Gardalor.IPlugin
+internal sealed class PeopleCounting3DCommonPlugin : Gardalor.IPlugin
 {
 /// <summary>
 /// Returns the same GUID as the Guid attribute above; change both together.

@@ -83,7 +83,7 @@ public class FileLogger
         get
         {
             Assembly asm = Assembly.GetExecutingAssembly();
-            Version v = asm.GetName().Version;
+            System.Version v = asm.GetName().Version;
             // The build date is 2000-01-01 plus the version's Build number in days, so Build 100
             // gives 2000-04-10.
             DateTime dt = new DateTime(2000, 1, 1);

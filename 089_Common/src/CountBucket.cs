@@ -31,8 +31,8 @@ sealed class CountBucket
 	/// <summary>
 	/// Occupancy is not carried over to the record.
 	/// </summary>
-	public static PersonFlow ToCountRecord(CountBucket bucket)
+	public static PeopleCountingUsageData ToCountRecord(CountBucket bucket)
 	{
-		return new PersonFlow(bucket.StartTime, bucket.EndTime, bucket.InCount, bucket.OutCount);
+		return new PeopleCountingUsageData(bucket.StartTime, bucket.EndTime, bucket.InCount, bucket.OutCount);
 	}
 }

@@ -43,12 +43,12 @@ sealed class PeopleCountingChannelReader
         return pcEvent;
     }
 
-    public async Task<List<PeopleCountingGraphData>> ReadDataAsync(IScheduledReportSettings settings, CancellationToken token)
+    public async Task<List<PeopleCountingScheduledReportData>> ReadDataAsync(IScheduledReportSettings settings, CancellationToken token)
     {
         var pcSettings = (PeopleCountingScheduledReportSettings) settings;
         var channels = pcSettings.ChannelIds.ToList();
 
-        var normalizer = new IntervalNormalizer(settings.Intervals);
+        var normalizer = new TimeIntervalNormalizer(settings.Intervals);
         var intervals = normalizer.GetNormalizedIntervals();
 
         var allPeriodsIntervals = GetAllPeriodsIntervals(pcSettings);
@@ -57,10 +57,10 @@ sealed class PeopleCountingChannelReader
         var intersectedPeriods = IntersectPeriods(allPeriodsIntervals, intervals);
         token.ThrowIfCancellationRequested();
 
-        List<PeopleCountingGraphData> result = new List<PeopleCountingGraphData>();
+        List<PeopleCountingScheduledReportData> result = new List<PeopleCountingScheduledReportData>();
         foreach (var channelId in channels)
         {
-            var pcChannelGraphData = new PeopleCountingGraphData
+            var pcChannelGraphData = new PeopleCountingScheduledReportData
             {
                 ChannelId = channelId
            };
@@ -160,12 +160,12 @@ sealed class PeopleCountingChannelReader
         return allPeriodsIntervals;
     }
 
-    private async Task<PeopleCountingGraphData> ReadDataInternalAsync(DateTime startTime, DateTime endTime, TimeSpan aggrPeriod, Guid channelId, CancellationToken token)
+    private async Task<PeopleCountingScheduledReportData> ReadDataInternalAsync(DateTime startTime, DateTime endTime, TimeSpan aggrPeriod, Guid channelId, CancellationToken token)
     {
         var tsStart = startTime;
         var tsFinish = endTime;
 
-        var result = new PeopleCountingGraphData();
+        var result = new PeopleCountingScheduledReportData();
 
         PeopleCountingEvent prevEvent = null;
         var tempStart = tsStart;
@@ -215,18 +215,18 @@ sealed class PeopleCountingChannelReader
             Gardalor.SelectedItems<EventCategories>.CreateAll(),
             startTime,
             endTime,
-            aggregRequest: fromBeginning,
+            isSearchFromBegin: fromBeginning,
             offset: 0,
             limit: 1
             );
-        var events = await ArchiveEventsReader.ReadAllEventsAsync(p);
+        var events = await ArchiveEventsReader.FindSpecialEventsAsync(p);
         var pcEvent = GetCorrectResult(events);
         return pcEvent;
     }
 
-    private async Task<PeopleCountingGraphData> ReadChannelAsync(DateTime startTime, DateTime endTime, Guid channelId, CancellationToken token)
+    private async Task<PeopleCountingScheduledReportData> ReadChannelAsync(DateTime startTime, DateTime endTime, Guid channelId, CancellationToken token)
     {
-        var result = new PeopleCountingGraphData();
+        var result = new PeopleCountingScheduledReportData();
         var channels = new List<Guid> { channelId };
         var lastRecord = await GetLastPcEventAsync(startTime, channelId);
         token.ThrowIfCancellationRequested();
@@ -236,11 +236,11 @@ sealed class PeopleCountingChannelReader
             Gardalor.SelectedItems<EventCategories>.CreateAll(),
             startTime,
             endTime,
-            aggregRequest: true,
+            isSearchFromBegin: true,
             offset: 0,
             limit: 10000
             );
-        var events = await ArchiveEventsReader.ReadAllEventsAsync(p);
+        var events = await ArchiveEventsReader.FindSpecialEventsAsync(p);
         token.ThrowIfCancellationRequested();
         if (events?.Events == null || events.Events.Length == 0)
             return result;
@@ -257,7 +257,7 @@ sealed class PeopleCountingChannelReader
             // so a later reading is measured from the last increase.
             if (inDelta <= 0 && outDelta <= 0)
                 continue;
-            result.Records.Add(new PeopleCountingDensityRecord(pc.EventTime, pc.EventTime, inDelta, outDelta));
+            result.Records.Add(new PeopleCountingUsageData(pc.EventTime, pc.EventTime, inDelta, outDelta));
             lastIn = pc.InCount;
             lastOut = pc.OutCount;
         }
@@ -265,14 +265,14 @@ sealed class PeopleCountingChannelReader
 
     }
 
-    private async Task<PeopleCountingDensityRecord> GetLastPcEventAsync(DateTime endTime, Guid channelId)
+    private async Task<PeopleCountingUsageData> GetLastPcEventAsync(DateTime endTime, Guid channelId)
     {
         if (ArchiveEventsReader == null)
-            return new PeopleCountingDensityRecord(endTime);
+            return new PeopleCountingUsageData(endTime);
         var evPCEvent = await ReadFirstEventAsync(DateTime.MinValue, endTime, new List<Guid>{channelId}, false);
         if (evPCEvent == null)
-            return new PeopleCountingDensityRecord(endTime);
+            return new PeopleCountingUsageData(endTime);
 
-        return new PeopleCountingDensityRecord(DateTime.MinValue, endTime, evPCEvent.InCount, evPCEvent.OutCount);
+        return new PeopleCountingUsageData(DateTime.MinValue, endTime, evPCEvent.InCount, evPCEvent.OutCount);
     }
 }

@@ -9,7 +9,7 @@ using PeopleCounting.Common;
 using Tracking.Common.Events;
 
 [Guid("BD4BA924-5CDA-4214-AEE2-DE73C303A69C")]
-public class PeopleCountingPlugin : IPlugin
+public class PeopleCountingCommonPlugin : IPlugin
 {
   public Guid Id => new Guid("BD4BA924-5CDA-4214-AEE2-DE73C303A69C");
 

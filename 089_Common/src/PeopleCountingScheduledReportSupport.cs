@@ -6,6 +6,7 @@ using System.Text;
 using Gardalor.ScheduledReports;
 using Gardalor.Archiving;
 using Localization;
+using Strings = Localization.Strings;
 
 internal class ChartReportGenerator
 {
@@ -23,9 +24,9 @@ internal class ChartReportGenerator
     /// Builds one fixed 600x400 chart and one HTML header per channel entry; an empty list gives an
     /// empty result.
     /// </summary>
-    public List<ReportChart> GetReportPresentation(IScheduledReportSettings settings, List<PeopleCountingScheduledReportData> scheduledReportDates, IArchiveEventsReader archiveEventsReader)
+    public List<ImageAsset> GetReportPresentation(IScheduledReportSettings settings, List<PeopleCountingScheduledReportData> scheduledReportDates, IArchiveEventsReader archiveEventsReader)
     {
-        var result = new List<ReportChart>();
+        var result = new List<ImageAsset>();
         foreach (var data in scheduledReportDates)
         {
             var reportGenerator = new ReportChartRenderer();
@@ -33,10 +34,10 @@ internal class ChartReportGenerator
 
             var bitMap = reportGenerator.CreateBitmap(settings, data, bitmapSize);
 
-            var img = ImageEncoder.BitmapToImageData(bitMap, default(DateTime));
+            var img = ImageDataTools.ToImageData(bitMap, default(DateTime));
             var head = GetReportHead(settings, data, archiveEventsReader);
 
-            var reportBitMap = new ReportChart(img.Data, new Size(img.Width, img.Height), head);
+            var reportBitMap = new ImageAsset(img.Data, new Size(img.Width, img.Height), head);
             result.Add(reportBitMap);
         }
 
@@ -45,7 +46,7 @@ internal class ChartReportGenerator
 
     public string GetDescription(IScheduledReportSettings settings)
     {
-        return PeopleCountingReportBase.GetSummary(settings, Strings.Tracker.Plugins.PCCountingPluginName);
+        return ReportTextBuilder.GetSummary(settings, Strings.Tracker.Plugins.PCCountingPluginName);
     }
 
     /// <summary>
@@ -59,7 +60,7 @@ internal class ChartReportGenerator
         const int heapSize = 1000;
         var sb = new StringBuilder(heapSize);
 
-        var channelName = PeopleCountingReportBase.GetNameByChannelId(scheduledReportData.ChannelId, archiveEventsReader);
+        var channelName = ReportTextBuilder.GetChannelName(scheduledReportData.ChannelId, archiveEventsReader);
 
         var totalIn = scheduledReportData.SumIntervalInCount();
         var totalOut = scheduledReportData.SumIntervalOutCount();
@@ -86,7 +87,7 @@ internal class CsvReportGenerator
         foreach (var data in scheduledReportDates)
         {
             var reportPart = GenerateReportAsCsvAggregate(settings, data, archiveEventsReader, data.ChannelId);
-            var reportFileName = PeopleCountingReportBase.GetNameByChannelId(data.ChannelId, archiveEventsReader);
+            var reportFileName = ReportTextBuilder.GetChannelName(data.ChannelId, archiveEventsReader);
             var newAggregatedPart = new Gardalor.ScheduledReports.ReportResults.CsvReport(reportFileName, reportPart);
             result.Add(newAggregatedPart);
         }
@@ -96,7 +97,7 @@ internal class CsvReportGenerator
 
     public string GetDescription(IScheduledReportSettings settings)
     {
-        return PeopleCountingReportBase.GetSummary(settings, Strings.Tracker.Plugins.PCCountingPluginName);
+        return ReportTextBuilder.GetSummary(settings, Strings.Tracker.Plugins.PCCountingPluginName);
     }
 
     /// <summary>
@@ -123,7 +124,7 @@ internal class CsvReportGenerator
         using (var memory = new System.IO.MemoryStream(UsageHeapAvrSizeBytesOnRow * scheduledReportData.Intervals.Count))
         using (var writer = new System.IO.StreamWriter(memory, Encoding.UTF8))
         {
-            var description = PeopleCountingReportBase.GetUnformattedDescription(settings, Strings.Tracker.Plugins.PCCountingPluginName, archiveEventsReader, cameraId);
+            var description = ReportTextBuilder.GetUnformattedDescription(settings, Strings.Tracker.Plugins.PCCountingPluginName, archiveEventsReader, cameraId);
 
             writer.WriteLine(description);
             writer.WriteLine("From;To;In;Out");

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using CommonTools.ScheduledReports;
 using Localization;
+using Strings = Localization.Strings;
 using PeopleCounting.Common;
 
 static class ReportChartHelper
@@ -9,7 +10,7 @@ static class ReportChartHelper
 	/// Uses aggregated intervals when there are any, otherwise raw records, the same choice as the
 	/// axis drawing.
 	/// </summary>
-	public static double GetValueToPixelRatio(this PeopleCountingReportData data, int pixels)
+	public static double GetValueToPixelRatio(this PeopleCountingScheduledReportData data, int pixels)
 	{
 		var maxCount = data.Intervals.Count > 0 ? data.MaxIntervalCountValue() : data.GetMaxRecordCount();
 
@@ -21,7 +22,7 @@ static class ReportChartHelper
 	/// <summary>
 	/// Максимальное значение входов или выходов среди агрегированных интервалов
 	/// </summary>
-	public static int MaxIntervalCountValue(this PeopleCountingReportData data)
+	public static int MaxIntervalCountValue(this PeopleCountingScheduledReportData data)
 	{
 		var maxValue = 0;
 		foreach (var intervalCountData in data.Intervals)
@@ -36,9 +37,9 @@ static class ReportChartHelper
 	{
 		switch (settings.AgregatePeriodType)
 		{
-			case PeriodType.seconds:
+			case PeriodType.Minute:
 				return "HH:mm";
-			case PeriodType.minutes:
+			case PeriodType.Hour:
 				// Builds an hour-only format with the localized hour suffix; in en-US the suffix
 				// is preceded by a backslash, which escapes its first character in the format
 				// string.
@@ -55,9 +56,9 @@ static class ReportChartHelper
 	{
 		switch (settings.AgregatePeriodType)
 		{
-			case PeriodType.seconds:
+			case PeriodType.Minute:
 				return "";
-			case PeriodType.minutes:
+			case PeriodType.Hour:
 				return "d MMM";
 
 			default:
@@ -65,7 +66,7 @@ static class ReportChartHelper
 		}
 	}
 
-	public static int GetMaxRecordCount(this PeopleCountingReportData data)
+	public static int GetMaxRecordCount(this PeopleCountingScheduledReportData data)
 	{
 		var maxValue = 0;
 		foreach (var intervalsData in data.Records)
@@ -80,7 +81,7 @@ static class ReportChartHelper
 	/// Each flow becomes a bucket whose start and end are both the flow's PeriodEnd, with occupancy
 	/// 0.
 	/// </summary>
-	public static List<CountBucket> ToBuckets(this List<PersonFlow> _this)
+	public static List<CountBucket> ToBuckets(this List<PeopleCountingUsageData> _this)
 	{
 		var intervalsData = new List<CountBucket>();
 

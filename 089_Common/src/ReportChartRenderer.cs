@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Text.RegularExpressions;
 using Gardalor.ScheduledReports;
 using Localization;
+using Strings = Localization.Strings;
 using PeopleCounting.Common;
 
 /// <summary>
@@ -68,7 +69,7 @@ sealed class ReportChartRenderer
 
 	public Bitmap CreateBitmap(IScheduledReportSettings settings, object reportData, Size size)
 	{
-		var data = (PeopleCountingReportData)reportData;
+		var data = (PeopleCountingScheduledReportData)reportData;
 		var peopleCountingReportSettings = (PeopleCountingScheduledReportSettings)settings;
 		var reportBitmap = new Bitmap(size.Width, size.Height);
 
@@ -157,7 +158,7 @@ sealed class ReportChartRenderer
 	/// <summary>
 	/// Draws the same bars for raw flows without the gap between interval pairs.
 	/// </summary>
-	private void DrawTouts(Size reportSize, List<PersonFlow> groupedPersonFlows, PeopleCountingScheduledReportSettings peopleCountingReportSettings, Graphics graphics)
+	private void DrawTouts(Size reportSize, List<PeopleCountingUsageData> groupedPersonFlows, PeopleCountingScheduledReportSettings peopleCountingReportSettings, Graphics graphics)
 	{
 		var intervalsData = groupedPersonFlows.ToBuckets();
 		DrawBars(reportSize, intervalsData, peopleCountingReportSettings, graphics, false);
@@ -242,7 +243,7 @@ sealed class ReportChartRenderer
 		}
 	}
 
-	private void DrawAxisArea(Size reportSize, PeopleCountingReportData data, Graphics graphics)
+	private void DrawAxisArea(Size reportSize, PeopleCountingScheduledReportData data, Graphics graphics)
 	{
 		var maxCount = data.Intervals.Count > 0 ? data.MaxIntervalCountValue() : data.GetMaxRecordCount();
 		var gridSizeDistance = GetGridDistanceFromMaxCount(maxCount);

@@ -9,7 +9,7 @@ public class ScheduledReportCapability : IScheduledReportCapability
     public IEnumerable<ScheduledReportType> AvailableReportTypes {
         get
         {
-            return new[] { ScheduledReportType.Html, ScheduledReportType.Csv, ScheduledReportType.Chart };
+            return new[] { ScheduledReportType.HtmlTable, ScheduledReportType.Csv, ScheduledReportType.Chart };
         }
     }
 }

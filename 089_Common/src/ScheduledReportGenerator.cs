@@ -6,6 +6,7 @@ using Gardalor.ScheduledReports;
 using Gardalor.ScheduledReports.ReportResults;
 using Gardalor.Archiving;
 using Localization;
+using Strings = Localization.Strings;
 using PeopleCounting.Common;
 
 /// <summary>
@@ -53,10 +54,10 @@ public sealed class ScheduledReportGenerator
         // A copy is stored so later changes to the caller's settings object cannot make it compare
         // equal to the cached state.
         _lastSettings = new PeopleCountingScheduledReportSettings((PeopleCountingScheduledReportSettings)reportSettings);
-        var reportDescription = PeopleCountingReportBase.GetSummary(reportSettings, Strings.Tracker.Plugins.PCCountingPluginName);
+        var reportDescription = ReportTextBuilder.GetSummary(reportSettings, Strings.Tracker.Plugins.PCCountingPluginName);
         switch (reportSettings.ScheduledReportType)
         {
-            case ScheduledReportType.Html:
+            case ScheduledReportType.HtmlTable:
                 var bitMaps = _pcReportGenerator.GetReportPresentation(reportSettings, _reportCachedData, archiveEventsReader);
                 return new HtmlTableReportResult(bitMaps, reportDescription);
 

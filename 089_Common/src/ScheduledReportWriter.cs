@@ -8,9 +8,9 @@ using Strings = Localization.Strings;
 
 internal class ScheduledReportWriter
 {
-    public ScheduledReportType ScheduledReportForm => ScheduledReportType.Single;
+    public ScheduledReportType ScheduledReportForm => ScheduledReportType.HtmlTable;
     public List<string> GetReportPresentation(IScheduledReportSettings settings,
-        List<ScheduledReportDate> scheduledReportDates, IArchiveEventsReader archiveEventsReader)
+        List<PeopleCountingScheduledReportData> scheduledReportDates, IArchiveEventsReader archiveEventsReader)
     {
         // Produces one HTML fragment per scheduled date entry, in the same order as the entries,
         // each built from that entry's intervals and channel.
@@ -22,10 +22,10 @@ internal class ScheduledReportWriter
 
     public string GetDescription(IScheduledReportSettings settings)
     {
-        return ScheduledReportSummary.GetSummary(settings, Strings.Tracker.Plugins.PCCountingPluginName);
+        return ReportTextBuilder.GetSummary(settings, Strings.Tracker.Plugins.PCCountingPluginName);
     }
 
-    private static string GenerateReportAsTxt(IReadOnlyCollection<PCCountingReportRecord> records, IScheduledReportSettings settings,
+    private static string GenerateReportAsTxt(IReadOnlyCollection<PeopleCountingUsageData> records, IScheduledReportSettings settings,
         Guid channelId, IArchiveEventsReader archiveEventsReader)
     {
         // Capacity is only an estimate at 100 chars per record; for example 24 hourly records
@@ -53,7 +53,7 @@ internal class ScheduledReportWriter
 
 
     //Providing total in/out count
-    private static void BuildReportHeader(IEnumerable<PCCountingReportRecord> records, IScheduledReportSettings settings, StringBuilder reportText, string channelName)
+    private static void BuildReportHeader(IEnumerable<PeopleCountingUsageData> records, IScheduledReportSettings settings, StringBuilder reportText, string channelName)
     {
         // Totals cover only the records passed in; the settings period is kept on the bucket but
         // does not filter them.
@@ -88,7 +88,7 @@ internal class ScheduledReportWriter
             string.Format("{0}", RowClose));
     }
 
-    private static void BuildReportTable(IEnumerable<PCCountingReportRecord> records, StringBuilder reportText)
+    private static void BuildReportTable(IEnumerable<PeopleCountingUsageData> records, StringBuilder reportText)
     {
         //One day can contains records from another days
         var recordsForEachDay = GroupRecordsByDay(records);
@@ -152,16 +152,16 @@ internal class ScheduledReportWriter
     /// Collision of records from another day - calculate statistics based on record day
     /// </summary>
     /// <returns><Day, Statistics of day></returns>
-    private static Dictionary<DateTime, List<PCCountingReportRecord>> GroupRecordsByDay(IEnumerable<PCCountingReportRecord> records)
+    private static Dictionary<DateTime, List<PeopleCountingUsageData>> GroupRecordsByDay(IEnumerable<PeopleCountingUsageData> records)
     {
-        var countForEachDay = new Dictionary<DateTime, List<PCCountingReportRecord>>();
+        var countForEachDay = new Dictionary<DateTime, List<PeopleCountingUsageData>>();
 
         foreach (var record in records)
         {
             // Records become local time here, and BuildReportTable calls ToLocalTime again on the
             // values stored below.
             var currentDate = record.PeriodStart.ToLocalTime().Date;
-            var currentRecord = new PCCountingReportRecord(
+            var currentRecord = new PeopleCountingUsageData(
                 record.PeriodStart.ToLocalTime(),
                 record.PeriodEnd.ToLocalTime(),
                 record.InCount,
@@ -171,7 +171,7 @@ internal class ScheduledReportWriter
             if (countForEachDay.ContainsKey(currentDate))
                 countForEachDay[currentDate].Add(currentRecord);
             else
-                countForEachDay[currentDate] = new List<PCCountingReportRecord>() { currentRecord };
+                countForEachDay[currentDate] = new List<PeopleCountingUsageData>() { currentRecord };
         }
 
         return countForEachDay;

@@ -69,6 +69,22 @@ namespace Gardalor.Archiving
 			QueryOptions = queryOptions;
 		}
 
+		/// <summary>
+		/// The search as the plug-ins ask it: the categories as a selection that may be all of them, and whether the
+		/// events' optional fields are read and which more event types are searched.
+		/// </summary>
+		public SpecialEventsSearchParams(SelectedItemsStrict<Guid> selectedChannels, Guid selectedEventTypeId,
+			SelectedItems<EventCategories> selectedCategories, DateTime? startTime, DateTime? finishTime,
+			bool isSearchFromBegin, int offset, int limit, string comment = null, RawQueryOptions queryOptions = null,
+			bool needOptionalFields = false, SelectedItemsStrict<Guid> selectedEventTypeIds = null)
+			: this(selectedChannels, selectedEventTypeId, SelectedItemsStrict<EventCategories>.CreateStrictSelective(selectedCategories.All
+					? Enum.GetValues(typeof(EventCategories)).Cast<EventCategories>().ToList() : selectedCategories.Items),
+				startTime, finishTime, isSearchFromBegin, offset, limit, comment, queryOptions)
+		{
+			NeedOptionalFields = needOptionalFields;
+			SelectedEventTypeIds = selectedEventTypeIds;
+		}
+
 		public SelectedItemsStrict<Guid> SelectedChannels { get; private set; }
 		public Guid SelectedEventTypeId { get; private set; }
 		public SelectedItemsStrict<EventCategories> SelectedCategories { get; private set; }
@@ -79,6 +95,8 @@ namespace Gardalor.Archiving
 		public int Limit { get; private set; }
 		public string Comment { get; private set; }
 		public RawQueryOptions QueryOptions { get; private set; }
+		public bool NeedOptionalFields { get; private set; }
+		public SelectedItemsStrict<Guid> SelectedEventTypeIds { get; private set; }
 	}
 
 	/// <summary>

@@ -19,7 +19,7 @@ namespace PeopleCounting.Common
   [GardalorSerializable]
   public sealed class PeopleCountingZoneAlertEvent : RawEvent
   {
-    [EventFieldSaveableOrScenariesUsable]
+    [EventFieldSaveableOrScenariesUsable(0)]
     [EventFieldLocalizedName("Plugins.CrowdCounter.ZoneNameParamName")]
     [EventFieldIsUsedInHttpApi]
     public string ZoneName;
@@ -51,7 +51,7 @@ namespace PeopleCounting.Common
   [GardalorSerializable]
   public sealed class PeopleCountingZoneAlertPassedEvent : RawEvent
   {
-    [EventFieldSaveableOrScenariesUsable]
+    [EventFieldSaveableOrScenariesUsable(0)]
     [EventFieldLocalizedName("Plugins.CrowdCounter.ZoneNameParamName")]
     [EventFieldIsUsedInHttpApi]
     public string ZoneName;

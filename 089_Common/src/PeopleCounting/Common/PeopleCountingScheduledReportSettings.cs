@@ -83,7 +83,7 @@ namespace PeopleCounting.Common
 
 		public PeriodType AgregatePeriodType
 		{
-			get => AgregatePeriod.GetPeriodType();
+			get => PeriodHelper.GetPeriodType(AgregatePeriod);
 		}
 
 		private ReportPeriod _reportPeriod;

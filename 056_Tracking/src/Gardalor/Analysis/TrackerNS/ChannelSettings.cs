@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+
+namespace Gardalor.Analysis.TrackerNS
+{
+    /// <summary>
+    /// The tracker's settings of one channel (the analyst's channel-specific settings): its alerts (the people
+    /// counter's counting line is the first alert) and when the channel's counters are reset.
+    /// </summary>
+    [Serializable]
+    [GardalorSerializable]
+    public class ChannelSettings
+    {
+        public List<AlertSettings> Alerts { get; set; } = new List<AlertSettings>();
+
+        /// <summary>The channel's own reset period and time are used instead of the general ones.</summary>
+        public bool UseChannelResetCounterSettings { get; set; }
+
+        public CntResetPeriodType CountingPeriodType { get; set; } = CntResetPeriodType.NonStop;
+
+        /// <summary>When the counters are set to zero (local time; the period counts from it).</summary>
+        public DateTime ZeroCountingTimeLocal { get; set; } = DateTime.Today;
+
+        /// <summary>One people counting alert over the default line.</summary>
+        public static ChannelSettings GetDefaultSettings()
+        {
+            var settings = new ChannelSettings();
+            settings.Alerts.Add(new AlertSettings(AlertType.PeopleCounting));
+            return settings;
+        }
+
+        /// <summary>The first alert counts by optical flow along its line (else its tracks are counted).</summary>
+        public static bool NeedFlowPeopleCounter(ChannelSettings settings)
+        {
+            return settings != null && settings.Alerts != null && settings.Alerts.Count > 0
+                && settings.Alerts[0].PCMethod == PeopleCountingMethod.OpticalFlow;
+        }
+    }
+
+    public enum AlertType
+    {
+        PeopleCounting,
+        PEOPLE_COUNTING = PeopleCounting
+    }
+
+    /// <summary>
+    /// One alert of the tracker. A people counting alert: its line (Points, two points as shares of the frame's width
+    /// and height), which side of it is in, what is counted and how, and the size of a person (shares of the frame).
+    /// </summary>
+    [Serializable]
+    [GardalorSerializable]
+    public class AlertSettings
+    {
+        public AlertType AlertType { get; set; }
+
+        public List<Point> Points { get; set; } = new List<Point> { new Point(0, 0.5), new Point(1, 0.5) };
+
+        /// <summary>Crossing the line from its first side to its second is an entry (else an exit).</summary>
+        public bool IsFirstDirectionEnter_PeopleCounting { get; set; } = true;
+
+        public PeopleCountingVariant PCVariant { get; set; }
+
+        public PeopleCountingMethod PCMethod { get; set; }
+
+        public OpticalFlowSensitivity OFSensitivity { get; set; } = OpticalFlowSensitivity.Medium;
+
+        public double ObjWidth_PC { get; set; } = 0.1;
+
+        public double ObjHeight_PC { get; set; } = 0.2;
+
+        /// <summary>The size of the counted clusters is scaled by it (1: as measured).</summary>
+        public double OutSizeScale { get; set; } = 1;
+
+        /// <summary>The optical flow is computed over the whole frame rather than around the line.</summary>
+        public bool FullFrameOpticalFlow { get; set; }
+
+        public AlertSettings(AlertType alertType)
+        {
+            AlertType = alertType;
+        }
+    }
+}
