@@ -13,7 +13,7 @@ internal class DirectionalFlowAnalyst : IMotionAnalyzer
     private readonly OpticalFlowAnalyzer _flowAnalyzer;
     private FlowHistory _flowHistory;
     private double _outSizeScale;
-    private _cc7WalsiSfr9Uj8DzvnYQbAb08Y _line;
+    private OpticalFlowProcessParams _line;
     private bool _lineChanged;
 
     public DirectionalFlowAnalyst(ChannelSettings settings)
@@ -23,7 +23,7 @@ internal class DirectionalFlowAnalyst : IMotionAnalyzer
         _flowAnalyzer = new OpticalFlowAnalyzer(_imageSize);
         SetSettings(settings);
     }
-    private _cc7WalsiSfr9Uj8DzvnYQbAb08Y Line
+    private OpticalFlowProcessParams Line
     {
         get { return _line; }
         set
@@ -36,7 +36,7 @@ internal class DirectionalFlowAnalyst : IMotionAnalyzer
             _line = value;
         }
     }
-    public OpticalFlowResult _mL96Osopp00Ombrfo6V7IAsR6Uc(ImageData image, MotionMap motionMap)
+    public OpticalFlowResult Analyze(ImageData image, MotionMap motionMap)
     {
         // -- compress image
         ImageData resized = ImageProcessing.Resize(image, _imageSize.Width, _imageSize.Height);
@@ -56,11 +56,11 @@ internal class DirectionalFlowAnalyst : IMotionAnalyzer
         int frameCount = _flowHistory.AddFrame(flow, image.Timestamp, resized);
 
         // -- create borders
-        _flowTracker._iInBS17EKQbiv8t7lQbbEC2TB9bA(resized.Width, resized.Height);
+        _flowTracker.SetFrameSize(resized.Width, resized.Height);
 
 
         // -- and get result
-        var result = _flowTracker._gcDiNkeJY1njBfKIych5jjeCWFh(_line, frameCount);
+        var result = _flowTracker.Update(_line, frameCount);
 
         return result;
     }
@@ -79,6 +79,6 @@ internal class DirectionalFlowAnalyst : IMotionAnalyzer
         var firstPoint = alertSettings.Points[0];
         var secondPoint = alertSettings.Points[1];
         var fullFrame = alertSettings.FullFrameOpticalFlow;
-        Line = new _cc7WalsiSfr9Uj8DzvnYQbAb08Y(firstPoint, secondPoint, objSize, firstDirectionEnter, fullFrame, sensitivity);
+        Line = new OpticalFlowProcessParams(firstPoint, secondPoint, objSize, firstDirectionEnter, fullFrame, sensitivity);
     }
 }

@@ -163,8 +163,8 @@ public class FlowHistory
         // gives 30.
         var imageHeight = (int)((double)(image.Height * width) / image.Width);
 
-        var resized = ImageResizerProvider._IKBEy7xXQ623oedy5Ghg1PHJXlg()._Iow5KLLClM3PMh52aZMLSHfBfdr(image, new System.Drawing.Size(width, imageHeight), Gardalor.IppScaleQuality.ippLinear);
-        var bitmap = BitmapFactory._kOxwoyJg6yyPuyFAtj9WeCiiDEV(resized.Width, resized.Height, resized.Data, 1, height);
+        var resized = ImageResizerProvider.GetResizer().Resize(image, new System.Drawing.Size(width, imageHeight), Gardalor.IppScaleQuality.Linear);
+        var bitmap = ImageConversion.ToBitmap(resized.Width, resized.Height, resized.Data, 1, height);
         var graphics = System.Drawing.Graphics.FromImage(bitmap);
 
         for (int row = 0; row < Grid.GetLength(0); row++)

@@ -16,7 +16,7 @@ using Gardalor.Core;
 public class FlowTracker
 {
     readonly ImageDimensions _dimensions;
-    CountingLine _line;
+    OpticalFlowProcessParams _line;
     readonly double _directionScale;
 
     readonly FlowHistory _history;
@@ -48,7 +48,7 @@ public class FlowTracker
         _historyLength = history.HistoryLength;
         _labels = new long[history.HistoryLength, _columns];
 
-        _rowCount = history.FilledRows;
+        _rowCount = history.Count;
 
         _lastPositiveLabel = 0;
         _lastNegativeLabel = 0;
@@ -67,7 +67,7 @@ public class FlowTracker
         _frameSize.Height = height;
     }
 
-    public OpticalFlowResult Update(CountingLine line, int rowCount)
+    public OpticalFlowResult Update(OpticalFlowProcessParams line, int rowCount)
     {
         _line = line;
         _rowCount = rowCount;
@@ -184,7 +184,7 @@ public class FlowTracker
 
     bool AreConnected(int row1, int column1, int row2, int column2)
     {
-        double distance = GeometryHelpers.Distance(column1, row1, column2, row2);
+        double distance = GeometryHelpers.Calc(column1, row1, column2, row2);
 
         // Two cells are connected only when they are closer than MaxDistance and their motion
         // values have the same, nonzero sign; a zero value connects to nothing.
@@ -409,7 +409,7 @@ public class FlowTracker
         var start = new Point { X = _line.StartPoint.X * _frameSize.Width, Y = _line.StartPoint.Y * _frameSize.Height };
         var end = new Point { X = _line.EndPoint.X * _frameSize.Width, Y = _line.EndPoint.Y * _frameSize.Height };
 
-        double lineLength = GeometryHelpers.Distance(start, end);
+        double lineLength = GeometryHelpers.Calc(start, end);
         // Converts the widest row span from grid columns to pixels along the line; e.g. 10 columns
         // spanned, a 320 px line and 40 columns give 10 * 320 / 40 = 80 px.
         double width = widths.Max() * lineLength / _columns;

@@ -91,7 +91,7 @@ internal class LineCrossingCounter
         {
             var point1 = z.Nodes[i].ObjPoint;
             var point2 = z.Nodes[i + 1].ObjPoint;
-            var currentIorO = GeometryHelper.AreSegmentsOfIntersect(point1, point2, _lineStart, _lineEnd); // enter или exit
+            var currentIorO = GeometryHelper.CheckSegmentIntersection(point1, point2, _lineStart, _lineEnd); // enter или exit
             // A crossing is counted only when its direction differs from the previous segment's
             // result, so consecutive segments reporting the same crossing count once.
             if ((currentIorO != 0) && (currentIorO != oldIorO))

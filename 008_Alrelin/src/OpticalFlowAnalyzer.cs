@@ -54,7 +54,7 @@ internal class OpticalFlowAnalyzer
     /// </summary>
     void _updateSettings(OpticalFlowProcessParams opticalParameters)
     {
-        _opticalSettings = OpticalSettings.AssignOpticalFlowOptions(opticalParameters.Sensitivity);
+        _opticalSettings = FlowConstants.AssignOpticalFlowOptions(opticalParameters.Sensitivity);
         if (_CVFlowCalculatorInstance == null)
             _CVFlowCalculatorInstance = new CVDenseOpticalFlowCalculator();
         ((Initializable<OpticalFlowOptions>)_CVFlowCalculatorInstance).Initialize(_opticalSettings);
@@ -80,9 +80,9 @@ internal class OpticalFlowAnalyzer
 
         var arraySize = img.Stride * img.Height;
         if (_memoryManager == null)
-            _memoryManager = BytesMemoryManagers.CreateSingleArrayAllocator((long)(arraySize * 3), arraySize);
+            _memoryManager = BytesMemoryManagerFactory.Create((long)(arraySize * 3), arraySize);
         using (var referencedBytesImageData = _memoryManager.CreateReferencedBytesFrom(img.Data))
-        using (IFrameBuffer imageData = new FrameBuffer(img.Timestamp, new System.Drawing.Size(img.Width, img.Height), img.Stride, img.BitsPerPixel, referencedBytesImageData))
+        using (IFrameBuffer imageData = new Gardalor.FrameBuffer(img.Timestamp, new System.Drawing.Size(img.Width, img.Height), img.Stride, img.BitsPerPixel, referencedBytesImageData))
         using (var unsafeBytes = imageData.TryGetUnsafeBytes())
         {
             SafeImage inputImg = new SafeImage(unsafeBytes.Ptr, img.Width, img.Height, img.Stride, (ulong)img.Timestamp.Ticks);
@@ -107,7 +107,7 @@ internal class OpticalFlowAnalyzer
             var flowData = new SafeOFCData(inputImg);
             ((Updatable<OpticalFlowOptions, OpticalFlowInput, OpticalFlowOutput>)_CVFlowCalculatorInstance).Update(flowData);
             // The flow result is read only when the calculator reports Updated.
-            if (((Updatable<OpticalFlowOptions, OpticalFlowInput, OpticalFlowOutput>)_CVFlowCalculatorInstance).GetState() == Analysis.Bricks.UpdateState.Updated)
+            if (((Updatable<OpticalFlowOptions, OpticalFlowInput, OpticalFlowOutput>)_CVFlowCalculatorInstance).GetState() == Analysis.Bricks.UpdateState.Ready)
             {
                 SafeOFCResult ofcres = (SafeOFCResult)((Updatable<OpticalFlowOptions, OpticalFlowInput, OpticalFlowOutput>)_CVFlowCalculatorInstance).GetResult();
                 SafeOFLineData lineData = new SafeOFLineData(ofcres, points1, points2, opticalParameters.VectorCount);

@@ -7,7 +7,7 @@ using PeopleCounting.Server.OpticalFlow.Logic;
 /// Helpers for line geometry. Points passed to these come either in normalized coordinates or in
 /// image pixels, depending on the caller.
 /// </summary>
-public static class GeometryHelpers
+public static partial class GeometryHelpers
 {
     public static double SizeMeasure(Size z, MeasureType mt)
     {
@@ -181,7 +181,7 @@ public class OpticalFlowProcessParams : IEquatable<OpticalFlowProcessParams>
     public System.Windows.Size HumanSize
     {
         // Reads back the aspect-ratio-converted size, while VectorCount uses the raw stored value.
-        get { return OpticalSettings.ToAspectRatio(HumanSizeValue); }
+        get { return FlowConstants.InflateSize(HumanSizeValue); }
         set { HumanSizeValue = value; _dimension = CalcDimensionNormalized(100); }
     }
 

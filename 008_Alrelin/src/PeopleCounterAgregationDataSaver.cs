@@ -46,12 +46,12 @@ using Gardalor.RealTimeFrameProviding;
         /// <summary>
         /// Последние сохраненные данные
         /// </summary>
-        private PeopleCountingSnapshot _lastData = new PeopleCountingSnapshot();
+        private CountSnapshot _lastData = new CountSnapshot();
 
         /// <summary>
         /// Формирователь результата пересчета
         /// </summary>
-        private readonly PeopleCountingSession _resultBuilder;
+        private readonly PeopleCountingCsvWriter _resultBuilder;
 
         /// <summary>
         /// Время начала интервала
@@ -76,7 +76,7 @@ using Gardalor.RealTimeFrameProviding;
         /// <summary>
         /// Объект для ротации файла.
         /// </summary>
-        private readonly FileRotationPolicy _fileRotation;
+        private readonly PeopleCountingFileManager _fileRotation;
 
         /// <summary>
         /// Время сохранения в файл
@@ -148,14 +148,14 @@ using Gardalor.RealTimeFrameProviding;
             _eventsReader   = archiveEventsReader;
             _channelId      = channelId;
             var peopleCountingVariant = channelSettings.Alerts.First().PCVariant;
-            _resultBuilder  = new PeopleCountingSession(channelId, peopleCountingVariant, configReader);
+            _resultBuilder  = new PeopleCountingCsvWriter(channelId, peopleCountingVariant, configReader);
             _saveAtOneOperation     = false;
 
             _intervalStart  = DateTime.UtcNow;
 
             // MinValue marks that no baseline counter has been read yet; ReadDataFromDb then
             // fetches one with a margin before the interval.
-            _lastData.TimeStart = DateTime.MinValue;
+            _lastData.Timestamp = DateTime.MinValue;
 
             try
             {
@@ -171,7 +171,7 @@ using Gardalor.RealTimeFrameProviding;
                     string.Format("Ошибка при попытке создать каталог {0} для сохранения результатов подсчета", pathToFiles));
                 return;
             }
-            _fileRotation   = new FileRotationPolicy(_unloadPeriod, _resultBuilder.GetFilePrefix(), pathToFiles);
+            _fileRotation   = new PeopleCountingFileManager(_unloadPeriod, _resultBuilder.ChannelName(), pathToFiles);
         }
         #endregion
       
@@ -185,7 +185,7 @@ using Gardalor.RealTimeFrameProviding;
             var now = DateTime.UtcNow;
             // Period checks use local time so report boundaries follow the wall clock, while
             // stored times stay in UTC.
-            if (!FileRotationPolicy.IsTimeExceeded(now.ToLocalTime(), _saveTime.ToLocalTime(), _timePeriod))
+            if (!PeopleCountingFileManager.IsTimeExceeded(now.ToLocalTime(), _saveTime.ToLocalTime(), _timePeriod))
                 return;
 
             // The interval end is fixed once per save cycle and kept across ticks until the write
@@ -207,7 +207,7 @@ using Gardalor.RealTimeFrameProviding;
             // The file path is resolved lazily on the first write and kept until the unload period
             // rotates it.
             if (string.IsNullOrEmpty(_filePath))
-                _filePath = _fileRotation.GetCurrentFilePath(_unloadTime);
+                _filePath = _fileRotation.FindExistingFile(_unloadTime);
 
             var counters = ReadDataFromDb(_channelId, _saveTime, _intervalStart, _timePeriod);
             if (counters != null && counters.Count > 0)
@@ -221,12 +221,12 @@ using Gardalor.RealTimeFrameProviding;
             //допустим в последняя точка аггрегации была за 12 часов до окончания последнего дня 
             // и разгрузка у нас одни сутки, то в файл за предыдущий день запишем и свежие данные
 
-            if (!FileRotationPolicy.IsTimeExceeded(_intervalStart.ToLocalTime(), _unloadTime.ToLocalTime(), _unloadPeriod))
+            if (!PeopleCountingFileManager.IsTimeExceeded(_intervalStart.ToLocalTime(), _unloadTime.ToLocalTime(), _unloadPeriod))
                 return;
             // Rotation is checked only after writing, so the data ending this interval goes into
             // the old file and the new file begins with the next interval.
             _unloadTime = _intervalStart;
-            _filePath = _fileRotation.GetNewFilePath(_unloadTime);
+            _filePath = _fileRotation.BuildNewFileName(_unloadTime);
 
         }
 
@@ -252,9 +252,9 @@ using Gardalor.RealTimeFrameProviding;
         /// <param name="channelId">Идентификатор канала</param>
         /// <param name="startTime">Время начала интервала</param>
         /// <param name="finishTime">Время окончания интервала</param>
-        private List<PeopleCountingSnapshot> ReadDataFromDb(Guid channelId, DateTime startTime, DateTime finishTime, PeopleCountingReportPeriodDuration timePeriod)
+        private List<CountSnapshot> ReadDataFromDb(Guid channelId, DateTime startTime, DateTime finishTime, PeopleCountingReportPeriodDuration timePeriod)
         {
-            var aggregateResults = new List<PeopleCountingSnapshot>();
+            var aggregateResults = new List<CountSnapshot>();
 
             var ids = new List<Guid> { channelId };
 
@@ -262,12 +262,12 @@ using Gardalor.RealTimeFrameProviding;
             var toTime = finishTime;
 
             var reader = _eventsReader;
-            var newData = new PeopleCountingSnapshot { TimeStart = DateTime.MinValue };
+            var newData = new CountSnapshot { Timestamp = DateTime.MinValue };
 
             #region Если запись идет впервые - берем данные с запасом.
             // The first read takes the baseline as the earliest event from one second before the
             // start, because the counters are cumulative.
-            if (_lastData.TimeStart == DateTime.MinValue)
+            if (_lastData.Timestamp == DateTime.MinValue)
             {
                 var newStartTime = fromTime - _searchMargin;
                 //берём первое значение
@@ -279,7 +279,7 @@ using Gardalor.RealTimeFrameProviding;
                     var pcEvent = (PeopleCountingEvent)firstEvent.RawEvent;
                     _lastData.InCount = pcEvent.InCount;
                     _lastData.OutCount = pcEvent.OutCount;
-                    _lastData.TimeStart = fromTime;
+                    _lastData.Timestamp = fromTime;
                 }
                 else
                 {
@@ -303,13 +303,13 @@ using Gardalor.RealTimeFrameProviding;
                 var pcLastEvent = (PeopleCountingEvent)lasEvent.RawEvent;
                 newData.InCount = pcLastEvent.InCount;
                 newData.OutCount = pcLastEvent.OutCount;
-                newData.TimeStart = toTime;
+                newData.Timestamp = toTime;
 
                 ActivityLogger.Debug(string.Format("request done. from:{0} to:{1}", fromTime, toTime));
             }
             else
             {
-                newData.TimeStart = DateTime.MinValue;
+                newData.Timestamp = DateTime.MinValue;
                 ActivityLogger.Warning("PcCount: не удалось прочитать значения для конца интервала; fromQ:" + fromTime +
                     "," + fromTime.ToBinary() + "; toQ:" + toTime + "," + toTime.ToBinary() + "");
                 return aggregateResults;
@@ -320,17 +320,17 @@ using Gardalor.RealTimeFrameProviding;
             var newInCount = newData.InCount - _lastData.InCount;
             var newOutCount = newData.OutCount - _lastData.OutCount;
 
-            aggregateResults.Add(new PeopleCountingSnapshot
+            aggregateResults.Add(new CountSnapshot
             {
                 InCount = newInCount,
                 OutCount = newOutCount,
-                ErepCount = newInCount - newOutCount,
-                TimeStart = fromTime
+                TotalCount = newInCount - newOutCount,
+                Timestamp = fromTime
             });
 
             ActivityLogger.Debug("result; in:" + newInCount + " out:" + newOutCount);
             //сохраняем последний считанный результат для следующего расчета
-            if (newData.TimeStart != DateTime.MinValue)
+            if (newData.Timestamp != DateTime.MinValue)
                 _lastData = newData;
             return aggregateResults;
 
@@ -342,15 +342,15 @@ using Gardalor.RealTimeFrameProviding;
         /// </summary>
         /// <param name="data">Список данных для сохранения</param>
         /// <param name="fileName">Имя файла, куда сохранить данные</param>
-        private void SaveToFile(List<PeopleCountingSnapshot> data, string fileName)
+        private void SaveToFile(List<CountSnapshot> data, string fileName)
         {
             StringBuilder sb = new StringBuilder();
 
             //оформить структуру в виде заголовка (пережде всево)
             if (!File.Exists(fileName))
-                _resultBuilder.AppendHeader(sb);
+                _resultBuilder.WriteHeader(sb);
 
-            _resultBuilder.AppendData(sb, data);
+            _resultBuilder.WriteRows(sb, data);
 
 
             try

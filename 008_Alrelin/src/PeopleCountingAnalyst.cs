@@ -47,19 +47,19 @@ public class PeopleCountingAnalyst : VideoAnalyst, IScheduledReportGenerator
 
     IMotionAnalyzer _motionAnalyzer;
 
-    _uGT8bssgXeL5XRkfAAddpP1cImg _syncScheduler; // Пул потоков для обработки статистики
+    PeopleCounterAgregationDataSaver _syncScheduler; // Пул потоков для обработки статистики
 
-    _EFeaUa1NNJbygp1GghUbthsy0WZ _transactionExporter; // Экземпляр класса, записывающий данные синхронизации
+    CounterCsvExporter _transactionExporter; // Экземпляр класса, записывающий данные синхронизации
 
-    ReportGenerator _reportGenerator; // объект, помогающий собрать данные для формирования отчета
+    ScheduledReportGenerator _reportGenerator; // объект, помогающий собрать данные для формирования отчета
     PeopleCountingEventFetcher _eventFetcher; //объект, обслуживающий работу с видеоархивом
 
-    _u1yXSDDCrXR6r9scbcK2bbqWike _resetScheduler; //объект, обслуживающий работу с периодами сброса счетчика
+    RestrictTimer _resetScheduler; //объект, обслуживающий работу с периодами сброса счетчика
 
     DateTimeFlowStatistics _timestampStatistics;
     FrameSampler _frameSampler;
     
-    _6H2ESmvq4cARysrZoOwdg9oNKJr _frameDiagnostics;
+    FrameRateMonitor _frameDiagnostics;
 
 
     Guid _channelId;
@@ -67,12 +67,12 @@ public class PeopleCountingAnalyst : VideoAnalyst, IScheduledReportGenerator
     IArchiveEventsReader _archiveEventsReader;
 
 
-    public override bool _4YZi285Avu0yUTtcumdnILhmeuJ()
+    public bool _4YZi285Avu0yUTtcumdnILhmeuJ()
         {
         return _useFlowCounter;
         }
 
-    public override TimeSpan _3wdRKcnaT5a3ShispkoL5oJpwqn()
+    public TimeSpan _3wdRKcnaT5a3ShispkoL5oJpwqn()
         {
         // The flow counter uses about 66.7 ms per frame (15 fps); the trajectory counter uses
         // about 30.3 ms (33 fps).
@@ -83,11 +83,11 @@ public class PeopleCountingAnalyst : VideoAnalyst, IScheduledReportGenerator
         {
         get
             {
-            return new PeopleCountingCapability();
+            return new ScheduledReportCapability();
             }
         }
 
-    public override bool _T76C69nsrtPb06prihdJuXqF2OH()
+    public bool _T76C69nsrtPb06prihdJuXqF2OH()
         {
         return true;
         }
@@ -99,7 +99,7 @@ public class PeopleCountingAnalyst : VideoAnalyst, IScheduledReportGenerator
         set { _clusterEventsEnabled = value; }
         }
 
-    public override void _9JHbMRVvch9pvhRxdnOrTmKyI1o(Guid channelId, IPluginAnalystToolSet toolSet, PluginEnvironment env)
+    public override void Initialize(Guid channelId, IPluginAnalystToolSet toolSet, PluginEnvironment env)
         {
         try
             {
@@ -132,45 +132,45 @@ public class PeopleCountingAnalyst : VideoAnalyst, IScheduledReportGenerator
             if (_channelSettings.UseChannelResetCounterSettings)
                 {
                 CntResetPeriod resetPeriod = new CntResetPeriod( _channelSettings.CountingPeriodType );
-                _resetScheduler = new _u1yXSDDCrXR6r9scbcK2bbqWike( _channelSettings.ZeroCountingTimeLocal.ToUniversalTime(), 
+                _resetScheduler = new RestrictTimer( _channelSettings.ZeroCountingTimeLocal.ToUniversalTime(), 
                     resetPeriod.Period );
                 }
             else
                 {
                 CntResetPeriod resetPeriod = new CntResetPeriod( _generalSettings.CountingPeriodType );
-                _resetScheduler =new _u1yXSDDCrXR6r9scbcK2bbqWike( _generalSettings.ZeroCountingTime.ToUniversalTime(), 
+                _resetScheduler =new RestrictTimer( _generalSettings.ZeroCountingTime.ToUniversalTime(), 
                     resetPeriod.Period );
                 }
 
 
-            _reportGenerator = ReportGenerator._IKBEy7xXQ623oedy5Ghg1PHJXlg();
-            _frameDiagnostics = new _6H2ESmvq4cARysrZoOwdg9oNKJr("PC ANALYST", "PeopleCountingDeep", _channelId);
+            _reportGenerator = ScheduledReportGenerator.Instance;
+            _frameDiagnostics = new FrameRateMonitor("PC ANALYST", "PeopleCountingDeep", _channelId);
 
             _archiveEventsReader = toolSet.ArchiveEventsReader;
 
             //Synchorization Engine
-            _syncScheduler = new _uGT8bssgXeL5XRkfAAddpP1cImg(toolSet.ConfigReader,toolSet.ArchiveEventsReader, _channelSettings, channelId);
+            _syncScheduler = new PeopleCounterAgregationDataSaver(toolSet.ConfigReader,toolSet.ArchiveEventsReader, _channelSettings, channelId);
 
             CountingZoneRegistry.Instance.UpdateZones(_generalSettings.CountingZones);
 
             // When the export file exists, timed sync saving is turned off and the exporter writes
             // the data instead.
-            if (File.Exists(_EFeaUa1NNJbygp1GghUbthsy0WZ.TransactionExportName))
+            if (File.Exists(CounterCsvExporter.TransactionExportName))
                 {
                 _syncScheduler.IsSaveEnabled =  false; //содержимое файла может сильно отличаться, поэтому синхронизация выключается
-                _transactionExporter = _EFeaUa1NNJbygp1GghUbthsy0WZ.Instance(toolSet.ConfigReader, _channelSettings); // Запись - чтение данных синхронизации
+                _transactionExporter = CounterCsvExporter.Instance(toolSet.ConfigReader, _channelSettings); // Запись - чтение данных синхронизации
                 }
 
             _lastZoneUpdateTime = DateTime.MinValue;
             }
         catch (Exception ex)
             {
-             LogProvider._ijowZ0I35ZWmLj31LZ6IA4tqEIA()?.LogException(ex, "Ошибка при инициализации модуля подсчета посетителей");
+             PluginLog.LogManager?.LogException(ex, "Ошибка при инициализации модуля подсчета посетителей");
             }
         }
 
     //fps - видеоданные вычитываются с источника
-    public override void _mL96Osopp00Ombrfo6V7IAsR6Uc(
+    public override void ProcessFrame(
         ImageData imageData,
         MotionMap motionMap,
         BackgroundImage background
@@ -183,7 +183,7 @@ public class PeopleCountingAnalyst : VideoAnalyst, IScheduledReportGenerator
             {
             // In flow mode every frame is counted for timing, but only sampled frames are
             // analysed.
-            _frameSampler._l8pZkLEAQOxvOsol0WnD7KUUC0G();
+            _frameSampler.CountFrame();
 
             if (!_frameSampler.ShouldProcessFrame())
                 return;
@@ -202,7 +202,7 @@ public class PeopleCountingAnalyst : VideoAnalyst, IScheduledReportGenerator
             bFirstRound = true;
             }
 
-        OpticalFlowResult result = _motionAnalyzer._mL96Osopp00Ombrfo6V7IAsR6Uc( 
+        OpticalFlowResult result = _motionAnalyzer.Analyze( 
             imageData, motionMap );
 
         //RPC - передача по сети
@@ -242,7 +242,7 @@ public class PeopleCountingAnalyst : VideoAnalyst, IScheduledReportGenerator
             }
         }
 
-    public override Object _yQXmXw1TcFvf3UGvgK57Dcy21JP(Object obj)
+    public override Object ProcessCommand(Object obj)
         {
         var setZoneCountCommand = obj as SetZoneCountCommand;
         if (setZoneCountCommand != null)
@@ -257,7 +257,7 @@ public class PeopleCountingAnalyst : VideoAnalyst, IScheduledReportGenerator
             ProcessEventFromVideoAnalyticsServer( processEventFromServerCommand.RawEvent );
             }
 
-        var trackingCommand = obj as Command;
+        var trackingCommand = obj as Tracking.Common.Command;
 
         if (trackingCommand == null)
             return null;
@@ -271,11 +271,11 @@ public class PeopleCountingAnalyst : VideoAnalyst, IScheduledReportGenerator
         return null;
         }
 
-    public override void _WfRrTwSBCk8IeVToWFKUfYALzYS()
+    public override void Dispose()
         {
         }
 
-    public override PluginSettings _4nEBeb5QmWdEhETFAHAmlIqJMccA(
+    public override PluginSettings ShowSettings(
         Guid channelId,
         ISettingsHost host,
         PluginSettings settings
@@ -495,7 +495,7 @@ public class PeopleCountingAnalyst : VideoAnalyst, IScheduledReportGenerator
             return;
 
         InOutCounts archiveEvent;
-        bool got = _eventFetcher._g0m6k5oArkeGoov7bM3AognGkaE(out archiveEvent);
+        bool got = _eventFetcher.TryGetLastStatistics(out archiveEvent);
         if (!got)
             return; //либо не создан, либо еще не наступил момент первого результата
 
@@ -542,7 +542,7 @@ public class PeopleCountingAnalyst : VideoAnalyst, IScheduledReportGenerator
         //передвигаем указатель
         //получаем эвент с назначенного времени(он первый после него)
         InOutCounts archiveEvent;
-        bool got = _eventFetcher._g0m6k5oArkeGoov7bM3AognGkaE(newTime, out archiveEvent);
+        bool got = _eventFetcher.TryGetLastStatistics(newTime, out archiveEvent);
         if (!got)
             return; //либо не создан, либо еще не наступил момент первого результата
 

@@ -24,7 +24,7 @@ class PeopleCountingPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
         {
-        PluginBootstrap._9JHbMRVvch9pvhRxdnOrTmKyI1o(host);
+        PluginLog.InitializeLogging(host);
 
         // The analyst type is registered only after the bootstrap call has run with the host.
         host.RegisterAnalyst( typeof(PeopleCountingAnalyst) );

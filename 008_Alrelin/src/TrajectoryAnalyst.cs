@@ -31,7 +31,7 @@ internal class TrajectoryAnalyst : IMotionAnalyzer
         _counter = new LineCrossingCounter(alertSettings);
         _generateEventDelegate = generateEvent;
     }
-    public OpticalFlowResult _mL96Osopp00Ombrfo6V7IAsR6Uc(ImageData image, MotionMap motionMap)
+    public OpticalFlowResult Analyze(ImageData image, MotionMap motionMap)
     {
         DetectObjects(image, motionMap);
         return ProcessTrajectories(image.Timestamp);

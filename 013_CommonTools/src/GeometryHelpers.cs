@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-public static class GeometryHelpers
+public static partial class GeometryHelpers
 {
 	public static int SegmentOrientation(Point orig1, Point dest1, Point orig2, Point dest2)
 	{

@@ -4,9 +4,10 @@ using Gardalor.Config;
 
 /// <summary>
 /// What every channel's analyser shares for its analysts: the common configuration and the one
-/// archive events reader ChannelAnalyserRegistry makes (the analysts' tool set).
+/// archive events reader ChannelAnalyserRegistry makes (the analysts' tool set); the configuration's channels are read
+/// from the common configuration.
 /// </summary>
-internal sealed class AnalystToolSet : Gardalor.Analysis.IPluginAnalystToolSet
+internal sealed class AnalystToolSet : Gardalor.Analysis.IPluginAnalystToolSet, Gardalor.IPluginsConfigReader
 {
 	private readonly ICommonConfigReader _commonConfigReader;
 	private readonly IArchiveEventsReader _archiveEventsReader;
@@ -30,5 +31,21 @@ internal sealed class AnalystToolSet : Gardalor.Analysis.IPluginAnalystToolSet
 	public IArchiveEventsReader ArchiveEventsReader
 	{
 		get { return _archiveEventsReader; }
+	}
+
+	public Gardalor.IPluginsConfigReader ConfigReader
+	{
+		get { return this; }
+	}
+
+	/// <summary>The server has no image resizer for the analysts (none of them tracks by image).</summary>
+	public Gardalor.IImageResizer ImageResizer
+	{
+		get { return null; }
+	}
+
+	public SecChannel FindChannel(Guid channelId)
+	{
+		return _commonConfigReader.GetCommonConfig().ChannelsConfig.GetChannel(channelId);
 	}
 }

@@ -9,7 +9,8 @@ using Gardalor.RealTimeFrameProviding;
 /// The plug-in analysts of the channel (SecChannel.AnalyticModules): on the first picture it analyses, the analyser
 /// makes one of each registered analyst attached to the channel (PluginFactory.GetDeviceRegistry().CreateAnalyst) and
 /// initializes it with the channel's id, the analysts' tool set and its settings (the channel's, SecChannel.AnalystsSettings,
-/// and the general ones of the common configuration, each deserialized as the event processors' are); each then gets
+/// and the general ones of the common configuration, each deserialized as the event processors' are; the channel's motion
+/// zones, this server's role Local); each then gets
 /// every decoded picture with the motion the server's detector found on it (its map and learned background). What an
 /// analyst raises becomes an event of the channel (its initiator the analyst's id), so it reaches the channel's event
 /// queues: the clients and the analyser's own, which records it in the archive. An analyst that is not registered, or
@@ -73,7 +74,11 @@ internal partial class ChannelAnalyser
 			}
 			var initiator = new ExternalEventInitiator(analystId);
 			analyst.GenerateEvent = (rawEvent, isAlarm) => GenerateAnalystEvent(rawEvent, initiator);
-			analyst.Initialize(ChannelId, _analystToolSet, new PluginEnvironment { pluginSettings = GetAnalystSettings(analystId) });
+			analyst.Initialize(ChannelId, _analystToolSet, new PluginEnvironment
+			{
+				pluginSettings = GetAnalystSettings(analystId),
+				channelSettings = new PluginChannelSettings { mdZones = new List<MDZone>(_motionZones) }
+			});
 			return analyst;
 		}
 		catch (Exception ex)

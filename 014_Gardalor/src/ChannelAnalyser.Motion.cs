@@ -16,6 +16,8 @@ internal partial class ChannelAnalyser
 	private const float MotionZoneNoiseLevel = 10f;
 
 	private ZoneDetectorBase _motionDetector;
+	/// <summary>The zones motion is looked for in (the whole frame); the analysts are told of them too.</summary>
+	private readonly MDZone[] _motionZones = { new MDZone(new byte[,] { { 1 } }, MotionZoneNoiseLevel, 0f, 0f, Guid.NewGuid()) };
 	private bool _isMotionDetectorCreated;
 	/// <summary>The last decoded frame the detector looked at showed motion.</summary>
 	private bool _isMotion;
@@ -96,7 +98,7 @@ internal partial class ChannelAnalyser
 		{
 			_motionDetector = PluginFactory.GetDeviceRegistry().CreateMotionDetector();
 			if (_motionDetector != null)
-				_motionDetector.SetZones(new[] { new MDZone(new byte[,] { { 1 } }, MotionZoneNoiseLevel, 0f, 0f, Guid.NewGuid()) });
+				_motionDetector.SetZones(_motionZones);
 			else
 				ErrorLogger.LogError(string.Format("Channel {0}: no motion detector is registered, motion is not detected", ChannelId));
 		}

@@ -10,7 +10,7 @@ public class ChannelList :  IXmlSectionInitializer
     /// Assigning an array rewrites the Channels element at once. The getter returns the same array,
     /// so changes to its items reach the document only through SaveChannels.
     /// </summary>
-    public ChannelSettings[]  Channels
+    public ChannelDisplaySettings[]  Channels
     {
         get
         {
@@ -22,7 +22,7 @@ public class ChannelList :  IXmlSectionInitializer
             SaveChannels();
         }
     }
-    ChannelSettings[]  _channels;
+    ChannelDisplaySettings[]  _channels;
 
     public ChannelList(XmlDocument dc, XmlNode nd)
     {
@@ -44,11 +44,11 @@ public class ChannelList :  IXmlSectionInitializer
             {
                 _channels = null; return;
             }
-            _channels = new ChannelSettings[n];
+            _channels = new ChannelDisplaySettings[n];
             for (idx = 0; idx < n; idx++)
             {
                 nodeProp = nl[idx];
-                _channels[idx] = ChannelSettings.FromXml(dc, nodeProp);
+                _channels[idx] = ChannelDisplaySettings.FromXml(dc, nodeProp);
             }
         }
     }

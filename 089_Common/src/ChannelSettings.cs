@@ -3,7 +3,9 @@ using System;
 using System.Globalization;
 
 //Настройки подсчета людей для каждого видеоканала, настраиваются по отдельности.
-public class ChannelSettings
+// (ChannelDisplaySettings: named apart from the tracker's Gardalor.Analysis.TrackerNS.ChannelSettings, which the global-namespace
+// files of the people counter mean by ChannelSettings.)
+public class ChannelDisplaySettings
 {
     private const string ChannelNodeName = "ChannelDsc";
     private const string IdAttribute = "id";
@@ -33,7 +35,7 @@ public class ChannelSettings
     public bool ShowPcTrack { get { return this._showPcTrack; } set { this._showPcTrack = value; } }
     public bool ShowAlertCount { get { return this._showAlertCount; } set { this._showAlertCount = value; } }
 
-    public ChannelSettings(Guid id, bool showZones, bool showTracks, bool showPc, bool showPcTrack, bool showTrackRects, bool showAlertCount)
+    public ChannelDisplaySettings(Guid id, bool showZones, bool showTracks, bool showPc, bool showPcTrack, bool showTrackRects, bool showAlertCount)
     {
         this._id = id;
         this._showZones = showZones;
@@ -51,7 +53,7 @@ public class ChannelSettings
     /// GetOrCreateAttribute, so parsing it throws and the default stays: tracks, zones and PC off,
     /// track rects and alert count on.
     /// </summary>
-    public static ChannelSettings FromXml(XmlDocument dc, XmlNode nd)
+    public static ChannelDisplaySettings FromXml(XmlDocument dc, XmlNode nd)
     {
         Guid id = Guid.Empty;
         bool showTracks = false;
@@ -104,7 +106,7 @@ public class ChannelSettings
         }
         catch { }
 
-        ChannelSettings result = new ChannelSettings(id, showZones, showTracks, showPc, showPcTrack, showTrackRects, showAlertCount);
+        ChannelDisplaySettings result = new ChannelDisplaySettings(id, showZones, showTracks, showPc, showPcTrack, showTrackRects, showAlertCount);
         
         return result;
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Gardalor.Action_;
 using Gardalor.Archiving;
 
@@ -15,6 +16,9 @@ namespace Gardalor.Analysis
     {
         /// <summary>Raises an event on the channel (set by the channel's analyser before Initialize).</summary>
         public GenerateEventDelegate GenerateEvent;
+
+        /// <summary>The role of this server for the channel the analyst runs on.</summary>
+        protected ServerRole ServerRoleForChannel;
 
         public abstract void Initialize(Guid channelId, IPluginAnalystToolSet toolSet, PluginEnvironment environment);
 
@@ -55,6 +59,12 @@ namespace Gardalor.Analysis
     public interface IPluginAnalystToolSet
     {
         IArchiveEventsReader ArchiveEventsReader { get; }
+
+        /// <summary>The configuration's channels.</summary>
+        IPluginsConfigReader ConfigReader { get; }
+
+        /// <summary>Scales pictures for the analysts that track by image (none on this server).</summary>
+        IImageResizer ImageResizer { get; }
     }
 
     /// <summary>Where the client's settings editors of the plug-ins are shown.</summary>
@@ -75,6 +85,26 @@ namespace Gardalor
     public class PluginEnvironment
     {
         public PluginSettings pluginSettings;
+
+        public PluginChannelSettings channelSettings;
+    }
+
+    /// <summary>What an analyst is told of its channel: the motion detection zones and this server's role for it.</summary>
+    public class PluginChannelSettings
+    {
+        public List<Gardalor.Analysis.MDZone> mdZones = new List<Gardalor.Analysis.MDZone>();
+
+        public ServerRole ServerRole;
+    }
+
+    /// <summary>
+    /// A server's role for a channel: it analyses the channel itself (Local), or it is the video analytics server of
+    /// another (Central), which only passes its analysts' raw results on to the channel's own server.
+    /// </summary>
+    public enum ServerRole
+    {
+        Local,
+        Central
     }
 
     /// <summary>The plug-in (its analyst or event processor) has settings the client can edit.</summary>

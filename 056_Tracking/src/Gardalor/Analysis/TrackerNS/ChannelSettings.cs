@@ -76,6 +76,15 @@ namespace Gardalor.Analysis.TrackerNS
         /// <summary>The optical flow is computed over the whole frame rather than around the line.</summary>
         public bool FullFrameOpticalFlow { get; set; }
 
+        /// <summary>The counts are also saved to CSV files in PathToSavedPCData: summed over SavePCDataDuration, a new file each SavePCDataUnloadFrequency.</summary>
+        public bool IsSavePCData { get; set; }
+
+        public string PathToSavedPCData { get; set; } = "";
+
+        public PeopleCountingReportPeriodDuration SavePCDataDuration { get; set; } = PeopleCountingReportPeriodDuration.Hour;
+
+        public PeopleCountingReportPeriodDuration SavePCDataUnloadFrequency { get; set; } = PeopleCountingReportPeriodDuration.Day;
+
         public AlertSettings(AlertType alertType)
         {
             AlertType = alertType;
