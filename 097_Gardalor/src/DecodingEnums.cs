@@ -328,8 +328,6 @@ namespace Gardalor.Config
 		None = Default,
 		Angle90 = Deg90,
 		Angle270 = Deg270,
-		/// <summary>Turned upside down (180 degrees): the half turn (the tampering plug-in's name).</summary>
-		RotateOn180 = Angle180,
 	}
 }
 

@@ -85,6 +85,18 @@ namespace Gardalor.IpDevices.Registration
     public enum DevType_Capabilities : long
     {
         None = 0,
+        // The names the plug-ins of issue 30 (006 top level, G to O) give their types; nothing reads them or fixes their
+        // bits, so each takes a bit of its own (bits 45 to 60).
+        /// <summary>The device streams media (006 NessPlugin, MacroscopPlugin.3.cs).</summary>
+        HasMediaStreams = 1L << 45,
+        /// <summary>The device turns its camera (006 NessPlugin).</summary>
+        HasAxis = 1L << 46,
+        /// <summary>The device zooms its camera (006 NessPlugin).</summary>
+        HasZoom = 1L << 47,
+        /// <summary>The device gives an instance of its configurator (006 MacroscopPlugin28, the HTTP (MJPEG) device).</summary>
+        CanProvideConfiguratorIstance = 1L << 48,
+        /// <summary>The device gives a plain JPEG pictures stream (006 FoscamPlugin).</summary>
+        HasNormalJpgStream = 1L << 49,
         /// <summary>The device reports changes of its capabilities (the channel updates them).</summary>
         AgeCommand = 1L << 8,
 
@@ -107,6 +119,12 @@ namespace Gardalor.IpDevices.Registration
         // their bits, so each takes a bit of its own.
         /// <summary>The device is an input/output module (006 IcpDasPlugin).</summary>
         IODevice = 1L << 35,
+        /// <summary>The device type stands for several brands' devices (006 ValnovanPlugin).</summary>
+        MULTIPLE_BRAND_NAMES = 1L << 62,
+        /// <summary>A device of the type is added without a hardware id (006 ValnovanPlugin).</summary>
+        NO_HW_ID_REQIRED = 1L << 61,
+        /// <summary>The device's network settings can be set (006 RaySharpDevicePlugin, XviDevicePlugin).</summary>
+        Can_SetNetParam = 1L << 0,
         /// <summary>Only the user name and password of the device can be set (006 XiDevicePlugin).</summary>
         Can_SetUserNameAndPass = 1L << 36,
 
@@ -135,6 +153,31 @@ namespace Gardalor.IpDevices.Registration
         Archive = 1L << 43,
         /// <summary>The device detects motion itself.</summary>
         MotionDetection = 1L << 44,
+
+        // The names the plug-ins of issue 29 (006 top level, digits and A-F) give their types; nothing reads them or
+        // fixes their bits, so each takes a bit of its own (bits 9 to 19, then 22 to 31).
+        /// <summary>The device takes extended parameters (006 CamerasPlugin).</summary>
+        ExtendedParameters = 1L << 9,
+        /// <summary>The device's contrast can be set (006 CamerasPlugin).</summary>
+        SupportContrast = 1L << 10,
+        /// <summary>The device's brightness can be set (006 CamerasPlugin).</summary>
+        SupportBrightness = 1L << 11,
+        /// <summary>The device is of the cameras' first generation (006 AkTechnologyPlugin).</summary>
+        V1 = 1L << 12,
+        /// <summary>The device is powered by direct current (006 AkTechnologyPlugin).</summary>
+        DcPower = 1L << 13,
+        /// <summary>The device has contacts (006 AkTechnologyPlugin's models with contacts).</summary>
+        Contacts = 1L << 14,
+        /// <summary>The device is controlled through the device connection (006 AvigilonPlugin).</summary>
+        ControlableViaDevCon = 1L << 15,
+        /// <summary>The device has two video channels, the main and the alternative one (006 AvigilonPlugin).</summary>
+        ChannelQuantity_2 = 1L << 16,
+        /// <summary>The device is a camera (006 FoscamDevicePlugin).</summary>
+        IsCamera = 1L << 17,
+        /// <summary>The device has a main stream (006 CctvDiscoverPlugin).</summary>
+        SupportsMainStream = 1L << 18,
+        /// <summary>The device has an alternative stream (006 CctvDiscoverPlugin).</summary>
+        SupportsSubStream = 1L << 19,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -142,6 +185,10 @@ namespace Gardalor.IpDevices.Registration
     public enum NetworkConnectionTypes
     {
         None = 0,
+        // The connections the plug-ins of issue 30 (006 top level, G to O) name; nothing reads them or fixes a bit (bits
+        // 16 to 23).
+        /// <summary>Over both of the device's connections (006 NessPlugin).</summary>
+        Both = 1 << 16,
         // The connections 006's Colin plug-in (MacroscopPlugin.2.cs) registers its MPEG-4 stream over; nothing reads
         // them or fixes their bits.
         Unicast = 1,
