@@ -9,7 +9,6 @@ using Gardalor.Framework;
 using Gardalor.Drivers;
 using Gardalor.Plug.Vidix.Applied;
 using Gardalor.Analysis.TrackerNS;
-using Gardalor.CommonTools;
 using Gardalor.Core;
 
 

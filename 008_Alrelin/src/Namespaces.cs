@@ -3,6 +3,5 @@
 namespace Gardalor.Framework { }
 namespace Gardalor.Drivers { }
 namespace Gardalor.Plug.Vidix.Applied { }
-namespace Gardalor.CommonTools { }
 namespace Gardalor.Core { }
 namespace CommonTools.Algorithms.Extensions { }
