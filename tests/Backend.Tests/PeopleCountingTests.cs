@@ -50,16 +50,16 @@ namespace Backend.Tests
         }
 
         // A decoded BGR24 picture as the decoding service hands the analyser's collector one: grey, with a white 8x8 block
-        // whose top row is y (none when y is negative) and, when corner, another in the top left corner; the analyser
+        // whose top row is y (none when y is negative) and, when y is -2, another in the top left corner; the analyser
         // takes it before the next is given.
-        private static void Decoded(FrameDecodingService service, FrameDecoder collector, int y, bool corner = false)
+        private static void Decoded(FrameDecodingService service, FrameDecoder collector, int y)
         {
             var data = new byte[Width * Height * 3];
             for (int i = 0; i < Width * Height; i++)
             {
                 int row = i / Width, column = i % Width;
                 for (int c = 0; c < 3; c++)
-                    data[i * 3 + c] = (y >= 0 && row >= y && row < y + 8 && column >= 28 && column < 36) || (corner && row < 8 && column < 8) ? (byte)250 : (byte)60;
+                    data[i * 3 + c] = (y >= 0 && row >= y && row < y + 8 && column >= 28 && column < 36) || (y == -2 && row < 8 && column < 8) ? (byte)250 : (byte)60;
             }
             ((IDecodedFrameListener)collector).OnFrameDecoded(DecodedFrameStatus.Decoded, (IDecodedFrame)((FrameServiceFactory)service).CreateByteSource(data, Width, Height));
             var watch = Stopwatch.StartNew();
@@ -72,15 +72,45 @@ namespace Backend.Tests
         // the middle of the picture, people counted by their tracks) runs it in its analyser, wired as
         // ServerHost.InitOneChannel and ChannelAnalyserRegistry wire one. A person (a block) walking down across the line
         // and gone (while something blinks far off, so the detector still reports motion and the track ends) is one exit:
-        // the analyst's counters event reaches the channel's event queues.
+        // the analyst's counters event reaches the channel's event queues. A client's command asks it for its settings.
         [Fact]
         public void PersonWalkingAcrossTheLineIsCountedOnTheChannel()
+        {
+            object answer;
+            var counted = Count(TrackerSettings.GetDefaultSettings(), new[] { -1, 2, 10, 18, 26, 34, -2, -1, -2, -1, -2, -1, -2 }, out answer);
+            Assert.NotNull(counted);
+            Assert.Equal(0, counted.InCount);
+            Assert.Equal(1, counted.OutCount);
+            Assert.Equal(Gardalor.Analysis.TrackerNS.PeopleCountingMethod.Zone, Assert.IsType<TrackerSettings>(answer).Alerts[0].PCMethod);
+        }
+
+        // Counted by optical flow: the flow of the pictures across the line, followed as clusters, counts the person as
+        // exits (how many is guessed from the cluster's width against a person's: this block makes one or two).
+        [Fact]
+        public void PersonWalkingAcrossTheLineIsCountedByTheFlow()
+        {
+            var settings = TrackerSettings.GetDefaultSettings();
+            settings.Alerts[0].PCMethod = Gardalor.Analysis.TrackerNS.PeopleCountingMethod.OpticalFlow;
+            var walk = new List<int> { -1, -1 };
+            for (int y = 0; y <= 40; y += 2)
+                walk.Add(y);
+            walk.AddRange(new[] { -1, -1, -1, -1, -1, -1 });
+            object answer;
+            var counted = Count(settings, walk, out answer);
+            Assert.NotNull(counted);
+            Assert.Equal(0, counted.InCount);
+            Assert.InRange(counted.OutCount, 1, 2);
+        }
+
+        // The pictures (a block's top row each, -1 none, -2 only the blinking corner) given to a channel whose analyser runs
+        // the analyst with these settings: its first counters event that counted someone, and its answer to the command.
+        private static Tracking.Common.Events.CountersUpdatedEvent Count(TrackerSettings settings, IEnumerable<int> walk, out object answer)
         {
             Assert.True(PluginFactory.GetDeviceRegistry().Analysts.ContainsKey(AnalystId));
 
             var chDef = new SecChannel { Id = Guid.NewGuid(), Name = "entrance", IsMotionDetectorEnabled = true };
             chDef.AnalyticModules.Add(AnalystId);
-            chDef.AnalystsSettings[AnalystId] = BinarySerializer.Serialize(TrackerSettings.GetDefaultSettings());
+            chDef.AnalystsSettings[AnalystId] = BinarySerializer.Serialize(settings);
             var registry = new ServiceRegistry2();
             new FrameModule().RegisterServices(registry, null);
             registry.Register<IChannelsConfigReader, ChannelsConfigReader>();
@@ -103,11 +133,8 @@ namespace Backend.Tests
                 channel.StartEventsProcessing();
                 analyser.StartAllProcessing();
 
-                Decoded(service, analyser.MotionDetectionCollector, -1);
-                for (int y = 2; y <= 34; y += 8)
+                foreach (var y in walk)
                     Decoded(service, analyser.MotionDetectionCollector, y);
-                for (int i = 0; i < 7; i++)
-                    Decoded(service, analyser.MotionDetectionCollector, -1, i % 2 == 0);
 
                 Tracking.Common.Events.CountersUpdatedEvent counted = null;
                 var deadline = DateTime.UtcNow.AddSeconds(30);
@@ -118,9 +145,8 @@ namespace Backend.Tests
                     if (counters != null && counters.InCount + counters.OutCount > 0)
                         counted = counters;
                 }
-                Assert.NotNull(counted);
-                Assert.Equal(0, counted.InCount);
-                Assert.Equal(1, counted.OutCount);
+                answer = analyser.ProcessRequest(0, AnalystId, new Tracking.Common.Command(Gardalor.Analysis.TrackerNS.CommandType.GetSettings));
+                return counted;
             }
         }
     }
