@@ -19,7 +19,7 @@ internal class SmokeFireDetectorPlugin : IPlugin
     public void Initialize(IPluginHost host)
     {
         // Fills the shared context first, so it is set before any event type is registered.
-        PluginContext.InitializeContext(host);
+        PluginContext.Initialize(host);
         host.RegisterExternalEvent(typeof(SmokeFireDetectorLogic.SmokeAlarmEvent));
         host.RegisterExternalEvent(typeof(SmokeFireDetectorLogic.SmokeFireVisualisationEvent));
         host.RegisterExternalEvent(typeof(SmokeFireDetectorLogic.FireAlarmEvent));
