@@ -99,7 +99,7 @@ internal class DewarpParamsController
         {
             // Horizontal drag only turns the view; for a suspended camera the image is upside
             // down, so the sign flips.
-            var sign = (dewarpParams.CameraPosition == FishEyeCameraPosition.Suspended
+            var sign = (dewarpParams.CameraPosition == FishEyeCameraPosition.Ceiling
                         ? -1
                         : 1);
             dewarpParams.Phi += sign*_dx/PixelsPerDegree;
@@ -110,7 +110,7 @@ internal class DewarpParamsController
     {
         if (_metricwiseZooming)
         {
-            var sign = (dewarpParams.CameraPosition == FishEyeCameraPosition.Suspended
+            var sign = (dewarpParams.CameraPosition == FishEyeCameraPosition.Ceiling
                         ? -1
                         : 1);
             // The step is scaled by Zoom: with dy = 40 and Zoom 2 the tilt changes by 4 degrees.

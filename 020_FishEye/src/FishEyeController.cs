@@ -25,7 +25,7 @@ internal class FishEyeController : IDisposable
 	private readonly FishEyePanController _panController;
 	private readonly DispatcherTimer _panTiltTimer;
 	private readonly FishEyeVisualisatorSettings _settings;
-	private readonly FishEyeViewState _viewState;
+	private readonly DewarpParamsController _viewState;
 	private readonly DispatcherTimer _zoomTimer;
 
 	private DateTime _lastInputTime;
@@ -36,7 +36,7 @@ internal class FishEyeController : IDisposable
 		IReadOnlyList<IControlInput> viewModels, 
 		FishEyePanController playerViewModel )
 	{
-		_viewState = new FishEyeViewState ();
+		_viewState = new DewarpParamsController ();
 
 		_panController = playerViewModel;
 		_panController.ZoomRequested += OnZoomRequested;
@@ -45,10 +45,10 @@ internal class FishEyeController : IDisposable
 		_controlInputs = viewModels;
 		foreach (var viewModel in _controlInputs)
 		{
-			viewModel.PanTiltChanged += OnPanTiltChanged;
-			viewModel.PanTiltReset += ResetPanTiltState;
-			viewModel.ZoomChanged += OnZoomChanged;
-			viewModel.ZoomReset += ResetZoomState;
+			viewModel.PanTiltRequested += OnPanTiltChanged;
+			viewModel.StopRequested += ResetPanTiltState;
+			viewModel.ZoomRequested += OnZoomChanged;
+			viewModel.ZoomStopped += ResetZoomState;
 		}
 
 		_settings = settings;
@@ -115,10 +115,10 @@ internal class FishEyeController : IDisposable
 	{
 		foreach (var viewModel in _controlInputs)
 		{
-			viewModel.PanTiltChanged -= OnPanTiltChanged;
-			viewModel.PanTiltReset -= ResetPanTiltState;
-			viewModel.ZoomChanged -= OnZoomChanged;
-			viewModel.ZoomReset -= ResetZoomState;
+			viewModel.PanTiltRequested -= OnPanTiltChanged;
+			viewModel.StopRequested -= ResetPanTiltState;
+			viewModel.ZoomRequested -= OnZoomChanged;
+			viewModel.ZoomStopped -= ResetZoomState;
 		}
 
 		_panController.PanRequested -= OnPanRequested;

@@ -1,3 +1,4 @@
+using Basic.Utils.Events;
 using System;
 using FishEye;
 using GUISDK.Helpers;
@@ -34,7 +35,7 @@ internal sealed class FishEyeModeViewModel : GUISDK.Helpers.BaseViewModel
     /// Fires on every set of any selection flag, including a false one, so one radio switch can
     /// raise it twice with the same mode.
     /// </summary>
-    public event EventHandler<Gardalor.EventArg<FishEyeVisMode>> ModechangedNew;
+    public event EventHandler<EventArg<FishEyeVisMode>> ModechangedNew;
 
     #endregion
 
@@ -205,7 +206,7 @@ internal sealed class FishEyeModeViewModel : GUISDK.Helpers.BaseViewModel
     private void OnModeChanged()
     {
         var tmpMode = GetSelectedMode();
-        ModechangedNew?.Invoke(this, new Gardalor.EventArg<FishEyeVisMode>(tmpMode));
+        ModechangedNew?.Invoke(this, new EventArg<FishEyeVisMode>(tmpMode));
     }
 
     /// <summary>

@@ -1,11 +1,14 @@
+using Basic.Utils.Events;
 using System;
 using System.Windows;
 using System.Windows.Documents;
 using Gardalor;
 using Gardalor.GUI;
-using GUISDK.SdkGui;
+using static GUISDK.SdkGui;
+using GUISDK.Controls;
 using GUISDK.Themes;
 using Localization;
+using Strings = Localization.Strings;
 using FishEye;
 
 /// <summary>
@@ -31,11 +34,11 @@ class FishEyePanelAction : IDisposable
     public FishEyePanelAction(FishEyeVisualisatorSettings settings)
     {
         _viewModel = new FishEyeModeViewModel(settings);
-        _viewModel.ModeChanged += OnModeChanged;
+        _viewModel.ModechangedNew += OnModeChanged;
         // The sort value of 2147483646 is one below int.MaxValue.
         _menuAction = new MenuAction(0, 2147483646, null)
         {
-            Header = Strings.Plugins.FishEye.MenuItem,
+            Header = Strings.Plugins.FishEye.FishEyeMenuItem,
             IsPlugin = true,
             IsPluginArchiveAvailable = true,
             IconIndex = 3,
@@ -61,7 +64,7 @@ class FishEyePanelAction : IDisposable
     
     public void Dispose()
     {
-        _viewModel.ModeChanged -= OnModeChanged;
+        _viewModel.ModechangedNew -= OnModeChanged;
         MenuItem.CreateAdorner -= OnCreateAdorner;
         // No adorner was ever created, so there is nothing to remove from a layer.
         if (_adornedElement == null)

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Gardalor.GUI;
 using FishEye;
 using GUISDK.Helpers;
+using GUISDK.Controls;
 
 internal sealed class FishEyeSettingsViewModel : BaseViewModel
 {

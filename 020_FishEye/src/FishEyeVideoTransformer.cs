@@ -22,10 +22,10 @@ internal class FishEyeVideoTransformer : ICloneable, IDisposable, IVideoTransfor
 			{
 				new DoublePanoramaEngine(),
 				new VirtualPtzEngine(),
-				new QuadViewEngine(),
+				new FedQuadMode(),
 				new WallPtzEngine(),
 				new CircularPanoramaEngine(),
-				new WallPanoramaEngine()
+				new FedWallPanoramaMode()
 			};
         foreach (var dewarp in _dewarps)
         {
@@ -134,7 +134,7 @@ internal class FishEyeVideoTransformer : ICloneable, IDisposable, IVideoTransfor
         if (dewarp == null)
             return default(PolarCoordinate);
 
-        return dewarp.MapPoint(x, y);
+        return dewarp.GetImageCoordsFromCartesianForWall(x, y);
     }
 
     #endregion

@@ -1,3 +1,4 @@
+using Basic.Utils.Events;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -36,7 +37,7 @@ internal class FishEyeVisualizerPlugin : PluginVisualiser
 
 	private FishEyeVideoTransformer _videoTransformer;
 
-	private PluginMenuActionBinder _menuActionBinder;
+	private FishEyePanelAction _menuActionBinder;
 
 	private JoystickControl _joystickControl;
 
@@ -48,7 +49,7 @@ internal class FishEyeVisualizerPlugin : PluginVisualiser
 
 	private FishEyePanController _panController;
 
-	public override DrawingVisual VisualRoot
+	public override DrawingVisual RenderVisual
 	{
 		get
 		{
@@ -72,7 +73,7 @@ internal class FishEyeVisualizerPlugin : PluginVisualiser
 		_toolSet = toolSet;
 		_visualizerParams = visualizerSet.VisualizeParams;
 		_settings = ResolveSettings(_visualizerParams.ParamsRef, channelId);
-		_menuActionBinder = new PluginMenuActionBinder(_settings);
+		_menuActionBinder = new FishEyePanelAction(_settings);
 		_videoTransformer = new FishEyeVideoTransformer(_settings);
 		_keyboardController = new KeyboardPtzController();
 		// Uses the transformer built just above, so it must follow its creation.
@@ -181,11 +182,11 @@ internal class FishEyeVisualizerPlugin : PluginVisualiser
 		{
 		default:
 			throw new ArgumentOutOfRangeException("settings", settings.PtzSettings.CameraPosition, null);
-		case FishEyeCameraPosition.Унивеpсально:
-		case FishEyeCameraPosition.Шаpообpазная:
+		case FishEyeCameraPosition.Ceiling:
+		case FishEyeCameraPosition.Floor:
 			flag = num;
 			break;
-		case FishEyeCameraPosition.Стандаpтная:
+		case FishEyeCameraPosition.Wall:
 			flag = !num;
 			break;
 		}

@@ -1,3 +1,4 @@
+using Basic.Utils.Events;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -164,13 +164,15 @@ namespace Gardalor
 
         /// <summary>
         /// A class implementing IPlugin with a constructor without arguments. A type that cannot be loaded here (one
-        /// whose fields are of WPF types, under Mono) is none.
+        /// whose fields are of WPF types, under Mono) is none. Its interfaces are read first, without loading its fields
+        /// (Mono's IsClass and IsAssignableFrom load them: a visualizer that failed so before its plug-in's Initialize
+        /// fails that Initialize).
         /// </summary>
         private static bool IsPluginClass(Type type)
         {
             try
             {
-                return type.IsClass && !type.IsAbstract && typeof(IPlugin).IsAssignableFrom(type)
+                return type.GetInterfaces().Contains(typeof(IPlugin)) && type.IsClass && !type.IsAbstract
                     && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
             }
             catch (TypeLoadException)

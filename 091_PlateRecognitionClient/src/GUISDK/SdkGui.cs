@@ -30,5 +30,15 @@ namespace GUISDK
         public static void InitializeStandartResources()
         {
         }
+
+        /// <summary>What the SDK's controls and the plug-ins' client parts get from the running client.</summary>
+        public static class SdkGuiFabric
+        {
+            /// <summary>The client's log of the plug-ins' GUI.</summary>
+            public static Gardalor.IMcLogger GetAlrMgrLogger()
+            {
+                return ErrorLogger.GetLogger("PluginsGui");
+            }
+        }
     }
 }

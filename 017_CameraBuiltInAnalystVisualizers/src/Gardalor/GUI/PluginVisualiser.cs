@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Windows.Controls;
 using System.Windows.Media;
 using Gardalor.RealTimeFrameProviding;
 
@@ -25,10 +27,54 @@ namespace Gardalor.GUI
 
         protected IPluginClientToolSet PluginClientToolset { get; private set; }
 
+        private IPluginVisualizerSet _visualizerSet;
+
+        /// <summary>The canvas over the video that holds the visualizer's controls (no field of a WPF type: the class
+        /// loads under Mono, where the server's plug-in host registers visualizers).</summary>
+        protected Canvas ControlsContrainer
+        {
+            get { return _visualizerSet.ControlsContrainer; }
+        }
+
+        /// <summary>The visualizer is shown over archive video, not live video.</summary>
+        protected bool ArchiveMode { get; private set; }
+
+        /// <summary>The visualizer's items of the viewer's menu (RegisterPluginMenuAction).</summary>
+        public IList<MenuAction> MenuActions { get; } = new List<MenuAction>();
+
+        /// <summary>What the viewer passes its frames through before showing them; null: shown as they come.</summary>
+        public virtual IVideoTransformer VideoTransformer
+        {
+            get { return null; }
+        }
+
         public virtual void Initialize(Guid channelId, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
         {
             PluginClientToolset = toolSet;
             DrawPanel = visualizerSet.DrawingPanel;
+            _visualizerSet = visualizerSet;
+            ArchiveMode = visualizerSet.ArchiveMode;
+        }
+
+        protected void RegisterPluginMenuAction(MenuAction menuAction)
+        {
+            MenuActions.Add(menuAction);
+        }
+
+        /// <summary>The viewer showing the visualizer became the active one.</summary>
+        public virtual void OnActivated()
+        {
+        }
+
+        /// <summary>Puts the visualizer's viewing options back to their defaults.</summary>
+        protected virtual void ApplyDefaults()
+        {
+        }
+
+        /// <summary>The viewer closes: the visualizer lets go of what it holds.</summary>
+        public virtual void Release()
+        {
+            MenuActions.Clear();
         }
 
         /// <summary>An event of the channel.</summary>
@@ -46,6 +92,32 @@ namespace Gardalor.GUI
     public interface IPluginVisualizerSet
     {
         IDrawingPanel DrawingPanel { get; }
+
+        /// <summary>The canvas over the video for the visualizer's controls.</summary>
+        Canvas ControlsContrainer { get; }
+
+        /// <summary>The visualizer's parameters the viewer keeps (ParamsRef: the visualizer's own object).</summary>
+        PluginVisualizerParams VisualizeParams { get; }
+
+        /// <summary>The keys pressed while the viewer has the focus.</summary>
+        IKeyboardListener KeyboardListener { get; }
+
+        bool ArchiveMode { get; }
+    }
+
+    /// <summary>A visualizer's parameters kept by its viewer between shows.</summary>
+    [Serializable]
+    public class PluginVisualizerParams
+    {
+        public object ParamsRef { get; set; }
+    }
+
+    /// <summary>The viewer's key events (KeyEventArgs), handed to whoever is attached.</summary>
+    public interface IKeyboardListener
+    {
+        EventHandler KeyDown { get; set; }
+
+        EventHandler KeyUp { get; set; }
     }
 
     /// <summary>The panel over a channel's video that visualizers draw on.</summary>
