@@ -48,11 +48,11 @@ namespace Gardalor.MonitoringServer
             {
                 foreach (var ServerUrl in data.serverStates.Keys)
                 {
-                    data.serverStates[ServerUrl].ChannelsInformation = new System.Collections.Generic.Dictionary<System.Guid, ChannelInfo>();
+                    data.serverStates[ServerUrl].ChannelsInformation = new System.Collections.Generic.Dictionary<System.Guid, Gardalor.Monitoring.ChannelInfo>();
                     data.serverStates[ServerUrl].DvrsInformation = new System.Collections.Generic.Dictionary<string, DvrInfo>();
 
                     var server = data.serverStates[ServerUrl].ServerInformation;
-                    if (server != null && server.ServerState == ServerStates.Running)
+                    if (server != null && server.ServerState == ServerStates.Started)
                     {
                         foreach (var chState in AgentMain.ChannelStates.Keys)
                         {

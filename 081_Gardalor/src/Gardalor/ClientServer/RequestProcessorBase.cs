@@ -149,6 +149,12 @@ namespace Gardalor.ClientServer
             return new ProcessorHttpContext(_context);
         }
 
+        /// <summary>The request and its answer, as a proxy passes them on.</summary>
+        protected ProcessorHttpContext Context
+        {
+            get { return GetContext(); }
+        }
+
         public virtual void ProcessRequest()
         {
             Process();
@@ -198,7 +204,7 @@ namespace Gardalor.ClientServer
     /// <summary>
     /// The request a raw processor answers, as the processors read it.
     /// </summary>
-    public class ProcessorHttpRequest
+    public class ProcessorHttpRequest : IncomingRequest
     {
         private readonly HttpListenerRequest _request;
 
@@ -232,6 +238,11 @@ namespace Gardalor.ClientServer
             return _request.RawUrl;
         }
 
+        public string GetContentType()
+        {
+            return _request.ContentType;
+        }
+
         public Stream GetInputStream()
         {
             return _request.InputStream;
@@ -246,7 +257,7 @@ namespace Gardalor.ClientServer
     /// <summary>
     /// The answer a raw processor writes.
     /// </summary>
-    public class ProcessorHttpResponse
+    public class ProcessorHttpResponse : IResponseSink
     {
         private readonly HttpListenerResponse _response;
 
@@ -281,6 +292,11 @@ namespace Gardalor.ClientServer
         }
 
         public void SetContentLength64(long length)
+        {
+            _response.ContentLength64 = length;
+        }
+
+        public void SetContentLength(long length)
         {
             _response.ContentLength64 = length;
         }
@@ -332,7 +348,7 @@ namespace Gardalor.ClientServer
     /// <summary>
     /// A raw request with its answer.
     /// </summary>
-    public class ProcessorHttpContext
+    public class ProcessorHttpContext : IProxyContext
     {
         private readonly HttpListenerContext _context;
 
@@ -349,6 +365,16 @@ namespace Gardalor.ClientServer
         public ProcessorHttpResponse GetResponse()
         {
             return new ProcessorHttpResponse(_context.Response);
+        }
+
+        IncomingRequest IProxyContext.GetRequest()
+        {
+            return GetRequest();
+        }
+
+        IResponseSink IProxyContext.GetResponse()
+        {
+            return GetResponse();
         }
     }
 }
