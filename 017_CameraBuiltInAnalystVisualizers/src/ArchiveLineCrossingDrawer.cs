@@ -27,7 +27,7 @@ internal class ArchiveLineCrossingDrawer : CrossingLineDrawerBase
         _panel.ArchiveFrameVisualized += ArchiveFrameVisualized;
         // The visual is added only when it has no visual parent yet, because a visual can belong
         // to only one parent.
-        if (AncestorHelper.FindVisualParent<UIElement>(_drawingVisual) == null)
+        if (AncestorHelper.FindAncestor<UIElement>(_drawingVisual) == null)
             _panel.AddVisual(_drawingVisual);
     }
 

@@ -17,9 +17,9 @@ internal class AreaMonitoringVisualizer : PluginVisualiser
     {
     }
 
-    public override DrawingVisual GetVisual() => _eventVisual;
+    public override DrawingVisual RenderVisual => _eventVisual;
 
-    public override void InitializeVisualizer(
+    public override void Initialize(
         Guid pluginClientId,
         IPluginClientToolSet clientToolSet,
         IPluginVisualizerSet visualizerSet)
@@ -35,7 +35,7 @@ internal class AreaMonitoringVisualizer : PluginVisualiser
             _eventVisual);
     }
 
-    public override void OnDetach()
+    public override void Release()
     {
         // The provider is disposed but not cleared, so later events still reach the disposed
         // instance.

@@ -1,4 +1,5 @@
 using System;
+using GUISDK.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -19,9 +20,9 @@ public class AreaPeopleCountingPluginVisualizer: PluginVisualiser
 
     public AreaPeopleCountingPluginVisualizer(Guid id): base(id) { }
 
-    public override DrawingVisual GetVisual() => _visual;
+    public override DrawingVisual RenderVisual => _visual;
 
-    public override void InitializeVisualizer(Guid id, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
+    public override void Initialize(Guid id, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
     {
         Initialize(id, toolSet, visualizerSet);
 
@@ -52,10 +53,10 @@ public class AreaPeopleCountingPluginVisualizer: PluginVisualiser
             Command = new RelayCommand(OnShowAreasCommand)
         };
 
-        RegisterPluginMenuAction.Invoke(_showAreasMenuAction);
+        RegisterPluginMenuAction(_showAreasMenuAction);
     }
 
-    public override void ReleaseVisualizer()
+    public override void Release()
     {
         // Setting the renderer to null keeps a later release or re-initialization from disposing
         // it twice.
@@ -64,7 +65,7 @@ public class AreaPeopleCountingPluginVisualizer: PluginVisualiser
         Release();
     }
 
-    public override void OnVisualizerReset() { }
+    public override void Clear() { }
 
     public override void ProcessEvent(Guid channelId, RawEvent chEv, bool isAlarm)
     {
@@ -92,7 +93,7 @@ public class AreaPeopleCountingPluginVisualizer: PluginVisualiser
         }
         catch (Exception ex)
         {
-            Logger.Error(ex, "Error while visualizing area people counting event");
+            ErrorLogger.Error(ex, "Error while visualizing area people counting event");
         }
     }
 

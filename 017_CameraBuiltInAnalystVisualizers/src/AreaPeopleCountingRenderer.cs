@@ -83,7 +83,7 @@ internal class AreaPeopleCountingRenderer : IDisposable {
     }
     private void DrawAreaAndText(AreaLabel item, DrawingContext context) {
         try {
-            List<PointF> normalizedPoints = item.NormalizedPoints;
+            List<PointF> normalizedPoints = item.Points;
             // An area with no points draws nothing.
             if (!normalizedPoints.Any()) {
                 return;
@@ -108,7 +108,7 @@ internal class AreaPeopleCountingRenderer : IDisposable {
         }
         catch (Exception e) {
             // A failure in one area is logged here, so the remaining areas are still drawn.
-            Logger.Ignore(e, "Error while drawing area people counting realtime event");
+            ErrorLogger.Error(e, "Error while drawing area people counting realtime event");
         }
     }
     private Point GetAbsolutePoint(PointF normalizedPoint) {

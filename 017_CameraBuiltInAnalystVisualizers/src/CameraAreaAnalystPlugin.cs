@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Gardalor;
 using Gardalor.GUI;
+using CameraBuiltInAnalystVisualizers;
 
 class CameraAreaAnalystPlugin : IPlugin
 {

@@ -35,9 +35,9 @@ internal class InformationStringsVisualiser : PluginVisualiser
     /// Обязательный для реализации метод, возвращающий предоставитель визуальной ленты плагина
     /// </summary>
     /// <returns></returns>
-    public override DrawingVisual GetDrawingVisual()
+    public override DrawingVisual RenderVisual
     {
-        return _pluginVisualRepresenter;
+        get { return _pluginVisualRepresenter; }
     }
 
     /// <summary>
@@ -94,14 +94,14 @@ internal class InformationStringsVisualiser : PluginVisualiser
         catch (Exception exception)
         {
             // The error is logged and swallowed, so one failing event does not stop later updates.
-            Logger.Debug(exception, "Error while visualizing counter");
+            ErrorLogger.Error(exception, "Error while visualizing counter");
         }
     }
 
     /// <summary>
     /// Обязательный для наследования метод  вызываемый при закрытии плагина и необходимый для уничтожения объектов
     /// </summary>
-    public override void Terminate()
+    public override void Release()
     {
         if (ArchiveMode)
         {

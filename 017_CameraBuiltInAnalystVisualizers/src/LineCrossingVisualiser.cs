@@ -40,7 +40,7 @@ internal class LineCrossingVisualiser : LineCrossingVisualiserBase
 
         // The visual is added only if it has no UIElement parent yet, so it is never attached
         // twice.
-        if (AncestorHelper.FindVisualParent<UIElement>(_visualRepresenter) == null)
+        if (AncestorHelper.FindAncestor<UIElement>(_visualRepresenter) == null)
         {
             _drawingPanel.AddVisual(_visualRepresenter);
         }
@@ -86,7 +86,7 @@ internal class LineCrossingVisualiser : LineCrossingVisualiserBase
         }
         catch (Exception exception)
         {
-            Logger.Debug(exception, "Error while handling crossing line detection archive event");
+            ErrorLogger.Error(exception, "Error while handling crossing line detection archive event");
         }
     }
 
@@ -108,7 +108,7 @@ internal class LineCrossingVisualiser : LineCrossingVisualiserBase
                     m_Dc.DrawLine(pen, visualizerEntryToRepaint.Point1, visualizerEntryToRepaint.Point2);
 
                     var formattedText = new FormattedText(
-                        $"{visualizerEntryToRepaint.LineId}",
+                        $"{visualizerEntryToRepaint.Id}",
                         System.Globalization.CultureInfo.InvariantCulture,
                         FlowDirection.LeftToRight,
                         new Typeface("Verdana"),
@@ -121,7 +121,7 @@ internal class LineCrossingVisualiser : LineCrossingVisualiserBase
             }
             catch (Exception exception)
             {
-                Logger.Debug(exception, "Error while drawing crossing line detection archive event");
+                ErrorLogger.Error(exception, "Error while drawing crossing line detection archive event");
             }
         });
     }

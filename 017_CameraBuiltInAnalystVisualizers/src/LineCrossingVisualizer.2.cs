@@ -16,9 +16,9 @@ public class LineCrossingVisualizer : PluginVisualiser
     {
     }
 
-    public override DrawingVisual GetVisual() => _eventVisual;
+    public override DrawingVisual RenderVisual => _eventVisual;
 
-    public override void InitializeVisualizer(
+    public override void Initialize(
         Guid pluginClientId,
         IPluginClientToolSet clientToolSet,
         IPluginVisualizerSet visualizerSet)
@@ -37,14 +37,14 @@ public class LineCrossingVisualizer : PluginVisualiser
                 _eventVisual);
     }
 
-    public override void ReleaseVisualizer()
+    public override void Release()
     {
         _visualizationProvider?.Dispose();
         _visualizationProvider = null;
         base.Release();
     }
 
-    public override void OnDetach()
+    public override void Clear()
     {
     }
 

@@ -4,10 +4,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Gardalor;
-using Gardalor.FrameDisplayHost;
 using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Analysts.LineCrossing;
+using CameraLineCrossingDetectionEvent = Basic.Device.Analysts.LineCrossing.CameraLineCrossingDetectionEvent;
 
 public class LineCrossingVisualiser2 : PluginVisualiser
 {
@@ -18,7 +18,7 @@ public class LineCrossingVisualiser2 : PluginVisualiser
     {
     }
 
-    public override DrawingVisual PluginVisualLayer
+    public override DrawingVisual RenderVisual
     {
         get { return this._drawingVisual; }
     }
@@ -46,7 +46,7 @@ public class LineCrossingVisualiser2 : PluginVisualiser
         base.Release();
     }
 
-    public override void UpdatePluginConfiguration()
+    public override void Clear()
     {
     }
 
@@ -63,7 +63,7 @@ public class LineCrossingVisualiser2 : PluginVisualiser
         {
             // Errors are logged and not rethrown, so one bad event does not stop later events from
             // being shown.
-            Logger.LogVisualizationCreationException(ex, "Error while visualizing crossing line detection event");
+            ErrorLogger.Error(ex, "Error while visualizing crossing line detection event");
         }
     }
 }

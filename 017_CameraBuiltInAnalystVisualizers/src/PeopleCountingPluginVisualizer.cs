@@ -1,4 +1,5 @@
 using System;
+using GUISDK.Controls;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Gardalor;
@@ -23,9 +24,9 @@ class PeopleCountingPluginVisualizer : PluginVisualiser
     {
     }
 
-    public override DrawingVisual GetDrawingVisual()
+    public override DrawingVisual RenderVisual
     {
-        return _drawingVisual;
+        get { return _drawingVisual; }
     }
 
     public override void Initialize(
@@ -70,7 +71,7 @@ class PeopleCountingPluginVisualizer : PluginVisualiser
         RegisterPluginMenuAction(_toggleShowPeopleCountingPanelMenuAction);
     }
 
-    public override void Uninitialize()
+    public override void Release()
     {
         peopleCountingPanelHost?.Dispose();
     }
@@ -99,7 +100,7 @@ class PeopleCountingPluginVisualizer : PluginVisualiser
         }
         catch (Exception e)
         {
-            Logger.WriteToLog(
+            ErrorLogger.Error(
                 e,
                 "Error while visualizing people counting event");
         }

@@ -88,7 +88,7 @@ internal class PlateRecognitionDrawer : IDisposable
         }
         catch (Exception ex)
         {
-            Logger.Error(ex, "Error while handling plate recognition archive event");
+            ErrorLogger.Error(ex, "Error while handling plate recognition archive event");
         }
     }
     private void DrawEvent(CameraBuiltInPlateRecognitionEvent plateEvent)
@@ -114,14 +114,14 @@ internal class PlateRecognitionDrawer : IDisposable
                                               }
                                               catch (Exception ex)
                                               {
-                                                  Logger.Error(ex, "Error while drawing plate recognition archive event");
+                                                  ErrorLogger.Error(ex, "Error while drawing plate recognition archive event");
                                               }
                                           });
     }
     
     private void DrawPlateImage(byte[] imageData, DrawingContext drawingContext)
     {
-        var bi = ImageHelper.LoadBitmap(imageData);
+        var bi = ImageHelper.ToBitmapImage(imageData);
         var rect2 = GetPlateRect(_drawingPanel, bi.Height, bi.Width, 0.04, 0.1);
         // The border is drawn under the image on the same rectangle, so the image covers the inner
         // half of the 3-px stroke.

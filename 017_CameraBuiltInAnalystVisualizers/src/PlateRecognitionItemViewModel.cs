@@ -31,7 +31,7 @@ class PlateRecognitionItemViewModel : BaseViewModel
         // is never set here.
         if (image != null && image.Length > 0)
         {
-            PlateImage = ImageHelper.LoadBitmap(image);
+            PlateImage = ImageHelper.ToBitmapImage(image);
         }
 
         PlateStr = evnt.PlateText;

@@ -1,10 +1,8 @@
 using Gardalor;
 using Gardalor.GUI;
-using Gardalor.GUI.Controls;
-using Gardalor.GUI.Resources;
-using Gardalor.GUI.SETUP.Management;
 using Basic.Device.Analysts.Events;
 using System;
+using GUISDK.Controls;
 using GUISDK.Helpers;
 using GUISDK;
 using Gardalor.RealTimeFrameProviding;
@@ -31,9 +29,9 @@ public class PlateRecognitionPlugin2 : PluginVisualiser
 
     }
 
-    public override DrawingVisual GetVisual() => _drawingVisual;
+    public override DrawingVisual RenderVisual => _drawingVisual;
 
-    public override void InitializeVisualiser(Guid channelId, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizers)
+    public override void Initialize(Guid channelId, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizers)
     {
         base.Initialize(channelId, toolSet, visualizers);
 
@@ -62,7 +60,7 @@ public class PlateRecognitionPlugin2 : PluginVisualiser
         }
     }
 
-    public override void ReleaseResources()
+    public override void Release()
     {
         // Either observer may be null depending on the mode it was initialized in.
         _archiveObserver?.Dispose();
@@ -70,7 +68,7 @@ public class PlateRecognitionPlugin2 : PluginVisualiser
         base.Release();
     }
 
-    public override void ResetVisualiser()
+    public override void Clear()
     {
        
     }

@@ -1,4 +1,5 @@
 using System;
+using GUISDK.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -35,7 +36,7 @@ public class PlateRecognitionPluginVisualizer : PluginVisualiser
        //<summary>
        // Returns the DrawingVisual created by the plug-in itself.
        //</summary>
- public override DrawingVisual VisualisationVisual
+ public override DrawingVisual RenderVisual
         {
             get
             {
@@ -99,7 +100,7 @@ public class PlateRecognitionPluginVisualizer : PluginVisualiser
             base.Release();
         }
 
-        public override void DetachVisualizer()
+        public override void Clear()
         {
         }
 

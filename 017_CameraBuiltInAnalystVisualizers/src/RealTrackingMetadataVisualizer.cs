@@ -1,4 +1,5 @@
 using System;
+using GUISDK.Controls;
 using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using System.Linq;
@@ -24,8 +25,8 @@ internal class TrackingVisualizerPlugin : PluginVisualiser {
     public TrackingVisualizerPlugin(Guid moduleId) : base(moduleId) {
     }
     [Pure]
-    public override DrawingVisual GetVisual() {
-        return _drawingVisual;
+    public override DrawingVisual RenderVisual { get {
+        return _drawingVisual; }
     }
     public override void Initialize(Guid cameraId, IPluginClientToolSet pluginClientToolSet,
         IPluginVisualizerSet visualizerSet) {
@@ -67,10 +68,10 @@ internal class TrackingVisualizerPlugin : PluginVisualiser {
         catch (Exception e) {
             // One malformed event must not escape into the event source; it is handed to
             // Logger.Ignore instead.
-            Logger.Ignore(e, "Error while visualizing tracking metadata event");
+            ErrorLogger.Error(e, "Error while visualizing tracking metadata event");
         }
     }
-    public override void ClearDrawing() {
+    public override void Clear() {
         if (!ArchiveMode) {
             _drawingContext?.ClearVisualContent();
         }

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Threading.Tasks;
-using Gardalor.GUI.Resources;
 using System.Windows.Media.Imaging;
 
 /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using GUISDK.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -22,7 +23,7 @@ public class Visualizer : PluginVisualiser
     {
     }
 
-    public override DrawingVisual Visual
+    public override DrawingVisual RenderVisual
     {
         get { return _visual; }
     }
@@ -70,7 +71,7 @@ public class Visualizer : PluginVisualiser
         base.Release();
     }
 
-    public override void StartVisualization()
+    public override void Clear()
     {
     }
 

@@ -16,7 +16,7 @@ internal class AreaAnalystVisualiser : PluginVisualiser
     public AreaAnalystVisualiser(Guid id)
         : base(id) { }
 
-    public override DrawingVisual Visual =>
+    public override DrawingVisual RenderVisual =>
         visual;
 
     public override void Initialize(
@@ -41,7 +41,7 @@ internal class AreaAnalystVisualiser : PluginVisualiser
                 visual);
     }
 
-    public override void Uninitialize()
+    public override void Release()
     {
         overlay?.Dispose();
     }
@@ -68,7 +68,7 @@ internal class AreaAnalystVisualiser : PluginVisualiser
         }
         catch (Exception e)
         {
-            Logger._U8ZSeiRG735yEmtExsQPmLt1MRb(
+            ErrorLogger.Error(
                 e,
                 "Error while visualizing area analyst event");
         }

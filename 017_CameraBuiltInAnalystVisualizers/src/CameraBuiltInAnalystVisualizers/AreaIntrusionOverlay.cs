@@ -76,7 +76,7 @@ namespace CameraBuiltInAnalystVisualizers
             }
             catch (Exception exception)
             {
-                Logger._U8ZSeiRG735yEmtExsQPmLt1MRb(
+                ErrorLogger.Error(
                     exception,
                     "Error while handling area analyst archive event");
             }
@@ -148,7 +148,7 @@ namespace CameraBuiltInAnalystVisualizers
             }
             catch (Exception exception)
             {
-                Logger._U8ZSeiRG735yEmtExsQPmLt1MRb(
+                ErrorLogger.Error(
                     exception,
                     "Error while drawing area analyst archive event");
             }

@@ -12,5 +12,11 @@ namespace Gardalor
 		public static readonly DispatcherPriority DefaultPluginDispatcherPriority = DispatcherPriority.Normal;
 
 		public static readonly ThreadPriority DefaultPluginThreadPriority = ThreadPriority.Normal;
+
+		/// <summary>The groups of the viewer's menu (MenuAction's first argument).</summary>
+		public static class Menu
+		{
+			public const int Plugins = 3;
+		}
 	}
 }

@@ -1,31 +1,34 @@
 using System;
 using System.Windows;
-using System.Windows.Input;
+using System.Windows.Controls;
 using System.Windows.Media;
 
 namespace Gardalor.GUI
 {
     /// <summary>
-    /// An item a plug-in's visualizer adds to its viewer's menu (PluginVisualiser.RegisterPluginMenuAction): its place
-    /// (group, then order), text or icon, command and check state. CreateAdorner asks the item for the panel it shows
-    /// over the menu element.
+    /// An item a plug-in's visualizer adds to its viewer's menu (PluginVisualiser.RegisterPluginMenuAction): the menu
+    /// item (text, command, check state, sub-items) with its place (group, then order) and icon. CreateAdorner asks the
+    /// item for the panel it shows over the menu element.
     /// </summary>
-    public class MenuAction
+    public class MenuAction : MenuItem
     {
-        public MenuAction(int group, int order, MenuAction parent)
+        public MenuAction(int group, int order, MenuAction parent = null)
         {
             Group = group;
             Order = order;
             Parent = parent;
         }
 
+        /// <summary>A sub-item of the parent's.</summary>
+        public MenuAction(MenuAction parent) : this(0, 0, parent)
+        {
+        }
+
         public int Group { get; private set; }
 
         public int Order { get; private set; }
 
-        public MenuAction Parent { get; private set; }
-
-        public object Header { get; set; }
+        public new MenuAction Parent { get; private set; }
 
         public bool IsPlugin { get; set; }
 
@@ -39,12 +42,6 @@ namespace Gardalor.GUI
         public bool IsOnlyImage { get; set; }
 
         public Geometry PathImage { get; set; }
-
-        public ICommand Command { get; set; }
-
-        public bool IsCheckable { get; set; }
-
-        public bool IsChecked { get; set; }
 
         /// <summary>Raised by the menu with the element showing the item, for the panel to put over it.</summary>
         public event Action<UIElement> CreateAdorner;

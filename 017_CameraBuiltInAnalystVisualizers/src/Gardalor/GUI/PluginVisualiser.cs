@@ -121,12 +121,25 @@ namespace Gardalor.GUI
     }
 
     /// <summary>The panel over a channel's video that visualizers draw on.</summary>
-    public interface IDrawingPanel
+    public interface IDrawingPanel : IPluginArchiveViewer
     {
         double PanelWidth { get; }
 
         double PanelHeight { get; }
 
         void AddVisual(Visual visual);
+
+        /// <summary>Removes what was drawn on the panel.</summary>
+        void ClearVisual();
+
+        /// <summary>Raised when the viewer has shown a frame of the archive.</summary>
+        event Action ArchiveFrameVisualized;
+    }
+
+    /// <summary>The archive viewer under a drawing panel.</summary>
+    public interface IPluginArchiveViewer
+    {
+        /// <summary>An event of that time belongs to the archive frame now shown.</summary>
+        bool IsNeedVisualizeEvent(DateTime eventTime);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using GUISDK.Controls;
 
 using Gardalor;
 using Gardalor.GUI;
@@ -52,9 +53,9 @@ public class ThermalAlarmVisualiser : PluginVisualiser
     {
     }
     
-    public override DrawingVisual GetVisual()
+    public override DrawingVisual RenderVisual
     {
-        return this._drawingVisual;
+        get { return this._drawingVisual; }
     }
 
     /// <summary>
@@ -92,7 +93,7 @@ public class ThermalAlarmVisualiser : PluginVisualiser
             Header = Localizer.Localize("Plugins.Cameras.Analysts.Visualizers.ShowAlarmZone"),
             Command = new RelayCommand(OnShowAlarmZoneCommand)
         };
-        RegisterPluginMenuAction.Invoke(_showAlarmZoneMenuAction);
+        RegisterPluginMenuAction(_showAlarmZoneMenuAction);
     }
 
     public override void Release()
@@ -101,7 +102,7 @@ public class ThermalAlarmVisualiser : PluginVisualiser
         base.Release();
     }
 
-    public override void Deactivate()
+    public override void Clear()
     {
     }
 

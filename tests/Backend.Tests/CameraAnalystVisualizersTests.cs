@@ -1,0 +1,26 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issue 35: the visualizers of cameras' built-in analytics (017), plug-ins the server's plug-in host loads from its
+    // library, each registered for the analyst whose events it draws (the id that analyst's description reports). The
+    // visualizers draw with WPF, which does not run under Mono.
+    public class CameraAnalystVisualizersTests
+    {
+        [Fact]
+        public void EachVisualizerIsRegisteredForItsCameraAnalyst()
+        {
+            var visualizers = PluginFactory.GetDeviceRegistry().RTVisualizers.ToDictionary(p => p.Key.Name, p => p.Value);
+
+            Assert.Equal(new[] { AnalystGuids.AnalystId1 }, visualizers["LineCrossingVisualiser2"]);
+            Assert.Equal(new[] { AnalystGuids.ThermalAlarmAnalystId }, visualizers["Visualizer"]);
+            Assert.Equal(new[] { AnalystGuids.TrackingMetadataAnalystId }, visualizers["TrackingVisualizerPlugin"]);
+            Assert.Equal(new[] { AnalystGuids.AnalystId3 }, visualizers["AreaMonitoringVisualizer"]);
+            Assert.Equal(new[] { AnalystGuids.AnalystId8 }, visualizers["PeopleCountingPluginVisualizer"]);
+            Assert.True(visualizers.ContainsKey("InformationStringsVisualiser"));
+            Assert.True(visualizers.ContainsKey("AreaPeopleCountingPluginVisualizer"));
+        }
+    }
+}
