@@ -4,9 +4,10 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows;
 using Localization;
+using Strings = Localization.Strings;
 
 [Guid("a82d87c3-7cf2-421d-aa70-4a6583d1e0c6")]
-class AutoZoomPlugin : IPlugin
+class AutoZoomEventPlugin : IPlugin
 {
     public Guid Id
     {
@@ -34,9 +35,3 @@ class AutoZoomPlugin : IPlugin
     }
 }
 
-internal class McObfuscationAttribute : Attribute
-{
-    public McObfuscationAttribute(string feature)
-    {
-    }
-}

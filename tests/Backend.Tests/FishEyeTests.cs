@@ -14,7 +14,7 @@ namespace Backend.Tests
     {
         private const int Width = 160, Height = 120;
 
-        private sealed class Frame : IReferencedImage, IUnsafeBytes
+        internal sealed class Frame : IReferencedImage, IUnsafeBytes
         {
             private GCHandle _pin;
 
@@ -27,6 +27,7 @@ namespace Backend.Tests
             public byte[] Bytes { get; private set; }
             public Size Size { get; private set; }
             public int Stride { get { return Size.Width * 4; } }
+            public int BitPerPixel { get { return 32; } }
             public IntPtr Ptr { get { return _pin.AddrOfPinnedObject(); } }
             public int Length { get { return Bytes.Length; } }
             public IUnsafeBytes CreateSubBytes(int offset) { throw new NotSupportedException(); }

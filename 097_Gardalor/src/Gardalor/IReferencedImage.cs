@@ -12,6 +12,9 @@ namespace Gardalor
 
 		int Stride { get; }
 
+		/// <summary>Bits a pixel (24, 32).</summary>
+		int BitPerPixel { get; }
+
 		IUnsafeBytes TryGetUnsafeBytes();
 	}
 }

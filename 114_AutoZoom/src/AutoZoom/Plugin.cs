@@ -10,6 +10,7 @@ using Gardalor.Analysis;
 using Gardalor.RealTimeFrameProviding;
 using System.Runtime.InteropServices;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using Localization;
 
 /// <summary>
@@ -86,7 +87,7 @@ return false;
 }
 }
 
-public override void Initialize(Guid channelId, IArchiveEventsReader eventsReader, PluginEnvironment environment)
+public override void Initialize(Guid channelId, IPluginAnalystToolSet eventsReader, PluginEnvironment environment)
 {
 var settings = environment.pluginSettings.channelSpecificSettings as AutoZoomSettings;
 // Stored settings are copied rather than kept by reference; defaults are used when none are
@@ -235,16 +236,16 @@ size = 1.0;
 }
 }
 
-public override object ProcessRequest(object request)
+public override object ProcessCommand(object request)
 {
 return null;
 }
 
-public override void Stop()
+public override void Dispose()
 {
 }
 
-public override PluginSettings EditSettings(Guid channelId, ISettingsHost settingsHost, PluginSettings settings)
+public override PluginSettings ShowSettings(Guid channelId, ISettingsHost settingsHost, PluginSettings settings)
 {
 return settings;
 }
@@ -306,7 +307,7 @@ private MenuAction _menuAction;
 private AutoZoomVisualizerParams _params;
 private readonly DrawingVisual _visual;
 
-public override void Initialize(Guid channelId, IPluginToolSet toolSet, IPluginVisualizerSet visualizerSet)
+public override void Initialize(Guid channelId, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
 {
 base.Initialize(channelId, toolSet, visualizerSet);
 var visualizeParams = visualizerSet.VisualizeParams;
@@ -321,7 +322,7 @@ _transformer.SetMode(_params.AutoZoomMode);
 CreateMenuAction();
 }
 
-public override DrawingVisual Visual
+public override DrawingVisual RenderVisual
 {
 get
 {
@@ -339,7 +340,7 @@ return _transformer;
 
 private void CreateMenuAction()
 {
-_menuAction = new MenuAction(3, 2147483646, (IMenuActionBehavior)null)
+_menuAction = new MenuAction(3, 2147483646, (MenuAction)null)
 {
 IsCheckable = true,
 IsPlugin = true,
@@ -380,7 +381,7 @@ public AutoZoomVisualizer(Guid channelId) : base(channelId)
 {
 }
 
-protected override void OnActivate()
+public override void OnActivated()
 {
 ((System.Windows.Controls.MenuItem)this._menuAction).IsChecked = true;
 OnMenuActionExecuted(null);
@@ -556,7 +557,7 @@ public class FrameScaler
 {
 public unsafe static bool ScaleRegion(IReferencedImage source, IReferencedImage target, Rect region)
 {
-var interpolationMode = IppScaleQuality.IPPSC_INTERPOLATE_LINEAR;
+var interpolationMode = IppScaleQuality.IppLinear;
 int bytesPerPixel = source.BitPerPixel / 8;
 // Converts the relative region to source pixels. Offset is the byte position of the region's
 // top-left pixel.
@@ -582,7 +583,7 @@ return result == 0;
 }
 catch (Exception ex)
 {
-MessageLogger.LogException(ex, "Ошибка при масштабировании АвтоЗума");
+ErrorLogger.Error(ex, "Ошибка при масштабировании АвтоЗума");
 return false;
 }
 }

@@ -38,6 +38,12 @@ namespace Gardalor.Analysis
             get { return false; }
         }
 
+        /// <summary>The analyst looks at the background picture handed with each frame.</summary>
+        public virtual bool NeedBackgroundImage
+        {
+            get { return true; }
+        }
+
         /// <summary>The client shows the analyst's own settings form (ShowSettings).</summary>
         public virtual bool HasOwnSettingsForm
         {
