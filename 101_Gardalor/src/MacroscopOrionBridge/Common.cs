@@ -1,6 +1,4 @@
 using Gardalor.OrionCOMPacket;
-using Gardalor.OrionCOMPacket.Decoder;
-using Gardalor.OrionCOMPacket.Encoder;
 
 
 namespace Gardalor.MacroscopOrionBridge

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using Gardalor.Util;
 
 namespace Gardalor.MacroscopOrionBridge
 {
@@ -299,13 +300,13 @@ namespace Gardalor.MacroscopOrionBridge
                 using (MemoryStream ms = new MemoryStream())
                 {
                     bf.Serialize(ms, this);
-                    FileStorage.WriteAllBytes(Path.Combine(AppFolders.GetConfigFolder(), configName),
+                    FileHelper.WriteAllBytes(Path.Combine(AppFolders.GetConfigFolder(), configName),
                         ms.ToArray());
                 }
             }
             catch (Exception exception)
             {
-                ExceptionLogger.Log(exception, string.Empty);
+                ExceptionLogger.LogException(exception, string.Empty);
             }
         }
 
@@ -319,7 +320,7 @@ namespace Gardalor.MacroscopOrionBridge
             {
                 BinaryFormatter bf = new BinaryFormatter();
 
-                byte[] temp = FileStorage.ReadAllBytes(Path.Combine(AppFolders.GetConfigFolder(), configName));
+                byte[] temp = FileHelper.ReadAllBytes(Path.Combine(AppFolders.GetConfigFolder(), configName));
                 if (temp != null)
                 {
                     using (var ms = new MemoryStream(temp))
@@ -333,7 +334,7 @@ namespace Gardalor.MacroscopOrionBridge
             }
             catch (Exception exception)
             {
-                ExceptionLogger.Log(exception, string.Empty);
+                ExceptionLogger.LogException(exception, string.Empty);
             }
             return null;
         }

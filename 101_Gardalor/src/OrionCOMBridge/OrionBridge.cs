@@ -146,7 +146,7 @@ namespace Gardalor.OrionCOMBridge
                 disonnectHandler?.Invoke();
             }
             catch (ThreadAbortException) {}
-            catch (Exception e) { Logger.Exception(e); }
+            catch (Exception e) { ErrorLogger.Error(e); }
         }
 
         /// <summary>
@@ -203,7 +203,7 @@ namespace Gardalor.OrionCOMBridge
             }
             catch (Exception e)
             {
-                Logger.Exception(e, "Error connecting to Orion");
+                ErrorLogger.Error(e, "Error connecting to Orion");
                 return false;
             }
 
@@ -267,7 +267,7 @@ namespace Gardalor.OrionCOMBridge
             }
             catch (Exception e)
             {
-                Logger.Exception(e);
+                ErrorLogger.Error(e);
             }
         }
         #endregion

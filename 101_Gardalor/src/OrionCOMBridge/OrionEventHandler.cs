@@ -1,6 +1,5 @@
 namespace Gardalor.OrionCOMBridge
 {
-	public delegate void OrionEventHandler();
 	/// <summary>
 	/// Passes one decoded datagram that was received from the alarm system.
 	/// </summary>

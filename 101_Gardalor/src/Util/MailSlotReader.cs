@@ -67,7 +67,7 @@ namespace Gardalor.Util
                 }
                 catch (Exception e)
                 {
-                    Logger.Exception(e);
+                    ErrorLogger.Error(e);
                 }
                 finally
                 {
