@@ -48,4 +48,18 @@ internal sealed class AnalystToolSet : Gardalor.Analysis.IPluginAnalystToolSet, 
 	{
 		return _commonConfigReader.GetCommonConfig().ChannelsConfig.GetChannel(channelId);
 	}
+
+	/// <summary>A plug-in's settings on a channel, as the channel's analyser gives its analysts: the channel's own and the general ones.</summary>
+	public Gardalor.PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId)
+	{
+		var settings = new Gardalor.PluginSettings();
+		var config = _commonConfigReader.GetCommonConfig();
+		var channel = config.ChannelsConfig.GetChannel(channelId);
+		byte[] bytes;
+		if (channel != null && channel.AnalystsSettings != null && channel.AnalystsSettings.TryGetValue(pluginId, out bytes) && bytes != null)
+			settings.channelSpecificSettings = BinarySerializer.Deserialize3(bytes);
+		if (config.PluginSettings.TryGetValue(pluginId, out bytes) && bytes != null)
+			settings.generalSettings = BinarySerializer.Deserialize3(bytes);
+		return settings;
+	}
 }

@@ -38,6 +38,11 @@ namespace Gardalor
 
         public int BitsPerPixel { get; private set; }
 
+        int IReferencedImage.BitPerPixel
+        {
+            get { return BitsPerPixel; }
+        }
+
         public IUnsafeBytes TryGetUnsafeBytes()
         {
             if (!_pin.IsAllocated)
