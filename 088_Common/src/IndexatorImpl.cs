@@ -39,7 +39,7 @@ public class MotionIndexSelector : IIndexator
             }
 
             //Patterns with indexes
-            MotionObjectIndex deserializedIndex = pattern.GetDeserializedIndex();
+            MotionObjectIndex deserializedIndex = pattern.GetDeserializedIndex() as MotionObjectIndex;
 
             if (deserializedIndex != null)
             {
@@ -59,7 +59,7 @@ public class MotionIndexSelector : IIndexator
         {
             foreach (IndexatorPattern autoPattern in patternCollection)
             {
-                var deserializedIndex = autoPattern.GetDeserializedIndex();
+                var deserializedIndex = autoPattern.GetDeserializedIndex() as MotionObjectIndex;
                 if (deserializedIndex == null)
                 {
                     continue;
@@ -94,7 +94,7 @@ public class MotionIndexSelector : IIndexator
 
             foreach (IndexatorPattern manualPattern in unavailableIndexesManualPatterns)
             {
-                MotionObjectIndex manualIndex = manualPattern.GetDeserializedIndex();
+                MotionObjectIndex manualIndex = manualPattern.GetDeserializedIndex() as MotionObjectIndex;
                 if (manualIndex != null)
                 {
                     resultIndexes.Add(manualIndex);
@@ -107,7 +107,7 @@ public class MotionIndexSelector : IIndexator
             {
                 foreach (IndexatorPattern manualPattern in unavailableIndexesManualPatterns)
                 {
-                    MotionObjectIndex manualIndex = manualPattern.GetDeserializedIndex();
+                    MotionObjectIndex manualIndex = manualPattern.GetDeserializedIndex() as MotionObjectIndex;
                     if (manualIndex != null)
                     {
                         resultIndexes.Add(manualIndex);
