@@ -73,7 +73,7 @@ internal static class SearchHelpers
 
         if (searchParams.ObjectPatterns.Count == 1)
         {
-            searchParams.Threshold = ((McIndex)searchParams.ObjectPatterns.Single().GetDeserializedIndex()).ObjectIndex.DefaultThreshold;
+            searchParams.Threshold = ((McIndex)searchParams.ObjectPatterns.Single().GetDeserializedIndex()).ObjectIndex.Score;
         }
         else
         {
@@ -117,8 +117,8 @@ internal static class SearchHelpers
         var result = new List<FramePartLink>(links.Count);
         foreach (var link in links)
         {
-            var index = MotionIndexRegistry.GetInstance()
-                .GetIndex(link.index);
+            var index = IndexSerializer.GetInstance()
+                .Deserialize(link.index) as MotionObjectIndex;
             // Links whose index is not in the registry are dropped. Kept links get their distance
             // written in place, so the input objects are changed.
             if (index != null && IsSimilarEnough(index, searchParams, out var distance))

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using Gardalor.Analysis;
 
@@ -18,7 +19,9 @@ namespace Gardalor.Archiving.InteractiveSearch
         /// <summary>The indexes of the compressed picture are used.</summary>
         InequalityFullWide,
         /// <summary>Every example must be matched (McIndex: one matching example stands for all of them).</summary>
-        All
+        All,
+        /// <summary>The examples stand for one object: the indexes compared are the ones the indexator picks for them.</summary>
+        AverageColor
     }
 
     /// <summary>
@@ -41,6 +44,23 @@ namespace Gardalor.Archiving.InteractiveSearch
         public Guid FormatId;
 
         public List<AbstractIndex> DeserializedPatternIndexes = new List<AbstractIndex>();
+
+        /// <summary>The examples as the client sends them (their stored indexes).</summary>
+        public List<IndexatorPattern> ObjectPatterns = new List<IndexatorPattern>();
+
+        /// <summary>The examples' indexes compared with: each readable example's own.</summary>
+        public void ConstructPatternIndexes()
+        {
+            DeserializedPatternIndexes = ObjectPatterns.Select(p => p.GetDeserializedIndex()).Where(i => i != null).ToList();
+        }
+
+        /// <summary>The examples' indexes compared with: the ones the indexator picks for them (AverageColor).</summary>
+        public void ConstructAverageIndexes(IIndexator indexator)
+        {
+            var indexes = new List<MotionObjectIndex>();
+            indexator.SelectMotionIndexes(ObjectPatterns, ref indexes);
+            DeserializedPatternIndexes = indexes.Cast<AbstractIndex>().ToList();
+        }
 
         public List<PossibleClasses> TypeOfObjects = new List<PossibleClasses>();
 
