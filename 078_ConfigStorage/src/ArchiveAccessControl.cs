@@ -8,4 +8,10 @@ internal static class ArchiveAccessControl
     {
         return false;
     }
+
+    /// <summary>Whether this is the product variant that may remove cameras with their users over REST; the server built here is not.</summary>
+    public static bool IsProductIWA()
+    {
+        return false;
+    }
 }

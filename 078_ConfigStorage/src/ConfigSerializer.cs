@@ -12,4 +12,19 @@ public static class ConfigSerializer
     {
         return (T)BinarySerializer.Deserialize5(stream);
     }
+
+    public static T Deserialize<T>(byte[] bytes) where T : class
+    {
+        return (T)BinarySerializer.Deserialize3(bytes);
+    }
+
+    public static object Deserialize(System.IO.Stream stream)
+    {
+        return BinarySerializer.Deserialize5(stream);
+    }
+
+    public static void Serialize(System.IO.Stream stream, object value)
+    {
+        BinarySerializer.Serialize(stream, value);
+    }
 }

@@ -57,13 +57,13 @@ class ConfigureRequestProcessor : ApiRequestProcessorBase
 
             // When this server's storage is inactive the request is proxied and no response
             // content is sent from here.
-            if (!config.StorageProvider.GetStorageStatus().IsActive)
+            if (!config.ConfigStorageReader.GetStorageStatus().IsActive)
             {
                 ForwardRequestToMainServer();
                 return;
             }
 
-            CommonConfig comConfig = config.StorageProvider.GetConfig();
+            CommonConfig comConfig = config.ConfigStorageReader.GetConfig();
             Gardalor.Config.User user = comConfig.GetAuthorizedUser(AuthorizedLogin);
 
             if (!user.Group.IsAdmin)
@@ -206,7 +206,7 @@ class ConfigureRequestProcessor : ApiRequestProcessorBase
             Logger.LogInfo("Saving config");
             config.NotifyChannelsConfigChanged(null);
             CheckConfigurationBrokenErrors(config, user);
-            this.config.ConfigSaver.SaveConfig(config);
+            this.config.ConfigWriter.SaveConfig(config);
         }
 
         return result;

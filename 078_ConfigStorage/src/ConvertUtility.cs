@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gardalor.Action_;
+using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Scenario;
 using Gardalor.Rest.Exceptions;

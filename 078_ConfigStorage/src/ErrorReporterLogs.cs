@@ -10,6 +10,12 @@ public static partial class ErrorReporter
 {
 	private static readonly Dictionary<string, IMcLogger> Loggers = new Dictionary<string, IMcLogger>();
 
+	/// <summary>The log of a part of the server, by its name.</summary>
+	public static IMcLogger CreateModuleLogger(string name)
+	{
+		return GetLogger(name);
+	}
+
 	public static IMcLogger GetLogger(string name)
 	{
 		lock (Loggers)

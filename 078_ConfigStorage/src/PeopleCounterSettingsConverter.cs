@@ -42,8 +42,8 @@ internal class PeopleCounterSettingsConverter
         // Missing or null stored bytes fall back to the default ChannelSettings.
         var peopleCounterSettings = secChannel.AnalystsSettings.
                             Where(pair => pair.Key == AnalystId && pair.Value != null).
-                            Select(pair => ConfigSerializer.Deserialize<ChannelSettings>(pair.Value)).
-                            FirstOrDefault() ?? ChannelSettings.GetDefaultSettings();
+                            Select(pair => ConfigSerializer.Deserialize<Gardalor.Analysis.TrackerNS.ChannelSettings>(pair.Value)).
+                            FirstOrDefault() ?? Gardalor.Analysis.TrackerNS.ChannelSettings.GetDefaultSettings();
 
         RepairAlertSettings(peopleCounterSettings);
 
@@ -69,7 +69,7 @@ internal class PeopleCounterSettingsConverter
 
         var peopleCounterSettings = secChannel.AnalystsSettings.
             Where(pair => pair.Key == AnalystId && pair.Value != null).
-            Select(pair => ConfigSerializer.Deserialize<ChannelSettings>(pair.Value)).FirstOrDefault();
+            Select(pair => ConfigSerializer.Deserialize<Gardalor.Analysis.TrackerNS.ChannelSettings>(pair.Value)).FirstOrDefault();
 
         // With Enabled null and no stored settings, nothing is changed. Only an explicit true
         // creates default settings.
@@ -78,7 +78,7 @@ internal class PeopleCounterSettingsConverter
             if (settings.Enabled != true)
                 return;
 
-            peopleCounterSettings = ChannelSettings.GetDefaultSettings();
+            peopleCounterSettings = Gardalor.Analysis.TrackerNS.ChannelSettings.GetDefaultSettings();
         }
         
         // Attachment and the motion detector flag are set before validation, so a later validation
@@ -190,7 +190,7 @@ internal class PeopleCounterSettingsConverter
     /// <summary>
     /// Builds the enabled REST view from stored settings, converting local reset time to UTC.
     /// </summary>
-    private RestPeopleCounterSettings CreateDefaultRestPeopleCounterSettings(ChannelSettings channelSettings)
+    private RestPeopleCounterSettings CreateDefaultRestPeopleCounterSettings(Gardalor.Analysis.TrackerNS.ChannelSettings channelSettings)
     {
         var alert = channelSettings.Alerts[0];
         var restPeopleCounterSettings = new RestPeopleCounterSettings
@@ -221,7 +221,7 @@ internal class PeopleCounterSettingsConverter
     /// A null alert list, or any count other than exactly one, is replaced with one fresh
     /// people-counting alert, discarding the existing alerts.
     /// </summary>
-    private static void RepairAlertSettings(ChannelSettings peopleCounterSettingsOrDefault)
+    private static void RepairAlertSettings(Gardalor.Analysis.TrackerNS.ChannelSettings peopleCounterSettingsOrDefault)
     {
         if (peopleCounterSettingsOrDefault.Alerts != null && peopleCounterSettingsOrDefault.Alerts.Count == 1) return;
 

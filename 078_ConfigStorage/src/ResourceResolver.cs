@@ -1,4 +1,5 @@
 using ConfigStorage.Rest;
+using ConfigStorage.Rest.Configure;
 using System;
 using System.Text.RegularExpressions;
 using Gardalor.Rest.Exceptions;

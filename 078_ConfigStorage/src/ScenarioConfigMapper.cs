@@ -7,14 +7,14 @@ using ConfigStorage.Rest.Configure.Objects.Channels.Scenarios;
 
 internal class ScenarioConfigMapper
 {
-    private readonly EventCompatibility _eventCompatibility;
+    private readonly ConvertUtility _eventCompatibility;
 
     public ScenarioConfigMapper(
         EnumNameConverter enumTypeBasedConverter,
         ScenarioConditionComparisonProvider comparisonProvider,
         ArchiveValueTypeChecker objectArchiveDbTypeValidator)
     {
-        _eventCompatibility = new EventCompatibility(enumTypeBasedConverter, comparisonProvider, objectArchiveDbTypeValidator);
+        _eventCompatibility = new ConvertUtility(enumTypeBasedConverter, comparisonProvider, objectArchiveDbTypeValidator);
     }
 
     /// <summary>
@@ -59,7 +59,7 @@ internal class ScenarioConfigMapper
 
     private void ModifySecChannelByRestScenario(SecChannel secChannel, RestScenario restScenario)
     {
-        var eventId = _eventCompatibility.ToSecurityEventId(restScenario.EventType);
+        var eventId = _eventCompatibility.GetEventIdByRestEventType(restScenario.EventType);
         if (eventId == null) return;
 
         // A missing handler starts as an empty action list, and the actions are then filled in

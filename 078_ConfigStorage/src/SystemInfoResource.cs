@@ -1,3 +1,4 @@
+using ConfigStorage.Rest;
 using System;
 using Gardalor.Config;
 using Gardalor.Rest.Exceptions;

@@ -36,9 +36,15 @@ public static class HttpProxyHelper
 	public static void ProxyRequest(ProcessorHttpContext context, PlatformServices platformServices, string gatewayAddress,
 		int timeoutMs, CancellationToken cancellationToken)
 	{
+		ProxyRequestTo(context, gatewayAddress.TrimEnd('/') + context.GetRequest().GetRawUrl(), timeoutMs, cancellationToken);
+	}
+
+	/// <summary>Passes the request on to the given address (the whole URL) and writes the answer back.</summary>
+	public static void ProxyRequestTo(ProcessorHttpContext context, string url, int timeoutMs, CancellationToken cancellationToken)
+	{
 		var incoming = context.GetRequest();
 		var outgoing = context.GetResponse();
-		var request = (HttpWebRequest)WebRequest.Create(new Uri(gatewayAddress.TrimEnd('/') + incoming.GetRawUrl()));
+		var request = (HttpWebRequest)WebRequest.Create(new Uri(url));
 		request.Method = incoming.GetHttpMethod();
 		request.Timeout = timeoutMs;
 		request.ReadWriteTimeout = timeoutMs;

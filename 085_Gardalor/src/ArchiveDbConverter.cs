@@ -128,7 +128,7 @@ public static class ArchiveDbConverter
         return member is FieldInfo ? ((FieldInfo)member).FieldType : ((PropertyInfo)member).PropertyType;
     }
 
-    private static ArchiveDbDataType? DbType(Type type)
+    internal static ArchiveDbDataType? DbType(Type type)
     {
         if (type == typeof(bool)) return ArchiveDbDataType.Bool;
         if (type == typeof(int) || type.IsEnum) return ArchiveDbDataType.Int;

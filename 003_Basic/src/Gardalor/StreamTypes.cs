@@ -30,5 +30,11 @@ namespace Gardalor
         Secondary = Sub,
         Alternative = Extra,
         AlternativeStream = Extra,
+        // The configuration's REST names: the alternative stream, the second and third alternative ones.
+        Alt = Extra,
+        SecondAlt = Extra2,
+        Sec = Extra2,
+        ThirdAlt = Extra3,
+        Third = Extra3,
     }
 }

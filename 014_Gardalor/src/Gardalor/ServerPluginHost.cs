@@ -59,6 +59,23 @@ namespace Gardalor
             get { return Capabilities; }
         }
 
+        /// <summary>The registered device types' ids by their brand (DevTypeBrandName).</summary>
+        public Dictionary<string, List<Guid>> DeviceIdsByManufacturer
+        {
+            get
+            {
+                lock (_syncRoot)
+                    return Capabilities.GroupBy(c => c.Value.DevTypeBrandName ?? string.Empty)
+                        .ToDictionary(g => g.Key, g => g.Select(c => c.Key).ToList());
+            }
+        }
+
+        /// <summary>The registered device types' model names (DevTypeModelName) by id.</summary>
+        public Dictionary<Guid, string> DeviceNames
+        {
+            get { lock (_syncRoot) return Capabilities.ToDictionary(c => c.Key, c => c.Value.DevTypeModelName); }
+        }
+
         public ServerPluginHost(IMcLogMgr camerasLogManager)
         {
             _camerasLogManager = camerasLogManager;

@@ -44,6 +44,23 @@ namespace Gardalor.Analysis
             get { return false; }
         }
 
+        /// <summary>The analyst's settings as the configuration's REST API shows them (JSON): its channel settings by default.</summary>
+        public virtual string ConvertToJsonSettings(PluginSettings settings, IJsonConverter jsonConverter)
+        {
+            return jsonConverter.SerializeObj(settings.channelSpecificSettings ?? new object());
+        }
+
+        /// <summary>
+        /// The settings a REST request's JSON sets, over the current ones: by default the channel settings read again,
+        /// in their own type, from the JSON (an analyst with no channel settings keeps none).
+        /// </summary>
+        public virtual PluginSettings ConvertJsonSettingsToPluginSettings(string json, PluginSettings settings, IJsonConverter jsonConverter)
+        {
+            if (settings.channelSpecificSettings != null)
+                settings.channelSpecificSettings = Newtonsoft.Json.JsonConvert.DeserializeObject(json, settings.channelSpecificSettings.GetType());
+            return settings;
+        }
+
         /// <summary>The client's settings editor of the analyst; the settings are kept as they are by default.</summary>
         public virtual PluginSettings ShowSettings(Guid channelId, ISettingsHost settingsHost, PluginSettings settings)
         {

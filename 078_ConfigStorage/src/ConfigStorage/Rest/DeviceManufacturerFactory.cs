@@ -82,7 +82,7 @@
                 {
                     return list;
                 }
-                list = portDescriptors.Select(portDescriptor => portDescriptor.DefaultValue).ToList();
+                list = portDescriptors.Select(portDescriptor => portDescriptor.DefaultPortValue).ToList();
                 return list;
             }
         }

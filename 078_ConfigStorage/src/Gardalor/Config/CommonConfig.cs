@@ -213,6 +213,12 @@ namespace Gardalor.Config
 			return _userGroups.FirstOrDefault(group => group.Id == groupId);
 		}
 
+		/// <summary>Null when no group has the name.</summary>
+		public UserGroup GetGroupByName(string name)
+		{
+			return _userGroups.FirstOrDefault(group => group.Name == name);
+		}
+
 		/// <summary>
 		/// Null when no user has the name.
 		/// </summary>
@@ -301,6 +307,33 @@ namespace Gardalor.Config
 		public void ForbidRTchannel(Guid channelId, UserGroup userGroup)
 		{
 			ChannelsBindings[channelId].ForbidRealTimeForGroup(userGroup);
+		}
+
+		public void ForbidChannelToConfigure(Guid channelId, UserGroup userGroup)
+		{
+			ChannelsBindings[channelId].ForbidConfigureForGroup(userGroup);
+		}
+
+		/// <summary>The group may watch the channel live again (a channel without bindings forbids no one).</summary>
+		public void AllowRTchannel(Guid channelId, UserGroup userGroup)
+		{
+			ChannelBindings bindings;
+			if (ChannelsBindings.TryGetValue(channelId, out bindings))
+				bindings.ForbiddenGroupsRT.RemoveAll(group => group.Id == userGroup.Id);
+		}
+
+		public void AllowArchiveChannel(Guid channelId, UserGroup userGroup)
+		{
+			ChannelBindings bindings;
+			if (ChannelsBindings.TryGetValue(channelId, out bindings))
+				bindings.ForbiddenGroupsArchive.RemoveAll(group => group.Id == userGroup.Id);
+		}
+
+		public void AllowChannelToConfigure(Guid channelId, UserGroup userGroup)
+		{
+			ChannelBindings bindings;
+			if (ChannelsBindings.TryGetValue(channelId, out bindings))
+				bindings.ForbiddenGroupsConfigure.RemoveAll(group => group.Id == userGroup.Id);
 		}
 
 		/// <summary>

@@ -62,6 +62,9 @@ namespace Gardalor.Config
 		/// <summary>The analytics modules working on the channel, as the analytics callers name them.</summary>
 		public List<Guid> AttachedAnalysts => AnalyticModules;
 
+		/// <summary>Whether any analytics module is attached to the channel (set with the REST configuration's analysts).</summary>
+		public bool UseAnalysts { get; set; }
+
 		public List<UserScenario> UserScenarios { get; set; }
 
 		public List<ScheduledTask> SheduledTasksList { get; set; }

@@ -41,6 +41,14 @@ namespace Gardalor.Config
 
 		public bool UseFastReservation { get; set; }
 
+		/// <summary>The server only analyses the channels bound to it as their analytics server (ChannelBindings.VideoAnalyticsServerId).</summary>
+		public bool VideoAnalyticsServer { get; set; }
+
+		public bool IsVideoAnalyticsServer()
+		{
+			return VideoAnalyticsServer;
+		}
+
 		/// <summary>When this server replicates the archive (a replication server's schedule).</summary>
 		public ReplicationSheduler ReplicationSheduler { get; set; }
 

@@ -70,6 +70,90 @@ namespace Gardalor.Config
 
 		public List<Guid> ForbiddenAnaliticModules { get; set; }
 
+		// The rights the configuration's REST groups set (078 RestGroupOptionsApplier), each a switch of the group's
+		// users' client.
+		public bool CanAcceptAlarmWithoutConfirmation { get; set; }
+
+		public bool CanAccessArchiveMarks { get; set; }
+
+		public bool CanAccessExpertMode { get; set; }
+
+		public bool CanAccessNewCamera { get; set; }
+
+		public bool CanAccessPlans { get; set; }
+
+		public bool CanAccessReports { get; set; }
+
+		public bool CanAccessSearch { get; set; }
+
+		public bool CanAccessToAllUsersInUnifiedLog { get; set; }
+
+		public bool CanAccessUnifiedLog { get; set; }
+
+		public bool CanAccessVideoViaWeb { get; set; }
+
+		public bool CanAddCameras { get; set; }
+
+		public bool CanChangeChannelMode { get; set; }
+
+		public bool CanChangePassword { get; set; }
+
+		public bool CanConfigureWorkplace { get; set; }
+
+		public bool CanCreateViews { get; set; }
+
+		public bool CanDelayedClientReload { get; set; }
+
+		public bool CanExportVideoToAvi { get; set; }
+
+		public bool CanModifyCameras { get; set; }
+
+		public bool CanReceiveMobilePush { get; set; }
+
+		public bool CanRemoveBlurring { get; set; }
+
+		public bool CanRemoveChannels { get; set; }
+
+		public bool CanRunUserScenarios { get; set; }
+
+		public bool CanUseArchiveExport { get; set; }
+
+		public bool CanUseDatabase { get; set; }
+
+		public bool CanWorkWithCell { get; set; }
+
+		public bool MessengerCanSendMessages { get; set; }
+
+		/// <summary>With CanConfigure: a senior administrator, who configures everything.</summary>
+		public bool FullConfigAccess { get; set; }
+
+		/// <summary>One permission covers both watching a channel live and its archive.</summary>
+		public bool IsOnePermission { get; set; }
+
+		public string Comment { get; set; }
+
+		/// <summary>The event branches the group's users do not see in the unified log.</summary>
+		public Gardalor.Archiving.EventRootTypes ForbiddenEventTypesInUnifiedLog { get; set; }
+
+		/// <summary>The group's precedence for turning cameras (-1 to 100).</summary>
+		public PtzPriorityLevel PtzPriority { get; set; }
+
+		/// <summary>The grids the group's users may lay out; null: all.</summary>
+		public List<GridTypes> GridTypesAllowed { get; set; }
+
+		/// <summary>
+		/// The rights a new group starts with: the client's viewing and working rights (live and archive work, sound,
+		/// PTZ, export, search, logs, plans, views, messages); no configuring or administering right.
+		/// </summary>
+		public void GrantDefaultPermissions()
+		{
+			CanPTZ = CanReceiveSound = CanTransmitSound = CanManageRec = true;
+			CanUseArchiveExport = CanExportVideoToAvi = CanAccessArchiveMarks = CanAccessSearch = CanAccessReports = true;
+			CanAccessUnifiedLog = CanAccessPlans = CanCreateViews = CanChangePassword = CanAccessVideoViaWeb = true;
+			CanReceiveMobilePush = CanChangeChannelMode = CanWorkWithCell = true;
+			MessengerCanReceiveMessages = MessengerCanSendMessages = true;
+		}
+
 		public override bool Equals(object obj)
 		{
 			return obj is UserGroup other && other.Id == Id && other.Name == Name && other.IsAdmin == IsAdmin

@@ -11,6 +11,17 @@ namespace Gardalor.Archiving
         String,
         Guid,
         ByteArray,
-        SubString
+        SubString,
+        // The names the REST scenarios' value check (078 ArchiveValueTypeChecker) gives the types.
+        BoolType = Bool,
+        Int32Type = Int,
+        Long64Type = Int64,
+        DoubleType = Double,
+        DateTimeType = DateTime,
+        StringType = String,
+        TransactionGuidType = Guid,
+        ByteArrayType = ByteArray,
+        /// <summary>The short text column (a string or char[] value), SubString.</summary>
+        UnsupportedType = SubString
     }
 }

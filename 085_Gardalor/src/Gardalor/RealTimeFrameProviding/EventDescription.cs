@@ -31,7 +31,28 @@ namespace Gardalor.RealTimeFrameProviding
             SaveMode = saveable != null ? saveable.Mode : EventSaveMode.NoSave;
             DatabaseName = saveable != null ? saveable.Category : null;
             Frequency = saveable != null ? saveable.Frequency : EventGenerationFrequency.NotPeriodically;
+
+            FieldsDescription = new Dictionary<int, EventFieldDescription>();
+            foreach (var member in eventType.GetMembers(BindingFlags.Public | BindingFlags.Instance))
+            {
+                var usable = member.GetCustomAttribute<EventFieldSaveableOrScenariesUsableAttribute>();
+                var type = member is FieldInfo ? ((FieldInfo)member).FieldType : (member as PropertyInfo)?.PropertyType;
+                var dbType = type != null && usable != null ? ArchiveDbConverter.DbType(type) : null;
+                if (dbType.HasValue)
+                    FieldsDescription[usable.ScenariePropertyIndex] = new EventFieldDescription
+                    {
+                        Name = member.Name,
+                        Type = dbType.Value,
+                        EnumDescription = type.IsEnum ? type : null
+                    };
+            }
         }
+
+        /// <summary>
+        /// The fields of the type that scenarios test and the archive keeps (EventFieldSaveableOrScenariesUsable), by
+        /// their index.
+        /// </summary>
+        public Dictionary<int, EventFieldDescription> FieldsDescription { get; private set; }
 
         public Type EventType { get; private set; }
 
@@ -50,5 +71,15 @@ namespace Gardalor.RealTimeFrameProviding
 
         /// <summary>How often the type is raised: picks the event database (FDB0/FDB1/FDB2/FDBMF) it is kept in.</summary>
         public EventGenerationFrequency Frequency { get; private set; }
+    }
+
+    /// <summary>One field of an event type: its name, its archive column's type and, for an enum field, the enum.</summary>
+    public class EventFieldDescription
+    {
+        public string Name { get; set; }
+
+        public Gardalor.Archiving.ArchiveDbDataType Type { get; set; }
+
+        public Type EnumDescription { get; set; }
     }
 }

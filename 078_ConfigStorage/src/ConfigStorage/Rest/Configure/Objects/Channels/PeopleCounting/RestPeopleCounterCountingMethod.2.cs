@@ -7,5 +7,6 @@ namespace ConfigStorage.Rest.Configure.Objects.Channels.PeopleCounting
   {
     SinglePeople = 0,
     MultiplePeople = 1,
+    ManyPeople = MultiplePeople,
   }
 }

@@ -1,0 +1,24 @@
+using Gardalor;
+
+/// <summary>
+/// The registrations of the plug-ins and the events they describe, as the configuration's REST resources read them:
+/// the server's plug-in host (PluginFactory.GetDeviceRegistry()) and the server's event catalog.
+/// </summary>
+internal static class AnalystRegistry
+{
+    public static ServerPluginHost GetInstance()
+    {
+        return PluginFactory.GetDeviceRegistry();
+    }
+
+    /// <summary>The device types and analysts the plug-ins registered.</summary>
+    public static ServerPluginHost GetRegisteredAnalysts()
+    {
+        return PluginFactory.GetDeviceRegistry();
+    }
+
+    public static EventCatalog GetGlobalConfiguration()
+    {
+        return EventCatalog.GetServerConfig();
+    }
+}
