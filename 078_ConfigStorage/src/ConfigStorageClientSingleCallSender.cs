@@ -20,15 +20,18 @@ internal class ConfigStorageClientSingleCallSender
         _requestContext = requestContext;
     }
 
-    /// <summary>False when the server could not be reached.</summary>
+    /// <summary>False when the server could not be reached (or its location is no HTTP address).</summary>
     public Task<bool> ProxyRestRequest(ServerUrls serverUrls)
     {
         return Task.Run(() =>
         {
+            Uri url;
+            if (!Uri.TryCreate((serverUrls.LocalUrl ?? string.Empty).TrimEnd('/') + _requestContext.Request.PathAndQuery, UriKind.Absolute, out url)
+                || (url.Scheme != Uri.UriSchemeHttp && url.Scheme != Uri.UriSchemeHttps))
+                return false;
             try
             {
-                HttpProxyHelper.ProxyRequestTo(_requestContext.Context,
-                    serverUrls.LocalUrl.TrimEnd('/') + _requestContext.Request.PathAndQuery, TimeoutMs, CancellationToken.None);
+                HttpProxyHelper.ProxyRequestTo(_requestContext.Context, url.ToString(), TimeoutMs, CancellationToken.None);
                 return true;
             }
             catch (WebException)

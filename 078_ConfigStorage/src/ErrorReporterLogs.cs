@@ -10,10 +10,10 @@ public static partial class ErrorReporter
 {
 	private static readonly Dictionary<string, IMcLogger> Loggers = new Dictionary<string, IMcLogger>();
 
-	/// <summary>The log of a part of the server, by its name.</summary>
+	/// <summary>The log of a part of the server, by its name (its file among the server's logs).</summary>
 	public static IMcLogger CreateModuleLogger(string name)
 	{
-		return GetLogger(name);
+		return LoggerFactory.GetLogger(name);
 	}
 
 	public static IMcLogger GetLogger(string name)

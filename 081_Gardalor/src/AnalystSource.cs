@@ -13,6 +13,12 @@ internal static class AnalystSource
     {
         return Enumerations;
     }
+
+    /// <summary>The server's plug-in host (the device types and media streams the plug-ins registered).</summary>
+    public static Gardalor.ServerPluginHost GetInstance()
+    {
+        return PluginFactory.GetDeviceRegistry();
+    }
 }
 
 /// <summary>The known analysers by kind, each by id.</summary>

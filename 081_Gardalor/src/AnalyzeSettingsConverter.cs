@@ -3,6 +3,7 @@ using System.Linq;
 using Gardalor.ClientServer.Rest.Channels.JsonObjects;
 using Gardalor.Config;
 using Gardalor.Rest.Exceptions;
+using FaceDetector.Common;
 
 public class AnalyzeSettingsConverter
 {

@@ -12,6 +12,12 @@ public static class ArchiveFlags
         return AppDomain.CurrentDomain.BaseDirectory;
     }
 
+    /// <summary>Whether the server runs as the cloud service's server; the server built here does not.</summary>
+    public static bool IsServiceMode()
+    {
+        return false;
+    }
+
     public static int GetCurrentProcessId()
     {
         using (var process = Process.GetCurrentProcess())

@@ -4,7 +4,7 @@ using Gardalor.Config;
 using Gardalor.IpDevices.Registration;
 using Gardalor.Rest.Exceptions;
 using Gardalor.ClientServer.Rest.Channels.JsonObjects;
-using Localization.Strings.Configurator;
+using static Localization.Strings.Configurator;
 using Localization;
 
 /// <summary>

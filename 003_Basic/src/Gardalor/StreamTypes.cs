@@ -36,5 +36,9 @@ namespace Gardalor
         Sec = Extra2,
         ThirdAlt = Extra3,
         Third = Extra3,
+        ST_MAIN = Main,
+        ST_ALTERNATIVE = Extra,
+        ST_SECOND_ALTERNATIVE = Extra2,
+        ST_THIRD_ALTERNATIVE = Extra3,
     }
 }

@@ -10,7 +10,8 @@ namespace Gardalor
 	/// The configuration store's part of the server: the store's service (IConfigSynchronizer, set up over the
 	/// store's files by SynchronizeServerConfig), the build's description it reads, and the binary requests the
 	/// store answers (the configuration's readers and writers pass a request on to the store's own server when this
-	/// server is not the store: IStorageService, StorageAccessService over the storage's location this server keeps).
+	/// server is not the store: IStorageService, StorageAccessService over the storage's location this server keeps),
+	/// and the configuration's REST API (/configure/...).
 	/// </summary>
 	public class ConfigStorageModule : RegistrationModule
 	{
@@ -26,6 +27,7 @@ namespace Gardalor
 			registry.Register<IServerConfigProviderSource, ConfigStoragePlugin>();
 			// The videowall and monitoring are features the licence gives; until a licence says so they are left out.
 			registry.RegisterInstance(new DisabledFeaturesInfo(true, true));
+			registry.Register<DisabledFeaturesInfoProvider, DisabledFeaturesInfoProvider>();
 			// The channel commands of the raw "command"/"cmd" requests (ExternalCommandInjectConfigurator's bindings).
 			registry.RegisterInstance<CommandContext>(new ChannelCommandService(ErrorLogger.GetLogger("ExternalCommands")));
 			registry.Register<IVideoServerBehaviour, VideoserverBehaviour>();
@@ -70,6 +72,8 @@ namespace Gardalor
 			registry.Register<ConfigStorage.RequestProcessors.ArchiveInfo.PushArchiveServerInfoCommandProcessor>();
 			registry.Register<CommandRequestProcessor>();
 			registry.Register<CmdRequestProcessor>();
+			// The configuration's REST API (raw request "configure"): the store's users, groups, channels, servers, ...
+			registry.Register<ConfigureRequestProcessor>();
 		}
 	}
 }

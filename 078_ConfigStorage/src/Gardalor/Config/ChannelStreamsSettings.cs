@@ -1,14 +1,20 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using Gardalor.RealTimeFrameProviding;
 
 namespace Gardalor.Config
 {
 	/// <summary>
-	/// A channel's streams by their kind, over what the channel holds: the main stream is its MainStreamSettings,
-	/// the alternative (Extra) one its AlternativeStreamSettings. A kind the channel holds no settings for reads as
-	/// that kind's defaults (format undefined).
+	/// A channel's streams by their kind, over what the channel holds: the main stream is its MainStreamSettings (always
+	/// on, rotated by MainStreamRotationMode), the alternative one (Extra, also named Sub) its AlternativeStreamSettings
+	/// (on with UseAlternativeStream, rotated by AltStreamRotationMode); the second and third alternative ones are kept in
+	/// its StreamStates. A stream's roles are kept in StreamStates; the main stream has every role until roles are set.
 	/// </summary>
-	public class ChannelStreamsSettings
+	public class ChannelStreamsSettings : IEnumerable<KeyValuePair<StreamTypes, ChannelStreamSettings>>
 	{
+		private static readonly StreamTypes[] Kinds = { StreamTypes.Main, StreamTypes.Extra, StreamTypes.Extra2, StreamTypes.Extra3 };
+
 		private readonly SecChannel _channel;
 
 		public ChannelStreamsSettings(SecChannel channel)
@@ -18,28 +24,113 @@ namespace Gardalor.Config
 
 		public ChannelStreamSettings this[StreamTypes streamType]
 		{
-			get
-			{
-				SubStreamParameters parameters = null;
-				if (streamType == StreamTypes.Main)
-					parameters = _channel.MainStreamSettings;
-				else if (streamType == StreamTypes.Extra)
-					parameters = _channel.AlternativeStreamSettings;
-				return new ChannelStreamSettings(parameters ?? new SubStreamParameters(streamType));
-			}
+			get { return new ChannelStreamSettings(_channel, streamType == StreamTypes.Sub ? StreamTypes.Extra : streamType); }
+		}
+
+		public IEnumerator<KeyValuePair<StreamTypes, ChannelStreamSettings>> GetEnumerator()
+		{
+			return Kinds.Select(kind => new KeyValuePair<StreamTypes, ChannelStreamSettings>(kind, this[kind])).GetEnumerator();
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return GetEnumerator();
 		}
 	}
 
-	/// <summary>
-	/// One stream of a channel: what it is asked for (format, resolution, frame rate).
-	/// </summary>
+	/// <summary>One stream of a channel: what it is asked for (format, resolution, frame rate), whether it is on, its
+	/// rotation and what it serves (roles).</summary>
 	public class ChannelStreamSettings
 	{
+		private readonly SecChannel _channel;
+		private readonly StreamTypes _streamType;
+
 		public ChannelStreamSettings(SubStreamParameters parameters)
 		{
 			Parameters = parameters;
 		}
 
+		internal ChannelStreamSettings(SecChannel channel, StreamTypes streamType)
+		{
+			_channel = channel;
+			_streamType = streamType;
+			if (streamType == StreamTypes.Main)
+				Parameters = channel.MainStreamSettings ?? (channel.MainStreamSettings = new SubStreamParameters(streamType));
+			else if (streamType == StreamTypes.Extra)
+				Parameters = channel.AlternativeStreamSettings ?? (channel.AlternativeStreamSettings = new SubStreamParameters(streamType));
+			else
+				Parameters = State.Parameters ?? (State.Parameters = new SubStreamParameters(streamType));
+		}
+
 		public SubStreamParameters Parameters { get; }
+
+		private ChannelStreamState State
+		{
+			get
+			{
+				ChannelStreamState state;
+				if (!_channel.StreamStates.TryGetValue(_streamType, out state))
+					_channel.StreamStates[_streamType] = state = new ChannelStreamState();
+				return state;
+			}
+		}
+
+		public bool IsEnabled
+		{
+			get { return _streamType == StreamTypes.Main || (_streamType == StreamTypes.Extra ? _channel.UseAlternativeStream : State.IsEnabled); }
+			set
+			{
+				if (_streamType == StreamTypes.Extra)
+					_channel.UseAlternativeStream = value;
+				else if (_streamType != StreamTypes.Main)
+					State.IsEnabled = value;
+			}
+		}
+
+		public RotationModes RotationMode
+		{
+			get
+			{
+				if (_streamType == StreamTypes.Main)
+					return _channel.MainStreamRotationMode;
+				return _streamType == StreamTypes.Extra ? _channel.AltStreamRotationMode : State.RotationMode;
+			}
+			set
+			{
+				if (_streamType == StreamTypes.Main)
+					_channel.MainStreamRotationMode = value;
+				else if (_streamType == StreamTypes.Extra)
+					_channel.AltStreamRotationMode = value;
+				else
+					State.RotationMode = value;
+			}
+		}
+
+		public List<CameraStreamRole> StreamRoles
+		{
+			get
+			{
+				var state = State;
+				if (state.Roles == null)
+					state.Roles = _streamType == StreamTypes.Main
+						? new List<CameraStreamRole> { CameraStreamRole.Live, CameraStreamRole.Archive, CameraStreamRole.Recognition, CameraStreamRole.ExportToCloudArchive }
+						: new List<CameraStreamRole>();
+				return state.Roles;
+			}
+		}
+	}
+
+	/// <summary>What a channel keeps of one of its streams (SecChannel.StreamStates).</summary>
+	[System.Serializable]
+	[GardalorSerializable]
+	public class ChannelStreamState
+	{
+		public SubStreamParameters Parameters { get; set; }
+
+		public bool IsEnabled { get; set; }
+
+		public RotationModes RotationMode { get; set; }
+
+		public List<CameraStreamRole> Roles { get; set; }
 	}
 }

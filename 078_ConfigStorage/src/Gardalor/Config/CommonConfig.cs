@@ -213,6 +213,13 @@ namespace Gardalor.Config
 			return _userGroups.FirstOrDefault(group => group.Id == groupId);
 		}
 
+		/// <summary>The channel's bindings; null when it has none.</summary>
+		public ChannelBindings TryGetBindings(Guid channelId)
+		{
+			ChannelBindings bindings;
+			return ChannelsBindings.TryGetValue(channelId, out bindings) ? bindings : null;
+		}
+
 		/// <summary>Null when no group has the name.</summary>
 		public UserGroup GetGroupByName(string name)
 		{

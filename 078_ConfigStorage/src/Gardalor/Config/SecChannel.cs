@@ -26,6 +26,8 @@ namespace Gardalor.Config
 			AttachedEventProcessors = new List<Guid>();
 			EventProcessorsSettings = new Dictionary<Guid, byte[]>();
 			AnalystsSettings = new Dictionary<Guid, byte[]>();
+			Zones = new List<MDZoneDef>();
+			StreamStates = new Dictionary<StreamTypes, ChannelStreamState>();
 		}
 
 		public Guid Id { get; set; }
@@ -150,6 +152,9 @@ namespace Gardalor.Config
 			get { return new ChannelStreamsSettings(this); }
 		}
 
+		/// <summary>What the channel keeps of its streams beyond the main and the alternative one, and every stream's roles.</summary>
+		public Dictionary<StreamTypes, ChannelStreamState> StreamStates { get; set; }
+
 		public RotationModes MainStreamRotationMode { get; set; }
 
 		public RotationModes AltStreamRotationMode { get; set; }
@@ -202,6 +207,81 @@ namespace Gardalor.Config
 		public bool IsUseHttpProxyServer { get; set; }
 
 		public bool IsIpv6Enabled { get; set; }
+
+		// The settings the configuration's REST API reads and sets (078 RestConnectionSettingsApplier,
+		// ArchiveSettingsModifier; 081's REST channel mappers).
+		public string Description { get; set; }
+
+		public int SoundVolume { get; set; }
+
+		/// <summary>The client decodes the channel's video on the graphics card (null: not set).</summary>
+		public bool? IsUseDXVA { get; set; }
+
+		public bool? IsUseAlternativeDecoder { get; set; }
+
+		public bool IsSecureConnectionEnabled { get; set; }
+
+		public ChannelArchiveModes ArchiveMode { get; set; }
+
+		/// <summary>Seconds recorded before and after motion.</summary>
+		public int ArcPreMDRecTime { get; set; }
+
+		public int ArcPostMDRecTime { get; set; }
+
+		/// <summary>The archive records at most ArcRecTemp frames a second, independent frames only.</summary>
+		public bool ArcRecTempEnabled { get; set; }
+
+		public int ArcRecTemp { get; set; }
+
+		public bool IsUseDeviceArchive { get; set; }
+
+		public bool DeviceArchiveSynchronization { get; set; }
+
+		public bool IsFaceDetectorEnabled { get; set; }
+
+		public int LegacyFaceDetectorMode { get; set; }
+
+		public bool IsInteractiveSearchEnabled { get; set; }
+
+		public bool IsIndexatorEnabled { get; set; }
+
+		public float MinIxObjWidth { get; set; }
+
+		public float MinIxObjHeight { get; set; }
+
+		public float MaxIxObjWidth { get; set; }
+
+		public float MaxIxObjHeight { get; set; }
+
+		// The motion detector's settings: its zones, how often it looks (AnalyzeTemp frames a second, the optimized
+		// rate or independent frames only) and the smallest object over the whole picture.
+		public List<MDZoneDef> Zones { get; set; }
+
+		public MdConfigModes MdConfigMode { get; set; }
+
+		public bool IsUseOprimizedAnalyzeTemp { get; set; }
+
+		public bool IsUseAnalyzeTemp { get; set; }
+
+		public bool UseOnlyIFrame { get; set; }
+
+		public int AnalyzeTemp { get; set; }
+
+		public bool MotionStartEndEventEnabled { get; set; }
+
+		public float MinObjWidth { get; set; }
+
+		public float MinObjHeight { get; set; }
+
+		public void AddZone(MDZoneDef zone)
+		{
+			Zones.Add(zone);
+		}
+
+		public void RemoveZone(MDZoneDef zone)
+		{
+			Zones.Remove(zone);
+		}
 
 		/// <summary>
 		/// The device's network ports as the channel's settings keep them (065's GetExternalNetworkPorts: the device

@@ -36,5 +36,19 @@ namespace Gardalor.Config
 				return count;
 			}
 		}
+
+		/// <summary>The object (this one or one below it) that holds the channel; null when none does.</summary>
+		public SecObject FindSecObjectContainingChannelId(Guid channelId)
+		{
+			if (channels.Exists(channel => channel.Id == channelId))
+				return this;
+			foreach (var child in childObjects)
+			{
+				var found = child.FindSecObjectContainingChannelId(channelId);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
 	}
 }

@@ -1,0 +1,174 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+using ConfigStorage.StorageProviding;
+using Gardalor;
+using Gardalor.ClientServer;
+using Gardalor.ClientServer.Videowall;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // The configuration's REST API (raw request "configure", 078's ConfigureRequestProcessor and ResourceResolver) as
+    // the started server answers it on its port: an administrator's HTTP Basic credentials (name : password hash) read
+    // the store's users; wrong ones are refused (401); a resource the code puts behind the licence refuses without it.
+    [Collection("Environment.ExitCode")]
+    public class ConfigureRestApiTests : IDisposable
+    {
+        private readonly bool _storeExisted = Directory.Exists(StoragePaths.ConfigStoragePath);
+
+        public void Dispose()
+        {
+            if (!_storeExisted && Directory.Exists(StoragePaths.ConfigStoragePath))
+                Directory.Delete(StoragePaths.ConfigStoragePath, true);
+        }
+
+        private class OwnStorage : IStorageService
+        {
+            public event Action AttachmentChanged { add { } remove { } }
+            public bool IsStorageAvailable() => true;
+            public StorageInfo GetStorageInfo() => StorageInfo.Empty;
+            public void SaveStorageInfo(AuthInfo authInfo, StorageInfo storageInfo) { }
+            public IServerConfigClient LoadStorageSettings() => null;
+            public IServerConfigClient LoadStorageSettings(AuthInfo authInfo) => null;
+            public IServerConfigClient LoadStorageSettings(AuthInfo authInfo, ServerUrls serverUrls) => null;
+        }
+
+        private static CommonConfig Own;
+
+        // This server is the store; the server's own configuration (its users, whom the login checks) is the store's.
+        private sealed class StorageModule : RegistrationModule
+        {
+            public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
+            {
+                registry.RegisterInstance<IStorageService>(new OwnStorage());
+                registry.RegisterInstance<ICommonConfigReader>(new CommonConfigHolder(Own));
+            }
+        }
+
+        private sealed class RootModule : RegistrationModule
+        {
+            public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
+            {
+                registry.Register<ConnectionModule>();
+                registry.Register<ConfigStorageModule>();
+                registry.Register<StorageModule>();
+            }
+        }
+
+        private sealed class App : IChannelEvents
+        {
+            public readonly string Url;
+            public IServiceLocator Locator;
+            private ClientServerMgr _manager;
+
+            public App()
+            {
+                var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+                listener.Stop();
+            }
+
+            public void Construct(IServiceLocator serviceLocator)
+            {
+                Locator = serviceLocator;
+                _manager = serviceLocator.Resolve<ClientServerMgr>();
+                _manager.Start(Url);
+            }
+
+            public void Run(ApplicationTerminator appTerminator) { }
+            public void Release() { _manager.Dispose(); }
+        }
+
+        private class OwnConfig : IConfigFileStorage
+        {
+            private readonly CommonConfig _config;
+            public OwnConfig(CommonConfig config) { _config = config; }
+            public CommonConfig GetConfig() => _config;
+            public CommonConfig GetConfigFromFile() => _config;
+            public VideowallConfig GetVideowallConfig() => null;
+            public byte[] GetServerConfigBytes(Guid serverId) => null;
+            public void SaveVideowallConfig(VideowallConfig videowallConfig) { }
+            public void SaveFileBytes(string fileName, byte[] bytes) { }
+            public void MakeBackup(CommonConfig newConfig) { }
+        }
+
+        private class NoMonitoring : IMonitoringInfoPusher
+        {
+            public Task<bool> TryPushMonitoringInfoAsync(CommonConfig commonConfig) => Task.FromResult(false);
+        }
+
+        private static HttpStatusCode Get(string url, string user, string passHash, out string body)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + passHash));
+            try
+            {
+                using (var response = (HttpWebResponse)request.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    body = reader.ReadToEnd();
+                    return response.StatusCode;
+                }
+            }
+            catch (WebException ex) when (ex.Response is HttpWebResponse)
+            {
+                using (var response = (HttpWebResponse)ex.Response)
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    body = reader.ReadToEnd();
+                    return response.StatusCode;
+                }
+            }
+        }
+
+        [Fact]
+        public void AnAdministratorReadsTheUsersAndWrongCredentialsAreRefused()
+        {
+            var passHash = MD5Helper.MD5Hash("secret");
+            var own = new CommonConfig("system") { SuperUser = "root", SuperPass = MD5Helper.MD5Hash("other") };
+            own.AddServer(new SecServer { Name = "main", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = 8080 } });
+            var admins = new UserGroup { Name = "Admins", IsAdmin = true, CanConfigure = true };
+            own.AddUserGroup(admins);
+            var admin = new User { Name = "admin", PassHash = passHash, Group = admins };
+            own.AddUser(admin);
+            Own = own;
+
+            var app = new App();
+            var run = CameraServiceFactory.RunService<RootModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var store = app.Locator.Resolve<IConfigSynchronizer>();
+                var settings = app.Locator.Resolve<ConnectionSettings>();
+                store.SynchronizeServerConfig(new OwnConfig(own), new TimedServersConnections(), new VideowallLicenseChecker(settings), settings, new NoMonitoring());
+                // Activates the store with this server in it (the older name of the store's activation).
+                store.ConfigWriter.RemoveServerConfig(own.Servers.First().Id);
+
+                string body;
+                var status = Get(app.Url + "configure/users", "admin", passHash, out body);
+                Assert.True(status == HttpStatusCode.OK, status + " " + body);
+                var user = Assert.Single(JArray.Parse(body));
+                Assert.Equal("admin", (string)user["Login"]);
+                Assert.Equal(admin.Id, (Guid)user["Id"]);
+
+                Assert.Equal(HttpStatusCode.Unauthorized, Get(app.Url + "configure/users", "admin", MD5Helper.MD5Hash("wrong"), out body));
+
+                // One user's full record is behind the licence (the REST API is a licensed feature): refused without it.
+                Assert.Equal(HttpStatusCode.BadRequest, Get(app.Url + "configure/users/" + admin.Id, "admin", passHash, out body));
+                Assert.Contains("not available", (string)JObject.Parse(body)["ErrorMessage"]);
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
+    }
+}
