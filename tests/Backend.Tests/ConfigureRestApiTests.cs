@@ -17,7 +17,8 @@ namespace Backend.Tests
 {
     // The configuration's REST API (raw request "configure", 078's ConfigureRequestProcessor and ResourceResolver) as
     // the started server answers it on its port: an administrator's HTTP Basic credentials (name : password hash) read
-    // the store's users; wrong ones are refused (401); a resource the code puts behind the licence refuses without it.
+    // the store's users and add one; wrong ones are refused (401); a resource the code puts behind the licence refuses
+    // without it.
     [Collection("Environment.ExitCode")]
     public class ConfigureRestApiTests : IDisposable
     {
@@ -107,8 +108,21 @@ namespace Backend.Tests
 
         private static HttpStatusCode Get(string url, string user, string passHash, out string body)
         {
+            return Send("GET", null, url, user, passHash, out body);
+        }
+
+        private static HttpStatusCode Send(string method, string content, string url, string user, string passHash, out string body)
+        {
             var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Method = method;
             request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + passHash));
+            if (content != null)
+            {
+                var bytes = Encoding.UTF8.GetBytes(content);
+                request.ContentLength = bytes.Length;
+                using (var stream = request.GetRequestStream())
+                    stream.Write(bytes, 0, bytes.Length);
+            }
             try
             {
                 using (var response = (HttpWebResponse)request.GetResponse())
@@ -130,7 +144,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void AnAdministratorReadsTheUsersAndWrongCredentialsAreRefused()
+        public void AnAdministratorReadsAndAddsUsersAndWrongCredentialsAreRefused()
         {
             var passHash = MD5Helper.MD5Hash("secret");
             var own = new CommonConfig("system") { SuperUser = "root", SuperPass = MD5Helper.MD5Hash("other") };
@@ -158,6 +172,13 @@ namespace Backend.Tests
                 var user = Assert.Single(JArray.Parse(body));
                 Assert.Equal("admin", (string)user["Login"]);
                 Assert.Equal(admin.Id, (Guid)user["Id"]);
+
+                // A user added through the API is kept in the store's configuration and read back.
+                var added = Send("POST", "[{\"Login\":\"operator\",\"GroupId\":\"" + admins.Id + "\",\"NewPassword\":\"pass\"}]",
+                    app.Url + "configure/users", "admin", passHash, out body);
+                Assert.True(added == HttpStatusCode.OK, added + " " + body);
+                Assert.Equal(HttpStatusCode.OK, Get(app.Url + "configure/users", "admin", passHash, out body));
+                Assert.Equal(new[] { "admin", "operator" }, JArray.Parse(body).Select(u => (string)u["Login"]).OrderBy(n => n));
 
                 Assert.Equal(HttpStatusCode.Unauthorized, Get(app.Url + "configure/users", "admin", MD5Helper.MD5Hash("wrong"), out body));
 
