@@ -143,16 +143,16 @@ namespace Backend.Tests
             }
         }
 
-        [Fact]
-        public void AnAdministratorReadsAndAddsUsersAndWrongCredentialsAreRefused()
+        private static string PassHash = MD5Helper.MD5Hash("secret");
+
+        // The started server over a store that keeps one server and an administrator ("admin", PassHash).
+        private static void RunServer(Action<string, CommonConfig> requests)
         {
-            var passHash = MD5Helper.MD5Hash("secret");
             var own = new CommonConfig("system") { SuperUser = "root", SuperPass = MD5Helper.MD5Hash("other") };
             own.AddServer(new SecServer { Name = "main", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = 8080 } });
             var admins = new UserGroup { Name = "Admins", IsAdmin = true, CanConfigure = true };
             own.AddUserGroup(admins);
-            var admin = new User { Name = "admin", PassHash = passHash, Group = admins };
-            own.AddUser(admin);
+            own.AddUser(new User { Name = "admin", PassHash = PassHash, Group = admins });
             Own = own;
 
             var app = new App();
@@ -165,9 +165,23 @@ namespace Backend.Tests
                 store.SynchronizeServerConfig(new OwnConfig(own), new TimedServersConnections(), new VideowallLicenseChecker(settings), settings, new NoMonitoring());
                 // Activates the store with this server in it (the older name of the store's activation).
                 store.ConfigWriter.RemoveServerConfig(own.Servers.First().Id);
+                requests(app.Url + "configure/", own);
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
 
+        [Fact]
+        public void AnAdministratorReadsAndAddsUsersAndWrongCredentialsAreRefused()
+        {
+            RunServer((url, own) =>
+            {
+                var admins = own.UserGroups.Single();
+                var admin = own.Users.Single();
                 string body;
-                var status = Get(app.Url + "configure/users", "admin", passHash, out body);
+                var status = Get(url + "users", "admin", PassHash, out body);
                 Assert.True(status == HttpStatusCode.OK, status + " " + body);
                 var user = Assert.Single(JArray.Parse(body));
                 Assert.Equal("admin", (string)user["Login"]);
@@ -175,21 +189,38 @@ namespace Backend.Tests
 
                 // A user added through the API is kept in the store's configuration and read back.
                 var added = Send("POST", "[{\"Login\":\"operator\",\"GroupId\":\"" + admins.Id + "\",\"NewPassword\":\"pass\"}]",
-                    app.Url + "configure/users", "admin", passHash, out body);
+                    url + "users", "admin", PassHash, out body);
                 Assert.True(added == HttpStatusCode.OK, added + " " + body);
-                Assert.Equal(HttpStatusCode.OK, Get(app.Url + "configure/users", "admin", passHash, out body));
+                Assert.Equal(HttpStatusCode.OK, Get(url + "users", "admin", PassHash, out body));
                 Assert.Equal(new[] { "admin", "operator" }, JArray.Parse(body).Select(u => (string)u["Login"]).OrderBy(n => n));
 
-                Assert.Equal(HttpStatusCode.Unauthorized, Get(app.Url + "configure/users", "admin", MD5Helper.MD5Hash("wrong"), out body));
+                Assert.Equal(HttpStatusCode.Unauthorized, Get(url + "users", "admin", MD5Helper.MD5Hash("wrong"), out body));
 
                 // One user's full record is behind the licence (the REST API is a licensed feature): refused without it.
-                Assert.Equal(HttpStatusCode.BadRequest, Get(app.Url + "configure/users/" + admin.Id, "admin", passHash, out body));
+                Assert.Equal(HttpStatusCode.BadRequest, Get(url + "users/" + admin.Id, "admin", PassHash, out body));
                 Assert.Contains("not available", (string)JObject.Parse(body)["ErrorMessage"]);
-            }
-            finally
+            });
+        }
+
+        [Fact]
+        public void GroupsListAndMonitoringSettingsAnswerFromTheStoreAndOtherPathsAreNotFound()
+        {
+            RunServer((url, own) =>
             {
-                run.Stop();
-            }
+                string body;
+                Assert.Equal(HttpStatusCode.OK, Get(url + "groups", "admin", PassHash, out body));
+                Assert.Equal("Admins", (string)Assert.Single(JArray.Parse(body))["Name"]);
+
+                var put = Send("PUT", "{\"MonitoringUrl\":\"http://127.0.0.1:9\",\"IncludeAllServers\":true,\"MonitoringPushIntervalSeconds\":30}",
+                    url + "monitoring", "admin", PassHash, out body);
+                Assert.True(put == HttpStatusCode.OK, put + " " + body);
+                Assert.Equal(HttpStatusCode.OK, Get(url + "monitoring", "admin", PassHash, out body));
+                Assert.Equal("http://127.0.0.1:9", (string)JObject.Parse(body)["MonitoringUrl"]);
+                Assert.Equal(30, (int)JObject.Parse(body)["MonitoringPushIntervalSeconds"]);
+
+                Assert.Equal(HttpStatusCode.NotFound, Get(url + "nothing", "admin", PassHash, out body));
+                Assert.Equal(HttpStatusCode.NotFound, Get(url + "users/not-a-guid", "admin", PassHash, out body));
+            });
         }
     }
 }

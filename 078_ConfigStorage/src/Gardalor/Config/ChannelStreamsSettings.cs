@@ -50,6 +50,11 @@ namespace Gardalor.Config
 			Parameters = parameters;
 		}
 
+		/// <summary>
+		/// The main and alternative streams' parameters are made on the channel when it has none, the second and third
+		/// alternative ones in its StreamStates; another kind reads as that kind's defaults. Reading whether a stream is
+		/// on or its rotation keeps nothing.
+		/// </summary>
 		internal ChannelStreamSettings(SecChannel channel, StreamTypes streamType)
 		{
 			_channel = channel;
@@ -58,13 +63,24 @@ namespace Gardalor.Config
 				Parameters = channel.MainStreamSettings ?? (channel.MainStreamSettings = new SubStreamParameters(streamType));
 			else if (streamType == StreamTypes.Extra)
 				Parameters = channel.AlternativeStreamSettings ?? (channel.AlternativeStreamSettings = new SubStreamParameters(streamType));
+			else if (streamType == StreamTypes.Extra2 || streamType == StreamTypes.Extra3)
+				Parameters = StoredState.Parameters ?? (StoredState.Parameters = new SubStreamParameters(streamType));
 			else
-				Parameters = State.Parameters ?? (State.Parameters = new SubStreamParameters(streamType));
+				Parameters = new SubStreamParameters(streamType);
 		}
 
 		public SubStreamParameters Parameters { get; }
 
 		private ChannelStreamState State
+		{
+			get
+			{
+				ChannelStreamState state;
+				return _channel.StreamStates.TryGetValue(_streamType, out state) ? state : new ChannelStreamState();
+			}
+		}
+
+		private ChannelStreamState StoredState
 		{
 			get
 			{
@@ -83,7 +99,7 @@ namespace Gardalor.Config
 				if (_streamType == StreamTypes.Extra)
 					_channel.UseAlternativeStream = value;
 				else if (_streamType != StreamTypes.Main)
-					State.IsEnabled = value;
+					StoredState.IsEnabled = value;
 			}
 		}
 
@@ -102,15 +118,16 @@ namespace Gardalor.Config
 				else if (_streamType == StreamTypes.Extra)
 					_channel.AltStreamRotationMode = value;
 				else
-					State.RotationMode = value;
+					StoredState.RotationMode = value;
 			}
 		}
 
+		/// <summary>The stream's roles (the list is the channel's: changing it changes them).</summary>
 		public List<CameraStreamRole> StreamRoles
 		{
 			get
 			{
-				var state = State;
+				var state = StoredState;
 				if (state.Roles == null)
 					state.Roles = _streamType == StreamTypes.Main
 						? new List<CameraStreamRole> { CameraStreamRole.Live, CameraStreamRole.Archive, CameraStreamRole.Recognition, CameraStreamRole.ExportToCloudArchive }
