@@ -222,5 +222,28 @@ namespace Backend.Tests
                 Assert.Equal(HttpStatusCode.NotFound, Get(url + "users/not-a-guid", "admin", PassHash, out body));
             });
         }
+
+        [Fact]
+        public void EveryOtherResourceIsReachedAndRefusedWithoutTheLicenceOrItsAnalyst()
+        {
+            RunServer((url, own) =>
+            {
+                var id = Guid.NewGuid() + "/";
+                string body;
+                foreach (var path in new[] { "channels", "channels/" + id + "scenarios", "channels/" + id + "peoplecounter",
+                    "servers", "servers/" + id + "channels", "secobjects", "viewprofiles", "devicemanufacturers", "groups/" + id,
+                    "groups/" + id + "users" })
+                {
+                    Assert.Equal(HttpStatusCode.BadRequest, Get(url + path, "admin", PassHash, out body));
+                    Assert.Contains("not available", (string)JObject.Parse(body)["ErrorMessage"]);
+                }
+                // The analysts' settings are the analyst plug-ins': none of those analysts is installed here.
+                foreach (var analyst in new[] { "facescomplete", "platescomplete", "queuecounter", "visitors" })
+                {
+                    Assert.Equal(HttpStatusCode.BadRequest, Get(url + "channels/" + id + analyst, "admin", PassHash, out body));
+                    Assert.Contains("is not installed on the server", (string)JObject.Parse(body)["ErrorMessage"]);
+                }
+            });
+        }
     }
 }
