@@ -31,28 +31,37 @@ namespace Gardalor.RealTimeFrameProviding
             SaveMode = saveable != null ? saveable.Mode : EventSaveMode.NoSave;
             DatabaseName = saveable != null ? saveable.Category : null;
             Frequency = saveable != null ? saveable.Frequency : EventGenerationFrequency.NotPeriodically;
-
-            FieldsDescription = new Dictionary<int, EventFieldDescription>();
-            foreach (var member in eventType.GetMembers(BindingFlags.Public | BindingFlags.Instance))
-            {
-                var usable = member.GetCustomAttribute<EventFieldSaveableOrScenariesUsableAttribute>();
-                var type = member is FieldInfo ? ((FieldInfo)member).FieldType : (member as PropertyInfo)?.PropertyType;
-                var dbType = type != null && usable != null ? ArchiveDbConverter.DbType(type) : null;
-                if (dbType.HasValue)
-                    FieldsDescription[usable.ScenariePropertyIndex] = new EventFieldDescription
-                    {
-                        Name = member.Name,
-                        Type = dbType.Value,
-                        EnumDescription = type.IsEnum ? type : null
-                    };
-            }
         }
+
+        private Dictionary<int, EventFieldDescription> _fieldsDescription;
 
         /// <summary>
         /// The fields of the type that scenarios test and the archive keeps (EventFieldSaveableOrScenariesUsable), by
-        /// their index.
+        /// their index; read from the type when first asked for.
         /// </summary>
-        public Dictionary<int, EventFieldDescription> FieldsDescription { get; private set; }
+        public Dictionary<int, EventFieldDescription> FieldsDescription
+        {
+            get
+            {
+                if (_fieldsDescription != null)
+                    return _fieldsDescription;
+                var fields = new Dictionary<int, EventFieldDescription>();
+                foreach (var member in EventType.GetMembers(BindingFlags.Public | BindingFlags.Instance))
+                {
+                    var usable = member.GetCustomAttribute<EventFieldSaveableOrScenariesUsableAttribute>();
+                    var type = member is FieldInfo ? ((FieldInfo)member).FieldType : (member as PropertyInfo)?.PropertyType;
+                    var dbType = type != null && usable != null ? ArchiveDbConverter.DbType(type) : null;
+                    if (dbType.HasValue)
+                        fields[usable.ScenariePropertyIndex] = new EventFieldDescription
+                        {
+                            Name = member.Name,
+                            Type = dbType.Value,
+                            EnumDescription = type.IsEnum ? type : null
+                        };
+                }
+                return _fieldsDescription = fields;
+            }
+        }
 
         public Type EventType { get; private set; }
 
