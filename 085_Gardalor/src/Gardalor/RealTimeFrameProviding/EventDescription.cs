@@ -33,6 +33,36 @@ namespace Gardalor.RealTimeFrameProviding
             Frequency = saveable != null ? saveable.Frequency : EventGenerationFrequency.NotPeriodically;
         }
 
+        private Dictionary<int, EventFieldDescription> _fieldsDescription;
+
+        /// <summary>
+        /// The fields of the type that scenarios test and the archive keeps (EventFieldSaveableOrScenariesUsable), by
+        /// their index; read from the type when first asked for.
+        /// </summary>
+        public Dictionary<int, EventFieldDescription> FieldsDescription
+        {
+            get
+            {
+                if (_fieldsDescription != null)
+                    return _fieldsDescription;
+                var fields = new Dictionary<int, EventFieldDescription>();
+                foreach (var member in EventType.GetMembers(BindingFlags.Public | BindingFlags.Instance))
+                {
+                    var usable = member.GetCustomAttribute<EventFieldSaveableOrScenariesUsableAttribute>();
+                    var type = member is FieldInfo ? ((FieldInfo)member).FieldType : (member as PropertyInfo)?.PropertyType;
+                    var dbType = type != null && usable != null ? ArchiveDbConverter.DbType(type) : null;
+                    if (dbType.HasValue)
+                        fields[usable.ScenariePropertyIndex] = new EventFieldDescription
+                        {
+                            Name = member.Name,
+                            Type = dbType.Value,
+                            EnumDescription = type.IsEnum ? type : null
+                        };
+                }
+                return _fieldsDescription = fields;
+            }
+        }
+
         public Type EventType { get; private set; }
 
         public Guid GUID { get; private set; }
@@ -50,5 +80,15 @@ namespace Gardalor.RealTimeFrameProviding
 
         /// <summary>How often the type is raised: picks the event database (FDB0/FDB1/FDB2/FDBMF) it is kept in.</summary>
         public EventGenerationFrequency Frequency { get; private set; }
+    }
+
+    /// <summary>One field of an event type: its name, its archive column's type and, for an enum field, the enum.</summary>
+    public class EventFieldDescription
+    {
+        public string Name { get; set; }
+
+        public Gardalor.Archiving.ArchiveDbDataType Type { get; set; }
+
+        public Type EnumDescription { get; set; }
     }
 }
