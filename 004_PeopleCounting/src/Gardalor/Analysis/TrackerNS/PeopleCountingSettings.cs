@@ -11,11 +11,13 @@ namespace Gardalor.Analysis.TrackerNS
         OnlyOut
     }
 
-    /// <summary>How a people counting line counts: the tracks of the moving objects crossing it, or the optical flow along it.</summary>
+    /// <summary>How a people counting line counts: the tracks of the moving objects crossing it, or the optical flow along it; the REST API names the ways of telling people apart (one by one, or also in groups).</summary>
     public enum PeopleCountingMethod
     {
         Zone,
-        OpticalFlow
+        OpticalFlow,
+        Direct,
+        Mixed
     }
 
     /// <summary>How small an optical flow the counter takes for motion.</summary>
