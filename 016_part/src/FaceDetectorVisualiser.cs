@@ -19,10 +19,7 @@ internal sealed class FaceDetectorVisualiser : PluginVisualiser
 		_pen = new Pen(brush, 2);
 	}
 
-	public override DrawingVisual GetVisual()
-	{
-		return _visual;
-	}
+	public override DrawingVisual RenderVisual => _visual;
 
 	public override void Initialize(global::System.Guid guid, IPluginClientToolSet clientToolSet, IPluginVisualizerSet set)
 	{

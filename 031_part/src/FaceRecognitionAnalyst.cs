@@ -6,12 +6,12 @@ using Gardalor.Analysis;
 [Guid("a202c213-5e53-4ba0-93a3-a761274bcba8")]
 [PluginGUILocalizedName("FaceRecognitionPlugin.ModuleName")]
 [PluginHasSettings]
-internal class FaceRecognitionAnalyst : AnalystBase
+internal class FaceRecognitionAnalyst : FaceAnalyst
 {
     /// <summary>
     /// Key under which the host stores this analyst's settings.
     /// </summary>
-    protected override string GetSettingsKey()
+    protected override string GetRegistryValueName()
     {
         return "Path";
     }
@@ -20,7 +20,7 @@ internal class FaceRecognitionAnalyst : AnalystBase
     /// A new, uninitialized factory. The host is expected to call Initialize before asking it for
     /// sessions.
     /// </summary>
-    protected override IEngineFactory CreateEngineFactory()
+    protected override IFaceRecognitionModule CreateSdkAnalyst()
     {
         return new FaceEngineFactory();
     }

@@ -15,15 +15,15 @@ public class FaceEnrollmentFeedback : Feedback
     public Rect FacePosition;
     private double _imageWeigt;
     private double _imageHeigt;
-    private readonly DataQueue<FaceCaptureResult> _queue;
-    public FaceEnrollmentFeedback(DataQueue<FaceCaptureResult> queue) {
+    private readonly DataQueue<TrackedFace> _queue;
+    public FaceEnrollmentFeedback(DataQueue<TrackedFace> queue) {
         _queue = queue;
     }
     public void start()
     {
     }
 
-    public void processingImage(Image img)
+    public void processingImage(Cognitec.FRsdk.Image img)
     {
         if (img == null) return;
         _imageWeigt = (int)img.width();
@@ -37,7 +37,7 @@ public class FaceEnrollmentFeedback : Feedback
     /// eyes at (100,50) and (140,50) give d = 40*1.46 = 58.4. Then x runs from 41 to 198, so width
     /// is 158 and the offset is 79. y runs from 0 (clamped up from -29) to 129, so height is 130.
     /// </summary>
-    public void eyesFound(Eyes.Location eyes)
+    public void eyesFound(Cognitec.FRsdk.Eyes.Location eyes)
     {
         double x = eyes.first.x - eyes.second.x;
         double y = eyes.first.y - eyes.second.y;
@@ -74,7 +74,7 @@ public class FaceEnrollmentFeedback : Feedback
     {
         // A template is not queued without a valid face box.
         if (FacePosition.IsEmpty) return;
-        FaceCaptureResult faceInfo = new FaceCaptureResult(new FaceTemplateIndex(src), FacePosition, Timestamp);
+        TrackedFace faceInfo = new TrackedFace(new FaceTemplateIndex(src), FacePosition, Timestamp);
         _queue.Enqueue(faceInfo);
     }
 
@@ -95,11 +95,11 @@ public class FirCaptureFeedback : Feedback
     {
     }
 
-    public void processingImage(Image img)
+    public void processingImage(Cognitec.FRsdk.Image img)
     {
     }
 
-    public void eyesFound(Eyes.Location eyes)
+    public void eyesFound(Cognitec.FRsdk.Eyes.Location eyes)
     {
     }
 
@@ -129,7 +129,7 @@ public class FrameCaptureDevice : CaptureDevice
     private bool _stopped;
     private CapturedFrame _lastFrame;
 
-    public Image capture()
+    public Cognitec.FRsdk.Image capture()
     {
         // The frame returned last time is no longer used once a new capture is requested, so it is
         // released here.
@@ -161,7 +161,7 @@ public class FrameCaptureDevice : CaptureDevice
         _stopped = true;
     }
 
-    public void ReportEyeLocations(Image img, Eyes.Location[] eyes) {}
+    public void ReportEyeLocations(Cognitec.FRsdk.Image img, Cognitec.FRsdk.Eyes.Location[] eyes) {}
 
     public bool configure() { return false;}
 
@@ -171,13 +171,13 @@ public class FrameCaptureDevice : CaptureDevice
 
     public VideoFormat getVideoFormat() { return new VideoFormat(new MemoryStream()); }
 
-    public Image release() { return capture(); }
+    public Cognitec.FRsdk.Image release() { return capture(); }
 
     public bool setVideoFormat(VideoFormat v) { return false; }
 
     public bool videoFormatDialog() { return false; }
 
-    public void control(Image img, Cognitec.FRsdk.Face.Location[] faces) {}
+    public void control(Cognitec.FRsdk.Image img, Cognitec.FRsdk.Face.Location[] faces) {}
 
 
     /// <summary>
@@ -186,7 +186,7 @@ public class FrameCaptureDevice : CaptureDevice
     public DataQueue<CapturedFrame> frameQueue = new DataQueue<CapturedFrame>(1, false, false);
 }
 
-public class CapturedFrame : IDisposable, Image
+public class CapturedFrame : IDisposable, Cognitec.FRsdk.Image
 {
     private byte[] _data;
     public DateTime Timestamp;

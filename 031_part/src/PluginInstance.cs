@@ -16,11 +16,13 @@ using System.Windows;
 /// Builds the FRsdk configuration once, and hands that same configuration to every matcher, codec
 /// and session it creates.
 /// </summary>
-internal class FaceEngineFactory : IEngineFactory, IDisposable
+internal class FaceEngineFactory : IFaceRecognitionModule
 {
-    public bool IsActive { get; }
+    public bool IsReady { get; }
 
-    public void Initialize(string resourceFolder, FaceSettings faceSettings)
+    public bool IsRecordCountLimited => true;
+
+    public void Configure(string resourceFolder, FaceSettings faceSettings)
     {
         // Set for this process only, before the configuration is parsed, so that $INSTALLDIR
         // references can resolve to the resource folder.
@@ -52,20 +54,20 @@ internal class FaceEngineFactory : IEngineFactory, IDisposable
         _configuration = cfg;
     }
 
-    public void SetResolution(int horSize, int vertSize)
+    public void SetLimits(int horSize, int vertSize)
     {
        
     }
 
 
-    public IFaceMatcher CreateMatcher()
+    public IFaceIndexStorage GetStorage()
     {
         return new FaceMatcher(_configuration);
     }
-    public IFaceIndexCodec CreateCodec() {
+    public IIndexSerializer GetIndexSerializer() {
         return new FaceIndexCodec(_configuration);
     }
-    public IEnrollmentSession CreateSession()
+    public IFaceAnalyzer GetAnalyzer()
     {
         return new FaceEnrollmentSession(_configuration);
     }
@@ -85,7 +87,7 @@ internal class FaceEngineFactory : IEngineFactory, IDisposable
 /// One background thread feeds queued frames to the stream processor. Single photos use a separate
 /// processor, so the two paths never share one.
 /// </summary>
-internal class FaceEnrollmentSession : IEnrollmentSession, IDisposable
+internal class FaceEnrollmentSession : IFaceAnalyzer
 {
     private Processor _streamProcessor;
     private Processor _singleProcessor;
@@ -95,7 +97,9 @@ internal class FaceEnrollmentSession : IEnrollmentSession, IDisposable
 
     private readonly Thread _threadStream;
 
-    public bool IsActive { get; }
+    public bool IsReady { get; }
+
+    public bool IsFaceCountLimited => true;
 
     public FaceEnrollmentSession(Configuration configuration) 
     {
@@ -135,12 +139,12 @@ internal class FaceEnrollmentSession : IEnrollmentSession, IDisposable
     /// Results come back from the worker thread, so the result may belong to an earlier frame. The
     /// list holds at most one entry.
     /// </summary>
-    public List<FaceCaptureResult> CaptureFrame(DateTime dateTime, byte[] ptrFrame, int width, int height, int stride)
+    public List<TrackedFace> DetectFaces(DateTime dateTime, byte[] ptrFrame, int width, int height, int stride)
     {
         CapturedFrame frame = new CapturedFrame(dateTime, ptrFrame, width, height);
         _captureDeviceForStream.frameQueue.Enqueue(frame);
-        List<FaceCaptureResult> result = new List<FaceCaptureResult>();
-        FaceCaptureResult faceInfo =  _queue.Dequeue();
+        List<TrackedFace> result = new List<TrackedFace>();
+        TrackedFace faceInfo =  _queue.Dequeue();
         if (faceInfo != null) {
             result.Add(faceInfo);
         }
@@ -149,7 +153,7 @@ internal class FaceEnrollmentSession : IEnrollmentSession, IDisposable
     /// <summary>
     /// Capacity 3 for results that have been produced but not yet collected by CaptureFrame.
     /// </summary>
-    private readonly DataQueue<FaceCaptureResult> _queue = new DataQueue<FaceCaptureResult>(3, false, false);
+    private readonly DataQueue<TrackedFace> _queue = new DataQueue<TrackedFace>(3, false, false);
     #region IDisposable
     public void Dispose()
     {
@@ -170,11 +174,11 @@ internal class FaceEnrollmentSession : IEnrollmentSession, IDisposable
     /// <summary>
     /// Returns null when decoding fails, when no face is enrolled, or when an exception is thrown.
     /// </summary>
-    public IFaceIndex ExtractIndex(FacePattern pattern)
+    public IFaceIndex CreateIndex(FacePattern pattern)
     {
         try
         {             
-            Image im = Jpeg.load(new MemoryStream(pattern.CompressedFrame.Data));
+            Cognitec.FRsdk.Image im = Jpeg.load(new MemoryStream(pattern.CompressedFrame.Data));
             Sample sample = new Sample(im);
             FirCaptureFeedback feedbackForSingle = new FirCaptureFeedback();
             try
@@ -207,7 +211,7 @@ internal class FaceEnrollmentSession : IEnrollmentSession, IDisposable
 /// Population changes take the write lock and identification takes the read lock, so matching never
 /// sees a Population that is half updated.
 /// </summary>
-internal class FaceMatcher : IFaceMatcher
+internal class FaceMatcher : IFaceIndexStorage
 {
     public readonly Population Population;
     private readonly FacialMatchingEngine _facialMatchingEngine;
@@ -217,7 +221,7 @@ internal class FaceMatcher : IFaceMatcher
         _facialMatchingEngine = new FacialMatchingEngine(cfg);
     }
     
-    public void Add(IFaceIndex faceIndex, Guid guid)
+    public void AddIndex(IFaceIndex faceIndex, Guid guid)
     {
         _readerWriterLock.EnterWriteLock();
         try
@@ -232,7 +236,7 @@ internal class FaceMatcher : IFaceMatcher
         }
     }
 
-    public void Remove(Guid guid) {
+    public void RemovePerson(Guid guid) {
         _readerWriterLock.EnterWriteLock();
         try
         {
@@ -244,7 +248,7 @@ internal class FaceMatcher : IFaceMatcher
         }
     }
 
-    public bool TryIdentify(IFaceIndex probe, double threshold, out Guid guid)
+    public bool TryFindMatch(IFaceIndex probe, double threshold, out Guid guid)
     {
         var fir = ((FaceTemplateIndex)probe).Template;
         var score = new Score {value = Convert.ToSingle(threshold)};
@@ -266,7 +270,7 @@ internal class FaceMatcher : IFaceMatcher
     }
 }
 
-internal class FaceIndexCodec : IFaceIndexCodec
+internal class FaceIndexCodec : IIndexSerializer
 {
     private readonly FIRBuilder _firBuilder;
 
@@ -277,14 +281,14 @@ internal class FaceIndexCodec : IFaceIndexCodec
     /// <summary>
     /// Serializes a template to bytes. The other Convert overload rebuilds a template from them.
     /// </summary>
-    public FaceCompressedIndex Convert(IFaceIndex faceIndex) {
+    public FaceCompressedIndex Compress(IFaceIndex faceIndex) {
         FaceTemplateIndex frsdkFaceIndex = (FaceTemplateIndex) faceIndex;
         var str = new MemoryStream();
         frsdkFaceIndex.Template.serialize(str);
         return new FaceCompressedIndex(str.ToArray());
     }
 
-    public IFaceIndex Convert(FaceCompressedIndex compressedIndex) {
+    public IFaceIndex Decompress(FaceCompressedIndex compressedIndex) {
         MemoryStream str = new MemoryStream(compressedIndex.Bytes);
         return new FaceTemplateIndex(_firBuilder.build(str));
     }

@@ -7,9 +7,9 @@ using FaceRecognition.Commands;
 using FaceRecognition.Common;
 using FaceRecognition.Settings;
 
-class AddGroupsCommandHandler : CommandExecutor
+class AddGroupsCommandHandler : FaceCommandExecutor
 {
-    protected async override Task<FaceCommandResult> ExecuteCoreAsync(FaceCommand faceRecognitionCommand,
+    protected async override Task<FaceCommandResult> ExecuteCommandAsync(FaceCommand faceRecognitionCommand,
                                                                       IEventContext eventContext,
                                                                       IFaceAnalyzer faceAnalyzer)
 	{

@@ -5,14 +5,14 @@ using FaceRecognition;
 using FaceRecognition.Commands;
 using FaceRecognition.Common;
 
-class AddPersonExecutor : CommandExecutor
+class AddPersonExecutor : FaceCommandExecutor
 {
 	protected override async Task<FaceCommandResult> ExecuteCommandAsync(FaceCommand command, IEventContext context,
 		IFaceAnalyzer faceIndexFactory)
 	{
 		try
 		{
-			if (context.IsReadOnly)
+			if (context.IsDisabled)
 			{
 				return new PersonsCommandResult(true, true, null);
 			}
@@ -40,11 +40,11 @@ class AddPersonExecutor : CommandExecutor
 						faceIndex = faceIndexFactory.CreateIndex(facePattern);
 						// The serialized index is written back into the pattern so it is stored
 						// with the person and not rebuilt next time.
-						facePattern.BinaryIndex = context.FaceMapper.SerializeBinaryIndex(faceIndex);
+						facePattern.BinaryIndex = context.IndexSerializer.Compress(faceIndex);
 					}
 					else
 					{
-						faceIndex = context.FaceMapper.DeserializeBinaryIndex(facePattern.BinaryIndex);
+						faceIndex = context.IndexSerializer.Decompress(facePattern.BinaryIndex);
 					}
 					if (faceIndex == null)
 					{
@@ -62,13 +62,13 @@ class AddPersonExecutor : CommandExecutor
 
 			// The person and all patterns are stored only after every index was built, so a failed
 			// pattern leaves nothing persisted.
-			await context.DataProvider.AddPersonWithFacePatternsAsync(person, c.FacePatterns);
+			await context.FaceDatabaseProvider.AddPatternsAsync(person, c.FacePatterns);
 
 			// Indexes are registered after the store succeeds, so the recognizer never matches an
 			// id the data provider lacks.
 			foreach (var faceIndex in faceIndexes)
 			{
-				context.FrameRecognizer.AddFaceToIndex(faceIndex, person.Id);
+				context.IndexStorage.AddIndex(faceIndex, person.Id);
 			}
 			
 			return new PersonsCommandResult(false, false, null);
@@ -82,13 +82,13 @@ class AddPersonExecutor : CommandExecutor
 
 	private static bool IsPersonsCountExceed(IEventContext context)
 	{
-		var maxFaceCount = context.DataProvider.GetMaxFaceCount();
+		var maxFaceCount = context.FaceDatabaseProvider.GetRecordCount();
 		// A negative maximum means no limit; zero blocks every addition.
 		if (maxFaceCount < 0)
 			return false;
 
 		// Counts existing persons, so adding is refused once the count reaches the maximum, e.g.
 		// 10 of 10.
-		return context.DataProvider.GetPersonIds().Count >= maxFaceCount;
+		return context.FaceDatabaseProvider.GetRecords().Count >= maxFaceCount;
 	}
 }

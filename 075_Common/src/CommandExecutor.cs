@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using FaceRecognition.Commands;
 using FaceRecognition.Common;
 
-abstract class CommandExecutor
+abstract class FaceCommandExecutor
 {
 	/// <summary>
 	/// Rejects a null command or context before dispatch; a null analyzer is passed through and

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using FaceRecognition;
 using FaceRecognition.Commands;
+using FaceRecognition.Server.Common;
 
 class CommandExecutorProvider
 {
@@ -24,7 +25,7 @@ class CommandExecutorProvider
 		_executorTypes.Add(typeof(GetFacePatternsCommand), typeof(GetFacePatternsExecutor));
 	}
 
-	public CommandExecutor CreateExecutor(FaceCommand command)
+	public FaceCommandExecutor CreateExecutor(FaceCommand command)
 	{
 		Type executorType;
 		// An unregistered command type throws instead of returning a result object.
@@ -35,6 +36,6 @@ class CommandExecutorProvider
 
 		// Takes the first constructor with no arguments, so every executor type must have only a
 		// parameterless constructor.
-		return (CommandExecutor)(executorType.GetConstructors()[0].Invoke(null));
+		return (FaceCommandExecutor)(executorType.GetConstructors()[0].Invoke(null));
 	}
 }

@@ -2,6 +2,7 @@ using Gardalor.Analysis;
 using FaceRecognition;
 using FaceRecognition.Commands;
 using FaceRecognition.Settings;
+using FaceRecognition.Server.Common;
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -31,19 +32,19 @@ public abstract class FaceAnalyst : VideoAnalyst {
   protected abstract IFaceRecognitionModule CreateSdkAnalyst();
 
   [SpecialName]
-  public override VAPixelFormat GetPixelFormat() =>
+  public VAPixelFormat GetPixelFormat() =>
     isInitialized && analyzer != null ?
     analyzer.GetPixelFormat() : VAPixelFormat.Grayscale;
 
-  public override PluginSettings UpdatePluginSettings(Guid videoSourseId, ISettingsHost host, PluginSettings settings) =>
+  public override PluginSettings ShowSettings(Guid videoSourseId, ISettingsHost host, PluginSettings settings) =>
     settings;
 
-  public override object GetAdditionalInfo() {
+  public object GetAdditionalInfo() {
     LogManager.LogDebug("Запрошена дополнительная информация о модуля распознавания лиц.");
     return new object();
   }
 
-  public override void InitializeAnalyst(
+  public override void Initialize(
       Guid videoSourseId,
       IPluginAnalystToolSet analystToolSet,
       PluginEnvironment environment) {
@@ -55,7 +56,7 @@ public abstract class FaceAnalyst : VideoAnalyst {
       LogManager.LogDebug("Начинаем инициализацию модуля распознавания лиц.");
       PluginSettings pluginSettings = environment.pluginSettings;
       FaceSettings settings = new FaceSettings {
-        ChannelSettings = pluginSettings.channelSpecificSettings as ChannelSettings ?? new ChannelSettings(),
+        ChannelSettings = pluginSettings.channelSpecificSettings as FaceRecognition.Settings.ChannelSettings ?? new FaceRecognition.Settings.ChannelSettings(),
         GeneralSettings = pluginSettings.generalSettings as GeneralSettings ?? new GeneralSettings()
       };
 
@@ -85,7 +86,7 @@ public abstract class FaceAnalyst : VideoAnalyst {
         cacheUpdater = new CacheUpdater(recordCache, databaseStorage);
         // The cache updater is started with a 20-second period. Initialization then blocks for up
         // to 60 seconds for the first load, and carries on even if that load has not finished.
-        cacheUpdater.Start(20000);
+        cacheUpdater.StartRefreshing(20000);
         bool flag = cacheUpdater.WaitUntilLoaded(60000);
         if (!flag) {
           LogManager.LogError("Не удалось дождаться инициализации обновления кэша...");
@@ -130,6 +131,8 @@ public abstract class FaceAnalyst : VideoAnalyst {
   private async void StartLicenseMonitoring(Guid videoSourceId)
   {
     await Task.Delay(5000);
+    // An analyst disposed during the delay starts no monitor (nothing would stop it).
+    if (isDisposed) return;
     licenseMonitor = new LicenseMonitor(videoSourceId);
     licenseMonitor.LicenseCountChanged += OnLicenseCountChanged;
     await licenseMonitor.StartMonitoring();
@@ -230,7 +233,7 @@ public abstract class FaceAnalyst : VideoAnalyst {
       return (string)regKey.GetValue(key, systemWidePath);
     }
   }
-  public override void Dispose2() {
+  public override void Dispose() {
     try {
       // A repeated call returns early, so each component is disposed only once.
       if (isDisposed)

@@ -12,13 +12,13 @@ class FaceCommandService : IFaceCommandHandler
 {
 	private bool _isShutdown;
 	private FaceCommandHandler _handler;
-	private readonly CommandExecutorFactory _executorFactory = new CommandExecutorFactory();
+	private readonly CommandExecutorProvider _executorFactory = new CommandExecutorProvider();
 
 	/// <summary>
 	/// Calling Initialize again replaces the handler, while an earlier Shutdown still carries over
 	/// as disabled.
 	/// </summary>
-	public void Initialize( ChannelSettings channelSettings,
+	public void Initialize( FaceRecognition.Settings.ChannelSettings channelSettings,
 						 IIndexSerializer indexSerializer,
 						 IFaceIndexStorage storage,
 						 Gardalor.Action_.GenerateEventDelegate generateEvent,

@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 using FaceRecognition;
 using FaceRecognition.Common;
-using FaceRecognition.LogManager;
+using static FaceRecognition.LogManager;
 using FirebirdSql.Data.FirebirdClient;
 
 /// <summary>
@@ -74,9 +74,9 @@ internal class FaceDatabase2 : IDisposable
                     // Создать по умолчанию две группы
                     var defaultSettings = new List<FaceGroup>
                     {
-                        new FaceGroup(Guid.NewGuid(), Localization.Strings.FaceRecognitionPlugin.Catalog.GroupName1,
+                        new FaceGroup(Guid.NewGuid(), string.Empty, Localization.Strings.FaceRecognitionPlugin.Catalog.GroupName1,
                             BytesToInt(255, 0, 255, 0), false),
-                        new FaceGroup(Guid.NewGuid(), Localization.Strings.FaceRecognitionPlugin.Catalog.GroupName2,
+                        new FaceGroup(Guid.NewGuid(), string.Empty, Localization.Strings.FaceRecognitionPlugin.Catalog.GroupName2,
                             BytesToInt(255, 255, 0, 0), true)
                     };
                     fdb.AddGroups(defaultSettings);
@@ -216,7 +216,7 @@ internal class FaceDatabase2 : IDisposable
         }
         catch (Exception e)
         {
-            LogMgr.LogException(e);
+            LogMgr.LogException(e, string.Empty);
             return false;
         }
     }
@@ -233,7 +233,7 @@ internal class FaceDatabase2 : IDisposable
         catch (Exception e)
         {
             if (_parameters.UseOriginalPath)
-                LogMgr.LogException(e);
+                LogMgr.LogException(e, string.Empty);
             else
                 return false;
         }
@@ -260,7 +260,7 @@ internal class FaceDatabase2 : IDisposable
         }
         catch (Exception ex)
         {
-            LogMgr.LogException(ex);
+            LogMgr.LogException(ex, string.Empty);
             return false;
         }
     }
@@ -361,7 +361,7 @@ internal class FaceDatabase2 : IDisposable
         }
         catch (Exception ex)
         {
-            LogMgr.LogException(ex);
+            LogMgr.LogException(ex, string.Empty);
             return false;
         }
         return true;
@@ -395,7 +395,7 @@ internal class FaceDatabase2 : IDisposable
         }
         catch (Exception ex)
         {
-            LogMgr.LogException(ex);
+            LogMgr.LogException(ex, string.Empty);
             return false;
         }
         return true;
@@ -447,7 +447,7 @@ internal class FaceDatabase2 : IDisposable
         }
         catch (Exception ex)
         {
-            LogMgr.LogException(ex);
+            LogMgr.LogException(ex, string.Empty);
             return false;
         }
         return true;
@@ -783,7 +783,7 @@ internal class FaceDatabase2 : IDisposable
         }
         catch (Exception ex)
         {
-            LogMgr.LogException(ex);
+            LogMgr.LogException(ex, string.Empty);
             return false;
         }
         return true;
@@ -896,7 +896,7 @@ internal class FaceDatabase2 : IDisposable
         }
         catch (Exception ex)
         {
-            LogMgr.LogException(ex);
+            LogMgr.LogException(ex, string.Empty);
             return false;
         }
         return true;
@@ -918,7 +918,7 @@ internal class FaceDatabase2 : IDisposable
         }
         catch (Exception ex)
         {
-            LogMgr.LogException(ex);
+            LogMgr.LogException(ex, string.Empty);
             return false;
         }
         return true;
@@ -944,7 +944,7 @@ internal class FaceDatabase2 : IDisposable
         }
         catch (Exception ex)
         {
-            LogMgr.LogException(ex);
+            LogMgr.LogException(ex, string.Empty);
             return false;
         }
         return true;
@@ -1029,7 +1029,7 @@ internal class FaceDatabase2 : IDisposable
         }
         catch (Exception ex)
         {
-            LogMgr.LogException(ex);
+            LogMgr.LogException(ex, string.Empty);
             return false;
         }
         return true;
@@ -1066,7 +1066,7 @@ internal class FaceDatabase2 : IDisposable
         }
         catch (Exception ex)
         {
-            LogMgr.LogException(ex);
+            LogMgr.LogException(ex, string.Empty);
             return false;
         }
         return true;
@@ -1090,7 +1090,7 @@ internal class FaceDatabase2 : IDisposable
                 var name = reader.GetString(1);
                 var color = reader.GetInt32(2);
                 var alarmLimit = reader.GetBoolean(3);
-                var group = new FaceGroup(id, name, color, alarmLimit);
+                var group = new FaceGroup(id, string.Empty, name, color, alarmLimit);
                 list.Add(group);
             }
         }
@@ -1119,7 +1119,7 @@ internal class FaceDatabase2 : IDisposable
         }
         catch (Exception ex)
         {
-            LogMgr.LogException(ex);
+            LogMgr.LogException(ex, string.Empty);
             return false;
         }
         return true;

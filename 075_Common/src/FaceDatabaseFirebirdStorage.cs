@@ -29,7 +29,7 @@ internal class FaceDatabaseFirebirdStorage : IFaceDatabaseSession
         lock (_syncRoot)
         {
             LogManager.LogDebug("FaceDatabaseFirebirdStorage Начинаем инициализацию базы данных для модуля лиц");
-            if (!FaceDatabase2.DatabaseExists(_databaseSettings))
+            if (!FaceDatabase2.CreateFaceDatabase(_databaseSettings))
             {
                 databaseTool.Shutdown();
             }

@@ -55,7 +55,7 @@ class FaceIndexCache
             foreach( var recordBinaryData in records )
             {
                 var index = itemData.Decompress(recordBinaryData.FaceCompressedIndex);
-                indexStorage.Add( index, recordBinaryData.RecordId );
+                indexStorage.AddIndex( index, recordBinaryData.RecordId );
                 info++;
             }
 

@@ -18,17 +18,17 @@ internal class FaceIndexProcessor : IDisposable
 
 	private readonly IIndexSerializer _compresser;
 
-	private readonly FaceRecognitionDb _db;
+	private readonly IFaceDatabaseProvider _db;
 
 	private readonly double _threshold;
 
-	public event Action_.GenerateEventDelegate EventFired;
+	public event Gardalor.Action_.GenerateEventDelegate EventFired;
 
-	private int _cleanerTimer = Environment.TickCount;
+	private int? _cleanerTimer = Environment.TickCount;
 
 	private readonly Dictionary<Guid, int> _lastDetectedMap = new Dictionary<Guid, int>();
 
-	public FaceIndexProcessor(IFaceIndexStorage sender, IIndexSerializer compresser, FaceRecognitionDb db, FaceSettings faceSettings)
+	public FaceIndexProcessor(IFaceIndexStorage sender, IIndexSerializer compresser, IFaceDatabaseProvider db, FaceSettings faceSettings)
 	{
 		_sender = sender;
 		_compresser = compresser;
@@ -62,7 +62,7 @@ internal class FaceIndexProcessor : IDisposable
 					// A person matched again within DetectionRepeatTimeout (3000 ms) of the last
 					// stored tick is dropped without an event; the stored tick is not refreshed,
 					// so a face seen continuously fires roughly once every 3 s.
-					if (_lastDetectedMap.ContainsKey(personId) && !TickTimeout.HasPassed(_lastDetectedMap[personId], DetectionRepeatTimeout))
+					if (_lastDetectedMap.ContainsKey(personId) && !TickTimeout.IsTimedOut(_lastDetectedMap[personId], DetectionRepeatTimeout))
 					{
 						return;
 					}
@@ -88,7 +88,7 @@ internal class FaceIndexProcessor : IDisposable
 						}
 					}
 					byte[] compressedRecord = _compresser.Compress(res.Index).Bytes;
-					FaceDetectedNotifyEvent evt = new FaceDetectedNotifyEvent(res.Timestamp, personData.Id, recognized: true, personData.LastName, personData.FirstName, personData.Patronymic, groups, res.PointsInfo, compressedRecord);
+					FaceDetectedNotifyEvent evt = new FaceDetectedNotifyEvent(res.Timestamp, personData.Id, personData.ExternalId, true, personData.LastName, personData.FirstName, personData.Patronymic, groups, personData.AdditionalInfo, res.FaceRect, compressedRecord, 0, 0, default(FaceGender), null, default(FaceEmotion), 0, Guid.Empty, false, false);
 					this.EventFired?.Invoke(evt, intercepted);
 					LogManager.LogDebug("Событие о распознавание лица отправлено.");
 				}
@@ -100,7 +100,7 @@ internal class FaceIndexProcessor : IDisposable
 				// never suppressed as repeats.
 				Guid faceId = Guid.NewGuid();
 				byte[] compressedRecord2 = _compresser.Compress(res.Index).Bytes;
-				this.EventFired?.Invoke(new FaceDetectedNotifyEvent(res.Timestamp, faceId, recognized: false, null, null, null, null, res.PointsInfo, compressedRecord2), arg2: false);
+				this.EventFired?.Invoke(new FaceDetectedNotifyEvent(res.Timestamp, faceId, null, false, null, null, null, null, null, res.FaceRect, compressedRecord2, 0, 0, default(FaceGender), null, default(FaceEmotion), 0, Guid.Empty, false, false), false);
 				LogManager.LogDebug("События о детекции лица отправлены.");
 			}
 		}
@@ -115,12 +115,12 @@ internal class FaceIndexProcessor : IDisposable
 		// Entries older than DetectionRepeatTimeout are purged at most once per CleanupInterval
 		// (10 s), so the map holds only people seen in roughly the last 13 s; nothing in this
 		// class calls it.
-		if (_lastDetectedMap.Count != 0 && TickTimeout.ExpireAndReset(ref _cleanerTimer, CleanupInterval))
+		if (_lastDetectedMap.Count != 0 && TickTimeout.ExpireAndRestart(ref _cleanerTimer, CleanupInterval))
 		{
 			List<Guid> toRemove = new List<Guid>();
 			foreach (KeyValuePair<Guid, int> item in _lastDetectedMap)
 			{
-				if (TickTimeout.HasPassed(item.Value, DetectionRepeatTimeout))
+				if (TickTimeout.IsTimedOut(item.Value, DetectionRepeatTimeout))
 				{
 					toRemove.Add(item.Key);
 				}

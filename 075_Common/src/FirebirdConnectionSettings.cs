@@ -17,6 +17,7 @@ class FirebirdConnectionSettings
     public string TargetDirectory = @"c:\";
     
     public int ConnectionTimeout = 60;
+    public int ConnectionLifeTime = 0;
     public int ConcurrentStatements = 60;
 
     public FirebirdConnectionSettings(string fileName)

@@ -5,14 +5,14 @@ using FaceRecognition;
 using FaceRecognition.Commands;
 using FaceRecognition.Common;
 
-class GetFacePatternsExecutor : CommandExecutor
+class GetFacePatternsExecutor : FaceCommandExecutor
 {
 	protected override async Task<FaceCommandResult> ExecuteCommandAsync(FaceCommand command, IEventContext context,
 		IFaceAnalyzer faceIndexFactory)
 	{
 		try
 		{
-			if (context.IsReadOnly)
+			if (context.IsDisabled)
 			{
 				// Read-only and missing analyzer both return an empty map, differing only in the
 				// flags.
@@ -34,7 +34,7 @@ class GetFacePatternsExecutor : CommandExecutor
 				{
 					// Dictionary.Add throws on a duplicate id; the catch above logs it and keeps
 					// the first entry.
-					facePatterns.Add(personId, await context.DataProvider.GetFacePatternsAsync(personId));
+					facePatterns.Add(personId, await context.FaceDatabaseProvider.GetPatternsAsync(personId));
 				}
 				catch (Exception ex)
 				{

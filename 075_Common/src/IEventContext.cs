@@ -4,4 +4,8 @@
 interface IEventContext
 {
     Gardalor.Action_.GenerateEventDelegate GenerateEventDelegate { get; }
+    bool IsDisabled { get; }
+    IIndexSerializer IndexSerializer { get; }
+    IFaceIndexStorage IndexStorage { get; }
+    IFaceDatabaseProvider FaceDatabaseProvider { get; }
 }

@@ -14,4 +14,6 @@ public interface IFaceAnalyzer : IDisposable
     VAPixelFormat GetPixelFormat();
 
     bool IsReady { get; }
+
+    bool IsFaceCountLimited { get; }
 }

@@ -6,7 +6,7 @@ using FaceRecognition.Settings;
 /// </summary>
 interface IFaceCommandHandler
 {
-	void Initialize(ChannelSettings channelSettings, IIndexSerializer indexSerializer, IFaceIndexStorage storage,
+	void Initialize(FaceRecognition.Settings.ChannelSettings channelSettings, IIndexSerializer indexSerializer, IFaceIndexStorage storage,
 		Gardalor.Action_.GenerateEventDelegate generateEvent, IFaceDatabaseProvider faceDatabaseProvider);
 	void Shutdown();
 	System.Threading.Tasks.Task<FaceCommandResult> ExecuteAsync(FaceCommand command, IFaceAnalyzer analyzer);

@@ -12,4 +12,5 @@ public interface IFaceRecognitionModule : System.IDisposable
     IIndexSerializer GetIndexSerializer();
     IFaceAnalyzer GetAnalyzer();
     bool IsReady { get; }
+    bool IsRecordCountLimited { get; }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Gardalor;
-using Gardalor.ClientServer.ClientLib;
+using Gardalor.ClientServer;
 using Gardalor.ClientServer.FaceRecognitionLicense;
 using FaceRecognition;
 
@@ -73,7 +73,7 @@ internal class LicenseMonitor : IDisposable
 		{
 			try
 			{
-				return ServerClient.SendRequest(new FaceRecognDatabaseSizeRequest(RequestSourceFactory.Create(ServerRequestSource.GetCurrent()), serverId, AuthInfo.GetCurrent()));
+				return ServerExecutor.Execute(new FaceRecognDatabaseSizeRequest(new ServerUrls(NetworkProtocolProvider.GetClientInitArgs().GetServerUrl()), serverId, AuthInfo.GetCurrent()));
 			}
 			catch (ServerConnectionException ex)
 			{

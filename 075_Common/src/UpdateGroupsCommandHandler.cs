@@ -8,13 +8,13 @@ using FaceRecognition.Commands;
 /// Applies group changes from the command to the database; it leaves the in-memory index storage as
 /// it is.
 /// </summary>
-class UpdateGroupsCommandHandler : CommandExecutor
+class UpdateGroupsCommandHandler : FaceCommandExecutor
 {
 	protected override async Task<FaceCommandResult> ExecuteCommandAsync(FaceCommand faceCommand, IEventContext context, IFaceAnalyzer analyzer)
 	{
 		try
 		{
-			if (context.IsShuttingDown)
+			if (context.IsDisabled)
 			{
 				return new FaceCommandResult(true, true);
 			}
@@ -27,7 +27,7 @@ class UpdateGroupsCommandHandler : CommandExecutor
 			UpdateGroupsCommand command = (UpdateGroupsCommand)faceCommand;
 			// Group changes only reach the database session, and a failure there is caught below
 			// and reported as a failed result.
-			await context.DatabaseSession.UpdateGroupsAsync(command.Groups);
+			await context.FaceDatabaseProvider.UpdateGroupsAsync(command.Groups);
 			return new FaceCommandResult(false, false);
 		}
 		catch (Exception ex)

@@ -5,13 +5,13 @@ using FaceRecognition;
 using FaceRecognition.Commands;
 using FaceRecognition.Common;
 
-class UpdatePersonCommandHandler : CommandExecutor
+class UpdatePersonCommandHandler : FaceCommandExecutor
 {
 	protected override async Task<FaceCommandResult> ExecuteCommandAsync(FaceCommand faceCommand, IEventContext context, IFaceAnalyzer analyzer)
 	{
 		try
 		{
-			if (context.IsShuttingDown)
+			if (context.IsDisabled)
 			{
 				return new PersonsCommandResult(true, true);
 			}
@@ -62,7 +62,7 @@ class UpdatePersonCommandHandler : CommandExecutor
 			}
 			// The database is written first, so a failure here also leaves the in-memory storage
 			// as it was.
-			await context.DatabaseSession.UpdatePatternsAsync(person, command.FacePatterns);
+			await context.FaceDatabaseProvider.UpdatePatternsAsync(person, command.FacePatterns);
 			
 			// Removing the person before adding replaces their old indexes rather than adding to
 			// them, so indexes from dropped photos go away.

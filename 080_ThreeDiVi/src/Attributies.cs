@@ -8,7 +8,7 @@ using FaceRecognition;
 /// property must be changed together.
 /// </summary>
 [Guid("B2B80833-C40C-4852-BDE0-71FB5C4E38DB")]
-public class PluginEntry : IPlugin
+public class ThreeDiViPluginEntry : IPlugin
 {
     #region IPlugin Members
 
@@ -32,7 +32,7 @@ public class PluginEntry : IPlugin
         // The logger is set before the analyst is registered, so processors created later can log
         // from the start.
         LogManager.LogMgr = host.GetLogManager().GetLogger("FaceRecognition");
-        host.RegisterAnalyst(typeof(FaceRecognitionAnalyst));
+        host.RegisterAnalyst(typeof(ThreeDiViFaceRecognitionAnalyst));
     }
 
 
@@ -43,14 +43,14 @@ public class PluginEntry : IPlugin
 [Guid("90CCBB3C-1394-4C55-AF89-C160679F05D0")]
 [PluginHasSettings]
 [PluginGUILocalizedName("FaceRecognitionPlugin.ModuleName")]
-class FaceRecognitionAnalyst : AnalystPluginBase
+class ThreeDiViFaceRecognitionAnalyst : FaceAnalyst
 {
-    protected override string GetSettingsPathKey()
+    protected override string GetRegistryValueName()
     {
         return "3DiViPath";
     }
 
-    protected override IAnalystProcessor CreateProcessor()
+    protected override IFaceRecognitionModule CreateSdkAnalyst()
     {
         return new FaceRecognitionEngine();
     }

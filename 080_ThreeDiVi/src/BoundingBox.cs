@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 /// Sequential layout with Pack = 1 keeps the four ints at 16 bytes with no padding.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Pack = 1)]
-struct BoundingBox
+struct FaceBoundingBox
 {
     public readonly int X;
 

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 [StructLayout(LayoutKind.Sequential, Pack = 1)]
 struct DetectedFace
 {
-    public readonly BoundingBox bounds;
+    public readonly FaceBoundingBox bounds;
 
     private readonly IntPtr indexPtr;
 

@@ -5,7 +5,7 @@ using FaceRecognition.Server.ThreeDiVi;
 /// <summary>
 /// Wraps one native capturer; the handle is released once, by Dispose or by the finalizer.
 /// </summary>
-internal class FaceDetector : IDisposable
+internal class ThreeDiViFaceDetector : IDisposable
 {
     private readonly IntPtr capturer;
     private readonly Object detectLock = new Object();
@@ -13,13 +13,13 @@ internal class FaceDetector : IDisposable
 
     bool disposed;
 
-    public FaceDetector(string configFile)
+    public ThreeDiViFaceDetector(string configFile)
     {
         uint rc = NativeMethods.ThreediviCreateCapturer(configFile, out capturer);
         if (rc != 0) throw new ThreeDiViException(string.Format("Ошибка при создании детектора лица. ErrorCode:{0}", rc));
     }
 
-    ~FaceDetector()
+    ~ThreeDiViFaceDetector()
     {
         Dispose();
     }

@@ -13,10 +13,12 @@ using Gardalor.Analysis;
 /// <summary>
 /// Turns frames and reference photos into face descriptors with a single detector.
 /// </summary>
-internal class FaceFrameProcessor : IDisposable, IFaceAnalyst
+internal class FaceFrameProcessor : IFaceAnalyzer
 {
-    private readonly FaceDetector detector;
-    public bool IsActive
+    private readonly ThreeDiViFaceDetector detector;
+    public bool IsFaceCountLimited => true;
+
+    public bool IsReady
     {
         get
         {
@@ -28,12 +30,12 @@ internal class FaceFrameProcessor : IDisposable, IFaceAnalyst
 
     public FaceFrameProcessor(string configFile)
     {
-        detector = new FaceDetector(configFile);
+        detector = new ThreeDiViFaceDetector(configFile);
     }
 
-    public List<FaceDetection> ExtractFaces(DateTime timestamp, byte[] frame, int width, int height, int stride)
+    public List<TrackedFace> DetectFaces(DateTime timestamp, byte[] frame, int width, int height, int stride)
     {
-        List<FaceDetection> list = new List<FaceDetection>();
+        List<TrackedFace> list = new List<TrackedFace>();
 
         try
         {
@@ -49,7 +51,7 @@ internal class FaceFrameProcessor : IDisposable, IFaceAnalyst
                 if ((keyRect.Width + keyRect.X) > 1) keyRect.X = 1 - keyRect.Width;
                 if (keyRect.X < 0) keyRect.X = 0;
                 if (keyRect.Y < 0) keyRect.Y = 0;
-                list.Add(new FaceDetection(i.ToFaceIndex(), keyRect, timestamp));
+                list.Add(new TrackedFace(i.ToFaceIndex(), keyRect, timestamp));
             }
             return list;
         }
@@ -68,7 +70,7 @@ internal class FaceFrameProcessor : IDisposable, IFaceAnalyst
         return list;
     }
 
-    public IFaceIndex ExtractSingleIndex(FacePattern pattern)
+    public IFaceIndex CreateIndex(FacePattern pattern)
     {
         List<DetectedFace> list = DetectFacesOnPattern(pattern);
         // A reference photo must hold exactly one face.
@@ -90,11 +92,11 @@ internal class FaceFrameProcessor : IDisposable, IFaceAnalyst
     private List<DetectedFace> DetectFacesOnPattern(FacePattern pattern)
     {
         List<DetectedFace> list = new List<DetectedFace>();
-        Image im;
+        System.Drawing.Image im;
         try
         {
             // An unreadable photo gives an empty list, which the caller reports as no face found.
-            im = Image.FromStream(new MemoryStream(pattern.CompressedPhoto.Data));
+            im = System.Drawing.Image.FromStream(new MemoryStream(pattern.CompressedPhoto.Data));
         }
         catch (ArgumentException)
         {

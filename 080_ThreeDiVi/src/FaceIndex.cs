@@ -34,7 +34,7 @@ internal class FaceIndex : IDisposable, FaceRecognition.Common.IFaceIndex
 
     public byte[] Serialize()
     {
-        using (PinnedBuffer p = new PinnedBuffer())
+        using (SdkPinnedBuffer p = new SdkPinnedBuffer())
         {
             // The native side calls Allocate to get memory for the saved index, and the bytes are
             // read back before the buffer is unpinned.

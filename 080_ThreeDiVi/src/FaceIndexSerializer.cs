@@ -1,9 +1,9 @@
 using System;
 using FaceRecognition.Common;
 
-internal class FaceIndexSerializer : IFaceIndexSerializer
+internal class FaceIndexSerializer : IIndexSerializer
 {
-    public FaceCompressedIndex ToCompressedIndex(IFaceIndex index)
+    public FaceCompressedIndex Compress(IFaceIndex index)
     {
         // The cast to object skips any overloaded equality operator.
         if((object)index == null) throw new ArgumentNullException("index");
@@ -15,7 +15,7 @@ internal class FaceIndexSerializer : IFaceIndexSerializer
         return new FaceCompressedIndex(buffer);
     }
 
-    public IFaceIndex FromCompressedIndex(FaceCompressedIndex faceCompressedIndex)
+    public IFaceIndex Decompress(FaceCompressedIndex faceCompressedIndex)
     {
         if(faceCompressedIndex.Bytes == null) throw new ArgumentNullException("faceCompressedIndex");
         return FaceIndex.FromBytes(faceCompressedIndex.Bytes);

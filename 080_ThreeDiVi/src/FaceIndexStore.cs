@@ -6,7 +6,7 @@ using System.Threading;
 /// <summary>
 /// Keeps descriptors per person; one person may have several entries.
 /// </summary>
-class FaceIndexStore : IFaceDetector
+class FaceIndexStore : IFaceIndexStorage
 {
     readonly List<KeyValuePair<Guid, FaceIndex>> indexes = new List<KeyValuePair<Guid, FaceIndex>>();
     readonly ReaderWriterLockSlim indexLock = new ReaderWriterLockSlim();
@@ -29,7 +29,7 @@ class FaceIndexStore : IFaceDetector
         }
     }
 
-    public void RemoveIndex(Guid personId)
+    public void RemovePerson(Guid personId)
     {
         indexLock.EnterWriteLock();
         try
@@ -49,7 +49,7 @@ class FaceIndexStore : IFaceDetector
         }
     }
 
-    public bool FindNearest(IFaceIndex index, double threshold, out Guid personId)
+    public bool TryFindMatch(IFaceIndex index, double threshold, out Guid personId)
     {
         personId = Guid.Empty;
 

@@ -2,7 +2,7 @@ using FaceRecognition.Settings;
 using System;
 using System.Linq;
 
-class FaceRecognitionEngine : IAnalystProcessor, IDisposable
+class FaceRecognitionEngine : IFaceRecognitionModule
 {
     public bool IsReady
     {
@@ -14,6 +14,8 @@ class FaceRecognitionEngine : IAnalystProcessor, IDisposable
 
     private readonly bool _isReady = true;
 
+    public bool IsRecordCountLimited => true;
+
     private static readonly object SyncRoot = new object();
 
     private static int _instanceCount;
@@ -24,23 +26,23 @@ class FaceRecognitionEngine : IAnalystProcessor, IDisposable
 
     private FaceSettings _settings;
 
-    private ThreeDiViConfig _config;
+    private CapturerConfiguration _config;
 
     private int _minFaceSize;
 
     private int _maxFaceSize;
 
-    public void Initialize(string basePath, FaceSettings settings)
+    public void Configure(string basePath, FaceSettings settings)
     {
         _settings = settings;
-        _config = new ThreeDiViConfig(basePath);
+        _config = new CapturerConfiguration(basePath);
         lock (SyncRoot)
         {
             // Config preparation and loader creation run only for the first live instance. Later
             // instances reuse the static loader.
             if (FaceRecognitionEngine._instanceCount <= 0)
             {
-                _config.Prepare();
+                _config.DeleteTempConfigs();
                 if (FaceRecognitionEngine._libraryLoader == null)
                 {
                     FaceRecognitionEngine._libraryLoader = new NativeLibraryLoader(_config.DllPath, _config.ConfigDirectory);
@@ -52,24 +54,24 @@ class FaceRecognitionEngine : IAnalystProcessor, IDisposable
         FaceRecognitionEngine._libraryLoader.Acquire();
     }
 
-    public IFaceDetector CreateDetector()
+    public IFaceIndexStorage GetStorage()
     {
         return new FaceIndexStore();
     }
 
-    public IFaceIndexSerializer CreateTracker()
+    public IIndexSerializer GetIndexSerializer()
     {
         return new FaceIndexSerializer();
     }
 
-    public IFaceAnalyst CreateMatcher()
+    public IFaceAnalyzer GetAnalyzer()
     {
         // Face size limits come from the last ConfigureFrameSize call. Before that call both are
         // zero.
         return new FaceFrameProcessor(_config.UpdateCapturerConfig(_minFaceSize, _maxFaceSize));
     }
 
-    public void ConfigureFrameSize(int width = 640, int height = 480)
+    public void SetLimits(int width = 640, int height = 480)
     {
         // Settings are fractions of the frame. With 640x480, a MinFaceSize of 0.1 gives 48 px and
         // a MaxFaceSize of 0.5 gives 320 px.

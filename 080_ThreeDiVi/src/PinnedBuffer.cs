@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// Receives a buffer requested by native code and keeps it pinned until disposed.
 /// </summary>
-public class PinnedBuffer : IDisposable
+public class SdkPinnedBuffer : IDisposable
 {
     private byte[] buffer = new byte[0];
     private GCHandle? handle;

@@ -34,7 +34,7 @@ internal sealed class FaceDetectorPlugin : IPlugin
 
     public string Name
     {
-        get { return Strings.Configurator.ChannelTab.FaceDetector; }
+        get { return Localization.Strings.Configurator.ChannelTab.FaceDetector; }
     }
 
     public string Vendor

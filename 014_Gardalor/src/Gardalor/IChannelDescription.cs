@@ -19,5 +19,10 @@ namespace Gardalor
 		bool IsSoundRecOn { get; }
 
 		bool ArchiveEnabled { get; }
+
+		/// <summary>The channel's face detector of older configurations: whether it is on, and its mode.</summary>
+		bool IsLegacyFaceDetectorEnabled { get; }
+
+		int LegacyFaceDetectorMode { get; }
 	}
 }

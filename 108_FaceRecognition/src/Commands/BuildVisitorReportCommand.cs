@@ -1,4 +1,3 @@
-using Gardalor.Module;
 using Gardalor.RealTimeFrameProviding;
 using FaceRecognition.Common;
 using System;

@@ -1,5 +1,4 @@
 using System;
-using Gardalor.Module;
 using Gardalor.RealTimeFrameProviding;
 
 namespace FaceRecognition.Commands

@@ -7,7 +7,7 @@ namespace FaceRecognition.Commands
     /// arguments reports success.
     /// </summary>
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class FaceCommandResult
     {
         public readonly bool IsModuleLoadingFail;

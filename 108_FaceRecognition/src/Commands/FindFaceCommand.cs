@@ -9,7 +9,7 @@ namespace FaceRecognition.Commands
 	/// between FromTimeUtc and ToTimeUtc.
 	/// </summary>
 	[Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public sealed class FindFaceCommand : FaceCommand
     {
         public readonly byte[] Index;

@@ -9,7 +9,7 @@ namespace FaceRecognition.Commands
 	/// continue the search from where this page stopped.
 	/// </summary>
 	[Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public sealed class FindFaceCommandResult : FaceCommandResult
     {
         private readonly IReadOnlyList<IArchiveEvent> _faces;

@@ -9,7 +9,7 @@ namespace FaceRecognition.Commands
     /// The NeedVideoAnalyticsServer attribute marks this command for the video analytics server.
     /// </summary>
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     [NeedVideoAnalyticsServer]
     public class FindFaceDataCommand : FaceCommand
     {

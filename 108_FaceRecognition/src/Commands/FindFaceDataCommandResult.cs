@@ -4,7 +4,7 @@ using FaceRecognition.Common;
 namespace FaceRecognition.Commands
 {
 	[Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public sealed class FindFaceDataCommandResult : FaceCommandResult
     {
         private readonly Guid _similarPersonId;

@@ -9,7 +9,7 @@ namespace FaceRecognition.Commands
     /// Команда ищет индексы схожие с переданными
     /// </summary>
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class FindSimilarRecordsCommand : FaceCommand
     {
         /// <summary>

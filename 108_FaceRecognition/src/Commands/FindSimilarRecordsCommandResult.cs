@@ -7,7 +7,7 @@ namespace FaceRecognition.Commands
     /// Cодержит список индексов похожих на найденый
     /// </summary>
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public sealed class FindSimilarRecordsCommandResult : FaceCommandResult
     {
         /// <summary>

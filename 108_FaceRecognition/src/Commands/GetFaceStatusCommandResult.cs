@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace FaceRecognition.Commands
 {
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class GetFaceStatusCommandResult : FaceCommandResult
     {
         /// <summary>

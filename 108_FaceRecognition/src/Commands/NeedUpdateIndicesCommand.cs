@@ -4,7 +4,7 @@ using Gardalor.Commands.CommandAttributes;
 namespace FaceRecognition.Commands
 {
 	[Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class NeedUpdateIndicesCommand : FaceCommand
     {
         /// <summary>

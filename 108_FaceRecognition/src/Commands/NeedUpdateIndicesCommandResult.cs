@@ -3,7 +3,7 @@ using System;
 namespace FaceRecognition.Commands
 {
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class NeedUpdateIndicesCommandResult : FaceCommandResult
     {
         private readonly bool _needUpdateIndices;

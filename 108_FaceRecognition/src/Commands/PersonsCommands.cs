@@ -7,7 +7,7 @@ namespace FaceRecognition.Commands
     // ********************************************               addPeople
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class AddGroupsCommand : FaceCommand
     {
         /// <summary>
@@ -26,7 +26,7 @@ namespace FaceRecognition.Commands
     }
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class AddPersonCommand : FaceCommand
     {
         public readonly FaceRecord Person;
@@ -48,7 +48,7 @@ namespace FaceRecognition.Commands
     // ********************************************               getFacePatterns
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class GetFacePatternsCommand : FaceCommand
     {
         /// <summary>
@@ -64,7 +64,7 @@ namespace FaceRecognition.Commands
     }
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class GetFacePatternsCommandResult : FaceCommandResult
     {
         public Dictionary<Guid, FacePatterns> FacePatternsMap;
@@ -82,7 +82,7 @@ namespace FaceRecognition.Commands
     // ********************************************               getGroups
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class GetGroupsCommand : FaceCommand
     {
         public GetGroupsCommand()
@@ -94,7 +94,7 @@ namespace FaceRecognition.Commands
     // ********************************************               getGroupsResult
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class GetGroupsCommandResult : FaceCommandResult
     {
         /// <summary>
@@ -112,7 +112,7 @@ namespace FaceRecognition.Commands
     // ********************************************               getPeople
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class GetPersonsCommand : FaceCommand
     {
         public GetPersonsCommand()
@@ -122,7 +122,7 @@ namespace FaceRecognition.Commands
     }
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class GetPersonsCommandResult : FaceCommandResult
     {
         /// <summary>
@@ -145,7 +145,7 @@ namespace FaceRecognition.Commands
     // ********************************************               getPortrait
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class GetPortraitsCommand : FaceCommand
     {
         /// <summary>
@@ -162,7 +162,7 @@ namespace FaceRecognition.Commands
     // ********************************************               .Result
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class PersonsCommandResult : FaceCommandResult
     {
         /// <summary>
@@ -178,7 +178,7 @@ namespace FaceRecognition.Commands
     // ********************************************               removeGroups
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class RemoveGroupsCommand : FaceCommand
     {
         /// <summary>
@@ -195,7 +195,7 @@ namespace FaceRecognition.Commands
     // ********************************************               removePeople
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class RemovePersonsCommand : FaceCommand
     {
         public readonly List<Guid> PersonIds;
@@ -207,7 +207,7 @@ namespace FaceRecognition.Commands
     }
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class UpdateGroupsCommand : FaceCommand
     {
         public readonly List<FaceGroup> Groups;
@@ -219,7 +219,7 @@ namespace FaceRecognition.Commands
     }
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class UpdatePersonCommand : FaceCommand
     {
         public readonly FaceRecord Person;
@@ -238,7 +238,7 @@ namespace FaceRecognition.Commands
     }
 
     [Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class GetPortraitsCommandResult : FaceCommandResult
     {
         /// <summary>

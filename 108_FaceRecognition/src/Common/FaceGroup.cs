@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using Macroscop.Localization;
 
 namespace FaceRecognition.Common
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Macroscop.Localization;
 using System.Runtime.Serialization;
 
 namespace FaceRecognition.Common

@@ -5,7 +5,6 @@ namespace FaceRecognition.Events
     using System.Runtime.Serialization;
     using System.Windows;
     using Gardalor.RealTimeFrameProviding;
-    using Gardalor.StandardModelExtensions;
     using Common;
 
 

@@ -4,7 +4,6 @@ namespace FaceRecognition.Events
     using System.Runtime.InteropServices;
     using Gardalor.Events;
     using Gardalor.RealTimeFrameProviding;
-    using Gardalor.StandardModelExtensions;
     using Localization;
 
 
@@ -60,7 +59,7 @@ namespace FaceRecognition.Events
             // The format 00.0 pads to two integer digits and one decimal, so 36.64 prints as
             // "36.6" and 5.0 as "05.0".
             return new EventTextDescription(
-                $"{Strings.FaceRecognitionPlugin.DetectedAlarmTemperatureFace}: {TemperatureDegreesCelsius:00.0} °C");
+                $"{Localization.Strings.FaceRecognitionPlugin.DetectedAlarmTemperatureFace}: {TemperatureDegreesCelsius:00.0} °C");
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using Gardalor;
 using Gardalor.Action_;
 using Gardalor.ScheduledReports;
-using Gardalor.ScheduledReports.Common;
 using FaceRecognition.Common;
 
 namespace FaceRecognition.Settings

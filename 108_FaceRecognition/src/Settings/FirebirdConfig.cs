@@ -2,7 +2,6 @@ namespace FaceRecognition.Settings
 {
     using System;
     using System.Windows;
-    using Gardalor.Communication.Servers.Events;
     using Gardalor.Config;
     using GUISDK;
 

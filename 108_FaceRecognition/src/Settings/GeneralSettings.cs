@@ -4,7 +4,6 @@ namespace FaceRecognition.Settings
     using System.Collections.Generic;
     using System.Linq;
     using System.Runtime.Serialization;
-    using Gardalor.Communication.Servers.Events;
 
 
     /// <summary>
@@ -125,7 +124,7 @@ namespace FaceRecognition.Settings
         /// <summary>
         /// Параметры по каналам.
         /// </summary>
-        public IFaceRecognitionChannelSettings ChannelSettings { get; set; }
+        public ChannelSettings ChannelSettings { get; set; }
 
         /// <summary>
         /// Общие параметры.

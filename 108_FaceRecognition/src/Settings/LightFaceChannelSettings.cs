@@ -3,7 +3,6 @@ namespace FaceRecognition.Settings
     using System;
     using System.Runtime.Serialization;
     using System.Windows;
-    using Gardalor.Communication.Servers.Events;
     using GUISDK;
 
 

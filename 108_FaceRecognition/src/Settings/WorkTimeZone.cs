@@ -3,7 +3,6 @@ namespace FaceRecognition.Settings
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Gardalor.Communication.Servers.Events;
 
 
     /// <summary>

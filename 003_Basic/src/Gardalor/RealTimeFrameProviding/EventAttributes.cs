@@ -200,6 +200,18 @@ namespace Gardalor.RealTimeFrameProviding
         public bool IsConversionAvailable { get; }
     }
 
+    /// <summary>A saved event may lack the field (it is read as its default).</summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class EventFieldIsOptionalForReadingAttribute : Attribute
+    {
+    }
+
+    /// <summary>The event's property is offered through the HTTP API.</summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public sealed class EventPropertyIsUsedInHttpApiAttribute : Attribute
+    {
+    }
+
     /// <summary>The field is offered through the HTTP API, under its own name or the given one.</summary>
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class EventFieldIsUsedInHttpApiAttribute : Attribute
@@ -267,7 +279,7 @@ namespace Gardalor.RealTimeFrameProviding
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class DistributeEventOnArchiveServerAttribute : Attribute
     {
-        public DistributeEventOnArchiveServerAttribute(bool distributeAsEvent, bool sendToInitiator)
+        public DistributeEventOnArchiveServerAttribute(bool distributeAsEvent = true, bool sendToInitiator = false)
         {
             DistributeAsEvent = distributeAsEvent;
             SendToInitiator = sendToInitiator;

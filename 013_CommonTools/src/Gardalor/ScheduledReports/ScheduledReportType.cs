@@ -9,6 +9,8 @@ namespace Gardalor.ScheduledReports
 		HtmlTable,
 		Chart,
 		Csv,
-		Xlsx
+		Xlsx,
+		GroupedByIndexes,
+		GroupedByGroups
 	}
 }

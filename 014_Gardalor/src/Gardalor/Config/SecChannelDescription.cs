@@ -45,5 +45,15 @@ namespace Gardalor.Config
 		{
 			get { return _channel.ArchiveEnabled; }
 		}
+
+		public bool IsLegacyFaceDetectorEnabled
+		{
+			get { return _channel.IsLegacyFaceDetectorEnabled; }
+		}
+
+		public int LegacyFaceDetectorMode
+		{
+			get { return _channel.LegacyFaceDetectorMode; }
+		}
 	}
 }

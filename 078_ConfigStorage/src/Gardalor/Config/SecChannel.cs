@@ -102,6 +102,13 @@ namespace Gardalor.Config
 
 		public bool IsMotionDetectorEnabled { get; set; }
 
+		/// <summary>The face detector of older configurations (its mode: FdModes).</summary>
+		[field: System.Runtime.Serialization.OptionalField]
+		public bool IsLegacyFaceDetectorEnabled { get; set; }
+
+		[field: System.Runtime.Serialization.OptionalField]
+		public int LegacyFaceDetectorMode { get; set; }
+
 		public bool IsIOProcessingOn { get; set; }
 
 		public bool IsPTZ { get; set; }

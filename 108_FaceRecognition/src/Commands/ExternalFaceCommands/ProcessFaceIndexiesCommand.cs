@@ -5,7 +5,7 @@ using FaceRecognition.Events;
 namespace FaceRecognition.Commands.ExternalFaceCommands
 {
 	[Serializable]
-    [Gardalor.SerializableAttribute]
+    [GardalorSerializable]
     public class ProcessFaceIndexiesCommand : ExternalFaceCommand
     {
         /// <summary>

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using FaceRecognition.Commands;
+using FaceRecognition.Common;
+using FaceRecognition.Events;
+using FaceRecognition.Settings;
+using Gardalor;
+using Gardalor.Analysis;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class FaceRecognitionTests
+    {
+        private const int Width = 64, Height = 48;
+        private static readonly Guid AnalystId = new Guid("a202c213-5e53-4ba0-93a3-a761274bcba8");
+
+        // A picture: a bright square on a dark ground, at the left or the right.
+        private static byte[] Picture(bool left)
+        {
+            var data = new byte[Width * Height * 3];
+            for (var y = 0; y < Height; y++)
+                for (var x = 0; x < Width; x++)
+                    for (var c = 0; c < 3; c++)
+                        data[(y * Width + x) * 3 + c] = (byte)((left ? x < Width / 2 : x >= Width / 2) && y > 8 && y < 40 ? 220 : 30);
+            return data;
+        }
+
+        private static byte[] Jpeg(byte[] rgb)
+        {
+            using (var bitmap = new Bitmap(Width, Height, PixelFormat.Format24bppRgb))
+            using (var stream = new MemoryStream())
+            {
+                for (var y = 0; y < Height; y++)
+                    for (var x = 0; x < Width; x++)
+                    {
+                        var i = (y * Width + x) * 3;
+                        bitmap.SetPixel(x, y, Color.FromArgb(rgb[i], rgb[i + 1], rgb[i + 2]));
+                    }
+                bitmap.Save(stream, ImageFormat.Jpeg);
+                return stream.ToArray();
+            }
+        }
+
+        // The server's plug-in host loads the face recognition plug-in; its analyst, on a channel, keeps a person added
+        // by command in the face database (Firebird) and recognizes the person on the channel's frames, while a frame
+        // of someone else raises an unrecognized face.
+        [Fact]
+        public void AnalystRecognizesAPersonAddedByCommand()
+        {
+            var host = PluginFactory.GetDeviceRegistry();
+            Assert.Contains(host.Plugins, p => p is FaceRecognitionPlugin);
+            var analyst = host.CreateAnalyst(AnalystId);
+            // The SDK's folder as the analyst finds it (no registry value here); the database lies under it, and the
+            // Firebird server reads a relative path from its own folder, /tmp.
+            var sdkPath = (string)typeof(FaceAnalyst).GetMethod("GetSdkPath", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(analyst, null);
+            var serverDir = Path.Combine("/tmp", sdkPath);
+            Cleanup(sdkPath, serverDir);
+            Directory.CreateDirectory(Path.Combine(sdkPath, "etc"));
+            File.WriteAllText(Path.Combine(sdkPath, "etc", "frsdk.cfg"), "FRSDK.Substitutions.INSTALLDIR = MAINDIR\n");
+            Directory.CreateDirectory(serverDir);
+            var chmod = new System.Diagnostics.ProcessStartInfo("sh", "-c \"chmod 777 $DIR\"") { UseShellExecute = false };
+            chmod.EnvironmentVariables["DIR"] = serverDir; // the Firebird server writes there
+            System.Diagnostics.Process.Start(chmod).WaitForExit();
+            var events = new List<FaceDetectedNotifyEvent>();
+            analyst.GenerateEvent = (e, alarm) => { lock (events) events.Add((FaceDetectedNotifyEvent)e); };
+            try
+            {
+                analyst.Initialize(Guid.NewGuid(), null, new PluginEnvironment
+                {
+                    pluginSettings = new PluginSettings { channelSpecificSettings = new FaceRecognition.Settings.ChannelSettings(), generalSettings = new GeneralSettings() }
+                });
+                var motion = new MotionMap(new short[1, 1], new List<MotionObject>());
+                analyst.ProcessFrame(new ImageData(Width, Height, Picture(true), DateTime.UtcNow, 24, Width * 3), motion, null);
+
+                var person = new FaceRecord { LastName = "Ivanov", FirstName = "Ivan" };
+                var patterns = new FacePatterns();
+                patterns.Array.Add(new FacePattern(new ImageCompressed24Bit { Data = Jpeg(Picture(true)) }, new FaceCompressedIndex(null)));
+                var added = (FaceCommandResult)analyst.ProcessCommand(new AddPersonCommand(person, patterns, null));
+                Assert.False(added.IsCommandFail);
+                var persons = (GetPersonsCommandResult)analyst.ProcessCommand(new GetPersonsCommand());
+                Assert.Equal("Ivanov", persons.Persons[person.Id].LastName);
+
+                var known = SeeFace(analyst, events, Picture(true));
+                Assert.True(known.IsIdentified);
+                Assert.Equal(person.Id, known.FaceId);
+                Assert.Equal("Ivanov Ivan", known.Comment);
+                Assert.False(SeeFace(analyst, events, Picture(false)).IsIdentified);
+            }
+            finally
+            {
+                analyst.Dispose();
+                Cleanup(sdkPath, serverDir);
+            }
+        }
+
+        // Frames of a picture until the analyst raises a face event for it (the engine answers a frame late).
+        private static FaceDetectedNotifyEvent SeeFace(VideoAnalyst analyst, List<FaceDetectedNotifyEvent> events, byte[] picture)
+        {
+            lock (events) events.Clear();
+            var motion = new MotionMap(new short[1, 1], new List<MotionObject>());
+            for (var i = 0; i < 100; i++)
+            {
+                analyst.ProcessFrame(new ImageData(Width, Height, (byte[])picture.Clone(), DateTime.UtcNow, 24, Width * 3), motion, null);
+                lock (events)
+                    if (events.Count > 0)
+                        return events[0];
+                Thread.Sleep(50);
+            }
+            throw new TimeoutException("no face event");
+        }
+
+        private static void Cleanup(params string[] dirs)
+        {
+            foreach (var dir in dirs)
+                if (Directory.Exists(dir))
+                    Directory.Delete(dir, true);
+        }
+    }
+}
