@@ -20,7 +20,8 @@ internal sealed class FaceDetectorClient : IVideoAnalystClient
             var cConfig = (CommonConfig)settingsHost.CommonConfig;
             if (cConfig != null)
             {
-                IChannelDescription chConf = cConfig.ChannelsConfig.GetChannel(channelId);
+                var channel = cConfig.ChannelsConfig.GetChannel(channelId);
+                IChannelDescription chConf = channel == null ? null : new SecChannelDescription(channel);
                 if (chConf != null && chConf.IsLegacyFaceDetectorEnabled)
                 {
                     s = new FaceDetectorSettings(chConf);

@@ -37,7 +37,7 @@ internal sealed class FaceDetectorVisualiser : PluginVisualiser
 		var fdEvt = chEv as FaceDetectedEvent;
 		if (fdEvt != null)
 		{
-			AddFaceRect(fdEvt.FaceRect);
+			AddFaceRect(new Rect(new Point(fdEvt.L, fdEvt.T), new Point(fdEvt.R, fdEvt.B)));
 		}
 
 		RemoveExpiredRects();

@@ -101,6 +101,22 @@ namespace Backend.Tests
             }
         }
 
+        // The server loads the face detector's plug-in; its client (WPF, so not loaded under Mono) hands out a copy of
+        // a channel's settings that is not the original, and marks out no zones.
+        [Fact]
+        public void FaceDetectorClientCopiesAChannelsSettings()
+        {
+            Assert.Contains(PluginFactory.GetDeviceRegistry().Plugins, p => p is FaceDetectorPlugin);
+            IVideoAnalystClient client = new FaceDetectorClient();
+            var settings = new FaceDetector.Common.FaceDetectorSettings(FaceDetector.Common.FdModes.OptimizedQuality);
+
+            var copy = (FaceDetector.Common.FaceDetectorSettings)client.GetChannelSpecificSettingsCopy(settings);
+
+            Assert.NotSame(settings, copy);
+            Assert.Equal(FaceDetector.Common.FdModes.OptimizedQuality, copy.Mode);
+            Assert.Empty(client.GetZones(copy));
+        }
+
         // Frames of a picture until the analyst raises a face event for it (the engine answers a frame late).
         private static FaceDetectedNotifyEvent SeeFace(VideoAnalyst analyst, List<FaceDetectedNotifyEvent> events, byte[] picture)
         {

@@ -60,6 +60,8 @@ namespace Gardalor.Analysis
     /// <summary>Where the client's settings editors of the plug-ins are shown.</summary>
     public interface ISettingsHost
     {
+        /// <summary>The client's common configuration (a CommonConfig).</summary>
+        object CommonConfig { get; }
     }
 }
 
