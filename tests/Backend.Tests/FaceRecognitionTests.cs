@@ -101,6 +101,41 @@ namespace Backend.Tests
             }
         }
 
+        // The 3DiVi engine's module (over the SDK bridge's stand-in), configured from the SDK folder's capturer
+        // settings: its analyzer finds the face on a frame, and its storage matches it with the index of a person's
+        // photo kept in its stored form, but not the face of another picture.
+        [Fact]
+        public void ThreeDiViEngineMatchesAFrameWithAPersonsPhoto()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "threedivi-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "conf", "facerec"));
+            File.WriteAllText(Path.Combine(root, "conf", "facerec", "common_capturer4.xml"), "<capturer><min_size>0</min_size><max_size>0</max_size></capturer>");
+            var engine = new FaceRecognitionEngine();
+            try
+            {
+                engine.Configure(root, new FaceSettings());
+                engine.SetLimits(Width, Height);
+                var storage = engine.GetStorage();
+                var serializer = engine.GetIndexSerializer();
+                using (var analyzer = engine.GetAnalyzer())
+                {
+                    var photo = new FacePattern(null, new FaceCompressedIndex(null)) { CompressedPhoto = new ImageCompressed24Bit { Data = Jpeg(Picture(true)) } };
+                    var personId = Guid.NewGuid();
+                    storage.AddIndex(serializer.Decompress(serializer.Compress(analyzer.CreateIndex(photo))), personId);
+
+                    Guid found;
+                    Assert.True(storage.TryFindMatch(analyzer.DetectFaces(DateTime.UtcNow, Picture(true), Width, Height, Width * 3).Single().Index, 0.9, out found));
+                    Assert.Equal(personId, found);
+                    Assert.False(storage.TryFindMatch(analyzer.DetectFaces(DateTime.UtcNow, Picture(false), Width, Height, Width * 3).Single().Index, 0.9, out found));
+                }
+            }
+            finally
+            {
+                engine.Dispose();
+                Directory.Delete(root, true);
+            }
+        }
+
         // The server loads the face detector's plug-in; its client (WPF, so not loaded under Mono) hands out a copy of
         // a channel's settings that is not the original, and marks out no zones.
         [Fact]
