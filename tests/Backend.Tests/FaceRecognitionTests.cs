@@ -93,6 +93,13 @@ namespace Backend.Tests
                 Assert.Equal(person.Id, known.FaceId);
                 Assert.Equal("Ivanov Ivan", known.Comment);
                 Assert.False(SeeFace(analyst, events, Picture(false)).IsIdentified);
+
+                // The licence's count (10 until the server tells another) is kept: the eleventh person is refused.
+                FaceCommandResult last = null;
+                for (var i = 0; i < 10; i++)
+                    last = (FaceCommandResult)analyst.ProcessCommand(new AddPersonCommand(new FaceRecord { LastName = "P" + i }, patterns, null));
+                Assert.NotNull(last.ErrorMessage);
+                Assert.Equal(10, ((GetPersonsCommandResult)analyst.ProcessCommand(new GetPersonsCommand())).Persons.Count);
             }
             finally
             {
