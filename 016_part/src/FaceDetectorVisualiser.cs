@@ -19,10 +19,7 @@ internal sealed class FaceDetectorVisualiser : PluginVisualiser
 		_pen = new Pen(brush, 2);
 	}
 
-	public override DrawingVisual GetVisual()
-	{
-		return _visual;
-	}
+	public override DrawingVisual RenderVisual => _visual;
 
 	public override void Initialize(global::System.Guid guid, IPluginClientToolSet clientToolSet, IPluginVisualizerSet set)
 	{
@@ -40,7 +37,7 @@ internal sealed class FaceDetectorVisualiser : PluginVisualiser
 		var fdEvt = chEv as FaceDetectedEvent;
 		if (fdEvt != null)
 		{
-			AddFaceRect(fdEvt.FaceRect);
+			AddFaceRect(new Rect(new Point(fdEvt.L, fdEvt.T), new Point(fdEvt.R, fdEvt.B)));
 		}
 
 		RemoveExpiredRects();
