@@ -1,30 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-namespace Gardalor.Analysis
-{
-    /// <summary>
-    /// The client's side of a video analyst (IPluginHost.RegisterAnalystClient): its settings editor for a channel, the
-    /// zones its settings mark out, and a copy of its channel settings.
-    /// </summary>
-    public interface IVideoAnalystClient
-    {
-        PluginSettings SetSettings(Guid channelId, ISettingsHost settingsHost, PluginSettings settings, object decodingService, IPluginClientToolSet pluginClientToolSet);
-
-        /// <summary>The editor needs the channel's decoded frames (the decodingService given to SetSettings).</summary>
-        bool NeedFrameDecodingService();
-
-        List<VideoAnalystZone> GetZones(object channelSpecificSettings);
-
-        object GetChannelSpecificSettingsCopy(object channelSpecificSettings);
-    }
-
-    /// <summary>A zone of the frame an analyst's settings mark out.</summary>
-    public class VideoAnalystZone
-    {
-    }
-}
-
 namespace Gardalor
 {
     /// <summary>

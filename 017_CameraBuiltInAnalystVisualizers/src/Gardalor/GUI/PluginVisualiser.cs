@@ -86,11 +86,6 @@ namespace Gardalor.GUI
         public virtual void Clear()
         {
         }
-
-        /// <summary>The visualizer is no longer shown; it lets go of what it holds.</summary>
-        public virtual void Release()
-        {
-        }
     }
 
     /// <summary>What the client gives a visualizer to draw with.</summary>

@@ -246,8 +246,6 @@ namespace Gardalor.Config
 
 		public bool IsFaceDetectorEnabled { get; set; }
 
-		public int LegacyFaceDetectorMode { get; set; }
-
 		public bool IsInteractiveSearchEnabled { get; set; }
 
 		public bool IsIndexatorEnabled { get; set; }
