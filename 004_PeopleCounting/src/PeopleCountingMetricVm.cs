@@ -7,6 +7,7 @@ using System.Windows.Input;
 using Gardalor;
 using Gardalor.Analysis.TrackerNS;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using GUISDK.Helpers;
 
 /// <summary>

@@ -66,9 +66,9 @@ namespace Gardalor.Analysis.TrackerNS
 
         public OpticalFlowSensitivity OFSensitivity { get; set; } = OpticalFlowSensitivity.Medium;
 
-        public double ObjWidth_PC { get; set; } = 0.1;
+        public float ObjWidth_PC { get; set; } = 0.1f;
 
-        public double ObjHeight_PC { get; set; } = 0.2;
+        public float ObjHeight_PC { get; set; } = 0.2f;
 
         /// <summary>The size of the counted clusters is scaled by it (1: as measured).</summary>
         public double OutSizeScale { get; set; } = 1;

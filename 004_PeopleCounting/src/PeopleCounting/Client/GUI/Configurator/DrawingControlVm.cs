@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using Gardalor.Analysis.TrackerNS;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using GUISDK.Helpers;
 
 namespace PeopleCounting.Client.GUI.Configurator

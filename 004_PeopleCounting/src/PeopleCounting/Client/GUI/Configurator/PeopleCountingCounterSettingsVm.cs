@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using Gardalor.Analysis.TrackerNS;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using GUISDK.Helpers;
 
 namespace PeopleCounting.Client.GUI.Configurator

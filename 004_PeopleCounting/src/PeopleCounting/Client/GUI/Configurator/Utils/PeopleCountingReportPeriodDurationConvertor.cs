@@ -17,7 +17,7 @@ namespace PeopleCounting.Client.GUI.Configurator.Utils
         {
             // Any value of another type, including null, yields null rather than an exception.
             if (value is PeopleCountingReportPeriodDuration d)
-                return EnumExtensions.GetLocalizedDescription(d);
+                return EnumLocalizationExtensions.GetLocalizedDescription(d);
 
             return null;
         }
