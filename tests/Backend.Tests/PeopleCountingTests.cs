@@ -133,8 +133,16 @@ namespace Backend.Tests
                 channel.StartEventsProcessing();
                 analyser.StartAllProcessing();
 
+                // One picture each 200 ms (they are stamped when made): the tracks' predicted places hold on a loaded machine.
+                var clock = Stopwatch.StartNew();
+                int n = 0;
                 foreach (var y in walk)
+                {
+                    while (clock.ElapsedMilliseconds < 200 * n)
+                        Thread.Sleep(5);
+                    n++;
                     Decoded(service, analyser.MotionDetectionCollector, y);
+                }
 
                 Tracking.Common.Events.CountersUpdatedEvent counted = null;
                 var deadline = DateTime.UtcNow.AddSeconds(30);
