@@ -1,0 +1,54 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace Gardalor.GUI
+{
+    /// <summary>
+    /// An item a plug-in's visualizer adds to its viewer's menu (PluginVisualiser.RegisterPluginMenuAction): the menu
+    /// item (text, command, check state, sub-items) with its place (group, then order) and icon. CreateAdorner asks the
+    /// item for the panel it shows over the menu element.
+    /// </summary>
+    public class MenuAction : MenuItem
+    {
+        public MenuAction(int group, int order, MenuAction parent = null)
+        {
+            Group = group;
+            Order = order;
+            Parent = parent;
+        }
+
+        /// <summary>A sub-item of the parent's.</summary>
+        public MenuAction(MenuAction parent) : this(0, 0, parent)
+        {
+        }
+
+        public int Group { get; private set; }
+
+        public int Order { get; private set; }
+
+        public new MenuAction Parent { get; private set; }
+
+        public bool IsPlugin { get; set; }
+
+        /// <summary>Shown over archive video too.</summary>
+        public bool IsPluginArchiveAvailable { get; set; }
+
+        public int IconIndex { get; set; }
+
+        public bool IsImage { get; set; }
+
+        public bool IsOnlyImage { get; set; }
+
+        public Geometry PathImage { get; set; }
+
+        /// <summary>Raised by the menu with the element showing the item, for the panel to put over it.</summary>
+        public event Action<UIElement> CreateAdorner;
+
+        public void RaiseCreateAdorner(UIElement element)
+        {
+            CreateAdorner?.Invoke(element);
+        }
+    }
+}
