@@ -14,7 +14,7 @@ using GUISDK.Helpers;
 /// Live counting view: in and out totals plus per-zone occupancy, with zone count correction passed
 /// upward.
 /// </summary>
-public class PeopleCountingViewModel : BaseViewModel
+public class PeopleCountingMetricVm : BaseViewModel
 {
     public string InPeopleCount
     {
@@ -70,7 +70,7 @@ public class PeopleCountingViewModel : BaseViewModel
 
     public Action<Guid, long> ZoneCountResetRequested;
 
-    public PeopleCountingViewModel()
+    public PeopleCountingMetricVm()
     {
         // A dash is shown until real totals arrive.
         InPeopleCount = "-";

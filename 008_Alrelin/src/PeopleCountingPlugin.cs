@@ -2,7 +2,7 @@ using System;
 using Gardalor;
 
 [System.Runtime.InteropServices.Guid("D31A5643-758E-40CB-96CE-8A2DF65CE0AC")]
-class PeopleCountingPlugin : IPlugin
+class PeopleCountingServerPlugin : IPlugin
     {
     /// <summary>
     /// The returned Id matches the Guid attribute on this class.

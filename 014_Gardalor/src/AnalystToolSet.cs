@@ -48,4 +48,18 @@ internal sealed class AnalystToolSet : Gardalor.Analysis.IPluginAnalystToolSet, 
 	{
 		return _commonConfigReader.GetCommonConfig().ChannelsConfig.GetChannel(channelId);
 	}
+
+	/// <summary>A plug-in's settings on a channel, deserialized as the channel's analyser reads its analysts' settings.</summary>
+	public Gardalor.PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId)
+	{
+		var config = _commonConfigReader.GetCommonConfig();
+		var channel = config.ChannelsConfig.GetChannel(channelId);
+		var settings = new Gardalor.PluginSettings();
+		byte[] bytes;
+		if (channel != null && channel.AnalystsSettings != null && channel.AnalystsSettings.TryGetValue(pluginId, out bytes) && bytes != null)
+			settings.channelSpecificSettings = BinarySerializer.Deserialize3(bytes);
+		if (config.PluginSettings.TryGetValue(pluginId, out bytes) && bytes != null)
+			settings.generalSettings = BinarySerializer.Deserialize3(bytes);
+		return settings;
+	}
 }

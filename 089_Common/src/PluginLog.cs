@@ -3,7 +3,7 @@ using Gardalor;
 /// <summary>
 /// LogManager stays null until InitializeLogging runs.
 /// </summary>
-public static class PluginLog
+public static partial class PluginLog
 {
   public static IMcLogMgr LogManager { get; private set; }
 

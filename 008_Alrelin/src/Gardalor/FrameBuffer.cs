@@ -38,6 +38,11 @@ namespace Gardalor
 
         public int BitsPerPixel { get; private set; }
 
+        public int BitPerPixel
+        {
+            get { return BitsPerPixel; }
+        }
+
         public IUnsafeBytes TryGetUnsafeBytes()
         {
             if (!_pin.IsAllocated)

@@ -363,7 +363,7 @@ internal class LiveAlarmRenderer : AlarmEventRenderer
 /// <summary>
 /// All calls are no-ops while Logger is null.
 /// </summary>
-public static class PluginLog
+public static partial class PluginLog
 {
     public static IMcLogger Logger;
 
