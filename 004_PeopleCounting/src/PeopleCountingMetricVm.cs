@@ -7,13 +7,14 @@ using System.Windows.Input;
 using Gardalor;
 using Gardalor.Analysis.TrackerNS;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using GUISDK.Helpers;
 
 /// <summary>
 /// Live counting view: in and out totals plus per-zone occupancy, with zone count correction passed
 /// upward.
 /// </summary>
-public class PeopleCountingViewModel : BaseViewModel
+public class PeopleCountingMetricVm : BaseViewModel
 {
     public string InPeopleCount
     {
@@ -69,7 +70,7 @@ public class PeopleCountingViewModel : BaseViewModel
 
     public Action<Guid, long> ZoneCountResetRequested;
 
-    public PeopleCountingViewModel()
+    public PeopleCountingMetricVm()
     {
         // A dash is shown until real totals arrive.
         InPeopleCount = "-";

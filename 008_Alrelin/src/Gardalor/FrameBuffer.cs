@@ -38,7 +38,7 @@ namespace Gardalor
 
         public int BitsPerPixel { get; private set; }
 
-        int IReferencedImage.BitPerPixel
+        public int BitPerPixel
         {
             get { return BitsPerPixel; }
         }
