@@ -22,7 +22,7 @@ internal sealed class HardHatDetectionPlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        PluginServices.InitializeServices(host);
+        PluginServices.InitializeHost(host);
         host.RegisterExternalEvent(typeof(TrajectoryStateVisualizationEvent));
         host.RegisterExternalEvent(typeof(HardHatDetectionAlertEvent));
         host.RegisterExternalEvent(typeof(ModuleNotInstalledEvent));

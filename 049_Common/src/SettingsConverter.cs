@@ -10,16 +10,16 @@ public class ChannelSettingsCompatibilityAttribute : AnalystSettingsCompatibilit
     /// result that is not an ObsoleteChannelSettings gives null; an empty one triggers a normal
     /// deserialize; otherwise it is upgraded.
     /// </summary>
-    public override object ConvertLegacySettings(byte[] rawData)
+    public override object _IEsBYiMSp9Rdgm4KOy9JWTi99o3(byte[] rawData)
     {
         var binder = new ObsoleteSettingsBinder();
-        var oldSettings = SettingsSerializer.Deserialize(rawData, binder) as ObsoleteChannelSettings;
+        var oldSettings = BinarySerializer.Deserialize2(rawData, binder) as ObsoleteChannelSettings;
         if (oldSettings == null)
         {
             return null;
         }
         return oldSettings.IsEmptySettings()
-            ? SettingsSerializer.Deserialize(rawData)
+            ? BinarySerializer.Deserialize3(rawData)
             : ChannelSpecificSettings.ConvertFromOldSettings(oldSettings);
     }
 }

@@ -18,6 +18,13 @@ namespace CommonTools.DetectionAndTracking
 		VehicleEmbeddingIndexing = 0x40,
 		SkeletonDetectAndFilter = 0x80,
 		MotionObjects = 0x100,
-		TrackingMotionObjects = 0x200
+		TrackingMotionObjects = 0x200,
+		// The hard hat analyst's names: no attributes, tracking on or off, attributes (clothes colour) tracked, and
+		// detection on every other frame.
+		AttributesNotSetted = NothingNeeded,
+		TrackingOff = NothingNeeded,
+		TrackingOn = Tracking,
+		TrackingAttributesOn = HumanColorIndexing,
+		EvenOddFrameDetectionOn = 0x400
 	}
 }

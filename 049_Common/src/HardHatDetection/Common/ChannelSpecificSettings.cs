@@ -6,7 +6,7 @@ using System.Windows;
 using CommonTools.Algorithms.Tracking;
 using CommonTools.DetectionAndTracking;
 using GUISDK;
-using Localization.Strings.Common.Tracker;
+using static Localization.Strings.Common.Tracker;
 using Point = System.Windows.Point;
 
 namespace HardHatDetection.Common

@@ -35,7 +35,7 @@ namespace MaskDetection.Common
         /// </summary>
         public override Gardalor.Events.EventTextDescription GetDescription(IToStringConverter converter)
         {
-            return new Gardalor.Events.EventTextDescription(Localization.Strings.Plugins.MaskDetection.ViolationTitle);
+            return new Gardalor.Events.EventTextDescription(global::Localization.Strings.Plugins.MaskDetection.ViolationTitle);
         }
     }
 }

@@ -15,6 +15,7 @@ namespace CommonTools.Algorithms.Tracking
 		[Description("Common.Tracker.TrackerUtils.DescriptionDirectionOne")]
 		DirectionOne,
 		[Description("Common.Tracker.TrackerUtils.DescriptionDirectionSecond")]
-		DirectionSecond
+		DirectionSecond,
+		Bidirectional = Both
 	}
 }

@@ -15,6 +15,8 @@ namespace CommonTools.Algorithms.Tracking
 		[Description("Common.Tracker.TrackerUtils.DescriptionMovingInZone")]
 		MovingInZone,
 		[Description("Common.Tracker.TrackerUtils.DescriptionLongTimeZoneMoving")]
-		LongTimeZoneMoving
+		LongTimeZoneMoving,
+		/// <summary>The whole frame (the hard hat analyst's default alert zone).</summary>
+		FullArea
 	}
 }

@@ -9,7 +9,7 @@ namespace HardHatDetection.Common.Events
     /// </summary>
     [Serializable]
     [GardalorSerializable]
-    [DistributeEventOnArchiveServer(allow: true, resendedOnOriginalServer: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     [Guid("47DB2540-6C58-4BD7-AA8F-C99CB8BBCE87")]
     public class FpsEvent : StatusEvent
     {

@@ -10,7 +10,7 @@ namespace HardHatDetection.Common.Events
     [Serializable]
     [GardalorSerializable]
     [Guid("FF95CFA2-6E75-4127-AD15-B00CF5435339")]
-    [DistributeEventOnArchiveServer(allow: true, resendedOnOriginalServer: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     public class GpuNotWorkingEvent : StatusEvent
     {
     }

@@ -17,7 +17,7 @@ namespace HardHatDetection.Common.Events
     [Serializable]
     [GardalorSerializable]
     [EventIsUsedInHttpApi]
-    [DistributeEventOnArchiveServer(allow: true, resendedOnOriginalServer: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     [EventSource("AC4507D5-3F91-43B2-BD43-7832E7A984AD")]
     [Guid("0339CBA3-05E3-449E-B24A-A7B1ABE51837")]
     [EventLocalizedName("Plugins.HardHatDetection.ViolationTitle")]

@@ -10,7 +10,7 @@ namespace HardHatDetection.Common.Events
     [Serializable]
     [Guid("7B85CEA5-E91D-4294-89C5-0D60F3A44740")]
     [GardalorSerializable]
-    [DistributeEventOnArchiveServer(allow: true, resendedOnOriginalServer: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     public sealed class ModuleNotInstalledEvent : StatusEvent
     {
     }

@@ -9,7 +9,7 @@ namespace HardHatDetection.Common.Events
     /// </summary>
     [Serializable]
     [GardalorSerializable]
-    [DistributeEventOnArchiveServer(allow: true, resendedOnOriginalServer: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     [Guid("FACEBE6B-4556-4FFC-81ED-1D4B3AFCFD24")]
     public sealed class NnEngineNotInitializedEvent : StatusEvent
     {

@@ -10,7 +10,7 @@ namespace HardHatDetection.Common.Events
     [Serializable]
     [Guid("09EF9CB3-A656-4C94-ABCB-64F2460878D4")]
     [GardalorSerializable]
-    [DistributeEventOnArchiveServer(allow: true, resendedOnOriginalServer: false)]
+    [DistributeEventOnArchiveServer(true, false)]
     public class StatusEvent : RawEvent
     {
     }
