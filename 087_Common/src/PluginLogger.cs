@@ -1,7 +1,7 @@
 using System;
 using Gardalor;
 
-public static class PluginLogger
+public static class ShelfPluginLogger
 {
     /// <summary>
     /// Stays null until SetLogManager runs; every logging call before that is a no-op.

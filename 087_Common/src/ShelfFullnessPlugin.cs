@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using Gardalor;
 using Localization;
+using Strings = Localization.Strings;
 
 [Guid("109292DA-8B30-45B7-8A4E-A742D8999D5F")]
 internal sealed class ShelfFullnessPlugin : IPlugin
@@ -22,7 +23,7 @@ internal sealed class ShelfFullnessPlugin : IPlugin
   /// </summary>
   public void Initialize(IPluginHost host)
   {
-    PluginLogger.SetLogManager(host.GetLogManager());
+    ShelfPluginLogger.SetLogManager(host.GetLogManager());
     host.RegisterExternalEvent(typeof(ShelfFullness.Common.Events.ShelfVisualizationEvent));
     host.RegisterExternalEvent(typeof(ShelfFullness.Common.Events.ShelfAlertEvent));
     host.RegisterExternalEvent(typeof(ShelfFullness.Common.Events.ShelfStateEvent));

@@ -1,4 +1,4 @@
-public static class TimingConstants
+public static class ShelfTimingConstants
 {
     /// <summary>
     /// 60 seconds times 1000 milliseconds.

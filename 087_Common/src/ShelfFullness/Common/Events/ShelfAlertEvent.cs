@@ -4,6 +4,7 @@ using Gardalor;
 using Gardalor.Events;
 using Gardalor.RealTimeFrameProviding;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace ShelfFullness.Common.Events
 {

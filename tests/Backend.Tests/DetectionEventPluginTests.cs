@@ -11,9 +11,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 41: the hard hat (049) and mask (079) common plug-ins, loaded by the server's plug-in host (PluginFactory),
+    // Issue 41: the hard hat (049), mask (079) and shelf fullness (087) common plug-ins, loaded by the server's plug-in host (PluginFactory),
     // register their events; the server's event catalog describes them, and an alert tells what is missing and where.
-    public class SafetyGearPluginTests
+    public class DetectionEventPluginTests
     {
         private sealed class Zones : IToStringConverter
         {
@@ -49,6 +49,17 @@ namespace Backend.Tests
             Assert.Contains(typeof(MaskDetectionVisualizationEvent), types);
             var description = EventCatalog.GetReadOnlyECD().EventDescriptions[typeof(MaskDetectionAlertEvent).GUID];
             Assert.Equal(EventSaveMode.SnapshotMarker | EventSaveMode.AutocreatedAlert, description.SaveMode);
+        }
+
+        // The shelf fullness common plug-in (087): its alert, an event or alarm, tells which shelf is empty and how full.
+        [Fact]
+        public void ShelfAlertIsRegisteredAndNamesTheShelfAndItsFullness()
+        {
+            Assert.Contains(typeof(ShelfFullness.Common.Events.ShelfStateEvent), PluginFactory.GetDeviceRegistry().ExternalEventTypes);
+            var description = EventCatalog.GetReadOnlyECD().EventDescriptions[typeof(ShelfFullness.Common.Events.ShelfAlertEvent).GUID];
+            Assert.Equal(EventSaveMode.EventOrAlarm, description.SaveMode);
+            var text = new ShelfFullness.Common.Events.ShelfAlertEvent(Guid.NewGuid(), "Milk", 12, DateTime.UtcNow).GetDescription(new Zones()).ToString();
+            Assert.Equal(Localization.Strings.Plugins.ShelfFullness.ShelfIsEmpty + ": Milk. " + Localization.Strings.Plugins.ShelfFullness.Fullness + ": 12%", text);
         }
     }
 }
