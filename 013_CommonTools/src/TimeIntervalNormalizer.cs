@@ -87,4 +87,10 @@ public class TimeIntervalNormalizer
 
         return string.Join(", ", formattedIntervals);
     }
+
+    /// <summary>The normalized intervals as the reports show them: "HH:mm-HH:mm", comma separated.</summary>
+    public string GetFormatedString()
+    {
+        return string.Join(", ", GetNormalizedIntervals().Select(x => x.TimeFrom.ToString("HH:mm") + "-" + x.TimeTo.ToString("HH:mm")));
+    }
 }

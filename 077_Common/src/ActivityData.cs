@@ -10,20 +10,20 @@ public class ActivityData
 
     public DateTime EndDate;
 
-    public Dictionary<Guid, Dictionary<Guid, ZoneData>> Cameras;
+    public Dictionary<Guid, Dictionary<Guid, ZoneActivityTimeline>> Cameras;
 
-    public ActivityData(List<ZoneInfo> marks, DateTime startDate, DateTime endDate)
+    public ActivityData(List<ActivityZoneInfo> marks, DateTime startDate, DateTime endDate)
     {
         this.StartDate = startDate;
         this.EndDate = endDate;
-        this.Cameras = new Dictionary<Guid, Dictionary<Guid, ZoneData>>();
+        this.Cameras = new Dictionary<Guid, Dictionary<Guid, ZoneActivityTimeline>>();
         for (int i = 0; i < marks.Count; i++)
         {
-            var zd = new ZoneData()
+            var zd = new ZoneActivityTimeline()
             {
                 ZoneName = marks[i].Name
             };
-            if (!this.Cameras.ContainsKey(marks[i].Id)) this.Cameras[marks[i].Id] = new Dictionary<Guid, ZoneData>();
+            if (!this.Cameras.ContainsKey(marks[i].Id)) this.Cameras[marks[i].Id] = new Dictionary<Guid, ZoneActivityTimeline>();
 
             // A later mark with the same camera id and GroupId replaces the earlier zone entry.
             this.Cameras[marks[i].Id][marks[i].GroupId] = zd;
@@ -37,7 +37,7 @@ public class ActivityData
     public TimeSpan CalculateDuration(Guid cameraId, Guid zoneId, DateTime? from, DateTime? to)
     {
         TimeSpan activitySum = TimeSpan.Zero;
-        var list = this.Cameras[cameraId][zoneId].Periods;
+        var list = this.Cameras[cameraId][zoneId].ActiveRanges;
         foreach (var item in list)
         {
             if (item.EndTime == DateTime.MaxValue)

@@ -9,6 +9,7 @@ using Gardalor.Archiving;
 using Gardalor.ScheduledReports;
 using Gardalor.ScheduledReports.ReportResults;
 using Localization;
+using Strings = Localization.Strings;
 using OfficeOpenXml;
 using System.Threading.Tasks;
 using System.Threading;
@@ -27,7 +28,7 @@ public class ActivityMonitoringPlugin : IPlugin
     /// <summary>
     /// Уникальный идентификатор плагина
     /// </summary>
-    public Guid PluginId => Guid.Parse("b054aba2-7301-4fed-880b-edbb64a5c882");
+    public Guid Id => Guid.Parse("b054aba2-7301-4fed-880b-edbb64a5c882");
 
     public string Name => Strings.Plugins.ActivityMonitoring.PluginName;
 
@@ -60,11 +61,11 @@ public class ActivityMonitoringSettingsCompatibilityAttribute : AnalystSettingsC
     /// Reads settings bytes saved by older versions, using a binder that maps their stored types
     /// onto the current ones.
     /// </summary>
-    public override object DeserializeSettings(byte[] p)
+    public override object _IEsBYiMSp9Rdgm4KOy9JWTi99o3(byte[] p)
     {
         var binder = new ActivityMonitoringTypeBinder();
 
-        return SerializationHelper.Deserialize(p, binder);
+        return BinarySerializer.Deserialize2(p, binder);
     }
 
     #endregion
@@ -96,7 +97,7 @@ public class ActivityMonitoringReportGenerator
         // The cast throws InvalidCastException if the host passes settings of another report type;
         // this generator only handles its own settings.
         var activityMonitoringScheduledReportSettings = (ActivityMonitoringScheduledReportSettings) scheduledReportSettings;
-        var rawZones = new List<ZoneInfo>();
+        var rawZones = new List<ActivityZoneInfo>();
         // Fixed id passed as the first argument of GetFullPluginSettingsForChannel for every
         // channel, unlike currentChannelId, which changes per loop.
         var channelId = Guid.Parse("C1E048A3-362B-4902-B588-51EA50A4B497");
@@ -110,7 +111,7 @@ public class ActivityMonitoringReportGenerator
             // Only zones whose ids are listed in the report settings are kept, and each is tagged
             // with the channel it came from, so equal zone ids on different channels stay
             // separate.
-            var channelZones = zones.Where(p => activityMonitoringScheduledReportSettings.ZoneIds.Contains(p.Id)).Select(zone => new ZoneInfo(zone.Name, currentChannelId, zone.Id));
+            var channelZones = zones.Where(p => activityMonitoringScheduledReportSettings.ZoneIds.Contains(p.Id)).Select(zone => new ActivityZoneInfo(zone.Name, currentChannelId, zone.Id));
             rawZones.AddRange(channelZones);
         }
         var start = scheduledReportSettings.Period.StartTimeUtc;
@@ -118,7 +119,7 @@ public class ActivityMonitoringReportGenerator
 
         var reportParams = new TimelineRequest(start, end, rawZones);
         var summary = ReportSummaryHelper.GetSummary(activityMonitoringScheduledReportSettings, Strings.Plugins.ActivityMonitoring.PluginName);
-        var channelInfos = archiveEventsReader.GetChannels();
+        var channelInfos = archiveEventsReader.GetChannels(null);
 
         var reportByteArray = await BuildReportAsync(reportParams, archiveEventsReader, activityMonitoringScheduledReportSettings, channelInfos, token);
         // Cancellation is checked again after the build so a cancelled request never returns a
@@ -129,7 +130,7 @@ public class ActivityMonitoringReportGenerator
         // ActivityMonitoringReportCapability; any other type throws.
         switch (activityMonitoringScheduledReportSettings.ScheduledReportType)
         {
-            case ScheduledReportType.SpreadsheetBinaryFile:
+            case ScheduledReportType.Xlsx:
                 var xlsxReport = new XlsxReportResult(new List<byte[]>() {reportByteArray}, summary);
                 return xlsxReport;
             default:
@@ -145,7 +146,7 @@ public class ActivityMonitoringReportGenerator
         {
             using (var builder = new ExcelPackage())
             {
-                var archiveActivityData = ActivityTimelineBuilder.GetArchiveActivity(reportParams, archiveEventsReader, null);
+                var archiveActivityData = ActivityTimelineBuilder.Build(reportParams, archiveEventsReader, null);
                 token.ThrowIfCancellationRequested();
                 var packetGenerator = new ActivityReport(archiveActivityData, channelInfos, settings.Intervals);
                 token.ThrowIfCancellationRequested();
@@ -176,7 +177,7 @@ public class ActivityMonitoringReportCapability : IScheduledReportCapability
 {
     #region Implementation of IScheduledReportCapability
 
-    public IEnumerable<ScheduledReportType> AvailableReportTypes => new[] {ScheduledReportType.SpreadsheetBinaryFile};
+    public IEnumerable<ScheduledReportType> AvailableReportTypes => new[] {ScheduledReportType.Xlsx};
 
     #endregion
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Localization;
+using Strings = Localization.Strings;
 using OfficeOpenXml;
 
 /// <summary>
@@ -37,7 +38,7 @@ public class ActivityReport
         }
         else
         {
-            this.intervals = new IntervalNormalizer(intervals).GetNormalizedIntervals();
+            this.intervals = new TimeIntervalNormalizer(intervals).GetNormalizedIntervals();
         }
     }
 
@@ -262,7 +263,7 @@ public class ActivityReport
         // line.
         if (originalIntervals != null)
         {
-            var ipr = new IntervalNormalizer(originalIntervals);
+            var ipr = new TimeIntervalNormalizer(originalIntervals);
             var activeText = ipr.GetFormatedString();
             headerText = string.Format("{0}{1}{2} {3}", headerText, Environment.NewLine, Strings.Plugins.ActivityMonitoring.OnIntervals, activeText);
             // The title row is made twice as tall to hold the second line with the windows.
@@ -290,7 +291,7 @@ public class ActivityReport
         foreach (var zone in zones)
         {
             string zoneName = eventData.Cameras[camera][zone].ZoneName;
-            var list = eventData.Cameras[camera][zone].Periods;
+            var list = eventData.Cameras[camera][zone].ActiveRanges;
 
             var splited = SplitPeriodsIfDayChanged(list);
 

@@ -34,7 +34,7 @@ public class ActivityTimelineBuilder
             {
                 var searchParams = new SpecialEventsSearchParams(
                     idList.ToSelectedItemsStrict(), typeof(ActivityMonitoringReportEvent).GUID,
-                    Gardalor.SelectedItems<Gardalor.RealTimeFrameProviding.EventCategories>.CreateAll(), pageFrom, pageTo, true, 0, 1000);
+                    Gardalor.SelectedItems<Gardalor.RealTimeFrameProviding.EventCategories>.CreateAll(), pageFrom, pageTo, true, 0, 1000, null, null);
 
                 if (beforeQuery != null) beforeQuery();
                 var result = reader.FindSpecialEvents(searchParams);
@@ -44,7 +44,7 @@ public class ActivityTimelineBuilder
                     var reportEvent = (ActivityMonitoringReportEvent)archiveEvent.RawEvent;
                     // Events whose zone id has no timeline under this id are skipped, though they
                     // still move the page start forward.
-                    if (data.Timelines[id].ContainsKey(reportEvent.ZoneId))
+                    if (data.Cameras[id].ContainsKey(reportEvent.ZoneId))
                     {
                         var change = new ActivityChange
                                 {
@@ -55,9 +55,9 @@ public class ActivityTimelineBuilder
                                 };
                         
                         // RecordActivity reads the change just added, so the Add must come first.
-                        data.Timelines[id][reportEvent.ZoneId]
+                        data.Cameras[id][reportEvent.ZoneId]
                           .ActivityChanges.Add(change);
-                        data.Timelines[id][reportEvent.ZoneId]
+                        data.Cameras[id][reportEvent.ZoneId]
                             .RecordActivity();
                     }
 
@@ -84,11 +84,11 @@ public class ActivityTimelineBuilder
         var start = data.StartDate.ToLocalTime();
         var end = data.EndDate.ToLocalTime();
         var index = 0;
-        foreach (var outerKey in data.Timelines.Keys)
+        foreach (var outerKey in data.Cameras.Keys)
         {
-            foreach (var innerKey in data.Timelines[outerKey].Keys)
+            foreach (var innerKey in data.Cameras[outerKey].Keys)
             {
-                var zone = data.Timelines[outerKey][innerKey];
+                var zone = data.Cameras[outerKey][innerKey];
                 zone.ChartPoints.Clear();
                 if (zone.ActiveRanges.Count > 0)
                 {

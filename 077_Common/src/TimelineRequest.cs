@@ -7,13 +7,13 @@ public class TimelineRequest
     
     public readonly DateTime To;
     
-    public readonly List<ZoneInfo> Zones;
+    public readonly List<ActivityZoneInfo> Zones;
     public readonly List<Guid> ZoneIds;
     /// <summary>
     /// ZoneIds keeps the zone ids in first-seen order with duplicates removed, so each id is
     /// queried only once.
     /// </summary>
-    public TimelineRequest(DateTime from, DateTime to, List<ZoneInfo> zones)
+    public TimelineRequest(DateTime from, DateTime to, List<ActivityZoneInfo> zones)
     {
         Zones = zones;
         From = from;

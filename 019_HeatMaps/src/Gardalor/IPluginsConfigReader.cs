@@ -8,5 +8,8 @@ namespace Gardalor
     {
         /// <summary>The channel of the given id.</summary>
         SecChannel FindChannel(Guid channelId);
+
+        /// <summary>A plug-in's settings (general and the channel's own) for the channel of the given id.</summary>
+        PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId);
     }
 }

@@ -101,7 +101,7 @@ namespace HardHatDetection.Common
                 new Point(1, 1),
                 new Point(0, 1)
             };
-            var alertZone = new AlertZone(guid, alertZoneName, AlertZoneType.FullArea, alertZonePoints, AlertZoneDirection.Bidirectional);
+            var alertZone = new AlertZone(guid, alertZoneName, AlertZoneType.FullArea, alertZonePoints, AlertZoneDirection.Both);
             // White is only the preset colour; colour checking itself is off in this default.
             List<Color> workwearColors = new List<Color>() { Color.White };
             return new AlertInfo(true, false, false, workwearColors, alertZone);

@@ -6,6 +6,7 @@ using JetBrains.Annotations;
 using Gardalor.Events;
 using Gardalor.RealTimeFrameProviding;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace ActivityMonitoring.Common
 {

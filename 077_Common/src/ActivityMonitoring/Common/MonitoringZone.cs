@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using JetBrains.Annotations;
 using GUISDK;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace ActivityMonitoring.Common
 {

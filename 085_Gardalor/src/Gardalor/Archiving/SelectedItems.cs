@@ -41,6 +41,19 @@ namespace Gardalor
 			return new SelectedItems<T>(false, items);
 		}
 
+		/// <summary>
+		/// The same selection as the event searches take it (the callers hand "all categories" on as one): "all" of an
+		/// enumeration is each of its values.
+		/// </summary>
+		public static implicit operator SelectedItemsStrict<T>(SelectedItems<T> items)
+		{
+			if (!items.All)
+				return SelectedItemsStrict<T>.CreateStrictSelective(items.Items);
+			if (!typeof(T).IsEnum)
+				throw new InvalidCastException("\"All\" of " + typeof(T).Name + " is no list of items");
+			return SelectedItemsStrict<T>.CreateStrictSelective(Enum.GetValues(typeof(T)).Cast<T>().ToList());
+		}
+
 		public bool Contains(T item)
 		{
 			return All || Items.Contains(item);

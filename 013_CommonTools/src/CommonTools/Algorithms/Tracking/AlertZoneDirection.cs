@@ -15,7 +15,6 @@ namespace CommonTools.Algorithms.Tracking
 		[Description("Common.Tracker.TrackerUtils.DescriptionDirectionOne")]
 		DirectionOne,
 		[Description("Common.Tracker.TrackerUtils.DescriptionDirectionSecond")]
-		DirectionSecond,
-		Bidirectional = Both
+		DirectionSecond
 	}
 }

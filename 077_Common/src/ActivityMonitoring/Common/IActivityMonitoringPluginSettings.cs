@@ -1,0 +1,7 @@
+namespace ActivityMonitoring.Common
+{
+    /// <summary>The activity monitoring analyst's channel settings (ActivityMonitoringSettings).</summary>
+    public interface IActivityMonitoringPluginSettings
+    {
+    }
+}
