@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using Gardalor;
 using Localization;
+using Strings = Localization.Strings;
 using QueueCounter.Common;
 using QueueCounter.Common.Events;
 
@@ -9,7 +10,7 @@ using QueueCounter.Common.Events;
 /// This GUID must match the one returned by Id; change both together.
 /// </summary>
 [Guid("b2cf10dc-70e2-49a8-a88e-4dada259e575")]
-internal sealed class QueueCounterPlugin : IPlugin
+internal sealed class QueueCounterCommonPlugin : IPlugin
 {
     public Guid Id => new Guid("b2cf10dc-70e2-49a8-a88e-4dada259e575");
 
@@ -20,7 +21,7 @@ internal sealed class QueueCounterPlugin : IPlugin
     public void Initialize(IPluginHost host)
     {
         // Setup runs first so the shared context is filled before any event type is registered.
-        PluginHostContext.Setup(host);
+        QueueCounterPluginHostContext.Setup(host);
 
         host.RegisterExternalEvent(typeof(QueueCountEvent));
         host.RegisterExternalEvent(typeof(VisualizationEvent));
@@ -33,7 +34,7 @@ internal sealed class QueueCounterPlugin : IPlugin
 /// <summary>
 /// These are static and stay null until Initialize has run. A second Setup overwrites them.
 /// </summary>
-public static class PluginHostContext
+public static class QueueCounterPluginHostContext
 {
     private static IPluginAppInfo _appInfo;
     private static IMcLogMgr _logManager;

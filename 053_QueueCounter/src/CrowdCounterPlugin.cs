@@ -1,17 +1,17 @@
 using System;
 using System.Collections.Generic;
 using Localization;
-using Gardalor.GUI.Reports;
+using Strings = Localization.Strings;
 
 /// <summary>
 /// Must match the Guid returned by Id below; both strings have to change together.
 /// </summary>
-[System.Runtime.InteropServices.Guid("0D4F85D2-1859-490C-9644-66BAFCCB814C")]
-class CrowdCounterPlugin : Gardalor.IPlugin
+[System.Runtime.InteropServices.Guid("AFB97843-1E21-432D-92D7-B7A8E271B321")]
+class QueueCounterAnalystPlugin : Gardalor.IPlugin
 {
     public Guid Id
     {
-        get { return new Guid("0D4F85D2-1859-490C-9644-66BAFCCB814C"); }
+        get { return new Guid("AFB97843-1E21-432D-92D7-B7A8E271B321"); }
     }
 
     public string Name
@@ -43,8 +43,8 @@ class CrowdCounterPlugin : Gardalor.IPlugin
 
         // All three event types are registered so the host can store and deliver them; the report
         // reads QueueCountEvent and the visualiser QueueCountVisEvent.
-        host.RegisterExternalEvent(typeof(QueueCounter.QueueCountEvent));
-        host.RegisterExternalEvent(typeof(QueueCounter.QueueCountAlertEvent));
+        host.RegisterExternalEvent(typeof(QueueCounter.Common.QueueCountEvent));
+        host.RegisterExternalEvent(typeof(QueueCounter.Common.QueueCountAlertEvent));
         host.RegisterExternalEvent(typeof(QueueCounter.QueueCountVisEvent));
     }
 }

@@ -8,6 +8,7 @@ using System.Windows;
 using Gardalor;
 using Gardalor.Analysis;
 using QueueCounter;
+using QueueCounter.Common;
 
 [Guid("AFB97843-1E21-432D-92D7-B7A8E271B321")]
 [PluginHasSettings]
@@ -26,20 +27,21 @@ public class QueueCounterPlugin : VideoAnalyst
     DateTime[] _LastAlertTimes;
     int frameCounter = 0;
     ulong summaryCounter = 0;
-    private QueueCounterOptionsEditor _editor = null;
+    // Held as object: a field of a WPF type keeps the analyst's class from loading where WPF is missing (the server under Mono).
+    private object _editor = null;
 
     /// <summary>
     /// Builds the algorithm list: motion counting always runs first, and at most one
     /// standing-people analyzer is added, chosen by the first zone that has StandingPeopleMode on.
     /// </summary>
-    public override void InitialiseSettings(Guid channelGuid, IPluginAnalystToolSet toolSet, PluginEnvironment environment)
+    public override void Initialize(Guid channelGuid, IPluginAnalystToolSet toolSet, PluginEnvironment environment)
     {
         var settings = environment.pluginSettings.channelSpecificSettings as QueueCounterSettings;
         // Missing channel settings fall back to defaults, so the rest of the setup never sees null
         // settings.
         var stg = settings ?? QueueCounterSettings.DefaultSettings();
         stg.PerspectiveSettings = environment.channelSettings.perspectiveSettings as
-            PerspectiveInitialiseSettings;
+            BasePerspectiveInitialiseSettings;
         _detectionAreas = new List<DetectZoneDef>(stg.DetectionAreas);
         _maxTotal = stg.CntMaxTotal;
         _medTotal = stg.CntMedTotal;
@@ -78,7 +80,7 @@ public class QueueCounterPlugin : VideoAnalyst
                         }
                     case 1:
                         {
-                            seq = new SEQueueCounterImageBasedMethod();
+                            seq = new BackgroundChangeCounter();
                             break;
                         }
                     default:
@@ -209,7 +211,7 @@ public class QueueCounterPlugin : VideoAnalyst
             {
 
                 // генерируем событие со сводкой количеств во всех зонах
-                QueueCountEvent ext = new QueueCountEvent(ttsa);
+                var ext = new QueueCounter.Common.QueueCountEvent(ttsa);
                 GenerateEvent(ext, false);
 
             }
@@ -227,9 +229,9 @@ public class QueueCounterPlugin : VideoAnalyst
                     if (zoneCount > _settings.DetectionAreas[i].CntMax)
                     {
                         // если превысили максимум - генерируем событие оповещения, что очередь очень велика
-                        QueueCountAlertEvent evt1 = new QueueCountAlertEvent(Localization.Strings.Plugins.QueueCounter.AlertMessage)
+                        QueueCountAlertEvent evt1 = new QueueCountAlertEvent(Guid.Empty, zone.Name, zoneCount, currentTime)
                         {
-                            ZoneName = zone.Name
+                            Comment = Localization.Strings.Plugins.QueueCounter.AlertMessage
                         };
                         GenerateEvent(evt1, true);
                         _LastAlertTimes[i] = currentTime;
@@ -261,7 +263,7 @@ public class QueueCounterPlugin : VideoAnalyst
         }
         catch (Exception x)
         {
-            ExceptionLogger.Error(x, "Ошибка при попытке обработать кадр");
+            ExceptionLogger.LogException(x, "Ошибка при попытке обработать кадр");
         }
     }
 
@@ -299,7 +301,7 @@ public class QueueCounterPlugin : VideoAnalyst
         }
     }
 
-    public override void ShutdownAnalysis()
+    public override void Dispose()
     {
     }
 
@@ -308,14 +310,14 @@ public class QueueCounterPlugin : VideoAnalyst
         // The dialog edits a copy, so cancelling leaves the channel settings unchanged.
         QueueCounterSettings settings = new QueueCounterSettings((QueueCounterSettings)pluginSettings.channelSpecificSettings);
         _editor = new QueueCounterOptionsEditor(settings);
-        QueueCounterOptionsEditor editor = _editor;
+        QueueCounterOptionsEditor editor = (QueueCounterOptionsEditor)_editor;
         Application app = Application.Current;
         editor.Owner = app == null ? null : app.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive);
         // Live frames go to the open editor through OnFrameReceived while the modal dialog runs.
         settingsHost.SetFramesHandler(new OnFrameReceivedHandler(OnFrameReceived));
-        _editor.ShowDialog();
-        if (_editor.NeedSaveSettings)
-            settings = _editor.Settings;
+        editor.ShowDialog();
+        if (editor.NeedSaveSettings)
+            settings = editor.Settings;
         // Clearing _editor under its lock means a frame callback that already holds the lock
         // finishes its update before the reference goes away.
         lock (_editor)
@@ -338,7 +340,7 @@ public class QueueCounterPlugin : VideoAnalyst
         {
             lock (_editor)
             {
-                _editor.UpdateFrame(width, height, stride, format, data, dataLength);
+                ((QueueCounterOptionsEditor)_editor).UpdateFrame(width, height, stride, format, data, dataLength);
             }
         }
     }

@@ -3,12 +3,13 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
 using QueueCounter;
-using QueueCounter.GUI;
 using Gardalor;
 using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
+using GUISDK.Controls;
 using GUISDK.Themes;
 using Localization;
+using Strings = Localization.Strings;
 
 class QueueCounterVisualiser : Gardalor.GUI.PluginVisualiser
 {
@@ -17,15 +18,12 @@ class QueueCounterVisualiser : Gardalor.GUI.PluginVisualiser
     {
     }
 
-    public override DrawingVisual GetDrawingVisual()
-    {
-        return _drawingVisual;
-    }
+    public override DrawingVisual RenderVisual => _drawingVisual;
 
     private VisualiserParams _visualizerParams;
     private MenuAction _showQueuesMenuAction;
 
-    private readonly ZoneLabelScaler _labelScaler = new ZoneLabelScaler();
+    private readonly PanelGeometry _labelScaler = new PanelGeometry();
     private readonly DrawingVisual _drawingVisual = new DrawingVisual();
     private CultureInfo _currentCulture;
 
@@ -37,7 +35,7 @@ class QueueCounterVisualiser : Gardalor.GUI.PluginVisualiser
         ShowQueue_Click(null);
     }
 
-    public override void _T6RYwhGbEBtemrTMFo5cY6v290T(Guid id, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
+    public override void Initialize(Guid id, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
     {
         // The visual is added before base initialisation so it is already attached when base setup
         // runs.
@@ -112,7 +110,7 @@ class QueueCounterVisualiser : Gardalor.GUI.PluginVisualiser
             if (double.IsNaN(panelWidth) || double.IsNaN(panelHeight))
                 return;
 
-            double fontSize = _labelScaler._ic5OTipCqrgAb8yIDFgexaIix29(panelWidth);
+            double fontSize = _labelScaler.GetFontSize(panelWidth);
 
             var fillBrush = new SolidColorBrush(StyleDictionary.OrangeBrush.Color) { Opacity = 0.2 };
             var countBrush = new SolidColorBrush(StyleDictionary.WhiteBrush.Color) { Opacity = 0.7 };
@@ -159,7 +157,7 @@ class QueueCounterVisualiser : Gardalor.GUI.PluginVisualiser
 
                 // Labels are drawn only when the scaler allows it for this panel width; zone
                 // rectangles are always drawn.
-                if (_labelScaler._FqrbamhowsPpW85SjlRqhnBKcHn(panelWidth))
+                if (_labelScaler.IsFitWidth(panelWidth))
                 {
                     // The backing rectangle is 6 px wider and 1 px taller than the text, which is
                     // drawn at an offset of (2, 1) from the zone's top-left corner.

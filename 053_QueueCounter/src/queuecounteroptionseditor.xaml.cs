@@ -181,14 +181,14 @@ public partial class QueueCounterOptionsEditor : Window, INotifyPropertyChanged
         }
     }
 
-    public void SetPerspectiveSettings(PerspectiveInitialiseSettings p)
+    public void SetPerspectiveSettings(BasePerspectiveInitialiseSettings p)
     {
         settings.PerspectiveSettings = p;
     }
 
 	void QueueCounterOptionsEditor_Loaded(object sender, RoutedEventArgs e)
 	{
-		PerspectiveInitialiseSettings ph = settings.PerspectiveSettings;
+		BasePerspectiveInitialiseSettings ph = settings.PerspectiveSettings;
 		double width = DetectionCanvas.ActualWidth;
 		double height = DetectionCanvas.ActualHeight;
 		Size imageSize = new Size(width, height);

@@ -22,6 +22,12 @@ namespace Gardalor
 			Stride = stride;
 		}
 
+		/// <summary>A copy of the frame, its pixels copied.</summary>
+		public ImageData(ImageData other)
+			: this(other.Width, other.Height, other.Data == null ? null : (byte[])other.Data.Clone(), other.Timestamp, other.BitsPerPixel, other.Stride)
+		{
+		}
+
 		public int Width => Size.Width;
 
 		public int Height => Size.Height;

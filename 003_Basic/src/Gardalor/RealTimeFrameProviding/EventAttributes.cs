@@ -162,6 +162,18 @@ namespace Gardalor.RealTimeFrameProviding
     {
     }
 
+    /// <summary>The field holds the id of a zone of the given analyst (its zones name the value).</summary>
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    public sealed class EventGuidDescriptionForVideoAnalystZonesAttribute : Attribute
+    {
+        public EventGuidDescriptionForVideoAnalystZonesAttribute(string analystId)
+        {
+            AnalystId = new Guid(analystId);
+        }
+
+        public Guid AnalystId { get; }
+    }
+
     /// <summary>The event type is not offered to scenarios.</summary>
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class EventNotUseInScenariosAttribute : Attribute
@@ -267,6 +279,11 @@ namespace Gardalor.RealTimeFrameProviding
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class DistributeEventOnArchiveServerAttribute : Attribute
     {
+        /// <summary>As an event of its own, not back to the analyst (the values most event types give).</summary>
+        public DistributeEventOnArchiveServerAttribute() : this(true, false)
+        {
+        }
+
         public DistributeEventOnArchiveServerAttribute(bool distributeAsEvent, bool sendToInitiator)
         {
             DistributeAsEvent = distributeAsEvent;

@@ -7,7 +7,14 @@ namespace GUISDK.Themes
     {
         public static readonly FontFamily RegularFontFamily = new FontFamily("Segoe UI");
 
-        public static readonly Brush OrangeBrush = Brushes.Orange;
+        public static readonly SolidColorBrush OrangeBrush = Brushes.Orange;
+
+        public static readonly SolidColorBrush WhiteBrush = Brushes.White;
+
+        public static readonly SolidColorBrush DarkBrush = new SolidColorBrush(Color.FromRgb(0x2D, 0x2D, 0x30));
+
+        /// <summary>The opacity of the panels drawn over the video.</summary>
+        public const double ComponentOpacity = 0.7;
 
         public static readonly Brush BlueBrush = Brushes.DodgerBlue;
     }

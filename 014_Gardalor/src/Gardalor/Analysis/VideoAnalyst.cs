@@ -60,7 +60,12 @@ namespace Gardalor.Analysis
     /// <summary>Where the client's settings editors of the plug-ins are shown.</summary>
     public interface ISettingsHost
     {
+        /// <summary>The channel's live pictures go to the handler while the settings editor is open.</summary>
+        void SetFramesHandler(OnFrameReceivedHandler handler);
     }
+
+    /// <summary>A live picture of the channel: its size, row length, pixel format and bytes.</summary>
+    public delegate void OnFrameReceivedHandler(int width, int height, int stride, int format, byte[] data, int dataLength);
 }
 
 namespace Gardalor.Action_
@@ -75,6 +80,15 @@ namespace Gardalor
     public class PluginEnvironment
     {
         public PluginSettings pluginSettings;
+
+        /// <summary>What the channel itself sets for its analysts.</summary>
+        public PluginChannelSettings channelSettings = new PluginChannelSettings();
+    }
+
+    /// <summary>A channel's own settings for its analysts: its camera's perspective (none set by the configuration: null).</summary>
+    public class PluginChannelSettings
+    {
+        public object perspectiveSettings;
     }
 
     /// <summary>The plug-in (its analyst or event processor) has settings the client can edit.</summary>

@@ -13,9 +13,16 @@ namespace Gardalor.GUI
         protected PluginVisualiser(Guid id)
         {
             Id = id;
+            RegisterPluginMenuAction = MenuActions.Add;
         }
 
         public Guid Id { get; private set; }
+
+        /// <summary>Adds an item to the menu of the channel's video (the client sets where it goes; kept in MenuActions).</summary>
+        protected Action<MenuAction> RegisterPluginMenuAction { get; set; }
+
+        /// <summary>The menu items the visualizer added.</summary>
+        public System.Collections.Generic.List<MenuAction> MenuActions { get; } = new System.Collections.Generic.List<MenuAction>();
 
         /// <summary>What the visualizer draws.</summary>
         public abstract DrawingVisual RenderVisual { get; }
@@ -36,6 +43,11 @@ namespace Gardalor.GUI
         {
         }
 
+        /// <summary>Turns the visualizer's display on, as the client does for a view shown the first time.</summary>
+        protected virtual void EnableByDefault()
+        {
+        }
+
         /// <summary>Removes what the visualizer has drawn.</summary>
         public virtual void Clear()
         {
@@ -46,6 +58,9 @@ namespace Gardalor.GUI
     public interface IPluginVisualizerSet
     {
         IDrawingPanel DrawingPanel { get; }
+
+        /// <summary>The visualizer's parameters kept for the view.</summary>
+        PluginVisualizerParams VisualizeParams { get; }
     }
 
     /// <summary>The panel over a channel's video that visualizers draw on.</summary>

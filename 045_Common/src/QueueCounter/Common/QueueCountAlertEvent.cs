@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using Gardalor.RealTimeFrameProviding;
-using static Localization.Strings;
+using Localization.Strings;
 
 namespace QueueCounter.Common
 {

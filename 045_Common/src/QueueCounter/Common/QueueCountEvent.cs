@@ -25,7 +25,7 @@ namespace QueueCounter.Common
         /// Parsed from Comment again on each read. Editing the returned list does not change the
         /// event.
         /// </summary>
-        [EventPropertyIsUsedInHttpApi]
+        [EventFieldIsUsedInHttpApi]
         public List<QueueZone> ZoneDatas
         {
             get { return ConvertCommentToZoneDatas(Comment); }

@@ -76,7 +76,7 @@ namespace QueueCounter.Common
         {
             // Named from the localized default plus " 1". Each call makes a new Guid, so two
             // defaults never share an Id.
-            var contour = new GUISDK.ZonePolygon(Localization.Strings.MacroscopSDK.ZoneDefaultName + " 1");
+            var contour = new GUISDK.ZonePolygon(Localization.Strings.BrirarelSDK.ZoneDefaultName + " 1");
             var zone =new QueueDetectionZone(
                 Guid.NewGuid(),
                 contour,

@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+
+namespace GUISDK
+{
+    /// <summary>A named zone drawn as a polygon over the channel's picture (points 0..1 of the frame).</summary>
+    [Serializable]
+    [GardalorSerializable]
+    public class ZonePolygon
+    {
+        public ZonePolygon(string name)
+        {
+            Name = name;
+            Points = new List<Point>();
+        }
+
+        public string Name { get; set; }
+
+        public List<Point> Points { get; set; }
+    }
+}
