@@ -1,5 +1,6 @@
 using Gardalor;
 using CrowdCounter;
+using CrowdCounter.Common;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -40,7 +41,7 @@ public class AreaEditor
     public const int HandleSize = 9;
     public Shape HumanIcon;
 
-    private readonly StreamGeometry Human_StreamGeometry = GeometryLoader.Load(System.IO.Path.Combine(AppInfoHolder.AppInfo.AppPath, "Resources\\vectorpicts.dat"), "FilledHuman");
+    private readonly StreamGeometry Human_StreamGeometry = GeometryLoader.ReadVectorObject(System.IO.Path.Combine(AppInfoHolder.AppInfo.AppPath, "Resources\\vectorpicts.dat"), "FilledHuman");
 
     /// <summary>
     /// rt_ar is the area's initial bounds in canvas coordinates; real_ar is the region the area

@@ -1,4 +1,5 @@
 using System;
+using Gardalor;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -6,6 +7,7 @@ using System.Windows.Shapes;
 using System.Windows.Input;
 using Gardalor;
 using CrowdCounter;
+using CrowdCounter.Common;
 
 public class DraggableRegion
 {

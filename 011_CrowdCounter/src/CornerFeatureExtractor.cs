@@ -245,7 +245,7 @@ public class CornerFeatureExtractor
 
     private unsafe void ComputeDerivatives(ImageData image, Rectangle area)
     {
-        int size = RectGeometry.Area(area);
+        int size = area.GetArea();
         // Buffers are sized by the whole area, enough for the clipped range written below.
         EnsureCapacity(size);        // Выделяем ячейки памяти
         // Параметры

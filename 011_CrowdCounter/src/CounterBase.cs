@@ -1,6 +1,7 @@
 using Gardalor;
 using Gardalor.Analysis;
 using CrowdCounter;
+using CrowdCounter.Common;
 using Rectangle = System.Drawing.Rectangle;
 using System.Collections.Generic;
 using System.Windows;
@@ -24,7 +25,7 @@ public abstract class CounterBase {
     /// <br>Используется при обработке кадра.</br>
     /// </summary>
     public abstract int[] CountPeople(ImageData imageData, MotionMap motionMap, List<DetectZoneDef> zones,
-        PerspectiveMapper perspModel, CrowdCounterMode mode, CrowdCounterSettings settings);
+        PerspectiveModel perspModel, CrowdCounterMode mode, CrowdCounterSettings settings);
 
     /// <summary>
     /// Number of frame calls between UpdateState calls while the counter is not ready; it must not
@@ -37,14 +38,14 @@ public abstract class CounterBase {
     /// <br>Используется при обработке кадра.</br>
     /// </summary>
     public abstract void UpdateState(ImageData imageData, MotionMap motionMap, List<DetectZoneDef> zones,
-        PerspectiveMapper perspModel, int count, CrowdCounterMode mode);
+        PerspectiveModel perspModel, int count, CrowdCounterMode mode);
 
     /// <summary>
     /// Подготавливает данные текущего кадра.
     /// <br>Используется при обработке кадра.</br>
     /// </summary>
     public abstract void PrepareFrame(ImageData imageData, MotionMap motionMap,
-        List<DetectZoneDef> zones, PerspectiveMapper perspModel);
+        List<DetectZoneDef> zones, PerspectiveModel perspModel);
 
 
     /// <summary>

@@ -2,6 +2,7 @@ using Gardalor;
 using Gardalor.Analysis;
 using Gardalor.RealTimeFrameProviding;
 using CrowdCounter;
+using CrowdCounter.Common;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -11,6 +12,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Windows;
 using Localization;
+using Strings = Localization.Strings;
 
 [System.Runtime.InteropServices.Guid("65051ABD-6493-4078-A187-628A1E04FCEF")]
 [PluginHasSettings]
@@ -24,14 +26,14 @@ public class CrowdCounterAnalyst : VideoAnalyst {
     private List<DetectZoneDef> _zones;
 
     // корректировка перспективы кадра изображения
-    private PerspectiveMapper _perspModel;
+    private PerspectiveModel _perspModel;
 
     // режим работы алгоритма определения числа людей
     private CrowdCounterMode _mode;
 
     // алгоритмы подсчёта
     private readonly MotionCounter _simpleCounter = new MotionCounter();
-    private RandomForestCounter _randomCounter;
+    private SoloCounter _randomCounter;
     private readonly CrowdDensityCounter _densityCounter = new CrowdDensityCounter();
     private List<CounterBase> _counters;
 
@@ -45,7 +47,8 @@ public class CrowdCounterAnalyst : VideoAnalyst {
     private DateTime[] _notifyTicks;
     private DateTime _visEventTicks;
 
-    private CrowdCounterOptionsEditor _pluginSettingsForm = null;
+    // Held as object: a field of a WPF type keeps the analyst's class from loading where WPF is missing (the server under Mono).
+    private object _pluginSettingsForm = null;
 
     // Период отправки события о превышении
     readonly TimeSpan _notifyPeriod = new TimeSpan(0, 0, 0, 10);
@@ -55,12 +58,12 @@ public class CrowdCounterAnalyst : VideoAnalyst {
     public CrowdCounterAnalyst() {
     }
 
-    public override void Initialise(Guid channelId, IPluginAnalystToolSet pluginAnalystToolSet, PluginEnvironment pluginEnvironment) {
+    public override void Initialize(Guid channelId, IPluginAnalystToolSet pluginAnalystToolSet, PluginEnvironment pluginEnvironment) {
         var settings = pluginEnvironment.pluginSettings.channelSpecificSettings as CrowdCounterSettings;
         var initSettings = settings ?? CrowdCounterSettings.DefaultSettings();
-        initSettings.PerspectiveSettings = pluginEnvironment.channelSettings.perspectiveSettings as PerspectiveInitialiseSettings;
+        initSettings.PerspectiveSettings = pluginEnvironment.channelSettings.perspectiveSettings as PerspectiveSettings ?? initSettings.PerspectiveSettings;
 
-        _perspModel = new PerspectiveMapper(initSettings.PerspectiveSettings);
+        _perspModel = new PerspectiveModel(initSettings.PerspectiveSettings);
         _zones = new List<DetectZoneDef>(initSettings.DetectionAreas);
         _mode = initSettings.Mode;
         _settings = initSettings;
@@ -76,7 +79,7 @@ public class CrowdCounterAnalyst : VideoAnalyst {
         _visEventTicks = DateTime.MinValue;
 
         var fullPath = System.IO.Path.Combine(AppInfoHolder.AppInfo.AppPath, PluginFolder, "cc");
-        _randomCounter = new RandomForestCounter(fullPath);
+        _randomCounter = new SoloCounter(fullPath);
 
         _counters = new List<CounterBase>() {
             _simpleCounter,
@@ -222,24 +225,25 @@ public class CrowdCounterAnalyst : VideoAnalyst {
         }
     }
 
-    public override void Stop() {
+    public override void Dispose() {
     }
 
-    public override PluginSettings EditSettings(Guid channelId,ISettingsHost settingsHost,PluginSettings settings) {
+    public override PluginSettings ShowSettings(Guid channelId,ISettingsHost settingsHost,PluginSettings settings) {
         var channelSpecSettings = settings.channelSpecificSettings as CrowdCounterSettings;
 
-        _pluginSettingsForm = new CrowdCounterOptionsEditor(channelSpecSettings) {
+        var form = new CrowdCounterOptionsEditor(channelSpecSettings) {
             Owner = Application.Current?.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive)
         };
         // Live frames from the host are passed to the dialog while it is open; the handler checks
         // the field for null, since frames can arrive after the dialog closes.
+        _pluginSettingsForm = form;
         settingsHost.SetFramesHandler(CrowdCounter_OnFrameReceived);
-        _pluginSettingsForm.ShowDialog();
+        form.ShowDialog();
 
         // Without NeedSaveSettings the settings passed in are returned unchanged, apart from the
         // mode set below.
-        if (_pluginSettingsForm.NeedSaveSettings) {
-            channelSpecSettings = _pluginSettingsForm.Settings;
+        if (form.NeedSaveSettings) {
+            channelSpecSettings = form.Settings;
         }
 
         lock (_pluginSettingsForm) {
@@ -265,11 +269,11 @@ public class CrowdCounterAnalyst : VideoAnalyst {
         if (_pluginSettingsForm == null) return;
 
         lock (_pluginSettingsForm) {
-            _pluginSettingsForm.UpdateFrame(sourceId, frameNumber, width, height, data, bytesPerLine);
+            ((CrowdCounterOptionsEditor)_pluginSettingsForm).UpdateFrame(sourceId, frameNumber, width, height, data, bytesPerLine);
         }
     }
 
-    public override byte[] ExportSettings(string serializedSettings) {
+    public byte[] ExportSettings(string serializedSettings) {
         var settings = ObjectLoader.DeserializeSettingsFromJson<ZoneSnapshot>(serializedSettings);
         var chanSettings = SettingsMapper.BuildSettings(settings);
 

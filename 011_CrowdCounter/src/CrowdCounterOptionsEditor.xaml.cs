@@ -8,7 +8,9 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using CrowdCounter;
+using CrowdCounter.Common;
 using Localization;
+using Strings = Localization.Strings;
 
 public partial class CrowdCounterOptionsEditor : INotifyPropertyChanged
 {

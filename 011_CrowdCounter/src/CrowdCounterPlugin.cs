@@ -5,7 +5,9 @@ using Gardalor;
 using Gardalor.Analysis;
 using Gardalor.Video;
 using Localization;
+using Strings = Localization.Strings;
 using CrowdCounter;
+using CrowdCounter.Common;
 using Gardalor.GUI;
 using Gardalor.Analysis.Visual;
 

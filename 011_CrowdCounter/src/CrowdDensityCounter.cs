@@ -5,6 +5,7 @@ using System.Windows;
 using Gardalor;
 using Gardalor.Analysis;
 using CrowdCounter;
+using CrowdCounter.Common;
 
 /// <summary>
 /// Простая модель — предполагаем равномерное распределение.
@@ -28,12 +29,12 @@ public class CrowdDensityCounter : CounterBase
     }
 
     // Метод калибровки не используется
-    public override void PrepareFrame(ImageData image, MotionMap motionMap, List<CrowdCounter.DetectZoneDef> zones, PerspectiveMapper mapper) { }
+    public override void PrepareFrame(ImageData image, MotionMap motionMap, List<CrowdCounter.Common.DetectZoneDef> zones, PerspectiveModel mapper) { }
 
     /// <summary>
     /// Оценка числа людей в зоне
     /// </summary>
-    public override int[] CountPeople(ImageData image, MotionMap motionMap, List<CrowdCounter.DetectZoneDef> zones, PerspectiveMapper mapper,
+    public override int[] CountPeople(ImageData image, MotionMap motionMap, List<CrowdCounter.Common.DetectZoneDef> zones, PerspectiveModel mapper,
         CrowdCounterMode mode, CrowdCounterSettings settings)
     {
         int height = image.Size.Height;
@@ -71,7 +72,7 @@ public class CrowdDensityCounter : CounterBase
     }
 
     // Режим обучения
-    public override void UpdateState(ImageData image, MotionMap motionMap, List<CrowdCounter.DetectZoneDef> zones, PerspectiveMapper mapper, int actualCount,
+    public override void UpdateState(ImageData image, MotionMap motionMap, List<CrowdCounter.Common.DetectZoneDef> zones, PerspectiveModel mapper, int actualCount,
         CrowdCounterMode mode)
     {
         if (IsReady) return;
@@ -115,7 +116,7 @@ public class CrowdDensityCounter : CounterBase
     }
 
     // Оценка связи расстояния с концентрацией угловых точек
-    private double EstimateDistanceExponent(ImageData image, PerspectiveMapper mapper)
+    private double EstimateDistanceExponent(ImageData image, PerspectiveModel mapper)
     {
         var extractor = new CornerFeatureExtractor(image);
         int height = image.Size.Height;
@@ -124,7 +125,7 @@ public class CrowdDensityCounter : CounterBase
         // Берём нижнюю строку
         int bottomRow = height - 1;
         // The distance, truncated to whole metres, also becomes the strip height in pixels below.
-        int bottomDistance = (int)mapper.GetDistance(height, bottomRow, 0);    // Расстояние в метрах
+        int bottomDistance = (int)mapper.ComputeLinearResponse(height, bottomRow, 0);    // Расстояние в метрах
         // На случай экзотических проекций
         if (bottomDistance <= 0) { return UndefinedExponent; }
         var bottomStrip = new Rectangle(0, bottomRow, stripWidth, bottomDistance);
@@ -133,7 +134,7 @@ public class CrowdDensityCounter : CounterBase
         int bottomCount = points.Count;
         // Берём середину кадра
         int middleRow = height / 2;
-        int middleDistance = (int)mapper.GetDistance(height, middleRow, 0); // Расстояние в метрах
+        int middleDistance = (int)mapper.ComputeLinearResponse(height, middleRow, 0); // Расстояние в метрах
         // На случай экзотических проекций
         if (middleDistance <= 0)  { return UndefinedExponent; }
         var middleStrip = new Rectangle(0, middleRow, stripWidth, middleDistance);
@@ -168,7 +169,7 @@ public class CrowdDensityCounter : CounterBase
 
     // Анализ маски движения
     private int CountInZone(CornerFeatureExtractor extractor, System.Drawing.Size imageSize, Rectangle zone,
-        MotionMap motionMap, PerspectiveMapper mapper)
+        MotionMap motionMap, PerspectiveModel mapper)
     {
         int height = imageSize.Height;
         int width = imageSize.Width;
@@ -194,9 +195,9 @@ public class CrowdDensityCounter : CounterBase
     }
 
     // Масштабный множитель в зависимости от расстояния
-    private double GetScaleFactor(double row, double height, PerspectiveMapper mapper)
+    private double GetScaleFactor(double row, double height, PerspectiveModel mapper)
     {
-        double distance = mapper.GetDistance(height, row, 0);
+        double distance = mapper.ComputeLinearResponse(height, row, 0);
         // Distances up to 1 m get weight 1, which also keeps Pow away from zero and negative
         // bases.
         if (distance <= 1) return 1;   // Начало координат

@@ -1,6 +1,7 @@
 using Gardalor;
 using Gardalor.Analysis;
 using CrowdCounter;
+using CrowdCounter.Common;
 using System;
 using System.Collections.Generic;
 
@@ -8,7 +9,7 @@ using System.Collections.Generic;
 /// Простейший алгоритм определения числа людей. В основе обработки кадра лежит объект <see cref="Gardalor.Analysis.MotionMap"/>.
 /// <br>Число пикселей, добавленных на карту движения, служит признаком наличия людей и их количества.</br>
 /// <br>Формула расчёта числа людей: <c>Σ(QS/H)</c>, где <c>Σ</c> - сумма по всем BLOB-объектам, перекрывающимся с зоной детекции,
-/// <c>Q</c> - набор коэффициентов, <c>H</c> - данные о перспективе (См. <see cref="PerspectiveMapper"/>).</br>
+/// <c>Q</c> - набор коэффициентов, <c>H</c> - данные о перспективе (См. <see cref="PerspectiveModel"/>).</br>
 /// </summary>
 public class MotionCounter : CounterBase {
     /// <summary>
@@ -24,11 +25,11 @@ public class MotionCounter : CounterBase {
     }
 
     public override void UpdateState(ImageData imageData, MotionMap motionMap, List<DetectZoneDef> zones,
-        PerspectiveMapper perspModel, int count, CrowdCounterMode mode) {
+        PerspectiveModel perspModel, int count, CrowdCounterMode mode) {
     }
 
     public override int[] CountPeople(ImageData imageData, MotionMap motionMap, List<DetectZoneDef> zones,
-        PerspectiveMapper perspModel, CrowdCounterMode mode, CrowdCounterSettings settings) {
+        PerspectiveModel perspModel, CrowdCounterMode mode, CrowdCounterSettings settings) {
         var movObjLength = SearchMaximumLengthMovingObject(motionMap, zones);
         var maxLengthMovingObject = movObjLength * _maxLengthMovingObjectRatio;
 
@@ -42,7 +43,7 @@ public class MotionCounter : CounterBase {
 
     public override int UpdateInterval => -1;
 
-    public override void PrepareFrame(ImageData imageData, MotionMap motionMap, List<DetectZoneDef> zones, PerspectiveMapper perspModel) {
+    public override void PrepareFrame(ImageData imageData, MotionMap motionMap, List<DetectZoneDef> zones, PerspectiveModel perspModel) {
         
     }
 
@@ -59,7 +60,7 @@ public class MotionCounter : CounterBase {
                 // intersection.
                 zoneRect.Scale(motionMap.Width, motionMap.Height);
 
-                zoneRect.Intersect(MotionBoundsHelper.GetBounds(currMotionObj));
+                zoneRect.Intersect(MotionObjectGeometry.GetBounds(currMotionObj));
 
                 // Intersect with no overlap leaves Rect.Empty, which is skipped.
                 if (zoneRect == System.Windows.Rect.Empty) continue;
@@ -76,7 +77,7 @@ public class MotionCounter : CounterBase {
     /// <summary>
     /// Возвращает количество людей, перекрывающихся с зоной детекции.
     /// </summary>
-    private static int GetPeopleCountInZone(MotionMap motionMap, System.Windows.Rect rect, double distThreshold, PerspectiveMapper perspModel,
+    private static int GetPeopleCountInZone(MotionMap motionMap, System.Windows.Rect rect, double distThreshold, PerspectiveModel perspModel,
         CrowdCounterMode mode, CrowdCounterSettings settings) {
         int count = 0;
 
@@ -93,17 +94,17 @@ public class MotionCounter : CounterBase {
     /// Вычисление с помощью формулы <c>QS/H</c>
     /// </summary>
     private static int GetCountCoeffMovObj(MotionObject motionObj, System.Windows.Rect zoneRect, double distThreshold,
-        PerspectiveMapper perspModel) {
+        PerspectiveModel perspModel) {
         var y = motionObj.MapHeight;
-        var Hxy = perspModel.GetHeight(y, motionObj.MaxY, distThreshold);
+        var Hxy = perspModel.ComputeLinearResponse(y, motionObj.MaxY, distThreshold);
 
         // A non-positive perspective height would divide by zero or give a negative count, so the
         // blob counts as no one.
         if (Hxy <= 0) return 0;
 
-        var blobRect = MotionBoundsHelper.GetBounds(motionObj);
+        var blobRect = MotionObjectGeometry.GetBounds(motionObj);
 
-        var blobSquare = RectGeometry.Product(blobRect);
+        var blobSquare = blobRect.GetArea();
 
         if (blobSquare < Double.Epsilon) return 0;
 
@@ -111,7 +112,7 @@ public class MotionCounter : CounterBase {
 
         if (blobRect == System.Windows.Rect.Empty) return 0;
 
-        var blobPartSquare = RectGeometry.Product(blobRect);
+        var blobPartSquare = blobRect.GetArea();
 
         // The pixel count is scaled by the share of the blob box inside the zone, e.g. 400 pixels
         // with half the box inside gives 200.

@@ -1,6 +1,7 @@
 using System.Windows;
 using Gardalor.Analysis;
 using CrowdCounter;
+using CrowdCounter.Common;
 
 internal static class SettingsMapper
 {
@@ -23,9 +24,9 @@ internal static class SettingsMapper
         return settings;
     }
 
-    private static PerspectiveInitialiseSettings BuildPerspective(ZoneGeometry geometry)
+    private static PerspectiveSettings BuildPerspective(ZoneGeometry geometry)
     {
-        PerspectiveInitialiseSettings perspective = new PerspectiveInitialiseSettings();
+        PerspectiveSettings perspective = new PerspectiveSettings();
         perspective.H1 = geometry.Width;
         perspective.H2 = geometry.Opacity;
         perspective.X1 = geometry.OffsetX;

@@ -4,6 +4,7 @@ using System.Windows;
 using Gardalor;
 using Gardalor.Analysis;
 using CrowdCounter;
+using CrowdCounter.Common;
 
 /// <summary>
 /// Простейшая модель — детекция пятен.
@@ -23,7 +24,7 @@ public class SoloCounter : CounterBase
     /// <summary>
     /// Калибровочный метод
     /// </summary>
-    public override void PrepareFrame(ImageData image, MotionMap motionMap, List<DetectZoneDef> zones, PerspectiveMapper mapper)
+    public override void PrepareFrame(ImageData image, MotionMap motionMap, List<DetectZoneDef> zones, PerspectiveModel mapper)
     {
         // Set even when nothing was detected, so UpdateInterval switches to its long period after
         // the first call.
@@ -43,7 +44,7 @@ public class SoloCounter : CounterBase
     /// <summary>
     /// Оценка числа людей в зоне
     /// </summary>
-    public override int[] CountPeople(ImageData image, MotionMap motionMap, List<DetectZoneDef> zones, PerspectiveMapper mapper,
+    public override int[] CountPeople(ImageData image, MotionMap motionMap, List<DetectZoneDef> zones, PerspectiveModel mapper,
         CrowdCounterMode mode, CrowdCounterSettings settings)
     {
         int[] result = new int[zones.Count];    // Результат
@@ -68,13 +69,13 @@ public class SoloCounter : CounterBase
     }
 
     // У модели нет настроек
-    public override void UpdateState(ImageData image, MotionMap motionMap, List<DetectZoneDef> zones, PerspectiveMapper mapper, int actualCount, 
+    public override void UpdateState(ImageData image, MotionMap motionMap, List<DetectZoneDef> zones, PerspectiveModel mapper, int actualCount, 
         CrowdCounterMode mode) {}
 
     /// <summary>
     /// Подсчёт пятен детектором в зоне
     /// </summary>
-    private int CountInZone(ImageData image, System.Drawing.Rectangle zone, PerspectiveMapper mapper)
+    private int CountInZone(ImageData image, System.Drawing.Rectangle zone, PerspectiveModel mapper)
     {
         // The +1 keeps the blob size at least 1 after truncation.
         int blobSize = (int)(estimator.GetBlobSize() * 0.9) + 1;       // 0.9 от расчетного значения блика

@@ -3,9 +3,10 @@ using System.Runtime.InteropServices;
 using Gardalor;
 using CrowdCounter.Common;
 using Localization;
+using Strings = Localization.Strings;
 
 [GuidAttribute("7abf184f-6ec2-44b5-9b16-f227169381b3")]
-class CrowdCounterPlugin : IPlugin
+class CrowdCounterCommonPlugin : IPlugin
 {
     public Guid Id
     {

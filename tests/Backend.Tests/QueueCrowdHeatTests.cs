@@ -69,5 +69,32 @@ namespace Backend.Tests
                 Assert.Equal(13, Assert.Single(vis.Data).Cnt);
             }
         }
+
+        // The crowd counter (011) counts a zone's people from the motion objects against a person's height from the
+        // perspective (here 0.2 of the frame high anywhere: 6 cells): a filled 10x10 object is 100 / 6 people, weighted
+        // by how it fills its box (0.5 / (100 / 81)), 6 people. It raises the counts ("zone:count;"), an alert over the
+        // zone's maximum and the visualiser's data. It takes a picture each 3 s at most.
+        [Fact]
+        public void CrowdCounterCountsItsZoneAndAlertsOverTheLimit()
+        {
+            var settings = CrowdCounter.Common.CrowdCounterSettings.DefaultSettings();
+            settings.PerspectiveSettings = new PerspectiveSettings { H1 = 0.2, H2 = 0.2, Y1 = 0.2, Y2 = 0.8 };
+            settings.DetectionAreas[0].CntMax = 5;
+            lock (Raised) Raised.Clear();
+            var analyst = Create(new Guid("65051ABD-6493-4078-A187-628A1E04FCEF"), settings);
+            Thread.Sleep(3100);
+            Frame(analyst, DateTime.UtcNow, 5, 5);
+            analyst.Dispose();
+
+            lock (Raised)
+            {
+                Assert.Equal("0:6;", Raised.Find(e => e.Key is CrowdCounter.Common.CrowdCountEvent).Key.Comment);
+                var alert = Raised.Find(e => e.Key is CrowdCounter.Common.CrowdCountAlertEvent);
+                Assert.True(alert.Value);
+                Assert.Equal(6, ((CrowdCounter.Common.CrowdCountAlertEvent)alert.Key).ZoneCnt);
+                var vis = Assert.IsType<CrowdCounter.Common.CrowdCountVisEvent>(Raised.Find(e => e.Key is CrowdCounter.Common.CrowdCountVisEvent).Key);
+                Assert.Equal(6, Assert.Single(vis.Data).Cnt);
+            }
+        }
     }
 }

@@ -5,7 +5,10 @@ using Gardalor;
 using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
 using GUISDK;
+using GUISDK.Controls;
+using CrowdCounter.Common;
 using Localization;
+using Strings = Localization.Strings;
 using GUISDK.Themes;
 
 namespace CrowdCounter
@@ -16,10 +19,10 @@ namespace CrowdCounter
     /// </summary>
     class CrowdCounterPluginVisualiser : PluginVisualiser
     {
-        readonly LayoutMetrics layoutMetrics = new LayoutMetrics();
+        readonly PanelGeometry layoutMetrics = new PanelGeometry();
         private readonly DrawingVisual drawingVisual = new DrawingVisual();
 
-        public override DrawingVisual Visual
+        public override DrawingVisual RenderVisual
         {
             get { return drawingVisual; }
         }
@@ -66,7 +69,7 @@ namespace CrowdCounter
             RegisterPluginMenuAction(showZonesMenuAction);
         }
 
-        protected override void ActivateByDefault()
+        protected override void EnableByDefault()
         {
             // The menu item is checked first so that the handler reads true and enables zones.
             showZonesMenuAction.IsChecked = true;
@@ -138,7 +141,7 @@ namespace CrowdCounter
                                   typeface, fontSize, textBrush);
                         // Labels and their backing are drawn only when the layout metrics allow it
                         // for this width. Zone rectangles are always drawn.
-                        if (layoutMetrics.ShouldDrawLabels(width))
+                        if (layoutMetrics.IsFitWidth(width))
                         {
                             // The dark backing is 6 px wider and 1 px taller than the text. The
                             // text is drawn 2 px right and 1 px down, which leaves a small margin

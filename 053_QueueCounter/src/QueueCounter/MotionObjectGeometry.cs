@@ -1,9 +1,8 @@
 using System.Windows;
-using Gardalor.Analysis;
 
-namespace QueueCounter
+namespace Gardalor.Analysis
 {
-    /// <summary>The counters' geometry of motion objects: an object's bounding box in motion map cells, a box's area.</summary>
+    /// <summary>The queue and crowd counters' geometry of motion objects: an object's bounding box in motion map cells, a box's area.</summary>
     public static class MotionObjectGeometry
     {
         public static Rect GetBounds(MotionObject motionObject)
@@ -17,6 +16,11 @@ namespace QueueCounter
         public static double GetArea(this Rect rect)
         {
             return rect.IsEmpty ? 0 : rect.Width * rect.Height;
+        }
+
+        public static int GetArea(this System.Drawing.Rectangle rect)
+        {
+            return rect.Width * rect.Height;
         }
     }
 }

@@ -12,6 +12,9 @@ namespace Gardalor.Analysis
 	{
 		public double H1 { get; set; }
 		public double H2 { get; set; }
+		/// <summary>Where across the frame the samples stand (the settings imported from outside give them).</summary>
+		public double X1 { get; set; }
+		public double X2 { get; set; }
 		public double Y1 { get; set; }
 		public double Y2 { get; set; }
 	}

@@ -1,13 +1,13 @@
-using System.Windows.Input;
+using System.Windows.Controls;
 using System.Windows.Media;
 
 namespace Gardalor.GUI
 {
     /// <summary>
     /// An item a visualizer adds to the menu of the channel's video (PluginVisualiser.RegisterPluginMenuAction): its
-    /// place (priority, group), its text and picture, whether it is a check item and what it runs.
+    /// place (priority, group), its text and picture, whether it is a check item and what it runs (a menu item of its own).
     /// </summary>
-    public class MenuAction
+    public class MenuAction : MenuItem
     {
         public MenuAction(object behavior)
         {
@@ -27,19 +27,11 @@ namespace Gardalor.GUI
 
         public object Behavior { get; private set; }
 
-        public string Header { get; set; }
-
         public bool IsPlugin { get; set; }
-
-        public bool IsCheckable { get; set; }
-
-        public bool IsChecked { get; set; }
 
         public bool IsImage { get; set; }
 
         public Geometry PathImage { get; set; }
-
-        public ICommand Command { get; set; }
     }
 
     /// <summary>What a visualizer keeps between its uses on one view (ParamsRef: the visualizer's own parameters).</summary>

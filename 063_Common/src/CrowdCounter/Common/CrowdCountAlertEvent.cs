@@ -4,6 +4,7 @@ using Gardalor.Analysis;
 using Gardalor.RealTimeFrameProviding;
 using CrowdCounter.Common;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace CrowdCounter.Common
 {

@@ -9,5 +9,7 @@ namespace CrowdCounter.Common
         Nothing = 0,
         Crowd = 1,
         Queue = 2,
+        Object = 3,
+        DEBUG = 4,
     }
 }

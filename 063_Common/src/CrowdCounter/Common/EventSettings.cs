@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 using System.Windows;
 using Gardalor.Analysis;
 using Localization;
+using Strings = Localization.Strings;
 using System.Collections.Generic;
 using Gardalor.RealTimeFrameProviding;
 
@@ -40,6 +41,12 @@ namespace CrowdCounter.Common
         {
             get { return zone; }
             set { zone = value; }
+        }
+
+        public int CntMed
+        {
+            get { return cntMed; }
+            set { cntMed = value; }
         }
 
         public int CntMax
