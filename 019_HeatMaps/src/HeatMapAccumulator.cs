@@ -45,7 +45,7 @@ public class HeatMapAccumulator
             Color.Yellow,
             Color.Red
         };
-        this.bitmapFactory = new ByteColorMap(heatMapColors, Scale.Linear);
+        this.bitmapFactory = new HeatMapBitmapFactory(heatMapColors, Scale.Linear);
         this.lastSampleTime = DateTime.UtcNow;
         this.lastDumpTime = DateTime.UtcNow;
         this.lastPreviewTime = DateTime.UtcNow;

@@ -16,7 +16,7 @@ public class HeatMapPlugin2 : VideoAnalyst
     private HeatMapAccumulator accumulator;
     private HeatMapAutoUnloader autoUnloader;
 
-    public override bool AllowsConcurrentRuns()
+    public bool AllowsConcurrentRuns()
     {
         return true;
     }
@@ -76,7 +76,7 @@ public class HeatMapPlugin2 : VideoAnalyst
         }
     }
 
-    public override void Flush()
+    public override void Dispose()
     {
         // Null when saving data was off or the channel settings were missing.
         autoUnloader?.Stop();
@@ -104,7 +104,7 @@ public class HeatMapPlugin2 : VideoAnalyst
         };
     }
 
-    public override byte[] ConvertExternalSettings(string externalSettingsText)
+    public byte[] ConvertExternalSettings(string externalSettingsText)
     {
         // An empty array is returned when the external text maps to no channel settings.
         byte[] result = new byte[0];

@@ -11,7 +11,7 @@ using MacroscopSDK;
 /// <summary>
 /// Рассчитывает цвет пикселей в зависимости от уровня движения.
 /// </summary>
-public class HeatMapRenderer : IByteFilter, IHeatMapRenderer
+public class HeatMapRenderer : IImageEncoder, IHeatMapRenderer
 {
     #region Поля.
 
@@ -44,7 +44,7 @@ public class HeatMapRenderer : IByteFilter, IHeatMapRenderer
     /// <summary>
     /// Интерфейс интенсивности пикселя изображения.
     /// </summary>
-    private IByteFilter pixelMapper;
+    private IImageEncoder pixelMapper;
 
     /// <summary>
     /// Доля интенсивности, ниже которой пиксели не отображаются.
@@ -104,7 +104,7 @@ public class HeatMapRenderer : IByteFilter, IHeatMapRenderer
         // custom linearity with LogScaleBase.
         if (colorScale == Scale.Logarithmic)
         {
-            pixelMapper = new LogarithmicColorMapper(linearity);
+            pixelMapper = new PowerInterpolator(linearity);
         }
     }
 
@@ -117,12 +117,12 @@ public class HeatMapRenderer : IByteFilter, IHeatMapRenderer
         // null if none was set yet.
         if (colorScale == Scale.Linear)
         {
-            pixelMapper = new LinearColorMapper();
+            pixelMapper = new LinearInterpolator();
         }
 
         if (colorScale == Scale.Logarithmic)
         {
-            pixelMapper = new LogarithmicColorMapper(LogScaleBase);
+            pixelMapper = new PowerInterpolator(LogScaleBase);
         }
 
         // The three arrays share one index, so level i of each array comes from paletteColors[i].
@@ -230,11 +230,11 @@ public class HeatMapRenderer : IByteFilter, IHeatMapRenderer
                     continue;
                 }
 
-                byte component = Apply(blueComponents, intensity);
+                byte component = Encode(blueComponents, intensity);
                 pixels[y * data.Stride + 4 * x] = component;
-                component = Apply(greenComponents, intensity);
+                component = Encode(greenComponents, intensity);
                 pixels[y * data.Stride + 4 * x + 1] = component;
-                component = Apply(redComponents, intensity);
+                component = Encode(redComponents, intensity);
                 pixels[y * data.Stride + 4 * x + 2] = component;
                 // For example, layerOpacity 0.5 gives 127 because the cast truncates. Values
                 // outside 0..1 wrap instead of clamping.
@@ -309,9 +309,9 @@ public class HeatMapRenderer : IByteFilter, IHeatMapRenderer
     /// <param name="bytes">Составляющие цвета уровней палитры.</param>
     /// <param name="intensity">Интенсивность.</param>
     /// <returns>Байт.</returns>
-    public byte Apply(byte[] bytes, double intensity)
+    public byte Encode(byte[] bytes, double intensity)
     {
-        return pixelMapper.Apply(bytes, intensity);
+        return pixelMapper.Encode(bytes, intensity);
     }
     #endregion
 }

@@ -24,10 +24,7 @@ class HeatMapVisualizer : PluginVisualiser
     {
     }
 
-    public override DrawingVisual GetVisual()
-    {
-        return _visual;
-    }
+    public override DrawingVisual RenderVisual => _visual;
 
     public override void Initialize(Guid id, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
     {
@@ -107,7 +104,7 @@ class HeatMapVisualizer : PluginVisualiser
         _visual.RenderOpen().Close();
     }
 
-    protected override void ActivateHeatMap()
+    protected override void EnableByDefault()
     {
         ((MenuItem)_showHeatMapMenuAction).IsChecked = true;
         // Runs the same path as a user click so the flag follows the forced check.

@@ -13,6 +13,6 @@ public interface IImageRepository : IDisposable
     Bitmap FindImage( ref Guid imageId );
     Dictionary< Guid, bool > GetImageFlags();
     void ApplyOptions( ImageRenderParameters parameters );
-    Bitmap GetImage( Guid imageId );
+    Bitmap GetHeatMap( Guid imageId );
     Bitmap GetThumbnail( Guid imageId );
 }

@@ -22,7 +22,7 @@ public class ImageRenderParameters : IGetCameraFieldOfViewPictureParameters
     private List<Guid> _cameraIdList;
     private HeatMapSearchCriteria _query;
     private Size _imageSize;
-    private KernelCalculator _legend;
+    private HeatMapBitmapFactory _legend;
     private IArchiveEventsReader _archiveEventsReader;
 
     /// <summary>
@@ -186,7 +186,7 @@ public class ImageRenderParameters : IGetCameraFieldOfViewPictureParameters
             }
         }
 
-    public KernelCalculator Legend
+    public HeatMapBitmapFactory Legend
         {
         get
             {
@@ -242,7 +242,7 @@ public class ImageRenderParameters : IGetCameraFieldOfViewPictureParameters
         return new ImageRenderParameters()
             {
             Ids = cameraIds,
-            Legend = new KernelCalculator(ImageGenerator.BlueGreenYellowRed, false, 0),
+            Legend = new HeatMapBitmapFactory(ImageGenerator.BlueGreenYellowRed, false, 0),
             ColorLegendType = ImageGenerator.BlueGreenYellowRed,
             IsShowHeader = false,
             IsShowLegend = false,

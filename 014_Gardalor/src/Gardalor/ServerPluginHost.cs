@@ -291,6 +291,12 @@ namespace Gardalor
             return this;
         }
 
+        /// <summary>The server's data folder.</summary>
+        public string CommonApplicationConfigPath
+        {
+            get { return AppDataLocator.GetAppDataPath(); }
+        }
+
         /// <summary>The server's folder.</summary>
         public string AppPath
         {

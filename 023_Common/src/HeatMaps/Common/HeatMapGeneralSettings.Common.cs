@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
+using HeatMaps.Logic;
 
 namespace HeatMaps.Common
 {

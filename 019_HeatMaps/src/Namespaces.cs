@@ -1,0 +1,2 @@
+// The namespace that the files of 019_HeatMaps import ("using") and that no class of the build stands in yet.
+namespace Gardalor.Utilities { }
