@@ -1,6 +1,7 @@
 using Gardalor;
 using CrowdCounter;
 using CrowdCounter.Common;
+using CrowdCounter.Client;
 using System;
 using System.Windows;
 using System.Windows.Controls;

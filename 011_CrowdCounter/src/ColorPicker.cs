@@ -1,11 +1,13 @@
 using System;
 using Gardalor;
+using CrowdCounter.Client;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Input;
 using Gardalor;
+using CrowdCounter.Client;
 using CrowdCounter;
 using CrowdCounter.Common;
 

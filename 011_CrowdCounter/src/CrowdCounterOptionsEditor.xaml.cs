@@ -9,6 +9,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using CrowdCounter;
 using CrowdCounter.Common;
+using CrowdCounter.Client;
 using Localization;
 using Strings = Localization.Strings;
 

@@ -27,7 +27,7 @@ class QueueCounterVisualiser : Gardalor.GUI.PluginVisualiser
     private readonly DrawingVisual _drawingVisual = new DrawingVisual();
     private CultureInfo _currentCulture;
 
-    protected override void EnableByDefault()
+    protected override void ApplyDefaults()
     { 
         // Turns display on by default and runs the same path as a user click, so the stored flag
         // follows.

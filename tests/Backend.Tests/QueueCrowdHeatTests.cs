@@ -22,7 +22,7 @@ namespace Backend.Tests
             Assert.NotNull(analyst);
             analyst.GenerateEvent = (e, alarm) => { lock (Raised) Raised.Add(new KeyValuePair<RawEvent, bool>(e, alarm)); };
             analyst.Initialize(Guid.NewGuid(), null,
-                new PluginEnvironment { pluginSettings = new PluginSettings { channelSpecificSettings = channelSettings } });
+                new PluginEnvironment { pluginSettings = new PluginSettings { channelSpecificSettings = channelSettings }, channelSettings = new PluginChannelSettings() });
             return analyst;
         }
 

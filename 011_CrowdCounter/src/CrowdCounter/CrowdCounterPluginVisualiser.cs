@@ -69,7 +69,7 @@ namespace CrowdCounter
             RegisterPluginMenuAction(showZonesMenuAction);
         }
 
-        protected override void EnableByDefault()
+        protected override void ApplyDefaults()
         {
             // The menu item is checked first so that the handler reads true and enables zones.
             showZonesMenuAction.IsChecked = true;

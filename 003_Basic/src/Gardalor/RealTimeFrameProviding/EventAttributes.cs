@@ -162,18 +162,6 @@ namespace Gardalor.RealTimeFrameProviding
     {
     }
 
-    /// <summary>The field holds the id of a zone of the given analyst (its zones name the value).</summary>
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-    public sealed class EventGuidDescriptionForVideoAnalystZonesAttribute : Attribute
-    {
-        public EventGuidDescriptionForVideoAnalystZonesAttribute(string analystId)
-        {
-            AnalystId = new Guid(analystId);
-        }
-
-        public Guid AnalystId { get; }
-    }
-
     /// <summary>The event type is not offered to scenarios.</summary>
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class EventNotUseInScenariosAttribute : Attribute

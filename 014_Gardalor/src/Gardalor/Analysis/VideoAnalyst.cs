@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Gardalor.Action_;
 using Gardalor.Archiving;
 
@@ -15,6 +16,9 @@ namespace Gardalor.Analysis
     {
         /// <summary>Raises an event on the channel (set by the channel's analyser before Initialize).</summary>
         public GenerateEventDelegate GenerateEvent;
+
+        /// <summary>The role of this server for the channel the analyst runs on.</summary>
+        protected ServerRole ServerRoleForChannel;
 
         public abstract void Initialize(Guid channelId, IPluginAnalystToolSet toolSet, PluginEnvironment environment);
 
@@ -38,6 +42,12 @@ namespace Gardalor.Analysis
             get { return false; }
         }
 
+        /// <summary>The analyst looks at the background picture handed with each frame.</summary>
+        public virtual bool NeedBackgroundImage
+        {
+            get { return true; }
+        }
+
         /// <summary>The client shows the analyst's own settings form (ShowSettings).</summary>
         public virtual bool HasOwnSettingsForm
         {
@@ -55,6 +65,12 @@ namespace Gardalor.Analysis
     public interface IPluginAnalystToolSet
     {
         IArchiveEventsReader ArchiveEventsReader { get; }
+
+        /// <summary>The configuration's channels.</summary>
+        IPluginsConfigReader ConfigReader { get; }
+
+        /// <summary>Scales pictures for the analysts that track by image (none on this server).</summary>
+        IImageResizer ImageResizer { get; }
     }
 
     /// <summary>Where the client's settings editors of the plug-ins are shown.</summary>
@@ -81,14 +97,28 @@ namespace Gardalor
     {
         public PluginSettings pluginSettings;
 
-        /// <summary>What the channel itself sets for its analysts.</summary>
-        public PluginChannelSettings channelSettings = new PluginChannelSettings();
+        public PluginChannelSettings channelSettings;
     }
 
-    /// <summary>A channel's own settings for its analysts: its camera's perspective (none set by the configuration: null).</summary>
+    /// <summary>What an analyst is told of its channel: the motion detection zones and this server's role for it.</summary>
     public class PluginChannelSettings
     {
+        public List<Gardalor.Analysis.MDZone> mdZones = new List<Gardalor.Analysis.MDZone>();
+
+        public ServerRole ServerRole;
+
+        /// <summary>The channel's camera perspective (the configuration has none: null).</summary>
         public object perspectiveSettings;
+    }
+
+    /// <summary>
+    /// A server's role for a channel: it analyses the channel itself (Local), or it is the video analytics server of
+    /// another (Central), which only passes its analysts' raw results on to the channel's own server.
+    /// </summary>
+    public enum ServerRole
+    {
+        Local,
+        Central
     }
 
     /// <summary>The plug-in (its analyst or event processor) has settings the client can edit.</summary>

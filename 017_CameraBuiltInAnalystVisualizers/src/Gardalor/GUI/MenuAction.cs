@@ -1,42 +1,54 @@
+using System;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
 namespace Gardalor.GUI
 {
     /// <summary>
-    /// An item a visualizer adds to the menu of the channel's video (PluginVisualiser.RegisterPluginMenuAction): its
-    /// place (priority, group), its text and picture, whether it is a check item and what it runs (a menu item of its own).
+    /// An item a plug-in's visualizer adds to its viewer's menu (PluginVisualiser.RegisterPluginMenuAction): the menu
+    /// item (text, command, check state, sub-items) with its place (group, then order) and icon. CreateAdorner asks the
+    /// item for the panel it shows over the menu element.
     /// </summary>
     public class MenuAction : MenuItem
     {
-        public MenuAction(object behavior)
+        public MenuAction(int group, int order, MenuAction parent = null)
         {
-            Behavior = behavior;
+            Group = group;
+            Order = order;
+            Parent = parent;
         }
 
-        public MenuAction(int priority, int groupOfActions, object behavior)
+        /// <summary>A sub-item of the parent's.</summary>
+        public MenuAction(MenuAction parent) : this(0, 0, parent)
         {
-            Priority = priority;
-            GroupOfActions = groupOfActions;
-            Behavior = behavior;
         }
 
-        public int Priority { get; private set; }
+        public int Group { get; private set; }
 
-        public int GroupOfActions { get; private set; }
+        public int Order { get; private set; }
 
-        public object Behavior { get; private set; }
+        public new MenuAction Parent { get; private set; }
 
         public bool IsPlugin { get; set; }
 
+        /// <summary>Shown over archive video too.</summary>
+        public bool IsPluginArchiveAvailable { get; set; }
+
+        public int IconIndex { get; set; }
+
         public bool IsImage { get; set; }
 
-        public Geometry PathImage { get; set; }
-    }
+        public bool IsOnlyImage { get; set; }
 
-    /// <summary>What a visualizer keeps between its uses on one view (ParamsRef: the visualizer's own parameters).</summary>
-    public class PluginVisualizerParams
-    {
-        public object ParamsRef { get; set; }
+        public Geometry PathImage { get; set; }
+
+        /// <summary>Raised by the menu with the element showing the item, for the panel to put over it.</summary>
+        public event Action<UIElement> CreateAdorner;
+
+        public void RaiseCreateAdorner(UIElement element)
+        {
+            CreateAdorner?.Invoke(element);
+        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
-using HeatMaps.Logic;
 
 namespace HeatMaps.Common
 {

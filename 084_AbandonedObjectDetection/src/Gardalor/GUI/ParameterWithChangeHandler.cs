@@ -2,7 +2,7 @@ using System;
 
 namespace Gardalor.GUI
 {
-    /// <summary>A visualizer's saved parameter of the older form (the visualizers' parameters read its value on load).</summary>
+    /// <summary>A visualizer's stored parameter (the form older versions saved its show switches in): its value.</summary>
     [Serializable]
     public class ParameterWithChangeHandler<T>
     {
