@@ -18,7 +18,7 @@ namespace HeatMaps.Logic
         public HeatMapGeneralSettings()
         {
             // Defaults to one day of retention.
-            this.SaveHMDataUnloadPeriod = PeopleCountingReportPeriodDuration.OneDay;
+            this.SaveHMDataUnloadPeriod = PeopleCountingReportPeriodDuration.Day;
             // Default location is a "Logs_HeatMapsData" folder under the shared application config
             // path.
             this.PathToSavedHMData = Path.Combine(PluginContext.AppInfo.CommonApplicationConfigPath, string.Format("Logs_{0}", new object[] { "HeatMapsData" }));

@@ -15,7 +15,7 @@ namespace HeatMaps.Common
 
         public HeatMapGeneralSettings()
         {
-            SaveHMDataUnloadPeriod = PeopleCountingReportPeriodDuration.Hourly;
+            SaveHMDataUnloadPeriod = PeopleCountingReportPeriodDuration.Hour;
             // Reads PluginContext.AppInfo, so building defaults before Initialize throws.
             PathToSavedHMData = Path.Combine(PluginContext.AppInfo.CommonApplicationConfigPath,
                             string.Format("Logs_{0}", "HeatMapsData"));

@@ -35,14 +35,7 @@ namespace Gardalor.Analysis.TrackerNS
         Hour,
         Day,
         Week,
-        Month,
-        // The same lengths under the names the heat maps' settings use.
-        OneMinute = Minute,
-        OneHour = Hour,
-        Hourly = Hour,
-        OneDay = Day,
-        OneWeek = Week,
-        OneMonth = Month
+        Month
     }
 
     /// <summary>A counter reset period: its type and its length (none for NonStop).</summary>
