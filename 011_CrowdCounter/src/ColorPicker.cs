@@ -1,11 +1,15 @@
 using System;
+using Gardalor;
+using CrowdCounter.Client;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Input;
 using Gardalor;
+using CrowdCounter.Client;
 using CrowdCounter;
+using CrowdCounter.Common;
 
 public class DraggableRegion
 {

@@ -95,7 +95,12 @@ namespace Gardalor.Analysis
     {
         /// <summary>The client's common configuration (a CommonConfig).</summary>
         object CommonConfig { get; }
+        /// <summary>The channel's live pictures go to the handler while the settings editor is open.</summary>
+        void SetFramesHandler(OnFrameReceivedHandler handler);
     }
+
+    /// <summary>A live picture of the channel: its size, row length, pixel format and bytes.</summary>
+    public delegate void OnFrameReceivedHandler(int width, int height, int stride, int format, byte[] data, int dataLength);
 }
 
 namespace Gardalor.Action_
@@ -120,6 +125,9 @@ namespace Gardalor
         public List<Gardalor.Analysis.MDZone> mdZones = new List<Gardalor.Analysis.MDZone>();
 
         public ServerRole ServerRole;
+
+        /// <summary>The channel's camera perspective (the configuration has none: null).</summary>
+        public object perspectiveSettings;
     }
 
     /// <summary>
