@@ -37,7 +37,7 @@ class CrowdCounterCommonPlugin : IPlugin
     {
         // Runs first so the PluginServices properties, null until then, are set before events are
         // registered.
-        PluginServices.Configure(host);
+        PluginServices.InitializeHost(host);
 
         host.RegisterExternalEvent(typeof(CrowdCountEvent));
         host.RegisterExternalEvent(typeof(CrowdCountAlertEvent));

@@ -95,6 +95,7 @@ namespace Gardalor.Analysis
     {
         /// <summary>The client's common configuration (a CommonConfig).</summary>
         object CommonConfig { get; }
+
         /// <summary>The channel's live pictures go to the handler while the settings editor is open.</summary>
         void SetFramesHandler(OnFrameReceivedHandler handler);
     }
