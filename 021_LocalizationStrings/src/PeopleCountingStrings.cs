@@ -1,6 +1,6 @@
 namespace Localization.Strings
 {
-    /// <summary>The texts the people counting plug-ins read that no other strings class holds (keys by their path).</summary>
+    /// <summary>The texts the people counting and plate recognition plug-ins read that no other strings class holds (keys by their path).</summary>
     public static partial class AutoVPRSPlugin
     {
         public static partial class Archive
@@ -8,6 +8,14 @@ namespace Localization.Strings
             public static string ChannelName
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Archive.ChannelName"); }
+            }
+        }
+
+        public static partial class PlateEvent
+        {
+            public static string UnrecognizedPlateText
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.PlateEvent.UnrecognizedPlateText"); }
             }
         }
     }

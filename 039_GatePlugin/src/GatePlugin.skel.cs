@@ -1,6 +1,7 @@
 using System;
 using Gardalor;
 
+namespace GatePlugin {
 internal static class LogHelper
 {
     private static IMcLogger _logger;
@@ -17,4 +18,5 @@ internal static class LogHelper
     {
         _logger.LogInfoException(exception, message);
     }
+}
 }

@@ -33,7 +33,7 @@ internal class GatePluginEntry : IPlugin
             ActionHost._Od6GGQvBw2xxo74bCMvB246SYXy(typeof(GateSendPlateInternalAction));
         }
         IMcLogMgr logManager = host.GetLogManager();
-        LogHelper.InitializeLogger(logManager);
+        GatePlugin.LogHelper.InitializeLogger(logManager);
     }
 
 }

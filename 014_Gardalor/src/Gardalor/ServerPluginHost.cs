@@ -16,7 +16,7 @@ namespace Gardalor
     /// items, reports, settings controls, input controllers) is kept too. It is also the factory and the application
     /// info it hands out.
     /// </summary>
-    public class ServerPluginHost : IPluginHost, IPluginHostFactory, IDeviceRegistry, IPluginAppInfo
+    public class ServerPluginHost : IPluginHost, IPluginHostFactory, IDeviceRegistry, IPluginAppInfo, _kagWqgHclxzRhU9IZ4rRZlep9vR
     {
         private readonly object _syncRoot = new object();
         private readonly IMcLogMgr _camerasLogManager;
@@ -29,6 +29,7 @@ namespace Gardalor
         private readonly Dictionary<Guid, Type> _eventProcessorTypes = new Dictionary<Guid, Type>();
         private readonly Dictionary<Guid, Type> _eventProcessorConfigurators = new Dictionary<Guid, Type>();
         private readonly Dictionary<Guid, Type> _externalActionTypes = new Dictionary<Guid, Type>();
+        private readonly Dictionary<Guid, Type> _internalActionTypes = new Dictionary<Guid, Type>();
         private readonly Dictionary<Guid, string> _externalSystems = new Dictionary<Guid, string>();
         private readonly Dictionary<Guid, global::Gardalor.ExternalSystemSync.IExternalFaceProviderFactory> _faceProviderFactories =
             new Dictionary<Guid, global::Gardalor.ExternalSystemSync.IExternalFaceProviderFactory>();
@@ -390,6 +391,18 @@ namespace Gardalor
         {
             lock (_syncRoot)
                 _externalActionTypes[externalActionType.GUID] = externalActionType;
+        }
+
+        /// <summary>The server's internal scenario action types (InternalAction) the plug-ins registered, by type GUID.</summary>
+        public IDictionary<Guid, Type> InternalActionTypes
+        {
+            get { lock (_syncRoot) return new Dictionary<Guid, Type>(_internalActionTypes); }
+        }
+
+        void _kagWqgHclxzRhU9IZ4rRZlep9vR._Od6GGQvBw2xxo74bCMvB246SYXy(Type internalActionType)
+        {
+            lock (_syncRoot)
+                _internalActionTypes[internalActionType.GUID] = internalActionType;
         }
 
         /// <summary>The external systems' names, by id.</summary>

@@ -19,11 +19,12 @@ namespace Gardalor.Action_
         public abstract void Run(RawEvent rawEvent);
     }
 
-    /// <summary>Where an action runs: on the computer whose program set it off, or on the server.</summary>
+    /// <summary>Where an action runs: on the computer whose program set it off, on the server, or on the host that runs it (the server's internal actions).</summary>
     public enum ActionTarget
     {
         CurrentComputer,
-        Server
+        Server,
+        LocalHost
     }
 
     [AttributeUsage(AttributeTargets.Class)]
