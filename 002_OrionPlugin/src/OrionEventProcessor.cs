@@ -270,7 +270,7 @@ namespace OrionPlugin
                         AlrLogMgr.LogInfo($"Connection to database Orion Login: {orionSettings.Server}, bd: {orionSettings.DataBase}, user: {orionSettings.User}");
                         // Each pass opens, polls and closes the connection. There is a 5 s wait
                         // between polls; a failed pass waits 15 s plus those 5 s.
-                        while (conn.State != System.Data.ConnectionState.Connecting)
+                        while (!_terminated && conn.State != System.Data.ConnectionState.Connecting)
                         {
                             try
                             {
