@@ -9,10 +9,10 @@ using System.Threading;
 using AutoVPRSPlugin;
 using AutoVPRSPlugin.Database;
 using FirebirdSql.Data.FirebirdClient;
-using PlateRecognitionCommon;
 
 namespace PlateRecognition.Common.Database
 {
+    using static PlateRecognition.Common.PlateRecognitionCommon;
     public class FdbQuery : IDisposable
     {
         private static readonly string AppDirectory = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
