@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using AutoVPRSPlugin.Core;
 using AutoVPRSPlugin.Core.Events;
 using Localization;
+using Strings = Localization.Strings;
 using Gardalor.Events;
 using Gardalor.RealTimeFrameProviding;
 

@@ -6,6 +6,7 @@ using Gardalor.RealTimeFrameProviding;
 using AutoVPRSPlugin.Core;
 using AutoVPRSPlugin.Core.Events;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace AutoVPRSPlugin
 {

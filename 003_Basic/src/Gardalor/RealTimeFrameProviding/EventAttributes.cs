@@ -210,6 +210,12 @@ namespace Gardalor.RealTimeFrameProviding
     [AttributeUsage(AttributeTargets.Property)]
     public sealed class EventPropertyIsUsedInHttpApiAttribute : Attribute
     {
+        public EventPropertyIsUsedInHttpApiAttribute(string name = null)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
     }
 
     /// <summary>The field is offered through the HTTP API, under its own name or the given one.</summary>
@@ -291,7 +297,7 @@ namespace Gardalor.RealTimeFrameProviding
     }
 
     /// <summary>The id of the plug-in (its analyst or event processor) that raises the event type.</summary>
-    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    [AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = true)]
     public sealed class EventSourceAttribute : Attribute
     {
         public EventSourceAttribute(string sourceId)
