@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using static AutoVPRSPlugin.Util.Utility;
 
 namespace AutoVPRSPlugin
 {
