@@ -55,16 +55,14 @@ namespace Gardalor.IpDevices.Discovery
 			}
 			finally
 			{
+				// The client is closed first: a Receive waiting on it ends, and the loop is stopped
+				// outside the socket call.
+				if (udpClient != null)
+					udpClient.Close();
 				ThreadHelper.StopThread(searchThread);
-				// Waits at most 15 seconds; after that the client is closed even if the loop is
-				// still running.
 				searchThread.Join(15000);
 				searchThread = null;
-				if (udpClient != null)
-				{
-					udpClient.Close();
-					udpClient = null;
-				}
+				udpClient = null;
 			}
 		}
 
