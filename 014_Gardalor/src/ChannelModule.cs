@@ -15,7 +15,9 @@
 /// to a channel's camera (OutputSoundRequestProcessor) and a client's command to the channels' analytics plug-ins
 /// (ExecutePluginCommandRequestProcessor, and its older form PluginCommandRequestProcessor, through
 /// AnalystPluginCommandSender and the channels' analysers), another server's receiver of a channel's live video or sound
-/// (ProxyRequestProcessor), all behind the licence.
+/// (ProxyRequestProcessor), what a plug-in's analyst tells its settings editor (AdditionalPluginInfoRequestProcessor), the
+/// fragments and the frames of the archive a channel's device keeps (ProxyDeviceArchiveFragments/FramesRequestProcessor),
+/// all behind the licence.
 /// </summary>
 public class ChannelModule : RegistrationModule
 {
@@ -49,5 +51,8 @@ public class ChannelModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.ExecutePluginCommandRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.PluginCommandRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ProxyRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.AdditionalPluginInfoRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ProxyDeviceArchiveFragmentsRequestProcessor>();
+		registry.Register<Gardalor.ClientServer.ProxyDeviceArchiveFramesRequestProcessor>();
 	}
 }

@@ -39,7 +39,7 @@ public abstract class FaceAnalyst : VideoAnalyst {
   public override PluginSettings ShowSettings(Guid videoSourseId, ISettingsHost host, PluginSettings settings) =>
     settings;
 
-  public object GetAdditionalInfo() {
+  public override object GetAdditionalInfo() {
     LogManager.LogDebug("Запрошена дополнительная информация о модуля распознавания лиц.");
     return new object();
   }

@@ -76,6 +76,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.StartMediaStreamCommandProcessor>();
 		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.StopMediaStreamsCommandProcessor>();
 		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.ReceivedMessagesReportCommandProcessor>();
+		// A web-socket client's command to a channel's analytics plug-in, answered with the analyst's result.
+		registry.Register<Gardalor.Network.WebSockets.Dto.ExecutePluginCommandCommandProcessor>();
 		registry.Register<StatusRequestProcessor>();
 		registry.Register<DrivesInfoRequestProcessor>();
 		registry.Register<CheckLogicDriveRequestProcessor>();

@@ -261,6 +261,9 @@ namespace Backend.Tests
                 Assert.IsType<ServerResponseError>(BinarySerializer.DeserializeSafe(answer));
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new Gardalor.ClientServer.PluginLicensing.PlateRecognitionLicenseInfoRequest(url, Admin)));
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new Gardalor.ClientServer.PluginLicensing.ActivateTrialPlateRecognitionLicenseRequest(url, Admin, Gardalor.PluginsLicensing.PlateRecognitionLicenseType.Trial)));
+                Assert.Equal(HttpStatusCode.Forbidden, Refusal(new AdditionalPluginInfoRequest(url, Admin, Guid.NewGuid())));
+                Assert.Equal(HttpStatusCode.Forbidden, Refusal(new ProxyDeviceArchiveFragmentsRequest(new ServerUrls(url), Guid.NewGuid(), Admin) { StartTime = DateTime.UtcNow.AddHours(-1), EndTime = DateTime.UtcNow }));
+                Assert.Equal(HttpStatusCode.Forbidden, Refusal(new ProxyDeviceArchiveFramesRequest(new ServerUrls(url), Guid.NewGuid(), Admin) { StartTime = DateTime.UtcNow.AddHours(-1) }));
             });
         }
 
@@ -278,6 +281,32 @@ namespace Backend.Tests
         static string Command(Guid requestId, CommandType type, object parameters)
         {
             return Newtonsoft.Json.JsonConvert.SerializeObject(new { requestId, commandType = (int)type, parameters });
+        }
+
+        // A web-socket client's plug-in command (ConnectionModule, through the command processors' registry): a command
+        // for a channel the server does not analyse is answered with an error under the command's request id.
+        [Fact]
+        public void AWebSocketPluginCommandForAChannelNotAnalysedIsAnsweredWithAnError()
+        {
+            WithServer((url, services) =>
+            {
+                var processors = services.Resolve<ICommandProcessor>();
+                var admin = new SocketConnection(Admin);
+                var request = Guid.NewGuid();
+                var command = new { pluginId = Guid.NewGuid(), channelIds = new[] { Guid.NewGuid() }, objectBytes = BinarySerializer.Serialize("cmd") };
+                try
+                {
+                    processors.ProcessCommand(CommandType.ExecutePluginCommand, admin)
+                        .ProcessCommandAsync(Newtonsoft.Json.JsonConvert.SerializeObject(new { requestId = request, commandType = (int)CommandType.ExecutePluginCommand, pluginCommand = command })).Wait();
+                }
+                finally
+                {
+                    processors.ShutdownAsync().Wait();
+                }
+                var answer = Assert.Single(admin.Sent);
+                Assert.Equal(request, answer.RequestId);
+                Assert.Equal(MessageCode.Error, answer.MessageCode);
+            });
         }
 
         // A web-socket client's media streams (ConnectionModule, through the command processors' registry as the

@@ -31,6 +31,12 @@ namespace Gardalor.Analysis
             return null;
         }
 
+        /// <summary>What the analyst tells a client's settings editor of itself (AdditionalPluginInfoRequest); none by default.</summary>
+        public virtual object GetAdditionalInfo()
+        {
+            return null;
+        }
+
         /// <summary>Releases what the analyst holds; it gets no picture after it.</summary>
         public virtual void Dispose()
         {

@@ -35,7 +35,7 @@ namespace Gardalor.ClientServer
         {
             // For an unregistered plugin id nothing is enqueued; the error is only logged and the
             // request still ends, with no data.
-            if (!AnalystSource.GetInstance().PluginsRegistred.ContainsKey(request.PluginId))
+            if (!AnalystSource.GetInstance().Analysts.ContainsKey(request.PluginId))
             {
                 LoggerFactory.LogError($"Requested plugin {request.PluginId} is not registered on server");
             }
@@ -43,7 +43,7 @@ namespace Gardalor.ClientServer
             {
                 // A new analyser instance is created for every request; if the type is not a
                 // VideoAnalyst, the reply is an empty object.
-                VideoAnalyst analyst = Activator.CreateInstance(AnalystSource.GetInstance().PluginsRegistred[request.PluginId].AnalyserType) as VideoAnalyst;
+                VideoAnalyst analyst = Activator.CreateInstance(AnalystSource.GetInstance().Analysts[request.PluginId].AnalystType) as VideoAnalyst;
                 object info = new object();
                 if (analyst != null)
                 {

@@ -14,5 +14,10 @@ namespace Gardalor.ClientServer
 		{
 			ChannelId = channelId;
 		}
+
+		/// <summary>The span the device's fragments are asked for.</summary>
+		public DateTime StartTime { get; set; }
+
+		public DateTime EndTime { get; set; }
 	}
 }

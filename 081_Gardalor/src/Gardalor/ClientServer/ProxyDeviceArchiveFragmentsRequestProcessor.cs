@@ -44,12 +44,16 @@ namespace Gardalor.ClientServer
         protected override void _Initialize(ProxyDeviceArchiveFragmentsRequest request)
         {
             _arcChannel = ServerContext.GetServerRealTimeCameraChannel(request.ChannelId);
-            if (_arcChannel != null)
+            // The device's archive is the camera service's (CameraStreamProvider); a channel without one ends with none.
+            var camera = _arcChannel?.CameraService as CameraStreamProvider;
+            if (camera != null)
             {
-                _cancellationToken = _arcChannel.CameraService
+                _cancellationToken = camera
                     .GetDeviceArchiveController().GetFragmentsAsync(request.StartTime, request.EndTime,
                         AsyncGetFragmentsResult);
             }
+            else
+                _finished = true;
         }
 
         protected override void _PrepareDataForSending(ProxyDeviceArchiveFragmentsRequest request)

@@ -14,5 +14,14 @@ namespace Gardalor.ClientServer
 		{
 			ChannelId = channelId;
 		}
+
+		/// <summary>Where the device's playback starts, how the fragment there is looked for, its direction and speed.</summary>
+		public DateTime StartTime { get; set; }
+
+		public Gardalor.RealTimeFrameProviding.DvrSearchMode DvrSearchMode { get; set; }
+
+		public bool? Forward { get; set; }
+
+		public double Speed { get; set; } = 1;
 	}
 }

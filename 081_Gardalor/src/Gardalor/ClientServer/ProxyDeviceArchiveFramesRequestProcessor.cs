@@ -59,11 +59,11 @@ namespace Gardalor.ClientServer
                 EventReceiver = new ServerEventReceiver(c.Id)
             };
             _arcChannel.StartEventsProcessing();
-            _arcChannel.CameraService.GetDeviceArchiveController()
+            ((CameraStreamProvider)_arcChannel.CameraService).GetDeviceArchiveController()
                 .SetPlayParameters(request.StartTime, request.DvrSearchMode, request.Forward, request.Speed);
-            _arcChannel.AttachFrameQueue(ChannelStreamTypes.Archive, _id, _queue);
+            _arcChannel.AttachFrameQueue(ChannelStreamTypes.PrimaryArchive, _id, _queue);
             _arcChannel.AttachEventQueue(_id, _evQueue);
-            _arcChannel.StartReceivingFrames(ChannelStreamTypes.Archive);
+            _arcChannel.StartReceivingFrames(ChannelStreamTypes.PrimaryArchive);
         }
 
         protected override void _PrepareDataForSending(ProxyDeviceArchiveFramesRequest request)
@@ -103,8 +103,8 @@ namespace Gardalor.ClientServer
             if (_arcChannel != null)
             {
                 _arcChannel.DetachEventQueue(_id);
-                _arcChannel.DetachFrameQueue(ChannelStreamTypes.Archive, _id);
-                _arcChannel.StopReceivingFrames(ChannelStreamTypes.Archive);
+                _arcChannel.DetachFrameQueue(ChannelStreamTypes.PrimaryArchive, _id);
+                _arcChannel.StopReceivingFrames(ChannelStreamTypes.PrimaryArchive);
                 _arcChannel.CameraService.Release();
                 _arcChannel.StopEventsProcessing();
                 _arcChannel = null;

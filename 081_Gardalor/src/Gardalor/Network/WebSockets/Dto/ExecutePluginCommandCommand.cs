@@ -1,4 +1,5 @@
 using System;
+using Gardalor.Analysis;
 using Gardalor.ClientServer.WebSockets;
 using Gardalor.RealTimeFrameProviding;
 using Newtonsoft.Json;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Gardalor.Analysis;
 using Gardalor.ClientServer.WebSockets;
 using Gardalor.RealTimeFrameProviding;
 using Newtonsoft.Json;
@@ -11,12 +12,12 @@ namespace Gardalor.Network.WebSockets.Dto
     [CommandTypeAttribute(CommandType.ExecutePluginCommand)]
     internal class ExecutePluginCommandCommandProcessor : BaseCommandProcessor<ExecutePluginCommandCommand>
     {
-        private readonly IChannelAnalysersProvider _channelAnalysersProvider;
+        private readonly IChannelAnalysers _channelAnalysersProvider;
 
         public ExecutePluginCommandCommandProcessor(
             ConnectionController connectionController,
             CommandResponseFactory commandResponseFactory,
-            IChannelAnalysersProvider channelAnalysersProvider)
+            IChannelAnalysers channelAnalysersProvider)
             : base(connectionController, commandResponseFactory)
         {
             _channelAnalysersProvider = channelAnalysersProvider;
@@ -27,7 +28,7 @@ namespace Gardalor.Network.WebSockets.Dto
             try
             {
                 var result = GetResultOrDefault(commandCommand);
-                var responseBytes = ObjectSerializer.SerializeObjectToBytes(result);
+                var responseBytes = BinarySerializer.TrySerialize(result);
                 var resultCommandResponse = new CommandResponse(
                     commandCommand.RequestId,
                     CommandType.ExecutePluginCommand,
@@ -51,7 +52,7 @@ namespace Gardalor.Network.WebSockets.Dto
             {
                 using (var objectStream = new MemoryStream(pluginCommand.ObjectBytes))
                 {
-                    deserializedCommandData = ObjectSerializer.Deserialize<object>(objectStream);
+                    deserializedCommandData = BinarySerializer.Deserialize<object>(objectStream);
                 }
             }
             catch (Exception e)
@@ -65,23 +66,23 @@ namespace Gardalor.Network.WebSockets.Dto
                 return null;
 
             var analyser = GetChannelAnalyser(pluginCommand);
-            return analyser.OnCommandReceived(
+            return analyser.ProcessRequest(
                 pluginCommand.ClientId,
                 pluginCommand.PluginId,
                 deserializedCommandData);
         }
 
-        private ArchiveSettings GetChannelAnalyser(PluginCommand pluginCommand)
+        private ChannelAnalyser GetChannelAnalyser(PluginCommand pluginCommand)
         {
             var channelId = pluginCommand.ChannelIds.First();
-            ArchiveSettings channelAnalyser;
+            ChannelAnalyser channelAnalyser;
             if (ArchiveFlags.IsServiceMode())
             {
-                channelAnalyser = _channelAnalysersProvider.GetExternalChannelAnalyser(channelId);
+                channelAnalyser = _channelAnalysersProvider.FindChannelAnalyser(channelId);
             }
             else
             {
-                channelAnalyser = _channelAnalysersProvider.GetInternalChannelAnalyser(channelId);
+                channelAnalyser = _channelAnalysersProvider.FindOrCreateAnalyser(channelId);
             }
 
             return channelAnalyser;
