@@ -31,6 +31,6 @@ namespace Gardalor.VideoAnalyticsServer
 
         public MotionDetectionSettings MotionDetectionSettings { get; set; }
 
-        public PerspectiveInitialiseSettings PerspectiveSettings { get; set; }
+        public PerspectiveSettings PerspectiveSettings { get; set; }
     }
 }
