@@ -28,7 +28,7 @@ namespace Gardalor.Network.WebSockets.Dto
             try
             {
                 var result = GetResultOrDefault(commandCommand);
-                var responseBytes = BinarySerializer.TrySerialize(result);
+                var responseBytes = result == null ? null : BinarySerializer.Serialize(result);
                 var resultCommandResponse = new CommandResponse(
                     commandCommand.RequestId,
                     CommandType.ExecutePluginCommand,
