@@ -7,7 +7,7 @@ using Gardalor.Analysis.TrackerNS;
 /// Converts between fractional coordinates and the native library's integer scale of 65000 per
 /// unit.
 /// </summary>
-public static class CoordinateConverter
+public static partial class CoordinateConverter
 {
 	public static int FloatToNative(float pxs)
 	{

@@ -78,7 +78,7 @@ public class TrackerChannel
         if (!_needInit)
         {
             AdjustSettings();
-            LibChannelParamWrapper wrapper = ChannelParamFactory.GetWrapper(_settings,
+            LibChannelParamWrapper wrapper = CoordinateConverter.GetWrapper(_settings,
                 info.width, info.height, _type);
             ChannelInterop.SetParams(ref _handle, wrapper);
             _needInit = true;

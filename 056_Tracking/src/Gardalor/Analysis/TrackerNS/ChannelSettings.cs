@@ -23,6 +23,20 @@ namespace Gardalor.Analysis.TrackerNS
         /// <summary>When the counters are set to zero (local time; the period counts from it).</summary>
         public DateTime ZeroCountingTimeLocal { get; set; } = DateTime.Today;
 
+        /// <summary>The smallest and largest object tracked (shares of the picture; the library's defaults).</summary>
+        public System.Drawing.RectangleF MinZone { get; set; } = new System.Drawing.RectangleF(0f, 0f, 4500f / 65000f, 4500f / 65000f);
+
+        public System.Drawing.RectangleF MaxZone { get; set; } = new System.Drawing.RectangleF(0f, 0f, 13500f / 65000f, 13500f / 65000f);
+
+        /// <summary>The object size limits of the hardware tracker (shares of the picture), set from its one alert.</summary>
+        public float MinIxObjWidth { get; set; }
+
+        public float MinIxObjHeight { get; set; }
+
+        public float MaxIxObjWidth { get; set; }
+
+        public float MaxIxObjHeight { get; set; }
+
         /// <summary>One people counting alert over the default line.</summary>
         public static ChannelSettings GetDefaultSettings()
         {
