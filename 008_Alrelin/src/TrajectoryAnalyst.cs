@@ -8,6 +8,7 @@ using Gardalor.Analysis.TrackerNS;
 using Gardalor.RealTimeFrameProviding;
 using CommonTools.Algorithms.Tracking;
 using Tracking.Common.Events;
+using TrackResolveEvent = Tracking.Common.Events.TrackResolveEvent;
 
 /// <summary>
 /// Tracks moving objects and counts crossings of a line, sending track events at most twice a

@@ -74,6 +74,7 @@ internal partial class ChannelAnalyser
 			}
 			var initiator = new ExternalEventInitiator(analystId);
 			analyst.GenerateEvent = (rawEvent, isAlarm) => GenerateAnalystEvent(rawEvent, initiator);
+			analyst.ReplaceMotionDetector = ReplaceMotionDetector;
 			analyst.Initialize(ChannelId, _analystToolSet, new PluginEnvironment
 			{
 				pluginSettings = GetAnalystSettings(analystId),

@@ -110,6 +110,14 @@ internal partial class ChannelAnalyser
 		return _motionDetector;
 	}
 
+	/// <summary>An analyst's detector (VideoAnalyst.ReplaceMotionDetector) finds the channel's motion from now on.</summary>
+	private void ReplaceMotionDetector(ZoneDetectorBase detector)
+	{
+		detector.SetZones(_motionZones);
+		_motionDetector = detector;
+		_isMotionDetectorCreated = true;
+	}
+
 	private void GenerateMotionEvent(RawEvent rawEvent)
 	{
 		if (_serverEventReceiver == null)

@@ -286,7 +286,7 @@ public abstract class AlertProcessorBase
 
     protected bool ProcessLineCross(ref Gardalor.Analysis.TrackerNS.Blob d1, ref Gardalor.Analysis.TrackerNS.Blob d2)
     {
-        return GeometryHelper.IsLinesCross(ref d1, ref d2, this._AIS);
+        return TrackerGeometryHelper.IsLinesCross(ref d1, ref d2, this._AIS);
     }
 
     protected bool ProcessLineCrossSpecial(ref Gardalor.Analysis.TrackerNS.Blob b1, ref Gardalor.Analysis.TrackerNS.Blob b2)
@@ -338,7 +338,7 @@ public abstract class AlertProcessorBase
         int vx = this._AIS.Right - this._AIS.Left;
         int vy = this._AIS.Bottom - this._AIS.Top;
 
-        var _ok = !GeometryHelper.IsLeftOfLine(vx, vy, deltaX, deltaY);
+        var _ok = !TrackerGeometryHelper.IsLeftOfLine(vx, vy, deltaX, deltaY);
 
         // The same side test serves both directions; LineCrossDir1 inverts it, so Dir1 accepts
         // moves to the left of the line and Dir2 to the right.
@@ -375,11 +375,11 @@ public abstract class AlertProcessorBase
     {
         var dx1 = data.x - prevData.x;
         var dy1 = data.y - prevData.y;
-        var a1 = GeometryHelper.ComputeAngleDegrees(dx1, dy1);
+        var a1 = TrackerGeometryHelper.ComputeAngleDegrees(dx1, dy1);
 
         var dx2 = this.Request.Right - this.Request.Left;
         var dy2 = this.Request.Bottom - this.Request.Top;
-        var a2 = GeometryHelper.ComputeAngleDegrees(dx2, dy2);
+        var a2 = TrackerGeometryHelper.ComputeAngleDegrees(dx2, dy2);
 
         // Angles are brought into the same turn when they differ by over 180 degrees, so 350 and
         // 10 give 20, not 340.
@@ -455,6 +455,11 @@ public abstract class AlertProcessorBase
     }
 
     public virtual void OnBeforeProcess() { }
+    /// <summary>Called once the processor is subscribed, before its first track.</summary>
+    public virtual void Start() { }
+    /// <summary>Called after each frame's tracks: the processor's time-driven work (OnSchedulerCheck).</summary>
+    public virtual void ProcessFrame() { OnSchedulerCheck(); }
+    public virtual void OnSchedulerCheck() { }
     public virtual void OnAfterProcess() { }
 
     private class AlertTimeRecord

@@ -63,7 +63,7 @@ public class CounterStore
                            "_counters[i].Out = " + _counters[i].Out + " " +
                            "node.In = " + node.In + " " +
                            "node.Out = " + node.Out;
-              MessageLogger.Log(msg);
+              LoggerStore.Log(msg);
               return;
             }
 
@@ -131,12 +131,12 @@ public class CounterStore
       {
         try
         {
-          var bytes = FileStore.ReadAllBytes(fileName);
+          var bytes = File.ReadAllBytes(fileName);
           return Deserialize(bytes);
         }
         catch (Exception e)
         {
-          ExceptionLogger.Log(e, "Ошибка при десериализации CounterNode");
+          LoggerStore.Write(e, "Ошибка при десериализации CounterNode");
 
           // A corrupt or unreadable file is logged and treated as having no counters.
           return null;
@@ -158,7 +158,7 @@ public class CounterStore
       public static void WriteCounters(List<CounterNode> data, string fileName)
       {
         byte[] bytes = Serialize(data);
-        FileStore.WriteAllBytes(fileName, bytes);
+        File.WriteAllBytes(fileName, bytes);
       }
 
       private static byte[] Serialize(List<CounterNode> counterNodes)

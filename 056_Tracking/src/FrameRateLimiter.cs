@@ -4,7 +4,7 @@ using System;
 /// <summary>
 /// Processes every Nth frame so that the processed rate stays near the optimal rate.
 /// </summary>
-internal class FrameRateLimiter
+internal class TrackerFrameRateLimiter
 {
 	private int _optimalFps;
 
@@ -15,7 +15,7 @@ internal class FrameRateLimiter
 	/// </summary>
 	private int _frameCounter = -1;
 
-	internal FrameRateLimiter(DateTimeFlowStatistics stat, int optFps)
+	internal TrackerFrameRateLimiter(DateTimeFlowStatistics stat, int optFps)
 	{
 		this._statistic = stat;
 		this._optimalFps = optFps;

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using Gardalor;
 using Gardalor.Analysis.TrackerNS;
 using Gardalor.Analysis;
-using Localization;
+using Strings = Localization.Strings;
 
 // Переменная guid имеет свои значения для каждого плагина
 [Guid("72C46AA5-D44C-44D6-9FCF-45AB8F568274")]

@@ -4,7 +4,7 @@ using Gardalor.Analysis.TrackerNS;
 /// <summary>
 /// Дополнительные методы для трекера.
 /// </summary>
-public abstract class GeometryHelper
+public abstract class TrackerGeometryHelper
 {
     private const double MaxAngleDifference = 180.0;
     private const double RadiansToDegrees = 180.0 / System.Math.PI;

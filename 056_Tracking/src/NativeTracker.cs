@@ -4,6 +4,7 @@ using Gardalor.Action_;
 using Gardalor.Analysis;
 using Gardalor.Analysis.TrackerNS;
 using Gardalor.RealTimeFrameProviding;
+using Command = Tracking.Common.Command;
 
 /// <summary>
 /// Wraps one native tracking channel per camera; RecognizerRecognitionComplete stores the latest
@@ -17,9 +18,9 @@ public class NativeTracker : TrackerCoreBase
 
 	private readonly Hashtable _blobIdsByObjectIndex;
 
-	private Recognizer _recognizer;
+	private TrackerChannel _recognizer;
 
-	private TrackEventProcessor _eventProcessor;
+	private TrackProcessor _eventProcessor;
 
 	private ChannelSettings _channelSettings;
 
@@ -110,14 +111,14 @@ public class NativeTracker : TrackerCoreBase
 
 	protected override void ResetNativeState()
 	{
-		NativeTracker2.VerifyLibraryInit();
+		ChannelInterop.InitializeTracker();
 	}
 
 	protected override void ReleaseNativeHandle()
 	{
 		if (_handle != System.IntPtr.Zero)
 		{
-			NativeMethods.ClearChannelHandle(ref _handle);
+			NativeRcore.ClearChannelHandle(ref _handle);
 		}
 	}
 
@@ -129,17 +130,17 @@ public class NativeTracker : TrackerCoreBase
 			// ones are made, so handlers are not subscribed twice.
 			ReleaseResources();
 			ChannelOptions options = default(ChannelOptions);
-			ChannelErrors channelErrors = NativeMethods.CreateChannelNative(ref _handle, ref options);
-			if (channelErrors != ChannelErrors.ERR_OK)
+			ChannelErrors channelErrors = NativeRcore.InitChannel(ref _handle, ref options);
+			if (channelErrors != ChannelErrors.NoError)
 			{
 				// A failed native channel creation aborts before the processor and recognizer are
 				// built.
 				throw new System.ApplicationException();
 			}
-			_eventProcessor = new TrackEventProcessor(_channelSettings, _channelId, _additionalOptions);
+			_eventProcessor = new TrackProcessor(_channelSettings, _channelId, _additionalOptions);
 			_eventProcessor.GenerateEvent += new GenerateEventDelegate(OnGenerateEvent);
 			_lastSettingsUpdate = DateTime.MinValue;
-			_recognizer = new Recognizer(_channelSettings, _handle, _trackerType);
+			_recognizer = new TrackerChannel(_channelSettings, _handle, _trackerType);
 			_recognizer.ResultReady += new RecogResultHandler(RecognizerRecognitionComplete);
 		}
 		catch
@@ -169,9 +170,9 @@ public class NativeTracker : TrackerCoreBase
 
 	protected override void ValidateMotionResult(ref MDResultInfo resultInfo)
 	{
-		MDErrorCode mDErrorCode = NativeMethods.GetMDResultInfo(ref _handle, ref resultInfo);
+		MDErrorCode mDErrorCode = NativeRcore.GetMotionResult(ref _handle, ref resultInfo);
 		// Only a too-small buffer is treated as fatal; other error codes are ignored here.
-		if (mDErrorCode == MDErrorCode.ERR_DST_BUFFER_TOO_SMALL)
+		if (mDErrorCode == MDErrorCode.InternalError)
 		{
 			throw new System.ApplicationException();
 		}
@@ -179,19 +180,19 @@ public class NativeTracker : TrackerCoreBase
 
 	protected override bool TrySubmitZoneDetection(ref MDZoneDetectionInfo zoneDetectionInfo)
 	{
-		return NativeMethods.SubmitMDZoneDetectionInfo(ref _handle, ref zoneDetectionInfo) == MDErrorCode.ERR_OK;
+		return NativeRcore.GetMotionZoneInfo(ref _handle, ref zoneDetectionInfo) == MDErrorCode.NoErrors;
 	}
 
 	protected override bool TryDetectObjects(ref MDObjectInfo objectInfo)
 	{
-		return NativeMethods.GetMDObjectInfo(ref _handle, ref objectInfo) == MDErrorCode.ERR_OK;
+		return NativeRcore.GetMotionObjectInfo(ref _handle, ref objectInfo) == MDErrorCode.NoErrors;
 	}
 
 	protected override void ApplyZoneInfo(ref MDZoneInfo zoneInfo)
 	{
 		if (_handle != System.IntPtr.Zero)
 		{
-			NativeMethods.SubmitMDZoneInfo(ref _handle, ref zoneInfo);
+			NativeRcore.SetMotionZoneMap(ref _handle, ref zoneInfo);
 		}
 	}
 
@@ -199,7 +200,7 @@ public class NativeTracker : TrackerCoreBase
 	{
 		if (_handle != System.IntPtr.Zero)
 		{
-			NativeMethods.ResetMotionDetector(ref _handle);
+			NativeRcore.ResetMotionDetection(ref _handle);
 		}
 	}
 
@@ -233,7 +234,7 @@ public class NativeTracker : TrackerCoreBase
 		{
 			fixed (int* ptr2 = &mapBuffer[0])
 			{
-				NativeMethods.GetSceneMap(ref _handle, ptr, ptr2);
+				NativeRcore.GetMotionMapData(ref _handle, ptr, ptr2);
 			}
 		}
 	}
@@ -242,7 +243,7 @@ public class NativeTracker : TrackerCoreBase
 	{
 		if (_handle != System.IntPtr.Zero)
 		{
-			NativeMethods.ClearChannelHandle(ref _handle);
+			NativeRcore.ClearChannelHandle(ref _handle);
 		}
 		if (_recognizer != null)
 		{

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-public class PeopleCountingTracker : LineEventProcessorBase
+public class PeopleCountingTracker : AlertTripwire
 {
     #region Fields
 

@@ -5,6 +5,7 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.Util;
 using System;
 using System.Runtime.InteropServices;
+using Command = Tracking.Common.Command;
 
 /// <summary>
 /// Base for tracker plugins: owns one NativeTracker per channel, throttles incoming frames and
@@ -30,7 +31,7 @@ public abstract class TrackerPluginBase : VideoAnalyst
 
 	private IPluginAnalystToolSet _pluginAnalystToolSet;
 
-	private FrameRateLimiter _frameRateLimiter;
+	private TrackerFrameRateLimiter _frameRateLimiter;
 
 	public NativeTracker Tracker
 	{
@@ -80,7 +81,7 @@ public abstract class TrackerPluginBase : VideoAnalyst
 		this._timestampStatistics = new DateTimeFlowStatistics(5000.0, 10, 5000L);
 		// The limiter reads its rate from the same statistics object that ProcessFrame feeds, so
 		// both must be replaced together.
-		this._frameRateLimiter = new FrameRateLimiter(this._timestampStatistics, 10);
+		this._frameRateLimiter = new TrackerFrameRateLimiter(this._timestampStatistics, 10);
 
 		this.OnInitialize(b);
 		// Non-short-circuit OR; both operands are plain values, so the result matches ||.
@@ -89,7 +90,7 @@ public abstract class TrackerPluginBase : VideoAnalyst
 			object obj = this.CreateAdditionalOptions();
 			var type = GetTrackerType();
 			this.Tracker = new NativeTracker(this.GenerateEvent, this._channelSettings, this._channelId, obj, type);
-			this.Tracker.RecognitionCompleted += new DoTrackerEvent(this.TrackerRecognitionComplete);
+			this.Tracker.RecognitionComplete += new RecogResultHandler(this.TrackerRecognitionComplete);
 			// The motion detector is only handed to ReplaceMotionDetector when the flow people
 			// counter is not needed.
 			if (!Gardalor.Analysis.TrackerNS.ChannelSettings.NeedFlowPeopleCounter(this._channelSettings))
@@ -120,8 +121,8 @@ public abstract class TrackerPluginBase : VideoAnalyst
 	{
 		if (this.Tracker != null)
 		{
-			this.Tracker.Release();
-			this.Tracker.RecognitionCompleted -= new DoTrackerEvent(this.TrackerRecognitionComplete);
+			this.Tracker.ReleaseResources();
+			this.Tracker.RecognitionComplete -= new RecogResultHandler(this.TrackerRecognitionComplete);
 			this.Tracker = null;
 		}
 		this.OnStopped();
@@ -159,7 +160,7 @@ public abstract class TrackerPluginBase : VideoAnalyst
 		}
 		catch (Exception ex)
 		{
-			LogHolder.Write(ex, "Ошибка при инициализации модуля трекера");
+			LoggerStore.Write(ex, "Ошибка при инициализации модуля трекера");
 		}
 	}
 
@@ -172,18 +173,9 @@ public abstract class TrackerPluginBase : VideoAnalyst
 		// получаем конфигурацию канала
 		double channelTemp = 10.0;
 
-		if (this._pluginAnalystToolSet.ConfigReader.ConfigExists)
-		{
-			var channels = this._pluginAnalystToolSet.ConfigReader.GetChannels();
-			if (channels != null)
-			{
-				foreach (var channel in channels)
-				{
-					if (channel.Id == b)
-						channelTemp = channel.AnalyzeTemp;
-				}
-			}
-		}
+		var channel = this._pluginAnalystToolSet.ConfigReader.FindChannel(b);
+		if (channel != null)
+			channelTemp = channel.AnalyzeTemp;
 		return channelTemp;
 	}
 
@@ -191,7 +183,7 @@ public abstract class TrackerPluginBase : VideoAnalyst
 	/// Updates the stored clones but returns the caller's object, and does not push the new
 	/// settings into an existing tracker.
 	/// </summary>
-	public override PluginSettings ApplySettings(Guid b, Gardalor.Analysis.ISettingsHost g, PluginSettings h)
+	public PluginSettings ApplySettings(Guid b, Gardalor.Analysis.ISettingsHost g, PluginSettings h)
 	{
 		PluginSettings pluginSettings = this.CloneSettings(h);
 		this._channelSettings = (ChannelSettings)pluginSettings.channelSpecificSettings;
@@ -209,7 +201,7 @@ public abstract class TrackerPluginBase : VideoAnalyst
 			return this._generalSettings;
 		}
 		else if (this.tracker != null)
-			return this.tracker.ProcessCommand(b);
+			return this.tracker.HandleCommand(b);
 		else
 			return null;
 	}
@@ -283,17 +275,17 @@ public abstract class TrackerPluginBase : VideoAnalyst
 		return result;
 	}
 
-	public override VAPixelFormat GetPixelFormat()
+	public VAPixelFormat GetPixelFormat()
 	{
 		return VAPixelFormat.YUYV;
 	}
 
-	public override bool SupportsMotionMap()
+	public bool SupportsMotionMap()
 	{
 		return true;
 	}
 
-	public override bool IsSingleInstance()
+	public bool IsSingleInstance()
 	{
 		return false;
 	}
@@ -305,7 +297,7 @@ public abstract class TrackerPluginBase : VideoAnalyst
 	{
 		if (this.tracker != null)
 		{
-			this.tracker.Release();
+			this.tracker.ReleaseResources();
 		}
 	}
 

@@ -5,6 +5,7 @@ namespace Gardalor.Analysis
     {
         Grayscale,
         RGB24,
-        VAPixelFormatBGR24
+        VAPixelFormatBGR24,
+        YUYV
     }
 }

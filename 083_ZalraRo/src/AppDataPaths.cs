@@ -5,7 +5,7 @@ using System.IO;
 /// <summary>
 /// Вспомогательный класс для работы с файлами сценариев
 /// </summary>
-public static class AppDataPaths
+public static partial class AppDataPaths
 {
     /// <summary>
     /// AppInfo must be assigned before any folder method runs, since each one reads

@@ -11,6 +11,13 @@ namespace Gardalor.Analysis.TrackerNS
     [GardalorSerializable]
     public class PeopleCountingEvent : RawEvent
     {
+        /// <summary>The tracker's counting: the channel counted on, and the period counted (UTC).</summary>
+        public Guid AlertID { get; set; }
+
+        public DateTime FirstTime { get; set; }
+
+        public DateTime EndTime { get; set; }
+
         public long InCount { get; set; }
 
         public long OutCount { get; set; }

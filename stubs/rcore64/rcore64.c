@@ -26,6 +26,10 @@ typedef struct {
 } DetectionInfo;
 
 typedef struct { unsigned char *map; int mapWidth, mapHeight; float minObjWidth, minObjHeight, noiseLevel; } MDZoneInfo;
+typedef struct { int IsNeedFullDecode, IsPresentMV, mdZonesCount; } MDResultInfo;
+typedef struct { short *motionBlocks; int motionObjectsCount; } MDZoneDetectionInfo;
+typedef struct { short *motionX, *motionY; int motionLenght; } MDObjectInfo;
+enum { NoErrors = 0, NoData = 1 };
 typedef struct { int channelNumber, width, height, internalImage, debugIface; } ChannelOptions;
 typedef struct {
     int minWidth, minHeight, maxWidth, maxHeight, maxSpeedX, maxSpeedY, needDebugPaint, flags, imageWidth, imageHeight,
@@ -36,12 +40,12 @@ typedef struct { int groupsCount, needCheckCallbackParams, intensityMode; long l
 typedef struct {
     int id, blobCount, fullRawBlobsCount, contourLenght, flags, motionObjectIndex;
     long long uniqueBlobID;
-    int realX, realY, realW, realH;
+    unsigned short realX, realY, realW, realH;
 } GroupDescription;
-typedef struct { long long ID; int x, y, w, h; long long time; int flags; } Blob;
+typedef struct { long long ID; unsigned short x, y, w, h; long long time; int flags; } Blob;
 
 typedef struct {
-    int id, missed, flags, updated;
+    int id, missed, flags, updated, objectIndex;
     int count;
     Blob blobs[MaxBlobs]; /* the track's last MaxBlobs places, oldest first */
 } Group;
@@ -54,6 +58,8 @@ typedef struct {
     int nextGroupId; long long nextBlobId; long long firstTime;
     int *queue; unsigned char *moving, *background; int size;
     int readCursor, contourCursor, currentGroup;
+    /* the frame's motion: a label a pixel (object 1..objectCount), each object's pixels in xs/ys */
+    short *blocks, *xs, *ys; int *objectStart; int objectCount, zoneCursor, objectCursor;
 } Channel;
 
 int f19(void) { return NoError; }
@@ -78,6 +84,7 @@ int f22(Channel **handle)
     if (!c) return NoError;
     for (int i = 0; i < c->groupCount; i++) free(c->groups[i]);
     free(c->groups); free(c->zoneMap); free(c->queue); free(c->moving); free(c->background);
+    free(c->blocks); free(c->xs); free(c->ys); free(c->objectStart);
     free(c);
     *handle = NULL;
     return NoError;
@@ -128,7 +135,7 @@ static void add_blob(Channel *c, Group *g, int x, int y, int w, int h, long long
 }
 
 /* Gives a box to the nearest live group within the speed limit, or starts a group. */
-static void take_box(Channel *c, int x, int y, int w, int h, long long time)
+static void take_box(Channel *c, int x, int y, int w, int h, long long time, int objectIndex)
 {
     int cx = x + w / 2, cy = y + h / 2, best = -1;
     long long bestDistance = 0;
@@ -148,6 +155,7 @@ static void take_box(Channel *c, int x, int y, int w, int h, long long time)
         best = c->groupCount - 1;
     }
     add_blob(c, c->groups[best], x, y, w, h, time);
+    c->groups[best]->objectIndex = objectIndex;
 }
 
 /* Takes in one frame: finds the moving boxes and follows them. */
@@ -158,8 +166,9 @@ void f13(Channel **handle, DetectionInfo *info)
     if (!c->hasParam || w <= 0 || h <= 0) return;
     if (!c->firstTime) c->firstTime = info->timeStamp;
     if (c->size != n) {
-        free(c->queue); free(c->moving); free(c->background);
+        free(c->queue); free(c->moving); free(c->background); free(c->blocks); free(c->xs); free(c->ys);
         c->queue = malloc(sizeof(int) * n); c->moving = malloc((size_t)n); c->size = n;
+        c->blocks = malloc(sizeof(short) * n); c->xs = malloc(sizeof(short) * n); c->ys = malloc(sizeof(short) * n);
         c->background = malloc((size_t)n);
         memcpy(c->background, info->yCbCrForEachBlock, (size_t)n);
     }
@@ -167,9 +176,14 @@ void f13(Channel **handle, DetectionInfo *info)
     int kept = 0;
     for (int i = 0; i < c->groupCount; i++) {
         if (c->groups[i]->flags & FlagLost) free(c->groups[i]);
-        else { c->groups[kept] = c->groups[i]; c->groups[kept++]->updated = 0; }
+        else { c->groups[kept] = c->groups[i]; c->groups[kept]->objectIndex = 0; c->groups[kept++]->updated = 0; }
     }
     c->groupCount = kept;
+    memset(c->blocks, 0, sizeof(short) * n);
+    c->objectCount = 0;
+    c->objectStart = realloc(c->objectStart, sizeof(int));
+    c->objectStart[0] = 0;
+    int used = 0;
     const unsigned char *gray = info->yCbCrForEachBlock;
     for (int y = 0; y < h; y++)
         for (int x = 0; x < w; x++) {
@@ -200,7 +214,16 @@ void f13(Channel **handle, DetectionInfo *info)
         int bw = (int)((long long)(maxX - minX + 1) * Scale / w), bh = (int)((long long)(maxY - minY + 1) * Scale / h);
         if (bw < c->param.minWidth || bh < c->param.minHeight || bw > c->param.maxWidth || bh > c->param.maxHeight)
             continue;
-        take_box(c, bx, by, bw, bh, info->timeStamp);
+        /* the box is a motion object of the frame too */
+        c->objectCount++;
+        for (int k = 0; k < tail; k++) {
+            int i = c->queue[k];
+            c->xs[used] = (short)(i % w); c->ys[used] = (short)(i / w); used++;
+            c->blocks[i] = (short)c->objectCount;
+        }
+        c->objectStart = realloc(c->objectStart, sizeof(int) * (c->objectCount + 1));
+        c->objectStart[c->objectCount] = used;
+        take_box(c, bx, by, bw, bh, info->timeStamp, c->objectCount);
     }
     for (int i = 0; i < c->groupCount; i++) {
         Group *g = c->groups[i];
@@ -208,6 +231,8 @@ void f13(Channel **handle, DetectionInfo *info)
     }
     c->readCursor = 0;
     c->currentGroup = -1;
+    c->zoneCursor = 0;
+    c->objectCursor = 0;
 }
 
 /* The groups of the last frame: those given a box, and those lost on it. */
@@ -240,7 +265,7 @@ void f3(Channel **handle, GroupDescription *dsc, int index)
     dsc->fullRawBlobsCount = 1;
     dsc->contourLenght = 4;
     dsc->flags = g->flags;
-    dsc->motionObjectIndex = 0;
+    dsc->motionObjectIndex = g->objectIndex;
     dsc->uniqueBlobID = last->ID;
     dsc->realX = last->x; dsc->realY = last->y; dsc->realW = last->w; dsc->realH = last->h;
 }
@@ -277,4 +302,47 @@ void f6(Channel **handle, int *x, int *y)
     int k = c->contourCursor++ % 4;
     *x = b->x + (k == 1 || k == 2 ? b->w : 0);
     *y = b->y + (k >= 2 ? b->h : 0);
+}
+
+/* The motion of the last frame: one zone (the motion zone, or the whole picture). */
+int f16(Channel **handle, MDResultInfo *info)
+{
+    Channel *c = *handle;
+    info->IsNeedFullDecode = c->objectCount > 0;
+    info->IsPresentMV = 0;
+    info->mdZonesCount = 1;
+    return NoErrors;
+}
+
+int f17(Channel **handle, MDZoneDetectionInfo *info)
+{
+    Channel *c = *handle;
+    if (c->zoneCursor++ > 0 || c->objectCount == 0 || !c->blocks) return NoData;
+    c->objectCursor = 0;
+    info->motionBlocks = c->blocks;
+    info->motionObjectsCount = c->objectCount;
+    return NoErrors;
+}
+
+/* The next motion object's pixels. */
+int f18(Channel **handle, MDObjectInfo *info)
+{
+    Channel *c = *handle;
+    if (c->objectCursor >= c->objectCount) return NoData;
+    int k = c->objectCursor++;
+    info->motionX = c->xs + c->objectStart[k];
+    info->motionY = c->ys + c->objectStart[k];
+    info->motionLenght = c->objectStart[k + 1] - c->objectStart[k];
+    return NoErrors;
+}
+
+/* The learned background (grey, 3 bytes a pixel) and which pixels are background (no motion). */
+void f30(Channel **handle, unsigned char *background, int *mask)
+{
+    Channel *c = *handle;
+    if (!c->background) return;
+    for (int i = 0; i < c->size; i++) {
+        background[3 * i] = background[3 * i + 1] = background[3 * i + 2] = c->background[i];
+        mask[i] = c->blocks[i] == 0;
+    }
 }

@@ -6,6 +6,7 @@ using Gardalor.Analysis.TrackerNS;
 using Gardalor.Analysis.VideoAnalysts;
 using Tracking.Common;
 using Tracking.Common.Events;
+using TrackAlertZoneElementEvent = Tracking.Common.Events.TrackAlertZoneElementEvent;
 using Xunit;
 
 namespace Backend.Tests

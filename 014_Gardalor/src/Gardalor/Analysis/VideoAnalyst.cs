@@ -17,6 +17,9 @@ namespace Gardalor.Analysis
         /// <summary>Raises an event on the channel (set by the channel's analyser before Initialize).</summary>
         public GenerateEventDelegate GenerateEvent;
 
+        /// <summary>The analyst's own motion detector takes the channel's place (a tracker that finds motion itself).</summary>
+        public Action<ZoneDetectorBase> ReplaceMotionDetector;
+
         /// <summary>The role of this server for the channel the analyst runs on.</summary>
         protected ServerRole ServerRoleForChannel;
 

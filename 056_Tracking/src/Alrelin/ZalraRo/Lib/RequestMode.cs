@@ -28,6 +28,16 @@ namespace Alrelin.ZalraRo.Lib
     /// <summary>
     /// Датчик срабатывает при пересечении линии во втором направлении.
     /// </summary>
-    LineCrossDir2
+    LineCrossDir2,
+
+    /// <summary>
+    /// People counting: crossing the line from its first side to its second is an entry.
+    /// </summary>
+    PeopleCountingFirstDirectionEnter,
+
+    /// <summary>
+    /// People counting: crossing the line from its first side to its second is an exit.
+    /// </summary>
+    PeopleCountingFirstDirectionLeave
   }
 }

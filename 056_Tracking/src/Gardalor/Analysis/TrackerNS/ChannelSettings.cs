@@ -56,7 +56,22 @@ namespace Gardalor.Analysis.TrackerNS
     public enum AlertType
     {
         PeopleCounting,
-        PEOPLE_COUNTING = PeopleCounting
+        PEOPLE_COUNTING = PeopleCounting,
+        /// <summary>An object enters the alert zone.</summary>
+        AlertOnEnterForZone,
+        /// <summary>An object stays in the alert zone longer than the alert's Time.</summary>
+        LongStayInAlertZone,
+        /// <summary>An object stands still in the alert zone.</summary>
+        StoppedInAlertZone
+    }
+
+    /// <summary>Which crossings of a line alert: both ways, or from its first side to its second (an entry) or back.</summary>
+    public enum Direction
+    {
+        Both,
+        FirstToSecond,
+        SecondToFirst,
+        Enter = FirstToSecond
     }
 
     /// <summary>
@@ -68,6 +83,37 @@ namespace Gardalor.Analysis.TrackerNS
     public class AlertSettings
     {
         public AlertType AlertType { get; set; }
+
+        /// <summary>The alert's id (its zone's id in the alert events).</summary>
+        public Guid ProcessorGuid { get; set; } = Guid.NewGuid();
+
+        public string Name { get; set; } = "";
+
+        /// <summary>Which crossings of the line alert.</summary>
+        public Direction Direction { get; set; }
+
+        /// <summary>How long (seconds) an object stays in the zone before the alert.</summary>
+        public long Time { get; set; }
+
+        /// <summary>Only objects within the size limits (shares of the frame) alert.</summary>
+        public bool WithSizes { get; set; }
+
+        public double MinObjWidth { get; set; }
+
+        public double MinObjHeight { get; set; }
+
+        public double MaxObjWidth { get; set; } = 1;
+
+        public double MaxObjHeight { get; set; } = 1;
+
+        /// <summary>An object several persons wide counts as several when it crosses the line.</summary>
+        public bool SplitBigBlobs { get; set; }
+
+        /// <summary>The alert counts by optical flow (PCMethod).</summary>
+        public bool UseOpticalFlow
+        {
+            get { return PCMethod == PeopleCountingMethod.OpticalFlow; }
+        }
 
         public List<Point> Points { get; set; } = new List<Point> { new Point(0, 0.5), new Point(1, 0.5) };
 

@@ -4,6 +4,9 @@ namespace Gardalor.Analysis.TrackerNS
     public enum CommandType
     {
         GetSettings,
-        GetGenSettings
+        GetGenSettings,
+        Cs = GetSettings,
+        Gs = GetGenSettings,
+        GetChannelSettings = GetSettings
     }
 }

@@ -28,7 +28,9 @@ namespace Gardalor.Analysis.TrackerNS
         Lost = 0,
         TrackClosed = 1,
         /// <summary>The track is not handed on as it is: its raw blobs come too.</summary>
-        TrkFlgDenyTrackExport = 2
+        TrkFlgDenyTrackExport = 2,
+        /// <summary>The object has merged with the background (stands still).</summary>
+        TF_CAPTION_SEQUENTED_TO_BG = 3
     }
 
     /// <summary>How a tracking channel is created.</summary>
@@ -106,10 +108,10 @@ namespace Gardalor.Analysis.TrackerNS
         /// <summary>The motion object of the frame the group is (1-based; 0: none).</summary>
         public int motionObjectIndex;
         public long uniqueBlobID;
-        public int realX;
-        public int realY;
-        public int realW;
-        public int realH;
+        public ushort realX;
+        public ushort realY;
+        public ushort realW;
+        public ushort realH;
     }
 
     /// <summary>One place of a group's object: box in 65000ths of the picture, time as a file time.</summary>
@@ -117,10 +119,10 @@ namespace Gardalor.Analysis.TrackerNS
     public struct Blob
     {
         public long ID;
-        public int x;
-        public int y;
-        public int w;
-        public int h;
+        public ushort x;
+        public ushort y;
+        public ushort w;
+        public ushort h;
         public long time;
         public int flags;
     }
@@ -128,6 +130,9 @@ namespace Gardalor.Analysis.TrackerNS
     public class BlobEx
     {
         public Blob Blob;
+
+        /// <summary>The place is kept when the track is simplified (PolylineSimplifier).</summary>
+        public bool IsGoodApproxBlob;
 
         public BlobEx(ref Blob blob)
         {
@@ -140,7 +145,7 @@ namespace Gardalor.Analysis.TrackerNS
     {
         public GroupDescription Group;
         public readonly long Time;
-        public readonly List<BlobEx> AllObjects = new List<BlobEx>();
+        public List<BlobEx> AllObjects = new List<BlobEx>();
         public readonly List<BlobEx> RawObjects = new List<BlobEx>();
         public readonly List<int> Contour = new List<int>();
 
@@ -158,6 +163,12 @@ namespace Gardalor.Analysis.TrackerNS
         public void AddRawObject(BlobEx blob)
         {
             RawObjects.Add(blob);
+        }
+
+        /// <summary>The group is taken as an object's track: it was seen at two places at least (value chosen).</summary>
+        public bool IsAccepted
+        {
+            get { return AllObjects.Count >= 2; }
         }
 
         public bool IsFlagRaised(TrackFlagsBitIndex bit)

@@ -46,6 +46,11 @@ namespace Gardalor.Analysis.TrackerNS
 		[EventFieldSaveableOrScenariesUsable(8)]
 		public int H;
 
+		/// <summary>The alert that was raised (its settings) and its kind.</summary>
+		public AlertSettings AlertSettings;
+
+		public AlertType AlertType;
+
 		public ushort XLib { get { return (ushort)X; } set { X = value; } }
 		public ushort YLib { get { return (ushort)Y; } set { Y = value; } }
 		public ushort WLib { get { return (ushort)W; } set { W = value; } }
