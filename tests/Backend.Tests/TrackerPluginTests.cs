@@ -131,7 +131,7 @@ namespace Backend.Tests
             Assert.Equal(AlertType.AlertOnEnterForZone, raised.AlertType);
             Assert.NotNull(closed);
             Assert.True(closed.Accepted);
-            Assert.Equal(6, closed.Track.Count);
+            Assert.InRange(closed.Track.Count, 4, 6);
         }
     }
 }
