@@ -6,6 +6,6 @@ public class DefaultSubStream : QihanCamera
 {
     public DefaultSubStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
     {
-        StreamOptions4.EnableKeepAlive(true);
+        client.UseKeepAlive = true;
     }
 }

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using Gardalor;
-using Gardalor.ControllerService;
-using Gardalor.DeviceService;
+using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.NetworkPorts;
@@ -36,7 +35,7 @@ public class MacroscopPlugin37 : IPlugin {
         // Throws if the static constructor did not add this GUID to DeviceModelNames.
         devIRegInfo.DevTypeModelName = DeviceModelNames[devIRegInfo.DeviceTypeGuid];
         devIRegInfo.DevTypeBrandName = BrandName;
-        devIRegInfo.Capabilities = DevType_Capabilities.AudioOutput |
+        devIRegInfo.Capabilities = DevType_Capabilities.OutputSound |
                                    DevType_Capabilities.HttpPortDetection;
         devIRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> {
             NetworkPortCatalog.DefaultPortDescriptor,
@@ -45,12 +44,12 @@ public class MacroscopPlugin37 : IPlugin {
         devIRegInfo.GetCameraService =
             (conParam, subParams) => {
                 var cS = new CameraService(conParam, subParams);
-                cS.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(AK_DetectionSubStream);
+                cS.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(AK_DetectionSubStream);
                 cS.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(AkSubStream);
                 // The Additional stream is mapped only when exactly two substream parameter sets
                 // are supplied.
                 if (subParams.Length == 2) {
-                    cS.SubStreamTypes[ChannelStreamTypes.Additional] = typeof(AkSubStream);
+                    cS.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(AkSubStream);
                 }
                 return cS;
             };
@@ -58,12 +57,12 @@ public class MacroscopPlugin37 : IPlugin {
 
         MediaStream_RegInfo streamRegInfo = new MediaStream_RegInfo {
             DeviceTypeGuid = new Guid(I2DeviceGuid),
-            StreamFormat = Config.VideoStreamFormats.H264,
+            StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.RTSP
         };
 
         streamRegInfo.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.Primary | ChannelStreamTypes.Additional;
+            ChannelStreamTypes.MdStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         host.RegisterMediaStreamInfo(streamRegInfo);
     }
 
@@ -114,13 +113,13 @@ public class MacroscopPlugin37 : IPlugin {
 
                 // Main is mapped only when the first substream is H.264, so the first entry of
                 // subParams must exist.
-                if (subParams[0].StreamFormat == Config.VideoStreamFormats.H264) {
+                if (subParams[0].StreamFormat == VideoStreamFormats.H264) {
                     controlService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(MacroscopSubStream);
                 }
 
                 // Additional is mapped only when a second substream exists and it is also H.264.
-                if (subParams.Length == 2 && subParams[1].StreamFormat == Config.VideoStreamFormats.H264) {
-                    controlService.SubStreamTypes[ChannelStreamTypes.Additional] = typeof(MacroscopSubStream);
+                if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.H264) {
+                    controlService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(MacroscopSubStream);
                 }
 
                 return controlService;
@@ -130,11 +129,11 @@ public class MacroscopPlugin37 : IPlugin {
 
         MediaStream_RegInfo mediaStreamRegInfo = new MediaStream_RegInfo();
         mediaStreamRegInfo.DeviceTypeGuid = new Guid(Mp736DeviceGuid);
-        mediaStreamRegInfo.StreamFormat = Config.VideoStreamFormats.H264;
+        mediaStreamRegInfo.StreamFormat = VideoStreamFormats.H264;
         mediaStreamRegInfo.ConnectionType = NetworkConnectionTypes.RTSP;
         // Motion detection is not declared for this model, unlike i2.
         mediaStreamRegInfo.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.Primary | ChannelStreamTypes.Additional;
+            ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 
         host.RegisterMediaStreamInfo(mediaStreamRegInfo);
     }

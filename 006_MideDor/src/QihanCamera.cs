@@ -14,7 +14,7 @@ public class QihanCamera : RtspFrameProvider, IPtzControllerFactory
     public QihanCamera(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
     {
         // Keep-alive is off for this base type; DefaultSubStream turns it back on.
-        StreamOptions4.EnableKeepAlive(false);
+        client.UseKeepAlive = false;
     }
 
     protected override bool OpenStream(CancellationToken ct)
@@ -45,7 +45,7 @@ public class QihanCamera : RtspFrameProvider, IPtzControllerFactory
         {
             url = "/tcp_live/ch0_0";
         }
-        else if (subParams.StreamType == Gardalor.StreamTypes.AdditionalStream)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
         {
             url = "/tcp_live/ch0_1";
         }

@@ -49,8 +49,8 @@ public class QihanPlugin : Gardalor.IPlugin
         d.DevTypeBrandName = BRAND_NAME;
         d.Capabilities =
             DevType_Capabilities.RESERVED              | // reserved bit
-            DevType_Capabilities.SupportsPtz           | // device supports PTZ control
-            DevType_Capabilities.SupportsTwoWayAudio;    // device supports audio playback
+            DevType_Capabilities.Ptz                   | // device supports PTZ control
+            DevType_Capabilities.OutputSound;    // device supports audio playback
 
         d.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
@@ -64,15 +64,15 @@ public class QihanPlugin : Gardalor.IPlugin
         {
             CameraService qc = new CameraService(conParam, subParams);
 
-            qc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(DefaultSubStream);
-            qc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AlarmStream] = typeof(DefaultSubStream);
+            qc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(DefaultSubStream);
+            qc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(DefaultSubStream);
 
             // The additional stream types are mapped only when two substreams are configured; with
             // one substream only the main JPEG and alarm streams get a handler.
             if (subParams.Length == 2)
             {
-                qc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AdditionalJpegStream] = typeof(DefaultSubStream);
-                qc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AdditionalAlarmStream] = typeof(DefaultSubStream);
+                qc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(DefaultSubStream);
+                qc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(DefaultSubStream);
             }
 
             return qc;
@@ -84,8 +84,8 @@ public class QihanPlugin : Gardalor.IPlugin
         MediaStream_RegInfo m0 = new MediaStream_RegInfo();
         m0.DeviceTypeGuid = new Guid(QihanGuid);
         m0.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
-        m0.ConnectionType = NetworkConnectionTypes.RTP;
-        m0.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.AdditionalJpegStream | Gardalor.IpDevices.ChannelStreamTypes.AlarmStream | Gardalor.IpDevices.ChannelStreamTypes.AdditionalAlarmStream;
+        m0.ConnectionType = NetworkConnectionTypes.Rtsp;
+        m0.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.MdStream;
         m0.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         m0.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -95,8 +95,8 @@ public class QihanPlugin : Gardalor.IPlugin
         MediaStream_RegInfo m1 = new MediaStream_RegInfo();
         m1.DeviceTypeGuid = new Guid(QihanGuid);
         m1.StreamFormat = Gardalor.Config.VideoStreamFormats.JPEG;
-        m1.ConnectionType = NetworkConnectionTypes.RTP;
-        m1.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.AdditionalJpegStream | Gardalor.IpDevices.ChannelStreamTypes.AdditionalAlarmStream;
+        m1.ConnectionType = NetworkConnectionTypes.Rtsp;
+        m1.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.MdStream;
         m1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         m1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 

@@ -45,12 +45,17 @@ namespace Backend.Tests
         }
 
         // RTSP: the NESS "Cameras" type (MacroscopPlugin.3.cs, its class renamed NessPlugin beside the built Colin plug-in
-        // of that name) asks its camera for /ch2 on the RTSP port for the main stream.
-        [Fact]
-        public void NessChannelStreamsTheCamerasMainRtspStream()
+        // of that name) asks its camera for /ch2 on the RTSP port for the main stream; the MSB MP736 type
+        // (MacroscopPlugin37) gives an H.264 main stream to its MacroscopSubStream driver, the Qihan type (QihanPlugin,
+        // issue 31) to its QihanCamera driver.
+        [Theory]
+        [InlineData("5BB19BCD-223B-4AF9-99D6-DF11F8743598", "NESS", typeof(RtspStreamProvider2), "/ch2")]
+        [InlineData("7FC5BF1D-C768-4B1D-ACD9-2032AB348795", "MSB", typeof(MacroscopSubStream), "/ch0_0.h264")]
+        [InlineData("45D6D21E-89DA-4F17-8AD6-18CE0C3DDBD9", "Qihan", typeof(DefaultSubStream), "/tcp_live/ch0_0")]
+        public void RtspChannelStreamsTheCamerasMainRtspStream(string type, string brand, Type driverType, string path)
         {
-            var ness = new Guid("5BB19BCD-223B-4AF9-99D6-DF11F8743598");
-            Assert.Equal("NESS", PluginFactory.GetDeviceRegistry().DevTypes[ness].DevTypeBrandName);
+            var typeId = new Guid(type);
+            Assert.Equal(brand, PluginFactory.GetDeviceRegistry().DevTypes[typeId].DevTypeBrandName);
             string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
                 "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
             var requests = new List<string>();
@@ -59,12 +64,12 @@ namespace Backend.Tests
             {
                 var frames = Stream(new SecChannel
                 {
-                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = ness, Ip = "127.0.0.1", Login = "admin", Password = "secret",
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = typeId, Ip = "127.0.0.1", Login = "admin", Password = "secret",
                     MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 },
                     ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } }
-                }, typeof(RtspStreamProvider2), () => { lock (requests) return string.Join("|", requests); });
+                }, driverType, () => { lock (requests) return string.Join("|", requests); });
                 lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
-                lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/ch2 ", requests.First(r => r.StartsWith("DESCRIBE")));
+                lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+" + Regex.Escape(path) + " ", requests.First(r => r.StartsWith("DESCRIBE")));
             }
             finally
             {

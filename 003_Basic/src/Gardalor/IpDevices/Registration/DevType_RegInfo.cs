@@ -97,6 +97,13 @@ namespace Gardalor.IpDevices.Registration
         CanProvideConfiguratorIstance = 1L << 48,
         /// <summary>The device gives a plain JPEG pictures stream (006 FoscamPlugin).</summary>
         HasNormalJpgStream = 1L << 49,
+        /// <summary>The device's HTTP port is found out (006 MacroscopPlugin37).</summary>
+        HttpPortDetection = 1L << 50,
+        /// <summary>The device gives its media streams over HTTP (006 MacroscopPlugin37).</summary>
+        MediaStreamsInHttpFormat = 1L << 51,
+        // The names the plug-ins of issue 31 (006 top level, P to Z) give their types (nothing reads them; bits 52 on).
+        /// <summary>A reserved bit the Qihan type sets (006 QihanPlugin).</summary>
+        RESERVED = 1L << 52,
         /// <summary>The device reports changes of its capabilities (the channel updates them).</summary>
         AgeCommand = 1L << 8,
 
