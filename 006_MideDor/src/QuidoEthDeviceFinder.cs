@@ -1,11 +1,12 @@
 using System.Net;
+using System.Net.Sockets;
 using Gardalor.IpDevices.Discovery;
 using Gardalor;
 
 /// <summary>
 /// Finds the modules by UDP broadcast and accepts only replies that begin with ResponseSignature.
 /// </summary>
-internal class QuidoEthDeviceFinder : DeviceFinderBase2
+internal class QuidoEthDeviceFinder : UdpDeviceFinderBase
 {
     private static readonly byte[] RequestPayload = new byte[4] { 0, 1, 0, 246 };
 
@@ -16,19 +17,19 @@ internal class QuidoEthDeviceFinder : DeviceFinderBase2
     /// </summary>
     private const int DiscoveryPort = 30718;
 
-    public override string GetFinderName()
+    public override string GetName()
     {
         return "Quido_ETH_DeviceFinder";
     }
 
-    protected override void CreateSocket()
+    protected override void OnSearchStarting()
     {
-        discoverySocket = SocketFactory2.CreateUdpSocket(null, null, false, true, false, false);
+        udpClient = new UdpClient(0) { EnableBroadcast = true, Client = { ReceiveTimeout = 15000 } };
     }
 
-    protected override void SendDiscoveryRequest(byte[] buff)
+    protected override void SendPayload(byte[] buff)
     {
-        UdpSender.Send(discoverySocket, buff, buff.Length, new IPEndPoint(IPAddress.Broadcast, DiscoveryPort));
+        udpClient.Send(buff, buff.Length, new IPEndPoint(IPAddress.Broadcast, DiscoveryPort));
     }
 
     protected override DeviceInformation ParseResponse(IPEndPoint endPoint, byte[] buff)
@@ -47,13 +48,13 @@ internal class QuidoEthDeviceFinder : DeviceFinderBase2
         return null;
     }
 
-    protected override byte[] GetRequestPayload()
+    protected override byte[] SearchPayload
     {
-        return RequestPayload;
+        get { return RequestPayload; }
     }
 
-    protected override string GetErrorMessage()
+    protected override string ServiceName
     {
-        return "Ошибка при поиске Quido ETH {31888EDD-A4FA-4849-A5A5-CB2D5D76F648}";
+        get { return "Ошибка при поиске Quido ETH {31888EDD-A4FA-4849-A5A5-CB2D5D76F648}"; }
     }
 }

@@ -59,7 +59,7 @@ public class QuidoEthPlugin : Gardalor.IPlugin
 
         d.GetDiscoveryKit = delegate
         {
-            return new SingleFinderDiscoveryKit(new QuidoEthDeviceFinder(), null);
+            return new SingleFinderDiscoveryKit(new QuidoEthDeviceFinder(), (System.Net.NetworkCredential)null);
         };
 
 
@@ -67,11 +67,11 @@ public class QuidoEthPlugin : Gardalor.IPlugin
         {
             CameraService pc = new CameraService(conParam, subParams);
 
-            pc.DigitalIoProvider = new QuidoDigitalIoProvider(conParam);
+            pc.DigitalOutputsController = new QuidoDigitalIoProvider(conParam);
             // Both the events stream and the JPEG stream are served by the same alarm substream
             // type, matching the two types declared in SupportedStreamTypes below.
-            pc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.EventsStream] = typeof(MideDor.DevCon.Quido.DigitalInputs.Quido_ETH_AlarmSubStream);
-            pc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(MideDor.DevCon.Quido.DigitalInputs.Quido_ETH_AlarmSubStream);
+            pc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(MideDor.DevCon.Quido.DigitalInputs.Quido_ETH_AlarmSubStream);
+            pc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(MideDor.DevCon.Quido.DigitalInputs.Quido_ETH_AlarmSubStream);
 
             return pc;
         };
@@ -83,7 +83,7 @@ public class QuidoEthPlugin : Gardalor.IPlugin
         m.DeviceTypeGuid = new Guid(QuidoEthGuid);
         m.StreamFormat = Gardalor.Config.VideoStreamFormats.JPEG;
         m.ConnectionType = NetworkConnectionTypes.TCP;
-        m.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.EventsStream | Gardalor.IpDevices.ChannelStreamTypes.JpegStream;
+        m.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.IO | Gardalor.IpDevices.ChannelStreamTypes.Primary;
         // Arrays of two entries with every element left at its default value.
         m.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         m.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];

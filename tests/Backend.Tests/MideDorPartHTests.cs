@@ -230,7 +230,7 @@ namespace Backend.Tests
         }
             // A camera's web server on 127.0.0.1: reads each request with its body (one a connection) and answers with the
         // body that answer gives for the request line and body.
-        private static TcpListener HttpCamera(Func<string, string, string> answer, List<string> requests)
+        internal static TcpListener HttpCamera(Func<string, string, string> answer, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

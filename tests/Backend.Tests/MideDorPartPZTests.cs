@@ -178,5 +178,45 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // A channel of the Quido ETH type (006 QuidoEthPlugin, registered by the server's plug-in host) runs the type's
+        // alarm stream for the server's main stream: it polls the module's /fresh.xml page and raises its inputs' states.
+        [Fact]
+        public void QuidoAlarmStreamPollsTheModulesPageAndRaisesItsInputs()
+        {
+            var requests = new List<string>();
+            var module = MideDorPartHTests.HttpCamera((line, body) =>
+                "<status><din id=\"1\" val=\"1\"/><din id=\"2\" val=\"0\"/><dout id=\"1\" val=\"1\"/></status>", requests);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "io", DevTypeId = new Guid("0A505E36-4A90-4807-8AEF-5988A5C34B0E"),
+                Ip = "127.0.0.1:" + ((IPEndPoint)module.LocalEndpoint).Port, Login = "admin", Password = "secret", IsIOProcessingOn = true,
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main)
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+            ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
+            {
+                var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                if (input != null)
+                    lock (events) events.Add(input);
+            };
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.IsType<MideDor.DevCon.Quido.DigitalInputs.Quido_ETH_AlarmSubStream>(stream);
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000));
+                lock (events)
+                    Assert.Equal(new[] { "1=1", "2=0" }, events.Take(2).Select(e => e.InputNumber + "=" + e.Level).OrderBy(x => x));
+                lock (requests) Assert.StartsWith("GET /fresh.xml ", requests[0]);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, stream);
+                module.Stop();
+            }
+        }
     }
 }

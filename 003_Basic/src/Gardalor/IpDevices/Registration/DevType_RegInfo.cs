@@ -104,6 +104,8 @@ namespace Gardalor.IpDevices.Registration
         // The names the plug-ins of issue 31 (006 top level, P to Z) give their types (nothing reads them; bits 52 on).
         /// <summary>A reserved bit the Qihan type sets (006 QihanPlugin).</summary>
         RESERVED = 1L << 52,
+        /// <summary>The device is controlled with external events (006 QuidoEthPlugin).</summary>
+        SupportsExternalEvents = 1L << 53,
         /// <summary>The device reports changes of its capabilities (the channel updates them).</summary>
         AgeCommand = 1L << 8,
 
