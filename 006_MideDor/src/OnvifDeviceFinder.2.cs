@@ -20,18 +20,15 @@ public class OnvifDeviceFinder : DeviceFinderBase, IDisposable
 
 	private const string DefaultModelName = "Compatible device";
 
-	private static readonly DeviceInfoLogger deviceInfoLogger = new DeviceInfoLogger(3600000, false);
+	private static readonly RateLimitedLogger deviceInfoLogger = new RateLimitedLogger(3600000, false);
 
 	private CancellationTokenSource cancellationSource;
 
 	private ServiceHost announcementHost;
 
-	public override string FinderName
+	public override string GetName()
 	{
-		get
-		{
-			return "OnvifDeviceFinder";
-		}
+		return "OnvifDeviceFinder";
 	}
 
 	/// <summary>
@@ -148,7 +145,7 @@ public class OnvifDeviceFinder : DeviceFinderBase, IDisposable
             }
             catch (Exception ex)
             {
-                deviceInfoLogger.Error(host, ex, "Could not get \"DeviceInformation\" about the camera by ONVIF. Possible cause: ONVIF discovery is not supported by device.", false);
+                deviceInfoLogger.ThrottledException(host, ex, "Could not get \"DeviceInformation\" about the camera by ONVIF. Possible cause: ONVIF discovery is not supported by device.", false);
             }
         }
 		return false;
