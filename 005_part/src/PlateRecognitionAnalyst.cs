@@ -14,7 +14,7 @@ using AutoVPRSPlugin.Util;
 [System.Runtime.InteropServices.GuidAttribute("5E779E1C-6AC9-4561-A004-1F4B11760B31")]
 [PluginHasSettings()]
 [PluginGUILocalizedName("AutoVPRSPlugin.LannoniaFullPluginName")]
-internal class PlateRecognitionAnalyst : _5OqlbLb0iMhp4EURS6O8Bg7d5tM
+internal class PlateRecognitionAnalyst : CarPlateAnalyst
 {
 	private readonly AnalystFactory _factory;
 	private Recar2.VideoChannel _videoChannel;
@@ -30,9 +30,9 @@ internal class PlateRecognitionAnalyst : _5OqlbLb0iMhp4EURS6O8Bg7d5tM
 
 
 	
- 	public override void _T6RYwhGbEBtemrTMFo5cY6v290T(Guid channelId, Gardalor.Analysis.IPluginAnalystToolSet toolSet, Gardalor.PluginEnvironment environment)
+ 	public override void Initialize(Guid channelId, Gardalor.Analysis.IPluginAnalystToolSet toolSet, Gardalor.PluginEnvironment environment)
  	{
- 		base._T6RYwhGbEBtemrTMFo5cY6v290T(channelId, toolSet, environment);
+ 		base.Initialize(channelId, toolSet, environment);
 		_channelId = channelId;
 
         // Missing or wrongly typed settings fall back to defaults, so later reads of
@@ -65,7 +65,7 @@ internal class PlateRecognitionAnalyst : _5OqlbLb0iMhp4EURS6O8Bg7d5tM
 		{
 			// Called before rethrowing so a failed setup does not leave a half-built analyst
 			// behind.
-			this._7EK4Ehgz3kxvPo9t0i39aJNG81d();
+			this.Stop();
 			
 			string s = "Ошибка при инициализации аналитика.";
 			PlateRecognitionCommon.Logger.LogInfoException(e, s);
@@ -152,7 +152,7 @@ internal class PlateRecognitionAnalyst : _5OqlbLb0iMhp4EURS6O8Bg7d5tM
 		
 		var plateEvent = new PlateRecognizedEvent(text, numberType, timeStamp, left, top, right, bottom, reserved, reliability, direction);
 		
-        _8IBbftKHg9DHNvdRr0kSubeYX6lA.Enqueue(plateEvent);
+        _recognizedQueue.Enqueue(plateEvent);
 	}
 	
 	/// <summary>
@@ -167,11 +167,11 @@ internal class PlateRecognitionAnalyst : _5OqlbLb0iMhp4EURS6O8Bg7d5tM
             {
                 return 0;
             }
-            if (movementDirection == MovementDirection.Down && _channelSettings.PluginMotionDirection == VodiMotiondir.Down)
+            if (movementDirection == MovementDirection.Down && _channelSettings.PluginMotionDirection == VodiMotiondir.VodiK_SOUTH_MDIR)
             {
                 return 1;
             }
-            if (movementDirection == MovementDirection.Up && _channelSettings.PluginMotionDirection == VodiMotiondir.Up)
+            if (movementDirection == MovementDirection.Up && _channelSettings.PluginMotionDirection == VodiMotiondir.VodiK_NORTH_MDIR)
             {
                 return 1;
             }
@@ -214,7 +214,7 @@ internal class PlateRecognitionAnalyst : _5OqlbLb0iMhp4EURS6O8Bg7d5tM
     }
 
 
-    public override PluginSettings FilterSettings(Guid channelId, ISettingsHost settingsHost, PluginSettings settings)
+    public override PluginSettings ShowSettings(Guid channelId, ISettingsHost settingsHost, PluginSettings settings)
     {
         return settings;
     }
@@ -226,7 +226,7 @@ internal class PlateRecognitionAnalyst : _5OqlbLb0iMhp4EURS6O8Bg7d5tM
 
     public override VAPixelFormat GetPixelFormat()
     {
-        return VAPixelFormat.BGR24;
+        return VAPixelFormat.VAPixelFormatBGR24;
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using Gardalor;
 using AutoVPRSPlugin;
 using Localization;
+using Strings = Localization.Strings;
 using PlateRecognition;
 using PlateRecognition.Common;
 

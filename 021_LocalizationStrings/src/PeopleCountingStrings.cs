@@ -5,14 +5,124 @@ namespace Localization.Strings
     {
         public static partial class Archive
         {
+            public static string CarColor
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Archive.CarColor"); }
+            }
+
+            public static string CarPlateText
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Archive.CarPlateText"); }
+            }
+
+            public static string Direction
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Archive.Direction"); }
+            }
+
+            public static string FormatPlate
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Archive.FormatPlate"); }
+            }
+
+            public static string Groups
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Archive.Groups"); }
+            }
+
+            public static string LocalPlateTime
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Archive.LocalPlateTime"); }
+            }
+
             public static string ChannelName
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Archive.ChannelName"); }
             }
         }
 
+        public static string Name
+        {
+            get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Name"); }
+        }
+
+        public static string LannoniaPluginName
+        {
+            get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.LannoniaPluginName"); }
+        }
+
+        public static partial class Messages
+        {
+            public static string OpenBarrier
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Messages.OpenBarrier"); }
+            }
+
+            public static string CloseBarrier
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Messages.CloseBarrier"); }
+            }
+        }
+
+        public static partial class CarCatalog
+        {
+            public static string GroupBarrier
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.GroupBarrier"); }
+            }
+
+            public static string GroupIntercept
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.GroupIntercept"); }
+            }
+
+            public static string GroupTrusted
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.GroupTrusted"); }
+            }
+        }
+
+        public static partial class Catalog
+        {
+            public static string Model
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Catalog.Model"); }
+            }
+        }
+
+        public static partial class ExportControlMain
+        {
+            public static string Sheet
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.ExportControlMain.Sheet"); }
+            }
+        }
+
+        public static partial class Reports
+        {
+            public static string AdditionalINfo
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.AdditionalINfo"); }
+            }
+        }
+
         public static partial class PlateEvent
         {
+            public static string FirstName
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.PlateEvent.FirstName"); }
+            }
+
+            public static string LastName
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.PlateEvent.LastName"); }
+            }
+
+            public static string Patronymic
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.PlateEvent.Patronymic"); }
+            }
+
             public static string UnrecognizedPlateText
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.PlateEvent.UnrecognizedPlateText"); }

@@ -8,22 +8,22 @@ using System.Threading.Tasks;
 /// Adds one car group to the data store; every failure becomes an error result rather than an
 /// exception.
 /// </summary>
-class AddGroupCommandExecutor : CommandExecutor
+class AddGroupCommandExecutor : CarCommandExecutor
 {
-    protected async override System.Threading.Tasks.Task<CarCommandResult> CommandExecute(CarCommand carCommand, CommandContext commandExecutionContext)
+    protected async override System.Threading.Tasks.Task<CarCommandResult> CommandExecute(CarCommand carCommand, CarCommandContext commandExecutionContext)
     {
         try
         {
-            if (commandExecutionContext.IsDisconnected)
+            if (commandExecutionContext.IsCancelled)
             {
                 // Disconnected store: flagged so the caller shows the error, and the store is
                 // never touched.
-                return new CarCommandResult(isException: true, exceptionShouldBeDisplayed: true);
+                return new CarCommandResult(isCommandFail: true, isModuleLoadingFail: true);
             }
             else
             {
                 AddGroupCommand addGroupCommand = (AddGroupCommand)carCommand;
-                await commandExecutionContext.DataContext.AddCarGroup(addGroupCommand.CarGroup);
+                await commandExecutionContext.CarRecordProvider.AddGroupAsync(addGroupCommand.CarGroup);
                 return new CarCommandResult();
             }
 
@@ -32,7 +32,7 @@ class AddGroupCommandExecutor : CommandExecutor
         {
             // Failures are logged with the command text and returned without the display flag.
             PlateRecognitionCommon.Logger.LogInfoException(ex, carCommand.ToString());
-            return new CarCommandResult(isException: true);
+            return new CarCommandResult(isCommandFail: true);
 
         }
     }

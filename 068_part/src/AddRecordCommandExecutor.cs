@@ -8,24 +8,24 @@ using System.Threading.Tasks;
 /// Adds one car record to the data store; every failure becomes an error result rather than an
 /// exception.
 /// </summary>
-class AddRecordCommandExecutor : CommandExecutor
+class AddRecordCommandExecutor : CarCommandExecutor
 {
-    protected async override System.Threading.Tasks.Task<CarCommandResult> CommandExecute(CarCommand carCommand, CommandContext commandExecutionContext)
+    protected async override System.Threading.Tasks.Task<CarCommandResult> CommandExecute(CarCommand carCommand, CarCommandContext commandExecutionContext)
     {
         try
         {
-            if (commandExecutionContext.IsDisconnected)
+            if (commandExecutionContext.IsCancelled)
             {
                 // Disconnected store: flagged so the caller shows the error, and no write is
                 // attempted.
-                return new CarCommandResult(isException: true, exceptionShouldBeDisplayed: true);
+                return new CarCommandResult(isCommandFail: true, isModuleLoadingFail: true);
             }
             else
             {
                 // Cast fails if the factory routed another command type here; the catch then logs
                 // it.
                 AddRecordCommand addRecordCommand = (AddRecordCommand)carCommand;
-                await commandExecutionContext.DataContext.AddCarRecord(addRecordCommand.CarRecord);
+                await commandExecutionContext.CarRecordProvider.AddRecordAsync(addRecordCommand.CarRecord);
                 return new CarCommandResult();
             }
 
@@ -33,7 +33,7 @@ class AddRecordCommandExecutor : CommandExecutor
         catch (Exception ex)
         {
             PlateRecognitionCommon.Logger.LogInfoException(ex, carCommand.ToString());
-            return new CarCommandResult(isException: true);
+            return new CarCommandResult(isCommandFail: true);
 
         }
     }

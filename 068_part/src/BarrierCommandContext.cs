@@ -5,13 +5,13 @@ using CommonTools.DataQueue;
 using PlateRecognition;
 using PlateRecognition.Commands;
 
-class BarrierCommandContext : CommandContext
+class BarrierCommandContext : CarCommandContext
 {
     private bool _isCancelled;
     private readonly ICarDataGateway _carRecordProvider;
     private readonly bool _isManualControl;
     private readonly IQueueWriter<CmdBarrierEvent> _barrierEventWriter;
-    public bool IsCancelled
+    public override bool IsCancelled
     {
         get
         {
@@ -22,21 +22,21 @@ class BarrierCommandContext : CommandContext
             _isCancelled = value;
         }
     }
-    public ICarDataGateway CarRecordProvider
+    public override ICarDataGateway CarRecordProvider
     {
         get
         {
             return _carRecordProvider;
         }
     }
-    public bool IsManualControl
+    public override bool IsManualControl
     {
         get
         {
             return _isManualControl;
         }
     }
-    public IQueueWriter<CmdBarrierEvent> BarrierEventWriter
+    public override IQueueWriter<CmdBarrierEvent> BarrierEventWriter
     {
         get
         {
@@ -87,6 +87,6 @@ class CarCommandProcessor : ICarCommandChannel
         if (context == null)
             throw new CarException("Невозможно выполнить Car-команду, т.к. еще не было инициализации.");
         // The executor is chosen per command by the factory; exceptions from it reach the caller.
-        return await this._executorFactory.GetExecutor(command).ProcessAsync(command, context);
+        return await this._executorFactory.GetExecutor(command).Execute(command, context);
     }
 }

@@ -11,6 +11,7 @@ using PlateRecognition;
 using PlateRecognition.Common;
 using FirebirdSql.Data.FirebirdClient;
 using Localization;
+using Strings = Localization.Strings;
 
 /// <summary>
 /// Catalogue storage on a Firebird database. Each public operation opens its own unpooled

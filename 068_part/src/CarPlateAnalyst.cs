@@ -76,7 +76,7 @@ public abstract class CarPlateAnalyst : VideoAnalyst
 
             }
             //Настройки подключения к базе автономеров
-            var cacheSettings = new FirebirdSettings(System.IO.Path.Combine(PlateRecognitionCommon.AppInfo.AppPath, @"Databases\PRDatabase.fdb"));
+            var cacheSettings = new FirebirdSettings(System.IO.Path.Combine(PlateRecognitionCommon.AppInfo.AppPath, "Databases", "PRDatabase.fdb"));
             var plateGeneralSettings = _settings.GeneralSettings;
             // A dedicated setup replaces the local database file with a remote server, using the
             // general settings' address and credentials.
@@ -401,7 +401,7 @@ public abstract class CarPlateAnalyst : VideoAnalyst
     /// <summary>
     /// Останавливает все потоки анализа и освобождает ресурсы
     /// </summary>
-    public override void Release()
+    public void Release()
     {
         try
         {
@@ -463,4 +463,20 @@ public abstract class CarPlateAnalyst : VideoAnalyst
     #endregion
 
     protected static readonly object sharedLock = new object();
+
+    /// <summary>Stops the analysis (the server's Dispose); an engine's analyst releases its engine first.</summary>
+    public virtual void Stop()
+    {
+        Release();
+    }
+
+    public override void Dispose()
+    {
+        Stop();
+    }
+
+    /// <summary>The engine's state, the pixel layout and the frame interval it analyses at.</summary>
+    public abstract object GetEngineState();
+    public abstract VAPixelFormat GetPixelFormat();
+    public abstract TimeSpan GetFrameInterval();
 }

@@ -19,7 +19,7 @@ internal class CarService : ICarDataStore
         // false, the command channel is stopped and the service stays constructed.
         lock( _lock )
         {
-            if( !CarCatalogStorage.ConnectionChanging( _settings ) )
+            if( !CarCatalogStorage.Init( _settings ) )
                 commandChannel.Stop();
         }
     }

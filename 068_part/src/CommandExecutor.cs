@@ -2,14 +2,14 @@ using PlateRecognition.Commands;
 using System.Threading.Tasks;
 using System;
 
-abstract class CommandExecutor
+abstract class CarCommandExecutor
 {
     /// <summary>
     /// Subclasses may assume both arguments are non-null, since only Execute calls this.
     /// </summary>
-    protected abstract Task<CarCommandResult> CommandExecute(CarCommand carCommand, CommandContext commandExecutionContext);
+    protected abstract Task<CarCommandResult> CommandExecute(CarCommand carCommand, CarCommandContext commandExecutionContext);
 
-    public async Task<CarCommandResult> Execute(CarCommand carCommand, CommandContext commandExecutionContext)
+    public async Task<CarCommandResult> Execute(CarCommand carCommand, CarCommandContext commandExecutionContext)
     {
         // Null arguments throw here, before any subclass catch block can turn them into results.
         if (carCommand == null)

@@ -28,7 +28,7 @@ class CommandExecutorFactory
         _executors.Add(typeof(ManualCloseBarrierCommand), typeof(ManualCloseBarrierHandler));
     }
 
-    public CommandExecutor GetExecutor(CarCommand command)
+    public CarCommandExecutor GetExecutor(CarCommand command)
     {
         Type executorType;
         // Lookup uses the concrete type, not CarCommand, so each command type needs its own entry.
@@ -39,7 +39,7 @@ class CommandExecutorFactory
 
         // Takes the first public constructor and passes no arguments, so every mapped executor
         // needs a public parameterless constructor.
-        CommandExecutor executor = (CommandExecutor)executorType.GetConstructors()[0].Invoke(null);
+        CarCommandExecutor executor = (CarCommandExecutor)executorType.GetConstructors()[0].Invoke(null);
         return executor;
     }
 }

@@ -42,6 +42,8 @@ class FirebirdSettings
     /// </summary>
     public readonly int ConnectTimeoutSeconds = 60;
     public readonly int TimeToSaveAfterRecognition = 60;
+    /// <summary>How long a connection lives, in seconds (0: as long as it is used; connections are not pooled).</summary>
+    public readonly int ConnectionLifeTime = 0;
 
     /// <summary>
     /// Метод возвращает путь до файла базы

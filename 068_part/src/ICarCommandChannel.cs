@@ -9,7 +9,7 @@ using PlateRecognition.Commands;
 /// </summary>
 internal interface ICarCommandChannel
 {
-    void Start(ChannelDisplaySettings settings, ICarDataGateway gateway, DataQueue<CmdBarrierEvent> queue);
+    void Start(ChannelSettings settings, ICarDataGateway gateway, DataQueue<CmdBarrierEvent> queue);
     void Stop();
     Task<CarCommandResult> ExecuteCommandAsync(CarCommand command);
 }

@@ -4,18 +4,18 @@ using AutoVPRSPlugin;
 using PlateRecognition.Commands;
 using PlateRecognition.Common;
 
-internal class ManualCloseBarrierHandler : CommandExecutor
+internal class ManualCloseBarrierHandler : CarCommandExecutor
 {
-  protected override async Task<CarCommandResult> ExecuteAsync(CarCommand command, CommandContext context)
+  protected override async Task<CarCommandResult> CommandExecute(CarCommand command, CarCommandContext context)
   {
     try
     {
       // With no barrier, nothing is queued, but the same (false, false) result is returned as when
       // the close event is queued.
-      if (context.IsBarrierAvailable)
+      if (context.IsManualControl)
       {
         var cmdDownBarrierEvent = new CmdDownBarrierEvent("Manual Close: Gardalor Client", false);
-        context.BarrierEvents.Enqueue(cmdDownBarrierEvent);
+        context.BarrierEventWriter.Enqueue(cmdDownBarrierEvent);
       }
       return new CarCommandResult(false, false);
     }

@@ -4,18 +4,18 @@ using AutoVPRSPlugin;
 using PlateRecognition.Commands;
 using PlateRecognition.Common;
 
-internal class ManualOpenBarrierHandler : CommandExecutor
+internal class ManualOpenBarrierHandler : CarCommandExecutor
 {
-  protected override async Task<CarCommandResult> ExecuteAsync(CarCommand command, CommandContext context)
+  protected override async Task<CarCommandResult> CommandExecute(CarCommand command, CarCommandContext context)
   {
     try
     {
       // With no barrier, nothing is queued, but the same (false, false) result is returned as when
       // the open event is queued.
-      if (context.IsBarrierAvailable)
+      if (context.IsManualControl)
       {
         var cmdUpBarrierEvent = new CmdUpBarrierEvent("Manual Open: Gardalor Client", false);
-        context.BarrierEvents.Enqueue(cmdUpBarrierEvent);
+        context.BarrierEventWriter.Enqueue(cmdUpBarrierEvent);
       }
       return new CarCommandResult(false, false);
     }

@@ -152,7 +152,7 @@ class PlateFrameSaver
             DateTime? finishTimeUtc;
             // The nearest archived frame to the event time is taken, so the picture may be
             // slightly before or after the plate read.
-            _ipServer.FindVideoFrameNearest(_idPlugin, recognizedEvent.EventTime, out width, out height, out stride, out stream, out data, out finishTimeUtc, default(ArchiveFrameSearchDirection)); //запрос на получение изображения из сервера.
+            _ipServer.FindVideoFrameNearest(_idPlugin, recognizedEvent.EventTime, out width, out height, out stride, out stream, out data, out finishTimeUtc, default(FrameSearchDirection)); //запрос на получение изображения из сервера.
 
             // The pixel data is assumed to be 24-bit BGR rows of the given stride; another layout
             // would garble the picture.
@@ -169,7 +169,7 @@ class PlateFrameSaver
 
             encoder.Save(image);
 
-            Image img = Image.FromStream(image);
+            System.Drawing.Image img = System.Drawing.Image.FromStream(image);
 
 
             // "*" is replaced because it is not allowed in Windows file names.

@@ -3,21 +3,21 @@ using System.Threading.Tasks;
 using PlateRecognition.Commands;
 using PlateRecognition.Common;
 
-internal class RemoveRecordHandler : CommandExecutor
+internal class RemoveRecordHandler : CarCommandExecutor
 {
-  protected override async Task<CarCommandResult> ExecuteAsync(CarCommand command, CommandContext context)
+  protected override async Task<CarCommandResult> CommandExecute(CarCommand command, CarCommandContext context)
   {
     try
     {
       // Checked before the cast so an unavailable database yields (true, true), signalling a
       // retry, instead of touching it.
-      if (context.IsDatabaseUnavailable)
+      if (context.IsCancelled)
       {
         return new CarCommandResult(true, true);
       }
 
       var removeRecordCommand = (RemoveRecordCommand)command;
-      await context.Database.RemoveRecordAsync(removeRecordCommand.CarRecord);
+      await context.CarRecordProvider.UpdateRecordAsync(removeRecordCommand.CarRecord);
       return new CarCommandResult(false, false);
     }
     catch (Exception e)

@@ -3,21 +3,21 @@ using System.Threading.Tasks;
 using PlateRecognition.Commands;
 using PlateRecognition.Common;
 
-internal class UpdateGroupHandler : CommandExecutor
+internal class UpdateGroupHandler : CarCommandExecutor
 {
-  protected override async Task<CarCommandResult> ExecuteAsync(CarCommand command, CommandContext context)
+  protected override async Task<CarCommandResult> CommandExecute(CarCommand command, CarCommandContext context)
   {
     try
     {
       // Checked before the cast so an unavailable database yields (true, true), signalling a
       // retry, instead of touching it.
-      if (context.IsDatabaseUnavailable)
+      if (context.IsCancelled)
       {
         return new CarCommandResult(true, true);
       }
 
       var updateGroupCommand = (UpdateGroupCommand)command;
-      await context.Database.UpdateGroupAsync(updateGroupCommand.Group);
+      await context.CarRecordProvider.DeleteGroupAsync(updateGroupCommand.Group);
       return new CarCommandResult(false, false);
     }
     catch (Exception e)

@@ -13,6 +13,10 @@ namespace CommonTools.RegistryKey
         /// HKEY_LOCAL_MACHINE\System
         /// </summary>
         System = 1,
+        /// <summary>
+        /// The product's key, by the product's id (the brand's key)
+        /// </summary>
+        Id = 2,
     }
 
     /// <summary>

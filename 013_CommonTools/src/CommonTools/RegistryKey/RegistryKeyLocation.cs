@@ -11,6 +11,8 @@ namespace CommonTools.RegistryKey
 		/// <summary>
 		/// The installed programs' uninstall entries (Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall).
 		/// </summary>
-		UninstallKey
+		UninstallKey,
+		/// <summary>The product's own information key (the brand's key under the machine's software key).</summary>
+		Info
 	}
 }

@@ -1,5 +1,5 @@
 using System;
-using Localization.Strings.AutoVPRSPlugin;
+using static Localization.Strings.AutoVPRSPlugin;
 
 namespace PlateRecognition.Commands
 {

@@ -32,7 +32,7 @@ namespace PlateRecognition.Common.CountryParsing
         public byte[] ImageBytes => _imageBytes;
         public int TemplateNumber { get; set; }
 
-        public Stencil(string id, string countryId, Image image)
+        public Stencil(string id, string countryId, System.Drawing.Image image)
         {
             _id = id;
             _countryId = countryId;
