@@ -73,6 +73,7 @@ namespace Backend.Tests
         {
             var host = PluginFactory.GetDeviceRegistry();
             var plugin = host.Plugins.OfType<RecognitionPlugin>().Single();
+            Assert.Contains(typeof(PlateRecognizedEvent), host.ExternalEventTypes); // 070's common plug-in registers the events
 
             // The engine installed: its key gives its folder, which holds its modules (none needed by the stand-in).
             Directory.CreateDirectory(Path.Combine(_dir, "engine", "modules", "recar2"));
