@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using static AutoVPRSPlugin.Util.Utility;
 
 namespace AutoVPRSPlugin
 {
