@@ -87,7 +87,9 @@ class PlateEventPoller : IDisposable
        
         lock (_syncObject)
         {
-
+            // The first read starts in the constructor, before anyone can subscribe: its records wait for the next.
+            if (PlatesArrived == null)
+                return;
             // Filtering and cursor update share the lock so overlapping ticks cannot deliver the
             // same records twice.
             var resultList = allModels.Where(IsModelNotObtained).ToList();

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using Gardalor;
-using MySql.Data.MySqlClient;
+using MySqlConnector;
 
 internal static class MySqlDataReaderExtensions
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using GyrfalconPlugin;
-using MySql.Data.MySqlClient;
+using MySqlConnector;
 
 /// <summary>
 /// Класс отвечающий за создание и обслуживания соединения с базой данных. В случае необходимости методы класса
@@ -21,7 +21,7 @@ internal class PictureDatabase : IDisposable
 	/// Параметризованная строка подключения к базе MySql
 	/// </summary>
 	private const string ConnectionStringTemplate =
-		"SERVER={0};DATABASE=arena;UID={1};PASSWORD={2};";
+		"SERVER={0};PORT={3};DATABASE=arena;UID={1};PASSWORD={2};";
 
 	private readonly MySqlConnection _mySqlConnection;
 
@@ -43,7 +43,7 @@ internal class PictureDatabase : IDisposable
 	#region Ctor
 	public PictureDatabase(ConnectionSettings settings)
 	{
-		string cs = string.Format(ConnectionStringTemplate, settings.ServerIp, settings.UserName, settings.UserPassword);
+		string cs = string.Format(ConnectionStringTemplate, settings.ServerIp, settings.UserName, settings.UserPassword, settings.Port);
 		_mySqlConnection = new MySqlConnection(cs);
 	}
 	#endregion

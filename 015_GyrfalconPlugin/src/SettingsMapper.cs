@@ -1,6 +1,6 @@
 using GyrfalconPlugin;
 
-internal class SettingsMapper
+internal class CatalogSettingsMapper
 {
 	/// <summary>
 	/// The new settings share the model's car list; nothing is copied.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using GyrfalconPlugin;
-using MySql.Data.MySqlClient;
+using MySqlConnector;
 
 
 /// <summary>

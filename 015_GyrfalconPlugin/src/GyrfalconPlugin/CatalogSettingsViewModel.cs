@@ -4,7 +4,9 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using Localization;
+using Strings = Localization.Strings;
 using Microsoft.Win32;
 
 namespace GyrfalconPlugin

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using Gardalor.Events;
 using Gardalor.RealTimeFrameProviding;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace GyrfalconPlugin
 {
@@ -72,7 +73,7 @@ namespace GyrfalconPlugin
         }
         // Builds one "label : value" line from localized labels; the info label key differs from
         // the InfoName key used on the field attribute.
-        public override EventTextDescription GetDescription(IContentConverter converter)
+        public override EventTextDescription GetDescription(IToStringConverter converter)
         {
             var dateTime = Strings.Plugins.Integration.Gyrfalcon.Event.DateTimeName;
             var info = Strings.Plugins.Integration.Gyrfalcon.Event.AdInfoName;

@@ -88,7 +88,7 @@ namespace GyrfalconPlugin
 			var validator = new ConnectionSettingsValidator();
 			IEnumerable<string> rules;
 			ConnectionSettings connection = settingsWindowViewModel.ConnectionSettings;
-			CatalogSettings catalog = SettingsMapper.ToCatalogSettings(catalogSettingsViewModel.CatalogSettingsModel);
+			CatalogSettings catalog = CatalogSettingsMapper.ToCatalogSettings(catalogSettingsViewModel.CatalogSettingsModel);
 			// Invalid connection settings are only logged and the old settings are kept, so
 			// catalogue edits made in the same dialog are lost too.
 			if (!connection.Validate(validator, out rules))

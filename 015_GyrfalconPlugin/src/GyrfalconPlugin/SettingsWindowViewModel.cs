@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Gardalor;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using Localization;
 
 namespace GyrfalconPlugin

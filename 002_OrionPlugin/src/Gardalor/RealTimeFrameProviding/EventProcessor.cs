@@ -1,4 +1,5 @@
 using Gardalor.Action_;
+using Gardalor.Archiving;
 
 namespace Gardalor.RealTimeFrameProviding
 {
@@ -14,16 +15,35 @@ namespace Gardalor.RealTimeFrameProviding
         /// <summary>Raises an event on the channel (set by the channel before Initialize).</summary>
         public GenerateEventDelegate GenerateEvent;
 
-        public abstract void Initialize(PluginSettings settings);
+        /// <summary>Starts the processor with its settings (processors written for ApplySettings take them there, with
+        /// no archive reader: no built processor reads it).</summary>
+        public virtual void Initialize(PluginSettings settings)
+        {
+            ApplySettings(null, settings);
+        }
+
+        public virtual void ApplySettings(IArchiveEventsReader reader, PluginSettings settings)
+        {
+        }
 
         /// <summary>The client's settings editor of the processor; the settings are kept as they are by default.</summary>
         public virtual PluginSettings EditSettings(PluginSettings settings)
+        {
+            return ShowSettings(settings);
+        }
+
+        public virtual PluginSettings ShowSettings(PluginSettings settings)
         {
             return settings;
         }
 
         /// <summary>Stops the processor: it raises nothing after it.</summary>
         public virtual void Dispose()
+        {
+            ReleaseResources();
+        }
+
+        public virtual void ReleaseResources()
         {
         }
     }
