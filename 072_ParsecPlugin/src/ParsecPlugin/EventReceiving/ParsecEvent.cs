@@ -4,6 +4,7 @@ using System.Text;
 using Gardalor;
 using Gardalor.Events;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace ParsecPlugin.EventReceiving
 {
