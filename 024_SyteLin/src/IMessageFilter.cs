@@ -1,4 +1,4 @@
-using SyteLin.RusGuard.DAL.Entities.Entity.Log;
+using CalraTec;
 
 /// <summary>
 /// A filter decides which log messages are passed on.

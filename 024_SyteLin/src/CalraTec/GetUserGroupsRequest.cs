@@ -1,4 +1,5 @@
 namespace CalraTec {
+    using SyteLin.RusGuard.DAL.Entities.Entity.Security;
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]

@@ -2,8 +2,6 @@ namespace CalraTec {
     /// <summary>
     /// Класс для взаимодействия с сервером подсистемы СКД
     /// </summary>
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public partial class LNetworkServiceClient : System.ServiceModel.ClientBase<ILNetworkService>, ILNetworkService {
         
         /// <summary>

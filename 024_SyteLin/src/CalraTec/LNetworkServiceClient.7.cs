@@ -1,4 +1,5 @@
 namespace CalraTec {
+    using SyteLin.RusGuard.DAL.Entities.Entity.Security;
     using System.ServiceModel;
     using System.Threading.Tasks;
     using System;

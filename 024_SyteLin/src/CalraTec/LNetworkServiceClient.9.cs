@@ -1,5 +1,6 @@
 namespace CalraTec
 {
+    using SyteLin.RusGuard.DAL.Entities.Entity.ACS;
     using System.ComponentModel;
     using System.Threading.Tasks;
 

@@ -310,6 +310,10 @@ namespace CalraTec {
         Asc = 0,
         
         Desc = 1,
+        
+        None = 2,
+        
+        Ascending = 3,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]

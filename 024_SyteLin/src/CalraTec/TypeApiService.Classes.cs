@@ -1,11 +1,12 @@
 namespace CalraTec {
+    using SyteLin.BeltaNo.DAL.Entities.Entity;
+    using SyteLin.BeltaNo.DAL.Entities.Entity.ContactInformation;
+    using SyteLin.BeltaNo.Net.Services.Entities;
     using System.Diagnostics;
     using System.Xml.Serialization;
     using System.ServiceModel;
     
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
     public partial class LNetworkServiceClient : System.ServiceModel.ClientBase<ILNetworkService>, ILNetworkService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]

@@ -42,7 +42,7 @@ namespace MiteNo
 
                 var loginResult = await client.ConnectAsync();
 
-                var facesProvider = new RusGuardFacesProvider(client, loginResult);
+                var facesProvider = new RusGuardFaceProvider(client, loginResult);
                 return facesProvider;
             }
             catch (System.ServiceModel.CommunicationException communicationException)

@@ -70,8 +70,8 @@ namespace MiteNo
             host.RegisterEventProcessor(typeof(RusGuardEventProcessor));
             IJsonConverter jsonConvertor = host.GetJsonConverter();
             host.RegisterExternalSystem(FaceSyncId, "RusGuard");
-            host.RegisterExternalSystemSettingsControlFactory(FaceSyncId, new RusGuardSettingsControlFactory(jsonConvertor));
-            host.RegisterExternalFaceProviderFactory(FaceSyncId, new RusGuardFaceProviderFactory(jsonConvertor));
+            host.RegisterExternalSystemSettingsControlFactory(FaceSyncId, new FaceProviderSettingsControlFactory(jsonConvertor));
+            host.RegisterExternalFaceProviderFactory(FaceSyncId, new FaceProviderFactory(jsonConvertor));
             Logger = host.GetLogManager().GetLogger("RusGuard");
         }
     }

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Gardalor.Events;
 using Gardalor.RealTimeFrameProviding;
-using Localization;
+using Strings = Localization.Strings;
 
 namespace MiteNo
 {
@@ -24,7 +24,7 @@ namespace MiteNo
         /// these positions alters how stored events line up with the fields.
         /// </summary>
         [EventFieldSaveableOrScenariesUsable(0, false, true)]
-        [EventEnumDescriptionForIntField(typeof(RusGuardEventType))]
+        [EventEnumDescriptionForIntField(typeof(CalraTec.LogMsgType))]
         [EventFieldLocalizedName("Plugins.Integration.RusGuard.Event.EventType")]
         private readonly int EventType;
 
@@ -45,7 +45,7 @@ namespace MiteNo
         private readonly string Message;
 
         [EventFieldSaveableOrScenariesUsable(5, false, true)]
-        [EventEnumDescriptionForIntField(typeof(RusGuardEventSubType))]
+        [EventEnumDescriptionForIntField(typeof(BeltaNoEventSubType))]
         [EventFieldLocalizedName("Plugins.Integration.RusGuard.Event.EventSubType")]
         private readonly int EventSubType;
 
@@ -88,7 +88,7 @@ namespace MiteNo
             EmployeeSecondName = message.EmployeeSecondName;
             EmployeeLastName = message.EmployeeLastName;
             // The full name is built from the first, second and last names given in that order.
-            EmployeeFullName = EmployeeNameHelper.GetEmployeeFullName(new[] { message.EmployeeFirstName, message.EmployeeSecondName, message.EmployeeLastName });
+            EmployeeFullName = EmployeeInfoHelper.GetEmployeeFullName(new[] { message.EmployeeFirstName, message.EmployeeSecondName, message.EmployeeLastName });
             Message = message.Message;
             Details = message.Details;
             OperatorFullName = message.OperatorFullName;
@@ -102,7 +102,7 @@ namespace MiteNo
         /// </summary>
         public override EventTextDescription GetDescription(IToStringConverter converter)
         {
-            var type = (RusGuardEventType)EventType;
+            var type = (CalraTec.LogMsgType)EventType;
             var descriptionStringBuilder = new StringBuilder();
 
             // The type shows by its enum name; a value with no matching member shows as its

@@ -21,8 +21,8 @@ namespace MiteNo
 	[Guid("0605D2FD-CA0A-49B2-9B52-82A6A30FA1A0")]
 	internal class RusGuardEventProcessor : EventProcessor
 	{
-		private EventReceiver _eventReceiver;
-		private ChannelMessageFilter _channelSettings;
+		private RusGuardEventsMonitor _eventReceiver;
+		private IMessageFilter _channelSettings;
 
 		public override void Initialize(PluginSettings settings)
 		{
@@ -33,18 +33,18 @@ namespace MiteNo
 			// Both casts throw if the host passes settings of another type; channel settings are
 			// not null-checked here.
 			var generalSettings = (RusGuardGeneralSettings)settings.generalSettings;
-			_channelSettings = new ChannelSettings(
+			_channelSettings = new MultipurposeMessageFilter(
 				(RusGuardChannelSettings)settings.channelSpecificSettings);
 
 			// Subscribing after receiving starts means messages raised before this line never
 			// reach the handler.
-			_eventReceiver = EventReceiverFactory.StartReceivingEvents(generalSettings,
+			_eventReceiver = RusGuardClientSingleton.GetEventsMonitor(generalSettings,
 				MiteNoDefenition.Logger);
 			_eventReceiver.NewMessage += _eventReceiver_NewMessage;
 		}
 
 		// event from RusGuard is received
-		private void _eventReceiver_NewMessage(object sender, LogMessageEventArgs e)
+		private void _eventReceiver_NewMessage(object sender, CalraTec.RusGuardLogMessageArg e)
 		{
 			// Only messages that pass the channel filter become surveillance events; the rest are
 			// dropped silently.
@@ -65,7 +65,7 @@ namespace MiteNo
 		/// </summary>
 		/// <param name="settings">General and channel-specific setings</param>
 		/// <returns>Updated settings</returns>
-		public override PluginSettings ShowSettingsDialog(PluginSettings settings)
+		public override PluginSettings EditSettings(PluginSettings settings)
 		{
 			// Missing settings are replaced with defaults so the view models below never see null.
 			if (null == settings.generalSettings)

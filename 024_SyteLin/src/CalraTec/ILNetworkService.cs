@@ -1,0 +1,2334 @@
+// Written from LNetworkServiceClient's calls: the service contract its partial pieces implement, and the request and
+// response messages of those operations that stand nowhere else.
+namespace CalraTec {
+    using System;
+    using SyteLin.RusGuard.DAL.Entities.Entity.ACS;
+    using SyteLin.RusGuard.DAL.Entities.Entity.Security;
+    using SyteLin.BeltaNo.DAL.Entities.Entity;
+    using SyteLin.BeltaNo.DAL.Entities.Entity.ContactInformation;
+    using SyteLin.BeltaNo.Net.Services.Entities;
+
+    [System.ServiceModel.ServiceContractAttribute(Namespace="http://www.rusguardsecurity.ru", ConfigurationName="CalraTec.ILNetworkService")]
+    public interface ILNetworkService {
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/Connect", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/ConnectResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        string Connect();
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/Connect", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/ConnectResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<string> ConnectAsync();
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/Disconnect", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/DisconnectResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        void Disconnect(string connectionId);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/Disconnect", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/DisconnectResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task DisconnectAsync(string connectionId);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindNotify", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindNotifyResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        FindNotifyResponse FindNotify(FindNotifyRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindNotify", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindNotifyResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<FindNotifyResponse> FindNotifyAsync(FindNotifyRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GeEmployeesView", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GeEmployeesViewResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GeEmployeesViewResponse GeEmployeesView(GeEmployeesViewRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GeEmployeesView", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GeEmployeesViewResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GeEmployeesViewResponse> GeEmployeesViewAsync(GeEmployeesViewRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GeEmployeesViewMetadata", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GeEmployeesViewMetadataResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GeEmployeesViewMetadataResponse GeEmployeesViewMetadata(GeEmployeesViewMetadataRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GeEmployeesViewMetadata", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GeEmployeesViewMetadataResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GeEmployeesViewMetadataResponse> GeEmployeesViewMetadataAsync(GeEmployeesViewMetadataRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeeResponse GetAcsEmployee(GetAcsEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeeResponse> GetAcsEmployeeAsync(GetAcsEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeForRemoteTerminal", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeForRemoteTerminalResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeeForRemoteTerminalResponse GetAcsEmployeeForRemoteTerminal(GetAcsEmployeeForRemoteTerminalRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeForRemoteTerminal", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeForRemoteTerminalResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeeForRemoteTerminalResponse> GetAcsEmployeeForRemoteTerminalAsync(GetAcsEmployeeForRemoteTerminalRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeeGroupResponse GetAcsEmployeeGroup(GetAcsEmployeeGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeeGroupResponse> GetAcsEmployeeGroupAsync(GetAcsEmployeeGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeeGroupsResponse GetAcsEmployeeGroups(GetAcsEmployeeGroupsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeeGroupsResponse> GetAcsEmployeeGroupsAsync(GetAcsEmployeeGroupsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsByTags", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsByTagsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeeGroupsByTagsResponse GetAcsEmployeeGroupsByTags(GetAcsEmployeeGroupsByTagsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsByTags", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsByTagsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeeGroupsByTagsResponse> GetAcsEmployeeGroupsByTagsAsync(GetAcsEmployeeGroupsByTagsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsForReactionAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsForReactionActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeeGroupsForReactionActionResponse GetAcsEmployeeGroupsForReactionAction(GetAcsEmployeeGroupsForReactionActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsForReactionAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsForReactionActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeeGroupsForReactionActionResponse> GetAcsEmployeeGroupsForReactionActionAsync(GetAcsEmployeeGroupsForReactionActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsForReactionEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsForReactionEventResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeeGroupsForReactionEventResponse GetAcsEmployeeGroupsForReactionEvent(GetAcsEmployeeGroupsForReactionEventRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsForReactionEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsForReactionEventResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeeGroupsForReactionEventResponse> GetAcsEmployeeGroupsForReactionEventAsync(GetAcsEmployeeGroupsForReactionEventRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsForReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsForReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeeGroupsForReportParametersResponse GetAcsEmployeeGroupsForReportParameters(GetAcsEmployeeGroupsForReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsForReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsForReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeeGroupsForReportParametersResponse> GetAcsEmployeeGroupsForReportParametersAsync(GetAcsEmployeeGroupsForReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsFull", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsFullResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeeGroupsFullResponse GetAcsEmployeeGroupsFull(GetAcsEmployeeGroupsFullRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsFull", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeGroupsFullResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeeGroupsFullResponse> GetAcsEmployeeGroupsFullAsync(GetAcsEmployeeGroupsFullRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeIDsByTableNumbers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeIDsByTableNumbersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeeIDsByTableNumbersResponse GetAcsEmployeeIDsByTableNumbers(GetAcsEmployeeIDsByTableNumbersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeIDsByTableNumbers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeIDsByTableNumbersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeeIDsByTableNumbersResponse> GetAcsEmployeeIDsByTableNumbersAsync(GetAcsEmployeeIDsByTableNumbersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeePhoto", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeePhotoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeePhotoResponse GetAcsEmployeePhoto(GetAcsEmployeePhotoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeePhoto", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeePhotoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeePhotoResponse> GetAcsEmployeePhotoAsync(GetAcsEmployeePhotoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeePhotoByType", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeePhotoByTypeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeePhotoByTypeResponse GetAcsEmployeePhotoByType(GetAcsEmployeePhotoByTypeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeePhotoByType", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeePhotoByTypeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeePhotoByTypeResponse> GetAcsEmployeePhotoByTypeAsync(GetAcsEmployeePhotoByTypeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeePhotoInfos", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeePhotoInfosResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeePhotoInfosResponse GetAcsEmployeePhotoInfos(GetAcsEmployeePhotoInfosRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeePhotoInfos", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeePhotoInfosResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeePhotoInfosResponse> GetAcsEmployeePhotoInfosAsync(GetAcsEmployeePhotoInfosRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesResponse")]
+        GetAcsEmployeesResponse GetAcsEmployees(GetAcsEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesResponse")]
+        System.Threading.Tasks.Task<GetAcsEmployeesResponse> GetAcsEmployeesAsync(GetAcsEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesByGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesByGroupResponse")]
+        GetAcsEmployeesByGroupResponse GetAcsEmployeesByGroup(GetAcsEmployeesByGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesByGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesByGroupResponse")]
+        System.Threading.Tasks.Task<GetAcsEmployeesByGroupResponse> GetAcsEmployeesByGroupAsync(GetAcsEmployeesByGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesByGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesByGroupsResponse")]
+        GetAcsEmployeesByGroupsResponse GetAcsEmployeesByGroups(GetAcsEmployeesByGroupsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesByGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesByGroupsResponse")]
+        System.Threading.Tasks.Task<GetAcsEmployeesByGroupsResponse> GetAcsEmployeesByGroupsAsync(GetAcsEmployeesByGroupsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesByTableNumbers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesByTableNumbersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeesByTableNumbersResponse GetAcsEmployeesByTableNumbers(GetAcsEmployeesByTableNumbersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesByTableNumbers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesByTableNumbersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeesByTableNumbersResponse> GetAcsEmployeesByTableNumbersAsync(GetAcsEmployeesByTableNumbersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesDocuments", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesDocumentsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeesDocumentsResponse GetAcsEmployeesDocuments(GetAcsEmployeesDocumentsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesDocuments", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesDocumentsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeesDocumentsResponse> GetAcsEmployeesDocumentsAsync(GetAcsEmployeesDocumentsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesGuidsByGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesGuidsByGroupsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsEmployeesGuidsByGroupsResponse GetAcsEmployeesGuidsByGroups(GetAcsEmployeesGuidsByGroupsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesGuidsByGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeesGuidsByGroupsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsEmployeesGuidsByGroupsResponse> GetAcsEmployeesGuidsByGroupsAsync(GetAcsEmployeesGuidsByGroupsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsKeysForEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsKeysForEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsKeysForEmployeeResponse GetAcsKeysForEmployee(GetAcsKeysForEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFields", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAdditionalFieldsResponse GetAdditionalFields(GetAdditionalFieldsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFields", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAdditionalFieldsResponse> GetAdditionalFieldsAsync(GetAdditionalFieldsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsForOwners", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsForOwnersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAdditionalFieldsForOwnersResponse GetAdditionalFieldsForOwners(GetAdditionalFieldsForOwnersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsForOwners", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsForOwnersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAdditionalFieldsForOwnersResponse> GetAdditionalFieldsForOwnersAsync(GetAdditionalFieldsForOwnersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsValue", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsValueResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAdditionalFieldsValueResponse GetAdditionalFieldsValue(GetAdditionalFieldsValueRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsValue", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsValueResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAdditionalFieldsValueResponse> GetAdditionalFieldsValueAsync(GetAdditionalFieldsValueRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsValueForOwners", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsValueForOwnersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAdditionalFieldsValueForOwnersResponse GetAdditionalFieldsValueForOwners(GetAdditionalFieldsValueForOwnersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsValueForOwners", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsValueForOwnersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAdditionalFieldsValueForOwnersResponse> GetAdditionalFieldsValueForOwnersAsync(GetAdditionalFieldsValueForOwnersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAllNets", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAllNetsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAllNetsResponse GetAllNets(GetAllNetsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAllNets", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAllNetsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAllNetsResponse> GetAllNetsAsync(GetAllNetsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetCardTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetCardTypesResponse")]
+        GetCardTypesResponse GetCardTypes(GetCardTypesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetCardTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetCardTypesResponse")]
+        System.Threading.Tasks.Task<GetCardTypesResponse> GetCardTypesAsync(GetCardTypesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetChildrenNets", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetChildrenNetsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetChildrenNetsResponse GetChildrenNets(GetChildrenNetsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetChildrenNets", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetChildrenNetsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetChildrenNetsResponse> GetChildrenNetsAsync(GetChildrenNetsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetClaim", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetClaimResponse GetClaim(GetClaimRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetClaim", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetClaimResponse> GetClaimAsync(GetClaimRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimsForUserByUserId", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimsForUserByUserIdResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetClaimsForUserByUserIdResponse GetClaimsForUserByUserId(GetClaimsForUserByUserIdRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimsForUserByUserId", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimsForUserByUserIdResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetClaimsForUserByUserIdResponse> GetClaimsForUserByUserIdAsync(GetClaimsForUserByUserIdRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimsForUserByUserLogin", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimsForUserByUserLoginResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetClaimsForUserByUserLoginResponse GetClaimsForUserByUserLogin(GetClaimsForUserByUserLoginRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimsForUserByUserLogin", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimsForUserByUserLoginResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetClaimsForUserByUserLoginResponse> GetClaimsForUserByUserLoginAsync(GetClaimsForUserByUserLoginRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimsForUserGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimsForUserGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetClaimsForUserGroupResponse GetClaimsForUserGroup(GetClaimsForUserGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimsForUserGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetClaimsForUserGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetClaimsForUserGroupResponse> GetClaimsForUserGroupAsync(GetClaimsForUserGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDriver", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDriverResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetDriverResponse GetDriver(GetDriverRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDriver", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDriverResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetDriverResponse> GetDriverAsync(GetDriverRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversByType", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversByTypeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetDriversByTypeResponse GetDriversByType(GetDriversByTypeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversByType", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversByTypeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetDriversByTypeResponse> GetDriversByTypeAsync(GetDriversByTypeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailAddressesIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailAddressesIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmailAddressesIncludeRemovedEmployeesResponse> GetEmailAddressesIncludeRemovedEmployeesAsync(GetEmailAddressesIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailDistributionAddresses", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailDistributionAddressesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmailDistributionAddressesResponse GetEmailDistributionAddresses(GetEmailDistributionAddressesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailDistributionAddresses", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailDistributionAddressesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmailDistributionAddressesResponse> GetEmailDistributionAddressesAsync(GetEmailDistributionAddressesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFaceById", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFaceByIdResponse")]
+        GetEmployeeFaceByIdResponse GetEmployeeFaceById(GetEmployeeFaceByIdRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFaceById", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFaceByIdResponse")]
+        System.Threading.Tasks.Task<GetEmployeeFaceByIdResponse> GetEmployeeFaceByIdAsync(GetEmployeeFaceByIdRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFaces", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFacesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeeFacesResponse GetEmployeeFaces(GetEmployeeFacesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFaces", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFacesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeeFacesResponse> GetEmployeeFacesAsync(GetEmployeeFacesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFacesFull", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFacesFullResponse")]
+        GetEmployeeFacesFullResponse GetEmployeeFacesFull(GetEmployeeFacesFullRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFacesFull", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFacesFullResponse")]
+        System.Threading.Tasks.Task<GetEmployeeFacesFullResponse> GetEmployeeFacesFullAsync(GetEmployeeFacesFullRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFacesIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFacesIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeeFacesIncludeRemovedEmployeesResponse GetEmployeeFacesIncludeRemovedEmployees(GetEmployeeFacesIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFacesIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeFacesIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeeFacesIncludeRemovedEmployeesResponse> GetEmployeeFacesIncludeRemovedEmployeesAsync(GetEmployeeFacesIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePosition", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeePositionResponse GetEmployeePosition(GetEmployeePositionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePosition", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeePositionResponse> GetEmployeePositionAsync(GetEmployeePositionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositions", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionsResponse")]
+        GetEmployeePositionsResponse GetEmployeePositions(GetEmployeePositionsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositions", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionsResponse")]
+        System.Threading.Tasks.Task<GetEmployeePositionsResponse> GetEmployeePositionsAsync(GetEmployeePositionsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionsForIncident", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionsForIncidentResponse")]
+        GetEmployeePositionsForIncidentResponse GetEmployeePositionsForIncident(GetEmployeePositionsForIncidentRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionsForIncident", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionsForIncidentResponse")]
+        System.Threading.Tasks.Task<GetEmployeePositionsForIncidentResponse> GetEmployeePositionsForIncidentAsync(GetEmployeePositionsForIncidentRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeSchedules", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeSchedulesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeeSchedulesResponse GetEmployeeSchedules(GetEmployeeSchedulesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeSchedules", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeSchedulesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeeSchedulesResponse> GetEmployeeSchedulesAsync(GetEmployeeSchedulesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeSchedulesIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeSchedulesIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeeSchedulesIncludeRemovedEmployeesResponse GetEmployeeSchedulesIncludeRemovedEmployees(GetEmployeeSchedulesIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeSchedulesIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeSchedulesIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeeSchedulesIncludeRemovedEmployeesResponse> GetEmployeeSchedulesIncludeRemovedEmployeesAsync(GetEmployeeSchedulesIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesByAccessLevel", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesByAccessLevelResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeesByAccessLevelResponse GetEmployeesByAccessLevel(GetEmployeesByAccessLevelRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesByAccessLevel", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesByAccessLevelResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeesByAccessLevelResponse> GetEmployeesByAccessLevelAsync(GetEmployeesByAccessLevelRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEvents", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsResponse")]
+        GetEventsResponse GetEvents(GetEventsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEvents", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsResponse")]
+        System.Threading.Tasks.Task<GetEventsResponse> GetEventsAsync(GetEventsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceIDs", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceIDsResponse")]
+        GetEventsByDeviceIDsResponse GetEventsByDeviceIDs(GetEventsByDeviceIDsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceIDs", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceIDsResponse")]
+        System.Threading.Tasks.Task<GetEventsByDeviceIDsResponse> GetEventsByDeviceIDsAsync(GetEventsByDeviceIDsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceTypesResponse")]
+        GetEventsByDeviceTypesResponse GetEventsByDeviceTypes(GetEventsByDeviceTypesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceTypesResponse")]
+        System.Threading.Tasks.Task<GetEventsByDeviceTypesResponse> GetEventsByDeviceTypesAsync(GetEventsByDeviceTypesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFolderForEmployeeGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFolderForEmployeeGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetFavoriteFolderForEmployeeGroupResponse GetFavoriteFolderForEmployeeGroup(GetFavoriteFolderForEmployeeGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFolderForEmployeeGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFolderForEmployeeGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetFavoriteFolderForEmployeeGroupResponse> GetFavoriteFolderForEmployeeGroupAsync(GetFavoriteFolderForEmployeeGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFolderForEmployeeGroupByWorkplace", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFolderForEmployeeGroupByWorkplaceResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetFavoriteFolderForEmployeeGroupByWorkplaceResponse GetFavoriteFolderForEmployeeGroupByWorkplace(GetFavoriteFolderForEmployeeGroupByWorkplaceRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFolderForEmployeeGroupByWorkplace", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFolderForEmployeeGroupByWorkplaceResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetFavoriteFolderForEmployeeGroupByWorkplaceResponse> GetFavoriteFolderForEmployeeGroupByWorkplaceAsync(GetFavoriteFolderForEmployeeGroupByWorkplaceRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFolders", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetFavoriteFoldersResponse GetFavoriteFolders(GetFavoriteFoldersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFolders", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetFavoriteFoldersResponse> GetFavoriteFoldersAsync(GetFavoriteFoldersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersByWorkplace", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersByWorkplaceResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetFavoriteFoldersByWorkplaceResponse GetFavoriteFoldersByWorkplace(GetFavoriteFoldersByWorkplaceRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersByWorkplace", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersByWorkplaceResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetFavoriteFoldersByWorkplaceResponse> GetFavoriteFoldersByWorkplaceAsync(GetFavoriteFoldersByWorkplaceRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersWithEmployeeGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersWithEmployeeGroupsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetFavoriteFoldersWithEmployeeGroupsResponse GetFavoriteFoldersWithEmployeeGroups(GetFavoriteFoldersWithEmployeeGroupsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersWithEmployeeGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersWithEmployeeGroupsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetFavoriteFoldersWithEmployeeGroupsResponse> GetFavoriteFoldersWithEmployeeGroupsAsync(GetFavoriteFoldersWithEmployeeGroupsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersWithEmployeeGroupsByWorkplace", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersWithEmployeeGroupsByWorkplaceResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetFavoriteFoldersWithEmployeeGroupsByWorkplaceResponse GetFavoriteFoldersWithEmployeeGroupsByWorkplace(GetFavoriteFoldersWithEmployeeGroupsByWorkplaceRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersWithEmployeeGroupsByWorkplace", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFoldersWithEmployeeGroupsByWorkplaceResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetFavoriteFoldersWithEmployeeGroupsByWorkplaceResponse> GetFavoriteFoldersWithEmployeeGroupsByWorkplaceAsync(GetFavoriteFoldersWithEmployeeGroupsByWorkplaceRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFields", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFieldsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetFieldsResponse GetFields(GetFieldsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFields", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFieldsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetFieldsResponse> GetFieldsAsync(GetFieldsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFilterTags", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFilterTagsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetFilterTagsResponse GetFilterTags(GetFilterTagsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFilterTags", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFilterTagsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetFilterTagsResponse> GetFilterTagsAsync(GetFilterTagsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFilterTagsByResourceID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFilterTagsByResourceIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetFilterTagsByResourceIDResponse GetFilterTagsByResourceID(GetFilterTagsByResourceIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFilterTagsByResourceID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFilterTagsByResourceIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetFilterTagsByResourceIDResponse> GetFilterTagsByResourceIDAsync(GetFilterTagsByResourceIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFilterTagsForResources", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFilterTagsForResourcesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetFilterTagsForResourcesResponse GetFilterTagsForResources(GetFilterTagsForResourcesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFilterTagsForResources", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFilterTagsForResourcesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetFilterTagsForResourcesResponse> GetFilterTagsForResourcesAsync(GetFilterTagsForResourcesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFilteredEvents", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFilteredEventsResponse")]
+        GetFilteredEventsResponse GetFilteredEvents(GetFilteredEventsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFilteredEvents", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFilteredEventsResponse")]
+        System.Threading.Tasks.Task<GetFilteredEventsResponse> GetFilteredEventsAsync(GetFilteredEventsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEventResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetLastEventResponse GetLastEvent(GetLastEventRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEventResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetLastEventResponse> GetLastEventAsync(GetLastEventRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEventByDeviceIDs", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEventByDeviceIDsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetLastEventByDeviceIDsResponse GetLastEventByDeviceIDs(GetLastEventByDeviceIDsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEventByDeviceIDs", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEventByDeviceIDsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetLastEventByDeviceIDsResponse> GetLastEventByDeviceIDsAsync(GetLastEventByDeviceIDsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEventByDeviceTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEventByDeviceTypesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetLastEventByDeviceTypesResponse GetLastEventByDeviceTypes(GetLastEventByDeviceTypesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEventByDeviceTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEventByDeviceTypesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetLastEventByDeviceTypesResponse> GetLastEventByDeviceTypesAsync(GetLastEventByDeviceTypesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLicense", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLicenseResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetLicenseResponse GetLicense(GetLicenseRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLicense", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLicenseResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetLicenseResponse> GetLicenseAsync(GetLicenseRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetListAcsEmployeesByGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetListAcsEmployeesByGroupResponse")]
+        GetListAcsEmployeesByGroupResponse GetListAcsEmployeesByGroup(GetListAcsEmployeesByGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetListAcsEmployeesByGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetListAcsEmployeesByGroupResponse")]
+        System.Threading.Tasks.Task<GetListAcsEmployeesByGroupResponse> GetListAcsEmployeesByGroupAsync(GetListAcsEmployeesByGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLocalNet", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLocalNetResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetLocalNetResponse GetLocalNet(GetLocalNetRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLocalNet", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLocalNetResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetLocalNetResponse> GetLocalNetAsync(GetLocalNetRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetLogMessageSubtypesResponse GetLogMessageSubtypes(GetLogMessageSubtypesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetLogMessageSubtypesResponse> GetLogMessageSubtypesAsync(GetLogMessageSubtypesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypesOfReactionEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypesOfReactionEventResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetLogMessageSubtypesOfReactionEventResponse> GetLogMessageSubtypesOfReactionEventAsync(GetLogMessageSubtypesOfReactionEventRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageTypesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetLogMessageTypesResponse GetLogMessageTypes(GetLogMessageTypesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageTypesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetLogMessageTypesResponse> GetLogMessageTypesAsync(GetLogMessageTypesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetNetServers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetNetServersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetNetServersResponse GetNetServers(GetNetServersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetNetServers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetNetServersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetNetServersResponse> GetNetServersAsync(GetNetServersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetNetworkChanges", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetNetworkChangesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetNetworkChangesResponse GetNetworkChanges(GetNetworkChangesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetNetworkChanges", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetNetworkChangesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetNetworkChangesResponse> GetNetworkChangesAsync(GetNetworkChangesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetNotification", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetNotificationResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetNotificationResponse GetNotification(GetNotificationRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetNotification", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetNotificationResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetNotificationResponse> GetNotificationAsync(GetNotificationRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetNotify", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetNotifyResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetNotifyResponse GetNotify(GetNotifyRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetNotify", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetNotifyResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetNotifyResponse> GetNotifyAsync(GetNotifyRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOperator", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOperatorResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetOperatorResponse GetOperator(GetOperatorRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOperator", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOperatorResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetOperatorResponse> GetOperatorAsync(GetOperatorRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationAssignmentsForEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationAssignmentsForEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetOrganizationAssignmentsForEmployeeResponse GetOrganizationAssignmentsForEmployee(GetOrganizationAssignmentsForEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationAssignmentsForEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationAssignmentsForEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetOrganizationAssignmentsForEmployeeResponse> GetOrganizationAssignmentsForEmployeeAsync(GetOrganizationAssignmentsForEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesResponse GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployees(GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesResponse> GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesAsync(GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationAssignmentsForVehicle", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationAssignmentsForVehicleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetOrganizationAssignmentsForVehicleResponse GetOrganizationAssignmentsForVehicle(GetOrganizationAssignmentsForVehicleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationAssignmentsForVehicle", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationAssignmentsForVehicleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetOrganizationAssignmentsForVehicleResponse> GetOrganizationAssignmentsForVehicleAsync(GetOrganizationAssignmentsForVehicleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationForEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationForEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetOrganizationForEmployeeResponse> GetOrganizationForEmployeeAsync(GetOrganizationForEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationForVehicle", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationForVehicleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetOrganizationForVehicleResponse GetOrganizationForVehicle(GetOrganizationForVehicleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationForVehicle", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationForVehicleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetOrganizationForVehicleResponse> GetOrganizationForVehicleAsync(GetOrganizationForVehicleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPageFilteredEmployeesByGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPageFilteredEmployeesByGroupResponse")]
+        GetPageFilteredEmployeesByGroupResponse GetPageFilteredEmployeesByGroup(GetPageFilteredEmployeesByGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPageFilteredEmployeesByGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPageFilteredEmployeesByGroupResponse")]
+        System.Threading.Tasks.Task<GetPageFilteredEmployeesByGroupResponse> GetPageFilteredEmployeesByGroupAsync(GetPageFilteredEmployeesByGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPhoneNumbers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPhoneNumbersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetPhoneNumbersResponse GetPhoneNumbers(GetPhoneNumbersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPhoneNumbers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPhoneNumbersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetPhoneNumbersResponse> GetPhoneNumbersAsync(GetPhoneNumbersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPhoneNumbersIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPhoneNumbersIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetPhoneNumbersIncludeRemovedEmployeesResponse GetPhoneNumbersIncludeRemovedEmployees(GetPhoneNumbersIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPhoneNumbersIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPhoneNumbersIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetPhoneNumbersIncludeRemovedEmployeesResponse> GetPhoneNumbersIncludeRemovedEmployeesAsync(GetPhoneNumbersIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoOrders", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoOrdersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetPhotoOrdersResponse GetPhotoOrders(GetPhotoOrdersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoOrders", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoOrdersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetPhotoOrdersResponse> GetPhotoOrdersAsync(GetPhotoOrdersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionEventsFromDevices", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionEventsFromDevicesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetReactionEventsFromDevicesResponse GetReactionEventsFromDevices(GetReactionEventsFromDevicesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionEventsFromDevices", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionEventsFromDevicesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetReactionEventsFromDevicesResponse> GetReactionEventsFromDevicesAsync(GetReactionEventsFromDevicesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetRemoteTerminalInfoByWorkplaceModuleId", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetRemoteTerminalInfoByWorkplaceModuleIdResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetRemoteTerminalInfoByWorkplaceModuleIdResponse GetRemoteTerminalInfoByWorkplaceModuleId(GetRemoteTerminalInfoByWorkplaceModuleIdRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetRemoteTerminalInfoByWorkplaceModuleId", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetRemoteTerminalInfoByWorkplaceModuleIdResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetRemoteTerminalInfoByWorkplaceModuleIdResponse> GetRemoteTerminalInfoByWorkplaceModuleIdAsync(GetRemoteTerminalInfoByWorkplaceModuleIdRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetRootServerDrivers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetRootServerDriversResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetRootServerDriversResponse GetRootServerDrivers(GetRootServerDriversRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetRootServerDrivers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetRootServerDriversResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetRootServerDriversResponse> GetRootServerDriversAsync(GetRootServerDriversRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetServer", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetServerResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetServerResponse GetServer(GetServerRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetServer", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetServerResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetServerResponse> GetServerAsync(GetServerRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetServerDriversFullInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetServerDriversFullInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetServerDriversFullInfoResponse GetServerDriversFullInfo(GetServerDriversFullInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetServerDriversFullInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetServerDriversFullInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetServerDriversFullInfoResponse> GetServerDriversFullInfoAsync(GetServerDriversFullInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetSubdivisionsForEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetSubdivisionsForEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetSubdivisionsForEmployeeResponse GetSubdivisionsForEmployee(GetSubdivisionsForEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetSubdivisionsForEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetSubdivisionsForEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetSubdivisionsForEmployeeResponse> GetSubdivisionsForEmployeeAsync(GetSubdivisionsForEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetSubdivisionsForVehicle", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetSubdivisionsForVehicleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetSubdivisionsForVehicleResponse GetSubdivisionsForVehicle(GetSubdivisionsForVehicleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetSubdivisionsForVehicle", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetSubdivisionsForVehicleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetSubdivisionsForVehicleResponse> GetSubdivisionsForVehicleAsync(GetSubdivisionsForVehicleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetSwitchedOffLogDriversOfWorkplace", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetSwitchedOffLogDriversOfWorkplaceResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetSwitchedOffLogDriversOfWorkplaceResponse GetSwitchedOffLogDriversOfWorkplace(GetSwitchedOffLogDriversOfWorkplaceRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetSwitchedOffLogDriversOfWorkplace", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetSwitchedOffLogDriversOfWorkplaceResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetSwitchedOffLogDriversOfWorkplaceResponse> GetSwitchedOffLogDriversOfWorkplaceAsync(GetSwitchedOffLogDriversOfWorkplaceRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetSwitchedOffLogMessageSubtypesOfWorkplace", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetSwitchedOffLogMessageSubtypesOfWorkplaceResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetSwitchedOffLogMessageSubtypesOfWorkplaceResponse GetSwitchedOffLogMessageSubtypesOfWorkplace(GetSwitchedOffLogMessageSubtypesOfWorkplaceRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetSwitchedOffLogMessageSubtypesOfWorkplace", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetSwitchedOffLogMessageSubtypesOfWorkplaceResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetSwitchedOffLogMessageSubtypesOfWorkplaceResponse> GetSwitchedOffLogMessageSubtypesOfWorkplaceAsync(GetSwitchedOffLogMessageSubtypesOfWorkplaceRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTags", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetTagsResponse GetTags(GetTagsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTags", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetTagsResponse> GetTagsAsync(GetTagsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByAccessLevelID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByAccessLevelIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetTagsByAccessLevelIDResponse GetTagsByAccessLevelID(GetTagsByAccessLevelIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByAccessLevelID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByAccessLevelIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetTagsByAccessLevelIDResponse> GetTagsByAccessLevelIDAsync(GetTagsByAccessLevelIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByBoxAccessLevelID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByBoxAccessLevelIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetTagsByBoxAccessLevelIDResponse GetTagsByBoxAccessLevelID(GetTagsByBoxAccessLevelIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByBoxAccessLevelID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByBoxAccessLevelIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetTagsByBoxAccessLevelIDResponse> GetTagsByBoxAccessLevelIDAsync(GetTagsByBoxAccessLevelIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByEmployeeGroupID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByEmployeeGroupIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetTagsByEmployeeGroupIDResponse GetTagsByEmployeeGroupID(GetTagsByEmployeeGroupIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByEmployeeGroupID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByEmployeeGroupIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetTagsByEmployeeGroupIDResponse> GetTagsByEmployeeGroupIDAsync(GetTagsByEmployeeGroupIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByMifareProfileID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByMifareProfileIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetTagsByMifareProfileIDResponse GetTagsByMifareProfileID(GetTagsByMifareProfileIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByMifareProfileID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByMifareProfileIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetTagsByMifareProfileIDResponse> GetTagsByMifareProfileIDAsync(GetTagsByMifareProfileIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByReportID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByReportIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetTagsByReportIDResponse GetTagsByReportID(GetTagsByReportIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByReportID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByReportIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetTagsByReportIDResponse> GetTagsByReportIDAsync(GetTagsByReportIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByResourceID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByResourceIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetTagsByResourceIDResponse GetTagsByResourceID(GetTagsByResourceIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByResourceID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetTagsByResourceIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetTagsByResourceIDResponse> GetTagsByResourceIDAsync(GetTagsByResourceIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUser", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetUserResponse GetUser(GetUserRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUser", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetUserResponse> GetUserAsync(GetUserRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetUserGroupResponse GetUserGroup(GetUserGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetUserGroupResponse> GetUserGroupAsync(GetUserGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupsResponse")]
+        GetUserGroupsResponse GetUserGroups(GetUserGroupsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupsResponse")]
+        System.Threading.Tasks.Task<GetUserGroupsResponse> GetUserGroupsAsync(GetUserGroupsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupsByUserID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupsByUserIDResponse")]
+        GetUserGroupsByUserIDResponse GetUserGroupsByUserID(GetUserGroupsByUserIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupsByUserID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupsByUserIDResponse")]
+        System.Threading.Tasks.Task<GetUserGroupsByUserIDResponse> GetUserGroupsByUserIDAsync(GetUserGroupsByUserIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUsers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUsersResponse")]
+        GetUsersResponse GetUsers(GetUsersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUsers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUsersResponse")]
+        System.Threading.Tasks.Task<GetUsersResponse> GetUsersAsync(GetUsersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUsersByUserGroupID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUsersByUserGroupIDResponse")]
+        GetUsersByUserGroupIDResponse GetUsersByUserGroupID(GetUsersByUserGroupIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUsersByUserGroupID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUsersByUserGroupIDResponse")]
+        System.Threading.Tasks.Task<GetUsersByUserGroupIDResponse> GetUsersByUserGroupIDAsync(GetUsersByUserGroupIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetVariable", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetVariableResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetVariableResponse GetVariable(GetVariableRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetVariable", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetVariableResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetVariableResponse> GetVariableAsync(GetVariableRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetViolatorAcsEmployeeGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetViolatorAcsEmployeeGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetViolatorAcsEmployeeGroupResponse GetViolatorAcsEmployeeGroup(GetViolatorAcsEmployeeGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetViolatorAcsEmployeeGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetViolatorAcsEmployeeGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetViolatorAcsEmployeeGroupResponse> GetViolatorAcsEmployeeGroupAsync(GetViolatorAcsEmployeeGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/IsSessionExists", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/IsSessionExistsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        bool IsSessionExists(string guid);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/IsSessionExists", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/IsSessionExistsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<bool> IsSessionExistsAsync(string guid);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/Process", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/ProcessResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        ProcessResponse Process(ProcessRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/Process", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/ProcessResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<ProcessResponse> ProcessAsync(ProcessRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/PutNotify", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/PutNotifyResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        PutNotifyResponse PutNotify(PutNotifyRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/PutNotify", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/PutNotifyResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<PutNotifyResponse> PutNotifyAsync(PutNotifyRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/RemoveNotify", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/RemoveNotifyResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        void RemoveNotify(string id);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/RemoveNotify", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/RemoveNotifyResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task RemoveNotifyAsync(string id);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SearchEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SearchEmployeeResponse")]
+        SearchEmployeeResponse SearchEmployee(SearchEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SearchEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SearchEmployeeResponse")]
+        System.Threading.Tasks.Task<SearchEmployeeResponse> SearchEmployeeAsync(SearchEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SendEmail", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SendEmailResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        SendEmailResponse SendEmail(SendEmailRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SendEmail", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SendEmailResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<SendEmailResponse> SendEmailAsync(SendEmailRequest request);
+
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="FindNotify", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class FindNotifyRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string command;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GeEmployeesViewMetadata", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GeEmployeesViewMetadataRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GeEmployeesView", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GeEmployeesViewRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] ids;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeForRemoteTerminal", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeForRemoteTerminalRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public long keyNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string remoteTerminalModuleId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public bool withPhoto;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsByTags", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupsByTagsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] tagsIds;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool withoutTags;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsForReactionAction", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupsForReactionActionRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string reactionActiond;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsForReactionEvent", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupsForReactionEventRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string reactionEventId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsForReportParameters", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupsForReportParametersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string reportId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool isShowRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsFull", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupsFullRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public bool includeRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroups", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupsRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeIDsByTableNumbers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeIDsByTableNumbersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public int[] tableNumbers;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeePhotoByType", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeePhotoByTypeRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int photoNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public EmployeeImageType imageType;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeePhotoInfos", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeePhotoInfosRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public bool includeRemovedEmployees;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeePhoto", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeePhotoRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int photoNumber;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployee", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeesByGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeesByGroupRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string groupId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool isShowRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeesByGroups", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeesByGroupsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] groupIds;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool isShowRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeesByTableNumbers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeesByTableNumbersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public int[] tableNumbers;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeesDocuments", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeesDocumentsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeesGuidsByGroups", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeesGuidsByGroupsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] groupIds;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool isShowRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public EmployeeSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public bool isShowRemoved;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public string[] securityGroupIds;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=6)]
+        public bool isCountingEmployeesEveryTime;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=7)]
+        public string filter;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsKeysForEmployee", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsKeysForEmployeeRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAdditionalFieldsForOwners", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAdditionalFieldsForOwnersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public OwnerFieldType ownerType;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string[] ownerIds;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public SavedFieldContext savedFieldContext;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAdditionalFields", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAdditionalFieldsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public OwnerFieldType ownerType;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string ownerId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public SavedFieldContext savedFieldContext;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAdditionalFieldsValueForOwners", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAdditionalFieldsValueForOwnersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public OwnerFieldType ownerType;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string[] ownerIds;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAdditionalFieldsValue", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAdditionalFieldsValueRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public OwnerFieldType ownerType;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string ownerId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllNets", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAllNetsRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetCardTypes", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetCardTypesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public CardTypeSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public SortOrder sortOrder;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetChildrenNets", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetChildrenNetsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaim", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetClaimRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string claimId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimsForUserByUserId", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetClaimsForUserByUserIdRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string userId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimsForUserByUserLogin", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetClaimsForUserByUserLoginRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string login;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimsForUserGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetClaimsForUserGroupRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string userGroupId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDriver", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDriverRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string driverID;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDriversByType", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDriversByTypeRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string serverId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string driverType;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public LProperty property;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmailAddressesIncludeRemovedEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmailAddressesIncludeRemovedEmployeesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmailAddressOwner owner;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string ownerId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public bool includeRemovedEmployees;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmailDistributionAddresses", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmailDistributionAddressesRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeFaceById", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeFaceByIdRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string faceId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeFacesFull", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeFacesFullRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeFacesIncludeRemovedEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeFacesIncludeRemovedEmployeesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool includeRemovedEmployees;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeFaces", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeFacesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePosition", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeePositionRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePositionsForIncident", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeePositionsForIncidentRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public EmployeePositionSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public SortOrder sortOrder;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePositions", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeePositionsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public EmployeePositionSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public SortOrder sortOrder;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeSchedulesIncludeRemovedEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeSchedulesIncludeRemovedEmployeesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool includeRemovedEmployees;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeSchedules", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeSchedulesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeesByAccessLevel", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeesByAccessLevelRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string accessLevelId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEventsByDeviceIDs", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEventsByDeviceIDsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public long fromMessageId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public DateTime fromDateTime;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public DateTime toDateTime;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public LogMsgType[] msgTypes;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public LogMsgSubType[] msgSubTypes;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public string[] deviceIDs;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=6)]
+        public string[] subjectIDs;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=7)]
+        public LogSubjectType subjectType;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=8)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=9)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=10)]
+        public LogMessageSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=11)]
+        public SortOrder sortOrder;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEvents", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEventsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public long fromMessageId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public DateTime fromDateTime;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public DateTime toDateTime;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public LogMsgType[] msgTypes;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public LogMsgSubType[] msgSubTypes;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public string[] subjectIDs;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=6)]
+        public LogSubjectType subjectType;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=7)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=8)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=9)]
+        public LogMessageSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=10)]
+        public SortOrder sortOrder;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFolderForEmployeeGroupByWorkplace", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFavoriteFolderForEmployeeGroupByWorkplaceRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string workpplaceId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string employeeGroupId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFolderForEmployeeGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFavoriteFolderForEmployeeGroupRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string userId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string employeeGroupId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersByWorkplace", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFavoriteFoldersByWorkplaceRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string workpplaceId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string folderId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public System.Nullable<int> left_key;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public bool isIncludeChilds;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFolders", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFavoriteFoldersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string userId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string folderId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public System.Nullable<int> left_key;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public bool isIncludeChilds;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersWithEmployeeGroupsByWorkplace", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFavoriteFoldersWithEmployeeGroupsByWorkplaceRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string workpplaceId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string folderId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersWithEmployeeGroups", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFavoriteFoldersWithEmployeeGroupsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string userId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string folderId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFields", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFieldsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public OwnerFieldType ownerType;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFilterTagsByResourceID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFilterTagsByResourceIDRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string resourceID;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFilterTagsForResources", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFilterTagsForResourcesRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFilterTags", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFilterTagsRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLastEvent", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLastEventRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LogMsgType[] msgTypes;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public LogMsgSubType[] msgSubTypes;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public string[] subjectIDs;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public LogSubjectType subjectType;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLicense", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLicenseRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string moduleID;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string elementID;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetListAcsEmployeesByGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetListAcsEmployeesByGroupRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] groupIds;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public EmployeeSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public bool isCountingEmployeesEveryTime;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=6)]
+        public string foundEmployeeId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=7)]
+        public bool isShowRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLocalNet", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLocalNetRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageSubtypesOfReactionEvent", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLogMessageSubtypesOfReactionEventRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageSubtypes", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLogMessageSubtypesRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageTypes", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLogMessageTypesRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetNetServers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetNetServersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetNetworkChanges", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetNetworkChangesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string connectionId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetNotification", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetNotificationRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string connectionId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetNotify", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetNotifyRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string vehicleId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool includeRemovedEmployees;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationAssignmentsForEmployee", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetOrganizationAssignmentsForEmployeeRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string vehicleId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationAssignmentsForVehicle", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetOrganizationAssignmentsForVehicleRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string vehicleId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool includeRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationForEmployee", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetOrganizationForEmployeeRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationForVehicle", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetOrganizationForVehicleRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string vehicleId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPageFilteredEmployeesByGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPageFilteredEmployeesByGroupRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] groupIds;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public EmployeeSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public EmployeesFilter filter;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=6)]
+        public bool isCountingEmployeesEveryTime;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=7)]
+        public bool isShowRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPhoneNumbersIncludeRemovedEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPhoneNumbersIncludeRemovedEmployeesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public PhoneNumberOwner owner;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string ownerId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public bool includeRemovedEmployees;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPhoneNumbers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPhoneNumbersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public PhoneNumberOwner owner;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string ownerId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPhotoOrders", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPhotoOrdersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public OwnerFieldType ownerType;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionEventsFromDevices", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionEventsFromDevicesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetRemoteTerminalInfoByWorkplaceModuleId", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetRemoteTerminalInfoByWorkplaceModuleIdRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string moduleId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetRootServerDrivers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetRootServerDriversRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string serverId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetServerDriversFullInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetServerDriversFullInfoRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string serverID;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string workplaceModuleId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetServer", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetServerRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetSubdivisionsForEmployee", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetSubdivisionsForEmployeeRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string organizationId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetSubdivisionsForVehicle", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetSubdivisionsForVehicleRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string vehicleId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string organizationId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetSwitchedOffLogDriversOfWorkplace", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetSwitchedOffLogDriversOfWorkplaceRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetSwitchedOffLogMessageSubtypesOfWorkplace", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetSwitchedOffLogMessageSubtypesOfWorkplaceRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsByAccessLevelID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsByAccessLevelIDRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string accessLevelID;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsByBoxAccessLevelID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsByBoxAccessLevelIDRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string accessLevelID;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsByEmployeeGroupID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsByEmployeeGroupIDRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeGroupID;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool isShowRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsByMifareProfileID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsByMifareProfileIDRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string mifareID;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsByReportID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsByReportIDRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string reportID;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsByResourceID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsByResourceIDRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string resourceID;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTags", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUsersByUserGroupID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetUsersByUserGroupIDRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string userGroupID;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public UserSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public SortOrder sortOrder;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetVariable", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetVariableRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string name;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetViolatorAcsEmployeeGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetViolatorAcsEmployeeGroupRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="Process", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class ProcessRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public Operation operation;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string connectionId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="PutNotify", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class PutNotifyRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public NotificationState command;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="SearchEmployee", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class SearchEmployeeRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] groupIds;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string employeeId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public EmployeeSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public EmployeesFilter filter;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public bool isShowRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="SendEmail", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class SendEmailRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string emailDistributionAddressId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string subject;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public string message;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public string toEmailAddress;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="FindNotifyResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class FindNotifyResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] FindNotifyResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GeEmployeesViewMetadataResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GeEmployeesViewMetadataResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmployeeViewFieldMetadata[] GeEmployeesViewMetadataResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GeEmployeesViewResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GeEmployeesViewResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public System.Data.DataSet GeEmployeesViewResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeForRemoteTerminalResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeForRemoteTerminalResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmployeeInfo GetAcsEmployeeForRemoteTerminalResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeGroup GetAcsEmployeeGroupResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsByTagsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupsByTagsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeGroup[] GetAcsEmployeeGroupsByTagsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsForReactionActionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupsForReactionActionResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeGroupReactionInfo[] GetAcsEmployeeGroupsForReactionActionResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsForReactionEventResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupsForReactionEventResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeGroupReactionInfo[] GetAcsEmployeeGroupsForReactionEventResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsForReportParametersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupsForReportParametersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeGroupReportInfo[] GetAcsEmployeeGroupsForReportParametersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsFullResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupsFullResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeGroup[] GetAcsEmployeeGroupsFullResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeGroupsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeGroup[] GetAcsEmployeeGroupsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeIDsByTableNumbersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeIDsByTableNumbersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetAcsEmployeeIDsByTableNumbersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeePhotoByTypeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeePhotoByTypeResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public byte[] GetAcsEmployeePhotoByTypeResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeePhotoInfosResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeePhotoInfosResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeePhotosInfo[] GetAcsEmployeePhotoInfosResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeePhotoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeePhotoResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public byte[] GetAcsEmployeePhotoResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeeResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeFull GetAcsEmployeeResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeesByGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeesByGroupResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeSlim[] GetAcsEmployeesByGroupResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeesByGroupsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeesByGroupsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeSlim[] GetAcsEmployeesByGroupsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeesByTableNumbersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeesByTableNumbersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeFull[] GetAcsEmployeesByTableNumbersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeesDocumentsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeesDocumentsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeDocumentsData GetAcsEmployeesDocumentsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeesGuidsByGroupsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeesGuidsByGroupsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetAcsEmployeesGuidsByGroupsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsEmployeesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmployeesInfoData2 GetAcsEmployeesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsKeysForEmployeeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsKeysForEmployeeResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsKeyInfo[] GetAcsKeysForEmployeeResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAdditionalFieldsForOwnersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAdditionalFieldsForOwnersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public OwnerAdditionalFieldsValue[] GetAdditionalFieldsForOwnersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAdditionalFieldsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAdditionalFieldsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AdditionalFieldValue[] GetAdditionalFieldsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAdditionalFieldsValueForOwnersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAdditionalFieldsValueForOwnersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public OwnerAdditionalFieldsValue[] GetAdditionalFieldsValueForOwnersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAdditionalFieldsValueResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAdditionalFieldsValueResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AdditionalFieldValue[] GetAdditionalFieldsValueResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllNetsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAllNetsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LNetInfo[] GetAllNetsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetCardTypesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetCardTypesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public CardTypesInfoData GetCardTypesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetChildrenNetsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetChildrenNetsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LNetInfo[] GetChildrenNetsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetClaimResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ClaimInfo GetClaimResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimsForUserByUserIdResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetClaimsForUserByUserIdResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ClaimInfo[] GetClaimsForUserByUserIdResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimsForUserByUserLoginResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetClaimsForUserByUserLoginResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ClaimInfo[] GetClaimsForUserByUserLoginResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimsForUserGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetClaimsForUserGroupResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ClaimInfo[] GetClaimsForUserGroupResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDriverResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDriverResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LDriverFullInfo GetDriverResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDriversByTypeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDriversByTypeResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LDriverFullInfo[] GetDriversByTypeResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmailDistributionAddressesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmailDistributionAddressesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmailDistributionAddressInfo[] GetEmailDistributionAddressesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeFaceByIdResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeFaceByIdResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeFaceVectorFull GetEmployeeFaceByIdResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeFacesFullResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeFacesFullResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeFaceVectorFull[] GetEmployeeFacesFullResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeFacesIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeFacesIncludeRemovedEmployeesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeFaceVector[] GetEmployeeFacesIncludeRemovedEmployeesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeFacesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeFacesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeFaceVector[] GetEmployeeFacesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePositionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeePositionResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LEmployeePositionInfo GetEmployeePositionResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePositionsForIncidentResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeePositionsForIncidentResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LEmployeePositionsData GetEmployeePositionsForIncidentResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePositionsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeePositionsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LEmployeePositionsData GetEmployeePositionsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeSchedulesIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeSchedulesIncludeRemovedEmployeesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeSchedule[] GetEmployeeSchedulesIncludeRemovedEmployeesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeSchedulesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeSchedulesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeSchedule[] GetEmployeeSchedulesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeesByAccessLevelResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeesByAccessLevelResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmployeeShortInfo[] GetEmployeesByAccessLevelResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEventsByDeviceIDsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEventsByDeviceIDsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LogData GetEventsByDeviceIDsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEventsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEventsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LogData GetEventsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFolderForEmployeeGroupByWorkplaceResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFavoriteFolderForEmployeeGroupByWorkplaceResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public FavoriteFolderInfo GetFavoriteFolderForEmployeeGroupByWorkplaceResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFolderForEmployeeGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFavoriteFolderForEmployeeGroupResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public FavoriteFolderInfo GetFavoriteFolderForEmployeeGroupResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersByWorkplaceResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFavoriteFoldersByWorkplaceResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public FavoriteFolderInfo[] GetFavoriteFoldersByWorkplaceResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFavoriteFoldersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public FavoriteFolderInfo[] GetFavoriteFoldersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersWithEmployeeGroupsByWorkplaceResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFavoriteFoldersWithEmployeeGroupsByWorkplaceResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public FavoriteFolderInfoWithEmployeeGroup[] GetFavoriteFoldersWithEmployeeGroupsByWorkplaceResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersWithEmployeeGroupsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFavoriteFoldersWithEmployeeGroupsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public FavoriteFolderInfoWithEmployeeGroup[] GetFavoriteFoldersWithEmployeeGroupsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFieldsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFieldsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AdditionalFieldBase[] GetFieldsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFilterTagsByResourceIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFilterTagsByResourceIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ResourceFilterTagsData[] GetFilterTagsByResourceIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFilterTagsForResourcesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFilterTagsForResourcesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ResourceFilterTagsData[] GetFilterTagsForResourcesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFilterTagsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetFilterTagsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public FilterTagFullInfo[] GetFilterTagsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLastEventResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLastEventResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LogData GetLastEventResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLicenseResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLicenseResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public License GetLicenseResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetListAcsEmployeesByGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetListAcsEmployeesByGroupResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmployeesInfoData GetListAcsEmployeesByGroupResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLocalNetResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLocalNetResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LNetInfo GetLocalNetResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageSubtypesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLogMessageSubtypesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LogMessageSubtypeSlimInfo[] GetLogMessageSubtypesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageTypesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLogMessageTypesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LogMessageTypeSlimInfo[] GetLogMessageTypesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetNetServersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetNetServersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LServerInfo[] GetNetServersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetNetworkChangesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetNetworkChangesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LNetworkChanges GetNetworkChangesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetNotificationResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetNotificationResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public NotificationInfo GetNotificationResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetNotifyResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetNotifyResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public NotificationState GetNotifyResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public Employee2OrganizationAssignmentFull[] GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationAssignmentsForEmployeeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetOrganizationAssignmentsForEmployeeResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public Employee2OrganizationAssignmentFull[] GetOrganizationAssignmentsForEmployeeResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationAssignmentsForVehicleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetOrganizationAssignmentsForVehicleResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public Employee2OrganizationAssignmentFull[] GetOrganizationAssignmentsForVehicleResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationForVehicleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetOrganizationForVehicleResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public DictionaryElementInfo[] GetOrganizationForVehicleResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPageFilteredEmployeesByGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPageFilteredEmployeesByGroupResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmployeesInfoData GetPageFilteredEmployeesByGroupResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPhoneNumbersIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPhoneNumbersIncludeRemovedEmployeesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public PhoneNumberInfo[] GetPhoneNumbersIncludeRemovedEmployeesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPhoneNumbersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPhoneNumbersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public PhoneNumberInfo[] GetPhoneNumbersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPhotoOrdersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPhotoOrdersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public PhotoOrder[] GetPhotoOrdersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionEventsFromDevicesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionEventsFromDevicesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ReactionEventsFromDevicesSlimInfo GetReactionEventsFromDevicesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetRemoteTerminalInfoByWorkplaceModuleIdResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetRemoteTerminalInfoByWorkplaceModuleIdResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public RemoteTerminalInfo GetRemoteTerminalInfoByWorkplaceModuleIdResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetRootServerDriversResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetRootServerDriversResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LDriverFullInfo[] GetRootServerDriversResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetServerDriversFullInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetServerDriversFullInfoResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LDriverFullInfo[] GetServerDriversFullInfoResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetServerResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetServerResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LServerInfo GetServerResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetSubdivisionsForEmployeeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetSubdivisionsForEmployeeResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public DictionaryElementInfo[] GetSubdivisionsForEmployeeResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetSubdivisionsForVehicleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetSubdivisionsForVehicleResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public DictionaryElementInfo[] GetSubdivisionsForVehicleResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetSwitchedOffLogDriversOfWorkplaceResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetSwitchedOffLogDriversOfWorkplaceResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetSwitchedOffLogDriversOfWorkplaceResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetSwitchedOffLogMessageSubtypesOfWorkplaceResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetSwitchedOffLogMessageSubtypesOfWorkplaceResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LogMsgSubType[] GetSwitchedOffLogMessageSubtypesOfWorkplaceResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsByAccessLevelIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsByAccessLevelIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AccessLevelTagsData[] GetTagsByAccessLevelIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsByBoxAccessLevelIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsByBoxAccessLevelIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public BoxAccessLevelTagsData[] GetTagsByBoxAccessLevelIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsByEmployeeGroupIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsByEmployeeGroupIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmployeeGroupTagsData[] GetTagsByEmployeeGroupIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsByMifareProfileIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsByMifareProfileIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public MifareProfileTagsData[] GetTagsByMifareProfileIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsByReportIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsByReportIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ReportTagsData[] GetTagsByReportIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsByResourceIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsByResourceIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ResourceTagsData[] GetTagsByResourceIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetTagsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public TagFullInfo[] GetTagsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUserGroupsByUserIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetUserGroupsByUserIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LUserGroupsData GetUserGroupsByUserIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUsersByUserGroupIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetUsersByUserGroupIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LUsersData GetUsersByUserGroupIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetVariableResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetVariableResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public VariableInfo GetVariableResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetViolatorAcsEmployeeGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetViolatorAcsEmployeeGroupResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployeeGroup GetViolatorAcsEmployeeGroupResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="PutNotifyResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class PutNotifyResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string PutNotifyResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="SearchEmployeeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class SearchEmployeeResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public long SearchEmployeeResult;
+    }
+
+    // The operations the client calls through its contract and holds no member for.
+    public partial class LNetworkServiceClient {
+        System.Threading.Tasks.Task<GetLogMessageSubtypesOfReactionEventResponse> ILNetworkService.GetLogMessageSubtypesOfReactionEventAsync(GetLogMessageSubtypesOfReactionEventRequest request) {
+            return base.Channel.GetLogMessageSubtypesOfReactionEventAsync(request);
+        }
+
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmailAddressesIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmailAddressesIncludeRemovedEmployeesResponse {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageSubtypesOfReactionEventResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLogMessageSubtypesOfReactionEventResponse {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationForEmployeeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetOrganizationForEmployeeResponse {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="ProcessResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class ProcessResponse {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="SendEmailResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class SendEmailResponse {
+    }
+}

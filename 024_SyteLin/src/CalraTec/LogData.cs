@@ -1,0 +1,169 @@
+// Written from their callers (the client's event operations, the events monitor, the message filters and RusGuardEvent):
+// a page of the access-control server's event log and one event of it. The entities the client only hands on are
+// written with no members.
+namespace CalraTec {
+    using System;
+
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.datacontract.org/2004/07/SyteLin.RusGuard.DAL.Entities.Entity.Log")]
+    public partial class LogData {
+        public long Count { get; set; }
+
+        public LogMessage[] Messages { get; set; }
+    }
+
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.datacontract.org/2004/07/SyteLin.RusGuard.DAL.Entities.Entity.Log")]
+    public partial class LogMessage {
+        public long Id { get; set; }
+
+        public LogMsgType LogMessageType { get; set; }
+
+        public LogMsgSubType LogMessageSubType { get; set; }
+
+        public string Message { get; set; }
+
+        public string Details { get; set; }
+
+        public string DriverID { get; set; }
+
+        public string DriverName { get; set; }
+
+        public string EmployeeID { get; set; }
+
+        public string EmployeeFirstName { get; set; }
+
+        public string EmployeeSecondName { get; set; }
+
+        public string EmployeeLastName { get; set; }
+
+        public string EmployeeGroupId { get; set; }
+
+        public string EmployeeGroupName { get; set; }
+
+        public string EmployeeGroupFullName { get; set; }
+
+        public string OperatorLogin { get; set; }
+
+        public string OperatorFullName { get; set; }
+    }
+
+    public partial class LUser { }
+
+    public partial class LUsersData { }
+
+    public partial class LUserGroup { }
+
+    public partial class LUserGroupsData { }
+
+    public partial class ClaimInfo { }
+
+    public partial class AcsEmployeeFaceVector { }
+
+    public partial class EmployeesInfoData { }
+
+    public partial class NotificationInfo { }
+
+    public partial class Operation { }
+
+    public partial class SavedFieldContext { }
+
+    public partial class OwnerAdditionalFieldsValue { }
+
+    public partial class PhotoOrder { }
+
+    public partial class AdditionalFieldValue { }
+
+    public enum EmployeeGroupType { }
+
+    public enum EmployeeCategory { }
+
+    public partial class LogMessageTypeSlimInfo { }
+
+    public partial class LogMessageSubtypeSlimInfo {
+        public LogMsgSubType LogMessageSubtype { get; set; }
+
+        public string Name { get; set; }
+    }
+
+    public partial class LProperty { }
+
+    public partial class VariableInfo { }
+
+    public partial class AcsEmployeeSchedule { }
+
+    public enum NotificationState { }
+
+    public partial class AdditionalFieldBase { }
+
+    public partial class AcsEmployeeFull {
+        public string ID { get; set; }
+
+        public string FirstName { get; set; }
+
+        public string SecondName { get; set; }
+
+        public string LastName { get; set; }
+
+        public string EmployeeGroupID { get; set; }
+
+        public bool IsRemoved { get; set; }
+    }
+
+    public partial class AcsEmployeePhotosInfo {
+        public string Id { get; set; }
+
+        public AcsEmployeePhotoInfo[] Photos { get; set; }
+    }
+
+    public partial class AcsEmployeePhotoInfo {
+        public int PhotoNumber { get; set; }
+    }
+
+    public enum EmployeeImageType { }
+
+    public partial class EmployeeViewFieldMetadata { }
+
+    public partial class EmployeeShortInfo { }
+
+    public partial class EmployeeInfo { }
+
+    public partial class AcsKeyInfo { }
+
+    public partial class Employee2OrganizationAssignmentFull { }
+
+    public partial class DictionaryElementInfo { }
+
+    public partial class LEmployeePositionsData { }
+
+    public partial class LEmployeePositionInfo { }
+
+    public enum CardTypeSortedColumn { }
+
+    public partial class CardTypesInfoData { }
+
+    public partial class PhotoidentificationPersonalData { }
+
+    // The data contracts whose setters raise PropertyChanged.
+    public partial class EmployeesInfoData2 : System.ComponentModel.INotifyPropertyChanged {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        protected void RaisePropertyChanged(string propertyName) {
+            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        }
+    }
+
+    public partial class AcsEmployeeSlim : System.ComponentModel.INotifyPropertyChanged {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        protected void RaisePropertyChanged(string propertyName) {
+            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        }
+    }
+
+    public partial class AcsEmployeeFaceVectorFull : System.ComponentModel.INotifyPropertyChanged {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        protected void RaisePropertyChanged(string propertyName) {
+            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
