@@ -241,9 +241,11 @@ namespace CalraTec {
         System.Threading.Tasks.Task<GetAllNetsResponse> GetAllNetsAsync(GetAllNetsRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetCardTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetCardTypesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetCardTypesResponse GetCardTypes(GetCardTypesRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetCardTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetCardTypesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetCardTypesResponse> GetCardTypesAsync(GetCardTypesRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetChildrenNets", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetChildrenNetsResponse")]
@@ -351,15 +353,19 @@ namespace CalraTec {
         System.Threading.Tasks.Task<GetEmployeePositionResponse> GetEmployeePositionAsync(GetEmployeePositionRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositions", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetEmployeePositionsResponse GetEmployeePositions(GetEmployeePositionsRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositions", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetEmployeePositionsResponse> GetEmployeePositionsAsync(GetEmployeePositionsRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionsForIncident", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionsForIncidentResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetEmployeePositionsForIncidentResponse GetEmployeePositionsForIncident(GetEmployeePositionsForIncidentRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionsForIncident", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionsForIncidentResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetEmployeePositionsForIncidentResponse> GetEmployeePositionsForIncidentAsync(GetEmployeePositionsForIncidentRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeSchedules", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeSchedulesResponse")]
@@ -387,21 +393,27 @@ namespace CalraTec {
         System.Threading.Tasks.Task<GetEmployeesByAccessLevelResponse> GetEmployeesByAccessLevelAsync(GetEmployeesByAccessLevelRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEvents", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetEventsResponse GetEvents(GetEventsRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEvents", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetEventsResponse> GetEventsAsync(GetEventsRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceIDs", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceIDsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetEventsByDeviceIDsResponse GetEventsByDeviceIDs(GetEventsByDeviceIDsRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceIDs", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceIDsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetEventsByDeviceIDsResponse> GetEventsByDeviceIDsAsync(GetEventsByDeviceIDsRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceTypesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetEventsByDeviceTypesResponse GetEventsByDeviceTypes(GetEventsByDeviceTypesRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsByDeviceTypesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetEventsByDeviceTypesResponse> GetEventsByDeviceTypesAsync(GetEventsByDeviceTypesRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFolderForEmployeeGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFavoriteFolderForEmployeeGroupResponse")]
@@ -485,9 +497,11 @@ namespace CalraTec {
         System.Threading.Tasks.Task<GetFilterTagsForResourcesResponse> GetFilterTagsForResourcesAsync(GetFilterTagsForResourcesRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFilteredEvents", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFilteredEventsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetFilteredEventsResponse GetFilteredEvents(GetFilteredEventsRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetFilteredEvents", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetFilteredEventsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetFilteredEventsResponse> GetFilteredEventsAsync(GetFilteredEventsRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEventResponse")]
@@ -523,9 +537,11 @@ namespace CalraTec {
         System.Threading.Tasks.Task<GetLicenseResponse> GetLicenseAsync(GetLicenseRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetListAcsEmployeesByGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetListAcsEmployeesByGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetListAcsEmployeesByGroupResponse GetListAcsEmployeesByGroup(GetListAcsEmployeesByGroupRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetListAcsEmployeesByGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetListAcsEmployeesByGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetListAcsEmployeesByGroupResponse> GetListAcsEmployeesByGroupAsync(GetListAcsEmployeesByGroupRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLocalNet", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLocalNetResponse")]
@@ -633,9 +649,11 @@ namespace CalraTec {
         System.Threading.Tasks.Task<GetOrganizationForVehicleResponse> GetOrganizationForVehicleAsync(GetOrganizationForVehicleRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPageFilteredEmployeesByGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPageFilteredEmployeesByGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetPageFilteredEmployeesByGroupResponse GetPageFilteredEmployeesByGroup(GetPageFilteredEmployeesByGroupRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPageFilteredEmployeesByGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPageFilteredEmployeesByGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetPageFilteredEmployeesByGroupResponse> GetPageFilteredEmployeesByGroupAsync(GetPageFilteredEmployeesByGroupRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPhoneNumbers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPhoneNumbersResponse")]
@@ -807,27 +825,35 @@ namespace CalraTec {
         System.Threading.Tasks.Task<GetUserGroupResponse> GetUserGroupAsync(GetUserGroupRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetUserGroupsResponse GetUserGroups(GetUserGroupsRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetUserGroupsResponse> GetUserGroupsAsync(GetUserGroupsRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupsByUserID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupsByUserIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetUserGroupsByUserIDResponse GetUserGroupsByUserID(GetUserGroupsByUserIDRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupsByUserID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserGroupsByUserIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetUserGroupsByUserIDResponse> GetUserGroupsByUserIDAsync(GetUserGroupsByUserIDRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUsers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUsersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetUsersResponse GetUsers(GetUsersRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUsers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUsersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetUsersResponse> GetUsersAsync(GetUsersRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUsersByUserGroupID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUsersByUserGroupIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetUsersByUserGroupIDResponse GetUsersByUserGroupID(GetUsersByUserGroupIDRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUsersByUserGroupID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUsersByUserGroupIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetUsersByUserGroupIDResponse> GetUsersByUserGroupIDAsync(GetUsersByUserGroupIDRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetVariable", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetVariableResponse")]
@@ -879,9 +905,11 @@ namespace CalraTec {
         System.Threading.Tasks.Task RemoveNotifyAsync(string id);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SearchEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SearchEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         SearchEmployeeResponse SearchEmployee(SearchEmployeeRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SearchEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SearchEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<SearchEmployeeResponse> SearchEmployeeAsync(SearchEmployeeRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SendEmail", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SendEmailResponse")]
