@@ -7,6 +7,10 @@ namespace CalraTec {
     using SyteLin.BeltaNo.DAL.Entities.Entity;
     using SyteLin.BeltaNo.DAL.Entities.Entity.ContactInformation;
     using SyteLin.BeltaNo.Net.Services.Entities;
+    using SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Schedule;
+    using SyteLin.BeltaNo.DAL.Entities.Entity.Branch;
+    using SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries;
+    using SyteLin.BeltaNo.DAL.Entities.Entity.MELREMEX;
 
     [System.ServiceModel.ServiceContractAttribute(Namespace="http://www.rusguardsecurity.ru", ConfigurationName="CalraTec.ILNetworkService")]
     public interface ILNetworkService {
@@ -26,6 +30,22 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task DisconnectAsync(string connectionId);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        FindEmployeesResponse FindEmployees(FindEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<FindEmployeesResponse> FindEmployeesAsync(FindEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindGroupsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        FindGroupsResponse FindGroups(FindGroupsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindGroupsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<FindGroupsResponse> FindGroupsAsync(FindGroupsRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindNotify", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindNotifyResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         FindNotifyResponse FindNotify(FindNotifyRequest request);
@@ -33,6 +53,30 @@ namespace CalraTec {
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindNotify", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindNotifyResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<FindNotifyResponse> FindNotifyAsync(FindNotifyRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindReports", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindReportsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        FindReportsResponse FindReports(FindReportsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindReports", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindReportsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<FindReportsResponse> FindReportsAsync(FindReportsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindVehicle", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindVehicleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        FindVehicleResponse FindVehicle(FindVehicleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindVehicle", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindVehicleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<FindVehicleResponse> FindVehicleAsync(FindVehicleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindViolationByEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindViolationByEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        FindViolationByEmployeeResponse FindViolationByEmployee(FindViolationByEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/FindViolationByEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/FindViolationByEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<FindViolationByEmployeeResponse> FindViolationByEmployeeAsync(FindViolationByEmployeeRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GeEmployeesView", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GeEmployeesViewResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -49,6 +93,118 @@ namespace CalraTec {
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GeEmployeesViewMetadata", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GeEmployeesViewMetadataResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GeEmployeesViewMetadataResponse> GeEmployeesViewMetadataAsync(GeEmployeesViewMetadataRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GeFilteredtDrivers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GeFilteredtDriversResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GeFilteredtDriversResponse GeFilteredtDrivers(GeFilteredtDriversRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GeFilteredtDrivers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GeFilteredtDriversResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GeFilteredtDriversResponse> GeFilteredtDriversAsync(GeFilteredtDriversRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GenerateKey", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GenerateKeyResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        long GenerateKey();
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GenerateKey", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GenerateKeyResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<long> GenerateKeyAsync();
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsAccessLevelsSlimInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsAccessLevelsSlimInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsAccessLevelsSlimInfoResponse GetAcsAccessLevelsSlimInfo(GetAcsAccessLevelsSlimInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsAccessLevelsSlimInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsAccessLevelsSlimInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsAccessLevelsSlimInfoResponse> GetAcsAccessLevelsSlimInfoAsync(GetAcsAccessLevelsSlimInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsAccessPointDrivers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsAccessPointDriversResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsAccessPointDriversResponse GetAcsAccessPointDrivers(GetAcsAccessPointDriversRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsAccessPointDrivers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsAccessPointDriversResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsAccessPointDriversResponse> GetAcsAccessPointDriversAsync(GetAcsAccessPointDriversRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsAccessPoints", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsAccessPointsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsAccessPointsResponse GetAcsAccessPoints(GetAcsAccessPointsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsAccessPoints", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsAccessPointsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsAccessPointsResponse> GetAcsAccessPointsAsync(GetAcsAccessPointsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsBoxAccessElements", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsBoxAccessElementsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsBoxAccessElementsResponse GetAcsBoxAccessElements(GetAcsBoxAccessElementsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsBoxAccessElements", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsBoxAccessElementsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsBoxAccessElementsResponse> GetAcsBoxAccessElementsAsync(GetAcsBoxAccessElementsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsBoxAccessLevelsSlimInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsBoxAccessLevelsSlimInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsBoxAccessLevelsSlimInfoResponse GetAcsBoxAccessLevelsSlimInfo(GetAcsBoxAccessLevelsSlimInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsBoxAccessLevelsSlimInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsBoxAccessLevelsSlimInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsBoxAccessLevelsSlimInfoResponse> GetAcsBoxAccessLevelsSlimInfoAsync(GetAcsBoxAccessLevelsSlimInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsConfiguratorSettingsByWorkplaceModule", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsConfiguratorSettingsByWorkplaceModuleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsConfiguratorSettingsByWorkplaceModuleResponse GetAcsConfiguratorSettingsByWorkplaceModule(GetAcsConfiguratorSettingsByWorkplaceModuleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsConfiguratorSettingsByWorkplaceModule", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsConfiguratorSettingsByWorkplaceModuleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsConfiguratorSettingsByWorkplaceModuleResponse> GetAcsConfiguratorSettingsByWorkplaceModuleAsync(GetAcsConfiguratorSettingsByWorkplaceModuleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsCustomDay", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsCustomDayResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsCustomDayResponse GetAcsCustomDay(GetAcsCustomDayRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsCustomDay", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsCustomDayResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsCustomDayResponse> GetAcsCustomDayAsync(GetAcsCustomDayRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsCustomDays", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsCustomDaysResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsCustomDaysResponse GetAcsCustomDays(GetAcsCustomDaysRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsCustomDays", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsCustomDaysResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsCustomDaysResponse> GetAcsCustomDaysAsync(GetAcsCustomDaysRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDaySchedule", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDayScheduleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsDayScheduleResponse GetAcsDaySchedule(GetAcsDayScheduleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDaySchedule", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDayScheduleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsDayScheduleResponse> GetAcsDayScheduleAsync(GetAcsDayScheduleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDayScheduleByOwner", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDayScheduleByOwnerResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsDayScheduleByOwnerResponse GetAcsDayScheduleByOwner(GetAcsDayScheduleByOwnerRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDayScheduleByOwner", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDayScheduleByOwnerResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsDayScheduleByOwnerResponse> GetAcsDayScheduleByOwnerAsync(GetAcsDayScheduleByOwnerRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDaySchedules", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDaySchedulesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsDaySchedulesResponse GetAcsDaySchedules(GetAcsDaySchedulesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDaySchedules", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDaySchedulesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsDaySchedulesResponse> GetAcsDaySchedulesAsync(GetAcsDaySchedulesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDaySchedulesByOwner", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDaySchedulesByOwnerResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsDaySchedulesByOwnerResponse GetAcsDaySchedulesByOwner(GetAcsDaySchedulesByOwnerRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDaySchedulesByOwner", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsDaySchedulesByOwnerResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsDaySchedulesByOwnerResponse> GetAcsDaySchedulesByOwnerAsync(GetAcsDaySchedulesByOwnerRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsEmployeeResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -200,6 +356,106 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetAcsKeysForEmployeeResponse GetAcsKeysForEmployee(GetAcsKeysForEmployeeRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsKeysForEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsKeysForEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsKeysForEmployeeResponse> GetAcsKeysForEmployeeAsync(GetAcsKeysForEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsKeysForEmployeeWithLost", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsKeysForEmployeeWithLostResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsKeysForEmployeeWithLostResponse GetAcsKeysForEmployeeWithLost(GetAcsKeysForEmployeeWithLostRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsKeysForEmployeeWithLost", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsKeysForEmployeeWithLostResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsKeysForEmployeeWithLostResponse> GetAcsKeysForEmployeeWithLostAsync(GetAcsKeysForEmployeeWithLostRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsKeysForEmployeeWithLostIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsKeysForEmployeeWithLostIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsKeysForEmployeeWithLostIncludeRemovedEmployeesResponse GetAcsKeysForEmployeeWithLostIncludeRemovedEmployees(GetAcsKeysForEmployeeWithLostIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsKeysForEmployeeWithLostIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsKeysForEmployeeWithLostIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsKeysForEmployeeWithLostIncludeRemovedEmployeesResponse> GetAcsKeysForEmployeeWithLostIncludeRemovedEmployeesAsync(GetAcsKeysForEmployeeWithLostIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsMultiDaySchedule", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsMultiDayScheduleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsMultiDayScheduleResponse GetAcsMultiDaySchedule(GetAcsMultiDayScheduleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsMultiDaySchedule", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsMultiDayScheduleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsMultiDayScheduleResponse> GetAcsMultiDayScheduleAsync(GetAcsMultiDayScheduleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsMultiDaySchedules", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsMultiDaySchedulesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsMultiDaySchedulesResponse GetAcsMultiDaySchedules(GetAcsMultiDaySchedulesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsMultiDaySchedules", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsMultiDaySchedulesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsMultiDaySchedulesResponse> GetAcsMultiDaySchedulesAsync(GetAcsMultiDaySchedulesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsVehicle", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsVehicleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsVehicleResponse GetAcsVehicle(GetAcsVehicleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsVehicle", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsVehicleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsVehicleResponse> GetAcsVehicleAsync(GetAcsVehicleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsVehiclesByGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsVehiclesByGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsVehiclesByGroupResponse GetAcsVehiclesByGroup(GetAcsVehiclesByGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsVehiclesByGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsVehiclesByGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsVehiclesByGroupResponse> GetAcsVehiclesByGroupAsync(GetAcsVehiclesByGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsVehiclesGuidsByGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsVehiclesGuidsByGroupsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsVehiclesGuidsByGroupsResponse GetAcsVehiclesGuidsByGroups(GetAcsVehiclesGuidsByGroupsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsVehiclesGuidsByGroups", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsVehiclesGuidsByGroupsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsVehiclesGuidsByGroupsResponse> GetAcsVehiclesGuidsByGroupsAsync(GetAcsVehiclesGuidsByGroupsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWeekFullSchedules", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWeekFullSchedulesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsWeekFullSchedulesResponse GetAcsWeekFullSchedules(GetAcsWeekFullSchedulesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWeekFullSchedules", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWeekFullSchedulesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsWeekFullSchedulesResponse> GetAcsWeekFullSchedulesAsync(GetAcsWeekFullSchedulesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWeekSchedule", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWeekScheduleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsWeekScheduleResponse GetAcsWeekSchedule(GetAcsWeekScheduleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWeekSchedule", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWeekScheduleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsWeekScheduleResponse> GetAcsWeekScheduleAsync(GetAcsWeekScheduleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWeekSlimSchedules", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWeekSlimSchedulesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsWeekSlimSchedulesResponse GetAcsWeekSlimSchedules(GetAcsWeekSlimSchedulesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWeekSlimSchedules", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWeekSlimSchedulesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsWeekSlimSchedulesResponse> GetAcsWeekSlimSchedulesAsync(GetAcsWeekSlimSchedulesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWorkDayWithTransfer", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWorkDayWithTransferResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsWorkDayWithTransferResponse GetAcsWorkDayWithTransfer(GetAcsWorkDayWithTransferRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWorkDayWithTransfer", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWorkDayWithTransferResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsWorkDayWithTransferResponse> GetAcsWorkDayWithTransferAsync(GetAcsWorkDayWithTransferRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWorkDaysWithTransfer", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWorkDaysWithTransferResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAcsWorkDaysWithTransferResponse GetAcsWorkDaysWithTransfer(GetAcsWorkDaysWithTransferRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWorkDaysWithTransfer", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAcsWorkDaysWithTransferResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAcsWorkDaysWithTransferResponse> GetAcsWorkDaysWithTransferAsync(GetAcsWorkDaysWithTransferRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFields", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAdditionalFieldsResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetAdditionalFieldsResponse GetAdditionalFields(GetAdditionalFieldsRequest request);
@@ -232,6 +488,30 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetAdditionalFieldsValueForOwnersResponse> GetAdditionalFieldsValueForOwnersAsync(GetAdditionalFieldsValueForOwnersRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAlcoGroupsSlimInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAlcoGroupsSlimInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAlcoGroupsSlimInfoResponse GetAlcoGroupsSlimInfo(GetAlcoGroupsSlimInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAlcoGroupsSlimInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAlcoGroupsSlimInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAlcoGroupsSlimInfoResponse> GetAlcoGroupsSlimInfoAsync(GetAlcoGroupsSlimInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAllBranch", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAllBranchResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAllBranchResponse GetAllBranch(GetAllBranchRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAllBranch", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAllBranchResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAllBranchResponse> GetAllBranchAsync(GetAllBranchRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAllMaps", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAllMapsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAllMapsResponse GetAllMaps(GetAllMapsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAllMaps", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAllMapsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAllMapsResponse> GetAllMapsAsync(GetAllMapsRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAllNets", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAllNetsResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetAllNetsResponse GetAllNets(GetAllNetsRequest request);
@@ -239,6 +519,38 @@ namespace CalraTec {
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAllNets", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAllNetsResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetAllNetsResponse> GetAllNetsAsync(GetAllNetsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAssignedAcsKeyByKeyNumber", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAssignedAcsKeyByKeyNumberResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetAssignedAcsKeyByKeyNumberResponse GetAssignedAcsKeyByKeyNumber(GetAssignedAcsKeyByKeyNumberRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetAssignedAcsKeyByKeyNumber", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetAssignedAcsKeyByKeyNumberResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetAssignedAcsKeyByKeyNumberResponse> GetAssignedAcsKeyByKeyNumberAsync(GetAssignedAcsKeyByKeyNumberRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetBranch", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetBranchResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetBranchResponse GetBranch(GetBranchRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetBranch", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetBranchResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetBranchResponse> GetBranchAsync(GetBranchRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetBranchOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetBranchOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetBranchOfReportParametersResponse GetBranchOfReportParameters(GetBranchOfReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetBranchOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetBranchOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetBranchOfReportParametersResponse> GetBranchOfReportParametersAsync(GetBranchOfReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetCardType", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetCardTypeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetCardTypeResponse GetCardType(GetCardTypeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetCardType", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetCardTypeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetCardTypeResponse> GetCardTypeAsync(GetCardTypeRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetCardTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetCardTypesResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -288,6 +600,30 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetClaimsForUserGroupResponse> GetClaimsForUserGroupAsync(GetClaimsForUserGroupRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDayTypesSlimInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDayTypesSlimInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetDayTypesSlimInfoResponse GetDayTypesSlimInfo(GetDayTypesSlimInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDayTypesSlimInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDayTypesSlimInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetDayTypesSlimInfoResponse> GetDayTypesSlimInfoAsync(GetDayTypesSlimInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDictionaryElement", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDictionaryElementResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetDictionaryElementResponse GetDictionaryElement(GetDictionaryElementRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDictionaryElement", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDictionaryElementResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetDictionaryElementResponse> GetDictionaryElementAsync(GetDictionaryElementRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDictionaryElements", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDictionaryElementsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetDictionaryElementsResponse GetDictionaryElements(GetDictionaryElementsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDictionaryElements", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDictionaryElementsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetDictionaryElementsResponse> GetDictionaryElementsAsync(GetDictionaryElementsRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDriver", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDriverResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetDriverResponse GetDriver(GetDriverRequest request);
@@ -303,6 +639,34 @@ namespace CalraTec {
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversByType", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversByTypeResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetDriversByTypeResponse> GetDriversByTypeAsync(GetDriversByTypeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversOfReactionEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversOfReactionEventResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetDriversOfReactionEventResponse GetDriversOfReactionEvent(GetDriversOfReactionEventRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversOfReactionEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversOfReactionEventResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetDriversOfReactionEventResponse> GetDriversOfReactionEventAsync(GetDriversOfReactionEventRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetDriversOfReportParametersResponse GetDriversOfReportParameters(GetDriversOfReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetDriversOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetDriversOfReportParametersResponse> GetDriversOfReportParametersAsync(GetDriversOfReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailAddresses", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailAddressesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmailAddressesResponse GetEmailAddresses(GetEmailAddressesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailAddresses", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailAddressesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmailAddressesResponse> GetEmailAddressesAsync(GetEmailAddressesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailAddressesIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailAddressesIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmailAddressesIncludeRemovedEmployeesResponse GetEmailAddressesIncludeRemovedEmployees(GetEmailAddressesIncludeRemovedEmployeesRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailAddressesIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmailAddressesIncludeRemovedEmployeesResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -344,6 +708,54 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetEmployeeFacesIncludeRemovedEmployeesResponse> GetEmployeeFacesIncludeRemovedEmployeesAsync(GetEmployeeFacesIncludeRemovedEmployeesRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeForAlcoGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeForAlcoGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeeForAlcoGroupResponse GetEmployeeForAlcoGroup(GetEmployeeForAlcoGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeForAlcoGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeForAlcoGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeeForAlcoGroupResponse> GetEmployeeForAlcoGroupAsync(GetEmployeeForAlcoGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsForAlcoGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsForAlcoGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeeGroupsForAlcoGroupResponse GetEmployeeGroupsForAlcoGroup(GetEmployeeGroupsForAlcoGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsForAlcoGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsForAlcoGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeeGroupsForAlcoGroupResponse> GetEmployeeGroupsForAlcoGroupAsync(GetEmployeeGroupsForAlcoGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsOfReactionAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsOfReactionActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeeGroupsOfReactionActionResponse GetEmployeeGroupsOfReactionAction(GetEmployeeGroupsOfReactionActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsOfReactionAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsOfReactionActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeeGroupsOfReactionActionResponse> GetEmployeeGroupsOfReactionActionAsync(GetEmployeeGroupsOfReactionActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsOfReactionEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsOfReactionEventResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeeGroupsOfReactionEventResponse GetEmployeeGroupsOfReactionEvent(GetEmployeeGroupsOfReactionEventRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsOfReactionEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsOfReactionEventResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeeGroupsOfReactionEventResponse> GetEmployeeGroupsOfReactionEventAsync(GetEmployeeGroupsOfReactionEventRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeeGroupsOfReportParametersResponse GetEmployeeGroupsOfReportParameters(GetEmployeeGroupsOfReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeGroupsOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeeGroupsOfReportParametersResponse> GetEmployeeGroupsOfReportParametersAsync(GetEmployeeGroupsOfReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePageForAlcoGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePageForAlcoGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeePageForAlcoGroupResponse GetEmployeePageForAlcoGroup(GetEmployeePageForAlcoGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePageForAlcoGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePageForAlcoGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeePageForAlcoGroupResponse> GetEmployeePageForAlcoGroupAsync(GetEmployeePageForAlcoGroupRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePosition", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePositionResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetEmployeePositionResponse GetEmployeePosition(GetEmployeePositionRequest request);
@@ -368,6 +780,14 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetEmployeePositionsForIncidentResponse> GetEmployeePositionsForIncidentAsync(GetEmployeePositionsForIncidentRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePostionsForAlcoGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePostionsForAlcoGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeePostionsForAlcoGroupResponse GetEmployeePostionsForAlcoGroup(GetEmployeePostionsForAlcoGroupRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePostionsForAlcoGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeePostionsForAlcoGroupResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeePostionsForAlcoGroupResponse> GetEmployeePostionsForAlcoGroupAsync(GetEmployeePostionsForAlcoGroupRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeSchedules", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeSchedulesResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetEmployeeSchedulesResponse GetEmployeeSchedules(GetEmployeeSchedulesRequest request);
@@ -384,6 +804,14 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetEmployeeSchedulesIncludeRemovedEmployeesResponse> GetEmployeeSchedulesIncludeRemovedEmployeesAsync(GetEmployeeSchedulesIncludeRemovedEmployeesRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeTimeTable", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeTimeTableResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeeTimeTableResponse GetEmployeeTimeTable(GetEmployeeTimeTableRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeTimeTable", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeeTimeTableResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeeTimeTableResponse> GetEmployeeTimeTableAsync(GetEmployeeTimeTableRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesByAccessLevel", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesByAccessLevelResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetEmployeesByAccessLevelResponse GetEmployeesByAccessLevel(GetEmployeesByAccessLevelRequest request);
@@ -391,6 +819,30 @@ namespace CalraTec {
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesByAccessLevel", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesByAccessLevelResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetEmployeesByAccessLevelResponse> GetEmployeesByAccessLevelAsync(GetEmployeesByAccessLevelRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesOfReactionAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesOfReactionActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeesOfReactionActionResponse GetEmployeesOfReactionAction(GetEmployeesOfReactionActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesOfReactionAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesOfReactionActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeesOfReactionActionResponse> GetEmployeesOfReactionActionAsync(GetEmployeesOfReactionActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesOfReactionEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesOfReactionEventResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeesOfReactionEventResponse GetEmployeesOfReactionEvent(GetEmployeesOfReactionEventRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesOfReactionEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesOfReactionEventResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeesOfReactionEventResponse> GetEmployeesOfReactionEventAsync(GetEmployeesOfReactionEventRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetEmployeesOfReportParametersResponse GetEmployeesOfReportParameters(GetEmployeesOfReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEmployeesOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetEmployeesOfReportParametersResponse> GetEmployeesOfReportParametersAsync(GetEmployeesOfReportParametersRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetEvents", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetEventsResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -504,6 +956,54 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetFilteredEventsResponse> GetFilteredEventsAsync(GetFilteredEventsRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetIncident", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidentResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetIncidentResponse GetIncident(GetIncidentRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetIncident", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidentResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetIncidentResponse> GetIncidentAsync(GetIncidentRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidentTemplates", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidentTemplatesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetIncidentTemplatesResponse GetIncidentTemplates(GetIncidentTemplatesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidentTemplates", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidentTemplatesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetIncidentTemplatesResponse> GetIncidentTemplatesAsync(GetIncidentTemplatesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidentTypeOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidentTypeOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetIncidentTypeOfReportParametersResponse GetIncidentTypeOfReportParameters(GetIncidentTypeOfReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidentTypeOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidentTypeOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetIncidentTypeOfReportParametersResponse> GetIncidentTypeOfReportParametersAsync(GetIncidentTypeOfReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidents", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidentsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetIncidentsResponse GetIncidents(GetIncidentsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidents", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetIncidentsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetIncidentsResponse> GetIncidentsAsync(GetIncidentsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetIvideonCameraDrivers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetIvideonCameraDriversResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetIvideonCameraDriversResponse GetIvideonCameraDrivers(GetIvideonCameraDriversRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetIvideonCameraDrivers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetIvideonCameraDriversResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetIvideonCameraDriversResponse> GetIvideonCameraDriversAsync(GetIvideonCameraDriversRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetKeyByUid", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetKeyByUidResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetKeyByUidResponse GetKeyByUid(GetKeyByUidRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetKeyByUid", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetKeyByUidResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetKeyByUidResponse> GetKeyByUidAsync(GetKeyByUidRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLastEventResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetLastEventResponse GetLastEvent(GetLastEventRequest request);
@@ -562,7 +1062,19 @@ namespace CalraTec {
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypesOfReactionEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypesOfReactionEventResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetLogMessageSubtypesOfReactionEventResponse GetLogMessageSubtypesOfReactionEvent(GetLogMessageSubtypesOfReactionEventRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypesOfReactionEvent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypesOfReactionEventResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetLogMessageSubtypesOfReactionEventResponse> GetLogMessageSubtypesOfReactionEventAsync(GetLogMessageSubtypesOfReactionEventRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypesOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypesOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetLogMessageSubtypesOfReportParametersResponse GetLogMessageSubtypesOfReportParameters(GetLogMessageSubtypesOfReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypesOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageSubtypesOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetLogMessageSubtypesOfReportParametersResponse> GetLogMessageSubtypesOfReportParametersAsync(GetLogMessageSubtypesOfReportParametersRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageTypesResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -571,6 +1083,70 @@ namespace CalraTec {
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageTypes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetLogMessageTypesResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetLogMessageTypesResponse> GetLogMessageTypesAsync(GetLogMessageTypesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_Drivers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_DriversResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetMELREMEX_DriversResponse GetMELREMEX_Drivers(GetMELREMEX_DriversRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_Drivers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_DriversResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetMELREMEX_DriversResponse> GetMELREMEX_DriversAsync(GetMELREMEX_DriversRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_IIDK_Slaves", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_IIDK_SlavesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetMELREMEX_IIDK_SlavesResponse GetMELREMEX_IIDK_Slaves(GetMELREMEX_IIDK_SlavesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_IIDK_Slaves", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_IIDK_SlavesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetMELREMEX_IIDK_SlavesResponse> GetMELREMEX_IIDK_SlavesAsync(GetMELREMEX_IIDK_SlavesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_IIDKs", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_IIDKsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetMELREMEX_IIDKsResponse GetMELREMEX_IIDKs(GetMELREMEX_IIDKsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_IIDKs", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_IIDKsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetMELREMEX_IIDKsResponse> GetMELREMEX_IIDKsAsync(GetMELREMEX_IIDKsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_Recognition", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_RecognitionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetMELREMEX_RecognitionResponse GetMELREMEX_Recognition(GetMELREMEX_RecognitionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_Recognition", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMELREMEX_RecognitionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetMELREMEX_RecognitionResponse> GetMELREMEX_RecognitionAsync(GetMELREMEX_RecognitionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMapById", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMapByIdResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetMapByIdResponse GetMapById(GetMapByIdRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMapById", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMapByIdResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetMapByIdResponse> GetMapByIdAsync(GetMapByIdRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMapImage", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMapImageResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetMapImageResponse GetMapImage(GetMapImageRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMapImage", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMapImageResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetMapImageResponse> GetMapImageAsync(GetMapImageRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMifareProfiles", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMifareProfilesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetMifareProfilesResponse GetMifareProfiles(GetMifareProfilesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMifareProfiles", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMifareProfilesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetMifareProfilesResponse> GetMifareProfilesAsync(GetMifareProfilesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMifareProfilesFullInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMifareProfilesFullInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetMifareProfilesFullInfoResponse GetMifareProfilesFullInfo(GetMifareProfilesFullInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetMifareProfilesFullInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetMifareProfilesFullInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetMifareProfilesFullInfoResponse> GetMifareProfilesFullInfoAsync(GetMifareProfilesFullInfoRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetNetServers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetNetServersResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -638,6 +1214,10 @@ namespace CalraTec {
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationForEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationForEmployeeResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetOrganizationForEmployeeResponse GetOrganizationForEmployee(GetOrganizationForEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationForEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationForEmployeeResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetOrganizationForEmployeeResponse> GetOrganizationForEmployeeAsync(GetOrganizationForEmployeeRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationForVehicle", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetOrganizationForVehicleResponse")]
@@ -672,6 +1252,14 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetPhoneNumbersIncludeRemovedEmployeesResponse> GetPhoneNumbersIncludeRemovedEmployeesAsync(GetPhoneNumbersIncludeRemovedEmployeesRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPhoto", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetPhotoResponse GetPhoto(GetPhotoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPhoto", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetPhotoResponse> GetPhotoAsync(GetPhotoRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoOrders", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoOrdersResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetPhotoOrdersResponse GetPhotoOrders(GetPhotoOrdersRequest request);
@@ -679,6 +1267,22 @@ namespace CalraTec {
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoOrders", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoOrdersResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetPhotoOrdersResponse> GetPhotoOrdersAsync(GetPhotoOrdersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoidentificationPersonalData", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoidentificationPersonalDataResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetPhotoidentificationPersonalDataResponse GetPhotoidentificationPersonalData(GetPhotoidentificationPersonalDataRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoidentificationPersonalData", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPhotoidentificationPersonalDataResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetPhotoidentificationPersonalDataResponse> GetPhotoidentificationPersonalDataAsync(GetPhotoidentificationPersonalDataRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPositionCodes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPositionCodesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetPositionCodesResponse GetPositionCodes(GetPositionCodesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetPositionCodes", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetPositionCodesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetPositionCodesResponse> GetPositionCodesAsync(GetPositionCodesRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionEventsFromDevices", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionEventsFromDevicesResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -688,6 +1292,54 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetReactionEventsFromDevicesResponse> GetReactionEventsFromDevicesAsync(GetReactionEventsFromDevicesRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionExecuteProgramAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionExecuteProgramActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetReactionExecuteProgramActionResponse GetReactionExecuteProgramAction(GetReactionExecuteProgramActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionExecuteProgramAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionExecuteProgramActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetReactionExecuteProgramActionResponse> GetReactionExecuteProgramActionAsync(GetReactionExecuteProgramActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionFullInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionFullInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetReactionFullInfoResponse GetReactionFullInfo(GetReactionFullInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionFullInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionFullInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetReactionFullInfoResponse> GetReactionFullInfoAsync(GetReactionFullInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionRecordVideoAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionRecordVideoActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetReactionRecordVideoActionResponse GetReactionRecordVideoAction(GetReactionRecordVideoActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionRecordVideoAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionRecordVideoActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetReactionRecordVideoActionResponse> GetReactionRecordVideoActionAsync(GetReactionRecordVideoActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionSendEmailAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionSendEmailActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetReactionSendEmailActionResponse GetReactionSendEmailAction(GetReactionSendEmailActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionSendEmailAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionSendEmailActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetReactionSendEmailActionResponse> GetReactionSendEmailActionAsync(GetReactionSendEmailActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionSendSMSAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionSendSMSActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetReactionSendSMSActionResponse GetReactionSendSMSAction(GetReactionSendSMSActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionSendSMSAction", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionSendSMSActionResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetReactionSendSMSActionResponse> GetReactionSendSMSActionAsync(GetReactionSendSMSActionRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactions", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetReactionsResponse GetReactions(GetReactionsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReactions", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReactionsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetReactionsResponse> GetReactionsAsync(GetReactionsRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetRemoteTerminalInfoByWorkplaceModuleId", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetRemoteTerminalInfoByWorkplaceModuleIdResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetRemoteTerminalInfoByWorkplaceModuleIdResponse GetRemoteTerminalInfoByWorkplaceModuleId(GetRemoteTerminalInfoByWorkplaceModuleIdRequest request);
@@ -696,6 +1348,14 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetRemoteTerminalInfoByWorkplaceModuleIdResponse> GetRemoteTerminalInfoByWorkplaceModuleIdAsync(GetRemoteTerminalInfoByWorkplaceModuleIdRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReports", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReportsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetReportsResponse GetReports(GetReportsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetReports", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetReportsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetReportsResponse> GetReportsAsync(GetReportsRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetRootServerDrivers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetRootServerDriversResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetRootServerDriversResponse GetRootServerDrivers(GetRootServerDriversRequest request);
@@ -703,6 +1363,30 @@ namespace CalraTec {
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetRootServerDrivers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetRootServerDriversResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetRootServerDriversResponse> GetRootServerDriversAsync(GetRootServerDriversRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetScreenCellCameraContent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetScreenCellCameraContentResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetScreenCellCameraContentResponse GetScreenCellCameraContent(GetScreenCellCameraContentRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetScreenCellCameraContent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetScreenCellCameraContentResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetScreenCellCameraContentResponse> GetScreenCellCameraContentAsync(GetScreenCellCameraContentRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetScreenCellPhotoIdentificationContent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetScreenCellPhotoIdentificationContentResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetScreenCellPhotoIdentificationContentResponse GetScreenCellPhotoIdentificationContent(GetScreenCellPhotoIdentificationContentRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetScreenCellPhotoIdentificationContent", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetScreenCellPhotoIdentificationContentResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetScreenCellPhotoIdentificationContentResponse> GetScreenCellPhotoIdentificationContentAsync(GetScreenCellPhotoIdentificationContentRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetScreenLayoutForWorkplaceModule", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetScreenLayoutForWorkplaceModuleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetScreenLayoutForWorkplaceModuleResponse GetScreenLayoutForWorkplaceModule(GetScreenLayoutForWorkplaceModuleRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetScreenLayoutForWorkplaceModule", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetScreenLayoutForWorkplaceModuleResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetScreenLayoutForWorkplaceModuleResponse> GetScreenLayoutForWorkplaceModuleAsync(GetScreenLayoutForWorkplaceModuleRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetServer", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetServerResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -808,6 +1492,22 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetTagsByResourceIDResponse> GetTagsByResourceIDAsync(GetTagsByResourceIDRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUidsKeys", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUidsKeysResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetUidsKeysResponse GetUidsKeys(GetUidsKeysRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUidsKeys", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUidsKeysResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetUidsKeysResponse> GetUidsKeysAsync(GetUidsKeysRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUnResolvedPhotoBankDetails", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUnResolvedPhotoBankDetailsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetUnResolvedPhotoBankDetailsResponse GetUnResolvedPhotoBankDetails(GetUnResolvedPhotoBankDetailsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUnResolvedPhotoBankDetails", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUnResolvedPhotoBankDetailsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetUnResolvedPhotoBankDetailsResponse> GetUnResolvedPhotoBankDetailsAsync(GetUnResolvedPhotoBankDetailsRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUser", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetUserResponse GetUser(GetUserRequest request);
@@ -840,6 +1540,14 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetUserGroupsByUserIDResponse> GetUserGroupsByUserIDAsync(GetUserGroupsByUserIDRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUserPasses", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserPassesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetUserPassesResponse GetUserPasses(GetUserPassesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUserPasses", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUserPassesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetUserPassesResponse> GetUserPassesAsync(GetUserPassesRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetUsers", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetUsersResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetUsersResponse GetUsers(GetUsersRequest request);
@@ -864,6 +1572,14 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetVariableResponse> GetVariableAsync(GetVariableRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetVehicleTypesOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetVehicleTypesOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetVehicleTypesOfReportParametersResponse GetVehicleTypesOfReportParameters(GetVehicleTypesOfReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetVehicleTypesOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetVehicleTypesOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetVehicleTypesOfReportParametersResponse> GetVehicleTypesOfReportParametersAsync(GetVehicleTypesOfReportParametersRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetViolatorAcsEmployeeGroup", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetViolatorAcsEmployeeGroupResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         GetViolatorAcsEmployeeGroupResponse GetViolatorAcsEmployeeGroup(GetViolatorAcsEmployeeGroupRequest request);
@@ -872,6 +1588,134 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GetViolatorAcsEmployeeGroupResponse> GetViolatorAcsEmployeeGroupAsync(GetViolatorAcsEmployeeGroupRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetVisitorsScoreboardSettingsByWorkplaceModuleId", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse GetVisitorsScoreboardSettingsByWorkplaceModuleId(GetVisitorsScoreboardSettingsByWorkplaceModuleIdRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetVisitorsScoreboardSettingsByWorkplaceModuleId", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse> GetVisitorsScoreboardSettingsByWorkplaceModuleIdAsync(GetVisitorsScoreboardSettingsByWorkplaceModuleIdRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesByEmployeeGroupID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesByEmployeeGroupIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkSchedulesByEmployeeGroupIDResponse GetWorkSchedulesByEmployeeGroupID(GetWorkSchedulesByEmployeeGroupIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesByEmployeeGroupID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesByEmployeeGroupIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkSchedulesByEmployeeGroupIDResponse> GetWorkSchedulesByEmployeeGroupIDAsync(GetWorkSchedulesByEmployeeGroupIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesByEmployeeID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesByEmployeeIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkSchedulesByEmployeeIDResponse GetWorkSchedulesByEmployeeID(GetWorkSchedulesByEmployeeIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesByEmployeeID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesByEmployeeIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkSchedulesByEmployeeIDResponse> GetWorkSchedulesByEmployeeIDAsync(GetWorkSchedulesByEmployeeIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesByEmployeeIDIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesResponse GetWorkSchedulesByEmployeeIDIncludeRemovedEmployees(GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesByEmployeeIDIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesResponse> GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesAsync(GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesSlimInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesSlimInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkSchedulesSlimInfoResponse GetWorkSchedulesSlimInfo(GetWorkSchedulesSlimInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesSlimInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkSchedulesSlimInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkSchedulesSlimInfoResponse> GetWorkSchedulesSlimInfoAsync(GetWorkSchedulesSlimInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkTimeTable", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkTimeTableResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkTimeTableResponse GetWorkTimeTable(GetWorkTimeTableRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkTimeTable", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkTimeTableResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkTimeTableResponse> GetWorkTimeTableAsync(GetWorkTimeTableRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZoneVisitorsCount", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZoneVisitorsCountResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkZoneVisitorsCountResponse GetWorkZoneVisitorsCount(GetWorkZoneVisitorsCountRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZoneVisitorsCount", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZoneVisitorsCountResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkZoneVisitorsCountResponse> GetWorkZoneVisitorsCountAsync(GetWorkZoneVisitorsCountRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesAccessPoints", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesAccessPointsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkZonesAccessPointsResponse GetWorkZonesAccessPoints(GetWorkZonesAccessPointsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesAccessPoints", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesAccessPointsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkZonesAccessPointsResponse> GetWorkZonesAccessPointsAsync(GetWorkZonesAccessPointsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByDriverID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByDriverIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkZonesByDriverIDResponse GetWorkZonesByDriverID(GetWorkZonesByDriverIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByDriverID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByDriverIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkZonesByDriverIDResponse> GetWorkZonesByDriverIDAsync(GetWorkZonesByDriverIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByEmployeeGroupID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByEmployeeGroupIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkZonesByEmployeeGroupIDResponse GetWorkZonesByEmployeeGroupID(GetWorkZonesByEmployeeGroupIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByEmployeeGroupID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByEmployeeGroupIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkZonesByEmployeeGroupIDResponse> GetWorkZonesByEmployeeGroupIDAsync(GetWorkZonesByEmployeeGroupIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByEmployeeID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByEmployeeIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkZonesByEmployeeIDResponse GetWorkZonesByEmployeeID(GetWorkZonesByEmployeeIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByEmployeeID", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByEmployeeIDResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkZonesByEmployeeIDResponse> GetWorkZonesByEmployeeIDAsync(GetWorkZonesByEmployeeIDRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByEmployeeIDIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByEmployeeIDIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkZonesByEmployeeIDIncludeRemovedEmployeesResponse GetWorkZonesByEmployeeIDIncludeRemovedEmployees(GetWorkZonesByEmployeeIDIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByEmployeeIDIncludeRemovedEmployees", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesByEmployeeIDIncludeRemovedEmployeesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkZonesByEmployeeIDIncludeRemovedEmployeesResponse> GetWorkZonesByEmployeeIDIncludeRemovedEmployeesAsync(GetWorkZonesByEmployeeIDIncludeRemovedEmployeesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkZonesOfReportParametersResponse GetWorkZonesOfReportParameters(GetWorkZonesOfReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesOfReportParameters", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesOfReportParametersResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkZonesOfReportParametersResponse> GetWorkZonesOfReportParametersAsync(GetWorkZonesOfReportParametersRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesSlimInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesSlimInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkZonesSlimInfoResponse GetWorkZonesSlimInfo(GetWorkZonesSlimInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesSlimInfo", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkZonesSlimInfoResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkZonesSlimInfoResponse> GetWorkZonesSlimInfoAsync(GetWorkZonesSlimInfoRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkplaces", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkplacesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        GetWorkplacesResponse GetWorkplaces(GetWorkplacesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkplaces", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/GetWorkplacesResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<GetWorkplacesResponse> GetWorkplacesAsync(GetWorkplacesRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/Get_MELREMEX_DriverEventsPlayback", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/Get_MELREMEX_DriverEventsPlaybackResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        Get_MELREMEX_DriverEventsPlaybackResponse Get_MELREMEX_DriverEventsPlayback(Get_MELREMEX_DriverEventsPlaybackRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/Get_MELREMEX_DriverEventsPlayback", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/Get_MELREMEX_DriverEventsPlaybackResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<Get_MELREMEX_DriverEventsPlaybackResponse> Get_MELREMEX_DriverEventsPlaybackAsync(Get_MELREMEX_DriverEventsPlaybackRequest request);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/IsSessionExists", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/IsSessionExistsResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         bool IsSessionExists(string guid);
@@ -879,6 +1723,14 @@ namespace CalraTec {
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/IsSessionExists", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/IsSessionExistsResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<bool> IsSessionExistsAsync(string guid);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/LoadUserPass", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/LoadUserPassResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        LoadUserPassResponse LoadUserPass(LoadUserPassRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/LoadUserPass", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/LoadUserPassResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<LoadUserPassResponse> LoadUserPassAsync(LoadUserPassRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/Process", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/ProcessResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -904,6 +1756,14 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task RemoveNotifyAsync(string id);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/ResolvePhotoBankEntity", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/ResolvePhotoBankEntityResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        void ResolvePhotoBankEntity(long idPhotoBankEntity);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/ResolvePhotoBankEntity", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/ResolvePhotoBankEntityResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task ResolvePhotoBankEntityAsync(long idPhotoBankEntity);
+
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SearchEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SearchEmployeeResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         SearchEmployeeResponse SearchEmployee(SearchEmployeeRequest request);
@@ -911,6 +1771,14 @@ namespace CalraTec {
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SearchEmployee", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SearchEmployeeResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<SearchEmployeeResponse> SearchEmployeeAsync(SearchEmployeeRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SearchFirebirdIncidents", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SearchFirebirdIncidentsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        SearchFirebirdIncidentsResponse SearchFirebirdIncidents(SearchFirebirdIncidentsRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SearchFirebirdIncidents", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SearchFirebirdIncidentsResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<SearchFirebirdIncidentsResponse> SearchFirebirdIncidentsAsync(SearchFirebirdIncidentsRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SendEmail", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SendEmailResponse")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -920,12 +1788,54 @@ namespace CalraTec {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<SendEmailResponse> SendEmailAsync(SendEmailRequest request);
 
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SetVisitorsScoreboardSettingsByWorkplaceModuleId", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        SetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse SetVisitorsScoreboardSettingsByWorkplaceModuleId(SetVisitorsScoreboardSettingsByWorkplaceModuleIdRequest request);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.rusguardsecurity.ru/ILNetworkService/SetVisitorsScoreboardSettingsByWorkplaceModuleId", ReplyAction="http://www.rusguardsecurity.ru/ILNetworkService/SetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        System.Threading.Tasks.Task<SetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse> SetVisitorsScoreboardSettingsByWorkplaceModuleIdAsync(SetVisitorsScoreboardSettingsByWorkplaceModuleIdRequest request);
+
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="FindEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class FindEmployeesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public SearchCondition searchCondition;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="FindGroups", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class FindGroupsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string name;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public GroupTypeSearch typeSearch;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="FindNotify", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class FindNotifyRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string command;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="FindReports", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class FindReportsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string reportIdentity;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="FindVehicle", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class FindVehicleRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string name;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public VehicleTypeSearch typeSearch;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="FindViolationByEmployee", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class FindViolationByEmployeeRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ViolatorFilter violatorFilter;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GeEmployeesViewMetadata", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -936,6 +1846,84 @@ namespace CalraTec {
     public partial class GeEmployeesViewRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string[] ids;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GeFilteredtDrivers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GeFilteredtDriversRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string searchString;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public AccessPointSortType sortType;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public SortOrder sortOrder;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsAccessLevelsSlimInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsAccessLevelsSlimInfoRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsAccessPointDrivers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsAccessPointDriversRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsAccessPoints", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsAccessPointsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string accessLevelId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsBoxAccessElements", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsBoxAccessElementsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string boxAccessLevelId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsBoxAccessLevelsSlimInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsBoxAccessLevelsSlimInfoRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsConfiguratorSettingsByWorkplaceModule", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsConfiguratorSettingsByWorkplaceModuleRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsCustomDay", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsCustomDayRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsCustomDays", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsCustomDaysRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDayScheduleByOwner", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsDayScheduleByOwnerRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public AcsScheduleOwnerType owner;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDaySchedule", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsDayScheduleRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDaySchedulesByOwner", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsDaySchedulesByOwnerRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsScheduleOwnerType owner;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDaySchedules", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsDaySchedulesRequest {
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeForRemoteTerminal", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -1090,6 +2078,82 @@ namespace CalraTec {
         public string employeeId;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsKeysForEmployeeWithLostIncludeRemovedEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsKeysForEmployeeWithLostIncludeRemovedEmployeesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool withLost;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public bool includeRemovedEmployees;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsKeysForEmployeeWithLost", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsKeysForEmployeeWithLostRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool withLost;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsMultiDaySchedule", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsMultiDayScheduleRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsMultiDaySchedules", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsMultiDaySchedulesRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsVehicle", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsVehicleRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool includeRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsVehiclesByGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsVehiclesByGroupRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] groupIds;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool isShowRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsVehiclesGuidsByGroups", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsVehiclesGuidsByGroupsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] groupIds;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool isShowRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWeekFullSchedules", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsWeekFullSchedulesRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWeekSchedule", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsWeekScheduleRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWeekSlimSchedules", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsWeekSlimSchedulesRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWorkDayWithTransfer", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsWorkDayWithTransferRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWorkDaysWithTransfer", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsWorkDaysWithTransferRequest {
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAdditionalFieldsForOwners", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAdditionalFieldsForOwnersRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -1126,8 +2190,54 @@ namespace CalraTec {
         public string ownerId;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAlcoGroupsSlimInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAlcoGroupsSlimInfoRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllBranch", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAllBranchRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public BranchSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public SortOrder sortOrder;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllMaps", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAllMapsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string mapsWorkplaceModuleId;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllNets", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAllNetsRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAssignedAcsKeyByKeyNumber", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAssignedAcsKeyByKeyNumberRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public long keyNumber;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetBranchOfReportParameters", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetBranchOfReportParametersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string reportId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetBranch", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetBranchRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string _id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetCardType", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetCardTypeRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetCardTypes", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -1172,6 +2282,34 @@ namespace CalraTec {
         public string userGroupId;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDayTypesSlimInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDayTypesSlimInfoRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDictionaryElement", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDictionaryElementRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public DictionaryType type;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDictionaryElements", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDictionaryElementsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public DictionaryElementSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public DictionaryType type;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public bool isIgnoreIncientRigths;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetDriver", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetDriverRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -1188,6 +2326,18 @@ namespace CalraTec {
         public LProperty property;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDriversOfReactionEvent", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDriversOfReactionEventRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string eventId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDriversOfReportParameters", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDriversOfReportParametersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string reportId;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmailAddressesIncludeRemovedEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetEmailAddressesIncludeRemovedEmployeesRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -1196,6 +2346,14 @@ namespace CalraTec {
         public string ownerId;
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
         public bool includeRemovedEmployees;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmailAddresses", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmailAddressesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmailAddressOwner owner;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public string ownerId;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmailDistributionAddresses", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -1228,6 +2386,68 @@ namespace CalraTec {
         public string employeeId;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeForAlcoGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeForAlcoGroupRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string alcoGroupId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public EmployeeSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public bool isCountingEmployeesEveryTime;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsForAlcoGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeGroupsForAlcoGroupRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string groupID;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsOfReactionAction", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeGroupsOfReactionActionRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string actionId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsOfReactionEvent", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeGroupsOfReactionEventRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string eventId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsOfReportParameters", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeGroupsOfReportParametersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string reportId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool isShowRemoved;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePageForAlcoGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeePageForAlcoGroupRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string alcoGroupId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public EmployeeSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public EmployeesFilter filter;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=6)]
+        public string employeeSearchId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=7)]
+        public bool onlyCount;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePosition", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetEmployeePositionRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -1258,6 +2478,12 @@ namespace CalraTec {
         public SortOrder sortOrder;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePostionsForAlcoGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeePostionsForAlcoGroupRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string groupID;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeSchedulesIncludeRemovedEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetEmployeeSchedulesIncludeRemovedEmployeesRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -1272,10 +2498,38 @@ namespace CalraTec {
         public string employeeId;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeTimeTable", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeTimeTableRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public System.DateTime filterDateTime;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeesByAccessLevel", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetEmployeesByAccessLevelRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string accessLevelId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeesOfReactionAction", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeesOfReactionActionRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string actionId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeesOfReactionEvent", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeesOfReactionEventRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string eventId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeesOfReportParameters", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeesOfReportParametersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string reportId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public bool isShowRemoved;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEventsByDeviceIDs", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -1408,6 +2662,46 @@ namespace CalraTec {
     public partial class GetFilterTagsRequest {
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetIncident", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetIncidentRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetIncidentTemplates", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetIncidentTemplatesRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetIncidentTypeOfReportParameters", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetIncidentTypeOfReportParametersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string reportId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetIncidents", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetIncidentsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public IncidentSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public IncidentsFilter filter;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetIvideonCameraDrivers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetIvideonCameraDriversRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetKeyByUid", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetKeyByUidRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string uid;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetLastEvent", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetLastEventRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -1458,12 +2752,62 @@ namespace CalraTec {
         public string id;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageSubtypesOfReportParameters", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLogMessageSubtypesOfReportParametersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageSubtypes", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetLogMessageSubtypesRequest {
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageTypes", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetLogMessageTypesRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_Drivers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMELREMEX_DriversRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string integrationPointId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_IIDK_Slaves", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMELREMEX_IIDK_SlavesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string iidkId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_IIDKs", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMELREMEX_IIDKsRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_Recognition", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMELREMEX_RecognitionRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMapById", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMapByIdRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMapImage", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMapImageRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMifareProfilesFullInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMifareProfilesFullInfoRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMifareProfiles", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMifareProfilesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ProfileTypeFilter filter;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetNetServers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -1568,10 +2912,62 @@ namespace CalraTec {
         public OwnerFieldType ownerType;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPhoto", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPhotoRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public long idPhotoBankEntity;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPhotoidentificationPersonalData", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPhotoidentificationPersonalDataRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string cellId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPositionCodes", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPositionCodesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string alcoGroupId;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionEventsFromDevices", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetReactionEventsFromDevicesRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionExecuteProgramAction", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionExecuteProgramActionRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionFullInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionFullInfoRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionRecordVideoAction", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionRecordVideoActionRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionSendEmailAction", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionSendEmailActionRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionSendSMSAction", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionSendSMSActionRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactions", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionsRequest {
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetRemoteTerminalInfoByWorkplaceModuleId", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -1580,10 +2976,34 @@ namespace CalraTec {
         public string moduleId;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReports", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReportsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string reportIdentity;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetRootServerDrivers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetRootServerDriversRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string serverId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetScreenCellCameraContent", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetScreenCellCameraContentRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string cellId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetScreenCellPhotoIdentificationContent", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetScreenCellPhotoIdentificationContentRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string cellId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetScreenLayoutForWorkplaceModule", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetScreenLayoutForWorkplaceModuleRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string moduleId;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetServerDriversFullInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -1670,6 +3090,18 @@ namespace CalraTec {
     public partial class GetTagsRequest {
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUidsKeys", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetUidsKeysRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUnResolvedPhotoBankDetails", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetUnResolvedPhotoBankDetailsRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUserPasses", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetUserPassesRequest {
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetUsersByUserGroupID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetUsersByUserGroupIDRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -1690,8 +3122,176 @@ namespace CalraTec {
         public string name;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetVehicleTypesOfReportParameters", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetVehicleTypesOfReportParametersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string reportId;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetViolatorAcsEmployeeGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetViolatorAcsEmployeeGroupRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetVisitorsScoreboardSettingsByWorkplaceModuleId", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetVisitorsScoreboardSettingsByWorkplaceModuleIdRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string moduleId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesByEmployeeGroupID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkSchedulesByEmployeeGroupIDRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeGroupID;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public WorkScheduleSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public WorkSchedulesOwner workSchedulesOwner;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesByEmployeeIDIncludeRemovedEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeID;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public WorkScheduleSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public WorkSchedulesOwner workSchedulesOwner;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=6)]
+        public bool includeRemovedEmployees;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesByEmployeeID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkSchedulesByEmployeeIDRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeID;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public WorkScheduleSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public WorkSchedulesOwner workSchedulesOwner;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesSlimInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkSchedulesSlimInfoRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkTimeTable", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkTimeTableRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string workScheduleId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public System.DateTime filterDateTime;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZoneVisitorsCount", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZoneVisitorsCountRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string workZoneID;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesAccessPoints", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesAccessPointsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string workZoneId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByDriverID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesByDriverIDRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string driverID;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByEmployeeGroupID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesByEmployeeGroupIDRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeGroupID;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public WorkZoneSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public WorkZonesOwner workZonessOwner;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByEmployeeIDIncludeRemovedEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesByEmployeeIDIncludeRemovedEmployeesRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeID;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public WorkZoneSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public WorkZonesOwner workZonesOwner;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=6)]
+        public bool includeRemovedEmployees;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByEmployeeID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesByEmployeeIDRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string employeeID;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public int pageNumber;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
+        public int pageSize;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
+        public WorkZoneSortedColumn sortedColumn;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
+        public SortOrder sortOrder;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
+        public WorkZonesOwner workZonesOwner;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesOfReportParameters", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesOfReportParametersRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string reportId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesSlimInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesSlimInfoRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkplaces", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkplacesRequest {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="Get_MELREMEX_DriverEventsPlayback", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class Get_MELREMEX_DriverEventsPlaybackRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public int driverId;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="LoadUserPass", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class LoadUserPassRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string id;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="Process", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -1726,6 +3326,12 @@ namespace CalraTec {
         public bool isShowRemoved;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="SearchFirebirdIncidents", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class SearchFirebirdIncidentsRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ViolatorFilter filter;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="SendEmail", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class SendEmailRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -1738,10 +3344,48 @@ namespace CalraTec {
         public string toEmailAddress;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="SetVisitorsScoreboardSettingsByWorkplaceModuleId", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class SetVisitorsScoreboardSettingsByWorkplaceModuleIdRequest {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string moduleId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
+        public VisitorsScoreboardWorkplaceModuleSaveData saveData;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="FindEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class FindEmployeesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsEmployee[] FindEmployeesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="FindGroupsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class FindGroupsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] FindGroupsResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="FindNotifyResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class FindNotifyResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string[] FindNotifyResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="FindReportsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class FindReportsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ReportSlimInfo[] FindReportsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="FindVehicleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class FindVehicleResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsVehicleSearched[] FindVehicleResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="FindViolationByEmployeeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class FindViolationByEmployeeResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public Violation[] FindViolationByEmployeeResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GeEmployeesViewMetadataResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -1754,6 +3398,84 @@ namespace CalraTec {
     public partial class GeEmployeesViewResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public System.Data.DataSet GeEmployeesViewResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GeFilteredtDriversResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GeFilteredtDriversResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AccessPointData GeFilteredtDriversResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsAccessLevelsSlimInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsAccessLevelsSlimInfoResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsAccessLevelSlimInfo[] GetAcsAccessLevelsSlimInfoResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsAccessPointDriversResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsAccessPointDriversResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsAccessPointDriverInfo[] GetAcsAccessPointDriversResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsAccessPointsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsAccessPointsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsAccessPointSlimInfo[] GetAcsAccessPointsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsBoxAccessElementsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsBoxAccessElementsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsBoxAccessLevelElementSlimInfo[] GetAcsBoxAccessElementsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsBoxAccessLevelsSlimInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsBoxAccessLevelsSlimInfoResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsBoxAccessLevelSlimInfo[] GetAcsBoxAccessLevelsSlimInfoResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsConfiguratorSettingsByWorkplaceModuleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsConfiguratorSettingsByWorkplaceModuleResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsConfiguratorInfo GetAcsConfiguratorSettingsByWorkplaceModuleResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsCustomDayResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsCustomDayResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsCustomDay GetAcsCustomDayResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsCustomDaysResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsCustomDaysResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsCustomDay[] GetAcsCustomDaysResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDayScheduleByOwnerResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsDayScheduleByOwnerResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsDaySchedule GetAcsDayScheduleByOwnerResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDayScheduleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsDayScheduleResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsDaySchedule GetAcsDayScheduleResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDaySchedulesByOwnerResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsDaySchedulesByOwnerResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsDaySchedule[] GetAcsDaySchedulesByOwnerResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDaySchedulesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsDaySchedulesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsDaySchedule[] GetAcsDaySchedulesResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeForRemoteTerminalResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -1876,6 +3598,78 @@ namespace CalraTec {
         public AcsKeyInfo[] GetAcsKeysForEmployeeResult;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsKeysForEmployeeWithLostIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsKeysForEmployeeWithLostIncludeRemovedEmployeesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsKeyInfo[] GetAcsKeysForEmployeeWithLostIncludeRemovedEmployeesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsKeysForEmployeeWithLostResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsKeysForEmployeeWithLostResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsKeyInfo[] GetAcsKeysForEmployeeWithLostResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsMultiDayScheduleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsMultiDayScheduleResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsMultiDaySchedule GetAcsMultiDayScheduleResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsMultiDaySchedulesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsMultiDaySchedulesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsMultiDaySchedule[] GetAcsMultiDaySchedulesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsVehicleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsVehicleResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsVehicle GetAcsVehicleResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsVehiclesByGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsVehiclesByGroupResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsVehicle[] GetAcsVehiclesByGroupResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsVehiclesGuidsByGroupsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsVehiclesGuidsByGroupsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetAcsVehiclesGuidsByGroupsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWeekFullSchedulesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsWeekFullSchedulesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsWeekScheduleFull[] GetAcsWeekFullSchedulesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWeekScheduleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsWeekScheduleResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsWeekScheduleFull GetAcsWeekScheduleResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWeekSlimSchedulesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsWeekSlimSchedulesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsWeekScheduleSlim[] GetAcsWeekSlimSchedulesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWorkDayWithTransferResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsWorkDayWithTransferResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsWorkDayWithTransfer GetAcsWorkDayWithTransferResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWorkDaysWithTransferResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAcsWorkDaysWithTransferResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsWorkDayWithTransfer[] GetAcsWorkDaysWithTransferResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAdditionalFieldsForOwnersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAdditionalFieldsForOwnersResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -1900,10 +3694,52 @@ namespace CalraTec {
         public AdditionalFieldValue[] GetAdditionalFieldsValueResult;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAlcoGroupsSlimInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAlcoGroupsSlimInfoResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsAlcoGroupSlimInfo[] GetAlcoGroupsSlimInfoResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllBranchResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAllBranchResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public BranchData GetAllBranchResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllMapsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAllMapsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public MapInfo[] GetAllMapsResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllNetsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAllNetsResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public LNetInfo[] GetAllNetsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAssignedAcsKeyByKeyNumberResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetAssignedAcsKeyByKeyNumberResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public AcsKeyInfo GetAssignedAcsKeyByKeyNumberResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetBranchOfReportParametersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetBranchOfReportParametersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public BranchInfo[] GetBranchOfReportParametersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetBranchResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetBranchResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public BranchInfo GetBranchResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetCardTypeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetCardTypeResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public CardTypeInfo GetCardTypeResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetCardTypesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -1942,6 +3778,24 @@ namespace CalraTec {
         public ClaimInfo[] GetClaimsForUserGroupResult;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDayTypesSlimInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDayTypesSlimInfoResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public DayTypeSlimInfo[] GetDayTypesSlimInfoResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDictionaryElementResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDictionaryElementResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public DictionaryElementInfo GetDictionaryElementResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDictionaryElementsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDictionaryElementsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public DictionaryElementsInfoData GetDictionaryElementsResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetDriverResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetDriverResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -1952,6 +3806,30 @@ namespace CalraTec {
     public partial class GetDriversByTypeResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public LDriverFullInfo[] GetDriversByTypeResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDriversOfReactionEventResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDriversOfReactionEventResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetDriversOfReactionEventResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetDriversOfReportParametersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetDriversOfReportParametersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetDriversOfReportParametersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmailAddressesIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmailAddressesIncludeRemovedEmployeesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmailAddressInfo[] GetEmailAddressesIncludeRemovedEmployeesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmailAddressesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmailAddressesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmailAddressInfo[] GetEmailAddressesResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmailDistributionAddressesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -1984,6 +3862,42 @@ namespace CalraTec {
         public AcsEmployeeFaceVector[] GetEmployeeFacesResult;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeForAlcoGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeForAlcoGroupResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmployeesInfoData GetEmployeeForAlcoGroupResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsForAlcoGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeGroupsForAlcoGroupResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmployeeGroupForAlcoGroupFull[] GetEmployeeGroupsForAlcoGroupResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsOfReactionActionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeGroupsOfReactionActionResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetEmployeeGroupsOfReactionActionResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsOfReactionEventResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeGroupsOfReactionEventResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetEmployeeGroupsOfReactionEventResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsOfReportParametersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeGroupsOfReportParametersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetEmployeeGroupsOfReportParametersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePageForAlcoGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeePageForAlcoGroupResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmployeesInfoData GetEmployeePageForAlcoGroupResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePositionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetEmployeePositionResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2002,6 +3916,12 @@ namespace CalraTec {
         public LEmployeePositionsData GetEmployeePositionsResult;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePostionsForAlcoGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeePostionsForAlcoGroupResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public EmployeePositionSlimInfo[] GetEmployeePostionsForAlcoGroupResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeSchedulesIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetEmployeeSchedulesIncludeRemovedEmployeesResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2014,10 +3934,34 @@ namespace CalraTec {
         public AcsEmployeeSchedule[] GetEmployeeSchedulesResult;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeTimeTableResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeeTimeTableResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkTimetableSlimInfo[] GetEmployeeTimeTableResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeesByAccessLevelResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetEmployeesByAccessLevelResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public EmployeeShortInfo[] GetEmployeesByAccessLevelResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeesOfReactionActionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeesOfReactionActionResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetEmployeesOfReactionActionResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeesOfReactionEventResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeesOfReactionEventResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetEmployeesOfReactionEventResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeesOfReportParametersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetEmployeesOfReportParametersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetEmployeesOfReportParametersResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEventsByDeviceIDsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2092,6 +4036,42 @@ namespace CalraTec {
         public FilterTagFullInfo[] GetFilterTagsResult;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetIncidentResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetIncidentResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public IncidentElementFullInfo GetIncidentResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetIncidentTemplatesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetIncidentTemplatesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public IncidentTemplateInfo[] GetIncidentTemplatesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetIncidentTypeOfReportParametersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetIncidentTypeOfReportParametersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public IncidentTypeInfo[] GetIncidentTypeOfReportParametersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetIncidentsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetIncidentsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public IncidentsInfoData GetIncidentsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetIvideonCameraDriversResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetIvideonCameraDriversResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public IvideonCameraDriverInfo[] GetIvideonCameraDriversResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetKeyByUidResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetKeyByUidResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public UidKeyInfo GetKeyByUidResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetLastEventResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetLastEventResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2116,6 +4096,18 @@ namespace CalraTec {
         public LNetInfo GetLocalNetResult;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageSubtypesOfReactionEventResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLogMessageSubtypesOfReactionEventResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LogMsgSubType[] GetLogMessageSubtypesOfReactionEventResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageSubtypesOfReportParametersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetLogMessageSubtypesOfReportParametersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public LogMsgSubType[] GetLogMessageSubtypesOfReportParametersResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageSubtypesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetLogMessageSubtypesResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2126,6 +4118,54 @@ namespace CalraTec {
     public partial class GetLogMessageTypesResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public LogMessageTypeSlimInfo[] GetLogMessageTypesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_DriversResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMELREMEX_DriversResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public MELREMEX_Driver_SlimInfo[] GetMELREMEX_DriversResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_IIDK_SlavesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMELREMEX_IIDK_SlavesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public MELREMEX_Slave_SlimInfo[] GetMELREMEX_IIDK_SlavesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_IIDKsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMELREMEX_IIDKsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public MELREMEX_IIDK_SlimInfo[] GetMELREMEX_IIDKsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_RecognitionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMELREMEX_RecognitionResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public MELREMEX_Recognition_SlimInfo[] GetMELREMEX_RecognitionResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMapByIdResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMapByIdResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public MapInfo GetMapByIdResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMapImageResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMapImageResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public byte[] GetMapImageResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMifareProfilesFullInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMifareProfilesFullInfoResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public MifareProfileFullInfo GetMifareProfilesFullInfoResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMifareProfilesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetMifareProfilesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public MifareProfileInfo[] GetMifareProfilesResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetNetServersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2170,6 +4210,12 @@ namespace CalraTec {
         public Employee2OrganizationAssignmentFull[] GetOrganizationAssignmentsForVehicleResult;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationForEmployeeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetOrganizationForEmployeeResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public DictionaryElementInfo[] GetOrganizationForEmployeeResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationForVehicleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetOrganizationForVehicleResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2200,10 +4246,64 @@ namespace CalraTec {
         public PhotoOrder[] GetPhotoOrdersResult;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPhotoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPhotoResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public PhotoBank GetPhotoResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPhotoidentificationPersonalDataResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPhotoidentificationPersonalDataResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public PhotoidentificationPersonalData[] GetPhotoidentificationPersonalDataResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPositionCodesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetPositionCodesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetPositionCodesResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionEventsFromDevicesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetReactionEventsFromDevicesResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public ReactionEventsFromDevicesSlimInfo GetReactionEventsFromDevicesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionExecuteProgramActionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionExecuteProgramActionResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ReactionExecuteProgramActionSlimInfo GetReactionExecuteProgramActionResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionFullInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionFullInfoResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ReactionFullInfo GetReactionFullInfoResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionRecordVideoActionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionRecordVideoActionResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ReactionRecordVideoActionSlimInfo GetReactionRecordVideoActionResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionSendEmailActionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionSendEmailActionResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ReactionSendEmailActionSlimInfo GetReactionSendEmailActionResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionSendSMSActionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionSendSMSActionResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ReactionSendSMSActionSlimInfo GetReactionSendSMSActionResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReactionsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ReactionSlimInfo[] GetReactionsResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetRemoteTerminalInfoByWorkplaceModuleIdResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2212,10 +4312,34 @@ namespace CalraTec {
         public RemoteTerminalInfo GetRemoteTerminalInfoByWorkplaceModuleIdResult;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReportsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetReportsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ReportSlimInfo[] GetReportsResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetRootServerDriversResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetRootServerDriversResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public LDriverFullInfo[] GetRootServerDriversResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetScreenCellCameraContentResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetScreenCellCameraContentResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public CellContentCameraInfo GetScreenCellCameraContentResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetScreenCellPhotoIdentificationContentResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetScreenCellPhotoIdentificationContentResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public CellContentFotoIdentificationInfo GetScreenCellPhotoIdentificationContentResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetScreenLayoutForWorkplaceModuleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetScreenLayoutForWorkplaceModuleResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public ScreenLayoutInfo GetScreenLayoutForWorkplaceModuleResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetServerDriversFullInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2296,10 +4420,28 @@ namespace CalraTec {
         public TagFullInfo[] GetTagsResult;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUidsKeysResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetUidsKeysResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public UidKeyInfo[] GetUidsKeysResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUnResolvedPhotoBankDetailsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetUnResolvedPhotoBankDetailsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public PhotoBankShort[] GetUnResolvedPhotoBankDetailsResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetUserGroupsByUserIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetUserGroupsByUserIDResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public LUserGroupsData GetUserGroupsByUserIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUserPassesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetUserPassesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public UserPassSlimData[] GetUserPassesResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetUsersByUserGroupIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2314,10 +4456,118 @@ namespace CalraTec {
         public VariableInfo GetVariableResult;
     }
 
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetVehicleTypesOfReportParametersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetVehicleTypesOfReportParametersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetVehicleTypesOfReportParametersResult;
+    }
+
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetViolatorAcsEmployeeGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetViolatorAcsEmployeeGroupResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public AcsEmployeeGroup GetViolatorAcsEmployeeGroupResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public VisitorsScoreboardWorkplaceModuleInfo GetVisitorsScoreboardSettingsByWorkplaceModuleIdResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesByEmployeeGroupIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkSchedulesByEmployeeGroupIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkSchedulesData GetWorkSchedulesByEmployeeGroupIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkSchedulesData GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesByEmployeeIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkSchedulesByEmployeeIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkSchedulesData GetWorkSchedulesByEmployeeIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesSlimInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkSchedulesSlimInfoResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkScheduleSlimInfo[] GetWorkSchedulesSlimInfoResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkTimeTableResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkTimeTableResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkTimetableSlimInfo[] GetWorkTimeTableResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZoneVisitorsCountResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZoneVisitorsCountResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkZoneVisitorsCountDTO GetWorkZoneVisitorsCountResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesAccessPointsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesAccessPointsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkZonesAccessPointSlimInfo[] GetWorkZonesAccessPointsResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByDriverIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesByDriverIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkZoneSlimInfo[] GetWorkZonesByDriverIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByEmployeeGroupIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesByEmployeeGroupIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkZonesData GetWorkZonesByEmployeeGroupIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByEmployeeIDIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesByEmployeeIDIncludeRemovedEmployeesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkZonesData GetWorkZonesByEmployeeIDIncludeRemovedEmployeesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByEmployeeIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesByEmployeeIDResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkZonesData GetWorkZonesByEmployeeIDResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesOfReportParametersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesOfReportParametersResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public string[] GetWorkZonesOfReportParametersResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesSlimInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkZonesSlimInfoResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkZoneSlimInfo[] GetWorkZonesSlimInfoResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkplacesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class GetWorkplacesResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public WorkplaceInfo[] GetWorkplacesResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="Get_MELREMEX_DriverEventsPlaybackResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class Get_MELREMEX_DriverEventsPlaybackResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public MELREMEX_DriverEventPlaybackSlimInfo[] Get_MELREMEX_DriverEventsPlaybackResult;
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="LoadUserPassResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class LoadUserPassResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public UserPassFullData LoadUserPassResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="PutNotifyResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2332,24 +4582,10 @@ namespace CalraTec {
         public long SearchEmployeeResult;
     }
 
-    // The operations the client calls through its contract and holds no member for.
-    public partial class LNetworkServiceClient {
-        System.Threading.Tasks.Task<GetLogMessageSubtypesOfReactionEventResponse> ILNetworkService.GetLogMessageSubtypesOfReactionEventAsync(GetLogMessageSubtypesOfReactionEventRequest request) {
-            return base.Channel.GetLogMessageSubtypesOfReactionEventAsync(request);
-        }
-
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmailAddressesIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmailAddressesIncludeRemovedEmployeesResponse {
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageSubtypesOfReactionEventResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetLogMessageSubtypesOfReactionEventResponse {
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationForEmployeeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetOrganizationForEmployeeResponse {
+    [System.ServiceModel.MessageContractAttribute(WrapperName="SearchFirebirdIncidentsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class SearchFirebirdIncidentsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
+        public FirebirdIncidentEventsResult[] SearchFirebirdIncidentsResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="ProcessResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2358,5 +4594,9 @@ namespace CalraTec {
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="SendEmailResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class SendEmailResponse {
+    }
+
+    [System.ServiceModel.MessageContractAttribute(WrapperName="SetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
+    public partial class SetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse {
     }
 }

@@ -1,4 +1,5 @@
 namespace CalraTec {
+    using SyteLin.BeltaNo.DAL.Entities.Entity.Branch;
     public partial class LNetworkServiceClient : System.ServiceModel.ClientBase<ILNetworkService>, ILNetworkService {
         
         /// <summary>

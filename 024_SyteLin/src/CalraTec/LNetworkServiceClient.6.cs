@@ -1,4 +1,6 @@
 namespace CalraTec {
+    using SyteLin.BeltaNo.DAL.Entities.Entity.MELREMEX;
+    using SyteLin.BeltaNo.DAL.Entities.Entity.ContactInformation;
     public partial class LNetworkServiceClient : System.ServiceModel.ClientBase<ILNetworkService>, ILNetworkService {
         
         /// <summary>

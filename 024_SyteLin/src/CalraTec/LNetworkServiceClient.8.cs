@@ -1,8 +1,9 @@
 namespace CalraTec {
+    using SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Schedule;
+    using SyteLin.BeltaNo.DAL.Entities.Entity.Branch;
+    using SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries;
     
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
     public partial class LNetworkServiceClient : System.ServiceModel.ClientBase<ILNetworkService>, ILNetworkService {
         
         public System.Threading.Tasks.Task<GetClaimsForUserByUserLoginResponse> GetClaimsForUserByUserLoginAsync(string login) {

@@ -142,6 +142,114 @@ namespace CalraTec {
 
     public partial class PhotoidentificationPersonalData { }
 
+    // The entities the client's other pieces (.2, .4, .5, .6, .8) only hand on.
+    public partial class AccessPointData { }
+
+    public enum AccessPointSortType { }
+
+    public partial class AcsAccessLevelSlimInfo { }
+
+    public partial class AcsAccessPointDriverInfo { }
+
+    public partial class AcsAccessPointSlimInfo { }
+
+    public partial class AcsAlcoGroupSlimInfo { }
+
+    public partial class AcsBoxAccessLevelElementSlimInfo { }
+
+    public partial class AcsBoxAccessLevelSlimInfo { }
+
+    public partial class AcsConfiguratorInfo { }
+
+    public partial class AcsCustomDay { }
+
+    public partial class AcsDaySchedule { }
+
+    public partial class AcsEmployee { }
+
+    public partial class AcsMultiDaySchedule { }
+
+    public partial class AcsVehicleSearched { }
+
+    public partial class AcsWeekScheduleFull { }
+
+    public partial class AcsWeekScheduleSlim { }
+
+    public partial class AcsWorkDayWithTransfer { }
+
+    public partial class BranchData { }
+
+    public enum BranchSortedColumn { }
+
+    public partial class CardTypeInfo { }
+
+    public partial class CellContentFotoIdentificationInfo { }
+
+    public enum DictionaryElementSortedColumn { }
+
+    public partial class DictionaryElementsInfoData { }
+
+
+    public partial class EmployeeGroupForAlcoGroupFull { }
+
+    public partial class EmployeePositionSlimInfo { }
+
+    public enum GroupTypeSearch { }
+
+    public partial class IncidentTypeInfo { }
+
+    public partial class IncidentsFilter { }
+
+    public partial class MELREMEX_Driver_SlimInfo { }
+
+    public partial class MELREMEX_IIDK_SlimInfo { }
+
+    public partial class MELREMEX_Slave_SlimInfo { }
+
+    public partial class MifareProfileFullInfo { }
+
+    public partial class MifareProfileInfo { }
+
+    public partial class PhotoBank { }
+
+    public partial class PhotoBankShort { }
+
+    public partial class ReactionExecuteProgramActionSlimInfo { }
+
+    public partial class ReactionFullInfo { }
+
+    public partial class ReactionRecordVideoActionSlimInfo { }
+
+    public partial class ReactionSendEmailActionSlimInfo { }
+
+    public partial class ReactionSendSMSActionSlimInfo { }
+
+    public partial class ReactionSlimInfo { }
+
+    public enum SearchCondition { }
+
+    public partial class UserPassFullData { }
+
+    public enum VehicleTypeSearch { }
+
+    public partial class Violation { }
+
+    public enum WorkScheduleSortedColumn { }
+
+    public partial class WorkSchedulesData { }
+
+    public enum WorkSchedulesOwner { }
+
+    public partial class WorkZoneSlimInfo { }
+
+    public enum WorkZoneSortedColumn { }
+
+    public partial class WorkZonesData { }
+
+    public enum WorkZonesOwner { }
+
+    public partial class WorkplaceInfo { }
+
     // The data contracts whose setters raise PropertyChanged.
     public partial class EmployeesInfoData2 : System.ComponentModel.INotifyPropertyChanged {
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
