@@ -92,6 +92,12 @@ namespace CalraTec {
 
     public enum NotificationState { }
 
+    public enum SectorAuthentication { }
+
+    public enum BlockData { }
+
+    public enum EmissionProtectionLevel { }
+
     public partial class AdditionalFieldBase { }
 
     public partial class AcsEmployeeFull {
@@ -205,10 +211,6 @@ namespace CalraTec {
     public partial class MELREMEX_IIDK_SlimInfo { }
 
     public partial class MELREMEX_Slave_SlimInfo { }
-
-    public partial class MifareProfileFullInfo { }
-
-    public partial class MifareProfileInfo { }
 
     public partial class PhotoBank { }
 
