@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Gardalor.Archiving;
 using Gardalor.Config;
 
@@ -61,5 +63,22 @@ internal sealed class AnalystToolSet : Gardalor.Analysis.IPluginAnalystToolSet, 
 		if (config.PluginSettings.TryGetValue(pluginId, out bytes) && bytes != null)
 			settings.generalSettings = BinarySerializer.Deserialize3(bytes);
 		return settings;
+	}
+
+	public object FindGeneralPluginSettings(Guid pluginId)
+	{
+		byte[] bytes;
+		return _commonConfigReader.GetCommonConfig().PluginSettings.TryGetValue(pluginId, out bytes) && bytes != null ? BinarySerializer.Deserialize3(bytes) : null;
+	}
+
+	public IEnumerable<SecChannel> GetChannels()
+	{
+		return _commonConfigReader.GetCommonConfig().ChannelsConfig.SecChannels.ToList();
+	}
+
+	/// <summary>The plans; their pictures' files are in the server's data folder.</summary>
+	public IEnumerable<Gardalor.IPlanDescription> GetPlans()
+	{
+		return _commonConfigReader.GetCommonConfig().Plans.Select(plan => (Gardalor.IPlanDescription)new Gardalor.PlanDescription(plan, AppDataLocator.GetAppDataPath())).ToList();
 	}
 }

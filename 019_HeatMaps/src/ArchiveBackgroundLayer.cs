@@ -79,7 +79,7 @@ public class ArchiveBackgroundLayer : ImageLayer
         }
         catch (Exception e)
         {
-            Log.WriteException(e, "Ошибка при получении архивного кадря для отчета тепловых карт.");
+            LogHelper.LogException(e, "Ошибка при получении архивного кадря для отчета тепловых карт.");
         }
         return null;
     }

@@ -65,7 +65,7 @@ class HeatMapAutoUnloader
         {
             // A failure to create the folder is only logged; saving is still attempted on each
             // tick.
-            LogHelper.Exception(ex, "Ошибка при создании каталога");
+            LogHelper.LogException(ex, "Ошибка при создании каталога");
         }
         _timer = new Timer(OnTimerTick, null, 0, _checkTimerInverval);
     }
@@ -76,9 +76,7 @@ class HeatMapAutoUnloader
         var channelIds = _configReader.GetChannels().Select(item => item.Id).ToList();
         foreach (var channelId in channelIds)
         {
-            // The settings lookup does not depend on the channel, so every channel gets the same
-            // result.
-            var pluginSettings = _configReader.FindGeneralPluginSettings(_pluginId);
+            var pluginSettings = _configReader.GetFullPluginSettingsForChannel(_pluginId, channelId).channelSpecificSettings;
             if (pluginSettings == null) continue;
             HeatMapChannelSpecificSettings channelSettings = pluginSettings as HeatMapChannelSpecificSettings;
             if (channelSettings == null) continue;
@@ -136,7 +134,7 @@ class HeatMapAutoUnloader
         }
         catch (Exception ex)
         {
-            LogHelper.Exception(ex, "Исключение в автовыгрузке данных тепловых карт");
+            LogHelper.LogException(ex, "Исключение в автовыгрузке данных тепловых карт");
         }
     }
 
@@ -197,7 +195,7 @@ class HeatMapAutoUnloader
         var heatMapArchiveData = new HeatMapImageService(_eventsReader, _configReader);
         // Only channels that are on this plan and have the analyst are merged; none means no file
         // for the plan.
-        var finalChannelIds = PlanHeatMapComposer.FilterChannelsByPlanAndAnalyst(planDescription, channelIds);
+        var finalChannelIds = PlanHeatMapComposer.FilterCamerasOnPlan(planDescription, channelIds);
         if (finalChannelIds == null || finalChannelIds.Count == 0)
         {
             return null;
@@ -216,7 +214,7 @@ class HeatMapAutoUnloader
 
         if (heatMaps.Count == 0)
         {
-            LogHelper.Info("Не удалось создать тепловые карты для размещения на плане");
+            LogHelper.WriteInfo("Не удалось создать тепловые карты для размещения на плане");
             return null;
         }
 
@@ -227,7 +225,7 @@ class HeatMapAutoUnloader
         heatMapArchiveData.Dispose();
         if (finalHeatMapWithPlan == null)
         {
-            LogHelper.Info("Не удалось разместить тепловые карты на плане" +
+            LogHelper.WriteInfo("Не удалось разместить тепловые карты на плане" +
                                      ". Все выбранные каналы должны быть привязаны к одному плану");
             return null;
         }

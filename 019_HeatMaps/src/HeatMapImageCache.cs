@@ -127,7 +127,7 @@ public class HeatMapImageCache : IImageRepository, IDisposable
         if (dialogSettings.IsLegendChanged)
             dialogSettings.Legend.Configure(dialogSettings.ColorLegendType, dialogSettings.IsLogarithmicScale, dialogSettings.ScaleMaximum);
         if (dialogSettings.IsLogarithmicScale)
-            dialogSettings.Legend.UpdateMaximumNativeValue(dialogSettings.ScaleMinimum);
+            dialogSettings.Legend.SetGamma(dialogSettings.ScaleMinimum);
         //gradient painter
         if (lastGradientPainter == null)
             cur = new HeatMapLayer(_pluginsConfigReader, cur, dialogSettings.Query, dialogSettings.Legend, activitySource);
@@ -221,7 +221,7 @@ public class HeatMapImageCache : IImageRepository, IDisposable
         if (dialogSettings.IsLegendChanged)
             dialogSettings.Legend.Configure(dialogSettings.ColorLegendType, dialogSettings.IsLogarithmicScale, dialogSettings.ScaleMaximum);
         if (dialogSettings.IsLogarithmicScale)
-            dialogSettings.Legend.UpdateMaximumNativeValue(dialogSettings.ScaleMinimum);
+            dialogSettings.Legend.SetGamma(dialogSettings.ScaleMinimum);
         //gradient painter
         if (lastGradientPainter == null)
             cur = new HeatMapLayer(_pluginsConfigReader, cur, dialogSettings.Query, dialogSettings.Legend, activitySource);

@@ -5,6 +5,7 @@ using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.ImagesStreaming;
 using Localization;
+using Strings = Localization.Strings;
 
 public class HeatMapInfoPanel : ImageLayer
 {
@@ -78,7 +79,7 @@ public class HeatMapInfoPanel : ImageLayer
 
     private string PrepareInfo()
     {
-        IChannelDescription channel = _pluginsConfigReader.FindChannel(_state.ChannelId);
+        var channel = _pluginsConfigReader.FindChannel(_state.ChannelId);
         var culture = LocalizationManager.Instance.CurrentLanguage;
         var infoStr = new StringBuilder();
 

@@ -133,7 +133,7 @@ public abstract class ImageLayer
             case StreamTypes.Main:
                 return info.MainStreamRotationMode;
             case StreamTypes.Alternative:
-                return info.AlternativeStreamRotationMode;
+                return info.AltStreamRotationMode;
             default:
                 return RotationModes.MR_ROTATE_0;
         }

@@ -7,6 +7,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Gardalor;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using Gardalor.RealTimeFrameProviding;
 using HeatMaps;
 
@@ -104,7 +105,7 @@ class HeatMapVisualizer : PluginVisualiser
         _visual.RenderOpen().Close();
     }
 
-    protected override void EnableByDefault()
+    protected override void ApplyDefaults()
     {
         ((MenuItem)_showHeatMapMenuAction).IsChecked = true;
         // Runs the same path as a user click so the flag follows the forced check.

@@ -82,7 +82,7 @@ sealed class HeatMapsFieldOfViewPictureProvider : ICameraFieldOfViewPictureProvi
         _settings.Query.ChannelIds = channelDescriptionIds;
         // The first filtered channel becomes the primary one; the list is known to be non-empty
         // here.
-        _settings.Query.PrimaryChannelId = channelDescriptionIds[0];
+        _settings.Query.ChannelId = channelDescriptionIds[0];
         _settings.Ids = channelDescriptionIds;
         _settings.IsDataChanged = true;
         _gotBitmapCallback = gotBitmapCallback;

@@ -83,13 +83,7 @@ public class MotionActivityCache : IMotionActivitySource
                         channelList.ToSelectedItemsStrict(),
                         HeatMapEventTypeId,
                         SelectedItems<EventCategories>.CreateAll(),
-                        @from: from,
-                        to: lastEventTime,
-                        throwWhenDataRedirected: true,
-                        providerIndex: 0,
-                        maxCount: 600,
-                        filterText: null,
-                        rawQueryOption: rawQueryOptions));
+                        from, lastEventTime, true, 0, 600, null, rawQueryOptions));
 
                 if (specialEventsResult?.Events != null)
                 {

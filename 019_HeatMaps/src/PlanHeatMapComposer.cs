@@ -36,7 +36,7 @@ public static class PlanHeatMapComposer
         Bitmap planBitmap = Plan_C_Guid_Bitmap(planDescription);
         if (planBitmap == null)
         {
-            Logger.Error(@"Не удалось загрузить изображение плана для размещения тепловой карты");
+            LogHelper.LogError(@"Не удалось загрузить изображение плана для размещения тепловой карты");
             return null;
         }
 
@@ -248,7 +248,7 @@ public static class PlanHeatMapComposer
         }
         catch (Exception ex)
         {
-            Logger.Error(ex, "Тепловые карты. Не удалось считать план с сервера.");
+            LogHelper.LogException(ex, "Тепловые карты. Не удалось считать план с сервера.");
         }
         if (planData == null)
         {

@@ -328,6 +328,8 @@ namespace Gardalor.Config
 		None = Default,
 		Angle90 = Deg90,
 		Angle270 = Deg270,
+		// The heat maps' names (019).
+		MR_ROTATE_0 = Default, MR_ROTATE_90 = Deg90, MR_ROTATE_180 = Angle180, MR_ROTATE_270 = Deg270,
 	}
 }
 

@@ -55,6 +55,9 @@ namespace Backend.Tests
             {
                 return new PluginSettings { channelSpecificSettings = channelId == Channel ? Settings : null };
             }
+            public object FindGeneralPluginSettings(Guid pluginId) { return null; }
+            public IEnumerable<SecChannel> GetChannels() { throw new NotSupportedException(); }
+            public IEnumerable<IPlanDescription> GetPlans() { throw new NotSupportedException(); }
         }
 
         private static readonly Guid Channel = Guid.NewGuid();

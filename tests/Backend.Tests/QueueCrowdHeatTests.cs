@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Gardalor;
 using Gardalor.Analysis;
+using Gardalor.Archiving;
+using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
@@ -94,6 +99,68 @@ namespace Backend.Tests
                 Assert.Equal(6, ((CrowdCounter.Common.CrowdCountAlertEvent)alert.Key).ZoneCnt);
                 var vis = Assert.IsType<CrowdCounter.Common.CrowdCountVisEvent>(Raised.Find(e => e.Key is CrowdCounter.Common.CrowdCountVisEvent).Key);
                 Assert.Equal(6, Assert.Single(vis.Data).Cnt);
+            }
+        }
+
+        // The archive as the heat map pictures read it: the stored dump events of the asked type and channels in the asked
+        // time, a page at most, and a black picture at any time; and the server's configuration (no channel: no rotation).
+        private sealed class HeatArchive : IArchiveEventsReader, IArchiveEvent, IPluginsConfigReader
+        {
+            public Guid ChannelId { get; set; }
+            public RawEvent RawEvent { get; set; }
+            public List<RawChannelInfo> GetChannels(Guid? filteredPlugin) { throw new NotSupportedException(); }
+            public List<EventTypeInfo> GetEventTypes(bool? onlyUnifiedLogEvents, bool isOnlyWithGuiName) { throw new NotSupportedException(); }
+            public FindUnifiedLogEventsResult FindUnifiedLogEvents(UnifiedLogEventsSearchParams searchParams) { throw new NotSupportedException(); }
+            public Task<FindUnifiedLogEventsResult> FindUnifiedLogEventsAsync(UnifiedLogEventsSearchParams searchParams) { throw new NotSupportedException(); }
+            public bool FindVideoFrameNearest(Guid srcId, DateTime time, out int width, out int height, out int stride, out int format,
+                out byte[] bytes, out DateTime? frameTime, FrameSearchDirection dir = FrameSearchDirection.Nearest)
+            {
+                width = 4; height = 3; stride = 12; format = 24; bytes = new byte[36]; frameTime = time;
+                return true;
+            }
+            public FindSpecialEventsResult FindSpecialEvents(SpecialEventsSearchParams p)
+            {
+                bool found = p.SelectedChannels.Contains(ChannelId) && RawEvent.GetType().GUID == p.SelectedEventTypeId
+                    && RawEvent.EventTime >= p.StartTime && RawEvent.EventTime <= p.FinishTime;
+                return new FindSpecialEventsResult(null, found ? new IArchiveEvent[] { this } : new IArchiveEvent[0]);
+            }
+            public SecChannel FindChannel(Guid channelId) { return null; }
+            public PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId) { throw new NotSupportedException(); }
+            public object FindGeneralPluginSettings(Guid pluginId) { throw new NotSupportedException(); }
+            public IEnumerable<SecChannel> GetChannels() { throw new NotSupportedException(); }
+            public IEnumerable<IPlanDescription> GetPlans() { throw new NotSupportedException(); }
+        }
+
+        // The heat map analyst (019) counts each motion cell over the pictures it samples and, 15 minutes of pictures on,
+        // raises the counts scaled to 0..255 (HeatMapDbDumpEvent): an object seen twice is 255, one seen once 127. The
+        // heat map picture is built from the stored dumps (HeatMapImageService, 800x600): red where most motion was.
+        [Fact]
+        public void HeatMapAnalystDumpsTheMotionItCountedAndThePictureIsBuiltFromTheDump()
+        {
+            lock (Raised) Raised.Clear();
+            var analyst = Create(new Guid("EDF48EE0-78B0-45C0-93A0-98E739996124"), new HeatMaps.Logic.HeatMapChannelSpecificSettings());
+            var start = DateTime.UtcNow;
+            Frame(analyst, start.AddSeconds(1), 5, 5);
+            Frame(analyst, start.AddSeconds(2), 5, 5);
+            Frame(analyst, start.AddMinutes(16), 20, 15);
+            analyst.Dispose();
+            HeatMaps.Logic.HeatMapDbDumpEvent dump;
+            lock (Raised)
+                dump = Assert.IsType<HeatMaps.Logic.HeatMapDbDumpEvent>(Assert.Single(Raised, e => e.Key is HeatMaps.Logic.HeatMapDbDumpEvent).Key);
+            Assert.Equal(new[] { 40, 30 }, new[] { dump.Width, dump.Height });
+            Assert.Equal(new byte[] { 0, 255, 127 }, new[] { dump.SerializedAggregator[0], dump.SerializedAggregator[6 * 40 + 6], dump.SerializedAggregator[16 * 40 + 21] });
+
+            dump.EventTime = start.AddMinutes(16);
+            var archive = new HeatArchive { ChannelId = Guid.NewGuid(), RawEvent = dump };
+            using (var service = new HeatMapImageService(archive, archive))
+            {
+                service.ApplyOptions(ImageRenderParameters.Create(archive, archive, new List<Guid> { archive.ChannelId }, start, start.AddHours(1)));
+                var picture = service.GetThumbnail(archive.ChannelId);
+                Assert.Equal(new Size(800, 600), picture.Size);
+                var hot = picture.GetPixel(6 * 20 + 10, 6 * 20 + 10);
+                var cold = picture.GetPixel(10, 10);
+                Assert.True(hot.A > 0 && hot.R > 200 && hot.G < 60 && hot.B < 60, hot.ToString());
+                Assert.True(cold.B > 200 && cold.R < 60, cold.ToString());
             }
         }
     }

@@ -99,5 +99,8 @@ namespace Gardalor
 
         /// <summary>The files a plug-in keeps its state in, each written whole or not at all.</summary>
         IFileTransactionManager CreateFileTransactionManager();
+
+        /// <summary>The configuration data (the plans' pictures) the server gives its plug-ins.</summary>
+        Gardalor.Frozen.ConfigStorage.IPluginConfigDataService CreatePluginConfigDataService();
     }
 }

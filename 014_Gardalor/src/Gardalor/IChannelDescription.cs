@@ -24,5 +24,8 @@ namespace Gardalor
 		bool IsLegacyFaceDetectorEnabled { get; }
 
 		int LegacyFaceDetectorMode { get; }
+
+		/// <summary>The ids of the analysts attached to the channel.</summary>
+		System.Collections.Generic.List<Guid> AttachedAnalysts { get; }
 	}
 }

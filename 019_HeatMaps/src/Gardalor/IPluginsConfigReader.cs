@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Gardalor.Config;
 
 namespace Gardalor
@@ -11,5 +12,14 @@ namespace Gardalor
 
         /// <summary>A plug-in's settings on a channel: its general settings and the channel's own.</summary>
         PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId);
+
+        /// <summary>A plug-in's general settings; null when it has none.</summary>
+        object FindGeneralPluginSettings(Guid pluginId);
+
+        /// <summary>The configuration's channels.</summary>
+        IEnumerable<SecChannel> GetChannels();
+
+        /// <summary>The configuration's plans.</summary>
+        IEnumerable<IPlanDescription> GetPlans();
     }
 }

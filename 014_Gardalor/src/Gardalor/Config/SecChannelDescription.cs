@@ -26,6 +26,11 @@ namespace Gardalor.Config
 			get { return _channel.Name; }
 		}
 
+		public System.Collections.Generic.List<Guid> AttachedAnalysts
+		{
+			get { return _channel.AttachedAnalysts; }
+		}
+
 		public bool IsDisabled
 		{
 			get { return _channel.IsDisabled; }

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Gardalor;
 using Gardalor.Analysis.TrackerNS;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using HeatMaps.Logic;
 using Localization;
 using Strings = Localization.Strings;

@@ -13,6 +13,7 @@ namespace Gardalor.Archiving
         /// <summary>Between the two values of a Tuple&lt;object, object&gt;, both ends included.</summary>
         InRange,
         TokenPlaceHolder,
-        FaceVectorPlaceHolder
+        FaceVectorPlaceHolder,
+        Less
     }
 }

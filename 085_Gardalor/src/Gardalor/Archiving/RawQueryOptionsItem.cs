@@ -23,6 +23,7 @@ namespace Gardalor.Archiving
                     case ArchiveDbDataComparisonTypes.NotEqual: return "<>";
                     case ArchiveDbDataComparisonTypes.GreaterOrEqual: return ">=";
                     case ArchiveDbDataComparisonTypes.LessOrEqual: return "<=";
+                    case ArchiveDbDataComparisonTypes.Less: return "<";
                     case ArchiveDbDataComparisonTypes.Like: return "LIKE";
                     default: throw new ArgumentOutOfRangeException();
                 }

@@ -13,6 +13,9 @@ namespace Gardalor.Config
 		public double abscissa { get; set; }
 
 		public double ordinata { get; set; }
+
+		/// <summary>Where the camera's picture lies on the plan; null where none is drawn.</summary>
+		public CameraFieldOfView CameraFieldOfView { get; set; }
 	}
 
 	/// <summary>

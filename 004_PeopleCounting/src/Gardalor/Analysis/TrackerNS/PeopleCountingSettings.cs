@@ -37,7 +37,8 @@ namespace Gardalor.Analysis.TrackerNS
         Hour,
         Day,
         Week,
-        Month
+        Month,
+        NotDefined
     }
 
     /// <summary>A counter reset period: its type and its length (none for NonStop).</summary>
