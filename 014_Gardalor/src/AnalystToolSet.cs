@@ -46,6 +46,11 @@ internal sealed class AnalystToolSet : Gardalor.Analysis.IPluginAnalystToolSet, 
 		get { return null; }
 	}
 
+	public bool ConfigExists
+	{
+		get { return _commonConfigReader.GetCommonConfig() != null; }
+	}
+
 	public SecChannel FindChannel(Guid channelId)
 	{
 		return _commonConfigReader.GetCommonConfig().ChannelsConfig.GetChannel(channelId);

@@ -10,6 +10,8 @@ using System.Windows.Media.Imaging;
 using Gardalor;
 using Gardalor.GUI;
 using Localization;
+using GUISDK.Controls;
+using Strings = Localization.Strings;
 using Microsoft.Win32;
 
 #region Settings
@@ -264,7 +266,7 @@ internal class ChannelHeatMapViewModel : INotifyPropertyChanged
         if (image == null)
             return;
 
-        var bitmapImage = BitmapConverter.ConvertToBitmapSource(image);
+        var bitmapImage = BitmapConverter.ToBitmapSource(image);
         FrameImage = bitmapImage;
     }
 

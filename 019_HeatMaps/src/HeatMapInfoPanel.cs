@@ -79,7 +79,7 @@ public class HeatMapInfoPanel : ImageLayer
 
     private string PrepareInfo()
     {
-        var channel = _pluginsConfigReader.FindChannel(_state.ChannelId);
+        IChannelDescription channel = _pluginsConfigReader.FindChannel(_state.ChannelId);
         var culture = LocalizationManager.Instance.CurrentLanguage;
         var infoStr = new StringBuilder();
 

@@ -56,6 +56,7 @@ namespace Backend.Tests
                 return new PluginSettings { channelSpecificSettings = channelId == Channel ? Settings : null };
             }
             public object FindGeneralPluginSettings(Guid pluginId) { return null; }
+            public bool ConfigExists { get { return true; } }
             public IEnumerable<SecChannel> GetChannels() { throw new NotSupportedException(); }
             public IEnumerable<IPlanDescription> GetPlans() { throw new NotSupportedException(); }
         }

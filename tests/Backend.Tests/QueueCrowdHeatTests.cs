@@ -127,6 +127,7 @@ namespace Backend.Tests
             public SecChannel FindChannel(Guid channelId) { return null; }
             public PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId) { throw new NotSupportedException(); }
             public object FindGeneralPluginSettings(Guid pluginId) { throw new NotSupportedException(); }
+            public bool ConfigExists { get { return true; } }
             public IEnumerable<SecChannel> GetChannels() { throw new NotSupportedException(); }
             public IEnumerable<IPlanDescription> GetPlans() { throw new NotSupportedException(); }
         }

@@ -7,6 +7,9 @@ namespace Gardalor
     /// <summary>The configuration as the plug-ins read it.</summary>
     public interface IPluginsConfigReader
     {
+        /// <summary>Whether the configuration has been received.</summary>
+        bool ConfigExists { get; }
+
         /// <summary>The channel of the given id.</summary>
         SecChannel FindChannel(Guid channelId);
 

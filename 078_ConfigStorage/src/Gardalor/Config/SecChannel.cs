@@ -13,7 +13,7 @@ namespace Gardalor.Config
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
-	public class SecChannel
+	public class SecChannel : Gardalor.IChannelDescription
 	{
 		public SecChannel()
 		{
