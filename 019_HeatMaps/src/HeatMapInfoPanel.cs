@@ -5,6 +5,7 @@ using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.ImagesStreaming;
 using Localization;
+using Strings = Localization.Strings;
 
 public class HeatMapInfoPanel : ImageLayer
 {

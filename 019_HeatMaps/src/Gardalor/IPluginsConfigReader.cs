@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Gardalor.Config;
 
 namespace Gardalor
@@ -6,10 +7,22 @@ namespace Gardalor
     /// <summary>The configuration as the plug-ins read it.</summary>
     public interface IPluginsConfigReader
     {
+        /// <summary>Whether the configuration has been received.</summary>
+        bool ConfigExists { get; }
+
         /// <summary>The channel of the given id.</summary>
         SecChannel FindChannel(Guid channelId);
 
         /// <summary>A plug-in's settings on a channel: its general settings and the channel's own.</summary>
         PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId);
+
+        /// <summary>A plug-in's general settings; null when it has none.</summary>
+        object FindGeneralPluginSettings(Guid pluginId);
+
+        /// <summary>The configuration's channels.</summary>
+        IEnumerable<SecChannel> GetChannels();
+
+        /// <summary>The configuration's plans.</summary>
+        IEnumerable<IPlanDescription> GetPlans();
     }
 }
