@@ -43,6 +43,10 @@ namespace Backend.Tests
             public IImageResizer ImageResizer { get { return null; } }
             public SecChannel FindChannel(Guid channelId) { return new SecChannel { Id = channelId, Name = "gate" }; }
             public PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId) { return new PluginSettings(); }
+            public object FindGeneralPluginSettings(Guid pluginId) { return null; }
+            public bool ConfigExists { get { return true; } }
+            public IEnumerable<SecChannel> GetChannels() { throw new NotSupportedException(); }
+            public IEnumerable<IPlanDescription> GetPlans() { throw new NotSupportedException(); }
         }
 
         private sealed class Archive : IArchiveEventsReader
