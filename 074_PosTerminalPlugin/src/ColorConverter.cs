@@ -3,7 +3,7 @@ using System.Windows.Media;
 /// <summary>
 /// Packs a colour into a 32-bit int as A, R, G and B bytes from high to low.
 /// </summary>
-internal static class ColorConverter
+static partial class ColorConverter
 {
 	public static Color ToColor(int argb)
 	{

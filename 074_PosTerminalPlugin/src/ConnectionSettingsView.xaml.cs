@@ -3,12 +3,12 @@ using System.Windows.Controls;
 /// <summary>
 /// Представление окна выбора кодировки
 /// </summary>
-internal partial class ConnectionSettingsView : UserControl
+internal partial class PosConnectionSettingsView : UserControl
 {
     /// <summary>
     /// Ctor
     /// </summary>
-    public ConnectionSettingsView()
+    public PosConnectionSettingsView()
     {
         // The bound connection view model supplies address, port and code page.
         InitializeComponent();

@@ -2,7 +2,6 @@ using Gardalor;
 using Gardalor.GUI;
 using GUISDK;
 using GUISDK.Helpers;
-using Localization.Properties;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

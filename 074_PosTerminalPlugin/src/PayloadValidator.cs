@@ -5,7 +5,6 @@ using System.Resources;
 using Gardalor;
 using GUISDK;
 using GUISDK.Helpers;
-using Localization.Properties;
 
 /// <summary>
 /// Length checks for terminal packets: each validator is called after the tag and advances the

@@ -51,7 +51,7 @@ class PosTerminalEventProcessor : Gardalor.RealTimeFrameProviding.EventProcessor
         }
         // The dialog edits a copy, so cancelling leaves the stored settings untouched.
         var settingsViewModel = new PosTerminalSettingsViewModel((settings.channelSpecificSettings as PosTerminalChannelSettings)?.GetCopy());
-        var posTerminalSettingsForm = new PosTerminalSettingsForm(settingsViewModel)
+        var posTerminalSettingsForm = new PosTerminalSettingsWindow(settingsViewModel)
         {
             Owner = AncestorHelper.FindActiveWindow()
         };
@@ -64,7 +64,7 @@ class PosTerminalEventProcessor : Gardalor.RealTimeFrameProviding.EventProcessor
         return settings;
     }
 
-    public override void Stop()
+    public override void Dispose()
     {
         if (_eventsReceiver != null)
         {

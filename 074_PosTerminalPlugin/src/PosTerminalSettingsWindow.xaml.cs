@@ -16,6 +16,8 @@ internal partial class PosTerminalSettingsWindow : Window
         InitializeComponent();
         DataContext = viewModel;
     }
+
+    private void OkClick(object sender, RoutedEventArgs e) => DialogResult = true;
 }
 
 /// <summary>
@@ -24,7 +26,7 @@ internal partial class PosTerminalSettingsWindow : Window
 internal class PosTerminalSettingsViewModel : BaseViewModel
 {
     private readonly ReceiptSettingsViewModel _receiptSettingsVm;
-    private readonly ConnectionTestViewModel _connectionSettingsVm;
+    private readonly PosConnectionTestViewModel _connectionSettingsVm;
 
     /// <summary>
     /// Ctor
@@ -34,7 +36,7 @@ internal class PosTerminalSettingsViewModel : BaseViewModel
     {
         // Both child view models read from the same settings object; neither keeps it, so later
         // edits here never touch the caller's settings.
-        _connectionSettingsVm = new ConnectionTestViewModel(settings);
+        _connectionSettingsVm = new PosConnectionTestViewModel(settings);
         _receiptSettingsVm = new ReceiptSettingsViewModel(settings);
     }
 
@@ -46,7 +48,7 @@ internal class PosTerminalSettingsViewModel : BaseViewModel
     /// <summary>
     /// Модель представления настройки подключения
     /// </summary>
-    public ConnectionTestViewModel ConnectionSettingsVm => _connectionSettingsVm;
+    public PosConnectionTestViewModel ConnectionSettingsVm => _connectionSettingsVm;
 
     /// <summary>
     /// Создать неизменяемые настройки POS-терминала

@@ -22,7 +22,7 @@ internal sealed class PosTerminalViewModel : BaseViewModel, IDisposable
     public PosTerminalViewModel(IPluginClientToolSet clientToolSet)
     {
         _clientToolSet = clientToolSet;
-        ReceiptRows = new ObservableCollection<ReceiptRow>();
+        ReceiptRows = new ObservableCollection<ReceiptRenderInfo>();
         NeedDisplayReceipts = false;
         _showSettingsCommand = new RelayCommand(OpenSettings);
         _openReceiptJournalCommand = new RelayCommand(OpenReceiptsJournal);
@@ -37,7 +37,7 @@ internal sealed class PosTerminalViewModel : BaseViewModel, IDisposable
         set => NotifyPropertySet(() => NeedDisplayReceipts, value);
     }
 
-    public ObservableCollection<ReceiptRow> ReceiptRows
+    public ObservableCollection<ReceiptRenderInfo> ReceiptRows
     {
         get => NotifyPropertyGet(() => ReceiptRows);
         set => NotifyPropertySet(() => ReceiptRows, value);
@@ -119,7 +119,7 @@ internal sealed class PosTerminalViewModel : BaseViewModel, IDisposable
     {
         if (CanDisplayReceipt)
         {
-            var receiptRow = new ReceiptRow
+            var receiptRow = new ReceiptRenderInfo
             {
                 Text = posTerminalReceiptEvent.ReceiptRow,
                 ColorBrush = ColorBrush,
@@ -186,7 +186,7 @@ internal sealed class PosTerminalViewModel : BaseViewModel, IDisposable
         ApplyDisplayedPosition();
     }
 
-    private async Task RemoveReceiptRow(ReceiptRow receiptRow, int removeDelaySecond)
+    private async Task RemoveReceiptRow(ReceiptRenderInfo receiptRow, int removeDelaySecond)
     {
         var delay = TimeSpan.FromSeconds(removeDelaySecond);
         // A delay of zero or less than one millisecond completes at once; a negative setting below

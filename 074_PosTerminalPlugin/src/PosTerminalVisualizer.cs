@@ -31,7 +31,7 @@ internal class PosTerminalVisualizer : PluginVisualiser
 	{
 	}
 
-	public override DrawingVisual GetVisual() => _drawingVisual;
+	public override DrawingVisual RenderVisual => _drawingVisual;
 
 	/// <summary>
 	/// Detaches the panel and the size handler before the base release, so later resize events
@@ -102,7 +102,7 @@ internal class PosTerminalVisualizer : PluginVisualiser
 		}
 	}
 
-	public override void Unload()
+	public void Unload()
 	{
 	}
 

@@ -3,7 +3,7 @@ using GUISDK;
 using GUISDK.Controls;
 using GUISDK.Helpers;
 using PosTerminalPlugin.Visualization.VisualizerParams;
-using Localization.Strings.GUI;
+using static Localization.Strings.GUI;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,3 +1,4 @@
+using GUISDK.Controls;
 using Gardalor.GUI;
 using GUISDK.Helpers;
 using PosTerminalPlugin.Visualization.VisualizerParams;

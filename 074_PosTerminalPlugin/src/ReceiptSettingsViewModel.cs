@@ -1,6 +1,7 @@
 using System.Linq;
 using GUISDK.Helpers;
 using Localization;
+using Strings = Localization.Strings;
 using PosTerminalPlugin.Settings;
 
 /// <summary>

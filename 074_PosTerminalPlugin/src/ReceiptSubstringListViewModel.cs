@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Input;
 using GUISDK.Helpers;
 using Localization;
+using Strings = Localization.Strings;
 
 /// <summary>
 /// Модель представления списка подстрок чека
@@ -23,7 +24,7 @@ internal class ReceiptSubstringListViewModel : BaseViewModel, IDisposable
     {
         // Rows are copied into a new collection; the source sequence is enumerated only here.
         ReceiptSubstrings = new ObservableCollection<ReceiptSubstringViewModel>(receiptSubstrings);
-        _addReceiptSubstringCommand = new Gardalor.GUI.RelayCommand(OnAddReceiptSubstringCommandExecuting);
+        _addReceiptSubstringCommand = new GUISDK.Controls.RelayCommand(OnAddReceiptSubstringCommandExecuting);
         _listName = listName;
 
         // Every row must be subscribed, or its delete button would do nothing.

@@ -18,7 +18,7 @@ internal class ReceiptSubstringViewModel : BaseViewModel
         Text = text;
         // The command takes no parameter and only raises DeleteRequested; the owning list does the
         // actual removal.
-        _deleteReceiptSubstringCommand = new Gardalor.GUI.RelayCommand(OnDeleteReceiptSubstringCommandExecuting);
+        _deleteReceiptSubstringCommand = new GUISDK.Controls.RelayCommand(OnDeleteReceiptSubstringCommandExecuting);
     }
 
     /// <summary>
