@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using PosTerminalStandIn;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issue 45: 074's POS terminal processor, started with a channel's settings, reads the terminal's printer port (the
+    // stand-in stubs/PosTerminal on 127.0.0.1), drops the ESC/POS commands, and raises each row and each finished receipt.
+    public class PosTerminalPluginTests
+    {
+        private static string Field(RawEvent e, string name) => (string)e?.GetType().GetField(name).GetValue(e);
+
+        [Fact]
+        public void PrintedReceiptBecomesRowAndReceiptEvents()
+        {
+            var library = typeof(EventProcessor).Assembly;
+            var logs = Path.Combine(Path.GetTempPath(), "pos-test-logs-" + Guid.NewGuid());
+            library.GetType("PosTerminalLogger").GetMethod("Initialize").Invoke(null, new object[] { new McLogMgr(logs, "PosTerminalTests") });
+            var settingsType = library.GetType("PosTerminalPlugin.Settings.PosTerminalChannelSettings");
+            var events = new BlockingCollection<RawEvent>();
+            using (var terminal = new PosTerminal())
+            {
+                var settings = Activator.CreateInstance(settingsType);
+                settingsType.GetProperty("Port").SetValue(settings, terminal.Port);
+                settingsType.GetProperty("ReceiptStartingSubstrings").SetValue(settings, new System.Collections.Generic.List<string> { "RECEIPT" });
+                settingsType.GetProperty("ReceiptEndingSubstrings").SetValue(settings, new System.Collections.Generic.List<string> { "TOTAL" });
+                var processor = (EventProcessor)Activator.CreateInstance(library.GetType("PosTerminalEventProcessor"));
+                processor.GenerateEvent = (e, alarm) => events.Add(e);
+                processor.Initialize(new PluginSettings { channelSpecificSettings = settings });
+                try
+                {
+                    terminal.Print(Encoding.UTF8.GetBytes("RECEIPT 17\r\n\u001BE\u0001MILK 1.00\r\nTOTAL 1.00\r\n"));
+                    var raised = Enumerable.Range(0, 4).Select(_ => { events.TryTake(out var e, 20000); return e; }).ToList();
+                    Assert.Equal(new[] { "RECEIPT 17", "MILK 1.00", "TOTAL 1.00" },
+                        raised.Take(3).Select(e => Field(e, "ReceiptRow")));
+                    Assert.Equal("PosTerminalFinishedReceiptEvent", raised[3].GetType().Name);
+                    Assert.Equal("RECEIPT 17\nMILK 1.00\nTOTAL 1.00", Field(raised[3], "ReceiptText"));
+                }
+                finally
+                {
+                    processor.Dispose();
+                }
+            }
+        }
+    }
+}
