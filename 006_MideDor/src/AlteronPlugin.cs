@@ -38,13 +38,13 @@ public class AlteronPlugin : IPlugin {
         };
         info.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService camera = new CameraService(conParam, subParams);
-            camera.StreamProviders[ChannelStreamTypes.MPEG4] = typeof(RtspTokenStream);
-            camera.StreamProviders[ChannelStreamTypes.MJPEG] = typeof(RtspTokenStream);
+            camera.StreamProviders[ChannelStreamTypes.PrimarySecondary] = typeof(RtspTokenStream);
+            camera.StreamProviders[ChannelStreamTypes.Primary] = typeof(RtspTokenStream);
             // Audio and snapshot get providers only when exactly two substream parameter sets are
             // passed.
             if (subParams.Length == 2) {
-                camera.StreamProviders[ChannelStreamTypes.AudioFromCamera] = typeof(RtspTokenStream);
-                camera.StreamProviders[ChannelStreamTypes.NetworkJpegSnapshot] = typeof(RtspTokenStream);
+                camera.StreamProviders[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspTokenStream);
+                camera.StreamProviders[ChannelStreamTypes.ExtraStream] = typeof(RtspTokenStream);
             }
             return camera;
         };
@@ -59,17 +59,17 @@ public class AlteronPlugin : IPlugin {
             };
             // The MJPEG format entry declares only snapshot and audio, while the MPEG4_AVC entry
             // below also declares both video stream types.
-            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.NetworkJpegSnapshot | ChannelStreamTypes.AudioFromCamera;
+            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
             host.RegisterMediaStreamInfo(msInfo);
         }
 
         {
             MediaStream_RegInfo msInfo = new MediaStream_RegInfo {
                 DeviceTypeGuid = new Guid(Type1ModelGuid),
-                StreamFormat = VideoStreamFormats.MPEG4_AVC,
+                StreamFormat = VideoStreamFormats.H264,
                 ConnectionType = NetworkConnectionTypes.SecureHTTP,
             };
-            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MPEG4 | ChannelStreamTypes.MJPEG | ChannelStreamTypes.AudioFromCamera | ChannelStreamTypes.NetworkJpegSnapshot;
+            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.ExtraStream;
             host.RegisterMediaStreamInfo(msInfo);
         }
     }
@@ -90,11 +90,11 @@ public class AlteronPlugin : IPlugin {
             // One provider class serves every stream type; it selects its path from the
             // substream's type and format, so the three registered formats each yield a different
             // RTSP path.
-            camera.StreamProviders[ChannelStreamTypes.MPEG4] = typeof(AlteronCodecStream);
-            camera.StreamProviders[ChannelStreamTypes.MJPEG] = typeof(AlteronCodecStream);
+            camera.StreamProviders[ChannelStreamTypes.PrimarySecondary] = typeof(AlteronCodecStream);
+            camera.StreamProviders[ChannelStreamTypes.Primary] = typeof(AlteronCodecStream);
             if (subParams.Length == 2) {
-                camera.StreamProviders[ChannelStreamTypes.AudioFromCamera] = typeof(AlteronCodecStream);
-                camera.StreamProviders[ChannelStreamTypes.NetworkJpegSnapshot] = typeof(AlteronCodecStream);
+                camera.StreamProviders[ChannelStreamTypes.ExtraArchiveStream] = typeof(AlteronCodecStream);
+                camera.StreamProviders[ChannelStreamTypes.ExtraStream] = typeof(AlteronCodecStream);
             }
             return camera;
         };
@@ -107,17 +107,17 @@ public class AlteronPlugin : IPlugin {
                 StreamFormat = VideoStreamFormats.MJPEG,
                 ConnectionType = NetworkConnectionTypes.SecureHTTP,
             };
-            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MPEG4 | ChannelStreamTypes.MJPEG | ChannelStreamTypes.AudioFromCamera | ChannelStreamTypes.NetworkJpegSnapshot;
+            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.ExtraStream;
             host.RegisterMediaStreamInfo(msInfo);
         }
 
         {
             MediaStream_RegInfo msInfo = new MediaStream_RegInfo {
                 DeviceTypeGuid = new Guid(Type3ModelGuid),
-                StreamFormat = VideoStreamFormats.MPEG4_AVC,
+                StreamFormat = VideoStreamFormats.H264,
                 ConnectionType = NetworkConnectionTypes.SecureHTTP,
             };
-            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MPEG4 | ChannelStreamTypes.MJPEG | ChannelStreamTypes.AudioFromCamera | ChannelStreamTypes.NetworkJpegSnapshot;
+            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.ExtraStream;
             host.RegisterMediaStreamInfo(msInfo);
         }
         {
@@ -126,7 +126,7 @@ public class AlteronPlugin : IPlugin {
                 StreamFormat = VideoStreamFormats.MPEG4,
                 ConnectionType = NetworkConnectionTypes.SecureHTTP,
             };
-            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MPEG4 | ChannelStreamTypes.MJPEG | ChannelStreamTypes.AudioFromCamera | ChannelStreamTypes.NetworkJpegSnapshot;
+            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.ExtraStream;
             host.RegisterMediaStreamInfo(msInfo);
         }
     }
@@ -144,14 +144,14 @@ public class AlteronPlugin : IPlugin {
         };
         info.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService camera = new CameraService(conParam, subParams);
-            camera.StreamProviders[ChannelStreamTypes.MJPEG] = typeof(AlteronProfileStream);
+            camera.StreamProviders[ChannelStreamTypes.Primary] = typeof(AlteronProfileStream);
             // Detection data uses a separate provider class from the detection namespace rather
             // than the profile stream provider.
-            camera.StreamProviders[ChannelStreamTypes.Detection] = typeof(AlteronTypeTwoDetectionSubStream);
+            camera.StreamProviders[ChannelStreamTypes.MdStream] = typeof(AlteronTypeTwoDetectionSubStream);
             // Only the snapshot is added for two substreams; this model registers no audio
             // provider.
             if (subParams.Length == 2) {
-                camera.StreamProviders[ChannelStreamTypes.NetworkJpegSnapshot] = typeof(AlteronProfileStream);
+                camera.StreamProviders[ChannelStreamTypes.ExtraStream] = typeof(AlteronProfileStream);
             }
             return camera;
         };
@@ -166,17 +166,17 @@ public class AlteronPlugin : IPlugin {
             };
             // The MJPEG entry offers no live video stream type, only snapshot and detection; MJPEG
             // video is declared only under MPEG4_AVC below.
-            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.NetworkJpegSnapshot | ChannelStreamTypes.Detection;
+            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
             host.RegisterMediaStreamInfo(msInfo);
         }
 
         {
             MediaStream_RegInfo msInfo = new MediaStream_RegInfo {
                 DeviceTypeGuid = new Guid(Type2ModelGuid),
-                StreamFormat = VideoStreamFormats.MPEG4_AVC,
+                StreamFormat = VideoStreamFormats.H264,
                 ConnectionType = NetworkConnectionTypes.SecureHTTP,
             };
-            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.NetworkJpegSnapshot | ChannelStreamTypes.Detection;
+            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
             host.RegisterMediaStreamInfo(msInfo);
         }
     }

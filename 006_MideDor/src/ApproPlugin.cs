@@ -32,8 +32,8 @@ public class ApproPlugin : IPlugin {
         // substream's format when it builds the path.
         info.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService camera = new CameraService(conParam, subParams);
-            camera.StreamProviders[ChannelStreamTypes.MJPEG] = typeof(ApproMjpegStream);
-            camera.StreamProviders[ChannelStreamTypes.MPEG4] = typeof(ApproMjpegStream);
+            camera.StreamProviders[ChannelStreamTypes.Primary] = typeof(ApproMjpegStream);
+            camera.StreamProviders[ChannelStreamTypes.PrimarySecondary] = typeof(ApproMjpegStream);
             return camera;
         };
 
@@ -43,11 +43,11 @@ public class ApproPlugin : IPlugin {
             MediaStream_RegInfo msInfo = new MediaStream_RegInfo {
                 DeviceTypeGuid = new Guid(SpeedDomeModelGuid),
                 StreamFormat = VideoStreamFormats.MJPEG,
-                ConnectionType = NetworkConnectionTypes.NonSecure,
+                ConnectionType = NetworkConnectionTypes.Http,
             };
             // Both formats declare both stream types, so the MJPEG and MPEG4 entries differ only
             // in StreamFormat.
-            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MPEG4;
+            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary;
             ipAddress.RegisterMediaStreamInfo(msInfo);
         }
 
@@ -55,9 +55,9 @@ public class ApproPlugin : IPlugin {
             MediaStream_RegInfo msInfo = new MediaStream_RegInfo {
                 DeviceTypeGuid = new Guid(SpeedDomeModelGuid),
                 StreamFormat = VideoStreamFormats.MPEG4,
-                ConnectionType = NetworkConnectionTypes.NonSecure,
+                ConnectionType = NetworkConnectionTypes.Http,
             };
-            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MPEG4;
+            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary;
             ipAddress.RegisterMediaStreamInfo(msInfo);
         }
     }
@@ -72,13 +72,13 @@ public class ApproPlugin : IPlugin {
         info.Capabilities = DevType_Capabilities.DualMediaStream | DevType_Capabilities.DualArchive;
         info.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService camera = new CameraService(conParam, subParams);
-            camera.StreamProviders[ChannelStreamTypes.MJPEG] = typeof(ApproLcStream);
-            camera.StreamProviders[ChannelStreamTypes.MPEG4] = typeof(ApproLcStream);
+            camera.StreamProviders[ChannelStreamTypes.Primary] = typeof(ApproLcStream);
+            camera.StreamProviders[ChannelStreamTypes.PrimarySecondary] = typeof(ApproLcStream);
             // Snapshot and camera audio are registered only for the two-substream case; with one
             // substream those stream types get no provider.
             if (subParams.Length == 2) {
-                camera.StreamProviders[ChannelStreamTypes.NetworkJpegSnapshot] = typeof(ApproLcStream);
-                camera.StreamProviders[ChannelStreamTypes.AudioFromCamera] = typeof(ApproLcStream);
+                camera.StreamProviders[ChannelStreamTypes.ExtraStream] = typeof(ApproLcStream);
+                camera.StreamProviders[ChannelStreamTypes.ExtraArchiveStream] = typeof(ApproLcStream);
             }
             return camera;
         };
@@ -89,9 +89,9 @@ public class ApproPlugin : IPlugin {
             MediaStream_RegInfo msInfo = new MediaStream_RegInfo {
                 DeviceTypeGuid = new Guid(LcModelGuid),
                 StreamFormat = VideoStreamFormats.MJPEG,
-                ConnectionType = NetworkConnectionTypes.NonSecure,
+                ConnectionType = NetworkConnectionTypes.Http,
             };
-            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MPEG4 | ChannelStreamTypes.NetworkJpegSnapshot | ChannelStreamTypes.AudioFromCamera;
+            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
             ipAddress.RegisterMediaStreamInfo(msInfo);
         }
 
@@ -99,9 +99,9 @@ public class ApproPlugin : IPlugin {
             MediaStream_RegInfo msInfo = new MediaStream_RegInfo {
                 DeviceTypeGuid = new Guid(LcModelGuid),
                 StreamFormat = VideoStreamFormats.MPEG4,
-                ConnectionType = NetworkConnectionTypes.NonSecure,
+                ConnectionType = NetworkConnectionTypes.Http,
             };
-            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MPEG4 | ChannelStreamTypes.NetworkJpegSnapshot | ChannelStreamTypes.AudioFromCamera;
+            msInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
             ipAddress.RegisterMediaStreamInfo(msInfo);
         }
     }
@@ -174,7 +174,7 @@ class AlteronCodecStream : RtspFrameProvider {
     /// </summary>
     protected override string GetMediaPath() {
         if (base.SubParams.StreamType == Gardalor.StreamTypes.Main) {
-            if (base.SubParams.StreamFormat == VideoStreamFormats.MPEG4_AVC) {
+            if (base.SubParams.StreamFormat == VideoStreamFormats.H264) {
                 return "/h264main";
             }
             else if (base.SubParams.StreamFormat == VideoStreamFormats.MPEG4) {
@@ -183,7 +183,7 @@ class AlteronCodecStream : RtspFrameProvider {
             }
         }
         else {
-            if (base.SubParams.StreamFormat == VideoStreamFormats.MPEG4_AVC) {
+            if (base.SubParams.StreamFormat == VideoStreamFormats.H264) {
                 return "/h264sub";
             }
             else if (base.SubParams.StreamFormat == VideoStreamFormats.MPEG4) {

@@ -41,21 +41,21 @@ public class BcseePlugin : IPlugin
             // BrickcomPlugin hands over its PTZ controller.
             var cameraService = new CameraService(conParam, subParams)
                 {
-                    ArchiveSourceProvider = new FormPtzController(conParam)
+                    PtzController = new FormPtzController(conParam)
                 };
 
 
             // All streams use RTSP through VideoSubStreamSource, which picks its path from format
             // and stream type.
-            cameraService.StreamSourceTypes[ChannelStreamTypes.MajorVideo] = typeof(VideoSubStreamSource);
-            cameraService.StreamSourceTypes[ChannelStreamTypes.AlaneVideo] = typeof(VideoSubStreamSource);
+            cameraService.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(VideoSubStreamSource);
+            cameraService.StreamSourceTypes[ChannelStreamTypes.PrimarySecondary] = typeof(VideoSubStreamSource);
 
             // Minor and substream sources are mapped only when exactly two sub-stream parameter
             // sets are passed.
             if (subParams.Length == 2)
             {
-                cameraService.StreamSourceTypes[ChannelStreamTypes.MinorVideo] = typeof(VideoSubStreamSource);
-                cameraService.StreamSourceTypes[ChannelStreamTypes.AlaneSubstream] = typeof(VideoSubStreamSource);
+                cameraService.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(VideoSubStreamSource);
+                cameraService.StreamSourceTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(VideoSubStreamSource);
             }
 
             return cameraService;
@@ -67,15 +67,15 @@ public class BcseePlugin : IPlugin
         // AlaneVideo and AlaneSubstream are mapped above.
         var mjpegMediaFormat = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(BcseeDeviceTypeId), StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpeg, ConnectionType = NetworkConnectionTypes.NetworkFile };
         mjpegMediaFormat.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.MajorVideo |
-            ChannelStreamTypes.MinorVideo;
+            ChannelStreamTypes.Primary |
+            ChannelStreamTypes.ExtraStream;
 
         host.RegisterMediaStreamInfo(mjpegMediaFormat);
 
         var h264MediaFormat = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(BcseeDeviceTypeId), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.NetworkFile };
         h264MediaFormat.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.MajorVideo |
-            ChannelStreamTypes.MinorVideo;
+            ChannelStreamTypes.Primary |
+            ChannelStreamTypes.ExtraStream;
 
         host.RegisterMediaStreamInfo(h264MediaFormat);
     }

@@ -41,9 +41,9 @@ class FormPtzController : PtzControllerBase
 
     #endregion
 
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
-        PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.Up |
+        Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.Up |
                                                              PanTiltDirection.Down |
                                                              PanTiltDirection.Left |
                                                              PanTiltDirection.Right |
@@ -52,20 +52,20 @@ class FormPtzController : PtzControllerBase
                                                              PanTiltDirection.DownLeft |
                                                              PanTiltDirection.DownRight;
 
-        PtzCapabilities2.ZoomSupports =
-            PtzCapabilities2.ContiniousZoomSupports =
-            PtzCapabilities2.ManualFocusSupports =
-            PtzCapabilities2.ContiniousFocusSupports = true;
+        Capabilities.ZoomSupports =
+            Capabilities.ContiniousZoomSupports =
+            Capabilities.ManualFocusSupports =
+            Capabilities.ContiniousFocusSupports = true;
     }
 
 
-    protected override void ContinuousMove(int panSpeed, int tiltSpeed)
+    protected override void MoveContinuous(int panSpeed, int tiltSpeed)
     {
         int temporaryPanSpeed = 0;
         // The direction becomes a command code. Left 1, right 2, up 3, down 4, up-right 5, up-left
         // 6, down-left 7, down-right 8. Any other direction leaves code 0, which is also the code
         // Stop sends.
-        PtzMoveDirection direction = PtzDirectionResolver2.ResolveDirection(panSpeed, tiltSpeed);
+        PtzMoveDirection direction = PtzCommandHelper.GetMoveDirection(panSpeed, tiltSpeed);
 
         if (direction == PtzMoveDirection.Left)
         {
@@ -83,19 +83,19 @@ class FormPtzController : PtzControllerBase
         {
             temporaryPanSpeed = 4;
         }
-        else if (direction == PtzMoveDirection.UpLeft)
+        else if (direction == (PtzMoveDirection.Up | PtzMoveDirection.Left))
         {
             temporaryPanSpeed = 6;
         }
-        else if (direction == PtzMoveDirection.UpRight)
+        else if (direction == (PtzMoveDirection.Up | PtzMoveDirection.Right))
         {
             temporaryPanSpeed = 5;
         }
-        else if (direction == PtzMoveDirection.DownLeft)
+        else if (direction == (PtzMoveDirection.Down | PtzMoveDirection.Left))
         {
             temporaryPanSpeed = 7;
         }
-        else if (direction == PtzMoveDirection.DownRight)
+        else if (direction == (PtzMoveDirection.Down | PtzMoveDirection.Right))
         {
             temporaryPanSpeed = 8;
         }
@@ -108,26 +108,26 @@ class FormPtzController : PtzControllerBase
         SendFormCommand(PtzPath, commandContents);
     }
 
-    protected override void SendAuxCommand13(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
         // Aux commands send fixed codes 11 to 14 with zero speeds. The speed argument is ignored.
         var commandContents = string.Format(Command, 13, 0, 0);
         SendFormCommand(PtzPath, commandContents);
     }
 
-    protected override void SendAuxCommand14(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
         var commandContents = string.Format(Command, 14, 0, 0);
         SendFormCommand(PtzPath, commandContents);
     }
 
-    protected override void SendAuxCommand12(int speed)
+    protected override void FocusFarContinuous(int speed)
     {
         var commandContents = string.Format(Command, 12, 0, 0);
         SendFormCommand(PtzPath, commandContents);
     }
 
-    protected override void SendAuxCommand11(int speed)
+    protected override void FocusNearContinuous(int speed)
     {
         var commandContents = string.Format(Command, 11, 0, 0);
         SendFormCommand(PtzPath, commandContents);
@@ -142,8 +142,8 @@ class FormPtzController : PtzControllerBase
     public override string[] GetPresetsNames()
     {
         // Always reports 20 preset slots.
-        InitializePresets(20);
-        return Presets;
+        InitPresetNames(20);
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int position)
@@ -155,11 +155,11 @@ class FormPtzController : PtzControllerBase
     
     private void SendFormCommand(string commandUri, string commandContents)
     {
-        var webRequestBuilder = new CgiRequest2(_conParams, commandUri);
-        var postDataBuilder = new PostDataBuilder(commandContents);
+        var webRequestBuilder = new RequestSettings(_conParams, commandUri);
+        var postDataBuilder = new WebRequestData(commandContents);
         
         var webRequest = WebRequestFactory.CreatePostRequest(webRequestBuilder);
         // Commands are posted as form data. Any reply content is not read.
-        HttpCommandSender.SendRequest(webRequest, postDataBuilder, null, null);
+        CgiExecutor.ExecuteText(webRequest, postDataBuilder, null, null);
     }
 }

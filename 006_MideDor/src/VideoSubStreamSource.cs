@@ -1,13 +1,13 @@
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
-class VideoSubStreamSource : RtspStreamBase2
+class VideoSubStreamSource : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
     public VideoSubStreamSource(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     { }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         // MJPEG uses one path for every stream type. H264 and all other formats choose the major
         // or minor path by stream type.
@@ -17,11 +17,11 @@ class VideoSubStreamSource : RtspStreamBase2
         }
         else
         {
-            return SubParams.StreamType == StreamTypes.MajorVideo ? "/1/h264major" : "/1/h264minor";
+            return SubParams.StreamType == Gardalor.StreamTypes.Main ? "/1/h264major" : "/1/h264minor";
         }
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         // 554 is the standard RTSP port. The connection parameters do not change it.
         return 554;

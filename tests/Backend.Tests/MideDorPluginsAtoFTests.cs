@@ -102,11 +102,11 @@ namespace Backend.Tests
         }
 
         // A channel of the type whose main stream (the server's SubStreamA) has the given format, its ports as saved.
-        private static ICameraServiceProvider Channel(Guid deviceType, VideoStreamFormats format, Dictionary<int, int> ports, string address = "127.0.0.1")
+        private static ICameraServiceProvider Channel(Guid deviceType, VideoStreamFormats format, Dictionary<int, int> ports, string address = "127.0.0.1", bool ptz = false)
         {
             var chDef = new SecChannel
             {
-                Id = Guid.NewGuid(), Name = "cam", DevTypeId = deviceType, Ip = address, Login = "admin", Password = "secret",
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = deviceType, Ip = address, Login = "admin", Password = "secret", IsPTZ = ptz,
                 MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = format },
                 ExternalNetworkPorts = ports.ToDictionary(p => p.Key, p => new ExternalNetworkPortInfo(p.Value, true))
             };
@@ -138,6 +138,12 @@ namespace Backend.Tests
                 { "CF451146-535D-4577-AC8C-4995A824D571", "Avigilon xxx-H3-xxx" },
                 { "F6CBC668-8411-41AC-817B-A063CAA79027", "Foscam FI-8909W" },
                 { "281A57C5-77B5-49C0-8607-23D06626053E", "CCTV Discover HD-730QPI" },
+                { "87F95420-0481-4E24-93E0-79F32A43CC73", "Appro LC (7311, 7317S)" },
+                { "221A9FF6-2B80-497F-A04A-60CDF907DA5F", "Appro Speed Dome" },
+                { "4031AA1C-A23D-4661-97E2-CCE18FD4CE85", "Alteron Type 1" },
+                { "943D9B8D-8788-4863-8A1C-AD9F4B3F1650", "Alteron Type 2" },
+                { "823A6734-826F-4C4A-947C-B720137A9830", "Alteron Type 3" },
+                { "70D55B5C-EF96-4B78-AC49-961F27D02F13", "BCSEE BP10X-S70E" },
             };
             foreach (var type in expected)
             {
@@ -260,6 +266,59 @@ namespace Backend.Tests
                 LiveStreamStop.Await(cameraService.Release, driver);
                 control.Stop();
                 data.Stop();
+            }
+        }
+
+        // PTZ over the camera's web forms: a PTZ channel of the BCSEE type gets the plug-in's FormPtzController from its
+        // camera service, which posts each command's code (a move right 2, zoom in 13, stop 0) to /form/PTZSet and a
+        // preset's number to /form/presetSet on the channel's address.
+        [Fact]
+        public void BcseeChannelsPtzPostsTheCamerasFormCommands()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var posts = new List<string>();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var head = ReadRequest(stream);
+                            var body = new byte[int.Parse(Regex.Match(head, @"Content-Length: (\d+)", RegexOptions.IgnoreCase).Groups[1].Value)];
+                            for (int read = 0; read < body.Length; )
+                                read += stream.Read(body, read, body.Length - read);
+                            lock (posts) posts.Add(head.Split(' ')[0] + " " + head.Split(' ')[1] + " " + Encoding.ASCII.GetString(body));
+                            var answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                            stream.Write(answer, 0, answer.Length);
+                        }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            try
+            {
+                var cameraService = Channel(new Guid("70D55B5C-EF96-4B78-AC49-961F27D02F13"), VideoStreamFormats.H264,
+                    new Dictionary<int, int>(), "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port, true);
+                var ptz = cameraService.GetPtzController();
+                Assert.Equal("FormPtzController", ptz.GetType().Name);
+                ptz.ContiniousMove(5, 0);
+                ptz.ContiniousZoomIn(3);
+                ptz.Stop();
+                ptz.SetPresetPosition(3);
+                lock (posts)
+                {
+                    Assert.Equal(4, posts.Count);
+                    Assert.Matches(@"^POST /form/PTZSet command=2&panSpeed=\d&tiltSpeed=\d&focusSpeed=0&zoomSpeed=0$", posts[0]);
+                    Assert.Equal("POST /form/PTZSet command=13&panSpeed=0&tiltSpeed=0&focusSpeed=0&zoomSpeed=0", posts[1]);
+                    Assert.Equal("POST /form/PTZSet command=0&panSpeed=0&tiltSpeed=0&focusSpeed=0&zoomSpeed=0", posts[2]);
+                    Assert.Equal("POST /form/presetSet flag=4&existFlag=1&presetNum=3", posts[3]);
+                }
+            }
+            finally
+            {
+                listener.Stop();
             }
         }
     }

@@ -178,6 +178,19 @@ namespace Gardalor.IpDevices.Registration
         SupportsMainStream = 1L << 18,
         /// <summary>The device has an alternative stream (006 CctvDiscoverPlugin).</summary>
         SupportsSubStream = 1L << 19,
+        /// <summary>The device gives two media streams (006 ApproPlugin's LC type).</summary>
+        DualMediaStream = 1L << 22,
+        /// <summary>The device records both of its streams (006 ApproPlugin's LC type).</summary>
+        DualArchive = 1L << 23,
+        /// <summary>The device is found by its brand's own discovery utility (006 AlteronPlugin).</summary>
+        NetCamSpecificDiscoveryUtility = 1L << 24,
+        /// <summary>The device gives several streams (006 BcseePlugin).</summary>
+        MultiStream = 1L << 25,
+        /// <summary>The device's focus can be set by hand (006 BcseePlugin).</summary>
+        ManualFocus = 1L << 26,
+        /// <summary>BcseePlugin's names of the alternative stream and the zoom above.</summary>
+        SubStream = SupportsSubStream,
+        Zoom = HasZoom,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -206,6 +219,12 @@ namespace Gardalor.IpDevices.Registration
         TCP = Tcp,
         Rtsp = 64,
         RTSP = Rtsp,
+        // The connections the plug-ins of issue 29 (006 top level, digits and A-F) name; nothing reads them or fixes a
+        // bit (bits 24 to 31).
+        /// <summary>Over secure HTTP (006 AlteronPlugin).</summary>
+        SecureHTTP = 1 << 24,
+        /// <summary>Over the device's network file (006 BcseePlugin).</summary>
+        NetworkFile = 1 << 25,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
