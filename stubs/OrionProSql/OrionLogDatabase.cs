@@ -18,6 +18,7 @@ namespace OrionProSql
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly List<Dictionary<string, object>> _rows = new List<Dictionary<string, object>>();
         private volatile bool _stopped;
+        private readonly List<TcpClient> _clients = new List<TcpClient>();
 
         public OrionLogDatabase()
         {
@@ -41,6 +42,8 @@ namespace OrionProSql
                 TcpClient client;
                 try { client = _listener.AcceptTcpClient(); }
                 catch (Exception) { return; }
+                lock (_clients)
+                    _clients.Add(client);
                 new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
         }
@@ -300,6 +303,10 @@ namespace OrionProSql
         {
             _stopped = true;
             _listener.Stop();
+            // The connections still open end too, as a stopped server's would: a client waiting on one learns it at once.
+            lock (_clients)
+                foreach (var client in _clients)
+                    client.Close();
         }
     }
 }

@@ -83,6 +83,7 @@ namespace Gardalor
 
         private sealed class FileLogger : IMcLogger
         {
+            private static readonly object WriteLock = new object();
             private readonly string _path;
 
             public FileLogger(string name, string path)
@@ -108,7 +109,9 @@ namespace Gardalor
             private void Write(string level, string text)
             {
                 string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + level + " " + text + Environment.NewLine;
-                lock (this)
+                // One lock for every log of the process: two managers' logs of one name write one file, and an
+                // append while another is open fails.
+                lock (WriteLock)
                 {
                     File.AppendAllText(_path, line);
                 }
