@@ -23,6 +23,8 @@ public static class LoggerFactory
     private static readonly Lazy<McLogMgr> LogMgr = new Lazy<McLogMgr>(
         () => new McLogMgr(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs"), MainLoggerName), true);
 
+    public static IMcLogger GetIntegrationLogger() { return GetLogger("Integration"); }
+
     public static IMcLogger GetLogger()
     {
         return GetLogger(MainLoggerName);

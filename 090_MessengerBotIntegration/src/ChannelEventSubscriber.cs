@@ -12,11 +12,11 @@ internal class ChannelEventSubscriber : IService, IRealTimeFrameProvider
     private readonly ConcurrentDictionary<InfoChannel, ChannelEventSubscription> _channelEventSubscriptions = new ConcurrentDictionary<InfoChannel, ChannelEventSubscription>();
 
     private readonly ISingleServerConfigReader _singleServerConfigReader;
-    private readonly IConfigProvider _multiServerConfigProvider;
+    private readonly IMultiServerConfigProvider _multiServerConfigProvider;
     private bool _areInfoChannelsEstablished;
     private readonly object _lockObj = new object();
 
-    public ChannelEventSubscriber(ISingleServerConfigReader singleServerConfigReader, IConfigProvider multiServerConfigProvider)
+    public ChannelEventSubscriber(ISingleServerConfigReader singleServerConfigReader, IMultiServerConfigProvider multiServerConfigProvider)
     {
         _singleServerConfigReader = singleServerConfigReader;
         _multiServerConfigProvider = multiServerConfigProvider;

@@ -16,7 +16,7 @@ using Microsoft.AspNet.SignalR.Client.Hubs;
 /// <summary>
 /// Предоставляет конфигурацию Сервера, полученную из Единого хранилища конфигураций
 /// </summary>
-internal class ConfigProvider : IService, IConfigProvider
+internal class ConfigProvider : IService, IMultiServerConfigProvider
 {
     public event Action ConfigChanged;
     public Guid GetDeviceId()

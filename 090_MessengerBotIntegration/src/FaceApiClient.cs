@@ -17,14 +17,14 @@ using RequestParameters = MessengerBotIntegration.SmartAssistant.RequestParamete
 /// Every call builds a fresh AuthContext and authorizes it from the given AuthInfo, so no
 /// authorization state is shared between calls.
 /// </summary>
-internal class FaceApiClient : IFacesClient
+internal class SmartAssistantFaceApiClient : IFacesClient
 {
 	private readonly ServerUrls _serverUrls;
 
 	/// <summary>
 	/// Base addresses are stored once and combined with each request path.
 	/// </summary>
-	public FaceApiClient(ServerUrls serverUrls)
+	public SmartAssistantFaceApiClient(ServerUrls serverUrls)
 	{
 		_serverUrls = serverUrls;
 	}

@@ -12,12 +12,12 @@ using MessengerBotIntegration.Exceptions;
 /// </summary>
 internal class FaceDataService : IService, IFaceClientProvider
 {
-    private readonly IConfigProvider _multiServerConfigProvider;
+    private readonly IMultiServerConfigProvider _multiServerConfigProvider;
     private readonly ISingleServerConfigReader _singleServerConfigReader;
     private IFacesClient _faceDataProvider;
 
     public FaceDataService(
-        IConfigProvider multiServerConfigProvider,
+        IMultiServerConfigProvider multiServerConfigProvider,
         ISingleServerConfigReader singleServerConfigReader)
     {
         _multiServerConfigProvider = multiServerConfigProvider;
@@ -39,7 +39,7 @@ internal class FaceDataService : IService, IFaceClientProvider
         }
 
         var faceServerUrls = GetFaceServerUrls();
-        _faceDataProvider = new FaceApiClient(faceServerUrls);
+        _faceDataProvider = new SmartAssistantFaceApiClient(faceServerUrls);
         return _faceDataProvider;
     }
 
@@ -51,7 +51,7 @@ internal class FaceDataService : IService, IFaceClientProvider
         try
         {
             var faceServerUrls = GetFaceServerUrls();
-            _faceDataProvider = new FaceApiClient(faceServerUrls);
+            _faceDataProvider = new SmartAssistantFaceApiClient(faceServerUrls);
         }
         catch (Exception ex)
         {

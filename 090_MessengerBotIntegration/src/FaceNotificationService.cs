@@ -19,7 +19,7 @@ using MessengerBotIntegration.SmartAssistant.Types.RestTypes;
 internal class FaceNotificationService : IService, IFrameEventSink
 {
 	private readonly IRealTimeFrameProvider _multiServerEventReceiver;
-	private readonly IConfigProvider _multiServerConfigProvider;
+	private readonly IMultiServerConfigProvider _multiServerConfigProvider;
 	private readonly IFaceClientProvider _faceDataProviderResolver;
 	private readonly ISingleServerConfigReader _singleServerConfigReader;
 	private readonly IAuthorizator _authorizator;
@@ -34,7 +34,7 @@ internal class FaceNotificationService : IService, IFrameEventSink
 
 	public FaceNotificationService(IRealTimeFrameProvider multiServerEventReceiver,
 		IFramesReceiver framesReceiver,
-		IConfigProvider multiServerConfigProvider,
+		IMultiServerConfigProvider multiServerConfigProvider,
 		IFaceClientProvider faceDataProviderResolver,
 		ISingleServerConfigReader singleServerConfigReader,
 		IAuthorizator authorizator)

@@ -5,7 +5,7 @@ using Gardalor.Config;
 /// <summary>
 /// Supplies the full config and device id; Refresh reloads them.
 /// </summary>
-internal interface IConfigProvider : IService
+internal interface IMultiServerConfigProvider : IService
 {
     CommonConfig GetFullConfig();
 

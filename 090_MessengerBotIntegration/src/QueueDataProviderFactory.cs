@@ -10,11 +10,11 @@ using MessengerBotIntegration.Exceptions;
 /// Caches one queue client and rebuilds it whenever the multi-server config changes.
 /// </summary>
 internal class QueueDataProviderFactory : IService, IQueueClientProvider {
-    private readonly IConfigProvider _configProvider;
+    private readonly IMultiServerConfigProvider _configProvider;
     private readonly ISingleServerConfigReader _singleServerConfigReader;
     private IQueueClient _queueClient;
     public QueueDataProviderFactory(
-        IConfigProvider multiServerConfigProvider,
+        IMultiServerConfigProvider multiServerConfigProvider,
         ISingleServerConfigReader singleServerConfigReader
     ) {
         _configProvider = multiServerConfigProvider;

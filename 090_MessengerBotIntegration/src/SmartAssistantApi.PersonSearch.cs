@@ -15,11 +15,11 @@ using MessengerBotIntegration.SmartAssistant.Types;
 internal class PersonSearchService
 {
     private readonly SpecialEventsFinder _specialEventsFinder;
-    private readonly IConfigProvider _multiServerConfigProvider;
+    private readonly IMultiServerConfigProvider _multiServerConfigProvider;
     private readonly FacePhotoProvider _facePhotoProvider;
 
     public PersonSearchService(
-        IConfigProvider multiServerConfigProvider,
+        IMultiServerConfigProvider multiServerConfigProvider,
         ArchiveConnection archiveConnection,
         ArchiveFrameProvider frameProvider)
     {

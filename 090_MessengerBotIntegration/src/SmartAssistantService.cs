@@ -14,7 +14,7 @@ class SmartAssistantService : Gardalor.IService, ISmartAssistantRequestHandler
     private readonly IQueueClientProvider _queueDataProviderResolver;
     private readonly IMobilePushDeviceProvider _mobilePushDeviceProvider;
     private readonly IMobilePushSender _mobilePushSender;
-    private readonly IConfigProvider _multiServerConfigProvider;
+    private readonly IMultiServerConfigProvider _multiServerConfigProvider;
     private readonly ArchiveConnection _archiveInfoService;
     private readonly IFrameEventSink _smartAssistantEventNotificator;
     private readonly IFramesReceiver _framesReceiver;
@@ -23,7 +23,7 @@ class SmartAssistantService : Gardalor.IService, ISmartAssistantRequestHandler
     private readonly Gardalor.ConfigProviding.IServersConfigReader _serversConfigReader;
 
     public SmartAssistantService(
-        IConfigProvider multiServerConfigProvider,
+        IMultiServerConfigProvider multiServerConfigProvider,
         ArchiveConnection archiveInfoService,
         IFrameEventSink smartAssistantEventNotificator,
         IFramesReceiver framesReceiver,

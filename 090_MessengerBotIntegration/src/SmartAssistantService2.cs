@@ -27,13 +27,13 @@ using Timer = System.Timers.Timer;
 /// </summary>
 internal class SmartAssistantService2 : IService, ISmartAssistantClient
 {
-    private readonly ServicesUrlsHolder _servicesUrlsHolder;
+    private readonly MessengerBotIntegration.MessengerBotService2 _servicesUrlsHolder;
 
     private readonly ISingleServerConfigReader _singleServerConfigReader;
 
     private readonly ISmartAssistantRequestHandler _smartAssistantRequestProcessorProvider;
 
-    private readonly IConfigProvider _multiServerConfigProvider;
+    private readonly IMultiServerConfigProvider _multiServerConfigProvider;
 
     private const int _serviceHealthcheckTimerPeriod = 120 * 1000;
 
@@ -50,12 +50,12 @@ internal class SmartAssistantService2 : IService, ISmartAssistantClient
     private readonly SemaphoreSlim _semaphoreSlim = new SemaphoreSlim(1, 1);
 
     public SmartAssistantService2(
-        ServicesUrlsHolder servicesUrlsHolder,
+        MessengerBotIntegration.MessengerBotService2 servicesUrlsHolder,
         ISingleServerConfigReader singleServerConfigReader,
         ISmartAssistantRequestHandler smartAssistantRequestProcessorProvider,
         ICommonConfigController commonConfigController,
         IAppTerminator appTerminator,
-        IConfigProvider multiServerConfigProvider)
+        IMultiServerConfigProvider multiServerConfigProvider)
     {
         this._servicesUrlsHolder = servicesUrlsHolder;
         this._smartAssistantRequestProcessorProvider = smartAssistantRequestProcessorProvider;
@@ -106,7 +106,7 @@ internal class SmartAssistantService2 : IService, ISmartAssistantClient
 
     public async Task StartAsync()
     {
-        var messengerIgServiceUrl = this._servicesUrlsHolder.GetMessengerIntegrationServiceUrl();
+        var messengerIgServiceUrl = this._servicesUrlsHolder.GetSmartAssistantUrl();
 
         try
         {
@@ -164,12 +164,12 @@ internal class SmartAssistantService2 : IService, ISmartAssistantClient
     {
         var methodName = SmartAssistantMethodExtensions.GetTextAttribute(SmartAssistantMethod.PostServerResponse).Text;
         // The response is serialized to a JSON string first, so the hub receives a string
-        // argument. SendToMethod instead passes the object for the hub client to serialize.
+        // argument. SendCommandAsync instead passes the object for the hub client to serialize.
         var serverResponseString = JsonConvert.SerializeObject(serverResponse);
         await this._hubProxy.Invoke(methodName, serverResponseString);
     }
 
-    public async Task SendToMethod<TResponse>(SmartAssistantMethod smartAssistantMethod, TResponse responseObject)
+    public async Task SendCommandAsync<TResponse>(SmartAssistantMethod smartAssistantMethod, TResponse responseObject)
     {
         var methodName = SmartAssistantMethodExtensions.GetTextAttribute(smartAssistantMethod).Text;
         await this._hubProxy.Invoke(methodName, responseObject);
@@ -206,7 +206,7 @@ internal class SmartAssistantService2 : IService, ISmartAssistantClient
 
     private async void Connection_Closed()
     {
-        var url = this._servicesUrlsHolder.GetMessengerIntegrationServiceUrl();
+        var url = this._servicesUrlsHolder.GetSmartAssistantUrl();
 
         try
         {

@@ -16,6 +16,7 @@ namespace Gardalor
         {
             DebugServerParams = new DebugServerParams();
             DebugVisualizationParams = new DebugVisualizationParams();
+            DebugSmartAssistantParams = new DebugSmartAssistantParams();
         }
 
         public static DebugParams Instance
@@ -26,6 +27,8 @@ namespace Gardalor
         public DebugServerParams DebugServerParams { get; set; }
 
         public DebugVisualizationParams DebugVisualizationParams { get; set; }
+
+        public DebugSmartAssistantParams DebugSmartAssistantParams { get; set; }
 
         internal static string FilePath
         {
@@ -45,6 +48,8 @@ namespace Gardalor
                             loaded.DebugServerParams = new DebugServerParams();
                         if (loaded.DebugVisualizationParams == null)
                             loaded.DebugVisualizationParams = new DebugVisualizationParams();
+                        if (loaded.DebugSmartAssistantParams == null)
+                            loaded.DebugSmartAssistantParams = new DebugSmartAssistantParams();
                         return loaded;
                     }
                 }
@@ -71,5 +76,11 @@ namespace Gardalor
     public class DebugVisualizationParams
     {
         public bool DisableIconTray { get; set; }
+    }
+
+    /// <summary>The smart assistant service's address that replaces the default one (the messenger bot integration).</summary>
+    public class DebugSmartAssistantParams
+    {
+        public string WebServiceAddress { get; set; }
     }
 }

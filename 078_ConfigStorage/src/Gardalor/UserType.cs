@@ -8,6 +8,7 @@ namespace Gardalor
 	{
 		Native,
 		CloudScreenshotGenerator,
-		External
+		External,
+		ActiveDirectory
 	}
 }

@@ -56,7 +56,7 @@ namespace MessengerBotIntegration
     /// </summary>
     private static string ReadUrlFromFile(string c, string g, Gardalor.IMcLogger s)
     {
-      if (!File.Exists(Path.Combine(AppDataPathProvider.GetAppDataPath(), c)))
+      if (!File.Exists(Path.Combine(AppDataLocator.GetAppDataPath(), c)))
       {
         return g;
       }
@@ -64,7 +64,7 @@ namespace MessengerBotIntegration
       try
       {
         // The whole file text is returned as is, trailing newline or spaces included.
-        return File.ReadAllText(Path.Combine(AppDataPathProvider.GetAppDataPath(), c));
+        return File.ReadAllText(Path.Combine(AppDataLocator.GetAppDataPath(), c));
       }
       catch (Exception x)
       {

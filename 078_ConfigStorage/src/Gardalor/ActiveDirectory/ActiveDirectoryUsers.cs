@@ -16,6 +16,12 @@ namespace Gardalor.ActiveDirectory
 		public string FullUserName { get; set; }
 
 		public override bool IsExternal => true;
+
+		/// <summary>The password a directory user signs in with, in the form the server's sign-in is handed (Base64 of UTF-8).</summary>
+		public static string GetEncryptedPassword(string password)
+		{
+			return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(password ?? string.Empty));
+		}
 	}
 
 	/// <summary>

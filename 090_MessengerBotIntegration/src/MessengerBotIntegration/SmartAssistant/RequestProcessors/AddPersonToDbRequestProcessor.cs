@@ -22,7 +22,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
 		{
 			// The face client is fetched per request rather than cached, so whichever client the
 			// provider currently returns is used.
-			return await _faceDataProviderResolver.GetFaceClient().AddPersonAsync(PersonSmallPhotoSourceType, requestParams);
+			return await _faceDataProviderResolver.GetFaceClient().AddPerson(UserAuthInfo, requestParams);
 		}
 	}
 }

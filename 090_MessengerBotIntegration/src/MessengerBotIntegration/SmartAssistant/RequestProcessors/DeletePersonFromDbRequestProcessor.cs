@@ -21,7 +21,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
 		protected override async Task<PayloadWrapper> ProcessRequestAsync(DeletePersonRequestParameters requestParams)
 		{
 			// The face client is resolved on every call, matching the add handler.
-			return await _faceDataProviderResolver.GetFaceClient().DeletePersonAsync(PersonSmallPhotoSourceType, requestParams);
+			return await _faceDataProviderResolver.GetFaceClient().DeletePerson(UserAuthInfo, requestParams);
 		}
 	}
 }

@@ -96,7 +96,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
                                                       archiveTypes,
                                                       MediaTypes.Video,
                                                       requestedDateTimeUtc,
-                                                      SmartAssistantRequest.Credentials)
+                                                      UserAuthInfo)
                           {
                               TimeoutMs = 15000
                           };

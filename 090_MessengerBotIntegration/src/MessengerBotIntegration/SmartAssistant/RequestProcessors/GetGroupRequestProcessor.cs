@@ -33,7 +33,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
         {
             // Forwards the base cancellation token and returns the group description wrapper
             // unchanged as the reply payload.
-            return await _faceDataProviderResolver.GetFaceClient().GetGroupAsync(CancellationToken, requestParams);
+            return await _faceDataProviderResolver.GetFaceClient().GetGroup(UserAuthInfo, requestParams);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
 
         protected override async Task<PayloadWrapper<FacesGroupsPortion>> ProcessRequestAsync(GetGroupsRequestParameters requestParams)
         {
-            return await _faceDataProviderResolver.GetFaceClient().GetGroups(UserName, requestParams);
+            return await _faceDataProviderResolver.GetFaceClient().GetGroups(UserAuthInfo, requestParams);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
         {
             // Passes the base class's cancellation token so an abandoned request stops the lookup;
             // the awaited wrapper becomes the reply payload unchanged.
-            return await _faceDataProviderResolver.GetFaceClient().GetDetailedPersonDescriptionAsync(CancellationToken, requestParams);
+            return await _faceDataProviderResolver.GetFaceClient().GetPerson(UserAuthInfo, requestParams);
         }
     }
 }

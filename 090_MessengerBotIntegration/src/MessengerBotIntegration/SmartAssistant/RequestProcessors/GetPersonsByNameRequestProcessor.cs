@@ -33,7 +33,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
         {
             // The name search result is returned as the reply without filtering; the base
             // cancellation token is forwarded so cancelling the request cancels the search.
-            return await _faceDataProviderResolver.GetFaceClient().GetPersonsByNameAsync(CancellationToken, requestParams);
+            return await _faceDataProviderResolver.GetFaceClient().GetPersonsByName(UserAuthInfo, requestParams);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
         {
             // Paging values travel inside the request parameters to the face client; the returned
             // portion is the reply as is, and cancellation follows the base token.
-            return await _faceDataProviderResolver.GetFaceClient().GetPersonsAsync(CancellationToken, requestParams);
+            return await _faceDataProviderResolver.GetFaceClient().GetPersons(UserAuthInfo, requestParams);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
             // runs with the requesting user's credentials.
             return await _queueDataProviderResolver
                 .GetQueueClient()
-                .GetQueuesDataAsync(UserAuthInfo, requestParams);
+                .GetQueuesAsync(UserAuthInfo, requestParams);
         }
 
     }

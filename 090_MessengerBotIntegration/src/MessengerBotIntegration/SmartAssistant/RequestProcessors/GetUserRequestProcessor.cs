@@ -31,7 +31,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
         {
             try
             {
-                var requestingUser = _authorizator.TryGetAuthenticatedUser(SmartAssistantRequest.Credentials);
+                var requestingUser = _authorizator.TryGetAuthenticatedUser(UserAuthInfo);
                 var userResult = new User
                 {
                     Id = requestingUser.Id,
@@ -56,7 +56,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
             }
             catch (Exception exception)
             {
-                _logger.LogException(exception, $"Ошибка при запросе информации о пользователе {SmartAssistantRequest.Credentials.UserName}");
+                _logger.LogException(exception, $"Ошибка при запросе информации о пользователе {UserAuthInfo.UserName}");
                 throw;
             }
         }

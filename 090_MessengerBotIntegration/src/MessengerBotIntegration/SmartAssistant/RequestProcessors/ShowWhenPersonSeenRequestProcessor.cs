@@ -18,7 +18,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
 		public ShowWhenPersonSeenRequestProcessor(
 			ISmartAssistantClient smartAssistantConnection,
 			Gardalor.MessengerBotIntegration.DataTransferObject.SmartAssistantRequest smartAssistantRequest,
-			IConfigProvider fullConfig,
+			IMultiServerConfigProvider fullConfig,
 			ArchiveConnection archiveInfoService,
 			FramesReceiver framesReceiver)
 			: base(smartAssistantConnection, smartAssistantRequest)

@@ -29,12 +29,12 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
         private const int ServerDiagnosticInfoRequestTimeoutMs = 7000;
 
         private readonly IAuthorizator _authorizator;
-        private readonly IConfigProvider _multiServerConfigProvider;
+        private readonly IMultiServerConfigProvider _multiServerConfigProvider;
         private readonly IMcLogger _logger = SmartAssistantLoggers.ServiceLogger;
 
         private readonly TaskAggregator _serverDiagInfoRequestsTasksAggregator = new TaskAggregator();
 
-        internal SystemDiagnocticInfoRequestProcessor(ISmartAssistantClient smartAssistantConnection, Gardalor.MessengerBotIntegration.DataTransferObject.SmartAssistantRequest smartAssistantRequest, IConfigProvider multiServerConfigProvider,
+        internal SystemDiagnocticInfoRequestProcessor(ISmartAssistantClient smartAssistantConnection, Gardalor.MessengerBotIntegration.DataTransferObject.SmartAssistantRequest smartAssistantRequest, IMultiServerConfigProvider multiServerConfigProvider,
             IAuthorizator authorizator) :
             base(smartAssistantConnection, smartAssistantRequest)
         {

@@ -24,7 +24,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
 		{
 			// A new face client is asked for on every request, so each call uses whatever the
 			// provider returns at that moment.
-			return await _faceDataProviderResolver.GetFaceClient().UpdatePersonGroupsAsync(AuthInfo, requestParams);
+			return await _faceDataProviderResolver.GetFaceClient().UpdatePersonGroup(UserAuthInfo, requestParams);
 		}
 	}
 }
