@@ -30,4 +30,8 @@ public class ProductInfo : Gardalor.IService, IProductInfo
             return 1;
         }
     #endregion
+
+    public static ProductInfo GetCurrent() { return new ProductInfo(); }
+
+    public string GetProductTypeName() { return ProductName(); }
 }

@@ -24,7 +24,7 @@ internal class FaceDataService : IService, IFaceClientProvider
         _singleServerConfigReader = singleServerConfigReader;
         // The subscription is made here, so a config update replaces the client even before the
         // first request.
-        _multiServerConfigProvider.Updated += RefreshFaceDataProvider;
+        _multiServerConfigProvider.ConfigChanged += RefreshFaceDataProvider;
     }
 
     /// <summary>

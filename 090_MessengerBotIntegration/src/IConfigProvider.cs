@@ -7,6 +7,8 @@ using Gardalor.Config;
 /// </summary>
 internal interface IMultiServerConfigProvider : IService
 {
+    event Action ConfigChanged;
+
     CommonConfig GetFullConfig();
 
     Guid GetDeviceId();

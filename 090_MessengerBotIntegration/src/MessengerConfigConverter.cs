@@ -70,11 +70,11 @@ static class MessengerConfigConverter
         });
 
         // Users are copied eagerly, so a user without a group fails here rather than later.
-        var users = new List<UserInfo>();
+        var users = new List<Gardalor.MessengerBotIntegration.DataTransferObject.UserInfo>();
 
         foreach (var user in config.Users)
         {
-            users.Add(new UserInfo()
+            users.Add(new Gardalor.MessengerBotIntegration.DataTransferObject.UserInfo()
             {
                 Id = user.Id,
                 Name = (user is ActiveDirectoryUser gardalorUser) ? gardalorUser.FullUserName : user.Name,

@@ -45,7 +45,7 @@ internal class SmartAssistantService2 : IService, ISmartAssistantClient
 
     private readonly IMcLogger _logger = SmartAssistantLoggers.ServiceLogger;
 
-    private readonly IMcLogger _requestProcessingLogger = SmartAssistantLoggers.RequestProcessingLogger;
+    private readonly IMcLogger _requestProcessingLogger = SmartAssistantLoggers.RequestProcessorLogger;
 
     private readonly SemaphoreSlim _semaphoreSlim = new SemaphoreSlim(1, 1);
 
@@ -381,7 +381,7 @@ internal class SmartAssistantService2 : IService, ISmartAssistantClient
             var configWithSystemToken = new ConfigWithSystemToken
                                         {
                                             SystemToken = systemToken,
-                                            Config = CommonConfigToMessengerIntegrationConfigConverter.ConvertToMessengerConfig(commonConfig)
+                                            Config = MessengerConfigConverter.ConvertToMessengerConfig(commonConfig)
                                         };
             var methodName = SmartAssistantMethodExtensions.GetTextAttribute(SmartAssistantMethod.UpdateConfigs).Text;
             // The hub answers with a bool for acceptance. Both false and an exception count as a
