@@ -12,11 +12,12 @@ using Gardalor.ConfigProviding.Requests;
 using Gardalor.MessengerBotIntegration;
 using Gardalor.Network;
 using Microsoft.AspNet.SignalR.Client.Hubs;
+using ConfigProviderRequestSender = Gardalor.ConfigProviding.ConfigProvider;
 
 /// <summary>
 /// Предоставляет конфигурацию Сервера, полученную из Единого хранилища конфигураций
 /// </summary>
-internal class ConfigProvider : IService, IMultiServerConfigProvider
+internal class MultiServerConfigProvider : IService, IMultiServerConfigProvider
 {
     public event Action ConfigChanged;
     public Guid GetDeviceId()
@@ -78,7 +79,7 @@ internal class ConfigProvider : IService, IMultiServerConfigProvider
     private CommonConfig ReadConfigFromStorage(ConfigProviderRequestSender configProviderRequestSender)
     {          
         try {
-            return configProviderRequestSender.GetSingleUserConfig(ClientsConfigPriority.Server);
+            return configProviderRequestSender.GetSingleUserConfig();
         } catch (Exception ex) {
             _logger.LogException(ex, "Произошла ошибка при попытке чтения конфигурации с ЕХК. (22A3671F-9DDB-4E11-88E7-3E35876EF27C)");
             return null;
@@ -101,13 +102,13 @@ internal class ConfigProvider : IService, IMultiServerConfigProvider
         var singleServerConfig = _singleServerConfigReader.TryGetSingleServerConfig().Config;
         var serverId = _singleServerConfigReader.TryGetServerId();
         var server = singleServerConfig.GetServer(serverId);
-        var networkProtocol = NetworkProtocol.Tcp;
+        var networkProtocol = NetworkProtocol.Http;
         var serverUrls = server.GetServerUrls(networkProtocol);
                                                                
         var login = singleServerConfig.SuperUser;
         var pass = singleServerConfig.SuperPass;
         var authInfo = AuthInfo.CreateFromStrings(login, pass);
-        return new ConfigProviderRequestSender(serverUrls, authInfo);
+        return new ConfigProviderRequestSender(serverUrls.LocalUrl, authInfo, 15000);
     }
 
     private readonly ISingleServerConfigReader _singleServerConfigReader;
@@ -120,7 +121,7 @@ internal class ConfigProvider : IService, IMultiServerConfigProvider
     /// </summary>
     private readonly object _lockObj = new object();
 
-    public ConfigProvider(
+    public MultiServerConfigProvider(
         ISingleServerConfigReader singleServerConfigReader)
     {
         _singleServerConfigReader = singleServerConfigReader;

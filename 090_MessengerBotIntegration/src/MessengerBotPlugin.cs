@@ -29,7 +29,7 @@ class MessengerBotPlugin : PluginBase
         registry.Register<IChannelSubscriptionService, KeepAliveManager>();
         registry.Register<IFaceClientProvider, FaceDataService>();
         registry.Register<IQueueClientProvider, QueueDataProviderFactory>();
-        registry.Register<IMultiServerConfigProvider, ConfigProvider>();
+        registry.Register<IMultiServerConfigProvider, MultiServerConfigProvider>();
         registry.Register<IFrameEventSink, FaceNotificationService>();
         registry.Register<IRealTimeFrameProvider, ChannelEventSubscriber>();
         registry.Register<IFrameSnapshotService, FrameSnapshotService>();
