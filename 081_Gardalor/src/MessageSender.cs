@@ -24,7 +24,7 @@ public class MessageSender : IService, IMobilePushSender {
         foreach(var message in messages) {
             // Stored messages also go to the local devices, then to the other servers; messages of
             // any other send type are dropped.
-            if(message.SendType == MobilePushSendType.AppleAndAndroid) {
+            if(message.SendType == MobilePushSendType.AppleAndAndroid || message.SendType == MobilePushSendType.ToUsers) {
                 apnsMessages.Add(message);
             } else if(message.SendType == MobilePushSendType.InStorage) {
                 apnsMessages.Add(message);

@@ -27,7 +27,7 @@ internal class SendPushNotificationsRequestProcessor : SmartAssistantRequestProc
 
 		// Runs as a long-running task because sending may block; awaiting it keeps this request
 		// open until sending is done.
-		await TaskLauncher.RunLongRunningTaskAsync(() => { _mobilePushSender.Send(messagesRunnable); }, "Exception during task execution");
+		await TaskLauncher.RunLongRunningTaskAsync(() => { _mobilePushSender.SendMobilePushMessages(messagesRunnable); }, "Exception during task execution");
 	}
 
 	private static IEnumerable<MobilePushRunnableMessage> CreatePushNotifications(IReadOnlyCollection<PushNotification> pushNotifications)

@@ -90,7 +90,10 @@ namespace Gardalor.MobilePush
 		InStorage,
 		// The send type MobilePushRequestProcessor gives the messages another server forwards (named only there; its
 		// value and what a sender does with it nothing says: MessageSender sends neither to devices nor on).
-		Any
+		Any,
+		// The smart assistant's notifications to the users it names (090's SendPushNotificationsRequestProcessor): sent
+		// to those users' devices.
+		ToUsers
 	}
 
 	/// <summary>A notification as the push service queues it (MobilePush) and its sender sends it.</summary>
