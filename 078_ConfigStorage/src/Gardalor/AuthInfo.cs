@@ -27,6 +27,12 @@ namespace Gardalor
 			return clientInitArgs == null ? null : clientInitArgs.GetAuthInfo();
 		}
 
+		/// <summary>No credentials: for a request whose processor needs none.</summary>
+		public static AuthInfo GetDefault()
+		{
+			return new AuthInfo();
+		}
+
 		public override string ToString()
 		{
 			return UserName;

@@ -22,6 +22,8 @@ namespace Gardalor.ClientServer
         public ServerProblems ServerProblem { get; set; }
 
         public SubSystemStates SubSystemStates { get; set; }
+
+        public ServerStates ServerState { get; set; }
     }
 
     /// <summary>

@@ -25,5 +25,18 @@ namespace Gardalor.Util
 			lock (_tasks)
 				return Task.WhenAll(_tasks.ToArray());
 		}
+
+		/// <summary>Ends when every task started so far has ended or the time (ms; -1: none) is out.</summary>
+		public Task WaitAllAsync(int timeoutMs)
+		{
+			return Task.WhenAny(WhenAll(), Task.Delay(timeoutMs));
+		}
+
+		/// <summary>Forgets the tasks started so far.</summary>
+		public void Clear()
+		{
+			lock (_tasks)
+				_tasks.Clear();
+		}
 	}
 }

@@ -71,7 +71,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
 
         private IEnumerable<SecServer> GetAvailableToConfigureServers(CommonConfig commonConfig)
         {
-            var user = _authorizator.TryGetAuthenticatedUser(UserName);
+            var user = _authorizator.TryGetAuthenticatedUser(UserAuthInfo);
             
             IEnumerable<SecServer> availableToConfigureServers = commonConfig.Servers;
 
@@ -96,7 +96,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
                 {
                     TimeoutMs = ServerDiagnosticInfoRequestTimeoutMs
                 };
-                var response = (ServerInfoResponse)(object)ServerRequestSender.SendRequestAndWaitResult(request);
+                var response = (ServerInfoResponse)(object)ServerExecutor.Execute(request);
 
                 results.Add(response);
             }
@@ -123,7 +123,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
                 },
                 ServerInfo = new ServerInfo
                 {
-                    ServerState = ServerStates.Incorrect,
+                    ServerState = ServerStates.Invalid,
                     ServerName = server.Name
                 },
                 ServerId = serverId
