@@ -12,19 +12,19 @@ using MessengerBotIntegration.Exceptions;
 /// </summary>
 internal class FaceDataService : IService, IFaceClientProvider
 {
-    private readonly IConfigProvider _multiServerConfigProvider;
+    private readonly IMultiServerConfigProvider _multiServerConfigProvider;
     private readonly ISingleServerConfigReader _singleServerConfigReader;
     private IFacesClient _faceDataProvider;
 
     public FaceDataService(
-        IConfigProvider multiServerConfigProvider,
+        IMultiServerConfigProvider multiServerConfigProvider,
         ISingleServerConfigReader singleServerConfigReader)
     {
         _multiServerConfigProvider = multiServerConfigProvider;
         _singleServerConfigReader = singleServerConfigReader;
         // The subscription is made here, so a config update replaces the client even before the
         // first request.
-        _multiServerConfigProvider.Updated += RefreshFaceDataProvider;
+        _multiServerConfigProvider.ConfigChanged += RefreshFaceDataProvider;
     }
 
     /// <summary>
@@ -39,7 +39,7 @@ internal class FaceDataService : IService, IFaceClientProvider
         }
 
         var faceServerUrls = GetFaceServerUrls();
-        _faceDataProvider = new FaceApiClient(faceServerUrls);
+        _faceDataProvider = new SmartAssistantFaceApiClient(faceServerUrls);
         return _faceDataProvider;
     }
 
@@ -51,7 +51,7 @@ internal class FaceDataService : IService, IFaceClientProvider
         try
         {
             var faceServerUrls = GetFaceServerUrls();
-            _faceDataProvider = new FaceApiClient(faceServerUrls);
+            _faceDataProvider = new SmartAssistantFaceApiClient(faceServerUrls);
         }
         catch (Exception ex)
         {

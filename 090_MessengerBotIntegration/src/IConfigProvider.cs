@@ -5,8 +5,10 @@ using Gardalor.Config;
 /// <summary>
 /// Supplies the full config and device id; Refresh reloads them.
 /// </summary>
-internal interface IConfigProvider : IService
+internal interface IMultiServerConfigProvider : IService
 {
+    event Action ConfigChanged;
+
     CommonConfig GetFullConfig();
 
     Guid GetDeviceId();

@@ -29,12 +29,12 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
         private const int ServerDiagnosticInfoRequestTimeoutMs = 7000;
 
         private readonly IAuthorizator _authorizator;
-        private readonly IConfigProvider _multiServerConfigProvider;
+        private readonly IMultiServerConfigProvider _multiServerConfigProvider;
         private readonly IMcLogger _logger = SmartAssistantLoggers.ServiceLogger;
 
         private readonly TaskAggregator _serverDiagInfoRequestsTasksAggregator = new TaskAggregator();
 
-        internal SystemDiagnocticInfoRequestProcessor(ISmartAssistantClient smartAssistantConnection, Gardalor.MessengerBotIntegration.DataTransferObject.SmartAssistantRequest smartAssistantRequest, IConfigProvider multiServerConfigProvider,
+        internal SystemDiagnocticInfoRequestProcessor(ISmartAssistantClient smartAssistantConnection, Gardalor.MessengerBotIntegration.DataTransferObject.SmartAssistantRequest smartAssistantRequest, IMultiServerConfigProvider multiServerConfigProvider,
             IAuthorizator authorizator) :
             base(smartAssistantConnection, smartAssistantRequest)
         {
@@ -71,7 +71,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
 
         private IEnumerable<SecServer> GetAvailableToConfigureServers(CommonConfig commonConfig)
         {
-            var user = _authorizator.TryGetAuthenticatedUser(UserName);
+            var user = _authorizator.TryGetAuthenticatedUser(UserAuthInfo);
             
             IEnumerable<SecServer> availableToConfigureServers = commonConfig.Servers;
 
@@ -96,7 +96,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
                 {
                     TimeoutMs = ServerDiagnosticInfoRequestTimeoutMs
                 };
-                var response = (ServerInfoResponse)(object)ServerRequestSender.SendRequestAndWaitResult(request);
+                var response = (ServerInfoResponse)(object)ServerExecutor.Execute(request);
 
                 results.Add(response);
             }
@@ -123,7 +123,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
                 },
                 ServerInfo = new ServerInfo
                 {
-                    ServerState = ServerStates.Incorrect,
+                    ServerState = ServerStates.Invalid,
                     ServerName = server.Name
                 },
                 ServerId = serverId
