@@ -3,7 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using RayPlugin;
 
-class CarCatalogReader
+class RayCarCatalogReader
 {
     /// <summary>
     /// A missing file yields an empty catalog instead of an error.
@@ -25,7 +25,7 @@ class CarCatalogReader
                 {
                     // Parse throws InvalidOperationException on a short line, which the filter
                     // below does not catch, so one malformed line aborts the whole load.
-                    var car = CarCsvParser.Parse(line);
+                    var car = RayCarCsvParser.Parse(line);
 
                     if (car != null)
                         cars.Add(car);

@@ -1,7 +1,7 @@
 using System;
 using RayPlugin;
 
-class CarCsvParser
+class RayCarCsvParser
 {
     /// <summary>
     /// Expects one semicolon-separated line with at least 11 fields; extra fields are ignored and a

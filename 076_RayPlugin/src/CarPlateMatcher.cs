@@ -1,5 +1,6 @@
 using System;
 using RayPlugin;
+namespace RayPlugin {
 
 class CarPlateMatcher
 {
@@ -43,4 +44,5 @@ class CarPlateMatcher
         car = null;
         return false;
     }
+}
 }

@@ -7,7 +7,7 @@ using RayPlugin;
 /// Raises a change notification only when the whole list is replaced, not when items are added or
 /// removed.
 /// </summary>
-internal class CatalogModel : INotifyPropertyChanged
+internal class RayCatalogModel : INotifyPropertyChanged
 {
     private List<Car> _cars;
 

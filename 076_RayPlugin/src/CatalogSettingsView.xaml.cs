@@ -1,11 +1,11 @@
 using System.Windows.Controls;
 
-public partial class CatalogSettingsView : UserControl
+public partial class RayCatalogSettingsView : UserControl
 {
     /// <summary>
     /// Loads the XAML layout, which consists of the car list view.
     /// </summary>
-    public CatalogSettingsView()
+    public RayCatalogSettingsView()
     {
         InitializeComponent();
     }

@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
 using RayPlugin;
+namespace RayPlugin {
 
-class Connection : IDisposable
+class Connection : IRayEventSource
 {
     #region Fields
 
@@ -19,7 +20,7 @@ class Connection : IDisposable
 
     private readonly object _syncObj = new object();
 
-    public EventHandler<NewRecordsEventArgs> NewPlateEvent;
+    public event EventHandler<NewRecordsEventArgs> PlatesProcessed;
 
     #endregion
 
@@ -116,7 +117,7 @@ class Connection : IDisposable
     {
         // Copies the delegate so a concurrent unsubscribe cannot null it between the check and the
         // call.
-        var evt = NewPlateEvent;
+        var evt = PlatesProcessed;
 
         if (evt == null)
             return;
@@ -142,4 +143,5 @@ class Connection : IDisposable
     }
 
     #endregion
+}
 }

@@ -2,9 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Gardalor;
 using Localization;
+using Strings = Localization.Strings;
 using RayPlugin;
 
-internal class ConnectionSettingsValidator : IValidator<ConnectionSettings>
+internal class RayConnectionSettingsValidator : IValidator<ConnectionSettings>
 {
     public bool IsValid(ConnectionSettings entity)
     {

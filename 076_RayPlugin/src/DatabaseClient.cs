@@ -2,14 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
-using MySql.Data.MySqlClient;
+using MySqlConnector;
 using RayPlugin;
+namespace RayPlugin {
 
 class DatabaseClient : IDisposable
 {
     #region Constants
 
-    private const string ConnectionStringForamt = "SERVER={0};DATABASE=main;UID={1};PASSWORD={2};";
+    private const string ConnectionStringForamt = "SERVER={0};PORT={3};DATABASE=main;UID={1};PASSWORD={2};";
     /// <summary>
     /// Only the 100 newest rows are read, so more than 100 new recognitions within one poll
     /// interval lose the oldest.
@@ -32,7 +33,7 @@ class DatabaseClient : IDisposable
         var connectionString = string.Format(ConnectionStringForamt,
             connectionSettings.ServerIp,
             connectionSettings.UserName,
-            connectionSettings.UserPassword);
+            connectionSettings.UserPassword, connectionSettings.Port);
 
         _connection = new MySqlConnection(connectionString);
     }
@@ -169,4 +170,5 @@ class DatabaseClient : IDisposable
     }
 
     #endregion
+}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+namespace RayPlugin {
 
 class NewRecordsEventArgs : EventArgs
 {
@@ -10,4 +11,5 @@ class NewRecordsEventArgs : EventArgs
         // Keeps the list that was passed in, newest first.
         Records = plates;
     }
+}
 }

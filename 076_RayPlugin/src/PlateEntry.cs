@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gardalor;
-using Localization.Strings.Plugins;
+using Strings = Localization.Strings;
+namespace RayPlugin {
 
 class PlateRecord : IValidatable<PlateRecord>
 {
@@ -20,7 +21,7 @@ class PlateRecord : IValidatable<PlateRecord>
     }
 }
 
-class PlateValidator : IValidator<PlateRecord>
+class RayPlateValidator : IValidator<PlateRecord>
 {
     public bool IsValid(PlateRecord entity)
     {
@@ -33,6 +34,7 @@ class PlateValidator : IValidator<PlateRecord>
         if (entity.Id == default(long))
             yield return Localization.Strings.Plugins.RayPlugin.AutoPlate;
         if (String.IsNullOrEmpty(entity.Plate))
-            yield return GyrfalconPlugin.AutoPlate;
+            yield return Strings.Plugins.GyrfalconPlugin.AutoPlate;
     }
+}
 }

@@ -1,4 +1,5 @@
-using MySql.Data.MySqlClient;
+using MySqlConnector;
+namespace RayPlugin {
 
 static class RecordMapper
 {
@@ -20,4 +21,5 @@ static class RecordMapper
             Plate = plateString
         };
     }
+}
 }

@@ -1,11 +1,11 @@
 using System.Windows;
 
-public partial class SettingsWindow : Window
+public partial class RaySettingsWindow : Window
 {
     /// <summary>
     /// Loads the XAML, which declares catalogView, the control the processor binds to.
     /// </summary>
-    public SettingsWindow()
+    public RaySettingsWindow()
     {
         InitializeComponent();
     }

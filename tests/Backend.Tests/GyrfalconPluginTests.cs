@@ -1,8 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using CommonTools.DataQueue;
 using Gardalor;
 using Gardalor.Events;
@@ -18,7 +15,7 @@ namespace Backend.Tests
     // raises each new plate that its car catalogue holds as the channel's GyrfalconEvent.
     public class GyrfalconPluginTests
     {
-        private sealed class Camera : ICameraServiceProvider
+        internal sealed class Camera : ICameraServiceProvider
         {
             public event NewRawFrameEventHandler NewRawFrame { add { } remove { } }
             public void StartStream(ChannelStreamTypes t) { }
@@ -29,38 +26,19 @@ namespace Backend.Tests
             public Gardalor.IpDevices.IO.IDigitalOutputsController GetDigitalOutputsController() { return null; }
         }
 
-        private static string Run(string file, string args)
-        {
-            var process = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-            process.WaitForExit();
-            Assert.True(process.ExitCode == 0, file + ": " + output);
-            return output;
-        }
-
         [Fact]
         public void ANewPlateOfTheCatalogueBecomesTheChannelsGyrfalconEvent()
         {
-            var dir = Path.Combine(Path.GetTempPath(), "gyrfalcon-" + Guid.NewGuid().ToString("N"));
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Run("mariadb-install-db", $"--no-defaults --datadir={dir}/data --user=root --auth-root-authentication-method=normal --skip-test-db");
-            var server = Process.Start(new ProcessStartInfo("mariadbd", $"--no-defaults --datadir={dir}/data --user=root --port={port} --bind-address=127.0.0.1 --socket={dir}/sock") { UseShellExecute = false });
-            try
+            using (var db = new MariaDbServer())
             {
-                var watch = Stopwatch.StartNew();
-                while (!File.Exists(dir + "/sock") && watch.ElapsedMilliseconds < 30000)
-                    System.Threading.Thread.Sleep(100);
                 var time = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds + 3600;
-                Run("mariadb", $"--no-defaults -uroot --socket={dir}/sock -e \"create database arena; create user 'g'@'%' identified by 'p'; grant select on arena.* to 'g'@'%'; " +
+                db.Sql("create database arena; create user 'g'@'%' identified by 'p'; grant select on arena.* to 'g'@'%'; " +
                     "create table arena.Pictures (id bigint primary key, photo_path varchar(200), time int, ad_info varchar(200), num_txt varchar(50)); " +
-                    $"insert into arena.Pictures values (7, '/p/7.jpg', {time}, 'lane 2', 'a123bc|77'), (6, '/p/6.jpg', {time}, 'lane 1', 'x999xx|99');\"");
+                    $"insert into arena.Pictures values (7, '/p/7.jpg', {time}, 'lane 2', 'a123bc|77'), (6, '/p/6.jpg', {time}, 'lane 1', 'x999xx|99');");
 
                 var processorId = new Guid("0C67EB0B-0300-4D19-A52D-D136B0F12034");
                 Assert.True(PluginFactory.GetDeviceRegistry().EventProcessorTypes.ContainsKey(processorId));
-                var connection = new ConnectionSettings { ServerIp = "127.0.0.1", Port = port, UserName = "g", UserPassword = "p" };
+                var connection = new ConnectionSettings { ServerIp = "127.0.0.1", Port = db.Port, UserName = "g", UserPassword = "p" };
                 var catalog = new CatalogSettings();
                 catalog.Cars.Add(new Car { SourcePlateString = "A123BC 77", CarBrand = "Lada", OwnerLastName = "Ivanov" });
                 var events = new DataQueue<CoreEvent>(100);
@@ -70,7 +48,7 @@ namespace Backend.Tests
                     channel.StartEventsProcessing();
                     channel.AttachEventProcessor(processorId, new PluginSettings { generalSettings = new GyrfalconSettings(connection, catalog) });
                     CoreEvent e = null;
-                    watch.Restart();
+                    var watch = Stopwatch.StartNew();
                     while (!(e?.RawEvent is GyrfalconEvent) && watch.ElapsedMilliseconds < 60000)
                         e = events.Dequeue(1000);
                     Assert.IsType<GyrfalconEvent>(e?.RawEvent);
@@ -83,12 +61,6 @@ namespace Backend.Tests
                     e = events.Dequeue(2000);
                     Assert.False(e?.RawEvent is GyrfalconEvent);
                 }
-            }
-            finally
-            {
-                server.Kill();
-                server.WaitForExit();
-                Directory.Delete(dir, true);
             }
         }
     }

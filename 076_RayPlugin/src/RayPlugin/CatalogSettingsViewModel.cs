@@ -2,6 +2,8 @@ using System.Windows.Input;
 using Gardalor.GUI;
 using Microsoft.Win32;
 using Localization;
+using Strings = Localization.Strings;
+using GUISDK.Controls;
 using System.ComponentModel;
 using System;
 using System.Collections.Generic;
@@ -12,14 +14,14 @@ namespace RayPlugin
     {
         private bool _invalidCatalogFormat;
         private ICommand _openFileCommand;
-        private CatalogModel _catalogSettingsModel;
+        private RayCatalogModel _catalogSettingsModel;
 
         public ICommand OpenFileCommand
         {
             get { return _openFileCommand; }
             set { _openFileCommand = value; }
         }
-        public CatalogModel CatalogSettingsModel
+        public RayCatalogModel CatalogSettingsModel
         {
             get { return _catalogSettingsModel; }
             set { _catalogSettingsModel = value; }
@@ -45,7 +47,7 @@ namespace RayPlugin
         /// </summary>
         public CatalogSettingsViewModel(CatalogSettings settings)
         {
-            CatalogSettingsModel = new CatalogModel
+            CatalogSettingsModel = new RayCatalogModel
             {
                 Cars = settings.Cars
             };
@@ -72,7 +74,7 @@ namespace RayPlugin
             if (result != true)
                 return;
 
-            var converter = new CarCatalogReader();
+            var converter = new RayCarCatalogReader();
 
             try
             {

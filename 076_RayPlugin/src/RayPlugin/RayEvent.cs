@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using Gardalor.Events;
 using Gardalor.RealTimeFrameProviding;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace RayPlugin
 {

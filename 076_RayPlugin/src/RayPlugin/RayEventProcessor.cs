@@ -26,7 +26,7 @@ namespace RayPlugin
 
             // The source is created and subscribed before the matcher exists. Records that arrive
             // in between would reach the handler while the matcher is still null.
-            _mEventSource = MonitorRegistry.CreateFile(settings.ConnectionSettings);
+            _mEventSource = MonitorRegistry.Create(settings.ConnectionSettings);
             _mEventSource.PlatesProcessed += PlatesProcessedHandler;
 
             _mInfoProvider = new CarPlateMatcher(settings.CatalogSettings);
@@ -66,7 +66,7 @@ namespace RayPlugin
             SettingsWindowViewModel windowModel = new SettingsWindowViewModel(connectionSettings);
             CatalogSettingsViewModel window = new CatalogSettingsViewModel(catalogSettings);
 
-            var settingsWindow = new SettingsWindow { DataContext = windowModel, catalogView = { DataContext = window } };
+            var settingsWindow = new RaySettingsWindow { DataContext = windowModel, catalogView = { DataContext = window } };
             windowModel.RequestClose += (sender, args) => settingsWindow.Close();
 
             settingsWindow.ShowDialog();
@@ -76,7 +76,7 @@ namespace RayPlugin
             if (!windowModel.DialogResult)
                 return inputSettings;
 
-            ConnectionSettingsValidator validator = new ConnectionSettingsValidator();
+            RayConnectionSettingsValidator validator = new RayConnectionSettingsValidator();
 
             ConnectionSettings settingsToConfigure = windowModel.ConnectionSettings;
             CatalogSettings catalogSettingsToConfigure = CatalogSettingsFactory.ToCatalogSettings(window.CatalogSettingsModel);

@@ -7,6 +7,7 @@ namespace RayPlugin
     using System.Windows.Input;
 
     using Gardalor.GUI;
+    using GUISDK.Controls;
 
     public class SettingsWindowViewModel : INotifyPropertyChanged
     {

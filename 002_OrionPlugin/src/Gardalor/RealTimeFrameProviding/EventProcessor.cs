@@ -24,6 +24,11 @@ namespace Gardalor.RealTimeFrameProviding
 
         public virtual void ApplySettings(IArchiveEventsReader reader, PluginSettings settings)
         {
+            ApplySettings(settings);
+        }
+
+        public virtual void ApplySettings(PluginSettings settings)
+        {
         }
 
         /// <summary>The client's settings editor of the processor; the settings are kept as they are by default.</summary>
@@ -44,6 +49,11 @@ namespace Gardalor.RealTimeFrameProviding
         }
 
         public virtual void ReleaseResources()
+        {
+            Shutdown();
+        }
+
+        public virtual void Shutdown()
         {
         }
     }
