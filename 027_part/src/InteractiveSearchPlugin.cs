@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Gardalor;
 
 [System.Runtime.InteropServices.Guid("72AE892A-740D-4615-9141-2053C56756FE")]
-sealed class InteractiveSearchPlugin : IPlugin
+sealed class InteractiveSearchClientPlugin : IPlugin
 {
     /// <summary>
     /// This must match the Guid attribute on the class.

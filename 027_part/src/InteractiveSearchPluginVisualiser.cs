@@ -19,9 +19,9 @@ internal class InteractiveSearchPluginVisualiser : PluginVisualiser
     #endregion
 
     #region Public properties
-    public override DrawingVisual GetVisual()
+    public override DrawingVisual RenderVisual
     {
-        return _visual;
+        get { return _visual; }
     }
     #endregion
 
@@ -37,7 +37,7 @@ internal class InteractiveSearchPluginVisualiser : PluginVisualiser
     #endregion
 
     #region Public methods
-    public override void InitializePlugin(Guid gId, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
+    public override void Initialize(Guid gId, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
     {
         base.Initialize(gId, toolSet, visualizerSet);
         // The panel is added once, when the plugin is initialised. Its later size and visibility
@@ -59,13 +59,13 @@ internal class InteractiveSearchPluginVisualiser : PluginVisualiser
         }
     }
 
-    public override void ClearContent()
+    public override void Clear()
     {
         // Opening and closing a render context with nothing drawn empties the visual.
         _visual.RenderOpen().Close();
     }
     
-    public override void ReleaseResources()
+    public override void Release()
     {
         // Unsubscribes the handler added in InitializePlugin so the container does not keep this
         // visualiser alive.

@@ -20,15 +20,15 @@ internal class AlertTypeIconConverter : IValueConverter
         object result;
         switch ((AlertZoneType)value)
         {
-            case AlertZoneType.Crowd:
+            case AlertZoneType.LineIntersection:
                 result = PathIconDictionary.GetTemplateByName("Line20Px");
                 break;
 
-            case AlertZoneType.Entering:
+            case AlertZoneType.MovingInZone:
                 result = PathIconDictionary.GetTemplateByName("RectangleWithArrow20Px");
                 break;
 
-            case AlertZoneType.TimeStaying:
+            case AlertZoneType.LongTimeZoneMoving:
                 result = PathIconDictionary.GetTemplateByName("TimeZone20Px");
                 break;
 

@@ -7,6 +7,7 @@ using Gardalor.Analysis.VideoAnalysts;
 using CommonTools.Algorithms.Tracking;
 using Tracking.Common;
 using GUISDK;
+using FaceVACSPlugin.GUI;
 using GUISDK.Helpers;
 using GUISDK.Themes;
 using Point = System.Windows.Point;
@@ -111,7 +112,7 @@ internal class AlertZoneViewModel : BaseViewModel
         {
             NotifyPropertySet(() => AlertType, value);
             // Only Entering and TimeStaying count as zone alerts. Crowd does not.
-            var isZoneAlert = value == AlertZoneType.Entering || value == AlertZoneType.TimeStaying;
+            var isZoneAlert = value == AlertZoneType.MovingInZone || value == AlertZoneType.LongTimeZoneMoving;
             IsZoneAlert = isZoneAlert;
         }
     }
@@ -221,11 +222,11 @@ internal class AlertZoneViewModel : BaseViewModel
         {
             // Values are dropped unless the zone is TimeStaying, so the other zone types keep
             // their loaded Time.
-            if (AlertType != AlertZoneType.TimeStaying)
+            if (AlertType != AlertZoneType.LongTimeZoneMoving)
                 return;
 
             NotifyPropertySet(() => Time, value);
-            if (AlertType == AlertZoneType.TimeStaying)
+            if (AlertType == AlertZoneType.LongTimeZoneMoving)
             {
                 // Null, zero, negative or anything above 300 seconds is flagged; for example, 301
                 // is invalid and 300 is valid.
@@ -430,7 +431,7 @@ internal class AlertZoneViewModel : BaseViewModel
     private void ValidatePoints()
     {
         // Crowd zones accept any point list without checking it.
-        if (AlertType == AlertZoneType.Crowd)
+        if (AlertType == AlertZoneType.LineIntersection)
         {
             MarkPropertyValid(() => Points);
             return;

@@ -65,7 +65,7 @@ internal class TrackerVisualizer : PluginVisualiser
     private readonly NotificationPanel _controlsViewer;
     private readonly WarningViewModel _viewModel;
 
-    public override DrawingVisual Visual => _trackerPanelVisual;
+    public override DrawingVisual RenderVisual => _trackerPanelVisual;
 
     private readonly DrawingVisual _trackerPanelVisual = new DrawingVisual();
     private readonly object _threadLocker = new object();
@@ -98,7 +98,7 @@ internal class TrackerVisualizer : PluginVisualiser
     #endregion
 
     #region Public Methods
-    public override void InitializeVisualizer(Guid id, IPluginClientToolSet tools, IPluginVisualizerSet vis)
+    public override void Initialize(Guid id, IPluginClientToolSet tools, IPluginVisualizerSet vis)
     {
         base.Initialize(id, tools, vis);
 
@@ -181,7 +181,7 @@ internal class TrackerVisualizer : PluginVisualiser
     /// <summary>
     /// Очистка отрисовки на панели
     /// </summary>
-    public override void ClearDrawing()
+    public override void Clear()
     {
         // Opening and closing an empty render replaces the visual's content with nothing.
         _trackerPanelVisual.RenderOpen().Close();
@@ -191,7 +191,7 @@ internal class TrackerVisualizer : PluginVisualiser
     /// <summary>
     /// Метод освобождения ресурсов
     /// </summary>
-    public override void ReleaseResources()
+    public override void Release()
     {
         // The event handlers are detached before Dispose, so a pending Elapsed does not redraw
         // into released resources.
@@ -525,7 +525,7 @@ internal class TrackerVisualizer : PluginVisualiser
             m4 = default(System.Windows.Point), m5 = default(System.Windows.Point), m6 = default(System.Windows.Point);
         // The two arrow checks are independent. A direction that is neither Forward nor Backward
         // draws both arrows.
-        if (alertZone.Direction != AlertZoneDirection.Backward)
+        if (alertZone.Direction != AlertZoneDirection.DirectionSecond)
         {
             DrawArrowHelper.GetArrowCrd(true, from.X, from.Y, to.X, to.Y, ref m1, ref m2, ref m3, ref m4, ref m5, ref m6);
 
@@ -538,7 +538,7 @@ internal class TrackerVisualizer : PluginVisualiser
             dc.DrawLine(bluePen, m5, m6);
         }
 
-        if (alertZone.Direction != AlertZoneDirection.Forward)
+        if (alertZone.Direction != AlertZoneDirection.DirectionOne)
         {
             DrawArrowHelper.GetArrowCrd(false, from.X, from.Y, to.X, to.Y, ref m1, ref m2, ref m3, ref m4, ref m5, ref m6);
 
@@ -779,7 +779,7 @@ internal class TrackerVisualizer : PluginVisualiser
         RedrawElements();
     }
 
-    protected override void ResetMenuChecks()
+    protected override void ApplyDefaults()
     {
         // The handlers are called directly, because setting IsChecked does not execute the
         // commands. The warning-message switch is not reset.

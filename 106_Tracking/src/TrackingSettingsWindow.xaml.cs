@@ -53,13 +53,13 @@ internal partial class TrackingSettingsWindow : Window
         if (addedCount > 0)
         {
             var alert = e.AddedItems[0] as AlertZoneViewModel;
-            if (alert != null && alert.AlertType == AlertZoneType.Line)
+            if (alert != null && alert.AlertType == AlertZoneType.LineIntersection)
             {
                 // Only Both uses the two-direction variant. Forward and Backward both use the
                 // one-direction variant.
                 PeopleCountingVariant variant = alert.Direction == AlertZoneDirection.Both
-                    ? PeopleCountingVariant.TwoDirections
-                    : PeopleCountingVariant.OneDirection;
+                    ? PeopleCountingVariant.Default
+                    : PeopleCountingVariant.OnlyIn;
                 Viewer.SetLineDirection(alert.Direction, variant);
             }
         }
@@ -149,17 +149,17 @@ internal partial class TrackingSettingsWindow : Window
         // updated together so the drawn arrow matches the stored direction.
         switch (viewModel.SelectedAlert.Direction)
         {
-            case AlertZoneDirection.Forward:
-                viewModel.SelectedAlert.Direction = AlertZoneDirection.Backward;
-                Viewer.SetLineDirection(AlertZoneDirection.Backward, PeopleCountingVariant.OneDirection);
+            case AlertZoneDirection.DirectionOne:
+                viewModel.SelectedAlert.Direction = AlertZoneDirection.DirectionSecond;
+                Viewer.SetLineDirection(AlertZoneDirection.DirectionSecond, PeopleCountingVariant.OnlyIn);
                 break;
-            case AlertZoneDirection.Backward:
+            case AlertZoneDirection.DirectionSecond:
                 viewModel.SelectedAlert.Direction = AlertZoneDirection.Both;
-                Viewer.SetLineDirection(AlertZoneDirection.Both, PeopleCountingVariant.TwoDirections);
+                Viewer.SetLineDirection(AlertZoneDirection.Both, PeopleCountingVariant.Default);
                 break;
             case AlertZoneDirection.Both:
-                viewModel.SelectedAlert.Direction = AlertZoneDirection.Forward;
-                Viewer.SetLineDirection(AlertZoneDirection.Forward, PeopleCountingVariant.OneDirection);
+                viewModel.SelectedAlert.Direction = AlertZoneDirection.DirectionOne;
+                Viewer.SetLineDirection(AlertZoneDirection.DirectionOne, PeopleCountingVariant.OnlyIn);
                 break;
         }
     }

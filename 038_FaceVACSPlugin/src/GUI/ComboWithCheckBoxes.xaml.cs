@@ -112,6 +112,7 @@ namespace FaceVACSPlugin.GUI
             {
                 this.isSelected = value;
                 this.NotifyPropertyChanged("IsSelected");
+                StateChanged?.Invoke(this);
             }
         }
 
@@ -140,6 +141,9 @@ namespace FaceVACSPlugin.GUI
 
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>The item was checked or unchecked.</summary>
+        public event Action<ComboWithCheckBoxesItem> StateChanged;
     }
 
     public class ComboWithCheckBoxesItems<T> : ObservableCollection<T>

@@ -13,7 +13,7 @@ namespace Tracking.Common
 	/// </summary>
 	[GardalorSerializable]
 	[Serializable]
-	public class TrackingChannelSettings : ChannelSettingsBase
+	public class TrackingChannelSettings : IChannelSettings
 	{
 		readonly Rect _minObjectSize;
 
@@ -44,7 +44,7 @@ namespace Tracking.Common
 		/// </summary>
 		public static TrackingChannelSettings GetDefaultSettings()
 		{
-			var list = new List<TrackingAlertZone> { new TrackingAlertZone(AlertZoneType.Default) };
+			var list = new List<TrackingAlertZone> { new TrackingAlertZone(AlertZoneType.LineIntersection) };
 
 			// The Rect values are fractions of the frame. The minimum is 5% by 5% at (0.1, 0.1),
 			// and the maximum is 70% by 70% at (0.2, 0.2).

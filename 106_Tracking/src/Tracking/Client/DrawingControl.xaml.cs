@@ -37,7 +37,7 @@ namespace Tracking.Client
         #endregion
 
         #region Dependency propery AlertType
-        public static readonly DependencyProperty AlertTypeProperty = DependencyProperty.Register("AlertType", typeof(AlertZoneType), typeof(DrawingControl), new PropertyMetadata(AlertZoneType.LineCrossing));
+        public static readonly DependencyProperty AlertTypeProperty = DependencyProperty.Register("AlertType", typeof(AlertZoneType), typeof(DrawingControl), new PropertyMetadata(AlertZoneType.LineIntersection));
 
         public AlertZoneType AlertType
         {
@@ -73,8 +73,8 @@ namespace Tracking.Client
 
             // AlertType is read at creation time, so it must be set before Points for the right
             // figure kind to be built.
-            if(AlertType == AlertZoneType.LineCrossing)
-                _currentDrawingObject = new DrawingLine(CanvasChannelVideo, AlertZoneDirection.Both, PeopleCountingVariant.TwoWay, false, false);
+            if(AlertType == AlertZoneType.LineIntersection)
+                _currentDrawingObject = new DrawingLine(CanvasChannelVideo, AlertZoneDirection.Both, PeopleCountingVariant.Default, false, false);
             else
                 _currentDrawingObject = new DrawingPolyline(CanvasChannelVideo, false);
 
