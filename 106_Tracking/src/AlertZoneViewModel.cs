@@ -470,7 +470,7 @@ internal class AlertZoneViewModel : BaseViewModel
                     currentSecondPointP2 = Points[j + 1];
                 }
 
-                if (GeometryHelper.IntersectsWithSegment(currentFirstPointP1,
+                if (0 != GeometryHelper.CheckSegmentIntersection(currentFirstPointP1,
                     currentFirstPointP2,
                     currentSecondPointP1,
                     currentSecondPointP2))

@@ -5,6 +5,7 @@ using Gardalor.RealTimeFrameProviding;
 using CommonTools.Algorithms.Tracking;
 using GUISDK;
 using GUISDK.Helpers;
+using GUISDK.Controls;
 using GUISDK.Plugins.Tracking;
 using GUISDK.Themes;
 using System;
@@ -210,7 +211,7 @@ internal class TrackerVisualizer : PluginVisualiser
     {
         // Alerts with the default type, and all alerts in archive mode, are kept without
         // de-duplication. Otherwise only one alert is kept per zone, type and trajectory.
-        if (ev.AlertType == default(AlertZoneType) || ArchiveMode)
+        if (ev.AlertType == default(AlertType) || ArchiveMode)
         {
             _alerts.Add(new RecentAlert(ev));
             return;
@@ -667,7 +668,7 @@ internal class TrackerVisualizer : PluginVisualiser
         }
         catch (Exception e)
         {
-            ErrorLog.TakeException(e, "TrackerVisualizator -> SendCommandGetChannelSettings");
+            ErrorLog.DumpMessage(e, "TrackerVisualizator -> SendCommandGetChannelSettings");
         }
     }
 

@@ -19,7 +19,7 @@ internal class TrackingAnalystClient : Gardalor.Analysis.IVideoAnalystClient
         // from the defaults.
         var channelSettings = savedSettings ?? Tracking.Common.TrackingChannelSettings.GetDefaultSettings();
 
-        var settingsViewModel = new ChannelSettingsViewModel(channelId, channelSettings);
+        var settingsViewModel = new Tracking.Client.ChannelSettingsViewModel(channelId, channelSettings);
         var settingsWindow = new TrackingSettingsWindow(channelId, settingsViewModel, settingsHost);
 
         // SingleOrDefault throws if more than one window reports IsActive. With no active window,
@@ -32,7 +32,7 @@ internal class TrackingAnalystClient : Gardalor.Analysis.IVideoAnalystClient
     }
     public object GetChannelSpecificSettingsCopy(object channelSpecificSettings)
     {
-        return SettingsCloner.Clone<object>(channelSpecificSettings);
+        return Gardalor.SettingsCloner.Clone<object>(channelSpecificSettings);
     }
 
     public bool NeedFrameDecodingService()

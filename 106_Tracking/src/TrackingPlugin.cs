@@ -18,7 +18,7 @@ internal class TrackingPlugin : Gardalor.IPlugin
 
     public void Initialize(Gardalor.IPluginHost host)
     {
-        PluginBootstrapper.Initialize(host);
+        PluginHostContext.Attach(host);
 
         host.RegisterAnalystClient(typeof(TrackingAnalystClient));
         // This must match the GuidAttribute on TrackingAnalystClient so the visualizer attaches to

@@ -14,9 +14,9 @@ using GUISDK.Controls;
 internal partial class TrackingSettingsWindow : Window
 {
     private readonly ISettingsHost _settingsHost;
-    private readonly ChannelSettingsViewModel _viewModel;
+    private readonly Tracking.Client.ChannelSettingsViewModel _viewModel;
 
-    public TrackingSettingsWindow(Guid channelId, ChannelSettingsViewModel viewModel, ISettingsHost settingsHost)
+    public TrackingSettingsWindow(Guid channelId, Tracking.Client.ChannelSettingsViewModel viewModel, ISettingsHost settingsHost)
     {
         InitializeComponent();
         DataContext = viewModel;
@@ -28,7 +28,7 @@ internal partial class TrackingSettingsWindow : Window
 
     private void OnSetMinMaxSizes(object sender, RoutedEventArgs e)
     {
-        var viewModel = DataContext as ChannelSettingsViewModel;
+        var viewModel = DataContext as Tracking.Client.ChannelSettingsViewModel;
         if (viewModel == null)
             return;
 
@@ -110,7 +110,7 @@ internal partial class TrackingSettingsWindow : Window
         }
         catch (Exception ex)
         {
-            PluginBootstrapper.GetLogger().LogException(ex, "Tracking. Failed to check module state.");
+            PluginHostContext.LogManager.LogException(ex, "Tracking. Failed to check module state.");
         }
     }
 
@@ -127,7 +127,7 @@ internal partial class TrackingSettingsWindow : Window
         }
         catch (Exception ex)
         {
-            PluginBootstrapper.GetLogger().LogException(ex, "Tracking. Failed to recieve data from server.");
+            PluginHostContext.LogManager.LogException(ex, "Tracking. Failed to recieve data from server.");
             return null;
         }
     }
@@ -141,7 +141,7 @@ internal partial class TrackingSettingsWindow : Window
 
     private void OnSwitchAbandonDirection(object sender, RoutedEventArgs e)
     {
-        var viewModel = DataContext as ChannelSettingsViewModel;
+        var viewModel = DataContext as Tracking.Client.ChannelSettingsViewModel;
         if (viewModel == null)
             return;
 
@@ -166,7 +166,7 @@ internal partial class TrackingSettingsWindow : Window
 
     private void OnSetZone(object sender, RoutedEventArgs e)
     {
-        var viewModel = DataContext as ChannelSettingsViewModel;
+        var viewModel = DataContext as Tracking.Client.ChannelSettingsViewModel;
         if (viewModel == null)
             return;
 
@@ -178,13 +178,13 @@ internal partial class TrackingSettingsWindow : Window
             zoneEditor.Width = 460d;
             var zone = new ZoneBase(viewModel.DetectionZone.Map);
             var zones = new Collection<ZoneBase> { zone };
-            zoneEditor.Initialize(viewModel.ChannelId, (IEnumerable<ZoneBase>)zones);
+            zoneEditor.Initialize(viewModel.ChannelId, (IList<ZoneBase>)zones);
 
             var dialog = new DialogWindow(this, Localization.Strings.Plugins.AbandonedObject.ZoneWindowTitle, zoneEditor);
             if (dialog.ShowDialog() != true)
                 return;
 
-            ObservableCollection<ZoneBase> zoneList = zoneEditor.ZoneList;
+            IList<ZoneBase> zoneList = zoneEditor.ZoneList;
             bool hasZones = zoneList != null && zoneList.Any();
             // If the zone list comes back empty or null, the previous zone is kept rather than
             // cleared.

@@ -100,12 +100,15 @@ namespace GUISDK
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            if (e.Key == Key.Insert && AddNewZoneAction != null)
+            if (e.Key == Key.Insert && AddNewZoneAction != null && (ZoneList?.Count ?? 0) < MaxZoneCount)
                 AddNewZoneAction(new ZoneBase { Name = Localization.Strings.BrirarelSDK.ZoneDefaultName + " " + ((ZoneList?.Count ?? 0) + 1) });
             else if (e.Key == Key.Delete && SelectedZone != null && DeleteZoneAction != null)
                 DeleteZoneAction(SelectedZone.Id);
             InvalidateVisual();
         }
+
+        /// <summary>How many zones the user may add.</summary>
+        public int MaxZoneCount { get; set; } = int.MaxValue;
 
         public void Dispose()
         {

@@ -25,6 +25,13 @@ namespace CommonTools.DetectionAndTracking
 		TrackingOff = NothingNeeded,
 		TrackingOn = Tracking,
 		TrackingAttributesOn = HumanColorIndexing,
-		EvenOddFrameDetectionOn = 0x400
+		EvenOddFrameDetectionOn = 0x400,
+		// The tracker's (060) names: frames one after another, static objects removed, the advanced tracker with its
+		// detectors, or the simple tracker over the averaged background.
+		Serial = 0x800,
+		StaticRemover = 0x1000,
+		AdvancedWithDetectors = DetectingYolo | Tracking,
+		AverageBackground = 0x2000,
+		Simple = TrackingMotionObjects
 	}
 }

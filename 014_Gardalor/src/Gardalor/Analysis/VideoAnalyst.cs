@@ -107,6 +107,12 @@ namespace Gardalor.Analysis
 
         /// <summary>The channel's live pictures go to the handler while the settings editor is open.</summary>
         void SetFramesHandler(OnFrameReceivedHandler handler);
+
+        /// <summary>The address of the channel's server.</summary>
+        string ServerUrl { get; }
+
+        /// <summary>The plug-in's state on the channel's server, as its analyst reports it (null: no answer).</summary>
+        object GetAdditionalInfoFromServer();
     }
 
     /// <summary>A live picture of the channel: its size, row length, pixel format and bytes.</summary>

@@ -19,6 +19,10 @@ namespace Gardalor.GUI
             Parent = parent;
         }
 
+        public MenuAction() : this(0, 0)
+        {
+        }
+
         /// <summary>A sub-item of the parent's.</summary>
         public MenuAction(MenuAction parent) : this(0, 0, parent)
         {

@@ -5,6 +5,7 @@ using Gardalor.Analysis.TrackerNS;
 using CommonTools.Algorithms.Tracking;
 using CommonTools.DetectionAndTracking;
 using GUISDK;
+using Gardalor.Analysis.VideoAnalysts;
 
 namespace Tracking.Common
 {
@@ -75,7 +76,7 @@ namespace Tracking.Common
 				var direction = (AlertZoneDirection) settings.Direction;
 				list.Add(new TrackingAlertZone(
 					settings.ProcessorGuid, settings.Name, type, settings.Points, direction,
-					settings.Time, settings.DetectionClasses, (DetectionSubClasses)settings.DetectionSubClasses));
+					(int)settings.Time, settings.DetectionClasses, (DetectionSubClasses)settings.DetectionSubClasses));
 			}
 
 			return new TrackingChannelSettings(list, minObjectSize, maxObjectSize, zone, oldSettings.UseAdvancedTracking);

@@ -33,6 +33,40 @@ namespace GUISDK.Helpers
             OnPropertyChanged(name);
         }
 
+        private readonly Dictionary<string, string> _invalidProperties = new Dictionary<string, string>();
+
+        /// <summary>No property is marked invalid.</summary>
+        public bool AreAllPropertiesValid
+        {
+            get { return _invalidProperties.Count == 0; }
+        }
+
+        /// <summary>The property's validation error, null when it is valid (by name, as a view reads it).</summary>
+        public string this[string propertyName]
+        {
+            get
+            {
+                string error;
+                return _invalidProperties.TryGetValue(propertyName, out error) ? error : null;
+            }
+        }
+
+        protected void MarkPropertyValid<T>(Expression<Func<T>> property)
+        {
+            if (_invalidProperties.Remove(GetName(property)))
+                OnPropertyChanged(nameof(AreAllPropertiesValid));
+        }
+
+        /// <summary>Marks the property invalid with the message the view shows (empty when none is given).</summary>
+        protected void MarkPropertyInvalid<T>(Expression<Func<T>> property, string message = null)
+        {
+            var name = GetName(property);
+            bool wasValid = !_invalidProperties.ContainsKey(name);
+            _invalidProperties[name] = message ?? string.Empty;
+            if (wasValid)
+                OnPropertyChanged(nameof(AreAllPropertiesValid));
+        }
+
         protected void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -14,6 +14,8 @@ using Tracking.Common;
 using Gardalor;
 using Gardalor.GUI;
 using Localization;
+using GUISDK.Controls;
+using Strings = Localization.Strings;
 
 namespace Tracking.Client
 {

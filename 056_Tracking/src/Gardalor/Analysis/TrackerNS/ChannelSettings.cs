@@ -18,6 +18,9 @@ namespace Gardalor.Analysis.TrackerNS
         /// <summary>The channel's own reset period and time are used instead of the general ones.</summary>
         public bool UseChannelResetCounterSettings { get; set; }
 
+        /// <summary>The tracker's detectors find the objects (not only the motion).</summary>
+        public bool UseAdvancedTracking { get; set; }
+
         public CntResetPeriodType CountingPeriodType { get; set; } = CntResetPeriodType.NonStop;
 
         /// <summary>When the counters are set to zero (local time; the period counts from it).</summary>
@@ -83,6 +86,11 @@ namespace Gardalor.Analysis.TrackerNS
     public class AlertSettings
     {
         public AlertType AlertType { get; set; }
+
+        /// <summary>The object classes the alert reacts to (and their sub classes, as flags).</summary>
+        public Gardalor.Analysis.VideoAnalysts.DetectionClasses DetectionClasses { get; set; }
+
+        public long DetectionSubClasses { get; set; }
 
         /// <summary>The alert's id (its zone's id in the alert events).</summary>
         public Guid ProcessorGuid { get; set; } = Guid.NewGuid();

@@ -51,6 +51,12 @@ namespace Gardalor.Analysis.TrackerNS
 
 		public AlertType AlertType;
 
+		/// <summary>The box in fractions of the picture (the library's 65000ths, CoordinateConverter).</summary>
+		public double XIface { get { return CoordinateConverter.NativeToFloat(X); } }
+		public double YIface { get { return CoordinateConverter.NativeToFloat(Y); } }
+		public double WIface { get { return CoordinateConverter.NativeToFloat(W); } }
+		public double HIface { get { return CoordinateConverter.NativeToFloat(H); } }
+
 		public ushort XLib { get { return (ushort)X; } set { X = value; } }
 		public ushort YLib { get { return (ushort)Y; } set { Y = value; } }
 		public ushort WLib { get { return (ushort)W; } set { W = value; } }
