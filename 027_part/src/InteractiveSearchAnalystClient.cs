@@ -104,7 +104,7 @@ sealed class InteractiveSearchAnalystClient : IVideoAnalystClient
 
     public object GetChannelSpecificSettingsCopy(object channelSpecificSettings)
     {
-        return SettingsCloner.DeepCopy<object>(channelSpecificSettings);
+        return SettingsCloner.Clone<object>(channelSpecificSettings);
     }
 
     public List<VideoAnalystZone> GetZones(object channelSpecificSettings)

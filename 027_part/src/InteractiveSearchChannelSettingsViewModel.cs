@@ -9,6 +9,7 @@ using GUISDK.GuiEngine;
 using GUISDK.Helpers;
 using InteractiveSearch.Common;
 using Localization;
+using Strings = Localization.Strings;
 
 /// <summary>
 /// Edits a copy of the channel's object search settings; nothing reaches the channel until
@@ -339,7 +340,7 @@ internal class InteractiveSearchChannelSettingsViewModel : BaseViewModel
 		}
 		catch (Exception ex)
 		{
-			LogHelper.GetLogger().LogException(ex, "InteractiveSearch. Failed to receive data from server.");
+			LogHelper.GetLogger("InteractiveSearch").LogException(ex, "InteractiveSearch. Failed to receive data from server.");
 		}
 		return null;
 	}
@@ -371,7 +372,7 @@ internal class InteractiveSearchChannelSettingsViewModel : BaseViewModel
 		}
 		catch (Exception ex)
 		{
-			LogHelper.GetLogger().LogException(ex, "InteractiveSearch. Failed to check module state.");
+			LogHelper.GetLogger("InteractiveSearch").LogException(ex, "InteractiveSearch. Failed to check module state.");
 		}
     }
     #endregion

@@ -4,9 +4,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 38: 106's client plug-in (TrackingPlugin, id 88320B41), loaded by the server's plug-in host from the
-    // library, registers the tracker's analyst client and its visualizer for the tracker's analyst (86C4DA90). Its
-    // settings window and visualizer draw with WPF, which does not run under Mono.
+    // Issue 38: the client plug-ins of tracking (106's TrackingPlugin, id 88320B41) and interactive search (027's
+    // InteractiveSearchClientPlugin), loaded by the server's plug-in host from the library, register their analyst
+    // clients and visualizers. Their settings windows and visualizers draw with WPF, which does not run under Mono.
     public class TrackingClientTests
     {
         [Fact]
@@ -17,6 +17,16 @@ namespace Backend.Tests
             Assert.Contains(registry.AnalystClientTypes, t => t.Name == "TrackingAnalystClient");
             var visualizer = registry.RTVisualizers.Single(p => p.Key.Name == "TrackerVisualizer");
             Assert.Equal(new[] { new Guid("86C4DA90-11F3-4EF6-9420-8EAEB1D565A0") }, visualizer.Value);
+        }
+
+        [Fact]
+        public void InteractiveSearchClientPluginRegistersItsVisualizerForItsAnalystClient()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+
+            var client = registry.AnalystClientTypes.Single(t => t.Name == "InteractiveSearchAnalystClient");
+            var visualizer = registry.RTVisualizers.Single(p => p.Key.Name == "InteractiveSearchPluginVisualiser");
+            Assert.Equal(new[] { client.GUID }, visualizer.Value);
         }
     }
 }

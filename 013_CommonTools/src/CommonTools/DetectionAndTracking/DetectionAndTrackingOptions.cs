@@ -32,6 +32,16 @@ namespace CommonTools.DetectionAndTracking
 		StaticRemover = 0x1000,
 		AdvancedWithDetectors = DetectingYolo | Tracking,
 		AverageBackground = 0x2000,
-		Simple = TrackingMotionObjects
+		Simple = TrackingMotionObjects,
+		// Interactive search's (088) names: the cars' or the general (Navo) detector, what is indexed of cars and of
+		// humans (faces, plates, nothing more), or the fast motion-only indexing.
+		Cars = 0x4000,
+		Navo = 0x8000,
+		CarsFace = 0x10000,
+		CarsLp = 0x20000,
+		CarsNone = 0x40000,
+		HumansFace = 0x80000,
+		HumansNone = 0x100000,
+		Fast = 0x200000
 	}
 }

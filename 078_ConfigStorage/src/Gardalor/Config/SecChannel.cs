@@ -13,7 +13,7 @@ namespace Gardalor.Config
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
-	public class SecChannel
+	public class SecChannel : IChannelDescription
 	{
 		public SecChannel()
 		{
@@ -113,6 +113,10 @@ namespace Gardalor.Config
 
 		[field: System.Runtime.Serialization.OptionalField]
 		public int LegacyFaceDetectorMode { get; set; }
+
+		/// <summary>The interactive search of older configurations is on (its settings carried to the plug-in's).</summary>
+		[field: System.Runtime.Serialization.OptionalField]
+		public bool IsLegacyInteractiveSearchEnabled { get; set; }
 
 		public bool IsIOProcessingOn { get; set; }
 
