@@ -8,10 +8,10 @@ public class ChannelSettingsCompatibility : AnalystSettingsCompatibilityAttribut
 	/// This converts stored settings bytes. Old ChannelSettings are upgraded, and any other object
 	/// is returned unchanged.
 	/// </summary>
-	public override object ConvertSettings(byte[] data)
+	public override object _IEsBYiMSp9Rdgm4KOy9JWTi99o3(byte[] data)
 	{
 		var binder = new ChannelSettingsBinder();
-		var obj = Serializer.Deserialize(data, binder);
+		var obj = BinarySerializer.Deserialize2(data, binder);
 		var oldSettings = obj as Gardalor.Analysis.TrackerNS.ChannelSettings;
 		if (oldSettings != null)
 			return Tracking.Common.TrackingChannelSettings.ConvertFromOldSettings(oldSettings);
