@@ -5,6 +5,7 @@ using Gardalor.Analysis.TrackerNS;
 using CommonTools.Algorithms.Tracking;
 using CommonTools.DetectionAndTracking;
 using GUISDK;
+using Gardalor.Analysis.VideoAnalysts;
 
 namespace Tracking.Common
 {
@@ -13,7 +14,7 @@ namespace Tracking.Common
 	/// </summary>
 	[GardalorSerializable]
 	[Serializable]
-	public class TrackingChannelSettings : ChannelSettingsBase
+	public class TrackingChannelSettings : IChannelSettings
 	{
 		readonly Rect _minObjectSize;
 
@@ -44,7 +45,7 @@ namespace Tracking.Common
 		/// </summary>
 		public static TrackingChannelSettings GetDefaultSettings()
 		{
-			var list = new List<TrackingAlertZone> { new TrackingAlertZone(AlertZoneType.Default) };
+			var list = new List<TrackingAlertZone> { new TrackingAlertZone(AlertZoneType.LineIntersection) };
 
 			// The Rect values are fractions of the frame. The minimum is 5% by 5% at (0.1, 0.1),
 			// and the maximum is 70% by 70% at (0.2, 0.2).
@@ -75,7 +76,7 @@ namespace Tracking.Common
 				var direction = (AlertZoneDirection) settings.Direction;
 				list.Add(new TrackingAlertZone(
 					settings.ProcessorGuid, settings.Name, type, settings.Points, direction,
-					settings.Time, settings.DetectionClasses, (DetectionSubClasses)settings.DetectionSubClasses));
+					(int)settings.Time, settings.DetectionClasses, (DetectionSubClasses)settings.DetectionSubClasses));
 			}
 
 			return new TrackingChannelSettings(list, minObjectSize, maxObjectSize, zone, oldSettings.UseAdvancedTracking);

@@ -14,6 +14,7 @@ namespace Gardalor.Config
 	[Serializable]
 	[GardalorSerializable]
 	public class SecChannel : Gardalor.IChannelDescription
+	public class SecChannel : IChannelDescription
 	{
 		public SecChannel()
 		{
@@ -113,6 +114,10 @@ namespace Gardalor.Config
 
 		[field: System.Runtime.Serialization.OptionalField]
 		public int LegacyFaceDetectorMode { get; set; }
+
+		/// <summary>The interactive search of older configurations is on (its settings carried to the plug-in's).</summary>
+		[field: System.Runtime.Serialization.OptionalField]
+		public bool IsLegacyInteractiveSearchEnabled { get; set; }
 
 		public bool IsIOProcessingOn { get; set; }
 
