@@ -5,7 +5,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-public partial class ChannelSettingsView : UserControl
+public partial class ProWatchChannelSettingsView : UserControl
 {
     #region Constructors
 
@@ -13,7 +13,7 @@ public partial class ChannelSettingsView : UserControl
     /// The tree control exists only after InitializeComponent, so it is handed to the view model
     /// when the DataContext is set, not in the constructor.
     /// </summary>
-    public ChannelSettingsView()
+    public ProWatchChannelSettingsView()
     {
         InitializeComponent();
         DataContextChanged += HandleDataContextChanged;
@@ -27,7 +27,7 @@ public partial class ChannelSettingsView : UserControl
     {
         // A null or foreign DataContext is ignored, so clearing the context leaves the last
         // controller in place.
-        var viewModel = e.NewValue as ChannelSettingsViewModel;
+        var viewModel = e.NewValue as ProWatchChannelSettingsViewModel;
 
         if (viewModel == null)
         {
@@ -45,7 +45,7 @@ public partial class ChannelSettingsView : UserControl
 /// Holds one channel's device choice. SetLogicalDevicesTree must run before the other methods,
 /// since they all use the controller it creates.
 /// </summary>
-internal class ChannelSettingsViewModel : GUISDK.Helpers.BaseViewModel, IDisposable
+internal class ProWatchChannelSettingsViewModel : GUISDK.Helpers.BaseViewModel, IDisposable
 {
     #region Private Fields
 
@@ -77,7 +77,7 @@ internal class ChannelSettingsViewModel : GUISDK.Helpers.BaseViewModel, IDisposa
 
     #region Constructors
 
-    public ChannelSettingsViewModel(ProWatchChannelSettings initialSettings)
+    public ProWatchChannelSettingsViewModel(ProWatchChannelSettings initialSettings)
     {
         // Keeps the settings' own set by reference, not a copy.
         _previouslySavedLogicalDeviceIds = initialSettings.FilteredLogicalDeviceIds;

@@ -1,6 +1,6 @@
-using Gardalor.GUI;
+using GUISDK.Controls;
 using GUISDK.Helpers;
-using GUISDK.Settings;
+using GeneralSettings = TelreVan.Settings.GeneralSettings;
 using TelreVan.ProWatchDataObjects;
 using TelreVan.Settings;
 using MacroscopSDK;
@@ -14,7 +14,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-class ConnectionTestViewModel : BaseViewModel, IDisposable
+class ProWatchConnectionTestViewModel : BaseViewModel, IDisposable
 {
     private CancellationTokenSource _taskCancellationTokenSource = null;
     private ICommand _testConnectionCommand;
@@ -56,7 +56,7 @@ class ConnectionTestViewModel : BaseViewModel, IDisposable
     public event Action<bool> ConnectionTestCompleted;
 
 
-    public ConnectionTestViewModel(ProWatchGeneralSettings s)
+    public ProWatchConnectionTestViewModel(ProWatchGeneralSettings s)
     {
         _connectionSettingsVm = new ProWatchGeneralSettingsViewModel(s);
         _connectionSettingsVm.PropertyChanged += ConnectionSettingsVmOnPropertyChanged;
@@ -158,7 +158,7 @@ class ConnectionTestViewModel : BaseViewModel, IDisposable
 
                 var result = await task;
 
-                if (result.TransStatus == PwStatus.ePwStatus.Success)
+                if (result.TransStatus == PwTransStatus.Success)
                     return GeneralSettings.ConnectionTestStatus.TestSuccessful;
 
                 var str = result.TransStatusText;

@@ -4,9 +4,9 @@ using System.Windows.Controls;
 /// <summary>
 /// Interaction logic for GeneralSettingsView.xaml
 /// </summary>
-public partial class GeneralSettingsView : UserControl
+public partial class ProWatchGeneralSettingsView : UserControl
 {
-    public GeneralSettingsView()
+    public ProWatchGeneralSettingsView()
     {
         InitializeComponent();
     }

@@ -115,7 +115,7 @@ internal class LogicalDevicesTreeController
 
     #region Private Methods
 
-    private void HandleTreeItemChecked(CheckableTreeViewModel checkableTreeViewModel)
+    private void HandleTreeItemChecked(GUISDK.Controls.Trees.ViewModels.TreeViewModels.CheckableTreeViewModelWithIcon checkableTreeViewModel)
     {
         var logicalDeviceItem = checkableTreeViewModel as LogicalDeviceTreeViewModel;
 

@@ -17,9 +17,9 @@ class ProWatchEventProcessor : EventProcessor
     private ProWatchChannelFilter _eventsReceiver;
 
     /// <summary>
-    /// Safe to call when StartProcessing never finished, because the receiver stays null then.
+    /// Safe to call when Initialize never finished, because the receiver stays null then.
     /// </summary>
-    public override void Shutdown()
+    public override void Dispose()
     {
         if (_eventsReceiver == null)
             return;
@@ -33,7 +33,7 @@ class ProWatchEventProcessor : EventProcessor
     /// Async void: failures cannot reach the caller, so every exception is caught and logged here
     /// instead.
     /// </summary>
-    public override async void StartProcessing(PluginSettings s)
+    public override async void Initialize(PluginSettings s)
     {
         // Without both settings parts there is nothing to connect to, so processing silently does
         // not start.

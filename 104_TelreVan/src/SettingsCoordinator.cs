@@ -9,16 +9,16 @@ using GUISDK.Helpers;
 /// </summary>
 class SettingsCoordinator : IDisposable
 {
-    private readonly ConnectionTestViewModel _generalSettingsVm;
-    public ConnectionTestViewModel GeneralSettingsVm => _generalSettingsVm;
+    private readonly ProWatchConnectionTestViewModel _generalSettingsVm;
+    public ProWatchConnectionTestViewModel GeneralSettingsVm => _generalSettingsVm;
 
-    private readonly ChannelSettingsViewModel _channelSettingsVm;
-    public ChannelSettingsViewModel ChannelSettingsVm => _channelSettingsVm;
+    private readonly ProWatchChannelSettingsViewModel _channelSettingsVm;
+    public ProWatchChannelSettingsViewModel ChannelSettingsVm => _channelSettingsVm;
 
     public SettingsCoordinator(ProWatchGeneralSettings generalSettings, ProWatchChannelSettings channelSettings)
     {
-        _generalSettingsVm = new ConnectionTestViewModel(generalSettings);
-        _channelSettingsVm = new ChannelSettingsViewModel(channelSettings);
+        _generalSettingsVm = new ProWatchConnectionTestViewModel(generalSettings);
+        _channelSettingsVm = new ProWatchChannelSettingsViewModel(channelSettings);
 
         _generalSettingsVm.LogicalDevicesReceived += HandleLogicalDevicesReceived;
         _generalSettingsVm.ConnectionTestCompleted += SetConnection;

@@ -42,6 +42,12 @@ namespace GUISDK
                 child.SetExpandRecursiveFromParent(isExpanded);
         }
 
+        /// <summary>The nodes under this one that have no children.</summary>
+        public System.Collections.Generic.IEnumerable<TreeViewModel> GetAllLeafs()
+        {
+            return System.Linq.Enumerable.SelectMany(Children, c => c.Children.Count == 0 ? new[] { c } : c.GetAllLeafs());
+        }
+
         protected void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
@@ -76,6 +82,9 @@ namespace GUISDK
                 Collection.Add(new TreeViewModel());
             return Collection[0];
         }
+
+        /// <summary>Drops the root and all under it: GetRoot makes a new one.</summary>
+        public void ReCreateRootCollection() => Collection.Clear();
 
         /// <summary>Expands (or collapses) every node.</summary>
         public void ExpandAllTree(bool isExpanded)

@@ -18,6 +18,16 @@ namespace GUISDK.Helpers
             else
                 application.Dispatcher.Invoke(action, SDKCommon.DefaultPluginDispatcherPriority);
         }
+
+        /// <summary>Runs the action at once on the dispatcher's thread or outside an application, else queues it there.</summary>
+        public static void BeginInvokeIfRequired(Action action)
+        {
+            var application = Application.Current;
+            if (application == null || application.Dispatcher.CheckAccess())
+                action();
+            else
+                application.Dispatcher.BeginInvoke(action, SDKCommon.DefaultPluginDispatcherPriority);
+        }
     }
 
     public static class ObservableCollectionExtensions

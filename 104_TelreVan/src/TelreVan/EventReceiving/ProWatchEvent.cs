@@ -4,6 +4,7 @@ using Gardalor.RealTimeFrameProviding;
 using GUISDK.Helpers;
 using TelreVan.ProWatchDataObjects;
 using Localization;
+using Strings = Localization.Strings;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;

@@ -16,6 +16,9 @@ namespace GUISDK.Controls.Trees.ViewModels.TreeViewModels
 
         public string IconName { get; }
 
+        /// <summary>Raised after the node's own check box state was set.</summary>
+        public event System.Action<CheckableTreeViewModelWithIcon> CheckedStateChanged;
+
         public bool? IsChecked
         {
             get { return _isChecked; }
@@ -23,6 +26,7 @@ namespace GUISDK.Controls.Trees.ViewModels.TreeViewModels
             {
                 _isChecked = value;
                 OnPropertyChanged(nameof(IsChecked));
+                CheckedStateChanged?.Invoke(this);
                 if (value == null)
                     return;
                 foreach (var child in Children)
