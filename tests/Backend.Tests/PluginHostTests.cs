@@ -118,10 +118,19 @@ namespace Backend.Tests
                 {
                     channelSpecificSettings = new OrionPlugin.OrionSettings { Server = "127.0.0.1,1", DataBase = database, User = "u", Password = "p" }
                 });
+                // The log is read letting the processor append meanwhile (a plain read would make its write fail, and
+                // the plug-in drops a line it could not write).
+                Func<string> read = () =>
+                {
+                    if (!System.IO.File.Exists(log))
+                        return "";
+                    using (var stream = new System.IO.FileStream(log, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
+                        return new System.IO.StreamReader(stream).ReadToEnd();
+                };
                 var watch = Stopwatch.StartNew();
-                while (!(System.IO.File.Exists(log) && System.IO.File.ReadAllText(log).Contains("bd: " + database)) && watch.ElapsedMilliseconds < 60000)
+                while (!read().Contains("bd: " + database) && watch.ElapsedMilliseconds < 60000)
                     Thread.Sleep(50);
-                Assert.Contains("Orion Login: 127.0.0.1,1, bd: " + database, System.IO.File.ReadAllText(log));
+                Assert.Contains("Orion Login: 127.0.0.1,1, bd: " + database, read());
             }
         }
 

@@ -14,7 +14,6 @@ namespace Gardalor.Config
 	[Serializable]
 	[GardalorSerializable]
 	public class SecChannel : Gardalor.IChannelDescription
-	public class SecChannel : IChannelDescription
 	{
 		public SecChannel()
 		{
