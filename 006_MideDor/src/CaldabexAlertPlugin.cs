@@ -1,10 +1,7 @@
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.Codecs.VideoStreamTypes.H26x;
-using Gardalor.IpDevices.Detection;
 using Gardalor.IpDevices.Discovery;
-using Gardalor.IpDevices.FormatProcessing;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
@@ -37,7 +34,7 @@ public class CaldabexAlertPlugin : IPlugin
 
 	public void Initialize(IPluginHost host)
 	{
-		ErrorLogger.LogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		RegisterDeviceTypes(host);
 	}
 
@@ -62,7 +59,7 @@ public class CaldabexAlertPlugin : IPlugin
 		devType_RegInfo.Capabilities = (DevType_Capabilities)65549L;
 		devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
-			PortDescriptors.HttpPort,
+			NetworkPortCatalog.DefaultPortDescriptor,
 			CaldabexPortDescriptor
 		};
 		// Every video channel uses DefaultSubStream. The secondary channels are set only when
@@ -72,13 +69,13 @@ public class CaldabexAlertPlugin : IPlugin
 			CameraService obj = new CameraService(conParam, subParams);
 			// The detection sub-stream runs on the services channel and is the reason the extra
 			// port descriptor is declared.
-			obj.StreamClasses[ChannelStreamTypes.ServicesChannel] = typeof(Caldabex_6xxx_DetectionSubStream);
-			obj.StreamClasses[ChannelStreamTypes.PrimaryChannel] = typeof(DefaultSubStream);
-			obj.StreamClasses[ChannelStreamTypes.PrimaryAudioSupportingChannel] = typeof(DefaultSubStream);
+			obj.StreamClasses[ChannelStreamTypes.MdStream] = typeof(Caldabex_6xxx_DetectionSubStream);
+			obj.StreamClasses[ChannelStreamTypes.Primary] = typeof(DefaultSubStream);
+			obj.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(DefaultSubStream);
 			if (subParams.Length == 2)
 			{
-				obj.StreamClasses[ChannelStreamTypes.SecondardChannel] = typeof(DefaultSubStream);
-				obj.StreamClasses[ChannelStreamTypes.SecondardAudioSupportingChannel] = typeof(DefaultSubStream);
+				obj.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(DefaultSubStream);
+				obj.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(DefaultSubStream);
 			}
 			return obj;
 		};
@@ -87,10 +84,10 @@ public class CaldabexAlertPlugin : IPlugin
 		{
 			DeviceTypeGuid = new System.Guid("AD42B1E2-346E-45FF-96CF-312857F679CF"),
 			StreamFormat = VideoStreamFormats.H264,
-			ConnectionType = NetworkConnectionTypes.RtspRtp_TcpServer,
+			ConnectionType = NetworkConnectionTypes.RTSP_over_TCP,
 			Capabilities = 
 			{
-				SupportedStreamTypes = ChannelStreamTypes.PrimaryChannel | ChannelStreamTypes.SecondardChannel | ChannelStreamTypes.PrimaryAudioSupportingChannel | ChannelStreamTypes.SecondardAudioSupportingChannel | ChannelStreamTypes.ServicesChannel
+				SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream
 			}
 		};
 		host.RegisterMediaStreamInfo(mediaStream_RegInfo);
@@ -101,7 +98,7 @@ public class CaldabexAlertPlugin : IPlugin
 		ModelNames = new Dictionary<System.Guid, string>();
 		// Declares TCP port 34567 as both the internal and the external port. The static
 		// constructor creates it before RegisterDeviceTypes adds it to the port list.
-		CaldabexPortDescriptor = new ExternalNetworkPortDescriptor(34567, 34567, "Caldabex6xxxDetectionPortName", "Caldabex6xxxDetection", NetworkPortType.TCP, ProtocolType.Tcp);
+		CaldabexPortDescriptor = new ExternalNetworkPortDescriptor(34567, 34567, "Caldabex6xxxDetectionPortName", "Caldabex6xxxDetection", NetworkPortType.Tcp, ProtocolType.Tcp);
 		ModelNames.Add(new System.Guid("AD42B1E2-346E-45FF-96CF-312857F679CF"), "APD-xxxx IPC");
 		foreach (System.Guid key in ModelNames.Keys)
 		{

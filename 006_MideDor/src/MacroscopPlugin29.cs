@@ -84,11 +84,11 @@ public class MacroscopPlugin29 : IPlugin
 
                 // Detection counts and audio playback are mapped on every camera; the secondary
                 // stream only when two sub-stream parameter sets are passed.
-                param.StreamClasses[ChannelStreamTypes.MSObjectsCountNotificationStream] = typeof(AK_DetectionSubStream);
-                param.StreamClasses[ChannelStreamTypes.AudioPlayback] = typeof(AkSubStream);
+                param.StreamClasses[ChannelStreamTypes.MdStream] = typeof(AK_DetectionSubStream);
+                param.StreamClasses[ChannelStreamTypes.Primary] = typeof(AkSubStream);
 
                 if (subParams.Length == 2)
-                    param.StreamClasses[ChannelStreamTypes.MSSecondaryStream] = typeof(AkSubStream);
+                    param.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(AkSubStream);
 
                 return param;
             }
@@ -101,14 +101,14 @@ public class MacroscopPlugin29 : IPlugin
         mediaStreamRegInfo01.ConnectionType = NetworkConnectionTypes.Codec;
         // Both stream formats announce the same extra stream types, so either format can carry
         // detection, audio playback and a secondary stream.
-        mediaStreamRegInfo01.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MSObjectsCountNotificationStream | ChannelStreamTypes.AudioPlayback | ChannelStreamTypes.MSSecondaryStream;
+        mediaStreamRegInfo01.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         pluginHost.RegisterMediaStreamInfo(mediaStreamRegInfo01);
 
         MediaStream_RegInfo mediaStreamRegInfo02 = new MediaStream_RegInfo();
         mediaStreamRegInfo02.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-        mediaStreamRegInfo02.StreamFormat = VideoStreamFormats.MPEG_4_Video;
+        mediaStreamRegInfo02.StreamFormat = VideoStreamFormats.MPEG4;
         mediaStreamRegInfo02.ConnectionType = NetworkConnectionTypes.Codec;
-        mediaStreamRegInfo02.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MSObjectsCountNotificationStream | ChannelStreamTypes.AudioPlayback | ChannelStreamTypes.MSSecondaryStream;
+        mediaStreamRegInfo02.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         pluginHost.RegisterMediaStreamInfo(mediaStreamRegInfo02);
     }
 

@@ -144,6 +144,8 @@ namespace Backend.Tests
                 { "943D9B8D-8788-4863-8A1C-AD9F4B3F1650", "Alteron Type 2" },
                 { "823A6734-826F-4C4A-947C-B720137A9830", "Alteron Type 3" },
                 { "70D55B5C-EF96-4B78-AC49-961F27D02F13", "BCSEE BP10X-S70E" },
+                { "AD42B1E2-346E-45FF-96CF-312857F679CF", "Alert APD-xxxx IPC" },
+                { "43BA3BAC-0546-4CFB-A067-41824A2AB02D", "VIDSTAR VSx-xxxxxx" }, // MacroscopPlugin29 (issue 30)
             };
             foreach (var type in expected)
             {

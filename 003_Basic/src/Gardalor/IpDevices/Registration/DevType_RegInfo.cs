@@ -200,6 +200,10 @@ namespace Gardalor.IpDevices.Registration
         /// <summary>BcseePlugin's names of the alternative stream and the zoom above.</summary>
         SubStream = SupportsSubStream,
         Zoom = HasZoom,
+        /// <summary>Has a web interface; with its credentials (006 MacroscopPlugin29).</summary>
+        WebInterfaceSupported = 1L << 54,
+        WebCredentialsSupported = 1L << 55,
+        SoundOutputSupported = OutputSound,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -234,6 +238,8 @@ namespace Gardalor.IpDevices.Registration
         SecureHTTP = 1 << 24,
         /// <summary>Over the device's network file (006 BcseePlugin).</summary>
         NetworkFile = 1 << 25,
+        /// <summary>Over the device's codec stream (006 MacroscopPlugin29).</summary>
+        Codec = 1 << 26,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
