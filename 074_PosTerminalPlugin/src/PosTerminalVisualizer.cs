@@ -1,6 +1,7 @@
 using Gardalor;
 using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
+using GUISDK.Controls;
 using GUISDK.Themes;
 using PosTerminalPlugin.EventsReceiving.Events;
 using System.Diagnostics.CodeAnalysis;
@@ -79,7 +80,7 @@ internal class PosTerminalVisualizer : PluginVisualiser
 			PathBrush = GetSwitchButtonBrush()
 		};
 
-		RegisterPluginMenuAction.Invoke(_visualisationPanelSwitcher);
+		RegisterPluginMenuAction(_visualisationPanelSwitcher);
 	}
 
 	/// <summary>

@@ -1,4 +1,5 @@
 using Gardalor.Common;
+using Gardalor.GUI;
 using GUISDK;
 using GUISDK.Controls;
 using GUISDK.Helpers;

@@ -3,6 +3,7 @@ using System.Linq;
 using Gardalor;
 using Gardalor.GUI;
 using Localization;
+using Strings = Localization.Strings;
 
 internal class ReceiptJournalMenuItem : IClientPluginMenuItem
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Linq;
 using System.Text;
 using Gardalor;
@@ -10,8 +9,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 45: 074's POS terminal processor, started with a channel's settings, reads the terminal's printer port (the
-    // stand-in stubs/PosTerminal on 127.0.0.1), drops the ESC/POS commands, and raises each row and each finished receipt.
+    // Issue 45: 074's POS terminal plug-in, loaded by the server's PluginFactory, registers its processor, its visualizer
+    // and its receipt journal's menu item for the processor's id, and sets up its log; the processor, made by the host
+    // and started with a channel's settings, reads the terminal's printer port (the stand-in stubs/PosTerminal on
+    // 127.0.0.1), drops the ESC/POS commands, and raises each row and each finished receipt.
     public class PosTerminalPluginTests
     {
         private static string Field(RawEvent e, string name) => (string)e?.GetType().GetField(name).GetValue(e);
@@ -19,9 +20,11 @@ namespace Backend.Tests
         [Fact]
         public void PrintedReceiptBecomesRowAndReceiptEvents()
         {
+            var host = PluginFactory.GetDeviceRegistry();
+            var processorId = new Guid("87054AD1-6EC0-4CD0-8DBC-FDF8D9D29B8C");
+            Assert.Equal(new[] { processorId }, host.RTVisualizers.Single(v => v.Key.Name == "PosTerminalVisualizer").Value);
+            Assert.Equal(new[] { processorId }, host.MenuItems.Single(m => m.Key.Name == "ReceiptJournalMenuItem").Value);
             var library = typeof(EventProcessor).Assembly;
-            var logs = Path.Combine(Path.GetTempPath(), "pos-test-logs-" + Guid.NewGuid());
-            library.GetType("PosTerminalLogger").GetMethod("Initialize").Invoke(null, new object[] { new McLogMgr(logs, "PosTerminalTests") });
             var settingsType = library.GetType("PosTerminalPlugin.Settings.PosTerminalChannelSettings");
             var events = new BlockingCollection<RawEvent>();
             using (var terminal = new PosTerminal())
@@ -30,7 +33,7 @@ namespace Backend.Tests
                 settingsType.GetProperty("Port").SetValue(settings, terminal.Port);
                 settingsType.GetProperty("ReceiptStartingSubstrings").SetValue(settings, new System.Collections.Generic.List<string> { "RECEIPT" });
                 settingsType.GetProperty("ReceiptEndingSubstrings").SetValue(settings, new System.Collections.Generic.List<string> { "TOTAL" });
-                var processor = (EventProcessor)Activator.CreateInstance(library.GetType("PosTerminalEventProcessor"));
+                var processor = host.CreateEventProcessor(processorId);
                 processor.GenerateEvent = (e, alarm) => events.Add(e);
                 processor.Initialize(new PluginSettings { channelSpecificSettings = settings });
                 try

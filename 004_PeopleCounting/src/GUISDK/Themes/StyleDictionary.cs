@@ -16,6 +16,8 @@ namespace GUISDK.Themes
         /// <summary>The opacity of the panels drawn over the video.</summary>
         public const double ComponentOpacity = 0.7;
 
-        public static readonly Brush BlueBrush = Brushes.DodgerBlue;
+        public static readonly SolidColorBrush BlueBrush = Brushes.DodgerBlue;
+
+        public static readonly SolidColorBrush LightBrush = Brushes.LightGray;
     }
 }

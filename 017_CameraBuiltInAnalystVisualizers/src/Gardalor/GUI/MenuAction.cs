@@ -43,6 +43,9 @@ namespace Gardalor.GUI
 
         public Geometry PathImage { get; set; }
 
+        /// <summary>The brush the item's image (PathImage) is drawn with.</summary>
+        public Brush PathBrush { get; set; }
+
         /// <summary>Raised by the menu with the element showing the item, for the panel to put over it.</summary>
         public event Action<UIElement> CreateAdorner;
 
