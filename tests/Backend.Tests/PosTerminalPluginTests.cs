@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Gardalor;
+using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using PosTerminalStandIn;
 using Xunit;
@@ -50,6 +52,40 @@ namespace Backend.Tests
                     processor.Dispose();
                 }
             }
+        }
+
+        // The journal's menu item, as the host registered it, is active only while some enabled channel runs the
+        // terminal's processor.
+        [Fact]
+        public void JournalMenuItemIsActiveOnlyWhileAnEnabledChannelRunsTheTerminal()
+        {
+            var processorId = new Guid("87054AD1-6EC0-4CD0-8DBC-FDF8D9D29B8C");
+            var type = PluginFactory.GetDeviceRegistry().MenuItems.Single(m => m.Value.Contains(processorId)).Key;
+            var item = (Gardalor.GUI.IClientPluginMenuItem)Activator.CreateInstance(type, true);
+            var disabled = new SecChannel { IsDisabled = true };
+            disabled.AttachedEventProcessors.Add(processorId);
+            var tools = new Tools { Channels = { disabled, new SecChannel() } };
+            Assert.False(item.HasActivePlugins(tools));
+            tools.Channels[1].AttachedEventProcessors.Add(processorId);
+            Assert.True(item.HasActivePlugins(tools));
+        }
+
+        private sealed class Tools : IPluginClientToolSet, IPluginsConfigReader
+        {
+            public List<SecChannel> Channels { get; } = new List<SecChannel>();
+            public IEnumerable<SecChannel> GetChannels() => Channels;
+            public IPluginsConfigReader ConfigReader => this;
+            public Gardalor.Archiving.IArchiveEventsReader ArchiveEventsReader => throw new NotSupportedException();
+            public IToStringConverter ToStringConverter => throw new NotSupportedException();
+            public bool CanUseDatabase => true;
+            public bool CanUseReports => true;
+            public bool CanAccessEditingAnalystPluginsInClient => true;
+            public Dictionary<Guid, object> SendChannelsCommand(Guid pluginId, List<Guid> channelIds, object command) => throw new NotSupportedException();
+            public bool ConfigExists => true;
+            public SecChannel FindChannel(Guid channelId) => throw new NotSupportedException();
+            public PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId) => throw new NotSupportedException();
+            public object FindGeneralPluginSettings(Guid pluginId) => throw new NotSupportedException();
+            public IEnumerable<IPlanDescription> GetPlans() => throw new NotSupportedException();
         }
     }
 }
