@@ -153,16 +153,16 @@ internal class ReceiptArchiveProvider : IDisposable, IScrollableListViewArchiveP
     {
         // Event type id of finished-receipt events in the archive.
         var selectedEventTypeId = new Guid("0A91386D-FB63-4574-BDE5-4F5030F63A8C");
-        var cameras = SelectedItemsStrict<Guid>.CreateStrictSelective(cameraIds);
+        var cameras = SelectedItemsStrict<Guid>.CreateStrictSelective(cameraIds.ToList());
         var selectedEventSubTypes = SelectedItems<EventCategories>.CreateAll();
         var archiveDbFilterOptions = CreateArchiveDbFilterOptions();
         var findSpecialEventsParams = new SpecialEventsSearchParams(cameras, selectedEventTypeId, selectedEventSubTypes, fromTime, toTime,
             isEventsListOrderAscending,
             0,
             eventsCount,
-            archiveDbFilterOptions: archiveDbFilterOptions);
+            queryOptions: archiveDbFilterOptions);
 
-        var posEvents = await SpecialEventsFinder.FindSpecialEventsAsync(pluginToolSet.ArchiveEventsReader, findSpecialEventsParams);
+        var posEvents = await pluginToolSet.ArchiveEventsReader.FindSpecialEventsAsync(findSpecialEventsParams);
         // A null result is treated as an empty page, which ends paging.
         return posEvents?.Events ?? Array.Empty<IArchiveEvent>();
     }

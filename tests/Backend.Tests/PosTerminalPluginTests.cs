@@ -4,8 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Gardalor;
+using Gardalor.Archiving;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
+using GUISDK;
 using PosTerminalStandIn;
 using Xunit;
 
@@ -70,22 +72,69 @@ namespace Backend.Tests
             Assert.True(item.HasActivePlugins(tools));
         }
 
-        private sealed class Tools : IPluginClientToolSet, IPluginsConfigReader
+        // The receipt journal's pages (ReceiptArchiveProvider): the finished receipts the archive holds for the checked
+        // channels, each with its channel's name; a receipt of a channel no longer configured is skipped, and a short
+        // page ends the request at the archive's edge.
+        [Fact]
+        public void JournalListsTheArchivedReceiptsOfConfiguredChannels()
         {
+            var library = typeof(EventProcessor).Assembly;
+            var receipt = library.GetType("PosTerminalPlugin.EventsReceiving.Events.PosTerminalFinishedReceiptEvent");
+            var till = new SecChannel { Id = Guid.NewGuid(), Name = "Till 1" };
+            var gone = Guid.NewGuid();
+            var tools = new Tools { Channels = { till } };
+            foreach (var (channel, text) in new[] { (till.Id, "RECEIPT 1"), (gone, "RECEIPT 2") })
+                tools.Events.Add(new ArchivedEvent { ChannelId = channel, RawEvent = (RawEvent)Activator.CreateInstance(receipt, DateTime.Now, text) });
+            var filter = Activator.CreateInstance(library.GetType("ReceiptsFilterOptions"), false, DateTime.Now, DateTime.Now, true, false,
+                new string[0], new[] { till.Id, gone });
+            var provider = (IScrollableListViewArchiveProvider)Activator.CreateInstance(library.GetType("ReceiptArchiveProvider"), tools, filter);
+            var items = new List<IScrollableListViewItem>();
+            var ends = new BlockingCollection<StatusOfArchiveRequest>();
+            provider.NewItemsFromArchive += items.AddRange;
+            provider.EndOfItems += ends.Add;
+
+            provider.GetArchiveItemsSortByDesc(null, 25);
+
+            Assert.True(ends.TryTake(out var status, 20000));
+            Assert.Equal(StatusOfArchiveRequest.BeginOrEndOfArchive, status);
+            var item = Assert.Single(items);
+            Assert.Equal(new object[] { "Till 1", till.Id, "RECEIPT 1" },
+                new[] { "ChannelName", "ReceiptId", "ReceiptText" }.Select(n => item.GetType().GetProperty(n).GetValue(item)));
+        }
+
+        private sealed class ArchivedEvent : IArchiveEvent
+        {
+            public Guid ChannelId { get; set; }
+            public RawEvent RawEvent { get; set; }
+        }
+
+        private sealed class Tools : IPluginClientToolSet, IPluginsConfigReader, IArchiveEventsReader
+        {
+            public List<IArchiveEvent> Events { get; } = new List<IArchiveEvent>();
             public List<SecChannel> Channels { get; } = new List<SecChannel>();
             public IEnumerable<SecChannel> GetChannels() => Channels;
             public IPluginsConfigReader ConfigReader => this;
-            public Gardalor.Archiving.IArchiveEventsReader ArchiveEventsReader => throw new NotSupportedException();
+            public IArchiveEventsReader ArchiveEventsReader => this;
             public IToStringConverter ToStringConverter => throw new NotSupportedException();
             public bool CanUseDatabase => true;
             public bool CanUseReports => true;
             public bool CanAccessEditingAnalystPluginsInClient => true;
             public Dictionary<Guid, object> SendChannelsCommand(Guid pluginId, List<Guid> channelIds, object command) => throw new NotSupportedException();
             public bool ConfigExists => true;
-            public SecChannel FindChannel(Guid channelId) => throw new NotSupportedException();
+            public SecChannel FindChannel(Guid channelId) => Channels.FirstOrDefault(c => c.Id == channelId);
             public PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId) => throw new NotSupportedException();
             public object FindGeneralPluginSettings(Guid pluginId) => throw new NotSupportedException();
             public IEnumerable<IPlanDescription> GetPlans() => throw new NotSupportedException();
+            public List<RawChannelInfo> GetChannels(Guid? filteredPlugin) => throw new NotSupportedException();
+            public List<EventTypeInfo> GetEventTypes(bool? onlyUnifiedLogEvents, bool isOnlyWithGuiName) => throw new NotSupportedException();
+            public FindUnifiedLogEventsResult FindUnifiedLogEvents(UnifiedLogEventsSearchParams searchParams) => throw new NotSupportedException();
+            public System.Threading.Tasks.Task<FindUnifiedLogEventsResult> FindUnifiedLogEventsAsync(UnifiedLogEventsSearchParams searchParams) => throw new NotSupportedException();
+            public bool FindVideoFrameNearest(Guid srcId, DateTime time, out int width, out int height, out int stride, out int format,
+                out byte[] bytes, out DateTime? frameTime, FrameSearchDirection dir = FrameSearchDirection.Nearest) => throw new NotSupportedException();
+
+            // The stored events of the asked type on the asked channels, a page at most.
+            public FindSpecialEventsResult FindSpecialEvents(SpecialEventsSearchParams p) => new FindSpecialEventsResult(null,
+                Events.Where(e => p.SelectedChannels.Contains(e.ChannelId) && e.RawEvent.GetType().GUID == p.SelectedEventTypeId).Take(p.Limit).ToArray());
         }
     }
 }

@@ -14,6 +14,8 @@ namespace Gardalor.Archiving
         InRange,
         TokenPlaceHolder,
         FaceVectorPlaceHolder,
-        Less
+        Less,
+        /// <summary>The column's text holds the value (the keywords of 074's receipt journal).</summary>
+        DmpEventsInlcudesItems
     }
 }

@@ -25,6 +25,7 @@ namespace Gardalor.Archiving
                     case ArchiveDbDataComparisonTypes.LessOrEqual: return "<=";
                     case ArchiveDbDataComparisonTypes.Less: return "<";
                     case ArchiveDbDataComparisonTypes.Like: return "LIKE";
+                    case ArchiveDbDataComparisonTypes.DmpEventsInlcudesItems: return "CONTAINING";
                     default: throw new ArgumentOutOfRangeException();
                 }
             }
