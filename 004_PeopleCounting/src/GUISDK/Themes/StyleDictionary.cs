@@ -19,7 +19,5 @@ namespace GUISDK.Themes
         public const double ComponentOpacity = 0.7;
 
         public static readonly SolidColorBrush BlueBrush = Brushes.DodgerBlue;
-
-        public static readonly SolidColorBrush LightBrush = Brushes.LightGray;
     }
 }
