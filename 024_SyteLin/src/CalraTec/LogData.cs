@@ -76,9 +76,15 @@ namespace CalraTec {
 
     public enum EmployeeCategory { }
 
-    public partial class LogMessageTypeSlimInfo { }
+    public partial class LogMessageTypeSlimInfo {
+        public LogMsgType LogMesssageType { get; set; }
+
+        public string Name { get; set; }
+    }
 
     public partial class LogMessageSubtypeSlimInfo {
+        public LogMsgType LogMesssageType { get; set; }
+
         public LogMsgSubType LogMessageSubtype { get; set; }
 
         public string Name { get; set; }
@@ -254,6 +260,9 @@ namespace CalraTec {
 
     // The data contracts whose setters raise PropertyChanged.
     public partial class EmployeesInfoData2 : System.ComponentModel.INotifyPropertyChanged {
+        /// <summary>The page's employees (Value).</summary>
+        public AcsEmployeeSlim[] Employees => Value;
+
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
         protected void RaisePropertyChanged(string propertyName) {
@@ -262,6 +271,17 @@ namespace CalraTec {
     }
 
     public partial class AcsEmployeeSlim : System.ComponentModel.INotifyPropertyChanged {
+        public string ID => Id;
+
+        [System.Runtime.Serialization.DataMember]
+        public string FirstName { get; set; }
+
+        [System.Runtime.Serialization.DataMember]
+        public string SecondName { get; set; }
+
+        [System.Runtime.Serialization.DataMember]
+        public string LastName { get; set; }
+
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
         protected void RaisePropertyChanged(string propertyName) {

@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Gardalor;
 using Gardalor.GUI;
+using GUISDK.Controls;
 
 namespace MiteNo
 {
@@ -37,7 +38,7 @@ namespace MiteNo
 		{
 			// The constructor starts from the saved channel settings, so the dialog shows them
 			// before any server connection.
-			ChannelSettingsVm = ChannelSettingsViewModel.CreateFromSerializedString(channelSpecificSettings);
+			ChannelSettingsVm = ChannelSettingsViewModel.Create(channelSpecificSettings);
 			_settings = settings;
 			_logger = logger;
 			// This is the same object as the dialog's current settings, not a copy, so the reload
@@ -54,7 +55,7 @@ namespace MiteNo
 		/// <returns>Serializable channel settings</returns>
 		public RusGuardChannelSettings GetCurrentChannelSettings()
 		{
-			return ChannelSettingsVm.GetCurrentChannelSettings();
+			return ChannelSettingsVm.GetChannelSettings();
 		}
 
 		/// <summary>
@@ -113,7 +114,7 @@ namespace MiteNo
 				{
 					// The channel picked in a live connection is kept as the selection carried
 					// into the new load.
-					_currentChannelSettings = ChannelSettingsVm.GetCurrentChannelSettings();
+					_currentChannelSettings = ChannelSettingsVm.GetChannelSettings();
 				}
 
 				IsLoadingInProgress = true;
@@ -180,7 +181,7 @@ namespace MiteNo
 
 				await client.ConnectAsync();
 
-				var model = ChannelSettingsViewModel.CreateFromSerializedString(
+				var model = ChannelSettingsViewModel.Create(
 					_currentChannelSettings);
 
 				await model.LoadChannelSettingsAsync(currentChannelSettings, client);
@@ -192,7 +193,7 @@ namespace MiteNo
 				_logger.LogException(ex, "Error creating ChannelSettingsVm");
 
 				// On a connection or load failure, the saved settings are still shown, offline.
-				return ChannelSettingsViewModel.CreateFromSerializedString(currentChannelSettings);
+				return ChannelSettingsViewModel.Create(currentChannelSettings);
 			}
 			finally
 			{

@@ -145,9 +145,9 @@ namespace MiteNo
 			{
 				return _settings;
 			}
-			MsgTypeFilterSettings msgTypeFilterSettings = MessageTypeFilterViewModel.GetSettings();
-			EmployeeFilterSettings employeeFilterSettings = EmployeeFilterViewModel.GetSettings();
-			DriverFilterSettings driverFilterSettings = DriverFilterViewModel.GetSettings();
+			MsgTypeFilterSettings msgTypeFilterSettings = MessageTypeFilterViewModel.GetMsgTypeFilterSettings();
+			EmployeeFilterSettings employeeFilterSettings = EmployeeFilterViewModel.GetEmployeeFilterSettings();
+			DriverFilterSettings driverFilterSettings = DriverFilterViewModel.GetDriverFilterSettings();
 			// The result is built only from the three filters. Any other member of the incoming
 			// settings is not carried over.
 			return new RusGuardChannelSettings

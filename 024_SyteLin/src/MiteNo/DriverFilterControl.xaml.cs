@@ -23,7 +23,7 @@ namespace MiteNo
 			}
 			// Wraps the current root of NetworksTree, so the tree must already exist, which
 			// InitializeComponent ensures.
-			DeviceTreeNodeViewModel viewModelRoot = new DeviceTreeNodeViewModel(NetworksTree.GetRoot());
+			NetworkTreeViewBuilder viewModelRoot = new NetworkTreeViewBuilder(NetworksTree.GetRoot());
 			driverFilterViewModel.BuildTree(viewModelRoot);
 		}
 	}

@@ -1,5 +1,6 @@
 using GUISDK.Helpers;
 using CalraTec;
+using SyteLin.BeltaNo.DAL.Entities.Entity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +18,7 @@ namespace MiteNo
         private List<NetworkViewModel> _networks;
         private readonly List<DriverViewModel> _allDrivers = new List<DriverViewModel>();
 
-        private NetworksTreeBuilder _networksTreeBuilder;
+        private NetworkTreeViewBuilder _networksTreeBuilder;
 
         private DriverFilterSettings _driverFilterSettings;
 
@@ -31,7 +32,7 @@ namespace MiteNo
         /// The builder is kept because GetDriverFilterSettings reads the current selection back
         /// from it, so that call is only valid after BuildTree.
         /// </summary>
-        public void BuildTree(NetworksTreeBuilder networksTreeBuilder)
+        public void BuildTree(NetworkTreeViewBuilder networksTreeBuilder)
         {
             _networksTreeBuilder = networksTreeBuilder;
             _networksTreeBuilder.BuildTree(_networks, _driverFilterSettings);
@@ -69,7 +70,7 @@ namespace MiteNo
                 var netViewModel = new NetworkViewModel(network);
                 networkViewModels.Add(netViewModel);
 
-                var getNetServersResponse = await client.GetNetServersAsync(network.Id);
+                var getNetServersResponse = await client.GetNetServersAsync(network.Id.ToString());
                 // Only device servers carry drivers; other server types are left out of the tree.
                 var servers = getNetServersResponse.GetNetServersResult.Where(s => s.ServerType == ServerType.DeviceServer);
                 foreach (var server in servers)
@@ -78,7 +79,7 @@ namespace MiteNo
                     netViewModel.Servers.Add(serverViewModel);
 
                     var getServerDriversFullInfoResponse =
-                        await client.GetServerDriversFullInfoAsync(server.Id, null);
+                        await client.GetServerDriversFullInfoAsync(server.Id.ToString(), null);
                     var driverFullInfos = getServerDriversFullInfoResponse.GetServerDriversFullInfoResult;
                     // Drivers with no parent are the roots; their children are attached by
                     // recursion from this flat list.
@@ -101,9 +102,7 @@ namespace MiteNo
                 // never happens.
                 if (string.IsNullOrWhiteSpace(info.Name))
                     continue; //Пропуск устройства с пустым именем.
-                // Guid.Parse throws if a driver Id is not a valid GUID, which aborts the whole
-                // load.
-                var guid = Guid.Parse(info.Id);
+                var guid = info.Id;
                 var driverView = new DriverViewModel(info)
                 {
                     IsSelected = driverFilterSettings.AllowedDevices.Contains(guid)

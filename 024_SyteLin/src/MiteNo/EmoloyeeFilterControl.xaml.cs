@@ -30,7 +30,7 @@ namespace MiteNo
                 return;
             // A fresh builder over the tree root is made per view model, so the tree is rebuilt
             // whenever the DataContext changes.
-            var treeBuilder = new EmployeeTreeRootBuilder(EmployeesTree.GetRoot());
+            var treeBuilder = new EmployeeGroupsTreeViewBuilder(EmployeesTree.GetRoot());
             _employeeFilterViewModel.BuildTree(treeBuilder);
         }
     }

@@ -6,9 +6,9 @@ namespace MiteNo
     using System.Linq;
     using System.Threading.Tasks;
 
-    using Localization.Strings.Plugins.Integration.RusGuard.Settings;
+    using static Localization.Strings.Plugins.Integration.RusGuard.Settings;
 
-    using Helpers;
+    using GUISDK.Helpers;
     using GUISDK.Helpers;
 
     /// <summary>

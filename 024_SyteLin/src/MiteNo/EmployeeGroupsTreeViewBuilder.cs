@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GUISDK;
 using GUISDK.Controls.Trees.ViewModels.RusGuard;
-using Localization.Strings.Plugins.Integration.RusGuard.Settings;
+using static Localization.Strings.Plugins.Integration.RusGuard.Settings;
 
 namespace MiteNo
 {
@@ -11,7 +11,7 @@ namespace MiteNo
 	/// Builds a root with two sub-headers, "all employees" and "all groups", and lists the groups
 	/// under the second. Every node forwards its selection changes through GroupSelectionChanged.
 	/// </summary>
-	internal class EmployeeGroupsTreeViewBuilder
+	internal class EmployeeGroupsTreeViewBuilder : ITreeBuilder
 	{
 		private readonly TreeViewModel _root;
 

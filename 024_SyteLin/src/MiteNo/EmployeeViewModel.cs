@@ -2,7 +2,7 @@ namespace MiteNo
 {
     using CalraTec;
 
-    using Helpers;
+    using GUISDK.Helpers;
 
     /// <summary>
     /// Wraps one employee from the access service together with its check state.
@@ -17,6 +17,6 @@ namespace MiteNo
         /// The three name parts are passed as first, second, then last name.
         /// </summary>
         public string Name =>
-            EmployeeHelper.GetEmployeeFullName(new[] { Employee.FirstName, Employee.SecondName, Employee.LastName });
+            EmployeeInfoHelper.GetEmployeeFullName(new[] { Employee.FirstName, Employee.SecondName, Employee.LastName });
     }
 }

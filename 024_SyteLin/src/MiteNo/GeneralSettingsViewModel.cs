@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Gardalor;
 using Gardalor.GUI;
+using GUISDK.Controls;
 
 namespace MiteNo
 {

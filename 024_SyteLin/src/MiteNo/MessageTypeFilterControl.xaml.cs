@@ -21,7 +21,7 @@ namespace MiteNo
             if (!(dependencyPropertyChangedEventArgs.NewValue is MessageTypeFilterViewModel vm)) return;
          
             // A new builder is made each time the DataContext changes, and BuildTree receives it.
-            var treeBuilder = new TreeBuilder(MessageTypesTree.GetRoot());
+            var treeBuilder = new MsgTypeTreeViewBuilder(MessageTypesTree.GetRoot());
             vm.BuildTree(treeBuilder);
         }
     }

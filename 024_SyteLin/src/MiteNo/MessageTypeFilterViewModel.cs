@@ -24,7 +24,7 @@ namespace MiteNo
 
         private MsgTypeFilterSettings _currentSettings;
 
-        private MessageTypesTreeBuilder _messageTypesTreeBuilder;
+        private MsgTypeTreeViewBuilder _messageTypesTreeBuilder;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -82,7 +82,7 @@ namespace MiteNo
             _settingsReceived = true;
         }
 
-        public void BuildTree(MessageTypesTreeBuilder messageTypesTreeBuilder)
+        public void BuildTree(MsgTypeTreeViewBuilder messageTypesTreeBuilder)
         {
             // BuildTree is a no-op until loading has finished; a later call is needed for the tree
             // to appear.

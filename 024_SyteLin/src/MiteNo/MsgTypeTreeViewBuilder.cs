@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GUISDK;
-using Localization.Strings.Plugins.Integration.RusGuard.Settings;
+using static Localization.Strings.Plugins.Integration.RusGuard.Settings;
 using CalraTec;
 
 namespace MiteNo

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GUISDK;
 using GUISDK.Controls.Trees.ViewModels.RusGuard;
-using Localization.Strings.Plugins.Integration.RusGuard.Settings;
+using static Localization.Strings.Plugins.Integration.RusGuard.Settings;
 
 namespace MiteNo
 {
@@ -78,9 +78,7 @@ namespace MiteNo
 			foreach (var driver in drivers)
 			{
 				var driverFullInfo = driver.DriverFullInfo;
-				// Guid.Parse throws FormatException on an Id that is not a GUID, which aborts the
-				// whole build.
-				var driverId = Guid.Parse(driverFullInfo.Id);
+				var driverId = driverFullInfo.Id;
 				var driverNode = new NetworkTreeViewModel(driverFullInfo.Name, true, driverId);
 				parentDriveChilds.Add(driverNode);
 				if (driver.ChildDrivers != null && driver.ChildDrivers.Count > 0)

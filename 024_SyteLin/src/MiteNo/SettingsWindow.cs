@@ -16,5 +16,10 @@ namespace MiteNo
 			InitializeComponent();
 			this.DataContext = settings;
 		}
+
+		private void OnOk(object sender, RoutedEventArgs e)
+		{
+			DialogResult = true;
+		}
 	}
 }

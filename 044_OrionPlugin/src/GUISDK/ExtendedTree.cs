@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -12,6 +15,7 @@ namespace GUISDK
     public class TreeViewModel : INotifyPropertyChanged
     {
         private bool _isExpanded;
+        private bool? _isChecked;
 
         public TreeViewModel(string name = null)
         {
@@ -20,9 +24,35 @@ namespace GUISDK
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>Raised when the node is checked (true) or unchecked (false).</summary>
+        public event Action<TreeViewModel, bool> SelectionChanged;
+
         public string Name { get; }
 
-        public ObservableCollection<TreeViewModel> Children { get; } = new ObservableCollection<TreeViewModel>();
+        public ChildNodeCollection Children { get; } = new ChildNodeCollection();
+
+        /// <summary>Whether the node is checked; checking or unchecking a node does the same to the nodes under it.</summary>
+        public bool? IsChecked
+        {
+            get { return _isChecked; }
+            set
+            {
+                if (_isChecked == value)
+                    return;
+                _isChecked = value;
+                OnPropertyChanged(nameof(IsChecked));
+                SelectionChanged?.Invoke(this, value == true);
+                foreach (var child in Children)
+                    child.IsChecked = value;
+            }
+        }
+
+        /// <summary>The nodes under this one (and this one where includeSelf) that match the predicate.</summary>
+        public IEnumerable<TreeViewModel> GetNodesByPredicate(Func<TreeViewModel, bool> predicate, bool includeSelf)
+        {
+            var nodes = Children.SelectMany(child => child.GetNodesByPredicate(predicate, true));
+            return includeSelf && predicate(this) ? new[] { this }.Concat(nodes) : nodes;
+        }
 
         public bool IsExpanded
         {
@@ -46,6 +76,11 @@ namespace GUISDK
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
+    }
+
+    /// <summary>The children of a tree node.</summary>
+    public class ChildNodeCollection : ObservableCollection<TreeViewModel>
+    {
     }
 
     /// <summary>
