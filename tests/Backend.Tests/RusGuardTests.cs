@@ -16,7 +16,8 @@ namespace Backend.Tests
     // Issue 46: the access-control integration (024): its plug-in (MiteNoDefenition, loaded by PluginFactory) registers
     // its event processor, which a channel starts with the integration's general settings: its events monitor connects
     // to the server's network service (a stand-in on 127.0.0.1), reads the newest event and then hands on each event the
-    // server logs after it; the channel's filter passes or drops it and the channel raises the integration's event.
+    // server logs after it; the channel's filter passes or drops it and the channel raises the integration's event. The
+    // plug-in also hands the host its face provider factory for the external system.
     public class RusGuardTests
     {
         private sealed class Camera : ICameraServiceProvider
@@ -45,6 +46,7 @@ namespace Backend.Tests
             var processorId = new Guid("0605D2FD-CA0A-49B2-9B52-82A6A30FA1A0");
             Assert.True(PluginFactory.GetDeviceRegistry().EventProcessorTypes.ContainsKey(processorId));
             Assert.Contains(typeof(RusGuardEvent), PluginFactory.GetDeviceRegistry().ExternalEventTypes);
+            Assert.IsType<MiteNo.FaceProviderFactory>(PluginFactory.GetDeviceRegistry().FaceProviderFactories[MiteNoDefenition.FaceSyncId]);
             using (var server = new NetworkServer(FreePort()))
             {
                 server.Add(new LogMessage { LogMessageType = LogMsgType.Information, Message = "before" });
