@@ -55,12 +55,13 @@ namespace Gardalor.IpDevices.Discovery
 			}
 			finally
 			{
-				// The client is closed first: a Receive waiting on it ends, and the loop is stopped
-				// outside the socket call.
+				// The client is closed first: a Receive waiting on it ends, and so does the loop; only a
+				// thread still running after the wait is stopped (Mono never ends a Join on a thread
+				// aborted in a socket call).
 				if (udpClient != null)
 					udpClient.Close();
-				ThreadHelper.StopThread(searchThread);
-				searchThread.Join(15000);
+				if (!searchThread.Join(15000))
+					ThreadHelper.StopThread(searchThread);
 				searchThread = null;
 				udpClient = null;
 			}
@@ -78,7 +79,7 @@ namespace Gardalor.IpDevices.Discovery
 				OnSearchStarting();
 				// Reused for every Receive, which overwrites it with each sender's address.
 				var remoteEP = new IPEndPoint(IPAddress.Any, 0);
-				while (true)
+				while (udpClient?.Client != null)
 				{
 					try
 					{
