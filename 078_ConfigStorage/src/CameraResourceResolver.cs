@@ -2,6 +2,7 @@ using System;
 using System.Text.RegularExpressions;
 
 using Gardalor;
+using Gardalor.Config;
 using Gardalor.Rest;
 
 /// <summary>
@@ -14,9 +15,9 @@ internal class CameraResourceResolver : IService, IRestResourcesResolver
     /// allow word characters and hyphens.
     /// </summary>
     private const string RestResourceOfConfigPathPattern = @"\/api\/(?<entityNameFirstLevel>[\w_-]+)(\/(?<specificEntityIdFirstLevel>[\w_-]+)(\/(?<entityNameSecondLevel>[\w_-]+))?)?";
-    private readonly IConfigService _configService;
+    private readonly ICommonConfigReader _configService;
 
-    public CameraResourceResolver(IConfigService configService)
+    public CameraResourceResolver(ICommonConfigReader configService)
     {
         _configService = configService;
     }

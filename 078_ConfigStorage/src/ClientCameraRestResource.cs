@@ -12,23 +12,23 @@ using ConfigStorage.Rest.Configure.Objects.Channels.PeopleCounting;
 internal class ClientCameraRestResource : RestResource
 {
 	readonly Guid _cameraId;
-	private readonly IConfigService _provider;
+	private readonly ICommonConfigReader _provider;
 
 	/// <summary>
 	/// Возвращает новый ресурс информации о камере для отображения на клиентах.
 	/// </summary>
 	/// <param name="cameraId"></param>
 	/// <param name="provider"></param>
-	public ClientCameraRestResource(Guid cameraId, IConfigService provider)
+	public ClientCameraRestResource(Guid cameraId, ICommonConfigReader provider)
 	{
 		_cameraId = cameraId;
 		_provider = provider;
 	}
 
 	/// <inheritdoc />
-	public override object BuildResponse()
+	public override object Get()
 	{
-		var config = _provider.Config.GetConfig();
+		var config = _provider.GetCommonConfig();
 		var secChannel = config.ChannelsConfig.GetChannel(_cameraId);
 		// An unknown camera is reported as 404 before the rights check, so a missing channel never
 		// yields 403.

@@ -66,7 +66,8 @@ class ConfigureRequestProcessor : ApiRequestProcessorBase
             CommonConfig comConfig = config.ConfigStorageReader.GetConfig();
             Gardalor.Config.User user = comConfig.GetAuthorizedUser(AuthorizedLogin);
 
-            if (!user.Group.IsAdmin)
+            // The super user is no configured user; as everywhere else it may configure.
+            if (user == null ? !comConfig.CheckSuperUser(AuthorizedLogin) : !user.Group.IsAdmin)
                 throw new RestForbiddenException();
 
             RestResourceBase resource = restResourceProvider.Resolve(Request.RawUrl);
@@ -222,7 +223,7 @@ class ConfigureRequestProcessor : ApiRequestProcessorBase
 
         var channelBinder = new ConfigChannelBinder();
         DisabledFeaturesInfo disabledFeaturesInfo = disabledFeaturesInfoProvider.GetDisabledFeaturesInfo();
-        var usersProcessManager = new UsersProcessManager(config, user.Group, disabledFeaturesInfo, channelBinder);
+        var usersProcessManager = new UsersProcessManager(config, user?.Group, disabledFeaturesInfo, channelBinder);
 
         usersProcessManager.SetErrorHandler(strInfo => errors += strInfo.ToLocalizedString() + Environment.NewLine);
         usersProcessManager.CheckDataConsistency();

@@ -50,7 +50,15 @@ namespace Backend.Tests
             {
                 registry.RegisterInstance<IStorageService>(new OwnStorage());
                 registry.RegisterInstance<ICommonConfigReader>(new CommonConfigHolder(Own));
+                registry.RegisterInstance<ISingleServerConfigReader>(new OwnServer());
             }
+        }
+
+        // This server's own configuration (the Client API's other resolver reads it).
+        private sealed class OwnServer : ISingleServerConfigReader
+        {
+            public SingleServerConfig TryGetSingleServerConfig() => new SingleServerConfig(Own);
+            public Guid TryGetServerId() => Own.Servers.First().Id;
         }
 
         private sealed class RootModule : RegistrationModule
@@ -195,6 +203,8 @@ namespace Backend.Tests
                 Assert.Equal(new[] { "admin", "operator" }, JArray.Parse(body).Select(u => (string)u["Login"]).OrderBy(n => n));
 
                 Assert.Equal(HttpStatusCode.Unauthorized, Get(url + "users", "admin", MD5Helper.MD5Hash("wrong"), out body));
+                // The super user (no configured user) may configure, as everywhere else.
+                Assert.Equal(HttpStatusCode.OK, Get(url + "users", "root", MD5Helper.MD5Hash("other"), out body));
 
                 // One user's full record is behind the licence (the REST API is a licensed feature): refused without it.
                 Assert.Equal(HttpStatusCode.BadRequest, Get(url + "users/" + admin.Id, "admin", PassHash, out body));
@@ -220,6 +230,31 @@ namespace Backend.Tests
 
                 Assert.Equal(HttpStatusCode.NotFound, Get(url + "nothing", "admin", PassHash, out body));
                 Assert.Equal(HttpStatusCode.NotFound, Get(url + "users/not-a-guid", "admin", PassHash, out body));
+            });
+        }
+
+        // The Client API's cameras (raw request "api", 078's CameraResourceResolver): a camera the user's group may see
+        // answers with its analytics settings from the server's configuration; one forbidden to it is refused (403).
+        [Fact]
+        public void ClientApiCamerasAnswerTheCamerasTheUserMaySee()
+        {
+            RunServer((url, own) =>
+            {
+                var api = url.Replace("configure/", "api/cameras/");
+                var seen = new SecChannel { Name = "cam" };
+                var hidden = new SecChannel { Name = "hidden" };
+                foreach (var channel in new[] { seen, hidden })
+                {
+                    own.ChannelsConfig.AddChannel(own.ChannelsConfig.RootSecObject, channel);
+                    own.ChannelsBindings[channel.Id] = new ChannelBindings();
+                }
+                own.ChannelsBindings[hidden.Id].ForbiddenGroupsRT.Add(own.UserGroups.Single());
+                own.ChannelsBindings[hidden.Id].ForbiddenGroupsArchive.Add(own.UserGroups.Single());
+                string body;
+                Assert.True(Get(api + seen.Id, "admin", PassHash, out body) == HttpStatusCode.OK, body);
+                Assert.False((bool)JObject.Parse(body)["AnalyticsSettings"]["PeopleCounterSettings"]["Enabled"]);
+                Assert.Equal(HttpStatusCode.Forbidden, Get(api + hidden.Id, "admin", PassHash, out body));
+                Assert.Equal(HttpStatusCode.NotFound, Get(api + Guid.NewGuid(), "admin", PassHash, out body));
             });
         }
 

@@ -31,6 +31,8 @@ namespace Gardalor
 			// The channel commands of the raw "command"/"cmd" requests (ExternalCommandInjectConfigurator's bindings).
 			registry.RegisterInstance<CommandContext>(new ChannelCommandService(ErrorLogger.GetLogger("ExternalCommands")));
 			registry.Register<IVideoServerBehaviour, VideoserverBehaviour>();
+			// The Client API's cameras (/api/cameras/{id}: a camera's analytics settings for the clients).
+			registry.Register<Gardalor.Rest.IRestResourcesResolver, CameraResourceResolver>();
 		}
 
 		public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
