@@ -11,6 +11,7 @@ using Basic.Device.Discovery;
 using System.Net;
 using System.Text;
 using System.Net.Sockets;
+using Macroscop;
 
 public partial class BonjourFinder : DeviceFinderBase {
     public override string GetName()
@@ -42,7 +43,7 @@ public partial class BonjourFinder : DeviceFinderBase {
         _CanExecute = dependenceLoader.Load(string.Format(@"Externals\{0}\BonjourLib.dll",arch));
         if(!_CanExecute)
         {
-          Logger.WriteError(string.Format("Не удалось загрузить Bonjour{0}.dll", arch));
+          LogHelper.LogError(string.Format("Не удалось загрузить Bonjour{0}.dll", arch));
           return;
         }
         // The delegate is kept in a field so it lives as long as the native browser that calls
@@ -99,7 +100,7 @@ public partial class BonjourFinder : DeviceFinderBase {
              var result =  BonjourNative.StopBrowser(_browserListPtr);
              // FreeBrowser runs only if StopBrowser succeeded, because the || short-circuits; a
              // nonzero result from FreeBrowser is treated as failure.
-             if(!result || BonjourNative.FreeBrowser(_browserListPtr) != 0)           
+             if(!result || BonjourNative.DestroyBrowser(_browserListPtr) != 0)           
                throw new DiscoveryException("Не удалось остановить автопоиск Bonjour {A0206796-57ED-4155-B765-772954ED99EB}");
           }
           // The pointer and callback are cleared only after a successful stop or when the browser
@@ -173,11 +174,11 @@ public partial class BonjourFinder : DeviceFinderBase {
           string brandName, modelName;
           ParseCameraName(name,out brandName,out modelName);
           var device = new DeviceInformation{IpAddress = address, BrandName = brandName, ModelName = modelName,AdditionalParameters = FillAdditionalParameters(additionalData)};
-          HandleNewDevice(device);
+          OnDeviceFound(device);
         }
         catch (Exception ex)
         {
-          Logger.LogException(ex, String.Format("Ошибка при нахождении устройства Bonjour. Аргументы: {0}, {1}, {2}", address, name, additionalData), "{F717CC56-D120-4F3D-A93D-10E63E776A99}");
+          LogHelper.LogException(ex, String.Format("Ошибка при нахождении устройства Bonjour. Аргументы: {0}, {1}, {2}", address, name, additionalData), "{F717CC56-D120-4F3D-A93D-10E63E776A99}");
         }
     }
     private void ParseCameraName(string full,out string company, out string model)
@@ -253,6 +254,7 @@ public partial class BonjourFinder : DeviceFinderBase {
     }
     #endregion
     #region private data memebers
+    private const string PROCESS_NAME = "mDNSResponder";
     private string DnsSDExe;
     private bool _bonjourWasStarted = false;
     private IntPtr _browserListPtr = IntPtr.Zero;

@@ -16,6 +16,8 @@ public abstract class DualRegexVerificator : SingleRegexVerificatorBase
 
     private readonly RegexVerificationFlags _flags;
 
+    protected RegexVerificationFlags Flags => _flags;
+
     protected DualRegexVerificator(
         Regex brandRegex,
         Regex modelRegex,

@@ -1,7 +1,6 @@
 using Basic;
 
 using Gardalor.IpDevices.Discovery;
-using Basic.Device.Discovery.Interfaces;
 
 using System;
 using System.ServiceModel;
@@ -58,7 +57,7 @@ class OnvifDiscoveryProbe
             }
             catch (Exception ex)
             {
-                Logger.LogError2(ex, "Произошла ошибка при поиске устройств методом DiscoveryClient");
+                Logger.WriteExceptionInfo(ex, "Произошла ошибка при поиске устройств методом DiscoveryClient");
             }
         }, cancelationToken, System.Threading.Tasks.TaskCreationOptions.LongRunning, System.Threading.Tasks.TaskScheduler.Default);
     }

@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 
 using MideDor.DevCon.Onvif.Core;
+using ParsecPlugin.Onvif.Clients;
 
 using OnvifDeviceManagment = MideDor.OnvifDeviceManagment;
 using OnvifMedia = MideDor.OnvifMedia;
@@ -164,12 +165,12 @@ class OnvifSecurity
 /// </summary>
 class OnvifClientFactory
 {
-    private readonly OnvifEndpoints _endpointAddresses;
+    private readonly MideDor.DevCon.OnvifEndpoints _endpointAddresses;
     private readonly OnvifSecurity _credential;
 
 
 
-    public OnvifEndpoints Endpoints
+    public MideDor.DevCon.OnvifEndpoints Endpoints
     {
         get { return _endpointAddresses; }
     }
@@ -179,7 +180,7 @@ class OnvifClientFactory
     }
 
 
-    public OnvifClientFactory(OnvifEndpoints endpointAddr, OnvifSecurity credential)
+    public OnvifClientFactory(MideDor.DevCon.OnvifEndpoints endpointAddr, OnvifSecurity credential)
     {
         _endpointAddresses = endpointAddr;
         _credential = credential;
@@ -207,7 +208,7 @@ class OnvifClientFactory
     /// </summary>
     public DateTime GetDeviceDateTime()
     {
-        OnvifDeviceManagment.SystemDateTime sysDateTime = null;
+        Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.SystemDateTime sysDateTime = null;
 
         try
         {
@@ -300,7 +301,7 @@ class OnvifClientFactory
     {
         var binding = _credential.CreateBinding();
 
-        var recCli = new OnvifRecordingControl.RecordingPortClient(binding, _endpointAddresses.RecordingControlEndpoint);
+        var recCli = new OnvifRecordingControl.RecordingPortClient(binding, _endpointAddresses.RecordingEndpoint);
         _credential.ApplyCredentials(recCli.ClientCredentials);
         _credential.SetBehaviors(recCli.Endpoint.Behaviors);
 

@@ -68,7 +68,7 @@ internal class ContractFinder
 			}
 			catch (Exception ex)
 			{
-				Logger.Error(ex, "Произошла ошибка при поиске устройств методом DiscoveryClient");
+				Logger.WriteExceptionInfo(ex, "Произошла ошибка при поиске устройств методом DiscoveryClient");
 			}
 		}, cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 	}

@@ -10,6 +10,7 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices.Discovery;
 using MideDor.DevCon.Onvif.Core;
+using ParsecPlugin.Onvif.Clients;
 
 /// <summary>
 /// Поиск устройств по протоколу ONVIF
@@ -24,7 +25,7 @@ public class OnvifDeviceFinder : DeviceFinderBase, IDisposable
 
 	private CancellationTokenSource cancellationSource;
 
-	private ServiceHost announcementHost;
+	private System.ServiceModel.ServiceHost announcementHost;
 
 	public override string GetName()
 	{
@@ -44,7 +45,7 @@ public class OnvifDeviceFinder : DeviceFinderBase, IDisposable
 		this.StartContractFinder(new XmlQualifiedName("NetworkVideoTransmitter", "http://www.onvif.org/ver10/network/wsdl"));
 		var announcementService = new AnnouncementService();
 		announcementService.OnlineAnnouncementReceived += this.OnOnlineAnnouncementReceived;
-		this.announcementHost = new ServiceHost(announcementService, new Uri[0]);
+		this.announcementHost = new System.ServiceModel.ServiceHost(announcementService, new Uri[0]);
 		var udpannouncementEndpoint = new UdpAnnouncementEndpoint(DiscoveryVersion.WSDiscoveryApril2005);
 		var customBinding = udpannouncementEndpoint.Binding as CustomBinding;
 		// The same multicast element as the discovery client, inserted first in the announcement
@@ -77,9 +78,9 @@ public class OnvifDeviceFinder : DeviceFinderBase, IDisposable
 	/// Queries the device scopes anonymously. Returns null when the call throws, after logging the
 	/// error.
 	/// </summary>
-	private static IEnumerable<MideDor.OnvifDeviceManagment.Scope> GetScopes(string host, int port, string devicePath)
+	private static IEnumerable<Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope> GetScopes(string host, int port, string devicePath)
     {
-        var endpoints = new OnvifEndpoints(host, port)
+        var endpoints = new MideDor.DevCon.OnvifEndpoints(host, port)
         {
             DevicePath = devicePath
         };
@@ -97,7 +98,7 @@ public class OnvifDeviceFinder : DeviceFinderBase, IDisposable
             }
             catch (Exception ex)
             {
-                Logger.Error(
+                Logger.WriteExceptionInfo(
                     ex, "Не удалось получить информацию (Scopes) о камере по ONVIF, адрес: " + host);
             }
         }
@@ -110,7 +111,7 @@ public class OnvifDeviceFinder : DeviceFinderBase, IDisposable
 	/// </summary>
 	private static bool TryGetDeviceInformation(string host, int port, string devicePath, out DeviceInformation deviceInformation)
     {
-        var endpoints = new OnvifEndpoints(host, port)
+        var endpoints = new MideDor.DevCon.OnvifEndpoints(host, port)
         {
             DevicePath = devicePath
         };
@@ -162,10 +163,10 @@ public class OnvifDeviceFinder : DeviceFinderBase, IDisposable
 		{
 			foreach (Uri uri in metadata.ListenUris)
 			{
-				string host = NetworkAddressHelper.GetHost(uri.AbsoluteUri);
+				string host = AddressParser.GetIpAddress(uri.AbsoluteUri, null);
 				if (!string.IsNullOrEmpty(host))
 				{
-					string portText = NetworkAddressHelper.GetPort(uri.AbsoluteUri);
+					string portText = AddressParser.GetAddressPart(AddressParser.StripScheme(uri.AbsoluteUri), Basic.Utils.Network.AddressPart.Port, null);
 					var port = 0;
 					if (!string.IsNullOrEmpty(portText))
 					{
@@ -213,10 +214,10 @@ public class OnvifDeviceFinder : DeviceFinderBase, IDisposable
 					// hardware serves only as a fallback.
 					if (string.IsNullOrEmpty(model) && string.IsNullOrEmpty(hardware))
 					{
-						IEnumerable<MideDor.OnvifDeviceManagment.Scope> scopes = GetScopes(host, port, mediaPath);
+						IEnumerable<Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope> scopes = GetScopes(host, port, mediaPath);
 						if (scopes != null)
 						{
-							foreach (MideDor.OnvifDeviceManagment.Scope scope in scopes)
+							foreach (Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope scope in scopes)
 							{
 								if (scope.ScopeItem.IndexOf("hardware/", StringComparison.InvariantCultureIgnoreCase) != -1)
 								{
@@ -261,7 +262,7 @@ public class OnvifDeviceFinder : DeviceFinderBase, IDisposable
 		}
 		catch (Exception ex)
 		{
-			Logger.Error(
+			Logger.WriteExceptionInfo(
                 ex, "Ошибка при парсинга данных при поиске ONVIF");
 		}
 	}

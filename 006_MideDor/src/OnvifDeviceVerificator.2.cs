@@ -25,7 +25,7 @@ public class OnvifDeviceVerificator : RegexVerificator, IVerificatorInfo, IVerif
 		}
 	}
 
-	protected override IComparer<IDeviceVerificator> Comparer
+	protected override IComparer<IDeviceVerificator> SortComparer
 	{
 		get
 		{

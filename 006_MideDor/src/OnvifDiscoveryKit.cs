@@ -16,9 +16,9 @@ public class OnvifDiscoveryKit : DiscoveryKit
     {
         // Three finder/verificator pairs feed one kit; the regexes and flags are shared so every
         // verificator applies the same credential matching.
-        AddTools(new BroadcastDeviceFinder3(), new OnvifCameraVerificator(userNameRegex, passwordRegex, regexVerificationFlags));
-        AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(userNameRegex, passwordRegex, regexVerificationFlags));
-        AddTools(new BroadcastDeviceFinder2(), new OnvifCameraVerificator(userNameRegex, passwordRegex, regexVerificationFlags));
+        AddTools(new UpnpFinder(), new OnvifDeviceVerificator(userNameRegex, passwordRegex, regexVerificationFlags));
+        AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(userNameRegex, passwordRegex, regexVerificationFlags));
+        AddTools(new BonjourFinder(), new OnvifDeviceVerificator(userNameRegex, passwordRegex, regexVerificationFlags));
 
         // Optional credentials; null leaves the kit without default authentication information.
         this.AuthInformation = authInformation;

@@ -46,7 +46,7 @@ public class SecurityHeaderInspector : IClientMessageInspector
         {
             foreach (var headerInfo in reply.Headers)
             {
-                if (IntParser.EqualsIgnoreCase(headerInfo.Name, "Security") &&
+                if (StringMatcher.EqualsIgnoreCase(headerInfo.Name, "Security") &&
                     headerInfo.Namespace.Contains(WsSecurityXsd))
                 {
                     reply.Headers.UnderstoodHeaders.Add(headerInfo);

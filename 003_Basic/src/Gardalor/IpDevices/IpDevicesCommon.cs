@@ -7,5 +7,11 @@ namespace Gardalor.IpDevices
     public static class IpDevicesCommon
     {
         public static volatile bool SystemStarted;
+
+        /// <summary>The folder the assembly was loaded from (where its Externals folder lies).</summary>
+        public static string GetAssemblyDirectory(System.Reflection.Assembly assembly)
+        {
+            return System.IO.Path.GetDirectoryName(assembly.Location);
+        }
     }
 }

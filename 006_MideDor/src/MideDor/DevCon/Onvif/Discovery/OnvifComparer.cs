@@ -16,13 +16,13 @@ namespace MideDor.DevCon.Onvif.Discovery
     {
         protected override int Compare(Basic.Device.Discovery.Comparers.RegexLength.IRegexLengthVerificator verificator, Basic.Device.Discovery.Comparers.RegexLength.IRegexLengthVerificator otherVerificator)
         {
-            INamedItem2 typedVerificator = verificator as INamedItem2;
+            var typedVerificator = verificator;
             // An empty verificator on the left sorts it later (1); checked before the right side,
             // so when both are empty the result is still 1.
             if (typedVerificator != null && CheckIsEmptyOnvifVerificator(typedVerificator))
                 return 1;
 
-            INamedItem2 otherTypedVerificator = otherVerificator as INamedItem2;
+            var otherTypedVerificator = otherVerificator;
             if (otherTypedVerificator != null && CheckIsEmptyOnvifVerificator(otherTypedVerificator))
                 return -1;
 
@@ -33,9 +33,9 @@ namespace MideDor.DevCon.Onvif.Discovery
         /// Both lengths must be zero; a verificator with only a manufacturer or only a model is not
         /// treated as empty.
         /// </summary>
-        bool CheckIsEmptyOnvifVerificator(INamedItem2 comparable)
+        bool CheckIsEmptyOnvifVerificator(Basic.Device.Discovery.Comparers.RegexLength.IRegexLengthVerificator comparable)
         {
-            return comparable != null && comparable.GetModelNameLength() == 0 && comparable.GetManufacturerNameLength() == 0;
+            return comparable != null && comparable.ModelRegexLength == 0 && comparable.BrandRegexLength == 0;
         }
     }
 }

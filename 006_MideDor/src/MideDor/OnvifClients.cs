@@ -1,0 +1,149 @@
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+
+// The ONVIF clients OnvifClientFactory (ClientFactory.cs) creates: WCF clients over the contracts 081's ONVIF server
+// implements (device, media, events), and, for the services no source holds a contract of (PTZ, imaging, recording
+// control, recording search, replay), the service's port type with the operations their callers call (none yet).
+namespace MideDor.OnvifDeviceManagment
+{
+    using Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement;
+
+    internal class DeviceClient : ClientBase<IDevice>
+    {
+        public DeviceClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
+        {
+        }
+
+        /// <summary>The manufacturer, the rest of the device's information in the out parameters.</summary>
+        public string GetDeviceInformation(out string model, out string firmwareVersion, out string serialNumber, out string hardwareId)
+        {
+            var response = Channel.GetDeviceInformation(new GetDeviceInformationRequest());
+            model = response.Model;
+            firmwareVersion = response.FirmwareVersion;
+            serialNumber = response.SerialNumber;
+            hardwareId = response.HardwareId;
+            return response.Manufacturer;
+        }
+
+        public Scope[] GetScopes()
+        {
+            return Channel.GetScopes(new GetScopesRequest()).Scopes;
+        }
+
+        public SystemDateTime GetSystemDateAndTime()
+        {
+            return Channel.GetSystemDateAndTime();
+        }
+    }
+}
+
+namespace MideDor.OnvifMedia
+{
+    internal class MediaClient : ClientBase<Gardalor.ClientServer.Onvif.ServiceReferences.Media.IMedia>
+    {
+        public MediaClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
+        {
+        }
+    }
+}
+
+namespace MideDor.OnvifEvents
+{
+    using Gardalor.ClientServer.Onvif.ServiceReferences.Event;
+
+    internal class EventPortTypeClient : ClientBase<IEventPortType>
+    {
+        public EventPortTypeClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
+        {
+        }
+    }
+
+    internal class PullPointSubscriptionClient : ClientBase<IPullPointSubscription>
+    {
+        public PullPointSubscriptionClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
+        {
+        }
+    }
+
+    internal class SubscriptionManagerClient : ClientBase<ISubscriptionManager>
+    {
+        public SubscriptionManagerClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
+        {
+        }
+    }
+}
+
+namespace MideDor.OnvifPtz
+{
+    [ServiceContract(Namespace = "http://www.onvif.org/ver20/ptz/wsdl", Name = "PTZ")]
+    internal interface PTZ
+    {
+    }
+
+    internal class PTZClient : ClientBase<PTZ>
+    {
+        public PTZClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
+        {
+        }
+    }
+}
+
+namespace MideDor.OnvifImaging
+{
+    [ServiceContract(Namespace = "http://www.onvif.org/ver20/imaging/wsdl", Name = "ImagingPort")]
+    internal interface ImagingPort
+    {
+    }
+
+    internal class ImagingPortClient : ClientBase<ImagingPort>
+    {
+        public ImagingPortClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
+        {
+        }
+    }
+}
+
+namespace MideDor.OnvifRecordingControl
+{
+    [ServiceContract(Namespace = "http://www.onvif.org/ver10/recording/wsdl", Name = "RecordingPort")]
+    internal interface RecordingPort
+    {
+    }
+
+    internal class RecordingPortClient : ClientBase<RecordingPort>
+    {
+        public RecordingPortClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
+        {
+        }
+    }
+}
+
+namespace MideDor.OnvifRecordingSearch
+{
+    [ServiceContract(Namespace = "http://www.onvif.org/ver10/search/wsdl", Name = "SearchPort")]
+    internal interface SearchPort
+    {
+    }
+
+    internal class SearchPortClient : ClientBase<SearchPort>
+    {
+        public SearchPortClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
+        {
+        }
+    }
+}
+
+namespace MideDor.OnvifReplay
+{
+    [ServiceContract(Namespace = "http://www.onvif.org/ver10/replay/wsdl", Name = "ReplayPort")]
+    internal interface ReplayPort
+    {
+    }
+
+    internal class ReplayPortClient : ClientBase<ReplayPort>
+    {
+        public ReplayPortClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
+        {
+        }
+    }
+}
