@@ -167,6 +167,21 @@ namespace Backend.Tests
                 Find(services, "XAddr").Select(address => address.Substring(address.LastIndexOf('/') + 1)));
         }
 
+        // 006's ONVIF device client, as the ONVIF finder asks a found device (OnvifClientFactory over WCF, SOAP 1.2, the
+        // account's digest UsernameToken), reads the server's device information.
+        [Fact]
+        public void OnvifDeviceClientReadsTheServersDeviceInformation()
+        {
+            var factory = new OnvifClientFactory(new MideDor.DevCon.OnvifEndpoints("127.0.0.1", 80),
+                new OnvifSecurity(new NetworkCredential("onvif", ""), ParsecPlugin.Onvif.Clients.SecurityPasswordType.Digest));
+            using (var device = factory.CreateDeviceClient())
+            {
+                string model, firmware, serial, hardware;
+                Assert.Equal("Brirarel", device.GetDeviceInformation(out model, out firmware, out serial, out hardware));
+                Assert.Equal(_server.Host.ChannelId.ToString(), serial);
+            }
+        }
+
         [Fact]
         public void MediaServicesGiveTheChannelsProfileAndItsRtspUri()
         {
