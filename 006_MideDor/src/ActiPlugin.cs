@@ -204,7 +204,7 @@ public class ActiPlugin : IPlugin
         var kit = new DiscoveryKit();
 
         kit.AddTools(new AcTiDeviceFinder(), new DefaultDeviceVerificator());
-        kit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(_nameRegex, null, RegexVerificationFlags.NetBiosName));
+        kit.AddTools(new UpnpFinder(), new RegexVerificator(_nameRegex, null, RegexVerificationFlags.NetBiosName));
         kit.AuthInformation = new NetworkCredential("admin", "123456");
 
         return kit;

@@ -1098,7 +1098,7 @@ public class ApixDevicePlugin : IPlugin
 		OnvifDeviceFinder finder = new OnvifDeviceFinder();
 		// The verificator receives the shared static regexes, so this entry matches the vendor as
 		// "evidence", whereas the other models use the brand string or their own patterns.
-		OnvifDeviceVerificator2 verificator = new OnvifDeviceVerificator2(vendorRegex, miniBulletM4Regex, RegexVerificationFlags.None);
+		OnvifDeviceVerificator verificator = new OnvifDeviceVerificator(vendorRegex, miniBulletM4Regex, RegexVerificationFlags.None);
 
 		// A default login is attached to discovery for this model.
 		DiscoveryKit kit = new DiscoveryKit { AuthInformation = new NetworkCredential("root", "root") };

@@ -53,7 +53,7 @@ public class AvtechDevicePlugin : IPlugin
 
                 // Broadcast replies are accepted when any attribute contains "avtech", in any
                 // letter case.
-                kit.AddTools(new BroadcastDeviceFinder3(), 
+                kit.AddTools(new UpnpFinder(), 
                              new AvtechRegexVerificator(new Regex("avtech", RegexOptions.IgnoreCase), 
                                                         null, 
                                                         RegexVerificationFlags.AtLeastOneAttributeMatch));
@@ -61,7 +61,7 @@ public class AvtechDevicePlugin : IPlugin
                 // ONVIF devices must clear-match "networkcamera" regardless of case; the model
                 // pattern "AV(N|M)" is case-sensitive.
                 kit.AddTools(new OnvifDeviceFinder(), 
-                             new OnvifDeviceVerificator2(new Regex("networkcamera", RegexOptions.IgnoreCase), 
+                             new OnvifDeviceVerificator(new Regex("networkcamera", RegexOptions.IgnoreCase), 
                                                          new Regex("AV(N|M)"), 
                                                          RegexVerificationFlags.ClearMatch));
 

@@ -358,12 +358,12 @@ public class AxisDevicePlugin : IPlugin
     private readonly Regex _pqModelRegex = new Regex(@"(([^a-zA-Z][PQ]\d\d\d\d$)|(^[PQ]\d\d\d\d))", RegexOptions.IgnoreCase);
     private readonly Regex _axis2xxBrandRegex = new Regex(@"AXIS", RegexOptions.IgnoreCase);
     /// <summary>
-    /// BroadcastDeviceFinder3 is checked against the full "AXIS 2xx" form anchored at the end, such
+    /// UpnpFinder is checked against the full "AXIS 2xx" form anchored at the end, such
     /// as "AXIS 211".
     /// </summary>
     private readonly Regex _axis2xxModelRegex = new Regex(@"AXIS\s*2\d\d$", RegexOptions.IgnoreCase);
     /// <summary>
-    /// BroadcastDeviceFinder2 and ONVIF are checked against the bare three-digit form, such as
+    /// BonjourFinder and ONVIF are checked against the bare three-digit form, such as
     /// "211", anchored at both ends.
     /// </summary>
     private readonly Regex _short2xxModelRegex = new Regex(@"^2\d\d$", RegexOptions.IgnoreCase);
@@ -377,10 +377,10 @@ public class AxisDevicePlugin : IPlugin
         var a = new DiscoveryKit();
         // Each finder is paired with its own verificator. A device found by any of the three is
         // kept only if its brand and model pass that pair's patterns.
-        a.AddTools(new BroadcastDeviceFinder3(),
+        a.AddTools(new UpnpFinder(),
                    new PriorityDeviceVerificator(AxisPriority.PQ_Series_0, _axisBrandRegex, _pqModelRegex, RegexVerificationFlags.None));
 
-        a.AddTools(new BroadcastDeviceFinder2(),
+        a.AddTools(new BonjourFinder(),
                    new PriorityDeviceVerificator(AxisPriority.PQ_Series_0, _axisBrandRegex, _pqModelRegex, RegexVerificationFlags.None));
 
         a.AddTools(new OnvifDeviceFinder(),
@@ -395,10 +395,10 @@ public class AxisDevicePlugin : IPlugin
     private DiscoveryKit Get2xxDiscoveryKit()
     {
         var a = new DiscoveryKit();
-        a.AddTools(new BroadcastDeviceFinder3(),
+        a.AddTools(new UpnpFinder(),
                    new AxisRegexDeviceVerificator(_axis2xxBrandRegex, _axis2xxModelRegex, RegexVerificationFlags.None));
 
-        a.AddTools(new BroadcastDeviceFinder2(),
+        a.AddTools(new BonjourFinder(),
                    new AxisRegexDeviceVerificator(_axis2xxBrandRegex, _short2xxModelRegex, RegexVerificationFlags.None));
 
         a.AddTools(new OnvifDeviceFinder(),
@@ -413,10 +413,10 @@ public class AxisDevicePlugin : IPlugin
         var a = new DiscoveryKit();
         // A P or Q model also passes the MPQ pattern, so both the P-series and Mxxxx verifiers can
         // accept the same camera. They differ only in the priority value passed.
-        a.AddTools(new BroadcastDeviceFinder3(),
+        a.AddTools(new UpnpFinder(),
                    new PriorityDeviceVerificator(AxisPriority.MPQ_Series_1, _axisBrandRegex, _mpqModelRegex, RegexVerificationFlags.None));
 
-        a.AddTools(new BroadcastDeviceFinder2(),
+        a.AddTools(new BonjourFinder(),
                    new PriorityDeviceVerificator(AxisPriority.MPQ_Series_1, _axisBrandRegex, _mpqModelRegex, RegexVerificationFlags.None));
 
         a.AddTools(new OnvifDeviceFinder(),

@@ -148,7 +148,7 @@ internal class BergerPlugin : IPlugin
                 // regex, and ONVIF results are verified against IPC and BG-IP4X in the vendor
                 // data.
                 result.AddTools(new TrueIPMultiBelravioDeviceFinder(), new RegexDiscoveryFilter(DevTypeNameRegex, BelravioPriority.TrueIp));
-                result.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(DevTypeIpcRegex, DevTypeIp4x, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.Vendor));
+                result.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(DevTypeIpcRegex, DevTypeIp4x, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.Vendor));
 
                 return result;
             },

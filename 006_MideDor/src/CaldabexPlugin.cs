@@ -166,7 +166,7 @@ public class CaldabexPlugin : IPlugin
             // IgnoreCase regex used by the other families. HTTP results go through the default
             // verificator.
             kit.AddTools(new OnvifDeviceFinder(),
-                new OnvifDeviceVerificator2(new Regex("Caldabex")));
+                new OnvifDeviceVerificator(new Regex("Caldabex")));
             kit.AddTools(new HttpDeviceFinder(),
                 new DefaultDeviceVerificator());
 

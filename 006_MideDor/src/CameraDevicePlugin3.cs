@@ -991,7 +991,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 
         // The model must match exactly on host or IP (ExactHostOrIp). The kit carries the default
         // admin/admin login for the devices it finds.
-        discoveryKit.AddTools(new BroadcastDeviceFinder2(),
+        discoveryKit.AddTools(new BonjourFinder(),
             new UpnpRegexVerificator(UpnpRegex, Ipc1xSRegex,
                 RegexVerificationFlags.ExactHostOrIp));
         discoveryKit.AuthInformation = new NetworkCredential("admin", "admin");
@@ -1004,9 +1004,9 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 
         // Two independent search paths: UPnP broadcast matching "GarvoLix...IPC12" in one string, and
         // ONVIF with the vendor and model checked separately.
-        discoveryKit.AddTools(new BroadcastDeviceFinder2(),
+        discoveryKit.AddTools(new BonjourFinder(),
             new UpnpRegexVerificator(GarvolixIpc12Regex));
-        discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(
+        discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(
             GarvolixRegex, Ipc12Regex));
         discoveryKit.AuthInformation = new NetworkCredential("admin", "admin");
         return discoveryKit;

@@ -164,7 +164,7 @@ internal static class EvcPtRegistration
                 OnvifDeviceFinder deviceFinder = new OnvifDeviceFinder();
                 // A device passes verification when it matches the brand regex and at least one
                 // attribute matches the shared "IPC" pattern (AnyAttributeMatched).
-                OnvifDeviceVerificator2 deviceVerifier = new OnvifDeviceVerificator2(devBrandRegex, attributesRegex, RegexVerificationFlags.AnyAttributeMatched);
+                OnvifDeviceVerificator deviceVerifier = new OnvifDeviceVerificator(devBrandRegex, attributesRegex, RegexVerificationFlags.AnyAttributeMatched);
                 discoveryKit.AddTools(deviceFinder, deviceVerifier);
 
                 return discoveryKit;
@@ -281,7 +281,7 @@ internal static class EvcDnRegistration
 
                 Regex devBrandRegex = new Regex(devTypeBrandName, RegexOptions.IgnoreCase);
                 OnvifDeviceFinder deviceFinder = new OnvifDeviceFinder();
-                OnvifDeviceVerificator2 deviceVerifier = new OnvifDeviceVerificator2(devBrandRegex, attributesRegex, RegexVerificationFlags.AnyAttributeMatched);
+                OnvifDeviceVerificator deviceVerifier = new OnvifDeviceVerificator(devBrandRegex, attributesRegex, RegexVerificationFlags.AnyAttributeMatched);
                 discoveryKit.AddTools(deviceFinder, deviceVerifier);
 
                 return discoveryKit;

@@ -196,7 +196,7 @@ public class EtroVisionPlugin : IPlugin
                     // ModelRequired means a reply without a matching model is rejected.
                     discoveryKit.AddTools
                         (
-                            new BroadcastDeviceFinder3(),
+                            new UpnpFinder(),
                             new RegexVerificator
                                 (
                                     new Regex(@"Etrovision", RegexOptions.IgnoreCase),

@@ -192,7 +192,7 @@ public class FlirCameraPlugin : IPlugin
         var kit = new DiscoveryKit();
         // A device is accepted only if its discovered properties match both the brand pattern and
         // the model pattern.
-        kit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(_FlirRX, _AxRX, RegexVerificationFlags.MatchPropertyValue));
+        kit.AddTools(new UpnpFinder(), new RegexVerificator(_FlirRX, _AxRX, RegexVerificationFlags.MatchPropertyValue));
         // Default login offered to found devices; the user can override it.
         kit.AuthInformation = new NetworkCredential("admin", "admin");
         return kit;
@@ -201,7 +201,7 @@ public class FlirCameraPlugin : IPlugin
     private DiscoveryKit _GetDs_2XxxxxxDiscoveryKit()
     {
         var kit = new DiscoveryKit();
-        kit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(_FlirRX, _Ds_XxxxRX, RegexVerificationFlags.MatchPropertyValue));
+        kit.AddTools(new UpnpFinder(), new RegexVerificator(_FlirRX, _Ds_XxxxRX, RegexVerificationFlags.MatchPropertyValue));
         kit.AuthInformation = new NetworkCredential("admin", "admin");
         return kit;
     }

@@ -122,7 +122,7 @@ public class GeoVisionPlugin : IPlugin {
             OnvifDeviceFinder deviceFinder = new OnvifDeviceFinder();
             // The discovered device must match both the brand pattern and the model pattern, and
             // ValidateLogin also checks the admin/admin credentials set above.
-            OnvifDeviceVerificator2 deviceVerificator = new OnvifDeviceVerificator2( BrandVerificator, DeviceTypesVerificator, RegexVerificationFlags.ValidateLogin );
+            OnvifDeviceVerificator deviceVerificator = new OnvifDeviceVerificator( BrandVerificator, DeviceTypesVerificator, RegexVerificationFlags.ValidateLogin );
 
             discoveryKit.AddTools( deviceFinder, deviceVerificator );
             return discoveryKit;

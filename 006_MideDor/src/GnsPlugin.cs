@@ -239,7 +239,7 @@ public class GnsPlugin : IPlugin
 		var gnsKit = new SingleFinderDiscoveryKit(new GnsDeviceFinder(), new KeyedRegexVerificator(C3203LE_MachineExp, "GnsDiscoveryResponseKey", Gns_C_Series_Priority.C3203LE_1), new NetworkCredential("admin", "admin"));
 		// A broadcast reply is accepted only if it contains the literal text "GNS-C3203LE". Unlike
 		// the keyed check, this takes no other separator and ignores no case.
-		gnsKit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(new Regex(String.Empty), new Regex(@"GNS-C3203LE"), RegexVerificationFlags.None));
+		gnsKit.AddTools(new UpnpFinder(), new RegexVerificator(new Regex(String.Empty), new Regex(@"GNS-C3203LE"), RegexVerificationFlags.None));
 
 		return gnsKit;
 	}
@@ -253,7 +253,7 @@ public class GnsPlugin : IPlugin
 		discoveryKit.AddTools(new GnsDeviceFinder(), new KeyedRegexVerificator(C1201L_MachineExp, "GnsDiscoveryResponseKey", Gns_C_Series_Priority.C1201L_0));
 		// A broadcast reply must match the brand name, case ignored, and the model pattern shared
 		// with the keyed check.
-		discoveryKit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(new Regex(BrandName, RegexOptions.IgnoreCase), C1201L_MachineExp, RegexVerificationFlags.None));
+		discoveryKit.AddTools(new UpnpFinder(), new RegexVerificator(new Regex(BrandName, RegexOptions.IgnoreCase), C1201L_MachineExp, RegexVerificationFlags.None));
 
 		return discoveryKit;
 	}

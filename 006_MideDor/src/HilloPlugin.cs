@@ -32,7 +32,7 @@ public class HilloPlugin : IPlugin
     {
         Guid devGuid = new Guid(HilloId);
         OnvifDeviceFinder df = new OnvifDeviceFinder();
-        OnvifDeviceVerificator2 verif = new OnvifDeviceVerificator2(_RegularModelCheck, null, RegexVerificationFlags.IgnoreCase);
+        OnvifDeviceVerificator verif = new OnvifDeviceVerificator(_RegularModelCheck, null, RegexVerificationFlags.IgnoreCase);
         // The same kit instance is returned for every discovery request, so its tools and login
         // are shared between them.
         DiscoveryKit kit = new DiscoveryKit() { AuthInformation = new NetworkCredential() { UserName = @"admin", Password = @"admin" } };

@@ -188,7 +188,7 @@ public class IdisCameraPlugin : Gardalor.IPlugin
                                               DeviceNameRegex,
                                               RegexVerificationFlags.ModelOnly));
         // Broadcast results use the same patterns, with flag None instead of ModelOnly.
-        d.AddTools(new BroadcastDeviceFinder2(),
+        d.AddTools(new BonjourFinder(),
                    new RegexVerificator(ModelNameRegex,
                                               DeviceNameRegex,
                                               RegexVerificationFlags.None));

@@ -91,7 +91,7 @@ public class AmatekPlugin : IPlugin
             DiscoveryKit discoveryKit = new DiscoveryKit();
             // Only the brand is verified here; SkipModelCheck lets any model of the brand match,
             // so the null model pattern is never consulted.
-            discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(BrandPattern, null, RegexVerificationFlags.SkipModelCheck));
+            discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(BrandPattern, null, RegexVerificationFlags.SkipModelCheck));
             // Discovery tries these credentials when it probes found devices.
             discoveryKit.AuthInformation = new NetworkCredential("admin", "admin");
             return discoveryKit;
@@ -112,7 +112,7 @@ public class AmatekPlugin : IPlugin
                 DiscoveryKit discoveryKit = new DiscoveryKit();
                 // The PTZ type requires both the brand and the model pattern to match, so PTZ
                 // cameras are not also offered as the AC type.
-                discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(BrandPattern, _PtzModelPattern, RegexVerificationFlags.None));
+                discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(BrandPattern, _PtzModelPattern, RegexVerificationFlags.None));
                 discoveryKit.AuthInformation = new NetworkCredential("admin", "");
                 return discoveryKit;
             }

@@ -802,7 +802,7 @@ public class LtvCameraPlugin : IPlugin
 
         DiscoveryKit kit = new DiscoveryKit();
         kit.AddTools(new BroadcastDeviceFinder(), new VerificationStrategyBase(MideDor.DevCon.CALLEVEL.Cameras.E_Series_ICDMx_Exxx.Discovery.LtvESeriesPriority.LtvCamESeries));
-        kit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(new Regex("tvtupnp"), new Regex("tvtupnp"), RegexVerificationFlags.TypeMatch));
+        kit.AddTools(new UpnpFinder(), new RegexVerificator(new Regex("tvtupnp"), new Regex("tvtupnp"), RegexVerificationFlags.TypeMatch));
         kit.AuthInformation = new NetworkCredential("admin", "123456");
 
         // An older type GUID that stays mapped to the E series.
@@ -1209,7 +1209,7 @@ public class LtvCameraPlugin : IPlugin
         DiscoveryKit kit = new DiscoveryKit();
         // Only the device type is checked (model pattern null, TypeMatch), so any ONVIF device
         // whose type contains "LTV" qualifies.
-        kit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(ltvTypeRegex, null, RegexVerificationFlags.TypeMatch));
+        kit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(ltvTypeRegex, null, RegexVerificationFlags.TypeMatch));
         kit.AuthInformation = new NetworkCredential("admin", "9999");
 
         return kit;
@@ -1225,7 +1225,7 @@ public class LtvCameraPlugin : IPlugin
         // must both match.
         kit.AddTools(new HttpDeviceFinder(),
             new RegexVerificator(ltvTypeRegexInvariant, ltvCnmModelRegex, RegexVerificationFlags.TotalMatch));
-        kit.AddTools(new BroadcastDeviceFinder3(),
+        kit.AddTools(new UpnpFinder(),
             new RegexVerificator(ltvTypeRegexInvariant, ltvCnmModelRegex, RegexVerificationFlags.TotalMatch));
         kit.AuthInformation = new NetworkCredential("admin", "12345");
 
@@ -1241,9 +1241,9 @@ public class LtvCameraPlugin : IPlugin
         // Three finders share one priority-based verificator setup. The type pattern is null and
         // the model must match the IWCDM pattern. The LTVClone priority comes from the Veldedor
         // discovery set, so these clones are weighed against plain Veldedor devices.
-        kit.AddTools(new BroadcastDeviceFinder3(),
+        kit.AddTools(new UpnpFinder(),
             new PriorityDeviceVerificator(MideDor.DevCon.VeldeDor.Discovery.VeldedorPriority.LTVClone, null, iwcdmModelRegex, RegexVerificationFlags.TypeMatch));
-        kit.AddTools(new BroadcastDeviceFinder2(),
+        kit.AddTools(new BonjourFinder(),
             new PriorityDeviceVerificator(MideDor.DevCon.VeldeDor.Discovery.VeldedorPriority.LTVClone, null, iwcdmModelRegex, RegexVerificationFlags.TypeMatch));
         kit.AddTools(new OnvifDeviceFinder(),
             new PriorityDeviceVerificator(MideDor.DevCon.VeldeDor.Discovery.VeldedorPriority.LTVClone, null, iwcdmModelRegex, RegexVerificationFlags.TypeMatch));
@@ -1260,7 +1260,7 @@ public class LtvCameraPlugin : IPlugin
         DiscoveryKit kit = new DiscoveryKit();
         // UPnP and ONVIF results need both a type word from upnpTypeRegex and a model matching
         // ltvModelRegex.
-        kit.AddTools(new BroadcastDeviceFinder3(),
+        kit.AddTools(new UpnpFinder(),
             new RegexVerificator(upnpTypeRegex, ltvModelRegex, RegexVerificationFlags.TotalMatch));
         kit.AddTools(new OnvifDeviceFinder(),
             new RegexVerificator(upnpTypeRegex, ltvModelRegex, RegexVerificationFlags.TotalMatch));

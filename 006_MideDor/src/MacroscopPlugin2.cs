@@ -466,7 +466,7 @@ public class MacroscopPlugin2 : IPlugin
 	{
 		var dk = new DiscoveryKit();
 		dk.AddTools(new OnvifDeviceFinder(),
-			        new OnvifDeviceVerificator2(KmcModelRegex, null, RegexVerificationFlags.VerifyServiceStatus));
+			        new OnvifDeviceVerificator(KmcModelRegex, null, RegexVerificationFlags.VerifyServiceStatus));
 
 		dk.AddTools(new HttpDeviceFinder(), new TorvizoVerifier());
 

@@ -69,8 +69,8 @@ public class MacroscopPlugin20 : IPlugin {
 		var ret = new DiscoveryKit();
 		// Both finders are paired with the same verificator, so whichever broadcast finder reports
 		// a device, it is checked against the same patterns.
-		ret.AddTools((IDeviceFinder)new BroadcastDeviceFinder3(), (Gardalor.IpDevices.Discovery.IDeviceVerificator)ptzDomeVerificator);
-		ret.AddTools((IDeviceFinder)new BroadcastDeviceFinder2(), (Gardalor.IpDevices.Discovery.IDeviceVerificator)ptzDomeVerificator);
+		ret.AddTools((IDeviceFinder)new UpnpFinder(), (Gardalor.IpDevices.Discovery.IDeviceVerificator)ptzDomeVerificator);
+		ret.AddTools((IDeviceFinder)new BonjourFinder(), (Gardalor.IpDevices.Discovery.IDeviceVerificator)ptzDomeVerificator);
 		return ret;
 	}
 

@@ -105,7 +105,7 @@ public class MacroscopPlugin40: IPlugin
 			OnvifDeviceFinder onvifFinder = new OnvifDeviceFinder();
 			// Flag value 0 here differs from the 2 used for the Performance Series, so the two
 			// ONVIF checks are not interchangeable.
-			OnvifDeviceVerificator2 onvifVerificator = new OnvifDeviceVerificator2(BrandRegex, EquipModelRegex, (RegexVerificationFlags)0);
+			OnvifDeviceVerificator onvifVerificator = new OnvifDeviceVerificator(BrandRegex, EquipModelRegex, (RegexVerificationFlags)0);
 			discoveryKit.AddTools(onvifFinder, onvifVerificator);
 			return discoveryKit;
 		};
@@ -224,7 +224,7 @@ public class MacroscopPlugin40: IPlugin
 			DeviceTypeRegexVerificator verificator = new DeviceTypeRegexVerificator(PerformanceModelRegex, BelravioPriority.Honeywell);
 			discoveryKit.AddTools(finder, verificator);
 			OnvifDeviceFinder onvifFinder = new OnvifDeviceFinder();
-			OnvifDeviceVerificator2 onvifVerificator = new OnvifDeviceVerificator2(BrandRegex, PerformanceModelRegex, (RegexVerificationFlags)2);
+			OnvifDeviceVerificator onvifVerificator = new OnvifDeviceVerificator(BrandRegex, PerformanceModelRegex, (RegexVerificationFlags)2);
 			discoveryKit.AddTools(onvifFinder, onvifVerificator);
 			return discoveryKit;
 		};

@@ -101,7 +101,7 @@ public class MacroscopPlugin44: IPlugin
                 OnvifDeviceFinder onvifDeviceFinder = new OnvifDeviceFinder();
                 // The ONVIF verificator runs with CheckAll; the Powertone verificator below gets
                 // the default flags value.
-                OnvifDeviceVerificator2 brandReplayer = new OnvifDeviceVerificator2(_brandReplayer,_vendorVerificator, RegexVerificationFlags.CheckAll);
+                OnvifDeviceVerificator brandReplayer = new OnvifDeviceVerificator(_brandReplayer,_vendorVerificator, RegexVerificationFlags.CheckAll);
                 discoveryKit.AddTools(onvifDeviceFinder, brandReplayer);
 
                 PowertoneDeviceFinder powertoneDeviceFinder = new PowertoneDeviceFinder();

@@ -131,7 +131,7 @@ public class MacroscopPlugin7 : IPlugin
                 // brand matches the camera name and the model name holds "S5" followed by three
                 // digits, e.g. "S5120".
                 kit.AddTools(
-                    new BroadcastDeviceFinder3(),
+                    new UpnpFinder(),
                     new SimpleDeviceVerificator(
                         new System.Text.RegularExpressions.Regex(CAMERA_NAME, System.Text.RegularExpressions.RegexOptions.IgnoreCase),
                         new System.Text.RegularExpressions.Regex(@"S5\d{3}", System.Text.RegularExpressions.RegexOptions.IgnoreCase),
@@ -236,7 +236,7 @@ public class MacroscopPlugin7 : IPlugin
                 // Unlike the S5 pattern, "V3320" matches anywhere in the model name, so longer
                 // names such as "V3320FD-DN" pass.
                 kit.AddTools(
-                    new BroadcastDeviceFinder3(),
+                    new UpnpFinder(),
                     new SimpleDeviceVerificator(
                         new System.Text.RegularExpressions.Regex(CAMERA_NAME, System.Text.RegularExpressions.RegexOptions.IgnoreCase),
                         new System.Text.RegularExpressions.Regex("V3320", System.Text.RegularExpressions.RegexOptions.IgnoreCase),

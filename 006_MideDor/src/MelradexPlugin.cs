@@ -303,7 +303,7 @@ public class MelradexPlugin : IPlugin
         // A broadcast reply is accepted only if it matches both patterns, ignoring case. The
         // second pattern needs "IPM" followed by at least one digit, so "ipm3095" passes and "IPM"
         // alone does not.
-        kit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(
+        kit.AddTools(new UpnpFinder(), new RegexVerificator(
             new Regex("ARMO", RegexOptions.IgnoreCase),
             new Regex("IPM\\d+", RegexOptions.IgnoreCase),
             RegexVerificationFlags.None));

@@ -49,7 +49,7 @@ public class PowertonePlugin : IPlugin {
                 var kit = new Gardalor.IpDevices.Discovery.DiscoveryKit();
                 // PIC devices are found by broadcast and accepted when the brand text matches
                 // BrandRegex and the model text starts with MS or contains PIC, ignoring case.
-                kit.AddTools(new BroadcastDeviceFinder3(), new RegexVerificator(BrandRegex, new Regex("^MS|PIC", RegexOptions.IgnoreCase), RegexVerificationFlags.CaseInsensetive));
+                kit.AddTools(new UpnpFinder(), new RegexVerificator(BrandRegex, new Regex("^MS|PIC", RegexOptions.IgnoreCase), RegexVerificationFlags.CaseInsensetive));
                 // Default login tried during discovery for PIC devices.
                 kit.AuthInformation = new NetworkCredential("admin", "ms1234");
                 return kit;
@@ -157,7 +157,7 @@ public class PishionPlugin : IPlugin {
         regInfo.DevTypeBrandName = BrandName;
         // Discovery uses ONVIF and accepts a device only when both the brand and model text are
         // exactly IPC, ignoring case.
-        regInfo.GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(new Regex("^IPC$", RegexOptions.IgnoreCase), new Regex("^IPC$", RegexOptions.IgnoreCase), RegexVerificationFlags.CaseInsensetive), new System.Net.NetworkCredential(("admin"), ("admin")));
+        regInfo.GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new OnvifDeviceFinder(), new OnvifDeviceVerificator(new Regex("^IPC$", RegexOptions.IgnoreCase), new Regex("^IPC$", RegexOptions.IgnoreCase), RegexVerificationFlags.CaseInsensetive), new System.Net.NetworkCredential(("admin"), ("admin")));
         // Unlike the POWERTONE series, this type declares channel support and no outside port
         // setting.
         regInfo.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.SupportChannel | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportPortRange | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportAuthorization;

@@ -143,7 +143,7 @@ public class GtiDevicePlugin : IPlugin {
 	private DiscoveryKit CreateDiscoveryKit() {
 
 		DiscoveryKit kit = new DiscoveryKit();
-		kit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(OnvifRegex, ModelRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.Xaddrs));
+		kit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(OnvifRegex, ModelRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.Xaddrs));
 		// These are the credentials discovery tries on the devices it finds.
 		kit.AuthInformation = new NetworkCredential("admin", "admin");
 

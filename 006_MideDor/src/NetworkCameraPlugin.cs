@@ -119,7 +119,7 @@ public class NetworkCameraPlugin : IPlugin {
         // checks the brand name and the model pattern separately.
         e.GetDiscoveryKit = delegate {
             var f = new SingleFinderDiscoveryKit (new RegexDeviceFinder (IxxxxRegex)) { AuthInformation = new NetworkCredential ("root", "root") };
-            f.AddTools (new OnvifDeviceFinder (), new OnvifDeviceVerificator2 (BrandRegex, IxxxxRegex, default (RegexVerificationFlags)));
+            f.AddTools (new OnvifDeviceFinder (), new OnvifDeviceVerificator (BrandRegex, IxxxxRegex, default (RegexVerificationFlags)));
             return f;
         };
     }
@@ -257,13 +257,13 @@ public class NetworkCameraPlugin : IPlugin {
         var e = new DiscoveryKit {
             AuthInformation = new NetworkCredential ("root", "root")
         };
-        var f = new BroadcastDeviceFinder3 ();
+        var f = new UpnpFinder ();
         var m = new RegexVerificator (BrandRegex, MSeriesRegex, default (RegexVerificationFlags));
 
         var p = new OnvifDeviceFinder ();
-        var s = new OnvifDeviceVerificator2 (BrandRegex, MSeriesRegex, default (RegexVerificationFlags));
+        var s = new OnvifDeviceVerificator (BrandRegex, MSeriesRegex, default (RegexVerificationFlags));
 
-        var t = new BroadcastDeviceFinder2 ();
+        var t = new BonjourFinder ();
 
         e.AddTools (f, m);
         e.AddTools (p, s);

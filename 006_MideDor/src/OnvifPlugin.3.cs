@@ -62,7 +62,7 @@ public class OnvifPlugin : Gardalor.IPlugin
         DevType_RegInfo info = new DevType_RegInfo();
         // A new discovery kit is built each time the host asks for one.
         info.GetDiscoveryKit = () =>
-            new SingleFinderDiscoveryKit(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(), new System.Net.NetworkCredential("admin", "admin"));
+            new SingleFinderDiscoveryKit(new OnvifDeviceFinder(), new OnvifDeviceVerificator(), new System.Net.NetworkCredential("admin", "admin"));
         info.DeviceTypeGuid = PluginGuid;
         // The model name is looked up by the same guid, so ModelNames must already contain
         // PluginGuid.

@@ -81,7 +81,7 @@ internal class OsirisPlugin : IPlugin
                 // found devices.
                 kit.AddTools(
                     new OnvifDeviceFinder(), 
-                    new OnvifDeviceVerificator2(
+                    new OnvifDeviceVerificator(
                         deviceNameVerificator, 
                         deviceVendorVerificator, 
                         RegexVerificationFlags.Default));

@@ -241,7 +241,7 @@ public class PlanetCameraPlugin : IPlugin
                 // Unlike the other models, ICA-110 is found by a UDP broadcast finder. Replies are
                 // filtered by two regular expressions, and discovery uses fixed admin credentials.
                 DiscoveryKit kit = new DiscoveryKit();
-                kit.AddTools(new BroadcastDeviceFinder3(),
+                kit.AddTools(new UpnpFinder(),
                              new RegexVerificator(new Regex("ICA-110|Planet", RegexOptions.IgnoreCase), new Regex("ICA-110", RegexOptions.IgnoreCase), RegexVerificationFlags.None));
                 kit.AuthInformation = new NetworkCredential("admin", "admin");
                 return kit;

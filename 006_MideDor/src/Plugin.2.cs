@@ -92,7 +92,7 @@ public class SeeComPlugin : IPlugin
                                                                var discoveryKit = new DiscoveryKit();
 
                                                                discoveryKit.AddTools(
-                                                                   new BroadcastDeviceFinder3(),
+                                                                   new UpnpFinder(),
                                                                    new RegexVerificator(
                                                                        hostNameMatcher,
                                                                        modelNameMatcher,

@@ -455,8 +455,8 @@ public class Plugin : Gardalor.IPlugin
     }
 
     /// <summary>
-    /// Finders are added in a fixed order: BroadcastDeviceFinder3, then OptimusIpDeviceFinder, then
-    /// BroadcastDeviceFinder2. The Optimus finder is checked by DefaultDeviceVerificator instead of
+    /// Finders are added in a fixed order: UpnpFinder, then OptimusIpDeviceFinder, then
+    /// BonjourFinder. The Optimus finder is checked by DefaultDeviceVerificator instead of
     /// the shared regex verificator.
     /// </summary>
     private sealed class DiscoveryKitFactory
@@ -470,9 +470,9 @@ public class Plugin : Gardalor.IPlugin
             {
                 AuthInformation = new NetworkCredential("admin", "admin"),
             };
-            discoveryKit.AddTools(new BroadcastDeviceFinder3(), Verificator);
+            discoveryKit.AddTools(new UpnpFinder(), Verificator);
             discoveryKit.AddTools(new OptimusIpDeviceFinder(), new DefaultDeviceVerificator());
-            discoveryKit.AddTools(new BroadcastDeviceFinder2(), Verificator);
+            discoveryKit.AddTools(new BonjourFinder(), Verificator);
             return discoveryKit;
         }
     }

@@ -153,13 +153,13 @@ public class Plugin_LG : IPlugin
     private DiscoveryKit GetDiscoveryKit()
     {
         DiscoveryKit dkLG = new DiscoveryKit();
-        dkLG.AddTools(new BroadcastDeviceFinder2(),
+        dkLG.AddTools(new BonjourFinder(),
             new DsDeviceVerificator(regex_dsDevDescr_kw_isLg,
                 regex_dsDevDescr_kw_isL_series,
                 RegexVerificationFlags.All));
 
         dkLG.AddTools(new OnvifDeviceFinder(),
-            new OnvifDeviceVerificator2(regex_dsDevDescr_kw_isLg,
+            new OnvifDeviceVerificator(regex_dsDevDescr_kw_isLg,
                 regex_dsDevDescr_kw_isL_series,
                 RegexVerificationFlags.All));
 

@@ -187,7 +187,7 @@ public class ProlinePlugin : IPlugin
     // A new kit is built on each call to GetDiscoveryKit.
     DiscoveryKit tools = new DiscoveryKit();
 
-    tools.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(this.manufacturerRegex, this.modelRegex));
+    tools.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(this.manufacturerRegex, this.modelRegex));
     // These credentials are used when verifying cameras found during discovery.
     tools.AuthInformation = new NetworkCredential("admin", "admin");
 

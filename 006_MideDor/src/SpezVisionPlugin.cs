@@ -673,7 +673,7 @@ public class SpezVisionPlugin : IPlugin
         // ONVIF search.
         discoveryKit.AddTools(new BroadcastDeviceFinder5(), new DefaultDeviceVerificator());
         // SkipModelCheck is passed with a null model pattern, so only SvpModelRegex is applied.
-        discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(SvpModelRegex, null, RegexVerificationFlags.SkipModelCheck));
+        discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(SvpModelRegex, null, RegexVerificationFlags.SkipModelCheck));
         discoveryKit.AuthInformation = new NetworkCredential("admin", "");
 
         return discoveryKit;

@@ -146,7 +146,7 @@ public class ThreeDEyesPlugin : IPlugin
     private DiscoveryKit CreateDiscoveryKit()
     {
         var discoveryKit = new DiscoveryKit();
-        discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(
+        discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(
             ModelRegex, ModelRegex, RegexVerificationFlags.None));
 
         // Default credentials tried on cameras found by discovery.

@@ -217,7 +217,7 @@ public class UniviewPlugin
       // A found ONVIF device is accepted only when its reported brand name contains "uniview" in
       // any letter case; the culture-invariant option keeps the match stable across system
       // locales.
-      var verificator = new OnvifDeviceVerificator2(BrandRegex, null,
+      var verificator = new OnvifDeviceVerificator(BrandRegex, null,
         RegexVerificationFlags.DeviceBrandNameVerification);
 
       // These credentials are what the discovery kit uses when querying devices it finds.

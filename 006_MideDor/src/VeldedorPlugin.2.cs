@@ -121,10 +121,10 @@ public class VeldedorPlugin : IPlugin
         Guid typeId = new Guid(Ds2SeriesTypeId);
 
         DiscoveryKit discoveryKit = new DiscoveryKit();
-        discoveryKit.AddTools(new BroadcastDeviceFinder3(),
+        discoveryKit.AddTools(new UpnpFinder(),
             new PriorityDeviceVerificator(
                 VeldedorPriority.Genuine, _vendorOrModelRegex, _dsModelRegex, RegexVerificationFlags.ExcludeFromInnerGroup));
-        discoveryKit.AddTools(new BroadcastDeviceFinder2(),
+        discoveryKit.AddTools(new BonjourFinder(),
             new PriorityDeviceVerificator(
                 VeldedorPriority.Genuine, _vendorOrModelRegex, _dsModelRegex, RegexVerificationFlags.ExcludeFromInnerGroup));
         discoveryKit.AddTools(new OnvifDeviceFinder(),
@@ -163,7 +163,7 @@ public class VeldedorPlugin : IPlugin
     {
         DiscoveryKit discoveryKit = new DiscoveryKit();
         discoveryKit.AddTools(
-            new BroadcastDeviceFinder3(),
+            new UpnpFinder(),
             new PriorityDeviceVerificator(
                 VeldedorPriority.Genuine, 
                 _vendorOrModelRegex, 
@@ -171,7 +171,7 @@ public class VeldedorPlugin : IPlugin
                 RegexVerificationFlags.ExcludeFromInnerGroup)
         );
         discoveryKit.AddTools(
-            new BroadcastDeviceFinder2(),
+            new BonjourFinder(),
             new PriorityDeviceVerificator(
                 VeldedorPriority.Genuine, 
                 _vendorOrModelRegex, 
@@ -199,7 +199,7 @@ public class VeldedorPlugin : IPlugin
     {
         DiscoveryKit discoveryKit = new DiscoveryKit();
         discoveryKit.AddTools(
-            new BroadcastDeviceFinder3(),
+            new UpnpFinder(),
             new PriorityDeviceVerificator(
                 VeldedorPriority.Genuine, 
                 _vendorOrModelRegex, 
@@ -207,7 +207,7 @@ public class VeldedorPlugin : IPlugin
                 RegexVerificationFlags.ExcludeFromInnerGroup)
         );
         discoveryKit.AddTools(
-            new BroadcastDeviceFinder2(),
+            new BonjourFinder(),
             new PriorityDeviceVerificator(
                 VeldedorPriority.Genuine, 
                 _vendorOrModelRegex, 

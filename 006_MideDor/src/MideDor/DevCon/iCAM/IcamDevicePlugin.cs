@@ -84,7 +84,7 @@ public class IcamDevicePlugin : IPlugin
                DiscoveryKit kit = new DiscoveryKit();
                // ONVIF search finds candidates; the verificator keeps only those whose reply
                // matches the brand pattern.
-               kit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator2(NamePattern, null, RegexVerificationFlags.OrFlag));
+               kit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(NamePattern, null, RegexVerificationFlags.OrFlag));
                // Discovery first tries login "admin" with an empty password.
                kit.AuthInformation = new System.Net.NetworkCredential("admin", "");
                return kit;
