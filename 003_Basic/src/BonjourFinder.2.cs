@@ -48,8 +48,8 @@ public partial class BonjourFinder : DeviceFinderBase {
         }
         // The delegate is kept in a field so it lives as long as the native browser that calls
         // back through it; a local would be collectable while native code still holds the pointer.
-        _browseCallback = new BonjourNative.ServiceFoundCallback(_HandleBrowse);
-        _browserListPtr =  BonjourNative.CreateBrowser(_browseCallback);
+        _browseCallback = new Basic.BonjourNative.BrowserServiceFoundCallback(_HandleBrowse);
+        _browserListPtr =  Basic.BonjourNative.CreateBrowser(_browseCallback);
         if(_browserListPtr != IntPtr.Zero)
         {
           Process[] processes2;
@@ -66,7 +66,7 @@ public partial class BonjourFinder : DeviceFinderBase {
             p.Dispose();
           // _bonjourWasStarted gates the StopBrowser and FreeBrowser calls in StopSearch, so it is
           // set only from the real result of StartBrowser.
-          _bonjourWasStarted = BonjourNative.StartBrowser(_browserListPtr);
+          _bonjourWasStarted = Basic.BonjourNative.StartBrowser(_browserListPtr);
           if(!_bonjourWasStarted)//Генерируется исключение. В случае, если мы не можем запустить процесс автопоиска, сообщаем об этом пользователю
             throw new DiscoveryException("Не удалось запустить автопоиск Bonjour {5C4E344A-ED2F-4C7A-9190-11B82ACA5B83}");
         }
@@ -97,10 +97,10 @@ public partial class BonjourFinder : DeviceFinderBase {
         {
           if(_bonjourWasStarted)//Если мы не смогли запустить операцию, то выбросится исключение
           {
-             var result =  BonjourNative.StopBrowser(_browserListPtr);
+             var result =  Basic.BonjourNative.StopBrowser(_browserListPtr);
              // FreeBrowser runs only if StopBrowser succeeded, because the || short-circuits; a
              // nonzero result from FreeBrowser is treated as failure.
-             if(!result || BonjourNative.DestroyBrowser(_browserListPtr) != 0)           
+             if(!result || Basic.BonjourNative.DestroyBrowser(_browserListPtr) != 0)           
                throw new DiscoveryException("Не удалось остановить автопоиск Bonjour {A0206796-57ED-4155-B765-772954ED99EB}");
           }
           // The pointer and callback are cleared only after a successful stop or when the browser
@@ -258,7 +258,7 @@ public partial class BonjourFinder : DeviceFinderBase {
     private string DnsSDExe;
     private bool _bonjourWasStarted = false;
     private IntPtr _browserListPtr = IntPtr.Zero;
-    private BonjourNative.ServiceFoundCallback _browseCallback;
+    private Basic.BonjourNative.BrowserServiceFoundCallback _browseCallback;
     private bool _CanExecute = false;
     private ChildProcessJobTracker _tempFile;//класс для контроля запущенного нами процесса mDNSResponder.exe
     #endregion
