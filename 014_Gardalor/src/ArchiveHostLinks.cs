@@ -5,7 +5,7 @@ using Gardalor.Config;
 // The archive types' members that take other parts' types (ThinningPlan, NotificationTarget,
 // DaemonConnectionInfo); built once those parts are in.
 
-public partial class ArchiveChannelSet
+public partial class ArchiveManager2
 {
 	/// <summary>
 	/// Adds the channel with its thinning plan; false when the archive already keeps it. The drive collection learns

@@ -346,7 +346,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         {
             int dontWriteSameCountMax = 0;
             int previousFrameCount = 0;
-            var writer = args as ArchiveChannelSet;
+            var writer = args as ArchiveManager2;
             if (writer == null)
             {
                 LogDebugText(Module.aa<string>(4038041522u));

@@ -441,7 +441,7 @@ public partial class ServerHost :
   /// </summary>
   private sealed class StatisticsWorker
   {
-    public ArchiveChannelSet source;
+    public ArchiveManager2 source;
     public FrameStatistics state;
 
     internal void CalculateStatistics(object workItemState)
@@ -473,7 +473,7 @@ public partial class ServerHost :
                   shrinked + (frames -
                          state.
                          lastFrameCount);
-        int droppedTotal = ArchiveChannelSet.
+        int droppedTotal = ArchiveManager2.
                  DroppedTotal;
         // Bytes are turned into megabytes by dividing by 1048576 (1024 * 1024), so 5242880 bytes
         // log as 5.0. Without an archive set the size is 0.
@@ -566,7 +566,7 @@ public partial class ServerHost :
              ReadFrameCounter();
     }
 
-    internal static ArchiveStatsSnapshot GetStatsSnapshot(ArchiveChannelSet channelSet)
+    internal static ArchiveStatsSnapshot GetStatsSnapshot(ArchiveManager2 channelSet)
     {
       return channelSet.GetStatsSnapshot();
     }
@@ -581,7 +581,7 @@ public partial class ServerHost :
       return snapshot.GetDroppedCount();
     }
 
-    internal static long GetTotalBytes(ArchiveChannelSet channelSet)
+    internal static long GetTotalBytes(ArchiveManager2 channelSet)
     {
       return channelSet.GetTotalBytes();
     }

@@ -75,7 +75,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   }
   private global::System.EventHandler serverChanged;
 
-  private readonly global::System.Guid defaultArchiveId = global::ArchiveChannelSet.DefaultArchiveId;
+  private readonly global::System.Guid defaultArchiveId = global::ArchiveManager2.DefaultArchiveId;
 
   /// <summary>
   /// -1 marks that no config revision has been seen yet.
@@ -150,7 +150,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
     }
   }
 
-  global::ArchiveChannelSet archiveManager;
+  global::ArchiveManager2 archiveManager;
   global::Gardalor.ServerProblems problemReports;
   global::ConfigSnapshot refreshTask;
   global::ConfigSnapshot frameStatsTask;

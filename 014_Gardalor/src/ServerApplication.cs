@@ -402,7 +402,7 @@ public partial class ServerHost
 	/// serverInfo is passed by ref, so the caller's existing value is kept when the lookup does not
 	/// fill it.
 	/// </summary>
-	internal static bool TryGetArchiveServerInfo(ArchiveChannelSet channelSet, bool flag, ArchiveChannelType channelType, ref ArchiveServerInfo serverInfo)
+	internal static bool TryGetArchiveServerInfo(ArchiveManager2 channelSet, bool flag, ArchiveChannelType channelType, ref ArchiveServerInfo serverInfo)
 	{
 		return channelSet.TryGetArchiveServerInfo(flag, channelType, ref serverInfo);
 	}
@@ -917,15 +917,15 @@ public partial class ServerHost
 	{
 		return connectionInfo.GetArchiveProcessor();
 	}
-	internal static ArchiveChannelSet CreateArchiveStorageManager(ArchiveConfig config, bool flag, ArchiveProcessor processor, IChannelBindingSource bindingSource, ICommonConfigReader reader)
+	internal static ArchiveManager2 CreateArchiveStorageManager(ArchiveConfig config, bool flag, ArchiveProcessor processor, IChannelBindingSource bindingSource, ICommonConfigReader reader)
 	{
-		return new ArchiveChannelSet(config, flag, processor, bindingSource, reader);
+		return new ArchiveManager2(config, flag, processor, bindingSource, reader);
 	}
-	internal static void SetArchiveEnabled(ArchiveChannelSet channelSet, Guid channelId, bool enabled)
+	internal static void SetArchiveEnabled(ArchiveManager2 channelSet, Guid channelId, bool enabled)
 	{
 		channelSet.SetArchiveEnabled(channelId, enabled);
 	}
-	internal static bool HasArchiveStorageChannels(ArchiveChannelSet channelSet)
+	internal static bool HasArchiveStorageChannels(ArchiveManager2 channelSet)
 	{
 		return channelSet.HasStorageChannels();
 	}
@@ -941,7 +941,7 @@ public partial class ServerHost
 	{
 		reader.SaveServerSettings(settings);
 	}
-	internal static void LoadLogicDrivesFromDisks(ArchiveChannelSet channelSet, List<ArchiveDriveSettings> drives, List<ArchiveDriveSettings> otherDrives, List<Guid> ids, List<string> names, ArchiveConfig config, Guid serverId)
+	internal static void LoadLogicDrivesFromDisks(ArchiveManager2 channelSet, List<ArchiveDriveSettings> drives, List<ArchiveDriveSettings> otherDrives, List<Guid> ids, List<string> names, ArchiveConfig config, Guid serverId)
 	{
 		ArchiveDriveLoader.LoadLogicDrivesFromDisks(channelSet, new ArchiveHoleSizeProvider(channelSet.CommonConfigReader, config), drives, otherDrives, ids, names, config, serverId);
 	}

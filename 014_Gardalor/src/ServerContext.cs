@@ -110,9 +110,9 @@ public static class ServerContext
     }
 
     /// <summary>The server's archive as the archive processors read its data (its archive manager).</summary>
-    public static ArchiveChannelSet GetCameraDataProvider()
+    public static ArchiveManager2 GetCameraDataProvider()
     {
-        return (ArchiveChannelSet)GetArchiveReader();
+        return (ArchiveManager2)GetArchiveReader();
     }
 
     public static IArchiveEventsReader GetArchiveEventsReader()

@@ -52,7 +52,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     /// Returns the callee's bool unchanged; a caller that needs to know whether the channel was
     /// added must check this result.
     /// </summary>
-    internal static bool AddArchiveChannel(ArchiveChannelSet channelSet, Guid serverId, Guid channelId, string name, ArchiveChannelType channelType, ThinningPlan registration)
+    internal static bool AddArchiveChannel(ArchiveManager2 channelSet, Guid serverId, Guid channelId, string name, ArchiveChannelType channelType, ThinningPlan registration)
     {
         return channelSet.AddChannel(channelId, serverId, name, channelType, registration);
     }
@@ -64,7 +64,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         registration.AddRule(options);
     }
-    internal static void StartArchiveCheck(ArchiveChannelSet channelSet)
+    internal static void StartArchiveCheck(ArchiveManager2 channelSet)
     {
         channelSet.StartCheck();
     }
@@ -672,7 +672,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         session.Release();
     }
-    internal static void ReleasePollerResources(ArchiveChannelSet channelSet)
+    internal static void ReleasePollerResources(ArchiveManager2 channelSet)
     {
         channelSet.Release();
     }
@@ -703,7 +703,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         controller.CommonConfigChanging -= handler;
     }
-    internal static bool IsIndexInRange(ArchiveChannelSet channelSet, int index)
+    internal static bool IsIndexInRange(ArchiveManager2 channelSet, int index)
     {
         return channelSet.IsIndexInRange(index);
     }

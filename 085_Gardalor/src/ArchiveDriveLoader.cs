@@ -542,7 +542,7 @@ public class ArchiveDriveLoader
 	/// config is read again and its id must still equal DriveId. All other drives are collected and
 	/// reported in one error event. InitializeNewArchive runs even when every drive failed.
 	/// </summary>
-	public static void LoadLogicDrivesFromDisks(ArchiveChannelSet archive, IDeepnessCalculator archiveDeepnessMaxHoleResolver, List<ArchiveDriveSettings> archiveDrivesList, List<ArchiveDriveSettings> drivesList, List<Guid> foundDriveGuids, List<string> foundDriveNames, Gardalor.Archiving.ArchiveConfig archiveConfig, Guid ringId)
+	public static void LoadLogicDrivesFromDisks(ArchiveManager2 archive, IDeepnessCalculator archiveDeepnessMaxHoleResolver, List<ArchiveDriveSettings> archiveDrivesList, List<ArchiveDriveSettings> drivesList, List<Guid> foundDriveGuids, List<string> foundDriveNames, Gardalor.Archiving.ArchiveConfig archiveConfig, Guid ringId)
 	{
 		LoggerFactory.GetLogger("ArchiveActions").LogInfo("Начинаем загрузку архива с логических дисков.");
 		List<string> failedDriveNames = new List<string>();

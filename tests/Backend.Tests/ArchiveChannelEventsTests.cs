@@ -50,7 +50,7 @@ namespace Backend.Tests
             Guid driveId = Guid.NewGuid();
             var baseDir = Path.Combine(_dir, "drive1");
             Directory.CreateDirectory(Path.Combine(baseDir, "db"));
-            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, baseDir).Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir).Serialize();
             if (Environment.OSVersion.Platform == PlatformID.Unix)
                 Process.Start("chmod", "-R 777 " + _dir).WaitForExit(); // the Firebird server writes there
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
@@ -64,7 +64,7 @@ namespace Backend.Tests
 
             var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
-            ArchiveChannelSet archive = null;
+            ArchiveManager2 archive = null;
             RealTimeChannelManager channels = null;
             SecChannel channel = null;
             try
@@ -79,10 +79,10 @@ namespace Backend.Tests
                 var common = configController.GetCommonConfig();
                 common.ChannelsConfig.AddChannel(common.ChannelsConfig.RootSecObject, channel);
 
-                archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
-                archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
-                Assert.True(ServerHost.AddArchiveChannel(archive, ArchiveChannelSet.DefaultArchiveId, channel.Id, channel.Name, ArchiveChannelType.Main, ServerHost.CreateEmptyThinningPlan()));
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+                archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
+                archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
+                Assert.True(ServerHost.AddArchiveChannel(archive, ArchiveManager2.DefaultArchiveId, channel.Id, channel.Name, ArchiveChannelType.Main, ServerHost.CreateEmptyThinningPlan()));
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
                 archive.Init();
 
                 run.Services.Resolve<IAnalyserHost>().InitializeAnalysersFabric(archive, archive, new ClusterReplicationService(null, null, null, null, null, null));

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 6 (part m): the archive's events database as the server's archive keeps it (ArchiveChannelSet over its drive
+    // Issue 6 (part m): the archive's events database as the server's archive keeps it (ArchiveManager2 over its drive
     // collection; the query service started by StartArchiveWriter), on the Firebird 3 server of .ci/run on
     // 127.0.0.1:3050 (SYSDBA, "masterkey" or FIREBIRD_PASSWORD).
     public class ArchiveEventsDatabaseTests : IDisposable
@@ -40,20 +40,20 @@ namespace Backend.Tests
             Guid channel = Guid.NewGuid(), driveId = Guid.NewGuid(), track = Guid.NewGuid();
             var baseDir = Path.Combine(_dir, "drive1");
             Directory.CreateDirectory(Path.Combine(baseDir, "db"));
-            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, baseDir).Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir).Serialize();
             if (Environment.OSVersion.Platform == PlatformID.Unix)
                 System.Diagnostics.Process.Start("chmod", "-R 777 " + _dir).WaitForExit(); // the server process writes there
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
             config.FirebirdConfig.User = "SYSDBA";
             config.FirebirdConfig.Password = Environment.GetEnvironmentVariable("FIREBIRD_PASSWORD") ?? "masterkey";
             config.FirebirdConfig.Pooling = false;
-            var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), null, new ConfigReader());
-            archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
+            var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), null, new ConfigReader());
+            archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
             var drives = new List<ArchiveDriveSettings>
             {
                 new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
             };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
 
             Assert.True(archive.StartArchiveWriter());
             try
@@ -113,7 +113,7 @@ namespace Backend.Tests
             Guid driveId = Guid.NewGuid(), track = Guid.NewGuid();
             var baseDir = Path.Combine(_dir, "drive1");
             Directory.CreateDirectory(Path.Combine(baseDir, "db"));
-            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, baseDir).Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir).Serialize();
             if (Environment.OSVersion.Platform == PlatformID.Unix)
                 System.Diagnostics.Process.Start("chmod", "-R 777 " + _dir).WaitForExit(); // the Firebird server writes there
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
@@ -128,13 +128,13 @@ namespace Backend.Tests
                 var state = ServerRuns.WaitForStart(run);
 
                 // As the server's archive start makes it: its ring archive enabled, the drives loaded from disk, Init.
-                var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), null, new ConfigReader());
-                archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
+                var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), null, new ConfigReader());
+                archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
                 var drives = new List<ArchiveDriveSettings>
                 {
                     new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
                 };
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
                 archive.Init();
                 try
                 {

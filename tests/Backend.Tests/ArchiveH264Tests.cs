@@ -153,7 +153,7 @@ namespace Backend.Tests
             Guid driveId = Guid.NewGuid();
             var baseDir = Path.Combine(_dir, "drive1");
             Directory.CreateDirectory(baseDir);
-            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, baseDir).Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir).Serialize();
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
             var drives = new List<ArchiveDriveSettings>
             {
@@ -166,7 +166,7 @@ namespace Backend.Tests
 
             var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
-            ArchiveChannelSet archive = null;
+            ArchiveManager2 archive = null;
             RealTimeChannelManager channels = null;
             SecChannel channel = null;
             H264Stream.Last = null;
@@ -181,9 +181,9 @@ namespace Backend.Tests
                 ServerContext.ServerSettings.archiveDrivesList.AddRange(drives);
                 var configController = run.Services.Resolve<ICommonConfigController>();
                 var binding = run.Services.Resolve<IChannelBindingSource>();
-                archive = new ArchiveChannelSet(config, false, new ArchiveDrivesService(), binding, configController);
-                archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+                archive = new ArchiveManager2(config, false, new ArchiveDrivesService(), binding, configController);
+                archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
                 archive.Init();
 
                 var devType = new DevType_RegInfo { DeviceTypeGuid = Guid.NewGuid() };

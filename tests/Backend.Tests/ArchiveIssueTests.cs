@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 6 (part d): the server's archive as ServerHost makes and starts it (ArchiveChannelSet over the archive's
+    // Issue 6 (part d): the server's archive as ServerHost makes and starts it (ArchiveManager2 over the archive's
     // drive collection, space cleaner and events database).
     public class ArchiveIssueTests : IDisposable
     {
@@ -119,7 +119,7 @@ namespace Backend.Tests
         {
             var channel = Guid.NewGuid();
             RecordVideoAndSound(channel, 4);
-            var archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
+            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
             archive.AddArchivePath(_dir);
 
             var registry = new ServiceRegistry2();
@@ -195,23 +195,23 @@ namespace Backend.Tests
             var oldTime = DateTime.UtcNow.AddDays(-40);
             var newTime = DateTime.UtcNow.AddDays(-2);
             // The drive's current part (the files' dbId) as the drive's config keeps it.
-            var driveConfig = new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, baseDir);
+            var driveConfig = new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir);
             driveConfig.CurInit(dbId, oldTime, newTime.AddSeconds(2));
             driveConfig.Serialize();
             var oldFile = RecordDriveFile(filesFolder, driveId, dbId, channel, oldTime, 3);
             var newFile = RecordDriveFile(filesFolder, driveId, dbId, channel, newTime, 3);
 
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
-            var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
-            archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
+            var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
+            archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
             var drives = new List<ArchiveDriveSettings>
             {
                 new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
             };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
             Assert.NotNull(archive.DriveCollection.FindFileById(oldFile));
             var plan = ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "Cam", ArchiveMinDeepnessInDays = 7, ArchiveMaxDeepnessInDays = 30 }, new ArchiveQueue(true));
-            Assert.True(archive.AddChannel(channel, ArchiveChannelSet.DefaultArchiveId, "Cam", ArchiveChannelType.Main, plan));
+            Assert.True(archive.AddChannel(channel, ArchiveManager2.DefaultArchiveId, "Cam", ArchiveChannelType.Main, plan));
 
             archive.Init();
             try
@@ -249,14 +249,14 @@ namespace Backend.Tests
             Directory.CreateDirectory(Path.Combine(newRoot, "archive"));
             Directory.CreateDirectory(Path.Combine(foreignRoot, "archive"));
             var foreignDriveId = Guid.NewGuid();
-            new ArchiveLogicDriveConfig(Path.Combine(foreignRoot, "archive", "ArchiveLogicDrive.xml"), foreignDriveId, ArchiveChannelSet.DefaultArchiveId, Path.Combine(foreignRoot, "archive")) { ArchiveId = Guid.NewGuid() }.Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(foreignRoot, "archive", "ArchiveLogicDrive.xml"), foreignDriveId, ArchiveManager2.DefaultArchiveId, Path.Combine(foreignRoot, "archive")) { ArchiveId = Guid.NewGuid() }.Serialize();
             var fresh = new ArchiveDriveSettings { DriveName = newRoot, Path = "archive", MinFreeSpace = 1000, MaxArchiveSize = 1000 };
             var foreign = new ArchiveDriveSettings { DriveName = foreignRoot, Path = "archive", DriveId = foreignDriveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 };
             var drives = new List<ArchiveDriveSettings> { fresh, foreign };
             var foundIds = new List<Guid>();
             var foundNames = new List<string>();
 
-            ArchiveDriveLoader.LoadLogicDrivesConfigs(new ArchiveDrivesService(), drives, drives, foundIds, foundNames, config, ArchiveChannelSet.DefaultArchiveId);
+            ArchiveDriveLoader.LoadLogicDrivesConfigs(new ArchiveDrivesService(), drives, drives, foundIds, foundNames, config, ArchiveManager2.DefaultArchiveId);
 
             Assert.Equal(ArchiveDriveStatus.Correct, fresh.DriveStatus);
             var configPath = Path.Combine(newRoot, "archive", "ArchiveLogicDrive.xml");
@@ -264,13 +264,13 @@ namespace Backend.Tests
             Assert.NotEqual(Guid.Empty, fresh.DriveId);
             Assert.Equal(fresh.DriveId, written.ArchiveLogicDriveId);
             Assert.Equal(config.ArchiveId, written.ArchiveId);
-            Assert.Equal(ArchiveChannelSet.DefaultArchiveId, written.RingId);
+            Assert.Equal(ArchiveManager2.DefaultArchiveId, written.RingId);
             Assert.Equal(ArchiveDriveStatus.ErrorArchiveDriveConfigFilesNotMatch, foreign.DriveStatus);
 
-            var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
-            archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
+            var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
+            archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
             var correct = new List<ArchiveDriveSettings> { fresh };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, correct, correct, foundIds, foundNames, config, ArchiveChannelSet.DefaultArchiveId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, correct, correct, foundIds, foundNames, config, ArchiveManager2.DefaultArchiveId);
             Assert.True(archive.DriveCollection.ContainsLogicDrive(fresh.DriveId));
         }
 
@@ -283,13 +283,13 @@ namespace Backend.Tests
             var root = Path.Combine(_dir, "hdd1");
             Directory.CreateDirectory(Path.Combine(root, "archive"));
             var driveId = Guid.NewGuid();
-            new ArchiveLogicDriveConfig(Path.Combine(root, "archive", "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, Path.Combine(root, "archive")) { ArchiveId = config.ArchiveId }.Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(root, "archive", "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, Path.Combine(root, "archive")) { ArchiveId = config.ArchiveId }.Serialize();
             var first = new ArchiveDriveSettings { DriveName = root, Path = "archive", DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 };
             var second = new ArchiveDriveSettings { DriveName = root, Path = "archive", DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 };
             var drives = new List<ArchiveDriveSettings> { first, second };
             var foundIds = new List<Guid>();
 
-            ArchiveDriveLoader.LoadLogicDrivesConfigs(new ArchiveDrivesService(), drives, drives, foundIds, new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+            ArchiveDriveLoader.LoadLogicDrivesConfigs(new ArchiveDrivesService(), drives, drives, foundIds, new List<string>(), config, ArchiveManager2.DefaultArchiveId);
 
             Assert.Equal(ArchiveDriveStatus.Correct, first.DriveStatus);
             Assert.Equal(ArchiveDriveStatus.ErrorArchiveDriveDublicateId, second.DriveStatus);
@@ -306,23 +306,23 @@ namespace Backend.Tests
             var filesFolder = Path.Combine(baseDir, ArchiveManager.FilesFolderName);
             Directory.CreateDirectory(filesFolder);
             var oldTime = DateTime.UtcNow.AddDays(-40);
-            var driveConfig = new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, baseDir);
+            var driveConfig = new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir);
             driveConfig.CurInit(dbId, oldTime, oldTime.AddSeconds(2));
             driveConfig.Serialize();
             var oldFile = RecordDriveFile(filesFolder, driveId, dbId, channel, oldTime, 3);
 
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
-            var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
-            archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
+            var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
+            archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
             var drives = new List<ArchiveDriveSettings>
             {
                 new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
             };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
             var queue = new ArchiveQueue(true);
-            archive.AddChannel(channel, ArchiveChannelSet.DefaultArchiveId, "Cam", ArchiveChannelType.Main,
+            archive.AddChannel(channel, ArchiveManager2.DefaultArchiveId, "Cam", ArchiveChannelType.Main,
                 ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "Cam", ArchiveMinDeepnessInDays = 7, ArchiveMaxDeepnessInDays = 30 }, queue));
-            archive.AddChannel(Guid.NewGuid(), ArchiveChannelSet.DefaultArchiveId, "NoDepth", ArchiveChannelType.Main,
+            archive.AddChannel(Guid.NewGuid(), ArchiveManager2.DefaultArchiveId, "NoDepth", ArchiveChannelType.Main,
                 ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "NoDepth" }, queue));
 
             archive.DeleteFilesByChannelsDeepness();
@@ -343,7 +343,7 @@ namespace Backend.Tests
             RecordDriveFile(_dir, Guid.NewGuid(), Guid.Empty, channel, day.AddHours(2), 3);
             RecordDriveFile(_dir, Guid.NewGuid(), Guid.Empty, channel, day.AddDays(1), 3);
             RecordDriveFile(_dir, Guid.NewGuid(), Guid.Empty, Guid.NewGuid(), day.AddDays(2), 3);
-            var archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
+            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
             archive.AddArchivePath(_dir);
 
             List<ArchiveDateTimeInterval> intervals;

@@ -228,7 +228,7 @@ namespace Backend.Tests
             RecordFile(channel, day.AddDays(-1).AddHours(-1), 3);
             RecordFile(channel, day.AddHours(1), 3);
             RecordFile(channel, day.AddDays(3), 3);
-            var archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
+            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
             archive.AddArchivePath(_dir);
 
             using (var reader = ((ArchiveReader)archive).CreateMediaReader(new MediaRequest(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel)))

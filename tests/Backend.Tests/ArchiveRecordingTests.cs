@@ -114,7 +114,7 @@ namespace Backend.Tests
             Guid driveId = Guid.NewGuid();
             var baseDir = Path.Combine(_dir, "drive1");
             Directory.CreateDirectory(baseDir);
-            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, baseDir).Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir).Serialize();
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
             var drives = new List<ArchiveDriveSettings>
             {
@@ -127,7 +127,7 @@ namespace Backend.Tests
 
             var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
-            ArchiveChannelSet archive = null;
+            ArchiveManager2 archive = null;
             RealTimeChannelManager channels = null;
             SecChannel channel = null;
             try
@@ -145,9 +145,9 @@ namespace Backend.Tests
                 ServerContext.ServerSettings.archiveDrivesList.AddRange(drives);
                 // As the server's archive start makes it: its ring archive enabled, the drives loaded from disk, Init.
                 var configController = run.Services.Resolve<ICommonConfigController>();
-                archive = new ArchiveChannelSet(config, false, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
-                archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+                archive = new ArchiveManager2(config, false, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
+                archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
                 archive.Init();
 
                 // The channel: a camera of a device type a plug-in registered, its archive on, in the server's config.
@@ -216,9 +216,9 @@ namespace Backend.Tests
                 List<RecordFragment> recorded;
                 using (var reader = archive.GetMediaReader(request))
                     recorded = reader.FindFragments(start.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
-                var reloaded = new ArchiveChannelSet(config, false, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
-                reloaded.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(reloaded, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+                var reloaded = new ArchiveManager2(config, false, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
+                reloaded.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(reloaded, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
                 using (var reader = reloaded.GetMediaReader(request))
                     Assert.Equal(recorded.Select(f => Tuple.Create(f.FromTimeUtc, f.ToTimeUtc)), reader.FindFragments(start.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1)).Select(f => Tuple.Create(f.FromTimeUtc, f.ToTimeUtc)));
                 Assert.Equal(recorded.Last().ToTimeUtc, reloaded.DriveCollection.GetLastFrameTime(channel.Id, FrameTypes.Video));

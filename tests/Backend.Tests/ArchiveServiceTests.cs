@@ -114,7 +114,7 @@ namespace Backend.Tests
         {
             var channel = Guid.NewGuid();
             Record(channel, 10);
-            var archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new H264Frames(_bytes), new ConfigReader());
+            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new H264Frames(_bytes), new ConfigReader());
             archive.AddArchivePath(_dir);
 
             var registry = new ServiceRegistry2();

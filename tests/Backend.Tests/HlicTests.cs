@@ -43,7 +43,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { own.Id }, config.GetServerReservedChannels(other).Select(c => c.Id));
         }
 
-        private static void WaitForPasses(ArchiveChannelSet archive, int passes)
+        private static void WaitForPasses(ArchiveManager2 archive, int passes)
         {
             for (var i = 0; i < 50 && archive.WorkerPassCount < passes; i++)
                 Thread.Sleep(100);
@@ -55,7 +55,7 @@ namespace Backend.Tests
         [Fact]
         public void ArchiveRestartsAfterShutdown()
         {
-            var archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N") + ".xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
+            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N") + ".xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
             Assert.Equal(ArchiveSystemState.Uninitialized, archive.GetSystemState());
 
             archive.Init();
@@ -87,7 +87,7 @@ namespace Backend.Tests
             File.WriteAllBytes(Path.Combine(dir, "sub", "b.bin"), new byte[700]);
             try
             {
-                var archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
+                var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
                 archive.AddArchivePath(dir);
                 Assert.Equal(0, archive.GetTotalBytes());
 

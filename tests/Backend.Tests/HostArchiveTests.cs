@@ -46,7 +46,7 @@ namespace Backend.Tests
             File.WriteAllBytes(Path.Combine(dir, "sub", "a.bin"), new byte[1000]);
             try
             {
-                var archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
+                var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
                 archive.AddArchivePath(dir);
                 archive.StartCheck();
                 for (var i = 0; i < 50 && archive.GetTotalBytes() != 1000; i++)

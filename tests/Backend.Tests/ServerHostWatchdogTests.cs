@@ -23,14 +23,14 @@ namespace Backend.Tests
             Directory.CreateDirectory(dir);
             try
             {
-                ArchiveChannelManager archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
+                ArchiveChannelManager archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
                 Assert.Equal(0, archive.WorkerPassCount);
-                ((ArchiveChannelSet)archive).StartCheck();
+                ((ArchiveManager2)archive).StartCheck();
                 for (var i = 0; i < 50 && archive.WorkerPassCount < 2; i++)
                     Thread.Sleep(100);
                 Assert.True(archive.WorkerPassCount >= 2);
 
-                ((ArchiveChannelSet)archive).Release();
+                ((ArchiveManager2)archive).Release();
                 Assert.True(archive.Has(5000));
                 var stalled = archive.WorkerPassCount;
                 Thread.Sleep(1500);

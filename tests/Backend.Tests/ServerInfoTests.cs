@@ -26,7 +26,7 @@ namespace Backend.Tests
             File.SetLastWriteTimeUtc(file, written);
             try
             {
-                var archive = new ArchiveChannelSet(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
+                var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
                 ArchiveReader reader = archive;
                 Assert.Null(reader.GetLastRecordTime());
                 Assert.False(reader.HasAllDrivesCorrupted());

@@ -93,28 +93,28 @@ namespace Backend.Tests
             }
         }
 
-        // The server's archive as the processors read it (ArchiveChannelSet over a drive loaded from disk, its events
+        // The server's archive as the processors read it (ArchiveManager2 over a drive loaded from disk, its events
         // database started, on the Firebird 3 server of .ci/run on 127.0.0.1:3050), with one tracked object's step saved
         // on the channel.
-        ArchiveChannelSet ArchiveWithSavedEvent(Guid channel, Guid track, DateTime time)
+        ArchiveManager2 ArchiveWithSavedEvent(Guid channel, Guid track, DateTime time)
         {
             var driveId = Guid.NewGuid();
             var baseDir = Path.Combine(_dir, "drive1");
             Directory.CreateDirectory(Path.Combine(baseDir, "db"));
-            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveChannelSet.DefaultArchiveId, baseDir).Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir).Serialize();
             if (Environment.OSVersion.Platform == PlatformID.Unix)
                 System.Diagnostics.Process.Start("chmod", "-R 777 " + _dir).WaitForExit(); // the Firebird server writes there
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
             config.FirebirdConfig.User = "SYSDBA";
             config.FirebirdConfig.Password = Environment.GetEnvironmentVariable("FIREBIRD_PASSWORD") ?? "masterkey";
             config.FirebirdConfig.Pooling = false;
-            var archive = new ArchiveChannelSet(config, true, new ArchiveDrivesService(), null, new ConfigReader());
-            archive.SetArchiveEnabled(ArchiveChannelSet.DefaultArchiveId, true);
+            var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), null, new ConfigReader());
+            archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
             var drives = new List<ArchiveDriveSettings>
             {
                 new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
             };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveChannelSet.DefaultArchiveId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
             Assert.True(archive.StartArchiveWriter());
             var element = new TrackElementEvent
             {
@@ -132,7 +132,7 @@ namespace Backend.Tests
             return archive;
         }
 
-        static void Stop(ArchiveChannelSet archive)
+        static void Stop(ArchiveManager2 archive)
         {
             archive.QueryService.Stop();
             archive.QueryService.IsChannelActive(10000);

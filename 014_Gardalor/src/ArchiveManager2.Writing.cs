@@ -23,7 +23,7 @@ using Gardalor.RealTimeFrameProviding;
 /// (FrameDecodingService.CreateRawFrame, which the read path makes the frames back with) names them; a frame it
 /// makes no frame back for is not written.
 /// </summary>
-public partial class ArchiveChannelSet
+public partial class ArchiveManager2
 {
 	private readonly object _writeLock = new object();
 	private ArchiveFileBase _writeFile;
@@ -263,10 +263,10 @@ public partial class ArchiveChannelSet
 	/// <summary>One channel's stream into this archive: its video and sound frames both.</summary>
 	private sealed class ChannelFramesWriter : ArchiveFramesWriter
 	{
-		private readonly ArchiveChannelSet _archive;
+		private readonly ArchiveManager2 _archive;
 		private readonly Guid _channelId;
 
-		public ChannelFramesWriter(ArchiveChannelSet archive, Guid channelId)
+		public ChannelFramesWriter(ArchiveManager2 archive, Guid channelId)
 		{
 			_archive = archive;
 			_channelId = channelId;

@@ -165,15 +165,15 @@ public abstract class ArchiveChannelManager
 /// The server's archive: the archive channels it keeps (main, reserved and replication channels with their thinning
 /// plans), whether each channel's archive is on, and the worker that, once the check is started, keeps the archive
 /// figures (bytes stored on the archive drives, storing speed) and saves the archive config. The channels' frames are
-/// written into its files (ArchiveChannelSet.Writing.cs), the events into its database (ArchiveChannelSet.Storage.cs).
+/// written into its files (ArchiveManager2.Writing.cs), the events into its database (ArchiveManager2.Storage.cs).
 /// </summary>
-public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, ArchiveReaderBase, ArchiveWriter, ArchiveSynchronizer, IArchiveContext
+public partial class ArchiveManager2 : ArchiveChannelManager, ArchiveReader, ArchiveReaderBase, ArchiveWriter, ArchiveSynchronizer, IArchiveContext
 {
 	/// <summary>
 	/// The server's own archive: the ring id its logic drives' configs name and its channels are registered under
 	/// (the archive engine's source id, ArchiveManager2.ServerSourceId).
 	/// </summary>
-	public static readonly Guid DefaultArchiveId = ArchiveManager2.ServerSourceId;
+	public static Guid DefaultArchiveId { get { return ServerSourceId; } }
 
 	private const int WorkerPassMs = 1000;
 	private const int ConfigSaveIntervalMs = 30100;
@@ -202,7 +202,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 		get { return _droppedTotal; }
 	}
 
-	public ArchiveChannelSet(ArchiveConfig archiveConfig, bool isUseDatabase, ArchiveDrivesService archiveDrivesService, FrameDecodingService frameDecodingService, ICommonConfigReader commonConfigReader)
+	public ArchiveManager2(ArchiveConfig archiveConfig, bool isUseDatabase, ArchiveDrivesService archiveDrivesService, FrameDecodingService frameDecodingService, ICommonConfigReader commonConfigReader)
 	{
 		if (commonConfigReader == null)
 			throw new ArgumentNullException("commonConfigReader");
@@ -270,7 +270,7 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 	/// <summary>Starts the archive's worker (after the channels are added).</summary>
 	public void StartCheck()
 	{
-		StartWorker("ArchiveChannelSet");
+		StartWorker("ArchiveManager2");
 	}
 
 	/// <summary>Asks the worker to stop and takes the archive's channels out of the active count.</summary>
@@ -408,9 +408,9 @@ public partial class ArchiveChannelSet : ArchiveChannelManager, ArchiveReader, A
 
 	private sealed class StoredBytesScanTask : IStartupTask
 	{
-		private readonly ArchiveChannelSet _archive;
+		private readonly ArchiveManager2 _archive;
 
-		public StoredBytesScanTask(ArchiveChannelSet archive)
+		public StoredBytesScanTask(ArchiveManager2 archive)
 		{
 			_archive = archive;
 		}

@@ -8,7 +8,7 @@ using System.Threading;
 /// The archive's figures the server info gives (ArchiveReader): its size and storing speed as the worker counts
 /// them, the newest record and the drives of the archive folders.
 /// </summary>
-public partial class ArchiveChannelSet
+public partial class ArchiveManager2
 {
 	public DateTime? GetLastRecordTime()
 	{

@@ -12,7 +12,7 @@ using Gardalor.RealTimeFrameProviding;
 /// stored in the archive files on the archive paths, read as a stream from a time. The link reads (frame links around a link)
 /// are the archive engine's (ArchiveManager2); the channel set keeps no I-frames cache.
 /// </summary>
-public partial class ArchiveChannelSet
+public partial class ArchiveManager2
 {
 	public ArchiveReaderBase GetReadFramesMethods()
 	{
@@ -237,10 +237,10 @@ public partial class ArchiveChannelSet
 	/// </summary>
 	private sealed class ChannelDependencyStream : DependencyStream
 	{
-		private readonly ArchiveChannelSet _archive;
+		private readonly ArchiveManager2 _archive;
 		private readonly ChannelStream _stream;
 
-		public ChannelDependencyStream(ArchiveChannelSet archive, ChannelStream stream)
+		public ChannelDependencyStream(ArchiveManager2 archive, ChannelStream stream)
 		{
 			_archive = archive;
 			_stream = stream;

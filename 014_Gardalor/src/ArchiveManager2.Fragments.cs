@@ -6,7 +6,7 @@ using Gardalor.NewArchive;
 /// The archive's reach as the fragments requests read it (ArchiveLimits): its depth is limited by the channels'
 /// configured depth (the cleaner's), and it reaches up to its newest record.
 /// </summary>
-public partial class ArchiveChannelSet : IErrorFragmentsSource
+public partial class ArchiveManager2 : IErrorFragmentsSource
 {
 	public IMediaReader<MediaRequest> CreateMediaReader(MediaRequest request)
 	{

@@ -8,7 +8,7 @@ using Gardalor.Config;
 /// The archive's logic drives as the drive loader (ArchiveDriveLoader.LoadLogicDrivesFromDisks) hands them over: each
 /// drive loaded adds its archive folder, and the archive then counts what its drives hold.
 /// </summary>
-public partial class ArchiveChannelSet
+public partial class ArchiveManager2
 {
 	/// <summary>The common configuration the archive was made with (the channels' archive depth is read from it).</summary>
 	public ICommonConfigReader CommonConfigReader

@@ -12,7 +12,7 @@ using Gardalor.RealTimeFrameProviding;
 /// (ArchiveManager, keyed by the drives' ring id); the space cleaner (DriveSpaceCleaner, made when the archive opens
 /// over its drives) takes out the files older than the channels' configured depth on each pass of the worker.
 /// </summary>
-public partial class ArchiveChannelSet
+public partial class ArchiveManager2
 {
 	private readonly Dictionary<Guid, ArchiveManager> _channelArchives = new Dictionary<Guid, ArchiveManager>();
 	private ArchiveStorageManager _driveCollection;
