@@ -55,7 +55,7 @@ public class RtspRtpPlugin : IPlugin
 
   public void Initialize(IPluginHost host)
   {
-      Logger.LogManager = host.GetCamerasLogManager();
+      LogFacade.LogManager = host.GetCamerasLogManager();
     this.RegisterDeviceType(host);
   }
 
@@ -69,17 +69,17 @@ public class RtspRtpPlugin : IPlugin
     // The host calls this for each camera, and every call builds a new producer.
     ri.GetCameraService = (GetCameraServiceDelegate) ((conParam, subParams) =>
         {
-            RtspCameraProducer producer = new RtspCameraProducer(conParam, subParams);
-          producer.StreamProviderTypes[ChannelStreamTypes.RTSP] = typeof (RtspFrameProvider2);
-          producer.StreamProviderTypes[ChannelStreamTypes.RTSP_T_TCP] = typeof (RtspFrameProvider2);
-          producer.StreamProviderTypes[ChannelStreamTypes.RTSP_T_UDP] = typeof (RtspFrameProvider2);
+            CameraService producer = new CameraService(conParam, subParams);
+          producer.StreamClasses[ChannelStreamTypes.Primary] = typeof (RtspFrameProvider2);
+          producer.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof (RtspFrameProvider2);
+          producer.StreamClasses[ChannelStreamTypes.RTSP_T_UDP] = typeof (RtspFrameProvider2);
           // The second group of stream kinds is mapped only when exactly two sub-stream parameter
           // sets are passed.
           if (subParams.Length == 2)
           {
-            producer.StreamProviderTypes[ChannelStreamTypes.RTSP_S] = typeof (RtspFrameProvider2);
-            producer.StreamProviderTypes[ChannelStreamTypes.RTSP_T_TCP_S] = typeof (RtspFrameProvider2);
-            producer.StreamProviderTypes[ChannelStreamTypes.RTSP_T_UDP] = typeof (RtspFrameProvider2);
+            producer.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof (RtspFrameProvider2);
+            producer.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof (RtspFrameProvider2);
+            producer.StreamClasses[ChannelStreamTypes.RTSP_T_UDP] = typeof (RtspFrameProvider2);
           }
           return producer;
         });
@@ -89,7 +89,7 @@ public class RtspRtpPlugin : IPlugin
       mediaInfo.DeviceTypeGuid = new Guid("3C3CB287-3365-452c-ACF3-9758CECABF4B");
       mediaInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.JPEG;
       mediaInfo.ConnectionType = NetworkConnectionTypes.IP;
-      mediaInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.All | ChannelStreamTypes.RTSP_T_TCP;
+      mediaInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.All | ChannelStreamTypes.PrimarySecondary;
       host.RegisterMediaStreamInfo(mediaInfo);
       MediaStream_RegInfo ms1 = new MediaStream_RegInfo()
       {
@@ -97,7 +97,7 @@ public class RtspRtpPlugin : IPlugin
           StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
           ConnectionType = NetworkConnectionTypes.IP,
           Capabilities = {
-        SupportedStreamTypes = (ChannelStreamTypes.All | ChannelStreamTypes.RTSP_T_TCP)
+        SupportedStreamTypes = (ChannelStreamTypes.All | ChannelStreamTypes.PrimarySecondary)
       }
       };
       host.RegisterMediaStreamInfo(ms1);
@@ -107,7 +107,7 @@ public class RtspRtpPlugin : IPlugin
           StreamFormat = Gardalor.Config.VideoStreamFormats.H265,
           ConnectionType = NetworkConnectionTypes.IP,
           Capabilities = {
-        SupportedStreamTypes = (ChannelStreamTypes.All | ChannelStreamTypes.RTSP_T_TCP)
+        SupportedStreamTypes = (ChannelStreamTypes.All | ChannelStreamTypes.PrimarySecondary)
       }
       };
       host.RegisterMediaStreamInfo(ms2);
@@ -117,10 +117,9 @@ public class RtspRtpPlugin : IPlugin
           StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4,
           ConnectionType = NetworkConnectionTypes.IP,
           Capabilities = {
-        SupportedStreamTypes = (ChannelStreamTypes.All | ChannelStreamTypes.RTSP_T_TCP)
+        SupportedStreamTypes = (ChannelStreamTypes.All | ChannelStreamTypes.PrimarySecondary)
       }
       };
-      // MPEG4 goes through MediaStreamRegistrar rather than host.RegisterMediaStreamInfo.
-      MediaStreamRegistrar.Register(host, msi);
+      host.RegisterMediaStreamInfo(msi);
   }
 }

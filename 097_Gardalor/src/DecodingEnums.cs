@@ -263,6 +263,9 @@ namespace Gardalor.IpDevices
 		SoundAltStream = 1L << 39,
 		MdStream = 1L << 40,
 		IO = 1L << 41,
+		// The RTSP/RTP type's (006 RtspRtpPlugin) stream over UDP, which no channel starts, and its every stream.
+		RTSP_T_UDP = 1L << 62,
+		All = ~0L,
 		AudioAndPanorama = 1L << 0,
 		Hd = 1L << 1,
 		Low = 1L << 2,

@@ -106,25 +106,27 @@ namespace Backend.Tests
         }
 
         // RTSP whose port the camera's web page tells: the RaySharp type (RaySharpDevicePlugin) reads the RTSP port from
-        // /ini.htm on the channel's address and asks for /0 for the main stream.
-        [Fact]
-        public void RaySharpChannelAsksTheCamerasPageForItsRtspPortAndStreamsItsH264()
+        // /ini.htm on the channel's address and asks for /0 for the main stream; the RTSP/RTP type (RtspRtpPlugin) reads
+        // it from the network settings' CGI page, after its first try, RTSP over HTTP on the address's port, fails.
+        [Theory]
+        [InlineData("33F32704-83E0-4991-B5E8-9654F374642B", typeof(PortDiscoveryStream2), "/ini.htm", "<html>rtspport={0}<br></html>", "/0")]
+        [InlineData("3C3CB287-3365-452c-ACF3-9758CECABF4B", typeof(RtspFrameProvider2), "/cgi-bin/basic.cgi?msubmenu=ip&action=view", "ip:127.0.0.1\r\nrtsp_port:{0}\r\n", "/mpeg4/media.smp")]
+        public void ChannelAsksTheCamerasPageForItsRtspPortAndStreamsItsH264(string type, Type driverType, string page, string body, string path)
         {
-            var raySharp = new Guid("33F32704-83E0-4991-B5E8-9654F374642B");
             var requests = new List<string>();
             var camera = DevicePluginChannelTests.RtspCamera(H264Sdp, H264KeyFrame, requests);
             var pages = new List<string>();
-            var web = WebCamera(path => path == "/ini.htm" ? "<html>rtspport=" + ((IPEndPoint)camera.LocalEndpoint).Port + "<br></html>" : "", pages);
+            var web = WebCamera(p => p == page ? string.Format(body, ((IPEndPoint)camera.LocalEndpoint).Port) : "", pages);
             try
             {
                 var frames = Stream(new SecChannel
                 {
-                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = raySharp, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid(type), Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, Login = "admin", Password = "secret",
                     MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 },
-                }, ChannelStreamTypes.Primary, typeof(PortDiscoveryStream2), requests);
+                }, ChannelStreamTypes.Primary, driverType, requests);
                 lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
-                lock (pages) Assert.Equal("GET /ini.htm HTTP/1.1", pages[0]);
-                lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/0 ", requests.First(r => r.StartsWith("DESCRIBE")));
+                lock (pages) Assert.Contains("GET " + page + " HTTP/1.1", pages);
+                lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+" + path.Replace(".", "\\.") + " ", requests.First(r => r.StartsWith("DESCRIBE")));
             }
             finally
             {

@@ -132,6 +132,8 @@ namespace Gardalor.IpDevices.Registration
         MULTIPLE_BRAND_NAMES = 1L << 62,
         /// <summary>A device of the type is added without a hardware id (006 ValnovanPlugin).</summary>
         NO_HW_ID_REQIRED = 1L << 61,
+        /// <summary>The type's video goes through the server's RTSP server (006 RtspRtpPlugin).</summary>
+        VSThroughTRSUp = 1L << 60,
         /// <summary>The device's network settings can be set (006 RaySharpDevicePlugin, XviDevicePlugin).</summary>
         Can_SetNetParam = 1L << 0,
         /// <summary>Only the user name and password of the device can be set (006 XiDevicePlugin).</summary>
@@ -240,6 +242,8 @@ namespace Gardalor.IpDevices.Registration
         NetworkFile = 1 << 25,
         /// <summary>Over the device's codec stream (006 MacroscopPlugin29).</summary>
         Codec = 1 << 26,
+        /// <summary>Over the device's IP network (006 RtspRtpPlugin; issue 31 takes bits from the top down).</summary>
+        IP = 1 << 30,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
