@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
@@ -5,7 +6,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Строители RTSP URI/ данных авторизации.
 /// </summary>
-internal class RealMonitorSubStream : RtspStreamBase2
+internal class RealMonitorSubStream : RtspFrameProvider
 {
     public RealMonitorSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
@@ -14,18 +15,18 @@ internal class RealMonitorSubStream : RtspStreamBase2
     /// <summary>
     /// Строитель RTSP uri.
     /// </summary>
-    protected override string BuildUri()
+    protected override string GetMediaPath()
     {
         string fmt = "/cam/realmonitor?ch={0}&subtype={1}&authbasic={2}:{3}";
         int mch = conParams.ChannelNum == 0 ? 1 : conParams.ChannelNum;
-        int sbtp = subParams.StreamType == StreamTypes.Main ? 0 : 1;
+        int sbtp = subParams.StreamType == Gardalor.StreamTypes.Main ? 0 : 1;
 
         // составить строку.
         string uri = string.Format(fmt, mch, sbtp, conParams.Login, conParams.Password);
         return uri;
     }
 
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -1,18 +1,19 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
-public class RtspLiveStream : RtspStreamBase2
+public class RtspLiveStream : RtspFrameProvider
 {
 	public RtspLiveStream(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams)
 	{
 	}
 
-	protected override string BuildUrl()
+	protected override string GetMediaPath()
 	{
 		// Main stream is path "0"; any other type falls back to "1".
-		string stream = subParams.StreamType == StreamTypes.ST_MAIN ? "0" : "1";
+		string stream = subParams.StreamType == Gardalor.StreamTypes.Main ? "0" : "1";
 		// The path counts channels from 1 while ChannelNum starts at 0, so channel 0 gives
 		// "/ch1/0".
 		int ch = conParams.ChannelNum + 1;
@@ -21,7 +22,7 @@ public class RtspLiveStream : RtspStreamBase2
 		return url;
 	}
 
-	protected override int RtspPort()
+	protected override int GetTcpPort()
 	{
 		return 554;
 	}

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Collections.Generic;
 using Gardalor;
 using Basic.Protocols.RtspRtp.Rtsp;
@@ -7,7 +8,7 @@ using Gardalor.Config;
 /// <summary>
 /// Чтение потока RTSP (RFC 2326)
 /// </summary>
-internal class RtspMultiFormatSource : RtspStreamBase2
+internal class RtspMultiFormatSource : RtspFrameProvider
 {
     // *** Конструктор ***
 
@@ -19,16 +20,15 @@ internal class RtspMultiFormatSource : RtspStreamBase2
     public RtspMultiFormatSource(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        ConnectionTypes = new List<ConnectionType> { ConnectionType.UDPMulticast,
-                                                     ConnectionType.TCPInterleaved,
-                                                     ConnectionType.UDPUnicast };
+        // The camera's transports are UDP multicast, TCP interleaved and UDP unicast; of them the RTSP base speaks TCP.
+        client.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
     }
 
     /// <summary>
     /// Connection URI в зависимости от формата представления потока
     /// и типа потока - JPEG, H264
     /// </summary>
-    protected override string BuildUri_Path()
+    protected override string GetMediaPath()
     {
         if (subParams.StreamFormat == VideoStreamFormats.Jpeg)
         {
@@ -36,7 +36,7 @@ internal class RtspMultiFormatSource : RtspStreamBase2
         }
         else
         {
-            return (subParams.StreamType == StreamTypes.High) ? "/h264" : "/hsub";
+            return (subParams.StreamType == Gardalor.StreamTypes.Main) ? "/h264" : "/hsub";
         }
 
     }
@@ -44,7 +44,7 @@ internal class RtspMultiFormatSource : RtspStreamBase2
     /// <summary>
     /// Порт по умолчанию - стандартный RTSP-порт (554)
     /// </summary>
-    protected override int GetDefaultPort()
+    protected override int GetTcpPort()
     {
         //устанавливаем стандартный порт RTSP
         return 554;

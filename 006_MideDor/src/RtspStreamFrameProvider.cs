@@ -1,8 +1,9 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 
-class RtspStreamFrameProvider : RtspStreamBase2
+class RtspStreamFrameProvider : RtspFrameProvider
 {
 	public RtspStreamFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 	{ }
@@ -10,5 +11,5 @@ class RtspStreamFrameProvider : RtspStreamBase2
 	/// <summary>
 	/// Main streams use "/stream1", all others "/stream2", always on port 554.
 	/// </summary>
-	protected override string GetStreamPath() => subParams.StreamType == StreamTypes.Main ? "/stream1" : "/stream2"; protected override int GetRtspPort() => 554;
+	protected override string GetMediaPath() => subParams.StreamType == Gardalor.StreamTypes.Main ? "/stream1" : "/stream2"; protected override int GetTcpPort() => 554;
 }

@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
@@ -5,21 +6,21 @@ using Gardalor.RealTimeFrameProviding;
 /// Это пример того как может выглядеть RTSP класс если у вас достаточно только
 /// пути картинки.
 /// </summary>
-public class RtspStreamProvider5 : RtspStreamBase2
+public class RtspStreamProvider5 : RtspFrameProvider
 {
     public RtspStreamProvider5(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        // Turns off this option for this stream before any stream is opened.
-        StreamOptions4.SetEnabled(false);
+        // Turns off the RTSP keep-alive for this stream before any stream is opened.
+        client.UseKeepAlive = false;
     }
 
     /// <summary>
     /// Any stream other than the primary one, including unknown types, gets id 1.
     /// </summary>
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
-        if (subParams.StreamType != StreamTypes.primaryStream)
+        if (subParams.StreamType != Gardalor.StreamTypes.Main)
         {
             return "/id=1";
         }
@@ -32,5 +33,5 @@ public class RtspStreamProvider5 : RtspStreamBase2
     /// <summary>
     /// The RTSP port is fixed; this class does not probe it.
     /// </summary>
-    protected override int GetRtspPort() => 554; 
+    protected override int GetTcpPort() => 554; 
 }

@@ -1,14 +1,15 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 /// <summary>
 /// RTSP source whose path is chosen by the sub-stream type, on the usual RTSP port unless
 /// configured otherwise.
 /// </summary>
-internal class UrlStreamProvider : RtspStreamBase2
+internal class UrlStreamProvider : RtspFrameProvider
 {
     public UrlStreamProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) 
         : base(conParams, subParams) 
     { }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         // Stream types count from zero, but the path profile counts from one, so the first type
         // gives "/1/1".
@@ -16,7 +17,7 @@ internal class UrlStreamProvider : RtspStreamBase2
         return string.Format("/1/{0}", profile);
     }
 
-    protected override int DefaultPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }
