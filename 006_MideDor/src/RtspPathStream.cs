@@ -1,11 +1,9 @@
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.Codecs.VideoStreamTypes.H26x;
-using Gardalor.IpDevices.FormatProcessing;
 using Gardalor.RealTimeFrameProviding;
 
 
 
-internal class RtspPathStream : CameraStreamBase
+internal class RtspPathStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
 	public RtspPathStream(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams)
@@ -18,18 +16,18 @@ internal class RtspPathStream : CameraStreamBase
 	protected override string GetMediaPath()
 	{
 		string result = null;
-		if (subParams.StreamType == StreamTypes.MainStream)
+		if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
 		{
 			result = "/0";
 		}
-		else if (subParams.StreamType == StreamTypes.SubStream)
+		else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
 		{
 			result = "/1";
 		}
 		return result;
 	}
 
-	protected override int GetPort()
+	protected override int GetTcpPort()
 	{
 		// The RTSP port is fixed at 554 and ignores any port in the connection parameters.
 		return 554;

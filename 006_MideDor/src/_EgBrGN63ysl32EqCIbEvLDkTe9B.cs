@@ -60,33 +60,33 @@ public class IpCamPlugin : IPlugin
         devType_RegInfo.Capabilities = DevType_Capabilities.HasPtzDevice | DevType_Capabilities.HasOnvifService | DevType_Capabilities.GetCameraParamsMethodImplemented;
         devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
                 {
-                    PortDescriptors.HttpPort
+                    NetworkPortCatalog.DefaultPortDescriptor
                 };
         devType_RegInfo.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
         {
             CameraService cameraService = new CameraService(conParam, subParams);
             // SoftwareDetection is always mapped, whatever the number of sub-streams.
-            cameraService.StreamTypeMap[ChannelStreamTypes.SoftwareDetection] = typeof(AK_DetectionSubStream);
-            cameraService.StreamTypeMap[ChannelStreamTypes.Video1] = typeof(RtspPathStream);
+            cameraService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(AK_DetectionSubStream);
+            cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspPathStream);
             // Video2 gets a stream type only when exactly two sub-stream parameter sets are
             // passed; with one, only Video1 and detection are mapped.
             if (subParams.Length == 2)
             {
-                cameraService.StreamTypeMap[ChannelStreamTypes.Video2] = typeof(RtspPathStream);
+                cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspPathStream);
             }
             return cameraService;
         };
         b.RegisterDevType(devType_RegInfo);
-        // The same stream types are registered twice, once per format (HttpMixed here, MJPEG
+        // The same stream types are registered twice, once per format (H.264 here, MJPEG
         // below).
         MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(DeviceTypeGuidText),
-            StreamFormat = VideoStreamFormats.HttpMixed,
+            StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.ExternalPort,
             Capabilities =
             {
-                SupportedStreamTypes = (ChannelStreamTypes.Video1 | ChannelStreamTypes.Video2 | ChannelStreamTypes.SoftwareDetection)
+                SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream)
             }
         };
         b.RegisterMediaStreamInfo(mediaStream_RegInfo);
@@ -97,13 +97,13 @@ public class IpCamPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.ExternalPort,
             Capabilities =
             {
-                SupportedStreamTypes = (ChannelStreamTypes.Video1 | ChannelStreamTypes.Video2 | ChannelStreamTypes.SoftwareDetection)
+                SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream)
             }
         };
         b.RegisterMediaStreamInfo(mediaStream_RegInfo2);
     }
 }
-internal class RtspSubStream : CameraStreamBase
+internal class RtspSubStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
     public RtspSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
@@ -112,9 +112,9 @@ internal class RtspSubStream : CameraStreamBase
     /// <summary>
     /// Main maps to /ch2 and every other stream type falls back to /ch3.
     /// </summary>
-    protected override string GetUrlPath()
+    protected override string GetMediaPath()
     {
-        if (base.SubParams.StreamType == StreamTypes.Main)
+        if (base.SubParams.StreamType == Gardalor.StreamTypes.Main)
         {
             return "/ch2";
         }
@@ -124,7 +124,7 @@ internal class RtspSubStream : CameraStreamBase
     /// <summary>
     /// Used when the connection parameters give no RTSP port.
     /// </summary>
-    protected override int GetDefaultPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

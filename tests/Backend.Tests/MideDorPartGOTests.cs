@@ -52,6 +52,7 @@ namespace Backend.Tests
         [InlineData("5BB19BCD-223B-4AF9-99D6-DF11F8743598", "NESS", typeof(RtspStreamProvider2), "/ch2")]
         [InlineData("7FC5BF1D-C768-4B1D-ACD9-2032AB348795", "MSB", typeof(MacroscopSubStream), "/ch0_0.h264")]
         [InlineData("45D6D21E-89DA-4F17-8AD6-18CE0C3DDBD9", "Qihan", typeof(DefaultSubStream), "/tcp_live/ch0_0")]
+        [InlineData("4ACEA5C8-E338-4446-8215-74B1046387E3", "Green", typeof(RtspPathStream), "/0")]
         public void RtspChannelStreamsTheCamerasMainRtspStream(string type, string brand, Type driverType, string path)
         {
             var typeId = new Guid(type);

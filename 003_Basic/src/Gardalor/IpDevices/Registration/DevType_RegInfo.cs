@@ -134,6 +134,10 @@ namespace Gardalor.IpDevices.Registration
         NO_HW_ID_REQIRED = 1L << 61,
         /// <summary>The type's video goes through the server's RTSP server (006 RtspRtpPlugin).</summary>
         VSThroughTRSUp = 1L << 60,
+        /// <summary>The device has PTZ, answers ONVIF and gives its camera parameters (006 IpCamPlugin).</summary>
+        HasPtzDevice = 1L << 59,
+        HasOnvifService = 1L << 58,
+        GetCameraParamsMethodImplemented = 1L << 57,
         /// <summary>The device's network settings can be set (006 RaySharpDevicePlugin, XviDevicePlugin).</summary>
         Can_SetNetParam = 1L << 0,
         /// <summary>Only the user name and password of the device can be set (006 XiDevicePlugin).</summary>
@@ -244,6 +248,8 @@ namespace Gardalor.IpDevices.Registration
         Codec = 1 << 26,
         /// <summary>Over the device's IP network (006 RtspRtpPlugin; issue 31 takes bits from the top down).</summary>
         IP = 1 << 30,
+        /// <summary>Over the device's external port (006 IpCamPlugin).</summary>
+        ExternalPort = 1 << 29,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
