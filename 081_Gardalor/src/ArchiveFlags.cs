@@ -18,6 +18,12 @@ public static class ArchiveFlags
         return false;
     }
 
+    /// <summary>The server's model as a device reports it (the Dortevik "getdeviceinfo"): its program's name.</summary>
+    public static string GetModelName()
+    {
+        return (System.Reflection.Assembly.GetEntryAssembly() ?? typeof(ArchiveFlags).Assembly).GetName().Name;
+    }
+
     public static int GetCurrentProcessId()
     {
         using (var process = Process.GetCurrentProcess())

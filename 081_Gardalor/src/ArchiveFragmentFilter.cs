@@ -32,6 +32,27 @@ static class ArchiveFragmentFilter
     }
 
     /// <summary>
+    /// The time-ordered fragments joined where one begins no later than the one before it ends, so each group is one
+    /// unbroken stretch of the archive.
+    /// </summary>
+    public static List<VideoFragment> ToContinuousGroupsWithWhiteList(List<VideoFragment> videoFragments)
+    {
+        var groups = new List<VideoFragment>();
+        foreach (var fragment in videoFragments.OrderBy(x => x.begLink.timestmp))
+        {
+            var last = groups.Count == 0 ? null : groups[groups.Count - 1];
+            if (last != null && fragment.begLink.timestmp <= last.endLink.timestmp)
+            {
+                if (fragment.endLink.timestmp > last.endLink.timestmp)
+                    groups[groups.Count - 1] = new VideoFragment(Guid.NewGuid(), last.begLink, fragment.endLink, FragmentTypes.Continuous);
+            }
+            else
+                groups.Add(fragment);
+        }
+        return groups;
+    }
+
+    /// <summary>
     /// Each group of three becomes two, so every group lowers the count by exactly one. That is why
     /// the exact check below reliably stops at MaxFragments.
     /// </summary>

@@ -97,5 +97,11 @@ public class ConnectionModule : RegistrationModule
 		// The monitoring pushes this server passes on to the monitoring server when it is the monitoring's proxy.
 		registry.Register<SaveMonitoringInfoProcessor>();
 		registry.Register<SaveMonitoringServersProcessor>();
+		// The Dortevik integration's requests (on when the server's settings and its licence allow it): the server as a
+		// device, a channel's live and archive RTSP addresses and its archive's stretches.
+		registry.Register<GetDeviceInfoRequestProcessor>();
+		registry.Register<LiveVideoRtspLinkRequestProcessor>();
+		registry.Register<ArchiveUrlProcessor>();
+		registry.Register<ArchiveRangesProcessor>();
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Net;
 using System.Web;
+using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.Config.ConfigProviding;
 
@@ -33,7 +34,7 @@ abstract class DortevikRequestProcessorBase : RequestProcessorBase
         {
             SendError(ex.Message);
 
-            Log.AddMessage(string.Format("An error occured while request \"{0}\" processing", Request.RequestName), ex, string.Empty, false);
+            Log.AddMessage(string.Format("An error occured while request \"{0}\" processing", GetRequest().GetAbsolutePath()), ex, string.Empty, false);
         }
     }
 
@@ -73,12 +74,12 @@ abstract class DortevikRequestProcessorBase : RequestProcessorBase
 
     protected string ReadStringParameter(string paramName)
     {
-        if (!Params.ContainsKey(paramName))
+        if (!GetParameters().ContainsKey(paramName))
         {
             throw new ChannelUnavailableException(string.Format("A \"{0}\" parameter is required", paramName));
         }
 
-        return HttpUtility.UrlDecode(Params[paramName]);
+        return HttpUtility.UrlDecode(GetParameters()[paramName]);
     }
 
     protected void SendError(string message, HttpStatusCode status = HttpStatusCode.BadRequest)
@@ -93,8 +94,8 @@ abstract class DortevikRequestProcessorBase : RequestProcessorBase
 
     protected void SendResponse(object response, HttpStatusCode statusCode = HttpStatusCode.OK)
     {
-        var responseString = JsonHelper.SerializeObject(response, true);
-        RespondWithText(statusCode, responseString, false);
+        var responseString = JsonHelper.Serialize(response, true);
+        WriteText(statusCode, "application/json", responseString);
     }
 
     private static readonly ErrorLogger2 Log = new ErrorLogger2("DortevikErrors", 10000, false);

@@ -26,7 +26,7 @@ class GetDeviceInfoRequestProcessor : DortevikRequestProcessorBase {
 
         // Firmware version, vendor and PTZ status are fixed strings; only the model and serial
         // number depend on this server.
-        var cameraControllerInfo = new DeviceInfo{
+        var cameraControllerInfo = new CameraControllerInfo{
                                        FirmwareVersion = "3.5.34",
                                        Vendor = "Northwind Video Systems Ltd",
                                        Model = ArchiveFlags.GetModelName(),
@@ -34,7 +34,7 @@ class GetDeviceInfoRequestProcessor : DortevikRequestProcessorBase {
                                        PtzStatus = "supported",
                                    };
 
-        // The DeviceInfo is sent with HTTP 200 and serialized under the snake_case names set on
+        // The CameraControllerInfo is sent with HTTP 200 and serialized under the snake_case names set on
         // its properties.
         SendResponse(cameraControllerInfo, System.Net.HttpStatusCode.OK);
     }
@@ -143,7 +143,7 @@ class CameraStreamInfo {
 /// Body of the getdeviceinfo response; the JSON keys come from the attributes, not from the
 /// property names.
 /// </summary>
-class DeviceInfo {
+class CameraControllerInfo {
     [Newtonsoft.Json.JsonPropertyAttribute(PropertyName = "firmware_version")]
     public string FirmwareVersion {
         get { return _firmwareVersion; }

@@ -18,7 +18,7 @@ class LiveVideoRtspLinkRequestProcessor : DortevikRequestProcessorBase
     protected override void HandleRequest()
     {
         var channelId = ReadCameraId();
-        var address = Request.UserHostAddress;
+        var address = GetRequest().GetUrl().Host;
         
         var res = new CameraStreamInfo();
         res.RtspUrl = rtspUrlService.GetRtspUrl(address, channelId, false);

@@ -68,6 +68,9 @@ namespace Gardalor.Config
 
 		/// <summary>The synchronizations' settings (JSON: a list of ExternalSystemDataSync.Settings.SynchronizationSettings).</summary>
 		public string ExternalSystemDataSynchronizationSettingsJsonString { get; set; }
+
+		/// <summary>Whether the server answers the Dortevik integration's HTTP requests (off until set).</summary>
+		public bool IsDortevikIntegrationEnabled { get; set; }
 	}
 
 	/// <summary>

@@ -113,6 +113,9 @@ namespace Gardalor.Config
 
 		public bool IsVideoWallDisabled { get; set; }
 
+		/// <summary>Whether the licence grants the Dortevik integration (configurator's licence viewer).</summary>
+		public bool DortevikIntegration { get; set; }
+
 		public IList<int> GetLicValues()
 		{
 			return _values.AsReadOnly();
