@@ -103,5 +103,7 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<LiveVideoRtspLinkRequestProcessor>();
 		registry.Register<ArchiveUrlProcessor>();
 		registry.Register<ArchiveRangesProcessor>();
+		// The cameras this server runs with their devices, as XML (raw request "cameras").
+		registry.Register<CamerasRequestProcessor>();
 	}
 }

@@ -48,5 +48,20 @@ namespace Backend.Tests
                 }
             });
         }
+
+        // The cameras this server runs, with their devices, as XML ("cameras", no sign-in).
+        [Fact]
+        public void TheCamerasListIsTheXmlOfTheServersCameras()
+        {
+            ClientServerProcsTests.WithServer((url, services) =>
+            {
+                var answer = Get(url + "cameras");
+                Assert.Equal(HttpStatusCode.OK, answer.Item1);
+                // A fresh server runs no camera yet.
+                var root = System.Xml.Linq.XElement.Parse(answer.Item2.Trim('\uFEFF'));
+                Assert.Equal(System.Xml.Linq.XName.Get("Cameras", "http://www.video-vendor.example"), root.Name);
+                Assert.Empty(root.Elements());
+            });
+        }
     }
 }
