@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Gardalor.ClientServer.WebSockets;
-using Gardalor.ClientServer.WebSockets.Handler;
-using Gardalor.ClientServer.WebSockets.Handler.ClientToServer.CommandPayload;
 using Gardalor.MessengerBotIntegration.DataTransferObject;
 using Newtonsoft.Json;
 
@@ -10,15 +8,15 @@ using Newtonsoft.Json;
 /// Turns a connection's channel subscription on and off; any command received enables it, and
 /// release disables it.
 /// </summary>
-[ClientToServerCommand(CommandType.MessengerRequest)]
-internal class WebSocketCommandHandler : ClientToServerCommandProcessorBase
+[CommandType(CommandType.MessengerRequest)]
+internal class WebSocketCommandHandler : CommandResult
 {
 	private readonly Guid connectionId;
 	private readonly IChannelSubscriptionService channelSubscriptionService;
 
-	public WebSocketCommandHandler(ClientConnection c, IChannelSubscriptionService subscriptionService)
+	public WebSocketCommandHandler(ConnectionController c, IChannelSubscriptionService subscriptionService)
 	{
-		this.connectionId = c.GetConnectionId();
+		this.connectionId = c.GetClientId();
 		this.channelSubscriptionService = subscriptionService;
 	}
 

@@ -64,6 +64,14 @@ namespace Gardalor.ClientServer
 		{
 			WriteText(statusCode, contentType, text);
 		}
+
+		/// <summary>Answers with the status and the text; with close the answer ends here (090's processors).</summary>
+		protected void Finish(HttpStatusCode statusCode, string text, bool close)
+		{
+			SendResponse(statusCode, text);
+			if (close)
+				HttpResponse.Close();
+		}
 	}
 
 	public class RawHttpRequest : ProcessorHttpRequest

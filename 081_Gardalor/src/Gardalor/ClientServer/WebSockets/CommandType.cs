@@ -21,5 +21,6 @@ namespace Gardalor.ClientServer.WebSockets
         CreateVideoAnalyticsServerCamera = 13,
         ExecutePluginCommand = 14,
         DebugResources = 15,
+        MessengerRequest = 16,
     }
 }
