@@ -3,8 +3,11 @@ using Gardalor;
 
 internal interface IFrameEventSink : IService
 {
+    /// <summary>The assistant the notifications go to.</summary>
+    ISmartAssistantClient Notifier { get; set; }
+
     /// <summary>
-    /// Receives a frame event for a person subscription on a channel.
+    /// Subscribes the assistant's user to the events that recognize the person.
     /// </summary>
-    void HandleEvent(PersonSubscriptionKey subscriptionKey, Guid channelId);
+    void SubscribeUserNotificationToFace(PersonSubscriptionKey subscriptionKey, Guid faceId);
 }

@@ -20,7 +20,7 @@ internal class SubscribeOnPersonNotificationRequestProcessor : SmartAssistantReq
 	{
 		// The sink is handed this request's connection before use, so a shared sink always reports
 		// through the most recent request.
-		frsEventSubscriberAndListener.SmartAssistantConnection = smartAssistantConnection;
+		frsEventSubscriberAndListener.Notifier = smartAssistantConnection;
 		_frsEventSubscriberAndListener = frsEventSubscriberAndListener;
 		_mobilePushRegistrator = mobilePushRegistrator;
 	}
@@ -31,10 +31,10 @@ internal class SubscribeOnPersonNotificationRequestProcessor : SmartAssistantReq
 			JsonConvert.DeserializeObject<SubscribeOnPersonNotificationRequestParameters>(
 				Request.Parameters.ToString());
 
-		var subscribeInfo = new PersonSubscriptionKey(AuthInfo, requestParams.SmartAssistantUserId, requestParams.FaceRecognitionModuleName);
+		var subscribeInfo = new PersonSubscriptionKey(UserAuthInfo, requestParams.SmartAssistantUserId, requestParams.FaceRecognitionModuleName);
 		// The subscription is stored before the device check, so an unknown platform still leaves
 		// the user subscribed.
-		_frsEventSubscriberAndListener.UpdateSubscribeInfo(subscribeInfo, requestParams.PersonId);
+		_frsEventSubscriberAndListener.SubscribeUserNotificationToFace(subscribeInfo, requestParams.PersonId);
 		var pushDeviceInfo = GetMobilePushDeviceInfo(
 			requestParams.Device, Request.Login);
 		// An unsupported platform skips push registration without raising an error.

@@ -3,10 +3,13 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Gardalor;
 using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.MobilePush;
 using Gardalor.MessengerBotIntegration.DataTransferObject;
 using MessengerBotIntegration.SmartAssistant;
 using MessengerBotIntegration.SmartAssistant.RequestProcessors;
@@ -25,7 +28,8 @@ namespace Backend.Tests
         private sealed class Assistant : ISmartAssistantClient
         {
             public readonly List<ServerResponse> Responses = new List<ServerResponse>();
-            public Task StartAsync() { return Task.FromResult(0); }
+            public readonly System.Threading.ManualResetEventSlim Started = new System.Threading.ManualResetEventSlim();
+            public Task StartAsync() { Started.Set(); return Task.FromResult(0); }
             public Task DisconnectAsync() { return Task.FromResult(0); }
             public Task SendCommandAsync<T>(SmartAssistantMethod method, T data) { return Task.FromResult(0); }
             public Task SendServerResponseAsync(ServerResponse serverResponse) { Responses.Add(serverResponse); return Task.FromResult(0); }
@@ -67,6 +71,85 @@ namespace Backend.Tests
                 Assert.Equal(HttpStatusCode.Unauthorized, JsonConvert.DeserializeObject<PayloadWrapper>(assistant.Responses[1].ResponsePayload).Code);
                 new GetPersonsRequestProcessor(faces, Request("getfaces", "pass", "{\"Portion\":\"ten\"}"), assistant).ProcessRequestAsync().Wait();
                 Assert.Equal(HttpStatusCode.BadRequest, JsonConvert.DeserializeObject<PayloadWrapper>(assistant.Responses[2].ResponsePayload).Code);
+            }
+        }
+
+        private sealed class Subscriptions : IFrameEventSink
+        {
+            public readonly Dictionary<PersonSubscriptionKey, Guid> Faces = new Dictionary<PersonSubscriptionKey, Guid>();
+            public ISmartAssistantClient Notifier { get; set; }
+            public void SubscribeUserNotificationToFace(PersonSubscriptionKey key, Guid faceId) { Faces[key] = faceId; }
+        }
+
+        // "notifywhen/facecome": the user is subscribed to the person, and a phone of a known platform is kept in the
+        // server's mobile push devices (MobileDeviceStorage) for the asking user; a phone of another platform is not.
+        [Fact]
+        public void PersonNotificationSubscribesTheUserAndRegistersTheUsersPhone()
+        {
+            var file = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobilePush\\PushConfig.xml");
+            try
+            {
+                var assistant = new Assistant();
+                var sink = new Subscriptions();
+                var devices = new MobileDeviceStorage();
+                var person = Guid.NewGuid();
+                var user = Guid.NewGuid();
+                Func<string, string, SmartAssistantRequest> request = (login, platform) => new SmartAssistantRequest
+                {
+                    Type = "notifywhen/facecome", RequestId = Guid.NewGuid(), Login = login, Password = MD5Helper.MD5Hash("pass"),
+                    Parameters = JToken.Parse("{\"PersonId\":\"" + person + "\",\"SmartAssistantUserId\":\"" + user
+                        + "\",\"ModuleName\":\"light\",\"Device\":{\"DeviceId\":\"tok1\",\"Platform\":\"" + platform + "\"}}"),
+                };
+                new SubscribeOnPersonNotificationRequestProcessor(assistant, request("ann", "iOS"), sink, new MobilePushDeviceProvider(devices)).ProcessRequestAsync().Wait();
+                Assert.Same(assistant, sink.Notifier);
+                var key = Assert.Single(sink.Faces.Keys);
+                Assert.Equal(person, sink.Faces[key]);
+                Assert.Equal("light", key.FaceRecognitionModuleName);
+                var phone = Assert.Single(devices.Devices);
+                Assert.Equal(new object[] { "tok1", "ann", MobilePushOs.Apple }, new object[] { phone.Token, phone.UserName, phone.MobileOs });
+
+                // The same phone signed in by another user is kept for him; a platform with no push is not kept.
+                new SubscribeOnPersonNotificationRequestProcessor(assistant, request("bob", "Android"), sink, new MobilePushDeviceProvider(devices)).ProcessRequestAsync().Wait();
+                Assert.Equal("bob", Assert.Single(devices.Devices).UserName);
+                new SubscribeOnPersonNotificationRequestProcessor(assistant, request("eve", "UWP"), sink, new MobilePushDeviceProvider(devices)).ProcessRequestAsync().Wait();
+                Assert.Equal("bob", Assert.Single(devices.Devices).UserName);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
+        // "connecttosmartassistant" through the server's request manager: a known user's request starts the assistant's
+        // connection and is answered 200; unknown credentials are refused.
+        [Fact]
+        public void ConnectRequestOfAKnownUserStartsTheAssistantsConnection()
+        {
+            var config = new CommonConfig { SuperUser = "root", SuperPass = MD5Helper.MD5Hash("rootpass") };
+            var assistant = new Assistant();
+            var services = new ServiceRegistry2();
+            services.RegisterInstance<IAuthorizator>(new Authorizator(new CommonConfigHolder(config)));
+            services.RegisterInstance<ISmartAssistantClient>(assistant);
+            var processors = new ProcessorRegistry();
+            processors.Register<ConnectToSmartAssistantRequestProcessor>();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            listener.Stop();
+            using (var manager = new ClientServerMgr(processors, services))
+            using (var http = new HttpClient())
+            {
+                manager.Start(url);
+                Func<string, HttpStatusCode> connect = password =>
+                {
+                    var message = new HttpRequestMessage(HttpMethod.Get, url + "connecttosmartassistant");
+                    message.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("root:" + MD5Helper.MD5Hash(password))));
+                    return http.SendAsync(message).Result.StatusCode;
+                };
+                Assert.Equal(HttpStatusCode.Unauthorized, connect("guess"));
+                Assert.False(assistant.Started.IsSet);
+                Assert.Equal(HttpStatusCode.OK, connect("rootpass"));
+                Assert.True(assistant.Started.Wait(10000));
             }
         }
     }
