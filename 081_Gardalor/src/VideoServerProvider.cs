@@ -4,7 +4,7 @@ using Gardalor.Config.ConfigProviding;
 /// Gives the raw request processors what they need of this video server: where its gateway is, and where its own
 /// HTTP API answers (StreamsStatisticsService), and the running server's own settings (ServerSettingsRequestProcessor).
 /// </summary>
-public class VideoServerProvider
+public class VideoServerProvider : IVideoServerProvider
 {
 	private readonly GatewayAddressProvider _gatewayAddressProvider;
 	private readonly ProviderUriFactory _providerUriFactory;
@@ -27,6 +27,11 @@ public class VideoServerProvider
 	{
 		ServerContext.GetInstance().SetNewServerSettings(settings);
 	}
+
+	/// <summary>The running server's id and archive (090's smart assistant reads its fragments).</summary>
+	public System.Guid ServerUid => ServerContext.GetServerId();
+
+	public ArchiveReader ArchiveReader => ServerContext.GetArchiveReader();
 
 	public ProviderUriFactory GetProviderUriFactory()
 	{

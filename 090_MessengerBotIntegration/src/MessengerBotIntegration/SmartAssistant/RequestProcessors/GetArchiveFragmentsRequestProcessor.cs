@@ -23,7 +23,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
     /// <inheritdoc />
     internal class GetArchiveFragmentsRequestProcessor : SmartAssistantReplyingRequestProcessor<GetArchiveFragmentsRequestParameters, PayloadWrapper<IEnumerable<ArchiveFragment>>>
     {
-        private readonly CameraStatisticsContext _archiveReader;
+        private readonly ArchiveReader _archiveReader;
         private readonly IMcLogger _logger = SmartAssistantLoggers.ServiceLogger;
         private readonly IServersConfigReader _serversConfigReader;
 
@@ -50,7 +50,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
 
             var taskAggregator = new TaskAggregator();
             taskAggregator.StartNew(string.Empty, () => GetFragmentsFromServer(archiveServerId, request.CameraId, ArchiveTypes.Archive, request.RequestedDateTimeUtc, serversConfig));
-            taskAggregator.StartNew(string.Empty, () => GetFragmentsFromServer(alarmServerId, request.CameraId, ArchiveTypes.Alarm, request.RequestedDateTimeUtc, serversConfig));
+            taskAggregator.StartNew(string.Empty, () => GetFragmentsFromServer(alarmServerId, request.CameraId, ArchiveTypes.Reserve, request.RequestedDateTimeUtc, serversConfig));
             taskAggregator.StartNew(string.Empty, () => GetFragmentsFromServer(archiveServerId, request.CameraId, ArchiveTypes.Database, request.RequestedDateTimeUtc, serversConfig));
             await taskAggregator.WaitAllAsync(15000);
             var hashSet = new HashSet<ArchiveFragment>();
@@ -115,7 +115,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
         private IEnumerable<ArchiveFragment> GetLocalFragments(Guid cameraId, ArchiveTypes archiveTypes, DateTime requestedDateTimeUtc)
         {
             IEnumerable<ArchiveFragment> fragmentsTuple = Enumerable.Empty<ArchiveFragment>();
-            var mediaKey = new ArchiveMediaRequest(archiveTypes, MediaTypes.Video, cameraId);
+            var mediaKey = new MediaRequest(archiveTypes, MediaTypes.Video, cameraId);
             using (var mediaReader = _archiveReader.GetMediaReader(mediaKey))
             {
                 if (mediaReader == null)
