@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -8,7 +9,10 @@ using System.Text;
 using System.Threading.Tasks;
 using Gardalor;
 using Gardalor.ClientServer;
+using Gardalor.Archiving;
 using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Gardalor.NewArchive;
 using Gardalor.MobilePush;
 using Gardalor.MessengerBotIntegration.DataTransferObject;
 using MessengerBotIntegration.SmartAssistant;
@@ -150,6 +154,62 @@ namespace Backend.Tests
                 Assert.False(assistant.Started.IsSet);
                 Assert.Equal(HttpStatusCode.OK, connect("rootpass"));
                 Assert.True(assistant.Started.Wait(10000));
+            }
+        }
+
+        // Another video server's answer to the rough fragments request: in its main archive one stretch, in its database
+        // the same and another.
+        [RequestProcessorRegInfo(NeedAuth = false, NeedLicense = false)]
+        public sealed class OtherServersFragments : SingleObjectRequestProcessor<GetFragmentsRudeRequest, VideoFragment[]>
+        {
+            protected override VideoFragment[] ProcessAndGetResult(GetFragmentsRudeRequest request)
+            {
+                Func<int, int, VideoFragment> fragment = (from, to) => new VideoFragment(Guid.NewGuid(),
+                    new FrameLink(request.ChannelId, request.QueryTimeUtc.AddMinutes(from)), new FrameLink(request.ChannelId, request.QueryTimeUtc.AddMinutes(to)));
+                return request.ArchiveType == ArchiveTypes.Archive ? new[] { fragment(0, 5) }
+                    : request.ArchiveType == ArchiveTypes.Database ? new[] { fragment(0, 5), fragment(10, 12) } : new VideoFragment[0];
+            }
+        }
+
+        private sealed class ThisServer : IVideoServerProvider
+        {
+            public Guid ServerUid { get; } = Guid.NewGuid();
+            public ArchiveReader ArchiveReader => null;
+        }
+
+        private sealed class Servers : IServersConfigReader
+        {
+            public CommonConfig Config = new CommonConfig();
+            public ServersConfig GetConfig() { return new ServersConfig(Config); }
+        }
+
+        // "getarchivefragments" of a camera another server records: its archive's and database's fragments around the
+        // time, asked of that server, each stretch once.
+        [Fact]
+        public void ArchiveFragmentsOfACameraAreAskedOfItsServerAndMerged()
+        {
+            var processors = new ProcessorRegistry();
+            processors.Register<OtherServersFragments>();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            using (var other = new ClientServerMgr(processors, new ServiceRegistry2()))
+            {
+                other.Start("http://127.0.0.1:" + port + "/");
+                var servers = new Servers();
+                var camera = Guid.NewGuid();
+                var server = new SecServer { Id = Guid.NewGuid(), ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = port } };
+                servers.Config.AddServer(server);
+                servers.Config.ChannelsBindings[camera] = new ChannelBindings { ServerId = server.Id };
+                var time = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+                var assistant = new Assistant();
+                var request = Request("getarchivefragments", "pass", "{\"requestedDateTimeUtc\":\"2026-12-01T10:00:00Z\",\"cameraId\":\"" + camera + "\"}");
+
+                new GetArchiveFragmentsRequestProcessor(assistant, request, new ThisServer(), servers).ProcessRequestAsync().Wait();
+                var answer = JsonConvert.DeserializeObject<PayloadWrapper<List<MessengerBotIntegration.SmartAssistant.Types.RestTypes.ArchiveFragment>>>(assistant.Responses[0].ResponsePayload);
+                Assert.Equal(HttpStatusCode.OK, answer.Code);
+                Assert.Equal(new[] { time, time.AddMinutes(10) }, answer.Payload.Select(f => f.FromTimeUtc.ToUniversalTime()).OrderBy(t => t));
             }
         }
     }
