@@ -212,5 +212,33 @@ namespace Backend.Tests
                 Assert.Equal(new[] { time, time.AddMinutes(10) }, answer.Payload.Select(f => f.FromTimeUtc.ToUniversalTime()).OrderBy(t => t));
             }
         }
+
+        private sealed class Connection : Gardalor.ClientServer.WebSockets.ConnectionController
+        {
+            public readonly Guid Id = Guid.NewGuid();
+            public Guid GetClientId() { return Id; }
+            public AuthInfo GetAuthInfo() { return null; }
+            public Task SendResponseAsync(Gardalor.ClientServer.WebSockets.CommandResponse response) { return Task.FromResult(0); }
+            public Task CloseConnectionAsync(System.Net.WebSockets.WebSocketCloseStatus closeStatus, string statusDescription) { return Task.FromResult(0); }
+        }
+
+        // A web-socket connection's messenger command, made by the server's command factory from the registered
+        // processors, keeps the assistant's connection going (KeepAliveManager) for the connection.
+        [Fact]
+        public void MessengerWebSocketCommandStartsTheAssistantsConnection()
+        {
+            var assistant = new Assistant();
+            var services = new ServiceRegistry2();
+            services.RegisterInstance<ISmartAssistantClient>(assistant);
+            services.Register<IChannelSubscriptionService, KeepAliveManager>();
+            var processors = new ProcessorRegistry();
+            processors.Register<WebSocketCommandHandler>();
+            var command = new Gardalor.ClientServer.WebSockets.CommandProcessorsFactory(processors, services)
+                .CreateCommandProcessor(Gardalor.ClientServer.WebSockets.CommandType.MessengerRequest, new Connection());
+            command.Initialize();
+            Assert.True(command.ProcessCommandAsync("{}").Wait(10000));
+            Assert.True(assistant.Started.IsSet);
+            Assert.True(command.ReleaseAsync().Wait(10000));
+        }
     }
 }
