@@ -113,7 +113,7 @@ class AnalogCameraVideoLostCheckerFromPsiaLog : IDisposable, IAnalogStatusChecke
                                                 DateTime.Now.AddMinutes(5), guid
                                                 );
 
-        var params1 = new CgiRequest(_conParams, "/PSIA/Custom/SelfExt/ContentMgmt/logSearch");
+        var params1 = new RequestSettings(_conParams, "/PSIA/Custom/SelfExt/ContentMgmt/logSearch");
         var params2 = new RequestBody(requestString);
 
         string commandOutput;

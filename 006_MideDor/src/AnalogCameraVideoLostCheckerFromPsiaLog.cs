@@ -89,7 +89,7 @@ class AnalogCameraVideoLostCheckerFromPsiaLog : IDisposable, IVideoLostNotifier
 
         // The window runs from 10 s before now to 5 minutes after now.
         var searchBodyString  = CreateQuerySearchBody(DateTime.Now.AddMilliseconds(-QueryPeriod), DateTime.Now.AddMinutes(5), tid);
-        CgiRequest client = new CgiRequest(_conParams, "/PSIA/Custom/SelfExt/ContentMgmt/logSearch");
+        RequestSettings client = new RequestSettings(_conParams, "/PSIA/Custom/SelfExt/ContentMgmt/logSearch");
 
         var request = new RequestHeaders(searchBodyString);
 

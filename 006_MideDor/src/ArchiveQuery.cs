@@ -66,9 +66,9 @@ internal class ArchiveQuery
 	{
 		string body = string.Format(SearchRequestTemplate, start.ToString(DateTimeFormat), end.ToString(DateTimeFormat));
 		string path = string.Format("SearchByTime/{0}", _connectionParameters.ChannelNum);
-		CgiRequest request = new CgiRequest(_connectionParameters, path);
+		RequestSettings request = new RequestSettings(_connectionParameters, path);
 		request.SetAuthenticationType(WebRequestAuthenticationType.Basic);
-		CgiRequest searchRequest = request;
+		RequestSettings searchRequest = request;
 		RequestHeaders headers = new RequestHeaders(body, Encoding.UTF8);
 		string response = CgiRequestExecutor.ExecutePostRequest((CgiCommandExecutor)_responseReader, searchRequest, headers);
 		return response;

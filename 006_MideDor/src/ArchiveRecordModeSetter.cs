@@ -44,7 +44,7 @@ internal class ArchiveRecordModeSetter
         var doc = _getRecordModeSchedule(wholeScheduleRecordModeUri);
         _reconcileRecordMode(recordMode, doc);
 
-        var params1 = new CgiRequest(_conParams, wholeScheduleRecordModeUri);
+        var params1 = new RequestSettings(_conParams, wholeScheduleRecordModeUri);
         var params2 = new RequestBody(doc.ToString());
         CameraCommandSender.SendPostRequest(_executor, params1, params2);
     }

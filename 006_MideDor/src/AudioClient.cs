@@ -13,7 +13,7 @@ class AudioClient
     const string AudioQuery = "/cgi-bin/audio.cgi?action=postAudio&httptype=singlepart&channel=1";
 
     readonly IBytesMemoryManager _bytesMemoryManager;
-    readonly CgiRequest _request;
+    readonly RequestSettings _request;
 
     NetworkStream _stream;
     RawSoundFrame _pendingFrame;
@@ -22,7 +22,7 @@ class AudioClient
     {
         _bytesMemoryManager = bytesMemoryManager;
 
-        var connector = new CgiRequest(conParams, AudioQuery);
+        var connector = new RequestSettings(conParams, AudioQuery);
         connector.SetMethod("POST");
         connector.SetContentType("Audio/G.711A");
         // A large fixed content length keeps the POST body open for continuous streaming.

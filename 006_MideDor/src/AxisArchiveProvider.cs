@@ -31,8 +31,8 @@ public class AxisArchiveProvider : ArchiveProviderBase
 			relativeAddr = relativeAddr + "&source=" + ConParams.ChannelNum;
 		}
 		HttpResponseReader obj = new HttpResponseReader(false);
-		CgiRequest httpRequest = new CgiRequest(ConParams, relativeAddr);
-		WebRequest webRequest = WebRequestFactory.Create(httpRequest);
+		RequestSettings httpRequest = new RequestSettings(ConParams, relativeAddr);
+		WebRequest webRequest = WebRequestFactory.CreateGetRequest(httpRequest);
 		string text = obj.ReadResponse(webRequest);
 		if (string.IsNullOrEmpty(text))
 		{

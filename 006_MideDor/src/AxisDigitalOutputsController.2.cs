@@ -35,10 +35,10 @@ public class AxisDigitalOutputsController : DigitalOutputsControllerBase
     /// </summary>
     public override void LoadCapabilities()
     {
-        CgiRequest request =
-            new CgiRequest(ConParams, "/axis-cgi/operator/param.cgi?action=list&group=Output");
+        RequestSettings request =
+            new RequestSettings(ConParams, "/axis-cgi/operator/param.cgi?action=list&group=Output");
 
-        WebRequest httpRequest = RequestFactory.CreateHttpRequest(request);
+        WebRequest httpRequest = WebRequestFactory.CreateGetRequest(request);
 
         string decodedResult = RequestExecutor.GetResponseAsString(httpRequest, null, null, null);
         if (decodedResult == null)
@@ -62,12 +62,12 @@ public class AxisDigitalOutputsController : DigitalOutputsControllerBase
     {
         // Device outputs are 1-based, so port 0 becomes output 1. For example, port 0 with value 1
         // sends "action=1:/".
-        CgiRequest request = 
-            new CgiRequest(ConParams, 
+        RequestSettings request = 
+            new RequestSettings(ConParams, 
                                string.Format("/axis-cgi/io/output.cgi?action={0}{1}", GetOutputNumber(portNumber),
                                                                                                                                GetOutputSlash(value)));
 
-        WebRequest httpRequest = RequestFactory.CreateHttpRequest(request);
+        WebRequest httpRequest = WebRequestFactory.CreateGetRequest(request);
 
         RequestExecutor.GetResponseAsString(httpRequest, null, null, null);
     }
@@ -99,10 +99,10 @@ public class AxisDigitalOutputsController : DigitalOutputsControllerBase
             addComma = true;
         }
 
-        CgiRequest axisReq = 
-            new CgiRequest(ConParams, request.ToString());
+        RequestSettings axisReq = 
+            new RequestSettings(ConParams, request.ToString());
 
-        WebRequest httpRequest = RequestFactory.CreateHttpRequest(axisReq);
+        WebRequest httpRequest = WebRequestFactory.CreateGetRequest(axisReq);
 
         List<string> lstParams = RequestExecutor.GetResponseAsList(httpRequest, null, null, null);
 

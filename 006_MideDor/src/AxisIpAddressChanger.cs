@@ -35,7 +35,7 @@ public static class AxisIpAddressChanger
             }
             url += args.ToString();
         }
-        var req = WebRequestFactory.Create(new CgiRequest(connectionParameters, url));
+        var req = WebRequestFactory.CreateGetRequest(new RequestSettings(connectionParameters, url));
         var con = new HttpResponseReader(false);
         var response = con.GetResponseString(req, null, null, null);
         // An empty reply throws, because the address may not have changed. Any reply containing

@@ -231,9 +231,9 @@ class AxisPtzController : PtzControllerBase
     /// </summary>
     private string SendCommand(string getAddr, bool sync = true)
     {
-        var con = new CgiRequest(ConParams, getAddr);
+        var con = new RequestSettings(ConParams, getAddr);
         con.SetKeepAlive(false);
-        var req = (HttpWebRequest)WebRequestFactory.Create(con);
+        var req = (HttpWebRequest)WebRequestFactory.CreateGetRequest(con);
         req.CookieContainer = _cookies;
         Logger.Debug("PTZAxisCamera Send PTZ command " + req.RequestUri);
         if (sync)

@@ -99,8 +99,8 @@ internal class AxisPtzController : PtzControllerBase
     /// <param name="command">Команда</param>
     private void SendCommand(string command)
     {
-        CgiRequest request = new CgiRequest(_conParams, command);
-        System.Net.WebRequest req = RequestFactory.CreateHttpRequest(request);
+        RequestSettings request = new RequestSettings(_conParams, command);
+        System.Net.WebRequest req = WebRequestFactory.CreateGetRequest(request);
         // The response text is ignored; only the request is sent.
         CgiRequestExecutor.GetResponseAsString(req, null, null, null);
     }

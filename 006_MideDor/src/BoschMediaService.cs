@@ -219,8 +219,8 @@ class AlarmIoController2 {
   int GetInstanceCountResponse() {
     // The count is read as a DWORD, while each state is read as a flag.
     var url = RcpCommandHelper.BuildRcpCommand(_getCountOfAlarmsCommand, Bosch_RCP_PayloadType.T_DWORD, Bosch_RCP_Direction.READ);
-    var res = new CgiRequest(_conParams, url);
-    var request = WebRequestFactory.CreateWebRequest(res);
+    var res = new RequestSettings(_conParams, url);
+    var request = WebRequestFactory.CreateGetRequest(res);
     var responseResult = _cgiCommandExecutor.ExecuteCommand(request);
     var root = RcpCommandHelper.ParseXmlResponse(responseResult);
     return RcpCommandHelper.ParseResultCode(root);
@@ -228,8 +228,8 @@ class AlarmIoController2 {
 
   WebRequest GetStatusWebRequest(int instanceNumber = 1) {
     var url = RcpCommandHelper.BuildRcpCommand(_getStateOfAlarmsCommand, Bosch_RCP_PayloadType.F_FLAG, Bosch_RCP_Direction.READ, instanceNumber);
-    var res = new CgiRequest(_conParams, url);
-    var request = WebRequestFactory.CreateWebRequest(res);
+    var res = new RequestSettings(_conParams, url);
+    var request = WebRequestFactory.CreateGetRequest(res);
     return request;
   }
 
@@ -257,8 +257,8 @@ class BoschAlarmOutputs : AlarmControllerBase {
     // num=1.
     var instanceIdx = instanceNumber + 1;
     var url = RcpCommandHelper.BuildRcpCommand<int>(Bosch_RCP_Commands.CONF_RELAY_OUTPUT_STATE, Bosch_RCP_PayloadType.F_FLAG, Bosch_RCP_Direction.WRITE, instanceIdx, alarmState);
-    var res = new CgiRequest(ConParams, url);
-    var request = WebRequestFactory.CreateWebRequest(res);
+    var res = new RequestSettings(ConParams, url);
+    var request = WebRequestFactory.CreateGetRequest(res);
     HttpResponseReader.ExecuteCommand(request);
   }
 

@@ -150,9 +150,9 @@ internal class CameraClient
     string url = string.Format("/cgi-bin/{0}{1}",
       AlarmKeys.SetCommand, answerFragment);
 
-    var req = new CgiRequest(_conParams, url);
+    var req = new RequestSettings(_conParams, url);
     req.SetPostData("ipcamera=test");
-    var webRequest = WebRequestFactory.Create(req);
+    var webRequest = WebRequestFactory.CreateGetRequest(req);
     string resultString =
       _responseReader.
       ReadResponse(webRequest, null, null, null);
@@ -164,9 +164,9 @@ internal class CameraClient
     string url = string.Format("/cgi-bin/{0}{1}",
       AlarmKeys.GetCommand, answerFragment);
     
-    var req = new CgiRequest(_conParams, url);
+    var req = new RequestSettings(_conParams, url);
     req.SetPostData("ipcamera=test");
-    var webRequest = WebRequestFactory.Create(req);
+    var webRequest = WebRequestFactory.CreateGetRequest(req);
     string resultString =
       _responseReader.
       ReadResponse(webRequest, null, null, null);

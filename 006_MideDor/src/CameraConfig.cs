@@ -50,8 +50,8 @@ public class CameraConfig
 
     public OutputSoundCodec GetAudioCodec()
     {
-        var uri = new CgiRequest(_conParameters, "/cgi-bin/admin/param.cgi?action=list&group=AudioSource");
-        var webResponse = WebRequestFactory.Create(uri);
+        var uri = new RequestSettings(_conParameters, "/cgi-bin/admin/param.cgi?action=list&group=AudioSource");
+        var webResponse = WebRequestFactory.CreateGetRequest(uri);
 
         // With no reply, G.711 u-law with the codec's default settings is used.
         var wholeResponce = _commandExecutor.RequestDataAsString(webResponse, null, null, null);
@@ -77,8 +77,8 @@ public class CameraConfig
 
     public int GetRtspPort()
     {
-        var uri = new CgiRequest(_conParameters, "/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port");	
-        var webResponse = WebRequestFactory.Create(uri);
+        var uri = new RequestSettings(_conParameters, "/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port");	
+        var webResponse = WebRequestFactory.CreateGetRequest(uri);
 
         var wholeResponce = _commandExecutor.RequestDataAsString(webResponse, null, null, null);
         if (string.IsNullOrEmpty(wholeResponce))
@@ -99,8 +99,8 @@ public class CameraConfig
 
     public int GetMotionSensitivity()
     {
-        var uri = new CgiRequest(_conParameters, "/cgi-bin/admin/param.cgi?action=list&group=Motion.Sensitivity");
-        var webResponce = WebRequestFactory.Create(uri);
+        var uri = new RequestSettings(_conParameters, "/cgi-bin/admin/param.cgi?action=list&group=Motion.Sensitivity");
+        var webResponce = WebRequestFactory.CreateGetRequest(uri);
         var httpResponce = _commandExecutor.RequestDataAsString(webResponce, null, null, null);
 
         if (string.IsNullOrEmpty(httpResponce))            

@@ -20,7 +20,7 @@ internal class CameraConfigClient
 
     public String ReadStreamInfo()
     {
-        var request = WebRequestFactory.Create(new CgiRequest(_conParams, "/config/stream_info.cgi"));
+        var request = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/config/stream_info.cgi"));
         String response = _cgiExecutor.GetResponseString(request);
 
         if (String.IsNullOrEmpty(response))
@@ -156,7 +156,7 @@ internal class CameraConfigClient
 
     public String GetRtspUrl(Gardalor.StreamTypes requiredStream)
     {
-        var request = WebRequestFactory.Create(new CgiRequest(_conParams, "/config/rtspurl.cgi"));
+        var request = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/config/rtspurl.cgi"));
         String response = _cgiExecutor.GetResponseString(request);
 
         if (String.IsNullOrEmpty(response))
@@ -206,7 +206,7 @@ internal class CameraConfigClient
     {
         const int DEFAULT_RTSP_PORT = 554;
 
-        var request = WebRequestFactory.Create(new CgiRequest(_conParams, "/config/network.cgi"));
+        var request = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/config/network.cgi"));
         String response = _cgiExecutor.GetResponseString(request);
 
         if (String.IsNullOrEmpty(response))
@@ -225,7 +225,7 @@ internal class CameraConfigClient
 
     public String GetModelName()
     {
-        var request = WebRequestFactory.Create(new CgiRequest(_conParams, "/common/info.cgi"));
+        var request = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/common/info.cgi"));
         String response = _cgiExecutor.GetResponseString(request);
 
         if (String.IsNullOrEmpty(response))
@@ -244,7 +244,7 @@ internal class CameraConfigClient
     public CodecBase GetAudioCodec()
     {
         // Only audio profile 1 is read.
-        var request = WebRequestFactory.Create(new CgiRequest(_conParams, "/config/audio.cgi?profileid=1"));
+        var request = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/config/audio.cgi?profileid=1"));
         var responseBody = _cgiExecutor.GetResponseString(request);
 
         if (String.IsNullOrEmpty(responseBody))
@@ -298,7 +298,7 @@ internal class CameraConfigClient
 
     public Gardalor.IpDevices.OutputSoundCodecs.OutputSoundCodec GetOutputAudioCodec()
     {
-        var request = WebRequestFactory.Create(new CgiRequest(_conParams, "/config/stream_info.cgi"));
+        var request = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/config/stream_info.cgi"));
         var response = _cgiExecutor.GetResponseLines(request);
 
         if (response == null)

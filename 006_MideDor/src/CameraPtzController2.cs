@@ -73,7 +73,7 @@ public class CameraPtzController2 : PtzControllerBase
     private Resolution GetResolution()
     {
         const string requestUrl = "/cgi-bin/viewer/getparam.cgi?videoin_c0_s0_resolution";
-        var request = new CgiRequest(_conParams, requestUrl);
+        var request = new RequestSettings(_conParams, requestUrl);
         var webRequest = request.CreateHttpRequest();
         var result = webRequest.SendRequestReadContents();
         if (string.IsNullOrEmpty(result))
@@ -118,7 +118,7 @@ public class CameraPtzController2 : PtzControllerBase
     /// <exception cref="PtzControllerException"></exception>
     private bool PtzCameraIs4X()
     {
-        var request = new CgiRequest(_conParams, "/cgi-bin/viewer/getparam.cgi?capability_eptz");
+        var request = new RequestSettings(_conParams, "/cgi-bin/viewer/getparam.cgi?capability_eptz");
         var webRequest = request.CreateHttpRequest();
         var result = webRequest.SendRequestReadContents();
         if (string.IsNullOrEmpty(result))
@@ -145,7 +145,7 @@ public class CameraPtzController2 : PtzControllerBase
         var presets = new List<string>();
 
         var u = _cameraIs4X ? "/cgi-bin/viewer/getparam.cgi?eptz_c0_s0_preset" : "/cgi-bin/viewer/getparam.cgi?camctrl_c0_preset";
-        var cgiRequest = new CgiRequest(_conParams, u);
+        var cgiRequest = new RequestSettings(_conParams, u);
         var httpRequest = cgiRequest.CreateHttpRequest();
         var list = httpRequest.SendRequestReadLines();
         // An empty reply, or one starting with "error:", yields an empty array and leaves the
@@ -426,7 +426,7 @@ public class CameraPtzController2 : PtzControllerBase
     /// <param name="url">адрес передачи команды</param>
     private void SendNotStreamedComand(string url)
     {
-        var request = new CgiRequest(_conParams, url);
+        var request = new RequestSettings(_conParams, url);
         var webRequest = request.CreateHttpRequest();
         // The reply is read only to complete the request; its content is ignored.
         webRequest.SendRequestReadContents();

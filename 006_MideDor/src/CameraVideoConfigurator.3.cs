@@ -262,8 +262,8 @@ public class CameraVideoConfigurator
         var vidParams = string.Format(VideoEncodeBodyFormat,
             curLiveDev.Size.Width, curLiveDev.Size.Height, curLiveDev.FrameRate,
             curPostDev.Size.Width, curPostDev.Size.Height, curPostDev.FrameRate);
-        var requester = new CgiRequest(_conParams, VideoEncodeApiPath);
-        var webRequest = RequestFactory.CreateRequest(requester);
+        var requester = new RequestSettings(_conParams, VideoEncodeApiPath);
+        var webRequest = WebRequestFactory.CreateGetRequest(requester);
         var postDataBytes = new RequestBody(vidParams);
         try
         {
@@ -288,8 +288,8 @@ public class CameraVideoConfigurator
     private void SetCaptureMode(VideoModeEntry res)
     {
         var vidParams = string.Format(VideoInModeBodyFormat, res.Size.Width, res.Size.Height, res.FrameRate);
-        var requester = new CgiRequest(_conParams, VideoInModeApiPath);
-        var webRequest = RequestFactory.CreateRequest(requester);
+        var requester = new RequestSettings(_conParams, VideoInModeApiPath);
+        var webRequest = WebRequestFactory.CreateGetRequest(requester);
         var postDataBytes = new RequestBody(vidParams);
         var res2 = RequestExecutor.ExecutePost(webRequest, postDataBytes);
         if (!IntParser.Contains(res2, "succeed"))

@@ -228,8 +228,8 @@ public class CameraVideoConfigurator
 			secondaryRes.frameRate
 		);
 
-		var host = new CgiRequest(this._conParams, VideoEncodeUrl);
-		var request = WebRequestFactory.Create(host);
+		var host = new RequestSettings(this._conParams, VideoEncodeUrl);
+		var request = WebRequestFactory.CreateGetRequest(host);
 		var data = new WebRequestData(p);
 		try
 		{
@@ -253,8 +253,8 @@ public class CameraVideoConfigurator
 	{
 		var p = string.Format(VideoInModeDataFormat, res.videoSize.Width, res.videoSize.Height, res.frameRate);
 
-		var host = new CgiRequest(this._conParams, VideoInModeUrl);
-		var request = WebRequestFactory.Create(host);
+		var host = new RequestSettings(this._conParams, VideoInModeUrl);
+		var request = WebRequestFactory.CreateGetRequest(host);
 		var data = new WebRequestData(p);
 		var r = _cgiExecutor.SendPostRequest(request, data, null, null);
 		if (!NumberParser.Contains(r, "succeed"))

@@ -12,7 +12,7 @@ internal static class CgiCommandClient
 
     public static string ExecuteCgiCommand(ConnectionParameters connectionParameters, string commandQuery)
     {
-        CgiRequest webRequestParameters = new CgiRequest(connectionParameters,
+        RequestSettings webRequestParameters = new RequestSettings(connectionParameters,
             commandQuery);
         webRequestParameters.SetAuthentication(WebRequestAuthenticationType.Basic);
         WebRequest request = RequestFactory.Create(webRequestParameters);

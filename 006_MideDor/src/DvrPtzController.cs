@@ -217,8 +217,8 @@ internal class DvrPtzController : PtzControllerBase
 
     private string MakeIntellectRequest(string commandPath, WebRequestData body = null)
     {
-        var uri = new CgiRequest(ConParams, commandPath);
-        var request = WebRequestFactory.Create(uri);
+        var uri = new RequestSettings(ConParams, commandPath);
+        var request = WebRequestFactory.CreateGetRequest(uri);
         var result = CameraHttpClient4.ExecuteRequest(request, body, null, null);
         return result;
     }

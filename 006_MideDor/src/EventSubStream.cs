@@ -13,7 +13,7 @@ using System.Text;
 using MideDor.DevCon.CNB.Basic.Parser;
 
 
-public class EventSubStream : HttpStreamBase
+public class EventSubStream : LegacyHttpCameraStream
 {
     public EventSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)

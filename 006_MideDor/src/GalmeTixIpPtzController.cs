@@ -105,7 +105,7 @@ public class GalmeTixIpPtzController : PtzControllerBase
     /// </summary>
     public override void SetPresetPosition(int presetNo)
     {
-        var header = new CgiRequest(ConParams, "/LAPI/V1.0/PTZ/GoPreset");
+        var header = new RequestSettings(ConParams, "/LAPI/V1.0/PTZ/GoPreset");
         var callbackBuilder = new RequestHeaders(string.Format(@"{{""ID"":{0}}}", _presets[presetNo].Id));
 
         CgiRequestExecutor.ExecutePostRequest(ExpectHandler, header, callbackBuilder);
@@ -148,7 +148,7 @@ public class GalmeTixIpPtzController : PtzControllerBase
                             upLeftRectangle.Size.Height, pictureSize.Width, pictureSize.Height);
 
         var callbackBuilder = new RequestHeaders(content);
-        var header = new CgiRequest(ConParams, @"/LAPI/V1.0/Channel/0/PTZ/AreaZoomIn");
+        var header = new RequestSettings(ConParams, @"/LAPI/V1.0/Channel/0/PTZ/AreaZoomIn");
         CgiRequestExecutor.ExecutePostRequest(ExpectHandler, header, callbackBuilder);
     }
 
@@ -276,7 +276,7 @@ public class GalmeTixIpPtzController : PtzControllerBase
 
         string content = string.Format(COMMAND_HEADER_TEMPLATE, ptzCommand, para1, para2, para3);
 
-        var header = new CgiRequest(ConParams, API_OBJECT_NAME);
+        var header = new RequestSettings(ConParams, API_OBJECT_NAME);
         var httpWebRequest = WebRequestFactory.CreatePostHttpWebRequest(header);
 
         var callbackBuilder = new RequestHeaders(content);

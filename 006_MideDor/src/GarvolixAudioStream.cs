@@ -8,7 +8,7 @@ using Basic.Utils.Cgi;
 
 internal class GarvolixAudioStream : AudioStreamBase
 {
-    private CgiRequest _postAudioRequest;
+    private RequestSettings _postAudioRequest;
     private NetworkStream _postAduiorequestStream;
 
     public GarvolixAudioStream(ConnectionParameters conParams, SubStreamParameters subParams)
@@ -37,7 +37,7 @@ internal class GarvolixAudioStream : AudioStreamBase
 
     private void CreatePostAudioRequest()
     {
-        var request = new CgiRequest(base.ConParams, "/cgi-bin/audio.cgi?action=postAudio&httptype=singlepart&channel=1");
+        var request = new RequestSettings(base.ConParams, "/cgi-bin/audio.cgi?action=postAudio&httptype=singlepart&channel=1");
 
         request.SetMethod("POST");
         request.SetContentType("Audio/G.711A");

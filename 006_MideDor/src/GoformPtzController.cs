@@ -173,12 +173,12 @@ internal class GoformPtzController : PtzControllerBase
         authPart = string.Format(JsonAuthTemplate, ip, login, password);
         body = authPart + data;
 
-        CgiRequest request = new CgiRequest(ConParams, path);
+        RequestSettings request = new RequestSettings(ConParams, path);
         request.EnableAuth(true);
         RequestHeaders headers = new RequestHeaders(body);
         headers.SetContentType("application/json");
 
-        return ResponseReader.ReadResponse(WebRequestFactory.CreateRequest(request), headers);
+        return ResponseReader.ReadResponse(WebRequestFactory.CreateGetRequest(request), headers);
     }
 
     private Dictionary<PtzMoveDirection, int> CreateDirectionCodes()

@@ -29,9 +29,9 @@ class IoPortControl : DigitalOutputsControllerBase
     public override void ConfigureCapabilities()
     {
         string url = PsiaRootPath + "/System/IO/outputs";
-        var request = new CgiRequest(ConParams, url);
+        var request = new RequestSettings(ConParams, url);
 
-        var webRequest = RequestFactory.CreateGetRequest(request);
+        var webRequest = WebRequestFactory.CreateGetRequest(request);
         string res = _requester.SendRequest(webRequest, null, null, null);
 
         if (!String.IsNullOrEmpty(res))
@@ -60,10 +60,10 @@ class IoPortControl : DigitalOutputsControllerBase
         string xmlSetStateOutput = string.Format(SetOutputStateXmlFormat, val);
         string url = string.Format("{0}/System/IO/outputs/{1}/trigger", PsiaRootPath, portId);
 
-        var request = new CgiRequest(ConParams, url);
+        var request = new RequestSettings(ConParams, url);
         var postStream = new RequestBody(xmlSetStateOutput, Encoding.UTF8);
 
-        var webRequest = RequestFactory.CreatePutRequest(request);
+        var webRequest = WebRequestFactory.CreatePutRequest(request);
         string content = _requester.SendRequest(webRequest, postStream, null, null);
 
         if (String.IsNullOrEmpty(content))
@@ -77,9 +77,9 @@ class IoPortControl : DigitalOutputsControllerBase
         var ports = new List<DigitalPort>();
 
         string url = PsiaRootPath + "/System/IO/status";
-        var request = new CgiRequest(ConParams, url);
+        var request = new RequestSettings(ConParams, url);
 
-        var webRequest = RequestFactory.CreateGetRequest(request);
+        var webRequest = WebRequestFactory.CreateGetRequest(request);
         string res = _requester.SendRequest(webRequest, null, null, null);
 
         if (!String.IsNullOrEmpty(res))

@@ -9,7 +9,7 @@ using Basic.Utils.Network;
 /// <summary>
 /// Reads an HTTP chunk stream and routes image chunks to video and WAV chunks to audio.
 /// </summary>
-public abstract class IpCamHttpStreamBase : HttpStreamBase
+public abstract class IpCamHttpStreamBase : LegacyHttpCameraStream
 {
     private readonly CameraSettings nalUnitValidator;
     private VideoFrameSource videoFrameSource;
@@ -24,7 +24,7 @@ public abstract class IpCamHttpStreamBase : HttpStreamBase
         nalUnitValidator = new NalUnitValidator(useValidation);
     }
 
-    protected override void ReadStreamLoop(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         // Sources are built per read loop, so each reconnect starts with fresh frame state.
         videoFrameSource = new VideoFrameSource(memoryManager);

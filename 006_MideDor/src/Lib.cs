@@ -241,7 +241,7 @@ internal class Mfd10PtzService : PtzControllerBase
     // The session parameters are appended after the command's own query, so every command URL has
     // to already contain '?'.
     url += UrlSessionPostfix();
-    var info = new CgiRequest(ConParams, url);
+    var info = new RequestSettings(ConParams, url);
     // The session id is sent as an extra header on every request, in addition to the session key
     // in the URL.
     info.AddHeader(string.Format("PHPSESSID={0}", _sessionObtainer.SessionId));

@@ -229,7 +229,7 @@ public class PsiaArchiveSearch
             while (true)
             {
                 String searchRequest = BuildSearchRequest(trackId, nextResultPosition, startArchiveTime, stopArchiveTime, searchId, parameters);
-                CgiRequest requestParams = new CgiRequest(_conParams, BasePath + "/ContentMgmt/search");
+                RequestSettings requestParams = new RequestSettings(_conParams, BasePath + "/ContentMgmt/search");
 
                 RequestBody requestBody = new RequestBody(searchRequest, Encoding.UTF8);
                 var request = RequestFactory._iEmsipraIhLywmAwfPSLSUFRzKS(requestParams);

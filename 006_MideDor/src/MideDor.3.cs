@@ -132,11 +132,11 @@ internal class CameraClient
     
     private string TryGet(string path, string parameters)
     {
-        CgiRequest executor = new CgiRequest(_conParams, path);
+        RequestSettings executor = new RequestSettings(_conParams, path);
         executor.UpdateHttpParametersString(parameters);
 
-        CgiRequest command = executor; 
-        WebRequest request = WebRequestFactory.GetWebRequest(command);
+        RequestSettings command = executor; 
+        WebRequest request = WebRequestFactory.CreateGetRequest(command);
 
         try
         {

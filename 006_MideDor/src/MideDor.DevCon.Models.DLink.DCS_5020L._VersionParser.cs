@@ -19,8 +19,8 @@ public class DLinkCapabilitiesRequester : CapabilitiesRequesterBase
 	public override System.IAsyncResult BeginRequestCapabilities(
 		System.AsyncCallback callback, object state)
 	{
-		var cmdGenerator = new CgiRequest(ConnectionParameters, "/isystem.cgi");
-		var cmds = WebRequestFactory.Create(cmdGenerator);
+		var cmdGenerator = new RequestSettings(ConnectionParameters, "/isystem.cgi");
+		var cmds = WebRequestFactory.CreateGetRequest(cmdGenerator);
 
 		var result = HttpAsyncRequester.BeginGetString(cmds, null, callback, state);
 

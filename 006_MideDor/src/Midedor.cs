@@ -310,8 +310,8 @@ internal class AudioFrameProvider : ArchivePlaybackStreamBase
         if (conParams.IsSoundOn)
         {
             CgiCommandExecutor2 executor = new CgiCommandExecutor2(false);
-            CgiRequest request = new CgiRequest(base.ConParams, "/audio_get.htm");
-            WebRequest webRequest = WebRequestFactory.CreateRequest(request);
+            RequestSettings request = new RequestSettings(base.ConParams, "/audio_get.htm");
+            WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
             string answer = executor.DownloadStringToBuffer(webRequest, null, null, null);
 
             int sampleRateIndex = 0;
@@ -378,8 +378,8 @@ internal class DigitalOutputsController : AlarmControllerBase
     public override void SetOutputState(int port, int data)
     {
         string url = string.Format(m_strQuery, data);
-        CgiRequest request = new CgiRequest(ConParams, url);
-        WebRequest myRequest = WebRequestFactory.CreateRequest(request);
+        RequestSettings request = new RequestSettings(ConParams, url);
+        WebRequest myRequest = WebRequestFactory.CreateGetRequest(request);
 
         string answer = HttpResponseReader.DownloadStringToBuffer(myRequest, null, null, null);
         if (string.IsNullOrEmpty(answer) || answer.IndexOf("OK", StringComparison.InvariantCultureIgnoreCase) == -1)      
@@ -388,8 +388,8 @@ internal class DigitalOutputsController : AlarmControllerBase
 
     public override List<DigitalPort> GetOutputsStates()
     {     
-        CgiRequest request = new CgiRequest(ConParams, "/dio_get.htm?gioouttype");
-        WebRequest rq = WebRequestFactory.CreateRequest(request);
+        RequestSettings request = new RequestSettings(ConParams, "/dio_get.htm?gioouttype");
+        WebRequest rq = WebRequestFactory.CreateGetRequest(request);
 
         string data = HttpResponseReader.DownloadStringToBuffer(rq, null, null, null);
         if (string.IsNullOrEmpty(data))

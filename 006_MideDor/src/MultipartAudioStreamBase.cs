@@ -8,7 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Parsing.TransportLevel.Pattern;
 
 
-    public abstract class MultipartAudioStreamBase : HttpStreamBase
+    public abstract class MultipartAudioStreamBase : LegacyHttpCameraStream
     {
         private SoundFrameSource soundFrameSource;
 
@@ -17,7 +17,7 @@ using Basic.Parsing.TransportLevel.Pattern;
         {
         }
 
-        protected override void ReadAudioParts(CancellationToken b)
+        protected override void PlaybackLoop(CancellationToken b)
         {
             soundFrameSource = new SoundFrameSource(ReferencedBytesFactory);
             soundFrameSource.FrameReceived += OnFrameReceived;

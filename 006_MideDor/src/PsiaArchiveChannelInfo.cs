@@ -412,7 +412,7 @@ public class PsiaClient
 		string chnlPutRequest;
 		// The complete channel document, with only the transport changed, is sent back with PUT to
 		// the same channel URL.
-		var cgiRequest = new CgiRequest(ConParams, chnlData.BaseUrl);
+		var cgiRequest = new RequestSettings(ConParams, chnlData.BaseUrl);
 		using (new HashLock<string>(_lockString)) {
 			chnlPutRequest = CameraCommandSender.ExecutePutRequest(_psiaClient, cgiRequest,
 			                                                       new RequestBody(streamChnls.ToString()));

@@ -476,7 +476,7 @@ public class PsiaChannelClient
         // The whole channel document is sent back, so every other setting is written with its
         // current value.
         WebRequestData options = new WebRequestData(document.ToString());
-        CgiRequest request = new CgiRequest(ConParams, channel.Path);
+        RequestSettings request = new RequestSettings(ConParams, channel.Path);
 
         using (new HashLock<string>(_address))
             answer = CameraHttpClient2.ExecutePutRequest(CgiExecutor, request, options);

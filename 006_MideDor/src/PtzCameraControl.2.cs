@@ -81,10 +81,10 @@ class PtzCameraControl : PtzControllerBase
   {
     string commandStr = "/eng/admin/cam_control.cgi";
 
-    var request = new CgiRequest(ConParams, commandStr);
+    var request = new RequestSettings(ConParams, commandStr);
     request.SetUserAgent("Mozilla/4.0");
 
-    WebRequest webRequest = WebRequestFactory.CreateWebRequest(request);
+    WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
     string responceStr = _responseReader.DownloadString(webRequest, null, null, null);
 
     // Parse throws if the page is not well-formed XML; a page with no presetName elements gives an

@@ -226,19 +226,19 @@ class PtzControl2 : PtzControllerBase
 
     protected void SendPtzRequest(string url, string postStr = "")
     {
-        var request = new CgiRequest(ConParams, url);
+        var request = new RequestSettings(ConParams, url);
         request.SetPutMethod(true);
 
-        var webRequest = RequestFactory.CreatePutRequest(request);
+        var webRequest = WebRequestFactory.CreatePutRequest(request);
         var stream = new RequestBody(postStr);
         Requester.SendRequest(webRequest, stream, null, null);
     }
 
     protected string SendGetRequest(string url)
     {
-        var request = new CgiRequest(ConParams, url);
+        var request = new RequestSettings(ConParams, url);
 
-        var webRequest = RequestFactory.CreateGetRequest(request);
+        var webRequest = WebRequestFactory.CreateGetRequest(request);
         string content = Requester.SendRequest(webRequest, null, null, null);
         return content;
     }

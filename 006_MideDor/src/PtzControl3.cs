@@ -24,8 +24,8 @@ internal class PtzControl3 :
 	/// </summary>
 	public override void ReadPtzInfo() {
 		var path = "nvc-cgi/ptz/ptz2.fcgi?query=ptzinfo";
-		var con = new CgiRequest(ConParams, path);
-		var req = RequestFactory.CreateRequest(con);
+		var con = new RequestSettings(ConParams, path);
+		var req = WebRequestFactory.CreateGetRequest(con);
 		var parsedObject = Requester.GetResponseValues(req);
 		if(parsedObject.ContainsKey("ptzid"))
 			ptzId = parsedObject["ptzid"];

@@ -99,11 +99,11 @@ internal class PtzController : PtzControllerBase
         // The suffix begins with '&', so cmdUri must already contain a '?' query.
         cmdUri = cmdUri + GetUtcTimestamp();
 
-        CgiRequest webRequest = new CgiRequest(base.ConParams, cmdUri);
+        RequestSettings webRequest = new RequestSettings(base.ConParams, cmdUri);
 
         webRequest.AddFixedHeaderPair(string.Format("PHPSESSID={0}", _remoteServer.Id));
 
-        WebRequest request = WebRequestFactory.Create(webRequest);
+        WebRequest request = WebRequestFactory.CreateGetRequest(webRequest);
 
         var response = CameraHttpClient4.GetResponseString(request, null, null, null);
 

@@ -64,8 +64,8 @@ public class PtzController3 : PtzControllerBase
     private Resolution GetBaseStreamResolution()
     {
         var uri = "/cgi-bin/viewer/getparam.cgi?videoin_c0_s0_resolution";
-        var command = new CgiRequest(_conParams, uri);
-        WebRequest request = WebRequestFactory.GetWebRequest(command);
+        var command = new RequestSettings(_conParams, uri);
+        WebRequest request = WebRequestFactory.CreateGetRequest(command);
         string reply = HttpHelper.getanswer(request);
         if (string.IsNullOrEmpty(reply))
         {
@@ -100,8 +100,8 @@ public class PtzController3 : PtzControllerBase
     /// </summary>
     private bool CheckEptz()
     {
-        var server = new CgiRequest(_conParams, "/cgi-bin/viewer/getparam.cgi?capability_eptz");
-        WebRequest request = WebRequestFactory.GetWebRequest(server);
+        var server = new RequestSettings(_conParams, "/cgi-bin/viewer/getparam.cgi?capability_eptz");
+        WebRequest request = WebRequestFactory.CreateGetRequest(server);
         string reply = HttpHelper.getanswer(request);
         if (string.IsNullOrEmpty(reply))
         {
@@ -122,13 +122,13 @@ public class PtzController3 : PtzControllerBase
         List<string> presetsNames = new List<string>();
         _presetNamesDict.Clear();
 
-        var command = new CgiRequest(_conParams, basePresetsPath);
-        WebRequest request = WebRequestFactory.GetWebRequest(command);
+        var command = new RequestSettings(_conParams, basePresetsPath);
+        WebRequest request = WebRequestFactory.CreateGetRequest(command);
         List<string> lines = HttpHelper.getanswerlist(request);
         if (!lines.Any())
         {
-            command = new CgiRequest(_conParams, altPresetsPath);
-            request = WebRequestFactory.GetWebRequest(command);
+            command = new RequestSettings(_conParams, altPresetsPath);
+            request = WebRequestFactory.CreateGetRequest(command);
             lines = HttpHelper.getanswerlist(request);
             if (!lines.Any())
             {
@@ -351,8 +351,8 @@ public class PtzController3 : PtzControllerBase
 
     private void Command(string uri)
     {
-        var command = new CgiRequest(_conParams, uri);
-        WebRequest request = WebRequestFactory.GetWebRequest(command);
+        var command = new RequestSettings(_conParams, uri);
+        WebRequest request = WebRequestFactory.CreateGetRequest(command);
         HttpHelper.getanswer(request);
     }
 

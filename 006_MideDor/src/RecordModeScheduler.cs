@@ -37,7 +37,7 @@ class RecordModeScheduler
         var xDocument = RetriveTrackDescription(trackString);
 
         ChangeXValueInDescription(rm, xDocument);
-        var request = new CgiRequest(_conParams, trackString);
+        var request = new RequestSettings(_conParams, trackString);
         var headers = new RequestHeaders(xDocument.ToString());
         CgiRequestExecutor.ExecutePutRequest(_queryCountQueue, request, headers);
     }

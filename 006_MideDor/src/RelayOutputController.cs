@@ -53,8 +53,8 @@ internal class RelayOutputController : AlarmControllerBase
     /// <returns></returns>
     public override List<DigitalPort> GetOutputsStates()
     {
-        var requestGetPorts = new CgiRequest(ConParams, _urlGetPorts);
-        var webResponse = WebRequestFactory.Create(requestGetPorts);
+        var requestGetPorts = new RequestSettings(ConParams, _urlGetPorts);
+        var webResponse = WebRequestFactory.CreateGetRequest(requestGetPorts);
         var portStates = HttpResponseReader.RequestDataAsString(webResponse, null, null, null);
 
         // A null or empty reply raises an exception instead of returning an empty list.
@@ -83,10 +83,10 @@ internal class RelayOutputController : AlarmControllerBase
     {
         // The output number is not part of the URL, so the state always goes to RELAYOUT[0].
         var url = String.Format(_urlSetPort, state, _threadID);
-        var request = new CgiRequest(ConParams, url);
+        var request = new RequestSettings(ConParams, url);
         // This write asks for credentials; the status read in GetOutputsStates does not.
         request.SetUseCredentials(true);
-        var webResponse = WebRequestFactory.Create(request);
+        var webResponse = WebRequestFactory.CreateGetRequest(request);
         var answer = HttpResponseReader.RequestDataAsString(webResponse, null, null, null);
 
         // The change counts as done only when the reply contains "success", in any letter case.

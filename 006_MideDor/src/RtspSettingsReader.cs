@@ -84,7 +84,7 @@ public class RtspSettingsReader
                 // missing UMEDIA key.
                 _mediaPath = GetStreamPath();
 
-                var request = WebRequestFactory._jMAyqXQ1Ni5sZxDGD6AS9HqIAHc(new CgiRequest(_conParameters, "/cgi-bin/operator/param?action=list&group=General.Network.RTSP"));
+                var request = WebRequestFactory._jMAyqXQ1Ni5sZxDGD6AS9HqIAHc(new RequestSettings(_conParameters, "/cgi-bin/operator/param?action=list&group=General.Network.RTSP"));
                 var response = _commandExecutor._2jH0ug0FMWhKlp5a27LQ3jlkioo(request, null, null, null);
 
                 // With no response, the method logs, keeps port 554 and the codec path, and

@@ -72,8 +72,8 @@ public class AudioChannelClient
 			{
 				string text2 = (enabled ? "open" : "close");
 				string url = $"{AudioChannelsPath}/{ChannelId}/{text2}";
-				CgiRequest request = new CgiRequest(_conParams, url);
-				WebRequest webRequest = RequestFactory.CreatePutRequest(request);
+				RequestSettings request = new RequestSettings(_conParams, url);
+				WebRequest webRequest = WebRequestFactory.CreatePutRequest(request);
 				_httpRequester.ExecuteRequest(webRequest, new RequestBody(string.Empty), null, null);
 			}
 		}
@@ -104,8 +104,8 @@ public class AudioChannelClient
 	}
 	private string GetRequest(string url)
 	{
-		CgiRequest request = new CgiRequest(_conParams, url);
-		WebRequest webRequest = RequestFactory.CreateGetRequest(request);
+		RequestSettings request = new RequestSettings(_conParams, url);
+		WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
 		string result = _httpRequester.ExecuteRequest(webRequest, null, null, null);
 		return result;
 	}

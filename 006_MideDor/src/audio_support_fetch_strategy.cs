@@ -68,8 +68,8 @@ internal class AudioSupportChecker
     {
         try
         {
-            var request = new CgiRequest(_conParams, "/cgi-bin/audio.cgi?action=getAudio&httptype=singlepart&channel=1");
-            var webRequest = WebRequestFactory.Create(request);
+            var request = new RequestSettings(_conParams, "/cgi-bin/audio.cgi?action=getAudio&httptype=singlepart&channel=1");
+            var webRequest = WebRequestFactory.CreateGetRequest(request);
             using (var response = webRequest.GetResponse())
             {
                 var contentTypeHeaders = response.Headers.GetValues("Content-Type");

@@ -37,7 +37,7 @@ namespace CameraStreaming
 
             var url =
                 $"/cgi-bin/encoder?USER={ConParams.Login}&PWD={ConParams.Password}&CHANNEL={ConParams.ChannelNum}&MOTION_CONFIG";
-            var responseString = StreamHelpers.CameraUrlBuilder.ExecuteCgiRequest(CgiCommandExecutor, ConParams, url);
+            var responseString = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, ConParams, url);
 
             if (responseString == null)
                 return;
@@ -65,7 +65,7 @@ namespace CameraStreaming
             int height = 0;
             string url =
                 $"/cgi-bin/encoder?USER={ConParams.Login}&PWD={ConParams.Password}&CHANNEL={ConParams.ChannelNum}&VIDEO_RESOLUTION";
-            var result = StreamHelpers.CameraUrlBuilder.ExecuteCgiRequest(CgiCommandExecutor, ConParams, url);
+            var result = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, ConParams, url);
             if (result != null)
             {
                 Match match = Regex.Match(result, "(?<=N)(?<X>\\d+)(x)(?<Y>\\d+)");
@@ -80,7 +80,7 @@ namespace CameraStreaming
             var resol = getCameraResolution();
             var url =
                 $"/cgi-bin/encoder?USER={ConParams.Login}&PWD={ConParams.Password}&CHANNEL={ConParams.ChannelNum}&MOTION_CONFIG=1,1,0,0,{resol.Item1 - 1},{resol.Item2 - 1},80,2,6";
-            if (StreamHelpers.CameraUrlBuilder.ExecuteCgiRequest(CgiCommandExecutor, ConParams, url) != null)
+            if (HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, ConParams, url) != null)
                 AddArea(new IAlarmArea(1, 0, 0, resol.Item1, resol.Item2, resol.Item1, resol.Item2, 50, false));
         }
     }

@@ -68,14 +68,14 @@ namespace CameraStreaming
         private int ReadCount()
         {
             string req = RcpHelper.BuildRequest( _countCommand , Bosch_RCP_PayloadType.T_DWORD , Bosch_RCP_Direction.READ ,  1 );
-            WebRequest webRequest = WebRequestFactory.Create(new CgiRequest(_connectionParameters, req));
+            WebRequest webRequest = WebRequestFactory.CreateGetRequest(new RequestSettings(_connectionParameters, req));
             string source = _session.DownloadString(webRequest, null, null, null);
             return RcpHelper.GetIntResult( RcpHelper.ParseResponse(source) );
         }
         private WebRequest CreateStateRequest(int number)
         {
             string req = RcpHelper.BuildRequest( _stateCommand , Bosch_RCP_PayloadType.F_FLAG , Bosch_RCP_Direction.READ , number );
-            return WebRequestFactory.Create( new CgiRequest(_connectionParameters, req) );
+            return WebRequestFactory.CreateGetRequest( new RequestSettings(_connectionParameters, req) );
         }
         private int GetNumber(XElement element)
         {

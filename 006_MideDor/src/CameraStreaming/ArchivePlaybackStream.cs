@@ -58,7 +58,7 @@ namespace CameraStreaming
             {
                 // запрос регистрации соединения для PlayBack
                 var requestRegister = "/datasearch/playback_authority_register";
-                var responseRegister = CameraUrlBuilder.SendGet(this.httpSession, this.DeviceSettings, requestRegister);
+                var responseRegister = HttpRequestExecutor.ExecuteGetRequest(this.httpSession, this.DeviceSettings, requestRegister);
                 var playAuthRegisterResponseRegister = JsonConvert.DeserializeObject<BDR16V_PlaybackAuthorityRegister>(responseRegister);
                 // A null Code in the response would throw here; only the literal "Error" (any
                 // case) is treated as failure.
@@ -96,7 +96,7 @@ namespace CameraStreaming
             // The start position goes as local wall-clock time, for example 2023/5/7 9:3:8 with no
             // zero padding.
             var data = $"KEY={this.playbackKey}&PBtime={this.FormatPlaybackTime()}";
-            var resultStart = CameraUrlBuilder.SendPost(this.httpSession, this.DeviceSettings, requestStart, data);
+            var resultStart = HttpRequestExecutor.ExecutePostRequest(this.httpSession, this.DeviceSettings, requestStart, data);
             var playbackAuthorityPlayback = JsonConvert.DeserializeObject<BDR16V_PlaybackAuthorityRegister>(resultStart);
 
             if (playbackAuthorityPlayback.Code.Equals("Error", StringComparison.InvariantCultureIgnoreCase))
@@ -122,7 +122,7 @@ namespace CameraStreaming
                 #region playback_stop
                 var requestStop = "/datasearch/playback_stop";
                 var postData = $"KEY={this.playbackKey}";
-                var resultStop = CameraUrlBuilder.SendPost(this.httpSession, this.DeviceSettings, requestStop, postData);
+                var resultStop = HttpRequestExecutor.ExecutePostRequest(this.httpSession, this.DeviceSettings, requestStop, postData);
                 var playbackData = JsonConvert.DeserializeObject<BDR16V_PlaybackAuthorityRegister>(resultStop);
 
                 // On a stop error the method returns early, so the key stays set and the base
@@ -137,7 +137,7 @@ namespace CameraStreaming
                 #region playback_unregister
                 var playbackUnregisterRequest = "/datasearch/playback_authority_unregister";
                 var playbackUnregisterParameter = $"KEY={this.playbackKey}";
-                var playbackUnregisterResult = CameraUrlBuilder.SendPost(this.httpSession, this.DeviceSettings, playbackUnregisterRequest, playbackUnregisterParameter);
+                var playbackUnregisterResult = HttpRequestExecutor.ExecutePostRequest(this.httpSession, this.DeviceSettings, playbackUnregisterRequest, playbackUnregisterParameter);
                 // The key is cleared before the unregister result is checked, so a failed
                 // unregister is not retried on a later disconnect.
                 this.playbackKey = string.Empty;

@@ -34,7 +34,7 @@ namespace CameraStreaming
         /// </summary>
         protected override String RecieveData(CancellationToken CloseConnectionSignal)
         {
-            var Req = WebRequestFactory.Create(new CgiRequest(GetDeviceSettings(), requestPath));
+            var Req = WebRequestFactory.CreateGetRequest(new RequestSettings(GetDeviceSettings(), requestPath));
 
             return CgiCommandExecutor.ExecuteRequest(Req, null, null, null);
         }

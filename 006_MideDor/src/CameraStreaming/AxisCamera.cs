@@ -207,8 +207,8 @@ namespace CameraStreaming
 
         public void TriggerOutput()
         {
-            System.Net.WebRequest request = WebRequestFactory.Create(
-                new CgiRequest(connection, @"/axis-cgi/io/port.cgi?action=6:/5000%5C"));
+            System.Net.WebRequest request = WebRequestFactory.CreateGetRequest(
+                new RequestSettings(connection, @"/axis-cgi/io/port.cgi?action=6:/5000%5C"));
             httpSession.DownloadString(request);
             // Accepted is cleared after triggering the output, so a later Active state without a
             // new Accept ends the call.
@@ -309,8 +309,8 @@ namespace CameraStreaming
 
         protected override bool OpenStream(System.Threading.CancellationToken token)
         {
-            System.Net.WebRequest request = WebRequestFactory.Create(
-                new CgiRequest(G7RlIDkevo7(),
+            System.Net.WebRequest request = WebRequestFactory.CreateGetRequest(
+                new RequestSettings(G7RlIDkevo7(),
                     $"{GetOperatorPath()}/param.cgi?action=list&group=Input.NbrOfInputs"));
             string response = CgiCommandExecutor.Execute(request);
             if (string.IsNullOrEmpty(response))
@@ -362,8 +362,8 @@ namespace CameraStreaming
         protected override string RecieveData(
             System.Threading.CancellationToken token)
         {
-            System.Net.WebRequest request = WebRequestFactory.Create(
-                new CgiRequest(G7RlIDkevo7(), checkUrl));
+            System.Net.WebRequest request = WebRequestFactory.CreateGetRequest(
+                new RequestSettings(G7RlIDkevo7(), checkUrl));
             return CgiCommandExecutor.Execute(request);
         }
     }

@@ -37,7 +37,7 @@ namespace CameraStreaming
         protected override bool OpenStream(CancellationToken ct)
         {
             // Логинимся на сервере, сохраняем куки сессии.
-            var loginRoot = new CgiRequest(this.GetStreamParameters(), "/auth/login");
+            var loginRoot = new RequestSettings(this.GetStreamParameters(), "/auth/login");
             // Without a Set-Cookie header there is no session for the later requests, so the
             // connection is refused.
             if (!CgiCommandExecutor.ExecuteForHeaders(loginRoot.CreatePostRequest(), null).TryGetValue("Set-Cookie", out this.sessionCookie))
@@ -45,7 +45,7 @@ namespace CameraStreaming
                 return false;
             }
 
-            var configRequest = new CgiRequest(this.GetStreamParameters(), "/sysconfig.xml");
+            var configRequest = new RequestSettings(this.GetStreamParameters(), "/sysconfig.xml");
             configRequest.SetCookie(this.sessionCookie);
             // Опрашиваем регистратор, чтобы узнать номера замкнутых тревожных входов.
             var config = XDocument.Parse(CgiCommandExecutor.Execute(configRequest.CreateGetRequest()));
@@ -105,7 +105,7 @@ namespace CameraStreaming
         protected override void ClearSources()
         {
             var logoutCommand = "/logout";
-            var logoutRoot = new CgiRequest(this.GetStreamParameters(), logoutCommand);
+            var logoutRoot = new RequestSettings(this.GetStreamParameters(), logoutCommand);
             logoutRoot.SetCookie(this.sessionCookie);
             CgiCommandExecutor.Execute(logoutRoot.CreatePostRequest());
             // Cleared so the next connect rebuilds the list from fresh config instead of appending
@@ -117,7 +117,7 @@ namespace CameraStreaming
         protected override BDR16V_AlarmStatus RecieveData(CancellationToken ct)
         {
             var command = "/information/sys_state_get";
-            var stateRequest = new CgiRequest(this.GetStreamParameters(), command);
+            var stateRequest = new RequestSettings(this.GetStreamParameters(), command);
             stateRequest.SetCookie(this.sessionCookie);
             var json = CgiCommandExecutor.Execute(stateRequest.CreateGetRequest());
             return JsonConvert.DeserializeObject<BDR16V_AlarmStatus>(json);

@@ -553,7 +553,7 @@ namespace CameraStreaming
         public delegate void FrameReceivedHandler(Gardalor.Frames.Video.RawMPEG4Frame frame);
     }
 
-    public abstract class TcpFrameProvider : HttpStreamBase
+    public abstract class TcpFrameProvider : LegacyHttpCameraStream
     {
         protected Byte StreamIndex;
         protected TcpClient DataConnection = null;

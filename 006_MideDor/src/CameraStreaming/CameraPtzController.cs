@@ -57,9 +57,9 @@ namespace CameraStreaming
             // Presets are one-based on the camera, so index 0 is sent as point=1.
             string url = $"/cgi-bin/preset.cgi?point={presetIndex + 1}";
 
-            var connectionInfo = new StreamHelpers.CgiRequest(cameraParameters, url);
+            var connectionInfo = new StreamHelpers.RequestSettings(cameraParameters, url);
             connectionInfo.SetAuthenticationType(WebRequestAuthenticationType.Basic);
-            WebRequest webRequest = StreamHelpers.WebRequestFactory.Create(connectionInfo);
+            WebRequest webRequest = StreamHelpers.WebRequestFactory.CreateGetRequest(connectionInfo);
             httpSession.DownloadString(webRequest, null, null, null);
         }
 
@@ -107,9 +107,9 @@ namespace CameraStreaming
 
         private void SendCommand(string url)
         {
-            var connectionInfo = new StreamHelpers.CgiRequest(cameraParameters, url);
+            var connectionInfo = new StreamHelpers.RequestSettings(cameraParameters, url);
             connectionInfo.SetAuthenticationType(WebRequestAuthenticationType.Basic);
-            WebRequest webRequest = StreamHelpers.WebRequestFactory.Create(connectionInfo);
+            WebRequest webRequest = StreamHelpers.WebRequestFactory.CreateGetRequest(connectionInfo);
             httpSession.DownloadString(webRequest, null, null, null);
         }
 
@@ -193,7 +193,7 @@ namespace CameraStreaming
         private void SendZoomCommand(string zoomDirection)
         {
             var zoomCommand = $"Action=write_string\r\nZoom(value=Zoom{zoomDirection})";
-            StreamHelpers.CameraUrlBuilder.PostCommand(httpSession, cameraParameters, "/cgi-bin/CameraControl.cgi", zoomCommand);
+            HttpRequestExecutor.ExecutePostRequest(httpSession, cameraParameters, "/cgi-bin/CameraControl.cgi", zoomCommand);
 
             // The flag makes Stop send a zoom stop only after a zoom command; pan and tilt moves
             // are not stopped by Stop.
@@ -214,7 +214,7 @@ namespace CameraStreaming
         private void StopZoom()
         {
             var zoomCommand = $"Action=write_string\r\nZoom(value=Zoom{"Stop"})";
-            StreamHelpers.CameraUrlBuilder.PostCommand(httpSession, cameraParameters, "/cgi-bin/CameraControl.cgi", zoomCommand);
+            HttpRequestExecutor.ExecutePostRequest(httpSession, cameraParameters, "/cgi-bin/CameraControl.cgi", zoomCommand);
         }
     }
 }

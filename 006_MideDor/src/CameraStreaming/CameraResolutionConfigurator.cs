@@ -153,7 +153,7 @@ namespace CameraStreaming
         private XDocument GetCapabilitiesDocument()
         {
             var getCapabilitiesUrl = "/device_cap.xml";
-            var response = CameraUrlBuilder.GetResponse((CameraEncryptionScheme)httpSession, connectionPars, getCapabilitiesUrl);
+            var response = HttpRequestExecutor.ExecuteGetRequest((CgiWebClient)httpSession, connectionPars, getCapabilitiesUrl);
             var document = XDocument.Parse(response);
             if (document.Root == null)
             {
@@ -211,7 +211,7 @@ namespace CameraStreaming
         private VideoMode[] GetBestResolutionsAndFrameRates()
         {
             VideoMode[] result = new VideoMode[2];
-            var response = CameraUrlBuilder.GetResponse((CameraEncryptionScheme)httpSession, connectionPars, "/LAPI/V1.0/Channel/0/Media/VideoEncode");
+            var response = HttpRequestExecutor.ExecuteGetRequest((CgiWebClient)httpSession, connectionPars, "/LAPI/V1.0/Channel/0/Media/VideoEncode");
             var matches = GetResolutionRegex.Matches(response);
             // Assumes at least two matches. A reply describing fewer streams throws on the
             // indexer.
@@ -230,7 +230,7 @@ namespace CameraStreaming
 
         private VideoMode GetBestResolutionAndFrameRate()
         {
-            var response = CameraUrlBuilder.GetResponse((CameraEncryptionScheme)httpSession, connectionPars, "/LAPI/V1.0/Channel/0/Media/VideoInMode");
+            var response = HttpRequestExecutor.ExecuteGetRequest((CgiWebClient)httpSession, connectionPars, "/LAPI/V1.0/Channel/0/Media/VideoInMode");
             var match = GetResolutionRegex.Match(response);
             var width = Int32.Parse(match.Groups["width"].Value);
             var height = Int32.Parse(match.Groups["height"].Value);
@@ -249,7 +249,7 @@ namespace CameraStreaming
                 "{{\"StreamID\":1,\"VideoStreamCfg\":{{\"IsEnable\":1,\"EncodeFmt\":6,\"Resolution\":{{\"Width\":{3},\"Height\":{4}}},\"BitRate\":2048,\"FrameRate\":{5},\"GopType\":0,\"IInterval\":50,\"Quality\":5,\"EncMode\":1,\"SmoothValue\":5}}}}," +
                 "{{\"StreamID\":2,\"VideoStreamCfg\":{{\"IsEnable\":0,\"EncodeFmt\":6,\"Resolution\":{{\"Width\":352,\"Height\":288}},\"BitRate\":512,\"FrameRate\":15,\"GopType\":0,\"IInterval\":50,\"Quality\":5,\"EncMode\":1,\"SmoothValue\":5}}}}]}}",
      a.resolution.Width, a.resolution.Height, a.frameRate, b.resolution.Width, b.resolution.Height, b.frameRate);
-            var request = WebRequestFactory.Create(new CgiRequest(connectionPars, "/LAPI/V1.0/Channel/0/Media/VideoEncode"));
+            var request = WebRequestFactory.CreateGetRequest(new RequestSettings(connectionPars, "/LAPI/V1.0/Channel/0/Media/VideoEncode"));
             var body = new WebRequestData(jsonString);
             try
             {
@@ -273,7 +273,7 @@ namespace CameraStreaming
                 "Json={{ \"Resolution\": {{ \"Width\": {0}, \"Height\": {1} }}, \"FrameRate\": {2} }}"
                 , a.resolution.Width, a.resolution.Height, a.frameRate);
 
-            var request = WebRequestFactory.Create(new CgiRequest(connectionPars, "/LAPI/V1.0/Channel/0/Media/VideoInMode"));
+            var request = WebRequestFactory.CreateGetRequest(new RequestSettings(connectionPars, "/LAPI/V1.0/Channel/0/Media/VideoInMode"));
             var body = new WebRequestData(jsonString);
 
             // Unlike the encoding write, a failure here throws and aborts the whole apply.

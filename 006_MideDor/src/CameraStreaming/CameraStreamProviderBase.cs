@@ -11,7 +11,7 @@ namespace CameraStreaming
     /// <summary>
     /// Класс, проводящий всю подготовительную работу для подключения камеры. Определяет схемы обработки данных в зависимости от настроек камеры
     /// </summary>
-    public abstract class CameraStreamProviderBase : StreamHelpers.HttpStreamBase
+    public abstract class CameraStreamProviderBase : LegacyHttpCameraStream
     {
         //Соощения видеокамеры
         private StreamHelpers.FrameChannel frameChannel;

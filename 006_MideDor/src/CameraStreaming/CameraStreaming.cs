@@ -168,7 +168,7 @@ namespace CameraStreaming
             // Singleline lets '.' cross line breaks, so the names string and the indexes string
             // can sit on different lines of the page. The names must appear before the indexes, or
             // the match fails and null is returned.
-            Match match = Regex.Match(StreamHelpers.CameraUrlBuilder.ExecuteRequest(HttpHelper, Credentials, path), "presetnameStr\\s=\\sGV\\(\"(?<presetNames>[^\"]+).*presetindexStr\\s=\\sGV\\(\"(?<presetIndexes>[^\"]+)\"", RegexOptions.Singleline);
+            Match match = Regex.Match(HttpRequestExecutor.ExecuteGetRequest(HttpHelper, Credentials, path), "presetnameStr\\s=\\sGV\\(\"(?<presetNames>[^\"]+).*presetindexStr\\s=\\sGV\\(\"(?<presetIndexes>[^\"]+)\"", RegexOptions.Singleline);
             if (!match.Success)
             {
                 return null;
@@ -193,12 +193,12 @@ namespace CameraStreaming
             // the result as lowercase hex with no leading zeros.
             string text = Convert.ToString((long)(num + (ulong)(_presetIndexes[presetIndex] * num2)), 16);
             string path = string.Format("/vb.htm?language=ie&ipncptz={0}%1", text);
-            StreamHelpers.CameraUrlBuilder.ExecuteRequest(HttpHelper, Credentials, path);
+            HttpRequestExecutor.ExecuteGetRequest(HttpHelper, Credentials, path);
         }
         public override void StopZoom()
         {
             string path = "/vb.htm?language=ie&ipncptz=ff01000700222a%1";
-            StreamHelpers.CameraUrlBuilder.ExecuteRequest(HttpHelper, Credentials, path);
+            HttpRequestExecutor.ExecuteGetRequest(HttpHelper, Credentials, path);
         }
         protected override void MoveContinuous(int HSpeed, int VSpeed)
         {
@@ -236,12 +236,12 @@ namespace CameraStreaming
                 text = "ff01000c1a1a41";
             }
             string path = string.Format("/vb.htm?language=ie&ipncptz={0}%1", text);
-            StreamHelpers.CameraUrlBuilder.ExecuteRequest(HttpHelper, Credentials, path);
+            HttpRequestExecutor.ExecuteGetRequest(HttpHelper, Credentials, path);
         }
         public override void Stop()
         {
             string path = "/vb.htm?language=ie&rs485output=ff010000000001";
-            StreamHelpers.CameraUrlBuilder.ExecuteRequest(HttpHelper, Credentials, path);
+            HttpRequestExecutor.ExecuteGetRequest(HttpHelper, Credentials, path);
         }
         /// <summary>
         /// Speed is ignored, and zoom always uses one fixed command.
@@ -249,12 +249,12 @@ namespace CameraStreaming
         protected override void ZoomIn(int Speed)
         {
             string path = "/vb.htm?language=ie&ipncptz=ff010020000021%1";
-            StreamHelpers.CameraUrlBuilder.ExecuteRequest(HttpHelper, Credentials, path);
+            HttpRequestExecutor.ExecuteGetRequest(HttpHelper, Credentials, path);
         }
         protected override void ZoomOut(int Speed)
         {
             string path = "/vb.htm?language=ie&ipncptz=ff010040000041%1";
-            StreamHelpers.CameraUrlBuilder.ExecuteRequest(HttpHelper, Credentials, path);
+            HttpRequestExecutor.ExecuteGetRequest(HttpHelper, Credentials, path);
         }
         private int[] _presetIndexes = new int[20];
     }
@@ -278,7 +278,7 @@ namespace CameraStreaming
         protected override int RecieveData(CancellationToken token)
         {
             string url = "/vb.htm?getdlinkalarmstatus";
-            return ParseAlarmStatus(StreamHelpers.CameraUrlBuilder.ExecuteRequest((StreamHelpers.CameraEncryptionScheme)CgiCommandExecutor, GetCredentials(), url));
+            return ParseAlarmStatus(HttpRequestExecutor.ExecuteGetRequest((CgiWebClient)CgiCommandExecutor, GetCredentials(), url));
         }
         internal static int ParseAlarmStatus(string body)
         {

@@ -9,7 +9,7 @@ namespace CameraStreaming
     /// </summary>
     class ChannelIdSource : ChannelIdConnectionBase
     {
-        public ChannelIdSource(ConnectionParameters connectionParameters, CameraEncryptionScheme encryptionScheme = null) : base(connectionParameters, encryptionScheme) { }
+        public ChannelIdSource(ConnectionParameters connectionParameters, CgiWebClient encryptionScheme = null) : base(connectionParameters, encryptionScheme) { }
         public override string GetChannelKey() => "ChannelID";
     }
 }

@@ -30,7 +30,7 @@ namespace CameraStreaming
         {
             var XStreamPath = "/stream/event_stream.php?ch=1&strm=1&motion=1";
 
-            var Req = new CgiRequest(GetDeviceSettings(), XStreamPath);
+            var Req = new RequestSettings(GetDeviceSettings(), XStreamPath);
             var WebReq = (HttpWebRequest)WebRequest.Create(Req.GetUri());
             WebReq.Credentials = Req.GetCredentials();
 

@@ -6,7 +6,7 @@ using StreamHelpers;
 
 namespace CameraStreaming
 {
-    public abstract class H264StreamProviderBase : HttpStreamBase
+    public abstract class H264StreamProviderBase : LegacyHttpCameraStream
     {
         #region Private Fields
 

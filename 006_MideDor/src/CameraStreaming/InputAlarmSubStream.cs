@@ -44,7 +44,7 @@ namespace CameraStreaming
 		/// </summary>
 		protected override string RecieveData(CancellationToken cancellationToken)
 		{
-			WebRequest request = StreamHelpers.WebRequestFactory.Create(new StreamHelpers.CgiRequest(GetConnectionConfig(), inputStatePath));
+			WebRequest request = StreamHelpers.WebRequestFactory.CreateGetRequest(new StreamHelpers.RequestSettings(GetConnectionConfig(), inputStatePath));
 			return CgiCommandExecutor.Execute(request);
 		}
 	}

@@ -265,7 +265,7 @@ public class HeivisionDeviceDriver : DeviceEvents.DeviceDriverBase
 
         private string SendRequest(string path)
         {
-            return StreamHelpers.CameraUrlBuilder.Request( HttpHelper, BaseAddress, path);
+            return HttpRequestExecutor.ExecuteGetRequest( HttpHelper, BaseAddress, path);
         }
     }
 

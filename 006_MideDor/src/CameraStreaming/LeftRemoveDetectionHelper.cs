@@ -15,7 +15,7 @@ namespace CameraStreaming     {
 	{
 		private List<AlarmRule> alarmRules = new List<AlarmRule>();
 
-		public RuleBasedAlarmHandler(ConnectionParameters parameters, CameraEncryptionScheme helper) : base(parameters, helper)
+		public RuleBasedAlarmHandler(ConnectionParameters parameters, CgiWebClient helper) : base(parameters, helper)
 		{
 		}
 

@@ -7,7 +7,7 @@ using StreamHelpers;
 namespace CameraStreaming
 {
     [Obsolete("Устарел от 24.05.2018. Вместо этого использовать \"OnvifAlarmSubStream\"")]
-    internal class LegacyMotionSubStream : HttpStreamBase
+    internal class LegacyMotionSubStream : LegacyHttpCameraStream
     {
         OnvifEventsListener eventsListener;
         private readonly String listenerKey = null;

@@ -36,7 +36,7 @@ namespace CameraStreaming
             // Credentials are inserted without URL encoding, so characters such as & or = change
             // the form fields.
             string postData = string.Format("action=login&userName={0}&password={1}", GetConnectionParameters().Login, GetConnectionParameters().Password);
-            string stringForCheck = CameraUrlBuilder.SendPostRequest(_httpSession, GetConnectionParameters(), relativeUri, postData);
+            string stringForCheck = HttpRequestExecutor.ExecutePostRequest(_httpSession, GetConnectionParameters(), relativeUri, postData);
             Match match = _sessionIdRegex.Match(stringForCheck);
             // A reply without sessionID=digits counts as failed authorization.
             if (!match.Success)
@@ -51,7 +51,7 @@ namespace CameraStreaming
         {
             // Logout uses the stored session id; it is null if the login never succeeded.
             string relativeUri = string.Format("/logout.cs?sessionID={0}&action=logout", _sessionId);
-            CameraUrlBuilder.SendGetRequest(_httpSession, GetConnectionParameters(), relativeUri);
+            HttpRequestExecutor.ExecuteGetRequest(_httpSession, GetConnectionParameters(), relativeUri);
             base.ClearSources();
         }
 

@@ -91,8 +91,8 @@ namespace CameraStreaming
                 connectionParams.Login,
                 serverTaskId);
 
-            string responseContent = CameraUrlBuilder.SendHttpGet(
-                (CameraEncryptionScheme)_httpSession,
+            string responseContent = HttpRequestExecutor.ExecutePostRequest(
+                (CgiWebClient)_httpSession,
                 connectionParams,
                 "/cgi-bin/main-cgi",
                 stringContent);

@@ -319,7 +319,7 @@ namespace CameraStreaming
     #endregion
 
     #region Парсер потоков с HTTP-заголовками
-    public class HttpHeaderStreamParser : HttpStreamBase
+    public class HttpHeaderStreamParser : LegacyHttpCameraStream
     {
         bool headerParsed;
         string ContentType;

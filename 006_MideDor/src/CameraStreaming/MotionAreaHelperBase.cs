@@ -40,7 +40,7 @@ namespace CameraStreaming
 
 		protected override void _UpdateAreaSettings()
 		{
-			var a = new CgiRequest(ConParams, "/axis-cgi/operator/param.cgi?action=list&group=Motion");
+			var a = new RequestSettings(ConParams, "/axis-cgi/operator/param.cgi?action=list&group=Motion");
 			string text = CgiCommandExecutor.H4xAo3p2fmH(WebRequestFactory.lGBPIp8wQsp(a));
 			if (text == null)
 			{
@@ -59,7 +59,7 @@ namespace CameraStreaming
 		/// </summary>
 		protected override void _SetDefaultArea()
 		{
-			var a = new CgiRequest(base.ConParams,
+			var a = new RequestSettings(base.ConParams,
 				"/axis-cgi/operator/param_authenticate.cgi?action=add&group=Motion&template=motion&Motion.M.WindowType=include&Motion.M.ImageSource=0");
 
 			string text = CgiCommandExecutor.H4xAo3p2fmH(WebRequestFactory.lGBPIp8wQsp(a));
@@ -71,7 +71,7 @@ namespace CameraStreaming
 				throw new DetectionException("Error setting the default area");
 			}
 
-			a = new CgiRequest(base.ConParams,
+			a = new RequestSettings(base.ConParams,
 				"/axis-cgi/operator/param_authenticate.cgi?action=update&Motion.M0.ImageSource=0&Motion.M0.WindowType=include&Motion.M0.Left=0&Motion.M0.Right=9999&Motion.M0.Top=0&Motion.M0.Bottom=9999&Motion.M0.Sensitivity=90&Motion.M0.History=90&Motion.M0.ObjectSize=15");
 
 			text = CgiCommandExecutor.H4xAo3p2fmH(WebRequestFactory.lGBPIp8wQsp(a));

@@ -21,7 +21,7 @@ namespace CameraStreaming
     /// Reads motion detection events as text from a long-lived CGI stream and hands them to a
     /// detection helper.
     /// </summary>
-    internal class MotionDetectionProvider : HttpStreamBase
+    internal class MotionDetectionProvider : LegacyHttpCameraStream
     {
         private CgiClient _cgiClient;
         private DetectionBaseHelper<string, IAlarmArea> _detectionHelper;

@@ -9,7 +9,7 @@ namespace CameraStreaming
     /// Keeps one shared events listener per device address and turns its input, motion and state
     /// events into channel events; it reads no media itself.
     /// </summary>
-    public class OnvifStreamConnection : HttpStreamBase
+    public class OnvifStreamConnection : LegacyHttpCameraStream
     {
         private OnvifEventsListener eventsListener;
         private readonly string listenerKey = null;

@@ -59,9 +59,9 @@ namespace CameraStreaming
 
 		private void Authenticate()
 		{
-			CgiRequest a = new CgiRequest(ConnectionParams, "/auth/validate");
+			RequestSettings a = new RequestSettings(ConnectionParams, "/auth/validate");
 			WebRequestData b = new WebRequestData("username=" + ConnectionParams.Login + "&password=" + ConnectionParams.Password);
-			WebRequest r = WebRequestFactory.Create(a);
+			WebRequest r = WebRequestFactory.CreateGetRequest(a);
 			Dictionary<string, string> dictionary = HttpHelper.PostAndGetHeaders(r, b);
 			// No Set-Cookie header means the login was rejected; the exception message is the old,
 			// possibly null, cookie.
@@ -158,11 +158,11 @@ namespace CameraStreaming
 
 		private void SendCommand(string a, string b)
 		{
-			CgiRequest cgiRequest = new CgiRequest(ConnectionParams, a);
+			RequestSettings cgiRequest = new RequestSettings(ConnectionParams, a);
 			// Every command carries the cookie obtained in Initialize, so commands sent before
 			// login go without one.
 			cgiRequest.SetCookie(sessionCookie);
-			CgiRequest w = cgiRequest;
+			RequestSettings w = cgiRequest;
 			WebRequestData q = new WebRequestData(b);
 			q.SetContentType("text/xml");
 			WebRequestData r = q;

@@ -552,7 +552,7 @@ namespace CameraStreaming
         {
             // Authentication is turned off on the request object itself; credentials, if any, are
             // left to the session and factory.
-            var req = new StreamHelpers.CgiRequest(connectionParameters, a) { UseAuthentication = false };
+            var req = new StreamHelpers.RequestSettings(connectionParameters, a) { UseAuthentication = false };
             var result = b ? (HttpWebRequest)StreamHelpers.WebRequestFactory.CreateGetRequest(req) : (HttpWebRequest)StreamHelpers.WebRequestFactory.CreatePostRequest(req);
             result.CookieContainer = cookies;
             return result;

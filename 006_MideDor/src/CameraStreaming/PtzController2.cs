@@ -15,7 +15,7 @@ namespace CameraStreaming
         {
         }
 
-        public PtzController2(Gardalor.RealTimeFrameProviding.ConnectionParameters connectionParameters, CameraEncryptionScheme encryptionScheme) : base(connectionParameters, encryptionScheme)
+        public PtzController2(Gardalor.RealTimeFrameProviding.ConnectionParameters connectionParameters, CgiWebClient encryptionScheme) : base(connectionParameters, encryptionScheme)
         {
         }
 

@@ -46,7 +46,7 @@ namespace CameraStreaming
 		/// </summary>
 		public override List<Gardalor.IpDevices.IO.DigitalPort> ReadOutputStates()
 		{
-			WebRequest request = StreamHelpers.WebRequestFactory.Create(new StreamHelpers.CgiRequest(ConnectionConfig, outputStatePath));
+			WebRequest request = StreamHelpers.WebRequestFactory.CreateGetRequest(new StreamHelpers.RequestSettings(ConnectionConfig, outputStatePath));
 			CgiWebClient session = new CgiWebClient(false);
 			string response = session.DownloadString(request);
 			if (string.IsNullOrEmpty(response))
@@ -68,7 +68,7 @@ namespace CameraStreaming
 		public override void SetOutputState(int index, int value)
 		{
 			// Output numbers on the device start at 1, so index 0 is sent as action=1.
-			WebRequest request = StreamHelpers.WebRequestFactory.Create(new StreamHelpers.CgiRequest(ConnectionConfig, $"{CgiSettings.GetOutputPath()}?action={index + 1}:{GetSignalSymbol(value)}"));
+			WebRequest request = StreamHelpers.WebRequestFactory.CreateGetRequest(new StreamHelpers.RequestSettings(ConnectionConfig, $"{CgiSettings.GetOutputPath()}?action={index + 1}:{GetSignalSymbol(value)}"));
 			CgiWebClient session = new CgiWebClient(false);
 			session.DownloadString(request);
 		}

@@ -53,7 +53,7 @@ namespace CameraStreaming
       {
         frameChannel.PushFrame(StreamHelpers.MjpegDecoder.EmptyFrame, true, alarmTrigger);
       }
-      return StreamHelpers.CameraUrlBuilder.ExecuteRequest(CgiCommandExecutor, DeviceSettings, "/fresh.xml");
+      return HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, DeviceSettings, "/fresh.xml");
     }
   }
 }

@@ -25,7 +25,7 @@ namespace CameraStreaming
     /// Receives main video, optional second video, and sound from an RtpSession and publishes them
     /// as frames.
     /// </summary>
-    public class RtpFrameReceiver : StreamHelpers.HttpStreamBase, StreamHelpers.IRtpStreamReceiver
+    public class RtpFrameReceiver : LegacyHttpCameraStream, StreamHelpers.IRtpStreamReceiver
     {
         private StreamHelpers.FrameChannel mainChannel;
         private StreamHelpers.FrameChannel secondChannel;

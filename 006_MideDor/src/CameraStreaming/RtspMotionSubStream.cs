@@ -75,7 +75,7 @@ namespace CameraStreaming
 			string str = "/live/video{0}/{1}";
 			string arg = "";
 			string text = "";
-			WebRequest request = WebRequestFactory.lGBPIp8wQsp(new CgiRequest(base.G7RlIDkevo7(),
+			WebRequest request = WebRequestFactory.lGBPIp8wQsp(new RequestSettings(base.G7RlIDkevo7(),
 				"/cgi-bin/nobody/Capability.cgi?action=get"));
 			string text2 = httpSession.DownloadString(request);
 			if (profilesCountRegex.Match(text2).Success)

@@ -81,13 +81,13 @@ namespace CameraStreaming     {
 			// and an exception there is not caught.
 			try
 			{
-				var request = WebRequestFactory.lGBPIp8wQsp(new CgiRequest(G7RlIDkevo7(), "/admin/sysinfo.asp"));
+				var request = WebRequestFactory.lGBPIp8wQsp(new RequestSettings(G7RlIDkevo7(), "/admin/sysinfo.asp"));
 				index_multiPage = httpSession.DownloadString(request, null, null, null);
 			}
 			catch (Exception ex)
 			{
 				Logger.DZGlgf7XPJM(ex, "Could not get the page /admin/sysinfo.asp");
-				var request = WebRequestFactory.lGBPIp8wQsp(new CgiRequest(G7RlIDkevo7(), "/index_multi.asp"));
+				var request = WebRequestFactory.lGBPIp8wQsp(new RequestSettings(G7RlIDkevo7(), "/index_multi.asp"));
 				index_multiPage = httpSession.DownloadString(request, null, null, null);
 			}
 

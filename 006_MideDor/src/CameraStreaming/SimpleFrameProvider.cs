@@ -8,7 +8,7 @@ namespace CameraStreaming
     /// This provider decodes MJPEG frames with no RTSP session, and passes each one through the
     /// base class's frame handler.
     /// </summary>
-    internal class SimpleFrameProvider : HttpStreamBase
+    internal class SimpleFrameProvider : LegacyHttpCameraStream
     {
         #region Private Fields
 

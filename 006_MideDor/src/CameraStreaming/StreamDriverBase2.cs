@@ -12,7 +12,7 @@ namespace CameraStreaming
     /// <summary>
     /// Класс фрейм-провайдера EvFocus.
     /// </summary>
-    public abstract class StreamDriverBase2 : HttpStreamBase
+    public abstract class StreamDriverBase2 : LegacyHttpCameraStream
     {
         /// <summary>
         /// Низкоуровневый API устройства.

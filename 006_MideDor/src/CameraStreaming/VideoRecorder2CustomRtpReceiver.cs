@@ -97,7 +97,7 @@ namespace CameraStreaming
             if (ConnectionParams.IsMultiChannelServer) query += "&source=" + ConnectionParams.ChannelNum;
 
             var session = new CgiWebClient(false);
-            var req = StreamHelpers.WebRequestFactory.CreateGetRequest(new StreamHelpers.CgiRequest(ConnectionParams, query));
+            var req = StreamHelpers.WebRequestFactory.CreateGetRequest(new StreamHelpers.RequestSettings(ConnectionParams, query));
             var txt = session.DownloadString(req);
 
             // An empty reply is treated as a connection failure rather than as an empty list.

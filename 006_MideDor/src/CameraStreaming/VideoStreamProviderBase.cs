@@ -6,7 +6,7 @@ using StreamHelpers;
 
 namespace CameraStreaming
 {
-    public abstract class VideoStreamProviderBase : HttpStreamBase
+    public abstract class VideoStreamProviderBase : LegacyHttpCameraStream
     {
         #region Private Fields
 

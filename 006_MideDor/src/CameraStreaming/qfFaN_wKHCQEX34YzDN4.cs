@@ -180,7 +180,7 @@ namespace CameraStreaming
             const string httpRequestTemplate = "/cgi-bin/encoder?USER={0}&PWD={1}&CHANNEL={2}&MOTION_CONFIG";
             var requestPath = string.Format(httpRequestTemplate, ConParams.Login, ConParams.Password, ConParams.ChannelNum);
             
-            var response = CameraUrlBuilder.ExecuteRequest(CgiCommandExecutor, ConParams, requestPath);
+            var response = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, ConParams, requestPath);
             if (response != null)
             {
                 // Each repetition of the inner group adds one capture to "myNumber", so the
@@ -221,7 +221,7 @@ namespace CameraStreaming
             // запрашиваем разрешение
             const string httpRequestTemplate = "/cgi-bin/encoder?USER={0}&PWD={1}&CHANNEL={2}&VIDEO_RESOLUTION";
             var requestPath = string.Format(httpRequestTemplate, ConParams.Login, ConParams.Password, ConParams.ChannelNum);
-            var response = CameraUrlBuilder.ExecuteRequest(CgiCommandExecutor, ConParams, requestPath);
+            var response = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, ConParams, requestPath);
 
             if (response != null)
             {
@@ -252,7 +252,7 @@ namespace CameraStreaming
             // 1919,1079. A failed resolution request sends -1,-1.
             var requestPath = string.Format(httpRequestTemplate, ConParams.Login, ConParams.Password, resolution.Item1 - 1, resolution.Item2 - 1, ConParams.ChannelNum);
 
-            var response = CameraUrlBuilder.ExecuteRequest(CgiCommandExecutor, ConParams, requestPath);
+            var response = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, ConParams, requestPath);
             if (response != null)
             {
                 // The local area uses the full width and height, not the minus-one values sent to
