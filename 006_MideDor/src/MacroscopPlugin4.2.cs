@@ -51,37 +51,37 @@ public class MacroscopPlugin4 : IPlugin
         var devType_RegInfo = new DevType_RegInfo() { DeviceTypeGuid = new Guid(DeviceGuidText) };
         devType_RegInfo.DevTypeModelName = modelNames[devType_RegInfo.DeviceTypeGuid];
         devType_RegInfo.DevTypeBrandName = BrandName;
-        devType_RegInfo.Capabilities = DevType_Capabilities.VideoDetector | DevType_Capabilities.EventStreamSupported |
+        devType_RegInfo.Capabilities = DevType_Capabilities.MotionDetection | DevType_Capabilities.EventStreamSupported |
             DevType_Capabilities.CheckMediaConnection;
         devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
         {
-            PortDescriptors.HTTP_Port, 
-            RtspPortDescriptors.RTSP_Port
+            NetworkPortCatalog.DefaultPortDescriptor, 
+            RtspPortDefaults.RtspPortDescriptor
         };
         devType_RegInfo.GetCameraService = (conParam, subParams) => {
             var device = new CameraService(conParam, subParams);
             // Only the master stream carries detection; the others use the plain sub stream.
-            device.StreamClasses[ChannelStreamTypes.Master] = typeof(Caldabex_6xxx_DetectionSubStream);
-            device.StreamClasses[ChannelStreamTypes.Formatted] = typeof(DefaultSubStream);
-            device.StreamClasses[ChannelStreamTypes.Resized] = typeof(DefaultSubStream);
+            device.StreamClasses[ChannelStreamTypes.MdStream] = typeof(Caldabex_6xxx_DetectionSubStream);
+            device.StreamClasses[ChannelStreamTypes.Primary] = typeof(DefaultSubStream);
+            device.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(DefaultSubStream);
 
             // The extra two stream types are mapped only when two sub-stream parameter sets are
             // supplied.
             if (subParams.Length == 2)
             {
-                device.StreamClasses[ChannelStreamTypes.FormattedSub] = typeof(DefaultSubStream);
-                device.StreamClasses[ChannelStreamTypes.Special] = typeof(DefaultSubStream);
+                device.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(DefaultSubStream);
+                device.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(DefaultSubStream);
             }
             return device;
         };
         host.RegisterDevType(devType_RegInfo);
 
         var streamType_RegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(DeviceGuidText) };
-        streamType_RegInfo.StreamFormat = VideoStreamFormats.Mpeg4AVC_AAC;
+        streamType_RegInfo.StreamFormat = VideoStreamFormats.H264;
         streamType_RegInfo.ConnectionType = NetworkConnectionTypes.VPN;
         // This flag set must cover every stream type mapped above.
-        streamType_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Master | ChannelStreamTypes.Resized |
-            ChannelStreamTypes.Formatted | ChannelStreamTypes.FormattedSub | ChannelStreamTypes.Special;
+        streamType_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary |
+            ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
         host.RegisterMediaStreamInfo(streamType_RegInfo);
 
     }

@@ -101,6 +101,10 @@ namespace Gardalor.IpDevices.Registration
         HttpPortDetection = 1L << 50,
         /// <summary>The device gives its media streams over HTTP (006 MacroscopPlugin37).</summary>
         MediaStreamsInHttpFormat = 1L << 51,
+        /// <summary>The device gives an event stream; its media connection is checked (006 MacroscopPlugin4.2.cs, Proto-X;
+        /// bits 45 to 60 being taken, the second takes bit 6, which no name held).</summary>
+        EventStreamSupported = 1L << 56,
+        CheckMediaConnection = 1L << 6,
         // The names the plug-ins of issue 31 (006 top level, P to Z) give their types (nothing reads them; bits 52 on).
         /// <summary>A reserved bit the Qihan type sets (006 QihanPlugin).</summary>
         RESERVED = 1L << 52,
@@ -215,6 +219,8 @@ namespace Gardalor.IpDevices.Registration
         // 16 to 23).
         /// <summary>Over both of the device's connections (006 NessPlugin).</summary>
         Both = 1 << 16,
+        /// <summary>Over a VPN (006 MacroscopPlugin4.2.cs, Proto-X).</summary>
+        VPN = 1 << 17,
         // The connections 006's Colin plug-in (MacroscopPlugin.2.cs) registers its MPEG-4 stream over; nothing reads
         // them or fixes their bits.
         Unicast = 1,
