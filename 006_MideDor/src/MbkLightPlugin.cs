@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 using Gardalor.Config;
 using System;
-using Gardalor.DeviceManager;
 
 /// <summary>
 /// Plugin for MBKLight IPC cameras, offering MJPEG RTSP video plus audio detection events that
@@ -93,18 +92,18 @@ public class MbkLightPlugin : IPlugin
         {
             var cameraService = new CameraService(conParam, subParams);
 
-            cameraService.StreamTypeMap[ChannelStreamTypes.LiveHigh] = typeof(StanderLiveStream);
-            cameraService.StreamTypeMap[ChannelStreamTypes.LiveMass] = typeof(StanderLiveStream);
+            cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(StanderLiveStream);
+            cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(StanderLiveStream);
             // Detection events come from a sub-stream type defined outside this plugin, and
             // AudioDetection is also listed in the supported types below.
-            cameraService.StreamTypeMap[ChannelStreamTypes.AudioDetection] = typeof(MideDor.DevCon.MBKLight.Detection.MBK_DetectionSubStream);
+            cameraService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream);
 
             // Archive streams are mapped only when exactly two sub-stream parameter sets are
             // given.
             if (subParams.Length == 2)
             {
-                cameraService.StreamTypeMap[ChannelStreamTypes.ArchiveHigh] = typeof(StanderLiveStream);
-                cameraService.StreamTypeMap[ChannelStreamTypes.ArchiveMass] = typeof(StanderLiveStream);
+                cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(StanderLiveStream);
+                cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(StanderLiveStream);
             }
 
             return cameraService;
@@ -115,10 +114,10 @@ public class MbkLightPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(DeviceTypeGuidText),
             StreamFormat = VideoStreamFormats.MJpeg,
-            ConnectionType = NetworkConnectionTypes.RTSP_ON_TCP
+            ConnectionType = NetworkConnectionTypes.RTSP_over_TCP
         };
         // LiveMass and ArchiveMass are mapped above but not listed here.
-        mediaStreamManager.Capabilities.SupportedStreamTypes = ChannelStreamTypes.LiveHigh | ChannelStreamTypes.ArchiveHigh | ChannelStreamTypes.AudioDetection;
+        mediaStreamManager.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
         b.RegisterMediaStreamInfo(mediaStreamManager);
     }
 }

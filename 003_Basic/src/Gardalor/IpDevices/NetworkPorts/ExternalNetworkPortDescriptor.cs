@@ -40,5 +40,7 @@ namespace Gardalor.IpDevices.NetworkPorts
         Main = 1,
         /// <summary>The port an alarm (detection) channel polls, as the Modbus units' port.</summary>
         Detection = 2,
+        /// <summary>MbkLightPlugin's name of its detection connection's port.</summary>
+        Media = Detection,
     }
 }

@@ -105,6 +105,8 @@ namespace Gardalor.IpDevices.Registration
         /// bits 45 to 60 being taken, the second takes bit 6, which no name held).</summary>
         EventStreamSupported = 1L << 56,
         CheckMediaConnection = 1L << 6,
+        /// <summary>MbkLightPlugin's name of the device's (ONVIF) event stream.</summary>
+        OnvifDevEvents = EventStreamSupported,
         // The names the plug-ins of issue 31 (006 top level, P to Z) give their types (nothing reads them; bits 52 on).
         /// <summary>A reserved bit the Qihan type sets (006 QihanPlugin).</summary>
         RESERVED = 1L << 52,
