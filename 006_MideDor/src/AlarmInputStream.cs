@@ -26,7 +26,7 @@ public class AlarmInputStream : CameraStreamBase
         Dictionary<int, int> res = new Dictionary<int, int>();
         RequestSettings loginData = new RequestSettings(ConParams,
             string.Format("http://{0}{1}", conParams.Address, "/goform/device?cmd=get"));
-        loginData.SetAuthenticationType(WebRequestAuthenticationType.Basic);
+        loginData.AuthenticationType = WebRequestAuthenticationType.Basic;
         WebRequest request = WebRequestFactory.CreateGetRequest(loginData);
         try
         {
@@ -73,7 +73,7 @@ public class AlarmInputStream : CameraStreamBase
         if (relayStates.Count == 0) return false;
         foreach (var kvp in relayStates)
         {
-            PublishRelayState(kvp.Key, kvp.Value);
+            OnInputSignalLevelChanged(kvp.Key, kvp.Value);
         }
         return true;
     }
@@ -97,7 +97,7 @@ public class AlarmInputStream : CameraStreamBase
                 // Only relays that are new or whose state changed are published. The whole map is
                 // then replaced, so relays missing from the latest poll are forgotten.
                 if (!relayStates.ContainsKey(kvp.Key) || kvp.Value != relayStates[kvp.Key])
-                    PublishRelayState(kvp.Key, kvp.Value);
+                    OnInputSignalLevelChanged(kvp.Key, kvp.Value);
             }
             relayStates = rezh;
             // The camera is polled about every 400 ms while isRunning stays true.
@@ -105,12 +105,12 @@ public class AlarmInputStream : CameraStreamBase
         }
     }
 
-    protected override string GetStreamPath()
+    protected string GetStreamPath()
     {
         return null;
     }
 
-    protected override string GetSecondaryPath()
+    protected string GetSecondaryPath()
     {
         return null;
     }

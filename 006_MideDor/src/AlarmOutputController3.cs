@@ -19,7 +19,7 @@ public class AlarmOutputController3 : DigitalOutputsControllerBase
         // alarm_output_time=0 is sent with every request.
         RequestSettings loginData = new RequestSettings(ConParams, string.Format("http://{0}/goform/device?cmd=set&channel={2}&alarmout.type={1}&alarm_output_time=0",
             Address, channel, type));
-        loginData.SetAuthenticationType(WebRequestAuthenticationType.Basic);
+        loginData.AuthenticationType = WebRequestAuthenticationType.Basic;
         WebRequest request = WebRequestFactory.CreateGetRequest(loginData);
         try
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Basic.Utils.Cgi;
 using Gardalor.IpDevices;
 using Gardalor;
+using Gardalor.Config;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.CameraService;
@@ -26,32 +27,32 @@ public class DevTypePlugin : IPlugin
         {
             var m = new CameraService(conParam, subParams);
             m.PtzController = new PtzController7(conParam);
-            m.DigitalOutputs = new AlarmOutputController3(conParam);
-            m.StreamProviderTypes[ChannelStreamTypes.Relays] = typeof (AlarmInputStream);
+            m.DigitalOutputsController = new AlarmOutputController3(conParam);
+            m.StreamProviderTypes[ChannelStreamTypes.IO] = typeof (AlarmInputStream);
             // The primary stream provider is chosen by the format of the first substream. Any
             // other format leaves the primary providers unset.
-            if (subParams[0].StreamFormat ==VideoStreamFormats.MR4020_MJPEG)
+            if (subParams[0].StreamFormat ==VideoStreamFormats.MJPEG)
             {
-                m.StreamProviderTypes[ChannelStreamTypes.TranslationPrimary] = typeof(StreamWithoutTrackInfo);
-                m.StreamProviderTypes[ChannelStreamTypes.RecordPrimary] = typeof(StreamWithoutTrackInfo);
+                m.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(StreamWithoutTrackInfo);
+                m.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(StreamWithoutTrackInfo);
             }
-            else if (subParams[0].StreamFormat ==VideoStreamFormats.FfmpegBased)
+            else if (subParams[0].StreamFormat ==VideoStreamFormats.H264)
             {
-                m.StreamProviderTypes[ChannelStreamTypes.TranslationPrimary] = typeof (StreamWithTrackInfo);
-                m.StreamProviderTypes[ChannelStreamTypes.RecordPrimary] = typeof (StreamWithTrackInfo);
+                m.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof (StreamWithTrackInfo);
+                m.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof (StreamWithTrackInfo);
             }
             // Extra stream providers are set only when exactly two substreams are given.
             if (subParams.Length == 2)
             {
-                if (subParams[1].StreamFormat ==VideoStreamFormats.MR4020_MJPEG)
+                if (subParams[1].StreamFormat ==VideoStreamFormats.MJPEG)
                 {
-                    m.StreamProviderTypes[ChannelStreamTypes.TranslationExtra] = typeof(StreamWithoutTrackInfo);
-                    m.StreamProviderTypes[ChannelStreamTypes.RecordExtra] = typeof(StreamWithoutTrackInfo);
+                    m.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(StreamWithoutTrackInfo);
+                    m.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(StreamWithoutTrackInfo);
                 }
-                else if (subParams[1].StreamFormat ==VideoStreamFormats.FfmpegBased)
+                else if (subParams[1].StreamFormat ==VideoStreamFormats.H264)
                 {
-                    m.StreamProviderTypes[ChannelStreamTypes.TranslationExtra] = typeof (StreamWithTrackInfo);
-                    m.StreamProviderTypes[ChannelStreamTypes.RecordExtra] = typeof (StreamWithTrackInfo);
+                    m.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof (StreamWithTrackInfo);
+                    m.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof (StreamWithTrackInfo);
                 }
             }
             return m;
@@ -60,9 +61,9 @@ public class DevTypePlugin : IPlugin
         {
             MediaStream_RegInfo d = new MediaStream_RegInfo();
             d.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-            d.StreamFormat =VideoStreamFormats.FfmpegBased;
+            d.StreamFormat =VideoStreamFormats.H264;
             d.ConnectionType =NetworkConnectionTypes.TCP | NetworkConnectionTypes.UDP;
-            d.Capabilities.SupportedStreamTypes =ChannelStreamTypes.TranslationPrimary |ChannelStreamTypes.TranslationExtra |ChannelStreamTypes.RecordPrimary |ChannelStreamTypes.RecordExtra |ChannelStreamTypes.Relays;
+            d.Capabilities.SupportedStreamTypes =ChannelStreamTypes.Primary |ChannelStreamTypes.ExtraStream |ChannelStreamTypes.PrimarySecondary |ChannelStreamTypes.ExtraArchiveStream |ChannelStreamTypes.IO;
             // These arrays have two slots, but no elements are assigned here.
             d.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             d.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -71,9 +72,9 @@ public class DevTypePlugin : IPlugin
         {
             MediaStream_RegInfo d = new MediaStream_RegInfo();
             d.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-            d.StreamFormat = VideoStreamFormats.MR4020_MJPEG;
+            d.StreamFormat = VideoStreamFormats.MJPEG;
             d.ConnectionType =NetworkConnectionTypes.TCP | NetworkConnectionTypes.UDP;
-            d.Capabilities.SupportedStreamTypes =ChannelStreamTypes.TranslationPrimary |ChannelStreamTypes.TranslationExtra |ChannelStreamTypes.RecordPrimary |ChannelStreamTypes.RecordExtra |ChannelStreamTypes.Relays;
+            d.Capabilities.SupportedStreamTypes =ChannelStreamTypes.Primary |ChannelStreamTypes.ExtraStream |ChannelStreamTypes.PrimarySecondary |ChannelStreamTypes.ExtraArchiveStream |ChannelStreamTypes.IO;
             d.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             d.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
             host.RegisterMediaStreamInfo(d);

@@ -27,19 +27,19 @@ public class PtzController7 : PtzControllerBase
     /// <summary>
     /// Определяет адрес и порт камеры для отправки команд.
     /// </summary>
-    public override void ConfigureConnection()
+    public override void Reinitialization()
     {
-        cameraAddress = NetworkAddressHelper.GetAddressPart(base.GetAddress(), AddressPart.Address, base.GetAddress());
-        cameraPort = int.Parse(NetworkAddressHelper.GetAddressPart(base.GetAddress(), AddressPart.Port, "80"));
+        cameraAddress = AddressParser.GetAddressPart(Host, AddressPart.IpAddress, Host);
+        cameraPort = int.Parse(AddressParser.GetAddressPart(Host, AddressPart.Port, "80"));
         // Any explicit port other than 80 is shifted up by 2000 for the command channel; the
         // default port 80 maps to 554 instead. Example: address port 8080 gives command port
         // 10080.
         if (cameraPort != 80) cameraPort += 2000; else cameraPort = 554;
         //камера умеет зуммирование и фокусировку в отдельных крайних точках
-        PtzCapabilities2.ZoomSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.ManualFocusSupports = true;
-        PtzCapabilities2.ContiniousFocusSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ManualFocusSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
     }
     /// <summary>
     /// Возвращает названия доступных пресетов.
@@ -86,7 +86,7 @@ public class PtzController7 : PtzControllerBase
     /// </summary>
     /// <param name="stepX"></param>
     /// <param name="stepY"></param>
-    protected override void Move(int stepX, int stepY)
+    protected override void MoveContinuous(int stepX, int stepY)
     {
         // A zero step in both axes sends nothing; a caller has to use Stop to halt motion.
         if (stepX == 0 && stepY == 0) return;
@@ -121,7 +121,7 @@ public class PtzController7 : PtzControllerBase
     /// Обрабатывает команду увеличения.
     /// </summary>
     /// <param name="speedPercent"></param>
-    protected override void ZoomIn(int speedPercent)
+    protected override void ZoomInContinuous(int speedPercent)
     {
         // Speed is the percentage scaled to 0..62. A zero percentage sends nothing, and any
         // nonzero value that rounds to 0 is raised to 1 so the camera still moves.
@@ -142,7 +142,7 @@ public class PtzController7 : PtzControllerBase
     /// Обрабатывает команду уменьшения.
     /// </summary>
     /// <param name="speedPercent"></param>
-    protected override void SetFocus(int speedPercent)
+    protected override void ZoomOutContinuous(int speedPercent)
     {
         int speed = speedPercent * 62 / 100;
         if (speedPercent != 0)
@@ -161,7 +161,7 @@ public class PtzController7 : PtzControllerBase
     /// Обрабатывает команду ближней фокусировки
     /// </summary>
     /// <param name="speedPercent"></param>
-    protected override void FocusNear(int speedPercent)
+    protected override void FocusNearContinuous(int speedPercent)
     {
         int speed = speedPercent * 62 / 100;
         if (speedPercent != 0)
@@ -180,7 +180,7 @@ public class PtzController7 : PtzControllerBase
     /// Обрабатывает команду дальней фокусировки.
     /// </summary>
     /// <param name="speedPercent"></param>
-    protected override void SetIrisSpeed(int speedPercent)
+    protected override void FocusFarContinuous(int speedPercent)
     {
         int speed = speedPercent * 62 / 100;
         if (speedPercent != 0)
@@ -202,7 +202,7 @@ public class PtzController7 : PtzControllerBase
     /// </summary>
     private void SendCommand(byte[] command)
     {
-        TcpClient tcpClient = SocketFactory.CreateClient(base.GetSendTimeout(), base.GetReceiveTimeout());
+        TcpClient tcpClient = TcpClientFactory.CreateTcpClient();
         tcpClient.Connect(cameraAddress, cameraPort);
         NetworkStream stream = tcpClient.GetStream();
         stream.Write(command, 0, command.Length);

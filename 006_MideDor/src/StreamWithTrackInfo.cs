@@ -12,7 +12,10 @@ public class StreamWithTrackInfo : RtspFrameProvider
 {
 	public StreamWithTrackInfo(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 	{
-        StreamOptions4.EnableKeepAlive(true);
+        client.UseKeepAlive = true;
+        // The RTSP settings' credentials are what the requests authorize with.
+        client.Login = GetAuthorizationHeader();
+        client.Password = GetAuthenticationInfo();
 
         ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
         // Defaults to 80 when the address has no port. Port 80 maps to RTSP port 554; any other
@@ -55,12 +58,12 @@ public class StreamWithTrackInfo : RtspFrameProvider
     /// <summary>
     /// No Authorization header is sent, so requests go without credentials.
     /// </summary>
-    protected override string GetAuthorizationHeader()
+    protected string GetAuthorizationHeader()
     {
         return null;
     }
 
-    protected override string GetAuthenticationInfo()
+    protected string GetAuthenticationInfo()
     {
         return null;
     }
@@ -71,10 +74,10 @@ public class StreamWithTrackInfo : RtspFrameProvider
 
         // When the session buffer is an AacConfig, its config is forced to "1408" before every
         // chunk is passed on.
-        var rtp = RtspChannel.GetCurrentSession().FrameBufferField as AacConfig;
+        var rtp = rtpParser.RtpParser.AudioCodec as AacConfigCodec;
         if (rtp != null)
         {
-            rtp.Config = "1408";
+            rtp.DecoderConfig = "1408";
         }
 
         base.OnVideoData(b, c, e);

@@ -12,7 +12,7 @@ public class StreamWithoutTrackInfo : RtspFrameProvider
 {
 	public StreamWithoutTrackInfo(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 	{
-        StreamOptions4.EnableKeepAlive(true);
+        client.UseKeepAlive = true;
 
         ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
         port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
@@ -26,10 +26,10 @@ public class StreamWithoutTrackInfo : RtspFrameProvider
 			auxiliaryText = conParams.IsMultiChannelServer ? "/" + conParams.ChannelNum : "/0";
 	}
 
-    protected override bool TryConnect(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         if (base.subParams.StreamType == Gardalor.StreamTypes.Main)
-            return base.TryConnect(b);
+            return base.OpenStream(b);
 
         // Secondary channels sit four above the main channel number, so channel 1 tries "/5".
         if (conParams.IsMultiChannelServer)
@@ -42,10 +42,10 @@ public class StreamWithoutTrackInfo : RtspFrameProvider
         }
 
         // On failure the connection retries once with "/1" and returns that result.
-        if (!(base.TryConnect(b)))
+        if (!(base.OpenStream(b)))
         {
             auxiliaryText = "/1";
-            return base.TryConnect(b);
+            return base.OpenStream(b);
         }
 
         return true;
@@ -55,10 +55,10 @@ public class StreamWithoutTrackInfo : RtspFrameProvider
         if (b == null) return;
 
         // The AAC config is set to "1408" on every chunk, before the base class handles it.
-        var rtp = RtspChannel.GetCurrentSession().FrameBufferField as AacConfig;
+        var rtp = rtpParser.RtpParser.AudioCodec as AacConfigCodec;
         if (rtp != null)
         {
-            rtp.Config = "1408";
+            rtp.DecoderConfig = "1408";
         }
 
         base.OnVideoData(b, c, e);

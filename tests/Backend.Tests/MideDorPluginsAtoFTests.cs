@@ -146,6 +146,7 @@ namespace Backend.Tests
                 { "70D55B5C-EF96-4B78-AC49-961F27D02F13", "BCSEE BP10X-S70E" },
                 { "AD42B1E2-346E-45FF-96CF-312857F679CF", "Alert APD-xxxx IPC" },
                 { "43BA3BAC-0546-4CFB-A067-41824A2AB02D", "VIDSTAR VSx-xxxxxx" }, // MacroscopPlugin29 (issue 30)
+                { "9CB0B0DC-396D-489A-BF01-CCE7FA9AFE61", "Grandstream GXVxxxx" },
             };
             foreach (var type in expected)
             {
@@ -173,6 +174,34 @@ namespace Backend.Tests
                 var frame = FirstMainFrame(cameraService, out driver);
                 Assert.Equal("AkSubStream", driver.GetType().Name);
                 Assert.Equal(ChannelStreamTypes.SubStreamA, frame.StreamType);
+                Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frame.Frame);
+                lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/0 ", requests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
+            }
+        }
+
+        // RTSP: the Grandstream type's H.264 driver (StreamWithTrackInfo) asks a single-channel camera for /0 and hands
+        // its key frame to the server's main stream.
+        [Fact]
+        public void GrandstreamChannelStreamsTheRtspCamerasH264()
+        {
+            var keyFrame = Convert.FromBase64String("AAAAAWdCwAraJaEAAAMAAQAAAwAyjxImoAAAAAFozg/IAAABZYiEOiYoAAjHyYoAAl5V14A=");
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
+                "a=fmtp:96 packetization-mode=1;profile-level-id=42c00a\r\na=control:trackID=1\r\n";
+            var requests = new List<string>();
+            var camera = RtspCamera(sdp, requests, keyFrame.Skip(4).Take(21).ToArray(),
+                keyFrame.Skip(29).Take(4).ToArray(), keyFrame.Skip(36).ToArray());
+            var cameraService = Channel(new Guid("9CB0B0DC-396D-489A-BF01-CCE7FA9AFE61"), VideoStreamFormats.H264,
+                new Dictionary<int, int> { { 554, ((IPEndPoint)camera.LocalEndpoint).Port } });
+            CameraStreamBase driver = null;
+            try
+            {
+                var frame = FirstMainFrame(cameraService, out driver);
+                Assert.IsType<StreamWithTrackInfo>(driver);
                 Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frame.Frame);
                 lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/0 ", requests.First(r => r.StartsWith("DESCRIBE")));
             }

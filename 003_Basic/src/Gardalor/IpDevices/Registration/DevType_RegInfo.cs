@@ -199,6 +199,13 @@ namespace Gardalor.IpDevices.Registration
         ManualFocus = 1L << 26,
         /// <summary>BcseePlugin's names of the alternative stream and the zoom above.</summary>
         SubStream = SupportsSubStream,
+        // Grandstream's (DevTypePlugin.cs): bits 27 to 30, and its names of two above.
+        MultiformatStreamSupport = 1L << 27,
+        PresetsSupport = 1L << 28,
+        DeviceParamsSupport = 1L << 29,
+        RelaysPollingSupport = 1L << 30,
+        ExternalNetworkPortSupport = ExternalNetworkPorts,
+        MotionSupport = MotionDetection,
         Zoom = HasZoom,
         /// <summary>Has a web interface; with its credentials (006 MacroscopPlugin29).</summary>
         WebInterfaceSupported = 1L << 54,
