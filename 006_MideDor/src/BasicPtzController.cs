@@ -11,7 +11,7 @@ internal class BasicPtzController : PtzControllerBase
     /// Shared by all instances; the sender is stateless per call, so one copy serves every
     /// controller.
     /// </summary>
-    private static readonly HttpRequestSender _requestSender = new HttpRequestSender();
+    private static readonly CgiWebClient _requestSender = new CgiWebClient();
 
     public BasicPtzController(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) : base(conParams)
     {
@@ -22,16 +22,16 @@ internal class BasicPtzController : PtzControllerBase
         return null;
     }
 
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
         // Only one-shot autofocus is offered here; every other PTZ capability stays at its
         // default.
-        PtzCapabilities2.AutoFocusSupports = true;
+        Capabilities.AutoFocusSupports = true;
     }
 
     public override void SetAutoFocus()
     {
-        HttpRequestHelper.ExecutePostRequest(_requestSender,
+        HttpRequestExecutor.ExecutePostRequest(_requestSender,
             ConParams, "/cgi-bin/action.fcgi", "action=set_setup&menu=video.af&af_cmd=oneshot");
     }
 }

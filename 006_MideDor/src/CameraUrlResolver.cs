@@ -15,7 +15,7 @@ public class CameraUrlResolver
     /// </summary>
     public int GetRtspPort(string str_getvideoparamsRequestPath_sysinfo)
     {
-        string _systemResponse = HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, _conParams, str_getvideoparamsRequestPath_sysinfo);
+        string _systemResponse = HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, _conParams, str_getvideoparamsRequestPath_sysinfo);
         // Only the digits after network_rtsp_port=' are captured; if the key is missing the method
         // falls back to 554 rather than failing the connection.
         Match _getPort = Regex.Match(_systemResponse, @"(?<=network_rtsp_port=')(\d+)");
@@ -35,7 +35,7 @@ public class CameraUrlResolver
 
     public string GetMediaPath(string str_getvideoparamsRequestPath_sysinfo)
     {
-        string _systemResponse = HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, _conParams, str_getvideoparamsRequestPath_sysinfo);
+        string _systemResponse = HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, _conParams, str_getvideoparamsRequestPath_sysinfo);
         // The greedy (.*) runs to the last quote on the line, so the match holds everything
         // between accessname=' and that final quote.
         Match _getAccessname = Regex.Match(_systemResponse, @"(?<=accessname=')(.*)(?=')");
@@ -51,5 +51,5 @@ public class CameraUrlResolver
         return string.Empty;
     }
 
-    private static readonly HttpRequestSender HttpCommandSender = new HttpRequestSender(false);
+    private static readonly CgiWebClient HttpCommandSender = new CgiWebClient(false);
 }

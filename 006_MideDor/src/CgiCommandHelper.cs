@@ -7,16 +7,16 @@ internal static class CgiCommandHelper
     public static string ExecuteCgiCommand(ConnectionParameters connectionParameters, string commandQuery)
     {
         // Every command is sent with Basic authentication; the response body is returned as text.
-        var cgiRequest = new CgiRequest2(connectionParameters, commandQuery);
-        cgiRequest.SetAuthenticationType(WebRequestAuthenticationType.Basic);
+        var cgiRequest = new RequestSettings(connectionParameters, commandQuery);
+        cgiRequest.AuthenticationType = WebRequestAuthenticationType.Basic;
 
-        WebRequest webRequest = WebRequestFactory.CreateWebRequest(cgiRequest);
-        var answer = HttpCommandSender.SendRequest(webRequest, null, null, null);
+        WebRequest webRequest = WebRequestFactory.CreateGetRequest(cgiRequest);
+        var answer = HttpCommandSender.DownloadString(webRequest, null, null, null);
         return answer;
     }
 
     /// <summary>
     /// One sender is shared by all cameras and commands.
     /// </summary>
-    private static readonly HttpRequestSender HttpCommandSender = new HttpRequestSender(false);
+    private static readonly CgiWebClient HttpCommandSender = new CgiWebClient(false);
 }

@@ -16,11 +16,11 @@ internal class DeviceInfoClient
     /// <summary>
     /// One sender is shared by every instance through the static field.
     /// </summary>
-    private static readonly HttpRequestSender HttpCommandSender = new HttpRequestSender(false);
+    private static readonly CgiWebClient HttpCommandSender = new CgiWebClient(false);
 
     public int GetRtspPort()
     {
-        var rtspPortResponse = HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, _conParams, @"/kdsapi/network/1/port");
+        var rtspPortResponse = HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, _conParams, @"/kdsapi/network/1/port");
         // An empty or null reply falls back to the standard RTSP port, 554.
         if (string.IsNullOrEmpty(rtspPortResponse))
         {
@@ -60,7 +60,7 @@ internal class DeviceInfoClient
 
     public bool HasDetectionCapability()
     {
-        var metaRtspTracksSupport = HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, _conParams, @"/kdsapi/getcap?onvif_metadata=true");
+        var metaRtspTracksSupport = HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, _conParams, @"/kdsapi/getcap?onvif_metadata=true");
         // An empty reply is logged and treated as no metadata support.
         if (string.IsNullOrEmpty(metaRtspTracksSupport))
         {

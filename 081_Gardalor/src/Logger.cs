@@ -38,6 +38,12 @@ static class Logger
         ExceptionLogger.Value.LogInfo(String.Format("Warning: {0}", text));
     }
 
+    public static void LogError(String text, String tag = null)
+    {
+        // Errors go with the exceptions to ErrorRtsp; the tag (a GUID), where given, marks the place in the code.
+        ExceptionLogger.Value.LogInfo(tag == null ? String.Format("Error: {0}", text) : String.Format("Error: {0} {1}", text, tag));
+    }
+
     public static void WriteExceptionInfo(Exception ex, String text)
     {
         // The exception is formatted with ToString, so its stack trace follows the message.
