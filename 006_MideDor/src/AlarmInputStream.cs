@@ -25,7 +25,7 @@ public class AlarmInputStream : CameraStreamBase
     {
         Dictionary<int, int> res = new Dictionary<int, int>();
         RequestSettings loginData = new RequestSettings(ConParams,
-            string.Format("http://{0}{1}", conParams.Address, "/goform/device?cmd=get"));
+            string.Format("{1}", conParams.Address, "/goform/device?cmd=get"));
         loginData.AuthenticationType = WebRequestAuthenticationType.Basic;
         WebRequest request = WebRequestFactory.CreateGetRequest(loginData);
         try

@@ -17,7 +17,7 @@ public class AlarmOutputController3 : DigitalOutputsControllerBase
     {
         // Argument order differs from placeholder order: {1} is type and {2} is channel.
         // alarm_output_time=0 is sent with every request.
-        RequestSettings loginData = new RequestSettings(ConParams, string.Format("http://{0}/goform/device?cmd=set&channel={2}&alarmout.type={1}&alarm_output_time=0",
+        RequestSettings loginData = new RequestSettings(ConParams, string.Format("/goform/device?cmd=set&channel={2}&alarmout.type={1}&alarm_output_time=0",
             Address, channel, type));
         loginData.AuthenticationType = WebRequestAuthenticationType.Basic;
         WebRequest request = WebRequestFactory.CreateGetRequest(loginData);

@@ -212,6 +212,45 @@ namespace Backend.Tests
             }
         }
 
+        // The Grandstream type's relay stream (AlarmInputStream, the channel's inputs) polls the camera's
+        // /goform/device?cmd=get page and raises each relay's state as an input.
+        [Fact]
+        public void GrandstreamInputStreamPollsTheCamerasRelays()
+        {
+            var requests = new List<string>();
+            var camera = MideDorPartHTests.HttpCamera((line, body) => "channel=1\r\nalarmin.status=1\r\nchannel=2\r\nalarmin.status=0\r\n", requests);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "io", DevTypeId = new Guid("9CB0B0DC-396D-489A-BF01-CCE7FA9AFE61"),
+                Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret", IsIOProcessingOn = true,
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+            ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
+            {
+                var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                if (input != null)
+                    lock (events) events.Add(input);
+            };
+            cameraService.StartStream(ChannelStreamTypes.IO);
+            var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.IO);
+            try
+            {
+                Assert.IsType<AlarmInputStream>(stream);
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000));
+                lock (events)
+                    Assert.Equal(new[] { "2=1", "3=0" }, events.Take(2).Select(e => e.InputNumber + "=" + e.Level).OrderBy(x => x));
+                lock (requests) Assert.StartsWith("GET /goform/device?cmd=get ", requests[0]);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, stream);
+                camera.Stop();
+            }
+        }
+
         // HTTP/MJPEG: the Foscam type's FoscamVideoStream reads the camera's /videostream.cgi multipart stream on the
         // channel's address and gives each JPEG part to the server's main stream.
         [Fact]
