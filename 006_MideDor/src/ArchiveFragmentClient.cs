@@ -13,7 +13,7 @@ using Basic.Utils.Threading;
 internal class ArchiveFragmentClient
 {
 	private const string DateTimeFormat = "yyyyMMddHHmmss";
-	private readonly HttpRequestSender _requestSender = new HttpRequestSender();
+	private readonly CgiWebClient _requestSender = new CgiWebClient();
 	private readonly Regex _fragmentRegex = new Regex("(?<fragmentStartTime>\\d{14});(?<fragmetLength>\\d+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 	private readonly ConnectionParameters _connectionParameters;
 
@@ -42,7 +42,7 @@ internal class ArchiveFragmentClient
 			string start = startTime.ToLocalTime().ToString(DateTimeFormat);
 			string end = endTime.ToLocalTime().ToString(DateTimeFormat);
 			string query = string.Format("/datasearch/getpblist?starttime={0}&endtime={1}&Channel={2}", start, end, channel);
-			string response = HttpRequestHelper.ExecuteGetRequest(_requestSender, _connectionParameters, query);
+			string response = HttpRequestExecutor.ExecuteGetRequest(_requestSender, _connectionParameters, query);
 			List<ArchiveFragment> fragments = ParseFragments(response);
 			return fragments;
 		}

@@ -13,7 +13,7 @@ internal class CommonCameraCommands
 {
     #region Static Constants
 
-    private static readonly HttpRequestSender HttpCommandSender = new HttpRequestSender();
+    private static readonly CgiWebClient HttpCommandSender = new CgiWebClient();
 
     /// <summary>
     /// Singleline lets ".*" cross line breaks, so both keys are found even when they sit on
@@ -98,14 +98,14 @@ internal class CommonCameraCommands
             // Лучше просто прекратим выполнение метода в таком случае.
             if (_ipAddresses[this._conParams.Address] > 1)
             {
-                Logger.LogWarning("Невозможно изменить режим панорамной развертки");
+                Logger.Warning("Невозможно изменить режим панорамной развертки");
                 return;
             }
         }
 
         // getuid - iPro-подобные камеры (G3 и G4 серии). Пример: WV-S1531.
         // getinfo - QuadLine камера. 
-        string cameraResponse = HttpRequestHelper.ExecuteGetRequest(
+        string cameraResponse = HttpRequestExecutor.ExecuteGetRequest(
             HttpCommandSender, this._conParams, "/cgi-bin/getuid?FILE=2");
         // A null result means the getuid response lacked the fisheye keys, and the getinfo form is
         // tried next.
@@ -126,7 +126,7 @@ internal class CommonCameraCommands
         }
 
         // This is the fallback for cameras that answer getinfo rather than getuid.
-        cameraResponse = HttpRequestHelper.ExecuteGetRequest(
+        cameraResponse = HttpRequestExecutor.ExecuteGetRequest(
             HttpCommandSender, this._conParams, "/cgi-bin/getinfo?FILE=1");
         currentPanoramicMode = this.ParsePanoramicModeFromCommonCameras(cameraResponse);
 
@@ -165,7 +165,7 @@ internal class CommonCameraCommands
         string cameraCommand = string.Format(
             "/cgi-bin/{2}img_pattern={0}&layout={1}", ipro.ImagePattern, ipro.Layout, cameraSpecificCommand);
 
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, this._conParams, cameraCommand);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, this._conParams, cameraCommand);
     }
 
     /// <summary>
