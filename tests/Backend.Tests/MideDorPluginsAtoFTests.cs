@@ -146,6 +146,7 @@ namespace Backend.Tests
                 { "70D55B5C-EF96-4B78-AC49-961F27D02F13", "BCSEE BP10X-S70E" },
                 { "AD42B1E2-346E-45FF-96CF-312857F679CF", "Alert APD-xxxx IPC" },
                 { "43BA3BAC-0546-4CFB-A067-41824A2AB02D", "VIDSTAR VSx-xxxxxx" }, // MacroscopPlugin29 (issue 30)
+                { "9CB0B0DC-396D-489A-BF01-CCE7FA9AFE61", "Grandstream GXVxxxx" },
             };
             foreach (var type in expected)
             {
@@ -179,6 +180,73 @@ namespace Backend.Tests
             finally
             {
                 LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
+            }
+        }
+
+        // RTSP: the Grandstream type's H.264 driver (StreamWithTrackInfo) asks a single-channel camera for /0 and hands
+        // its key frame to the server's main stream.
+        [Fact]
+        public void GrandstreamChannelStreamsTheRtspCamerasH264()
+        {
+            var keyFrame = Convert.FromBase64String("AAAAAWdCwAraJaEAAAMAAQAAAwAyjxImoAAAAAFozg/IAAABZYiEOiYoAAjHyYoAAl5V14A=");
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
+                "a=fmtp:96 packetization-mode=1;profile-level-id=42c00a\r\na=control:trackID=1\r\n";
+            var requests = new List<string>();
+            var camera = RtspCamera(sdp, requests, keyFrame.Skip(4).Take(21).ToArray(),
+                keyFrame.Skip(29).Take(4).ToArray(), keyFrame.Skip(36).ToArray());
+            var cameraService = Channel(new Guid("9CB0B0DC-396D-489A-BF01-CCE7FA9AFE61"), VideoStreamFormats.H264,
+                new Dictionary<int, int> { { 554, ((IPEndPoint)camera.LocalEndpoint).Port } });
+            CameraStreamBase driver = null;
+            try
+            {
+                var frame = FirstMainFrame(cameraService, out driver);
+                Assert.IsType<StreamWithTrackInfo>(driver);
+                Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frame.Frame);
+                lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/0 ", requests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
+            }
+        }
+
+        // The Grandstream type's relay stream (AlarmInputStream, the channel's inputs) polls the camera's
+        // /goform/device?cmd=get page and raises each relay's state as an input.
+        [Fact]
+        public void GrandstreamInputStreamPollsTheCamerasRelays()
+        {
+            var requests = new List<string>();
+            var camera = MideDorPartHTests.HttpCamera((line, body) => "channel=1\r\nalarmin.status=1\r\nchannel=2\r\nalarmin.status=0\r\n", requests);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "io", DevTypeId = new Guid("9CB0B0DC-396D-489A-BF01-CCE7FA9AFE61"),
+                Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret", IsIOProcessingOn = true,
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+            ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
+            {
+                var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                if (input != null)
+                    lock (events) events.Add(input);
+            };
+            cameraService.StartStream(ChannelStreamTypes.IO);
+            var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.IO);
+            try
+            {
+                Assert.IsType<AlarmInputStream>(stream);
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000));
+                lock (events)
+                    Assert.Equal(new[] { "2=1", "3=0" }, events.Take(2).Select(e => e.InputNumber + "=" + e.Level).OrderBy(x => x));
+                lock (requests) Assert.StartsWith("GET /goform/device?cmd=get ", requests[0]);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, stream);
                 camera.Stop();
             }
         }
