@@ -13,19 +13,19 @@ using Gardalor.Network;
 using Gardalor.RealTimeFrameProviding;
 using ConfigStorage.RequestProcessors;
 
-[RawRequestProcessorRegInfo(RequestName = "serverinfo", RequestProcessorType = typeof(ServerInfoRequestProcessor), NeedLicense = false)]
+[RawRequestProcessorRegInfo(RequestName = "serverinfo", RequestProcessorType = typeof(ServerInfoRequestProcessor), NeedLicense = false, NeedAuth = false)]
 internal class ServerInfoRequestProcessor : RawRequestProcessor
 {
 	private readonly ISingleServerConfigReader _serverConfigReader;
-	private readonly IServerStatusService _serverStatusService;
-	private readonly IConfigService _serverProvidingService;
+	private readonly IAvailabilityStatus _serverStatusService;
+	private readonly IConfigServiceHost _serverProvidingService;
 	private readonly IServerReserving _serverReserving;
 	private readonly PlatformServicesProvider _platformServicesProvider;
 	private readonly IRtChannelsProvider _rtChannelsProvider;
 
-	public ServerInfoRequestProcessor(IConfigService serverProvidingService,
+	public ServerInfoRequestProcessor(IConfigServiceHost serverProvidingService,
 		ISingleServerConfigReader serverConfigReader,
-		IServerStatusService serverStatusService,
+		IAvailabilityStatus serverStatusService,
 		IServerReserving serverReserving,
 		PlatformServicesProvider platformServicesProvider,
 		IRtChannelsProvider rtChannelsProvider)
@@ -51,16 +51,16 @@ internal class ServerInfoRequestProcessor : RawRequestProcessor
 
 	public override void ProcessRequest()
 	{
-		if (_serverProvidingService.VideoSystem.IsDisableConfiguration) {
-			SendOut(System.Net.HttpStatusCode.Forbidden, "Monitoring is disabled");
+		if (_serverProvidingService.DisabledFeaturesInfo.IsMonitoringDisabled()) {
+			SendResponse(System.Net.HttpStatusCode.Forbidden, "Monitoring is disabled");
 			return;
 		}
 		var serverInfo = ServerInfoFactory.Get(_serverConfigReader, _serverStatusService, _serverReserving, _platformServicesProvider);
 		string serializedInfo = ResponseSerializer.Serialize(GetMonitoringServerInfo(serverInfo));
-		SendOut(System.Net.HttpStatusCode.OK, serializedInfo);
+		SendResponse(System.Net.HttpStatusCode.OK, serializedInfo, "application/json");
 	}
 
-	private ServerMonitoringInfo GetMonitoringServerInfo(ServerInfo serverInfo)
+	private ServerMonitoringInfo GetMonitoringServerInfo(ServerInfoEx serverInfo)
 	{
 		var isSmartAllDrivesCorrect = GetDisksSmartIsAllCorrect(serverInfo);
 		var problems = new ServerProblemsInfo()
@@ -70,7 +70,7 @@ internal class ServerInfoRequestProcessor : RawRequestProcessor
 				serverInfo.IsErrorInDbSaving,
 				serverInfo.IsErrorInFramesSaving,
 				serverInfo.IsErrorInAllDrivesCorrupted,
-				isLowSpaceOnArchiveDrive: ArchiveFaultCounter.FaultCount > 0,
+				isLowSpaceOnArchiveDrive: ArchiveSettings.ShrinkedFramesCount > 0,
 				isSmartHealthInvalid: !isSmartAllDrivesCorrect
 			)
 		};
@@ -116,7 +116,7 @@ internal class ServerInfoRequestProcessor : RawRequestProcessor
 		return monitoringInfo;
 	}
 
-	private static bool? GetDisksSmartIsAllCorrect(ServerInfo serverInfo)
+	private static bool? GetDisksSmartIsAllCorrect(ServerInfoEx serverInfo)
 	{
 		if (serverInfo.HardDrivesSMART == null)
 			return null;
@@ -142,19 +142,12 @@ internal class ServerInfoRequestProcessor : RawRequestProcessor
 	{
 		try
 		{
-			var allClients = _serverProvidingService.RemoveClientManager.GetSystemRemoteClientsInfo().GetAllDesktopClientsInfo()
-				.Select(remoteClientInfo =>
+			var allClients = new ClientsInfoCollector(_serverProvidingService).GetRemoteConnections()
+				.Select(connectionInfo =>
 				{
-					var connectionInfo = remoteClientInfo.RemoteConnectionInfo;
 					return new ConnectedClientInfo(connectionInfo.IpAddress, connectionInfo.DisplayName, connectionInfo.ClientId, ClientType.Desktop);
 				})
 				.ToList();
-			var mobileClients = _serverProvidingService.RemoveClientManager.GetSystemRemoteClientsInfo().AllServersRemoteClients
-				.SelectMany(info => info.MobileAndWebClients ?? new List<RemoteConnectionInfo>())
-				.Select(connectionInfo => new ConnectedClientInfo(connectionInfo.IpAddress, connectionInfo.DisplayName, connectionInfo.ClientId, connectionInfo.ClientType));
-
-			allClients.AddRange(mobileClients);
-
 			return allClients;
 		}
 		catch (Exception e)
@@ -176,7 +169,7 @@ internal class ServerInfoRequestProcessor : RawRequestProcessor
 		var config = configReader.Config;
 		var localServerId = config.Servers.First().Id;
 		var channelsConfig = config.ChannelsConfig;
-		var statistic = CameraStatisticsContextFactory.Create();
+		var statistic = ServerContext.GetArchiveReader();
 		foreach (var channel in channelsConfig.SecChannels)
 		{
 			if (channel.IsDisabled || config.ChannelsBindings[channel.Id].ServerId != localServerId)

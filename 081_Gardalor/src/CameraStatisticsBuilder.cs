@@ -53,19 +53,19 @@ public static class CameraStatisticsBuilder
             {
                 cameraStatus = CameraStatus.Ok;
             }
-            else if (dict[StreamTypes.HighResolution].IsErrorOnVideo)
+            else if (dict[StreamTypes.Main].IsErrorOnVideo)
             {
                 cameraStatus = CameraStatus.NoCameraStreamMainVideo;
             }
-            else if (dict[StreamTypes.SecondResolution].IsErrorOnVideo)
+            else if (dict[StreamTypes.Extra].IsErrorOnVideo)
             {
                 cameraStatus = CameraStatus.NoCameraStreamSecondVideo;
             }
-            else if (dict[StreamTypes.HighResolutionSound].IsErrorOnVideo)
+            else if (dict[StreamTypes.Main].IsErrorOnSound)
             {
                 cameraStatus = CameraStatus.NoCameraSoundMain;
             }
-            else if (dict[StreamTypes.SecondResolutionSound].IsErrorOnVideo)
+            else if (dict[StreamTypes.Extra].IsErrorOnSound)
             {
                 cameraStatus = CameraStatus.NoCameraSoundSecond;
             }
@@ -77,7 +77,7 @@ public static class CameraStatisticsBuilder
 
         // Archive bitrate stays 0 when no archive reader is supplied.
         if (archiveReader != null)
-            archiveBitrate = archiveReader.GetStatistics().GetAverageBitrate(secChannel.Id, MediaTypes.Video);
+            archiveBitrate = archiveReader.GetStatistics().GetAverageBitrate(secChannel.Id, Gardalor.NewArchive.MediaTypes.Video);
 
         return new CameraStatistic(secChannel.Id, secChannel.Name, dict, archiveBitrate, cameraStatus);
     }

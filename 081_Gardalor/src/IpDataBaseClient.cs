@@ -49,7 +49,7 @@ public static partial class ServerInfoFactory
 			info.ServerPort = serverConfigReader.GetServerPort();
 			info.IsReplicationServer = ServerContext.IsReplicationServer();
 			info.IsEnableManualReplication = ServerContext.IsEnableManualReplication();
-			info.MacroscopEdition = ServerContext.ServerSettings.MacroscopEdition;
+			info.BrirarelEdition = ServerContext.ServerSettings.MacroscopEdition;
 			info.IsClientAutoUpdateEnabled = ServerContext.ServerSettings.IsClientAutoUpdateEnabled;
 		}
 		// This field receives the availability flag as it is, with no inversion.

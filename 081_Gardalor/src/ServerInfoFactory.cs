@@ -9,6 +9,7 @@ using Gardalor.RealTimeFrameProviding.Statistics;
 using Gardalor.ServerTimeGetter;
 using Gardalor.Tools;
 using System;
+using System.Linq;
 
 /// <summary>
 /// Keeps one shared ServerInfoEx for the process. Each call changes and returns that same instance,
@@ -28,7 +29,7 @@ public static partial class ServerInfoFactory
     /// <summary>
     /// Метод запрашивает значения для полей экземпляра ServerInfo (только Simple). При первом запросе поля инициализиреуются целиком, при последующих обновляются только некоторые поля.
     /// </summary>
-    static public ServerInfo Get(ISingleServerConfigReader serverConfigReader, IAvailabilityStatus serverStatusService, IServerReserving serverReserving,
+    static public ServerInfoEx Get(ISingleServerConfigReader serverConfigReader, IAvailabilityStatus serverStatusService, IServerReserving serverReserving,
         PlatformServicesProvider platformServicesProvider)
     {
         // Version, ports, init time and the startup problem are set on the first call only and
@@ -38,27 +39,27 @@ public static partial class ServerInfoFactory
             _serverInfo = new ServerInfoEx
             {
                 ConfigurationProtocolVersion = Gardalor.ANV3ConfigurationUtils.ConfigurationProtocolVersion,
-                ServerVersion = ServerContext.ServerSettings.ProductVersion,
-                MacroscopEdition = ServerContext.ServerSettings.MacroscopEdition,
-                ServerPort = serverConfigReader.GetPortSettings().GetPortTcp(),
-                SslServerPort = serverConfigReader.GetPortSettings().GetPortSsl(),
-                ServerInitTime = ServerContext.TimeNow(),
-                ServerProblem = ServerContext.StateProblem()
+                ServerVersion = new VersionInfo().ProductVersion(),
+                BrirarelEdition = ServerContext.ServerSettings.MacroscopEdition,
+                ServerPort = serverConfigReader.GetServerPort(),
+                SslServerPort = serverConfigReader.TryGetSingleServerConfig().Config.Servers.First().SslPort,
+                ServerInitTime = ServerContext.GetServerInitTime(),
+                ServerProblem = ServerContext.GetServerProblem()
             };
         }
 
         // These fields are refreshed on every call.
-        _serverInfo.IsReplicationServer = ServerContext.ProblemInReplicationAgent();
+        _serverInfo.IsReplicationServer = ServerContext.IsReplicationServer();
         _serverInfo.IsReservedModeActivated = serverReserving.IsReservedModeActived;
         _serverInfo.UnavailableConfigSynchronization = serverStatusService.IsAvailable;
         _serverInfo.SubSystemStates = ServerContext.GetSubsystemStates();
         _serverInfo.IncorrectConfigProblem = ServerContext.IncorrectConfigProblem();
         _serverInfo.HardDrivesSMART = ServerContext.GetAllSMARTData();
 
-        ArchiveReader archiveStatistics = ServerContext.GetArchiveStatistics();
+        ArchiveReader archiveStatistics = ServerContext.GetArchiveReader();
 
         var serverConfig = serverConfigReader.TryGetSingleServerConfig().Config;
-        PerformanceServerInfo performanceServerInfo = PerformanceCounterReader.GetPerformanceServerInfo(platformServicesProvider.GetServerStatisticsProvider().GetLoad());
+        PerformanceServerInfo performanceServerInfo = PerformanceInfoConverter.GetPerformServerInfo(PluginFactory.CreateDaemonConnectionInfo().GetPerformanceCounterProvider().GetMemoryInfoProvider());
         _serverInfo.PerformServerInfo = performanceServerInfo;
         _serverInfo.ServerState = ServerContext.GetState();
         _serverInfo.ConfigTimeStamp = serverConfig.TimeStamp;
@@ -68,16 +69,16 @@ public static partial class ServerInfoFactory
         if (archiveStatistics != null)
         {
             _serverInfo.ArchiveWriteBytesPerSecond = archiveStatistics.GetArchiveWriteBytesPerSecond();
-            _serverInfo.IsErrorInDbSaving = archiveStatistics.IsErrorInDbSaving();
-            _serverInfo.IsErrorInFramesSaving = archiveStatistics.IsErrorInFramesSaving();
-            _serverInfo.IsErrorInAllDrivesCorrupted = archiveStatistics.IsErrorInAllDrivesCorrupted();
+            _serverInfo.IsErrorInDbSaving = archiveStatistics.HasErrorInDbSaving();
+            _serverInfo.IsErrorInFramesSaving = archiveStatistics.HasErrorInFramesSaving();
+            _serverInfo.IsErrorInAllDrivesCorrupted = archiveStatistics.HasAllDrivesCorrupted();
 
             // Не при каждом запросе обновляем, иначе создаст ощутимую нагрузку на сервер, особенно в конфигах с множеством дисков под архив
-            if (TimeoutHelper.ManageTimeout(ref _updateServerSettingsTimeoutMs, _serverSettingsUpdateIntervalMs))
+            if (TimeoutHelper.ShouldISendDummySound(ref _updateServerSettingsTimeoutMs, _serverSettingsUpdateIntervalMs))
             {
                 // A missing latest record time is stored as DateTime.MinValue.
-                _serverInfo.ServerLatestRecordTime = archiveStatistics.GetServerLatestRecordTime() ?? DateTime.MinValue;
-                _serverInfo.TotalArchiveSizeInMb = archiveStatistics.GetTotalArchiveSizeInMb();
+                _serverInfo.ServerLatestRecordTime = archiveStatistics.GetLastRecordTime() ?? DateTime.MinValue;
+                _serverInfo.TotalArchiveSizeInMb = archiveStatistics.GetTotalArchiveSizeMb();
             }
         }
 

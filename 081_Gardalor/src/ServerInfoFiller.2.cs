@@ -50,7 +50,7 @@ public class ServerInfoFiller
 			serverInfo.ServerPort = _serverConfigReader.GetServerPort();
 			serverInfo.IsReplicationServer = ServerContext.IsReplicationServer();
 			serverInfo.IsEnableManualReplication = ServerContext.IsEnableManualReplication();
-			serverInfo.MacroscopEdition = ServerContext.ServerSettings.MacroscopEdition;
+			serverInfo.BrirarelEdition = ServerContext.ServerSettings.MacroscopEdition;
 			serverInfo.IsClientAutoUpdateEnabled = ServerContext.ServerSettings.IsClientAutoUpdateEnabled;
 		}
 		serverInfo.UnavailableConfigSynchronization = _serverStatusService.IsAvailable;

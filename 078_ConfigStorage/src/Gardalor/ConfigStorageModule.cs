@@ -74,6 +74,7 @@ namespace Gardalor
 			registry.Register<CmdRequestProcessor>();
 			// The configuration's REST API (raw request "configure"): the store's users, groups, channels, servers, ...
 			registry.Register<ConfigureRequestProcessor>();
+			registry.Register<ServerInfoRequestProcessor>();
 		}
 	}
 }

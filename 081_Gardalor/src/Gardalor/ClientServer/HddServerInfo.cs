@@ -9,6 +9,20 @@ namespace Gardalor.ClientServer;
 [GardalorSerializable]
 public sealed class ArchiveErrors
 {
+    public ArchiveErrors()
+    {
+    }
+
+    /// <summary>The archive's errors as the monitoring answer gives them (ServerInfoRequestProcessor).</summary>
+    public ArchiveErrors(bool errorDb, bool errorFrameSaving, bool errorAllDrives, bool isLowSpaceOnArchiveDrive, bool? isSmartHealthInvalid)
+    {
+        ErrorDb = errorDb;
+        ErrorFrameSaving = errorFrameSaving;
+        ErrorAllDrives = errorAllDrives;
+        ErrorFramesShrinked = isLowSpaceOnArchiveDrive;
+        BadSmartStatus = isSmartHealthInvalid;
+    }
+
     /// <summary>
     /// Ошибка записи в БД
     /// </summary>

@@ -21,7 +21,11 @@ namespace Gardalor.ClientServer
 
         public bool IsEnableManualReplication { get; set; }
 
-        public string MacroscopEdition { get; set; }
+        public string BrirarelEdition { get; set; }
+
+        public int ConfigurationProtocolVersion { get; set; }
+
+        public int SslServerPort { get; set; }
 
         public bool IsClientAutoUpdateEnabled { get; set; }
 
