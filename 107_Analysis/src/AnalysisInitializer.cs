@@ -28,7 +28,7 @@ public static class AnalysisInitializer
             {
                 // Failures are logged and swallowed, so Initialize never throws and IsInitialized
                 // simply stays false.
-                ErrorLogger.HandleError(e, "Не удалось инициализировать параметры системы интерактивного поиска");
+                ErrorLogger.LogException(e, "Не удалось инициализировать параметры системы интерактивного поиска");
             }
         }
     }
@@ -54,7 +54,7 @@ public static class AnalysisInitializer
     {
         try
         {
-            ErrorLogger.Info("Initializing... " + name);
+            ErrorLogger.LogMessage("Initializing... " + name);
 
             var clock = System.Diagnostics.Stopwatch.StartNew();
 
@@ -62,11 +62,11 @@ public static class AnalysisInitializer
             initAction();
 
             clock.Stop();
-            ErrorLogger.Info(name + ": Initialization complete in " + clock.Elapsed.ToString("G"));
+            ErrorLogger.LogMessage(name + ": Initialization complete in " + clock.Elapsed.ToString("G"));
         }
         catch (Exception e)
         {
-            ErrorLogger.HandleError(e, "Не удалось выполнить инициализацию: " + name);
+            ErrorLogger.LogException(e, "Не удалось выполнить инициализацию: " + name);
         }
     }
 
@@ -82,7 +82,7 @@ public static class AnalysisInitializer
         PartScoreBase.InitializeScales(IndexComparisonParams.Load());
         // The search index is initialized last, using the parameters built by
         // CreateIndexingParams.
-        SearchIndexFacade.InitService(CreateIndexingParams());
+        SearchIndexFacade.Initialize(CreateIndexingParams());
 
         // Set only when every step above succeeded; a failure leaves the flag false and a later
         // Initialize call will retry.

@@ -49,4 +49,26 @@ public static partial class BitmapFactory
 		}
 		return packed;
 	}
+
+	/// <summary>
+	/// A 24-bit image (rows of width pixels, B, G, R) drawn in grey, each pixel a zoom by zoom square.
+	/// </summary>
+	public static Bitmap GrayScaleBitmap(int width, int height, byte[] data, int zoom)
+	{
+		var bitmap = new Bitmap(width * zoom, height * zoom, PixelFormat.Format24bppRgb);
+		using (var graphics = Graphics.FromImage(bitmap))
+		{
+			for (int y = 0; y < height; y++)
+			{
+				for (int x = 0; x < width; x++)
+				{
+					int offset = (y * width + x) * 3;
+					int gray = (data[offset] + data[offset + 1] + data[offset + 2]) / 3;
+					using (var brush = new SolidBrush(Color.FromArgb(gray, gray, gray)))
+						graphics.FillRectangle(brush, x * zoom, y * zoom, zoom, zoom);
+				}
+			}
+		}
+		return bitmap;
+	}
 }

@@ -38,7 +38,7 @@ internal class CarIndexer : MotionIndexerBase
         };
     }
 
-    protected override ObjectDescriptionBase CreateDescription(
+    protected override Gardalor.Analysis.ObjectIndexing.MotionObjectDescription CreateDescription(
         Gardalor.Analysis.MotionObject _mo)
     {
         // Returns null for any object whose description is not a car description.

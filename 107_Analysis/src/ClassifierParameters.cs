@@ -9,4 +9,9 @@ public static class ClassifierParameters
 	public const string GUID = "AAEFB04F-D85A-4A5F-9F28-78CE494BEDCF";
 
 	public static readonly string DataFolder = Path.Combine("Plugins", GUID);
+
+	/// <summary>The parameters are fixed: nothing more to set up before the classifiers run.</summary>
+	public static void Init()
+	{
+	}
 }

@@ -36,6 +36,35 @@ static partial class ColorConverter
 		RGB2Lab(r, g, b, out l, out a, out bb);
 	}
 
+	private static bool _initialized;
+
+	/// <summary>Sets colour conversion up before pixels are read: the table of colour flags, once.</summary>
+	public static void Initialize()
+	{
+		if (_initialized)
+			return;
+		ColorFlagsProvider.Init();
+		_initialized = true;
+	}
+
+	/// <summary>The pens the clusters are drawn with, one a cluster in list order.</summary>
+	public static System.Drawing.Pen[] corp_color()
+	{
+		System.Drawing.Color[] colors =
+		{
+			System.Drawing.Color.Red, System.Drawing.Color.Lime, System.Drawing.Color.Blue, System.Drawing.Color.Yellow,
+			System.Drawing.Color.Magenta, System.Drawing.Color.Cyan, System.Drawing.Color.Orange, System.Drawing.Color.Purple,
+			System.Drawing.Color.Brown, System.Drawing.Color.Pink, System.Drawing.Color.Olive, System.Drawing.Color.Teal
+		};
+		return Array.ConvertAll(colors, c => new System.Drawing.Pen(c));
+	}
+
+	/// <summary>The distance of two colours in L*a*b* (CIE 1976): about 2 is barely seen, over 15 another colour.</summary>
+	public static double ColorDistance(double l1, double a1, double b1, double l2, double a2, double b2)
+	{
+		return Math.Sqrt((l1 - l2) * (l1 - l2) + (a1 - a2) * (a1 - a2) + (b1 - b2) * (b1 - b2));
+	}
+
 	private static double ToLinear(double c)
 	{
 		return c <= 0.04045 ? c / 12.92 : Math.Pow((c + 0.055) / 1.055, 2.4);

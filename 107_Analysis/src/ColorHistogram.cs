@@ -10,4 +10,9 @@ public struct ColorHistogram
 	public int BinCount;
 
 	public int Dimensions;
+
+	/// <summary>Sample counts of the two bands a part sampling fills: Height in Means, Width in Variances.</summary>
+	public int Width;
+
+	public int Height;
 }

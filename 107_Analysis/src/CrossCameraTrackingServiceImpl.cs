@@ -70,6 +70,6 @@ public class SimilarityComparer : IObjectMatcher
     public bool Match(HistoryFrame current, List<HistoryFrame> candidates, bool strict, out double similarity)
     {
         // Similarity is an out value and is set even when the match result is false.
-        return TrajectoryMatcher.Match(current, candidates, strict, out similarity);
+        return TrajectoryMatcher.MatchesTrajectory(current, candidates, strict, out similarity);
     }
 }

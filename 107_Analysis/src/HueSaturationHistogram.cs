@@ -2,7 +2,7 @@ using System;
 using CommonTools;
 
 /// <summary>
-/// Two-dimensional histogram: rows come from index applied to FindHistId, columns are L bins of
+/// Two-dimensional histogram: rows come from index applied to the brightness, columns are hue bins of
 /// width width2.
 /// </summary>
 public class HueSaturationHistogram : FeatureScorer
@@ -21,7 +21,7 @@ public class HueSaturationHistogram : FeatureScorer
       SmoothingScale = 1;
       BinWidth = width2;
       SaturationBins = height2;
-      // Here h is the number of L bins per row, not an image height.
+      // Here h is the number of hue bins per row (360 degrees), not an image height.
       h = (int)Math.Floor(360.0/width2)+1;  
       N = SaturationBins*h;
       dataIntegral = new double[N];
@@ -42,9 +42,9 @@ public class HueSaturationHistogram : FeatureScorer
             if (R!=255 || G!=255 || B!=255)
             {
               double l, a, b;
-              ColorConverter.RGB2Lab(R, G, B, out l, out a, out b);
+              ColorConverter.RgbToHsv(R, G, B, out l, out a, out b);
               
-              var hist = (byte)ColorConverter.FindHistId(R, G, B, 2);
+              var hist = (byte)ColorConverter.ComputeGrayLevel(R, G, B, 2);
               // index maps each FindHistId result to a row and must give values below
               // SaturationBins.
               var i = index[(int)hist];
@@ -81,9 +81,9 @@ public class HueSaturationHistogram : FeatureScorer
             if (R<254.5 || G<254.5 || B<254.5)
             {
               double l, a, b;
-              ColorConverter.RGB2Lab(R, G, B, out l, out a, out b);
+              ColorConverter.RgbToHsv(R, G, B, out l, out a, out b);
               
-              var hist = (byte)ColorConverter.FindHistId(R, G, B, 2);
+              var hist = (byte)ColorConverter.ComputeGrayLevel(R, G, B, 2);
               var i = index[(int)hist];
               var j = (int)Math.Floor(l/width2);
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Gardalor;
 using Gardalor.Analysis;
 using Gardalor.Analysis.ObjectIndexing;
-using Localization;
+using Strings = Localization.Strings;
 
 public class HumanIndexer : MotionIndexerBase
 {
@@ -55,7 +55,7 @@ public class HumanIndexer : MotionIndexerBase
 
         if (result != null)
         {
-            var pens = ColorConverter.GetPens();
+            var pens = ColorConverter.corp_color();
             foreach (var obH in result.motionObjects)
             {
                 if (obH.ObjectDescription is HumanDescription)
@@ -88,12 +88,12 @@ public class HumanIndexer : MotionIndexerBase
 
                     // Row and SplitRow are offsets from the zone top; the upper region spans Row
                     // to SplitRow, the lower from SplitRow to the zone bottom.
-                    var imt = hd.GetCell() as GridCell;
+                    var imt = hd.GetTopology() as GridCell;
 
                     var im_border_t = new MotionRegion { Channel = 2, Bounds = new System.Drawing.Rectangle((int)zone.X, 
-                        (int)zone.Y + imt.Row, (int)zone.Width, imt.SplitRow - imt.Row)};
+                        (int)zone.Y + imt.Row, (int)zone.Width, imt.Column - imt.Row)};
                     var im_border_l = new MotionRegion { Channel = 3, Bounds = new System.Drawing.Rectangle((int)zone.X, 
-                        (int)zone.Y + imt.SplitRow, (int)zone.Width, (int)zone.Height - imt.SplitRow)};
+                        (int)zone.Y + imt.Column, (int)zone.Width, (int)zone.Height - imt.Column)};
 
                     imgray.DrawRectangle(
                         new System.Drawing.Pen(new System.Drawing.SolidBrush(System.Drawing.Color.Yellow)),
@@ -136,13 +136,13 @@ public class HumanIndexer : MotionIndexerBase
         // Descriptions of other types yield no index.
         return hd == null ? null : new HumanIndex
         {
-            IsFlagged = hd.GetIsFlagged(),
-            IsComplete = hd.GetIsComplete(),
+            IsFlagged = hd.IsDrawnByUser(),
+            IsComplete = hd.IsObtainedByMixtureDistribution(),
             Score = hd.ClassifierWeight
         };
     }
 
-    protected override DetectedObjectDescription CreateDescription(MotionObject mo)
+    protected override MotionObjectDescription CreateDescription(MotionObject mo)
     {
         return (mo.ObjectDescription as HumanDescription);
     }

@@ -45,6 +45,7 @@ public unsafe class MotionClusterer
         switch (method)
         {
             case ClusterizationMethod.Galmetra:
+            case ClusterizationMethod.Centroids:
                 this.Clusterizer = new ClusterizationHandler(this.ClusterizeDefault);
                 return;
             case ClusterizationMethod.GalmetraDarkColors:
@@ -145,16 +146,16 @@ public unsafe class MotionClusterer
                                     (int)bounds.X,
                                     (int)bounds.Y + cell.Row,
                                     (int)bounds.Width,
-                                    cell.SplitRow - cell.Row)
+                                    cell.Column - cell.Row)
             };
             var lower = new MotionRegion
             {
                 Channel = 3,
                 Bounds = new Rectangle(
                                     (int)bounds.X, 
-                                    (int)bounds.Y + cell.SplitRow, 
+                                    (int)bounds.Y + cell.Column, 
                                     (int)bounds.Width,
-                                    (int)bounds.Height - cell.SplitRow)
+                                    (int)bounds.Height - cell.Column)
             };
             regions = new[] { upper, lower };
         }
@@ -666,6 +667,53 @@ public unsafe class MotionClusterer
             {
                 clusters.RemoveAt(i);
             }
+        }
+    }
+
+    /// <summary>
+    /// The norms of the clusters (калибровка норм): each active cluster's density becomes its share of the active
+    /// pixels of its part, so the densities of each part add up to 1 and objects of any size compare.
+    /// </summary>
+    public static void CalibrateNorms(List<ClusterStatistics> clusters)
+    {
+        var totals = new Dictionary<int, int>();
+        foreach (var cluster in clusters)
+        {
+            if (!cluster.IsActive)
+                continue;
+            int total;
+            totals.TryGetValue(cluster.ClusterId, out total);
+            totals[cluster.ClusterId] = total + cluster.PixelCount;
+        }
+        foreach (var cluster in clusters)
+        {
+            if (cluster.IsActive && totals[cluster.ClusterId] > 0)
+                cluster.Density = (double)cluster.PixelCount / totals[cluster.ClusterId];
+        }
+    }
+
+    /// <summary>The norms last saved: copies of the clusters of the object last put in the base.</summary>
+    public static List<ClusterStatistics> SavedNorms = new List<ClusterStatistics>();
+
+    /// <summary>
+    /// Saves the norms of the clusters of an object that is already in the base (SavedNorms), as copies, so later
+    /// changes to its clusters leave them as they were.
+    /// </summary>
+    public static void SaveClusterNorms(List<ClusterStatistics> clusters)
+    {
+        SavedNorms = clusters.Where(c => c.IsActive).Select(c => new ClusterStatistics(c)).ToList();
+    }
+
+    /// <summary>
+    /// Puts each active body cluster on the part its centre lies on: above the torso's lower edge (0.46875 of the
+    /// object's height, where a person's cell splits) the torso, below it the legs.
+    /// </summary>
+    public static void RefineBodyParts(List<ClusterStatistics> clusters)
+    {
+        foreach (var cluster in clusters)
+        {
+            if (cluster.IsActive && (cluster.ClusterId == 2 || cluster.ClusterId == 3))
+                cluster.ClusterId = cluster.NormalizedY < 0.46875 ? 2 : 3;
         }
     }
 }

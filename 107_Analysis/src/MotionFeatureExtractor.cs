@@ -51,7 +51,7 @@ public static class MotionFeatureExtractor
         // throws on an empty array even when N is zero.
         fixed (short* pX = &m_obj.motionX[0])
         fixed (short* pY = &m_obj.motionY[0])
-        fixed (byte* pColor = histogram.BinColorTypes)
+        fixed (byte* pColor = histogram.dataUsed)
         fixed (byte* pMask = pixelMask)
         {
             for (n = 0; n < N; n++)
@@ -79,7 +79,7 @@ public static class MotionFeatureExtractor
 
                     // Bin k covers hues [k * BinWidth, (k + 1) * BinWidth) and counts only when
                     // its colour type matches. With BinWidth 10, a hue of 37 falls in bin 3.
-                    for (k = 0; k < histogram.BinCount; k++)
+                    for (k = 0; k < histogram.N; k++)
                     {
                         if (*(pColor + index) == colorType && hue >= k * histogram.BinWidth && hue < (k + 1) * histogram.BinWidth)
                         {
@@ -139,7 +139,7 @@ public static class MotionFeatureExtractor
         List<int> xList = new List<int>();
         List<int> yList = new List<int>();
 
-        fixed (byte* pColor = histogram.BinColorTypes)
+        fixed (byte* pColor = histogram.dataUsed)
         {
             for (int n = 0; n < N; n++)
             {
@@ -156,7 +156,7 @@ public static class MotionFeatureExtractor
 
                 int index = 0;
 
-                for (int k = 0; k < histogram.BinCount; k++)
+                for (int k = 0; k < histogram.N; k++)
                 {
                     // Bins are tested on the RgbToHsv hue, which must use the same units as
                     // BinWidth.
@@ -213,7 +213,7 @@ public static class MotionFeatureExtractor
         List<int> xList = new List<int>();
         List<int> yList = new List<int>();
 
-        fixed (byte* pColor = histogram.BinColorTypes)
+        fixed (byte* pColor = histogram.dataUsed)
         {
             for (int n = 0; n < objectMarker.PixelCount; n++)
             {
@@ -232,12 +232,12 @@ public static class MotionFeatureExtractor
                     double v = color.GetBrightness();
 
                     int index = 0;
-                    for (int k = 0; k < histogram.BinCount; k++)
+                    for (int k = 0; k < histogram.N; k++)
                     {
                         if (*(pColor + index) == colorType)
                         {
-                            int index2 = k / histogram.HueBins;
-                            int index1 = k % histogram.HueBins;
+                            int index2 = k / histogram.h;
+                            int index1 = k % histogram.h;
 
                             if (h >= index1 * histogram.BinWidth && h < (index1 + 1) * histogram.BinWidth && v >= index2 * histogram.SmoothingScale && v < (index2 + 1) * histogram.SmoothingScale)
                             {
@@ -297,17 +297,17 @@ public static class MotionFeatureExtractor
         List<int> xList = new List<int>();
         List<int> yList = new List<int>();
 
-        fixed (byte* pColor = histogram.BinColorTypes)
+        fixed (byte* pColor = histogram.dataUsed)
         {
             int index = 0;
-            for (int k = 0; k < histogram.BinCount; k++)
+            for (int k = 0; k < histogram.N; k++)
             {
                 if (*(pColor + index) == colorType)
                 {
                     // Row i covers gray levels [grayscale[i], grayscale[i + 1]), so grayscale
                     // needs one more entry than there are rows.
-                    int index2 = k / histogram.HueBins;
-                    int index1 = k % histogram.HueBins;
+                    int index2 = k / histogram.h;
+                    int index1 = k % histogram.h;
 
                     for (int n = 0; n < objectMarker.PixelCount; n++)
                     {
@@ -413,16 +413,16 @@ public static class MotionFeatureExtractor
         float g = 0;
         float b = 0;
 
-        fixed (byte* pColor = histogram.BinColorTypes)
+        fixed (byte* pColor = histogram.dataUsed)
         {
             int index = 0;
-            for (int k = 0; k < histogram.BinCount; k++)
+            for (int k = 0; k < histogram.N; k++)
             {
                 if (*(pColor + index) == colorType)
                 {
                     // Bin layout and gray-level rows match ExtractHueValueStatistics.
-                    int index2 = k / histogram.HueBins;
-                    int index1 = k % histogram.HueBins;
+                    int index2 = k / histogram.h;
+                    int index1 = k % histogram.h;
 
                     for (int n = 0; n < objectMarker.PixelCount; n++)
                     {
@@ -497,15 +497,15 @@ public static class MotionFeatureExtractor
         int k, n;
         // The image has HueBins columns and SaturationBins rows, and each bin is a cellSize
         // square.
-        Bitmap oImage = new Bitmap(histogram.HueBins * cellSize, histogram.SaturationBins * cellSize);
+        Bitmap oImage = new Bitmap(histogram.h * cellSize, histogram.SaturationBins * cellSize);
         Graphics objGraphics = Graphics.FromImage(oImage);
         
         double max = 0;
-        for (k = 0; k < histogram.BinCount; k++)
+        for (k = 0; k < histogram.N; k++)
         {
-            if (histogram.BinValues[k] > max)
+            if (histogram.dataIntegral[k] > max)
             {
-                max = histogram.BinValues[k];
+                max = histogram.dataIntegral[k];
             }
         }
 
@@ -515,10 +515,10 @@ public static class MotionFeatureExtractor
 
         for (k = 0; k < histogram.SaturationBins; k++)
         {
-            for (n = 0; n < histogram.HueBins; n++)
+            for (n = 0; n < histogram.h; n++)
             {
                 // BinValues is laid out row by row with HueBins entries per row.
-                int v = (int)(histogram.BinValues[k * histogram.HueBins + n] * multiplier);
+                int v = (int)(histogram.dataIntegral[k * histogram.h + n] * multiplier);
                 objGraphics.FillRectangle(new SolidBrush(Color.FromArgb(255, v, v, v)), n * cellSize, k * cellSize, cellSize, cellSize);
             }
         }
@@ -536,10 +536,10 @@ public static class MotionFeatureExtractor
         for (int k = 0; k < histogram.SaturationBins; k++)
         {
             string row = "";
-            for (int n = 0; n < histogram.HueBins; n++)
+            for (int n = 0; n < histogram.h; n++)
             {
                 // Each value, including the last in a row, is followed by a tab.
-                row += histogram.BinValues[k * histogram.HueBins + n].ToString("0") + "\t";
+                row += histogram.dataIntegral[k * histogram.h + n].ToString("0") + "\t";
             }
             sw.WriteLine(row);
         }
@@ -552,10 +552,10 @@ public static class MotionFeatureExtractor
         FileStream fs = new FileStream(string.Format(fileName), FileMode.Create, FileAccess.Write);
         StreamWriter sw = new StreamWriter(fs);
 
-        for (int k = 0; k < histogram.BinCount; k++)
+        for (int k = 0; k < histogram.N; k++)
         {
             // One line per bin with the colour type, a tab, and the value to two decimals.
-            sw.WriteLine(histogram.BinColorTypes[k] + "\t" + histogram.BinValues[k].ToString("0.00"));
+            sw.WriteLine(histogram.dataUsed[k] + "\t" + histogram.dataIntegral[k].ToString("0.00"));
         }
 
         sw.Close();

@@ -275,15 +275,15 @@ public static class MotionFeatureExtractor2
 
     public static AbstractIndex TrackLatestFrame(TrackGroup group)
     {
-        if (group == null || group.Frames == null)
+        if (group == null || group.holder == null)
             return null;
 
         // Builds one list of part clusters per frame, in frame order, so the last list is the
         // latest frame.
         var history = new List<List<ClusterStatistics>>();
-        foreach (var frame in group.Frames)
+        foreach (var frame in group.holder)
         {
-            var index = (MacroscopIndex) frame.Index;
+            var index = (MacroscopIndex) frame._HHKSlZHgAH7ES6S8tEtxat9Qp0p;
             var parts = new List<ClusterStatistics>();
             foreach (var cluster in index.Pattern.Parts)
             {
@@ -295,7 +295,7 @@ public static class MotionFeatureExtractor2
         var matches = SelectBestMatches(history);
         // The result keeps the latest frame's flags and score, with only its parts replaced by the
         // filtered matches.
-        var last = (MacroscopIndex) group.Frames[group.Frames.Count - 1].Index;
+        var last = (MacroscopIndex) group.holder[group.holder.Count - 1]._HHKSlZHgAH7ES6S8tEtxat9Qp0p;
         
         var result = new MacroscopIndex(last.IsPrimary);
         result.Pattern = new HumanIndex

@@ -55,14 +55,14 @@ public abstract class MotionIndexerBase
         if (classificationData == null)
             return;
 
-        Clusterer.SetClusterizationMethod(
+        Clusterer.SetMethod(
             classificationData.IsFlagged
                 ? ClusterizationMethod.Centroids
                 : ClusterizationMethod.Centroids);
 
         // Parts is replaced here, so any clusters the new index held before are dropped.
         classificationData.Parts = Clusterer.Clusterizer(
-            motionObjectIndex, image, motionMap, motionObject.GetPixelMask(), ClusterSize,
+            motionObjectIndex, image, motionMap, motionObject.GetTopology(), ClusterSize,
             background);
 
         //отбрасываем кластера, не подходящие
@@ -91,7 +91,7 @@ public abstract class MotionIndexerBase
             motionObject.SetIndex(null);
             return;
         }
-        motionObject.SetIndex(new MacroscopIndex(MotionGeometry.GetFrameRect(motionMap)));
+        motionObject.SetIndex(new MacroscopIndex(MotionGeometry.IsSegmented(motionMap)));
         ((MacroscopIndex)(motionObject.GetIndex())).
             Pattern = classificationData;
         //по нормам и центроидам кластеров определяем индекс
@@ -102,7 +102,7 @@ public abstract class MotionIndexerBase
         var rectangle = new Rectangle((int)rect.Left, (int)rect.Top, (int)rect.Width, (int)rect.Height);
 
         Bitmap objImageBitmap =
-            BitmapFactory.Crop(image, rectangle);
+            ImageConversion.ImageRegionToBitmap(image, rectangle);
 
         // The returned position selects the object's group in Store.Groups below.
         int indexInIndexbase = Store.RegisterObject(rect, DateTime.Now,
@@ -121,7 +121,7 @@ public abstract class MotionIndexerBase
         }
         else
         {
-            MotionClusterer.ReassignClusters(((MacroscopIndex)(motionObject.GetIndex())).
+            MotionClusterer.FilterClusters(((MacroscopIndex)(motionObject.GetIndex())).
            Pattern.Parts, motionObjectRust, false);
         }
 
@@ -176,9 +176,9 @@ public abstract class MotionIndexerBase
                     clusterSizeOnDraw + 2, clusterSizeOnDraw + 2);
                 graphics.FillRectangle(new SolidBrush(Color.FromArgb(
                     0xFF,
-                    clusters[id].MeanRed,
-                    clusters[id].MeanGreen,
-                    clusters[id].MeanBlue)),
+                    (int)clusters[id].MeanRed,
+                    (int)clusters[id].MeanGreen,
+                    (int)clusters[id].MeanBlue)),
                     norm_x * zoom + skipped * clusterSizeOnDraw + 2, norm_y * zoom + 20, (int)(clusterSizeOnDraw * System.Math.Sqrt(clusters[id].Density / centroidBestCorrelation)), (int)(clusterSizeOnDraw * System.Math.Sqrt(clusters[id].Density / centroidBestCorrelation)));
                 System.Drawing.Pen color = new System.Drawing.Pen(new SolidBrush(System.Drawing.Color.Black));
                 // Pens are picked by the cluster's position in the whole list; positions past the
@@ -227,9 +227,9 @@ public abstract class MotionIndexerBase
                 int diam = (int)(2 * System.Math.Sqrt(imageWidth * imageHeight * cluster.Density / System.Math.PI));
                 System.Drawing.Pen pen = new System.Drawing.Pen(new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(
                 0xFF,
-                cluster.MeanRed,
-                cluster.MeanGreen,
-                cluster.MeanBlue)));
+                (int)cluster.MeanRed,
+                (int)cluster.MeanGreen,
+                (int)cluster.MeanBlue)));
                 pen.Width = 5;
                 graphics.DrawEllipse(pen, (int)(cluster.NormalizedX * imageWidth), (int)(cluster.NormalizedY * imageHeight), diam, diam);
             }

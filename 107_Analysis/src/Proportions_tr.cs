@@ -5,12 +5,11 @@ using System.Windows;
 using System.Drawing;
 using Gardalor;
 using Gardalor.Analysis.ObjectIndexing;
-using Gardalor.Analysis.ObjectIndexing.HumanIndex;
-using Macroscop.Analysis;
+using static Gardalor.Analysis.ObjectIndexing.HumanIndex;
 using System.IO;
 using Gardalor.Analysis;
 
-public static class RectangleClustering
+public static class TrackRectangleClustering
 {
     public delegate bool EqPredicate<in T>(T obj1, T obj2, double eps);
 
@@ -248,10 +247,10 @@ public class TrackArchive
                 t_str.Images[j].Save(file_nm);
                 Bitmap bmp2 = new Bitmap(100,200);
                 MotionIndexerBase.DrawPartCircles(bmp2, 100, 200,
-                    ((MacroscopIndex)t_str.holder[j].prp).Pattern.Parts,
+                    ((MacroscopIndex)t_str.holder[j]._HHKSlZHgAH7ES6S8tEtxat9Qp0p).Pattern.Parts,
                     HumanParts.Torso, 1, "", pcolors);
                 MotionIndexerBase.DrawPartCircles(bmp2, 100, 200,
-                  ((MacroscopIndex)t_str.holder[j].prp).Pattern.Parts,
+                  ((MacroscopIndex)t_str.holder[j]._HHKSlZHgAH7ES6S8tEtxat9Qp0p).Pattern.Parts,
                   HumanParts.Legs, 1, "", pcolors);
                 string file_nm2 = Path.Combine(fld_location, i.ToString("000") + "_" + j.ToString("000") + "c.bmp");
                 bmp2.Save(file_nm2);
@@ -296,7 +295,7 @@ public class TrackGroup
         HistoryFrame rtp1 = colors_list_rect_time(r1, dt1, prp1);
         double b_ratio = 0;
         // The similarity score returned alongside the result is not used here.
-        return prop_eq.equalityPredicate(rtp1, holder, usebmp, out b_ratio);
+        return prop_eq.Match(rtp1, holder, usebmp, out b_ratio);
     }
     HistoryFrame colors_list_rect_time(Rect r1, DateTime dt1, AbstractIndex prp1)
     {

@@ -43,6 +43,14 @@ public static class SearchIndexFacade
 		return _interfaceProvider.GetIndexBuilder(channelId);
 	}
 
+	/// <summary>The facade as one object, for the analysis service's factory.</summary>
+	public static SearchIndexProvider GetInstance()
+	{
+		return Instance;
+	}
+
+	static readonly SearchIndexProvider Instance = new SearchIndexProvider();
+
 	public static IIndexatingSearcher GetIndexSearcher()
 	{
 		return _interfaceProvider.GetIndexSearcher();

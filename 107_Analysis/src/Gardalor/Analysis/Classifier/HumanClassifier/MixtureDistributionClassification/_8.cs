@@ -70,7 +70,12 @@ namespace Gardalor.Analysis.Clustering
 		MixtureDisribution,
 		MotionObject,
 		MotionObjectWithBackgroundRemoving,
-		AlexeyDarkColors
+		AlexeyDarkColors,
+		// MotionClusterer's methods (the hue and value peaks of each region; the same with dark colours kept) and
+		// the one the indexers ask for.
+		Galmetra,
+		GalmetraDarkColors,
+		Centroids
 	}
 }
 namespace Gardalor.Analysis.SearchStructures
