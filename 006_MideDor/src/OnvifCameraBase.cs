@@ -7,6 +7,7 @@ using Basic.Utils.Network;
 using MideDor.DevCon.Onvif.Core;
 using MideDor.DevCon.Onvif.Exceptions;
 using MideDor.OnvifDeviceManagment;
+using ParsecPlugin.Onvif.Clients;
 
 /// <summary>
 /// Base for ONVIF cameras: builds the device endpoint from the connection parameters, then resolves
@@ -14,16 +15,16 @@ using MideDor.OnvifDeviceManagment;
 /// </summary>
 internal abstract class OnvifCameraBase
 {
-    protected readonly OnvifDeviceContext ClientFactory;
+    protected readonly OnvifClientFactory ClientFactory;
 
     protected readonly bool UsingOnlyExternalPort;
 
     protected ConnectionParameters ConParams;
 
     protected OnvifRequestExecutor RequestExecutor;
-    protected Capabilities DeviceCapabilities;
+    protected Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Capabilities DeviceCapabilities;
 
-    private readonly OnvifEndpoints _endPointReferences;
+    private readonly MideDor.DevCon.OnvifEndpoints _endPointReferences;
 
     private bool isEventSupported;
 
@@ -44,27 +45,25 @@ internal abstract class OnvifCameraBase
 
         // With no host part the whole address string is used as host; the path part (empty if
         // absent) becomes the device service path.
-        var address = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        var address = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
         var port = GetOnvifPort(ConParams, isUsingOnlyExternalPort);
-        var ownerAndGroupId = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Path, string.Empty);
+        var ownerAndGroupId = AddressParser.GetAddressPart(conParams.Address, AddressPart.MediaPath, string.Empty);
 
         Endpoint = $"{address}:{port}/{ownerAndGroupId}";
 
-        _endPointReferences = new OnvifEndpoints(address, port, ConnectionHelper.IsSecureConnectionEnabled(conParams))
+        _endPointReferences = new MideDor.DevCon.OnvifEndpoints(address, port)
                                   {
-                                      DeviceServicePath = ownerAndGroupId
+                                      DevicePath = ownerAndGroupId
                                   };
         
-        var cred = ConnectionHelper.GetCredential(conParams);
-        var messageSecurityFactory = new OnvifAuthenticator
-                                         (cred, ConnectionHelper.IsSecureConnectionEnabled(conParams),
-                                          SecurityPasswordType.Digest);
+        var cred = ConnectionParametersExtensions.GetCredential(conParams);
+        var messageSecurityFactory = new OnvifSecurity(cred, SecurityPasswordType.Digest);
 
-        ClientFactory = new OnvifDeviceContext(_endPointReferences, messageSecurityFactory);
+        ClientFactory = new OnvifClientFactory(_endPointReferences, messageSecurityFactory);
         RequestExecutor = new OnvifRequestExecutor(ClientFactory, Endpoint, ConParams);
     }
 
-    public OnvifEndpoints Addresses => _endPointReferences;
+    public MideDor.DevCon.OnvifEndpoints Addresses => _endPointReferences;
 
     /// <summary>
     /// Инициализация доступов к ONVIF-интерфейсам
@@ -73,19 +72,19 @@ internal abstract class OnvifCameraBase
     {
         // Local time is recorded before asking the camera, so the security header can be stamped
         // relative to the camera clock.
-        ClientFactory.Configurator.LocalTimeUtc = DateTime.UtcNow;
+        ClientFactory.Security.LocalTimeBase = DateTime.UtcNow;
 
         // Camera time is requested first because the user's machine clock may differ from the
         // camera's, which the camera rejects; on failure the local UTC time is used instead.
         if (!RequestExecutor.ExecuteWithRetry(factory =>
             {
                 //посылаем запрос времени вместо дампа, т.к. в системе пользователя время может отличаться от времени delta, что вызовет ошибку на камере
-                factory.Configurator.CreatedUtc = factory.GetDeviceTime();
+                factory.Security.ServerTimeBase = factory.GetDeviceDateTime();
             }))
         {
-            Logger.LogError(
+            Logger.Warning(
                 "Cannot get camera time using ONVIF. Skipping service path requests.");
-            ClientFactory.Configurator.CreatedUtc = DateTime.UtcNow;
+            ClientFactory.Security.ServerTimeBase = DateTime.UtcNow;
         }
 
         // A successful call that still yields null capabilities is treated as failure too.
@@ -101,28 +100,28 @@ internal abstract class OnvifCameraBase
         }
 
         //инициализация конечных точек
-        ClientFactory.Endpoint.MediaServicePath = ToServicePath(DeviceCapabilities.Media.XAddr);
+        ClientFactory.Endpoints.MediaPath = ToServicePath(DeviceCapabilities.Media.XAddr);
         // Missing RTP over TCP support is only logged; loading continues.
         var realTimeCapabilities = DeviceCapabilities.Media.StreamingCapabilities;
 
         if (realTimeCapabilities != null && (!realTimeCapabilities.RTP_TCP && !realTimeCapabilities.RTP_RTSP_TCPSpecified &&
                                              !realTimeCapabilities.RTP_RTSP_TCP && !realTimeCapabilities.RTP_TCPSpecified))
         {
-            Logger.LogError("Не обнаружена поддержка RTP over TCP");
+            Logger.Warning("Не обнаружена поддержка RTP over TCP");
         }
         // Each optional service is mapped only when the device reports a non-empty address;
         // otherwise the existing path is kept.
         if (!string.IsNullOrEmpty(DeviceCapabilities.PTZ?.XAddr))
         {
-            ClientFactory.Endpoint.ImagingServicePath = ToServicePath(DeviceCapabilities.PTZ.XAddr);
+            ClientFactory.Endpoints.PtzPath = ToServicePath(DeviceCapabilities.PTZ.XAddr);
         }
         if (!string.IsNullOrEmpty(DeviceCapabilities.Imaging?.XAddr))
         {
-            ClientFactory.Endpoint.EventsServicePath = ToServicePath(DeviceCapabilities.Imaging.XAddr);
+            ClientFactory.Endpoints.ImagingPath = ToServicePath(DeviceCapabilities.Imaging.XAddr);
         }
         if (!string.IsNullOrEmpty(DeviceCapabilities.Events?.XAddr))
         {
-            ClientFactory.Endpoint.AnalyticsServicePath = ToServicePath(DeviceCapabilities.Events.XAddr);
+            ClientFactory.Endpoints.EventsPath = ToServicePath(DeviceCapabilities.Events.XAddr);
             IsEventSupported = DeviceCapabilities.Events.WSPullPointSupport;
         }
 
@@ -134,15 +133,15 @@ internal abstract class OnvifCameraBase
 
         if (!string.IsNullOrEmpty(DeviceCapabilities.Extension.Recording?.XAddr))
         {
-            ClientFactory.Endpoint.RecordingControlServicePath = ToServicePath(DeviceCapabilities.Extension.Recording.XAddr);
+            ClientFactory.Endpoints.RecordingPath = ToServicePath(DeviceCapabilities.Extension.Recording.XAddr);
         }
         if (!string.IsNullOrEmpty(DeviceCapabilities.Extension.Search?.XAddr))
         {
-            ClientFactory.Endpoint.RecordingServicePath = ToServicePath(DeviceCapabilities.Extension.Search.XAddr);
+            ClientFactory.Endpoints.SearchPath = ToServicePath(DeviceCapabilities.Extension.Search.XAddr);
         }
         if (!string.IsNullOrEmpty(DeviceCapabilities.Extension.Replay?.XAddr))
         {
-            ClientFactory.Endpoint.ReplayServicePath = ToServicePath(DeviceCapabilities.Extension.Replay.XAddr);
+            ClientFactory.Endpoints.ReplayPath = ToServicePath(DeviceCapabilities.Extension.Replay.XAddr);
         }
     }
 
@@ -152,7 +151,7 @@ internal abstract class OnvifCameraBase
     /// </summary>
     protected void ResolveMedia2Path()
     {
-        Service[] services = new Service[0];
+        Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Service[] services = new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Service[0];
         RequestExecutor.ExecuteWithRetry(b =>
                                              {
                                                  using (var client = b.CreateDeviceClient(true))
@@ -166,14 +165,14 @@ internal abstract class OnvifCameraBase
 
         if (media2Service == null)
         {
-            ClientFactory.Endpoint.PtzServicePath = ClientFactory.Endpoint.MediaServicePath;
-            Logger.LogError("Failed to get media2 service path, use url for media1");
+            ClientFactory.Endpoints.Media2Path = ClientFactory.Endpoints.MediaPath;
+            Logger.Warning("Failed to get media2 service path, use url for media1");
         }
         else
         {
             var xAddr = media2Service.XAddr;
 
-            ClientFactory.Endpoint.PtzServicePath = ToServicePath(xAddr);
+            ClientFactory.Endpoints.Media2Path = ToServicePath(xAddr);
         }
     }
 
@@ -188,18 +187,18 @@ internal abstract class OnvifCameraBase
 
         return definedInConnectionString
                    ? conParams.ExternalNetworkPortStorage[80].PortValue
-                   : ConnectionHelper.GetNetworkPortFromAddress(conParams, 80);
+                   : ConnectionParametersExtensions.GetNetworkPortFromAddress(conParams, 80);
     }
 
     /// <summary>
     /// Channel numbers are 1-based: channel 2 selects the second video source, index 1.
     /// </summary>
-    protected IEnumerable<MideDor.OnvifMedia.Profile> FilterProfilesByChannel(IEnumerable<MideDor.OnvifMedia.Profile> profiles)
+    protected IEnumerable<Gardalor.ClientServer.Onvif.ServiceReferences.Schema.Profile> FilterProfilesByChannel(IEnumerable<Gardalor.ClientServer.Onvif.ServiceReferences.Schema.Profile> profiles)
     {
         var videoSourceIndex = ConParams.ChannelNum - 1;
         var videoSources = GetVideoSources();
 
-        var channelSpecific = new List<MideDor.OnvifMedia.Profile>();
+        var channelSpecific = new List<Gardalor.ClientServer.Onvif.ServiceReferences.Schema.Profile>();
         // A channel beyond the reported sources yields an empty list rather than an error.
         if (videoSources.Length <= videoSourceIndex)
         {
@@ -218,9 +217,9 @@ internal abstract class OnvifCameraBase
         return channelSpecific;
     }
 
-    protected MideDor.OnvifMedia.VideoSource[] GetVideoSources()
+    protected Gardalor.ClientServer.Onvif.ServiceReferences.Schema.VideoSource[] GetVideoSources()
     {
-        MideDor.OnvifMedia.VideoSource[] videoSources = null;
+        Gardalor.ClientServer.Onvif.ServiceReferences.Schema.VideoSource[] videoSources = null;
         if (!RequestExecutor.ExecuteWithRetry(b =>
             {
                 using (var client = b.CreateMediaClient())
@@ -239,7 +238,7 @@ internal abstract class OnvifCameraBase
     {
         var oldUrl = url.Substring("http://".Length);
 
-        var newUrl = NetworkAddressHelper.GetAddressPart(oldUrl, AddressPart.Path, oldUrl);
+        var newUrl = AddressParser.GetAddressPart(oldUrl, AddressPart.MediaPath, oldUrl);
         return newUrl;
     }
 }

@@ -51,7 +51,7 @@ class OnvifPortFinder
     /// <param name="clientAction">Запрос через onvif клиента</param>
     /// <param name="cameraRequest">Onvif клиент</param>
     /// <returns>Найденный порт</returns>
-    public int FindPort(Action<OnvifDeviceContext> clientAction, OnvifDeviceContext cameraRequest)
+    public int FindPort(Action<OnvifClientFactory> clientAction, OnvifClientFactory cameraRequest)
     {
         //проверяем, нет ли для ip-address кэшированного порта
         bool isSuccessSend = TrySendForCachedPort(clientAction, cameraRequest, out _foundPort);
@@ -62,7 +62,7 @@ class OnvifPortFinder
 
         // The discovery listener is shared under one key. Get creates it and starts searching on
         // first use, and the finally block returns it.
-        OnvifDeviceFinder deviceFinderClient = Utils.SharedObject<OnvifDeviceFinder>.Get(OnvifDeviceFinderKey, CreateServicesFinderClient);
+        OnvifDeviceFinder deviceFinderClient = Basic.Utils.SharedObject<OnvifDeviceFinder>.Get(OnvifDeviceFinderKey, CreateServicesFinderClient);
         deviceFinderClient.DeviceFound += OnServiceManagerClientDeviceFound;
 
         // First wait up to CommonPortWaitTimeout (2000 ms) for the camera to announce its port.
@@ -101,7 +101,7 @@ class OnvifPortFinder
         finally
         {
             deviceFinderClient.DeviceFound -= OnServiceManagerClientDeviceFound;
-            Utils.SharedObject<OnvifDeviceFinder>.Return(OnvifDeviceFinderKey);
+            Basic.Utils.SharedObject<OnvifDeviceFinder>.Return(OnvifDeviceFinderKey);
         }
     }
 
@@ -112,16 +112,16 @@ class OnvifPortFinder
     /// <param name="cameraRequest">Onvif клиент</param>
     /// <param name="port">кэшированный порт</param>
     /// <returns></returns>
-    private bool TrySendForCachedPort(Action<OnvifDeviceContext> clientAction, OnvifDeviceContext cameraRequest, out int port)
+    private bool TrySendForCachedPort(Action<OnvifClientFactory> clientAction, OnvifClientFactory cameraRequest, out int port)
     {
         port = -1;
         // The cached port is read straight into _foundPort. The out parameter stays -1 unless the
         // request succeeds.
         if (PortCache.Instance.TryGetPort(_ipAddress, out _foundPort))
         {
-            OnvifEndpoints endpoints = cameraRequest.Endpoint.Clone();
+            MideDor.DevCon.OnvifEndpoints endpoints = cameraRequest.Endpoints.Clone();
             endpoints.Port = _foundPort;
-            OnvifDeviceContext request = new OnvifDeviceContext(endpoints, cameraRequest.Configurator);
+            OnvifClientFactory request = new OnvifClientFactory(endpoints, cameraRequest.Security);
             try
             {
                 clientAction.Invoke(request);
@@ -145,7 +145,7 @@ class OnvifPortFinder
     /// <param name="clientAction">Запрос через onvif клиента</param>
     /// <param name="cameraRequest">Onvif клиент</param>
     /// <param name="tasks">потоки, в которых отправляются запросы</param>
-    private void RequestForAllPorts(Action<OnvifDeviceContext> clientAction, OnvifDeviceContext cameraRequest, List<Task> tasks)
+    private void RequestForAllPorts(Action<OnvifClientFactory> clientAction, OnvifClientFactory cameraRequest, List<Task> tasks)
     {
         foreach (int port in _portsForSearch)
         {
@@ -206,13 +206,13 @@ class OnvifPortFinder
     /// <param name="cameraRequest">Onvif клиент</param>
     /// <param name="port">Порт, на который отправляется запрос</param>
     /// <returns></returns>
-    private bool RequestByPort(Action<OnvifDeviceContext> action, OnvifDeviceContext cameraRequest, int port)
+    private bool RequestByPort(Action<OnvifClientFactory> action, OnvifClientFactory cameraRequest, int port)
     {
         try
         {
-            OnvifEndpoints endpoints = cameraRequest.Endpoint.Clone();
+            MideDor.DevCon.OnvifEndpoints endpoints = cameraRequest.Endpoints.Clone();
             endpoints.Port = port;
-            OnvifDeviceContext request = new OnvifDeviceContext(endpoints, cameraRequest.Configurator);
+            OnvifClientFactory request = new OnvifClientFactory(endpoints, cameraRequest.Security);
             action.Invoke(request);
         }
         catch (EndpointNotFoundException)
@@ -223,7 +223,7 @@ class OnvifPortFinder
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Запрос на Onvif порт " + port + " не прошел");
+            Logger.WriteExceptionInfo(ex, "Запрос на Onvif порт " + port + " не прошел");
             return false;
         }
         return true;

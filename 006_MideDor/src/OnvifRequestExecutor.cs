@@ -6,6 +6,7 @@ using Basic.Utils.Threading;
 using MideDor.DevCon.Onvif.Core;
 using MideDor.DevCon.Onvif.Exceptions;
 using MideDor.OnvifMedia;
+using ParsecPlugin.Onvif.Clients;
 using ConnectionParameters = Gardalor.RealTimeFrameProviding.ConnectionParameters;
 
 /// <summary>
@@ -17,13 +18,13 @@ internal class OnvifRequestExecutor
 {
 	private readonly string _lockKey;
 	private readonly ConnectionParameters _conParams;
-	private readonly OnvifDeviceContext _context;
+	private readonly OnvifClientFactory _context;
 
 	private int _authAttempts;
 	private bool _portSearched;
 
 
-	public OnvifRequestExecutor(OnvifDeviceContext factory, string querySimultaneousLock,
+	public OnvifRequestExecutor(OnvifClientFactory factory, string querySimultaneousLock,
 		ConnectionParameters conParams)
 	{
 		_context = factory;
@@ -32,7 +33,7 @@ internal class OnvifRequestExecutor
 	}
 
 
-	public bool ExecuteWithRetry(Action<OnvifDeviceContext> action)
+	public bool ExecuteWithRetry(Action<OnvifClientFactory> action)
 	{
 		// Requests sharing the same lock key never run concurrently, including all retries inside
 		// the loop.
@@ -75,7 +76,7 @@ internal class OnvifRequestExecutor
 					if (e is OnvifException)
 					{
 						// @formatted:off
-						Logger.LogError2(e,
+						Logger.WriteExceptionInfo(e,
 							"{6E70729C-4F92-4A17-B396-4178B5A8A888}");
 						// @formatted:on
 						return false;
@@ -114,7 +115,7 @@ internal class OnvifRequestExecutor
 					}
 
 					// @formatted:off
-					Logger.LogError2(e,
+					Logger.WriteExceptionInfo(e,
 						"{6E70729C-4F92-4A17-B396-4178B5A8A888}");
 					// @formatted:on
 					return false;
@@ -124,7 +125,7 @@ internal class OnvifRequestExecutor
 	}
 
 
-	private bool TryFindPort(Action<OnvifDeviceContext> action)
+	private bool TryFindPort(Action<OnvifClientFactory> action)
 	{
 		_portSearched = true;
 
@@ -143,7 +144,7 @@ internal class OnvifRequestExecutor
 		}
 		// Setting the port rebuilds every endpoint address, and the auth cycle restarts on the new
 		// port.
-		_context.Endpoint.Port = port;
+		_context.Endpoints.Port = port;
 		_authAttempts = 0;
 		return true;
 	}
@@ -154,7 +155,7 @@ internal class OnvifRequestExecutor
 		var webException = exception.InnerException as WebException;
 		if (webException != null)
 		{
-			HttpStatusCode? status = HttpStatusHelper.GetStatusCode(webException);
+			HttpStatusCode? status = webException.GetHttpStatusCode();
 			const HttpStatusCode notImplemented = HttpStatusCode.NotImplemented;
 			if (status == notImplemented)
 			{
@@ -172,20 +173,20 @@ internal class OnvifRequestExecutor
 		// calls start from it.
 		if (++_authAttempts == count)
 		{
-			_context.Configurator.PasswordType =
+			_context.Security.PasswordType =
 				SecurityPasswordType.Digest;
 			throw new UnauthorizedException();
 		}
 
 		// Steps to the next enum value and wraps to 0 after the last, assuming values are
 		// contiguous from 0.
-		int next = (int) _context.Configurator.PasswordType +
+		int next = (int) _context.Security.PasswordType +
 			1;
 		if (next == count)
 		{
 			next = 0;
 		}
-		_context.Configurator.PasswordType =
+		_context.Security.PasswordType =
 			(SecurityPasswordType) next;
 	}
 

@@ -182,6 +182,24 @@ namespace Backend.Tests
             }
         }
 
+        sealed class OnvifCamera : OnvifCameraBase
+        {
+            public OnvifCamera(ConnectionParameters conParams) : base(conParams, null, false, false) { }
+        }
+
+        // 006's ONVIF camera base (the drivers' base) asks the device's clock and capabilities over its WCF clients and
+        // takes each service's path from the capabilities of that service.
+        [Fact]
+        public void OnvifCameraBaseTakesTheServicePathsFromTheServersCapabilities()
+        {
+            var camera = new OnvifCamera(new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false, "onvif", "",
+                false, false, true, false, new System.Collections.Generic.Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false));
+            camera.LoadCapabilities();
+            Assert.Equal("/onvif/media", camera.Addresses.MediaEndpoint.Uri.AbsolutePath);
+            Assert.Equal("/onvif/events", camera.Addresses.EventsEndpoint.Uri.AbsolutePath);
+            Assert.True(camera.IsEventSupported);
+        }
+
         [Fact]
         public void MediaServicesGiveTheChannelsProfileAndItsRtspUri()
         {

@@ -34,6 +34,17 @@ namespace MideDor.OnvifDeviceManagment
         {
             return Channel.GetSystemDateAndTime();
         }
+
+        /// <summary>The device's capabilities (the contract's request names no category: all are given).</summary>
+        public Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Capabilities GetCapabilities(CapabilityCategory[] categories)
+        {
+            return Channel.GetCapabilities(new GetCapabilitiesRequest()).Capabilities;
+        }
+
+        public Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Service[] GetServices(bool includeCapability)
+        {
+            return Channel.GetServices(new GetServicesRequest()).Service;
+        }
     }
 }
 
@@ -43,6 +54,11 @@ namespace MideDor.OnvifMedia
     {
         public MediaClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
+        }
+
+        public Gardalor.ClientServer.Onvif.ServiceReferences.Schema.VideoSource[] GetVideoSources()
+        {
+            return Channel.GetVideoSources(new Gardalor.ClientServer.Onvif.ServiceReferences.Media.GetVideoSourcesRequest()).VideoSources;
         }
     }
 }

@@ -111,6 +111,20 @@ namespace MideDor.DevCon
 			}
 		}
 
+		// The media2 service's path, where the device lists one (OnvifCameraBase.ResolveMedia2Path).
+		private String media2Path;
+		public String Media2Path
+		{
+			get => media2Path;
+			set
+			{
+				media2Path = value;
+				UpdateEndpoints();
+			}
+		}
+
+		public EndpointAddress Media2Endpoint { get; private set; }
+
 		private EndpointAddress deviceEndpoint;
 		public EndpointAddress DeviceEndpoint
 		{
@@ -191,6 +205,7 @@ namespace MideDor.DevCon
 			RecordingEndpoint = new EndpointAddress(BuildUrl(recordingPath));
 			SearchEndpoint = new EndpointAddress(BuildUrl(searchPath));
 			ReplayEndpoint = new EndpointAddress(BuildUrl(replayPath));
+			Media2Endpoint = new EndpointAddress(BuildUrl(media2Path));
 		}
 
 		private String BuildUrl(String path)

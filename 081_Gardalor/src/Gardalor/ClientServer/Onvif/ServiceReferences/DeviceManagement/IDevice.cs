@@ -492,8 +492,10 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement
         [XmlElement(Order = 0)] public AnalyticsCapabilities Analytics { get; set; }
         [XmlElement(Order = 1)] public DeviceCapabilities Device { get; set; }
         [XmlElement(Order = 2)] public EventCapabilities Events { get; set; }
-        [XmlElement(Order = 3)] public MediaCapabilities Media { get; set; }
-        [XmlElement(Order = 4)] public CapabilitiesExtension Extension { get; set; }
+        [XmlElement(Order = 3)] public ImagingCapabilities Imaging { get; set; }
+        [XmlElement(Order = 4)] public MediaCapabilities Media { get; set; }
+        [XmlElement(Order = 5)] public PTZCapabilities PTZ { get; set; }
+        [XmlElement(Order = 6)] public CapabilitiesExtension Extension { get; set; }
     }
 
     [XmlType(Namespace = DeviceNs.Schema)]
