@@ -53,7 +53,7 @@ internal sealed class ReportDataExtractor
         {
             ShelfFullnessZone shelfFullnessZone = ab.Zone;
             Guid channelId = shelfFullnessZone.Id;
-            List<ShelfStateEvent> channelEvents = x.GetOneChannelRawEvent(channelId);
+            List<ShelfStateEvent> channelEvents = x.GetEventsFor(channelId);
 
             DateTime current = t.Start;
             DateTime next = current;
@@ -114,7 +114,7 @@ internal sealed class ReportDataExtractor
             }
             eventsCount++;
             // A reading exactly at the threshold counts as not empty.
-            if (shelfStateEvents[idx].FullnessPercent < ThresholdConverter.ToSingle(zone.EmptynessThreshold))
+            if (shelfStateEvents[idx].FullnessPercent < ZoneSettingsConverter.ThresholdToPercent(zone.EmptynessThreshold))
             {
                 // Only the first low reading of a run sets the start, so later low readings in the
                 // same run don't shorten it.
@@ -150,7 +150,7 @@ internal sealed class ReportDataExtractor
         // An open run is extended past its last reading by the zone's check interval, with at
         // least 60 s, and never beyond the bucket end. E.g. last low reading at 10:05, check
         // interval 30 s: the run is extended by 60 s to 10:06.
-        TimeSpan checkInterval = TimeSpan.FromSeconds(Math.Max(60, ThresholdConverter.ToInt32(zone.CheckInterval)));
+        TimeSpan checkInterval = TimeSpan.FromSeconds(Math.Max(60, ZoneSettingsConverter.CheckIntervalToSeconds(zone.CheckInterval)));
         // idx is past the last event read, so idx - 1 is the last event before endDate.
         int correction = (idx == 0) ? 0 : idx - 1;
         DateTime prolongation = shelfStateEvents[correction].EventTime + checkInterval;
@@ -219,7 +219,7 @@ internal sealed class ReportDataExtractor
     {
         List<Guid> channelIds = new List<Guid>() { channelId };
 
-        uint maxEvents = 1000;
+        int maxEvents = 1000;
         int outputEventsCount;
         do
         {
@@ -238,13 +238,13 @@ internal sealed class ReportDataExtractor
                 null);
             reportBuildingContext.ThrowIfCancellationRequested();
 
-            SpecialEventsSearchResult rawEvents = archiveEventsReader.FindSpecialEvents(searchParams);
+            FindSpecialEventsResult rawEvents = archiveEventsReader.FindSpecialEvents(searchParams);
 
             IArchiveEvent[] events = rawEvents.Events;
             foreach (IArchiveEvent archiveEvent in events)
             {
                 ShelfStateEvent shelfStateEvent = (ShelfStateEvent) archiveEvent.RawEvent;
-                EventStore.AddRawEvent(shelfStateEvent);
+                EventStore.Add(shelfStateEvent);
             }
 
             outputEventsCount = events.Length;

@@ -13,7 +13,7 @@ internal sealed class ShelfReadingStore
 
 	public Dictionary<Guid, ReportResult> ZoneSeries { get; private set; }
 
-	public void Add(Guid zoneId, ReportBucket bucket)
+	public void AddReportItem(Guid zoneId, ReportBucket bucket)
 	{
 		if (!ZoneSeries.ContainsKey(zoneId))
 		{
