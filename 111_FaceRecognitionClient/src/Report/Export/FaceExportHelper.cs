@@ -147,7 +147,7 @@ namespace FaceRecognition.Client.Report.Export
             var searchParams = new SpecialEventsSearchParams(channelId, FaceRecognitionEventGuid, SelectedItems<EventCategories>.CreateAll(),
                 startTime, finishTime, true, startOffset, limit, null, options, true, null);
 
-            var ev = await reader.GetSpecialEventsAsync(searchParams);
+            var ev = await reader.FindSpecialEventsAsync(searchParams);
             // Both null and empty results give a zero count, which the paging loop treats as the
             // end.
             if (ev.Events == null)
@@ -168,7 +168,7 @@ namespace FaceRecognition.Client.Report.Export
                     continue;
                 string ch = string.Empty;
                 // Last matching channel name wins; ch stays empty when the channel is not found.
-                foreach (var i in reader.GetChannels())
+                foreach (var i in reader.GetChannels(null))
                 {
                     if (i.Id == e.ChannelId)
                         ch = i.Name;
@@ -178,7 +178,7 @@ namespace FaceRecognition.Client.Report.Export
                     TimeUtc = fde.EventTime,
                     AdditionalInfo = fde.AdditionalInfo,
                     Channels = ch,
-                    Gender = ((FaceGender)(fde.IsFaceCovered ? (int)FaceGender.NotDefined : fde.Gender)).GetLocalizedDescription(),
+                    Gender = ((FaceGender)(fde.IsFaceCovered ? (int)FaceGender.Unknown : fde.Gender)).GetLocalizedDescription(),
                     Age = fde.IsFaceCovered ? string.Empty
                         : fde.Age > 0 ? fde.Age.ToString() : string.Empty,
                     Similarity = fde.Similarity < 0.0 || fde.Similarity > 1.0

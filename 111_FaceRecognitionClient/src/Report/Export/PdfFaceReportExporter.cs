@@ -5,13 +5,13 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using FaceRecognition.Client.Common;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
-using Table = MigraDoc.DocumentObjectModel.Tables.Table;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
+using Table = MigraDocCore.DocumentObjectModel.Tables.Table;
 
 namespace FaceRecognition.Client.Report.Export
 {
@@ -142,7 +142,7 @@ namespace FaceRecognition.Client.Report.Export
       FillReportTable(table, propertyInfos, fontSize);
       // The box edge spans every row, header included, so it is drawn only after all data rows
       // have been added.
-      table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, 0.75);
+      table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, MigraDocCore.DocumentObjectModel.Tables.Edge.Box, BorderStyle.Single, 0.75);
     }
 
     private void FillReportTable(Table table, IList<PropertyInfo> propertyInfos, int fontSize)
@@ -261,7 +261,7 @@ namespace FaceRecognition.Client.Report.Export
       row.Format.Alignment = ParagraphAlignment.Center;
       row.VerticalAlignment = VerticalAlignment.Center;
       row.Format.Font.Bold = true;
-      row.Shading.Color = Color.FromRgb(220, 220, 220);
+      row.Shading.Color = new Color(220, 220, 220);
       var cellIndex = 0;
       foreach (var propertyInfo in propertyInfos)
       {
