@@ -76,6 +76,8 @@ internal sealed class AnalystToolSet : Gardalor.Analysis.IPluginAnalystToolSet, 
 		return _commonConfigReader.GetCommonConfig().PluginSettings.TryGetValue(pluginId, out bytes) && bytes != null ? BinarySerializer.Deserialize3(bytes) : null;
 	}
 
+	public Gardalor.ISecObjectDescription RootSecObjectDescription => new Gardalor.ConfigRootDescription(GetChannels());
+
 	public IEnumerable<SecChannel> GetChannels()
 	{
 		return _commonConfigReader.GetCommonConfig().ChannelsConfig.SecChannels.ToList();

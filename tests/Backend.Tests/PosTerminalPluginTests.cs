@@ -113,6 +113,7 @@ namespace Backend.Tests
             public List<IArchiveEvent> Events { get; } = new List<IArchiveEvent>();
             public List<SecChannel> Channels { get; } = new List<SecChannel>();
             public IEnumerable<SecChannel> GetChannels() => Channels;
+            public ISecObjectDescription RootSecObjectDescription { get { return new ConfigRootDescription(GetChannels()); } }
             public IPluginsConfigReader ConfigReader => this;
             public IArchiveEventsReader ArchiveEventsReader => this;
             public IToStringConverter ToStringConverter => throw new NotSupportedException();

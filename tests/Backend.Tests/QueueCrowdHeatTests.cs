@@ -129,6 +129,7 @@ namespace Backend.Tests
             public object FindGeneralPluginSettings(Guid pluginId) { throw new NotSupportedException(); }
             public bool ConfigExists { get { return true; } }
             public IEnumerable<SecChannel> GetChannels() { throw new NotSupportedException(); }
+            public ISecObjectDescription RootSecObjectDescription { get { return new ConfigRootDescription(GetChannels()); } }
             public IEnumerable<IPlanDescription> GetPlans() { throw new NotSupportedException(); }
         }
 

@@ -24,5 +24,8 @@ namespace Gardalor
 
         /// <summary>The configuration's plans.</summary>
         IEnumerable<IPlanDescription> GetPlans();
+
+        /// <summary>The configuration's tree, from its root.</summary>
+        ISecObjectDescription RootSecObjectDescription { get; }
     }
 }

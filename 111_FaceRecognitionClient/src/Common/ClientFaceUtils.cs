@@ -108,13 +108,13 @@ namespace FaceRecognition.Client.Common
         {
             switch (selectedTimeStep)
             {
-                case SelectedTimeStep.Hours:
+                case SelectedTimeStep.Hour:
                     return TimeSpan.FromHours(1);
-                case SelectedTimeStep.Days:
+                case SelectedTimeStep.Day:
                     return TimeSpan.FromDays(1);
-                case SelectedTimeStep.Weeks:
+                case SelectedTimeStep.Week:
                     return TimeSpan.FromDays(7);
-                case SelectedTimeStep.Months:
+                case SelectedTimeStep.Month:
                     // A month is treated as a fixed 30 days.
                     return TimeSpan.FromDays(30);
                 default:
