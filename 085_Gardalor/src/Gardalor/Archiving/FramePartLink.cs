@@ -34,6 +34,11 @@ namespace Gardalor.Archiving
 
         public Guid GroupId;
 
+        /// <summary> The link's place (from 1) in its track's group and the group's size, as the tracking search groups them. </summary>
+        public int GroupMemberNumber;
+
+        public int GroupMemberCount;
+
         public double ColorDistance;
 
         public FramePartLink(Guid id, Guid srcid, DateTime timestmp, byte[] physicLink, Rect position, byte[] index, FramePartLinkType type = FramePartLinkType.Frame)

@@ -101,25 +101,25 @@ namespace Gardalor.Analysis.CrossCameraTracking
             fs.Sort((l1, l2) => l1.timestmp.CompareTo(l2.timestmp));
             FrameGrouper objectGrouper = new FrameGrouper();
             List<List<FramePartLink>> groups;
-            if (objectGrouper.GroupFrameParts(fs, out groups))
+            if (objectGrouper.TryGroupObjects(fs, out groups))
             {
                 // Duplicates are only logged. Processing carries on with the groups as they are.
-                bool groupingErrors = FrameGrouper.CountDuplicateIds(groups) > 0;
+                bool groupingErrors = FrameGrouper.CountDuplicates(groups) > 0;
                 if (groupingErrors)
                 {
-                    ErrorLogger.Log("Ошибка в группировке объектов");
+                    ErrorLogger.LogError("Ошибка в группировке объектов");
                 }
 
                 // Member numbers and counts must be set before SelectRepresentatives trims the
                 // groups, so they describe the full run and not the selection.
                 AssignGroupData(groups);
-                if (objectGrouper.SelectRepresentatives(ref groups))
+                if (objectGrouper.TrySplitGroups(ref groups))
                 {
                     // A representative duplicate is reported only when grouping itself had none,
                     // which avoids logging the same fault twice.
-                    if (!groupingErrors && FrameGrouper.CountDuplicateIds(groups) > 0)
+                    if (!groupingErrors && FrameGrouper.CountDuplicates(groups) > 0)
                     {
-                        ErrorLogger.Log("Ошибка в выборе репрезентативных объектов");
+                        ErrorLogger.LogError("Ошибка в выборе репрезентативных объектов");
                     }
 
                     AssignGroupIDs(groups);
@@ -164,7 +164,7 @@ namespace Gardalor.Analysis.CrossCameraTracking
                 }
                 gids.Add(g[0].id);
             }
-            FrameGroupHelper.AssignToGroups(groups, gids, (x, y) => x.GroupId = y);
+            TrackGroupingHelpers.AssignGroupValues(groups, gids, (x, y) => x.GroupId = y);
         }
 
         private List<ArchiveFramePartResult> SelectResults(List<List<FramePartLink>> groups)

@@ -1,0 +1,35 @@
+using System;
+
+namespace Gardalor.Archiving
+{
+    /// <summary>
+    /// One answer of an archive search (written from its callers, the search workers): a found frame part, or none
+    /// with the search's state (the time it has reached, and whether it is over).
+    /// </summary>
+    public class ArchiveFramePartResult
+    {
+        public ArchiveFramePartResult(FramePartLink framePart, DateTime searchTime, bool searchFinished)
+        {
+            FramePart = framePart;
+            SearchState = new ArchiveFramePartResultStatus(searchTime, searchFinished);
+        }
+
+        public FramePartLink FramePart { get; private set; }
+
+        public ArchiveFramePartResultStatus SearchState { get; private set; }
+    }
+
+    /// <summary> The state of an archive search: the time it has reached and whether it is over. </summary>
+    [Serializable]
+    public struct ArchiveFramePartResultStatus
+    {
+        public DateTime SearchTime;
+        public bool SearchFinished;
+
+        public ArchiveFramePartResultStatus(DateTime searchTime, bool searchFinished)
+        {
+            SearchTime = searchTime;
+            SearchFinished = searchFinished;
+        }
+    }
+}
