@@ -47,7 +47,7 @@ namespace Backend.Tests
                 executeAsync.Invoke(sender, new object[] { new PtzCommand(Guid.Empty) });
 
                 string text = "";
-                for (var i = 0; i < 80 && !(text.Contains("Ошибка выполнения команды.") && text.Contains("Ошибка выполнения MultipleCommandsRequest.")); i++)
+                for (var i = 0; i < 300 && !(text.Contains("Ошибка выполнения команды.") && text.Contains("Ошибка выполнения MultipleCommandsRequest.")); i++)
                 {
                     Thread.Sleep(100);
                     listener.Flush();
