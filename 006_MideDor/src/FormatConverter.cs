@@ -1,5 +1,6 @@
 using Gardalor.Config;
 using MideDor.OnvifMedia;
+using VideoEncoding = Gardalor.ClientServer.Onvif.ServiceReferences.Schema.VideoEncoding;
 
 public static class FormatConverter
 {

@@ -29,6 +29,14 @@ internal abstract class OnvifClient : OnvifCameraBase
     public abstract void Connect(ConnectionType conType);
     public abstract void Disconnect();
     public abstract List<INamedItem> GetDetectionRules();
+    public abstract List<INamedItem> GetProfiles();
+    /// <summary>Forgets this stream's cached profile and encoder tokens.</summary>
+    public abstract void ResetStreamCache();
+
+    /// <summary>The RTSP port and path of the stream, known once <see cref="Connect"/> has run.</summary>
+    public int Port { get; protected set; }
+    public string StreamPath { get; protected set; }
+    public bool SupportsPullPointEvents => IsEventSupported;
 
     protected OnvifClient(ConnectionParameters conParams,
         SubStreamParameters[] subParams,
@@ -93,7 +101,7 @@ internal abstract class OnvifClient : OnvifCameraBase
             new ConcurrentDictionary<StreamTypes, string>
         {
             [StreamTypes.MainStream] = null,
-            [StreamTypes.Substream] = null,
+            [StreamTypes.AltStream] = null,
         });
 
         return cachedProfiles;
@@ -106,7 +114,7 @@ internal abstract class OnvifClient : OnvifCameraBase
             new ConcurrentDictionary<StreamTypes, string>
             {
                 [StreamTypes.MainStream] = null,
-                [StreamTypes.Substream] = null,
+                [StreamTypes.AltStream] = null,
             });
 
         return cachedUris;

@@ -10,6 +10,10 @@ using Basic.Protocols.RtspRtp.Rtsp;
 using Basic.Utils.Network;
 using MideDor.DevCon.Onvif.Exceptions;
 using MideDor.OnvifMedia;
+using Gardalor.ClientServer.Onvif.ServiceReferences.Schema;
+using StreamType = Gardalor.ClientServer.Onvif.ServiceReferences.Schema.StreamType;
+using TransportProtocol = Gardalor.ClientServer.Onvif.ServiceReferences.Schema.TransportProtocol;
+using VideoEncoding = Gardalor.ClientServer.Onvif.ServiceReferences.Schema.VideoEncoding;
 
 /// <summary>
 /// Picks or creates a media profile for the current sub-stream, tunes its video encoder and audio,
@@ -41,7 +45,7 @@ internal class OnvifStreamProvider : OnvifClient
 	/// </summary>
 	public override void Connect(ConnectionType connectionType)
 	{
-		InitDevice();
+		LoadCapabilities();
 		SetupProfile();
 		RequestStreamPath(connectionType);
 	}
@@ -52,9 +56,9 @@ internal class OnvifStreamProvider : OnvifClient
 	/// </summary>
 	public override void ResetStreamCache()
 	{
-		ConcurrentDictionary<StreamTypes, string> profileTokens = GetProfileTokens();
+		ConcurrentDictionary<StreamTypes, string> profileTokens = GetProfileTokenCache();
 		profileTokens[CurrentStreamParameters.StreamType] = null;
-		ConcurrentDictionary<StreamTypes, string> encoderTokens = GetEncoderTokens();
+		ConcurrentDictionary<StreamTypes, string> encoderTokens = GetAltProfileTokenCache();
 		encoderTokens[CurrentStreamParameters.StreamType] = null;
 	}
 
@@ -63,7 +67,7 @@ internal class OnvifStreamProvider : OnvifClient
 		List<INamedItem> profiles = new List<INamedItem>();
 		// On failure the list comes back empty rather than null, so callers can always enumerate
 		// it.
-		bool success = DeviceExecutor.TryExecute(context =>
+		bool success = RequestExecutor.ExecuteWithRetry(context =>
 		{
 			using (MediaClient client = context.CreateMediaClient())
 			{
@@ -76,9 +80,20 @@ internal class OnvifStreamProvider : OnvifClient
 		});
 		if (!success)
 		{
-			Logger.LogError("Failed to get profiles from the device");
+			Logger.Warning("Failed to get profiles from the device");
 		}
 		return profiles;
+	}
+
+	/// <summary>Nothing is held between requests: each opens and closes its own client.</summary>
+	public override void Disconnect()
+	{
+	}
+
+	/// <summary>The media service (profile S) reports no detection rules.</summary>
+	public override List<INamedItem> GetDetectionRules()
+	{
+		return new List<INamedItem>();
 	}
 
 	private static int GetArea(VideoResolution resolution)
@@ -88,7 +103,7 @@ internal class OnvifStreamProvider : OnvifClient
 
 	private static int GetSubStreamRating(VideoResolution resolution)
 	{
-		return OnvifClient.GetSubStreamRating(resolution.Width, resolution.Height);
+		return DistanceSquaredFromCenter(resolution.Width, resolution.Height);
 	}
 
 	/// <summary>
@@ -140,7 +155,7 @@ internal class OnvifStreamProvider : OnvifClient
 		VideoSourceConfiguration[] sources;
 		if (!TryGetVideoSources(out sources))
 		{
-			Logger.LogError("Failed to get video sources from the device.");
+			Logger.Warning("Failed to get video sources from the device.");
 			return;
 		}
 		VideoSourceConfiguration source;
@@ -159,7 +174,7 @@ internal class OnvifStreamProvider : OnvifClient
 		{
 			source = sources[0];
 		}
-		bool success = DeviceExecutor.TryExecute(context =>
+		bool success = RequestExecutor.ExecuteWithRetry(context =>
 		{
 			using (MediaClient client = context.CreateMediaClient())
 			{
@@ -168,7 +183,7 @@ internal class OnvifStreamProvider : OnvifClient
 		});
 		if (!success)
 		{
-			Logger.LogError("Failed to set video source");
+			Logger.Warning("Failed to set video source");
 			return;
 		}
 		// Set only after the device accepted the source, so the local object mirrors the camera's
@@ -183,10 +198,10 @@ internal class OnvifStreamProvider : OnvifClient
 	private Profile SelectProfile(List<Profile> profiles)
 	{
 		Profile selected = null;
-		ConcurrentDictionary<StreamTypes, string> profileTokens = GetProfileTokens();
+		ConcurrentDictionary<StreamTypes, string> profileTokens = GetProfileTokenCache();
 		// A dual stream needs two profiles, so a custom profile is added when the camera has too
 		// few.
-		int requiredCount = IsDualStream ? 2 : 1;
+		int requiredCount = HasOtherSubParams ? 2 : 1;
 		if (profiles.Count < requiredCount)
 		{
 			selected = CreateCustomProfile();
@@ -206,12 +221,12 @@ internal class OnvifStreamProvider : OnvifClient
 		}
 		if (ConParams.IsMultiChannelServer)
 		{
-			candidates = FilterByChannel(candidates);
+			candidates = FilterProfilesByChannel(candidates);
 		}
 		List<Profile> matching = candidates.Where(HasRequestedEncoding).ToList();
 		// If the only matching profile would also suit the other stream with the same format, the
 		// search widens to every format-capable profile, leaving that one for the other stream.
-		bool onlyOneForBothStreams = matching.Count == 1 && IsDualStream
+		bool onlyOneForBothStreams = matching.Count == 1 && HasOtherSubParams
 			&& OtherSubStreamParameters.StreamFormat == CurrentStreamParameters.StreamFormat
 			&& string.IsNullOrEmpty(otherToken);
 		if (!matching.Any() || onlyOneForBothStreams)
@@ -267,7 +282,7 @@ internal class OnvifStreamProvider : OnvifClient
 	private Profile CreateCustomProfile()
 	{
 		Profile customProfile = null;
-		bool success = DeviceExecutor.TryExecute(context =>
+		bool success = RequestExecutor.ExecuteWithRetry(context =>
 		{
 			using (MediaClient client = context.CreateMediaClient())
 			{
@@ -426,12 +441,12 @@ internal class OnvifStreamProvider : OnvifClient
 				options = GetEncoderOptions(_profile.token, encoder.token);
 				if (options == null)
 				{
-					Logger.LogError(string.Format("Failed to get options of the video encoder: {0}", encoder.token));
+					Logger.Warning(string.Format("Failed to get options of the video encoder: {0}", encoder.token));
 				}
 			}
 			if (options != null)
 			{
-				CompressionRangeValues compressionRange = CurrentStreamParameters.CompressionRange;
+				CompressionRange compressionRange = CurrentStreamParameters.CompressionRange;
 				// Compression level is inverted into quality, then mapped linearly onto the
 				// camera's range. Example: with a compression range of 0..100 and level 30,
 				// quality is 70, which maps to 70 on a 0..100 quality range.
@@ -444,7 +459,7 @@ internal class OnvifStreamProvider : OnvifClient
 					qualityRange.Max = 0;
 					qualityRange.Min = 100;
 				}
-				float targetQuality = (float)RangeMapper.Map(quality, compressionRange.MinValue, compressionRange.MaxValue, qualityRange.Min, qualityRange.Max);
+				float targetQuality = (float)RangeMapper2.ToTarget(quality, compressionRange.MinValue, compressionRange.MaxValue, qualityRange.Min, qualityRange.Max);
 				// Differences up to 1 are treated as equal, which avoids rewriting the encoder
 				// over float rounding.
 				if (Math.Abs(encoder.Quality - targetQuality) > 1f)
@@ -458,7 +473,7 @@ internal class OnvifStreamProvider : OnvifClient
 		if (exactParameters != null)
 		{
 			// In dual-stream mode GOV is tuned only on the alternative stream.
-			if (!IsDualStream || CurrentStreamParameters.StreamType == StreamTypes.Alternative)
+			if (!HasOtherSubParams || CurrentStreamParameters.StreamType == StreamTypes.AltStream)
 			{
 				if (!CurrentStreamParameters.IsUsingCamFrameRateSetting && exactParameters.GovRange != null && exactParameters.GovRange.Max != 0)
 				{
@@ -497,7 +512,7 @@ internal class OnvifStreamProvider : OnvifClient
 		// The device is written once at the end, and only if some setting actually changed.
 		if (changed && !TrySetEncoder(encoder))
 		{
-			Logger.LogError("Failed to apply video encoding settings");
+			Logger.Warning("Failed to apply video encoding settings");
 		}
 	}
 
@@ -513,7 +528,7 @@ internal class OnvifStreamProvider : OnvifClient
 		VideoEncoderConfiguration[] encoders = GetVideoEncoders();
 		if (encoders != null)
 		{
-			ConcurrentDictionary<StreamTypes, string> encoderTokens = GetEncoderTokens();
+			ConcurrentDictionary<StreamTypes, string> encoderTokens = GetAltProfileTokenCache();
 			string otherToken = encoderTokens[OtherSubStreamParameters.StreamType];
 			IEnumerable<VideoEncoderConfiguration> filtered;
 			if (string.IsNullOrEmpty(otherToken))
@@ -555,7 +570,7 @@ internal class OnvifStreamProvider : OnvifClient
 					options = GetEncoderOptions(_profile.token, candidate.token);
 					if (options == null)
 					{
-						Logger.LogError(string.Format("Failed to get options of the video encoder: {0}", candidate.token));
+						Logger.Warning(string.Format("Failed to get options of the video encoder: {0}", candidate.token));
 						continue;
 					}
 					VideoResolution[] resolutions;
@@ -633,7 +648,7 @@ internal class OnvifStreamProvider : OnvifClient
 		}
 		else
 		{
-			ConcurrentDictionary<StreamTypes, string> encoderTokens = GetEncoderTokens();
+			ConcurrentDictionary<StreamTypes, string> encoderTokens = GetAltProfileTokenCache();
 			// This stream's own token is cleared so the comparison below checks only the other
 			// stream's claim.
 			encoderTokens[CurrentStreamParameters.StreamType] = null;
@@ -675,7 +690,7 @@ internal class OnvifStreamProvider : OnvifClient
 			AudioSourceConfiguration[] sources;
 			if (!TryGetAudioSources(out sources))
 			{
-				Logger.LogError("Failed to get audio source configs");
+				Logger.Warning("Failed to get audio source configs");
 				return;
 			}
 			AudioSourceConfiguration source;
@@ -690,7 +705,7 @@ internal class OnvifStreamProvider : OnvifClient
 					.ToList();
 				if (index >= groups.Count)
 				{
-					Logger.LogError("Can't match the audio configuration to the specified channel");
+					Logger.Warning("Can't match the audio configuration to the specified channel");
 					return;
 				}
 				source = groups[index].First();
@@ -701,7 +716,7 @@ internal class OnvifStreamProvider : OnvifClient
 			}
 			if (!TryAttachAudioSource(source))
 			{
-				Logger.LogError("Failed to set audio config");
+				Logger.Warning("Failed to set audio config");
 				return;
 			}
 		}
@@ -714,13 +729,13 @@ internal class OnvifStreamProvider : OnvifClient
 		AudioEncoderConfiguration[] encoders = GetCompatibleAudioEncoders(_profile.token);
 		if (encoders == null || encoders.Length == 0)
 		{
-			Logger.LogError(string.Format("Failed to select an audio encoder compatible with the profile: {0}", _profile.token));
+			Logger.Warning(string.Format("Failed to select an audio encoder compatible with the profile: {0}", _profile.token));
 			return;
 		}
 		AudioEncoderConfiguration encoder = encoders.First();
 		if (!TryAttachAudioEncoder(encoder.token, _profile.token))
 		{
-			Logger.LogError("Failed to attach audio encoder");
+			Logger.Warning("Failed to attach audio encoder");
 		}
 	}
 
@@ -740,7 +755,7 @@ internal class OnvifStreamProvider : OnvifClient
 			Profile named = profiles.Find(p => p.Name == CurrentStreamParameters.Profile);
 			if (named != null)
 			{
-				ConcurrentDictionary<StreamTypes, string> profileTokens = GetProfileTokens();
+				ConcurrentDictionary<StreamTypes, string> profileTokens = GetProfileTokenCache();
 				profileTokens[CurrentStreamParameters.StreamType] = named.token;
 				return named;
 			}
@@ -761,7 +776,7 @@ internal class OnvifStreamProvider : OnvifClient
 			Transport = new Transport { Protocol = protocol }
 		};
 		MediaUri mediaUri = null;
-		bool success = DeviceExecutor.TryExecute(context =>
+		bool success = RequestExecutor.ExecuteWithRetry(context =>
 		{
 			using (MediaClient client = context.CreateMediaClient())
 			{
@@ -773,18 +788,18 @@ internal class OnvifStreamProvider : OnvifClient
 			throw new OnvifException(string.Format("Failed to get media path for the given profile: {0}", _profile.token));
 		}
 		string mediaPath = mediaUri.Uri.Substring("rtsp://".Length);
-		RtspMediaPath = NetworkAddressHelper.GetAddressPart(mediaPath, AddressPart.Path, mediaPath);
-		string portText = NetworkAddressHelper.GetAddressPart(mediaPath, AddressPart.Port, "");
+		StreamPath = AddressParser.GetAddressPart(mediaPath, AddressPart.MediaPath, mediaPath);
+		string portText = AddressParser.GetAddressPart(mediaPath, AddressPart.Port, "");
 		int port;
 		// A URI with no port falls back to the RTSP default of 554.
-		RtspPort = int.TryParse(portText, out port) ? port : 554;
-		Logger.Log("mediaPath=" + mediaPath + " onvifStreamInfo.rtspMediaPath=" + RtspMediaPath);
+		Port = int.TryParse(portText, out port) ? port : 554;
+		Logger.WriteDebug("mediaPath=" + mediaPath + " onvifStreamInfo.rtspMediaPath=" + StreamPath);
 	}
 
 	private bool TryGetVideoSources(out VideoSourceConfiguration[] sources)
 	{
 		VideoSourceConfiguration[] loaded = null;
-		bool success = DeviceExecutor.TryExecute(context =>
+		bool success = RequestExecutor.ExecuteWithRetry(context =>
 		{
 			using (MediaClient client = context.CreateMediaClient())
 			{
@@ -809,7 +824,7 @@ internal class OnvifStreamProvider : OnvifClient
 	private VideoEncoderConfiguration[] GetVideoEncoders()
 	{
 		VideoEncoderConfiguration[] encoders = null;
-		bool success = DeviceExecutor.TryExecute(context =>
+		bool success = RequestExecutor.ExecuteWithRetry(context =>
 		{
 			using (MediaClient client = context.CreateMediaClient())
 			{
@@ -829,7 +844,7 @@ internal class OnvifStreamProvider : OnvifClient
 
 	private bool TryAttachEncoder(Profile profile, VideoEncoderConfiguration encoder)
 	{
-		return DeviceExecutor.TryExecute(context =>
+		return RequestExecutor.ExecuteWithRetry(context =>
 		{
 			using (MediaClient client = context.CreateMediaClient())
 			{
@@ -841,7 +856,7 @@ internal class OnvifStreamProvider : OnvifClient
 	private VideoEncoderConfigurationOptions GetEncoderOptions(string profileToken, string configToken)
 	{
 		VideoEncoderConfigurationOptions options = null;
-		bool success = DeviceExecutor.TryExecute(context =>
+		bool success = RequestExecutor.ExecuteWithRetry(context =>
 		{
 			using (MediaClient client = context.CreateMediaClient())
 			{
@@ -857,7 +872,7 @@ internal class OnvifStreamProvider : OnvifClient
 
 	private bool TrySetEncoder(VideoEncoderConfiguration encoder)
 	{
-		return DeviceExecutor.TryExecute(context =>
+		return RequestExecutor.ExecuteWithRetry(context =>
 		{
 			using (MediaClient client = context.CreateMediaClient())
 			{
@@ -869,7 +884,7 @@ internal class OnvifStreamProvider : OnvifClient
 	private bool TryGetAudioSources(out AudioSourceConfiguration[] sources)
 	{
 		AudioSourceConfiguration[] loaded = null;
-		bool success = DeviceExecutor.TryExecute(context =>
+		bool success = RequestExecutor.ExecuteWithRetry(context =>
 		{
 			using (MediaClient client = context.CreateMediaClient())
 			{
@@ -892,7 +907,7 @@ internal class OnvifStreamProvider : OnvifClient
 	private AudioEncoderConfiguration[] GetCompatibleAudioEncoders(string profileToken)
 	{
 		AudioEncoderConfiguration[] encoders = null;
-		DeviceExecutor.TryExecute(context =>
+		RequestExecutor.ExecuteWithRetry(context =>
 		{
 			using (MediaClient client = context.CreateMediaClient())
 			{
@@ -904,7 +919,7 @@ internal class OnvifStreamProvider : OnvifClient
 
 	private bool TryAttachAudioSource(AudioSourceConfiguration source)
 	{
-		return DeviceExecutor.TryExecute(context =>
+		return RequestExecutor.ExecuteWithRetry(context =>
 		{
 			using (MediaClient client = context.CreateMediaClient())
 			{
@@ -915,11 +930,11 @@ internal class OnvifStreamProvider : OnvifClient
 
 	private bool TryAttachAudioEncoder(string encoderToken, string profileToken)
 	{
-		return DeviceExecutor.TryExecute(context =>
+		return RequestExecutor.ExecuteWithRetry(context =>
 		{
 			using (MediaClient client = context.CreateMediaClient())
 			{
-				client.AddAudioEncoderConfiguration(encoderToken, profileToken);
+				client.AddAudioEncoderConfiguration(profileToken, encoderToken);
 			}
 		});
 	}

@@ -182,22 +182,21 @@ namespace Backend.Tests
             }
         }
 
-        sealed class OnvifCamera : OnvifCameraBase
-        {
-            public OnvifCamera(ConnectionParameters conParams) : base(conParams, null, false, false) { }
-        }
-
-        // 006's ONVIF camera base (the drivers' base) asks the device's clock and capabilities over its WCF clients and
-        // takes each service's path from the capabilities of that service.
+        // 006's ONVIF stream provider (the generic plug-in's driver) asks the device's clock and capabilities, takes each
+        // service's path from them, picks the channel's profile and its encoder and asks that profile's RTSP URI.
         [Fact]
-        public void OnvifCameraBaseTakesTheServicePathsFromTheServersCapabilities()
+        public void OnvifStreamProviderTakesTheProfilesRtspPathFromTheServer()
         {
-            var camera = new OnvifCamera(new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false, "onvif", "",
-                false, false, true, false, new System.Collections.Generic.Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false));
-            camera.LoadCapabilities();
-            Assert.Equal("/onvif/media", camera.Addresses.MediaEndpoint.Uri.AbsolutePath);
-            Assert.Equal("/onvif/events", camera.Addresses.EventsEndpoint.Uri.AbsolutePath);
-            Assert.True(camera.IsEventSupported);
+            var stream = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264, IsUsingCamResolutionSetting = true,
+                IsUsingCamFrameRateSetting = true, IsUsingCamCompressionSetting = true, IsUsingCamProfileSetting = true };
+            var provider = new OnvifStreamProvider(new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false, "onvif", "",
+                false, false, true, false, new System.Collections.Generic.Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false),
+                new[] { stream }, false, false);
+            provider.Connect(Basic.Protocols.RtspRtp.Rtsp.ConnectionType.Tcp);
+            Assert.Equal("/onvif/events", provider.Addresses.EventsEndpoint.Uri.AbsolutePath);
+            Assert.True(provider.SupportsPullPointEvents);
+            Assert.Equal(18554, provider.Port);
+            Assert.Contains("rtsp?channelid=" + _server.Channel.Id + "&login=onvif", provider.StreamPath);
         }
 
         [Fact]

@@ -50,6 +50,9 @@ namespace MideDor.OnvifDeviceManagment
 
 namespace MideDor.OnvifMedia
 {
+    using Gardalor.ClientServer.Onvif.ServiceReferences.Media;
+    using Gardalor.ClientServer.Onvif.ServiceReferences.Schema;
+
     internal class MediaClient : ClientBase<Gardalor.ClientServer.Onvif.ServiceReferences.Media.IMedia>
     {
         public MediaClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
@@ -59,6 +62,71 @@ namespace MideDor.OnvifMedia
         public Gardalor.ClientServer.Onvif.ServiceReferences.Schema.VideoSource[] GetVideoSources()
         {
             return Channel.GetVideoSources(new Gardalor.ClientServer.Onvif.ServiceReferences.Media.GetVideoSourcesRequest()).VideoSources;
+        }
+
+        public Profile[] GetProfiles()
+        {
+            return Channel.GetProfiles(new GetProfilesRequest()).Profiles;
+        }
+
+        public Profile CreateProfile(string name, string token)
+        {
+            return Channel.CreateProfile(name, token);
+        }
+
+        public void AddVideoSourceConfiguration(string profileToken, string configurationToken)
+        {
+            Channel.AddVideoSourceConfiguration(profileToken, configurationToken);
+        }
+
+        public void AddVideoEncoderConfiguration(string profileToken, string configurationToken)
+        {
+            Channel.AddVideoEncoderConfiguration(profileToken, configurationToken);
+        }
+
+        public void AddAudioSourceConfiguration(string profileToken, string configurationToken)
+        {
+            Channel.AddAudioSourceConfiguration(profileToken, configurationToken);
+        }
+
+        public void AddAudioEncoderConfiguration(string profileToken, string configurationToken)
+        {
+            Channel.AddAudioEncoderConfiguration(profileToken, configurationToken);
+        }
+
+        public VideoSourceConfiguration[] GetVideoSourceConfigurations()
+        {
+            return Channel.GetVideoSourceConfigurations(new GetVideoSourceConfigurationsRequest()).Configurations;
+        }
+
+        public VideoEncoderConfiguration[] GetVideoEncoderConfigurations()
+        {
+            return Channel.GetVideoEncoderConfigurations(new GetVideoEncoderConfigurationsRequest()).Configurations;
+        }
+
+        public AudioSourceConfiguration[] GetAudioSourceConfigurations()
+        {
+            return Channel.GetAudioSourceConfigurations(new GetAudioSourceConfigurationsRequest()).Configurations;
+        }
+
+        public AudioEncoderConfiguration[] GetCompatibleAudioEncoderConfigurations(string profileToken)
+        {
+            return Channel.GetCompatibleAudioEncoderConfigurations(new GetCompatibleAudioEncoderConfigurationsRequest { ProfileToken = profileToken }).Configurations;
+        }
+
+        public VideoEncoderConfigurationOptions GetVideoEncoderConfigurationOptions(string configurationToken, string profileToken)
+        {
+            return Channel.GetVideoEncoderConfigurationOptions(configurationToken, profileToken);
+        }
+
+        public void SetVideoEncoderConfiguration(VideoEncoderConfiguration configuration, bool forcePersistence)
+        {
+            Channel.SetVideoEncoderConfiguration(configuration, forcePersistence);
+        }
+
+        public MediaUri GetStreamUri(StreamSetup streamSetup, string profileToken)
+        {
+            return Channel.GetStreamUri(streamSetup, profileToken);
         }
     }
 }

@@ -41,6 +41,9 @@ namespace Gardalor.RealTimeFrameProviding
 
         /// <summary>Free-form extra parameters of the stream (a second address, "-stats", ...).</summary>
         public string AdditionalParams { get; set; }
+
+        /// <summary>The ONVIF encoder and ranges chosen for the stream (null: the driver chooses).</summary>
+        public OnvifSubParameters OnvifSubParameters { get; set; }
     }
 
     /// <summary>The least and greatest value a compression level can take.</summary>

@@ -40,11 +40,20 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Media
     }
 
     [MessageContract(WrapperName = "GetVideoSourceConfigurations", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetVideoSourceConfigurationsRequest { }
-    [MessageContract(WrapperName = "GetVideoSourceConfigurationsResponse", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetVideoSourceConfigurationsResponse { }
+    [MessageContract(WrapperName = "GetVideoSourceConfigurationsResponse", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetVideoSourceConfigurationsResponse
+    {
+        [MessageBodyMember(Namespace = MediaNs.Wsdl, Order = 0), XmlElement("Configurations")] public Schema.VideoSourceConfiguration[] Configurations;
+    }
     [MessageContract(WrapperName = "GetVideoEncoderConfigurations", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetVideoEncoderConfigurationsRequest { }
-    [MessageContract(WrapperName = "GetVideoEncoderConfigurationsResponse", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetVideoEncoderConfigurationsResponse { }
+    [MessageContract(WrapperName = "GetVideoEncoderConfigurationsResponse", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetVideoEncoderConfigurationsResponse
+    {
+        [MessageBodyMember(Namespace = MediaNs.Wsdl, Order = 0), XmlElement("Configurations")] public Schema.VideoEncoderConfiguration[] Configurations;
+    }
     [MessageContract(WrapperName = "GetAudioSourceConfigurations", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetAudioSourceConfigurationsRequest { }
-    [MessageContract(WrapperName = "GetAudioSourceConfigurationsResponse", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetAudioSourceConfigurationsResponse { }
+    [MessageContract(WrapperName = "GetAudioSourceConfigurationsResponse", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetAudioSourceConfigurationsResponse
+    {
+        [MessageBodyMember(Namespace = MediaNs.Wsdl, Order = 0), XmlElement("Configurations")] public Schema.AudioSourceConfiguration[] Configurations;
+    }
     [MessageContract(WrapperName = "GetAudioEncoderConfigurations", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetAudioEncoderConfigurationsRequest { }
     [MessageContract(WrapperName = "GetAudioEncoderConfigurationsResponse", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetAudioEncoderConfigurationsResponse { }
     [MessageContract(WrapperName = "GetVideoAnalyticsConfigurations", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetVideoAnalyticsConfigurationsRequest { }
@@ -59,8 +68,14 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Media
     [MessageContract(WrapperName = "GetCompatibleVideoEncoderConfigurationsResponse", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetCompatibleVideoEncoderConfigurationsResponse { }
     [MessageContract(WrapperName = "GetCompatibleVideoSourceConfigurations", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetCompatibleVideoSourceConfigurationsRequest { }
     [MessageContract(WrapperName = "GetCompatibleVideoSourceConfigurationsResponse", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetCompatibleVideoSourceConfigurationsResponse { }
-    [MessageContract(WrapperName = "GetCompatibleAudioEncoderConfigurations", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetCompatibleAudioEncoderConfigurationsRequest { }
-    [MessageContract(WrapperName = "GetCompatibleAudioEncoderConfigurationsResponse", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetCompatibleAudioEncoderConfigurationsResponse { }
+    [MessageContract(WrapperName = "GetCompatibleAudioEncoderConfigurations", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetCompatibleAudioEncoderConfigurationsRequest
+    {
+        [MessageBodyMember(Namespace = MediaNs.Wsdl, Order = 0)] public string ProfileToken;
+    }
+    [MessageContract(WrapperName = "GetCompatibleAudioEncoderConfigurationsResponse", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetCompatibleAudioEncoderConfigurationsResponse
+    {
+        [MessageBodyMember(Namespace = MediaNs.Wsdl, Order = 0), XmlElement("Configurations")] public Schema.AudioEncoderConfiguration[] Configurations;
+    }
     [MessageContract(WrapperName = "GetCompatibleAudioSourceConfigurations", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetCompatibleAudioSourceConfigurationsRequest { }
     [MessageContract(WrapperName = "GetCompatibleAudioSourceConfigurationsResponse", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetCompatibleAudioSourceConfigurationsResponse { }
     [MessageContract(WrapperName = "GetCompatibleVideoAnalyticsConfigurations", WrapperNamespace = MediaNs.Wsdl, IsWrapped = true)] internal class GetCompatibleVideoAnalyticsConfigurationsRequest { }

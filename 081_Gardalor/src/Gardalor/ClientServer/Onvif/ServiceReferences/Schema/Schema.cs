@@ -32,9 +32,10 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Schema
     }
 
     [XmlType(Namespace = Ns.Schema)]
-    public class Profile
+    public class Profile : INamedItem
     {
         [XmlElement(Order = 0)] public string Name { get; set; }
+        string INamedItem.Title => Name;
         [XmlElement(Order = 1)] public VideoSourceConfiguration VideoSourceConfiguration { get; set; }
         [XmlElement(Order = 2)] public AudioSourceConfiguration AudioSourceConfiguration { get; set; }
         [XmlElement(Order = 3)] public VideoEncoderConfiguration VideoEncoderConfiguration { get; set; }
@@ -64,9 +65,10 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Schema
         [XmlElement(Order = 1)] public VideoResolution Resolution { get; set; }
         [XmlElement(Order = 2)] public float Quality { get; set; }
         [XmlElement(Order = 3)] public VideoRateControl RateControl { get; set; }
-        [XmlElement(Order = 4)] public H264Configuration H264 { get; set; }
-        [XmlElement(Order = 5)] public MulticastConfiguration Multicast { get; set; }
-        [XmlElement(DataType = "duration", Order = 6)] public string SessionTimeout { get; set; }
+        [XmlElement(Order = 4)] public Mpeg4Configuration MPEG4 { get; set; }
+        [XmlElement(Order = 5)] public H264Configuration H264 { get; set; }
+        [XmlElement(Order = 6)] public MulticastConfiguration Multicast { get; set; }
+        [XmlElement(DataType = "duration", Order = 7)] public string SessionTimeout { get; set; }
     }
 
     [XmlType(Namespace = Ns.Schema)]
@@ -152,6 +154,12 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Schema
     }
 
     [XmlType(Namespace = Ns.Schema)]
+    public class Mpeg4Configuration
+    {
+        [XmlElement(Order = 0)] public int GovLength { get; set; }
+    }
+
+    [XmlType(Namespace = Ns.Schema)]
     public class MulticastConfiguration
     {
         [XmlElement(Order = 0)] public IPAddress Address { get; set; }
@@ -232,7 +240,20 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Schema
     }
 
     [XmlType(Namespace = Ns.Schema)]
-    public class VideoEncoderConfigurationOptions { }
+    public class VideoEncoderConfigurationOptions
+    {
+        [XmlElement(Order = 0)] public IntRange QualityRange { get; set; }
+        [XmlElement(Order = 1)] public VideoCodecOptions JPEG { get; set; }
+        [XmlElement(Order = 2)] public VideoCodecOptions MPEG4 { get; set; }
+        [XmlElement(Order = 3)] public VideoCodecOptions H264 { get; set; }
+    }
+
+    /// <summary>What the JPEG, MPEG-4 and H.264 options share and their callers read: the resolutions offered.</summary>
+    [XmlType(Namespace = Ns.Schema)]
+    public class VideoCodecOptions
+    {
+        [XmlElement("ResolutionsAvailable", Order = 0)] public VideoResolution[] ResolutionsAvailable { get; set; }
+    }
 
     [XmlType(Namespace = Ns.Schema)]
     public class AudioEncoderConfigurationOptions { }
