@@ -1,5 +1,6 @@
 using System;
 using Gardalor.IpDevices;
+using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 
 internal class OnvifFrameProvider : CameraService
@@ -15,26 +16,26 @@ internal class OnvifFrameProvider : CameraService
 	}
 
 
-	protected override bool SupportsChannelStream(ChannelStreamTypes streamTypes)
+	protected bool SupportsChannelStream(ChannelStreamTypes streamTypes)
 	{
 		return false;
 	}
 
 
-	public override FrameProviderBase7 CreateStreamProvider(Type providerType, ChannelStreamTypes streamTypes)
+	public override CameraStreamBase CreateStream(Type providerType, ChannelStreamTypes streamTypes)
 	{
 		// Any request including audio or metadata goes to the base implementation, even if video
 		// is also requested.
 		if ((streamTypes & (ChannelStreamTypes.Audio |
 			ChannelStreamTypes.Metadata)) != 0)
 		{
-			return base.CreateStreamProvider(providerType, streamTypes);
+			return base.CreateStream(providerType, streamTypes);
 		}
 
 		// The provider type must have a constructor taking connection parameters, sub-stream
 		// parameters and a bool.
 		bool isVideo = (streamTypes & (ChannelStreamTypes.AnyVideo | ChannelStreamTypes.JpegVideo)) != 0;
-		var provider = (FrameProviderBase7) Activator.CreateInstance(providerType, ConParams, SubParams, isVideo);
+		var provider = (CameraStreamBase) Activator.CreateInstance(providerType, ConParams, SubParams, isVideo);
 		provider.ApplySettings(base.GetProviderSettings(providerType));
 
 		return provider;

@@ -8,12 +8,14 @@ using Gardalor;
 using Basic.Protocols.RtspRtp.Rtsp;
 using Basic.Utils;
 using Basic.Utils.Events;
+using Basic.Device.Ip.Cameras.Common.Rtp;
+using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// RTSP stream from an ONVIF device that also wires camera motion and input events when they are
 /// requested.
 /// </summary>
-internal class OnvifStreamConnection : RtspStreamBase2
+internal class OnvifStreamConnection : RtspFrameProvider
 {
     public const int HttpPort = 80;
 
@@ -28,7 +30,7 @@ internal class OnvifStreamConnection : RtspStreamBase2
         get { return false; }
     }
 
-    protected override NetworkStreamType GetNetworkStreamType()
+    protected override NetworkStreamType GetStreamType()
     {
         var streamType = conParams.IsSoundOn ? NetworkStreamType.VideoAudio : NetworkStreamType.Video;
         // Without pull-point event support, motion has to come through the RTSP metadata track, so
@@ -43,7 +45,7 @@ internal class OnvifStreamConnection : RtspStreamBase2
         return streamType;
     }
 
-    protected override bool TryConnect(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         var additionalParams = subParams.AdditionalParams?.ToLowerInvariant();
         var parsedTypes = ParseConnectionTypes(additionalParams, false);
@@ -73,7 +75,7 @@ internal class OnvifStreamConnection : RtspStreamBase2
                 }
             }
 
-            if (base.TryConnect(cancellationToken))
+            if (base.OpenStream(cancellationToken))
             {
                 return true;
             }
@@ -83,7 +85,7 @@ internal class OnvifStreamConnection : RtspStreamBase2
         return false;
     }
 
-    protected override void ReleaseSharedEvents()
+    protected override void ClearSources()
     {
         Device.Close();
         if (_eventsClient != null)
@@ -94,15 +96,15 @@ internal class OnvifStreamConnection : RtspStreamBase2
             SharedObject<OnvifClient2>.Return(_sharedEventsKey);
         }
 
-        base.ReleaseSharedEvents();
+        base.ClearSources();
     }
 
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         return Device.Port;
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         return Device.StreamPath;
     }

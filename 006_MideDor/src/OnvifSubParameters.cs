@@ -5,6 +5,7 @@ namespace Gardalor.RealTimeFrameProviding
     /// frame-rate and GOV-length ranges the encoder accepts.
     /// </summary>
     [System.Serializable]
+    [GardalorSerializable]
     public class OnvifSubParameters
     {
         public string VideoEncoderToken { get; set; }
@@ -18,6 +19,7 @@ namespace Gardalor.RealTimeFrameProviding
 
     /// <summary>A resolution an ONVIF encoder offers.</summary>
     [System.Serializable]
+    [GardalorSerializable]
     public class OnvifVideoSourceResolution
     {
         public OnvifVideoSourceResolution(int width, int height)
@@ -36,6 +38,7 @@ namespace Gardalor.Util
 {
     /// <summary>A closed range of whole numbers.</summary>
     [System.Serializable]
+    [GardalorSerializable]
     public class IntRange
     {
         public IntRange(int min, int max)
