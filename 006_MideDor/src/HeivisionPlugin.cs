@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Gardalor;
-using Gardalor.Device;
-using Gardalor.IPCameras;
 using Gardalor.IpDevices;
+using Gardalor.Config;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using System.Net;
+using Gardalor.IpDevices.Registration;
 
 /// <summary>
 /// Registers a single Jassun model that includes ONVIF discovery.
@@ -99,9 +100,9 @@ public class JassunPlugin : Gardalor.IPlugin
 
         regInfo.Capabilities =
           Gardalor.IpDevices.Registration.DevType_Capabilities.HttpAddressable |
-          Gardalor.IpDevices.Registration.DevType_Capabilities.Motable |
+          Gardalor.IpDevices.Registration.DevType_Capabilities.MotionDetection |
           Gardalor.IpDevices.Registration.DevType_Capabilities.LocalChannelNumbersQueryable |
-          Gardalor.IpDevices.Registration.DevType_Capabilities.BIPBackTalkSpeaker;
+          Gardalor.IpDevices.Registration.DevType_Capabilities.OutputSound;
 
         regInfo.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>()
           { NetworkPortCatalog.DefaultPortDescriptor};
@@ -109,14 +110,14 @@ public class JassunPlugin : Gardalor.IPlugin
         regInfo.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
         {
             var service = new CameraService(conParam, subParams);
-            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(VidigiRtspStreamProvider);
-            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryH264] = typeof(VidigiRtspStreamProvider);
+            service.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(VidigiRtspStreamProvider);
+            service.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(VidigiRtspStreamProvider);
             // Secondary streams are mapped only when exactly two substream parameter sets are
             // passed.
             if (subParams.Length == 2)
             {
-                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Secondary] = typeof(VidigiRtspStreamProvider);
-                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.SecondaryH264] = typeof(VidigiRtspStreamProvider);
+                service.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(VidigiRtspStreamProvider);
+                service.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(VidigiRtspStreamProvider);
             }
             return service;
         };
@@ -131,7 +132,7 @@ public class JassunPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(JassunModelGuid),
             StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Tcp,
-            Capabilities = { SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.AllSubstreamsMask },
+            Capabilities = { SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.All },
         };
 
         host.RegisterMediaStreamInfo(msRegInfo);
@@ -141,9 +142,9 @@ public class JassunPlugin : Gardalor.IPlugin
         msRegInfo = new Gardalor.IpDevices.Registration.MediaStream_RegInfo()
         {
             DeviceTypeGuid = new Guid(JassunModelGuid),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Tcp,
-            Capabilities = { SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.AllSubstreamsMask },
+            Capabilities = { SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.All },
         };
 
         host.RegisterMediaStreamInfo(msRegInfo);

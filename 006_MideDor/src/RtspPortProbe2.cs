@@ -19,7 +19,7 @@ class RtspPortProbe2
         {
             var paramUrl = string.Format("http://{0}:{1}{2}", camHostWithoutPort, camHttpPort,
                 "/cgi-bin/param.cgi?action=list&group=Network.Streaming.RTSP.Port");
-            var settings = HttpHelper.ReadResponseText(
+            var settings = HttpDeviceHelper.GetTextWithOptions(
                 credential,
                 paramUrl,
                 false,
@@ -41,7 +41,7 @@ class RtspPortProbe2
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при определении RTSP-порта Vidigi-S {1F859882-5A91-4271-9383-81246D385F57}");
+            Logger.WriteExceptionInfo(ex, "Ошибка при определении RTSP-порта Vidigi-S {1F859882-5A91-4271-9383-81246D385F57}");
             return 554; // Стандартный RTSP-порт при ошибке
         }
     }
@@ -52,12 +52,12 @@ public class VidigiRtspStreamProvider : RtspFrameProvider
     public VidigiRtspStreamProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        StreamOptions4.SetEnabled(true);
+        client.UseKeepAlive = true;
     }
 
     protected override NetworkStreamType GetStreamType()
     {
-        return NetworkStreamType.Unicast;
+        return NetworkStreamType.VideoOnly;
     }
 
     /// <summary>
@@ -67,11 +67,11 @@ public class VidigiRtspStreamProvider : RtspFrameProvider
     {
         return RtspPortProbe2.GetRtspPort(
             credentials,
-            this.GetCamHost(),
-            this.GetCamHttpPort());
+            IpAddress,
+            HttpPort);
     }
 
-    protected override string GetRtspPath()
+    protected override string GetMediaPath()
     {
         // Main stream maps to "/stream.sdp1", every other stream type to "/stream.sdp2".
         return "/stream.sdp" + (this.subParams.StreamType == Gardalor.StreamTypes.Main ? 1 : 2).ToString(System.Globalization.CultureInfo.InvariantCulture);

@@ -147,6 +147,8 @@ namespace Backend.Tests
                 { "AD42B1E2-346E-45FF-96CF-312857F679CF", "Alert APD-xxxx IPC" },
                 { "43BA3BAC-0546-4CFB-A067-41824A2AB02D", "VIDSTAR VSx-xxxxxx" }, // MacroscopPlugin29 (issue 30)
                 { "9CB0B0DC-396D-489A-BF01-CCE7FA9AFE61", "Grandstream GXVxxxx" },
+                { "9E66BE22-586B-4B30-A478-C5C66823A30A", "Jassun JSI-C,D,DV,DPV,XV-200,300IR" },
+                { "4062655A-DB43-4F1D-AAEC-6695966511A5", "Heivision BL-xxxx" },
             };
             foreach (var type in expected)
             {
@@ -209,6 +211,57 @@ namespace Backend.Tests
             {
                 LiveStreamStop.Await(cameraService.Release, driver);
                 camera.Stop();
+            }
+        }
+
+        // RTSP: the Jassun type's driver (VidigiRtspStreamProvider) asks the camera's parameter page on its HTTP port for
+        // the RTSP port, then asks that port for /stream.sdp1 and hands the key frame to the server's main stream.
+        [Fact]
+        public void JassunChannelAsksTheCameraForItsRtspPortAndStreamsItsMainStream()
+        {
+            var keyFrame = Convert.FromBase64String("AAAAAWdCwAraJaEAAAMAAQAAAwAyjxImoAAAAAFozg/IAAABZYiEOiYoAAjHyYoAAl5V14A=");
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
+                "a=fmtp:96 packetization-mode=1;profile-level-id=42c00a\r\na=control:trackID=1\r\n";
+            var requests = new List<string>();
+            var camera = RtspCamera(sdp, requests, keyFrame.Skip(4).Take(21).ToArray(),
+                keyFrame.Skip(29).Take(4).ToArray(), keyFrame.Skip(36).ToArray());
+            var web = new TcpListener(IPAddress.Loopback, 0);
+            web.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = web.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            lock (requests) requests.Add(ReadRequest(stream));
+                            var answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\n\r\nroot.Network.Streaming.RTSP.Port=" +
+                                ((IPEndPoint)camera.LocalEndpoint).Port + "\r\n");
+                            stream.Write(answer, 0, answer.Length);
+                        }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            var cameraService = Channel(new Guid("9E66BE22-586B-4B30-A478-C5C66823A30A"), VideoStreamFormats.H264,
+                new Dictionary<int, int>(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port);
+            CameraStreamBase driver = null;
+            try
+            {
+                var frame = FirstMainFrame(cameraService, out driver);
+                Assert.IsType<VidigiRtspStreamProvider>(driver);
+                Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frame.Frame);
+                lock (requests)
+                {
+                    Assert.StartsWith("GET /cgi-bin/param.cgi?action=list&group=Network.Streaming.RTSP.Port ", requests[0]);
+                    Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/stream\.sdp1 ", requests.First(r => r.StartsWith("DESCRIBE")));
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
+                web.Stop();
             }
         }
 

@@ -105,6 +105,11 @@ namespace Gardalor.IpDevices.Registration
         /// bits 45 to 60 being taken, the second takes bit 6, which no name held).</summary>
         EventStreamSupported = 1L << 56,
         CheckMediaConnection = 1L << 6,
+        // JassunPlugin (issue 29, devA): the device answers HTTP; it can tell its local channel numbers.
+        HttpAddressable = 1L << 1,
+        LocalChannelNumbersQueryable = 1L << 2,
+        /// <summary>HeivisionPlugin's only capability (its one stream is the vendor TCP CameraStreamProvider6).</summary>
+        Discreteness = 1L << 3,
         /// <summary>MbkLightPlugin's name of the device's (ONVIF) event stream.</summary>
         OnvifDevEvents = EventStreamSupported,
         // The names the plug-ins of issue 31 (006 top level, P to Z) give their types (nothing reads them; bits 52 on).
