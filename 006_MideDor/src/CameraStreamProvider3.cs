@@ -20,7 +20,7 @@ public class CameraStreamProvider3 : RtspFrameProvider
         
         // A failed H.264 substream falls back once to the main stream; the flag stays set, so
         // later paths also use "/h264".
-        if (subParams.StreamFormat == VideoStreamFormats.H264 && subParams.StreamType == StreamTypes.slaveStream && !ok)
+        if (subParams.StreamFormat == VideoStreamFormats.H264 && subParams.StreamType == Gardalor.StreamTypes.Extra && !ok)
         {
             forceMainStream = true;
             return base.OpenStream(token);
@@ -34,9 +34,9 @@ public class CameraStreamProvider3 : RtspFrameProvider
     protected override int GetTcpPort()
     {
         string request_string = "/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port";
-        string response_string = HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, conParams, request_string);
+        string response_string = HttpRequestExecutor.ExecuteGetRequest(HttpResponseReader, conParams, request_string);
         
-        Logger.Log("Определение параметров."+Environment.NewLine + "Запрос: " + request_string + Environment.NewLine + "Ответ: " + response_string);
+        Logger.WriteInfo("Определение параметров."+Environment.NewLine + "Запрос: " + request_string + Environment.NewLine + "Ответ: " + response_string);
 
         // Takes the digits after "Port="; with no match, int.Parse of an empty value throws.
         Regex rx = new Regex(@"(?<=Port=)\d+");
@@ -48,7 +48,7 @@ public class CameraStreamProvider3 : RtspFrameProvider
     protected override string GetMediaPath()
     {
         if (subParams.StreamFormat == VideoStreamFormats.H264)
-            return ((subParams.StreamType == StreamTypes.mainStream) || forceMainStream) ? "/h264" : "/h264_2";
+            return ((subParams.StreamType == Gardalor.StreamTypes.Main) || forceMainStream) ? "/h264" : "/h264_2";
         else if (subParams.StreamFormat == VideoStreamFormats.MJPEG)
             return "/jpeg";
         else
@@ -63,7 +63,7 @@ public class CameraStreamProvider3 : RtspFrameProvider
         {
             string resol_val = string.Empty;
             // The code must be "WIDTHxHEIGHT", e.g. "704x576" gives width 704.
-            string resol = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution); // "704x576"
+            string resol = string.Format("{0}x{1}", subParams.VideoResolution.Width, subParams.VideoResolution.Height); // "704x576"
             int x = resol.IndexOf("x", StringComparison.InvariantCultureIgnoreCase);
             int width = int.Parse(resol.Substring(0, x));
             // Three comma-separated entries form the resolution value; 1920+ →
@@ -87,7 +87,7 @@ public class CameraStreamProvider3 : RtspFrameProvider
 
             // Widths 353–703 match no branch, so an empty resolution value is sent.
             string resolution_request_string = "/cgi-bin/admin/param.cgi?action=update&Image.I0.Appearance.Resolution=" + resol_val;
-            string set_resol = HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, conParams, resolution_request_string);
+            string set_resol = HttpRequestExecutor.ExecuteGetRequest(HttpResponseReader, conParams, resolution_request_string);
         }
 
         if (!subParams.IsUsingCamCompressionSetting)
@@ -95,7 +95,7 @@ public class CameraStreamProvider3 : RtspFrameProvider
             // Integer mapping, e.g. level 10 gives 45/9 = 5 and level 0 gives 3.
             int compression_level = (subParams.CompressionLevel + 35) / 9;
             string compression_request_string = "/cgi-bin/admin/param.cgi?action=update&Image.I0.Appearance.H264Compression=" + compression_level;
-            string set_compr = HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, conParams, compression_request_string);
+            string set_compr = HttpRequestExecutor.ExecuteGetRequest(HttpResponseReader, conParams, compression_request_string);
         }
     }
 }

@@ -73,15 +73,15 @@ public class GRUNDIG_PLUGIN : IPlugin
         {
             var mideDor = new CameraService(conParam, subParams);
 
-            mideDor.StreamClasses[ChannelStreamTypes.MJPEG] = typeof(CameraStreamProvider3);
+            mideDor.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider3);
             // Count() and Length give the same result on an array; both second-rate channels are
             // mapped only for exactly two sub-parameter sets.
-            if (subParams.Count() == 2) mideDor.StreamClasses[ChannelStreamTypes.MJPEG_Rate2] = typeof(CameraStreamProvider3);
+            if (subParams.Count() == 2) mideDor.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
 
             // The snapshot channel is mapped alongside MJPEG, though the registered stream types
             // list only MJPEG and MJPEG_Rate2.
-            mideDor.StreamClasses[ChannelStreamTypes.JPEG_SNAP] = typeof(CameraStreamProvider3);
-            if (subParams.Length == 2) mideDor.StreamClasses[ChannelStreamTypes.JPEG_SNAP_Rate2] = typeof(CameraStreamProvider3);
+            mideDor.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(CameraStreamProvider3);
+            if (subParams.Length == 2) mideDor.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(CameraStreamProvider3);
 
             return mideDor;
         };
@@ -90,8 +90,8 @@ public class GRUNDIG_PLUGIN : IPlugin
         var inf0_jpeg_wetcam = new MediaStream_RegInfo();
         inf0_jpeg_wetcam.DeviceTypeGuid = new Guid(GrundigTypeId);
         inf0_jpeg_wetcam.StreamFormat = VideoStreamFormats.MJPEG;
-        inf0_jpeg_wetcam.ConnectionType = NetworkConnectionTypes.MASK;
-        inf0_jpeg_wetcam.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MJPEG_Rate2;
+        inf0_jpeg_wetcam.ConnectionType = NetworkConnectionTypes.Rtsp;
+        inf0_jpeg_wetcam.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 
         // Two entries, matching the two stream types listed above.
         inf0_jpeg_wetcam.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -101,8 +101,8 @@ public class GRUNDIG_PLUGIN : IPlugin
         var inf0_mp4_wetcam = new MediaStream_RegInfo();
         inf0_mp4_wetcam.DeviceTypeGuid = new Guid(GrundigTypeId);
         inf0_mp4_wetcam.StreamFormat = VideoStreamFormats.MPEG4;
-        inf0_mp4_wetcam.ConnectionType = NetworkConnectionTypes.MASK;
-        inf0_mp4_wetcam.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MJPEG_Rate2;
+        inf0_mp4_wetcam.ConnectionType = NetworkConnectionTypes.Rtsp;
+        inf0_mp4_wetcam.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         inf0_mp4_wetcam.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         inf0_mp4_wetcam.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(inf0_mp4_wetcam);

@@ -149,6 +149,7 @@ namespace Backend.Tests
                 { "9CB0B0DC-396D-489A-BF01-CCE7FA9AFE61", "Grandstream GXVxxxx" },
                 { "9E66BE22-586B-4B30-A478-C5C66823A30A", "Jassun JSI-C,D,DV,DPV,XV-200,300IR" },
                 { "4062655A-DB43-4F1D-AAEC-6695966511A5", "Heivision BL-xxxx" },
+                { "1E78B09D-AEEF-4443-A834-2DE3659A27F5", "Grundig GCI-K1526T" },
             };
             foreach (var type in expected)
             {
@@ -214,10 +215,13 @@ namespace Backend.Tests
             }
         }
 
-        // RTSP: the Jassun type's driver (VidigiRtspStreamProvider) asks the camera's parameter page on its HTTP port for
-        // the RTSP port, then asks that port for /stream.sdp1 and hands the key frame to the server's main stream.
-        [Fact]
-        public void JassunChannelAsksTheCameraForItsRtspPortAndStreamsItsMainStream()
+        // RTSP: the Jassun type's driver (VidigiRtspStreamProvider) and the Grundig type's (CameraStreamProvider3) ask the
+        // camera's parameter page on its HTTP port for the RTSP port, then ask that port for the main stream's path and hand
+        // the key frame to the server's main stream.
+        [Theory]
+        [InlineData("9E66BE22-586B-4B30-A478-C5C66823A30A", typeof(VidigiRtspStreamProvider), "/cgi-bin/param.cgi?action=list&group=Network.Streaming.RTSP.Port", "/stream.sdp1")]
+        [InlineData("1E78B09D-AEEF-4443-A834-2DE3659A27F5", typeof(CameraStreamProvider3), "/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port", "/h264")]
+        public void ChannelAsksTheCameraForItsRtspPortAndStreamsItsMainStream(string type, Type driverType, string portPage, string path)
         {
             var keyFrame = Convert.FromBase64String("AAAAAWdCwAraJaEAAAMAAQAAAwAyjxImoAAAAAFozg/IAAABZYiEOiYoAAjHyYoAAl5V14A=");
             string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
@@ -243,18 +247,18 @@ namespace Backend.Tests
                 }
                 catch (Exception) { } // the test stopped the listener
             }) { IsBackground = true }.Start();
-            var cameraService = Channel(new Guid("9E66BE22-586B-4B30-A478-C5C66823A30A"), VideoStreamFormats.H264,
+            var cameraService = Channel(new Guid(type), VideoStreamFormats.H264,
                 new Dictionary<int, int>(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port);
             CameraStreamBase driver = null;
             try
             {
                 var frame = FirstMainFrame(cameraService, out driver);
-                Assert.IsType<VidigiRtspStreamProvider>(driver);
+                Assert.IsType(driverType, driver);
                 Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frame.Frame);
                 lock (requests)
                 {
-                    Assert.StartsWith("GET /cgi-bin/param.cgi?action=list&group=Network.Streaming.RTSP.Port ", requests[0]);
-                    Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/stream\.sdp1 ", requests.First(r => r.StartsWith("DESCRIBE")));
+                    Assert.StartsWith("GET " + portPage + " ", requests[0]);
+                    Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+" + Regex.Escape(path) + " ", requests.First(r => r.StartsWith("DESCRIBE")));
                 }
             }
             finally

@@ -110,6 +110,11 @@ namespace Gardalor.IpDevices.Registration
         LocalChannelNumbersQueryable = 1L << 2,
         /// <summary>HeivisionPlugin's only capability (its one stream is the vendor TCP CameraStreamProvider6).</summary>
         Discreteness = 1L << 3,
+        /// <summary>GRUNDIG_PLUGIN's (and ExpertPlugin's, DallmeierPlugin's) device of several channels whose parameters and
+        /// stream parameters are set (the configurable parameters being DeviceParamsSupport).</summary>
+        DevType_DoHaveMultipleChannels = 1L << 4,
+        DevType_DoHaveConfigurableStreamApplyingParameters = 1L << 5,
+        DevType_DoHaveConfigurableParameters = DeviceParamsSupport,
         /// <summary>MbkLightPlugin's name of the device's (ONVIF) event stream.</summary>
         OnvifDevEvents = EventStreamSupported,
         // The names the plug-ins of issue 31 (006 top level, P to Z) give their types (nothing reads them; bits 52 on).
