@@ -67,9 +67,9 @@ public class MacroscopPlugin10 : IPlugin
         regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
 
-        regInfo.Capabilities = (DevType_Capabilities.Has_LiveStream) |
+        regInfo.Capabilities = (DevType_Capabilities.SupportsMainStream) |
                                (DevType_Capabilities.SupportsAudio) |
-                               (DevType_Capabilities.Supports_PTZ);
+                               (DevType_Capabilities.Ptz);
 
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
 
@@ -79,20 +79,20 @@ public class MacroscopPlugin10 : IPlugin
 
             // Every stream type uses the same provider, which looks up the RTSP port before
             // connecting.
-            lpService.StreamProviderTypes[ChannelStreamTypes.Video] =
+            lpService.StreamProviderTypes[ChannelStreamTypes.Primary] =
             typeof(PortDiscoveryStream);
 
-            lpService.StreamProviderTypes[ChannelStreamTypes.Audio] =
+            lpService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] =
             typeof(PortDiscoveryStream);
 
             // Low-quality video and audio providers are added only when exactly two sub-stream
             // parameter sets are supplied; otherwise only the main streams are served.
             if (subParams.Length == 2)
             {
-                lpService.StreamProviderTypes[ChannelStreamTypes.Video_Low] =
+                lpService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] =
                 typeof(PortDiscoveryStream);
 
-                lpService.StreamProviderTypes[ChannelStreamTypes.Audio_Low] =
+                lpService.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] =
                 typeof(PortDiscoveryStream);
             }
 
@@ -105,19 +105,19 @@ public class MacroscopPlugin10 : IPlugin
         MediaStream_RegInfo stream = new MediaStream_RegInfo();
         stream.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 
-        stream.StreamFormat = VideoStreamFormats.RTSP_UDP;
+        stream.StreamFormat = VideoStreamFormats.H264;
         stream.ConnectionType = NetworkConnectionTypes.AudioAndVideo;
-        stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Audio |
-        ChannelStreamTypes.Video_Low | ChannelStreamTypes.Audio_Low;
+        stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary |
+        ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
 
         host.RegisterMediaStreamInfo(stream);
 
         MediaStream_RegInfo stream2 = new MediaStream_RegInfo();
         stream2.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-        stream2.StreamFormat = VideoStreamFormats.RTSP_TCP;
+        stream2.StreamFormat = VideoStreamFormats.H264;
         stream2.ConnectionType = NetworkConnectionTypes.AudioAndVideo;
-        stream2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Audio |
-        ChannelStreamTypes.Video_Low | ChannelStreamTypes.Audio_Low;
+        stream2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary |
+        ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
         host.RegisterMediaStreamInfo(stream2);
     }
     #endregion
@@ -126,9 +126,9 @@ public class MacroscopPlugin10 : IPlugin
 /// <summary>
 /// RTSP session whose packet-order check is replaced by a custom rule for this camera.
 /// </summary>
-internal class SequenceStepComparer : RtspSession
+internal class SequenceStepComparer : InterleavedRtspReceiver
 {
-    protected override bool IsNextPacket(int prevPacketNumber, int currPacketNumber)
+    protected override bool IsNextSequence(int currPacketNumber, int prevPacketNumber)
     {
         // Counts as the next packet when the previous number is exactly one above the current, so
         // numbers are expected to fall by one each packet, with 16-bit wraparound. Example: prev

@@ -50,7 +50,7 @@ public class PortDiscovery
                           httpPort,
                           "/cgi-bin/admin/network.cgi?msubmenu=ip&action=view");
 
-            string response = HttpHelper.ReadResponseText(credentials, cgiCmd, false, true, null, "\r\n", false, 15000);
+            string response = HttpDeviceHelper.GetTextWithOptions(credentials, cgiCmd, false, true, null, "\r\n", false, 15000);
 
             if (string.IsNullOrEmpty(response))
             {
@@ -71,7 +71,7 @@ public class PortDiscovery
             RtspPort = 554;
             ControlPort = DefaultControlPort;
 
-            Logger.LogError2(ex, "Не удалось выполнить запрос сетевых настроек");
+            Logger.WriteExceptionInfo(ex, "Не удалось выполнить запрос сетевых настроек");
         }
 
     }

@@ -32,12 +32,12 @@ public class PortDiscoveryStream : RtspFrameProvider
         // Only video types choose a channel path; audio types leave auxiliaryText as it is.
         switch (subParams.StreamType)
         {
-            case StreamTypes.Video:
+            case Gardalor.StreamTypes.Main:
                 {
                     auxiliaryText = PortDiscovery.Channel1Path;
                     break;
                 }
-            case StreamTypes.Video_Low:
+            case Gardalor.StreamTypes.Extra:
                 {
                     auxiliaryText = PortDiscovery.Channel2Path;
                     break;
@@ -47,9 +47,11 @@ public class PortDiscoveryStream : RtspFrameProvider
         return base.OpenStream(cancelToken);
     }
 
-    protected override IFrameSource CreateFrameSource()
+    protected override RtspRtpStreamBase CreateEventSource()
     {
         // Uses the session whose packet-order check accepts numbers that fall by one.
-        return ServiceLocator.Create<SequenceStepComparer>(sessionSettings);
+        var session = new SequenceStepComparer();
+        session.InitializeParameters(frameSource);
+        return session;
     }
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Basic.Reflection;
 using Basic;
 using Basic.Utils;
-using Gardalor.IpDevices.DevicesLogic;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.NetworkPorts;
@@ -76,20 +75,20 @@ public class XviDevicePlugin : Gardalor.IPlugin
         devTypRegParams.GetCameraService = (conParam, subParams) =>
         {
             var newCam = new CameraService(conParam, subParams);
-            if (subParams[0].StreamFormat == VideoStreamFormats.H264_3)
+            if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
                 // Video and audio of the main stream share the same connector type; other formats
                 // leave the factory table as CameraService made it.
-                newCam.StreamClasses[ChannelStreamTypes.Video] = typeof(PsiaMpeg4Stream2);
-                newCam.StreamClasses[ChannelStreamTypes.Audio] = typeof(PsiaMpeg4Stream2);
+                newCam.StreamClasses[ChannelStreamTypes.Primary] = typeof(PsiaMpeg4Stream2);
+                newCam.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(PsiaMpeg4Stream2);
             }
 
             // With fewer or more than two sub-streams, the second video and audio slots are not
             // set.
-            if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.H264_3)
+            if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
-                newCam.StreamClasses[ChannelStreamTypes.Video2] = typeof(PsiaMpeg4Stream2);
-                newCam.StreamClasses[ChannelStreamTypes.Audio2] = typeof(PsiaMpeg4Stream2);
+                newCam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(PsiaMpeg4Stream2);
+                newCam.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(PsiaMpeg4Stream2);
             }
 
             return newCam;
@@ -101,9 +100,9 @@ public class XviDevicePlugin : Gardalor.IPlugin
 
         var mediastreamA = new Gardalor.IpDevices.Registration.MediaStream_RegInfo();
         mediastreamA.DeviceTypeGuid = new System.Guid(XviDeviceTypeGuidText);
-        mediastreamA.StreamFormat = VideoStreamFormats.H264_3;
+        mediastreamA.StreamFormat = VideoStreamFormats.H264;
         mediastreamA.ConnectionType = NetworkConnectionTypes.RTSP_over_TCP;
-        mediastreamA.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.Audio | ChannelStreamTypes.Audio2;
+        mediastreamA.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
         // Both parameter arrays hold two null entries; only their length is set here.
         mediastreamA.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediastreamA.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -117,7 +116,7 @@ public class XviDevicePlugin : Gardalor.IPlugin
     /// Возвращает описатели, из которых формируется запрос к устройству для определения его типа.
     /// </summary>
     /// <returns></returns>
-    Gardalor.IpDevices.Registration.DiscoveryKit GetDiscoveryKit_devType1()
+    Gardalor.IpDevices.Discovery.DiscoveryKit GetDiscoveryKit_devType1()
     {
         // Both the brand and the model pattern are case-insensitive; the third argument is null
         // and the flags are left at default.

@@ -48,7 +48,7 @@ namespace Backend.Tests
         // of that name) asks its camera for /ch2 on the RTSP port for the main stream; the MSB MP736 type
         // (MacroscopPlugin37) gives an H.264 main stream to its MacroscopSubStream driver, the Qihan type (QihanPlugin,
         // issue 31) and the Proto-X type (MacroscopPlugin4.2.cs) to their DefaultSubStream driver, the MBK Light type
-        // (MbkLightPlugin) to its StanderLiveStream driver.
+        // (MbkLightPlugin) to its StanderLiveStream driver, the XVI type (XviDevicePlugin) to PsiaMpeg4Stream2.
         [Theory]
         [InlineData("5BB19BCD-223B-4AF9-99D6-DF11F8743598", "NESS", typeof(RtspStreamProvider2), "/ch2")]
         [InlineData("7FC5BF1D-C768-4B1D-ACD9-2032AB348795", "MSB", typeof(MacroscopSubStream), "/ch0_0.h264")]
@@ -56,6 +56,7 @@ namespace Backend.Tests
         [InlineData("4ACEA5C8-E338-4446-8215-74B1046387E3", "Green", typeof(RtspPathStream), "/0")]
         [InlineData("74578FD5-C363-487C-998A-0B4F2F143E01", "Proto-X", typeof(DefaultSubStream), "/tcp_live/ch0_0")]
         [InlineData("05FFCE34-421B-4A4B-82EF-081B2A473BF7", "MBKLight", typeof(StanderLiveStream), "/stander/livestream/0/0")]
+        [InlineData("9275CCA3-7E75-484B-AED9-9575F84A6B6F", "XVI", typeof(PsiaMpeg4Stream2), "/mpeg4")]
         public void RtspChannelStreamsTheCamerasMainRtspStream(string type, string brand, Type driverType, string path)
         {
             var typeId = new Guid(type);

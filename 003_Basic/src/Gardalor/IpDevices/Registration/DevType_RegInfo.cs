@@ -265,6 +265,8 @@ namespace Gardalor.IpDevices.Registration
         IP = 1 << 30,
         /// <summary>Over the device's external port (006 IpCamPlugin).</summary>
         ExternalPort = 1 << 29,
+        /// <summary>The stream's sound and video over one connection (006 MacroscopPlugin10).</summary>
+        AudioAndVideo = 1 << 28,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
