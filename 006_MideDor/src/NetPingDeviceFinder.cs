@@ -7,7 +7,7 @@ using System.Net;
   /// <summary>
   /// Выполняет поиск устройств 3S: NetPing UniPing
   /// </summary>
-class NetPingDeviceFinder : DeviceFinderBase2 {
+class NetPingDeviceFinder : UdpDeviceFinderBase {
   #region CONSTS
   private const int _NETPING_DEVFINDER_PORT = 161;
   #endregion
@@ -19,15 +19,15 @@ class NetPingDeviceFinder : DeviceFinderBase2 {
 
   #region PROPERTIES
 
-  public override string DeviceFinderName{
-    get { return "NetPing_DeviceFinder"; }
+  public override string GetName() {
+    return "NetPing_DeviceFinder";
   }
 
-  protected override byte[] DetectMsg {
+  protected override byte[] SearchPayload {
     get { return _DevDetectMsg; }
   }
 
-  protected override string DevFinderErrMsg {
+  protected override string ServiceName {
     get { return "Ошибка при поиске NetPing {F8B1B0D5-781D-4AC0-99FB-7268F28B3935}"; }
   }
 
@@ -38,21 +38,21 @@ class NetPingDeviceFinder : DeviceFinderBase2 {
   /// <summary>
   /// Инициализирует сокет для передачи данных обнаружения устройств
   /// </summary>
-  protected override void InitUdpSocket() {
-    discoverySocket = SocketFactory2.CreateUdpSocket(null, null, false, true, false, false);
+  protected override void OnSearchStarting() {
+    udpClient = new System.Net.Sockets.UdpClient(0) { EnableBroadcast = true };
   }
 
   /// <summary>
   /// Отправка данных broadcast-ом по указанному порту
   /// </summary>
-  protected override void SendDevDetectMsg(byte[] msg) {
-    UdpSender.SendData(discoverySocket, msg, msg.Length, new IPEndPoint(IPAddress.Broadcast, _NETPING_DEVFINDER_PORT));
+  protected override void SendPayload(byte[] msg) {
+    udpClient.Send(msg, msg.Length, new IPEndPoint(IPAddress.Broadcast, _NETPING_DEVFINDER_PORT));
   }
 
   /// <summary>
   /// Построение информации об устройстве на основе ответа
   /// </summary>
-  protected override DeviceInformation GetDeviceInformation(IPEndPoint point, byte[] response) {
+  protected override DeviceInformation ParseResponse(IPEndPoint point, byte[] response) {
     string utf8ReceiverDevInfo = Encoding.UTF8.GetString(response);
     Match match = _modelRegex.Match(utf8ReceiverDevInfo);
     if (match.Success) {

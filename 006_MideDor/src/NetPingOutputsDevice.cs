@@ -4,7 +4,6 @@ using System.Net;
 using Gardalor.IpDevices.IO;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Alarm.DigitalOutputs;
-using Basic.Extensions;
 
 internal class NetPingOutputsDevice : DigitalOutputsControllerBase {
     private readonly NetPingStateReader _stateReader;
@@ -40,12 +39,12 @@ internal class NetPingOutputsDevice : DigitalOutputsControllerBase {
     }
 
     public override List<DigitalPort> GetOutputsStates() {
-        string str=_stateReader.RequestState(_devType);
+        string str=_stateReader.GetPortsState(_devType);
         // Null means the state request failed; callers get null rather than an empty list.
         if(str==null)
             return null;
-        var result= NetPingStateReader.ParsePorts(str,NetPingStateReader.PortType.DigitalOutput);
-        var result1= _stateReader.GetRelayStates(_devType);
+        var result= NetPingStateReader.ParsePortsState(str,NetPingStateReader.PortType.DigitalOutput);
+        var result1= _stateReader.GetPinsInfo(_devType);
         // Relay states, when present, are appended after the digital outputs in the same list.
         if (result1 != null && result1.Count > 0) {
             result.AddRange(result1);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using Gardalor;
-using Gardalor.ControllerService;
-using Gardalor.DeviceService;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.Registration;
@@ -65,10 +63,10 @@ public class NetPingPlugin : IPlugin {
             (conParam, subParams) => {
                 var controlService = new CameraService(conParam,subParams);
 
-                controlService.DigitalOutputs = new NetPingOutputsDevice(conParam);
+                controlService.DigitalOutputsController = new NetPingOutputsDevice(conParam);
 
                 // Both the alarm input and the main channel use the same alarm substream type.
-                controlService.SubStreamTypes[ChannelStreamTypes.AlarmInput] = typeof(NetPing_AlarmSubStream);
+                controlService.SubStreamTypes[ChannelStreamTypes.IO] = typeof(NetPing_AlarmSubStream);
                 controlService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(NetPing_AlarmSubStream);
                 return controlService;
             };
@@ -78,12 +76,12 @@ public class NetPingPlugin : IPlugin {
         // This stream registration must use the same GUID as the device type registered above.
         MediaStream_RegInfo mainStreamRegInfo = new MediaStream_RegInfo {
             DeviceTypeGuid = new Guid(NetPingDeviceGuid),
-            StreamFormat = Config.VideoStreamFormats.MJpeg,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg,
             ConnectionType = NetworkConnectionTypes.HTTP
 
         };
         mainStreamRegInfo.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.AlarmInput | ChannelStreamTypes.Primary;
+            ChannelStreamTypes.IO | ChannelStreamTypes.Primary;
 
         host.RegisterMediaStreamInfo(mainStreamRegInfo);
     }

@@ -77,7 +77,7 @@ public class NetPingStateReader {
 
   public NetPingDevType GetDeviceType() {
     WebRequest webRequest = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/devname.cgi"));
-    string devName = _cmdExecutor.ExecuteCommand(webRequest, null, null, null);
+    string devName = _cmdExecutor.DownloadString(webRequest, null, null, null);
     return ParseDeviceType(devName);
   }
 
@@ -96,7 +96,7 @@ public class NetPingStateReader {
   /// </summary>
   private string Get_MdigPortsState() {
     WebRequest webRequest = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/io_get.cgi"));
-    string portsState = _cmdExecutor.ExecuteCommand(webRequest, null, null, null);
+    string portsState = _cmdExecutor.DownloadString(webRequest, null, null, null);
     if (string.IsNullOrEmpty(portsState)) {
       ErrorLogger.LogError("Не удалось получить состояния портов NetPing");
       return null;
@@ -113,13 +113,13 @@ public class NetPingStateReader {
   private string Get_MedPortsState()
   {
     WebRequest webRequest = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/c1io_get.cgi"));// 1-8 ports
-    string portsState = _cmdExecutor.ExecuteCommand(webRequest, null, null, null);
+    string portsState = _cmdExecutor.DownloadString(webRequest, null, null, null);
     if (string.IsNullOrEmpty(portsState)) {
       ErrorLogger.LogError("Не удалось получить состояния портов 1-8 NetPing");
       return null;
     }
     webRequest = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/c9io_get.cgi"));// 9-16 ports
-    string portsState_more = _cmdExecutor.ExecuteCommand(webRequest, null, null, null);
+    string portsState_more = _cmdExecutor.DownloadString(webRequest, null, null, null);
     if (string.IsNullOrEmpty(portsState_more)) {
       ErrorLogger.LogError("Не удалось получить состояния портов 9-16 NetPing");
       return null;
@@ -142,7 +142,7 @@ public class NetPingStateReader {
   private List<DigitalPort> Get_MoPortsState()
   {
     WebRequest webRequest = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/pwr_m_get.cgi"));
-    string portsState = _cmdExecutor.ExecuteCommand(webRequest, null, null, null);
+    string portsState = _cmdExecutor.DownloadString(webRequest, null, null, null);
     if (string.IsNullOrEmpty(portsState))
     {
       ErrorLogger.LogError("Не удалось получить состояния реле NetPing");
@@ -179,7 +179,7 @@ public class NetPingStateReader {
     bool paramExtract = true;
     while (paramExtract) { // retrieving 16-port states sequentially
       WebRequest webRequest = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, String.Format("/relay.cgi?r{0}", digiNumber)));
-      string oneDigiInputState = _cmdExecutor.ExecuteCommand(webRequest, null, null, null);
+      string oneDigiInputState = _cmdExecutor.DownloadString(webRequest, null, null, null);
       if (string.IsNullOrEmpty(oneDigiInputState)) {
         ErrorLogger.LogError("Не удалось получить состояние реле NetPing");
         return null;

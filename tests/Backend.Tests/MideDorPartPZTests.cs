@@ -184,16 +184,20 @@ namespace Backend.Tests
         }
 
         // A channel of the Quido ETH type (006 QuidoEthPlugin, registered by the server's plug-in host) runs the type's
-        // alarm stream for the server's main stream: it polls the module's /fresh.xml page and raises its inputs' states.
-        [Fact]
-        public void QuidoAlarmStreamPollsTheModulesPageAndRaisesItsInputs()
+        // alarm stream for the server's main stream: it polls the module's /fresh.xml page and raises its inputs' states;
+        // the NetPing type's (NetPingPlugin) polls its ports' pages (/c1io_get.cgi, a module of no known type) alike.
+        [Theory]
+        [InlineData("0A505E36-4A90-4807-8AEF-5988A5C34B0E", typeof(MideDor.DevCon.Quido.DigitalInputs.Quido_ETH_AlarmSubStream), "/fresh.xml",
+            "<status><din id=\"1\" val=\"1\"/><din id=\"2\" val=\"0\"/><dout id=\"1\" val=\"1\"/></status>")]
+        [InlineData("0A1D2838-3BEF-436C-8A48-FA4D830D6B7B", typeof(MideDor.DevCon.NetPing.NetPing_Device.DigitalInputs.NetPing_AlarmSubStream), "/c1io_get.cgi",
+            "{direction:0,level_out:0,level_in:1}{direction:0,level_out:0,level_in:0}{direction:1,level_out:1,level_in:0}")]
+        public void IoModuleAlarmStreamPollsTheModulesPageAndRaisesItsInputs(string type, Type streamType, string path, string page)
         {
             var requests = new List<string>();
-            var module = MideDorPartHTests.HttpCamera((line, body) =>
-                "<status><din id=\"1\" val=\"1\"/><din id=\"2\" val=\"0\"/><dout id=\"1\" val=\"1\"/></status>", requests);
+            var module = MideDorPartHTests.HttpCamera((line, body) => page, requests);
             var chDef = new SecChannel
             {
-                Id = Guid.NewGuid(), Name = "io", DevTypeId = new Guid("0A505E36-4A90-4807-8AEF-5988A5C34B0E"),
+                Id = Guid.NewGuid(), Name = "io", DevTypeId = new Guid(type),
                 Ip = "127.0.0.1:" + ((IPEndPoint)module.LocalEndpoint).Port, Login = "admin", Password = "secret", IsIOProcessingOn = true,
                 MainStreamSettings = new SubStreamParameters(StreamTypes.Main)
             };
@@ -210,11 +214,11 @@ namespace Backend.Tests
             var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
             try
             {
-                Assert.IsType<MideDor.DevCon.Quido.DigitalInputs.Quido_ETH_AlarmSubStream>(stream);
+                Assert.IsType(streamType, stream);
                 Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000));
                 lock (events)
                     Assert.Equal(new[] { "1=1", "2=0" }, events.Take(2).Select(e => e.InputNumber + "=" + e.Level).OrderBy(x => x));
-                lock (requests) Assert.StartsWith("GET /fresh.xml ", requests[0]);
+                lock (requests) Assert.Contains(requests, r => r.StartsWith("GET " + path + " "));
             }
             finally
             {

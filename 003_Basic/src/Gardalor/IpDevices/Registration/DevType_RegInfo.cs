@@ -216,6 +216,9 @@ namespace Gardalor.IpDevices.Registration
         PresetsSupport = 1L << 28,
         DeviceParamsSupport = 1L << 29,
         RelaysPollingSupport = 1L << 30,
+        /// <summary>Has digital inputs and outputs the server reads and sets (006 NetPingPlugin).</summary>
+        DigitalInputs = 1L << 31,
+        DigitalOutputs = 1L << 63,
         ExternalNetworkPortSupport = ExternalNetworkPorts,
         MotionSupport = MotionDetection,
         Zoom = HasZoom,
