@@ -226,6 +226,9 @@ namespace Gardalor.IpDevices.Registration
         PresetsSupport = 1L << 28,
         DeviceParamsSupport = 1L << 29,
         RelaysPollingSupport = 1L << 30,
+        /// <summary>Has digital inputs and outputs the server reads and sets (006 NetPingPlugin).</summary>
+        DigitalInputs = 1L << 31,
+        DigitalOutputs = 1L << 63,
         ExternalNetworkPortSupport = ExternalNetworkPorts,
         MotionSupport = MotionDetection,
         Zoom = HasZoom,
@@ -275,6 +278,8 @@ namespace Gardalor.IpDevices.Registration
         IP = 1 << 30,
         /// <summary>Over the device's external port (006 IpCamPlugin).</summary>
         ExternalPort = 1 << 29,
+        /// <summary>The stream's sound and video over one connection (006 MacroscopPlugin10).</summary>
+        AudioAndVideo = 1 << 28,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
