@@ -189,7 +189,7 @@ namespace ParsecPlugin
             }
             catch (Exception exception)
             {
-                Log.Error(
+                ParsecLogger.LogException(
                     exception,
                     "The error occurred while handling disposal of the event messages receiver.");
             }

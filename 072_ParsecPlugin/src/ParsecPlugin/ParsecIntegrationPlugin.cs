@@ -5,6 +5,7 @@ using Gardalor.ExternalSystemSync;
 using ParsecPlugin.Settings.ChannelSpecificSettings;
 using ParsecPlugin.Settings.GeneralSettings;
 using ParsecPlugin.FaceSync.Settings;
+using ParsecPlugin.Onvif;
 
 namespace ParsecPlugin
 {
@@ -64,13 +65,13 @@ namespace ParsecPlugin
             // The face provider factory and the settings control factory share one converter taken
             // from the host.
             var converter = host.GetJsonConverter();
-            var factory = new ParsecFaceProviderFactory(converter);
+            var factory = new OnvifExternalFaceProviderFactory(converter);
             host.RegisterExternalFaceProviderFactory(ParsecSettings.Id, factory);
-            var settingsControlFactory = new ParsecSettingsControlFactory(converter);
+            var settingsControlFactory = new ParsecConnectionSettingsViewFactory(converter);
             host.RegisterExternalSystemSettingsControlFactory(ParsecSettings.Id, settingsControlFactory);
 
             // Logging is set up last, so nothing earlier in this method may log through Log.
-            Log.Initialize(host.GetLogManager());
+            ParsecLogger.Initialize(host.GetLogManager());
         }
 
         #endregion

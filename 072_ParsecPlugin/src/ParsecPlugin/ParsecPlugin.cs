@@ -25,7 +25,7 @@ namespace ParsecPlugin
     [PluginHasSettings]
     [PluginGUILocalizedName("Plugins.Integration.Parsec.PluginName")]
     [Guid("296D3C81-AEFB-4B1C-9743-9ED1870BA5B6")]
-    internal class ParsecPlugin : EventProcessor
+    internal class ParsecEventProcessor : EventProcessor
     {
         #region Overrides
         /// <summary>
@@ -44,7 +44,7 @@ namespace ParsecPlugin
             // if settings on object instantiating were not found something really went wrong
             if (channelSettings == null || generalSettings == null)
             {
-                PluginLogger.Error("Plugin settings were not found");
+                ParsecLogger.LogError("Plugin settings were not found");
                 return;
             }
 
@@ -52,9 +52,9 @@ namespace ParsecPlugin
             {
                 // This token is cancelled by Stop. If Stop runs while this await is pending, the
                 // OperationCanceledException handler below logs it.
-                _parsecConnection = await ParsecConnectionFactory.LoadPartnerConnection(
+                _parsecConnection = await ParsecEventMessagesReceiversManager.CreateReceiversContextAsync(
                     generalSettings, channelSettings, _cancellationTokenSource.Token);
-                _parsecConnection.EventResultObtained += ProcessEventResult;
+                _parsecConnection.MessageReceived += ProcessEventResult;
                 _faceRecognitionChannelSettings = channelSettings.FaceRecognitionChannelSettings;
                 // Channel events are subscribed only after the connection exists.
                 // HandleChannelEvent tolerates handlers that stay null because their verification
@@ -104,11 +104,11 @@ namespace ParsecPlugin
             }
             catch (OperationCanceledException ex)
             {
-                PluginLogger.Error(ex, "Parsec plugin was stopped while trying to initialize");
+                ParsecLogger.LogException(ex, "Parsec plugin was stopped while trying to initialize");
             }
             catch (Exception ex)
             {
-                PluginLogger.Error(ex, "The error occurred while initializing Parsec plugin");
+                ParsecLogger.LogException(ex, "The error occurred while initializing Parsec plugin");
             }
         }
 
@@ -169,7 +169,7 @@ namespace ParsecPlugin
                 SharedResourceHolder<IAccessControlClient, OnvifConnectionSettings,
                     SharedResourceHolderSettings>.Instance.RemoveConsumer();
             }
-            _parsecConnection.EventResultObtained -= ProcessEventResult;
+            _parsecConnection.MessageReceived -= ProcessEventResult;
             _parsecConnection.Dispose();
         }
         #endregion
@@ -180,7 +180,7 @@ namespace ParsecPlugin
         private void ProcessEventResult(EventMessage eventMessage)
         {
             GenerateEvent(new ParsecEvent(eventMessage), false);
-            PluginLogger.LogEventMessage(eventMessage);
+            ParsecLogger.LogEventMessage(eventMessage);
         }
 
         private async void HandleVerificationEvent(VerificationStepEvent stepEvent)
@@ -203,7 +203,7 @@ namespace ParsecPlugin
             }
             catch (Exception ex)
             {
-                PluginLogger.Error(ex,
+                ParsecLogger.LogException(ex,
                     $"An error occured while handling unsuccessful 2 factor verification");
             }
         }
@@ -221,7 +221,7 @@ namespace ParsecPlugin
             }
             catch (Exception ex)
             {
-                PluginLogger.Error(ex,
+                ParsecLogger.LogException(ex,
                     $"An error occured while handling success 2 factor verification");
             }
         }
@@ -252,7 +252,7 @@ namespace ParsecPlugin
         private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
         private OnvifConnection _onvifConnection;
         private AccessGrantedHandler _accessGrantedHandler;
-        private ParsecConnection _parsecConnection;
+        private ParsecEventMessagesReceiversContext _parsecConnection;
         private OnvifChannelSettings _faceRecognitionChannelSettings;
         private VerificationEventHandler _verificationEventHandler;
         private IAccessControlClient _accessControlClient;

@@ -29,6 +29,11 @@ namespace Gardalor.RealTimeFrameProviding
 
         public virtual void ApplySettings(PluginSettings settings)
         {
+            Start(settings);
+        }
+
+        public virtual void Start(PluginSettings settings)
+        {
         }
 
         /// <summary>The client's settings editor of the processor; the settings are kept as they are by default.</summary>
@@ -55,6 +60,15 @@ namespace Gardalor.RealTimeFrameProviding
 
         public virtual void Shutdown()
         {
+            Stop();
         }
+
+        public virtual void Stop()
+        {
+        }
+
+        /// <summary>The channel's own events, for processors that match them against theirs (not yet raised by the
+        /// channel).</summary>
+        public event System.Action<RawEvent> OnChannelEventReceived;
     }
 }

@@ -11,8 +11,6 @@ using System.Threading.Tasks;
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
 using System.ServiceModel.Security;
-using FaceRecognition.Common.Exceptions;
-using ParsecPlugin.Common;
 
 namespace ParsecPlugin.FaceSync
 {
@@ -23,11 +21,11 @@ namespace ParsecPlugin.FaceSync
         /// </summary>
         private const int PersonTypeScheduleFixId = 8;
 
-        private readonly ParsecConnection _parsecConnection;
+        private readonly Parsec.IntegrationServiceSoapClient _parsecConnection;
         private readonly Guid _photoTemplateTypeId;
 
         private bool _disposed;
-        private ParsecSession _parsecSession;
+        private Parsec.DomainSessionManager _parsecSession;
         /// <summary>
         /// Built once per module and attached to every converted person.
         /// </summary>
@@ -38,7 +36,7 @@ namespace ParsecPlugin.FaceSync
         /// </summary>
         /// <param name="parsecConnection"></param>        
         /// <param name="faceTemplateTypeId"></param>
-        private ParsecSynchronizationModule(ParsecConnection parsecConnection, Guid faceTemplateTypeId)
+        private ParsecSynchronizationModule(Parsec.IntegrationServiceSoapClient parsecConnection, Guid faceTemplateTypeId)
         {
             _parsecConnection = parsecConnection;
             _photoTemplateTypeId = faceTemplateTypeId;
@@ -82,16 +80,16 @@ namespace ParsecPlugin.FaceSync
             return parsecModule;
         }
 
-        private static ParsecConnection CreateConnection(string url)
+        private static Parsec.IntegrationServiceSoapClient CreateConnection(string url)
         {
-            return new ParsecConnection(url);
+            return new Parsec.IntegrationServiceSoapClient(url);
         }
 
         public async Task<int> GetPersonsCountAsync()
         {
             try
             {
-                var response = await _parsecConnection.IntegrationService.GetOrgUnitsHierarhyWithPersonsAsync(_parsecSession.SessionId);
+                var response = await _parsecConnection.IntegrationService.GetOrgUnitsHierarhyWithPersonsAsync(_parsecSession.DomainSessionId);
 
                 // The hierarchy mixes group and person entries; only person entries are counted.
                 var parsecPersons = response.Body.GetOrgUnitsHierarhyWithPersonsResult.ToList().FindAll(x => x is ParsecService.Person).ConvertAll(x => x as ParsecService.Person);
@@ -102,7 +100,7 @@ namespace ParsecPlugin.FaceSync
                 {
                     // One service call per person, so a hierarchy of N people costs N + 1 round
                     // trips; any single failure aborts the whole count.
-                    var schedule = await _parsecConnection.IntegrationService.GetPersonScheduleFixesAsync(_parsecSession.SessionId, person.ID);
+                    var schedule = await _parsecConnection.IntegrationService.GetPersonScheduleFixesAsync(_parsecSession.DomainSessionId, person.ID);
                     // Only people with no schedule fix of this type are kept; this same filter is
                     // applied in GetPersonsAsync and FindPersonWithPhotoByIdAsync, so the count,
                     // the list and single lookups agree only while all three stay in step.
@@ -132,13 +130,13 @@ namespace ParsecPlugin.FaceSync
         {
             try
             {
-                var response = await _parsecConnection.IntegrationService.GetOrgUnitsHierarhyWithPersonsAsync(_parsecSession.SessionId);
+                var response = await _parsecConnection.IntegrationService.GetOrgUnitsHierarhyWithPersonsAsync(_parsecSession.DomainSessionId);
                 var parsecPersons = response.Body.GetOrgUnitsHierarhyWithPersonsResult.ToList().FindAll(x => x is ParsecService.Person).ConvertAll(x => x as ParsecService.Person);
                 var sentings = new List<ParsecService.Person>();
 
                 foreach (var person in parsecPersons)
                 {
-                    var schedule = await _parsecConnection.IntegrationService.GetPersonScheduleFixesAsync(_parsecSession.SessionId, person.ID);
+                    var schedule = await _parsecConnection.IntegrationService.GetPersonScheduleFixesAsync(_parsecSession.DomainSessionId, person.ID);
                     if (!schedule.Body.GetPersonScheduleFixesResult.ToList().Any(x => x.TYPE_ID == PersonTypeScheduleFixId))
                         sentings.Add(person);
                 }
@@ -171,7 +169,7 @@ namespace ParsecPlugin.FaceSync
                 // A malformed externalId throws FormatException here, which is reported as
                 // ExternalSystemException, not as a connection error.
                 var workerId = new Guid(externalId);
-                var workerSchedule = await _parsecConnection.IntegrationService.GetPersonScheduleFixesAsync(_parsecSession.SessionId, workerId);
+                var workerSchedule = await _parsecConnection.IntegrationService.GetPersonScheduleFixesAsync(_parsecSession.DomainSessionId, workerId);
                 var schedule = workerSchedule.Body.GetPersonScheduleFixesResult;
                 // A null schedule result means no fixes, so the person is not excluded and the
                 // lookup goes on to fetch the person.
@@ -179,7 +177,7 @@ namespace ParsecPlugin.FaceSync
                     if (schedule.ToList().Any(x => x.TYPE_ID == PersonTypeScheduleFixId))
                         return null;
 
-                var response = await _parsecConnection.IntegrationService.GetPersonAsync(_parsecSession.SessionId, workerId);
+                var response = await _parsecConnection.IntegrationService.GetPersonAsync(_parsecSession.DomainSessionId, workerId);
                 var personData = response.Body.GetPersonResult;
                 // An unknown person yields null rather than an exception, as does a person
                 // excluded by the schedule filter above.
@@ -201,7 +199,7 @@ namespace ParsecPlugin.FaceSync
         {
             try
             {
-                var response = await _parsecConnection.IntegrationService.GetOrgUnitsHierarhyAsync(_parsecSession.SessionId);
+                var response = await _parsecConnection.IntegrationService.GetOrgUnitsHierarhyAsync(_parsecSession.DomainSessionId);
 
                 // The count is the length of the flat hierarchy array, matching the number of
                 // groups GetGroupsAsync converts.
@@ -224,7 +222,7 @@ namespace ParsecPlugin.FaceSync
         {
             try
             {
-                var response = await _parsecConnection.IntegrationService.GetOrgUnitsHierarhyAsync(_parsecSession.SessionId);
+                var response = await _parsecConnection.IntegrationService.GetOrgUnitsHierarhyAsync(_parsecSession.DomainSessionId);
                 return response.Body.GetOrgUnitsHierarhyResult.ToList().ConvertAll(ConvertToGroup);
             }
             catch (Exception exception)
@@ -247,7 +245,7 @@ namespace ParsecPlugin.FaceSync
             try
             {
                 var id = new Guid(externalId);
-                var response = await _parsecConnection.IntegrationService.GetOrgUnitAsync(_parsecSession.SessionId, id);
+                var response = await _parsecConnection.IntegrationService.GetOrgUnitAsync(_parsecSession.DomainSessionId, id);
                 var company = response.Body.GetOrgUnitResult;
                 // An unknown group yields null rather than an exception.
                 if (company == null)
@@ -271,7 +269,7 @@ namespace ParsecPlugin.FaceSync
             try
             {
                 var settings = new GeneralSettings.DomainConnectionSettings(domain, login, password);
-                _parsecSession = await _parsecConnection.ConnectAsync(settings);
+                _parsecSession = await _parsecConnection.OpenSession(settings);
             }
             catch (Exception exception)
             {

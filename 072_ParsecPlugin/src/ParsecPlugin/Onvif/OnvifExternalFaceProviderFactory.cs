@@ -22,7 +22,7 @@ namespace ParsecPlugin.Onvif
         public async Task<IExternalFaceProvider> CreateConnectionAsync(string settingsJsonString, Guid synchronizationId)
         {
             var parsecSettings = _jsonConverter.DeserializeObj<ParsecSettings>(settingsJsonString);
-            var connection = await OnvifConnection.Create(parsecSettings, synchronizationId);
+            var connection = await FaceSync.ParsecSynchronizationModule.Create(parsecSettings, synchronizationId);
             return connection;
         }
     }

@@ -14,10 +14,10 @@ namespace ParsecPlugin.Parsec
     /// </summary>
     class DomainSessionManager : IDisposable
     {
-        readonly IntegrationServiceSoapClient _integrationService;
+        readonly ParsecService.IntegrationServiceSoapClient _integrationService;
         bool _isClosed = false;
 
-        public DomainSessionManager(IntegrationServiceSoapClient integrationService, Guid domainSessionId)
+        public DomainSessionManager(ParsecService.IntegrationServiceSoapClient integrationService, Guid domainSessionId)
         {
             _integrationService = integrationService;
             DomainSessionId = domainSessionId;
@@ -38,7 +38,7 @@ namespace ParsecPlugin.Parsec
             }
             catch (Exception ex)
             {
-                LogHelper.Log(ex, "The error occured while closing domain session");
+                ParsecLogger.LogException(ex, "The error occured while closing domain session");
             }
         }
 

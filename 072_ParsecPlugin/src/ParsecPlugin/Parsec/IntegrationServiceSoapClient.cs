@@ -89,7 +89,7 @@ namespace ParsecPlugin.Parsec
     /// <summary>
     ///   Открывает сессию на сервере ParsecGeneral с указанными параметрами.
     /// </summary>
-    public async Task<SessionWrapper> OpenSession(DomainConnectionSettings domainConnectionSettings)
+    public async Task<DomainSessionManager> OpenSession(DomainConnectionSettings domainConnectionSettings)
     {
       var response = await IntegrationService.OpenSessionAsync(
         domainConnectionSettings.DomainName,
@@ -101,7 +101,7 @@ namespace ParsecPlugin.Parsec
       if (response.Body.OpenSessionResult.Result != 0)
         throw new ParsecException(response.Body.OpenSessionResult.ErrorMessage);
 
-      return new SessionWrapper(IntegrationService, response.Body.OpenSessionResult.Value.SessionID);
+      return new DomainSessionManager(IntegrationService, response.Body.OpenSessionResult.Value.SessionID);
     }
 
     #endregion

@@ -1,5 +1,5 @@
 using GUISDK;
-using Localization.Strings.Plugins.Integration.Parsec.Onvif;
+using static Localization.Strings.Plugins.Integration.Parsec.Onvif;
 using ParsecPlugin.Onvif.AccessControlService;
 using ParsecPlugin.Onvif.FaceRecognitionChannelSettings;
 using System;

@@ -1,7 +1,7 @@
 using System;
 using GUISDK;
 using GUISDK.Helpers;
-using GUISDK.Infrastructure;
+
 
 namespace ParsecPlugin.Settings.GeneralSettings{
 	[Serializable]
