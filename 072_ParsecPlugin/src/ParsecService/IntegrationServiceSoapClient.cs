@@ -66,7 +66,7 @@ namespace ParsecService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<ParsecService.OpenSessionResponse> ParsecService.IntegrationServiceSoap.OpenSessionAsync(ParsecService.OpenSessionRequest request) {
-            return base.Channel.OpenSessionAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.OpenSession(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<ParsecService.OpenSessionResponse> OpenSessionAsync(string domain, string userName, string password) {
@@ -2819,7 +2819,7 @@ namespace ParsecService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<ParsecService.GetHardwareEventsResolvedResponse> ParsecService.IntegrationServiceSoap.GetHardwareEventsResolvedAsync(ParsecService.GetHardwareEventsResolvedRequest request) {
-            return base.Channel.GetHardwareEventsResolvedAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetHardwareEventsResolved(request)); // as OpenSessionAsync
         }
         
         public System.Threading.Tasks.Task<ParsecService.GetHardwareEventsResolvedResponse> GetHardwareEventsResolvedAsync(System.Guid sessionID, int fromIndex) {

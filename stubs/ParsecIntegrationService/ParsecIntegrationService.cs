@@ -1,0 +1,141 @@
+// Stand-in for the access-control system's SOAP integration service (IntegrationService.asmx) that 072's
+// IntegrationServiceSoapClient calls: an HttpListener on 127.0.0.1 answering the SOAP 1.1 operations the event
+// receivers call (OpenSession against its domains' logins, GetHardwareEventsResolved: the domain's events past the
+// index asked for, as the service's JSON strings, CloseSession), with the events a caller raises.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+using Newtonsoft.Json;
+
+namespace ParsecIntegrationService
+{
+    public sealed class ParsecIntegrationServer : IDisposable
+    {
+        private const string Ns = "http://parsec.ru/Parsec3IntergationService";
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly Dictionary<string, Tuple<string, string>> _logins = new Dictionary<string, Tuple<string, string>>();
+        private readonly Dictionary<Guid, string> _sessions = new Dictionary<Guid, string>();
+        private readonly List<Tuple<string, int, string>> _events = new List<Tuple<string, int, string>>();
+        private readonly Thread _thread;
+        private int _lastIndex;
+
+        public ParsecIntegrationServer()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint) probe.LocalEndpoint).Port;
+            probe.Stop();
+            _listener.Prefixes.Add($"http://127.0.0.1:{Port}/IntegrationService/");
+            _listener.Start();
+            _thread = new Thread(Serve) { IsBackground = true };
+            _thread.Start();
+        }
+
+        public int Port { get; }
+
+        public void AddDomain(string domain, string userName, string password)
+        {
+            lock (_logins)
+                _logins[domain] = Tuple.Create(userName, password);
+        }
+
+        /// <summary>Raises an event of a domain's territory (door): the service gives it the next index.</summary>
+        public void RaiseEvent(string domain, int code, string codeName, Guid territoryId, string territoryName, string user)
+        {
+            lock (_logins)
+            {
+                var index = ++_lastIndex;
+                var json = JsonConvert.SerializeObject(new
+                {
+                    ID = Guid.NewGuid(), Index = index,
+                    Code = new { Raw = code.ToString(), Resolved = codeName },
+                    Territories = new[] { new { Raw = territoryId.ToString(), Resolved = territoryName } },
+                    Date = DateTime.Now.ToString("d MM yyyy HH:mm:ss"),
+                    User = new { Raw = Guid.NewGuid().ToString(), Resolved = user }
+                });
+                _events.Add(Tuple.Create(domain, index, json));
+            }
+        }
+
+        public int OpenSessions
+        {
+            get { lock (_logins) return _sessions.Count; }
+        }
+
+        private void Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = _listener.GetContext(); }
+                catch (Exception) { return; }
+                try { Answer(context); }
+                catch (Exception) { context.Response.StatusCode = 500; }
+                try { context.Response.Close(); } catch (Exception) { }
+            }
+        }
+
+        private void Answer(HttpListenerContext context)
+        {
+            XDocument request;
+            using (var reader = new StreamReader(context.Request.InputStream))
+                request = XDocument.Parse(reader.ReadToEnd());
+            var body = request.Descendants().First(e => e.Name.LocalName == "Body").Elements().First();
+            Func<string, string> arg = name => body.Elements().FirstOrDefault(e => e.Name.LocalName == name)?.Value;
+            string reply;
+            lock (_logins)
+            {
+                switch (body.Name.LocalName)
+                {
+                    case "OpenSession":
+                        Tuple<string, string> login;
+                        if (arg("domain") == null || !_logins.TryGetValue(arg("domain"), out login) ||
+                            login.Item1 != arg("userName") || login.Item2 != arg("password"))
+                        {
+                            reply = "<OpenSessionResult><Result>-1</Result><ErrorMessage>Wrong domain, user name or password</ErrorMessage></OpenSessionResult>";
+                            break;
+                        }
+                        var session = Guid.NewGuid();
+                        _sessions[session] = arg("domain");
+                        reply = $"<OpenSessionResult><Result>0</Result><Value><SessionID>{session}</SessionID>" +
+                                $"<RootOrgUnitID>{Guid.Empty}</RootOrgUnitID><RootTerritoryID>{Guid.Empty}</RootTerritoryID></Value></OpenSessionResult>";
+                        break;
+                    case "GetHardwareEventsResolved":
+                        string domain;
+                        if (!_sessions.TryGetValue(Guid.Parse(arg("sessionID")), out domain))
+                            throw new InvalidOperationException("No such session");
+                        var from = int.Parse(arg("fromIndex"));
+                        reply = "<GetHardwareEventsResolvedResult>" + string.Concat(_events
+                            .Where(e => e.Item1 == domain && e.Item2 > from)
+                            .Select(e => "<string>" + SecurityElement.Escape(e.Item3) + "</string>")) + "</GetHardwareEventsResolvedResult>";
+                        break;
+                    case "CloseSession":
+                        _sessions.Remove(Guid.Parse(arg("sessionID")));
+                        reply = "";
+                        break;
+                    default:
+                        throw new NotSupportedException(body.Name.LocalName);
+                }
+            }
+            var envelope = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body>" +
+                           $"<{body.Name.LocalName}Response xmlns=\"{Ns}\">{reply}</{body.Name.LocalName}Response></s:Body></s:Envelope>";
+            var bytes = Encoding.UTF8.GetBytes(envelope);
+            context.Response.ContentType = "text/xml; charset=utf-8";
+            context.Response.ContentLength64 = bytes.Length;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+        }
+
+        public void Dispose()
+        {
+            _listener.Close();
+            _thread.Join(5000);
+        }
+    }
+}
