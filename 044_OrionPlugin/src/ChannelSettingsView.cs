@@ -3,9 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using GUISDK;
 
-internal partial class ChannelSettingsView : UserControl, IDisposable
+internal partial class OrionChannelSettingsView : UserControl, IDisposable
 {
-    public ChannelSettingsView()
+    public OrionChannelSettingsView()
     {
         InitializeComponent();
         DataContextChanged += OnDataContextChanged;
@@ -22,7 +22,7 @@ internal partial class ChannelSettingsView : UserControl, IDisposable
     /// </summary>
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
-        ChannelSettingsViewModel viewModel = e.NewValue as ChannelSettingsViewModel;
+        OrionChannelSettingsViewModel viewModel = e.NewValue as OrionChannelSettingsViewModel;
         viewModel?.SetDeviceTree(DeviceTree);
     }
 }

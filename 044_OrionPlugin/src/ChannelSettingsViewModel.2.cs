@@ -12,7 +12,7 @@ using System;
 /// Settings panel state: the saved selections are passed in once and handed to the tree builder,
 /// which owns the live selection from then on.
 /// </summary>
-internal class ChannelSettingsViewModel : BaseViewModel, IDisposable
+internal class OrionChannelSettingsViewModel : BaseViewModel, IDisposable
 {
 	private readonly List<int> _previouslySelectedLoopIds;
 
@@ -24,7 +24,7 @@ internal class ChannelSettingsViewModel : BaseViewModel, IDisposable
 
 	private bool _isDeviceTreeBuilt;
 
-	public ChannelSettingsViewModel(List<int> previouslySelectedLoopIds, List<int> previouslySelectedReaderIds, List<int> previouslySelectedRelayIds, bool isTwoFactorVerificationEnabled)
+	public OrionChannelSettingsViewModel(List<int> previouslySelectedLoopIds, List<int> previouslySelectedReaderIds, List<int> previouslySelectedRelayIds, bool isTwoFactorVerificationEnabled)
 	{
 		this.IsConnected = false;
 		this.IsTwoFactorVerificationEnabled = isTwoFactorVerificationEnabled;

@@ -1,4 +1,5 @@
 using Localization;
+using Strings = Localization.Strings;
 using GUISDK.Helpers;
 using System.Collections.Generic;
 using GUISDK;
@@ -79,7 +80,7 @@ internal class DeviceTreeBuilder
 
 	private void AddAndCheckDeviceItemTreeVmToDeviceTree(GroupTreeViewModel sectionTreeVm, OrionWsdlService.TDeviceItem deviceItem, List<int> previouslySelectedDevices, DeviceItemType deviceItemType)
 	{
-		DeviceItemTreeViewModel deviceItemTreeVm = new DeviceItemTreeViewModel(deviceItem.Name, deviceItem.Id, deviceItemType);
+		DeviceItemCheckableTreeViewModel deviceItemTreeVm = new DeviceItemCheckableTreeViewModel(deviceItem.Name, deviceItem.Id, deviceItemType);
 		// Subscribe before setting IsChecked, so the initial check from the saved list is recorded
 		// in the selected ids and counted.
 		deviceItemTreeVm.CheckedStateChanged += this.HandleTreeItemChecked;
@@ -97,7 +98,7 @@ internal class DeviceTreeBuilder
 		// Detach handlers from the old leaves so unloading them cannot change the new selection.
 		foreach (TreeViewModel treeViewModel in this._root.GetAllLeafs())
 		{
-			DeviceItemTreeViewModel deviceItemTreeVm = treeViewModel as DeviceItemTreeViewModel;
+			DeviceItemCheckableTreeViewModel deviceItemTreeVm = treeViewModel as DeviceItemCheckableTreeViewModel;
 			if (deviceItemTreeVm != null)
 			{
 				deviceItemTreeVm.CheckedStateChanged -= this.HandleTreeItemChecked;
@@ -118,7 +119,7 @@ internal class DeviceTreeBuilder
 
 	private void HandleTreeItemChecked(CheckableTreeViewModel treeVm)
 	{
-		DeviceItemTreeViewModel deviceItemTreeVm = treeVm as DeviceItemTreeViewModel;
+		DeviceItemCheckableTreeViewModel deviceItemTreeVm = treeVm as DeviceItemCheckableTreeViewModel;
 		if (deviceItemTreeVm == null)
 		{
 			return;

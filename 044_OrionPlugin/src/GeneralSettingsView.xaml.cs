@@ -2,12 +2,12 @@ using System.Windows.Controls;
 
 #nullable enable
 
-internal partial class GeneralSettingsView : UserControl
+internal partial class OrionGeneralSettingsView : UserControl
 {
 	/// <summary>
 	/// All bindings live in the XAML; the view model comes from the parent DataContext.
 	/// </summary>
-	public GeneralSettingsView()
+	public OrionGeneralSettingsView()
 	{
 		InitializeComponent();
 	}

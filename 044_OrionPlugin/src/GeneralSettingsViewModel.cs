@@ -1,5 +1,6 @@
 using Gardalor.GUI;
 using GUISDK;
+using GUISDK.Controls;
 using GUISDK.Helpers;
 using OrionPlugin.GUI;
 using OrionPlugin.Settings;

@@ -2,6 +2,7 @@ using System;
 using System.ServiceModel;
 using Localization;
 using OrionWsdlService;
+using Strings = Localization.Strings;
 
 public static class OrionClientFactory
 {

@@ -7,12 +7,15 @@ using Gardalor;
 using Localization;
 using OrionPlugin.Service;
 using OrionWsdlService;
+using OrionServiceException = PluginException;
+using Strings = Localization.Strings;
 
 /// <summary>
 /// Wraps one Orion Pro client and its login token; every call after LoadGeneralData passes the
 /// token obtained by Login.
 /// </summary>
 internal class OrionClientWrapper : IDisposable {
+  private static IMcLogger Logger => OrionIntegrationPlugin.Logger;
   private readonly OrionProClient _orionClient;
   private string _token;
   private string _login;
@@ -120,7 +123,7 @@ internal class OrionClientWrapper : IDisposable {
   /// async void: callers cannot await or observe failures, so every exception is caught and logged
   /// below.
   /// </summary>
-  public async void OpenDoor(TwoFactorVerificationRequest request) {
+  public async void OpenDoorAsync(PersonRawEvent request) {
     try {
       Logger.LogInfo("OrionClientWrapper. OpenDoor by two-factor verification");
 
@@ -143,7 +146,7 @@ internal class OrionClientWrapper : IDisposable {
         itemsToAccess,
         8,
         (Int32)request.PassMode,
-        request.KeyCode);
+        request.PersonId);
       if (!response.@return.Success) {
         Logger.LogError(string.Format("Can't control device in Orion system. Error: {0}", response.@return.ServiceError));
         // After a refused command all general data is reloaded, which also renews the token.
@@ -238,7 +241,7 @@ internal class OrionClientWrapper : IDisposable {
   }
 
   private void LoadDeviceItems() {
-    var result = _orionClient.GetDevicesItems(OrionClientFactory.DeviceItemsFilter, _token);
+    var result = _orionClient.GetDevicesItems(OrionClientFactory.ChannelIds, _token);
     if (!result.Success)
       throw new OrionServiceException("An error occured while get device items list");
 

@@ -106,7 +106,7 @@ class OrionEventPoller : IDisposable
                 OrionIntegrationPlugin.Logger.LogException(ex, "Exception while getting events. Reinitializing");
                 try
                 {
-                    _client.Initialize();
+                    _client.LoadGeneralData();
                 }
                 catch (Exception ex1)
                 {

@@ -10,6 +10,7 @@ using ExternalSystemDataSync.Common;
 using Localization;
 using OrionPlugin.FaceSync.Settings;
 using OrionWsdlService;
+using Strings = Localization.Strings;
 
 internal class OrionFaceProvider
   : IExternalFaceProvider,
@@ -158,7 +159,7 @@ internal class OrionFaceProvider
       TPersonData operationResult = response.@return.OperationResult;
       // A dismissed person is reported as not found (null), the same as a missing one. Callers
       // cannot tell the two apart.
-      return operationResult.IsDismissed ? (ExternalPersonDescriptionWithPhoto) null : PersonDataExtensions.ConvertToPersonFaceWithPhoto(operationResult, this._synchronizationId, this._additionalInfo);
+      return operationResult.IsDismissed ? (ExternalPersonDescriptionWithPhoto) null : OrionPlugin.FaceSync.ConvertToPersonFaceExtension.ConvertToPersonFaceWithPhoto(operationResult, this._synchronizationId, this._additionalInfo);
     }
     catch (ExternalSystemException ex)
     {
@@ -271,7 +272,7 @@ internal class OrionFaceProvider
 
   private ExternalPersonDescription ConvertToPersonFace(TPersonData personData)
   {
-    return PersonDataExtensions.ConvertToPersonFace(personData, this._synchronizationId, this._additionalInfo);
+    return OrionPlugin.FaceSync.ConvertToPersonFaceExtension.ConvertToPersonFace(personData, this._synchronizationId, this._additionalInfo);
   }
 
   private ExternalGroupDescription ConvertToPersonGroup(TCompany company)

@@ -5,6 +5,8 @@ using OrionPlugin;
 using OrionPlugin.FaceSync.Settings;
 using OrionPlugin.Service;
 using OrionPlugin.Settings;
+using OrionPlugin.FaceSync;
+using OrionSettings = OrionPlugin.FaceSync.Settings.OrionSettings;
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -59,7 +61,7 @@ class OrionIntegrationPlugin : IPlugin
 class OrionEventsProcessor : Gardalor.RealTimeFrameProviding.EventProcessor
 {
     private OrionDataManager _orionDataManager;
-    private OrionEventsSimulator _orionEventsSimulator;
+    private TwoFactorVerificationEventsMatcher _orionEventsSimulator;
     private OrionClientWrapper _orionConnectifyer;
     private CancellationTokenSource _cancellationTokenSource;
     private volatile bool isDisposed;
@@ -85,7 +87,7 @@ class OrionEventsProcessor : Gardalor.RealTimeFrameProviding.EventProcessor
             isPluginInitialized = true;
             var orionGeneralSettings = (OrionGeneralSettings)d.generalSettings;
             var orionChannelSettings = (OrionChannelSettings)d.channelSpecificSettings;
-            _orionEventsSimulator = new OrionEventsSimulator();
+            _orionEventsSimulator = new TwoFactorVerificationEventsMatcher();
 
             if (orionChannelSettings.IsTwoFactorVerificationEnabled)
             {
@@ -156,12 +158,12 @@ class OrionEventsProcessor : Gardalor.RealTimeFrameProviding.EventProcessor
             // dialog returns the settings unchanged.
             if (new OrionSettingsWindow(viewModel) { Owner = AncestorHelper.FindActiveWindow() }.ShowDialog() == true)
             {
-                pluginSettings.generalSettings = viewModel.GeneralSettingsVm.Model;
+                pluginSettings.generalSettings = viewModel.GeneralSettingsVm.GetSettings();
                 // Channel settings are taken from the dialog only when its channel view model
                 // reports a connection; otherwise the previous channel settings are kept while
                 // general settings are still replaced.
                 if (viewModel.ChannelSettingsVm.IsConnected)
-                    pluginSettings.channelSpecificSettings = viewModel.ChannelSettingsVm.Model;
+                    pluginSettings.channelSpecificSettings = viewModel.ChannelSettingsVm.GetChannelSettings();
             }
 
             return pluginSettings;
@@ -261,6 +263,18 @@ class PersonRawEvent : VerificationFactor
         _itemId = orionOriginalEvent.ItemId;
         _itemType = orionOriginalEvent.ItemType;
     }
+
+    public Guid Source => GetSource();
+
+    public string FirstName => _firstName;
+
+    public string LastName => _lastName;
+
+    public DateTime EventTime { get => GetOccurrenceTime(); set => SetOccurrenceTime(value); }
+
+    public string IdFactor => GetId();
+
+    public string NameFactor => GetFullName();
 
     public Guid GetSource()
     {

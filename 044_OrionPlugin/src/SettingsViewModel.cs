@@ -14,12 +14,12 @@ internal class SettingsViewModel : IDisposable
 {
 	public GeneralSettingsViewModel GeneralSettingsVm { get; }
 
-	public ChannelSettingsViewModel ChannelSettingsVm { get; }
+	public OrionChannelSettingsViewModel ChannelSettingsVm { get; }
 
 	public SettingsViewModel(OrionGeneralSettings generalSettings, OrionChannelSettings channelSettings)
 	{
 		GeneralSettingsVm = new GeneralSettingsViewModel(generalSettings.Address, generalSettings.Login, generalSettings.Password, generalSettings.IsSecureConnectionEnabled);
-		ChannelSettingsVm = new ChannelSettingsViewModel(channelSettings.SelectedLoopIds, channelSettings.SelectedReaderIds, channelSettings.SelectedRelayIds, channelSettings.IsTwoFactorVerificationEnabled);
+		ChannelSettingsVm = new OrionChannelSettingsViewModel(channelSettings.SelectedLoopIds, channelSettings.SelectedReaderIds, channelSettings.SelectedRelayIds, channelSettings.IsTwoFactorVerificationEnabled);
 		GeneralSettingsVm.ConnectionTestStatusChanged += GeneralSettingsVm_ConnectionTestStatusChanged;
 		GeneralSettingsVm.DevicesLoaded += GeneralSettingsVm_DevicesLoaded;
 	}

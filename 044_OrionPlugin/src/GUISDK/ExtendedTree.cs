@@ -27,7 +27,7 @@ namespace GUISDK
         /// <summary>Raised when the node is checked (true) or unchecked (false).</summary>
         public event Action<TreeViewModel, bool> SelectionChanged;
 
-        public string Name { get; }
+        public string Name { get; set; }
 
         public ChildNodeCollection Children { get; } = new ChildNodeCollection();
 

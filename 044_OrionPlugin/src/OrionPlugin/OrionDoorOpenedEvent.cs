@@ -4,6 +4,7 @@ using System.Text;
 using Gardalor.Events;
 using Gardalor.RealTimeFrameProviding;
 using Localization;
+using Strings = Localization.Strings;
 using OrionPlugin.Service;
 using GUISDK.Helpers;
 

@@ -4,6 +4,7 @@ using System.Text;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Events;
 using Localization;
+using Strings = Localization.Strings;
 using OrionPlugin.Service;
 using GUISDK.Helpers;
 using OrionWsdlService;
@@ -26,26 +27,26 @@ namespace OrionPlugin
         /// Copies every value from the arguments once. All fields are readonly, so the event cannot
         /// change after construction.
         /// </summary>
-        public OrionEvent(OrionEventArgs orionEventArgs)
+        public OrionEvent(AccessEventRecord orionEventArgs)
         {
             // The same code feeds two fields. This one is shown through the OrionEventIDs enum
             // description, and eventCode below keeps the raw number.
-            this.eventCodeDescription = orionEventArgs.EventCode;
-            this.eventCode = orionEventArgs.EventCode;
-            this.additionalInfo = orionEventArgs.EventDescription;
+            this.eventCodeDescription = orionEventArgs.EventTypeId;
+            this.eventCode = orionEventArgs.EventTypeId;
+            this.additionalInfo = orionEventArgs.Description;
             this.accessPointName = orionEventArgs.AccessPointName;
             this.cardNo = orionEventArgs.CardNo;
             this.explanation = orionEventArgs.Explanation;
-            this.isAlarm = orionEventArgs.IsAlarm;
-            this.personLastName = orionEventArgs.PersonLastName;
-            this.personFirstName = orionEventArgs.PersonFirstName;
-            this.personMiddleName = orionEventArgs.PersonMiddleName;
+            this.isAlarm = orionEventArgs.IsAlarmEvent;
+            this.personLastName = orionEventArgs.LastName;
+            this.personFirstName = orionEventArgs.FirstName;
+            this.personMiddleName = orionEventArgs.MiddleName;
             this.sectionName = orionEventArgs.SectionName;
             this.tabNum = orionEventArgs.TabNum;
-            this.personId = orionEventArgs.PersonID;
+            this.personId = orionEventArgs.PersonId;
             this.deviceItemId = orionEventArgs.DeviceItemId;
             this.isBlocked = orionEventArgs.IsBlocked;
-            this.isNoRights = orionEventArgs.isNoRights;
+            this.isNoRights = orionEventArgs.IsNoRights;
             this.isBrokenAntipassback = orionEventArgs.IsBrokenAntipassback;
             this.isBrokenTimeWindow = orionEventArgs.IsBrokenTimeWindow;
             this.isExpired = orionEventArgs.IsExpired;

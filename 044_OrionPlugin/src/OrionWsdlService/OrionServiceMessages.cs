@@ -3859,6 +3859,8 @@ namespace OrionWsdlService
     [SoapType(Namespace = "urn:OrionProIntf")]
     public class TCompany
     {
+        public int Id { get; set; }
+        public string Name { get; set; }
     }
 
     [SoapType(Namespace = "urn:OrionProIntf")]
@@ -3884,6 +3886,9 @@ namespace OrionWsdlService
     [SoapType(Namespace = "urn:OrionProIntf")]
     public class TDeviceItem
     {
+        public string ItemType { get; set; }
+        public int Id { get; set; }
+        public string Name { get; set; }
     }
 
     [SoapType(Namespace = "urn:OrionProIntf")]
@@ -3894,6 +3899,8 @@ namespace OrionWsdlService
     [SoapType(Namespace = "urn:OrionProIntf")]
     public class TItem
     {
+        public int ItemId { get; set; }
+        public string ItemType { get; set; }
     }
 
     [SoapType(Namespace = "urn:OrionProIntf")]
@@ -3929,6 +3936,8 @@ namespace OrionWsdlService
     [SoapType(Namespace = "urn:OrionProIntf")]
     public class TSection
     {
+        public int Id { get; set; }
+        public string Name { get; set; }
     }
 
     [SoapType(Namespace = "urn:OrionProIntf")]
@@ -3939,6 +3948,9 @@ namespace OrionWsdlService
     [SoapType(Namespace = "urn:OrionProIntf")]
     public class TServiceError
     {
+        public string ErrorCode { get; set; }
+        public string Description { get; set; }
+        public string InnerExceptionMessage { get; set; }
     }
 
     [SoapType(Namespace = "urn:OrionProIntf")]

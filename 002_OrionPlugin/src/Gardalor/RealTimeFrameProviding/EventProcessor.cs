@@ -29,6 +29,11 @@ namespace Gardalor.RealTimeFrameProviding
 
         public virtual void ApplySettings(PluginSettings settings)
         {
+            InitializeAsync(settings);
+        }
+
+        public virtual void InitializeAsync(PluginSettings settings)
+        {
         }
 
         /// <summary>The client's settings editor of the processor; the settings are kept as they are by default.</summary>
@@ -55,6 +60,19 @@ namespace Gardalor.RealTimeFrameProviding
 
         public virtual void Shutdown()
         {
+            Stop();
+        }
+
+        public virtual void Stop()
+        {
+        }
+
+        /// <summary>The channel's own events, handed to the processor (two-factor verification pairs them with its own).</summary>
+        public event System.Action<RawEvent> OnChannelEventReceived;
+
+        public void ReceiveChannelEvent(RawEvent channelEvent)
+        {
+            OnChannelEventReceived?.Invoke(channelEvent);
         }
     }
 }

@@ -21,8 +21,8 @@ namespace OrionPlugin.FaceSync
         /// </summary>
         public async Task<IExternalFaceProvider> CreateConnectionAsync(string settingsJsonString, Guid synchronizationId)
         {
-            var settings = _jsonConverter.DeserializeObj<OrionSettings>(settingsJsonString);
-            var result = await Orion.CreateNewConnectionAsync(settings, synchronizationId);
+            var settings = _jsonConverter.DeserializeObj<Settings.OrionSettings>(settingsJsonString);
+            var result = await OrionFaceProvider.CreateAsync(settings, synchronizationId);
             return result;
         }
     }

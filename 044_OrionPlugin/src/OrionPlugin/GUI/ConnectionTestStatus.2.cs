@@ -36,6 +36,9 @@ namespace OrionPlugin.GUI
         NetworkError,
 
         [Description("Plugins.Integration.Orion.Settings.WrongProtocol")]
-        WrongProtocol
+        WrongProtocol,
+
+        [Description("Plugins.Integration.Orion.Settings.Connected")]
+        Connected
     }
 }
