@@ -450,6 +450,12 @@ namespace Gardalor.RealTimeFrameProviding
 		private void EventReceiverOnChannelEventCame(object sender, NewChannelEventEventArgs e)
 		{
 			DistributeSystemEvent(e.ChEvent);
+			// The channel's own events also go to its event processors (two-factor verification pairs them with theirs).
+			List<EventProcessor> processors;
+			lock (_eventProcessors)
+				processors = _runningEventProcessors.Values.ToList();
+			foreach (var processor in processors)
+				processor.ReceiveChannelEvent(e.ChEvent.RawEvent);
 		}
 
 		/// <summary>
