@@ -34,6 +34,11 @@ namespace Gardalor.RealTimeFrameProviding
 
         public virtual void Start(PluginSettings settings)
         {
+            InitializeAsync(settings);
+        }
+
+        public virtual void InitializeAsync(PluginSettings settings)
+        {
         }
 
         /// <summary>The client's settings editor of the processor; the settings are kept as they are by default.</summary>
@@ -67,8 +72,12 @@ namespace Gardalor.RealTimeFrameProviding
         {
         }
 
-        /// <summary>The channel's own events, for processors that match them against theirs (not yet raised by the
-        /// channel).</summary>
+        /// <summary>The channel's own events, handed to the processor (two-factor verification pairs them with its own).</summary>
         public event System.Action<RawEvent> OnChannelEventReceived;
+
+        public void ReceiveChannelEvent(RawEvent channelEvent)
+        {
+            OnChannelEventReceived?.Invoke(channelEvent);
+        }
     }
 }
