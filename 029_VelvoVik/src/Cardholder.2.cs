@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using System.Diagnostics;
 
 [DebuggerDisplay("{FirstName} {LastName} {Id}")]
-internal class Cardholder : BaseEntity
+internal class Cardholder : NamedItem
 {
     /// <summary>
     /// The id has no JsonProperty and is reached only through GetId/SetId, so JSON serialization

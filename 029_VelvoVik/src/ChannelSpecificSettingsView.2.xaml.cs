@@ -18,6 +18,6 @@ internal partial class ChannelSpecificSettingsView : UserControl
     /// </summary>
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
-        ((ChannelSettingsViewModel)e.NewValue)?.SetDeviceTree(DeviceTree);
+        ((ZallerenChannelSettingsViewModel)e.NewValue)?.SetDeviceTree(DeviceTree);
     }
 }

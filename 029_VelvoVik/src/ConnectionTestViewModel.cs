@@ -2,7 +2,7 @@ using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Gardalor.GUI;
+using GUISDK.Controls;
 using GUISDK.Helpers;
 using Microsoft.AspNet.SignalR.Client;
 using VelvoVik.Settings.GeneralSettings;
@@ -11,14 +11,14 @@ using VelvoVik.Settings.GeneralSettings;
 /// Runs the web API and live-event connection tests against the settings being edited and exposes
 /// each result for display.
 /// </summary>
-class ConnectionTestViewModel : BaseViewModel
+class ZallerenConnectionTestViewModel : BaseViewModel
 {
     private readonly ICommand testConnectionCommand;
-    private readonly ConnectionSettingsViewModel connectionSettingsVm;
+    private readonly ZallerenGeneralSettingsViewModel connectionSettingsVm;
 
-    public ConnectionTestViewModel(VelvoVik.Settings.ZallerenGeneralSettings settings)
+    public ZallerenConnectionTestViewModel(VelvoVik.Settings.ZallerenGeneralSettings settings)
     {
-        connectionSettingsVm = new ConnectionSettingsViewModel(settings);
+        connectionSettingsVm = new ZallerenGeneralSettingsViewModel(settings);
         // The tests run one after the other: the REST test finishes before the SignalR test
         // starts, and neither result is applied until both have returned.
         testConnectionCommand = new RelayCommand(async _ =>
@@ -57,7 +57,7 @@ class ConnectionTestViewModel : BaseViewModel
     public event Action<bool> ConnectionTestsCompleted;
 
     public ICommand TestConnectionCommand => testConnectionCommand;
-    public ConnectionSettingsViewModel ConnectionSettingsVm => connectionSettingsVm;
+    public ZallerenGeneralSettingsViewModel ConnectionSettingsVm => connectionSettingsVm;
 
     public bool IsCheckingConnection
     {
@@ -94,7 +94,7 @@ class ConnectionTestViewModel : BaseViewModel
 
     public VelvoVik.Settings.ZallerenGeneralSettings GetGeneralSettings()
     {
-        return ConnectionSettingsVm.GetGeneralSettings();
+        return ConnectionSettingsVm.GetUpdatedSettings();
     }
 
     protected virtual void OnRestResponseReceived(TokenContainer tokenContainer)

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 
-internal sealed class DoorGroupClient : RestClient
+internal sealed class DoorGroupClient : ZallerenRestClient
 {
     public DoorGroupClient(ZallerenGeneralSettings data) :
         base(data)
@@ -39,24 +39,24 @@ internal sealed class DoorGroupClient : RestClient
         };
     }
 
-    private async Task<List<NamedEntity>> GetRootDoorsAsync()
+    private async Task<List<NamedItem>> GetRootDoorsAsync()
     {
-        var rootDoors = await GetObjectAsync<List<NamedEntity>>("/api/v1/doorgroups/root/doors");
+        var rootDoors = await GetObjectAsync<List<NamedItem>>("/api/v1/doorgroups/root/doors");
         return rootDoors;
     }
 
     /// <summary>
     /// The group id is written into the path unchanged.
     /// </summary>
-    private async Task<List<NamedEntity>> GetDoorsOfGroupAsync(int groupId)
+    private async Task<List<NamedItem>> GetDoorsOfGroupAsync(int groupId)
     {
-        var doors = await GetObjectAsync<List<NamedEntity>>(string.Format("/api/v1/doorgroups/{0}/doors", groupId));
+        var doors = await GetObjectAsync<List<NamedItem>>(string.Format("/api/v1/doorgroups/{0}/doors", groupId));
         return doors;
     }
 
-    private async Task<List<IdNameDto>> GetDoorGroupsAsync()
+    private async Task<List<NamedItem>> GetDoorGroupsAsync()
     {
-        var doorGroups = await GetObjectAsync<List<IdNameDto>>("/api/v1/doorgroups");
+        var doorGroups = await GetObjectAsync<List<NamedItem>>("/api/v1/doorgroups");
         return doorGroups;
     }
 }

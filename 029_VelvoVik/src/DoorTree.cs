@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// </summary>
 internal class DoorTree
 {
-    public List<NamedEntity> RootDoors { get; set; }
+    public List<NamedItem> RootDoors { get; set; }
 
     public List<GroupDoorEntry> GroupDoors { get; set; }
 }

@@ -37,8 +37,8 @@ internal sealed class DoorTreeClient : ZallerenRestClient
         };
     }
 
-    private async Task<List<NamedResource>> LoadDoorGroups() =>
-        await GetObjectAsync<List<NamedResource>>("/api/v1/doorgroups");
+    private async Task<List<NamedItem>> LoadDoorGroups() =>
+        await GetObjectAsync<List<NamedItem>>("/api/v1/doorgroups");
 
     private async Task<List<NamedItem>> LoadRootDoors() =>
         await GetObjectAsync<List<NamedItem>>("/api/v1/doorgroups/root/doors");

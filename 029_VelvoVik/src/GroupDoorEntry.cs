@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// </summary>
 internal class GroupDoorEntry
 {
-    public IdNameDto Group { get; set; }
+    public NamedItem Group { get; set; }
 
-    public List<NamedEntity> Doors { get; set; }
+    public List<NamedItem> Doors { get; set; }
 }

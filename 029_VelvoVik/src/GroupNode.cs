@@ -5,6 +5,6 @@ using System.Collections.Generic;
 /// </summary>
 class GroupNode
 {
-    public NamedResource Group { get; set; }
+    public NamedItem Group { get; set; }
     public List<NamedItem> Doors { get; set; }
 }

@@ -5,9 +5,9 @@ using GUISDK.Controls.Trees.ViewModels.TreeViewModels;
 using GUISDK.Helpers;
 using VelvoVik.Settings;
 using GUISDK;
-using Localization.Strings.Plugins.Integration.Zalleren.Settings;
+using static Localization.Strings.Plugins.Integration.Zalleren.Settings;
 
-internal class ChannelSettingsViewModel : BaseViewModel
+internal class ZallerenChannelSettingsViewModel : BaseViewModel
 {
     private readonly ZallerenChannelSettings _channelSettings;
 
@@ -20,7 +20,7 @@ internal class ChannelSettingsViewModel : BaseViewModel
 
     private bool _isFilteringByObjects;
 
-    public ChannelSettingsViewModel(ZallerenChannelSettings channelSettings)
+    public ZallerenChannelSettingsViewModel(ZallerenChannelSettings channelSettings)
     {
         _channelSettings = channelSettings;
         IsFilteringByObjects = channelSettings.IsFilteringByObjects;
@@ -93,14 +93,14 @@ internal class ChannelSettingsViewModel : BaseViewModel
 [DebuggerDisplay("{ZallerenObject.Name} {ZallerenObject.Id} IsChecked = {IsChecked}")]
 internal class ObjectTreeItem : CheckableTreeViewModelWithIcon
 {
-    private readonly BaseEntity _zallerenObject;
+    private readonly NamedItem _zallerenObject;
 
     /// <summary>
     /// The entity is kept so its Id can be read back when collecting checked items.
     /// </summary>
-    public ObjectTreeItem(BaseEntity o) : base(o.Name) => _zallerenObject = o;
+    public ObjectTreeItem(NamedItem o) : base(o.Name) => _zallerenObject = o;
 
-    public BaseEntity ZallerenObject => _zallerenObject;
+    public NamedItem ZallerenObject => _zallerenObject;
 }
 
 internal class TreeBuilder
@@ -157,7 +157,7 @@ internal class TreeBuilder
     #endregion
 
     #region Private methods
-    private void FillObjects(string sectionDisplayName, IEnumerable<BaseEntity> objectsCollection, List<int> applicableObjectIdList, FolderTreeItem treeSection, List<ObjectTreeItem> filledObjectCollection)
+    private void FillObjects(string sectionDisplayName, IEnumerable<NamedItem> objectsCollection, List<int> applicableObjectIdList, FolderTreeItem treeSection, List<ObjectTreeItem> filledObjectCollection)
     {
         var objectSection = new FolderTreeItem(sectionDisplayName);
         treeSection.Children.Add(objectSection);
@@ -225,7 +225,7 @@ internal class TreeBuilder
         }
     }
 
-    private static void AddCheckableTreeViewItem(BaseEntity shiftModel, List<int> applicableObjectIdList, FolderTreeItem treeSection, List<ObjectTreeItem> filledObjectCollection)
+    private static void AddCheckableTreeViewItem(NamedItem shiftModel, List<int> applicableObjectIdList, FolderTreeItem treeSection, List<ObjectTreeItem> filledObjectCollection)
     {
         var objectViewModel = new ObjectTreeItem(shiftModel);
         treeSection.Children.Add(objectViewModel);

@@ -26,7 +26,7 @@ internal class ZallerenEventProcessor : EventProcessor
     /// <summary>
     /// Async void: callers cannot await it, and failures only reach the log below.
     /// </summary>
-    public override async void StartAsync(PluginSettings settings)
+    public override async void Initialize(PluginSettings settings)
     {
         // With either part missing the processor stays uninitialized, so a later Stop does
         // nothing.
@@ -99,7 +99,7 @@ internal class ZallerenEventProcessor : EventProcessor
 
 
 
-    public override void Stop()
+    public override void Dispose()
     {
         // Stop runs its teardown at most once; repeated calls return here.
         if (_isDisposed) 

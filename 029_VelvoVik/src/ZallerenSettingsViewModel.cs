@@ -3,8 +3,8 @@ using VelvoVik.Settings;
 
 internal class ZallerenSettingsViewModel : BaseViewModel
 {
-    private readonly ConnectionTestViewModel generalSettingsVm;
-    private readonly ChannelSettingsViewModel channelSettingsVm;
+    private readonly ZallerenConnectionTestViewModel generalSettingsVm;
+    private readonly ZallerenChannelSettingsViewModel channelSettingsVm;
 
     /// <summary>
     /// Wires the connection test to the channel settings so channel options follow a live
@@ -12,17 +12,17 @@ internal class ZallerenSettingsViewModel : BaseViewModel
     /// </summary>
     public ZallerenSettingsViewModel(ZallerenGeneralSettings generalSettings, ZallerenChannelSettings channelSettings)
     {
-        this.generalSettingsVm = new ConnectionTestViewModel(generalSettings);
+        this.generalSettingsVm = new ZallerenConnectionTestViewModel(generalSettings);
         this.generalSettingsVm.RestResponseReceived += OnChangedStateChannel;
         this.generalSettingsVm.ConnectionTestsCompleted += OnActiveStateConnection;
 
-        channelSettingsVm = new ChannelSettingsViewModel(channelSettings);
+        channelSettingsVm = new ZallerenChannelSettingsViewModel(channelSettings);
 
     }
 
-    public ConnectionTestViewModel GeneralSettingsVm => this.generalSettingsVm;
+    public ZallerenConnectionTestViewModel GeneralSettingsVm => this.generalSettingsVm;
 
-    public ChannelSettingsViewModel ChannelSettingsVm => this.channelSettingsVm;
+    public ZallerenChannelSettingsViewModel ChannelSettingsVm => this.channelSettingsVm;
 
     /// <summary>
     /// Each REST response hands its token to the channel settings so they can load options from the

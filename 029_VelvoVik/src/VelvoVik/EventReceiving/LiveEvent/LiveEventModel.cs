@@ -33,8 +33,10 @@ namespace VelvoVik.EventReceiving.LiveEvent
         public string AreaName { get; set; }
         [JsonProperty("details")]
         public string Details { get; set; }
+
+        /// <summary>The door the event happened at, as the channel's door filter reads it: the event's device.</summary>
+        internal int _fSihTXQrHlpvQlQv1q9gZmBrRJh => DeviceId;
     }
-}
 
 /// <summary>
 /// The reason argument is accepted but not stored.
@@ -43,4 +45,5 @@ internal class McObfuscationAttribute : Attribute
 {
 	public McObfuscationAttribute(string reason)
 	{}
+}
 }

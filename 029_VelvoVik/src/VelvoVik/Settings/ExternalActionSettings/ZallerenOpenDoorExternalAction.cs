@@ -68,14 +68,14 @@ namespace VelvoVik.Settings.ExternalActionSettings
                     // requested each time.
                     var apiToken = await TokenRequests.GetAccessTokenAsync(_zallerenGeneralSettings);
                     var res = await OpenDoorQueryResponse(apiToken, doorIdByName.Id);
-                    PluginEntry.Log.LogDebug(res);
+                    VelvoVik2.Logger.LogDebug(res);
                 }
             }
             catch (Exception ex)
             {
                 // Async void cannot pass exceptions back to the caller, so every failure must be
                 // caught and logged here.
-                PluginEntry.Log.LogException(ex, "An error occured while running open door action");
+                VelvoVik2.Logger.LogException(ex, "An error occured while running open door action");
             }
         }
 

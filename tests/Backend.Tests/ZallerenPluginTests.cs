@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using CommonTools.DataQueue;
+using Gardalor;
+using Gardalor.Events;
+using Gardalor.RealTimeFrameProviding;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using ZallerenServerStandIn;
+
+namespace Backend.Tests
+{
+    // Issue 45: 029's processor, registered by its plug-in through the server's plug-in host and attached to a channel,
+    // takes a token from the access-control server's REST API, subscribes to its SignalR hub (the stand-in
+    // stubs/ZallerenServer on 127.0.0.1) and raises the live events of the channel's chosen doors as the channel's
+    // ZallerenEvent.
+    public class ZallerenPluginTests
+    {
+        private static JObject LiveEvent(int eventType, int device, string user) => new JObject
+        {
+            ["eventTime"] = "2026-12-15T01:00:00", ["eventType"] = eventType, ["eventSubType"] = 0, ["tokenType"] = "card",
+            ["tokenNumber"] = 1234, ["userId"] = 7, ["userName"] = user, ["deviceId"] = device, ["areaName"] = "hall", ["details"] = ""
+        };
+
+        private static object Field(RawEvent e, string name) => e.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(e);
+
+        private static RawEvent Next(DataQueue<CoreEvent> events, int milliseconds)
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < milliseconds)
+            {
+                var e = events.Dequeue(100);
+                if (e?.RawEvent?.GetType().Name == "ZallerenEvent")
+                    return e.RawEvent;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void ChosenDoorsLiveEventsBecomeTheChannelsEvents()
+        {
+            var processorId = new Guid("FBB6E858-4BA3-4E94-9F09-A462954B7B4E");
+            Assert.True(PluginFactory.GetDeviceRegistry().EventProcessorTypes.ContainsKey(processorId));
+            var library = typeof(EventProcessor).Assembly;
+            using (var server = new ZallerenServer("engineer", "secret"))
+            {
+                var general = Activator.CreateInstance(library.GetType("VelvoVik.Settings.ZallerenGeneralSettings"), true);
+                general.GetType().GetProperty("ServerPath").SetValue(general, "127.0.0.1");
+                general.GetType().GetProperty("RestServerPort").SetValue(general, server.Port);
+                general.GetType().GetProperty("SignalRServerPort").SetValue(general, server.Port);
+                general.GetType().GetProperty("UserName").SetValue(general, "engineer");
+                general.GetType().GetProperty("Password").SetValue(general, "secret");
+                var channelSettings = Activator.CreateInstance(library.GetType("VelvoVik.Settings.ZallerenChannelSettings"), true);
+                channelSettings.GetType().GetProperty("DoorIdList").SetValue(channelSettings, new List<int> { 5 });
+                var events = new DataQueue<CoreEvent>(100);
+                using (var channel = new RealTimeCameraChannel(true) { ChannelId = Guid.NewGuid(), CameraService = new GyrfalconPluginTests.Camera() })
+                {
+                    channel.AttachEventQueue(Guid.NewGuid(), events);
+                    channel.StartEventsProcessing();
+                    channel.AttachEventProcessor(processorId, new PluginSettings { generalSettings = general, channelSpecificSettings = channelSettings });
+                    Assert.True(server.WaitForSubscriber(30000));
+                    // Events sent before the processor's handler is attached (after the subscribe) are not raised: the
+                    // server sends again until the first comes through. Another door's event, and an event type the
+                    // door filter does not pass, never do.
+                    RawEvent first = null;
+                    var watch = Stopwatch.StartNew();
+                    while (first == null && watch.ElapsedMilliseconds < 30000)
+                    {
+                        server.Raise(LiveEvent(46, 6, "other door"));
+                        server.Raise(LiveEvent(99, 5, "other type"));
+                        server.Raise(LiveEvent(46, 5, "Ivanov"));
+                        first = Next(events, 500);
+                    }
+                    Assert.Equal("Ivanov", Field(first, "UserName"));
+                    Assert.Equal(5, Field(first, "DeviceId"));
+                    Assert.Equal(46, Field(first, "EventType"));
+                    for (var more = Next(events, 1000); more != null; more = Next(events, 1000))
+                        Assert.Equal("Ivanov", Field(more, "UserName"));
+                }
+            }
+        }
+    }
+}
