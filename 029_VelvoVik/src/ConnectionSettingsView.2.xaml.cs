@@ -1,12 +1,11 @@
 using System.Windows.Controls;
-using VelvoVik.Resources;
 
 /// <summary>
 /// Логика взаимодействия для ConnectionSettingsView.xaml
 /// </summary>
-internal partial class ConnectionSettingsView : UserControl
+internal partial class ZallerenConnectionSettingsView : UserControl
 {
-    public ConnectionSettingsView()
+    public ZallerenConnectionSettingsView()
     {
         // Builds the empty grid defined in the markup.
         InitializeComponent();

@@ -6,7 +6,7 @@ using VelvoVik.Settings;
 /// Client for the access control server's department endpoints, using the request handling and
 /// settings of RestClient.
 /// </summary>
-internal sealed class DepartmentApiClient : RestClient{
+internal sealed class DepartmentApiClient : ZallerenRestClient{
     public DepartmentApiClient(ZallerenGeneralSettings settings) : base(settings){}
 
     /// <summary>
