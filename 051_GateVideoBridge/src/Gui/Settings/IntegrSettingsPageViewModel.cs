@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Gardalor.Config;
 using GUISDK.Helpers;
 
-using Localization.Strings.Plugins.Integration.Gate.GateVideoBridge.Settings;
+using static Localization.Strings.Plugins.Integration.Gate.GateVideoBridge.Settings;
 using System;
 
 namespace Gate.VideoBridge.Gui.Settings
