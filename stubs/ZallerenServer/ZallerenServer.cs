@@ -2,7 +2,8 @@
 // (/api/v1/authorization/tokens, password grant) and its SignalR 2 hub ("eventHubLocal", reached with the token in the
 // query), an HttpListener on 127.0.0.1 speaking the SignalR 2 server-sent events transport (negotiate, connect, start,
 // send, abort) for the one hub method the client calls (subscribeToLiveEvents) and the client event it raises
-// (liveEvents) to the subscribed connections.
+// (liveEvents) to the subscribed connections; and the door tree (/api/v1/doorgroups...) and the open-door command
+// (/api/v1/commands/door/open) for a bearer token it issued.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,6 +48,14 @@ namespace ZallerenServerStandIn
 
         /// <summary>The one port both the REST API and the hub answer on.</summary>
         public int Port { get; }
+
+        /// <summary>The doors outside any group, the door groups and each group's doors ({"id", "name"} objects).</summary>
+        public List<JObject> RootDoors { get; } = new List<JObject>();
+        public List<JObject> DoorGroups { get; } = new List<JObject>();
+        public Dictionary<int, List<JObject>> GroupDoors { get; } = new Dictionary<int, List<JObject>>();
+
+        /// <summary>The ids of the doors the open-door command was sent for, in order.</summary>
+        public System.Collections.Concurrent.BlockingCollection<int> OpenedDoors { get; } = new System.Collections.Concurrent.BlockingCollection<int>();
 
         /// <summary>Waits until a connection has subscribed (true) or the time is up.</summary>
         public bool WaitForSubscriber(int milliseconds)
@@ -136,6 +145,34 @@ namespace ZallerenServerStandIn
                 lock (_lock)
                     _tokens.Add(issued);
                 Reply(context, 200, new JObject { ["access_token"] = issued, ["token_type"] = "bearer", ["expires_in"] = 3600 }.ToString());
+                return;
+            }
+            if (path.StartsWith("/api/v1/"))
+            {
+                var bearer = request.Headers["Authorization"];
+                bool allowed;
+                lock (_lock)
+                    allowed = bearer != null && bearer.StartsWith("Bearer ") && _tokens.Contains(bearer.Substring(7));
+                if (!allowed)
+                    Reply(context, 401, "");
+                else if (path == "/api/v1/commands/door/open" && request.HttpMethod == "POST")
+                {
+                    NameValueForm(request, out var form);
+                    OpenedDoors.Add(int.Parse(form["DoorId"]));
+                    Reply(context, 200, "{\"status\":\"opened\"}");
+                }
+                else if (path == "/api/v1/doorgroups")
+                    lock (_lock)
+                        Reply(context, 200, new JArray(DoorGroups).ToString());
+                else if (path == "/api/v1/doorgroups/root/doors")
+                    lock (_lock)
+                        Reply(context, 200, new JArray(RootDoors).ToString());
+                else if (path.StartsWith("/api/v1/doorgroups/") && path.EndsWith("/doors")
+                         && GroupDoors.TryGetValue(int.Parse(path.Split('/')[4]), out var doors))
+                    lock (_lock)
+                        Reply(context, 200, new JArray(doors).ToString());
+                else
+                    Reply(context, 404, "");
                 return;
             }
             bool known;

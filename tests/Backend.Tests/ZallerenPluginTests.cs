@@ -80,5 +80,29 @@ namespace Backend.Tests
                 }
             }
         }
+
+        // The plug-in's open-door action (run by the server on a scenario's event) finds the door by its name in the
+        // system's door tree, a group's door too, and sends the open command for its id.
+        [Fact]
+        public void OpenDoorActionOpensTheNamedDoorOfAGroup()
+        {
+            using (var server = new ZallerenServer("engineer", "secret"))
+            {
+                server.RootDoors.Add(new JObject { ["id"] = 1, ["name"] = "Main entrance" });
+                server.DoorGroups.Add(new JObject { ["id"] = 20, ["name"] = "Garage" });
+                server.GroupDoors[20] = new List<JObject> { new JObject { ["id"] = 21, ["name"] = "Garage gate" } };
+                var type = PluginFactory.GetDeviceRegistry().ExternalActionTypes[new Guid("00A8CCDC-504F-49EF-9A4D-74D8342D46B2")];
+                var action = (VelvoVik.Settings.ExternalActionSettings.ZallerenOpenDoorExternalAction)Activator.CreateInstance(type);
+                var settings = action.ZallerenOpenDoorSettings;
+                settings.ServerPath = "127.0.0.1";
+                settings.RestServerPort = server.Port;
+                settings.UserName = "engineer";
+                settings.Password = "secret";
+                settings.DoorName = "gate";
+                action.Run(null);
+                Assert.True(server.OpenedDoors.TryTake(out var door, 30000));
+                Assert.Equal(21, door);
+            }
+        }
     }
 }
