@@ -71,23 +71,23 @@ public class ExpertPlugin : IPlugin
         dev_info.DevTypeModelName = ModelNames[dev_info.DeviceTypeGuid];
         dev_info.DevTypeBrandName = ExpertPlugin.MODEL_BRAND_NAME;
         dev_info.Capabilities = DevType_Capabilities.DevType_DoHaveMultipleChannels | DevType_Capabilities.DevType_DoHaveConfigurableParameters |
-                                DevType_Capabilities.DevType_DoHaveConfigurableStreamApplyingParameters | DevType_Capabilities.DevType_DoExtendedParameters;
+                                DevType_Capabilities.DevType_DoHaveConfigurableStreamApplyingParameters | DevType_Capabilities.ExtendedParameters;
         dev_info.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         dev_info.GetCameraService = (conParam, subParams) =>
         {
             var midedor = new CameraService(conParam, subParams);
             // Only the ES model gets a PTZ connection, built from the full connection parameters;
             // the ED model has none.
-            midedor.m_PtzCtrl = new CameraControlConnection(conParam);
-            midedor.StreamClasses[ChannelStreamTypes.MJPEG] = typeof(PortDiscoveryStream);
+            midedor.PtzController = new CameraStreaming.PtzControlDriver(conParam);
+            midedor.StreamClasses[ChannelStreamTypes.Primary] = typeof(PortDiscoveryStream);
             // The snapshot channel is mapped even for a single sub-parameter set; the assignment
             // inside the block below writes the same key and value again.
-            midedor.StreamClasses[ChannelStreamTypes.JPEG_SNAP_Any] = typeof(PortDiscoveryStream);
+            midedor.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(PortDiscoveryStream);
             // MJPEG_Rate2 gets a reader only when exactly two sub-parameter sets are passed.
             if (subParams.Length == 2)
             {
-                midedor.StreamClasses[ChannelStreamTypes.MJPEG_Rate2] = typeof(PortDiscoveryStream);
-                midedor.StreamClasses[ChannelStreamTypes.JPEG_SNAP_Any] = typeof(PortDiscoveryStream);
+                midedor.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(PortDiscoveryStream);
+                midedor.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(PortDiscoveryStream);
             }
 
             return midedor;
@@ -99,17 +99,17 @@ public class ExpertPlugin : IPlugin
         // Despite the variable name this entry registers MJPEG, and info_mjpeg below registers
         // MPEG4; both list the same three stream types.
         info_mp4.StreamFormat = VideoStreamFormats.MJPEG;
-        info_mp4.ConnectionType = NetworkConnectionTypes.MASK;
+        info_mp4.ConnectionType = NetworkConnectionTypes.Rtsp;
         // Unlike the other plugins, no parameter arrays are set, so these capabilities keep
         // whatever defaults MediaStream_RegInfo gives.
-        info_mp4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MJPEG_Rate2 | ChannelStreamTypes.JPEG_SNAP_Any;
+        info_mp4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary;
         host.RegisterMediaStreamInfo(info_mp4);
 
         var info_mjpeg = new MediaStream_RegInfo();
         info_mjpeg.DeviceTypeGuid = new Guid(EsDeviceTypeId);
         info_mjpeg.StreamFormat = VideoStreamFormats.MPEG4;
-        info_mjpeg.ConnectionType = NetworkConnectionTypes.MASK;
-        info_mjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MJPEG_Rate2 | ChannelStreamTypes.JPEG_SNAP_Any;
+        info_mjpeg.ConnectionType = NetworkConnectionTypes.Rtsp;
+        info_mjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary;
         host.RegisterMediaStreamInfo(info_mjpeg);
     }
     #endregion
@@ -130,12 +130,12 @@ public class ExpertPlugin : IPlugin
         dev_info.GetCameraService = (conParam, subParams) =>
         {
             var midedor = new CameraService(conParam, subParams);
-            midedor.StreamClasses[ChannelStreamTypes.MJPEG] = typeof(PortDiscoveryStream);
-            midedor.StreamClasses[ChannelStreamTypes.JPEG_SNAP_Any] = typeof(PortDiscoveryStream);
+            midedor.StreamClasses[ChannelStreamTypes.Primary] = typeof(PortDiscoveryStream);
+            midedor.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(PortDiscoveryStream);
             if (subParams.Length == 2)
             {
-                midedor.StreamClasses[ChannelStreamTypes.MJPEG_Rate2] = typeof(PortDiscoveryStream);
-                midedor.StreamClasses[ChannelStreamTypes.JPEG_SNAP_Any] = typeof(PortDiscoveryStream);
+                midedor.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(PortDiscoveryStream);
+                midedor.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(PortDiscoveryStream);
             }
             return midedor;
         };
@@ -144,15 +144,15 @@ public class ExpertPlugin : IPlugin
         var info_mp4 = new MediaStream_RegInfo();
         info_mp4.DeviceTypeGuid = new Guid(EdDeviceTypeId);
         info_mp4.StreamFormat = VideoStreamFormats.MJPEG;
-        info_mp4.ConnectionType = NetworkConnectionTypes.MASK;
-        info_mp4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MJPEG_Rate2 | ChannelStreamTypes.JPEG_SNAP_Any;
+        info_mp4.ConnectionType = NetworkConnectionTypes.Rtsp;
+        info_mp4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary;
         host.RegisterMediaStreamInfo(info_mp4);
 
         var info_mjpeg = new MediaStream_RegInfo();
         info_mjpeg.DeviceTypeGuid = new Guid(EdDeviceTypeId);
         info_mjpeg.StreamFormat = VideoStreamFormats.MPEG4;
-        info_mjpeg.ConnectionType = NetworkConnectionTypes.MASK;
-        info_mjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MJPEG_Rate2 | ChannelStreamTypes.JPEG_SNAP_Any;
+        info_mjpeg.ConnectionType = NetworkConnectionTypes.Rtsp;
+        info_mjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary;
         host.RegisterMediaStreamInfo(info_mjpeg);
     }
     #endregion

@@ -108,11 +108,12 @@ namespace Backend.Tests
         // RTSP whose port the camera's web page tells: the RaySharp type (RaySharpDevicePlugin) reads the RTSP port from
         // /ini.htm on the channel's address and asks for /0 for the main stream; the RTSP/RTP type (RtspRtpPlugin) reads
         // it from the network settings' CGI page, after its first try, RTSP over HTTP on the address's port, fails; the
-        // DiGivi type (MacroscopPlugin10) from its admin network page, asking for /channel1.
+        // DiGivi type (MacroscopPlugin10) and the Expert ES type (ExpertPlugin) from its admin network page, asking for /channel1.
         [Theory]
         [InlineData("33F32704-83E0-4991-B5E8-9654F374642B", typeof(PortDiscoveryStream2), "/ini.htm", "<html>rtspport={0}<br></html>", "/0")]
         [InlineData("3C3CB287-3365-452c-ACF3-9758CECABF4B", typeof(RtspFrameProvider2), "/cgi-bin/basic.cgi?msubmenu=ip&action=view", "ip:127.0.0.1\r\nrtsp_port:{0}\r\n", "/mpeg4/media.smp")]
         [InlineData("5919C131-7955-4E2D-9CEA-AAF77600F86C", typeof(PortDiscoveryStream), "/cgi-bin/admin/network.cgi?msubmenu=ip&action=view", "rtsp_port={0}\r\ncontrol_port=7777\r\n", "/channel1")]
+        [InlineData("730E8BB9-7B1C-4C19-8AE0-853D93CD1BA6", typeof(PortDiscoveryStream), "/cgi-bin/admin/network.cgi?msubmenu=ip&action=view", "rtsp_port={0}\r\ncontrol_port=7777\r\n", "/channel1")]
         public void ChannelAsksTheCamerasPageForItsRtspPortAndStreamsItsH264(string type, Type driverType, string page, string body, string path)
         {
             var requests = new List<string>();

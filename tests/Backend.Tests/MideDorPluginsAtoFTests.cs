@@ -150,6 +150,7 @@ namespace Backend.Tests
                 { "9E66BE22-586B-4B30-A478-C5C66823A30A", "Jassun JSI-C,D,DV,DPV,XV-200,300IR" },
                 { "4062655A-DB43-4F1D-AAEC-6695966511A5", "Heivision BL-xxxx" },
                 { "1E78B09D-AEEF-4443-A834-2DE3659A27F5", "Grundig GCI-K1526T" },
+                { "730E8BB9-7B1C-4C19-8AE0-853D93CD1BA6", "Expert ES,ENS-241Z12N" },
             };
             foreach (var type in expected)
             {
