@@ -4,7 +4,7 @@ using System.Text;
 using System.Xml.Linq;
 using Gardalor.IpDevices.Discovery;
 
-internal class IsapiDeviceFinder : DeviceFinderBase
+internal class IsapiDeviceFinder : UdpDeviceFinderBase
 {
     private const int DiscoveryPort = 37020;
 
@@ -20,34 +20,39 @@ internal class IsapiDeviceFinder : DeviceFinderBase
         return name;
     }
 
-    protected override byte[] GetProbeMessage()
+    protected override byte[] SearchPayload
     {
+        get {
         // Each probe carries a new random Uuid.
         var data = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                    string.Format("<Probe><Uuid>{0}</Uuid><Types>inquiry</Types></Probe>", Guid.NewGuid());
 
-        return Encoding.UTF8.GetBytes(data);
+        return Encoding.UTF8.GetBytes(data); }
     }
 
-    protected override string GetErrorMessage()
+    protected override string ServiceName
     {
-        return errorMessage;
+        get { return errorMessage; }
     }
 
-    protected override int GetListenPort()
+    private int GetListenPort()
     {
         return listenPort;
     }
 
-    protected override string GetMulticastAddress()
+    private string GetMulticastAddress()
     {
         return multicastAddress;
     }
 
-    protected override void CreateDiscoverySocket()
+    protected override void OnSearchStarting()
     {
-        discoverySocket = SocketFactory2.CreateUdpSocket(
-            null, DiscoveryPort, false, true, false, true);
+        udpClient = new System.Net.Sockets.UdpClient(0);
+    }
+
+    protected override void SendPayload(byte[] payload)
+    {
+        udpClient.Send(payload, payload.Length, new IPEndPoint(IPAddress.Parse(GetMulticastAddress()), GetListenPort()));
     }
 
     protected override DeviceInformation ParseResponse(IPEndPoint endPoint, byte[] data)
