@@ -36,6 +36,13 @@ public partial class ArchiveServices
         return ServerContext.IsReplicationServer();
     }
 
+    /// <summary>No configuration names an archive-server role (one that keeps other servers' replicated archives):
+    /// false, so the replication synchronizer follows its schedule (ReplicationServerInfo).</summary>
+    public static bool IsArchiveServer()
+    {
+        return false;
+    }
+
     public static void DistributeCoreEvent(CoreEvent coreEvent)
     {
         ServerContext.DistributeCoreEvent(coreEvent);
