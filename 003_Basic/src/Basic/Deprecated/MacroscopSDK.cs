@@ -625,6 +625,9 @@ namespace Basic.Deprecated.SharedPlace
 #endregion
 
 #region Basic.Deprecated.obsolete20110929
+// The key of the SharedPlace dictionaries below; in their namespace, apart from the global StreamKey struct (097).
+namespace Basic.Deprecated.SharedPlace
+{
 /// <summary>
 /// Класс StreamKey, позволяющий
 /// использовать несколько ключей вместо одного
@@ -773,6 +776,7 @@ public class StreamKey
                ChannelId.GetHashCode() ^
                Address.GetHashCode();
     }
+}
 }
 #endregion
 
@@ -1116,7 +1120,7 @@ internal class SampleStatistics
 #region Helpers
 
 #region FeatureFlags
-public static class FeatureFlags
+public partial class FeatureFlags
 {
     public static readonly bool IsEnabled;
 
