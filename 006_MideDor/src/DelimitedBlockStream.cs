@@ -85,7 +85,7 @@ public class DelimitedBlockStream : FrameBuffer2
 				if (IsSearchingStart)
 				{
 					// Обнаружение начала нового пакета.
-					StartIndex = ByteSearch.IndexOf2(Buffer, StartPattern, ReadOffset, AvailableBytes);
+					StartIndex = ByteSearch.IndexOf(Buffer, StartPattern, ReadOffset, AvailableBytes);
 					if (StartIndex == -1)
 					{
 						// No start marker found: keep only the last StartPattern.Length bytes,
@@ -113,7 +113,7 @@ public class DelimitedBlockStream : FrameBuffer2
 				if (IsSearchingEnd)
 				{
 					// Обнаружение конца пакета.
-					EndIndex = ByteSearch.IndexOf2(Buffer, EndPattern, ReadOffset, AvailableBytes);
+					EndIndex = ByteSearch.IndexOf(Buffer, EndPattern, ReadOffset, AvailableBytes);
 					if (EndIndex == -1)
 					{
 						// No end marker yet: keep the last EndPattern.Length bytes for a

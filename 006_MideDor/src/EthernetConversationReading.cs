@@ -188,7 +188,7 @@ public class BorderedStreamReader : BufferedFrameReader3
                 if (searchingStart)
                 {
                     startPosition =
-                        ByteSearch.IndexOf2(buffer, StartMarker, FrameStart, LastReadCount);
+                        ByteSearch.IndexOf(buffer, StartMarker, FrameStart, LastReadCount);
                     if (startPosition == -1)
                     {
                         FrameStart = BufferEnd - StartMarker.Length;
@@ -217,7 +217,7 @@ public class BorderedStreamReader : BufferedFrameReader3
                 if (_lockPackageBeginOffset)
                 {
                     endPosition =
-                        ByteSearch.IndexOf2(buffer, EndMarker, FrameStart, LastReadCount);
+                        ByteSearch.IndexOf(buffer, EndMarker, FrameStart, LastReadCount);
 
                     if (endPosition == -1)
                     {

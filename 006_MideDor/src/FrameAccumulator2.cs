@@ -78,7 +78,7 @@ public class FrameAccumulator2
 
             return lst;
 
-        int start = ByteSearch.IndexOf2(pack, mask, 0, pack.Length);
+        int start = ByteSearch.IndexOf(pack, mask, 0, pack.Length);
 
         while (start >= 0)
         {
@@ -97,7 +97,7 @@ public class FrameAccumulator2
                 break;
             }
 
-            int end = ByteSearch.IndexOf2(pack, mask, start + mask.Length, pack.Length - start - mask.Length);
+            int end = ByteSearch.IndexOf(pack, mask, start + mask.Length, pack.Length - start - mask.Length);
 
             // A result of 0 is treated as not found as well, which is possible here because the
             // search starts after start.
@@ -133,14 +133,14 @@ public class FrameAccumulator2
 
             return lst;
 
-        int start = ByteSearch.IndexOf2(pack, mask, 0, pack.Length);
+        int start = ByteSearch.IndexOf(pack, mask, 0, pack.Length);
 
         while (start >= 0)
         {
             if (start + mask.Length > pack.Length) // обрезан стоп-код
                 break;
 
-            int end = ByteSearch.IndexOf2(pack, mask, start + mask.Length, pack.Length - start - mask.Length);
+            int end = ByteSearch.IndexOf(pack, mask, start + mask.Length, pack.Length - start - mask.Length);
 
             if (end > 0) // разделено на 2
             {
@@ -181,14 +181,14 @@ public class FrameAccumulator2
 
             return lst;
 
-        int start = ByteSearch.IndexOf2(pack, mask, 0, pack.Length);
+        int start = ByteSearch.IndexOf(pack, mask, 0, pack.Length);
 
         while (start >= 0)
         {
             if (start + mask.Length > pack.Length) // обрезан стоп-код
                 break;
 
-            int end = ByteSearch.IndexOf2(pack, mask, start + mask.Length, pack.Length - start - mask.Length);
+            int end = ByteSearch.IndexOf(pack, mask, start + mask.Length, pack.Length - start - mask.Length);
 
             if (end > 0) // разделено на 2
             {

@@ -54,11 +54,11 @@ public class FrameAssembler4
     {
         List<byte[]> packetized = new List<byte[]>(4);
         if (source == null || seperator == null || source.Length < 1 || seperator.Length < 1) return packetized;
-        int index = ByteSearch.IndexOf2(source, seperator, 0, source.Length);
+        int index = ByteSearch.IndexOf(source, seperator, 0, source.Length);
         while (index >= 0)
         {
             if (index + seperator.Length > source.Length) break;
-            int nextIndex = ByteSearch.IndexOf2(source, seperator, index + seperator.Length, source.Length - index - seperator.Length);
+            int nextIndex = ByteSearch.IndexOf(source, seperator, index + seperator.Length, source.Length - index - seperator.Length);
             // A separator found at offset 0 is treated the same as not found, since the search
             // starts past index.
             if (nextIndex > 0)
@@ -92,11 +92,11 @@ public class FrameAssembler4
     {
         List<byte[]> packetized = new List<byte[]>(4);
         if (source == null || seperator == null || source.Length < 1 || seperator.Length < 1) return packetized;
-        int index = ByteSearch.IndexOf2(source, seperator, 0, source.Length);
+        int index = ByteSearch.IndexOf(source, seperator, 0, source.Length);
         while (index >= 0)
         {
             if (index + seperator.Length > source.Length) break;
-            int nextIndex = ByteSearch.IndexOf2(source, seperator, index + seperator.Length, source.Length - index - seperator.Length);
+            int nextIndex = ByteSearch.IndexOf(source, seperator, index + seperator.Length, source.Length - index - seperator.Length);
             if (nextIndex > 0)
             {
                 byte[] buffer = new byte[nextIndex - index];
@@ -118,11 +118,11 @@ public class FrameAssembler4
     {
         List<byte[]> packetized = new List<byte[]>(4);
         if (source == null || seperator == null || source.Length < 1 || seperator.Length < 1) return packetized;
-        int index = ByteSearch.IndexOf2(source, seperator, 0, source.Length);
+        int index = ByteSearch.IndexOf(source, seperator, 0, source.Length);
         while (index >= 0)
         {
             if (index + seperator.Length > source.Length) break;
-            int nextIndex = ByteSearch.IndexOf2(source, seperator, index + seperator.Length, source.Length - index - seperator.Length);
+            int nextIndex = ByteSearch.IndexOf(source, seperator, index + seperator.Length, source.Length - index - seperator.Length);
             if (nextIndex > 0)
             {
                 // One extra leading byte is left as zero in front of each chunk, so a chunk of n

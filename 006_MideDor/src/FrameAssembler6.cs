@@ -64,7 +64,7 @@ public class FrameAssembler6
 		if (data == null || marker == null || data.Length < 1 || marker.Length < 1) {
 			return list;
 		}
-		int position = ByteSearch.IndexOf2 (data, marker, 0, data.Length);
+		int position = ByteSearch.IndexOf (data, marker, 0, data.Length);
 		while (position >= 0) {
 			if (position + marker.Length > data.Length) {
 				break;
@@ -77,7 +77,7 @@ public class FrameAssembler6
 				list.Add (tail);
 				break;
 			}
-			int next = ByteSearch.IndexOf2 (data, marker, position + marker.Length, data.Length - position - marker.Length);
+			int next = ByteSearch.IndexOf (data, marker, position + marker.Length, data.Length - position - marker.Length);
 			if (next > 0) {
 				byte[] segment = new byte[next - position];
 				global::System.Buffer.BlockCopy (data, position, segment, 0, segment.Length);
@@ -102,12 +102,12 @@ public class FrameAssembler6
 		if (data == null || marker == null || data.Length < 1 || marker.Length < 1) {
 			return list;
 		}
-		int position = ByteSearch.IndexOf2 (data, marker, 0, data.Length);
+		int position = ByteSearch.IndexOf (data, marker, 0, data.Length);
 		while (position >= 0) {
 			if (position + marker.Length > data.Length) {
 				break;
 			}
-			int next = ByteSearch.IndexOf2 (data, marker, position + marker.Length, data.Length - position - marker.Length);
+			int next = ByteSearch.IndexOf (data, marker, position + marker.Length, data.Length - position - marker.Length);
 			if (next > 0) {
 				byte[] segment = new byte[next - position];
 				global::System.Buffer.BlockCopy (data, position, segment, 0, segment.Length);
@@ -134,12 +134,12 @@ public class FrameAssembler6
 		if (data == null || marker == null || data.Length < 1 || marker.Length < 1) {
 			return list;
 		}
-		int position = ByteSearch.IndexOf2 (data, marker, 0, data.Length);
+		int position = ByteSearch.IndexOf (data, marker, 0, data.Length);
 		while (position >= 0) {
 			if (position + marker.Length > data.Length) {
 				break;
 			}
-			int next = ByteSearch.IndexOf2 (data, marker, position + marker.Length, data.Length - position - marker.Length);
+			int next = ByteSearch.IndexOf (data, marker, position + marker.Length, data.Length - position - marker.Length);
 			if (next > 0) {
 				// Example: markers at 0 and 10 give an 11-byte piece whose byte 0 is left zero and
 				// bytes 1..10 are data[0..9].

@@ -76,7 +76,7 @@ public class FrameBuffer3
             return frames;
         }
 
-        int i = ByteSearch.IndexOf2(data, marker, 0, data.Length);
+        int i = ByteSearch.IndexOf(data, marker, 0, data.Length);
         while (i >= 0)
         {
             if (i + marker.Length > data.Length)
@@ -94,7 +94,7 @@ public class FrameBuffer3
                 break;
             }
 
-            int next = ByteSearch.IndexOf2(data, marker, i + marker.Length, data.Length - i - marker.Length);
+            int next = ByteSearch.IndexOf(data, marker, i + marker.Length, data.Length - i - marker.Length);
             // The second search starts after the current marker, so a hit at index 0 cannot occur.
             if (next > 0)
             {
@@ -128,7 +128,7 @@ public class FrameBuffer3
             return frames;
         }
 
-        int i = ByteSearch.IndexOf2(data, marker, 0, data.Length);
+        int i = ByteSearch.IndexOf(data, marker, 0, data.Length);
         while (i >= 0)
         {
             if (i + marker.Length > data.Length)
@@ -136,7 +136,7 @@ public class FrameBuffer3
                 break;
             }
 
-            int j = ByteSearch.IndexOf2(data, marker, i + marker.Length, data.Length - i - marker.Length);
+            int j = ByteSearch.IndexOf(data, marker, i + marker.Length, data.Length - i - marker.Length);
             if (j > 0)
             {
                 byte[] frame = new byte[j - i];
@@ -174,7 +174,7 @@ public class FrameBuffer3
             return frames;
         }
 
-        int i = ByteSearch.IndexOf2(data, marker, 0, data.Length);
+        int i = ByteSearch.IndexOf(data, marker, 0, data.Length);
         while (i >= 0)
         {
             if (i + marker.Length > data.Length)
@@ -182,7 +182,7 @@ public class FrameBuffer3
                 break;
             }
 
-            int j = ByteSearch.IndexOf2(data, marker, i + marker.Length, data.Length - i - marker.Length);
+            int j = ByteSearch.IndexOf(data, marker, i + marker.Length, data.Length - i - marker.Length);
             if (j > 0)
             {
                 // For example, a marker at 4 and the next one at 10 give 7 bytes: a zero, then

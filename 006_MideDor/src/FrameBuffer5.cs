@@ -71,7 +71,7 @@ public class FrameBuffer5
         {
             return iFrameHeaders;
         }
-    int iFrSPos = ByteSearch.IndexOf2(handledData, iFrameHeader, 0, handledData.Length);
+    int iFrSPos = ByteSearch.IndexOf(handledData, iFrameHeader, 0, handledData.Length);
         while (iFrSPos >= 0)
         {
             // A marker that reaches the last byte has nothing after it to check, so the search
@@ -92,7 +92,7 @@ public class FrameBuffer5
                 }
             }
 
-            int iFrEPos = ByteSearch.IndexOf2(handledData, iFrameHeader, iFrSPos + iFrameHeader.Length, (handledData.Length - iFrSPos - iFrameHeader.Length));
+            int iFrEPos = ByteSearch.IndexOf(handledData, iFrameHeader, iFrSPos + iFrameHeader.Length, (handledData.Length - iFrSPos - iFrameHeader.Length));
 
             // A later marker found at a position above zero closes the current piece; otherwise
             // the piece runs to the end.
@@ -129,7 +129,7 @@ public class FrameBuffer5
             return iFrameHeaders;
         }
         
-        int iFrSPos = ByteSearch.IndexOf2(handledData, iFrameHeader, 0, handledData.Length);
+        int iFrSPos = ByteSearch.IndexOf(handledData, iFrameHeader, 0, handledData.Length);
         while (iFrSPos >= 0)
         {
             if (iFrSPos + iFrameHeader.Length > handledData.Length)
@@ -137,7 +137,7 @@ public class FrameBuffer5
                 break; // out of the while
             }
 
-            int iFrEPos = ByteSearch.IndexOf2(handledData, iFrameHeader, iFrSPos + iFrameHeader.Length, (handledData.Length - iFrSPos - iFrameHeader.Length));
+            int iFrEPos = ByteSearch.IndexOf(handledData, iFrameHeader, iFrSPos + iFrameHeader.Length, (handledData.Length - iFrSPos - iFrameHeader.Length));
 
             if (iFrEPos > 0)
             {
@@ -175,7 +175,7 @@ public class FrameBuffer5
             return iFrameHeaders;
         }
 
-        int iFrSPos = ByteSearch.IndexOf2(handledData, iFrameHeader, 0, handledData.Length);
+        int iFrSPos = ByteSearch.IndexOf(handledData, iFrameHeader, 0, handledData.Length);
         while (iFrSPos >= 0)
         {
             if (iFrSPos + iFrameHeader.Length > handledData.Length)
@@ -183,7 +183,7 @@ public class FrameBuffer5
                 break; // out of the while
             }
 
-            int iFrEPos = ByteSearch.IndexOf2(handledData, iFrameHeader, iFrSPos + iFrameHeader.Length, (handledData.Length - iFrSPos - iFrameHeader.Length));
+            int iFrEPos = ByteSearch.IndexOf(handledData, iFrameHeader, iFrSPos + iFrameHeader.Length, (handledData.Length - iFrSPos - iFrameHeader.Length));
 
             if (iFrEPos > 0)
             {

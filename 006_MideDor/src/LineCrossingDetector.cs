@@ -15,6 +15,6 @@ internal class LineCrossingDetector : AnalystEventDetector
     {
         // The event carries IsActive as read here, and reading it may turn an expired state to
         // false.
-        return new CameraLineCrossingDetectionEvent(0, IsActive);
+        return new Basic.Device.Analysts.LineCrossing.CameraLineCrossingDetectionEvent(0, IsActive);
     }
 }
