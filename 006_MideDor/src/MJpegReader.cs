@@ -305,7 +305,7 @@ public class BorderFrameReader4 : BufferedFrameReader7
             {
                 if (searchingStart == true)
                 {
-                    startIndex = ByteSearch.IndexOf2(FrameBuffer, StartMarker, ReadPosition, AvailableBytes);
+                    startIndex = ByteSearch.IndexOf(FrameBuffer, StartMarker, ReadPosition, AvailableBytes);
                     if (startIndex == -1)
                     {
                         // Keeps the last marker-length bytes so a marker split across two reads is
@@ -333,7 +333,7 @@ public class BorderFrameReader4 : BufferedFrameReader7
 
                 if (searchEndTag == true)
                 {
-                    endIndex = ByteSearch.IndexOf2(FrameBuffer, EndMarker, ReadPosition, AvailableBytes);
+                    endIndex = ByteSearch.IndexOf(FrameBuffer, EndMarker, ReadPosition, AvailableBytes);
 
                     if (endIndex == -1)
                     {

@@ -403,7 +403,7 @@ public class MarkerFrameReader : BufferedFrameReader6
             {
                 if (expectingStart)
                 {
-                    startIndex = ByteSearch.IndexOf2(Buffer, StartMarker, ReadPosition, Available);
+                    startIndex = ByteSearch.IndexOf(Buffer, StartMarker, ReadPosition, Available);
                     if (startIndex == -1)
                     {//бежим дальше
                         // With no start marker, only the last marker-length bytes are kept as
@@ -433,7 +433,7 @@ public class MarkerFrameReader : BufferedFrameReader6
                 }
                 if (_find_stopid)
                 {
-                    endIndex = ByteSearch.IndexOf2(Buffer, EndMarker, ReadPosition, Available);
+                    endIndex = ByteSearch.IndexOf(Buffer, EndMarker, ReadPosition, Available);
                     if (endIndex == -1)
                     {
                         //чтобы окончание идентификатора не обрезалось, то

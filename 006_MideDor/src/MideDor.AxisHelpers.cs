@@ -43,7 +43,7 @@ public class RtspPortResolver4
             // looked up.
             var url = string.Format("http://{0}:{1}{2}", _hostName, _defPort, "/cgi-bin/Network_Set.cgi?portInfo_tag=get");
             // Load all Data from the specified url into a dictionary
-            var data = HttpHelper.LoadDataFromURL(_credential, url);
+            var data = HttpDeviceHelper.GetKeyValues(_credential, url);
 
             // A missing key or a value that is not an integer falls back to defVal instead of
             // failing.
@@ -69,7 +69,7 @@ public class RtspPortResolver4
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при запросе RTSP-порта. Устовлен порт по умолчанию");
+            Logger.WriteExceptionInfo(ex, "Ошибка при запросе RTSP-порта. Устовлен порт по умолчанию");
             return defVal;
         }
     }

@@ -34,7 +34,7 @@ using Gardalor.IpDevices.Events;
 					for (var col = 0; col < 5; col++)
 					{
 						// The upper bound of Next is exclusive, so values run from 34.0 to 38.9.
-						var temperature = RandomSource.Next(340, 390) / 10.0f;
+						var temperature = RandomSource.NextRandom(340, 390) / 10.0f;
 						array[row, col] = temperature;
 					}
 				}

@@ -131,7 +131,7 @@ public class MotionDetectMonitor
         }
         catch (Exception e)
         {
-            Logger.LogError2(
+            Logger.WriteExceptionInfo(
                             e,
                             String.Format(
                                 "http://{0}:{1}{2}",
@@ -181,7 +181,7 @@ public class MotionDetectMonitor
         }
         catch (Exception e)
         {
-            Logger.LogError2(
+            Logger.WriteExceptionInfo(
                             e,
                             String.Format(
                                 "http://{0}:{1}{2}",

@@ -108,7 +108,7 @@ public class MotionDetector3
 		}
 		catch (Exception ex)
 		{
-			Logger.LogError2(ex, String.Format("http://{0}:{1}{2}", host, port, @"/SetMotionDetect.cgi?level_sen1=5&md3_ena=0&md2_ena=0&md1_lrc=240&md1_lrr=320&md1_ulc=0&md1_ulr=0&md1_ena=1&md_enable=1"));
+			Logger.WriteExceptionInfo(ex, String.Format("http://{0}:{1}{2}", host, port, @"/SetMotionDetect.cgi?level_sen1=5&md3_ena=0&md2_ena=0&md1_lrc=240&md1_lrr=320&md1_ulc=0&md1_ulr=0&md1_ena=1&md_enable=1"));
 			return false;
 		}
 	}
@@ -150,7 +150,7 @@ public class MotionDetector3
 		}
 		catch (Exception ex)
 		{
-			Logger.LogError2(ex, String.Format("http://{0}:{1}{2}", host, port, @"/GetMotionDetect.cgi"));
+			Logger.WriteExceptionInfo(ex, String.Format("http://{0}:{1}{2}", host, port, @"/GetMotionDetect.cgi"));
 		}
 	}
 }

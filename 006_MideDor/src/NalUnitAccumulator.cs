@@ -78,7 +78,7 @@ public class NalUnitAccumulator
 
         if (data == null || nv12Separator == null || data.Length < 1 || nv12Separator.Length < 1) return frames;
 
-        int startIndex = ByteSearch.IndexOf2(data, nv12Separator, 0, data.Length);
+        int startIndex = ByteSearch.IndexOf(data, nv12Separator, 0, data.Length);
         while (startIndex >= 0)
         {
             // A separator that ends the buffer has no type byte after it, so it is not emitted.
@@ -95,7 +95,7 @@ public class NalUnitAccumulator
             }
             else
             {
-                int nextFrameStart = ByteSearch.IndexOf2(data, nv12Separator, startIndex + nv12Separator.Length, data.Length - startIndex - nv12Separator.Length);
+                int nextFrameStart = ByteSearch.IndexOf(data, nv12Separator, startIndex + nv12Separator.Length, data.Length - startIndex - nv12Separator.Length);
                 // nextFrameStart is never 0 here, since the search starts past startIndex, so > 0
                 // just means "found".
                 if (nextFrameStart > 0) //frame
@@ -127,7 +127,7 @@ public class NalUnitAccumulator
 
         if (data == null || packet == null || data.Length < 1 || packet.Length < 1) return frames;
 
-        int startIndex = ByteSearch.IndexOf2(data, packet, 0, data.Length);
+        int startIndex = ByteSearch.IndexOf(data, packet, 0, data.Length);
         while (startIndex >= 0)
         {
             if (startIndex + packet.Length > data.Length)
@@ -136,7 +136,7 @@ public class NalUnitAccumulator
             }
             else
             {
-                int nextFrameStart = ByteSearch.IndexOf2(data, packet, startIndex + packet.Length, data.Length - startIndex - packet.Length);
+                int nextFrameStart = ByteSearch.IndexOf(data, packet, startIndex + packet.Length, data.Length - startIndex - packet.Length);
                 if (nextFrameStart > 0) //frame
                 {
                     byte[] frame = new byte[nextFrameStart - startIndex];
@@ -170,7 +170,7 @@ public class NalUnitAccumulator
 
         if (data == null || packet == null || data.Length < 1 || packet.Length < 1) return frames;
 
-        int startIndex = ByteSearch.IndexOf2(data, packet, 0, data.Length);
+        int startIndex = ByteSearch.IndexOf(data, packet, 0, data.Length);
         while (startIndex >= 0)
         {
             if (startIndex + packet.Length > data.Length)
@@ -179,7 +179,7 @@ public class NalUnitAccumulator
             }
             else
             {
-                int nextFrameStart = ByteSearch.IndexOf2(data, packet, startIndex + packet.Length, data.Length - startIndex - packet.Length);
+                int nextFrameStart = ByteSearch.IndexOf(data, packet, startIndex + packet.Length, data.Length - startIndex - packet.Length);
                 if (nextFrameStart > 0) //frame
                 {
                     byte[] frame = new byte[nextFrameStart - startIndex + 1];

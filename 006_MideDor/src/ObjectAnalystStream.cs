@@ -25,15 +25,15 @@ using Basic.Net;
 		}
 		protected override void PlaybackLoop(CancellationToken token)
 		{
-			Logger.Log("Thermal alarm analyst started");
+			Logger.WriteInfo("Thermal alarm analyst started");
 			while (!isRunning && !token.IsCancellationRequested)
 			{
-				var x = RandomSource.Next(0, 100) / 100.0;
-				var y = RandomSource.Next(0, 100) / 100.0;
+				var x = RandomSource.NextRandom(0, 100) / 100.0;
+				var y = RandomSource.NextRandom(0, 100) / 100.0;
 				// Width and height run from 0.10 to 0.99, so the shift below can never push X or Y
 				// below zero.
-				var width = RandomSource.Next(10, 100) / 100.0;
-				var height = RandomSource.Next(10, 100) / 100.0;
+				var width = RandomSource.NextRandom(10, 100) / 100.0;
+				var height = RandomSource.NextRandom(10, 100) / 100.0;
 				var rect = new Rect(x, y, width, height);
 				// The rectangle is shifted back inside the unit square. For example, X 0.8 with
 				// width 0.5 gives Right 1.3, so X becomes 0.5.
@@ -46,7 +46,7 @@ using Basic.Net;
 					rect.Y -= rect.Bottom - 1.0;
 				}
 				// Temperatures run from 35.0 to 39.9.
-				var temperature = RandomSource.Next(350, 400) / 10.0;
+				var temperature = RandomSource.NextRandom(350, 400) / 10.0;
 				var alarmEvent = new CameraBuiltInThermalAlarmEvent(temperature, rect);
 				base.SendCameraBuiltInAnalystEvent(alarmEvent);
 				Thread.Sleep(5000);
