@@ -1,8 +1,6 @@
 using Gardalor;
 using Gardalor.Config;
-using Gardalor.CustomValueTypes;
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.CgiCommandExecutors;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.PTZ;
@@ -111,7 +109,7 @@ public class ProlinePlugin : IPlugin
     devType.DevTypeBrandName = BrandName;
     // There is no detection flag here, so only the four video stream types are mapped and
     // registered.
-    devType.Capabilities = DevType_Capabilities.HasMainSubStreams | DevType_Capabilities.HasIndependentSubStreams;
+    devType.Capabilities = DevType_Capabilities.SupportsSubStream | DevType_Capabilities.MultiStream;
 
     devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
 
@@ -121,15 +119,15 @@ public class ProlinePlugin : IPlugin
     devType.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams)
     {
       CameraService cameraService = new CameraService(conParam, subParams);
-      cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(LiveSdpSubStream);
-      cameraService.SubStreamTypes[ChannelStreamTypes.MainSub] = typeof(LiveSdpSubStream);
+      cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(LiveSdpSubStream);
+      cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(LiveSdpSubStream);
 
       // The independent streams are mapped only when exactly two substream parameter sets are
       // supplied.
       if (subParams.Length == 2)
       {
-        cameraService.SubStreamTypes[ChannelStreamTypes.Independent] = typeof(LiveSdpSubStream);
-        cameraService.SubStreamTypes[ChannelStreamTypes.IndependentSub] = typeof(LiveSdpSubStream);
+        cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(LiveSdpSubStream);
+        cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(LiveSdpSubStream);
       }
 
       return cameraService;
@@ -142,23 +140,23 @@ public class ProlinePlugin : IPlugin
     // Each format is registered separately with the same connection types and stream types, so
     // that each one appears as its own choice; LiveSdpSubStream turns these formats into the h264,
     // mjpeg or mpeg4 path.
-    ms.StreamFormat = VideoStreamFormats.RTSP;
-    ms.ConnectionType = NetworkConnectionTypes.PassiveTCP | NetworkConnectionTypes.SimpleTCP;
-    ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Independent | ChannelStreamTypes.MainSub | ChannelStreamTypes.IndependentSub;
+    ms.StreamFormat = VideoStreamFormats.H264;
+    ms.ConnectionType = NetworkConnectionTypes.Tcp;
+    ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
     pluginHost.RegisterMediaStreamInfo(ms);
 
     ms = new MediaStream_RegInfo();
     ms.DeviceTypeGuid = new Guid(ProlineModelGuid);
-    ms.StreamFormat = VideoStreamFormats.RTSP_MPEG4;
-    ms.ConnectionType = NetworkConnectionTypes.PassiveTCP | NetworkConnectionTypes.SimpleTCP;
-    ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Independent | ChannelStreamTypes.MainSub | ChannelStreamTypes.IndependentSub;
+    ms.StreamFormat = VideoStreamFormats.MJPEG;
+    ms.ConnectionType = NetworkConnectionTypes.Tcp;
+    ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
     pluginHost.RegisterMediaStreamInfo(ms);
 
     ms = new MediaStream_RegInfo();
     ms.DeviceTypeGuid = new Guid(ProlineModelGuid);
     ms.StreamFormat = VideoStreamFormats.MPEG4;
-    ms.ConnectionType = NetworkConnectionTypes.PassiveTCP | NetworkConnectionTypes.SimpleTCP;
-    ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Independent | ChannelStreamTypes.MainSub | ChannelStreamTypes.IndependentSub;
+    ms.ConnectionType = NetworkConnectionTypes.Tcp;
+    ms.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
     pluginHost.RegisterMediaStreamInfo(ms);
   }
   #endregion Методы

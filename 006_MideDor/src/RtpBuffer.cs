@@ -88,7 +88,7 @@ public class RtpBuffer
         List<byte[]> result = new List<byte[]>(4);
         if (buf == null || indicator == null || buf.Length < 1 || indicator.Length < 1)
             return result;
-        int startIndex = ByteSearch.IndexOf2(buf, indicator, 0, buf.Length);
+        int startIndex = ByteSearch.IndexOf(buf, indicator, 0, buf.Length);
         while (startIndex >= 0)
         {
             // A code at the very end with no byte after it is not emitted.
@@ -103,7 +103,7 @@ public class RtpBuffer
             }
             // The search starts past the current indicator so it does not find that same match
             // again.
-            int v = ByteSearch.IndexOf2(buf, indicator, startIndex + indicator.Length, buf.Length - startIndex - indicator.Length);
+            int v = ByteSearch.IndexOf(buf, indicator, startIndex + indicator.Length, buf.Length - startIndex - indicator.Length);
             if (v > 0)
             {
                 byte[] buffTemp = new byte[v - startIndex];
@@ -135,12 +135,12 @@ public class RtpBuffer
         List<byte[]> result = new List<byte[]>(4);
         if (buf == null || indicator == null || buf.Length < 1 || indicator.Length < 1)
             return result;
-        int startIndex = ByteSearch.IndexOf2(buf, indicator, 0, buf.Length);
+        int startIndex = ByteSearch.IndexOf(buf, indicator, 0, buf.Length);
         while (startIndex >= 0)
         {
             // If no indicator is found, or the only one found starts at index 0, no copy is made.
             if (startIndex + indicator.Length > buf.Length) break;
-            int v = ByteSearch.IndexOf2(buf, indicator, startIndex + indicator.Length, buf.Length - startIndex - indicator.Length);
+            int v = ByteSearch.IndexOf(buf, indicator, startIndex + indicator.Length, buf.Length - startIndex - indicator.Length);
             if (v > 0)
             {
                 byte[] buffTemp = new byte[v - startIndex];
@@ -177,11 +177,11 @@ public class RtpBuffer
         List<byte[]> result = new List<byte[]>(4);
         if (buf == null || indicator == null || buf.Length < 1 || indicator.Length < 1)
             return result;
-        int startIndex = ByteSearch.IndexOf2(buf, indicator, 0, buf.Length);
+        int startIndex = ByteSearch.IndexOf(buf, indicator, 0, buf.Length);
         while (startIndex >= 0)
         {
             if (startIndex + indicator.Length > buf.Length) break;
-            int v = ByteSearch.IndexOf2(buf, indicator, startIndex + indicator.Length, buf.Length - startIndex - indicator.Length);
+            int v = ByteSearch.IndexOf(buf, indicator, startIndex + indicator.Length, buf.Length - startIndex - indicator.Length);
             if (v > 0)
             {
                 // Each part gets one extra leading byte left at zero. For example, a 10-byte part

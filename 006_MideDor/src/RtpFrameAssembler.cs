@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MideDor.DevCon.GallaDor.Basic.BaseClasses;
 using MideDor.DevCon.GallaDor.Basic.RTP.Core;
-using MideDor.DevCon.GallaDor.Basic.RTP.Interfaces;
 
 public class RtpFrameAssembler
 {

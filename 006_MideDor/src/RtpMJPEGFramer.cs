@@ -75,7 +75,7 @@ public class RtpMJPEGFramer
             return nals;
         }
 
-        int indx = ByteSearch.IndexOf2(data, startByte, 0, data.Length);
+        int indx = ByteSearch.IndexOf(data, startByte, 0, data.Length);
         while (indx >= 0)
         {
             // With no byte after the code the value cannot be checked, so the search stops.
@@ -93,7 +93,7 @@ public class RtpMJPEGFramer
             }
             else
             {
-                int nextNalIndx = ByteSearch.IndexOf2(data, startByte, indx + startByte.Length, data.Length - indx - startByte.Length);
+                int nextNalIndx = ByteSearch.IndexOf(data, startByte, indx + startByte.Length, data.Length - indx - startByte.Length);
                 // The search only starts past the current code, so a result above zero always lies
                 // after indx.
                 if (nextNalIndx > 0)
@@ -129,7 +129,7 @@ public class RtpMJPEGFramer
             return nals;
         }
 
-        int indx = ByteSearch.IndexOf2(data, startByte, 0, data.Length);
+        int indx = ByteSearch.IndexOf(data, startByte, 0, data.Length);
         while (indx >= 0)
         {
             if (indx + startByte.Length > data.Length)
@@ -137,7 +137,7 @@ public class RtpMJPEGFramer
                 break;
             }
 
-            int nextNalIndx = ByteSearch.IndexOf2(data, startByte, indx + startByte.Length, data.Length - indx - startByte.Length);
+            int nextNalIndx = ByteSearch.IndexOf(data, startByte, indx + startByte.Length, data.Length - indx - startByte.Length);
             if (nextNalIndx > 0)
             {
                 byte[] tmpPacket2 = new byte[nextNalIndx - indx];
@@ -174,7 +174,7 @@ public class RtpMJPEGFramer
             return nals;
         }
 
-        int indx = ByteSearch.IndexOf2(data, startByte, 0, data.Length);
+        int indx = ByteSearch.IndexOf(data, startByte, 0, data.Length);
         while (indx >= 0)
         {
             if (indx + startByte.Length > data.Length)
@@ -182,7 +182,7 @@ public class RtpMJPEGFramer
                 break;
             }
 
-            int nextNalIndx = ByteSearch.IndexOf2(data, startByte, indx + startByte.Length, data.Length - indx - startByte.Length);
+            int nextNalIndx = ByteSearch.IndexOf(data, startByte, indx + startByte.Length, data.Length - indx - startByte.Length);
             if (nextNalIndx > 0)
             {
                 byte[] tmpPacket2 = new byte[nextNalIndx - indx + 1];

@@ -6,12 +6,7 @@ using MacroscopSDK;
 using Basic;
 using Basic.Deprecated;
 
-using MideDor.DevCon.Base;
-using MideDor.DevCon.Caldabex.DriverCore;
-using MideDor.DevCon.Caldabex.JpegCameraProp;
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
-using MideDor.DevCon.Caldabex.Basic.RTP.Mpeg4;
-using MideDor.DevCon.Caldabex.Basic.RTP.Core.Bundles;
 
 public class RtpPacketBuffer
 {

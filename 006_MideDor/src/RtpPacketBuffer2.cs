@@ -76,7 +76,7 @@ public class RtpPacketBuffer2
             return list;
         }
 
-        int index = ByteSearch.IndexOf2(arr, pattern, 0, arr.Length);
+        int index = ByteSearch.IndexOf(arr, pattern, 0, arr.Length);
 
         while (index >= 0)
         {
@@ -95,7 +95,7 @@ public class RtpPacketBuffer2
                 break;
             }
 
-            int n_index = ByteSearch.IndexOf2(arr, pattern,
+            int n_index = ByteSearch.IndexOf(arr, pattern,
             index + pattern.Length, arr.Length - index - pattern.Length);
 
             // A next match at 0 cannot occur after index, so "> 0" means found.
@@ -131,7 +131,7 @@ public class RtpPacketBuffer2
             return list;
         }
 
-        int index = ByteSearch.IndexOf2(arr, pattern,
+        int index = ByteSearch.IndexOf(arr, pattern,
             0, arr.Length);
 
         while (index >= 0)
@@ -141,7 +141,7 @@ public class RtpPacketBuffer2
                 break;
             }
 
-            int n_index = ByteSearch.IndexOf2(arr, pattern,
+            int n_index = ByteSearch.IndexOf(arr, pattern,
                 index + pattern.Length, arr.Length - index - pattern.Length);
 
             if (n_index > 0)
@@ -182,7 +182,7 @@ public class RtpPacketBuffer2
             return list;
         }
 
-        int index = ByteSearch.IndexOf2(arr, pattern, 0, arr.Length);
+        int index = ByteSearch.IndexOf(arr, pattern, 0, arr.Length);
 
         while (index >= 0)
         {
@@ -191,7 +191,7 @@ public class RtpPacketBuffer2
                 break;
             }
 
-            int n_index = ByteSearch.IndexOf2(arr, pattern,
+            int n_index = ByteSearch.IndexOf(arr, pattern,
                 index + pattern.Length, arr.Length - index - pattern.Length);
 
             if (n_index > 0)

@@ -1,5 +1,4 @@
 using System.Net;
-using Gardalor.Management.Logging;
 using System.Text.RegularExpressions;
 
 public static class RtspPortReader {

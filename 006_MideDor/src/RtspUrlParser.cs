@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using Gardalor.IpDevices;
 using Gardalor.Utilities;
 using Basic;
-using Basic.CommonUtil;
 
 public class RtspUrlParser
 {
