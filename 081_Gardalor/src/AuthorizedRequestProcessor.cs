@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using Gardalor.Config;
 using Gardalor.Config.ConfigProviding;
 
+using Gardalor.ClientServer;
 using Gardalor.ClientServer.RawProcessors;
 
 public abstract class AuthorizedRequestProcessor : RequestProcessorBase
@@ -60,6 +61,15 @@ public abstract class AuthorizedRequestProcessor : RequestProcessorBase
 
   public Guid ChannelId => ChannelParser.ChannelId;
 
+  /// <summary>Reads what the request gives before it is processed.</summary>
+  protected abstract void InitializeRequest();
+
+  public override void ProcessRequest()
+  {
+    InitializeRequest();
+    Process();
+  }
+
   public void Cancel()
   {
     IsCancelled = true;
@@ -109,7 +119,7 @@ public abstract class AuthorizedRequestProcessor : RequestProcessorBase
     if (HttpRequestContext == null || HttpRequestContext.RemoteEndPoint == null)
       return false;
 
-    var requestRestrictions = new AccessCheckRequest {ClientAddress = HttpRequestContext.RemoteEndPoint.Address.ToString()};
+    var requestRestrictions = new ClientConnection(HttpRequestContext.RemoteEndPoint, 0, Guid.Empty, ClientType.Unspecified, Guid.Empty);
 
     if (!_requestValidator.CanGetArchiveVideo(CurrentUser.Group, ChannelId, requestRestrictions))
     {
@@ -124,7 +134,7 @@ public abstract class AuthorizedRequestProcessor : RequestProcessorBase
     if (HttpRequestContext == null || HttpRequestContext.RemoteEndPoint == null)
       return false;
 
-    var requestRestrictions = new AccessCheckRequest {ClientAddress = HttpRequestContext.RemoteEndPoint.Address.ToString()};
+    var requestRestrictions = new ClientConnection(HttpRequestContext.RemoteEndPoint, 0, Guid.Empty, ClientType.Unspecified, Guid.Empty);
 
     if (!_requestValidator.CanGetRtVideo(CurrentUser, ChannelId, requestRestrictions))
     {
@@ -141,7 +151,7 @@ public abstract class AuthorizedRequestProcessor : RequestProcessorBase
       {
         using (var streamWriter = new StreamWriter(memoryStream, Encoding.UTF8) {AutoFlush = true})
         {
-          streamWriter.Write(JsonSerializer.Serialize(f, true));
+          streamWriter.Write(JsonHelper.Serialize(f, true));
         }
 
         return memoryStream.ToArray();

@@ -85,6 +85,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.ServerSettingsRequestProcessor>();
 		// The sound codec a channel's device takes for playback (asked of the device's plug-in when it is dynamic).
 		registry.Register<GetOutputSoundCodecRequestProcessor>();
+		// A client's PCM sound (raw request "sendsound") for a channel's loudspeaker, encoded in the device's codec.
+		registry.Register<SendSoundProcessor>();
 		registry.Register<Gardalor.ClientServer.ClientSession.ClientSessionKeepAliveRequestProcessor>();
 		// The XML queries (raw request "xml"): a client's version check, whether an update is there, a people counter.
 		registry.Register<XmlRequestProcessor>();

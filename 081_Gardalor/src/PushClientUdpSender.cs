@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Gardalor;
 using Gardalor.Config;
 using Gardalor.Frames.Sound;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.Sound;
 using Gardalor.Util;
-using Gardalor.Util.Streams;
 
 /// <summary>
 /// Encodes raw PCM for one camera channel and sends the frames to that channel's real-time
@@ -42,7 +42,7 @@ class ClientSoundSender
 
 		// Input bytes are taken as 8000 Hz, 16-bit mono PCM; the encoder and the pacing depend on
 		// that format.
-		var pcmStream = new RawPCMFrame(soundStream.ToIntStream(), SampleRate, BitsPerSample, ChannelsCount, GBitOrder.NotDefined)
+		var pcmStream = new RawPCMFrame(soundStream.ToReferencedBytes(), SampleRate, BitsPerSample, ChannelsCount, GBitOrder.NotDefined)
 			{
 				TimeStamp = DateTime.UtcNow,
 			};
@@ -66,7 +66,7 @@ class ClientSoundSender
 			delayMaker.SetIdleIntervalMs(timeFromFrameIMade);
 		}
 
-		var rtRender = GatewayResolverFactory.GetServerRealTimeCameraChannel(_clientId);
+		var rtRender = ServerContext.GetServerRealTimeCameraChannel(_clientId);
 
 		foreach(var soundFrame in soundFrames)
 		{
@@ -84,7 +84,7 @@ class ClientSoundSender
 
 	private SoundEncoder CreateSoundEncoder(ISoundEncoderFabric soundEncoderFabric, SecChannel chDef)
 	{
-		OutputSoundCodec codecDef = DefaultSettingsProvider.GetInstance().DeviceTypes[chDef.DevTypeId].SupportedOutputSoundCodec;
+		OutputSoundCodec codecDef = PluginFactory.GetDeviceRegistry().DevTypes[chDef.DevTypeId].SupportedOutputSoundCodec;
 		return soundEncoderFabric.CreateFrom(codecDef);
 	}
 
@@ -179,7 +179,7 @@ class SoundSenderPool
 				
 				// A sender counts as idle after 5000 ms with no send since it was created or last
 				// sent.
-				if(TimeHelper.IsTimeout(DateTime.UtcNow, sender.LastSentUtc, 5000, true))
+				if(TimeHelper.HasTimeoutOccured(DateTime.UtcNow, sender.LastSentUtc, 5000, true))
 					removeList.Add(clientId);
 			}
 

@@ -75,7 +75,7 @@ class SendSoundProcessor : AuthorizedRequestProcessor
         if (rightOn)
         {
             // Продолжать проверки не имеет смысла.
-            SendResultErrorCodeAsJson("No rights to transmit sound");
+            SendError("No rights to transmit sound");
             return false;
         }
 
@@ -99,7 +99,7 @@ class SendSoundProcessor : AuthorizedRequestProcessor
         if (string.IsNullOrEmpty(strGuid))
         {
             var errMessage = $"parameter {parameterName} not defined";
-            SendResultErrorCodeAsJson(errMessage);
+            SendError(errMessage);
             return Guid.Empty;
         }
 
@@ -107,7 +107,7 @@ class SendSoundProcessor : AuthorizedRequestProcessor
         if (!Guid.TryParse(strGuid, out guid) || guid == Guid.Empty)
         {
             var errMessage = $"parameter {parameterName} incorrect";
-            SendResultErrorCodeAsJson(errMessage);
+            SendError(errMessage);
             return Guid.Empty;
         }
 

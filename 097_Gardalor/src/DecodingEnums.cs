@@ -374,6 +374,8 @@ namespace Gardalor.Frames.Sound
 		BigEndian,
 		LittleEndian,
 		Msb,
+		// Not given (a PCM stream, which has no code words).
+		NotDefined,
 		// The same orders under the other names the callers give them: most significant (byte or nibble) first,
 		// as on the network, or least significant first.
 		MSB16 = BigEndian,

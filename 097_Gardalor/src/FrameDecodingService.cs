@@ -16,4 +16,6 @@ public interface FrameDecodingService
     ISoundConverter CreateSoundConverter();
 
     IAudioDecoder CreateSoundDecoder(bool option = false);
+
+    Gardalor.Sound.ISoundEncoderFabric CreateSoundEncoderFabric();
 }

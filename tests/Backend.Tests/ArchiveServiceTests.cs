@@ -44,6 +44,7 @@ namespace Backend.Tests
 
             public ISoundConverter CreateSoundConverter() { throw new NotSupportedException(); }
 
+            public Gardalor.Sound.ISoundEncoderFabric CreateSoundEncoderFabric() { throw new NotSupportedException(); }
             public IAudioDecoder CreateSoundDecoder(bool option = false) { throw new NotSupportedException(); }
         }
 

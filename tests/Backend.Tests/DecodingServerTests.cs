@@ -41,6 +41,7 @@ namespace Backend.Tests
                 throw new NotSupportedException();
             }
 
+            public Gardalor.Sound.ISoundEncoderFabric CreateSoundEncoderFabric() { throw new NotSupportedException(); }
             public IAudioDecoder CreateSoundDecoder(bool option = false)
             {
                 throw new NotSupportedException();

@@ -70,6 +70,7 @@ namespace Backend.Tests
             public RawFrameWrapper CreateRawFrame(FrameTypes ft, FrameEncodingFormats ef, ReusableArray<byte> undecData) { throw new NotSupportedException(); }
             public DecodedAsyncDistributor CreateCpuAsyncDistributor(IRawFramesProvider rawFramesProvider, ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber) { throw new NotSupportedException(); }
             public ISoundConverter CreateSoundConverter() { return null; }
+            public Gardalor.Sound.ISoundEncoderFabric CreateSoundEncoderFabric() { throw new NotSupportedException(); }
             public IAudioDecoder CreateSoundDecoder(bool option = false) { throw new NotSupportedException(); }
         }
 

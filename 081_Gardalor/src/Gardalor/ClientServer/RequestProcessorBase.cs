@@ -45,6 +45,24 @@ namespace Gardalor.ClientServer
             return parameters;
         }
 
+        /// <summary>The request's query parameters, as the authorised processors read them.</summary>
+        protected Dictionary<string, string> QueryParameters
+        {
+            get { return GetParameters(); }
+        }
+
+        /// <summary>The credentials a channel's rights are checked for (the request's).</summary>
+        protected AuthInfo ChannelAccessContext
+        {
+            get { return GetAuthInfo(); }
+        }
+
+        /// <summary>A request the processor refuses: 400 with the reason as JSON ("error_message").</summary>
+        protected void SendError(string message)
+        {
+            WriteText(HttpStatusCode.BadRequest, "application/json", JsonHelper.Serialize(new ErrorResponse2 { Message = message }, true));
+        }
+
         protected ProcessorHttpRequest GetRequest()
         {
             return new ProcessorHttpRequest(_context.Request);

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issue 27 (part web2): 081's raw (HTTP) request processors still out before, registered by ConnectionModule and
+    // answered by the running main server (no licence key).
+    [Collection("Environment.ExitCode")]
+    public class RequestProcessors2Tests
+    {
+        // The answer's status and body to a POST of the body as the user (no credentials for a null user).
+        private static Tuple<HttpStatusCode, string> Post(string url, string user, byte[] body)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Method = "POST";
+            if (user != null)
+                request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(
+                    Encoding.UTF8.GetBytes(user + ":" + MD5Helper.MD5Hash("pass").ToLowerInvariant()));
+            using (var stream = request.GetRequestStream())
+                stream.Write(body, 0, body.Length);
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException ex) when (ex.Response != null)
+            {
+                response = (HttpWebResponse)ex.Response;
+            }
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                return Tuple.Create(response.StatusCode, reader.ReadToEnd());
+        }
+
+        // A client's sound for a channel's loudspeaker ("sendsound"): only for a signed-in user whose group may send
+        // sound, and only to a channel the server has; each refusal is answered 400 with its reason as JSON.
+        [Fact]
+        public void SoundIsTakenOnlyFromAUserWhoMaySendItToAKnownChannel()
+        {
+            ClientServerProcsTests.WithServer((url, services) =>
+            {
+                var config = services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.AddUser(new User { Name = "speaker", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Speakers", CanTransmitSound = true } });
+                var pcm = new byte[320];
+                var query = "sendsound?channelid=" + Guid.NewGuid() + "&clientid=" + Guid.NewGuid();
+                Assert.Equal(HttpStatusCode.Unauthorized, Post(url + query, null, pcm).Item1);
+                var refused = Post(url + query, "viewer", pcm);
+                Assert.Equal(HttpStatusCode.BadRequest, refused.Item1);
+                Assert.Contains("\"error_message\": \"No rights to transmit sound\"", refused.Item2);
+                var unknown = Post(url + query, "speaker", pcm);
+                Assert.Equal(HttpStatusCode.BadRequest, unknown.Item1);
+                Assert.Contains("\"error_message\": \"Channel is not found\"", unknown.Item2);
+                Assert.Contains("Parsing \\\"channelid\\\" parameter is failed", Post(url + "sendsound?channelid=x", "speaker", pcm).Item2);
+            });
+        }
+    }
+}
