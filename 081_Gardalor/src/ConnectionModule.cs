@@ -107,5 +107,7 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<ArchiveRangesProcessor>();
 		// The cameras this server runs with their devices, as XML (raw request "cameras").
 		registry.Register<CamerasRequestProcessor>();
+		// The server's cameras with the analytics modules attached to each, as JSON for a signed-in user.
+		registry.Register<GetCamerasWithAnalystModulesProcessor>();
 	}
 }

@@ -31,24 +31,24 @@ class GetCamerasWithAnalystModulesProcessor : RequestProcessorBase
                     AnalystIds = channel.AttachedAnalysts
                 });
             var responseStr = JsonConvert.SerializeObject(camerasWithAnalystTasks);
-            this.SendResponse(HttpStatusCode.OK, responseStr, true);
+            this.WriteText(HttpStatusCode.OK, "application/json", responseStr);
         }
         catch (Exception ex)
         {
-            this.SendErrorResponse(HttpStatusCode.InternalServerError, ex.Message);
+            this.SendResponse(HttpStatusCode.InternalServerError, ex.Message);
         }
     }
 
-    protected override void ConfigureResponseHeaders()
+    protected override void SetResponseHeaders()
     {
-        this.GetRawResponseInfo().SetNoCache(true);
-        this.GetRawResponseInfo().SetKeepAlive(false);
-        this.GetRawResponseInfo().SetContentType("application/json");
-        this.GetRawResponseInfo().SetContentEncoding(System.Text.Encoding.UTF8);
-        this.GetRawResponseInfo()
-            .AddCustomSendingHeader("Access-Control-Allow-Origin", "*");
-        this.GetRawResponseInfo()
-            .AddCustomSendingHeader("Access-Control-Allow-Headers", "*");
+        this.AddStandardHeaders();
+        this.GetResponse().SetKeepAlive(false);
+        this.GetResponse().SetContentType("application/json");
+        this.GetResponse().SetContentEncoding(System.Text.Encoding.UTF8);
+        this.GetResponse()
+            .AddHeader("Access-Control-Allow-Origin", "*");
+        this.GetResponse()
+            .AddHeader("Access-Control-Allow-Headers", "*");
         this.InitAdditionalParamsForResponseNotification();
     }
 }

@@ -59,5 +59,24 @@ namespace Backend.Tests
                 Assert.Contains("Parsing \\\"channelid\\\" parameter is failed", Post(url + "sendsound?channelid=x", "speaker", pcm).Item2);
             });
         }
+
+        // The server's cameras with the analytics modules attached to each ("getcameraswithanalystmodules"), as JSON,
+        // read from the server's own configuration, for a signed-in user only.
+        [Fact]
+        public void TheCamerasAnalyticsModulesAreListedFromTheServersConfiguration()
+        {
+            ClientServerProcsTests.WithServer((url, services) =>
+            {
+                var config = services.Resolve<ISingleServerConfigReader>().TryGetSingleServerConfig().Config;
+                var channel = new SecChannel { Id = Guid.NewGuid(), Name = "cam" };
+                var analyst = Guid.NewGuid();
+                channel.AnalyticModules.Add(analyst);
+                config.ChannelsConfig.AddChannel(config.ChannelsConfig.RootSecObject, channel);
+                var answer = ClientServerProcsTests.GetAs("viewer", url + "getcameraswithanalystmodules");
+                Assert.Equal("[{\"CameraId\":\"" + channel.Id + "\",\"AnalystIds\":[\"" + analyst + "\"]}]", answer);
+                var refused = Assert.Throws<WebException>(() => new WebClient().DownloadString(url + "getcameraswithanalystmodules"));
+                Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
+            });
+        }
     }
 }

@@ -153,6 +153,13 @@ namespace Gardalor.ClientServer
         }
 
         /// <summary>
+        /// Sets what a notification of the answer carries besides the answer; this server sends none, so nothing is set.
+        /// </summary>
+        protected void InitAdditionalParamsForResponseNotification()
+        {
+        }
+
+        /// <summary>
         /// The headers a processor adds to its answer before it is processed; by default none.
         /// </summary>
         protected virtual void SetResponseHeaders()
