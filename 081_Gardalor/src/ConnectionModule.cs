@@ -63,6 +63,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<EventsProcessor>();
 		registry.Register<FlvProcessor>();
 		registry.Register<ChannelStatusProcessor>();
+		// A channel's HLS video ("hls"): passed on to the gateway, or the client sent there when the proxy is forbidden.
+		registry.Register<HlsProxyProcessor>();
 		registry.Register<ServerConfigurationInfoRequestProcessor>();
 		registry.Register<SetOrGetTimeRequestProcessor>();
 		registry.Register<ClientApiResourceController>();

@@ -15,6 +15,7 @@ class HlsProxyProcessor : RequestProcessorBase
   private static readonly IMcLogger Logger = LoggerFactory.GetLogger("HlsWork");
 
   private readonly ServerSettings _serverSettings;
+  private readonly Gardalor.Config.ConfigProviding.IServerSettingsCache _serverSettingsCache;
 
   private string _errorMessage;
   private string _redirectUrl;
@@ -26,6 +27,7 @@ class HlsProxyProcessor : RequestProcessorBase
 
   public HlsProxyProcessor(Gardalor.Config.ConfigProviding.IServerSettingsCache serverSettingsCache)
   {
+    _serverSettingsCache = serverSettingsCache;
     _serverSettings = serverSettingsCache.GetCachedServerSettings();
   }
 
@@ -51,13 +53,13 @@ class HlsProxyProcessor : RequestProcessorBase
 
       var tmpIpAddress = HttpRequestContext.LocalEndPoint.Address;
 
-      var tmpServLocator = GatewayResolverFactory.Create();
+      var tmpServLocator = new GatewayAddressProvider(_serverSettingsCache);
 
       var tmpLoopBackString = tmpIpAddress.Equals(IPAddress.IPv6Loopback) ? IPAddress.Loopback.ToString() : tmpIpAddress.ToString();
 
-      _gatewayUrl = tmpServLocator.GetGatewayUrl(tmpLoopBackString);
+      _gatewayUrl = tmpServLocator.GetGatewayAddress(tmpLoopBackString);
 
-      _redirectUrl = _gatewayUrl + HttpRequestContext.RawUrl;
+      _redirectUrl = _gatewayUrl == null ? null : _gatewayUrl + HttpRequestContext.RawUrl;
     }
     catch (RequestProcessorException ex) //it has full information
     {
@@ -153,7 +155,7 @@ class HlsProxyProcessor : RequestProcessorBase
 
         tmpHttpWebRequest.KeepAlive = false;
         tmpHttpWebRequest.SendChunked = false;
-        tmpHttpWebRequest.UserAgent = HttpContextHolder.Request.UserAgent;
+        tmpHttpWebRequest.UserAgent = HttpRequestContext.UserAgent;
 
         tmpHttpWebRequest.ServicePoint.UseNagleAlgorithm = false;
         tmpHttpWebRequest.Proxy = null;

@@ -25,6 +25,12 @@ public static class LoggerFactory
 
     public static IMcLogger GetIntegrationLogger() { return GetLogger("Integration"); }
 
+    /// <summary>Whether the processors log each step of their work; the server's logs hold no such level: off.</summary>
+    public static bool IsDetailedLoggingEnabled()
+    {
+        return false;
+    }
+
     public static IMcLogger GetLogger()
     {
         return GetLogger(MainLoggerName);

@@ -14,16 +14,18 @@ namespace Backend.Tests
     [Collection("Environment.ExitCode")]
     public class RequestProcessors2Tests
     {
-        // The answer's status and body to a POST of the body as the user (no credentials for a null user).
+        // The answer's status and body to a POST of the body (a GET without one) as the user (no credentials for a null
+        // user).
         private static Tuple<HttpStatusCode, string> Post(string url, string user, byte[] body)
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
-            request.Method = "POST";
+            request.Method = body == null ? "GET" : "POST";
             if (user != null)
                 request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(
                     Encoding.UTF8.GetBytes(user + ":" + MD5Helper.MD5Hash("pass").ToLowerInvariant()));
-            using (var stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
+            if (body != null)
+                using (var stream = request.GetRequestStream())
+                    stream.Write(body, 0, body.Length);
             HttpWebResponse response;
             try
             {
@@ -76,6 +78,49 @@ namespace Backend.Tests
                 Assert.Equal("[{\"CameraId\":\"" + channel.Id + "\",\"AnalystIds\":[\"" + analyst + "\"]}]", answer);
                 var refused = Assert.Throws<WebException>(() => new WebClient().DownloadString(url + "getcameraswithanalystmodules"));
                 Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
+            });
+        }
+
+        // A channel's HLS video ("hls") is passed on to the gateway on the port of the server's settings and the gateway's
+        // answer comes back; with no gateway port the request is refused with its reason.
+        [Fact]
+        public void HlsIsPassedOnToTheGatewayAndItsAnswerComesBack()
+        {
+            ClientServerProcsTests.WithServer((url, services) =>
+            {
+                var settings = services.Resolve<ISingleServerConfigReader>().TryGetServerSettings();
+                settings.GatewaySettings.Port = 0;
+                var refused = Post(url + "hls/live.m3u8?channelid=1", "viewer", null);
+                Assert.Equal(HttpStatusCode.BadRequest, refused.Item1);
+                Assert.Contains("\"error_message\": \"No end point\"", refused.Item2);
+
+                var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                settings.GatewaySettings.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                var gateway = new HttpListener();
+                gateway.Prefixes.Add("http://127.0.0.1:" + settings.GatewaySettings.Port + "/");
+                gateway.Start();
+                try
+                {
+                    var served = gateway.BeginGetContext(result =>
+                    {
+                        var context = gateway.EndGetContext(result);
+                        var bytes = Encoding.UTF8.GetBytes("#EXTM3U " + context.Request.RawUrl);
+                        context.Response.ContentType = "application/vnd.apple.mpegurl";
+                        context.Response.ContentLength64 = bytes.Length;
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        context.Response.Close();
+                    }, null);
+                    var answer = Post(url + "hls/live.m3u8?channelid=1", "viewer", null);
+                    Assert.Equal(HttpStatusCode.OK, answer.Item1);
+                    Assert.Equal("#EXTM3U /hls/live.m3u8?channelid=1&localrequest=true", answer.Item2);
+                    Assert.True(served.IsCompleted);
+                }
+                finally
+                {
+                    gateway.Close();
+                }
             });
         }
     }

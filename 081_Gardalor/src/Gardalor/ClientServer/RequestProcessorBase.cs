@@ -20,7 +20,16 @@ namespace Gardalor.ClientServer
         internal void Initialize(HttpListenerContext context)
         {
             _context = context;
+            Initialize();
         }
+
+        /// <summary>Reads what the processor needs of the request once it is given; by default nothing.</summary>
+        protected virtual void Initialize()
+        {
+        }
+
+        /// <summary>The reason the request is refused; when set, the base's answer is this error.</summary>
+        protected string ErrorMessage { get; set; }
 
         protected HttpListenerRequest HttpRequestContext
         {
@@ -187,6 +196,11 @@ namespace Gardalor.ClientServer
 
         public virtual void Process()
         {
+            if (ErrorMessage != null)
+            {
+                SendError(ErrorMessage);
+                return;
+            }
             DoEmptyRequestProcess();
         }
 
