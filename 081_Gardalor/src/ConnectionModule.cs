@@ -63,6 +63,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<EventsProcessor>();
 		registry.Register<FlvProcessor>();
 		registry.Register<ChannelStatusProcessor>();
+		// A channel's HLS video ("hls"): passed on to the gateway, or the client sent there when the proxy is forbidden.
+		registry.Register<HlsProxyProcessor>();
 		registry.Register<ServerConfigurationInfoRequestProcessor>();
 		registry.Register<SetOrGetTimeRequestProcessor>();
 		registry.Register<ClientApiResourceController>();
@@ -107,5 +109,7 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<ArchiveRangesProcessor>();
 		// The cameras this server runs with their devices, as XML (raw request "cameras").
 		registry.Register<CamerasRequestProcessor>();
+		// The server's cameras with the analytics modules attached to each, as JSON for a signed-in user.
+		registry.Register<GetCamerasWithAnalystModulesProcessor>();
 	}
 }

@@ -20,7 +20,16 @@ namespace Gardalor.ClientServer
         internal void Initialize(HttpListenerContext context)
         {
             _context = context;
+            Initialize();
         }
+
+        /// <summary>Reads what the processor needs of the request once it is given; by default nothing.</summary>
+        protected virtual void Initialize()
+        {
+        }
+
+        /// <summary>The reason the request is refused; when set, the base's answer is this error.</summary>
+        protected string ErrorMessage { get; set; }
 
         protected HttpListenerRequest HttpRequestContext
         {
@@ -153,6 +162,13 @@ namespace Gardalor.ClientServer
         }
 
         /// <summary>
+        /// Sets what a notification of the answer carries besides the answer; this server sends none, so nothing is set.
+        /// </summary>
+        protected void InitAdditionalParamsForResponseNotification()
+        {
+        }
+
+        /// <summary>
         /// The headers a processor adds to its answer before it is processed; by default none.
         /// </summary>
         protected virtual void SetResponseHeaders()
@@ -180,6 +196,11 @@ namespace Gardalor.ClientServer
 
         public virtual void Process()
         {
+            if (ErrorMessage != null)
+            {
+                SendError(ErrorMessage);
+                return;
+            }
             DoEmptyRequestProcess();
         }
 
