@@ -1122,8 +1122,7 @@ internal class SampleStatistics
 #region FeatureFlags
 public partial class FeatureFlags
 {
-    public static readonly bool IsEnabled;
-
+    // IsEnabled: 013_CommonTools/src/FeatureFlags.cs (the same flag, always false)
     /// <summary>
     /// Static ctor.
     /// </summary>
