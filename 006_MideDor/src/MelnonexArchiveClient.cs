@@ -52,7 +52,7 @@ internal class MelnonexArchiveClient
     /// </summary>
     private TimeZoneInfo CreateLocalTimeZoneInfo()
     {
-        var ntpConfigString = CameraCommandSender.ExecuteGetRequest(
+        var ntpConfigString = HttpRequestExecutor.ExecuteGetRequest(
             _httpRequester,
             _conParams,
             "/cgi-bin/configManager.cgi?action=getConfig&name=NTP");
@@ -122,7 +122,7 @@ internal class MelnonexArchiveClient
 
     private int CreateMediaFileFindObject(DateTime beginTime, DateTime endTime)
     {
-        var fileFindInfo = CameraCommandSender.ExecuteGetRequest(
+        var fileFindInfo = HttpRequestExecutor.ExecuteGetRequest(
             _httpRequester,
             _conParams,
             "/cgi-bin/mediaFileFind.cgi?action=factory.create");
@@ -148,7 +148,7 @@ internal class MelnonexArchiveClient
             "/cgi-bin/mediaFileFind.cgi?action=findNextFile&object={0}&count=100",
             findFileObjId);
 
-        return CameraCommandSender.ExecuteGetRequest(_httpRequester, _conParams, requestFilesPath);
+        return HttpRequestExecutor.ExecuteGetRequest(_httpRequester, _conParams, requestFilesPath);
     }
 
     private void RequestFragments(DateTime beginTime, DateTime endTime, int objId)
@@ -161,7 +161,7 @@ internal class MelnonexArchiveClient
         var requestPath =
             GetRequestPath(nvrBeginTime, nvrEndTime, objId);
 
-        CameraCommandSender.ExecuteGetRequest(_httpRequester, _conParams, requestPath);
+        HttpRequestExecutor.ExecuteGetRequest(_httpRequester, _conParams, requestPath);
     }
 
     private string GetRequestPath(DateTime startTime, DateTime endTime, int objId)
@@ -198,10 +198,10 @@ internal class MelnonexArchiveClient
     private void DeactivateHandler(int handlerId)
     {
         var closePath = String.Format("/cgi-bin/mediaFileFind.cgi?action=close&object={0}", handlerId);
-        CameraCommandSender.ExecuteGetRequest(_httpRequester, _conParams, closePath);
+        HttpRequestExecutor.ExecuteGetRequest(_httpRequester, _conParams, closePath);
 
         var destroyPath = String.Format("/cgi-bin/mediaFileFind.cgi?action=destroy&object={0}", handlerId);
-        CameraCommandSender.ExecuteGetRequest(_httpRequester, _conParams, destroyPath);
+        HttpRequestExecutor.ExecuteGetRequest(_httpRequester, _conParams, destroyPath);
     }
 
     #endregion
