@@ -1,6 +1,6 @@
 using Basic.Parsing.TransportLevel.Custom;
 
-internal class MessageHeader : CustomHeaderBase
+internal class KenoMessageHeader : CustomHeaderBase
 {
     private readonly static byte[] signature = new byte[] { 0x00, 0x00, 0x01, 0xC7 };
     private const int c_KenoHeaderLenth = 12;
@@ -25,7 +25,7 @@ internal class MessageHeader : CustomHeaderBase
         base.HeaderLength = c_KenoHeaderLenth;
         // The payload length is a big-endian int at offset 8 of the header, and the packet length
         // counts both the 12 header bytes and the payload.
-        base.PayloadLength = ((BigEndianReader) m_lengthReader).MakeIntFromBigEndian(buffer, offset + c_metaLenth);
+        base.PayloadLength = ((BigEndianReader) m_lengthReader).ReadLength(buffer, offset + c_metaLenth);
         base.PacketLength = base.HeaderLength + base.PayloadLength;
     }
 }
