@@ -1,3 +1,5 @@
+using Gardalor.Archiving;
+
 internal interface IFrameHandler
 {
 	void HandleFrame(ArchiveFrame frame);
