@@ -21,7 +21,7 @@ public class AlarmIoController : DigitalOutputsControllerBase
 		requestString = String.Format("http://{0}{1}", Address, "/goform/WEB_setAlarmIOParam?lg=1");
 		String parameters = "AlarmInId=1&AlarmInName=&AlarmInValidLevel=2&AlarmOutId=1&AlarmOutName=&AlarmOutValidSignal=1&AlarmMode=1&Frequency=0&AlarmTime=0&ID=YWRtaW46YWRtaW4%3D&B1=+++OK++";
 		
-		string doRequestResult = HttpDeviceHelper.PostFormText(this.ConParams, requestString, parameters, Encoding.ASCII);
+		string doRequestResult = HttpDeviceHelper.PostFormText(Credential, requestString, parameters, Encoding.ASCII);
 
 		Capabilities.ImpulseModeSupports = false;
 	}
@@ -36,7 +36,7 @@ public class AlarmIoController : DigitalOutputsControllerBase
 			String parameters = "AlarmInId=1&AlarmInName=&AlarmInValidLevel=2&AlarmOutId=" +
             ToAlarmOutId(alarmNumber) + "&AlarmOutName=&AlarmOutValidSignal=" + ToValidSignal(isActive) + "&AlarmMode=1&Frequency=0&AlarmTime=0&ID=YWRtaW46YWRtaW4%3D&B1=+++OK++";
 
-			HttpDeviceHelper.PostFormText(this.ConParams, requestString, parameters, Encoding.ASCII);
+			HttpDeviceHelper.PostFormText(Credential, requestString, parameters, Encoding.ASCII);
 		}
 	}
 	

@@ -22,14 +22,14 @@ public class AlarmPortDigitalOutputs : DigitalOutputsControllerBase
 
     public override void Reinitialization()
     {
-        DeviceCapabilities2.ImpulseModeSupports = false;
+        Capabilities.ImpulseModeSupports = false;
     }
 
     public override DigitalOutputsCapabilities GetCapabilities()
     {
         // Clearing the cached settings means the next output change fetches them again.
         alarmPortSettings = null;
-        return DeviceCapabilities2;
+        return Capabilities;
     }
 
     /// <summary>

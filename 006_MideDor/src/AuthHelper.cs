@@ -62,7 +62,7 @@ class AuthHelper
         for (int i = 0; i < 15; i++)
         {
             // The upper bound of Next is exclusive, so each digit is 0 to 8.
-            int randomChar = RandomSource.Next(0, 9);
+            int randomChar = RandomSource.NextRandom(0, 9);
             cookie += randomChar.ToString();
         }
         return cookie;

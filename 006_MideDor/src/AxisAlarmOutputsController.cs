@@ -76,7 +76,7 @@ public class AxisAlarmOutputsController : DigitalOutputsControllerBase {
 
         var getOutputsWebRequestParameters = new RequestSettings(ConParams, getOutputsStatesString.ToString());
         WebRequest getInputsHttpWebRequest = WebRequestFactory.CreateGetRequest(getOutputsWebRequestParameters);
-        var outputsStates = CommandExecutor.GetLinesArrayFromHttpWebResponse(getInputsHttpWebRequest, null, null, null);
+        var outputsStates = CommandExecutor.ReadResponseLines(getInputsHttpWebRequest, null, null, null);
 
         if (outputsStates == null) {
             throw new DigitalOutputsControllerException("Ошибка выполнения запроса для получения состояния тревожных выходов");

@@ -102,14 +102,14 @@ public class BewardDeviceClient
         catch (CgiCommandExecutorException ex)
         {
             // Only an HTTP 404 is treated as "not a DS model"; every other failure is rethrown.
-            if( (ex.InnerException is System.Net.WebException).Not() )
+            if( !(ex.InnerException is System.Net.WebException) )
                 throw;
 
             var webException = ex.InnerException as System.Net.WebException;
             if( webException.Status != System.Net.WebExceptionStatus.ProtocolError )
                 throw;
 
-            if( (((System.Net.HttpWebResponse)webException.Response).StatusCode == HttpStatusCode.NotFound).Not() )
+            if( !(((System.Net.HttpWebResponse)webException.Response).StatusCode == HttpStatusCode.NotFound) )
                 throw;
 
             return false;

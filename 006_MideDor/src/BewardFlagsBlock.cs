@@ -13,7 +13,7 @@ public class BewardFlagsBlock
     public void ParseFlags(byte[] b, int pos)
     {
         // The first-packet flag is the 32-bit value 8 bytes into the 16-byte flag block.
-        FirstPacketFlag = mLengthReader.ReadInt32(b, pos + 8);
+        FirstPacketFlag = mLengthReader.ReadLength(b, pos + 8);
     }
 
     private readonly PayloadLengthReader mLengthReader = new PayloadLengthReader();

@@ -16,7 +16,7 @@ public class BewardFrameSubHeader
         // The type is the fourth byte of the sub-header, and the frame length is the 32-bit value
         // right after it.
         FrameType  = b[c + 3];
-        FrameLength = mLengthReader.ReadInt32(b, c + 4);
+        FrameLength = mLengthReader.ReadLength(b, c + 4);
     }
 
     private readonly PayloadLengthReader mLengthReader = new PayloadLengthReader();

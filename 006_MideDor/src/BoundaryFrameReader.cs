@@ -40,7 +40,7 @@ public class BoundaryFrameReader : FrameReaderBase2
             {
                 if ( ExpectingStart )
                 {
-                    StartIndex = ByteSearch.IndexOf2( FrameBuffer,
+                    StartIndex = ByteSearch.IndexOf( FrameBuffer,
                                 StartBoundary, ReadOffset, BytesAvailable );
                     if ( ( StartIndex == -1 ) )
                     {
@@ -70,7 +70,7 @@ public class BoundaryFrameReader : FrameReaderBase2
                 }
                 if ( ExpectingEnd )
                 {
-                    EndIndex = ByteSearch.IndexOf2( FrameBuffer,
+                    EndIndex = ByteSearch.IndexOf( FrameBuffer,
                                 EndBoundary, ReadOffset, BytesAvailable );
                     if ( ( EndIndex == -1 ) )
                     {

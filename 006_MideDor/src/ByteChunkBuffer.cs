@@ -76,7 +76,7 @@ public class ByteChunkBuffer
             return value;
         }
 
-        int pos = ByteSearch.IndexOf2(buffer, data, 0, buffer.Length);
+        int pos = ByteSearch.IndexOf(buffer, data, 0, buffer.Length);
         int pPos;
         byte[] temp;
         while (pos >= 0)
@@ -95,7 +95,7 @@ public class ByteChunkBuffer
                 break;
             }
 
-            pPos = ByteSearch.IndexOf2(buffer, data, pos + data.Length, buffer.Length - pos - data.Length);
+            pPos = ByteSearch.IndexOf(buffer, data, pos + data.Length, buffer.Length - pos - data.Length);
             // pPos can never be 0 here because the search starts past pos, so this check only
             // tells "found" apart from "not found".
             if (pPos > 0)
@@ -128,7 +128,7 @@ public class ByteChunkBuffer
             return value;
         }
 
-        int pos = ByteSearch.IndexOf2(buffer, data, 0, buffer.Length);
+        int pos = ByteSearch.IndexOf(buffer, data, 0, buffer.Length);
         int pPos;
         byte[] temp;
         while (pos >= 0)
@@ -138,7 +138,7 @@ public class ByteChunkBuffer
                 break;
             }
 
-            pPos = ByteSearch.IndexOf2(buffer, data, pos + data.Length, buffer.Length - pos - data.Length);
+            pPos = ByteSearch.IndexOf(buffer, data, pos + data.Length, buffer.Length - pos - data.Length);
             if (pPos > 0)
             {
                 temp = new byte[pPos - pos];
@@ -178,7 +178,7 @@ public class ByteChunkBuffer
             return value;
         }
 
-        int pos = ByteSearch.IndexOf2(buffer, data, 0, buffer.Length);
+        int pos = ByteSearch.IndexOf(buffer, data, 0, buffer.Length);
         int pPos;
         byte[] temp;
         while (pos >= 0)
@@ -188,7 +188,7 @@ public class ByteChunkBuffer
                 break;
             }
 
-            pPos = ByteSearch.IndexOf2(buffer, data, pos + data.Length, buffer.Length - pos - data.Length);
+            pPos = ByteSearch.IndexOf(buffer, data, pos + data.Length, buffer.Length - pos - data.Length);
             if (pPos > 0)
             {
                 temp = new byte[pPos - pos + 1];

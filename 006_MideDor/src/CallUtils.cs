@@ -17,7 +17,7 @@ public static class CallUtils
     {
         // Upper bound is exclusive, so results fall in 100000000..int.MaxValue-1 and the cast to
         // uint never wraps.
-        return (uint) RandomSource.Next(MinRandomId, MaxRandomId);
+        return (uint) RandomSource.NextRandom(MinRandomId, MaxRandomId);
     }
 
     public static String FormatCode(uint number, uint prefix)

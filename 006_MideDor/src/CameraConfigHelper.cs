@@ -18,7 +18,7 @@ internal static class CameraConfigHelper
         string url = string.Format("http://{0}{1}", address,
             "/cgi-bin/admin/getparam.cgi?videoin&network");
 
-        string response = HttpHelper.ReadResponseText(
+        string response = HttpDeviceHelper.GetTextWithOptions(
             credential, url, true, true, null, "\n", false, 15000);
 
         // An empty reply is raised as a connection failure, so callers never receive an empty
@@ -80,7 +80,7 @@ internal static class CameraConfigHelper
                 streamIndex = 0;
                 break;
 
-            case StreamTypes.Additional:
+            case StreamTypes.Extra:
                 streamIndex = 1;
                 break;
 
@@ -143,7 +143,7 @@ internal static class CameraConfigHelper
         string url = string.Format("http://{0}{1}", address,
             "/cgi-bin/sysinfo.cgi");
 
-        string response = HttpHelper.ReadResponseText(
+        string response = HttpDeviceHelper.GetTextWithOptions(
             credential, url, true, true, null, "\n", false, 15000);
 
         // As with the video config, an empty reply is treated as a connection failure.

@@ -68,7 +68,7 @@ public class CameraConfigReader
                     return new G711UCodec(8000);
             }
         }
-        return new PcmSoundFormat(8000, 16, 1, Gardalor.Frames.Sound.GBitOrder.Normal);
+        return new PcmAudioFormat(8000, 16, 1, Gardalor.Frames.Sound.GBitOrder.Normal);
     }
 
     internal static Gardalor.Config.VideoStreamFormats ParseVideoFormat(string videoFormatString)

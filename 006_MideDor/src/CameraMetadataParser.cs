@@ -105,7 +105,7 @@ internal static class CameraMetadataParser
     private static TrackingObjectType ParseType(
         XContainer xml)
     {
-        TrackingObjectType type = TrackingObjectType.Unknown;
+        TrackingObjectType type = TrackingObjectType.None;
         var typeElement = xml.Descendants(XName.Get(
                 "ClassCandidate")).FirstOrDefault();
         var type1 = typeElement?.Element(XName.Get("Type"));
@@ -115,9 +115,9 @@ internal static class CameraMetadataParser
         // Matching is a case-sensitive substring test; the first branch that matches wins, and any
         // other text stays Unknown.
         if (typeTag.Contains("person"))
-            type = TrackingObjectType.Human;
+            type = TrackingObjectType.Person;
         else if (typeTag.Contains("human"))
-            type = TrackingObjectType.Human;
+            type = TrackingObjectType.Person;
         else if (typeTag.Contains("vehical"))
             type = TrackingObjectType.Vehicle;
         return type;
@@ -135,7 +135,7 @@ internal static class CameraMetadataParser
     private static TrackingObjectSubType ParseSubType(
         XContainer xml)
     {
-        TrackingObjectSubType type = TrackingObjectSubType.Unknown;
+        TrackingObjectSubType type = TrackingObjectSubType.None;
         var typeTag = xml.Descendants(XName.Get(
                 "OtherTypes")).FirstOrDefault();
         var typeTag1 = typeTag?.Element(XName.Get("Type"));

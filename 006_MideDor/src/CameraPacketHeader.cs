@@ -40,7 +40,7 @@ class CameraPacketHeader: CustomHeaderBase
     protected override void _Initialize(byte[] bytes, int offset)
     {
         HeaderLength = MinRecievedBytes;
-        PayloadLength = m_payloadLengthReader.ReadInt32(bytes, offset + Offset);
+        PayloadLength = m_payloadLengthReader.ReadLength(bytes, offset + Offset);
         PacketLength = HeaderLength + PayloadLength;
         m_isFragment = bytes[offset + 4] == 102;
     }

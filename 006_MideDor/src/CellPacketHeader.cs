@@ -35,7 +35,7 @@ public class CellPacketHeader : CustomHeaderBase
     {
         HeaderLength = HeaderSize;
         // The 4-byte length field sits at offset 0x18 from the signature.
-        PayloadLength = (int)lengthReader.ReadInt32(b, c + PayloadLengthOffset);
+        PayloadLength = (int)lengthReader.ReadLength(b, c + PayloadLengthOffset);
         PacketLength = HeaderLength + PayloadLength;
     }
 }

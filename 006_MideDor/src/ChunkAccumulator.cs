@@ -71,7 +71,7 @@ public class ChunkAccumulator
         if (data == null || pattern == null || data.Length < 1 || pattern.Length < 1)
             return parts;
 
-        int start = ByteSearch.IndexOf2(data, pattern, 0, data.Length);
+        int start = ByteSearch.IndexOf(data, pattern, 0, data.Length);
 
         while (start >= 0)
         {
@@ -88,7 +88,7 @@ public class ChunkAccumulator
                 break;
             }
 
-            int next = ByteSearch.IndexOf2(data, pattern, start + pattern.Length, data.Length - start - pattern.Length);
+            int next = ByteSearch.IndexOf(data, pattern, start + pattern.Length, data.Length - start - pattern.Length);
 
             // A match at index 0 cannot come after start, so next > 0 means a later match was
             // found.
@@ -118,14 +118,14 @@ public class ChunkAccumulator
         if (data == null || delimiter == null || data.Length < 1 || delimiter.Length < 1)
             return parts;
 
-        int start = ByteSearch.IndexOf2(data, delimiter, 0, data.Length);
+        int start = ByteSearch.IndexOf(data, delimiter, 0, data.Length);
 
         while (start >= 0)
         {
             if (start + delimiter.Length > data.Length)
                 break;
 
-            int next = ByteSearch.IndexOf2(data, delimiter, start + delimiter.Length, data.Length - start - delimiter.Length);
+            int next = ByteSearch.IndexOf(data, delimiter, start + delimiter.Length, data.Length - start - delimiter.Length);
 
             if (next > 0)
             {
@@ -162,14 +162,14 @@ public class ChunkAccumulator
         if (data == null || delimiter == null || data.Length < 1 || delimiter.Length < 1)
             return parts;
 
-        int start = ByteSearch.IndexOf2(data, delimiter, 0, data.Length);
+        int start = ByteSearch.IndexOf(data, delimiter, 0, data.Length);
 
         while (start >= 0)
         {
             if (start + delimiter.Length > data.Length)
                 break;
 
-            int next = ByteSearch.IndexOf2(data, delimiter, start + delimiter.Length, data.Length - start - delimiter.Length);
+            int next = ByteSearch.IndexOf(data, delimiter, start + delimiter.Length, data.Length - start - delimiter.Length);
 
             if (next > 0)
             {

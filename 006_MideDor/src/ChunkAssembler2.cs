@@ -96,7 +96,7 @@ public class ChunkAssembler2
         if (frameData == null || wordToFind == null || frameData.Length < 1 || wordToFind.Length < 1)
             return rawFrames;
 
-        int index = ByteSearch.IndexOf2(frameData, wordToFind, 0, frameData.Length);
+        int index = ByteSearch.IndexOf(frameData, wordToFind, 0, frameData.Length);
         while(index >= 0)
         {
             if ((index + wordToFind.Length) > frameData.Length)
@@ -117,7 +117,7 @@ public class ChunkAssembler2
 
             int oldIndex = index;
 
-            index = ByteSearch.IndexOf2(frameData, wordToFind, index + wordToFind.Length, frameData.Length - index - wordToFind.Length);
+            index = ByteSearch.IndexOf(frameData, wordToFind, index + wordToFind.Length, frameData.Length - index - wordToFind.Length);
             // The next search starts after the marker; a result of 0 or less means no further
             // marker, so the tail is taken.
             if (index > 0)
@@ -151,7 +151,7 @@ public class ChunkAssembler2
         if (data == null || wordToFind == null || count < 1 || wordToFind.Length < 1)
             return rawFrames;
 
-        int index = ByteSearch.IndexOf2(data, wordToFind, offset, count);
+        int index = ByteSearch.IndexOf(data, wordToFind, offset, count);
 
         while (index >= 0)
         {
@@ -160,7 +160,7 @@ public class ChunkAssembler2
 
             int oldIndex = index;
 
-            index = ByteSearch.IndexOf2(data, wordToFind, index + wordToFind.Length, offset + count - index - wordToFind.Length);
+            index = ByteSearch.IndexOf(data, wordToFind, index + wordToFind.Length, offset + count - index - wordToFind.Length);
             if (index > 0)
             {
                 byte[] buffer = new byte[index - oldIndex];
@@ -193,7 +193,7 @@ public class ChunkAssembler2
         if (b == null || c == null || b.Length < 1 || c.Length < 1)
             return rawFrames;
 
-        int index = ByteSearch.IndexOf2(b, c, 0, b.Length);
+        int index = ByteSearch.IndexOf(b, c, 0, b.Length);
         while (index >= 0)
         {
             if ((index + c.Length) > b.Length)
@@ -201,7 +201,7 @@ public class ChunkAssembler2
 
             int oldIndex = index;
 
-            index = ByteSearch.IndexOf2(b, c, index + c.Length, b.Length - index - c.Length);
+            index = ByteSearch.IndexOf(b, c, index + c.Length, b.Length - index - c.Length);
             if (index > 0)
             {
                 byte[] buffer = new byte[index - oldIndex + 1];
