@@ -2,7 +2,6 @@ using System.Text.RegularExpressions;
 using System.Net;
 
 using Gardalor;
-using Basic.Utils.Cast;
 
 
 internal static class BewardRtspHelper
@@ -20,7 +19,7 @@ internal static class BewardRtspHelper
     public static int GetRtspPort(NetworkCredential credentials, string address)
     {
         string uri = string.Format("http://{0}/cgi-bin/rtsp_cgi?action=get&user={1}&pwd={2}", address, credentials.UserName, credentials.Password);
-        string response = HttpHelper.ReadResponseText(credentials, uri, false, true, null, "\r\n", false, 15000);
+        string response = HttpDeviceHelper.GetTextWithOptions(credentials, uri, false, true, null, "\r\n", false, 15000);
 
         // если ответ пуст или null, то возвращает порт 554.
         if (string.IsNullOrEmpty(response))

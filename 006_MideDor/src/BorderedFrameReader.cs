@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using MideDor.DevCon.Basic.Logging;
 using MideDor.DevCon.Trendnet.Basic.Parser;
 
 public class BorderedFrameReader : BufferedFrameReader4
@@ -35,7 +34,7 @@ public class BorderedFrameReader : BufferedFrameReader4
             {
                 if (ExpectingLeadingBorder)
                 {
-                    LeadingBorderIndex = ByteSearch.IndexOf2(Buffer, LeadingBorder, FrameStart, AvailableBytes);
+                    LeadingBorderIndex = ByteSearch.IndexOf(Buffer, LeadingBorder, FrameStart, AvailableBytes);
                     if (LeadingBorderIndex == -1)
                     {
                         FrameStart = BufferLength - LeadingBorder.Length;
@@ -58,7 +57,7 @@ public class BorderedFrameReader : BufferedFrameReader4
                 }
                 if (ExpectingTrailingBorder)
                 {
-                    TrailingBorderIndex = ByteSearch.IndexOf2(Buffer, TrailingBorder, FrameStart, AvailableBytes);
+                    TrailingBorderIndex = ByteSearch.IndexOf(Buffer, TrailingBorder, FrameStart, AvailableBytes);
                     if (TrailingBorderIndex == -1)
                     {
                         FrameStart = BufferLength - TrailingBorder.Length;
