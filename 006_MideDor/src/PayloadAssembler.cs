@@ -41,7 +41,7 @@ public class PayloadAssembler
         // Длина входящих данных. Будет изменяться при обработке кусками
         int dataLength = b.Length;
         // позиция искомого сигнатурного значения в исходном массиве
-        int pos = ByteSearch.IndexOf(b, header.Signature);
+        int pos = ByteSearch.IndexOf2(b, header.Signature);
         int emptyFr = 0;
 
         // A signature at offset 0 stops the loop, because the check is pos > 0 rather than pos >=
@@ -82,7 +82,7 @@ public class PayloadAssembler
             {
                 // требуется доакачка
                 bytesToDownload = header.PayloadLength;
-                Logger.WriteInfo(string.Format("Требуется доакачка {0} байт", header.PayloadLength - dataLength));
+                Logger.Log(string.Format("Требуется доакачка {0} байт", header.PayloadLength - dataLength));
                 // Обработаем то, что есть
                 ResetBuffer();
                 ByteDataChunk bi = new ByteDataChunk(b.Buffer, pos, dataLength);
@@ -105,7 +105,7 @@ public class PayloadAssembler
             b.BeginOffset = pos;
             b.Length = dataLength;
             // Ищем следующее сигнатурное значение
-            pos = ByteSearch.IndexOf(b, header.Signature);
+            pos = ByteSearch.IndexOf2(b, header.Signature);
             if (pos < 0 && b.Length > 0)
             {
                 ErrorLogger.LogError("Ошибка #2: заголовков больше нет, но данные есть");
@@ -116,10 +116,10 @@ public class PayloadAssembler
         if (bytesToDownload>0 && emptyFr == 0 && b.Length>0)
         {
             AppendToBuffer(b);
-            Logger.WriteInfo(string.Format("Докачено {0} байт", b.Length));
+            Logger.Log(string.Format("Докачено {0} байт", b.Length));
             if (bytesToDownload == 0)
             {
-                Logger.WriteInfo("Кадр с докаченными данными сформирован");
+                Logger.Log("Кадр с докаченными данными сформирован");
                 // The delivered chunk points into the shared buffer, which is overwritten by the
                 // next ResetBuffer and append, so the consumer has to copy it before returning.
                 ByteDataChunk newFr = new ByteDataChunk(buffer, 0, usedSpace);

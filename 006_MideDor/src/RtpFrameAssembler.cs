@@ -63,7 +63,7 @@ public class RtpFrameAssembler
         List<byte[]> rbs = new List<byte[]>(4);
         if (rb == null || delimiter == null || rb.Length < 1 || delimiter.Length < 1) { return rbs; } // проверка на пусто
 
-        int start = ByteSearch.IndexOf2(rb, delimiter, 0, rb.Length); // ищем индекс начала кадра
+        int start = ByteSearch.IndexOf(rb, delimiter, 0, rb.Length); // ищем индекс начала кадра
         while (start >= 0)
         {
             // A delimiter with no byte after it at the end of rb ends the search and is not
@@ -81,7 +81,7 @@ public class RtpFrameAssembler
             else
             {
                 // вычисляем старт следующего кадра
-                int next = ByteSearch.IndexOf2(rb, delimiter, start + delimiter.Length, rb.Length - start - delimiter.Length);
+                int next = ByteSearch.IndexOf(rb, delimiter, start + delimiter.Length, rb.Length - start - delimiter.Length);
                 // next is never 0 here, because the search begins after start. A value above 0
                 // means another delimiter was found.
                 if (next > 0)
@@ -106,13 +106,13 @@ public class RtpFrameAssembler
     {
         List<byte[]> rbs = new List<byte[]>(4);
         if (rb == null || delimiter == null || rb.Length < 1 || delimiter.Length < 1) { return rbs; }
-        int start = ByteSearch.IndexOf2(rb, delimiter, 0, rb.Length); // индекс начала кадра IFrame
+        int start = ByteSearch.IndexOf(rb, delimiter, 0, rb.Length); // индекс начала кадра IFrame
         while (start >= 0)
         {
             // Unlike SplitAtMarkerByte, a delimiter at the very end is emitted as a piece
             // containing only the delimiter.
             if (start + delimiter.Length > rb.Length) { break; }
-            int next = ByteSearch.IndexOf2(rb, delimiter, start + delimiter.Length, rb.Length - start - delimiter.Length);
+            int next = ByteSearch.IndexOf(rb, delimiter, start + delimiter.Length, rb.Length - start - delimiter.Length);
             if (next > 0)
             {
                 byte[] lastData = new byte[next - start];
@@ -135,11 +135,11 @@ public class RtpFrameAssembler
         List<byte[]> rbs = new List<byte[]>(4);
         if (rb == null || delimiter == null || rb.Length < 1 || delimiter.Length < 1) { return rbs; }
         
-        int start = ByteSearch.IndexOf2(rb, delimiter, 0, rb.Length);
+        int start = ByteSearch.IndexOf(rb, delimiter, 0, rb.Length);
         while (start >= 0)
         {
             if (start + delimiter.Length > rb.Length) { break; }
-            int next = ByteSearch.IndexOf2(rb, delimiter, start + delimiter.Length, rb.Length - start - delimiter.Length);
+            int next = ByteSearch.IndexOf(rb, delimiter, start + delimiter.Length, rb.Length - start - delimiter.Length);
             if (next > 0)
             {
                 // Each piece has one spare byte at index 0, left as zero for the caller to fill.

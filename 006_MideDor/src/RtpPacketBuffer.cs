@@ -75,7 +75,7 @@ public class RtpPacketBuffer
 
         if (buffer == null || startCode == null || buffer.Length < 1 || startCode.Length < 1) return (frames);
 
-        int position = ByteSearch.IndexOf2(buffer, startCode, 0, buffer.Length);
+        int position = ByteSearch.IndexOf(buffer, startCode, 0, buffer.Length);
         while (position >= 0)
         {
             // A start code at the very end, with no following byte, ends the split without adding
@@ -94,7 +94,7 @@ public class RtpPacketBuffer
             }
 
             // следующий старт. код
-            int next = ByteSearch.IndexOf2(buffer, startCode, position + startCode.Length, buffer.Length - position - startCode.Length);
+            int next = ByteSearch.IndexOf(buffer, startCode, position + startCode.Length, buffer.Length - position - startCode.Length);
             // next > 0 works as a "found" test because every later match lies after position, so
             // it is never 0.
             if (next > 0)
@@ -130,13 +130,13 @@ public class RtpPacketBuffer
 
         if (buffer == null || startCode == null || buffer.Length < 1 || startCode.Length < 1) return (frames);
 
-        int position = ByteSearch.IndexOf2(buffer, startCode, 0, buffer.Length);
+        int position = ByteSearch.IndexOf(buffer, startCode, 0, buffer.Length);
         while (position >= 0)
         {
             if (buffer.Length < position + startCode.Length) break;
 
             // следующий старт. код
-            int next = ByteSearch.IndexOf2(buffer, startCode, position + startCode.Length, buffer.Length - position - startCode.Length);
+            int next = ByteSearch.IndexOf(buffer, startCode, position + startCode.Length, buffer.Length - position - startCode.Length);
             if (next > 0)
             {
                 byte[] part = new byte[next - position];
@@ -174,13 +174,13 @@ public class RtpPacketBuffer
 
         if (buffer == null || startCode == null || buffer.Length < 1 || startCode.Length < 1) return (frames);
 
-        int position = ByteSearch.IndexOf2(buffer, startCode, 0, buffer.Length);
+        int position = ByteSearch.IndexOf(buffer, startCode, 0, buffer.Length);
         while (position >= 0)
         {
             if (buffer.Length < position + startCode.Length) break;
 
             // следующий старт. код
-            int next = ByteSearch.IndexOf2(buffer, startCode, position + startCode.Length, buffer.Length - position - startCode.Length);
+            int next = ByteSearch.IndexOf(buffer, startCode, position + startCode.Length, buffer.Length - position - startCode.Length);
             if (next > 0)
             {
                 byte[] part = new byte[next - position + 1];

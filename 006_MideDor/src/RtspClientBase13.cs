@@ -133,7 +133,7 @@ public abstract class RtspClientBase13
     {
         string request = BuildDescribeRequest();
 
-        Logger.Log("Начинается отправление DESCRIBE." + Environment.NewLine + "Запрос: " + request);
+        Logger.WriteInfo("Начинается отправление DESCRIBE." + Environment.NewLine + "Запрос: " + request);
 
         string response;
 
@@ -144,7 +144,7 @@ public abstract class RtspClientBase13
             return false;
         }
 
-        Logger.Log("Принят ответ на запрос DESCRIBE." + Environment.NewLine + "Ответ: " + response);
+        Logger.WriteInfo("Принят ответ на запрос DESCRIBE." + Environment.NewLine + "Ответ: " + response);
 
         return ParseDescribeResponse(response);
     }
@@ -173,7 +173,7 @@ public abstract class RtspClientBase13
     {
         string request = BuildSetupVideoRequest();
 
-        Logger.Log("Начинается отправление SETUP VIDEO." + Environment.NewLine + "Запрос: " + request);
+        Logger.WriteInfo("Начинается отправление SETUP VIDEO." + Environment.NewLine + "Запрос: " + request);
 
         string response;
 
@@ -182,7 +182,7 @@ public abstract class RtspClientBase13
             return false;
         }
 
-        Logger.Log("Принят ответ на запрос SETUP VIDEO." + Environment.NewLine + "Ответ: " + response);
+        Logger.WriteInfo("Принят ответ на запрос SETUP VIDEO." + Environment.NewLine + "Ответ: " + response);
 
         return ParseSetupVideoResponse(response);
     }
@@ -211,7 +211,7 @@ public abstract class RtspClientBase13
     {
         string request = BuildSetupAudioRequest();
 
-        Logger.Log("Начинается отправление SETUP AUDIO." + Environment.NewLine + "Запрос: " + request);
+        Logger.WriteInfo("Начинается отправление SETUP AUDIO." + Environment.NewLine + "Запрос: " + request);
 
         string response;
 
@@ -220,7 +220,7 @@ public abstract class RtspClientBase13
             return false;
         }
 
-        Logger.Log("Принят ответ на запрос SETUP AUDIO." + Environment.NewLine + "Ответ: " + response);
+        Logger.WriteInfo("Принят ответ на запрос SETUP AUDIO." + Environment.NewLine + "Ответ: " + response);
 
         return ParseSetupAudioResponse(response);
     }
@@ -249,7 +249,7 @@ public abstract class RtspClientBase13
     {
         string request = BuildPlayRequest();
 
-        Logger.Log("Начинается отправление PLAY." + Environment.NewLine + "Запрос: " + request);
+        Logger.WriteInfo("Начинается отправление PLAY." + Environment.NewLine + "Запрос: " + request);
 
         string response;
 
@@ -258,7 +258,7 @@ public abstract class RtspClientBase13
             return false;
         }
 
-        Logger.Log("Принят ответ на запрос PLAY." + Environment.NewLine + "Ответ: " + response);
+        Logger.WriteInfo("Принят ответ на запрос PLAY." + Environment.NewLine + "Ответ: " + response);
 
         return ParsePlayResponse(response);
     }
@@ -287,7 +287,7 @@ public abstract class RtspClientBase13
     {
         string request = BuildTeardownRequest();
 
-        Logger.Log("Начинается отправление TEARDOWN." + Environment.NewLine + "Запрос: " + request);
+        Logger.WriteInfo("Начинается отправление TEARDOWN." + Environment.NewLine + "Запрос: " + request);
 
         string response;
 
@@ -296,7 +296,7 @@ public abstract class RtspClientBase13
             return false;
         }
 
-        Logger.Log("Принят ответ на запрос TEARDOWN." + Environment.NewLine + "Ответ: " + response);
+        Logger.WriteInfo("Принят ответ на запрос TEARDOWN." + Environment.NewLine + "Ответ: " + response);
 
         return ParseTeardownResponse(response);
     }
@@ -335,7 +335,7 @@ public abstract class RtspClientBase13
         {
             if (!SendRequest(request, command))
             {
-                Logger.Log("Неудача при посылке сообщения " + command.ToString() + " камере по протоколу RTSP.");
+                Logger.WriteInfo("Неудача при посылке сообщения " + command.ToString() + " камере по протоколу RTSP.");
                 return false;
             }
 
@@ -343,7 +343,7 @@ public abstract class RtspClientBase13
             // success.
             if ((response = ReceiveResponse(timeout, command)) == null)
             {
-                Logger.Log("Неудача при приеме сообщения " + command.ToString() + " с камеры по протоколу RTSP.");
+                Logger.WriteInfo("Неудача при приеме сообщения " + command.ToString() + " с камеры по протоколу RTSP.");
 
                 return false;
             }
@@ -352,7 +352,7 @@ public abstract class RtspClientBase13
         {
             // Exceptions from derived SendRequest or ReceiveResponse are caught and logged here,
             // and the caller sees only false.
-            Logger.LogError2(ex, "Ошибка при сетевом взаимодействии с камерой по протоколу RTSP.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при сетевом взаимодействии с камерой по протоколу RTSP.");
 
             return false;
         }
@@ -385,7 +385,7 @@ public abstract class RtspClientBase13
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при посылке данных камере по протоколу RTSP: \n" + request);
+            Logger.WriteExceptionInfo(ex, "Ошибка при посылке данных камере по протоколу RTSP: \n" + request);
             return false;
         }
     }
@@ -439,7 +439,7 @@ public abstract class RtspClientBase13
                 {
                     // Only PLAY looks for the header terminator; the other commands read until no
                     // data arrives within the timeout.
-                    index = ByteSearch.IndexOf2(buffer, terminator, 0x0, total);
+                    index = ByteSearch.IndexOf(buffer, terminator, 0x0, total);
 
                     // A match at index 0 does not end the loop, because only a positive index
                     // causes the break.
@@ -453,7 +453,7 @@ public abstract class RtspClientBase13
                 // timeout, so a slow reply can be cut short.
                 if (!stream.DataAvailable)
                 {
-                    ThreadHelper.Wait(timeout);
+                    ThreadHelper.SleepSafely(timeout);
 
                     if (!stream.DataAvailable)
                     {
@@ -467,7 +467,7 @@ public abstract class RtspClientBase13
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
             return null;
         }
     }
@@ -595,7 +595,7 @@ public abstract class RtspClientBase13
         catch (Exception ex)
         {
             // The exception is logged with an empty message.
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             return false;
         }
     }

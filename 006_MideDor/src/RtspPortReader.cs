@@ -1,4 +1,5 @@
 using System.Net;
+using Gardalor.Management.Logging;
 using System.Text.RegularExpressions;
 
 public static class RtspPortReader {

@@ -6,6 +6,7 @@ using System.Text;
 using Basic;
 using Basic.Deprecated;
 using Gardalor.Config;
+using MideDor.DevCon.ALVETEC.Basic.RTP.Core;
 
 public class RtspSessionParser2 : RtspSessionState5
 {

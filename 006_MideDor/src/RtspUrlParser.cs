@@ -25,7 +25,7 @@ public class RtspUrlParser
     int num1 = streamType == StreamTypes.Main ? 554 : 555;
     if (string.IsNullOrEmpty(response))
     {
-      Logger.Log("{CBD215CB-C8F1-4333-BC6A-292B192282ED}");
+      Logger.WriteDebug("{CBD215CB-C8F1-4333-BC6A-292B192282ED}");
       return num1;
     }
     int num2 = streamType == StreamTypes.Main ? 1 : 2;
@@ -35,7 +35,7 @@ public class RtspUrlParser
       string input = Regex.Match(response, pattern).Value;
       if (string.IsNullOrEmpty(input))
       {
-        Logger.Log("{D380115D-8C6F-4DC9-9A0C-E278A76D24A5}");
+        Logger.WriteDebug("{D380115D-8C6F-4DC9-9A0C-E278A76D24A5}");
         return num1;
       }
       return Basic.ConvertHelper.StringToInt(input, num1);
@@ -50,7 +50,7 @@ public class RtspUrlParser
     }
     catch (Exception ex)
     {
-      Logger.LogError2(ex, "{8683B7F3-B881-4935-A07F-514314A4CFE2}");
+      Logger.WriteExceptionInfo(ex, "{8683B7F3-B881-4935-A07F-514314A4CFE2}");
       return num1;
     }
   }
