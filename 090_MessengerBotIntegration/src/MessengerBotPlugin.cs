@@ -10,7 +10,7 @@ class MessengerBotPlugin : PluginBase
     /// </summary>
     public override void RegisterTypeHandlers(TypeRegistry registry, ExecutionContext context)
     {
-        registry.Register<IStatusCodeMapper, StatusCodeMapper>();
+        registry.Register<IResponseWorker, StatusCodeMapper>();
         registry.Register<IHttpRequestSender, BotServiceClient2>();
         // BotServiceClient3 is registered both as BotServiceClient and as
         // IBotServiceClientExtension.

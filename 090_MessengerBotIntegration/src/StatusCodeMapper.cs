@@ -6,7 +6,7 @@ using Gardalor.MessengerBotIntegration.Responses;
 /// listed codes have their own status; any other code, including other 2xx successes, becomes
 /// UndefinedStatus.
 /// </summary>
-internal class StatusCodeMapper : Gardalor.IService, IStatusCodeMapper {
+internal class StatusCodeMapper : Gardalor.IService, IResponseWorker {
     public ResultStatus MapStatusCode(HttpStatusCode c) {
         switch (c) {
         case HttpStatusCode.OK:
