@@ -67,6 +67,7 @@ namespace Gardalor.Monitoring
 		NoCameraStreamSecondVideo,
 		NoCameraSoundMain,
 		NoCameraSoundSecond,
-		Failure
+		Failure,
+		Disabled
 	}
 }

@@ -17,9 +17,9 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
         private readonly IVideoServerProvider _videoServerProvider;
         private readonly ISingleServerConfigReader _singleServerConfigReader;
         private readonly IRtChannelsProvider _rtChannelsProvider;
-        private readonly IServerStatusService _serverStatusService;
-        private readonly IIpDevicePackInfo _ipDevicePackInfo;
-        private readonly IPlatformServicesProvider _platformServicesProvider;
+        private readonly IAvailabilityStatus _serverStatusService;
+        private readonly IpDevicePackInfo _ipDevicePackInfo;
+        private readonly DaemonConnectionInfo _platformServicesProvider;
         private readonly IServerReserving _serverReserving;
         private readonly ILicenseParametersReader _licenseParametersReader;
         private ServerInfoResponse _serverDiagnosticInfoResponse;
@@ -27,8 +27,8 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
         public ServerDiagnosticInfoRequestProcessor(IVideoServerProvider videoServerProvider, 
             ISingleServerConfigReader singleServerConfigReader, 
             IRtChannelsProvider rtChannelsProvider, 
-            IServerStatusService serverStatusService, IIpDevicePackInfo ipDevicePackInfo,
-            IPlatformServicesProvider platformServicesProvider, 
+            IAvailabilityStatus serverStatusService, IpDevicePackInfo ipDevicePackInfo,
+            DaemonConnectionInfo platformServicesProvider, 
             IServerReserving serverReserving,
             ILicenseParametersReader licenseParametersReader)
         {
@@ -50,7 +50,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
 
                 var channelsInfo = GetChannelsInfo(channelsConfig);
                
-                var serverInfo = GetServerInfoGetter().GetServerInfo();
+                var serverInfo = GetServerInfoGetter().CreateServerInfo();
 
                 var serverId = _singleServerConfigReader.TryGetServerId();
 
@@ -75,18 +75,15 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
             return _serverDiagnosticInfoResponse;
         }
 
-        private IServerInfoProvider GetServerInfoGetter()
+        private ServerInfoProvider GetServerInfoGetter()
         {
-            return new IServerInfoGetter(
-                new ServerInfoCollector(
+            return new ServerInfoProvider(
+                new ServerInfoFiller(
                     _singleServerConfigReader,
                     _serverStatusService,
                     _ipDevicePackInfo,
                     _platformServicesProvider, 
-                    _serverReserving,
-                    _videoServerProvider,
-                    _licenseParametersReader
-                    ));
+                    _serverReserving));
         }
 
         private ChannelsInfo GetChannelsInfo(ChannelsConfig channelsConfig)
@@ -98,7 +95,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
             foreach (var channelStatusInfo in channelsStatusInfoForAllServer)
             {
                 if (channelStatusInfo.ConnectionStatus != CameraStatus.Disabled &&
-                    channelStatusInfo.ConnectionStatus != CameraStatus.Oline)
+                    channelStatusInfo.ConnectionStatus != CameraStatus.Ok)
                 {
                     brokenChannels.Add(channelStatusInfo.Name);
                 }
@@ -117,13 +114,13 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
         {
             var statisticInfo = new List<CameraStatistic>();
             
-            CameraStatisticsContext videoServer = _videoServerProvider.GetCurrentServer();
+            ArchiveReader videoServer = _videoServerProvider.ArchiveReader;
 
             foreach (var channel in channels)
             {
                 if (!channel.IsDisabled)
                 {
-                    var cameraStatistic = CameraStatisticsFactory.GetCameraStatistic(channel, videoServer, _rtChannelsProvider);
+                    var cameraStatistic = CameraStatisticsBuilder.GetCameraStatistic(channel, videoServer, _rtChannelsProvider);
 
                     statisticInfo.Add(cameraStatistic);
                 }
