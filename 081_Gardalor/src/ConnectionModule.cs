@@ -26,6 +26,7 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<Gardalor.Rest.IRestResourcesResolver, ConfigDescriptionRestResourcesResolver>();
 		// Where the gateway is, for the raw requests passed on to it.
 		registry.Register<VideoServerProvider, VideoServerProvider>();
+		registry.Register<IVideoServerProvider, VideoServerProvider>();
 		// The cameras' stream statistics a web-socket client asks for, read from this server's own HTTP API.
 		registry.Register<ICameraStatisticsService, StreamsStatisticsService>();
 		// The remote clients' connections other servers count here, per user, against the group's limit.

@@ -27,6 +27,7 @@ namespace Backend.Tests
 {
     // The messenger bot's smart assistant (090): its request processors answer the assistant's requests through a video
     // server's face module REST API (its stand-in on 127.0.0.1).
+    [Collection("Environment.ExitCode")]
     public class MessengerBotTests
     {
         private sealed class Assistant : ISmartAssistantClient
@@ -210,6 +211,33 @@ namespace Backend.Tests
                 var answer = JsonConvert.DeserializeObject<PayloadWrapper<List<MessengerBotIntegration.SmartAssistant.Types.RestTypes.ArchiveFragment>>>(assistant.Responses[0].ResponsePayload);
                 Assert.Equal(HttpStatusCode.OK, answer.Code);
                 Assert.Equal(new[] { time, time.AddMinutes(10) }, answer.Payload.Select(f => f.FromTimeUtc.ToUniversalTime()).OrderBy(t => t));
+            }
+        }
+
+        // The assistant's diagnostics request as the running server answers it (ServerDiagnosticInfoRequestProcessor with
+        // the server's services): its id, its info (ServerInfoFiller's) and its channels.
+        [Fact]
+        public void ServerDiagnosticInfoIsAnsweredByTheRunningServer()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Processors.Register<ServerDiagnosticInfoRequestProcessor>();
+            run.Start();
+            try
+            {
+                ServerRuns.WaitForStart(run);
+                var reader = run.Services.Resolve<ISingleServerConfigReader>();
+                var request = new ServerDiagnosticInfoRequest(new ServerUrls("http://127.0.0.1:" + reader.GetServerPort() + "/"));
+                var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50127), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
+                var processor = run.Services.Resolve<IRequestProcessorLocator>().ProcessRequest(request, new RequestParameters(client, null, null, null, null, AuthInfo.GetDefault(), null));
+                var answer = (ServerInfoResponse)processor.Process(request).Cast<object>().Single();
+                Assert.Equal(reader.TryGetServerId(), answer.ServerId);
+                Assert.Equal(answer.ServerId, answer.ServerInfo.ServerId);
+                Assert.Equal(reader.TryGetSingleServerConfig().Config.ChannelsConfig.SecChannels.Count(c => !c.IsDisabled), answer.ChannelsInfo.TotalChannelsCount);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
             }
         }
 
