@@ -18,7 +18,7 @@ public class DeviceInfoReader
         var restRequest = new RequestSettings(conParams, "/cgi-bin/viewer/getparam.cgi?system_info_serialnumber");
 
         var webRequest = WebRequestFactory.CreateGetRequest(restRequest);
-        var reqResult = reqHelper.GetRequestResult(webRequest);
+        var reqResult = reqHelper.DownloadString(webRequest);
 
         var match = Regex.Match(reqResult, @"system_info_serialnumber='(?<serialNumber>.*)'");
 
@@ -36,7 +36,7 @@ public class DeviceInfoReader
         var restRequest = new RequestSettings(conParams, "/cgi-bin/admin/getparam_cache.cgi?network_rtp_audioport");
 
         var webRequest = WebRequestFactory.CreateGetRequest(restRequest);
-        var reqResult = reqHelper.GetRequestResult(webRequest);
+        var reqResult = reqHelper.DownloadString(webRequest);
 
         var match = Regex.Match(reqResult, @"network_rtp_audioport='(?<audioPort>.*)'");
         if (!string.IsNullOrEmpty(match.Groups["audioPort"].Value))
@@ -52,7 +52,7 @@ public class DeviceInfoReader
         var restRequest = new RequestSettings(conParams, "/cgi-bin/admin/getparam_cache.cgi?network_sip_port");
 
         var webRequest = WebRequestFactory.CreateGetRequest(restRequest);
-        var reqResult = reqHelper.GetRequestResult(webRequest);
+        var reqResult = reqHelper.DownloadString(webRequest);
 
         var match = Regex.Match(reqResult, @"network_sip_port='(?<sipPort>.*)'");
         if (!string.IsNullOrEmpty(match.Groups["sipPort"].Value))

@@ -18,7 +18,7 @@ internal class DeviceTimeZoneReader
 
   public TimeZoneInfo GetTimeZone()
   {
-    string str = HttpRequestHelper.ExecuteGetRequest(CgiCommandExecutorFactory.Create(), this._connectionParameters, "/config/datetime.cgi");
+    string str = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutorFactory.Create(), this._connectionParameters, "/config/datetime.cgi");
     int timeZoneId = DeviceTimeZoneReader.ParseTimeZoneId(str);
     // Any unreadable or unsupported id falls back to the machine's local time zone rather than
     // failing.

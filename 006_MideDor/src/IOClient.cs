@@ -61,7 +61,7 @@ public class IOClient
         lock (_lockObj)
         {
             RequestSettings apiEndpoint = BuildApiUri(OutputSetResourceName);
-            RequestContent formData = new RequestContent(outputSetParams);
+            WebRequestData formData = new WebRequestData(outputSetParams);
             HttpWebRequest request = (HttpWebRequest)WebRequestFactory.CreatePostRequest(apiEndpoint);
 
             HttpResponseReader.DownloadString(request, formData, null, null);
@@ -84,8 +84,8 @@ public class IOClient
     {
         string url = "https://" + _conParams.Address + resourceName;
         var uri = new RequestSettings(url, _conParams.IsIpv6Enabled);
-        uri.SetNetworkCredential(new NetworkCredential(_conParams.Login, _conParams.Password));
-        uri.IsNarrow(_conParams.IsNarrow);
+        uri.Credentials = new NetworkCredential(_conParams.Login, _conParams.Password);
+        uri.IsNarrow = _conParams.IsNarrow;
         return uri;
     }
 

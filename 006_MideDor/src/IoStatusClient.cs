@@ -15,7 +15,7 @@ public class IoStatusClient
   /// Devices whose status page reports this version or later get the newer switching request;
   /// anything older, or with no readable version, gets the older one.
   /// </summary>
-  private static readonly Version _requestSwitchingProtocolVersion = new Version(2018, 3, 18);
+  private static readonly System.Version _requestSwitchingProtocolVersion = new System.Version(2018, 3, 18);
 
   private readonly ConnectionParameters _connectionParameters;
   /// <summary>

@@ -47,7 +47,7 @@ public static class IoStatusParser
   /// </summary>
   /// <param name="responseString">Строковый ответ устройства.</param>
   /// <param name="version">Версия устройства (если определена).</param>
-  public static bool TryParseVersion(string responseString, out Version version)
+  public static bool TryParseVersion(string responseString, out System.Version version)
   {
     version = null;
     if (String.IsNullOrEmpty(responseString))
@@ -62,7 +62,7 @@ public static class IoStatusParser
     }
 
     var versionString = match.Groups["version"].Value;
-    return Version.TryParse(versionString, out version);
+    return System.Version.TryParse(versionString, out version);
   }
 
   /// <summary>

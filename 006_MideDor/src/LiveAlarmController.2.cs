@@ -41,12 +41,12 @@ public class LiveAlarmController : DigitalOutputsControllerBase
                 _alarmChannel, state);
             string uri = string.Format("http://{0}{1}", Address, url);
             // Failures are only logged, so the caller gets no sign that the relay did not switch.
-            HttpHelper4.SendRequest
+            HttpDeviceHelper.GetTextWithOptions
                 (Credential, uri, false, true, null, "\r\n", false, 15000);
         }
         catch (Exception e)
         {
-            Logger.Error(e, "1FDD6FE6-1CAD-4638-93AA-CEDCFA171674");
+            ErrorLogger.Error(e, "1FDD6FE6-1CAD-4638-93AA-CEDCFA171674");
         }
     }
 }

@@ -21,7 +21,7 @@ public class ProtectIoPorts : DigitalOutputsControllerBase
     public override List<DigitalPort> GetOutputsStates()
     {
         var statusStr = _deviceClient.GetStatusXml();
-        return IoStatusParser.ParseLeds(statusStr);
+        return IoStatusParser.ParseOutputs(statusStr);
     }
 
     /// <summary>
