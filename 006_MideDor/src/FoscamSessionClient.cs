@@ -4,7 +4,6 @@ using System.ServiceModel;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
-using Gardalor.IpCameras;
 using Gardalor.RealTimeFrameProviding;
 
 public class FoscamSessionClient
@@ -62,7 +61,7 @@ public class FoscamSessionClient
             string parameters = string.Format("username={0}&passwd={1}", _credentials.UserName, _credentials.Password);
             // A null or empty response is logged and returns null. SessionId is left unchanged in
             // that case.
-            string res = CameraHttpClient.GetHttpResponseAsString(_credentials, loginpath, parameters, System.Text.Encoding.UTF8, false);
+            string res = HttpDeviceHelper.PostFormText(_credentials, loginpath, parameters, System.Text.Encoding.UTF8, false);
             if (string.IsNullOrEmpty(res))
             {
                 Logger.LogError("{1D8EDC47-FA31-46C2-BD32-E8F6E5FC7A40}");
@@ -87,7 +86,7 @@ public class FoscamSessionClient
         }
         catch (Exception ex)
         {
-            Logger.LogException(ex, "{E0E1E097-2699-47AA-884E-8F36737FE924}");
+            ErrorLogger.LogException(ex, "{E0E1E097-2699-47AA-884E-8F36737FE924}");
             return null;
         }
     }
