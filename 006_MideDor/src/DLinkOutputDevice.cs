@@ -53,7 +53,7 @@ internal class DLinkOutputDevice : DigitalOutputsControllerBase
 
         string command = string.Format("http://{0}{1}", Address, url);
 
-        HttpDeviceHelper.GetTextWithOptions(ConParams, command, false, true /*Если камера 403 ошибку выдаст, то пофик: она уже игде-то задействована*/, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credential, command, false, true /*Если камера 403 ошибку выдаст, то пофик: она уже игде-то задействована*/, null, "\r\n", false, 15000);
     }
 
     /// <summary>
@@ -65,10 +65,10 @@ internal class DLinkOutputDevice : DigitalOutputsControllerBase
         // http://172.23.4.88/config/io.cgi
         var url = string.Format("http://{0}{1}", Address, "/config/io.cgi");
 
-        var result = HttpDeviceHelper.GetTextWithOptions(ConParams, url, true, true, null, "\n", false, 15000);
+        var result = HttpDeviceHelper.GetTextWithOptions(Credential, url, true, true, null, "\n", false, 15000);
         if (string.IsNullOrEmpty(result))
         {
-            ErrorLogger.LogError("Не удалось запросить состояние выходов", "747A9228-80D8-4643-9274-26520C32DEB7");
+            LogHelper.LogError("Не удалось запросить состояние выходов", "747A9228-80D8-4643-9274-26520C32DEB7");
             // No response gives null. A response with no outN lines gives an empty list.
             return null;
         }
@@ -83,7 +83,7 @@ internal class DLinkOutputDevice : DigitalOutputsControllerBase
             if (string.IsNullOrEmpty(io))
             {
                 // An empty state is logged but the port is still added, as off.
-                ErrorLogger.LogError(string.Format("Состояние тревожного выхода №{0} пусто. Исходная строка: {1}", match.Groups["outIndex"].Value, result),
+                LogHelper.LogError(string.Format("Состояние тревожного выхода №{0} пусто. Исходная строка: {1}", match.Groups["outIndex"].Value, result),
                         "311DF557-F88F-4291-9FE1-294A1B7A3450");
             }
 
