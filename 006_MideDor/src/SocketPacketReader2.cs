@@ -38,7 +38,7 @@ public class SocketPacketReader2 : FrameBuffer
             while (LastReadCount >= ReservedBytes)
             {
                 info = _SearchSignature(Buffer, BaseOffset, LastReadCount);
-                if (info.Data != null && ByteSearch.RangeEquals(info.Data, _Signature))
+                if (info.Data != null && ByteSearch.ArrayEquals(info.Data, _Signature))
                 {
                     if (info.ConsumedCount <= 0 || info.ConsumedCount > BufferCapacity || info.PayloadLength < 0 || info.PayloadLength > info.ConsumedCount)
                     {
@@ -62,7 +62,7 @@ public class SocketPacketReader2 : FrameBuffer
                 }
                 else
                 {
-                    int k = ByteSearch.IndexOf2(Buffer, _Signature, BaseOffset, LastReadCount);
+                    int k = ByteSearch.IndexOf(Buffer, _Signature, BaseOffset, LastReadCount);
                     if (k != -1)
                     {
                         BaseOffset = k; LastReadCount = WriteOffset - BaseOffset;
@@ -76,7 +76,7 @@ public class SocketPacketReader2 : FrameBuffer
                         count = SourceStream.Read(Buffer, WriteOffset, 100);
                         WriteOffset += count;
                         LastReadCount = WriteOffset - BaseOffset;
-                        k = ByteSearch.IndexOf2(Buffer, _Signature, BaseOffset, LastReadCount);
+                        k = ByteSearch.IndexOf(Buffer, _Signature, BaseOffset, LastReadCount);
                         if (k != -1) { BaseOffset = k; LastReadCount = WriteOffset - BaseOffset; b = true; }
                     }
                     if (!b)

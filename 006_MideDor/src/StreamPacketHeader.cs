@@ -46,11 +46,11 @@ internal abstract class StreamPacketHeader : CustomHeaderBase
 
         var offsettedOffset = offset + Signature.Length;
 
-        HeaderLength = ((BigEndianReader)FieldReader).GetBigEndianUInt32(bytes, offsettedOffset);
+        HeaderLength = ((BigEndianReader)FieldReader).ReadLength(bytes, offsettedOffset);
 
         offsettedOffset += 0x04;
 
-        PayloadLength = ((BigEndianReader)FieldReader).GetBigEndianUInt32(bytes, offsettedOffset);
+        PayloadLength = ((BigEndianReader)FieldReader).ReadLength(bytes, offsettedOffset);
 
         // The total packet length includes the header, for example a header of 40 and a payload of
         // 1000 give 1040. Both values are uint, so a very large sum wraps around.

@@ -250,7 +250,7 @@ public class BorderedFrameReader4 : FrameBufferReader3
                 if (searchingStart)
                 {
 
-                    startIndex = ByteSearch.IndexOf2(Buffer, startMarker, FrameStart, FrameLength);
+                    startIndex = ByteSearch.IndexOf(Buffer, startMarker, FrameStart, FrameLength);
                     if (startIndex == -1)
                     {
                         this.FrameStart = BufferEnd - startMarker.Length;
@@ -278,7 +278,7 @@ public class BorderedFrameReader4 : FrameBufferReader3
 
                 if (searchingEnd)
                 {
-                    endIndex = ByteSearch.IndexOf2(Buffer, endMarker, FrameStart, FrameLength);
+                    endIndex = ByteSearch.IndexOf(Buffer, endMarker, FrameStart, FrameLength);
                     if (endIndex == -1)
                     {//не нашли 
                         this.FrameStart = BufferEnd - endMarker.Length;

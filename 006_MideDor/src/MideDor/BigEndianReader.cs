@@ -15,6 +15,18 @@ public class BigEndianReader
         return (buffer[offset] << 24) | (buffer[offset + 1] << 16) | (buffer[offset + 2] << 8) | buffer[offset + 3];
     }
 
+    /// <summary>The 16-bit field held in the two bytes from offset, highest byte first.</summary>
+    public ushort ReadUInt16(byte[] buffer, int offset)
+    {
+        return (ushort)((buffer[offset] << 8) | buffer[offset + 1]);
+    }
+
+    /// <summary>The 32-bit field held in the four bytes from offset, lowest byte first (the headers' ids).</summary>
+    public uint GetLittleEndianUInt32(byte[] buffer, int offset)
+    {
+        return (uint)(buffer[offset] | (buffer[offset + 1] << 8) | (buffer[offset + 2] << 16) | (buffer[offset + 3] << 24));
+    }
+
     /// <summary>The four bytes that send the length, highest byte first.</summary>
     public byte[] GetLengthBytes(int length)
     {
