@@ -108,7 +108,7 @@ public class SdpTrackParser2 : RtpMessageProcessorBase
 				string type = String.Empty;
 				if (audiotype.Contains("mpeg"))
 				{
-					type = Basic.Deprecated.EncodingFormats.AudioG7231.ToString();
+					type = Basic.Deprecated.EncodingFormats.MPEGAudio.ToString();
 						
 					string mode = aTmp.GetFieldValue("mode", new char[] { ';' } , new char[] { '%' }); //вычленяется
 					// Layout: int32 name length, ASCII name, then for some formats an ASCII
@@ -127,13 +127,13 @@ public class SdpTrackParser2 : RtpMessageProcessorBase
 				}
 				else if (audiotype.Contains("AMR"))
 				{
-					type = Basic.Deprecated.EncodingFormats.AMRSPEECH.ToString();	
+					type = Basic.Deprecated.EncodingFormats.GSMAMR.ToString();	
 					bw.Write(type.Length);
 					bw.Write(System.Text.Encoding.ASCII.GetBytes(type));
 				}
 				else 
 				{
-					type = Basic.Deprecated.EncodingFormats.AudioG711A.ToString();	
+					type = Basic.Deprecated.EncodingFormats.G711A.ToString();	
 					bw.Write(type.Length);
 					bw.Write(System.Text.Encoding.ASCII.GetBytes(type));
 				}

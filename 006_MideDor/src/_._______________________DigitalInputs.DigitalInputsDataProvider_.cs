@@ -31,12 +31,12 @@ internal class Bosch_DigitalInputsDataProviderLowLevel
         _commandExecutor = cgiCommandExecutor;
         switch (alarmType)
         {
-            case AlarmType.InputCtrl:
+            case AlarmType.DigitalInput:
                 {
                     _boschAlarmCommand = Bosch_RCP_Commands.CONF_NBR_OF_ALARM_IN;
                     _boschAlarmStateCommand = Bosch_RCP_Commands.CONF_INPUT_PIN_STATE;
                 } break;
-            case AlarmType.OutputState:
+            case AlarmType.DigitalOutput:
                 {
                     _boschAlarmCommand = Bosch_RCP_Commands.CONF_NBR_OF_ALARM_OUT;
                     _boschAlarmStateCommand = Bosch_RCP_Commands.CONF_RELAY_OUTPUT_STATE;

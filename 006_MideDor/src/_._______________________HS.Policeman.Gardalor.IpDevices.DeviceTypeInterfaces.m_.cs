@@ -13,7 +13,7 @@ internal class BoschAlarmOutputs : DigitalOutputsControllerBase
     public BoschAlarmOutputs(ConnectionParameters conParams):base(conParams)
     {
         Capabilities.OutputsStatesRequestSupported = true;
-        _relayOutputController = new Bosch_DigitalInputsDataProviderLowLevel(AlarmType.OutputState, ConParams, CommandExecutor);
+        _relayOutputController = new Bosch_DigitalInputsDataProviderLowLevel(AlarmType.DigitalOutput, ConParams, CommandExecutor);
     }
 
     public override void Reinitialization()
