@@ -96,6 +96,12 @@ public abstract class XmlHelper
         return null;
     }
 
+    // The elements of the given local name (any namespace) anywhere under the node, as the cameras' event replies are read.
+    public static System.Collections.Generic.IEnumerable<System.Xml.Linq.XElement> FindElements(System.Xml.Linq.XContainer node, string localName)
+    {
+        return System.Linq.Enumerable.Where(node.Descendants(), e => e.Name.LocalName == localName);
+    }
+
     protected XmlHelper()
     {
     }

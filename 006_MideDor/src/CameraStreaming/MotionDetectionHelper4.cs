@@ -27,7 +27,7 @@ namespace CameraStreaming
             XDocument document = XDocument.Parse(message);
             if (document.Root == null)
             {
-                Logger.Error("Failed to parse Motion Detection", "{B828A609-4746-4A81-8F5A-978037644841}");
+                Logger.LogError("Failed to parse Motion Detection", "{B828A609-4746-4A81-8F5A-978037644841}");
                 return null;
             }
             return XmlHelper.FindElements(document, "eventType").Any((type) => type.Value.Equals("VMD", StringComparison.InvariantCultureIgnoreCase));
