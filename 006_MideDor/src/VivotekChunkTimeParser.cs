@@ -11,10 +11,10 @@ internal static class VivotekChunkTimeParser
 
     public static DateTime ParseTimestamp(ByteDataChunk chunk)
     {
-        var bitSource = new DefaultBitSource();
+        var bitSource = new IdentityBitSource();
         // Reads 8 bytes starting 19 bytes past the chunk start; the chunk must hold at least that
         // many.
-        var reader = new ExpGolombReader(chunk.Buffer, chunk.BeginOffset + TimestampOffset, TimestampLength, (IReadableBitSource)bitSource);
+        var reader = new BitReader(chunk.Buffer, chunk.BeginOffset + TimestampOffset, TimestampLength, (BitSource)bitSource);
         reader.ReadBits(3);
         int timeZoneFlag = reader.ReadBits(1);
         int daylightFlag = reader.ReadBits(1);
@@ -27,7 +27,7 @@ internal static class VivotekChunkTimeParser
         int seconds = reader.ReadBits(32);
         int milliseconds = reader.ReadBits(16);
 
-        DateTime utcTime = TimeConverter.FromUnixTime((long)seconds, DateTimeKind.Utc).AddMilliseconds(milliseconds);
+        DateTime utcTime = CameraStreaming.DateTimeConverter.FromTimestamp((long)seconds, DateTimeKind.Utc).AddMilliseconds(milliseconds);
         // Without both the time zone flag and the valid flag, the value is returned as UTC.
         if (timeZoneFlag == 0 || timeZoneValid == 0)
         {
