@@ -66,7 +66,7 @@ internal class SoundStreamSender : CameraStreamBase
     protected override bool OpenStream(CancellationToken cancellationToken)
     {
         SetServerAndPort(80);
-        tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+        tcpClient = TcpClientFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
         tcpClient.Connect(ipAddress, 9090);
         networkStream = tcpClient.GetStream();
         networkStream.Write(handshakePacket, 0, handshakePacket.Length);
@@ -82,7 +82,7 @@ internal class SoundStreamSender : CameraStreamBase
 
     protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
-        FramePacer2 obj = new FramePacer2(FrameIntervalMs);
+        Throttle obj = new Throttle(FrameIntervalMs);
         // Packet layout: header at 0 to 13, payload from 14, and a 16-byte zero trailer at 518 to
         // 533.
         byte[] array = new byte[534];
@@ -99,7 +99,7 @@ internal class SoundStreamSender : CameraStreamBase
                 Buffer.BlockCopy(rawSoundFrame.UndecodedRefData.Buffer, 0, array, soundHeader.Length, rawSoundFrame.UndecodedRefData.Length);
                 Buffer.BlockCopy(soundTrailer, 0, array, 518, soundTrailer.Length);
                 networkStream.Write(array, 0, array.Length);
-                obj.WaitNext();
+                obj.WaitIfNeeded();
                 // Replies are drained only when present, so the loop never blocks on a read.
                 if (networkStream.DataAvailable)
                 {

@@ -33,7 +33,7 @@ public class TalkbackAudioSender : CameraStreamBase
         SetServerAndPort(80);
         // Frames from before this connection are dropped so stale speech is not sent.
         _soundQueue.Clear();
-        _client = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+        _client = TcpClientFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
         _client.Connect(ipAddress, port);
         _stream = _client.GetStream();
         var str = BuildRequestHeader();
@@ -50,12 +50,12 @@ public class TalkbackAudioSender : CameraStreamBase
     protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         // Writes are spaced by PacingInterval so the audio is not sent faster than real time.
-        var tempCountingToWriting = new FramePacer2(PacingInterval);
+        var tempCountingToWriting = new Throttle(PacingInterval);
         var fr = (RawG711UFrame)null;
 
         while (!cancellationToken.IsCancellationRequested)
         {
-            tempCountingToWriting.Wait();
+            tempCountingToWriting.WaitIfNeeded();
 
             // Only G.711 µ-law frames are sent; any other type becomes null and is skipped. The
             // one second dequeue timeout lets the loop check for cancellation while the queue is
