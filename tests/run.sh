@@ -12,31 +12,44 @@ if [ -r /etc/mono/config ]; then
   export MONO_CONFIG=$(mktemp)
   sed 's#</configuration>#<legacyUnhandledExceptionPolicy enabled="1"/></configuration>#' /etc/mono/config > "$MONO_CONFIG"
 fi
-out=$(mktemp)
-mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/Backend.Tests/bin/Release/net48/Backend.Tests.dll "$@" > "$out" 2>&1 &
-runner=$!
-tail -n +1 -f "$out" --pid=$runner &
-waited=0
-started=$(date +%s)
-while kill -0 $runner 2>/dev/null; do
-  # A run that has not ended after 40 minutes hangs: its threads are written to the log (Mono's SIGQUIT), and it fails.
-  if [ $(( $(date +%s) - started )) -gt 2400 ]; then
-    kill -QUIT $runner; sleep 5; kill -9 $runner; sleep 1
-    echo "The runner had not ended after 40 minutes: stopped (its threads are above)."
-    exit 1
-  fi
-  if grep -q "Finished: *Backend.Tests" "$out"; then
-    waited=$((waited + 1))
-    if [ $waited -gt 60 ]; then
-      kill -9 $runner; sleep 1
-      echo "The runner did not end 60 s after its last test (AppDomain unload under Mono): stopped."
-      grep -q "\[FAIL\]" "$out" && exit 1 || exit 0
+run_tests() {
+  out=$(mktemp)
+  mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/Backend.Tests/bin/Release/net48/Backend.Tests.dll "$@" > "$out" 2>&1 &
+  runner=$!
+  tail -n +1 -f "$out" --pid=$runner &
+  waited=0
+  started=$(date +%s)
+  while kill -0 $runner 2>/dev/null; do
+    # A run that has not ended after 40 minutes hangs: its threads are written to the log (Mono's SIGQUIT), and it fails.
+    if [ $(( $(date +%s) - started )) -gt 2400 ]; then
+      kill -QUIT $runner; sleep 5; kill -9 $runner; sleep 1
+      echo "The runner had not ended after 40 minutes: stopped (its threads are above)."
+      return 1
     fi
-  fi
-  sleep 1
-done
-wait $runner
+    if grep -q "Finished: *Backend.Tests" "$out"; then
+      waited=$((waited + 1))
+      if [ $waited -gt 60 ]; then
+        kill -9 $runner; sleep 1
+        echo "The runner did not end 60 s after its last test (AppDomain unload under Mono): stopped."
+        grep -q "\[FAIL\]" "$out" && return 1 || return 0
+      fi
+    fi
+    sleep 1
+  done
+  wait $runner
+  status=$?
+  # A run that ended before its last test (the process ended) has not passed.
+  grep -q "Finished: *Backend.Tests" "$out" || status=1
+  return $status
+}
+# Mono 6.8 can abort the whole process in its finalizer thread (`mono_os_mutex_destroy: pthread_mutex_destroy failed`,
+# freeing a finished thread's lock: a runtime race, README). A run that the runtime aborted so, before its last test, is
+# run once more; any other ending stands.
+run_tests "$@"
 status=$?
-# A run that ended before its last test (the process ended) has not passed.
-grep -q "Finished: *Backend.Tests" "$out" || status=1
+if [ $status -ne 0 ] && ! grep -q "Finished: *Backend.Tests" "$out" && grep -q "mono_os_mutex_destroy: pthread_mutex_destroy failed" "$out"; then
+  echo "The runtime aborted the run in its finalizer (above): the tests run once more."
+  run_tests "$@"
+  status=$?
+fi
 exit $status
