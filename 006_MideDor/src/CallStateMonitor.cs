@@ -14,7 +14,7 @@ public class CallStateMonitor
         new ConcurrentDictionary<Guid, bool>();
 
     readonly ConnectionParameters _conParams;
-    readonly HttpRequestSender _webRequestHelper;
+    readonly CgiWebClient _webRequestHelper;
 
     bool IsCallAccepted
     {
@@ -35,7 +35,7 @@ public class CallStateMonitor
     public CallStateMonitor(ConnectionParameters conParams)
     {
         _conParams = conParams;
-        _webRequestHelper = new HttpRequestSender();
+        _webRequestHelper = new CgiWebClient();
 
         SetCallAccepted(false);
     }
@@ -49,10 +49,10 @@ public class CallStateMonitor
     {
         // Sends a fixed port action and clears the accepted flag even if the request fails, since
         // the send result is not checked.
-        var request = new CgiRequest2(_conParams, "/axis-cgi/io/port.cgi" + "?action=6:/5000%5C");
-        var webRequest = WebRequestFactory.CreateWebRequest(request);
+        var request = new RequestSettings(_conParams, "/axis-cgi/io/port.cgi" + "?action=6:/5000%5C");
+        var webRequest = WebRequestFactory.CreateGetRequest(request);
 
-        _webRequestHelper.SendRequest(webRequest);
+        _webRequestHelper.DownloadString(webRequest);
         SetCallAccepted(false);
     }
     public void HandleCallStateNotification(string b)

@@ -53,17 +53,17 @@ internal class NvrMediaPathResolver
     private string RequestStreamCaps()
     {
         string url = "/GetStreamCaps/" + _conParams.ChannelNum;
-        CgiRequest2 cgiRequest = new CgiRequest2(_conParams, url);
-        cgiRequest.SetAuthenticationType(WebRequestAuthenticationType.Digest);
-        WebRequest request = WebRequestFactory.CreateWebRequest(cgiRequest);
-        return cgiConnection.SendRequest(request, null, null, null);
+        RequestSettings cgiRequest = new RequestSettings(_conParams, url);
+        cgiRequest.AuthenticationType = WebRequestAuthenticationType.Digest;
+        WebRequest request = WebRequestFactory.CreateGetRequest(cgiRequest);
+        return cgiConnection.DownloadString(request, null, null, null);
     }
 
     internal static string BuildDefaultMediaPath(StreamTypes streamType, int channelNum)
     {
         // Any stream type other than the main one maps to "sub1"; for example channel 2 main gives
         // "/?chID=2&streamType=main".
-        string streamName = streamType == StreamTypes.MAIN_STREAM ? "main" : "sub1";
+        string streamName = streamType == StreamTypes.Main ? "main" : "sub1";
         return string.Format("/?chID={0}&streamType={1}", channelNum, streamName);
     }
 
@@ -92,15 +92,15 @@ internal class NvrMediaPathResolver
             return false;
         }
         // The alternative stream needs the second parsed path.
-        if (streamType == StreamTypes.ALTERNATIVE_STREAM && paths.Count < 2)
+        if (streamType == StreamTypes.AltStream && paths.Count < 2)
         {
             Logger.LogError("В StreamCaps распарсен только один путь, а запрашивается путь для альтернативного потока");
             return false;
         }
         // The first parsed path is for the main stream; any other stream type takes the second.
-        mediaPath = streamType == StreamTypes.MAIN_STREAM ? paths[0] : paths[1];
+        mediaPath = streamType == StreamTypes.Main ? paths[0] : paths[1];
         return true;
     }
 
-    private static readonly HttpRequestSender cgiConnection = new HttpRequestSender(false);
+    private static readonly CgiWebClient cgiConnection = new CgiWebClient(false);
 }

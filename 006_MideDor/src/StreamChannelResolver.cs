@@ -4,7 +4,7 @@ using Gardalor;
 class StreamChannelResolver
 {
     private readonly Gardalor.RealTimeFrameProviding.ConnectionParameters _conParams;
-    private readonly HttpRequestSender _requestSender = new HttpRequestSender(false);
+    private readonly CgiWebClient _requestSender = new CgiWebClient(false);
     public StreamChannelResolver(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
     {
         _conParams = conParams;
@@ -43,8 +43,8 @@ class StreamChannelResolver
     /// </returns>
     public bool TryGetChannelResolution(StreamTypes streamType, out string mediaStreamInfo, out int height, out int width)
     {
-        var request = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParams, "/cgi-bin/channels.cgi?action=get"));
-        string response = _requestSender.SendRequest(request, null, null, null);
+        var request = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/cgi-bin/channels.cgi?action=get"));
+        string response = _requestSender.DownloadString(request, null, null, null);
 
         // An empty or null reply sets every out value to its default and reports failure without
         // trying any channel.
@@ -58,7 +58,7 @@ class StreamChannelResolver
 
         // The minor stream uses channel 2 when the config has "CH2.enabled=1". Otherwise it falls
         // back to channel 3. Every other stream type reads channel 1.
-        if (streamType == StreamTypes.MinorVideo)
+        if (streamType == StreamTypes.Extra)
         {
             if (Regex.IsMatch(response, "CH2.enabled=1"))
             {

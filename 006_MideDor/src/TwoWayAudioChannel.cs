@@ -70,10 +70,10 @@ public class TwoWayAudioChannel
             var methodName = b ? "open" : "close";
 
             var apiUrlOpen = $"{AudioChannelsPath}/{ChannelId}/{methodName}";
-            var uriOpen = new CgiRequest2(_conParams, apiUrlOpen);
+            var uriOpen = new RequestSettings(_conParams, apiUrlOpen);
 
-            var httpRequestOpen = WebRequestFactory.CreateCommandRequest(uriOpen);
-            HttpCommandSender.SendRequest(httpRequestOpen, new RequestBody(string.Empty), null, null);
+            var httpRequestOpen = WebRequestFactory.CreatePutRequest(uriOpen);
+            HttpCommandSender.DownloadString(httpRequestOpen, new WebRequestData(string.Empty), null, null);
         }
     }
 
@@ -102,10 +102,10 @@ public class TwoWayAudioChannel
 
     private string GetResponse(string addresOperation)
     {
-        CgiRequest2 uriOperation = new CgiRequest2(_conParams, addresOperation);
-        var httpRequestOperation = WebRequestFactory.CreateWebRequest(uriOperation);
-        var resultXmlDocument = HttpCommandSender.SendRequest(httpRequestOperation, null, null, null);
+        RequestSettings uriOperation = new RequestSettings(_conParams, addresOperation);
+        var httpRequestOperation = WebRequestFactory.CreateGetRequest(uriOperation);
+        var resultXmlDocument = HttpCommandSender.DownloadString(httpRequestOperation, null, null, null);
         return resultXmlDocument;
     }
-    private static readonly HttpRequestSender HttpCommandSender = new HttpRequestSender(false);
+    private static readonly CgiWebClient HttpCommandSender = new CgiWebClient(false);
 }
