@@ -4,7 +4,7 @@ using System.Net;
 using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 
-public abstract class HttpGetFrameProvider : FrameProviderBase3
+public abstract class HttpGetFrameProvider : LegacyFrameProvider
 {
     #region *************************** ОБЪЯВЛЕНИЕ ПЕРЕМЕННЫХ ***************************************
 
@@ -23,7 +23,7 @@ public abstract class HttpGetFrameProvider : FrameProviderBase3
         // The base timeout is 15 s. With the extended timeout it becomes 45 s, and it is used for
         // both the connect and the read/write timeouts.
         TimeoutMilliseconds = 15000;
-        if (base.UseExtendedTimeout())
+        if (IsNarrow)
         {
             TimeoutMilliseconds *= 3;
         }
@@ -37,36 +37,36 @@ public abstract class HttpGetFrameProvider : FrameProviderBase3
     /// Установка клиент-серверного соединения
     /// </summary>
     /// <param name="cancellationToken">Токен отмены</param>
-    protected override bool OpenConnection(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // создаем новый идентификатор соединения
-        StreamId = Guid.NewGuid();
+        sessionId = Guid.NewGuid();
         // Each new connection gets a fresh StreamId and restarts timestamps from zero.
-        FrameTimestamp = 0;
+        startTicks = 0;
 
         #region УСТАНОВКА ИНФОРМАЦИОННОГО СООБЩЕНИЯ
-        Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase);
+        LogFacade.LogDebugMessage("Установка HTTP-соединения с хостом. GET-запрос: " + auxiliaryLabel);
         #endregion
 
         #region ВЫПОЛНЕНИЕ GET-ЗАПРОСА И ЕГО ОБРАБОТКА
-        Request = (HttpWebRequest)WebRequest.Create(ContentBase);
+        Request = (HttpWebRequest)WebRequest.Create(auxiliaryLabel);
         Request.Method = "GET";
-        Request.UserAgent = ClientInfo.UserAgent;
+        Request.UserAgent = QueryStringHelper.ProductName;
         Request.Timeout = TimeoutMilliseconds;
         Request.ReadWriteTimeout = TimeoutMilliseconds;
         // Setting Proxy to null makes HttpWebRequest connect directly instead of using the system
         // proxy.
-        if (ClientInfo.BypassProxy())
+        if (UrlQueryBuilder.DoNotUseProxy)
         {
             Request.Proxy = null;
         }
 
         // A Basic header is added when either the user name or the password is present, so a
         // password with an empty user name still sends credentials.
-        if (!string.IsNullOrEmpty(Credentials2.UserName) ||
-            !string.IsNullOrEmpty(Credentials2.Password))
+        if (!string.IsNullOrEmpty(credentials.UserName) ||
+            !string.IsNullOrEmpty(credentials.Password))
         {
-            var basic = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+            var basic = AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
             Request.Headers.Add(HttpRequestHeader.Authorization, String.Format("Basic {0}", basic));
         }
 
@@ -85,7 +85,7 @@ public abstract class HttpGetFrameProvider : FrameProviderBase3
     /// <summary>
     /// Внутренняя процедура закрытия сетевого соединения
     /// </summary>
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if (Request != null)
         {

@@ -6,7 +6,7 @@ using System.Net;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>базовый класс провайдера кадров для запросов HTTP VIDEO</summary>
-public abstract class HttpStreamProvider : FrameProviderBase3
+public abstract class HttpStreamProvider : LegacyFrameProvider
 {
     /// <summary>Запрос GET</summary>
     protected HttpWebRequest HttpRequest = null;
@@ -24,35 +24,35 @@ public abstract class HttpStreamProvider : FrameProviderBase3
     {            
         this.RequestTimeout              = 15 * 1000;//15s
         // Slow connections get three times the timeout, 45 s in place of 15 s.
-        if ( base.IsSlowConnection() )
+        if ( IsNarrow )
         {
             this.RequestTimeout          *= 3;
         }
     }
     /// <summary>подключение компонента</summary>
-    protected override bool Connect(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        this.StreamId                    = Guid.NewGuid();
-        this.FrameTimestamp                    = 0;
+        this.sessionId                    = Guid.NewGuid();
+        this.startTicks                    = 0;
         /* ---------------------------------------------------------------------------------
          * присоединение к потоку видео HTTP */
-        Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase );
-        HttpRequest                               = (HttpWebRequest)HttpWebRequest.Create( ContentBase );
+        LogFacade.LogDebugMessage("Установка HTTP-соединения с хостом. GET-запрос: " + auxiliaryLabel );
+        HttpRequest                               = (HttpWebRequest)HttpWebRequest.Create( auxiliaryLabel );
         HttpRequest.Method                         = "GET";
-        HttpRequest.UserAgent                      = ClientInfo.UserAgent;
+        HttpRequest.UserAgent                      = QueryStringHelper.ProductName;
         HttpRequest.Timeout                        = RequestTimeout;
         // ReadWriteTimeout also bounds each read of the response stream, so a stalled camera
         // stream ends in an exception instead of waiting forever.
         HttpRequest.ReadWriteTimeout               = RequestTimeout;
-        if ( ClientInfo.IsProxyDisabled() )
+        if ( UrlQueryBuilder.DoNotUseProxy )
         {
              HttpRequest.Proxy                     = null;
         }
         // Basic credentials are added to the first request directly, so no 401 challenge round
         // trip is needed. They are sent if either the user name or the password is set.
-        if ( !string.IsNullOrEmpty( Credentials2.UserName ) || !string.IsNullOrEmpty( Credentials2.Password ) )
+        if ( !string.IsNullOrEmpty( credentials.UserName ) || !string.IsNullOrEmpty( credentials.Password ) )
         {
-            string encoded_flag = BasicAuthEncoder.EncodeBasic( Credentials2.UserName, Credentials2.Password );
+            string encoded_flag = AuthenticationHelper.ComputeBasicAuthToken( credentials.UserName, credentials.Password );
             HttpRequest.Headers.Add( HttpRequestHeader.Authorization, string.Format( "Basic {0}", encoded_flag ) );
         } 
         // GetResponse throws on HTTP error statuses and on timeout. In that case, ResponseStream
@@ -62,7 +62,7 @@ public abstract class HttpStreamProvider : FrameProviderBase3
         return true;
     }
     /// <summary>отключение компонента</summary>
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         // Abort comes first so a read blocked on the stream is cut off before the stream and
         // response are closed.

@@ -9,7 +9,7 @@ using MideDor.DevCon.Vivotek.Basic.Parser;
 using MideDor.DevCon;
 
 public abstract class HttpStreamProvider6 :
-    FrameProviderBase3
+    LegacyFrameProvider
 {
     protected HttpWebRequest HttpRequest;
     protected HttpWebResponse _webResponse;
@@ -21,31 +21,31 @@ public abstract class HttpStreamProvider6 :
     {
         TimeoutMs = 15000;
 
-		if (base.UseRelativeTimeoutFactor())
+		if (IsNarrow)
 		{
 			TimeoutMs *= 3;
 		}
     }
 
-    protected override bool Connect(CancellationToken c)
+    protected override bool OpenStream(CancellationToken c)
     {
-        StreamId = Guid.NewGuid();
-        FrameTimestamp = 0;
+        sessionId = Guid.NewGuid();
+        startTicks = 0;
 
-        Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: "
-            + ContentBase);
-        HttpRequest = (HttpWebRequest)WebRequest.Create(ContentBase);
+        LogFacade.LogDebugMessage("Установка HTTP-соединения с хостом. GET-запрос: "
+            + auxiliaryLabel);
+        HttpRequest = (HttpWebRequest)WebRequest.Create(auxiliaryLabel);
         HttpRequest.Method = WebRequestMethods.Http.Get;
-        HttpRequest.UserAgent = ClientInfo.UserAgent;
+        HttpRequest.UserAgent = QueryStringHelper.ProductName;
         HttpRequest.Timeout = TimeoutMs;
         HttpRequest.ReadWriteTimeout = TimeoutMs;
 
-        if (ClientInfo.IgnoreHttpsProxy())
+        if (UrlQueryBuilder.DoNotUseProxy)
             HttpRequest.Proxy = null;//отключить использование прокси
 
-        if (!string.IsNullOrEmpty(Credentials2.UserName) || !string.IsNullOrEmpty(Credentials2.Password))
+        if (!string.IsNullOrEmpty(credentials.UserName) || !string.IsNullOrEmpty(credentials.Password))
         {
-            string code = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+            string code = AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
             HttpRequest.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", code));
         }
 
@@ -55,7 +55,7 @@ public abstract class HttpStreamProvider6 :
         return true;
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         if (HttpRequest != null)
         {

@@ -7,7 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Данные время сессии
 /// </summary>
-public abstract class HttpStreamSourceBase : FrameProviderBase3
+public abstract class HttpStreamSourceBase : LegacyFrameProvider
 {
     /// <summary>
     /// Таймаут подключения
@@ -26,37 +26,37 @@ public abstract class HttpStreamSourceBase : FrameProviderBase3
         // таймаут соединения
 
         timeoutMs = 15000;
-        if (this.NeedsLongTimeout())
+        if (IsNarrow)
             timeoutMs *= 3;
     }
 
     /// <summary>
     /// Установка соединения с хостом
     /// </summary>
-    protected override bool OpenConnection(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         // генерим GUID
-        StreamId = Guid.NewGuid();
+        sessionId = Guid.NewGuid();
         // обнуляем счетчик трафика
-        FrameTimestamp = 0;
+        startTicks = 0;
 
         // открываем соединение
-        Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase);
-        request = (HttpWebRequest)HttpWebRequest.Create(ContentBase);
+        LogFacade.LogDebugMessage("Установка HTTP-соединения с хостом. GET-запрос: " + auxiliaryLabel);
+        request = (HttpWebRequest)HttpWebRequest.Create(auxiliaryLabel);
         request.Method = "GET";
-        request.UserAgent = ClientInfo.UserAgent;
+        request.UserAgent = QueryStringHelper.ProductName;
         request.Timeout = timeoutMs;
         request.ReadWriteTimeout = timeoutMs;
 
-        if (ClientInfo.ModuleDoNotNeedProxy())                
+        if (UrlQueryBuilder.DoNotUseProxy)                
         {
             request.Proxy = null; // Проверка системной конфигурации назначения Proxy-сервера. Отключаем передачу конфигурационных Proxy параметров в режиме отладки.
         }
 
         //2015-08-24 Авторизация - передача HTTP заголовка при попытке авторизации
-        if ((!String.IsNullOrEmpty(Credentials2.UserName)) || (!String.IsNullOrEmpty(Credentials2.Password)))
+        if ((!String.IsNullOrEmpty(credentials.UserName)) || (!String.IsNullOrEmpty(credentials.Password)))
         {
-            String authInfo = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+            String authInfo = AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
             request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", authInfo));
         }
 
@@ -69,7 +69,7 @@ public abstract class HttpStreamSourceBase : FrameProviderBase3
     /// <summary>
     /// Закрытие соединения
     /// </summary>
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         // прибиваем соединение
         // http://technet.microsoft.com/en-us/library/system.net.httpwebrequest.abort(d=VS.80).aspx

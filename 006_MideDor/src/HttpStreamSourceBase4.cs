@@ -7,7 +7,7 @@ using System.Threading;
     /// <summary>
     /// HTTP frame source that opens one GET request and exposes its response stream.
     /// </summary>
-    public abstract class HttpStreamSourceBase4 : FrameProviderBase3
+    public abstract class HttpStreamSourceBase4 : LegacyFrameProvider
 	{
 
         #region Поля
@@ -29,7 +29,7 @@ using System.Threading;
         {
             // 15 s per request and per read, 45 s on a slow network.
             timeoutMs = 15000;
-            if ( base.IsSlowNetwork() )
+            if ( IsNarrow )
             {
                 timeoutMs *= 3;
             }
@@ -39,30 +39,30 @@ using System.Threading;
 
         #region Реализация абстрактных методов
 
-        protected override bool OpenConnection( CancellationToken stopMark)
+        protected override bool OpenStream( CancellationToken stopMark)
         {
             // Each connection gets a new stream id and timestamp counting from zero.
-            StreamId = Guid.NewGuid();
-            FrameTimestamp = 0;
+            sessionId = Guid.NewGuid();
+            startTicks = 0;
 
-            Logger.Log( @"Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase );
+            LogFacade.LogDebugMessage( @"Установка HTTP-соединения с хостом. GET-запрос: " + auxiliaryLabel );
 
-            request = ( HttpWebRequest ) HttpWebRequest.Create( ContentBase );
+            request = ( HttpWebRequest ) HttpWebRequest.Create( auxiliaryLabel );
             request.Method = @"GET";
-            request.UserAgent = ClientInfo.UserAgent;
+            request.UserAgent = QueryStringHelper.ProductName;
             request.Timeout = timeoutMs;
             request.ReadWriteTimeout = timeoutMs;
 
-            if ( ClientInfo.IsProxyDisabled() )
+            if ( UrlQueryBuilder.DoNotUseProxy )
             {
                 request.Proxy = null;
             }
 
             // Basic auth is sent up front, without waiting for a 401, when a user name or password
             // is set.
-            if ( !string.IsNullOrEmpty( Credentials2.UserName ) || !string.IsNullOrEmpty( Credentials2.Password ) )
+            if ( !string.IsNullOrEmpty( credentials.UserName ) || !string.IsNullOrEmpty( credentials.Password ) )
             {
-                var authSting = BasicAuthEncoder.EncodeBasic( Credentials2.UserName, Credentials2.Password );
+                var authSting = AuthenticationHelper.ComputeBasicAuthToken( credentials.UserName, credentials.Password );
 
                 request.Headers.Add( HttpRequestHeader.Authorization, string.Format( @"Basic {0}", authSting ) );
             }
@@ -75,7 +75,7 @@ using System.Threading;
             return true;
         }
 
-        protected override void CloseConnection()
+        protected override void ClearSources()
         {
             // The request is aborted first so that a read blocked on the stream is released before
             // the stream is closed.

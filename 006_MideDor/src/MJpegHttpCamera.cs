@@ -14,7 +14,7 @@ using MideDor.DevCon.Aviosys.Basic.Parser;
 /// Base for cameras that send an MJPEG stream over one long HTTP GET. Subclasses read frames from
 /// ResponseStream.
 /// </summary>
-public abstract class MJpegHttpCamera : FrameProviderBase3
+public abstract class MJpegHttpCamera : LegacyFrameProvider
 {
     protected HttpWebRequest Request;
     protected HttpWebResponse m_response;
@@ -23,27 +23,27 @@ public abstract class MJpegHttpCamera : FrameProviderBase3
     public MJpegHttpCamera(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters)
         : base(connectionParameters, subStreamParameters)
     {
-        // 15 s for both connect and each read; three times that, 45 s, when IsIn24() holds.
+        // 15 s for both connect and each read; three times that, 45 s, when IsNarrow holds.
         TimeoutMilliseconds = 15000;
-        if (IsIn24()) { TimeoutMilliseconds *= 3; }
+        if (IsNarrow) { TimeoutMilliseconds *= 3; }
     }
 
-    protected override bool Connect(System.Threading.CancellationToken ct)
+    protected override bool OpenStream(System.Threading.CancellationToken ct)
     {
         // A new stream id and zeroed timestamp on each connect mark frames from this session apart
         // from earlier ones.
-        StreamId = Guid.NewGuid();
-        FrameTimestamp = 0L;
-        Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase);
+        sessionId = Guid.NewGuid();
+        startTicks = 0L;
+        LogFacade.LogDebugMessage("Установка HTTP-соединения с хостом. GET-запрос: " + auxiliaryLabel);
 
-        Request = (HttpWebRequest)WebRequest.Create(ContentBase);
+        Request = (HttpWebRequest)WebRequest.Create(auxiliaryLabel);
         Request.Method = "GET";
-        Request.UserAgent = ClientInfo.UserAgent;
+        Request.UserAgent = QueryStringHelper.ProductName;
         Request.Timeout = TimeoutMilliseconds;
         // ReadWriteTimeout bounds each read on the endless response body; Timeout alone only
         // covers getting the response.
         Request.ReadWriteTimeout = TimeoutMilliseconds;
-        if (ClientInfo.NoProxy())
+        if (UrlQueryBuilder.DoNotUseProxy)
         {
             // A null proxy makes the request go straight to the camera, bypassing the system
             // proxy.
@@ -51,11 +51,11 @@ public abstract class MJpegHttpCamera : FrameProviderBase3
         }
         // The header is sent up front only when a user name or password is set, so no 401
         // challenge round-trip is needed.
-        if (!string.IsNullOrEmpty(Credentials2.UserName) ||
-                !string.IsNullOrEmpty(Credentials2.Password))
+        if (!string.IsNullOrEmpty(credentials.UserName) ||
+                !string.IsNullOrEmpty(credentials.Password))
         {
-            string auth = BasicAuthEncoder.EncodeBasic(Credentials2.UserName,
-                                                       Credentials2.Password);
+            string auth = AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName,
+                                                       credentials.Password);
 
             Request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", auth));
         }
@@ -69,7 +69,7 @@ public abstract class MJpegHttpCamera : FrameProviderBase3
     /// Aborts first so a read blocked on the stream is released, then closes the stream and the
     /// response. Safe to call repeatedly because each field is set to null.
     /// </summary>
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         if (Request != null) { Request.Abort(); Request = null; }
         if (ResponseStream != null) { ResponseStream.Close(); ResponseStream = null; }

@@ -10,7 +10,7 @@ public abstract class MjpegStreamBase2 : HttpGetFrameProvider
         : base(conParams, subParams)
     { }
 
-    protected override void ReceiveFrames(CancellationToken ct)
+    protected override void PlaybackLoop(CancellationToken ct)
     {
         ContentLengthReader parser = new ContentLengthReader(ResponseStream);
         while (!ct.IsCancellationRequested)
@@ -33,8 +33,8 @@ public abstract class MjpegStreamBase2 : HttpGetFrameProvider
         {
             Gardalor.Frames.Video.RawMJPEGFrame frame = new Gardalor.Frames.Video.RawMJPEGFrame();
             // The frame is published before its data is attached.
-            FrameProviderBase3.PublishRawFrame(frame);
-            frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(data);
+            LegacyFrameProvider.StampFrame(frame);
+            frame.UndecodedRefData = memoryManager.CreateReferencedBytesFrom(data);
             PushFrame(frame);
         }
     }

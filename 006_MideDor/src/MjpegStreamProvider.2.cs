@@ -18,7 +18,7 @@ public abstract class MjpegStreamProvider : HttpGetFrameProvider
 	{
 	}
 
-	protected override void RunReceiveLoop(CancellationToken b)
+	protected override void PlaybackLoop(CancellationToken b)
 	{
 		ContentLengthReader grkJPGPParser = new ContentLengthReader(ResponseStream);
 		while (!b.IsCancellationRequested)
@@ -41,9 +41,9 @@ public abstract class MjpegStreamProvider : HttpGetFrameProvider
 		if (b != null && b.Length != 0 && b[0] == byte.MaxValue && b[1] == 216)
 		{
 			RawMJPEGFrame rawMJPEGFrame = new RawMJPEGFrame();
-			FrameProviderBase3.PublishRawFrame(rawMJPEGFrame);
-			rawMJPEGFrame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(b);
-			OnVideoFrameReceived(rawMJPEGFrame);
+			LegacyFrameProvider.StampFrame(rawMJPEGFrame);
+			rawMJPEGFrame.UndecodedRefData = memoryManager.CreateReferencedBytesFrom(b);
+			PushFrame(rawMJPEGFrame);
 		}
 	}
 }

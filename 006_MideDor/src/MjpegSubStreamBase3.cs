@@ -13,7 +13,7 @@ public abstract class MjpegSubStreamBase3 : HttpStreamSourceBase
 
 	}
 
-	protected override void RunParseLoop(CancellationToken token)
+	protected override void PlaybackLoop(CancellationToken token)
 	{
     var reader = new HeaderedBodyReader(responseStream);
 
@@ -43,11 +43,11 @@ public abstract class MjpegSubStreamBase3 : HttpStreamSourceBase
 
       // The frame is published before its data is attached, so the order of these two steps is
       // kept.
-      FrameProviderBase3.PublishRawFrame(frame);
+      LegacyFrameProvider.StampFrame(frame);
 
-      frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(frameBytes);
+      frame.UndecodedRefData = memoryManager.CreateReferencedBytesFrom(frameBytes);
 
-      base.OnFrameReceived(frame);
+      base.PushFrame(frame);
     }
   }
 }
