@@ -6,7 +6,7 @@ using System.IO;
 /// Base for sources that read a camera stream over a single HTTP GET; Init opens the connection and
 /// Close releases it.
 /// </summary>
-public abstract class HttpFrameSourceBase : FrameProviderBase3
+public abstract class HttpFrameSourceBase : LegacyFrameProvider
 {
     protected HttpWebRequest request;
     protected HttpWebResponse webResponse;
@@ -16,35 +16,35 @@ public abstract class HttpFrameSourceBase : FrameProviderBase3
     public HttpFrameSourceBase(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
     {
         // Sources in a group get three times the timeout, 45000 ms instead of 15000.
-        if (IsInGroup())
+        if (IsNarrow)
             timeoutMs *= 3;
     }
 
-    protected override bool Init(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
-        StreamId = Guid.NewGuid();
-        FrameTimestamp = 0;
-        Logger.Log($"Установка HTTP-соединения с хостом. GET-запрос: {ContentBase}");
-        request = (HttpWebRequest)WebRequest.Create(ContentBase);
+        sessionId = Guid.NewGuid();
+        startTicks = 0;
+        LogFacade.LogDebugMessage($"Установка HTTP-соединения с хостом. GET-запрос: {auxiliaryLabel}");
+        request = (HttpWebRequest)WebRequest.Create(auxiliaryLabel);
         request.Method = "GET";
-        request.UserAgent = ClientInfo.UserAgent;
+        request.UserAgent = QueryStringHelper.ProductName;
         request.Timeout = timeoutMs; // Таймаут на соединение
         request.ReadWriteTimeout = timeoutMs; // Таймаут на чтение из потока
 
 
-        // The check goes through ClientInfo here, while the constructor calls IsInGroup directly.
-        if (ClientInfo.IsInGroup())
+        // System proxies are switched off when the server is set to use none.
+        if (UrlQueryBuilder.DoNotUseProxy)
         {
             // работа в группах
             request.Proxy = null; // отключение системных прокси-серверов
         }
 
         // авторизация
-        if (!string.IsNullOrEmpty(Credentials2.UserName) || !string.IsNullOrEmpty(Credentials2.Password))
+        if (!string.IsNullOrEmpty(credentials.UserName) || !string.IsNullOrEmpty(credentials.Password))
         {
             // Runs when either the user name or the password is non-empty, so a password with an
             // empty user name still sends the header.
-            string credentials = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+            string credentials = AuthenticationHelper.ComputeBasicAuthToken(this.credentials.UserName, this.credentials.Password);
             request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", credentials));
         }
 
@@ -58,7 +58,7 @@ public abstract class HttpFrameSourceBase : FrameProviderBase3
     /// Aborting the request first unblocks any read still waiting on the response stream; each
     /// field is nulled so a second Close does nothing.
     /// </summary>
-    protected override void Close()
+    protected override void ClearSources()
     {
         if (request != null)
         {

@@ -10,7 +10,7 @@ using System.Net;
 /// <summary>
 /// Реализация поставщика видеопотока с камеры по HTTP.
 /// </summary>
-public abstract class HttpStreamFrameProvider : FrameProviderBase3
+public abstract class HttpStreamFrameProvider : LegacyFrameProvider
 {
 	/// <summary>
 	/// Запрос на получение потока.
@@ -43,7 +43,7 @@ public abstract class HttpStreamFrameProvider : FrameProviderBase3
 	{
 		// Base timeout is 15000 ms; ArduinoDeviceType devices get three times that, 45000 ms.
 		TimeoutMilliseconds = 15000;
-		if (base.ArduinoDeviceType())
+		if (IsNarrow)
 		{
 			TimeoutMilliseconds *= 3;
 		}			
@@ -53,37 +53,37 @@ public abstract class HttpStreamFrameProvider : FrameProviderBase3
 	/// Установка соединения.
 	/// </summary>
 	/// <returns>Возвращает признак успешного подключения.</returns>
-	protected override bool OpenConnection(CancellationToken token)
+	protected override bool OpenStream(CancellationToken token)
 	{
 		// Every new connection starts a fresh stream id and zero timestamps for both frames and
 		// metadata.
-		StreamId = Guid.NewGuid();
-		FrameTimestamp = 0L;
-		MetadataStreamId = Guid.NewGuid();
-		MetadataTimestamp = 0L;
+		sessionId = Guid.NewGuid();
+		startTicks = 0L;
+		streamId = Guid.NewGuid();
+		endTicks = 0L;
 		
-		Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase);
+		LogFacade.LogDebugMessage("Установка HTTP-соединения с хостом. GET-запрос: " + auxiliaryLabel);
 		
 		// Подготовка ресурсов для приёма потока.
-		Request = (HttpWebRequest)WebRequest.Create(ContentBase);
+		Request = (HttpWebRequest)WebRequest.Create(auxiliaryLabel);
 		Request.Method = "GET";
-		Request.UserAgent = ClientInfo.UserAgent;
+		Request.UserAgent = QueryStringHelper.ProductName;
 		// Timeout limits waiting for the response, ReadWriteTimeout limits each read of the body,
 		// so a stalled stream also fails after the same interval.
 		Request.Timeout = TimeoutMilliseconds;
 		Request.ReadWriteTimeout = TimeoutMilliseconds;
-		if (ClientInfo.IgnoreProxyUsage())
+		if (UrlQueryBuilder.DoNotUseProxy)
 		{
 			// Обходим прокси-сервер при получении видеопотока.
 			Request.Proxy = null;
 		}
 		// The Authorization header is added only when a user name or password is set; with both
 		// empty the request goes without authentication.
-		if (!string.IsNullOrEmpty(Credentials2.UserName) ||
-		    !string.IsNullOrEmpty(Credentials2.Password))
+		if (!string.IsNullOrEmpty(credentials.UserName) ||
+		    !string.IsNullOrEmpty(credentials.Password))
 		{
 			// Добавление учётных параметров для аутентификации.
-			string credentials = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+			string credentials = AuthenticationHelper.ComputeBasicAuthToken(this.credentials.UserName, this.credentials.Password);
 			Request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", credentials));
 		}
 
@@ -98,7 +98,7 @@ public abstract class HttpStreamFrameProvider : FrameProviderBase3
 	/// <summary>
 	/// Закрытие соединения.
 	/// </summary>
-	protected override void CloseConnection()
+	protected override void ClearSources()
 	{
 		if (Request != null)
 		{

@@ -3,7 +3,7 @@ using System.Net;
 using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 
-public abstract class HttpStreamProvider2 : FrameProviderBase3
+public abstract class HttpStreamProvider2 : LegacyFrameProvider
 {
 	protected HttpWebRequest Request;
 	protected HttpWebResponse _httpResponse;
@@ -16,28 +16,28 @@ public abstract class HttpStreamProvider2 : FrameProviderBase3
 	{
 		Timeout = 15000;
 		// The IsGardalorOrig variant waits three times longer, 45000 ms instead of 15000.
-		if (base.IsGardalorOrig ())
+		if (IsNarrow)
 			Timeout = Timeout * 3;
 	}
 
-	protected override bool OpenConnection (CancellationToken cancellat)
+	protected override bool OpenStream (CancellationToken cancellat)
 	{
-		StreamId = Guid.NewGuid ();
-		FrameTimestamp = 0L;
-		Logger.Log ("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase);
-		Request = (HttpWebRequest)WebRequest.Create (ContentBase);
+		sessionId = Guid.NewGuid ();
+		startTicks = 0L;
+		LogFacade.LogDebugMessage("Установка HTTP-соединения с хостом. GET-запрос: " + auxiliaryLabel);
+		Request = (HttpWebRequest)WebRequest.Create (auxiliaryLabel);
 		Request.Method = "GET";
-		Request.UserAgent = ClientInfo.UserAgent;
+		Request.UserAgent = QueryStringHelper.ProductName;
 		Request.Timeout = Timeout;
 		Request.ReadWriteTimeout = Timeout;
 		// Requests to the local machine skip the proxy.
-		if (ClientInfo.IsLocalhost ())
+		if (UrlQueryBuilder.DoNotUseProxy)
 			Request.Proxy = null;
 
 		// The Basic header is sent only when a user name or a password is set.
-		if (!string.IsNullOrEmpty (Credentials2.UserName) || !string.IsNullOrEmpty (Credentials2.Password))
+		if (!string.IsNullOrEmpty (credentials.UserName) || !string.IsNullOrEmpty (credentials.Password))
 		{
-			string authInfo = BasicAuthEncoder.EncodeBasic (Credentials2.UserName, Credentials2.Password);
+			string authInfo = AuthenticationHelper.ComputeBasicAuthToken (credentials.UserName, credentials.Password);
 			Request.Headers.Add (HttpRequestHeader.Authorization, string.Format ("Basic {0}", authInfo));
 		}
 		_httpResponse = (HttpWebResponse)Request.GetResponse ();
@@ -45,7 +45,7 @@ public abstract class HttpStreamProvider2 : FrameProviderBase3
         return true;
 	}
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
 		// Abort runs first so a blocked read ends before the stream and the response are closed.
 		if (Request != null)

@@ -6,7 +6,7 @@ using Gardalor.RealTimeFrameProviding;
 
 /// <summary>  Провайдер кадров, использующий стандартные .Net'овские классы веб-запросов
 /// </summary>
-public abstract class HttpStreamSource2 : FrameProviderBase3
+public abstract class HttpStreamSource2 : LegacyFrameProvider
 {
     #region Properties (9)
 
@@ -36,7 +36,7 @@ public abstract class HttpStreamSource2 : FrameProviderBase3
         : base(conParams, subParams)
     {
         timeoutMs = 15000; // 15 sec
-        if (GetIsAnalog() == true) timeoutMs *= 3;
+        if (IsNarrow) timeoutMs *= 3;
     }
 
     #endregion Constructors
@@ -46,26 +46,26 @@ public abstract class HttpStreamSource2 : FrameProviderBase3
     // Protected Methods (3)
 
     /// <summary> Устанавливает соединение </summary>
-    protected override bool OpenConnection(CancellationToken cancToken)
+    protected override bool OpenStream(CancellationToken cancToken)
     {
-        StreamId = Guid.NewGuid();
-        FrameTimestamp = 0;
+        sessionId = Guid.NewGuid();
+        startTicks = 0;
 
-        Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase);
+        LogFacade.LogDebugMessage("Установка HTTP-соединения с хостом. GET-запрос: " + auxiliaryLabel);
 
-        request = (HttpWebRequest)WebRequest.Create(ContentBase);
+        request = (HttpWebRequest)WebRequest.Create(auxiliaryLabel);
         request.Method = "GET";
-        request.UserAgent = ClientInfo.UserAgent;
+        request.UserAgent = QueryStringHelper.ProductName;
         request.Timeout = timeoutMs;
         request.ReadWriteTimeout = timeoutMs;
 
-        if (ClientInfo.UseCameraBaseSrc() == true)
+        if (UrlQueryBuilder.DoNotUseProxy)
         {
             request.Proxy = null;   // Prevents Automatic Proxy Detection http://msdn.microsoft.com/en-us/library/5awad5x6(v=vs.90).aspx
         }
-        if (!string.IsNullOrEmpty(Credentials2.UserName) || !string.IsNullOrEmpty(Credentials2.Password))
+        if (!string.IsNullOrEmpty(credentials.UserName) || !string.IsNullOrEmpty(credentials.Password))
         {
-            string s = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+            string s = AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
             request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", s));
         }
         response = (HttpWebResponse)request.GetResponse();
@@ -75,7 +75,7 @@ public abstract class HttpStreamSource2 : FrameProviderBase3
     }
 
     /// <summary> Метод закрывает ресурсы. </summary>
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if (request != null)
         {
