@@ -6,7 +6,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Get fragments that are stored on IpDevice
 /// </summary>
-internal class ArchiveFragmentProvider13 : ArchiveProviderBase
+internal class ArchiveFragmentProvider13 : ArchiveFragmentProvider
 {
 	private readonly ArchiveFragmentClient _fragmentClient;
 
@@ -26,7 +26,7 @@ internal class ArchiveFragmentProvider13 : ArchiveProviderBase
 	/// <param name="startTime"></param>
 	/// <param name="endTime"></param>
 	/// <returns></returns>
-	public override List<ArchiveFragment> FindArchiveFragments(DateTime startTime, DateTime endTime)
+	public override List<ArchiveFragment> GetArchiveFragments(DateTime startTime, DateTime endTime)
 	{
 		// The recorder answers with its own list; each call makes a fresh request.
 		return _fragmentClient.QueryArchiveFragments(startTime, endTime);

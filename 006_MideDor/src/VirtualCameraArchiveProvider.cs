@@ -6,7 +6,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// внедряется в <see cref="_2gG8zobUGGRNiesmKjf0O5aHROc"/>
 /// </summary>
-class VirtualCameraArchiveProvider : ArchiveProviderBase
+class VirtualCameraArchiveProvider : ArchiveFragmentProvider
 {
     private readonly SubStreamParameters[] _subParameters;
 
