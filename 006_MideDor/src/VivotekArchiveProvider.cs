@@ -5,13 +5,13 @@ using System.Xml.Serialization;
 using Gardalor.IpDevices.Storage.Archive;
 using MideDor.DevCon.Vivotek.Models.VivotekCam.Archive.Model;
 
-public class VivotekArchiveProvider : ArchiveProviderBase
+public class VivotekArchiveProvider : ArchiveFragmentProvider
 {
     private readonly ICgiCommandExecutor _cgiCommandExecutor;
 
     public VivotekArchiveProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, ICgiCommandExecutor cgiCommandExecutor = null) : base(conParams)
     {
-        _cgiCommandExecutor = cgiCommandExecutor ?? CgiCommandExecutorFactory.GetCgiCommandExecutor();
+        _cgiCommandExecutor = cgiCommandExecutor ?? CgiCommandExecutorFactory.Create();
     }
 
     public override List<ArchiveFragment> GetArchiveFragments(DateTime archiveBeginTime, DateTime archiveEndTime)
@@ -21,7 +21,7 @@ public class VivotekArchiveProvider : ArchiveProviderBase
         string strBeginTime = archiveBeginTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
         string strEndTime = archiveEndTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
         string request = $"/cgi-bin/admin/lsctrlrec.cgi?cmd=getSlices&recStartTime={strBeginTime}&recEndTime={strEndTime}";
-        var response = HttpRequestHelper.ExecuteGetRequest(_cgiCommandExecutor, ConParams, request);
+        var response = _cgiCommandExecutor.ExecuteText(WebRequestFactory.CreateGetRequest(new RequestSettings(ConParams, request)));
         var result = ParseFragmentsResponse(response);
         return result;
     }
@@ -44,7 +44,7 @@ public class VivotekArchiveProvider : ArchiveProviderBase
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, $"Failed on parse fragments xml response:\r\n{response}");
+            Logger.WriteExceptionInfo(ex, $"Failed on parse fragments xml response:\r\n{response}");
             return new List<ArchiveFragment>();
         }
     }
