@@ -40,16 +40,21 @@ run_tests() {
   status=$?
   # A run that ended before its last test (the process ended) has not passed.
   grep -q "Finished: *Backend.Tests" "$out" || status=1
+  # The runtime's finalizer abort (below) after the last test: the tests' results decide.
+  if [ $status -ne 0 ] && grep -q "mono_os_mutex_destroy: pthread_mutex_destroy failed" "$out" && grep -q "Total: [0-9]*, Errors: 0, Failed: 0" "$out"; then
+    status=0
+  fi
   return $status
 }
 # Mono 6.8 can abort the whole process in its finalizer thread (`mono_os_mutex_destroy: pthread_mutex_destroy failed`,
 # freeing a finished thread's lock: a runtime race, README). A run that the runtime aborted so, before its last test, is
-# run once more; any other ending stands.
-run_tests "$@"
-status=$?
-if [ $status -ne 0 ] && ! grep -q "Finished: *Backend.Tests" "$out" && grep -q "mono_os_mutex_destroy: pthread_mutex_destroy failed" "$out"; then
-  echo "The runtime aborted the run in its finalizer (above): the tests run once more."
+# run again, up to three runs in all; any other ending stands.
+for attempt in 1 2 3; do
   run_tests "$@"
   status=$?
-fi
+  if [ $status -eq 0 ] || grep -q "Finished: *Backend.Tests" "$out" || ! grep -q "mono_os_mutex_destroy: pthread_mutex_destroy failed" "$out"; then
+    break
+  fi
+  echo "The runtime aborted run $attempt in its finalizer (above): the tests run again."
+done
 exit $status
