@@ -60,7 +60,7 @@ class OrionIntegrationPlugin : IPlugin
 [PluginHasSettings]
 class OrionEventsProcessor : Gardalor.RealTimeFrameProviding.EventProcessor
 {
-    private OrionDataManager _orionDataManager;
+    private OrionTcpClient _orionDataManager;
     private TwoFactorVerificationEventsMatcher _orionEventsSimulator;
     private OrionClientWrapper _orionConnectifyer;
     private CancellationTokenSource _cancellationTokenSource;
@@ -109,7 +109,7 @@ class OrionEventsProcessor : Gardalor.RealTimeFrameProviding.EventProcessor
             _cancellationTokenSource.Token.ThrowIfCancellationRequested();
             _orionEventsSimulator.FactorMatched += _orionConnectifyer.OpenDoorAsync;
 
-            _orionDataManager = await OrionDataManager.CreateAsync(orionGeneralSettings,
+            _orionDataManager = await OrionTcpClient.CreateAsync(orionGeneralSettings,
                 orionChannelSettings, _orionConnectifyer);
 
             _orionDataManager.ChannelEventRaised += EventEmitter;

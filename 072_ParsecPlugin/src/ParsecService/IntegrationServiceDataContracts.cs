@@ -48,7 +48,10 @@ namespace ParsecService {
     public class VisitorRequest : BaseObject { }
 
     [DataContract(Namespace="http://parsec.ru/Parsec3IntergationService")]
-    public class PersonScheduleFix : BaseObject { }
+    public class PersonScheduleFix : BaseObject {
+        [DataMember(IsRequired=true)]
+        public int TYPE_ID { get; set; }
+    }
 
     [DataContract(Namespace="http://parsec.ru/Parsec3IntergationService")]
     public class PersonExtraFieldTemplate : BaseObject { }

@@ -2,6 +2,8 @@ using Gardalor.ExternalSystemSync;
 using ExternalSystemDataSync.Common;
 using FaceRecognition.Common;
 using Localization;
+using Strings = Localization.Strings;
+using ParsecPlugin.Parsec.WebServiceResultsMapping;
 using ParsecPlugin.FaceSync.Settings;
 using ParsecPlugin.Settings;
 using System;
@@ -158,7 +160,7 @@ namespace ParsecPlugin.FaceSync
 
         ExternalPersonDescription ConvertToPerson(ParsecService.Person personData)
         {
-            return ParsecConvertionHelper.ConvertToPersonFace(personData, _photoTemplateTypeId, _syncAdditionalInfo);
+            return PersonMapping.ConvertToPersonFace(personData, _photoTemplateTypeId, _syncAdditionalInfo);
         }
 
 
@@ -184,7 +186,7 @@ namespace ParsecPlugin.FaceSync
                 if (personData == null)
                     return null;
 
-                return ParsecConvertionHelper.ConvertToPersonFaceWithPhoto(personData, _photoTemplateTypeId, _syncAdditionalInfo);
+                return PersonMapping.ConvertToPersonFaceWithPhoto(personData, _photoTemplateTypeId, _syncAdditionalInfo);
             }
             catch (Exception exception)
             {
@@ -237,7 +239,7 @@ namespace ParsecPlugin.FaceSync
 
         ExternalGroupDescription ConvertToGroup(ParsecService.OrgUnit company)
         {
-            return ParsecGroupConvertionHelper.ConvertToPersonGroup(company, _photoTemplateTypeId);
+            return BaseOrgUnitMapping.ConvertToPersonGroup(company, _photoTemplateTypeId);
         }
 
         public async Task<ExternalGroupDescriptionWithColor> FindGroupByIdAsync(string externalId)
@@ -250,7 +252,7 @@ namespace ParsecPlugin.FaceSync
                 // An unknown group yields null rather than an exception.
                 if (company == null)
                     return null;
-                return ParsecGroupConvertionHelper.ConvertToPersonGroupWithColor(company, _photoTemplateTypeId);
+                return BaseOrgUnitMapping.ConvertToPersonGroupWithColor(company, _photoTemplateTypeId);
             }
             catch (Exception exception)
             {
@@ -268,7 +270,7 @@ namespace ParsecPlugin.FaceSync
         {
             try
             {
-                var settings = new GeneralSettings.DomainConnectionSettings(domain, login, password);
+                var settings = new ParsecPlugin.Settings.GeneralSettings.DomainConnectionSettings(domain, login, password);
                 _parsecSession = await _parsecConnection.OpenSession(settings);
             }
             catch (Exception exception)

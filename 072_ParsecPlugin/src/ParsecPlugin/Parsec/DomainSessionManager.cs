@@ -42,7 +42,7 @@ namespace ParsecPlugin.Parsec
             }
         }
 
-        public async Task<Territory> GetAllTerritoriesAsync()
+        public async Task<TreeItemTerritory> GetAllTerritoriesAsync()
         {
             var response = await _integrationService.GetTerritoriesHierarhyAsync(DomainSessionId);
             // The root must exist in the response; an empty array makes First throw.
@@ -64,27 +64,27 @@ namespace ParsecPlugin.Parsec
             return result;
         }
 
-        private static Territory BuildTerritoriesHierarhy(ParsecService.Territory[] territories)
+        private static TreeItemTerritory BuildTerritoriesHierarhy(ParsecService.Territory[] territories)
         {
             // The root is the first territory that is its own parent or has an empty parent id.
-            var result = new Territory(territories.First(t => t.PARENT_ID == t.ID || t.PARENT_ID == Guid.Empty));
+            var result = new TreeItemTerritory(territories.First(t => t.PARENT_ID == t.ID || t.PARENT_ID == Guid.Empty));
 
             AddToChildTerritoriesForParentTerritoryNode(result, territories);
 
             return result;
         }
 
-        private static void AddToChildTerritoriesForParentTerritoryNode(Territory parentNode,
+        private static void AddToChildTerritoriesForParentTerritoryNode(TreeItemTerritory parentNode,
             ParsecService.Territory[] allTerritories)
         {
             foreach (var territory in allTerritories.Where(t => t.PARENT_ID == parentNode.Id &&
                                                                 t.PARENT_ID != t.ID))
             {
-                var childNode = new Territory(territory);
-                parentNode.ChildTerritories.Add(childNode);
+                var childNode = new TreeItemTerritory(territory);
+                parentNode.Children.Add(childNode);
 
                 // Entry points are treated as leaves, so their children are never walked.
-                if (!childNode.IsEntryPoint)
+                if (childNode.Type != TerritoryTypes.Door)
                     AddToChildTerritoriesForParentTerritoryNode(childNode, allTerritories);
             }
         }

@@ -13,7 +13,7 @@ namespace ParsecPlugin.Parsec.WebServiceResultsMapping
             var externalId = company.ID.ToString();
             var name = company.NAME;
             var synchSourceID = synchronizationId.ToString();
-            return new ExternalGroupDescription(externalId, name, synchSourceID: synchSourceID);
+            return new ExternalGroupDescription(externalId, name, intercept: null, externalSystemId: synchSourceID);
         }
 
         public static ExternalGroupDescriptionWithColor ConvertToPersonGroupWithColor(
@@ -24,7 +24,7 @@ namespace ParsecPlugin.Parsec.WebServiceResultsMapping
             var synchSourceID = synchronizationId.ToString();
             // Every group gets this same fixed ARGB colour.
             var color = "FF123456";
-            return new ExternalGroupDescriptionWithColor(externalId, name, synchSourceID: synchSourceID, color: color);
+            return new ExternalGroupDescriptionWithColor(externalId, name, intercept: null, externalSystemId: synchSourceID, color: color);
         }
     }
 }

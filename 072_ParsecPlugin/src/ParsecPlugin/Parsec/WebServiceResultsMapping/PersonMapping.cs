@@ -25,8 +25,8 @@ namespace ParsecPlugin.Parsec.WebServiceResultsMapping
                 firstName, 
                 middleName, 
                 lastName, 
-                synchronizationAdditionalInfo: synchronizationAdditionalInfo, 
-                synchSourceID: synchSourceID);
+                additionalInfo: synchronizationAdditionalInfo, 
+                externalSystemId: synchSourceID);
         }
 
         public static ExternalPersonDescriptionWithPhoto ConvertToPersonFaceWithPhoto(this PersonWithPhoto person, System.Guid synchronizationId, string synchronizationAdditionalInfo)
@@ -50,10 +50,10 @@ namespace ParsecPlugin.Parsec.WebServiceResultsMapping
                 firstName, 
                 middleName, 
                 lastName,
-                synchronizationAdditionalInfo: synchronizationAdditionalInfo, 
-                synchSourceID: synchSourceID, 
-                groupIds: groups,
-                photos: photos);
+                additionalInfo: synchronizationAdditionalInfo, 
+                externalSystemId: synchSourceID, 
+                externalGroupsIds: groups,
+                faceImagesInBase64: photos);
         }
     }
 }
