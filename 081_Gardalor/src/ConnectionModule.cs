@@ -60,6 +60,8 @@ public class ConnectionModule : RegistrationModule
 		// subscribed (raw request "mobilepush").
 		registry.Register<global::MobilePushRequestProcessor>();
 		registry.Register<ArchiveEventsRequestProcessor>();
+		// A signed-in user's search of the archive's events of one type, as the HTTP API's event JSON ("specialarchiveevents").
+		registry.Register<Gardalor.ClientServer.SpecialArchiveEventsRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ArchiveFragmentsRequestProcessor>();
 		registry.Register<EventsProcessor>();
 		registry.Register<FlvProcessor>();

@@ -32,32 +32,6 @@ public class EventSerializer
 }
 
 /// <summary>
-/// Immutable bundle of everything the JSON serializer needs for one event.
-/// </summary>
-public sealed class EventEnvelope
-{
-    private readonly Guid _channelId;
-    private readonly Guid? _overriddenEventId;
-
-    public EventEnvelope(RawEvent rawEvent, Guid channelId, EventCategories eventCategories,
-        Guid? overriddenEventId, EventDescription eventDescription)
-    {
-        RawEvent = rawEvent;
-        _channelId = channelId;
-        EventCategories = eventCategories;
-        _overriddenEventId = overriddenEventId;
-        EventDescription = eventDescription;
-    }
-
-    public RawEvent RawEvent { get; }
-    public Guid ChannelId => _channelId;
-    public EventCategories EventCategories { get; }
-    public Guid? OverriddenEventId => _overriddenEventId;
-
-    public EventDescription EventDescription { get; }
-}
-
-/// <summary>
 /// One named, typed value for the HTTP event output. ValueType records the source type beside the
 /// boxed value.
 /// </summary>

@@ -15,6 +15,12 @@ public sealed class HttpEventField
         ValueType = valueType;
     }
 
+    /// <summary>A field whose value's CLR type is the value's own.</summary>
+    public HttpEventField(string name, HttpEventDataType dataType, object value)
+        : this(name, dataType, value, value?.GetType())
+    {
+    }
+
     public string Name { get; set; }
 
     public HttpEventDataType DataType { get; set; }

@@ -12,6 +12,12 @@ public static class JsonHelper
 		return JsonConvert.SerializeObject(value, indented ? Formatting.Indented : Formatting.None);
 	}
 
+	/// <summary>The JSON text of a value (a number, a flag, an array) as an event field carries it.</summary>
+	public static string Format(object value)
+	{
+		return Serialize(value);
+	}
+
 	/// <summary>The object of the JSON text (the settings and answers of 047's and 066's clients).</summary>
 	public static T Deserialize<T>(string json)
 	{

@@ -9,6 +9,8 @@ namespace Gardalor.RealTimeFrameProviding
         Error,
         DirectorActionEvent,
         None,
-        Service
+        Service,
+        // web3: an alarm event (the HTTP API's IsAlarmEvent)
+        Alarm
     }
 }

@@ -10,6 +10,8 @@ namespace Gardalor.RealTimeFrameProviding
         Guid ChannelId { get; }
 
         RawEvent RawEvent { get; }
+
+        EventCategories EventCategory { get; }
     }
 
     /// <summary>

@@ -45,6 +45,7 @@ namespace Backend.Tests
         {
             public Guid ChannelId { get; set; }
             public RawEvent RawEvent { get; set; }
+            public EventCategories EventCategory => EventCategories.None;
         }
 
         private sealed class Config : IPluginsConfigReader

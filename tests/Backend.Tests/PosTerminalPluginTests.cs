@@ -106,6 +106,7 @@ namespace Backend.Tests
         {
             public Guid ChannelId { get; set; }
             public RawEvent RawEvent { get; set; }
+            public EventCategories EventCategory => EventCategories.None;
         }
 
         private sealed class Tools : IPluginClientToolSet, IPluginsConfigReader, IArchiveEventsReader

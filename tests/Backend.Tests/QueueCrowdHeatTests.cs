@@ -108,6 +108,7 @@ namespace Backend.Tests
         {
             public Guid ChannelId { get; set; }
             public RawEvent RawEvent { get; set; }
+            public EventCategories EventCategory => EventCategories.None;
             public List<RawChannelInfo> GetChannels(Guid? filteredPlugin) { throw new NotSupportedException(); }
             public List<EventTypeInfo> GetEventTypes(bool? onlyUnifiedLogEvents, bool isOnlyWithGuiName) { throw new NotSupportedException(); }
             public FindUnifiedLogEventsResult FindUnifiedLogEvents(UnifiedLogEventsSearchParams searchParams) { throw new NotSupportedException(); }

@@ -38,6 +38,9 @@ namespace Gardalor
         private readonly Dictionary<Type, global::Gardalor.Events.Dto.IEventToDtoConverter> _convertersByType =
             new Dictionary<Type, global::Gardalor.Events.Dto.IEventToDtoConverter>();
         private readonly List<Type> _fieldOfViewPictureProviderTypes = new List<Type>();
+
+        /// <summary>The event types the system knows (the plug-ins' among them), by the type's GUID.</summary>
+        public Dictionary<Guid, Gardalor.RealTimeFrameProviding.EventDescription> EventDescriptions => EventCatalog.GetInstance().EventDescriptions;
         private readonly List<Type> _analystClientTypes = new List<Type>();
         private readonly Dictionary<Type, List<Guid>> _rtVisualizers = new Dictionary<Type, List<Guid>>();
         private readonly Dictionary<Type, List<Guid>> _menuItems = new Dictionary<Type, List<Guid>>();

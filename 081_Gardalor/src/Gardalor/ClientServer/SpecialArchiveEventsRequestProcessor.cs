@@ -26,7 +26,7 @@ namespace Gardalor.ClientServer
         // {} вернёт null при попытке парсинга json(), потребуются танцы с условиями. []- вернёт в десериализаторе список
         private const string EmptyEventsJsonObjectLiteral = "[]";
 
-        private readonly ArchiveEventsReaderFactory _archiveEventsReaderFactory;
+        private readonly ClientNetworkSystemFabric _archiveEventsReaderFactory;
         private readonly IChannelsConfigReader _channelsConfigReader;
         private readonly EventJsonSerializer _eventJsonSerializer;
         private System.DateTime _startTime;
@@ -44,7 +44,7 @@ namespace Gardalor.ClientServer
         /// <param name="channelsConfigReader">Класс, обеспечивающий получение данных о каналах</param>
         public SpecialArchiveEventsRequestProcessor(
             RequestValidator requestValidator, IAuthorizator authorizator,
-            IChannelsConfigReader channelsConfigReader, ArchiveEventsReaderFactory archiveEventsReaderFactory)
+            IChannelsConfigReader channelsConfigReader, ClientNetworkSystemFabric archiveEventsReaderFactory)
             : base(requestValidator, authorizator, channelsConfigReader)
         {
             _eventJsonSerializer = new EventJsonSerializer(channelsConfigReader);
@@ -145,7 +145,7 @@ namespace Gardalor.ClientServer
 
         private SpecialEventsSearchParams BuildSpecialEventsSearchParams(IEnumerable<Guid> channelGuids, Guid eventClassId)
         {
-            var tmpSelectByIds = Gardalor.SelectedItemsStrict<Guid>.CreateStrictSelective(channelGuids);
+            var tmpSelectByIds = Gardalor.SelectedItemsStrict<Guid>.CreateStrictSelective(channelGuids.ToList());
             var tmpAllowedCategoryIds = SelectedItems<EventCategories>.CreateAll();
             Guid tmpDataProviderSessionId = eventClassId;
             // The requested event id goes into the data-provider session slot; the search covers

@@ -56,7 +56,8 @@ namespace Gardalor.RealTimeFrameProviding
                         {
                             Name = member.Name,
                             Type = dbType.Value,
-                            EnumDescription = type.IsEnum ? type : null
+                            EnumDescription = type.IsEnum ? type : null,
+                            FieldInfo = member as FieldInfo
                         };
                 }
                 return _fieldsDescription = fields;
@@ -90,5 +91,8 @@ namespace Gardalor.RealTimeFrameProviding
         public Gardalor.Archiving.ArchiveDbDataType Type { get; set; }
 
         public Type EnumDescription { get; set; }
+
+        /// <summary>The event type's field (null for a property).</summary>
+        public FieldInfo FieldInfo { get; set; }
     }
 }

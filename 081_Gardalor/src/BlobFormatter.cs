@@ -1,0 +1,16 @@
+using System.Text;
+
+/// <summary>
+/// The text form of binary data in the server's answers: an event's blob field in the HTTP API's event JSON.
+/// </summary>
+public static class BlobFormatter
+{
+    /// <summary>The bytes as upper-case hexadecimal digits, two a byte.</summary>
+    public static string ToHex(byte[] bytes)
+    {
+        var text = new StringBuilder(bytes.Length * 2);
+        foreach (byte b in bytes)
+            text.Append(b.ToString("X2"));
+        return text.ToString();
+    }
+}

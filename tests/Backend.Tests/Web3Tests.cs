@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using Gardalor;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issue 27 (part web3): 081's request processors still out before, registered by ConnectionModule and answered by
+    // the running main server (no licence key).
+    [Collection("Environment.ExitCode")]
+    public class Web3Tests
+    {
+        private static Tuple<HttpStatusCode, string> Get(string url, string user)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            if (user != null)
+                request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(
+                    Encoding.UTF8.GetBytes(user + ":" + MD5Helper.MD5Hash("pass").ToLowerInvariant()));
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException ex) when (ex.Response != null)
+            {
+                response = (HttpWebResponse)ex.Response;
+            }
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                return Tuple.Create(response.StatusCode, reader.ReadToEnd());
+        }
+
+        // A signed-in user's search of the archive's events of one type ("specialarchiveevents"): the times and the
+        // event type are required, each fault answered 400 with its reason; the events found are sent as JSON (none
+        // here: without a licence the server keeps no archive).
+        [Fact]
+        public void SpecialArchiveEventsAreSearchedForASignedInUser()
+        {
+            ClientServerProcsTests.WithServer((url, services) =>
+            {
+                var query = url + "specialarchiveevents?starttime=01.01.2020 0:00:00&endtime=02.01.2020 0:00:00";
+                Assert.Equal(HttpStatusCode.Unauthorized, Get(query + "&eventid=" + Guid.NewGuid(), null).Item1);
+                var noType = Get(query, "viewer");
+                Assert.Equal(HttpStatusCode.BadRequest, noType.Item1);
+                Assert.Contains("\"error_message\": \"eventid is required\"", noType.Item2);
+                var badTime = Get(url + "specialarchiveevents?starttime=yesterday", "viewer");
+                Assert.Contains("Parsing \\\"starttime\\\" parameter has failed", badTime.Item2);
+                var found = Get(query + "&eventid=" + Guid.NewGuid(), "viewer");
+                Assert.Equal(Tuple.Create(HttpStatusCode.OK, "[]"), found);
+            });
+        }
+    }
+}
