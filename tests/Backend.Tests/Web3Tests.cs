@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Text;
+using Basic.Device.Analysts.Events;
 using Gardalor;
+using Gardalor.RealTimeFrameProviding;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Backend.Tests
@@ -50,6 +55,25 @@ namespace Backend.Tests
                 var found = Get(query + "&eventid=" + Guid.NewGuid(), "viewer");
                 Assert.Equal(Tuple.Create(HttpStatusCode.OK, "[]"), found);
             });
+        }
+
+        // An event as the HTTP API writes it (each event "specialarchiveevents" finds): the fixed fields (the type's id,
+        // the time, whether it is an alarm, the comment), then the type's own fields, as one JSON object.
+        [Fact]
+        public void AnEventIsWrittenAsOneJsonObjectOfItsFields()
+        {
+            var raised = new CameraBuiltInAreaEntranceEvent(new List<PointF> { new PointF(0.5f, 0.25f) })
+            {
+                EventTime = new DateTime(2020, 1, 2, 3, 4, 5, 6, DateTimeKind.Utc),
+                Comment = "door"
+            };
+            var json = new EventJsonSerializer(null).SerializeEvent(new EventEnvelope(raised, Guid.Empty,
+                EventCategories.Alarm, null, new EventDescription(raised.GetType())));
+            var parsed = JObject.Parse(json);
+            Assert.Equal(raised.GetType().GUID, Guid.Parse((string)parsed["EventId"]));
+            Assert.Equal("02.01.2020 03:04:05.006", (string)parsed["Timestamp"]);
+            Assert.True((bool)parsed["IsAlarmEvent"]);
+            Assert.Equal("door", (string)parsed["Comment"]);
         }
     }
 }
