@@ -4,21 +4,20 @@ using System.Threading;
 using System.Web;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
-using Gardalor.Settings;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// Base for MJPEG providers: the assembler hands each finished frame to OnMjpegFrame, which
 /// publishes it and passes it to the base pipeline.
 /// </summary>
-public abstract class MjpegFrameProvider : FrameProviderBase3
+public abstract class MjpegFrameProvider : LegacyFrameProvider
 {
 	protected MjpegFrameAssembler FrameSink;
 
 	public MjpegFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 	{
-		FrameSink = new MjpegFrameAssembler(base.MemoryManager);
-		FrameSink.FrameReceived = new MjpegFrameAssembler.FrameReceivedHandler(OnMjpegFrame);
+		FrameSink = new MjpegFrameAssembler(memoryManager);
+		FrameSink.FrameReceived = new MjpegFrameAssembler.FrameHandler(OnMjpegFrame);
 	}
 			
 	/// <summary>
@@ -26,16 +25,16 @@ public abstract class MjpegFrameProvider : FrameProviderBase3
 	/// </summary>
 	/// <param name="cancellationToken">Объект, уведомляющий о запросе на раннее завершение работы.</param>
 	/// <returns>Возвращает значение, показывающее, выполнено ли подключение к видеоадаптеру.</returns>
-	protected override bool StartSession(CancellationToken cancellationToken)
+	protected override bool OpenStream(CancellationToken cancellationToken)
 	{
 		// Создаём новые GUID чтобы данные в FM не были объединены в общий кадр
-		StreamId = Guid.NewGuid();
+		sessionId = Guid.NewGuid();
 		// Timestamps restart at zero together with the new stream ids, so every session begins a
 		// fresh sequence.
-		FrameTimestamp = 0L;
+		startTicks = 0L;
 		
-		MetadataStreamId = Guid.NewGuid();
-		MetadataTimestamp = 0L;
+		streamId = Guid.NewGuid();
+		endTicks = 0L;
 		
 		return true;
 	}
@@ -47,7 +46,7 @@ public abstract class MjpegFrameProvider : FrameProviderBase3
 	protected void OnMjpegFrame(RawMJPEGFrame frame)
 	{
 		// Publishing happens before base handling, so both see the same frame object.
-		FrameProviderBase3.PublishRawFrame(frame);
-		base.HandleRawFrame(frame);
+		LegacyFrameProvider.StampFrame(frame);
+		base.PushFrame(frame);
 	}
 }

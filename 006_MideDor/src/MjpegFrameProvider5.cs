@@ -9,23 +9,23 @@ using Gardalor.RealTimeFrameProviding;
 /// Класс абстрактный. 
 /// Конечные протоколы, поддерживающие потоковую передачу по RTP, должны наследоваться от этого класса.
 /// </summary>
-public abstract class MjpegFrameProvider5 : FrameProviderBase3
+public abstract class MjpegFrameProvider5 : LegacyFrameProvider
 {
     protected MjpegFrameAssembler MjpegSink;
 
     public MjpegFrameProvider5(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        MjpegSink = new MjpegFrameAssembler(MemoryManager);
-        MjpegSink.FrameReady = OnMjpegFrame;
+        MjpegSink = new MjpegFrameAssembler(memoryManager);
+        MjpegSink.FrameReceived = OnMjpegFrame;
     }
 
-    protected override bool InitializeState(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        StreamId = Guid.NewGuid();
-        FrameTimestamp = 0;
-        MetadataStreamId = Guid.NewGuid();
-        MetadataTimestamp = 0;
+        sessionId = Guid.NewGuid();
+        startTicks = 0;
+        streamId = Guid.NewGuid();
+        endTicks = 0;
         return true;
     }
 
@@ -34,8 +34,8 @@ public abstract class MjpegFrameProvider5 : FrameProviderBase3
     /// </summary>
     protected void OnMjpegFrame(RawMJPEGFrame frame)
     {
-        PublishRawFrame(frame);
+        StampFrame(frame);
 
-        RaiseVideoFrame(frame);
+        PushFrame(frame);
     }
 }

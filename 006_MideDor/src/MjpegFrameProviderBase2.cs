@@ -4,7 +4,7 @@ using Gardalor.Frames;
 using Gardalor.Frames.Video;
 
 #region DevCon Streaming implementation
-public abstract class MjpegFrameProviderBase2 : FrameProviderBase3
+public abstract class MjpegFrameProviderBase2 : LegacyFrameProvider
 {
     #region private data
     protected MjpegFrameAssembler Dispatcher;
@@ -14,26 +14,26 @@ public abstract class MjpegFrameProviderBase2 : FrameProviderBase3
     public MjpegFrameProviderBase2(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        Dispatcher = new MjpegFrameAssembler(ReferencedBytesFactory);
+        Dispatcher = new MjpegFrameAssembler(memoryManager);
 
-        Dispatcher.FrameAssembled = new MjpegFrameAssembler.FrameHandler(OnMjpegFrame);
+        Dispatcher.FrameReceived = new MjpegFrameAssembler.FrameHandler(OnMjpegFrame);
     }
     #endregion
 
     #region virtual methods overriding
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        StreamId = System.Guid.NewGuid();
-        FrameTimestamp = 0;
-        MetadataStreamId = System.Guid.NewGuid();
-        MetadataTimestamp = 0;
+        sessionId = System.Guid.NewGuid();
+        startTicks = 0;
+        streamId = System.Guid.NewGuid();
+        endTicks = 0;
         return true;
     }
 
     protected void OnMjpegFrame(RawMJPEGFrame frame)
     {
-        FrameProviderBase3.PublishRawFrame(frame);
-        base.NotifyVideoFrame(frame);
+        LegacyFrameProvider.StampFrame(frame);
+        base.PushFrame(frame);
     }
     #endregion
 }

@@ -3,25 +3,25 @@ using System;
 using Gardalor.Frames.Video;
 using Gardalor.Config;
 
-public abstract class MjpegFrameProviderBase3 : FrameProviderBase3 {
+public abstract class MjpegFrameProviderBase3 : LegacyFrameProvider {
     protected MjpegFrameAssembler mjpegAssembler; 
 
     public MjpegFrameProviderBase3(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams) { 
-        mjpegAssembler = new MjpegFrameAssembler(ReferencedBytesFactory);
-        mjpegAssembler.FrameReady += OnMjpegFrameReceived;
+        mjpegAssembler = new MjpegFrameAssembler(memoryManager);
+        mjpegAssembler.FrameReceived += OnMjpegFrameReceived;
     }
 
-    protected override bool Connect(System.Threading.CancellationToken cancellationToken) {        
-        StreamId = Guid.NewGuid();
-        FrameTimestamp = 0;
-        MetadataStreamId = Guid.NewGuid();
-        MetadataTimestamp = 0;
+    protected override bool OpenStream(System.Threading.CancellationToken cancellationToken) {        
+        sessionId = Guid.NewGuid();
+        startTicks = 0;
+        streamId = Guid.NewGuid();
+        endTicks = 0;
         return true; 
     }    
 
     protected void OnMjpegFrameReceived(RawMJPEGFrame frame) {
-        FrameProviderBase3.PublishRawFrame(frame);
-        base.PushVideoFrame(frame);
+        LegacyFrameProvider.StampFrame(frame);
+        base.PushFrame(frame);
     }
 }

@@ -1,21 +1,21 @@
-public abstract class MjpegStreamProvider9 : FrameProviderBase3 {
+public abstract class MjpegStreamProvider9 : LegacyFrameProvider {
 	protected MjpegFrameAssembler Dispatcher;
 
 	public MjpegStreamProvider9(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams) {
-		Dispatcher = new MjpegFrameAssembler(MemoryManager);
-		Dispatcher.FrameReceived = new MjpegFrameAssembler.FrameReceivedHandler(OnFrameReceived);
+		Dispatcher = new MjpegFrameAssembler(memoryManager);
+		Dispatcher.FrameReceived = new MjpegFrameAssembler.FrameHandler(OnFrameReceived);
 	}
 
-	protected override bool StartSession(System.Threading.CancellationToken cancellationToken) {
-		StreamId = System.Guid.NewGuid();
-		FrameTimestamp = 0L;
-		MetadataStreamId = System.Guid.NewGuid();
-		MetadataTimestamp = 0L;
+	protected override bool OpenStream(System.Threading.CancellationToken cancellationToken) {
+		sessionId = System.Guid.NewGuid();
+		startTicks = 0L;
+		streamId = System.Guid.NewGuid();
+		endTicks = 0L;
 		return true;
 	}
 
 	protected void OnFrameReceived(Gardalor.Frames.Video.RawMJPEGFrame frame) {
-		FrameProviderBase3.PublishRawFrame((Gardalor.Frames.RawFrame)frame);
-		base.DeliverFrame((Gardalor.Frames.RawFrame)frame);
+		LegacyFrameProvider.StampFrame((Gardalor.Frames.RawFrame)frame);
+		base.PushFrame((Gardalor.Frames.RawFrame)frame);
 	}
 }

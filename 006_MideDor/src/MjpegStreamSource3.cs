@@ -7,31 +7,31 @@ using System.Threading;
 /// Base for MJPEG sources: the assembler collects JPEG data and raises FrameReady for each complete
 /// image.
 /// </summary>
-public abstract class MjpegStreamSource3 : FrameProviderBase3
+public abstract class MjpegStreamSource3 : LegacyFrameProvider
 {
     protected MjpegFrameAssembler jpegFrameWriter;
 
     public MjpegStreamSource3(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        jpegFrameWriter = new MjpegFrameAssembler(ReferencedBytesFactory);
-        jpegFrameWriter.FrameReady = HandleMjpegFrame;
+        jpegFrameWriter = new MjpegFrameAssembler(memoryManager);
+        jpegFrameWriter.FrameReceived = HandleMjpegFrame;
     }
 
     /// <summary>
     /// Gives each connection new stream ids and zeroed timestamps; unlike the H.264 base, the
     /// assembler is not reset here.
     /// </summary>
-    protected override bool TryConnect(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        StreamId = Guid.NewGuid();
-        FrameTimestamp = 0; MetadataStreamId = Guid.NewGuid();
-        MetadataTimestamp = 0;
+        sessionId = Guid.NewGuid();
+        startTicks = 0; streamId = Guid.NewGuid();
+        endTicks = 0;
         return true;
     }
 
     protected void HandleMjpegFrame(RawMJPEGFrame mJPegFrame)
     {
-        FrameProviderBase3.PublishRawFrame(mJPegFrame);
-        base.OnVideoFrame(mJPegFrame);
+        LegacyFrameProvider.StampFrame(mJPegFrame);
+        base.PushFrame(mJPegFrame);
     }
 }

@@ -159,32 +159,35 @@ namespace Backend.Tests
 
         private static ConnectionParameters Camera(string address)
         {
+            // As the server starts the plug-ins: a camera stream takes its memory manager from the host and its loggers
+            // from the host's camera log when made.
+            new BasicPlugin().Initialize(new Gardalor.ServerPluginHost(new Gardalor.McLogMgr(Path.Combine(Path.GetTempPath(), "devices-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
             return new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false,
                 new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
         }
 
         /// <summary>Starts a stream, waits for the given number of frames, stops it and gives their bytes.</summary>
-        private static List<byte[]> Receive(FrameProviderBase2 stream, int count)
+        private static List<byte[]> Receive(CameraStreamBase stream, int count)
         {
-            // The host's camera log receives a broken stream's error, as BasicPlugin.Initialize sets it.
-            LogFacade.LogManager = new Gardalor.McLogMgr(Path.Combine(Path.GetTempPath(), "devices-log-" + Guid.NewGuid().ToString("N")), "Cameras");
             var frames = new List<byte[]>();
-            stream.FrameReceived += f =>
+            stream.RawFrameReceived += (sender, args) =>
             {
+                var f = args.Frame;
                 Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(f);
                 byte[] b = new byte[f.UndecodedRefData.Length];
                 Buffer.BlockCopy(f.UndecodedRefData.Buffer, f.UndecodedRefData.Offset, b, 0, b.Length);
                 lock (frames) frames.Add(b);
             };
-            stream.Start();
+            stream.StartSessionInternal();
             try
             {
                 Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count >= count; }, 10000));
             }
             finally
             {
-                stream.Stop();
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
             }
             return frames;
         }
@@ -245,6 +248,41 @@ namespace Backend.Tests
             {
                 listener.Stop();
             }
+        }
+
+        // The RTSP MJPEG providers' base: the video payloads it is handed in pieces of any size go through its
+        // MjpegFrameAssembler, which gives each picture from FF D8 to FF D9 as one frame of the stream.
+        private class PiecewiseMjpegStream : MjpegFrameProvider5
+        {
+            private readonly byte[] payload;
+
+            public PiecewiseMjpegStream(ConnectionParameters conParams, byte[] payload)
+                : base(conParams, new SubStreamParameters(Gardalor.StreamTypes.Main))
+            {
+                this.payload = payload;
+            }
+
+            protected override void PlaybackLoop(CancellationToken token)
+            {
+                for (int i = 0; i < payload.Length; i += 5)
+                    MjpegSink.ProcessData(payload, i, Math.Min(5, payload.Length - i));
+                token.WaitHandle.WaitOne();
+            }
+
+            protected override void ClearSources() { }
+        }
+
+        [Fact]
+        public void MjpegProviderCutsPicturesOutOfPiecesOfAnySize()
+        {
+            byte[] a = Jpeg(1, 12), b = Jpeg(2, 3000);
+            var raw = new MemoryStream();
+            raw.Write(new byte[] { 9, 0xFF, 9, 9 }, 0, 4); // bytes before the first picture are dropped
+            raw.Write(a, 0, a.Length); // its end marker is cut between two pieces
+            raw.Write(b, 0, b.Length);
+            List<byte[]> got = Receive(new PiecewiseMjpegStream(Camera("127.0.0.1"), raw.ToArray()), 2);
+            Assert.Equal(a, got[0]);
+            Assert.Equal(b, got[1]);
         }
 
         [Fact]

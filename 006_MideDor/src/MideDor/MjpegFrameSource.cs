@@ -16,7 +16,7 @@ using Gardalor.Config;
 
 namespace MideDor
 {
-    public abstract class MjpegFrameSource : FrameProviderBase3
+    public abstract class MjpegFrameSource : LegacyFrameProvider
     {
         protected MjpegFrameAssembler VideoBuffer;
         public MjpegFrameSource(ConnectionParameters conParams, SubStreamParameters subParams)
@@ -27,20 +27,20 @@ namespace MideDor
             VideoBuffer = new MjpegFrameAssembler(memoryManager);
             VideoBuffer.FrameReceived = OnMjpegFrameReceived;
         }
-        protected override bool OpenConnection(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             // Unlike the H.264 base, there is no assembler reset here, so bytes buffered from the
             // last connection stay in VideoBuffer.
-            StreamId = Guid.NewGuid();
-            FrameTimestamp = 0;
-            MetadataStreamId = Guid.NewGuid();
-            MetadataTimestamp = 0;
+            sessionId = Guid.NewGuid();
+            startTicks = 0;
+            streamId = Guid.NewGuid();
+            endTicks = 0;
             return true;
         }
         protected void OnMjpegFrameReceived(RawMJPEGFrame frame)
         {
-            FrameProviderBase3.PublishRawFrame(frame);
-            base.ProcessVideoFrame(frame);
+            LegacyFrameProvider.StampFrame(frame);
+            base.PushFrame(frame);
         }
     }
 }

@@ -1,14 +1,15 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// A camera sub-stream read from an HTTP response: OpenConnection requests ContentBase (set by the
+/// A camera sub-stream read from an HTTP response: OpenStream requests ContentBase (set by the
 /// subclass before it calls the base) with the camera's credentials and leaves the response body in
-/// networkStream for ReadFrames.
+/// networkStream for PlaybackLoop.
 /// </summary>
-public abstract class AudioFrameReceiverBase : FrameProviderBase2
+public abstract class AudioFrameReceiverBase : LegacyFrameProvider
 {
     protected string Path;
     protected string ContentBase;
@@ -20,21 +21,25 @@ public abstract class AudioFrameReceiverBase : FrameProviderBase2
     {
     }
 
-    protected override bool OpenConnection()
+    protected abstract string GetAccessCode();
+
+    protected abstract string GetStreamPath();
+
+    protected override bool OpenStream(CancellationToken token)
     {
         // Every open starts a new stream whose frames count from zero.
-        StreamId = Guid.NewGuid();
-        FrameIndex = 0;
-        CloseConnection();
+        sessionId = Guid.NewGuid();
+        startTicks = 0;
+        ClearSources();
         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ContentBase);
-        request.Credentials = CameraCredentials;
+        request.Credentials = credentials;
         request.KeepAlive = false;
         response = request.GetResponse();
         networkStream = response.GetResponseStream();
         return true;
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         WebResponse r = response;
         response = null;

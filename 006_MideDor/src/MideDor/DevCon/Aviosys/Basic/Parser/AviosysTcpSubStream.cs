@@ -1,4 +1,5 @@
 using System.Net;
+using System.Threading;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils;
@@ -13,13 +14,13 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
         {
         }
 
-        protected override bool OpenConnection()
+        protected override bool OpenStream(CancellationToken token)
         {
             // Host falls back to the whole address and the port falls back to 80. int.Parse throws
-            // on a non-numeric port. Both must be set before base.OpenConnection connects.
-            Host = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
-            Port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-            return base.OpenConnection();
+            // on a non-numeric port. Both must be set before base.OpenStream connects.
+            ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+            port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+            return base.OpenStream(token);
         }
 
         /// <summary>

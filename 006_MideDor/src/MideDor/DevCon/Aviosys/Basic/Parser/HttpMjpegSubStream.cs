@@ -1,4 +1,5 @@
 using System.Net;
+using System.Threading;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils;
@@ -13,16 +14,16 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
         {
         }
 
-        protected override bool OpenConnection()
+        protected override bool OpenStream(CancellationToken token)
         {
             // Host falls back to the whole address and the port falls back to 80. ContentBase is
             // built from Host, Port and Path, so all three are set before it and before
-            // base.OpenConnection. The port is always written, even when it is 80.
-            Host = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
-            Port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+            // base.OpenStream. The port is always written, even when it is 80.
+            ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+            port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
             Path = "/ipcam/mjpeg.cgi";
-            ContentBase = string.Format("http://{0}:{1}{2}", Host, Port, Path);
-            return base.OpenConnection();
+            ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, Path);
+            return base.OpenStream(token);
         }
 
         /// <summary>

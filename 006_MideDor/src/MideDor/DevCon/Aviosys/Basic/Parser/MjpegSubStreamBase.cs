@@ -1,3 +1,4 @@
+using System.Threading;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.CameraService;
@@ -16,7 +17,7 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
         {
         }
 
-        protected override void ReadFrames()
+        protected override void PlaybackLoop(CancellationToken token)
         {
             CameraStreaming.ContentLengthStreamReader pageSeparator =
                 new CameraStreaming.ContentLengthStreamReader(networkStream);
@@ -36,9 +37,9 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
                     if (array[1] == 216)
                     {
                         var rawMJPEGFrame = new RawMJPEGFrame();
-                        InitFrame(rawMJPEGFrame);
-                        rawMJPEGFrame.UndecodedRefData = memoryPool.CreateReferencedBytesFrom(array);
-                        DeliverFrame(rawMJPEGFrame);
+                        StampFrame(rawMJPEGFrame);
+                        rawMJPEGFrame.UndecodedRefData = memoryManager.CreateReferencedBytesFrom(array);
+                        PushFrame(rawMJPEGFrame);
                     }
                 }
             }

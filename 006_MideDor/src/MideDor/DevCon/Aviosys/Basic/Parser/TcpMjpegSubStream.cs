@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Gardalor.Frames.Audio;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
@@ -13,7 +14,7 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
     /// Raw TCP MJPEG source. It sends one request right after connecting and delivers each piece
     /// that starts with 0xFF 0xD8, the JPEG start-of-image marker.
     /// </summary>
-    public abstract class TcpMjpegSubStream : FrameProviderBase2
+    public abstract class TcpMjpegSubStream : LegacyFrameProvider
     {
         protected TcpClient socket;
         protected Stream networkStream;
@@ -24,12 +25,16 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
         {
         }
 
-        protected override bool OpenConnection()
+        protected abstract string GetAccessCode();
+
+        protected abstract string GetStreamPath();
+
+        protected override bool OpenStream(CancellationToken token)
         {
-            // Every open gets a new StreamId and restarts FrameIndex at zero, so frames after a
+            // Every open gets a new sessionId and restarts startTicks at zero, so frames after a
             // reconnect belong to a new stream.
-            StreamId = Guid.NewGuid();
-            FrameIndex = 0;
+            sessionId = Guid.NewGuid();
+            startTicks = 0;
             // A reopen closes the previous socket first, so only one connection is held.
             if (socket != null)
             {
@@ -37,16 +42,16 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
                 socket = null;
             }
             socket = TcpClientFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-            socket.Connect(Host, Port);
+            socket.Connect(ipAddress, port);
             networkStream = socket.GetStream();
-            // No reply is read here. ReadFrames consumes every byte that follows the request.
-            string text = String.Format("GET /cgi-bin/Stream?Video Authorization: Basic {0}?webcamPWD=UserCookie00000\r\n\r\n", AuthenticationHelper.ComputeBasicAuthToken(CameraCredentials.UserName, CameraCredentials.Password));
+            // No reply is read here. PlaybackLoop consumes every byte that follows the request.
+            string text = String.Format("GET /cgi-bin/Stream?Video Authorization: Basic {0}?webcamPWD=UserCookie00000\r\n\r\n", AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password));
             byte[] array = Encoding.ASCII.GetBytes(text);
             networkStream.Write(array, 0, array.Length);
             return true;
         }
 
-        protected override void CloseConnection()
+        protected override void ClearSources()
         {
             if (socket != null)
             {
@@ -55,7 +60,7 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
             }
         }
 
-        protected override void ReadFrames()
+        protected override void PlaybackLoop(CancellationToken token)
         {
             byte[] startMarker = new byte[] { 255, 216 };
             // The same marker is passed for both borders.
@@ -82,9 +87,9 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
             if (b[0] == 255 && b[1] == 216)
             {
                 var rawMJPEGFrame = new RawMJPEGFrame();
-                FrameProviderBase2.InitFrame(rawMJPEGFrame);
-                rawMJPEGFrame.UndecodedRefData = memoryPool.CreateReferencedBytesFrom(b);
-                DeliverFrame(rawMJPEGFrame);
+                LegacyFrameProvider.StampFrame(rawMJPEGFrame);
+                rawMJPEGFrame.UndecodedRefData = memoryManager.CreateReferencedBytesFrom(b);
+                PushFrame(rawMJPEGFrame);
             }
         }
     }
