@@ -62,15 +62,13 @@ internal class OsirisPlugin : IPlugin
     public void RegisterOsiris(IPluginHost host)
     {
         Guid deviceTypeGuid = new Guid(OsirisPlugin.DeviceTypeId);
-        // The two false flags are passed to DevicesRegistrationInfo.Create as they stand. No
-        // camera service is attached here, so this type adds discovery only.
-        var devRegistration = DevicesRegistrationInfo.Create(
+        // No camera service is attached here, so this type adds discovery only.
+        var devRegistration = DiscoveryRegistrar.RegType(
             host,
             deviceTypeGuid,
+            Vendor,
             devNames[deviceTypeGuid],
-            Vendor, 
-            false, 
-            false);
+            null);
 
         devRegistration.GetDiscoveryKit =
             () =>
@@ -84,7 +82,7 @@ internal class OsirisPlugin : IPlugin
                     new OnvifDeviceVerificator(
                         deviceNameVerificator, 
                         deviceVendorVerificator, 
-                        RegexVerificationFlags.Default));
+                        RegexVerificationFlags.None));
 
                 return kit;
             };

@@ -152,6 +152,7 @@ namespace Backend.Tests
                 { "1E78B09D-AEEF-4443-A834-2DE3659A27F5", "Grundig GCI-K1526T" },
                 { "730E8BB9-7B1C-4C19-8AE0-853D93CD1BA6", "Expert ES,ENS-241Z12N" },
                 { "90F46A71-9E10-4652-96B6-907B8ACDFCA0", "Shany SNC-series" }, // ShanyPlugin (issue 31), DiscoveryRegistrar
+                { "46C6C1E3-E00F-4C84-8E06-44738C79BD93", "Osiris I-BENxx" }, // OsirisPlugin (part dev2), DiscoveryRegistrar
             };
             foreach (var type in expected)
             {
