@@ -14,5 +14,5 @@ internal static class OnvifPorts
     /// (8999) are passed together, so changing the constant changes every registration that uses
     /// OnvifPort.
     /// </summary>
-    public static readonly ExternalNetworkPortDescriptor OnvifPort = new ExternalNetworkPortDescriptor(80, OnvifPortNumber, "OnvifPort", "OnvifPortComment", NetworkPortType.Http, ProtocolType.Tcp);
+    public static readonly ExternalNetworkPortDescriptor OnvifPort = new ExternalNetworkPortDescriptor(80, OnvifPortNumber, "OnvifPort", "OnvifPortComment", NetworkPortType.Tcp, ProtocolType.Tcp);
 }

@@ -80,7 +80,7 @@ public abstract class ResettableConnection
         {
             // Registry failures are logged and swallowed; the connection is still constructed
             // without registered handlers.
-            Logger.LogError2(ex, "1BB5C248-DC54-43C7-B164-AB7C34F88C53");
+            Logger.WriteExceptionInfo(ex, "1BB5C248-DC54-43C7-B164-AB7C34F88C53");
         }
     }
 
