@@ -2,8 +2,6 @@ using System.Net;
 using System.Net.Sockets;
 
 using Basic;
-using Basic.NetworkStreaming;
-using Basic.Web;
 
 using Gardalor;
 using Gardalor.Config;
@@ -24,7 +22,7 @@ public static class CameraHelper
 	/// </summary>
 	public static int ReadRtspPort(string b, NetworkCredential c)
 	{
-		string r = HttpHelper.ReadResponseText(c, b, false, true, null, "\r\n", false, 15000);
+		string r = HttpDeviceHelper.GetTextWithOptions(c, b, false, true, null, "\r\n", false, 15000);
 		if (string.IsNullOrEmpty(r))
 		{
 			Logger.LogError("Ошибка при определении RTSP-порта", "653B1789-C428-4095-B27F-D1A833EEA987");
@@ -45,7 +43,7 @@ public static class CameraHelper
 		};
 		// This request uses the plain address with no port, so it goes to the default HTTP port
 		// whatever port the connection is set to.
-		string r = HttpHelper.ReadResponseText(networkCredential, string.Format("http://{0}{1}",
+		string r = HttpDeviceHelper.GetTextWithOptions(networkCredential, string.Format("http://{0}{1}",
 			conParam.Address,
 			"/config.cgi?action=list&group=Audio"),
 			true, true, null, "\r\n", false, 15000);

@@ -51,7 +51,7 @@ public abstract class RtspClientBase9
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "Ошибка при посылке данных камере по протоколу RTSP: \n" + data);
+            Logger.WriteExceptionInfo(e, "Ошибка при посылке данных камере по протоколу RTSP: \n" + data);
             return false;
         }
 
@@ -99,7 +99,7 @@ public abstract class RtspClientBase9
                 //ищем только для команды PLAY, так как в EndOfData имеется два последовательных переноса строки и сразу за этим может идти ethernetRTPrtcp
                 if (commandType == RtspCommandType.Play)
                 {
-                    foundIndex = ByteSearch.IndexOf2(receiveBytes, endOfData, 0, receivedBytes);
+                    foundIndex = ByteSearch.IndexOf(receiveBytes, endOfData, 0, receivedBytes);
                     // Index 0 is not taken as a match, so a reply made only of the terminator
                     // keeps being read.
                     if (foundIndex > 0)
@@ -112,7 +112,7 @@ public abstract class RtspClientBase9
                 // pause.
                 if (!networkStream.DataAvailable)
                 {
-                    ThreadHelper.Wait(timeOut);
+                    ThreadHelper.SleepSafely(timeOut);
                     if (!networkStream.DataAvailable)
                     {
                         break;
@@ -124,7 +124,7 @@ public abstract class RtspClientBase9
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+            Logger.WriteExceptionInfo(e, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
             return null;
         }
     }
@@ -199,9 +199,9 @@ public abstract class RtspClientBase9
             return false;
         }
 
-        // Unknown is still set up as video, so a camera whose reply gives no stream type still
+        // None (the reply gave no stream type) is still set up as video, so such a camera still
         // gets video.
-        if ((this.StreamType == RtspStreamType.VideoAndAudio) || (this.StreamType == RtspStreamType.Unknown))
+        if ((this.StreamType == RtspStreamType.VideoAndAudio) || (this.StreamType == RtspStreamType.None))
         {
             if (!this.SendSetupVideo())
             {
@@ -235,7 +235,7 @@ public abstract class RtspClientBase9
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "");
+            Logger.WriteExceptionInfo(e, "");
             return false;
         }
     }
@@ -243,69 +243,69 @@ public abstract class RtspClientBase9
     protected Boolean SendDescribe()
     {
         String describeCommand = this.BuildDescribeRequest();
-        Logger.Log("Начинается отправление DESCRIBE." + Environment.NewLine + "Запрос: " + describeCommand);
+        Logger.WriteDebug("Начинается отправление DESCRIBE." + Environment.NewLine + "Запрос: " + describeCommand);
         String describeResponse = String.Empty;
         if (!this.SendCommand(describeCommand, out describeResponse, ReadTimeout, RtspCommandType.Describe))
         {
             return false;
         }
 
-        Logger.Log("Принят ответ на запрос DESCRIBE." + Environment.NewLine + "Ответ: " + describeResponse);
+        Logger.WriteDebug("Принят ответ на запрос DESCRIBE." + Environment.NewLine + "Ответ: " + describeResponse);
         return this.ParseDescribeResponse(describeResponse);
     }
 
     protected Boolean SendSetupVideo()
     {
         String videoCommand = this.BuildSetupVideoRequest();
-        Logger.Log("Начинается отправление SETUP VIDEO." + Environment.NewLine + "Запрос: " + videoCommand);
+        Logger.WriteDebug("Начинается отправление SETUP VIDEO." + Environment.NewLine + "Запрос: " + videoCommand);
         String videoResponse = String.Empty;
         if (!this.SendCommand(videoCommand, out videoResponse, ReadTimeout, RtspCommandType.SetupVideo))
         {
             return false;
         }
 
-        Logger.Log("Принят ответ на запрос SETUP VIDEO." + Environment.NewLine + "Ответ: " + videoResponse);
+        Logger.WriteDebug("Принят ответ на запрос SETUP VIDEO." + Environment.NewLine + "Ответ: " + videoResponse);
         return this.ParseSetupVideoResponse(videoResponse);
     }
 
     protected Boolean SendSetupAudio()
     {
         String audioCommand = this.BuildSetupAudioRequest();
-        Logger.Log("Начинается отправление SETUP AUDIO." + Environment.NewLine + "Запрос: " + audioCommand);
+        Logger.WriteDebug("Начинается отправление SETUP AUDIO." + Environment.NewLine + "Запрос: " + audioCommand);
         String audioResponse = String.Empty;
         if (!this.SendCommand(audioCommand, out audioResponse, ReadTimeout, RtspCommandType.SetupAudio))
         {
             return false;
         }
-        Logger.Log("Принят ответ на запрос SETUP AUDIO." + Environment.NewLine + "Ответ: " + audioResponse);
+        Logger.WriteDebug("Принят ответ на запрос SETUP AUDIO." + Environment.NewLine + "Ответ: " + audioResponse);
         return this.ParseSetupAudioResponse(audioResponse);
     }
 
     protected Boolean SendPlay()
     {
         String playCommand = this.BuildPlayRequest();
-        Logger.Log("Начинается отправление PLAY." + Environment.NewLine + "Запрос: " + playCommand);
+        Logger.WriteDebug("Начинается отправление PLAY." + Environment.NewLine + "Запрос: " + playCommand);
         String playResponse = String.Empty;
         if (!this.SendCommand(playCommand, out playResponse, ReadTimeout, RtspCommandType.Play))
         {
             return false;
         }
 
-        Logger.Log("Принят ответ на запрос PLAY." + Environment.NewLine + "Ответ: " + playResponse);
+        Logger.WriteDebug("Принят ответ на запрос PLAY." + Environment.NewLine + "Ответ: " + playResponse);
         return this.ParsePlayResponse(playResponse);
     }
 
     protected Boolean SendTeardown()
     {
         String teardownCommand = this.BuildTeardownRequest();
-        Logger.Log("Начинается отправление TEARDOWN." + Environment.NewLine + "Запрос: " + teardownCommand);
+        Logger.WriteDebug("Начинается отправление TEARDOWN." + Environment.NewLine + "Запрос: " + teardownCommand);
         String teardownResponse = String.Empty;
         if (!this.SendCommand(teardownCommand, out teardownResponse, ReadTimeout, RtspCommandType.Teardown))
         {
             return false;
         }
 
-        Logger.Log("Принят ответ на запрос TEARDOWN." + Environment.NewLine + "Ответ: " + teardownResponse);
+        Logger.WriteDebug("Принят ответ на запрос TEARDOWN." + Environment.NewLine + "Ответ: " + teardownResponse);
         return this.ParseTeardownResponse(teardownResponse);
     }
 
@@ -320,19 +320,19 @@ public abstract class RtspClientBase9
         {
             if (!this.SendRequest(requestData, type))
             {
-                Logger.Log("Неудача при посылке сообщения " + type.ToString() + " камере по протоколу RTSP.");
+                Logger.WriteDebug("Неудача при посылке сообщения " + type.ToString() + " камере по протоколу RTSP.");
                 return false;
             }
 
             if ((responseData = this.ReceiveResponse(stepTimeOut, type)) == null)
             {
-                Logger.Log("Неудача при приеме сообщения " + type.ToString() + " с камеры по протоколу RTSP.");
+                Logger.WriteDebug("Неудача при приеме сообщения " + type.ToString() + " с камеры по протоколу RTSP.");
                 return false;
             }
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "Ошибка при сетевом взаимодействии с камерой по протоколу RTSP.");
+            Logger.WriteExceptionInfo(e, "Ошибка при сетевом взаимодействии с камерой по протоколу RTSP.");
             return false;
         }
         return true;

@@ -1,5 +1,4 @@
 using System.Net;
-using Gardalor.Management.Logging;
 using System.Text.RegularExpressions;
 
 public static class RtspPortReader {
@@ -11,7 +10,7 @@ public static class RtspPortReader {
     /// <returns>value of rtsp port</returns>
     public static int GetRtspPort(string b, NetworkCredential c) {
         // The response is read up to the first CRLF line and waits at most 15000 ms.
-        var e = HttpHelper.ReadResponseText(c, b, false, true, null, "\r\n", false, 15000);
+        var e = HttpDeviceHelper.GetTextWithOptions(c, b, false, true, null, "\r\n", false, 15000);
         if(string.IsNullOrEmpty(e)) {
             Logger.LogError("8813E58D-71AE-45DA-B66A-CF8C45FDD46C");
             return DefaultRtspPort;

@@ -62,7 +62,7 @@ public class ByteChunkBuffer2
         if (b == null || c == null || b.Length < 1 || c.Length < 1)
             return frames;
 
-        var start = ByteSearch.IndexOf2(b, c, 0, b.Length);
+        var start = ByteSearch.IndexOf(b, c, 0, b.Length);
         while (start >= 0)
         {
             if ((start + c.Length) > b.Length)
@@ -76,7 +76,7 @@ public class ByteChunkBuffer2
                 frames.Add(frame);
                 break;
             }
-            var next = ByteSearch.IndexOf2(b, c, start + c.Length, b.Length - start - c.Length);
+            var next = ByteSearch.IndexOf(b, c, start + c.Length, b.Length - start - c.Length);
             // Any leading bytes before the first marker are never included. When there is no
             // further marker, the rest of the buffer becomes the final frame.
             if (next > 0)
@@ -107,12 +107,12 @@ public class ByteChunkBuffer2
         if (b == null || c == null || b.Length < 1 || c.Length < 1)
             return frames;
 
-        var start = ByteSearch.IndexOf2(b, c, 0, b.Length);
+        var start = ByteSearch.IndexOf(b, c, 0, b.Length);
         while (start >= 0)
         {
             if ((start + c.Length) > b.Length)
                 break;
-            var next = ByteSearch.IndexOf2(b, c, start + c.Length, b.Length - start - c.Length);
+            var next = ByteSearch.IndexOf(b, c, start + c.Length, b.Length - start - c.Length);
             if (next > 0)
             {
                 var d = new byte[next - start];
@@ -141,12 +141,12 @@ public class ByteChunkBuffer2
         if (b == null || c == null || b.Length < 1 || c.Length < 1)
             return frames;
 
-        var start = ByteSearch.IndexOf2(b, c, 0, b.Length);
+        var start = ByteSearch.IndexOf(b, c, 0, b.Length);
         while (start >= 0)
         {
             if ((start + c.Length) > b.Length)
                 break;
-            var next = ByteSearch.IndexOf2(b, c, start + c.Length, b.Length - start - c.Length);
+            var next = ByteSearch.IndexOf(b, c, start + c.Length, b.Length - start - c.Length);
             if (next > 0)
             {
                 // The extra byte at index 0 is left zero, and the frame data starts at index 1.
