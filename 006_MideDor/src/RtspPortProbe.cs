@@ -21,7 +21,7 @@ public static class RtspPortProbe
         const string strQueryServiceDetails =
             "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"http://tempuri.org/\"><soapenv:Header/><soapenv:Body><tem:GetRTSPPort/></soapenv:Body></soapenv:Envelope>";
 
-        string strResponse = HttpHelper.ReadResponseText(authInfo, strIP, strQueryServiceDetails, Encoding.UTF8, false);
+        string strResponse = HttpDeviceHelper.PostFormText(authInfo, strIP, strQueryServiceDetails, Encoding.UTF8, false);
 
         if (string.IsNullOrEmpty(strResponse))
         {
