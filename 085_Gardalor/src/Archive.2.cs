@@ -121,13 +121,13 @@ public struct PointD
     public static PointD Epsilon = new PointD(0.001, 0.001);
 }
 
-internal partial struct ArchiveRecord : IEquatable<ArchiveRecord>, ArchiveFileInfo
+internal partial struct ArchiveRecord : IEquatable<ArchiveRecord>
 {
-    private readonly StreamKey _header;
+    private readonly ArchiveStreamKey _header;
     private readonly Gardalor.NewArchive.FileStatuses _status;
     private readonly FileIdentity _version;
 
-    public StreamKey GetHeader()
+    public ArchiveStreamKey GetHeader()
     {
         return _header;
     }
@@ -142,7 +142,7 @@ internal partial struct ArchiveRecord : IEquatable<ArchiveRecord>, ArchiveFileIn
         return _version;
     }
 
-    private ArchiveRecord(StreamKey header, Gardalor.NewArchive.FileStatuses status,
+    private ArchiveRecord(ArchiveStreamKey header, Gardalor.NewArchive.FileStatuses status,
         FileIdentity version)
     {
         _status = status;
@@ -150,7 +150,7 @@ internal partial struct ArchiveRecord : IEquatable<ArchiveRecord>, ArchiveFileIn
         _version = version;
     }
 
-    public static IntPtr AllocateNative(StreamKey header, Gardalor.NewArchive.FileStatuses status,
+    public static IntPtr AllocateNative(ArchiveStreamKey header, Gardalor.NewArchive.FileStatuses status,
         FileIdentity version)
     {
         // Every native read, write and free takes the same static lock, so these calls never
@@ -185,7 +185,7 @@ internal partial struct ArchiveRecord : IEquatable<ArchiveRecord>, ArchiveFileIn
         }
     }
 
-    public static void WriteNative(IntPtr ptr, StreamKey header,
+    public static void WriteNative(IntPtr ptr, ArchiveStreamKey header,
         Gardalor.NewArchive.FileStatuses status, FileIdentity version)
     {
         lock (_syncRoot)
@@ -198,7 +198,7 @@ internal partial struct ArchiveRecord : IEquatable<ArchiveRecord>, ArchiveFileIn
 
     public int SerializedSize
     {
-        get { return SerializationHelper.GetHeaderSize() + StreamKey.TypeId + 4 + _version.SerializedSize; }
+        get { return SerializationHelper.GetHeaderSize() + ArchiveStreamKey.SizeInBytes + 4 + _version.Size; }
     }
 
     public bool ValueEquals(object obj)
@@ -210,9 +210,9 @@ internal partial struct ArchiveRecord : IEquatable<ArchiveRecord>, ArchiveFileIn
         ArchiveRecord b = (ArchiveRecord) obj;
         // A value match also needs the same status and an equal revision, not only the same
         // header.
-        if (!Header.ValueEquals((object) b.Header) ||
+        if (!_header.ValueEquals((object) b._header) ||
             Status != b.Status ||
-            !Revision.ValueEquals((object) b.Revision))
+            !_version.MatchesOther((object) b._version))
         {
             return false;
         }
@@ -225,7 +225,7 @@ internal partial struct ArchiveRecord : IEquatable<ArchiveRecord>, ArchiveFileIn
     /// </summary>
     public bool Equals(ArchiveRecord other)
     {
-        return Header.Equals(other.Header);
+        return _header.Equals(other._header);
     }
 
     public override bool Equals(object obj)
@@ -239,7 +239,7 @@ internal partial struct ArchiveRecord : IEquatable<ArchiveRecord>, ArchiveFileIn
 
     public override int GetHashCode()
     {
-        return Header.GetHashCode();
+        return _header.GetHashCode();
     }
 
     private static readonly Type _recordType =

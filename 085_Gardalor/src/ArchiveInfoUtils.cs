@@ -15,17 +15,17 @@ internal class ArchiveInfoUtils
         {
             return false;
         }
-        ArchiveFileInfo archiveContentInfo = fileEvent.Record;
+        ArchiveRecord archiveContentInfo = fileEvent.Record;
         // For PrevPxl and FirstPxl, a position equal to the record start is still in range; other
         // search types treat equality as out of range.
         if (archiveSearchType == SearchTypes.PrevPxl || archiveSearchType == SearchTypes.FirstPxl)
         {
-            if (localPosition > archiveContentInfo.RecordTimeRange.LocalMinRangeValue.Time)
+            if (localPosition > archiveContentInfo.GetVersion().Created.Time)
             {
                 return true;
             }
         }
-        else if (localPosition >= archiveContentInfo.RecordTimeRange.LocalMinRangeValue.Time)
+        else if (localPosition >= archiveContentInfo.GetVersion().Created.Time)
         {
             return true;
         }
@@ -37,14 +37,14 @@ internal class ArchiveInfoUtils
         // is reported as zero.
         try
         {
-            ArchiveFileInfo archiveContentInfo = fileEvent.Record;
+            ArchiveRecord archiveContentInfo = fileEvent.Record;
             // Inside the record, bounds included, the distance is zero.
-            if (localPosition >= archiveContentInfo.RecordTimeRange.LocalMinRangeValue.Time && localPosition <= archiveContentInfo.RecordTimeRange.LocalMaxRangeValue.Time)
+            if (localPosition >= archiveContentInfo.GetVersion().Created.Time && localPosition <= archiveContentInfo.GetVersion().Volume.Time)
             {
                 return TimeSpan.Zero;
             }
-            TimeSpan t = archiveContentInfo.RecordTimeRange.LocalMaxRangeValue.Time.Subtract(localPosition).Duration();
-            TimeSpan t2 = archiveContentInfo.RecordTimeRange.LocalMinRangeValue.Time.Subtract(localPosition).Duration();
+            TimeSpan t = archiveContentInfo.GetVersion().Volume.Time.Subtract(localPosition).Duration();
+            TimeSpan t2 = archiveContentInfo.GetVersion().Created.Time.Subtract(localPosition).Duration();
             // Returns the smaller gap; e.g. 10:00 against a 10:05–10:20 record gives 5 minutes.
             return (t < t2) ? t : t2;
         }

@@ -33,7 +33,7 @@ internal partial class ArchiveTracker
 		{
 			ArchiveRecord localFileStorageInfo = ArchiveRecord.FromNative(_pointers[0]);
 
-			maxEndTime = localFileStorageInfo.Header.StartTime.BinaryValue;
+			maxEndTime = localFileStorageInfo.GetVersion().Created.Time;
 
 			return true;
 		}

@@ -10,14 +10,14 @@ internal class ArchiveTrackerRegistry
 
 	public void Add(FileAccessEvent a)
 	{
-		Guid driveId = a.Record.Drive.Id;
+		Guid driveId = a.Record.GetHeader().GetDriveId();
 
 		GetTracker(driveId).Add(a);
 	}
 
 	public void Remove(FileAccessEvent a)
 	{
-		Guid driveId = a.Record.Drive.Id;
+		Guid driveId = a.Record.GetHeader().GetDriveId();
 
 		GetTracker(driveId).Remove(a);
 	}

@@ -18,27 +18,27 @@ internal struct BinaryTimeStamp
     #region Converting functions
 
     //Конвертирование метки времени
-    public static BinaryTimeStamp Convert(ArchiveTimestamp span)
+    public static BinaryTimeStamp Convert(ChunkTimeKey span)
     {
         // ToBinary keeps the DateTime Kind, so FromBinary in the reverse conversion restores the
         // same time and kind.
         return new BinaryTimeStamp(
-            span.Time.ToBinary(), span.Sequence);
+            span.Time.ToBinary(), span.Ordinal);
     }
 
     //Обратное конвертирование метки времени
-    public static ArchiveTimestamp Convert(BinaryTimeStamp span)
+    public static ChunkTimeKey Convert(BinaryTimeStamp span)
     {
-        return new ArchiveTimestamp(
+        return new ChunkTimeKey(
             DateTime.FromBinary(span.BinaryValue), span.Tag);
     }
 
     //Конвертирование массива меток времени
-    public static ArchiveTimestamp[] Convert(BinaryTimeStamp[] spans)
+    public static ChunkTimeKey[] Convert(BinaryTimeStamp[] spans)
     {
         // Both array conversions keep element order and return an empty array for empty input; a
         // null array throws.
-        var result = new ArchiveTimestamp[spans.Length];
+        var result = new ChunkTimeKey[spans.Length];
         for (int cycleCounter = 0; cycleCounter < spans.Length; cycleCounter++)
         {
             result[cycleCounter] = Convert(spans[cycleCounter]);
@@ -47,7 +47,7 @@ internal struct BinaryTimeStamp
     }
 
     //Обратное конвертирование массива меток времени
-    public static BinaryTimeStamp[] Convert(ArchiveTimestamp[] spans)
+    public static BinaryTimeStamp[] Convert(ChunkTimeKey[] spans)
     {
         var result = new BinaryTimeStamp[spans.Length];
         for (int cycleCounter = 0; cycleCounter < spans.Length; cycleCounter++)

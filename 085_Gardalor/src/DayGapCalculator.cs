@@ -16,7 +16,7 @@ internal class DayGapCalculator
 		double num = this._accumulatedDays;
 		if (this._records.Count > 0)
 		{
-			num += DayGapCalculator.DurationDays((ArchiveFileInfo)ArchiveRecord.FromNative(Enumerable.Last<IntPtr>(this._records)));
+			num += DayGapCalculator.DurationDays((ArchiveRecord)ArchiveRecord.FromNative(Enumerable.Last<IntPtr>(this._records)));
 		}
 		return num;
 	}
@@ -26,15 +26,15 @@ internal class DayGapCalculator
 		if (this._records.Count > 0)
 		{
 			ArchiveRecord last = ArchiveRecord.FromNative(Enumerable.Last<IntPtr>(this._records));
-			this._accumulatedDays += DayGapCalculator.DurationDays((ArchiveFileInfo)last);
-			this._accumulatedDays += DayGapCalculator.ClippedSpanDays((ArchiveFileInfo)last, fileEvent.Record, this._allowedGapDays);
+			this._accumulatedDays += DayGapCalculator.DurationDays((ArchiveRecord)last);
+			this._accumulatedDays += DayGapCalculator.ClippedSpanDays((ArchiveRecord)last, fileEvent.Record, this._allowedGapDays);
 		}
 	}
 
 	public void RemoveItem(FileAccessEvent fileEvent)
 	{
-		ArchiveFileInfo removed = fileEvent.Record;
-		int num = this._records.IndexOf(fileEvent.Handle);
+		ArchiveRecord removed = fileEvent.Record;
+		int num = this._records.IndexOf(fileEvent.Pointer);
 		if (num == -1)
 		{
 			return;
@@ -46,7 +46,7 @@ internal class DayGapCalculator
 		if (num == 0)
 		{
 			this._accumulatedDays -= DayGapCalculator.DurationDays(removed);
-			this._accumulatedDays -= DayGapCalculator.ClippedSpanDays(removed, (ArchiveFileInfo)ArchiveRecord.FromNative(this._records[num + 1]), this._allowedGapDays);
+			this._accumulatedDays -= DayGapCalculator.ClippedSpanDays(removed, (ArchiveRecord)ArchiveRecord.FromNative(this._records[num + 1]), this._allowedGapDays);
 			return;
 		}
 		if (num != this._records.Count - 1)
@@ -54,22 +54,22 @@ internal class DayGapCalculator
 			ArchiveRecord previous = ArchiveRecord.FromNative(this._records[num - 1]);
 			ArchiveRecord next = ArchiveRecord.FromNative(this._records[num + 1]);
 			this._accumulatedDays -= DayGapCalculator.DurationDays(removed);
-			this._accumulatedDays -= DayGapCalculator.ClippedSpanDays((ArchiveFileInfo)previous, removed, this._allowedGapDays);
-			this._accumulatedDays -= DayGapCalculator.ClippedSpanDays(removed, (ArchiveFileInfo)next, this._allowedGapDays);
-			this._accumulatedDays += DayGapCalculator.ClippedSpanDays((ArchiveFileInfo)previous, (ArchiveFileInfo)next, this._allowedGapDays);
+			this._accumulatedDays -= DayGapCalculator.ClippedSpanDays((ArchiveRecord)previous, removed, this._allowedGapDays);
+			this._accumulatedDays -= DayGapCalculator.ClippedSpanDays(removed, (ArchiveRecord)next, this._allowedGapDays);
+			this._accumulatedDays += DayGapCalculator.ClippedSpanDays((ArchiveRecord)previous, (ArchiveRecord)next, this._allowedGapDays);
 			return;
 		}
 		ArchiveRecord beforeLast = ArchiveRecord.FromNative(this._records[num - 1]);
-		this._accumulatedDays -= DayGapCalculator.DurationDays((ArchiveFileInfo)beforeLast);
-		this._accumulatedDays -= DayGapCalculator.ClippedSpanDays((ArchiveFileInfo)beforeLast, removed, this._allowedGapDays);
+		this._accumulatedDays -= DayGapCalculator.DurationDays((ArchiveRecord)beforeLast);
+		this._accumulatedDays -= DayGapCalculator.ClippedSpanDays((ArchiveRecord)beforeLast, removed, this._allowedGapDays);
 	}
 
-	private static double DurationDays(ArchiveFileInfo fileInfo)
+	private static double DurationDays(ArchiveRecord fileInfo)
 	{
 		double result;
 		try
 		{
-			result = Math.Max(0.0, fileInfo.Period.End.Time.Subtract(fileInfo.Period.Start.Time).TotalDays);
+			result = Math.Max(0.0, fileInfo.GetVersion().Volume.Time.Subtract(fileInfo.GetVersion().Created.Time).TotalDays);
 		}
 		catch (ArgumentOutOfRangeException ex)
 		{
@@ -79,12 +79,12 @@ internal class DayGapCalculator
 		return result;
 	}
 
-	public static double ClippedSpanDays(ArchiveFileInfo first, ArchiveFileInfo second, double allowedGaps)
+	public static double ClippedSpanDays(ArchiveRecord first, ArchiveRecord second, double allowedGaps)
 	{
 		double result;
 		try
 		{
-			double num = second.Period.Start.Time.Subtract(first.Period.End.Time).TotalDays;
+			double num = second.GetVersion().Created.Time.Subtract(first.GetVersion().Volume.Time).TotalDays;
 			num = Math.Max(0.0, num);
 			if (num >= allowedGaps)
 			{
@@ -100,12 +100,12 @@ internal class DayGapCalculator
 		return result;
 	}
 
-	public static double ClippedSpanToDate(ArchiveFileInfo fileInfo, DateTime nextEvent, double allowedGaps)
+	public static double ClippedSpanToDate(ArchiveRecord fileInfo, DateTime nextEvent, double allowedGaps)
 	{
 		double result;
 		try
 		{
-			double num = nextEvent.Subtract(fileInfo.Period.End.Time).TotalDays;
+			double num = nextEvent.Subtract(fileInfo.GetVersion().Volume.Time).TotalDays;
 			num = Math.Max(0.0, num);
 			if (num >= allowedGaps)
 			{

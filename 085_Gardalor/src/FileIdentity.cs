@@ -6,14 +6,14 @@ using System;
 /// </summary>
 internal struct FileIdentity : IEquatable<FileIdentity>
 {
-    public readonly ArchiveTimestamp Created;
-    public readonly ArchiveTimestamp Volume;
+    public readonly ChunkTimeKey Created;
+    public readonly ChunkTimeKey Volume;
     public readonly long Length;
     public readonly Guid FileId;
     public readonly Guid VolumeId;
     public readonly PointD Policy;
 
-    public FileIdentity(ArchiveTimestamp created, ArchiveTimestamp volume, long length, Guid volumeId, Guid fileId, PointD policy)
+    public FileIdentity(ChunkTimeKey created, ChunkTimeKey volume, long length, Guid volumeId, Guid fileId, PointD policy)
     {
         Created = created;
         Volume = volume;
@@ -28,7 +28,7 @@ internal struct FileIdentity : IEquatable<FileIdentity>
         get
         {
             // 8 bytes for Length plus 32 for the two 16-byte Guids.
-            return SerializationHelper.GetHeaderSize() + Created.Size + Volume.Size + 8 + 32 + Policy.SerializedSize;
+            return SerializationHelper.GetHeaderSize() + Created.SizeInBytes + Volume.SizeInBytes + 8 + 32 + Policy.SerializedSize;
         }
     }
 
@@ -42,8 +42,8 @@ internal struct FileIdentity : IEquatable<FileIdentity>
             return false;
         }
         var other = (FileIdentity)obj;
-        return Created.MatchesOther(other.Created)
-            && Volume.MatchesOther(other.Volume)
+        return Created.Equals(other.Created)
+            && Volume.Equals(other.Volume)
             && Length.Equals(other.Length)
             && FileId.Equals(other.FileId)
             && VolumeId.Equals(other.VolumeId);

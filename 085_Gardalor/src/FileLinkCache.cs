@@ -26,7 +26,7 @@ internal class FileLinkCache : ILinkTable
 		{
 			// Data is stored as binary timestamp arrays, not as the snapshot object, and a new
 			// snapshot is rebuilt on every read.
-			_fileToFileLinks[p] = BinaryTimeStamp.FromFileLinks(fi.Files);
+			_fileToFileLinks[p] = BinaryTimeStamp.Convert(fi.Files);
 			_fileToFragments[p] = BinaryDateRange.FromDateRanges(fi.Folders);
 		}
 	}
@@ -57,7 +57,7 @@ internal class FileLinkCache : ILinkTable
 			}
 
 			return new FolderSnapshot(
-				BinaryTimeStamp.ToFileLinks(fileLink),
+				BinaryTimeStamp.Convert(fileLink),
 				BinaryDateRange.ToDateRanges(fragments));
 		}
 	}
@@ -80,10 +80,10 @@ internal class FileLinkCache : ILinkTable
 
 internal class FileAccessEvent
 {
-	public readonly ArchiveFileInfo Record;
+	public readonly ArchiveRecord Record;
 	public readonly IntPtr Pointer;
 
-	public FileAccessEvent(ArchiveFileInfo a, IntPtr b)
+	public FileAccessEvent(ArchiveRecord a, IntPtr b)
 	{
 		Record = a;
 		Pointer = b;
@@ -145,7 +145,7 @@ struct BinaryDateRange
 	}
 }
 
-internal class DriveLoadReporter : IChannelArchiveMonitor
+internal class DriveLoadReporter : IChannelStateListener
 {
 	/// <summary>
 	/// Statistics are written at most once per 10 seconds, and only when a removal or size event
@@ -161,7 +161,7 @@ internal class DriveLoadReporter : IChannelArchiveMonitor
 	/// HiResTimer handling that wrap.
 	/// </summary>
 	private int _lastLogTick = Environment.TickCount;
-	#region Implementation of IChannelArchiveMonitor
+	#region Implementation of IChannelStateListener
 
 	/// <summary>
 	/// Регестрирует драйв в режиме пониженного приоритета.
@@ -221,7 +221,7 @@ internal class DriveLoadReporter : IChannelArchiveMonitor
 
 	private void LogStatisticsIfDue()
 	{
-		if (HiResTimer.HasTimedOut(ref _lastLogTick, LogIntervalMs))
+		if (TimeoutChecks.RestartIfElapsed(ref _lastLogTick, LogIntervalMs))
 		{
 			// The caller already holds this lock; Monitor is reentrant, so locking again does not
 			// deadlock.

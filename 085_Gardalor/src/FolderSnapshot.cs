@@ -3,10 +3,10 @@
 /// </summary>
 internal class FolderSnapshot
 {
-    public readonly ArchiveTimestamp[] Files;
+    public readonly ChunkTimeKey[] Files;
     public readonly DateRange[] Folders;
 
-    public FolderSnapshot(ArchiveTimestamp[] files, DateRange[] folders)
+    public FolderSnapshot(ChunkTimeKey[] files, DateRange[] folders)
     {
         Files = files;
         Folders = folders;
@@ -25,12 +25,12 @@ internal class FolderSnapshot
             size += 4;
             if (Files.Length != 0)
             {
-                size += Files.Length * Files[0].Size;
+                size += Files.Length * Files[0].SizeInBytes;
             }
             size += 4;
             if (Folders.Length != 0)
             {
-                size += Folders.Length * Folders[0].Size;
+                size += Folders.Length * Folders[0].SerializedSize;
             }
             return size;
         }
@@ -51,14 +51,14 @@ internal class FolderSnapshot
         }
         for (int i = 0; i < other.Files.Length; i++)
         {
-            if (!other.Files[i].MatchesOther(Files[i]))
+            if (!other.Files[i].Equals(Files[i]))
             {
                 return false;
             }
         }
         for (int i = 0; i < other.Folders.Length; i++)
         {
-            if (!other.Folders[i].MatchesOther(Folders[i]))
+            if (!other.Folders[i].ValueEquals(Folders[i]))
             {
                 return false;
             }

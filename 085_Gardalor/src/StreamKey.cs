@@ -1,11 +1,10 @@
-internal partial struct StreamKey: System.IEquatable<StreamKey>,
-                                   ArchiveFile{
-    private readonly StreamDescriptor _descriptor;
+internal partial struct ArchiveStreamKey: System.IEquatable<ArchiveStreamKey>{
+    private readonly ArchiveMediaDescriptionKey _descriptor;
     private readonly System.Guid      _driveId;
     private readonly System.Guid      _groupId;
     private readonly System.Guid      _channelId;
 
-    public StreamDescriptor GetDescriptor(){
+    public ArchiveMediaDescriptionKey GetDescriptor(){
         return _descriptor;
     }
 
@@ -21,7 +20,7 @@ internal partial struct StreamKey: System.IEquatable<StreamKey>,
         return _groupId;
     }
 
-    public StreamKey(StreamDescriptor info,
+    public ArchiveStreamKey(ArchiveMediaDescriptionKey info,
         System.Guid                 driveId,
         System.Guid                 groupId,
         System.Guid                 channelId){
@@ -38,7 +37,7 @@ internal partial struct StreamKey: System.IEquatable<StreamKey>,
         // Header size plus the descriptor type id value plus fixed 8 and 48 bytes.
         get{
             return SerializationHelper.GetHeaderSize()
-                   + StreamDescriptor.TypeId
+                   + ArchiveMediaDescriptionKey.SerializedSize
                    +8
                    +48;
         }
@@ -47,20 +46,20 @@ internal partial struct StreamKey: System.IEquatable<StreamKey>,
     //--------------------Object---------------------
     public bool ValueEquals(object obj){
         // Compares every field, unlike Equals, which compares only Id.
-        if(!(obj is StreamKey))
+        if(!(obj is ArchiveStreamKey))
             return false;
 
-        var other=(StreamKey)obj;
+        var other=(ArchiveStreamKey)obj;
         if
-        (Description.ValueEquals(other.Description))
+        (_descriptor.ValueEquals(other._descriptor))
         {
             if
-            (Signature.Equals(other.Signature))
+            (_driveId.Equals(other._driveId))
             {
                 if
-                (Token.Equals(other.Token))
+                (_groupId.Equals(other._groupId))
                     return
-                    Id.Equals(other.Id)
+                    _channelId.Equals(other._channelId)
                         ;
             }
         }
@@ -69,21 +68,21 @@ internal partial struct StreamKey: System.IEquatable<StreamKey>,
     }
 
     //--------------------Equatable--------------------
-    public bool Equals(StreamKey other){
+    public bool Equals(ArchiveStreamKey other){
         // Equality and hash rest on Id alone, so keys differing only in other fields count as
         // equal in dictionaries.
-        return Id.Equals(other.Id);
+        return _channelId.Equals(other._channelId);
     }
 
     //--------------------Base Class-------------------
     public override bool Equals(object obj){
-        if(!(obj is StreamKey))
+        if(!(obj is ArchiveStreamKey))
             return false;
 
-        return Equals((StreamKey)obj);
+        return Equals((ArchiveStreamKey)obj);
     }
 
     public override int GetHashCode(){
-        return Id.GetHashCode();
+        return _channelId.GetHashCode();
     }
 }
