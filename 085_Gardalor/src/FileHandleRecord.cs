@@ -3,10 +3,10 @@
 /// </summary>
 internal class FileHandleRecord
 {
-    public readonly DiskDescriptor Disk;
+    public readonly ArchiveRecord Disk;
     public readonly nint Handle;
 
-    public FileHandleRecord(DiskDescriptor disk, nint handle)
+    public FileHandleRecord(ArchiveRecord disk, nint handle)
     {
         this.Disk = disk;
         this.Handle = handle;

@@ -6,7 +6,7 @@ using Gardalor.NewArchive;
 /// </summary>
 internal interface IUnmanagedBufferMap
 {
-	void SetLinks(IntPtr buffer, FileLink links);
-	FileLink GetLinks(IntPtr buffer);
+	void SetLinks(IntPtr buffer, FolderSnapshot links);
+	FolderSnapshot GetLinks(IntPtr buffer);
 	void Release(IntPtr buffer);
 }

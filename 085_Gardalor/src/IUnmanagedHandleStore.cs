@@ -5,9 +5,9 @@ internal interface IUnmanagedHandleStore
 	/// <summary>
 	/// The handle is an IntPtr.
 	/// </summary>
-	void SetHandleData(IntPtr handle, ArchiveFileLink link);
+	void SetHandleData(IntPtr handle, FolderSnapshot link);
 
-	ArchiveFileLink GetHandleData(IntPtr handle);
+	FolderSnapshot GetHandleData(IntPtr handle);
 
 	void FreeHandle(IntPtr handle);
 }
