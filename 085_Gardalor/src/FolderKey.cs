@@ -5,19 +5,19 @@ using System;
 /// </summary>
 internal struct FolderKey
 {
-    public readonly ServerIdName Description;
+    public readonly ArchiveMediaDescriptionKey Description;
     public readonly Guid FolderId;
 
-    public FolderKey(ServerIdName description, Guid folderId)
+    public FolderKey(ArchiveMediaDescriptionKey description, Guid folderId)
     {
         Description = description;
         FolderId = folderId;
     }
 
     /// <summary>
-    /// Header size plus Description.SerializedSize plus 16 bytes for the folder Guid.
+    /// Header size plus GuidGuidPair.TypeId plus 16 bytes for the folder Guid.
     /// </summary>
-    public int ByteSize => SerializationHelper.GetHeaderSize() + Description.SerializedSize + 16;
+    public int ByteSize => SerializationHelper.GetHeaderSize() + ArchiveMediaDescriptionKey.SerializedSize + 16;
 
     /// <summary>
     /// This does not override object.Equals, so dictionaries and default equality do not use it.
