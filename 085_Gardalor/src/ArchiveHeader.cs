@@ -5,13 +5,13 @@ class ArchiveHeader
 {
     public readonly long DataOffset;
     public readonly long IndexOffset;
-    public readonly ArchiveId Id;
+    public readonly ArchiveStreamKey Id;
 
     public ArchiveHeader()
-        : this(0, 0, default(ArchiveId))
+        : this(0, 0, default(ArchiveStreamKey))
     { }
 
-    public ArchiveHeader(long a, long b, ArchiveId c)
+    public ArchiveHeader(long a, long b, ArchiveStreamKey c)
     {
         DataOffset = a;
 
@@ -22,7 +22,7 @@ class ArchiveHeader
 
     public static int HeaderSize {
         // Two eight-byte offsets plus the id and the magic bytes.
-        get { return ArchiveId.SerializedSize + 8 + 8 + Magic.Length; } // 16 - first and second fields, Magic - your own
+        get { return ArchiveStreamKey.SizeInBytes + 8 + 8 + Magic.Length; } // 16 - first and second fields, Magic - your own
     }
 
     public static bool HasValidMagic(IReferencedBytes a)
