@@ -5,10 +5,10 @@ using System;
 /// </summary>
 internal struct FolderKey
 {
-    public readonly GuidGuidPair Description;
+    public readonly ArchiveMediaDescriptionKey Description;
     public readonly Guid FolderId;
 
-    public FolderKey(GuidGuidPair description, Guid folderId)
+    public FolderKey(ArchiveMediaDescriptionKey description, Guid folderId)
     {
         Description = description;
         FolderId = folderId;
@@ -17,7 +17,7 @@ internal struct FolderKey
     /// <summary>
     /// Header size plus GuidGuidPair.TypeId plus 16 bytes for the folder Guid.
     /// </summary>
-    public int ByteSize => SerializationHelper.GetHeaderSize() + GuidGuidPair.TypeId + 16;
+    public int ByteSize => SerializationHelper.GetHeaderSize() + ArchiveMediaDescriptionKey.SerializedSize + 16;
 
     /// <summary>
     /// This does not override object.Equals, so dictionaries and default equality do not use it.
