@@ -9,7 +9,7 @@ internal class AlarmOutputController : IoDeviceBase
 
   public override void SetAlarmOutput(int output, int status)
   {
-    HttpHelper2.ExecuteGetRequest(Transport, ConParams,
+    HttpRequestExecutor.ExecuteGetRequest(Transport, ConParams,
       string.Format("/cgi-bin/alarmout_cgi?action=set&Output={0}&user={1}&pwd={2}&Status={3}", output, ConParams.Login, ConParams.Password, status));
   }
 }

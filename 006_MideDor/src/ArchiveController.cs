@@ -5,7 +5,7 @@ using Gardalor.RealTimeFrameProviding;
 using System.Text.RegularExpressions;
 using System.Globalization;
 
-internal class ArchiveController : ArchiveProviderBase
+internal class ArchiveController : ArchiveFragmentProvider
 
 {
   #region ================================================ Private fields

@@ -1,10 +1,10 @@
-public class ArchiveFragmentLister : ArchiveProviderBase
+public class ArchiveFragmentLister : ArchiveFragmentProvider
 {
     public ArchiveFragmentLister(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) : base(conParams)
     {
     }
 
-    public override System.Collections.Generic.List<Gardalor.IpDevices.Storage.Archive.ArchiveFragment> GetFragments(System.DateTime b, System.DateTime c)
+    public override System.Collections.Generic.List<Gardalor.IpDevices.Storage.Archive.ArchiveFragment> GetArchiveFragments(System.DateTime b, System.DateTime c)
     {
         var ep = new PsiaClient(ConParams);
         // The channel is mapped to its track first, because the fragment search runs per track.

@@ -4,14 +4,14 @@ using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Exceptions;
 
-public class ArchiveFragmentLister : ArchiveProviderBase
+public class ArchiveFragmentLister : ArchiveFragmentProvider
 {
     public ArchiveFragmentLister(ConnectionParameters conParams)
         : base(conParams)
     {
     }
 
-    public override System.Collections.Generic.List<ArchiveFragment> ListArchiveFragments(DateTime afterDate, DateTime beforeDate)
+    public override System.Collections.Generic.List<ArchiveFragment> GetArchiveFragments(DateTime afterDate, DateTime beforeDate)
     {
         // The o format writes the round-trip ISO 8601 form of each DateTime, with the offset or Z
         // only when its Kind is Local or Utc.

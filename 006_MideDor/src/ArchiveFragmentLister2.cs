@@ -8,7 +8,7 @@ using Basic.Exceptions;
 /// <summary>
 /// Lists recordings on the camera's SD card that fall within a time span.
 /// </summary>
-public class ArchiveFragmentLister2 : ArchiveProviderBase
+public class ArchiveFragmentLister2 : ArchiveFragmentProvider
 {
     public ArchiveFragmentLister2(ConnectionParameters conParams) : base(conParams)
     {

@@ -12,7 +12,7 @@ class ArchiveFragmentLoader2
 {
 	
 	readonly ConnectionParameters _conParams;
-	readonly HttpRequestSender _clientContext = new HttpRequestSender();
+	readonly CgiWebClient _clientContext = new CgiWebClient();
 	/// <summary>
 	/// Captures the digits after StartUTC=" and StopUTC=" on a line; each match becomes one
 	/// fragment.
@@ -46,7 +46,7 @@ class ArchiveFragmentLoader2
 			                                     _conParams.Login, _conParams.Password, 
 			                                     utcFrom, utcTo, time);
 			
-			resultString = HttpRequestHelper.ExecuteGetRequest(_clientContext, _conParams, requestString);
+			resultString = HttpRequestExecutor.ExecuteGetRequest(_clientContext, _conParams, requestString);
 			List<ArchiveFragment> list = ParseFragments(resultString);
 			// Fragments are appended in page order and never de-duplicated here.
 			result.AddRange(list);

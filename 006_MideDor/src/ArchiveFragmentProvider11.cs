@@ -5,7 +5,7 @@ using System.Linq;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 
-internal class ArchiveFragmentProvider11 : ArchiveProviderBase
+internal class ArchiveFragmentProvider11 : ArchiveFragmentProvider
 {
     public ArchiveFragmentProvider11(ConnectionParameters conParams)
         : base(conParams)

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Net;
 using static Gardalor.Config;
 
-internal class ArchiveFragmentProvider12 : ArchiveProviderBase
+internal class ArchiveFragmentProvider12 : ArchiveFragmentProvider
 {
   public ArchiveFragmentProvider12(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) : base(conParams)
   {
@@ -49,7 +49,7 @@ internal class ArchiveFragmentProvider12 : ArchiveProviderBase
     return result;
   }
 
-  public override List<ArchiveFragment> QueryArchiveFragments(DateTime startUtc, DateTime endUtc)
+  public override List<ArchiveFragment> GetArchiveFragments(DateTime startUtc, DateTime endUtc)
   {
     return _getFragments(startUtc, endUtc);
   }

@@ -15,7 +15,7 @@ using Gardalor.IpDevices.Devices;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.IpDevices.Storage.FragmentArchives;
 
-public class ArchiveFragmentProvider2 : ArchiveProviderBase
+public class ArchiveFragmentProvider2 : ArchiveFragmentProvider
 {
 	public ArchiveFragmentProvider2(ConnectionParameters conParams)
 		: base(conParams)

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Gardalor.RealTimeFrameProviding;
 
-internal class ArchiveFragmentProvider2 : ArchiveProviderBase 
+internal class ArchiveFragmentProvider2 : ArchiveFragmentProvider 
 {
 	#region protected: Fields
 	private readonly ArchiveFileLister _fileLister;

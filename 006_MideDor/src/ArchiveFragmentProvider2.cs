@@ -9,7 +9,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Archive provider that reports fragments computed from the first substream's additional
 /// parameters.
 /// </summary>
-internal class ArchiveFragmentProvider2 : ArchiveProviderBase
+internal class ArchiveFragmentProvider2 : ArchiveFragmentProvider
 {
     private readonly SubStreamParameters[] _subParameters;
 

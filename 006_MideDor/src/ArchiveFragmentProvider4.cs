@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 
-internal class ArchiveFragmentProvider4 : ArchiveProviderBase
+internal class ArchiveFragmentProvider4 : ArchiveFragmentProvider
 {
     #region Constructors and Destructors
 

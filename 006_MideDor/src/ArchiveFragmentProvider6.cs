@@ -7,7 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Archive provider that delegates fragment listing to the loader with the same connection
 /// parameters.
 /// </summary>
-class ArchiveFragmentProvider6 : ArchiveProviderBase
+class ArchiveFragmentProvider6 : ArchiveFragmentProvider
 {
 	readonly ArchiveFragmentLoader2 _client;
 	
@@ -18,7 +18,7 @@ class ArchiveFragmentProvider6 : ArchiveProviderBase
 	}
 	
 	
-	public override List<ArchiveFragment> QueryArchiveFragments(DateTime from, DateTime to)
+	public override List<ArchiveFragment> GetArchiveFragments(DateTime from, DateTime to)
 	{
 		return _client.QueryArchiveFragments(from, to);
 	}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Gardalor.Exceptions;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 
@@ -20,7 +19,7 @@ internal class ArchiveFragmentSearch
     /// </summary>
     private readonly int _keepAliveTimeoutSeconds = 5;
 
-    private readonly HttpRequestSender _webClient = new HttpRequestSender();
+    private readonly CgiWebClient _webClient = new CgiWebClient();
 
     #endregion
 
@@ -59,7 +58,7 @@ internal class ArchiveFragmentSearch
     private List<ArchiveFragment> GetArchiveFragments(string requestedSegment)
     {
         string getInfoCommand = GetInfoCommand(requestedSegment);
-        string cameraResponse = HttpRequestHelper.ExecuteGetRequest(this._webClient, this._conParams, getInfoCommand);
+        string cameraResponse = HttpRequestExecutor.ExecuteGetRequest(this._webClient, this._conParams, getInfoCommand);
 
         // This is the reference point for the polling limit below.
         int startTickCount = Environment.TickCount;
@@ -73,13 +72,13 @@ internal class ArchiveFragmentSearch
             catch (CameraSearchInProcessException ex)
             {
                 // Results are re-requested with no pause until the keep-alive time has passed.
-                if (!IntervalTimer.HasElapsed(startTickCount, this._keepAliveTimeoutSeconds * 1000))
+                if (!Gardalor.Util.TimeHelper.IsElapsed(startTickCount, this._keepAliveTimeoutSeconds * 1000))
                 {
-                    cameraResponse = HttpRequestHelper.ExecuteGetRequest(this._webClient, this._conParams, getInfoCommand);
+                    cameraResponse = HttpRequestExecutor.ExecuteGetRequest(this._webClient, this._conParams, getInfoCommand);
                     continue;
                 }
 
-                Logger.LogError2(ex, "Не дождались завершения поиска фрагментов");
+                Logger.WriteExceptionInfo(ex, "Не дождались завершения поиска фрагментов");
 
                 // The camera-side search is ended before an empty list is returned.
                 this.StopSearch(requestedSegment);
@@ -96,7 +95,7 @@ internal class ArchiveFragmentSearch
     private string StartSearch(DateTime startDate, DateTime endDate)
     {
         string command = this.PrepareSearchCommand(startDate, endDate);
-        string cameraResponse = HttpRequestHelper.ExecuteGetRequest(this._webClient, this._conParams, command);
+        string cameraResponse = HttpRequestExecutor.ExecuteGetRequest(this._webClient, this._conParams, command);
         return cameraResponse;
     }
 
@@ -105,7 +104,7 @@ internal class ArchiveFragmentSearch
     private void StopSearch(string trackToken)
     {
         string command = PrepareEndSearchCommand(trackToken);
-        HttpRequestHelper.ExecuteGetRequest(this._webClient, this._conParams, command);
+        HttpRequestExecutor.ExecuteGetRequest(this._webClient, this._conParams, command);
     }
 
     private string PrepareSearchCommand(DateTime startDate, DateTime endDate)

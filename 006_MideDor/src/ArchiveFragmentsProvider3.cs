@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 
-class ArchiveFragmentsProvider3 : ArchiveProviderBase
+class ArchiveFragmentsProvider3 : ArchiveFragmentProvider
 {
 	readonly ArchiveClient _archiveClient;
 	/// <summary>

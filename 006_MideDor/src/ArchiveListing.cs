@@ -27,7 +27,7 @@ internal class ArchiveListing
   {
     using (new HashLock<string>(_connectionParameters.Address))
     {
-      string fileList = HttpHelper2.ExecuteGetRequest(httpClient, 
+      string fileList = HttpRequestExecutor.ExecuteGetRequest(httpClient, 
         _connectionParameters, "/cgi-bin/admin/storagemanagement.cgi?action=list");
 
       List<ArchiveEntry> veldedorRecordsFragments =

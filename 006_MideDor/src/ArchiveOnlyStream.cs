@@ -8,7 +8,7 @@ using System.Linq;
 /// Gives the archive fragment list only, without a playback stream; the query is delegated to the
 /// camera API client.
 /// </summary>
-internal class ArchiveOnlyStream : ArchiveProviderBase
+internal class ArchiveOnlyStream : ArchiveFragmentProvider
 {
     private readonly CameraApiClient _cameraApiClient;
     public ArchiveOnlyStream(ConnectionParameters conParams) : base(conParams)

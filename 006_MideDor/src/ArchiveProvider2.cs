@@ -3,7 +3,7 @@ using Gardalor.RealTimeFrameProviding;
 using System;
 using System.Collections.Generic;
 
-public class ArchiveProvider2 : ArchiveProviderBase
+public class ArchiveProvider2 : ArchiveFragmentProvider
 {
 	private readonly LazyArchiveLoader _archiveLoader;
 

@@ -7,7 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Archive provider that hands fragment searches to its own ArchiveQuery, so the device zone is
 /// fetched once per instance.
 /// </summary>
-internal class ArchiveSource : ArchiveProviderBase
+internal class ArchiveSource : ArchiveFragmentProvider
 {
 	private readonly ArchiveQuery _archiveQuery;
 	public ArchiveSource(ConnectionParameters conParams) : base(conParams)

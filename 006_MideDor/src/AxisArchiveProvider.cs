@@ -13,7 +13,7 @@ using Basic.Exceptions;
 using Basic.Streaming;
 using Basic.Web;
 
-public class AxisArchiveProvider : ArchiveProviderBase
+public class AxisArchiveProvider : ArchiveFragmentProvider
 {
 	public AxisArchiveProvider(ConnectionParameters conParams)
 		: base(conParams)

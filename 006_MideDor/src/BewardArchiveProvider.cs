@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-internal class BewardArchiveProvider : ArchiveProviderBase
+internal class BewardArchiveProvider : ArchiveFragmentProvider
 {
     private readonly ArchiveFileListReader fileListReader;
 

@@ -29,7 +29,7 @@ public class CgiPtzDevice : PtzDeviceBase
     }
     public override void DetectCapabilities()
     {
-        string response=HttpHelper2.ExecuteGetRequest(Logger, ConParams, "/stw-cgi/ptzcontrol.cgi");
+        string response=HttpRequestExecutor.ExecuteGetRequest(Logger, ConParams, "/stw-cgi/ptzcontrol.cgi");
         // A camera that answers "Not Implemented" gets zoom and focus only, with no pan or tilt
         // directions.
         if(response.Contains("Not Implemented"))
@@ -125,7 +125,7 @@ public class CgiPtzDevice : PtzDeviceBase
         {
             string s = string.Format(zoomReal, (GetZoomValue(speed)));
             var data = new StringHttpStreamData(s);
-            HttpHelper2.ExecutePostRequest(Logger, ConParams, "/cgi-bin/stw.cgi", data);
+            HttpRequestExecutor.ExecutePostRequest(Logger, ConParams, "/cgi-bin/stw.cgi", data);
             return;
         }
         string c = this.CreateZoomCommand(speed, ZoomAction.ZoomIn);
@@ -157,7 +157,7 @@ public class CgiPtzDevice : PtzDeviceBase
         {
             string s = string.Format(zoomReal, -(GetZoomValue(speed)));
             var data = new StringHttpStreamData(s);
-            HttpHelper2.ExecutePostRequest(Logger, ConParams, "/cgi-bin/stw.cgi", data);
+            HttpRequestExecutor.ExecutePostRequest(Logger, ConParams, "/cgi-bin/stw.cgi", data);
             return;
         }
         string c = this.CreateZoomCommand(speed, ZoomAction.ZoomOut);
@@ -173,14 +173,14 @@ public class CgiPtzDevice : PtzDeviceBase
     {
         string s = string.Format(focusReal, (GetZoomValue(speed)));
         var data = new StringHttpStreamData(s);
-        HttpHelper2.ExecutePostRequest(Logger, ConParams, "/cgi-bin/stw.cgi", data);
+        HttpRequestExecutor.ExecutePostRequest(Logger, ConParams, "/cgi-bin/stw.cgi", data);
     }
 
     public override void FocusNear(int speed)
     {
         string s = string.Format(focusReal, -(GetZoomValue(speed)));
         var data = new StringHttpStreamData(s);
-        HttpHelper2.ExecutePostRequest(Logger, ConParams, "/cgi-bin/stw.cgi", data);
+        HttpRequestExecutor.ExecutePostRequest(Logger, ConParams, "/cgi-bin/stw.cgi", data);
 
     }
     public override void ContiniousZoomIn(int speed)
@@ -219,7 +219,7 @@ public class CgiPtzDevice : PtzDeviceBase
         const string msg =
             "<StartMotorizedLensSetup><Mode>2</Mode><AF>1</AF><FocusArea><Enable>0</Enable></FocusArea></StartMotorizedLensSetup>";
         var data = new StringHttpStreamData(msg);
-        HttpHelper2.ExecutePostRequest(Logger, ConParams, "/cgi-bin/stw.cgi", data);
+        HttpRequestExecutor.ExecutePostRequest(Logger, ConParams, "/cgi-bin/stw.cgi", data);
     }
 
     /// <summary>

@@ -25,7 +25,7 @@ internal class DeviceRecordingClient
 	/// value has no \r, yields no encoding type.
 	/// </summary>
 	private readonly Regex _encodingTypeRegex = new Regex(@"Channel.\d.Profile.\d.EncodingType=(?<encodingtype>.*?)\r", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant);
-	private static readonly CameraHttpClient _httpClient = new CameraHttpClient();
+	private static readonly CgiWebClient _httpClient = new CgiWebClient();
 
 	public DeviceRecordingClient(ConnectionParameters conParams)
 	{
@@ -51,7 +51,7 @@ internal class DeviceRecordingClient
 		string fromText = FormatDate(from);
 		string toText = FormatDate(to);
 		string request = string.Format("/stw-cgi/recording.cgi?msubmenu=timeline&action=view&Type=Normal&FromDate={0}&ToDate={1}", fromText, toText);
-		string response = HttpHelper2.ExecuteGetRequest(_httpClient, _conParams, request);
+		string response = HttpRequestExecutor.ExecuteGetRequest(_httpClient, _conParams, request);
 		result.AddRange(ParseArchiveFragments(response, from, to));
 		return result;
 	}
@@ -104,7 +104,7 @@ internal class DeviceRecordingClient
 	{
 		int profileId = GetRecordProfileId();
 		string request = string.Format("/stw-cgi/media.cgi?msubmenu=videoprofile&action=view&Profile={0}", profileId);
-		string response = HttpHelper2.ExecuteGetRequest(_httpClient, _conParams, request);
+		string response = HttpRequestExecutor.ExecuteGetRequest(_httpClient, _conParams, request);
 		// An empty or unrecognised value falls through to H.264 below; the comparison is
 		// case-sensitive.
 		string encodingType = _encodingTypeRegex.Match(response).Groups["encodingtype"].Value;
@@ -123,7 +123,7 @@ internal class DeviceRecordingClient
 
 	private int GetRecordProfileId()
 	{
-		string response = HttpHelper2.ExecuteGetRequest(_httpClient, _conParams, "/stw-cgi/media.cgi?msubmenu=videoprofilepolicy&action=view");
+		string response = HttpRequestExecutor.ExecuteGetRequest(_httpClient, _conParams, "/stw-cgi/media.cgi?msubmenu=videoprofilepolicy&action=view");
 		string profileId = _recordProfileRegex.Match(response).Groups["recordprofileid"].Value;
 		// Throws FormatException when no RecordProfile line is present, since Convert.ToInt32
 		// rejects an empty string.

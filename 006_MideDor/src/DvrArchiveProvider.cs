@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// Archive provider that delegates fragment search to a MediaFileFinder built from the same
 /// connection parameters.
 /// </summary>
-internal class DvrArchiveProvider : ArchiveProviderBase
+internal class DvrArchiveProvider : ArchiveFragmentProvider
 {
     readonly MediaFileFinder _mediaFileFinder;
 
@@ -16,7 +16,7 @@ internal class DvrArchiveProvider : ArchiveProviderBase
         _mediaFileFinder = new MediaFileFinder(conParams);
     }
 
-    public override List<ArchiveFragment> FindArchiveFragments(DateTime startTime, DateTime endTime)
+    public override List<ArchiveFragment> GetArchiveFragments(DateTime startTime, DateTime endTime)
     {
         return _mediaFileFinder.FindArchiveFragments(startTime, endTime);
     }

@@ -15,14 +15,14 @@ internal class DynacolorAlarmClient
 		"/cgi-bin/configManager.cgi?action=setConfig&AlarmOut[{0}].Mode={1}";
 
 	readonly ConnectionParameters _conParams;
-	readonly CameraHttpClient httpClient;
+	readonly CgiWebClient httpClient;
 	readonly Regex resultRegex =
 		new Regex("result=(?<count>\\d+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
 	public DynacolorAlarmClient(ConnectionParameters conParams)
 	{
 		_conParams = conParams;
-		httpClient = new CameraHttpClient();
+		httpClient = new CgiWebClient();
 	}
 
 	public void SetAlarmOutput(int id, int state)
@@ -31,7 +31,7 @@ internal class DynacolorAlarmClient
 			String.Format(configmanager_action_setconfig_alarmout_mode_, id, state);
 
 		var respose =
-			HttpHelper2.ExecuteGetRequest(httpClient, _conParams, url);
+			HttpRequestExecutor.ExecuteGetRequest(httpClient, _conParams, url);
 
 		// Any reply not containing "OK", in any case, counts as a failure and surfaces as a
 		// controller exception.
@@ -46,7 +46,7 @@ internal class DynacolorAlarmClient
 			String.Format(alarm_action_action_, command);
 
 		var response =
-			HttpHelper2.ExecuteGetRequest(httpClient, _conParams, url);
+			HttpRequestExecutor.ExecuteGetRequest(httpClient, _conParams, url);
 
 		return ParseResult(response);
 	}

@@ -5,7 +5,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Digital outputs backed by the camera's alarm CGI.
 /// </summary>
-internal class DynacolorDigitalOutputs : IoDeviceBase
+internal class DynacolorDigitalOutputs : DigitalOutputsControllerBase
 {
 	readonly DynacolorAlarmClient alarmClient;
 
@@ -16,12 +16,12 @@ internal class DynacolorDigitalOutputs : IoDeviceBase
 			new DynacolorAlarmClient(conParams);
 	}
 
-	public override void ConfigureOutputs()
+	public override void Reinitialization()
 	{
-		OutputsInfo.OutputsStatesRequestSupported = true;
+		Capabilities.OutputsStatesRequestSupported = true;
 		// The count must be known before ParseOutputStates runs, because it bounds how many bits
 		// are read.
-		OutputsInfo.OutputsCount = GetOutputsCount();
+		Capabilities.OutputsCount = GetOutputsCount();
 	}
 
 	int GetOutputsCount()
@@ -29,7 +29,7 @@ internal class DynacolorDigitalOutputs : IoDeviceBase
 		return alarmClient.RequestValue("getOutSlots");
 	}
 
-	public override void SetOutputState(int id, int state)
+	public override void SetOutput(int id, int state)
 	{
 		this.alarmClient.SetAlarmOutput(id, state);
 	}
@@ -51,7 +51,7 @@ internal class DynacolorDigitalOutputs : IoDeviceBase
 		var res = new List<DigitalPort>();
 
 		for (int index = 0;
-			index < OutputsInfo.OutputsCount;
+			index < Capabilities.OutputsCount;
 			index++)
 		{
 			int state = (states >> index) & 1;

@@ -80,13 +80,13 @@ class HoneywellPtzWorker : PtzDeviceBase
 
         // If the direction matches none of the cases, buttonCode stays 0, which is the same
         // control value that Stop sends.
-        HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams, String.Format("/vb.htm?control={0}&speed={1}&point=0", buttonCode, speed));
+        HttpRequestExecutor.ExecuteGetRequest(HttpTransport, ConParams, String.Format("/vb.htm?control={0}&speed={1}&point=0", buttonCode, speed));
     }
 
 
     public override void Stop()
     {
-        HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams, "/vb.htm?control=0&speed=0&point=0");
+        HttpRequestExecutor.ExecuteGetRequest(HttpTransport, ConParams, "/vb.htm?control=0&speed=0&point=0");
     }
 
     
@@ -94,7 +94,7 @@ class HoneywellPtzWorker : PtzDeviceBase
     {
         // The camera's preset points are numbered from 1, so the zero-based index is shifted by
         // one; index 0 recalls point 1.
-        HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams, String.Format("/vb.htm?control=15&speed=34&point={0}", index + 1));
+        HttpRequestExecutor.ExecuteGetRequest(HttpTransport, ConParams, String.Format("/vb.htm?control=15&speed=34&point={0}", index + 1));
     }
 
 
@@ -119,24 +119,24 @@ class HoneywellPtzWorker : PtzDeviceBase
         // Zoom and focus take the absolute value, so a negative speed is treated like a positive
         // one of the same size; the command code alone sets the direction.
         int realSpeed = (int)Math.Round(_transformator.GetOutgoingSpeed(Math.Abs(speed)));
-        HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams, String.Format("/vb.htm?control=9&speed={0}&point=0", realSpeed));
+        HttpRequestExecutor.ExecuteGetRequest(HttpTransport, ConParams, String.Format("/vb.htm?control=9&speed={0}&point=0", realSpeed));
     }
 
     public override void ContiniousZoomOut(int speed)
     {
         int realSpeed = (int)Math.Round(_transformator.GetOutgoingSpeed(Math.Abs(speed)));
-        HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams, String.Format("/vb.htm?control=10&speed={0}&point=0", realSpeed));
+        HttpRequestExecutor.ExecuteGetRequest(HttpTransport, ConParams, String.Format("/vb.htm?control=10&speed={0}&point=0", realSpeed));
     }
     
     public override void ContiniousFocusNear(int speed)
     {
         int realSpeed = (int)Math.Round(_transformator.GetOutgoingSpeed(Math.Abs(speed)));
-        HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams, String.Format("/vb.htm?control=11&speed={0}&point=0", realSpeed));
+        HttpRequestExecutor.ExecuteGetRequest(HttpTransport, ConParams, String.Format("/vb.htm?control=11&speed={0}&point=0", realSpeed));
     }
 
     public override void ContiniousFocusFar(int speed)
     {
         int realSpeed = (int)Math.Round(_transformator.GetOutgoingSpeed(Math.Abs(speed)));
-        HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams, String.Format("/vb.htm?control=12&speed={0}&point=0", realSpeed));
+        HttpRequestExecutor.ExecuteGetRequest(HttpTransport, ConParams, String.Format("/vb.htm?control=12&speed={0}&point=0", realSpeed));
     }
 }

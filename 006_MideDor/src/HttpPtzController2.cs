@@ -85,14 +85,14 @@ internal class HttpPtzController2 : PtzDeviceBase
   private void Move(string direction)
   {
     string uri = string.Format("/vb.htm?language=ie&ipncptz={0}", direction);
-    HttpHelper2.ExecuteGetRequest(Uri_BaseUri, ConParams, uri);
+    HttpRequestExecutor.ExecuteGetRequest(Uri_BaseUri, ConParams, uri);
   }
 
   private void SendMessageToDevice(int speed)
   {
     CheckDivecePTZSpeedVariable(speed, C_MIN_SPEED_VALUE_MIN, C_MIN_SPEED_VALUE_MAX, false);
     string uri = string.Format("/vb.htm?language=ie&ptzspeed={0}", speed);
-    HttpHelper2.ExecuteGetRequest(Uri_BaseUri, ConParams, uri);
+    HttpRequestExecutor.ExecuteGetRequest(Uri_BaseUri, ConParams, uri);
   }
 
   /// <summary>

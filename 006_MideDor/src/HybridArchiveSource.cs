@@ -4,7 +4,7 @@ using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.PSIA.Archive;
 
 
-internal class HybridArchiveSource : ArchiveProviderBase
+internal class HybridArchiveSource : ArchiveFragmentProvider
 {
     private readonly ArchiveSearchBase _archiveSearch;
     private readonly DynamicChannelService _channelService;
