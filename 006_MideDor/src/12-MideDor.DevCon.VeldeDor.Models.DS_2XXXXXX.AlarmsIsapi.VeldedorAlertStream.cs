@@ -89,7 +89,7 @@ internal class IsapiAnalystSubstream : AlertStreamFrameProvider
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, $"Line crossing detection data parsing error, massage: {message}");
+            Logger.WriteExceptionInfo(e, $"Line crossing detection data parsing error, massage: {message}");
         }
     }   
 }

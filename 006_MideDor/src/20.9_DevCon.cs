@@ -44,7 +44,7 @@ public abstract class RealTimeSource_DevCon_HTTP : MjpegProviderBase
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при подключении к камере по RTP over HTTP, сейчас будет выполнена попыка подключения по RTP over TCP.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при подключении к камере по RTP over HTTP, сейчас будет выполнена попыка подключения по RTP over TCP.");
         }
 
         if (!res)

@@ -33,7 +33,7 @@ internal class HttpJpegFrameProvider:FrameProviderBase7
     public HttpJpegFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        frameRateReader = new FrameRateReader(conParams,new HttpRequestSender(false));
+        frameRateReader = new FrameRateReader(conParams,new CgiWebClient(false));
     }
 
     protected override bool InitializeCapture(System.Threading.CancellationToken b)

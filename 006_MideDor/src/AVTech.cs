@@ -360,7 +360,7 @@ class AvtechAudioOutput : CameraStreamBase
     {
         // Authorization is built by hand because the request is written straight to the socket,
         // not sent through a web request.
-        var authLine = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName,
+        var authLine = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName,
             credentials.Password);
         var request =
             $"POST /cgi-bin/supervisor/Audio.cgi HTTP/1.1\r\n" +

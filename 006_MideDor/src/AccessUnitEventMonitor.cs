@@ -10,7 +10,7 @@ using MideDor.DevCon._2N.Models.AccessUnit.IO;
 class AccessUnitEventMonitor
 {
     private readonly IMcLogger _logger;
-    private readonly HttpRequestSender _requestSender;
+    private readonly CgiWebClient _requestSender;
     private readonly Gardalor.RealTimeFrameProviding.ConnectionParameters _conParams;
     private readonly int _eventsRequestIntervalMs;
     private string _subscriptionId;
@@ -34,7 +34,7 @@ class AccessUnitEventMonitor
         var subscribeCommand = string.Format("/api/log/subscribe?include=-{0}&", eventsDuration) +
                 string.Format("filter={0},{1}", AccessUnitEventType.CardEntered, AccessUnitEventType.UserAuthenticated);
 
-        var subscribeResponseJson = HttpRequestHelper.ExecuteGetRequest(_requestSender,
+        var subscribeResponseJson = HttpRequestExecutor.ExecuteGetRequest(_requestSender,
             _conParams,
             subscribeCommand);
 
@@ -51,7 +51,7 @@ class AccessUnitEventMonitor
 
     public void Unsubscribe()
     {
-        HttpRequestHelper.ExecuteGetRequest(_requestSender,
+        HttpRequestExecutor.ExecuteGetRequest(_requestSender,
            _conParams,
            string.Format("/api/log/unsubscribe?id={0}", _subscriptionId));
     }
@@ -78,7 +78,7 @@ class AccessUnitEventMonitor
         }
 
         var command = string.Format("/api/log/pull?id={0}", _subscriptionId);
-        var eventsJson = HttpRequestHelper.ExecuteGetRequest(_requestSender,
+        var eventsJson = HttpRequestExecutor.ExecuteGetRequest(_requestSender,
             _conParams,
             command);
 

@@ -15,7 +15,7 @@ public class ActiPtzController : PtzControllerBase
 
     private readonly System.Collections.Generic.Dictionary<string, int> _presetNumbers = new System.Collections.Generic.Dictionary<string, int>();
 
-    private readonly HttpRequestSender _requestSender = new HttpRequestSender(false);
+    private readonly CgiWebClient _requestSender = new CgiWebClient(false);
 
     public ActiPtzController(ConnectionParameters conParams) : base(conParams)
     {
@@ -253,7 +253,7 @@ public class ActiPtzController : PtzControllerBase
             Uri.EscapeDataString(ConParams.Login ?? string.Empty),
             Uri.EscapeDataString(ConParams.Password ?? string.Empty),
             command);
-        string response = HttpRequestHelper.ExecuteGetRequest(_requestSender, ConParams, url);
+        string response = HttpRequestExecutor.ExecuteGetRequest(_requestSender, ConParams, url);
         return response;
     }
 }

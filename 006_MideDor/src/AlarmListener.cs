@@ -58,7 +58,7 @@ internal class ThermalAlarmHandler
                     var id = temperatureNotify.TemperatureInfo.ObjectId;
                     // An over-temperature object id seen within the last 25 seconds is skipped, so
                     // one person yields at most one alarm per window.
-                    if (_tracker.TryGetValue(id, out var tick) && !IntervalTimer.HasElapsed(tick, RefreshCycle))
+                    if (_tracker.TryGetValue(id, out var tick) && !Gardalor.Util.TimeHelper.IsElapsed(tick, RefreshCycle))
                     {
                         _logger.LogDebug("Found same face id " + id);
                         continue;
@@ -100,7 +100,7 @@ internal class ThermalAlarmHandler
             var list = _tracker.ToList();
             // Uses the same 25-second window as suppression, so a pruned id was already free to
             // alarm again and pruning changes no alarm outcome.
-            foreach (var tick in list.Where(tick => IntervalTimer.HasElapsed(tick.Value, RefreshCycle)))
+            foreach (var tick in list.Where(tick => Gardalor.Util.TimeHelper.IsElapsed(tick.Value, RefreshCycle)))
             {
                 _tracker.Remove(tick.Key);
             }

@@ -11,7 +11,7 @@ using Basic.Utils.Network;
             string strParams = string.Format("AlarmInId=1&AlarmOutId={0}&AlarmOutValidSignal={1}&AlarmMode=1&Frequency=0&AlarmTime=0&ID={2}%3D&B1=+++OK++",
                 1,
                 1,
-                BasicAuthEncoder.EncodeBasic(
+                AuthenticationHelper.ComputeBasicAuthToken(
                     Credential.UserName,
                     Credential.Password));
 
@@ -25,7 +25,7 @@ using Basic.Utils.Network;
             string strParams = string.Format("AlarmInId=1&AlarmOutId={0}&AlarmOutValidSignal={1}&AlarmMode=1&Frequency=0&AlarmTime=0&ID={2}%3D&B1=+++OK++",
                 ToDeviceOutputNumber(nOutputNumber),
                 ToDeviceOutputSignal(nOutputStatus),
-                BasicAuthEncoder.EncodeBasic(
+                AuthenticationHelper.ComputeBasicAuthToken(
                     Credential.UserName,
                     Credential.Password));
 

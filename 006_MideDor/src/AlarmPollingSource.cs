@@ -39,7 +39,7 @@ public class AlarmPollingSource : OnvifLiveStream
         {
             // Resets after 5000 ms without a change; with 500 ms polling this lands 5 to 5.5 s
             // after it.
-            if (_isActive && IntervalTimer.HasElapsed(_lastChangeTick, (double)ResetTimeoutMs))
+            if (_isActive && Gardalor.Util.TimeHelper.IsElapsed(_lastChangeTick, (double)ResetTimeoutMs))
                 ResetState();
             Thread.Sleep(500);
         }

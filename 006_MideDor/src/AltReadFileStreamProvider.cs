@@ -21,7 +21,7 @@ public class AltReadFileStreamProvider : RtspFrameProvider
     // afterwards.
     this.SetPort(80);
     string url = string.Format((IFormatProvider) InvariantCulture.Instance, "http://{0}:{1}{2}", (object) this.ipAddress, (object) this.port, (object) "/cgi-bin/readfile.cgi?query=RTSP");
-    string input = HttpHelper.ReadResponseText(this.credentials, url, false, true, (Encoding) null, "\r\n", false, 15000);
+    string input = HttpDeviceHelper.GetTextWithOptions(this.credentials, url, false, true, (Encoding) null, "\r\n", false, 15000);
     this.port = RtspUrlParser.ParseRtspPort(input, this.subParams.StreamType);
     this.auxiliaryText = this.GetMediaPath();
     return base.OpenStream(cancellationToken);

@@ -17,13 +17,13 @@ internal class ArchiveFileListReader
             @"\s+" +
             @"(?<fileSize>\d{5,})", RegexOptions.CultureInvariant);
 
-    private readonly HttpRequestSender requestSender;
+    private readonly CgiWebClient requestSender;
     private readonly Gardalor.RealTimeFrameProviding.ConnectionParameters _connectionParameters;
 
     public ArchiveFileListReader(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
     {
         _connectionParameters = conParams;
-        requestSender = new HttpRequestSender();
+        requestSender = new CgiWebClient();
     }
 
     public List<ArchiveRecord> ReadArchiveRecords(DateTime dateTimeFrom, DateTime dateTimeTo)
@@ -32,7 +32,7 @@ internal class ArchiveFileListReader
         // never overlap.
         using (new Basic.Utils.Threading.HashLock<string>(_connectionParameters.Address))
         {
-            string beawrdQueryResult = HttpRequestHelper.ExecuteGetRequest(requestSender, _connectionParameters, "/cgi-bin/admin/storagemanagement.cgi?action=list");
+            string beawrdQueryResult = HttpRequestExecutor.ExecuteGetRequest(requestSender, _connectionParameters, "/cgi-bin/admin/storagemanagement.cgi?action=list");
             List<ArchiveRecord> archiveFragments = ParseArchiveRecords(dateTimeFrom, dateTimeTo, beawrdQueryResult);
             return archiveFragments;
         }

@@ -89,7 +89,7 @@ internal class ArchiveFileQuery
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при получении фрагментов");
+            Logger.WriteExceptionInfo(ex, "Ошибка при получении фрагментов");
             throw;
         }
     }

@@ -23,7 +23,7 @@ public class ArchiveFragmentLister : ArchiveFragmentProvider
         if (ConParams.IsMultiChannelServer)
             queryString += $"&source={ConParams.ChannelNum}";
 
-        var httpRequest = new HttpRequestSender(false);
+        var httpRequest = new CgiWebClient(false);
         var cmd = new CgiRequest2(ConParams, queryString);
         var webRequest = WebRequestFactory.CreateWebRequest(cmd);
         var requestResult = httpRequest.Execute(webRequest, null, null, null);

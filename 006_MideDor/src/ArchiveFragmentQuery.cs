@@ -17,7 +17,7 @@ internal abstract class ArchiveQueryBase
 {
     protected const string CgiPath = "/cgi-bin/main-cgi";
 
-    protected static readonly HttpRequestSender RequestSender = new HttpRequestSender();
+    protected static readonly CgiWebClient RequestSender = new CgiWebClient();
 
     protected readonly ConnectionParameters ConParams;
 
@@ -61,7 +61,7 @@ internal abstract class ArchiveQueryBase
         string requestBody = string.Format(@"json={{""cmd"":88,""szUserName"":""{0}"",""u32UserLoginHandle"":{1}}}",
                                            ConParams.Login, loginHandle);
 
-        string response = HttpRequestHelper.ExecutePostRequest(RequestSender, ConParams, CgiPath, requestBody);
+        string response = HttpRequestExecutor.ExecutePostRequest(RequestSender, ConParams, CgiPath, requestBody);
 
         string result = string.Empty;
         Match match = Regex.Match(response, @"(?<=""u32Task_No"":\s)(\d+)(?=,)");
@@ -87,7 +87,7 @@ internal class ArchiveFragmentQuery : ArchiveQueryBase, IArchiveFragmentQuery
         string taskNumber = GetTaskNumber(loginHandle);
         string requestBody = BuildSearchRequestBody(beginTime, endTime, ConParams.Login, loginHandle, taskNumber, ConParams.ChannelNum);
 
-        string response = HttpRequestHelper.ExecutePostRequest(RequestSender, ConParams, CgiPath, requestBody);
+        string response = HttpRequestExecutor.ExecutePostRequest(RequestSender, ConParams, CgiPath, requestBody);
         List<ArchiveFragment> archiveFragments = ParseArchiveFragments(response);
 
         return archiveFragments;
@@ -183,7 +183,7 @@ internal class ArchiveFragmentQuery : ArchiveQueryBase, IArchiveFragmentQuery
     {
         string ipAddress = ConnectionHelper.GetIpAddress(ConParams);
         string requestBody = BuildLoginRequestBody(ConParams.Login, ConParams.Password, ipAddress);
-        string response = HttpRequestHelper.ExecutePostRequest(RequestSender, ConParams, CgiPath, requestBody);
+        string response = HttpRequestExecutor.ExecutePostRequest(RequestSender, ConParams, CgiPath, requestBody);
 
         return response;
     }

@@ -117,7 +117,7 @@ internal class ArchiveFragmentsClient
                 + string.Format("<reqlenmax>{0}</reqlenmax>", FragmentRequestLimit)
             + @"</recdataparam></contentroot>";
 
-        string response = HttpRequestHelper.ExecutePostRequest(_cgiCommandExecutor, _conParams, "/kdsapi/rec/1/getrecdata", getfragrequest);
+        string response = HttpRequestExecutor.ExecutePostRequest(_cgiCommandExecutor, _conParams, "/kdsapi/rec/1/getrecdata", getfragrequest);
         return response;
     }
 
@@ -209,7 +209,7 @@ internal class ArchiveFragmentsClient
                    + @"<rectype>all</rectype><recstartnum>0</recstartnum>"
                    + string.Format("<reqlenmax>{0}</reqlenmax>", FragmentRequestLimit)
                + @"</preparerecdataparam></contentroot>";
-        string response = HttpRequestHelper.ExecutePostRequest(_cgiCommandExecutor, _conParams, "/kdsapi/rec/1/preparegetrecdata", preparefragreq);
+        string response = HttpRequestExecutor.ExecutePostRequest(_cgiCommandExecutor, _conParams, "/kdsapi/rec/1/preparegetrecdata", preparefragreq);
         Match m = PrepareIdParser.Match(response);
         if (!m.Success)
         {
@@ -222,7 +222,7 @@ internal class ArchiveFragmentsClient
     private TimeZoneInfo GetDeviceTimeZone()
     {
         string timeZoneRequest = @"<contentroot>" + _recXmlRootContent + @"</contentroot>";
-        string response = HttpRequestHelper.ExecutePostRequest(_cgiCommandExecutor, _conParams, @"/kdsapi/system/time/info", timeZoneRequest);
+        string response = HttpRequestExecutor.ExecutePostRequest(_cgiCommandExecutor, _conParams, @"/kdsapi/system/time/info", timeZoneRequest);
         Match m = TimeZoneParser.Match(response);
         if (!m.Success)
         {
@@ -244,7 +244,7 @@ internal class ArchiveFragmentsClient
 
     private string GetAuthenticationId()
     {
-        string response = HttpRequestHelper.ExecuteGetRequest(_cgiCommandExecutor, _conParams, @"/kdsapi/link/authenticationid");
+        string response = HttpRequestExecutor.ExecuteGetRequest(_cgiCommandExecutor, _conParams, @"/kdsapi/link/authenticationid");
         Match m = AuthIdParser.Match(response);
         if (!m.Success)
         {

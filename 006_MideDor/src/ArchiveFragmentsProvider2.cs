@@ -18,7 +18,7 @@ public class ArchiveFragmentsProvider2 : ArchiveProviderBase
     public ArchiveFragmentsProvider2(ConnectionParameters conParams, CgiCommandExecutor cgiCommandExecutor = null)
         : base(conParams)
     {
-        CgiCommandExecutor cgiExec = cgiCommandExecutor ?? new HttpRequestSender();
+        CgiCommandExecutor cgiExec = cgiCommandExecutor ?? new CgiWebClient();
         _archiveFragmentsClient = new ArchiveFragmentsClient(conParams, cgiExec);
     }
 

@@ -121,7 +121,7 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
             }
             catch (Exception ex1)
             {
-                Logger.LogError2(ex1, "Архив PINETRON ошибка при поиске минимального фрагмента");
+                Logger.WriteExceptionInfo(ex1, "Архив PINETRON ошибка при поиске минимального фрагмента");
             }
         }
 

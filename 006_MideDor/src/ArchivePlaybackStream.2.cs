@@ -23,7 +23,7 @@ internal class ArchivePlaybackStream : AlarmProviderBase
 
     #region [Private readonluy static vars]
 
-    private static readonly HttpRequestSender HttpResponseReader = new HttpRequestSender();
+    private static readonly CgiWebClient HttpResponseReader = new CgiWebClient();
 
     #endregion [Private readonluy static vars]
 
@@ -180,7 +180,7 @@ internal class ArchivePlaybackStream : AlarmProviderBase
         // The camera expects local time as yyyyMMddHHmmss, e.g. 20240105143000.
         var szBuf = localBeg.ToString("yyyyMMddHHmmss");
         var cmd = $"/vb.htm?language=ie&PBCurTimePosHttp={szBuf}";
-        var response = HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, ConParams, cmd);
+        var response = HttpRequestExecutor.ExecuteGetRequest(HttpResponseReader, ConParams, cmd);
         var pbTime = PlaybackPositionParser.ParsePlaybackInt(response);
         return pbTime;
     }
@@ -193,7 +193,7 @@ internal class ArchivePlaybackStream : AlarmProviderBase
         var ffType = GetFastForwardType(_speed);
         var cmd =
             $"/vb.htm?language=ie&PBSpeed={ffType}&PBStateHttp=2:{_startPBTime}";
-        HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, conParams, cmd);
+        HttpRequestExecutor.ExecuteGetRequest(HttpResponseReader, conParams, cmd);
     }
 
     /// <summary>
@@ -202,7 +202,7 @@ internal class ArchivePlaybackStream : AlarmProviderBase
     private void SendStopPlayback()
     {
         var cmd = $"/vb.htm?language=ie&PBStateHttp=-1:{_startPBTime}";
-        HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, ConParams, cmd);
+        HttpRequestExecutor.ExecuteGetRequest(HttpResponseReader, ConParams, cmd);
     }
 
     private void UpdateCurrentTimeStamp(RawFrame obj)
@@ -250,11 +250,11 @@ internal class ArchivePlaybackStream : AlarmProviderBase
             try
             {
                 pacer.Wait();
-                HttpRequestHelper.ExecuteGetRequest(HttpResponseReader, ConParams, cmd);
+                HttpRequestExecutor.ExecuteGetRequest(HttpResponseReader, ConParams, cmd);
             }
             catch (Exception ex)
             {
-                Logger.LogError2(ex, "Error while sending keepalive command.");
+                Logger.WriteExceptionInfo(ex, "Error while sending keepalive command.");
             }
         }
     }

@@ -14,7 +14,7 @@ using Gardalor.Netprovider;
 internal class ArchivePlaybackStream4 : ArchiveStreamBase
 	{
 		private readonly ArchiveFragmentClient _fragmentClient;
-		private readonly HttpRequestSender _requestSender;
+		private readonly CgiWebClient _requestSender;
 		// ID для запроса получения воспроизведения потока на роутере
 		private string _playbackKey = string.Empty;
 
@@ -27,7 +27,7 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
 			: base(conParams, archiveSubParams)
 		{
 			_fragmentClient = new ArchiveFragmentClient(conParams);
-			_requestSender = new HttpRequestSender();
+			_requestSender = new CgiWebClient();
 			// Recorded video from this recorder is taken as H.264.
 			StreamOptions4.VideoFormat = VideoStreamFormats.H264;
 		}
@@ -76,7 +76,7 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
       {
         // Провести авторизацию перед отправкой кадра через Rtsp, без этой авторизациии Play возвращает ошибку 551
         var path = "/datasearch/playback_authority_register";
-        var response = HttpRequestHelper.ExecuteGetRequest(_requestSender, conParams, path);
+        var response = HttpRequestExecutor.ExecuteGetRequest(_requestSender, conParams, path);
         var result = JsonConvert.DeserializeObject<AuthKeyResponse>(response);
         // A reply of "Error" in any letter case ends registration; any other code is taken as
         // success and its key is kept.
@@ -112,7 +112,7 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
       // The key from registration ties this start to that authorization; PBtime gives the local
       // start time of the requested footage.
       var body = string.Format("KEY={0}&PBtime={1}", _playbackKey, GetPlaybackTimeString());
-      var response = HttpRequestHelper.ExecutePostRequest(_requestSender, conParams, path, body);
+      var response = HttpRequestExecutor.ExecutePostRequest(_requestSender, conParams, path, body);
       var result = JsonConvert.DeserializeObject<AuthKeyResponse>(response);
       if (result.Code.Equals("Error", StringComparison.InvariantCultureIgnoreCase))
       {
@@ -134,7 +134,7 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
       {
         // Запрос прекращения воспроизведения
         var stopPath = "/datasearch/playback_stop";
-        var stopResponse = HttpRequestHelper.ExecutePostRequest(_requestSender, conParams, stopPath, string.Format("KEY={0}", _playbackKey));
+        var stopResponse = HttpRequestExecutor.ExecutePostRequest(_requestSender, conParams, stopPath, string.Format("KEY={0}", _playbackKey));
         var stopResult = JsonConvert.DeserializeObject<AuthKeyResponse>(stopResponse);
         if (stopResult.Code.Equals("Error", StringComparison.InvariantCultureIgnoreCase))
         {
@@ -145,7 +145,7 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
 
         // Отменить авторизацию
         var unregisterPath = "/datasearch/playback_authority_unregister";
-        var unregisterResponse = HttpRequestHelper.ExecutePostRequest(_requestSender, conParams, unregisterPath, string.Format("KEY={0}", _playbackKey));
+        var unregisterResponse = HttpRequestExecutor.ExecutePostRequest(_requestSender, conParams, unregisterPath, string.Format("KEY={0}", _playbackKey));
         // The key is cleared before the reply is checked, so a failed unregister is not sent
         // again.
         _playbackKey = string.Empty;

@@ -24,7 +24,7 @@ internal class ArchiveRtspConnection : RtspRequestBase
 		}
 		catch (Exception ex)
 		{
-            Logger.LogError2(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
 		}
 		return null;
 	}

@@ -54,7 +54,7 @@ public class ArchiveSearcher
 
     private static Version GetVersion(ConnectionParameters conParams)
     {
-        var resp = HttpHelper2.ExecuteGetRequest(VersionHttpClient, conParams, DeviceInfoPath);
+        var resp = HttpRequestExecutor.ExecuteGetRequest(VersionHttpClient, conParams, DeviceInfoPath);
         var version = FirmwareVersionRegex.Match(resp).Value;
         var parse = new Version(version);
         return parse;

@@ -69,7 +69,7 @@ class ArecontDeviceFinder : DeviceFinderBase2
         {
             // A parse failure is logged and the device is still reported, using the fallback model
             // name.
-            Logger.LogError2(e, "Не удалось выполнить парсинг ответа найденной камеры Arecont");
+            Logger.WriteExceptionInfo(e, "Не удалось выполнить парсинг ответа найденной камеры Arecont");
         }
         DeviceInformation info = new DeviceInformation() { IpAddress = ep.Address.ToString(), BrandName = "ARECONT", ModelName = (!String.IsNullOrEmpty(model)) ? model : "Unknown model" };
         return info;

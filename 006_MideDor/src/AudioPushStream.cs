@@ -59,7 +59,7 @@ public class AudioPushStream : AudioStreamBase
 
     private String BuildRequestHeader()
     {
-        String text = "Basic " + BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+        String text = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Credentials2.UserName, Credentials2.Password);
         return String.Format("POST /cgi-bin/cmd/encoder?SEND_AUDIO HTTP/1.1\r\nContent-Type: multipart/x-mixed-replace;boundary=----------AoutBoundary\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\nAuthorization: {0}\r\n\r\n", text);
     }
 

@@ -30,7 +30,7 @@ internal class AudioStreamProvider3 : PanasonicCameraMjpegCgiConnector
 
       if (this.conParams.IsSoundOn)
       {
-         HttpRequestSender audioClient = new HttpRequestSender(false);
+         HttpRequestSender audioClient = new CgiWebClient(false);
          CgiRequest2 audioUri = new CgiRequest2(this.ConParams, "/audio_get.htm");
          WebRequest audioRequest = WebRequestFactory.CreateWebRequest(audioUri);
          string result = audioClient.SendRequest(audioRequest, null, null, null);

@@ -86,7 +86,7 @@ internal class AudioStreamSource : CameraStreamBase {
     private string BuildTransmitRequest() {
         // Заполняем авторизацию
 
-        string auth = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName,
+        string auth = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName,
                                                               credentials.Password);
 
         var request =

@@ -103,7 +103,7 @@ internal class AudioTransmitStream : CameraStreamBase
 
     private string BuildRequestHeader()
     {
-        string authorization = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
+        string authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
         // The fixed large Content-Length lets the camera keep reading the open body without a
         // known end.
         string request = string.Format("POST /cgi-bin/audio/transmit.cgi HTTP/1.1\r\nUser-Agent: Audio client\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\nContent-Type: audio/basic\r\nContent-Length: 9999360\r\nAuthorization: {0}\r\n\r\n", authorization);

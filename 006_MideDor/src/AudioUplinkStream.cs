@@ -101,7 +101,7 @@ internal class AudioUplinkStream : CameraStreamBase
 
     private String BuildG711URequest()
     {
-        string auth = $"Basic {BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password)}";
+        string auth = $"Basic {AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password)}";
 
         string request = $"POST /audio/toserver.cgi HTTP/1.1\r\n" +
                          $"User-Agent: {ClientInfo.UserAgent}\r\n" +
@@ -118,7 +118,7 @@ internal class AudioUplinkStream : CameraStreamBase
 
     private String BuildAdpcmRequest()
     {
-        string auth = $"Basic {BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password)}";
+        string auth = $"Basic {AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password)}";
 
         string request = $"POST /audio/toserver.cgi HTTP/1.1\r\n" +
                          $"User-Agent: {ClientInfo.UserAgent}\r\n" +

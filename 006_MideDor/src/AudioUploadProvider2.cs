@@ -75,14 +75,14 @@ internal class AudioUploadProvider2 : CameraStreamBase
 
 	private string BuildG726Header()
 	{
-		string base64String = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
+		string base64String = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
 		string r = string.Format("POST /audio/toserver.cgi HTTP/1.1\r\nCache-Control: no-cache\r\nContent-Type: audio/32KADPCM\r\nAuthorization: {0}\r\n\r\n", base64String);
 		return r;
 	}
 
 	private string BuildG711Header()
 	{
-		string base64String = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
+		string base64String = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
 		string r = string.Format("POST /audio/toserver.cgi HTTP/1.1\r\nCache-Control: no-cache\r\nContent-Type: audio/basic\r\nAuthorization: {0}\r\n\r\n", base64String);
 		return r;
 	}

@@ -28,7 +28,7 @@ internal class AvtechRtspStream : RtspFrameProvider
 {
     AVTech_DetectionHelper detectionHelper;
     AVTech_DigitalInputsHelper digitalInputsHelper;
-    private readonly HttpRequestSender httpRequestSender = new HttpRequestSender();
+    private readonly CgiWebClient httpRequestSender = new CgiWebClient();
     /// <summary>
     /// Only cameras that report a profile count in their capability reply are treated as the newer
     /// generation; the capture group itself is never read.

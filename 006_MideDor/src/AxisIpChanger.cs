@@ -39,7 +39,7 @@ using Gardalor.IpDevices.IP;
             }
 
             var request = WebRequestFactory.CreateWebRequest( new CgiRequest2(connectionParameters, requestString));
-            var get = new HttpRequestSender(false);
+            var get = new CgiWebClient(false);
             var response = get.SendRequest(request, null, null, null);
             if (string.IsNullOrEmpty(response))
                 throw new ChangeIpException("Не пришел ответ от камеры, возможно IP-адрес не изменился");

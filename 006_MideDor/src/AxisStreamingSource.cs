@@ -20,7 +20,7 @@ internal class AxisStreamingSource
 
     private const int Compression = 10;
 
-    private static readonly HttpRequestSender HttpCommandSender = new HttpRequestSender(false);
+    private static readonly CgiWebClient HttpCommandSender = new CgiWebClient(false);
 
     private readonly ConnectionParameters _conParams;
 
@@ -37,7 +37,7 @@ internal class AxisStreamingSource
         _cameraParameters = new Lazy<string>(
             () =>
             {
-                return HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, _conParams, "/axis-cgi/param.cgi?action=list");
+                return HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, _conParams, "/axis-cgi/param.cgi?action=list");
             },
             LazyThreadSafetyMode.ExecutionAndPublication);
     }

@@ -95,7 +95,7 @@ public class RtspMicrophoneStream : RtspFrameProvider
 /// <seealso cref="RtspStreamBase2" />
 public class AxisMotionStream : RtspStreamBase2
 {
-    private static readonly HttpRequestSender _axSender = new HttpRequestSender(false);
+    private static readonly CgiWebClient _axSender = new CgiWebClient(false);
 
     private AxisStreamingSource _camHelper;
     private CallStateMonitor _axMdHelper;
@@ -242,7 +242,7 @@ public class AxisMotionStream : RtspStreamBase2
 
     private Axis_VideoMotionDetectionVersion GetMotionDetectionVersion()
     {
-        var response = HttpRequestHelper.ExecuteGetRequest(_axSender, conParams, "/axis-cgi/applications/list.cgi");
+        var response = HttpRequestExecutor.ExecuteGetRequest(_axSender, conParams, "/axis-cgi/applications/list.cgi");
         if (response == null)
         {
             // Throwing here fails InitiateConnection before the base connection starts. That

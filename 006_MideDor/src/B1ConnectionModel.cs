@@ -252,7 +252,7 @@ public class B1ConnectionModel
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
         }
         finally
         {
@@ -269,7 +269,7 @@ public class B1ConnectionModel
             }
             catch (Exception ex)
             {
-                Logger.LogError2(ex, "");
+                Logger.WriteExceptionInfo(ex, "");
             }
 
             try
@@ -282,7 +282,7 @@ public class B1ConnectionModel
             }
             catch (Exception ex)
             {
-                Logger.LogError2(ex, "");
+                Logger.WriteExceptionInfo(ex, "");
             }
 
             try
@@ -295,7 +295,7 @@ public class B1ConnectionModel
             }
             catch (Exception ex)
             {
-                Logger.LogError2(ex, "");
+                Logger.WriteExceptionInfo(ex, "");
             }
         }
     }
@@ -384,7 +384,7 @@ public class B1ConnectionModel
                 sessionId,
                 ClientInfo.UserAgent,
                 Host,
-                BasicAuthEncoder.EncodeBasic(Credentials.UserName, Credentials.Password)
+                AuthenticationHelper.ComputeBasicAuthToken(Credentials.UserName, Credentials.Password)
             );
 
             ///Create b1 socket
@@ -400,7 +400,7 @@ public class B1ConnectionModel
                 ClientInfo.UserAgent,
                 Host,
                 "37560",
-                BasicAuthEncoder.EncodeBasic(Credentials.UserName, Credentials.Password)
+                AuthenticationHelper.ComputeBasicAuthToken(Credentials.UserName, Credentials.Password)
             );
 
             ///Connect to camera
@@ -484,7 +484,7 @@ public class B1ConnectionModel
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             return false;
         }
     }
@@ -582,7 +582,7 @@ public class B1ConnectionModel
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             return false;
         }
     }
@@ -612,7 +612,7 @@ public class B1ConnectionModel
                 HttpVersion,
                 Host,
                 ClientInfo.UserAgent,
-                BasicAuthEncoder.EncodeBasic(Credentials.UserName, Credentials.Password)
+                AuthenticationHelper.ComputeBasicAuthToken(Credentials.UserName, Credentials.Password)
             );
             ///Logging
             ///Логирование
@@ -682,7 +682,7 @@ public class B1ConnectionModel
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             return false;
         }
     }
@@ -753,7 +753,7 @@ public class B1ConnectionModel
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             return false;
         }
     }
@@ -788,7 +788,7 @@ public class B1ConnectionModel
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             return false;
         }
     }
@@ -834,7 +834,7 @@ public class B1ConnectionModel
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             return false;
         }
     }
@@ -875,7 +875,7 @@ public class B1ConnectionModel
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             return false;
         }
     }
@@ -934,7 +934,7 @@ public class B1ConnectionModel
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при посылки данных камере при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при посылки данных камере при установлении соединения.");
             return false;
         }
     }
@@ -988,7 +988,7 @@ public class B1ConnectionModel
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при чтении данных с камеры по протоколу VCM при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при чтении данных с камеры по протоколу VCM при установлении соединения.");
             return null;
         }
     }
@@ -1067,7 +1067,7 @@ public class B1ConnectionModel
         {
             // Authorization is masked here too, because the data may be one of the HTTP requests
             // that carries Basic credentials.
-            Logger.LogError2(ex, "Ошибка при посылки данных камере по протоколу VCM: \n" + HideAuthorization(data));
+            Logger.WriteExceptionInfo(ex, "Ошибка при посылки данных камере по протоколу VCM: \n" + HideAuthorization(data));
             return false;
         }
     }
@@ -1166,7 +1166,7 @@ public class B1ConnectionModel
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при чтении данных с камеры по протоколу VCM при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при чтении данных с камеры по протоколу VCM при установлении соединения.");
             return null;
         }
     }

@@ -77,7 +77,7 @@ public class B2StreamClient
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, ex.Message);
+            Logger.WriteExceptionInfo(ex, ex.Message);
         }
     }
 
@@ -187,7 +187,7 @@ public class B2StreamClient
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "* Ошибка Учетной записи с таким логином не существует, либо пароль неверный.");
+            Logger.WriteExceptionInfo(ex, "* Ошибка Учетной записи с таким логином не существует, либо пароль неверный.");
             return false;
         }
     }

@@ -154,7 +154,7 @@ public abstract class RtspSession5
 		}
 		catch(Exception ex)
 		{
-			Logger.LogError2(ex, "Ошибка при прерывании соединения с камерой по протоколу RTSP.");
+			Logger.WriteExceptionInfo(ex, "Ошибка при прерывании соединения с камерой по протоколу RTSP.");
 
 			return false;
 		}
@@ -205,7 +205,7 @@ public abstract class RtspSession5
 		}
 		catch(Exception ex)
 		{
-			Logger.LogError2(ex, "Ошибка при посылке данных камере по протоколу RTSP: \n" + request);
+			Logger.WriteExceptionInfo(ex, "Ошибка при посылке данных камере по протоколу RTSP: \n" + request);
 			return false;
 		}
 	}
@@ -261,7 +261,7 @@ public abstract class RtspSession5
 		}
 		catch(Exception ex)
 		{
-			Logger.LogError2(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+			Logger.WriteExceptionInfo(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
 			return null;
 		}
 	}
@@ -378,7 +378,7 @@ public abstract class RtspSession5
 		}
 		catch(Exception ex)
 		{
-			Logger.LogError2(ex, "Ошибка при сетевом взаимодействии с камерой по протоколу RTSP.");
+			Logger.WriteExceptionInfo(ex, "Ошибка при сетевом взаимодействии с камерой по протоколу RTSP.");
 			return false;
 		}
 		return true;

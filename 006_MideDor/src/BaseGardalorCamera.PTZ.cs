@@ -56,7 +56,7 @@ public class PtzController4 : PtzControllerBase
 	public override void SetPresetPosition(int preset)
 	{
 		// Создаем и выполняем запрос
-		HttpHelper.ReadResponseText(
+		HttpDeviceHelper.GetTextWithOptions(
 			GetConnectionParameters(),
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?gotoserverpresetno={1}",
@@ -95,7 +95,7 @@ public class PtzController4 : PtzControllerBase
 		var y = imageH*point.Y/outFrameSize.Height;
 
 		// Создаем и выполняем запрос
-		HttpHelper.ReadResponseText(
+		HttpDeviceHelper.GetTextWithOptions(
 			GetConnectionParameters(),
 			String.Format(
 				"{0}/cgi-bin/com/ptz.cgi?center={1},{2}&imageheight=378&imagewidth=472",
@@ -113,7 +113,7 @@ public class PtzController4 : PtzControllerBase
 	protected override void StopPanTilt()
 	{
 		// Создаем и выполняем запрос
-		HttpHelper.ReadResponseText(
+		HttpDeviceHelper.GetTextWithOptions(
 			GetConnectionParameters(),
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuouspantiltmove=0,0",
@@ -127,7 +127,7 @@ public class PtzController4 : PtzControllerBase
 	protected override void StopZoom()
 	{
 		// Создаем и выполняем запрос
-		HttpHelper.ReadResponseText(
+		HttpDeviceHelper.GetTextWithOptions(
 			GetConnectionParameters(),
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuouszoommove=0",
@@ -141,7 +141,7 @@ public class PtzController4 : PtzControllerBase
 	protected override void StopFocus()
 	{
 		// Создаем и выполняем запрос
-		HttpHelper.ReadResponseText(
+		HttpDeviceHelper.GetTextWithOptions(
 			GetConnectionParameters(),
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuousfocusmove=0",
@@ -156,7 +156,7 @@ public class PtzController4 : PtzControllerBase
 	protected override void ContinuousPanTilt(int x, int y)
 	{
 		// Создаем и выполняем запрос
-		HttpHelper.ReadResponseText(
+		HttpDeviceHelper.GetTextWithOptions(
 			GetConnectionParameters(),
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuouspantiltmove={1},{2}",
@@ -172,7 +172,7 @@ public class PtzController4 : PtzControllerBase
 	protected override void ContinuousZoomIn(int speed)
 	{
 		// Создаем и выполняем запрос
-		HttpHelper.ReadResponseText(
+		HttpDeviceHelper.GetTextWithOptions(
 			GetConnectionParameters(),
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuouszoommove={1}",
@@ -188,7 +188,7 @@ public class PtzController4 : PtzControllerBase
 	protected override void ContinuousZoomOut(int speed)
 	{
 		// Создаем и выполняем запрос
-		HttpHelper.ReadResponseText(
+		HttpDeviceHelper.GetTextWithOptions(
 			GetConnectionParameters(),
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuouszoommove=-{1}",
@@ -208,7 +208,7 @@ public class PtzController4 : PtzControllerBase
 		SetServicesFocusMode("on");
 
 		// Команда автоматического режима
-		HttpHelper.ReadResponseText(
+		HttpDeviceHelper.GetTextWithOptions(
 			GetConnectionParameters(),
 			String.Format(
 				"{0}cgi-bin/ptz_3x.cgi?autofocus=zoomaf",
@@ -216,7 +216,7 @@ public class PtzController4 : PtzControllerBase
 			false, true, null, "\r\n", false, 15000);
 
 		// Команда для мотор-зум
-		HttpHelper.ReadResponseText(
+		HttpDeviceHelper.GetTextWithOptions(
 			GetConnectionParameters(),
 			String.Format(
 				"{0}cgi-bin/ptz_mot.cgi?autofocus=caliaf",
@@ -234,7 +234,7 @@ public class PtzController4 : PtzControllerBase
 			SetServicesFocusMode("off");
 
 		// Создаем и выполняем запрос
-		HttpHelper.ReadResponseText(
+		HttpDeviceHelper.GetTextWithOptions(
 			GetConnectionParameters(),
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuousfocusmove=-{1}",
@@ -251,7 +251,7 @@ public class PtzController4 : PtzControllerBase
 			SetServicesFocusMode("off");
 
 		// Создаем и выполняем запрос
-		HttpHelper.ReadResponseText(
+		HttpDeviceHelper.GetTextWithOptions(
 			GetConnectionParameters(),
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuousfocusmove={1}",
@@ -267,7 +267,7 @@ public class PtzController4 : PtzControllerBase
 	private void SetServicesFocusMode(String mode)
 	{
 		// Создаем и выполняем запрос
-		HttpHelper.ReadResponseText(
+		HttpDeviceHelper.GetTextWithOptions(
 			GetConnectionParameters(),
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?autofocus={1}",

@@ -14,7 +14,7 @@ public static class PortResolver
     public static int ProbeHttpPort(NetworkCredential npl, string urlString)
     {
         // Create HTML request
-        string htmlStr = HttpHelper.ReadResponseText(npl, urlString, false, true, (Encoding)null, "\r\n", false, 15000);
+        string htmlStr = HttpDeviceHelper.GetTextWithOptions(npl, urlString, false, true, (Encoding)null, "\r\n", false, 15000);
 
         //случай, когда cтрока не получена
         if (string.IsNullOrEmpty(htmlStr))
@@ -34,7 +34,7 @@ public static class PortResolver
     public static int ProbeRtspPort(NetworkCredential npl, string urlString)
     {
         // Create HTML request
-        string htmlStr = HttpHelper.ReadResponseText(npl, urlString, false, true, (Encoding)null, "\r\n", false, 15000);
+        string htmlStr = HttpDeviceHelper.GetTextWithOptions(npl, urlString, false, true, (Encoding)null, "\r\n", false, 15000);
 
         //случай, когда cтрока не получена
         if (string.IsNullOrEmpty(htmlStr))

@@ -104,20 +104,20 @@ internal class BewardPtzController : PtzControllerBase
     public override void SetPresetPosition(int presetIndex)
     {
         string physPresetNum = String.Format("/cgi-bin/domecontrol_cgi?action=PresetCall&user={0}&pwd={1}&PresetNum={2}", ConParams.Login, ConParams.Password, presetIndex + 1);
-        HttpRequestHelper.ExecuteGetRequest(this.HttpCommandSender, ConParams, physPresetNum);
+        HttpRequestExecutor.ExecuteGetRequest(this.HttpCommandSender, ConParams, physPresetNum);
     }
 
     private void SetSpeed(int horizontalSpeed, int verticalSpeed)
     {
         string request = String.Format("/cgi-bin/ptzsetting_cgi?action=set&user={0}&pwd={1}&HSpeed={2}&VSpeed={3}", ConParams.Login,
             ConParams.Password, horizontalSpeed, verticalSpeed);
-        HttpRequestHelper.ExecuteGetRequest(this.HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(this.HttpCommandSender, ConParams, request);
     }
 
     private void SendPtzCommand(string command)
     {
         string request = String.Format(PtzCommandFormat, command, ConParams.Login, ConParams.Password);
-        HttpRequestHelper.ExecuteGetRequest(this.HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(this.HttpCommandSender, ConParams, request);
     }
 
     #endregion

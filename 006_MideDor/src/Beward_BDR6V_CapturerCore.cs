@@ -32,7 +32,7 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 	private AlarmSession _dataReceiver;
 	private int _channelsCount;
 	private string _connectionId;
-	private readonly HttpRequestSender _tcpResponseProvider = new HttpRequestSender(false);
+	private readonly CgiWebClient _tcpResponseProvider = new CgiWebClient(false);
 
 	private readonly Dictionary<int, Beward_BDR_DetectionHelper> detectionHelpers
 		= new Dictionary<int, Beward_BDR_DetectionHelper>();

@@ -120,7 +120,7 @@ class PtzController10 : PtzControllerBase
 	private string SendCommandGetPayload(RcpPacket packet)
 	{
 		var command = BuildCommand(packet);
-		var response = HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, command);
+		var response = HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, command);
 		return response;
 	}
 }

@@ -201,7 +201,7 @@ public class RtspPlaySession : RequestSigner {
         if (_eOnxVNDfGFFAha0QI2eyjLMvlTO != AuthenticationType.None) {
             var authString = "";
             if (_eOnxVNDfGFFAha0QI2eyjLMvlTO == AuthenticationType.Basic) {
-                authString = $"Basic {BasicAuthEncoder.EncodeBasic(_bK6n3vhmruxAHGh0STwDRavk8pn, _lN96gsOPW44oaRLLLtZuTSflCpN)}";
+                authString = $"Basic {AuthenticationHelper.ComputeBasicAuthToken(_bK6n3vhmruxAHGh0STwDRavk8pn, _lN96gsOPW44oaRLLLtZuTSflCpN)}";
             } else if (_eOnxVNDfGFFAha0QI2eyjLMvlTO == AuthenticationType.Digest) {
                 authString =
                     $"Digest {BasicAuthEncoder._ng1tN4rkTDt8vaRj5nU4ztqL9yE(_bK6n3vhmruxAHGh0STwDRavk8pn, _lN96gsOPW44oaRLLLtZuTSflCpN, RtspSession4._ZXRSP3quja6kcrN6xK5i2oUG5ag._in6mhjqtzbi8A63dv5xoNQEXfMP, RtspSession4._ZXRSP3quja6kcrN6xK5i2oUG5ag._DL91iVsGrBKdEBNivkkRHi6IS41, "PLAY", RtspSession4._ZXRSP3quja6kcrN6xK5i2oUG5ag._RuhBDDUKWQSDmWa1Au2gd2wrGyS, "")}";

@@ -57,7 +57,7 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             result = false;
         }
         try
@@ -70,7 +70,7 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
         }
         catch (Exception ex2)
         {
-            Logger.LogError2(ex2, "");
+            Logger.WriteExceptionInfo(ex2, "");
             result = false;
         }
         return result;
@@ -157,7 +157,7 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             return false;
         }
     }
@@ -188,7 +188,7 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при посылки данных камере при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при посылки данных камере при установлении соединения.");
             return false;
         }
     }
@@ -209,7 +209,7 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
             return null;
         }
     }

@@ -87,7 +87,7 @@ public class Caldabex6xxxStreamProvider : StreamProviderBase2
         }
         catch (System.Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при определении медиапорта. Будет установлен порт по умолчанию");
+            Logger.WriteExceptionInfo(ex, "Ошибка при определении медиапорта. Будет установлен порт по умолчанию");
             return null;
         }
     }

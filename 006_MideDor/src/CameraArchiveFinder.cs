@@ -16,7 +16,7 @@ internal class CameraArchiveFinder
 
     public CameraArchiveFinder(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
     {
-        HttpRequestSender sender = new HttpRequestSender();
+        HttpRequestSender sender = new CgiWebClient();
         _rpcClient = new CameraRpcClient(conParams, sender);
     }
 

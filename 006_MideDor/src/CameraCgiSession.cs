@@ -10,7 +10,7 @@ public class CameraCgiSession : IDisposable
 
 	private string _sessionCookie;
 
-	private readonly HttpRequestSender _httpHelper = new HttpRequestSender();
+	private readonly CgiWebClient _httpHelper = new CgiWebClient();
 
 	public CameraCgiSession(ConnectionParameters conParams)
 	{
@@ -31,7 +31,7 @@ public class CameraCgiSession : IDisposable
 		}
 		catch (CgiCommandExecutorException error)
 		{
-			Logger.LogError2(error, "Не удалось получить от камеры информацию о потоках");
+			Logger.WriteExceptionInfo(error, "Не удалось получить от камеры информацию о потоках");
 			return false;
 		}
 		return true;

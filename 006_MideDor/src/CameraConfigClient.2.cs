@@ -18,7 +18,7 @@ internal class CameraConfigClient
 {
     private readonly ConnectionParameters _conParams;
     private const int _minimalStandardVideoProfileCount = 1;
-    private readonly HttpRequestSender _httpHelper = new HttpRequestSender(false);
+    private readonly CgiWebClient _httpHelper = new CgiWebClient(false);
 
     public CameraConfigClient(ConnectionParameters conParams)
     {

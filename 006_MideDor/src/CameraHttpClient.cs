@@ -20,7 +20,7 @@ public class CameraHttpClient
 	private const string CGI_LIVE2_SDP = "/live2.sdp";
 	private const string NEW_FW_VERS_BEGIN = "3.0.0.1";
 
-	private readonly HttpRequestSender _httpRequestSender = new HttpRequestSender(false);
+	private readonly CgiWebClient _httpRequestSender = new CgiWebClient(false);
 
 	public CameraHttpClient(ConnectionParameters connectionParameters)
 	{

@@ -22,7 +22,7 @@ public static class CameraHttpHelper
             // Serialises the http.asp query across all cameras that use this helper.
             lock (_lock)
             {
-                var responseString = HttpHelper.ReadResponseText(credential, $"http://{hostStr}/http.asp", false, true, null, "\r\n", false, 15000);
+                var responseString = HttpDeviceHelper.GetTextWithOptions(credential, $"http://{hostStr}/http.asp", false, true, null, "\r\n", false, 15000);
                 if (!string.IsNullOrEmpty(responseString))
                 {
                     var result = RegexUtils.GetFieldValue(responseString, "old_spook_port", "Number",

@@ -129,7 +129,7 @@ public static class CameraMedia
 	#endregion
 
 	#region Fields
-	static readonly HttpRequestSender _requestSender = new HttpRequestSender();
+	static readonly CgiWebClient _requestSender = new CgiWebClient();
 	/// <summary>
 	/// The match needs a tab after the colon, so other JSON spacing is not found.
 	/// </summary>

@@ -367,7 +367,7 @@ public class RtspSession2 {
                             ControlStream.Write(rtcpPacket, 0, rtcpPacket.Length);
 
                     } catch (System.Exception ex) {
-                        Logger.LogError2(ex, "Ошибка при посылки данных камере по протоколу RTCP: \n");
+                        Logger.WriteExceptionInfo(ex, "Ошибка при посылки данных камере по протоколу RTCP: \n");
                     }
                 
                 } else {
@@ -382,7 +382,7 @@ public class RtspSession2 {
                         ConnectionStream.Write(request, 0, request.Length);
 
                     } catch (Exception ex) {
-                        Logger.LogError2(ex, "Ошибка при посылки данных камере по протоколу RTCP: \n");
+                        Logger.WriteExceptionInfo(ex, "Ошибка при посылки данных камере по протоколу RTCP: \n");
                     }
 
                 }

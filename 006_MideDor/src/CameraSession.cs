@@ -78,7 +78,7 @@ internal class CameraSession
         // Credentials are inserted without URL encoding, so characters such as '&' or '=' in them
         // change the form fields.
         string s = $"username={_conPrams.Login}&password={_conPrams.Password}&hosttype=falcon";
-        string value = HttpHelper2.ExecutePostRequest(httpClient, _conPrams, b, s);
+        string value = HttpRequestExecutor.ExecutePostRequest(httpClient, _conPrams, b, s);
         LoginResponse response = JsonConvert.DeserializeObject<LoginResponse>(value);
         // SessionId is stored even when the reply reports an error.
         SessionId = response.SessionId;

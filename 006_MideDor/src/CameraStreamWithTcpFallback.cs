@@ -48,7 +48,7 @@ public abstract class CameraStreamWithTcpFallback : H264FrameProviderBase
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex,
+            Logger.WriteExceptionInfo(ex,
 
                                                 "Ошибка при подключении к камере по RTP over HTTP, сейчас будет выполнена попыка подключения по RTP over TCP.");
         }

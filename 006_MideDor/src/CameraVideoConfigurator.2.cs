@@ -135,7 +135,7 @@ public class CameraVideoConfigurator
 
     #region Fields (readonly)
 
-    private static readonly HttpRequestSender _requestSender = new HttpRequestSender();
+    private static readonly CgiWebClient _requestSender = new CgiWebClient();
 
     private readonly ConnectionParameters _conParams;
     private readonly SubStreamParameters _subParams;
@@ -267,7 +267,7 @@ public class CameraVideoConfigurator
     private XDocument GetCapabilities()
     {
         const string method = "/device_cap.xml";
-        string responseContent = HttpRequestHelper.ExecuteGetRequest(_requestSender, _conParams, method);
+        string responseContent = HttpRequestExecutor.ExecuteGetRequest(_requestSender, _conParams, method);
         XDocument xDoc = XDocument.Parse(responseContent);
         // Parse already throws on malformed XML. This check covers a document that parses but has
         // no root.
@@ -345,7 +345,7 @@ public class CameraVideoConfigurator
     {
         var encs = new VideoMode[2];
 
-        string response = HttpRequestHelper.ExecuteGetRequest(_requestSender, _conParams, VideoEncodeMethod);
+        string response = HttpRequestExecutor.ExecuteGetRequest(_requestSender, _conParams, VideoEncodeMethod);
         // VideoStreamRegex expects a space after each colon, as in "Width": 1920, so a compact
         // JSON reply would not match.
         MatchCollection matches = VideoStreamRegex.Matches(response);
@@ -370,7 +370,7 @@ public class CameraVideoConfigurator
     /// <returns>Resolution and frame rate of video stream.</returns>
     private VideoMode GetVideoInMode()
     {
-        string response = HttpRequestHelper.ExecuteGetRequest(_requestSender, _conParams, VideoInModeMethod);
+        string response = HttpRequestExecutor.ExecuteGetRequest(_requestSender, _conParams, VideoInModeMethod);
         // This reply has no IsEnable field, so the optional enabled group stays empty and only
         // width, height and fps are used.
         Match m = VideoStreamRegex.Match(response);
@@ -408,7 +408,7 @@ public class CameraVideoConfigurator
         }
         catch (Exception x)
         {
-            Logger.LogError2(x, "Cannot change video parameters to " + command + " | " + profile);
+            Logger.WriteExceptionInfo(x, "Cannot change video parameters to " + command + " | " + profile);
         }
         return false;
     }

@@ -54,7 +54,7 @@ public class CgiCameraStream : RtspStreamProviderBase
 		httpWebRequest.Accept = "*/*";
 		httpWebRequest.UserAgent = ClientInfo.UserAgent;
 		httpWebRequest.Headers.Add(HttpRequestHeader.CacheControl, "no-cache");
-		httpWebRequest.Headers.Add(HttpRequestHeader.Authorization, $"Basic {BasicAuthEncoder.EncodeBasic(conParams.Login, conParams.Password)}");
+		httpWebRequest.Headers.Add(HttpRequestHeader.Authorization, $"Basic {AuthenticationHelper.ComputeBasicAuthToken(conParams.Login, conParams.Password)}");
 		if (ClientInfo.IsProxyDisabled())
 		{
 			httpWebRequest.Proxy = null;

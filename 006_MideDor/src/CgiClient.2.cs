@@ -11,7 +11,7 @@ public class CgiClient
 {
 	private readonly ConnectionParameters _conParams;
 
-	private readonly HttpRequestSender _requestSender = new HttpRequestSender();
+	private readonly CgiWebClient _requestSender = new CgiWebClient();
 
 	public CgiClient(ConnectionParameters conParams)
 	{

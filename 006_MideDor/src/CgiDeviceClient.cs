@@ -32,7 +32,7 @@ class CgiDeviceClient
 	public int GetRtspPort()
 	{
 		// Any missing or unparsable answer falls back to the standard RTSP port 554.
-		string response = HttpRequestHelper.ExecuteGetRequest(_cgiCommandExecutor, _conParams, "/stw-cgi/network.cgi?msubmenu=rtsp&action=view");
+		string response = HttpRequestExecutor.ExecuteGetRequest(_cgiCommandExecutor, _conParams, "/stw-cgi/network.cgi?msubmenu=rtsp&action=view");
 
 		if (string.IsNullOrEmpty(response))
 		{
@@ -59,7 +59,7 @@ class CgiDeviceClient
 	public List<VideoProfile2> GetVideoProfiles()
 	{
 		// A failed request yields an empty list rather than an exception.
-		string response = HttpRequestHelper.ExecuteGetRequest(_cgiCommandExecutor, _conParams, "/stw-cgi/media.cgi?msubmenu=videoprofile&action=view");
+		string response = HttpRequestExecutor.ExecuteGetRequest(_cgiCommandExecutor, _conParams, "/stw-cgi/media.cgi?msubmenu=videoprofile&action=view");
 		List<VideoProfile2> list = ParseVideoProfiles(response);
 
 		return list;

@@ -18,7 +18,7 @@ internal class CgiPtzController : PtzControllerBase
 	{
 		base.ReloadCapabilities();
 
-	    string getCapResult = HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, _commandPrefix + "&info=1");
+	    string getCapResult = HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, _commandPrefix + "&info=1");
         if (!PtzCapabilityParser.TryParse(getCapResult, out PtzCapabilities2))
 		{
 			PtzCapabilities2 = new Gardalor.IpDevices.PTZ.PtzCapabilities();
@@ -40,7 +40,7 @@ internal class CgiPtzController : PtzControllerBase
 
 		var request = string.Format("{0}&gotopresetno={1}", _commandPrefix, displayNumber);
 
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
 	}
 
 
@@ -48,7 +48,7 @@ internal class CgiPtzController : PtzControllerBase
 	{
 	    var request = string.Format("{0}&autofocus=on", _commandPrefix);
 
-	    HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+	    HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
 	}
 
 	public override void ContiniousIrisOpen(int velocityParameterRation)
@@ -86,7 +86,7 @@ internal class CgiPtzController : PtzControllerBase
 	protected override void ContiniousMove(int horVelocityParameterRation, int verVelocityParameterRation)
 	{
         var request = string.Format("{0}&continuouspantilt={1},{2}", _commandPrefix, horVelocityParameterRation, verVelocityParameterRation);
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
 	}
 
 
@@ -94,7 +94,7 @@ internal class CgiPtzController : PtzControllerBase
 	{
         var request = string.Format("{0}&continuouszoom={1}", _commandPrefix, velocityParameterRation);
 
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
 	}
 
 	protected override void MoveZoomReverse(int velocityParameterRation)
@@ -108,7 +108,7 @@ internal class CgiPtzController : PtzControllerBase
 	{
         var request = string.Format("{0}&continuousfocus={1}", _commandPrefix, velocityParameterRation);
 
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
 	}
 
 	protected override void MoveFocusReverse(int velocityParameterRation)
@@ -136,7 +136,7 @@ internal class CgiPtzController : PtzControllerBase
 	private void ContiniousIris(int velocityParameterRation)
 	{
         var request = string.Format("{0}&continuousiris={1}", _commandPrefix, velocityParameterRation);
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
 	}
 
 	private void SwitchLight(bool light)
@@ -145,7 +145,7 @@ internal class CgiPtzController : PtzControllerBase
 
         var request = string.Format("{0}&light={1}", _commandPrefix, lightOnOff);
 
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
 	}
 
 
@@ -155,6 +155,6 @@ internal class CgiPtzController : PtzControllerBase
 
         var request = string.Format("{0}&wiper={1}", _commandPrefix, wiperOnOff);
 
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
 	}
 }

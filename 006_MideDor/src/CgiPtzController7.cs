@@ -25,25 +25,25 @@ class CgiPtzController7 : PtzControllerBase
     {
         // The sign is written into the text, so a negative step yields "+-" or "--" in the value.
         var postData = new PostDataBuilder("rzoom=+" + (step * StepMagnitude));
-        HttpRequestHelper.ExecutePostRequest(HttpCommandSender, ConParams, PtzCgiPath, postData);
+        HttpRequestExecutor.ExecutePostRequest(HttpCommandSender, ConParams, PtzCgiPath, postData);
     }
 
     public override void StepZoomOut(int step)
     {
         var postData = new PostDataBuilder("rzoom=-" + (step * StepMagnitude));
-        HttpRequestHelper.ExecutePostRequest(HttpCommandSender, ConParams, PtzCgiPath, postData);
+        HttpRequestExecutor.ExecutePostRequest(HttpCommandSender, ConParams, PtzCgiPath, postData);
     }
 
     public override void FocusFar(int step)
     {
         var postData = new PostDataBuilder("rfocus=" + (step * StepMagnitude));
-        HttpRequestHelper.ExecutePostRequest(HttpCommandSender, ConParams, PtzCgiPath, postData);
+        HttpRequestExecutor.ExecutePostRequest(HttpCommandSender, ConParams, PtzCgiPath, postData);
     }
 
     public override void FocusNear(int step)
     {
         var postData = new PostDataBuilder("rfocus=-" + (step * StepMagnitude));
-        HttpRequestHelper.ExecutePostRequest(HttpCommandSender, ConParams, PtzCgiPath, postData);
+        HttpRequestExecutor.ExecutePostRequest(HttpCommandSender, ConParams, PtzCgiPath, postData);
     }
 
     public override string[] GetPresetsNames()

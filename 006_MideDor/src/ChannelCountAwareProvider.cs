@@ -7,7 +7,7 @@ internal class ChannelCountAwareProvider : ChannelSubStreamProviderBase {
     /// </summary>
     private int GetChannelsCount() {
         System.Text.RegularExpressions.Regex channelsCountRegex = new System.Text.RegularExpressions.Regex("-(?<channelsCount>\\d{2})");
-        string response = HttpRequestHelper.ExecuteGetRequest((ICgiCommandExecutor)new HttpRequestSender(), base.ConParams, "/PSIA/System/deviceInfo");
+        string response = HttpRequestExecutor.ExecuteGetRequest((ICgiCommandExecutor)new CgiWebClient(), base.ConParams, "/PSIA/System/deviceInfo");
         System.Xml.Linq.XDocument document = System.Xml.Linq.XDocument.Parse(response);
         System.Xml.Linq.XNamespace ns = document.Root.GetDefaultNamespace();
         string model = document.Root.Element(ns + "model").Value;

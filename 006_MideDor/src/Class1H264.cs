@@ -102,7 +102,7 @@ public abstract class RtspH264StreamProvider : RtspVideoFrameProvider { // Мо�
                 conParams.IsNarrow, conParams.IsIpv6Enabled);
             connected = RtspClient.StartSession();
         } catch (Exception ex) {
-            Logger.LogError2(ex,
+            Logger.WriteExceptionInfo(ex,
                 "Ошибка при подключении к камере по RTP over HTTP, сейчас будет выполнена попыка подключения по RTP over TCP.");
         }
         if (!connected) {
@@ -125,7 +125,7 @@ public abstract class RtspH264StreamProvider : RtspVideoFrameProvider { // Мо�
             try {
                 connected = RtspClient.StartSession();
             } catch (Exception ex) {
-                Logger.LogError2(ex,
+                Logger.WriteExceptionInfo(ex,
                     "Ошибка при подключении к камере по RTP over TCP, сейчас будет выполнена попыка подключения по RTP over UDP.");
             }
         }

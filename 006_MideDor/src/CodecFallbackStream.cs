@@ -44,7 +44,7 @@ class CodecFallbackStream : RtspFrameProvider
         {
             // если где-то не так. например - не смогли получить конфиг, идем подключаться на немытый
             // Это нормально. Нет прав на доступ к конфигу.
-            Logger.LogError2(e, "Попытка подключения не удалась EEB0E752-A0A6-4B00-B472-E8100AE07416");
+            Logger.WriteExceptionInfo(e, "Попытка подключения не удалась EEB0E752-A0A6-4B00-B472-E8100AE07416");
             isConnected = false;
         }
         // The default RTSP address is tried both after an exception and after a plain failed

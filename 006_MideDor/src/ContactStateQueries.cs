@@ -14,7 +14,7 @@ internal static class ContactStateQueries
         var regex = new Regex(string.Format("{0}\\s*=\\s*(?<count>\\d+)", contactTypeTemplate), RegexOptions.IgnoreCase);
 
         var webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(conParams, contactCountQuery));
-        var webRequestHelper = new HttpRequestSender(false);
+        var webRequestHelper = new CgiWebClient(false);
 
         var content = webRequestHelper.GetResponseString(webRequest, null, null, null);
 

@@ -88,7 +88,7 @@ public class DLinkFocusControllerBase : DLinkPtzDevice
             SetFocusMode(DLink_6616_FocusMode.Manual);
 
             string cmd = GetFocusCommand(FocusAction.FocusFar);
-            HttpHelper.ReadResponseText(GetCredentials(), cmd, false, true, null, "\r\n", true, 15000);    
+            HttpDeviceHelper.GetTextWithOptions(GetCredentials(), cmd, false, true, null, "\r\n", true, 15000);    
         } 		 
     }
 
@@ -100,7 +100,7 @@ public class DLinkFocusControllerBase : DLinkPtzDevice
             SetFocusMode(DLink_6616_FocusMode.Manual);
 
             string cmd = GetFocusCommand(FocusAction.FocusNear);
-            HttpHelper.ReadResponseText(GetCredentials(), cmd, false, true, null, "\r\n", true, 15000);
+            HttpDeviceHelper.GetTextWithOptions(GetCredentials(), cmd, false, true, null, "\r\n", true, 15000);
         } 		 
     }
 
@@ -175,7 +175,7 @@ public class DLinkFocusControllerBase : DLinkPtzDevice
 
             string url = BuildFocusCommandUrl(command);
 
-            HttpHelper.ReadResponseText(GetCredentials(), url, false, true, null, "\r\n", true, 15000);
+            HttpDeviceHelper.GetTextWithOptions(GetCredentials(), url, false, true, null, "\r\n", true, 15000);
             // The cache is updated only after the request returns; if the request throws, the next
             // call tries again.
             _mode = mode;
@@ -188,7 +188,7 @@ public class DLinkFocusControllerBase : DLinkPtzDevice
         {
             //Определяем подержит ли камера управление фокусом
             string request = string.Format("http://{0}/config/focus_type.cgi?act=get", GetAddress());
-            string responseStr = HttpHelper.ReadResponseText(GetCredentials(), request, false, true, null, "\r\n", false, 15000);
+            string responseStr = HttpDeviceHelper.GetTextWithOptions(GetCredentials(), request, false, true, null, "\r\n", false, 15000);
 
             if (!String.IsNullOrEmpty(responseStr))
             {

@@ -93,7 +93,7 @@ abstract class DLinkFrameProviderBase : DLinkStreamBase
 
         // Waits up to 15000 ms. Any failure here comes out of PrepareConnection before the stream
         // is opened.
-        HttpHelper.ReadResponseText(Credentials2, url, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials2, url, false, true, null, "\r\n", false, 15000);
     }
 
     protected void PushChunk(ByteDataChunk buffer)

@@ -69,7 +69,7 @@ public class DLinkPtzController : PtzControllerBase
         // An empty reply from a model query just leaves that model flag false; detection goes on
         // instead of failing.
         string response =
-            HttpHelper.ReadResponseText(GetCredentials(), url,
+            HttpDeviceHelper.GetTextWithOptions(GetCredentials(), url,
                 false, true, null, "\r\n", false, 15000);
 
         bool isDcs3415 = false;
@@ -83,7 +83,7 @@ public class DLinkPtzController : PtzControllerBase
             "/cgi-bin/admin/getparam.cgi?system.modelname");
 
         response =
-            HttpHelper.ReadResponseText(GetCredentials(), url,
+            HttpDeviceHelper.GetTextWithOptions(GetCredentials(), url,
                 false, true, null, "\r\n", false, 15000);
 
         bool isDcs5220 = false;
@@ -198,7 +198,7 @@ public class DLinkPtzController : PtzControllerBase
         string url = string.Format("http://{0}/cgi-bin{1}/recall.cgi?recall={2}", GetAddress(),
             viewerPath, Presets[presetIndex]);
 
-        HttpHelper.ReadResponseText(GetCredentials(), url,
+        HttpDeviceHelper.GetTextWithOptions(GetCredentials(), url,
             false, true, null, "\r\n", false, 15000);
     }
 
@@ -208,7 +208,7 @@ public class DLinkPtzController : PtzControllerBase
         string url = string.Format("http://{0}/cgi-bin{1}/camctrl.cgi?move=home", GetAddress(),
             viewerPath);
 
-        HttpHelper.ReadResponseText(GetCredentials(), 
+        HttpDeviceHelper.GetTextWithOptions(GetCredentials(), 
             url, false, true, null, "\r\n", false, 15000);
     }
 
@@ -216,7 +216,7 @@ public class DLinkPtzController : PtzControllerBase
     {
         string url = this.BuildMoveUrl(panSpeed, tiltSpeed);
 
-        HttpHelper.ReadResponseText(GetCredentials(),
+        HttpDeviceHelper.GetTextWithOptions(GetCredentials(),
             url, false, true, null, "\r\n", false, 15000);
     }
 
@@ -235,7 +235,7 @@ public class DLinkPtzController : PtzControllerBase
         // /cgi-bin/viewer/camctrl.cgi?channel=0&zoom=wide&speedzoom=2
         string url = this.BuildZoomUrl(ZoomAction.Out);
 
-        HttpHelper.ReadResponseText(GetCredentials(),
+        HttpDeviceHelper.GetTextWithOptions(GetCredentials(),
             url, false, true, null, "\r\n", false, 15000);
     }
 
@@ -244,7 +244,7 @@ public class DLinkPtzController : PtzControllerBase
         // /cgi-bin/viewer/camctrl.cgi?channel=0&zoom=tele&speedzoom=2
         string url = this.BuildZoomUrl(ZoomAction.In);
 
-        HttpHelper.ReadResponseText(GetCredentials(),
+        HttpDeviceHelper.GetTextWithOptions(GetCredentials(),
             url, false, true, null, "\r\n", false, 15000);
     }
 

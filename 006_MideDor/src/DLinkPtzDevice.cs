@@ -100,7 +100,7 @@ public class DLinkPtzDevice : PtzControllerBase
     public override string[] GetPresetsNames()
     {
         string url = string.Format("http://{0}/config/ptz_preset_list.cgi", GetAuthority());
-        string html = HttpHelper.ReadResponseText(GetConnectionParameters(), url, true, true, Encoding.UTF8, "\n", false, 15000);
+        string html = HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), url, true, true, Encoding.UTF8, "\n", false, 15000);
         if (string.IsNullOrEmpty(html))
         {
             Logger.LogError("{EC115E7C-725F-4A11-BEE9-10F7ED64E147}");
@@ -141,7 +141,7 @@ public class DLinkPtzDevice : PtzControllerBase
             url = string.Format("http://{0}/cgi/ptdc.cgi?command=goto_preset_position&presetName={1}", GetAuthority(), presetName);
         else url = string.Format("http://{0}/config/ptz_preset.cgi?act=go&name={1}", GetAuthority(), presetName);
 
-        HttpHelper.ReadResponseText(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
     }
     public override void MoveToHome()
     {
@@ -157,7 +157,7 @@ public class DLinkPtzDevice : PtzControllerBase
             url = string.Format("http://{0}/config/ptz_home.cgi?act=go", GetAuthority());
         }
 
-        HttpHelper.ReadResponseText(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
     }
     public override void Stop()
     {
@@ -165,7 +165,7 @@ public class DLinkPtzDevice : PtzControllerBase
         if (!_isNewModel)
         {
             var commandUrl = GetContinuousCommand(LastContinuousAction);
-            HttpHelper.ReadResponseText(GetConnectionParameters(), commandUrl, false, true, null, "\r\n", true
+            HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), commandUrl, false, true, null, "\r\n", true
              /*для того чтобы остановить камеру можно не ожидать получения ответа*/, 15000);
             ContinuousMoveActive = false;
         }
@@ -179,7 +179,7 @@ public class DLinkPtzDevice : PtzControllerBase
     {
         // Only the signs of the arguments matter. StepMove(3, -40) sends posX=15&posY=-15.
         var commandUri = BuildPTZStepsPresetUri(cameraHStep, cameraVStep);
-        HttpHelper.ReadResponseText(GetConnectionParameters(), commandUri, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), commandUri, false, true, null, "\r\n", false, 15000);
     }
 
     protected override void MoveCameraContiniousEx(int panX, int panY)
@@ -200,7 +200,7 @@ public class DLinkPtzDevice : PtzControllerBase
 
             // Makes a later Stop send direction=stop rather than zoomstop.
             LastContinuousAction = DLink_NIPCA_ContinousPtzAction.MoveContinious;
-            HttpHelper.ReadResponseText(GetConnectionParameters(), commandUri, false, true, null, "\r\n", false, 15000);
+            HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), commandUri, false, true, null, "\r\n", false, 15000);
         }
 
     }
@@ -213,7 +213,7 @@ public class DLinkPtzDevice : PtzControllerBase
         if (_isNewModel)
             action = BuildNewIphoneZoomUrl(speed, ZoomAction.Out);
         else action = BuildNewIphoneZoomUrl(ZoomAction.Out, speed);
-        HttpHelper.ReadResponseText(GetConnectionParameters(), action, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), action, false, true, null, "\r\n", false, 15000);
     }
 
     protected override void ZoomIn(int speed)
@@ -223,7 +223,7 @@ public class DLinkPtzDevice : PtzControllerBase
         if (_isNewModel)
             action = BuildNewIphoneZoomUrl(speed, ZoomAction.In);
         else action = BuildNewIphoneZoomUrl(ZoomAction.In, speed);
-        HttpHelper.ReadResponseText(GetConnectionParameters(), action, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), action, false, true, null, "\r\n", false, 15000);
     }
 
     public override void MoveTo(Point p, Size s)
@@ -237,7 +237,7 @@ public class DLinkPtzDevice : PtzControllerBase
         var posY = _vValidator.ToSinOutOfRange(s.Height - p.Y - s.Height / 2);
         string url = string.Format("http://{0}/cgi/ptdc.cgi?command=set_relative_pos&posX={1:F6}&posY={2:F6}",
             GetAuthority(), posX, posY);
-        HttpHelper.ReadResponseText(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
     }
 
     #region Url commands
@@ -361,7 +361,7 @@ public class DLinkPtzDevice : PtzControllerBase
     private bool CheckZoomSupports()
     {
         string cmdUrl = string.Format("http://{0}{1}", GetAuthority(), "/config/ptz_info.cgi");
-        var result = HttpHelper.ReadResponseText(GetConnectionParameters(), cmdUrl, false, true, null, "\r\n", false, 15000);
+        var result = HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), cmdUrl, false, true, null, "\r\n", false, 15000);
         if (string.IsNullOrEmpty(result))
         {
             Logger.LogError("Не удалось запросить PTZ-возможности камеры", "AACA8C83-CF20-485D-9818-8CF4BF68B0F4");
@@ -375,7 +375,7 @@ public class DLinkPtzDevice : PtzControllerBase
     private bool CheckModel()
     {
         string url = string.Format("http://{0}/cgi/ptdc.cgi?command=get_pos", GetAuthority());
-        var result = HttpHelper.ReadResponseText(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
+        var result = HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
         // Any non-empty answer to get_pos marks the newer model. An empty or failed answer falls
         // back to the older command set.
         return !string.IsNullOrEmpty(result);
@@ -441,7 +441,7 @@ public class DLinkPtzDevice : PtzControllerBase
             // </BasicProperty> 
             // </CameraConfig>
             var url = string.Format("http://{0}/cgi/ptdc.cgi?command=get_view_angle", GetAuthority());
-            var result = HttpHelper.ReadResponseText(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
+            var result = HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
             if (string.IsNullOrEmpty(result))
             {
                 Logger.LogError("Не удалось выполнить запрос конфигурации центрировани");
@@ -469,7 +469,7 @@ public class DLinkPtzDevice : PtzControllerBase
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "Не удалось определить настройки центрирования");
+            Logger.WriteExceptionInfo(e, "Не удалось определить настройки центрирования");
             return false;
         }
     }

@@ -99,7 +99,7 @@ public class CgiStreamClient
             // send no Authorization header.
             if (!string.IsNullOrEmpty(credentials.UserName) || !string.IsNullOrEmpty(credentials.Password))
             {
-                var authHeaderValue = BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
+                var authHeaderValue = AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
                 webRequest.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", authHeaderValue));
             }
             webResponseInstance = (HttpWebResponse)webRequest.GetResponse();
@@ -250,7 +250,7 @@ public class CgiStreamClient
 
             if (!string.IsNullOrEmpty(credentials.UserName) || !string.IsNullOrEmpty(credentials.Password))
             {
-                var authHeaderValue = BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
+                var authHeaderValue = AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
                 webRequest.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", authHeaderValue));
             }
             Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: " + fullUrl);

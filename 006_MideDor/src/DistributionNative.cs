@@ -61,7 +61,7 @@ public abstract class DistributionNative : RtspClientBase14
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             isReturn = false;
         }
         try
@@ -76,7 +76,7 @@ public abstract class DistributionNative : RtspClientBase14
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             isReturn = false;
         }
 
@@ -154,7 +154,7 @@ public abstract class DistributionNative : RtspClientBase14
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             return false;
         }
     }
@@ -190,7 +190,7 @@ public abstract class DistributionNative : RtspClientBase14
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при посылки данных камере при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при посылки данных камере при установлении соединения.");
             return false;
         }
     }
@@ -214,7 +214,7 @@ public abstract class DistributionNative : RtspClientBase14
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
             return null;
         }
     }
@@ -268,7 +268,7 @@ public abstract class DistributionNative : RtspClientBase14
             // Авторизация с варинтом Basic
             if (AuthMode == AuthenticationType.Basic)
             {
-                AuthorizationStr = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+                AuthorizationStr = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(UserName, Password);
             }
                 // Авторизация с вариантом Digest без qop
             else if (AuthMode == AuthenticationType.DigestWithoutQop)
@@ -352,7 +352,7 @@ public abstract class DistributionNative : RtspClientBase14
             // Авторизация с варинтом Basic
             if (AuthMode == AuthenticationType.Basic)
             {
-                AuthorizationStr = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+                AuthorizationStr = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(UserName, Password);
             }
                 // Авторизация с вариантом Digest без qop
             else if (AuthMode == AuthenticationType.DigestWithoutQop)
@@ -410,7 +410,7 @@ public abstract class DistributionNative : RtspClientBase14
             // Авторизация с варинтом Basic
             if (AuthMode == AuthenticationType.Basic)
             {
-                AuthorizationStr = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+                AuthorizationStr = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(UserName, Password);
             }
                 // Авторизация с вариантом Digest без qop
             else if (AuthMode == AuthenticationType.DigestWithoutQop)
@@ -466,7 +466,7 @@ public abstract class DistributionNative : RtspClientBase14
             // Авторизация с варинтом Basic
             if (AuthMode == AuthenticationType.Basic)
             {
-                AuthorizationStr = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+                AuthorizationStr = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(UserName, Password);
             }
                 // Авторизация с вариантом Digest без qop
             else if (AuthMode == AuthenticationType.DigestWithoutQop)
@@ -518,7 +518,7 @@ public abstract class DistributionNative : RtspClientBase14
             // Авторизация с варинтом Basic
             if (AuthMode == AuthenticationType.Basic)
             {
-                AuthorizationStr = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+                AuthorizationStr = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(UserName, Password);
             }
                 // Авторизация с вариантом Digest без qop
             else if (AuthMode == AuthenticationType.DigestWithoutQop)
@@ -572,7 +572,7 @@ public abstract class DistributionNative : RtspClientBase14
             // Авторизация с варинтом Basic
             if (AuthMode == AuthenticationType.Basic)
             {
-                AuthorizationStr = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+                AuthorizationStr = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(UserName, Password);
             }
                 // Авторизация с вариантом Digest без qop
             else if (AuthMode == AuthenticationType.DigestWithoutQop)

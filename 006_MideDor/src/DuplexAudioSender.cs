@@ -61,7 +61,7 @@ public class DuplexAudioSender
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "4F206514-B97E-47F4-B3B0-F9108D564E95");
+            Logger.WriteExceptionInfo(ex, "4F206514-B97E-47F4-B3B0-F9108D564E95");
         }
     }
 
@@ -96,7 +96,7 @@ public class DuplexAudioSender
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошиба в процессе передачи звука");
+            Logger.WriteExceptionInfo(ex, "Ошиба в процессе передачи звука");
         }
     }
     private List<byte[]> SplitFrame(RawG711UFrame b)
@@ -129,7 +129,7 @@ public class DuplexAudioSender
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошиба в процессе обработки звукового кадра от хоста");
+            Logger.WriteExceptionInfo(ex, "Ошиба в процессе обработки звукового кадра от хоста");
             return null;
         }
     }
@@ -173,7 +173,7 @@ public class DuplexAudioSender
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при конструировании пакета с дуплексным звуком");
+            Logger.WriteExceptionInfo(ex, "Ошибка при конструировании пакета с дуплексным звуком");
             return null;
         }
     }
@@ -228,7 +228,7 @@ public class DuplexAudioSender
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "5DC2BB2F-03BC-416F-8060-785D47C1EC92");
+            Logger.WriteExceptionInfo(ex, "5DC2BB2F-03BC-416F-8060-785D47C1EC92");
         }
     }
 
@@ -246,7 +246,7 @@ public class DuplexAudioSender
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "A17180AF-FEB7-42EB-94C3-4ACEB430A495");
+            Logger.WriteExceptionInfo(ex, "A17180AF-FEB7-42EB-94C3-4ACEB430A495");
         }
     }
 }

@@ -34,7 +34,7 @@ public class DvrPtzController : PtzControllerBase
     private readonly string requestAuthorizationHeader;
     private readonly IBytesMemoryManager bytesMemoryManager;
     private int baudRate;
-    private readonly HttpRequestSender httpRequestManager = new HttpRequestSender(false);
+    private readonly CgiWebClient httpRequestManager = new CgiWebClient(false);
 
     public DvrPtzController(ConnectionParameters conParams) : base(conParams)
     {
@@ -196,7 +196,7 @@ public class DvrPtzController : PtzControllerBase
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, $@"Error while parsing baud rate of channel {GetChannelNumber()}. Will set baud rate to {2400}");
+            Logger.WriteExceptionInfo(e, $@"Error while parsing baud rate of channel {GetChannelNumber()}. Will set baud rate to {2400}");
         }
         
         return 2400;

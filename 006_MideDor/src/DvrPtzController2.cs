@@ -49,7 +49,7 @@ public class DvrPtzController2 : PtzControllerBase
     /// </summary>
     string _lastFocusAction;
 
-    private static readonly HttpRequestSender _requestSender = new HttpRequestSender();
+    private static readonly CgiWebClient _requestSender = new CgiWebClient();
 
     public DvrPtzController2(ConnectionParameters conParams) : base(conParams)
     {
@@ -269,6 +269,6 @@ public class DvrPtzController2 : PtzControllerBase
               string.Format("&arg2={0}", arg2) +
               string.Format("&arg3={0}", arg3);
 
-        HttpRequestHelper.ExecuteGetRequest(_requestSender, ConParams, req);
+        HttpRequestExecutor.ExecuteGetRequest(_requestSender, ConParams, req);
     }
 }

@@ -8,7 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 /// </summary>
 public class DynacolorPtzControl : PtzController4
 {
-    protected readonly HttpRequestSender cgiConnection = new HttpRequestSender(false);
+    protected readonly CgiWebClient cgiConnection = new CgiWebClient(false);
 
     public DynacolorPtzControl(ConnectionParameters conParams)
         : base(conParams)
@@ -48,7 +48,7 @@ public class DynacolorPtzControl : PtzController4
         // send "downright".
         string PTZcommand = GetStepMoveComand(panValue, tiltValue);
 
-        String response = HttpRequestHelper.ExecuteGetRequest(cgiConnection, ConParams, PTZcommand);
+        String response = HttpRequestExecutor.ExecuteGetRequest(cgiConnection, ConParams, PTZcommand);
         return;
     }
 
@@ -58,7 +58,7 @@ public class DynacolorPtzControl : PtzController4
         // the reply.
         string regexComand = "move={[\\w,\\s,|]*}";
         string PTZinfoComand = "/cgi-bin/com/ptz.cgi?info=1"; 
-        String response = HttpRequestHelper.ExecuteGetRequest(cgiConnection, ConParams, PTZinfoComand);
+        String response = HttpRequestExecutor.ExecuteGetRequest(cgiConnection, ConParams, PTZinfoComand);
 
         if (Regex.IsMatch(response, regexComand))
         {

@@ -72,7 +72,7 @@ public class Epn3600PtzController : PtzControllerBase
         });
         string body = string.Format("video=2&xml=<CMD>00080101<TEXT>{0}</TEXT></CMD>", text);
         string url = string.Format("http://{0}:{1}{2}", base.GetHost(), base.GetPort(), "/cgi-bin/cgiStream");
-        HttpHelper.ReadResponseText(base.GetCredentials(), url, body, Encoding.UTF8, false);
+        HttpDeviceHelper.GetTextWithOptions(base.GetCredentials(), url, body, Encoding.UTF8, false);
     }
 
     public override string[] GetPresetsNames()

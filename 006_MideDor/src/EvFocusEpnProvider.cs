@@ -84,7 +84,7 @@ public class EpnStreamSession
 
             if (!(string.IsNullOrEmpty(credentials.UserName) && string.IsNullOrEmpty(credentials.Password)))
             {
-                string auth = BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
+                string auth = AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
                 request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", auth));
             }
 
@@ -218,7 +218,7 @@ public class EpnStreamSession
 
             if (!(string.IsNullOrEmpty(credentials.UserName) && string.IsNullOrEmpty(credentials.Password)))
             {
-                string auth = BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
+                string auth = AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
                 request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", auth));
             }
 

@@ -90,7 +90,7 @@ public abstract class FallbackStreamProvider : Mpeg4StreamProviderBase2
         }
         catch( Exception ex)
         {
-            Logger.LogError2(ex, 
+            Logger.WriteExceptionInfo(ex, 
                 "Ошибка при подключении к камере по RTP over HTTP, сейчас будет выполнена попыка подключения по RTP over TCP.");
         }
         //в случае неудачи - пробуем подключиться по RTP over TCP 
@@ -140,7 +140,7 @@ public abstract class FallbackStreamProvider : Mpeg4StreamProviderBase2
             }
             catch (Exception ex)
             {
-                Logger.LogError2(ex,
+                Logger.WriteExceptionInfo(ex,
                 "Ошибка при подключении к камере по RTP over TCP, сейчас будет выполнена попыка подключения по RTP over UDP.");
             }
         }

@@ -118,7 +118,7 @@ public
         }
         catch (Exception      e)
         {
-            Logger.LogError2(e, "2FCF13FE-094B-4DA9-94A0-3DD62FF54A0A");
+            Logger.WriteExceptionInfo(e, "2FCF13FE-094B-4DA9-94A0-3DD62FF54A0A");
         }
     }
 

@@ -65,7 +65,7 @@ public class FtpStorageClient : IDisposable
     }
     catch(Exception ex)
     {
-      Logger.LogError2(ex, "{BED79758-81BF-492F-ABBE-F98959B7B2A5}");
+      Logger.WriteExceptionInfo(ex, "{BED79758-81BF-492F-ABBE-F98959B7B2A5}");
     }
   }
   /// <summary>

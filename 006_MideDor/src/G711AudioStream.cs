@@ -84,7 +84,7 @@ public class G711AudioStream : AudioStreamBase
 
     private bool StartAudioSending()
     {
-        string authorizationHeader = "Basic " + BasicAuthEncoder.EncodeBasic(Credentials2);
+        string authorizationHeader = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Credentials2);
         // The oversized Content-length keeps the POST open, so frames can be appended for the life
         // of the stream. Authorization is built here because this request bypasses the web request
         // helper.

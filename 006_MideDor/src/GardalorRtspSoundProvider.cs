@@ -64,7 +64,7 @@ internal class GardalorRtspSoundProvider : CameraStreamBase
 
     private string GetReqString()
     {
-        var authStr = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
+        var authStr = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
         var reqStr =
         string.Format("POST /sendaudio HTTP/1.1\r\n" +
         "User-Agent: {0}\r\n" +

@@ -93,7 +93,7 @@ internal class GetRequestPtzController : PtzControllerBase
 		}
 
 		// If the direction is none of the eight, control stays 0, the same value Stop sends.
-		HttpRequestHelper.ExecuteGetRequest(
+		HttpRequestExecutor.ExecuteGetRequest(
 				HttpCommandSender,
 				ConParams,
 				$"/vb.htm?control={control}&speed={aSpeed}&point=0");
@@ -101,7 +101,7 @@ internal class GetRequestPtzController : PtzControllerBase
 
 	public override void Stop()
 	{
-		HttpRequestHelper.ExecuteGetRequest(
+		HttpRequestExecutor.ExecuteGetRequest(
 				HttpCommandSender,
 				ConParams,
 				"/vb.htm?control=0&speed=0&point=0");
@@ -109,7 +109,7 @@ internal class GetRequestPtzController : PtzControllerBase
 
 	public override void SetPresetPosition(int presetIndex)
 	{
-		HttpRequestHelper.ExecuteGetRequest(
+		HttpRequestExecutor.ExecuteGetRequest(
 				HttpCommandSender,
 				ConParams,
 				$"/vb.htm?control=15&speed=34&point={presetIndex + 1}");
@@ -130,7 +130,7 @@ internal class GetRequestPtzController : PtzControllerBase
 	{
 		int speed = (int)Math.Round(this._speedMapper.Map(Math.Abs(requestedSpeed)));
 
-		HttpRequestHelper.ExecuteGetRequest(
+		HttpRequestExecutor.ExecuteGetRequest(
 				HttpCommandSender,
 				ConParams,
 				$"/vb.htm?control=9&speed={speed}&point=0");
@@ -140,7 +140,7 @@ internal class GetRequestPtzController : PtzControllerBase
 	{
 		int speed = (int)Math.Round(this._speedMapper.Map(Math.Abs(requestedSpeed)));
 
-		HttpRequestHelper.ExecuteGetRequest(
+		HttpRequestExecutor.ExecuteGetRequest(
 				HttpCommandSender,
 				ConParams,
 				$"/vb.htm?control=10&speed={speed}&point=0");
@@ -150,7 +150,7 @@ internal class GetRequestPtzController : PtzControllerBase
 	{
 		int speed = (int)Math.Round(this._speedMapper.Map(Math.Abs(requestedSpeed)));
 
-		HttpRequestHelper.ExecuteGetRequest(
+		HttpRequestExecutor.ExecuteGetRequest(
 				HttpCommandSender,
 				ConParams,
 				$"/vb.htm?control=11&speed={speed}&point=0");
@@ -160,7 +160,7 @@ internal class GetRequestPtzController : PtzControllerBase
 	{
 		int speed = (int)Math.Round(this._speedMapper.Map(Math.Abs(requestedSpeed)));
 
-		HttpRequestHelper.ExecuteGetRequest(
+		HttpRequestExecutor.ExecuteGetRequest(
 				HttpCommandSender,
 				ConParams,
 				$"/vb.htm?control=12&speed={speed}&point=0");

@@ -64,7 +64,7 @@ public class GnzStreamProvider : GnzBaseProvider
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             return null;
         }
     }

@@ -49,9 +49,9 @@ internal class HttpAudioFrameProvider : _CnzqM0lx47PG18drEvilE2mHEmB
 
     private void SetAudioMute(bool isMute)
     {
-        var query = new HttpRequestSender();
+        var query = new CgiWebClient();
         var request = string.Format(AudioMuteFormat, (isMute ? 0 : 1));
-        HttpRequestHelper.ExecutePostRequest(query, ConParams, "/audiocontrol.cgi", request);
+        HttpRequestExecutor.ExecutePostRequest(query, ConParams, "/audiocontrol.cgi", request);
     }
 
     protected override void ReceiveFrames(CancellationToken cts)

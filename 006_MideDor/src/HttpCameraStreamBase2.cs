@@ -57,7 +57,7 @@ public abstract class HttpCameraStreamBase2 : FrameProviderBase3
 
         // отправляем команду
         string request = $"GET /cgi-bin/Stream?" +
-            $"Video Authorization: Basic {BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password)}" +
+            $"Video Authorization: Basic {AuthenticationHelper.ComputeBasicAuthToken(Credentials2.UserName, Credentials2.Password)}" +
             "?webcamPWD=UserCookie00000" +
             "\r\n\r\n";
         // The request is written as ASCII and no reply header is read here; the frame reader skips

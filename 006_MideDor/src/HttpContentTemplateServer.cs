@@ -62,7 +62,7 @@ public abstract class HttpContentTemplateServer : FrameProviderBase3
 				// the same request goes out without a login.
 				if(!String.IsNullOrEmpty(Credentials2.UserName) || !String.IsNullOrEmpty(Credentials2.Password))
 				{
-					string encoded = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+					string encoded = AuthenticationHelper.ComputeBasicAuthToken(Credentials2.UserName, Credentials2.Password);
 					Request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", encoded));
 				}
 				Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase);

@@ -133,7 +133,7 @@ public class HttpMjpegReader
 			// only when a user name or password is set.
 			if (!string.IsNullOrEmpty(Credentials.UserName) || !string.IsNullOrEmpty(Credentials.Password))
 			{
-				string text = BasicAuthEncoder.EncodeBasic(Credentials.UserName, Credentials.Password);
+				string text = AuthenticationHelper.ComputeBasicAuthToken(Credentials.UserName, Credentials.Password);
 				Request.Headers.Add(HttpRequestHeader.Authorization, $"Basic {text}");
 			}
 			Response = (HttpWebResponse)Request.GetResponse();

@@ -14,8 +14,8 @@ internal class HttpPtzController5 : PtzControllerBase
     private const int HorizontalSectors = 33;
     private const int VerticalSectors = 24;
 
-    private readonly HttpRequestSender
-        _requestSender = new HttpRequestSender();
+    private readonly CgiWebClient
+        _requestSender = new CgiWebClient();
 
     public HttpPtzController5(ConnectionParameters conParams) : base(conParams)
     {
@@ -64,19 +64,19 @@ internal class HttpPtzController5 : PtzControllerBase
         // Doubles are formatted with the current culture, so a fractional offset may carry a comma
         // separator.
         var query = string.Format("/cgi/ptdc.cgi?command=set_relative_pos&posX={0}&posY={1}", moveX, moveY);
-        HttpRequestHelper.ExecuteGetRequest(_requestSender, ConParams, query);
+        HttpRequestExecutor.ExecuteGetRequest(_requestSender, ConParams, query);
     }
 
     public override void MoveToHome()
     {
         const string query = "/cgi/ptdc.cgi?command=go_home";
-        HttpRequestHelper.ExecuteGetRequest(_requestSender, ConParams, query);
+        HttpRequestExecutor.ExecuteGetRequest(_requestSender, ConParams, query);
     }
 
     public override void SetPresetPosition(int index)
     {
         var query = string.Format("/cgi/ptdc.cgi?command=goto_preset_position&index={0}", index);
-        HttpRequestHelper.ExecuteGetRequest(_requestSender, ConParams, query);
+        HttpRequestExecutor.ExecuteGetRequest(_requestSender, ConParams, query);
     }
 
     public override string[] GetPresetsNames()

@@ -67,7 +67,7 @@ using Basic.Net;
 
                 if (!string.IsNullOrEmpty(credentials.UserName) || !string.IsNullOrEmpty(credentials.Password))
                 {
-                    string credentials = BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
+                    string credentials = AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
                     request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", credentials));
                 }
 

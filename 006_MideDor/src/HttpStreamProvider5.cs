@@ -64,7 +64,7 @@ public abstract class HttpStreamProvider5 : FrameProviderBase3
 			}
 			if (!string.IsNullOrEmpty(Credentials2.UserName) || !string.IsNullOrEmpty(Credentials2.Password))
 			{
-				string credentials = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+				string credentials = AuthenticationHelper.ComputeBasicAuthToken(Credentials2.UserName, Credentials2.Password);
 				_httpRequest.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", credentials));
 			}
 			_httpResponse = (HttpWebResponse)_httpRequest.GetResponse();

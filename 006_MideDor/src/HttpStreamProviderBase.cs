@@ -53,7 +53,7 @@ public abstract class HttpStreamProviderBase : FrameProviderBase3
         // использование элементов HTTP-аутентификации
         if (!string.IsNullOrEmpty(Credentials2.UserName) || !string.IsNullOrEmpty(Credentials2.Password))
         {
-                string encoded = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+                string encoded = AuthenticationHelper.ComputeBasicAuthToken(Credentials2.UserName, Credentials2.Password);
                 Request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", encoded));
             }
 

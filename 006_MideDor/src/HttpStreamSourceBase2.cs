@@ -68,7 +68,7 @@ public abstract class HttpStreamSourceBase2 : FrameProviderBase3
             // request repeats the anonymous one.
             if (!string.IsNullOrEmpty(Credentials2.UserName) || !string.IsNullOrEmpty(Credentials2.Password))
             {
-                string ci = BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password);
+                string ci = AuthenticationHelper.ComputeBasicAuthToken(Credentials2.UserName, Credentials2.Password);
                 // The Basic header goes with the first request, without waiting for a challenge.
                 Request.Headers.Add(HttpRequestHeader.Authorization, String.Format("Basic {0}", ci));
             }

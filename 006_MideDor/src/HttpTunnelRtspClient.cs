@@ -58,7 +58,7 @@ public abstract class HttpTunnelRtspClient : RTPClientBase
         }
         catch (Exception err)
         {
-            Logger.LogError2(err, "");
+            Logger.WriteExceptionInfo(err, "");
             res = false;
         }
 
@@ -76,7 +76,7 @@ public abstract class HttpTunnelRtspClient : RTPClientBase
         }
         catch (Exception err)
         {
-            Logger.LogError2(err, "");
+            Logger.WriteExceptionInfo(err, "");
             res = false;
         }
 
@@ -173,7 +173,7 @@ public abstract class HttpTunnelRtspClient : RTPClientBase
         }
         catch (Exception err)
         {
-            Logger.LogError2(err, "");
+            Logger.WriteExceptionInfo(err, "");
             return false;
         }
     }
@@ -212,7 +212,7 @@ public abstract class HttpTunnelRtspClient : RTPClientBase
         }
         catch (Exception err)
         {
-            Logger.LogError2(err, "Ошибка при посылки данных камере при установлении соединения.");
+            Logger.WriteExceptionInfo(err, "Ошибка при посылки данных камере при установлении соединения.");
             return false;
         }
     }
@@ -238,7 +238,7 @@ public abstract class HttpTunnelRtspClient : RTPClientBase
         }
         catch (Exception err)
         {
-            Logger.LogError2(err, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+            Logger.WriteExceptionInfo(err, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
             return null;
         }
     }
@@ -300,7 +300,7 @@ public abstract class HttpTunnelRtspClient : RTPClientBase
             string authorization = "";
             if (AuthType == AuthenticationType.Basic)
             {
-                authorization = "Basic " + BasicAuthEncoder.EncodeBasic(RawUrl, AlternateUrl);               
+                authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(RawUrl, AlternateUrl);               
             }
             else if (AuthType == AuthenticationType.DigestWithoutQop)
             {
@@ -390,7 +390,7 @@ public abstract class HttpTunnelRtspClient : RTPClientBase
             string authorization = "";
             if (AuthType == AuthenticationType.Basic)
             {
-                authorization = "Basic " + BasicAuthEncoder.EncodeBasic(RawUrl, AlternateUrl);               
+                authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(RawUrl, AlternateUrl);               
             }
             else if (AuthType == AuthenticationType.DigestWithoutQop)
             {
@@ -450,7 +450,7 @@ public abstract class HttpTunnelRtspClient : RTPClientBase
             string authorization = "";
             if (AuthType == AuthenticationType.Basic)
             {
-                authorization = "Basic " + BasicAuthEncoder.EncodeBasic(RawUrl, AlternateUrl);                
+                authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(RawUrl, AlternateUrl);                
             }
             else if (AuthType == AuthenticationType.DigestWithoutQop)
             {
@@ -508,7 +508,7 @@ public abstract class HttpTunnelRtspClient : RTPClientBase
             string authorization = "";
             if (AuthType == AuthenticationType.Basic)
             {
-                authorization = "Basic " + BasicAuthEncoder.EncodeBasic(RawUrl, AlternateUrl);                
+                authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(RawUrl, AlternateUrl);                
             }
             else if (AuthType == AuthenticationType.DigestWithoutQop)
             {
@@ -566,7 +566,7 @@ public abstract class HttpTunnelRtspClient : RTPClientBase
             string authorization = "";
             if (AuthType == AuthenticationType.Basic)
             {
-                authorization = "Basic " + BasicAuthEncoder.EncodeBasic(RawUrl, AlternateUrl);                
+                authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(RawUrl, AlternateUrl);                
             }
             else if (AuthType == AuthenticationType.DigestWithoutQop)
             {

@@ -38,7 +38,7 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
         }
         catch (Exception exception)
         {
-            Logger.LogError2(exception, "");
+            Logger.WriteExceptionInfo(exception, "");
             result = false;
         }
         try
@@ -53,7 +53,7 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
         }
         catch (Exception exception2)
         {
-            Logger.LogError2(exception2, "");
+            Logger.WriteExceptionInfo(exception2, "");
             result = false;
         }
         return result;
@@ -111,7 +111,7 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
         }
         catch (Exception x)
         {
-            Logger.LogError2(x, "");
+            Logger.WriteExceptionInfo(x, "");
             return false;
         }
     }
@@ -139,7 +139,7 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
         }
         catch (Exception x)
         {
-            Logger.LogError2(x, "Ошибка при посылки данных камере при установлении соединения.");
+            Logger.WriteExceptionInfo(x, "Ошибка при посылки данных камере при установлении соединения.");
             return false;
         }
     }
@@ -160,7 +160,7 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
         }
         catch (Exception x)
         {
-            Logger.LogError2(x, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+            Logger.WriteExceptionInfo(x, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
             return null;
         }
     }

@@ -67,7 +67,7 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, string.Empty);
+            Logger.WriteExceptionInfo(e, string.Empty);
             // Any failure while closing makes the whole method return false, even when base.Close
             // succeeded.
             isDisposed = false;
@@ -87,7 +87,7 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, string.Empty);
+            Logger.WriteExceptionInfo(e, string.Empty);
             // A failure on the POST channel also makes the method return false.
             isDisposed = false;
         }
@@ -207,7 +207,7 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, string.Empty);
+            Logger.WriteExceptionInfo(e, string.Empty);
             return false;
         }
 
@@ -257,7 +257,7 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "Ошибка при посылки данных камере при установлении соединения.");
+            Logger.WriteExceptionInfo(e, "Ошибка при посылки данных камере при установлении соединения.");
             return false;
         }
 
@@ -285,7 +285,7 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+            Logger.WriteExceptionInfo(e, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
             return null;
         }
 

@@ -40,7 +40,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, string.Empty);
+            Logger.WriteExceptionInfo(ex, string.Empty);
             result = false;
         }
         try
@@ -55,7 +55,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, string.Empty);
+            Logger.WriteExceptionInfo(ex, string.Empty);
             result = false;
         }
         return result;
@@ -112,7 +112,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, string.Empty);
+            Logger.WriteExceptionInfo(ex, string.Empty);
             return false;
         }
     }
@@ -139,7 +139,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при посылки данных камере при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при посылки данных камере при установлении соединения.");
             return false;
         }
     }
@@ -158,7 +158,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
             return null;
         }
     }
@@ -198,7 +198,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             string authorization = "";
             if (AuthenticationMode == AuthenticationType.Basic)
             {
-                authorization = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+                authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(UserName, Password);
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithoutQop)
             {
@@ -260,7 +260,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             string authorization = "";
             if (AuthenticationMode == AuthenticationType.Basic)
             {
-                authorization = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+                authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(UserName, Password);
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithoutQop)
             {
@@ -309,7 +309,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             string authorization = "";
             if (AuthenticationMode == AuthenticationType.Basic)
             {
-                authorization = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+                authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(UserName, Password);
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithoutQop)
             {
@@ -347,7 +347,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             string authorization = "";
             if (AuthenticationMode == AuthenticationType.Basic)
             {
-                authorization = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+                authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(UserName, Password);
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithoutQop)
             {
@@ -385,7 +385,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             string authorization = "";
             if (AuthenticationMode == AuthenticationType.Basic)
             {
-                authorization = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+                authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(UserName, Password);
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithoutQop)
             {

@@ -100,7 +100,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
     }
     catch (Exception ex)
     {
-      Logger.LogError2(ex, "");
+      Logger.WriteExceptionInfo(ex, "");
       success = false;
     }
 
@@ -118,7 +118,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
     }
     catch (Exception ex)
     {
-      Logger.LogError2(ex, "");
+      Logger.WriteExceptionInfo(ex, "");
       success = false;
     }
 
@@ -217,7 +217,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
         {
           // In Basic mode this value depends only on the user name and password, so it is the same
           // for every request.
-          postAuthorization = "Basic " + BasicAuthEncoder.EncodeBasic(this.UserName, this.Password);
+          postAuthorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(this.UserName, this.Password);
         }
         else if (this.AuthenticationMode == AuthenticationType.DigestNoneQop)
         {
@@ -277,7 +277,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
       // now "POST".
       if (this.AuthenticationMode == AuthenticationType.Basic)
       {
-        postAuthorization = "Basic " + BasicAuthEncoder.EncodeBasic(this.UserName, this.Password);
+        postAuthorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(this.UserName, this.Password);
       }
       else if (this.AuthenticationMode == AuthenticationType.DigestNoneQop)
       {
@@ -332,7 +332,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
     {
       // Any exception, including a failed connect or a non-numeric status, is logged and reported
       // as false.
-      Logger.LogError2(ex, "");
+      Logger.WriteExceptionInfo(ex, "");
       return false;
     }
   }
@@ -369,7 +369,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
     }
     catch (Exception ex)
     {
-      Logger.LogError2(ex, "Ошибка при посылки данных камере при установлении соединения.");
+      Logger.WriteExceptionInfo(ex, "Ошибка при посылки данных камере при установлении соединения.");
       return false;
     }
   }
@@ -398,7 +398,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
     }
     catch (Exception ex)
     {
-      Logger.LogError2(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+      Logger.WriteExceptionInfo(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
       return null;
     }
   }
@@ -425,7 +425,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
 
       if (this.AuthenticationMode == AuthenticationType.Basic)
       {
-        authorization = "Basic " + BasicAuthEncoder.EncodeBasic(this.UserName, this.Password);
+        authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(this.UserName, this.Password);
       }
       else if (this.AuthenticationMode == AuthenticationType.DigestNoneQop)
       {
@@ -485,7 +485,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
 
       if (this.AuthenticationMode == AuthenticationType.Basic)
       {
-        authorization = "Basic " + BasicAuthEncoder.EncodeBasic(this.UserName, this.Password);
+        authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(this.UserName, this.Password);
       }
       else if (this.AuthenticationMode == AuthenticationType.DigestNoneQop)
       {
@@ -566,7 +566,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
 
       if (this.AuthenticationMode == AuthenticationType.Basic)
       {
-        authorization = "Basic " + BasicAuthEncoder.EncodeBasic(this.UserName, this.Password);
+        authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(this.UserName, this.Password);
       }
       else if (this.AuthenticationMode == AuthenticationType.DigestNoneQop)
       {
@@ -624,7 +624,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
 
       if (this.AuthenticationMode == AuthenticationType.Basic)
       {
-        authorization = "Basic " + BasicAuthEncoder.EncodeBasic(this.UserName, this.Password);
+        authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(this.UserName, this.Password);
       }
       else if (this.AuthenticationMode == AuthenticationType.DigestNoneQop)
       {
@@ -682,7 +682,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
 
       if (this.AuthenticationMode == AuthenticationType.Basic)
       {
-        authorization = "Basic " + BasicAuthEncoder.EncodeBasic(this.UserName, this.Password);
+        authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(this.UserName, this.Password);
       }
       else if (this.AuthenticationMode == AuthenticationType.DigestNoneQop)
       {
@@ -738,7 +738,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
 
       if (this.AuthenticationMode == AuthenticationType.Basic)
       {
-        authorization = "Basic " + BasicAuthEncoder.EncodeBasic(this.UserName, this.Password);
+        authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(this.UserName, this.Password);
       }
       else if (this.AuthenticationMode == AuthenticationType.DigestNoneQop)
       {
@@ -794,7 +794,7 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
 
       if (this.AuthenticationMode == AuthenticationType.Basic)
       {
-        authorization = "Basic " + BasicAuthEncoder.EncodeBasic(this.UserName, this.Password);
+        authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(this.UserName, this.Password);
       }
       else if (this.AuthenticationMode == AuthenticationType.DigestNoneQop)
       {

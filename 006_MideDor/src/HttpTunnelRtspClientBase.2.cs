@@ -63,7 +63,7 @@ public abstract class HttpTunnelRtspClientBase : RtspSessionBase
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             res = false;
         }
 
@@ -79,7 +79,7 @@ public abstract class HttpTunnelRtspClientBase : RtspSessionBase
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             res = false;
         }
 
@@ -171,7 +171,7 @@ public abstract class HttpTunnelRtspClientBase : RtspSessionBase
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "");
+            Logger.WriteExceptionInfo(ex, "");
             return false;
         }
     }
@@ -203,7 +203,7 @@ public abstract class HttpTunnelRtspClientBase : RtspSessionBase
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при посылки данных камере при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при посылки данных камере при установлении соединения.");
             return false;
         }
     }
@@ -224,7 +224,7 @@ public abstract class HttpTunnelRtspClientBase : RtspSessionBase
         }
         catch (Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
+            Logger.WriteExceptionInfo(ex, "Ошибка при чтении данных с камеры по протоколу RTSP при установлении соединения.");
             return null;
         }
     }

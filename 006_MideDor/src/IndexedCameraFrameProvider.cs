@@ -78,7 +78,7 @@ public class IndexedCameraFrameProvider : RtspCameraStream
         }
         catch (Exception e)
         {
-            Logger.LogError2(e, "sgdghfgjfkjgdhkyeq");
+            Logger.WriteExceptionInfo(e, "sgdghfgjfkjgdhkyeq");
         }
         _port = 10080;
     }

@@ -82,7 +82,7 @@ internal class InstreamAudioStream : CameraStreamBase
 
     private string BuildHeader()
     {
-        string authLogin = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
+        string authLogin = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
 
         // The large Content-Length keeps the request body open for the whole session, because the
         // body is an endless audio stream.

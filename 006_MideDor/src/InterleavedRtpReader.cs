@@ -302,7 +302,7 @@ public class InterleavedRtpReader
 					}
 					catch (Exception ex)
 					{
-						Logger.LogError2( ex, "Ошибка при посылки данных камере по протоколу RTCP: \n" );
+						Logger.WriteExceptionInfo( ex, "Ошибка при посылки данных камере по протоколу RTCP: \n" );
 					}
 				}
 				else
@@ -319,7 +319,7 @@ public class InterleavedRtpReader
 					}
 					catch (Exception ex)
 					{
-						Logger.LogError2( ex, "Ошибка при посылки данных камере по протоколу RTCP: \n" );
+						Logger.WriteExceptionInfo( ex, "Ошибка при посылки данных камере по протоколу RTCP: \n" );
 					}
 				}
 			}

@@ -295,7 +295,7 @@ public class InterleavedRtpReceiver
           }
           catch (Exception ex)
           {
-            Logger.LogError2(ex, "Ошибка при посылки данных камере по протоколу RTCP: \n");
+            Logger.WriteExceptionInfo(ex, "Ошибка при посылки данных камере по протоколу RTCP: \n");
           }
         }
         else
@@ -318,7 +318,7 @@ public class InterleavedRtpReceiver
           }
           catch (Exception ex2)
           {
-            Logger.LogError2(ex2, "Ошибка при посылки данных камере по протоколу RTCP: \n");
+            Logger.WriteExceptionInfo(ex2, "Ошибка при посылки данных камере по протоколу RTCP: \n");
           }
         }
       }

@@ -226,7 +226,7 @@ public class InterleavedStreamReader4
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogError2(ex, @"Ошибка при посылки данных камере по протоколу RTCP: " + "\n");
+                    Logger.WriteExceptionInfo(ex, @"Ошибка при посылки данных камере по протоколу RTCP: " + "\n");
                 }
             }
         }

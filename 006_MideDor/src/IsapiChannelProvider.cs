@@ -10,7 +10,7 @@ internal class IsapiChannelProvider : IsapiBaseProvider {
         // Serialises requests per device address so concurrent callers do not query the same
         // device at once.
         using (new Basic.Utils.Threading.HashLock<string>(ConParams.Address)) {
-            response = HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, "/ISAPI/ContentMgmt/InputProxy/channels");
+            response = HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, "/ISAPI/ContentMgmt/InputProxy/channels");
         }
         if (string.IsNullOrEmpty(response)) {
             return base.GetStreamingChannels();

@@ -452,7 +452,7 @@ internal class IsapiPtzControl : PsiaPtzControl //PtzDeviceBase
             ChannelPath
             );
 
-        String response = HttpRequestHelper.ExecuteGetRequest(
+        String response = HttpRequestExecutor.ExecuteGetRequest(
             HttpCommandSender, ConParams, url
             );
 

@@ -36,8 +36,8 @@ internal class JsonPtzController : PtzControllerBase
 
 	private readonly Dictionary<PtzMoveDirection, int> _directionCodes;
 
-	private readonly HttpRequestSender _requestSender
-			= new HttpRequestSender(false);
+	private readonly CgiWebClient _requestSender
+			= new CgiWebClient(false);
 
 	#endregion
 

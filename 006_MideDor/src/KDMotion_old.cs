@@ -510,7 +510,7 @@ private int bodyContentLength;
             if (!string.IsNullOrEmpty(this.Credentials2.UserName) || !string.IsNullOrEmpty(this.Credentials2.Password))
             {
                 // данные для аутентификации
-                string authInfo = BasicAuthEncoder.EncodeBasic(this.Credentials2.UserName, this.Credentials2.Password);
+                string authInfo = AuthenticationHelper.ComputeBasicAuthToken(this.Credentials2.UserName, this.Credentials2.Password);
                 Request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", authInfo));
             }
 

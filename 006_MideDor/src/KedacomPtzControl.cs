@@ -202,7 +202,7 @@ class KedacomPtzControl : PtzControllerBase
 
     private List<PresetEntry> GetAllPresets()
     {
-        string preesetsXml = HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, "/kdsapi/video/ptz/preset");
+        string preesetsXml = HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, "/kdsapi/video/ptz/preset");
 
         // An empty or missing reply is logged and yields an empty preset list rather than an
         // exception.
@@ -219,7 +219,7 @@ class KedacomPtzControl : PtzControllerBase
 
     private void ExecuteCommandWithAuthentication(string commonCmd)
     {
-        string postResult = HttpRequestHelper.ExecutePostRequest(HttpCommandSender, ConParams, "/kdsapi/video/ptz", commonCmd);
+        string postResult = HttpRequestExecutor.ExecutePostRequest(HttpCommandSender, ConParams, "/kdsapi/video/ptz", commonCmd);
 
         // A reply without "process ok" is only logged; callers never learn the command failed.
         if (postResult == null || !IntParser.ContainsIgnoreCase(postResult, "process ok"))

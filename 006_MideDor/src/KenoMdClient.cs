@@ -100,7 +100,7 @@ internal class KenoMdClient
         }
         catch (System.Exception ex)
         {
-            Logger.LogError2(ex, "Ошибка при чтении ответов Keno MD");
+            Logger.WriteExceptionInfo(ex, "Ошибка при чтении ответов Keno MD");
         }
     }
 

@@ -30,7 +30,7 @@ public class LiveStreamProvider : RtspFrameProvider
             this.port,
             "/cgi-bin/readfile.cgi?query=RTSP");
 
-        string r2 = HttpHelper.ReadResponseText(this.credentials, r1,
+        string r2 = HttpDeviceHelper.GetTextWithOptions(this.credentials, r1,
             false, true, null, "\r\n", false,
             15000);
 

@@ -227,7 +227,7 @@ internal class AnalogChannelStatusService
     // лочка для GetAllCamerasStatusesString из-за потенциальной возможности гоночных состояний
     // они могут возникать из-за того, что данные кешируются
     private static readonly object _cacheLock = new object();
-    private static readonly HttpRequestSender _requestSender = new HttpRequestSender();
+    private static readonly CgiWebClient _requestSender = new CgiWebClient();
     #endregion
     #region Внутренние классы
     //закешированный запрос
@@ -260,7 +260,7 @@ internal class AnalogChannelStatusService
                 }
             }
             // If the request throws, the old entry stays and the next call retries.
-            g = HttpRequestHelper.ExecuteGetRequest(_requestSender, conParams, AnalogStatusUrl);
+            g = HttpRequestExecutor.ExecuteGetRequest(_requestSender, conParams, AnalogStatusUrl);
             _cache[e] = new CacheEntry
             {
                 Response = g,

@@ -352,7 +352,7 @@ public class InterleavedRtpReceiver
                             }
                             catch (Exception e)
                             {
-                                Logger.LogError2(e, "Ошибка при посылки данных камере по протоколу RTCP: \n");
+                                Logger.WriteExceptionInfo(e, "Ошибка при посылки данных камере по протоколу RTCP: \n");
                             }
                         }
                         else
@@ -368,7 +368,7 @@ public class InterleavedRtpReceiver
                             }
                             catch (Exception e)
                             {
-                                Logger.LogError2(e, "Ошибка при посылки данных камере по протоколу RTCP: \n");
+                                Logger.WriteExceptionInfo(e, "Ошибка при посылки данных камере по протоколу RTCP: \n");
                             }
                         }
                     }
