@@ -48,10 +48,10 @@ public class ActiAudioStreamProvider : CameraStreamBase
     protected override bool OpenStream(CancellationToken cancellationToken)
     {
         //Рассчитаем время на соединение
-        CalculateTimeouts(80);
+        SetServerAndPort(80);
 
         //получим порт подключения к сетевому интерфейсу камеры
-        _tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+        _tcpClient = TcpClientFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
 
         // A port defined externally for 6001 takes precedence over the control port read from the
         // camera configuration.
@@ -124,7 +124,7 @@ public class ActiAudioStreamProvider : CameraStreamBase
 
     protected override void ClearSources()
     {
-        SocketCloser.ReleaseClient(_tcpClient);
+        _tcpClient.CloseSafely();
         _tcpClient = null;
     }
 

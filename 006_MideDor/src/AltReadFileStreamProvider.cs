@@ -19,8 +19,8 @@ public class AltReadFileStreamProvider : RtspFrameProvider
   {
     // SetPort(80) must run before the URL is built, since this.port is reused for the RTSP port
     // afterwards.
-    this.SetPort(80);
-    string url = string.Format((IFormatProvider) InvariantCulture.Instance, "http://{0}:{1}{2}", (object) this.ipAddress, (object) this.port, (object) "/cgi-bin/readfile.cgi?query=RTSP");
+    this.SetServerAndPort(80);
+    string url = string.Format((IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "http://{0}:{1}{2}", (object) this.ipAddress, (object) this.port, (object) "/cgi-bin/readfile.cgi?query=RTSP");
     string input = HttpDeviceHelper.GetTextWithOptions(this.credentials, url, false, true, (Encoding) null, "\r\n", false, 15000);
     this.port = RtspUrlParser.ParseRtspPort(input, this.subParams.StreamType);
     this.auxiliaryText = this.GetMediaPath();

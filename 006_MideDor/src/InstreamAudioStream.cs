@@ -31,11 +31,11 @@ internal class InstreamAudioStream : CameraStreamBase
 
     protected override bool OpenStream(CancellationToken token)
     {
-        SetConnectionTimeout(80);
+        SetServerAndPort(80);
         // Frames left from a previous session are dropped so that old sound is not sent after a
         // reconnect.
         _osq.Clear();
-        _tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+        _tcpClient = TcpClientFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
         _tcpClient.Connect(this.ipAddress, this.port);
         _ps = _tcpClient.GetStream();
 
@@ -94,7 +94,7 @@ internal class InstreamAudioStream : CameraStreamBase
                            "Content-Type: audio/basic\r\n" +
                            "Content-Length: 30000000\r\n" +
                            "Authorization: {2}\r\n\r\n";
-        strOutput = string.Format(strOutput, ClientInfo.UserAgent, ipAddress, authLogin);
+        strOutput = string.Format(strOutput, QueryStringHelper.ProductName, ipAddress, authLogin);
         return strOutput;
     }
 
