@@ -83,6 +83,27 @@ internal sealed class AnalystToolSet : Gardalor.Analysis.IPluginAnalystToolSet, 
 		return _commonConfigReader.GetCommonConfig().ChannelsConfig.SecChannels.ToList();
 	}
 
+	public Guid GetServerIdByChannel(Guid channelId)
+	{
+		return _commonConfigReader.GetCommonConfig().GetServerByChannel(channelId).Id;
+	}
+
+	public string GetServerName(Guid serverId)
+	{
+		return _commonConfigReader.GetCommonConfig().GetServer(serverId).Name;
+	}
+
+	/// <summary>The server knows one system, its own configuration's.</summary>
+	public Guid GetSystemIdByServer(Guid serverId)
+	{
+		return _commonConfigReader.GetCommonConfig().Id;
+	}
+
+	public string GetSystemName(Guid systemId)
+	{
+		return _commonConfigReader.GetCommonConfig().Name;
+	}
+
 	/// <summary>The plans; their pictures' files are in the server's data folder.</summary>
 	public IEnumerable<Gardalor.IPlanDescription> GetPlans()
 	{

@@ -66,6 +66,11 @@ namespace Localization.Strings
 
         public static partial class CarCatalog
         {
+            public static string CatalogHeader
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.CatalogHeader"); }
+            }
+
             public static string GroupBarrier
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.GroupBarrier"); }
@@ -103,6 +108,59 @@ namespace Localization.Strings
             public static string AdditionalINfo
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.AdditionalINfo"); }
+            }
+
+            public static string DirectionUnknown
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.DirectionUnknown"); }
+            }
+
+            public static string DirectionOut
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.DirectionOut"); }
+            }
+
+            public static string DirectionIn
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.DirectionIn"); }
+            }
+        }
+
+        public static partial class FiltersControlMain
+        {
+            public static string Last10min
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.FiltersControlMain.Last10min"); }
+            }
+
+            public static string Last30min
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.FiltersControlMain.Last30min"); }
+            }
+
+            public static string LastHour
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.FiltersControlMain.LastHour"); }
+            }
+
+            public static string Today
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.FiltersControlMain.Today"); }
+            }
+
+            public static string Tomorrow
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.FiltersControlMain.Tomorrow"); }
+            }
+
+            public static string ThisWeek
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.FiltersControlMain.ThisWeek"); }
+            }
+
+            public static string LastWeek
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.FiltersControlMain.LastWeek"); }
             }
         }
 

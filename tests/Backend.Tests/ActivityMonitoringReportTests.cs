@@ -59,6 +59,10 @@ namespace Backend.Tests
             public bool ConfigExists { get { return true; } }
             public IEnumerable<SecChannel> GetChannels() { throw new NotSupportedException(); }
             public ISecObjectDescription RootSecObjectDescription { get { return new ConfigRootDescription(GetChannels()); } }
+            public Guid GetServerIdByChannel(Guid channelId) { throw new NotSupportedException(); }
+            public string GetServerName(Guid serverId) { throw new NotSupportedException(); }
+            public Guid GetSystemIdByServer(Guid serverId) { throw new NotSupportedException(); }
+            public string GetSystemName(Guid systemId) { throw new NotSupportedException(); }
             public IEnumerable<IPlanDescription> GetPlans() { throw new NotSupportedException(); }
         }
 

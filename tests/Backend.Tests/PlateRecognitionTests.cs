@@ -13,6 +13,7 @@ using Gardalor.Analysis;
 using Gardalor.Archiving;
 using Gardalor.Config;
 using Microsoft.Win32;
+using PlateRecognition.Client.Common;
 using PlateRecognition.Commands;
 using PlateRecognition.Common;
 using PlateRecognition.Common.Settings.LannoNia;
@@ -36,18 +37,38 @@ namespace Backend.Tests
             public string CommonApplicationConfigPath { get; set; }
         }
 
-        private sealed class ToolSet : IPluginAnalystToolSet, IPluginsConfigReader
+        private sealed class ToolSet : IPluginAnalystToolSet, IPluginClientToolSet, IPluginsConfigReader
         {
+            public readonly Guid ChannelId = Guid.NewGuid();
+            public readonly PluginSettings Settings = new PluginSettings
+            {
+                channelSpecificSettings = new LannoNiaChannelSettings { PluginBarrierControlEnabled = true, PluginBarrierAutomaticControlEnabled = true, PluginBarrierManualControlEnabled = true },
+                generalSettings = new LannoNiaGeneralSettings { CheckedCountries = new Dictionary<string, List<string>> { { "ru", new List<string> { "ru" } } } }
+            };
+            public VideoAnalyst Analyst;
             public IArchiveEventsReader ArchiveEventsReader { get { return new Archive(); } }
             public IPluginsConfigReader ConfigReader { get { return this; } }
             public IImageResizer ImageResizer { get { return null; } }
+            public Gardalor.RealTimeFrameProviding.IToStringConverter ToStringConverter { get { return null; } }
+            public bool CanUseDatabase { get { return true; } }
+            public bool CanUseReports { get { return true; } }
+            public bool CanAccessEditingAnalystPluginsInClient { get { return true; } }
+            // The client's command reaches the channel's analyst as the server hands it on.
+            public Dictionary<Guid, object> SendChannelsCommand(Guid pluginId, List<Guid> channelIds, object command)
+            {
+                return channelIds.ToDictionary(id => id, id => pluginId == AnalystId && id == ChannelId ? Analyst.ProcessCommand(command) : null);
+            }
             public SecChannel FindChannel(Guid channelId) { return new SecChannel { Id = channelId, Name = "gate" }; }
-            public PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId) { return new PluginSettings(); }
+            public PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId) { return Settings; }
             public object FindGeneralPluginSettings(Guid pluginId) { return null; }
             public bool ConfigExists { get { return true; } }
-            public IEnumerable<SecChannel> GetChannels() { throw new NotSupportedException(); }
+            public IEnumerable<SecChannel> GetChannels() { return new[] { new SecChannel { Id = ChannelId, Name = "gate", AnalyticModules = new List<Guid> { AnalystId } } }; }
             public ISecObjectDescription RootSecObjectDescription { get { return new ConfigRootDescription(GetChannels()); } }
             public IEnumerable<IPlanDescription> GetPlans() { throw new NotSupportedException(); }
+            public Guid GetServerIdByChannel(Guid channelId) { return Guid.Empty; }
+            public string GetServerName(Guid serverId) { return "Server 1"; }
+            public Guid GetSystemIdByServer(Guid serverId) { return Guid.Empty; }
+            public string GetSystemName(Guid systemId) { return "Office"; }
         }
 
         private sealed class Archive : IArchiveEventsReader
@@ -76,31 +97,9 @@ namespace Backend.Tests
         [Fact]
         public void PlateSeenIsIdentifiedFromTheCatalogueAndOpensTheBarrier()
         {
-            var host = PluginFactory.GetDeviceRegistry();
-            var plugin = host.Plugins.OfType<RecognitionPlugin>().Single();
-            Assert.Contains(typeof(PlateRecognizedEvent), host.ExternalEventTypes); // 070's common plug-in registers the events
-
-            // The engine installed: its key gives its folder, which holds its modules (none needed by the stand-in).
-            Directory.CreateDirectory(Path.Combine(_dir, "engine", "modules", "recar2"));
-            Directory.CreateDirectory(Path.Combine(_dir, "app", "Databases"));
-            if (Environment.OSVersion.Platform == PlatformID.Unix)
-                Process.Start("chmod", "-R 777 " + _dir).WaitForExit(); // the Firebird server writes the catalogue there
-            using (var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).CreateSubKey(_key))
-                key.SetValue("Path", Path.Combine(_dir, "engine"));
-            // What the host found when it loaded the plug-in (no engine yet) is kept for the process: found again.
-            typeof(EngineLibraryPaths).GetField("_isModuleExist", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            plugin.Initialize(host);
-            var analyst = host.CreateAnalyst(AnalystId);
-            Assert.IsType<PlateRecognitionAnalyst>(analyst);
-            PlateRecognitionCommon.AppInfo = new AppInfo { AppPath = Path.Combine(_dir, "app"), CommonApplicationConfigPath = _dir };
-
+            var tools = new ToolSet();
             var events = new List<object>();
-            analyst.GenerateEvent = (e, alarm) => { lock (events) events.Add(e); };
-            var settings = new LannoNiaChannelSettings { PluginBarrierControlEnabled = true, PluginBarrierAutomaticControlEnabled = true, PluginBarrierManualControlEnabled = true };
-            analyst.Initialize(Guid.NewGuid(), new ToolSet(), new PluginEnvironment
-            {
-                pluginSettings = new PluginSettings { channelSpecificSettings = settings, generalSettings = new LannoNiaGeneralSettings { CheckedCountries = new Dictionary<string, List<string>> { { "ru", new List<string> { "ru" } } } } }
-            });
+            var analyst = StartAnalyst(tools, events);
             try
             {
                 var staff = new CarGroup(Guid.NewGuid(), "Staff", unchecked((int)0xFF00FF00), false, true);
@@ -126,6 +125,58 @@ namespace Backend.Tests
                 Assert.False(WaitFor<CmdDownBarrierEvent>(events).IsGeneratedAutomatic);
                 Assert.False(((CarCommandResult)analyst.ProcessCommand(new RemoveRecordCommand(car))).IsCommandFail);
                 Assert.DoesNotContain(((GetRecordsComandResult)analyst.ProcessCommand(new GetRecordsComand())).Records, r => r.Id == car.Id);
+            }
+            finally
+            {
+                analyst.Dispose();
+            }
+        }
+
+        private VideoAnalyst StartAnalyst(ToolSet tools, List<object> events)
+        {
+            var host = PluginFactory.GetDeviceRegistry();
+            var plugin = host.Plugins.OfType<RecognitionPlugin>().Single();
+            Assert.Contains(typeof(PlateRecognizedEvent), host.ExternalEventTypes); // 070's common plug-in registers the events
+
+            // The engine installed: its key gives its folder, which holds its modules (none needed by the stand-in).
+            Directory.CreateDirectory(Path.Combine(_dir, "engine", "modules", "recar2"));
+            Directory.CreateDirectory(Path.Combine(_dir, "app", "Databases"));
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start("chmod", "-R 777 " + _dir).WaitForExit(); // the Firebird server writes the catalogue there
+            using (var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).CreateSubKey(_key))
+                key.SetValue("Path", Path.Combine(_dir, "engine"));
+            // What the host found when it loaded the plug-in (no engine yet) is kept for the process: found again.
+            typeof(EngineLibraryPaths).GetField("_isModuleExist", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            plugin.Initialize(host);
+            var analyst = host.CreateAnalyst(AnalystId);
+            Assert.IsType<PlateRecognitionAnalyst>(analyst);
+            PlateRecognitionCommon.AppInfo = new AppInfo { AppPath = Path.Combine(_dir, "app"), CommonApplicationConfigPath = _dir };
+
+            analyst.GenerateEvent = (e, alarm) => { lock (events) events.Add(e); };
+            analyst.Initialize(tools.ChannelId, tools, new PluginEnvironment { pluginSettings = tools.Settings });
+            return tools.Analyst = analyst;
+        }
+
+        // 091's client: its catalogue provider finds the channel with the analyst, names the channel's database after the
+        // system and server, and sends its commands to that channel's analyst.
+        [Fact]
+        public void ClientsCatalogueGoesToTheChannelsAnalyst()
+        {
+            var tools = new ToolSet();
+            var analyst = StartAnalyst(tools, new List<object>());
+            try
+            {
+                var type = typeof(PlateDatabaseDescription).Assembly.GetType("PlateRecognition.Client.Common.CarDatabaseRemoteProvider");
+                var provider = Activator.CreateInstance(type, tools, AnalystId, Guid.Empty);
+                Func<string, object, object> call = (name, arg) => type.GetMethod(name).Invoke(provider, arg == null ? new object[0] : new[] { arg });
+                Assert.Equal("Office - Server 1", ((PlateDatabaseDescription)type.GetProperty("PlateDatabaseDescription").GetValue(provider)).DatabaseName);
+
+                var guests = new CarGroup(Guid.NewGuid(), "Guests", unchecked((int)0xFF0000FF), false, false);
+                ((System.Threading.Tasks.Task)call("AddGroupAsync", guests)).Wait();
+                var car = new CarRecord { LicensePlateNumber = "B777OP99", Groups = { guests } };
+                ((System.Threading.Tasks.Task)call("AddRecordAsync", car)).Wait();
+                Assert.Contains(((System.Threading.Tasks.Task<List<CarGroup>>)call("GetGroupsAsync", null)).Result, g => g.Id == guests.Id);
+                Assert.Contains(((System.Threading.Tasks.Task<List<CarRecord>>)call("GetRecordsAsync", null)).Result, r => r.Id == car.Id);
             }
             finally
             {

@@ -114,6 +114,10 @@ namespace Backend.Tests
             public List<SecChannel> Channels { get; } = new List<SecChannel>();
             public IEnumerable<SecChannel> GetChannels() => Channels;
             public ISecObjectDescription RootSecObjectDescription { get { return new ConfigRootDescription(GetChannels()); } }
+            public Guid GetServerIdByChannel(Guid channelId) { throw new NotSupportedException(); }
+            public string GetServerName(Guid serverId) { throw new NotSupportedException(); }
+            public Guid GetSystemIdByServer(Guid serverId) { throw new NotSupportedException(); }
+            public string GetSystemName(Guid systemId) { throw new NotSupportedException(); }
             public IPluginsConfigReader ConfigReader => this;
             public IArchiveEventsReader ArchiveEventsReader => this;
             public IToStringConverter ToStringConverter => throw new NotSupportedException();

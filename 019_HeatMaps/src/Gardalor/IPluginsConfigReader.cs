@@ -27,5 +27,15 @@ namespace Gardalor
 
         /// <summary>The configuration's tree, from its root.</summary>
         ISecObjectDescription RootSecObjectDescription { get; }
+
+        /// <summary>The server a channel is on.</summary>
+        Guid GetServerIdByChannel(Guid channelId);
+
+        string GetServerName(Guid serverId);
+
+        /// <summary>The system (the configuration of several servers) a server belongs to.</summary>
+        Guid GetSystemIdByServer(Guid serverId);
+
+        string GetSystemName(Guid systemId);
     }
 }

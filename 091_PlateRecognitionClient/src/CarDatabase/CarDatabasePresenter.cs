@@ -6,7 +6,7 @@ using Gardalor;
 using GUISDK;
 using GUISDK.Controls;
 using GUISDK.Helpers;
-using Localization.Strings.AutoVPRSPlugin;
+using static Localization.Strings.AutoVPRSPlugin;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Common;
 

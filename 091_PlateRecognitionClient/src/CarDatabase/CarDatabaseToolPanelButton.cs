@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Gardalor;
 using Gardalor.GUI;
-using Localization.Strings.AutoVPRSPlugin;
+using static Localization.Strings.AutoVPRSPlugin;
 using PlateRecognition.Client.Common;
 
 namespace PlateRecognition.Client.CarDatabase

@@ -3,7 +3,7 @@ using GUISDK;
 using GUISDK.CarGroups;
 using GUISDK.Controls;
 using GUISDK.Helpers;
-using Localization.Strings.AutoVPRSPlugin;
+using static Localization.Strings.AutoVPRSPlugin;
 
 namespace PlateRecognition.Client.CarDatabase
 {

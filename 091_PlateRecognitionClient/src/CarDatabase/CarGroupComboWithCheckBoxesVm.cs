@@ -1,5 +1,4 @@
 using System.Windows.Media;
-using AutoVPRSPlugin.Client.Exchange;
 using GUISDK;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Common;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using AutoVPRSPlugin.Client;
 using PlateRecognition.Common;
 
 namespace PlateRecognition.Client.Common

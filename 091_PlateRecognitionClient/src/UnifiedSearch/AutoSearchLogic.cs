@@ -8,7 +8,7 @@ using Gardalor.Archiving;
 using AutoVPRSPlugin;
 using GUISDK;
 using System.Windows;
-using Localization.Strings.AutoVPRSPlugin;
+using static Localization.Strings.AutoVPRSPlugin;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Client.FileWindow;
 using PlateRecognition.Common;

@@ -3,7 +3,7 @@ using GUISDK;
 using Gardalor.GUI;
 using Gardalor.Search;
 using AutoVPRSPlugin;
-using Localization.Strings.AutoVPRSPlugin;
+using static Localization.Strings.AutoVPRSPlugin;
 using PlateRecognition.Common.Database;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Client.FileWindow;

@@ -4,7 +4,7 @@ using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
 using AutoVPRSPlugin;
 using GUISDK.Helpers;
-using Localization.Strings.AutoVPRSPlugin;
+using static Localization.Strings.AutoVPRSPlugin;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Client.Report;
 using PlateRecognition.Client.Visualizing.Parking;

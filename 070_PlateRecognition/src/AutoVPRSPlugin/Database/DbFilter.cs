@@ -19,5 +19,8 @@ namespace AutoVPRSPlugin.Database
         public string CarBrand;
         public string CarColor;
         public List<Guid> Groups = new List<Guid>();
+        /// <summary>The period the event window shows (set by its presets).</summary>
+        public DateTime StartTime;
+        public DateTime EndTime;
     }
 }

@@ -17,7 +17,7 @@ using Gardalor;
 using Gardalor.Analysis;
 using AutoVPRSPlugin;
 using GUISDK.Controls;
-using Localization.Strings.AutoVPRSPlugin;
+using static Localization.Strings.AutoVPRSPlugin;
 using Localization.Strings.Configurator;
 using Microsoft.Win32;
 using PlateRecognition.Client.Common;

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using AutoVPRSPlugin;
 using GUISDK.GuiEngine;
-using Localization.Strings.AutoVPRSPlugin;
+using static Localization.Strings.AutoVPRSPlugin;
 
 namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 {

@@ -25,7 +25,7 @@ using GUISDK;
 using GUISDK.Controls;
 using GUISDK.Helpers;
 
-using Localization.Strings.AutoVPRSPlugin;
+using static Localization.Strings.AutoVPRSPlugin;
 using Strings = Localization.Strings;
 
 using Microsoft.Win32;

@@ -10,7 +10,7 @@ using PlateRecognition.Client.Configurator.Common.ParkingZones;
 using PlateRecognition.Common;
 using PlateRecognition.Settings.Vit.Settings;
 using PlateRecognition.Settings.Vit.Validatiors;
-using Localization.Strings.AutoVPRSPlugin;
+using static Localization.Strings.AutoVPRSPlugin;
 
 namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 {

@@ -10,7 +10,7 @@ using AutoVPRSPlugin.Database;
 using PlateRecognition.Client.Common;
 using AutoVPRSPlugin;
 using Localization.Strings;
-using Localization.Strings.AutoVPRSPlugin;
+using static Localization.Strings.AutoVPRSPlugin;
 using Gardalor.GUI;
 using Gardalor.Archiving;
 using PlateRecognition.Common;

@@ -18,6 +18,15 @@ namespace GUISDK.Helpers
             return null;
         }
 
+        /// <summary>The nearest element of the type above the given one in the visual tree, not the element itself; null when none is (the element is in no tree).</summary>
+        public static T FindVisualParent<T>(DependencyObject element) where T : DependencyObject
+        {
+            var parent = element != null ? VisualTreeHelper.GetParent(element) : null;
+            while (parent != null && !(parent is T))
+                parent = VisualTreeHelper.GetParent(parent);
+            return parent as T;
+        }
+
         /// <summary>The application's active window (its main window when none is active); null outside an application.</summary>
         public static Window FindActiveWindow()
         {

@@ -3,7 +3,7 @@ using System.Windows.Media.Imaging;
 using AutoVPRSPlugin.Util;
 using GUISDK.GuiEngine;
 using Gardalor.GUI;
-using Localization.Strings.AutoVPRSPlugin;
+using static Localization.Strings.AutoVPRSPlugin;
 
 namespace PlateRecognition.Client.Configurator.VitSettingsEditor.DirectionEditor
 {
