@@ -66,6 +66,21 @@ namespace Localization.Strings
 
         public static partial class CarCatalog
         {
+            public static string ErorrTheSameGroupName
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.ErorrTheSameGroupName"); }
+            }
+
+            public static string SureRemoveCatalogAll
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.SureRemoveCatalogAll"); }
+            }
+
+            public static string SureRemoveGroup
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.SureRemoveGroup"); }
+            }
+
             public static string CatalogHeader
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.CatalogHeader"); }

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using Gardalor;
-using GUI.Client.Common;
 using GUISDK;
 using Localization;
 

@@ -30,6 +30,12 @@ namespace GUISDK.Controls
                 ? MessageBox.Show(owner, text, string.Empty, MessageBoxButton.OK, MessageBoxImage.Information)
                 : MessageBox.Show(text, string.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
         }
+
+        /// <summary>A yes/no question over the owner window; true for yes.</summary>
+        public static bool ConfirmDlg(Window owner, string text)
+        {
+            return Gardalor.GUI.GUIcommon.ConfirmDlg(owner, text);
+        }
     }
 
     public enum WaitDialogStyle
