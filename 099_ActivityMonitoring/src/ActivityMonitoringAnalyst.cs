@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Gardalor;
 using Gardalor.Analysis;
-using Gardalor.Analysis.ActivityMonitoring;
+using ActivityMonitoring.Common;
 using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
 using ActivityMonitoring;
@@ -38,7 +38,7 @@ public class ActivityMonitoringAnalyst : VideoAnalyst
 
     private EventState _reportState = EventState.Nothing;
 
-    public override void Init(Guid i, IPluginAnalystToolSet j, PluginEnvironment k)
+    public override void Initialize(Guid i, IPluginAnalystToolSet j, PluginEnvironment k)
     {
         var l = (ActivityMonitoringSettings) k.pluginSettings.channelSpecificSettings;
         var m = new ActivityMonitoringSettings(l);
@@ -125,7 +125,7 @@ public class ActivityMonitoringAnalyst : VideoAnalyst
         }
     }
 
-    public override void Terminate()
+    public override void Dispose()
     {
     }
 
@@ -155,7 +155,7 @@ public class ActivityMonitoringAnalyst : VideoAnalyst
         return s;
     }
 
-    public override bool HasSettings()
+    public bool HasSettings()
     {
         return true;
     }
@@ -248,7 +248,7 @@ public class ActivityMonitoringAnalyst : VideoAnalyst
         return j;
     }
 
-    public override List<VideoAnalystZone> GetZones(object i)
+    public List<VideoAnalystZone> GetZones(object i)
     {
         var j = new List<VideoAnalystZone>();
         var k = i as ActivityMonitoringSettings;
@@ -297,14 +297,14 @@ internal class ActivityMonitoringVisualiser : PluginVisualiser
     {
     }
 
-    public override DrawingVisual RenderVisual()
+    public override DrawingVisual RenderVisual
     {
-        return _visual;
+        get { return _visual; }
     }
 
-    public override void Init(Guid i, IPluginClientToolSet j, IPluginVisualizerSet k)
+    public override void Initialize(Guid i, IPluginClientToolSet j, IPluginVisualizerSet k)
     {
-        Initialize(i, PluginClientToolset, k);
+        base.Initialize(i, j, k);
         DrawingPanel = k.DrawingPanel;
         DrawingPanel.AddVisual(_visual);
         _zones = new List<MonitoringZone>();
@@ -321,13 +321,13 @@ internal class ActivityMonitoringVisualiser : PluginVisualiser
 
     private void CreateMenu()
     {
-        _showZonesMenuAction = new MenuAction(MenuAction.ContextMenu.VideoWindow, int.MaxValue - 1, null)
+        _showZonesMenuAction = new MenuAction(3, int.MaxValue - 1, null)
         {
             IsPlugin = true,
             IsCheckable = true,
             Header = Localization.Strings.Plugins.ActivityMonitoring.ShowActiveZones,
             IsChecked = _visualiserParams.IsShowAnalystResult,
-            Command = new RelayCommand(OnShowZonesToggled)
+            Command = new GUISDK.Controls.RelayCommand(OnShowZonesToggled)
         };
         RegisterPluginMenuAction(_showZonesMenuAction);
     }
@@ -377,7 +377,7 @@ internal class ActivityMonitoringVisualiser : PluginVisualiser
     {
         _panelWidth = DrawingPanel.PanelWidth;
         _panelHeight = DrawingPanel.PanelHeight;
-        var i = _labelLayout._ic5OTipCqrgAb8yIDFgexaIix29(_panelWidth);
+        var i = _labelLayout.GetRelative(_panelWidth);
         var j = _visual.RenderOpen();
         try
         {
@@ -407,7 +407,7 @@ internal class ActivityMonitoringVisualiser : PluginVisualiser
                 }
 
                 j.DrawRectangle(null, t, w);
-                if (_labelLayout._FqrbamhowsPpW85SjlRqhnBKcHn(_panelWidth))
+                if (_labelLayout.NeedDrawZoneName(_panelWidth))
                 {
                     var ab = new FormattedText(u, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, o, Math.Round(i), v);
                     Point ac;
@@ -471,7 +471,7 @@ internal class ActivityMonitoringVisualiser : PluginVisualiser
         _zones.Clear();
     }
 
-    protected override void ActivateVisualiser()
+    public override void OnActivated()
     {
         ((MenuItem) _showZonesMenuAction).IsChecked = true;
         OnShowZonesToggled(null);
@@ -481,7 +481,7 @@ internal class ActivityMonitoringVisualiser : PluginVisualiser
     {
         // Falls back to the default name when the Id is not in the visualiser's copy of the
         // settings.
-        var k = Localization.Strings.MacroscopSDK.ZoneDefaultName;
+        var k = Localization.Strings.BrirarelSDK.ZoneDefaultName;
         foreach (var n in _settings.MonitoringZones.Where(zone => zone.Id.Equals(i)))
         {
             k = n.Name;

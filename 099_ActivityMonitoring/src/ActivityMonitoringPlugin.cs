@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Gardalor;
-using Gardalor.Analysis.ActivityMonitoring;
+using ActivityMonitoring.Common;
 
 /// <summary>
 /// This attribute and the Id property give the same GUID; change both together.
 /// </summary>
 [Guid("C1E048A3-362B-4902-B588-51EA50A4B497")]
-public class ActivityMonitoringPlugin : IPlugin
+public class ActivityMonitoringServerPlugin : IPlugin
 {
     public Guid Id
     {

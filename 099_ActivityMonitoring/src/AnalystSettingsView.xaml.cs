@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Data;
 using ActivityMonitoring.GUI;
-using Gardalor.Analysis.ActivityMonitoring;
+using ActivityMonitoring.Common;
 
 public partial class AnalystSettingsView : Window, IDisposable
 {

@@ -4,11 +4,9 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Xaml;
-using Gardalor.Analysis.ActivityMonitoring;
+using ActivityMonitoring.Common;
 using Gardalor.Common;
 using Gardalor.GUI.Reports;
-using MacroscopSDKChannel = Macroscop.SDK.Channel;
-using MacroscopSDKServer = Macroscop.SDK.Server;
 using System.Collections.ObjectModel;
 
 
@@ -51,7 +49,7 @@ namespace ActivityMonitoring.GUI
                                                    {
                                                        Id = newZoneBase.Id,
                                                        InactiveTime = timeSpan,
-                                                       Name = Localization.Strings.MacroscopSDK.ZoneDefaultName + " " + (this.settings.MonitoringZones.Count + 1).ToString(System.Globalization.CultureInfo.InvariantCulture)
+                                                       Name = Localization.Strings.BrirarelSDK.ZoneDefaultName + " " + (this.settings.MonitoringZones.Count + 1).ToString(System.Globalization.CultureInfo.InvariantCulture)
                                                    };
             this.settings.MonitoringZones.Add(newMonitoringZone);
             OnPropertyChanged("ZonesList");
