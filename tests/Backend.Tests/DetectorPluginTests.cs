@@ -219,5 +219,26 @@ namespace Backend.Tests
                 Assert.Equal(0, result.MotionMask[3, 7]);
             }
         }
+
+        // Issue 41: the activity monitoring analyst (099, its server plug-in ActivityMonitoringServerPlugin) with its
+        // default zone (the whole frame), which starts active: after the motion of a box (the zones are laid over the
+        // motion map's size then), a still scene (no motion map) lets the zone's activity fade over its inactive time (a
+        // minute) until the zone's inactivity alarm is raised.
+        [Fact]
+        public void StillSceneMakesTheActivityZoneInactive()
+        {
+            var analystId = new Guid("C1E048A3-362B-4902-B588-51EA50A4B497");
+            var start = new DateTime(2024, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+            using (var channel = new AnalysedChannel(analystId))
+            {
+                channel.Frame(Scene(), start);
+                channel.Frame(Scene(20, 16, 12, 12), start.AddSeconds(10));
+                for (int i = 2; i <= 30; i++)
+                    channel.Frame(Scene(), start.AddSeconds(10 * i));
+                var inactive = channel.Next<ActivityMonitoring.Common.ActivityMonitoringInactiveEvent>();
+                Assert.NotNull(inactive);
+                Assert.Equal(analystId, Assert.IsType<ExternalEventInitiator>(inactive.EventInitiator).ExternalPluginId);
+            }
+        }
     }
 }
