@@ -4,12 +4,12 @@ using System.Linq;
 
 using Gardalor.Archiving;
 using Cognitec.FRsdk;
-using Image = Cognitec.FRsdk.Image;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Windows;
 namespace FaceVACSPlugin
 {
+    using Image = Cognitec.FRsdk.Image;
     /// <summary>
     /// Окончательный интерфейс обратного вызова.
     /// </summary>

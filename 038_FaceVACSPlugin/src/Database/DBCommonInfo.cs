@@ -6,7 +6,7 @@ using Common;
 using System.IO;
 using Cognitec.FRsdk;
 using System.Windows.Media.Imaging;
-using Localization.Strings.FaceRecognitionPlugin;
+using static Localization.Strings.FaceRecognitionPlugin;
 using FaceVacsPlugin;
 
 namespace FaceVACSPlugin.Database

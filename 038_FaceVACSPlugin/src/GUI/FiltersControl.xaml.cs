@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using FaceVACSPlugin.Database;
-using Localization.Strings.FaceRecognitionPlugin;
+using static Localization.Strings.FaceRecognitionPlugin;
 using AutoVPRSPlugin = Localization.Strings.AutoVPRSPlugin;
 
 namespace FaceVACSPlugin.GUI

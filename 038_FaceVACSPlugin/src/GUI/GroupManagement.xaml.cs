@@ -6,7 +6,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using FaceVACSPlugin.GUI.ColorPicker;
-using Localization.Strings.FaceRecognitionPlugin;
+using static Localization.Strings.FaceRecognitionPlugin;
 
 
 namespace FaceVACSPlugin.GUI

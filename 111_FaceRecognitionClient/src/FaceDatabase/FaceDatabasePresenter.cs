@@ -10,7 +10,7 @@ using GUISDK.Controls;
 using GUISDK.GuiEngine;
 using GUISDK.Styles;
 using Localization.Strings;
-using Localization.Strings.FaceRecognitionPlugin;
+using static Localization.Strings.FaceRecognitionPlugin;
 
 namespace FaceRecognition.Client.FaceDatabase
 {

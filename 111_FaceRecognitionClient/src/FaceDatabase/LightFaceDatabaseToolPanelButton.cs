@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using Gardalor;
 using Gardalor.GUI;
 using FaceRecognition.Client.Common;
-using Localization.Strings.FaceRecognitionPlugin;
+using static Localization.Strings.FaceRecognitionPlugin;
 
 namespace FaceRecognition.Client.FaceDatabase
 {

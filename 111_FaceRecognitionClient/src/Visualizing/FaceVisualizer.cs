@@ -66,7 +66,7 @@ namespace FaceRecognition.Client.Visualizing
         }
 
         /// <inheritdoc />
-        public override DrawingVisual NullableDrawingVisual
+        public override DrawingVisual RenderVisual
         {
             get
             {
