@@ -6,6 +6,7 @@ using FaceRecognition.Commands;
 using FaceRecognition.Common;
 using Gardalor;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace FaceRecognition.Client.Common
 {
