@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Media.Imaging;
 using Gardalor;
 using FaceRecognition.Client.Common;
-using GUISDK.Trees;
 using Localization.Strings;
 using Microsoft.Win32;
 using System.IO;
@@ -13,6 +12,7 @@ using System.Windows.Media;
 
 namespace FaceRecognition.Client.Common
 {
+    using FaceRecognitionPlugin = Localization.Strings.FaceRecognitionPlugin;
     internal class FaceUtils
     {
         public static readonly Guid CognitecAnalystId = new Guid("a202c213-5e53-4ba0-93a3-a761274bcba8");

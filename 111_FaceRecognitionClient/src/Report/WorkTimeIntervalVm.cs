@@ -5,7 +5,6 @@ namespace FaceRecognition.Client.Report
     using FaceRecognition.Common;
     using FaceRecognition.Events;
 
-    using GUISDK.Global;
     using GUISDK.Helpers;
 
     /// <summary>

@@ -1,5 +1,6 @@
 using FaceRecognition.Settings;
 using GUISDK;
+using FaceVACSPlugin.GUI;
 
 namespace FaceRecognition.Client.Report.WorkTimeTrackingReport
 {
