@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using Gardalor;
 using HeatMaps.Common;
+using HeatMaps.Logic;
 
 /// <summary>
 /// Must match the GUID returned by Id.

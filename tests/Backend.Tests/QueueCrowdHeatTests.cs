@@ -52,6 +52,16 @@ namespace Backend.Tests
         // The queue counter (053) counts the people of its zone from the motion objects' area against a person's box: a
         // 100-cell object in a 1200-cell map with a person 0.1 x 0.1 (60 % filled) is 13 people. It raises the zone
         // counts (QueueCountEvent, "zone:count;"), the visualiser's data and, over the zone's limit, an alert.
+        // 023's common plug-in ("HeatMaps.Common") is loaded by the server's plug-in host beside 019's analyst plug-in,
+        // and the heat map events it names are known to the server.
+        [Fact]
+        public void ServerLoadsTheHeatMapsCommonPlugin()
+        {
+            var host = PluginFactory.GetDeviceRegistry();
+            Assert.Contains(host.Plugins, p => p.Name == "HeatMaps.Common" && p.Id == new Guid("1C8EF689-8B68-4E60-ADD7-F95F8F55E84D"));
+            Assert.Contains(typeof(HeatMaps.Logic.HeatMapDbDumpEvent), host.ExternalEventTypes);
+        }
+
         [Fact]
         public void QueueCounterCountsItsZoneAndAlertsOverTheLimit()
         {

@@ -127,7 +127,7 @@ namespace CrowdCounter.Client
                 ellipse.Height = HandleSize;
                 if (show)
                 {
-                    Color eColor = (Color)ColorConverter.ConvertFromString("YellowGreen");
+                    Color eColor = (Color)System.Windows.Media.ColorConverter.ConvertFromString("YellowGreen");
                     ellipse.Stroke = new SolidColorBrush(eColor);
                     ellipse.Fill = new SolidColorBrush(eColor);
                     // A negative zindexValue leaves the handle's z-order as it is; DragTo passes
