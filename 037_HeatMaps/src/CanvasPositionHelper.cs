@@ -14,7 +14,7 @@ public static class CanvasPositionHelper
     /// <param name="start">Start drawing point.</param>
     /// <param name="final">Final drawing point.</param>
     /// <summary> Positioning a rectangular element.</summary>
-    public static void SetRectangleBounds(Rectangle rect, Canvas canvas, Image image, Point start, Point final)
+    public static void SetRectangleBounds(Rectangle rect, Canvas canvas, System.Windows.Controls.Image image, Point start, Point final)
     {
         // Example: canvas 800 wide, image 600 wide gives a left gap of 100.
         var leftGap = (canvas.ActualWidth - image.ActualWidth) / 2;
@@ -37,7 +37,7 @@ public static class CanvasPositionHelper
     /// <param name="image">Size of field of view with positions and orientations of cameras.</param>
     /// <param name="point">The position at which you want to place an element.</param>
     /// <summary>Place the element relative to the point.</summary>
-    public static void PlaceElementAtPoint(FrameworkElement element, Canvas canvas, Image image, Point point)
+    public static void PlaceElementAtPoint(FrameworkElement element, Canvas canvas, System.Windows.Controls.Image image, Point point)
     {
         var leftGap = (canvas.ActualWidth - image.ActualWidth) / 2;
         var topGap = (canvas.ActualHeight - image.ActualHeight) / 2;

@@ -18,7 +18,7 @@ public class FrameReindexer
     {
         List<FramePartLink> links = null;
         try { links = ReindexFrameCore(frameId, image, descriptions); }
-        catch (System.Exception e) { ErrorLogger.Log("Ошибка при повторном переиндексировании кадра" + e); }
+        catch (System.Exception e) { ErrorLogger.LogError("Ошибка при повторном переиндексировании кадра" + e); }
         return links;
     }
 
@@ -26,7 +26,7 @@ public class FrameReindexer
     {
         var links = new List<FramePartLink>();
         FramePartLinkBuilder.
-            BuildLinks(frameId, image.Timestamp, links, descriptions);
+            AddFramePartLinks(frameId, image.Timestamp, links, descriptions);
 
         // Drops boxes whose height does not fit the perspective model for their vertical position.
         FilterByPerspective(ref links, image);
@@ -40,13 +40,13 @@ public class FrameReindexer
         if (links == null || links.Count == 0 || (object)image == null) { return; }
         if ((object)_perspectiveSettings == null) { return; }
         List<FramePartLink> filtered = new List<FramePartLink>();
-        var filter = new PerspectiveFilter(_perspectiveSettings);
+        var filter = new PerspectiveModel(_perspectiveSettings);
         foreach (FramePartLink link in links)
         {
             // PositionF is in fractions of the frame, so it is scaled to pixels; 0.25 of a
             // 480-pixel image gives 120.
             int top = (int)System.Math.Round((double)(link.PositionF.Top * image.Height)), height = (int)System.Math.Round((double)(link.PositionF.Height * image.Height));
-            if (PerspectiveOverlapChecker.IsWithinPerspective(top, height, 0.9, image.Height, filter, 1.8)) { filtered.Add(link); }
+            if (GeometryChecks.IsHeightConsistent(top, height, 0.9, image.Height, filter, 1.8)) { filtered.Add(link); }
         }
         links = filtered;
     }

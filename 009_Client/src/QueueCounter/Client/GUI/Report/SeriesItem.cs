@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace QueueCounter.Client.GUI.Report;
 
