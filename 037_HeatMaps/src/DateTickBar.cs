@@ -19,7 +19,7 @@ public class DateTickBar : System.Windows.Controls.Primitives.TickBar
     private const int TickHourOffset = 75;
     protected override void OnRender(DrawingContext dc)
     {
-        var parent = AncestorHelper.FindVisualParent<RangeSliderTrack>(this);
+        var parent = AncestorHelper.FindAncestor<RangeSliderTrack>(this);
         if (parent == null) return;
 
         var dates = parent.Dates;

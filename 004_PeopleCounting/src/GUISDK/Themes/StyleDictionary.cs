@@ -13,6 +13,8 @@ namespace GUISDK.Themes
 
         public static readonly SolidColorBrush LightBrush = Brushes.LightGray;
 
+        public static readonly SolidColorBrush DarkGrayBrush = Brushes.DarkGray;
+
         public static readonly SolidColorBrush DarkBrush = new SolidColorBrush(Color.FromRgb(0x2D, 0x2D, 0x30));
 
         /// <summary>The opacity of the panels drawn over the video.</summary>
