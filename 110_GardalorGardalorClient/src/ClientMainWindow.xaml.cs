@@ -33,7 +33,7 @@ namespace Gardalor.GardalorClient
 			// on.
 			try
 			{
-				_interproccessEventsExchange.SendEvent(new ShowStatusWindowNotify(VersionsHelper.AssemblyVer()));
+				_interproccessEventsExchange.Send(new ShowStatusWindowNotify(VersionsHelper.AssemblyVer()));
 			}
 			catch (Exception ex)
 			{

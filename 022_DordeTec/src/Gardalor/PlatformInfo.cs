@@ -116,6 +116,9 @@ namespace Gardalor
     [Serializable]
     public class ShowStatusWindowNotify : InterprocessEventBase
     {
+        public ShowStatusWindowNotify() { }
+        public ShowStatusWindowNotify(string initiatorFullPath) { InitiatorFullPath = initiatorFullPath; }
+
         public string InitiatorFullPath { get; set; }
     }
 

@@ -31,6 +31,11 @@ namespace Gardalor.GUI
         {
             ErrorLogger.LogException(exception, message);
         }
+
+        public static void Exception(Exception exception, string message)
+        {
+            ErrorLogger.LogException(exception, message);
+        }
     }
 
     /// <summary>Where the client keeps its own files (the user's application data).</summary>
