@@ -27,5 +27,8 @@ namespace Gardalor
 
 		/// <summary>The ids of the analysts attached to the channel.</summary>
 		System.Collections.Generic.List<Guid> AttachedAnalysts { get; }
+
+		/// <summary>The configuration's channel itself (the archive player's viewer takes it).</summary>
+		Config.SecChannel ConstructSecChannel();
 	}
 }

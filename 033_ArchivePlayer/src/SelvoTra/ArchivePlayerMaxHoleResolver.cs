@@ -1,5 +1,5 @@
 using System;
-using IArchiveMaxHoleResolver = Gardalor.Archiving._BRh8vFKhduK3qhGFOuoG244SXbF;
+using IArchiveMaxHoleResolver = global::IDeepnessCalculator;
 
 namespace SelvoTra
 {

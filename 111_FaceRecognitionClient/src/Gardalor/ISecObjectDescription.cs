@@ -11,6 +11,11 @@ namespace Gardalor
     {
         /// <summary>All channels beneath the object, in configuration order.</summary>
         List<IChannelDescription> GetAllChildrenChannelDescriptions();
+
+        /// <summary>The object's own channels and its child objects (the archive player's viewer searches them).</summary>
+        IEnumerable<IChannelDescription> Channels { get; }
+
+        IEnumerable<ISecObjectDescription> ChildObject { get; }
     }
 
     /// <summary>The configuration's root over its channels.</summary>
@@ -27,5 +32,9 @@ namespace Gardalor
         {
             return _channels.Cast<IChannelDescription>().ToList();
         }
+
+        public IEnumerable<IChannelDescription> Channels { get { return _channels; } }
+
+        public IEnumerable<ISecObjectDescription> ChildObject { get { return Enumerable.Empty<ISecObjectDescription>(); } }
     }
 }

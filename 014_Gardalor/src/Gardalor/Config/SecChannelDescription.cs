@@ -60,5 +60,10 @@ namespace Gardalor.Config
 		{
 			get { return _channel.LegacyFaceDetectorMode; }
 		}
+
+		public SecChannel ConstructSecChannel()
+		{
+			return _channel;
+		}
 	}
 }

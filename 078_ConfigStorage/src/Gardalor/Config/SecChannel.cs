@@ -126,6 +126,11 @@ namespace Gardalor.Config
 
 		public bool ArchiveEnabled { get; set; }
 
+		public SecChannel ConstructSecChannel()
+		{
+			return this;
+		}
+
 		/// <summary>
 		/// The channel's sound is recorded to the archive with its video (the archive settings' sound switch).
 		/// </summary>

@@ -8,7 +8,7 @@ namespace Gardalor.Config
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
-	public class SecObject
+	public class SecObject : ISecObjectDescription
 	{
 		public readonly List<SecChannel> channels = new List<SecChannel>();
 
@@ -49,6 +49,18 @@ namespace Gardalor.Config
 					return found;
 			}
 			return null;
+		}
+
+		IEnumerable<IChannelDescription> ISecObjectDescription.Channels { get { return channels; } }
+
+		IEnumerable<ISecObjectDescription> ISecObjectDescription.ChildObject { get { return childObjects; } }
+
+		List<IChannelDescription> ISecObjectDescription.GetAllChildrenChannelDescriptions()
+		{
+			var all = new List<IChannelDescription>(channels);
+			foreach (var child in childObjects)
+				all.AddRange(((ISecObjectDescription)child).GetAllChildrenChannelDescriptions());
+			return all;
 		}
 	}
 }
