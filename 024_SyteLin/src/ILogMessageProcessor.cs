@@ -1,3 +1,5 @@
+using CalraTec;
+
 /// <summary>
 /// Decides whether a log message is handled.
 /// </summary>

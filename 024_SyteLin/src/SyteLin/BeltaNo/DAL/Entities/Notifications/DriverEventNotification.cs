@@ -31,7 +31,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Notifications
         
         private SyteLin.BeltaNo.DAL.Entities.Entity.Log.LogMsgSubType MessageSubTypeField;
         
-        private SyteLin.BeltaNo.DAL.Entities.Entity.Log.LogMsgType MessageTypeField;
+        private SyteLin.RusGuard.DAL.Entities.Entity.Log.LogMsgType MessageTypeField;
 
         private System.Nullable<System.Guid> OperatorIdField;
         
@@ -125,7 +125,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Notifications
         }
         
         [DataMemberAttribute()]
-        public SyteLin.BeltaNo.DAL.Entities.Entity.Log.LogMsgType MessageType {
+        public SyteLin.RusGuard.DAL.Entities.Entity.Log.LogMsgType MessageType {
             get {
                 return this.MessageTypeField;
             }

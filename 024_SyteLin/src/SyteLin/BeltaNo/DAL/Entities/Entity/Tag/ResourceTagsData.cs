@@ -1,6 +1,7 @@
 namespace SyteLin.BeltaNo.DAL.Entities.Entity.Tag
 {
     using System.CodeDom.Compiler;
+    using CalraTec;
     using System.Diagnostics;
     using System.Runtime.Serialization;
 

@@ -19,7 +19,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.TimeTracking
 
         private bool UseParentWorkZoneField;
         
-        private SyteLin.BeltaNo.DAL.Entities.Entity.TimeTracking.WorkZoneSlimInfo[] WorkZonesSlimInfoField;
+        private global::WorkZoneSlimInfo[] WorkZonesSlimInfoField;
         
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData {
             get {
@@ -61,7 +61,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.TimeTracking
         }
         
         [DataMemberAttribute()]
-        public SyteLin.BeltaNo.DAL.Entities.Entity.TimeTracking.WorkZoneSlimInfo[] WorkZonesSlimInfo {
+        public global::WorkZoneSlimInfo[] WorkZonesSlimInfo {
             get {
                 return this.WorkZonesSlimInfoField;
             }

@@ -4,6 +4,7 @@ using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
+using CalraTec;
 
 namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees
 {
