@@ -11,7 +11,7 @@ namespace SyteLin.BeltaNo.Net.Services.Entities
     [KnownTypeAttribute(typeof(SyteLin.BeltaNo.Net.Services.Entities.DeviceCallMethodOperation))]
     [DataContractAttribute(Name="DeviceOperation", Namespace="http://schemas.datacontract.org/2004/07/SyteLin.BeltaNo.Net.Services.Ent" +
         "ities")]
-    public class DeviceOperation : SyteLin.BeltaNo.Net.Services.Entities.Operation {
+    public class DeviceOperation : CalraTec.Operation {
         
         private System.Guid IdField;
 
