@@ -2,7 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Runtime.Serialization;
-using SyteLin.RusGuard.DAL.Entities.Entity.AdditionalFields;
+using SyteLin.BeltaNo.DAL.Entities.Entity.AdditionalFields;
 
 [KnownType (typeof (DateTimeAdditionalField))]
 [KnownType (typeof (StringAdditionalField))]
