@@ -115,6 +115,8 @@ namespace Gardalor.Config
 
 		public MonitoringInfo MonitoringInfo { get; set; }
 
+		public Gardalor.MessengerBotIntegrationDTO.BotServiceSettings BotServiceSettings { get; set; } = new Gardalor.MessengerBotIntegrationDTO.BotServiceSettings();
+
 		public List<ArchiveMarkCategory> ArchiveMarkCategories { get; set; }
 
 		/// <summary>
