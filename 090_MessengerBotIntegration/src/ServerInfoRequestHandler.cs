@@ -12,11 +12,11 @@ internal class ServerInfoRequestHandler : IMessengerRequestSender {
 	private readonly ISingleServerConfigReader _singleServerConfigReader;
 	private readonly IRtChannelsProvider _rtChannelsProvider;
 	private readonly IMessengerBotConnector _botServiceConnection;
-	private readonly IServerInfoGetter _serverInfoGetter;
+	private readonly ServerInfoProvider _serverInfoGetter;
 	private readonly IVideoServerProvider _videoServerProvider;
 
 	internal ServerInfoRequestHandler( ISingleServerConfigReader singleServerConfigReader,
-									   IServerInfoGetter serverInfoGetter,
+									   ServerInfoProvider serverInfoGetter,
 									   IRtChannelsProvider rtChannelsProvider,
 									   IMessengerBotConnector botServiceConnection,
 									   IVideoServerProvider videoServerProvider ) {
@@ -43,7 +43,7 @@ internal class ServerInfoRequestHandler : IMessengerRequestSender {
 		// throw before any reply is sent.
 		var serverChannels = singleServerConfig.Config.GetServerChannels( serverId );
 
-		ServerInfo serverInfo = _serverInfoGetter.GetServerInfo();
+		ServerInfo serverInfo = _serverInfoGetter.CreateServerInfo();
 		var brokenChannelNames = new System.Collections.Generic.List<string>();
 
 		var enabledChannels = serverChannels.Where( x => !x.IsDisabled )
@@ -84,8 +84,8 @@ internal class ServerInfoRequestHandler : IMessengerRequestSender {
 	private System.Collections.Generic.List<CameraStatistic> GetCamerasStatistic( System.Collections.Generic.IEnumerable<SecChannel> channels ) {
 		var list = new System.Collections.Generic.List<CameraStatistic>();
 
-		CameraStatisticsContext videoServerConfigurationManager =
-			_videoServerProvider.CreateStatisticsContext();
+		ArchiveReader videoServerConfigurationManager =
+			_videoServerProvider.ArchiveReader;
 
 		foreach( SecChannel secChannel in channels ) {
 			if( secChannel.IsDisabled ) {
@@ -93,7 +93,7 @@ internal class ServerInfoRequestHandler : IMessengerRequestSender {
 			}
 
 			CameraStatistic cameraStatistic =
-				CameraStatisticsFactory.GetCameraStatistic( secChannel,
+				CameraStatisticsBuilder.GetCameraStatistic( secChannel,
 															videoServerConfigurationManager,
 															_rtChannelsProvider );
 			list.Add( cameraStatistic );

@@ -13,6 +13,7 @@ namespace Gardalor.MessengerBotIntegration.DataTransferObject
     public class ServerInfoResponse
     {
         public Guid ServerId { get; set; }
+        public Guid RequestId { get; set; }
 
         public ServerInfo ServerInfo { get; set; }
 

@@ -68,6 +68,8 @@ namespace Gardalor.Monitoring
 		NoCameraSoundMain,
 		NoCameraSoundSecond,
 		Failure,
-		Disabled
+		Disabled,
+		// part integ: the messenger's server info skips it as not yet failed; nothing sets it
+		ConnectionPending
 	}
 }
