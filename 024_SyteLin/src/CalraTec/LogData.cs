@@ -104,8 +104,6 @@ namespace CalraTec {
 
     public enum EmissionProtectionLevel { }
 
-    public partial class AdditionalFieldBase { }
-
     public partial class AcsEmployeeFull {
         public string ID { get; set; }
 
@@ -159,8 +157,6 @@ namespace CalraTec {
 
     public enum AccessPointSortType { }
 
-    public partial class AcsAccessLevelSlimInfo { }
-
     public partial class AcsAccessPointDriverInfo { }
 
     public partial class AcsAccessPointSlimInfo { }
@@ -194,8 +190,6 @@ namespace CalraTec {
     public enum BranchSortedColumn { }
 
     public partial class CardTypeInfo { }
-
-    public partial class CellContentFotoIdentificationInfo { }
 
     public enum DictionaryElementSortedColumn { }
 
