@@ -55,4 +55,15 @@ public static class ArchiveReaderExtensions
         task.Start();
         return await task;
     }
+
+    /// <summary>
+    /// The frame found in the given direction from the moment; where the archive holds none, a frame with no time (its
+    /// callers read FrameTime to tell a match from none).
+    /// </summary>
+    public static async Task<ArchiveFoundVideoFrame> FindPrevArchiveFrameAsync(this IArchiveEventsReader eventArchive,
+        Guid channelId, DateTime dateTime, FrameSearchDirection archiveFrameSearchDirection)
+    {
+        return await eventArchive.FindVideoFrameNearestAsync(channelId, dateTime, archiveFrameSearchDirection)
+            ?? new ArchiveFoundVideoFrame(0, 0, 0, 0, null, null);
+    }
 }

@@ -45,7 +45,7 @@ public static class ImageDataTools
         bitmap.Dispose();
     }
 
-    public static ImageData ToImageData(Bitmap bitmap, DateTime timestamp = default(DateTime))
+    public static ImageData ToImageData(this Bitmap bitmap, DateTime timestamp = default(DateTime))
     {
         int stride;
         // Any format other than 24bpp goes through the per-pixel path, which produces packed
@@ -74,7 +74,7 @@ public static class ImageDataTools
         return new ImageData(width, height, data, image.Timestamp, 24, width * 3);
     }
 
-    public static ImageData Crop(ImageData fullImage, Rectangle rect)
+    public static ImageData Crop(this ImageData fullImage, Rectangle rect)
     {
         if (fullImage == null)
             throw new ArgumentNullException("fullImage");

@@ -12,6 +12,8 @@ using TextAlignment = System.Windows.TextAlignment;
 
 namespace FaceRecognition.Client
 {
+    using FaceRecognitionPlugin = Localization.Strings.FaceRecognitionPlugin;
+
     /// <summary>
     /// Builds the placeholder picture shown in place of a face when no archive exists for the
     /// event.

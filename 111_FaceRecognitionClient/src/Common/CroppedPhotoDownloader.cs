@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Gardalor;
 using Gardalor.Archiving;
+using ArchiveFrameSearchDirection = Gardalor.Archiving.FrameSearchDirection;
 
 namespace FaceRecognition.Client.Common
 {

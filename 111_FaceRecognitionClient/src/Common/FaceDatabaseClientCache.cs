@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using FaceRecognition.Commands;
 using FaceRecognition.Common;
+using CacheLoadingChangedEventArgs = PlateRecognition.Client.Common.CacheLoadingChangedEventArgs;
 
 namespace FaceRecognition.Client.Common
 {

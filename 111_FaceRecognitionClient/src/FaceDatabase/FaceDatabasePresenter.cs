@@ -8,7 +8,7 @@ using FaceRecognition.Events;
 using GUISDK;
 using GUISDK.Controls;
 using GUISDK.GuiEngine;
-using GUISDK.Styles;
+using Gardalor.GUI;
 using Localization.Strings;
 using static Localization.Strings.FaceRecognitionPlugin;
 

@@ -17,6 +17,7 @@ using GUISDK.Controls;
 using GUISDK.GuiEngine;
 using GUISDK.Helpers;
 using Localization.Strings;
+using CacheLoadingChangedEventArgs = PlateRecognition.Client.Common.CacheLoadingChangedEventArgs;
 
 namespace FaceRecognition.Client.FaceDatabase
 {

@@ -179,6 +179,8 @@ namespace Gardalor.Archiving
 	public enum FrameSearchDirection
 	{
 		Nearest,
+		// part face2
+		Precise = Nearest,
 		Next,
 		Prev,
 	}
