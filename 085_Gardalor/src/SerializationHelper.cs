@@ -8,4 +8,16 @@ internal static class SerializationHelper
     {
         return sizeof(int);
     }
+
+    public static void WriteHeader(byte[] buffer, ref int position, int value)
+    {
+        System.Buffer.BlockCopy(System.BitConverter.GetBytes(value), 0, buffer, position, sizeof(int));
+        position += sizeof(int);
+    }
+
+    public static void ReadHeader(byte[] buffer, ref int position, ref int value)
+    {
+        value = System.BitConverter.ToInt32(buffer, position);
+        position += sizeof(int);
+    }
 }

@@ -40,6 +40,23 @@ namespace Gardalor.RealTimeFrameProviding
 			return !left.Equals(right);
 		}
 
+		/// <summary>The 24 bytes the archive stores: SeqId's 16, then NumInSeq's 8.</summary>
+		public byte[] ToByteArray()
+		{
+			var bytes = new byte[24];
+			Buffer.BlockCopy(SeqId.ToByteArray(), 0, bytes, 0, 16);
+			Buffer.BlockCopy(BitConverter.GetBytes(NumInSeq), 0, bytes, 16, 8);
+			return bytes;
+		}
+
+		public void FromByteArray(byte[] buffer, int offset)
+		{
+			var guid = new byte[16];
+			Buffer.BlockCopy(buffer, offset, guid, 0, 16);
+			SeqId = new Guid(guid);
+			NumInSeq = BitConverter.ToInt64(buffer, offset + 16);
+		}
+
 		public override string ToString()
 		{
 			return SeqId + ":" + NumInSeq;
