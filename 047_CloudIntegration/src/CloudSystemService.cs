@@ -124,7 +124,7 @@ internal class CloudSystemService : IService, CloudApiClient
             CancellationToken.None
         );
     }
-    public async Task<CloudResponse<DataTransferObjects.SignalServerInformation>> GetSignalServerByGuidAsync(
+    public async Task<CloudResponse<DataTransferObjects.SignalServerInformation>> GetSignalServerInformation(
         CloudAccountCredentials credentials,
         Guid serverGuid
     ) {

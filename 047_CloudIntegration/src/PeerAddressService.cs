@@ -7,7 +7,7 @@ using Gardalor.CloudIntegration.DataTransferObjects;
 
 #region HttpCommands
 
-public class PeerAddressService : IService, IPeerAddressService
+public class PeerAddressService : IService, ISignalServerConnectionCloudApiClient
 {
     private readonly ICloudRequestExecutor _requestExecutor;
 
@@ -31,7 +31,7 @@ public class PeerAddressService : IService, IPeerAddressService
         return await _requestExecutor.ExecuteRequestAsync<PeerServerConnectionInfoForClient>(
                    credentials,
                    url,
-                   Action_.HttpRequestMethod.POST,
+                   HttpRequestMethod.POST,
                    CancellationToken.None,
                    clientInfo);
     }

@@ -12,10 +12,10 @@ using Gardalor.CloudIntegration.DataTransferObjects;
 /// </summary>
 internal class PeerConnectionService : IService, IPeerConnectionService
 {
-    private readonly IPeerServerClient _peerServerClient;
+    private readonly ISignalServerConnectionCloudApiClient _peerServerClient;
     private readonly CloudApiClient _accountService;
 
-    public PeerConnectionService(IPeerServerClient peerServerClient, CloudApiClient accountService)
+    public PeerConnectionService(ISignalServerConnectionCloudApiClient peerServerClient, CloudApiClient accountService)
     {
         _peerServerClient = peerServerClient;
         _accountService = accountService;

@@ -5,20 +5,6 @@ using System;
 using System.Threading.Tasks;
 
 /// <summary>
-/// Attribute whose constructor accepts a string value.
-/// </summary>
-internal class McObfuscationAttribute : Attribute
-{
-    #region Public Constructors
-
-    public McObfuscationAttribute(string value)
-    {
-    }
-
-    #endregion
-}
-
-/// <summary>
 /// Cloud API contract for asking a signal server for peer server connection details on behalf of a
 /// client.
 /// </summary>
