@@ -74,7 +74,7 @@ namespace Gardalor.CloudIntegration.CloudGateway
         private static HttpRequestSender CreateHttpRequestSender(CloudAccountCredentials credentials)
         {
             var httpRequestSender = new HttpRequestSender();
-            var credentialKey = AuthHelper.GetAuthorizationKey(credentials.UserEmail, credentials.Password); 
+            var credentialKey = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials.UserEmail, credentials.Password);
             httpRequestSender.GetHeaders().Add(HttpRequestHeader.Authorization, credentialKey);
             return httpRequestSender;
         }
