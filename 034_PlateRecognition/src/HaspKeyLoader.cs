@@ -7,7 +7,7 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using PlateRecognition.Common;
-using PlateRecognition.Common.Settings.Calvara.Feature;
+using PlateRecognition.Common.Settings.Vit.Feature;
 
 /// <summary>
 /// Chooses one licence key once per process, in the static constructor, and exposes its vendor, id,

@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 using Gardalor;
 using AutoVPRSPlugin.Core.Settings;
 using PlateRecognition.Common;
-using PlateRecognition.Common.Settings.Calvara.Feature;
+using PlateRecognition.Common.Settings.Vit.Feature;
 
 public static class PluginTemplatesConfigReader
 {

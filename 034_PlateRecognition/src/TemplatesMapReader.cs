@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using PlateRecognition.Common;
-using PlateRecognition.Common.Settings.Calvara.Feature;
+using PlateRecognition.Common.Settings.Vit.Feature;
 
 public static class TemplatesMapReader
 {

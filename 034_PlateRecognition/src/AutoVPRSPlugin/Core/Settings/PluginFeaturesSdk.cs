@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using PlateRecognition.Common;
-using PlateRecognition.Common.Settings.Calvara.Feature;
+using PlateRecognition.Common.Settings.Vit.Feature;
 
 namespace AutoVPRSPlugin.Core.Settings
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using PlateRecognition.Common;
-using PlateRecognition.Common.Settings.Calvara.Feature;
+using PlateRecognition.Common.Settings.Vit.Feature;
 using System.Xml.Serialization;
 using PlateRecognition.Server.Calvara.Features.FeatureXml;
 
