@@ -201,5 +201,13 @@ namespace Localization.Strings
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.PlateEvent.UnrecognizedPlateText"); }
             }
         }
+
+        public static class WindowPluginSettings
+        {
+            public static string ErrorVersion
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.ErrorVersion"); }
+            }
+        }
     }
 }

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using AutoVPRSPlugin;
 using AutoVPRSPlugin.Core.Settings;
-using PlateRecognition.Common.Settings.Calvara.Feature;
+using PlateRecognition.Common.Settings.Vit.Feature;
 using PlateRecognitionCommon = PlateRecognition.Common.PlateRecognitionCommon;
 
 public static class ChannelSettingsLoader
@@ -184,7 +184,7 @@ public static class ChannelSettingsLoader
             return;
         }
 
-        var confTemplatesConfig = PluginTemplatesConfig.ReadFromDisk();
+        var confTemplatesConfig = PluginTemplatesConfigReader.LoadFromDisk();
 
         if (confTemplatesConfig != null)
         {
@@ -195,7 +195,7 @@ public static class ChannelSettingsLoader
 
             channelSettings.AutoVPRSCountries.Clear();
 
-            foreach (var countryTemplate in confTemplatesConfig.CntTemplates)
+            foreach (var countryTemplate in confTemplatesConfig.Countries)
             {
                 try
                 {

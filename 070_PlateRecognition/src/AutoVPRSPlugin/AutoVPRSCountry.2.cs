@@ -21,6 +21,14 @@ namespace AutoVPRSPlugin
 
         public List<int> AutoTemplates = new List<int>();
 
+        /// <summary>
+        /// The country's library and its loaded templates, for the log ("vpwi-ab.dll[1,2]").
+        /// </summary>
+        public string GetLoadedStr()
+        {
+            return $"{DllName}[{string.Join(",", AutoTemplates)}]";
+        }
+
         public IEnumerable<string> GetLoadTemplateStrings()
         {
             // An empty list must return here, because CreateLoadTemplateStrings reads the first

@@ -39,12 +39,4 @@ namespace AutoVPRSPlugin
             return vitCountry.CountryNumber;
         }
     }
-
-    [Serializable]
-    [GardalorSerializable]
-    public class VitAutoTemplate
-    {
-        public int TemplateNumber { get; set; }
-        public byte[] TemplateImage { get; set; }
-    }
 }
