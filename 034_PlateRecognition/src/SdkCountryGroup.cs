@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PlateRecognition.Server.Calvara.Features.FeatureXml;
-using PlateRecognition.Server.Calvara.MacroscopApi;
 
 internal class SdkCountryGroup
 {
