@@ -5,6 +5,7 @@ using System.ServiceModel.Dispatcher;
 
 using MideDor.DevCon.EasyN.Basic.Parser;
 using MideDor.DevCon.EasyN.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Shared state for one RTSP session; the derived client fills these fields while it sends

@@ -201,6 +201,7 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.RTP.Net { }
 namespace MideDor.DevCon.Compro.Basic.RTP.Core { }
 namespace MideDor.DevCon.DLink.Models.DLink_3420_66xxCam { }
 namespace MideDor.DevCon.DLink.Models.DLink_3420_66xxCam.Video { }
+namespace MideDor.DevCon.EasyN.Basic.Parser { }
 namespace MideDor.DevCon.EasyN.Basic.RTP.Core { }
 namespace MideDor.DevCon.EverFocus.Models.EvFocusEpn.Video { }
 namespace MideDor.DevCon.GallaDor.Basic.RTP.Core { }
