@@ -31,6 +31,10 @@ namespace Basic.Deprecated
     IMA = 15,
     MSADPCM = 16,
     RTPAAC = 17,
-    MPEGAudio = 18
+    MPEGAudio = 18,
+    // part rtsp: the codec names RtspSessionParser writes (ToString) into its audio config
+    MP3 = 19,
+    AMR_WEBM = 20,
+    G711 = 21
   }
 }
