@@ -8,7 +8,7 @@ using Gardalor.ScheduledReports.Common;
 using CommonTools.ScheduledReports;
 using GUISDK;
 using GUISDK.Validators;
-using Localization.Strings.Plugins.PeopleCounting;
+using static Localization.Strings.Plugins.PeopleCounting;
 using PeopleCounting.Common;
 using ValidationResult = GUISDK.Validators.ValidationResult;
 
@@ -61,9 +61,9 @@ public partial class ScheduledReportSettingsControl : UserControl, IScheduledRep
         if (!(settings is PeopleCountingScheduledReportSettings pcSettings)) return;
         // A missing Period means a one-hour report length is used for validation.
         _reportTimeSpan = pcSettings.Period != null ? pcSettings.Period.PeriodLength : TimeSpan.FromHours(1);
-        AggregateTimeSpanCount = ReportPeriodCalculator.GetSelectedPeriodTypeCount(pcSettings
+        AggregateTimeSpanCount = PeriodHelper.GetPeriodCount(pcSettings
             .AgregatePeriod);
-        SelectedPeriodType = ReportPeriodCalculator.GetSelectedPeriodTypeByAggregationPeriod(pcSettings
+        SelectedPeriodType = PeriodHelper.GetPeriodType(pcSettings
             .AgregatePeriod);
     }
 
@@ -107,8 +107,8 @@ public partial class ScheduledReportSettingsControl : UserControl, IScheduledRep
     public IScheduledReportSettings? GetReportSettings() {
         TimeSpan aggrPeriod;
         try {
-            var unitTimeSpan = ReportPeriodCalculator.GetTimeSpanByPeriodType(SelectedPeriodType);
-            aggrPeriod = ReportPeriodCalculator.GetAggregationPeriodTimeSpan(
+            var unitTimeSpan = PeriodHelper.GetPeriodLength(SelectedPeriodType);
+            aggrPeriod = PeriodHelper.MultiplyPeriod(
                 AggregateTimeSpanCount, unitTimeSpan);
         } catch (Exception) {
             aggrPeriod = TimeSpan.Zero;
@@ -153,8 +153,8 @@ internal class ScheduledReportSettingsControlValidator {
         TimeSpan aggrPeriod;
         try {
             var unitTimeSpan =
-                ReportPeriodCalculator.GetTimeSpanByPeriodType(aggrPeriodType);
-            aggrPeriod = ReportPeriodCalculator.GetAggregationPeriodTimeSpan(
+                PeriodHelper.GetPeriodLength(aggrPeriodType);
+            aggrPeriod = PeriodHelper.MultiplyPeriod(
                 uint.Parse(aggrPeriodCountSt), unitTimeSpan);
         } catch (Exception) {
             // A failed parse or a failed calculation lands here. An empty text gets its own

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 /// three must stay equal.
 /// </summary>
 [Guid("19E81851-F745-4F71-AE70-1D4B7BC3900B")]
-internal sealed class PeopleCountingPlugin : IPlugin
+internal sealed class PeopleCounting3DPerseeClientPlugin : IPlugin
 {
     public Guid Id
     {
@@ -40,6 +40,6 @@ internal sealed class PeopleCountingPlugin : IPlugin
       host.RegisterAnalystClient(analystClientType);
       List<Guid> pluginKinds = new List<Guid>() { Guid.Parse("19E81851-F745-4F71-AE70-1D4B7BC3900B") };
       // The live view is shown only for channels analysed by this plugin kind.
-      host.RegisterRTVisualizer(typeof (PeopleCountingVisualizer), (IEnumerable<Guid>) pluginKinds);
+      host.RegisterRTVisualizer(typeof (PeopleCountingVisualiser), (IEnumerable<Guid>) pluginKinds);
     }
 }

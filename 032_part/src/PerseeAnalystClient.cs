@@ -35,7 +35,7 @@ internal sealed class PerseeAnalystClient : IVideoAnalystClient, IPluginSettings
         generalSettings = new PeopleCounting3D.Common.GeneralSettings(generalSettings1);
       else
         generalSettings = PeopleCounting3D.Common.GeneralSettings.GetDefaultSettings();
-      SettingsWindow settingsWindow = new SettingsWindow(channel, channelSettings, generalSettings);
+      PeopleCounting3DSettingsWindow settingsWindow = new PeopleCounting3DSettingsWindow(channel, channelSettings, generalSettings);
       // The dialog is owned by the one active window, or has no owner when none or several are
       // active; SingleOrDefault throws if two windows report active.
       settingsWindow.Owner = System.Windows.Application.Current == null ? null : System.Windows.Application.Current.Windows.OfType<Window>().SingleOrDefault<Window>(x => x.IsActive);
@@ -45,7 +45,7 @@ internal sealed class PerseeAnalystClient : IVideoAnalystClient, IPluginSettings
         return new PluginSettings()
         {
           generalSettings = settingsWindow.GetGeneralSettings(),
-          channelSpecificSettings = settingsWindow.GetChannelSpecificSettings()
+          channelSpecificSettings = settingsWindow.GetChannelSettings()
         };
       return settings;
     }
@@ -66,7 +66,7 @@ internal sealed class PerseeAnalystClient : IVideoAnalystClient, IPluginSettings
       throw new NotSupportedException();
     }
 
-    public ReportSettingsControlBase CreateReportSettingsControl(IScheduledReportSettings reportSettings, IPluginClientToolSet pluginClientToolSet)
+    public IScheduledReportSettingsControl CreateReportSettingsControl(IScheduledReportSettings reportSettings, IPluginClientToolSet pluginClientToolSet)
     {
       // Report settings of another type are replaced by defaults rather than rejected.
       return new ScheduledReportSettingsControl((IScheduledReportSettings) (reportSettings as PeopleCountingScheduledReportSettings ?? PeopleCountingScheduledReportSettings.GetDefaultSettings()));

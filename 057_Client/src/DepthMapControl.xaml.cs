@@ -16,22 +16,22 @@ class DepthMapSettingsViewModel: BaseViewModel
     {
         // Each command is created on first access and then reused, so bindings always get the same
         // instance.
-        get { return _pathChangeCommand ?? (_pathChangeCommand = new Gardalor.GUI.RelayCommand(PathChange)); }
+        get { return _pathChangeCommand ?? (_pathChangeCommand = new GUISDK.Controls.RelayCommand(PathChange)); }
     }
 
     public System.Windows.Input.ICommand StopDebugCommand
     {
-        get { return stopDebugCommand ?? (stopDebugCommand = new Gardalor.GUI.RelayCommand(StopDebug)); }
+        get { return stopDebugCommand ?? (stopDebugCommand = new GUISDK.Controls.RelayCommand(StopDebug)); }
     }
 
     public System.Windows.Input.ICommand StartDepthMapRecieveCommand
     {
-        get { return startDepthMapRecieveCommand ?? (startDepthMapRecieveCommand = new Gardalor.GUI.RelayCommand(StartDepthMapRecieve)); }
+        get { return startDepthMapRecieveCommand ?? (startDepthMapRecieveCommand = new GUISDK.Controls.RelayCommand(StartDepthMapRecieve)); }
     }
 
-    private Gardalor.GUI.RelayCommand _pathChangeCommand;
-    private Gardalor.GUI.RelayCommand stopDebugCommand;
-    private Gardalor.GUI.RelayCommand startDepthMapRecieveCommand;
+    private GUISDK.Controls.RelayCommand _pathChangeCommand;
+    private GUISDK.Controls.RelayCommand stopDebugCommand;
+    private GUISDK.Controls.RelayCommand startDepthMapRecieveCommand;
     /// <summary>
     /// The owner sets these callbacks. The view model only forwards command invocations to them.
     /// </summary>

@@ -101,7 +101,7 @@ sealed class OverlayRenderer {
         Marshal.Copy(image.Data, 0, data.Scan0, data.Stride * data.Height);
         bitmap.UnlockBits(data);
         var rect = new Rect(0, 0, size.Width, size.Height);
-        var source = BitmapImageUtils.BitmapSourceFromBitmap(bitmap);
+        var source = BitmapConverter.ToBitmapSource(bitmap);
         // Only the mask alpha matters here; alpha 230 shows the image at 230/255, about 90%.
         context.PushOpacityMask(new SolidColorBrush(Color.FromArgb(opacity, 0, 0, 0)));
         context.DrawImage(source, rect);

@@ -1,4 +1,5 @@
 using GUISDK.Helpers;
+using GUISDK.Controls;
 using Gardalor;
 using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
@@ -24,7 +25,7 @@ public sealed class PeopleCountingVisualiser : PluginVisualiser
     private readonly ChannelCommandSender _renderService;
     private readonly OverlayRenderer _overlayRenderer;
     private readonly CountersControl _countersControl;
-    private readonly CountersViewModel _pcMetricsViewModel;
+    private readonly PeopleCountingMetricVm _pcMetricsViewModel;
     
     private bool _isCountersParamMessageSent;
     private bool _isLineParamMessageSent;
@@ -44,7 +45,7 @@ public sealed class PeopleCountingVisualiser : PluginVisualiser
     #endregion
 
     #region ppublic fields
-    public override DrawingVisual Visual => _drawingVisual;
+    public override DrawingVisual RenderVisual => _drawingVisual;
 
     private bool _isShowVisualsEnabled =>
         _visualizerParam != null && (_visualizerParam.ShowTrajectories || _visualizerParam.ShowContours);
@@ -57,7 +58,7 @@ public sealed class PeopleCountingVisualiser : PluginVisualiser
         _renderService = new ChannelCommandSender(channelId);
         _overlayRenderer = new OverlayRenderer();
         _countersControl = new CountersControl();
-        _pcMetricsViewModel = new CountersViewModel();
+        _pcMetricsViewModel = new PeopleCountingMetricVm();
         _shouldEnableVisuals = false;
 
         _timer = new System.Timers.Timer(1000) {AutoReset = false};
@@ -368,7 +369,7 @@ public sealed class PeopleCountingVisualiser : PluginVisualiser
         _pcMetricsViewModel.OutPeopleCount = outCount.ToString();
     }
 
-    public override void ResetVisuals()
+    public override void Clear()
     {
         // The overlay is cleared on the next live event rather than here, so archive drawings stay
         // visible until live data resumes.

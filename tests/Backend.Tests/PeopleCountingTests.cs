@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using CommonTools.DataQueue;
 using Gardalor;
@@ -156,6 +157,22 @@ namespace Backend.Tests
                 answer = analyser.ProcessRequest(0, AnalystId, new Tracking.Common.Command(Gardalor.Analysis.TrackerNS.CommandType.GetSettings));
                 return counted;
             }
+        }
+
+        // The 3D (depth camera) client plug-in (032/057), loaded by the server's plug-in host: its analyst client and, for
+        // its kind, its live visualiser; the client hands the configurator a copy of the channel's settings, not the same object.
+        [Fact]
+        public void DepthCameraClientPluginRegistersItsClientAndVisualiser()
+        {
+            var kind = new Guid("19E81851-F745-4F71-AE70-1D4B7BC3900B");
+            var registry = PluginFactory.GetDeviceRegistry();
+            Assert.Contains(registry.RTVisualizers, p => p.Key.Name == "PeopleCountingVisualiser" && p.Value.SequenceEqual(new[] { kind }));
+            var clientType = registry.AnalystClientTypes.Single(t => t.Name == "PerseeAnalystClient");
+            var client = (Gardalor.Analysis.IVideoAnalystClient)Activator.CreateInstance(clientType);
+            var settings = PeopleCounting3D.Common.ChannelSpecificSettings.GetDefaultSettings();
+            var copy = (PeopleCounting3D.Common.ChannelSpecificSettings)client.GetChannelSpecificSettingsCopy(settings);
+            Assert.NotSame(settings, copy);
+            Assert.Equal(settings.MinHumanHeight, copy.MinHumanHeight);
         }
     }
 }

@@ -21,5 +21,8 @@ namespace GUISDK.Themes
         public const double ComponentOpacity = 0.7;
 
         public static readonly SolidColorBrush BlueBrush = Brushes.DodgerBlue;
+
+        /// <summary>The grey behind a settings window's side panels.</summary>
+        public static readonly SolidColorBrush MainGrayBackgroundBrush = Brushes.Gray;
     }
 }

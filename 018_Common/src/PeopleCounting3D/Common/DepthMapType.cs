@@ -6,6 +6,9 @@ namespace PeopleCounting3D.Common
     public enum DepthMapType
     {
         Full = 0,
-        TopLayerOnly = 1
+        TopLayerOnly = 1,
+        // the visualiser's debug menu names the full map and the map cut to its top layer so
+        NormalMap = Full,
+        CutMap = TopLayerOnly
     }
 }

@@ -5,7 +5,10 @@ namespace GUISDK.Validators
     public enum ValidationStatus
     {
         Valid,
-        Invalid
+        Invalid,
+        // people counting part: the report settings' validator names these
+        Success = Valid,
+        InProgress = Invalid
     }
 
     /// <summary>The outcome of checking one value a user entered.</summary>
@@ -16,7 +19,14 @@ namespace GUISDK.Validators
             Status = status;
         }
 
+        public ValidationResult(ValidationStatus status, string message) : this(status)
+        {
+            Message = message;
+        }
+
         public ValidationStatus Status { get; }
+
+        public string Message { get; }
 
         public bool IsValid => Status == ValidationStatus.Valid;
     }

@@ -18,6 +18,26 @@ namespace GUISDK.Helpers
             return null;
         }
 
+        /// <summary>The first element of the type below the given one in the visual tree (breadth first); null when none is.</summary>
+        public static T GetChildOfType<T>(this DependencyObject element) where T : DependencyObject
+        {
+            var queue = new System.Collections.Generic.Queue<DependencyObject>();
+            if (element != null)
+                queue.Enqueue(element);
+            while (queue.Count > 0)
+            {
+                var current = queue.Dequeue();
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(current); i++)
+                {
+                    var child = VisualTreeHelper.GetChild(current, i);
+                    if (child is T found)
+                        return found;
+                    queue.Enqueue(child);
+                }
+            }
+            return null;
+        }
+
         /// <summary>The nearest element of the type above the given one in the visual tree, not the element itself; null when none is (the element is in no tree).</summary>
         public static T FindVisualParent<T>(DependencyObject element) where T : DependencyObject
         {

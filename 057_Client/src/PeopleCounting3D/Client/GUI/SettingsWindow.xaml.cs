@@ -41,7 +41,7 @@ namespace PeopleCounting3D.Client.GUI
 /// <summary>
 /// Interaction logic for SettingsWindow.xaml
 /// </summary>
-public sealed partial class SettingsWindow : Window
+public sealed partial class PeopleCounting3DSettingsWindow : Window
 {
     short _minHumanHeight;
     private ZoneBase _zone;
@@ -51,7 +51,7 @@ public sealed partial class SettingsWindow : Window
     bool _useReset;
 
 
-    public SettingsWindow(Guid mcChannelId, ChannelSpecificSettings channelSettings, GeneralSettings generalSettings)
+    public PeopleCounting3DSettingsWindow(Guid mcChannelId, ChannelSpecificSettings channelSettings, GeneralSettings generalSettings)
     {
         this.InitializeComponent();
 
