@@ -12,6 +12,7 @@ using Gardalor.Services;
 using PeopleCounting.Client.GUI.Configurator;
 using PeopleCounting.Common;
 using Tracking.Common.Events;
+using TrackResolveEvent = Tracking.Common.Events.TrackResolveEvent;
 using MDZone = Gardalor.Analysis.MDZone;
 
 [Gardalor.PluginGUILocalizedName("Tracker.Plugins.PCCountingInternalPluginName")]

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using Gardalor;
 
 [Guid("3b4aacde-6843-37ab-9414-f7af8add3891")]
-public class PeopleCountingPlugin : IPlugin
+public class PeopleCountingClientPlugin : IPlugin
 {
    /// <summary>
    /// Must match the class Guid attribute.
@@ -18,7 +18,7 @@ public class PeopleCountingPlugin : IPlugin
    /// <param name="host">IPluginHost</param>
    public void Initialize(IPluginHost host)
    {
-      PluginBootstrapper.Initialize(host);
+      PluginLog.InitializeLogging(host);
 
       host.RegisterAnalystClient(typeof (PeopleCountingAnalystClient));
 

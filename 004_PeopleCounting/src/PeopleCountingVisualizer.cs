@@ -17,6 +17,7 @@ using Localization;
 using Point = System.Windows.Point;
 using Tracking.Common;
 using Tracking.Common.Events;
+using TrackResolveEvent = Tracking.Common.Events.TrackResolveEvent;
 
 class PeopleCountingVisualizer : PluginVisualiser
 {
@@ -67,9 +68,9 @@ class PeopleCountingVisualizer : PluginVisualiser
         _viewModel = new PeopleCountingViewModel();
     }
 
-    public override DrawingVisual RenderVisual() { return _mainDrawingVisual; }
+    public override DrawingVisual RenderVisual => _mainDrawingVisual;
 
-    public override void InitializeVisualizer(Guid pluginId, IPluginClientToolSet clientToolSet, IPluginVisualizerSet visualizerSet)
+    public override void Initialize(Guid pluginId, IPluginClientToolSet clientToolSet, IPluginVisualizerSet visualizerSet)
     {
         base.Initialize(pluginId, clientToolSet, visualizerSet);
 
@@ -139,7 +140,7 @@ class PeopleCountingVisualizer : PluginVisualiser
     }
 
 
-    public override void ClearVisual()
+    public override void Clear()
     {
         _mainDrawingVisual.RenderOpen().Close();
     }
@@ -616,7 +617,7 @@ class PeopleCountingVisualizer : PluginVisualiser
     }
 
 
-    protected override void ResetMenuChecks()
+    protected override void ApplyDefaults()
     {
         _showLinesMenu.IsChecked = true;
         OnShowLinesToggled(null);

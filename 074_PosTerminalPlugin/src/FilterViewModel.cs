@@ -2,6 +2,7 @@ using Gardalor;
 using Gardalor.GUI;
 using GUISDK;
 using GUISDK.Helpers;
+using GUISDK.Controls;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -127,7 +128,7 @@ internal class FilterViewModel : BaseViewModel
           !IsDateFilterEnabled || IsEventsOrderDescending,
           keywords.Any(),
           keywords,
-          channelsTree.GetActualChannels()
+          channelsTree.GetCheckedChannelIds()
         );
     }
 

@@ -7,7 +7,9 @@ namespace GUISDK
     {
         Group,
         RemoteDevice,
-        CheckableItem
+        CheckableItem,
+        // people counting part: a camera of a channel tree (CheckableChannelTreeBuilder)
+        Camera
     }
 
     /// <summary>

@@ -93,7 +93,7 @@ namespace GUISDK
     /// The client's tree control: it shows the nodes under one root (GetRoot), each with its name, and a check box where
     /// the node is checkable (IsChecked).
     /// </summary>
-    public class ExtendedTree : TreeView
+    public class ExtendedTree : TreeView, IExtendedTree
     {
         public ExtendedTree()
         {

@@ -17,6 +17,7 @@ using Gardalor;
 using Gardalor.GUI;
 using PeopleCounting.Client.GUI.Configurator.CountingZones;
 using Tracking.Common.Events;
+using TrackResolveEvent = Tracking.Common.Events.TrackResolveEvent;
 using SystemHelper = System.Windows.Forms;
 using Strings = Localization.Strings;
 

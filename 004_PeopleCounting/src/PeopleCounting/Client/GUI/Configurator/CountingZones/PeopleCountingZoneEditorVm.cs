@@ -7,6 +7,7 @@ using Gardalor.Analysis.TrackerNS;
 using Gardalor.GUI;
 using GUISDK;
 using GUISDK.Helpers;
+using GUISDK.Controls;
 
 namespace PeopleCounting.Client.GUI.Configurator.CountingZones
 {

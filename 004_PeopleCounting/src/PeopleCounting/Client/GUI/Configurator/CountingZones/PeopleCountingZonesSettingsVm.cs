@@ -8,7 +8,8 @@ using Gardalor;
 using Gardalor.Analysis.TrackerNS;
 using Gardalor.GUI;
 using GUISDK.Helpers;
-using Localization.Strings.Configurator;
+using GUISDK.Controls;
+using static Localization.Strings.Configurator;
 
 namespace PeopleCounting.Client.GUI.Configurator.CountingZones
 {
