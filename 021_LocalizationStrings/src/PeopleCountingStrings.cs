@@ -209,5 +209,80 @@ namespace Localization.Strings
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.ErrorVersion"); }
             }
         }
+
+        // Part plates3: the car catalogue import/export and the file window messages (091).
+        public static partial class Catalog
+        {
+            public static string ImportFile
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Catalog.ImportFile"); }
+            }
+        }
+
+        public static partial class CarCatalog
+        {
+            public static string ImportFileAccessErrore
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.ImportFileAccessErrore"); }
+            }
+
+            public static string ImportErrorMsg
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.ImportErrorMsg"); }
+            }
+
+            public static string ImportSuccess
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.ImportSuccess"); }
+            }
+
+            public static string ExportFilePrefix
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.ExportFilePrefix"); }
+            }
+
+            public static string Export
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.Export"); }
+            }
+
+            public static string ExportFileAccessErrorMsg
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.ExportFileAccessErrorMsg"); }
+            }
+
+            public static string ExportErrorMsg
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.ExportErrorMsg"); }
+            }
+
+            public static string ExportSuccess
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.ExportSuccess"); }
+            }
+        }
+
+        public static partial class Messages
+        {
+            public static string ServerFail
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Messages.ServerFail"); }
+            }
+
+            public static string Error
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Messages.Error"); }
+            }
+
+            public static string IndexQualityFail
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Messages.IndexQualityFail"); }
+            }
+
+            public static string PersonAlreadyExistFail
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Messages.PersonAlreadyExistFail"); }
+            }
+        }
     }
 }

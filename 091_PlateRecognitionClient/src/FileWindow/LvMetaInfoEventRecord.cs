@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 using AutoVPRSPlugin.Database;
-using AutoVPRSPlugin.Database.DBProvider;
 using AutoVPRSPlugin;
 using Gardalor.Archiving;
 using PlateRecognition.Common;

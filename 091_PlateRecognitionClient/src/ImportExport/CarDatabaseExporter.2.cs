@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Localization.Strings;
+using Strings = Localization.Strings;
 using PlateRecognition.Common;
 using PlateRecognition.Client.Common;
 using System.Linq;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Localization.Strings;
+using Strings = Localization.Strings;
 using PlateRecognition.Common;
 using Microsoft.Win32;
 using PlateRecognition.Client.Common;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
+using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;

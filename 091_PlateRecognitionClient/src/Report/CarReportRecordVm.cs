@@ -8,7 +8,7 @@ using Gardalor;
 using PlateRecognition.Client;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Common;
-using PlateRecognition.Common.LocalizationManager;
+using static PlateRecognition.Common.LocalizationManager;
 using AutoVPRSPlugin;
 using Localization.Strings;
 

@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using System.Windows.Input;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using GUISDK.Helpers;
 
 namespace PlateRecognition.Client.Configurator.Common.AutoSavePlateDirectoryEditor

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using AutoVPRSPlugin.Util;
 
 namespace PlateRecognition.Client.Configurator.Common.DirectoryEditor
