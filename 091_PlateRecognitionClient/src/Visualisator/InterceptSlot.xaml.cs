@@ -44,8 +44,7 @@ namespace PlateRecognition.Client.Visualisator
         }
 
         /// <summary>
-        /// The brush is built from the width of the given slot and the record's colors, so the
-        /// width must be set before this call.
+        /// The brush is built from the record's colors (stripes); it stretches over the slot's grid.
         /// </summary>
         public void SetColors(InterceptSlot slot,double height)
         {
@@ -53,7 +52,7 @@ namespace PlateRecognition.Client.Visualisator
             if (slotRecord == null)
                 return;
             List<Color> myColors = slotRecord.Colors;
-            DrawingBrush myBrush = BrushFromColorConverter.GetBrushFromColor(slot.Width, myColors, height);
+            DrawingBrush myBrush = BrushColorIntConverterHelper.GetBrushFromColor(myColors);
             MainGrid.Background = myBrush;
         }
     }
