@@ -269,7 +269,7 @@ public class ApixDevicePlugin : IPlugin
 		{
 			var camera = new CameraService(conParam, subParams);
 
-			camera.AlarmSource = new CameraDigitalOutputs(conParam);
+			camera.DigitalOutputsController = new CameraDigitalOutputs(conParam);
 
 			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
 			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(TcpFrameProvider3);
@@ -366,7 +366,7 @@ public class ApixDevicePlugin : IPlugin
 		{
 			var camera = new CameraService(conParam, subParams);
 
-			camera.AlarmSource = new CameraDigitalOutputs(conParam);
+			camera.DigitalOutputsController = new CameraDigitalOutputs(conParam);
 
 			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
 			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(TcpFrameProvider3);
@@ -445,7 +445,7 @@ public class ApixDevicePlugin : IPlugin
 		{
 			var camera = new CameraService(conParam, subParams);
 
-			camera.AlarmSource = new CameraDigitalOutputs(conParam);
+			camera.DigitalOutputsController = new CameraDigitalOutputs(conParam);
 
 			// Audio is bound for both substreams before the video format is known, whatever the
 			// substream count.
@@ -657,7 +657,7 @@ public class ApixDevicePlugin : IPlugin
 		{
 			var camera = new CameraService(conParam, subParams);
 
-			camera.AlarmSource = new CameraDigitalOutputs(conParam);
+			camera.DigitalOutputsController = new CameraDigitalOutputs(conParam);
 
 			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
 			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(TcpFrameProvider3);
@@ -756,7 +756,7 @@ public class ApixDevicePlugin : IPlugin
 		{
 			var camera = new CameraService(conParam, subParams);
 
-			camera.AlarmSource = new BoxE2DigitalOutputs(conParam);
+			camera.DigitalOutputsController = new BoxE2DigitalOutputs(conParam);
 
 			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(Evidence_ApixBoxE2_AlarmSubStream);
 			// Sound output is bound to the Messages channel and sent by a UDP provider.
@@ -838,7 +838,7 @@ public class ApixDevicePlugin : IPlugin
 		{
 			var camera = new CameraService(conParam, subParams);
 
-			camera.AlarmSource = new DigitalOutputController5(conParam);
+			camera.DigitalOutputsController = new DigitalOutputController5(conParam);
 
 			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(Brinevan_AlarmSubStream);
 			camera.StreamClasses[ChannelStreamTypes.Messages] = typeof(SoundOutputStreamProvider);

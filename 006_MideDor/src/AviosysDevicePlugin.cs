@@ -35,7 +35,7 @@ public class AviosysDevicePlugin : IPlugin {
         // model. AlarmSource drives its digital outputs.
         c.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) => {
             CameraService f = new CameraService(conParam, subParams);
-            f.AlarmSource = new IpPowerDigitalOutputs(conParam);
+            f.DigitalOutputsController = new IpPowerDigitalOutputs(conParam);
             f.SubStreamTypes[ChannelStreamTypes.IOCamStrm_Alarm] = typeof(MideDor.DevCon.Aviosys.Models.AvioSys_9212.IpPowerDeluxe.DigitalInputs.IpPowerAlarmSubStream);
             f.SubStreamTypes[ChannelStreamTypes.IpCamStrm_Video] = typeof(MideDor.DevCon.Aviosys.Models.AvioSys_9212.IpPowerDeluxe.DigitalInputs.IpPowerAlarmSubStream);
             return f;

@@ -94,8 +94,8 @@ public class AvtechDevicePlugin : IPlugin
             CameraService cameraService = new CameraService(conParams, subParams);
 
             cameraService.PtzController = new AvtechPtzController(conParams);
-            cameraService.CapabilitiesProvider = new CameraCapabilitiesProvider(conParams);
-            cameraService.DigitalOutputs = new AvtechDigitalOutputs(conParams);
+            cameraService.CapabilitiesSource = new CameraCapabilitiesProvider(conParams);
+            cameraService.DigitalOutputsController = new AvtechDigitalOutputs(conParams);
 
             cameraService.StreamProviderTypes[ChannelStreamTypes.Audio] = typeof(AvtechAudioOutput);
             cameraService.StreamProviderTypes[ChannelStreamTypes.Video] = typeof(AvtechRtspStream);

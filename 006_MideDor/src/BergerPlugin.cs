@@ -86,7 +86,7 @@ internal class BergerPlugin : IPlugin
             {
                 CameraService result = new CameraService(conParam, subParams);
                 // The PTZ controller is attached through ArchiveSourceProvider.
-                result.ArchiveSourceProvider = new PtzCameraControl(conParam);
+                result.PtzController = new PtzCameraControl(conParam);
 
                 // Each configured sub-stream maps both its start-stream and sub-stream types to
                 // the same provider. Repeated keys are overwritten, not duplicated.
@@ -155,7 +155,7 @@ internal class BergerPlugin : IPlugin
             GetCameraService = (conParam, subParams) =>
             {
                 CameraService result = new CameraService(conParam, subParams);
-                result.ArchiveSourceProvider = new PtzCommandControl(conParam);
+                result.PtzController = new PtzCommandControl(conParam);
 
                 result.StreamClasses[ChannelStreamTypes.MainStream] = typeof(RtspLiveStream2);
                 result.StreamClasses[ChannelStreamTypes.OnDemandSpecific] = typeof(RtspLiveStream2);

@@ -371,7 +371,7 @@ class BewardDevicePlugin : IPlugin
             bModel.SubStreamTypes[ChannelStreamTypes.AudioOut_G711] = typeof(BewardBSeriesAudioOutSubStream);
             bModel.SubStreamTypes[ChannelStreamTypes.AlarmDetection] = typeof(MideDor.DevCon.Beward.Models.B_Series.IO.HttpApi.Beward_BSeries_DigitalInputsSubStream);
             bModel.SubStreamTypes[ChannelStreamTypes.Playback] = typeof(BewardBSeriesPlaybackSubStream);
-            bModel.ArchiveProvider = new BewardBSeriesArchiveProvider(conParam);
+            bModel.AnalystControllerSource = new BewardBSeriesArchiveProvider(conParam);
 
             //Main Stream
             bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(BewardBSeriesVideoSubStream);
@@ -461,7 +461,7 @@ class BewardDevicePlugin : IPlugin
             bModel.SubStreamTypes[ChannelStreamTypes.AudioOut_G711] = typeof(BewardBdAudioOutSubStream);
             bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(MideDor.DevCon.Beward.Models.BD_Series.Beward_BD4070.Detection.Beward_BD_MotionDetection_SubStream);
             bModel.SubStreamTypes[ChannelStreamTypes.Playback] = typeof(BewardBdPlaybackSubStream);
-            bModel.ArchiveProvider = new BewardArchiveProvider(conParam);
+            bModel.AnalystControllerSource = new BewardArchiveProvider(conParam);
 
             //Main Stream
             bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(RtspSubStream2);
@@ -584,7 +584,7 @@ class BewardDevicePlugin : IPlugin
         devTypeRegInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService bModel = new CameraService(conParam, subParams);
-            bModel.DigitalOutputs = new OutputSignalMapper(conParam);
+            bModel.DigitalOutputsController = new OutputSignalMapper(conParam);
             bModel.SubStreamTypes[ChannelStreamTypes.AlarmDetection] = typeof(MideDor.DevCon.Beward.Models.N_Series.Beward_N13xxx.IO.Beward_N37210_IO_SubStream);
             bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(BewardNSeriesMotionSubStream);
             bModel.SubStreamTypes[ChannelStreamTypes.AudioOut_G711] = typeof(AudioTransmitStream2);
@@ -726,7 +726,7 @@ class BewardDevicePlugin : IPlugin
             bModel.SubStreamTypes[ChannelStreamTypes.AlarmDetection] = typeof(MideDor.DevCon.Beward.Models.BDR16V.Alarm.BDR16V_AlarmSubStream);
             bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(MideDor.DevCon.Beward.Models.BDR16V.Alarm.BDR16V_AlarmSubStream);
             bModel.SubStreamTypes[ChannelStreamTypes.Playback] = typeof(ArchivePlaybackStream4);
-            bModel.ArchiveProvider = new ArchiveFragmentProvider13(conParam);
+            bModel.AnalystControllerSource = new ArchiveFragmentProvider13(conParam);
             if (subParams.Length == 2)
             {
                 //Additional Stream

@@ -51,9 +51,9 @@ public class BrickcomPlugin : IPlugin
             cameraService.StreamSourceTypes[ChannelStreamTypes.AlaneVideo] = typeof(BrickcomMediaPlayerStream);
             cameraService.StreamSourceTypes[ChannelStreamTypes.Diag] = typeof(BrickcomMediaPlayerStream);
             cameraService.StreamSourceTypes[ChannelStreamTypes.AlarmChannel] = typeof(MideDor.DevCon.Tantos.Models.TSiC211F.IO.Tantos_TSiC211F_AlarmSubStream);
-            cameraService.DigitalOutputs = new TantosDigitalOutputController(conParam);
+            cameraService.DigitalOutputsController = new TantosDigitalOutputController(conParam);
             // The PTZ controller is handed over through ArchiveSourceProvider.
-            cameraService.ArchiveSourceProvider = new CgiPtzController7(conParam);
+            cameraService.PtzController = new CgiPtzController7(conParam);
             if (subParams.Length == 2)
             {
                 cameraService.StreamSourceTypes[ChannelStreamTypes.MinorVideo] = typeof(BrickcomMediaPlayerStream);

@@ -116,8 +116,8 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 			{
 				CameraService service = new CameraService(conParam, subParams);
-				service.AlarmSource = new GarvolixSeriesConnectionHandler(conParam);
-				service.ArchiveProvider = new GarvolixLiveStream(conParam);
+				service.DigitalOutputsController = new GarvolixSeriesConnectionHandler(conParam);
+				service.AnalystControllerSource = new GarvolixLiveStream(conParam);
 				// The Meta slot maps to the audio stream type for this model, while the IPC-Series
 				// and IPC43WDN models map it to GenericSubStream.
 				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(GarvoLix_IPC_Series_AlarmSubStream);
@@ -172,7 +172,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		{
 			CameraService service = new CameraService(conParam, subParams);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(GARVOLIX_IPC43WDN_AlarmSubStream);
-			service.AlarmSource = new AlarmOutputsProvider(conParam);
+			service.DigitalOutputsController = new AlarmOutputsProvider(conParam);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Detection] = typeof(GarvoLix_IPC_Series_DetectionSubStream);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Meta] = typeof(GenericSubStream);
 			// Same per-StreamType mapping as the other Melnonex-style models. The last sub-stream
@@ -226,12 +226,12 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		{
 			CameraService service = new CameraService(conParam, subParams);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(Psia_AlarmSubStream);
-			service.AlarmSource = new PsiaIoPortControl(conParam);
+			service.DigitalOutputsController = new PsiaIoPortControl(conParam);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Detection] = typeof(AlertStreamFrameProvider);
 			PsiaOpticalZoomControl opticalZoomControl = new PsiaOpticalZoomControl(conParam);
 			// The optical zoom control is handed to the archive provider. The third argument is
 			// left null.
-			service.ArchiveProvider = new ArchiveFragmentProvider3(conParam, opticalZoomControl, null);
+			service.AnalystControllerSource = new ArchiveFragmentProvider3(conParam, opticalZoomControl, null);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Meta] = typeof(VeldedorAudioSubStream);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ArchiveBackup] = typeof(GarvolixArchiveSubStreamFactory);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(GarvolixLiveSubStream);
@@ -360,7 +360,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			// through ForwardingArchiveProvider.
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(MelnonexRealTimeStream);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(MelnonexRealTimeStream);
-			service.ArchiveProvider = new ForwardingArchiveProvider(conParam);
+			service.AnalystControllerSource = new ForwardingArchiveProvider(conParam);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ArchiveBackup] = typeof(Ipc2NcxxxxxSubStream);
 			if (subParams.Length == 2)
 			{
@@ -621,7 +621,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			CameraService service = new CameraService(conParam, subParams);
 			// The alarm I/O controller and the SnlAlarmSubStream slots are set together. Detection
 			// and Alarm share one sub-stream type.
-			service.AlarmSource = new AlarmIoController(conParam);
+			service.DigitalOutputsController = new AlarmIoController(conParam);
 			// This legacy IPS passes the channel number to the credentials, while the legacy IPC
 			// registration below passes only address, login and password.
 			service.Credentials = new CameraCredentials(conParam.Address, conParam.Login, conParam.Password, conParam.ChannelNum);
@@ -780,14 +780,14 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			CameraService service = new CameraService(conParam, subParams);
 			// Alarm output, two-way audio and archive use separate handlers, each built from the
 			// same connection parameters.
-			service.AlarmSource = new Garvolix1xCamConnectionHandler(conParam);
+			service.DigitalOutputsController = new Garvolix1xCamConnectionHandler(conParam);
 			service.AudioHandler = new Garvolix1xCamAudioHandler(conParam);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(Garvolix_IPC_12_IOSubStream);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(Garvolix1xCamLiveSubStream);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(Garvolix1xCamLiveSubStream);
 			// The archive provider and the ArchiveBackup sub-stream type are set as a pair. The
 			// speed steps registered above come from that sub-stream type.
-			service.ArchiveProvider = new Garvolix1xCamFrameHandler(conParam);
+			service.AnalystControllerSource = new Garvolix1xCamFrameHandler(conParam);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ArchiveBackup] = typeof(Garvolix1xCamSubStream);
 			if (subParams.Length == 2)
 			{
@@ -855,7 +855,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		dev_RegInfo.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
-			service.AlarmSource = new GarvolixSeriesConnectionHandler(conParam);
+			service.DigitalOutputsController = new GarvolixSeriesConnectionHandler(conParam);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(GarvoLix_IPC_Series_AlarmSubStream);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Detection] = typeof(GarvoLix_IPC_Series_DetectionSubStream);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Meta] = typeof(GenericSubStream);
@@ -895,7 +895,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		resetDeviceRegInfo.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
-			service.AlarmSource = new AlarmIoController(conParam);
+			service.DigitalOutputsController = new AlarmIoController(conParam);
 			service.Credentials = new CameraCredentials(conParam.Address, conParam.Login, conParam.Password);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Detection] = typeof(SnlAlarmSubStream);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(SnlAlarmSubStream);

@@ -128,7 +128,7 @@ public class CameraPlugin : IPlugin
         newDevType.GetCameraService = (conParam, subParams) =>
         {
             CameraService fs = new CameraService(conParam, subParams);
-            fs.ArchiveSourceProvider = new CredentialCameraConnection(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
+            fs.PtzController = new CredentialCameraConnection(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
             fs.StreamClasses[ChannelStreamTypes.Detection] = typeof(MotionEventStream3);
 
             // subParams[0] is read without a length check, so the host must always pass at least
@@ -359,7 +359,7 @@ public class CameraPlugin : IPlugin
         newDevType.GetCameraService = (conParam, subParams) =>
         {
             CameraService fs = new CameraService(conParam, subParams);
-            fs.ArchiveSourceProvider = new CredentialCameraConnection(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
+            fs.PtzController = new CredentialCameraConnection(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
 
             // The same unchecked subParams[0] access as in the SNP-3120 type applies here. An
             // unmatched format leaves MainChannel unset.
@@ -600,7 +600,7 @@ public class CameraPlugin : IPlugin
             CameraService fs = new CameraService(conParam, subParams);
             // A PtzDeviceController is built for every camera service, and it is used as the
             // archive source.
-            fs.ArchiveSourceProvider = new PtzDeviceController(conParam);
+            fs.PtzController = new PtzDeviceController(conParam);
 
             // The main channel and its preview are mapped to different provider types. Changing
             // one does not change the other.

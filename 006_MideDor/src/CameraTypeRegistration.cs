@@ -30,7 +30,7 @@ using System.Collections.Generic;
 					{				
 						CameraService t = new CameraService(conParam, subParams);
 
-						t.archiveProvider = new ArchiveFragmentProvider11(conParam);
+						t.AnalystControllerSource = new ArchiveFragmentProvider11(conParam);
 								
 						t.channelTypeImpClasses[(ChannelStreamTypes)32] = typeof(iTech_IPe_PTZ_DetectionSubStream);
 						t.channelTypeImpClasses[(ChannelStreamTypes)64] = typeof(iTech_IPe_PTZ_DetectionSubStream);

@@ -154,7 +154,7 @@ public class DeviceRegistrationPlugin2 : IPlugin
             {
 				var res = new CameraService(conParams, subStreamParams);
 
-				res.ArchiveProvider = new NvrArchiveProvider(conParams);
+				res.AnalystControllerSource = new NvrArchiveProvider(conParams);
 
 				res.StreamTypeMap = new Dictionary<ChannelStreamTypes, Type>();
 				res.StreamTypeMap[ChannelStreamTypes.CMN_MAIN] = typeof(NvrLiveSubStream);

@@ -289,7 +289,7 @@ public class EverFocusPlugin: IPlugin {
 		devType.GetOutputSoundCodec = OutputCodecProvider.GetOutputCodec;
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
 			CameraService service = new CameraService(conParam, subParams);
-			service.DigitalOutputs = new AlarmOutputController2(conParam);
+			service.DigitalOutputsController = new AlarmOutputController2(conParam);
 			// Int carries outgoing audio for CanSendSoundToSpeakers. Aux3 carries motion and Aux4
 			// carries alarms. All three are set whatever the video format.
 			service.StreamProviderTypes[ChannelStreamTypes.Int] = typeof(AudioTransmitStream);
@@ -352,7 +352,7 @@ public class EverFocusPlugin: IPlugin {
 		devType.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
 			CameraService service = new CameraService(conParam, subParams);
-			service.DigitalOutputs = new AlarmOutputController(conParam);
+			service.DigitalOutputsController = new AlarmOutputController(conParam);
 			service.StreamProviderTypes[ChannelStreamTypes.Aux4] = typeof(EverFocus_EZN3340_AlarmSubStream);
 			service.StreamProviderTypes[ChannelStreamTypes.Aux3] = typeof(EverFocus_EMN2320_DetectionSubStream);
 			service.StreamProviderTypes[ChannelStreamTypes.Int] = typeof(AudioUploadProvider);
@@ -389,7 +389,7 @@ public class EverFocusPlugin: IPlugin {
 		devType.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
 			CameraService service = new CameraService(conParam, subParams);
-			service.DigitalOutputs = new AlarmOutputController(conParam);
+			service.DigitalOutputsController = new AlarmOutputController(conParam);
 			// The PTZ controller receives conParam.Id, which matches CanMove in the capabilities.
 			service.PtzController = new PsiaSerialPtzController(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
 			service.StreamProviderTypes[ChannelStreamTypes.Aux4] = typeof(EverFocus_EZN3340_AlarmSubStream);

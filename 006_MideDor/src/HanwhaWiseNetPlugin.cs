@@ -101,7 +101,7 @@ class HanwhaWiseNetPlugin : IPlugin
 			{
 				CameraService cameraService = new CameraService(conParams, subParams);
 
-				cameraService.CapabilitiesProvider = new WiseNetCapabilitiesProvider(conParams);
+				cameraService.CapabilitiesSource = new WiseNetCapabilitiesProvider(conParams);
 				cameraService.PtzCameraControlManager = new WiseNetPtzController(conParams);
 
 				// Main and I-frame-only main streams share one source type; the resolver picks the

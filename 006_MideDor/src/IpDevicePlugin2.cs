@@ -34,7 +34,7 @@ internal class IpDevicePlugin2 : IPlugin
 		c.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam,Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 			{
 				CameraService m = new CameraService(conParam, subParams);
-				m.DigitalOutputs = new SwitchDigitalOutputs(conParam);
+				m.DigitalOutputsController = new SwitchDigitalOutputs(conParam);
 				m.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MetaData] = typeof(MideDor.DevCon._2N.Models.AccessUnit.IO.AccessUnitAlarmSubStream);
 				m.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Video] = typeof(MideDor.DevCon._2N.Models.AccessUnit.IO.AccessUnitAlarmSubStream);
 				return m;
@@ -116,7 +116,7 @@ internal class IpDevicePlugin2 : IPlugin
 		c.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam,Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 			{
 				CameraService m = new CameraService(conParam, subParams);
-				m.DigitalOutputs = new SwitchDigitalOutputs(conParam);
+				m.DigitalOutputsController = new SwitchDigitalOutputs(conParam);
 				// Video and audio use the same RTSP stream type, matching the H264 over RTSP entry
 				// below.
 				m.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Video] = typeof(H264RtspStream);

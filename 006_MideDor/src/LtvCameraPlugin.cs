@@ -161,6 +161,11 @@ public class LtvCameraPlugin : IPlugin
         get { return new Guid("E791A2EE-9B04-4793-BC40-C9547FF93FF8"); }
     }
 
+    Guid IPlugin.Id
+    {
+        get { return this.PluginId; }
+    }
+
     public string Name
     {
         get { return BrandName; }
@@ -272,9 +277,9 @@ public class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParams, subParams) =>
         {
             CameraService cnv = new CameraService(conParams, subParams);
-            cnv.PtzService = new StreamProviderFactory(conParams);
-            cnv.IoService = new IsapiProtocolInfo(conParams);
-            cnv.ArchiveService = new ArchiveFragmentProvider3(conParams, null, null);
+            cnv.PtzController = new StreamProviderFactory(conParams);
+            cnv.DigitalOutputsController = new IsapiProtocolInfo(conParams);
+            cnv.AnalystControllerSource = new ArchiveFragmentProvider3(conParams, null, null);
             cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(UnicastRtspStream);
             cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(UnicastRtspStream);
             cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(ArchiveSubStreamProvider);
@@ -342,9 +347,9 @@ public class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.ArchiveService = new ArchiveFragmentProvider(conParam);
-            cnv.IoService = new RecordModeController(conParam);
-            cnv.PtzService = new PsiaPtzController(conParam);
+            cnv.AnalystControllerSource = new ArchiveFragmentProvider(conParam);
+            cnv.DigitalOutputsController = new RecordModeController(conParam);
+            cnv.PtzController = new PsiaPtzController(conParam);
             cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream);
             cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(ForwardArchiveStream);
             cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(UnicastRtspStream);
@@ -388,7 +393,7 @@ public class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.ArchiveService = new ArchiveFragmentProxy(conParam);
+            cnv.AnalystControllerSource = new ArchiveFragmentProxy(conParam);
             cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(NvrLiveSubStream);
             cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(NvrLiveSubStream);
             cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(ArchiveMainStream);
@@ -438,9 +443,9 @@ public class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.PtzService = new NvrPtzController(conParam);
-            cnv.IoService = new PsiaIoPortControl(conParam);
-            cnv.ArchiveService = new DynamicArchiveFragmentProvider(conParam);
+            cnv.PtzController = new NvrPtzController(conParam);
+            cnv.DigitalOutputsController = new PsiaIoPortControl(conParam);
+            cnv.AnalystControllerSource = new DynamicArchiveFragmentProvider(conParam);
             cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(ChannelStreamProvider);
             cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(ChannelStreamProvider);
             cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream);
@@ -548,12 +553,12 @@ public class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.PtzService = new VeldedorPtzController(conParam);
-            cnv.IoService = new PsiaIoPortControl(conParam);
+            cnv.PtzController = new VeldedorPtzController(conParam);
+            cnv.DigitalOutputsController = new PsiaIoPortControl(conParam);
             cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream);
             cnv.SubStreamTypes[(ChannelStreamTypes)16] = typeof(VeldedorAudioSubStream);
             cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(AlertStreamFrameProvider);
-            cnv.ArchiveService = new ArchiveFragmentProvider3(conParam, null, null);
+            cnv.AnalystControllerSource = new ArchiveFragmentProvider3(conParam, null, null);
             cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(IsapiArchiveStream);
 
             // Runs after the fixed entries. Assigning through the indexer replaces any handler
@@ -688,12 +693,12 @@ public class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.PtzService = new LtvPtzController(conParam);
+            cnv.PtzController = new LtvPtzController(conParam);
             // One detection substream type serves both the detection key 32 and the alarm key 64.
             cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(MideDor.DevCon.CALLEVEL.Cameras.T_Series.Detection.Ltv_TSeries_DetectionSubStream);
             cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(MideDor.DevCon.CALLEVEL.Cameras.T_Series.Detection.Ltv_TSeries_DetectionSubStream);
             cnv.SubStreamTypes[(ChannelStreamTypes)16] = typeof(UdpSoundStreamProvider);
-            cnv.ArchiveService = new ArchiveFragmentsProvider3(conParam);
+            cnv.AnalystControllerSource = new ArchiveFragmentsProvider3(conParam);
             cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(ArchiveSubStream);
             cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(RtspStreamProvider);
             cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(RtspStreamProvider);
@@ -742,7 +747,7 @@ public class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.PtzService = new BasicPtzController(conParam);
+            cnv.PtzController = new BasicPtzController(conParam);
 
             // Reads subParams[0] without a length check, so at least one stream must be
             // configured. A first stream in a format other than 1 or 3 leaves no main live
@@ -826,7 +831,7 @@ public class LtvCameraPlugin : IPlugin
             CameraService cnv = new CameraService(conParam, subParams);
             cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(LtvNvr6RtspStream);
             cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(LtvNvr6RtspStream);
-            cnv.ArchiveService = new ArchiveFragmentsProvider(conParam);
+            cnv.AnalystControllerSource = new ArchiveFragmentsProvider(conParam);
 
             // Live keys are mapped only for format 3. Any other format on stream 0 leaves keys 1
             // and 4 unmapped, while alarm, detection and archive keys are still set.
@@ -875,11 +880,11 @@ public class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.IoService = new LiveAlarmController(conParam);
+            cnv.DigitalOutputsController = new LiveAlarmController(conParam);
             // This controller takes address, login, password, channel number and id separately,
             // not the connection parameter object.
-            cnv.PtzService = new MideDor.DevCon.CALLEVEL.NVR.NVR_0840.PTZ.Ltv_Nvr_Pro_Series_PtzController(conParam.Address, conParam.Login, conParam.Password, conParam.ChannelNum, conParam.Id);
-            cnv.ArchiveService = new PlaybackArchiveSource(conParam);
+            cnv.PtzController = new MideDor.DevCon.CALLEVEL.NVR.NVR_0840.PTZ.Ltv_Nvr_Pro_Series_PtzController(conParam.Address, conParam.Login, conParam.Password, conParam.ChannelNum, conParam.Id);
+            cnv.AnalystControllerSource = new PlaybackArchiveSource(conParam);
             cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(MideDor.DevCon.CALLEVEL.NVR.NVR_0840.Detection.Ltv_Nvr_Pro_Series_DetectionSubstream);
             cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(MideDor.DevCon.CALLEVEL.NVR.NVR_0840.IO.Ltv_Nvr_Pro_Series_IOSubstream);
 
@@ -947,9 +952,9 @@ public class LtvCameraPlugin : IPlugin
         {
             CameraService cnv = new CameraService(conParam, subParams);
             cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream);
-            cnv.ArchiveService = new ArchiveFragmentProvider(conParam);
-            cnv.IoService = new RecordModeController(conParam);
-            cnv.PtzService = new PsiaPtzController(conParam);
+            cnv.AnalystControllerSource = new ArchiveFragmentProvider(conParam);
+            cnv.DigitalOutputsController = new RecordModeController(conParam);
+            cnv.PtzController = new PsiaPtzController(conParam);
 
             if (subParams[0].StreamFormat == (VideoStreamFormats)3)
             {
@@ -1000,8 +1005,8 @@ public class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.PtzService = new PtzController8(conParam);
-            cnv.IoService = new IoPortController(conParam);
+            cnv.PtzController = new PtzController8(conParam);
+            cnv.DigitalOutputsController = new IoPortController(conParam);
             cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(AlarmFrameProvider);
 
             // The main format picks the provider class for main, preview, key 32 and sound key 16
@@ -1095,7 +1100,7 @@ public class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.ArchiveService = new ArchiveFragmentProvider9(conParam);
+            cnv.AnalystControllerSource = new ArchiveFragmentProvider9(conParam);
             cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(HardDiskStatusProvider);
             cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(DvrVideoStreamProvider);
             cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(ArchiveFragmentReader4);
@@ -1141,9 +1146,9 @@ public class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParams, subParams) =>
         {
             CameraService cnv = new CameraService(conParams, subParams);
-            cnv.PtzService = new AvtechPtzController(conParams);
-            cnv.CapabilitiesService = new CameraCapabilitiesProvider(conParams);
-            cnv.IoService = new AvtechDigitalOutputs(conParams);
+            cnv.PtzController = new AvtechPtzController(conParams);
+            cnv.CapabilitiesSource = new CameraCapabilitiesProvider(conParams);
+            cnv.DigitalOutputsController = new AvtechDigitalOutputs(conParams);
             cnv.SubStreamTypes[(ChannelStreamTypes)16] = typeof(AvtechAudioOutput);
             cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(AvtechRtspStream);
             cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(AvtechRtspStream);
