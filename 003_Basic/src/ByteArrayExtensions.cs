@@ -34,4 +34,9 @@ public static class ByteArrayExtensions
 
 		return ret;
 	}
+
+    // The names the stream drivers call Concat by (as ByteArrayJoiner).
+    public static byte[] Concat2(params byte[][] arrays) { return Concat(arrays); }
+    public static byte[] Join(params byte[][] arrays) { return Concat(arrays); }
+    public static byte[] Combine(params byte[][] arrays) { return Concat(arrays); }
 }

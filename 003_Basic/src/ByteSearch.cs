@@ -6,6 +6,10 @@ public static class ByteSearch
     public static int IndexOf(byte[] arraySource, byte[] arrayPattern, int startIndex, int count)
         => ByteArrayExtentions.IndexOf(arraySource, arrayPattern, startIndex, count);
 
+    // The name the stream drivers call IndexOf by.
+    public static int IndexOf2(byte[] arraySource, byte[] arrayPattern, int startIndex, int count)
+        => ByteArrayExtentions.IndexOf(arraySource, arrayPattern, startIndex, count);
+
     public static int IndexOfUInt24(byte[] arraySource, int startIndex, int count, uint pattern)
         => ByteArrayExtentions.IndexOfUInt24(arraySource, startIndex, count, pattern);
 

@@ -32,5 +32,24 @@ public static class UrlQueryBuilder
     /// </summary>
     public static bool DoNotUseProxy;
 
+    // The names the camera drivers call these members by (as ClientInfo).
+    public static string UserAgent { get { return ProductName; } }
+    public static string Product { get { return ProductName; } }
+    public static string ToQueryString(NameValueCollection parameters) { return BuildQueryString(parameters); }
+    public static string ToURLParameterString(NameValueCollection parameters) { return BuildQueryString(parameters); }
+    public static string ToUrl(NameValueCollection parameters) { return BuildQueryString(parameters); }
+    public static string CreateQueryUrlParam(NameValueCollection parameters) { return BuildQueryString(parameters); }
+    public static string ArrayToWebUrlQueryString(NameValueCollection parameters) { return BuildQueryString(parameters); }
+    public static bool IsProxyDisabled() { return DoNotUseProxy; }
+    public static bool ShouldBypassProxy() { return DoNotUseProxy; }
+    public static bool IgnoreProxySettings() { return DoNotUseProxy; }
+    public static bool BypassProxy() { return DoNotUseProxy; }
+    public static bool UseNoProxy() { return DoNotUseProxy; }
+    public static bool NoProxyForRtp() { return DoNotUseProxy; }
+    public static bool NoProxyForReadingFrames() { return DoNotUseProxy; }
+    public static bool CamerasWithoutProxy() { return DoNotUseProxy; }
+    public static bool GetProxy() { return DoNotUseProxy; }
+    public static bool IsProxyUse() { return DoNotUseProxy; }
+
     public static readonly byte[] HeaderTerminator = new byte[] { 0x0D, 0x0A, 0x0D, 0x0A };
 }

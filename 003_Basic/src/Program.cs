@@ -414,6 +414,11 @@ public static class TcpClientFactory
 
         return result;
     }
+
+    // The names the camera drivers call CreateTcpClient by (as SocketFactory).
+    public static TcpClient CreateClient(bool longTimeout = false, bool ipV6 = false) { return CreateTcpClient(longTimeout, ipV6); }
+    public static TcpClient CreateTCPClient(bool longTimeout = false, bool ipV6 = false) { return CreateTcpClient(longTimeout, ipV6); }
+    public static TcpClient CreateDefaultTcpClient(bool longTimeout = false, bool ipV6 = false) { return CreateTcpClient(longTimeout, ipV6); }
 }
 
 public static class NetworkExtensions

@@ -32,6 +32,9 @@ public static class ThreadHelper
         }
     }
 
+    // The name the stream drivers call SleepSafely by.
+    public static void Wait(int ms) { SleepSafely(ms); }
+
     /// <summary>
     /// Останавливает поток.
     /// </summary>

@@ -26,6 +26,12 @@ static class Logger
         DebugLogger.Value.LogInfo(text);
     }
 
+    public static void Log(String text)
+    {
+        // Without a tag, as the stream drivers write it.
+        DebugLogger.Value.LogInfo(text);
+    }
+
     public static void Log(String text, String tag)
     {
         // The tag (a GUID) marks the place in the code that wrote the entry.
