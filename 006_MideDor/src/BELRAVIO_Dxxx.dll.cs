@@ -57,7 +57,7 @@ static class CameraRegistration
                 // provider and stream mapping built from that connection's parameters.
                 var service = new CameraService(conParam, subParams)
                 {
-                    ConfigProvider = new DevConfigProvider(conParam),
+                    CapabilitiesSource = new DevConfigProvider(conParam),
                 };
 
                 // When skipAlarmSubStream is true the service has no digital outputs controller,

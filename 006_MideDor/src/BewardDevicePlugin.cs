@@ -223,7 +223,7 @@ class BewardDevicePlugin : IPlugin
                 typeof(RealMonitorSubStream);
             bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] =
                 typeof(RealMonitorSubStream);
-            bModel.ArchiveProvider =
+            bModel.AnalystControllerSource =
                 new BewardBkArchiveProvider(conParam);
             bModel.SubStreamTypes[ChannelStreamTypes.Playback] =
                 typeof(BewardBkPlaybackSubStream);
@@ -297,7 +297,7 @@ class BewardDevicePlugin : IPlugin
         {
             CameraService bModel = new CameraService(conParam, subParams);
             // The firmware reader backs the FirmwareInfo capability declared above.
-            bModel.VersionReader = new FirmwareVersionReader(conParam);
+            bModel.CapabilitiesSource = new FirmwareVersionReader(conParam);
             bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(MotionStream);
             bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(RtspStreamProvider4);
             bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] = typeof(RtspStreamProvider4);

@@ -92,7 +92,7 @@ public class CaldabexPlugin : IPlugin
             var cam = new CameraService(conParams, subParams);
 
             // ------------------------------------
-            cam.DeviceController = new PtzCameraController4(
+            cam.PtzController = new PtzCameraController4(
                 conParams.Address,
                 conParams.Login,
                 conParams.Password,
@@ -358,7 +358,7 @@ public class CaldabexPlugin : IPlugin
             var cam = new CameraService(conParams, subParams);
 
             // ------------------------------------
-            cam.DeviceController = new LegacyDeviceSession(
+            cam.PtzController = new LegacyDeviceSession(
                 conParams.Address,
                 conParams.Login,
                 conParams.Password,

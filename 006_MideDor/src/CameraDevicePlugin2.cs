@@ -314,7 +314,7 @@ public class CameraDevicePlugin2 : IPlugin
             // from that connection's address and credentials.
             service.PtzController = new PtzCameraController(conParam.Address, conParam.Login, conParam.Password);
 
-            service.RelayController = new HttpRelayController(conParam);
+            service.DigitalOutputsController = new HttpRelayController(conParam);
 
             // These three mappings do not depend on the stream format, so they are set even when
             // subParams[0] matches no branch.

@@ -33,7 +33,7 @@ class CameraRegistrar
     {
         // These four descriptions are captured by the GetCameraService lambda below, so the Id
         // each one carries is the same key in CameraBuiltInAnalystDescriptions and in
-        // service.BuiltInAnalysts. Creating a new description inside the lambda would break that
+        // service.AnalystTypes. Creating a new description inside the lambda would break that
         // match.
         var primaryAnalyst = new ObjectAnalystDescription();
         var secondaryAnalyst = new SecondaryAnalystDescription();
@@ -108,11 +108,11 @@ class CameraRegistrar
 
                 // The primary and secondary analysts share one provider type; they differ only by
                 // the Id key.
-                service.BuiltInAnalysts[primaryAnalyst.Id] = typeof(IsapiAnalystSubstream);
+                service.AnalystTypes[primaryAnalyst.Id] = typeof(IsapiAnalystSubstream);
 
-                service.BuiltInAnalysts[secondaryAnalyst.Id] = typeof(IsapiAnalystSubstream);
-                service.BuiltInAnalysts[thirdAnalyst.Id] = typeof(PlateEventProvider);
-                service.BuiltInAnalysts[fourthAnalyst.Id] = typeof(IsapiIntrusionSubstream);
+                service.AnalystTypes[secondaryAnalyst.Id] = typeof(IsapiAnalystSubstream);
+                service.AnalystTypes[thirdAnalyst.Id] = typeof(PlateEventProvider);
+                service.AnalystTypes[fourthAnalyst.Id] = typeof(IsapiIntrusionSubstream);
                 return service;
             }
         };

@@ -32,20 +32,20 @@ using System.Collections.Generic;
 
 						t.AnalystControllerSource = new ArchiveFragmentProvider11(conParam);
 								
-						t.channelTypeImpClasses[(ChannelStreamTypes)32] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-						t.channelTypeImpClasses[(ChannelStreamTypes)64] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-						t.channelTypeImpClasses[(ChannelStreamTypes)16] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-						t.channelTypeImpClasses[(ChannelStreamTypes)1] = typeof(SingleSourceCameraSubStream);
-						t.channelTypeImpClasses[(ChannelStreamTypes)4] = typeof(SingleSourceCameraSubStream);
-						t.channelTypeImpClasses[(ChannelStreamTypes)128] = typeof(ArchiveSubStream4);
-						t.channelTypeImpClasses[(ChannelStreamTypes)256] = typeof(ArchiveSubStream4);
+						t.StreamClasses[(ChannelStreamTypes)32] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+						t.StreamClasses[(ChannelStreamTypes)64] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+						t.StreamClasses[(ChannelStreamTypes)16] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+						t.StreamClasses[(ChannelStreamTypes)1] = typeof(SingleSourceCameraSubStream);
+						t.StreamClasses[(ChannelStreamTypes)4] = typeof(SingleSourceCameraSubStream);
+						t.StreamClasses[(ChannelStreamTypes)128] = typeof(ArchiveSubStream4);
+						t.StreamClasses[(ChannelStreamTypes)256] = typeof(ArchiveSubStream4);
 						
 						
 						CameraService rs = t;
 						if (subParams.Length == 2)  // есть второй поток
 						{
-							rs.channelTypeImpClasses[(ChannelStreamTypes)2] = typeof(SingleSourceCameraSubStream);
-							rs.channelTypeImpClasses[(ChannelStreamTypes)8] = typeof(SingleSourceCameraSubStream);
+							rs.StreamClasses[(ChannelStreamTypes)2] = typeof(SingleSourceCameraSubStream);
+							rs.StreamClasses[(ChannelStreamTypes)8] = typeof(SingleSourceCameraSubStream);
 						}
 
 						return rs;

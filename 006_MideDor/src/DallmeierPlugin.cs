@@ -138,7 +138,7 @@ public class DallmeierPlugin : IPlugin
             // Reads the port stored under key 30000, the default of PtzPort; this lookup relies on
             // PtzPort being in this model's port descriptor list, which is why only this model
             // builds a CameraConnection2.
-            midedor.m_PtzCtrl = new CameraConnection2(conParam.Address, conParam.Login, conParam.Password, conParam.Id, conParam.ExternalNetworkPortStorage[30000].PortValue, conParam.IsIpv6Enabled);
+            midedor.PtzController = new CameraConnection2(conParam.Address, conParam.Login, conParam.Password, conParam.Id, conParam.ExternalNetworkPortStorage[30000].PortValue, conParam.IsIpv6Enabled);
             midedor.StreamClasses[ChannelStreamTypes.MJPEG] = typeof(DallmeierFrameReader);
             if (subParams.Length == 2) midedor.StreamClasses[ChannelStreamTypes.MJPEG_Rate2] = typeof(DallmeierFrameReader);
             return midedor;

@@ -100,7 +100,7 @@ public class FlirCameraPlugin : IPlugin
                 // registered in the stream entry below.
                 var service = new CameraService(connectionParams, subStreams);
                 service.StreamClasses[ChannelStreamTypes.LiveAndArchiveVideoH264] = typeof(AxChannel);
-                service.BuiltInAnalysts[axAnalyst.Id] = typeof(ThermalAlarmAnalyst);
+                service.AnalystTypes[axAnalyst.Id] = typeof(ThermalAlarmAnalyst);
                 return service;
             }
         };

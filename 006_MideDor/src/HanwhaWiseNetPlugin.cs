@@ -102,7 +102,7 @@ class HanwhaWiseNetPlugin : IPlugin
 				CameraService cameraService = new CameraService(conParams, subParams);
 
 				cameraService.CapabilitiesSource = new WiseNetCapabilitiesProvider(conParams);
-				cameraService.PtzCameraControlManager = new WiseNetPtzController(conParams);
+				cameraService.PtzController = new WiseNetPtzController(conParams);
 
 				// Main and I-frame-only main streams share one source type; the resolver picks the
 				// profile.

@@ -90,7 +90,7 @@ public class HoneywellMacroscopPlugin : IPlugin
         devType.GetCameraService = (conParam, subParams) =>
         {
             var service = new CameraService(conParam, subParams);
-            service.PtzDevice = new HoneywellPtzWorker(conParam);
+            service.PtzController = new HoneywellPtzWorker(conParam);
             service.StreamTypes[ChannelStreamTypes.MainStream] = typeof(RtspPathStream);
             service.StreamTypes[ChannelStreamTypes.MobileStream] = typeof(RtspPathStream);
             // Sub streams are mapped only when exactly two stream parameter sets are supplied;
@@ -149,7 +149,7 @@ public class HoneywellMacroscopPlugin : IPlugin
         devType.GetCameraService = (conParam, subParams) =>
         {
             var service = new CameraService(conParam, subParams);
-            service.PtzDevice = new GoformPtzDevice(conParam);
+            service.PtzController = new GoformPtzDevice(conParam);
             service.StreamTypes[ChannelStreamTypes.MainStream] = typeof(GoformMediaStream);
             service.StreamTypes[ChannelStreamTypes.MobileStream] = typeof(GoformMediaStream);
             // As with the other model, sub streams are added only when exactly two parameter sets
