@@ -2,7 +2,6 @@ using System;
 
 using System.Collections.Generic;
 using MideDor.DevCon.Acumen.Basic.RTP;
-using MideDor.DevCon.Acumen.Basic.RTP.RTPPacket;
 using MideDor.DevCon.Acumen.Basic.RTP.Core;
 
 /// <summary>
