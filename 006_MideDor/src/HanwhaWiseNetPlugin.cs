@@ -101,8 +101,8 @@ class HanwhaWiseNetPlugin : IPlugin
 			{
 				CameraService cameraService = new CameraService(conParams, subParams);
 
-				cameraService.CapabilitiesProvider = new WiseNetCapabilitiesProvider(conParams);
-				cameraService.PtzCameraControlManager = new WiseNetPtzController(conParams);
+				cameraService.CapabilitiesSource = new WiseNetCapabilitiesProvider(conParams);
+				cameraService.PtzController = new WiseNetPtzController(conParams);
 
 				// Main and I-frame-only main streams share one source type; the resolver picks the
 				// profile.
