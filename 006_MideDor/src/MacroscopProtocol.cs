@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Text;
 using System.Text.RegularExpressions;
 using Gardalor;
@@ -13,7 +13,7 @@ public static class MacroscopProtocol
     /// </summary>
     public static int GetDetectionPort(System.Net.NetworkCredential nc, string hostname)
     {
-        var response = HttpHelper.ReadResponseText(nc, hostname, false,
+        var response = HttpDeviceHelper.GetTextWithOptions(nc, hostname, false,
                                                    true, null, "\r\n", false, 15000);
         if (String.IsNullOrEmpty(response))
         {
@@ -72,7 +72,7 @@ public static class MacroscopProtocol
     /// </summary>
     public static string BuildSymbolString(string Md5)
     {
-        byte[] chars = BasicAuthEncoder.GetBytes(Md5);
+        byte[] chars = AuthenticationHelper.ComputeMd5HashBytes(Md5);
         byte[] char_buff = new byte[8];
         int count = chars.Length / 2;
         for (int i = 0; i < count; i++)
