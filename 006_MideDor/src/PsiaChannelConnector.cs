@@ -103,7 +103,7 @@ public class PsiaChannelConnector
         {
             _selectedChannel = _channels[0];
         }
-        else if (_streamType == StreamTypes.Additional)
+        else if (_streamType == StreamTypes.Extra)
         {
             if (_channels.Count < 2)
             {
@@ -133,7 +133,7 @@ public class PsiaChannelConnector
         try
         {
             Logger.Log("Отправка PUT-запроса: XML с параметрами камеры");
-            string[] array = CameraHttpClient3.Put(_credential, b, c.OuterXml, System.Text.Encoding.UTF8, "application/xml");
+            string[] array = HttpDeviceHelper.PutLines(_credential, b, c.OuterXml, "application/xml", System.Text.Encoding.UTF8);
             Logger.Log("Результат PUT-запроса: " + (array != null ? string.Join(Environment.NewLine, array) : null));
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.LoadXml(array[0]);

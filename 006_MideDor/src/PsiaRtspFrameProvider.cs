@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp;
 using Basic.Protocols.RtspRtp.Rtsp;
@@ -7,35 +8,34 @@ using System.Collections.Generic;
 /// An RTSP stream whose path and port come from the camera's PSIA channel list, not from fixed
 /// settings.
 /// </summary>
-public class PsiaRtspFrameProvider : RtspStreamBase2
+public class PsiaRtspFrameProvider : RtspFrameProvider
 {
     private readonly PsiaChannelConnector _channelConnector;
 
     public PsiaRtspFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        // UDP is tried first, and TCP is the fallback once DESCRIBE has been decoded.
-        StreamOptions4.SetConnectionOrder(RtspProtocolConnectionOrder.TryingUDP_DescribeDecodeAndTryingTCP);
-        ConnectionTypes = new List<ConnectionType> { ConnectionType.UDP, ConnectionType.TCP, ConnectionType.Multicast };
-        StreamOptions4.SetEnabled(true);
+        // The camera's transports are UDP, TCP and multicast, UDP first; of them the RTSP base speaks TCP.
+        client.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
+        client.UseKeepAlive = true;
         _channelConnector = new PsiaChannelConnector(conParams, subParams.StreamType);
     }
 
     /// <summary>
-    /// The channel list must load before base.Connect, because the base class asks for the stream
+    /// The channel list must load before base.OpenStream, because the base class asks for the stream
     /// path and port during connection.
     /// </summary>
-    protected override bool Connect(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         _channelConnector.LoadChannels();
-        return base.Connect(b);
+        return base.OpenStream(b);
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         return _channelConnector.ChannelPath;
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         return _channelConnector.RtspPort;
     }
@@ -44,9 +44,9 @@ public class PsiaRtspFrameProvider : RtspStreamBase2
     /// The selection is cleared so the next Connect reads the channel list again instead of using
     /// stale data.
     /// </summary>
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         _channelConnector?.ResetSelection();
-        base.Disconnect();
+        base.ClearSources();
     }
 }

@@ -14,7 +14,7 @@ public class AudioFrameHeader2
     {
         Mask1 = dataBytes[0];
         Flags = dataBytes[1];
-        PayloadLength = conv.ConvertBytesToInt16(dataBytes, 2);
+        PayloadLength = conv.ReadUInt16(dataBytes, 2);
     }
 }
 
@@ -26,7 +26,7 @@ public class FrameLengthHeader
 
     public FrameLengthHeader(Byte[] dataBytes, PayloadLengthReader conv)
     {
-        PayloadLength = conv.ConvertBytesToInt32(dataBytes, 0);
+        PayloadLength = conv.ReadLength(dataBytes, 0);
     }
 }
 
@@ -52,12 +52,12 @@ public class Mpeg4IFrame
         Width = dataBytes[2] * 8;
         Height = dataBytes[3] * 8;
         Timestamp = ReadTimestamp(dataBytes, 4, conv);
-        PayloadLength = conv.ConvertBytesToInt32(dataBytes, 8);
+        PayloadLength = conv.ReadLength(dataBytes, 8);
     }
 
     public static DateTime ReadTimestamp(Byte[] data, Int32 offset, PayloadLengthReader conv)
     {
-        Int32 value = conv.ConvertBytesToInt32(data, offset);
+        Int32 value = conv.ReadLength(data, offset);
         Int32 second = (value & 0x3F);
         Int32 minute = (value & 0xFC0) >> 6;
         Int32 hour = (value & 0x1F000) >> 12;
