@@ -2,6 +2,8 @@ using MideDor.DevCon.Compro.Basic.Deprecated;
 using MideDor.DevCon.Compro.Basic.Interfaces;
 using MideDor.DevCon.Compro.Basic.RTP;
 using MideDor.DevCon.Compro.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
+using Basic.Deprecated;
 using System;
 using System.IO;
 using System.Linq;
@@ -139,8 +141,8 @@ public class RtspSession3 : RtspSessionBase2
 			buffer[i] = (byte)(configBuffer[i * 2] * 16 + configBuffer[i * 2 + 1]);
 		}
 		VideoConfigBytes = buffer;
-		if (RequestedStreamType == MideDor.DevCon.Compro.Basic.RTP.Core.RtspStreamType.AudioOnly // Если на аудио
-			|| RequestedStreamType == MideDor.DevCon.Compro.Basic.RTP.Core.RtspStreamType.VideoAndAudio) // ИЛИ видео+аудио
+		if (RequestedStreamType == RtspStreamType.AudioOnly // Если на аудио
+			|| RequestedStreamType == RtspStreamType.VideoAndAudio) // ИЛИ видео+аудио
 		{
 			// Narrows s again to the text after "audio". Audio fields are found only if the audio
 			// section comes after the video section in the description.
@@ -200,18 +202,18 @@ public class RtspSession3 : RtspSessionBase2
 				writer.Close();
 				memStream.Close();
 				// ActualStreamType becomes VideoAndAudio even when only AudioOnly was requested.
-				ActualStreamType = MideDor.DevCon.Compro.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
+				ActualStreamType = RtspStreamType.VideoAndAudio;
 			}
 			else
 			{
-				ActualStreamType = MideDor.DevCon.Compro.Basic.RTP.Core.RtspStreamType.VideoOnly;
+				ActualStreamType = RtspStreamType.VideoOnly;
 				// Missing audio is only logged. The method still returns true with video only.
 				Logger.LogError("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
 			}
 		}
 		else
 		{
-			ActualStreamType = MideDor.DevCon.Compro.Basic.RTP.Core.RtspStreamType.VideoOnly;
+			ActualStreamType = RtspStreamType.VideoOnly;
 		}
 		return true;
 	}
@@ -328,6 +330,10 @@ public class RtspSession3 : RtspSessionBase2
 /// </summary>
 public abstract class RtspSessionBase2
 {
+	// part net: the flag RtspClientBase2.SetupVideo reads (under its obfuscated name, which is kept) before it
+	// puts the stream's own address in ContentBase; nothing sets it, so it stays false.
+	public bool _L9e3R1K2VY4ORx60HAS7LkJCVbf;
+
 	/// <summary>
 	///     Начальный канал (или порт клиента) видеопотока.
 	/// </summary>
@@ -413,12 +419,12 @@ public abstract class RtspSessionBase2
 	/// <summary>
 	///     Запрошенный тип потока.
 	/// </summary>
-	public MideDor.DevCon.Compro.Basic.RTP.Core.RtspStreamType RequestedStreamType;
+	public RtspStreamType RequestedStreamType;
 
 	/// <summary>
 	///     Реальный тип видеопотока (может отличаться от требуемого при ошибках).
 	/// </summary>
-	public MideDor.DevCon.Compro.Basic.RTP.Core.RtspStreamType ActualStreamType;
+	public RtspStreamType ActualStreamType;
 
 	/// <summary>
 	///     Значение тайм аута, если задано.

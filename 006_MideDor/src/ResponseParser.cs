@@ -3,6 +3,12 @@ using System.Globalization;
 
 static class ResponseParser
 {
+    // The header and SDP field lookup as the RTSP sessions call it; TextParser does the work.
+    public static string GetFieldValue(string text, string key, char[] startChars, char[] endChars)
+    {
+        return TextParser.GetFieldValue(text, key, startChars, endChars);
+    }
+
     public static int ParsePlaybackPosition(string response)
     {
         string fragmentIndex = Parse(response);

@@ -56,6 +56,12 @@ static class Logger
         ExceptionLogger.Value.LogInfo(String.Format("Exception: {0}\r\n{1}", text, ex));
     }
 
+    public static void LogError2(Exception ex, String text)
+    {
+        // The name the RTSP clients call WriteExceptionInfo by.
+        WriteExceptionInfo(ex, text);
+    }
+
     public static void WriteExceptionDebug(Exception ex, String text)
     {
         ExceptionLogger.Value.LogDebug(string.Format("DebugException: {0}\r\n{1}", text, ex));

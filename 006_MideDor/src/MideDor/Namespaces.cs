@@ -198,6 +198,8 @@ namespace MideDor.DevCon.Beward.Models.B_Series.IO { }
 namespace MideDor.DevCon.CALLEVEL.Basic.RTP.Core { }
 namespace MideDor.DevCon.CNB.Basic.Deprecated { }
 namespace MideDor.DevCon.Caldabex.Basic.RTP.RTP.Net { }
+namespace MideDor.DevCon.Compro.Basic.Deprecated { }
+namespace MideDor.DevCon.Compro.Basic.Interfaces { }
 namespace MideDor.DevCon.Compro.Basic.RTP.Core { }
 namespace MideDor.DevCon.DLink.Models.DLink_3420_66xxCam { }
 namespace MideDor.DevCon.DLink.Models.DLink_3420_66xxCam.Video { }

@@ -35,6 +35,11 @@ namespace Basic.Deprecated
     // part rtsp: the codec names RtspSessionParser writes (ToString) into its audio config
     MP3 = 19,
     AMR_WEBM = 20,
-    G711 = 21
+    G711 = 21,
+    // part net: the codec names RtspSession3 (006 Gen.cs) writes (ToString) into its audio config
+    MPEGLevel3 = 22,
+    AudioG726 = 23,
+    AudioWAMR = 24,
+    ADPCM = 25
   }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using MideDor.DevCon.Compro.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System.Net.Sockets;
 
 namespace MideDor.DevCon.Compro.Basic.RTP

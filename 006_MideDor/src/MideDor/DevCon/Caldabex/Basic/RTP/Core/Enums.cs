@@ -20,7 +20,9 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         /// <summary>
         /// The digest without qop.
         /// </summary>
-        DigestWithoutQop = 3
+        DigestWithoutQop = 3,
+        // part net: the name RtspClientBase2 gives None
+        NotRequired = None
     }
 
 
@@ -130,6 +132,8 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         /// <summary>
         /// The video aand audio andmetadata.
         /// </summary>
-        VideoaAndAudioAndMetadata = 5
+        VideoaAndAudioAndMetadata = 5,
+        // part net: the name RtspClientBase2 gives None
+        NotSpecified = None
     }
 }
