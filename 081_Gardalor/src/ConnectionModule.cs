@@ -64,6 +64,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.SpecialArchiveEventsRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ArchiveFragmentsRequestProcessor>();
 		registry.Register<EventsProcessor>();
+		// The live events of the channels a signed-in user may watch, as the HTTP API's event JSON, one a line ("event").
+		registry.Register<EventStreamRequestProcessor>();
 		registry.Register<FlvProcessor>();
 		registry.Register<ChannelStatusProcessor>();
 		// A channel's HLS video ("hls"): passed on to the gateway, or the client sent there when the proxy is forbidden.

@@ -10,6 +10,8 @@ using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
+using Gardalor.Util;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Процессор запросов, отвечает за отдачу событий, клиенту, который проигрывает
@@ -47,7 +49,7 @@ internal class EventStreamRequestProcessor : RequestProcessorBase
 	/// <summary>
 	/// Форматирует событие в JSON
 	/// </summary>
-	private readonly HttpEventJsonFormatter _infoEvent;
+	private readonly EventJsonSerializer _infoEvent;
 
 	/// <summary>
 	/// Поставщик информации о конфигурации канала
@@ -62,7 +64,7 @@ internal class EventStreamRequestProcessor : RequestProcessorBase
 	/// <summary>
 	/// Потокобезопасная очередь события InfoChannelEvent
 	/// </summary>
-	private readonly InfoChannelEventQueue _inputQueue = new InfoChannelEventQueue(500);
+	private readonly DataQueue<CoreEvent> _inputQueue = new DataQueue<CoreEvent>(500);
 
 	/// <summary>
 	/// ID события для фильтрации записей
@@ -84,26 +86,26 @@ internal class EventStreamRequestProcessor : RequestProcessorBase
 	/// </summary>
 	private readonly Dictionary<Guid, int> _lastEventSendTicks = new Dictionary<Guid, int>(); 
 	
-	private readonly VideoServerBehaviour _videoserverBehaviour;
+	private readonly IVideoServerBehaviour _videoserverBehaviour;
 
-	public EventStreamRequestProcessor(VideoServerBehaviour videoserverBehaviour, IChannelsConfigReader channelsConfigReader)
+	public EventStreamRequestProcessor(IVideoServerBehaviour videoserverBehaviour, IChannelsConfigReader channelsConfigReader)
 	{
 		_videoserverBehaviour = videoserverBehaviour;
 		_channelsConfigReader = channelsConfigReader;
-		_infoEvent = new HttpEventJsonFormatter(channelsConfigReader);
+		_infoEvent = new EventJsonSerializer(channelsConfigReader);
 	}
 
 	/// <summary>
 	/// The response is chunked and unbounded, so the connection is not kept alive after the stream
 	/// ends.
 	/// </summary>
-	protected override void PrepareResponse()
+	protected override void SetResponseHeaders()
 	{
 		HttpResponse.SendChunked = true;
 		HttpResponse.KeepAlive = false;
 		HttpResponse.ContentType = "application/json";
 		HttpResponse.ContentEncoding = Encoding.UTF8;
-		base.InitResponse();
+		base.SetResponseHeaders();
 	}
 
 	/// <summary>
@@ -223,11 +225,11 @@ internal class EventStreamRequestProcessor : RequestProcessorBase
 	private static bool IsEventAvailable(Guid eventId)
 	{
 		EventDescription info;
-		if (!DefaultSettingsProvider.GetServerSettings().EventDescriptions.TryGetValue(eventId, out info))
+		if (!AnalystSource.GetInstance().EventDescriptions.TryGetValue(eventId, out info))
 			return false;
 
 		// An event counts as available only if it is used by the HTTP API and has a display name.
-		return HttpEventDescriptionBuilder.IsUsedInHttpApi(info.EventType) && !string.IsNullOrEmpty(info.GUIName);
+		return HttpEventDataExtractor.IsUsedInHttpApi(info.EventType) && !string.IsNullOrEmpty(info.GUIName);
 	}
 
 	/// <summary>
@@ -261,7 +263,7 @@ internal class EventStreamRequestProcessor : RequestProcessorBase
 				{
 					// A keep-alive goes out only after 5 s without any written event, because
 					// lastSentEvent is reset on every write.
-					if (TimeHelper.IsItTime(ref lastSentEvent, 5000))
+					if (TimeHelper.IsTimeElapsed(ref lastSentEvent, 5000))
 					{
 						var keepAlive = new KeepAliveEvent {Comment = "KeepAlive"};
 						coreEvent = CoreEvent.CreateChannelEvent(
@@ -291,7 +293,7 @@ internal class EventStreamRequestProcessor : RequestProcessorBase
 					}
 					else
 					{
-						if (!TimeHelper.IsItTime(channelLastSentTick, 1000))
+						if (!TimeHelper.IsElapsed(channelLastSentTick, 1000))
 							continue;
 						_lastEventSendTicks[coreEvent.ChannelId] = Environment.TickCount;
 					}
@@ -336,15 +338,15 @@ internal class EventStreamRequestProcessor : RequestProcessorBase
 		var writer = new StreamWriter(HttpResponse.OutputStream, Encoding.UTF8) { AutoFlush = true };
 		while (!_terminate)
 		{
-			var info = DefaultSettingsProvider.GetServerSettings().EventDescriptions[_demoNoMotionId];
+			var info = AnalystSource.GetInstance().EventDescriptions[_demoNoMotionId];
 			// The event is created without running constructors. Only EventTime is set before
 			// serialization.
 			var rawEvent = (RawEvent)FormatterServices.GetUninitializedObject(info.EventType);
 			rawEvent.EventTime = DateTime.UtcNow;
 			var coreEvent = CoreEvent.CreateChannelEvent(Guid.Empty, rawEvent, InitiatorProvider.GetInitiator(SystemInitiatorTypes.MemoryProcessor),
 				EventCategories.None);
-			info = DefaultSettingsProvider.GetServerSettings().EventDescriptions[coreEvent.RawEvent.GetType().GUID];
-			var eventData = new EventSerializationContext(coreEvent.RawEvent, coreEvent.ChannelId, coreEvent.EventCategory, _requestedEventGuid, info);
+			info = AnalystSource.GetInstance().EventDescriptions[coreEvent.RawEvent.GetType().GUID];
+			var eventData = new EventEnvelope(coreEvent.RawEvent, coreEvent.ChannelId, coreEvent.EventCategory, _requestedEventGuid, info);
 			writer.WriteLine(_infoEvent.SerializeEvent(eventData));
 			Thread.Sleep(1000);
 		}
@@ -371,7 +373,7 @@ internal class EventStreamRequestProcessor : RequestProcessorBase
 		_inputQueue.Dispose();
 	}
 
-	public override void CancelStreaming(IEnumerable<Guid> connectionIds)
+	public void CancelStreaming(IEnumerable<Guid> connectionIds)
 	{
 		// Only sets a flag. The send loop exits within about a second in normal mode, or after the
 		// current one-second sleep in demo mode.

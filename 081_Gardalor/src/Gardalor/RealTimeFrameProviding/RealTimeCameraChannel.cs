@@ -33,6 +33,7 @@ namespace Gardalor.RealTimeFrameProviding
 		private readonly Dictionary<ChannelStreamTypes, StreamCage> _cages = new Dictionary<ChannelStreamTypes, StreamCage>();
 
 		private readonly Dictionary<Guid, IQueueWriter<CoreEvent>> _eventQueues = new Dictionary<Guid, IQueueWriter<CoreEvent>>();
+		private readonly Dictionary<Guid, Guid> _eventTypeFilters = new Dictionary<Guid, Guid>();
 
 		private ChannelStreamTypes _disabledStreams;
 
@@ -409,13 +410,27 @@ namespace Gardalor.RealTimeFrameProviding
 			if (queue == null)
 				throw new ArgumentNullException(nameof(queue));
 			lock (_eventQueues)
+			{
 				_eventQueues[subscrId] = queue;
+				_eventTypeFilters.Remove(subscrId);
+			}
+		}
+
+		/// <summary>A queue that gets only the events of one type (the raw event's type GUID, as the event descriptions key it).</summary>
+		public void AttachEventQueue(Guid subscrId, IQueueWriter<CoreEvent> queue, Guid eventTypeId)
+		{
+			AttachEventQueue(subscrId, queue);
+			lock (_eventQueues)
+				_eventTypeFilters[subscrId] = eventTypeId;
 		}
 
 		public void DetachEventQueue(Guid subscrId)
 		{
 			lock (_eventQueues)
+			{
 				_eventQueues.Remove(subscrId);
+				_eventTypeFilters.Remove(subscrId);
+			}
 		}
 
 		public void StartEventsProcessing()
@@ -441,9 +456,9 @@ namespace Gardalor.RealTimeFrameProviding
 					return;
 				if (coreEvent.ChannelId == ChannelId)
 					coreEvent.ChannelState = State.GetCopy();
-				foreach (var queue in _eventQueues.Values)
-					if (!queue.IsDisposed)
-						queue.Enqueue(coreEvent);
+				foreach (var pair in _eventQueues)
+					if (!pair.Value.IsDisposed && (!_eventTypeFilters.TryGetValue(pair.Key, out var eventTypeId) || eventTypeId == coreEvent.RawEvent?.GetType().GUID))
+						pair.Value.Enqueue(coreEvent);
 			}
 		}
 
