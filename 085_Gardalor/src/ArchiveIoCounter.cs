@@ -1,3 +1,4 @@
+using Gardalor.NewArchive;
 using System.Threading;
 
 internal class ArchiveIoCounter : ArchiveIoStats
