@@ -467,6 +467,10 @@ namespace Localization.Strings
             public static string Samples { get { return LocalizationManager.Instance.Translate("FaceRecognitionPlugin.Catalog.Samples"); } }
             public static string NeedAddPhoto { get { return LocalizationManager.Instance.Translate("FaceRecognitionPlugin.Catalog.NeedAddPhoto"); } }
             public static string AddPhoto { get { return LocalizationManager.Instance.Translate("FaceRecognitionPlugin.Catalog.AddPhoto"); } }
+            public static string DefaultFirstName { get { return LocalizationManager.Instance.Translate("FaceRecognitionPlugin.Catalog.DefaultFirstName"); } }
+            public static string DefaultLastName { get { return LocalizationManager.Instance.Translate("FaceRecognitionPlugin.Catalog.DefaultLastName"); } }
+            public static string DeafultPatronymic { get { return LocalizationManager.Instance.Translate("FaceRecognitionPlugin.Catalog.DeafultPatronymic"); } }
+            public static string DefaultGroup { get { return LocalizationManager.Instance.Translate("FaceRecognitionPlugin.Catalog.DefaultGroup"); } }
             /// <summary>
             /// The Dots variants, such as GroupsDots and LastNameDots, are separate keys from the
             /// plain labels, so each can carry its own punctuation.

@@ -174,7 +174,7 @@ namespace FaceVACSPlugin.Util
             resetFlag = true;
         }
 
-        public void control(Cognitec.FRsdk.Image img, Cognitec.FRsdk.Eyes.Location[] eyes) { }
+        public void ReportEyeLocations(Cognitec.FRsdk.Image img, Cognitec.FRsdk.Eyes.Location[] eyes) { }
 
         public bool configure()
         {

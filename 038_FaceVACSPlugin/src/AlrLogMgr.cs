@@ -19,7 +19,7 @@ namespace FaceVACSPlugin
             /// </summary>
             public static Gardalor.IMcLogger LogMgr;
 
-            public static void LogException(System.Exception e, string info)
+            public static void LogException(System.Exception e, string info = "")
             {
                 LogMgr.LogException(e, info);
             }

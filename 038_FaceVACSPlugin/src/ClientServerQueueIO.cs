@@ -7,13 +7,7 @@ using FaceVACSPlugin.GUI.Controls;
 
 namespace FaceVACSPlugin {
     /// <summary> Отправитель данных </summary>
-    public interface IQueueWriter<T> {
-        /// <summary>
-        /// Adds one item for readers of this queue; IsDisposed reports whether the queue has
-        /// already been removed.
-        /// </summary>
-        void Enqueue(T data);
-
+    public partial interface IQueueWriter<in T> {
         bool IsDisposed { get; }
 
         /// <summary>
@@ -24,35 +18,7 @@ namespace FaceVACSPlugin {
     }
 
     /// <summary> Получатель данных </summary>
-    public interface IQueueReader<T> {
-        /// <summary> Получить объект </summary>
-        /// <returns> Объект </returns>
-        T Dequeue();
-
-        /// <summary> Получить объект </summary>
-        /// <param name="millisecondTimeout">Время ожидания</param>
-        /// <returns> Объект </returns>
-        T Dequeue(int millisecondTimeout);
-
-        /// <summary> Получить объект </summary>
-        /// <returns> Объект </returns>
-        T Dequeue(out WaitHandle waitHandle);
-        /// <summary> Получить объекты </summary>
-        /// <returns> Объекты </returns>
-        List<T> DequeueAll();
-
-        /// <summary> Получить объекты </summary>
-        /// <param name="millisecondTimeout">Время ожидания</param>
-        /// <returns> Объекты </returns>
-        List<T> DequeueAll(int millisecondTimeout);
-
-        /// <summary> Получить объекты </summary>
-        /// <returns> Объекты </returns>
-        List<T> DequeueAll(out WaitHandle waitHandle);
-        
-        /// <summary>Существуют ли данные</summary>
-        bool HasData { get;}
-
+    public partial interface IQueueReader<T> {
         /// <summary>
         /// Задать параметры уведомления о приходе данных
         /// </summary>

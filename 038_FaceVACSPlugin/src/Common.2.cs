@@ -32,7 +32,7 @@ namespace FaceVACSPlugin
 		/// Ссылка на сервисные функции программы
 		/// Данное свойство нужно инициализировать сразу же после загрузки библиотеки
 		/// </summary>
-		public static IPluginToolSet HostToolSet;
+		public static IPluginClientToolSet HostToolSet;
 
 		/// <summary>
 		/// Стэк тредов (100 КБ)

@@ -6,7 +6,7 @@ using FaceVACSPlugin.Log;
 
 namespace FaceVACSPlugin
 {
-    public interface IQueueWriter<in T>
+    public partial interface IQueueWriter<in T>
     {
         int MaxSize { get; set; }
 
@@ -33,7 +33,7 @@ namespace FaceVACSPlugin
         void SetNotifyData(SynchronizationContext context, SendOrPostCallback handler, bool onlyWhenEmpty);
     }
 
-    public interface IQueueReader<T>
+    public partial interface IQueueReader<T>
     {
         bool HasData { get; }
 

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text;
 using NPOI.HSSF.UserModel;
 using Localization;
+using Strings = Localization.Strings;
 using NPOI.SS.UserModel;
 
 namespace FaceVACSPlugin

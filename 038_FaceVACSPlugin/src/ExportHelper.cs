@@ -156,7 +156,7 @@ namespace FaceVACSPlugin
                         string chennelName = "";
                         // The channel list is fetched again for each event; when no channel
                         // matches, the name stays empty.
-                        RawChannelInfo[] channels = reader.GetChannels();
+                        var channels = reader.GetChannels(null);
                         foreach (RawChannelInfo item in channels)
                         {
                             if (item.Id == ae.ChannelId)

@@ -7,6 +7,7 @@ using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.Drawing;
 using Gardalor.GUI;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 using Gardalor.RealTimeFrameProviding;
 using System.IO;
 using System.Windows.Media.Imaging;
@@ -79,7 +80,7 @@ namespace FaceVACSPlugin
 
 		#region IPluginVisualiser Members
 
-		public override void Initialize(Guid channelId, IPluginToolSet toolSet, IPluginVisualizerSet visualizerSet)
+		public override void Initialize(Guid channelId, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
 		{
 			base.Initialize(channelId, toolSet, visualizerSet);
 
@@ -206,7 +207,7 @@ namespace FaceVACSPlugin
                         continue;
 
                     // Events with no archive frame near their time are skipped without a slot.
-                    if (Common.HostToolSet.GetArchiveReader().FindVideoFrameNearest(
+                    if (Common.HostToolSet.ArchiveEventsReader.FindVideoFrameNearest(
                             ev.ChannelId,
                             ev.RawNotifyEvent.EventTime,
                             out width, out height, out stride,
@@ -333,7 +334,7 @@ namespace FaceVACSPlugin
 			_drawingVisual.RenderOpen().Close();
 		}
 
-		public override DrawingVisual NullableDrawingVisual
+		public override DrawingVisual RenderVisual
 		{
 			get
 			{
@@ -344,7 +345,7 @@ namespace FaceVACSPlugin
 		/// <summary>
 		/// Presentation mode forces the recognized-only filter and saves it to the params.
 		/// </summary>
-		protected override void SetPresentationMode()
+		protected void SetPresentationMode()
 		{
 			_maShowOnlyRecognizedFaces.IsChecked = true;
 			FaceModeOnValueChanged(FaceClientViewModes.ShowOnlyRecognized);

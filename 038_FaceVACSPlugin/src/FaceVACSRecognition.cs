@@ -1,4 +1,5 @@
 using System;
+using Exception = System.Exception;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows;
@@ -18,11 +19,10 @@ using Gardalor.RealTimeFrameProviding;
 using FaceVACSPlugin.Log;
 using Cognitec.FRsdk.Eyes;
 using Cognitec.FRsdk.Enrollment;
-using FaceVACSPlugin.GUI.Settings;
 
 namespace FaceVACSPlugin
 {
-    [Guid("a202c213-5e53-4ba0-93a3-a761274bcba8")]
+    [Guid("98a04eca-18fe-4114-9a4f-186ea8e3a0ce")]
     [PluginHasSettings]
     [PluginGUILocalizedName("FaceRecognitionPlugin.ModuleName")]
     public class FaceVACSRecognition : VideoAnalyst
@@ -145,7 +145,7 @@ namespace FaceVACSPlugin
             tryDataBaseInitialize = false;
         }
 
-        public override void Initialize(Guid id, IArchiveEventsReader archiveEventsReader, PluginEnvironment pluginEnv)
+        public override void Initialize(Guid id, IPluginAnalystToolSet toolSet, PluginEnvironment pluginEnv)
         {
             try
             {
@@ -398,7 +398,7 @@ namespace FaceVACSPlugin
             }
         }
 
-        public override VAPixelFormat PixelFormat { get { return VAPixelFormat.GRAY; } }
+        public VAPixelFormat PixelFormat { get { return VAPixelFormat.Grayscale; } }
 
 
         private Guid Id = Guid.NewGuid();
@@ -452,7 +452,7 @@ namespace FaceVACSPlugin
             }
         }
 
-        public override void Process(ImageData image, MotionMap motionMap, BackgroundImage background)
+        public override void ProcessFrame(ImageData image, MotionMap motionMap, BackgroundImage background)
         {
             try
             {
@@ -826,11 +826,11 @@ namespace FaceVACSPlugin
             return result;
         }
 
-        public override PluginSettings SetSettings(Guid channel, ISettingsHost host, PluginSettings settings)
+        public override PluginSettings ShowSettings(Guid channel, ISettingsHost host, PluginSettings settings)
         {
             // The dialog edits a Settings object that wraps the incoming settings. Whatever it
             // holds after the modal dialog closes is written back and returned.
-            var window = new SettingsWindow();
+            var window = new GUI.SettingsWindow();
             window.SetSettingsHost(host);
 
             // Создаем настройки и инициализируем DataContext для окна с этими настройками

@@ -2,6 +2,7 @@ using Gardalor;
 using FaceVACSPlugin.GUI;
 using FaceVACSPlugin.Log;
 using Localization;
+using Strings = Localization.Strings;
 using System;
 using System.Collections.Generic;
 
@@ -25,7 +26,7 @@ namespace FaceVACSPlugin
             Instance = this;
         }
 
-        public override void Initialize(IPluginToolSet toolSet)
+        public override void Initialize(IPluginClientToolSet toolSet)
         {
             Common.HostToolSet = toolSet;
         }

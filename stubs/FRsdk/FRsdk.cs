@@ -70,6 +70,12 @@ namespace Cognitec.FRsdk
             Features = features;
         }
 
+        /// <summary>The bytes serialize writes.</summary>
+        public uint size()
+        {
+            return (uint)(4 + Features.Length * 4);
+        }
+
         public void serialize(Stream stream)
         {
             var writer = new BinaryWriter(stream);
@@ -161,6 +167,20 @@ namespace Cognitec.FRsdk
         public float value;
     }
 
+    /// <summary>The score a false acceptance rate asks for: the stand-in's scores are similarities 0..1, so a rate of
+    /// r takes the matches of similarity 1 - r and more.</summary>
+    public class ScoreMappings
+    {
+        public ScoreMappings(Configuration configuration)
+        {
+        }
+
+        public Score requestFAR(float far)
+        {
+            return new Score { value = 1 - far };
+        }
+    }
+
     public class Match
     {
         public string name;
@@ -236,6 +256,23 @@ namespace Cognitec.FRsdk
         {
             Image = image;
         }
+
+        public Sample(AnnotatedImage image) : this(image.Image)
+        {
+        }
+    }
+
+    /// <summary>A picture with the places of its eyes.</summary>
+    public class AnnotatedImage
+    {
+        internal readonly Image Image;
+        internal readonly Eyes.Location Eyes;
+
+        public AnnotatedImage(Image image, Eyes.Location eyes)
+        {
+            Image = image;
+            Eyes = eyes;
+        }
     }
 
     public class VideoFormat
@@ -243,6 +280,20 @@ namespace Cognitec.FRsdk
         public VideoFormat(Stream stream)
         {
         }
+    }
+
+    public interface CaptureDevice
+    {
+        Image capture();
+        void ReportEyeLocations(Image img, Eyes.Location[] eyes);
+        bool configure();
+        uint exposure();
+        uint gain();
+        VideoFormat getVideoFormat();
+        Image release();
+        bool setVideoFormat(VideoFormat v);
+        bool videoFormatDialog();
+        void control(Image img, Face.Location[] faces);
     }
 }
 
@@ -281,20 +332,6 @@ namespace Cognitec.FRsdk.Enrollment
         void success(FIR fir);
         void failure();
         void end();
-    }
-
-    public interface CaptureDevice
-    {
-        Image capture();
-        void ReportEyeLocations(Image img, Eyes.Location[] eyes);
-        bool configure();
-        uint exposure();
-        uint gain();
-        VideoFormat getVideoFormat();
-        Image release();
-        bool setVideoFormat(VideoFormat v);
-        bool videoFormatDialog();
-        void control(Image img, Face.Location[] faces);
     }
 
     /// <summary>Enrolls faces: from the pictures of a capture device (one a call) or from samples (one template of all).</summary>

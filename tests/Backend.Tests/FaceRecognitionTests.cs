@@ -159,6 +159,30 @@ namespace Backend.Tests
             Assert.Empty(client.GetZones(copy));
         }
 
+        // The server loads the older FaceVACS plug-in too: its events and its analyst become known under their own ids,
+        // beside the face recognition plug-in's analyst (which keeps its id); the host makes the FaceVACS analyst.
+        [Fact]
+        public void FaceVacsPluginRegistersItsEventsAndAnalyst()
+        {
+            var host = PluginFactory.GetDeviceRegistry();
+            Assert.Contains(host.Plugins, p => p is FaceVACSPlugin.PluginDefinition);
+            Assert.Contains(typeof(FaceVACSPlugin.FaceDetectedNotifyEvent), host.ExternalEventTypes);
+            Assert.Contains(typeof(FaceVACSPlugin.FaceRecognizedEvent), host.ExternalEventTypes);
+            Assert.NotEqual(typeof(FaceVACSPlugin.FaceVACSRecognition), host.Analysts[AnalystId].AnalystType);
+
+            var analyst = host.CreateAnalyst(typeof(FaceVACSPlugin.FaceVACSRecognition).GUID);
+            try
+            {
+                Assert.IsType<FaceVACSPlugin.FaceVACSRecognition>(analyst);
+                Assert.Contains(analyst, FaceVACSPlugin.PluginDefinition.Instances);
+            }
+            finally
+            {
+                analyst.Dispose();
+            }
+            Assert.DoesNotContain(analyst, FaceVACSPlugin.PluginDefinition.Instances);
+        }
+
         // Frames of a picture until the analyst raises a face event for it (the engine answers a frame late).
         private static FaceDetectedNotifyEvent SeeFace(VideoAnalyst analyst, List<FaceDetectedNotifyEvent> events, byte[] picture)
         {

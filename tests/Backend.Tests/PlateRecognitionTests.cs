@@ -58,6 +58,7 @@ namespace Backend.Tests
             {
                 return channelIds.ToDictionary(id => id, id => pluginId == AnalystId && id == ChannelId ? Analyst.ProcessCommand(command) : null);
             }
+            public void SetEventsHandler(Guid subscriberId, Guid channelId, Action<Guid, Gardalor.RealTimeFrameProviding.RawEvent, bool> handler) { }
             public SecChannel FindChannel(Guid channelId) { return new SecChannel { Id = channelId, Name = "gate" }; }
             public PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId) { return Settings; }
             public object FindGeneralPluginSettings(Guid pluginId) { return null; }

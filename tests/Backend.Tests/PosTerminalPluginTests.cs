@@ -126,6 +126,7 @@ namespace Backend.Tests
             public bool CanUseReports => true;
             public bool CanAccessEditingAnalystPluginsInClient => true;
             public Dictionary<Guid, object> SendChannelsCommand(Guid pluginId, List<Guid> channelIds, object command) => throw new NotSupportedException();
+            public void SetEventsHandler(Guid subscriberId, Guid channelId, Action<Guid, RawEvent, bool> handler) => throw new NotSupportedException();
             public bool ConfigExists => true;
             public SecChannel FindChannel(Guid channelId) => Channels.FirstOrDefault(c => c.Id == channelId);
             public PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId) => throw new NotSupportedException();

@@ -24,5 +24,8 @@ namespace Gardalor
 
         /// <summary>A command for the plug-in's analyst on each channel (the server's ProcessPluginCommand): each channel's answer.</summary>
         System.Collections.Generic.Dictionary<System.Guid, object> SendChannelsCommand(System.Guid pluginId, System.Collections.Generic.List<System.Guid> channelIds, object command);
+
+        /// <summary>The channel's events (channel, event, alarm) go to the handler, under the subscriber's id (null: no longer).</summary>
+        void SetEventsHandler(System.Guid subscriberId, System.Guid channelId, System.Action<System.Guid, RawEvent, bool> handler);
     }
 }

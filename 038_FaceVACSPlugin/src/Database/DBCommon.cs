@@ -237,7 +237,7 @@ namespace FaceVACSPlugin.Database
             var hts = Common.HostToolSet;
             // выбираю случайным образом канал из имеющихся, чтобы не идти на запрос всех имеющихся каналов. 
             // таким образом добиваюсь размазывания нагрузки на сервер базы данных
-            List<RawChannelInfo> channels = hts.GetArchiveReader().GetChannels(guid);
+            List<RawChannelInfo> channels = hts.ArchiveEventsReader.GetChannels(guid);
             // With no server channel, returns null, the same as a failed send. DBClient treats
             // null as failure.
             if (channels.Count == 0) return null;

@@ -7,7 +7,7 @@ using System.IO;
 using Cognitec.FRsdk;
 using System.Windows.Media.Imaging;
 using static Localization.Strings.FaceRecognitionPlugin;
-using FaceVacsPlugin;
+using FaceVACSPlugin;
 
 namespace FaceVACSPlugin.Database
 {

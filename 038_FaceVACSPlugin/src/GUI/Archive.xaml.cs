@@ -74,7 +74,7 @@ namespace FaceVACSPlugin.GUI
                 Guid recognitionId = typeof(FaceVACSRecognition).GUID;
                 // Only channels archived for this recognition type are listed. GetViewRecord looks
                 // names up here, and the indexer throws for any channel not added.
-                foreach (RawChannelInfo channel in Common.HostToolSet.GetArchiveReader().GetChannels(recognitionId))
+                foreach (RawChannelInfo channel in Common.HostToolSet.ArchiveEventsReader.GetChannels(recognitionId))
                 {
                     channelsMap.Add(channel.Id, channel.Name);
                     filtersControl.Channels.Add(new ChannelItem(channel.Id, channel.Name));
@@ -324,7 +324,7 @@ namespace FaceVACSPlugin.GUI
                 waitDialog.Initialize(() =>
                 {
                     DBClient.GroupsReInitialize();
-                    IArchiveEventsReader reader = Common.HostToolSet.GetArchiveReader();
+                    IArchiveEventsReader reader = Common.HostToolSet.ArchiveEventsReader;
 
                     // No chosen channels means every channel found at construction.
                     List<Guid> channels = currFilter.Channels.Count == 0
@@ -378,7 +378,7 @@ namespace FaceVACSPlugin.GUI
                         DateTime? frameTime;
                         IArchiveEvent archiveEvent = resultDetected.Events[i];
 
-                        if (Common.HostToolSet.GetArchiveReader().FindVideoFrameNearest(archiveEvent.ChannelId, archiveEvent.RawEvent.EventTime,
+                        if (Common.HostToolSet.ArchiveEventsReader.FindVideoFrameNearest(archiveEvent.ChannelId, archiveEvent.RawEvent.EventTime,
                             out frame.Width, out frame.Height, out frame.Stride, out frame.Format, out frame.Pixels, out frameTime))
                         {
                             lock (frames)

@@ -50,7 +50,7 @@ namespace FaceVACSPlugin.GUI
                         int width, height, stride, format;
                         byte[] pixels;
                         DateTime? frameTime;
-                        bool isOK = Common.HostToolSet.GetArchiveReader().FindVideoFrameNearest(item.EventSrcId, item.EventTime, out width, out height, out stride, out format, out pixels, out frameTime);
+                        bool isOK = Common.HostToolSet.ArchiveEventsReader.FindVideoFrameNearest(item.EventSrcId, item.EventTime, out width, out height, out stride, out format, out pixels, out frameTime);
 
                         if (isOK == true)
                         {

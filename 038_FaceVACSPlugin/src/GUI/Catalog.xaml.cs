@@ -180,8 +180,8 @@ namespace FaceVACSPlugin.GUI
             if (person.FacePatterns.Array.Count == 0)
             {
                 MessageBox.Show(
-                    Localization.Strings.FaceRecognitionPlugin.NeedOneSample,
-                    Localization.Strings.FaceRecognitionPlugin.NeedOneSampleTitile,
+                    global::Localization.Strings.FaceRecognitionPlugin.NeedOneSample,
+                    global::Localization.Strings.FaceRecognitionPlugin.NeedOneSampleTitile,
                     MessageBoxButton.OK,
                     MessageBoxImage.Information);
 

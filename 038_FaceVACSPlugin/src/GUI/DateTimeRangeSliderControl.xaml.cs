@@ -176,7 +176,7 @@ namespace FaceVACSPlugin.GUI
                 List<Guid> channels = _curFilter.Channels.Count == 0
                     ? new List<Guid>(_channelsMap.Keys.ToArray())
                     : _curFilter.Channels;
-                _exportHelper = new ExportHelper(Common.HostToolSet.GetArchiveReader(),
+                _exportHelper = new ExportHelper(Common.HostToolSet.ArchiveEventsReader,
                     channels,
                     _curFilter.StartTime.ToUniversalTime(),
                     _curFilter.EndTime.ToUniversalTime(),

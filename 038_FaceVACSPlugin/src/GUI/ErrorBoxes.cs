@@ -1,5 +1,6 @@
 using System.Windows;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace FaceVACSPlugin.GUI
 {

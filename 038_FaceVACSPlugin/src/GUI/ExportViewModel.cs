@@ -4,9 +4,11 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 using Gardalor.GUI;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 using FaceVACSPlugin.Database;
 using FaceVACSPlugin.Log;
 using Localization;
+using Strings = Localization.Strings;
 using Microsoft.Win32;
 
 

@@ -7,6 +7,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using FaceVACSPlugin.Log;
 using Localization;
+using Strings = Localization.Strings;
 using Microsoft.Win32;
 
 
@@ -59,7 +60,7 @@ namespace FaceVACSPlugin.GUI
             l.HorizontalAlignment = HorizontalAlignment.Center;
             l.Content = name;
 
-            Image img = new Image();
+            System.Windows.Controls.Image img = new System.Windows.Controls.Image();
             img.Margin = new Thickness(0, 4, 0, 0);
             img.Stretch = System.Windows.Media.Stretch.Uniform;            
             img.Source = bmp;

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using FaceVACSPlugin.Database;
 using static Localization.Strings.FaceRecognitionPlugin;
-using AutoVPRSPlugin = Localization.Strings.AutoVPRSPlugin;
+using AutoVPRSPluginStrings = Localization.Strings.AutoVPRSPlugin;
 
 namespace FaceVACSPlugin.GUI
 {
@@ -275,7 +275,7 @@ namespace FaceVACSPlugin.GUI
 
             var subMenu_1 = new MenuItem()
             {
-                Header = AutoVPRSPlugin.FiltersControlMain.Last10min
+                Header = AutoVPRSPluginStrings.FiltersControlMain.Last10min
             };
             subMenu_1.Click += (snd, args) =>
             {
@@ -288,7 +288,7 @@ namespace FaceVACSPlugin.GUI
 
             var subMenu_2 = new MenuItem()
             {
-                Header = AutoVPRSPlugin.FiltersControlMain.Last30min
+                Header = AutoVPRSPluginStrings.FiltersControlMain.Last30min
             };
             subMenu_2.Click += (snd, args) =>
             {
@@ -299,7 +299,7 @@ namespace FaceVACSPlugin.GUI
 
             var subMenu_3 = new MenuItem()
             {
-                Header = AutoVPRSPlugin.FiltersControlMain.LastHour
+                Header = AutoVPRSPluginStrings.FiltersControlMain.LastHour
             };
             subMenu_3.Click += (snd, args) =>
             {
@@ -310,7 +310,7 @@ namespace FaceVACSPlugin.GUI
 
             var subMenu_4 = new MenuItem()
             {
-                Header = AutoVPRSPlugin.FiltersControlMain.Today
+                Header = AutoVPRSPluginStrings.FiltersControlMain.Today
             };
             subMenu_4.Click += (snd, args) =>
             {
@@ -321,7 +321,7 @@ namespace FaceVACSPlugin.GUI
 
             var subMenu_5 = new MenuItem()
             {
-                Header = AutoVPRSPlugin.FiltersControlMain.Tomorrow
+                Header = AutoVPRSPluginStrings.FiltersControlMain.Tomorrow
             };
             subMenu_5.Click += (snd, args) =>
             {
@@ -334,7 +334,7 @@ namespace FaceVACSPlugin.GUI
 
             var subMenu_6 = new MenuItem()
             {
-                Header = AutoVPRSPlugin.FiltersControlMain.ThisWeek
+                Header = AutoVPRSPluginStrings.FiltersControlMain.ThisWeek
             };
             subMenu_6.Click += (snd, args) =>
             {
@@ -351,7 +351,7 @@ namespace FaceVACSPlugin.GUI
 
             var subMenu_7 = new MenuItem()
             {
-                Header = AutoVPRSPlugin.FiltersControlMain.LastWeek
+                Header = AutoVPRSPluginStrings.FiltersControlMain.LastWeek
             };
             subMenu_7.Click += (snd, args) =>
             {

@@ -71,7 +71,7 @@ namespace FaceVACSPlugin.GUI
             DBGroup data = new DBGroup();
             // Example: with 3 groups the default name is the DefaultGroup text followed by " 4".
             // This can repeat after deletions.
-            data.Name = $"{Catalog.DefaultGroup} {lGroups.Count + 1}";
+            data.Name = $"{(global::Localization.Strings.FaceRecognitionPlugin.Catalog.DefaultGroup)} {lGroups.Count + 1}";
 
             Binding binding = new Binding();
             binding.Source = data;

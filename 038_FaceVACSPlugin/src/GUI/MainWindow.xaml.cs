@@ -66,7 +66,7 @@ namespace FaceVACSPlugin.GUI
 				int width = 0, height = 0, stride = 0, trackID = 0;
 				byte[] pixels = null;
 				DateTime? dateTime = null;
-				if (Common.HostToolSet.GetArchiveReader().FindVideoFrameNearest(record.EventSrcId, record.EventTime, out width, out height,
+				if (Common.HostToolSet.ArchiveEventsReader.FindVideoFrameNearest(record.EventSrcId, record.EventTime, out width, out height,
 					out stride, out trackID, out pixels, out dateTime))
 				{
 					// The archive frame is treated as 24-bit BGR at 96 dpi; stride comes from the

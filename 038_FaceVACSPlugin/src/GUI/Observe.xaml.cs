@@ -9,6 +9,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Localization;
+using Strings = Localization.Strings;
 using FaceVACSPlugin.Database;
 using Gardalor;
 using Gardalor.Archiving;
@@ -57,7 +58,7 @@ namespace FaceVACSPlugin.GUI
 				}
 
 				Guid recognizerPlugId = typeof(FaceVACSRecognition).GUID;
-				foreach (RawChannelInfo chInfo in Common.HostToolSet.GetArchiveReader().GetChannels(recognizerPlugId))
+				foreach (RawChannelInfo chInfo in Common.HostToolSet.ArchiveEventsReader.GetChannels(recognizerPlugId))
 				{
 					channelsMap.Add(chInfo.Id, chInfo.Name);
 					filtersControl.Channels.Add(new ChannelItem(chInfo.Id, chInfo.Name));
@@ -311,7 +312,7 @@ namespace FaceVACSPlugin.GUI
 						int colorFormat;
 						byte[] pixels = null;
                         DateTime? dt;
-                        if (!Common.HostToolSet.GetArchiveReader().FindVideoFrameNearest(chId, ev.EventTime, out width, out height, out stride, out colorFormat, out pixels, out dt))
+                        if (!Common.HostToolSet.ArchiveEventsReader.FindVideoFrameNearest(chId, ev.EventTime, out width, out height, out stride, out colorFormat, out pixels, out dt))
                         {
                             continue;
                         }

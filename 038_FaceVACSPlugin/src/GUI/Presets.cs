@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using FaceVACSPlugin.Database;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace FaceVACSPlugin.GUI
 {
