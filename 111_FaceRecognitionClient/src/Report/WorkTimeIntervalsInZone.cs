@@ -4,6 +4,7 @@ using System.Linq;
 using FaceRecognition.Settings;
 using GUISDK.Helpers;
 using Localization.Strings;
+using Strings = Localization.Strings;
 
 namespace FaceRecognition.Client.Report
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using Gardalor.GUI;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 
 namespace FaceRecognition.Client.FaceDatabase.ColorPicker
 {

@@ -1,4 +1,5 @@
 using Localization.Strings;
+using Strings = Localization.Strings;
 using System;
 
 namespace FaceRecognition.Client.Report.VisitorReport
