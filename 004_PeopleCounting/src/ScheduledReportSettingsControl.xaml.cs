@@ -77,6 +77,10 @@ public partial class ScheduledReportSettingsControl : UserControl, IScheduledRep
 
     public event Action ValidationChanged;
 
+    bool IReportSettingsController.IsReady => AreSettingsValid;
+
+    event Action IReportSettingsController.DataChanged { add { ValidationChanged += value; } remove { ValidationChanged -= value; } }
+
     public event PropertyChangedEventHandler PropertyChanged;
 
     /// <summary>
