@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using GUISDK;
 using Localization;
+using Strings = Localization.Strings;
 
 internal class ZonePolygonFactory : IZonePolygonCreator
 {
@@ -13,14 +14,14 @@ internal class ZonePolygonFactory : IZonePolygonCreator
 
 	public ZonePolygon CreateZonePolygon(int zonesCount, ZonePolygon selectedZone)
 	{
-		string zonePolygonName = string.Format("{0} {1}", Strings.MacroscopSDK.ZoneDefaultName, zonesCount + 1);
+		string zonePolygonName = string.Format("{0} {1}", Strings.BrirarelSDK.ZoneDefaultName, zonesCount + 1);
 
 		// The first zone, or a zone with no selection, gets the centered default square.
 		List<Point> zonePolygonCoords = zonesCount == 0 || selectedZone == null
 			? GetDefaultZonePolygonCoordinates()
 			: GetMovedZonePolygonCoordinates(selectedZone);
 
-		return new ZonePolygon(zonePolygonName, zonePolygonCoords.ToArray());
+		return new ZonePolygon(zonePolygonName) { Points = zonePolygonCoords };
 	}
 
 	/// <summary>

@@ -1,6 +1,7 @@
 using Gardalor.Analysis;
 using GUISDK.Helpers;
 using Localization;
+using Strings = Localization.Strings;
 using SmokeFireDetectorLogic;
 using System;
 using System.Linq.Expressions;
@@ -30,7 +31,7 @@ namespace SmokeFireDetector.Client.Configurator
       {
         // NnFireSelected is derived from the logic type and must be updated after it.
         NotifyPropertySet(() => SelectedFireLogic, value);
-        NnFireSelected = SelectedFireLogic == FireLogicType.TypeNN;
+        NnFireSelected = SelectedFireLogic == FireLogicType.FireLogicKonst;
       }
     }
 
@@ -126,7 +127,7 @@ namespace SmokeFireDetector.Client.Configurator
       }
       catch (Exception e)
       {
-        PluginServices.GetLogger()?.LogException(e, "SmokeFireDetector: failed to check module state.");
+        PluginServices.LogManager?.LogException(e, "SmokeFireDetector: failed to check module state.");
       }
     }
 
@@ -148,7 +149,7 @@ namespace SmokeFireDetector.Client.Configurator
       }
       catch (Exception e)
       {
-        PluginServices.GetLogger().LogException(e, "SmokeFireDetector: failed to receive data from server.");
+        PluginServices.LogManager?.LogException(e, "SmokeFireDetector: failed to receive data from server.");
         return null;
       }
     }
