@@ -2,3 +2,8 @@
 namespace MacroscopSDK
 {
 }
+
+// The namespace 100's abandoned object view models import; nothing of it stands in the source.
+namespace AnalyseSDK.AnalyseAPI
+{
+}

@@ -86,7 +86,7 @@ internal class AnalystSettingsViewModel2
     {
         var zoneSettings = new ZoneAnalystSettings(this._Settings.ZonesWithSettings[this._Settings.ZonesWithSettings.Count - 1].ZoneSettings);
         var aodZone = new AodZone(newZone, zoneSettings);
-        aodZone.Base.Name = Localization.Strings.MacroscopSDK.ZoneDefaultName + " " + (this._Settings.ZonesWithSettings.Count + 1).ToString(CultureInfo.InvariantCulture);
+        aodZone.Base.Name = Localization.Strings.BrirarelSDK.ZoneDefaultName + " " + (this._Settings.ZonesWithSettings.Count + 1).ToString(CultureInfo.InvariantCulture);
         this._Settings.ZonesWithSettings.Add(aodZone);
     }
 
