@@ -83,7 +83,7 @@ internal class MediaChunkFactory
             // Any media type other than audio is read back as video.
             var type = FrameTypes.Video;
 
-            if (description.MediaType == MediaTypes.Audio)
+            if (description.MediaType == Gardalor.NewArchive.MediaTypes.Audio)
                 type = FrameTypes.Audio;
 
             var dataFromSql = chunk.DataFromSql;

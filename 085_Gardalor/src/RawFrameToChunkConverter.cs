@@ -1,5 +1,6 @@
 using System;
 using Gardalor;
+using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>

@@ -14,6 +14,40 @@ namespace Gardalor.NewArchive
             _data = data;
         }
 
+        /// <summary>Описание потока, которому принадлежит кадр.</summary>
+        public ArchiveMediaKey Description { get; private set; }
+
+        /// <summary>Данные кадра для строки архива (время, идентификатор, зависимости, формат).</summary>
+        public ArchiveChunkDataForInsert DataFromSql { get; private set; }
+
+        /// <summary>Сжатые данные кадра.</summary>
+        public Gardalor.IReferencedBytes UndecodedUserData { get; private set; }
+
+        /// <summary>Дополнительные данные кадра.</summary>
+        public byte[] AdditionalData
+        {
+            get { return _data.AdditionalData; }
+        }
+
+        /// <summary>
+        /// Кадр потока <paramref name="description"/> для записи: его строка, дополнительные данные и сжатые данные
+        /// (запись в базу берёт их копию).
+        /// </summary>
+        public static MediaChunk Create(ArchiveMediaKey description, ArchiveChunkDataForInsert data, byte[] additionalData,
+            Gardalor.IReferencedBytes undecoded)
+        {
+            var bytes = new byte[undecoded.Length];
+            System.Buffer.BlockCopy(undecoded.Buffer, undecoded.Offset, bytes, 0, undecoded.Length);
+            var record = new MediaChunkData
+            {
+                FrameId = data.FrameId,
+                EncodingFormat = data.EncodingFormat,
+                AdditionalData = additionalData,
+                UndecodedRefData = bytes
+            };
+            return new MediaChunk(record) { Description = description, DataFromSql = data, UndecodedUserData = undecoded };
+        }
+
         /// <summary>
         /// Размер записи кадра в байтах.
         /// </summary>

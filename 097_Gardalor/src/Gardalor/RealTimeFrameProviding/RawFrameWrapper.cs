@@ -20,6 +20,9 @@ namespace Gardalor.RealTimeFrameProviding
 
 		public int DependenciesCount;
 
+		/// <summary>Whether the frame's source stream has B-frames (kept with the frame in the archive).</summary>
+		public bool IsSourceStreamHasBFrames;
+
 		private byte[] _additionalData;
 
 		public RawFrameWrapper(RawFrame frame)
