@@ -334,6 +334,13 @@ public abstract class RtspSessionBase2
 	// puts the stream's own address in ContentBase; nothing sets it, so it stays false.
 	public bool _L9e3R1K2VY4ORx60HAS7LkJCVbf;
 
+	// part rtsp3: the Authorization header text TcpRtspClient2 keeps with the session (its DESCRIBE builder sets it,
+	// then sends it); the digest challenge stays in Authorization.
+	public string AuthorizationHeader;
+
+	// part rtsp3: set by the RtspSessionPrimary/Secondary/Alternate clients from their constructor; nothing reads it.
+	public bool NeedSendUserAgent;
+
 	/// <summary>
 	///     Начальный канал (или порт клиента) видеопотока.
 	/// </summary>

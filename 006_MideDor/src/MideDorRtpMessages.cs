@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using MideDor.DevCon.Compro.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Parses the SDP description and SETUP/transport replies for an H.264 stream, keeping the SPS and
@@ -27,23 +28,23 @@ public class H264SdpParser : RtspSessionBase2
         string tempStr;
 
         // A reply without Content-Base leaves any earlier ContentBase as it was.
-        string contentBase = StringParser.GetFieldValue(prepMsg, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' });
+        string contentBase = TextParser.GetFieldValue(prepMsg, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' });
         if (!String.IsNullOrEmpty(contentBase))
         {
             this.ContentBase = contentBase;
         }
 
         //video
-        prepMsg = StringParser.GetFieldValue(prepMsg, "video", new char[] { ' ' }, new char[] { });
+        prepMsg = TextParser.GetFieldValue(prepMsg, "video", new char[] { ' ' }, new char[] { });
         // This reads the raw msgStr, not the trimmed prepMsg, so the match may come from before
         // the video section.
-        this.VideoPayloadText = StringParser.GetFieldValue(msgStr, "0", new char[] { ' ' }, new char[] { ' ' });
+        this.VideoPayloadText = TextParser.GetFieldValue(msgStr, "0", new char[] { ' ' }, new char[] { ' ' });
 
         // Outside SDP mode the payload type comes from the m= line. A missing value ends parsing
         // with false before the track or parameter sets are read.
         if (!inSdp)
         {
-            tempStr = StringParser.GetFieldValue(prepMsg, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            tempStr = TextParser.GetFieldValue(prepMsg, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
             if (!String.IsNullOrEmpty(tempStr))
             {
                 this.VideoPayloadType = int.Parse(tempStr);
@@ -58,15 +59,15 @@ public class H264SdpParser : RtspSessionBase2
             // In SDP mode the payload type is taken from the rtpmap line, ending at a space or
             // 'H'. A missing or non-numeric value throws from int.Parse rather than returning
             // false.
-            this.VideoPayloadType = int.Parse(StringParser.GetFieldValue(prepMsg, "rtpmap", new char[] { ':' }, new char[] { ' ', 'H' }));
+            this.VideoPayloadType = int.Parse(TextParser.GetFieldValue(prepMsg, "rtpmap", new char[] { ':' }, new char[] { ' ', 'H' }));
         }
 
         // The match on "trac" ends at 'k', so the text after "track" is kept and the prefix is put
         // back. For example, "trackID=1" gives "trackID=1".
-        this.VideoTrackUrl = "track" + StringParser.GetFieldValue(prepMsg, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+        this.VideoTrackUrl = "track" + TextParser.GetFieldValue(prepMsg, "trac", new char[] { 'k' }, new char[] { '%', '?' });
 
         //sps pps
-        string SPSxxPPS = StringParser.GetFieldValue(prepMsg, "sprop-parameter-sets", new char[] { '=' }, new char[] { '%', '?', ' ', ';' });
+        string SPSxxPPS = TextParser.GetFieldValue(prepMsg, "sprop-parameter-sets", new char[] { '=' }, new char[] { '%', '?', ' ', ';' });
         // sprop-parameter-sets holds base64 SPS and PPS split by the first comma. With no comma
         // IndexOf is -1 and Substring throws, so a stream without the pair fails here.
         string SPS64 = SPSxxPPS.Substring(0, SPSxxPPS.IndexOf(","));
@@ -87,17 +88,17 @@ public class H264SdpParser : RtspSessionBase2
         {
             // The search now goes on from the audio media section, so track and rtpmap belong to
             // audio and not to video.
-            prepMsg = StringParser.GetFieldValue(prepMsg, "audio", new char[] { ' ' }, new char[] { });
-            tempStr = StringParser.GetFieldValue(prepMsg, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            prepMsg = TextParser.GetFieldValue(prepMsg, "audio", new char[] { ' ' }, new char[] { });
+            tempStr = TextParser.GetFieldValue(prepMsg, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
 
             if (!String.IsNullOrEmpty(tempStr))
             {
                 this.AudioPayloadType = int.Parse(tempStr);
-                this.AudioTrackUrl = "track" + StringParser.GetFieldValue(prepMsg, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                this.AudioTrackUrl = "track" + TextParser.GetFieldValue(prepMsg, "trac", new char[] { 'k' }, new char[] { '%', '?' });
                 // Lowercase so codec names such as "MPEG4-GENERIC" or "AMR" match the lowercase
                 // checks below.
                 prepMsg = prepMsg.ToLower();
-                string aud = StringParser.GetFieldValue(prepMsg, "rtpmap", new char[] { ' ' }, new char[] { '/' });
+                string aud = TextParser.GetFieldValue(prepMsg, "rtpmap", new char[] { ' ' }, new char[] { '/' });
 
                 //String-запись объекта AudioObject
                 var objString = new System.IO.MemoryStream();
@@ -111,7 +112,7 @@ public class H264SdpParser : RtspSessionBase2
                 if (aud.Contains("mpeg"))
                 {
                     keyCodec = Basic.Deprecated.EncodingFormats.MPEG4_AAC.ToString();
-                    string mode = StringParser.GetFieldValue(prepMsg, "mode", new char[] { ';' }, new char[] { '%' });
+                    string mode = TextParser.GetFieldValue(prepMsg, "mode", new char[] { ';' }, new char[] { '%' });
                     Stream1.Write(keyCodec.Length);
                     Stream1.Write(System.Text.Encoding.UTF8.GetBytes(keyCodec));
                     Stream1.Write(System.Text.Encoding.UTF8.GetBytes(mode));
@@ -121,7 +122,7 @@ public class H264SdpParser : RtspSessionBase2
                     keyCodec = Basic.Deprecated.EncodingFormats.G726.ToString();
                     // The rate is the text between '-' and '/' after "726", for example "32" from
                     // "g726-32/8000".
-                    string rate = StringParser.GetFieldValue(prepMsg, "726", new char[] { '-' }, new char[] { '/' });
+                    string rate = TextParser.GetFieldValue(prepMsg, "726", new char[] { '-' }, new char[] { '/' });
                     Stream1.Write(keyCodec.Length);
                     Stream1.Write(System.Text.Encoding.UTF8.GetBytes(keyCodec));
                     Stream1.Write(System.Text.Encoding.UTF8.GetBytes(rate));
@@ -174,7 +175,7 @@ public class H264SdpParser : RtspSessionBase2
     /// </summary>
     public override bool ParseSetupResponse(string msg, bool inInterleavedMode)
     {
-        string temp = StringParser.GetFieldValue(msg, "timeout", new char[] { '=' }, new char[] { });
+        string temp = TextParser.GetFieldValue(msg, "timeout", new char[] { '=' }, new char[] { });
         if (String.IsNullOrEmpty(temp))
         {
             // With no timeout in the reply the session timeout is 15.
@@ -185,26 +186,26 @@ public class H264SdpParser : RtspSessionBase2
             this.SessionTimeout = int.Parse(temp);
         }
         // The session value ends at ';', so a trailing ";timeout=" is left out of the id.
-        this.SessionId = StringParser.GetFieldValue(msg, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
+        this.SessionId = TextParser.GetFieldValue(msg, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
         if (String.IsNullOrEmpty(this.SessionId))
         {
             return false;
         }
         // Interleaved channels come first, then client_port. The RTP value runs to '-', and the
         // RTCP value is what follows the '-'. For example "interleaved=0-1" gives 0 and 1.
-        this.RtpChannel = StringParser.GetFieldValue(msg, "interleaved", new char[] { '=' }, new char[] { '-' });
+        this.RtpChannel = TextParser.GetFieldValue(msg, "interleaved", new char[] { '=' }, new char[] { '-' });
         if (this.RtpChannel == String.Empty)
         {
-            this.RtpChannel = StringParser.GetFieldValue(msg, "client_port", new char[] { '=' }, new char[] { '-' });
+            this.RtpChannel = TextParser.GetFieldValue(msg, "client_port", new char[] { '=' }, new char[] { '-' });
             if (this.RtpChannel == String.Empty)
             {
                 return false;
             }
         }
-        this.RtcpChannel = StringParser.GetFieldValue(msg, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        this.RtcpChannel = TextParser.GetFieldValue(msg, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (this.RtcpChannel == String.Empty)
         {
-            this.RtcpChannel = StringParser.GetFieldValue(msg, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            this.RtcpChannel = TextParser.GetFieldValue(msg, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (this.RtcpChannel == String.Empty)
             {
                 return false;
@@ -219,19 +220,19 @@ public class H264SdpParser : RtspSessionBase2
     /// </summary>
     public override bool ParseTransport(string msg, bool inInterleavedMode)
     {
-        this.AudioRtpChannel = StringParser.GetFieldValue(msg, "interleaved", new char[] { '=' }, new char[] { '-' });
+        this.AudioRtpChannel = TextParser.GetFieldValue(msg, "interleaved", new char[] { '=' }, new char[] { '-' });
         if (String.IsNullOrEmpty(this.AudioRtpChannel))
         {
-            this.AudioRtpChannel = StringParser.GetFieldValue(msg, "client_port", new char[] { '=' }, new char[] { '-' });
+            this.AudioRtpChannel = TextParser.GetFieldValue(msg, "client_port", new char[] { '=' }, new char[] { '-' });
             if (String.IsNullOrEmpty(this.AudioRtpChannel))
             {
                 return false;
             }
         }
-        this.AudioRtcpChannel = StringParser.GetFieldValue(msg, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        this.AudioRtcpChannel = TextParser.GetFieldValue(msg, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (String.IsNullOrEmpty(this.AudioRtcpChannel))
         {
-            this.AudioRtcpChannel = StringParser.GetFieldValue(msg, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            this.AudioRtcpChannel = TextParser.GetFieldValue(msg, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (String.IsNullOrEmpty(this.AudioRtcpChannel))
             {
                 return false;
@@ -261,18 +262,18 @@ public class PlainSdpParser : RtspSessionBase2
 
         string tempStr;
 
-        string contentBase = StringParser.GetFieldValue(prepMsg, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' });
+        string contentBase = TextParser.GetFieldValue(prepMsg, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' });
         if (!String.IsNullOrEmpty(contentBase))
         {
             this.ContentBase = contentBase;
         }
 
         //video
-        prepMsg = StringParser.GetFieldValue(prepMsg, "video", new char[] { ' ' }, new char[] { });
+        prepMsg = TextParser.GetFieldValue(prepMsg, "video", new char[] { ' ' }, new char[] { });
         // Unlike the H.264 parser, this reads the trimmed video section.
-        this.VideoPayloadText = StringParser.GetFieldValue(prepMsg, "0", new char[] { ' ' }, new char[] { ' ' });
+        this.VideoPayloadText = TextParser.GetFieldValue(prepMsg, "0", new char[] { ' ' }, new char[] { ' ' });
 
-        tempStr = StringParser.GetFieldValue(prepMsg, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+        tempStr = TextParser.GetFieldValue(prepMsg, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
         if (!String.IsNullOrEmpty(tempStr))
         {
             this.VideoPayloadType = int.Parse(tempStr);
@@ -282,19 +283,19 @@ public class PlainSdpParser : RtspSessionBase2
             return false;
         }
 
-        this.VideoTrackUrl = "track" + StringParser.GetFieldValue(prepMsg, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+        this.VideoTrackUrl = "track" + TextParser.GetFieldValue(prepMsg, "trac", new char[] { 'k' }, new char[] { '%', '?' });
 
         if (this.RequestedStreamType == RtspStreamType.AudioOnly || this.RequestedStreamType == RtspStreamType.VideoAndAudio)
         {
-            prepMsg = StringParser.GetFieldValue(prepMsg, "audio", new char[] { ' ' }, new char[] { });
-            tempStr = StringParser.GetFieldValue(prepMsg, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            prepMsg = TextParser.GetFieldValue(prepMsg, "audio", new char[] { ' ' }, new char[] { });
+            tempStr = TextParser.GetFieldValue(prepMsg, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
 
             if (!String.IsNullOrEmpty(tempStr))
             {
                 this.AudioPayloadType = int.Parse(tempStr);
-                this.AudioTrackUrl = "track" + StringParser.GetFieldValue(prepMsg, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                this.AudioTrackUrl = "track" + TextParser.GetFieldValue(prepMsg, "trac", new char[] { 'k' }, new char[] { '%', '?' });
                 prepMsg = prepMsg.ToLower();
-                string aud = StringParser.GetFieldValue(prepMsg, "rtpmap", new char[] { ' ' }, new char[] { '/' });
+                string aud = TextParser.GetFieldValue(prepMsg, "rtpmap", new char[] { ' ' }, new char[] { '/' });
 
                 //String-запись объекта AudioObject
                 var objString = new System.IO.MemoryStream();
@@ -305,7 +306,7 @@ public class PlainSdpParser : RtspSessionBase2
                 if (aud.Contains("mpeg"))
                 {
                     keyCodec = Basic.Deprecated.EncodingFormats.MPEG4_AAC.ToString();
-                    string mode = StringParser.GetFieldValue(prepMsg, "mode", new char[] { ';' }, new char[] { '%' });
+                    string mode = TextParser.GetFieldValue(prepMsg, "mode", new char[] { ';' }, new char[] { '%' });
                     Stream1.Write(keyCodec.Length);
                     Stream1.Write(System.Text.Encoding.UTF8.GetBytes(keyCodec));
                     Stream1.Write(System.Text.Encoding.UTF8.GetBytes(mode));
@@ -313,7 +314,7 @@ public class PlainSdpParser : RtspSessionBase2
                 else if (aud.Contains("726"))
                 {
                     keyCodec = Basic.Deprecated.EncodingFormats.G726.ToString();
-                    string rate = StringParser.GetFieldValue(prepMsg, "726", new char[] { '-' }, new char[] { '/' });
+                    string rate = TextParser.GetFieldValue(prepMsg, "726", new char[] { '-' }, new char[] { '/' });
                     Stream1.Write(keyCodec.Length);
                     Stream1.Write(System.Text.Encoding.UTF8.GetBytes(keyCodec));
                     Stream1.Write(System.Text.Encoding.UTF8.GetBytes(rate));
@@ -356,7 +357,7 @@ public class PlainSdpParser : RtspSessionBase2
 
     public override bool ParseSetupResponse(string msg, bool inInterleavedMode)
     {
-        string temp = StringParser.GetFieldValue(msg, "timeout", new char[] { '=' }, new char[] { });
+        string temp = TextParser.GetFieldValue(msg, "timeout", new char[] { '=' }, new char[] { });
         if (String.IsNullOrEmpty(temp))
         {
             this.SessionTimeout = 15;
@@ -365,24 +366,24 @@ public class PlainSdpParser : RtspSessionBase2
         {
             this.SessionTimeout = int.Parse(temp);
         }
-        this.SessionId = StringParser.GetFieldValue(msg, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
+        this.SessionId = TextParser.GetFieldValue(msg, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
         if (String.IsNullOrEmpty(this.SessionId))
         {
             return false;
         }
-        this.RtpChannel = StringParser.GetFieldValue(msg, "interleaved", new char[] { '=' }, new char[] { '-' });
+        this.RtpChannel = TextParser.GetFieldValue(msg, "interleaved", new char[] { '=' }, new char[] { '-' });
         if (String.IsNullOrEmpty(this.RtpChannel))
         {
-            this.RtpChannel = StringParser.GetFieldValue(msg, "client_port", new char[] { '=' }, new char[] { '-' });
+            this.RtpChannel = TextParser.GetFieldValue(msg, "client_port", new char[] { '=' }, new char[] { '-' });
             if (String.IsNullOrEmpty(this.RtpChannel))
             {
                 return false;
             }
         }
-        this.RtcpChannel = StringParser.GetFieldValue(msg, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        this.RtcpChannel = TextParser.GetFieldValue(msg, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (String.IsNullOrEmpty(this.RtcpChannel))
         {
-            this.RtcpChannel = StringParser.GetFieldValue(msg, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            this.RtcpChannel = TextParser.GetFieldValue(msg, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (String.IsNullOrEmpty(this.RtcpChannel))
             {
                 return false;
@@ -391,16 +392,16 @@ public class PlainSdpParser : RtspSessionBase2
 
         // Ports are optional. An absent field leaves the earlier value, but a non-numeric one
         // throws from int.Parse.
-        string cPort = StringParser.GetFieldValue(msg, "client_port", new char[] { '=' }, new char[] { '-' });
+        string cPort = TextParser.GetFieldValue(msg, "client_port", new char[] { '=' }, new char[] { '-' });
         if (!String.IsNullOrEmpty(cPort)) this.ClientRtpPort = int.Parse(cPort);
 
-        cPort = StringParser.GetFieldValue(msg, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        cPort = TextParser.GetFieldValue(msg, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (!String.IsNullOrEmpty(cPort)) this.ClientRtcpPort = int.Parse(cPort);
 
-        cPort = StringParser.GetFieldValue(msg, "server_port", new char[] { '=' }, new char[] { '-' });
+        cPort = TextParser.GetFieldValue(msg, "server_port", new char[] { '=' }, new char[] { '-' });
         if (!String.IsNullOrEmpty(cPort)) this.ServerRtpPort = int.Parse(cPort);
 
-        cPort = StringParser.GetFieldValue(msg, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        cPort = TextParser.GetFieldValue(msg, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (!String.IsNullOrEmpty(cPort)) this.ServerRtcpPort = int.Parse(cPort);
 
         return true;
@@ -408,36 +409,36 @@ public class PlainSdpParser : RtspSessionBase2
 
     public override bool ParseTransport(string msg, bool inInterleavedMode)
     {
-        this.AudioRtpChannel = StringParser.GetFieldValue(msg, "interleaved", new char[] { '=' }, new char[] { '-' });
+        this.AudioRtpChannel = TextParser.GetFieldValue(msg, "interleaved", new char[] { '=' }, new char[] { '-' });
         if (String.IsNullOrEmpty(this.AudioRtpChannel))
         {
-            this.AudioRtpChannel = StringParser.GetFieldValue(msg, "client_port", new char[] { '=' }, new char[] { '-' });
+            this.AudioRtpChannel = TextParser.GetFieldValue(msg, "client_port", new char[] { '=' }, new char[] { '-' });
             if (String.IsNullOrEmpty(this.AudioRtpChannel))
             {
                 return false;
             }
         }
 
-        this.AudioRtcpChannel = StringParser.GetFieldValue(msg, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        this.AudioRtcpChannel = TextParser.GetFieldValue(msg, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (String.IsNullOrEmpty(this.AudioRtcpChannel))
         {
-            this.AudioRtcpChannel = StringParser.GetFieldValue(msg, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            this.AudioRtcpChannel = TextParser.GetFieldValue(msg, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (String.IsNullOrEmpty(this.AudioRtcpChannel))
             {
                 return false;
             }
         }
 
-        string cPort = StringParser.GetFieldValue(msg, "client_port", new char[] { '=' }, new char[] { '-' });
+        string cPort = TextParser.GetFieldValue(msg, "client_port", new char[] { '=' }, new char[] { '-' });
         if (!String.IsNullOrEmpty(cPort)) this.AudioClientRtpPort = int.Parse(cPort);
 
-        cPort = StringParser.GetFieldValue(msg, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        cPort = TextParser.GetFieldValue(msg, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (!String.IsNullOrEmpty(cPort)) this.AudioClientRtcpPort = int.Parse(cPort);
 
-        cPort = StringParser.GetFieldValue(msg, "server_port", new char[] { '=' }, new char[] { '-' });
+        cPort = TextParser.GetFieldValue(msg, "server_port", new char[] { '=' }, new char[] { '-' });
         if (!String.IsNullOrEmpty(cPort)) this.AudioServerRtpPort = int.Parse(cPort);
 
-        cPort = StringParser.GetFieldValue(msg, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        cPort = TextParser.GetFieldValue(msg, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (!String.IsNullOrEmpty(cPort)) this.AudioServerRtcpPort = int.Parse(cPort);
 
         return true;

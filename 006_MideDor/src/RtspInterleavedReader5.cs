@@ -33,8 +33,8 @@ public class RtspInterleavedReader5
             36,
             1, 0, 52
         };
-        var indexPacket = IndexChunk.BuildIndexPacket(ssrc, localSsrc, 0, 0, 0, 0, 0, 0);
-        var namePacket = NameChunk.BuildNamePacket(ssrc, 1, 10, Dns.GetHostName());
+        var indexPacket = SampleIndexPacket.BuildSampleIndexPacket(ssrc, localSsrc, 0, 0, 0, 0, 0, 0);
+        var namePacket = MetadataPacket.BuildMetadataPacket(ssrc, 1, 10, Dns.GetHostName());
 
         rtcpPacket = ByteArrayJoiner.Concat2(rtcpPacket, indexPacket).ToArray();
         rtcpPacket = ByteArrayJoiner.Concat2(rtcpPacket, namePacket).ToArray();
@@ -74,7 +74,7 @@ public class RtspInterleavedReader5
                     var channelId = buffer[offset];
                     var channelKnown = false;
                     foreach (var channel in Channels)
-                        if (channel.PayloadType == channelId)
+                        if (channel.MediaType == channelId)
                         {
                             channelKnown = true;
                             break;
@@ -98,7 +98,7 @@ public class RtspInterleavedReader5
 
                     if (channelKnown)
                     {
-                        var packet = new RtpPacket2(buffer, offset, packetLength);
+                        var packet = new RtpPacket17(buffer, offset, packetLength);
 
                         ssrc = packet.Ssrc;
 
@@ -113,7 +113,7 @@ public class RtspInterleavedReader5
 
                         var channelMatched = false;
                         foreach (var channel in Channels)
-                            if ((channel.PayloadType == channelId) && (channel.Timestamp == packet.PayloadType))
+                            if ((channel.MediaType == channelId) && (channel.Timestamp == packet.PayloadType))
                             {
                                 channelMatched = true;
                                 break;
@@ -124,9 +124,9 @@ public class RtspInterleavedReader5
                             sequence = packet.SequenceNumber;
 
                             foreach (var channel in Channels)
-                                if ((channel.PayloadType == channelId) && (channel.Timestamp == packet.PayloadType))
+                                if ((channel.MediaType == channelId) && (channel.Timestamp == packet.PayloadType))
                                 {
-                                    lastSequence = channel.SequenceNumber;
+                                    lastSequence = channel.ChannelId;
                                     isEnabled = channel.IsEnabled;
                                     break;
                                 }
@@ -134,7 +134,7 @@ public class RtspInterleavedReader5
                             if (((ushort)(sequence - lastSequence) == 1) || isEnabled)
                             {
                                 foreach (var channel in Channels)
-                                    if ((channel.PayloadType == channelId) && (channel.Timestamp == packet.PayloadType))
+                                    if ((channel.MediaType == channelId) && (channel.Timestamp == packet.PayloadType))
                                     {
                                         byte[] payload = null;
 
@@ -142,43 +142,43 @@ public class RtspInterleavedReader5
                                         {
                                             payload = new byte[packet.PayloadLength + channel.Payload.Length];
                                             Buffer.BlockCopy(channel.Payload, 0, payload, 0, channel.Payload.Length);
-                                            Buffer.BlockCopy(packet.RawData, packet.PayloadOffset, payload, channel.Payload.Length, packet.PayloadLength);
+                                            Buffer.BlockCopy(packet.PacketBytes, packet.PayloadOffset, payload, channel.Payload.Length, packet.PayloadLength);
                                         }
                                         else
                                         {
                                             payload = new byte[packet.PayloadLength];
-                                            Buffer.BlockCopy(packet.RawData, packet.PayloadOffset, payload, 0, packet.PayloadLength);
+                                            Buffer.BlockCopy(packet.PacketBytes, packet.PayloadOffset, payload, 0, packet.PayloadLength);
                                         }
 
-                                        if ((payload != null) && (payload.Length > 0) && (channel.OnPayload != null))
-                                            channel.OnPayload(payload, packet.Marker);
+                                        if ((payload != null) && (payload.Length > 0) && (channel.OnFrame != null))
+                                            channel.OnFrame(payload, packet.Marker);
 
                                         if (!packet.HasExtension)
                                             break;
 
-                                        channel.OnControl(packet.Extension);
+                                        channel.OnRawData(packet.ExtensionData);
                                         break;
                                     }
                             }
                             else
                             {
                                 foreach (var channel in Channels)
-                                    if ((channel.PayloadType == channelId) && (channel.Timestamp == packet.PayloadType))
+                                    if ((channel.MediaType == channelId) && (channel.Timestamp == packet.PayloadType))
                                     {
-                                        channel.OnPayload(null, packet.Marker);
+                                        channel.OnFrame(null, packet.Marker);
 
                                         if (!packet.HasExtension)
                                             break;
 
-                                        channel.OnControl(packet.Extension);
+                                        channel.OnRawData(packet.ExtensionData);
                                         break;
                                     }
                             }
 
                             foreach (var channel in Channels)
-                                if ((channel.PayloadType == channelId) && (channel.Timestamp == packet.PayloadType))
+                                if ((channel.MediaType == channelId) && (channel.Timestamp == packet.PayloadType))
                                 {
-                                    channel.SequenceNumber = sequence;
+                                    channel.ChannelId = sequence;
                                     channel.IsEnabled = false;
                                     if (!packet.Marker)
                                         break;
@@ -250,7 +250,7 @@ public class RtspInterleavedReader5
                 }
             }
 
-            if (RtspSession4.IsPaused && IntervalTimer.HasTimedOut(ref lastKeepAlive, RtspSession4.SessionTimeout * 1000, false))
+            if (RtspSession4.IsPaused && TimeoutHelper.TryExpire(ref lastKeepAlive, RtspSession4.SessionTimeout * 1000, false))
             {
                 if (RtspSession4.IsVideoEnabled)
                 {

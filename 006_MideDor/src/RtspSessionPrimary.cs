@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MideDor.DevCon.Compro.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System.Threading;
 
 /// <summary>

@@ -4,6 +4,7 @@ using System.Net.Security;
 using System.Security.Authentication;
 using System.Net;
 using MideDor.DevCon.Compro.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Класс описывает элемент системы "RTSP - Видеопоток", обеспечивающий получение видеопотока с Ip-камер.
@@ -178,17 +179,17 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 				String.Format
 				(
 					"OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n",
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
 					ConnectionState.SessionId,
-					Base64Coder.Encode(String.Format("{0}:{1}", Username, Password))
+					BitConverterHelper.ToBase64Ascii(String.Format("{0}:{1}", Username, Password))
 				);
 		} else {
 			message =
 				String.Format
 				(
 					"OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\n\r\n",
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
 					ConnectionState.SessionId
 				);
@@ -208,7 +209,7 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 	protected override bool ParseOptionsResponse(string response)
 	{
 		// Находим код ответа под овтетное сообщение от камеры на RTSP-команду Options.
-		string code = GlobalNet.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+		string code = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 		
 		// Проверяем код.
 		if (code == String.Empty || Convert.ToInt32(code) != 200) {
@@ -221,7 +222,7 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 	}
 
 	/// <summary>
-	/// Возвращает сообщение RTSP Describe и сохраняет строку авторизации в ConnectionState.Authorization.
+	/// Возвращает сообщение RTSP Describe и сохраняет строку авторизации в ConnectionState.AuthorizationHeader.
 	/// </summary>
 	protected override string BuildDescribeRequest()
 	{
@@ -234,15 +235,15 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 					"DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAccept: application/sdp\r\n\r\n",
 					Host,
 					UrlSuffix,
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent
 				);
 		} else if (AuthType == AuthenticationType.Basic) {
 			// Тогда метод аутентификации Basic.
-			string authorization = "Basic " + BasicAuthEncoder.EncodeBasic(Username, Password);
-			// Only DESCRIBE keeps its header in ConnectionState.Authorization; the SETUP, PLAY and
+			string authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Username, Password);
+			// Only DESCRIBE keeps its header in ConnectionState.AuthorizationHeader; the SETUP, PLAY and
 			// TEARDOWN builders compute a fresh header each time and do not update this field.
-			ConnectionState.Authorization = authorization;
+			ConnectionState.AuthorizationHeader = authorization;
 
 			message =
 				String.Format
@@ -250,16 +251,16 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 					"DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nAccept: application/sdp\r\n\r\n",
 					Host,
 					UrlSuffix,
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
-					ConnectionState.Authorization
+					ConnectionState.AuthorizationHeader
 				);
 		} else if (AuthType == AuthenticationType.DigestWithoutQop) {
 			// Тогда метод аутентификации Digest.
-			string authorization = "Digest " + BasicAuthEncoder.EncodeDigest(Username, Password, ConnectionState.DigestChallenge.Realm, ConnectionState.DigestChallenge.Nonce, "DESCRIBE", ConnectionState.DigestChallenge.Method, "");
+			string authorization = "Digest " + AuthenticationHelper.BuildDigestAuthorization(Username, Password, ConnectionState.Authorization.Realm, ConnectionState.Authorization.Nonce, "DESCRIBE", ConnectionState.Authorization.Method, "");
 			// The Digest response covers the method name "DESCRIBE"; each builder passes its own
 			// method name, so a header cannot be reused across request types.
-			ConnectionState.Authorization = authorization;
+			ConnectionState.AuthorizationHeader = authorization;
 
 			message =
 				String.Format
@@ -267,16 +268,16 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 					"DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nAccept: application/sdp\r\n\r\n",
 					Host,
 					UrlSuffix,
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
-					ConnectionState.Authorization
+					ConnectionState.AuthorizationHeader
 				);
 		} else if (AuthType == AuthenticationType.DigestWithQop) {
 			// Метод аутентификации Digest (qop) не поддерживается.
 			string authorization = "";
 			// With the qop variant an empty Authorization header is still sent, so the line reads
 			// "Authorization: " with no value.
-			ConnectionState.Authorization = authorization;
+			ConnectionState.AuthorizationHeader = authorization;
 
 			message =
 				String.Format
@@ -284,9 +285,9 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 					"DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nAccept: application/sdp\r\n\r\n",
 					Host,
 					UrlSuffix,
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
-					ConnectionState.Authorization
+					ConnectionState.AuthorizationHeader
 				);
 		}
 		
@@ -302,7 +303,7 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 	protected override bool ParseDescribeResponse(string response)
 	{
 		// Находим код ответа.
-		string code = GlobalNet.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+		string code = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
 		// Проверяем код.
 		if (code != "" && Convert.ToInt32(code) == 401) {
@@ -313,7 +314,7 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 				// included.
 				AuthType = AuthenticationType.DigestWithoutQop;
 				// Устанавливаем необходимые параметры для реализации Digest аутентификация без Quality of Protection.
-				ConnectionState.DigestChallenge = new DigestChallenge3(response, String.Format("rtsp://{0}{1}", Host, UrlSuffix));
+				ConnectionState.Authorization = new DigestChallenge3(response, String.Format("rtsp://{0}{1}", Host, UrlSuffix));
 			} else if(response.Contains("Digest") && response.Contains("qop")) {
 				AuthType = AuthenticationType.DigestWithQop;
 				// The qop variant is recorded before the exception so AuthType already reads
@@ -355,13 +356,13 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 				(
 					"SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n",
 					ConnectionState.ContentBase,
-					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.VideoControl : "/" + ConnectionState.VideoControl,
-					ConnectionState.CSeq++,
+					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.VideoTrackUrl : "/" + ConnectionState.VideoTrackUrl,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent
 				);
 		} else if (AuthType == AuthenticationType.Basic) {
 			// Тогда метод аутентификации Basic.
-			string authorization = "Basic " + BasicAuthEncoder.EncodeBasic(Username, Password);
+			string authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Username, Password);
 
 			// Video SETUP carries no Session header, while audio SETUP, PLAY and TEARDOWN all send
 			// ConnectionState.SessionId, so those requests rely on it being set by then.
@@ -370,22 +371,22 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 				(
 					"SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
 					ConnectionState.ContentBase,
-					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.VideoControl : "/" + ConnectionState.VideoControl,
-					ConnectionState.CSeq++,
+					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.VideoTrackUrl : "/" + ConnectionState.VideoTrackUrl,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
 					authorization
 				);
 		} else if (AuthType == AuthenticationType.DigestWithoutQop) {
 			// Тогда метод аутентификации Digest.
-			string authorization = "Digest " + BasicAuthEncoder.EncodeDigest(Username, Password, ConnectionState.DigestChallenge.Realm, ConnectionState.DigestChallenge.Nonce, "SETUP", ConnectionState.DigestChallenge.Method, "");
+			string authorization = "Digest " + AuthenticationHelper.BuildDigestAuthorization(Username, Password, ConnectionState.Authorization.Realm, ConnectionState.Authorization.Nonce, "SETUP", ConnectionState.Authorization.Method, "");
 
 			message =
 				String.Format
 				(
 					"SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
 					ConnectionState.ContentBase,
-					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.VideoControl : "/" + ConnectionState.VideoControl,
-					ConnectionState.CSeq++,
+					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.VideoTrackUrl : "/" + ConnectionState.VideoTrackUrl,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
 					authorization
 				);
@@ -398,8 +399,8 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 				(
 					"SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
 					ConnectionState.ContentBase,
-					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.VideoControl : "/" + ConnectionState.VideoControl,
-					ConnectionState.CSeq++,
+					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.VideoTrackUrl : "/" + ConnectionState.VideoTrackUrl,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
 					authorization
 				);
@@ -418,7 +419,7 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 	protected override bool ParseVideoSetupResponse(string response)
 	{
 		// Находим код ответа под овтетное сообщение от камеры на RTSP-команду Setup.
-		string code = GlobalNet.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+		string code = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
 		// Проверяем код.
 		if (code == String.Empty || Convert.ToInt32(code) != 200) {
@@ -445,37 +446,37 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 				(
 					"SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
 					ConnectionState.ContentBase,
-					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.AudioControl : "/" + ConnectionState.AudioControl,
-					ConnectionState.CSeq++,
+					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.AudioTrackUrl : "/" + ConnectionState.AudioTrackUrl,
+					ConnectionState.SequenceNumber++,
 					ConnectionState.SessionId,
 					ClientInfo.UserAgent
 				);
 		} else if (AuthType == AuthenticationType.Basic) {
 			// Тогда метод аутентификации Basic.
-			string authorization = "Basic " + BasicAuthEncoder.EncodeBasic(Username, Password);
+			string authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Username, Password);
 
 			message =
 				String.Format
 				(
 					"SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
 					ConnectionState.ContentBase,
-					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.AudioControl : "/" + ConnectionState.AudioControl,
-					ConnectionState.CSeq++,
+					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.AudioTrackUrl : "/" + ConnectionState.AudioTrackUrl,
+					ConnectionState.SequenceNumber++,
 					ConnectionState.SessionId,
 					ClientInfo.UserAgent,
 					authorization
 				);		
 		} else if (AuthType == AuthenticationType.DigestWithoutQop) {
 			// Тогда метод аутентификации Digest.
-			string authorization = "Digest " + BasicAuthEncoder.EncodeDigest(Username, Password, ConnectionState.DigestChallenge.Realm, ConnectionState.DigestChallenge.Nonce, "SETUP", ConnectionState.DigestChallenge.Method, "");
+			string authorization = "Digest " + AuthenticationHelper.BuildDigestAuthorization(Username, Password, ConnectionState.Authorization.Realm, ConnectionState.Authorization.Nonce, "SETUP", ConnectionState.Authorization.Method, "");
 
 			message =
 				String.Format
 				(
 					"SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
 					ConnectionState.ContentBase,
-					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.AudioControl : "/" + ConnectionState.AudioControl,
-					ConnectionState.CSeq++,
+					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.AudioTrackUrl : "/" + ConnectionState.AudioTrackUrl,
+					ConnectionState.SequenceNumber++,
 					ConnectionState.SessionId,
 					ClientInfo.UserAgent,
 					authorization
@@ -489,8 +490,8 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 				(
 					"SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
 					ConnectionState.ContentBase,
-					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.AudioControl : "/" + ConnectionState.AudioControl,
-					ConnectionState.CSeq++,
+					(ConnectionState.ContentBase.Substring(ConnectionState.ContentBase.Length - 1) == "/") ? ConnectionState.AudioTrackUrl : "/" + ConnectionState.AudioTrackUrl,
+					ConnectionState.SequenceNumber++,
 					ConnectionState.SessionId,
 					ClientInfo.UserAgent,
 					authorization
@@ -510,7 +511,7 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 	protected override bool ParseAudioSetupResponse(string response)
 	{
 		// Находим код ответа под овтетное сообщение от камеры на RTSP-команду Setup.
-		string code = GlobalNet.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+		string code = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
 		// Проверяем код.
 		if (code == String.Empty || Convert.ToInt32(code) != 200) {
@@ -535,13 +536,13 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 				(
 					"PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\nRange: npt=0.000-\r\n\r\n",
 					ConnectionState.ContentBase,
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
 					ConnectionState.SessionId
 				);				
 		} else if (AuthType == AuthenticationType.Basic) {
 			// Тогда метод аутентификации Basic.
-			string authorization = "Basic " + BasicAuthEncoder.EncodeBasic(Username, Password);
+			string authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Username, Password);
 			
 			// Сообщение PLAY... - начинает проигрывание.
 			message =
@@ -549,14 +550,14 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 				(
 					"PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
 					ConnectionState.ContentBase,
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
 					authorization,
 					ConnectionState.SessionId
 				);				
 		} else if (AuthType == AuthenticationType.DigestWithoutQop) {
 			// Тогда метод аутентификации Digest.
-			string authorization = "Digest " + BasicAuthEncoder.EncodeDigest(Username, Password, ConnectionState.DigestChallenge.Realm, ConnectionState.DigestChallenge.Nonce, "PLAY", ConnectionState.DigestChallenge.Method, "");
+			string authorization = "Digest " + AuthenticationHelper.BuildDigestAuthorization(Username, Password, ConnectionState.Authorization.Realm, ConnectionState.Authorization.Nonce, "PLAY", ConnectionState.Authorization.Method, "");
 
 			// Сообщение PLAY... - начинает проигрывание.
 			message =
@@ -564,7 +565,7 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 				(
 					"PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
 					ConnectionState.ContentBase,
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
 					authorization,
 					ConnectionState.SessionId
@@ -579,7 +580,7 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 				(
 					"PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
 					ConnectionState.ContentBase,
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
 					authorization,
 					ConnectionState.SessionId
@@ -599,7 +600,7 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 	protected override bool ParsePlayResponse(string response)
 	{
 		// Находим код ответа под овтетное сообщение от камеры на RTSP-команду Play.
-		string code = GlobalNet.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+		string code = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
 		// Проверяем код.
 		if (code == String.Empty || Convert.ToInt32(code) != 200) {
@@ -625,34 +626,34 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 				(
 					"TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\n\r\n",
 					ConnectionState.ContentBase,
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
 					ConnectionState.SessionId
 				);
 		} else if (AuthType == AuthenticationType.Basic) {
 			// Тогда метод аутентификации Basic.
-			string authorization = "Basic " + BasicAuthEncoder.EncodeBasic(Username, Password);
+			string authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Username, Password);
 
 			message =
 				String.Format
 				(
 					"TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
 					ConnectionState.ContentBase,
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
 					authorization,
 					ConnectionState.SessionId
 				);
 		} else if (AuthType == AuthenticationType.DigestWithoutQop) {
 			// Тогда метод аутентификации Digest.
-			string authorization = "Digest " + BasicAuthEncoder.EncodeDigest(Username, Password, ConnectionState.DigestChallenge.Realm, ConnectionState.DigestChallenge.Nonce, "TEARDOWN", ConnectionState.DigestChallenge.Method, "");
+			string authorization = "Digest " + AuthenticationHelper.BuildDigestAuthorization(Username, Password, ConnectionState.Authorization.Realm, ConnectionState.Authorization.Nonce, "TEARDOWN", ConnectionState.Authorization.Method, "");
 
 			message =
 				String.Format
 				(
 					"TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
 					ConnectionState.ContentBase,
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
 					authorization,
 					ConnectionState.SessionId
@@ -666,7 +667,7 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 				(
 					"TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
 					ConnectionState.ContentBase,
-					ConnectionState.CSeq++,
+					ConnectionState.SequenceNumber++,
 					ClientInfo.UserAgent,
 					authorization,
 					ConnectionState.SessionId
@@ -687,7 +688,7 @@ public abstract class TcpRtspClient2 : RtspClientBase2
 	protected override bool ParseTeardownResponse(string response)
 	{
 		// Находим код ответа под овтетное сообщение от камеры на RTSP-команду Teardown.
-		string code = GlobalNet.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+		string code = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 		
 		// Проверяем код.
 		if (code == String.Empty || Convert.ToInt32(code) != 200) {

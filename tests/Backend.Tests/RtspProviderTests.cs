@@ -109,5 +109,79 @@ namespace Backend.Tests
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public void RtspClientBase2SessionOverTcpSetsUpThePlayAndHandsOnTheParameterSetsAndTheKeyFrame()
+        {
+            // An RtspClientBase2 client (RtspSessionPrimary on TcpRtspClient2, H264SdpParser) against a stand-in camera:
+            // DESCRIBE (SDP with the parameter sets), SETUP (interleaved 0-1), PLAY, then one interleaved RTP packet.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var requests = new List<string>();
+            var camera = new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        string request;
+                        while ((request = ReadRequest(stream)) != null)
+                        {
+                            lock (requests) requests.Add(request);
+                            string head = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value + "\r\n";
+                            string answer = head + "Session: 9\r\n\r\n";
+                            if (request.StartsWith("DESCRIBE"))
+                            {
+                                string sdp = "v=0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;sprop-parameter-sets="
+                                    + Convert.ToBase64String(Sps) + "," + Convert.ToBase64String(Pps) + "\r\na=control:trackID=1\r\n";
+                                answer = head + "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
+                            }
+                            else if (request.StartsWith("SETUP"))
+                                answer = head + "Session: 9;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n";
+                            var bytes = Encoding.ASCII.GetBytes(answer);
+                            if (request.StartsWith("PLAY"))
+                                bytes = bytes.Concat(Rtp(1, true, Idr)).ToArray();
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
+                    }
+                }
+                catch (Exception) { } // the client closed the connection
+            });
+            camera.IsBackground = true;
+            camera.Start();
+
+            var rtsp = new RtspSessionPrimary("", "", MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly, "127.0.0.1", port, "/live", false, false, false, false, false, false);
+            var frames = new List<byte[]>();
+            var cancel = new CancellationTokenSource();
+            Thread reader = null;
+            try
+            {
+                Assert.True(rtsp.StartSession());
+                reader = new Thread(() =>
+                {
+                    try { rtsp.StartStreaming((data, flag) => { lock (frames) frames.Add(data); }, null, null, cancel.Token); }
+                    catch (Exception) { } // the session was stopped under the blocking read
+                });
+                reader.Start();
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count >= 3; }, 10000));
+                lock (requests) Assert.StartsWith("SETUP rtsp://127.0.0.1/live", requests.First(r => r.StartsWith("SETUP")));
+                var startCode = new byte[] { 0, 0, 0, 1 };
+                lock (frames)
+                {
+                    Assert.Equal(startCode.Concat(Sps), frames[0]);
+                    Assert.Equal(startCode.Concat(Pps), frames[1]);
+                    Assert.Equal(startCode.Concat(Idr), frames[2]);
+                }
+            }
+            finally
+            {
+                cancel.Cancel();
+                rtsp.StopSession();
+                reader?.Join(5000);
+                listener.Stop();
+            }
+        }
     }
 }

@@ -14,6 +14,9 @@ namespace Basic.Deprecated
   public enum EncodingFormats
   {
     Undefined = 0,
+    // part rtsp3: the codec names H264SdpParser (006 MideDorRtpMessages.cs) writes (ToString) into its audio config
+    MPEG4_AAC = 26,
+    AMR = 27,
     MJPEG = 1,
     MPEG4_I = 2,
     MPEG4_P = 3,

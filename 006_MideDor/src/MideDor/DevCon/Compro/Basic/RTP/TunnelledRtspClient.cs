@@ -82,11 +82,11 @@ namespace MideDor.DevCon.Compro.Basic.RTP
                 // this POST.
                 string sessionCookie = DateTime.Now.Millisecond.ToString();
                 ControlSocket = SocketFactory.CreateClient(RequiresAuthentication, KeepAliveEnabled);
-                string getRequest = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nAccept: application/x-rtsp-tunnelled\r\nPragma: no-cache\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(Username) && string.IsNullOrEmpty(Password) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", UrlSuffix, HttpVersion, sessionCookie, ClientInfo.UserAgent, Host, Port, Base64Helper.Encode(string.Format("{0}:{1}", Username, Password)));
+                string getRequest = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nAccept: application/x-rtsp-tunnelled\r\nPragma: no-cache\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(Username) && string.IsNullOrEmpty(Password) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", UrlSuffix, HttpVersion, sessionCookie, ClientInfo.UserAgent, Host, Port, BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", Username, Password)));
                 DataSocket = SocketFactory.CreateClient(RequiresAuthentication, KeepAliveEnabled);
                 // The declared Content-Length of 32767 keeps the POST body open, so later commands
                 // can be written into it as they are built. This Host header carries no port.
-                string postRequest = string.Format("POST {0} {1}1\r\nContent-Type: application/x-rtsp-tunnelled\r\nx-sessioncookie: {2}\r\nContent-Length: {3}\r\nUser-Agent: {4}\r\nHost: {5}\r\nConnection: Keep-Alive\r\nPragma: no-cache\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(Username) && string.IsNullOrEmpty(Password) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", UrlSuffix, HttpVersion, sessionCookie, "32767 ", ClientInfo.UserAgent, Host, Base64Helper.Encode(string.Format("{0}:{1}", Username, Password)));
+                string postRequest = string.Format("POST {0} {1}1\r\nContent-Type: application/x-rtsp-tunnelled\r\nx-sessioncookie: {2}\r\nContent-Length: {3}\r\nUser-Agent: {4}\r\nHost: {5}\r\nConnection: Keep-Alive\r\nPragma: no-cache\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(Username) && string.IsNullOrEmpty(Password) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", UrlSuffix, HttpVersion, sessionCookie, "32767 ", ClientInfo.UserAgent, Host, BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", Username, Password)));
                 ControlSocket.Connect(Host, Port);
                 if (!SendRequest(getRequest, RtspCommandType.Init1))
                 {
@@ -178,8 +178,8 @@ namespace MideDor.DevCon.Compro.Basic.RTP
             // Every Build method returns the whole RTSP message base64-encoded, because the POST
             // body carries base64 text. CSeq++ uses the current number and then advances it, so
             // each build uses up one sequence number even if the request is never sent.
-            string request = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n", ConnectionState.CSeq++, ClientInfo.UserAgent, ConnectionState.SessionId, Base64Helper.Encode(string.Format("{0}:{1}", Username, Password)));
-            return Base64Helper.Encode(request);
+            string request = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n", ConnectionState.SequenceNumber++, ClientInfo.UserAgent, ConnectionState.SessionId, BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", Username, Password)));
+            return BitConverterHelper.ToBase64Ascii(request);
         }
 
         /// <summary>
@@ -209,28 +209,28 @@ namespace MideDor.DevCon.Compro.Basic.RTP
             // DESCRIBE is therefore sent without credentials.
             if (AuthType == AuthenticationType.NoAuthentication)
             {
-                request = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAccept: application/sdp\r\n\r\n", Host, UrlSuffix, ConnectionState.CSeq++, ClientInfo.UserAgent);
+                request = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAccept: application/sdp\r\n\r\n", Host, UrlSuffix, ConnectionState.SequenceNumber++, ClientInfo.UserAgent);
             }
             else
             {
                 string authorization = "";
                 if (AuthType == AuthenticationType.Basic)
                 {
-                    authorization = "Basic " + BasicAuthEncoder.EncodeBasic(Username, Password);
+                    authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Username, Password);
                 }
                 else if (AuthType == AuthenticationType.DigestWithoutQop)
                 {
                     // The method name passed in must match the request line, so each builder
                     // passes its own: DESCRIBE, SETUP, PLAY or TEARDOWN.
-                    authorization = "Digest " + BasicAuthEncoder.EncodeDigest(Username, Password, ConnectionState.DigestChallenge.Realm, ConnectionState.DigestChallenge.Nonce, "DESCRIBE", ConnectionState.DigestChallenge.Method, "");
+                    authorization = "Digest " + AuthenticationHelper.BuildDigestAuthorization(Username, Password, ConnectionState.Authorization.Realm, ConnectionState.Authorization.Nonce, "DESCRIBE", ConnectionState.Authorization.Method, "");
                 }
                 else if (AuthType == AuthenticationType.DigestWithQop)
                 {
                     authorization = "";
                 }
-                request = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nAccept: application/sdp\r\n\r\n", Host, UrlSuffix, ConnectionState.CSeq++, ClientInfo.UserAgent, authorization);
+                request = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nAccept: application/sdp\r\n\r\n", Host, UrlSuffix, ConnectionState.SequenceNumber++, ClientInfo.UserAgent, authorization);
             }
-            return Base64Helper.Encode(request);
+            return BitConverterHelper.ToBase64Ascii(request);
         }
 
         protected override bool ParseDescribeResponse(string response)
@@ -258,7 +258,7 @@ namespace MideDor.DevCon.Compro.Basic.RTP
                         AuthType = AuthenticationType.DigestWithoutQop;
                         // The challenge is parsed with the full request URL, host plus suffix, for
                         // later digest computation.
-                        ConnectionState.DigestChallenge = new DigestChallenge3(response, "rtsp://" + Host + UrlSuffix);
+                        ConnectionState.Authorization = new DigestChallenge3(response, "rtsp://" + Host + UrlSuffix);
                     }
                     else if (response.Contains("Digest") && response.Contains("qop"))
                     {
@@ -282,26 +282,26 @@ namespace MideDor.DevCon.Compro.Basic.RTP
             {
                 // Video SETUP carries no Session header. The session id is taken from its reply
                 // and sent with the later audio SETUP, PLAY and TEARDOWN requests.
-                request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", ConnectionState.BaseUrl, ConnectionState.VideoControl, ConnectionState.CSeq++, ClientInfo.UserAgent);
+                request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", ConnectionState.ContentBase, ConnectionState.VideoTrackUrl, ConnectionState.SequenceNumber++, ClientInfo.UserAgent);
             }
             else
             {
                 string authorization = "";
                 if (AuthType == AuthenticationType.Basic)
                 {
-                    authorization = "Basic " + BasicAuthEncoder.EncodeBasic(Username, Password);
+                    authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Username, Password);
                 }
                 else if (AuthType == AuthenticationType.DigestWithoutQop)
                 {
-                    authorization = "Digest " + BasicAuthEncoder.EncodeDigest(Username, Password, ConnectionState.DigestChallenge.Realm, ConnectionState.DigestChallenge.Nonce, "SETUP", ConnectionState.DigestChallenge.Method, "");
+                    authorization = "Digest " + AuthenticationHelper.BuildDigestAuthorization(Username, Password, ConnectionState.Authorization.Realm, ConnectionState.Authorization.Nonce, "SETUP", ConnectionState.Authorization.Method, "");
                 }
                 else if (AuthType == AuthenticationType.DigestWithQop)
                 {
                     authorization = "";
                 }
-                request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", ConnectionState.BaseUrl, ConnectionState.VideoControl, ConnectionState.CSeq++, ClientInfo.UserAgent, authorization);
+                request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", ConnectionState.ContentBase, ConnectionState.VideoTrackUrl, ConnectionState.SequenceNumber++, ClientInfo.UserAgent, authorization);
             }
-            return Base64Helper.Encode(request);
+            return BitConverterHelper.ToBase64Ascii(request);
         }
 
         protected override bool ParseVideoSetupResponse(string response)
@@ -337,26 +337,26 @@ namespace MideDor.DevCon.Compro.Basic.RTP
             {
                 // Audio SETUP joins the session created by the video SETUP, so it must be built
                 // after the video reply has been handled.
-                request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", ConnectionState.BaseUrl, ConnectionState.AudioControl, ConnectionState.CSeq++, ConnectionState.SessionId, ClientInfo.UserAgent);
+                request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", ConnectionState.ContentBase, ConnectionState.AudioTrackUrl, ConnectionState.SequenceNumber++, ConnectionState.SessionId, ClientInfo.UserAgent);
             }
             else
             {
                 string authorization = "";
                 if (AuthType == AuthenticationType.Basic)
                 {
-                    authorization = "Basic " + BasicAuthEncoder.EncodeBasic(Username, Password);
+                    authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Username, Password);
                 }
                 else if (AuthType == AuthenticationType.DigestWithoutQop)
                 {
-                    authorization = "Digest " + BasicAuthEncoder.EncodeDigest(Username, Password, ConnectionState.DigestChallenge.Realm, ConnectionState.DigestChallenge.Nonce, "SETUP", ConnectionState.DigestChallenge.Method, "");
+                    authorization = "Digest " + AuthenticationHelper.BuildDigestAuthorization(Username, Password, ConnectionState.Authorization.Realm, ConnectionState.Authorization.Nonce, "SETUP", ConnectionState.Authorization.Method, "");
                 }
                 else if (AuthType == AuthenticationType.DigestWithQop)
                 {
                     authorization = "";
                 }
-                request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", ConnectionState.BaseUrl, ConnectionState.AudioControl, ConnectionState.CSeq++, ConnectionState.SessionId, ClientInfo.UserAgent, authorization);
+                request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", ConnectionState.ContentBase, ConnectionState.AudioTrackUrl, ConnectionState.SequenceNumber++, ConnectionState.SessionId, ClientInfo.UserAgent, authorization);
             }
-            return Base64Helper.Encode(request);
+            return BitConverterHelper.ToBase64Ascii(request);
         }
 
         protected override bool ParseAudioSetupResponse(string response)
@@ -382,26 +382,26 @@ namespace MideDor.DevCon.Compro.Basic.RTP
             {
                 // "npt=0.000-" asks the camera to play from the start of the stream with no end
                 // point.
-                request = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nRange: npt=0.000-\r\nSession: {3}\r\n\r\n", ConnectionState.BaseUrl, ConnectionState.CSeq++, ClientInfo.UserAgent, ConnectionState.SessionId);
+                request = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nRange: npt=0.000-\r\nSession: {3}\r\n\r\n", ConnectionState.ContentBase, ConnectionState.SequenceNumber++, ClientInfo.UserAgent, ConnectionState.SessionId);
             }
             else
             {
                 string authorization = "";
                 if (AuthType == AuthenticationType.Basic)
                 {
-                    authorization = "Basic " + BasicAuthEncoder.EncodeBasic(Username, Password);
+                    authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Username, Password);
                 }
                 else if (AuthType == AuthenticationType.DigestWithoutQop)
                 {
-                    authorization = "Digest " + BasicAuthEncoder.EncodeDigest(Username, Password, ConnectionState.DigestChallenge.Realm, ConnectionState.DigestChallenge.Nonce, "PLAY", ConnectionState.DigestChallenge.Method, "");
+                    authorization = "Digest " + AuthenticationHelper.BuildDigestAuthorization(Username, Password, ConnectionState.Authorization.Realm, ConnectionState.Authorization.Nonce, "PLAY", ConnectionState.Authorization.Method, "");
                 }
                 else if (AuthType == AuthenticationType.DigestWithQop)
                 {
                     authorization = "";
                 }
-                request = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nRange: npt=0.000-\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", ConnectionState.BaseUrl, ConnectionState.CSeq++, ClientInfo.UserAgent, authorization, ConnectionState.SessionId);
+                request = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nRange: npt=0.000-\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", ConnectionState.ContentBase, ConnectionState.SequenceNumber++, ClientInfo.UserAgent, authorization, ConnectionState.SessionId);
             }
-            return Base64Helper.Encode(request);
+            return BitConverterHelper.ToBase64Ascii(request);
         }
 
         protected override bool ParsePlayResponse(string response)
@@ -427,26 +427,26 @@ namespace MideDor.DevCon.Compro.Basic.RTP
             {
                 // TEARDOWN names the session id. Sent before any SETUP has succeeded, it carries
                 // whatever SessionId currently holds.
-                request = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\n\r\n", ConnectionState.BaseUrl, ConnectionState.CSeq++, ClientInfo.UserAgent, ConnectionState.SessionId);
+                request = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\n\r\n", ConnectionState.ContentBase, ConnectionState.SequenceNumber++, ClientInfo.UserAgent, ConnectionState.SessionId);
             }
             else
             {
                 string authorization = "";
                 if (AuthType == AuthenticationType.Basic)
                 {
-                    authorization = "Basic " + BasicAuthEncoder.EncodeBasic(Username, Password);
+                    authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Username, Password);
                 }
                 else if (AuthType == AuthenticationType.DigestWithoutQop)
                 {
-                    authorization = "Digest " + BasicAuthEncoder.EncodeDigest(Username, Password, ConnectionState.DigestChallenge.Realm, ConnectionState.DigestChallenge.Nonce, "TEARDOWN", ConnectionState.DigestChallenge.Method, "");
+                    authorization = "Digest " + AuthenticationHelper.BuildDigestAuthorization(Username, Password, ConnectionState.Authorization.Realm, ConnectionState.Authorization.Nonce, "TEARDOWN", ConnectionState.Authorization.Method, "");
                 }
                 else if (AuthType == AuthenticationType.DigestWithQop)
                 {
                     authorization = "";
                 }
-                request = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", ConnectionState.BaseUrl, ConnectionState.CSeq++, ClientInfo.UserAgent, authorization, ConnectionState.SessionId);
+                request = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", ConnectionState.ContentBase, ConnectionState.SequenceNumber++, ClientInfo.UserAgent, authorization, ConnectionState.SessionId);
             }
-            return Base64Helper.Encode(request);
+            return BitConverterHelper.ToBase64Ascii(request);
         }
 
         protected override bool ParseTeardownResponse(string response)

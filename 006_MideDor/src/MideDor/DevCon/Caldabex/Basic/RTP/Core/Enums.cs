@@ -9,6 +9,9 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         /// The none.
         /// </summary>
         None = 0,
+        // part rtsp3: the name TunnelledRtspClient/TcpRtspClient2 give None
+        NoAuthentication = None,
+        NoN = None,
         /// <summary>
         /// The basic.
         /// </summary>
