@@ -64,7 +64,7 @@ public class ArchiveMarkProcessor : AuthorizedCommandProcessorBase
             : ArchiveMarkCategoryProvider.GetDefaultArchiveMarkCategory().Id;
 
         var archiveMarkEvent = new ArchiveMarkEvent(dt, Guid.NewGuid(), this.Name, this.Info, this.User.Name, categoryId, this.Priority);
-        ChannelAccessChecker.DistributeCoreEvent(CoreEvent.CreateChannelEvent(this.ChannelId, archiveMarkEvent, CommandInitiatorProvider.GetInitiator(), EventCategories.None));
+        ServerContext.DistributeCoreEvent(CoreEvent.CreateChannelEvent(this.ChannelId, archiveMarkEvent, InitiatorProvider.GetInitiator(), EventCategories.None));
 
         return null;
     }

@@ -124,6 +124,36 @@ namespace Backend.Tests
             }
         }
     
+        // An archive mark ("createarchivemark") goes only in a category of the configuration: another is refused.
+        [Fact]
+        public void ArchiveMarkInACategoryNotConfiguredIsRefused()
+        {
+            var passHash = MD5Helper.MD5Hash("secret");
+            Channels = null;
+            Config = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
+            Config.ArchiveMarkCategories.Add(new ArchiveMarkCategory { Name = "Incidents" });
+            var channel = new SecChannel { Name = "cam" };
+            Config.ChannelsConfig.AddChannel(Config.ChannelsConfig.RootSecObject, channel);
+            Config.AddUser(new User { Name = "admin", PassHash = passHash, Group = new UserGroup { Name = "Admins", IsAdmin = true } });
+
+            var run = Run(out var url);
+            try
+            {
+                var request = Request(url + "command?type=createarchivemark&channelid=" + channel.Id + "&name=m&priority=2&categoryname=Other", "admin", passHash);
+                var refused = Assert.Throws<WebException>(() => request.GetResponse().Dispose());
+                using (var answer = (HttpWebResponse)refused.Response)
+                using (var reader = new System.IO.StreamReader(answer.GetResponseStream()))
+                {
+                    Assert.Equal(HttpStatusCode.BadRequest, answer.StatusCode);
+                    Assert.Equal("Invalid arguments", reader.ReadToEnd());
+                }
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
+
         // A digital output set by the "cmd" request ("setdeviceoutput") reaches the device of the live channel.
         [Fact]
         public void DeviceOutputSetByCmdReachesTheChannelsDevice()

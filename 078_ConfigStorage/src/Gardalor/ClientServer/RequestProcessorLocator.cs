@@ -17,6 +17,7 @@ namespace Gardalor.ClientServer
 			{ "getprofiles", typeof(MapListProcessor) },
 			{ "externalalarmend", typeof(ExternalAlarmEndProcessor) },
 			{ "externalalarmstart", typeof(ExternalAlarmStartProcessor) },
+			{ "createarchivemark", typeof(ArchiveMarkProcessor) },
 			{ "generateexternalevent", typeof(ExternalEventProcessor) },
 			{ "gettime", typeof(ServerTimeProcessor) },
 			{ "recordingondevice", typeof(SetRecordingModeCommandProcessor) },
