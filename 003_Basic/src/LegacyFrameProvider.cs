@@ -41,5 +41,15 @@ public abstract class LegacyFrameProvider : CameraStreamBase
 	{
 		frame.TimeStamp = DateTime.UtcNow;
 	}
+
+	// The 006 drivers' names (FrameProviderBase3) for these members.
+	public static void PublishRawFrame(RawFrame frame) => StampFrame(frame);
+	protected Guid StreamId { get => sessionId; set => sessionId = value; }
+	protected long FrameTimestamp { get => startTicks; set => startTicks = value; }
+	protected Guid MetadataStreamId { get => streamId; set => streamId = value; }
+	protected long MetadataTimestamp { get => endTicks; set => endTicks = value; }
+	protected Gardalor.IBytesMemoryManager ReferencedBytesFactory => memoryManager;
+	protected System.Net.NetworkCredential Credentials2 => credentials;
+	protected string ContentBase => auxiliaryLabel;
 	#endregion
 }
