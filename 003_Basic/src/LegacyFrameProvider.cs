@@ -49,7 +49,7 @@ public abstract class LegacyFrameProvider : CameraStreamBase
 	protected Guid MetadataStreamId { get => streamId; set => streamId = value; }
 	protected long MetadataTimestamp { get => endTicks; set => endTicks = value; }
 	protected Gardalor.IBytesMemoryManager ReferencedBytesFactory => memoryManager;
-	protected System.Net.NetworkCredential Credentials2 => credentials;
-	protected string ContentBase => auxiliaryLabel;
+	protected System.Net.NetworkCredential Credentials2 { get => credentials; set => credentials = value; }
+	protected string ContentBase { get => auxiliaryLabel; set => auxiliaryLabel = value; }
 	#endregion
 }
