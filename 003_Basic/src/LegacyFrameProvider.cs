@@ -51,5 +51,7 @@ public abstract class LegacyFrameProvider : CameraStreamBase
 	protected Gardalor.IBytesMemoryManager ReferencedBytesFactory => memoryManager;
 	protected System.Net.NetworkCredential Credentials2 { get => credentials; set => credentials = value; }
 	protected string ContentBase { get => auxiliaryLabel; set => auxiliaryLabel = value; }
+	protected string host { get => ipAddress; set => ipAddress = value; }
+	protected string Path2 { get => auxiliaryText; set => auxiliaryText = value; }
 	#endregion
 }
