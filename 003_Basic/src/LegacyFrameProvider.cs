@@ -41,5 +41,17 @@ public abstract class LegacyFrameProvider : CameraStreamBase
 	{
 		frame.TimeStamp = DateTime.UtcNow;
 	}
+
+	// The 006 drivers' names (FrameProviderBase3) for these members.
+	public static void PublishRawFrame(RawFrame frame) => StampFrame(frame);
+	protected Guid StreamId { get => sessionId; set => sessionId = value; }
+	protected long FrameTimestamp { get => startTicks; set => startTicks = value; }
+	protected Guid MetadataStreamId { get => streamId; set => streamId = value; }
+	protected long MetadataTimestamp { get => endTicks; set => endTicks = value; }
+	protected Gardalor.IBytesMemoryManager ReferencedBytesFactory => memoryManager;
+	protected System.Net.NetworkCredential Credentials2 { get => credentials; set => credentials = value; }
+	protected string ContentBase { get => auxiliaryLabel; set => auxiliaryLabel = value; }
+	protected string host { get => ipAddress; set => ipAddress = value; }
+	protected string Path2 { get => auxiliaryText; set => auxiliaryText = value; }
 	#endregion
 }
