@@ -163,7 +163,7 @@ namespace Backend.Tests
                 {
                     try { rtsp.StartStreaming((data, flag) => { lock (frames) frames.Add(data); }, null, null, cancel.Token); }
                     catch (Exception) { } // the session was stopped under the blocking read
-                });
+                }) { IsBackground = true };
                 reader.Start();
                 Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count >= 3; }, 10000));
                 lock (requests) Assert.StartsWith("SETUP rtsp://127.0.0.1/live", requests.First(r => r.StartsWith("SETUP")));
