@@ -34,9 +34,28 @@ public partial class ArchiveManager2
 	private double _videoFramesPerSecond;
 	private double _soundFramesPerSecond;
 
+	private readonly Dictionary<ArchiveMediaKey, MediaChunkFactory> _chunkFactories = new Dictionary<ArchiveMediaKey, MediaChunkFactory>();
+
 	public ArchiveFramesWriter CreateFramesWriterStream(ArchiveTypes archiveType, Guid chanelId)
 	{
-		return new ChannelFramesWriter(this, chanelId);
+		return new RawFrameArchiveWriter(archiveType, chanelId, this, _frameDecodingService);
+	}
+
+	/// <summary>
+	/// Writes a channel's chunk (RawFrameArchiveWriter's, its stream's description naming the channel): the frame is
+	/// made back from the chunk as the read side makes it (MediaChunkFactory.TryCreateRawFrame, one factory a stream,
+	/// which links each dependent frame to the stream's frame before it); false when it is not written.
+	/// </summary>
+	internal bool SaveFrameIfEnabled(MediaChunk chunk)
+	{
+		if (!_isFramesWriteEnabled)
+			return false;
+		MediaChunkFactory factory;
+		lock (_chunkFactories)
+			if (!_chunkFactories.TryGetValue(chunk.Description, out factory))
+				_chunkFactories[chunk.Description] = factory = new MediaChunkFactory(_frameDecodingService);
+		RawFrameWrapper frame;
+		return factory.TryCreateRawFrame(chunk, chunk.Description, out frame) && SaveFrameIfEnabled(chunk.Description.UniqueMediaKey, frame);
 	}
 
 	/// <summary>The loaded logic drives the server's settings enable for archive (none while no server runs).</summary>
@@ -258,23 +277,5 @@ public partial class ArchiveManager2
 		file.TryCloseWrite(true);
 		if (file.Header.Changed && !file.SetLocked(true))
 			_framesSavingFailed = true;
-	}
-
-	/// <summary>One channel's stream into this archive: its video and sound frames both.</summary>
-	private sealed class ChannelFramesWriter : ArchiveFramesWriter
-	{
-		private readonly ArchiveManager2 _archive;
-		private readonly Guid _channelId;
-
-		public ChannelFramesWriter(ArchiveManager2 archive, Guid channelId)
-		{
-			_archive = archive;
-			_channelId = channelId;
-		}
-
-		public bool TryWriteAsync(RawFrameWrapper frame)
-		{
-			return _archive.SaveFrameIfEnabled(_channelId, frame);
-		}
 	}
 }

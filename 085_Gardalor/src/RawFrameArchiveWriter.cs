@@ -52,11 +52,11 @@ internal class RawFrameArchiveWriter : ArchiveFramesWriter
         // descriptor exists for video and one for audio of the same object.
         _videoConverter = new RawFrameToChunkConverter(
             frameDecodingService,
-            new MediaStreamDescriptor(archiveType, MediaTypes.Video, objectGuid));
+            new MediaStreamDescriptor(archiveType, Gardalor.NewArchive.MediaTypes.Video, objectGuid));
 
         _audioConverter = new RawFrameToChunkConverter(
             frameDecodingService,
-            new MediaStreamDescriptor(archiveType, MediaTypes.Audio, objectGuid));
+            new MediaStreamDescriptor(archiveType, Gardalor.NewArchive.MediaTypes.Audio, objectGuid));
     }
 
     /// <summary>

@@ -44,17 +44,17 @@ internal class FrameServiceFactory : IService, FrameDecodingService, IChannelBin
             case FrameTypes.Video:
                 switch (ef)
                 {
-                    case FrameEncodingFormats.Mjpeg: fw = RawFrameWrapper.CreateFromRawFrame(new RawMJPEGFrame()); break;
-                    case FrameEncodingFormats.Mpeg4I: fw = RawFrameWrapper.CreateFromRawFrame(new RawMPEG4IFrame()); break;
-                    case FrameEncodingFormats.Mpeg4P: fw = RawFrameWrapper.CreateFromRawFrame(new RawMPEG4PFrame()); break;
-                    case FrameEncodingFormats.H264I: fw = RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame()); break;
-                    case FrameEncodingFormats.H264P: fw = RawFrameWrapper.CreateFromRawFrame(new RawH264PFrame()); break;
-                    case FrameEncodingFormats.H264B: fw = RawFrameWrapper.CreateFromRawFrame(new RawH264BFrame()); break;
-                    case FrameEncodingFormats.HevcI: fw = RawFrameWrapper.CreateFromRawFrame(new RawHevcIFrame()); break;
-                    case FrameEncodingFormats.HevcP: fw = RawFrameWrapper.CreateFromRawFrame(new RawHevcPFrame()); break;
-                    case FrameEncodingFormats.HevcB: fw = RawFrameWrapper.CreateFromRawFrame(new RawHevcBFrame()); break;
-                    case FrameEncodingFormats.MxPegI: fw = RawFrameWrapper.CreateFromRawFrame(new RawMxPegIFrame()); break;
-                    case FrameEncodingFormats.MxPegP: fw = RawFrameWrapper.CreateFromRawFrame(new RawMxPegPFrame()); break;
+                    case FrameEncodingFormats.Mjpeg: case FrameEncodingFormats.MJPEG: fw = RawFrameWrapper.CreateFromRawFrame(new RawMJPEGFrame()); break;
+                    case FrameEncodingFormats.Mpeg4I: case FrameEncodingFormats.MPEG4_I_FRAME: fw = RawFrameWrapper.CreateFromRawFrame(new RawMPEG4IFrame()); break;
+                    case FrameEncodingFormats.Mpeg4P: case FrameEncodingFormats.MPEG4_P_FRAME: fw = RawFrameWrapper.CreateFromRawFrame(new RawMPEG4PFrame()); break;
+                    case FrameEncodingFormats.H264I: case FrameEncodingFormats.H264_I_FRAME: fw = RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame()); break;
+                    case FrameEncodingFormats.H264P: case FrameEncodingFormats.H264_P_FRAME: fw = RawFrameWrapper.CreateFromRawFrame(new RawH264PFrame()); break;
+                    case FrameEncodingFormats.H264B: case FrameEncodingFormats.H264_B_FRAME: fw = RawFrameWrapper.CreateFromRawFrame(new RawH264BFrame()); break;
+                    case FrameEncodingFormats.HevcI: case FrameEncodingFormats.HEVC_I_FRAME: fw = RawFrameWrapper.CreateFromRawFrame(new RawHevcIFrame()); break;
+                    case FrameEncodingFormats.HevcP: case FrameEncodingFormats.HEVC_P_FRAME: fw = RawFrameWrapper.CreateFromRawFrame(new RawHevcPFrame()); break;
+                    case FrameEncodingFormats.HevcB: case FrameEncodingFormats.HEVC_B_FRAME: fw = RawFrameWrapper.CreateFromRawFrame(new RawHevcBFrame()); break;
+                    case FrameEncodingFormats.MxPegI: case FrameEncodingFormats.MX_PEG_I_FRAME: fw = RawFrameWrapper.CreateFromRawFrame(new RawMxPegIFrame()); break;
+                    case FrameEncodingFormats.MxPegP: case FrameEncodingFormats.MX_PEG_P_FRAME: fw = RawFrameWrapper.CreateFromRawFrame(new RawMxPegPFrame()); break;
                     // ArchiveException is thrown for any unsupported pairing; callers reading
                     // archived frames should expect it instead of a null wrapper.
                     default: throw new ArchiveException(string.Format("Cannot create frame: Unexpected video FrameEncodingFormat - {0}", ef));
@@ -63,18 +63,18 @@ internal class FrameServiceFactory : IService, FrameDecodingService, IChannelBin
             case FrameTypes.Audio:
                 switch (ef)
                 {
-                    case FrameEncodingFormats.Pcm: fw = RawFrameWrapper.CreateFromRawFrame(new RawPCMFrame()); break;
-                    case FrameEncodingFormats.MpegAudio: fw = RawFrameWrapper.CreateFromRawFrame(new RawMPEGAudioFrame()); break;
-                    case FrameEncodingFormats.ImaAdpcm: fw = RawFrameWrapper.CreateFromRawFrame(new RawIMAFrame()); break;
-                    case FrameEncodingFormats.MsAdpcm: fw = RawFrameWrapper.CreateFromRawFrame(new RawMSADPCMFrame()); break;
-                    case FrameEncodingFormats.G711A: fw = RawFrameWrapper.CreateFromRawFrame(new RawG711AFrame()); break;
-                    case FrameEncodingFormats.G711U: fw = RawFrameWrapper.CreateFromRawFrame(new RawG711UFrame()); break;
-                    case FrameEncodingFormats.G7221: fw = RawFrameWrapper.CreateFromRawFrame(new RawG7221Frame()); break;
+                    case FrameEncodingFormats.Pcm: case FrameEncodingFormats.PCM: fw = RawFrameWrapper.CreateFromRawFrame(new RawPCMFrame()); break;
+                    case FrameEncodingFormats.MpegAudio: case FrameEncodingFormats.MPEG_AUDIO: fw = RawFrameWrapper.CreateFromRawFrame(new RawMPEGAudioFrame()); break;
+                    case FrameEncodingFormats.ImaAdpcm: case FrameEncodingFormats.IMA: fw = RawFrameWrapper.CreateFromRawFrame(new RawIMAFrame()); break;
+                    case FrameEncodingFormats.MsAdpcm: case FrameEncodingFormats.MS_ADPCM: fw = RawFrameWrapper.CreateFromRawFrame(new RawMSADPCMFrame()); break;
+                    case FrameEncodingFormats.G711A: case FrameEncodingFormats.G711_A: fw = RawFrameWrapper.CreateFromRawFrame(new RawG711AFrame()); break;
+                    case FrameEncodingFormats.G711U: case FrameEncodingFormats.G711_U: fw = RawFrameWrapper.CreateFromRawFrame(new RawG711UFrame()); break;
+                    case FrameEncodingFormats.G7221: case FrameEncodingFormats.G722_1: fw = RawFrameWrapper.CreateFromRawFrame(new RawG7221Frame()); break;
                     case FrameEncodingFormats.G726: fw = RawFrameWrapper.CreateFromRawFrame(new RawG726Frame()); break;
-                    case FrameEncodingFormats.G729A: fw = RawFrameWrapper.CreateFromRawFrame(new RawG729AFrame()); break;
-                    case FrameEncodingFormats.GsmAmr: fw = RawFrameWrapper.CreateFromRawFrame(new RawGSMAMRFrame()); break;
-                    case FrameEncodingFormats.Aac: fw = RawFrameWrapper.CreateFromRawFrame(new RawAACFrame()); break;
-                    case FrameEncodingFormats.RtpAac: fw = RawFrameWrapper.CreateFromRawFrame(new RawRTPAACFrame()); break;
+                    case FrameEncodingFormats.G729A: case FrameEncodingFormats.G729_A: fw = RawFrameWrapper.CreateFromRawFrame(new RawG729AFrame()); break;
+                    case FrameEncodingFormats.GsmAmr: case FrameEncodingFormats.AMR_NB: fw = RawFrameWrapper.CreateFromRawFrame(new RawGSMAMRFrame()); break;
+                    case FrameEncodingFormats.Aac: case FrameEncodingFormats.AAC: fw = RawFrameWrapper.CreateFromRawFrame(new RawAACFrame()); break;
+                    case FrameEncodingFormats.RtpAac: case FrameEncodingFormats.RTP_AAC: fw = RawFrameWrapper.CreateFromRawFrame(new RawRTPAACFrame()); break;
                     default: throw new ArchiveException(string.Format("Cannot create frame: Unexpected audio FrameEncodingFormat - {0}", ef));
                 }
                 break;

@@ -5,7 +5,7 @@ namespace Gardalor.NewArchive
     /// (<see cref="MediaChunkData"/>). Written from its callers (issue 25): the queues' counters
     /// (<c>ArchiveIoCounter</c>) take its size.
     /// </summary>
-    internal class MediaChunk
+    internal class MediaChunk : System.IDisposable
     {
         private readonly MediaChunkData _data;
 
@@ -54,6 +54,18 @@ namespace Gardalor.NewArchive
         public int GetSize()
         {
             return _data.SerializedSize;
+        }
+
+        /// <summary>Длина сжатых данных кадра (байты к записи).</summary>
+        public int GetDataLength()
+        {
+            return UndecodedUserData.Length;
+        }
+
+        /// <summary>Отпускает копию данных кадра, взятую для записи (сами данные кадра принадлежат кадру).</summary>
+        public void Dispose()
+        {
+            _data.UndecodedRefData = null;
         }
     }
 }
