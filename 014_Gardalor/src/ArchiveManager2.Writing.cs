@@ -43,8 +43,8 @@ public partial class ArchiveManager2
 
 	/// <summary>
 	/// Writes a channel's chunk (RawFrameArchiveWriter's, its stream's description naming the channel): the frame is
-	/// made back from the chunk as the read side makes it (MediaChunkFactory.TryCreateRawFrame, one factory a stream,
-	/// which links each dependent frame to the stream's frame before it); false when it is not written.
+	/// made back from the chunk as the read side makes it (MediaChunkFactory.TryCreateRawFrame, one factory a stream),
+	/// with the number of frames before it that it needs as its row keeps it; false when it is not written.
 	/// </summary>
 	internal bool SaveFrameIfEnabled(MediaChunk chunk)
 	{
@@ -55,7 +55,10 @@ public partial class ArchiveManager2
 			if (!_chunkFactories.TryGetValue(chunk.Description, out factory))
 				_chunkFactories[chunk.Description] = factory = new MediaChunkFactory(_frameDecodingService);
 		RawFrameWrapper frame;
-		return factory.TryCreateRawFrame(chunk, chunk.Description, out frame) && SaveFrameIfEnabled(chunk.Description.UniqueMediaKey, frame);
+		if (!factory.TryCreateRawFrame(chunk, chunk.Description, out frame))
+			return false;
+		frame.DependenciesCount = chunk.DataFromSql.DependenciesCount; // the row keeps it; the frame made back has none
+		return SaveFrameIfEnabled(chunk.Description.UniqueMediaKey, frame);
 	}
 
 	/// <summary>The loaded logic drives the server's settings enable for archive (none while no server runs).</summary>
