@@ -15,7 +15,7 @@ public class ChannelStatesProcessor : AuthorizedCommandProcessorBase
             let rtCameraChannel = execContext.GetRealTimeCameraChannel(channel.Id)
             where rtCameraChannel != null
             let streamStates = rtCameraChannel.State.GetStreamStateCopy().Select(pair => new Stream(pair.Key, pair.Value)).ToArray()
-            select new ChannelState(channel.Id, rtCameraChannel.State.ArchiveRec, streamStates, rtCameraChannel.State.IsAnalogCameraConnected)).ToList();
+            select new ConfigStorage.RequestProcessors.ServerSideCommandsProcessors.ChannelState(channel.Id, rtCameraChannel.State.ArchiveRec, streamStates, rtCameraChannel.State.IsAnalogCameraConnected)).ToList();
 
         return states;
     }

@@ -16,7 +16,7 @@ public class EventDescriptionsProcessor : ClientCommandProcessorBase
     {
 
 
-        var eventDescriptions = ServerInfoProvider.GetServerInfo().EventDescriptions;
+        var eventDescriptions = EventCatalog.GetInstance().EventDescriptions;
         var eventTypeNameDic = new Dictionary<Guid, string>();
 
         foreach (var eventGuid in eventDescriptions)

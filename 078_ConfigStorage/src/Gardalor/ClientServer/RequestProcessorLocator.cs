@@ -19,6 +19,8 @@ namespace Gardalor.ClientServer
 			{ "externalalarmstart", typeof(ExternalAlarmStartProcessor) },
 			{ "createarchivemark", typeof(ArchiveMarkProcessor) },
 			{ "generateexternalevent", typeof(ExternalEventProcessor) },
+			{ "getallregisteredevents", typeof(EventDescriptionsProcessor) },
+			{ "getchannelsstates", typeof(ChannelStatesProcessor) },
 			{ "gettime", typeof(ServerTimeProcessor) },
 			{ "recordingondevice", typeof(SetRecordingModeCommandProcessor) },
 			{ "setdeviceoutput", typeof(SetDigitalOutputProcessor) },

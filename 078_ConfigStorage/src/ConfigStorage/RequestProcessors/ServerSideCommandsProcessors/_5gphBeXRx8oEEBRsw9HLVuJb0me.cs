@@ -9,25 +9,6 @@ using Gardalor.NewArchive;
 using System.Xml.Serialization;
 using ConfigStorage.RequestProcessors.ServerSideCommandsProcessors;
 
-namespace ConfigStorage.RequestProcessors.ServerSideCommandsProcessors{
-		[Serializable]
-		[GardalorSerializable]
-		public class CheckArchiveResult
-		{
-			public bool HasArchive;
-			public DateTime? NearestFrameTimestamp;
-
-			public CheckArchiveResult()
-			{
-			}
-			public CheckArchiveResult(DateTime nearestFrameTimestamp)
-			{
-				HasArchive = true;
-				NearestFrameTimestamp = nearestFrameTimestamp;
-			}
-		}
-}
-
 public class ArchiveCheckCommand : UserRequestProcessor
 {
 	public Guid ChannelId = Guid.Empty;

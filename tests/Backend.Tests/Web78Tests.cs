@@ -1,0 +1,148 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Gardalor;
+using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Part web7: the server commands of the raw "command" request (ConfigStorageModule's RequestProcessorLocator) and
+    // the requests of 081 brought in by it, each through the running server.
+    [Collection("Environment.ExitCode")]
+    public class Web78Tests
+    {
+        private static CommonConfig Config;
+        private static IVideoServerBehaviour Channels;
+
+        private sealed class OneChannel : IVideoServerBehaviour
+        {
+            public Gardalor.RealTimeFrameProviding.RealTimeCameraChannel Channel;
+            public Gardalor.RealTimeFrameProviding.RealTimeCameraChannel GetRtChannel(Guid channelId, AuthInfo authInfo) =>
+                Channel.ChannelId == channelId ? Channel : null;
+        }
+
+        private sealed class OwnServer : ISingleServerConfigReader
+        {
+            public SingleServerConfig TryGetSingleServerConfig() => new SingleServerConfig(Config);
+            public Guid TryGetServerId() => Guid.Empty;
+        }
+
+        private sealed class RootModule : RegistrationModule
+        {
+            public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
+            {
+                registry.Register<ConnectionModule>();
+                registry.Register<ConfigStorageModule>();
+            }
+
+            public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
+            {
+                registry.RegisterInstance<ICommonConfigReader>(new CommonConfigHolder(Config));
+                registry.RegisterInstance<ISingleServerConfigReader>(new OwnServer());
+                registry.RegisterInstance<ISingleServerConfigWriter>(new SingleServerConfigModifier(true));
+                if (Channels != null)
+                    registry.RegisterInstance<IVideoServerBehaviour>(Channels);
+            }
+        }
+
+        private sealed class App : IChannelEvents
+        {
+            private readonly string _url;
+            private ClientServerMgr _manager;
+            public App(string url) { _url = url; }
+            public void Construct(IServiceLocator serviceLocator)
+            {
+                _manager = serviceLocator.Resolve<ClientServerMgr>();
+                _manager.Start(_url);
+            }
+            public void Run(ApplicationTerminator appTerminator) { }
+            public void Release() { _manager.Dispose(); }
+        }
+
+        private static ServiceRun Run(out string url)
+        {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            listener.Stop();
+            var run = CameraServiceFactory.RunService<RootModule>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            return run;
+        }
+
+        private static string Get(string url, string user, string passHash)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + passHash));
+            using (var answer = (HttpWebResponse)request.GetResponse())
+            using (var reader = new System.IO.StreamReader(answer.GetResponseStream()))
+                return reader.ReadToEnd();
+        }
+
+        private static string AdminConfig()
+        {
+            var passHash = MD5Helper.MD5Hash("secret");
+            Config = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
+            Config.AddUser(new User { Name = "admin", PassHash = passHash, Group = new UserGroup { Name = "Admins", IsAdmin = true } });
+            return passHash;
+        }
+
+        // "getallregisteredevents" lists the event types of the server's catalog that the HTTP API gives, with names.
+        [Fact]
+        public void RegisteredEventsAreTheHttpApiEventTypes()
+        {
+            var passHash = AdminConfig();
+            Channels = null;
+            var run = Run(out var url);
+            try
+            {
+                var listed = JArray.Parse(Get(url + "command?type=getallregisteredevents", "admin", passHash))
+                    .Select(e => (Guid)e["Id"]).ToList();
+                var expected = EventCatalog.GetInstance().EventDescriptions.Values
+                    .Where(d => !string.IsNullOrEmpty(d.GUIName) && d.EventType.GetCustomAttributes(true)
+                        .OfType<Gardalor.RealTimeFrameProviding.EventIsUsedInHttpApiAttribute>().Any())
+                    .Select(d => d.GUID).ToList();
+                Assert.NotEmpty(listed);
+                Assert.Equal(expected.OrderBy(g => g), listed.OrderBy(g => g));
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
+
+        // "getchannelsstates": the state of each enabled channel running on this server (its recording, its streams).
+        [Fact]
+        public void ChannelsStatesGiveTheRunningChannelsRecordingAndStreams()
+        {
+            var passHash = AdminConfig();
+            var secChannel = new SecChannel { Name = "cam" };
+            Config.ChannelsConfig.AddChannel(Config.ChannelsConfig.RootSecObject, secChannel);
+            var channel = new Gardalor.RealTimeFrameProviding.RealTimeCameraChannel(true, true) { ChannelId = secChannel.Id };
+            channel.State.ArchiveRec = true;
+            channel.State.SetStreamState(Gardalor.IpDevices.ChannelStreamTypes.SubStreamA, Gardalor.RealTimeFrameProviding.StreamState.Online);
+            Channels = new OneChannel { Channel = channel };
+            var run = Run(out var url);
+            try
+            {
+                var states = JArray.Parse(Get(url + "command?type=getchannelsstates", "admin", passHash));
+                var state = Assert.Single(states);
+                Assert.Equal(secChannel.Id, (Guid)state["Id"]);
+                Assert.True((bool)state["IsRecordingOn"]);
+                var stream = Assert.Single((JArray)state["StreamsStates"]);
+                Assert.Equal("SubStreamA", (string)stream["Type"]);
+                Assert.Equal("Online", (string)stream["State"]);
+            }
+            finally
+            {
+                run.Stop();
+                Channels = null;
+            }
+        }
+    }
+}
