@@ -31,7 +31,7 @@ internal class ChannelStatusProvider
         {
             var cameraStatus = CameraStatisticsBuilder.GetCameraStatistic(channel, null, _rtChannelsProvider).ConnectionStatus;
             // Intermediate mode counts as Ok; every other connection state reports Error.
-            var statusValue = cameraStatus == CameraStatus.On || cameraStatus == CameraStatus.IntermediateMode ? ChannelStatus.Ok : ChannelStatus.Error;
+            var statusValue = cameraStatus == CameraStatus.Ok || cameraStatus == CameraStatus.NoSubscribers ? ChannelStatus.Working : ChannelStatus.SignalLost;
             var channelStatusInfo = new ChannelStatusInfo()
             {
                 ChannelId = channel.Id,

@@ -144,5 +144,51 @@ namespace Backend.Tests
                 Channels = null;
             }
         }
+            // "getcameras" (Dortevik integration, no sign-in) is refused with its JSON error while the settings leave the
+        // integration off, as the running main server's fresh settings do.
+        [Fact]
+        public void CamerasOfTheDortevikIntegrationAreRefusedWhileItIsOff()
+        {
+            ClientServerProcsTests.WithServer((url, services) =>
+            {
+                Assert.NotNull(services.Resolve<ISingleServerConfigReader>().TryGetServerSettings());
+                var refused = Assert.Throws<WebException>(() => WebRequest.Create(url + "getcameras").GetResponse().Dispose());
+                using (var answer = (HttpWebResponse)refused.Response)
+                using (var reader = new System.IO.StreamReader(answer.GetResponseStream()))
+                {
+                    Assert.Equal(HttpStatusCode.BadRequest, answer.StatusCode);
+                    Assert.Contains("Dortevik integration is not enabled in server settings", reader.ReadToEnd());
+                }
+            });
+        }
+
+        private sealed class RunningChannels : Gardalor.RealTimeFrameProviding.IRtChannelsProvider
+        {
+            public Gardalor.RealTimeFrameProviding.RealTimeCameraChannel Channel;
+            public bool IsRealTimeCameraChannelExist(Guid channelId) => GetRealTimeCameraChannel(channelId) != null;
+            public Gardalor.RealTimeFrameProviding.RealTimeCameraChannel GetRealTimeCameraChannel(Guid channelId) =>
+                Channel.ChannelId == channelId ? Channel : null;
+            public System.Collections.Generic.IEnumerable<Gardalor.RealTimeFrameProviding.RealTimeCameraChannel> GetAllRealTimeCameraChannels() =>
+                new[] { Channel };
+        }
+
+        // The cameras' statuses "getcameras" answers: the enabled channels numbered in the configuration's order; a
+        // channel just started (no subscriber yet, the camera statistics' start-up state) is "working".
+        [Fact]
+        public void CamerasStatusesNumberTheEnabledChannelsAndTakeAStartingOneAsWorking()
+        {
+            AdminConfig();
+            var disabled = new SecChannel { Name = "off", IsDisabled = true };
+            var running = new SecChannel { Name = "cam" };
+            Config.ChannelsConfig.AddChannel(Config.ChannelsConfig.RootSecObject, disabled);
+            Config.ChannelsConfig.AddChannel(Config.ChannelsConfig.RootSecObject, running);
+            var channels = new RunningChannels { Channel = new Gardalor.RealTimeFrameProviding.RealTimeCameraChannel(true, true) { ChannelId = running.Id } };
+            var statuses = new ChannelStatusProvider(new OwnServer(), channels).GetChannelStatuses();
+            var json = JObject.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(new CameraListResponse { Cameras = statuses }));
+            var camera = Assert.Single((JArray)json["cameras"]);
+            Assert.Equal(running.Id, (Guid)camera["id"]);
+            Assert.Equal(0, (int)camera["channel"]);
+            Assert.Equal("working", (string)camera["status"]);
+        }
     }
 }
