@@ -10,6 +10,7 @@ using Gardalor.NewArchive;
 using ConfigStorage.RequestProcessors;
 using ConfigStorage.RequestProcessors.ServerSideCommandsProcessors;
 using ConfigStorage.RequestProcessors.Storage;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
 
 public class CheckArchiveProcessor : AuthorizedCommandProcessorBase
 {
@@ -60,7 +61,7 @@ public class CheckArchiveProcessor : AuthorizedCommandProcessorBase
         {
             IFrameResult archiveFrames = ((IReplicationClient)archiveSession)
                 .GetNextFrames(packetMode: true, timeoutSec: 1.0, dropAllFrames: false, getPreviousFrame: false,
-                    fieldsPerSecond: 1, timeoutMs: 60000, userSessionId: Guid.Empty, searchType: SearchTypes.ExactTime,
+                    fieldsPerSecond: 1, timeoutMs: 60000, userSessionId: Guid.Empty, searchType: SearchTypes.Exact,
                     searchTime: this.SearchTime, andOr: false, sensorDetecting: false, isMirror: true);
 
             if (archiveFrames == null || archiveFrames.frame?.FrameWrapper == null ||

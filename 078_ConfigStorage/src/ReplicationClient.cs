@@ -47,6 +47,16 @@ internal interface IReplicationClient : IDisposable
 		Guid sessionId, SearchTypes searchType, DateTime? startTime, bool forceOnlyI, bool forceOnlyIfromDb,
 		bool oneVideoFrameOnly);
 
+	/// <summary>
+	/// RequestNextFrames waited on: the same arguments in its order (packetMode: forward, timeoutSec: the speed,
+	/// dropAllFrames: active, getPreviousFrame: with the sound, fieldsPerSecond: the frames buffered, userSessionId,
+	/// searchType, searchTime: the start, andOr/sensorDetecting: only I-frames (of the database), isMirror: one video
+	/// frame only), the answer waited for timeoutMs; null when none came.
+	/// </summary>
+	IFrameResult GetNextFrames(bool packetMode, double timeoutSec, bool dropAllFrames, bool getPreviousFrame,
+		int fieldsPerSecond, int timeoutMs, Guid userSessionId, SearchTypes searchType, DateTime? searchTime, bool andOr,
+		bool sensorDetecting, bool isMirror);
+
 	void Stop();
 }
 
@@ -95,6 +105,24 @@ internal class ReplicationClient : IReplicationClient
 		int maxBufferedFrames, Guid sessionId, SearchTypes searchType, DateTime? startTime, bool forceOnlyI,
 		bool forceOnlyIfromDb, bool oneVideoFrameOnly)
 	{
+		FramesQueue frames = Request(rotatedFirst, speed, active, wait, maxBufferedFrames, sessionId, searchType,
+			startTime, forceOnlyI, forceOnlyIfromDb, oneVideoFrameOnly);
+		ThreadPool.QueueUserWorkItem(state => Answer(frames));
+	}
+
+	IFrameResult IReplicationClient.GetNextFrames(bool packetMode, double timeoutSec, bool dropAllFrames,
+		bool getPreviousFrame, int fieldsPerSecond, int timeoutMs, Guid userSessionId, SearchTypes searchType,
+		DateTime? searchTime, bool andOr, bool sensorDetecting, bool isMirror)
+	{
+		FramesQueue frames = Request(packetMode, timeoutSec, dropAllFrames, getPreviousFrame, fieldsPerSecond,
+			userSessionId, searchType, searchTime, andOr, sensorDetecting, isMirror);
+		return frames == null ? null : frames.Take(timeoutMs);
+	}
+
+	private FramesQueue Request(bool rotatedFirst, double speed, bool active, bool wait, int maxBufferedFrames,
+		Guid sessionId, SearchTypes searchType, DateTime? startTime, bool forceOnlyI, bool forceOnlyIfromDb,
+		bool oneVideoFrameOnly)
+	{
 		FramesQueue frames;
 		lock (_sync)
 		{
@@ -111,7 +139,7 @@ internal class ReplicationClient : IReplicationClient
 			}
 			frames = _frames;
 		}
-		ThreadPool.QueueUserWorkItem(state => Answer(frames));
+		return frames;
 	}
 
 	void IReplicationClient.Stop()

@@ -18,6 +18,7 @@ namespace Backend.Tests
     {
         private static CommonConfig Config;
         private static IVideoServerBehaviour Channels;
+        private static ArchiveFramesReceiverFabric Archive;
 
         private sealed class OneChannel : IVideoServerBehaviour
         {
@@ -30,6 +31,17 @@ namespace Backend.Tests
         {
             public SingleServerConfig TryGetSingleServerConfig() => new SingleServerConfig(Config);
             public Guid TryGetServerId() => Guid.Empty;
+        }
+
+        // A fresh server's settings (the Dortevik integration off) and no licence loaded.
+        private sealed class FreshSettings : Gardalor.Config.ConfigProviding.IServerSettingsCache
+        {
+            public ServerSettings GetCachedServerSettings() => new ServerSettings();
+        }
+
+        private sealed class NoLicence : ILicenseParametersReader
+        {
+            public LicParams LicenseParameters => null;
         }
 
         private sealed class RootModule : RegistrationModule
@@ -47,6 +59,11 @@ namespace Backend.Tests
                 registry.RegisterInstance<ISingleServerConfigWriter>(new SingleServerConfigModifier(true));
                 if (Channels != null)
                     registry.RegisterInstance<IVideoServerBehaviour>(Channels);
+                if (Archive != null)
+                    registry.RegisterInstance<ArchiveFramesReceiverFabric>(Archive);
+                registry.RegisterInstance<Gardalor.Config.ConfigProviding.IServerSettingsCache>(new FreshSettings());
+                registry.RegisterInstance<ILicenseParametersReader>(new NoLicence());
+                registry.RegisterInstance<Gardalor.RealTimeFrameProviding.IRtChannelsProvider>(new RunningChannels());
             }
         }
 
@@ -144,14 +161,82 @@ namespace Backend.Tests
                 Channels = null;
             }
         }
-            // "getcameras" (Dortevik integration, no sign-in) is refused with its JSON error while the settings leave the
-        // integration off, as the running main server's fresh settings do.
+            // A channel's archive holding one frame: each receiver sends it, then the archive's end.
+        private sealed class OneFrameArchive : ArchiveFramesReceiverFabric
+        {
+            public DateTime FrameTime;
+
+            public Gardalor.Archiving.ArchiveFramesReceiverBase GetFramesReceiver(Gardalor.Archiving.ArchiveFramesReceiverParams receiverParams,
+                Gardalor.Archiving.FrameCallback framesDistributor, int maxBufferedVideoFrames, User user = null, string forceServerUrl = null)
+            {
+                return new Receiver(receiverParams, framesDistributor, maxBufferedVideoFrames, FrameTime);
+            }
+
+            private sealed class Receiver : Gardalor.Archiving.ArchiveFramesReceiverBase
+            {
+                private readonly DateTime _time;
+
+                public Receiver(Gardalor.Archiving.ArchiveFramesReceiverParams p, Gardalor.Archiving.FrameCallback d, int max, DateTime time) : base(p, d, max)
+                {
+                    _time = time;
+                }
+
+                protected override void ExecuteReceiving(object state)
+                {
+                    var p = (Gardalor.Archiving.ArchiveFramesReceiverParams)state;
+                    var frame = new Gardalor.RealTimeFrameProviding.RawFrameWrapper(new Gardalor.Frames.Video.RawH264IFrame(new ByteArrayReference(new byte[] { 1, 2, 3 }))) { TimeStamp = _time };
+                    using (var m = new Gardalor.Archiving.ArchiveFramesMessage(p.SessionId, FrameTypes.Video, new Gardalor.RealTimeFrameProviding.FrameRef(frame, p.ChannelId), p.VideoLink))
+                        FramesDistributor.SendMessage(m);
+                    FramesDistributor.SendMessage(new Gardalor.Archiving.ArchiveFramesMessage(p.SessionId, FrameTypes.Video, null, null, true));
+                    FramesDistributor.SetCompleted(true);
+                }
+            }
+        }
+
+        // "findarchive": the archive's frame nearest the time asked for, when it is within a second of it; a group
+        // forbidden to watch the channel live may not look into its archive.
+        [Fact]
+        public void FindArchiveGivesTheNearestFrameWithinASecondToAUserWhoMayWatchTheChannel()
+        {
+            var passHash = AdminConfig();
+            var viewers = new UserGroup { Name = "Viewers" };
+            Config.AddUser(new User { Name = "viewer", PassHash = passHash, Group = viewers });
+            var secChannel = new SecChannel { Name = "cam" };
+            Config.ChannelsConfig.AddChannel(Config.ChannelsConfig.RootSecObject, secChannel);
+            Config.ChannelsBindings[secChannel.Id] = new ChannelBindings();
+            Config.ChannelsBindings[secChannel.Id].ForbidRealTimeForGroup(viewers);
+            Channels = null;
+            Archive = new OneFrameArchive { FrameTime = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc) };
+            var run = Run(out var url);
+            try
+            {
+                var ask = url + "command?type=findarchive&channelid=" + secChannel.Id + "&searchtime=";
+                var found = JObject.Parse(Get(ask + "01.12.2026%2010:00:00", "admin", passHash));
+                Assert.True((bool)found["HasArchive"]);
+                Assert.Equal(new DateTime(2026, 12, 1, 10, 0, 0), ((DateTime)found["NearestFrameTimestamp"]).ToUniversalTime());
+                var far = JObject.Parse(Get(ask + "01.12.2026%2010:00:05", "admin", passHash));
+                Assert.False((bool)far["HasArchive"]);
+                var refused = Assert.Throws<WebException>(() => Get(ask + "01.12.2026%2010:00:00", "viewer", passHash));
+                Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)refused.Response).StatusCode);
+                refused.Response.Dispose();
+            }
+            finally
+            {
+                run.Stop();
+                Archive = null;
+            }
+        }
+
+        // "getcameras" (Dortevik integration, no sign-in) is refused with its JSON error while the server's settings leave
+        // the integration off (as a fresh server's do).
         [Fact]
         public void CamerasOfTheDortevikIntegrationAreRefusedWhileItIsOff()
         {
-            ClientServerProcsTests.WithServer((url, services) =>
+            AdminConfig();
+            Channels = null;
+            var run = Run(out var url);
+            try
             {
-                Assert.NotNull(services.Resolve<ISingleServerConfigReader>().TryGetServerSettings());
                 var refused = Assert.Throws<WebException>(() => WebRequest.Create(url + "getcameras").GetResponse().Dispose());
                 using (var answer = (HttpWebResponse)refused.Response)
                 using (var reader = new System.IO.StreamReader(answer.GetResponseStream()))
@@ -159,7 +244,11 @@ namespace Backend.Tests
                     Assert.Equal(HttpStatusCode.BadRequest, answer.StatusCode);
                     Assert.Contains("Dortevik integration is not enabled in server settings", reader.ReadToEnd());
                 }
-            });
+            }
+            finally
+            {
+                run.Stop();
+            }
         }
 
         private sealed class RunningChannels : Gardalor.RealTimeFrameProviding.IRtChannelsProvider
@@ -167,9 +256,9 @@ namespace Backend.Tests
             public Gardalor.RealTimeFrameProviding.RealTimeCameraChannel Channel;
             public bool IsRealTimeCameraChannelExist(Guid channelId) => GetRealTimeCameraChannel(channelId) != null;
             public Gardalor.RealTimeFrameProviding.RealTimeCameraChannel GetRealTimeCameraChannel(Guid channelId) =>
-                Channel.ChannelId == channelId ? Channel : null;
+                Channel != null && Channel.ChannelId == channelId ? Channel : null;
             public System.Collections.Generic.IEnumerable<Gardalor.RealTimeFrameProviding.RealTimeCameraChannel> GetAllRealTimeCameraChannels() =>
-                new[] { Channel };
+                Channel == null ? new Gardalor.RealTimeFrameProviding.RealTimeCameraChannel[0] : new[] { Channel };
         }
 
         // The cameras' statuses "getcameras" answers: the enabled channels numbered in the configuration's order; a

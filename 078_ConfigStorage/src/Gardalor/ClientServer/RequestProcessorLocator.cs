@@ -21,6 +21,7 @@ namespace Gardalor.ClientServer
 			{ "generateexternalevent", typeof(ExternalEventProcessor) },
 			{ "getallregisteredevents", typeof(EventDescriptionsProcessor) },
 			{ "getchannelsstates", typeof(ChannelStatesProcessor) },
+			{ "findarchive", typeof(CheckArchiveProcessor) },
 			{ "gettime", typeof(ServerTimeProcessor) },
 			{ "recordingondevice", typeof(SetRecordingModeCommandProcessor) },
 			{ "setdeviceoutput", typeof(SetDigitalOutputProcessor) },

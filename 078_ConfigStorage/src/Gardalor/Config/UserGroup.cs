@@ -17,6 +17,7 @@ namespace Gardalor.Config
 			Id = Guid.NewGuid();
 			ForbiddenPlans = new List<Guid>();
 			ForbiddenAnaliticModules = new List<Guid>();
+			ForbiddenChannelsRT = new List<Guid>();
 		}
 
 		public Guid Id { get; set; }
@@ -121,6 +122,12 @@ namespace Gardalor.Config
 		public bool CanUseDatabase { get; set; }
 
 		public bool CanWorkWithCell { get; set; }
+
+		/// <summary>The group's users may look into every channel's archive ("findarchive"); not granted by default.</summary>
+		public bool CanWatchArchive { get; set; }
+
+		/// <summary>The channels the group's users may not watch live (besides the channels' own ForbiddenGroupsRT).</summary>
+		public List<Guid> ForbiddenChannelsRT { get; set; }
 
 		public bool MessengerCanSendMessages { get; set; }
 
