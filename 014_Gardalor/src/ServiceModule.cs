@@ -38,6 +38,8 @@ public class ServiceModule : RegistrationModule
 		registry.Register<Gardalor.Config.IServerReserving, ReservingService>();
 		registry.Register<Gardalor.RealTimeFrameProviding.IRtChannelsProvider, RealTimeChannelManager>();
 		registry.Register<Gardalor.RealTimeFrameProviding.IRtChannelsController, RealTimeChannelManager>();
+		// The Client API's channels (REST "/api/channels": a channel's description and its live status), over the live channels.
+		registry.Register<Gardalor.Rest.IRestResourcesResolver, ChannelRestResourceResolver>();
 		// The same CommonConfigService type parameterizes CommonConfigModule above, so changing
 		// one without the other splits configuration handling across two types.
 		registry.Register<Gardalor.Config.ICommonConfigController, CommonConfigService>();

@@ -9,10 +9,10 @@ using Gardalor.RealTimeFrameProviding;
 /// </summary>
 internal class ChannelsStatusProvider
 {
-    private readonly VideoServerProvider _videoServerProvider;
+    private readonly IVideoServerProvider _videoServerProvider;
     private readonly IRtChannelsProvider _rtChannelsProvider;
 
-    public ChannelsStatusProvider(VideoServerProvider videoServerProvider, IRtChannelsProvider rtChannelsProvider)
+    public ChannelsStatusProvider(IVideoServerProvider videoServerProvider, IRtChannelsProvider rtChannelsProvider)
     {
         _videoServerProvider = videoServerProvider;
         _rtChannelsProvider = rtChannelsProvider;
@@ -20,7 +20,7 @@ internal class ChannelsStatusProvider
 
     public Gardalor.ClientServer.Rest.Channels.JsonObjects.RestChannelStatus ToRestChannelsStatus(SecChannel secChannel)
     {
-        ArchiveReader videoServer = _videoServerProvider.GetVideoServer();
+        ArchiveReader videoServer = _videoServerProvider.ArchiveReader;
 
         var cameraStatistic = CameraStatisticsBuilder.GetCameraStatistic(secChannel, videoServer, _rtChannelsProvider);
         // The Select is deferred, so the per-stream list is evaluated only when StreamsStatuses is

@@ -279,5 +279,33 @@ namespace Backend.Tests
             Assert.Equal(0, (int)camera["channel"]);
             Assert.Equal("working", (string)camera["status"]);
         }
+            private sealed class NoArchive : IVideoServerProvider
+        {
+            public Guid ServerUid => Guid.Empty;
+            public ArchiveReader ArchiveReader => null;
+        }
+
+        // The Client API's "/api/channels/{id}/status" (ChannelRestResourceResolver, registered by ServiceModule): a
+        // configured channel's live status for a user who may configure (a channel not running: each stream off, Ok),
+        // forbidden to others.
+        [Fact]
+        public void ChannelStatusResourceGivesAConfiguredChannelsStreamsToAUserWhoMayConfigure()
+        {
+            AdminConfig();
+            var secChannel = new SecChannel { Name = "cam" };
+            Config.ChannelsConfig.AddChannel(Config.ChannelsConfig.RootSecObject, secChannel);
+            var resolver = new ChannelRestResourceResolver(new NoArchive(), new RunningChannels(), new OwnServer());
+            Assert.False(resolver.TryResolveResourceByResourcePath("/api/channels/" + secChannel.Id + "/other", out _));
+            Assert.True(resolver.TryResolveResourceByResourcePath("/api/channels/" + secChannel.Id + "/status", out var resource));
+
+            resource.UserInfo = new Gardalor.Rest.User.UserInfo { Rights = new Gardalor.Rest.User.UserRights { CanConfigure = false } };
+            Assert.Throws<Gardalor.Rest.Exceptions.RestForbiddenException>(() => resource.Get());
+            resource.UserInfo.Rights.CanConfigure = true;
+            var status = (Gardalor.ClientServer.Rest.Channels.JsonObjects.RestChannelStatus)resource.Get();
+            Assert.Equal(secChannel.Id, status.Id);
+            Assert.Equal("cam", status.Name);
+            Assert.Equal("Ok", status.Status);
+            Assert.Contains(status.StreamsStatuses, stream => stream.StreamType == StreamTypes.Main && !stream.IsEnabled);
+        }
     }
 }

@@ -27,6 +27,28 @@ namespace Gardalor.Monitoring
 		public double ArchiveBitrate { get; private set; }
 
 		public CameraStatus ConnectionStatus { get; private set; }
+
+		// The names the channel status REST resource reads (ChannelsStatusProvider): every stream type (one not seen, as
+		// for a channel not running, disabled), the alternative stream's state, the archive's bitrate, the status.
+		public Dictionary<StreamTypes, StreamStatus> StreamsStatuses
+		{
+			get
+			{
+				var streams = new Dictionary<StreamTypes, StreamStatus>();
+				foreach (StreamTypes streamType in Enum.GetValues(typeof(StreamTypes)))
+				{
+					StreamStatus status;
+					streams[streamType] = Streams.TryGetValue(streamType, out status) ? status : new StreamStatus(false, 0, false, false, false, false);
+				}
+				return streams;
+			}
+		}
+
+		public bool AltEnabled => StreamsStatuses[StreamTypes.ST_ALTERNATIVE].IsEnabled;
+
+		public double WriteVideoMbps => ArchiveBitrate;
+
+		public string Status => ConnectionStatus.ToString();
 	}
 
 	/// <summary>
@@ -56,6 +78,9 @@ namespace Gardalor.Monitoring
 		public bool IsErrorOnSound { get; private set; }
 
 		public bool IsSoundHasAnySubscribers { get; private set; }
+
+		/// <summary>The bitrate under the name the channel status REST resource reads.</summary>
+		public double VideoMbps => BitrateMb;
 	}
 
 	/// <summary>A camera's status, worst stream first (CameraStatisticsBuilder).</summary>
