@@ -43,7 +43,7 @@ public class SprutAudioProvider : CameraStreamBase
     {
         // Camera settings used only when the placeholder JPEG frame is processed.
         this.cameraSettings = new PlainVideoCodec();
-        this.audioCodec = new PcmSoundFormat(
+        this.audioCodec = new PcmAudioFormat(
             8000, 16, 
             1, Gardalor.Frames.Sound.GBitOrder.LittleEndian);
         
@@ -54,10 +54,10 @@ public class SprutAudioProvider : CameraStreamBase
         this.soundSource = new AudioFrameDispatcher(memoryManager);
         // Decoded audio and video frames are forwarded to the base class handlers, which pass them
         // to the host.
-        this.soundSource.PcmFrameRead += base.OnSoundFrame;
+        this.soundSource.FrameReceived += PushSecondaryFrame;
 
         this.videoSource = new VideoStreamDecoder(memoryManager);
-        this.videoSource.JpegVideoFrameRead += base.OnVideoFrame;
+        this.videoSource.FrameReceived += PushFrame;
     }
 
     protected override bool OpenStream(System.Threading.CancellationToken b)
@@ -75,10 +75,10 @@ public class SprutAudioProvider : CameraStreamBase
         // SPRUT SR-series
         var d = string.Format("channel={0}\n", 
             ConnectionHelper.GetChannelNumberThatStartsFromZero(this.conParams));
-        using (var x = TextEncodingHelper.ToReferencedBytes(
+        using (var x = EncodingExtention.ToReferencedBytes(
             System.Text.Encoding.UTF8, d, memoryManager))
         {
-            StreamHelper.WriteBytes(this.networkStream, x);
+            StreamExtensions.WriteBytes(this.networkStream, x);
         }
 
         return true;
@@ -91,7 +91,7 @@ public class SprutAudioProvider : CameraStreamBase
 
     protected override void PlaybackLoop(System.Threading.CancellationToken b)
     {
-        var d = new FramePacer2(50);
+        var d = new Throttle(50);
         // One buffer is reused for every read and released when pumping stops.
         using (var x = memoryManager.CreateReferencedBytes(ReadBufferSize))
         {
@@ -99,11 +99,11 @@ public class SprutAudioProvider : CameraStreamBase
             {
                 // About once a second a placeholder JPEG is sent, so an audio-only device still
                 // delivers video frames to the host.
-                if (IntervalTimer.HasTimedOut(
+                if (TickTimeout.ExpireAndRestart(
                     ref this.lastStubFrameTime, 
                     1000.0, false))
                 {
-                    this.SendVideoFrame(MjpegFrameAssembler.StubJpegFrame);
+                    this.SendVideoFrame(FrameKinds.MockMjpegPayload);
                 }
 
                 // Reading only when data is available keeps the loop from blocking, so stop and
@@ -111,10 +111,10 @@ public class SprutAudioProvider : CameraStreamBase
                 if (this.networkStream.DataAvailable)
                 {
                     // Reads a full buffer; a partial read is never decoded.
-                    StreamHelper.ReadExactly(
+                    StreamExtensions.ReadFully(
                         this.networkStream, x.Buffer, x.Offset, x.Length);
 
-                    this.soundSource.DecodeAudio(
+                    this.soundSource.PushPayload(
                         x.Buffer, x.Offset, x.Length,
                         this.audioCodec);
                 }
@@ -122,7 +122,7 @@ public class SprutAudioProvider : CameraStreamBase
                 {
                     // With no data, the pacer waits before the next check so the loop does not
                     // spin.
-                    d.Wait();
+                    d.WaitIfNeeded();
                 }
             }
         }
@@ -130,6 +130,6 @@ public class SprutAudioProvider : CameraStreamBase
 
     private void SendVideoFrame(byte[] b)
     {
-        this.videoSource.ProcessJpeg(b, true, this.cameraSettings);
+        this.videoSource.Submit(b, true, this.cameraSettings);
     }
 }

@@ -22,7 +22,7 @@ class SprutDevicePlugin : Gardalor.IPlugin
         AudioPortDescriptor = new Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor(
             AudioPort, AudioPort,
             "EcholotAudioPortName", "EcholotAudioPortComment",
-            Gardalor.IpDevices.NetworkPorts.NetworkPortType.External_Tcp, System.Net.Sockets.ProtocolType.Tcp);
+            Gardalor.IpDevices.NetworkPorts.NetworkPortType.Tcp, System.Net.Sockets.ProtocolType.Tcp);
 
         // The name is registered with the host in the loop below and read back in
         // RegisterSprutDevice by this same Guid.
@@ -72,8 +72,8 @@ class SprutDevicePlugin : Gardalor.IPlugin
         c.DevTypeBrandName = SprutDevicePlugin.VendorName;
         // AudioOnly together with ExternalNetworkPorts tells the host that this device has the
         // separate TCP audio port listed below.
-        c.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.MoveAudio | 
-            Gardalor.IpDevices.Registration.DevType_Capabilities.AudioOnly | 
+        c.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Audio | 
+            Gardalor.IpDevices.Registration.DevType_Capabilities.SoundIn | 
             Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts;
         c.ExternalNetworkPortDescriptors = new System.Collections.Generic.List<
             Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>() { 
@@ -87,12 +87,12 @@ class SprutDevicePlugin : Gardalor.IPlugin
             Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams
             )
         {
-            var d = new CameraService(conParam, subParams)
+            var d = new Gardalor.IpDevices.Registration.CameraService(conParam, subParams)
             {
             };
-            d.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Mjpeg] =
+            d.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] =
                 typeof(SprutAudioProvider);
-            d.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.H264_Archive] =
+            d.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] =
                 typeof(SprutAudioProvider);
 
             return d;
@@ -106,12 +106,12 @@ class SprutDevicePlugin : Gardalor.IPlugin
         {
             DeviceTypeGuid = new System.Guid(SprutDevicePlugin.SprutTypeId),
                 StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
-                ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.TcpOnly
+                ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Tcp
         };
         // Capabilities is set after construction, so it must already exist when the object is
         // created.
-        x.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Mjpeg | 
-            Gardalor.IpDevices.ChannelStreamTypes.H264_Archive;
+        x.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | 
+            Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary;
 
         b.RegisterMediaStreamInfo(x);
     }
