@@ -41,7 +41,7 @@ public class PayloadAssembler
         // Длина входящих данных. Будет изменяться при обработке кусками
         int dataLength = b.Length;
         // позиция искомого сигнатурного значения в исходном массиве
-        int pos = ByteSearch.IndexOf2(b, header.Signature);
+        int pos = ByteSearch.IndexOf2(b.Buffer, header.Signature, b.BeginOffset, b.Length);
         int emptyFr = 0;
 
         // A signature at offset 0 stops the loop, because the check is pos > 0 rather than pos >=
@@ -105,7 +105,7 @@ public class PayloadAssembler
             b.BeginOffset = pos;
             b.Length = dataLength;
             // Ищем следующее сигнатурное значение
-            pos = ByteSearch.IndexOf2(b, header.Signature);
+            pos = ByteSearch.IndexOf2(b.Buffer, header.Signature, b.BeginOffset, b.Length);
             if (pos < 0 && b.Length > 0)
             {
                 ErrorLogger.LogError("Ошибка #2: заголовков больше нет, но данные есть");

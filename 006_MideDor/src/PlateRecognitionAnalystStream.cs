@@ -26,7 +26,7 @@ using Basic.Net;
 		}
 		protected override void PlaybackLoop(CancellationToken token)
 		{
-			var image = MjpegFrameAssembler.SampleImage;
+			var image = FrameKinds.MockMjpegPayload;
 			// One plate every 3 s, so the cycle repeats every 9 s. Each plate keeps its own object
 			// id, direction and country code.
 			while (!isRunning && !token.IsCancellationRequested)

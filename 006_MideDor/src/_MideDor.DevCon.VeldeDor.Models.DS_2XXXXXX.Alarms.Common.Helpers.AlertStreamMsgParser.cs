@@ -20,7 +20,7 @@ internal static class IntrusionEventParser
         // than an exception.
         var fielddetectionRegion
             = alertInfo.DetectionRegions
-                      ?.DetectionRegionEntry
+                      ?.RegionEntry
                       ?.RegionCoordinatesList
                       ?.RegionCoordinates;
         if (fielddetectionRegion == null)
@@ -94,8 +94,8 @@ internal static class IntrusionEventParser
     {
         int absolute = int.Parse(value);
         float relative 
-            = (float)RangeMapper
-                    .Map(absolute, 0, 1000, 0, 1); // 상대좌표
+            = (float)RangeMapper2
+                    .ToTarget(absolute, 0, 1000, 0, 1); // 상대좌표
 
         return relative;
     }
