@@ -57,7 +57,7 @@ internal class VideoProfileUriBuilder
     private int DetermineProfileNumber(List<VideoProfile> videoProfiles)
     {
         if (videoProfiles.Count == 0) {
-            Logger.WriteError("Hanwha WiseNet: Failed to get the list of video profiles", "{C649D676-7B9A-4981-9E82-4B87B3424CBC}");
+            Logger.LogError("Hanwha WiseNet: Failed to get the list of video profiles", "{C649D676-7B9A-4981-9E82-4B87B3424CBC}");
             return GetFallbackProfileNumber();
         }
 
@@ -65,7 +65,7 @@ internal class VideoProfileUriBuilder
         // dropped here.
         var supportedFormatProfiles = videoProfiles.Where(IsProfileWithStreamFormat).ToList();
         if (supportedFormatProfiles.Count == 0) {
-            Logger.WriteError($"Hanwha WiseNet: Camera does not contain profile with video format {_subParams.StreamFormat}", "{4AB1B44D-B39B-44DB-B770-E03504B67B3A}");
+            Logger.LogError($"Hanwha WiseNet: Camera does not contain profile with video format {_subParams.StreamFormat}", "{4AB1B44D-B39B-44DB-B770-E03504B67B3A}");
             return GetFallbackProfileNumber();
         }
 
@@ -95,7 +95,7 @@ internal class VideoProfileUriBuilder
         return targetProfile.Number;
     }
 
-    int GetFallbackProfileNumber() => StreamTypeMapper.GetMainOrSubProfileNumber(_subParams.StreamType, 1);
+    int GetFallbackProfileNumber() => StreamTypeExtensions.ApplyStreamOffset(_subParams.StreamType, 1);
 
     bool IsProfileWithStreamFormat(VideoProfile profile) => profile.VideoStreamFormat.Equals(_subParams.StreamFormat);
 
