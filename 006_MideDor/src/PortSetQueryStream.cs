@@ -19,7 +19,7 @@ public class PortSetQueryStream : RtspFrameProvider
 	protected override bool OpenStream(CancellationToken cancellationToken)
 	{
 		// The configuration page is read over HTTP, defaulting to port 80.
-		base._EnsureCustomHTTPPort(80);
+		base.SetServerAndPort(80);
 		
 		// The detected RTSP port overwrites the HTTP port, so it must be read before connecting.
 		port = RtspPortDetector.DetectRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, port, "/cgi-bin/portset.cgi?get=49.32249560859054"), credentials);
@@ -29,7 +29,7 @@ public class PortSetQueryStream : RtspFrameProvider
 		{
 			auxiliaryText = "/g711";
 		}
-		else if (subParams.StreamType == Gardalor.StreamTypes.Additional)
+		else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
 		{
 			auxiliaryText = "/g711v2";
 		}

@@ -17,7 +17,7 @@ public class PortSetSecondaryStream : RtspFrameProvider
 	
 	protected override bool OpenStream(CancellationToken cancellationToken)
 	{
-		base._EnsureCustomHTTPPort(80);
+		base.SetServerAndPort(80);
 		
 		string portSetUrl = string.Format("http://{0}:{1}{2}", ipAddress, port, "/cgi-bin/portset.cgi");
 		// Reuses the port field, so the HTTP port is lost after this call.
@@ -29,7 +29,7 @@ public class PortSetSecondaryStream : RtspFrameProvider
 			case Gardalor.StreamTypes.Main:
 				auxiliaryText = "/g711";
 				break;
-			case Gardalor.StreamTypes.Additional:
+			case Gardalor.StreamTypes.Extra:
 				auxiliaryText = "/g711v2";
 				break;
 		}

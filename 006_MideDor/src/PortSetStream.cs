@@ -19,7 +19,7 @@ public class PortSetStream : RtspFrameProvider
 	protected override bool OpenStream(CancellationToken cancellationToken)
 	{
 		// The portset page is fetched over HTTP, defaulting to port 80.
-		base._EnsureCustomHTTPPort(80);
+		base.SetServerAndPort(80);
 		
 		// Replaces the HTTP port with the RTSP port before the base connect uses it.
 		port = RtspPortDetector.DetectRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, port, "/cgi-bin/portset.cgi"), credentials);
@@ -29,7 +29,7 @@ public class PortSetStream : RtspFrameProvider
 		{
 			auxiliaryText = "/g711";
 		}
-		else if (subParams.StreamType == Gardalor.StreamTypes.Additional)
+		else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
 		{
 			auxiliaryText = "/g711v2";
 		}

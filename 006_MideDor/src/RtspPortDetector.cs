@@ -13,7 +13,7 @@ internal static class RtspPortDetector
 	public static int DetectRtspPort(string url, NetworkCredential credential) 
 	{
 		// Fifteen-second timeout; an empty or failed reply falls back to 553.
-		string result = HttpHelper.ReadResponseText(credential, url, false, true, null, "\r\n", false, 15000);
+		string result = HttpDeviceHelper.GetTextWithOptions(credential, url, false, true, null, "\r\n", false, 15000);
 		if (string.IsNullOrEmpty(result))
 		{
 			Logger.LogError("Ошибка при определении RTSP-порта", "105D5A1D-3BB1-457A-A274-A4CA34964645");

@@ -1,11 +1,10 @@
 using System;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.RealTimeFrameProviding.Sessions;
 using System.Net.Sockets;
 using Gardalor.Frames.Video;
 
 //****************************************************************************	
-public class SampleEntry
+public class IndexSampleEntry
 {
     public int StartTime;
     public byte Flag;
@@ -15,7 +14,7 @@ public class SampleEntry
     public int Timestamp;
     public int Position;
 
-    public SampleEntry(byte[] buf, int offset)
+    public IndexSampleEntry(byte[] buf, int offset)
     {
         this.StartTime = buf[offset] << 24 | buf[offset + 1] << 16 | buf[offset + 2] << 8 | buf[offset + 3];
         this.Flag = buf[offset + 4];

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.RealTimeFrameProviding.Sessions;
 using System.Net.Sockets;
 using Gardalor.Frames.Video;
 
@@ -13,21 +12,21 @@ public class SampleTablePacket2 : RtpHeader2
     public int Rate;
     public int Channels;
     public int Layout;
-    public SampleEntry[] Entries;
+    public IndexSampleEntry[] Entries;
 
     public SampleTablePacket2(byte[] buf, int startIndex, int endIndex) : base(buf, startIndex, endIndex)
     {
         this.PayloadType = 200;
         this.BlockSize = buf[startIndex + 4] << 24 | buf[startIndex + 5] << 16 | buf[startIndex + 6] << 8 | buf[startIndex + 7];
 
-        this.Entries = new SampleEntry[this.Reserved];
+        this.Entries = new IndexSampleEntry[this.Reserved];
     }
 }
 
 public class IndexPacket2 : RtpHeader2
 {
     public int BlockSize;
-    public SampleEntry[] Entries;
+    public IndexSampleEntry[] Entries;
 
     public IndexPacket2(byte[] buf, int startIndex, int endIndex) : base(buf, startIndex, endIndex)
     {
@@ -38,11 +37,11 @@ public class IndexPacket2 : RtpHeader2
         int available = Math.Max(0, (buf.Length - start) / 24);
         int count = Math.Min((int)this.Reserved, available);
 
-        this.Entries = new SampleEntry[count];
+        this.Entries = new IndexSampleEntry[count];
 
         for (int i = 0; i < count; ++i)
         {
-            this.Entries[i] = new SampleEntry(buf, start);
+            this.Entries[i] = new IndexSampleEntry(buf, start);
             start += 24;
         }
     }
