@@ -158,17 +158,17 @@ DataLen=""{0}""
 
 		outputCodec = topSeeClient.CreateOutputSoundCodec();
 
-		tcpClient = SocketFactory.CreateClient(base.GetReceiveTimeout(), base.GetSendTimeout());
+		tcpClient = SocketFactory.CreateClient(base.IsNarrow, base.UsesIpv6);
 
 		tcpClient.Connect(ipAddress, ptzPort);
 
 		stream = tcpClient.GetStream();
 
 		TopSeeClient.SendMessage(stream, string.Format(AuthMessageTemplate, conParams.Login, conParams.Password));
-		TopSeeClient.ReadResponse(stream, responseBuffer);
+		TopSeeClient.ReadMessage(stream, responseBuffer);
 
 		TopSeeClient.SendMessage(stream, StartReverseAudioMessage);
-		TopSeeClient.ReadResponse(stream, responseBuffer);
+		TopSeeClient.ReadMessage(stream, responseBuffer);
 
 		return true;
 	}
@@ -201,18 +201,18 @@ DataLen=""{0}""
 
 		// Each pass ends with a pacer wait, so heartbeats, reads and sends all run on the pacer's
 		// cadence.
-		FramePacer2 pacer = new FramePacer2(110);
+		Throttle pacer = new Throttle(110);
 
 		while(!token.IsCancellationRequested)
 		{
 			//Прочитать ответ от Y-Cam.
 
 			if(stream.DataAvailable)
-				TopSeeClient.ReadResponse(stream, responseBuffer);
+				TopSeeClient.ReadMessage(stream, responseBuffer);
 
 			//Отправить heartbeat запрос, если прошло достаточно времени.
 
-			if(IntervalTimer.HasTimedOut(ref lastHeartbeatTick, HeartbeatIntervalMs, false))
+			if(TickTimeout.ExpireAndRestart(ref lastHeartbeatTick, HeartbeatIntervalMs, false))
 				TopSeeClient.SendMessage(stream, HeartbeatMessage);
 
 			//Обработать возможно пришедший звуковой фрейм.
@@ -248,7 +248,7 @@ DataLen=""{0}""
 				TopSeeClient.SendMessage(stream, packet);
 			}
 
-			pacer.WaitNextFrame();
+			pacer.WaitIfNeeded();
 		}
 	}
 

@@ -59,7 +59,7 @@ public class TopSeeClient {
         var webRequest = WebRequestFactory.CreateGetRequest(request);
         var ans = _requestSender.DownloadString(webRequest);
         if (ans == null) {
-            ErrorLogger.LogError("Ошибка при определении порта для детекции движения", "9E951C61-C71A-4D81-832D-EAA89FA63655");
+            Logger.LogError("Ошибка при определении порта для детекции движения", "9E951C61-C71A-4D81-832D-EAA89FA63655");
             return DefaultPtzPort;
         }
 
@@ -70,7 +70,7 @@ public class TopSeeClient {
     public OutputSoundCodec CreateOutputSoundCodec() {
         OutputSoundCodec result;
         // When the address has no separate IP part, the whole address string is used.
-        var ipToConnect = NetworkAddressHelper.GetAddressPart(_conParams.Address, AddressPart.IpAddress, _conParams.Address);
+        var ipToConnect = AddressParser.GetAddressPart(_conParams.Address, AddressPart.IpAddress, _conParams.Address);
         var port = GetPtzPort();
 
         var tcpClient = SocketFactory.CreateClient( _conParams.IsNarrow, _conParams.IsIpv6Enabled);
@@ -133,7 +133,7 @@ public class TopSeeClient {
     /// Wire format: a 4-byte marker, then the payload length, then the UTF-8 payload.
     /// </summary>
     public static void SendMessage(NetworkStream stream, byte[] data) {
-        byte[] lengthBytes=LengthReader.GetBytes(data.Length);
+        byte[] lengthBytes=LengthReader.GetLengthBytes(data.Length);
         data = ByteArrayJoiner.Concat2(lengthBytes, data);
         stream.Write(MessageMarker, 0, MessageMarker.Length);
         stream.Write(data, 0, data.Length);
@@ -142,17 +142,17 @@ public class TopSeeClient {
     public static ByteDataChunk ReadMessage(Stream stream, byte[] buffer) {
         // The first 4 bytes are the marker, skipped without checking; the next 4 bytes hold the
         // length.
-        StreamHelper.ReadExactly(stream, buffer, 4);
-        StreamHelper.ReadExactly(stream, buffer, 4);
+        StreamExtensions.ReadFully(stream, buffer, 4);
+        StreamExtensions.ReadFully(stream, buffer, 4);
 
-        int num2=LengthReader.ToInt32(buffer, 0);
+        int num2=LengthReader.ReadLength(buffer, 0);
         // The length must fit in the buffer; a negative or oversized value throws instead of
         // overrunning it.
         if (num2 < 0 || num2 > buffer.Length) {
             throw new InvalidDataException(string.Format("Недопустимая длина сообщения: {0}", num2));
         }
 
-        StreamHelper.ReadExactly(stream, buffer, num2);
+        StreamExtensions.ReadFully(stream, buffer, num2);
         return new ByteDataChunk(buffer, 0, num2);
     }
 }
