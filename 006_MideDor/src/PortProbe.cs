@@ -13,17 +13,17 @@ public static class PortProbe
     /// </summary>
     public static int DetectHttpPort(NetworkCredential credential, string baseUrl)
     {
-        var responce = NetworkTools.MakeHttpGet(credential, baseUrl, false, true, null, "\r\n",
+        var responce = HttpDeviceHelper.GetTextWithOptions(credential, baseUrl, false, true, null, "\r\n",
             false, 15*1000);
 
         if (string.IsNullOrEmpty(responce))
         {
-            ErrorLogger.Inform("D6462170-1040-4056-BB28-B5725182E534");
+            ErrorLogger.LogMessage("D6462170-1040-4056-BB28-B5725182E534");
             return DefaultVivotekHttpPort;
         }
 
         var matches = Regex.Match(responce, "(?<=:)(\\d+)");
-        var port = IntParser.TryParse(matches.ToString(), DefaultVivotekHttpPort);
+        var port = Basic.ConvertHelper.StringToInt(matches.ToString(), DefaultVivotekHttpPort);
 
         return port;
     }
@@ -34,17 +34,17 @@ public static class PortProbe
     /// </summary>
     public static int DetectRtspPort(NetworkCredential credential, string url)
     {
-        var responce = NetworkTools.MakeHttpGet(credential, url, false, true, null, "\r\n", false, 15 * 1000);
+        var responce = HttpDeviceHelper.GetTextWithOptions(credential, url, false, true, null, "\r\n", false, 15 * 1000);
         if (string.IsNullOrEmpty(responce))
         {
-            ErrorLogger.Inform("251A8E67-0E78-406F-B812-4CC8263B42DC");
+            ErrorLogger.LogMessage("251A8E67-0E78-406F-B812-4CC8263B42DC");
             return DefaultVivotekRtspPort;
         }
 
         var matches =
             Regex.Match(responce, "<input\\sid=\"mainRtspPort\".*?value=\"(?<rtspPort>\\d+)\"/>");
 
-        var port = IntParser.TryParse(matches.Groups["rtspPort"].Value, DefaultVivotekRtspPort);
+        var port = Basic.ConvertHelper.StringToInt(matches.Groups["rtspPort"].Value, DefaultVivotekRtspPort);
 
         return port;
     }
