@@ -51,6 +51,11 @@ namespace Localization.Strings
             get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.LannoniaPluginName"); }
         }
 
+        public static string CalvaraPluginName
+        {
+            get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CalvaraPluginName"); }
+        }
+
         public static partial class Messages
         {
             public static string OpenBarrier

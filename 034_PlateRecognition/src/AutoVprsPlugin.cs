@@ -4,9 +4,9 @@ using System.Runtime.InteropServices;
 using Gardalor;
 
 using PlateRecognition.Common;
-using PlateRecognition.Common.Settings.Calvara.Feature;
+using PlateRecognition.Common.Settings.Vit.Feature;
 
-using Localization.Strings;
+using Strings = Localization.Strings;
 
 #region class AutoVprsPlugin
 
@@ -26,7 +26,7 @@ internal class AutoVprsPlugin : IPlugin
     /// <summary>
     /// Имя плагина
     /// </summary>
-    public string Name => AutoVPRSPlugin.Name + ". " + AutoVPRSPlugin.CalvaraPluginName + ".";
+    public string Name => Strings.AutoVPRSPlugin.Name + ". " + Strings.AutoVPRSPlugin.CalvaraPluginName + ".";
 
     /// <summary>
     /// Производитель

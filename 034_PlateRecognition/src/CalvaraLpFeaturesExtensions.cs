@@ -184,6 +184,12 @@ public static class FeatureExtensions
 
         return fisrtAppFeature.Name;
     }
+
+    /// <summary>The feature whose id parses to the given one, or null (the auto-change's switch target).</summary>
+    public static CalvaraXmlFeature GetFeatureById(List<CalvaraXmlFeature> i, int featureId)
+    {
+        return i.FirstOrDefault(v => v.ParseId() == featureId);
+    }
 }
 
 public static class FeatureAppExtensions

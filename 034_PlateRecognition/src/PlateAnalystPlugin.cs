@@ -13,10 +13,8 @@ using AutoVPRSPlugin.Core.Settings;
 using CommonTools.DataQueue;
 using PlateRecognition;
 using PlateRecognition.Common;
-using PlateRecognition.Common.Settings.Calvara.Feature;
+using PlateRecognition.Common.Settings.Vit.Feature;
 using PlateRecognition.Server.Calvara;
-using PlateRecognition.Server.Calvara.Engine;
-using PlateRecognition.Server.Calvara.MacroscopApi;
 
 [Guid("b102c212-4e53-3ba0-83a3-e761274bcba9")]
 [PluginHasSettings]
@@ -59,7 +57,7 @@ internal class PlateAnalystPlugin : PluginAnalystBase
                 throw new DirectoryNotFoundException("Путь поиска: " + EngineLibraryPaths.EngineSystemPath);
             }
 
-            ChannelSettingsLoader.SetChannelSettings(CurrentChannelSettings);
+            ChannelSettingsLoader.LoadChannelSettings(channelSettings);
             _workerThread = new Thread(ProcessQueue)
             {
                 IsBackground = true,
@@ -67,7 +65,7 @@ internal class PlateAnalystPlugin : PluginAnalystBase
                 Priority = SDKCommon.DefaultPluginThreadPriority
             };
 
-            _workerThread.Start(CurrentChannelSettings);
+            _workerThread.Start(channelSettings);
 
             _isStarted = true;
         }
@@ -162,14 +160,14 @@ internal class PlateAnalystPlugin : PluginAnalystBase
 
     }
 
-    public override VAPixelFormat PixelFormat
+    public override VAPixelFormat GetPixelFormat()
     {
-        get { return VAPixelFormat.Y8; }
+        return VAPixelFormat.Grayscale;
     }
 
-    public override TimeSpan FrameInterval
+    public override TimeSpan GetFrameInterval()
     {
-        get { return TimeSpan.FromMilliseconds(80.0); }
+        return TimeSpan.FromMilliseconds(80.0);
     }
 
     /// <summary>
@@ -178,7 +176,7 @@ internal class PlateAnalystPlugin : PluginAnalystBase
     /// <param name="guid">GUID, под которым зарегистрирован модуль.</param>
     /// <param name="host">Окно настроек.</param>
     /// <param name="settings">Настройки модуля</param>
-    public override PluginSettings ApplySettings(Guid guid, ISettingsHost host, PluginSettings settings)
+    public override PluginSettings ShowSettings(Guid guid, ISettingsHost host, PluginSettings settings)
     {
         return settings;
     }
@@ -202,7 +200,7 @@ internal class PlateAnalystPlugin : PluginAnalystBase
             Thread.Sleep(10000);
             try
             {
-                lock (EngineLock)
+                lock (sharedLock)
                 {
                     processImages = new PlateRecognizer2();
                     _plateRecognizer = new PlateRecognizer(channelSettings, processImages);
@@ -222,7 +220,7 @@ internal class PlateAnalystPlugin : PluginAnalystBase
                             {
                                 if (channelSettings.ModuleEnableAutoScale && charCompleteRects[index].LicenseType - charCompleteRects[index].ProductId < _minPlateHeight)
                                     _minPlateHeight = charCompleteRects[index].LicenseType - charCompleteRects[index].ProductId;
-                                _plateRecognizer.TrackPlateEvent(ref plateEvents, charCompleteRects[index], ref PlateEventQueue, dataframe);
+                                _plateRecognizer.TrackPlateEvent(ref plateEvents, charCompleteRects[index], ref _recognizedQueue, dataframe);
                             }
                         }
                         ++frameNumber;
@@ -249,8 +247,8 @@ internal class PlateAnalystPlugin : PluginAnalystBase
     {
         try
         {
-            var channelSettings = ChannelSettingsLoader.SetChannelSettings(null);
-            GeneralSettings generalSettings = ChannelSettingsLoader.CreateGeneralSettings(null);
+            var channelSettings = ChannelSettingsLoader.LoadChannelSettings(null);
+            GeneralSettings generalSettings = ChannelSettingsLoader.LoadGeneralSettings(null);
             ServersCalvaraCountriesParser serversCalvaraCountriesParser = new ServersCalvaraCountriesParser();
             SettingsWithAllowedCountries settingsWithAllowedCountries = new SettingsWithAllowedCountries
             {
@@ -268,25 +266,25 @@ internal class PlateAnalystPlugin : PluginAnalystBase
         }
     }
 
-    public override object GetSettings() => BuildSettingsSnapshot() as SettingsWithAllowedCountries;
+    public override object GetAdditionalInfo() => BuildSettingsSnapshot() as SettingsWithAllowedCountries;
 
-    public override void LoadSettings(byte[] data)
+    public void LoadSettings(byte[] data)
     {
         using (MemoryStream memoryStream = new MemoryStream(data))
         {
             BinaryFormatter binaryFormatter = new BinaryFormatter();
             ChannelSettings channelSettings = (ChannelSettings)binaryFormatter.Deserialize(memoryStream);
-            ChannelSettingsLoader.SetChannelSettings(channelSettings);
-            CurrentChannelSettings = channelSettings;
+            ChannelSettingsLoader.LoadChannelSettings(channelSettings);
+            channelSettings = channelSettings;
         }
     }
 
-    public override byte[] SaveSettings()
+    public byte[] SaveSettings()
     {
         using (MemoryStream memoryStream = new MemoryStream())
         {
             BinaryFormatter binaryFormatter = new BinaryFormatter();
-            binaryFormatter.Serialize(memoryStream, CurrentChannelSettings ?? ChannelSettingsLoader.SetChannelSettings(null));
+            binaryFormatter.Serialize(memoryStream, channelSettings ?? ChannelSettingsLoader.LoadChannelSettings(null));
             return memoryStream.ToArray();
         }
     }
@@ -307,7 +305,7 @@ internal class PlateAnalystPlugin : PluginAnalystBase
             try
             {
                 CheckSdkVersion();
-                if (!_plateRecognizer.OpenRecognizer(ref isOpened, ref plateWidth, ref plateHeight, EngineLock, currentFrame)) return new HaspNativeInfo[0];
+                if (!_plateRecognizer.OpenRecognizer(ref isOpened, ref plateWidth, ref plateHeight, sharedLock, currentFrame)) return new HaspNativeInfo[0];
             }
             catch (Exception)
             {

@@ -15,25 +15,25 @@ internal class PlateRecognizer {
     public bool OpenRecognizer(ref bool opened, ref int width, ref int height, Object syncRoot, MotionFrame frame) {
         // The recognizer is opened once, on the first frame that has a positive size. Frames that
         // come before that return false.
-        if (!opened && frame.ChannelId > 0 && frame.Width > 0) {
+        if (!opened && frame.FrameWidth > 0 && frame.FrameHeight > 0) {
             lock (syncRoot) {
-                opened = _recognizer.OpenRecognizer((UInt32)frame.ChannelId, (UInt32)frame.Width, _settings.AutoVPRSCountries);
+                opened = _recognizer.OpenRecognizer((UInt32)frame.FrameWidth, (UInt32)frame.FrameHeight, _settings.AutoVPRSCountries);
                 if (!opened) throw new PlateRecognition.CarException("Fail OpenRecognition");
                 if (!_recognizer.ApplyChannelSettings(_settings)) throw new PlateRecognition.CarException("Fail can't set settings.");
-                if (_recognizer.IsOpened && !_recognizer.ApplyPlateSizeLimits(_settings, frame.ChannelId, frame.Width)) throw new PlateRecognition.CarException("Fail set new  plate size.");
+                if (_recognizer.IsOpened && !_recognizer.ApplyPlateSizeLimits(_settings, frame.FrameWidth, frame.FrameHeight)) throw new PlateRecognition.CarException("Fail set new  plate size.");
             }
             // The stored size lets ApplyPlateSize detect a later resolution change and reapply the
             // plate size limits only then.
-            width = frame.ChannelId; height = frame.Width;
+            width = frame.FrameWidth; height = frame.FrameHeight;
         }
         if (!opened) return false;
         return true;
     }
     public void ApplyPlateSize(ref int width, ref int height, MotionFrame frame) {
         if (!_recognizer.ApplyChannelSettings(_settings)) throw new PlateRecognition.CarException("Fail can't set settings.");
-        if (frame.ChannelId != width || frame.Width != height) {
-            width = frame.ChannelId; height = frame.Width;
-            if (_recognizer.IsOpened && !_recognizer.ApplyPlateSizeLimits(_settings, frame.ChannelId, frame.Width)) throw new PlateRecognition.CarException("Fail set new  plate size.");
+        if (frame.FrameWidth != width || frame.FrameHeight != height) {
+            width = frame.FrameWidth; height = frame.FrameHeight;
+            if (_recognizer.IsOpened && !_recognizer.ApplyPlateSizeLimits(_settings, frame.FrameWidth, frame.FrameHeight)) throw new PlateRecognition.CarException("Fail set new  plate size.");
         }
     }
     private Boolean IsPlateReportable(String plate) {
@@ -121,7 +121,7 @@ internal class PlateRecognizer {
     private HaspNativeInfo[] RecognizeWholeFrame(MotionFrame frame, Boolean skipRecognition, UInt32 timestamp) {
         HaspNativeInfo[] result = new HaspNativeInfo[0];
         IntRect[] regions = new IntRect[1];
-        regions[0] = new IntRect(0, 0, frame.ChannelId, frame.Width);
+        regions[0] = new IntRect(0, 0, frame.FrameWidth, frame.FrameHeight);
         _recognizer.SetPlateRegions(regions);
         if (!skipRecognition) result = _recognizer.RecognizeFrame(frame, timestamp, false);
         return result;
@@ -133,7 +133,7 @@ internal class PlateRecognizer {
             System.Windows.Rect zone = _settings.FrameAnalisedZones[index];
             // Zones are stored as fractions of the frame. For example, Left 0.25 on a 1920-wide
             // frame gives 480. Casting to Int32 truncates toward zero.
-            regions[index] = new IntRect((Int32)(zone.Left * frame.ChannelId), (Int32)(zone.Top * frame.Width), (Int32)(zone.Right * frame.ChannelId),(Int32)(zone.Bottom * frame.Width));
+            regions[index] = new IntRect((Int32)(zone.Left * frame.FrameWidth), (Int32)(zone.Top * frame.FrameHeight), (Int32)(zone.Right * frame.FrameWidth),(Int32)(zone.Bottom * frame.FrameHeight));
         }
         _recognizer.SetPlateRegions(regions);
         if (!skipRecognition) result = _recognizer.RecognizeFrame(frame, timestamp, false);
@@ -143,7 +143,7 @@ internal class PlateRecognizer {
         HaspNativeInfo[] result = new HaspNativeInfo[0];
         if (frame.MotionRegions != null && frame.MotionRegions.Count > 0) {
             IntRect[] regions = new IntRect[1];
-            regions[0] = new IntRect(0, 0, frame.ChannelId, frame.Width);
+            regions[0] = new IntRect(0, 0, frame.FrameWidth, frame.FrameHeight);
             _recognizer.SetPlateRegions(regions);
             if (!skipRecognition) result = _recognizer.RecognizeFrame(frame, timestamp, false);
         } else if (!skipRecognition) result = _recognizer.RecognizeFrame(frame, timestamp, true);
@@ -166,7 +166,7 @@ internal class PlateRecognizer {
         IntRect[] regions = new IntRect[activeZones.Count];
         for (int index = 0; index < regions.Length; index++) {
             System.Windows.Rect activeZone = activeZones[index];
-            regions[index] = new IntRect((Int32)(activeZone.Left * frame.ChannelId), (Int32)(activeZone.Top * frame.Width), (Int32)(activeZone.Right * frame.ChannelId),(Int32)(activeZone.Bottom * frame.Width));
+            regions[index] = new IntRect((Int32)(activeZone.Left * frame.FrameWidth), (Int32)(activeZone.Top * frame.FrameHeight), (Int32)(activeZone.Right * frame.FrameWidth),(Int32)(activeZone.Bottom * frame.FrameHeight));
         }
         // If no zone has motion, this falls back to the same call as the no-motion case in
         // RecognizeOnMotion, and the regions from the previous frame stay set.
@@ -192,14 +192,14 @@ internal class PlateRecognizer {
         // ExpiryTime is multiplied by 10 to get ticks, treating it as microseconds. For example,
         // 1,000,000 gives 10,000,000 ticks, which is 1 s.
         DateTime time = new DateTime(info.ExpiryTime * 10L, DateTimeKind.Utc).ToUniversalTime();
-        Double frameWidth = frame.ChannelId;
-        Double frameHeight = (Double)frame.Width;
+        Double frameWidth = frame.FrameWidth;
+        Double frameHeight = (Double)frame.FrameHeight;
         // Plate edges are divided by the frame size, so the event reports fractions in the same
         // units as the zone settings.
         Double left = (Double)info.ProductId / frameWidth;
         Double top = info.SlotNumber / frameHeight;
         Double right = (Double)info.LicenseType / frameWidth;
-        Double bottom = info.Bottom / frameHeight;
+        Double bottom = info.DriverVersion / frameHeight;
         return new AutoVPRSPlugin.PlateRecognizedEvent(
             info.VendorCode, info.SerialNumber, time,
             left, top, right, bottom, info.Score, info.Ratio, direction);

@@ -73,7 +73,7 @@ public class PlateRecognizer2 : IDisposable
         {
             try
             {
-                if (RecognizerNative.VitClose(this._vitRecognizer))
+                if (RecognizerNative.DestroyRecognizer(this._vitRecognizer))
                 {
                     PlateRecognitionCommon.Logger.LogDebug("Object recognizer close successful.");
                     // Modules are unloaded in reverse load order, and only after VitClose
@@ -82,7 +82,7 @@ public class PlateRecognizer2 : IDisposable
                     {
                         if (this._moduleFilenames[moduleFileNameNumber] != string.Empty)
                         {
-                            PlateRecognitionCommon.Logger.LogDebug(RecognizerNative.VitUnloadModule(this._moduleFilenames[moduleFileNameNumber])
+                            PlateRecognitionCommon.Logger.LogDebug(RecognizerNative.McUnLoadModule(this._moduleFilenames[moduleFileNameNumber])
                                 ? $"Module unload successful. Module name: {this._moduleFilenames[moduleFileNameNumber]}"
                                 : $"Warning: Module unload not successful!!! Module name: {this._moduleFilenames[moduleFileNameNumber]}");
                         }
@@ -118,7 +118,7 @@ public class PlateRecognizer2 : IDisposable
 
             // Modules are loaded from the platform-specific folder. The search PATH gets the
             // general SpecialPaths.ModulesFolderPath instead.
-            String modulesFolderPath = SpecialPaths.GetModuleFolder(HaspKeySelector.GetHaspKeyInfo().Platform);
+            String modulesFolderPath = SpecialPaths.GetModuleFolder(HaspKeySelector.GetHaspKeyInfo().Vendor);
 
             //Добавляем папку с модулями в путь поиска
             AddModulesDirToProcessPath(SpecialPaths.ModulesFolderPath);
@@ -149,7 +149,7 @@ public class PlateRecognizer2 : IDisposable
                 {
                     PlateRecognitionCommon.Logger.LogInfo("Load: " + modulesFolderPath + " " + moduleFilenames[moduleFileNameNumber]);
 
-                    if (!RecognizerNative.VitLoadModule(modulesFolderPath + moduleFilenames[moduleFileNameNumber], modulesFolderPath))
+                    if (!RecognizerNative.McLoadModule(modulesFolderPath + moduleFilenames[moduleFileNameNumber], modulesFolderPath))
                     {
                         throw new CarException("Fail can not load module: " + modulesFolderPath + moduleFilenames[moduleFileNameNumber]);
                     }
@@ -238,11 +238,11 @@ public class PlateRecognizer2 : IDisposable
             // at that path is deleted and replaced by a fresh symbolic link.
             if (File.Exists(protectionFilesPath[protectionModuleFileNumber]))
             {
-                string linkTarget = SymbolicLinkHelper.GetLinkTarget(protectionFilesPath[protectionModuleFileNumber]);
+                string linkTarget = SymbolicLinkHelper.GetSymbolicLinkTarget(protectionFilesPath[protectionModuleFileNumber]);
                 if (linkTarget == protectionFilesPathInLocalFolder[protectionModuleFileNumber])
                     continue;
 
-                SymbolicLinkHelper.DeleteLink(protectionFilesPath[protectionModuleFileNumber]);
+                SymbolicLinkHelper.DeleteSymbolicLink(protectionFilesPath[protectionModuleFileNumber]);
             }
 
             // Создадим символическую ссылку
@@ -288,7 +288,7 @@ public class PlateRecognizer2 : IDisposable
         // Only the first general feature supplies plugin DLLs, and only the first channels feature
         // supplies the protection module.
         VitXmlFeature vitXmlFeatures = features.FirstOrDefault(feature => FeatureExtensions.AllAppsGeneral(feature));
-        vitModulesDll.AddRange(FeatureExtensions.GetPluginDlls(vitXmlFeatures));
+        vitModulesDll.AddRange(FeatureExtensions.GetCountryFeatures(vitXmlFeatures));
         VitXmlFeature hostKeyHostXmlFeature = features.FirstOrDefault(feature => FeatureExtensions.HasChannelsApp(feature));
         protectionCountryDllsList.Add(FeatureExtensions.GetChannelsAppName(hostKeyHostXmlFeature));
         // Several channel features are only logged; the first one found is still the one used.
@@ -324,7 +324,7 @@ public class PlateRecognizer2 : IDisposable
 
             if (FeatureExtensions.AllAppsGeneral(feature))
             {
-                string featureDllsNamesStr = FeatureExtensions.GetPluginDlls(feature)
+                string featureDllsNamesStr = FeatureExtensions.GetCountryFeatures(feature)
                     .Aggregate(string.Empty, (current, featureDllName) => current + " " + featureDllName);
                 featuresStatus += featureDllsNamesStr;
             }
@@ -347,7 +347,7 @@ public class PlateRecognizer2 : IDisposable
             {
                 // The handle is stored here, and IsOpened depends on it. SetModuleCountries needs
                 // this handle, so it must run after VitOpen.
-                if ((_vitRecognizer = RecognizerNative.VitOpen(maxWidth, maxHeight)) == IntPtr.Zero)
+                if ((_vitRecognizer = RecognizerNative.CreateRecognizer(maxWidth, maxHeight)) == IntPtr.Zero)
                 {
                     throw new CarException("Fail can't open plate recognizer.");
                 }
@@ -373,7 +373,7 @@ public class PlateRecognizer2 : IDisposable
         // The country string is passed as ANSI in unmanaged memory. It is freed right after the
         // call returns, so the native side gets it only for the duration of the call.
         IntPtr ansiLoadedCountries = Marshal.StringToHGlobalAnsi(loadedCountries);
-        RecognizerNative.VitSetModuleCountriesAutoVPRS(_vitRecognizer, ansiLoadedCountries);
+        RecognizerNative.SetCountryTemplateEx(_vitRecognizer, ansiLoadedCountries);
         Marshal.FreeHGlobal(ansiLoadedCountries);
         PlateRecognitionCommon.Logger.LogInfo($"Loaded countries: {loadedCountries}");
     }
@@ -406,8 +406,8 @@ public class PlateRecognizer2 : IDisposable
             // its address. The handle is freed as soon as the call returns.
             GCHandle gc = GCHandle.Alloc(currentImage.ImageData, GCHandleType.Pinned);
             IntPtr vitPluginImageAddressInUnmanagedMemory = gc.AddrOfPinnedObject();
-            int resultFlag = RecognizerNative.VitProcessFramesAutoVPRS(this._vitRecognizer, vitPluginImageAddressInUnmanagedMemory,
-                currentImage.ChannelId, currentImage.Width, 8, timeTicksMs, samplingRate, ref vitPluginPlates, ref plateCount);
+            int resultFlag = RecognizerNative.ProcessX(this._vitRecognizer, vitPluginImageAddressInUnmanagedMemory,
+                currentImage.FrameWidth, currentImage.FrameHeight, 8, timeTicksMs, samplingRate, ref vitPluginPlates, ref plateCount);
             gc.Free();
 
             // A negative native result is logged, and plates are not read by this method.
@@ -422,8 +422,8 @@ public class PlateRecognizer2 : IDisposable
         {
             // In this mode no image is passed and IntPtr.Zero goes to the native call. Only the
             // channel and timing data reach the recognizer.
-            int resultFlag = RecognizerNative.VitProcessFramesAutoVPRS(this._vitRecognizer, IntPtr.Zero,
-                currentImage.ChannelId, currentImage.Width, 8, timeTicksMs, samplingRate, ref vitPluginPlates, ref plateCount);
+            int resultFlag = RecognizerNative.ProcessX(this._vitRecognizer, IntPtr.Zero,
+                currentImage.FrameWidth, currentImage.FrameHeight, 8, timeTicksMs, samplingRate, ref vitPluginPlates, ref plateCount);
 
             if (resultFlag < 0)
             {
@@ -450,7 +450,7 @@ public class PlateRecognizer2 : IDisposable
 
             // The plates are copied into managed structures first, because the native array is
             // released right after.
-            RecognizerNative.VitUnmanagedMemoryArrayDelete(ref temppplates, plateCount);
+            RecognizerNative.FreePlateX(ref temppplates, plateCount);
         }
 
         return result;
@@ -469,7 +469,7 @@ public class PlateRecognizer2 : IDisposable
             tempo = IntPtr.Add(tempo, Marshal.SizeOf(typeof(IntRect)));
         }
 
-        bool result = RecognizerNative.VitSetRegionsOfInterestAutoVprs(this._vitRecognizer, zoning.Length, ptroi);
+        bool result = RecognizerNative.SetAnalisedZones(this._vitRecognizer, zoning.Length, ptroi);
         Marshal.FreeHGlobal(ptroi);
         return result;
     }
@@ -508,12 +508,12 @@ public class PlateRecognizer2 : IDisposable
             size_pix_min = 20;
         }
 
-        if (!RecognizerNative.VitSetPlateMinSize(this._vitRecognizer, size_pix_min))
+        if (!RecognizerNative.SetPlateSizeMin(this._vitRecognizer, size_pix_min))
         {
             result = false;
         }
 
-        if (!RecognizerNative.VitSetPlateMaxSize(this._vitRecognizer, size_pix_max))
+        if (!RecognizerNative.SetPlateSizeMax(this._vitRecognizer, size_pix_max))
         {
             result = false;
         }
@@ -522,12 +522,12 @@ public class PlateRecognizer2 : IDisposable
         // replace them. If either one is zero or less, the relative limits stay.
         if (channelSettings.PlatePixSizeMin > 0 && channelSettings.PlatePixSizeMax > 0)
         {
-            if (!RecognizerNative.VitSetPlateMinSize(this._vitRecognizer, channelSettings.PlatePixSizeMin))
+            if (!RecognizerNative.SetPlateSizeMin(this._vitRecognizer, channelSettings.PlatePixSizeMin))
             {
                 result = false;
             }
 
-            if (!RecognizerNative.VitSetPlateMaxSize(this._vitRecognizer, channelSettings.PlatePixSizeMax))
+            if (!RecognizerNative.SetPlateSizeMax(this._vitRecognizer, channelSettings.PlatePixSizeMax))
             {
                 result = false;
             }
@@ -539,66 +539,66 @@ public class PlateRecognizer2 : IDisposable
     public bool SetScaleFactor(double transformFactor)
     {
         // The same factor is applied to both axes.
-        return RecognizerNative.VitSetScaleFactor(this._vitRecognizer, transformFactor, transformFactor);
+        return RecognizerNative.SetScaleFactor(this._vitRecognizer, transformFactor, transformFactor);
     }
 
     public bool SetScaleFactor(double transformFactorX, double transformFactorY)
     {
-        return RecognizerNative.VitSetScaleFactor(this._vitRecognizer, transformFactorX, transformFactorY);
+        return RecognizerNative.SetScaleFactor(this._vitRecognizer, transformFactorX, transformFactorY);
     }
 
     public bool ApplyChannelSettings(ChannelSettings channelSettings)
     {
         // The settings are applied in order and stop at the first failure. Settings after the
         // failing one keep their previous values.
-        if (!RecognizerNative.VitSetModuleEnableDebugLog(this._vitRecognizer, channelSettings.ModuleEnableDebugLog))
+        if (!RecognizerNative.SetDebugLogging(this._vitRecognizer, channelSettings.ModuleEnableDebugLog))
         {
             PlateRecognitionCommon.Logger.LogError(@"ERROR SetPlateInverseAnalise");
             return false;
         }
-        if (!RecognizerNative.VitSetPlateExtraAngleAnalise(this._vitRecognizer, channelSettings.PlateExtraAngleAnalise))
+        if (!RecognizerNative.SetPlateExtraAngleAnalise(this._vitRecognizer, channelSettings.PlateExtraAngleAnalise))
         {
             PlateRecognitionCommon.Logger.LogError(@"ERROR SetPlateExtraAngleAnalise");
             return false;
         }
-        if (!RecognizerNative.VitSetPlateProbabilityMin(this._vitRecognizer, channelSettings.PlateProbabilityMin))
+        if (!RecognizerNative.SetPlateProbabilityMin(this._vitRecognizer, channelSettings.PlateProbabilityMin))
         {
             PlateRecognitionCommon.Logger.LogError(@"ERROR SetPlateProbabilityMin");
             return false;
         }
-        if (!RecognizerNative.VitSetPlateStarMax(this._vitRecognizer, channelSettings.PlateStarMax))
+        if (!RecognizerNative.SetPlateStarMax(this._vitRecognizer, channelSettings.PlateStarMax))
         {
             PlateRecognitionCommon.Logger.LogError(@"ERROR SetPlateStarMax");
             return false;
         }
-        if (!RecognizerNative.VitSetDynamicOutputFrameCount(this._vitRecognizer, channelSettings.DynamicOutputFrameCount))
+        if (!RecognizerNative.SetDynamicOutputFrameCount(this._vitRecognizer, channelSettings.DynamicOutputFrameCount))
         {
             PlateRecognitionCommon.Logger.LogError(@"ERROR SetDynamicOutputFrameCount");
             return false;
         }
-        if (!RecognizerNative.VitSetDynamicOutputTimeout(this._vitRecognizer, channelSettings.DynamicOutputTimeout))
+        if (!RecognizerNative.SetDynamicOutputTimeOut(this._vitRecognizer, channelSettings.DynamicOutputTimeout))
         {
             PlateRecognitionCommon.Logger.LogError(@"ERROR SetDynamicOutputTimeOut");
             return false;
         }
-        if (!RecognizerNative.VitSetDynamicDurationWithoutAccess(this._vitRecognizer, channelSettings.DynamicDurationWithoutAccess))
+        if (!RecognizerNative.SetDynamicDurationWithoutAccess(this._vitRecognizer, channelSettings.DynamicDurationWithoutAccess))
         {
             PlateRecognitionCommon.Logger.LogError(@"ERROR SetDynamicDurationWithoutAccess");
             return false;
         }
-        if (!RecognizerNative.VitSetDynamicComparableTimeMax(this._vitRecognizer, channelSettings.DynamicComparableTimeMax))
+        if (!RecognizerNative.SetDynamicComparableTimeMax(this._vitRecognizer, channelSettings.DynamicComparableTimeMax))
         {
             PlateRecognitionCommon.Logger.LogError(@"ERROR SetDynamicComparableTimeMax");
             return false;
         }
-        if (!RecognizerNative.VitSetDynamicComparableSymbolsMin(this._vitRecognizer, channelSettings.DynamicComparableSymbolsMin))
+        if (!RecognizerNative.SetDynamicComparableSymbolsMin(this._vitRecognizer, channelSettings.DynamicComparableSymbolsMin))
         {
             PlateRecognitionCommon.Logger.LogError(@"ERROR SetDynamicComparableSymbolsMin");
             return false;
         }
         // This resets the scale to 1:1. Any SetScaleFactor made before ApplyChannelSettings is
         // lost, so scaling has to be set afterwards.
-        if (!RecognizerNative.VitSetScaleFactor(this._vitRecognizer, 1, 1))
+        if (!RecognizerNative.SetScaleFactor(this._vitRecognizer, 1, 1))
         {
             PlateRecognitionCommon.Logger.LogError(@"ERROR SetScaleFactor");
             return false;

@@ -65,7 +65,7 @@ internal static class AutoCountryBuilder
             return null;
         }
 
-        var templatesIdMapByAutochangeFeature = templatesIdMap.GroupBy(templatesMapItem => templatesMapItem.FeatureId).ToDictionary(grouping => grouping.Key, grouping => grouping.ToList());
+        var templatesIdMapByAutochangeFeature = templatesIdMap.GroupBy(templatesMapItem => templatesMapItem.Major).ToDictionary(grouping => grouping.Key, grouping => grouping.ToList());
         if (!templatesIdMapByAutochangeFeature.Any())
         {
             return null;
@@ -118,7 +118,7 @@ public static class FeatureCollector
         }
 
         var enabledIds = vitHasp.GetEnabledFeatureNames();
-        var configurationSdk = PluginFeaturesReader.Load();
+        var configurationSdk = PluginFeaturesReader.GetFeaturesSdkMap();
         if (configurationSdk.KeysDictionary == null)
         {
             return featureXmls;

@@ -476,7 +476,13 @@ public abstract class CarPlateAnalyst : VideoAnalyst
     }
 
     /// <summary>The engine's state, the pixel layout and the frame interval it analyses at.</summary>
-    public abstract object GetEngineState();
+    public virtual object GetEngineState() => null;
     public abstract VAPixelFormat GetPixelFormat();
     public abstract TimeSpan GetFrameInterval();
+
+    /// <summary>The engine's recognizer could not be opened (an engine's analyst calls it before it gives up).</summary>
+    protected void OnRecognizerOpenFailed()
+    {
+        PlateRecognitionCommon.Logger.LogError("Не удалось открыть распознаватель номеров.");
+    }
 }

@@ -1,0 +1,5 @@
+// The Calvara analyst's names for classes built under other names (see README, part plates7).
+global using PluginAnalystBase = CarPlateAnalyst;
+global using MotionFrame = MotionSnapshot;
+global using VitXmlFeature = PlateRecognition.Server.Calvara.Features.FeatureXml.CalvaraXmlFeature;
+global using ServersCalvaraCountriesParser = PlateRecognition.Server.Calvara.ServersVitCountriesParser;
