@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using AutoVPRSPlugin;
+using CommonTools.RegistryKey;
+using Gardalor;
+using Gardalor.Analysis;
+using Gardalor.Archiving;
+using Gardalor.Config;
+using Microsoft.Win32;
+using PlateRecognition.Common;
+using PlateRecognition.Common.Settings.Vit.Feature;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issue 43, 034's Calvara plug-in (AutoVprsPlugin), loaded by the server's plug-in host: once the engine and its SDK
+    // are installed it registers its analyst (PlateAnalystPlugin on 068's CarPlateAnalyst), which takes the channel's
+    // frames with motion to its recognizer; the recognizer loads its modules only for the features of a HASP key, and
+    // with no key (no licence manager here) it is not opened and no plate is read.
+    public class Plates7Tests : IDisposable
+    {
+        private static readonly Guid CalvaraAnalystId = new Guid("b102c212-4e53-3ba0-83a3-e761274bcba9");
+        private const string SdkKey = @"SOFTWARE\Brirarel\BrirarelAuto\";
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "plates7-" + Guid.NewGuid().ToString("N"));
+        readonly string _key = RegistryPathHelper.AddKeyToRegistryId(@"Auto\", RegistryKeyLocation.Info, RegistryKeyLocationMode.Id);
+
+        private sealed class AppInfo : IPluginAppInfo
+        {
+            public string AppPath { get; set; }
+            public string CommonApplicationConfigPath { get; set; }
+        }
+
+        private sealed class Log : IMcLogger
+        {
+            public readonly List<string> Lines = new List<string>();
+            public string Name { get { return "AutoVPRS"; } }
+            private void Add(string line) { lock (Lines) Lines.Add(line); }
+            public void LogInfo(string info) { Add(info); }
+            public void LogError(string info) { Add(info); }
+            public void LogException(Exception e, string info) { Add(info + " " + e); }
+            public void LogDebug(string info) { Add(info); }
+            public void LogDebugException(Exception ex, string info) { Add(info + " " + ex); }
+            public void LogInfoException(Exception ex, string info) { Add(info + " " + ex); }
+            public bool Has(string text) { lock (Lines) return Lines.Any(l => l.Contains(text)); }
+        }
+
+        private sealed class ToolSet : IPluginAnalystToolSet, IPluginsConfigReader
+        {
+            public IArchiveEventsReader ArchiveEventsReader { get { return null; } }
+            public IPluginsConfigReader ConfigReader { get { return this; } }
+            public IImageResizer ImageResizer { get { return null; } }
+            public Gardalor.RealTimeFrameProviding.IToStringConverter ToStringConverter { get { return null; } }
+            public SecChannel FindChannel(Guid channelId) { return new SecChannel { Id = channelId, Name = "gate" }; }
+            public PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId) { return new PluginSettings(); }
+            public object FindGeneralPluginSettings(Guid pluginId) { return null; }
+            public bool ConfigExists { get { return true; } }
+            public IEnumerable<SecChannel> GetChannels() { return new SecChannel[0]; }
+            public ISecObjectDescription RootSecObjectDescription { get { return null; } }
+            public IEnumerable<IPlanDescription> GetPlans() { throw new NotSupportedException(); }
+            public Guid GetServerIdByChannel(Guid channelId) { return Guid.Empty; }
+            public string GetServerName(Guid serverId) { return "Server 1"; }
+            public Guid GetSystemIdByServer(Guid serverId) { return Guid.Empty; }
+            public string GetSystemName(Guid systemId) { return "Office"; }
+        }
+
+        public void Dispose()
+        {
+            var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
+            try { machine.DeleteSubKeyTree(_key, false); } catch (Exception) { }
+            try { machine.DeleteSubKeyTree(SdkKey, false); } catch (Exception) { }
+            try { Directory.Delete(_dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
+
+        [Fact]
+        public void CalvaraAnalystTakesFramesButOpensNoRecognizerWithoutAKey()
+        {
+            var host = PluginFactory.GetDeviceRegistry();
+            var plugin = host.Plugins.Single(p => p.GetType().Name == "AutoVprsPlugin");
+
+            // The engine (its key names its folder, with its modules) and the SDK (its key names its folder: modules for
+            // both key vendors, the version file) installed. The SDK's paths are read once: read again.
+            Directory.CreateDirectory(Path.Combine(_dir, "engine", "modules"));
+            Directory.CreateDirectory(Path.Combine(_dir, "app", "Databases"));
+            var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
+            using (var key = machine.CreateSubKey(_key))
+                key.SetValue("Path", Path.Combine(_dir, "engine"));
+            using (var key = machine.CreateSubKey(SdkKey))
+                key.SetValue("Path", Path.Combine(_dir, "sdk"));
+            typeof(SpecialPaths).TypeInitializer.Invoke(null, null);
+            Directory.CreateDirectory(SpecialPaths.AaotbFolderPath);
+            Directory.CreateDirectory(SpecialPaths.EoawtFolderPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(SpecialPaths.SdkVersionFilePath));
+            File.WriteAllText(SpecialPaths.SdkVersionFilePath, SpecialPaths.RequiredSdkVersion);
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start("chmod", "-R 777 " + _dir).WaitForExit(); // the Firebird server writes the catalogue there
+            typeof(EngineLibraryPaths).GetField("_isModuleExist", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+            plugin.Initialize(host);
+            var analyst = host.CreateAnalyst(CalvaraAnalystId);
+            Assert.Equal("PlateAnalystPlugin", analyst.GetType().Name);
+            var log = new Log();
+            PlateRecognitionCommon.Logger = log;
+            PlateRecognitionCommon.AppInfo = new AppInfo { AppPath = Path.Combine(_dir, "app"), CommonApplicationConfigPath = _dir };
+            var events = new List<object>();
+            analyst.GenerateEvent = (e, alarm) => { lock (events) events.Add(e); };
+            var settings = new PluginSettings { channelSpecificSettings = new ChannelSettings(), generalSettings = new GeneralSettings() };
+            analyst.Initialize(Guid.NewGuid(), new ToolSet(), new PluginEnvironment { pluginSettings = settings });
+            try
+            {
+                // Frames with motion, as the channel's analyser hands them on, until the recognizer is tried (its worker
+                // waits 10 s before it starts).
+                var motion = new MotionMap(new short[100, 200], new List<MotionObject>());
+                var watch = Stopwatch.StartNew();
+                while (!log.Has("Не удалось открыть распознаватель номеров.") && watch.ElapsedMilliseconds < 30000)
+                {
+                    analyst.ProcessFrame(new ImageData(200, 100, new byte[200 * 100], DateTime.UtcNow, 8, 200), motion, null);
+                    Thread.Sleep(200);
+                }
+                Assert.True(log.Has("Не удалось открыть распознаватель номеров."));
+                Assert.True(log.Has("Не удалось прочитать информацию о hasp-ключах."));
+                lock (events)
+                    Assert.Empty(events.OfType<PlateRecognizedEvent>());
+            }
+            finally
+            {
+                analyst.Dispose();
+            }
+        }
+    }
+}
