@@ -218,7 +218,7 @@ namespace PlateRecognition.Export
                 options,
                 true,
                 (SelectedItemsStrict<Guid>)null);
-            FindSpecialEventsResult data = await reader.GetSpecialEventsAsync(searchParams);
+            FindSpecialEventsResult data = await Task.Run(() => reader.FindSpecialEvents(searchParams));
 
             if (data.Events != null && data.Events.Length > 0)
             {
@@ -230,7 +230,7 @@ namespace PlateRecognition.Export
                     // Channel name stays empty when the channel is not listed. When ids repeat,
                     // the last match wins.
                     string channelName = "";
-                    var channelInfos = reader.GetChannels();
+                    var channelInfos = reader.GetChannels(null);
                     foreach (RawChannelInfo info in channelInfos)
                     {
                         if (info.Id == ev.ChannelId)
