@@ -11,6 +11,7 @@ using Gardalor;
 using Gardalor.Analysis;
 using Gardalor.Archiving;
 using Gardalor.Config;
+using Gardalor.RealTimeFrameProviding;
 using Microsoft.Win32;
 using PlateRecognition.Common;
 using PlateRecognition.Common.Settings.Vit.Feature;
@@ -130,6 +131,70 @@ namespace Backend.Tests
             {
                 analyst.Dispose();
             }
+        }
+            private sealed class ArchivedEvent : IArchiveEvent
+        {
+            public Guid ChannelId { get; set; }
+            public RawEvent RawEvent { get; set; }
+            public EventCategories EventCategory => EventCategories.None;
+        }
+
+        // The archive as the server's reader answers a search: the channel's events from the start time on, in time
+        // order, the offset skipped, at most the limit.
+        private sealed class Archive : IArchiveEventsReader
+        {
+            public readonly Guid Channel = Guid.NewGuid();
+            public readonly List<IArchiveEvent> Events = new List<IArchiveEvent>();
+            public List<RawChannelInfo> GetChannels(Guid? filteredPlugin) { return new List<RawChannelInfo> { new RawChannelInfo(Channel, "gate", "127.0.0.1") }; }
+            public List<EventTypeInfo> GetEventTypes(bool? onlyUnifiedLogEvents, bool isOnlyWithGuiName) { return new List<EventTypeInfo>(); }
+            public FindUnifiedLogEventsResult FindUnifiedLogEvents(UnifiedLogEventsSearchParams searchParams) { throw new NotSupportedException(); }
+            public System.Threading.Tasks.Task<FindUnifiedLogEventsResult> FindUnifiedLogEventsAsync(UnifiedLogEventsSearchParams searchParams) { throw new NotSupportedException(); }
+            public FindSpecialEventsResult FindSpecialEvents(SpecialEventsSearchParams p)
+            {
+                var found = Events.Where(e => p.SelectedChannels.Contains(e.ChannelId) && (p.StartTime == null || e.RawEvent.EventTime >= p.StartTime))
+                    .OrderBy(e => e.RawEvent.EventTime).Skip(p.Offset).Take(p.Limit).ToArray();
+                return new FindSpecialEventsResult(null, found);
+            }
+            public bool FindVideoFrameNearest(Guid srcId, DateTime time, out int width, out int height, out int stride, out int format,
+                out byte[] bytes, out DateTime? frameTime, FrameSearchDirection dir = FrameSearchDirection.Nearest)
+            {
+                width = height = stride = format = 0;
+                bytes = null;
+                frameTime = null;
+                return false;
+            }
+        }
+
+        // 070's export of the plates in the archive (the client's export and report call it): every plate event of the
+        // period, read page by page, once each, in time order, the catalogue's owner and groups filled in for a known car.
+        [Fact]
+        public void ExportReadsEachArchivedPlateOnceWithTheCataloguesOwner()
+        {
+            var archive = new Archive();
+            var start = new DateTime(2026, 3, 1, 8, 0, 0, DateTimeKind.Utc);
+            foreach (var (text, minutes) in new[] { ("B777OP99", 5), ("A123BC77", 0), ("C001AA50", 9) })
+                archive.Events.Add(new ArchivedEvent
+                {
+                    ChannelId = archive.Channel,
+                    RawEvent = new PlateRecognizedEvent(text, "ru", start.AddMinutes(minutes), 0.1, 0.1, 0.3, 0.2, 0, 90, 0)
+                });
+            var car = new CarRecord { LicensePlateNumber = "A123BC77", CarOwnerSecondName = "Ivanov" };
+            car.Groups.Add(new CarGroup(Guid.NewGuid(), "Staff", 0));
+            car.Groups.Add(new CarGroup(Guid.NewGuid(), "Guests", 0));
+
+            var results = new List<AutoVPRSExportResult>();
+            var finished = false;
+            var helper = new PlateRecognition.Export.AutoVPRSExportHelper(new ToolSet(), archive, new List<CarRecord> { car },
+                SelectedItemsStrict<Guid>.CreateStrictSelective(new List<Guid> { archive.Channel }), start, start.AddHours(1),
+                new List<RawQueryOptions> { null }, results.Add, () => finished = true, CancellationToken.None);
+            Assert.True(helper.ExportAsync().Wait(10000));
+
+            Assert.True(finished);
+            Assert.Equal(new[] { "A123BC77", "B777OP99", "C001AA50" }, results.Select(r => r.PlateText));
+            Assert.Equal("Ivanov", results[0].LastName);
+            Assert.Equal("Staff, Guests", results[0].Groups);
+            Assert.Equal("gate", results[0].Channels);
+            Assert.Null(results[1].LastName);
         }
     }
 }
