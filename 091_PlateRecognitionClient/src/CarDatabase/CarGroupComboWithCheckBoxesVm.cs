@@ -1,5 +1,6 @@
 using System.Windows.Media;
 using GUISDK;
+using FaceVACSPlugin.GUI;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Common;
 
@@ -18,7 +19,7 @@ namespace PlateRecognition.Client.CarDatabase
             GroupVm = new CarDatabaseGroupVm(group);
             IsSelected = isSelected;
             // The colour comes from the caller, not from the group's own ArgbColor.
-            BackgroudColor = BrushColorIntConverterHelper.GetBrushFromColor(new System.Collections.Generic.List<Color>() { color });
+            Color = BrushColorIntConverterHelper.GetBrushFromColor(new System.Collections.Generic.List<Color>() { color });
         }
     }
 }

@@ -1,4 +1,5 @@
 using GUISDK;
+using FaceVACSPlugin.GUI;
 using PlateRecognition.Client.Common;
 
 namespace PlateRecognition.Client.Report
