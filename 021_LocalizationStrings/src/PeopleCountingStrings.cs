@@ -56,6 +56,11 @@ namespace Localization.Strings
             get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CalvaraPluginName"); }
         }
 
+        public static string VitPluginName
+        {
+            get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.VitPluginName"); }
+        }
+
         public static partial class Messages
         {
             public static string OpenBarrier

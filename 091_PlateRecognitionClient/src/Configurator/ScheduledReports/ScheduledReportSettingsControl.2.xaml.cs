@@ -35,6 +35,10 @@ namespace PlateRecognition.Client.Configurator.ScheduledReports
             get { return true; }
         }
 
+        bool IReportSettingsController.IsReady => AreSettingsValid;
+
+        event Action IReportSettingsController.DataChanged { add { SettingsChanged += value; } remove { SettingsChanged -= value; } }
+
         public IScheduledReportSettings GetReportSettings()
         {
             return _viewModel.GetReportSettings();
